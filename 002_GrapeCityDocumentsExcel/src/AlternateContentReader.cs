@@ -1,0 +1,237 @@
+using GrapeCity.Documents.Excel.AutoIo;
+using GrapeCity.Documents.Excel.AutoIo.WorksheetControls;
+using GrapeCity.Documents.Excel.Drawing;
+using System;
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Turns stored form-control markup, in the form
+    /// AlternateContent/Choice/controls/AlternateContent/Choice/control, into the worksheet's
+    /// control list under the "x14" prefix.
+    /// </summary>
+    internal class AlternateContentReader : JsonConverterBase
+    {
+        private readonly Worksheet2 worksheet;
+
+        public AlternateContentReader(Worksheet2 worksheet)
+        {
+            this.worksheet = worksheet;
+            base.b = "AlternateContent";
+            base.c = 2;
+        }
+
+        public override void ReadContent(JsonReader2 reader)
+        {
+            // This part is read without the flag that ReadPackage sets.
+            reader.nj = false;
+
+            var specificReader = new dhf();
+            specificReader.c = base.b;
+            var context = new ChartReadContext();
+            if (!reader.aab())
+            {
+                throw new FormatException("Error reading from JsonReader.");
+            }
+
+            // A JSON null body leaves the content unset; the result is then built from nothing.
+            if (reader.aaj() != JsonToken2.Null)
+            {
+                specificReader.d = dgk.aa(reader, context);
+            }
+
+            worksheet.Extents.cb = BuildControls(specificReader).f;
+
+        }
+
+
+
+        /// <summary>
+        /// Walks the nested Choice and control elements and skips any element whose name does not
+        /// match at each level. This returns an empty list when nothing matches, and null only when
+        /// the root is not AlternateContent.
+        /// </summary>
+        private esu<eta> BuildControls(dhf _this)
+        {
+            if (_this?.c != "AlternateContent")
+            {
+                return null;
+            }
+
+            var list = new List<esu<esx>>();
+            foreach (var choice in _this.d)
+            {
+                if (!(choice?.c != "Choice"))
+                {
+                    foreach (var controls in choice.d)
+                    {
+                        if (!(controls?.h != "controls"))
+                        {
+                            foreach (var alternateContent in controls.g)
+                            {
+                                if (!(alternateContent?.k != "AlternateContent"))
+                                {
+                                    foreach (var innerChoice in alternateContent.j)
+                                    {
+                                        if (!(innerChoice?.h != "Choice"))
+                                        {
+                                            foreach (var control in innerChoice.g)
+                                            {
+                                                if (!(control?.i != "control"))
+                                                {
+                                                    list.Add(new esu<esx>
+                                                    {
+                                                        f = ReadControl(control),
+                                                        e = "x14"
+                                                    });
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+
+            var eta = new eta
+            {
+                c = new esu<esz>("x14", new esz(list, null), null)
+            };
+
+            return new esu<eta>
+            {
+                e = "x14",
+                f = eta
+            };
+
+        }
+
+        private esx ReadControl(dhq _this)
+        {
+            if (_this == null)
+            {
+                return default;
+            }
+
+            // A missing shape id becomes -1.
+            return new()
+            {
+                f = _this.e.e() ?? -1,
+                h = _this.f,
+                j = false,           // element not appear in worksheet controls
+                i = ReadControlProperties(_this.h),
+                g = _this.g
+            };
+        }
+
+        private esy ReadControlProperties(IReadOnlyList<dhr> _this)
+        {
+            if (_this == null || _this.Count == 0)
+            {
+                return default;
+            }
+
+            // Only the first property element is used, and only when it is named "controlPr";
+            // otherwise no properties are set.
+            var properties = _this[0];
+            if (properties?.l != "controlPr")
+            {
+                return default;
+            }
+
+            return new esy
+            {
+                l = BoolAttribute.j(properties.f, null),
+                p = BoolAttribute.j(properties.g, null),
+                u = ReadAnchor(properties.k),
+                q = BoolAttribute.j(properties.i, null),
+                r = BoolAttribute.j(properties.j, null),
+                m = BoolAttribute.j(properties.h, null)
+            };
+        }
+
+        private esv ReadAnchor(IReadOnlyList<dhs> _this)
+        {
+            if (_this == null || _this.Count == 0)
+            {
+                return default;
+            }
+
+            var element = _this[0].a;
+            if (element?.h != "anchor")
+            {
+                return default;
+            }
+
+            var anchor = new esv
+            {
+                e = BoolAttribute.j(element.e, null),
+                f = BoolAttribute.j(element.f, null)
+            };
+
+            // Only the "from" and "to" markers are read; any other child is ignored.
+            foreach (var child in element.g)
+            {
+                if (child.i == "from")
+                {
+                    anchor.g = ReadMarker(child.h);
+                }
+                else if (child.i == "to")
+                {
+                    anchor.h = ReadMarker(child.h);
+                }
+            }
+
+            return anchor;
+        }
+
+        private esw ReadMarker(IReadOnlyList<dhr> _this)
+        {
+            if (_this == null)
+            {
+                return default;
+            }
+
+            var marker = new esw();
+            foreach (var item in _this)
+            {
+                var name = item.l;
+                switch (name)
+                {
+                    case "col":
+                        marker.e = ReadInt(item.k);
+                        break;
+
+                    case "colOff":
+                        marker.f = ReadInt(item.k);
+                        break;
+
+                    case "row":
+                        marker.g = ReadInt(item.k);
+                        break;
+
+                    case "rowOff":
+                        marker.h = ReadInt(item.k);
+                        break;
+                }
+            }
+
+            return marker;
+        }
+
+        private int? ReadInt(IReadOnlyList<dhs> _this)
+        {
+            if (_this == null || _this.Count == 0)
+            {
+                return default;
+            }
+
+            // The value comes from the first child only; an empty list gives null, which leaves
+            // that marker field unset.
+            return _this[0]?.e();
+        }
+    }
+}

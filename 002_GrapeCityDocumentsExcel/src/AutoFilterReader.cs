@@ -1,0 +1,220 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Reads the auto filter object: its range, per-column filters, sort state, and the visibility
+    /// of filter buttons and dialog options.
+    /// </summary>
+    internal class AutoFilterReader : SheetPartBase
+    {
+        private readonly Worksheet worksheet;
+        private bool isSpreadFilter;
+        private AutoFilter autoFilter;
+
+        public AutoFilterReader(Worksheet worksheet, DxfXmlWriter book)
+            : base()
+        {
+            this.worksheet = worksheet;
+            this.autoFilter = worksheet.Pictures.AutoFilter;
+            // Without styles, column filters are read into a detached AutoFilter, so they never
+            // reach the worksheet's filter.
+            bool mIsTheme = !book.bs.IncludeStyles;
+            if (mIsTheme)
+            {
+                this.autoFilter = new AutoFilter();
+            }
+            base.b = "autoFilter";
+            base.f.Add(new FilterColumnReader(this.autoFilter));
+            // The sort state reader needs a target before parsing starts, so one is created when
+            // missing. Sort conditions always go to the worksheet's filter, even when styles are
+            // excluded.
+            bool mIsTheme1 = worksheet.Pictures.AutoFilter.c == null;
+            if (mIsTheme1)
+            {
+                worksheet.Pictures.AutoFilter.c = new EditSession();
+            }
+            base.f.Add(new SortStateReader(worksheet.Pictures.AutoFilter.c));
+            c = 2;
+        }
+
+        /// <summary>
+        /// This form has no worksheet, so only column filters are read, and Apply leaves the
+        /// sheet's filter mode unchanged.
+        /// </summary>
+        public AutoFilterReader(AutoFilter autoFilter)
+            : base()
+        {
+            this.autoFilter = autoFilter;
+            base.b = "autoFilter";
+            base.f.Add(new FilterColumnReader(this.autoFilter));
+        }
+
+        public void SetAutoFilter(AutoFilter autoFilter)
+        {
+            this.autoFilter = autoFilter;
+        }
+
+        public override void ReadAttribute(JsonReader reader)
+        {
+            bool mIsTheme = reader.aao() as string == "ref";
+            if (mIsTheme)
+            {
+                string str = reader.aam();
+                bool mIsTheme1 = !string.IsNullOrEmpty(str);
+                if (mIsTheme1)
+                {
+                    CellRange osRow = CellRange.i(str);
+                    // g is moved down by one and i up by one before d is stored.
+                    osRow.g = osRow.g - 1;
+                    osRow.i = osRow.i + 1;
+                    // A g of -1 here means the parsed range had g 0, and that case sets e.
+                    bool mIsTheme2 = osRow.g == -1;
+                    if (mIsTheme2)
+                    {
+                        this.autoFilter.e = true;
+                    }
+                    // Passes the full sheet extent of 1048576 rows by 16384 columns.
+                    osRow.e(new CellRange(0, 0, 1048576, 16384));
+                    this.autoFilter.d = osRow;
+                }
+            }
+        }
+
+        public override void ReadProperty(JsonReader reader)
+        {
+            // The depth is taken at this property so the nested loops stop at its own closing
+            // object, not at an inner one.
+            int num = reader.aah();
+            // This is filled only while reading filterButtonVisibleInfo and is empty for every
+            // other property.
+            Dictionary<string, bool> strs = new Dictionary<string, bool>();
+            string mIsTheme = reader.aao() as string;
+            switch (mIsTheme)
+            {
+                case "isSJSFilter":
+                    {
+                        this.isSpreadFilter = reader.aaj();
+                        break;
+                    }
+                case "filterButtonVisibleInfo":
+                    {
+                        // Moves to the property's value. Any value other than an object is
+                        // skipped.
+                        reader.aai();
+                        bool mIsTheme1 = reader.aaq() == JsonTokenType.StartObject;
+                        if (mIsTheme1)
+                        {
+                            while (reader.aai())
+                            {
+                                bool mIsTheme2 = reader.aaq() == JsonTokenType.EndObject && reader.aah() == num;
+                                if (mIsTheme2)
+                                {
+                                    break;
+                                }
+                                bool mIsTheme3 = reader.aaq() == JsonTokenType.PropertyName;
+                                if (mIsTheme3)
+                                {
+                                    string str = reader.aao() as string;
+                                    // Each value is read as a bool. A repeated key makes
+                                    // Dictionary.Add throw.
+                                    bool flag = reader.aaj();
+                                    strs.Add(str, flag);
+                                }
+                            }
+                        }
+                        break;
+                    }
+                case "dialogVisibleInfo":
+                    {
+                        reader.aai();
+                        bool mIsTheme4 = reader.aaq() == JsonTokenType.StartObject;
+                        if (mIsTheme4)
+                        {
+                            while (reader.aai())
+                            {
+                                bool mIsTheme5 = reader.aaq() == JsonTokenType.EndObject && reader.aah() == num;
+                                if (mIsTheme5)
+                                {
+                                    break;
+                                }
+                                bool mIsTheme6 = reader.aaq() == JsonTokenType.PropertyName;
+                                if (mIsTheme6)
+                                {
+                                    string str1 = reader.aao() as string;
+                                    string str2 = str1;
+                                    switch (str2)
+                                    {
+                                        case "sortByValue":
+                                            {
+                                                this.autoFilter.a.c = reader.aaj();
+                                                // continue goes on with the while loop and reads the
+                                                // next dialog property.
+                                                continue;
+                                            }
+                                        case "sortByColor":
+                                            {
+                                                this.autoFilter.a.d = reader.aaj();
+                                                continue;
+                                            }
+                                        case "filterByColor":
+                                            {
+                                                this.autoFilter.a.ncl = reader.aaj();
+                                                continue;
+                                            }
+                                        case "filterByValue":
+                                            {
+                                                this.autoFilter.a.b = reader.aaj();
+                                                continue;
+                                            }
+                                        case "listFilterArea":
+                                            {
+                                                this.autoFilter.a.e = reader.aaj();
+                                                continue;
+                                            }
+                                        default:
+                                            {
+                                                continue;
+                                            }
+                                    }
+                                }
+                            }
+                        }
+                        break;
+                    }
+                default:
+                    {
+                        break;
+                    }
+            }
+            // Runs after every property, but it only changes anything after
+            // filterButtonVisibleInfo, because strs is otherwise empty.
+            bool includeStyles = base.a.bs.IncludeStyles;
+            if (includeStyles)
+            {
+                foreach (ControlItem visible in this.worksheet.Pictures.AutoFilter.b)
+                {
+                    // The lookup key is d.h plus the item's b: an h of 2 and a b of 3 look up "5".
+                    int num1 = this.autoFilter.d.h + visible.b;
+                    bool flag1 = false;
+                    bool flag2 = strs.TryGetValue(num1.ToString(ConverterSettings.e), out flag1);
+                    if (flag2)
+                    {
+                        // Stored inverted, so a true in the input sets c to false.
+                        visible.c = !flag1;
+                    }
+                }
+            }
+        }
+
+        public override void Apply()
+        {
+            // Only the worksheet constructor sets worksheet, so Apply does nothing otherwise.
+            bool mIsTheme = this.worksheet != null;
+            if (mIsTheme)
+            {
+                this.worksheet.AutoFilterMode = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using GrapeCity.Documents.Excel.AutoIo.Timeline;
+
+namespace GrapeCity.Documents.Excel.AutoIo
+{
+  internal class TimelinePart : SerializablePart
+  {
+    public TimelineCollection Root { get; set; }
+    public override string PartName
+    {
+      get
+      {
+        return "Timeline";
+      }
+    }
+    public override void Load(System.IO.Stream stream)
+    {
+      using (var reader = new Newtonsoft.Json.JsonTextReader(new System.IO.StreamReader(stream)))
+      {
+        // Keeps date-like strings as plain strings so values such as the scroll position are not
+        // turned into DateTime before the timeline reader sees them.
+        reader.DateParseHandling = Newtonsoft.Json.DateParseHandling.None;
+        this.Root = TimelineReader.ReadTimelineRoot(reader, new ChartReadContext());
+      }
+    }
+
+    public override void Save(System.IO.Stream stream)
+    {
+      using (var writer = new Newtonsoft.Json.JsonTextWriter(new System.IO.StreamWriter(stream)))
+      {
+        TimelineWriter.WriteTimelineRoot(writer, this.Root);
+      }
+    }
+
+    protected override void AddConverters(PartContext context)
+    {
+      // The chart relation converter is added before the base converters.
+      context.b.Add(new ChartRelation());
+      base.AddConverters(context);
+    }
+
+    protected override void RegisterSchemas(SchemaBuilder builder)
+    {
+      builder.a<TimelineCollection>(e =>
+      {
+        e.c(e => e.b).a("timelines");
+      });
+      builder.a<TimelineContainer>(e =>
+      {
+        e.f("CT_Timelines");
+        e.g(e => e.b).a("timeline");
+      });
+      builder.a<TimelineItem>(e =>
+      {
+        e.f("CT_Timeline");
+        e.b(e => e.n).a("name");
+        e.b(e => e.o).a("cache");
+        e.b(e => e.p).a("caption");
+        // Boolean attributes are written as "1"/"0"; "1" is the default used when the attribute is
+        // absent.
+        e.b(e => e.q).a("showCaption").e("1", "0").c("1");
+        e.b(e => e.r).a("showHeader").e("1", "0").c("1");
+        e.b(e => e.s).a("showSelectionLabel").e("1", "0").c("1");
+        e.b(e => e.t).a("showTimeLevel").e("1", "0").c("1");
+        e.b(e => e.u).a("showHorizontalScrollbar").e("1", "0").c("1");
+        // The level may arrive as a JSON integer or as a string, and each token type is routed to
+        // its own member; it defaults to "2".
+        e.c(e => e.v).a("level").f(e =>
+        {
+          e.a(Newtonsoft.Json.Linq.JTokenType.Integer).b(e => e.c);
+          e.a(Newtonsoft.Json.Linq.JTokenType.String).b(e => e.d);
+        }).c("2");
+        e.c(e => e.w).a("selectionLevel").f(e =>
+        {
+          e.a(Newtonsoft.Json.Linq.JTokenType.Integer).b(e => e.c);
+          e.a(Newtonsoft.Json.Linq.JTokenType.String).b(e => e.d);
+        }).c("2");
+        e.b(e => e.x).a("style");
+        // Unlike the display flags above, a timeline is unlocked by default.
+        e.b(e => e.y).a("lockedPosition").e("1", "0").c("0");
+        e.b(e => e.z).a("scrollPosition");
+      });
+    }
+  }
+}

@@ -1,0 +1,240 @@
+using GrapeCity.Documents.Excel.AutoIo.Styles;
+using GrapeCity.Documents.Excel.AutoIo.WorksheetStyles;
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+  /// <summary>
+  /// Cell formatting held as named properties in a property bag; each property reads and writes its
+  /// value through the static key registered for it.
+  /// </summary>
+  internal class CellFormat : PropertyBag
+  {
+    public static readonly PropertyKey FontProperty;
+    public static readonly PropertyKey FillProperty;
+    public static readonly PropertyKey BorderProperty;
+    public static readonly PropertyKey NumberFormatProperty;
+    public static readonly PropertyKey AlignmentProperty;
+    public static readonly PropertyKey LockedProperty;
+    public static readonly PropertyKey HiddenProperty;
+    public static readonly PropertyKey AllowEditInCellProperty;
+    public static readonly PropertyKey QuotePrefixProperty;
+    public static readonly PropertyKey CellTypeProperty;
+    public static readonly PropertyKey ShowEllipsisProperty;
+    public static readonly PropertyKey ShowTipProperty;
+    public static readonly PropertyKey TabStopProperty;
+    public static readonly PropertyKey CellButtonsProperty;
+    public static readonly PropertyKey DropDownsProperty;
+    public static readonly PropertyKey WatermarkProperty;
+    public static readonly PropertyKey CellPaddingProperty;
+    public static readonly PropertyKey LabelOptionsProperty;
+    public static readonly PropertyKey DecorationProperty;
+    public static readonly PropertyKey MaskProperty;
+    public static readonly PropertyKey BackgroundImageLayoutProperty;
+    public static readonly PropertyKey BackgroundImageProperty;
+    public static readonly PropertyKey XfIdProperty;
+    public static readonly PropertyKey FormatStringProperty;
+
+    public BindingModel Font
+    {
+      // Values are stored as object, so the getter's type argument must match the value type
+      // registered for the key.
+      get => this.e<BindingModel>(CellFormat.FontProperty);
+      set => this.b(CellFormat.FontProperty, (object) value);
+    }
+
+    public FillStyle Fill
+    {
+      get => this.e<FillStyle>(CellFormat.FillProperty);
+      set => this.b(CellFormat.FillProperty, (object) value);
+    }
+
+    public GradientModel Border
+    {
+      get => this.e<GradientModel>(CellFormat.BorderProperty);
+      set => this.b(CellFormat.BorderProperty, (object) value);
+    }
+
+    public NumberFormatStyle NumberFormat
+    {
+      get => this.e<NumberFormatStyle>(CellFormat.NumberFormatProperty);
+      set => this.b(CellFormat.NumberFormatProperty, (object) value);
+    }
+
+    public StyleOptions Alignment
+    {
+      get => this.e<StyleOptions>(CellFormat.AlignmentProperty);
+      set => this.b(CellFormat.AlignmentProperty, (object) value);
+    }
+
+    /// <summary>
+    /// Locked and Hidden default to false when never set.
+    /// </summary>
+    public bool Locked
+    {
+      get => this.e<bool>(CellFormat.LockedProperty);
+      set => this.b(CellFormat.LockedProperty, (object) value);
+    }
+
+    public bool Hidden
+    {
+      get => this.e<bool>(CellFormat.HiddenProperty);
+      set => this.b(CellFormat.HiddenProperty, (object) value);
+    }
+
+    public bool AllowEditInCell
+    {
+      get => this.e<bool>(CellFormat.AllowEditInCellProperty);
+      set => this.b(CellFormat.AllowEditInCellProperty, (object) value);
+    }
+
+    public bool QuotePrefix
+    {
+      get => this.e<bool>(CellFormat.QuotePrefixProperty);
+      set => this.b(CellFormat.QuotePrefixProperty, (object) value);
+    }
+
+    public CellStyle CellType
+    {
+      get => this.e<CellStyle>(CellFormat.CellTypeProperty);
+      set => this.b(CellFormat.CellTypeProperty, (object) value);
+    }
+
+    public bool ShowEllipsis
+    {
+      get => this.e<bool>(CellFormat.ShowEllipsisProperty);
+      set => this.b(CellFormat.ShowEllipsisProperty, (object) value);
+    }
+
+    public bool ShowTip
+    {
+      get => this.e<bool>(CellFormat.ShowTipProperty);
+      set => this.b(CellFormat.ShowTipProperty, (object) value);
+    }
+
+    public bool TabStop
+    {
+      get => this.e<bool>(CellFormat.TabStopProperty);
+      set => this.b(CellFormat.TabStopProperty, (object) value);
+    }
+
+    public BackgroundImageLayout BackgroundImageLayout
+    {
+      get => this.e<BackgroundImageLayout>(CellFormat.BackgroundImageLayoutProperty);
+      set => this.b(CellFormat.BackgroundImageLayoutProperty, (object) value);
+    }
+
+    public BackgroundImage BackgroundImage
+    {
+      get => this.e<BackgroundImage>(CellFormat.BackgroundImageProperty);
+      set => this.b(CellFormat.BackgroundImageProperty, (object) value);
+    }
+
+    public string Watermark
+    {
+      get => this.e<string>(CellFormat.WatermarkProperty);
+      set => this.b(CellFormat.WatermarkProperty, (object) value);
+    }
+
+    public string CellPadding
+    {
+      get => this.e<string>(CellFormat.CellPaddingProperty);
+      set => this.b(CellFormat.CellPaddingProperty, (object) value);
+    }
+
+    public LabelOptions LabelOptions
+    {
+      get => this.e<LabelOptions>(CellFormat.LabelOptionsProperty);
+      set => this.b(CellFormat.LabelOptionsProperty, (object) value);
+    }
+
+    /// <summary>
+    /// Null until a list is assigned; callers need to handle null as well as an empty list.
+    /// </summary>
+    public IReadOnlyList<ButtonCellType2> CellButtons
+    {
+      get => this.e<IReadOnlyList<ButtonCellType2>>(CellFormat.CellButtonsProperty);
+      set => this.b(CellFormat.CellButtonsProperty, (object) value);
+    }
+
+    /// <summary>
+    /// Shares its element type with CellButtons but is stored under its own key, so the two lists
+    /// never overwrite each other.
+    /// </summary>
+    public IReadOnlyList<ButtonCellType2> DropDowns
+    {
+      get => this.e<IReadOnlyList<ButtonCellType2>>(CellFormat.DropDownsProperty);
+      set => this.b(CellFormat.DropDownsProperty, (object) value);
+    }
+
+    public BorderItem Decoration
+    {
+      get => this.e<BorderItem>(CellFormat.DecorationProperty);
+      set => this.b(CellFormat.DecorationProperty, (object) value);
+    }
+
+    public BorderItem Mask
+    {
+      get => this.e<BorderItem>(CellFormat.MaskProperty);
+      set => this.b(CellFormat.MaskProperty, (object) value);
+    }
+
+    /// <summary>
+    /// Reads -1 until a value is assigned.
+    /// </summary>
+    public int XfId
+    {
+      get => this.e<int>(CellFormat.XfIdProperty);
+      set => this.b(CellFormat.XfIdProperty, (object) value);
+    }
+
+    /// <summary>
+    /// Kept apart from NumberFormat's FormatCode; each is stored under its own key.
+    /// </summary>
+    public string FormatString
+    {
+      get => this.e<string>(CellFormat.FormatStringProperty);
+      set => this.b(CellFormat.FormatStringProperty, (object) value);
+    }
+
+    /// <summary>
+    /// Registers every key with its name, default value, value type and owner type, and runs before
+    /// any instance exists, so the property accessors always find their keys assigned. Defaults
+    /// here are what a getter yields for a property never set: reference values start null, flags
+    /// false, except AllowEditInCell, which starts true.
+    /// </summary>
+    static CellFormat()
+    {
+      CellFormat.FontProperty = PropertyKey.b(nameof (Font), (object) null, typeof (BindingModel), typeof (CellFormat));
+      CellFormat.FillProperty = PropertyKey.b(nameof (Fill), (object) null, typeof (FillStyle), typeof (CellFormat));
+      CellFormat.BorderProperty = PropertyKey.b(nameof (Border), (object) null, typeof (GradientModel), typeof (CellFormat));
+      CellFormat.NumberFormatProperty = PropertyKey.b(nameof (NumberFormat), (object) null, typeof (NumberFormatStyle), typeof (CellFormat));
+      CellFormat.AlignmentProperty = PropertyKey.b(nameof (Alignment), (object) null, typeof (StyleOptions), typeof (CellFormat));
+      CellFormat.LockedProperty = PropertyKey.b(nameof (Locked), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.HiddenProperty = PropertyKey.b(nameof (Hidden), (object) false, typeof (bool), typeof (CellFormat));
+      // Editing in the cell is allowed unless a format turns it off, the only flag whose default
+      // is true.
+      CellFormat.AllowEditInCellProperty = PropertyKey.b(nameof (AllowEditInCell), (object) true, typeof (bool), typeof (CellFormat));
+      CellFormat.QuotePrefixProperty = PropertyKey.b(nameof (QuotePrefix), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.CellTypeProperty = PropertyKey.b(nameof (CellType), (object) null, typeof (CellStyle), typeof (CellFormat));
+      CellFormat.ShowEllipsisProperty = PropertyKey.b(nameof (ShowEllipsis), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.ShowTipProperty = PropertyKey.b(nameof (ShowTip), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.TabStopProperty = PropertyKey.b(nameof (TabStop), (object) false, typeof (bool), typeof (CellFormat));
+      CellFormat.CellPaddingProperty = PropertyKey.b(nameof (CellPadding), (object) null, typeof (string), typeof (CellFormat));
+      CellFormat.LabelOptionsProperty = PropertyKey.b(nameof (LabelOptions), (object) null, typeof (LabelOptions), typeof (CellFormat));
+      CellFormat.DecorationProperty = PropertyKey.b(nameof (Decoration), (object) null, typeof (BorderItem), typeof (CellFormat));
+      CellFormat.MaskProperty = PropertyKey.b(nameof (Mask), (object) null, typeof (BorderStyleEntry), typeof (CellFormat));
+      // Layout defaults to None, so a format with no background image set also carries no layout.
+      CellFormat.BackgroundImageLayoutProperty = PropertyKey.b(nameof (BackgroundImageLayout), (object) BackgroundImageLayout.None, typeof (BackgroundImageLayout), typeof (CellFormat));
+      CellFormat.BackgroundImageProperty = PropertyKey.b(nameof (BackgroundImage), (object) null, typeof (BackgroundImage), typeof (CellFormat));
+      // Registered under the same name as the property, like the other keys, though written as a
+      // literal here.
+      CellFormat.WatermarkProperty = PropertyKey.b("Watermark", (object) null, typeof (string), typeof (CellFormat));
+      CellFormat.CellButtonsProperty = PropertyKey.b(nameof (CellButtons), (object) null, typeof (IReadOnlyList<ButtonCellType2>), typeof (CellFormat));
+      CellFormat.DropDownsProperty = PropertyKey.b(nameof (DropDowns), (object) null, typeof (IReadOnlyList<ButtonCellType2>), typeof (CellFormat));
+      // XfId defaults to -1 rather than 0, so an unset value stays apart from a real index of 0.
+      CellFormat.XfIdProperty = PropertyKey.b(nameof (XfId), (object) -1, typeof (int), typeof (CellFormat));
+      CellFormat.FormatStringProperty = PropertyKey.b(nameof (FormatString), (object) null, typeof (string), typeof (CellFormat));
+    }
+  }
+}

@@ -1,0 +1,1202 @@
+using GrapeCity.Documents.Excel;
+using System;
+using System.IO.Packaging;
+using System.Xml;
+
+
+namespace GrapeCity.Documents.Excel
+{
+    internal partial class ChartXmlReader
+    {
+        /// <summary>
+        /// Reads an spPr element: the bwMode attribute and the geometry, fill, line, effect, 3D and
+        /// extension children. Each child kind has its own field, so several different fill
+        /// elements are all kept. A repeated element of one kind keeps the last one read.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle ReadShapeProperties(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle result = new GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle();
+            // An empty element with no attributes has nothing to read. Because it is empty it also
+            // has no end tag, so the reader is left where it is.
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            // Attributes are matched by local name only, so any prefix is ignored. Unknown
+            // attributes, namespace declarations among them, fall through the switch.
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "bwMode":
+                            // Enum.Parse is case-sensitive here and throws ArgumentException for a
+                            // name that is not a BlackWhiteMode member.
+                            result.ae = (GrapeCity.Documents.Excel.Drawing.OOModels.BlackWhiteMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.BlackWhiteMode), reader.ReadContentAsString());
+                            break;
+                    }
+            }
+            // IsEmptyElement reports false while the reader is on an attribute. The reader must
+            // therefore be back on the element before the next test.
+            reader.MoveToElement();
+            // An element such as <spPr bwMode="auto"/> has no content and no end tag. Reading on
+            // would land on the next sibling, and the caller's own Read would then skip that
+            // sibling.
+            if (reader.IsEmptyElement)
+                return result;
+            // An end tag has the same depth as its start tag. Example: spPr at depth 3 has
+            // children at depth 4, so the loop stops on </spPr> at depth 3.
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "xfrm":
+                            // The readers in this file are entered on the child's start tag. They
+                            // return on its end tag, or on the start tag for an empty child, so
+                            // the next Read here moves past that child.
+                            result.q = ChartXmlReader.ReadTransform2D(reader);
+                            break;
+                        case "custGeom":
+                            result.r = ChartXmlReader.ReadCustomGeometry(reader);
+                            break;
+                        case "prstGeom":
+                            result.s = ChartXmlReader.ReadPresetGeometry(reader);
+                            break;
+                        case "noFill":
+                            result.t = ChartXmlReader.ReadNoFill(reader);
+                            break;
+                        case "solidFill":
+                            result.u = ChartXmlReader.ReadSolidFill(reader);
+                            break;
+                        case "gradFill":
+                            result.v = ChartXmlReader.ReadGradientFill(reader);
+                            break;
+                        case "blipFill":
+                            result.afw = ChartXmlReader.ReadBlipFill(reader);
+                            break;
+                        case "pattFill":
+                            result.w = ChartXmlReader.ReadPatternFill(reader);
+                            break;
+                        case "grpFill":
+                            result.x = ChartXmlReader.ReadGroupFill(reader);
+                            break;
+                        case "ln":
+                            result.y = ChartXmlReader.ReadLineProperties(reader);
+                            break;
+                        case "effectLst":
+                            result.z = ChartXmlReader.ReadEffectList(reader);
+                            break;
+                        case "effectDag":
+                            result.aa = ChartXmlReader.ReadEffectContainer(reader);
+                            break;
+                        case "scene3d":
+                            result.ab = ChartXmlReader.ReadScene3D(reader);
+                            break;
+                        case "sp3d":
+                            result.ac = ChartXmlReader.ReadShape3D(reader);
+                            break;
+                        case "extLst":
+                            result.ad = ChartXmlReader.ReadExtensionList(reader);
+                            break;
+                    }
+                }
+
+                // This second check catches a child read that moved the reader onto this element's
+                // end tag, as ReadElementContentAs* calls do.
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            // On an end tag this call changes nothing; it only moves the reader when it sits on an
+            // attribute.
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads grpSpPr. The layout matches spPr, but it uses the group transform and has no
+        /// geometry, line or 3D shape child.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GroupShapeProperties2 ReadGroupShapeProperties2(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.GroupShapeProperties2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.GroupShapeProperties2();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "bwMode":
+                            result.y = (GrapeCity.Documents.Excel.Drawing.OOModels.BlackWhiteMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.BlackWhiteMode), reader.ReadContentAsString());
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "xfrm":
+                            result.n = ChartXmlReader.ReadGroupTransform2D(reader);
+                            break;
+                        case "noFill":
+                            result.o = ChartXmlReader.ReadNoFill(reader);
+                            break;
+                        case "solidFill":
+                            result.p = ChartXmlReader.ReadSolidFill(reader);
+                            break;
+                        case "gradFill":
+                            result.q = ChartXmlReader.ReadGradientFill(reader);
+                            break;
+                        case "blipFill":
+                            result.r = ChartXmlReader.ReadBlipFill(reader);
+                            break;
+                        case "pattFill":
+                            result.s = ChartXmlReader.ReadPatternFill(reader);
+                            break;
+                        case "grpFill":
+                            result.t = ChartXmlReader.ReadGroupFill(reader);
+                            break;
+                        case "effectLst":
+                            result.u = ChartXmlReader.ReadEffectList(reader);
+                            break;
+                        case "effectDag":
+                            result.v = ChartXmlReader.ReadEffectContainer(reader);
+                            break;
+                        case "scene3d":
+                            result.w = ChartXmlReader.ReadScene3D(reader);
+                            break;
+                        case "extLst":
+                            result.x = ChartXmlReader.ReadExtensionList(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads lnRef, fillRef or effectRef: an idx attribute and a colour child stored under d.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference2 ReadColorReference(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference2();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "idx":
+                            // UInt32.Parse throws FormatException for text that is not a number.
+                            // It throws OverflowException for a negative value or one above
+                            // 4294967295.
+                            result.c = UInt32.Parse(reader.ReadContentAsString());
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "scrgbClr":
+                            // result.d must exist once the constructor has run. Each colour kind
+                            // fills its own slot, so a second colour of another kind does not
+                            // clear the first, while a repeat of the same kind replaces it.
+                            result.d.afp = ChartXmlReader.ReadRgbColor(reader);
+                            break;
+                        case "srgbClr":
+                            result.d.afq = ChartXmlReader.ReadExtendedColor(reader);
+                            break;
+                        case "hslClr":
+                            result.d.afr = ChartXmlReader.ReadHslColor(reader);
+                            break;
+                        case "sysClr":
+                            result.d.afs = ChartXmlReader.ReadSystemColor(reader);
+                            break;
+                        case "schemeClr":
+                            result.d.aft = ChartXmlReader.ReadPresetColor(reader);
+                            break;
+                        case "prstClr":
+                            result.d.afu = ChartXmlReader.ReadColorTransform2(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads fontRef: the idx attribute, parsed by name into FontCollectionIndex, and its
+        /// colour children.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.FontReference ReadFontReference(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.FontReference result = new GrapeCity.Documents.Excel.Drawing.OOModels.FontReference();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "idx":
+                            result.t = (GrapeCity.Documents.Excel.Drawing.OOModels.FontCollectionIndex)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.FontCollectionIndex), reader.ReadContentAsString());
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            // s.ba is replaced only for a non-empty element. An empty fontRef therefore leaves
+            // s.ba as the constructor set it.
+            result.s.ba = new GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference();
+            var color = result.s.ba;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "scrgbClr":
+                            color.afp = ChartXmlReader.ReadRgbColor(reader);
+                            // Each colour is stored both in the colour reference and in the
+                            // matching field of result, k to p. Keep the two assignments together.
+                            result.k = color.afp;
+                            break;
+                        case "srgbClr":
+                            color.afq = ChartXmlReader.ReadExtendedColor(reader);
+                            result.l = color.afq;
+                            break;
+                        case "hslClr":
+                            color.afr = ChartXmlReader.ReadHslColor(reader);
+                            result.m = color.afr;
+                            break;
+                        case "sysClr":
+                            color.afs = ChartXmlReader.ReadSystemColor(reader);
+                            result.n = color.afs;
+                            break;
+                        case "schemeClr":
+                            color.aft = ChartXmlReader.ReadPresetColor(reader);
+                            result.o = color.aft;
+                            break;
+                        case "prstClr":
+                            color.afu = ChartXmlReader.ReadColorTransform2(reader);
+                            result.p = color.afu;
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads style. The line, fill and effect references share ReadColorReference, while
+        /// fontRef has its own reader. No attributes are read.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ShapeStyle2 ReadShapeStyle2(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.ShapeStyle2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.ShapeStyle2();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "lnRef":
+                            result.e = ChartXmlReader.ReadColorReference(reader);
+                            break;
+                        case "fillRef":
+                            result.f = ChartXmlReader.ReadColorReference(reader);
+                            break;
+                        case "effectRef":
+                            result.g = ChartXmlReader.ReadColorReference(reader);
+                            break;
+                        case "fontRef":
+                            result.h = ChartXmlReader.ReadFontReference(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads a transform: the rot, flipH and flipV attributes plus the off and ext children.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3 ReadTransform(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3 result = new GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "rot":
+                            // ReadContentAsInt throws when rot is not an integer.
+                            // ReadContentAsBoolean follows XML Schema rules, so it accepts true,
+                            // false, 1 and 0 and throws on anything else.
+                            result.h = reader.ReadContentAsInt();
+                            break;
+                        case "flipH":
+                            result.i = reader.ReadContentAsBoolean();
+                            break;
+                        case "flipV":
+                            result.j = reader.ReadContentAsBoolean();
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "off":
+                            result.f = ReadPointOffset(reader);
+                            break;
+                        case "ext":
+                            result.g = ReadSizeExtent(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads cNvPr: the id, name, descr and hidden attributes and the click and hover
+        /// hyperlinks.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps ReadNonVisualDrawingProps(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "id":
+                            // id must fit an unsigned 32-bit value; a negative or larger number
+                            // throws.
+                            result.k = UInt32.Parse(reader.ReadContentAsString());
+                            break;
+                        case "name":
+                            result.l = reader.ReadContentAsString();
+                            break;
+                        case "descr":
+                            result.m = reader.ReadContentAsString();
+                            break;
+                        case "hidden":
+                            result.n = reader.ReadContentAsBoolean();
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        // Both hyperlink kinds go through ReadHyperlink and differ only in the
+                        // field they fill.
+                        case "hlinkClick":
+                            result.h = ChartXmlReader.ReadHyperlink(reader);
+                            break;
+                        case "hlinkHover":
+                            result.i = ChartXmlReader.ReadHyperlink(reader);
+                            break;
+                        case "extLst":
+                            result.j = ChartXmlReader.ReadExtensionList(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads cNvGraphicFramePr: the frame lock flags and the extension list. No attributes are
+        /// read.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps ReadNonVisualFrameDrawingProps(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "graphicFrameLocks":
+                            result.c = ChartXmlReader.ReadGraphicFrameLocks2(reader);
+                            break;
+                        case "extLst":
+                            result.d = ChartXmlReader.ReadExtensionList(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads graphicFrameLocks: six boolean lock flags. extLst is the only child element read.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2 ReadGraphicFrameLocks2(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "noGrp":
+                            result.i = reader.ReadContentAsBoolean();
+                            break;
+                        case "noDrilldown":
+                            result.j = reader.ReadContentAsBoolean();
+                            break;
+                        case "noSelect":
+                            result.k = reader.ReadContentAsBoolean();
+                            break;
+                        case "noChangeAspect":
+                            result.l = reader.ReadContentAsBoolean();
+                            break;
+                        case "noMove":
+                            result.m = reader.ReadContentAsBoolean();
+                            break;
+                        case "noResize":
+                            result.n = reader.ReadContentAsBoolean();
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    if (reader.LocalName == "extLst")
+                    {
+                        result.h = ChartXmlReader.ReadExtensionList(reader);
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads only the two attributes and never reads child content. The reader is left on the
+        /// start tag, so any children are then met by the caller's loop as nodes of its own.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions ReadSheetLockFlags(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions result = new GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "fLocksWithSheet":
+                            result.c = reader.ReadContentAsBoolean();
+                            break;
+                        case "fPrintsWithSheet":
+                            result.d = reader.ReadContentAsBoolean();
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads nvSpPr: cNvPr and cNvSpPr, with no attributes.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ClientDataHolder ReadNonVisualShapeProps(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.ClientDataHolder result = new GrapeCity.Documents.Excel.Drawing.OOModels.ClientDataHolder();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "cNvPr":
+                            result.c = ChartXmlReader.ReadDrawingProperties(reader);
+                            break;
+                        case "cNvSpPr":
+                            result.d = ChartXmlReader.ReadNonVisualShapeProperties(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads sp: the macro, textlink, fLocksText and fPublished attributes, and the non-visual,
+        /// shape property, style and text body children.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.Shape2 ReadShape2(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.Shape2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.Shape2();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "macro":
+                            result.q = reader.ReadContentAsString();
+                            break;
+                        case "textlink":
+                            result.r = reader.ReadContentAsString();
+                            break;
+                        case "fLocksText":
+                            result.s = reader.ReadContentAsBoolean();
+                            break;
+                        case "fPublished":
+                            result.t = reader.ReadContentAsBoolean();
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "nvSpPr":
+                            result.m = ChartXmlReader.ReadNonVisualShapeProps(reader);
+                            break;
+                        case "spPr":
+                            result.n = ChartXmlReader.ReadShapeProperties(reader);
+                            break;
+                        case "style":
+                            result.o = ChartXmlReader.ReadShapeStyle2(reader);
+                            break;
+                        case "txBody":
+                            result.p = ChartXmlReader.ReadTextBody(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads nvCxnSpPr: cNvPr and cNvCxnSpPr.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps ReadNonVisualConnectorProps(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "cNvPr":
+                            result.c = ChartXmlReader.ReadDrawingProperties(reader);
+                            break;
+                        case "cNvCxnSpPr":
+                            result.d = ChartXmlReader.ReadConnectorProperties(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads cxnSp: the macro and fPublished attributes and the non-visual, shape property and
+        /// style children. No text body is read for a connector.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.Connector ReadConnector(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.Connector result = new GrapeCity.Documents.Excel.Drawing.OOModels.Connector();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "macro":
+                            result.g = reader.ReadContentAsString();
+                            break;
+                        case "fPublished":
+                            result.i = reader.ReadContentAsBoolean();
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "nvCxnSpPr":
+                            result.a = ChartXmlReader.ReadNonVisualConnectorProps(reader);
+                            break;
+                        case "spPr":
+                            result.d = ChartXmlReader.ReadShapeProperties(reader);
+                            break;
+                        case "style":
+                            result.f = ChartXmlReader.ReadShapeStyle2(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads nvPicPr: cNvPr and cNvPicPr.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualPictureProps ReadNonVisualPictureProps(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualPictureProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualPictureProps();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "cNvPr":
+                            result.c = ChartXmlReader.ReadDrawingProperties(reader);
+                            break;
+                        case "cNvPicPr":
+                            result.d = ChartXmlReader.ReadPictureProperties(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads pic. A blipFill directly under pic uses the same ReadBlipFill as the fill inside
+        /// spPr, but it is stored in d.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.Picture2 ReadPicture(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.Picture2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.Picture2();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "macro":
+                            result.i = reader.ReadContentAsString();
+                            break;
+                        case "fPublished":
+                            result.j = reader.ReadContentAsBoolean();
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "nvPicPr":
+                            result.a = ChartXmlReader.ReadNonVisualPictureProps(reader);
+                            break;
+                        case "blipFill":
+                            result.d = ChartXmlReader.ReadBlipFill(reader);
+                            break;
+                        case "spPr":
+                            result.f = ChartXmlReader.ReadShapeProperties(reader);
+                            break;
+                        case "style":
+                            result.g = ChartXmlReader.ReadShapeStyle2(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads nvGraphicFramePr: cNvPr and cNvGraphicFramePr.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps ReadNonVisualGraphicFrameProps(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "cNvPr":
+                            result.c = ChartXmlReader.ReadDrawingProperties(reader);
+                            break;
+                        case "cNvGraphicFramePr":
+                            result.d = ChartXmlReader.ReadGraphicFrameProperties(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads graphicFrame. Its xfrm uses ReadTransform2D, the same reader as the spPr
+        /// transform, and the graphic content goes to c.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrame ReadGraphicFrame(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrame result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrame();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                    {
+                        case "macro":
+                            result.d = reader.ReadContentAsString();
+                            break;
+                        case "fPublished":
+                            result.f = reader.ReadContentAsBoolean();
+                            break;
+                    }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "nvGraphicFramePr":
+                            result.a = ChartXmlReader.ReadNonVisualGraphicFrameProps(reader);
+                            break;
+                        case "xfrm":
+                            result.b = ChartXmlReader.ReadTransform2D(reader);
+                            break;
+                        case "graphic":
+                            result.c = ChartXmlReader.ReadGraphicData(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads nvGrpSpPr: cNvPr and cNvGrpSpPr.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGroupProps ReadNonVisualGroupProps(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGroupProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGroupProps();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "cNvPr":
+                            result.c = ChartXmlReader.ReadDrawingProperties(reader);
+                            break;
+                        case "cNvGrpSpPr":
+                            result.d = ChartXmlReader.ReadGroupShapeProperties(reader);
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads a group shape. It reads its non-visual and group properties, then collects every
+        /// sp, grpSp, graphicFrame, cxnSp and pic child, plus the nodes taken from
+        /// AlternateContent, into c. Other elements are passed over.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GroupContainer ReadGroupShape(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.GroupContainer result = new GrapeCity.Documents.Excel.Drawing.OOModels.GroupContainer();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            bool skipRead = false;
+            // skipRead is set only after AlternateContent. The next pass then inspects the node
+            // where ReadAlternateContent left the reader, without reading first. This needs that
+            // reader to end on the node after the AlternateContent element; if it ended on the
+            // element itself, the same element would come back to this switch.
+            while (skipRead || reader.Read())
+            {
+                skipRead = false;
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "nvGrpSpPr":
+                            result.a = ChartXmlReader.ReadNonVisualGroupProps(reader);
+                            break;
+                        case "grpSpPr":
+                            result.b = ChartXmlReader.ReadGroupShapeProperties2(reader);
+                            break;
+                        case "sp":
+                            // Children are appended to c in document order. The cast throws
+                            // InvalidCastException if the type read does not derive from
+                            // GroupNode.
+                            result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)ChartXmlReader.ReadShape2(reader));
+                            break;
+                        case "grpSp":
+                            // A nested grpSp is read recursively, so nesting depth is limited only
+                            // by the document and the call stack.
+                            result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)ChartXmlReader.ReadGroupShape(reader));
+                            break;
+                        case "graphicFrame":
+                            result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)ChartXmlReader.ReadGraphicFrame(reader));
+                            break;
+                        case "cxnSp":
+                            result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)ChartXmlReader.ReadConnector(reader));
+                            break;
+                        case "pic":
+                            result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)ChartXmlReader.ReadPicture(reader));
+                            break;
+                        case "AlternateContent":
+                            // One AlternateContent can add up to four entries. These are a.n, a.l
+                            // and a.m in that order, followed by the AlternateContent itself when
+                            // HasTextBody returns true.
+                            var alternateContent = ChartXmlReader.ReadAlternateContent(reader);
+                            // ReadAlternateContent must return an object here, because its a field
+                            // is read without a null check. HasTextBody below makes the same
+                            // assumption.
+                            if (alternateContent.a != null && alternateContent.a.n != null)
+                            {
+                                result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)alternateContent.a.n);
+                            }
+                            if (alternateContent.a != null && alternateContent.a.l != null)
+                            {
+                                result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)alternateContent.a.l);
+                            }
+                            if (alternateContent.a != null && alternateContent.a.m != null)
+                            {
+                                result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)alternateContent.a.m);
+                            }
+
+                            if (HasTextBody(alternateContent))
+                            {
+                                result.c.Add((GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode)alternateContent);
+                            }
+
+                            skipRead = true;
+                            break;
+                    }
+                }
+
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+
+        private static bool HasTextField(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent alternateContent)
+        {
+            if (alternateContent == null || alternateContent.a == null || alternateContent.a.n == null || alternateContent.a.n.p == null || alternateContent.a.n.p.f == null)
+                return false;
+
+            foreach (var item in alternateContent.a.n.p.f)
+            {
+                if (item != null && item.e != null)
+                {
+                    foreach (var itemB in item.e)
+                    {
+                        if (itemB is GrapeCity.Documents.Excel.Drawing.OOModels.OfficeMathInline)
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+
+
+            return false;
+        }
+
+        /// <summary>
+        /// Returns true only when a.h.c.b exists and has i or j set. Any null link in that chain
+        /// gives false.
+        /// </summary>
+        private static bool HasTextBody(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent alternateContent)
+        {
+            if (alternateContent.a != null && alternateContent.a.h != null && alternateContent.a.h.c != null && alternateContent.a.h.c.b != null)
+            {
+                if (alternateContent.a.h.c.b.i != null || alternateContent.a.h.c.b.j != null)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+        /// <summary>
+        /// Reads a cell anchor marker: col, row and their two offsets, taken from child element
+        /// text. Children may come in any order. A missing child keeps the value a new AnchorMarker
+        /// starts with, and unknown children are passed over.
+        /// </summary>
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker ReadAnchorMarker(XmlReader reader)
+        {
+            GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker result = new GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+                return result;
+            if (reader.IsEmptyElement)
+                return result;
+            var depth = reader.Depth;
+            bool skipRead = false;
+            // The loop reads only while skipRead is false. ReadElementContentAs* already leaves
+            // the reader on the node after the child's end tag, so another Read would skip a
+            // sibling. Example: in <from><col>2</col><colOff>0</colOff>…</from>, once col is read
+            // the reader sits on colOff, and the next pass handles it directly.
+            while (skipRead || reader.Read())
+            {
+                skipRead = false;
+                if (reader.Depth <= depth)
+                    break;
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    switch (reader.LocalName)
+                    {
+                        case "col":
+                            // This throws FormatException when the text is not an integer. col and
+                            // row are read as int, while the two offsets are read as long.
+                            result.e = reader.ReadElementContentAsInt();
+                            skipRead = true;
+                            break;
+                        case "colOff":
+                            // Offsets are read as long, so values beyond the int range still parse
+                            // here.
+                            result.f = reader.ReadElementContentAsLong();
+                            skipRead = true;
+                            break;
+                        case "row":
+                            result.g = reader.ReadElementContentAsInt();
+                            skipRead = true;
+                            break;
+                        case "rowOff":
+                            result.h = reader.ReadElementContentAsLong();
+                            skipRead = true;
+                            break;
+                    }
+                }
+
+                // After the last child, for example rowOff, ReadElementContentAsLong lands on this
+                // element's end tag. That tag's depth equals depth, so the loop stops here and the
+                // reader stays on the end tag.
+                if (reader.Depth <= depth)
+                    break;
+            }
+
+            reader.MoveToElement();
+            return result;
+        }
+    }
+}

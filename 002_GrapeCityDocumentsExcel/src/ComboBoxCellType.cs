@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.AutoIo.Styles;
+using GrapeCity.Documents.Excel.Resources;
+using Newtonsoft.Json.Linq;
+
+namespace GrapeCity.Documents.Excel
+{
+  /// <summary>Extended types of cells for ComboBox.</summary>
+  public class ComboBoxCellType : BaseCellType
+  {
+    private CellStyle style;
+
+    internal CellStyle Style
+    {
+      get
+      {
+        // Type name "7" marks a combo box.
+        if (this.style == null)
+          this.style = new CellStyle() { bh = "7" };
+        return this.style;
+      }
+    }
+
+    internal ComboBoxCellType(CellStyle style)
+    {
+      this.style = style;
+    }
+
+    public ComboBoxCellType()
+    {
+    }
+
+    /// <summary>EditorValueType of combobox</summary>
+    public EditorValueType EditorValueType
+    {
+      get
+      {
+        // An unset value type reads as Text.
+        return this.Style.aj.HasValue ? (EditorValueType) this.Style.aj.Value : EditorValueType.Text;
+      }
+      set => this.Style.aj = new int?((int) value);
+    }
+
+    /// <summary>The list items of a combo box cell.</summary>
+    public IList<object> Items
+    {
+      // Returns the list kept by the style, so callers edit the items in place.
+      get => this.Style.c();
+    }
+
+    /// <summary>The height of a combo-box item in pixels.</summary>
+    public int ItemHeight
+    {
+      // An unset height reads as 0; no range is checked on set.
+      get => !this.Style.ak.HasValue ? 0 : this.Style.ak.Value;
+      set => this.Style.ak = new int?(value);
+    }
+
+    /// <summary>Whether the combo-box cell can be edited.</summary>
+    public bool Editable
+    {
+      // An unset flag reads as false.
+      get => this.Style.al.HasValue && this.Style.al.Value;
+      set => this.Style.al = new bool?(value);
+    }
+
+    /// <summary>Maximum number of drop-down items to be displayed.</summary>
+    public int MaxDropDownItems
+    {
+      // An unset maximum reads as 0; any value is stored as given.
+      get => !this.Style.am.HasValue ? 0 : this.Style.am.Value;
+      set => this.Style.am = new int?(value);
+    }
+  }
+}

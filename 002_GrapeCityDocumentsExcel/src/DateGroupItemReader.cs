@@ -1,0 +1,74 @@
+using System;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Reads one dateGroupItem into the owner's current Filters.
+    /// </summary>
+    internal class DateGroupItemReader : SheetPartBase
+    {
+        private readonly FiltersReader owner;
+
+        private DateGroupItem item;
+
+        public DateGroupItemReader(FiltersReader owner)
+            : base()
+        {
+            this.owner = owner;
+            base.b = "dateGroupItem";
+            c = 8;
+        }
+
+        public override void Reset()
+        {
+            this.item = new DateGroupItem();
+            // The item is listed at Reset, before its attributes are read, so later writes land on
+            // the listed item. This relies on the owner's Filters already existing.
+            this.owner.Filters.h.Add(this.item);
+        }
+
+        public override void ReadAttribute(JsonReader reader)
+        {
+            string mIsTheme = reader.aao() as string;
+            switch (mIsTheme)
+            {
+                case "year":
+                    {
+                        this.item.ncu = reader.aak();
+                        return;
+                    }
+                case "month":
+                    {
+                        this.item.b = reader.aak();
+                        return;
+                    }
+                case "day":
+                    {
+                        this.item.c = reader.aak();
+                        return;
+                    }
+                case "hour":
+                    {
+                        this.item.d = reader.aak();
+                        return;
+                    }
+                case "minute":
+                    {
+                        this.item.e = reader.aak();
+                        return;
+                    }
+                case "second":
+                    {
+                        this.item.f = reader.aak();
+                        return;
+                    }
+                case "dateTimeGrouping":
+                    {
+                        // The parse is case-insensitive and throws on an unknown grouping name.
+                        this.item.g = (DateTimeGrouping)Enum.Parse(typeof(DateTimeGrouping), reader.aam(), true);
+                        break;
+                    }
+            }
+        }
+    }
+}

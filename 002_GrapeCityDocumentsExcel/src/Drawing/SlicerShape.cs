@@ -1,0 +1,358 @@
+using System;
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+using GrapeCity.Documents.Excel.Resources;
+namespace GrapeCity.Documents.Excel.Drawing;
+
+/// <summary>
+/// Slicer drawing linked to a per-sheet slicer cache entry, whose qd also supplies the shape name.
+/// </summary>
+internal class SlicerShape : Shape2
+{
+	private readonly ImageSource2 cache;
+
+	private AlternateChartFrame frame;
+
+	public override ShapeType Type => ShapeType.Slicer;
+
+	public bool ShowHeader
+	{
+		get
+		{
+			if (!hx.HasValue)
+			{
+				return true;
+			}
+			return hx.Value;
+		}
+		set
+		{
+			hx = value;
+		}
+	}
+
+	public bool ShowFilterButton
+	{
+		get
+		{
+			// hw is tested by type because it may hold a non-bool value; anything other than a
+			// bool reads as true.
+			if (hw is bool)
+			{
+				return (bool)hw;
+			}
+			return true;
+		}
+		set
+		{
+			hw = value;
+		}
+	}
+
+	public ImageSource2 SlicerCache => cache;
+
+	public SlicerShape(IDrawingAnchor sl, ImageSource2 slc, double left = 0.0, double top = 0.0, double width = 0.0, double height = 0.0)
+		: base(sl, slc.qd, left, top, width, height)
+	{
+		// This check runs only after the base constructor has already used the sizes.
+		if (width < 0.0 || height < 0.0)
+		{
+			throw new InvalidOperationException(LocalizedMessages.gg);
+		}
+		cache = slc;
+		ig = Placement.FreeFloating;
+	}
+
+	public SlicerShape(IDrawingAnchor sl, ImageSource2 slc, double left, double top, double width, double height, SizeLookup<double> w, SizeLookup<double> h)
+		: base(sl, slc.qd, left, top, width, height, w, h)
+	{
+		if (width < 0.0 || height < 0.0)
+		{
+			throw new InvalidOperationException(LocalizedMessages.gg);
+		}
+		cache = slc;
+	}
+
+	public void Reinitialize(IDrawingAnchor sl, string name, double left, double top, double width, double height, SizeLookup<double> w, SizeLookup<double> h)
+	{
+		i(sl, name, left, top, width, height, w, h);
+	}
+
+	/// <summary>
+	/// Slicer names are not checked here; uniqueness is handled by EnsureUniqueName when the shape
+	/// is copied.
+	/// </summary>
+	protected override void ValidateName(string n)
+	{
+	}
+
+	internal override void ApplyAnchor(IDrawingObjectData mdShapeProps, DrawingContext2 ctx)
+	{
+		frame = mdShapeProps as AlternateChartFrame;
+		if (s != null)
+		{
+			// The hard cast assumes the data is AlternateContentShape with a, f and b present,
+			// even though frame above used a soft cast to another type.
+			ffm anchor = ((AlternateContentShape)mdShapeProps).a.f.b;
+			hi = (double)FontMetrics.PointsToEmu(iv.Width) / (double)iv.b.b.n.k.c;
+			hj = (double)FontMetrics.PointsToEmu(iv.Height) / (double)iv.b.b.n.k.d;
+			if (anchor.f != null)
+			{
+				Left = FontMetrics.EmuToPoints((long)((anchor.f.c - iv.b.b.n.j.c) * hi)) + iv.Left;
+				Top = FontMetrics.EmuToPoints((long)((anchor.f.d - iv.b.b.n.j.d) * hj)) + iv.Top;
+			}
+			bu(anchor.g);
+		}
+	}
+
+	internal override IDrawingObjectData BuildDrawingData(DrawingContext2 ctx, bool cloneIfPossible = true)
+	{
+		if (frame != null)
+		{
+			frame = (cloneIfPossible ? frame : frame.a());
+		}
+		else
+		{
+			frame = new AlternateChartFrame();
+			frame.e = new PositionXY
+			{
+				c = FontMetrics.PointsToEmu(iz_),
+				d = FontMetrics.PointsToEmu(iy_)
+			};
+			frame.f = new SizeWH
+			{
+				c = FontMetrics.PointsToEmu(m),
+				d = FontMetrics.PointsToEmu(n)
+			};
+			frame.g = new GraphicFrame
+			{
+				a = new GraphicFrameNonVisualData
+				{
+					c = new ShapeNonVisualProps
+					{
+						m = ix_,
+						n = Name,
+						q = !t
+					}
+				},
+				b = new ffm
+				{
+					f = frame.e,
+					g = frame.f,
+					j = aez,
+					i = aey,
+					h = (int)q
+				},
+				c = new ShapeTextBody
+				{
+					b = new ShapeStyle2
+					{
+						i = new SlicerProperties
+						{
+							b = Name
+						}
+					}
+				}
+			};
+		}
+		frame.a = Name;
+		frame.b = cache.qd;
+		// The lookup by cache.qb may return null; c records whether the workbook cache exists, and
+		// d is true only when it exists and ahs() is false.
+		ISlicerCache2 slicerCache = sug.Workbook.kf.pv[cache.qb];
+		frame.c = slicerCache != null;
+		frame.d = slicerCache != null && !slicerCache.ahs();
+		return frame;
+	}
+
+	public override DrawingAnchor ToModel(DrawingContext2 ctx, bool cloneIfPossible = true)
+	{
+		DrawingAnchor model = base.ToModel(ctx, cloneIfPossible);
+		if (model.x == null)
+		{
+			model.x = new ClientData();
+		}
+		model.x.c = r;
+		// When the built frame is not an AlternateContentShape, the chain is rebuilt empty below
+		// so the flags always have somewhere to go.
+		model.w = BuildDrawingData(ctx, cloneIfPossible) as AlternateContentShape;
+		if (model.w == null)
+		{
+			model.w = new AlternateContentShape();
+		}
+		if (model.w.a == null)
+		{
+			model.w.a = new AlternateChoice();
+		}
+		if (model.w.a.f == null)
+		{
+			model.w.a.f = new GraphicFrame();
+		}
+		if (model.w.a.f.a == null)
+		{
+			model.w.a.f.a = new GraphicFrameNonVisualData();
+		}
+		if (model.w.a.f.a.c == null)
+		{
+			model.w.a.f.a.c = new ShapeNonVisualProps();
+		}
+		model.w.a.f.a.c.q = !t;
+		model.w.a.f.a.c.p = ht;
+		model.w.a.f.a.c.o = p;
+		cf(model.w.a.f.a.c);
+		if (model.w.a.f.a.d == null)
+		{
+			model.w.a.f.a.d = new fss();
+		}
+		if (model.w.a.f.a.d.c == null)
+		{
+			model.w.a.f.a.d.c = new fsm();
+		}
+		// The model stores hidden flags, so the show properties are written negated.
+		model.w.a.f.a.d.c.m = !ShowHeader;
+		model.w.a.f.a.d.c.n = !ShowFilterButton;
+		return model;
+	}
+
+	public override void ApplyFrom(DrawingAnchor mDrawing, DrawingContext2 ctx)
+	{
+		base.ApplyFrom(mDrawing, ctx);
+		if (mDrawing != null && mDrawing.x != null)
+		{
+			r = mDrawing.x.c;
+		}
+		// Client data is applied before this early exit, so anchors without non-visual props still
+		// keep r.
+		if (mDrawing == null || mDrawing.w == null || mDrawing.w.a == null || mDrawing.w.a.f == null || mDrawing.w.a.f.a == null || mDrawing.w.a.f.a.c == null)
+		{
+			return;
+		}
+		t = !mDrawing.w.a.f.a.c.q;
+		ht = mDrawing.w.a.f.a.c.p;
+		p = mDrawing.w.a.f.a.c.o;
+		hz = cd(mDrawing.w.a.f.a.c.l);
+		if (mDrawing.w.a.f.a.c.n != null)
+		{
+			cn(mDrawing.w.a.f.a.c.n);
+		}
+		if (mDrawing.w.a.f.a.d != null && mDrawing.w.a.f.a.d.c != null)
+		{
+			ShowHeader = !mDrawing.w.a.f.a.d.c.m;
+			ShowFilterButton = !mDrawing.w.a.f.a.d.c.n;
+		}
+	}
+
+	protected override void RemoveCacheEntry()
+	{
+		if (cache != null)
+		{
+			cache.ahx(sug);
+		}
+	}
+
+	internal override Shape2 AddToWorkbook(IDrawingAnchor worksheet, bool fromCopy = false, int xDelta = 0, int yDelta = 0)
+	{
+		// Within the same workbook only the per-sheet cache entry is copied, and it shares the
+		// workbook slicer cache. fromCopy skips renaming because the caller is expected to handle
+		// names.
+		if (jk_.Workbook == worksheet.Workbook)
+		{
+			ImageSource2 cacheCopy = cache.ahw(worksheet);
+			if (!fromCopy)
+			{
+				cacheCopy.qd = EnsureUniqueName(worksheet, cacheCopy.qd);
+			}
+			worksheet.le.qa.Add(cacheCopy);
+			return new SlicerShape(worksheet, cacheCopy);
+		}
+		return Duplicate(worksheet);
+	}
+
+	/// <summary>
+	/// Keeps asking jk_.aus for a new name until no worksheet in the workbook has a shape with that
+	/// name, restarting the scan after each rename.
+	/// </summary>
+	private string EnsureUniqueName(IDrawingAnchor worksheet, string name)
+	{
+		bool flag = true;
+		while (flag)
+		{
+			flag = false;
+			foreach (Worksheet3 sheet in worksheet.aac.Worksheets)
+			{
+				flag = ((ShapeCollection)sheet.Shapes).FindShapeByName(name) != null;
+				if (flag)
+				{
+					name = jk_.aus(name);
+					break;
+				}
+			}
+		}
+		return name;
+	}
+
+	public override Shape2 Duplicate(IDrawingAnchor sl)
+	{
+		// The model is taken as a copy because ApplyFrom changes it for the new shape.
+		DrawingAnchor mdDrawing = ToModel(sl.Workbook, false);
+		ImageSource2 cacheCopy = cache.ahw(sl);
+		cacheCopy.qd = EnsureUniqueName(sl, cacheCopy.qd);
+		if (jk_.Workbook == sl.Workbook)
+		{
+			ISlicerCache2 sourceCache = jk_.Workbook.kf.pv[cache.qb];
+			int pz = sourceCache.pz;
+			// A new workbook cache is made only when the source index pz is mapped to a different
+			// index. It gets a new name from ahq and a placeholder "#N/A" defined name.
+			if (pz >= 0 && jk_.aag.TryGetValue(pz, out var value) && value != pz)
+			{
+				sourceCache = sourceCache.aht(sl.aac);
+				sourceCache.pz = value;
+				SlicerCacheListBase caches = sl.Workbook.kf.pv;
+				sourceCache.pw = sl.Workbook.kf.ahq(caches, sourceCache.px, null);
+				caches.Add(sourceCache);
+				sl.aac.dl.ek.Add(sourceCache.pw, "#N/A", false);
+				cacheCopy.qb = sourceCache.pw;
+			}
+		}
+		else
+		{
+			// Across workbooks, qc is mapped into the target workbook's store.
+			cacheCopy.qc = jk_.aae.sr.uh.aqu(cache.qc, sl.aae.sr.uh);
+			Dictionary<string, string> nameMap = jk_.aaf;
+			// aaf remembers cache names already copied in this operation, so several slicers on
+			// one cache share a single target cache.
+			if (!nameMap.TryGetValue(cache.qb, out var newName))
+			{
+				newName = cache.qb;
+				ISlicerCache2 newCache = jk_.Workbook.kf.pv[cache.qb].aht(sl.aac);
+				SlicerCacheListBase targetCaches = sl.Workbook.kf.pv;
+				// The name is changed only on a clash in the target workbook; otherwise the source
+				// name is kept.
+				if (targetCaches.Contains(newName))
+				{
+					newName = sl.Workbook.kf.ahq(targetCaches, newCache.px, null);
+					newCache.pw = newName;
+				}
+				int pz2 = newCache.pz;
+				if (pz2 >= 0 && jk_.aag.TryGetValue(pz2, out var mappedIndex))
+				{
+					newCache.pz = mappedIndex;
+				}
+				targetCaches.Add(newCache);
+				nameMap.Add(cache.qb, newName);
+				INameCollection names = sl.aac.dl.ek;
+				// The defined name is added only when it is missing, because the target may
+				// already hold it.
+				if (!names.Contains(newName))
+				{
+					names.Add(newName, "#N/A", false);
+				}
+			}
+			cacheCopy.qb = newName;
+		}
+		sl.le.qa.Add(cacheCopy);
+		SlicerShape obj = new SlicerShape(sl, cacheCopy);
+		obj.ApplyFrom(mdDrawing, sl.Workbook);
+		return obj;
+	}
+}

@@ -1,0 +1,17 @@
+namespace GrapeCity.Documents.Excel.Drawing.math
+{
+    internal class Rank
+    {
+        private int value;
+
+        public int Value { get => this.value; set => this.value = value; }
+
+        /// <summary>
+        /// Holds only an int, so MemberwiseClone yields a fully separate copy.
+        /// </summary>
+        public Rank Clone()
+        {
+            return (Rank)MemberwiseClone();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Pattern fill with foreground and background stored as color indexes. The pattern defaults to
+    /// None and both colors default to -1.
+    /// </summary>
+    internal class FillRecord : StyleRecordBase
+    {
+        /// <summary>
+        /// The registered key name is "PatterType". Stored or serialized entries may match on that
+        /// string, so it is left as it stands.
+        /// </summary>
+        public static readonly PropertyKey PatternTypeProperty = PropertyKey.b("PatterType", GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind.None, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind), typeof(FillRecord));
+        public static readonly PropertyKey ForegroundIndexProperty = PropertyKey.b("ForegroundIndex", -1, typeof(int), typeof(FillRecord));
+        public static readonly PropertyKey BackgroundIndexProperty = PropertyKey.b("BackgroundIndex", -1, typeof(int), typeof(FillRecord));
+        public GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind PatternType
+        {
+            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind>(PatternTypeProperty); }
+            set { b(PatternTypeProperty, value); }
+        }
+        public int ForegroundIndex
+        {
+            get { return e<int>(ForegroundIndexProperty); }
+            set { b(ForegroundIndexProperty, value); }
+        }
+        public int BackgroundIndex
+        {
+            get { return e<int>(BackgroundIndexProperty); }
+            set { b(BackgroundIndexProperty, value); }
+        }
+        /// <summary>
+        /// Sets the inherited i flag on every new fill. GradientFill sets the same flag.
+        /// </summary>
+        public FillRecord()
+        {
+            i = true;
+        }
+    }
+}

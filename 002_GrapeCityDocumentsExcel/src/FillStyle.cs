@@ -1,0 +1,13 @@
+namespace GrapeCity.Documents.Excel
+{
+  /// <summary>
+  /// Fill settings for a cell, held in a property bag.
+  /// </summary>
+  internal class FillStyle : PropertyBag
+  {
+    public FillStyle()
+    {
+      i = true;
+    }
+  }
+}

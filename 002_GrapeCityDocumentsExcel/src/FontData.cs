@@ -1,0 +1,76 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Font description kept as a property bag. Every index-valued entry defaults to -1, and the
+    /// other entries use the defaults given by their keys.
+    /// </summary>
+    internal class FontData : PropertyBag
+    {
+        /// <summary>
+        /// Each key carries its name, default value, value type and owner type. The defaults here
+        /// are -1 for the indexes, Bottom for vertical alignment and None for decoration.
+        /// </summary>
+        public static readonly PropertyKey HtmlFontIndexProperty = PropertyKey.b("HtmlFontIndex", -1, typeof(int), typeof(FontData));
+        /// <summary>
+        /// This default of Bottom differs from CellFormat2's vertical alignment default of Top, so
+        /// the two must not be copied across without care.
+        /// </summary>
+        public static readonly PropertyKey VerticalAlignmentProperty = PropertyKey.b("VerticalAlignment", GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2.Bottom, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2), typeof(FontData));
+        public static readonly PropertyKey TextDecorationProperty = PropertyKey.b("TextDecoration", GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds.None, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds), typeof(FontData));
+        /// <summary>
+        /// Color, theme, style, weight, size and family are stored as int indexes rather than
+        /// values. -1 is the default for each.
+        /// </summary>
+        public static readonly PropertyKey ForegroundColorIndexProperty = PropertyKey.b("ForegroundColorIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey ThemeFontIndexProperty = PropertyKey.b("ThemeFontIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey FontStyleIndexProperty = PropertyKey.b("FontStyleIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey FontWeightIndexProperty = PropertyKey.b("FontWeightIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey FontSizeIndexProperty = PropertyKey.b("FontSizeIndex", -1, typeof(int), typeof(FontData));
+        public static readonly PropertyKey FontFamilyIndexProperty = PropertyKey.b("FontFamilyIndex", -1, typeof(int), typeof(FontData));
+        public int HtmlFontIndex
+        {
+            get { return e<int>(HtmlFontIndexProperty); }
+            set { b(HtmlFontIndexProperty, value); }
+        }
+        public GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2 VerticalAlignment
+        {
+            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2>(VerticalAlignmentProperty); }
+            set { b(VerticalAlignmentProperty, value); }
+        }
+        public GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds TextDecoration
+        {
+            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds>(TextDecorationProperty); }
+            set { b(TextDecorationProperty, value); }
+        }
+        public int ForegroundColorIndex
+        {
+            get { return e<int>(ForegroundColorIndexProperty); }
+            set { b(ForegroundColorIndexProperty, value); }
+        }
+        public int ThemeFontIndex
+        {
+            get { return e<int>(ThemeFontIndexProperty); }
+            set { b(ThemeFontIndexProperty, value); }
+        }
+        public int FontStyleIndex
+        {
+            get { return e<int>(FontStyleIndexProperty); }
+            set { b(FontStyleIndexProperty, value); }
+        }
+        public int FontWeightIndex
+        {
+            get { return e<int>(FontWeightIndexProperty); }
+            set { b(FontWeightIndexProperty, value); }
+        }
+        public int FontSizeIndex
+        {
+            get { return e<int>(FontSizeIndexProperty); }
+            set { b(FontSizeIndexProperty, value); }
+        }
+        public int FontFamilyIndex
+        {
+            get { return e<int>(FontFamilyIndexProperty); }
+            set { b(FontFamilyIndexProperty, value); }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Pair of number format indexes, standard and auto. Both default to -1.
+    /// </summary>
+    internal class FormatIndexes : PropertyBag
+    {
+        public static readonly PropertyKey StandardFormatIndexProperty = PropertyKey.b("StandardFormatIndex", -1, typeof(int), typeof(FormatIndexes));
+        public static readonly PropertyKey AutoFormatIndexProperty = PropertyKey.b("AutoFormatIndex", -1, typeof(int), typeof(FormatIndexes));
+        public int StandardFormatIndex
+        {
+            get { return e<int>(StandardFormatIndexProperty); }
+            set { b(StandardFormatIndexProperty, value); }
+        }
+        public int AutoFormatIndex
+        {
+            get { return e<int>(AutoFormatIndexProperty); }
+            set { b(AutoFormatIndexProperty, value); }
+        }
+    }
+}

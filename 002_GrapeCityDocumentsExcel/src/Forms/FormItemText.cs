@@ -1,0 +1,16 @@
+namespace GrapeCity.Documents.Excel.Forms
+{
+    internal class FormItemText
+    {
+        public string Text { get; set; }
+
+        /// <summary>
+        /// Text is an immutable string, so the field-wise copy is independent.
+        /// </summary>
+        public FormItemText Clone()
+        {
+            var item = (FormItemText)MemberwiseClone();
+            return item;
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace GrapeCity.Documents.Excel.Functions
+{
+    #region ASIN
+
+    // Returns the arcsine, or inverse sine, of a number.
+    // https://support.microsoft.com/en-us/office/asin-function-81fc4bf6-fa0a-4fe8-8e3f-f17bf2739e20
+    internal class AsinFunction : FunctionBase2
+    {
+        public AsinFunction() : base(new[] { "ASIN" })
+        {
+            ArgTypes = new ArgSpecList(ArgType.Number, 1);
+        }
+
+        protected override double Evaluate(EvalContext a, ArgumentList b)
+        {
+            double x = b.GetNumberBoxed(a, 0);
+            // The valid domain is [-1, 1]. Anything outside it reports #NUM!.
+            if (x < -1 || x > 1)
+            {
+                // number out of range
+                a.CalcErr = CalcError.Num;
+                return 0;
+            }
+
+            // The result is in radians, from −π/2 to π/2.
+            return Math.Asin(x);
+        }
+    }
+
+    #endregion
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Numerics;
+
+namespace GrapeCity.Documents.Excel.Functions
+{
+    /// <summary>
+    /// Worksheet function IMCOT: complex cotangent as cos/sin; any exception becomes #NUM!.
+    /// </summary>
+    internal class ComplexCotFunction : TextFunction
+    {
+        public ComplexCotFunction() : base(new string[] { "IMCOT" })
+        {
+            RequiredArguments = new ParameterList(ExpectedValueTypes.Element, 1);
+        }
+        public override string EvaluateText(ICalcState p, IEvaluationContext c)
+        {
+            var arg1 = c.GetValue(p, 0);
+            ArgumentReader.ThrowIfError(arg1, p);
+
+            if (p.Error != CalcError.None)
+                return string.Empty;
+
+            var val1 = arg1.GetValue();
+
+            try
+            {
+                CalcError error = p.Error;
+                string defSufix;
+
+                var num = MathHelpers.ParseComplexArgument(val1, out defSufix, ref error, c.Scope);
+
+                p.Error = error;
+
+                // At zero sin is zero, so the quotient has no value and #NUM! is reported.
+                if (num == 0)
+                {
+                    p.Error = CalcError.Num;
+                    return string.Empty;
+                }
+
+                var result = Complex.Cos(num) / Complex.Sin(num);
+                return MathHelpers.FormatComplex(result.Real, result.Imaginary, defSufix);
+            }
+            catch (Exception)
+            {
+                p.Error = CalcError.Num;
+                return string.Empty;
+            }
+
+        }
+    }
+}

@@ -1,0 +1,29 @@
+namespace GrapeCity.Documents.Excel.Functions
+{
+    #region FLOOR
+
+    // Rounds a number down, toward zero, to the nearest multiple of significance.
+    // https://support.microsoft.com/en-us/office/floor-function-14bb497c-24f4-431f-ac33-9a32f9530cde
+    internal class FloorFunction : FunctionBase2
+    {
+        public FloorFunction() : base(new[] { "FLOOR" })
+        {
+            ArgTypes = new ArgSpecList(new[] {
+                new ArgSpec(ArgType.Number),
+                new ArgSpec(ArgType.Number) });
+        }
+
+        /// <summary>
+        /// MathHelper.Floor receives the context so it can set the error code itself. This method
+        /// only reads the two arguments.
+        /// </summary>
+        protected override double Evaluate(EvalContext a, ArgumentList b)
+        {
+            double number = b.GetNumberBoxed(a, 0);
+            double significance = b.GetNumberBoxed(a, 1);
+            return MathHelper.Floor(number, significance, a);
+        }
+    }
+
+    #endregion
+}

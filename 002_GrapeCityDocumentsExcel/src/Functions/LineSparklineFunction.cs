@@ -1,0 +1,11 @@
+namespace GrapeCity.Documents.Excel.Functions
+{
+    internal class LineSparklineFunction : SparklineFunctionBase
+    {
+        public LineSparklineFunction(): base(
+            SparklineKind.LINESPARKLINE,
+            "LINESPARKLINE"
+        )
+        { }
+    }
+}

@@ -1,0 +1,11 @@
+namespace GrapeCity.Documents.Excel.Functions
+{
+    internal class WinLossSparklineFunction : SparklineFunctionBase
+    {
+        public WinLossSparklineFunction() : base(
+            SparklineKind.WINLOSSSPARKLINE,
+            "WINLOSSSPARKLINE")
+        {
+        }
+    }
+}

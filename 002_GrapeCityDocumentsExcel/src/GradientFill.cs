@@ -1,0 +1,63 @@
+using GrapeCity.Documents.Excel.AutoIo.Styles;
+using Newtonsoft.Json.Linq;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Gradient fill. The stops list defaults to null, so readers must allow for a gradient that
+    /// has no stops.
+    /// </summary>
+    internal class GradientFill : StyleRecordBase
+    {
+        public static readonly PropertyKey StopsProperty = PropertyKey.b("Stops", null, typeof(OwnedList<GradientStop2>), typeof(GradientFill));
+        /// <summary>
+        /// Left, Right, Top, Bottom and Degree are doubles with a default of 0. An unset gradient
+        /// therefore reads as zero on every edge and at zero degrees.
+        /// </summary>
+        public static readonly PropertyKey LeftProperty = PropertyKey.b("Left", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey RightProperty = PropertyKey.b("Right", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey TopProperty = PropertyKey.b("Top", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey BottomProperty = PropertyKey.b("Bottom", 0, typeof(double), typeof(GradientFill));
+        public static readonly PropertyKey DegreeProperty = PropertyKey.b("Degree", 0, typeof(double), typeof(GradientFill));
+        /// <summary>
+        /// An OwnedList of GradientStop2. The value is null until a list is assigned.
+        /// </summary>
+        public OwnedList<GradientStop2> Stops
+        {
+            get { return e<OwnedList<GradientStop2>>(StopsProperty); }
+            set { b(StopsProperty, value); }
+        }
+        public double Left
+        {
+            get { return e<double>(LeftProperty); }
+            set { b(LeftProperty, value); }
+        }
+        public double Right
+        {
+            get { return e<double>(RightProperty); }
+            set { b(RightProperty, value); }
+        }
+        public double Top
+        {
+            get { return e<double>(TopProperty); }
+            set { b(TopProperty, value); }
+        }
+        public double Bottom
+        {
+            get { return e<double>(BottomProperty); }
+            set { b(BottomProperty, value); }
+        }
+        public double Degree
+        {
+            get { return e<double>(DegreeProperty); }
+            set { b(DegreeProperty, value); }
+        }
+        /// <summary>
+        /// Sets the inherited i flag, the same as FillRecord does.
+        /// </summary>
+        public GradientFill()
+        {
+            i = true;
+        }
+    }
+}

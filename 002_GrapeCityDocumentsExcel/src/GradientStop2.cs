@@ -1,0 +1,21 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// One gradient stop. Position defaults to 0, and the color is an index that defaults to -1.
+    /// </summary>
+    internal class GradientStop2 : PropertyBag
+    {
+        public static readonly PropertyKey PositionProperty = PropertyKey.b("Position", 0, typeof(double), typeof(GradientStop2));
+        public static readonly PropertyKey ColorIndexProperty = PropertyKey.b("ColorIndex", -1, typeof(int), typeof(GradientStop2));
+        public double Position
+        {
+            get { return e<double>(PositionProperty); }
+            set { b(PositionProperty, value); }
+        }
+        public int ColorIndex
+        {
+            get { return e<int>(ColorIndexProperty); }
+            set { b(ColorIndexProperty, value); }
+        }
+    }
+}

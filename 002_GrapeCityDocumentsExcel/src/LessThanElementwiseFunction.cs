@@ -1,0 +1,54 @@
+using System;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Element-wise less-than. Operands keep their cell type, so text, logicals and numbers are
+    /// ordered by ValueComparer.CompareValues, not coerced to numbers.
+    /// </summary>
+    internal class LessThanElementwiseFunction : LogicalFunction
+	{
+		public LessThanElementwiseFunction() : base(new string[] { "LessThan" })
+		{
+			RequiredArguments = new ParameterList(ExpectedValueTypes.Element, 2);
+			this.RequiresRange = true;
+			ReturnsArray = true;
+		}
+
+		public override bool EvaluateBool(ICalcState state, IEvaluationContext context)
+		{
+			var err = CalcError.None;
+			var r = ValueComparer.CompareValues(ref err, context.Scope, context.GetCellInfo(state, 0),
+				context.GetCellInfo(state, 1), false) < 0;
+			// A comparison error is reported through state while a boolean is still returned.
+			// Callers must check state.Error before trusting the result.
+			if (err != CalcError.None)
+            {
+				state.Error = err;
+            }
+			return r;
+        }
+
+		public override RangeReference EvaluateRef(ICalcState state, IEvaluationContext context)
+        {
+			var info = context.Scope;
+			// Each cell yields either the comparison error or a logical, never both.
+			var func = new Func<CalcValue, CalcValue, CalcValue>((a, b) =>
+			{
+				CalcError err = CalcError.None;
+				int c = ValueComparer.CompareValues(ref err, info, a, b, false);
+				CalcValue ret = default(CalcValue);
+				if (err != CalcError.None)
+				{
+					ret.Error = err;
+				}
+				else
+				{
+					ret.Logical = c < 0;
+				}
+				return ret;
+			});
+			return BroadcastHelper.Broadcast(state, context, true, func);
+		}
+    }
+}

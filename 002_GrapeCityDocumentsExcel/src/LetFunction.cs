@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    internal class LetFunction : LocalizedTag
+    {
+        FormulaNode body;
+        readonly ExpressionOptions options;
+        public override bool IsVolatile => false;
+
+        public LetFunction(ExpressionOptions calcInfo) : base("LET")
+        {
+            gy = CalcMode.CalclateAsArrayInArrayFormula;
+            gx = true;
+            options = calcInfo;
+        }
+
+        public override bool EvaluateBoolean(CalcContext2 context, Dependency opeList)
+        {
+            BindVariables(context, opeList);
+            var ret = body.EvaluateBoolean(context);
+            // Bindings are released only after the body's result is computed.
+            context.rk();
+            return ret;
+        }
+
+        public override string EvaluateString(CalcContext2 context, Dependency opeList)
+        {
+            BindVariables(context, opeList);
+            var ret = body.EvaluateText(context);
+            context.rk();
+            return ret;
+        }
+
+        public override CalcReferenceResult EvaluateReference(CalcContext2 context, Dependency opeList)
+        {
+            BindVariables(context, opeList);
+            CalcReferenceResult ret = body.Evaluate(context);
+            context.rk();
+            return ret;
+        }
+
+        protected override CalcValue2 EvaluateArray(CalcContext2 context, Dependency opeList)
+        {
+            BindVariables(context, opeList);
+            var ret = body.EvaluateToValue(context);
+            context.rk();
+            return ret;
+        }
+
+        protected override double EvaluateNumber(CalcContext2 context, Dependency opeList)
+        {
+            BindVariables(context, opeList);
+            var ret = body.EvaluateNumber(context);
+            context.rk();
+            return ret;
+        }
+
+        /// <summary>
+        /// Operands are name/value pairs followed by the body. With five operands, pairs 0-1 and
+        /// 2-3 are bound and operand 4 is the body.
+        /// </summary>
+        void BindVariables(CalcContext2 context, Dependency opeList)
+        {
+            var variables = new Dictionary<string, CalcReferenceResult>();
+            var opes = new List<FormulaNode>((opeList as ArgumentList2).d);
+            body = opes[opes.Count - 1];
+            body.hs = options;
+            // The dictionary is handed to the context before the loop fills it, so that same
+            // instance receives every binding added below.
+            context.rj(variables);
+            for (int i = 0; i < opes.Count - 2; i += 2)
+            {
+                // Each name operand must be a NameReference.
+                var s = ((opes[i] as NameReference).Name);
+                var v = opes[i + 1];
+                CalcReferenceResult value;
+                if (v == null)
+                {
+                    value = new CalcResultCell(context.jr, true);
+                    value.qv(); // setting missing value
+                }
+                else
+                {
+                    value = v.Evaluate(context);
+                }
+                // A pending error replaces the computed value with an error cell. The error is
+                // read before context.ri() is called.
+                if (context.jz != default)
+                {
+                    value = new CalcResultCell(context.jr, true);
+                    value.qz(context.jz);
+                    context.ri();
+                }
+
+                // Names are upper-cased with the workbook's culture, so names differing only in
+                // case collide and Dictionary.Add throws on the duplicate.
+                variables.Add(s.ToUpper(context.jq.Workbook.cw), value);
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Holds two names together.
+    /// </summary>
+    internal class NamePair
+    {
+        public string First;
+
+        public string Second;
+    }
+}

@@ -1,0 +1,41 @@
+using GrapeCity.Documents.Excel.AutoIo.WorksheetStyles;
+
+namespace GrapeCity.Documents.Excel
+{
+  /// <summary>
+  /// Number format held as an id, a format code and an optional custom formatter, all null until
+  /// set.
+  /// </summary>
+  internal class NumberFormatStyle : PropertyBag
+  {
+    /// <summary>
+    /// Registered with value type int but a null default, which is why NumFmtId is exposed as int?:
+    /// an unset id reads as null rather than 0.
+    /// </summary>
+    public static readonly PropertyKey NumFmtIdProperty = PropertyKey.b(nameof (NumFmtId), (object) null, typeof (int), typeof (NumberFormatStyle));
+    public static readonly PropertyKey FormatCodeProperty = PropertyKey.b(nameof (FormatCode), (object) null, typeof (string), typeof (NumberFormatStyle));
+    public static readonly PropertyKey CustomFormatterProperty = PropertyKey.b(nameof (CustomFormatter), (object) null, typeof (IWorksheetStyleData), typeof (NumberFormatStyle));
+
+    public int? NumFmtId
+    {
+      get => this.e<int?>(NumberFormatStyle.NumFmtIdProperty);
+      // Assigning null stores null under the key, so the id reads as unset again.
+      set => this.b(NumberFormatStyle.NumFmtIdProperty, (object) value);
+    }
+
+    public string FormatCode
+    {
+      get => this.e<string>(NumberFormatStyle.FormatCodeProperty);
+      set => this.b(NumberFormatStyle.FormatCodeProperty, (object) value);
+    }
+
+    /// <summary>
+    /// Optional; null means no custom formatter is set.
+    /// </summary>
+    public IWorksheetStyleData CustomFormatter
+    {
+      get => this.e<IWorksheetStyleData>(NumberFormatStyle.CustomFormatterProperty);
+      set => this.b(NumberFormatStyle.CustomFormatterProperty, (object) value);
+    }
+  }
+}

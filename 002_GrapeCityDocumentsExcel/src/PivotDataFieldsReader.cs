@@ -1,0 +1,14 @@
+namespace GrapeCity.Documents.Excel
+{
+	/// <summary>
+	/// Container for "dataFields". Each entry is read by the afo child.
+	/// </summary>
+	internal class PivotDataFieldsReader : PivotTableElementBase
+	{
+		public PivotDataFieldsReader(LoadOptions options)
+		{
+			this.a("dataFields", 2);
+			this.f.Add(new afo(options));
+		}
+	}
+}

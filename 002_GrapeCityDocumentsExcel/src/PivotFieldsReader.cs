@@ -1,0 +1,14 @@
+namespace GrapeCity.Documents.Excel
+{
+	/// <summary>
+	/// Container for the "pivotFields" array. Each entry is read by one PivotFieldReader.
+	/// </summary>
+	internal class PivotFieldsReader : PivotTableElementBase
+	{
+		public PivotFieldsReader(LoadOptions options)
+		{
+			this.a("pivotFields", 2);
+			this.f.Add(new PivotFieldReader(options));
+		}
+	}
+}

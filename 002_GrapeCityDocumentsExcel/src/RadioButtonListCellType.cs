@@ -1,0 +1,234 @@
+using GrapeCity.Documents.Excel.AutoIo;
+using GrapeCity.Documents.Excel.AutoIo.Styles;
+using System;
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Represents the CellType that contains a list of radio buttons.
+    /// </summary>
+    public class RadioButtonListCellType : BaseCellType
+    {
+        private CellStyle _properties;
+        internal RadioButtonListCellType(CellStyle properties)
+        {
+            _properties = properties;
+        }
+
+        internal CellStyle CellStyle
+        {
+            get
+            {
+                if (_properties == null)
+                {
+                    // Created lazily with cell type kind "11"; otherwise behaves like the check
+                    // box list type.
+                    _properties = new CellStyle() { bh = "11" };
+                }
+                return _properties;
+            }
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the RadioButtonListCellType class.
+        /// </summary>
+        public RadioButtonListCellType()
+        {
+
+        }
+        /// <summary>
+        /// Represents the List<SelectFieldItem> that is the list of radiobuttons to be displayed in the corresponding cell.
+        /// </summary>
+        public IList<SelectFieldItem> Items
+        {
+            // Items are read from the shared style, so changes to the list are stored there.
+            get { return CellStyle.b(); }
+        }
+        /// <summary>
+        /// Represents the CellTypeDirection that indicates whether the radiobuttons are displayed in a horizontal or vertical direction.
+        /// </summary>
+        public CellTypeDirection Direction
+        {
+            get
+            {
+                // An unset value reads as Horizontal.
+                if (!CellStyle.az.HasValue)
+                {
+                    return CellTypeDirection.Horizontal;
+                }
+                return (CellTypeDirection)CellStyle.az.Value;
+            }
+            set
+            {
+                CellStyle.az = (int)value;
+            }
+        }
+        /// <summary>
+        /// Represents a bool that indicates whether the radiobuttons are displayed with a flow layout or not.
+        /// </summary>
+        public bool IsFlowLayout
+        {
+            get
+            {
+                if (!CellStyle.ba.HasValue)
+                {
+                    // An unset value reads as true.
+                    return true;
+                }
+                return CellStyle.ba.Value;
+            }
+            set
+            {
+                CellStyle.ba = value;
+            }
+        }
+        /// <summary>
+        /// Represents the CellTypeTextAlign that indicates whether the radio button and the text are together on the left or right side of column.
+        /// </summary>
+        public CellTypeTextAlign TextAlign
+        {
+            get
+            {
+                if (!CellStyle.bg.HasValue)
+                {
+                    return CellTypeTextAlign.Right;
+                }
+                return (CellTypeTextAlign)CellStyle.bg.Value;
+            }
+            set
+            {
+                CellStyle.bg = (int)value;
+            }
+        }
+        /// <summary>
+        /// Represents the maximum number of rows.
+        /// </summary>
+        public int MaxRowCount
+        {
+            get
+            {
+                if (!CellStyle.be.HasValue)
+                {
+                    // An unset value reads as 1; the value is stored as a double.
+                    return 1;
+                }
+                return Convert.ToInt32(CellStyle.be.Value);
+            }
+            set
+            {
+                CellStyle.be = (double)value;
+            }
+        }
+        /// <summary>
+        /// Represents the maximum number of columns.
+        /// </summary>
+        public int MaxColumnCount
+        {
+            get
+            {
+                if (!CellStyle.bd.HasValue)
+                {
+                    return 1;
+                }
+                return Convert.ToInt32(CellStyle.bd.Value);
+            }
+            set
+            {
+                CellStyle.bd = (double)value;
+            }
+        }
+        /// <summary>
+        /// Represents the space between horizontal elements.
+        /// </summary>
+        public int HorizontalSpacing
+        {
+            get
+            {
+                // Both spacings share one spacing object; an unset value reads as 20.
+                if (CellStyle.bc == null || !CellStyle.bc.c.HasValue)
+                {
+                    return 20;
+                }
+                return Convert.ToInt32(CellStyle.bc.c.Value);
+            }
+            set
+            {
+                // Created on the first write of either spacing.
+                if (CellStyle.bc == null)
+                {
+                    CellStyle.bc = new CellTypeSpacing();
+                }
+                CellStyle.bc.c = (double)value;
+            }
+        }
+        /// <summary>
+        /// Represents the space between vertical elements.
+        /// </summary>
+        public int VerticalSpacing
+        {
+            get
+            {
+                if (CellStyle.bc == null || !CellStyle.bc.d.HasValue)
+                {
+                    return 20;
+                }
+                return Convert.ToInt32(CellStyle.bc.d.Value);
+            }
+            set
+            {
+                if (CellStyle.bc == null)
+                {
+                    CellStyle.bc = new CellTypeSpacing();
+                }
+                CellStyle.bc.d = (double)value;
+            }
+        }
+        /// <summary>
+        /// Represents the size of the check box.
+        /// </summary>
+        public int BoxSize
+        {
+            get
+            {
+                // Reads 12 when no size is set or when auto size is on.
+                if (CellStyle.ay == null || AutoBoxSize)
+                {
+                    return 12;
+                }
+                return Convert.ToInt32(BoxSizeInfo.a(CellStyle.ay));
+            }
+            set
+            {
+                // Zero or a negative size is ignored and the previous setting stays.
+                if (value > 0)
+                {
+                    CellStyle.ay = new BoxSizeInfo() { c = (double)value };
+                    AutoBoxSize = false;
+                }
+
+            }
+        }
+        /// <summary>
+        /// Represents a bool that indicates whether the Radio button is auto size
+        /// </summary>
+        public bool AutoBoxSize
+        {
+            // Auto means the size object holds the text "auto"; a numeric size has no text.
+            get { return CellStyle.ay != null && CellStyle.ay.d == "auto"; }
+            set
+            {
+                if (value == true)
+                {
+                    CellStyle.ay = new BoxSizeInfo() { d = "auto" };
+                }
+                else
+                {
+                    // Turning auto off clears only the flag; the earlier size object stays.
+                    if (CellStyle.ay != null)
+                        CellStyle.ay.d = null;
+                }
+            }
+        }
+    }
+}

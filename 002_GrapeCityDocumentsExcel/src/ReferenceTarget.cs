@@ -1,0 +1,20 @@
+namespace GrapeCity.Documents.Excel
+{
+    internal enum ReferenceTarget
+    {
+
+        Cell,
+
+
+
+        Row,
+
+
+
+        Column,
+
+
+
+        Sheet,
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace GrapeCity.Documents.Excel
+{
+    internal class RichTextSerializer : IJsonSerializer
+    {
+        public object Deserialize(string json)
+        {
+            using (StringReader reader = new StringReader(json))
+            {
+                using (JsonTextReader jsonTextReader = new JsonTextReader(reader))
+                {
+                    // Returns null when the document could not be read.
+                    AutoIo.deg doc = AutoIo.deg.c(jsonTextReader, new AutoIo.ChartReadContext());
+                    return doc?.a();
+                }
+            }
+        }
+
+        public string Serialize(object value)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using GrapeCity.Documents.Excel.Drawing;
+
+namespace GrapeCity.Documents.Excel
+{
+    //Comment
+    internal class ShapeComment : IComment, azq
+    {
+        private readonly LegacyCommentsSheet _nativeComments;
+        private readonly WorksheetImpl _workSheetImp;
+        /// <summary>
+        /// Wraps one entry of the sheet's legacy comment list; a new wrapper is made on each
+        /// lookup.
+        /// </summary>
+        private readonly LegacyComment _commentShape;
+
+        public ShapeComment(WorksheetImpl workSheetImp, LegacyComment commentShape)
+        {
+            _workSheetImp = workSheetImp;
+            _nativeComments = _workSheetImp.SheetDataAccess.CellComments;
+            _commentShape = commentShape;
+        }
+
+        public CellRange5 Location => _commentShape.h;
+
+        /// <summary>
+        /// The stored value is an index into the sheet's author list.
+        /// </summary>
+        public string Author => _nativeComments.bl.e[_commentShape.i];
+
+        public IRange AnchorCell => RangeFactory.CreateFromItem(_workSheetImp, Location, SelectionScope.Cell);
+
+        public string Text
+        {
+            get { return Shape.TextFrame.TextRange.Text; }
+            set
+            {
+                // Null, empty or unchanged text is ignored, so a note cannot be set to empty here.
+                if (value == Text || value == null || value == "") return;
+                // The runs are replaced by a single unformatted run, so existing formatting is
+                // lost.
+                _commentShape.l.Clear();
+                _commentShape.l.Add(new FontRun { b = value });
+                ((TextFrame)Shape.TextFrame).e.e = value;
+            }
+        }
+        
+
+        public bool Visible
+        {
+            get
+            {
+                return ((fdg)Shape).a.InitiallyVisible;
+            }
+            set
+            {
+                ((fdg)Shape).a.InitiallyVisible = value;
+                ((fdg)Shape).a.t = value;
+            }
+        }
+
+        /// <summary>
+        /// Finds the shape by the anchor's top-left cell.
+        /// </summary>
+        public IShape Shape => ((ShapeCollection2)_workSheetImp.Shapes).c(_commentShape.h.Row, _commentShape.h.Column);
+
+        CellRange5 azq.CellPosition => _commentShape.h;
+
+        string azq.Text
+        {
+            get => Text;
+            set => Text = value;
+        }
+
+        IList<FontRun> azq.Runs
+        {
+            get => _commentShape.l;
+            set => _commentShape.l = value;
+        }
+
+        public LegacyCommentsSheet SheetData => _nativeComments;
+
+        public void Delete()
+        {
+            ((CommentCollection)_workSheetImp.Comments).RemoveComment(_commentShape.h);
+        }
+
+        public IComment Next()
+        {
+            var index = GetIndex();
+            // Order follows the sheet's comment list; the last one, or one not in the list,
+            // returns null from Next.
+            if (index >= _nativeComments.bl.g.Count - 1)
+            {
+                return null;
+            }
+
+            return new ShapeComment(_workSheetImp, _nativeComments.bl.g[index + 1]);
+        }
+
+        public IComment Previous()
+        {
+            var index = GetIndex();
+            // Also returns null when the comment is no longer in the list, since the index is then
+            // -1.
+            if (index <= 0)
+            {
+                return null;
+            }
+
+            return new ShapeComment(_workSheetImp, _nativeComments.bl.g[index - 1]);
+        }
+
+        public int GetIndex()
+        {
+            return _nativeComments.bl.g.IndexOf(_commentShape);
+        }
+
+        public void FromJson(string json)
+        {
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
+            {
+                var reader = new JsonTokenReader(new StreamReader(stream));
+                var item = new CommentItem();
+                item.a = _workSheetImp.SheetDataAccess as Worksheet2;
+                // Default size and offset used when the JSON omits them.
+                item.g = 100;
+                item.f = 160;
+                item.c = new Dictionary<string, object>();
+                item.c.Add("x", 10);
+                item.c.Add("y", -18);
+                yh.g(reader, item);
+                var firstSizes = new AnchorCollection<double>();
+                var secondSizes = new AnchorCollection<double>();
+                // The scale lists are filled before the values are applied.
+                StyleConverter3.ApplyChartFontScale(_workSheetImp.SheetDataAccess as Worksheet2, firstSizes, secondSizes);
+                yh.i(this, item, firstSizes, secondSizes);
+            }
+        }
+
+        public string ToJson()
+        {
+            var writer = JsonWriterFactory.CreateStringWriter();
+            var firstSizes = new AnchorCollection<double>();
+            var secondSizes = new AnchorCollection<double>();
+            StyleConverter3.ApplyChartFontScale(_workSheetImp.SheetDataAccess as Worksheet2, firstSizes, secondSizes);
+            yh.b((Shape as fdg).a, writer, secondSizes, firstSizes, Shape.ZOrderPosition);
+            return writer.ToString();
+        }
+    }
+}

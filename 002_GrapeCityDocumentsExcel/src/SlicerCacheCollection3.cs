@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.Drawing;
+
+namespace GrapeCity.Documents.Excel
+{
+  /// <summary>
+  /// 表示带 Slicer 对象的缓存管理器。
+  /// </summary>
+  internal class SlicerCacheCollection3 : etq
+  {
+    public IWorkbook2 Workbook;
+    private List<DrawingObject> caches = new List<DrawingObject>();
+
+    public etp Caches => (etp) new SlicerCacheList((IList<DrawingObject>) this.caches);
+
+    public SlicerCacheCollection3(IWorkbook2 workbook) => this.Workbook = workbook;
+
+    public string BuildName(etp caches, string name, string sourceName) => SlicerNameGenerator.CreateTimelineName((SlicerCacheList) caches, name, sourceName);
+
+    /// <summary>
+    /// Removes the cache whose field name matches the shape, but only once no slicer on any sheet
+    /// uses that field any more.
+    /// </summary>
+    public void RemoveCache(IShape2 shape)
+    {
+      foreach (DrawingObject cache in (IEnumerable<DrawingObject>) this.Caches)
+      {
+        if (cache is SlicerCache4 slicerCache && slicerCache.FieldName == shape.qm)
+        {
+          if (slicerCache.SourceItems.Count == 0)
+            this.Caches.Remove(cache);
+          // Only the first matching cache is looked at.
+          break;
+        }
+      }
+    }
+  }
+}

@@ -1,0 +1,286 @@
+namespace GrapeCity.Documents.Excel.Template
+{
+    /// <summary>
+    /// Parsed content of one template cell. Children holds the expression tokens and is null until
+    /// assigned.
+    /// </summary>
+    internal class CellContent
+    {
+        public string Label;
+        public string Source;
+        System.Collections.Generic.IList<FormulaToken> children;
+        private Format2 cellFormat;
+        public Format2 CellFormat
+        {
+            get { return this.cellFormat; }
+            set { this.cellFormat = value; }
+        }
+
+        private Formula2 defaultStyle;
+        public Formula2 DefaultStyle
+        {
+            get { return this.defaultStyle; }
+            set { this.defaultStyle = value; }
+        }
+
+        private int level;
+        public int Level
+        {
+            get { return this.level; }
+            set { this.level = value; }
+        }
+
+        public System.Collections.Generic.IList<FormulaToken> Children
+        {
+            get { return this.children; }
+            set { this.children = value; }
+        }
+    }
+
+    /// <summary>
+    /// Token types of parsed template expressions. Each carries one payload and adds no behavior to
+    /// FormulaToken.
+    /// </summary>
+    internal class ObjectPairToken : FormulaToken
+    {
+        public object Key;
+        public object Value;
+    }
+
+    internal class StyleReferenceToken : FormulaToken
+    {
+        private CellResult styleSource;
+        public CellResult StyleSource
+        {
+            get { return this.styleSource; }
+            set { this.styleSource = value; }
+        }
+    }
+
+    internal class FunctionToken : FormulaToken
+    {
+        private Function callee;
+        public Function Callee
+        {
+            get { return this.callee; }
+            set { this.callee = value; }
+        }
+    }
+
+    internal class OperatorToken : FormulaToken
+    {
+        private Operator symbol;
+        public Operator Symbol
+        {
+            get { return this.symbol; }
+            set { this.symbol = value; }
+        }
+    }
+
+    internal class ArrayToken : FormulaToken
+    {
+        private Source origin;
+        /// <summary>
+        /// Each entry groups a cell result, a source and an object array. The list is null until
+        /// assigned.
+        /// </summary>
+        private System.Collections.Generic.List<(CellResult, Source, object[])> entries;
+        public Source Origin
+        {
+            get { return this.origin; }
+            set { this.origin = value; }
+        }
+
+        public System.Collections.Generic.List<(CellResult, Source, object[])> Entries
+        {
+            get { return this.entries; }
+            set { this.entries = value; }
+        }
+    }
+
+    internal class NameToken : FormulaToken
+    {
+        private NameTarget nameTarget;
+        public NameTarget NameTarget
+        {
+            get { return this.nameTarget; }
+            set { this.nameTarget = value; }
+        }
+    }
+
+    /// <summary>
+    /// ReferenceToken, CellReferenceToken, RangeReferenceToken and StyleReferenceToken all hold one
+    /// CellResult. Only the token type tells them apart.
+    /// </summary>
+    internal class ReferenceToken : FormulaToken
+    {
+        private CellResult target;
+        public CellResult Target
+        {
+            get { return this.target; }
+            set { this.target = value; }
+        }
+    }
+
+    internal class ObjectToken : FormulaToken
+    {
+        private object value;
+        public object Value
+        {
+            get { return this.value; }
+            set { this.value = value; }
+        }
+    }
+
+    internal class IntegerToken : FormulaToken
+    {
+        private int number;
+        public int Number
+        {
+            get { return this.number; }
+            set { this.number = value; }
+        }
+    }
+    internal class ErrorToken : FormulaToken
+    {
+        private PageScope code;
+        public PageScope Code
+        {
+            get { return this.code; }
+            set { this.code = value; }
+        }
+    }
+    internal class ParenthesisToken : FormulaToken
+    {
+        private DeleteMode inner;
+        public DeleteMode Inner
+        {
+            get { return this.inner; }
+            set { this.inner = value; }
+        }
+    }
+
+    internal class CellReferenceToken : FormulaToken
+    {
+        private CellResult anchor;
+        public CellResult Anchor
+        {
+            get { return this.anchor; }
+            set { this.anchor = value; }
+        }
+    }
+    /// <summary>
+    /// FlagToken, EnabledFlagToken and BoolFlagToken each hold one bool. The token type, not the
+    /// value, distinguishes them.
+    /// </summary>
+    internal class FlagToken : FormulaToken
+    {
+        private bool flag;
+        public bool Flag
+        {
+            get { return this.flag; }
+            set { this.flag = value; }
+        }
+    }
+
+    internal class ExpressionToken : FormulaToken
+    {
+        private DirectionKind body;
+        public DirectionKind Body
+        {
+            get { return this.body; }
+            set { this.body = value; }
+        }
+    }
+
+    internal class RangeReferenceToken : FormulaToken
+    {
+        private CellResult origin;
+        public CellResult Origin
+        {
+            get { return this.origin; }
+            set { this.origin = value; }
+        }
+    }
+
+    internal class EnabledFlagToken : FormulaToken
+    {
+        private bool enabled;
+        public bool Enabled
+        {
+            get { return this.enabled; }
+            set { this.enabled = value; }
+        }
+    }
+
+    /// <summary>
+    /// Carries no payload. The type alone marks the token.
+    /// </summary>
+    internal class EmptyToken : FormulaToken { }
+
+    internal class AmountToken : FormulaToken
+    {
+        private double amount;
+        public double Amount
+        {
+            get { return this.amount; }
+            set { this.amount = value; }
+        }
+    }
+
+    /// <summary>
+    /// AmountToken and ScaleToken both hold one double. Consumers must switch on the type to read
+    /// it the right way.
+    /// </summary>
+    internal class ScaleToken : FormulaToken
+    {
+        private double scale;
+        public double Scale
+        {
+            get { return this.scale; }
+            set { this.scale = value; }
+        }
+    }
+
+    internal class BoolFlagToken : FormulaToken
+    {
+        private bool isSet;
+        public bool IsSet
+        {
+            get { return this.isSet; }
+            set { this.isSet = value; }
+        }
+    }
+
+    internal class StringToken : FormulaToken
+    {
+        private string text;
+        public string Text
+        {
+            get { return this.text; }
+            set { this.text = value; }
+        }
+
+    }
+
+
+    /// <summary>
+    /// Start and End are set independently and stay null until assigned.
+    /// </summary>
+    internal class RangePairToken : FormulaToken
+    {
+        private IRowEvaluator start;
+        private IRowEvaluator end;
+        public IRowEvaluator Start
+        {
+            get { return this.start; }
+            set { this.start = value; }
+        }
+
+        public IRowEvaluator End
+        {
+            get { return this.end; }
+            set { this.end = value; }
+        }
+    }
+}

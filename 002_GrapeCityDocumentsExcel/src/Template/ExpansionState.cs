@@ -1,0 +1,14 @@
+namespace GrapeCity.Documents.Excel.Template
+{
+    internal enum ExpansionState
+    {
+        /// <summary>
+        /// ExpansionStage repeats these ordinals 0 to 4 and adds Filled as 5.
+        /// </summary>
+        NotExpanded,
+        InQueue,
+        Expanding,
+        Expanded,
+        Calculated
+    }
+}

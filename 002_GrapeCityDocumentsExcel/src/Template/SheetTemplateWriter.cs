@@ -1,0 +1,2752 @@
+using GrapeCity.Documents.Excel.AutoIo.Styles;
+using GrapeCity.Documents.Excel.Core.Table;
+using GrapeCity.Documents.Excel.Drawing;
+using GrapeCity.Documents.Excel.TemplateSpread;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace GrapeCity.Documents.Excel.Template
+{
+    internal class SheetTemplateWriter : CalcContext
+    {
+        private Worksheet3 sourceSheet;
+        private TemplateSpread.TemplateRegion sourceRegion;
+        private TemplateSpread.TemplateRegion targetRegion;
+        private AxisPair axes;
+        private AnchorCollection<int> rowGaps;
+        private AnchorCollection<int> columnGaps;
+        private CellRange5 templateRange;
+        private TemplateRegion rootLayout;
+        private CellSpanLayout spanLayout;
+        private Dictionary<TemplateRegion, CalcOperand> trackedRanges = new Dictionary<TemplateRegion, CalcOperand>();
+        private Dictionary<ValueTuple<int, int>, List<TemplateRegion>> cellLayouts = new Dictionary<ValueTuple<int, int>, List<TemplateRegion>>();
+        private Dictionary<string, Tuple<List<TemplateRegion>, UniqueList<ReportNode>>> tableLayouts = new Dictionary<string, Tuple<List<TemplateRegion>, UniqueList<ReportNode>>>();
+        private Dictionary<RangeSlice, List<ChartShape>> chartShapes = new Dictionary<RangeSlice, List<ChartShape>>();
+
+        public ParserOptions Options { get; set; }
+
+        public string SourceName { get; set; }
+        public string TargetName { get; set; }
+
+        public Worksheet3 SourceSheet { get { return this.sourceSheet; } }
+        public TemplateRegion RootNode { get { return this.rootLayout; } }
+
+        public SheetTemplateWriter(EvalNode a, ParserOptions b)
+        {
+            this.Options = b;
+            sourceSheet = ((SheetScope)a.Template).Sheet;
+            TemplateContext c = new TemplateContext(sourceSheet.Workbook as SpreadsheetDocument, b.PreserveStyles);
+            sourceRegion = c.Regions.Add(sourceSheet.Name);
+            sourceRegion.BindSheet(sourceSheet as Worksheet2);
+
+            rootLayout = a.Template.BuildPageTree(false);
+            rootLayout.Binding = a;
+            rootLayout.ColumnSizes = new SizeTable(sourceSheet, true);
+            rootLayout.RowSizes = new SizeTable(sourceSheet, false);
+
+            CellRange5 used = sourceSheet.GetUsedRange(UsedRangeType.Data | UsedRangeType.Chart | UsedRangeType.Merge | UsedRangeType.Picture | UsedRangeType.Shape, default(CellRange5?), ExportMode.Default, false);
+            used.ExpandTo((sourceSheet.Charts as SheetModel).GetMergedBounds(new CellRange5(0, 0, 1048576, 16384)));
+            used.ExpandTo(a.Template.ContentBounds);
+            templateRange = new CellRange5(0, 0, used.EndRow, used.EndColumn);
+
+            ExpansionQueue rowsLayout;
+            for (int i = 0; i < templateRange.RowCount; i++)
+            {
+                rootLayout.ColumnSizes.Add(i, sourceSheet.GetRowSum(i, 1, true));
+            }
+            for (int i = 0; i < templateRange.ColumnCount; i++)
+            {
+                rootLayout.RowSizes.Add(i, sourceSheet.GetColumnWidthInUnits(RenderTarget.Pdf, i, 1, true));
+            }
+
+            if (Options.Layout == ParserOptions.LayoutKind.Document)
+            {
+                List<CellRange5> colBreaks = new List<CellRange5>();
+                foreach (ReportNode child in rootLayout.Element.Children)
+                {
+                    colBreaks.Add(child.ContentBounds);
+                }
+                List<CellRange5> rowBreaks = new List<CellRange5>();
+                if (rootLayout.Element.PrimaryRegions != null && !rootLayout.Element.PrimaryRegions.IsEmpty)
+                {
+                    rowBreaks.AddRange(sourceSheet.GetCells(rootLayout.Element.PrimaryRegions.ToCollection()));
+                }
+                spanLayout = new CellSpanLayout(1048576, 16384, colBreaks, rowBreaks);
+            }
+
+            rowsLayout = new ExpansionQueue();
+            rootLayout.Bounds = ExpandState.Expanded;
+            rootLayout.Render(rowsLayout);
+            if (spanLayout == null)
+            {
+                axes = new AxisPair(rootLayout);
+                axes.Arrange(0, 0);
+                rowGaps = axes.VerticalAxis.GetGaps();
+                RangeEntry<int> last = rowGaps.Last();
+                // Pads the row map out to the sheet's row limit (1048576), so rows below the last
+                // arranged gap keep the last offset. For example, if the last entry ends at 200
+                // with offset 5, rows 200 to 1048575 get offset 5, and target row 300 then reads
+                // source row 295.
+                if (last.End < 1048576)
+                {
+                    RangeEntry<int> gap;
+                    gap = new RangeEntry<int>();
+                    gap.Start = last.End;
+                    gap.Count = 1048576 - gap.Start;
+                    gap.Value = last.Value;
+                    rowGaps.AddEntry(gap, true);
+                }
+                columnGaps = axes.HorizontalAxis.GetGaps();
+                last = columnGaps.Last();
+                // Same padding for columns, up to the 16384-column limit, so the right-hand
+                // columns after the layout still map with the last offset.
+                if (last.End < 16384)
+                {
+                    RangeEntry<int> gap;
+                    gap = new RangeEntry<int>();
+                    gap.Start = last.End;
+                    gap.Count = 16384 - gap.Start;
+                    gap.Value = last.Value;
+                    columnGaps.AddEntry(gap, true);
+                }
+
+                List<int> list = new List<int>();
+                bool hit = false;
+                foreach (RangeEntry<int> item in rowGaps)
+                {
+                    for (int i = item.Start; i < item.End; i++)
+                    {
+                        // An entry's Value is the shift from source to target, so target index
+                        // minus Value gives the template index. The list is cut off once that
+                        // index passes the template extent, because the size tables only hold
+                        // entries inside it.
+                        int xpos = i - item.Value;
+                        if (xpos >= templateRange.RowCount)
+                        {
+                            hit = true;
+                            break;
+                        }
+                        list.Add(xpos);
+                    }
+                    if (hit)
+                        break;
+                }
+                // Indexes lists, for each target position in order, the template index whose size
+                // it takes.
+                rootLayout.ColumnSizes.Indexes = list;
+
+                list = new List<int>();
+                hit = false;
+                foreach (RangeEntry<int> item in columnGaps)
+                {
+                    for (int i = item.Start; i < item.End; i++)
+                    {
+                        int xpos = i - item.Value;
+                        if (xpos >= templateRange.ColumnCount)
+                        {
+                            hit = true;
+                            break;
+                        }
+                        list.Add(xpos);
+                    }
+                    if (hit)
+                        break;
+                }
+                rootLayout.RowSizes.Indexes = list;
+            }
+            else
+            {
+                AxisPair[] layouts = new AxisPair[rootLayout.Element.Children.Count];
+                for (int i = 0; i < rootLayout.Element.Children.Count; i++)
+                {
+                    // Each child element is laid out by its first linked group only.
+                    LayoutGroup group = rootLayout.LinksByElement[rootLayout.Element.Children[i]][0];
+                    CellRange5 range = spanLayout.Entries[i].Range;
+                    AxisPair axis = new AxisPair(group);
+                    // The group is arranged at the top-left that the span layout assigned to child
+                    // i. ApplyResize then feeds the group's real size back, so that later entries
+                    // are placed after it.
+                    axis.Arrange(range.Row, range.Column);
+                    
+                    spanLayout.ApplyResize(i, group.Bounds.RowCount, group.Bounds.ColumnCount);
+
+                    layouts[i] = axis;
+                }
+                AnchorCollection<int> xGaps = new AnchorCollection<int>();
+                AnchorCollection<int> yGaps = new AnchorCollection<int>();
+                for (int i = 0; i < rootLayout.Element.Children.Count; i++)
+                {
+                    LayoutGroup group = rootLayout.LinksByElement[rootLayout.Element.Children[i]][0];
+                    // dx/dy move each group from the bounds it was arranged with to its final span
+                    // position. Groups already in place are not shifted.
+                    int dx = spanLayout.Entries[i].Range.Row - group.Bounds.Row;
+                    int dy = spanLayout.Entries[i].Range.Column - group.Bounds.Column;
+                    if (dx != 0 || dy != 0)
+                    {
+                        group.Shift(dx, dy);
+                    }
+                }
+
+                if (Options.CollapseEmptyContainers)
+                {
+                    List<int> fakeBreaks = new List<int>();
+                    for (int i = 0; i < rootLayout.Element.Children.Count; i++)
+                    {
+                        // Only children whose first region holds a spanned node somewhere below it
+                        // add their axis gaps.
+                        if (IsEmptyContainer(rootLayout.LinksByElement[rootLayout.Element.Children[i]][0].Children[0].Element))
+                        {
+                            fakeBreaks.Add(i);
+                        }
+                    }
+
+                    // Gaps are prepended in column order for the row axis, and then in row order
+                    // for the column axis. Each pass appends the earlier collection onto the newer
+                    // one.
+                    fakeBreaks.Sort(CompareByColumn);
+                    foreach (int fakeBreakIndex in fakeBreaks)
+                    {
+                        AnchorCollection<int> gap = layouts[fakeBreakIndex].VerticalAxis.GetGaps();
+                        gap.Append(xGaps);
+                        xGaps = gap;
+                    }
+
+                    fakeBreaks.Sort(CompareByRow);
+                    foreach (int fakeBreakIndex in fakeBreaks)
+                    {
+                        AnchorCollection<int> gap = layouts[fakeBreakIndex].HorizontalAxis.GetGaps();
+                        gap.Append(yGaps);
+                        yGaps = gap;
+                    }
+                }
+
+                // The gap maps are replaced only when something was collected. Otherwise
+                // rowGaps/columnGaps stay null and no row or column copying happens later.
+                xGaps.Normalize();
+                if (xGaps.Count > 0)
+                    rowGaps = xGaps;
+                yGaps.Normalize();
+                if (yGaps.Count > 0)
+                    columnGaps = yGaps;
+
+                RangeMap<uint> bounds = new RangeMap<uint>();
+                foreach (CellSpanLayout.LayoutEntry item in spanLayout.Entries)
+                {
+                    // Overflow entries get no offset record. Only placed spans are keyed.
+                    if (item.Kind == CellSpanLayout.EntryKind.OverFlow)
+                        continue;
+
+                    // Packs the shift from anchor to placed range into one uint: row delta in the
+                    // low 16 bits, column delta shifted left 16. For example, anchor (2,3) placed
+                    // at (10,7) gives 8 | (4 << 16) = 0x40008. The row delta is masked to 16 bits,
+                    // so deltas outside 0..65535 do not survive the packing.
+                    uint val = (uint)((item.Range.Row - item.Anchor.Row) & 0xFFFF);
+                    val |= (uint)((item.Range.Column - item.Anchor.Column) << 16);
+                    bounds.Add(item.Anchor, val);
+                }
+                rootLayout.keyedRanges = bounds;
+            }
+
+            if (a.ResultValue != null && !String.IsNullOrEmpty(a.ResultValue.ToString()))
+            {
+                this.SourceName = a.ResultValue.ToString();
+                this.TargetName = this.SourceName;
+            }
+            else
+            {
+                string defaultSheetName = Convert.ToString(a.Template.Value);
+                this.SourceName = defaultSheetName;
+                this.TargetName = defaultSheetName;
+            }
+        }
+
+        /// <summary>
+        /// True as soon as the node or any descendant has a span. The recursion stops at the first
+        /// hit.
+        /// </summary>
+        private static bool IsEmptyContainer(ReportNode node)
+        {
+            if (node.HasSpan)
+                return true;
+            if (node.Children != null)
+            {
+                foreach (ReportNode child in node.Children)
+                {
+                    if (IsEmptyContainer(child))
+                        return true;
+                }
+            }
+            return false;
+        }
+
+        public double GetColumnsTotalSize() { return rootLayout.ColumnSizes.GetTotal(); }
+        public double GetColumnsSizeRange(int a, int b) { return this.rootLayout.ColumnSizes.GetRange(a, b); }
+        public int GetColumnCount() { return this.rootLayout.ColumnSizes.Count; }
+
+        public double GetRowsTotalSize() { return rootLayout.RowSizes.GetTotal(); }
+        public double GetRowsSizeRange(int a, int b) { return this.rootLayout.RowSizes.GetRange(a, b); }
+        public int GetRowCount() { return this.rootLayout.RowSizes.Count; }
+
+        private static AnchorCollection<int> GetFirstEntries(RangeMap<int> a)
+        {
+            if (a == null || a.IsEmpty) return null;
+            // Only the first row entry's per-column map is used as the row-level map.
+            return a[0].Entries.Clone();
+        }
+
+        private static AnchorCollection<int> CollectEntries(RangeMap<int> a)
+        {
+            if (a == null || a.IsEmpty) return null;
+            AnchorCollection<int> b = new AnchorCollection<int>();
+            foreach (var i in a)
+            {
+                // Each column run is collapsed to the value of its first entry.
+                b.AddSpan(i.Start, i.Count, i.Entries[0].Value, true);
+            }
+            return b;
+        }
+
+        public void WriteToSheet(Worksheet3 a, ParserOptions b, bool c, CancellationToken d)
+        {            
+            TemplateContext x = new TemplateContext(a.Workbook as SpreadsheetDocument, b.PreserveStyles);
+            this.targetRegion = x.Regions.Add(a.Name);
+            this.targetRegion.SourceSheet = this.SourceSheet as Worksheet2;
+            this.targetRegion.TargetSheet = a as Worksheet2;
+
+            List<PictureInfo.PictureSource> shapes = new List<PictureInfo.PictureSource>();
+            // Row/column index maps come from the source sheet. They are normalized before being
+            // remapped through the gaps.
+            AnchorCollection<int> rowIndexes = (this.SourceSheet.Charts as SheetModel).GetRowIndexMap();
+            if (rowIndexes != null) rowIndexes.Normalize();
+            AnchorCollection<int> columnIndexes = (this.SourceSheet.Charts as SheetModel).GetColumnIndexMap();
+            if (columnIndexes != null) columnIndexes.Normalize();
+            AnchorCollection<int> rowCellTypes = null;
+            AnchorCollection<int> rowCellStyles = null;
+            AnchorCollection<int> columnCellTypes = null;
+            AnchorCollection<int> columnCellStyles = null;
+
+            if (b.PreserveStyles && !b.SkipRegionStyles)
+            {
+                rowCellTypes = GetFirstEntries(((Worksheet2)this.SourceSheet).CellTypes.Rows.Map);
+                rowCellStyles = GetFirstEntries(((Worksheet2)this.SourceSheet).CellStyles.Rows.Map);
+                columnCellTypes = CollectEntries(((Worksheet2)this.SourceSheet).CellTypes.Columns.Map);
+                columnCellStyles = CollectEntries(((Worksheet2)this.SourceSheet).CellStyles.Columns.Map);
+            }
+
+            // Processors run before any row or column data is copied, and they see the final gap
+            // maps.
+            ApplyProcessors(this.SourceSheet, a);
+
+            if (this.rowGaps != null && this.rowGaps.Count > 0)
+            {
+                var srcData = this.SourceSheet.RowInfo as RowModel;
+                var dstData = a.RowInfo as RowModel;
+                foreach (var i in this.rowGaps)
+                {
+                    // Copies the Count source rows that start at Start - Value to target row
+                    // Start. This is the same source/target relation the constructor uses when it
+                    // builds the size indexes.
+                    srcData.Copy(i.Start - i.Value, i.Count, i.Start, dstData);
+                }
+                if (rowIndexes != null && rowIndexes.Count > 0)
+                {
+                    // Every gap reads from an unchanged clone and writes into the live map.
+                    // Because of this, a later gap never reads a value that an earlier gap has
+                    // already moved.
+                    AnchorCollection<int> cp = rowIndexes.Clone();
+                    foreach (var i in this.rowGaps)
+                    {
+                        cp.CopyRange(i.Start - i.Value, i.Count, i.Start, i.Count, rowIndexes);
+                    }
+                }
+                if (rowCellTypes != null && rowCellTypes.Count > 0)
+                {
+                    AnchorCollection<int> cp = rowCellTypes.Clone();
+                    foreach (var i in this.rowGaps)
+                    {
+                        cp.CopyRange(i.Start - i.Value, i.Count, i.Start, i.Count, rowCellTypes);
+                    }
+                }
+                if (rowCellStyles != null && rowCellStyles.Count > 0)
+                {
+                    AnchorCollection<int> cp = rowCellStyles.Clone();
+                    foreach (var i in this.rowGaps)
+                    {
+                        cp.CopyRange(i.Start - i.Value, i.Count, i.Start, i.Count, rowCellStyles);
+                    }
+                }
+            }
+            if (rowCellTypes != null && rowCellTypes.Count > 0)
+            {
+                foreach (var i in rowCellTypes)
+                {
+                    // The region style is looked up by the remapped index and applied across the
+                    // whole row span. The width argument is 1 because row regions are keyed by row
+                    // only.
+                    CellStyle newRowRegionStyle = ((Worksheet2)this.SourceSheet).CellTypes.Rows.GetItem(i.Value);
+                    ((Worksheet2)a).CellTypes.Rows.Add(new CellRange5(i.Start, 0, i.Count, 1), newRowRegionStyle);
+                }
+            }
+            if (rowCellStyles != null && rowCellStyles.Count > 0)
+            {
+                foreach (var i in rowCellStyles)
+                {
+                    CellStyleOptions newRowRegionStyle = ((Worksheet2)this.SourceSheet).CellStyles.Rows.GetItem(i.Value);
+                    ((Worksheet2)a).CellStyles.Rows.Add(new CellRange5(i.Start, 0, i.Count, 1), newRowRegionStyle);
+                }
+            }
+
+            if (this.columnGaps != null && this.columnGaps.Count > 0)
+            {
+                var srcData = this.SourceSheet.ColumnInfo as RowModel;
+                var dstData = a.ColumnInfo as RowModel;
+                foreach (var i in this.columnGaps)
+                {
+                    srcData.Copy(i.Start - i.Value, i.Count, i.Start, dstData);
+                }
+                if (columnIndexes != null && columnIndexes.Count > 0)
+                {
+                    AnchorCollection<int> cp = columnIndexes.Clone();
+                    foreach (var i in this.columnGaps)
+                    {
+                        cp.CopyRange(i.Start - i.Value, i.Count, i.Start, i.Count, columnIndexes);
+                    }
+                }
+                if (columnCellTypes != null && columnCellTypes.Count > 0)
+                {
+                    AnchorCollection<int> cp = columnCellTypes.Clone();
+                    foreach (var i in this.columnGaps)
+                    {
+                        cp.CopyRange(i.Start - i.Value, i.Count, i.Start, i.Count, columnCellTypes);
+                    }
+                }
+                if (columnCellStyles != null && columnCellStyles.Count > 0)
+                {
+                    AnchorCollection<int> cp = columnCellStyles.Clone();
+                    foreach (var i in this.columnGaps)
+                    {
+                        cp.CopyRange(i.Start - i.Value, i.Count, i.Start, i.Count, columnCellStyles);
+                    }
+                }
+            }
+            if (columnCellTypes != null && columnCellTypes.Count > 0)
+            {
+                foreach (var i in columnCellTypes)
+                {
+                    // The column counterpart: the style is applied over i.Count columns, with
+                    // height 1.
+                    CellStyle newColRegionStyle = ((Worksheet2)this.SourceSheet).CellTypes.Columns.GetItem(i.Value);
+                    ((Worksheet2)a).CellTypes.Columns.Add(new CellRange5(0, i.Start, 1, i.Count), newColRegionStyle);
+                }
+            }
+            if (columnCellStyles != null && columnCellStyles.Count > 0)
+            {
+                foreach (var i in columnCellStyles)
+                {
+                    CellStyleOptions newColRegionStyle = ((Worksheet2)this.SourceSheet).CellStyles.Columns.GetItem(i.Value);
+                    ((Worksheet2)a).CellStyles.Columns.Add(new CellRange5(0, i.Start, 1, i.Count), newColRegionStyle);
+                }
+            }
+            RangeMap<int> mergeSpanBegins = (this.SourceSheet.Charts as SheetModel).GetMergeIndexMap();
+            if (mergeSpanBegins != null && !mergeSpanBegins.IsEmpty)
+            {
+                RangeMap<int> newMergeSpanBegins = new RangeMap<int>();
+                if (columnIndexes != null && columnIndexes.Count > 0)
+                {
+                    foreach (var i in columnIndexes)
+                    {
+                        // int.MaxValue makes each entry cover the whole opposite axis. A column
+                        // entry applies to every row, and a row entry applies to every column.
+                        newMergeSpanBegins.Add(new CellRange5(0, i.Start, int.MaxValue, i.Count), i.Value);
+                    }
+                }
+                if (rowIndexes != null && rowIndexes.Count > 0)
+                {
+                    foreach (var i in rowIndexes)
+                    {
+                        newMergeSpanBegins.Add(new CellRange5(i.Start, 0, i.Count, int.MaxValue), i.Value);
+                    }
+                }
+                if (spanLayout != null)
+                {
+                    foreach (var i in spanLayout.Entries)
+                    {
+                        if (i.Kind == CellSpanLayout.EntryKind.OverFlow)
+                            newMergeSpanBegins.Remove(i.Range);
+                    }
+                }
+                (a.Charts as SheetModel).SetMergeIndexMap(newMergeSpanBegins);
+            }
+
+            var shapeList1 = new List<LayoutGroup>();
+            var deletedRows = new CellRefSet();
+            var deletedColumns = new CellRefSet();
+            var activeX = new CalcOperand();
+
+            // Tables must be collected and created before any region is filled. Filling writes
+            // into those table ranges.
+            foreach (var i in rootLayout.Children)
+            {
+                this.CollectTables(i);
+            }
+
+            this.CopyTables(a);
+
+            foreach (LayoutGroup i in rootLayout.Links)
+            {
+                this.FillGroup(i, a, shapeList1, deletedRows, deletedColumns, activeX, b.AllowCellEdit, d, c, shapes);
+            }
+            // In document layout the worksheet-level scope is instead copied once per span entry,
+            // shifted to each placed range.
+            if (b.Layout != ParserOptions.LayoutKind.Document && rootLayout.rangeMapper != null)
+            {
+                TemplateSpread.TemplateRegion s = rootLayout.Element.Worksheet.Duplicate();
+                s.ApplyTemplateScope(rootLayout.rangeMapper);
+                this.targetRegion.CopyFrom(s);
+            }
+            if (this.spanLayout != null && rootLayout.Element.Worksheet != null)
+            {
+                foreach (CellSpanLayout.LayoutEntry item in spanLayout.Entries)
+                {
+                    if (item.Kind != CellSpanLayout.EntryKind.OverFlow)
+                    {
+                        TemplateSpread.TemplateRegion clone = rootLayout.Element.Worksheet.CloneForRange(item.Anchor);
+                        // Shift = placed position minus template anchor, so every cloned item
+                        // lands relative to its own span.
+                        clone.ShiftAll(item.Range.Row - item.Anchor.Row, item.Range.Column - item.Anchor.Column);
+                        targetRegion.CopyFrom(clone);
+                    }
+                }
+            }
+            // Overwrite groups are filled last, so they write over content the normal fill has
+            // already placed.
+            foreach (var i in shapeList1)
+            {
+                this.FillOverwriteGroup(i, a, shapes);
+            }
+
+            foreach (TableDefinition table in ((Worksheet2)a).Tables.Tables)
+            {
+                if (table.ShowHeaderRow)
+                {
+                    CellRange5 bound = table.Range;
+                    // Header cells are written again from the target region's data, so header text
+                    // reflects the filled values rather than the table's own defaults.
+                    for (var row = bound.StartColumn; row < bound.EndColumn; row++)
+                    {
+                        object temp = targetRegion.GetDataValue(bound.Row, row);
+                        if (temp != null)
+                        {
+                            a.SetCellValue(bound.Row, row, temp);
+                        }
+                    }
+                }
+            }
+            // The region must be detached before pivot tables and pictures are added, because
+            // those write straight to the sheet.
+            targetRegion.Detach((Worksheet2)a);
+            targetRegion = null;
+            if (c)
+            {
+                CopyPivotTables(a);
+            }
+            // clear
+            ((Worksheet2)sourceSheet).NameMap = new Dictionary<string, string>();
+            ((Worksheet2)a).Book.Pictures.TableSlicerCaches.Clear();
+            ((Worksheet2)a).Merges.Items.Clear();
+            List<PictureInfo> list = new List<PictureInfo>();
+            int zOrder = 0;
+            foreach (PictureInfo.PictureSource i in shapes)
+            {
+                if (i is PictureInfo.LinkedPicture linked)
+                {
+                    foreach (Shape2 j in linked.Link.Drawings)
+                    {
+                        list.Add(new PictureInfo(j.Top, zOrder++, j, linked));
+                    }
+                }
+                else if (i is PictureInfo.EmbeddedPicture embedded)
+                {
+                    list.Add(new PictureInfo(0, zOrder++, null, embedded));
+                }
+            }
+
+            if (list.Count > 0)
+            {
+                var propIter = list.Where(o => o.Source is PictureInfo.LinkedPicture)
+                    .OrderBy(o => o.Top)
+                    .ThenBy(o => o.ZIndex).GetEnumerator();
+
+                // Linked-picture slots are refilled in Top/ZIndex order, while embedded pictures
+                // keep their slots. For example, with [link(top 50), embedded, link(top 10)], the
+                // order becomes [link10, embedded, link50].
+                foreach (PictureInfo i in (from p in list select (p.Source is PictureInfo.EmbeddedPicture || !propIter.MoveNext()) ? p : propIter.Current).ToList())
+                {
+                    if (i.Source is PictureInfo.LinkedPicture linked)
+                    {
+                        this.CopyDrawing(a, linked.Link, linked.IsExternal, i.Shape);
+                    }
+                    else if (i.Source is PictureInfo.EmbeddedPicture embedded)
+                    {
+                        // Embedded images are added from their raw bytes at the positions that
+                        // were precomputed in AddCellPicture.
+                        using (MemoryStream m = new MemoryStream(embedded.Data))
+                        {
+                            a.AddPicture(m, embedded.FileName, embedded.Left, embedded.Top, embedded.Width, embedded.Height);
+                        }
+                    }
+                }
+            }
+
+            if (!activeX.IsEmpty)
+            {
+                var nos = new List<CellRange5>();
+                foreach (var i in activeX.GetRanges())
+                {
+                    nos.Add(i);
+                }
+                // Cells that fall under removed FirstPage/LastPage regions are cleared as a whole.
+                a.SetRangesValue(nos, PartKinds.All, true);
+            }
+
+            // Shapes are removed before rows and columns change visibility, while their anchors
+            // still name the positions that were recorded.
+            this.DeleteShapesInRanges(a, deletedRows, deletedColumns, activeX);
+
+            // Spans are processed from last to first, so that each span's start index is acted on
+            // from the end backward.
+            for (int i = deletedRows.Count - 1; i >= 0; i--)
+            {
+                var span = deletedRows.Items[i];
+                a.HideColumns(span.Start, span.Count, false);
+            }
+            for (int i = deletedColumns.Count - 1; i >= 0; i--)
+            {
+                var span = deletedColumns.Items[i];
+                a.ShowColumns(span.Start, span.Count, false);
+            }
+
+            // These copies run only when c is set. They all map source ranges through rootLayout,
+            // so they depend on the fill being complete.
+            if (c)
+            {
+                CopySparklines(a);
+                CopyConditionalFormats(a);
+                CopyDataValidations(a);
+                RefreshTrackedCells(a);
+                CopyAutoFilter(a);
+
+                RefreshSlicerCaches(a);
+            }
+        }
+
+        private void RefreshSlicerCaches(Worksheet3 a)
+        {   
+            Worksheet2 sheet = (Worksheet2)a;
+            var items = sheet.Book.Charts.SlicerCaches;
+            for (var cnt = 0; cnt < items.Count; cnt++)
+            {
+                SlicerCache3 cache = items[cnt] as SlicerCache3;
+                var series = cache.Tables;
+                // The sort state follows the name of the first linked table's cache.
+                if (cache.SortState != null && series != null && series.Count >= 1)
+                    cache.SortState.Source = series[0].cache.SourceName;
+            }
+
+            var items1 = sheet.Book.Pictures.TableSlicerCaches;
+            for (var i = 0; i < items1.Count; i++)
+            {
+                SlicerCache4 tableCache = items1[i] as SlicerCache4;
+                if (tableCache.Filter != null)
+                {
+                    // Table slicer caches that have a filter are unlinked from any pivot table.
+                    tableCache.PivotTable = null;
+                }
+            }
+        }
+
+        void ApplyProcessors(Worksheet3 a, Worksheet3 b)
+        {
+            if (this.RootNode.Element.Worksheet == null)
+            {
+                return;
+            }
+            foreach (RegionProcessor item in this.RootNode.Element.Worksheet.Processors)
+            {
+                item.Process(a, b, this.rowGaps, this.columnGaps);
+            }
+        }
+
+        public void DeleteShapesInRanges(Worksheet3 a, CellRefSet rp, CellRefSet cp, CalcOperand n)
+        {
+            // Returns early when nothing was recorded for deletion, which skips the walk over
+            // every shape.
+            if (cp.Count == 0 && rp.Count == 0 && n.IsEmpty) return;
+            ShapeCollection shapes = a.Shapes as ShapeCollection;
+            List<Shape2> toDeletes = new List<Shape2>();
+            foreach (Shape2 item in shapes)
+            {
+                int leftCol = item.LeftColumn;
+                int topRow = item.TopRow;
+                // A shape is matched by its top-left anchor cell only. A shape that merely
+                // overlaps a deleted range is kept.
+                if (rp.Contains(topRow) || cp.Contains(leftCol) || n.Contains(topRow, leftCol))
+                {
+                    toDeletes.Add(item);
+                }
+            }
+            foreach (Shape2 item in toDeletes)
+            {
+                item.Delete(true);
+            }
+        }
+
+        public void RestoreChartShapes(Worksheet3 a, SheetTemplateWriter b)
+        {
+            foreach (var i in this.chartShapes)
+            {
+                foreach (ChartShape j in i.Value)
+                {
+                    // Every stored chart is remapped against the root of writer b, not against the
+                    // slice it was cloned for.
+                    this.RemapChartSeries(a, new RangeSlice(b.RootNode), j);
+                }
+            }
+        }
+
+        void CopyTables(Worksheet3 a)
+        {
+            if (this.tableLayouts.Count == 0)
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, Tuple<List<TemplateRegion>, UniqueList<ReportNode>>> i in this.tableLayouts)
+            {
+                if (i.Value != null)
+                {
+                    if (i.Value.Item1 != null && i.Value.Item2 != null)
+                    {
+                        HashSet<CellRange5> boundSet = new HashSet<CellRange5>();
+                        HashSet<TemplateRegion> parentSet = new HashSet<TemplateRegion>();
+                        // Only the first distinct element tagged for this table decides which
+                        // layouts produce a table range.
+                        ReportNode item =  i.Value.Item2.First();
+                        foreach (TemplateRegion j in i.Value.Item1)
+                        {
+                            if (object.ReferenceEquals(j.Element, item))
+                            {
+                                // The table range is grouped by the nearest upper neighbour, then
+                                // the lower one, then the region itself. Each parent yields one
+                                // table, so duplicates are skipped.
+                                TemplateRegion parentLayout = j.Upper == null ? (j.Lower == null ? j: j.Lower) : j.Upper;
+                                if (!parentSet.Contains(parentLayout))
+                                {
+                                    parentSet.Add(parentLayout);
+                                    List<TemplateRegion> lay = WorkbookTemplateProcessor.GetCellsForGroups(parentLayout, i.Value.Item2.ToList());
+                                    boundSet.Add(GetTableBounds(lay, a));
+                                }
+                            }
+                        }
+                        foreach (CellRange5 j in boundSet)
+                        {
+                            TableDefinition output = (a.Tables as TableContainer).AddTable(j);
+                            TableDefinition source = (this.sourceSheet.Tables as TableContainer).Tables[i.Key];
+                            // The source name is reused only while it is free in the workbook.
+                            // Otherwise the name assigned by AddTable stays.
+                            if (!a.Workbook.CellMap.TableNames.Exists(source.Name))
+                            {
+                                output.Name = source.Name;
+                            }
+                            
+                            output.SortState = source.SortState.Clone();
+                            output.Comment = source.Comment;
+                            output.TableStyle = source.TableStyle;
+                            output.HeaderRowCount = source.HeaderRowCount;
+                            output.TotalsRowCount = source.TotalsRowCount;
+                            output.ShowTotals = source.ShowTotals;
+                            output.ShowFirstColumn = source.ShowFirstColumn;
+                            output.ShowLastColumn = source.ShowLastColumn;
+                            output.ShowRowStripes = source.ShowRowStripes;
+                            output.ShowColumnStripes = source.ShowColumnStripes;
+                            output.HeaderRowFormatId = source.HeaderRowFormatId;
+                            output.DataFormatIndex = source.DataFormatId;
+                            output.TotalsRowFormatId = source.TotalsRowFormatId;
+                            output.HeaderRowBorderFormatId = source.HeaderRowBorderFormatId;
+                            output.TableBorderFormatId = source.TableBorderFormatId;
+                            output.ShowHeaderRow = source.ShowHeaderRow;
+                            output.TotalsRowBorderFormatId = source.TotalsRowBorderFormatId;
+                            output.HeaderRowStyleName = source.HeaderRowStyleName;
+                            output.DataStyleName = source.DataStyleName;
+                            output.TotalsRowStyleName = source.TotalsRowStyleName;
+                            output.TableType = source.TableType;
+                            output.InsertRow = source.InsertRow;
+                            output.InsertRowShift = source.InsertRowShift;
+                            output.Published = source.Published;
+                            output.ConnectionId = source.ConnectionId;
+                            output.IsQueryTable = source.IsQueryTable;
+                            output.AltText = source.AltText;
+                            output.ConnectionId = source.ConnectionId;
+                            output.AltTextSummary = source.AltTextSummary;
+                            output.ShowAutoFilter = source.ShowAutoFilter;
+                            output.ExtensionData = source.ExtensionData;
+                            output.AutoFilter = source.AutoFilter.CloneFor(output);
+                            // Columns are copied by index. This assumes the new table has at least
+                            // as many columns as the source.
+                            for (int n = 0; n < source.Columns.Count; n++)
+                            {
+                                TableColumn newColumn = output.Columns[n];
+                                TableColumn oldColumn = source.Columns[n];
+                                newColumn.CopyFrom(oldColumn);
+                            }
+                            // Refresh runs after every property is set, so the table reflects the
+                            // copied settings.
+                            output.Refresh();
+                        }
+                    }
+                }
+            }
+        }
+        void CopyPivotTables(Worksheet3 a)
+        {
+            PivotSheet workbookData = (PivotSheet)a.Conditions;
+            // Pivot tables on the target are all dropped and rebuilt from the source.
+            workbookData.Tables.Clear();
+            foreach (PivotTableModel item in ((Worksheet2)this.sourceSheet).Conditions.Tables)
+            {
+                CalcOperand cv = new CalcOperand();
+                // Each pivot table is moved to wherever its top-left source cell ends up after
+                // expansion.
+                cv.Add(new CellRange5(item.TopRow, item.LeftCol, 1, 1));
+                CellRange5 target = rootLayout.CollectRanges(cv, true, null).Bounds;
+                PivotTableModel table2 = item.Clone();
+                table2.TopRow = target.Row;
+                table2.LeftCol = target.Column;
+                ((DocumentBase)table2).Parent = null;
+                table2.Host = a;
+                workbookData.Tables.Add(table2);
+                ((Worksheet2)a).Unmerge(new List<CellRange5>() { table2.DataRange });
+                ((Worksheet2)this.sourceSheet).Copy(item.DataRange, table2.DataRange, (Worksheet2)a, PasteType.Values | PasteType.NumberFormats);
+            }
+        }
+
+        private void CopyConditionalFormats(Worksheet3 a)
+        {
+            foreach (IValueRow item in ((ConditionalFormatCollection)this.sourceSheet.ConditionalFormats).GetRules())
+            {
+                if (item is ConditionalFormat2 shape)
+                {
+                    // Rules whose ranges map to nothing are dropped.
+                    CalcOperand loc = rootLayout.CollectRanges(shape.Range, true, null);
+                    if (!loc.IsEmpty)
+                    {
+                        ConditionalFormat2 c = shape.Clone();
+                        c.Ranges = loc;
+                        CellRange5 newPos = loc.Bounds;
+                        CellRange5 oldPos = shape.Range.Bounds;
+                        // Formula references are stored relative to the rule's top-left. They are
+                        // rebased from the old bounds to the new ones.
+                        if (c is CellValueRule arrow)
+                        {
+                            if (arrow.Formulas != null)
+                            {
+                                if (arrow.Formulas.Count >= 1)
+                                    this.ShiftConditionalFormats(arrow.Formulas[0], oldPos, newPos, a);
+                                if (arrow.Formulas.Count >= 2)
+                                    this.ShiftConditionalFormats(arrow.Formulas[1], oldPos, newPos, a);
+                            }
+                        }
+                        if (c is BlankOrErrorRule arrow2)
+                        {
+                            if (arrow2.Formula != null)
+                            {
+                                this.ShiftConditionalFormats(arrow2.Formula, oldPos, newPos, a);
+                            }
+                        }
+                        ((ConditionalFormatCollection)a.ConditionalFormats).Rules.Add(c);
+                    }
+                }
+
+            }
+        }
+
+        private void CopyAutoFilter(Worksheet3 a)
+        {
+            var sheetBase = ((Worksheet2)this.sourceSheet).Hyperlinks;
+            if (sheetBase.AutoFilterMode)
+            {
+                var af1 = ((Worksheet2)a).Hyperlinks;
+                af1.AutoFilterMode = true;
+
+                var af0 = sheetBase.AutoFilter;
+                var pane = new CalcOperand();
+                pane.Add(af0.Range);
+                var paneToChange = rootLayout.CollectRanges(pane, true, null);
+                if (!paneToChange.IsEmpty)
+                {
+                    var af = af1.AutoFilter;
+                    af.Range = paneToChange.Bounds;
+                    af.IsDirty = af0.IsDirty;
+
+                    if (af0.Items != null)
+                    {
+                        af.Items = new List<FilterColumn>();
+                        foreach (var i in af0.Items)
+                        {
+                            af.Items.Add(i.Clone());
+                        }
+                    }
+                    if (af0.Definition != null)
+                    {
+                        af.Definition = af0.Definition.Clone();
+                        ((DocumentBase)af.Definition).Parent = af;
+                    }
+                    if (af0.Flags != null)
+                    {
+                        af.Flags = af0.Flags.Clone();
+                    }
+                }
+            }
+        }
+
+        public void ShiftConditionalFormats(ValidationValue a, CellRange5 b, CellRange5 c, Worksheet3 d)
+        {
+            ConditionalFormula formulas = (ConditionalFormula)a.GetParsedFormula(d.Formulas);
+            if (formulas != null)
+            {
+                foreach (CellReferenceToken formula in formulas.Formula.GetNodes<CellReferenceToken>())
+                {
+                    CellReference refer = formula.Reference;
+                    CellReference target = new CellReference();
+                    // Relative parts are turned into absolute template positions by adding the old
+                    // origin b. The position is then resolved through the layout and made relative
+                    // again to the new origin c. For example, a relative row 1 with b.Row 4 gives
+                    // template row 5. If that row lands on row 12 and c.Row is 10, the stored row
+                    // becomes 2.
+                    target.StartRow = refer.IsRowRelative ? refer.StartRow + b.Row : refer.StartRow;
+                    target.StartColumn = refer.IsColumnRelative ? refer.StartColumn + b.Column : refer.StartColumn;
+                    target.SheetName = refer.SheetName;
+                    // The lookup target is always given as a single cell, with row and column
+                    // flags set.
+                    target.Flags = CellReferenceFlags.Row | CellReferenceFlags.Column;
+
+                    var targetList = this.rootLayout.ResolveReferences(null, target, false, false, false);
+                    // References that resolve to nothing keep their original values.
+                    if (targetList.Count > 0)
+                    {
+                        target = targetList[0];
+
+                        int h = refer.RowCount;
+                        int w = refer.ColumnCount;
+                        refer.StartRow = refer.IsRowRelative ? target.StartRow - c.Row : target.StartRow;
+                        refer.StartColumn = refer.IsColumnRelative ? target.StartColumn - c.Column : target.StartColumn;
+                        // A range keeps its original height and width from the new start. The end
+                        // is relative only if the end was relative before.
+                        if ((refer.Flags & CellReferenceFlags.Range) == CellReferenceFlags.Range)
+                        {
+                            refer.EndRow = refer.IsLastRowRelative ? target.StartRow + h - 1 - c.Row : target.StartRow + h - 1;
+                            refer.EndColumn = refer.IsLastColumnRelative ? target.StartColumn + w - 1 - c.Column : target.StartColumn + w - 1;
+                        }
+                        formula.Reference = refer;
+                    }
+                }
+                formulas.Rebuild();
+                // The formula's base moves to the new top-left, to match the rebased references.
+                a.Row = c.Row;
+                a.Column = c.Column;
+            }
+        }
+
+        private void CopySparklines(Worksheet3 a)
+        {
+            if (this.cellLayouts.Count == 0)
+            {
+                return;
+            }
+            foreach (SparklineGroup c in ((SparklineGroupCollection)this.sourceSheet.SparklineGroups).Groups)
+            {
+                SparklineGroup sheetToChange = c.CloneTo(a.SparklineGroups as SparklineGroupCollection);
+                sheetToChange.Sparklines.Clear();
+                foreach (Sparkline2 item in c.Sparklines)
+                {
+                    CalcOperand p1 = new CalcOperand();
+                    p1.Add(item.Location);
+                    CalcOperand changedPn = rootLayout.CollectRanges(p1, true, null);
+                    CellReference orgV = item.DataRange;
+                    bool sameContainerRef = false;
+                    // References with no sheet or with the source sheet are treated as local. An
+                    // explicit source name is renamed to the target.
+                    if (orgV.SheetName == null || this.sourceSheet.Name == orgV.SheetName)
+                    {
+                        sameContainerRef = true;
+                        if (orgV.SheetName != null)
+                        {
+                            orgV.SheetName = a.Name;
+                        }
+                        
+                    }
+                    var referTemp = orgV;
+                    CellReference shifted = new CellReference();
+                    // Converts the data range into template coordinates by adding the sparkline's
+                    // own location on the relative parts.
+                    shifted.StartRow = referTemp.IsRowRelative ? referTemp.StartRow + item.Location.Row : referTemp.StartRow;
+                    shifted.StartColumn = referTemp.IsColumnRelative ? referTemp.StartColumn + item.Location.Column : referTemp.StartColumn;
+                    shifted.EndRow = referTemp.IsLastRowRelative ? referTemp.EndRow + item.Location.Row : referTemp.EndRow;
+                    shifted.EndColumn = referTemp.IsLastColumnRelative ? referTemp.EndColumn + item.Location.Column : referTemp.EndColumn;
+                    foreach (CellRun subP in changedPn)
+                    {
+                        for (int m = subP.Start; m < subP.End; m++)
+                        {
+                            foreach (IndexSpan pp in subP.Spans)
+                            {
+                                for (int n = pp.Start; n < pp.End; n++)
+                                {
+                                    // cellLayouts is keyed by (row, column) offsets. Only regions
+                                    // recorded exactly at this cell produce sparklines.
+                                    if (this.cellLayouts.TryGetValue((n, m), out List<TemplateRegion> hits))
+                                    {
+                                        foreach (TemplateRegion hit in hits)
+                                        {
+                                            if (hit.RowOffset == n && hit.ColumnOffset == m)
+                                            {
+                                                if (hit.NestedLayout != null)
+                                                {
+                                                    // Repeated regions create one sparkline per repeat
+                                                    // slice l, each with its own expanded data range.
+                                                    for (int l = 0; l < hit.NestedLayout.Count; l++)
+                                                    {
+                                                        RangeSlice sr = new RangeSlice(hit, l, 1);
+                                                        var fv = sr.ExpandReferences(shifted, false, false, sameContainerRef);
+                                                        if (fv.Count > 0)
+                                                        {
+                                                            Sparkline2 formula = item.Clone(null);
+                                                            formula.Location = new CellRange5(n, m, 1, 1);
+                                                            formula.DataRange = BuildSparklineReference(referTemp, n, m, fv);
+                                                            sheetToChange.Sparklines.Add(formula);
+                                                        }
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    var list = hit.ResolveReferences(null, shifted, false, false, sameContainerRef);
+                                                    if (list.Count > 0)
+                                                    {
+                                                        Sparkline2 formula = item.Clone(null);
+                                                        formula.Location = new CellRange5(n, m, 1, 1);
+                                                        formula.DataRange = BuildSparklineReference(referTemp, n, m, list);
+                                                        sheetToChange.Sparklines.Add(formula);
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                (a.SparklineGroups as SparklineGroupCollection).Groups.Add(sheetToChange);
+            }
+        }
+
+        /// <summary>
+        /// Builds the new data reference from the union of resolved ranges. Relative parts are
+        /// stored relative to the sparkline cell (b, c).
+        /// </summary>
+        private static CellReference BuildSparklineReference(CellReference a, int b, int c, List<CellReference> d)
+        {
+            CellReference result = a;
+             CellRange5 lo = new CellRange5(d[0].StartRow, d[0].StartColumn, d[0].RowCount, d[0].ColumnCount);
+             foreach (CellReference i in d)
+             {
+                 lo.ExpandTo(new CellRange5(i.StartRow, i.StartColumn, i.RowCount, i.ColumnCount));
+             }
+
+             result.StartRow = a.IsRowRelative ? lo.Row - b: lo.Row;
+             result.StartColumn = a.IsColumnRelative ? lo.Column - c: lo.Column;
+             // If the source was one row high, a relative start also makes the end relative, so
+             // that the widened range stays consistent.
+             if (a.RowCount > 1)
+             {
+                 result.EndRow = a.IsLastRowRelative ? lo.Row + lo.RowCount - 1 - b: lo.Row + lo.RowCount - 1;
+             }
+             else
+             {
+                 result.EndRow = a.IsRowRelative ? lo.Row + lo.RowCount - 1 - b: lo.Row + lo.RowCount - 1;
+                 if (a.IsRowRelative)
+                     result.Flags |= CellReferenceFlags.LastRowIsRelative;
+             }
+             if (a.ColumnCount > 1)
+             {
+                 result.EndColumn = a.IsLastColumnRelative ? lo.Column + lo.ColumnCount - 1 - c: lo.Column + lo.ColumnCount - 1;
+             }
+             else
+             {
+                 result.EndColumn = a.IsColumnRelative ? lo.Column + lo.ColumnCount - 1 - c : lo.Column + lo.ColumnCount - 1;
+                 if (a.IsColumnRelative)
+                     result.Flags |= CellReferenceFlags.LastColumnIsRelative;
+             }
+
+             // Sparkline data must be one row or one column. When the union is 2D, a sparkline
+             // below the data keeps a single column; otherwise it keeps a single row.
+             if (result.RowCount > 1 && result.ColumnCount > 1)
+             {
+                 if (b > lo.Row + lo.RowCount - 1)
+                 {
+                     if (result.IsColumnRelative == result.IsLastColumnRelative)
+                     {
+                         result.EndColumn = result.StartColumn;
+                     }
+                     else
+                     {
+                         // When start and end relativity differ, the end is recomputed in the
+                         // opposite mode from the start so it points at lo's column.
+                         result.EndColumn = result.IsColumnRelative ? lo.Column : (lo.Column - c);
+                     }
+                 }
+                 else
+                 {
+                     if (result.IsRowRelative == result.IsLastRowRelative)
+                     {
+                         result.EndRow = result.StartRow;
+                     }
+                     else
+                     {
+                         result.EndRow = result.IsRowRelative ? lo.Row : (lo.Row - b);
+                     }
+                 }
+             }
+             return result;
+        }
+
+        private void RefreshTrackedCells(Worksheet3 a)
+        {
+            if (this.trackedRanges.Count == 0)
+            {
+                return;
+            }
+            foreach (KeyValuePair<TemplateRegion, CalcOperand> i in this.trackedRanges)
+            {
+                CellRange5 changedPn = i.Value.Bounds;
+                if (changedPn.Row != 0)
+                {
+                    a.GetCellValue(changedPn.EndRow, changedPn.EndColumn);
+                    if (i.Key.NestedLayout != null)
+                    {
+                        // Repeat j sits Step * j cells away, down the rows for W and across the
+                        // columns otherwise.
+                        for (int j = 1; j < i.Key.NestedLayout.Count; j++)
+                        {
+                            int r = changedPn.EndRow;
+                            int c = changedPn.EndColumn;
+                            if (i.Key.NestedLayout.Direction == ExpansionDirection.W)
+                            {
+                                r = changedPn.EndRow + i.Key.NestedLayout.Step * j;
+                            }
+                            else
+                            {
+                                c = changedPn.EndColumn + i.Key.NestedLayout.Step * j;
+                            }
+                            a.GetCellValue(r, c);
+                        }
+                    }
+                }
+                if (changedPn.Column != 0)
+                {
+                    a.GetCellFormula(changedPn.EndColumn, changedPn.EndRow);
+                    if (i.Key.NestedLayout != null)
+                    {
+                        for (int j = 1; j < i.Key.NestedLayout.Count; j++)
+                        {
+                            int r = changedPn.EndRow;
+                            int c = changedPn.EndColumn;
+                            if (i.Key.NestedLayout.Direction == ExpansionDirection.W)
+                            {
+                                r = changedPn.EndRow + i.Key.NestedLayout.Step * j;
+                            }
+                            else
+                            {
+                                c = changedPn.EndColumn + i.Key.NestedLayout.Step * j;
+                            }
+                            a.GetCellFormula(c, r);
+                        }
+                    }
+                }
+            }
+        }
+
+        private void CopyDataValidations(Worksheet3 a)
+        {
+            foreach (DataValidationRule item in ((DataValidationList)this.sourceSheet.DataValidations).Rules)
+            {
+                // Validation ranges are mapped as a grid. Rules with no mapped cells are not
+                // copied.
+                CalcOperand p = rootLayout.CollectRanges(item.Ranges.ToGrid(), true, null);
+                if (!p.IsEmpty)
+                {
+                    DataValidationRule clone = item.Clone();
+                    if (clone.Formula1 != null)
+                        ShiftConditionalFormats(clone.Formula1, item.Range.Bounds, p.Bounds, a);
+                    if (clone.Formula2 != null)
+                        ShiftConditionalFormats(clone.Formula2, item.Range.Bounds, p.Bounds, a);
+
+                    // Formulas are rebased before Ranges is replaced, because
+                    // ShiftConditionalFormats uses the original bounds.
+                    clone.Ranges = CellRangeList.FromGrid(p);
+                    ((DataValidationList)a.DataValidations).Rules.Add(clone);
+                }
+            }
+        }
+
+        private void CollectTables(TemplateRegion a)
+        {
+            // Defined nodes are passed through. Only their children can carry table tags.
+            if (a.Element.IsDefined)
+            {
+                foreach (TemplateRegion item in a.Children)
+                {
+                    this.CollectTables(item);
+                }
+                return;
+            }
+            if (a.Element.FillMode == FillMode2.Container)
+            {
+                foreach (KeyValuePair<ReportNode, IList<LayoutGroup>> kvp in a.LinksByElement)
+                {
+                    // Overwrite children are skipped here. They are filled later and never add to
+                    // tables.
+                    if (kvp.Key.FillMode != FillMode2.Overwrite)
+                    {
+                        foreach (LayoutGroup item2 in kvp.Value)
+                        {
+                            foreach (TemplateRegion item3 in item2.Children)
+                            {
+                                this.CollectTables(item3);
+                            }
+                        }
+                    }
+                }
+                return;
+            }
+            string key = a.Element.Tag;
+            if (key != null)
+            {
+                if (!this.tableLayouts.TryGetValue(key, out Tuple<List<TemplateRegion>, UniqueList<ReportNode>> output))
+                {
+                    output = new Tuple<List<TemplateRegion>, UniqueList<ReportNode>>(new List<TemplateRegion>(), new UniqueList<ReportNode>());
+                    this.tableLayouts[key] = output;
+                }
+                output.Item1.Add(a);
+                // TryAdd keeps each element once, even when many of its regions are recorded.
+                output.Item2.TryAdd(a.Element);
+            }
+            foreach (TemplateRegion i in a.Children)
+            {
+                this.CollectTables(i);
+            }
+        }
+
+        private void FillGroup(LayoutGroup a, Worksheet3 b, List<LayoutGroup> c, CellRefSet d, CellRefSet e, CalcOperand f, bool g, CancellationToken h, bool i, List<PictureInfo.PictureSource> j)
+        {
+            foreach (TemplateRegion item in a.Children)
+            {
+                this.FillRegion(item, b, c, d, e, f, g, h, i, j);
+            }
+        }
+
+        private void FillRegion(TemplateRegion a, Worksheet3 b, List<LayoutGroup> c, CellRefSet d, CellRefSet e, CalcOperand f, bool g, CancellationToken h, bool i, List<PictureInfo.PictureSource> j)
+        {
+            // A region reachable through more than one link is filled only once.
+            if (a.Bounds == ExpandState.Filled) return;
+            a.Bounds = ExpandState.Filled;
+            // Cancellation is checked once per region, before any output is written.
+            h.ThrowIfCancellationRequested();
+
+            if (a.Element.IsDefined)
+            {
+                if (a.rangeMapper != null)
+                {
+                    int left = a.rangeMapper.Rows.Map(a.Element.RowIndex);
+                    int top = a.rangeMapper.Columns.Map(a.Element.ColumnIndex);
+                    TemplateSpread.TemplateRegion i2 = a.Element.Worksheet.Duplicate();
+                    i2.ApplyTemplateScope(a.rangeMapper);
+                    i2.ShiftAll(a.Row - left, a.Column - top);
+                    this.targetRegion.CopyFrom(i2);
+                }
+                foreach (LayoutGroup m in a.Links)
+                {
+                    this.FillGroup(m, b, c, d, e, f, g, h, i, j);
+                }
+                return;
+            }
+
+            if (a.Element.Placement != PlacementMode.None)
+            {
+                TemplateRegion top3 = this.FindSheetRegion(a);
+                // FirstPage regions are dropped on every page except ordinal 0. LastPage regions
+                // are dropped on every page except Binding.Row - 1. What gets recorded for
+                // clearing or deleting depends on Sizing.
+                if (top3 != null && (a.Element.Placement == PlacementMode.FirstPage && top3.Ordinal != 0 || a.Element.Placement == PlacementMode.LastPage && top3.Ordinal != top3.Binding.Row - 1))
+                {
+                    CellRange5 item2 = new CellRange5(a.Origin.Row, a.Origin.Column, a.Origin.RowCount, a.Origin.ColumnCount);
+                    if (a.Element.Sizing == NoRepeatAction.DeleteColumns)
+                    {
+                        f.Add(item2);
+                        return;
+                    }
+                    if (a.Element.Sizing == NoRepeatAction.DeleteRows)
+                    {
+                        d.Add(item2.Row, item2.RowCount);
+                        return;
+                    }
+                    e.Add(item2.Column, item2.ColumnCount);
+                    return;
+                }
+            }
+
+            if (a.Element.FillMode == FillMode2.Container)
+            {
+                foreach (KeyValuePair<ReportNode, IList<LayoutGroup>> keyValuePair in a.LinksByElement)
+                {
+                    if (keyValuePair.Key.FillMode == FillMode2.Overwrite)
+                    {
+                        foreach (LayoutGroup item3 in keyValuePair.Value)
+                        {
+                            c.Add(item3);
+                        }
+                    }
+                    else
+                    {
+                        foreach (LayoutGroup item4 in keyValuePair.Value)
+                        {
+                            this.FillGroup(item4, b, c, d, e, f, g, h, i, j);
+                        }
+                    }
+                }
+                return;
+            }
+            int key = a.RowOffset;
+            int key2 = a.ColumnOffset;
+            int rowSpan = a.RowSpan;
+            int columnSpan = a.ColumnSpan;
+            // The merge/style index for the region's top-left is taken from the element's ordinal.
+            this.targetRegion.ShiftMerges(key, key2, a.Element.Ordinal);
+            CellRange5 region = new CellRange5(key, key2, rowSpan, columnSpan);
+            if (a.Element.Region.IsEmpty)
+            {
+                a.Element.Region = region;
+            }
+            else
+            {
+                a.Element.Region.ExpandTo(region);
+            }
+            if (region.RowCount > 1 || region.ColumnCount > 1)
+            {
+                // Pictures are cleared when the region keeps its template size, or when the
+                // element merges.
+                if (region.RowCount == a.Element.RowSpan && region.ColumnCount == a.Element.ColumnSpan || a.Element.Border == GroupMode.Merge)
+                {
+                    this.targetRegion.ClearPictures(region);
+                }
+                // A region is split into repeats only when it grows by whole multiples of the
+                // template span. For example, RowSpan 2 with 6 region rows gives 3 repeats at key,
+                // key+2 and key+4. Only Repeat mode writes the value into each copy.
+                if ((a.Element.Border == GroupMode.Repeat || a.Element.Border == GroupMode.Normal) && a.Element.Direction == ExpansionDirection.W && region.RowCount > a.Element.RowSpan && region.RowCount % a.Element.RowSpan == 0)
+                {
+                    this.FillRepeatedCell(a, key, key2);
+                    int repeatCount = region.RowCount / a.Element.RowSpan;
+                    for (int n = 1; n < repeatCount; n++)
+                    {
+                        int num = key + n * a.Element.RowSpan;
+                        if (a.Element.Border == GroupMode.Repeat)
+                        {
+                            if (a.Element.Items != null && !a.Element.HasSpan)
+                            {
+                                this.targetRegion.SetDataCell(num, key2, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                            }
+                            else
+                            {
+                                this.targetRegion.SetDataValue(num, key2, a.Content);
+                            }
+                        }
+                        this.FillRepeatedCell(a, num, key2);
+                    }
+                }
+                else if ((a.Element.Border == GroupMode.Repeat || a.Element.Border == GroupMode.Normal) && a.Element.Direction == ExpansionDirection.H && region.ColumnCount > a.Element.ColumnSpan && region.ColumnCount % a.Element.ColumnSpan == 0)
+                {
+                    this.FillRepeatedCell(a, key, key2);
+                    int repeatCount = region.ColumnCount / a.Element.ColumnSpan;
+                    for (int n = 1; n < repeatCount; n++)
+                    {
+                        int num = key2 + n * a.Element.ColumnSpan;
+                        if (a.Element.Border == GroupMode.Repeat)
+                        {
+                            if (a.Element.Items != null && !a.Element.HasSpan)
+                            {
+                                this.targetRegion.SetDataCell(key, num, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                            }
+                            else
+                            {
+                                this.targetRegion.SetDataValue(key, num, a.Content);
+                            }
+                        }
+                        this.FillRepeatedCell(a, key, num);
+                    }
+                }
+                for (int n = region.StartRow; n < region.EndRow; n++)
+                {
+                    int num = a.Element.RowIndex + n - region.StartRow;
+                    // Region rows are mapped to template style rows. The first rows match one to
+                    // one, every extra middle row reuses the second-to-last template row, and the
+                    // region's last row always takes the template's last row. For example, with
+                    // template rows 10..12 (EndRow 13) and 6 region rows, the offsets map 0→10,
+                    // 1→11, 2..4→11, 5→12.
+                    if (num >= a.Element.EndRow - 1)
+                    {
+                        if (n == region.EndRow - 1)
+                        {
+                            num = a.Element.EndRow - 1;
+                        }
+                        else
+                        {
+                            // Math.Max keeps one-row templates on RowIndex instead of going above
+                            // it.
+                            num = Math.Max(a.Element.RowIndex, a.Element.EndRow - 2);
+                        }
+                    }
+                    for (int num2 = region.StartColumn; num2 < region.EndColumn; num2++)
+                    {
+                        int num3 = a.Element.ColumnIndex + num2 - region.StartColumn;
+                        if (num3 >= a.Element.EndColumn - 1)
+                        {
+                            if (num2 == region.EndColumn - 1)
+                            {
+                                num3 = a.Element.EndColumn - 1;
+                            }
+                            else
+                            {
+                                // The same clamp for columns.
+                                num3 = Math.Max(a.Element.ColumnIndex, a.Element.EndColumn - 2);
+                            }
+                        }
+                        this.targetRegion.ShiftMerges(n, num2, this.sourceSheet.GetStyleIndex(num, num3));
+                    }
+                }
+            }
+            if (a.Content != null && !(a.Content is DBNull))
+            {
+                if (a.Element.Size != null)
+                {
+                    this.AddCellPicture(b, j, a.Element, a.Content, key, key2, rowSpan, columnSpan);
+                }
+                else if (a.Content is string text && a.Element.IsLast)
+                {
+                    // For this content kind the first character is dropped and the rest is set as
+                    // text.
+                    this.targetRegion.SetDataText(key, key2, text.Substring(1), true, true, new bool?(a.Element.IsFirst));
+                }
+                else if (a.Element.Items != null && !a.Element.HasSpan)
+                {
+                    this.targetRegion.SetDataCell(key, key2, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                }
+                else
+                {
+                    this.targetRegion.SetDataValue(key, key2, a.Content);
+                }
+            }
+            if (a.Element.Context != null)
+            {
+                FormulaArrayContext formula = a.Element.Context.Formula;
+                // In Excel parser mode the formula is written as parsed. Other modes expand
+                // references against the layout first.
+                if (this.Options.ParserMode != ParserMode.Excel)
+                {
+                    formula = formula.Clone();
+                    bool only = a.Element.Context.SingleCellOnly;
+                    formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
+                }
+                ParsedFormula position = new ParsedFormula();
+                // The formula string is produced relative to the region's top-left cell.
+                position.StartIndex = key;
+                position.EndIndex = key2;
+                string value = FormulaParser.ToFormulaString(formula, position);
+                this.targetRegion.SetDataText(key, key2, value, false, true, null);
+            }
+
+            if (a.Element.IsEnabled)
+            {
+                CalcOperand value2;
+                if (!this.trackedRanges.TryGetValue(a, out value2))
+                {
+                    value2 = new CalcOperand();
+                    this.trackedRanges.Add(a, value2);
+                }
+                // Every placement of the region is added, so the tracked bounds cover all of them.
+                value2.Add(new CellRange5(key, key2, rowSpan, columnSpan));
+            }
+            if (a.Element.IsSelected)
+            {
+                List<TemplateRegion> list2;
+                // The key is the region's offset position, and CopySparklines looks it up the same
+                // way.
+                if (!this.cellLayouts.TryGetValue((a.RowOffset, a.ColumnOffset), out list2))
+                {
+                    list2 = new List<TemplateRegion>();
+                    this.cellLayouts.Add((a.RowOffset, a.ColumnOffset), list2);
+                }
+                list2.Add(a);
+            }
+            this.CollectDrawings(a, i, j);
+            if (a.Element.Style != null)
+            {
+                a.Element.Style.Settings.AllowEdit = g;
+                string value3 = (a.Content == null) ? null : a.Content.ToString();
+                CellFormat2 cellType = a.Element.Style.CreateCellType();
+                // The kind is resolved against the target sheet before the value is defaulted from
+                // the content.
+                cellType.Kind = b.ResolveKind(cellType.Kind);
+                if (cellType.Value == null)
+                {
+                    if (cellType is BoolCellFormat)
+                    {
+                        bool s;
+                        // Unparsable text becomes false, because TryParse leaves the out value
+                        // false.
+                        bool.TryParse(value3, out s);
+                        cellType.Value = s;
+                    }
+                    else if (!(cellType is ImageCellFormat))
+                    {
+                        cellType.Value = value3;
+                    }
+                }
+                if (cellType is ListCellFormat)
+                {
+                    ListCellFormat listType = cellType as ListCellFormat;
+                    listType.Text = value3;
+                    if (listType.Inner != null && listType.Inner.Kind == null)
+                    {
+                        listType.Inner.Kind = b.ResolveKind(null);
+                    }
+                }
+                ((Worksheet2)b).RowStyles.Cells.Add(a.Row, a.Column, cellType);
+            }
+            if (a.rangeMapper != null)
+            {
+                int left2 = a.rangeMapper.Rows.Map(a.Element.RowIndex);
+                int top2 = a.rangeMapper.Columns.Map(a.Element.ColumnIndex);
+                TemplateSpread.TemplateRegion i3 = a.Element.Worksheet.Duplicate();
+                i3.ApplyTemplateScope(a.rangeMapper);
+                i3.ShiftAll(a.Row - left2, a.Column - top2);
+                this.targetRegion.CopyFrom(i3);
+            }
+            // Each of these per-element payloads is written once. The matching flag is set right
+            // after, so later regions of the same element skip it.
+            if (!a.Element.IsDirty && a.Element.Payload != null)
+            {
+                ((Worksheet2)b).RowOptions.Cells.Add(key, key2, a.Element.Payload);
+                a.Element.IsDirty = true;
+            }
+            if (!a.Element.IsSubtotal && a.Element.Formula != null)
+            {
+                ((Worksheet2)b).CellTexts.Cells.Add(key, key2, a.Element.Formula);
+                a.Element.IsSubtotal = true;
+            }
+            if (!a.Element.IsExcluded && a.Element.Filter != null)
+            {
+                ((Worksheet2)b).CellStyles.Cells.Add(key, key2, a.Element.Filter);
+                a.Element.IsExcluded = true;
+            }
+            if (!a.Element.IsBlank && a.Element.CellStyle != null)
+            {
+                ((Worksheet2)b).CellTypes.Cells.Add(key, key2, a.Element.CellStyle);
+                a.Element.IsBlank = true;
+            }
+            if (!a.Element.IsCollapsed && a.Element.Hyperlink != null)
+            {
+                Hyperlink2 link = a.Element.Hyperlink.Clone();
+                // The hyperlink is reduced to a single cell at the region's top-left.
+                link.Range = new CellRange5(key, key2, 1, 1);
+                ((Worksheet2)b).Names.Add(link);
+                a.Element.IsCollapsed = true;
+            }
+            foreach (LayoutGroup k in a.Links)
+            {
+                this.FillGroup(k, b, c, d, e, f, g, h, i, j);
+            }
+            if (a.Element.Relation == NodeRelation.Parent)
+            {
+                CalcOperand ranges = new CalcOperand();
+                this.CollectRegionRanges(a, ranges);
+                foreach (TemplateRegion item in a.Children)
+                {
+                    this.CollectRegionRanges(item, ranges);
+                }
+                // Parent regions repeat their collected ranges Count - 1 times at Step spacing,
+                // downward for W and across otherwise, before the values are filled.
+                if (a.NestedLayout.Count > 1)
+                {
+                    if (a.Element.Direction == ExpansionDirection.W)
+                    {
+                        this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, true, this.targetRegion);
+                    }
+                    else
+                    {
+                        this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, false, this.targetRegion);
+                    }
+                }
+                this.FillRepeatedValues(a, ranges, b, j);
+                foreach (TemplateRegion item in a.Children)
+                {
+                    this.FillRepeatedValues(item, ranges, b, j);
+                }
+            }
+        }
+
+        private void AddCellPicture(Worksheet3 a, List<PictureInfo.PictureSource> b, ReportNode c, object d, int e, int f, int g, int h)
+        {
+            // Pictures are not placed when every row or every column of the range is hidden.
+            if (!IsRangeHidden(a, e, f, g, h))
+            {
+                byte[] array = null;
+                string text = "png";
+                ExtentInfo x = c.Size;
+                if (d is byte[])
+                {
+                    array = (byte[])d;
+                }
+                else
+                {
+                    string text2 = d.ToString();
+                    // Text content is read as a data URI. Everything after the last comma is
+                    // decoded as base64, and the image type comes from the header. Text with no
+                    // comma is decoded whole.
+                    int num = text2.LastIndexOf(",", StringComparison.Ordinal);
+                    array = Convert.FromBase64String(text2.Substring(num + 1));
+                    text = DataUriHelper.GetImageType(text2);
+                }
+
+                double value = a.GetColumnWidthInUnits(RenderTarget.Screen, f, h, false);
+                value = FontMetrics.PointsToPixels(value, -1);
+
+                double value2 = a.GetRowSum(e, g, false);
+
+                // value3/value4 are the pixel distances from the sheet origin to the cell, and
+                // they become the picture's left/top.
+                double value3 = a.GetColumnWidthInUnits(RenderTarget.Screen, 0, f, false);
+                value3 = FontMetrics.PointsToPixels(value3, -1);
+
+                double value4 = a.GetRowSum(0, e, false);
+
+                int num9 = c.Ordinal;
+                // Negative ordinals fall back to style index 0.
+                if (num9 < 0)
+                {
+                    num9 = 0;
+                }
+
+                AlignmentInfo alignment = a.GetStyleAlignment(num9) as AlignmentInfo;
+
+                (a.Charts as SheetModel).SetMergeIndex(e, f, this.targetRegion.GetMergeIndex(e, f));
+
+                CellFormat4 format = (CellFormat4)a.GetValueOrBlank(e, f, true, true, true);
+                double num10 = 0d;
+                if (format.Border != null)
+                {
+                    double num11 = GetBorderWidth(format.Border.Left);
+                    double num12 = GetBorderWidth(format.Border.Right);
+                    double num13 = GetBorderWidth(format.Border.Top);
+                    double num14 = GetBorderWidth(format.Border.Bottom);
+                    // The widest of the four borders is used as inset on every side.
+                    num10 = Math.Max(Math.Max(num11, num12), Math.Max(num13, num14));
+                }              
+
+                // A zero or negative size fills the cell minus the border on both sides. For
+                // example, a 100 px cell with a Thin border (0.43) gives a width of 99.14.
+                if (x.Width <= 0d)
+                {
+                    x.Width = value - 2d * num10;
+                }
+                if (x.Height <= 0d)
+                {
+                    x.Height = value2 - 2d * num10;
+                }
+                // Fixed sizing starts from the full cell box and then scales the image to fit it.
+                if (x.IsFixed)
+                {
+                    x.Width = value - 2d * num10;
+                    x.Height = value2 - 2d * num10;
+                    double num15 = 0d;
+                    double num17 = 0d;
+                    using (MemoryStream stream = new MemoryStream(array))
+                    {
+                        GrapeCity.Documents.Drawing.Image image = GrapeCity.Documents.Drawing.Image.FromStream(stream, false, 0);
+                        num15 = FontMetrics.PointsToPixels(image.Width, -1);
+                        num17 = FontMetrics.PointsToPixels(image.Height, -1);
+                    }
+
+                    ExtentInfo x2 = x;
+                    ExtentInfo x3 = x;
+                    // x2 and x3 alias x, so both assignments update the same extent.
+                    ValueTuple<double, double> imageScale = Worksheet2.FitSizeToBounds(num15, num17, x.Width, x.Height);
+
+                    x2.Width = imageScale.Item1;
+                    x3.Height = imageScale.Item2;
+                }
+
+                // The offsets come back as (top, left): Item1 adds to Top and Item2 adds to Left.
+                Tuple<double, double> tuple = Worksheet2.ComputeAlignedOffsets(x.Width, x.Height, value, value2, alignment, num10);
+                double item = tuple.Item1;
+                double item2 = tuple.Item2;
+                b.Add(new PictureInfo.EmbeddedPicture
+                {
+                    Data = array,
+                    FileName = text,
+                    Left = value3 + item2,
+                    Top = value4 + item,
+                    Width = x.Width,
+                    Height = x.Height
+                });
+            }
+        }
+
+        public void FillRepeatedCell(LayoutItem2 a, int b, int c)
+        {
+            // Pictures are cleared only for spanning elements.
+            if (a.Element.RowSpan > 1 || a.Element.ColumnSpan > 1)
+            {
+                this.targetRegion.ClearPictures(new CellRange5(b, c, a.Element.RowSpan, a.Element.ColumnSpan));
+            }
+        }
+
+        private void CollectRegionRanges(TemplateRegion a, CalcOperand b)
+        {
+            b.Add(new CellRange5(a.RowOffset, a.ColumnOffset, a.RowSpan, a.ColumnSpan));
+            if (a.rangeMapper != null)
+            {
+                // Scope ranges are mapped, then shifted from the template anchor to the region's
+                // position, matching the ShiftAll done in FillRegion.
+                CalcOperand v = a.Element.Worksheet.RangeSet.ToCollection();
+                v = a.rangeMapper.Map(v);
+                int left = a.rangeMapper.Rows.Map(a.Element.RowIndex);
+                int top = a.rangeMapper.Columns.Map(a.Element.ColumnIndex);
+                v.Offset(a.Row - left, a.Column - top);
+                b.AddRange(v);
+            }
+        }
+
+        private void FillRepeatedValues(TemplateRegion a, CalcOperand b, Worksheet3 c, List<PictureInfo.PictureSource> d)
+        {
+            int k = a.RowOffset;
+            int l = a.ColumnOffset;
+            int rowSpan = a.RowSpan;
+            int columnSpan = a.ColumnSpan;
+            int num = 0;
+            for (int i = 0; i < a.NestedLayout.Count; i++)
+            {
+                object obj = a.NestedLayout.GetValue(i);
+                if (obj != null && !(obj is DBNull))
+                {
+                    int num2 = a.NestedLayout.GetRow(i);
+                    int num3 = a.NestedLayout.GetColumn(i);
+                    if (a.Element.Size != null)
+                    {
+                        this.AddCellPicture(c, d, a.Element, obj, num2, num3, rowSpan, columnSpan);
+                    }
+                    else if (obj is string text && a.Element.IsLast)
+                    {
+                        // The first repeat writes the text. Later repeats shift that data by the
+                        // span recorded from the first repeat.
+                        if (i == 0)
+                        {
+                            this.targetRegion.SetDataText(num2, num3, text.Substring(1), true, true, new bool?(a.Element.IsFirst));
+                            num = this.targetRegion.GetDataSpan(num2, num3);
+                        }
+                        else
+                        {
+                            this.targetRegion.ShiftData(num2, num3, num);
+                        }
+                    }
+                    else if (a.Element.Items != null && !a.Element.HasSpan)
+                    {
+                        this.targetRegion.SetDataCell(num2, num3, this.sourceRegion.GetDataCell(num2, num3));
+                    }
+                    else
+                    {
+                        this.targetRegion.SetDataValue(num2, num3, obj);
+                    }
+                }
+            }
+            if (a.Element.Context != null)
+            {
+                FormulaArrayContext formula = a.Element.Context.Formula;
+                bool flag = true;
+                if (this.Options.ParserMode != ParserMode.Excel)
+                {
+                    formula = formula.Clone();
+                    bool only = a.Element.Context.SingleCellOnly;
+                    formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
+                    // One formula is shared across all repeats when the shift pattern holds.
+                    // Otherwise each repeat gets its own adjusted copy.
+                    flag = this.CanShareFormula(formula, a.NestedLayout.Direction, b, a.RowOffset, a.ColumnOffset);
+                }
+                ParsedFormula position = new ParsedFormula();
+                position.StartIndex = k;
+                position.EndIndex = l;
+                string vp = FormulaParser.ToFormulaString(formula, position);
+                this.targetRegion.SetDataText(k, l, vp, false, true, new bool?(a.Element.IsFirst));
+                if (flag)
+                {
+                    num = this.targetRegion.GetDataSpan(k, l);
+                    for (int j = 1; j < a.NestedLayout.FormulaCount; j++)
+                    {
+                        int num2 = a.NestedLayout.GetRow(j);
+                        int num3 = a.NestedLayout.GetColumn(j);
+                        this.targetRegion.ShiftData(num2, num3, num);
+                    }
+                }
+                else
+                {
+                    for (int j = 1; j < a.NestedLayout.FormulaCount; j++)
+                    {
+                        int num4 = a.NestedLayout.GetRowOffset(j);
+                        int num5 = a.NestedLayout.GetColumnOffset(j);
+                        FormulaArrayContext formula2 = this.AdjustFormula(formula, a.NestedLayout.Direction, b, a.RowOffset, a.ColumnOffset, num4, num5);
+                        ParsedFormula position2 = new ParsedFormula();
+                        position2.StartIndex = k + num4;
+                        position2.EndIndex = l + num5;
+                        string vp2 = FormulaParser.ToFormulaString(formula2, position2);
+                        this.targetRegion.SetDataText(position2.StartIndex, position2.EndIndex, vp2, false, true, new bool?(a.Element.IsFirst));
+                    }
+                }
+            }
+            if (a.Element.Style != null)
+            {
+                // Index 0 got its cell type in FillRegion, so the loop starts at 1.
+                for (int m = 1; m < a.NestedLayout.Count; m++)
+                {
+                    object obj2 = a.NestedLayout.GetValue(m);
+                    string value = (obj2 == null) ? null : obj2.ToString();
+                    CellFormat2 cellType = a.Element.Style.CreateCellType();
+                    cellType.Kind = c.ResolveKind(cellType.Kind);
+                    if (cellType.Value == null)
+                    {
+                        if (cellType is BoolCellFormat)
+                        {
+                            bool s;
+                            bool.TryParse(value, out s);
+                            cellType.Value = s;
+                        }
+                        else if (!(cellType is ImageCellFormat))
+                        {
+                            cellType.Value = value;
+                        }
+                    }
+                    if (cellType is ListCellFormat)
+                    {
+                        ListCellFormat listType = cellType as ListCellFormat;
+                        listType.Text = value;
+                        if (listType.Inner != null && listType.Inner.Kind == null)
+                        {
+                            listType.Inner.Kind = c.ResolveKind(null);
+                        }
+                    }
+                    c.RowStyles.Cells.Add(a.NestedLayout.GetRow(m), a.NestedLayout.GetColumn(m), cellType);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sharing is valid only when every reference that moves with the repeat points inside the
+        /// repeated ranges, and every reference that stays fixed points outside them. A shared copy
+        /// shifts only the first kind.
+        /// </summary>
+        private bool CanShareFormula(FormulaArrayContext a, ExpansionDirection b, CalcOperand c, int d, int e)
+        {
+            if (b == ExpansionDirection.W)
+            {
+                foreach (var item in a.GetNodes<CellReferenceToken>())
+                {
+                    if (item.Reference.HasRow)
+                    {
+                        int num = item.Reference.IsRowRelative ? item.Reference.StartRow + d : item.Reference.StartRow;
+                        // References are placed at absolute positions by adding the region offset
+                        // (d, e) to their relative parts.
+                        int num2 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + e : item.Reference.StartColumn;
+                        if (item.Reference.IsRowRelative)
+                        {
+                            if (!c.Contains(num, num2))
+                            {
+                                return false;
+                            }
+                        }
+                        else if (c.Contains(num, num2))
+                        {
+                            return false;
+                        }
+                        if (item.Reference.IsRange)
+                        {
+                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + d : item.Reference.EndRow;
+                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + e : item.Reference.EndColumn;
+                            if (item.Reference.IsLastRowRelative)
+                            {
+                                if (c.Contains(x, y))
+                                {
+                                    continue;
+                                }
+                                return false;
+                            }
+                            else if (c.Contains(x, y))
+                            {
+                                return false;
+                            }
+                        }
+                    }
+                }
+            }
+            else
+            {
+                foreach (var item in a.GetNodes<CellReferenceToken>())
+                {
+                    if (item.Reference.HasColumn)
+                    {
+                        int num = item.Reference.IsRowRelative ? item.Reference.StartRow + d : item.Reference.StartRow;
+                        int num2 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + e : item.Reference.StartColumn;
+                        if (item.Reference.IsColumnRelative)
+                        {
+                            if (!c.Contains(num, num2))
+                            {
+                                return false;
+                            }
+                        }
+                        else if (c.Contains(num, num2))
+                        {
+                            return false;
+                        }
+                        if (item.Reference.IsRange)
+                        {
+                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + d : item.Reference.EndRow;
+                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + e : item.Reference.EndColumn;
+                            if (item.Reference.IsLastColumnRelative)
+                            {
+                                if (c.Contains(x, y))
+                                {
+                                    continue;
+                                }
+                                return false;
+                            }
+                            else if (c.Contains(x, y))
+                            {
+                                return false;
+                            }
+                        }
+                    }
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Works on a clone, so the shared formula is left unchanged. Relative references outside
+        /// the repeated ranges are rebased against the current repeat's row (d + f), which keeps
+        /// them pointing at the same absolute cell. Fixed references inside the ranges are set to
+        /// their absolute position.
+        /// </summary>
+        private FormulaArrayContext AdjustFormula(FormulaArrayContext a, ExpansionDirection b, CalcOperand c, int d, int e, int f, int g)
+        {
+            a = a.Clone();
+            if (b == ExpansionDirection.W)
+            {
+                // num is the repeat's absolute row offset. For example, d 4 and f 3 give 7, so a
+                // relative ref at absolute row 2 becomes -5.
+                int num = d + f;
+                foreach (var item in a.GetNodes<CellReferenceToken>())
+                {
+                    if (item.Reference.HasRow)
+                    {
+                        int num2 = item.Reference.IsRowRelative ? item.Reference.StartRow + d : item.Reference.StartRow;
+                        int num3 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + e : item.Reference.StartColumn;
+                        if (item.Reference.IsRowRelative)
+                        {
+                            if (!c.Contains(num2, num3))
+                            {
+                                item.Reference.StartRow = num2 - num;
+                            }
+                        }
+                        else if (c.Contains(num2, num3))
+                        {
+                            item.Reference.StartRow = num2;
+                        }
+                        if (item.Reference.IsRange)
+                        {
+                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + d : item.Reference.EndRow;
+                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + e : item.Reference.EndColumn;
+                            if (item.Reference.IsLastRowRelative)
+                            {
+                                if (!c.Contains(x, y))
+                                {
+                                    item.Reference.EndRow = x - num;
+                                }
+                            }
+                            else if (c.Contains(x, y))
+                            {
+                                item.Reference.EndRow = x;
+                            }
+                        }
+                    }
+                }
+            }
+            else
+            {
+                // num4 is the column counterpart of num.
+                int num4 = e + g;
+                foreach (var item in a.GetNodes<CellReferenceToken>())
+                {
+                    if (item.Reference.HasColumn)
+                    {
+                        int num2 = item.Reference.IsRowRelative ? item.Reference.StartRow + d : item.Reference.StartRow;
+                        int num3 = item.Reference.IsColumnRelative ? item.Reference.StartColumn + e : item.Reference.StartColumn;
+                        if (item.Reference.IsColumnRelative)
+                        {
+                            if (!c.Contains(num2, num3))
+                            {
+                                item.Reference.StartColumn = num3 - num4;
+                            }
+                        }
+                        else if (c.Contains(num2, num3))
+                        {
+                            item.Reference.StartColumn = num3;
+                        }
+                        if (item.Reference.IsRange)
+                        {
+                            int x = item.Reference.IsLastRowRelative ? item.Reference.EndRow + d : item.Reference.EndRow;
+                            int y = item.Reference.IsLastColumnRelative ? item.Reference.EndColumn + e : item.Reference.EndColumn;
+                            if (item.Reference.IsLastColumnRelative)
+                            {
+                                if (!c.Contains(x, y))
+                                {
+                                    item.Reference.EndColumn = y - num4;
+                                }
+                            }
+                            else if (c.Contains(x, y))
+                            {
+                                item.Reference.EndColumn = y;
+                            }
+                        }
+                    }
+                }
+            }
+            return a;
+        }
+
+        private void CollectDrawings(TemplateRegion a, bool b, List<PictureInfo.PictureSource> c)
+        {
+            if (a.Element.Drawings != null)
+            {
+                List<Shape2> list = new List<Shape2>();
+                foreach (var item in a.Element.Drawings)
+                {
+                    // Charts are kept only on the first region of the chain, so they are not
+                    // duplicated per repeat. Other drawings are always kept.
+                    if (!(item is ChartShape) || this.IsFirstInChain(a))
+                    {
+                        list.Add(item);
+                    }
+                }
+                a.Drawings = list;
+                c.Add(new PictureInfo.LinkedPicture(a, b));
+            }
+        }
+
+        /// <summary>
+        /// True only if the region is the first child of its parent link at every level up to the
+        /// sheet, including through both its Upper and Lower neighbours.
+        /// </summary>
+        private bool IsFirstInChain(TemplateRegion a)
+        {
+            while (a != null)
+            {
+                if (a.Element is SheetScope || a.Element.NodeType == NodeKind.Worksheet)
+                {
+                    break;
+                }
+                LayoutGroup parent = a.ParentLink;
+                if (parent == null)
+                {
+                    return false;
+                }
+                // A region that is not the first child of its parent link ends the check as false.
+                if (parent.Children.Count == 0 || !object.ReferenceEquals(parent.Children[0], a))
+                {
+                    return false;
+                }
+                bool result = this.IsFirstInChain(a.Upper);
+                bool result2 = this.IsFirstInChain(a.Lower);
+                return result & result2;
+            }
+            return true;
+        }
+
+        private void CopyDrawing(Worksheet3 a, TemplateRegion b, bool c, Shape2 d)
+        {
+            a.Workbook.CellMap.IsCopyingShapes = true;
+            Worksheet2 sheet = (Worksheet2)a;
+            if (d is CommentShape2)
+            {
+                // Comments and slicers are copied only when c is set, and only once per element:
+                // the flag is cleared after the first copy.
+                if (!c || !b.Element.IsLocked)
+                {
+                    return;
+                }
+                b.Element.IsLocked = false;
+            }
+            if (d is ThreadedCommentShape)
+            {
+                if (!c || !b.Element.IsPrinting)
+                {
+                    return;
+                }
+                b.Element.IsPrinting = false;
+            }
+            if (d is SlicerShape)
+            {
+                if (!c || !b.Element.IsRepeatable)
+                {
+                    return;
+                }
+                b.Element.IsRepeatable = false;
+            }
+            if (d is TableSlicerShape)
+            {
+                if (!c || !b.Element.IsFrozen)
+                {
+                    return;
+                }
+                b.Element.IsFrozen = false;
+            }
+            if (b.NestedLayout != null)
+            {
+                // One clone is made per repeat. Each clone's charts are keyed by its repeat slice,
+                // so they can be remapped later.
+                for (int i = 0; i < b.NestedLayout.Count; i++)
+                {
+                    int num = b.NestedLayout.GetRow(i);
+                    int num2 = b.NestedLayout.GetColumn(i);
+                    List<ChartShape> list = new List<ChartShape>();
+                    CloneShape(b, num, num2, d, sheet, list);
+                    if (list.Count > 0)
+                    {
+                        this.chartShapes.Add(new RangeSlice(b, i, 1), list);
+                    }
+                }
+            }
+            else
+            {
+                int row = b.Row;
+                int column = b.Column;
+                List<ChartShape> list2 = new List<ChartShape>();
+                CloneShape(b, row, column, d, sheet, list2);
+                this.chartShapes.Add(new RangeSlice(b), list2);
+            }
+            a.Workbook.CellMap.IsCopyingShapes = false;
+        }
+
+        private static bool CloneShape(TemplateRegion a, int b, int c, Shape2 d, Worksheet2 e, List<ChartShape> f)
+        {
+            Shape2 shape = d.CloneTo(e);
+            if (shape == null)
+            {
+                // When CloneTo returns null, an existing shape with the same name on the target is
+                // used instead.
+                shape = e.Shapes.FindShapeByName(d.Name);
+            }
+            if (shape == null)
+            {
+                return false;
+            }
+            // ReportNumber is increased after every clone, so each copy gets a different suffixed
+            // name.
+            shape.Name = a.Element.WithReportSuffix(d.Name);
+            a.Element.ReportNumber++;
+            if (shape is CommentShape2)
+            {
+                LegacyComment comment = (shape as CommentShape2).Comment as LegacyComment;
+                if (comment != null)
+                {
+                    CellRange5 h = comment.Range;
+                    comment.Range = new CellRange5(b, c, h.RowCount, h.ColumnCount);
+                    e.Comments.Add(comment);
+                }
+            }
+            if (shape is ThreadedCommentShape)
+            {
+                CommentThread thread = (shape as ThreadedCommentShape).CommentThread as CommentThread;
+                if (thread != null)
+                {
+                    CellRange5 o = thread.Range;
+                    thread.Range = new CellRange5(b, c, o.RowCount, o.ColumnCount);
+                }
+            }
+            // Anchors move by the distance from the element's first row/column to the placed cell.
+            // For example, a shape at row 5 in an element starting at row 3, placed at row 20,
+            // lands at row 22.
+            shape.TopRow = b + shape.TopRow - a.Element.FirstRow;
+            shape.LeftColumn = c + shape.LeftColumn - a.Element.FirstColumn;
+            if (shape.AnchorKind == ShapeAnchorKind.TwoCell)
+            {
+                shape.BottomRow = b + shape.BottomRow - a.Element.FirstRow;
+                shape.RightColumn = c + shape.RightColumn - a.Element.FirstColumn;
+                shape.UpdateBounds();
+            }
+            else
+            {
+                // One-cell anchors keep the source's width and height instead of stretching with
+                // cells.
+                shape.AnchorWidth = d.Width;
+                shape.AnchorHeight = d.Height;
+                shape.UpdateSizeAnchor();
+                shape.UpdateLocation();
+            }
+            if (shape.PictureFormat != null)
+            {
+                // The crop size is reset to the new shape size.
+                shape.PictureFormat.Crop.PictureHeight = shape.Height;
+                shape.PictureFormat.Crop.PictureWidth = shape.Width;
+            }
+            e.Shapes.AddShapeInternal(shape);
+            if (shape.Type == ShapeType.Chart)
+            {
+                f.Add(shape as ChartShape);
+            }
+            return true;
+        }
+
+        private void RemapChartSeries(Worksheet3 a, RangeSlice b, ChartShape c)
+        {
+            SeriesGroupModel group = c.Core.SeriesGroup;
+            int count = group.Series.Count;
+            for (int i = 0; i < count; i++)
+            {
+                SeriesModel series = group.Series[i];
+                Dictionary<RangeSlice, SeriesModel> dictionary = new Dictionary<RangeSlice, SeriesModel>();
+                CellReference? nameRef = series.NameReference;
+                if (nameRef != null)
+                {
+                    CellReference value = series.NameReference.Value;
+                    // References with no sheet or with the chart's own sheet resolve as local.
+                    bool flag = value.SheetName == null || value.SheetName == c.Worksheet?.Name;
+                    var list = b.ResolveReference(value, false, flag);
+                    bool flag2 = true;
+                    foreach (RangeSlice c2 in list)
+                    {
+                        if (c2 != null)
+                        {
+                            // Only slices that have a vertical neighbour split the series. The
+                            // first slice reuses the existing series, and each further slice adds
+                            // a copy built from it.
+                            if (c2.Cell.Upper != null || c2.Cell.Lower != null)
+                            {
+                                CellReference firstValue = c2.ExpandReferences(value, false, false, flag).First();
+                                if (flag2)
+                                {
+                                    flag2 = false;
+                                    series.NameReference = firstValue;
+                                    string POriginForCache = firstValue.ToR1C1String(null, null);
+                                    series.SetNameFormula(POriginForCache, true);
+                                    dictionary.Add(c2, series);
+                                }
+                                else
+                                {
+                                    SeriesModel series2 = new SeriesModel(group, null, null, -1);
+                                    DataLabelsBase model = series.BuildModel(a.Workbook, false);
+                                    model.Parent = null;
+                                    series2.ApplyModel(model, a.Workbook);
+                                    series2.Order = -1;
+                                    series2.SetIndex(-1);
+                                    group.Series.Add(series2);
+                                    series2.NameReference = firstValue;
+                                    string POriginForCache2 = firstValue.ToR1C1String(null, null);
+                                    series2.SetNameFormula(POriginForCache2, true);
+                                    dictionary.Add(c2, series2);
+                                }
+                            }
+                        }
+                    }
+                }
+                if (series.CategoryReferences != null && series.CategoryReferences.Count > 0)
+                {
+                    var iiCount = series.CategoryReferences.Count;
+                    for (var ii = 0; ii < iiCount; ii++)
+                    {
+                        // The count is read once, but the list may be replaced during the loop,
+                        // hence the bound check.
+                        if (ii < series.CategoryReferences.Count)
+                        {
+                            CellReference yca = series.CategoryReferences[ii];
+                            if (dictionary.Count == 0)
+                            {
+                                bool flag3 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                var list2 = b.ExpandReferences(yca, false, false, flag3);
+                                var flag4 = false;
+                                // When expansion yields fewer refs than the series had, all
+                                // remaining refs are expanded into one list, and the loop stops
+                                // after that list is written.
+                                if (list2.Count < iiCount)
+                                {
+                                    for (var iii = 1; iii < iiCount; iii++)
+                                    {
+                                        var temp = series.CategoryReferences[iii];
+                                        flag3 = temp.SheetName == null || temp.SheetName == c.Worksheet?.Name;
+                                        list2.AddRange(b.ExpandReferences(temp, false, false, flag3));
+                                    }
+                                    flag4 = true;
+                                }
+                                series.CategoryReferences.Clear();
+                                series.CategoryReferences.AddRange(list2);
+                                var POriginForCache3 = ChartConverter.ToFormula(series.CategoryReferences, true);
+                                series.SetCategoryFormula(POriginForCache3, true);
+                                if (flag4)
+                                {
+                                    break;
+                                }
+                            }
+                            else
+                            {
+                                // Split series each take the references expanded from their own
+                                // slice.
+                                foreach (var keyValuePair in dictionary)
+                                {
+                                    RangeSlice key = keyValuePair.Key;
+                                    SeriesModel value3 = keyValuePair.Value;
+                                    bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                    var list3 = key.ExpandReferences(yca, false, false, flag5);
+                                    value3.CategoryReferences.Clear();
+                                    value3.CategoryReferences.AddRange(list3);
+                                    var POriginForCache3 = ChartConverter.ToFormula(value3.CategoryReferences, true);
+                                    value3.SetCategoryFormula(POriginForCache3, true);
+                                }
+                            }
+                        }
+                    }
+                }
+                if (series.ValueReferences != null && series.ValueReferences.Count > 0)
+                {
+                    var iiCount = series.ValueReferences.Count;
+                    for (var ii = 0; ii < iiCount; ii++)
+                    {
+                        if (ii < series.ValueReferences.Count)
+                        {
+                            CellReference yca = series.ValueReferences[ii];
+                            if (dictionary.Count == 0)
+                            {
+                                bool flag3 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                var list2 = b.ExpandReferences(yca, false, false, flag3);
+                                var flag4 = false;
+                                if (list2.Count < iiCount)
+                                {
+                                    for (var iii = 1; iii < iiCount; iii++)
+                                    {
+                                        var temp = series.ValueReferences[iii];
+                                        flag3 = temp.SheetName == null || temp.SheetName == c.Worksheet?.Name;
+                                        list2.AddRange(b.ExpandReferences(temp, false, false, flag3));
+                                    }
+                                    flag4 = true;
+                                }
+                                series.ValueReferences.Clear();
+                                series.ValueReferences.AddRange(list2);
+                                var POriginForCache3 = ChartConverter.ToFormula(series.ValueReferences, true);
+                                series.SetValueFormula(POriginForCache3, true);
+                                if (flag4)
+                                {
+                                    break;
+                                }
+                            }
+                            else
+                            {
+                                foreach (var keyValuePair in dictionary)
+                                {
+                                    RangeSlice key = keyValuePair.Key;
+                                    SeriesModel value3 = keyValuePair.Value;
+                                    bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                    var list3 = key.ExpandReferences(yca, false, false, flag5);
+                                    value3.ValueReferences.Clear();
+                                    value3.ValueReferences.AddRange(list3);
+                                    var POriginForCache3 = ChartConverter.ToFormula(value3.ValueReferences, true);
+                                    value3.SetValueFormula(POriginForCache3, true);
+                                }
+                            }
+                        }
+                    }
+                }
+                if (series.BubbleSizeReferences != null && series.BubbleSizeReferences.Count > 0)
+                {
+                    var iiCount = series.BubbleSizeReferences.Count;
+                    for (var ii = 0; ii < iiCount; ii++)
+                    {
+                        if (ii < series.BubbleSizeReferences.Count)
+                        {
+                            CellReference yca = series.BubbleSizeReferences[ii];
+                            if (dictionary.Count == 0)
+                            {
+                                bool flag3 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                var list2 = b.ExpandReferences(yca, false, false, flag3);
+                                var flag4 = false;
+                                if (list2.Count < iiCount)
+                                {
+                                    for (var iii = 1; iii < iiCount; iii++)
+                                    {
+                                        var temp = series.BubbleSizeReferences[iii];
+                                        flag3 = temp.SheetName == null || temp.SheetName == c.Worksheet?.Name;
+                                        list2.AddRange(b.ExpandReferences(temp, false, false, flag3));
+                                    }
+                                    flag4 = true;
+                                }
+                                series.BubbleSizeReferences.Clear();
+                                series.BubbleSizeReferences.AddRange(list2);
+                                var POriginForCache3 = ChartConverter.ToFormula(series.BubbleSizeReferences, true);
+                                series.SetBubbleSizeFormula(POriginForCache3, true);
+                                if (flag4)
+                                {
+                                    break;
+                                }
+                            }
+                            else
+                            {
+                                foreach (var keyValuePair in dictionary)
+                                {
+                                    RangeSlice key = keyValuePair.Key;
+                                    SeriesModel value3 = keyValuePair.Value;
+                                    bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
+                                    var list3 = key.ExpandReferences(yca, false, false, flag5);
+                                    value3.BubbleSizeReferences.Clear();
+                                    value3.BubbleSizeReferences.AddRange(list3);
+                                    var POriginForCache3 = ChartConverter.ToFormula(value3.BubbleSizeReferences, true);
+                                    value3.SetBubbleSizeFormula(POriginForCache3, true);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private bool HasNoSpans(List<ReportNode> a)
+        {
+            if (a == null || a.Count == 0)
+            {
+                return true;
+            }
+            foreach (ReportNode i in a)
+            {
+                if (i.HasSpan)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private CellRange5 GetTableBounds(List<TemplateRegion> a, Worksheet3 b)
+        {
+            if (a == null || a.Count == 0)
+            {
+                return CellRange5.Empty;
+            }
+            // Starts at the first region's cell. Repeats stretch the bounds by Step * Count along
+            // their direction.
+            CellRange5 result = new CellRange5(a[0].Row, a[0].Column, 1, 1);
+            foreach (TemplateRegion i in a)
+            {
+                result.ExpandTo(new CellRange5(i.Row, i.Column, 1, 1));
+                if (i.NestedLayout != null)
+                {
+                    if (i.NestedLayout.Direction == ExpansionDirection.W)
+                    {
+                        result.ExpandTo(new CellRange5(i.Row + i.NestedLayout.Step * i.NestedLayout.Count, i.Column, 1, 1));
+                    }
+                    else
+                    {
+                        result.ExpandTo(new CellRange5(i.Row, i.Column + i.NestedLayout.Step * i.NestedLayout.Count, 1, 1));
+                    }
+                }
+            }
+            return result;
+        }
+
+        private TemplateRegion FindSheetRegion(TemplateRegion a)
+        {
+            // The owner group's first cell is preferred. Otherwise the search is breadth-first
+            // through Upper/Lower to the nearest worksheet node, and null is returned if none
+            // exists.
+            if (a.Element.Owner != null)
+            {
+                List<TemplateRegion> list = WorkbookTemplateProcessor.GetCellsForGroup(a, a.Element.Owner);
+                if (list.Count > 0)
+                {
+                    return list[0];
+                }
+            }
+            Queue<TemplateRegion> queue = new Queue<TemplateRegion>();
+            queue.Enqueue(a);
+            while (queue.Count > 0)
+            {
+                a = queue.Dequeue();
+                if (a.Element.NodeType == NodeKind.Worksheet)
+                {
+                    return a;
+                }
+                if (a.Upper != null)
+                {
+                    queue.Enqueue(a.Upper);
+                }
+                if (a.Lower != null)
+                {
+                    queue.Enqueue(a.Lower);
+                }
+            }
+            return null;
+        }
+
+        private void FillOverwriteGroup(LayoutGroup a, Worksheet3 b, List<PictureInfo.PictureSource> c)
+        {
+            TemplateRegion u = a.HorizontalAnchor;
+            if (u.Element.Background == FillMode.OverwriteWithFormat)
+            {
+                // The anchor position is offset by the distance from the element's index to its
+                // content bounds.
+                int num = u.Row + (u.Element.ContentBounds.Row - u.Element.RowIndex);
+                int num2 = u.Column + (u.Element.ContentBounds.Column - u.Element.ColumnIndex);
+                CellRange5 range = new CellRange5(num, num2, a.GroupBounds.RowCount, a.GroupBounds.ColumnCount);
+                this.targetRegion.ClearPicturesIn(range);
+                for (int i = 0; i < range.RowCount; i++)
+                {
+                    for (int j = 0; j < range.ColumnCount; j++)
+                    {
+                        int num3 = i + num;
+                        int num4 = j + num2;
+                        // Styles come from the source merge index mapped through the group's
+                        // margin/padding index tables.
+                        this.targetRegion.ShiftMerges(num3, num4, this.sourceRegion.GetMergeIndex(a.Margin.Indexes.Get(i), a.Padding.Indexes.Get(j)));
+                    }
+                }
+            }
+            foreach (TemplateRegion i2 in a.Children)
+            {
+                // Formats are carried into child regions only when the anchor element uses
+                // OverwriteWithFormat.
+                this.FillOverwriteRegion(i2, b, u.Element.Background == FillMode.OverwriteWithFormat, c);
+            }
+        }
+
+        private void FillOverwriteRegion(TemplateRegion a, Worksheet3 b, bool c, List<PictureInfo.PictureSource> d)
+        {
+            int num = a.Row;
+            int num2 = a.Column;
+            if (a.RowSpan > 1 || a.ColumnSpan > 1)
+            {
+                if (c)
+                {
+                    this.targetRegion.ClearPictures(new CellRange5(num, num2, a.RowSpan, a.ColumnSpan));
+                }
+                else if (a.Element.Border == GroupMode.Repeat)
+                {
+                    // A repeat is applied only when the element spans its whole content and the
+                    // region is an exact multiple of it.
+                    if (a.Element.Direction == ExpansionDirection.W && a.Element.RowSpan == a.Element.ContentBounds.RowCount && a.RowSpan > a.Element.RowSpan && a.RowSpan % a.Element.RowSpan == 0)
+                    {
+                        this.FillRepeatedCell(a, num, num2);
+                        int num3 = a.RowSpan / a.Element.RowSpan;
+                        for (int i = 1; i < num3; i++)
+                        {
+                            if (a.Content != null)
+                            {
+                                int num4 = num + i * a.Element.RowSpan;
+                                if (a.Element.Items != null && !a.Element.HasSpan)
+                                {
+                                    this.targetRegion.SetDataCell(num4, num2, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                                }
+                                else
+                                {
+                                    this.targetRegion.SetDataValue(num4, num2, a.Content);
+                                }
+                                this.FillRepeatedCell(a, num4, num2);
+                            }
+                        }
+                    }
+                    else if (a.Element.Direction == ExpansionDirection.H && a.Element.ColumnSpan == a.Element.ContentBounds.ColumnCount && a.ColumnSpan > a.Element.ColumnSpan && a.ColumnSpan % a.Element.ColumnSpan == 0)
+                    {
+                        this.FillRepeatedCell(a, num, num2);
+                        int num5 = a.ColumnSpan / a.Element.ColumnSpan;
+                        for (int j = 1; j < num5; j++)
+                        {
+                            if (a.Content != null)
+                            {
+                                int num6 = num2 + j * a.Element.ColumnSpan;
+                                if (a.Element.Items != null && !a.Element.HasSpan)
+                                {
+                                    this.targetRegion.SetDataCell(num, num6, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                                }
+                                else
+                                {
+                                    this.targetRegion.SetDataValue(num, num6, a.Content);
+                                }
+                                this.FillRepeatedCell(a, num, num6);
+                            }
+                        }
+                    }
+                }
+            }
+            if (a.Content != null)
+            {
+                // Text starting with "=" is written as a formula without the sign.
+                if (a.Content is string text && text.StartsWith("="))
+                {
+                    this.targetRegion.SetDataText(num, num2, text.Substring(1), true, true, null);
+                }
+                else if (a.Element.Items != null && !a.Element.HasSpan)
+                {
+                    this.targetRegion.SetDataCell(num, num2, this.sourceRegion.GetDataCell(a.Element.RowIndex, a.Element.ColumnIndex));
+                }
+                else
+                {
+                    this.targetRegion.SetDataValue(num, num2, a.Content);
+                }
+            }
+            else
+            {
+                // Empty content clears the whole region span, so template text does not remain
+                // under the overwrite.
+                this.targetRegion.ClearData(new CellRange5(num, num2, a.RowSpan, a.ColumnSpan));
+            }
+            if (a.Element.Context != null)
+            {
+                FormulaArrayContext formula = a.Element.Context.Formula;
+                if (this.Options.ParserMode != ParserMode.Excel)
+                {
+                    formula = formula.Clone();
+                    bool only = a.Element.Context.SingleCellOnly;
+                    formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
+                }
+                ParsedFormula position = new ParsedFormula();
+                position.StartIndex = num;
+                position.EndIndex = num2;
+                string value = FormulaParser.ToFormulaString(formula, position);
+                this.targetRegion.SetDataText(num, num2, value, false, true, null);
+            }
+            this.CollectDrawings(a, false, d);
+            foreach (TemplateRegion item in a.Children)
+            {
+                this.FillOverwriteRegion(item, b, c, d);
+            }
+            if (a.Element.Relation == NodeRelation.Parent)
+            {
+                CalcOperand ranges = new CalcOperand();
+                this.CollectRegionRanges(a, ranges);
+                foreach (TemplateRegion item in a.Children)
+                {
+                    this.CollectRegionRanges(item, ranges);
+                }
+                // Overwrite regions repeat their layout only when formats are overwritten too.
+                // Values are filled in either case.
+                if (a.NestedLayout.Count > 1 && a.Element.Background == FillMode.OverwriteWithFormat)
+                {
+                    if (a.Element.Direction == ExpansionDirection.W)
+                    {
+                        this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, true, this.targetRegion);
+                    }
+                    else
+                    {
+                        this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, false, this.targetRegion);
+                    }
+                }
+                this.FillRepeatedValues(a, ranges, b, d);
+                foreach (TemplateRegion item in a.Children)
+                {
+                    this.FillRepeatedValues(item, ranges, b, d);
+                }
+            }
+        }
+
+        public void NotifyParent(IList<CalcContext> a)
+        {
+            // Recalculation runs only for a visible root.
+            if (this.RootNode != null && this.RootNode.Element.IsVisible)
+            {
+                this.RootNode.Recalculate(this, a);
+            }
+        }
+
+        private static double GetBorderWidth(BorderEdge a)
+        {
+            // Widths by line style, used as the picture inset. None counts as hairline, and
+            // unlisted styles give 0.
+            double num = 0.0;
+            switch (a.LineStyle)
+            {
+                case BorderLineStyle.None:
+                case BorderLineStyle.Hair:
+                    num = 0.15;
+                    break;
+                case BorderLineStyle.Dotted:
+                case BorderLineStyle.Dashed:
+                case BorderLineStyle.Thin:
+                case BorderLineStyle.DashDot:
+                case BorderLineStyle.DashDotDot:
+                    num = 0.43;
+                    break;
+                case BorderLineStyle.MediumDashed:
+                case BorderLineStyle.MediumDashDot:
+                case BorderLineStyle.MediumDashDotDot:
+                case BorderLineStyle.Medium:
+                case BorderLineStyle.SlantDashDot:
+                    num = 0.78;
+                    break;
+                case BorderLineStyle.Thick:
+                    num = 1.1;
+                    break;
+                case BorderLineStyle.Double:
+                    num = 1.13;
+                    break;
+            }
+            return num;
+        }
+
+        public static bool IsRangeHidden(Worksheet3 a, int b, int c, int d, int e)
+        {
+            // The range counts as hidden when every row is hidden or every column is hidden. A
+            // zero count counts as hidden.
+            if (IsRangeHiddenInAxis(a, b, d, true) || IsRangeHiddenInAxis(a, c, e, false))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public static bool IsRangeHiddenInAxis(Worksheet3 a, int b, int c, bool d = false)
+        {
+            for (int i = 0; i < c; i++)
+            {
+                if (!a.IsHiddenAt(b + i, d))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private int CompareByColumn(int a, int b)
+        {
+            // The order is by placed column, then by row in CompareByRow. This decides the order
+            // in which gaps are stacked.
+            return this.spanLayout.Entries[a].Range.Column - this.spanLayout.Entries[b].Range.Column;
+        }
+
+        private int CompareByRow(int a, int b)
+        {
+            return this.spanLayout.Entries[a].Range.Row - this.spanLayout.Entries[b].Range.Row;
+        }
+    }
+}

@@ -1,0 +1,55 @@
+namespace GrapeCity.Documents.Excel.Template
+{
+    /// <summary>
+    /// And through Regex mirror the ExpressionOperator members of the same names. Null, Exclamation
+    /// and the slashes have no operator counterpart.
+    /// </summary>
+    internal enum TokenKind
+    {
+        Eof,
+        Number,
+        Text,
+        Logical,
+        Error,
+        Name,
+        TextName,
+        Reference,
+        TableItem,
+        Add,
+        Sub,
+        Mul,
+        Div,
+        Exp,
+        Per,
+        Concat,
+        Range,
+        Union,
+        Intersect,
+        DynamicRange,
+        Single,
+        Dot,
+        EqualTo,
+        NotEqualTo,
+        LessThan,
+        LessThanOrEqualTo,
+        GreaterThan,
+        GreaterThanOrEqualTo,
+        And,
+        Or,
+        Not,
+        Like,
+        Regex,
+        Null,
+        Comma,
+        Semicolon,
+        Exclamation,
+        ForwardSlash,
+        Backslash,
+        LeftParenthesis,
+        RightParenthesis,
+        LeftBracket,
+        RightBracket,
+        LeftBrace,
+        RightBrace,
+    }
+}

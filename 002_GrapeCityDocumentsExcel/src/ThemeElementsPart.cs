@@ -1,0 +1,17 @@
+using System.IO.Packaging;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Colour scheme comes before font scheme because nodes are written in the order they are
+    /// added.
+    /// </summary>
+    internal class ThemeElementsPart : ExportPart
+    {
+        public ThemeElementsPart(Theme2 theme) : base("themeElements")
+        {
+            Nodes.Add(new ColorSchemePart(theme));
+            Nodes.Add(new FontSchemePart(theme));
+        }
+    }
+}

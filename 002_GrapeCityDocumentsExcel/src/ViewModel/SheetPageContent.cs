@@ -1,0 +1,88 @@
+namespace GrapeCity.Documents.Excel.ViewModel
+{
+  using System;
+  using GrapeCity.Documents.Excel.AutoIo.Styles;
+
+  internal class SheetPageContent : CellView
+  {
+    private CellStyle style;
+    private object dataSource;
+
+    public SheetPageContent(CellData header, PrintContext ef, PageSettings pageSetting)
+      : base(ef, pageSetting)
+    {
+      this.style = header.Style;
+      this.dataSource = header.Value;
+    }
+
+    protected override void BuildPage() => this.ModelContent = BuildSheet();
+
+    internal RichTextNode BuildSheet()
+    {
+      var workbook = ef_.bs_.ab();
+      workbook.Model.wb.au = true;
+
+      IWorksheet sheet = workbook.ActiveSheet;
+      sheet.FromJson(style.au.i, null);
+
+      var cellRange = new CellRange5(
+        Convert.ToInt32(style.au.h.e), Convert.ToInt32(style.au.h.f),
+        Convert.ToInt32(style.au.h.g), Convert.ToInt32(style.au.h.h));
+      sheet.PageSetup.PrintArea = sheet.Range[
+        cellRange.StartRow, cellRange.StartColumn, cellRange.RowCount, cellRange.ColumnCount].ToString();
+      sheet.PageSetup.PrintGridlines = sheet.SheetView.DisplayGridlines;
+
+      if (dataSource != null)
+      {
+        sheet.DataSource = dataSource;
+      }
+      else
+      {
+        sheet.UsedRange.ClearContents();
+      }
+
+      double columnWidth = 0;
+      double lastColumnWidth = 1;
+      for (var c = 0; c < style.at.l.Count; c++)
+      {
+        sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel =
+          (ef_.Columns[cx].ColumnWidthInPixel - columnWidth) *
+          (style.at.l[c].d.Value / lastColumnWidth);
+        columnWidth += sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel;
+        lastColumnWidth -= style.at.l[c].d.Value;
+      }
+
+      for (var r = 0; r < style.at.k.Count; r++)
+      {
+        sheet.Rows[r + cellRange.StartRow].RowHeight =
+          ef_.Rows[cy].Height * style.at.k[r].d.Value;
+      }
+
+      for (int row = 0; row < cellRange.RowCount; row++)
+      {
+        for (int col = 0; col < cellRange.ColumnCount; col++)
+        {
+          var cell = style.at.m[row].b[col];
+
+          CalcOperand cellPosition = new CalcOperand();
+          cellPosition.o(new CellRange5(row + cellRange.StartRow, col + cellRange.StartColumn, 1, 1));
+
+          Worksheet2 sheetData = (Worksheet2)((WorksheetImpl)sheet).SheetDataAccess;
+          sheetData.Charts.anc(cellPosition, WorksheetStyleConverter.ToStyleDefinition(cell.f));
+          sheetData.CellStyles.e.Add(cellPosition, WorksheetStyleConverter.ToCellFormat(cell.f));
+          if (cell.j != null)
+          {
+            var mergeRange = new CellRange5(
+              Convert.ToInt32(cell.j.e), Convert.ToInt32(cell.j.f),
+              Convert.ToInt32(cell.j.g), Convert.ToInt32(cell.j.h));
+            if (cell.i == true && !CellRange5.Empty.Equals(mergeRange))
+              sheetData.ClearCells(mergeRange);
+          }
+        }
+      }
+      return ((WorksheetImpl)sheet).df() as RichTextNode;
+    }
+
+    internal RichTextNode GetSheet() => this.BuildSheet();
+  }
+}

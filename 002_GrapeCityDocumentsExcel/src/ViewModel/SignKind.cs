@@ -1,0 +1,12 @@
+namespace GrapeCity.Documents.Excel.ViewModel
+{
+    /// <summary>
+    /// The zero member is Positive, so a default value is Positive rather than Zero.
+    /// </summary>
+    internal enum SignKind
+    {
+        Positive,
+        Negative,
+        Zero
+    }
+}

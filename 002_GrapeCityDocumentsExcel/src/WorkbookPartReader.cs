@@ -1,0 +1,1006 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using GrapeCity.Documents.Excel.Drawing;
+using GrapeCity.Documents.Text;
+using GrapeCity.Documents.Imaging;
+using System.Drawing;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Reads the workbook part of the JSON package: window views, the sheet list, calculation
+    /// settings, defined names, pivot caches, external links, relationships and the "lossless"
+    /// block of viewer options.
+    /// </summary>
+    internal class WorkbookPartReader : JsonConverterBase
+    {
+        private const string BookViewsKey = "bookViews";
+
+        private const string SheetsKey = "sheets";
+
+        private const string SheetKey = "sheet";
+
+        private const string CalcPropertiesKey = "calcPr";
+
+        private const string RelationshipKey = "Relationship";
+
+        private const string ChildrenKey = "c_";
+
+        private const string TabRatioKey = "tabRatio";
+
+        private const string CalcIdKey = "calcId";
+
+        private const string IterateKey = "iterate";
+
+        private const string IterateCountKey = "iterateCount";
+
+        private const string IterateDeltaKey = "iterateDelta";
+
+        private const string RelationshipIdKey = "r:id";
+
+        private const string NameKey = "name";
+
+        private const string SheetIdKey = "sheetId";
+
+        private const string LosslessKey = "lossless";
+
+        private const string TabSelectedKey = "tabSelected";
+
+        private const string RelsKey = "rels";
+
+        private const string IdKey = "Id";
+
+        private const string TypeKey = "Type";
+
+        private const string TargetKey = "Target";
+
+        /// <summary>
+        /// Order matters here: parts and relationships are read before sheets are linked to their
+        /// targets, and the lossless options come last, after the sheet list is complete.
+        /// </summary>
+        public override void ReadPackage(Stream stream)
+        {
+            using (JsonReader2 reader = JsonReaderFactory.a(stream))
+            {
+                // The reader flag is set before the first token is read; AlternateContentReader
+                // clears the same flag before reading its content.
+                reader.nj = true;
+                reader.aab();
+                // The cast yields null if the root is not an object, and the next line then
+                // throws; a package is expected to be a JSON object at the top level.
+                var root = reader.aag() as GrapeCity.Documents.Excel.Reader.JsonObject;
+
+                // The "c_" array holds the child parts, such as bookViews, sheets and calcPr; when
+                // it is absent, no parts are read.
+                var children = root.Entries[WorkbookPartReader.ChildrenKey] as GrapeCity.Documents.Excel.Reader.JsonArray;
+                if (children != null)
+                {
+                    this.ReadWorkbookParts(children);
+                }
+
+                var relationships = root.Entries[WorkbookPartReader.RelsKey] as GrapeCity.Documents.Excel.Reader.JsonObject;
+                if (relationships != null)
+                {
+                    this.ReadRelationships(relationships);
+                }
+
+                // Each sheet's relationship id must exist in the relationship map read above, or
+                // the indexer fails; a sheet without "r:id" has a null key here.
+                foreach (var sheet in base.a.be)
+                {
+                    sheet.e = base.a.bd[sheet.a].Target;
+                }
+
+                var lossless = root.Entries[WorkbookPartReader.LosslessKey];
+                if (lossless != null)
+                {
+                    this.ReadOptions(lossless);
+                }
+            }
+        }
+        
+        /// <summary>
+        /// Applies viewer and behaviour options from the lossless object. Known names map to fields
+        /// on the document; any other name is kept as-is in a catch-all map, so options this reader
+        /// does not know still survive a load.
+        /// </summary>
+        private void ReadOptions(object options)
+        {
+            var document = base.a.bb;
+            var json = options as GrapeCity.Documents.Excel.Reader.JsonObject;
+            if (json != null)
+            {
+                foreach (var entry in json.Entries)
+                {
+                    if (entry.Name == "allowDynamicArray")
+                    {
+                        document.Validations.e = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "scrollbarAppearance")
+                    {
+                        base.a.bb.Validations.ax = Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "numbersFitMode")
+                    {
+                        base.a.bb.FitMode = (NumbersFitMode)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "allowInvalidFormula")
+                    {
+                        base.a.bb.Validations.f = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowSheetReorder")
+                    {
+                        document.Views.al.j = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "showHorizontalScrollbar")
+                    {
+                        // The scrollbar flags go through JsonHelper.n, not JsonHelper.k like the
+                        // other booleans, so they may accept a different value shape.
+                        document.Views.w = JsonHelper.n(entry.Value);
+                    }
+                    else if (entry.Name == "showVerticalScrollbar")
+                    {
+                        document.Views.x = JsonHelper.n(entry.Value);
+                    }
+                    else if (entry.Name == "tabStripVisible")
+                    {
+                        document.Views.y = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "tabStripRatio")
+                    {
+                        // The stored ratio is a fraction from 0 to 1, and the view keeps
+                        // thousandths. For example, 0.6 becomes 600, and 0.1234 becomes 123
+                        // because the cast truncates.
+                        document.Views.ah = (int)(entry.AsDouble * 1000);                           // swap back SetTabStripRatio ,scale range (0 to 1)
+                    }
+                    else if (entry.Name == "tabStripWidth")
+                    {
+                        document.Views.al.n = entry.AsInt;
+                    }
+                    else if (entry.Name == "tabEditable")
+                    {
+                        document.Views.al.i = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "newTabVisible")
+                    {
+                        document.Views.al.k = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allSheetsListVisible")
+                    {
+                        document.Views.al.l = (HeaderVisibility)entry.AsInt;
+                    }
+                    else if (entry.Name == "tabNavigationVisible")
+                    {
+                        document.Views.al.h = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "backColor")
+                    {
+                        var backColor = entry.AsString;
+                        // An empty or missing color string leaves the existing color unchanged and
+                        // does not parse an empty value.
+                        if (!string.IsNullOrEmpty(backColor))
+                        {
+                            document.Validations.av = StyleConverter3.ParseColor(backColor);
+                        }
+                    }
+                    else if (entry.Name == "highlightInvalidData")
+                    {
+                        document.Validations.au = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "grayAreaBackColor")
+                    {
+                        var grayAreaColor = entry.AsString;
+                        if (!string.IsNullOrEmpty(grayAreaColor))
+                        {
+                            document.Validations.aw = StyleConverter3.ParseColor(grayAreaColor);
+                        }
+                    }
+                    else if (entry.Name == "version")
+                    {
+                        // The version object tells which product wrote the file. The producer and
+                        // its version decide whether the compatibility flag below is cleared.
+                        var version = entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject;
+                        if (version != null)
+                        {
+                            if (version.Entries.a("fileVer"))
+                            {
+                                // A non-string "fileVer" gives null, which is still assigned, so a
+                                // present but non-string value clears LocaleTag.
+                                var fileVersion = version.Entries["fileVer"] is string ? version.Entries["fileVer"] as string : null;
+                                document.LocaleTag = fileVersion;
+                            }
+
+                            if (version.Entries.a("proName") && version.Entries.a("proVer"))
+                            {
+                                var productName = version.Entries["proName"] is string ? version.Entries["proName"] as string : null;
+                                var productVersion = version.Entries["proVer"] is string ? version.Entries["proVer"] as string : null;
+
+                                // Product names are compared without regard to case. Any other
+                                // name leaves the producer unchanged.
+                                if (string.Equals(productName, "Document Solution for Excel-net", StringComparison.InvariantCultureIgnoreCase))
+                                {
+                                    base.a.ay = WorkbookProducer.GcExcel;
+                                }
+                                else if (string.Equals(productName, "sjs", StringComparison.InvariantCultureIgnoreCase))
+                                {
+                                    base.a.ay = WorkbookProducer.SpreadJS;
+                                }
+
+                                // Version.Parse throws on null or malformed text, for example when
+                                // "proVer" is not a string. Such a value is recorded as an unknown
+                                // version and does not stop the load.
+                                try
+                                {
+                                    base.a.az = Version.Parse(productVersion);
+                                }
+                                catch (Exception)
+                                {
+                                    base.a.az = null;
+                                }
+
+                                // Workaround for files written by older SpreadJS or GcExcel versions
+                                if ((base.a.ay == WorkbookProducer.SpreadJS && base.a.az != null && base.a.az < new Version(17, 0, 0)) ||
+                                    (base.a.ay == WorkbookProducer.GcExcel && base.a.az != null && base.a.az < new Version(7, 1, 0)))
+                                {
+                                    // Files from SpreadJS before 17.0.0, or from GcExcel before
+                                    // 7.1.0, clear this flag. An unknown version (null) never
+                                    // clears it.
+                                    base.a.ba.b = false;
+                                }
+                            }
+                        }
+                    }
+                    else if (entry.Name == "allowUserDragDrop")
+                    {
+                        document.Validations.g = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowUserDragFill")
+                    {
+                        document.Validations.h = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowUserZoom")
+                    {
+                        document.Validations.i = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowUserResize")
+                    {
+                        document.Validations.j = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowUndo")
+                    {
+                        document.Validations.k = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowContextMenu")
+                    {
+                        document.Validations.l = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowUserDeselect")
+                    {
+                        document.Validations.m = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "DefaultDragFillType")
+                    {
+                        document.Validations.n = (FillMode)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "showDragFillSmartTag")
+                    {
+                        document.Validations.o = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "scrollbarShowMax")
+                    {
+                        document.Validations.p = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "scrollbarMaxAlign")
+                    {
+                        document.Validations.q = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "cutCopyIndicatorVisible")
+                    {
+                        document.Validations.r = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "CutCopyIndicatorBorderColor")
+                    {
+                        document.Validations.s = entry.Value.ToString();
+                    }
+                    else if (entry.Name == "showResizeTip")
+                    {
+                        document.Validations.t = (ResizeAxis)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "showDragDropTip")
+                    {
+                        document.Validations.u = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "showDragFillTip")
+                    {
+                        document.Validations.v = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "scrollIgnoreHidden")
+                    {
+                        document.Validations.w = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "showScrollTip")
+                    {
+                        document.Validations.x = (GridlineAxis)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "columnResizeMode")
+                    {
+                        document.Validations.y = (ViewType2)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "rowResizeMode")
+                    {
+                        document.Validations.z = (ViewType2)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "useTouchLayout")
+                    {
+                        document.Validations.aa = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "hideSelection")
+                    {
+                        document.Validations.ab = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowUserEditFormula")
+                    {
+                        document.Validations.ac = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "enableFormulaTextbox")
+                    {
+                        document.Validations.ad = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "resizeZeroIndicator")
+                    {
+                        document.Validations.ae = (CalculationMode2)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "autoFitType")
+                    {
+                        document.Validations.af = (CopyScope)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "calcOnDemand")
+                    {
+                        document.Validations.ag = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "dynamicReferences")
+                    {
+                        document.Validations.ah = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowCopyPasteExcelStyle")
+                    {
+                        document.Validations.ai = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowExtendPasteRange")
+                    {
+                        document.Validations.aj = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "CopyPasteHeaderOptions")
+                    {
+                        document.Validations.ak = (HeaderMode)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "allowUserDragMerge")
+                    {
+                        document.Validations.al = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "scrollByPixel")
+                    {
+                        document.Validations.am = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "scrollPixel")
+                    {
+                        document.Validations.an = Convert.ToDouble(entry.Value, System.Globalization.CultureInfo.InvariantCulture);
+                    }
+                    else if (entry.Name == "allowAutoCreateHyperlink")
+                    {
+                        document.Validations.ao = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "enableAccessibility")
+                    {
+                        document.Validations.b = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "pivotAreaReference")
+                    {
+                        document.Validations.c = Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "formulaFormatHint")
+                    {
+                        document.Validations.d = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "pasteSkipInvisibleRange")
+                    {
+                        document.Validations.ap = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowAutoExtendFilterRange")
+                    {
+                        document.Validations.aq = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "saveChangesForSheet")
+                    {
+                        document.Validations.@as = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "backgroundImage" && base.a.bs.IncludeStyles)
+                    {
+                        var image = entry.AsString;
+                        if (!string.IsNullOrEmpty(image))
+                        {
+                            // The value is a data URI such as "data:image/png;base64,AAAA".
+                            // Everything after the last comma is decoded as base64, and the format
+                            // is taken from the full string.
+                            var commaIndex = image.LastIndexOf(",", StringComparison.Ordinal);
+                            if (commaIndex != -1 && image.Contains("base64"))
+                            {
+                                // FromBase64String throws on malformed payload text; nothing here
+                                // catches it.
+                                base.a.ac.a = new MemoryStream(Convert.FromBase64String(image.Substring(commaIndex + 1)));
+                                base.a.ac.b = ChartConverter.de(StyleConverter3.GetImageFormat(image));
+                                // The bitmap is built from the same stream that is stored
+                                // alongside it, so that stream must stay open.
+                                base.a.ac.d = new GcBitmap(base.a.ac.a);
+                                base.a.ac.d.ApplyLicenseKey(PictureData.io_);
+                            }
+                        }
+                    }
+                    else if (entry.Name == "backgroundImageLayout")
+                    {
+                        if (entry.Value != null)
+                        {
+                            // Layout codes run from 0 to 3 (Stretch, Center, Zoom, None). Any
+                            // other number leaves the layout unchanged.
+                            switch (Convert.ToInt32(entry.Value))
+                            {
+                                case 0:
+                                    base.a.ac.c = GrapeCity.Documents.Excel.Drawing.ImageLayout.Stretch;
+                                    break;
+                                case 1:
+                                    base.a.ac.c = GrapeCity.Documents.Excel.Drawing.ImageLayout.Center;
+                                    break;
+                                case 2:
+                                    base.a.ac.c = GrapeCity.Documents.Excel.Drawing.ImageLayout.Zoom;
+                                    break;
+                                case 3:
+                                    base.a.ac.c = GrapeCity.Documents.Excel.Drawing.ImageLayout.None;
+                                    break;
+                            }
+                        }
+                    }
+                    else if (entry.Name == "customList")
+                    {
+                        // Each custom list is an array of arrays of strings. A non-array inner
+                        // item makes the foreach cast throw.
+                        var list = entry.Value as GrapeCity.Documents.Excel.Reader.JsonArray;
+
+                        foreach (GrapeCity.Documents.Excel.Reader.JsonArray items in list)
+                        {
+                            var cl = new List<string>();
+                            foreach (var item in items)
+                            {
+                                cl.Add(item.ToString());
+                            }
+                            document.Validations.ar.Add(cl);
+                        }
+                    }
+                    else if (entry.Name == "namedPatterns")
+                    {
+                        foreach (var pattern in (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).Entries)
+                        {
+                            // Dictionary.Add throws on a duplicate pattern name.
+                            document.Validations.ay.Add(pattern.Name, pattern.AsString);
+                        }
+                    }
+                    else if (entry.Name == "sparklineExs")
+                    {
+                        foreach (var item in (entry.Value as GrapeCity.Documents.Excel.Reader.JsonArray))
+                        {
+                            // For each sparkline entry, only its "typeName" is kept. Non-object
+                            // items are skipped, and the target list is created on first use.
+                            var sparkGroup = new TextToken();
+                            var sparkJson = item as GrapeCity.Documents.Excel.Reader.JsonObject;
+                            if (sparkJson != null)
+                            {
+                                foreach (var property in sparkJson.Entries)
+                                {
+                                    if (property.Name == "typeName")
+                                    {
+                                        sparkGroup.Text = property.AsString;
+                                    }
+                                }
+
+                                if (document.Validations.at == null)
+                                {
+                                    document.Validations.at = new List<TextToken>();
+                                }
+                                document.Validations.at.Add(sparkGroup);
+                            }
+                        }
+                    }
+                    else if (entry.Name == "tabStripPosition")
+                    {
+                        document.Views.al.m = (SpreadJSTabStripPosition)Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "dataManager")
+                    {
+                        // The data manager, cell templates and file icons are kept as raw JSON
+                        // text, not parsed into a model.
+                        if (entry.Value is GrapeCity.Documents.Excel.Reader.JsonObject dataManager)
+                        {
+                            document.hd = dataManager.ToString();
+                        }
+                    }
+                    else if (entry.Name == "namedCellTemplates")
+                    {
+                        if (entry.Value is GrapeCity.Documents.Excel.Reader.JsonObject cellTemplates)
+                        {
+                            document.Validations.bg = cellTemplates.ToString();
+                        }
+                    }
+                    else if (entry.Name == "builtInFileIcons")
+                    {
+                        var fileIcons = entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject;
+                        if (fileIcons != null)
+                        {
+                            document.Validations.bf = fileIcons.ToString();
+                        }
+
+                    }
+                    else if (entry.Name == "incrementalCalculation")
+                    {
+                        document.Validations.bh = JsonHelper.k(entry.Value);
+                    }
+                    else if (entry.Name == "allowDragHeaderToMove")
+                    {
+                        document.Validations.bi = Convert.ToInt32(entry.Value);
+                    }
+                    else if (entry.Name == "renamedStylesMap")
+                    {
+                        // The rename map is installed only when it has at least one entry, so an
+                        // empty object leaves any earlier map in place.
+                        var dic = new Dictionary<string, string>();
+                        foreach (var style in (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).Entries)
+                        {
+                            dic.Add(style.Name, style.Value as string);
+                        }
+                        if (dic.Count > 0)
+                        {
+                            base.a.ci = dic;
+                        }
+                    }
+                    else if (entry.Name == "formatStringNames")
+                    {
+                        ReadFormatStringNames(entry.Value);
+                    }
+                    else
+                    {
+                        // Unknown option names are kept with their raw values. A duplicate name
+                        // makes Add throw.
+                        document.Validations.bj.Add(entry.Name, entry.Value);
+                    }
+                }
+            }
+        }
+        /// <summary>
+        /// Reads named format strings, each with a name, formula, sheet tab name, row and column.
+        /// Entries with no name are dropped, and when a name repeats, the first one read wins.
+        /// </summary>
+        private void ReadFormatStringNames(object value)
+        {
+            var array = value as GrapeCity.Documents.Excel.Reader.JsonArray;
+            if (array == null)
+                return;
+
+            foreach (var item in array)
+            {
+                var formatJson = item as GrapeCity.Documents.Excel.Reader.JsonObject;
+                if (formatJson != null)
+                {
+                    var format = new FormatOptions();
+                    foreach (var property in formatJson.Entries)
+                    {
+                        switch (property.Name)
+                        {
+                            case WorkbookPartReader.NameKey:
+                                format.f = property.AsString;
+                                break;
+                            case "formula":
+                                format.g = property.AsString;
+                                break;
+                            case "sheetTabName":
+                                format.h = property.AsString;
+                                break;
+                            case "row":
+                                format.i = property.AsInt;
+                                break;
+                            case "col":
+                                format.j = property.AsInt;
+                                break;
+                        }
+                    }
+
+                    if (!string.IsNullOrEmpty(format.f) && !base.a.cj.ContainsKey(format.f))
+                    {
+                        base.a.cj[format.f] = format;
+                    }
+                }
+            }
+        }
+
+        private void ReadWorkbookParts(GrapeCity.Documents.Excel.Reader.JsonArray parts)
+        {
+            foreach (var item in parts)
+            {
+                var part = item as GrapeCity.Documents.Excel.Reader.JsonObject;
+                if (part != null)
+                {
+                    if (part.Name == WorkbookPartReader.BookViewsKey)
+                    {
+                        this.ReadBookViews(part);
+                    }
+                    else if (part.Name == WorkbookPartReader.SheetsKey)
+                    {
+                        this.ReadSheets(part);
+                    }
+                    else if (part.Name == WorkbookPartReader.CalcPropertiesKey)
+                    {
+                        this.ReadCalcProperties(part);
+                    }
+                    else if (part.Name == "definedNames")
+                    {
+                        this.ReadDefinedNames(part);
+                    }
+                    else if (part.Name == "pivotCaches")
+                    {
+                        this.ReadPivotCaches(part);
+                    }
+                    else if (part.Name == "externalReferences")
+                    {
+                        this.ReadExternalReferences(part);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Replaces the workbook's view collection, even with an empty one when the part has no
+        /// items.
+        /// </summary>
+        private void ReadBookViews(GrapeCity.Documents.Excel.Reader.JsonObject bookViews)
+        {
+            var views = new BookViewCollection();
+            if (bookViews.Items != null)
+            {
+                foreach (var item in bookViews.Items)
+                {
+                    var viewJson = item as GrapeCity.Documents.Excel.Reader.JsonObject;
+                    if (viewJson != null)
+                    {
+                        var view = new WorkbookViewModel();
+                        foreach (var property in viewJson.Entries)
+                        {
+                            // tabRatio is read twice: once with Convert.ToInt32 here and again
+                            // with rounding in the switch below. The rounded value is the one that
+                            // stays, for example 600.4 becomes 600.
+                            if (property.Name == WorkbookPartReader.TabRatioKey)
+                            {
+                                view.ah = Convert.ToInt32(property.Value);
+                            }
+
+                            switch (property.Name)
+                            {
+                                case "visibility":
+                                    // Parsing ignores case, and an unknown visibility name throws.
+                                    view.u = (Visibility)Enum.Parse(typeof(Visibility), property.AsString, true);
+                                    break;
+                                case "minimized":
+                                    view.v = property.AsBool;
+                                    break;
+                                case "showHorizontalScroll":
+                                    view.w = JsonHelper.n(property.Value);
+                                    break;
+                                case "showVerticalScroll":
+                                    view.x = JsonHelper.n(property.Value);
+                                    break;
+                                case "showSheetTabs":
+                                    view.y = property.AsBool;
+                                    break;
+                                case "xWindow":
+                                    view.z = property.AsInt;
+                                    break;
+                                case "yWindow":
+                                    view.ab = property.AsInt;
+                                    break;
+                                case "windowWidth":
+                                    view.ad = (uint)property.AsInt;
+                                    break;
+                                case "windowHeight":
+                                    view.af = (uint)property.AsInt;
+                                    break;
+                                case WorkbookPartReader.TabRatioKey:
+                                    view.ah = (int)Math.Round(property.AsDouble);
+                                    break;
+                                case "firstSheet":
+                                    view.ai = (uint)property.AsInt;
+                                    break;
+                                case "activeTab":
+                                    view.aj = property.AsInt;
+                                    break;
+                                case "autoFilterDateGrouping":
+                                    view.ak = property.AsBool;
+                                    break;
+                            }
+                        }
+
+                        // A negative active tab is clamped to 0, so the active tab is always a
+                        // valid first index.
+                        if (view.aj < 0)
+                        {
+                            view.aj = 0;
+                        }
+
+                        views.c.Add(view);
+                    }
+                }
+            }
+
+            base.a.bb.Views3 = views;
+        }
+
+        private void ReadSheets(GrapeCity.Documents.Excel.Reader.JsonObject sheets)
+        {
+            if (sheets.Items != null)
+            {
+                foreach (var item in sheets.Items)
+                {
+                    var sheet = item as GrapeCity.Documents.Excel.Reader.JsonObject;
+                    if (sheet != null && sheet.Name == WorkbookPartReader.SheetKey)
+                    {
+                        this.ReadSheet(sheet);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads one sheet entry: its relationship id, name, sheet id, tab selection and state.
+        /// Only "hidden" and "veryHidden" are stored as a state; any other state leaves the field
+        /// null, meaning visible.
+        /// </summary>
+        private void ReadSheet(GrapeCity.Documents.Excel.Reader.JsonObject sheetJson)
+        {
+            var sheet = new SheetInfo();
+            foreach (var property in sheetJson.Entries)
+            {
+                if (property.Name == WorkbookPartReader.RelationshipIdKey)
+                {
+                    sheet.a = property.Value as string;
+                }
+                else if (property.Name == WorkbookPartReader.NameKey)
+                {
+                    sheet.b = property.Value as string;
+                }
+                else if (property.Name == WorkbookPartReader.SheetIdKey)
+                {
+                    sheet.c = Convert.ToInt32(property.Value);
+                }
+                else if (property.Name == WorkbookPartReader.LosslessKey)
+                {
+                    var lossless = property.Value as GrapeCity.Documents.Excel.Reader.JsonObject;
+                    if (lossless != null)
+                    {
+                        foreach (var option in lossless.Entries)
+                        {
+                            if (option.Name == WorkbookPartReader.TabSelectedKey)
+                            {
+                                // tabSelected is expected to be a numeric string; "1" marks the
+                                // tab as selected. Any other number means not selected, and
+                                // non-numeric text throws.
+                                sheet.d = int.Parse(option.Value as string) == 1;
+                            }
+                        }
+                    }
+                }
+                else if (property.Name == "state")
+                {
+                    if (property.Value != null && property.Value is string && (property.Value as string == "hidden" || property.Value as string == "veryHidden"))
+                    {
+                        sheet.f = property.Value as string;
+                    }
+                }
+            }
+
+            base.a.be.Add(sheet);
+        }
+
+        private void ReadCalcProperties(GrapeCity.Documents.Excel.Reader.JsonObject calcProperties)
+        {
+            var document = base.a.bb;
+            var calc = base.a.bb.CellMap;
+
+            foreach (var property in calcProperties.Entries)
+            {
+                if (property.Name == WorkbookPartReader.CalcIdKey)
+                {
+                    // Ignore.
+                }
+                else if (property.Name == WorkbookPartReader.IterateKey)
+                {
+                    // Iteration is turned on only for the value 1; it is never turned off here.
+                    if (Convert.ToInt32(property.Value) == 1)
+                    {
+                        calc.IsTraced = true;
+                    }
+                }
+                else if (property.Name == WorkbookPartReader.IterateCountKey)
+                {
+                    calc.MaxDepth = Convert.ToInt32(property.Value);
+                }
+                else if (property.Name == WorkbookPartReader.IterateDeltaKey)
+                {
+                    calc.Tolerance = Convert.ToDouble(property.Value, System.Globalization.CultureInfo.InvariantCulture);
+                }
+                else if (property.Name == "refMode")
+                {
+                    if (property.Value != null && property.Value is string && property.Value as string == "R1C1")
+                    {
+                        calc.AllowVolatile = true;
+                    }
+                }
+                else if (property.Name == "calcMode")
+                {
+                    if (property.Value != null && property.Value is string && property.Value as string == "manual")
+                    {
+                        document.Tables.b = CalculationMode.Manual;
+                    }
+                }
+            }
+        }
+
+        private void ReadDefinedNames(GrapeCity.Documents.Excel.Reader.JsonObject definedNames)
+        {
+            if (definedNames.Items == null || definedNames.Items.Count == 0)
+            {
+                return;
+            }
+
+            foreach (var item in definedNames.Items)
+            {
+                ReadDefinedName(item as GrapeCity.Documents.Excel.Reader.JsonObject);
+            }
+        }
+
+        /// <summary>
+        /// Reads one defined name. Its text is the first item under the entry, and it is grouped by
+        /// sheet index, where -1 (no "localSheetid") means a workbook-level name.
+        /// </summary>
+        private void ReadDefinedName(Reader.JsonObject definedName)
+        {
+
+            var localSheetidIndex = -1;
+            var name = new CellFormat5();
+
+            foreach (var attribute in definedName.Entries)
+            {
+                switch (attribute.Name)
+                {
+                    case "name":
+                        name.FontName = attribute.AsString;
+                        break;
+                    case "localSheetid":
+                        localSheetidIndex = attribute.AsInt;
+                        break;
+                    case "hidden":
+                        name.IsBold = attribute.AsBool;
+                        break;
+                    case "comment":
+                        name.Color = attribute.AsString;
+                        break;
+                    case "isReadOnly":
+                        name.IsLocked = attribute.AsBool;
+                        break;
+                }
+            }
+
+            // An entry with no items throws here, since its first item is read without a check.
+            name.Text = definedName.Items[0] as string;
+
+            List<CellFormat5> names;
+            if (!base.a.bl.TryGetValue(localSheetidIndex, out names))
+            {
+                names = new List<CellFormat5>();
+                base.a.bl.Add(localSheetidIndex, names);
+            }
+
+            names.Add(name);
+        }
+
+        private void ReadPivotCaches(GrapeCity.Documents.Excel.Reader.JsonObject pivotCaches)
+        {
+            foreach (var item in pivotCaches.Items)
+            {
+                this.ReadPivotCache(item as GrapeCity.Documents.Excel.Reader.JsonObject);
+            }
+        }
+
+        private void ReadPivotCache(GrapeCity.Documents.Excel.Reader.JsonObject pivotCache)
+        {
+            string relationshipId = null;
+            int cacheId = -1;
+            foreach (var property in pivotCache.Entries)
+            {
+                switch (property.Name)
+                {
+                    case "cacheId":
+                        cacheId = property.AsInt;
+                        break;
+                    case WorkbookPartReader.RelationshipIdKey:
+                        relationshipId = property.AsString;
+                        break;
+                }
+            }
+
+            // A missing "cacheId" stores the key -1; a repeated id makes Add throw.
+            base.a.bm.Add(cacheId, relationshipId);
+        }
+
+        private void ReadRelationships(GrapeCity.Documents.Excel.Reader.JsonObject relationships)
+        {
+            var children = relationships.Entries[WorkbookPartReader.ChildrenKey] as GrapeCity.Documents.Excel.Reader.JsonArray;
+            if (children != null)
+            {
+                foreach (var item in children)
+                {
+                    var relationshipJson = item as GrapeCity.Documents.Excel.Reader.JsonObject;
+                    if (relationshipJson != null && relationshipJson.Name == WorkbookPartReader.RelationshipKey)
+                    {
+                        var relationship = new Relationship();
+                        foreach (var property in relationshipJson.Entries)
+                        {
+                            if (property.Name == WorkbookPartReader.IdKey)
+                            {
+                                relationship.Id = property.Value as string;
+                            }
+                            else if (property.Name == WorkbookPartReader.TypeKey)
+                            {
+                                relationship.Type = property.Value as string;
+                            }
+                            else if (property.Name == WorkbookPartReader.TargetKey)
+                            {
+                                relationship.Target = property.Value as string;
+                            }
+                        }
+
+                        // Relationships are keyed by Id, and a duplicate Id throws. The person
+                        // relationship is also remembered on its own; the type is compared without
+                        // regard to case.
+                        base.a.bd.Add(relationship.Id, relationship);
+
+                        if (string.Equals(relationship.Type, "http://schemas.microsoft.com/office/2017/10/relationships/person", StringComparison.OrdinalIgnoreCase))
+                        {
+                            base.a.bo = relationship;
+                        }
+                    }
+                }
+            }
+        }
+
+        private void ReadExternalReferences(GrapeCity.Documents.Excel.Reader.JsonObject externalReferences)
+        {
+            foreach (var item in externalReferences.Items)
+            {
+                this.ReadExternalReference(item as GrapeCity.Documents.Excel.Reader.JsonObject);
+            }
+        }
+
+        private void ReadExternalReference(GrapeCity.Documents.Excel.Reader.JsonObject externalReference)
+        {
+            string value = null;
+            foreach (var att in externalReference.Entries)
+            {
+                if (att.Name == WorkbookPartReader.RelationshipIdKey)
+                {
+                    value = att.AsString;
+                }
+            }
+
+            // External links are kept in document order. A null id is added when "r:id" is
+            // missing, so positions still match their order.
+            base.a.bt.Add(value);
+        }
+    }
+}

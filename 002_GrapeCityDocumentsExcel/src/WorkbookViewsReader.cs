@@ -1,0 +1,140 @@
+using System;
+using System.Xml;
+
+namespace GrapeCity.Documents.Excel
+{
+    internal class WorkbookViewsReader
+    {
+        /// <summary>
+        /// Reads the bookViews children until the reader returns to the starting depth; an empty
+        /// element yields an empty collection.
+        /// </summary>
+        public static BookViewCollection ReadBookViews(XmlReader reader)
+        {
+            var result = new BookViewCollection();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+            {
+                return result;
+            }
+            if (reader.IsEmptyElement)
+            {
+                return result;
+            }
+            var depth = reader.Depth;
+            var isEmpty = false;
+            while (isEmpty || reader.Read())
+            {
+                isEmpty = false;
+                if (reader.Depth <= depth)
+                {
+                    break;
+                }
+                if (reader.NodeType == XmlNodeType.Element)
+                {
+                    string localName = reader.LocalName;
+                    if (localName != null)
+                    {
+                        if (localName == "workbookView")
+                        {
+                            result.c.Add(WorkbookViewsReader.ReadWorkbookView(reader));
+                        }
+                        else if (localName == "dumy")
+                        {
+                            result.d = reader.ReadElementContentAsBoolean();
+                            isEmpty = true;
+                        }
+                    }
+                }
+                if (reader.Depth <= depth)
+                {
+                    break;
+                }
+            }
+            reader.MoveToElement();
+            return result;
+        }
+
+        /// <summary>
+        /// Reads one workbookView element. windowWidth, windowHeight and firstSheet are parsed as
+        /// UInt32, so negative values throw. tabRatio is rounded to the nearest integer, for
+        /// example 600.5 becomes 600 under banker's rounding.
+        /// </summary>
+        public static WorkbookViewModel ReadWorkbookView(XmlReader reader)
+        {
+            var result = new WorkbookViewModel();
+            if (reader.IsEmptyElement && !reader.HasAttributes)
+            {
+                return result;
+            }
+            while (reader.MoveToNextAttribute())
+            {
+                switch (reader.LocalName)
+                {
+                    case "visibility":
+                        result.u = (Visibility)System.Enum.Parse(typeof(Visibility), reader.ReadContentAsString(), true);
+                        break;
+                    case "minimized":
+                        result.v = reader.ReadContentAsBoolean();
+                        break;
+                    case "showHorizontalScroll":
+                        result.w = reader.ReadContentAsBoolean() ? VisibilityMode.Visible : VisibilityMode.Hidden;
+                        break;
+                    case "showVerticalScroll":
+                        result.x = reader.ReadContentAsBoolean() ? VisibilityMode.Visible : VisibilityMode.Hidden;
+                        break;
+                    case "showSheetTabs":
+                        result.y = reader.ReadContentAsBoolean();
+                        break;
+                    case "xWindow":
+                        result.z = reader.ReadContentAsInt();
+                        break;
+                    case "yWindow":
+                        result.ab = reader.ReadContentAsInt();
+                        break;
+                    case "windowWidth":
+                        result.ad = UInt32.Parse(reader.ReadContentAsString());
+                        break;
+                    case "windowHeight":
+                        result.af = UInt32.Parse(reader.ReadContentAsString());
+                        break;
+                    case "tabRatio":
+                        result.ah = (int)System.Math.Round(reader.ReadContentAsDouble());
+                        break;
+                    case "firstSheet":
+                        result.ai = UInt32.Parse(reader.ReadContentAsString());
+                        break;
+                    case "activeTab":
+                        result.aj = reader.ReadContentAsInt();
+                        break;
+                    case "autoFilterDateGrouping":
+                        result.ak = reader.ReadContentAsBoolean();
+                        break;
+                }
+            }
+            reader.MoveToElement();
+            if (reader.IsEmptyElement)
+            {
+                return result;
+            }
+            var depth = reader.Depth;
+            while (reader.Read())
+            {
+                if (reader.Depth <= depth)
+                {
+                    break;
+                }
+                // Only extLst children are processed; other child elements are read past.
+                if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "extLst")
+                {
+                    result.t = AutoFilterReader.q(reader);
+                }
+                if (reader.Depth <= depth)
+                {
+                    break;
+                }
+            }
+            reader.MoveToElement();
+            return result;
+        }
+    }
+}

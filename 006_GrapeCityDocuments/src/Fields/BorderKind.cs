@@ -1,0 +1,13 @@
+namespace GrapeCity.Documents.Fields
+{
+    /// <summary>
+    /// Index-named border kinds.
+    /// </summary>
+    internal enum BorderKind
+    {
+        Border0,
+        Border1,
+        Border2,
+        Border3,
+    }
+}

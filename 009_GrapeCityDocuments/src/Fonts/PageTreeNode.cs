@@ -1,0 +1,574 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Linq;
+using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.Annotations;
+using GrapeCity.Documents.Pdf.Spec;
+using GrapeCity.Documents.Pdf.Wrappers;
+using GrapeCity.Documents.Pdf.Writer;
+
+namespace GrapeCity.Documents.Fonts
+{
+    internal partial class PageTreeNode : PdfDictWrapper
+    {
+        /// <summary>
+        /// Upper bound on kids per Pages node. Larger page sets are split into PageTreeChunk nodes
+        /// under this node.
+        /// </summary>
+        private const int KidsPerNode = 8191;
+
+        /// <summary>
+        /// Intermediate Pages node covering a contiguous range of the owning node's page list
+        /// without copying it.
+        /// </summary>
+        internal class PageTreeChunk : PdfDictWrapper
+        {
+            public PageTreeChunk(PageTreeNode node, int start, int count)
+                : base(new PdfDictObject())
+            {
+                m_PdfObject.Set(PdfName.Std.Type, PdfName.Std.Pages);
+                m_PdfObject.Set(PdfName.Std.Count, new PdfNumber(count));
+                m_PdfObject.Set(PdfName.Std.Parent, node);
+                m_PdfObject.Set(PdfName.Std.Kids, new PageKidsArray(node, start, count));
+            }
+        }
+
+        private partial class PageKidsArray : IPdfArray, IList<IPdfObject>
+        {
+            public PageKidsArray(PageTreeNode node, int start, int count)
+            {
+                e = node;
+                f = start;
+                g = start + count;
+                // Starts out changed so the array is written on the next save.
+                ChangedFlag = true;
+            }
+
+            bool ICollection<IPdfObject>.Contains(IPdfObject item)
+            {
+                for (int k = f; k < g; k++)
+                {
+                    if (e.api[k] == item)
+                        return true;
+                }
+                return false;
+            }
+
+            int ICollection<IPdfObject>.Count => g - f;
+
+            IPdfObject IList<IPdfObject>.this[int index]
+            {
+                get => e.api[f + index];
+                set => throw new NotSupportedException();
+            }
+
+            int IList<IPdfObject>.IndexOf(IPdfObject item)
+            {
+                for (int k = f; k < g; k++)
+                {
+                    if (e.api[k] == item)
+                        return k - f;
+                }
+                return -1;
+            }
+
+            /// <summary>
+            /// Mutations are ignored; the array follows the page list and cannot be edited through
+            /// this view.
+            /// </summary>
+            void IList<IPdfObject>.Insert(int index, IPdfObject item)
+            {
+            }
+
+            void IList<IPdfObject>.RemoveAt(int index)
+            {
+            }
+
+            void ICollection<IPdfObject>.Add(IPdfObject item)
+            {
+            }
+
+            void ICollection<IPdfObject>.Clear()
+            {
+            }
+
+            void ICollection<IPdfObject>.CopyTo(IPdfObject[] array, int arrayIndex)
+            {
+                for (int k = f; k < g; k++)
+                {
+                    array[k - f + arrayIndex] = e.api[k];
+                }
+            }
+
+            bool ICollection<IPdfObject>.IsReadOnly => true;
+
+            bool ICollection<IPdfObject>.Remove(IPdfObject item)
+            {
+                return false;
+            }
+
+            IEnumerator<IPdfObject> IEnumerable<IPdfObject>.GetEnumerator() => new PageKidsEnumerator(this);
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => new PageKidsEnumerator(this);
+
+
+            IList<IPdfObject> IPdfArray.Array => this;
+
+            bool IPdfArray.Changed
+            {
+                get => ChangedFlag;
+                set => ChangedFlag = value;
+            }
+
+            bool IPdfArray.IsCollection => true;
+
+            bool IPdfObject.WasLoaded
+            {
+                get => LoadedFlag;
+                set => LoadedFlag = value;
+            }
+
+            bool IPdfObject.Indirect => false;
+
+            PdfObjID IPdfObject.ObjID
+            {
+                get => PdfObjID.Empty;
+                set {}
+            }
+
+            bool IPdfObject.ObjIDGenerated
+            {
+                get => true;
+                set {}
+            }
+
+            bool IPdfObject.Empty => false;
+
+            int IPdfObject.DocID => int.MaxValue;
+
+            IPdfObject IPdfObject.CloneForMerge(MergeDocumentsData data)
+            {
+                return null;
+            }
+
+            bool IPdfObject.IsContentChanged(EldeRaDocument doc)
+            {
+                return ChangedFlag;
+            }
+
+            void IPdfObject.ResetContentChanged(EldeRaDocument doc)
+            {
+                ChangedFlag = false;
+            }
+
+            void IPdfObject.Write(PdfStreamWriterBase w)
+            {
+                w.BeginArray();
+                for (int k = f; k < g; k ++)
+                {
+                    w.Write((IPdfObject)e.api[k]);
+                }
+                w.EndArray();
+            }
+
+            void IPdfObject.WriteIndirectObject(PdfDocStreamWriter w)
+            {
+                throw new InvalidOperationException();
+            }
+
+            public bool ChangedFlag
+            {
+                get => BitFlags.f(d, 2);
+                set => BitFlags.g(ref d, 2, value);
+            }
+
+            public bool LoadedFlag
+            {
+                get => BitFlags.f(d, 1);
+                set => BitFlags.g(ref d, 1, value);
+            }
+
+            private partial class PageKidsEnumerator : IEnumerator<IPdfObject>
+            {
+
+                public PageKidsEnumerator(PageKidsArray owner)
+                {
+                    apk = owner;
+                    // Starts one before the first index so the first MoveNext lands on it.
+                    b = owner.f - 1;
+                }
+
+
+                public IPdfObject Current => c;
+
+                object System.Collections.IEnumerator.Current => c;
+
+                public void Dispose()
+                {
+                }
+
+                public bool MoveNext()
+                {
+                    // Once past the end the index stops moving, so repeated MoveNext calls keep
+                    // returning false.
+                    if (b >= apk.g)
+                        return false;
+                    b++;
+                    bool has = b < apk.g;
+                    if (has)
+                    {
+                        c = apk.e.api[b];
+                        return has;
+                    }
+                    c = null;
+                    return has;
+                }
+
+                public void Reset()
+                {
+                    b = apk.f - 1;
+                    c = null;
+                }
+
+            }
+        }
+
+        internal PageTreeNode(DocumentCatalog catalog)
+            : base(new PdfDictObject())
+        {
+
+            m_PdfObject.Set(PdfName.Std.Type, PdfName.Std.Pages);
+            this.ap = catalog;
+            api = new PageCollection(this);
+        }
+
+        bool CollectPages(IPdfDict root, IPdfDict parent, int max, HashSet<IPdfDict> hash, ref bool b)
+        {
+            // A node without a Kids array adds no pages and is not treated as an error.
+            if (!root.TryGet<IPdfArray>(PdfName.Std.Kids, out var array))
+                return true;
+            bool h = true;
+            // hash holds only the nodes on the current descent path. A node met again while still
+            // on that path is a loop, so it is skipped and the tree is flagged for rebuild. The
+            // node is removed after its kids are walked, so a node that is shared but not cyclic
+            // is still walked each time it is reached.
+            if (hash.Add(root))
+            {
+                for (int k = array.Count(), i = 0; i < k; i++)
+                {
+                    if (array.TryGet<IPdfDict>(i, out var dict))
+                    {
+                        var tp = dict.Get<PdfName>(PdfName.Std.Type);
+                        // Nodes with no Type are classified by content: Kids means an intermediate
+                        // node, and Contents means a page. A node with neither ends up in the
+                        // unknown-type warning.
+                        if (tp == null)
+                        {
+                            if (dict.ContainsKey(PdfName.Std.Kids))
+                            {
+                                tp = PdfName.Std.Pages;
+                            }
+                            else if (dict.ContainsKey(PdfName.Std.Contents))
+                            {
+                                tp = PdfName.Std.Page;
+                            }
+                        }
+                        if (tp == PdfName.Std.Pages)
+                        {
+                            if (CollectPages(dict, dict, max, hash, ref b))
+                                continue;
+                            h = false;
+                            break;
+                        }
+                        if (tp == PdfName.Std.Page)
+                        {
+                            // Reaching the page limit stops the whole walk and returns false, so
+                            // Load flags the collection dirty and the tree is rebuilt from the
+                            // truncated list.
+                            if (api.Count >= max)
+                            {
+                                return false;
+                            }
+                            var page = PdfObjectHelper.i<GrapeCity.Documents.Pdf.Page, IPdfDict>(Document, dict, Page.c);
+                            if (page != null)
+                            {
+                                // A page that already belongs to a document is not added a second
+                                // time, for example one reached through two parents. The flag
+                                // forces a rebuild so the saved tree stays consistent.
+                                if (page.Doc == null)
+                                {
+
+                                    page.au = parent;
+                                    // The wrapper replaces the raw dictionary in the Kids array
+                                    // without marking the array changed.
+                                    array.SetSilent(i, page);
+                                    ((Collection<Page>)api).Add(page);
+                                }
+                                else
+                                {
+                                    b = true;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            EldeRaDocument.ParserLog?.AddItem(new GrapeCity.Documents.Pdf.Log.LogEntry(GrapeCity.Documents.Pdf.Log.LogEntrySeverity.Warning,
+                                $"Unknown type [{tp}] of object in the document pages tree."));
+                        }
+                    }
+                }
+                hash.Remove(root);
+            }
+            else
+            {
+                b = true;
+            }
+            return h;
+        }
+
+
+
+
+        public EldeRaDocument Document => ap.afh;
+
+        internal void Load(IPdfDict pages)
+        {
+            EldeRaDocument.ParserLog?.BeginParseValue(GetType(), pages);
+            m_PdfObject = pages;
+            int max = Document.LicenseInfo.d;
+            var hash = new HashSet<IPdfDict>();
+            bool b = false;
+            bool h = CollectPages(pages, this, max, hash, ref b);
+            // A tree that had loops, shared pages or a hit page limit is rebuilt on save; a clean
+            // tree is written back as loaded.
+            if (b || !h)
+            {
+                api.IsDirty = true;
+            }
+            else
+            {
+                api.IsDirty = false;
+            }
+            t_ = true;
+            EldeRaDocument.ParserLog?.EndOperation();
+        }
+
+        internal void Reset2()
+        {
+            m_PdfObject = new PdfDictObject();
+            m_PdfObject.Set(PdfName.Std.Type, PdfName.Std.Pages);
+            t_ = false;
+            api.Clear();
+            api.IsDirty = false;
+        }
+
+
+        void BuildKids(bool asParent, out IPdfDict[] ad)
+        {
+            int l = api.Count;
+            // Up to KidsPerNode - 1 pages go directly under this node. At KidsPerNode or more, the
+            // pages are split into chunks.
+            if (l < KidsPerNode)
+            {
+                m_PdfObject.Set(PdfName.Std.Count, new PdfNumber(l));
+                m_PdfObject.Set(PdfName.Std.Kids, new PageKidsArray(this, 0, l));
+                if (asParent)
+                {
+                    foreach (var k in api)
+                    {
+                        k.au = this;
+                        k.SetSilent(PdfName.Std.Parent, this);
+                    }
+                    ad = null;
+                }
+                else
+                {
+                    // With asParent false, pages are not touched; ad returns the parent node for
+                    // each range so RebuildLoadedTree can copy inherited values onto the pages.
+                    ad = new IPdfDict[] { this };
+                }
+            }
+            else
+            {
+                // Round up so every page lands in a chunk: 20000 pages with 8191 per node gives
+                // (20000 + 8190) / 8191 = 3 chunks holding 8191, 8191 and 3618 pages.
+                int pl = (l + KidsPerNode - 1) / KidsPerNode;
+                var ia = new PdfArray(pl);
+                m_PdfObject.Set(PdfName.Std.Kids, ia);
+                m_PdfObject.Set(PdfName.Std.Count, new PdfNumber(l));
+                if (asParent)
+                {
+                    ad = null;
+                }
+                else
+                {
+                    ad = new IPdfDict[pl];
+                }
+                int i = 0;
+                for (int j = 0; i < l; j++)
+                {
+                    int imax = Math.Min(KidsPerNode, l - i);
+                    var ii = new PageTreeChunk(this, i, imax);
+                    ia.Add(ii);
+                    if (asParent)
+                    {
+                        for (int u = i + imax, y = i; y < u; y++)
+                        {
+                            var pi = api[y];
+                            pi.au = ii;
+                            pi.SetSilent(PdfName.Std.Parent, ii);
+                        }
+                    }
+                    else
+                    {
+                        ad[j] = ii;
+                    }
+                    i += imax;
+                }
+            }
+        }
+
+        void BuildNewTree()
+        {
+            SizeF size = Document.PageSize;
+            var rect = new RectangleF(0, 0, size.Width, size.Height);
+            m_PdfObject.Set(PdfName.Std.MediaBox, new PdfArray(rect));
+            BuildKids(true, out var ad);
+            // The root MediaBox is inherited, so a page matching it drops its own copy. This is
+            // skipped for linearized output.
+            if (!Document.Linearized)
+            {
+                foreach (var i in api)
+                {
+                    if (i.MediaBox == rect)
+                    {
+                        i.Remove(PdfName.Std.MediaBox);
+                    }
+                }
+            }
+
+        }
+
+        void RebuildLoadedTree()
+        {
+            BuildKids(false, out var ad);
+
+            var mediaBox = m_PdfObject.GetRect(PdfName.Std.MediaBox);
+            var cropBox = m_PdfObject.GetRect(PdfName.Std.CropBox);
+            var rotate = m_PdfObject.GetInt(PdfName.Std.Rotate);
+            var thisRes = PdfObjectHelper.k<PageResources, IPdfDict>(m_PdfObject, PdfName.Std.Resources, Document, PageResources.Wrap);
+
+            int j = 0;
+            int parent = 0;
+            int k = KidsPerNode;
+            // ad is never null here because BuildKids was called with asParent false, which always
+            // fills it with this node or the chunk nodes.
+            var pg = ad[j];
+            int i = api.Count;
+            for (int m = 0; m < i; m++)
+            {
+                var page = api[m];
+                // A null pn appears to mean the value is inherited from an ancestor rather than
+                // set on the page. An inherited value that differs from this root's value is
+                // copied onto the page, because the rebuilt tree drops the old intermediate nodes
+                // it came from.
+                var mb = page.q(out var pn);
+                // Pages with no MediaBox anywhere get 612 x 792 as a fallback, and the same
+                // rectangle is used for a missing CropBox.
+                var def = mb ?? new RectangleF(0, 0, 612, 792);
+                if (mb != mediaBox)
+                {
+                    if (mb != null)
+                    {
+                        if (pn != null)
+                            page.Set(PdfName.Std.MediaBox, new PdfArray(mb.Value));
+                    }
+                    else
+                    {
+                        page.Set(PdfName.Std.MediaBox, new PdfArray(def));
+                    }
+                }
+                var cb = page.r(out pn);
+                if (cb != cropBox)
+                {
+                    if (cb != null)
+                    {
+                        if (pn != null)
+                            page.Set(PdfName.Std.CropBox, new PdfArray(cb.Value));
+                    }
+                    else
+                    {
+                        page.SetRect(PdfName.Std.CropBox, def);
+                    }
+                }
+                int? r = page.s(out pn);
+                if (r != rotate)
+                {
+                    if (r != null)
+                    {
+                        if (pn != null)
+                            page.Set(PdfName.Std.Rotate, new PdfNumber(r.Value));
+                    }
+                    else
+                    {
+                        // A page with no Rotate of its own or inherited, while the root has one,
+                        // gets an explicit 0 so it does not pick up the root's rotation.
+                        page.Set(PdfName.Std.Rotate, PdfNumber.Std.V0);
+                    }
+                }
+                var res = page.t(out pn);
+                // Resources are copied only when inherited from a node other than this root; pages
+                // with no resources are left as they are.
+                if (res != thisRes && res != null && pn != null)
+                {
+                    page.Set(PdfName.Std.Resources, res);
+                }
+
+                // Set marks the page as changed only when its parent really moves; otherwise
+                // SetSilent keeps the page from being rewritten.
+                if (page.au != pg)
+                {
+                    page.au = pg;
+                    page.Set(PdfName.Std.Parent, pg);
+                }
+                else
+                {
+                    page.au = pg;
+                    page.SetSilent(PdfName.Std.Parent, pg);
+                }
+                parent++;
+                // After every KidsPerNode pages move on to the next chunk in ad, so the
+                // page-to-parent mapping matches the chunk ranges made by BuildKids. With a single
+                // node ad has one entry and this branch is only reached once all pages are done.
+                if (parent >= k)
+                {
+                    k += KidsPerNode;
+                    j++;
+                    pg = ad[j];
+                }
+            }
+        }
+
+        internal void Update()
+        {
+            // A tree that was never loaded is always built fresh. A loaded tree is rebuilt only
+            // when the page list has changed.
+            if (!t_)
+            {
+                BuildNewTree();
+                return;
+            }
+            if (!api.IsDirty)
+                return;
+            RebuildLoadedTree();
+        }
+
+        internal override void ResetContentChanged(EldeRaDocument g)
+        {
+            base.ResetContentChanged(g);
+            api.IsDirty = false;
+        }
+    }
+}

@@ -1,0 +1,1302 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.Log;
+using GrapeCity.Documents.Pdf.Localization;
+using GrapeCity.Documents.Pdf.Security;
+using GrapeCity.Documents.Pdf.Spec;
+namespace GrapeCity.Documents.Fonts
+{
+    internal class PdfCrossRefParser : PdfStreamReader
+    {
+        public long StartXrefOffset;
+        public XrefSource XrefMode;
+        public readonly Dictionary<int, ObjectStream> ObjectCache;
+        public readonly HashSet<PdfObjID> UndecryptedObjects;
+        private readonly EldeRaDocument document;
+        protected const int FlagTrailer = 2;
+        protected const int FlagLoadObjects = 4;
+        protected const int FlagRecovery = 4;
+        public PdfCrossRefParser(EldeRaDocument eldeRaDocument, Stream s) : base(s)
+        {
+            ObjectCache = new Dictionary<int, ObjectStream>();
+            UndecryptedObjects = new HashSet<PdfObjID>();
+            document = eldeRaDocument;
+        }
+        private struct FlagScope : IDisposable
+        {
+            private readonly int savedFlags;
+
+            private readonly PdfCrossRefParser parser;
+
+            private FlagScope(PdfCrossRefParser parser)
+            {
+                this.parser = parser;
+                savedFlags = parser.af;
+            }
+
+            public void Dispose()
+            {
+                parser.af = savedFlags;
+            }
+
+            public static FlagScope Enter(PdfCrossRefParser parser, int flags)
+            {
+                FlagScope result = new FlagScope(parser);
+                parser.af |= flags;
+                return result;
+            }
+        }
+
+        private long FindStartXrefOffset()
+        {
+            long num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bp, -1L);
+            if (num < 0L)
+            {
+                num = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bq, -1L);
+                if (num < 0L)
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bf));
+                    return -1L;
+                }
+            }
+            long num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.br, num);
+            int count;
+            if (num2 < 0L)
+            {
+                num2 = GeneralHelpers.LastIndexOfBytes(this.aa, CMapOperators.bs, num);
+                if (num2 < 0L)
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cr));
+                    return -1L;
+                }
+                count = CMapOperators.bs.Length;
+            }
+            else
+            {
+                count = CMapOperators.br.Length;
+            }
+            v(num2 + count);
+            if (k() < 0)
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.ch));
+                return -1L;
+            }
+            if (!n(out var objectOffset))
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.ch));
+                return -1L;
+            }
+            if (objectOffset >= num2)
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntry(LogEntrySeverity.Warning, Strings.ch));
+                return -1L;
+            }
+            return objectOffset;
+        }
+
+        private long ScanForXrefOffset()
+        {
+            long length = aa.Length;
+            if (length < 6L)
+            {
+                return -1L;
+            }
+            int length2 = 16384;
+            var array = new byte[length2 + 12];
+            long num = length;
+            int num2 = 0;
+            while (num > 0L)
+            {
+                var num3 = Math.Min(length2, (int)num);
+                if (num2 > 0)
+                {
+                    Buffer.BlockCopy(array, 0, array, num3, num2);
+                }
+                num -= num3;
+                aa.Seek(num, SeekOrigin.Begin);
+                int num4 = 0;
+                while (num4 != num3)
+                {
+                    var i = aa.Read(array, num4, num3 - num4);
+                    if (i <= 0)
+                    {
+                        return -1L;
+                    }
+
+                    num4 += i;
+                }
+
+                for (var num6 = num3 + num2 - 6; num6 >= 0; num6--)
+                {
+                    if (PdfTokenReader.d(array[num6]))
+                    {
+                        if (BitFlags.aw(CMapOperators.bl, 0, array, num6 + 1, CMapOperators.bl.Length) && PdfTokenReader.d(array[num6 + CMapOperators.bl.Length + 1]))
+                        {
+                            return num + num6 + 1;
+                        }
+                    }
+                    else if (BitFlags.aw(CMapOperators.bm, 0, array, num6, CMapOperators.bm.Length))
+                    {
+                        return -1L;
+                    }
+                }
+
+                num2 = 5;
+            }
+
+            return -1L;
+        }
+
+        private ObjectStream GetObjectStream(int num)
+        {
+            if (ObjectCache.TryGetValue(num, out var value))
+            {
+                return value;
+            }
+            var objID = new PdfObjID(num, 0);
+            if (!(((PdfTokenReader)this).Document.at(objID) is PdfIndirectObject streamObject))
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, string.Format(Strings.cn, objID)));
+                ObjectCache.Add(num, null);
+                return null;
+            }
+
+            if (!streamObject.TryGetInt(PdfName.Std.N, out var count) || !streamObject.TryGetInt(PdfName.Std.First, out var first))
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cd, objID)));
+                ObjectCache.Add(num, null);
+                return null;
+            }
+
+            if (!TryOpenStream(streamObject, EncryptionStreamType.Default, out var stream, out var name, out _, out _, out _, out _) || name != null)
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cd, objID)));
+                ObjectCache.Add(num, null);
+                return null;
+            }
+
+            var reader = new ObjectStreamReader(this, stream);
+            var list = new List<ObjectStreamEntry>();
+            reader.v(0L);
+            bool flag = true;
+            for (int i = 0; i < count; i++)
+            {
+                flag = PdfTokenReader.y(reader.q(), out var objectNumber);
+                if (!flag)
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cd, objID)));
+                    break;
+                }
+
+                flag = PdfTokenReader.z(reader.q(), out var offset);
+                if (!flag)
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cd, objID)));
+                    break;
+                }
+
+                list.Add(new ObjectStreamEntry
+                {
+                    awi = objectNumber,
+                    b = offset + first
+                });
+            }
+
+            ObjectStream result;
+            if (flag)
+            {
+                result = new ObjectStream(streamObject, list, reader);
+            }
+            else
+            {
+                stream.Dispose();
+                result = null;
+            }
+
+            ObjectCache.Add(num, result);
+            return result;
+        }
+
+        private bool ReadCrossReference(TrailerInfo trailer, out int num)
+        {
+            var hashSet = new HashSet<long>();
+            var num2 = 1;
+            num = 1;
+            StartXrefOffset = FindStartXrefOffset();
+            if (StartXrefOffset < 0)
+            {
+                StartXrefOffset = ScanForXrefOffset();
+                if (StartXrefOffset < 0)
+                {
+                    return false;
+                }
+
+                hashSet.Add(StartXrefOffset);
+                return ReadXrefChain(trailer, true, hashSet, ref num2, ref num);
+            }
+
+            this.v(StartXrefOffset);
+            if (this.k() >= 0)
+            {
+                var item = aa.Position - 1;
+                hashSet.Add(item);
+                if (this.o(CMapOperators.bl) && PdfTokenReader.c(ab))
+                {
+                    XrefMode = XrefSource.Table;
+                    if (ReadXrefChain(trailer, true, hashSet, ref num2, ref num))
+                    {
+                        return true;
+                    }
+                }
+                else
+                {
+                    v(item);
+                    XrefMode = XrefSource.Stream;
+                    if (ReadXrefChain(trailer, false, hashSet, ref num2, ref num))
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            StartXrefOffset = ScanForXrefOffset();
+            if (StartXrefOffset < 0L)
+            {
+                return false;
+            }
+
+            hashSet.Add(StartXrefOffset);
+            return ReadXrefChain(trailer, true, hashSet, ref num2, ref num);
+        }
+
+        private bool ReadXrefChain(TrailerInfo trailer, bool flag, HashSet<long> set, ref int num, ref int num2)
+        {
+            int obj;
+            int num4;
+            int num5;
+            if (flag)
+            {
+                if (!ReadXrefTable(trailer, num, out num4, out obj, out num5))
+                {
+                    return false;
+                }
+
+                if (num == 1 && num5 <= 0 && obj <= 0)
+                {
+                    if (num4 > 0)
+                    {
+                        this.document.objectPool.f(num4);
+                    }
+
+                    return true;
+                }
+            }
+            else
+            {
+                if (!ReadXrefStream(trailer, num, out obj))
+                {
+                    return false;
+                }
+
+                num5 = -1;
+            }
+
+            while (true)
+            {
+                if (num5 <= 0 && obj <= 0)
+                {
+                    return true;
+                }
+
+                if (obj > 0 && num5 > 0)
+                {
+                    var num6 = num2;
+                    do
+                    {
+                        if (!set.Add(obj))
+                        {
+                            return false;
+                        }
+
+                        num6++;
+                        num++;
+                        v(obj);
+                        if (!ReadXrefStream(trailer, num, out obj))
+                        {
+                            return false;
+                        }
+                    } while (obj > 0);
+
+                    if (!set.Add(num5))
+                    {
+                        return false;
+                    }
+
+                    var num7 = num2 + 1;
+                    num++;
+                    v(num5);
+                    if (q() != "xref")
+                    {
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, aa.Position));
+                        return false;
+                    }
+
+                    if (!ReadXrefChain(trailer, true, set, ref num, ref num7))
+                    {
+                        break;
+                    }
+
+                    num2 = Math.Max(num7, num6);
+                    return true;
+                }
+
+                num2++;
+                num++;
+                if (obj > 0)
+                {
+                    if (!set.Add(obj))
+                    {
+                        return false;
+                    }
+
+                    v(obj);
+                    if (!ReadXrefStream(trailer, num, out obj))
+                    {
+                        return false;
+                    }
+
+                    num5 = -1;
+                    continue;
+                }
+
+                if (!set.Add(num5))
+                {
+                    return false;
+                }
+
+                v(num5);
+                if (q() != "xref")
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.cp, aa.Position));
+                    return false;
+                }
+
+                if (!ReadXrefTable(trailer, num, out var num8, out obj, out num5))
+                {
+                    break;
+                }
+            }
+
+            return false;
+        }
+
+        private bool ReadXrefTable(TrailerInfo trailer, int num, out int num2, out int num3, out int num4)
+        {
+            num3 = -1;
+            num4 = -1;
+            num2 = -1;
+            while (true)
+            {
+                var text = q();
+                if (text == "trailer")
+                {
+                    break;
+                }
+
+                if (!PdfTokenReader.y(text, out var num5))
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                    return false;
+                }
+
+                text = q();
+                if (!PdfTokenReader.y(text, out var num6))
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                    return false;
+                }
+
+                if (num2 < 0)
+                {
+                    num2 = num5;
+                }
+
+                for (var i = 0; i < num6; i++)
+                {
+                    text = q();
+                    if (!PdfTokenReader.z(text, out var num7))
+                    {
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        return false;
+                    }
+
+                    text = q();
+                    if (!PdfTokenReader.y(text, out var gen))
+                    {
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        return false;
+                    }
+
+                    var c = (char)f();
+                    var num8 = num5 + i;
+                    if (c == 'n')
+                    {
+                        if (num7 > 0)
+                        {
+                            this.document.objectPool.k(num, num8, gen, num7);
+                        }
+                        else
+                        {
+                            EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Warning, Strings.br, aa.Position));
+                        }
+                    }
+                    else if (c == 'f')
+                    {
+                        this.document.objectPool.j(num, num8, gen, num7);
+                    }
+                    else
+                    {
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.br, aa.Position));
+                        return false;
+                    }
+
+                    ab = aa.ReadByte();
+                }
+            }
+
+            if (!(hg() is PdfDict pdfDict))
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.ct, aa.Position));
+                return false;
+            }
+
+            trailer.Merge(pdfDict, false);
+            if (!pdfDict.TryGetInt(PdfName.Std.XRefStm, out num3))
+            {
+                num3 = -1;
+            }
+
+            if (!pdfDict.TryGetInt(PdfName.Std.Prev, out num4))
+            {
+                num4 = -1;
+            }
+
+            return true;
+        }
+
+        private bool ReadXrefStream(TrailerInfo trailer, int num, out int num2)
+        {
+            var state = default(XrefStreamState);
+            num2 = -1;
+            if (!(c() is PdfIndirectObject xrefObject))
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                return false;
+            }
+
+            if (!xrefObject.TryGetInt(PdfName.Std.Size, out var num3))
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                return false;
+            }
+
+            var intArray = xrefObject.GetIntArray(PdfName.Std.W, false);
+            if (intArray == null || intArray.Length != 3)
+            {
+                EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                return false;
+            }
+
+            XrefSubsection[] array;
+            if (xrefObject.ContainsKey(PdfName.Std.Index))
+            {
+                var intArray2 = xrefObject.GetIntArray(PdfName.Std.Index, false);
+                if (intArray2 == null || intArray2.Length == 0 || intArray2.Length % 2 != 0)
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                    return false;
+                }
+
+                array = new XrefSubsection[intArray2.Length / 2];
+                for (var i = 0; i < array.Length; i++)
+                {
+                    array[i] = new XrefSubsection
+                    {
+                        FirstObject = intArray2[i * 2],
+                        Count = intArray2[i * 2 + 1]
+                    };
+                }
+            }
+            else
+            {
+                array = new[]
+                {
+                    new XrefSubsection
+                    {
+                        FirstObject = 0,
+                        Count = num3
+                    }
+                };
+            }
+
+            using (var pdfStreamInfo = this.GetStreamInfo(xrefObject, EncryptionStreamType.Default))
+            {
+                state.Data = pdfStreamInfo?.Stream;
+                if (state.Data == null)
+                {
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                    return false;
+                }
+
+                var num4 = intArray[0];
+                state.Field2Width = intArray[1];
+                state.Field3Width = intArray[2];
+                if (num4 == 0)
+                {
+                    for (var j = 0; j < array.Length; j++)
+                    {
+                        var subsection = array[j];
+                        for (var k = 0; k < subsection.Count; k++)
+                        {
+                            ReadXrefStreamEntry(num, subsection.FirstObject + k, ref state);
+                        }
+                    }
+                }
+                else
+                {
+                    for (var l = 0; l < array.Length; l++)
+                    {
+                        var subsection2 = array[l];
+                        for (var m = 0; m < subsection2.Count; m++)
+                        {
+                            var num7 = GeneralHelpers.ReadBigEndianFromStream(state.Data, intArray[0]);
+                            switch (num7)
+                            {
+                                default:
+                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, Strings.bq, aa.Position));
+                                    GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field2Width);
+                                    GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field3Width);
+                                    return false;
+                                case 0L:
+                                    var num8 = (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, intArray[1]);
+                                    var num9 = (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, intArray[2]);
+                                    var location = document.objectPool.i(num8);
+                                    if (location != null && num >= location.g)
+                                    {
+                                        break;
+                                    }
+
+                                    this.document.objectPool.j(num, num8, num9, 0L);
+                                    break;
+                                case 1L:
+                                    ReadXrefStreamEntry(num, subsection2.FirstObject + m, ref state);
+                                    break;
+                                case 2L:
+                                    var num10 = (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field2Width);
+                                    var num11 = (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field3Width);
+                                    trailer.ObjectEntries.Add(new XrefObjectEntry
+                                    {
+                                        Section = num,
+                                        ObjectNumber = num10,
+                                        StreamIndex = num11
+                                    });
+                                    break;
+                            }
+                        }
+                    }
+                }
+            }
+
+            UndecryptedObjects.Add(xrefObject.ObjID);
+            trailer.Merge(xrefObject, false);
+            if (!xrefObject.TryGetInt(PdfName.Std.Prev, out num2))
+            {
+                num2 = -1;
+            }
+
+            return true;
+        }
+
+        public bool TryGetStreamLength(PdfIndirectObject streamObject, out long length, out long num)
+        {
+            if (streamObject.TryGetInt(PdfName.Std.Length, out var value))
+            {
+                length = value;
+            }
+            else
+            {
+                length = -1L;
+            }
+
+            var num2 = document.ar();
+            num = length;
+            if (num > aa.Length - streamObject.g)
+            {
+                num = -1L;
+            }
+
+            if (num >= 0)
+            {
+                aa.Seek(streamObject.g + num, SeekOrigin.Begin);
+                var buffer = ad.Buffer;
+                var read = aa.Read(buffer, 0, 11);
+                if (read < 11)
+                {
+                    Array.Clear(buffer, Math.Max(read, 0), 11 - Math.Max(read, 0));
+                }
+                if (!BitFlags.aw(buffer, 0, CMapOperators.bd, 0, CMapOperators.bd.Length) && !BitFlags.aw(buffer, 0, CMapOperators.be, 0, CMapOperators.be.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bf, 0, CMapOperators.bf.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bg, 0, CMapOperators.bg.Length) && !BitFlags.aw(buffer, 0, CMapOperators.bc, 0, CMapOperators.bc.Length))
+                {
+                    num = -1L;
+                }
+            }
+
+            if (num < 0)
+            {
+                aa.Seek(streamObject.g, SeekOrigin.Begin);
+                var loc2 = BitFlags.al(aa, out var length2, new[] { CMapOperators.bc, CMapOperators.bm });
+                if (loc2 < 0 || length2 != 0)
+                {
+                    num = -1L;
+                }
+                else
+                {
+                    num = (int)(loc2 - streamObject.g);
+                }
+            }
+
+            document.@as(num2);
+            return num >= 0;
+        }
+
+        private bool ReadTrailerDuringScan(TrailerInfo trailer)
+        {
+            var position = base.a - 1L;
+            if (this.f() < 0)
+            {
+                return false;
+            }
+
+            if (this.j() < 0)
+            {
+                return false;
+            }
+
+            if (ab != 60)
+            {
+                v(position);
+                return true;
+            }
+
+            ab = aa.ReadByte();
+            if (ab != 60)
+            {
+                v(position);
+                return true;
+            }
+
+            try
+            {
+                var pdfDict = ((PdfTokenReader)this).a();
+                if (pdfDict.ContainsKey(PdfName.Std.Root))
+                {
+                    trailer.Merge(pdfDict, true);
+                }
+            }
+            catch
+            {
+                v(position);
+            }
+
+            return true;
+        }
+
+        private bool ReadScannedXrefStream(TrailerInfo trailer, IPdfObject pdfObject)
+        {
+            if (!(pdfObject is PdfIndirectObject xrefObject))
+            {
+                return false;
+            }
+
+            if (xrefObject.Get<IPdfName>(PdfName.Std.Type, true)?.Name != PdfName.Std.XRef)
+            {
+                return false;
+            }
+
+            if (!xrefObject.TryGetInt(PdfName.Std.Size, out var num))
+            {
+                return false;
+            }
+
+            var intArray = xrefObject.GetIntArray(PdfName.Std.W, false);
+            if (intArray == null || intArray.Length != 3)
+            {
+                return false;
+            }
+
+            XrefSubsection[] array;
+            if (xrefObject.ContainsKey(PdfName.Std.Index))
+            {
+                var intArray2 = xrefObject.GetIntArray(PdfName.Std.Index, false);
+                if (intArray2 == null || intArray2.Length == 0 || intArray2.Length % 2 != 0)
+                {
+                    return false;
+                }
+
+                array = new XrefSubsection[intArray2.Length / 2];
+                for (var i = 0; i < array.Length; i++)
+                {
+                    array[i] = new XrefSubsection
+                    {
+                        FirstObject = intArray2[i * 2],
+                        Count = intArray2[i * 2 + 1]
+                    };
+                }
+            }
+            else
+            {
+                array = new[]
+                {
+                    new XrefSubsection
+                    {
+                        FirstObject = 0,
+                        Count = num
+                    }
+                };
+            }
+
+            if (!TryOpenStream(xrefObject, EncryptionStreamType.CrossReferenceStream, out var stream, out var name, out _, out _, out _, out _) || name != null)
+            {
+                return false;
+            }
+
+            using (stream)
+            {
+                var num2 = intArray[0];
+                var num3 = intArray[1];
+                var num4 = intArray[2];
+                if (num2 != 0)
+                {
+                    for (var j = 0; j < array.Length; j++)
+                    {
+                        var subsection = array[j];
+                        for (var k = 0; k < subsection.Count; k++)
+                        {
+                            var num5 = GeneralHelpers.ReadBigEndianFromStream(stream, num2);
+                            switch (num5)
+                            {
+                                default:
+                                    EldeRaDocument.ParserLog?.AddItem(new LogEntryParser(LogEntrySeverity.Error, string.Format(Strings.cx, num5), aa.Position));
+                                    GeneralHelpers.ReadBigEndianFromStream(stream, num3);
+                                    GeneralHelpers.ReadBigEndianFromStream(stream, num4);
+                                    break;
+                                case 0L:
+                                    var num6 = (int)GeneralHelpers.ReadBigEndianFromStream(stream, num3);
+                                    var num7 = (int)GeneralHelpers.ReadBigEndianFromStream(stream, num4);
+                                    if (document.objectPool.i(num6) != null)
+                                    {
+                                        break;
+                                    }
+
+                                    this.document.objectPool.j(0, num6, num7, 0L);
+                                    break;
+                                case 1L:
+                                    GeneralHelpers.ReadBigEndianFromStream(stream, num3);
+                                    if (num4 == 0)
+                                    {
+                                        break;
+                                    }
+
+                                    GeneralHelpers.ReadBigEndianFromStream(stream, num4);
+                                    break;
+                                case 2L:
+                                    var num8 = (int)GeneralHelpers.ReadBigEndianFromStream(stream, num3);
+                                    var num9 = (int)GeneralHelpers.ReadBigEndianFromStream(stream, num4);
+                                    trailer.ObjectEntries.Add(new XrefObjectEntry
+                                    {
+                                        Section = 0,
+                                        ObjectNumber = num8,
+                                        StreamIndex = num9
+                                    });
+                                    break;
+                            }
+                        }
+                    }
+                }
+            }
+
+            UndecryptedObjects.Add(xrefObject.ObjID);
+            trailer.Merge(xrefObject, false);
+            return true;
+        }
+
+        private bool ProcessScannedToken(string text, long num, TrailerInfo trailer)
+        {
+            if (!int.TryParse(text, out var objectNumber))
+            {
+                return true;
+            }
+
+            if (l() < 0)
+            {
+                return false;
+            }
+
+            if (!int.TryParse(p(), out var num2))
+            {
+                return true;
+            }
+
+            if (l() < 0)
+            {
+                return false;
+            }
+
+            if (p() != "obj")
+            {
+                return true;
+            }
+
+            if (l() < 0)
+            {
+                return false;
+            }
+
+            if (ab != 60 && ab != 37 && ab != 13 && ab != 10)
+            {
+                return true;
+            }
+
+            document.objectPool.k(0, objectNumber, num2, num);
+            v(num);
+            var pdfObject = c();
+            if (pdfObject != null)
+            {
+                ReadScannedXrefStream(trailer, pdfObject);
+            }
+
+            return true;
+        }
+
+        private bool RebuildCrossReference(TrailerInfo trailer)
+        {
+            v(0L);
+            while (ab >= 0)
+            {
+                var num = base.a - 1L;
+                var text = p();
+                if (text == "trailer")
+                {
+                    if (!ReadTrailerDuringScan(trailer))
+                    {
+                        break;
+                    }
+                }
+                else if (!ProcessScannedToken(text, num, trailer))
+                {
+                    break;
+                }
+
+                if (h() > 0)
+                {
+                    i();
+                }
+            }
+
+            return trailer.Root != null;
+        }
+
+        private void ResolveCatalog(DecryptionOptions decryptionOptions, TrailerInfo trailer, bool flag, out IPdfDict pdfDict, out IPdfDict pdfDict2)
+        {
+            this.Document.FileID = PdfObjectResolver.i<FileID, IPdfArray>(this.Document, trailer.FileID, FileID.a);
+            document.Security.d = DecryptionStatus.NotEncrypted;
+            if (trailer.Encrypt != null && trailer.Encrypt != PdfNull.Instance)
+            {
+                var pdfDict3 = trailer.Encrypt as IPdfDict;
+                if (pdfDict3 == null && trailer.Encrypt is IPdfRef pdfRef)
+                {
+                    UndecryptedObjects.Add(pdfRef.Ref.ObjID);
+                    pdfDict3 = pdfRef.Resolve<IPdfDict>(true);
+                }
+
+                if (pdfDict3 == null)
+                {
+                    SecurityHandlerBase.ReportUnsupported(document, decryptionOptions, string.Format("Can't convert {0} to a PDF dictionary.", trailer.Encrypt.GetType()));
+                }
+                else
+                {
+                    this.Document.Security.b = SecurityHandlerBase.Create(this.Document, pdfDict3, decryptionOptions);
+                    if (this.Document.Security.d == DecryptionStatus.Failed)
+                    {
+                        Document.Security.c = Document.Security.b;
+                    }
+                }
+            }
+
+            for (var i = 0; i < trailer.ObjectEntries.Count; i++)
+            {
+                var entry = trailer.ObjectEntries[i];
+                var objectStream = GetObjectStream(entry.ObjectNumber);
+                if (objectStream != null)
+                {
+                    document.objectPool.l(entry.Section, objectStream, entry.StreamIndex);
+                }
+            }
+
+            pdfDict2 = null;
+            using (FlagScope.Enter(this, 2))
+            {
+                pdfDict = trailer.Root?.o<IPdfDict>();
+            }
+
+            if (pdfDict != null && trailer.Root is IPdfRef pdfRef2 && pdfRef2.Ref.ObjID != pdfDict.ObjID)
+            {
+                pdfDict = null;
+            }
+
+            if (pdfDict != null)
+            {
+                pdfDict2 = pdfDict.Get<IPdfDict>(PdfName.Std.Pages, true);
+                if (pdfDict2 != null && flag)
+                {
+                    var refArray = pdfDict2.GetRefArray(PdfName.Std.Kids, true);
+                    if (refArray != null)
+                    {
+                        var flag2 = false;
+                        var array = refArray;
+                        foreach (var iPdfRef in array)
+                        {
+                            if (iPdfRef.Resolve() is IPdfDict pdfDict5)
+                            {
+                                var name = pdfDict5.Get<IPdfName>(PdfName.Std.Type, true)?.Name;
+                                if (name == PdfName.Std.Page || name == PdfName.Std.Pages)
+                                {
+                                    flag2 = true;
+                                    break;
+                                }
+                            }
+                        }
+
+                        if (!flag2)
+                        {
+                            pdfDict2 = null;
+                        }
+                    }
+                    else
+                    {
+                        pdfDict2 = null;
+                    }
+                }
+
+                if (pdfDict2 == null && !flag)
+                {
+                    for (var j = 0; j <= this.Document.objectPool.e; j++)
+                    {
+                        if (Document.objectPool.i(j) is ObjectSlot slot)
+                        {
+                            if (slot.a() is IPdfDict pdfDict6 && pdfDict6.TryGet<IPdfName>(PdfName.Std.Type, out var value, true) && value.Name == PdfName.Std.Page)
+                            {
+                                pdfDict2 = new PdfDictObject();
+                                pdfDict2.Set(PdfName.Std.Type, PdfName.Std.Pages);
+                                pdfDict2.Set(PdfName.Std.Count, PdfNumber.Std.V1);
+                                var pdfArray = new PdfArray();
+                                pdfArray.Add(new PdfRef(this.Document, slot.f));
+                                pdfDict2.Set(PdfName.Std.Kids, pdfArray);
+                                pdfDict6.Set(PdfName.Std.Parent, pdfDict2);
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        protected override PdfString CreateDecryptedString()
+        {
+            var pdfString = base.CreateDecryptedString();
+            if (this.Document.Security.d == DecryptionStatus.Failed)
+            {
+                if (!UndecryptedObjects.Contains(bgx) && this.Document.Security.DecryptHandler.IsEncryptionSupported())
+                {
+                    pdfString.Flags |= PdfStringFlags.Encrypted;
+                }
+            }
+            else if (this.Document.Security.d == DecryptionStatus.Success && !UndecryptedObjects.Contains(bgx) && ((af & 6) == 0 || (ae != PdfName.Std.Contents && ae != PdfName.Std.DigestValue)))
+            {
+                this.Document.Security.DecryptHandler.DecryptString(pdfString, bgx.ID, bgx.Gen);
+            }
+
+            return pdfString;
+        }
+
+        public IDisposable BeginStructureScope()
+        {
+            return FlagScope.Enter(this, 4);
+        }
+
+        public void ReadDocumentStructure(DecryptionOptions decryptionOptions, out IPdfDict catalog, out IPdfDict info, out IPdfDict pages, out bool flag, out string text)
+        {
+            text = null;
+            v(0L);
+            if (o(CMapOperators.bt))
+            {
+                text = p();
+            }
+
+            flag = false;
+            if (c() is IPdfDict pdfDict4)
+            {
+                flag = pdfDict4.ContainsKey(PdfName.Std.Linearized);
+            }
+
+            var trailer = new TrailerInfo();
+            var num = ReadCrossReference(trailer, out var num2);
+            flag = flag && num2 == 2;
+            catalog = null;
+            pages = null;
+            if (num)
+            {
+                ResolveCatalog(decryptionOptions, trailer, true, out catalog, out pages);
+            }
+
+            if (catalog == null || pages == null)
+            {
+                this.document.objectPool.d();
+                this.Document.FileID = null;
+                this.Document.Security.a();
+                if (!RebuildCrossReference(trailer))
+                {
+                    throw new PdfException(Strings.bu);
+                }
+
+                ResolveCatalog(decryptionOptions, trailer, false, out catalog, out pages);
+                if (catalog == null || pages == null)
+                {
+                    throw new PdfException(Strings.bu);
+                }
+            }
+
+            catalog.Set(PdfName.Std.Pages, pages);
+            info = trailer.Info?.o<IPdfDict>();
+        }
+
+        public Stream OpenRawStream(PdfIndirectObject streamObject, EncryptionStreamType encryptionStreamType, bool flag)
+        {
+            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            if (!TryGetStreamLength(streamObject, out var _, out var num))
+            {
+                return null;
+            }
+
+            var num2 = document.ar();
+            Stream stream;
+            if (flag && this.Document.Security.d == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
+            {
+                stream = new MemoryStream((int)num);
+                aa.Seek(streamObject.g, SeekOrigin.Begin);
+                this.Document.Security.DecryptHandler.ProcessStream(aa, stream, (int)num, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
+                stream.Seek(0L, SeekOrigin.Begin);
+            }
+            else if (num2 == -1)
+            {
+                stream = new RangeStream(aa, streamObject.g, num);
+            }
+            else
+            {
+                var buffer = new byte[num];
+                aa.Seek(streamObject.g, SeekOrigin.Begin);
+                aa.Read(buffer, 0, buffer.Length);
+                stream = new MemoryStream(buffer);
+            }
+
+            document.@as(num2);
+            return stream;
+        }
+
+        public PdfStreamInfo GetStreamInfo(PdfIndirectObject streamObject, EncryptionStreamType encryptionStreamType)
+        {
+            if (TryOpenStream(streamObject, encryptionStreamType, out var stream, out var name, out var dict, out var isStreamDecrypted, out var crypt, out var tag))
+            {
+                return new PdfStreamInfo(name, dict, isStreamDecrypted, crypt, stream, tag);
+            }
+
+            return null;
+        }
+
+        public bool TryOpenStream(PdfIndirectObject streamObject, EncryptionStreamType encryptionStreamType, out Stream stream, out PdfName filter, out IPdfDict decodeParams, out bool isStreamDecrypted, out IPdfDict cryptParams, out long length)
+        {
+            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            long num;
+            if (!TryGetStreamLength(streamObject, out _, out length))
+            {
+                stream = null;
+                filter = null;
+                decodeParams = null;
+                isStreamDecrypted = false;
+                cryptParams = null;
+                return false;
+            }
+
+            num = document.ar();
+            Stream stream2;
+            if (Document.Security.d == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
+            {
+                stream2 = new MemoryStream((int)length);
+                aa.Seek(streamObject.g, SeekOrigin.Begin);
+                Document.Security.DecryptHandler.ProcessStream(aa, stream2, (int)length, encryptionStreamType, streamObject.h.ID, streamObject.h.Gen);
+                stream2.Seek(0L, SeekOrigin.Begin);
+            }
+            else
+            {
+                if (Document.Security.d == DecryptionStatus.Failed && !UndecryptedObjects.Contains(streamObject.h) && Document.Security.DecryptHandler.IsStreamTypeEncrypted(encryptionStreamType))
+                {
+                    var nameArray = streamObject.GetNameArray(PdfName.Std.Filter, true);
+                    if (nameArray != null && nameArray.Length != 0)
+                    {
+                        throw new PdfSecurityException(Strings.fq);
+                    }
+                }
+
+                if (num == -1)
+                {
+                    stream2 = new RangeStream(aa, streamObject.g, length);
+                }
+                else
+                {
+                    var buffer = new byte[length];
+                    aa.Seek(streamObject.g, SeekOrigin.Begin);
+                    aa.Read(buffer, 0, buffer.Length);
+                    stream2 = new MemoryStream(buffer);
+                }
+            }
+
+            stream = StreamFilter.DecodeStream(stream2, (int)stream2.Length, streamObject, out filter, out decodeParams, out isStreamDecrypted, out cryptParams);
+            if (stream != stream2)
+            {
+                stream2.Dispose();
+            }
+
+            stream?.Seek(0L, SeekOrigin.Begin);
+            document.@as(num);
+            return stream != null;
+        }
+
+        public void LoadStreamContent(PdfIndirectObject streamObject, StreamBuffer buffer, bool reuse)
+        {
+            GeneralHelpers.EnsureReadableOrSeekable(aa);
+            TryGetStreamLength(streamObject, out var _, out var num);
+            if (num <= 0)
+            {
+                buffer.b = BitFlags.b;
+                return;
+            }
+
+            var encryptionStreamType = streamObject.c();
+            if (Document.Security.d == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.ObjID))
+            {
+                using (var memoryStream = new MemoryStream((int)num))
+                {
+                    aa.Seek(streamObject.g, SeekOrigin.Begin);
+                    Document.Security.DecryptHandler.ProcessStream(aa, memoryStream, (int)num, encryptionStreamType, streamObject.ObjID.ID, streamObject.ObjID.Gen);
+                    buffer.b = memoryStream.ToArray();
+                    buffer.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(buffer.b.Length));
+                }
+            }
+            else if (reuse)
+            {
+                using (var stream = streamObject.bx(encryptionStreamType, false))
+                {
+                    var array = new byte[stream.Length];
+                    stream.Read(array, 0, array.Length);
+                    buffer.b = array;
+                }
+            }
+            else
+            {
+                buffer.c = aa;
+                buffer.d = streamObject.g;
+                buffer.e = num;
+            }
+        }
+
+        private void ReadXrefStreamEntry(int section, int objectNumber, ref XrefStreamState state)
+        {
+            var num = GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field2Width);
+            var gen = state.Field3Width == 0 ? 0 : (int)GeneralHelpers.ReadBigEndianFromStream(state.Data, state.Field3Width);
+            this.document.objectPool.k(section, objectNumber, gen, num);
+        }
+
+        public override EldeRaDocument Document => document;
+
+        public enum XrefSource
+        {
+            Table,
+            Stream
+        }
+
+        private class TrailerInfo
+        {
+            public IPdfObject Root;
+
+            public IPdfObject Encrypt;
+
+            public IPdfObject Info;
+
+            public IPdfObject FileID;
+
+            public readonly List<XrefObjectEntry> ObjectEntries = new List<XrefObjectEntry>();
+
+            public void Merge(IPdfDict pdfDict, bool flag)
+            {
+                var dict = pdfDict.Dict;
+                if ((Root == null | flag) && dict.TryGetValue(PdfName.Std.Root, out var value))
+                {
+                    Root = value;
+                }
+
+                if ((Encrypt == null | flag) && dict.TryGetValue(PdfName.Std.Encrypt, out value) && value != PdfNull.Instance)
+                {
+                    Encrypt = value;
+                }
+
+                if ((Info == null | flag) && dict.TryGetValue(PdfName.Std.Info, out value) && value != PdfNull.Instance)
+                {
+                    Info = value;
+                }
+
+                if ((FileID == null | flag) && dict.TryGetValue(PdfName.Std.ID, out value) && value != PdfNull.Instance)
+                {
+                    FileID = value;
+                }
+            }
+        }
+
+        private struct XrefObjectEntry
+        {
+            public int Section;
+
+            public int ObjectNumber;
+
+            public int StreamIndex;
+        }
+
+        private struct XrefSubsection
+        {
+            public int FirstObject;
+
+            public int Count;
+        }
+
+        [StructLayout(LayoutKind.Auto)]
+        private struct XrefStreamState
+        {
+            public Stream Data;
+
+            public int Field2Width;
+
+            public int Field3Width;
+        }
+    }
+}
