@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Numerics;
+using GrapeCity.Documents.Drawing;
 
 namespace GrapeCity.Documents.Common
 {
@@ -179,27 +180,5 @@ namespace GrapeCity.Documents.Common
         }
 
         static double Side(PointF a, PointF b, PointF p) => ((double)b.X - a.X) * ((double)p.Y - a.Y) - ((double)b.Y - a.Y) * ((double)p.X - a.X);
-    }
-
-    /// <summary>
-    /// Applying a <see cref="Matrix3x2"/> to points, rectangles and quadrilaterals.
-    /// </summary>
-    public static class MatrixExtensions
-    {
-        public static PointF Transform(this Matrix3x2 m, PointF p)
-        {
-            return new PointF(p.X * m.M11 + p.Y * m.M21 + m.M31, p.X * m.M12 + p.Y * m.M22 + m.M32);
-        }
-
-        /// <summary>The rectangle's corners transformed, in the order of <see cref="Quadrilateral(RectangleF)"/>.</summary>
-        public static Quadrilateral Transform(this Matrix3x2 m, RectangleF r)
-        {
-            return new Quadrilateral(r).Transform(m);
-        }
-
-        public static Quadrilateral Transform(this Matrix3x2 m, Quadrilateral q)
-        {
-            return q.Transform(m);
-        }
     }
 }

@@ -543,7 +543,7 @@ namespace GrapeCity.Documents.Drawing
             if (clip.Path != null)
                 r = clip.Path.GetBounds(clip.Transform);
             else
-                r = Common.MatrixExtensions.Transform(clip.Transform, clip.Rect.Value).ToRect();
+                r = Extensions.Transform(clip.Transform, clip.Rect.Value).ToRect();
             var cur = ClipBounds;
             if (cur.HasValue)
                 r = RectangleF.Intersect(r, cur.Value);
