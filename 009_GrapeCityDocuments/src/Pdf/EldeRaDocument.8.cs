@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Pdf
     /// the map from each source object to its copy.
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class MergeDocumentsData
+    public partial class MergeDocumentsData
     {
         /// <summary>
         /// Keyed by source object. Every copied object must be registered here, so that later

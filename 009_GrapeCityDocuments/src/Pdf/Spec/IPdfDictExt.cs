@@ -1,0 +1,427 @@
+using System;
+using System.Collections.Generic;
+using GrapeCity.Documents.Pdf.Localization;
+using GrapeCity.Documents.Pdf.Log;
+
+namespace GrapeCity.Documents.Pdf.Spec
+{
+    /// <summary>
+    /// Helpers shared by every object: reading through references and the typed views of numbers and names.
+    /// </summary>
+    public static class IPdfObjectExt
+    {
+        /// <summary>Follows references until a value is reached (null for a dangling reference).</summary>
+        public static IPdfObject Resolve(this IPdfObject obj)
+        {
+            for (int depth = 0; obj is IPdfRef r && depth < 32; depth++)
+                obj = r.Ref;
+            return obj is IPdfRef ? null : obj;
+        }
+
+        /// <summary>The object, followed through references, as T; null when it is of another type.</summary>
+        public static T o<T>(this IPdfObject obj) where T : class => Resolve(obj) as T;
+
+        internal static bool TryAs<T>(IPdfObject value, out T result, bool silent) where T : class
+        {
+            value = Resolve(value);
+            if (value == null)
+            {
+                result = null;
+                return false;
+            }
+            result = value as T;
+            if (result == null && typeof(T) == typeof(PdfName) && value is IPdfName n)
+                result = n.Name as T;
+            if (result == null && !silent)
+                EldeRaDocument.ParserLog?.AddItem(new LogEntry(LogEntrySeverity.Warning, string.Format("Unexpected object type: {0} expected, {1} found.", typeof(T).Name, value.GetType().Name)));
+            return result != null;
+        }
+
+        public static string AsString(this IPdfName name) => name?.Name?.AsString();
+
+        public static float AsFloat(this IPdfNumber number) => (float)number.Number;
+
+        public static double AsDouble(this IPdfNumber number) => number.Number;
+
+        public static int AsInt(this IPdfNumber number) => (int)Math.Round(number.Number);
+
+        internal static bool TryGetNumber(IPdfObject value, out double number)
+        {
+            if (Resolve(value) is IPdfNumber n)
+            {
+                number = n.Number;
+                return true;
+            }
+            number = 0;
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Typed access to dictionary entries. Getters follow references; "silent" keeps a value of
+    /// an unexpected type out of the parser log. Set marks the dictionary changed, SetSilent does not.
+    /// </summary>
+    public static class IPdfDictExt
+    {
+        private static IPdfObject Raw(IPdfDict dict, PdfName key)
+        {
+            if (dict == null)
+                return null;
+            return dict.Dict.TryGetValue(key, out var v) ? v : null;
+        }
+
+        public static int Count(this IPdfDict dict) => dict.Dict.Count;
+
+        public static bool ContainsKey(this IPdfDict dict, PdfName key) => dict.Dict.ContainsKey(key);
+
+        public static void Clear(this IPdfDict dict)
+        {
+            if (dict.Dict.Count == 0)
+                return;
+            dict.Dict.Clear();
+            dict.Changed = true;
+        }
+
+        public static bool Remove(this IPdfDict dict, PdfName key)
+        {
+            if (!dict.Dict.Remove(key))
+                return false;
+            dict.Changed = true;
+            return true;
+        }
+
+        /// <summary>Sets an entry; a null value removes it.</summary>
+        public static void Set(this IPdfDict dict, PdfName key, IPdfObject value)
+        {
+            SetSilent(dict, key, value);
+            dict.Changed = true;
+        }
+
+        public static void SetSilent(this IPdfDict dict, PdfName key, IPdfObject value)
+        {
+            if (value == null)
+                dict.Dict.Remove(key);
+            else
+                dict.Dict[key] = value;
+        }
+
+        /// <summary>Sets a flag; the default value is not written.</summary>
+        public static void SetBool(this IPdfDict dict, PdfName key, bool value, bool defValue)
+        {
+            Set(dict, key, value == defValue ? null : PdfBool.b(value));
+        }
+
+        public static void SetInt(this IPdfDict dict, PdfName key, int value, int defValue)
+        {
+            Set(dict, key, value == defValue ? null : PdfNumber.Create(value));
+        }
+
+        public static void SetInt(this IPdfDict dict, PdfName key, int value)
+        {
+            Set(dict, key, PdfNumber.Create(value));
+        }
+
+        public static void SetFloat(this IPdfDict dict, PdfName key, float value, float defValue)
+        {
+            Set(dict, key, value == defValue ? null : new PdfNumber(value));
+        }
+
+        public static void SetString(this IPdfDict dict, PdfName key, string value)
+        {
+            Set(dict, key, value == null ? null : PdfString.FromString(value));
+        }
+
+        public static void SetName(this IPdfDict dict, PdfName key, string value)
+        {
+            Set(dict, key, value == null ? null : PdfName.GetOrCreate(value));
+        }
+
+        public static T Get<T>(this IPdfDict dict, PdfName key, bool silent = true) where T : class, IPdfObject
+        {
+            return IPdfObjectExt.TryAs<T>(Raw(dict, key), out var result, silent) ? result : null;
+        }
+
+        public static bool TryGet<T>(this IPdfDict dict, PdfName key, out T value, bool silent = true) where T : class, IPdfObject
+        {
+            return IPdfObjectExt.TryAs(Raw(dict, key), out value, silent);
+        }
+
+        public static bool TryGetInt(this IPdfDict dict, PdfName key, out int value)
+        {
+            if (IPdfObjectExt.TryGetNumber(Raw(dict, key), out var d))
+            {
+                value = (int)Math.Round(d);
+                return true;
+            }
+            value = 0;
+            return false;
+        }
+
+        public static bool TryGetFloat(this IPdfDict dict, PdfName key, out float value)
+        {
+            if (IPdfObjectExt.TryGetNumber(Raw(dict, key), out var d))
+            {
+                value = (float)d;
+                return true;
+            }
+            value = 0;
+            return false;
+        }
+
+        public static bool TryGetName(this IPdfDict dict, PdfName key, out string value)
+        {
+            if (IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfName n)
+            {
+                value = n.Name.AsString();
+                return true;
+            }
+            value = null;
+            return false;
+        }
+
+        public static int GetInt(this IPdfDict dict, PdfName key, int defValue) => TryGetInt(dict, key, out var v) ? v : defValue;
+
+        public static float GetFloat(this IPdfDict dict, PdfName key, float defValue) => TryGetFloat(dict, key, out var v) ? v : defValue;
+
+        public static bool GetBool(this IPdfDict dict, PdfName key, bool defValue)
+        {
+            return IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfBool b ? b.Bool : defValue;
+        }
+
+        public static string GetString(this IPdfDict dict, PdfName key, string defValue)
+        {
+            var v = IPdfObjectExt.Resolve(Raw(dict, key));
+            if (v is IPdfString s)
+                return s.AsString();
+            if (v is IPdfName n)
+                return n.Name.AsString();
+            return defValue;
+        }
+
+        public static PdfName GetName(this IPdfDict dict, PdfName key, PdfName defValue = null)
+        {
+            return IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfName n ? n.Name : defValue;
+        }
+
+        /// <summary>
+        /// An enumeration stored as a name whose text is the member's name; an unknown or missing name gives the default.
+        /// </summary>
+        public static T GetEnum<T>(this IPdfDict dict, PdfName key, T defValue) where T : struct, Enum
+        {
+            if (IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfName n && Enum.TryParse<T>(n.Name.AsString(), false, out var v))
+                return v;
+            return defValue;
+        }
+
+        public static T? GetEnum<T>(this IPdfDict dict, PdfName key, T? defValue) where T : struct, Enum
+        {
+            if (IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfName n && Enum.TryParse<T>(n.Name.AsString(), false, out var v))
+                return v;
+            return defValue;
+        }
+
+        /// <summary>Items of a one-or-many entry: a single value counts as an array of one.</summary>
+        private static List<IPdfObject> Items(IPdfDict dict, PdfName key)
+        {
+            var v = IPdfObjectExt.Resolve(Raw(dict, key));
+            if (v == null)
+                return null;
+            var list = new List<IPdfObject>();
+            if (v is IPdfArray a)
+            {
+                foreach (var item in a.Array)
+                    list.Add(IPdfObjectExt.Resolve(item));
+            }
+            else
+                list.Add(v);
+            return list;
+        }
+
+        /// <summary>Names of an entry that holds a name or an array of names (a filter chain).</summary>
+        public static PdfName[] GetNameArray(this IPdfDict dict, PdfName key, bool silent = true)
+        {
+            var items = Items(dict, key);
+            if (items == null)
+                return null;
+            var result = new PdfName[items.Count];
+            for (int i = 0; i < items.Count; i++)
+            {
+                if (!(items[i] is IPdfName n))
+                {
+                    if (!silent)
+                        EldeRaDocument.ParserLog?.AddItem(new LogEntry(LogEntrySeverity.Warning, string.Format("Unexpected object type: {0} expected, {1} found.", nameof(PdfName), items[i]?.GetType().Name)));
+                    return null;
+                }
+                result[i] = n.Name;
+            }
+            return result;
+        }
+
+        /// <summary>Dictionaries of an entry that holds a dictionary or an array of them; null items stay null.</summary>
+        public static IPdfDict[] GetDictArray(this IPdfDict dict, PdfName key, bool silent = true)
+        {
+            var items = Items(dict, key);
+            if (items == null)
+                return null;
+            var result = new IPdfDict[items.Count];
+            for (int i = 0; i < items.Count; i++)
+                result[i] = items[i] as IPdfDict;
+            return result;
+        }
+
+        public static int[] GetIntArray(this IPdfDict dict, PdfName key, bool silent = true)
+        {
+            if (!(IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfArray a))
+                return null;
+            var result = new int[a.Array.Count];
+            for (int i = 0; i < result.Length; i++)
+            {
+                if (!IPdfObjectExt.TryGetNumber(a.Array[i], out var d))
+                    return null;
+                result[i] = (int)Math.Round(d);
+            }
+            return result;
+        }
+
+        public static float[] GetFloatArray(this IPdfDict dict, PdfName key, bool silent = true)
+        {
+            if (!(IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfArray a))
+                return null;
+            var result = new float[a.Array.Count];
+            for (int i = 0; i < result.Length; i++)
+            {
+                if (!IPdfObjectExt.TryGetNumber(a.Array[i], out var d))
+                    return null;
+                result[i] = (float)d;
+            }
+            return result;
+        }
+
+        /// <summary>The references held by an array entry (a page's Kids, a form's Fields).</summary>
+        public static IPdfRef[] GetRefArray(this IPdfDict dict, PdfName key, bool silent = true)
+        {
+            return TryGetRefArray(dict, key, out var refs, silent) ? refs : null;
+        }
+
+        public static bool TryGetRefArray(this IPdfDict dict, PdfName key, out IPdfRef[] refs, bool silent = true)
+        {
+            refs = null;
+            if (!(IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfArray a))
+                return false;
+            var list = new List<IPdfRef>(a.Array.Count);
+            foreach (var item in a.Array)
+            {
+                if (item is IPdfRef r)
+                    list.Add(r);
+                else if (!silent)
+                    EldeRaDocument.ParserLog?.AddItem(new LogEntry(LogEntrySeverity.Warning, string.Format("Unexpected object type: {0} expected, {1} found.", nameof(IPdfRef), item?.GetType().Name)));
+            }
+            refs = list.ToArray();
+            return true;
+        }
+
+        public static bool TryGetArray(this IPdfDict dict, PdfName key, out IPdfRef[] refs) => TryGetRefArray(dict, key, out refs, true);
+    }
+
+    /// <summary>
+    /// Typed access to array items, following references like IPdfDictExt.
+    /// </summary>
+    public static class IPdfArrayExt
+    {
+        public static int Count(this IPdfArray array) => array.Array.Count;
+
+        public static IPdfObject GetItem(this IPdfArray array, int index)
+        {
+            var list = array.Array;
+            return index >= 0 && index < list.Count ? list[index] : null;
+        }
+
+        public static T Get<T>(this IPdfArray array, int index, bool silent = true) where T : class, IPdfObject
+        {
+            return IPdfObjectExt.TryAs<T>(GetItem(array, index), out var result, silent) ? result : null;
+        }
+
+        public static bool TryGet<T>(this IPdfArray array, int index, out T value, bool silent = true) where T : class, IPdfObject
+        {
+            return IPdfObjectExt.TryAs(GetItem(array, index), out value, silent);
+        }
+
+        public static bool TryGetInt(this IPdfArray array, int index, out int value, bool silent = true)
+        {
+            if (IPdfObjectExt.TryGetNumber(GetItem(array, index), out var d))
+            {
+                value = (int)Math.Round(d);
+                return true;
+            }
+            value = 0;
+            return false;
+        }
+
+        public static bool TryGetFloat(this IPdfArray array, int index, out float value, bool silent = true)
+        {
+            if (IPdfObjectExt.TryGetNumber(GetItem(array, index), out var d))
+            {
+                value = (float)d;
+                return true;
+            }
+            value = 0;
+            return false;
+        }
+
+        public static float? GetFloat(this IPdfArray array, int index) => TryGetFloat(array, index, out var v) ? v : (float?)null;
+
+        public static void Add(this IPdfArray array, IPdfObject item)
+        {
+            array.Array.Add(item);
+            array.Changed = true;
+        }
+
+        public static void Clear(this IPdfArray array)
+        {
+            array.Array.Clear();
+            array.Changed = true;
+        }
+
+        public static void Set(this IPdfArray array, int index, IPdfObject item)
+        {
+            SetSilent(array, index, item);
+            array.Changed = true;
+        }
+
+        /// <summary>Sets an item, growing the array with nulls when the index is past its end.</summary>
+        public static void SetSilent(this IPdfArray array, int index, IPdfObject item)
+        {
+            var list = array.Array;
+            while (list.Count <= index)
+                list.Add(PdfNull.Instance);
+            list[index] = item ?? PdfNull.Instance;
+        }
+
+        /// <summary>Grows with nulls or cuts the array to the count.</summary>
+        public static void SetCount(this IPdfArray array, int count)
+        {
+            var list = array.Array;
+            if (list.Count == count)
+                return;
+            while (list.Count < count)
+                list.Add(PdfNull.Instance);
+            while (list.Count > count)
+                list.RemoveAt(list.Count - 1);
+            array.Changed = true;
+        }
+
+        /// <summary>The names of the array as text; null when an item is not a name.</summary>
+        public static string[] AsNameArrayStr(this IPdfArray array)
+        {
+            var list = array.Array;
+            var result = new string[list.Count];
+            for (int i = 0; i < result.Length; i++)
+            {
+                if (!(IPdfObjectExt.Resolve(list[i]) is IPdfName n))
+                    return null;
+                result[i] = n.Name.AsString();
+            }
+            return result;
+        }
+    }
+}

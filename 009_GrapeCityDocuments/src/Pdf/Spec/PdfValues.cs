@@ -1,0 +1,133 @@
+using System;
+using System.Globalization;
+using GrapeCity.Documents.Pdf.Writer;
+
+namespace GrapeCity.Documents.Pdf.Spec
+{
+    /// <summary>
+    /// A PDF number. Integers and reals share the class; IsInteger tells how it is written.
+    /// </summary>
+    public sealed class PdfNumber : PdfObjectBase, IPdfNumber, IEquatable<PdfNumber>
+    {
+        public static class Std
+        {
+            public static readonly PdfNumber V0 = new PdfNumber(0);
+            public static readonly PdfNumber V1 = new PdfNumber(1);
+            public static readonly PdfNumber V2 = new PdfNumber(2);
+            public static readonly PdfNumber V3 = new PdfNumber(3);
+            public static readonly PdfNumber V12 = new PdfNumber(12);
+            public static readonly PdfNumber V90 = new PdfNumber(90);
+            public static readonly PdfNumber V180 = new PdfNumber(180);
+            public static readonly PdfNumber V270 = new PdfNumber(270);
+            public static readonly PdfNumber V315 = new PdfNumber(315);
+        }
+
+        private readonly double m_Value;
+        private readonly bool m_IsInteger;
+
+        public PdfNumber(int value)
+        {
+            m_Value = value;
+            m_IsInteger = true;
+        }
+
+        public PdfNumber(long value)
+        {
+            m_Value = value;
+            m_IsInteger = true;
+        }
+
+        public PdfNumber(float value)
+        {
+            m_Value = value;
+            m_IsInteger = false;
+        }
+
+        public PdfNumber(double value)
+        {
+            m_Value = value;
+            m_IsInteger = false;
+        }
+
+        public static PdfNumber Create(int value)
+        {
+            switch (value)
+            {
+                case 0: return Std.V0;
+                case 1: return Std.V1;
+                case 2: return Std.V2;
+                case 3: return Std.V3;
+                default: return new PdfNumber(value);
+            }
+        }
+
+        public static PdfNumber Create(float value) => new PdfNumber(value);
+
+        public static PdfNumber Create(double value) => new PdfNumber(value);
+
+        public double Number => m_Value;
+
+        public bool IsInteger => m_IsInteger || (m_Value == Math.Floor(m_Value) && Math.Abs(m_Value) < int.MaxValue);
+
+        public int AsInt() => (int)Math.Round(m_Value);
+
+        public long AsLong() => (long)Math.Round(m_Value);
+
+        public float AsFloat() => (float)m_Value;
+
+        public double AsDouble() => m_Value;
+
+        public override void Write(PdfStreamWriterBase w)
+        {
+            if (m_IsInteger)
+                w.WriteLongValue((long)m_Value);
+            else
+                w.WriteDoubleValue(m_Value);
+        }
+
+        public bool Equals(PdfNumber other) => (object)other != null && other.m_Value == m_Value;
+
+        public override bool Equals(object obj) => Equals(obj as PdfNumber);
+
+        public override int GetHashCode() => m_Value.GetHashCode();
+
+        public override string ToString() => m_IsInteger ? ((long)m_Value).ToString(CultureInfo.InvariantCulture) : m_Value.ToString("0.######", CultureInfo.InvariantCulture);
+    }
+
+    public sealed class PdfBool : PdfObjectBase, IPdfBool
+    {
+        public static readonly PdfBool True = new PdfBool(true);
+        public static readonly PdfBool False = new PdfBool(false);
+
+        private readonly bool m_Value;
+
+        private PdfBool(bool value)
+        {
+            m_Value = value;
+        }
+
+        /// <summary>The shared instance for the value.</summary>
+        public static PdfBool b(bool value) => value ? True : False;
+
+        public bool Bool => m_Value;
+
+        public override void Write(PdfStreamWriterBase w) => w.WriteBool(m_Value);
+
+        public override string ToString() => m_Value ? "true" : "false";
+    }
+
+    public sealed class PdfNull : PdfObjectBase, IPdfNull
+    {
+        public static readonly PdfNull Instance = new PdfNull();
+
+        private PdfNull()
+        {
+        }
+
+        public string Null => "null";
+
+        public override void Write(PdfStreamWriterBase w) => w.WriteNull();
+
+        public override string ToString() => "null";
+    }
+}

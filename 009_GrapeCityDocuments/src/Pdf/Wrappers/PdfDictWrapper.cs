@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Pdf.Spec;
+
+namespace GrapeCity.Documents.Pdf.Wrappers
+{
+    /// <summary>
+    /// A wrapper over a dictionary; it can be used wherever a dictionary is expected.
+    /// </summary>
+    public class PdfDictWrapper : PdfWrapperBase, IPdfDict
+    {
+        private protected IPdfDict m_PdfObject;
+        /// <summary>State bits of the wrapper; the subclasses give them their meaning.</summary>
+        private protected int m_PdfFlags;
+
+        internal PdfDictWrapper(IPdfDict pdfObject)
+        {
+            m_PdfObject = pdfObject;
+        }
+
+        public override IPdfObject PdfObject
+        {
+            get => m_PdfObject;
+            internal set => m_PdfObject = (IPdfDict)value;
+        }
+
+        /// <summary>A dictionary without entries is not written.</summary>
+        internal override bool Empty => m_PdfObject == null || m_PdfObject.Dict.Count == 0;
+
+        IDictionary<PdfName, IPdfObject> IPdfDict.Dict => m_PdfObject.Dict;
+
+        bool IPdfDict.Changed
+        {
+            get => m_PdfObject.Changed;
+            set => m_PdfObject.Changed = value;
+        }
+    }
+
+    /// <summary>
+    /// A wrapper over an array; it can be used wherever an array is expected.
+    /// </summary>
+    public class PdfArrayWrapper : PdfWrapperBase, IPdfArray
+    {
+        private protected IPdfArray m_PdfObject;
+
+        internal PdfArrayWrapper(IPdfArray pdfObject)
+        {
+            m_PdfObject = pdfObject;
+        }
+
+        public override IPdfObject PdfObject
+        {
+            get => m_PdfObject;
+            internal set => m_PdfObject = (IPdfArray)value;
+        }
+
+        internal override bool Empty => m_PdfObject == null || m_PdfObject.Array.Count == 0;
+
+        IList<IPdfObject> IPdfArray.Array => m_PdfObject.Array;
+
+        bool IPdfArray.Changed
+        {
+            get => m_PdfObject.Changed;
+            set => m_PdfObject.Changed = value;
+        }
+
+        bool IPdfArray.IsCollection => m_PdfObject.IsCollection;
+    }
+}
