@@ -9,6 +9,32 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using GrapeCity.Documents.Buffers;
 using GrapeCity.Documents.Common;
+using he = GrapeCity.Documents.Text.BaselineTable;
+using hn = GrapeCity.Documents.Text.GdefTable;
+using hq = GrapeCity.Documents.Text.GposTable;
+using hr = GrapeCity.Documents.Text.GsubTable;
+using hw = GrapeCity.Documents.Text.JstfTable;
+using hz = GrapeCity.Documents.Text.LtshTable;
+using ib = GrapeCity.Documents.Text.MergTable;
+using id = GrapeCity.Documents.Text.Os2Table;
+using ih = GrapeCity.Documents.Text.SvgTable;
+using ii = GrapeCity.Documents.Text.VdmxTable;
+using hj = GrapeCity.Documents.Text.CvtTable;
+using hm = GrapeCity.Documents.Text.GaspTable;
+using hs = GrapeCity.Documents.Text.HdmxTable;
+using ht = GrapeCity.Documents.Text.HeadTable;
+using hu = GrapeCity.Documents.Text.HheaTable;
+using hx = GrapeCity.Documents.Text.KernTable;
+using ia = GrapeCity.Documents.Text.MaxpTable;
+using ic = GrapeCity.Documents.Text.FontNameTable;
+using ie = GrapeCity.Documents.Text.PostTable;
+using ig = GrapeCity.Documents.Text.SbixTable;
+using ij = GrapeCity.Documents.Text.VheaTable;
+using hi = GrapeCity.Documents.Text.CpalDrawTable;
+using hl = GrapeCity.Documents.Text.EblcPpemTable;
+using hy = GrapeCity.Documents.Text.LocaTable;
+using ho = GrapeCity.Documents.Text.GlyphOutlineTable;
+using hk = GrapeCity.Documents.Text.EbdtTable;
 
 namespace GrapeCity.Documents.Text
 {

@@ -1,0 +1,455 @@
+using System;
+using System.Collections.Generic;
+using GrapeCity.Documents.Buffers;
+
+namespace GrapeCity.Documents.Text
+{
+    /// <summary>The 'cvt ' table: TrueType control values, kept as data.</summary>
+    internal class CvtTable : TagWriterBase
+    {
+        internal unsafe CvtTable(byte* p, int length) : base(TableTag.cvt, p, length)
+        {
+        }
+
+        internal CvtTable(byte[] data) : base(TableTag.cvt, data)
+        {
+        }
+
+        /// <summary>The control values (FWORDs).</summary>
+        internal short[] GetValues()
+        {
+            var d = RawData;
+            var r = new short[d.Length / 2];
+            for (int i = 0; i < r.Length; i++)
+                r[i] = (short)(d[i * 2] << 8 | d[i * 2 + 1]);
+            return r;
+        }
+    }
+
+    /// <summary>The 'MERG' table, kept as data.</summary>
+    internal class MergTable : TagWriterBase
+    {
+        internal unsafe MergTable(byte* p, int length) : base(TableTag.MERG, p, length)
+        {
+        }
+
+        internal MergTable(byte[] data) : base(TableTag.MERG, data)
+        {
+        }
+    }
+
+    /// <summary>The 'gasp' table: grid-fitting and smoothing by size.</summary>
+    internal class GaspTable : TagWriterBase
+    {
+        internal readonly (ushort maxPpem, ushort behavior)[] Ranges;
+
+        internal unsafe GaspTable(byte* p) : base(TableTag.gasp, p, 4 + 4 * BigEndian.ReadUShortBeAt(p, 2))
+        {
+            int n = BigEndian.ReadUShortBeAt(p, 2);
+            Ranges = new (ushort, ushort)[n];
+            for (int i = 0; i < n; i++)
+                Ranges[i] = (BigEndian.ReadUShortBeAt(p, 4 + i * 4), BigEndian.ReadUShortBeAt(p, 6 + i * 4));
+        }
+
+        /// <summary>The behaviour flags for the size in pixels per em.</summary>
+        internal ushort GetBehavior(int ppem)
+        {
+            foreach (var r in Ranges)
+                if (ppem <= r.maxPpem)
+                    return r.behavior;
+            return Ranges.Length > 0 ? Ranges[Ranges.Length - 1].behavior : (ushort)0;
+        }
+    }
+
+    /// <summary>The 'LTSH' table: the size from which each glyph scales linearly.</summary>
+    internal class LtshTable : TagWriterBase
+    {
+        internal unsafe LtshTable(byte* p) : base(TableTag.LTSH, p, 4 + BigEndian.ReadUShortBeAt(p, 2))
+        {
+        }
+    }
+
+    /// <summary>
+    /// The 'hdmx' table: device advance widths per size. Written for the font's glyph count.
+    /// </summary>
+    internal class HdmxTable : TagWriterBase
+    {
+        readonly int _numGlyphs;
+
+        internal unsafe HdmxTable(byte* p, int numGlyphs)
+            : base(TableTag.hdmx, p, 8 + BigEndian.ReadInt16BeAt(p, 2) * BigEndian.ReadBe32At(p, 4))
+        {
+            _numGlyphs = numGlyphs;
+        }
+
+        /// <summary>Writes the records sized for <paramref name="numGlyphs"/> glyphs (missing widths are 0).</summary>
+        internal void Write(FontWriter writer, List<TableTagRecord> entries, int numGlyphs)
+        {
+            var d = RawData;
+            if (numGlyphs == _numGlyphs || d.Length < 8)
+            {
+                Write(writer, entries);
+                return;
+            }
+            int records = d[2] << 8 | d[3];
+            int oldSize = d[4] << 24 | d[5] << 16 | d[6] << 8 | d[7];
+            int newSize = (2 + numGlyphs + 3) & ~3;
+            var rec = new TableTagRecord { Tag = TableTag.hdmx, Offset = writer.Position };
+            writer.WriteUInt16(0);
+            writer.WriteUInt16FromInt(records);
+            writer.WriteInt32(newSize);
+            for (int r = 0; r < records; r++)
+            {
+                int src = 8 + r * oldSize;
+                for (int k = 0; k < newSize; k++)
+                {
+                    int idx = k < 2 + numGlyphs && k < oldSize ? src + k : -1;
+                    writer.WriteByte(idx >= 0 && idx < d.Length ? d[idx] : (byte)0);
+                }
+            }
+            rec.Size = writer.Position - rec.Offset;
+            entries.Add(rec);
+            writer.PadToWordBoundary();
+        }
+    }
+
+    /// <summary>The 'VDMX' table: vertical device metrics by size, kept as data.</summary>
+    internal class VdmxTable : TagWriterBase
+    {
+        internal unsafe VdmxTable(byte* p) : base(TableTag.VDMX, p, Measure(p))
+        {
+        }
+
+        static unsafe int Measure(byte* p)
+        {
+            int numRatios = BigEndian.ReadUShortBeAt(p, 4);
+            int offsetsAt = 6 + numRatios * 4;
+            int end = offsetsAt + numRatios * 2;
+            for (int i = 0; i < numRatios; i++)
+            {
+                int g = BigEndian.ReadUShortBeAt(p, offsetsAt + i * 2);
+                int recs = BigEndian.ReadUShortBeAt(p, g);
+                end = Math.Max(end, g + 4 + recs * 6);
+            }
+            return end;
+        }
+    }
+
+    /// <summary>
+    /// The 'kern' table: pairs of glyphs and the kerning between them (the horizontal format 0
+    /// subtables of the Windows and Apple layouts).
+    /// </summary>
+    internal class KernTable : TagWriterBase
+    {
+        readonly Dictionary<uint, short> _pairs = new Dictionary<uint, short>();
+
+        internal unsafe KernTable(byte* p)
+        {
+            TableTag = TableTag.kern;
+            int version = BigEndian.ReadUShortBeAt(p, 0);
+            if (version == 0)
+            {
+                int n = BigEndian.ReadUShortBeAt(p, 2);
+                int pos = 4;
+                for (int t = 0; t < n; t++)
+                {
+                    int length = BigEndian.ReadUShortBeAt(p, pos + 2);
+                    int coverage = BigEndian.ReadUShortBeAt(p, pos + 4);
+                    // Horizontal (bit 0), not minimum values (bit 1), not cross-stream (bit 2), format 0.
+                    if ((coverage & 0x7) == 1 && (coverage >> 8) == 0)
+                        ReadFormat0(p + pos + 6);
+                    pos += Math.Max(length, 6);
+                }
+            }
+            else
+            {
+                int n = BigEndian.ReadBe32At(p, 4);
+                int pos = 8;
+                for (int t = 0; t < n; t++)
+                {
+                    int length = BigEndian.ReadBe32At(p, pos);
+                    int coverage = BigEndian.ReadUShortBeAt(p, pos + 4);
+                    // Apple: not vertical (0x8000), not cross-stream (0x4000), no variation (0x2000), format 0.
+                    if ((coverage & 0xE0FF) == 0)
+                        ReadFormat0(p + pos + 8);
+                    pos += Math.Max(length, 8);
+                }
+            }
+        }
+
+        unsafe void ReadFormat0(byte* s)
+        {
+            int nPairs = BigEndian.ReadUShortBeAt(s, 0);
+            for (int i = 0; i < nPairs; i++)
+            {
+                uint key = BigEndian.ReadBe32UnsignedAt(s, 8 + i * 6);
+                if (!_pairs.ContainsKey(key))
+                    _pairs[key] = BigEndian.ReadInt16BeAt(s, 12 + i * 6);
+            }
+        }
+
+        /// <summary>The kerning between the two glyphs, in font units.</summary>
+        internal short GetKerning(ushort left, ushort right)
+        {
+            return _pairs.TryGetValue((uint)left << 16 | right, out var v) ? v : (short)0;
+        }
+
+        internal int PairCount => _pairs.Count;
+    }
+
+    /// <summary>
+    /// The baseline tags of the 'BASE' table.
+    /// </summary>
+    internal enum BaselineTag
+    {
+        Unknown,
+        hang,
+        icfb,
+        icft,
+        ideo,
+        idtp,
+        math,
+        romn,
+    }
+
+    /// <summary>
+    /// The 'BASE' table: baseline positions by script, for the horizontal axis.
+    /// </summary>
+    internal class BaselineTable : TagWriterBase
+    {
+        internal sealed class Coord
+        {
+            /// <summary>The coordinate in font units.</summary>
+            internal short d;
+        }
+
+        internal sealed class Values
+        {
+            internal int DefaultIndex;
+            /// <summary>One coordinate per baseline tag of the axis.</summary>
+            internal Coord[] d;
+        }
+
+        internal sealed class ScriptRecord
+        {
+            internal uint Tag;
+            /// <summary>The baseline values, or null when the script has none.</summary>
+            internal Values f;
+        }
+
+        internal sealed class Axis
+        {
+            /// <summary>The baseline tags.</summary>
+            internal BaselineTag[] c;
+            /// <summary>The scripts.</summary>
+            internal ScriptRecord[] d;
+        }
+
+        /// <summary>The horizontal axis, or null.</summary>
+        internal Axis c;
+
+        internal unsafe BaselineTable(byte* p)
+        {
+            TableTag = TableTag.BASE;
+            int horiz = BigEndian.ReadUShortBeAt(p, 4);
+            if (horiz != 0)
+                c = ReadAxis(p + horiz);
+        }
+
+        static unsafe Axis ReadAxis(byte* a)
+        {
+            var axis = new Axis();
+            int tagList = BigEndian.ReadUShortBeAt(a, 0);
+            int scriptList = BigEndian.ReadUShortBeAt(a, 2);
+            if (tagList != 0)
+            {
+                int n = BigEndian.ReadUShortBeAt(a + tagList, 0);
+                axis.c = new BaselineTag[n];
+                for (int i = 0; i < n; i++)
+                {
+                    uint t = BigEndian.ReadBe32UnsignedAt(a + tagList, 2 + i * 4);
+                    var s = new string(new[] { (char)(t >> 24), (char)((t >> 16) & 0xFF), (char)((t >> 8) & 0xFF), (char)(t & 0xFF) });
+                    axis.c[i] = Enum.TryParse<BaselineTag>(s, out var bt) ? bt : BaselineTag.Unknown;
+                }
+            }
+            var scripts = new List<ScriptRecord>();
+            if (scriptList != 0)
+            {
+                byte* sl = a + scriptList;
+                int n = BigEndian.ReadUShortBeAt(sl, 0);
+                for (int i = 0; i < n; i++)
+                {
+                    var rec = new ScriptRecord { Tag = BigEndian.ReadBe32UnsignedAt(sl, 2 + i * 6) };
+                    byte* script = sl + BigEndian.ReadUShortBeAt(sl, 6 + i * 6);
+                    int valuesOff = BigEndian.ReadUShortBeAt(script, 0);
+                    if (valuesOff != 0)
+                    {
+                        byte* v = script + valuesOff;
+                        var values = new Values { DefaultIndex = BigEndian.ReadUShortBeAt(v, 0) };
+                        int count = BigEndian.ReadUShortBeAt(v, 2);
+                        values.d = new Coord[count];
+                        for (int k = 0; k < count; k++)
+                        {
+                            byte* coord = v + BigEndian.ReadUShortBeAt(v, 4 + k * 2);
+                            values.d[k] = new Coord { d = BigEndian.ReadInt16BeAt(coord, 2) };
+                        }
+                        rec.f = values;
+                    }
+                    scripts.Add(rec);
+                }
+            }
+            axis.d = scripts.ToArray();
+            return axis;
+        }
+    }
+
+    /// <summary>
+    /// The scripts, language systems and features of a 'GSUB' or 'GPOS' table, and the
+    /// lookup types of its lookups.
+    /// </summary>
+    internal abstract class LayoutTable : TagWriterBase
+    {
+        internal readonly uint[] ScriptTags;
+        internal readonly uint[] FeatureTags;
+        /// <summary>The lookup indices of each feature.</summary>
+        internal readonly ushort[][] FeatureLookups;
+        internal readonly ushort[] LookupTypes;
+
+        internal unsafe LayoutTable(TableTag tag, byte* p)
+        {
+            TableTag = tag;
+            int scriptList = BigEndian.ReadUShortBeAt(p, 4);
+            int featureList = BigEndian.ReadUShortBeAt(p, 6);
+            int lookupList = BigEndian.ReadUShortBeAt(p, 8);
+            int n = scriptList != 0 ? BigEndian.ReadUShortBeAt(p + scriptList, 0) : 0;
+            ScriptTags = new uint[n];
+            for (int i = 0; i < n; i++)
+                ScriptTags[i] = BigEndian.ReadBe32UnsignedAt(p + scriptList, 2 + i * 6);
+            n = featureList != 0 ? BigEndian.ReadUShortBeAt(p + featureList, 0) : 0;
+            FeatureTags = new uint[n];
+            FeatureLookups = new ushort[n][];
+            for (int i = 0; i < n; i++)
+            {
+                FeatureTags[i] = BigEndian.ReadBe32UnsignedAt(p + featureList, 2 + i * 6);
+                byte* f = p + featureList + BigEndian.ReadUShortBeAt(p + featureList, 6 + i * 6);
+                int cnt = BigEndian.ReadUShortBeAt(f, 2);
+                var lookups = new ushort[cnt];
+                for (int k = 0; k < cnt; k++)
+                    lookups[k] = BigEndian.ReadUShortBeAt(f, 4 + k * 2);
+                FeatureLookups[i] = lookups;
+            }
+            n = lookupList != 0 ? BigEndian.ReadUShortBeAt(p + lookupList, 0) : 0;
+            LookupTypes = new ushort[n];
+            for (int i = 0; i < n; i++)
+                LookupTypes[i] = BigEndian.ReadUShortBeAt(p + lookupList + BigEndian.ReadUShortBeAt(p + lookupList, 2 + i * 2), 0);
+        }
+
+        /// <summary>Tells whether the table has a feature of the tag (such as 'liga' or 'kern').</summary>
+        internal bool HasFeature(string tag)
+        {
+            uint t = (uint)tag[0] << 24 | (uint)tag[1] << 16 | (uint)tag[2] << 8 | tag[3];
+            return Array.IndexOf(FeatureTags, t) >= 0;
+        }
+    }
+
+    /// <summary>The 'GSUB' table.</summary>
+    internal class GsubTable : LayoutTable
+    {
+        internal unsafe GsubTable(byte* p) : base(TableTag.GSUB, p)
+        {
+        }
+    }
+
+    /// <summary>The 'GPOS' table.</summary>
+    internal class GposTable : LayoutTable
+    {
+        internal unsafe GposTable(byte* p) : base(TableTag.GPOS, p)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The 'GDEF' table: the class of each glyph (base, ligature, mark, component).
+    /// </summary>
+    internal class GdefTable : TagWriterBase
+    {
+        /// <summary>The glyph class of each glyph (0 when the font gives none).</summary>
+        internal readonly byte[] GlyphClasses;
+
+        internal unsafe GdefTable(byte* p, int numGlyphs)
+        {
+            TableTag = TableTag.GDEF;
+            GlyphClasses = new byte[numGlyphs];
+            int classDef = BigEndian.ReadUShortBeAt(p, 4);
+            if (classDef != 0)
+                ReadClassDef(p + classDef, GlyphClasses);
+        }
+
+        static unsafe void ReadClassDef(byte* c, byte[] classes)
+        {
+            int format = BigEndian.ReadUShortBeAt(c, 0);
+            if (format == 1)
+            {
+                int start = BigEndian.ReadUShortBeAt(c, 2);
+                int count = BigEndian.ReadUShortBeAt(c, 4);
+                for (int i = 0; i < count; i++)
+                    if (start + i < classes.Length)
+                        classes[start + i] = (byte)BigEndian.ReadUShortBeAt(c, 6 + i * 2);
+            }
+            else if (format == 2)
+            {
+                int count = BigEndian.ReadUShortBeAt(c, 2);
+                for (int i = 0; i < count; i++)
+                {
+                    int s = BigEndian.ReadUShortBeAt(c, 4 + i * 6);
+                    int e = BigEndian.ReadUShortBeAt(c, 6 + i * 6);
+                    byte cls = (byte)BigEndian.ReadUShortBeAt(c, 8 + i * 6);
+                    for (int g = s; g <= e && g < classes.Length; g++)
+                        classes[g] = cls;
+                }
+            }
+        }
+
+        /// <summary>Tells whether the glyph is a mark (class 3).</summary>
+        internal bool IsMark(int glyphIndex) => glyphIndex >= 0 && glyphIndex < GlyphClasses.Length && GlyphClasses[glyphIndex] == 3;
+    }
+
+    /// <summary>
+    /// The 'JSTF' table: per script, the glyphs that may be inserted to stretch a line.
+    /// </summary>
+    internal class JstfTable : TagWriterBase
+    {
+        internal sealed class ScriptRecord
+        {
+            internal ScriptTag Tag;
+            internal ushort[] ExtenderGlyphs;
+        }
+
+        internal readonly ScriptRecord[] ScriptRecords;
+
+        internal unsafe JstfTable(byte* p)
+        {
+            TableTag = TableTag.JSTF;
+            int n = BigEndian.ReadUShortBeAt(p, 4);
+            var list = new List<ScriptRecord>(n);
+            for (int i = 0; i < n; i++)
+            {
+                uint tag = BigEndian.ReadBe32UnsignedAt(p, 6 + i * 6);
+                byte* script = p + BigEndian.ReadUShortBeAt(p, 10 + i * 6);
+                int ext = BigEndian.ReadUShortBeAt(script, 0);
+                ushort[] glyphs = null;
+                if (ext != 0)
+                {
+                    int cnt = BigEndian.ReadUShortBeAt(script + ext, 0);
+                    glyphs = new ushort[cnt];
+                    for (int k = 0; k < cnt; k++)
+                        glyphs[k] = BigEndian.ReadUShortBeAt(script + ext, 2 + k * 2);
+                }
+                var s = new string(new[] { (char)(tag >> 24), (char)((tag >> 16) & 0xFF), (char)((tag >> 8) & 0xFF), (char)(tag & 0xFF) }).Trim();
+                if (Enum.TryParse<ScriptTag>(s, out var st))
+                    list.Add(new ScriptRecord { Tag = st, ExtenderGlyphs = glyphs });
+            }
+            ScriptRecords = list.ToArray();
+        }
+    }
+}
