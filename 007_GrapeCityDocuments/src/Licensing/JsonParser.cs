@@ -44,19 +44,20 @@ namespace GrapeCity.Documents.Jpeg2000
     /// </summary>
     internal class JsonObject
     {
-        private readonly Nodes.JsonObject node;
+        private readonly Nodes.JsonNode node;
 
-        internal JsonObject(Nodes.JsonObject node)
+        internal JsonObject(Nodes.JsonNode node)
         {
             this.node = node;
         }
 
         /// <summary>
-        /// The member named key when it is an object, else null.
+        /// The member named key (of any kind), or null when it is missing or null; a member that is
+        /// no object has no members of its own.
         /// </summary>
         internal JsonObject d(string key)
         {
-            return node.TryGetPropertyValue(key, out var v) && v is Nodes.JsonObject o ? new JsonObject(o) : null;
+            return node is Nodes.JsonObject o && o.TryGetPropertyValue(key, out var v) && v != null ? new JsonObject(v) : null;
         }
 
         /// <summary>
@@ -65,7 +66,7 @@ namespace GrapeCity.Documents.Jpeg2000
         /// </summary>
         internal T eg<T>(string key)
         {
-            if (!node.TryGetPropertyValue(key, out var v) || v == null)
+            if (!(node is Nodes.JsonObject o) || !o.TryGetPropertyValue(key, out var v) || v == null)
                 return default(T);
             object r = JsonParser.Wrap(v);
             if (r is T t)

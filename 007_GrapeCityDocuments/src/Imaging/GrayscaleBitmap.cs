@@ -1,0 +1,173 @@
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+
+namespace GrapeCity.Documents.Imaging
+{
+    /// <summary>
+    /// An 8-bit bitmap: one byte a pixel, row after row, in memory that does not move. As a
+    /// transparency mask its bytes are alpha values (0 transparent, 255 opaque).
+    /// </summary>
+    public unsafe class GrayscaleBitmap : IDisposable
+    {
+        private byte* _pixels;
+        private readonly int _width;
+        private readonly int _height;
+        private float _dpiX = 96f;
+        private float _dpiY = 96f;
+        private bool _transparencyMask;
+        private bool _inverted;
+
+        /// <summary>
+        /// A bitmap of black (0) pixels.
+        /// </summary>
+        public GrayscaleBitmap(int pixelWidth, int pixelHeight, bool transparencyMask = false, bool inverted = false)
+        {
+            if (pixelWidth <= 0)
+                throw new ArgumentOutOfRangeException(nameof(pixelWidth));
+            if (pixelHeight <= 0)
+                throw new ArgumentOutOfRangeException(nameof(pixelHeight));
+            _width = pixelWidth;
+            _height = pixelHeight;
+            _transparencyMask = transparencyMask;
+            _inverted = inverted;
+            _pixels = (byte*)NativeMemory.AllocZeroed((nuint)((long)pixelWidth * pixelHeight));
+        }
+
+        ~GrayscaleBitmap()
+        {
+            Free();
+        }
+
+        public int PixelWidth => _width;
+        public int PixelHeight => _height;
+        public float DpiX => _dpiX;
+        public float DpiY => _dpiY;
+
+        /// <summary>True when the bytes are alpha values of a mask.</summary>
+        public bool TransparencyMask
+        {
+            get => _transparencyMask;
+            set => _transparencyMask = value;
+        }
+
+        /// <summary>True when the bytes run from white (0) to black (255).</summary>
+        public bool Inverted
+        {
+            get => _inverted;
+            set => _inverted = value;
+        }
+
+        public bool IsDisposed => _pixels == null;
+
+        /// <summary>The first pixel of the top row.</summary>
+        public byte* Pixels => _pixels;
+
+        /// <summary>The first pixel of the top row (the same memory as Pixels).</summary>
+        public byte* Scan0 => _pixels;
+
+        public byte this[int x, int y]
+        {
+            get
+            {
+                Check(x, y);
+                return _pixels[(long)y * _width + x];
+            }
+            set
+            {
+                Check(x, y);
+                _pixels[(long)y * _width + x] = value;
+            }
+        }
+
+        private void Check(int x, int y)
+        {
+            if (_pixels == null)
+                throw new ObjectDisposedException(nameof(GrayscaleBitmap));
+            if ((uint)x >= (uint)_width || (uint)y >= (uint)_height)
+                throw new ArgumentOutOfRangeException(x < 0 || x >= _width ? nameof(x) : nameof(y));
+        }
+
+        public void SetDpi(float dpiX, float dpiY)
+        {
+            if (!(dpiX > 0f) || !(dpiY > 0f))
+                throw new ArgumentOutOfRangeException(dpiX > 0f ? nameof(dpiY) : nameof(dpiX));
+            _dpiX = dpiX;
+            _dpiY = dpiY;
+        }
+
+        /// <summary>
+        /// Fills the bitmap, or the part of it in bounds, with one value.
+        /// </summary>
+        public void Clear(byte value = 0, Rectangle? bounds = null)
+        {
+            var r = new Rectangle(0, 0, _width, _height);
+            if (bounds != null)
+                r.Intersect(bounds.Value);
+            for (int y = r.Top; y < r.Bottom; y++)
+                new Span<byte>(_pixels + (long)y * _width + r.Left, r.Width).Fill(value);
+        }
+
+        /// <summary>
+        /// Turns every value v into 255 - v.
+        /// </summary>
+        public void InvertColors()
+        {
+            long n = (long)_width * _height;
+            for (long i = 0; i < n; i++)
+                _pixels[i] = (byte)(255 - _pixels[i]);
+        }
+
+        /// <summary>
+        /// Fills target with color, its alpha taken from this mask times the colour's alpha and
+        /// opacity; the mask and target must have the same size.
+        /// </summary>
+        public void ToShadowBitmap(GcBitmap target, Color color, float opacity = 1f)
+        {
+            if (target.PixelWidth != _width || target.PixelHeight != _height)
+                throw new ArgumentException("The target bitmap must have the size of the mask.", nameof(target));
+            uint k = GcBitmap.Mul255(color.A, (uint)Math.Clamp((int)(opacity * 255f + 0.5f), 0, 255));
+            uint rgb = (uint)color.ToArgb() & 0xFFFFFF;
+            uint* dst = target.Pixels;
+            long n = (long)_width * _height;
+            for (long i = 0; i < n; i++)
+            {
+                uint a = GcBitmap.Mul255(_pixels[i], k);
+                uint c = (a << 24) | rgb;
+                dst[i] = target.Premultiplied ? GcBitmap.Premultiply(c) : c;
+            }
+            target.Opaque = false;
+        }
+
+        /// <summary>
+        /// The values as an opaque gray GcBitmap (0 black, 255 white, reversed when Inverted).
+        /// </summary>
+        public GcBitmap ToGcBitmap()
+        {
+            var b = new GcBitmap(_width, _height, true, _dpiX, _dpiY);
+            uint* dst = b.Pixels;
+            long n = (long)_width * _height;
+            for (long i = 0; i < n; i++)
+            {
+                uint v = _inverted ? 255u - _pixels[i] : _pixels[i];
+                dst[i] = 0xFF000000 | (v << 16) | (v << 8) | v;
+            }
+            return b;
+        }
+
+        private void Free()
+        {
+            if (_pixels != null)
+            {
+                NativeMemory.Free(_pixels);
+                _pixels = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            Free();
+            GC.SuppressFinalize(this);
+        }
+    }
+}
