@@ -12,6 +12,12 @@ namespace GrapeCity.Documents.Pdf
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         [ThreadStatic]
         public static Log.Log ParserLog;
+
+        /// <summary>The objects of the loaded file by number (pl.cs).</summary>
+        internal Fonts.ObjectPool objectPool;
+
+        /// <summary>The object of a number; null when the pool has none (EldeRaDocument.3.cs).</summary>
+        internal Spec.IPdfObject GetObjectById(Spec.PdfObjID id) => (objectPool?.Find(id) as Fonts.IndirectObjectRef)?.Resolve();
     }
 
     /// <summary>

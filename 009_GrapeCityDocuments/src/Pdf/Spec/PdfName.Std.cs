@@ -95,6 +95,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName EmbeddedFiles = GetOrCreate("EmbeddedFiles");
             public static readonly PdfName EncodedByteAlign = GetOrCreate("EncodedByteAlign");
             public static readonly PdfName Encoding = GetOrCreate("Encoding");
+            public static readonly PdfName EmbeddedFile = GetOrCreate("EmbeddedFile");
             public static readonly PdfName Encrypt = GetOrCreate("Encrypt");
             public static readonly PdfName ExtGState = GetOrCreate("ExtGState");
             public static readonly PdfName Extend = GetOrCreate("Extend");

@@ -23,10 +23,6 @@ namespace GrapeCity.Documents.Pdf.Spec
     /// </summary>
     public sealed class PdfString : PdfObjectBase, IPdfString, IEquatable<PdfString>
     {
-        public static readonly PdfString Empty = new PdfString(Array.Empty<byte>());
-        public static readonly PdfString Identity = FromString("Identity");
-        public static readonly PdfString Adobe = FromString("Adobe");
-
         private static readonly char[] s_DocEncodingHigh =
         {
             '\u2022', '\u2020', '\u2021', '\u2026', '\u2014', '\u2013', '\u0192', '\u2044',
@@ -37,6 +33,11 @@ namespace GrapeCity.Documents.Pdf.Spec
         };
         private static readonly char[] s_DocEncodingLow = { '\u02D8', '\u02C7', '\u02C6', '\u02D9', '\u02DD', '\u02DB', '\u02DA', '\u02DC' };
         private static Dictionary<char, byte> s_DocEncodingReverse;
+
+        public static readonly PdfString Empty = new PdfString(Array.Empty<byte>());
+        public static readonly PdfString Identity = FromString("Identity");
+        public static readonly PdfString Adobe = FromString("Adobe");
+
 
         private readonly byte[] m_Bytes;
         public PdfStringFlags Flags;

@@ -130,6 +130,9 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>A real number with up to the given count of decimals, never in exponent form.</summary>
         public void WriteFloat(float value, int decimals) => WriteKeyword(FormatReal(value, decimals));
 
+        /// <summary>A real number with up to four decimals (the precision of page coordinates).</summary>
+        public void WriteFloat(float value) => WriteKeyword(FormatReal(value, 4));
+
         public void WriteDoubleValue(double value) => WriteKeyword(FormatReal(value, 6));
 
         public static string FormatReal(double value, int decimals)

@@ -1,0 +1,189 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.Spec;
+
+namespace GrapeCity.Documents.Fonts
+{
+  /// <summary>
+  /// An entry of the cross-reference data of a loaded file: the object's number and the section
+  /// (1 for the newest cross-reference section, higher for older ones, 0 for a rebuilt table).
+  /// </summary>
+  internal class ObjectSlot
+  {
+    public PdfObjID f;
+    public int g;
+
+    /// <summary>The object of the entry; null for a free entry.</summary>
+    public virtual IPdfObject a() => null;
+  }
+
+  /// <summary>An object number marked free ("f") in the cross-reference data.</summary>
+  internal sealed class FreeObjectSlot : ObjectSlot
+  {
+  }
+
+  /// <summary>
+  /// An object in use: where it is (a byte offset, or an object stream and the index in it) and,
+  /// once read, its value.
+  /// </summary>
+  internal class IndirectObjectRef : ObjectSlot
+  {
+    private readonly ObjectPool pool;
+    private bool loading;
+    public long Offset = -1;
+    public ObjectStream Stream;
+    public int StreamIndex = -1;
+    public IPdfObject Value;
+    /// <summary>The object the value was copied from, whose number the value keeps.</summary>
+    public IPdfObject Source;
+
+    public IndirectObjectRef(ObjectPool pool)
+    {
+      this.pool = pool;
+    }
+
+    public override IPdfObject a() => Resolve();
+
+    /// <summary>The value, read from the file on first use (null while it is being read, against loops).</summary>
+    public IPdfObject Resolve()
+    {
+      if (Value == null && !loading)
+      {
+        loading = true;
+        try
+        {
+          Value = pool.Load(this);
+        }
+        finally
+        {
+          loading = false;
+        }
+      }
+      return Value;
+    }
+  }
+
+  /// <summary>
+  /// The objects of a document by number, filled from the cross-reference data of the file and
+  /// read on demand.
+  /// </summary>
+  internal class ObjectPool
+  {
+    private readonly EldeRaDocument doc;
+    private readonly List<ObjectSlot> slots = new List<ObjectSlot>();
+
+    public ObjectPool(EldeRaDocument doc)
+    {
+      this.doc = doc;
+    }
+
+    /// <summary>The reader of the loaded file that objects are read with.</summary>
+    public PdfStreamReader Reader { get; set; }
+
+    /// <summary>The highest object number in the pool.</summary>
+    public int e => slots.Count - 1;
+
+    /// <summary>The entry of an object number (null when there is none).</summary>
+    public ObjectSlot i(int number) => number >= 0 && number < slots.Count ? slots[number] : null;
+
+    public ObjectSlot FindByIndex(int number) => i(number);
+
+    /// <summary>The entry of an object when its generation matches.</summary>
+    public ObjectSlot Find(PdfObjID id)
+    {
+      var slot = i(id.ID);
+      return slot != null && slot.f.Gen == id.Gen ? slot : null;
+    }
+
+    /// <summary>An entry replaces an older one: one of an older section, or any of a rebuilt table.</summary>
+    private bool CanSet(int section, int number)
+    {
+      var existing = i(number);
+      return existing == null || section == 0 || existing.g > section;
+    }
+
+    private void Put(int number, ObjectSlot slot)
+    {
+      while (slots.Count <= number)
+        slots.Add(null);
+      slots[number] = slot;
+    }
+
+    /// <summary>Registers an object in use at a byte offset.</summary>
+    public void k(int section, int number, int gen, long offset)
+    {
+      if (number < 0 || !CanSet(section, number))
+        return;
+      Put(number, new IndirectObjectRef(this) { f = new PdfObjID(number, gen), g = section, Offset = offset });
+    }
+
+    /// <summary>Registers a free object number.</summary>
+    public void j(int section, int number, int gen, long offset)
+    {
+      if (number < 0 || !CanSet(section, number))
+        return;
+      Put(number, new FreeObjectSlot { f = new PdfObjID(number, gen), g = section });
+    }
+
+    /// <summary>Registers the index-th object of an object stream.</summary>
+    public void l(int section, ObjectStream stream, int index)
+    {
+      if (stream == null || index < 0 || index >= stream.Entries.Count)
+        return;
+      int number = stream.Entries[index].awi;
+      if (!CanSet(section, number))
+        return;
+      Put(number, new IndirectObjectRef(this) { f = new PdfObjID(number, 0), g = section, Stream = stream, StreamIndex = index });
+    }
+
+    /// <summary>Gives a new object the next free number.</summary>
+    public IndirectObjectRef m(IPdfObject obj)
+    {
+      int number = slots.Count == 0 ? 1 : slots.Count;
+      var slot = new IndirectObjectRef(this) { f = new PdfObjID(number, 0), Value = obj };
+      Put(number, slot);
+      obj.ObjID = slot.f;
+      return slot;
+    }
+
+    public void Clear() => slots.Clear();
+
+    /// <summary>
+    /// Reads the object of an entry: a dictionary becomes a PdfDictObject, a stream a
+    /// PdfStreamObject over the file's data, any other value stands as it is.
+    /// </summary>
+    internal IPdfObject Load(IndirectObjectRef slot)
+    {
+      IPdfObject raw;
+      if (slot.Stream != null)
+        raw = slot.Stream.ReadObject(slot.StreamIndex);
+      else
+      {
+        var reader = Reader;
+        if (reader == null || slot.Offset < 0)
+          return null;
+        long saved = reader.aa.Position;
+        reader.v(slot.Offset);
+        raw = reader.c();
+        reader.aa.Position = saved;
+      }
+      var value = raw is PdfIndirectObject io ? Convert(io) : raw;
+      if (value != null)
+      {
+        value.WasLoaded = true;
+        if (value.Indirect)
+          value.ObjID = slot.f;
+      }
+      return value;
+    }
+
+    private static IPdfObject Convert(PdfIndirectObject io)
+    {
+      if (io.IsStream)
+        return new PdfStreamObject(io);
+      if (io.Value is PdfDict dict)
+        return new PdfDictObject(dict);
+      return io.Value;
+    }
+  }
+}
