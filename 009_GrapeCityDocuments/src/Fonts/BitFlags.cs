@@ -140,6 +140,20 @@ namespace GrapeCity.Documents.Fonts
       return -1L;
     }
 
+    /// <summary>Copies a stream from where it stands to its end; with closeInput the input is disposed after.</summary>
+    internal static void CopyTo(Stream input, Stream output, bool closeInput)
+    {
+      try
+      {
+        input.CopyTo(output);
+      }
+      finally
+      {
+        if (closeInput)
+          input.Dispose();
+      }
+    }
+
     /// <summary>The code points of a string (surrogate pairs joined).</summary>
     internal static int[] bz(string s)
     {

@@ -200,7 +200,7 @@ namespace GrapeCity.Documents.Pdf
     /// <summary>
     /// Options used to decrypt a password protected document.
     /// </summary>
-    public class DecryptionOptions
+    public partial class DecryptionOptions
     {
         /// <summary>
         /// Holds the string form or the byte form, whichever was set last. The two password

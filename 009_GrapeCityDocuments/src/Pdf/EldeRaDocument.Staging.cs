@@ -13,6 +13,25 @@ namespace GrapeCity.Documents.Pdf
         [ThreadStatic]
         public static Log.Log ParserLog;
 
+        /// <summary>The state of the document (pl.cs).</summary>
+        internal DocumentMode Handle;
+
+        /// <summary>Encryption of the document (pl.cs).</summary>
+        Security.Security securityModule;
+
+        /// <summary>The file identifiers (pl.cs).</summary>
+        FileID fileIdentifier;
+
+        /// <summary>Gets the class that is responsible for document encryption and access rights (EldeRaDocument.cs).</summary>
+        public Security.Security Security => securityModule ??= new Security.Security(this);
+
+        /// <summary>Gets or sets two unique identifiers for the document (EldeRaDocument.cs).</summary>
+        public FileID FileID
+        {
+          get { return fileIdentifier; }
+          set { fileIdentifier = value; }
+        }
+
         /// <summary>The objects of the loaded file by number (pl.cs).</summary>
         internal Fonts.ObjectPool objectPool;
 
@@ -38,6 +57,48 @@ namespace GrapeCity.Documents.Pdf
         internal bool TryGetMapped(Spec.IPdfObject source, out Spec.IPdfObject dest)
         {
             return objectMap.TryGetValue(source, out dest);
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Pdf
+{
+    /// <summary>
+    /// Options used to decrypt a password protected document. The members stand in
+    /// EldeRaDocument.8.cs; this copy of them leaves when that file comes in.
+    /// </summary>
+    public partial class DecryptionOptions
+    {
+        internal Fonts.PasswordValue password;
+        private bool _throwExceptionIfInvalidPassword = true;
+        private bool _throwExceptionIfUnsupportedSecurityOptions = true;
+
+        /// <summary>Gets or sets the password as a string.</summary>
+        public string StringPassword
+        {
+            get => password?.StringValue;
+            set => password = Fonts.PasswordValue.FromString(value);
+        }
+
+        /// <summary>Gets or sets the password as an array of bytes.</summary>
+        public byte[] BytesPassword
+        {
+            get => password?.BytesValue;
+            set => password = Fonts.PasswordValue.FromBytes(value);
+        }
+
+        /// <summary>Gets or sets a value indicating whether to throw an exception if the password is invalid.</summary>
+        public bool ThrowExceptionIfInvalidPassword
+        {
+            get => _throwExceptionIfInvalidPassword;
+            set => _throwExceptionIfInvalidPassword = value;
+        }
+
+        /// <summary>Gets or sets a value indicating whether to throw an exception if the security options are not supported.</summary>
+        public bool ThrowExceptionIfUnsupportedSecurityOptions
+        {
+            get => _throwExceptionIfUnsupportedSecurityOptions;
+            set => _throwExceptionIfUnsupportedSecurityOptions = value;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Pdf.Security
     /// <summary>
     /// The base class for security handlers that are used to encrypt and decrypt PDF documents.
     /// </summary>
-    public abstract class SecurityHandlerBase : Wrappers.PdfDictWrapper, IDisposable
+    public abstract partial class SecurityHandlerBase : Wrappers.PdfDictWrapper, IDisposable
     {
         /// <summary>
         /// OnInitialize runs inside the base constructor, before subclass constructor bodies run,
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Pdf.Security
         internal abstract bool IsStreamTypeEncrypted(EncryptionStreamType type);
         internal abstract void Initialize(EldeRaDocument doc);
         internal abstract void DecryptString(PdfString str, int objNum, int genNum);
-        internal abstract void ProcessStream(Stream source, Stream destination, int objNum, EncryptionStreamType type, int genNum, int expectedCount);
+        internal abstract void ProcessStream(Stream source, Stream destination, int count, EncryptionStreamType type, int objNum, int genNum);
         internal abstract byte[] DecryptBytes(byte[] bytes, int objNum, int genNum);
         internal abstract byte[] EncryptBytes(byte[] bytes, int byteLen, int objNum, EncryptionStreamType type, int genNum);
         /// <summary>

@@ -11,6 +11,8 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName A = GetOrCreate("A");
             public static readonly PdfName A85 = GetOrCreate("A85");
             public static readonly PdfName AA = GetOrCreate("AA");
+            public static readonly PdfName AESV2 = GetOrCreate("AESV2");
+            public static readonly PdfName AESV3 = GetOrCreate("AESV3");
             public static readonly PdfName AF = GetOrCreate("AF");
             public static readonly PdfName AHx = GetOrCreate("AHx");
             public static readonly PdfName AN = GetOrCreate("AN");
@@ -21,6 +23,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName AdobeIdentityUCS = GetOrCreate("AdobeIdentityUCS");
             public static readonly PdfName Alpha = GetOrCreate("Alpha");
             public static readonly PdfName Artwork = GetOrCreate("Artwork");
+            public static readonly PdfName AuthEvent = GetOrCreate("AuthEvent");
             public static readonly PdfName Automatic = GetOrCreate("Automatic");
             public static readonly PdfName B = GetOrCreate("B");
             public static readonly PdfName BG = GetOrCreate("BG");
@@ -38,6 +41,8 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName CAD = GetOrCreate("CAD");
             public static readonly PdfName CCF = GetOrCreate("CCF");
             public static readonly PdfName CCITTFaxDecode = GetOrCreate("CCITTFaxDecode");
+            public static readonly PdfName CF = GetOrCreate("CF");
+            public static readonly PdfName CFM = GetOrCreate("CFM");
             public static readonly PdfName CIDFontType0C = GetOrCreate("CIDFontType0C");
             public static readonly PdfName CIDSystemInfo = GetOrCreate("CIDSystemInfo");
             public static readonly PdfName CMap = GetOrCreate("CMap");
@@ -88,15 +93,17 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName DigestValue = GetOrCreate("DigestValue");
             public static readonly PdfName Dm = GetOrCreate("Dm");
             public static readonly PdfName DocMDP = GetOrCreate("DocMDP");
+            public static readonly PdfName DocOpen = GetOrCreate("DocOpen");
             public static readonly PdfName Domain = GetOrCreate("Domain");
             public static readonly PdfName E = GetOrCreate("E");
             public static readonly PdfName EarlyChange = GetOrCreate("EarlyChange");
             public static readonly PdfName Embedded = GetOrCreate("Embedded");
+            public static readonly PdfName EmbeddedFile = GetOrCreate("EmbeddedFile");
             public static readonly PdfName EmbeddedFiles = GetOrCreate("EmbeddedFiles");
             public static readonly PdfName EncodedByteAlign = GetOrCreate("EncodedByteAlign");
             public static readonly PdfName Encoding = GetOrCreate("Encoding");
-            public static readonly PdfName EmbeddedFile = GetOrCreate("EmbeddedFile");
             public static readonly PdfName Encrypt = GetOrCreate("Encrypt");
+            public static readonly PdfName EncryptMetadata = GetOrCreate("EncryptMetadata");
             public static readonly PdfName ExtGState = GetOrCreate("ExtGState");
             public static readonly PdfName Extend = GetOrCreate("Extend");
             public static readonly PdfName F = GetOrCreate("F");
@@ -129,6 +136,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName IDTree = GetOrCreate("IDTree");
             public static readonly PdfName IN = GetOrCreate("IN");
             public static readonly PdfName IRT = GetOrCreate("IRT");
+            public static readonly PdfName Identity = GetOrCreate("Identity");
             public static readonly PdfName IdentityH = GetOrCreate("IdentityH");
             public static readonly PdfName IdentityV = GetOrCreate("IdentityV");
             public static readonly PdfName Illustration = GetOrCreate("Illustration");
@@ -177,6 +185,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName OCProperties = GetOrCreate("OCProperties");
             public static readonly PdfName OCSP = GetOrCreate("OCSP");
             public static readonly PdfName OCSPs = GetOrCreate("OCSPs");
+            public static readonly PdfName OE = GetOrCreate("OE");
             public static readonly PdfName Off = GetOrCreate("Off");
             public static readonly PdfName Open = GetOrCreate("Open");
             public static readonly PdfName OpenAction = GetOrCreate("OpenAction");
@@ -250,7 +259,10 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Sound = GetOrCreate("Sound");
             public static readonly PdfName Standard = GetOrCreate("Standard");
             public static readonly PdfName StandardEncoding = GetOrCreate("StandardEncoding");
+            public static readonly PdfName StdCF = GetOrCreate("StdCF");
+            public static readonly PdfName StmF = GetOrCreate("StmF");
             public static readonly PdfName StopSound = GetOrCreate("StopSound");
+            public static readonly PdfName StrF = GetOrCreate("StrF");
             public static readonly PdfName StructTreeRoot = GetOrCreate("StructTreeRoot");
             public static readonly PdfName Style = GetOrCreate("Style");
             public static readonly PdfName SubFilter = GetOrCreate("SubFilter");
@@ -277,8 +289,11 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Type0 = GetOrCreate("Type0");
             public static readonly PdfName Type1 = GetOrCreate("Type1");
             public static readonly PdfName Type3 = GetOrCreate("Type3");
+            public static readonly PdfName U = GetOrCreate("U");
             public static readonly PdfName U3D = GetOrCreate("U3D");
+            public static readonly PdfName UE = GetOrCreate("UE");
             public static readonly PdfName V = GetOrCreate("V");
+            public static readonly PdfName V2 = GetOrCreate("V2");
             public static readonly PdfName VA = GetOrCreate("VA");
             public static readonly PdfName VRI = GetOrCreate("VRI");
             public static readonly PdfName Version = GetOrCreate("Version");

@@ -102,6 +102,8 @@ namespace GrapeCity.Documents.Pdf.Spec
                 raw?.CopyTo(ms);
                 data = ms.ToArray();
             }
+            var type = Dict.Get<PdfName>(PdfName.Std.Type) == PdfName.Std.Metadata ? EncryptionStreamType.Metadata : EncryptionStreamType.Default;
+            data = w.EncryptStreamData(data, type);
             w.BeginDict();
             foreach (var kv in Dict)
             {
@@ -121,6 +123,7 @@ namespace GrapeCity.Documents.Pdf.Spec
     {
         private byte[] m_Data;
         private readonly Stream m_File;
+        private readonly EldeRaDocument m_Doc;
         private readonly long m_Offset;
         private readonly long m_Length;
 
@@ -135,6 +138,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             : base(io.Value as PdfDict ?? new PdfDict())
         {
             m_File = io.Reader.aa;
+            m_Doc = io.Reader.Document;
             m_Offset = io.g;
             m_Length = io.DataLength;
             ObjID = io.h;
@@ -165,6 +169,17 @@ namespace GrapeCity.Documents.Pdf.Spec
                 read += n;
             }
             m_File.Position = saved;
+            var security = m_Doc?.Security;
+            if (security != null && security.DecryptionState == Security.DecryptionStatus.Success && security.DecryptHandler != null)
+            {
+                // The data of a loaded encrypted file is decrypted with the object's key (a cross-reference stream never is).
+                var type = Dict.Get<PdfName>(PdfName.Std.Type);
+                var streamType = type == PdfName.Std.XRef ? EncryptionStreamType.CrossReferenceStream : type == PdfName.Std.Metadata ? EncryptionStreamType.Metadata : EncryptionStreamType.Default;
+                var decrypted = new MemoryStream();
+                security.DecryptHandler.ProcessStream(new MemoryStream(buffer, 0, read, false), decrypted, read, streamType, ObjID.ID, ObjID.Gen);
+                decrypted.Position = 0;
+                return decrypted;
+            }
             return new MemoryStream(buffer, 0, read, false);
         }
     }

@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         public static readonly PdfString Adobe = FromString("Adobe");
 
 
-        private readonly byte[] m_Bytes;
+        private byte[] m_Bytes;
         public PdfStringFlags Flags;
 
         public PdfString(byte[] bytes)
@@ -67,6 +67,13 @@ namespace GrapeCity.Documents.Pdf.Spec
         public static PdfString FromString(string text) => new PdfString(Encode(text));
 
         public byte[] Bytes => m_Bytes;
+
+        /// <summary>Replaces the bytes (a string decrypted where it was read).</summary>
+        internal void SetBytes(byte[] bytes)
+        {
+            m_Bytes = bytes ?? Array.Empty<byte>();
+            Flags &= ~PdfStringFlags.Encrypted;
+        }
 
         public int Count => m_Bytes.Length;
 

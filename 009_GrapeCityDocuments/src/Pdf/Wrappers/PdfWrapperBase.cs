@@ -46,6 +46,24 @@ namespace GrapeCity.Documents.Pdf.Wrappers
             PdfObject.WriteIndirectObject(w);
         }
 
+        /// <summary>
+        /// Writes the body of the object; with encrypt false its strings are written as they are
+        /// (an encryption dictionary, a signature's contents).
+        /// </summary>
+        internal void WriteIndirectObject(PdfDocStreamWriter w, bool encrypt)
+        {
+            bool saved = w.EncryptStrings;
+            w.EncryptStrings = encrypt && saved;
+            try
+            {
+                PdfObject.WriteIndirectObject(w);
+            }
+            finally
+            {
+                w.EncryptStrings = saved;
+            }
+        }
+
         internal virtual bool IsContentChanged(EldeRaDocument doc) => PdfObject != null && PdfObject.IsContentChanged(doc);
 
         internal virtual void ResetContentChanged(EldeRaDocument doc)

@@ -31,6 +31,32 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public XRefTable CrossReferences => m_XRef;
 
+        /// <summary>False while strings are written as they are, whatever the encryption of the document.</summary>
+        public bool EncryptStrings { get; set; } = true;
+
+        /// <summary>The number of the indirect object being written (strings are encrypted with it).</summary>
+        private PdfObjID m_Current;
+
+        /// <summary>The encryption of the document being written; null when it is not encrypted.</summary>
+        private Security.SecurityHandlerBase EncryptHandler => Doc?.Security.EncryptHandler;
+
+        /// <summary>The data of a stream as written: encrypted with the object's key when the document is encrypted (never a cross-reference stream).</summary>
+        public byte[] EncryptStreamData(byte[] data, EncryptionStreamType type)
+        {
+            var handler = EncryptHandler;
+            if (handler == null || m_Current.IsEmpty || type == EncryptionStreamType.CrossReferenceStream || !handler.IsStreamTypeEncrypted(type))
+                return data;
+            return handler.EncryptBytes(data, data.Length, m_Current.ID, type, m_Current.Gen);
+        }
+
+        private protected override byte[] GetStringBytes(PdfString s)
+        {
+            var handler = EncryptHandler;
+            if (handler == null || !EncryptStrings || (s.Flags & PdfStringFlags.NotEncrypt) != 0 || m_Current.IsEmpty)
+                return s.Bytes;
+            return handler.EncryptBytes(s.Bytes, s.Bytes.Length, m_Current.ID, EncryptionStreamType.Default, m_Current.Gen);
+        }
+
         /// <summary>True while the body of an object is written.</summary>
         public bool InObject => m_ObjDepth > 0;
 
@@ -67,9 +93,12 @@ namespace GrapeCity.Documents.Pdf.Writer
             if (m_XRef.GetOffset(id.ID) >= 0)
                 return;
             m_XRef.SetOffset(id.ID, GetPosition());
+            var saved = m_Current;
+            m_Current = id;
             BeginObj(id);
             obj.WriteIndirectObject(this);
             EndObj();
+            m_Current = saved;
         }
 
         /// <summary>Writes every object queued by references, and the objects they refer to in turn.</summary>
@@ -114,7 +143,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// the filter and Length entries, the dictionary end and the data.
         /// With a filter, the data is compressed by this writer.
         /// </summary>
-        public void EndStream(Stream data, PdfName filter, PdfDict decodeParms, bool closeDict)
+        public void EndStream(Stream data, PdfName filter, PdfDict decodeParms, bool closeDict, EncryptionStreamType type = EncryptionStreamType.Default)
         {
             byte[] bytes;
             data.Seek(0, SeekOrigin.Begin);
@@ -135,6 +164,7 @@ namespace GrapeCity.Documents.Pdf.Writer
                     bytes = ms.ToArray();
                 }
             }
+            bytes = EncryptStreamData(bytes, type);
             if (filter != null)
                 AddDictEntry(PdfName.Std.Filter, filter);
             if (decodeParms != null)
