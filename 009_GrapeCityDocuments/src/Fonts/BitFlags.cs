@@ -11,6 +11,9 @@ namespace GrapeCity.Documents.Fonts
   /// </summary>
   internal static partial class BitFlags
   {
+    /// <summary>An empty array of bytes, shared.</summary>
+    internal static readonly byte[] b = Array.Empty<byte>();
+
     /// <summary>True when any bit of mask is set in flags.</summary>
     internal static bool f(int flags, int mask) => (flags & mask) != 0;
 

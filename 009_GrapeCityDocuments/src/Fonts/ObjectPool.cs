@@ -77,8 +77,14 @@ namespace GrapeCity.Documents.Fonts
       this.doc = doc;
     }
 
-    /// <summary>The reader of the loaded file that objects are read with.</summary>
-    public PdfStreamReader Reader { get; set; }
+    private PdfStreamReader reader;
+
+    /// <summary>The reader of the loaded file that objects are read with (the document's parser unless set).</summary>
+    public PdfStreamReader Reader
+    {
+      get => reader ?? doc?.incrementalState;
+      set => reader = value;
+    }
 
     /// <summary>The highest object number in the pool.</summary>
     public int e => slots.Count - 1;
@@ -149,6 +155,36 @@ namespace GrapeCity.Documents.Fonts
     public void Clear() => slots.Clear();
 
     /// <summary>
+    /// The only cross-reference table of the file starts at object first: when the objects at
+    /// its offsets carry other numbers (a table numbered from 1 where it should start at 0), the
+    /// entries are moved to the numbers the objects have.
+    /// </summary>
+    public void f(int first)
+    {
+      var r = Reader;
+      if (r == null || !(i(first) is IndirectObjectRef slot) || slot.Offset < 0)
+        return;
+      long saved = r.SavePosition();
+      r.v(slot.Offset);
+      int shift = PdfTokenReader.y(r.q(), out int actual) ? actual - first : 0;
+      r.RestorePosition(saved);
+      if (shift == 0 || first + shift < 0)
+        return;
+      var moved = new List<ObjectSlot>();
+      foreach (var s in slots)
+      {
+        if (s == null)
+          continue;
+        s.f = new PdfObjID(s.f.ID + shift, s.f.Gen);
+        moved.Add(s);
+      }
+      slots.Clear();
+      foreach (var s in moved)
+        if (s.f.ID >= 0)
+          Put(s.f.ID, s);
+    }
+
+    /// <summary>
     /// Reads the object of an entry: a dictionary becomes a PdfDictObject, a stream a
     /// PdfStreamObject over the file's data, any other value stands as it is.
     /// </summary>
@@ -162,10 +198,10 @@ namespace GrapeCity.Documents.Fonts
         var reader = Reader;
         if (reader == null || slot.Offset < 0)
           return null;
-        long saved = reader.aa.Position;
+        long saved = reader.SavePosition();
         reader.v(slot.Offset);
         raw = reader.c();
-        reader.aa.Position = saved;
+        reader.RestorePosition(saved);
       }
       var value = raw is PdfIndirectObject io ? Convert(io) : raw;
       if (value != null)
@@ -177,10 +213,21 @@ namespace GrapeCity.Documents.Fonts
       return value;
     }
 
-    private static IPdfObject Convert(PdfIndirectObject io)
+    private IPdfObject Convert(PdfIndirectObject io)
     {
       if (io.IsStream)
-        return new PdfStreamObject(io);
+      {
+        var buffer = new StreamBuffer(io.Value as PdfDict) { ObjID = io.h };
+        if (Reader is PdfCrossRefParser parser)
+          parser.LoadStreamContent(io, buffer, false);
+        else
+        {
+          buffer.c = io.Reader.aa;
+          buffer.d = io.g;
+          buffer.e = io.DataLength;
+        }
+        return buffer;
+      }
       if (io.Value is PdfDict dict)
         return new PdfDictObject(dict);
       return io.Value;

@@ -911,7 +911,7 @@ namespace GrapeCity.Documents.Fonts
         private void ResolveCatalog(DecryptionOptions decryptionOptions, TrailerInfo trailer, bool flag, out IPdfDict pdfDict, out IPdfDict pdfDict2)
         {
             this.Document.FileID = PdfObjectResolver.i<FileID, IPdfArray>(this.Document, trailer.FileID, FileID.a);
-            document.Security.d = DecryptionStatus.NotEncrypted;
+            document.Security.DecryptionState = DecryptionStatus.NotEncrypted;
             if (trailer.Encrypt != null && trailer.Encrypt != PdfNull.Instance)
             {
                 var pdfDict3 = trailer.Encrypt as IPdfDict;
@@ -927,10 +927,10 @@ namespace GrapeCity.Documents.Fonts
                 }
                 else
                 {
-                    this.Document.Security.b = SecurityHandlerBase.Create(this.Document, pdfDict3, decryptionOptions);
-                    if (this.Document.Security.d == DecryptionStatus.Failed)
+                    this.Document.Security.DecryptionHandler = SecurityHandlerBase.Create(this.Document, pdfDict3, decryptionOptions);
+                    if (this.Document.Security.DecryptionState == DecryptionStatus.Failed)
                     {
-                        Document.Security.c = Document.Security.b;
+                        Document.Security.EncryptHandlerSlot = Document.Security.DecryptionHandler;
                     }
                 }
             }
@@ -1016,14 +1016,14 @@ namespace GrapeCity.Documents.Fonts
         protected override PdfString CreateDecryptedString()
         {
             var pdfString = base.CreateDecryptedString();
-            if (this.Document.Security.d == DecryptionStatus.Failed)
+            if (this.Document.Security.DecryptionState == DecryptionStatus.Failed)
             {
                 if (!UndecryptedObjects.Contains(bgx) && this.Document.Security.DecryptHandler.IsEncryptionSupported())
                 {
                     pdfString.Flags |= PdfStringFlags.Encrypted;
                 }
             }
-            else if (this.Document.Security.d == DecryptionStatus.Success && !UndecryptedObjects.Contains(bgx) && ((af & 6) == 0 || (ae != PdfName.Std.Contents && ae != PdfName.Std.DigestValue)))
+            else if (this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(bgx) && ((af & 6) == 0 || (ae != PdfName.Std.Contents && ae != PdfName.Std.DigestValue)))
             {
                 this.Document.Security.DecryptHandler.DecryptString(pdfString, bgx.ID, bgx.Gen);
             }
@@ -1063,9 +1063,9 @@ namespace GrapeCity.Documents.Fonts
 
             if (catalog == null || pages == null)
             {
-                this.document.objectPool.d();
+                this.document.objectPool.Clear();
                 this.Document.FileID = null;
-                this.Document.Security.a();
+                this.Document.Security.Reset();
                 if (!RebuildCrossReference(trailer))
                 {
                     throw new PdfException(Strings.bu);
@@ -1092,7 +1092,7 @@ namespace GrapeCity.Documents.Fonts
 
             var num2 = document.ar();
             Stream stream;
-            if (flag && this.Document.Security.d == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
+            if (flag && this.Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
             {
                 stream = new MemoryStream((int)num);
                 aa.Seek(streamObject.g, SeekOrigin.Begin);
@@ -1141,7 +1141,7 @@ namespace GrapeCity.Documents.Fonts
 
             num = document.ar();
             Stream stream2;
-            if (Document.Security.d == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
+            if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.h))
             {
                 stream2 = new MemoryStream((int)length);
                 aa.Seek(streamObject.g, SeekOrigin.Begin);
@@ -1150,7 +1150,7 @@ namespace GrapeCity.Documents.Fonts
             }
             else
             {
-                if (Document.Security.d == DecryptionStatus.Failed && !UndecryptedObjects.Contains(streamObject.h) && Document.Security.DecryptHandler.IsStreamTypeEncrypted(encryptionStreamType))
+                if (Document.Security.DecryptionState == DecryptionStatus.Failed && !UndecryptedObjects.Contains(streamObject.h) && Document.Security.DecryptHandler.IsStreamTypeEncrypted(encryptionStreamType))
                 {
                     var nameArray = streamObject.GetNameArray(PdfName.Std.Filter, true);
                     if (nameArray != null && nameArray.Length != 0)
@@ -1194,7 +1194,7 @@ namespace GrapeCity.Documents.Fonts
             }
 
             var encryptionStreamType = streamObject.c();
-            if (Document.Security.d == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.ObjID))
+            if (Document.Security.DecryptionState == DecryptionStatus.Success && !UndecryptedObjects.Contains(streamObject.ObjID))
             {
                 using (var memoryStream = new MemoryStream((int)num))
                 {

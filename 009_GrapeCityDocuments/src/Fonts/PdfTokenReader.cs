@@ -89,6 +89,21 @@ namespace GrapeCity.Documents.Fonts
       ab = aa.ReadByte();
     }
 
+    /// <summary>Where the reader stands (the position of the byte under it; -1 at the end), for RestorePosition.</summary>
+    internal long SavePosition() => ab < 0 ? -1L : aa.Position - 1;
+
+    /// <summary>Puts the reader back where SavePosition found it.</summary>
+    internal void RestorePosition(long position)
+    {
+      if (position < 0)
+      {
+        aa.Seek(0, SeekOrigin.End);
+        ab = -1;
+      }
+      else
+        v(position);
+    }
+
     protected int Next()
     {
       ab = aa.ReadByte();

@@ -32,6 +32,9 @@ namespace GrapeCity.Documents.Pdf
           set { fileIdentifier = value; }
         }
 
+        /// <summary>The parser of the loaded file (pl.cs).</summary>
+        internal Fonts.PdfCrossRefParser incrementalState;
+
         /// <summary>The objects of the loaded file by number (pl.cs).</summary>
         internal Fonts.ObjectPool objectPool;
 

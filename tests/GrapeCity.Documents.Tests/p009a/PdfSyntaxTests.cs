@@ -10,17 +10,33 @@ namespace GrapeCity.Documents.Tests.p009a
 {
     public class PdfSyntaxTests
     {
-        private sealed class DocReader : PdfStreamReader
+        /// <summary>
+        /// Reads the structure of a file as loading a document does, through the kind of
+        /// cross-reference data expected, with nothing logged.
+        /// </summary>
+        private static IPdfDict Load(Stream file, PdfCrossRefParser.XrefSource mode, out IPdfDict pages, out string version)
         {
-            private readonly EldeRaDocument doc;
-            public DocReader(EldeRaDocument doc, Stream s) : base(s) => this.doc = doc;
-            public override EldeRaDocument Document => doc;
+            var doc = new EldeRaDocument();
+            doc.objectPool = new ObjectPool(doc);
+            doc.incrementalState = new PdfCrossRefParser(doc, file);
+            EldeRaDocument.ParserLog = new GrapeCity.Documents.Pdf.Log.Log();
+            try
+            {
+                doc.incrementalState.ReadDocumentStructure(new DecryptionOptions(), out var catalog, out _, out pages, out _, out version);
+                Assert.Empty(EldeRaDocument.ParserLog.Items);
+                Assert.Equal(mode, doc.incrementalState.XrefMode);
+                return catalog;
+            }
+            finally
+            {
+                EldeRaDocument.ParserLog = null;
+            }
         }
 
         /// <summary>
-        /// Objects written by the document writer read back the same through the file reader:
-        /// escaped names and strings, reals, references between objects and the offsets of the
-        /// cross-reference table.
+        /// Objects written by the document writer, with a classic cross-reference table and
+        /// trailer, read back the same through the parser: escaped names and strings, reals,
+        /// references between objects.
         /// </summary>
         [Fact]
         public void WriterOutputReadsBack()
@@ -35,29 +51,27 @@ namespace GrapeCity.Documents.Tests.p009a
             page.Dict.Set(PdfName.Std.T, PdfString.FromString("a(b)\\c\r\n€"));
             page.Dict.Set(PdfName.Std.ID, new PdfString(new byte[] { 0, 255, 16 }, PdfStringFlags.HexFormat));
 
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            catalog.Dict.Set(PdfName.Std.Pages, pages);
+            page.Dict.Set(PdfName.Std.Parent, pages);
+
             var ms = new MemoryStream();
             var w = new PdfDocStreamWriter(null, ms);
             w.Write("%PDF-1.7\n");
             w.Write(catalog);
             w.WritePending();
             w.WriteXRefAndTrailer(catalog, null, null, null);
-            var text = Encoding.Latin1.GetString(ms.ToArray());
-            Assert.Contains("/A#20B#23", text);
+            Assert.Contains("/A#20B#23", Encoding.Latin1.GetString(ms.ToArray()));
 
-            var reader = new PdfStreamReader(ms);
-            for (int id = 1; id < w.CrossReferences.Count; id++)
-            {
-                reader.v(w.CrossReferences.GetOffset(id));
-                var obj = Assert.IsType<PdfIndirectObject>(reader.c());
-                Assert.Equal(id, obj.h.ID);
-            }
-            reader.v(w.CrossReferences.GetOffset(page.ObjID.ID));
-            var read = (PdfIndirectObject)reader.c();
+            var readCatalog = Load(ms, PdfCrossRefParser.XrefSource.Table, out var readPages, out var version);
+            Assert.Equal("1.7", version);
+            Assert.Equal(PdfName.Std.Catalog, readCatalog.Get<PdfName>(PdfName.Std.Type));
+            var read = readPages.GetRefArray(PdfName.Std.Kids)[0].Ref as IPdfDict;
             Assert.Equal(PdfName.Std.Page, read.Get<PdfName>(PdfName.Std.Type));
-            Assert.Equal(catalog.ObjID, Assert.IsType<PdfRef>(read.Dict[PdfName.Std.Parent]).ObjID);
+            Assert.Same(readPages, read.Get<IPdfDict>(PdfName.Std.Parent));
             var arr = read.Get<PdfArray>(PdfName.GetOrCreate("A B#"));
-            Assert.Equal(-3.25, ((PdfNumber)arr[0]).Number);
             Assert.Equal(4, arr.Count);
+            Assert.Equal(-3.25, ((PdfNumber)arr[0]).Number);
             Assert.Equal(7, ((PdfNumber)arr[1]).AsInt());
             Assert.Equal("a(b)\\c\r\n€", read.Get<PdfString>(PdfName.Std.T).AsString());
             Assert.Equal(new byte[] { 0, 255, 16 }, read.Get<PdfString>(PdfName.Std.ID).Bytes);
@@ -65,8 +79,8 @@ namespace GrapeCity.Documents.Tests.p009a
 
         /// <summary>
         /// A file whose objects stand in an object stream, found through a cross-reference
-        /// stream (with the PNG Up predictor): the pool reads each object from the right place
-        /// and references resolve through the document.
+        /// stream (with the PNG Up predictor): the parser reads each object from the right place,
+        /// finds a stream's data when its Length is a reference, and references resolve.
         /// </summary>
         [Fact]
         public void XRefStreamWithObjectStream()
@@ -102,50 +116,11 @@ namespace GrapeCity.Documents.Tests.p009a
             file.Write(xref);
             Put($"\nendstream\nendobj\nstartxref\n{offsets[5]}\n%%EOF\n");
 
-            var doc = new EldeRaDocument();
-            var reader = new DocReader(doc, file);
-            doc.objectPool = new ObjectPool(doc) { Reader = reader };
-            reader.v(offsets[5]);
-            var xrefObj = new PdfStreamObject(Assert.IsType<PdfIndirectObject>(reader.c()));
-            var w = xrefObj.GetIntArray(PdfName.Std.W);
-            using (var data = xrefObj.GetStream())
-            {
-                var objectStreams = new Dictionary<int, ObjectStream>();
-                for (int id = 0; id < xrefObj.GetInt(PdfName.Std.Size, 0); id++)
-                {
-                    long type = GeneralHelpers.ReadBigEndianFromStream(data, w[0]);
-                    long f2 = GeneralHelpers.ReadBigEndianFromStream(data, w[1]);
-                    int f3 = (int)GeneralHelpers.ReadBigEndianFromStream(data, w[2]);
-                    if (type == 1)
-                        doc.objectPool.k(1, id, f3, f2);
-                    else if (type == 2)
-                    {
-                        if (!objectStreams.TryGetValue((int)f2, out var os))
-                        {
-                            reader.v(offsets[f2]);
-                            var stm = (PdfIndirectObject)reader.c();
-                            var decoded = new PdfStreamObject(stm).GetStream();
-                            var osReader = new ObjectStreamReader(reader, decoded);
-                            osReader.v(0);
-                            var entries = new List<ObjectStreamEntry>();
-                            for (int i = 0; i < stm.GetInt(PdfName.Std.N, 0); i++)
-                            {
-                                PdfTokenReader.y(osReader.q(), out int num);
-                                PdfTokenReader.y(osReader.q(), out int off);
-                                entries.Add(new ObjectStreamEntry { awi = num, b = off + stm.GetInt(PdfName.Std.First, 0) });
-                            }
-                            objectStreams[(int)f2] = os = new ObjectStream(stm, entries, osReader);
-                        }
-                        doc.objectPool.l(1, os, f3);
-                    }
-                }
-            }
-
-            var root = xrefObj.Get<IPdfDict>(PdfName.Std.Root);
+            var root = Load(file, PdfCrossRefParser.XrefSource.Stream, out var pages, out _);
             Assert.Equal(PdfName.Std.Catalog, root.Get<PdfName>(PdfName.Std.Type));
-            var pages = root.Get<IPdfDict>(PdfName.Std.Pages);
+            Assert.Same(pages, root.Get<IPdfDict>(PdfName.Std.Pages));
             Assert.Equal(1, pages.GetInt(PdfName.Std.Count, 0));
-            var page = Assert.IsType<PdfStreamObject>(pages.GetRefArray(PdfName.Std.Kids)[0].Ref);
+            var page = Assert.IsType<StreamBuffer>(pages.GetRefArray(PdfName.Std.Kids)[0].Ref);
             Assert.Same(pages, page.Get<IPdfDict>(PdfName.Std.Parent));
             Assert.Equal("BT /F1 12 Tf 72 720 Td (Hello World) Tj ET", Encoding.ASCII.GetString(page.GetData()));
         }

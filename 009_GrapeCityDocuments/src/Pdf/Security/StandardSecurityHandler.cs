@@ -222,8 +222,8 @@ namespace GrapeCity.Documents.Pdf.Security
             var dict = m_PdfObject;
             dict.Clear();
             dict.Set(PdfName.Std.Filter, PdfName.Std.Standard);
-            dict.Set(PdfName.Std.V, PdfNumber.Create(Version));
-            dict.Set(PdfName.Std.R, PdfNumber.Create(Revision));
+            dict.Set(PdfName.Std.V, PdfNumber.GetOrCreate(Version));
+            dict.Set(PdfName.Std.R, PdfNumber.GetOrCreate(Revision));
             int p = GetPermissionFlags();
             dict.Set(PdfName.Std.P, new PdfNumber(p));
             if (!EncryptMetadata)
@@ -558,7 +558,7 @@ namespace GrapeCity.Documents.Pdf.Security
 
         private protected override byte[] CreateEntries(EldeRaDocument doc, IPdfDict dict, byte[] user, byte[] owner, int permissions)
         {
-            dict.Set(PdfName.Std.Length, PdfNumber.Create(m_KeyLengthBits));
+            dict.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(m_KeyLengthBits));
             return base.CreateEntries(doc, dict, user, owner, permissions);
         }
     }
@@ -605,7 +605,7 @@ namespace GrapeCity.Documents.Pdf.Security
             var filter = new PdfDict();
             filter.Set(PdfName.Std.CFM, UseAes ? PdfName.Std.AESV2 : PdfName.Std.V2);
             filter.Set(PdfName.Std.AuthEvent, PdfName.Std.DocOpen);
-            filter.Set(PdfName.Std.Length, PdfNumber.Create(KeyLength));
+            filter.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(KeyLength));
             dict.Set(PdfName.Std.CF, new PdfDict(PdfName.Std.StdCF, filter));
             dict.Set(PdfName.Std.StmF, PdfName.Std.StdCF);
             dict.Set(PdfName.Std.StrF, PdfName.Std.StdCF);
@@ -756,8 +756,8 @@ namespace GrapeCity.Documents.Pdf.Security
             var filter = new PdfDict();
             filter.Set(PdfName.Std.CFM, PdfName.Std.AESV3);
             filter.Set(PdfName.Std.AuthEvent, PdfName.Std.DocOpen);
-            filter.Set(PdfName.Std.Length, PdfNumber.Create(32));
-            dict.Set(PdfName.Std.Length, PdfNumber.Create(256));
+            filter.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(32));
+            dict.Set(PdfName.Std.Length, PdfNumber.GetOrCreate(256));
             dict.Set(PdfName.Std.CF, new PdfDict(PdfName.Std.StdCF, filter));
             dict.Set(PdfName.Std.StmF, PdfName.Std.StdCF);
             dict.Set(PdfName.Std.StrF, PdfName.Std.StdCF);

@@ -18,6 +18,16 @@ namespace GrapeCity.Documents.Pdf.Spec
             return obj is IPdfRef ? null : obj;
         }
 
+        /// <summary>The object followed through references as T; null (logged unless silent) when it is of another type.</summary>
+        public static T Resolve<T>(this IPdfObject obj, bool silent) where T : class
+        {
+            var value = Resolve(obj);
+            var result = value as T;
+            if (result == null && value != null && !silent)
+                EldeRaDocument.ParserLog?.AddItem(new LogEntry(LogEntrySeverity.Warning, string.Format("Unexpected object type: {0} expected, {1} found.", typeof(T).Name, value.GetType().Name)));
+            return result;
+        }
+
         /// <summary>The object, followed through references, as T; null when it is of another type.</summary>
         public static T o<T>(this IPdfObject obj) where T : class => Resolve(obj) as T;
 
@@ -113,12 +123,12 @@ namespace GrapeCity.Documents.Pdf.Spec
 
         public static void SetInt(this IPdfDict dict, PdfName key, int value, int defValue)
         {
-            Set(dict, key, value == defValue ? null : PdfNumber.Create(value));
+            Set(dict, key, value == defValue ? null : PdfNumber.GetOrCreate(value));
         }
 
         public static void SetInt(this IPdfDict dict, PdfName key, int value)
         {
-            Set(dict, key, PdfNumber.Create(value));
+            Set(dict, key, PdfNumber.GetOrCreate(value));
         }
 
         public static void SetFloat(this IPdfDict dict, PdfName key, float value, float defValue)

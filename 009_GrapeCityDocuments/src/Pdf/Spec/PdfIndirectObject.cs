@@ -64,6 +64,14 @@ namespace GrapeCity.Documents.Pdf.Spec
             return EncryptionStreamType.Default;
         }
 
+        /// <summary>The data of the stream as stored, decrypted when decrypt is set and the document is.</summary>
+        public Stream bx(EncryptionStreamType type, bool decrypt)
+        {
+            if (m_Reader is PdfCrossRefParser parser)
+                return parser.OpenRawStream(this, type, decrypt);
+            return g < 0 ? null : new RangeStream(m_Reader.aa, g, DataLength);
+        }
+
         public override void Write(PdfStreamWriterBase w)
         {
             if (m_Value == null)

@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             m_IsInteger = false;
         }
 
-        public static PdfNumber Create(int value)
+        public static PdfNumber GetOrCreate(int value)
         {
             switch (value)
             {
