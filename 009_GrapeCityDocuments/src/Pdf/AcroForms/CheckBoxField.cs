@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 			return (sc == names[0].AsString());	// Assuming Field's value or default value is one of the names of appearance streams for CheckBox Field
 		}
 
-		private protected override PdfWrapperBase CreateEmptyWrapper(MergeDocumentsData mergeData)
+		private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
 		{
 			return new CheckBoxField(null);
 		}

@@ -103,9 +103,9 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 			m_TypeX = FieldType.Ch;
 		}
 
-		private protected override void CopyFrom(PdfWrapperBase obj, MergeDocumentsData mergeData)
+		private protected override void MergeInto(PdfWrapperBase obj, MergeDocumentsData mergeData)
 		{
-			base.CopyFrom(obj, mergeData);
+			base.MergeInto(obj, mergeData);
 
             if (obj is ChoiceField choice)
 			{
