@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.ColorSpaces
                 m_xpdfObject = xpdfObject;
             }
 
-            private protected override PdfWrapperBase CreateWrapper(MergeDocumentsData dData) => new CmykWrapper(null);
+            private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData dData) => new CmykWrapper(null);
 
             /// <summary>
             /// Gets the native PDF object of this colorspace wrapper.

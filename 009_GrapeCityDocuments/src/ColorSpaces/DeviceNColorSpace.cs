@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.ColorSpaces
     {
         public DeviceNColorSpace(IPdfArray xValues) : base(xValues) { }
 
-        private protected override PdfWrapperBase CreateWrapper(MergeDocumentsData dData) => new DeviceNColorSpace(null);
+        private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData dData) => new DeviceNColorSpace(null);
 
         /// <summary>
         /// The colorant names are at index 1 of the color space array. The attributes dictionary,

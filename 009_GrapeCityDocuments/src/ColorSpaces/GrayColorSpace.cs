@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.ColorSpaces
                 m_xpdfObject = xpdfObject;
             }
 
-            private protected override PdfWrapperBase CreateWrapper(MergeDocumentsData dData) => new GrayWrapper(null);
+            private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData dData) => new GrayWrapper(null);
 
             /// <summary>
             /// Gets the native PDF object of this colorspace wrapper.

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.ColorSpaces
                 m_xpdfObject = xpdfObject;
             }
 
-            private protected override PdfWrapperBase CreateWrapper(MergeDocumentsData dData) => new RgbWrapper(null);
+            private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData dData) => new RgbWrapper(null);
 
             /// <summary>
             /// Gets the native PDF object of this colorspace wrapper.

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         #region PdfObject
-        private protected override void MergeFrom(PdfWrapperBase obj, MergeDocumentsData data)
+        private protected override void MergeInto(PdfWrapperBase obj, MergeDocumentsData data)
         {
             ContentStream cc = (ContentStream)obj;
             if(cc.m_Stream != null)
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Pdf
             }
             else
             {
-                base.MergeFrom(obj, data);
+                base.MergeInto(obj, data);
             }
         }
 

@@ -144,7 +144,7 @@ namespace GrapeCity.Documents.Pdf
             return CreateBlank(data);
         }
 
-        private protected override void MergeFrom(PdfWrapperBase obj, MergeDocumentsData data)
+        private protected override void MergeInto(PdfWrapperBase obj, MergeDocumentsData data)
         {
             var dest = (obj as Destination);
             if (dest != null)

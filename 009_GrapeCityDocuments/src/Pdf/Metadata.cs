@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Pdf
       return new Metadata( doc, dict );
     }
 
-    private protected override PdfWrapperBase MergeWrapper( MergeDocumentsData mergeDocumentsData )
+    private protected override PdfWrapperBase CreateForMerge( MergeDocumentsData mergeDocumentsData )
     {
       // Metadata does not take part in the wrapper merge path. Any attempt to merge it throws.
       throw new InvalidOperationException();

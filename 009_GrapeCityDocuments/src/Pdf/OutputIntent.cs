@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Pdf
       m_PdfObject.Set(PdfName.Std.S, PdfName.Std.GTS_PDFA1);
     }
 
-    private protected override PdfWrapperBase CreateMergedWrapper(MergeDocumentsData mergeData)
+    private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
     {
       // Output intents are not carried over when documents are merged; any attempt throws.
       throw new InvalidOperationException();

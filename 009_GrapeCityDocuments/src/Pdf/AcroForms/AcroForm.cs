@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 		
 		#region PdfWrapperBase
 
-		private protected override PdfWrapperBase CreateMerged(MergeDocumentsData mergeData)
+		private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
 		{
 			throw new InvalidOperationException();
 		}

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Pdf.Actions
 		/// Merging builds an empty wrapper with no dictionary and fills it from the source
 		/// afterwards, so no Type or S entries are written here.
 		/// </summary>
-		private protected override PdfWrapperBase CreateEmptyWrapper(MergeDocumentsData mergeData)
+		private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
 		{
 			return new ActionSound(null);
 		}
@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Pdf.Actions
 
 		}
 
-		private protected override PdfWrapperBase CreateEmptyWrapper(MergeDocumentsData mergeData)
+		private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
 		{
 			return new ActionUnknown(null);
 		}

@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
             SetColor(Border.m_Color);
         }
 
-        private protected override PdfWrapperBase CreateWrapper(MergeDocumentsData data)
+        private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data)
         {
             return new LinkAnnotation(null);
         }

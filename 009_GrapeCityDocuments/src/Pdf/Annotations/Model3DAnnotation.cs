@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       DeactivationCondition = Model3DDeactivationCondition.UserAction;
     }
 
-    private protected override PdfWrapperBase CreateWrapper(MergeDocumentsData data)
+    private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data)
     {
       return new Model3DAnnotation(null);
     }

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
     {      
     }
 
-    private protected override PdfWrapperBase CreateWrapper(MergeDocumentsData data)
+    private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data)
     {
       return new PolyLineAnnotation(null);
     }

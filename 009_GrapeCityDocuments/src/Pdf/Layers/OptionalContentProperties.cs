@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Pdf.Layers
 		/// Returning null means this wrapper contributes nothing of its own when documents are
 		/// merged.
 		/// </summary>
-		private protected override PdfWrapperBase CreateMerged(MergeDocumentsData mergeData)
+		private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
 		{
 			return null;
 		}

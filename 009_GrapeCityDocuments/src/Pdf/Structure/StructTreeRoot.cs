@@ -205,7 +205,7 @@ namespace GrapeCity.Documents.Pdf.Structure
             EldeRaDocument.ParserLog?.EndOperation();
         }
 
-        private protected override PdfWrapperBase CreateMergeTarget(MergeDocumentsData data)
+        private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data)
         {
             // A structure tree root is never merged on its own; calling either merge path always
             // throws.

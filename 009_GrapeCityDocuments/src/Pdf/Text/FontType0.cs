@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Pdf.Text
       return false;
     }
 
-    private protected override PdfWrapperBase CreateMergeWrapper(MergeDocumentsData data)
+    private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data)
     {
       return (PdfWrapperBase) new FontType0((IPdfDict) null);
     }
