@@ -1,0 +1,396 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using DocumentFormat.OpenXml;
+using W = DocumentFormat.OpenXml.Wordprocessing;
+
+namespace GrapeCity.Documents.Word
+{
+    /// <summary>
+    /// Character formatting: of a run, a paragraph mark or a style. A value not set here is read
+    /// from the styles the owner is based on, then from the document's defaults.
+    /// </summary>
+    public class Font
+    {
+        /// <summary>
+        /// The order the format gives the children of run properties; a new child goes to its place.
+        /// </summary>
+        private static readonly string[] s_order =
+        {
+            "ins", "del", "moveFrom", "moveTo", "rStyle", "rFonts", "b", "bCs", "i", "iCs", "caps", "smallCaps",
+            "strike", "dstrike", "outline", "shadow", "emboss", "imprint", "noProof", "snapToGrid", "vanish",
+            "webHidden", "color", "spacing", "w", "kern", "position", "sz", "szCs", "highlight", "u", "effect",
+            "bdr", "shd", "fitText", "vertAlign", "rtl", "cs", "em", "lang", "eastAsianLayout", "specVanish", "oMath",
+        };
+
+        private readonly DocumentBase _document;
+        private readonly Func<OpenXmlCompositeElement> _read;
+        private readonly Func<OpenXmlCompositeElement> _create;
+        private readonly Func<IEnumerable<OpenXmlCompositeElement>> _inherited;
+
+        internal Font(DocumentBase document, Func<OpenXmlCompositeElement> read, Func<OpenXmlCompositeElement> create,
+            Func<IEnumerable<OpenXmlCompositeElement>> inherited = null)
+        {
+            _document = document;
+            _read = read;
+            _create = create;
+            _inherited = inherited;
+        }
+
+        /// <summary>
+        /// Gets or sets the name of the font (of Latin text).
+        /// </summary>
+        public string Name
+        {
+            get
+            {
+                var fonts = Find<W.RunFonts>();
+                return fonts?.Ascii?.Value ?? fonts?.HighAnsi?.Value ?? ThemeFontName(fonts);
+            }
+            set
+            {
+                var fonts = Get<W.RunFonts>(true);
+                fonts.Ascii = value;
+                fonts.HighAnsi = value;
+                fonts.ComplexScript = value;
+                fonts.AsciiTheme = null;
+                fonts.HighAnsiTheme = null;
+                _document.Touch();
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the size in points (10 where nothing sets it).
+        /// </summary>
+        public float Size
+        {
+            get
+            {
+                var sz = Find<W.FontSize>();
+                return sz != null && float.TryParse(sz.Val?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var half) ? half / 2f : 10f;
+            }
+            set
+            {
+                Get<W.FontSize>(true).Val = Math.Round(value * 2).ToString(CultureInfo.InvariantCulture);
+                _document.Touch();
+            }
+        }
+
+        /// <summary>Gets or sets whether the text is bold.</summary>
+        public bool Bold { get => OnOff<W.Bold>(); set => SetOnOff<W.Bold>(value); }
+
+        /// <summary>Gets or sets whether the text is italic.</summary>
+        public bool Italic { get => OnOff<W.Italic>(); set => SetOnOff<W.Italic>(value); }
+
+        /// <summary>Gets or sets whether the text is struck through.</summary>
+        public bool StrikeThrough { get => OnOff<W.Strike>(); set => SetOnOff<W.Strike>(value); }
+
+        /// <summary>Gets or sets whether the text is shown in capitals.</summary>
+        public bool AllCaps { get => OnOff<W.Caps>(); set => SetOnOff<W.Caps>(value); }
+
+        /// <summary>Gets or sets whether the text is shown in small capitals.</summary>
+        public bool SmallCaps { get => OnOff<W.SmallCaps>(); set => SetOnOff<W.SmallCaps>(value); }
+
+        /// <summary>Gets or sets whether the text is hidden.</summary>
+        public bool Hidden { get => OnOff<W.Vanish>(); set => SetOnOff<W.Vanish>(value); }
+
+        /// <summary>
+        /// Gets or sets whether the text is underlined (with a single line when set here).
+        /// </summary>
+        public bool Underline
+        {
+            get
+            {
+                var u = Find<W.Underline>();
+                return u != null && (u.Val == null || u.Val.Value != W.UnderlineValues.None);
+            }
+            set
+            {
+                Get<W.Underline>(true).Val = value ? W.UnderlineValues.Single : W.UnderlineValues.None;
+                _document.Touch();
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the text color as RRGGBB hex digits; null (or "auto") is automatic.
+        /// </summary>
+        public string ColorHex
+        {
+            get
+            {
+                var v = Find<W.Color>()?.Val?.Value;
+                return v == null || v == "auto" ? null : v;
+            }
+            set
+            {
+                Get<W.Color>(true).Val = string.IsNullOrEmpty(value) ? "auto" : value;
+                _document.Touch();
+            }
+        }
+
+        /// <summary>
+        /// Removes the formatting set here; inherited values stay.
+        /// </summary>
+        public void ClearFormatting()
+        {
+            var own = _read();
+            if (own == null)
+                return;
+            foreach (var c in own.ChildElements.Where(c => !(c is W.RunStyle) && c.LocalName != "ins" && c.LocalName != "del").ToList())
+                c.Remove();
+            _document.Touch();
+        }
+
+        private IEnumerable<OpenXmlCompositeElement> Chain()
+        {
+            var own = _read();
+            if (own != null)
+                yield return own;
+            if (_inherited != null)
+            {
+                foreach (var e in _inherited())
+                {
+                    if (e != null)
+                        yield return e;
+                }
+            }
+        }
+
+        private T Find<T>() where T : OpenXmlElement
+        {
+            foreach (var e in Chain())
+            {
+                var found = e.GetFirstChild<T>();
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        private bool OnOff<T>() where T : W.OnOffType
+        {
+            var e = Find<T>();
+            return e != null && (e.Val == null || e.Val.Value);
+        }
+
+        private void SetOnOff<T>(bool value) where T : W.OnOffType, new()
+        {
+            var e = Get<T>(true);
+            e.Val = value ? null : new OnOffValue(false);
+            _document.Touch();
+        }
+
+        /// <summary>
+        /// Returns the child of the owner's own properties, putting a new one in its place when asked.
+        /// </summary>
+        private T Get<T>(bool create) where T : OpenXmlElement, new()
+        {
+            var own = create ? _create() : _read();
+            if (own == null)
+                return null;
+            var found = own.GetFirstChild<T>();
+            if (found != null || !create)
+                return found;
+            found = new T();
+            int rank = Array.IndexOf(s_order, found.LocalName);
+            var after = own.ChildElements.FirstOrDefault(c => Array.IndexOf(s_order, c.LocalName) > rank);
+            if (after != null)
+                after.InsertBeforeSelf(found);
+            else
+                own.AppendChild(found);
+            return found;
+        }
+
+        private string ThemeFontName(W.RunFonts fonts)
+        {
+            var theme = fonts?.AsciiTheme;
+            if (theme == null || !(_document.Package.MainPart.ThemePart?.Theme?.ThemeElements?.FontScheme is DocumentFormat.OpenXml.Drawing.FontScheme scheme))
+                return null;
+            bool major = theme.Value == W.ThemeFontValues.MajorHighAnsi || theme.Value == W.ThemeFontValues.MajorAscii;
+            return major ? scheme.MajorFont?.LatinFont?.Typeface?.Value : scheme.MinorFont?.LatinFont?.Typeface?.Value;
+        }
+    }
+
+    /// <summary>
+    /// Paragraph formatting: of a paragraph or a style. A value not set here is read from the styles
+    /// the owner is based on, then from the document's defaults. Lengths are in points.
+    /// </summary>
+    public class ParagraphFormat
+    {
+        private readonly DocumentBase _document;
+        private readonly Func<OpenXmlCompositeElement> _read;
+        private readonly Func<OpenXmlCompositeElement> _create;
+        private readonly Func<IEnumerable<OpenXmlCompositeElement>> _inherited;
+
+        internal ParagraphFormat(DocumentBase document, Func<OpenXmlCompositeElement> read, Func<OpenXmlCompositeElement> create,
+            Func<IEnumerable<OpenXmlCompositeElement>> inherited = null)
+        {
+            _document = document;
+            _read = read;
+            _create = create;
+            _inherited = inherited;
+        }
+
+        /// <summary>
+        /// Gets or sets the alignment. Setting it works on a paragraph's own formatting.
+        /// </summary>
+        public ParagraphAlignment Alignment
+        {
+            get
+            {
+                var jc = Find<W.Justification>()?.Val;
+                if (jc == null)
+                    return ParagraphAlignment.Left;
+                var v = jc.Value;
+                if (v == W.JustificationValues.Center) return ParagraphAlignment.Center;
+                if (v == W.JustificationValues.Right) return ParagraphAlignment.Right;
+                if (v == W.JustificationValues.End) return ParagraphAlignment.End;
+                if (v == W.JustificationValues.Both) return ParagraphAlignment.Both;
+                if (v == W.JustificationValues.Distribute) return ParagraphAlignment.Distribute;
+                if (v == W.JustificationValues.Start) return ParagraphAlignment.Start;
+                return ParagraphAlignment.Left;
+            }
+            set
+            {
+                W.JustificationValues v;
+                switch (value)
+                {
+                    case ParagraphAlignment.Center: v = W.JustificationValues.Center; break;
+                    case ParagraphAlignment.Right: v = W.JustificationValues.Right; break;
+                    case ParagraphAlignment.End: v = W.JustificationValues.End; break;
+                    case ParagraphAlignment.Both: v = W.JustificationValues.Both; break;
+                    case ParagraphAlignment.Distribute: v = W.JustificationValues.Distribute; break;
+                    case ParagraphAlignment.Start: v = W.JustificationValues.Start; break;
+                    default: v = W.JustificationValues.Left; break;
+                }
+                Own().Justification = new W.Justification { Val = v };
+                _document.Touch();
+            }
+        }
+
+        /// <summary>Gets the space before the paragraph.</summary>
+        public float SpaceBefore => Twips(Find<W.SpacingBetweenLines>(s => s.Before != null)?.Before?.Value);
+
+        /// <summary>Gets the space after the paragraph.</summary>
+        public float SpaceAfter => Twips(Find<W.SpacingBetweenLines>(s => s.After != null)?.After?.Value);
+
+        /// <summary>
+        /// Gets the line spacing: a multiple of single spacing when <see cref="LineSpacingIsMultiple"/>,
+        /// else in points.
+        /// </summary>
+        public float LineSpacing
+        {
+            get
+            {
+                var s = Find<W.SpacingBetweenLines>(x => x.Line != null);
+                if (s == null)
+                    return 1f;
+                float line = Twips(s.Line.Value);
+                return LineSpacingIsMultiple ? line * 20f / 240f : line;
+            }
+        }
+
+        /// <summary>Gets whether <see cref="LineSpacing"/> is a multiple of single spacing.</summary>
+        public bool LineSpacingIsMultiple
+        {
+            get
+            {
+                var rule = Find<W.SpacingBetweenLines>(x => x.Line != null)?.LineRule;
+                return rule == null || rule.Value == W.LineSpacingRuleValues.Auto;
+            }
+        }
+
+        /// <summary>Gets the left (start) indent.</summary>
+        public float LeftIndent
+        {
+            get
+            {
+                var ind = Find<W.Indentation>(i => i.Left != null || i.Start != null);
+                return Twips(ind?.Left?.Value ?? ind?.Start?.Value);
+            }
+        }
+
+        /// <summary>Gets the right (end) indent.</summary>
+        public float RightIndent
+        {
+            get
+            {
+                var ind = Find<W.Indentation>(i => i.Right != null || i.End != null);
+                return Twips(ind?.Right?.Value ?? ind?.End?.Value);
+            }
+        }
+
+        /// <summary>Gets the first line's indent; negative for a hanging indent.</summary>
+        public float FirstLineIndent
+        {
+            get
+            {
+                var ind = Find<W.Indentation>(i => i.FirstLine != null || i.Hanging != null);
+                if (ind?.Hanging != null)
+                    return -Twips(ind.Hanging.Value);
+                return Twips(ind?.FirstLine?.Value);
+            }
+        }
+
+        /// <summary>Gets whether the paragraph stays on the page of the next one.</summary>
+        public bool KeepWithNext => OnOff<W.KeepNext>();
+
+        /// <summary>Gets whether the paragraph's lines stay on one page.</summary>
+        public bool KeepTogether => OnOff<W.KeepLines>();
+
+        /// <summary>Gets whether the paragraph starts a new page.</summary>
+        public bool PageBreakBefore => OnOff<W.PageBreakBefore>();
+
+        /// <summary>
+        /// Removes the formatting set here (not the style, nor a section break); inherited values stay.
+        /// </summary>
+        public void ClearFormatting()
+        {
+            var own = _read();
+            if (own == null)
+                return;
+            foreach (var c in own.ChildElements.Where(c => !(c is W.ParagraphStyleId) && !(c is W.SectionProperties) && !(c is W.ParagraphMarkRunProperties)).ToList())
+                c.Remove();
+            _document.Touch();
+        }
+
+        private W.ParagraphProperties Own() =>
+            _create() as W.ParagraphProperties ?? throw new InvalidOperationException("Only a paragraph's own formatting can be set.");
+
+        private bool OnOff<T>() where T : W.OnOffType
+        {
+            var e = Find<T>(x => true);
+            return e != null && (e.Val == null || e.Val.Value);
+        }
+
+        private T Find<T>(Func<T, bool> has = null) where T : OpenXmlElement
+        {
+            foreach (var e in Chain())
+            {
+                var found = e.GetFirstChild<T>();
+                if (found != null && (has == null || has(found)))
+                    return found;
+            }
+            return null;
+        }
+
+        private IEnumerable<OpenXmlCompositeElement> Chain()
+        {
+            var own = _read();
+            if (own != null)
+                yield return own;
+            if (_inherited != null)
+            {
+                foreach (var e in _inherited())
+                {
+                    if (e != null)
+                        yield return e;
+                }
+            }
+        }
+
+        private static float Twips(string value) =>
+            value != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var t) ? t / 20f : 0f;
+    }
+}

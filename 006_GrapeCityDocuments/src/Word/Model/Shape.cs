@@ -1,0 +1,382 @@
+using System;
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml;
+using GrapeCity.Documents.Word.OpenXmlSchema;
+using A = DocumentFormat.OpenXml.Drawing;
+using WP = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using W = DocumentFormat.OpenXml.Wordprocessing;
+
+namespace GrapeCity.Documents.Word
+{
+    /// <summary>
+    /// A drawing object: a shape, a picture or a group of shapes, inline or anchored.
+    /// </summary>
+    public class Shape : ContentObject
+    {
+        internal static readonly ContentFactory<Shape> Factory =
+            new ContentFactory<Shape>(e => e is W.Drawing, (d, e) => Create(d, e));
+
+        internal Shape(DocumentBase document, OpenXmlElement element)
+            : base(document, element)
+        {
+        }
+
+        internal static Shape Create(DocumentBase document, OpenXmlElement drawing)
+        {
+            var graphic = GraphicObject(drawing);
+            switch (graphic?.LocalName)
+            {
+                case "pic":
+                    return new Picture(document, drawing);
+                case "wgp":
+                    return new GroupShape(document, drawing);
+                default:
+                    return new Shape(document, drawing);
+            }
+        }
+
+        /// <summary>
+        /// The object inside the drawing's graphic data: wps:wsp, pic:pic, wpg:wgp, a chart...
+        /// </summary>
+        internal static OpenXmlElement GraphicObject(OpenXmlElement drawing) =>
+            drawing.Descendants<A.GraphicData>().FirstOrDefault()?.ChildElements.FirstOrDefault();
+
+        internal OpenXmlElement ShapeElement => GraphicObject(Element);
+
+        public override ContentKind Kind => ContentKind.Shape;
+
+        /// <summary>
+        /// Gets the fill of the shape.
+        /// </summary>
+        public FillFormat Fill => new FillFormat(this);
+
+        /// <summary>
+        /// Gets or sets the name of the shape.
+        /// </summary>
+        public string Name
+        {
+            get => Properties()?.Name?.Value;
+            set
+            {
+                var p = Properties();
+                if (p != null)
+                {
+                    p.Name = value;
+                    Document.Touch();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the alternative text of the shape.
+        /// </summary>
+        public string AlternativeText
+        {
+            get => Properties()?.Description?.Value;
+            set
+            {
+                var p = Properties();
+                if (p != null)
+                {
+                    p.Description = value;
+                    Document.Touch();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets whether the shape stands in the line of text (else it is anchored and floats).
+        /// </summary>
+        public bool IsInline => Element.GetFirstChild<WP.Inline>() != null;
+
+        /// <summary>Gets the width of the shape in points.</summary>
+        public float Width => (Extent()?.Cx?.Value ?? 0L) / 12700f;
+
+        /// <summary>Gets the height of the shape in points.</summary>
+        public float Height => (Extent()?.Cy?.Value ?? 0L) / 12700f;
+
+        private WP.Extent Extent() => Element.GetFirstChild<WP.Inline>()?.Extent ?? Element.GetFirstChild<WP.Anchor>()?.Extent;
+
+        private WP.DocProperties Properties() =>
+            Element.GetFirstChild<WP.Inline>()?.DocProperties ?? Element.GetFirstChild<WP.Anchor>()?.GetFirstChild<WP.DocProperties>();
+
+        /// <summary>
+        /// Removes the drawing; a run left empty goes with it.
+        /// </summary>
+        public override void Delete()
+        {
+            var run = Element.Parent as W.Run;
+            base.Delete();
+            if (run != null && !run.ChildElements.Any(c => !(c is W.RunProperties)))
+                run.Remove();
+        }
+    }
+
+    /// <summary>
+    /// A picture.
+    /// </summary>
+    public class Picture : Shape
+    {
+        internal static readonly ContentFactory<Picture> PictureFactory =
+            new ContentFactory<Picture>(e => e is W.Drawing && GraphicObject(e)?.LocalName == "pic", (d, e) => new Picture(d, e));
+
+        internal Picture(DocumentBase document, OpenXmlElement element)
+            : base(document, element)
+        {
+        }
+
+        public override ContentKind Kind => ContentKind.Picture;
+
+        /// <summary>
+        /// Gets the image the picture shows.
+        /// </summary>
+        public ImageData ImageData => Fill.ImageFill;
+    }
+
+    /// <summary>
+    /// A group of shapes.
+    /// </summary>
+    public class GroupShape : Shape
+    {
+        internal GroupShape(DocumentBase document, OpenXmlElement element)
+            : base(document, element)
+        {
+        }
+
+        public override ContentKind Kind => ContentKind.GroupShape;
+    }
+
+    /// <summary>
+    /// The fill of a shape or picture.
+    /// </summary>
+    public class FillFormat
+    {
+        private readonly Shape _shape;
+
+        internal FillFormat(Shape shape)
+        {
+            _shape = shape;
+        }
+
+        /// <summary>
+        /// The fill element of the shape: a picture's own blipFill, or the fill in the shape properties.
+        /// </summary>
+        private OpenXmlElement FillElement()
+        {
+            var shape = _shape.ShapeElement;
+            if (shape == null)
+                return null;
+            var direct = shape.ChildElements.FirstOrDefault(c => c.LocalName == "blipFill");
+            if (direct != null)
+                return direct;
+            var spPr = shape.ChildElements.FirstOrDefault(c => c.LocalName == "spPr" || c.LocalName == "grpSpPr");
+            return spPr?.ChildElements.FirstOrDefault(c => TypeOf(c.LocalName) != FillType.Inherit);
+        }
+
+        private static FillType TypeOf(string localName)
+        {
+            switch (localName)
+            {
+                case "noFill": return FillType.NoFill;
+                case "solidFill": return FillType.Solid;
+                case "gradFill": return FillType.Gradient;
+                case "pattFill": return FillType.Pattern;
+                case "blipFill": return FillType.Image;
+                case "grpFill": return FillType.Group;
+                default: return FillType.Inherit;
+            }
+        }
+
+        /// <summary>
+        /// Gets the type of the fill.
+        /// </summary>
+        public FillType Type => TypeOf(FillElement()?.LocalName);
+
+        /// <summary>
+        /// Gets the image of an image fill, or null when the shape is filled otherwise. An image
+        /// stored in the document is an <see cref="EmbeddedImageData"/>.
+        /// </summary>
+        public ImageData ImageFill
+        {
+            get
+            {
+                var fill = FillElement();
+                if (fill == null || fill.LocalName != "blipFill")
+                    return null;
+                var blip = fill.GetFirstChild<A.Blip>();
+                if (blip == null)
+                    return null;
+                if (blip.Link?.Value != null && blip.Embed?.Value == null)
+                    return new LinkedImageData(_shape.Document, blip);
+                return new EmbeddedImageData(_shape.Document, blip);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The image of a picture or of an image fill.
+    /// </summary>
+    public abstract class ImageData
+    {
+        private readonly DocumentBase _document;
+        private readonly A.Blip _blip;
+
+        internal ImageData(DocumentBase document, A.Blip blip)
+        {
+            _document = document;
+            _blip = blip;
+        }
+
+        internal DocumentBase Document => _document;
+
+        internal A.Blip Blip => _blip;
+
+        /// <summary>
+        /// Gets the content type of the image, or null when it cannot be read.
+        /// </summary>
+        public abstract string ContentType { get; }
+    }
+
+    /// <summary>
+    /// An image stored in the document's package.
+    /// </summary>
+    public class EmbeddedImageData : ImageData
+    {
+        internal EmbeddedImageData(DocumentBase document, A.Blip blip)
+            : base(document, blip)
+        {
+        }
+
+        private DocumentFormat.OpenXml.Packaging.OpenXmlPart Part() => Document.Package.GetRelatedPart(Blip, Blip.Embed?.Value);
+
+        /// <summary>
+        /// Gets the content type of the image.
+        /// </summary>
+        public override string ContentType => Part()?.ContentType;
+
+        /// <summary>
+        /// Gets the bytes of the image, or null when the package lacks them.
+        /// </summary>
+        public byte[] ImageBytes
+        {
+            get
+            {
+                var part = Part();
+                if (part == null)
+                    return null;
+                using (var s = part.GetStream(FileMode.Open, FileAccess.Read))
+                using (var ms = new MemoryStream())
+                {
+                    s.CopyTo(ms);
+                    return ms.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Replaces the image by the one the stream holds (read from its current position). The
+        /// content type may be null when the bytes are PNG, JPEG, GIF, BMP or TIFF.
+        /// </summary>
+        public void SetImage(Stream stream, string contentType)
+        {
+            if (stream == null)
+                throw new ArgumentNullException(nameof(stream));
+            using (var ms = new MemoryStream())
+            {
+                stream.CopyTo(ms);
+                SetImage(ms.ToArray(), contentType);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the image by the bytes. The content type may be null when the bytes are PNG,
+        /// JPEG, GIF, BMP or TIFF.
+        /// </summary>
+        public void SetImage(byte[] data, string contentType)
+        {
+            if (data == null || data.Length == 0)
+                throw new ArgumentException("No image data.", nameof(data));
+            var type = WordPackage.NormalizeImageType(contentType) ?? WordPackage.SniffImageType(data);
+            if (type == null)
+                throw new ArgumentException("The content type of the image is unknown.", nameof(contentType));
+            var package = Document.Package;
+            string oldId = Blip.Embed?.Value;
+            string newId = package.AddImage(Blip, data, type);
+            Blip.Embed = newId;
+            Blip.Link = null;
+            // A vector version of the old image (an svgBlip extension) would be shown instead of the new one.
+            var svgIds = new System.Collections.Generic.List<string>();
+            if (Blip.GetFirstChild<A.BlipExtensionList>() is A.BlipExtensionList extensions)
+            {
+                foreach (var ext in extensions.Elements<A.BlipExtension>().ToList())
+                {
+                    var svg = ext.ChildElements.FirstOrDefault(c => c.LocalName == "svgBlip");
+                    if (svg == null)
+                        continue;
+                    var id = svg.GetAttributes().FirstOrDefault(a => a.LocalName == "embed" && a.NamespaceUri == WordPackage.RelationshipNamespace).Value;
+                    if (id != null)
+                        svgIds.Add(id);
+                    ext.Remove();
+                }
+                if (!extensions.HasChildren)
+                    extensions.Remove();
+            }
+            package.ReleaseRelationship(Blip, oldId);
+            foreach (var id in svgIds)
+                package.ReleaseRelationship(Blip, id);
+            Document.Touch();
+        }
+    }
+
+    /// <summary>
+    /// An image the document links to outside its package.
+    /// </summary>
+    public class LinkedImageData : ImageData
+    {
+        internal LinkedImageData(DocumentBase document, A.Blip blip)
+            : base(document, blip)
+        {
+        }
+
+        /// <summary>
+        /// Gets the address of the image.
+        /// </summary>
+        public Uri Address
+        {
+            get
+            {
+                var part = Document.Package.GetPart(Blip);
+                var id = Blip.Link?.Value;
+                return part.ExternalRelationships.FirstOrDefault(r => r.Id == id)?.Uri;
+            }
+        }
+
+        /// <summary>
+        /// Gets null: the content type of a linked image is known only once it is fetched.
+        /// </summary>
+        public override string ContentType => null;
+    }
+
+    /// <summary>
+    /// The drawing objects of a range.
+    /// </summary>
+    public class ShapeCollection : ContentObjectCollection<Shape>
+    {
+        internal ShapeCollection(Range range)
+            : base(range, Shape.Factory)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The pictures of a range.
+    /// </summary>
+    public class PictureCollection : ContentObjectCollection<Picture>
+    {
+        internal PictureCollection(Range range)
+            : base(range, Picture.PictureFactory)
+        {
+        }
+    }
+}
