@@ -322,7 +322,30 @@ namespace GrapeCity.Documents.Word
                 if (!extensions.HasChildren)
                     extensions.Remove();
             }
+            // The older markup a reader falls back to (VML image data) shows the same image.
+            var fallbackIds = new System.Collections.Generic.List<string>();
+            var alternate = ContentWalker.Ancestor<AlternateContent>(Blip);
+            if (alternate != null)
+            {
+                foreach (var e in alternate.Elements<AlternateContentFallback>().SelectMany(f => f.Descendants()).ToList())
+                {
+                    if (e.LocalName != "imagedata" && e.LocalName != "fill")
+                        continue;
+                    foreach (var a in e.GetAttributes())
+                    {
+                        if (a.NamespaceUri != WordPackage.RelationshipNamespace || a.LocalName != "id")
+                            continue;
+                        if (package.GetRelatedPart(Blip, a.Value) is DocumentFormat.OpenXml.Packaging.ImagePart)
+                        {
+                            fallbackIds.Add(a.Value);
+                            e.SetAttribute(new OpenXmlAttribute(a.Prefix, a.LocalName, a.NamespaceUri, newId));
+                        }
+                    }
+                }
+            }
             package.ReleaseRelationship(Blip, oldId);
+            foreach (var id in fallbackIds)
+                package.ReleaseRelationship(Blip, id);
             foreach (var id in svgIds)
                 package.ReleaseRelationship(Blip, id);
             Document.Touch();

@@ -119,7 +119,32 @@ namespace GrapeCity.Documents.Word.OpenXmlSchema
         internal string AddImage(OpenXmlElement owner, byte[] data, string contentType)
         {
             var part = GetPart(owner);
-            var image = part.AddNewPart<ImagePart>(contentType, null);
+            ImagePart image;
+            // The parts of the stories put images under their own folder (word/media).
+            switch (part)
+            {
+                case MainDocumentPart main:
+                    image = main.AddImagePart(contentType);
+                    break;
+                case HeaderPart header:
+                    image = header.AddImagePart(contentType);
+                    break;
+                case FooterPart footer:
+                    image = footer.AddImagePart(contentType);
+                    break;
+                case FootnotesPart footnotes:
+                    image = footnotes.AddImagePart(contentType);
+                    break;
+                case EndnotesPart endnotes:
+                    image = endnotes.AddImagePart(contentType);
+                    break;
+                case WordprocessingCommentsPart comments:
+                    image = comments.AddImagePart(contentType);
+                    break;
+                default:
+                    image = part.AddNewPart<ImagePart>(contentType, null);
+                    break;
+            }
             using (var ms = new MemoryStream(data, false))
                 image.FeedData(ms);
             return part.GetIdOfPart(image);
