@@ -94,6 +94,9 @@ namespace GrapeCity.Documents.Tests.w006
             Assert.True(again.Body.Paragraphs[0].Style.Font.Bold);
             Assert.Equal(16f, again.Body.Paragraphs[0].Style.Font.Size);
             Assert.True(again.Body.Sections.Last.PageSetup.Landscape);
+            // The second section has no header of its own: it shows the first section's.
+            Assert.Equal("ACME Procurement", again.Body.Sections.Last.Headers[HeaderFooterType.Primary].Body.Paragraphs[0].GetText());
+            Assert.True(again.Body.Sections.Last.Headers[HeaderFooterType.Primary].LinkToPrevious);
 
             using (var pkg = WordprocessingDocument.Open(output, false))
             {
@@ -225,6 +228,26 @@ namespace GrapeCity.Documents.Tests.w006
             var again = new BrabeVelDocument();
             again.Load(ms);
             Assert.Equal(new[] { "", "second" }, Texts(again.Body));
+        }
+    
+        [Fact]
+        public void NewHeaderGetsAPartAndAReferenceOnSave()
+        {
+            var doc = new BrabeVelDocument();
+            doc.Body.AddParagraph("text");
+            var header = doc.Body.Sections.First.Headers[HeaderFooterType.FirstPage];
+            header.LinkToPrevious = false;
+            header.Body.AddParagraph("Top");
+            var path = Path.Combine(_dir, "header.docx");
+            doc.Save(path);
+
+            var again = new BrabeVelDocument();
+            again.Load(path);
+            var read = again.Body.Sections.First.Headers[HeaderFooterType.FirstPage];
+            Assert.False(read.LinkToPrevious);
+            Assert.Equal(new[] { "Top" }, Texts(read.Body));
+            Assert.Equal(new[] { "text" }, Texts(again.Body));
+            AssertValid(path);
         }
     }
 }

@@ -15,7 +15,22 @@ namespace GrapeCity.Documents.Word
         internal Body(DocumentBase document, W.Body element)
             : base(document, element)
         {
+            Type = BodyType.Main;
         }
+
+        /// <summary>
+        /// The body of a header or footer: the root of its part, or an empty one until it gets content.
+        /// </summary>
+        internal Body(BrabeVelDocument document, BodyType type, HeaderFooter.HeaderFooterDefinition definition)
+            : base(document, document.HeaderFooters.Resolve(type == BodyType.Header, definition.RelationshipId))
+        {
+            Type = type;
+        }
+
+        /// <summary>
+        /// Gets the story this body holds.
+        /// </summary>
+        public BodyType Type { get; }
 
         internal OpenXmlElement Element => Container;
 
@@ -72,6 +87,21 @@ namespace GrapeCity.Documents.Word
         /// Gets the page setup of the section.
         /// </summary>
         public PageSetup PageSetup => new PageSetup(this);
+
+        /// <summary>
+        /// Gets the headers of the section.
+        /// </summary>
+        public HeaderFooterCollection Headers => Document.HeaderFooters.Get(this, true);
+
+        /// <summary>
+        /// Gets the footers of the section.
+        /// </summary>
+        public HeaderFooterCollection Footers => Document.HeaderFooters.Get(this, false);
+
+        /// <summary>
+        /// Gets whether the section is part of the document's body.
+        /// </summary>
+        internal bool HasBody => ParentBody != null;
 
         /// <summary>
         /// Gets the previous section, or null.
@@ -216,8 +246,8 @@ namespace GrapeCity.Documents.Word
         internal override IEnumerable<Section> Items()
         {
             var all = All(Range.Document);
-            if (Range is Body)
-                return all;
+            if (Range is Body body)
+                return body.Type == BodyType.Main ? all : Enumerable.Empty<Section>();
             var tops = new HashSet<OpenXmlElement>(Range.Blocks().Select(TopLevel).Where(e => e != null));
             if (tops.Count == 0 && TopLevel(Range.Container) is OpenXmlElement own)
                 tops.Add(own);
@@ -270,6 +300,30 @@ namespace GrapeCity.Documents.Word
         /// Gets whether the pages are wider than high by the section's orientation.
         /// </summary>
         public bool Landscape => Properties?.GetFirstChild<W.PageSize>()?.Orient?.Value == W.PageOrientationValues.Landscape;
+
+        /// <summary>
+        /// Gets whether the first page of the section has its own header and footer.
+        /// </summary>
+        public bool DifferentFirstPageHeaderFooter
+        {
+            get
+            {
+                var titlePage = Properties?.GetFirstChild<W.TitlePage>();
+                return titlePage != null && (titlePage.Val == null || titlePage.Val.Value);
+            }
+        }
+
+        /// <summary>
+        /// Gets whether even pages have their own headers and footers (a setting of the whole document).
+        /// </summary>
+        public bool OddAndEvenPagesHeaderFooter
+        {
+            get
+            {
+                var even = _section.Document.Package.MainPart.DocumentSettingsPart?.Settings?.GetFirstChild<W.EvenAndOddHeaders>();
+                return even != null && (even.Val == null || even.Val.Value);
+            }
+        }
 
         /// <summary>Gets the top margin in points.</summary>
         public float MarginTop => (Margin()?.Top?.Value ?? 1440) / 20f;

@@ -154,6 +154,11 @@ namespace GrapeCity.Documents.Word
             obj is ContentObject other && ReferenceEquals(other._element, _element);
 
         public override int GetHashCode() => _element.GetHashCode();
+
+        public static bool operator ==(ContentObject a, ContentObject b) =>
+            ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
+
+        public static bool operator !=(ContentObject a, ContentObject b) => !(a == b);
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using GrapeCity.Documents.Word.DataObject;
 using GrapeCity.Documents.Word.OpenXmlSchema;
 
 namespace GrapeCity.Documents.Word
@@ -14,6 +15,7 @@ namespace GrapeCity.Documents.Word
         private WordPackage _package;
         private Body _body;
         private StyleCollection _styles;
+        private HeaderFooterStore _headerFooters;
         private ulong _modifyStamp;
 
         internal DocumentBase()
@@ -37,6 +39,13 @@ namespace GrapeCity.Documents.Word
         public DocumentType DocumentType => _package.DocumentType;
 
         internal WordPackage Package => _package;
+
+        /// <summary>
+        /// Gets the document as the word-processing document it is.
+        /// </summary>
+        internal BrabeVelDocument MainDocument => this as BrabeVelDocument;
+
+        internal HeaderFooterStore HeaderFooters => _headerFooters;
 
         /// <summary>
         /// Grows each time the content changes; layouts compare it to know when to start again.
@@ -91,6 +100,7 @@ namespace GrapeCity.Documents.Word
         {
             if (stream == null)
                 throw new ArgumentNullException(nameof(stream));
+            _headerFooters.Flush();
             _package.Save(stream, documentType);
         }
 
@@ -105,6 +115,7 @@ namespace GrapeCity.Documents.Word
             _package = package;
             _body = new Body(this, package.Body);
             _styles = null;
+            _headerFooters = new HeaderFooterStore(this);
             _modifyStamp++;
         }
 
