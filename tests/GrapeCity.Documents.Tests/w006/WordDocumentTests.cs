@@ -249,5 +249,16 @@ namespace GrapeCity.Documents.Tests.w006
             Assert.Equal(new[] { "text" }, Texts(again.Body));
             AssertValid(path);
         }
+    
+        [Fact]
+        public void GeometryNumbersFollowTheFormatsPresetList()
+        {
+            // The geometry checks test the enum's numbers: lines and connectors have no text frame.
+            Assert.True(GeometryType.Line.IsLineGeometry());
+            Assert.False(GeometryType.StraightConnector1.TextFrameSupported());
+            Assert.True(GeometryType.CurvedConnector5.IsLineGeometry());
+            Assert.False(GeometryType.Rectangle.IsLineGeometry());
+            Assert.True(GeometryType.Ellipse.TextFrameSupported());
+        }
     }
 }

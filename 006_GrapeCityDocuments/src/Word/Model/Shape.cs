@@ -52,6 +52,35 @@ namespace GrapeCity.Documents.Word
         public FillFormat Fill => new FillFormat(this);
 
         /// <summary>
+        /// Gets the geometry of the shape; a shape with no geometry of its own is a rectangle.
+        /// </summary>
+        public GeometryType GeometryType
+        {
+            get
+            {
+                var spPr = ShapeElement?.ChildElements.FirstOrDefault(c => c.LocalName == "spPr");
+                if (spPr?.GetFirstChild<A.CustomGeometry>() != null)
+                    return GeometryType.Custom;
+                var preset = spPr?.GetFirstChild<A.PresetGeometry>()?.Preset;
+                if (preset == null || !preset.HasValue)
+                    return GeometryType.Rectangle;
+                return Enum.TryParse<GeometryType>(PresetName(preset.InnerText), out var type) ? type : GeometryType.Rectangle;
+            }
+        }
+
+        /// <summary>
+        /// The member names of the presets by the names the format writes (rtTriangle -> RightTriangle...).
+        /// </summary>
+        private static readonly Lazy<System.Collections.Generic.Dictionary<string, string>> s_presetNames =
+            new Lazy<System.Collections.Generic.Dictionary<string, string>>(() =>
+                typeof(A.ShapeTypeValues).GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                    .Where(p => p.PropertyType == typeof(A.ShapeTypeValues))
+                    .ToDictionary(p => ((IEnumValue)p.GetValue(null)).Value, p => p.Name));
+
+        private static string PresetName(string preset) =>
+            preset != null && s_presetNames.Value.TryGetValue(preset, out var name) ? name : null;
+
+        /// <summary>
         /// Gets or sets the name of the shape.
         /// </summary>
         public string Name
