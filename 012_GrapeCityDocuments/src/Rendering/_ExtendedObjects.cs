@@ -476,18 +476,18 @@ namespace GrapeCity.Documents.Rendering
     class PlacedFragment
     {
         #region new column
-        private readonly FragmentSource _cell;
+        private readonly HyperlinkInfo _cell;
         private readonly ShapeBoundsList _row;
         private readonly System.Drawing.RectangleF _contentBounds;
 
-        internal PlacedFragment(FragmentSource source, ShapeBoundsList owner, System.Drawing.RectangleF bounds)
+        internal PlacedFragment(HyperlinkInfo source, ShapeBoundsList owner, System.Drawing.RectangleF bounds)
         {
             _cell = source;
             _row = owner;
             _contentBounds = bounds;
         }
 
-        internal FragmentSource Source => this._cell;
+        internal HyperlinkInfo Source => this._cell;
         internal ShapeBoundsList Owner => this._row;
         internal System.Drawing.RectangleF Bounds => this._contentBounds;
 
