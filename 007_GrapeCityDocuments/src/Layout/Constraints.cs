@@ -48,10 +48,10 @@ namespace GrapeCity.Documents.Layout
         X = Top,
         /// <summary>The position constraint that moves a vertical flow along its block axis: the right edge.</summary>
         W = Right,
-        /// <summary>The edge whose position fits the height: the top edge.</summary>
-        ConstrainHeightToFitPosition = Top,
-        /// <summary>The edge whose position fits the width: the right edge.</summary>
-        ConstrainWidthToFitPosition = Right,
+        /// <summary>The far edge of a horizontal flow, which fixes the height while it is set: the bottom edge.</summary>
+        ConstrainHeightToFitPosition = Bottom,
+        /// <summary>The far edge of a vertical flow (which runs right to left), which fixes the width while it is set: the left edge.</summary>
+        ConstrainWidthToFitPosition = Left,
     }
 
     /// <summary>
