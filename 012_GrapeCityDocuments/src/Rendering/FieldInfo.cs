@@ -311,7 +311,7 @@ namespace GrapeCity.Documents.Rendering
     }
 
     /// <summary>Formats by the name of a page numbering style (UpperRoman, LowerLetter...).</summary>
-    private static string FormatStyle(int value, string style)
+    internal static string FormatStyle(int value, string style)
     {
       switch (style)
       {
