@@ -5,122 +5,122 @@ namespace GrapeCity.Documents.Excel.Resources
 {
     internal static class CellOperationResources
     {
-        static ResourceLookup resources;
+        static ResourceStore resources;
         public static string WorkbookPasswordLimitationMessage
         {
-            get { return resources.b("WorkBook_Password_Limitation_Exception"); }
+            get { return resources.GetString("WorkBook_Password_Limitation_Exception"); }
         }
 
         public static string DeleteCellsInTableMessage
         {
-            get { return resources.b("DeleteCellsInTableException"); }
+            get { return resources.GetString("DeleteCellsInTableException"); }
         }
 
         public static string DeleteCellsInPivotTableMessage
         {
-            get { return resources.b("DeleteCellsInPivotTableException"); }
+            get { return resources.GetString("DeleteCellsInPivotTableException"); }
         }
 
         public static string DeleteCellsInMergedOrFormulaMessage
         {
-            get { return resources.b("DeleteCellsInMergeCellOrFormulaRangeException"); }
+            get { return resources.GetString("DeleteCellsInMergeCellOrFormulaRangeException"); }
         }
 
         public static string DeleteCellsInFilterRangeMessage
         {
-            get { return resources.b("DeleteCellsInFilterRangeException"); }
+            get { return resources.GetString("DeleteCellsInFilterRangeException"); }
         }
 
         public static string InsertCellsInTableMessage
         {
-            get { return resources.b("InsertCellsInTableException"); }
+            get { return resources.GetString("InsertCellsInTableException"); }
         }
 
         public static string InsertCellsInPivotTableMessage
         {
-            get { return resources.b("InsertCellsInPivotTableException"); }
+            get { return resources.GetString("InsertCellsInPivotTableException"); }
         }
 
         public static string InsertCellsInMergedOrFormulaMessage
         {
-            get { return resources.b("InsertCellsInMergeCellOrFormulaRangeException"); }
+            get { return resources.GetString("InsertCellsInMergeCellOrFormulaRangeException"); }
         }
 
         public static string InsertCellsInFilterRangeMessage
         {
-            get { return resources.b("InsertCellsInFilterRangeException"); }
+            get { return resources.GetString("InsertCellsInFilterRangeException"); }
         }
 
         public static string InvalidSortReferenceMessage
         {
-            get { return resources.b("Exception_InvalidSortReference"); }
+            get { return resources.GetString("Exception_InvalidSortReference"); }
         }
 
         public static string GetWorkbookPasswordLimitationMessage(CultureInfo culture)
         {
-            return resources.c("WorkBook_Password_Limitation_Exception", culture);
+            return resources.GetString("WorkBook_Password_Limitation_Exception", culture);
         }
 
         public static string GetDeleteCellsInTableMessage(CultureInfo culture)
         {
-            return resources.c("DeleteCellsInTableException", culture);
+            return resources.GetString("DeleteCellsInTableException", culture);
         }
 
         public static string GetDeleteCellsInPivotTableMessage(CultureInfo culture)
         {
-            return resources.c("DeleteCellsInPivotTableException", culture);
+            return resources.GetString("DeleteCellsInPivotTableException", culture);
         }
 
         public static string GetDeleteCellsInMergedOrFormulaMessage(CultureInfo culture)
         {
-            return resources.c("DeleteCellsInMergeCellOrFormulaRangeException", culture);
+            return resources.GetString("DeleteCellsInMergeCellOrFormulaRangeException", culture);
         }
 
         public static string GetDeleteCellsInFilterRangeMessage(CultureInfo culture)
         {
-            return resources.c("DeleteCellsInFilterRangeException", culture);
+            return resources.GetString("DeleteCellsInFilterRangeException", culture);
         }
 
         public static string GetInsertCellsInTableMessage(CultureInfo culture)
         {
-            return resources.c("InsertCellsInTableException", culture);
+            return resources.GetString("InsertCellsInTableException", culture);
         }
 
         public static string GetInsertCellsInPivotTableMessage(CultureInfo culture)
         {
-            return resources.c("InsertCellsInPivotTableException", culture);
+            return resources.GetString("InsertCellsInPivotTableException", culture);
         }
 
         public static string GetInsertCellsInMergedOrFormulaMessage(CultureInfo culture)
         {
-            return resources.c("InsertCellsInMergeCellOrFormulaRangeException", culture);
+            return resources.GetString("InsertCellsInMergeCellOrFormulaRangeException", culture);
         }
 
         public static string GetInsertCellsInFilterRangeMessage(CultureInfo culture)
         {
-            return resources.c("InsertCellsInFilterRangeException", culture);
+            return resources.GetString("InsertCellsInFilterRangeException", culture);
         }
 
         public static string GetInvalidSortReferenceMessage(CultureInfo culture)
         {
-            return resources.c("Exception_InvalidSortReference", culture);
+            return resources.GetString("Exception_InvalidSortReference", culture);
         }
 
         public static string GetByKey(string key)
         {
-            return resources.b(key);
+            return resources.GetString(key);
         }
 
         public static string GetByKeyForCulture(string key, CultureInfo culture)
         {
-            return resources.c(key, culture);
+            return resources.GetString(key, culture);
         }
 
         static CellOperationResources()
         {
-            resources = new ResourceLookup(new LocalizedEntry[]
+            resources = new ResourceStore(new ResourceEntry[]
             {
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "WorkBook_Password_Limitation_Exception", new Dictionary<string, string>
                     {
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ko", "최대 비밀번호 길이는 255자입니다."},
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "DeleteCellsInTableException", new Dictionary<string, string>
                     {
@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ja", "これはテーブル内のセルを削除しようとする不正な操作です。"}
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "DeleteCellsInPivotTableException", new Dictionary<string, string>
                     {
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ja", "これはピボットテーブル内のセルを削除しようとする不正な操作です。"}
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "DeleteCellsInMergeCellOrFormulaRangeException", new Dictionary<string, string>
                     {
@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ja", "これは結合されたセルや数式の範囲を含むセルを削除しようとする不正な操作です。"}
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "DeleteCellsInFilterRangeException", new Dictionary<string, string>
                     {
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ja", "これはフィルタの範囲内のセルを削除しようとする不正な操作です。"}
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "InsertCellsInTableException", new Dictionary<string, string>
                     {
@@ -178,7 +178,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ja", "これはテーブルにセルを挿入しようとする不正な操作です。"}
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "InsertCellsInPivotTableException", new Dictionary<string, string>
                     {
@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ja", "これはピボットテーブルにセルを挿入しようとする不正な操作です。"}
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "InsertCellsInMergeCellOrFormulaRangeException", new Dictionary<string, string>
                     {
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ja", "これは結合されたセル内や数式の範囲内にセルを挿入しようとする不正な操作です。"}
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "InsertCellsInFilterRangeException", new Dictionary<string, string>
                     {
@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ja", "これはフィルタの範囲内にセルを挿入しようとする不正な操作です。"}
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "Exception_InvalidSortReference", new Dictionary<string, string>
                     {

@@ -3,9 +3,9 @@ using System;
 using System.Globalization;
 using System.IO;
 namespace GrapeCity.Documents.Excel.Resources{internal class ResourceStore{public static readonly string DefaultCulture;public static readonly List<string>SupportedCultures;private static string uiCulture;static ResourceStore(){
-// SupportedCultures starts empty and is filled by the call below. The static constructor runs
-// before any member is used, so every Translate call sees the filled list.
-DefaultCulture=CultureCodes.EnglishCode;SupportedCultures=new List<string>();nz.b.wv(SupportedCultures);}
+// SupportedCultures starts empty; the service that filled it stands nowhere in the code, so no
+// culture is forced to the default and every Translate call uses the texts of its own culture.
+DefaultCulture=CultureCodes.EnglishCode;SupportedCultures=new List<string>();}
 /// <summary>
 /// The map is built lazily from entryList. The outer null check skips the lock once the map exists.
 /// The inner check stops two threads that both saw null from building it twice. The map is assigned

@@ -1,1829 +1,1829 @@
 namespace GrapeCity.Documents.Excel.Resources {
     internal static partial class ResourceStrings {
         
-        private static ResourceLookup resourceLookup;
+        private static readonly ResourceStore resourceLookup = LocalizedMessages.Store;
 
         public static string CannotInsertCell2 {
             get {
-                return ResourceStrings.resourceLookup.b("CannotInsertCell");
+                return ResourceStrings.resourceLookup.GetString("CannotInsertCell");
             }
         }
 
         public static string CalculatedItemGroupedField2 {
             get {
-                return ResourceStrings.resourceLookup.b("CalculatedItem_GroupedField");
+                return ResourceStrings.resourceLookup.GetString("CalculatedItem_GroupedField");
             }
         }
         
         public static string CalculatedItemInvalidItemName2 {
             get {
-                return ResourceStrings.resourceLookup.b("CalculatedItem_InvalidItemName");
+                return ResourceStrings.resourceLookup.GetString("CalculatedItem_InvalidItemName");
             }
         }
         
         public static string CalculatedItemOtherField2 {
             get {
-                return ResourceStrings.resourceLookup.b("CalculatedItem_OtherField");
+                return ResourceStrings.resourceLookup.GetString("CalculatedItem_OtherField");
             }
         }
         
         public static string CurrentRangeAndRange2MustInSameSheet2 {
             get {
-                return ResourceStrings.resourceLookup.b("CurrentRangeAndRange2MustInSameSheet");
+                return ResourceStrings.resourceLookup.GetString("CurrentRangeAndRange2MustInSameSheet");
             }
         }
         
         public static string ExceptionArrayEmpty2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ArrayEmpty");
+                return ResourceStrings.resourceLookup.GetString("Exception_ArrayEmpty");
             }
         }
         
         public static string ExceptionAxisNotEntireLine2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Axis_NotEntireLine");
+                return ResourceStrings.resourceLookup.GetString("Exception_Axis_NotEntireLine");
             }
         }
         
         public static string ExceptionBindingFailurePrefix2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_BindingFailure_Prefix");
+                return ResourceStrings.resourceLookup.GetString("Exception_BindingFailure_Prefix");
             }
         }
         
         public static string ExceptionCalcItemExist2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_CalcItemExist");
+                return ResourceStrings.resourceLookup.GetString("Exception_CalcItemExist");
             }
         }
         
         public static string ExceptionCalculatedFieldOrientation2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_CalculatedFieldOrientation");
+                return ResourceStrings.resourceLookup.GetString("Exception_CalculatedFieldOrientation");
             }
         }
         
         public static string ExceptionChartDataTableNotSupportedChartType2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ChartDataTable_NotSupportedChartType");
+                return ResourceStrings.resourceLookup.GetString("Exception_ChartDataTable_NotSupportedChartType");
             }
         }
         
         public static string ExceptionChartDataTypeHasDataTableIsFalse2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ChartDataType_HasDataTableIsFalse");
+                return ResourceStrings.resourceLookup.GetString("Exception_ChartDataType_HasDataTableIsFalse");
             }
         }
         
         public static string ExceptionChartSheetHasNoChart2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ChartSheet_HasNoChart");
+                return ResourceStrings.resourceLookup.GetString("Exception_ChartSheet_HasNoChart");
             }
         }
         
         public static string ExceptionCommentAddFail2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Comment_AddFail");
+                return ResourceStrings.resourceLookup.GetString("Exception_Comment_AddFail");
             }
         }
         
         public static string ExceptionCommentThreadedAlreadyExistWhenAdding2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_CommentThreaded_AlreadyExistWhenAdding");
+                return ResourceStrings.resourceLookup.GetString("Exception_CommentThreaded_AlreadyExistWhenAdding");
             }
         }
         
         public static string ExceptionCommentThreadedModifyWhenResolved2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_CommentThreaded_ModifyWhenResolved");
+                return ResourceStrings.resourceLookup.GetString("Exception_CommentThreaded_ModifyWhenResolved");
             }
         }
         
         public static string ExceptionConditionalFormatNoOperator2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ConditionalFormat_NoOperator");
+                return ResourceStrings.resourceLookup.GetString("Exception_ConditionalFormat_NoOperator");
             }
         }
         
         public static string ExceptionCopySheetError2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_CopySheetError");
+                return ResourceStrings.resourceLookup.GetString("Exception_CopySheetError");
             }
         }
         
         public static string ExceptionCoreInvalidDateTime2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Core_InvalidDateTime");
+                return ResourceStrings.resourceLookup.GetString("Exception_Core_InvalidDateTime");
             }
         }
         
         public static string ExceptionCoreInvalidDefaultValue2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Core_InvalidDefaultValue");
+                return ResourceStrings.resourceLookup.GetString("Exception_Core_InvalidDefaultValue");
             }
         }
         
         public static string ExceptionCoreKeyExist2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Core_KeyExist");
+                return ResourceStrings.resourceLookup.GetString("Exception_Core_KeyExist");
             }
         }
         
         public static string ExceptionCriteria1Invalid2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Criteria1_Invalid");
+                return ResourceStrings.resourceLookup.GetString("Exception_Criteria1_Invalid");
             }
         }
         
         public static string ExceptionCustomViewInvalidOperation2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_CustomView_InvalidOperation");
+                return ResourceStrings.resourceLookup.GetString("Exception_CustomView_InvalidOperation");
             }
         }
         
         public static string ExceptionDataArrayFormulaWithMergeCell2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Data_ArrayFormulaWithMergeCell");
+                return ResourceStrings.resourceLookup.GetString("Exception_Data_ArrayFormulaWithMergeCell");
             }
         }
         
         public static string ExceptionDataCanNotCharacters2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Data_CanNotCharacters");
+                return ResourceStrings.resourceLookup.GetString("Exception_Data_CanNotCharacters");
             }
         }
         
         public static string ExceptionDataCanNotOperateOnMultipleRuns {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Data_CanNotOperateOnMultipleRuns");
+                return ResourceStrings.resourceLookup.GetString("Exception_Data_CanNotOperateOnMultipleRuns");
             }
         }
         
         public static string ExceptionDataPartOfArrayIsChanged2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Data_PartOfArrayIsChanged");
+                return ResourceStrings.resourceLookup.GetString("Exception_Data_PartOfArrayIsChanged");
             }
         }
         
         public static string ExceptionDataValidationNoFormula2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Data_Validation_No_Formula");
+                return ResourceStrings.resourceLookup.GetString("Exception_Data_Validation_No_Formula");
             }
         }
         
         public static string ExceptionDataWrongRankOfArray2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Data_WrongRankOfArray");
+                return ResourceStrings.resourceLookup.GetString("Exception_Data_WrongRankOfArray");
             }
         }
         
         public static string ExceptionDataValidationAlreadHasValidation2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_DataValidation_AlreadHasValidation");
+                return ResourceStrings.resourceLookup.GetString("Exception_DataValidation_AlreadHasValidation");
             }
         }
         
         public static string ExceptionDataValidationHasNoValidationCell2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_DataValidation_HasNoValidationCell");
+                return ResourceStrings.resourceLookup.GetString("Exception_DataValidation_HasNoValidationCell");
             }
         }
         
         public static string ExceptionDataValidationMultipleValidation2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_DataValidation_MultipleValidation");
+                return ResourceStrings.resourceLookup.GetString("Exception_DataValidation_MultipleValidation");
             }
         }
         
         public static string ExceptionDataValidationNoValidation2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_DataValidation_NoValidation");
+                return ResourceStrings.resourceLookup.GetString("Exception_DataValidation_NoValidation");
             }
         }
         
         public static string ExceptionDefinedNameTableName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_DefinedName_TableName");
+                return ResourceStrings.resourceLookup.GetString("Exception_DefinedName_TableName");
             }
         }
         
         public static string ExceptionDocumentPropertyDulicateName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_DocumentProperty_DulicateName");
+                return ResourceStrings.resourceLookup.GetString("Exception_DocumentProperty_DulicateName");
             }
         }
         
         public static string ExceptionDrawingCanNotSetChartTypeForStockChart2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_CanNotSetChartTypeForStockChart");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_CanNotSetChartTypeForStockChart");
             }
         }
         
         public static string ExceptionDrawingChange3DOfAxisGroup2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_Change3DOfAxisGroup");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_Change3DOfAxisGroup");
             }
         }
         
         public static string ExceptionDrawingChange3DOfSeries2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_Change3DOfSeries");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_Change3DOfSeries");
             }
         }
         
         public static string ExceptionDrawingCombo2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_Combo");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_Combo");
             }
         }
         
         public static string ExceptionDrawingEmptyArray2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_EmptyArray");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_EmptyArray");
             }
         }
         
         public static string ExceptionDrawingEnsureAxisCategoryType2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_EnsureAxisCategoryType");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_EnsureAxisCategoryType");
             }
         }
         
         public static string ExceptionDrawingEnsureAxisType2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_EnsureAxisType");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_EnsureAxisType");
             }
         }
         
         public static string ExceptionDrawingEnsureNotAxisCategoryType2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_EnsureNotAxisCategoryType");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_EnsureNotAxisCategoryType");
             }
         }
         
         public static string ExceptionDrawingEnsureNotAxisType2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_EnsureNotAxisType");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_EnsureNotAxisType");
             }
         }
         
         public static string ExceptionDrawingInvalidArrayElement2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_InvalidArrayElement");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_InvalidArrayElement");
             }
         }
         
         public static string ExceptionDrawingInvalidChartType2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_InvalidChartType");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_InvalidChartType");
             }
         }
         
         public static string ExceptionDrawingInvalidPosition2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_InvalidPosition");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_InvalidPosition");
             }
         }
         
         public static string ExceptionDrawingInvalidReference2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_InvalidReference");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_InvalidReference");
             }
         }
         
         public static string ExceptionDrawingInvalidValue2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_InvalidValue");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_InvalidValue");
             }
         }
         
         public static string ExceptionDrawingLogBase2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_LogBase");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_LogBase");
             }
         }
         
         public static string ExceptionDrawingNonUnionFormula2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_NonUnionFormula");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_NonUnionFormula");
             }
         }
         
         public static string ExceptionDrawingNoRange2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_NoRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_NoRange");
             }
         }
         
         public static string ExceptionDrawingNoReferenceNode2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_NoReferenceNode");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_NoReferenceNode");
             }
         }
         
         public static string ExceptionDrawingNoSingleRange2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_NoSingleRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_NoSingleRange");
             }
         }
         
         public static string ExceptionDrawingNotInteger2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_NotInteger");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_NotInteger");
             }
         }
         
         public static string ExceptionDrawingNotSupportErrorBar2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_NotSupportErrorBar");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_NotSupportErrorBar");
             }
         }
         
         public static string ExceptionDrawingNotSupportXErrorBar2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_NotSupportXErrorBar");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_NotSupportXErrorBar");
             }
         }
         
         public static string ExceptionDrawingNotTheSameSheet2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_NotTheSameSheet");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_NotTheSameSheet");
             }
         }
         
         public static string ExceptionDrawingSameAxis2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_SameAxis");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_SameAxis");
             }
         }
         
         public static string ExceptionDrawingSeriesName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_SeriesName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_SeriesName");
             }
         }
         
         public static string ExceptionDrawingTickLabelSpacing2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Drawing_TickLabelSpacing");
+                return ResourceStrings.resourceLookup.GetString("Exception_Drawing_TickLabelSpacing");
             }
         }
         
         public static string ExceptionElementNull2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ElementNull");
+                return ResourceStrings.resourceLookup.GetString("Exception_ElementNull");
             }
         }
         
         public static string ExceptionElementTypeError2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ElementTypeError");
+                return ResourceStrings.resourceLookup.GetString("Exception_ElementTypeError");
             }
         }
         
         public static string ExceptionEncryptFail2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Encrypt_Fail");
+                return ResourceStrings.resourceLookup.GetString("Exception_Encrypt_Fail");
             }
         }
         
         public static string ExceptionEncryptInvalidPassword2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Encrypt_InvalidPassword");
+                return ResourceStrings.resourceLookup.GetString("Exception_Encrypt_InvalidPassword");
             }
         }
         
         public static string ExceptionEncryptNoPassword2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Encrypt_NoPassword");
+                return ResourceStrings.resourceLookup.GetString("Exception_Encrypt_NoPassword");
             }
         }
         
         public static string ExceptionErrorMessage2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ErrorMessage");
+                return ResourceStrings.resourceLookup.GetString("Exception_ErrorMessage");
             }
         }
         
         public static string ExceptionFillWrongPosition2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Fill_WrongPosition");
+                return ResourceStrings.resourceLookup.GetString("Exception_Fill_WrongPosition");
             }
         }
         
         public static string ExceptionFilterColumnIsOutOfRange2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Filter_ColumnIsOutOfRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_Filter_ColumnIsOutOfRange");
             }
         }
         
         public static string ExceptionFilterIntersectWithTable2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Filter_IntersectWithTable");
+                return ResourceStrings.resourceLookup.GetString("Exception_Filter_IntersectWithTable");
             }
         }
         
         public static string ExceptionFilterInvalidTrue2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Filter_InvalidTrue");
+                return ResourceStrings.resourceLookup.GetString("Exception_Filter_InvalidTrue");
             }
         }
         
         public static string ExceptionFilterNoFilter2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Filter_NoFilter");
+                return ResourceStrings.resourceLookup.GetString("Exception_Filter_NoFilter");
             }
         }
         
         public static string ExceptionFormatEmptyString2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Format_EmptyString");
+                return ResourceStrings.resourceLookup.GetString("Exception_Format_EmptyString");
             }
         }
         
         public static string ExceptionFormatInvalidChar2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Format_InvalidChar");
+                return ResourceStrings.resourceLookup.GetString("Exception_Format_InvalidChar");
             }
         }
         
         public static string ExceptionFormulaCanNotEvaluateFormula2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Formula_CanNotEvaluateFormula");
+                return ResourceStrings.resourceLookup.GetString("Exception_Formula_CanNotEvaluateFormula");
             }
         }
         
         public static string ExceptionFormulaCanNotGetRange2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Formula_CanNotGetRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_Formula_CanNotGetRange");
             }
         }
         
         public static string ExceptionFormulaDuplicateName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Formula_DuplicateName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Formula_DuplicateName");
             }
         }
         
         public static string ExceptionFormulaInvalid2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Formula_Invalid");
+                return ResourceStrings.resourceLookup.GetString("Exception_Formula_Invalid");
             }
         }
         
         public static string ExceptionFormulaInvalidArrayFormulas2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Formula_InvalidArrayFormulas");
+                return ResourceStrings.resourceLookup.GetString("Exception_Formula_InvalidArrayFormulas");
             }
         }
         
         public static string ExceptionFormulaInvalidParameters2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Formula_InvalidParameters");
+                return ResourceStrings.resourceLookup.GetString("Exception_Formula_InvalidParameters");
             }
         }
         
         public static string ExceptionFormulaNameExists2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Formula_NameExists");
+                return ResourceStrings.resourceLookup.GetString("Exception_Formula_NameExists");
             }
         }
         
         public static string ExceptionHorizontalPageBreaksLimits2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_HorizontalPageBreaks_Limits");
+                return ResourceStrings.resourceLookup.GetString("Exception_HorizontalPageBreaks_Limits");
             }
         }
         
         public static string ExceptionIdLessThan02 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_IdLessThan0");
+                return ResourceStrings.resourceLookup.GetString("Exception_IdLessThan0");
             }
         }
         
         public static string ExceptionIndexContainsDuplicates2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_IndexContainsDuplicates");
+                return ResourceStrings.resourceLookup.GetString("Exception_IndexContainsDuplicates");
             }
         }
         
         public static string ExceptionIndexContainsNullItemAtIndex2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_IndexContainsNullItemAtIndex");
+                return ResourceStrings.resourceLookup.GetString("Exception_IndexContainsNullItemAtIndex");
             }
         }
         
         public static string ExceptionInvalidIJsonSerializerSerialize2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Invalid_IJsonSerializer_Serialize");
+                return ResourceStrings.resourceLookup.GetString("Exception_Invalid_IJsonSerializer_Serialize");
             }
         }
         
         public static string ExceptionInvalidZipFileFormat2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Invalid_Zip_File_Format");
+                return ResourceStrings.resourceLookup.GetString("Exception_Invalid_Zip_File_Format");
             }
         }
         
         public static string ExceptionInvalidArgument2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidArgument");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidArgument");
             }
         }
         
         public static string ExceptionInvalidArgumentDuplicate2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidArgument_Duplicate");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidArgument_Duplicate");
             }
         }
         
         public static string ExceptionInvalidArgumentDuplicateName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidArgument_DuplicateName");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidArgument_DuplicateName");
             }
         }
         
         public static string ExceptionInvalidCalcError2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidCalcError");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidCalcError");
             }
         }
         
         public static string ExceptionInvalidCastInt2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidCast_Int");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidCast_Int");
             }
         }
         
         public static string ExceptionInvalidCastNumber2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidCast_Number");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidCast_Number");
             }
         }
         
         public static string ExceptionInvalidCellName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidCellName");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidCellName");
             }
         }
         
         public static string ExceptionInvalidChartTypePivotChart2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidChartType_PivotChart");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidChartType_PivotChart");
             }
         }
         
         public static string ExceptionInvalidColumnName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidColumnName");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidColumnName");
             }
         }
         
         public static string ExceptionInvalidForMultipleSelection2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidForMultipleSelection");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidForMultipleSelection");
             }
         }
         
         public static string ExceptionInvalidLinkedPictureFormula2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidLinkedPictureFormula");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidLinkedPictureFormula");
             }
         }
         
         public static string ExceptionInvalidOperation2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidOperation");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidOperation");
             }
         }
         
         public static string ExceptionInvalidOperationSelectionMixed2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidOperation_Selection_Mixed");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidOperation_Selection_Mixed");
             }
         }
         
         public static string ExceptionInvalidOperationSelectionOverlapping2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidOperation_Selection_Overlapping");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidOperation_Selection_Overlapping");
             }
         }
         
         public static string ExceptionInvalidOperationTableDamaged2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidOperation_TableDamaged");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidOperation_TableDamaged");
             }
         }
         
         public static string ExceptionInvalidOperationTableDamagedWhenBinding2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidOperation_TableDamagedWhenBinding");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidOperation_TableDamagedWhenBinding");
             }
         }
         
         public static string ExceptionInvalidPageNumberOrPageCountFunction2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidPageNumberOrPageCountFunction");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidPageNumberOrPageCountFunction");
             }
         }
         
         public static string ExceptionInvalidPasteOperation2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidPasteOperation");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidPasteOperation");
             }
         }
         
         public static string ExceptionInvalidRowName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidRowName");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidRowName");
             }
         }
         
         public static string ExceptionInvalidShapeFormula2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidShapeFormula");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidShapeFormula");
             }
         }
         
         public static string ExceptionInvalidSheetName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidSheetName");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidSheetName");
             }
         }
         
         public static string ExceptionInvalidValue2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_InvalidValue");
+                return ResourceStrings.resourceLookup.GetString("Exception_InvalidValue");
             }
         }
         
         public static string ExceptionItemMissing2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ItemMissing");
+                return ResourceStrings.resourceLookup.GetString("Exception_ItemMissing");
             }
         }
         
         public static string ExceptionJsonInvalidColorString2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Json_InvalidColorString");
+                return ResourceStrings.resourceLookup.GetString("Exception_Json_InvalidColorString");
             }
         }
         
         public static string ExceptionJsonInvalidImageFormat2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Json_InvalidImageFormat");
+                return ResourceStrings.resourceLookup.GetString("Exception_Json_InvalidImageFormat");
             }
         }
         
         public static string ExceptionJsonInvalidState2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Json_InvalidState");
+                return ResourceStrings.resourceLookup.GetString("Exception_Json_InvalidState");
             }
         }
         
         public static string ExceptionJsonWrongColorScaleCount2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Json_WrongColorScaleCount");
+                return ResourceStrings.resourceLookup.GetString("Exception_Json_WrongColorScaleCount");
             }
         }
         
         public static string ExceptionLBound12 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_LBound1");
+                return ResourceStrings.resourceLookup.GetString("Exception_LBound1");
             }
         }
         
         public static string ExceptionLicenseCreateWorkbookEvaluationLicense2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_license_CreateWorkbook_EvaluationLicense");
+                return ResourceStrings.resourceLookup.GetString("Exception_license_CreateWorkbook_EvaluationLicense");
             }
         }
         
         public static string ExceptionLicenseCreateWorkbookNoLicense2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_license_CreateWorkbook_NoLicense");
+                return ResourceStrings.resourceLookup.GetString("Exception_license_CreateWorkbook_NoLicense");
             }
         }
         
         public static string ExceptionLicenseCreateWorkbookProductLicense2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_license_CreateWorkbook_ProductLicense");
+                return ResourceStrings.resourceLookup.GetString("Exception_license_CreateWorkbook_ProductLicense");
             }
         }
         
         public static string ExceptionLicenseInvalidKey2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_License_InvalidKey");
+                return ResourceStrings.resourceLookup.GetString("Exception_License_InvalidKey");
             }
         }
         
         public static string ExceptionLicenseInvalidVersion2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_License_InvalidVersion");
+                return ResourceStrings.resourceLookup.GetString("Exception_License_InvalidVersion");
             }
         }
         
         public static string ExceptionLicenseOpenEvaluationLicense2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_license_Open_EvaluationLicense");
+                return ResourceStrings.resourceLookup.GetString("Exception_license_Open_EvaluationLicense");
             }
         }
         
         public static string ExceptionLicenseOpenNoLicense2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_license_Open_NoLicense");
+                return ResourceStrings.resourceLookup.GetString("Exception_license_Open_NoLicense");
             }
         }
         
         public static string ExceptionLicenseOpenProductLicense2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_license_Open_ProductLicense");
+                return ResourceStrings.resourceLookup.GetString("Exception_license_Open_ProductLicense");
             }
         }
         
         public static string ExceptionNameSyntaxError2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NameSyntaxError");
+                return ResourceStrings.resourceLookup.GetString("Exception_NameSyntaxError");
             }
         }
         
         public static string ExceptionNegativeArgument2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NegativeArgument");
+                return ResourceStrings.resourceLookup.GetString("Exception_NegativeArgument");
             }
         }
         
         public static string ExceptionNotAllowedDeletePareto2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NotAllowed_Delete_Pareto");
+                return ResourceStrings.resourceLookup.GetString("Exception_NotAllowed_Delete_Pareto");
             }
         }
         
         public static string ExceptionNotImplemented2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NotImplemented");
+                return ResourceStrings.resourceLookup.GetString("Exception_NotImplemented");
             }
         }
         
         public static string ExceptionNotSupportDecrypt2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NotSupport_Decrypt");
+                return ResourceStrings.resourceLookup.GetString("Exception_NotSupport_Decrypt");
             }
         }
         
         public static string ExceptionNotSupportCalculatedItem2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NotSupportCalculatedItem");
+                return ResourceStrings.resourceLookup.GetString("Exception_NotSupportCalculatedItem");
             }
         }
         
         public static string ExceptionNotSupported2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NotSupported");
+                return ResourceStrings.resourceLookup.GetString("Exception_NotSupported");
             }
         }
         
         public static string ExceptionNotSupportedSortMerge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NotSupported_Sort_Merge");
+                return ResourceStrings.resourceLookup.GetString("Exception_NotSupported_Sort_Merge");
             }
         }
         
         public static string ExceptionNotSupportedValue2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NotSupported_Value");
+                return ResourceStrings.resourceLookup.GetString("Exception_NotSupported_Value");
             }
         }
         
         public static string ExceptionNoVisibleSheet2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NoVisibleSheet");
+                return ResourceStrings.resourceLookup.GetString("Exception_NoVisibleSheet");
             }
         }
         
         public static string ExceptionNullArgument2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NullArgument");
+                return ResourceStrings.resourceLookup.GetString("Exception_NullArgument");
             }
         }
         
         public static string ExceptionNullViewName2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_NullViewName");
+                return ResourceStrings.resourceLookup.GetString("Exception_NullViewName");
             }
         }
         
         public static string ExceptionOpenNotSupportedFormat2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Open_NotSupportedFormat");
+                return ResourceStrings.resourceLookup.GetString("Exception_Open_NotSupportedFormat");
             }
         }
         
         public static string ExceptionOpenUseFromJson2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Open_UseFromJson");
+                return ResourceStrings.resourceLookup.GetString("Exception_Open_UseFromJson");
             }
         }
         
         public static string ExceptionOperatorNodeChildrenCount2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_OperatorNodeChildrenCount");
+                return ResourceStrings.resourceLookup.GetString("Exception_OperatorNodeChildrenCount");
             }
         }
         
         public static string ExceptionOperatorNodeChildType2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_OperatorNodeChildType");
+                return ResourceStrings.resourceLookup.GetString("Exception_OperatorNodeChildType");
             }
         }
         
         public static string ExceptionOutOfRange2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_OutOfRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_OutOfRange");
             }
         }
         
         public static string ExceptionOutOfRangeColumnWidth2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_OutOfRange_ColumnWidth");
+                return ResourceStrings.resourceLookup.GetString("Exception_OutOfRange_ColumnWidth");
             }
         }
         
         public static string ExceptionOutOfRangeColumnWidthPixels2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_OutOfRange_ColumnWidthPixels");
+                return ResourceStrings.resourceLookup.GetString("Exception_OutOfRange_ColumnWidthPixels");
             }
         }
         
         public static string ExceptionOutOfRangeIndex2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_OutOfRange_Index");
+                return ResourceStrings.resourceLookup.GetString("Exception_OutOfRange_Index");
             }
         }
         
         public static string ExceptionPageSetupImageTypeNotSupport2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PageSetup_ImageType_NotSupport");
+                return ResourceStrings.resourceLookup.GetString("Exception_PageSetup_ImageType_NotSupport");
             }
         }
         
         public static string ExceptionPathNoDir2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PathNoDir");
+                return ResourceStrings.resourceLookup.GetString("Exception_PathNoDir");
             }
         }
         
         public static string ExceptionPathNoFile2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PathNoFile");
+                return ResourceStrings.resourceLookup.GetString("Exception_PathNoFile");
             }
         }
         
         public static string ExceptionPDFFontsFolderPathNotExist2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_FontsFolderPathNotExist");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_FontsFolderPathNotExist");
             }
         }
         
         public static string ExceptionPDFKeepTogetherAndRepeatHeightTooLarge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_KeepTogetherAndRepeatHeightTooLarge");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_KeepTogetherAndRepeatHeightTooLarge");
             }
         }
         
         public static string ExceptionPDFKeepTogetherAndRepeatWidthTooLarge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_KeepTogetherAndRepeatWidthTooLarge");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_KeepTogetherAndRepeatWidthTooLarge");
             }
         }
         
         public static string ExceptionPDFKeepTogetherHeightTooLarge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_KeepTogetherHeightTooLarge");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_KeepTogetherHeightTooLarge");
             }
         }
         
         public static string ExceptionPDFKeepTogetherWidthTooLarge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_KeepTogetherWidthTooLarge");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_KeepTogetherWidthTooLarge");
             }
         }
         
         public static string ExceptionPDFNoContentToPrint2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_NoContentToPrint");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_NoContentToPrint");
             }
         }
         
         public static string ExceptionPDFRepeatHeightTooLarge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_RepeatHeightTooLarge");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_RepeatHeightTooLarge");
             }
         }
         
         public static string ExceptionPDFRepeatWidthTooLarge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_RepeatWidthTooLarge");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_RepeatWidthTooLarge");
             }
         }
         
         public static string ExceptionPDFSetFontsFolderPath2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_SetFontsFolderPath");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_SetFontsFolderPath");
             }
         }
         
         public static string ExceptionPDFTitleAndTailColumnsWidthTooLarge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_TitleAndTailColumnsWidthTooLarge");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_TitleAndTailColumnsWidthTooLarge");
             }
         }
         
         public static string ExceptionPDFTitleAndTailRowsHeightTooLarge2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_PDF_TitleAndTailRowsHeightTooLarge");
+                return ResourceStrings.resourceLookup.GetString("Exception_PDF_TitleAndTailRowsHeightTooLarge");
             }
         }
         
         public static string ExceptionPivotAxisForbidden2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_AxisForbidden");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_AxisForbidden");
             }
         }
         
         public static string ExceptionPivotCannotClear2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_CannotClear");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_CannotClear");
             }
         }
         
         public static string ExceptionPivotDataOnly2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_DataOnly");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_DataOnly");
             }
         }
         
         public static string ExceptionPivotInvalidPivotItemPosition2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_InvalidPivotItemPosition");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_InvalidPivotItemPosition");
             }
         }
         
         public static string ExceptionPivotInvalidRangeWhenAdd2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_InvalidRangeWhenAdd");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_InvalidRangeWhenAdd");
             }
         }
         
         public static string ExceptionPivotGroupFieldNotGrouped2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_FieldNotGrouped");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_FieldNotGrouped");
             }
         }
         
         public static string ExceptionPivotGroupOnlySourceField2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_OnlySourceField");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_OnlySourceField");
             }
         }
         
         public static string ExceptionPivotGroupCalculatedFieldNotSupported2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_CalculatedFieldNotSupported");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_CalculatedFieldNotSupported");
             }
         }
         
         public static string ExceptionPivotGroupFieldWithCalculatedItemsNotSupported2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_FieldWithCalculatedItemsNotSupported");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_FieldWithCalculatedItemsNotSupported");
             }
         }
         
         public static string ExceptionPivotGroupFieldMissingInCache2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_FieldMissingInCache");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_FieldMissingInCache");
             }
         }
         
         public static string ExceptionPivotGroupFieldAlreadyGrouped2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_FieldAlreadyGrouped");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_FieldAlreadyGrouped");
             }
         }
         
         public static string ExceptionPivotGroupDateStartMustBeLessThanEnd2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_DateStartMustBeLessThanEnd");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_DateStartMustBeLessThanEnd");
             }
         }
         
         public static string ExceptionPivotGroupDayIntervalMustBeGreaterThanZero2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_DayIntervalMustBeGreaterThanZero");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_DayIntervalMustBeGreaterThanZero");
             }
         }
         
         public static string ExceptionPivotGroupDayIntervalMustBeWholeNumber2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_DayIntervalMustBeWholeNumber");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_DayIntervalMustBeWholeNumber");
             }
         }
         
         public static string ExceptionPivotGroupNumericRangeMustBeFinite2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_NumericRangeMustBeFinite");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_NumericRangeMustBeFinite");
             }
         }
         
         public static string ExceptionPivotGroupNumericIntervalMustBeGreaterThanZero2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_NumericIntervalMustBeGreaterThanZero");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_NumericIntervalMustBeGreaterThanZero");
             }
         }
         
         public static string ExceptionPivotGroupNumericStartMustBeLessThanEnd2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_NumericStartMustBeLessThanEnd");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_NumericStartMustBeLessThanEnd");
             }
         }
         
         public static string ExceptionPivotGroupDiscreteMappingItemCountMismatch2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_DiscreteMappingItemCountMismatch");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_DiscreteMappingItemCountMismatch");
             }
         }
         
         public static string ExceptionPivotGroupSelectedItemsAlreadyGrouped2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_SelectedItemsAlreadyGrouped");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_SelectedItemsAlreadyGrouped");
             }
         }
         
         public static string ExceptionPivotGroupAtLeastOnePivotItemRequired2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_AtLeastOnePivotItemRequired");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_AtLeastOnePivotItemRequired");
             }
         }
         
         public static string ExceptionPivotGroupOnlyDateField2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_OnlyDateField");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_OnlyDateField");
             }
         }
         
         public static string ExceptionPivotGroupDateFieldMustBeDateOnly2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_DateFieldMustBeDateOnly");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_DateFieldMustBeDateOnly");
             }
         }
         
         public static string ExceptionPivotGroupOnlyNumericField2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_OnlyNumericField");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_OnlyNumericField");
             }
         }
         
         public static string ExceptionPivotGroupNumericFieldMustBeNumericOnly2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_NumericFieldMustBeNumericOnly");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_NumericFieldMustBeNumericOnly");
             }
         }
         
         public static string ExceptionPivotGroupDiscreteItemNotFound2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_DiscreteItemNotFound");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_DiscreteItemNotFound");
             }
         }
         
         public static string ExceptionPivotGroupAtLeastOneDateUnitRequired2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_AtLeastOneDateUnitRequired");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_AtLeastOneDateUnitRequired");
             }
         }
         
         public static string ExceptionPivotGroupIntervalCreatesTooManyPivotItems2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_IntervalCreatesTooManyPivotItems");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_IntervalCreatesTooManyPivotItems");
             }
         }
         
         public static string ExceptionPivotGroupStartDateRequiredWhenAutoStartFalse2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_StartDateRequiredWhenAutoStartFalse");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_StartDateRequiredWhenAutoStartFalse");
             }
         }
         
         public static string ExceptionPivotGroupEndDateRequiredWhenAutoEndFalse2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_EndDateRequiredWhenAutoEndFalse");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_EndDateRequiredWhenAutoEndFalse");
             }
         }
         
         public static string ExceptionPivotGroupStartNumberRequiredWhenAutoStartFalse2 {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_StartNumberRequiredWhenAutoStartFalse");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_StartNumberRequiredWhenAutoStartFalse");
             }
         }
         
         public static string ExceptionPivotGroupEndNumberRequiredWhenAutoEndFalse {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_Group_EndNumberRequiredWhenAutoEndFalse");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_Group_EndNumberRequiredWhenAutoEndFalse");
             }
         }
         
         public static string ExceptionPivotSourceSheetNotFound {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_SourceSheet_NotFound");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_SourceSheet_NotFound");
             }
         }
         
         public static string ExceptionPivotInvalidSource {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_InvalidSource");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_InvalidSource");
             }
         }
         
         public static string ExceptionPivotNonDataOnly {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_NonDataOnly");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_NonDataOnly");
             }
         }
         
         public static string ExceptionPivotNullFieldName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_NullFieldName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_NullFieldName");
             }
         }
         
         public static string ExceptionPivotPageOnly {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_PageOnly");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_PageOnly");
             }
         }
         
         public static string ExceptionPivotRefreshIsDisabled {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_RefreshIsDisabled");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_RefreshIsDisabled");
             }
         }
         
         public static string ExceptionPivotStyleNotAvailable {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_StyleNotAvailable");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_StyleNotAvailable");
             }
         }
         
         public static string ExceptionPivotSubtotalLocationInvalidArg {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_SubtotalLocationInvalidArg");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_SubtotalLocationInvalidArg");
             }
         }
         
         public static string ExceptionPrinterInvalidValue {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Printer_InvalidValue");
+                return ResourceStrings.resourceLookup.GetString("Exception_Printer_InvalidValue");
             }
         }
         
         public static string ExceptionRangeEmpty {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Range_Empty");
+                return ResourceStrings.resourceLookup.GetString("Exception_Range_Empty");
             }
         }
         
         public static string ExceptionRangeInvalid {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Range_Invalid");
+                return ResourceStrings.resourceLookup.GetString("Exception_Range_Invalid");
             }
         }
         
         public static string ExceptionRangeMultiSelection {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Range_MultiSelection");
+                return ResourceStrings.resourceLookup.GetString("Exception_Range_MultiSelection");
             }
         }
         
         public static string ExceptionRangeNumberFormatInvalid {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Range_NumberFormatInvalid");
+                return ResourceStrings.resourceLookup.GetString("Exception_Range_NumberFormatInvalid");
             }
         }
         
         public static string ExceptionRangeSingleRowOrColumn {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Range_SingleRowOrColumn");
+                return ResourceStrings.resourceLookup.GetString("Exception_Range_SingleRowOrColumn");
             }
         }
         
         public static string ExceptionRangeJsonMultiRects {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_RangeJson_Multi_Rects");
+                return ResourceStrings.resourceLookup.GetString("Exception_RangeJson_Multi_Rects");
             }
         }
         
         public static string ExceptionReferenceHasError {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ReferenceHasError");
+                return ResourceStrings.resourceLookup.GetString("Exception_ReferenceHasError");
             }
         }
         
         public static string ExceptionReferenceNoColumn {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ReferenceNoColumn");
+                return ResourceStrings.resourceLookup.GetString("Exception_ReferenceNoColumn");
             }
         }
         
         public static string ExceptionReferenceNoRow {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ReferenceNoRow");
+                return ResourceStrings.resourceLookup.GetString("Exception_ReferenceNoRow");
             }
         }
         
         public static string ExceptionResizeTableNotAlign {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ResizeTable_NotAlign");
+                return ResourceStrings.resourceLookup.GetString("Exception_ResizeTable_NotAlign");
             }
         }
         
         public static string ExceptionResizeTableNotIntersect {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ResizeTable_NotIntersect");
+                return ResourceStrings.resourceLookup.GetString("Exception_ResizeTable_NotIntersect");
             }
         }
         
         public static string ExceptionSelectedItemNotFound {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SelectedItem_NotFound");
+                return ResourceStrings.resourceLookup.GetString("Exception_SelectedItem_NotFound");
             }
         }
         
         public static string ExceptionSequenceEmpty {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SequenceEmpty");
+                return ResourceStrings.resourceLookup.GetString("Exception_SequenceEmpty");
             }
         }
         
         public static string ExceptionShapeGetGroupItem {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Shape_GetGroupItem");
+                return ResourceStrings.resourceLookup.GetString("Exception_Shape_GetGroupItem");
             }
         }
         
         public static string ExceptionShapeInvalidConnectionSite {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Shape_InvalidConnectionSite");
+                return ResourceStrings.resourceLookup.GetString("Exception_Shape_InvalidConnectionSite");
             }
         }
         
         public static string ExceptionShapeSize {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Shape_Size");
+                return ResourceStrings.resourceLookup.GetString("Exception_Shape_Size");
             }
         }
         
         public static string ExceptionShapeRangeRequireMoreThan1Item {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ShapeRange_RequireMoreThan1Item");
+                return ResourceStrings.resourceLookup.GetString("Exception_ShapeRange_RequireMoreThan1Item");
             }
         }
         
         public static string ExceptionShapeRangeRequireMoreThan2Items {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ShapeRange_RequireMoreThan2Items");
+                return ResourceStrings.resourceLookup.GetString("Exception_ShapeRange_RequireMoreThan2Items");
             }
         }
         
         public static string ExceptionSheetNotFoundInTargetWorkbook {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SheetNotFoundInTargetWorkbook");
+                return ResourceStrings.resourceLookup.GetString("Exception_SheetNotFoundInTargetWorkbook");
             }
         }
         
         public static string ExceptionShellFindAfterOutOfRange {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Shell_FindAfterOutOfRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_Shell_FindAfterOutOfRange");
             }
         }
         
         public static string ExceptionShellRangeShouldBeCell {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Shell_RangeShouldBeCell");
+                return ResourceStrings.resourceLookup.GetString("Exception_Shell_RangeShouldBeCell");
             }
         }
         
         public static string ExceptionShellWildcardNotSupported {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Shell_WildcardNotSupported");
+                return ResourceStrings.resourceLookup.GetString("Exception_Shell_WildcardNotSupported");
             }
         }
         
         public static string ExceptionShowDetail {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ShowDetail");
+                return ResourceStrings.resourceLookup.GetString("Exception_ShowDetail");
             }
         }
         
         public static string ExceptionSignatureLineCountersignNotSignedFile {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SignatureLine_CountersignNotSignedFile");
+                return ResourceStrings.resourceLookup.GetString("Exception_SignatureLine_CountersignNotSignedFile");
             }
         }
         
         public static string ExceptionSignatureLineInternalError {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SignatureLine_InternalError");
+                return ResourceStrings.resourceLookup.GetString("Exception_SignatureLine_InternalError");
             }
         }
         
         public static string ExceptionSignatureLineMissingSigOnVisibleSigLine {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SignatureLine_MissingSigOnVisibleSigLine");
+                return ResourceStrings.resourceLookup.GetString("Exception_SignatureLine_MissingSigOnVisibleSigLine");
             }
         }
         
         public static string ExceptionSignatureLineSigImageOnInvisibleSigLine {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SignatureLine_SigImageOnInvisibleSigLine");
+                return ResourceStrings.resourceLookup.GetString("Exception_SignatureLine_SigImageOnInvisibleSigLine");
             }
         }
         
         public static string ExceptionSignatureLineSigTextOnInvisibleSigLine {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SignatureLine_SigTextOnInvisibleSigLine");
+                return ResourceStrings.resourceLookup.GetString("Exception_SignatureLine_SigTextOnInvisibleSigLine");
             }
         }
         
         public static string ExceptionSlicerDulicateName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_DulicateName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_DulicateName");
             }
         }
         
         public static string ExceptionSlicerDuplicateNameCache {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_DuplicateName_Cache");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_DuplicateName_Cache");
             }
         }
         
         public static string ExceptionSlicerInvalidCache {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_InvalidCache");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_InvalidCache");
             }
         }
         
         public static string ExceptionSlicerInvalidName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_InvalidName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_InvalidName");
             }
         }
         
         public static string ExceptionSlicerInvalidSize {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_InvalidSize");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_InvalidSize");
             }
         }
         
         public static string ExceptionSlicerInvalidSource {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_InvalidSource");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_InvalidSource");
             }
         }
         
         public static string ExceptionSlicerNoWorksheet {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_NoWorksheet");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_NoWorksheet");
             }
         }
         
         public static string ExceptionSlicerNullSource {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_NullSource");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_NullSource");
             }
         }
         
         public static string ExceptionSlicerNullSourceName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_NullSourceName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_NullSourceName");
             }
         }
         
         public static string ExceptionSlicerPivotFieldMissing {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_PivotFieldMissing");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_PivotFieldMissing");
             }
         }
         
         public static string ExceptionSlicerSourceNameMissing {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_SourceNameMissing");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_SourceNameMissing");
             }
         }
         
         public static string ExceptionSlicerStyleNotAvailable {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_StyleNotAvailable");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_StyleNotAvailable");
             }
         }
         
         public static string ExceptionSlicerTableColumnMissing {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_TableColumnMissing");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_TableColumnMissing");
             }
         }
         
         public static string ExceptionSparklineInvalidLocalRange {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Sparkline_InvalidLocalRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_Sparkline_InvalidLocalRange");
             }
         }
         
         public static string ExceptionStyleApplyNameStyle {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Style_ApplyNameStyle");
+                return ResourceStrings.resourceLookup.GetString("Exception_Style_ApplyNameStyle");
             }
         }
         
         public static string ExceptionStyleCannotRemove {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Style_CannotRemove");
+                return ResourceStrings.resourceLookup.GetString("Exception_Style_CannotRemove");
             }
         }
         
         public static string ExceptionStyleInvalidFormat {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Style_InvalidFormat");
+                return ResourceStrings.resourceLookup.GetString("Exception_Style_InvalidFormat");
             }
         }
         
         public static string ExceptionSyntaxErrorFormula {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_SyntaxErrorFormula");
+                return ResourceStrings.resourceLookup.GetString("Exception_SyntaxErrorFormula");
             }
         }
         
         public static string ExceptionTableAdd {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_Add");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_Add");
             }
         }
         
         public static string ExceptionTableChangeRange {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_ChangeRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_ChangeRange");
             }
         }
         
         public static string ExceptionTableDeleteRow {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_DeleteRow");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_DeleteRow");
             }
         }
         
         public static string ExceptionTableDeleteStyle {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_DeleteStyle");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_DeleteStyle");
             }
         }
         
         public static string ExceptionTableInvalidStyleName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_InvalidStyleName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_InvalidStyleName");
             }
         }
         
         public static string ExceptionSlicerInvalidStyleName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Slicer_InvalidStyleName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Slicer_InvalidStyleName");
             }
         }
         
         public static string ExceptionPivotInvalidStyleName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Pivot_InvalidStyleName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Pivot_InvalidStyleName");
             }
         }
         
         public static string ExceptionTableRemoveBuildinStyle {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_RemoveBuildinStyle");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_RemoveBuildinStyle");
             }
         }
         
         public static string ExceptionTableShowHeaderOutOfRange {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_ShowHeader_OutOfRange");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_ShowHeader_OutOfRange");
             }
         }
         
         public static string ExceptionTableTableStyleNameIsNull {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_TableStyleNameIsNull");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_TableStyleNameIsNull");
             }
         }
         
         public static string ExceptionTableWrongColumn {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_WrongColumn");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_WrongColumn");
             }
         }
         
         public static string ExceptionTableWrongStyleName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Table_WrongStyleName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Table_WrongStyleName");
             }
         }
         
         public static string ExceptionThemeInvalidName {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Theme_InvalidName");
+                return ResourceStrings.resourceLookup.GetString("Exception_Theme_InvalidName");
             }
         }
         
         public static string ExceptionUnsupportedImageType {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_Unsupported_ImageType");
+                return ResourceStrings.resourceLookup.GetString("Exception_Unsupported_ImageType");
             }
         }
         
         public static string ExceptionValueInfinite {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ValueInfinite");
+                return ResourceStrings.resourceLookup.GetString("Exception_ValueInfinite");
             }
         }
         
         public static string ExceptionValueNaN {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_ValueNaN");
+                return ResourceStrings.resourceLookup.GetString("Exception_ValueNaN");
             }
         }
         
         public static string ExceptionVerticalPageBreaksLimits {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_VerticalPageBreaks_Limits");
+                return ResourceStrings.resourceLookup.GetString("Exception_VerticalPageBreaks_Limits");
             }
         }
         
         public static string ExceptionWorksheetCollectionTooSmall {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_WorksheetCollectionTooSmall");
+                return ResourceStrings.resourceLookup.GetString("Exception_WorksheetCollectionTooSmall");
             }
         }
         
         public static string ExceptionWorksheetNotExists {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_WorksheetNotExists");
+                return ResourceStrings.resourceLookup.GetString("Exception_WorksheetNotExists");
             }
         }
         
         public static string ExceptionWorksheetNotFound {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_WorksheetNotFound");
+                return ResourceStrings.resourceLookup.GetString("Exception_WorksheetNotFound");
             }
         }
         
         public static string ExceptionWritePasswordTooLong {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_WritePassword_TooLong");
+                return ResourceStrings.resourceLookup.GetString("Exception_WritePassword_TooLong");
             }
         }
         
         public static string ExceptionWriteReservedByInvalid {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_WriteReservedBy_Invalid");
+                return ResourceStrings.resourceLookup.GetString("Exception_WriteReservedBy_Invalid");
             }
         }
         
         public static string ExceptionWrongTypeCFFromJson {
             get {
-                return ResourceStrings.resourceLookup.b("Exception_WrongType_CF_FromJson");
+                return ResourceStrings.resourceLookup.GetString("Exception_WrongType_CF_FromJson");
             }
         }
         
         public static string ImageWatermarkEvaluationLicense2 {
             get {
-                return ResourceStrings.resourceLookup.b("ImageWatermark_EvaluationLicense");
+                return ResourceStrings.resourceLookup.GetString("ImageWatermark_EvaluationLicense");
             }
         }
         
         public static string ImageWatermarkEvaluationLicenseExpired2 {
             get {
-                return ResourceStrings.resourceLookup.b("ImageWatermark_EvaluationLicenseExpired");
+                return ResourceStrings.resourceLookup.GetString("ImageWatermark_EvaluationLicenseExpired");
             }
         }
         
         public static string ImageWatermarkNoLicense2 {
             get {
-                return ResourceStrings.resourceLookup.b("ImageWatermark_NoLicense");
+                return ResourceStrings.resourceLookup.GetString("ImageWatermark_NoLicense");
             }
         }
         
         public static string ImageWatermarkProductLicenseExpired2 {
             get {
-                return ResourceStrings.resourceLookup.b("ImageWatermark_ProductLicenseExpired");
+                return ResourceStrings.resourceLookup.GetString("ImageWatermark_ProductLicenseExpired");
             }
         }
         
         public static string LicenseNoLicenseOpenSaveCountError2 {
             get {
-                return ResourceStrings.resourceLookup.b("License_NoLicenseOpenSaveCountError");
+                return ResourceStrings.resourceLookup.GetString("License_NoLicenseOpenSaveCountError");
             }
         }
         
         public static string OutlineGrandTotalAverage2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_Average");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_Average");
             }
         }
         
         public static string OutlineGrandTotalCount2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_Count");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_Count");
             }
         }
         
         public static string OutlineGrandTotalCountNums2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_CountNums");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_CountNums");
             }
         }
         
         public static string OutlineGrandTotalMax2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_Max");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_Max");
             }
         }
         
         public static string OutlineGrandTotalMin2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_Min");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_Min");
             }
         }
         
         public static string OutlineGrandTotalProduct2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_Product");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_Product");
             }
         }
         
         public static string OutlineGrandTotalStdDev2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_StdDev");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_StdDev");
             }
         }
         
         public static string OutlineGrandTotalStdDevp2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_StdDevp");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_StdDevp");
             }
         }
         
         public static string OutlineGrandTotalSum2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_Sum");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_Sum");
             }
         }
         
         public static string OutlineGrandTotalVar2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_Var");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_Var");
             }
         }
         
         public static string OutlineGrandTotalVarp2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_GrandTotal_Varp");
+                return ResourceStrings.resourceLookup.GetString("Outline_GrandTotal_Varp");
             }
         }
         
         public static string OutlineSubtotalAverage2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_Average");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_Average");
             }
         }
         
         public static string OutlineSubtotalCount2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_Count");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_Count");
             }
         }
         
         public static string OutlineSubtotalCountNums2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_CountNums");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_CountNums");
             }
         }
         
         public static string OutlineSubtotalMax2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_Max");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_Max");
             }
         }
         
         public static string OutlineSubtotalMin2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_Min");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_Min");
             }
         }
         
         public static string OutlineSubtotalProduct2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_Product");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_Product");
             }
         }
         
         public static string OutlineSubtotalStdDev2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_StdDev");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_StdDev");
             }
         }
         
         public static string OutlineSubtotalStdDevp2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_StdDevp");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_StdDevp");
             }
         }
         
         public static string OutlineSubtotalSum2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_Sum");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_Sum");
             }
         }
         
         public static string OutlineSubtotalVar2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_Var");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_Var");
             }
         }
         
         public static string OutlineSubtotalVarp2 {
             get {
-                return ResourceStrings.resourceLookup.b("Outline_Subtotal_Varp");
+                return ResourceStrings.resourceLookup.GetString("Outline_Subtotal_Varp");
             }
         }
         
         public static string PDFWatermarkEvaluationLicense {
             get {
-                return ResourceStrings.resourceLookup.b("PDFWatermark_EvaluationLicense");
+                return ResourceStrings.resourceLookup.GetString("PDFWatermark_EvaluationLicense");
             }
         }
         
         public static string PDFWatermarkEvaluationLicenseExpired {
             get {
-                return ResourceStrings.resourceLookup.b("PDFWatermark_EvaluationLicenseExpired");
+                return ResourceStrings.resourceLookup.GetString("PDFWatermark_EvaluationLicenseExpired");
             }
         }
         
         public static string PDFWatermarkNoLicense {
             get {
-                return ResourceStrings.resourceLookup.b("PDFWatermark_NoLicense");
+                return ResourceStrings.resourceLookup.GetString("PDFWatermark_NoLicense");
             }
         }
         
         public static string PDFWatermarkProductLicenseExpired {
             get {
-                return ResourceStrings.resourceLookup.b("PDFWatermark_ProductLicenseExpired");
+                return ResourceStrings.resourceLookup.GetString("PDFWatermark_ProductLicenseExpired");
             }
         }
         
         public static string PivotBlank2 {
             get {
-                return ResourceStrings.resourceLookup.b("Pivot_Blank");
+                return ResourceStrings.resourceLookup.GetString("Pivot_Blank");
             }
         }
         
         public static string PivotCircularReference2 {
             get {
-                return ResourceStrings.resourceLookup.b("Pivot_CircularReference");
+                return ResourceStrings.resourceLookup.GetString("Pivot_CircularReference");
             }
         }
         
         public static string PivotColumnLabels2 {
             get {
-                return ResourceStrings.resourceLookup.b("Pivot_ColumnLabels");
+                return ResourceStrings.resourceLookup.GetString("Pivot_ColumnLabels");
             }
         }
         
         public static string PivotDateGroupDayFormat2 {
             get {
-                return ResourceStrings.resourceLookup.b("Pivot_DateGroup_DayFormat");
+                return ResourceStrings.resourceLookup.GetString("Pivot_DateGroup_DayFormat");
             }
         }
         
         public static string PivotDateGroupHourFormat2 {
             get {
-                return ResourceStrings.resourceLookup.b("Pivot_DateGroup_HourFormat");
+                return ResourceStrings.resourceLookup.GetString("Pivot_DateGroup_HourFormat");
             }
         }
         
         public static string PivotDateGroupMonthFormat2 {
             get {
-                return ResourceStrings.resourceLookup.b("Pivot_DateGroup_MonthFormat");
+                return ResourceStrings.resourceLookup.GetString("Pivot_DateGroup_MonthFormat");
             }
         }
         
         public static string PivotDateGroupQuarterFormat2 {
             get {
-                return ResourceStrings.resourceLookup.b("Pivot_DateGroup_QuarterFormat");
+                return ResourceStrings.resourceLookup.GetString("Pivot_DateGroup_QuarterFormat");
             }
         }
     }

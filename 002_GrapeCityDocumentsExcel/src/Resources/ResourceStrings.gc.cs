@@ -483,7 +483,7 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// GetLocalizedString.
         /// </summary>
         public static string CannotInsertCell(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("CannotInsertCell", culture);
+            return resourceLookup.GetString("CannotInsertCell", culture);
         }
         
         /// <summary>
@@ -491,19 +491,19 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// its own key.
         /// </summary>
         public static string CalculatedItemGroupedField(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("CalculatedItem_GroupedField", culture);
+            return resourceLookup.GetString("CalculatedItem_GroupedField", culture);
         }
         
         public static string CalculatedItemInvalidItemName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("CalculatedItem_InvalidItemName", culture);
+            return resourceLookup.GetString("CalculatedItem_InvalidItemName", culture);
         }
         
         public static string CalculatedItemOtherField(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("CalculatedItem_OtherField", culture);
+            return resourceLookup.GetString("CalculatedItem_OtherField", culture);
         }
         
         public static string CurrentRangeAndRange2MustInSameSheet(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("CurrentRangeAndRange2MustInSameSheet", culture);
+            return resourceLookup.GetString("CurrentRangeAndRange2MustInSameSheet", culture);
         }
         
         /// <summary>
@@ -511,126 +511,126 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// key string affects only that method's text.
         /// </summary>
         public static string ExceptionArrayEmpty(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ArrayEmpty", culture);
+            return resourceLookup.GetString("Exception_ArrayEmpty", culture);
         }
         
         public static string ExceptionAxisNotEntireLine(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Axis_NotEntireLine", culture);
+            return resourceLookup.GetString("Exception_Axis_NotEntireLine", culture);
         }
         
         public static string ExceptionBindingFailurePrefix(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_BindingFailure_Prefix", culture);
+            return resourceLookup.GetString("Exception_BindingFailure_Prefix", culture);
         }
         
         public static string ExceptionCalcItemExist(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_CalcItemExist", culture);
+            return resourceLookup.GetString("Exception_CalcItemExist", culture);
         }
         
         public static string ExceptionCalculatedFieldOrientation(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_CalculatedFieldOrientation", culture);
+            return resourceLookup.GetString("Exception_CalculatedFieldOrientation", culture);
         }
         
         public static string ExceptionChartDataTableNotSupportedChartType(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ChartDataTable_NotSupportedChartType", culture);
+            return resourceLookup.GetString("Exception_ChartDataTable_NotSupportedChartType", culture);
         }
         
         public static string ExceptionChartDataTypeHasDataTableIsFalse(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ChartDataType_HasDataTableIsFalse", culture);
+            return resourceLookup.GetString("Exception_ChartDataType_HasDataTableIsFalse", culture);
         }
         
         public static string ExceptionChartSheetHasNoChart(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ChartSheet_HasNoChart", culture);
+            return resourceLookup.GetString("Exception_ChartSheet_HasNoChart", culture);
         }
         
         public static string ExceptionCommentAddFail(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Comment_AddFail", culture);
+            return resourceLookup.GetString("Exception_Comment_AddFail", culture);
         }
         
         public static string ExceptionCommentThreadedAlreadyExistWhenAdding(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_CommentThreaded_AlreadyExistWhenAdding", culture);
+            return resourceLookup.GetString("Exception_CommentThreaded_AlreadyExistWhenAdding", culture);
         }
         
         public static string ExceptionCommentThreadedModifyWhenResolved(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_CommentThreaded_ModifyWhenResolved", culture);
+            return resourceLookup.GetString("Exception_CommentThreaded_ModifyWhenResolved", culture);
         }
         
         public static string ExceptionConditionalFormatNoOperator(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ConditionalFormat_NoOperator", culture);
+            return resourceLookup.GetString("Exception_ConditionalFormat_NoOperator", culture);
         }
         
         public static string ExceptionCopySheetError(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_CopySheetError", culture);
+            return resourceLookup.GetString("Exception_CopySheetError", culture);
         }
         
         public static string ExceptionCoreInvalidDateTime(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Core_InvalidDateTime", culture);
+            return resourceLookup.GetString("Exception_Core_InvalidDateTime", culture);
         }
         
         public static string ExceptionCoreInvalidDefaultValue(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Core_InvalidDefaultValue", culture);
+            return resourceLookup.GetString("Exception_Core_InvalidDefaultValue", culture);
         }
         
         public static string ExceptionCoreKeyExist(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Core_KeyExist", culture);
+            return resourceLookup.GetString("Exception_Core_KeyExist", culture);
         }
         
         public static string ExceptionCriteria1Invalid(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Criteria1_Invalid", culture);
+            return resourceLookup.GetString("Exception_Criteria1_Invalid", culture);
         }
         
         public static string ExceptionCustomViewInvalidOperation(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_CustomView_InvalidOperation", culture);
+            return resourceLookup.GetString("Exception_CustomView_InvalidOperation", culture);
         }
         
         public static string ExceptionDataArrayFormulaWithMergeCell(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Data_ArrayFormulaWithMergeCell", culture);
+            return resourceLookup.GetString("Exception_Data_ArrayFormulaWithMergeCell", culture);
         }
         
         public static string ExceptionDataCanNotCharacters(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Data_CanNotCharacters", culture);
+            return resourceLookup.GetString("Exception_Data_CanNotCharacters", culture);
         }
         
         /// <summary>
         /// A method name that differs from its key in form still reads the key as written.
         /// </summary>
         public static string ExceptionDataCanNotOperateOnMultipleRuns2(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Data_CanNotOperateOnMultipleRuns", culture);
+            return resourceLookup.GetString("Exception_Data_CanNotOperateOnMultipleRuns", culture);
         }
         
         public static string ExceptionDataPartOfArrayIsChanged(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Data_PartOfArrayIsChanged", culture);
+            return resourceLookup.GetString("Exception_Data_PartOfArrayIsChanged", culture);
         }
         
         public static string ExceptionDataValidationNoFormula(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Data_Validation_No_Formula", culture);
+            return resourceLookup.GetString("Exception_Data_Validation_No_Formula", culture);
         }
         
         public static string ExceptionDataWrongRankOfArray(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Data_WrongRankOfArray", culture);
+            return resourceLookup.GetString("Exception_Data_WrongRankOfArray", culture);
         }
         
         public static string ExceptionDataValidationAlreadHasValidation(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_DataValidation_AlreadHasValidation", culture);
+            return resourceLookup.GetString("Exception_DataValidation_AlreadHasValidation", culture);
         }
         
         public static string ExceptionDataValidationHasNoValidationCell(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_DataValidation_HasNoValidationCell", culture);
+            return resourceLookup.GetString("Exception_DataValidation_HasNoValidationCell", culture);
         }
         
         public static string ExceptionDataValidationMultipleValidation(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_DataValidation_MultipleValidation", culture);
+            return resourceLookup.GetString("Exception_DataValidation_MultipleValidation", culture);
         }
         
         public static string ExceptionDataValidationNoValidation(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_DataValidation_NoValidation", culture);
+            return resourceLookup.GetString("Exception_DataValidation_NoValidation", culture);
         }
         
         public static string ExceptionDefinedNameTableName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_DefinedName_TableName", culture);
+            return resourceLookup.GetString("Exception_DefinedName_TableName", culture);
         }
         
         public static string ExceptionDocumentPropertyDulicateName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_DocumentProperty_DulicateName", culture);
+            return resourceLookup.GetString("Exception_DocumentProperty_DulicateName", culture);
         }
         
         /// <summary>
@@ -638,115 +638,115 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// looked up for the culture given on that call, with no state kept between calls.
         /// </summary>
         public static string ExceptionDrawingCanNotSetChartTypeForStockChart(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_CanNotSetChartTypeForStockChart", culture);
+            return resourceLookup.GetString("Exception_Drawing_CanNotSetChartTypeForStockChart", culture);
         }
         
         public static string ExceptionDrawingChange3DOfAxisGroup(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_Change3DOfAxisGroup", culture);
+            return resourceLookup.GetString("Exception_Drawing_Change3DOfAxisGroup", culture);
         }
         
         public static string ExceptionDrawingChange3DOfSeries(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_Change3DOfSeries", culture);
+            return resourceLookup.GetString("Exception_Drawing_Change3DOfSeries", culture);
         }
         
         public static string ExceptionDrawingCombo(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_Combo", culture);
+            return resourceLookup.GetString("Exception_Drawing_Combo", culture);
         }
         
         public static string ExceptionDrawingEmptyArray(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_EmptyArray", culture);
+            return resourceLookup.GetString("Exception_Drawing_EmptyArray", culture);
         }
         
         public static string ExceptionDrawingEnsureAxisCategoryType(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_EnsureAxisCategoryType", culture);
+            return resourceLookup.GetString("Exception_Drawing_EnsureAxisCategoryType", culture);
         }
         
         public static string ExceptionDrawingEnsureAxisType(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_EnsureAxisType", culture);
+            return resourceLookup.GetString("Exception_Drawing_EnsureAxisType", culture);
         }
         
         public static string ExceptionDrawingEnsureNotAxisCategoryType(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_EnsureNotAxisCategoryType", culture);
+            return resourceLookup.GetString("Exception_Drawing_EnsureNotAxisCategoryType", culture);
         }
         
         public static string ExceptionDrawingEnsureNotAxisType(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_EnsureNotAxisType", culture);
+            return resourceLookup.GetString("Exception_Drawing_EnsureNotAxisType", culture);
         }
         
         public static string ExceptionDrawingInvalidArrayElement(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_InvalidArrayElement", culture);
+            return resourceLookup.GetString("Exception_Drawing_InvalidArrayElement", culture);
         }
         
         public static string ExceptionDrawingInvalidChartType(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_InvalidChartType", culture);
+            return resourceLookup.GetString("Exception_Drawing_InvalidChartType", culture);
         }
         
         public static string ExceptionDrawingInvalidPosition(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_InvalidPosition", culture);
+            return resourceLookup.GetString("Exception_Drawing_InvalidPosition", culture);
         }
         
         public static string ExceptionDrawingInvalidReference(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_InvalidReference", culture);
+            return resourceLookup.GetString("Exception_Drawing_InvalidReference", culture);
         }
         
         public static string ExceptionDrawingInvalidValue(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_InvalidValue", culture);
+            return resourceLookup.GetString("Exception_Drawing_InvalidValue", culture);
         }
         
         public static string ExceptionDrawingLogBase(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_LogBase", culture);
+            return resourceLookup.GetString("Exception_Drawing_LogBase", culture);
         }
         
         public static string ExceptionDrawingNonUnionFormula(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_NonUnionFormula", culture);
+            return resourceLookup.GetString("Exception_Drawing_NonUnionFormula", culture);
         }
         
         public static string ExceptionDrawingNoRange(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_NoRange", culture);
+            return resourceLookup.GetString("Exception_Drawing_NoRange", culture);
         }
         
         public static string ExceptionDrawingNoReferenceNode(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_NoReferenceNode", culture);
+            return resourceLookup.GetString("Exception_Drawing_NoReferenceNode", culture);
         }
         
         public static string ExceptionDrawingNoSingleRange(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_NoSingleRange", culture);
+            return resourceLookup.GetString("Exception_Drawing_NoSingleRange", culture);
         }
         
         public static string ExceptionDrawingNotInteger(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_NotInteger", culture);
+            return resourceLookup.GetString("Exception_Drawing_NotInteger", culture);
         }
         
         public static string ExceptionDrawingNotSupportErrorBar(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_NotSupportErrorBar", culture);
+            return resourceLookup.GetString("Exception_Drawing_NotSupportErrorBar", culture);
         }
         
         public static string ExceptionDrawingNotSupportXErrorBar(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_NotSupportXErrorBar", culture);
+            return resourceLookup.GetString("Exception_Drawing_NotSupportXErrorBar", culture);
         }
         
         public static string ExceptionDrawingNotTheSameSheet(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_NotTheSameSheet", culture);
+            return resourceLookup.GetString("Exception_Drawing_NotTheSameSheet", culture);
         }
         
         public static string ExceptionDrawingSameAxis(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_SameAxis", culture);
+            return resourceLookup.GetString("Exception_Drawing_SameAxis", culture);
         }
         
         public static string ExceptionDrawingSeriesName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_SeriesName", culture);
+            return resourceLookup.GetString("Exception_Drawing_SeriesName", culture);
         }
         
         public static string ExceptionDrawingTickLabelSpacing(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Drawing_TickLabelSpacing", culture);
+            return resourceLookup.GetString("Exception_Drawing_TickLabelSpacing", culture);
         }
         
         public static string ExceptionElementNull(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ElementNull", culture);
+            return resourceLookup.GetString("Exception_ElementNull", culture);
         }
         
         public static string ExceptionElementTypeError(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ElementTypeError", culture);
+            return resourceLookup.GetString("Exception_ElementTypeError", culture);
         }
         
         /// <summary>
@@ -754,91 +754,91 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// language for each call on its own.
         /// </summary>
         public static string ExceptionEncryptFail(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Encrypt_Fail", culture);
+            return resourceLookup.GetString("Exception_Encrypt_Fail", culture);
         }
         
         public static string ExceptionEncryptInvalidPassword(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Encrypt_InvalidPassword", culture);
+            return resourceLookup.GetString("Exception_Encrypt_InvalidPassword", culture);
         }
         
         public static string ExceptionEncryptNoPassword(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Encrypt_NoPassword", culture);
+            return resourceLookup.GetString("Exception_Encrypt_NoPassword", culture);
         }
         
         public static string ExceptionErrorMessage(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ErrorMessage", culture);
+            return resourceLookup.GetString("Exception_ErrorMessage", culture);
         }
         
         public static string ExceptionFillWrongPosition(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Fill_WrongPosition", culture);
+            return resourceLookup.GetString("Exception_Fill_WrongPosition", culture);
         }
         
         public static string ExceptionFilterColumnIsOutOfRange(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Filter_ColumnIsOutOfRange", culture);
+            return resourceLookup.GetString("Exception_Filter_ColumnIsOutOfRange", culture);
         }
         
         public static string ExceptionFilterIntersectWithTable(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Filter_IntersectWithTable", culture);
+            return resourceLookup.GetString("Exception_Filter_IntersectWithTable", culture);
         }
         
         public static string ExceptionFilterInvalidTrue(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Filter_InvalidTrue", culture);
+            return resourceLookup.GetString("Exception_Filter_InvalidTrue", culture);
         }
         
         public static string ExceptionFilterNoFilter(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Filter_NoFilter", culture);
+            return resourceLookup.GetString("Exception_Filter_NoFilter", culture);
         }
         
         public static string ExceptionFormatEmptyString(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Format_EmptyString", culture);
+            return resourceLookup.GetString("Exception_Format_EmptyString", culture);
         }
         
         public static string ExceptionFormatInvalidChar(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Format_InvalidChar", culture);
+            return resourceLookup.GetString("Exception_Format_InvalidChar", culture);
         }
         
         public static string ExceptionFormulaCanNotEvaluateFormula(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Formula_CanNotEvaluateFormula", culture);
+            return resourceLookup.GetString("Exception_Formula_CanNotEvaluateFormula", culture);
         }
         
         public static string ExceptionFormulaCanNotGetRange(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Formula_CanNotGetRange", culture);
+            return resourceLookup.GetString("Exception_Formula_CanNotGetRange", culture);
         }
         
         public static string ExceptionFormulaDuplicateName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Formula_DuplicateName", culture);
+            return resourceLookup.GetString("Exception_Formula_DuplicateName", culture);
         }
         
         public static string ExceptionFormulaInvalid(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Formula_Invalid", culture);
+            return resourceLookup.GetString("Exception_Formula_Invalid", culture);
         }
         
         public static string ExceptionFormulaInvalidArrayFormulas(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Formula_InvalidArrayFormulas", culture);
+            return resourceLookup.GetString("Exception_Formula_InvalidArrayFormulas", culture);
         }
         
         public static string ExceptionFormulaInvalidParameters(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Formula_InvalidParameters", culture);
+            return resourceLookup.GetString("Exception_Formula_InvalidParameters", culture);
         }
         
         public static string ExceptionFormulaNameExists(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Formula_NameExists", culture);
+            return resourceLookup.GetString("Exception_Formula_NameExists", culture);
         }
         
         public static string ExceptionHorizontalPageBreaksLimits(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_HorizontalPageBreaks_Limits", culture);
+            return resourceLookup.GetString("Exception_HorizontalPageBreaks_Limits", culture);
         }
         
         public static string ExceptionIdLessThan0(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_IdLessThan0", culture);
+            return resourceLookup.GetString("Exception_IdLessThan0", culture);
         }
         
         public static string ExceptionIndexContainsDuplicates(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_IndexContainsDuplicates", culture);
+            return resourceLookup.GetString("Exception_IndexContainsDuplicates", culture);
         }
         
         public static string ExceptionIndexContainsNullItemAtIndex(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_IndexContainsNullItemAtIndex", culture);
+            return resourceLookup.GetString("Exception_IndexContainsNullItemAtIndex", culture);
         }
         
         /// <summary>
@@ -846,123 +846,123 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// the separators must match the resource entry exactly.
         /// </summary>
         public static string ExceptionInvalidIJsonSerializerSerialize(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Invalid_IJsonSerializer_Serialize", culture);
+            return resourceLookup.GetString("Exception_Invalid_IJsonSerializer_Serialize", culture);
         }
         
         public static string ExceptionInvalidZipFileFormat(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Invalid_Zip_File_Format", culture);
+            return resourceLookup.GetString("Exception_Invalid_Zip_File_Format", culture);
         }
         
         public static string ExceptionInvalidArgument(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidArgument", culture);
+            return resourceLookup.GetString("Exception_InvalidArgument", culture);
         }
         
         public static string ExceptionInvalidArgumentDuplicate(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidArgument_Duplicate", culture);
+            return resourceLookup.GetString("Exception_InvalidArgument_Duplicate", culture);
         }
         
         public static string ExceptionInvalidArgumentDuplicateName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidArgument_DuplicateName", culture);
+            return resourceLookup.GetString("Exception_InvalidArgument_DuplicateName", culture);
         }
         
         public static string ExceptionInvalidCalcError(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidCalcError", culture);
+            return resourceLookup.GetString("Exception_InvalidCalcError", culture);
         }
         
         public static string ExceptionInvalidCastInt(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidCast_Int", culture);
+            return resourceLookup.GetString("Exception_InvalidCast_Int", culture);
         }
         
         public static string ExceptionInvalidCastNumber(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidCast_Number", culture);
+            return resourceLookup.GetString("Exception_InvalidCast_Number", culture);
         }
         
         public static string ExceptionInvalidCellName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidCellName", culture);
+            return resourceLookup.GetString("Exception_InvalidCellName", culture);
         }
         
         public static string ExceptionInvalidChartTypePivotChart(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidChartType_PivotChart", culture);
+            return resourceLookup.GetString("Exception_InvalidChartType_PivotChart", culture);
         }
         
         public static string ExceptionInvalidColumnName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidColumnName", culture);
+            return resourceLookup.GetString("Exception_InvalidColumnName", culture);
         }
         
         public static string ExceptionInvalidForMultipleSelection(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidForMultipleSelection", culture);
+            return resourceLookup.GetString("Exception_InvalidForMultipleSelection", culture);
         }
         
         public static string ExceptionInvalidLinkedPictureFormula(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidLinkedPictureFormula", culture);
+            return resourceLookup.GetString("Exception_InvalidLinkedPictureFormula", culture);
         }
         
         public static string ExceptionInvalidOperation(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidOperation", culture);
+            return resourceLookup.GetString("Exception_InvalidOperation", culture);
         }
         
         public static string ExceptionInvalidOperationSelectionMixed(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidOperation_Selection_Mixed", culture);
+            return resourceLookup.GetString("Exception_InvalidOperation_Selection_Mixed", culture);
         }
         
         public static string ExceptionInvalidOperationSelectionOverlapping(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidOperation_Selection_Overlapping", culture);
+            return resourceLookup.GetString("Exception_InvalidOperation_Selection_Overlapping", culture);
         }
         
         public static string ExceptionInvalidOperationTableDamaged(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidOperation_TableDamaged", culture);
+            return resourceLookup.GetString("Exception_InvalidOperation_TableDamaged", culture);
         }
         
         public static string ExceptionInvalidOperationTableDamagedWhenBinding(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidOperation_TableDamagedWhenBinding", culture);
+            return resourceLookup.GetString("Exception_InvalidOperation_TableDamagedWhenBinding", culture);
         }
         
         public static string ExceptionInvalidPageNumberOrPageCountFunction(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidPageNumberOrPageCountFunction", culture);
+            return resourceLookup.GetString("Exception_InvalidPageNumberOrPageCountFunction", culture);
         }
         
         public static string ExceptionInvalidPasteOperation(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidPasteOperation", culture);
+            return resourceLookup.GetString("Exception_InvalidPasteOperation", culture);
         }
         
         public static string ExceptionInvalidRowName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidRowName", culture);
+            return resourceLookup.GetString("Exception_InvalidRowName", culture);
         }
         
         public static string ExceptionInvalidShapeFormula(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidShapeFormula", culture);
+            return resourceLookup.GetString("Exception_InvalidShapeFormula", culture);
         }
         
         public static string ExceptionInvalidSheetName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidSheetName", culture);
+            return resourceLookup.GetString("Exception_InvalidSheetName", culture);
         }
         
         public static string ExceptionInvalidValue(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_InvalidValue", culture);
+            return resourceLookup.GetString("Exception_InvalidValue", culture);
         }
         
         public static string ExceptionItemMissing(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_ItemMissing", culture);
+            return resourceLookup.GetString("Exception_ItemMissing", culture);
         }
         
         public static string ExceptionJsonInvalidColorString(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Json_InvalidColorString", culture);
+            return resourceLookup.GetString("Exception_Json_InvalidColorString", culture);
         }
         
         public static string ExceptionJsonInvalidImageFormat(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Json_InvalidImageFormat", culture);
+            return resourceLookup.GetString("Exception_Json_InvalidImageFormat", culture);
         }
         
         public static string ExceptionJsonInvalidState(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Json_InvalidState", culture);
+            return resourceLookup.GetString("Exception_Json_InvalidState", culture);
         }
         
         public static string ExceptionJsonWrongColorScaleCount(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Json_WrongColorScaleCount", culture);
+            return resourceLookup.GetString("Exception_Json_WrongColorScaleCount", culture);
         }
         
         public static string ExceptionLBound1(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_LBound1", culture);
+            return resourceLookup.GetString("Exception_LBound1", culture);
         }
         
         /// <summary>
@@ -971,127 +971,127 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// is.
         /// </summary>
         public static string ExceptionLicenseCreateWorkbookEvaluationLicense(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_license_CreateWorkbook_EvaluationLicense", culture);
+            return resourceLookup.GetString("Exception_license_CreateWorkbook_EvaluationLicense", culture);
         }
         
         public static string ExceptionLicenseCreateWorkbookNoLicense(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_license_CreateWorkbook_NoLicense", culture);
+            return resourceLookup.GetString("Exception_license_CreateWorkbook_NoLicense", culture);
         }
         
         public static string ExceptionLicenseCreateWorkbookProductLicense(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_license_CreateWorkbook_ProductLicense", culture);
+            return resourceLookup.GetString("Exception_license_CreateWorkbook_ProductLicense", culture);
         }
         
         public static string ExceptionLicenseInvalidKey(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_License_InvalidKey", culture);
+            return resourceLookup.GetString("Exception_License_InvalidKey", culture);
         }
         
         public static string ExceptionLicenseInvalidVersion(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_License_InvalidVersion", culture);
+            return resourceLookup.GetString("Exception_License_InvalidVersion", culture);
         }
         
         public static string ExceptionLicenseOpenEvaluationLicense(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_license_Open_EvaluationLicense", culture);
+            return resourceLookup.GetString("Exception_license_Open_EvaluationLicense", culture);
         }
         
         public static string ExceptionLicenseOpenNoLicense(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_license_Open_NoLicense", culture);
+            return resourceLookup.GetString("Exception_license_Open_NoLicense", culture);
         }
         
         public static string ExceptionLicenseOpenProductLicense(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_license_Open_ProductLicense", culture);
+            return resourceLookup.GetString("Exception_license_Open_ProductLicense", culture);
         }
         
         public static string ExceptionNameSyntaxError(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NameSyntaxError", culture);
+            return resourceLookup.GetString("Exception_NameSyntaxError", culture);
         }
         
         public static string ExceptionNegativeArgument(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NegativeArgument", culture);
+            return resourceLookup.GetString("Exception_NegativeArgument", culture);
         }
         
         public static string ExceptionNotAllowedDeletePareto(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NotAllowed_Delete_Pareto", culture);
+            return resourceLookup.GetString("Exception_NotAllowed_Delete_Pareto", culture);
         }
         
         public static string ExceptionNotImplemented(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NotImplemented", culture);
+            return resourceLookup.GetString("Exception_NotImplemented", culture);
         }
         
         public static string ExceptionNotSupportDecrypt(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NotSupport_Decrypt", culture);
+            return resourceLookup.GetString("Exception_NotSupport_Decrypt", culture);
         }
         
         public static string ExceptionNotSupportCalculatedItem(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NotSupportCalculatedItem", culture);
+            return resourceLookup.GetString("Exception_NotSupportCalculatedItem", culture);
         }
         
         public static string ExceptionNotSupported(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NotSupported", culture);
+            return resourceLookup.GetString("Exception_NotSupported", culture);
         }
         
         public static string ExceptionNotSupportedSortMerge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NotSupported_Sort_Merge", culture);
+            return resourceLookup.GetString("Exception_NotSupported_Sort_Merge", culture);
         }
         
         public static string ExceptionNotSupportedValue(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NotSupported_Value", culture);
+            return resourceLookup.GetString("Exception_NotSupported_Value", culture);
         }
         
         public static string ExceptionNoVisibleSheet(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NoVisibleSheet", culture);
+            return resourceLookup.GetString("Exception_NoVisibleSheet", culture);
         }
         
         public static string ExceptionNullArgument(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NullArgument", culture);
+            return resourceLookup.GetString("Exception_NullArgument", culture);
         }
         
         public static string ExceptionNullViewName(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_NullViewName", culture);
+            return resourceLookup.GetString("Exception_NullViewName", culture);
         }
         
         public static string ExceptionOpenNotSupportedFormat(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Open_NotSupportedFormat", culture);
+            return resourceLookup.GetString("Exception_Open_NotSupportedFormat", culture);
         }
         
         public static string ExceptionOpenUseFromJson(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Open_UseFromJson", culture);
+            return resourceLookup.GetString("Exception_Open_UseFromJson", culture);
         }
         
         public static string ExceptionOperatorNodeChildrenCount(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_OperatorNodeChildrenCount", culture);
+            return resourceLookup.GetString("Exception_OperatorNodeChildrenCount", culture);
         }
         
         public static string ExceptionOperatorNodeChildType(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_OperatorNodeChildType", culture);
+            return resourceLookup.GetString("Exception_OperatorNodeChildType", culture);
         }
         
         public static string ExceptionOutOfRange(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_OutOfRange", culture);
+            return resourceLookup.GetString("Exception_OutOfRange", culture);
         }
         
         public static string ExceptionOutOfRangeColumnWidth(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_OutOfRange_ColumnWidth", culture);
+            return resourceLookup.GetString("Exception_OutOfRange_ColumnWidth", culture);
         }
         
         public static string ExceptionOutOfRangeColumnWidthPixels(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_OutOfRange_ColumnWidthPixels", culture);
+            return resourceLookup.GetString("Exception_OutOfRange_ColumnWidthPixels", culture);
         }
         
         public static string ExceptionOutOfRangeIndex(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_OutOfRange_Index", culture);
+            return resourceLookup.GetString("Exception_OutOfRange_Index", culture);
         }
         
         public static string ExceptionPageSetupImageTypeNotSupport(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PageSetup_ImageType_NotSupport", culture);
+            return resourceLookup.GetString("Exception_PageSetup_ImageType_NotSupport", culture);
         }
         
         public static string ExceptionPathNoDir(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PathNoDir", culture);
+            return resourceLookup.GetString("Exception_PathNoDir", culture);
         }
         
         public static string ExceptionPathNoFile(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PathNoFile", culture);
+            return resourceLookup.GetString("Exception_PathNoFile", culture);
         }
         
         /// <summary>
@@ -1099,47 +1099,47 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// the given culture.
         /// </summary>
         public static string ExceptionPDFFontsFolderPathNotExist(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_FontsFolderPathNotExist", culture);
+            return resourceLookup.GetString("Exception_PDF_FontsFolderPathNotExist", culture);
         }
         
         public static string ExceptionPDFKeepTogetherAndRepeatHeightTooLarge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_KeepTogetherAndRepeatHeightTooLarge", culture);
+            return resourceLookup.GetString("Exception_PDF_KeepTogetherAndRepeatHeightTooLarge", culture);
         }
         
         public static string ExceptionPDFKeepTogetherAndRepeatWidthTooLarge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_KeepTogetherAndRepeatWidthTooLarge", culture);
+            return resourceLookup.GetString("Exception_PDF_KeepTogetherAndRepeatWidthTooLarge", culture);
         }
         
         public static string ExceptionPDFKeepTogetherHeightTooLarge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_KeepTogetherHeightTooLarge", culture);
+            return resourceLookup.GetString("Exception_PDF_KeepTogetherHeightTooLarge", culture);
         }
         
         public static string ExceptionPDFKeepTogetherWidthTooLarge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_KeepTogetherWidthTooLarge", culture);
+            return resourceLookup.GetString("Exception_PDF_KeepTogetherWidthTooLarge", culture);
         }
         
         public static string ExceptionPDFNoContentToPrint(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_NoContentToPrint", culture);
+            return resourceLookup.GetString("Exception_PDF_NoContentToPrint", culture);
         }
         
         public static string ExceptionPDFRepeatHeightTooLarge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_RepeatHeightTooLarge", culture);
+            return resourceLookup.GetString("Exception_PDF_RepeatHeightTooLarge", culture);
         }
         
         public static string ExceptionPDFRepeatWidthTooLarge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_RepeatWidthTooLarge", culture);
+            return resourceLookup.GetString("Exception_PDF_RepeatWidthTooLarge", culture);
         }
         
         public static string ExceptionPDFSetFontsFolderPath(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_SetFontsFolderPath", culture);
+            return resourceLookup.GetString("Exception_PDF_SetFontsFolderPath", culture);
         }
         
         public static string ExceptionPDFTitleAndTailColumnsWidthTooLarge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_TitleAndTailColumnsWidthTooLarge", culture);
+            return resourceLookup.GetString("Exception_PDF_TitleAndTailColumnsWidthTooLarge", culture);
         }
         
         public static string ExceptionPDFTitleAndTailRowsHeightTooLarge(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_PDF_TitleAndTailRowsHeightTooLarge", culture);
+            return resourceLookup.GetString("Exception_PDF_TitleAndTailRowsHeightTooLarge", culture);
         }
         
         /// <summary>
@@ -1147,23 +1147,23 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// ExceptionPivotGroupFieldNotGrouped to the end of the class.
         /// </summary>
         public static string ExceptionPivotAxisForbidden(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_AxisForbidden", culture);
+            return resourceLookup.GetString("Exception_Pivot_AxisForbidden", culture);
         }
         
         public static string ExceptionPivotCannotClear(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_CannotClear", culture);
+            return resourceLookup.GetString("Exception_Pivot_CannotClear", culture);
         }
         
         public static string ExceptionPivotDataOnly(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_DataOnly", culture);
+            return resourceLookup.GetString("Exception_Pivot_DataOnly", culture);
         }
         
         public static string ExceptionPivotInvalidPivotItemPosition(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_InvalidPivotItemPosition", culture);
+            return resourceLookup.GetString("Exception_Pivot_InvalidPivotItemPosition", culture);
         }
         
         public static string ExceptionPivotInvalidRangeWhenAdd(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_InvalidRangeWhenAdd", culture);
+            return resourceLookup.GetString("Exception_Pivot_InvalidRangeWhenAdd", culture);
         }
         
         /// <summary>
@@ -1171,27 +1171,27 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// needs a method here and a resource entry with the same key.
         /// </summary>
         public static string ExceptionPivotGroupFieldNotGrouped(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_FieldNotGrouped", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_FieldNotGrouped", culture);
         }
         
         public static string ExceptionPivotGroupOnlySourceField(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_OnlySourceField", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_OnlySourceField", culture);
         }
         
         public static string ExceptionPivotGroupCalculatedFieldNotSupported(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_CalculatedFieldNotSupported", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_CalculatedFieldNotSupported", culture);
         }
         
         public static string ExceptionPivotGroupFieldWithCalculatedItemsNotSupported(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_FieldWithCalculatedItemsNotSupported", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_FieldWithCalculatedItemsNotSupported", culture);
         }
         
         public static string ExceptionPivotGroupFieldMissingInCache(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_FieldMissingInCache", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_FieldMissingInCache", culture);
         }
         
         public static string ExceptionPivotGroupFieldAlreadyGrouped(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_FieldAlreadyGrouped", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_FieldAlreadyGrouped", culture);
         }
         
         /// <summary>
@@ -1199,67 +1199,67 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// one that matches the rule it checks; nothing here links them.
         /// </summary>
         public static string ExceptionPivotGroupDateStartMustBeLessThanEnd(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_DateStartMustBeLessThanEnd", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_DateStartMustBeLessThanEnd", culture);
         }
         
         public static string ExceptionPivotGroupDayIntervalMustBeGreaterThanZero(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_DayIntervalMustBeGreaterThanZero", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_DayIntervalMustBeGreaterThanZero", culture);
         }
         
         public static string ExceptionPivotGroupDayIntervalMustBeWholeNumber(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_DayIntervalMustBeWholeNumber", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_DayIntervalMustBeWholeNumber", culture);
         }
         
         public static string ExceptionPivotGroupNumericRangeMustBeFinite(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_NumericRangeMustBeFinite", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_NumericRangeMustBeFinite", culture);
         }
         
         public static string ExceptionPivotGroupNumericIntervalMustBeGreaterThanZero(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_NumericIntervalMustBeGreaterThanZero", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_NumericIntervalMustBeGreaterThanZero", culture);
         }
         
         public static string ExceptionPivotGroupNumericStartMustBeLessThanEnd(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_NumericStartMustBeLessThanEnd", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_NumericStartMustBeLessThanEnd", culture);
         }
         
         public static string ExceptionPivotGroupDiscreteMappingItemCountMismatch(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_DiscreteMappingItemCountMismatch", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_DiscreteMappingItemCountMismatch", culture);
         }
         
         public static string ExceptionPivotGroupSelectedItemsAlreadyGrouped(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_SelectedItemsAlreadyGrouped", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_SelectedItemsAlreadyGrouped", culture);
         }
         
         public static string ExceptionPivotGroupAtLeastOnePivotItemRequired(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_AtLeastOnePivotItemRequired", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_AtLeastOnePivotItemRequired", culture);
         }
         
         public static string ExceptionPivotGroupOnlyDateField(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_OnlyDateField", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_OnlyDateField", culture);
         }
         
         public static string ExceptionPivotGroupDateFieldMustBeDateOnly(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_DateFieldMustBeDateOnly", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_DateFieldMustBeDateOnly", culture);
         }
         
         public static string ExceptionPivotGroupOnlyNumericField(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_OnlyNumericField", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_OnlyNumericField", culture);
         }
         
         public static string ExceptionPivotGroupNumericFieldMustBeNumericOnly(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_NumericFieldMustBeNumericOnly", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_NumericFieldMustBeNumericOnly", culture);
         }
         
         public static string ExceptionPivotGroupDiscreteItemNotFound(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_DiscreteItemNotFound", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_DiscreteItemNotFound", culture);
         }
         
         public static string ExceptionPivotGroupAtLeastOneDateUnitRequired(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_AtLeastOneDateUnitRequired", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_AtLeastOneDateUnitRequired", culture);
         }
         
         public static string ExceptionPivotGroupIntervalCreatesTooManyPivotItems(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_IntervalCreatesTooManyPivotItems", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_IntervalCreatesTooManyPivotItems", culture);
         }
         
         /// <summary>
@@ -1267,15 +1267,15 @@ namespace GrapeCity.Documents.Excel.Resources {
         /// read the start-date, end-date and start-number texts.
         /// </summary>
         public static string ExceptionPivotGroupStartDateRequiredWhenAutoStartFalse(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_StartDateRequiredWhenAutoStartFalse", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_StartDateRequiredWhenAutoStartFalse", culture);
         }
         
         public static string ExceptionPivotGroupEndDateRequiredWhenAutoEndFalse(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_EndDateRequiredWhenAutoEndFalse", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_EndDateRequiredWhenAutoEndFalse", culture);
         }
         
         public static string ExceptionPivotGroupStartNumberRequiredWhenAutoStartFalse(System.Globalization.CultureInfo culture) {
-            return resourceLookup.GetLocalizedString("Exception_Pivot_Group_StartNumberRequiredWhenAutoStartFalse", culture);
+            return resourceLookup.GetString("Exception_Pivot_Group_StartNumberRequiredWhenAutoStartFalse", culture);
         }
     }
 }

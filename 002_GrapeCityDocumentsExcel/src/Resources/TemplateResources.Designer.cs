@@ -5,50 +5,50 @@ namespace GrapeCity.Documents.Excel.Resources
 {
     internal static class TemplateResources
     {
-        static ResourceLookup resources;
+        static ResourceStore resources;
         public static string WorksheetNameNullMessage
         {
-            get { return resources.b("Exception_Template_WorksheetNameCanNotBeNull"); }
+            get { return resources.GetString("Exception_Template_WorksheetNameCanNotBeNull"); }
         }
 
         public static string InvalidFunctionNameMessage
         {
-            get { return resources.b("Template_InvalidFunctionName"); }
+            get { return resources.GetString("Template_InvalidFunctionName"); }
         }
 
         public static string CircularReferenceMessage
         {
-            get { return resources.b("TemplateHasCircularReferenceException"); }
+            get { return resources.GetString("TemplateHasCircularReferenceException"); }
         }
 
         public static string InvalidTemplateSyntaxMessage
         {
-            get { return resources.b("Template_InvalidTemplateSyntax"); }
+            get { return resources.GetString("Template_InvalidTemplateSyntax"); }
         }
 
         public static string InvalidFilterDataSourceMessage
         {
-            get { return resources.b("Template_InvalidFilterDataSource"); }
+            get { return resources.GetString("Template_InvalidFilterDataSource"); }
         }
 
-        public static string GetWorksheetNameNullMessage(CultureInfo culture) { return resources.c("Exception_Template_WorksheetNameCanNotBeNull", culture); }
-        public static string GetInvalidFunctionNameMessage(CultureInfo culture) { return resources.c("Template_InvalidFunctionName", culture); }
-        public static string GetCircularReferenceMessage(CultureInfo culture) { return resources.c("TemplateHasCircularReferenceException", culture); }
-        public static string GetInvalidTemplateSyntaxMessage(CultureInfo culture) { return resources.c("Template_InvalidTemplateSyntax", culture); }
-        public static string GetInvalidFilterDataSourceMessage(CultureInfo culture) { return resources.c("Template_InvalidFilterDataSource", culture); }
-        public static string GetByKey(string key) { return resources.b(key); }
-        public static string GetByKeyForCulture(string key, CultureInfo culture) { return resources.c(key, culture); }
+        public static string GetWorksheetNameNullMessage(CultureInfo culture) { return resources.GetString("Exception_Template_WorksheetNameCanNotBeNull", culture); }
+        public static string GetInvalidFunctionNameMessage(CultureInfo culture) { return resources.GetString("Template_InvalidFunctionName", culture); }
+        public static string GetCircularReferenceMessage(CultureInfo culture) { return resources.GetString("TemplateHasCircularReferenceException", culture); }
+        public static string GetInvalidTemplateSyntaxMessage(CultureInfo culture) { return resources.GetString("Template_InvalidTemplateSyntax", culture); }
+        public static string GetInvalidFilterDataSourceMessage(CultureInfo culture) { return resources.GetString("Template_InvalidFilterDataSource", culture); }
+        public static string GetByKey(string key) { return resources.GetString(key); }
+        public static string GetByKeyForCulture(string key, CultureInfo culture) { return resources.GetString(key, culture); }
 
         static TemplateResources()
         {
-            resources = new ResourceLookup(new LocalizedEntry[]
+            resources = new ResourceStore(new ResourceEntry[]
             {
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "Exception_Template_WorksheetNameCanNotBeNull", new Dictionary<string, string>
                     {  {"en", "Worksheet name can't be null or empty string."}}
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "Template_InvalidFunctionName", new Dictionary<string, string>
                     {
@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel.Resources
 
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TemplateHasCircularReferenceException", new Dictionary<string, string>
                     {
@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ko", "There is a circular reference in the template"},
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "Template_InvalidTemplateSyntax", new Dictionary<string, string>
                     {
@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel.Resources
                         {"ko", "셀 {1}{2}의 템플릿 구문 \"{0}\"이(가) 잘못되었습니다. 확인해 주세요."},
                     }
                 ),
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "Template_InvalidFilterDataSource", new Dictionary<string, string>
                     {

@@ -5,76 +5,76 @@ namespace GrapeCity.Documents.Excel.Resources
 {
     internal static class TimelineResources
     {
-        private static ResourceLookup resources;
+        private static ResourceStore resources;
         public static string AllPeriodsLabel
         {
-            get { return resources.b("TimelineViewModel_AllPeriods"); }
+            get { return resources.GetString("TimelineViewModel_AllPeriods"); }
         }
 
         public static string YearsLabel
         {
-            get { return resources.b("TimelineViewModel_Years"); }
+            get { return resources.GetString("TimelineViewModel_Years"); }
         }
 
         public static string QuartersLabel
         {
-            get { return resources.b("TimelineViewModel_Quarters"); }
+            get { return resources.GetString("TimelineViewModel_Quarters"); }
         }
 
         public static string MonthsLabel
         {
-            get { return resources.b("TimelineViewModel_Months"); }
+            get { return resources.GetString("TimelineViewModel_Months"); }
         }
 
         public static string DaysLabel
         {
-            get { return resources.b("TimelineViewModel_Days"); }
+            get { return resources.GetString("TimelineViewModel_Days"); }
         }
 
         public static string YearsFormat
         {
-            get { return resources.b("TimelineViewModel_YearsFormat"); }
+            get { return resources.GetString("TimelineViewModel_YearsFormat"); }
         }
 
         public static string QuartersFormat
         {
-            get { return resources.b("TimelineViewModel_QuartersFormat"); }
+            get { return resources.GetString("TimelineViewModel_QuartersFormat"); }
         }
 
         public static string MonthsFormat
         {
-            get { return resources.b("TimelineViewModel_MonthsFormat"); }
+            get { return resources.GetString("TimelineViewModel_MonthsFormat"); }
         }
 
         public static string DaysFormat
         {
-            get { return resources.b("TimelineViewModel_DaysFormat"); }
+            get { return resources.GetString("TimelineViewModel_DaysFormat"); }
         }
 
         public static string UploadLabel
         {
-            get { return resources.b("FileUploadCellViewModel_Upload"); }
+            get { return resources.GetString("FileUploadCellViewModel_Upload"); }
         }
 
-        public static string GetAllPeriodsLabel(CultureInfo culture) { return resources.c("TimelineViewModel_AllPeriods", culture); }
-        public static string GetYearsLabel(CultureInfo culture) { return resources.c("TimelineViewModel_Years", culture); }
-        public static string GetQuartersLabel(CultureInfo culture) { return resources.c("TimelineViewModel_Quarters", culture); }
-        public static string GetMonthsLabel(CultureInfo culture) { return resources.c("TimelineViewModel_Months", culture); }
-        public static string GetDaysLabel(CultureInfo culture) { return resources.c("TimelineViewModel_Days", culture); }
-        public static string GetYearsFormat(CultureInfo culture) { return resources.c("TimelineViewModel_YearsFormat", culture); }
-        public static string GetQuartersFormat(CultureInfo culture) { return resources.c("TimelineViewModel_QuartersFormat", culture); }
-        public static string GetMonthsFormat(CultureInfo culture) { return resources.c("TimelineViewModel_MonthsFormat", culture); }
-        public static string GetDaysFormat(CultureInfo culture) { return resources.c("TimelineViewModel_DaysFormat", culture); }
-        public static string GetUploadLabel(CultureInfo culture) { return resources.c("FileUploadCellViewModel_Upload", culture); }
-        public static string GetByKey(string key) { return resources.b(key); }
-        public static string GetByKeyForCulture(string key, CultureInfo culture) { return resources.c(key, culture); }
+        public static string GetAllPeriodsLabel(CultureInfo culture) { return resources.GetString("TimelineViewModel_AllPeriods", culture); }
+        public static string GetYearsLabel(CultureInfo culture) { return resources.GetString("TimelineViewModel_Years", culture); }
+        public static string GetQuartersLabel(CultureInfo culture) { return resources.GetString("TimelineViewModel_Quarters", culture); }
+        public static string GetMonthsLabel(CultureInfo culture) { return resources.GetString("TimelineViewModel_Months", culture); }
+        public static string GetDaysLabel(CultureInfo culture) { return resources.GetString("TimelineViewModel_Days", culture); }
+        public static string GetYearsFormat(CultureInfo culture) { return resources.GetString("TimelineViewModel_YearsFormat", culture); }
+        public static string GetQuartersFormat(CultureInfo culture) { return resources.GetString("TimelineViewModel_QuartersFormat", culture); }
+        public static string GetMonthsFormat(CultureInfo culture) { return resources.GetString("TimelineViewModel_MonthsFormat", culture); }
+        public static string GetDaysFormat(CultureInfo culture) { return resources.GetString("TimelineViewModel_DaysFormat", culture); }
+        public static string GetUploadLabel(CultureInfo culture) { return resources.GetString("FileUploadCellViewModel_Upload", culture); }
+        public static string GetByKey(string key) { return resources.GetString(key); }
+        public static string GetByKeyForCulture(string key, CultureInfo culture) { return resources.GetString(key, culture); }
 
         static TimelineResources()
         {
-            resources = new ResourceLookup
-            (new LocalizedEntry[]
+            resources = new ResourceStore
+            (new ResourceEntry[]
             {
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_AllPeriods", new Dictionary<string, string>
                     {
@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_Years", new Dictionary<string, string>
                     {
@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_Quarters", new Dictionary<string, string>
                     {
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_Months", new Dictionary<string, string>
                     {
@@ -118,7 +118,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_Days", new Dictionary<string, string>
                     {
@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_YearsFormat", new Dictionary<string, string>
                     {
@@ -140,7 +140,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_QuartersFormat", new Dictionary<string, string>
                     {
@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_MonthsFormat", new Dictionary<string, string>
                     {
@@ -162,7 +162,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "TimelineViewModel_DaysFormat", new Dictionary<string, string>
                     {
@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Excel.Resources
                     }
                 ),
 
-                new LocalizedEntry
+                new ResourceEntry
                 (
                     "FileUploadCellViewModel_Upload", new Dictionary<string, string>
                     {

@@ -2051,7 +2051,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             var icv = bcm.a(new IconSetEntry { a = a, b = b }).ToString();
             var r = $"GrapeCity.Documents.Excel.Resources.ConditionalFormattingIcons.{icv}.png";
-            var istream = GrapeCity.Documents.Excel.Resources.ResourceLookup.a(r);
+            var istream = GrapeCity.Documents.Excel.Resources.ResourceStore.OpenStream(r);
             return istream;
         }
         #endregion

@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             }
             else
             {
-                using System.IO.Stream iconStream = GrapeCity.Documents.Excel.Resources.ResourceLookup.a(DefaultFileSvgResName);
+                using System.IO.Stream iconStream = GrapeCity.Documents.Excel.Resources.ResourceStore.OpenStream(DefaultFileSvgResName);
                 content = iconStream != null ? qe.a(iconStream, iconStream.Length) : System.Array.Empty<byte>();
                 type = GrapeCity.Documents.Excel.Drawing.ImageType.SVG;
             }
