@@ -1,0 +1,107 @@
+using System;
+
+namespace GrapeCity.Documents.Pdf
+{
+    /// <summary>
+    /// Members of the document that stand in DS.Documents.Pdf.pl.cs, kept here while that file is
+    /// out of the build (see staging.props); each one leaves this file when pl.cs comes in.
+    /// </summary>
+    public partial class EldeRaDocument
+    {
+        /// <summary>The log of the document being read on this thread; null when nothing is read.</summary>
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        [ThreadStatic]
+        public static Log.Log ParserLog;
+
+        /// <summary>The state of the document (pl.cs).</summary>
+        internal DocumentMode Handle;
+
+        /// <summary>Encryption of the document (pl.cs).</summary>
+        Security.Security securityModule;
+
+        /// <summary>The file identifiers (pl.cs).</summary>
+        FileID fileIdentifier;
+
+        /// <summary>Gets the class that is responsible for document encryption and access rights (EldeRaDocument.cs).</summary>
+        public Security.Security Security => securityModule ??= new Security.Security(this);
+
+        /// <summary>Gets or sets two unique identifiers for the document (EldeRaDocument.cs).</summary>
+        public FileID FileID
+        {
+          get { return fileIdentifier; }
+          set { fileIdentifier = value; }
+        }
+
+        /// <summary>The parser of the loaded file (pl.cs).</summary>
+        internal Fonts.PdfCrossRefParser incrementalState;
+
+        /// <summary>The objects of the loaded file by number (pl.cs).</summary>
+        internal Fonts.ObjectPool objectPool;
+
+        /// <summary>The object of a number; null when the pool has none (EldeRaDocument.3.cs).</summary>
+        internal Spec.IPdfObject GetObjectById(Spec.PdfObjID id) => (objectPool?.Find(id) as Fonts.IndirectObjectRef)?.Resolve();
+    }
+
+    /// <summary>
+    /// The state of a merge of documents. It stands in EldeRaDocument.8.cs; while that file is out
+    /// of the build the object map below (the same members there) keeps copies unique, and
+    /// leaves this file when EldeRaDocument.8.cs comes in.
+    /// </summary>
+    public partial class MergeDocumentsData
+    {
+        /// <summary>Keyed by source object; each copied object is registered once.</summary>
+        internal readonly System.Collections.Generic.Dictionary<Spec.IPdfObject, Spec.IPdfObject> objectMap = new System.Collections.Generic.Dictionary<Spec.IPdfObject, Spec.IPdfObject>();
+
+        internal void RegisterMapping(Spec.IPdfObject source, Spec.IPdfObject dest)
+        {
+            objectMap.Add(source, dest);
+        }
+
+        internal bool TryGetMapped(Spec.IPdfObject source, out Spec.IPdfObject dest)
+        {
+            return objectMap.TryGetValue(source, out dest);
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Pdf
+{
+    /// <summary>
+    /// Options used to decrypt a password protected document. The members stand in
+    /// EldeRaDocument.8.cs; this copy of them leaves when that file comes in.
+    /// </summary>
+    public partial class DecryptionOptions
+    {
+        internal Fonts.PasswordValue password;
+        private bool _throwExceptionIfInvalidPassword = true;
+        private bool _throwExceptionIfUnsupportedSecurityOptions = true;
+
+        /// <summary>Gets or sets the password as a string.</summary>
+        public string StringPassword
+        {
+            get => password?.StringValue;
+            set => password = Fonts.PasswordValue.FromString(value);
+        }
+
+        /// <summary>Gets or sets the password as an array of bytes.</summary>
+        public byte[] BytesPassword
+        {
+            get => password?.BytesValue;
+            set => password = Fonts.PasswordValue.FromBytes(value);
+        }
+
+        /// <summary>Gets or sets a value indicating whether to throw an exception if the password is invalid.</summary>
+        public bool ThrowExceptionIfInvalidPassword
+        {
+            get => _throwExceptionIfInvalidPassword;
+            set => _throwExceptionIfInvalidPassword = value;
+        }
+
+        /// <summary>Gets or sets a value indicating whether to throw an exception if the security options are not supported.</summary>
+        public bool ThrowExceptionIfUnsupportedSecurityOptions
+        {
+            get => _throwExceptionIfUnsupportedSecurityOptions;
+            set => _throwExceptionIfUnsupportedSecurityOptions = value;
+        }
+    }
+}
