@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Drawing
     /// Coordinates are in units of <see cref="Resolution"/> dots per inch, transformed by
     /// <see cref="Transform"/>.
     /// </summary>
-    public abstract class GcGraphics
+    public abstract partial class GcGraphics
     {
         readonly List<ClipEntry> _clipStack = new List<ClipEntry>();
         readonly List<RectangleF> _clipBounds = new List<RectangleF>();

@@ -302,6 +302,8 @@ namespace GrapeCity.Documents.Text
 
         internal ushort GetGlyphWidth(int glyphIndex) => GetAdvance(glyphIndex);
 
+        internal ushort GetAdvanceWidth(int glyphIndex) => GetAdvance(glyphIndex);
+
         internal short GetLeftSideBearing(int glyphIndex) => GetBearing(glyphIndex);
 
         internal static void WriteMerged(FontWriter writer, List<TableTagRecord> entries, List<FontTables> sources, int numGlyphs, int numMetrics)
@@ -349,6 +351,8 @@ namespace GrapeCity.Documents.Text
         {
             return _origins.TryGetValue((ushort)glyphIndex, out var y) ? y : _default;
         }
+
+        internal short GetGlyphYOrigin(int glyphIndex) => GetVertOriginY(glyphIndex);
 
         /// <summary>Writes the table with the entries of the glyphs in the set (all when null).</summary>
         internal void WriteSubset(FontWriter writer, List<TableTagRecord> entries, HashSet<ushort> glyphIndices)
