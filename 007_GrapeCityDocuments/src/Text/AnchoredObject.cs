@@ -1,0 +1,107 @@
+namespace GrapeCity.Documents.Text
+{
+    /// <summary>
+    /// The vertical reference and alignment of an anchored object, the counterpart of
+    /// <see cref="HorizontalPosition"/>: centred on, or inside ("In") or outside ("Out") the top or
+    /// bottom of the line, the paragraph, the content area or the margin; the values from 20 on
+    /// place the object at a fixed offset.
+    /// </summary>
+    public enum VerticalPosition
+    {
+        LineCenter = 0,
+        LineTopIn,
+        LineTopOut,
+        LineBottomIn,
+        LineBottomOut,
+        ParagraphCenter,
+        ParagraphTopIn,
+        ParagraphTopOut,
+        ParagraphBottomIn,
+        ParagraphBottomOut,
+        ContentCenter,
+        ContentTopIn,
+        ContentTopOut,
+        ContentBottomIn,
+        ContentBottomOut,
+        MarginCenter,
+        MarginTopIn,
+        MarginTopOut,
+        MarginBottomIn,
+        MarginBottomOut,
+        FixedTop,
+        FixedCenter,
+        FixedBottom,
+    }
+
+    /// <summary>
+    /// An object (a picture or a shape) anchored in the text: placed relative to its anchor as its
+    /// positions and offsets say, with text flowing around it on the sides <see cref="WrapSide"/>
+    /// gives, kept the wrap distances away.
+    /// </summary>
+    public class AnchoredObject
+    {
+        public AnchoredObject(float width, float height)
+        {
+            ObjectRect = new ObjectRect(0, 0, width, height) { Tag = this };
+            WrapWithText = true;
+            WrapSide = WrapSide.Both;
+            HorizontalPosition = HorizontalPosition.ParagraphLeftIn;
+            VerticalPosition = VerticalPosition.ParagraphTopIn;
+            MinLeft = MinTop = float.MinValue;
+            MaxRight = MaxBottom = float.MaxValue;
+        }
+
+        /// <summary>Any object the caller places (such as the picture).</summary>
+        public object Object { get; set; }
+
+        /// <summary>The object's rectangle, set when the layout places it.</summary>
+        public ObjectRect ObjectRect { get; set; }
+
+        /// <summary>The rectangle the object's content takes inside <see cref="ObjectRect"/>, when it differs.</summary>
+        public ObjectRect ContentObjectRect { get; set; }
+
+        /// <summary>False when the object is in front of or behind the text, which then ignores it.</summary>
+        public bool WrapWithText { get; set; }
+
+        public WrapSide WrapSide { get; set; }
+
+        public HorizontalPosition HorizontalPosition { get; set; }
+
+        public VerticalPosition VerticalPosition { get; set; }
+
+        /// <summary>The offset from the horizontal reference, in layout units.</summary>
+        public float HorizontalOffset { get; set; }
+
+        /// <summary>The offset from the vertical reference, in layout units.</summary>
+        public float VerticalOffset { get; set; }
+
+        /// <summary>The bounds the object is kept within when <see cref="KeepInHorizontalBounds"/> or <see cref="KeepInVerticalBounds"/> is set.</summary>
+        public float MinLeft { get; set; }
+
+        public float MaxRight { get; set; }
+
+        public float MinTop { get; set; }
+
+        public float MaxBottom { get; set; }
+
+        public bool KeepInHorizontalBounds { get; set; }
+
+        public bool KeepInVerticalBounds { get; set; }
+
+        /// <summary>The distance kept from text on the left.</summary>
+        internal float w;
+        /// <summary>The distance kept from text above.</summary>
+        internal float x;
+        /// <summary>The distance kept from text on the right.</summary>
+        internal float y;
+        /// <summary>The distance kept from text below.</summary>
+        internal float z;
+
+        /// <summary>The rectangle text keeps out of: <see cref="ObjectRect"/> grown by the wrap distances.</summary>
+        public ObjectRect GetWrapRect()
+        {
+            var r = ObjectRect;
+            return new ObjectRect { Left = r.Left - w, Top = r.Top - x, Right = r.Right + y, Bottom = r.Bottom + z, Tag = this };
+        }
+    }
+}
