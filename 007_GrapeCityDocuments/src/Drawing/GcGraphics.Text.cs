@@ -1,0 +1,128 @@
+using System;
+using System.Drawing;
+using System.Numerics;
+using GrapeCity.Documents.Text;
+
+namespace GrapeCity.Documents.Drawing
+{
+    public abstract partial class GcGraphics
+    {
+        /// <summary>A text layout in this surface's resolution.</summary>
+        public TextLayout CreateTextLayout() => new TextLayout(Resolution);
+
+        /// <summary>
+        /// Draws a laid out text with its top left corner at <paramref name="origin"/>; the layout
+        /// is laid out first when it has no lines.
+        /// </summary>
+        public void DrawTextLayout(TextLayout textLayout, PointF origin)
+        {
+            if (textLayout == null)
+                throw new ArgumentNullException(nameof(textLayout));
+            if (textLayout.Lines.Count == 0)
+                textLayout.PerformLayout(true);
+            InternalDrawTextLayout(textLayout, origin);
+        }
+
+        /// <summary>Draws the text with its top left corner at the point.</summary>
+        public void DrawString(string text, TextFormat format, PointF point)
+        {
+            var tl = CreateTextLayout();
+            tl.Append(text, format);
+            tl.PerformLayout(true);
+            InternalDrawTextLayout(tl, point);
+        }
+
+        /// <summary>Draws the text in the rectangle, aligned and (when <paramref name="wordWrap"/>) wrapped to its width.</summary>
+        public void DrawString(string text, TextFormat format, RectangleF bounds, TextAlignment alignment = TextAlignment.Leading,
+            ParagraphAlignment paragraphAlignment = ParagraphAlignment.Near, bool wordWrap = true)
+        {
+            var tl = CreateTextLayout();
+            tl.MaxWidth = bounds.Width;
+            tl.MaxHeight = bounds.Height;
+            tl.TextAlignment = alignment;
+            tl.ParagraphAlignment = paragraphAlignment;
+            tl.WrapMode = wordWrap ? WrapMode.WordWrap : WrapMode.NoWrap;
+            tl.Append(text, format);
+            tl.PerformLayout(true);
+            InternalDrawTextLayout(tl, bounds.Location);
+        }
+
+        /// <summary>The size the text takes when drawn (wrapped to <paramref name="maxWidth"/> when given).</summary>
+        public SizeF MeasureString(string text, TextFormat format, float? maxWidth = null)
+        {
+            var tl = CreateTextLayout();
+            tl.MaxWidth = maxWidth;
+            tl.Append(text, format);
+            tl.PerformLayout(true);
+            return new SizeF(tl.ContentWidth, tl.ContentHeight);
+        }
+
+        /// <summary>
+        /// Draws the layout's text as glyph outlines: each run's background, glyphs and
+        /// decorations. A surface that writes text as text overrides this.
+        /// </summary>
+        protected virtual void InternalDrawTextLayout(TextLayout textLayout, PointF origin)
+        {
+            var saved = Transform;
+            try
+            {
+                foreach (var line in textLayout.Lines)
+                {
+                    float baseline = origin.Y + line.Position + line.Baseline;
+                    foreach (var run in line.GlyphRuns)
+                    {
+                        var format = run.Format;
+                        float x = origin.X + line.X + run.Offset;
+                        if (format.BackColor.A != 0)
+                            FillRectangle(new RectangleF(x, origin.Y + line.Position, run.Length, line.Height), format.BackColor);
+                        if (run.InlineObject != null || run.IsTab || run.GlyphCount == 0 || format.Font == null)
+                        {
+                            DrawDecorations(run, format, x, baseline);
+                            continue;
+                        }
+                        var glyphs = new ushort[run.GlyphCount];
+                        var advances = new float[run.GlyphCount];
+                        float upem = format.Font.UnitsPerEm;
+                        int i = 0;
+                        foreach (var g in run.Glyphs)
+                        {
+                            glyphs[i] = g.GlyphIndex;
+                            advances[i] = g.GlyphAdvance / upem * (format.HasCharWidthFactor ? format.CharWidthFactor : 1f);
+                            i++;
+                        }
+                        float em = run.FontUnitsToSize * upem;
+                        var matrix = Matrix3x2.CreateScale(em) * Matrix3x2.CreateTranslation(x, baseline - run.BaselineOffset) * saved;
+                        DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
+                        Transform = saved;
+                        DrawDecorations(run, format, x, baseline);
+                    }
+                }
+            }
+            finally
+            {
+                Transform = saved;
+            }
+        }
+
+        void DrawDecorations(GlyphRun run, TextFormat format, float x, float baseline)
+        {
+            var font = format.Font;
+            if (font == null || !(format.Underline || format.DoubleUnderline || format.Strikethrough))
+                return;
+            float k = run.FontUnitsToSize;
+            float thickness = Math.Max(font.UnderlineThickness * k, 0.5f);
+            if (format.Underline || format.DoubleUnderline)
+            {
+                float y = baseline - font.UnderlinePosition * k;
+                FillRectangle(new RectangleF(x, y, run.Length, thickness), format.ForeColor);
+                if (format.DoubleUnderline)
+                    FillRectangle(new RectangleF(x, y + thickness * 2f, run.Length, thickness), format.ForeColor);
+            }
+            if (format.Strikethrough)
+            {
+                float st = Math.Max(font.StrikethroughThickness * k, 0.5f);
+                FillRectangle(new RectangleF(x, baseline - font.StrikethroughPosition * k, run.Length, st), format.ForeColor);
+            }
+        }
+    }
+}

@@ -1,0 +1,534 @@
+using System;
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Text
+{
+    public partial class TextLayout
+    {
+        /// <summary>A format with its font resolved and its metrics in layout units.</summary>
+        sealed class ResolvedFormat
+        {
+            internal TextFormat Format;
+            internal Font Font;
+            internal FontTables Tables;
+            internal KernTable Kern;
+            internal float EmSize;
+            internal float UnitsToSize;
+            internal float Ascent;
+            internal float Descent;
+            internal float LineGap;
+            internal float Rise;
+        }
+
+        /// <summary>One code point laid out: its glyph and advance.</summary>
+        sealed class Item
+        {
+            internal int CodePoint;
+            internal int CodePointIndex;
+            internal ResolvedFormat Format;
+            internal ushort Glyph;
+            internal int AdvanceUnits;
+            internal float Advance;
+            internal bool IsSpace;
+            internal bool IsTab;
+            internal bool BreakAfter;
+            internal InlineObject Object;
+        }
+
+        /// <summary>
+        /// Lays the text out in lines: fonts are resolved (with fallback fonts for characters a
+        /// font lacks), glyphs mapped and kerned, lines broken at the width (between words, or
+        /// between characters for <see cref="WrapMode.CharWrap"/> and for words longer than the
+        /// line), aligned, and placed from the top margin. Returns false when no line fits.
+        /// </summary>
+        public bool PerformLayout(bool recalculateGlyphs = true)
+        {
+            _lines.Clear();
+            HasMissingGlyphs = false;
+            var items = BuildItems();
+            float y = MarginTop;
+            int start = 0;
+            bool firstInParagraph = true;
+            while (start < items.Count || (start == 0 && items.Count == 0))
+            {
+                if (items.Count == 0)
+                    break;
+                // The paragraph or forced line ends at a line break code point.
+                int end = start;
+                while (end < items.Count && !IsLineBreak(items[end].CodePoint))
+                    end++;
+                bool hardBreak = end < items.Count;
+                bool paragraphEnd = !hardBreak || items[end].CodePoint != 0x2028;
+                LayoutParagraph(items, start, end, ref y, firstInParagraph, paragraphEnd);
+                // An empty paragraph still takes a line of its format.
+                if (start == end)
+                    AddEmptyLine(items, end < items.Count ? items[end] : items[end - 1], ref y, paragraphEnd);
+                firstInParagraph = paragraphEnd;
+                start = hardBreak ? end + 1 : end;
+            }
+            ApplyParagraphAlignment();
+            ComputeContent();
+            return _lines.Count > 0 || items.Count == 0;
+        }
+
+        static bool IsLineBreak(int cp) => cp == '\n' || cp == 0x2029 || cp == 0x2028 || cp == 0x0B || cp == 0x0C;
+
+        List<Item> BuildItems()
+        {
+            var items = new List<Item>();
+            var resolved = new Dictionary<(TextFormat, Font), ResolvedFormat>();
+            int index = 0;
+            foreach (var inline in _inlines)
+            {
+                var format = (inline as FormattableInline)?.Format ?? DefaultFormat;
+                if (inline is InlineObject io)
+                {
+                    var rf = Resolve(resolved, format, null);
+                    items.Add(new Item { CodePoint = 0xFFFC, CodePointIndex = index++, Format = rf, Object = io, Advance = io.Width, BreakAfter = true });
+                    continue;
+                }
+                var text = ((TextRun)inline).Text;
+                for (int i = 0; i < text.Length; i++)
+                {
+                    int cp = text[i];
+                    if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]))
+                        cp = char.ConvertToUtf32(text[i], text[++i]);
+                    if (cp == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
+                        continue;
+                    if (cp == '\r')
+                        cp = '\n';
+                    var rf = Resolve(resolved, format, null);
+                    if (!IsLineBreak(cp) && cp != '\t' && !rf.Font.ContainsCodePoint(cp) && !char.IsControl((char)Math.Min(cp, 0xFFFF)))
+                    {
+                        var fallback = FindFallback(cp, rf);
+                        if (fallback != null)
+                            rf = Resolve(resolved, format, fallback);
+                        else
+                            HasMissingGlyphs = true;
+                    }
+                    items.Add(MakeItem(cp, index++, rf));
+                }
+            }
+            ApplyKerning(items);
+            return items;
+        }
+
+        Item MakeItem(int cp, int index, ResolvedFormat rf)
+        {
+            var it = new Item { CodePoint = cp, CodePointIndex = index, Format = rf };
+            it.IsTab = cp == '\t';
+            it.IsSpace = cp == ' ' || cp == 0x3000 || cp == '\t' || (cp >= 0x2000 && cp <= 0x200A);
+            if (IsLineBreak(cp))
+                return it;
+            ushort glyph = rf.Tables.MapChar(it.IsTab ? ' ' : (cp == 0xA0 ? (rf.Font.ContainsCodePoint(0xA0) ? 0xA0 : ' ') : cp));
+            it.Glyph = glyph;
+            it.AdvanceUnits = rf.Tables.GetGlyphWidth(glyph);
+            var f = rf.Format;
+            it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
+            // Lines may break after spaces and hyphens, and around ideographs.
+            it.BreakAfter = it.IsSpace || cp == '-' || cp == 0x2010 || cp == 0xAD || IsIdeographic(cp);
+            return it;
+        }
+
+        static bool IsIdeographic(int cp) =>
+            (cp >= 0x2E80 && cp <= 0x9FFF) || (cp >= 0xAC00 && cp <= 0xD7AF) || (cp >= 0xF900 && cp <= 0xFAFF)
+            || (cp >= 0xFF00 && cp <= 0xFFEF) || (cp >= 0x20000 && cp <= 0x3FFFF);
+
+        void ApplyKerning(List<Item> items)
+        {
+            for (int i = 1; i < items.Count; i++)
+            {
+                var a = items[i - 1];
+                var b = items[i];
+                if (a.Format != b.Format || a.Format.Kern == null || a.Object != null || b.Object != null)
+                    continue;
+                short k = a.Format.Kern.GetKerning(a.Glyph, b.Glyph);
+                if (k != 0)
+                {
+                    a.AdvanceUnits += k;
+                    a.Advance += k * a.Format.UnitsToSize;
+                }
+            }
+        }
+
+        ResolvedFormat Resolve(Dictionary<(TextFormat, Font), ResolvedFormat> cache, TextFormat format, Font fallback)
+        {
+            if (cache.TryGetValue((format, fallback), out var rf))
+                return rf;
+            var font = fallback ?? format.Font ?? ResolveFontByName(format);
+            if (font == null)
+                throw new InvalidOperationException("The text format has no font, and no font was found for it.");
+            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern);
+            float emSize = format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * Resolution / 72f;
+            if (format.Subscript || format.Superscript)
+                emSize *= 0.58f;
+            float k = emSize / font.UnitsPerEm;
+            bool kerning = true;
+            if (format.FontFeatures != null)
+                foreach (var ff in format.FontFeatures)
+                    if (ff.Tag == FeatureTag.kern)
+                        kerning = ff.Enabled;
+            rf = new ResolvedFormat
+            {
+                Format = format,
+                Font = font,
+                Tables = tables,
+                Kern = kerning ? tables.KerningTable : null,
+                EmSize = emSize,
+                UnitsToSize = k,
+                Ascent = font.HorizontalAscender * k,
+                Descent = font.HorizontalDescender * k,
+                LineGap = format.LineGap.HasValue ? format.LineGap.Value * Resolution / 72f : font.HorizontalLineGap * k,
+                Rise = format.TransverseOffset * Resolution / 72f
+                    + (format.Superscript ? font.SuperscriptYOffset * k / 0.58f : format.Subscript ? -font.SubscriptYOffset * k / 0.58f : 0f),
+            };
+            cache[(format, fallback)] = rf;
+            return rf;
+        }
+
+        Font ResolveFontByName(TextFormat format)
+        {
+            var name = format.FontName;
+            Font result = null;
+            if (!string.IsNullOrEmpty(name))
+            {
+                result = FontCollection?.FindFamilyName(name, format.FontBold, format.FontItalic);
+                if (result == null && (FontCollection == null || !DisableSystemFonts))
+                    result = FontCollection.SystemFonts.FindFamilyName(name, format.FontBold, format.FontItalic);
+            }
+            return result ?? FontCollection?.DefaultFont ?? FontCollection.SystemFonts.DefaultFont;
+        }
+
+        Font FindFallback(int cp, ResolvedFormat rf)
+        {
+            if (FontFallbackScope == FontFallbackScope.None)
+                return null;
+            bool bold = rf.Format.FontBold, italic = rf.Format.FontItalic;
+            var f = rf.Font.ChooseLinkedFont(cp, false)?.Font ?? FontCollection?.ChooseFallbackFont(cp, rf.Font, bold, italic);
+            if (f == null && (FontCollection == null || FontFallbackScope == FontFallbackScope.Default))
+                f = FontCollection.SystemFonts.ChooseFallbackFont(cp, rf.Font, bold, italic);
+            return f;
+        }
+
+        /// <summary>Lays out the items from <paramref name="start"/> to <paramref name="end"/> (excluded) as lines.</summary>
+        void LayoutParagraph(List<Item> items, int start, int end, ref float y, bool firstInParagraph, bool paragraphEnd)
+        {
+            int pos = start;
+            bool first = firstInParagraph;
+            while (pos < end)
+            {
+                float indent = first ? FirstLineIndent : 0f;
+                float lineHeightGuess = items[pos].Format.Ascent + items[pos].Format.Descent;
+                GetLineSpan(y, lineHeightGuess, indent, out float left, out float width);
+                int lineEnd = FitLine(items, pos, end, left, width);
+                AddLine(items, pos, lineEnd, left, width, ref y, paragraphEnd && lineEnd >= end);
+                pos = lineEnd;
+                first = false;
+            }
+        }
+
+        /// <summary>
+        /// The start and width of the room for a line at <paramref name="y"/>: the width between
+        /// the margins, less the rectangles that overlap the line (the widest free part is used).
+        /// </summary>
+        void GetLineSpan(float y, float height, float indent, out float left, out float width)
+        {
+            float l = MarginLeft + (RightToLeft ? 0f : indent);
+            float r = MaxWidth.HasValue ? MaxWidth.Value - MarginRight - (RightToLeft ? indent : 0f) : float.PositiveInfinity;
+            var free = new List<(float l, float r)> { (l, r) };
+            var rects = new List<ObjectRect>(ObjectRects);
+            foreach (var ao in AnchoredObjects)
+                if (ao.WrapWithText && ao.ObjectRect != null)
+                    rects.Add(ao.GetWrapRect());
+            foreach (var rc in rects)
+            {
+                if (rc.Bottom <= y || rc.Top >= y + height)
+                    continue;
+                var next = new List<(float l, float r)>();
+                foreach (var seg in free)
+                {
+                    if (rc.Right <= seg.l || rc.Left >= seg.r)
+                    {
+                        next.Add(seg);
+                        continue;
+                    }
+                    if (rc.Left > seg.l)
+                        next.Add((seg.l, rc.Left));
+                    if (rc.Right < seg.r)
+                        next.Add((rc.Right, seg.r));
+                }
+                free = next;
+            }
+            if (free.Count == 0)
+            {
+                left = l;
+                width = 0f;
+                return;
+            }
+            var best = free[0];
+            foreach (var seg in free)
+                if (seg.r - seg.l > best.r - best.l)
+                    best = seg;
+            left = best.l;
+            width = best.r - best.l;
+        }
+
+        /// <summary>The end (excluded) of the items that fit in the width, broken as the wrap mode allows.</summary>
+        int FitLine(List<Item> items, int start, int end, float left, float width)
+        {
+            if (WrapMode == WrapMode.NoWrap || float.IsPositiveInfinity(width))
+                return end;
+            float x = 0f;
+            int lastBreak = -1;
+            for (int i = start; i < end; i++)
+            {
+                var it = items[i];
+                float adv = it.IsTab ? TabAdvance(left + x, left) : it.Advance;
+                // Spaces at the end of a line may hang past the width.
+                if (!it.IsSpace && x + adv > width && i > start)
+                {
+                    if (WrapMode == WrapMode.WordWrap && lastBreak >= start)
+                        return lastBreak + 1;
+                    return i;
+                }
+                x += adv;
+                if (it.BreakAfter || WrapMode == WrapMode.CharWrap)
+                    lastBreak = i;
+            }
+            return end;
+        }
+
+        float TabAdvance(float x, float lineLeft)
+        {
+            float stop = DefaultTabStops > 0 ? DefaultTabStops : 36f;
+            float rel = x - lineLeft;
+            float next = ((int)Math.Floor(rel / stop) + 1) * stop;
+            return next - rel;
+        }
+
+        void AddEmptyLine(List<Item> items, Item breakItem, ref float y, bool paragraphEnd)
+        {
+            var rf = breakItem.Format;
+            float height = (rf.Ascent + rf.Descent) * LineSpacingScaleFactor;
+            var line = new TextLine
+            {
+                Position = y,
+                X = MarginLeft,
+                Height = height,
+                Baseline = rf.Ascent * LineSpacingScaleFactor,
+                Spacing = rf.LineGap,
+                CodePointIndex = breakItem.CodePointIndex,
+                LastLineInParagraph = paragraphEnd,
+            };
+            _lines.Add(line);
+            y += height + rf.LineGap * LineSpacingScaleFactor;
+        }
+
+        void AddLine(List<Item> items, int start, int end, float left, float width, ref float y, bool lastInParagraph)
+        {
+            float ascent = 0f, descent = 0f, gap = 0f;
+            for (int i = start; i < end; i++)
+            {
+                var it = items[i];
+                if (it.Object != null)
+                {
+                    ascent = Math.Max(ascent, it.Object.Height);
+                    continue;
+                }
+                ascent = Math.Max(ascent, it.Format.Ascent + Math.Max(0f, it.Format.Rise));
+                descent = Math.Max(descent, it.Format.Descent - Math.Min(0f, it.Format.Rise));
+                gap = Math.Max(gap, it.Format.LineGap);
+            }
+            var line = new TextLine
+            {
+                Position = y,
+                Height = (ascent + descent) * LineSpacingScaleFactor,
+                Baseline = ascent * LineSpacingScaleFactor,
+                Spacing = gap * LineSpacingScaleFactor,
+                CodePointIndex = items[start].CodePointIndex,
+                CodePointCount = end - start,
+                LastLineInParagraph = lastInParagraph,
+            };
+
+            // Glyph runs: one per format, with tabs and objects on their own.
+            float x = 0f;
+            GlyphRun run = null;
+            GlyphInfo prev = null;
+            for (int i = start; i < end; i++)
+            {
+                var it = items[i];
+                bool own = it.IsTab || it.Object != null;
+                if (run == null || own || run.IsTab || run.InlineObject != null || !ReferenceEquals(run.Format, it.Format.Format) || run.FontUnitsToSize != it.Format.UnitsToSize)
+                {
+                    run = new GlyphRun
+                    {
+                        Format = FormatWithFont(it.Format),
+                        Offset = x,
+                        FontUnitsToSize = it.Format.UnitsToSize,
+                        BaselineOffset = it.Format.Rise,
+                        CodePointIndex = it.CodePointIndex,
+                        IsTab = it.IsTab,
+                        InlineObject = it.Object,
+                        RightToLeft = false,
+                    };
+                    line.GlyphRuns.Add(run);
+                    prev = null;
+                }
+                float adv = it.IsTab ? TabAdvance(left + x, left) : it.Advance;
+                var g = new GlyphInfo
+                {
+                    GlyphIndex = it.Glyph,
+                    GlyphAdvance = it.IsTab && it.Format.UnitsToSize > 0 ? (int)Math.Round(adv / it.Format.UnitsToSize) : it.AdvanceUnits,
+                    CodePointIndex = it.CodePointIndex,
+                    Flags = GlyphFlags.ClusterStart | (it.IsTab ? GlyphFlags.IsTab : 0) | (it.Object != null ? GlyphFlags.IsInlineObject : 0),
+                    PrevGlyph = prev,
+                };
+                if (prev != null)
+                    prev.NextGlyph = g;
+                else
+                    run.FirstGlyph = g;
+                run.LastGlyph = g;
+                run.GlyphCount++;
+                run.CodePointCount++;
+                run.Length += adv;
+                prev = g;
+                if (it.Object != null)
+                    it.Object.ObjectRect = new ObjectRect(left + x, y + line.Baseline - it.Object.Height, it.Object.Width, it.Object.Height) { Tag = it.Object };
+                x += adv;
+            }
+
+            // Trailing spaces do not count in the line's width.
+            float trailing = 0f;
+            for (int i = end - 1; i >= start && items[i].IsSpace; i--)
+                trailing += items[i].Advance;
+            float lineWidth = Math.Max(0f, x - trailing);
+            line.Width = lineWidth;
+
+            float room = float.IsPositiveInfinity(width) ? lineWidth : width;
+            var align = TextAlignment;
+            if (align == TextAlignment.Justified && lastInParagraph)
+                align = TextAlignment.Leading;
+            float shift = 0f;
+            switch (align)
+            {
+                case TextAlignment.Leading: shift = RightToLeft ? room - lineWidth : 0f; break;
+                case TextAlignment.Trailing: shift = RightToLeft ? 0f : room - lineWidth; break;
+                case TextAlignment.Center: shift = (room - lineWidth) / 2f; break;
+                case TextAlignment.Justified:
+                case TextAlignment.Distributed:
+                    Justify(line, items, start, end, room - lineWidth, align == TextAlignment.Distributed);
+                    line.Width = lineWidth = room;
+                    break;
+            }
+            line.X = left + Math.Max(0f, shift);
+            _lines.Add(line);
+            y += line.Height + line.Spacing;
+        }
+
+        /// <summary>Spreads the extra width over the spaces of the line (over every glyph when distributed or when it has no space).</summary>
+        static void Justify(TextLine line, List<Item> items, int start, int end, float extra, bool distributed)
+        {
+            if (extra <= 0f)
+                return;
+            int last = end - 1;
+            while (last >= start && items[last].IsSpace)
+                last--;
+            int spaces = 0;
+            for (int i = start; i < last; i++)
+                if (items[i].IsSpace)
+                    spaces++;
+            bool perGlyph = distributed || spaces == 0;
+            int slots = perGlyph ? last - start : spaces;
+            if (slots <= 0)
+                return;
+            float each = extra / slots;
+            float shift = 0f;
+            foreach (var run in line.GlyphRuns)
+            {
+                run.Offset += shift;
+                var g = run.FirstGlyph;
+                for (int k = 0; k < run.GlyphCount && g != null; k++, g = g.NextGlyph)
+                {
+                    var it = items[start + (g.CodePointIndex - items[start].CodePointIndex)];
+                    bool gets = g.CodePointIndex < items[last].CodePointIndex && (perGlyph || it.IsSpace);
+                    if (!gets)
+                        continue;
+                    if (run.FontUnitsToSize > 0)
+                        g.GlyphAdvance += (int)Math.Round(each / run.FontUnitsToSize);
+                    run.Length += each;
+                    shift += each;
+                }
+            }
+        }
+
+        static TextFormat FormatWithFont(ResolvedFormat rf)
+        {
+            if (ReferenceEquals(rf.Format.Font, rf.Font))
+                return rf.Format;
+            return new TextFormat(rf.Format) { Font = rf.Font };
+        }
+
+        void ApplyParagraphAlignment()
+        {
+            if (!MaxHeight.HasValue || _lines.Count == 0)
+                return;
+            var lastLine = _lines[_lines.Count - 1];
+            float used = lastLine.Position + lastLine.Height - _lines[0].Position;
+            float room = MaxHeight.Value - MarginTop - MarginBottom;
+            float shift;
+            switch (ParagraphAlignment)
+            {
+                case ParagraphAlignment.Far: shift = room - used; break;
+                case ParagraphAlignment.Center: shift = (room - used) / 2f; break;
+                default: shift = 0f; break;
+            }
+            if (shift <= 0f)
+                return;
+            foreach (var line in _lines)
+                line.Position += shift;
+        }
+
+        void ComputeContent()
+        {
+            if (_lines.Count == 0)
+            {
+                ContentX = MarginLeft;
+                ContentY = MarginTop;
+                ContentWidth = ContentHeight = 0f;
+                return;
+            }
+            float minX = float.MaxValue, maxX = float.MinValue;
+            foreach (var line in _lines)
+            {
+                minX = Math.Min(minX, line.X);
+                maxX = Math.Max(maxX, line.X + line.Width);
+            }
+            var last = _lines[_lines.Count - 1];
+            ContentX = minX;
+            ContentY = _lines[0].Position;
+            ContentWidth = Math.Max(0f, maxX - minX);
+            ContentHeight = last.Position + last.Height - _lines[0].Position;
+        }
+
+        /// <summary>
+        /// Drops the lines that do not fit in <see cref="MaxHeight"/> (less the bottom margin).
+        /// Returns false when no line is left.
+        /// </summary>
+        public bool Truncate(TrimmingGranularity granularity)
+        {
+            if (MaxHeight.HasValue)
+            {
+                float bottom = MaxHeight.Value - MarginBottom;
+                int keep = _lines.Count;
+                while (keep > 0 && _lines[keep - 1].Position + _lines[keep - 1].Height > bottom + 0.01f)
+                    keep--;
+                if (keep < _lines.Count)
+                {
+                    _lines.RemoveRange(keep, _lines.Count - keep);
+                    ComputeContent();
+                }
+            }
+            return _lines.Count > 0;
+        }
+    }
+}

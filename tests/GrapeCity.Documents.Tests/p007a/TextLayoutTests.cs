@@ -1,0 +1,59 @@
+using System.Linq;
+using GrapeCity.Documents.Text;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.p007a
+{
+    public class TextLayoutTests
+    {
+        static readonly Font DejaVu = Font.FromFile("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", true);
+
+        static float Width(string s, float size)
+        {
+            var t = DejaVu.CreateFontTables(TableTag.cmap, TableTag.hmtx);
+            return s.Sum(c => t.GetGlyphWidth(t.MapChar(c))) * size / DejaVu.UnitsPerEm;
+        }
+
+        [Fact]
+        public void LaysOutOneLineWithTheFontsAdvancesAndAscent()
+        {
+            var tl = new TextLayout(72);
+            tl.Append("Hello", new TextFormat { Font = DejaVu, FontSize = 12 });
+            Assert.True(tl.PerformLayout());
+            var line = Assert.Single(tl.Lines);
+            // DejaVu Sans has no 'kern' table, so the width is the sum of the advances.
+            Assert.Equal(Width("Hello", 12), tl.ContentWidth, 3);
+            Assert.Equal(DejaVu.HorizontalAscender * 12f / DejaVu.UnitsPerEm, line.Baseline, 3);
+            Assert.Equal(5, line.GlyphRuns[0].GlyphCount);
+        }
+
+        [Fact]
+        public void WrapsBetweenWordsAndAlignsLines()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 10 };
+            var tl = new TextLayout(72) { MaxWidth = Width("Hello Wor", 10), TextAlignment = TextAlignment.Trailing };
+            tl.Append("Hello World\nX", format);
+            tl.PerformLayout();
+            Assert.Equal(3, tl.Lines.Count);
+            Assert.Equal(6, tl.Lines[1].CodePointIndex);
+            Assert.True(tl.Lines[1].Position > tl.Lines[0].Position);
+            // Right aligned: each line ends at the layout's width (trailing spaces hang).
+            Assert.Equal(tl.MaxWidth.Value, tl.Lines[0].X + tl.Lines[0].Width, 2);
+            Assert.Equal(tl.MaxWidth.Value, tl.Lines[2].X + tl.Lines[2].Width, 2);
+            Assert.True(tl.Lines[0].LastLineInParagraph == false && tl.Lines[1].LastLineInParagraph);
+
+            // A word longer than the width is broken between characters.
+            var narrow = new TextLayout(72) { MaxWidth = Width("Hel", 10) };
+            narrow.Append("Hello", format);
+            narrow.PerformLayout();
+            Assert.Equal(2, narrow.Lines.Count);
+
+            // Lines that do not fit the height are dropped by Truncate.
+            var tall = new TextLayout(72) { MaxHeight = 15 };
+            tall.Append("a\nb\nc", format);
+            tall.PerformLayout();
+            Assert.True(tall.Truncate(TrimmingGranularity.None));
+            Assert.Single(tall.Lines);
+        }
+    }
+}
