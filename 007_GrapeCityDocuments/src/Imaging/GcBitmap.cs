@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Imaging
     /// Premultiplied is set; an Opaque bitmap ignores alpha. Loads PNG, JPEG, BMP and GIF and saves
     /// PNG, JPEG, BMP and GIF.
     /// </summary>
-    public unsafe partial class GcBitmap : IDisposable
+    public unsafe partial class GcBitmap : IDisposable, GrapeCity.Documents.Drawing.IImage
     {
         private uint* _pixels;
         private int _width;
@@ -111,6 +111,14 @@ namespace GrapeCity.Documents.Imaging
 
         /// <summary>The height in 1/96 inch.</summary>
         public float Height => _height * 96f / _dpiY;
+
+        int GrapeCity.Documents.Drawing.IImage.Width => _width;
+
+        int GrapeCity.Documents.Drawing.IImage.Height => _height;
+
+        float GrapeCity.Documents.Drawing.IImage.HorizontalResolution => _dpiX;
+
+        float GrapeCity.Documents.Drawing.IImage.VerticalResolution => _dpiY;
 
         /// <summary>True when every pixel is taken as fully opaque, whatever its alpha byte.</summary>
         public bool Opaque
