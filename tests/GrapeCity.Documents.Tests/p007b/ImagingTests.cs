@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using GrapeCity.Documents.Imaging;
+using GrapeCity.Documents.Imaging.Exif;
 using GrapeCity.Documents.Imaging.SixLabors.Compression.Zlib;
 using GrapeCity.Documents.Jpeg2000;
 using Xunit;
@@ -153,6 +154,36 @@ namespace GrapeCity.Documents.Tests.p007b
             using var bl = src.ToBilevelBitmap(ColorChannel.Red);
             Assert.True(bl[0, 0]);
             Assert.False(bl[1, 0]);
+        }
+
+        [Fact]
+        public void ExifValuesWriteAndReadBack()
+        {
+            // Long values go to the data area at an even offset; short ones sit in the 4-byte field.
+            var w = new ExifWriter(littleEndian: true);
+            w.Write(0u);
+            var text = new ExifAscii("Camera");
+            var bytes = new ExifByte(new byte[] { 1, 2, 3, 4, 5 });
+            var shortText = new ExifAscii("ab");
+            text.WriteExternalData(w);
+            bytes.WriteExternalData(w);
+            shortText.WriteExternalData(w);
+            Assert.Equal(4u, text.Offset);
+            Assert.Equal(0, w.BufferOffset % 2);
+            long entry = w.BufferOffset;
+            shortText.WriteEntry(w);
+            bytes.WriteEntry(w);
+            var block = w.ToArray();
+            Assert.Equal(new byte[] { (byte)'a', (byte)'b', 0, 0 }, block.Skip((int)entry).Take(4).ToArray());
+            Assert.Equal(12, BitConverter.ToInt32(block, (int)entry + 4)); // 4 + "Camera\0" = 11, padded to 12
+
+            var stream = new MemoryStream(block);
+            var readText = ExifAscii.Create(7, 4);
+            readText.ReadValue(stream, new ExifReader(), 0, block.Length);
+            Assert.Equal("Camera", readText.Value);
+            var readBytes = ExifByte.Create(5, 12);
+            readBytes.ReadValue(stream, new ExifReader(), 0, block.Length);
+            Assert.Equal("1, 2, 3, 4, 5".Replace(",", System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator), readBytes.ToString());
         }
 
         [Fact]
