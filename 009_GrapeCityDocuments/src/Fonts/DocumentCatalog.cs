@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Fonts
 			EldeRaDocument.ParserLog?.EndOperation();
 		}
 
-		private protected override Pdf.Wrappers.PdfWrapperBase CreateMergeWrapper(MergeDocumentsData mdd)
+		private protected override Pdf.Wrappers.PdfWrapperBase CreateForMerge(MergeDocumentsData mdd)
 		{
 			//not used
 			throw new InvalidOperationException();
@@ -752,7 +752,7 @@ namespace GrapeCity.Documents.Fonts
 				return new NamedDestinations(doc.ahx, dict);
 			}
 
-			private protected override Pdf.Wrappers.PdfWrapperBase CreateMergeWrapper(MergeDocumentsData mdd)
+			private protected override Pdf.Wrappers.PdfWrapperBase CreateForMerge(MergeDocumentsData mdd)
 			{
 				//not used
 				throw new InvalidOperationException();
@@ -1111,7 +1111,7 @@ namespace GrapeCity.Documents.Fonts
 				return new NameDictionaryWrapper(doc.ahx, dict);
 			}
 
-			private protected override Pdf.Wrappers.PdfWrapperBase CreateMergeWrapper(MergeDocumentsData mdd)
+			private protected override Pdf.Wrappers.PdfWrapperBase CreateForMerge(MergeDocumentsData mdd)
 			{
 				//not used
 				throw new InvalidOperationException();

@@ -36,6 +36,6 @@ namespace GrapeCity.Documents.Fonts
       return (EncodingBase) new ObjectWrapper(obj);
     }
 
-    private protected override PdfWrapperBase aj(MergeDocumentsData data) => (PdfWrapperBase) null;
+    private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data) => (PdfWrapperBase) null;
   }
 }

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Fonts
     {
     }
 
-    private protected override PdfWrapperBase aj(MergeDocumentsData data) => (PdfWrapperBase) new EncodingDictionaryWrapper((IPdfDict) null);
+    private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data) => (PdfWrapperBase) new EncodingDictionaryWrapper((IPdfDict) null);
 
     internal void SetDifference(byte code, string glyphName)
     {

@@ -70,6 +70,27 @@ namespace GrapeCity.Documents.Fonts
         stream.WriteByte((byte) (value >> (8 * i)));
     }
 
+    /// <summary>The text of a name given with #xx escapes ("A#20B" is "A B"); bytes are read as UTF-8.</summary>
+    internal static string UnescapeHexString(string text)
+    {
+      if (string.IsNullOrEmpty(text) || text.IndexOf('#') < 0)
+        return text;
+      var bytes = new System.Collections.Generic.List<byte>(text.Length);
+      var chars = System.Text.Encoding.UTF8.GetBytes(text);
+      for (int i = 0; i < chars.Length; i++)
+      {
+        int h1, h2;
+        if (chars[i] == '#' && i + 2 < chars.Length && (h1 = AsciiHexFilter.HexValue(chars[i + 1])) >= 0 && (h2 = AsciiHexFilter.HexValue(chars[i + 2])) >= 0)
+        {
+          bytes.Add((byte) (h1 * 16 + h2));
+          i += 2;
+        }
+        else
+          bytes.Add(chars[i]);
+      }
+      return System.Text.Encoding.UTF8.GetString(bytes.ToArray());
+    }
+
     /// <summary>The reader needs to seek in the file; a stream that cannot is refused.</summary>
     internal static void EnsureReadableOrSeekable(Stream stream)
     {

@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Fonts
 
       public EncodingObjectWrapper(IPdfObject pdfObject) => this.pdfObject = pdfObject;
 
-      private protected override PdfWrapperBase aj(MergeDocumentsData data) => (PdfWrapperBase) new NamedEncodingBase.EncodingObjectWrapper((IPdfObject) null);
+      private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data) => (PdfWrapperBase) new NamedEncodingBase.EncodingObjectWrapper((IPdfObject) null);
 
       public override IPdfObject PdfObject
       {

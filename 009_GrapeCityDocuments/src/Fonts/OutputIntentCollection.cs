@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Fonts
     {
       // Both false flags are passed as they stand; each child dictionary is wrapped through
       // OutputIntent.Wrap.
-      return FromPdfObject<OutputIntentCollection, GrapeCity.Documents.Pdf.OutputIntent, IPdfDict>(
+      return Create<OutputIntentCollection, GrapeCity.Documents.Pdf.OutputIntent, IPdfDict>(
         doc, pdfObject, forceDirectChildren, false, false, GrapeCity.Documents.Pdf.OutputIntent.Wrap);
     }
 
@@ -29,14 +29,14 @@ namespace GrapeCity.Documents.Fonts
       PdfName key, bool forceDirectChildren)
     {
       // Wraps the collection stored under key in dictObj, reusing Wrap for the value found there.
-      return FromPdfDictionary<OutputIntentCollection>(doc, dictObj, key, forceDirectChildren, Wrap);
+      return Create<OutputIntentCollection>(doc, dictObj, key, forceDirectChildren, Wrap);
     }
 
 
     #endregion
 
     #region PdfWrapperBase
-    private protected override PdfCollection<GrapeCity.Documents.Pdf.OutputIntent> CreateMergedWrapper(
+    private protected override PdfCollection<GrapeCity.Documents.Pdf.OutputIntent> CreateForMerge(
       MergeDocumentsData mergeData)
     {
       // Merging is rejected, matching OutputIntent, which also refuses to merge.

@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Fonts
         _obj = replica;
       }
 
-      private protected override PdfWrapperBase CloneProperty(MergeDocumentsData mergeData)
+      private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
       {
         // The clone starts with no object. The PdfObject setter is the only shown way to give it
         // one.
@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Fonts
       _obj = replica;
     }
 
-    private protected override PdfWrapperBase CloneProperty(MergeDocumentsData mergeData)
+    private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
     {
       return new ObjectWrapper(null);
     }
@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Fonts
         _obj = replica;
       }
 
-      private protected override PdfWrapperBase CloneProperty(MergeDocumentsData mergeData)
+      private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
       {
         return new WinAnsiObject(null);
       }
@@ -341,7 +341,7 @@ namespace GrapeCity.Documents.Fonts
         cmapTable = CMapTable.Get(name); //キャッシュ化
       }
 
-      private protected override PdfWrapperBase CloneProperty(MergeDocumentsData mergeData)
+      private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
       {
         // Returns no property clone; merging relies on the override above, which returns this
         // instance.
@@ -385,7 +385,7 @@ namespace GrapeCity.Documents.Fonts
         cmapTable = CMapTable.Get(name.Name); //キャッシュ化
       }
 
-      private protected override PdfWrapperBase CloneProperty(MergeDocumentsData mergeData)
+      private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
       {
         // The clone starts with no name object. Its table is still looked up, so this constructor
         // call depends on CMapTable.Get accepting the resulting name.
@@ -432,7 +432,7 @@ namespace GrapeCity.Documents.Fonts
         CMapLoaded = true;
       }
 
-      private protected override PdfWrapperBase CloneProperty(MergeDocumentsData mergeData)
+      private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
       {
         // The clone wraps no dictionary and has no table until PdfObject is assigned. Its table is
         // then loaded lazily.
@@ -519,7 +519,7 @@ namespace GrapeCity.Documents.Fonts
         _replica = replica;
       }
 
-      private protected override PdfWrapperBase CloneProperty(MergeDocumentsData mergeData)
+      private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
       {
         return new ObjectCMap(null);
       }

@@ -5,6 +5,19 @@ namespace GrapeCity.Documents.Pdf
 {
     public partial class EldeRaDocument
     {
+        /// <summary>The wrappers made for objects read from the file, by object number.</summary>
+        private readonly System.Collections.Generic.Dictionary<PdfObjID, object> m_ParsedObjects = new System.Collections.Generic.Dictionary<PdfObjID, object>();
+
+        /// <summary>Keeps the wrapper made for an object read from the file, so the object is wrapped once.</summary>
+        internal void AddParsedObject(IPdfObject obj, object wrapper)
+        {
+            if (obj != null && obj.Indirect && !obj.ObjID.IsEmpty)
+                m_ParsedObjects[obj.ObjID] = wrapper;
+        }
+
+        /// <summary>The wrapper kept for an object number; null when there is none.</summary>
+        internal object GetParsedObject(PdfObjID id) => m_ParsedObjects.TryGetValue(id, out var wrapper) ? wrapper : null;
+
         /// <summary>The count of reads of the loaded file under way (see ar).</summary>
         private int m_FileReads;
 

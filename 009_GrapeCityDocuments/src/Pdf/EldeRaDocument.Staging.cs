@@ -49,6 +49,9 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public partial class MergeDocumentsData
     {
+        /// <summary>The document merged into (EldeRaDocument.8.cs).</summary>
+        public EldeRaDocument Doc;
+
         /// <summary>Keyed by source object; each copied object is registered once.</summary>
         internal readonly System.Collections.Generic.Dictionary<Spec.IPdfObject, Spec.IPdfObject> objectMap = new System.Collections.Generic.Dictionary<Spec.IPdfObject, Spec.IPdfObject>();
 

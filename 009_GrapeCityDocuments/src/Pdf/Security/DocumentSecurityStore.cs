@@ -49,12 +49,12 @@ namespace GrapeCity.Documents.Pdf.Security
             m_PdfObject = dict;
             IsInitialized = true;
 
-            Doc.SetCachedWrapper(dict, this);
+            Doc.AddParsedObject(dict, this);
 
             EldeRaDocument.ParserLog?.EndOperation();
         }
 
-        private protected override PdfWrapperBase CreateMergeTarget(MergeDocumentsData data)
+        private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data)
         {
             throw new InvalidOperationException();
         }

@@ -331,6 +331,57 @@ namespace GrapeCity.Documents.Pdf.Spec
         }
 
         public static bool TryGetArray(this IPdfDict dict, PdfName key, out IPdfRef[] refs) => TryGetRefArray(dict, key, out refs, true);
+
+        /// <summary>The texts of an entry that holds a string or an array of strings; null when missing or of another type.</summary>
+        public static string[] GetStringArray(this IPdfDict dict, PdfName key, bool silent = true)
+        {
+            var items = Items(dict, key);
+            if (items == null)
+                return null;
+            var result = new string[items.Count];
+            for (int i = 0; i < items.Count; i++)
+            {
+                if (items[i] is IPdfString s)
+                    result[i] = s.AsString();
+                else if (items[i] is IPdfName n)
+                    result[i] = n.Name.AsString();
+                else
+                    return null;
+            }
+            return result;
+        }
+
+        /// <summary>Sets an array of text strings (removes the entry for null); with notEncrypt they are written as they are.</summary>
+        public static void SetStringArray(this IPdfDict dict, PdfName key, string[] values, bool notEncrypt)
+        {
+            Set(dict, key, values == null ? null : PdfArray.CreateStringsArray(values, notEncrypt));
+        }
+
+        public static void SetIntArray(this IPdfDict dict, PdfName key, int[] values)
+        {
+            if (values == null)
+            {
+                Set(dict, key, null);
+                return;
+            }
+            var array = new PdfArray(values.Length);
+            foreach (var v in values)
+                array.Add(PdfNumber.GetOrCreate(v));
+            Set(dict, key, array);
+        }
+
+        /// <summary>A date entry; the default when it is missing or no date.</summary>
+        public static PdfDateTime? GetPdfDateTime(this IPdfDict dict, PdfName key, PdfDateTime? defValue)
+        {
+            var s = Get<IPdfString>(dict, key);
+            return s != null && PdfDateTime.TryParse(s.AsString(), out var date) ? date : defValue;
+        }
+
+        /// <summary>Sets a date entry; null or the default removes it.</summary>
+        public static void SetPdfDateTime(this IPdfDict dict, PdfName key, PdfDateTime? value, PdfDateTime? defValue)
+        {
+            Set(dict, key, value == null || value == defValue ? null : value.Value.ToPdfString());
+        }
     }
 
     /// <summary>
@@ -418,6 +469,22 @@ namespace GrapeCity.Documents.Pdf.Spec
             while (list.Count > count)
                 list.RemoveAt(list.Count - 1);
             array.Changed = true;
+        }
+
+        /// <summary>The items of the array at index when they are all of type T.</summary>
+        public static bool TryGetArray<T>(this IPdfArray array, int index, out T[] items, bool silent = true) where T : class, IPdfObject
+        {
+            items = null;
+            if (!TryGet<IPdfArray>(array, index, out var inner, silent))
+                return false;
+            var result = new T[inner.Array.Count];
+            for (int i = 0; i < result.Length; i++)
+            {
+                if (!IPdfObjectExt.TryAs(inner.Array[i], out result[i], silent))
+                    return false;
+            }
+            items = result;
+            return true;
         }
 
         /// <summary>The names of the array as text; null when an item is not a name.</summary>

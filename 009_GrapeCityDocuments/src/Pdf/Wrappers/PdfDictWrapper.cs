@@ -23,6 +23,20 @@ namespace GrapeCity.Documents.Pdf.Wrappers
             internal set => m_PdfObject = (IPdfDict)value;
         }
 
+        /// <summary>True once the wrapper has read its dictionary (the parts it keeps apart).</summary>
+        internal bool IsParsed
+        {
+            get => (m_PdfFlags & FlagParsed) != 0;
+            set => m_PdfFlags = value ? m_PdfFlags | FlagParsed : m_PdfFlags & ~FlagParsed;
+        }
+
+        /// <summary>The bit of m_PdfFlags that IsParsed keeps; subclasses use the lower bits.</summary>
+        private const int FlagParsed = 1 << 30;
+
+        internal PdfDateTime? GetPdfDateTime(PdfName key) => m_PdfObject.GetPdfDateTime(key, null);
+
+        internal void SetPdfDateTime(PdfName key, PdfDateTime? value) => m_PdfObject.SetPdfDateTime(key, value, null);
+
         /// <summary>A dictionary without entries is not written.</summary>
         internal override bool Empty => m_PdfObject == null || m_PdfObject.Dict.Count == 0;
 

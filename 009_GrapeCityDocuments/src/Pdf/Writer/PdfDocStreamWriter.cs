@@ -37,13 +37,10 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>The number of the indirect object being written (strings are encrypted with it).</summary>
         private PdfObjID m_Current;
 
-        /// <summary>The encryption of the document being written; null when it is not encrypted.</summary>
-        private Security.SecurityHandlerBase EncryptHandler => Doc?.Security.EncryptHandler;
-
         /// <summary>The data of a stream as written: encrypted with the object's key when the document is encrypted (never a cross-reference stream).</summary>
         public byte[] EncryptStreamData(byte[] data, EncryptionStreamType type)
         {
-            var handler = EncryptHandler;
+            var handler = SecurityHandler;
             if (handler == null || m_Current.IsEmpty || type == EncryptionStreamType.CrossReferenceStream || !handler.IsStreamTypeEncrypted(type))
                 return data;
             return handler.EncryptBytes(data, data.Length, m_Current.ID, type, m_Current.Gen);
@@ -51,7 +48,7 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         private protected override byte[] GetStringBytes(PdfString s)
         {
-            var handler = EncryptHandler;
+            var handler = SecurityHandler;
             if (handler == null || !EncryptStrings || (s.Flags & PdfStringFlags.NotEncrypt) != 0 || m_Current.IsEmpty)
                 return s.Bytes;
             return handler.EncryptBytes(s.Bytes, s.Bytes.Length, m_Current.ID, EncryptionStreamType.Default, m_Current.Gen);

@@ -31,6 +31,9 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public EldeRaDocument Doc => m_Doc;
 
+        /// <summary>The encryption of what is written; by default the document's (null when it is not encrypted).</summary>
+        private protected virtual Security.SecurityHandlerBase SecurityHandler => m_Doc?.Security.EncryptHandler;
+
         public Stream Stream => m_Stream;
 
         public long GetPosition() => m_Stream.Position;
