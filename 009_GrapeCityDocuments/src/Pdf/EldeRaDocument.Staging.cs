@@ -13,6 +13,9 @@ namespace GrapeCity.Documents.Pdf
         [ThreadStatic]
         public static Log.Log ParserLog;
 
+        /// <summary>No limit on the count of objects or pages (pl.cs).</summary>
+        internal const int UnlimitedObjectLimit = 2147483647;
+
         /// <summary>The state of the document (pl.cs).</summary>
         internal DocumentMode Handle;
 

@@ -50,3 +50,27 @@ namespace GrapeCity.Documents.Tests.p009a
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.p009a
+{
+    public class LicenseTests
+    {
+        /// <summary>
+        /// Without a key, and with a key that cannot be verified, a document stays unlicensed:
+        /// the notice is drawn on every page and no page limit applies.
+        /// </summary>
+        [Theory]
+        [InlineData(null)]
+        [InlineData("some-key")]
+        public void NoKeyPassesAndTheTrialNoticeStays(string key)
+        {
+            var validator = new GrapeCity.Documents.Pdf.LicenseValidator(key, typeof(LicenseTests).Assembly);
+            Assert.False(validator.IsValid);
+            Assert.False(string.IsNullOrEmpty(validator.GetWatermarkText(out bool firstPageOnly)));
+            Assert.False(firstPageOnly);
+            Assert.Equal(int.MaxValue, validator.d);
+            if (key != null)
+                Assert.Throws<ArgumentException>(() => GrapeCity.Documents.Pdf.LicenseHelper.ValidateLicenseKey(false, key, true));
+        }
+    }
+}

@@ -27,6 +27,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Annot = GetOrCreate("Annot");
             public static readonly PdfName Artwork = GetOrCreate("Artwork");
             public static readonly PdfName AuthEvent = GetOrCreate("AuthEvent");
+            public static readonly PdfName Author = GetOrCreate("Author");
             public static readonly PdfName Automatic = GetOrCreate("Automatic");
             public static readonly PdfName B = GetOrCreate("B");
             public static readonly PdfName BC = GetOrCreate("BC");
@@ -70,6 +71,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Coords = GetOrCreate("Coords");
             public static readonly PdfName Count = GetOrCreate("Count");
             public static readonly PdfName CreationDate = GetOrCreate("CreationDate");
+            public static readonly PdfName Creator = GetOrCreate("Creator");
             public static readonly PdfName CropBox = GetOrCreate("CropBox");
             public static readonly PdfName Crypt = GetOrCreate("Crypt");
             public static readonly PdfName Cube = GetOrCreate("Cube");
@@ -156,6 +158,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName JPXDecode = GetOrCreate("JPXDecode");
             public static readonly PdfName JavaScript = GetOrCreate("JavaScript");
             public static readonly PdfName K = GetOrCreate("K");
+            public static readonly PdfName Keywords = GetOrCreate("Keywords");
             public static readonly PdfName Kids = GetOrCreate("Kids");
             public static readonly PdfName L = GetOrCreate("L");
             public static readonly PdfName LS = GetOrCreate("LS");
@@ -179,6 +182,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName MediaBox = GetOrCreate("MediaBox");
             public static readonly PdfName Metadata = GetOrCreate("Metadata");
             public static readonly PdfName Mix = GetOrCreate("Mix");
+            public static readonly PdfName ModDate = GetOrCreate("ModDate");
             public static readonly PdfName N = GetOrCreate("N");
             public static readonly PdfName NChannel = GetOrCreate("NChannel");
             public static readonly PdfName NM = GetOrCreate("NM");
@@ -230,6 +234,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Prev = GetOrCreate("Prev");
             public static readonly PdfName Primary = GetOrCreate("Primary");
             public static readonly PdfName ProcSet = GetOrCreate("ProcSet");
+            public static readonly PdfName Producer = GetOrCreate("Producer");
             public static readonly PdfName Prop_AuthTime = GetOrCreate("Prop_AuthTime");
             public static readonly PdfName Prop_AuthType = GetOrCreate("Prop_AuthType");
             public static readonly PdfName Properties = GetOrCreate("Properties");
@@ -278,6 +283,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Style = GetOrCreate("Style");
             public static readonly PdfName SubFilter = GetOrCreate("SubFilter");
             public static readonly PdfName Subj = GetOrCreate("Subj");
+            public static readonly PdfName Subject = GetOrCreate("Subject");
             public static readonly PdfName Subtype = GetOrCreate("Subtype");
             public static readonly PdfName Supplement = GetOrCreate("Supplement");
             public static readonly PdfName Synchronous = GetOrCreate("Synchronous");
@@ -289,6 +295,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Text = GetOrCreate("Text");
             public static readonly PdfName Threads = GetOrCreate("Threads");
             public static readonly PdfName Thumb = GetOrCreate("Thumb");
+            public static readonly PdfName Title = GetOrCreate("Title");
             public static readonly PdfName ToUnicode = GetOrCreate("ToUnicode");
             public static readonly PdfName TransformMethod = GetOrCreate("TransformMethod");
             public static readonly PdfName TransformParams = GetOrCreate("TransformParams");

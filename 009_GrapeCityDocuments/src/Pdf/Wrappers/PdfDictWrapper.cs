@@ -33,6 +33,9 @@ namespace GrapeCity.Documents.Pdf.Wrappers
         /// <summary>The bit of m_PdfFlags that IsParsed keeps; subclasses use the lower bits.</summary>
         private const int FlagParsed = 1 << 30;
 
+        /// <summary>Sets a text entry; null or empty text removes it.</summary>
+        internal void SetStringNotEmpty(PdfName key, string value) => m_PdfObject.SetString(key, string.IsNullOrEmpty(value) ? null : value);
+
         internal PdfDateTime? GetPdfDateTime(PdfName key) => m_PdfObject.GetPdfDateTime(key, null);
 
         internal void SetPdfDateTime(PdfName key, PdfDateTime? value) => m_PdfObject.SetPdfDateTime(key, value, null);
