@@ -11,7 +11,6 @@ namespace GrapeCity.Documents.Fonts
 {
   internal partial class GlyphEncodingTable
   {
-    private static readonly Dictionary<string, char> GlyphCharMap;
 
     public readonly string[] GlyphNames = new string[256];
     public readonly Dictionary<string, byte> CodeByName = new Dictionary<string, byte>();

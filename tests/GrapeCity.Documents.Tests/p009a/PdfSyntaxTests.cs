@@ -124,5 +124,46 @@ namespace GrapeCity.Documents.Tests.p009a
             Assert.Same(pages, page.Get<IPdfDict>(PdfName.Std.Parent));
             Assert.Equal("BT /F1 12 Tf 72 720 Td (Hello World) Tj ET", Encoding.ASCII.GetString(page.GetData()));
         }
+
+        /// <summary>
+        /// Form data written as FDF by the writer of numbered objects reads back through the FDF
+        /// reader: the catalog from the trailer, a field value held in another object.
+        /// </summary>
+        [Fact]
+        public void FdfWrittenAndRead()
+        {
+            var ms = new MemoryStream();
+            var w = new PdfWriter(null, ms);
+            w.Write("%FDF-1.2\r\n");
+            w.BeginIndirect(1);
+            w.BeginDict();
+            w.AddDictEntry(PdfName.Std.Type, PdfName.Std.Catalog);
+            w.BeginDictEntry(PdfName.Std.FDF);
+            w.BeginArrayEntry(PdfName.Std.Fields);
+            w.BeginDict();
+            w.AddDictEntryStringNotEmpty(PdfName.Std.T, "Name (first)");
+            w.AddDictEntryObjRef(PdfName.Std.V, 2);
+            w.EndDict();
+            w.EndArrayEntry();
+            w.EndDictEntry();
+            w.EndDict();
+            w.EndIndirect();
+            w.BeginIndirect(2);
+            PdfString.FromString("Jürgen").Write(w);
+            w.EndIndirect();
+            w.Write(MaskConstants.TRAILER);
+            w.Write(MaskConstants.LF);
+            w.BeginDict();
+            w.AddDictEntryObjRef(PdfName.Std.Root, 1);
+            w.EndDict();
+            w.Write(MaskConstants.LF);
+            w.Write(MaskConstants.EOF);
+
+            var reader = new FdfReader(new MemoryStream(ms.ToArray()));
+            Assert.True(reader.Read());
+            var field = reader.Root.Get<IPdfDict>(PdfName.Std.FDF).Get<IPdfArray>(PdfName.Std.Fields).Get<IPdfDict>(0);
+            Assert.Equal("Name (first)", field.GetString(PdfName.Std.T, null));
+            Assert.Equal("Jürgen", field.GetString(PdfName.Std.V, null));
+        }
     }
 }
