@@ -35,6 +35,31 @@ namespace GrapeCity.Documents.Pdf
           set { fileIdentifier = value; }
         }
 
+        bool commentsEnabled;
+        System.IO.Compression.CompressionLevel compressionLevel = System.IO.Compression.CompressionLevel.Fastest;
+        DocumentInfo documentInfo;
+
+        /// <summary>Gets or sets whether comments are written into the file (EldeRaDocument.cs).</summary>
+        public bool WriteComments
+        {
+            get { return commentsEnabled; }
+            set { commentsEnabled = value; }
+        }
+
+        /// <summary>Gets or sets the compression of streams (EldeRaDocument.cs).</summary>
+        public System.IO.Compression.CompressionLevel CompressionLevel
+        {
+            get { return compressionLevel; }
+            set { compressionLevel = value; }
+        }
+
+        /// <summary>Gets or sets the document information (EldeRaDocument.cs).</summary>
+        public DocumentInfo DocumentInfo
+        {
+            get { return documentInfo; }
+            set { documentInfo = value; }
+        }
+
         /// <summary>The parser of the loaded file (pl.cs).</summary>
         internal Fonts.PdfCrossRefParser incrementalState;
 

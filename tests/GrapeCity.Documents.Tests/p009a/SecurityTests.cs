@@ -48,6 +48,43 @@ namespace GrapeCity.Documents.Tests.p009a
             Assert.Throws<PdfSecurityException>(() => SecurityHandlerBase.Create(wrong, (IPdfDict)writer.PdfObject, new DecryptionOptions { StringPassword = "nope" }));
             Assert.Equal(DecryptionStatus.Failed, wrong.Security.DecryptionStatus);
         }
+
+        /// <summary>
+        /// A document written with an AES encryption handler has its strings and streams
+        /// encrypted (the encryption dictionary and the cross-reference data not); the parser
+        /// decrypts both with the user password.
+        /// </summary>
+        [Fact]
+        public void EncryptedFileReadsBack()
+        {
+            var doc = new EldeRaDocument { FileID = new FileID() };
+            var handler = new StandardSecurityHandlerRev4 { UserPassword = "u", OwnerPassword = "o" };
+            doc.Security.EncryptHandler = handler;
+            handler.Initialize(doc);
+            var content = new GrapeCity.Documents.Fonts.StreamBuffer(new PdfDict()) { b = Encoding.ASCII.GetBytes("BT (Secret) Tj ET") };
+            var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.Contents, content, PdfName.Std.T, PdfString.FromString("Secret title")));
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
+
+            var ms = new MemoryStream();
+            var w = new GrapeCity.Documents.Pdf.Writer.PdfDocStreamWriter(doc, ms);
+            w.Write("%PDF-1.6\n");
+            w.Write(catalog);
+            w.Write(handler);
+            w.WritePending();
+            w.WriteXRefAndTrailer(catalog, null, doc.FileID, handler);
+            var text = Encoding.Latin1.GetString(ms.ToArray());
+            Assert.DoesNotContain("Secret", text);
+
+            var reading = new EldeRaDocument();
+            reading.objectPool = new GrapeCity.Documents.Fonts.ObjectPool(reading);
+            reading.incrementalState = new GrapeCity.Documents.Fonts.PdfCrossRefParser(reading, ms);
+            reading.incrementalState.ReadDocumentStructure(new DecryptionOptions { StringPassword = "u" }, out _, out _, out var readPages, out _, out _);
+            Assert.Equal(DecryptionStatus.Success, reading.Security.DecryptionStatus);
+            var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
+            Assert.Equal("Secret title", readPage.GetString(PdfName.Std.T, null));
+            Assert.Equal("BT (Secret) Tj ET", Encoding.ASCII.GetString(readPage.Get<PdfStreamObjectBase>(PdfName.Std.Contents).GetData()));
+        }
     }
 }
 

@@ -49,6 +49,17 @@ namespace GrapeCity.Documents.Pdf.Spec
 
         public static string AsString(this IPdfName name) => name?.Name?.AsString();
 
+        /// <summary>Writes a dictionary (a wrapper of one) as an indirect object: "N G obj", its entries, "endobj".</summary>
+        internal static void c(IPdfObject obj, Writer.PdfDocStreamWriter w, bool compressible)
+        {
+            w.BeginObj(obj.ObjID, compressible);
+            if (obj is IPdfDict dict)
+                w.WriteDict(dict.Dict);
+            else
+                obj.Write(w);
+            w.EndObj();
+        }
+
         public static float AsFloat(this IPdfNumber number) => (float)number.Number;
 
         public static double AsDouble(this IPdfNumber number) => number.Number;

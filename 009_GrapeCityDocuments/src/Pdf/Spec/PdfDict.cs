@@ -172,6 +172,11 @@ namespace GrapeCity.Documents.Pdf.Spec
 
         public override void Write(PdfStreamWriterBase w) => w.WriteReference(this);
 
-        public override void WriteIndirectObject(PdfDocStreamWriter w) => m_Dict.Write(w);
+        public override void WriteIndirectObject(PdfDocStreamWriter w)
+        {
+            w.BeginObj(ObjID, true);
+            m_Dict.Write(w);
+            w.EndObj();
+        }
     }
 }

@@ -49,8 +49,13 @@ namespace GrapeCity.Documents.Pdf.Spec
 
         public abstract void Write(PdfStreamWriterBase w);
 
-        /// <summary>The body of an indirect object is the value itself.</summary>
-        public virtual void WriteIndirectObject(PdfDocStreamWriter w) => Write((PdfStreamWriterBase)w);
+        /// <summary>Writes the object as an indirect object: "N G obj", the value, "endobj".</summary>
+        public virtual void WriteIndirectObject(PdfDocStreamWriter w)
+        {
+            w.BeginObj(ObjID, true);
+            Write((PdfStreamWriterBase)w);
+            w.EndObj();
+        }
 
         public override string ToString()
         {

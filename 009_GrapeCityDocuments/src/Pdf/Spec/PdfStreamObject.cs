@@ -103,6 +103,7 @@ namespace GrapeCity.Documents.Pdf.Spec
                 data = ms.ToArray();
             }
             var type = Dict.Get<PdfName>(PdfName.Std.Type) == PdfName.Std.Metadata ? EncryptionStreamType.Metadata : EncryptionStreamType.Default;
+            w.BeginObj(ObjID, false);
             data = w.EncryptStreamData(data, type);
             w.BeginDict();
             foreach (var kv in Dict)
@@ -113,6 +114,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             w.AddDictEntry(PdfName.Std.Length, data.Length);
             w.EndDict();
             w.WriteStreamData(data);
+            w.EndObj();
         }
     }
 }

@@ -8,18 +8,25 @@ using GrapeCity.Documents.Pdf.Spec;
 namespace GrapeCity.Documents.Pdf.Writer
 {
     /// <summary>
-    /// Writes the body of a PDF file: each indirect object once as "N G obj ... endobj", with its
-    /// byte offset kept for the cross-reference table. Inside an object, an indirect object is
-    /// written as a reference and queued; at the top level Write writes the object itself.
+    /// Writes the body of a PDF file. Each indirect object writes itself ("N G obj ... endobj",
+    /// see IPdfObject.WriteIndirectObject) through BeginObj and EndObj, which keep its byte offset
+    /// in the cross-reference table. Inside an object, an indirect object is written as a
+    /// reference and queued; at the top level Write writes the object itself.
     /// </summary>
     public class PdfDocStreamWriter : PdfStreamWriterBase
     {
+        /// <summary>The room kept for an object header or a reference renumbered after writing (a linearized file).</summary>
+        public const string ObjHeaderPlaceholder = "                 0 obj\r\n";
+        public const string ObjRefPlaceholder = "          0 R";
+
         private readonly XRefTable m_XRef;
         private readonly Queue<IPdfObject> m_Pending = new Queue<IPdfObject>();
-        private int m_ObjDepth;
+        private readonly Stack<PdfObjID> m_Objects = new Stack<PdfObjID>();
+        /// <summary>The number of the indirect object being written (strings are encrypted with it).</summary>
+        private PdfObjID m_Current;
 
         public PdfDocStreamWriter(EldeRaDocument doc, Stream stream)
-            : this(doc, stream, new XRefTable())
+            : this(doc, stream, new XRefTable(doc))
         {
         }
 
@@ -34,9 +41,146 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>False while strings are written as they are, whatever the encryption of the document.</summary>
         public bool EncryptStrings { get; set; } = true;
 
-        /// <summary>The number of the indirect object being written (strings are encrypted with it).</summary>
-        private PdfObjID m_Current;
+        /// <summary>When set, only the objects it accepts are written by WriteObject (the others wait in the queue).</summary>
+        public Func<IPdfObject, bool> ObjectFilter { get; set; }
 
+        /// <summary>True while the embedded files of a linearized file are written.</summary>
+        public bool WritingEmbeddedFiles { get; set; }
+
+        /// <summary>The object streams written (each holds compressed objects); empty when none is used.</summary>
+        public List<ObjectStreamData> WriteDataList { get; } = new List<ObjectStreamData>();
+
+        /// <summary>True while the body of an object is written.</summary>
+        public bool InObject => m_Objects.Count > 0;
+
+        /// <summary>
+        /// The number of an indirect object, given out on first use; the object is queued to be
+        /// written by WritePending.
+        /// </summary>
+        public PdfObjID GetObjID(IPdfObject obj)
+        {
+            if (!obj.ObjIDGenerated || obj.ObjID.IsEmpty)
+            {
+                var id = obj.ObjID.IsEmpty ? m_XRef.Reserve(obj) : m_XRef.Register(obj.ObjID, obj);
+                obj.ObjID = id;
+                obj.ObjIDGenerated = true;
+                m_Pending.Enqueue(obj);
+            }
+            return obj.ObjID;
+        }
+
+        public override void WriteReference(IPdfObject obj) => WriteObjRef(GetObjID(obj));
+
+        public override void Write(IPdfObject obj)
+        {
+            if (obj != null && obj.Indirect && !InObject)
+                WriteObject(obj);
+            else
+                base.Write(obj);
+        }
+
+        /// <summary>Writes an indirect object where the stream stands, unless it was written already or the filter refuses it.</summary>
+        public void WriteObject(IPdfObject obj)
+        {
+            if (obj == null || obj.Empty)
+                return;
+            if (ObjectFilter != null && !ObjectFilter(obj))
+                return;
+            var id = GetObjID(obj);
+            if (m_XRef.GetOffset(id.ID) >= 0)
+                return;
+            obj.WriteIndirectObject(this);
+        }
+
+        public void WriteIndirect(IPdfObject obj) => WriteObject(obj);
+
+        /// <summary>Writes every object queued by references, and the objects they refer to in turn.</summary>
+        public void WritePending()
+        {
+            while (m_Pending.Count > 0)
+            {
+                var obj = m_Pending.Dequeue();
+                if (m_XRef.GetOffset(obj.ObjID.ID) < 0)
+                    obj.WriteIndirectObject(this);
+            }
+        }
+
+        #region objects
+        /// <summary>
+        /// Begins object id: keeps its offset and writes "N G obj". A compressible object could
+        /// stand in an object stream; streams cannot.
+        /// </summary>
+        public void BeginObj(PdfObjID id, bool compressible)
+        {
+            m_XRef.SetOffset(id.ID, GetPosition());
+            m_XRef.NoteWritten(id.ID);
+            m_Objects.Push(m_Current);
+            m_Current = id;
+            WriteLongValue(id.ID);
+            WriteLongValue(id.Gen);
+            WriteKeyword("obj");
+            WriteLF();
+        }
+
+        public void BeginObj(int id, string comment, bool compressible)
+        {
+            WriteComment(comment);
+            BeginObj(new PdfObjID(id, 0), compressible);
+        }
+
+        /// <summary>Begins a new object with the next free number (a cross-reference stream).</summary>
+        public PdfObjID BeginObj(string comment, bool compressible)
+        {
+            var id = new PdfObjID(m_XRef.ReserveObjectId(), 0);
+            BeginObj(id.ID, comment, compressible);
+            return id;
+        }
+
+        public void EndObj()
+        {
+            WriteLF();
+            WriteKeyword("endobj");
+            WriteLF();
+            m_Current = m_Objects.Count > 0 ? m_Objects.Pop() : PdfObjID.Empty;
+        }
+
+        /// <summary>Writes a comment line when the document asks for comments.</summary>
+        public void WriteComment(string text)
+        {
+            if (string.IsNullOrEmpty(text) || Doc == null || !Doc.WriteComments)
+                return;
+            WriteLF();
+            Write("%" + text.Replace('\r', ' ').Replace('\n', ' '));
+            WriteLF();
+        }
+
+        /// <summary>The entries of a stream's dictionary but those the writer sets (Length, Filter, DecodeParms).</summary>
+        public void AddDictEntriesSkipStreamProps(IPdfDict dict) => AddDictEntries(dict, PdfName.Std.Length, PdfName.Std.Filter, PdfName.Std.DecodeParms);
+
+        /// <summary>An entry whose value is written as it is given (a number kept as text).</summary>
+        public void AddDictEntryRaw(PdfName key, string value)
+        {
+            BeginEntry(key);
+            WriteKeyword(value);
+        }
+
+        /// <summary>Reserves room for a number written later (spaces until then).</summary>
+        public void WritePlaceHolder(int length, out long position)
+        {
+            WriteByte(32);
+            position = GetPosition();
+            for (int i = 0; i < length; i++)
+                WriteByte(32);
+        }
+
+        /// <summary>Writes text padded with spaces to width (where a place holder stands).</summary>
+        public void Write(string text, int width)
+        {
+            Write(text.Length >= width ? text : text.PadRight(width));
+        }
+        #endregion
+
+        #region streams
         /// <summary>The data of a stream as written: encrypted with the object's key when the document is encrypted (never a cross-reference stream).</summary>
         public byte[] EncryptStreamData(byte[] data, EncryptionStreamType type)
         {
@@ -54,101 +198,24 @@ namespace GrapeCity.Documents.Pdf.Writer
             return handler.EncryptBytes(s.Bytes, s.Bytes.Length, m_Current.ID, EncryptionStreamType.Default, m_Current.Gen);
         }
 
-        /// <summary>True while the body of an object is written.</summary>
-        public bool InObject => m_ObjDepth > 0;
-
         /// <summary>
-        /// The number of an indirect object, given out on first use; the object is queued to be
-        /// written by WritePending.
+        /// Ends the dictionary of a stream (it is open) with its Filter, DecodeParms and Length, and
+        /// writes the data. With filter FlateDecode, or with no filter when compress is set and the
+        /// document compresses, the data is compressed here; directLength is kept for the callers
+        /// that need the Length in the dictionary itself, which this writer always does.
         /// </summary>
-        public PdfObjID GetObjID(IPdfObject obj)
-        {
-            if (!obj.ObjIDGenerated || obj.ObjID.IsEmpty)
-            {
-                var id = obj.ObjID.IsEmpty ? m_XRef.ReserveObjectId(obj) : m_XRef.Register(obj.ObjID, obj);
-                obj.ObjID = id;
-                obj.ObjIDGenerated = true;
-                m_Pending.Enqueue(obj);
-            }
-            return obj.ObjID;
-        }
-
-        public override void WriteReference(IPdfObject obj) => WriteObjRef(GetObjID(obj));
-
-        public override void Write(IPdfObject obj)
-        {
-            if (obj != null && obj.Indirect && m_ObjDepth == 0)
-                WriteIndirect(obj);
-            else
-                base.Write(obj);
-        }
-
-        /// <summary>Writes an indirect object where the stream stands, unless it was written already.</summary>
-        public void WriteIndirect(IPdfObject obj)
-        {
-            var id = GetObjID(obj);
-            if (m_XRef.GetOffset(id.ID) >= 0)
-                return;
-            m_XRef.SetOffset(id.ID, GetPosition());
-            var saved = m_Current;
-            m_Current = id;
-            BeginObj(id);
-            obj.WriteIndirectObject(this);
-            EndObj();
-            m_Current = saved;
-        }
-
-        /// <summary>Writes every object queued by references, and the objects they refer to in turn.</summary>
-        public void WritePending()
-        {
-            while (m_Pending.Count > 0)
-            {
-                var obj = m_Pending.Dequeue();
-                if (m_XRef.GetOffset(obj.ObjID.ID) < 0)
-                    WriteIndirect(obj);
-            }
-        }
-
-        public void BeginObj(PdfObjID id)
-        {
-            WriteLongValue(id.ID);
-            WriteLongValue(id.Gen);
-            WriteKeyword("obj");
-            WriteLF();
-            m_ObjDepth++;
-        }
-
-        /// <summary>Begins a new object with the next free number (a cross-reference stream).</summary>
-        public PdfObjID BeginObj(string comment, bool compressible)
-        {
-            var id = m_XRef.ReserveObjectId(null);
-            m_XRef.SetOffset(id.ID, GetPosition());
-            BeginObj(id);
-            return id;
-        }
-
-        public void EndObj()
-        {
-            m_ObjDepth--;
-            WriteLF();
-            WriteKeyword("endobj");
-            WriteLF();
-        }
-
-        /// <summary>
-        /// Writes the data of a stream after its dictionary entries (the dictionary is open):
-        /// the filter and Length entries, the dictionary end and the data.
-        /// With a filter, the data is compressed by this writer.
-        /// </summary>
-        public void EndStream(Stream data, PdfName filter, PdfDict decodeParms, bool closeDict, EncryptionStreamType type = EncryptionStreamType.Default)
+        public void EndStream(Stream data, PdfName filter, PdfDict decodeParms, bool compress, EncryptionStreamType type, bool directLength)
         {
             byte[] bytes;
             data.Seek(0, SeekOrigin.Begin);
+            var level = Doc?.CompressionLevel ?? CompressionLevel.Optimal;
+            if (filter == null && compress && level != CompressionLevel.NoCompression)
+                filter = PdfName.Std.FlateDecode;
             if (filter == PdfName.Std.FlateDecode)
             {
                 using (var ms = new MemoryStream())
                 {
-                    using (var z = new ZLibStream(ms, CompressionLevel.Optimal, true))
+                    using (var z = new ZLibStream(ms, level == CompressionLevel.NoCompression ? CompressionLevel.Optimal : level, true))
                         data.CopyTo(z);
                     bytes = ms.ToArray();
                 }
@@ -167,8 +234,7 @@ namespace GrapeCity.Documents.Pdf.Writer
             if (decodeParms != null)
                 AddDictEntry(PdfName.Std.DecodeParms, decodeParms);
             AddDictEntry(PdfName.Std.Length, bytes.Length);
-            if (closeDict)
-                EndDict();
+            EndDict();
             WriteStreamData(bytes);
         }
 
@@ -181,37 +247,98 @@ namespace GrapeCity.Documents.Pdf.Writer
             WriteLF();
             WriteKeyword("endstream");
         }
+        #endregion
 
+        #region cross-reference table
+        /// <summary>One line of a classic cross-reference table (20 bytes).</summary>
         public void WriteCrossRefTableItem(int id)
         {
-            long offset = m_XRef.GetOffset(id);
-            var obj = m_XRef.GetObject(id);
-            int gen = obj == null ? 0 : obj.ObjID.Gen;
-            if (offset < 0)
-                Write(string.Format("{0:D10} {1:D5} f\r\n", 0, 65535));
+            var entry = m_XRef.GetEntry(id);
+            if (entry == null || entry.Offset < 0 || entry.StreamIndex >= 0)
+                Write("0000000000 65535 f\r\n");
             else
-                Write(string.Format("{0:D10} {1:D5} n\r\n", offset, gen));
+                Write(string.Format("{0:D10} {1:D5} n\r\n", entry.Offset, entry.Object?.ObjID.Gen ?? 0));
+        }
+
+        /// <summary>"xref" and the first subsection line; with the free head the entry of object 0 too.</summary>
+        public void WriteCrossRefTableHeader(int first, int count, bool withFreeHead)
+        {
+            Write("xref");
+            WriteLF();
+            Write(first.ToString() + " " + count.ToString());
+            WriteLF();
+            if (withFreeHead)
+                Write("0000000000 65535 f\r\n");
+        }
+
+        /// <summary>
+        /// The trailer: Size, Prev (when not negative), Root and Encrypt (when positive), Info
+        /// and ID (when asked and the document has them); then startxref and %%EOF, unless
+        /// padding asks for a trailer only, padded with spaces to that many bytes (the first
+        /// page trailer of a linearized file).
+        /// </summary>
+        public void WriteCrossRefTableTrailer(long startxref, int size, long prev, int rootId, int encryptId, bool writeInfo, bool writeId, int padding)
+        {
+            long start = GetPosition();
+            Write("trailer");
+            WriteLF();
+            BeginDict();
+            AddDictEntry(PdfName.Std.Size, size);
+            if (prev >= 0)
+                AddDictEntry(PdfName.Std.Prev, prev);
+            if (rootId > 0)
+                AddDictEntryObjRef(PdfName.Std.Root, rootId);
+            if (encryptId > 0)
+                AddDictEntryObjRef(PdfName.Std.Encrypt, encryptId);
+            if (writeInfo && Doc?.DocumentInfo is IPdfObject info && !info.ObjID.IsEmpty)
+                AddDictEntryObjRef(PdfName.Std.Info, info.ObjID);
+            if (writeId && Doc?.FileID is IPdfObject fileId)
+                AddDictEntry(PdfName.Std.ID, fileId);
+            EndDict();
+            WriteLF();
+            if (padding > 0)
+            {
+                while (GetPosition() - start < padding)
+                    WriteByte(32);
+                return;
+            }
+            Write("startxref");
+            WriteLF();
+            Write(startxref.ToString());
+            WriteLF();
+            Write("%%EOF");
+            WriteLF();
         }
 
         /// <summary>
         /// Writes the classic cross-reference table of every object written, the trailer with
         /// Size, Root, Info, ID, Encrypt and Prev (where given), startxref and %%EOF.
         /// </summary>
-        public void WriteXRefAndTrailer(IPdfObject root, IPdfObject info, PdfArray fileId, IPdfObject encrypt, long prev = -1)
+        public void WriteXRefAndTrailer(IPdfObject root, IPdfObject info, IPdfObject fileId, IPdfObject encrypt, long prev = -1)
         {
             long startxref = GetPosition();
-            Write("xref");
-            WriteLF();
             int count = m_XRef.Count;
-            Write("0 " + count.ToString());
-            WriteLF();
-            Write("0000000000 65535 f\r\n");
-            for (int i = 1; i < count; i++)
+            int first = m_XRef.PostIncFreeListHead(1);
+            WriteCrossRefTableHeader(0, first, true);
+            for (int i = 1; i < first; i++)
                 WriteCrossRefTableItem(i);
+            while (first < count)
+            {
+                int start = m_XRef.VisitCountAsc(first);
+                if (start >= count)
+                    break;
+                first = m_XRef.PostIncFreeListHead(start);
+                Write(start.ToString() + " " + (first - start).ToString());
+                WriteLF();
+                for (int i = start; i < first; i++)
+                    WriteCrossRefTableItem(i);
+            }
             Write("trailer");
             WriteLF();
             BeginDict();
             AddDictEntry(PdfName.Std.Size, count);
+            if (prev >= 0)
+                AddDictEntry(PdfName.Std.Prev, prev);
             if (root != null)
                 AddDictEntryObjRef(PdfName.Std.Root, root.ObjID);
             if (info != null)
@@ -220,8 +347,6 @@ namespace GrapeCity.Documents.Pdf.Writer
                 AddDictEntryObjRef(PdfName.Std.Encrypt, encrypt.ObjID);
             if (fileId != null)
                 AddDictEntry(PdfName.Std.ID, fileId);
-            if (prev >= 0)
-                AddDictEntry(PdfName.Std.Prev, prev);
             EndDict();
             WriteLF();
             Write("startxref");
@@ -231,5 +356,13 @@ namespace GrapeCity.Documents.Pdf.Writer
             Write("%%EOF");
             WriteLF();
         }
+        #endregion
+    }
+
+    /// <summary>An object stream being written: its number and the count of objects it holds.</summary>
+    public class ObjectStreamData
+    {
+        public int ObjID;
+        public int ObjectCount;
     }
 }
