@@ -23,6 +23,15 @@ namespace GrapeCity.Documents.Pdf.Spec
             m_Dict = new OrderedDictionary<PdfName, IPdfObject>(capacity);
         }
 
+        /// <summary>A dictionary over the entries of another (a stream object made from the dictionary read for it).</summary>
+        private protected PdfDict(PdfDict entries)
+        {
+            m_Dict = entries?.m_Dict ?? new OrderedDictionary<PdfName, IPdfObject>();
+        }
+
+        /// <summary>How the data of a stream with this dictionary is encrypted.</summary>
+        public EncryptionStreamType EncryptionStreamType { get; set; }
+
         /// <summary>Builds a dictionary from alternating keys and values.</summary>
         public PdfDict(params IPdfObject[] keysAndValues)
             : this(keysAndValues.Length / 2)

@@ -39,13 +39,40 @@ namespace GrapeCity.Documents.Pdf.Spec
     }
 
     /// <summary>
-    /// A stream object: a dictionary and data encoded by the filters it names.
+    /// A stream object: a dictionary and data encoded by the filters it names. It stands alone
+    /// in the file (indirect); where it is used, a reference is written.
     /// </summary>
-    public abstract class PdfStreamObjectBase : PdfDictObject
+    public abstract class PdfStreamObjectBase : PdfDict
     {
         private protected PdfStreamObjectBase(PdfDict dict)
             : base(dict)
         {
+            if (dict != null)
+                EncryptionStreamType = dict.EncryptionStreamType;
+        }
+
+        public override bool Indirect => true;
+
+        public override void Write(PdfStreamWriterBase w) => w.WriteReference(this);
+
+        /// <summary>A copy for another document holds the data as stored.</summary>
+        public override IPdfObject CloneForMerge(MergeDocumentsData data)
+        {
+            if (data.TryGetMapped(this, out var mapped))
+                return mapped;
+            byte[] bytes;
+            using (var raw = GetRawStream())
+            using (var ms = new MemoryStream())
+            {
+                raw?.CopyTo(ms);
+                bytes = ms.ToArray();
+            }
+            var copy = new StreamBuffer(new PdfDict()) { b = bytes };
+            data.RegisterMapping(this, copy);
+            foreach (var kv in (PdfDict)CloneDict(data))
+                copy.Dict[kv.Key] = kv.Value;
+            copy.EncryptionStreamType = EncryptionStreamType;
+            return copy;
         }
 
         /// <summary>The data as stored (encoded), from its start.</summary>
@@ -102,7 +129,7 @@ namespace GrapeCity.Documents.Pdf.Spec
                 raw?.CopyTo(ms);
                 data = ms.ToArray();
             }
-            var type = Dict.Get<PdfName>(PdfName.Std.Type) == PdfName.Std.Metadata ? EncryptionStreamType.Metadata : EncryptionStreamType.Default;
+            var type = this.Get<PdfName>(PdfName.Std.Type) == PdfName.Std.Metadata ? EncryptionStreamType.Metadata : EncryptionStreamType;
             w.BeginObj(ObjID, false);
             data = w.EncryptStreamData(data, type);
             w.BeginDict();
@@ -115,6 +142,70 @@ namespace GrapeCity.Documents.Pdf.Spec
             w.EndDict();
             w.WriteStreamData(data);
             w.EndObj();
+        }
+    }
+
+    /// <summary>
+    /// What a stream object can hold in place of data (the XMP model of the metadata): it
+    /// builds the data when the stream is read or written.
+    /// </summary>
+    public interface PdfStreamContent
+    {
+        Stream BuildXmpStream();
+    }
+
+    /// <summary>
+    /// A stream object made in memory: its data, or the content object that builds it.
+    /// The data is written as given (the dictionary names its filters, none by default).
+    /// </summary>
+    public sealed class StreamPdfObject : PdfStreamObjectBase
+    {
+        private byte[] m_Data;
+
+        public StreamPdfObject()
+            : base(new PdfDict())
+        {
+            m_Data = Array.Empty<byte>();
+        }
+
+        /// <summary>A stream of the data of the given stream (read from its start).</summary>
+        public StreamPdfObject(Stream stream)
+            : base(new PdfDict())
+        {
+            SetData(stream);
+        }
+
+        internal StreamPdfObject(PdfDict dict, PdfStreamContent impl)
+            : base(dict)
+        {
+            Impl = impl;
+        }
+
+        /// <summary>The content object that builds the data; null when the data is kept.</summary>
+        public PdfStreamContent Impl { get; set; }
+
+        /// <summary>Keeps the data of a stream (read from its start), in place of any content object.</summary>
+        public void SetData(Stream stream)
+        {
+            using (var ms = new MemoryStream())
+            {
+                if (stream != null)
+                {
+                    if (stream.CanSeek)
+                        stream.Seek(0, SeekOrigin.Begin);
+                    stream.CopyTo(ms);
+                }
+                m_Data = ms.ToArray();
+            }
+            Impl = null;
+            Changed = true;
+        }
+
+        public override Stream GetRawStream()
+        {
+            if (Impl != null)
+                return Impl.BuildXmpStream();
+            return new MemoryStream(m_Data ?? Array.Empty<byte>(), false);
         }
     }
 }

@@ -40,8 +40,50 @@ namespace GrapeCity.Documents.Pdf.Wrappers
 
         internal void SetPdfDateTime(PdfName key, PdfDateTime? value) => m_PdfObject.SetPdfDateTime(key, value, null);
 
-        /// <summary>A dictionary without entries is not written.</summary>
-        internal override bool Empty => m_PdfObject == null || m_PdfObject.Dict.Count == 0;
+        /// <summary>The decoded data when the wrapped object is a stream; null else.</summary>
+        internal System.IO.Stream GetPdfStream() => (m_PdfObject as PdfStreamObjectBase)?.GetStream();
+
+        /// <summary>
+        /// Makes the wrapped object a stream of the given data (read from its start), keeping the
+        /// entries of its dictionary but those of the data it had (Length, Filter, DecodeParms).
+        /// </summary>
+        internal void SetPdfStream(System.IO.Stream stream)
+        {
+            var target = AsStreamPdfObject();
+            target.SetData(stream);
+            m_PdfObject = target;
+        }
+
+        /// <summary>Makes the wrapped object a stream whose data the content object builds.</summary>
+        internal void SetImpl(PdfStreamContent impl)
+        {
+            var target = AsStreamPdfObject();
+            target.Impl = impl;
+            target.Changed = true;
+            m_PdfObject = target;
+        }
+
+        private StreamPdfObject AsStreamPdfObject()
+        {
+            if (m_PdfObject is StreamPdfObject existing)
+                return existing;
+            var target = new StreamPdfObject();
+            if (m_PdfObject != null)
+            {
+                foreach (var kv in m_PdfObject.Dict)
+                {
+                    if (kv.Key != PdfName.Std.Length && kv.Key != PdfName.Std.Filter && kv.Key != PdfName.Std.DecodeParms)
+                        target.Dict[kv.Key] = kv.Value;
+                }
+                target.ObjID = m_PdfObject.ObjID;
+                if (m_PdfObject is PdfDict d)
+                    target.EncryptionStreamType = d.EncryptionStreamType;
+            }
+            return target;
+        }
+
+        /// <summary>A dictionary without entries is not written (a stream always is).</summary>
+        internal override bool Empty => m_PdfObject == null || (!(m_PdfObject is PdfStreamObjectBase) && m_PdfObject.Dict.Count == 0);
 
         IDictionary<PdfName, IPdfObject> IPdfDict.Dict => m_PdfObject.Dict;
 
