@@ -1,3 +1,4 @@
+using GrapeCity.Documents.ColorSpaces;
 using GrapeCity.Documents.Pdf;
 using GrapeCity.Documents.Pdf.Spec;
 using GrapeCity.Documents.Pdf.Text;
@@ -142,7 +143,7 @@ namespace GrapeCity.Documents.Fonts
 
       public CustomCMapTable() => this.auf = PdfName.Std.AdobeIdentityUCS;
 
-      internal override void av(int kind, CMapTable.b builder)
+      internal override void CopyTable(int kind, CMapTable.b builder)
       {
         if (kind != 1)
           return;
@@ -150,7 +151,7 @@ namespace GrapeCity.Documents.Fonts
           builder.auh.Add(keyValuePair.Key, keyValuePair.Value);
       }
 
-      internal override bool aw(PdfString bytes, ref int offset, out uint code)
+      internal override bool TryReadCode(PdfString bytes, ref int offset, out uint code)
       {
         // Needs two bytes left; a trailing single byte reads no code.
         if (offset >= bytes.Count - 1)
@@ -165,7 +166,7 @@ namespace GrapeCity.Documents.Fonts
         return true;
       }
 
-      internal override bool ax(string text, out uint code, out int length)
+      internal override bool TryEncode(string text, out uint code, out int length)
       {
         // Linear search that returns the first CID mapped to this text; when several CIDs share
         // it, which one wins follows dictionary order.
@@ -183,28 +184,28 @@ namespace GrapeCity.Documents.Fonts
         return false;
       }
 
-      internal override bool CidToGidKind(uint code, out string text) => this.glyphNames.TryGetValue(code, out text);
+      internal override bool TryDecode(uint code, out string text) => this.glyphNames.TryGetValue(code, out text);
 
-      internal override bool az(uint code, out uint cid)
+      internal override bool TryGetCid(uint code, out uint cid)
       {
         cid = 0U;
         return false;
       }
 
-      internal override bool ba(uint code, out uint cid, out int length)
+      internal override bool TryGetCharCode(uint code, out uint cid, out int length)
       {
         cid = 0U;
         length = 0;
         return false;
       }
 
-      internal override DictSyntaxType g => DictSyntaxType.Pdf;
+      internal override DictSyntaxType SyntaxType => DictSyntaxType.Pdf;
 
-      internal override PdfDict h => FontBase.ati;
+      internal override PdfDict Dict => FontBase.ati;
 
-      internal override string j => "Adobe";
+      internal override string Registry => "Adobe";
 
-      internal override string k => "UCS";
+      internal override string Ordering => "UCS";
 
       public override bool IsPredefined => false;
 
@@ -212,18 +213,18 @@ namespace GrapeCity.Documents.Fonts
 
       public override void Save(Stream stream)
       {
-        CMapWriter writer = new CMapWriter(stream);
-        writer.a(this.auf, this.h, this.g, (IPdfObject) PdfNumber.Std.V2, (IPdfObject) null);
+        CMapStreamWriter writer = new CMapStreamWriter(stream);
+        writer.WriteCMapBody(this.auf, this.Dict, this.SyntaxType, (IPdfObject) PdfNumber.Std.V2, (IPdfObject) null);
         // Codes are sorted so the code-space ranges and bfchar entries come out in ascending
         // order.
         List<uint> codes = this.glyphNames.Select<KeyValuePair<uint, string>, uint>((Func<KeyValuePair<uint, string>, uint>) (pair => pair.Key)).OrderBy<uint, uint>((Func<uint, uint>) (key => key)).ToList<uint>();
         List<CMapTable.ry>[] ranges = new List<CMapTable.ry>[4];
         ranges[1] = CMapTable.ry.a(codes);
         if (ranges[1].Count > 0)
-          writer.f(ranges, ranges[1].Count);
+          writer.WriteCodeMappings(ranges, ranges[1].Count);
         if (codes.Count > 0)
         {
-          writer.h(MaskConstants.ak, codes.Count);
+          writer.WriteCountAndKeyword(MaskConstants.ak, codes.Count);
           StringBuilder stringBuilder = new StringBuilder();
           List<KeyValuePair<uint, string>> list = this.glyphNames.ToList<KeyValuePair<uint, string>>();
           list.Sort((Comparison<KeyValuePair<uint, string>>) ((x, y) => (int) x.Key - (int) y.Key));
@@ -232,11 +233,11 @@ namespace GrapeCity.Documents.Fonts
             // Entries with empty text are left out of the bfchar section, although their count is
             // still written in its header.
             if (!string.IsNullOrEmpty(keyValuePair.Value))
-              writer.c(keyValuePair.Key, "X4", keyValuePair.Value, stringBuilder);
+              writer.WriteUnicodeMapping(keyValuePair.Key, "X4", keyValuePair.Value, stringBuilder);
           }
-          writer.i(MaskConstants.al);
+          writer.WriteKeyword(MaskConstants.al);
         }
-        writer.b();
+        writer.WriteEndCMap();
       }
     }
   }
