@@ -1,0 +1,79 @@
+using System;
+using System.Collections.ObjectModel;
+using GrapeCity.Documents.Pdf.Spec;
+
+namespace GrapeCity.Documents.Pdf.Annotations
+{
+	/// <summary>
+	/// The annotations of a page. Adding or removing one changes the page's Annots array with it,
+	/// and sets or clears the annotation's page.
+	/// </summary>
+	public class AnnotationCollection : Collection<AnnotationBase>
+	{
+		private readonly Page m_Page;
+
+		internal AnnotationCollection(Page page)
+		{
+			m_Page = page;
+		}
+
+		private IPdfArray GetAnnots(bool create)
+		{
+			IPdfDict dict = (IPdfDict)m_Page.PdfObject;
+			if (!dict.TryGet<IPdfArray>(AnnotNames.Annots, out var annots, true) && create)
+			{
+				annots = new PdfArray();
+				dict.Set(AnnotNames.Annots, annots);
+			}
+			return annots;
+		}
+
+		protected override void InsertItem(int index, AnnotationBase item)
+		{
+			if (item == null)
+				throw new ArgumentNullException(nameof(item));
+			if (item.Page != null && item.Page != m_Page)
+				throw new ArgumentException("The annotation is on another page.", nameof(item));
+			base.InsertItem(index, item);
+			item.Page = m_Page;
+			GetAnnots(true).Add(item);
+		}
+
+		protected override void SetItem(int index, AnnotationBase item)
+		{
+			if (item == null)
+				throw new ArgumentNullException(nameof(item));
+			RemoveFromAnnots(this[index]);
+			base.SetItem(index, item);
+			item.Page = m_Page;
+			GetAnnots(true).Add(item);
+		}
+
+		protected override void RemoveItem(int index)
+		{
+			RemoveFromAnnots(this[index]);
+			base.RemoveItem(index);
+		}
+
+		protected override void ClearItems()
+		{
+			foreach (var item in this)
+				RemoveFromAnnots(item);
+			base.ClearItems();
+		}
+
+		private void RemoveFromAnnots(AnnotationBase item)
+		{
+			item.Page = null;
+			var annots = GetAnnots(false);
+			if (annots == null)
+				return;
+			for (int i = annots.Count() - 1; i >= 0; i--)
+			{
+				var o = annots.GetItem(i);
+				if (ReferenceEquals(o, item) || ReferenceEquals(o, item.PdfObject) || (o is IPdfRef r && ReferenceEquals(r.Ref, item.PdfObject)))
+					annots.Array.RemoveAt(i);
+			}
+		}
+	}
+}
