@@ -316,14 +316,7 @@ namespace GrapeCity.Documents.Word
         /// <summary>
         /// Gets whether even pages have their own headers and footers (a setting of the whole document).
         /// </summary>
-        public bool OddAndEvenPagesHeaderFooter
-        {
-            get
-            {
-                var even = _section.Document.Package.MainPart.DocumentSettingsPart?.Settings?.GetFirstChild<W.EvenAndOddHeaders>();
-                return even != null && (even.Val == null || even.Val.Value);
-            }
-        }
+        public bool OddAndEvenPagesHeaderFooter => _section.Document.Settings.OddAndEvenPagesHeaderFooter;
 
         /// <summary>Gets the top margin in points.</summary>
         public float MarginTop => (Margin()?.Top?.Value ?? 1440) / 20f;

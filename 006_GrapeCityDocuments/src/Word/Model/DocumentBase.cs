@@ -48,6 +48,11 @@ namespace GrapeCity.Documents.Word
         internal HeaderFooterStore HeaderFooters => _headerFooters;
 
         /// <summary>
+        /// Gets the document-wide settings and properties.
+        /// </summary>
+        public Settings Settings => new Settings(this);
+
+        /// <summary>
         /// Grows each time the content changes; layouts compare it to know when to start again.
         /// </summary>
         internal ulong DocumentModifyStamp => _modifyStamp;
@@ -164,6 +169,13 @@ namespace GrapeCity.Documents.Word
         /// Set while a layout is built from the document.
         /// </summary>
         internal bool NeedInitForLayout { get; set; }
+
+        /// <summary>
+        /// The licence state the layout reads to choose the notice it draws on pages. The word
+        /// processing part has no licence key of its own, so a document is always unlicensed (0),
+        /// and every page of a layout carries the unlicensed notice.
+        /// </summary>
+        internal int NotOK => 0;
 
         /// <summary>
         /// Returns a new identifier for a range; in test mode a counter, so runs repeat.
