@@ -260,5 +260,43 @@ namespace GrapeCity.Documents.Tests.w006
             Assert.False(GeometryType.Rectangle.IsLineGeometry());
             Assert.True(GeometryType.Ellipse.TextFrameSupported());
         }
+    
+        [Fact]
+        public void ListsResolveThroughStylesAndInstanceOverrides()
+        {
+            var path = Path.Combine(_dir, "lists.docx");
+            using (var pkg = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
+            {
+                var main = pkg.AddMainDocumentPart();
+                main.AddNewPart<NumberingDefinitionsPart>().Numbering = new W.Numbering(
+                    new W.AbstractNum(
+                        new W.Level(new W.StartNumberingValue { Val = 1 }, new W.NumberingFormat { Val = W.NumberFormatValues.Decimal }, new W.LevelText { Val = "%1." }) { LevelIndex = 0 },
+                        new W.Level(new W.StartNumberingValue { Val = 1 }, new W.NumberingFormat { Val = W.NumberFormatValues.LowerLetter }, new W.LevelText { Val = "%2)" }) { LevelIndex = 1 })
+                    { AbstractNumberId = 7 },
+                    new W.NumberingInstance(new W.AbstractNumId { Val = 7 },
+                        new W.LevelOverride(new W.StartOverrideNumberingValue { Val = 5 }) { LevelIndex = 0 }) { NumberID = 3 });
+                main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(
+                    new W.Style(new W.StyleName { Val = "List Para" },
+                        new W.StyleParagraphProperties(new W.NumberingProperties(new W.NumberingId { Val = 3 })))
+                    { Type = W.StyleValues.Paragraph, StyleId = "ListPara" });
+                var inList = Para("by style", "ListPara");
+                var second = Para("direct");
+                second.PrependChild(new W.ParagraphProperties(new W.NumberingProperties(new W.NumberingLevelReference { Val = 1 }, new W.NumberingId { Val = 3 })));
+                var outOfList = Para("taken out", "ListPara");
+                outOfList.ParagraphProperties.NumberingProperties = new W.NumberingProperties(new W.NumberingId { Val = 0 });
+                main.Document = new W.Document(new W.Body(inList, second, outOfList));
+            }
+            var doc = new BrabeVelDocument();
+            doc.Load(path);
+            var byStyle = doc.Body.Paragraphs[0].ListFormat;
+            Assert.Equal(3, byStyle.Template.Id);
+            Assert.Equal(5, byStyle.Level.StartAt);
+            Assert.Equal("%1.", byStyle.Level.NumberFormat);
+            var direct = doc.Body.Paragraphs[1].ListFormat;
+            Assert.Equal(1, direct.LevelNumber);
+            Assert.Equal(NumberStyle.LowerLetter, direct.Level.NumberStyle);
+            Assert.Equal(1, direct.Level.StartAt);
+            Assert.Null(doc.Body.Paragraphs[2].ListFormat.Template);
+        }
     }
 }

@@ -318,24 +318,96 @@ namespace GrapeCity.Documents.Word
         /// </summary>
         public bool OddAndEvenPagesHeaderFooter => _section.Document.Settings.OddAndEvenPagesHeaderFooter;
 
+        /// <summary>
+        /// Gets the margins of the pages.
+        /// </summary>
+        public PageMargin Margin => new PageMargin(Properties);
+
+        /// <summary>
+        /// Gets the size of the pages.
+        /// </summary>
+        public PageSize Size => new PageSize(PageWidth, PageHeight, Landscape);
+
+        /// <summary>
+        /// Gets how the pages are numbered.
+        /// </summary>
+        public PageNumbering PageNumbering => new PageNumbering(Properties);
+
+        /// <summary>
+        /// Gets the line numbering of the section.
+        /// </summary>
+        public LineNumbering LineNumbering => new LineNumbering(Properties);
+
+        /// <summary>
+        /// Gets the text columns of the section.
+        /// </summary>
+        public TextColumnCollection TextColumns => new TextColumnCollection(Properties, PageWidth - MarginLeft - MarginRight - Margin.Gutter);
+
+        /// <summary>
+        /// Gets where the section starts (a new page by default).
+        /// </summary>
+        public SectionStart SectionStart
+        {
+            get
+            {
+                var type = Properties?.GetFirstChild<W.SectionType>()?.Val;
+                if (type == null)
+                    return SectionStart.NewPage;
+                var v = type.Value;
+                if (v == W.SectionMarkValues.Continuous) return SectionStart.Continuous;
+                if (v == W.SectionMarkValues.NextColumn) return SectionStart.NewColumn;
+                if (v == W.SectionMarkValues.EvenPage) return SectionStart.EvenPage;
+                if (v == W.SectionMarkValues.OddPage) return SectionStart.OddPage;
+                return SectionStart.NewPage;
+            }
+        }
+
+        /// <summary>
+        /// Gets how text is placed between the top and bottom margins.
+        /// </summary>
+        public VerticalAlignment VerticalAlignment
+        {
+            get
+            {
+                var v = Properties?.GetFirstChild<W.VerticalTextAlignmentOnPage>()?.Val;
+                if (v == null)
+                    return VerticalAlignment.Top;
+                if (v.Value == W.VerticalJustificationValues.Center) return VerticalAlignment.Center;
+                if (v.Value == W.VerticalJustificationValues.Both) return VerticalAlignment.Both;
+                if (v.Value == W.VerticalJustificationValues.Bottom) return VerticalAlignment.Bottom;
+                return VerticalAlignment.Top;
+            }
+        }
+
+        /// <summary>
+        /// Gets whether the section runs right to left.
+        /// </summary>
+        public bool Bidi
+        {
+            get
+            {
+                var b = Properties?.GetFirstChild<W.BiDi>();
+                return b != null && (b.Val == null || b.Val.Value);
+            }
+        }
+
         /// <summary>Gets the top margin in points.</summary>
-        public float MarginTop => (Margin()?.Top?.Value ?? 1440) / 20f;
+        public float MarginTop => Margin.Top;
 
         /// <summary>Gets the bottom margin in points.</summary>
-        public float MarginBottom => (Margin()?.Bottom?.Value ?? 1440) / 20f;
+        public float MarginBottom => Margin.Bottom;
 
         /// <summary>Gets the left margin in points.</summary>
-        public float MarginLeft => (Margin()?.Left?.Value ?? 1440U) / 20f;
+        public float MarginLeft => Margin.Left;
 
         /// <summary>Gets the right margin in points.</summary>
-        public float MarginRight => (Margin()?.Right?.Value ?? 1440U) / 20f;
+        public float MarginRight => Margin.Right;
 
         /// <summary>Gets the distance of the header from the page's top edge, in points.</summary>
-        public float HeaderDistance => (Margin()?.Header?.Value ?? 720U) / 20f;
+        public float HeaderDistance => Margin.Header;
 
         /// <summary>Gets the distance of the footer from the page's bottom edge, in points.</summary>
-        public float FooterDistance => (Margin()?.Footer?.Value ?? 720U) / 20f;
+        public float FooterDistance => Margin.Footer;
 
-        private W.PageMargin Margin() => Properties?.GetFirstChild<W.PageMargin>();
     }
 }

@@ -34,6 +34,11 @@ namespace GrapeCity.Documents.Word
         public StyleCollection Styles => _styles ?? (_styles = new StyleCollection(this));
 
         /// <summary>
+        /// Gets the lists defined in the document.
+        /// </summary>
+        public ListTemplateCollection ListTemplates => new ListTemplateCollection(this);
+
+        /// <summary>
         /// Gets the kind of file the document was read from.
         /// </summary>
         public DocumentType DocumentType => _package.DocumentType;

@@ -77,6 +77,47 @@ namespace GrapeCity.Documents.Word
             }
         }
 
+        /// <summary>
+        /// Gets the size of right-to-left and complex script text in points (the Latin size where
+        /// nothing sets it).
+        /// </summary>
+        public float SizeBi
+        {
+            get
+            {
+                var sz = Find<W.FontSizeComplexScript>();
+                return sz != null && float.TryParse(sz.Val?.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var half) ? half / 2f : Size;
+            }
+        }
+
+        /// <summary>Gets whether right-to-left and complex script text is bold.</summary>
+        public bool BoldBi => OnOff<W.BoldComplexScript>();
+
+        /// <summary>Gets whether right-to-left and complex script text is italic.</summary>
+        public bool ItalicBi => OnOff<W.ItalicComplexScript>();
+
+        /// <summary>Gets whether the text runs right to left.</summary>
+        public bool RightToLeft => OnOff<W.RightToLeftText>();
+
+        /// <summary>
+        /// Gets the color of the text.
+        /// </summary>
+        public WordColor Color => new WordColor(ColorHex);
+
+        /// <summary>
+        /// Gets the highlight behind the text.
+        /// </summary>
+        public HighlightColor HighlightColor
+        {
+            get
+            {
+                var v = Find<W.Highlight>()?.Val;
+                if (v == null)
+                    return HighlightColor.None;
+                return Enum.TryParse<HighlightColor>(((IEnumValue)v.Value).Value, true, out var c) ? c : HighlightColor.None;
+            }
+        }
+
         /// <summary>Gets or sets whether the text is bold.</summary>
         public bool Bold { get => OnOff<W.Bold>(); set => SetOnOff<W.Bold>(value); }
 
@@ -333,6 +374,42 @@ namespace GrapeCity.Documents.Word
             }
         }
 
+        /// <summary>
+        /// Gets the indents of the paragraph.
+        /// </summary>
+        public Indentation Indentation => new Indentation(LeftIndent, RightIndent, FirstLineIndent);
+
+        /// <summary>
+        /// Gets the spacing of the paragraph.
+        /// </summary>
+        public Spacing Spacing
+        {
+            get
+            {
+                var before = Find<W.SpacingBetweenLines>(x => x.Before != null || x.BeforeAutoSpacing != null);
+                var after = Find<W.SpacingBetweenLines>(x => x.After != null || x.AfterAutoSpacing != null);
+                bool beforeAuto = before?.BeforeAutoSpacing != null && before.BeforeAutoSpacing.Value;
+                bool afterAuto = after?.AfterAutoSpacing != null && after.AfterAutoSpacing.Value;
+                return new Spacing(SpaceBefore, beforeAuto, SpaceAfter, afterAuto, LineSpacing, LineSpacingIsMultiple, OnOff<W.ContextualSpacing>());
+            }
+        }
+
+        /// <summary>Gets whether the first and last lines stay off other pages alone (on unless set off).</summary>
+        public bool WidowControl
+        {
+            get
+            {
+                var e = Find<W.WidowControl>(x => true);
+                return e == null || e.Val == null || e.Val.Value;
+            }
+        }
+
+        /// <summary>Gets whether the paragraph's lines are left out of line numbering.</summary>
+        public bool NoLineNumber => OnOff<W.SuppressLineNumbers>();
+
+        /// <summary>Gets whether the paragraph runs right to left.</summary>
+        public bool Bidi => OnOff<W.BiDi>();
+
         /// <summary>Gets whether the paragraph stays on the page of the next one.</summary>
         public bool KeepWithNext => OnOff<W.KeepNext>();
 
@@ -392,5 +469,84 @@ namespace GrapeCity.Documents.Word
 
         private static float Twips(string value) =>
             value != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var t) ? t / 20f : 0f;
+    }
+
+    /// <summary>
+    /// Paragraph indents in points.
+    /// </summary>
+    public class Indentation
+    {
+        internal Indentation(float left, float right, float firstLine)
+        {
+            LeftIndent = left;
+            RightIndent = right;
+            FirstLineIndent = firstLine;
+        }
+
+        /// <summary>Gets the left (start) indent.</summary>
+        public float LeftIndent { get; }
+
+        /// <summary>Gets the right (end) indent.</summary>
+        public float RightIndent { get; }
+
+        /// <summary>Gets the first line's indent; negative for a hanging indent.</summary>
+        public float FirstLineIndent { get; }
+    }
+
+    /// <summary>
+    /// Paragraph spacing in points.
+    /// </summary>
+    public class Spacing
+    {
+        internal Spacing(float before, bool beforeAuto, float after, bool afterAuto, float line, bool lineIsMultiple, bool contextual)
+        {
+            SpaceBefore = before;
+            SpaceBeforeAuto = beforeAuto;
+            SpaceAfter = after;
+            SpaceAfterAuto = afterAuto;
+            LineSpacing = line;
+            LineSpacingIsMultiple = lineIsMultiple;
+            NoSpaceBetweenParagraphsOfSameStyle = contextual;
+        }
+
+        /// <summary>Gets the space before the paragraph.</summary>
+        public float SpaceBefore { get; }
+
+        /// <summary>Gets whether the space before is chosen by the application (HTML-like).</summary>
+        public bool SpaceBeforeAuto { get; }
+
+        /// <summary>Gets the space after the paragraph.</summary>
+        public float SpaceAfter { get; }
+
+        /// <summary>Gets whether the space after is chosen by the application (HTML-like).</summary>
+        public bool SpaceAfterAuto { get; }
+
+        /// <summary>Gets the line spacing: a multiple of single lines, or points.</summary>
+        public float LineSpacing { get; }
+
+        /// <summary>Gets whether <see cref="LineSpacing"/> is a multiple of single lines.</summary>
+        public bool LineSpacingIsMultiple { get; }
+
+        /// <summary>Gets whether the spacing between paragraphs of one style is left out.</summary>
+        public bool NoSpaceBetweenParagraphsOfSameStyle { get; }
+    }
+
+    /// <summary>
+    /// A text color: an RGB value, or automatic (empty).
+    /// </summary>
+    public class WordColor
+    {
+        internal WordColor(string hex)
+        {
+            RGB = System.Drawing.Color.Empty;
+            if (!string.IsNullOrEmpty(hex) && hex.Length == 6 && int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var rgb))
+                RGB = System.Drawing.Color.FromArgb(255, (rgb >> 16) & 0xFF, (rgb >> 8) & 0xFF, rgb & 0xFF);
+        }
+
+        /// <summary>Gets the color; empty when automatic.</summary>
+        public System.Drawing.Color RGB { get; }
+
+        /// <summary>Gets whether the color is automatic.</summary>
+        public bool IsAuto => RGB.IsEmpty;
     }
 }
