@@ -90,3 +90,19 @@ namespace GrapeCity.Documents.Word
         Group = 6,
     }
 }
+
+namespace GrapeCity.Documents.Word
+{
+    /// <summary>
+    /// How a date content control stores its date in the XML it is bound to (w:storeMappedDataAs).
+    /// </summary>
+    public enum DateStorageFormat
+    {
+        /// <summary>As the text the control shows.</summary>
+        Text = 0,
+        /// <summary>As an XML date.</summary>
+        Date = 1,
+        /// <summary>As an XML date and time.</summary>
+        DateTime = 2,
+    }
+}
