@@ -222,12 +222,16 @@ namespace GrapeCity.Documents.Tests.w006
             Assert.Equal(2, found.Start);
             doc.Body.Paragraphs[0].GetRange().Delete();
             Assert.Equal(new[] { "", "second" }, Texts(doc.Body));
+            doc.Body.Paragraphs[1].GetRange().Bookmarks.Add("here");
+            doc.Body.Paragraphs[0].GetRange().Hyperlinks.Add("here", "jump");
             var ms = new MemoryStream();
             doc.Save(ms);
             ms.Position = 0;
             var again = new BrabeVelDocument();
             again.Load(ms);
-            Assert.Equal(new[] { "", "second" }, Texts(again.Body));
+            Assert.Equal(new[] { "jump", "second" }, Texts(again.Body));
+            Assert.Equal("here", again.Body.Hyperlinks[0].Anchor);
+            Assert.Equal(again.Body.Paragraphs[1], again.Body.Bookmarks["here"].ParentContent);
         }
     
         [Fact]

@@ -205,6 +205,8 @@ namespace GrapeCity.Documents.Word
                     return new Hyperlink(document, e);
                 case W.Drawing _:
                     return Shape.Create(document, e);
+                case W.SdtElement _:
+                    return new ContentControl(document, e);
                 default:
                     return null;
             }

@@ -95,6 +95,26 @@ namespace GrapeCity.Documents.Word
         public HyperlinkCollection Hyperlinks => new HyperlinkCollection(this);
 
         /// <summary>
+        /// Gets the bookmarks that start in this range.
+        /// </summary>
+        public BookmarkCollection Bookmarks => new BookmarkCollection(this);
+
+        /// <summary>
+        /// Gets the footnotes and endnotes referred to in this range.
+        /// </summary>
+        public FootnoteCollection Footnotes => new FootnoteCollection(this);
+
+        /// <summary>
+        /// Gets the comments referred to in this range.
+        /// </summary>
+        public CommentCollection Comments => new CommentCollection(this);
+
+        /// <summary>
+        /// Gets the content controls in this range.
+        /// </summary>
+        public ContentControlCollection ContentControls => new ContentControlCollection(this);
+
+        /// <summary>
         /// Gets the text of the range; paragraphs end with "\r\n".
         /// </summary>
         public string Text
