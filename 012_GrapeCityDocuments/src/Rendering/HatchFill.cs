@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Rendering
 			}
 		}
 
-		public override void Draw(GcGraphics graphics, IPath path, RectangleF rect, LayoutElement elem, ColorTint fillCtx)
+		public override void Paint(GcGraphics graphics, IPath path, RectangleF rect, LayoutElement elem, ColorTint fillCtx)
 		{
 			HatchBrush hatchBrush = new HatchBrush(this.style)
 			{

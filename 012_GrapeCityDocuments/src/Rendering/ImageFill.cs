@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Rendering
 			}
 		}
 
-		public override void Draw(GcGraphics graphics, IPath path, RectangleF rect, LayoutElement elem, ColorTint fillCtx)
+		public override void Paint(GcGraphics graphics, IPath path, RectangleF rect, LayoutElement elem, ColorTint fillCtx)
 		{
 			GcBitmap gcBitmap = this.image;
 			bool flag = true;

@@ -357,7 +357,7 @@ namespace GrapeCity.Documents.Word.Layout
 				var p = g.CreatePath();
 				p.AddRect(clippingRect, FigureEnd.Closed);
 				p.Close();
-				fill.FillPath(g, p, clippingRect, this, ColorTint.None);
+				fill.Paint(g, p, clippingRect, this, ColorTint.None);
 				p.Dispose();
 			}
 		}

@@ -568,7 +568,7 @@ namespace GrapeCity.Documents.Word.Layout
                     var path = destG.CreatePath();
                     path.AddRect(objRect, FigureEnd.Closed);
                     path.Close();
-                    blurShadow.Draw(destG, path, objRect, this, ColorTint.RectObject);
+                    blurShadow.Paint(destG, path, objRect, this, ColorTint.RectObject);
                     path.Dispose();
                 }
             }
