@@ -54,3 +54,80 @@ namespace GrapeCity.Documents.Rendering
     RectObject = b,
   }
 }
+
+namespace GrapeCity.Documents.Rendering
+{
+  /// <summary>The kinds of drawing objects a <see cref="GrapeCity.Documents.Word.Layout.SharedObject"/> holds.</summary>
+  internal enum ShapeKind
+  {
+    /// <summary>A group or canvas shape.</summary>
+    Group,
+    /// <summary>A picture.</summary>
+    Picture2,
+    /// <summary>A shape.</summary>
+    Shape2,
+  }
+
+  /// <summary>
+  /// The side text wraps on around a floating shape, as the shape layout sets it from the shape's
+  /// wrap format: left, right, the largest side, both sides, or top and bottom only.
+  /// </summary>
+  internal enum WrapSideKind
+  {
+    /// <summary>Text wraps on the left side.</summary>
+    a,
+    /// <summary>Text wraps on the right side.</summary>
+    b,
+    /// <summary>Text wraps on the larger side only.</summary>
+    c,
+    /// <summary>Text wraps on both sides.</summary>
+    d,
+    /// <summary>Text stays above and below the shape.</summary>
+    e,
+  }
+
+  /// <summary>
+  /// What a floating shape is positioned against. Horizontally: the margin, the page, the column,
+  /// the character, the left, right, inside or outside margin; vertically the same places are the
+  /// margin, the page, the paragraph, the line, the top, bottom, inside or outside margin.
+  /// </summary>
+  internal enum HorizontalRelativeTo
+  {
+    a,
+    b,
+    c,
+    d,
+    e,
+    f,
+    g,
+    h,
+    Margin = a,
+    Page = b,
+    Column = c,
+    Paragraph = c,
+    Character = d,
+    Line = d,
+    LeftMargin = e,
+    TopMargin = e,
+    RightMargin = f,
+    BottomMargin = f,
+    InsideMargin = g,
+    OutsideMargin = h,
+  }
+
+  /// <summary>
+  /// How a floating shape is aligned against what it is positioned to: at the start (left or
+  /// top), centred, at the end (right or bottom), inside or outside (which change sides between
+  /// odd and even pages), centred on the margin, or on the line.
+  /// </summary>
+  internal enum AlignmentKind
+  {
+    Margin,
+    Paragraph2,
+    Character,
+    MarginAlias,
+    ParagraphAlias,
+    Page2,
+    Line,
+  }
+}
