@@ -15,6 +15,8 @@ namespace GrapeCity.Documents.Layout
         readonly LayoutRect root;
         float width;
         float height;
+        Matrix transform = Matrix.Identity;
+        Matrix inverse = Matrix.Identity;
 
         internal LayoutView(LayoutHost host, float width, float height)
         {
@@ -57,6 +59,23 @@ namespace GrapeCity.Documents.Layout
                 }
             }
         }
+
+        /// <summary>
+        /// Gets or sets the transformation from the view's coordinates to the coordinates it is
+        /// drawn in (identity by default).
+        /// </summary>
+        public Matrix Transform
+        {
+            get => transform;
+            set
+            {
+                transform = value;
+                inverse = value.Invert();
+            }
+        }
+
+        /// <summary>Gets the transformation back from drawing coordinates to the view's.</summary>
+        public Matrix InverseTransform => inverse;
 
         /// <summary>Gets the rect covering the whole view.</summary>
         public LayoutRect Root => root;
