@@ -112,5 +112,49 @@ namespace GrapeCity.Documents.Tests.w012
             Assert.Equal(0f, r.P1Y, 3);
             Assert.Equal(40f, r.P2X, 3);
         }
+
+        [Fact]
+        public void BottomAlignedSectionTakesItsTallestColumn()
+        {
+            // The page's bottom alignment drops the section's top and lets it grow up from the
+            // margin bottom to its tallest column; columns hang from the section top, so the
+            // constraints form a cycle that is solved as a system.
+            var view = new LayoutHost().CreateView(300, 400);
+            var margin = view.CreateRect("margin");
+            margin.SetLeft(null, AnchorParam.Left, 10);
+            margin.SetRight(null, AnchorParam.Right, -10);
+            margin.SetTop(null, AnchorParam.Top, 20);
+            margin.SetBottom(null, AnchorParam.Bottom, -20);
+            var section = view.CreateRect("section");
+            section.SetTop(margin, AnchorParam.Top, 0);
+            section.SetBottom(margin, AnchorParam.Bottom, 0);
+            section.SetLeft(margin, AnchorParam.Left, 0);
+            section.SetRight(margin, AnchorParam.Right, 0);
+            var heights = new[] { 50f, 120f };
+            var columns = new LayoutRect[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var column = columns[i] = view.CreateRect("column");
+                column.SetTop(section, AnchorParam.Top, 0);
+                column.SetBottom(section, AnchorParam.Bottom, 0);
+                column.SetWidth(100);
+                column.SetLeft(section, AnchorParam.Left, i * 140);
+                var block = view.CreateRect("block");
+                block.SetTop(column, AnchorParam.Top, 0);
+                block.SetLeft(column, AnchorParam.Left, 0);
+                block.SetRight(column, AnchorParam.Right, 0);
+                block.SetHeight(heights[i]);
+                column.RemoveConstraint(TargetParam.Bottom);
+                column.SetBottom(block, AnchorParam.Bottom, 0);
+                section.AppendMinHeight(column, AnchorParam.Height, 0, 1);
+            }
+            section.RemoveConstraint(TargetParam.Top);
+            view.Host.PerformLayout();
+
+            Assert.Equal(120f, section.Height, 3);
+            Assert.Equal(380f, section.P2Y, 3);
+            Assert.Equal(260f, columns[0].P0Y, 3);
+            Assert.Equal(310f, columns[0].P2Y, 3);
+        }
     }
 }
