@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Rendering
         }
       }
       if (run != null && run.Shading != null && format.BackColor.IsEmpty)
-        format.BackColor = run.Shading.a();
+        format.BackColor = run.Shading.ResolveColor();
       format.ForeColor = font.Color.RGB;
       // Automatic text colour is used when the font has no RGB. A paragraph fore colour wins.
       // Otherwise the text contrasts with the first non-empty background of run, paragraph shading
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Rendering
           Color color = format.BackColor;
           if (color.IsEmpty && paragraph != null)
           {
-            color = paragraph.Shading.a();
+            color = paragraph.Shading.ResolveColor();
             if (color.IsEmpty)
               color = paragraph.BackColor;
           }
@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Rendering
       }
       else if (!this.isRightToLeft)
       {
-        value = this.context.t;
+        value = this.context.PageNumber;
       }
       else
       {

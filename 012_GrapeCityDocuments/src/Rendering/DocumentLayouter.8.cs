@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Rendering
 			Color color2 = tableCell.Background.a();
 			if (color2.IsEmpty)
 			{
-				color2 = table.Shading.a();
+				color2 = table.Shading.ResolveColor();
 				if (color2.IsEmpty)
 				{
 					color2 = gcLayout.OwnerTable.ShadingColor;

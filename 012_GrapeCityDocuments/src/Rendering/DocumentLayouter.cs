@@ -123,8 +123,8 @@ namespace GrapeCity.Documents.Rendering
           {
             // The solid connector goes on the page holding LeftBounds and the dashed one on the
             // page holding RightBounds; only dashed connectors later get balloon content.
-            pages[comment.LeftBounds.PageIndex].AddSolidConnector( comment );
-            pages[comment.RightBounds.PageIndex].AddDashedConnector( comment );
+            pages[comment.LeftBounds.Index].AddSolidConnector( comment );
+            pages[comment.RightBounds.Index].AddDashedConnector( comment );
             updated = true;
           }
         }
@@ -466,10 +466,10 @@ namespace GrapeCity.Documents.Rendering
       List<LayoutItemBase> items = new List<LayoutItemBase>();
       ColumnRegion region;
       int lineNumber = 0;
-      while( context.MoveNextSection() )
+      while( context.MoveNext() )
       {
         PageCursor cursor = new PageCursor( context, isFirstLinePending );
-        bool isFinal = context.IsFinalPart;
+        bool isFinal = context.BreaksPage;
         bool isFirstPass = true;
         bool pageBreak = false;
         region = cursor.Region;
@@ -485,10 +485,10 @@ namespace GrapeCity.Documents.Rendering
         bool done = false;
         while( !done )
         {
-          List<IContentNode> blocks = context.CurrentSection.Blocks;
+          List<BlockItem> blocks = context.CurrentSection.Content;
           for( int lastIndex = blocks.Count - 1, index = 0 ; index <= lastIndex ; index++ )
           {
-            IContentNode block = blocks[ index ];
+            BlockItem block = blocks[ index ];
             ParagraphBox paragraph = block as ParagraphBox;
             if( paragraph != null )
             {
@@ -578,7 +578,7 @@ namespace GrapeCity.Documents.Rendering
               }
               cursor.StartNewPage();
               isFirstPass = false;
-              isFinal = context.IsFinalPart;
+              isFinal = context.BreaksPage;
               region = cursor.Region;
               cursor.Cursor = 0;
               if( lineNumber != 0 )
@@ -598,18 +598,18 @@ namespace GrapeCity.Documents.Rendering
         FinishColumn( cursor, true );
         if( region != null && region.CarriesOver )
           lineNumber = region.CurrentNumber;
-        int pageNumber = cursor.CurrentPage.Number;
+        int pageNumber = cursor.CurrentPage.PageIndex;
         // If the section ended on a page whose parity already fits the next section's odd or even
         // start, a blank page made for parity is not needed. Otherwise a blank page is inserted,
         // but only when the column flow returned to column 0 and nothing is pending.
-        if( context.StartsOnOdd && ( pageNumber & 1 ) == 0 || context.StartsOnEven && ( pageNumber & 1 ) != 0 )
+        if( context.OddPageBreak && ( pageNumber & 1 ) == 0 || context.EvenPageBreak && ( pageNumber & 1 ) != 0 )
         {
           if( cursor.NextColumnIndex != 0 )
-            context.RemoveBlankPage( false );
+            context.CreatePage( false );
         }
         else if( cursor.NextColumnIndex == 0 && !isFirstLinePending )
         {
-          context.InsertBlankPage( cursor.NextPage );
+          context.RevokePage( cursor.NextPage );
         }
       }
 
@@ -644,7 +644,7 @@ namespace GrapeCity.Documents.Rendering
       if( start == 0 )
         start = b.StartNumber;
       b.CurrentNumber = start;
-      DocumentLayoutContext layoutContext = a.Host.Context;
+      DocumentLayoutContext layoutContext = a.Host.SectionSource;
       FontCollection fonts = layoutContext.FontList;
       float distance = b.Distance;
       List<PageColumn> columns = a.Section.Columns;

@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Rendering
 						else
 						{
 							this.image = gcBitmap;
-							page.WordLayout.AddToDisposeList(gcBitmap);
+							page.WordLayout.AddDisposable(gcBitmap);
 						}
 					}
 				}

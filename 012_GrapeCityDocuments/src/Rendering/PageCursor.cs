@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Rendering
         internal PageCursor(ConverterContext host, bool checkFirstBreak)
 		{
             Host = host;
-            SectionLayout sectionLayout = host.o;
+            SectionLayout sectionLayout = host.CurrentSection;
             IsVertical = sectionLayout.VerticalText;
             IsReversed = sectionLayout.VerticalTextFlipped;
             TextAlignment = sectionLayout.PageVerticalAlignment;
@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Rendering
 		{
 			get
 			{
-				return Host.n;
+				return Host.SectionSource;
 			}
 		}
 
@@ -272,14 +272,14 @@ namespace GrapeCity.Documents.Rendering
 
         /// <summary>
         /// Only undoes the lookahead when it points at the first column of a reserved page. That
-        /// page is handed back to Host.b and the lookahead is reset to the current page. When the
+        /// page is handed back to Host.RevokePage and the lookahead is reset to the current page. When the
         /// next column is on the same page, nothing changes.
         /// </summary>
         internal void CommitPage()
         {
             if (NextColumnIndex == 0)
             {
-                Host.b(NextPage);
+                Host.RevokePage(NextPage);
                 NextPage = CurrentPage;
                 NextSection = Section;
                 NextColumnCount = ColumnCount;
@@ -339,10 +339,10 @@ namespace GrapeCity.Documents.Rendering
         /// </summary>
         internal void StartNewPage()
         {
-            Host.a();
-            Host.d(CurrentPage);
+            Host.MoveNext();
+            Host.AddSection(CurrentPage);
             IsSectionStart = false;
-            Region = Host.o.LineNumbering;
+            Region = Host.CurrentSection.LineNumbering;
             PageAnchorState state = CurrentPage;
             PageSection pageSection = state.Page.Sections[state.Page.Sections.Count - 1];
             Section = pageSection;
@@ -355,7 +355,7 @@ namespace GrapeCity.Documents.Rendering
             // Otherwise the next column is column 1 on this same page.
             if (columns == 1)
             {
-                state = Host.c(false);
+                state = Host.CreatePage(false);
                 NextPage = state;
                 pageSection = state.Page.Sections[0];
                 NextSection = pageSection;
@@ -375,7 +375,7 @@ namespace GrapeCity.Documents.Rendering
             // page back and restarts on a new page.
             if (!IsSectionStart && allowNewPage && ColumnIndex + 1 == ColumnCount)
             {
-                Host.b(NextPage);
+                Host.RevokePage(NextPage);
                 IsSectionStart = true;
                 InitPages(true);
                 return;
@@ -394,7 +394,7 @@ namespace GrapeCity.Documents.Rendering
             {
                 if (allowNewPage)
                 {
-                    PageAnchorState state = Host.c(false);
+                    PageAnchorState state = Host.CreatePage(false);
                     NextPage = state;
                     PageSection pageSection = state.Page.Sections[0];
                     NextSection = pageSection;
@@ -427,7 +427,7 @@ namespace GrapeCity.Documents.Rendering
                 NextColumnIndex = 1;
                 return;
             }
-            PageAnchorState state = Host.c(false);
+            PageAnchorState state = Host.CreatePage(false);
             NextPage = state;
             PageSection pageSection = state.Page.Sections[0];
             NextSection = pageSection;
@@ -448,7 +448,7 @@ namespace GrapeCity.Documents.Rendering
                 }
                 else
                 {
-                    Host.b(NextPage);
+                    Host.RevokePage(NextPage);
                     NextPage = CurrentPage;
                     NextSection = Section;
                     NextColumnCount = ColumnCount;
@@ -466,7 +466,7 @@ namespace GrapeCity.Documents.Rendering
         /// </summary>
         private void InitPages(bool isNewPage)
         {
-            PageAnchorState state = Host.c(isNewPage);
+            PageAnchorState state = Host.CreatePage(isNewPage);
             CurrentPage = state;
             PageSection pageSection = state.Page.Sections[0];
             Section = pageSection;
@@ -477,7 +477,7 @@ namespace GrapeCity.Documents.Rendering
             Fragment = null;
             if (columns == 1)
             {
-                state = Host.c(false);
+                state = Host.CreatePage(false);
                 NextPage = state;
                 pageSection = state.Page.Sections[0];
                 NextSection = pageSection;

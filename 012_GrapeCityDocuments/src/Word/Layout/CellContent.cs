@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Word.Layout
                     {
                         float ye = rect.P2Y + _descent;
                         RectangleF rr = new RectangleF(x0, y0, x1 - x0, ye - y0);
-                        tf.Line.Draw(g, rr);
+                        tf.Line.FillPattern(g, rr);
                     }
                     else
                     {
@@ -206,7 +206,7 @@ namespace GrapeCity.Documents.Word.Layout
                         {
                             firstLineFound = false;
                             RectangleF rr = new RectangleF(x0, y0, x1 - x0, y1 - y0);
-                            tf.Line.Draw(g, rr);
+                            tf.Line.FillPattern(g, rr);
                         }
                     }
                 }

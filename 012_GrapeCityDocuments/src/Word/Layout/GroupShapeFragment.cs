@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Word.Layout
                     // A surface that needs the image after drawing keeps the bitmap until the page
                     // is rendered; otherwise it is released now.
                     if (!g.ImageCanBeDisposedAfterDrawing)
-                        Page?.WordLayout.LeaveImageForPageRendering(bmp);
+                        Page?.WordLayout.AddDisposable(bmp);
                     else
     					bmp.Dispose();
 				}
@@ -325,7 +325,7 @@ namespace GrapeCity.Documents.Word.Layout
 						en.X, en.Y, en.Width, en.Height, res);
 
                     if (!g.ImageCanBeDisposedAfterDrawing)
-                        Page?.WordLayout.LeaveImageForPageRendering(bmp);
+                        Page?.WordLayout.AddDisposable(bmp);
                     else
     					bmp.Dispose();
 				}

@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							fillOpen = false;
 							RectangleF fillRect = new RectangleF(left, fillTop, right - left, bottom - fillTop);
-							fragment.Line.b(graphics, fillRect);
+							fragment.Line.FillPattern(graphics, fillRect);
 						}
 					}
 				}
@@ -417,7 +417,7 @@ namespace GrapeCity.Documents.Word.Layout
 							// Shading runs from fillLeft up to right along X and covers top to
 							// bottom along Y.
 							RectangleF fillRect = new RectangleF(fillLeft, top, right - fillLeft, bottom - top);
-							fragment.Line.b(graphics, fillRect);
+							fragment.Line.FillPattern(graphics, fillRect);
 						}
 					}
 				}
@@ -556,7 +556,7 @@ namespace GrapeCity.Documents.Word.Layout
 							// example, fillLeft 300 and right 220 give a width of 80 starting at x
 							// 220.
 							RectangleF fillRect = new RectangleF(right, top, fillLeft - right, bottom - top);
-							fragment.Line.b(graphics, fillRect);
+							fragment.Line.FillPattern(graphics, fillRect);
 						}
 					}
 				}
@@ -687,7 +687,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							fillOpen = false;
 							RectangleF fillRect = new RectangleF(right, top, fillLeft - right, bottom - top);
-							fragment.Line.b(graphics, fillRect);
+							fragment.Line.FillPattern(graphics, fillRect);
 						}
 					}
 				}
@@ -818,7 +818,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							fillOpen = false;
 							RectangleF fillRect = new RectangleF(left, fillTop, right - left, bottom - fillTop);
-							fragment.Line.b(graphics, fillRect);
+							fragment.Line.FillPattern(graphics, fillRect);
 						}
 					}
 				}

@@ -233,7 +233,7 @@ namespace GrapeCity.Documents.Word.Layout
                         // Targets that keep a reference to the image after drawing need the bitmap
                         // to live as long as the page layout, so ownership passes to the layout.
                         if (!destG.ImageCanBeDisposedAfterDrawing)
-                            Page?.WordLayout.AddUsedFinalBitmap(tmpBmp);
+                            Page?.WordLayout.AddDisposable(tmpBmp);
                         else
                             tmpBmp.Dispose();
                     }
@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Word.Layout
                     if (Page != null)
                     {
                         shared.Placement = doc;
-                        Page.WordLayout.AddUsedFinalBitmap(doc);
+                        Page.WordLayout.AddDisposable(doc);
                     }
                     else if (destG.ImageCanBeDisposedAfterDrawing)
                         doc.Dispose();
@@ -494,7 +494,7 @@ namespace GrapeCity.Documents.Word.Layout
                         }
                         DrawBitmapScaled(tmpBmp, destG, tmpRectPx.X, tmpRectPx.Y, tmpRectPx.Width, tmpRectPx.Height, resolution);
                         if (!destG.ImageCanBeDisposedAfterDrawing)
-                            Page?.WordLayout.AddUsedFinalBitmap(tmpBmp);
+                            Page?.WordLayout.AddDisposable(tmpBmp);
                         else
                             tmpBmp.Dispose();
                     }
@@ -511,7 +511,7 @@ namespace GrapeCity.Documents.Word.Layout
                     if (Page != null)
                     {
                         shared.Bitmap = bitmap;
-                        Page.WordLayout.AddUsedFinalBitmap(bitmap);
+                        Page.WordLayout.AddDisposable(bitmap);
                     }
                     else if (destG.ImageCanBeDisposedAfterDrawing)
                         bitmap.Dispose();

@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Word.Layout
 			if (!gr.ImageCanBeDisposedAfterDrawing)
 			{
 				// the following disposes it when it's time
-				Page?.WordLayout.DisposeWhenOff(im);
+				Page?.WordLayout.AddDisposable(im);
 			}
 			else
 			{
