@@ -436,7 +436,7 @@ namespace GrapeCity.Documents.Rendering
 
         /// <summary>
         /// Sends the cursor back to column 0. When the lookahead had already reserved another page,
-        /// that page is returned to Host.b so the next column becomes column 1 on this page again.
+        /// that page is returned to Host.RevokePage so the next column becomes column 1 on this page again.
         /// </summary>
         internal void RewindColumns()
         {
