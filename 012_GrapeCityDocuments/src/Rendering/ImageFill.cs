@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Rendering
 						using (WebClient webClient = new WebClient())
 						{
 							string tempFileName = Path.GetTempFileName();
-							shape.Page.FileManager.AddFile(tempFileName);
+							shape.Page.Layout.AddTempFile(tempFileName);
 							webClient.DownloadFile(source, tempFileName);
 							this.imagePath = tempFileName;
 						}

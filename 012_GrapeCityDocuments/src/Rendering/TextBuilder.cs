@@ -452,7 +452,7 @@ namespace GrapeCity.Documents.Rendering
             using (System.Net.WebClient client = new System.Net.WebClient())
             {
               var fileName = System.IO.Path.GetTempFileName();
-              this.Page.ak.i(fileName);
+              this.Page.Layout.AddTempFile(fileName);
               client.DownloadFile(uri, fileName);
               this.SharedObject = new GrapeCity.Documents.Word.Layout.SharedPicture(
                 picture, fileName, ((GrapeCity.Documents.Word.EmbeddedImageData)imgData).ContentType);

@@ -365,7 +365,7 @@ namespace GrapeCity.Documents.Rendering
     }
   }
 
-  abstract class Fill
+  abstract partial class Fill
   {
     public abstract FillType FillType { get; }
 

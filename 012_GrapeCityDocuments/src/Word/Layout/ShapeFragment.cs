@@ -403,7 +403,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							// normal color or images
 							var shapeRect = new RectangleF(0, 0, ds.Width, ds.Height);
-							fill.Draw(gr, path, shapeRect, this, tint);
+							fill.Paint(gr, path, shapeRect, this, tint);
 						}
 					}
 				}
