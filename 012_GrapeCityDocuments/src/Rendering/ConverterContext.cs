@@ -314,7 +314,7 @@ namespace GrapeCity.Documents.Rendering
       if (items != null && items.Count > 0)
       {
         var headerColumn = new PageColumn(ctx.LeadingBox.Source);
-        var headerRect = headerColumn.CreateRect(page);
+        var headerRect = headerColumn.AttachToPage(page);
         // While fitting, the header may use everything from margin.Header below the page top down
         // to margin.Footer above the bottom. Afterwards its bottom is dropped and its height set
         // to the measured height.
@@ -350,7 +350,7 @@ namespace GrapeCity.Documents.Rendering
       if (items != null && items.Count > 0)
       {
         var footerColumn = new PageColumn(ctx.TrailingBox.Source);
-        var footerRect = footerColumn.CreateRect(page);
+        var footerRect = footerColumn.AttachToPage(page);
         // The footer mirrors the header: it is fitted in the same band, then keeps only its bottom
         // and its measured height.
         footerRect.SetBottom(null, AnchorParam.Bottom, -margin.Footer);
@@ -379,7 +379,7 @@ namespace GrapeCity.Documents.Rendering
       // The page's first section fills marginRect. For flipped vertical text it is turned 270
       // degrees, and each of its edges is tied to the next edge of marginRect.
       var pageSection = new PageSection(section.Section);
-      var sectionRect = pageSection.CreateRect(page);
+      var sectionRect = pageSection.AttachToPage(page);
       page.Sections.Add(pageSection);
       sectionRect.Tag = "section";
       bool vertical = section.VerticalText;
@@ -432,7 +432,7 @@ namespace GrapeCity.Documents.Rendering
       bool vertical = section.VerticalText;
 
       var pageSection = new PageSection(section.Section);
-      var rect = pageSection.CreateRect(page);
+      var rect = pageSection.AttachToPage(page);
       page.Sections.Add(pageSection);
 
       if (!vertical)
@@ -513,7 +513,7 @@ namespace GrapeCity.Documents.Rendering
       if (section.Columns == null)
       {
         var singleColumn = new PageColumn(vertical, flipped);
-        var singleRect = singleColumn.CreateRect(page);
+        var singleRect = singleColumn.AttachToPage(page);
         pageSection.Columns.Add(singleColumn);
         singleRect.Tag = "column";
         singleRect.SetLeft(pr, AnchorParam.Left, 0);
@@ -560,7 +560,7 @@ namespace GrapeCity.Documents.Rendering
         {
           var col = cols[i];
           var pcol = new PageColumn(col.Column, vertical, flipped);
-          var lr = pcol.CreateRect(page);
+          var lr = pcol.AttachToPage(page);
           pageSection.Columns.Add(pcol);
           lr.Tag = "column";
           lr.SetAngle(pr, 0);
@@ -723,7 +723,7 @@ namespace GrapeCity.Documents.Rendering
         for (int i = 0; i < n; i++)
         {
           var pcol = new PageColumn(vertical, flipped);
-          var lr = pcol.CreateRect(page);
+          var lr = pcol.AttachToPage(page);
           pageSection.Columns.Add(pcol);
           lr.Tag = "column";
           lr.SetAngle(pr, 0);

@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Rendering
       var content = layout.ContentRectangle;
       var column = context.Column;
       var columnRect = column.Rect;
-      var direction = context.OwnerContext.Direction;
+      var direction = context.OwnerContext.Orientation;
       // Must run after TryMeasureBlock so that the layout already holds the measured margins and
       // content.
       TextFragment fragment = new TextFragment(layout, item);
@@ -439,7 +439,7 @@ namespace GrapeCity.Documents.Rendering
       var column = context.Column;
       var block = column.Blocks[0];
       var rect = block.Rect;
-      var direction = context.OwnerContext.Direction;
+      var direction = context.OwnerContext.Orientation;
       switch (direction)
       {
         case TextDirection.Horizontal:

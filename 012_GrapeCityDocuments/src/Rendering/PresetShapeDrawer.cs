@@ -1448,7 +1448,7 @@ namespace GrapeCity.Documents.Rendering
         private static void DrawCloudCallout(GcGraphics gcGraphics, SharedShape shape, ShapeFragment fragment, Color? fill)
         {
             DrawCloud(gcGraphics, shape, fragment, fill);
-            shape.Content.a(gcGraphics, shape, fragment, fill);
+            shape.Content.Draw(gcGraphics, shape, fragment, fill);
         }
 
         /// <summary>

@@ -962,7 +962,7 @@ namespace GrapeCity.Documents.Rendering
         }
       }
       page3.PerformLayout();
-      context.LayoutCache.ag(shapeGeometryExtent);
+      context.LayoutCache.LayoutTextBlock(shapeGeometryExtent);
       float shapeWidth;
       float shapeHeight;
       if (margin)

@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Word.Layout
 			wordDocument.NeedInitForLayout = true;
 			if (layoutSettings == null)
 			{
-				layoutSettings = WordLayoutSettings.Default;
+				layoutSettings = WordLayoutSettings.DefaultInstance;
 			}
 			DocumentLayouter layouter;
 			DocumentLayoutContext context;

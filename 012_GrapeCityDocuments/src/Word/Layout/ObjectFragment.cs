@@ -511,7 +511,7 @@ namespace GrapeCity.Documents.Word.Layout
 		internal override void Release()
 		{
 			// The fragment detaches from its page before the base release runs.
-			this.Page?.DetachObject(this);
+			this.Page?.RemoveObject(this);
 			base.Release();
 		}
 	}

@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Word.Layout
 			if (ss != null && ss.IsActive)
 			{
 				float x = 0, w = ds.Width, y = 0, h = ds.Height;
-				var textRect = ds.Content.TextRect;
+				var textRect = ds.Content.Guides;
 				if (textRect != null)
 				{
 					// The four values are the left, right, top and bottom edges rather than a
@@ -380,7 +380,7 @@ namespace GrapeCity.Documents.Word.Layout
 			bool hasColor = color.HasValue;
 			if (ds.HasLayout)
 			{
-				Effect?.DrawFill(gr, path, this);
+				Effect?.Draw(gr, path, this);
 			}
 			else if (tint != ColorTint.Republish)
 			{
@@ -427,7 +427,7 @@ namespace GrapeCity.Documents.Word.Layout
 			bool hasColor = color.HasValue;
 			if (ds.HasLayout)
 			{
-				Effect?.DrawFill(gr, path, this);
+				Effect?.Draw(gr, path, this);
 			}
 			else
 			{
