@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Pdf.Spec;
+
+namespace GrapeCity.Documents.Pdf.Wrappers
+{
+    /// <summary>
+    /// A wrapper over a dictionary; it can be used wherever a dictionary is expected.
+    /// </summary>
+    public class PdfDictWrapper : PdfWrapperBase, IPdfDict
+    {
+        private protected IPdfDict m_PdfObject;
+        /// <summary>State bits of the wrapper; the subclasses give them their meaning.</summary>
+        private protected int m_PdfFlags;
+
+        internal PdfDictWrapper(IPdfDict pdfObject)
+        {
+            m_PdfObject = pdfObject;
+        }
+
+        public override IPdfObject PdfObject
+        {
+            get => m_PdfObject;
+            internal set => m_PdfObject = (IPdfDict)value;
+        }
+
+        /// <summary>True once the wrapper has read its dictionary (the parts it keeps apart).</summary>
+        internal bool IsParsed
+        {
+            get => (m_PdfFlags & FlagParsed) != 0;
+            set => m_PdfFlags = value ? m_PdfFlags | FlagParsed : m_PdfFlags & ~FlagParsed;
+        }
+
+        /// <summary>The bit of m_PdfFlags that IsParsed keeps; subclasses use the lower bits.</summary>
+        private const int FlagParsed = 1 << 30;
+
+        /// <summary>Sets a text entry; null or empty text removes it.</summary>
+        internal void SetStringNotEmpty(PdfName key, string value) => m_PdfObject.SetString(key, string.IsNullOrEmpty(value) ? null : value);
+
+        internal PdfDateTime? GetPdfDateTime(PdfName key) => m_PdfObject.GetPdfDateTime(key, null);
+
+        internal void SetPdfDateTime(PdfName key, PdfDateTime? value) => m_PdfObject.SetPdfDateTime(key, value, null);
+
+        /// <summary>The decoded data when the wrapped object is a stream; null else.</summary>
+        internal System.IO.Stream GetPdfStream() => (m_PdfObject as PdfStreamObjectBase)?.GetStream();
+
+        /// <summary>
+        /// Makes the wrapped object a stream of the given data (read from its start), keeping the
+        /// entries of its dictionary but those of the data it had (Length, Filter, DecodeParms).
+        /// </summary>
+        internal void SetPdfStream(System.IO.Stream stream)
+        {
+            var target = AsStreamPdfObject();
+            target.SetData(stream);
+            m_PdfObject = target;
+        }
+
+        /// <summary>Makes the wrapped object a stream whose data the content object builds.</summary>
+        internal void SetImpl(PdfStreamContent impl)
+        {
+            var target = AsStreamPdfObject();
+            target.Impl = impl;
+            target.Changed = true;
+            m_PdfObject = target;
+        }
+
+        private StreamPdfObject AsStreamPdfObject()
+        {
+            if (m_PdfObject is StreamPdfObject existing)
+                return existing;
+            var target = new StreamPdfObject();
+            if (m_PdfObject != null)
+            {
+                foreach (var kv in m_PdfObject.Dict)
+                {
+                    if (kv.Key != PdfName.Std.Length && kv.Key != PdfName.Std.Filter && kv.Key != PdfName.Std.DecodeParms)
+                        target.Dict[kv.Key] = kv.Value;
+                }
+                target.ObjID = m_PdfObject.ObjID;
+                if (m_PdfObject is PdfDict d)
+                    target.EncryptionStreamType = d.EncryptionStreamType;
+            }
+            return target;
+        }
+
+        /// <summary>A dictionary without entries is not written (a stream always is).</summary>
+        internal override bool Empty => m_PdfObject == null || (!(m_PdfObject is PdfStreamObjectBase) && m_PdfObject.Dict.Count == 0);
+
+        IDictionary<PdfName, IPdfObject> IPdfDict.Dict => m_PdfObject.Dict;
+
+        bool IPdfDict.Changed
+        {
+            get => m_PdfObject.Changed;
+            set => m_PdfObject.Changed = value;
+        }
+    }
+
+    /// <summary>
+    /// A wrapper over an array; it can be used wherever an array is expected.
+    /// </summary>
+    public class PdfArrayWrapper : PdfWrapperBase, IPdfArray
+    {
+        private protected IPdfArray m_PdfObject;
+
+        internal PdfArrayWrapper(IPdfArray pdfObject)
+        {
+            m_PdfObject = pdfObject;
+        }
+
+        public override IPdfObject PdfObject
+        {
+            get => m_PdfObject;
+            internal set => m_PdfObject = (IPdfArray)value;
+        }
+
+        internal override bool Empty => m_PdfObject == null || m_PdfObject.Array.Count == 0;
+
+        IList<IPdfObject> IPdfArray.Array => m_PdfObject.Array;
+
+        bool IPdfArray.Changed
+        {
+            get => m_PdfObject.Changed;
+            set => m_PdfObject.Changed = value;
+        }
+
+        bool IPdfArray.IsCollection => m_PdfObject.IsCollection;
+    }
+}
