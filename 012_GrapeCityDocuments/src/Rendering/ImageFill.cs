@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Rendering
 			}
 		}
 
-		public override void Draw(GcGraphics graphics, IPath path, RectangleF rect, LayoutElement elem, ColorTint fillCtx)
+		public override void Paint(GcGraphics graphics, IPath path, RectangleF rect, LayoutElement elem, ColorTint fillCtx)
 		{
 			GcBitmap gcBitmap = this.image;
 			bool flag = true;
@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Rendering
 						else
 						{
 							this.image = gcBitmap;
-							page.WordLayout.AddToDisposeList(gcBitmap);
+							page.WordLayout.AddDisposable(gcBitmap);
 						}
 					}
 				}
@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Rendering
 						using (WebClient webClient = new WebClient())
 						{
 							string tempFileName = Path.GetTempFileName();
-							shape.Page.FileManager.AddFile(tempFileName);
+							shape.Page.Layout.AddTempFile(tempFileName);
 							webClient.DownloadFile(source, tempFileName);
 							this.imagePath = tempFileName;
 						}
