@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Drawing
     /// Coordinates are in units of <see cref="Resolution"/> dots per inch, transformed by
     /// <see cref="Transform"/>.
     /// </summary>
-    public abstract partial class GcGraphics
+    public abstract partial class GcGraphics : IDisposable
     {
         readonly List<ClipEntry> _clipStack = new List<ClipEntry>();
         readonly List<RectangleF> _clipBounds = new List<RectangleF>();
@@ -74,6 +74,27 @@ namespace GrapeCity.Documents.Drawing
 
         /// <summary>The clip regions pushed, innermost last.</summary>
         protected IReadOnlyList<ClipEntry> ClipStack => _clipStack;
+
+        #region disposing
+        /// <summary>
+        /// Ends drawing: the clips and transparency layers still pushed are dropped. A surface
+        /// that owns resources releases them in <see cref="Dispose(bool)"/>.
+        /// </summary>
+        public virtual void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!disposing)
+                return;
+            for (int k = _clipStack.Count - 1; k >= 0; k--)
+                PopClip(_clipStack[k]);
+            _layerStack.Clear();
+        }
+        #endregion
 
         #region transform aliases
         internal Matrix3x2 GetMatrix() => Transform;
