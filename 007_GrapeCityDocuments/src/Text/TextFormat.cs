@@ -249,6 +249,9 @@ namespace GrapeCity.Documents.Text
         public bool BlockGlyphs { get; set; }
         #endregion
 
+        /// <summary>The factor from font units to layout units, set on the formats a layout resolves.</summary>
+        internal float w;
+
         #region tags
         /// <summary>Any object the caller attaches to the text of this format.</summary>
         public object Tag { get; set; }

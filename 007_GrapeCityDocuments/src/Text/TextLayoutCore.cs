@@ -22,6 +22,9 @@ namespace GrapeCity.Documents.Text
     {
         /// <summary>The format; null uses the layout's <see cref="TextLayout.DefaultFormat"/>.</summary>
         public TextFormat Format { get; internal set; }
+
+        /// <summary>Any object the caller attached when appending.</summary>
+        public object Tag { get; set; }
     }
 
     /// <summary>A run of text with one format.</summary>
@@ -267,7 +270,12 @@ namespace GrapeCity.Documents.Text
         public float DefaultTabStops { get; set; } = 36f;
 
         /// <summary>Rectangles that lines keep out of.</summary>
-        public List<ObjectRect> ObjectRects { get; } = new List<ObjectRect>();
+        public List<ObjectRect> ObjectRects
+        {
+            get => _objectRects;
+            set => _objectRects = value ?? new List<ObjectRect>();
+        }
+        List<ObjectRect> _objectRects = new List<ObjectRect>();
 
         /// <summary>Objects anchored in the text (their wrap rectangles are kept out of like <see cref="ObjectRects"/>).</summary>
         public List<AnchoredObject> AnchoredObjects { get; } = new List<AnchoredObject>();
@@ -290,14 +298,40 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>Appends text; null format uses <see cref="DefaultFormat"/>.</summary>
-        public void Append(string text, TextFormat format = null)
+        public TextRun Append(string text, TextFormat format = null) => Append(text, format, null);
+
+        /// <summary>Appends text with an object attached to it (as <see cref="TextRun.Tag"/>).</summary>
+        public TextRun Append(string text, TextFormat format, object tag)
         {
             if (string.IsNullOrEmpty(text))
-                return;
-            var run = new TextRun(text, format) { CodePointIndex = CodePointCount };
+                return null;
+            var run = new TextRun(text, format) { CodePointIndex = CodePointCount, Tag = tag };
             run.CodePointCount = CountCodePoints(text);
             _inlines.Add(run);
+            return run;
         }
+
+        /// <summary>Appends <paramref name="count"/> characters of the text from <paramref name="start"/>.</summary>
+        public TextRun Append(string text, int start, int count, TextFormat format, object tag = null)
+        {
+            if (text == null)
+                throw new ArgumentNullException(nameof(text));
+            return Append(text.Substring(start, count), format, tag);
+        }
+
+        /// <summary>Appends <paramref name="count"/> code points of the array from <paramref name="start"/>.</summary>
+        public TextRun Append(int[] codePoints, int start, int count, TextFormat format, object tag = null)
+        {
+            if (codePoints == null)
+                throw new ArgumentNullException(nameof(codePoints));
+            var sb = new System.Text.StringBuilder(count);
+            for (int i = start; i < start + count; i++)
+                sb.Append(char.ConvertFromUtf32(codePoints[i]));
+            return Append(sb.ToString(), format, tag);
+        }
+
+        /// <summary>Breaks the line without ending the paragraph.</summary>
+        public void AppendSoftBreak(TextFormat format = null) => Append("\u2028", format);
 
         /// <summary>Appends text and ends the paragraph.</summary>
         public void AppendLine(string text, TextFormat format = null)
@@ -310,9 +344,12 @@ namespace GrapeCity.Documents.Text
         public void AppendLine(TextFormat format = null) => Append("\n", format);
 
         /// <summary>Appends an object that takes its width and height in the line.</summary>
-        public InlineObject AppendInlineObject(object obj, float width, float height)
+        public InlineObject AppendInlineObject(object obj, float width, float height) => AppendInlineObject(obj, width, height, null, null);
+
+        /// <summary>Appends an object with the format of its line height and an attached object.</summary>
+        public InlineObject AppendInlineObject(object obj, float width, float height, TextFormat format, object tag)
         {
-            var io = new InlineObject(obj, width, height) { CodePointIndex = CodePointCount, CodePointCount = 1 };
+            var io = new InlineObject(obj, width, height) { CodePointIndex = CodePointCount, CodePointCount = 1, Format = format, Tag = tag };
             _inlines.Add(io);
             return io;
         }

@@ -44,11 +44,12 @@ namespace GrapeCity.Documents.Text
         public bool PerformLayout(bool recalculateGlyphs = true)
         {
             _lines.Clear();
+            Formats.Clear();
             HasMissingGlyphs = false;
             var items = BuildItems();
             float y = MarginTop;
             int start = 0;
-            bool firstInParagraph = true;
+            bool firstInParagraph = FirstLineIsStartOfParagraph;
             while (start < items.Count || (start == 0 && items.Count == 0))
             {
                 if (items.Count == 0)
@@ -58,7 +59,7 @@ namespace GrapeCity.Documents.Text
                 while (end < items.Count && !IsLineBreak(items[end].CodePoint))
                     end++;
                 bool hardBreak = end < items.Count;
-                bool paragraphEnd = !hardBreak || items[end].CodePoint != 0x2028;
+                bool paragraphEnd = hardBreak ? items[end].CodePoint != 0x2028 : LastLineIsEndOfParagraph;
                 LayoutParagraph(items, start, end, ref y, firstInParagraph, paragraphEnd);
                 // An empty paragraph still takes a line of its format.
                 if (start == end)
@@ -68,6 +69,8 @@ namespace GrapeCity.Documents.Text
             }
             ApplyParagraphAlignment();
             ComputeContent();
+            if ((HonorLastLineSpacing || AddSpacingAfterLastLine) && _lines.Count > 0)
+                ContentHeight += _lines[_lines.Count - 1].Spacing;
             return _lines.Count > 0 || items.Count == 0;
         }
 
@@ -159,7 +162,7 @@ namespace GrapeCity.Documents.Text
             if (font == null)
                 throw new InvalidOperationException("The text format has no font, and no font was found for it.");
             var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern);
-            float emSize = format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * Resolution / 72f;
+            float emSize = (format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * Resolution / 72f) * FontScaleFactor;
             if (format.Subscript || format.Superscript)
                 emSize *= 0.58f;
             float k = emSize / font.UnitsPerEm;
@@ -170,7 +173,6 @@ namespace GrapeCity.Documents.Text
                         kerning = ff.Enabled;
             rf = new ResolvedFormat
             {
-                Format = format,
                 Font = font,
                 Tables = tables,
                 Kern = kerning ? tables.KerningTable : null,
@@ -182,6 +184,10 @@ namespace GrapeCity.Documents.Text
                 Rise = format.TransverseOffset * Resolution / 72f
                     + (format.Superscript ? font.SuperscriptYOffset * k / 0.58f : format.Subscript ? -font.SubscriptYOffset * k / 0.58f : 0f),
             };
+            // The layout's own copy of the format carries the resolved font and its scale.
+            rf.Format = new TextFormat(format) { Font = font };
+            rf.Format.w = k;
+            Formats.Add(rf.Format);
             cache[(format, fallback)] = rf;
             return rf;
         }
@@ -289,6 +295,14 @@ namespace GrapeCity.Documents.Text
                 {
                     if (WrapMode == WrapMode.WordWrap && lastBreak >= start)
                         return lastBreak + 1;
+                    if (AllowOverhangingWords && WrapMode == WrapMode.WordWrap)
+                    {
+                        // The word runs past the end of the line, to its next break.
+                        int e = i;
+                        while (e < end && !items[e].BreakAfter)
+                            e++;
+                        return Math.Min(e + 1, end);
+                    }
                     return i;
                 }
                 x += adv;
@@ -339,11 +353,14 @@ namespace GrapeCity.Documents.Text
                 descent = Math.Max(descent, it.Format.Descent - Math.Min(0f, it.Format.Rise));
                 gap = Math.Max(gap, it.Format.LineGap);
             }
+            float natural = (ascent + descent) * LineSpacingScaleFactor;
+            float lineHeight = UniformLineSpacing > 0f ? UniformLineSpacing : Math.Max(natural, MinimalLineSpacing);
             var line = new TextLine
             {
                 Position = y,
-                Height = (ascent + descent) * LineSpacingScaleFactor,
-                Baseline = ascent * LineSpacingScaleFactor,
+                Height = lineHeight,
+                // Extra height from the line spacing rules goes above the text.
+                Baseline = ascent * LineSpacingScaleFactor + (lineHeight - natural),
                 Spacing = gap * LineSpacingScaleFactor,
                 CodePointIndex = items[start].CodePointIndex,
                 CodePointCount = end - start,
@@ -416,7 +433,7 @@ namespace GrapeCity.Documents.Text
                 case TextAlignment.Center: shift = (room - lineWidth) / 2f; break;
                 case TextAlignment.Justified:
                 case TextAlignment.Distributed:
-                    Justify(line, items, start, end, room - lineWidth, align == TextAlignment.Distributed);
+                    Justify(line, items, start, end, room - lineWidth, align == TextAlignment.Distributed, JustifiedSpaceExtension);
                     line.Width = lineWidth = room;
                     break;
             }
@@ -426,7 +443,7 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>Spreads the extra width over the spaces of the line (over every glyph when distributed or when it has no space).</summary>
-        static void Justify(TextLine line, List<Item> items, int start, int end, float extra, bool distributed)
+        static void Justify(TextLine line, List<Item> items, int start, int end, float extra, bool distributed, float spaceExtension)
         {
             if (extra <= 0f)
                 return;
@@ -437,7 +454,13 @@ namespace GrapeCity.Documents.Text
             for (int i = start; i < last; i++)
                 if (items[i].IsSpace)
                     spaces++;
-            bool perGlyph = distributed || spaces == 0;
+            // With a space extension limit, spaces that would widen more than that part of
+            // their width leave the room to be spread between all the glyphs.
+            float spaceWidth = 0f;
+            for (int i = start; i < last; i++)
+                if (items[i].IsSpace)
+                    spaceWidth = Math.Max(spaceWidth, items[i].Advance);
+            bool perGlyph = distributed || spaces == 0 || (spaceExtension > 0f && extra / spaces > spaceWidth * spaceExtension);
             int slots = perGlyph ? last - start : spaces;
             if (slots <= 0)
                 return;

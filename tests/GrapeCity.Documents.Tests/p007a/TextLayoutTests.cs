@@ -55,5 +55,28 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.True(tall.Truncate(TrimmingGranularity.None));
             Assert.Single(tall.Lines);
         }
+    
+
+        [Fact]
+        public void SplitKeepsTheLinesThatFitAndLaysOutTheRest()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 10 };
+            float lineHeight = (DejaVu.HorizontalAscender + DejaVu.HorizontalDescender) * 10f / DejaVu.UnitsPerEm;
+            var tl = new TextLayout(72) { MaxHeight = lineHeight * 2.5f };
+            tl.Append("one\ntwo\nthree\nfour", format);
+            tl.PerformLayout();
+            Assert.Equal(SplitResult.Split, tl.Split(new TextSplitOptions { RestMaxHeight = 100 }, out var rest));
+            Assert.Equal(2, tl.Lines.Count);
+            Assert.Equal(2, rest.Lines.Count);
+            Assert.True(rest.Lines[0].GlyphRuns[0].GlyphCount == 5);
+
+            // Keeping a paragraph's lines together moves the whole paragraph to the rest.
+            var wrapped = new TextLayout(72) { MaxWidth = 30, MaxHeight = lineHeight * 1.5f };
+            wrapped.Append("aaa bbb ccc", format);
+            wrapped.PerformLayout();
+            Assert.Equal(SplitResult.CannotSplit, wrapped.Split(new TextSplitOptions { KeepParagraphLinesTogether = true }, out var none));
+            Assert.Null(none);
+            Assert.Equal(SplitResult.FitAll, rest.Split(new TextSplitOptions(), out _));
+        }
     }
 }
