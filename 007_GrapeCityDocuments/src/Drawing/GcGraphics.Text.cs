@@ -126,3 +126,51 @@ namespace GrapeCity.Documents.Drawing
         }
     }
 }
+
+namespace GrapeCity.Documents.Drawing
+{
+    public abstract partial class GcGraphics
+    {
+        /// <summary>
+        /// An underline or strikethrough that spans a range of runs (or glyphs) of a line: where it
+        /// starts and ends, its offset from the baseline and thickness (averaged over the runs by
+        /// their lengths), and its length.
+        /// </summary>
+        internal sealed class DecorationSpan
+        {
+            /// <summary>The first run (or glyph) the span covers.</summary>
+            internal int FirstRun;
+            /// <summary>The last run (or glyph) the span covers.</summary>
+            internal int LastRun;
+            /// <summary>The offset of the line from the baseline.</summary>
+            internal float Offset;
+            internal float Thickness;
+            /// <summary>The length covered so far, the weight of the averages.</summary>
+            internal float Length;
+
+            internal int a { get => FirstRun; set => FirstRun = value; }
+            internal int b { get => LastRun; set => LastRun = value; }
+            internal float c { get => Offset; set => Offset = value; }
+            internal float d { get => Thickness; set => Thickness = value; }
+            internal float e { get => Length; set => Length = value; }
+            internal int StartIndex { get => FirstRun; set => FirstRun = value; }
+            internal int EndIndex { get => LastRun; set => LastRun = value; }
+            internal int FirstIndex { get => FirstRun; set => FirstRun = value; }
+            internal int LastIndex { get => LastRun; set => LastRun = value; }
+            internal float Position { get => Offset; set => Offset = value; }
+
+            /// <summary>Extends the span over a run of the given length, offset and thickness.</summary>
+            internal void Extend(int run, float offset, float thickness, float length)
+            {
+                float total = Length + length;
+                if (total > 0f)
+                {
+                    Offset = (Offset * Length + offset * length) / total;
+                    Thickness = (Thickness * Length + thickness * length) / total;
+                }
+                Length = total;
+                LastRun = run;
+            }
+        }
+    }
+}

@@ -47,6 +47,7 @@ namespace GrapeCity.Documents.Text
             Formats.Clear();
             HasMissingGlyphs = false;
             var items = BuildItems();
+            ComputeCodePointFlags(items);
             float y = MarginTop;
             int start = 0;
             bool firstInParagraph = FirstLineIsStartOfParagraph;
@@ -73,6 +74,63 @@ namespace GrapeCity.Documents.Text
                 ContentHeight += _lines[_lines.Count - 1].Spacing;
             return _lines.Count > 0 || items.Count == 0;
         }
+
+        CodePointFlags[] _cpFlags = new CodePointFlags[0];
+
+        /// <summary>The properties of each code point of the text, set by <see cref="PerformLayout"/>.</summary>
+        public CodePointFlags[] CodePointFlags => _cpFlags;
+
+        internal CodePointFlags[] CodePointFlagValues => _cpFlags;
+
+        void ComputeCodePointFlags(List<Item> items)
+        {
+            var flags = new CodePointFlags[items.Count];
+            bool prevSpace = true, prevBreak = true;
+            for (int i = 0; i < items.Count; i++)
+            {
+                var it = items[i];
+                int cp = it.CodePoint;
+                var f = GrapeCity.Documents.Text.CodePointFlags.None;
+                var cat = cp <= 0xFFFF ? System.Globalization.CharUnicodeInfo.GetUnicodeCategory((char)cp)
+                    : System.Globalization.CharUnicodeInfo.GetUnicodeCategory(Str(cp), 0);
+                bool mark = cat == System.Globalization.UnicodeCategory.NonSpacingMark || cat == System.Globalization.UnicodeCategory.SpacingCombiningMark
+                    || cat == System.Globalization.UnicodeCategory.EnclosingMark || cp == 0x200D || (cp >= 0xFE00 && cp <= 0xFE0F);
+                if (!mark)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.GraphemeStart;
+                if (it.IsSpace)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.Whitespace;
+                if (it.IsTab)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.Tabulation;
+                if (it.Object != null)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.InlineObject;
+                if (cp == 0x2028)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.LineSeparator;
+                if (IsLineBreak(cp))
+                    f |= GrapeCity.Documents.Text.CodePointFlags.HiddenWhitespace;
+                if (i > 0 && IsLineBreak(items[i - 1].CodePoint))
+                    f |= GrapeCity.Documents.Text.CodePointFlags.MustBreak;
+                else if (prevBreak && i > 0 && !mark)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.CanBreak;
+                if (!it.IsSpace && prevSpace && !mark && char.IsLetterOrDigit(Str(cp), 0))
+                    f |= GrapeCity.Documents.Text.CodePointFlags.WordStart;
+                if (IsIdeographic(cp))
+                    f |= GrapeCity.Documents.Text.CodePointFlags.EastAsian | GrapeCity.Documents.Text.CodePointFlags.Wide;
+                else if (cp >= 0xFF61 && cp <= 0xFFDC)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.EastAsian | GrapeCity.Documents.Text.CodePointFlags.Narrow;
+                else
+                    f |= GrapeCity.Documents.Text.CodePointFlags.NeutralWidth;
+                if (cp >= 0x0600 && cp <= 0x06FF || cp >= 0x0750 && cp <= 0x077F)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.Arabic;
+                if (cp >= 0x1F300 && cp <= 0x1FAFF || cp >= 0x2600 && cp <= 0x27BF)
+                    f |= GrapeCity.Documents.Text.CodePointFlags.ExtendedPictographic;
+                flags[i] = f;
+                prevSpace = it.IsSpace || IsLineBreak(cp) || char.IsPunctuation(Str(cp), 0);
+                prevBreak = it.BreakAfter;
+            }
+            _cpFlags = flags;
+        }
+
+        static string Str(int cp) => (cp >= 0xD800 && cp <= 0xDFFF) || cp < 0 || cp > 0x10FFFF ? "\uFFFD" : char.ConvertFromUtf32(cp);
 
         static bool IsLineBreak(int cp) => cp == '\n' || cp == 0x2029 || cp == 0x2028 || cp == 0x0B || cp == 0x0C;
 
