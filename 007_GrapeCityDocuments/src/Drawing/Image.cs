@@ -21,6 +21,17 @@ namespace GrapeCity.Documents.Drawing
     }
 
     /// <summary>
+    /// How an <see cref="Image"/> made from a file holds its data.
+    /// </summary>
+    public enum ImageBinding
+    {
+        /// <summary>The data is read into memory (<see cref="Image.InMemoryData"/>).</summary>
+        InMemory,
+        /// <summary>Only the file's path is kept; the data is read from the file when it is needed.</summary>
+        File,
+    }
+
+    /// <summary>
     /// An image kept as its encoded data (PNG, JPEG, GIF, BMP, TIFF...), with its size and
     /// resolution read from the data's header. Documents embed the data as it is; it is decoded
     /// to pixels only when <see cref="ToGcBitmap"/> is called.
@@ -73,7 +84,30 @@ namespace GrapeCity.Documents.Drawing
             }
         }
 
-        public static Image FromFile(string path, int frameIndex = 0) => new Image(File.ReadAllBytes(path), frameIndex);
+        public static Image FromFile(string path, int frameIndex = 0) => FromFile(path, ImageBinding.InMemory, frameIndex);
+
+        /// <summary>An image of the file; with <see cref="ImageBinding.File"/> only its path is kept.</summary>
+        public static Image FromFile(string path, ImageBinding binding, int frameIndex = 0)
+        {
+            var image = new Image(File.ReadAllBytes(path), frameIndex);
+            image.FilePath = Path.GetFullPath(path);
+            if (binding == ImageBinding.File)
+                image.InMemoryData = null;
+            return image;
+        }
+
+        /// <summary>The file the image was read from, or null.</summary>
+        public string FilePath { get; private set; }
+
+        /// <summary>The encoded data, from memory or from the file.</summary>
+        public byte[] GetData()
+        {
+            if (InMemoryData != null)
+                return InMemoryData;
+            if (FilePath != null && !_disposed)
+                return File.ReadAllBytes(FilePath);
+            throw new ObjectDisposedException(nameof(Image));
+        }
 
         /// <summary>The encoded data.</summary>
         public byte[] InMemoryData { get; private set; }
@@ -94,16 +128,14 @@ namespace GrapeCity.Documents.Drawing
         public float VerticalResolution => _dpiY;
 
         /// <summary>Decodes the image to a bitmap.</summary>
-        public GcBitmap ToGcBitmap()
-        {
-            if (InMemoryData == null)
-                throw new ObjectDisposedException(nameof(Image));
-            return new GcBitmap(InMemoryData, FrameIndex);
-        }
+        public GcBitmap ToGcBitmap() => new GcBitmap(GetData(), FrameIndex);
+
+        bool _disposed;
 
         public void Dispose()
         {
             InMemoryData = null;
+            _disposed = true;
         }
 
         static ImageEncoding DetectEncoding(byte[] d)

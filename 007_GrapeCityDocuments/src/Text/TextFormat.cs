@@ -28,6 +28,21 @@ namespace GrapeCity.Documents.Text
     }
 
     /// <summary>
+    /// The style of a font: regular, bold, italic, or both.
+    /// </summary>
+    [Flags]
+    public enum FontStyle
+    {
+        Regular = 0,
+        Bold = 1,
+        Italic = 2,
+        BoldItalic = Bold | Italic,
+        /// <summary>Slanted; a family without an oblique face uses its italic one.</summary>
+        Oblique = 4,
+        Normal = Regular,
+    }
+
+    /// <summary>
     /// An OpenType feature turned on or off (with a parameter for features that take one, such as
     /// the alternate to choose).
     /// </summary>
@@ -156,6 +171,17 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>Italic: the italic face of the family when found by name, else emulated (slanted).</summary>
         public bool FontItalic { get; set; }
+
+        /// <summary><see cref="FontBold"/> and <see cref="FontItalic"/> as one value (oblique counts as italic).</summary>
+        public FontStyle FontStyle
+        {
+            get => (FontBold ? FontStyle.Bold : FontStyle.Regular) | (FontItalic ? FontStyle.Italic : FontStyle.Regular);
+            set
+            {
+                FontBold = (value & FontStyle.Bold) != 0;
+                FontItalic = (value & (FontStyle.Italic | FontStyle.Oblique)) != 0;
+            }
+        }
         #endregion
 
         #region colours and outlines
