@@ -213,6 +213,27 @@ namespace GrapeCity.Documents.Text
 
         public bool HasDecorations => Underline || DoubleUnderline || Strikethrough;
 
+        public bool HasTextDecoration => HasDecorations;
+
+        /// <summary>True when the run asks for bold but its font has no bold face, so bold is emulated.</summary>
+        public bool EmbeddedBold => FontBold && Font != null && !Font.FontBold;
+
+        /// <summary>The same as <see cref="TransformToFullWidth"/>.</summary>
+        public bool ForceFullWidthChars
+        {
+            get => TransformToFullWidth;
+            set => TransformToFullWidth = value;
+        }
+
+        /// <summary>
+        /// True when the glyph advances of runs of this format already include
+        /// <see cref="CharWidthFactor"/>; a layout's glyph advances are in font units without it.
+        /// </summary>
+        public bool CharWidthFactorApplied { get; internal set; }
+
+        /// <summary>True when the format is laid out in vertical lines.</summary>
+        public bool VerticalMode { get; internal set; }
+
         public bool Subscript { get; set; }
 
         public bool Superscript { get; set; }
