@@ -129,19 +129,6 @@ namespace GrapeCity.Documents.Imaging
             }
         }
 
-        /// <summary>
-        /// The pixels as an opaque black and white GcBitmap.
-        /// </summary>
-        public GcBitmap ToGcBitmap()
-        {
-            var b = new GcBitmap(_width, _height, true, _dpiX, _dpiY);
-            uint* dst = b.Pixels;
-            for (int y = 0; y < _height; y++)
-                for (int x = 0; x < _width; x++)
-                    dst[(long)y * _width + x] = this[x, y] ? 0xFFFFFFFF : 0xFF000000;
-            return b;
-        }
-
         private void Free()
         {
             if (_bits != null)

@@ -139,22 +139,6 @@ namespace GrapeCity.Documents.Imaging
             target.Opaque = false;
         }
 
-        /// <summary>
-        /// The values as an opaque gray GcBitmap (0 black, 255 white, reversed when Inverted).
-        /// </summary>
-        public GcBitmap ToGcBitmap()
-        {
-            var b = new GcBitmap(_width, _height, true, _dpiX, _dpiY);
-            uint* dst = b.Pixels;
-            long n = (long)_width * _height;
-            for (long i = 0; i < n; i++)
-            {
-                uint v = _inverted ? 255u - _pixels[i] : _pixels[i];
-                dst[i] = 0xFF000000 | (v << 16) | (v << 8) | v;
-            }
-            return b;
-        }
-
         private void Free()
         {
             if (_pixels != null)
