@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Imaging
     /// A 1-bit bitmap: each row is Stride bytes, the leftmost pixel in the high bit of the first
     /// byte. A pixel is white when its bit is 0 if LowBitIsWhite, else when it is 1.
     /// </summary>
-    public unsafe class BilevelBitmap : IDisposable
+    public unsafe partial class BilevelBitmap : IDisposable
     {
         private byte* _bits;
         private readonly int _width;

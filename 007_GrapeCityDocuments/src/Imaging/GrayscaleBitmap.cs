@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Imaging
     /// An 8-bit bitmap: one byte a pixel, row after row, in memory that does not move. As a
     /// transparency mask its bytes are alpha values (0 transparent, 255 opaque).
     /// </summary>
-    public unsafe class GrayscaleBitmap : IDisposable
+    public unsafe partial class GrayscaleBitmap : IDisposable
     {
         private byte* _pixels;
         private readonly int _width;
