@@ -211,6 +211,20 @@ namespace GrapeCity.Documents.Imaging
             }
         }
 
+        private string _licenseKey;
+
+        /// <summary>
+        /// Gives the bitmap the licence key its drawing is checked against; the key is kept as it
+        /// is given (null for none), and no key is made here.
+        /// </summary>
+        public void ApplyLicenseKey(string key)
+        {
+            _licenseKey = key;
+        }
+
+        /// <summary>The key given by ApplyLicenseKey, or null.</summary>
+        internal string LicenseKey => _licenseKey;
+
         public void SetDpi(float dpi)
         {
             SetDpi(dpi, dpi);

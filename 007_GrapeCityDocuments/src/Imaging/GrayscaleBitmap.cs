@@ -139,6 +139,112 @@ namespace GrapeCity.Documents.Imaging
             target.Opaque = false;
         }
 
+        /// <summary>
+        /// Blurs the values with a Gaussian kernel of the given radius (the standard deviation is
+        /// a third of it); with Crop the average is over the pixels inside the bitmap, with Wrap
+        /// the bitmap repeats past its edges.
+        /// </summary>
+        public void ApplyGaussianBlur(int radius, GaussianBlurBorderMode borderMode = GaussianBlurBorderMode.Crop)
+        {
+            Blur(radius, borderMode, null);
+        }
+
+        /// <summary>
+        /// Blurs as ApplyGaussianBlur(radius, borderMode) does, but with Crop the pixels past the
+        /// edges count, as borderValue.
+        /// </summary>
+        public void ApplyGaussianBlur(byte borderValue, int radius, GaussianBlurBorderMode borderMode)
+        {
+            Blur(radius, borderMode, borderValue);
+        }
+
+        /// <summary>
+        /// Widens the mask by spread pixels (narrows it for a negative spread), then blurs it with
+        /// radius: the alpha of a glow or of soft edges.
+        /// </summary>
+        public void ApplyGlow(int spread, int radius)
+        {
+            if (spread != 0)
+            {
+                // A square max (or min) filter, run along rows and then columns.
+                bool grow = spread > 0;
+                int n = Math.Abs(spread);
+                var src = new byte[(long)_width * _height];
+                for (int pass = 0; pass < 2; pass++)
+                {
+                    bool rows = pass == 0;
+                    System.Runtime.InteropServices.Marshal.Copy((IntPtr)_pixels, src, 0, src.Length);
+                    for (int y = 0; y < _height; y++)
+                        for (int x = 0; x < _width; x++)
+                        {
+                            int pos = rows ? x : y, len = rows ? _width : _height;
+                            byte v = grow ? (byte)0 : (byte)255;
+                            for (int t = Math.Max(0, pos - n); t <= Math.Min(len - 1, pos + n); t++)
+                            {
+                                byte s = src[rows ? y * _width + t : t * _width + x];
+                                v = grow ? Math.Max(v, s) : Math.Min(v, s);
+                            }
+                            _pixels[(long)y * _width + x] = v;
+                        }
+                }
+            }
+            Blur(radius, GaussianBlurBorderMode.Crop, null);
+        }
+
+        private void Blur(int radius, GaussianBlurBorderMode mode, byte? borderValue)
+        {
+            if (radius < 0)
+                throw new ArgumentOutOfRangeException(nameof(radius));
+            if (radius == 0)
+                return;
+            double sigma = Math.Max(radius / 3.0, 0.5);
+            var k = new float[2 * radius + 1];
+            for (int i = -radius; i <= radius; i++)
+                k[i + radius] = (float)Math.Exp(-i * i / (2 * sigma * sigma));
+            var a = new float[(long)_width * _height];
+            for (long i = 0; i < a.Length; i++)
+                a[i] = _pixels[i];
+            var b = new float[a.Length];
+            for (int pass = 0; pass < 2; pass++)
+            {
+                bool rows = pass == 0;
+                int len = rows ? _width : _height;
+                for (int y = 0; y < _height; y++)
+                    for (int x = 0; x < _width; x++)
+                    {
+                        int pos = rows ? x : y;
+                        float sum = 0f, wsum = 0f;
+                        for (int t = -radius; t <= radius; t++)
+                        {
+                            int q = pos + t;
+                            float kw = k[t + radius];
+                            if (q < 0 || q >= len)
+                            {
+                                if (mode == GaussianBlurBorderMode.Wrap)
+                                {
+                                    q = ((q % len) + len) % len;
+                                }
+                                else
+                                {
+                                    if (borderValue != null)
+                                    {
+                                        sum += borderValue.Value * kw;
+                                        wsum += kw;
+                                    }
+                                    continue;
+                                }
+                            }
+                            sum += a[rows ? y * _width + q : q * _width + x] * kw;
+                            wsum += kw;
+                        }
+                        b[y * _width + x] = sum / wsum;
+                    }
+                var tmp = a; a = b; b = tmp;
+            }
+            for (long i = 0; i < a.Length; i++)
+                _pixels[i] = (byte)Math.Clamp((int)(a[i] + 0.5f), 0, 255);
+        }
+
         private void Free()
         {
             if (_pixels != null)

@@ -90,6 +90,18 @@ namespace GrapeCity.Documents.Tests.p007b
             e.ApplyEffect(GaussianBlurEffect.Get(3, GaussianBlurBorderMode.Crop));
             Assert.True((e.Pixels[4] >> 24) < 255 && (e.Pixels[3] >> 24) > 0);
             Assert.Equal(e.Pixels[3] >> 24, e.Pixels[5] >> 24);
+
+            // A glow widens (or narrows) the mask before blurring it.
+            using var m = new GrayscaleBitmap(9, 9);
+            m[4, 4] = 255;
+            m.ApplyGlow(2, 0);
+            Assert.Equal(255, m[2, 6]);
+            Assert.Equal(0, m[1, 4]);
+            m.ApplyGlow(-2, 0);
+            Assert.Equal(255, m[4, 4]);
+            Assert.Equal(0, m[3, 4]);
+            m.ApplyGaussianBlur(255, 2, GaussianBlurBorderMode.Crop);
+            Assert.True(m[0, 0] > 60 && m[4, 4] < 255); // the border counts as 255
         }
 
         private static byte[] LzwDecode(byte[] data, int expected)
