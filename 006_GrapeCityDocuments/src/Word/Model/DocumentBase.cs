@@ -34,6 +34,11 @@ namespace GrapeCity.Documents.Word
         public StyleCollection Styles => _styles ?? (_styles = new StyleCollection(this));
 
         /// <summary>
+        /// Gets the lists defined in the document.
+        /// </summary>
+        public ListTemplateCollection ListTemplates => new ListTemplateCollection(this);
+
+        /// <summary>
         /// Gets the kind of file the document was read from.
         /// </summary>
         public DocumentType DocumentType => _package.DocumentType;
@@ -46,6 +51,11 @@ namespace GrapeCity.Documents.Word
         internal BrabeVelDocument MainDocument => this as BrabeVelDocument;
 
         internal HeaderFooterStore HeaderFooters => _headerFooters;
+
+        /// <summary>
+        /// Gets the document-wide settings and properties.
+        /// </summary>
+        public Settings Settings => new Settings(this);
 
         /// <summary>
         /// Grows each time the content changes; layouts compare it to know when to start again.
@@ -164,6 +174,13 @@ namespace GrapeCity.Documents.Word
         /// Set while a layout is built from the document.
         /// </summary>
         internal bool NeedInitForLayout { get; set; }
+
+        /// <summary>
+        /// The licence state the layout reads to choose the notice it draws on pages. The word
+        /// processing part has no licence key of its own, so a document is always unlicensed (0),
+        /// and every page of a layout carries the unlicensed notice.
+        /// </summary>
+        internal int NotOK => 0;
 
         /// <summary>
         /// Returns a new identifier for a range; in test mode a counter, so runs repeat.

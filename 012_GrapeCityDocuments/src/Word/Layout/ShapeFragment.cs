@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Word.Layout
 			if (ss != null && ss.IsActive)
 			{
 				float x = 0, w = ds.Width, y = 0, h = ds.Height;
-				var textRect = ds.Content.TextRect;
+				var textRect = ds.Content.Guides;
 				if (textRect != null)
 				{
 					// The four values are the left, right, top and bottom edges rather than a
@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Word.Layout
 			if (!gr.ImageCanBeDisposedAfterDrawing)
 			{
 				// the following disposes it when it's time
-				Page?.WordLayout.DisposeWhenOff(im);
+				Page?.WordLayout.AddDisposable(im);
 			}
 			else
 			{
@@ -380,7 +380,7 @@ namespace GrapeCity.Documents.Word.Layout
 			bool hasColor = color.HasValue;
 			if (ds.HasLayout)
 			{
-				Effect?.DrawFill(gr, path, this);
+				Effect?.Draw(gr, path, this);
 			}
 			else if (tint != ColorTint.Republish)
 			{
@@ -403,7 +403,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							// normal color or images
 							var shapeRect = new RectangleF(0, 0, ds.Width, ds.Height);
-							fill.Draw(gr, path, shapeRect, this, tint);
+							fill.Paint(gr, path, shapeRect, this, tint);
 						}
 					}
 				}
@@ -427,7 +427,7 @@ namespace GrapeCity.Documents.Word.Layout
 			bool hasColor = color.HasValue;
 			if (ds.HasLayout)
 			{
-				Effect?.DrawFill(gr, path, this);
+				Effect?.Draw(gr, path, this);
 			}
 			else
 			{
@@ -450,7 +450,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							// normal color or images
 							var shapeRect = new RectangleF(0, 0, ds.Width, ds.Height);
-							fill.Draw(gr, path, shapeRect, this, ColorTint.Normal);
+							fill.Paint(gr, path, shapeRect, this, ColorTint.Normal);
 						}
 					}
 				}
