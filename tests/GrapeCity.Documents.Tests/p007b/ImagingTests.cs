@@ -124,6 +124,40 @@ namespace GrapeCity.Documents.Tests.p007b
         }
 
         [Fact]
+        public void IcoFramesDecode()
+        {
+            // Frame 1: a PNG; frame 2: a 2 x 2 24-bit DIB (rows bottom-up) whose AND mask hides the
+            // top-left pixel.
+            using var src = Sample();
+            var png = new MemoryStream();
+            src.SaveAsPng(png);
+            var dib = new List<byte>();
+            dib.AddRange(BitConverter.GetBytes(40)); dib.AddRange(BitConverter.GetBytes(2)); dib.AddRange(BitConverter.GetBytes(4));
+            dib.AddRange(new byte[] { 1, 0, 24, 0 }); dib.AddRange(new byte[24]);
+            dib.AddRange(new byte[] { 0, 0, 255, 255, 0, 0, 0, 0 });      // bottom row (BGR): red, blue
+            dib.AddRange(new byte[] { 0, 255, 0, 255, 255, 255, 0, 0 });  // top row: green, white
+            dib.AddRange(new byte[] { 0, 0, 0, 0, 0x80, 0, 0, 0 });       // mask, bottom row first
+            var frames = new[] { png.ToArray(), dib.ToArray() };
+            var ico = new List<byte> { 0, 0, 1, 0, 2, 0 };
+            int offset = 6 + 16 * frames.Length;
+            foreach (var f in frames)
+            {
+                ico.AddRange(new byte[8]);
+                ico.AddRange(BitConverter.GetBytes(f.Length));
+                ico.AddRange(BitConverter.GetBytes(offset));
+                offset += f.Length;
+            }
+            foreach (var f in frames)
+                ico.AddRange(f);
+            using var icon = new GcIco(ico.ToArray());
+            Assert.Equal(2, icon.Frames.Count);
+            using var f1 = icon.Frames[0].ToGcBitmap();
+            Assert.Equal(PixelsOf(src), PixelsOf(f1));
+            using var f2 = icon.Frames[1].ToGcBitmap();
+            Assert.Equal(new uint[] { 0, 0xFFFFFFFF, 0xFFFF0000, 0xFF0000FF }, PixelsOf(f2));
+        }
+
+        [Fact]
         public void GeometryAndBlending()
         {
             using var src = Sample();
