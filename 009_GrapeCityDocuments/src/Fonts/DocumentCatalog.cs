@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Fonts
 			// Wraps an existing /Dests dictionary, or creates an empty wrapper when there is none.
 			// Decryption is checked first, because reading Dests from a document that failed to
 			// decrypt is not allowed.
-			afq = PdfObjectHelper.j<NamedDestinations, IPdfDict>(
+			afq = PdfObjectHelper.GetOrCreate<NamedDestinations, IPdfDict>(
 				m_PdfObject, PdfName.Std.Dests, afh,
 
 				() => new NamedDestinations(this),
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Fonts
 			{
 				// A count above zero means the /AF array holds entries. Counting avoids creating
 				// an empty array, which is optional when there are none.
-				return PdfObjectHelper.s(m_PdfObject, PdfName.Std.AF, true) > 0;
+				return PdfObjectHelper.GetArrayCount(m_PdfObject, PdfName.Std.AF, true) > 0;
 			}
 		}
 
@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				if (afo == null)
-					afo = PdfObjectHelper.j<OutlineTree, IPdfDict>(
+					afo = PdfObjectHelper.GetOrCreate<OutlineTree, IPdfDict>(
 						m_PdfObject, PdfName.Std.Outlines, afh,
 
 						() => new OutlineTree(afh),
@@ -445,7 +445,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				if (afp == null)
-					afp = PdfObjectHelper.j<ViewerPreferences, IPdfDict>(
+					afp = PdfObjectHelper.GetOrCreate<ViewerPreferences, IPdfDict>(
 						m_PdfObject, PdfName.Std.ViewerPreferences, afh,
 
 						() => new ViewerPreferences(this),
@@ -488,7 +488,7 @@ namespace GrapeCity.Documents.Fonts
 			get
 			{
 				if (afr == null)
-					afr = PdfObjectHelper.j<NameDictionaryWrapper, IPdfDict>(
+					afr = PdfObjectHelper.GetOrCreate<NameDictionaryWrapper, IPdfDict>(
 						m_PdfObject, PdfName.Std.Names, afh,
 
 						() => new NameDictionaryWrapper(this),
@@ -539,7 +539,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return PdfObjectHelper.j<MarkInfo, IPdfDict>(
+				return PdfObjectHelper.GetOrCreate<MarkInfo, IPdfDict>(
 					m_PdfObject, PdfName.Std.MarkInfo, afh,
 
 					() => new MarkInfo(),
@@ -580,7 +580,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return PdfObjectHelper.k<Metadata, Jbig2Globals>(m_PdfObject, PdfName.Std.Metadata, afh,
+				return PdfObjectHelper.Get<Metadata, Jbig2Globals>(m_PdfObject, PdfName.Std.Metadata, afh,
 
 					Metadata.a);
 			}
@@ -643,7 +643,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return PdfObjectHelper.k<DocAction, IPdfObject>(m_PdfObject, PdfName.Std.OpenAction, afh,
+				return PdfObjectHelper.Get<DocAction, IPdfObject>(m_PdfObject, PdfName.Std.OpenAction, afh,
 
 					(doc, value) => DocAction.a(doc, value));
 			}
@@ -697,7 +697,7 @@ namespace GrapeCity.Documents.Fonts
 			IPdfDict aa = this.GetAdditionalActions(false);
 			if (aa == null)
 				return null;
-			return PdfObjectHelper.k<ActionJavaScript, IPdfDict>(aa, ev, afh,
+			return PdfObjectHelper.Get<ActionJavaScript, IPdfDict>(aa, ev, afh,
 				(doc, dict) => ActionJavaScript.a(doc, dict));
 		}
 
@@ -748,7 +748,7 @@ namespace GrapeCity.Documents.Fonts
 			{
 				//we don't know which of these keys are destinations, so just resolve all and destinations we have here will already be resolved and wrapped 
 				foreach (PdfName key in dict.Dict.Keys.ToArray())
-					PdfObjectHelper.e<IDestination, IPdfObject>(dict, key, doc, (d, o) => (IDestination)DocAction.b(d, o));
+					PdfObjectHelper.Get<IDestination, IPdfObject>(dict, key, doc, (d, o) => (IDestination)DocAction.b(d, o));
 				return new NamedDestinations(doc.ahx, dict);
 			}
 

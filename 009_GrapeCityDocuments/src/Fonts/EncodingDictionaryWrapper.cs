@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Fonts
     {
       get
       {
-        return PdfObjectHelper.k<EncodingBase, IPdfObject>(this.dict, PdfName.Std.BaseEncoding, (EncodingBase) null, new System.Func<EldeRaDocument, IPdfObject, EncodingBase>(EncodingBase.Wrap));
+        return PdfObjectHelper.Get<EncodingBase, IPdfObject>(this.dict, PdfName.Std.BaseEncoding, null, new System.Func<EldeRaDocument, IPdfObject, EncodingBase>(EncodingBase.Wrap));
       }
       set => this.dict.Set(PdfName.Std.BaseEncoding, (IPdfObject) value);
     }

@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Fonts
                             {
                                 return false;
                             }
-                            var page = PdfObjectHelper.i<GrapeCity.Documents.Pdf.Page, IPdfDict>(Document, dict, Page.c);
+                            var page = PdfObjectHelper.GetDirectObject<GrapeCity.Documents.Pdf.Page, IPdfDict>(Document, dict, Page.c);
                             if (page != null)
                             {
                                 // A page that already belongs to a document is not added a second
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Fonts
             var mediaBox = m_PdfObject.GetRect(PdfName.Std.MediaBox);
             var cropBox = m_PdfObject.GetRect(PdfName.Std.CropBox);
             var rotate = m_PdfObject.GetInt(PdfName.Std.Rotate);
-            var thisRes = PdfObjectHelper.k<PageResources, IPdfDict>(m_PdfObject, PdfName.Std.Resources, Document, PageResources.Wrap);
+            var thisRes = PdfObjectHelper.Get<PageResources, IPdfDict>(m_PdfObject, PdfName.Std.Resources, Document, PageResources.Wrap);
 
             int j = 0;
             int parent = 0;

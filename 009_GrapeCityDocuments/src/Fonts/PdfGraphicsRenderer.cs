@@ -578,7 +578,7 @@ namespace GrapeCity.Documents.Fonts
                 }
                 else
                 {
-                    SoftMaskLoader loader = PdfObjectHelper.GetWrapper<SoftMaskLoader, IPdfDict>(softMask, PdfName.Std.TR, this.Document, SoftMaskLoader.Create);
+                    SoftMaskLoader loader = PdfObjectHelper.Get<SoftMaskLoader, IPdfDict>(softMask, PdfName.Std.TR, this.Document, SoftMaskLoader.Create);
                     GrapeCity.Documents.Drawing.IGcTransparencyMaskFilter filter = null;
                     if (loader != null)
                     {

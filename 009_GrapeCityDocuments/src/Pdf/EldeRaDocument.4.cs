@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Pdf
         IPdfDict pageTree;
         this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out this.ahx.afi);
         if (infoDict != null)
-          this.documentInfo = PdfObjectHelper.h<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.a));
+          this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.a));
         else
           this.documentInfo = (DocumentInfo) null;
         // The page tree read by the parser is put back into the catalog before the catalog is
