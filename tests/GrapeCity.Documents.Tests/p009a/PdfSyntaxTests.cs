@@ -165,5 +165,25 @@ namespace GrapeCity.Documents.Tests.p009a
             Assert.Equal("Name (first)", field.GetString(PdfName.Std.T, null));
             Assert.Equal("Jürgen", field.GetString(PdfName.Std.V, null));
         }
+
+        /// <summary>
+        /// Page labels read from a number tree spread over kids give each page its label; after
+        /// a change the tree is written back as one sorted leaf.
+        /// </summary>
+        [Fact]
+        public void PageLabelsFromNumberTree()
+        {
+            var parser = new PdfStreamReader(new MemoryStream(Encoding.ASCII.GetBytes(
+                "<</PageLabels <</Kids [<</Nums [0 <</S /r>>]>> <</Nums [3 <</S /D /P (A-) /St 7>> 5 <</S /A>>]>>]>>>>")));
+            parser.v(0);
+            var catalog = (IPdfDict)parser.hg();
+            var labels = PageLabelTree.b(null, catalog, PdfName.Std.PageLabels);
+            Assert.Equal(new[] { "i", "iii", "A-7", "A-8", "A", "C" }, new[] { 0, 2, 3, 4, 5, 7 }.Select(labels.GetPageLabel));
+
+            labels.axf.Add(1, new PageLabelingRange("x", NumberingStyle.Decimal, 1));
+            labels.PrepareTree();
+            var nums = catalog.Get<IPdfDict>(PdfName.Std.PageLabels).Get<IPdfArray>(PdfName.Std.Nums);
+            Assert.Equal(new[] { 0, 1, 3, 5 }, Enumerable.Range(0, 4).Select(i => ((IPdfNumber)nums.Array[i * 2]).AsInt()));
+        }
     }
 }

@@ -59,6 +59,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName CRLs = GetOrCreate("CRLs");
             public static readonly PdfName CS = GetOrCreate("CS");
             public static readonly PdfName Catalog = GetOrCreate("Catalog");
+            public static readonly PdfName CenterWindow = GetOrCreate("CenterWindow");
             public static readonly PdfName Cert = GetOrCreate("Cert");
             public static readonly PdfName Certs = GetOrCreate("Certs");
             public static readonly PdfName ClassMap = GetOrCreate("ClassMap");
@@ -98,6 +99,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName DigestLocation = GetOrCreate("DigestLocation");
             public static readonly PdfName DigestMethod = GetOrCreate("DigestMethod");
             public static readonly PdfName DigestValue = GetOrCreate("DigestValue");
+            public static readonly PdfName DisplayDocTitle = GetOrCreate("DisplayDocTitle");
             public static readonly PdfName Dm = GetOrCreate("Dm");
             public static readonly PdfName DocMDP = GetOrCreate("DocMDP");
             public static readonly PdfName DocOpen = GetOrCreate("DocOpen");
@@ -128,6 +130,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName FitH = GetOrCreate("FitH");
             public static readonly PdfName FitR = GetOrCreate("FitR");
             public static readonly PdfName FitV = GetOrCreate("FitV");
+            public static readonly PdfName FitWindow = GetOrCreate("FitWindow");
             public static readonly PdfName Fl = GetOrCreate("Fl");
             public static readonly PdfName FlateDecode = GetOrCreate("FlateDecode");
             public static readonly PdfName Font = GetOrCreate("Font");
@@ -139,6 +142,9 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Hard = GetOrCreate("Hard");
             public static readonly PdfName Headlamp = GetOrCreate("Headlamp");
             public static readonly PdfName HiddenWireframe = GetOrCreate("HiddenWireframe");
+            public static readonly PdfName HideMenubar = GetOrCreate("HideMenubar");
+            public static readonly PdfName HideToolbar = GetOrCreate("HideToolbar");
+            public static readonly PdfName HideWindowUI = GetOrCreate("HideWindowUI");
             public static readonly PdfName I = GetOrCreate("I");
             public static readonly PdfName IC = GetOrCreate("IC");
             public static readonly PdfName ID = GetOrCreate("ID");
@@ -178,6 +184,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName MS = GetOrCreate("MS");
             public static readonly PdfName MacRomanEncoding = GetOrCreate("MacRomanEncoding");
             public static readonly PdfName MarkInfo = GetOrCreate("MarkInfo");
+            public static readonly PdfName Marked = GetOrCreate("Marked");
             public static readonly PdfName MaxLen = GetOrCreate("MaxLen");
             public static readonly PdfName MediaBox = GetOrCreate("MediaBox");
             public static readonly PdfName Metadata = GetOrCreate("Metadata");
@@ -227,6 +234,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName ParentTree = GetOrCreate("ParentTree");
             public static readonly PdfName Pattern = GetOrCreate("Pattern");
             public static readonly PdfName Perms = GetOrCreate("Perms");
+            public static readonly PdfName PickTrayByPDFSize = GetOrCreate("PickTrayByPDFSize");
             public static readonly PdfName PolyLine = GetOrCreate("PolyLine");
             public static readonly PdfName Polygon = GetOrCreate("Polygon");
             public static readonly PdfName Popup = GetOrCreate("Popup");
@@ -273,6 +281,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName SolidOutline = GetOrCreate("SolidOutline");
             public static readonly PdfName SolidWireframe = GetOrCreate("SolidWireframe");
             public static readonly PdfName Sound = GetOrCreate("Sound");
+            public static readonly PdfName St = GetOrCreate("St");
             public static readonly PdfName Standard = GetOrCreate("Standard");
             public static readonly PdfName StandardEncoding = GetOrCreate("StandardEncoding");
             public static readonly PdfName StdCF = GetOrCreate("StdCF");
@@ -286,6 +295,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Subject = GetOrCreate("Subject");
             public static readonly PdfName Subtype = GetOrCreate("Subtype");
             public static readonly PdfName Supplement = GetOrCreate("Supplement");
+            public static readonly PdfName Suspects = GetOrCreate("Suspects");
             public static readonly PdfName Synchronous = GetOrCreate("Synchronous");
             public static readonly PdfName T = GetOrCreate("T");
             public static readonly PdfName TB = GetOrCreate("TB");
@@ -311,6 +321,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName U = GetOrCreate("U");
             public static readonly PdfName U3D = GetOrCreate("U3D");
             public static readonly PdfName UE = GetOrCreate("UE");
+            public static readonly PdfName UserProperties = GetOrCreate("UserProperties");
             public static readonly PdfName V = GetOrCreate("V");
             public static readonly PdfName V2 = GetOrCreate("V2");
             public static readonly PdfName VA = GetOrCreate("VA");
