@@ -41,9 +41,6 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>False while strings are written as they are, whatever the encryption of the document.</summary>
         public bool EncryptStrings { get; set; } = true;
 
-        /// <summary>When set, only the objects it accepts are written by WriteObject (the others wait in the queue).</summary>
-        public Func<IPdfObject, bool> ObjectFilter { get; set; }
-
         /// <summary>True while the embedded files of a linearized file are written.</summary>
         public bool WritingEmbeddedFiles { get; set; }
 
@@ -84,7 +81,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         {
             if (obj == null || obj.Empty)
                 return;
-            if (ObjectFilter != null && !ObjectFilter(obj))
+            if (!Accept(obj))
                 return;
             var id = GetObjID(obj);
             if (m_XRef.GetOffset(id.ID) >= 0)
@@ -94,14 +91,29 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public void WriteIndirect(IPdfObject obj) => WriteObject(obj);
 
-        /// <summary>Writes every object queued by references, and the objects they refer to in turn.</summary>
+        /// <summary>Whether WriteObject writes the object now (all objects, unless a writer of parts says else).</summary>
+        private protected virtual bool Accept(IPdfObject obj) => true;
+
+        /// <summary>Whether WritePending writes a referenced object now; refused objects stay queued.</summary>
+        private protected virtual bool AcceptReferenced(IPdfObject obj) => true;
+
+        /// <summary>Writes the objects queued by references (and those they refer to in turn) that may be written now.</summary>
         public void WritePending()
         {
-            while (m_Pending.Count > 0)
+            int refused = 0;
+            while (m_Pending.Count > refused)
             {
                 var obj = m_Pending.Dequeue();
-                if (m_XRef.GetOffset(obj.ObjID.ID) < 0)
-                    obj.WriteIndirectObject(this);
+                if (m_XRef.GetOffset(obj.ObjID.ID) >= 0)
+                    continue;
+                if (obj.Empty || !AcceptReferenced(obj))
+                {
+                    m_Pending.Enqueue(obj);
+                    refused++;
+                    continue;
+                }
+                refused = 0;
+                obj.WriteIndirectObject(this);
             }
         }
 
@@ -116,6 +128,12 @@ namespace GrapeCity.Documents.Pdf.Writer
             m_XRef.NoteWritten(id.ID);
             m_Objects.Push(m_Current);
             m_Current = id;
+            WriteObjHeader(id);
+        }
+
+        /// <summary>Writes "N G obj" and the end of line.</summary>
+        private protected virtual void WriteObjHeader(PdfObjID id)
+        {
             WriteLongValue(id.ID);
             WriteLongValue(id.Gen);
             WriteKeyword("obj");

@@ -254,7 +254,7 @@ namespace GrapeCity.Documents.Pdf.Writer
             WriteObjRef(id);
         }
 
-        public void WriteObjRef(PdfObjID id)
+        public virtual void WriteObjRef(PdfObjID id)
         {
             WriteLongValue(id.ID);
             WriteLongValue(id.Gen);
