@@ -7,6 +7,13 @@ namespace GrapeCity.Documents.Fonts
   /// </summary>
   internal static partial class CMapOperators
   {
+    /// <summary>The keywords around the sections of a CMap: bfchar (code to text), cidchar (code to CID), notdefchar.</summary>
+    internal static readonly byte[] ak = Encoding.ASCII.GetBytes("beginbfchar");
+    internal static readonly byte[] al = Encoding.ASCII.GetBytes("endbfchar");
+    internal static readonly byte[] am = Encoding.ASCII.GetBytes("begincidchar");
+    internal static readonly byte[] an = Encoding.ASCII.GetBytes("endcidchar");
+    internal static readonly byte[] aq = Encoding.ASCII.GetBytes("beginnotdefchar");
+    internal static readonly byte[] ar = Encoding.ASCII.GetBytes("endnotdefchar");
     /// <summary>"endstream" and the forms it takes after the data of a stream (after an end of line or a space).</summary>
     internal static readonly byte[] bc = Encoding.ASCII.GetBytes("endstream");
     internal static readonly byte[] bd = Encoding.ASCII.GetBytes("\r\nendstream");

@@ -373,24 +373,24 @@ namespace GrapeCity.Documents.Fonts
 				// The collected outline dictionaries are handed to the stream writer.
 				// WriteReferencedObjects then writes each of them instead of only the outline
 				// root.
-				afh.streamWriter.h = parents;
+				afh.streamWriter.OutlineObjects = parents;
 			}
 		}
 
 		public void WriteReferencedObjects(PdfDocStreamWriter writer)
 		{
-			if (writer.h != null)
+			if (writer.OutlineObjects != null)
 			{
 				//preserve outline
-				foreach (IPdfDict i in writer.h)
-					writer.r(i);
+				foreach (IPdfDict i in writer.OutlineObjects)
+					writer.WriteObject(i);
 			}
 			else
 			{
 				IPdfObject a = this.GetOutlinesObject();
 
 				if (a != null)
-					writer.r(a);
+					writer.WriteObject(a);
 			}
 		}
 

@@ -1,3 +1,4 @@
+using GrapeCity.Documents.ColorSpaces;
 using System;
 using System.IO;
 using System.Collections.Generic;
@@ -572,8 +573,8 @@ namespace GrapeCity.Documents.Fonts
 
         public override void Save(System.IO.Stream a)
         {
-            CMapWriter writer = new CMapWriter(a);
-            writer.a(n, o, this.SyntaxType, m, l);
+            CMapStreamWriter writer = new CMapStreamWriter(a);
+            writer.WriteCMapBody(n, o, this.SyntaxType, m, l);
             var e = new List<ry>[4];
             int f = 0;
             for (int i = 0; i < 4; ++i)
@@ -588,7 +589,7 @@ namespace GrapeCity.Documents.Fonts
             }
             if (f > 0)
             {
-                writer.f(e, f);
+                writer.WriteCodeMappings(e, f);
             }
 
             f = 0;
@@ -622,7 +623,7 @@ namespace GrapeCity.Documents.Fonts
 
                 if (f - singleCount > 0)
                 {
-                    writer.h(CMapOperators.ak, f - singleCount);
+                    writer.WriteCountAndKeyword(CMapOperators.ak, f - singleCount);
                     var t = new StringBuilder();
                     for (int i = 0; i < 4; ++i)
                     {
@@ -635,11 +636,11 @@ namespace GrapeCity.Documents.Fonts
                         {
                             if (!sg.Codes.Contains(pair.Key))
                             {
-                                writer.c(pair.Key, format, pair.Value, t);
+                                writer.WriteUnicodeMapping(pair.Key, format, pair.Value, t);
                             }
                         }
                     }
-                    writer.i(CMapOperators.al);
+                    writer.WriteKeyword(CMapOperators.al);
                 }
             }
 
@@ -653,7 +654,7 @@ namespace GrapeCity.Documents.Fonts
             }
             if (f > 0)
             {
-                writer.h(CMapOperators.am, f);
+                writer.WriteCountAndKeyword(CMapOperators.am, f);
                 for (int i = 0; i < r.Length; ++i)
                 {
                     var list = r[i].aui.ToList();
@@ -664,7 +665,7 @@ namespace GrapeCity.Documents.Fonts
                         writer.WriteLine($"<{pair.Key.ToString(format)}> {pair.Value}");
                     }
                 }
-                writer.i(CMapOperators.an);
+                writer.WriteKeyword(CMapOperators.an);
             }
 
             f = 0;
@@ -674,7 +675,7 @@ namespace GrapeCity.Documents.Fonts
             }
             if (f > 0)
             {
-                writer.h(CMapOperators.aq, f);
+                writer.WriteCountAndKeyword(CMapOperators.aq, f);
                 for (int i = 0; i < r.Length; ++i)
                 {
                     var list = r[i].auj.ToList();
@@ -685,10 +686,10 @@ namespace GrapeCity.Documents.Fonts
                         writer.WriteLine($"<{pair.Key.ToString(format)}> {pair.Value}");
                     }
                 }
-                writer.i(CMapOperators.ar);
+                writer.WriteKeyword(CMapOperators.ar);
             }
 
-            writer.b();
+            writer.WriteEndCMap();
 
         }
 

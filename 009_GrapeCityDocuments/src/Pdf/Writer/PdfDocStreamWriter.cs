@@ -47,6 +47,9 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>The object streams written (each holds compressed objects); empty when none is used.</summary>
         public List<ObjectStreamData> WriteDataList { get; } = new List<ObjectStreamData>();
 
+        /// <summary>The outline dictionaries collected before a save, which the catalog writes.</summary>
+        public HashSet<IPdfDict> OutlineObjects { get; set; }
+
         /// <summary>True while the body of an object is written.</summary>
         public bool InObject => m_Objects.Count > 0;
 
