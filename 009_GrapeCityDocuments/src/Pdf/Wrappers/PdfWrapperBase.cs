@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Pdf.Wrappers
             PdfObject?.ResetContentChanged(doc);
         }
 
-        public virtual void Write(PdfStreamWriterBase w)
+        internal virtual void Write(PdfStreamWriterBase w)
         {
             if (PdfObject == null)
                 w.WriteNull();
@@ -132,5 +132,7 @@ namespace GrapeCity.Documents.Pdf.Wrappers
         void IPdfObject.ResetContentChanged(EldeRaDocument doc) => ResetContentChanged(doc);
 
         void IPdfObject.WriteIndirectObject(PdfDocStreamWriter w) => WriteIndirectObject(w);
+
+        void IPdfObject.Write(PdfStreamWriterBase w) => Write(w);
     }
 }
