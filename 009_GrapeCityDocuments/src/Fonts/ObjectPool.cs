@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Fonts
 
     /// <summary>
     /// Reads the object of an entry: a dictionary becomes a PdfDictObject, a stream a
-    /// PdfStreamObject over the file's data, any other value stands as it is.
+    /// StreamBuffer over the file's data, a name a PdfNameObject; any other value stands as it is.
     /// </summary>
     internal IPdfObject Load(IndirectObjectRef slot)
     {
@@ -230,6 +230,8 @@ namespace GrapeCity.Documents.Fonts
       }
       if (io.Value is PdfDict dict)
         return new PdfDictObject(dict);
+      if (io.Value is PdfName name)
+        return new PdfNameObject(name);
       return io.Value;
     }
   }

@@ -233,7 +233,7 @@ namespace GrapeCity.Documents.Fonts
   /// <summary>
   /// CMapオブジェクトのラッパーを表す抽象クラス。
   /// </summary>
-  internal abstract class CMapEncoding : PdfWrapperBase
+  internal abstract partial class CMapEncoding : PdfWrapperBase
   {
     public static readonly CMapEncoding IdentityH = new NameCMap(PdfName.Std.IdentityH);
     public static readonly CMapEncoding IdentityV = new NameCMap(PdfName.Std.IdentityV);

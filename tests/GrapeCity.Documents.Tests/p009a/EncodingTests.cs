@@ -37,5 +37,24 @@ namespace GrapeCity.Documents.Tests.p009a
             Assert.True(StandardEncodings.TryGetChar("uni20AC", out var euro) && euro == "€");
             Assert.False(StandardEncodings.TryGetChar("nosuchglyph", out _));
         }
+
+        /// <summary>
+        /// A font's Encoding dictionary starts from its BaseEncoding (StandardEncoding when it
+        /// has none) and applies the Differences; codes then give their text.
+        /// </summary>
+        [Theory]
+        [InlineData("<</BaseEncoding /WinAnsiEncoding /Differences [128 /alpha /beta]>>", 0xE9, "é")]
+        [InlineData("<</BaseEncoding /WinAnsiEncoding /Differences [128 /alpha /beta]>>", 0x81, "β")]
+        [InlineData("<</Differences [39 /quotesingle]>>", 0x27, "'")]
+        [InlineData("<</Differences [39 /quotesingle]>>", 0xAE, "ﬁ")]
+        [InlineData("<</BaseEncoding /MacRomanEncoding>>", 0x8E, "é")]
+        public void EncodingDictionaryAppliesDifferences(string syntax, int code, string text)
+        {
+            var reader = new PdfStreamReader(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(syntax)));
+            reader.v(0);
+            var encoding = new EncodingDictionaryWrapper((GrapeCity.Documents.Pdf.Spec.IPdfDict)reader.hg());
+            Assert.True(encoding.GetEncodingTable().TryGetText((uint)code, out var s));
+            Assert.Equal(text, s);
+        }
     }
 }

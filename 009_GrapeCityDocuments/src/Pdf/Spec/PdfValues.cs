@@ -131,3 +131,33 @@ namespace GrapeCity.Documents.Pdf.Spec
         public override string ToString() => "null";
     }
 }
+
+namespace GrapeCity.Documents.Pdf.Spec
+{
+    /// <summary>
+    /// A name that stands alone in the file as an indirect object ("5 0 obj /Identity-H endobj");
+    /// where it is used, a reference is written.
+    /// </summary>
+    public sealed class PdfNameObject : PdfObjectBase, IPdfName
+    {
+        public PdfNameObject(PdfName name)
+        {
+            Name = name;
+        }
+
+        public PdfName Name { get; }
+
+        public override bool Indirect => true;
+
+        public override void Write(Writer.PdfStreamWriterBase w) => w.WriteReference(this);
+
+        public override void WriteIndirectObject(Writer.PdfDocStreamWriter w)
+        {
+            w.BeginObj(ObjID, true);
+            Name.Write(w);
+            w.EndObj();
+        }
+
+        public override string ToString() => Name?.ToString();
+    }
+}
