@@ -298,7 +298,7 @@ namespace GrapeCity.Documents.Fonts
 				this.Stretch = stretch;
 				this.Italic = italic;
 				this.CharUsage = charUsage;
-				this.DescriptorFlags = ((descriptor != null) ? new FontDescriptorFlags?(descriptor.Flags) : null);
+				this.DescriptorFlags = ((descriptor != null) ? descriptor?.Flags : null);
 			}
 		}
 

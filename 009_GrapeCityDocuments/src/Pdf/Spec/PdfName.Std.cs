@@ -135,6 +135,9 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName FlateDecode = GetOrCreate("FlateDecode");
             public static readonly PdfName Font = GetOrCreate("Font");
             public static readonly PdfName FontDescriptor = GetOrCreate("FontDescriptor");
+            public static readonly PdfName FontFile = GetOrCreate("FontFile");
+            public static readonly PdfName FontFile2 = GetOrCreate("FontFile2");
+            public static readonly PdfName FontFile3 = GetOrCreate("FontFile3");
             public static readonly PdfName Function = GetOrCreate("Function");
             public static readonly PdfName GTS_PDFA1 = GetOrCreate("GTS_PDFA1");
             public static readonly PdfName Group = GetOrCreate("Group");
@@ -172,6 +175,9 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName LZWDecode = GetOrCreate("LZWDecode");
             public static readonly PdfName Lang = GetOrCreate("Lang");
             public static readonly PdfName Length = GetOrCreate("Length");
+            public static readonly PdfName Length1 = GetOrCreate("Length1");
+            public static readonly PdfName Length2 = GetOrCreate("Length2");
+            public static readonly PdfName Length3 = GetOrCreate("Length3");
             public static readonly PdfName Linear = GetOrCreate("Linear");
             public static readonly PdfName Linearized = GetOrCreate("Linearized");
             public static readonly PdfName Link = GetOrCreate("Link");
@@ -210,6 +216,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Off = GetOrCreate("Off");
             public static readonly PdfName Open = GetOrCreate("Open");
             public static readonly PdfName OpenAction = GetOrCreate("OpenAction");
+            public static readonly PdfName OpenType = GetOrCreate("OpenType");
             public static readonly PdfName Opt = GetOrCreate("Opt");
             public static readonly PdfName Ordering = GetOrCreate("Ordering");
             public static readonly PdfName Oscillating = GetOrCreate("Oscillating");
@@ -317,6 +324,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Type = GetOrCreate("Type");
             public static readonly PdfName Type0 = GetOrCreate("Type0");
             public static readonly PdfName Type1 = GetOrCreate("Type1");
+            public static readonly PdfName Type1C = GetOrCreate("Type1C");
             public static readonly PdfName Type3 = GetOrCreate("Type3");
             public static readonly PdfName U = GetOrCreate("U");
             public static readonly PdfName U3D = GetOrCreate("U3D");
