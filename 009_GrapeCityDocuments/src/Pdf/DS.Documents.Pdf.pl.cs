@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Pdf
 
                     for (int k = firstId; k < i; ++k)
                     {
-                        XRefTable.XRefEntry item = CrossReferences.GetAt(k);
+                        XRefTable.XRefEntry item = CrossReferences.GetEntry(k);
                         if (item.StreamIndex < 0)   // 直接对象
                         {
                             var offset = item.Offset;

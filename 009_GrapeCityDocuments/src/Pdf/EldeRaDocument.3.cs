@@ -126,16 +126,16 @@ namespace GrapeCity.Documents.Pdf
       docStreamWriter.BeginObj(linearizationObjId, "Linearization Parameter", false);
       docStreamWriter.BeginDict();
       docStreamWriter.AddDictEntryRaw(PdfName.Std.Linearized, "1.0");
-      docStreamWriter.AddDictEntryPlaceHolder(PdfName.Std.L, PdfStreamWriterBase.MAX_LONG_LEN, out long markL);
+      docStreamWriter.AddDictEntryPlaceHolder(PdfName.Std.L, PdfStreamWriterBase.MaxLongDigits, out long markL);
       docStreamWriter.BeginArrayEntry(PdfName.Std.H);
-      docStreamWriter.WritePlaceHolder(PdfStreamWriterBase.MAX_LONG_LEN, out long markH1);
-      docStreamWriter.WritePlaceHolder(PdfStreamWriterBase.MAX_LONG_LEN, out long markH2);
+      docStreamWriter.WritePlaceHolder(PdfStreamWriterBase.MaxLongDigits, out long markH1);
+      docStreamWriter.WritePlaceHolder(PdfStreamWriterBase.MaxLongDigits, out long markH2);
       docStreamWriter.EndArrayEntry();
       long markO, markE;
       if (firstPage != null)
       {
-        docStreamWriter.AddDictEntryPlaceHolder(PdfName.Std.O, PdfStreamWriterBase.MAX_LONG_LEN, out markO);
-        docStreamWriter.AddDictEntryPlaceHolder(PdfName.Std.E, PdfStreamWriterBase.MAX_LONG_LEN, out markE);
+        docStreamWriter.AddDictEntryPlaceHolder(PdfName.Std.O, PdfStreamWriterBase.MaxLongDigits, out markO);
+        docStreamWriter.AddDictEntryPlaceHolder(PdfName.Std.E, PdfStreamWriterBase.MaxLongDigits, out markE);
       }
       else
       {
@@ -144,7 +144,7 @@ namespace GrapeCity.Documents.Pdf
       }
 
       docStreamWriter.AddDictEntry(PdfName.Std.N, pageCount);
-      docStreamWriter.AddDictEntryPlaceHolder(PdfName.Std.T, PdfStreamWriterBase.MAX_LONG_LEN, out long markT);
+      docStreamWriter.AddDictEntryPlaceHolder(PdfName.Std.T, PdfStreamWriterBase.MaxLongDigits, out long markT);
       docStreamWriter.EndDict();
       docStreamWriter.EndObj();
 
@@ -273,14 +273,14 @@ namespace GrapeCity.Documents.Pdf
         firstXrefLen += 9;
         firstXrefLen += 4;
         firstXrefLen += 6 + PdfStreamWriterBase.MAX_INT_LEN + 2;
-        firstXrefLen += 6 + PdfStreamWriterBase.MAX_LONG_LEN + 2;
+        firstXrefLen += 6 + PdfStreamWriterBase.MaxLongDigits + 2;
         firstXrefLen += 6 + PdfStreamWriterBase.MAX_INT_LEN + 4 + 2;
         firstXrefLen += 6 + PdfStreamWriterBase.MAX_INT_LEN + 4 + 2;
         firstXrefLen += 9 + PdfStreamWriterBase.MAX_INT_LEN + 4 + 2;
         firstXrefLen += 77;
         firstXrefLen += 4;
         firstXrefLen += 11;
-        firstXrefLen += PdfStreamWriterBase.MAX_LONG_LEN + 2;
+        firstXrefLen += PdfStreamWriterBase.MaxLongDigits + 2;
         firstXrefLen += 7;
 
         CollectionUtil.WriteRepeated(theStream, (byte)' ', firstXrefLen - 2);
@@ -325,7 +325,7 @@ namespace GrapeCity.Documents.Pdf
       // are known. It is written now so that the page objects that follow get final offsets.
       int primaryHintStreamSize = PdfStreamWriterBase.MAX_INT_LEN + 6 + 2;
       primaryHintStreamSize += 4;
-      primaryHintStreamSize += (3 + PdfStreamWriterBase.MAX_LONG_LEN + 2) * 5;
+      primaryHintStreamSize += (3 + PdfStreamWriterBase.MaxLongDigits + 2) * 5;
       primaryHintStreamSize += 4;
       primaryHintStreamSize += 7;
       primaryHintStreamSize += 11;

@@ -317,7 +317,7 @@ namespace GrapeCity.Documents.Pdf
         private void WriteIfOwned(IPdfObject o)
         {
             if (o != null && (o.DocID == this.SaveGeneration || o.DocID == int.MaxValue) && !o.Empty)
-                CrossReferences.o(o);
+                CrossReferences.Register(o);
         }
 
         #region stats
@@ -465,14 +465,14 @@ namespace GrapeCity.Documents.Pdf
             public StreamPositionTracker(GrapeCity.Documents.Pdf.Writer.PdfDocStreamWriter docWriter)
             {
                 this.startPosition = docWriter.GetPosition();
-                docWriter.Doc.CrossReferences.awe = 0;
-                docWriter.Doc.CrossReferences.awd = 0;
+                docWriter.Doc.CrossReferences.FirstWrittenId = 0;
+                docWriter.Doc.CrossReferences.LastWrittenId = 0;
             }
 
             public void Capture(GrapeCity.Documents.Pdf.Writer.PdfDocStreamWriter docWriter)
             {
-                this.startIndex = docWriter.Doc.CrossReferences.awe;
-                this.endIndex = docWriter.Doc.CrossReferences.awd;
+                this.startIndex = docWriter.Doc.CrossReferences.FirstWrittenId;
+                this.endIndex = docWriter.Doc.CrossReferences.LastWrittenId;
                 this.byteCount = docWriter.GetPosition() - this.startPosition;
             }
         }

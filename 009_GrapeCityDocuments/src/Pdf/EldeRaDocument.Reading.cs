@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Keeps the wrapper made for an object read from the file, so the object is wrapped once.</summary>
         internal void AddParsedObject(IPdfObject obj, object wrapper)
         {
-            if (obj != null && obj.Indirect && !obj.ObjID.IsEmpty)
+            if (obj != null && obj.Indirect && !obj.ObjID.IsEmpty())
                 m_ParsedObjects[obj.ObjID] = wrapper;
         }
 

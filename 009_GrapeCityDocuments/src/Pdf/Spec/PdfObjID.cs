@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         /// <summary>
         /// Object number 0 is the head of the free list and never a real object.
         /// </summary>
-        public bool IsEmpty => ID == 0;
+        public bool IsEmpty() => ID == 0;
 
         public bool Equals(PdfObjID other) => ID == other.ID && Gen == other.Gen;
 

@@ -59,9 +59,9 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// </summary>
         public PdfObjID GetObjID(IPdfObject obj)
         {
-            if (!obj.ObjIDGenerated || obj.ObjID.IsEmpty)
+            if (!obj.ObjIDGenerated || obj.ObjID.IsEmpty())
             {
-                var id = obj.ObjID.IsEmpty ? m_XRef.Reserve(obj) : m_XRef.Register(obj.ObjID, obj);
+                var id = obj.ObjID.IsEmpty() ? m_XRef.Reserve(obj) : m_XRef.Register(obj.ObjID, obj);
                 obj.ObjID = id;
                 obj.ObjIDGenerated = true;
                 m_Pending.Enqueue(obj);
@@ -206,7 +206,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         public byte[] EncryptStreamData(byte[] data, EncryptionStreamType type)
         {
             var handler = SecurityHandler;
-            if (handler == null || m_Current.IsEmpty || type == EncryptionStreamType.CrossReferenceStream || !handler.IsStreamTypeEncrypted(type))
+            if (handler == null || m_Current.IsEmpty() || type == EncryptionStreamType.CrossReferenceStream || !handler.IsStreamTypeEncrypted(type))
                 return data;
             return handler.EncryptBytes(data, data.Length, m_Current.ID, type, m_Current.Gen);
         }
@@ -214,7 +214,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         private protected override byte[] GetStringBytes(PdfString s)
         {
             var handler = SecurityHandler;
-            if (handler == null || !EncryptStrings || (s.Flags & PdfStringFlags.NotEncrypt) != 0 || m_Current.IsEmpty)
+            if (handler == null || !EncryptStrings || (s.Flags & PdfStringFlags.NotEncrypt) != 0 || m_Current.IsEmpty())
                 return s.Bytes;
             return handler.EncryptBytes(s.Bytes, s.Bytes.Length, m_Current.ID, EncryptionStreamType.Default, m_Current.Gen);
         }
@@ -311,7 +311,7 @@ namespace GrapeCity.Documents.Pdf.Writer
                 AddDictEntryObjRef(PdfName.Std.Root, rootId);
             if (encryptId > 0)
                 AddDictEntryObjRef(PdfName.Std.Encrypt, encryptId);
-            if (writeInfo && Doc?.DocumentInfo is IPdfObject info && !info.ObjID.IsEmpty)
+            if (writeInfo && Doc?.DocumentInfo is IPdfObject info && !info.ObjID.IsEmpty())
                 AddDictEntryObjRef(PdfName.Std.Info, info.ObjID);
             if (writeId && Doc?.FileID is IPdfObject fileId)
                 AddDictEntry(PdfName.Std.ID, fileId);

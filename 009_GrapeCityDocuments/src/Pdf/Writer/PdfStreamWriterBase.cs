@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         private static readonly byte[] s_Hex = Encoding.ASCII.GetBytes("0123456789ABCDEF");
 
         private readonly EldeRaDocument m_Doc;
-        private readonly Stream m_Stream;
+        private Stream m_Stream;
         /// <summary>True when the last byte written ends a regular token, so the next one needs a space.</summary>
         private bool m_NeedSpace;
 
@@ -34,7 +34,16 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>The encryption of what is written; by default the document's (null when it is not encrypted).</summary>
         private protected virtual Security.SecurityHandlerBase SecurityHandler => m_Doc?.Security.EncryptHandler;
 
-        public Stream Stream => m_Stream;
+        /// <summary>The stream written to; set to write a part into a buffer first.</summary>
+        public Stream Stream
+        {
+            get => m_Stream;
+            set
+            {
+                m_Stream = value;
+                m_NeedSpace = false;
+            }
+        }
 
         public long GetPosition() => m_Stream.Position;
 
@@ -249,7 +258,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         public virtual void WriteReference(IPdfObject obj)
         {
             var id = obj.ObjID;
-            if (id.IsEmpty)
+            if (id.IsEmpty())
                 throw new InvalidOperationException("An indirect object can be referenced only by a document writer.");
             WriteObjRef(id);
         }

@@ -77,6 +77,15 @@ namespace GrapeCity.Documents.Pdf.Writer
             return id;
         }
 
+        /// <summary>Gives an object its number now (it is written later): a new one, or the one it has.</summary>
+        public PdfObjID Register(IPdfObject obj)
+        {
+            PdfObjID id = obj.ObjID.IsEmpty() || !obj.ObjIDGenerated ? (obj.ObjID.IsEmpty() ? Reserve(obj) : Register(obj.ObjID, obj)) : obj.ObjID;
+            obj.ObjID = id;
+            obj.ObjIDGenerated = true;
+            return id;
+        }
+
         public IPdfObject GetObject(int id) => GetEntry(id)?.Object;
 
         public long GetOffset(int id) => GetEntry(id)?.Offset ?? -1;
