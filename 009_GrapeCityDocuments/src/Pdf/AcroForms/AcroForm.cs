@@ -336,7 +336,7 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 		{
 			get
 			{
-				return PdfObjectHelper.GetObjectIfExists<PageResources, IPdfDict>(m_PdfObject, PdfName.Std.DR, Doc, PageResources.Wrap);
+				return PdfObjectHelper.Get<PageResources, IPdfDict>(m_PdfObject, PdfName.Std.DR, Doc, PageResources.Wrap);
 			}
 			set
 			{

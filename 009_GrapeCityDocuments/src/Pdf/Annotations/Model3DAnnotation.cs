@@ -152,9 +152,9 @@ namespace GrapeCity.Documents.Pdf.Annotations
           return w;
         // A raw stream is looked up through this annotation's own 3DD entry.
         if (dict is PdfStreamObjectBase)
-          return PdfObjectHelper.k<Model3DStream, PdfStreamObjectBase>(m_PdfObject, PdfName.Std._3DD, Doc, Model3DStream.FromStream);
+          return PdfObjectHelper.Get<Model3DStream, PdfStreamObjectBase>(m_PdfObject, PdfName.Std._3DD, Doc, Model3DStream.FromStream);
         // Any other dictionary is searched for its own 3DD entry, one level down.
-        return PdfObjectHelper.k<Model3DStream, PdfStreamObjectBase>(dict, PdfName.Std._3DD, Doc, Model3DStream.FromStream);
+        return PdfObjectHelper.Get<Model3DStream, PdfStreamObjectBase>(dict, PdfName.Std._3DD, Doc, Model3DStream.FromStream);
       }
       set
       {

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       get
       {
         // Null when the referenced annotation is not a markup annotation.
-        return PdfObjectHelper.k<AnnotationBase, IPdfDict>(m_PdfObject, PdfName.Std.Parent, Doc, AnnotationBase.b) as MarkupAnnotation;
+        return PdfObjectHelper.Get<AnnotationBase, IPdfDict>(m_PdfObject, PdfName.Std.Parent, Doc, AnnotationBase.b) as MarkupAnnotation;
       }
       internal set
       {

@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Pdf.Layers
 			{
 				// The configuration is created when the D entry is missing, so reading this
 				// property can add a default configuration to the dictionary.
-				var res = PdfObjectHelper.GetObject<OptionalContentConfiguration, IPdfDict>(m_PdfObject, PdfName.Std.D, Doc,
+				var res = PdfObjectHelper.Get<OptionalContentConfiguration, IPdfDict>(m_PdfObject, PdfName.Std.D, Doc,
 					() => new OptionalContentConfiguration(),
 					(doc, dict) => OptionalContentConfiguration.Get(doc, dict));
 				// The back reference is set on every access, so a configuration that was loaded

@@ -360,7 +360,7 @@ namespace GrapeCity.Documents.Pdf.Structure
         #region RoleMap
         internal bool HasRoleMap => m_PdfObject.ContainsKey(PdfName.Std.RoleMap);
 
-        internal RoleMapDict GetRoleMap() => PdfObjectHelper.GetCachedWrapper<RoleMapDict, IPdfDict>(m_PdfObject, PdfName.Std.RoleMap, Doc, () => new RoleMapDict(new PdfDict()), RoleMapDict.Load);
+        internal RoleMapDict GetRoleMap() => PdfObjectHelper.GetOrCreate<RoleMapDict, IPdfDict>(m_PdfObject, PdfName.Std.RoleMap, Doc, () => new RoleMapDict(new PdfDict()), RoleMapDict.Load);
 
         /// <summary>
         /// Gets a dictionary in which each key is a role name in the logical structure tree, and the corresponding value is another role name apporrpiate to the current document.
@@ -385,7 +385,7 @@ namespace GrapeCity.Documents.Pdf.Structure
 
         internal bool HasClassMap => m_PdfObject.ContainsKey(PdfName.Std.ClassMap);
 
-        internal ClassMapDict GetClassMap() => PdfObjectHelper.GetCachedWrapper<ClassMapDict, IPdfDict>(m_PdfObject, PdfName.Std.ClassMap, Doc, () => new ClassMapDict(new PdfDict()), ClassMapDict.Load);
+        internal ClassMapDict GetClassMap() => PdfObjectHelper.GetOrCreate<ClassMapDict, IPdfDict>(m_PdfObject, PdfName.Std.ClassMap, Doc, () => new ClassMapDict(new PdfDict()), ClassMapDict.Load);
 
         /// <summary>
         /// Collection of class attribute objects.

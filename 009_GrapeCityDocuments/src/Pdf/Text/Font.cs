@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Pdf.Text
 				if (!this_ToUnicodeParsed)
 				{
 					this_ToUnicodeParsed = true;
-					this._toUnicode = PdfObjectHelper.k<CMapEncoding, IPdfObject>(m_PdfObject, PdfName.Std.ToUnicode, null, CMapEncoding.Create);
+					this._toUnicode = PdfObjectHelper.Get<CMapEncoding, IPdfObject>(m_PdfObject, PdfName.Std.ToUnicode, null, CMapEncoding.Create);
 				}
 				return this._toUnicode;
 			}

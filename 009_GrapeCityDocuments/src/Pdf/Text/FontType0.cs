@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Pdf.Text
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
         {
           CMapTable cmapTable2 = CMapTable.a(new PdfName(str + "-UCS2"));
-          if (cmapTable2 != null && cmapTable2.ay(cid, out unicode))
+          if (cmapTable2 != null && cmapTable2.TryDecode(cid, out unicode))
             return true;
         }
         unicode = (string) null;
@@ -73,13 +73,13 @@ namespace GrapeCity.Documents.Pdf.Text
       }
       // A predefined CMap without both registry and ordering cannot name a UCS2 table, so the
       // lookup stops.
-      if (String.IsNullOrEmpty(cmapTable1.j) || String.IsNullOrEmpty(cmapTable1.k))
+      if (String.IsNullOrEmpty(cmapTable1.Registry) || String.IsNullOrEmpty(cmapTable1.Ordering))
       {
         unicode = (string) null;
         return false;
       }
-      CMapTable cmapTable = CMapTable.a(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.j, (object) cmapTable1.k)));
-      if (cmapTable != null && cmapTable.ay(cid, out unicode))
+      CMapTable cmapTable = CMapTable.a(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
+      if (cmapTable != null && cmapTable.TryDecode(cid, out unicode))
         return true;
       unicode = (string) null;
       return false;
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Pdf.Text
         if (!EncodingParsed)
         {
           EncodingParsed = true;
-          m_Encoding = PdfObjectHelper.k<CMapEncoding, IPdfObject>(m_PdfObject, PdfName.Std.Encoding, (CMapEncoding) null, CMapEncoding.Create);
+          m_Encoding = PdfObjectHelper.Get<CMapEncoding, IPdfObject>(m_PdfObject, PdfName.Std.Encoding, null, CMapEncoding.Create);
         }
         return m_Encoding;
       }
@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Pdf.Text
           DescendantFontParsed = true;
           IPdfArray arr;
           if (m_PdfObject.TryGet(PdfName.Std.DescendantFonts, out arr, true))
-            m_DescendantFont = PdfObjectHelper.m<CIDFont, IPdfDict>(arr, 0, (CIDFont) null, CIDFont.a);
+            m_DescendantFont = PdfObjectHelper.GetItem<CIDFont, IPdfDict>(arr, 0, null, CIDFont.a);
           else
             m_DescendantFont = (CIDFont) null;
         }
@@ -285,21 +285,21 @@ namespace GrapeCity.Documents.Pdf.Text
         if (str == "Adobe-GB1" || str == "Adobe-CNS1" || (str == "Adobe-Japan1" || str == "Adobe-Korea1"))
         {
           CMapTable cmapTable2 = CMapTable.a(new PdfName(str + "-UCS2"));
-          if (cmapTable2 != null && cmapTable2.ax(unicode, out pdfCode, out pdfCodeLength))
+          if (cmapTable2 != null && cmapTable2.TryEncode(unicode, out pdfCode, out pdfCodeLength))
             return true;
         }
         pdfCode = 0U;
         pdfCodeLength = 0;
         return false;
       }
-      if (String.IsNullOrEmpty(cmapTable1.j) || String.IsNullOrEmpty(cmapTable1.k))
+      if (String.IsNullOrEmpty(cmapTable1.Registry) || String.IsNullOrEmpty(cmapTable1.Ordering))
       {
         pdfCode = 0U;
         pdfCodeLength = 0;
         return false;
       }
-      CMapTable cmapTable = CMapTable.a(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.j, (object) cmapTable1.k)));
-      if (cmapTable != null && cmapTable.ax(unicode, out pdfCode, out pdfCodeLength))
+      CMapTable cmapTable = CMapTable.a(new PdfName(string.Format("{0}-{1}-UCS2", (object) cmapTable1.Registry, (object) cmapTable1.Ordering)));
+      if (cmapTable != null && cmapTable.TryEncode(unicode, out pdfCode, out pdfCodeLength))
         return true;
       pdfCode = 0U;
       pdfCodeLength = 0;
