@@ -13,6 +13,9 @@ namespace GrapeCity.Documents.Pdf
         [ThreadStatic]
         public static Log.Log ParserLog;
 
+        /// <summary>No limit on the count of objects or pages (pl.cs).</summary>
+        internal const int UnlimitedObjectLimit = 2147483647;
+
         /// <summary>The state of the document (pl.cs).</summary>
         internal DocumentMode Handle;
 
@@ -32,6 +35,31 @@ namespace GrapeCity.Documents.Pdf
           set { fileIdentifier = value; }
         }
 
+        bool commentsEnabled;
+        System.IO.Compression.CompressionLevel compressionLevel = System.IO.Compression.CompressionLevel.Fastest;
+        DocumentInfo documentInfo;
+
+        /// <summary>Gets or sets whether comments are written into the file (EldeRaDocument.cs).</summary>
+        public bool WriteComments
+        {
+            get { return commentsEnabled; }
+            set { commentsEnabled = value; }
+        }
+
+        /// <summary>Gets or sets the compression of streams (EldeRaDocument.cs).</summary>
+        public System.IO.Compression.CompressionLevel CompressionLevel
+        {
+            get { return compressionLevel; }
+            set { compressionLevel = value; }
+        }
+
+        /// <summary>Gets or sets the document information (EldeRaDocument.cs).</summary>
+        public DocumentInfo DocumentInfo
+        {
+            get { return documentInfo; }
+            set { documentInfo = value; }
+        }
+
         /// <summary>The parser of the loaded file (pl.cs).</summary>
         internal Fonts.PdfCrossRefParser incrementalState;
 
@@ -49,6 +77,9 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public partial class MergeDocumentsData
     {
+        /// <summary>The document merged into (EldeRaDocument.8.cs).</summary>
+        public EldeRaDocument Doc;
+
         /// <summary>Keyed by source object; each copied object is registered once.</summary>
         internal readonly System.Collections.Generic.Dictionary<Spec.IPdfObject, Spec.IPdfObject> objectMap = new System.Collections.Generic.Dictionary<Spec.IPdfObject, Spec.IPdfObject>();
 
