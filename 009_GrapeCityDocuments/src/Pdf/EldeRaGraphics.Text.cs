@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Text;
+using GrapeCity.Documents.Pdf.Spec;
+using GrapeCity.Documents.Text;
+
+namespace GrapeCity.Documents.Pdf
+{
+    public partial class EldeRaGraphics
+    {
+        private static readonly PdfName s_Font = PdfName.GetOrCreate("Font");
+        private static readonly PdfName s_WinAnsiEncoding = PdfName.GetOrCreate("WinAnsiEncoding");
+
+        /// <summary>The fonts drawn with, by the resource names the content uses for them.</summary>
+        private readonly List<KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>> m_Fonts = new List<KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>>();
+
+        /// <summary>Gets the resource name of a font, giving it the next free name (F1, F2...) at its first use.</summary>
+        internal PdfName GetFontName(GrapeCity.Documents.Text.Font font)
+        {
+            foreach (var kv in m_Fonts)
+                if (ReferenceEquals(kv.Value, font))
+                    return kv.Key;
+            var name = PdfName.GetOrCreate("F" + (m_Fonts.Count + 1));
+            m_Fonts.Add(new KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>(name, font));
+            return name;
+        }
+
+        /// <summary>
+        /// Makes the Font entry of the resources of the content: each font used, under its name. A
+        /// standard font is named by its BaseFont and not embedded; another font is named by its
+        /// PostScript name as a TrueType font that the viewer finds on its machine. Text is encoded
+        /// in WinAnsiEncoding.
+        /// </summary>
+        internal PdfDict BuildFontResources()
+        {
+            var fonts = new PdfDict();
+            foreach (var kv in m_Fonts)
+            {
+                var dict = new PdfDict();
+                dict.Set(PdfName.Std.Type, s_Font);
+                if (kv.Value.Tag is StandardFonts.ok standard)
+                {
+                    dict.Set(PdfName.Std.Subtype, PdfName.Std.Type1);
+                    dict.Set(PdfName.Std.BaseFont, PdfName.GetOrCreate(standard.a));
+                }
+                else
+                {
+                    dict.Set(PdfName.Std.Subtype, PdfName.Std.TrueType);
+                    dict.Set(PdfName.Std.BaseFont, PdfName.GetOrCreate((kv.Value.PostScriptName ?? kv.Value.FullFontName ?? "Font").Replace(" ", string.Empty)));
+                }
+                dict.Set(PdfName.Std.Encoding, s_WinAnsiEncoding);
+                fonts.Set(kv.Key, dict);
+            }
+            return fonts;
+        }
+
+        /// <summary>
+        /// Draws a line of text with its top left corner at a point: the first baseline lies the
+        /// font's ascent below it.
+        /// </summary>
+        public void DrawString(string text, TextFormat format, PointF point)
+        {
+            if (text == null)
+                throw new ArgumentNullException(nameof(text));
+            if (format == null)
+                throw new ArgumentNullException(nameof(format));
+            var font = format.Font ?? throw new ArgumentException("The text format has no font.", nameof(format));
+            // The size in points: given in points, or in graphics units when the format says so.
+            float sizeInUnits = format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * m_Resolution / 72f;
+            float ascent = font.AscentPdf / 1000f * sizeInUnits;
+            var m = ToPdfMatrix;
+            var origin = ToPdf(new PointF(point.X, point.Y + ascent), m);
+            float size = sizeInUnits * UnitInPoints();
+
+            var name = GetFontName(font);
+            WriteOp("q");
+            WriteColor(format.ForeColor, true);
+            m_Writer.StartNewLine();
+            m_Writer.WriteOperator("BT");
+            m_Writer.WriteName(name);
+            m_Writer.WriteFloat(size, 4);
+            m_Writer.WriteOperator("Tf");
+            WriteOp("Tm", 1, 0, 0, 1, origin.X, origin.Y);
+            m_Writer.StartNewLine();
+            m_Writer.WriteString(new PdfString(EncodeWinAnsi(text)));
+            m_Writer.WriteOperator("Tj");
+            m_Writer.StartNewLine();
+            m_Writer.WriteOperator("ET");
+            WriteOp("Q");
+        }
+
+        /// <summary>Encodes text in WinAnsiEncoding (code page 1252); other characters become '?'.</summary>
+        internal static byte[] EncodeWinAnsi(string text)
+        {
+            var bytes = new byte[text.Length];
+            for (int i = 0; i < text.Length; i++)
+            {
+                char c = text[i];
+                if (c < 0x80 || (c >= 0xA0 && c <= 0xFF))
+                    bytes[i] = (byte)c;
+                else
+                {
+                    int k = Array.IndexOf(s_WinAnsi80, c);
+                    bytes[i] = k >= 0 ? (byte)(0x80 + k) : (byte)'?';
+                }
+            }
+            return bytes;
+        }
+
+        /// <summary>The characters of the codes 0x80 to 0x9F of WinAnsiEncoding ('\0' for none).</summary>
+        private static readonly char[] s_WinAnsi80 =
+        {
+            '\u20AC', '\0', '\u201A', '\u0192', '\u201E', '\u2026', '\u2020', '\u2021', '\u02C6', '\u2030', '\u0160', '\u2039', '\u0152', '\0', '\u017D', '\0',
+            '\0', '\u2018', '\u2019', '\u201C', '\u201D', '\u2022', '\u2013', '\u2014', '\u02DC', '\u2122', '\u0161', '\u203A', '\u0153', '\0', '\u017E', '\u0178',
+        };
+    }
+}
