@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
     /// codes n bytes long are kept in table n - 1; the code space ranges tell how many bytes the
     /// next code of a string takes.
     /// </summary>
-    internal class CMapTable
+    public class CMapTable
     {
         /// <summary>
         /// The mappings of the codes of one length.
