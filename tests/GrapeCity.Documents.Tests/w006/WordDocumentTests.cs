@@ -266,7 +266,7 @@ namespace GrapeCity.Documents.Tests.w006
         }
     
         [Fact]
-        public void ListsResolveThroughStylesAndInstanceOverrides()
+        public void ListsAndTabStopsResolveThroughStyles()
         {
             var path = Path.Combine(_dir, "lists.docx");
             using (var pkg = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
@@ -281,11 +281,14 @@ namespace GrapeCity.Documents.Tests.w006
                         new W.LevelOverride(new W.StartOverrideNumberingValue { Val = 5 }) { LevelIndex = 0 }) { NumberID = 3 });
                 main.AddNewPart<StyleDefinitionsPart>().Styles = new W.Styles(
                     new W.Style(new W.StyleName { Val = "List Para" },
-                        new W.StyleParagraphProperties(new W.NumberingProperties(new W.NumberingId { Val = 3 })))
+                        new W.StyleParagraphProperties(new W.NumberingProperties(new W.NumberingId { Val = 3 }),
+                            new W.Tabs(new W.TabStop { Val = W.TabStopValues.Left, Position = 720 }, new W.TabStop { Val = W.TabStopValues.Center, Position = 1440 })))
                     { Type = W.StyleValues.Paragraph, StyleId = "ListPara" });
                 var inList = Para("by style", "ListPara");
                 var second = Para("direct");
                 second.PrependChild(new W.ParagraphProperties(new W.NumberingProperties(new W.NumberingLevelReference { Val = 1 }, new W.NumberingId { Val = 3 })));
+                inList.ParagraphProperties.Tabs = new W.Tabs(new W.TabStop { Val = W.TabStopValues.Clear, Position = 720 },
+                    new W.TabStop { Val = W.TabStopValues.Right, Position = 2880, Leader = W.TabStopLeaderCharValues.Dot });
                 var outOfList = Para("taken out", "ListPara");
                 outOfList.ParagraphProperties.NumberingProperties = new W.NumberingProperties(new W.NumberingId { Val = 0 });
                 main.Document = new W.Document(new W.Body(inList, second, outOfList));
@@ -301,6 +304,9 @@ namespace GrapeCity.Documents.Tests.w006
             Assert.Equal(NumberStyle.LowerLetter, direct.Level.NumberStyle);
             Assert.Equal(1, direct.Level.StartAt);
             Assert.Null(doc.Body.Paragraphs[2].ListFormat.Template);
+            // The paragraph clears the style's stop at 0.5 in and adds one at 2 in.
+            var tabs = doc.Body.Paragraphs[0].Format.TabStops.Select(t => (t.Position, t.Alignment, t.Leader));
+            Assert.Equal(new[] { (72f, TabStopAlignment.Center, TabStopLeader.None), (144f, TabStopAlignment.Right, TabStopLeader.Dot) }, tabs);
         }
     }
 }

@@ -404,6 +404,11 @@ namespace GrapeCity.Documents.Word
             }
         }
 
+        /// <summary>
+        /// Gets the tab stops that apply to the paragraph.
+        /// </summary>
+        public TabStopCollection TabStops => new TabStopCollection(Chain());
+
         /// <summary>Gets whether the paragraph's lines are left out of line numbering.</summary>
         public bool NoLineNumber => OnOff<W.SuppressLineNumbers>();
 
