@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// A table.
     /// </summary>
-    public class Table : ContentObject
+    public partial class Table : ContentObject
     {
         internal static readonly ContentFactory<Table> Factory =
             new ContentFactory<Table>(e => e is W.Table, (d, e) => new Table(d, e));
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// A table row.
     /// </summary>
-    public class Row : ContentObject
+    public partial class Row : ContentObject
     {
         internal static readonly ContentFactory<Row> Factory =
             new ContentFactory<Row>(e => e is W.TableRow, (d, e) => new Row(d, e));
@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// A table cell.
     /// </summary>
-    public class Cell : ContentObject
+    public partial class Cell : ContentObject
     {
         internal static readonly ContentFactory<Cell> Factory =
             new ContentFactory<Cell>(e => e is W.TableCell, (d, e) => new Cell(d, e));

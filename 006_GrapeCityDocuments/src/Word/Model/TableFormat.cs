@@ -1,0 +1,239 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using DocumentFormat.OpenXml;
+using W = DocumentFormat.OpenXml.Wordprocessing;
+
+namespace GrapeCity.Documents.Word
+{
+    /// <summary>
+    /// How the content of a cell is placed between its top and bottom.
+    /// </summary>
+    public enum CellVerticalAlignment
+    {
+        Top = 0,
+        Center = 1,
+        Bottom = 2,
+    }
+
+    /// <summary>
+    /// How a cell takes part in a vertical merge.
+    /// </summary>
+    public enum CellVerticalMerge
+    {
+        /// <summary>Not merged.</summary>
+        None = 0,
+        /// <summary>The first cell of merged cells.</summary>
+        Restart = 1,
+        /// <summary>A cell merged into the one above.</summary>
+        Continue = 2,
+    }
+
+    /// <summary>
+    /// A width as the format gives it: points, a percent of the available width, or automatic.
+    /// </summary>
+    public class PreferredWidth
+    {
+        internal PreferredWidth(string value, EnumValue<W.TableWidthUnitValues> type)
+        {
+            float.TryParse(value?.TrimEnd('%'), NumberStyles.Float, CultureInfo.InvariantCulture, out var v);
+            if (type == null || type.Value == W.TableWidthUnitValues.Dxa)
+            {
+                Type = value == null ? PreferredWidthType.None : PreferredWidthType.Points;
+                Value = v / 20f;
+            }
+            else if (type.Value == W.TableWidthUnitValues.Pct)
+            {
+                Type = PreferredWidthType.Percent;
+                // Fiftieths of a percent, unless written with a percent sign.
+                Value = value != null && value.EndsWith("%") ? v : v / 50f;
+            }
+            else if (type.Value == W.TableWidthUnitValues.Auto)
+            {
+                Type = PreferredWidthType.Auto;
+            }
+            else
+            {
+                Type = PreferredWidthType.None;
+            }
+        }
+
+        /// <summary>Gets the kind of the width.</summary>
+        public PreferredWidthType Type { get; }
+
+        /// <summary>Gets the width: points, or a percent.</summary>
+        public float Value { get; }
+    }
+
+    /// <summary>
+    /// The space between a cell's border and its content, in points.
+    /// </summary>
+    public class CellMargins
+    {
+        internal CellMargins(float top, float left, float bottom, float right)
+        {
+            Top = top;
+            Left = left;
+            Bottom = bottom;
+            Right = right;
+        }
+
+        public float Top { get; }
+        public float Left { get; }
+        public float Bottom { get; }
+        public float Right { get; }
+    }
+
+    internal static class TableUnits
+    {
+        internal static float Twips(string value, float fallback) =>
+            value != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var t) ? t / 20f : fallback;
+
+        internal static float Twips(StringValue value, float fallback) => Twips(value?.Value, fallback);
+
+        /// <summary>
+        /// Reads the margins of a w:tblCellMar or w:tcMar element over the given ones.
+        /// </summary>
+        internal static CellMargins Margins(OpenXmlElement margins, CellMargins fallback)
+        {
+            if (margins == null)
+                return fallback;
+            float Side(string start, string end, float f)
+            {
+                var e = margins.ChildElements.FirstOrDefault(c => c.LocalName == start) ?? margins.ChildElements.FirstOrDefault(c => c.LocalName == end);
+                var w = e?.GetAttributes().FirstOrDefault(a => a.LocalName == "w").Value;
+                return Twips(w, f);
+            }
+            return new CellMargins(Side("top", "top", fallback.Top), Side("left", "start", fallback.Left),
+                Side("bottom", "bottom", fallback.Bottom), Side("right", "end", fallback.Right));
+        }
+    }
+
+    public partial class Table
+    {
+        private W.TableProperties Properties => Element.GetFirstChild<W.TableProperties>();
+
+        /// <summary>
+        /// Gets the horizontal alignment of the table between the margins.
+        /// </summary>
+        public TableAlignment Alignment
+        {
+            get
+            {
+                var jc = Properties?.TableJustification?.Val;
+                if (jc == null)
+                    return TableAlignment.Left;
+                if (jc.Value == W.TableRowAlignmentValues.Center)
+                    return TableAlignment.Center;
+                if (jc.Value == W.TableRowAlignmentValues.Right)
+                    return TableAlignment.Right;
+                return TableAlignment.Left;
+            }
+        }
+
+        /// <summary>Gets the preferred width of the table.</summary>
+        public PreferredWidth PreferredWidth => new PreferredWidth(Properties?.TableWidth?.Width?.Value, Properties?.TableWidth?.Type);
+
+        /// <summary>Gets the indent of the table from the start margin, in points.</summary>
+        public float Indent => TableUnits.Twips(Properties?.TableIndentation?.Width?.Value.ToString(CultureInfo.InvariantCulture), 0f);
+
+        /// <summary>
+        /// Gets the default margins of the table's cells (5.4 pt left and right, none above and below,
+        /// where the table says nothing).
+        /// </summary>
+        public CellMargins CellMargins =>
+            TableUnits.Margins(Properties?.TableCellMarginDefault, new CellMargins(0f, 5.4f, 0f, 5.4f));
+    }
+
+    public partial class Row
+    {
+        private W.TableRowProperties Properties => Element.GetFirstChild<W.TableRowProperties>();
+
+        /// <summary>Gets the height of the row in points; 0 when the row grows with its content.</summary>
+        public float Height => (Properties?.GetFirstChild<W.TableRowHeight>()?.Val?.Value ?? 0U) / 20f;
+
+        /// <summary>Gets whether the height is exact (else it is the least height).</summary>
+        public bool HeightIsExact => Properties?.GetFirstChild<W.TableRowHeight>()?.HeightType?.Value == W.HeightRuleValues.Exact;
+
+        /// <summary>Gets whether the row repeats at the top of each page as a header.</summary>
+        public bool IsHeader
+        {
+            get
+            {
+                var h = Properties?.GetFirstChild<W.TableHeader>();
+                return h != null && (h.Val == null || h.Val.Value == W.OnOffOnlyValues.On);
+            }
+        }
+
+        /// <summary>Gets whether the row is kept on one page.</summary>
+        public bool CantSplit
+        {
+            get
+            {
+                var c = Properties?.GetFirstChild<W.CantSplit>();
+                return c != null && (c.Val == null || c.Val.Value == W.OnOffOnlyValues.On);
+            }
+        }
+    }
+
+    public partial class Cell
+    {
+        private W.TableCellProperties Properties => Element.GetFirstChild<W.TableCellProperties>();
+
+        /// <summary>Gets the preferred width of the cell.</summary>
+        public PreferredWidth PreferredWidth => new PreferredWidth(Properties?.TableCellWidth?.Width?.Value, Properties?.TableCellWidth?.Type);
+
+        /// <summary>Gets how the content is placed between the cell's top and bottom.</summary>
+        public CellVerticalAlignment VerticalAlignment
+        {
+            get
+            {
+                var v = Properties?.TableCellVerticalAlignment?.Val;
+                if (v == null)
+                    return CellVerticalAlignment.Top;
+                if (v.Value == W.TableVerticalAlignmentValues.Center)
+                    return CellVerticalAlignment.Center;
+                if (v.Value == W.TableVerticalAlignmentValues.Bottom)
+                    return CellVerticalAlignment.Bottom;
+                return CellVerticalAlignment.Top;
+            }
+        }
+
+        /// <summary>Gets how the cell takes part in a vertical merge.</summary>
+        public CellVerticalMerge VerticalMerge
+        {
+            get
+            {
+                var m = Properties?.VerticalMerge;
+                if (m == null)
+                    return CellVerticalMerge.None;
+                return m.Val != null && m.Val.Value == W.MergedCellValues.Restart ? CellVerticalMerge.Restart : CellVerticalMerge.Continue;
+            }
+        }
+
+        /// <summary>
+        /// Gets the fill color of the cell as RRGGBB hex digits, or null for none.
+        /// </summary>
+        public string ShadingColorHex
+        {
+            get
+            {
+                var fill = Properties?.Shading?.Fill?.Value;
+                return fill == null || fill == "auto" ? null : fill;
+            }
+        }
+
+        /// <summary>
+        /// Gets the margins of the cell: its own, else the table's defaults.
+        /// </summary>
+        public CellMargins Margins
+        {
+            get
+            {
+                var table = Row?.Table;
+                var defaults = table?.CellMargins ?? new CellMargins(0f, 5.4f, 0f, 5.4f);
+                return TableUnits.Margins(Properties?.TableCellMargin, defaults);
+            }
+        }
+    }
+}
