@@ -40,6 +40,12 @@ namespace GrapeCity.Documents.Word
         public ContentKind Kind => ContentKind.Body;
 
         /// <summary>
+        /// Gets the top-level content objects of the body (paragraphs, tables, content controls).
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<ContentObject> Children =>
+            Blocks().Select(e => ContentFactory.Wrap(Document, e)).Where(c => c != null);
+
+        /// <summary>
         /// Gets whether the body holds no content.
         /// </summary>
         public bool IsEmpty => !Blocks().Any();
@@ -317,6 +323,21 @@ namespace GrapeCity.Documents.Word
         /// Gets whether even pages have their own headers and footers (a setting of the whole document).
         /// </summary>
         public bool OddAndEvenPagesHeaderFooter => _section.Document.Settings.OddAndEvenPagesHeaderFooter;
+
+        /// <summary>Gets whether the section says how its pages are numbered.</summary>
+        public bool HasPageNumbering => Properties?.GetFirstChild<W.PageNumberType>() != null;
+
+        /// <summary>Gets whether the section gives its page size.</summary>
+        public bool HasPageSize => Properties?.GetFirstChild<W.PageSize>() != null;
+
+        /// <summary>Gets whether the section gives its text columns.</summary>
+        public bool HasTextColumns => Properties?.GetFirstChild<W.Columns>() != null;
+
+        /// <summary>Gets whether the section has page borders.</summary>
+        public bool HasPageBorders => Properties?.GetFirstChild<W.PageBorders>() != null;
+
+        /// <summary>Gets whether the section gives line numbering.</summary>
+        public bool HasLineNumbering => Properties?.GetFirstChild<W.LineNumberType>() != null;
 
         /// <summary>
         /// Gets the margins of the pages.

@@ -118,6 +118,114 @@ namespace GrapeCity.Documents.Word
             }
         }
 
+        /// <summary>Gets whether the text is treated as complex script (w:cs).</summary>
+        public bool Bidi => OnOff<W.ComplexScript>();
+
+        /// <summary>Gets the raise (positive) or lowering of the text from the baseline, in points.</summary>
+        public float Position
+        {
+            get
+            {
+                var p = Find<W.Position>()?.Val?.Value;
+                return p != null && float.TryParse(p, NumberStyles.Float, CultureInfo.InvariantCulture, out var half) ? half / 2f : 0f;
+            }
+        }
+
+        /// <summary>Gets the horizontal scaling of the characters in percent (100 where nothing sets it).</summary>
+        public float Scaling => Find<W.CharacterScale>()?.Val?.Value ?? 100;
+
+        /// <summary>Gets the extra space between characters in points.</summary>
+        public float Spacing => (Find<W.Spacing>()?.Val?.Value ?? 0) / 20f;
+
+        /// <summary>Gets whether the text is raised or lowered as a superscript or subscript.</summary>
+        public VerticalTextPosition VerticalPosition
+        {
+            get
+            {
+                var v = Find<W.VerticalTextAlignment>()?.Val;
+                if (v == null)
+                    return VerticalTextPosition.Baseline;
+                if (v.Value == W.VerticalPositionValues.Superscript)
+                    return VerticalTextPosition.Superscript;
+                if (v.Value == W.VerticalPositionValues.Subscript)
+                    return VerticalTextPosition.Subscript;
+                return VerticalTextPosition.Baseline;
+            }
+        }
+
+        /// <summary>Gets the language of East Asian text (w:lang w:eastAsia), or an empty string.</summary>
+        public string LocaleNameFarEast => Find<W.Languages>()?.EastAsia?.Value ?? string.Empty;
+
+        /// <summary>Gets which font the characters shared by several scripts take.</summary>
+        public FontHintType HintType
+        {
+            get
+            {
+                var hint = Find<W.RunFonts>()?.Hint;
+                if (hint == null)
+                    return FontHintType.Default;
+                if (hint.Value == W.FontTypeHintValues.EastAsia)
+                    return FontHintType.EastAsia;
+                if (hint.Value == W.FontTypeHintValues.ComplexScript)
+                    return FontHintType.ComplexScript;
+                return FontHintType.Default;
+            }
+        }
+
+        /// <summary>
+        /// Gets the font of Latin text (w:ascii): true with its name, or false with the theme font
+        /// it refers to.
+        /// </summary>
+        public bool TryGetLatinFont(out string name, out ThemeFontType theme) =>
+            TryGetSlot(f => f.Ascii, f => f.AsciiTheme, ThemeFontType.MinorAscii, out name, out theme);
+
+        /// <summary>Gets the font of East Asian text (w:eastAsia), as <see cref="TryGetLatinFont"/>.</summary>
+        public bool TryGetEastAsiaFont(out string name, out ThemeFontType theme) =>
+            TryGetSlot(f => f.EastAsia, f => f.EastAsiaTheme, ThemeFontType.MinorEastAsian, out name, out theme);
+
+        /// <summary>Gets the font of complex script text (w:cs), as <see cref="TryGetLatinFont"/>.</summary>
+        public bool TryGetComplexScriptFont(out string name, out ThemeFontType theme) =>
+            TryGetSlot(f => f.ComplexScript, f => f.ComplexScriptTheme, ThemeFontType.MinorBidi, out name, out theme);
+
+        /// <summary>Gets the font of other text (w:hAnsi), as <see cref="TryGetLatinFont"/>.</summary>
+        public bool TryGetOtherFont(out string name, out ThemeFontType theme) =>
+            TryGetSlot(f => f.HighAnsi, f => f.HighAnsiTheme, ThemeFontType.MinorHAnsi, out name, out theme);
+
+        /// <summary>
+        /// The nearest run fonts element that names the slot, by name or by theme, decides; with none
+        /// the slot takes the minor theme font of its kind.
+        /// </summary>
+        private bool TryGetSlot(Func<W.RunFonts, StringValue> nameOf, Func<W.RunFonts, EnumValue<W.ThemeFontValues>> themeOf,
+            ThemeFontType fallback, out string name, out ThemeFontType theme)
+        {
+            foreach (var props in Chain())
+            {
+                var fonts = props.GetFirstChild<W.RunFonts>();
+                if (fonts == null)
+                    continue;
+                var t = themeOf(fonts);
+                if (t != null && t.HasValue)
+                {
+                    name = null;
+                    theme = ToThemeFontType(t.Value, fallback);
+                    return false;
+                }
+                var n = nameOf(fonts)?.Value;
+                if (!string.IsNullOrEmpty(n))
+                {
+                    name = n;
+                    theme = fallback;
+                    return true;
+                }
+            }
+            name = null;
+            theme = fallback;
+            return false;
+        }
+
+        private static ThemeFontType ToThemeFontType(W.ThemeFontValues value, ThemeFontType fallback) =>
+            Enum.TryParse<ThemeFontType>(((IEnumValue)value).Value.Replace("EastAsia", "EastAsian"), true, out var t) ? t : fallback;
+
         /// <summary>Gets or sets whether the text is bold.</summary>
         public bool Bold { get => OnOff<W.Bold>(); set => SetOnOff<W.Bold>(value); }
 
@@ -405,6 +513,34 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
+        /// Gets the list the paragraph is in (set on it or by its style) and its level; a list
+        /// number 0 takes a paragraph out of the list its style would put it in.
+        /// </summary>
+        public ListFormat ListFormat
+        {
+            get
+            {
+                int? numId = null;
+                int? level = null;
+                foreach (var props in Chain())
+                {
+                    var numPr = props.GetFirstChild<W.NumberingProperties>();
+                    if (numPr == null)
+                        continue;
+                    level = level ?? numPr.NumberingLevelReference?.Val?.Value;
+                    if (numPr.NumberingId != null)
+                    {
+                        numId = numPr.NumberingId.Val?.Value;
+                        break;
+                    }
+                }
+                if (numId == null || numId.Value == 0)
+                    return new ListFormat(null, -1);
+                return new ListFormat(_document.ListTemplates.FindById(numId.Value), level ?? 0);
+            }
+        }
+
+        /// <summary>
         /// Gets the tab stops that apply to the paragraph.
         /// </summary>
         public TabStopCollection TabStops => new TabStopCollection(Chain());
@@ -474,6 +610,41 @@ namespace GrapeCity.Documents.Word
 
         private static float Twips(string value) =>
             value != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var t) ? t / 20f : 0f;
+    }
+
+    /// <summary>
+    /// Theme fonts a run can refer to instead of a font name.
+    /// </summary>
+    public enum ThemeFontType
+    {
+        MajorEastAsian = 0,
+        MajorBidi,
+        MajorAscii,
+        MajorHAnsi,
+        MinorEastAsian,
+        MinorBidi,
+        MinorAscii,
+        MinorHAnsi,
+    }
+
+    /// <summary>
+    /// Which font characters shared by several scripts take (w:rFonts w:hint).
+    /// </summary>
+    public enum FontHintType
+    {
+        Default = 0,
+        EastAsia = 1,
+        ComplexScript = 2,
+    }
+
+    /// <summary>
+    /// Superscript and subscript text.
+    /// </summary>
+    public enum VerticalTextPosition
+    {
+        Baseline = 0,
+        Superscript = 1,
+        Subscript = 2,
     }
 
     /// <summary>

@@ -60,32 +60,7 @@ namespace GrapeCity.Documents.Word
         /// <summary>
         /// Gets the list the paragraph is in (set on it or by its style), and its level.
         /// </summary>
-        public ListFormat ListFormat
-        {
-            get
-            {
-                var numPr = ParagraphElement.ParagraphProperties?.NumberingProperties;
-                int? numId = numPr?.NumberingId?.Val?.Value;
-                int? level = numPr?.NumberingLevelReference?.Val?.Value;
-                if (numId == null)
-                {
-                    foreach (var e in Document.Styles.ParagraphChain(StyleId))
-                    {
-                        var styleNumPr = e?.GetFirstChild<W.NumberingProperties>();
-                        if (styleNumPr?.NumberingId != null)
-                        {
-                            numId = styleNumPr.NumberingId.Val?.Value;
-                            level = level ?? styleNumPr.NumberingLevelReference?.Val?.Value;
-                            break;
-                        }
-                    }
-                }
-                // Number 0 takes a paragraph out of the list its style would put it in.
-                if (numId == null || numId.Value == 0)
-                    return new ListFormat(null, -1);
-                return new ListFormat(Document.ListTemplates.FindById(numId.Value), level ?? 0);
-            }
-        }
+        public ListFormat ListFormat => Format.ListFormat;
 
         /// <summary>
         /// Gets whether the paragraph has direct formatting.

@@ -115,6 +115,11 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
+        /// Gets whether the shape is hidden.
+        /// </summary>
+        public bool Hidden => Properties()?.Hidden?.Value == true;
+
+        /// <summary>
         /// Gets whether the shape stands in the line of text (else it is anchored and floats).
         /// </summary>
         public bool IsInline => Element.GetFirstChild<WP.Inline>() != null;
@@ -265,6 +270,11 @@ namespace GrapeCity.Documents.Word
         /// Gets the content type of the image, or null when it cannot be read.
         /// </summary>
         public abstract string ContentType { get; }
+
+        /// <summary>
+        /// Gets the bytes of the image, or null when the document does not hold them.
+        /// </summary>
+        public abstract byte[] ImageBytes { get; }
     }
 
     /// <summary>
@@ -287,7 +297,7 @@ namespace GrapeCity.Documents.Word
         /// <summary>
         /// Gets the bytes of the image, or null when the package lacks them.
         /// </summary>
-        public byte[] ImageBytes
+        public override byte[] ImageBytes
         {
             get
             {
@@ -408,6 +418,11 @@ namespace GrapeCity.Documents.Word
         /// Gets null: the content type of a linked image is known only once it is fetched.
         /// </summary>
         public override string ContentType => null;
+
+        /// <summary>
+        /// Gets null: the image stands outside the document.
+        /// </summary>
+        public override byte[] ImageBytes => null;
     }
 
     /// <summary>

@@ -68,6 +68,11 @@ namespace GrapeCity.Documents.Word
         public ParagraphFormat ParagraphFormat => new ParagraphFormat(_document, () => _element.StyleParagraphProperties,
             () => _element.StyleParagraphProperties, () => _document.Styles.ParagraphChain(_element.BasedOn?.Val?.Value));
 
+        /// <summary>
+        /// Gets the list paragraphs of the style are in, and their level.
+        /// </summary>
+        public ListFormat ListFormat => ParagraphFormat.ListFormat;
+
         private OpenXmlCompositeElement RunProperties()
         {
             if (_element.StyleRunProperties == null)
@@ -150,6 +155,11 @@ namespace GrapeCity.Documents.Word
             _document.Touch();
             return new Style(_document, e);
         }
+
+        /// <summary>
+        /// Gets the distance between default tab stops in points.
+        /// </summary>
+        public float DefaultTabStop => _document.Settings.DefaultTabStop;
 
         public IEnumerator<Style> GetEnumerator() =>
             (Root(false)?.Elements<W.Style>() ?? Enumerable.Empty<W.Style>()).Select(e => new Style(_document, e)).GetEnumerator();
