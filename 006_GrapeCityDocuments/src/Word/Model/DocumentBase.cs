@@ -34,6 +34,16 @@ namespace GrapeCity.Documents.Word
         public StyleCollection Styles => _styles ?? (_styles = new StyleCollection(this));
 
         /// <summary>
+        /// Gets the document's font table.
+        /// </summary>
+        public FontInfoCollection Fonts => new FontInfoCollection(this);
+
+        /// <summary>
+        /// Gets the document's theme.
+        /// </summary>
+        public Theme Theme => new Theme(this);
+
+        /// <summary>
         /// Gets the lists defined in the document.
         /// </summary>
         public ListTemplateCollection ListTemplates => new ListTemplateCollection(this);
