@@ -59,7 +59,11 @@ namespace GrapeCity.Documents.Word
             _document = document;
         }
 
+        // The package's core properties are reached only through this interface, which the
+        // package marks as experimental.
+#pragma warning disable OOXML0001
         private DocumentFormat.OpenXml.Packaging.IPackageProperties Core => _document.Package.Package.PackageProperties;
+#pragma warning restore OOXML0001
 
         /// <summary>Gets or sets the title.</summary>
         public string Title { get => Core.Title; set { Core.Title = value; _document.Touch(); } }
