@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Rendering
           break;
       }
       CellPadding padding = format.Padding;
-      tableFragment.CaptionSpacing.a(padding.Left, padding.Right, padding.Top, padding.Bottom);
+      tableFragment.CaptionSpacing.SetBounds(padding.Left, padding.Right, padding.Top, padding.Bottom);
       TablePosition position = format.Position;
       // Floating positioning is applied only when the table wraps around text and its position is
       // not the default. HasOverflow later decides which item type is added.
@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Rendering
       {
         tableFragment.HasOverflow = true;
         CellPadding distance = position.Distance;
-        tableFragment.CellSpacing.a(distance.Left, distance.Right, distance.Top, distance.Bottom);
+        tableFragment.CellSpacing.SetBounds(distance.Left, distance.Right, distance.Top, distance.Bottom);
         TableHorizontalPosition horizontal = position.Horizontal;
         tableFragment.BottomOffset = horizontal.Offset;
         switch (horizontal.RelativeTo)

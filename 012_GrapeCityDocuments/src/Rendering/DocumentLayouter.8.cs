@@ -1191,7 +1191,7 @@ namespace GrapeCity.Documents.Rendering
 		}
 
         private static RectangleBounds CreateClipRegion(PageCursor textBoxValue) {
-			return BuildClipRegion(textBoxValue.CurrentPage.k(null), textBoxValue.CurrentColumn.Rect, textBoxValue.FragmentRect, textBoxValue.Fragment);
+			return BuildClipRegion(textBoxValue.CurrentPage.CollectFlowObjects(null), textBoxValue.CurrentColumn.Rect, textBoxValue.FragmentRect, textBoxValue.Fragment);
 		}
 
         /// <summary>

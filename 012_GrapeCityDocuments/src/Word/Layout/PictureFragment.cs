@@ -162,7 +162,7 @@ namespace GrapeCity.Documents.Word.Layout
                             pg.Transform = matT;
                             DrawBlurShadowForObject(pg, shared, objRect);
                             pg.DrawSvg(doc, objRect, shared.Opacity);
-                            var filter = ((SharedObject)shared).Placement.BlendFilter;
+                            var filter = ((SharedObject)shared).Placement.FillOverlay;
                             if (filter != null)
                             {
                                 // The blend fill is drawn by swapping it into ShapeLeft for one
@@ -197,14 +197,14 @@ namespace GrapeCity.Documents.Word.Layout
 
                         // Effects run in this fixed order, and the later ones may return a larger
                         // bitmap, updating tmpRectPx to the grown pixel area.
-                        var softEdge = ((SharedObject)shared).Placement.SoftEdgeEffect;
+                        var softEdge = ((SharedObject)shared).Placement.SoftEdge;
                         if (softEdge != null)
                         {
                             ApplyGlowEffect(tmpBmp, softEdge, scale);
                         }
                         var tmpRectPx = tmpRect;
 
-                        var blurEffect = ((SharedObject)shared).Placement.BlurEffect;
+                        var blurEffect = ((SharedObject)shared).Placement.Blur;
                         if (blurEffect != null)
                         {
                             tmpBmp = ApplySoftEdge(tmpBmp, blurEffect, ref tmpRectPx, scale, resolution);
@@ -222,7 +222,7 @@ namespace GrapeCity.Documents.Word.Layout
                             tmpBmp = ApplyReflection(tmpBmp, outerShadow, tmpG, ref tmpRectPx, matS, scale, resolution);
                         }
 
-                        var reflectionEffect = ((SharedObject)shared).Placement.ReflectionEffect;
+                        var reflectionEffect = ((SharedObject)shared).Placement.Reflection;
                         if (reflectionEffect != null)
                         {
                             // The reflection is given the original vertical extent, not the grown
@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Word.Layout
                             pg.Transform = matT;
                             DrawBlurShadowForObject(pg, shared, objRect);
                             pg.DrawImage(bitmap, objRect, align: ImageAlign.StretchImage, opacity: shared.Opacity);
-                            var filter = ((SharedObject)shared).Placement.BlendFilter;
+                            var filter = ((SharedObject)shared).Placement.FillOverlay;
                             if (filter != null)
                             {
                                 var oldFill = shared.ShapeLeft;
@@ -462,14 +462,14 @@ namespace GrapeCity.Documents.Word.Layout
                             DrawFilterBorder(pg, shared, objRect);
                         }
 
-                        var softEdge = ((SharedObject)shared).Placement.SoftEdgeEffect;
+                        var softEdge = ((SharedObject)shared).Placement.SoftEdge;
                         if (softEdge != null)
                         {
                             ApplyGlowEffect(tmpBmp, softEdge, scale);
                         }
                         var tmpRectPx = tmpRect;
 
-                        var blurEffect = ((SharedObject)shared).Placement.BlurEffect;
+                        var blurEffect = ((SharedObject)shared).Placement.Blur;
                         if (blurEffect != null)
                         {
                             tmpBmp = ApplySoftEdge(tmpBmp, blurEffect, ref tmpRectPx, scale, resolution);
@@ -487,7 +487,7 @@ namespace GrapeCity.Documents.Word.Layout
                             tmpBmp = ApplyReflection(tmpBmp, outerShadow, tmpG, ref tmpRectPx, matS, scale, resolution);
                         }
 
-                        var reflectionEffect = ((SharedObject)shared).Placement.ReflectionEffect;
+                        var reflectionEffect = ((SharedObject)shared).Placement.Reflection;
                         if (reflectionEffect != null)
                         {
                             tmpBmp = ApplyGradientFade(tmpBmp, reflectionEffect, tmpRect.Y, tmpRect.Bottom, ref tmpRectPx, scale, resolution);
