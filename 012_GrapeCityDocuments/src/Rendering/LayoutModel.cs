@@ -33,20 +33,21 @@ namespace GrapeCity.Documents.Rendering
   }
 
   /// <summary>
-  /// The kinds of flowed layout items.
+  /// The kinds of flowed layout items. A page break is the default kind: a trailing item of that
+  /// kind at the end of the document is dropped, as it would only push a blank page.
   /// </summary>
   internal enum LayoutItemKind
   {
+    /// <summary>A page or section break.</summary>
+    PageBreak,
+    /// <summary>A column break.</summary>
+    ColumnBreak,
     /// <summary>A paragraph.</summary>
     Text2,
     /// <summary>A table laid out as a whole fragment.</summary>
     TableFragment,
     /// <summary>A table row split across columns or pages.</summary>
     Table2,
-    /// <summary>A page or section break.</summary>
-    PageBreak,
-    /// <summary>A column break.</summary>
-    ColumnBreak,
     Table = TableFragment,
     TableBlock = TableFragment,
     SectionBreak = PageBreak,
