@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Rendering
 			Color color = gcLayout.OwnerTable.BorderColor;
 			// Picks the cell shading first, then the table shading, then the owner table color.
 			// Nested paragraphs and tables inherit this color.
-			Color color2 = tableCell.Background.a();
+			Color color2 = tableCell.Background.ResolveColor();
 			if (color2.IsEmpty)
 			{
 				color2 = table.Shading.ResolveColor();
