@@ -444,19 +444,19 @@ namespace GrapeCity.Documents.Rendering
           switch (sharedObject.Geometry)
           {
             case WrapSideKind.a:
-              anchoredObject.WrapSide = WrapSide.Auto;
-              break;
-            case WrapSideKind.b:
               anchoredObject.WrapSide = WrapSide.Left;
               break;
-            case WrapSideKind.c:
+            case WrapSideKind.b:
               anchoredObject.WrapSide = WrapSide.Right;
+              break;
+            case WrapSideKind.c:
+              anchoredObject.WrapSide = WrapSide.Largest;
               break;
             case WrapSideKind.d:
               anchoredObject.WrapSide = WrapSide.Both;
               break;
             case WrapSideKind.e:
-              anchoredObject.WrapSide = WrapSide.LargestOnly;
+              anchoredObject.WrapSide = WrapSide.Smallest;
               break;
           }
           // Keeping within bounds is requested per axis, and only when the relative-to value is
