@@ -16,7 +16,8 @@ namespace GrapeCity.Documents.Rendering
     internal ColumnRegion(GrapeCity.Documents.Word.LineNumbering numbering)
     {
       this.countBy = numbering.CountBy > 0 ? numbering.CountBy : 1;
-      this.distance = numbering.Distance;
+      // A distance of 0 means automatic, which Word takes as a quarter inch.
+      this.distance = numbering.Distance > 0 ? numbering.Distance : 18f;
       this.restart = numbering.RestartMode;
       this.startNumber = numbering.StartingNumber > 0 ? numbering.StartingNumber : 1;
       this.currentNumber = this.startNumber;

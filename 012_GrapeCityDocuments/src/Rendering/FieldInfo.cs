@@ -265,9 +265,10 @@ namespace GrapeCity.Documents.Rendering
   }
 
   /// <summary>
-  /// Formats a page number with a field's \* switch (Arabic, ArabicDash, ROMAN, roman,
-  /// ALPHABETIC, alphabetic, Hex, Ordinal), or, without one, with the number style of the
-  /// section's page numbering at the time the text is made.
+  /// Formats a page number with a field's \* switch (ROMAN, roman, ALPHABETIC, ORDINAL, HEX...,
+  /// the field names of <see cref="GrapeCity.Documents.Word.NumberStyle"/>, or ArabicDash), or,
+  /// without one, with the number style of the section's page numbering at the time the text is
+  /// made.
   /// </summary>
   internal sealed class FormatData
   {
@@ -286,49 +287,58 @@ namespace GrapeCity.Documents.Rendering
     {
       string f = this.format;
       if (f == null)
-        return FormatStyle(value, this.context.NumberStyle.ToString());
-      switch (f)
-      {
-        case "ROMAN":
-          return ToRoman(value).ToUpperInvariant();
-        case "roman":
-          return ToRoman(value);
-        case "ALPHABETIC":
-          return ToLetters(value).ToUpperInvariant();
-        case "alphabetic":
-          return ToLetters(value);
-        case "ArabicDash":
-          return "- " + value.ToString(CultureInfo.InvariantCulture) + " -";
-        case "Hex":
-          return value.ToString("X");
-        case "hex":
-          return value.ToString("x");
-        case "Ordinal":
-          return ToOrdinal(value);
-        default:
-          return value.ToString(CultureInfo.InvariantCulture);
-      }
+        return FormatStyle(value, this.context.NumberStyle);
+      if (f == "ArabicDash")
+        return "- " + value.ToString(CultureInfo.InvariantCulture) + " -";
+      return FormatStyle(value, StyleOfSwitch(f));
     }
 
-    /// <summary>Formats by the name of a page numbering style (UpperRoman, LowerLetter...).</summary>
-    internal static string FormatStyle(int value, string style)
+    /// <summary>
+    /// The number style a \* switch names: the one whose field name (ROMAN, roman, ALPHABETIC,
+    /// alphabetic, ORDINAL, HEX...) is the switch, compared as Word does: exactly, then without
+    /// case; Arabic and anything unknown give decimal numbers.
+    /// </summary>
+    private static GrapeCity.Documents.Word.NumberStyle StyleOfSwitch(string name)
+    {
+      System.Reflection.FieldInfo[] fields = typeof(GrapeCity.Documents.Word.NumberStyle).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+      for (int pass = 0; pass < 2; pass++)
+      {
+        StringComparison comparison = pass == 0 ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+        foreach (System.Reflection.FieldInfo field in fields)
+        {
+          foreach (GrapeCity.Documents.Fields.FieldNameAttribute attribute in field.GetCustomAttributes(typeof(GrapeCity.Documents.Fields.FieldNameAttribute), false))
+          {
+            if (string.Equals(attribute.PrimaryValue, name, comparison) || string.Equals(attribute.SecondaryValue, name, comparison))
+              return (GrapeCity.Documents.Word.NumberStyle)field.GetValue(null);
+          }
+        }
+      }
+      return GrapeCity.Documents.Word.NumberStyle.Decimal;
+    }
+
+    /// <summary>Formats by a page numbering or list level number style.</summary>
+    internal static string FormatStyle(int value, GrapeCity.Documents.Word.NumberStyle style)
     {
       switch (style)
       {
-        case "UpperRoman":
+        case GrapeCity.Documents.Word.NumberStyle.UpperRoman:
           return ToRoman(value).ToUpperInvariant();
-        case "LowerRoman":
+        case GrapeCity.Documents.Word.NumberStyle.LowerRoman:
           return ToRoman(value);
-        case "UpperLetter":
+        case GrapeCity.Documents.Word.NumberStyle.UpperLetter:
           return ToLetters(value).ToUpperInvariant();
-        case "LowerLetter":
+        case GrapeCity.Documents.Word.NumberStyle.LowerLetter:
           return ToLetters(value);
-        case "Ordinal":
+        case GrapeCity.Documents.Word.NumberStyle.Ordinal:
           return ToOrdinal(value);
-        case "DecimalZero":
+        case GrapeCity.Documents.Word.NumberStyle.Hex:
+          return value.ToString("X");
+        case GrapeCity.Documents.Word.NumberStyle.DecimalZero:
           return value.ToString("00", CultureInfo.InvariantCulture);
-        case "NumberInDash":
+        case GrapeCity.Documents.Word.NumberStyle.NumberInDash:
           return "- " + value.ToString(CultureInfo.InvariantCulture) + " -";
+        case GrapeCity.Documents.Word.NumberStyle.None:
+          return string.Empty;
         default:
           return value.ToString(CultureInfo.InvariantCulture);
       }

@@ -53,10 +53,10 @@ namespace GrapeCity.Documents.Rendering
         ListLevelInfo deeper = levels[i];
         if (deeper == null || !deeper.started)
           continue;
-        // RestartAfterLevel: 0 never restarts, n restarts after a paragraph of level n (1-based)
-        // or a higher one, and a negative value after any higher level.
+        // RestartAfterLevel is the zero-based level after whose paragraphs the deeper level
+        // starts again, or -1 for any higher level.
         int restart = deeper.level.RestartAfterLevel;
-        if (restart < 0 || (restart > 0 && this.levelNumber <= restart - 1))
+        if (restart < 0 || this.levelNumber <= restart)
           deeper.started = false;
       }
     }
@@ -129,8 +129,9 @@ namespace GrapeCity.Documents.Rendering
           // A level not met yet shows its start value; Word starts lists at 1.
           int value = info != null ? info.Count : 1;
           // A legal-style level shows every counter as a decimal number.
-          string name = this.level.IsLegal || info == null ? "Decimal" : info.Level.NumberStyle.ToString();
-          sb.Append(FormatData.FormatStyle(value, name));
+          GrapeCity.Documents.Word.NumberStyle counterStyle = this.level.IsLegal || info == null
+            ? GrapeCity.Documents.Word.NumberStyle.Decimal : info.Level.NumberStyle;
+          sb.Append(FormatData.FormatStyle(value, counterStyle));
         }
         else
         {
