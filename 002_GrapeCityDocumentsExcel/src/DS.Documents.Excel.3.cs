@@ -45,31 +45,6 @@ namespace GrapeCity.Documents.Excel
         active = 4,
     }
 
-    [Flags]
-    internal enum CellDisplayOptions
-    {
-        None = 0,
-        ShowEllipsis = 1,
-        ShowTip = 2,
-        TabStop = 4,
-        CellButtons = 8,
-        DropDowns = 16,
-        LableData = 32,
-        WaterMark = 64,
-        CellPadding = 128,
-        Decoration = 256,
-        BackgroundImage = 512,
-        Mask = 1024,
-        ImageLayout = 2048,
-        AllowEditInCell = 4096,
-        FormatString = 8192,
-        CustomFormatter = 16384,
-        /// <summary>
-        /// All is 32767 (2^15 - 1), which sets every bit from 1 through 16384.
-        /// </summary>
-        All = 32767,
-    }
-
     internal enum KanaConversion
     {
         halfwidthKatakana = 0,
@@ -507,7 +482,10 @@ namespace GrapeCity.Documents.Excel
         Root = 5,
     }
 
-    internal enum Orientation2
+    /// <summary>
+    /// The way a template cell expands: down (V), across (H) or not at all.
+    /// </summary>
+    internal enum ExpansionDirection
     {
         V = 0,
         H = 1,
