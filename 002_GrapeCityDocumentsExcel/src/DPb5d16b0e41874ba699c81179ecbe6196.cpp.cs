@@ -16,7 +16,6 @@ using GrapeCity.Documents.Excel.AutoIo;
 using GrapeCity.Documents.Excel.AutoIo.Format;
 using GrapeCity.Documents.Excel.AutoIo.Styles;
 using GrapeCity.Documents.Excel.Calculate;
-using GrapeCity.Documents.Excel.CalculationEngine;
 using GrapeCity.Documents.Excel.Core.Asw;
 using GrapeCity.Documents.Excel.Core.CustomXml;
 using GrapeCity.Documents.Excel.Core.DocumentProperties;

@@ -1,5 +1,4 @@
 using System.Linq;
-using GrapeCity.Documents.Excel.CalculationEngine;
 
 namespace GrapeCity.Documents.Excel
 {
