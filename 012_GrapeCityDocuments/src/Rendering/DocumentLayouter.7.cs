@@ -444,19 +444,19 @@ namespace GrapeCity.Documents.Rendering
           switch (sharedObject.Geometry)
           {
             case WrapSideKind.a:
-              anchoredObject.WrapSide = WrapSide.Auto;
-              break;
-            case WrapSideKind.b:
               anchoredObject.WrapSide = WrapSide.Left;
               break;
-            case WrapSideKind.c:
+            case WrapSideKind.b:
               anchoredObject.WrapSide = WrapSide.Right;
+              break;
+            case WrapSideKind.c:
+              anchoredObject.WrapSide = WrapSide.Largest;
               break;
             case WrapSideKind.d:
               anchoredObject.WrapSide = WrapSide.Both;
               break;
             case WrapSideKind.e:
-              anchoredObject.WrapSide = WrapSide.LargestOnly;
+              anchoredObject.WrapSide = WrapSide.Smallest;
               break;
           }
           // Keeping within bounds is requested per axis, and only when the relative-to value is
@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Rendering
           break;
       }
       CellPadding padding = format.Padding;
-      tableFragment.CaptionSpacing.a(padding.Left, padding.Right, padding.Top, padding.Bottom);
+      tableFragment.CaptionSpacing.SetBounds(padding.Left, padding.Right, padding.Top, padding.Bottom);
       TablePosition position = format.Position;
       // Floating positioning is applied only when the table wraps around text and its position is
       // not the default. HasOverflow later decides which item type is added.
@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Rendering
       {
         tableFragment.HasOverflow = true;
         CellPadding distance = position.Distance;
-        tableFragment.CellSpacing.a(distance.Left, distance.Right, distance.Top, distance.Bottom);
+        tableFragment.CellSpacing.SetBounds(distance.Left, distance.Right, distance.Top, distance.Bottom);
         TableHorizontalPosition horizontal = position.Horizontal;
         tableFragment.BottomOffset = horizontal.Offset;
         switch (horizontal.RelativeTo)

@@ -41,14 +41,14 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>False while strings are written as they are, whatever the encryption of the document.</summary>
         public bool EncryptStrings { get; set; } = true;
 
-        /// <summary>When set, only the objects it accepts are written by WriteObject (the others wait in the queue).</summary>
-        public Func<IPdfObject, bool> ObjectFilter { get; set; }
-
         /// <summary>True while the embedded files of a linearized file are written.</summary>
         public bool WritingEmbeddedFiles { get; set; }
 
         /// <summary>The object streams written (each holds compressed objects); empty when none is used.</summary>
         public List<ObjectStreamData> WriteDataList { get; } = new List<ObjectStreamData>();
+
+        /// <summary>The outline dictionaries collected before a save, which the catalog writes.</summary>
+        public HashSet<IPdfDict> OutlineObjects { get; set; }
 
         /// <summary>True while the body of an object is written.</summary>
         public bool InObject => m_Objects.Count > 0;
@@ -59,9 +59,9 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// </summary>
         public PdfObjID GetObjID(IPdfObject obj)
         {
-            if (!obj.ObjIDGenerated || obj.ObjID.IsEmpty)
+            if (!obj.ObjIDGenerated || obj.ObjID.IsEmpty())
             {
-                var id = obj.ObjID.IsEmpty ? m_XRef.Reserve(obj) : m_XRef.Register(obj.ObjID, obj);
+                var id = obj.ObjID.IsEmpty() ? m_XRef.Reserve(obj) : m_XRef.Register(obj.ObjID, obj);
                 obj.ObjID = id;
                 obj.ObjIDGenerated = true;
                 m_Pending.Enqueue(obj);
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         {
             if (obj == null || obj.Empty)
                 return;
-            if (ObjectFilter != null && !ObjectFilter(obj))
+            if (!Accept(obj))
                 return;
             var id = GetObjID(obj);
             if (m_XRef.GetOffset(id.ID) >= 0)
@@ -94,14 +94,29 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public void WriteIndirect(IPdfObject obj) => WriteObject(obj);
 
-        /// <summary>Writes every object queued by references, and the objects they refer to in turn.</summary>
+        /// <summary>Whether WriteObject writes the object now (all objects, unless a writer of parts says else).</summary>
+        private protected virtual bool Accept(IPdfObject obj) => true;
+
+        /// <summary>Whether WritePending writes a referenced object now; refused objects stay queued.</summary>
+        private protected virtual bool AcceptReferenced(IPdfObject obj) => true;
+
+        /// <summary>Writes the objects queued by references (and those they refer to in turn) that may be written now.</summary>
         public void WritePending()
         {
-            while (m_Pending.Count > 0)
+            int refused = 0;
+            while (m_Pending.Count > refused)
             {
                 var obj = m_Pending.Dequeue();
-                if (m_XRef.GetOffset(obj.ObjID.ID) < 0)
-                    obj.WriteIndirectObject(this);
+                if (m_XRef.GetOffset(obj.ObjID.ID) >= 0)
+                    continue;
+                if (obj.Empty || !AcceptReferenced(obj))
+                {
+                    m_Pending.Enqueue(obj);
+                    refused++;
+                    continue;
+                }
+                refused = 0;
+                obj.WriteIndirectObject(this);
             }
         }
 
@@ -116,6 +131,12 @@ namespace GrapeCity.Documents.Pdf.Writer
             m_XRef.NoteWritten(id.ID);
             m_Objects.Push(m_Current);
             m_Current = id;
+            WriteObjHeader(id);
+        }
+
+        /// <summary>Writes "N G obj" and the end of line.</summary>
+        private protected virtual void WriteObjHeader(PdfObjID id)
+        {
             WriteLongValue(id.ID);
             WriteLongValue(id.Gen);
             WriteKeyword("obj");
@@ -185,7 +206,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         public byte[] EncryptStreamData(byte[] data, EncryptionStreamType type)
         {
             var handler = SecurityHandler;
-            if (handler == null || m_Current.IsEmpty || type == EncryptionStreamType.CrossReferenceStream || !handler.IsStreamTypeEncrypted(type))
+            if (handler == null || m_Current.IsEmpty() || type == EncryptionStreamType.CrossReferenceStream || !handler.IsStreamTypeEncrypted(type))
                 return data;
             return handler.EncryptBytes(data, data.Length, m_Current.ID, type, m_Current.Gen);
         }
@@ -193,7 +214,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         private protected override byte[] GetStringBytes(PdfString s)
         {
             var handler = SecurityHandler;
-            if (handler == null || !EncryptStrings || (s.Flags & PdfStringFlags.NotEncrypt) != 0 || m_Current.IsEmpty)
+            if (handler == null || !EncryptStrings || (s.Flags & PdfStringFlags.NotEncrypt) != 0 || m_Current.IsEmpty())
                 return s.Bytes;
             return handler.EncryptBytes(s.Bytes, s.Bytes.Length, m_Current.ID, EncryptionStreamType.Default, m_Current.Gen);
         }
@@ -290,7 +311,7 @@ namespace GrapeCity.Documents.Pdf.Writer
                 AddDictEntryObjRef(PdfName.Std.Root, rootId);
             if (encryptId > 0)
                 AddDictEntryObjRef(PdfName.Std.Encrypt, encryptId);
-            if (writeInfo && Doc?.DocumentInfo is IPdfObject info && !info.ObjID.IsEmpty)
+            if (writeInfo && Doc?.DocumentInfo is IPdfObject info && !info.ObjID.IsEmpty())
                 AddDictEntryObjRef(PdfName.Std.Info, info.ObjID);
             if (writeId && Doc?.FileID is IPdfObject fileId)
                 AddDictEntry(PdfName.Std.ID, fileId);
