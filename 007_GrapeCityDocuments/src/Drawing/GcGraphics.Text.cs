@@ -77,6 +77,8 @@ namespace GrapeCity.Documents.Drawing
                             FillRectangle(new RectangleF(x, origin.Y + line.Position, run.Length, line.Height), format.BackColor);
                         if (run.InlineObject != null || run.IsTab || run.GlyphCount == 0 || format.Font == null)
                         {
+                            if (run.IsTab && run.TabStop != null && run.TabStop.Leader != TabStopLeader.None && format.Font != null)
+                                DrawTabLeader(run, format, x, baseline, saved);
                             DrawDecorations(run, format, x, baseline);
                             continue;
                         }
@@ -102,6 +104,40 @@ namespace GrapeCity.Documents.Drawing
             {
                 Transform = saved;
             }
+        }
+
+        /// <summary>Fills a tab's room with its leader: dots, middle dots, hyphens, or a line.</summary>
+        void DrawTabLeader(GlyphRun run, TextFormat format, float x, float baseline, Matrix3x2 saved)
+        {
+            var font = format.Font;
+            float k = run.FontUnitsToSize;
+            if (run.TabStop.Leader == TabStopLeader.Underline)
+            {
+                FillRectangle(new RectangleF(x, baseline - font.UnderlinePosition * k, run.Length, Math.Max(font.UnderlineThickness * k, 0.5f)), format.ForeColor);
+                return;
+            }
+            int ch = run.TabStop.Leader == TabStopLeader.Hyphen ? '-' : run.TabStop.Leader == TabStopLeader.MiddleDot ? 0xB7 : '.';
+            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx);
+            ushort glyph = tables.MapChar(ch);
+            float adv = tables.GetGlyphWidth(glyph) * k;
+            if (glyph == 0 || adv <= 0f)
+                return;
+            // Whole leader characters, flush with the end of the tab's room.
+            int count = (int)Math.Floor(run.Length / adv) - 1;
+            if (count <= 0)
+                return;
+            var glyphs = new ushort[count];
+            var advances = new float[count];
+            float upem = font.UnitsPerEm;
+            for (int i = 0; i < count; i++)
+            {
+                glyphs[i] = glyph;
+                advances[i] = adv / k / upem;
+            }
+            float start = x + run.Length - count * adv;
+            var matrix = Matrix3x2.CreateScale(k * upem) * Matrix3x2.CreateTranslation(start, baseline - run.BaselineOffset) * saved;
+            DrawGlyphs(font, glyphs, advances, null, count, format.ForeColor, matrix);
+            Transform = saved;
         }
 
         void DrawDecorations(GlyphRun run, TextFormat format, float x, float baseline)

@@ -150,6 +150,11 @@ namespace GrapeCity.Documents.Text
 
         public bool IsTab { get; internal set; }
 
+        /// <summary>The tab stop a tab run goes to (its alignment and leader), or null for a default stop.</summary>
+        public TabStop TabStop { get; internal set; }
+
+        public bool TabWithAlignment => TabStop != null && TabStop.Alignment != TabStopAlignment.Leading;
+
         public bool IsEllipsis { get; internal set; }
 
         /// <summary>The glyphs of the run, in order.</summary>
@@ -268,6 +273,9 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>The width of a tab stop when no tab stops are given.</summary>
         public float DefaultTabStops { get; set; } = 36f;
+
+        /// <summary>The tab stops of the paragraphs, with positions from the left margin; null uses <see cref="DefaultTabStops"/> only.</summary>
+        public List<TabStop> TabStops { get; set; }
 
         /// <summary>Rectangles that lines keep out of.</summary>
         public List<ObjectRect> ObjectRects

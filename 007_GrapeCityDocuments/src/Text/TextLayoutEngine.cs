@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Text
             for (int i = start; i < end; i++)
             {
                 var it = items[i];
-                float adv = it.IsTab ? TabAdvance(left + x, left) : it.Advance;
+                float adv = it.IsTab ? TabAdvance(left + x, left, items, i, end, out _) : it.Advance;
                 // Spaces at the end of a line may hang past the width.
                 if (!it.IsSpace && x + adv > width && i > start)
                 {
@@ -370,12 +370,43 @@ namespace GrapeCity.Documents.Text
             return end;
         }
 
-        float TabAdvance(float x, float lineLeft)
+        /// <summary>
+        /// The advance of the tab at <paramref name="index"/>, whose line starts at
+        /// <paramref name="lineLeft"/> and which is at <paramref name="x"/>: up to the next tab stop
+        /// after x (positions from the left margin), placing the text that follows it (up to the
+        /// next tab) as the stop aligns it; past the last stop, up to the next multiple of
+        /// <see cref="DefaultTabStops"/>.
+        /// </summary>
+        float TabAdvance(float x, float lineLeft, List<Item> items, int index, int end, out TabStop stop)
         {
-            float stop = DefaultTabStops > 0 ? DefaultTabStops : 36f;
-            float rel = x - lineLeft;
-            float next = ((int)Math.Floor(rel / stop) + 1) * stop;
-            return next - rel;
+            stop = null;
+            float rel = x - MarginLeft;
+            if (TabStops != null)
+            {
+                foreach (var ts in TabStops)
+                    if (ts.Position > rel + 0.01f && (stop == null || ts.Position < stop.Position))
+                        stop = ts;
+            }
+            if (stop == null)
+            {
+                float step = DefaultTabStops > 0 ? DefaultTabStops : 36f;
+                float r = x - lineLeft;
+                return ((int)Math.Floor(r / step + 0.0001f) + 1) * step - r;
+            }
+            float room = stop.Position - rel;
+            if (stop.Alignment == TabStopAlignment.Leading)
+                return room;
+            // The width of the text after the tab, up to the next tab (or, for a separator stop,
+            // up to the separator character).
+            float seg = 0f;
+            for (int i = index + 1; i < end && !items[i].IsTab; i++)
+            {
+                if (stop.Alignment == TabStopAlignment.Separator && items[i].CodePoint == stop.Separator)
+                    break;
+                seg += items[i].Advance;
+            }
+            float adv = stop.Alignment == TabStopAlignment.Center ? room - seg / 2f : room - seg;
+            return Math.Max(0f, adv);
         }
 
         void AddEmptyLine(List<Item> items, Item breakItem, ref float y, bool paragraphEnd)
@@ -449,7 +480,10 @@ namespace GrapeCity.Documents.Text
                     line.GlyphRuns.Add(run);
                     prev = null;
                 }
-                float adv = it.IsTab ? TabAdvance(left + x, left) : it.Advance;
+                TabStop stop = null;
+                float adv = it.IsTab ? TabAdvance(left + x, left, items, i, end, out stop) : it.Advance;
+                if (it.IsTab)
+                    run.TabStop = stop;
                 var g = new GlyphInfo
                 {
                     GlyphIndex = it.Glyph,

@@ -332,6 +332,7 @@ namespace GrapeCity.Documents.Text
             FontFallbackScope = source.FontFallbackScope;
             DisableSystemFonts = source.DisableSystemFonts;
             DefaultTabStops = source.DefaultTabStops;
+            TabStops = source.TabStops;
             FirstLineIsStartOfParagraph = source.FirstLineIsStartOfParagraph;
             LastLineIsEndOfParagraph = source.LastLineIsEndOfParagraph;
             FontScaleFactor = source.FontScaleFactor;

@@ -78,5 +78,30 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Null(none);
             Assert.Equal(SplitResult.FitAll, rest.Split(new TextSplitOptions(), out _));
         }
+    
+
+        [Fact]
+        public void TabsGoToTheirStopsAlignedAsTheStopSays()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 10 };
+            var tl = new TextLayout(72) { MarginLeft = 10 };
+            tl.TabStops = new System.Collections.Generic.List<TabStop>
+            {
+                new TabStop(100, TabStopAlignment.Leading),
+                new TabStop(200, TabStopAlignment.Trailing, TabStopLeader.Dot),
+            };
+            tl.Append("a\tb\t42", format);
+            tl.PerformLayout();
+            var runs = tl.Lines[0].GlyphRuns;
+            // 'b' starts at the first stop; "42" ends at the second one, right aligned.
+            Assert.Equal(100f, runs[2].Offset + tl.Lines[0].X - tl.MarginLeft, 2);
+            Assert.Equal(200f, runs[4].Offset + runs[4].Length + tl.Lines[0].X - tl.MarginLeft, 2);
+            Assert.Equal(TabStopLeader.Dot, runs[3].TabStop.Leader);
+            // Past the last stop, a tab goes to the next default stop.
+            var plain = new TextLayout(72) { DefaultTabStops = 50 };
+            plain.Append("a\tb", format);
+            plain.PerformLayout();
+            Assert.Equal(50f, plain.Lines[0].GlyphRuns[2].Offset, 2);
+        }
     }
 }
