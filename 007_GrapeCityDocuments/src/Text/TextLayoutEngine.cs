@@ -145,7 +145,12 @@ namespace GrapeCity.Documents.Text
                 if (inline is InlineObject io)
                 {
                     var rf = Resolve(resolved, format, null);
-                    items.Add(new Item { CodePoint = 0xFFFC, CodePointIndex = index++, Format = rf, Object = io, Advance = io.Width, BreakAfter = true });
+                    // An object may allow or forbid breaks around it.
+                    if (io.MayNotBreakBefore && items.Count > 0)
+                        items[items.Count - 1].BreakAfter = false;
+                    else if (items.Count > 0)
+                        items[items.Count - 1].BreakAfter = true;
+                    items.Add(new Item { CodePoint = 0xFFFC, CodePointIndex = index++, Format = rf, Object = io, Advance = io.Width, BreakAfter = !io.MayNotBreakAfter });
                     continue;
                 }
                 var text = ((TextRun)inline).Text;
@@ -341,12 +346,27 @@ namespace GrapeCity.Documents.Text
         int FitLine(List<Item> items, int start, int end, float left, float width)
         {
             if (WrapMode == WrapMode.NoWrap || float.IsPositiveInfinity(width))
+            {
+                for (int i = start; i < end; i++)
+                {
+                    var o = items[i].Object;
+                    if (o != null && o.MustBreakBefore && i > start)
+                        return i;
+                    if (o != null && o.MustBreakAfter && i + 1 < end)
+                        return i + 1;
+                }
                 return end;
+            }
             float x = 0f;
             int lastBreak = -1;
             for (int i = start; i < end; i++)
             {
                 var it = items[i];
+                // An object that must start or end a line breaks it.
+                if (i > start && it.Object != null && it.Object.MustBreakBefore)
+                    return i;
+                if (it.Object != null && it.Object.MustBreakAfter && i + 1 < end)
+                    return i + 1;
                 float adv = it.IsTab ? TabAdvance(left + x, left, items, i, end, out _) : it.Advance;
                 // Spaces at the end of a line may hang past the width.
                 if (!it.IsSpace && x + adv > width && i > start)
