@@ -360,12 +360,187 @@ namespace GrapeCity.Documents.Text
         }
     }
 
-    /// <summary>The 'GPOS' table.</summary>
+    /// <summary>
+    /// The 'GPOS' table, with the pair adjustments (kerning) of the lookups of its 'kern'
+    /// feature: glyph pairs (format 1) and class pairs (format 2), also inside extension lookups.
+    /// </summary>
     internal class GposTable : LayoutTable
     {
+        readonly Dictionary<uint, short> _pairs = new Dictionary<uint, short>();
+        readonly List<ClassPairs> _classPairs = new List<ClassPairs>();
+
+        sealed class ClassPairs
+        {
+            internal HashSet<ushort> Coverage;
+            internal Dictionary<ushort, ushort> Class1;
+            internal Dictionary<ushort, ushort> Class2;
+            internal int Class2Count;
+            internal short[] Values;
+        }
+
         internal unsafe GposTable(byte* p) : base(TableTag.GPOS, p)
         {
+            int lookupList = BigEndian.ReadUShortBeAt(p, 8);
+            if (lookupList == 0)
+                return;
+            var done = new HashSet<int>();
+            for (int f = 0; f < FeatureTags.Length; f++)
+            {
+                if (FeatureTags[f] != 0x6B65726Eu) // 'kern'
+                    continue;
+                foreach (var li in FeatureLookups[f])
+                {
+                    if (li >= LookupTypes.Length || !done.Add(li))
+                        continue;
+                    byte* lookup = p + lookupList + BigEndian.ReadUShortBeAt(p + lookupList, 2 + li * 2);
+                    int type = BigEndian.ReadUShortBeAt(lookup, 0);
+                    int count = BigEndian.ReadUShortBeAt(lookup, 4);
+                    for (int k = 0; k < count; k++)
+                    {
+                        byte* sub = lookup + BigEndian.ReadUShortBeAt(lookup, 6 + k * 2);
+                        int subType = type;
+                        if (type == 9)
+                        {
+                            subType = BigEndian.ReadUShortBeAt(sub, 2);
+                            sub += BigEndian.ReadBe32At(sub, 4);
+                        }
+                        if (subType == 2)
+                            ReadPairPos(sub);
+                    }
+                }
+            }
         }
+
+        static int ValueSize(int format)
+        {
+            int n = 0;
+            for (int b = format; b != 0; b >>= 1)
+                n += b & 1;
+            return n * 2;
+        }
+
+        /// <summary>The XAdvance of a value record (0 when the format has none).</summary>
+        static unsafe short XAdvance(byte* v, int format)
+        {
+            if ((format & 0x0004) == 0)
+                return 0;
+            int offset = ((format & 1) != 0 ? 2 : 0) + ((format & 2) != 0 ? 2 : 0);
+            return BigEndian.ReadInt16BeAt(v, offset);
+        }
+
+        unsafe void ReadPairPos(byte* sub)
+        {
+            int format = BigEndian.ReadUShortBeAt(sub, 0);
+            var coverage = ReadCoverage(sub + BigEndian.ReadUShortBeAt(sub, 2));
+            int vf1 = BigEndian.ReadUShortBeAt(sub, 4);
+            int vf2 = BigEndian.ReadUShortBeAt(sub, 6);
+            int size1 = ValueSize(vf1), size2 = ValueSize(vf2);
+            if (format == 1)
+            {
+                int setCount = BigEndian.ReadUShortBeAt(sub, 8);
+                for (int i = 0; i < setCount && i < coverage.Count; i++)
+                {
+                    byte* set = sub + BigEndian.ReadUShortBeAt(sub, 10 + i * 2);
+                    int pairs = BigEndian.ReadUShortBeAt(set, 0);
+                    int rec = 2 + size1 + size2;
+                    for (int k = 0; k < pairs; k++)
+                    {
+                        byte* r = set + 2 + k * rec;
+                        ushort second = BigEndian.ReadUShortBeAt(r, 0);
+                        short adv = XAdvance(r + 2, vf1);
+                        uint key = (uint)coverage[i] << 16 | second;
+                        if (adv != 0 && !_pairs.ContainsKey(key))
+                            _pairs[key] = adv;
+                    }
+                }
+            }
+            else if (format == 2)
+            {
+                var cp = new ClassPairs
+                {
+                    Coverage = new HashSet<ushort>(coverage),
+                    Class1 = ReadClassDef(sub + BigEndian.ReadUShortBeAt(sub, 8)),
+                    Class2 = ReadClassDef(sub + BigEndian.ReadUShortBeAt(sub, 10)),
+                };
+                int c1 = BigEndian.ReadUShortBeAt(sub, 12);
+                cp.Class2Count = BigEndian.ReadUShortBeAt(sub, 14);
+                cp.Values = new short[c1 * cp.Class2Count];
+                int rec = size1 + size2;
+                for (int i = 0; i < c1; i++)
+                    for (int j = 0; j < cp.Class2Count; j++)
+                        cp.Values[i * cp.Class2Count + j] = XAdvance(sub + 16 + (i * cp.Class2Count + j) * rec, vf1);
+                _classPairs.Add(cp);
+            }
+        }
+
+        static unsafe List<ushort> ReadCoverage(byte* c)
+        {
+            var r = new List<ushort>();
+            int format = BigEndian.ReadUShortBeAt(c, 0);
+            int n = BigEndian.ReadUShortBeAt(c, 2);
+            if (format == 1)
+            {
+                for (int i = 0; i < n; i++)
+                    r.Add(BigEndian.ReadUShortBeAt(c, 4 + i * 2));
+            }
+            else if (format == 2)
+            {
+                for (int i = 0; i < n; i++)
+                {
+                    int s = BigEndian.ReadUShortBeAt(c, 4 + i * 6);
+                    int e = BigEndian.ReadUShortBeAt(c, 6 + i * 6);
+                    for (int g = s; g <= e; g++)
+                        r.Add((ushort)g);
+                }
+            }
+            return r;
+        }
+
+        static unsafe Dictionary<ushort, ushort> ReadClassDef(byte* c)
+        {
+            var r = new Dictionary<ushort, ushort>();
+            int format = BigEndian.ReadUShortBeAt(c, 0);
+            if (format == 1)
+            {
+                int start = BigEndian.ReadUShortBeAt(c, 2);
+                int n = BigEndian.ReadUShortBeAt(c, 4);
+                for (int i = 0; i < n; i++)
+                    r[(ushort)(start + i)] = BigEndian.ReadUShortBeAt(c, 6 + i * 2);
+            }
+            else if (format == 2)
+            {
+                int n = BigEndian.ReadUShortBeAt(c, 2);
+                for (int i = 0; i < n; i++)
+                {
+                    int s = BigEndian.ReadUShortBeAt(c, 4 + i * 6);
+                    int e = BigEndian.ReadUShortBeAt(c, 6 + i * 6);
+                    ushort cls = BigEndian.ReadUShortBeAt(c, 8 + i * 6);
+                    for (int g = s; g <= e; g++)
+                        r[(ushort)g] = cls;
+                }
+            }
+            return r;
+        }
+
+        /// <summary>The kerning (XAdvance of the first glyph) of the pair, in font units; the first lookup that has the pair wins.</summary>
+        internal short GetKerning(ushort left, ushort right)
+        {
+            if (_pairs.TryGetValue((uint)left << 16 | right, out var v))
+                return v;
+            foreach (var cp in _classPairs)
+            {
+                if (!cp.Coverage.Contains(left))
+                    continue;
+                cp.Class1.TryGetValue(left, out var c1);
+                cp.Class2.TryGetValue(right, out var c2);
+                int idx = c1 * cp.Class2Count + c2;
+                if (idx < cp.Values.Length && cp.Values[idx] != 0)
+                    return cp.Values[idx];
+            }
+            return 0;
+        }
+
+        internal bool HasKerning => _pairs.Count > 0 || _classPairs.Count > 0;
     }
 
     /// <summary>

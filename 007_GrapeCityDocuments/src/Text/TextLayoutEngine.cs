@@ -12,6 +12,7 @@ namespace GrapeCity.Documents.Text
             internal Font Font;
             internal FontTables Tables;
             internal KernTable Kern;
+            internal GposTable Gpos;
             internal float EmSize;
             internal float UnitsToSize;
             internal float Ascent;
@@ -206,9 +207,10 @@ namespace GrapeCity.Documents.Text
             {
                 var a = items[i - 1];
                 var b = items[i];
-                if (a.Format != b.Format || a.Format.Kern == null || a.Object != null || b.Object != null)
+                if (a.Format != b.Format || (a.Format.Kern == null && a.Format.Gpos == null) || a.Object != null || b.Object != null)
                     continue;
-                short k = a.Format.Kern.GetKerning(a.Glyph, b.Glyph);
+                // GPOS pair kerning comes first; the 'kern' table serves fonts without it.
+                short k = a.Format.Gpos != null ? a.Format.Gpos.GetKerning(a.Glyph, b.Glyph) : a.Format.Kern.GetKerning(a.Glyph, b.Glyph);
                 if (k != 0)
                 {
                     a.AdvanceUnits += k;
@@ -224,7 +226,7 @@ namespace GrapeCity.Documents.Text
             var font = fallback ?? format.Font ?? ResolveFontByName(format);
             if (font == null)
                 throw new InvalidOperationException("The text format has no font, and no font was found for it.");
-            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern);
+            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern, TableTag.GPOS);
             float emSize = (format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * Resolution / 72f) * FontScaleFactor;
             if (format.Subscript || format.Superscript)
                 emSize *= 0.58f;
@@ -239,6 +241,7 @@ namespace GrapeCity.Documents.Text
                 Font = font,
                 Tables = tables,
                 Kern = kerning ? tables.KerningTable : null,
+                Gpos = kerning && tables.GlyphPositioning != null && tables.GlyphPositioning.HasKerning ? tables.GlyphPositioning : null,
                 EmSize = emSize,
                 UnitsToSize = k,
                 Ascent = font.HorizontalAscender * k,

@@ -53,6 +53,23 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void KernsPairsFromGposAndMovesTheLayoutsPen()
+        {
+            var font = Font.FromFile(DejaVuSans, true);
+            var t = font.CreateFontTables(TableTag.cmap, TableTag.GPOS, TableTag.hmtx);
+            short av = t.GlyphPositioning.GetKerning(t.MapChar('A'), t.MapChar('V'));
+            Assert.True(av < 0);
+
+            var kerned = new TextLayout(72);
+            kerned.Append("AV", new TextFormat { Font = font, FontSize = 20 });
+            kerned.PerformLayout();
+            var plain = new TextLayout(72);
+            plain.Append("AV", new TextFormat { Font = font, FontSize = 20, FontFeatures = new[] { new FontFeature(FeatureTag.kern, false) } });
+            plain.PerformLayout();
+            Assert.Equal(plain.ContentWidth + av * 20f / font.UnitsPerEm, kerned.ContentWidth, 3);
+        }
+
+        [Fact]
         public void RejectsDataThatIsNoFont()
         {
             Assert.Throws<InvalidDataException>(() => Font.FromArray(new byte[64], false));

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Tests.p007a
             tl.Append("Hello", new TextFormat { Font = DejaVu, FontSize = 12 });
             Assert.True(tl.PerformLayout());
             var line = Assert.Single(tl.Lines);
-            // DejaVu Sans has no 'kern' table, so the width is the sum of the advances.
+            // No pair of "Hello" is kerned in DejaVu Sans, so the width is the sum of the advances.
             Assert.Equal(Width("Hello", 12), tl.ContentWidth, 3);
             Assert.Equal(DejaVu.HorizontalAscender * 12f / DejaVu.UnitsPerEm, line.Baseline, 3);
             Assert.Equal(5, line.GlyphRuns[0].GlyphCount);
