@@ -94,7 +94,10 @@ namespace GrapeCity.Documents.Drawing
                         }
                         float em = run.FontUnitsToSize * upem;
                         var matrix = Matrix3x2.CreateScale(em) * Matrix3x2.CreateTranslation(x, baseline - run.BaselineOffset) * saved;
-                        DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
+                        if (format.FillBrush == null && format.StrokePen == null && !format.Hollow)
+                            DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
+                        else
+                            FillAndStrokeGlyphs(format, glyphs, advances, matrix, em);
                         Transform = saved;
                         DrawDecorations(run, format, x, baseline);
                     }
@@ -102,6 +105,38 @@ namespace GrapeCity.Documents.Drawing
             }
             finally
             {
+                Transform = saved;
+            }
+        }
+
+        /// <summary>
+        /// Draws glyphs filled with the format's brush (or fore colour, unless hollow) and stroked
+        /// with its pen (a hollow format without a pen is stroked in the fore colour).
+        /// </summary>
+        void FillAndStrokeGlyphs(TextFormat format, ushort[] glyphs, float[] advances, Matrix3x2 matrix, float em)
+        {
+            using (var path = CreateGlyphsPath(format.Font, glyphs, advances, glyphs.Length))
+            {
+                // Glyph paths have y growing downward from the baseline; the matrix flips them up.
+                var flip = Matrix3x2.Identity;
+                flip.M22 = -1f;
+                var saved = Transform;
+                Transform = flip * matrix;
+                if (!format.Hollow)
+                {
+                    if (format.FillBrush != null)
+                        FillPath(path, format.FillBrush);
+                    else
+                        FillPath(path, format.ForeColor);
+                }
+                var pen = format.StrokePen ?? (format.Hollow ? new Pen(format.ForeColor, 1f) : null);
+                if (pen != null)
+                {
+                    // The pen width is in layout units; the path is in ems.
+                    var scaled = pen.Clone();
+                    scaled.Width = em > 0f ? pen.Width / em : pen.Width;
+                    DrawPath(path, scaled);
+                }
                 Transform = saved;
             }
         }
