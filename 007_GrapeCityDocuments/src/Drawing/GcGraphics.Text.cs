@@ -75,29 +75,10 @@ namespace GrapeCity.Documents.Drawing
                         float x = origin.X + line.X + run.Offset;
                         if (format.BackColor.A != 0)
                             FillRectangle(new RectangleF(x, origin.Y + line.Position, run.Length, line.Height), format.BackColor);
-                        if (run.InlineObject != null || run.IsTab || run.GlyphCount == 0 || format.Font == null)
-                        {
-                            if (run.IsTab && run.TabStop != null && run.TabStop.Leader != TabStopLeader.None && format.Font != null)
-                                DrawTabLeader(run, format, x, baseline, saved);
-                            DrawDecorations(run, format, x, baseline);
-                            continue;
-                        }
-                        var glyphs = new ushort[run.GlyphCount];
-                        var advances = new float[run.GlyphCount];
-                        float upem = format.Font.UnitsPerEm;
-                        int i = 0;
-                        foreach (var g in run.Glyphs)
-                        {
-                            glyphs[i] = g.GlyphIndex;
-                            advances[i] = g.GlyphAdvance / upem * (format.HasCharWidthFactor ? format.CharWidthFactor : 1f);
-                            i++;
-                        }
-                        float em = run.FontUnitsToSize * upem;
-                        var matrix = Matrix3x2.CreateScale(em) * Matrix3x2.CreateTranslation(x, baseline - run.BaselineOffset) * saved;
-                        if (format.FillBrush == null && format.StrokePen == null && !format.Hollow)
-                            DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
-                        else
-                            FillAndStrokeGlyphs(format, glyphs, advances, matrix, em);
+                        if (run.IsTab && run.TabStop != null && run.TabStop.Leader != TabStopLeader.None && format.Font != null)
+                            DrawTabLeader(run, format, x, baseline, saved);
+                        else if (run.InlineObject == null && !run.IsTab && run.GlyphCount > 0 && format.Font != null)
+                            InternalDrawGlyphRun(textLayout, run, new PointF(x, baseline - run.BaselineOffset), saved);
                         Transform = saved;
                         DrawDecorations(run, format, x, baseline);
                     }
@@ -107,6 +88,36 @@ namespace GrapeCity.Documents.Drawing
             {
                 Transform = saved;
             }
+        }
+
+        /// <summary>
+        /// Draws the glyphs of a text run with the pen position at <paramref name="baselineStart"/>
+        /// (the start of the run on its baseline), under <paramref name="transform"/>. By default
+        /// the glyph outlines are filled; a surface that writes text as text (a PDF page) overrides
+        /// this: the run gives the font (<c>run.Format.Font</c>), the size
+        /// (<c>run.FontUnitsToSize * Font.UnitsPerEm</c>), the glyphs with their advances in font
+        /// units, and their code points (<c>textLayout.GetText(glyph.CodePointIndex, 1)</c>).
+        /// </summary>
+        protected virtual void InternalDrawGlyphRun(TextLayout textLayout, GlyphRun run, PointF baselineStart, Matrix3x2 transform)
+        {
+            var format = run.Format;
+            var glyphs = new ushort[run.GlyphCount];
+            var advances = new float[run.GlyphCount];
+            float upem = format.Font.UnitsPerEm;
+            int i = 0;
+            foreach (var g in run.Glyphs)
+            {
+                glyphs[i] = g.GlyphIndex;
+                advances[i] = g.GlyphAdvance / upem * (format.HasCharWidthFactor ? format.CharWidthFactor : 1f);
+                i++;
+            }
+            float em = run.FontUnitsToSize * upem;
+            var matrix = Matrix3x2.CreateScale(em) * Matrix3x2.CreateTranslation(baselineStart.X, baselineStart.Y) * transform;
+            if (format.FillBrush == null && format.StrokePen == null && !format.Hollow)
+                DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
+            else
+                FillAndStrokeGlyphs(format, glyphs, advances, matrix, em);
+            Transform = transform;
         }
 
         /// <summary>

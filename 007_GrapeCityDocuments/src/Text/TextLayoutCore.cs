@@ -379,6 +379,35 @@ namespace GrapeCity.Documents.Text
             AnchoredObjects.Clear();
         }
 
+        /// <summary>The text of <paramref name="codePointCount"/> code points from <paramref name="codePointIndex"/> (objects show as U+FFFC).</summary>
+        public string GetText(int codePointIndex, int codePointCount)
+        {
+            var sb = new System.Text.StringBuilder();
+            int end = codePointIndex + codePointCount;
+            foreach (var inline in _inlines)
+            {
+                int a = Math.Max(codePointIndex, inline.CodePointIndex);
+                int b = Math.Min(end, inline.CodePointIndex + inline.CodePointCount);
+                if (a >= b)
+                    continue;
+                if (inline is TextRun tr)
+                {
+                    int cp = 0;
+                    for (int i = 0; i < tr.Text.Length && cp < b - inline.CodePointIndex; i++, cp++)
+                    {
+                        bool pair = char.IsHighSurrogate(tr.Text[i]) && i + 1 < tr.Text.Length && char.IsLowSurrogate(tr.Text[i + 1]);
+                        if (cp >= a - inline.CodePointIndex)
+                            sb.Append(pair ? tr.Text.Substring(i, 2) : tr.Text[i].ToString());
+                        if (pair)
+                            i++;
+                    }
+                }
+                else
+                    sb.Append('\uFFFC', b - a);
+            }
+            return sb.ToString();
+        }
+
         static int CountCodePoints(string s)
         {
             int n = 0;

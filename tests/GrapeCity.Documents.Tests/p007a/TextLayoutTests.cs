@@ -25,6 +25,9 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(Width("Hello", 12), tl.ContentWidth, 3);
             Assert.Equal(DejaVu.HorizontalAscender * 12f / DejaVu.UnitsPerEm, line.Baseline, 3);
             Assert.Equal(5, line.GlyphRuns[0].GlyphCount);
+            tl.Append("\U0001F600!");
+            tl.AppendInlineObject(null, 5, 5);
+            Assert.Equal("lo\U0001F600!\uFFFC", tl.GetText(3, 5));
         }
 
         [Fact]
