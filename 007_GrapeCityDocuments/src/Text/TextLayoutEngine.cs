@@ -40,10 +40,13 @@ namespace GrapeCity.Documents.Text
         /// Lays the text out in lines: fonts are resolved (with fallback fonts for characters a
         /// font lacks), glyphs mapped and kerned, lines broken at the width (between words, or
         /// between characters for <see cref="WrapMode.CharWrap"/> and for words longer than the
-        /// line), aligned, and placed from the top margin. Returns false when no line fits.
+        /// line), aligned, and placed from the top margin. With <paramref name="hasObjectRects"/>
+        /// false, <see cref="ObjectRects"/> and anchored objects are not looked at (the lines use
+        /// the whole width). Returns false when no line fits.
         /// </summary>
-        public bool PerformLayout(bool recalculateGlyphs = true)
+        public bool PerformLayout(bool hasObjectRects = true)
         {
+            _useObjectRects = hasObjectRects;
             _lines.Clear();
             Formats.Clear();
             HasMissingGlyphs = false;
@@ -77,6 +80,7 @@ namespace GrapeCity.Documents.Text
         }
 
         CodePointFlags[] _cpFlags = new CodePointFlags[0];
+        bool _useObjectRects = true;
 
         /// <summary>The properties of each code point of the text, set by <see cref="PerformLayout"/>.</summary>
         public CodePointFlags[] CodePointFlags => _cpFlags;
@@ -308,10 +312,14 @@ namespace GrapeCity.Documents.Text
             float l = MarginLeft + (RightToLeft ? 0f : indent);
             float r = MaxWidth.HasValue ? MaxWidth.Value - MarginRight - (RightToLeft ? indent : 0f) : float.PositiveInfinity;
             var free = new List<(float l, float r)> { (l, r) };
-            var rects = new List<ObjectRect>(ObjectRects);
-            foreach (var ao in AnchoredObjects)
-                if (ao.WrapWithText && ao.ObjectRect != null)
-                    rects.Add(ao.GetWrapRect());
+            var rects = new List<ObjectRect>();
+            if (_useObjectRects)
+            {
+                rects.AddRange(ObjectRects);
+                foreach (var ao in AnchoredObjects)
+                    if (ao.WrapWithText && ao.ObjectRect != null)
+                        rects.Add(ao.GetWrapRect());
+            }
             foreach (var rc in rects)
             {
                 if (rc.Bottom <= y || rc.Top >= y + height)

@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Text
             if (options == null)
                 throw new ArgumentNullException(nameof(options));
             if (_lines.Count == 0)
-                PerformLayout(true);
+                PerformLayout(_useObjectRects);
             int n = CountFittingLines();
             if (n >= _lines.Count)
                 return SplitResult.FitAll;
