@@ -141,6 +141,15 @@ namespace GrapeCity.Documents.Text
 
         List<Item> BuildItems()
         {
+            // The inlines may have been changed through Inlines: their positions are set again.
+            int at = 0;
+            foreach (var inline in _inlines)
+            {
+                inline.CodePointIndex = at;
+                if (inline is TextRun run)
+                    inline.CodePointCount = CountCodePoints(run.Text);
+                at += inline.CodePointCount;
+            }
             var items = new List<Item>();
             var resolved = new Dictionary<(TextFormat, Font), ResolvedFormat>();
             int index = 0;
