@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Text
 
         void ComputeCodePointFlags(List<Item> items)
         {
-            var flags = new CodePointFlags[items.Count];
+            var flags = new CodePointFlags[items.Count == 0 ? 0 : items[items.Count - 1].CodePointIndex + 1];
             bool prevSpace = true, prevBreak = true;
             for (int i = 0; i < items.Count; i++)
             {
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Text
                     f |= GrapeCity.Documents.Text.CodePointFlags.Arabic;
                 if (cp >= 0x1F300 && cp <= 0x1FAFF || cp >= 0x2600 && cp <= 0x27BF)
                     f |= GrapeCity.Documents.Text.CodePointFlags.ExtendedPictographic;
-                flags[i] = f;
+                flags[it.CodePointIndex] = f;
                 prevSpace = it.IsSpace || IsLineBreak(cp) || char.IsPunctuation(Str(cp), 0);
                 prevBreak = it.BreakAfter;
             }
@@ -174,7 +174,11 @@ namespace GrapeCity.Documents.Text
                     if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]))
                         cp = char.ConvertToUtf32(text[i], text[++i]);
                     if (cp == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
+                    {
+                        // The CR of a CRLF takes its code point index but makes no item.
+                        index++;
                         continue;
+                    }
                     if (cp == '\r')
                         cp = '\n';
                     var rf = Resolve(resolved, format, null);

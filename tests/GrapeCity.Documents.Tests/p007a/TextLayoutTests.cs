@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Tests.p007a
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };
             var tl = new TextLayout(72) { MaxWidth = Width("Hello Wor", 10), TextAlignment = TextAlignment.Trailing };
-            tl.Append("Hello World\nX", format);
+            tl.Append("Hello World\r\nX", format);
             tl.PerformLayout();
             Assert.Equal(3, tl.Lines.Count);
             Assert.Equal(6, tl.Lines[1].CodePointIndex);
@@ -44,6 +44,9 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(tl.MaxWidth.Value, tl.Lines[0].X + tl.Lines[0].Width, 2);
             Assert.Equal(tl.MaxWidth.Value, tl.Lines[2].X + tl.Lines[2].Width, 2);
             Assert.True(tl.Lines[0].LastLineInParagraph == false && tl.Lines[1].LastLineInParagraph);
+            // A CRLF is one line break; the line after it starts at the code point after the LF.
+            Assert.Equal(13, tl.Lines[2].CodePointIndex);
+            Assert.Equal("X", tl.GetText(tl.Lines[2].CodePointIndex, 1));
 
             // A word longer than the width is broken between characters.
             var narrow = new TextLayout(72) { MaxWidth = Width("Hel", 10) };
