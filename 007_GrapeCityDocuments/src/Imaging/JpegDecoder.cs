@@ -184,6 +184,8 @@ namespace GrapeCity.Documents.Imaging
 
         private void ReadFrame(int p)
         {
+            if (d[p] != 8)
+                throw new NotSupportedException("JPEG images of " + d[p] + "-bit samples are not read.");
             height = U16(p + 1);
             width = U16(p + 3);
             int n = d[p + 5];
