@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Imaging
     /// <summary>
     /// Writes TIFF images of one or more frames (pages): 8-bit RGB or RGBA frames from a GcBitmap,
     /// 8-bit gray frames from a GrayscaleBitmap and 1-bit frames from a BilevelBitmap, each stored
-    /// uncompressed, or with Deflate, LZW or PackBits. The file is written when the writer is
+    /// uncompressed, or with Deflate, LZW or PackBits (bilevel frames also CCITT). The file is written when the writer is
     /// disposed.
     /// </summary>
     public sealed class GcTiffWriter : IDisposable
@@ -191,8 +191,9 @@ namespace GrapeCity.Documents.Imaging
                 default:
                     throw new ArgumentException("The bitmap is no GcBitmap, GrayscaleBitmap or BilevelBitmap.", nameof(bitmap));
             }
-            if ((compression == TiffCompression.Ccitt1D || compression == TiffCompression.CcittG3Fax || compression == TiffCompression.CcittG4Fax))
-                throw new NotSupportedException("CCITT compressed frames are not written; use Deflate, LZW, PackBits or None.");
+            bool ccitt = compression == TiffCompression.Ccitt1D || compression == TiffCompression.CcittG3Fax || compression == TiffCompression.CcittG4Fax;
+            if (ccitt && !(bitmap is BilevelBitmap))
+                throw new ArgumentException("CCITT compression takes bilevel frames only.", nameof(frameSettings));
             if (!Enum.IsDefined(typeof(TiffCompression), compression))
                 throw new ArgumentException("Unknown TIFF compression " + (int)compression + ".", nameof(frameSettings));
 
@@ -214,6 +215,24 @@ namespace GrapeCity.Documents.Imaging
                 case TiffCompression.PackBits:
                     data = PackBits(raw, stride, h);
                     break;
+                case TiffCompression.Ccitt1D:
+                case TiffCompression.CcittG3Fax:
+                case TiffCompression.CcittG4Fax:
+                    {
+                        // Fax coding works on colours: black pixels are coded as black runs, and
+                        // the frame says white is zero.
+                        var bil = (BilevelBitmap)bitmap;
+                        var rows = new bool[h][];
+                        for (int y = 0; y < h; y++)
+                        {
+                            rows[y] = new bool[w];
+                            for (int x = 0; x < w; x++)
+                                rows[y][x] = !bil[x, y];
+                        }
+                        data = CcittEncoder.Encode(rows, w, compression);
+                        photometric = 0;
+                        break;
+                    }
                 default:
                     data = raw;
                     break;

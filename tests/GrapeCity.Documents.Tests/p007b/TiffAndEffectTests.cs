@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Tests.p007b
             {
                 w.AppendFrame(rgba, new TiffFrameSettings { Compression = TiffCompression.Lzw });
                 w.AppendFrame(bil, new TiffFrameSettings { Compression = TiffCompression.PackBits });
-                Assert.Throws<NotSupportedException>(() => w.AppendFrame(bil, new TiffFrameSettings { Compression = TiffCompression.CCITTG4 }));
+                Assert.Throws<ArgumentException>(() => w.AppendFrame(rgba, new TiffFrameSettings { Compression = TiffCompression.CCITTG4 }));
             }
             var d = ms.ToArray();
             Assert.Equal((byte)'I', d[0]);
@@ -64,6 +64,28 @@ namespace GrapeCity.Documents.Tests.p007b
                 else { rows.AddRange(Enumerable.Repeat(packed[i], 1 - n)); i++; }
             }
             Assert.Equal(new byte[] { 0, 0, 0, 0x10, 0, 0, 0, 0, 0 }, rows.ToArray());
+        }
+
+        [Fact]
+        public void CcittCodesRunsAndModes()
+        {
+            // One row of 8: white 2, black 3, white 3.
+            var row = new[] { new[] { false, false, true, true, true, false, false, false } };
+            static byte[] Bits(string b)
+            {
+                b = b.PadRight((b.Length + 7) / 8 * 8, '0');
+                return Enumerable.Range(0, b.Length / 8).Select(i => Convert.ToByte(b.Substring(i * 8, 8), 2)).ToArray();
+            }
+            // Modified Huffman: white 2 = 0111, black 3 = 10, white 3 = 1000.
+            Assert.Equal(Bits("0111" + "10" + "1000"), CcittEncoder.Encode(row, 8, TiffCompression.Ccitt1D));
+            // Group 3: an end-of-line code before the row.
+            Assert.Equal(Bits("000000000001" + "0111" + "10" + "1000"), CcittEncoder.Encode(row, 8, TiffCompression.CcittG3Fax));
+            // Group 4 against an all-white line: horizontal mode (001, white 2, black 3), then V0
+            // to the end of the line, then two end-of-line codes.
+            Assert.Equal(Bits("001" + "0111" + "10" + "1" + "000000000001" + "000000000001"), CcittEncoder.Encode(row, 8, TiffCompression.CcittG4Fax));
+            // A second identical row is all V0 codes; a 3000-pixel white row needs 2560 + 384 + 56.
+            Assert.Equal(Bits("001011110" + "1" + "1" + "1" + "1" + "000000000001000000000001"), CcittEncoder.Encode(new[] { row[0], row[0] }, 8, TiffCompression.CcittG4Fax));
+            Assert.Equal(Bits("000000011111" + "00110111" + "01011001"), CcittEncoder.Encode(new[] { new bool[3000] }, 3000, TiffCompression.Ccitt1D));
         }
 
         [Fact]
