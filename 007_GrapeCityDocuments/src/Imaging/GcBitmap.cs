@@ -225,6 +225,12 @@ namespace GrapeCity.Documents.Imaging
         /// <summary>The key given by ApplyLicenseKey, or null.</summary>
         internal string LicenseKey => _licenseKey;
 
+        /// <summary>
+        /// The cache of glyph outlines that graphics drawing on this bitmap share (null for none),
+        /// so text drawn page after page on one bitmap reuses the outlines.
+        /// </summary>
+        public GrapeCity.Documents.Drawing.IGlyphPathCache GlyphPathCache { get; set; }
+
         public void SetDpi(float dpi)
         {
             SetDpi(dpi, dpi);
