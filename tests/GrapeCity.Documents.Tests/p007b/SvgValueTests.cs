@@ -43,5 +43,17 @@ namespace GrapeCity.Documents.Tests.p007b
             Assert.Equal(2f, p.Y, 4);
             Assert.Throws<FormatException>(() => SvgTransform.ParseList("wobble(1)"));
         }
+
+        [Fact]
+        public void ColoursParse()
+        {
+            Assert.Equal(Color.FromArgb(255, 0x11, 0x22, 0x33).ToArgb(), SvgColor.Parse("#123").Rgb.ToArgb());
+            Assert.Equal(Color.FromArgb(0x80, 0xAA, 0xBB, 0xCC).ToArgb(), SvgColor.Parse("#aabbcc80").Rgb.ToArgb());
+            Assert.Equal(Color.FromArgb(128, 255, 0, 128).ToArgb(), SvgColor.Parse("rgba(100%, 0, 50%, 0.5)").Rgb.ToArgb());
+            Assert.Equal(Color.FromArgb(255, 0x64, 0x95, 0xED).ToArgb(), SvgColor.Parse("CornflowerBlue").Rgb.ToArgb());
+            Assert.True(SvgColor.Parse("currentColor").IsCurrentColor);
+            Assert.False(SvgColor.TryParse("WindowText", out _)); // a system colour, no CSS name
+            Assert.False(SvgColor.TryParse("#12345", out _));
+        }
     }
 }
