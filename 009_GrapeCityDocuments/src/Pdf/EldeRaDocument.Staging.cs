@@ -16,6 +16,9 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>No limit on the count of objects or pages (pl.cs).</summary>
         internal const int UnlimitedObjectLimit = 2147483647;
 
+        /// <summary>The most objects an object stream holds while saving; 0 writes no object streams (pl.cs).</summary>
+        internal int ObjectStreamLimit;
+
         /// <summary>The state of the document (pl.cs).</summary>
         internal DocumentMode Handle;
 

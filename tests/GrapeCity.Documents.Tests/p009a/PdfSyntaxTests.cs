@@ -185,5 +185,57 @@ namespace GrapeCity.Documents.Tests.p009a
             var nums = catalog.Get<IPdfDict>(PdfName.Std.PageLabels).Get<IPdfArray>(PdfName.Std.Nums);
             Assert.Equal(new[] { 0, 1, 3, 5 }, Enumerable.Range(0, 4).Select(i => ((IPdfNumber)nums.Array[i * 2]).AsInt()));
         }
+
+        /// <summary>
+        /// With object streams on, the writer puts the dictionaries into an object stream and
+        /// keeps streams apart; a cross-reference stream made from its table lets the parser
+        /// find every object again.
+        /// </summary>
+        [Fact]
+        public void ObjectStreamsWrittenAndRead()
+        {
+            var doc = new EldeRaDocument { ObjectStreamLimit = 100, CompressionLevel = CompressionLevel.Optimal };
+            var content = new StreamBuffer(new PdfDict()) { b = Encoding.ASCII.GetBytes("BT (Hello World) Tj ET") };
+            var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.Contents, content));
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
+            var ms = new MemoryStream();
+            var w = new PdfDocStreamWriter(doc, ms);
+            w.Write("%PDF-1.5\n");
+            w.Write(catalog);
+            w.WritePending();
+            w.DeleteContentReferenceToIndirectObjects();
+            Assert.Single(w.WriteDataList);
+            Assert.Equal(3, w.WriteDataList[0].ObjectCount);
+
+            var xref = w.CrossReferences;
+            var rows = new MemoryStream();
+            for (int id = 0; id <= xref.Count; id++)
+            {
+                var e = id < xref.Count ? xref.GetEntry(id) : null;
+                long offset = id == xref.Count ? ms.Position : e.Offset;
+                int type = id == 0 ? 0 : e != null && e.StreamIndex >= 0 ? 2 : 1;
+                long field2 = type == 2 ? w.WriteDataList[e.StreamIndex].ObjID : type == 1 ? offset : 0;
+                int field3 = type == 2 ? (int)e.Offset : type == 0 ? 255 : 0;
+                rows.WriteByte((byte)type);
+                GeneralHelpers.WriteBigEndian(rows, field2, 4);
+                rows.WriteByte((byte)field3);
+            }
+            long startxref = ms.Position;
+            w.BeginObj(new PdfObjID(xref.Count, 0), false);
+            w.BeginDict();
+            w.AddDictEntry(PdfName.Std.Type, PdfName.Std.XRef);
+            w.AddDictEntry(PdfName.Std.W, new[] { 1, 4, 1 });
+            w.AddDictEntry(PdfName.Std.Size, xref.Count + 1);
+            w.AddDictEntryObjRef(PdfName.Std.Root, catalog.ObjID);
+            w.EndStream(rows, null, null, true, EncryptionStreamType.CrossReferenceStream, true);
+            w.EndObj();
+            w.Write("startxref\n" + startxref + "\n%%EOF\n");
+            Assert.DoesNotContain("/Pages", Encoding.Latin1.GetString(ms.ToArray()));
+
+            var readCatalog = Load(ms, PdfCrossRefParser.XrefSource.Stream, out var readPages, out _);
+            var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
+            Assert.Equal("BT (Hello World) Tj ET", Encoding.ASCII.GetString(readPage.Get<PdfStreamObjectBase>(PdfName.Std.Contents).GetData()));
+        }
     }
 }

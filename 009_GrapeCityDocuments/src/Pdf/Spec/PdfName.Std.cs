@@ -213,6 +213,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName OCSP = GetOrCreate("OCSP");
             public static readonly PdfName OCSPs = GetOrCreate("OCSPs");
             public static readonly PdfName OE = GetOrCreate("OE");
+            public static readonly PdfName ObjStm = GetOrCreate("ObjStm");
             public static readonly PdfName Off = GetOrCreate("Off");
             public static readonly PdfName Open = GetOrCreate("Open");
             public static readonly PdfName OpenAction = GetOrCreate("OpenAction");

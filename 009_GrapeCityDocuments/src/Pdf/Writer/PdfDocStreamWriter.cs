@@ -127,6 +127,11 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// </summary>
         public void BeginObj(PdfObjID id, bool compressible)
         {
+            if (compressible && id.Gen == 0 && m_Capture == null && (Doc?.ObjectStreamLimit ?? 0) > 0 && !(this is LinearizedStreamWriter))
+            {
+                BeginCapture(id);
+                return;
+            }
             m_XRef.SetOffset(id.ID, GetPosition());
             m_XRef.NoteWritten(id.ID);
             m_Objects.Push(m_Current);
@@ -159,11 +164,103 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public void EndObj()
         {
+            if (m_Capture != null && m_Objects.Count == m_Capture.Depth)
+            {
+                EndCapture();
+                return;
+            }
             WriteLF();
             WriteKeyword("endobj");
             WriteLF();
             m_Current = m_Objects.Count > 0 ? m_Objects.Pop() : PdfObjID.Empty;
         }
+
+        #region object streams
+        /// <summary>The object being written into the open object stream.</summary>
+        private sealed class Capture
+        {
+            public PdfObjID ID;
+            public Stream Output;
+            public int Depth;
+        }
+
+        /// <summary>The objects gathered for the next object stream: their numbers and bodies.</summary>
+        private sealed class OpenObjectStream
+        {
+            public readonly List<int> Numbers = new List<int>();
+            public readonly List<long> Offsets = new List<long>();
+            public readonly MemoryStream Bodies = new MemoryStream();
+        }
+
+        private Capture m_Capture;
+        private OpenObjectStream m_Open;
+
+        /// <summary>
+        /// Writes the body of a compressible object into the open object stream rather than the
+        /// file: no header, no encryption of its own (the object stream is encrypted as a whole).
+        /// </summary>
+        private void BeginCapture(PdfObjID id)
+        {
+            if (m_Open == null)
+                m_Open = new OpenObjectStream();
+            m_Objects.Push(m_Current);
+            m_Current = PdfObjID.Empty;
+            m_Capture = new Capture { ID = id, Output = Stream, Depth = m_Objects.Count };
+            m_Open.Numbers.Add(id.ID);
+            m_Open.Offsets.Add(m_Open.Bodies.Length);
+            Stream = m_Open.Bodies;
+            m_XRef.SetStreamIndex(id.ID, WriteDataList.Count, m_Open.Numbers.Count - 1);
+            m_XRef.NoteWritten(id.ID);
+        }
+
+        private void EndCapture()
+        {
+            WriteLF();
+            Stream = m_Capture.Output;
+            m_Current = m_Objects.Count > 0 ? m_Objects.Pop() : PdfObjID.Empty;
+            m_Capture = null;
+            if (m_Open.Numbers.Count >= (Doc?.ObjectStreamLimit ?? 0))
+                FlushObjectStream();
+        }
+
+        /// <summary>
+        /// Writes the open object stream (/Type /ObjStm with N pairs of number and offset, then
+        /// the bodies) as a compressed stream object, and notes it in WriteDataList.
+        /// </summary>
+        private void FlushObjectStream()
+        {
+            var open = m_Open;
+            m_Open = null;
+            if (open == null || open.Numbers.Count == 0)
+                return;
+            var header = new StringBuilder();
+            for (int i = 0; i < open.Numbers.Count; i++)
+                header.Append(open.Numbers[i]).Append(' ').Append(open.Offsets[i]).Append(' ');
+            var headerBytes = Encoding.ASCII.GetBytes(header.ToString());
+            var data = new MemoryStream();
+            data.Write(headerBytes, 0, headerBytes.Length);
+            open.Bodies.Position = 0;
+            open.Bodies.CopyTo(data);
+            var id = new PdfObjID(m_XRef.ReserveObjectId(), 0);
+            WriteDataList.Add(new ObjectStreamData { ObjID = id.ID, ObjectCount = open.Numbers.Count });
+            BeginObj(id, false);
+            BeginDict();
+            AddDictEntry(PdfName.Std.Type, PdfName.Std.ObjStm);
+            AddDictEntry(PdfName.Std.N, open.Numbers.Count);
+            AddDictEntry(PdfName.Std.First, headerBytes.Length);
+            EndStream(data, PdfName.Std.FlateDecode, null, true, EncryptionStreamType.Default, true);
+            EndObj();
+        }
+
+        /// <summary>
+        /// Ends the use of object streams before the cross-reference data: the open object stream
+        /// is written and its buffers are let go.
+        /// </summary>
+        public void DeleteContentReferenceToIndirectObjects()
+        {
+            FlushObjectStream();
+        }
+        #endregion
 
         /// <summary>Writes a comment line when the document asks for comments.</summary>
         public void WriteComment(string text)
