@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Rendering
 			Color color = gcLayout.OwnerTable.BorderColor;
 			// Picks the cell shading first, then the table shading, then the owner table color.
 			// Nested paragraphs and tables inherit this color.
-			Color color2 = tableCell.Background.a();
+			Color color2 = tableCell.Background.ResolveColor();
 			if (color2.IsEmpty)
 			{
 				color2 = table.Shading.ResolveColor();
@@ -1191,7 +1191,7 @@ namespace GrapeCity.Documents.Rendering
 		}
 
         private static RectangleBounds CreateClipRegion(PageCursor textBoxValue) {
-			return BuildClipRegion(textBoxValue.CurrentPage.k(null), textBoxValue.CurrentColumn.Rect, textBoxValue.FragmentRect, textBoxValue.Fragment);
+			return BuildClipRegion(textBoxValue.CurrentPage.CollectFlowObjects(null), textBoxValue.CurrentColumn.Rect, textBoxValue.FragmentRect, textBoxValue.Fragment);
 		}
 
         /// <summary>
