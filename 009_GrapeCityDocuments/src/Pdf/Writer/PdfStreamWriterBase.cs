@@ -313,10 +313,10 @@ namespace GrapeCity.Documents.Pdf.Writer
         {
         }
 
-        /// <summary>Writes one entry of a dictionary; a null value is left out.</summary>
+        /// <summary>Writes one entry of a dictionary; a null or empty value (an empty wrapper) is left out.</summary>
         public virtual void AddDictEntry(PdfName key, IPdfObject value)
         {
-            if (value == null)
+            if (value == null || value.Empty)
                 return;
             BeginEntry(key);
             Write(value);

@@ -1,0 +1,21 @@
+using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.Actions;
+using GrapeCity.Documents.Pdf.Spec;
+
+namespace GrapeCity.Documents.Fonts
+{
+  /// <summary>The document-level scripts (the JavaScript name tree of the Names dictionary).</summary>
+  internal sealed class JavaScriptTree : NameTreeView<ActionJavaScript>
+  {
+    private JavaScriptTree(EldeRaDocument doc, IPdfDict dict)
+      : base(doc, dict, (d, obj) => obj is IPdfDict action ? ActionJavaScript.a(d, action) : null)
+    {
+    }
+
+    /// <summary>The tree stored under key in the Names dictionary, put there when missing.</summary>
+    internal static JavaScriptTree b(EldeRaDocument doc, IPdfDict names, PdfName key)
+    {
+      return GetOrCreate(doc, names, key, (d, dict) => new JavaScriptTree(d, dict));
+    }
+  }
+}
