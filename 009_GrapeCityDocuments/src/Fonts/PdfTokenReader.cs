@@ -217,13 +217,19 @@ namespace GrapeCity.Documents.Fonts
     #endregion
 
     #region objects
-    /// <summary>Reads a dictionary where the reader stands (after white space).</summary>
+    /// <summary>
+    /// Reads a dictionary whose "&lt;&lt;" the reader stands in (on its first or its second
+    /// '&lt;', as the scan of a damaged file leaves it).
+    /// </summary>
     public IPdfDict a()
     {
       k();
       if (ab != '<')
         throw new PdfException("A dictionary was expected.");
-      return hg() as IPdfDict ?? throw new PdfException("A dictionary was expected.");
+      ab = aa.ReadByte();
+      if (ab == '<')
+        ab = aa.ReadByte();
+      return ReadDictBody();
     }
 
     /// <summary>Reads the next direct object; null at the end of the data or at a closing delimiter.</summary>

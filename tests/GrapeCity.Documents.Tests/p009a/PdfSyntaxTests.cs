@@ -237,5 +237,34 @@ namespace GrapeCity.Documents.Tests.p009a
             var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
             Assert.Equal("BT (Hello World) Tj ET", Encoding.ASCII.GetString(readPage.Get<PdfStreamObjectBase>(PdfName.Std.Contents).GetData()));
         }
+
+        /// <summary>
+        /// When startxref points at nothing, and the offsets of the table are wrong, the parser
+        /// finds the objects by scanning the file and the trailer after them.
+        /// </summary>
+        [Fact]
+        public void DamagedCrossReferenceIsRebuilt()
+        {
+            var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.T, PdfString.FromString("kept")));
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
+            var ms = new MemoryStream();
+            var w = new PdfDocStreamWriter(null, ms);
+            w.Write("%PDF-1.4\n");
+            w.Write(catalog);
+            w.WritePending();
+            w.WriteXRefAndTrailer(catalog, null, null, null);
+            var text = Encoding.Latin1.GetString(ms.ToArray());
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"\d{10} 00000 n", "0000000003 00000 n");
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"startxref\n\d+", "startxref\n999999");
+
+            var doc = new EldeRaDocument();
+            doc.objectPool = new ObjectPool(doc);
+            doc.incrementalState = new PdfCrossRefParser(doc, new MemoryStream(Encoding.Latin1.GetBytes(text)));
+            doc.incrementalState.ReadDocumentStructure(new DecryptionOptions(), out var readCatalog, out _, out var readPages, out _, out _);
+            Assert.Equal(PdfName.Std.Catalog, readCatalog.Get<PdfName>(PdfName.Std.Type));
+            var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
+            Assert.Equal("kept", readPage.GetString(PdfName.Std.T, null));
+        }
     }
 }
