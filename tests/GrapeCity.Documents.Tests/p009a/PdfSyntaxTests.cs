@@ -266,5 +266,33 @@ namespace GrapeCity.Documents.Tests.p009a
             var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
             Assert.Equal("kept", readPage.GetString(PdfName.Std.T, null));
         }
+
+        /// <summary>
+        /// An incremental update appends a changed object with a cross-reference section whose
+        /// Prev leads to the first one: the newer section wins, the older one gives the rest.
+        /// </summary>
+        [Fact]
+        public void IncrementalUpdateWins()
+        {
+            var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.T, PdfString.FromString("old")));
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
+            var ms = new MemoryStream();
+            var w = new PdfDocStreamWriter(null, ms);
+            w.Write("%PDF-1.4\n");
+            w.Write(catalog);
+            w.WritePending();
+            long firstXref = ms.Position;
+            w.WriteXRefAndTrailer(catalog, null, null, null);
+
+            long changedAt = ms.Position;
+            w.Write($"{page.ObjID.ID} 0 obj\n<</Type/Page/Parent {pages.ObjID.ID} 0 R/T(new)>>\nendobj\n");
+            long secondXref = ms.Position;
+            w.Write($"xref\n{page.ObjID.ID} 1\n{changedAt:D10} 00000 n\r\ntrailer\n<</Size {w.CrossReferences.Count}/Root {catalog.ObjID.ID} 0 R/Prev {firstXref}>>\nstartxref\n{secondXref}\n%%EOF\n");
+
+            var readCatalog = Load(ms, PdfCrossRefParser.XrefSource.Table, out var readPages, out _);
+            var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
+            Assert.Equal("new", readPage.GetString(PdfName.Std.T, null));
+        }
     }
 }
