@@ -294,5 +294,31 @@ namespace GrapeCity.Documents.Tests.p009a
             var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
             Assert.Equal("new", readPage.GetString(PdfName.Std.T, null));
         }
+
+        /// <summary>
+        /// The beads of an article thread are read from their chain (which may loop back), and
+        /// linked again into a closed chain when written.
+        /// </summary>
+        [Fact]
+        public void ArticleThreadBeads()
+        {
+            var b1 = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Bead, PdfName.Std.R, new PdfArray(0f, 0f, 100f, 200f)));
+            var b2 = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Bead, PdfName.Std.R, new PdfArray(0f, 200f, 100f, 400f)));
+            b1.Dict.Set(PdfName.Std.N, b2);
+            b2.Dict.Set(PdfName.Std.N, b1);
+            var thread = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Thread, PdfName.Std.F, b1));
+            var catalog = new PdfDict(PdfName.Std.Threads, new PdfArray(thread));
+
+            var threads = ArticleThreads.b(null, catalog, PdfName.Std.Threads, null, false);
+            var read = Assert.Single(threads);
+            Assert.Equal(2, read.Beads.Count);
+            Assert.Equal(new System.Drawing.RectangleF(0, 200, 100, 200), read.Beads[1].Bounds);
+
+            var added = new GrapeCity.Documents.Pdf.Articles.ArticleBead { Bounds = new System.Drawing.RectangleF(0, 0, 50, 50) };
+            read.Beads.Add(added);
+            threads.PrepareToWrite();
+            Assert.Same(read.Beads[0], ((IPdfDict)added).Get<IPdfDict>(PdfName.Std.N));
+            Assert.Same(added, ((IPdfDict)read.Beads[0]).Get<IPdfDict>(PdfName.Std.V));
+        }
     }
 }

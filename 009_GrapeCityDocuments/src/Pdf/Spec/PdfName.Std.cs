@@ -36,6 +36,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Background = GetOrCreate("Background");
             public static readonly PdfName BaseEncoding = GetOrCreate("BaseEncoding");
             public static readonly PdfName BaseFont = GetOrCreate("BaseFont");
+            public static readonly PdfName Bead = GetOrCreate("Bead");
             public static readonly PdfName BitsPerComponent = GetOrCreate("BitsPerComponent");
             public static readonly PdfName BlackIs1 = GetOrCreate("BlackIs1");
             public static readonly PdfName Blue = GetOrCreate("Blue");
@@ -311,6 +312,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName TR = GetOrCreate("TR");
             public static readonly PdfName TU = GetOrCreate("TU");
             public static readonly PdfName Text = GetOrCreate("Text");
+            public static readonly PdfName Thread = GetOrCreate("Thread");
             public static readonly PdfName Threads = GetOrCreate("Threads");
             public static readonly PdfName Thumb = GetOrCreate("Thumb");
             public static readonly PdfName Title = GetOrCreate("Title");
