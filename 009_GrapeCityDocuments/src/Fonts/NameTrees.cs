@@ -19,3 +19,21 @@ namespace GrapeCity.Documents.Fonts
     }
   }
 }
+
+namespace GrapeCity.Documents.Fonts
+{
+  /// <summary>The files attached to the document (the EmbeddedFiles name tree of the Names dictionary).</summary>
+  internal sealed class EmbeddedFileTree : NameTreeView<GrapeCity.Documents.Pdf.FileSpecification>
+  {
+    private EmbeddedFileTree(GrapeCity.Documents.Pdf.EldeRaDocument doc, GrapeCity.Documents.Pdf.Spec.IPdfDict dict)
+      : base(doc, dict, GrapeCity.Documents.Pdf.FileSpecification.Create)
+    {
+    }
+
+    /// <summary>The tree stored under key in the Names dictionary, put there when missing.</summary>
+    internal static EmbeddedFileTree b(GrapeCity.Documents.Pdf.EldeRaDocument doc, GrapeCity.Documents.Pdf.Spec.IPdfDict names, GrapeCity.Documents.Pdf.Spec.PdfName key)
+    {
+      return GetOrCreate(doc, names, key, (d, dict) => new EmbeddedFileTree(d, dict));
+    }
+  }
+}

@@ -320,5 +320,36 @@ namespace GrapeCity.Documents.Tests.p009a
             Assert.Same(read.Beads[0], ((IPdfDict)added).Get<IPdfDict>(PdfName.Std.N));
             Assert.Same(added, ((IPdfDict)read.Beads[0]).Get<IPdfDict>(PdfName.Std.V));
         }
+
+        /// <summary>
+        /// A file attached through the EmbeddedFiles name tree is written (its data compressed)
+        /// and read back by name with the same bytes.
+        /// </summary>
+        [Fact]
+        public void AttachmentRoundTrip()
+        {
+            var names = new PdfDictObject();
+            var tree = EmbeddedFileTree.b(null, names, PdfName.Std.EmbeddedFiles);
+            var data = Encoding.UTF8.GetBytes("<fields><name>Jane</name></fields>");
+            tree.Entries["form.xml"] = new FileSpecification("form.xml", new EmbeddedFileStream(data) { MimeType = "text/xml" });
+            tree.PrepareTree();
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page))), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages, PdfName.Std.Names, names));
+            var ms = new MemoryStream();
+            var w = new PdfDocStreamWriter(null, ms);
+            w.Write("%PDF-1.7\n");
+            w.Write(catalog);
+            w.WritePending();
+            w.WriteXRefAndTrailer(catalog, null, null, null);
+
+            var readCatalog = Load(ms, PdfCrossRefParser.XrefSource.Table, out _, out _);
+            var readTree = EmbeddedFileTree.b(null, readCatalog.Get<IPdfDict>(PdfName.Std.Names), PdfName.Std.EmbeddedFiles);
+            var spec = readTree.Entries["form.xml"];
+            Assert.Equal("form.xml", spec.FileName);
+            Assert.Equal("text/xml", spec.EmbeddedFile.MimeType);
+            using var read = new MemoryStream();
+            spec.EmbeddedFile.GetStream().CopyTo(read);
+            Assert.Equal(data, read.ToArray());
+        }
     }
 }

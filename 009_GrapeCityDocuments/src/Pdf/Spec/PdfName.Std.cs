@@ -14,6 +14,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName AESV2 = GetOrCreate("AESV2");
             public static readonly PdfName AESV3 = GetOrCreate("AESV3");
             public static readonly PdfName AF = GetOrCreate("AF");
+            public static readonly PdfName AFRelationship = GetOrCreate("AFRelationship");
             public static readonly PdfName AHx = GetOrCreate("AHx");
             public static readonly PdfName AN = GetOrCreate("AN");
             public static readonly PdfName AP = GetOrCreate("AP");
@@ -87,6 +88,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName DV = GetOrCreate("DV");
             public static readonly PdfName Day = GetOrCreate("Day");
             public static readonly PdfName DecodeParms = GetOrCreate("DecodeParms");
+            public static readonly PdfName Desc = GetOrCreate("Desc");
             public static readonly PdfName DescendantFonts = GetOrCreate("DescendantFonts");
             public static readonly PdfName Dest = GetOrCreate("Dest");
             public static readonly PdfName DestOutputProfile = GetOrCreate("DestOutputProfile");
@@ -106,6 +108,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName DocOpen = GetOrCreate("DocOpen");
             public static readonly PdfName Domain = GetOrCreate("Domain");
             public static readonly PdfName E = GetOrCreate("E");
+            public static readonly PdfName EF = GetOrCreate("EF");
             public static readonly PdfName EarlyChange = GetOrCreate("EarlyChange");
             public static readonly PdfName Embedded = GetOrCreate("Embedded");
             public static readonly PdfName EmbeddedFile = GetOrCreate("EmbeddedFile");
@@ -122,6 +125,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Ff = GetOrCreate("Ff");
             public static readonly PdfName FieldMDP = GetOrCreate("FieldMDP");
             public static readonly PdfName Fields = GetOrCreate("Fields");
+            public static readonly PdfName Filespec = GetOrCreate("Filespec");
             public static readonly PdfName Filter = GetOrCreate("Filter");
             public static readonly PdfName First = GetOrCreate("First");
             public static readonly PdfName Fit = GetOrCreate("Fit");
@@ -239,6 +243,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName PageLayout = GetOrCreate("PageLayout");
             public static readonly PdfName PageMode = GetOrCreate("PageMode");
             public static readonly PdfName Pages = GetOrCreate("Pages");
+            public static readonly PdfName Params = GetOrCreate("Params");
             public static readonly PdfName Parent = GetOrCreate("Parent");
             public static readonly PdfName ParentTree = GetOrCreate("ParentTree");
             public static readonly PdfName Pattern = GetOrCreate("Pattern");
@@ -332,6 +337,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName U = GetOrCreate("U");
             public static readonly PdfName U3D = GetOrCreate("U3D");
             public static readonly PdfName UE = GetOrCreate("UE");
+            public static readonly PdfName UF = GetOrCreate("UF");
             public static readonly PdfName UserProperties = GetOrCreate("UserProperties");
             public static readonly PdfName V = GetOrCreate("V");
             public static readonly PdfName V2 = GetOrCreate("V2");
