@@ -514,6 +514,37 @@ namespace GrapeCity.Documents.Fonts
       return s;
     }
 
+    /// <summary>
+    /// Reads the data of an inline image, the reader standing after the ID operator: one white
+    /// space byte, then the bytes up to "EI" that stands between white space (or at the end);
+    /// the reader then stands after EI.
+    /// </summary>
+    public byte[] ReadInlineImageData()
+    {
+      if (ab >= 0 && d((byte) ab))
+        ab = aa.ReadByte();
+      var data = new List<byte>();
+      while (ab >= 0)
+      {
+        if (ab == 'E' && data.Count > 0 && d(data[data.Count - 1]))
+        {
+          long mark = aa.Position;
+          int next = aa.ReadByte();
+          int after = next == 'I' ? aa.ReadByte() : -2;
+          if (next == 'I' && (after < 0 || c(after)))
+          {
+            data.RemoveAt(data.Count - 1);
+            ab = after;
+            return data.ToArray();
+          }
+          aa.Position = mark;
+        }
+        data.Add((byte) ab);
+        ab = aa.ReadByte();
+      }
+      return data.ToArray();
+    }
+
     /// <summary>The string of the bytes of the last token; a document reader decrypts it.</summary>
     protected virtual PdfString CreateDecryptedString() => new PdfString(ad.ToArray());
     #endregion

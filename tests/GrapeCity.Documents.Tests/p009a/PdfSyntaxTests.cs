@@ -351,5 +351,28 @@ namespace GrapeCity.Documents.Tests.p009a
             spec.EmbeddedFile.GetStream().CopyTo(read);
             Assert.Equal(data, read.ToArray());
         }
+
+        /// <summary>
+        /// Content syntax: operands, operators as keywords, and the raw data of an inline image
+        /// up to the EI that stands between white space (an "EI" inside the data is kept).
+        /// </summary>
+        [Fact]
+        public void ContentTokensAndInlineImage()
+        {
+            var bytes = Encoding.Latin1.GetBytes("q 1 0 0 1 72 720 cm BI /W 2 /H 1 /BPC 8 /CS /G ID \u0001EI\u0002 EI Q");
+            var reader = new PdfTokenReader(new MemoryStream(bytes));
+            reader.v(0);
+            var tokens = new List<IPdfObject>();
+            IPdfObject token;
+            while ((token = reader.hg()) != null)
+            {
+                tokens.Add(token);
+                if (token is PdfKeyword { Keyword: "ID" })
+                    Assert.Equal(new byte[] { 1, (byte)'E', (byte)'I', 2 }, reader.ReadInlineImageData());
+            }
+            var keywords = tokens.OfType<PdfKeyword>().Select(k => k.Keyword).ToArray();
+            Assert.Equal(new[] { "q", "cm", "BI", "ID", "Q" }, keywords);
+            Assert.Equal(72, ((PdfNumber)tokens[5]).AsInt());
+        }
     }
 }
