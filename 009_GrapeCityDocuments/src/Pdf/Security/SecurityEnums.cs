@@ -39,3 +39,28 @@ namespace GrapeCity.Documents.Pdf.Security
         General,
     }
 }
+
+namespace GrapeCity.Documents.Pdf.Security
+{
+    /// <summary>Which certificates of a signature get their verification data in the document security store.</summary>
+    public enum CertificatesSet
+    {
+        /// <summary>The signing certificate only.</summary>
+        DocumentCertificate,
+        /// <summary>Every certificate of the chain of the signing certificate.</summary>
+        WholeSigningChain,
+    }
+
+    /// <summary>The revocation data added for a certificate to the document security store.</summary>
+    public enum VerificationInfoType
+    {
+        /// <summary>OCSP responses.</summary>
+        OCSP,
+        /// <summary>Certificate revocation lists.</summary>
+        CRL,
+        /// <summary>Both OCSP responses and revocation lists.</summary>
+        OCSP_AND_CRL,
+        /// <summary>OCSP responses, and revocation lists where no OCSP response can be had.</summary>
+        OCSP_OPTIONAL_CRL,
+    }
+}
