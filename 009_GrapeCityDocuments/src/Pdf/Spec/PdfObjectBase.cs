@@ -57,12 +57,20 @@ namespace GrapeCity.Documents.Pdf.Spec
             w.EndObj();
         }
 
+        /// <summary>The object in PDF syntax (an indirect object as its reference; one not yet numbered by its type).</summary>
         public override string ToString()
         {
             using (var ms = new System.IO.MemoryStream())
             {
                 var w = new PdfStreamWriterBase(null, ms);
-                w.WriteValue(this);
+                try
+                {
+                    w.WriteValue(this);
+                }
+                catch (System.InvalidOperationException)
+                {
+                    return GetType().Name;
+                }
                 w.Flush();
                 return System.Text.Encoding.Latin1.GetString(ms.ToArray());
             }
