@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Fonts
 
     /// <summary>
     /// Reads the object of an entry: a dictionary becomes a PdfDictObject, a stream a
-    /// StreamBuffer over the file's data, a name a PdfNameObject; any other value stands as it is.
+    /// StreamBuffer over the file's data, a name a PdfNameObject, any other value a PdfIndirectValue.
     /// </summary>
     internal IPdfObject Load(IndirectObjectRef slot)
     {
@@ -232,7 +232,9 @@ namespace GrapeCity.Documents.Fonts
         return new PdfDictObject(dict);
       if (io.Value is PdfName name)
         return new PdfNameObject(name);
-      return io.Value;
+      if (io.Value == null || io.Value is PdfNull || io.Value is PdfKeyword)
+        return io.Value;
+      return new PdfIndirectValue(io.Value);
     }
   }
 }

@@ -10,12 +10,19 @@ namespace GrapeCity.Documents.Pdf.Spec
     /// </summary>
     public static class IPdfObjectExt
     {
-        /// <summary>Follows references until a value is reached (null for a dangling reference).</summary>
+        /// <summary>Follows references (and indirect values) until a value is reached (null for a dangling reference).</summary>
         public static IPdfObject Resolve(this IPdfObject obj)
         {
-            for (int depth = 0; obj is IPdfRef r && depth < 32; depth++)
-                obj = r.Ref;
-            return obj is IPdfRef ? null : obj;
+            for (int depth = 0; depth < 32; depth++)
+            {
+                if (obj is IPdfRef r)
+                    obj = r.Ref;
+                else if (obj is PdfIndirectObjectBase held)
+                    obj = held.Value;
+                else
+                    break;
+            }
+            return obj is IPdfRef || obj is PdfIndirectObjectBase ? null : obj;
         }
 
         /// <summary>The object followed through references as T; null (logged unless silent) when it is of another type.</summary>

@@ -161,3 +161,52 @@ namespace GrapeCity.Documents.Pdf.Spec
         public override string ToString() => Name?.ToString();
     }
 }
+
+namespace GrapeCity.Documents.Pdf.Spec
+{
+    /// <summary>
+    /// An indirect object that holds a value other than a dictionary (a string, a number, an
+    /// array...): written once as "N G obj value endobj"; typed access reads through it to the value.
+    /// </summary>
+    public abstract class PdfIndirectObjectBase : PdfObjectBase
+    {
+        public override bool Indirect => true;
+
+        /// <summary>The value held.</summary>
+        public abstract IPdfObject Value { get; set; }
+
+        public override bool IsContentChanged(EldeRaDocument doc) => Value != null && Value.IsContentChanged(doc);
+
+        public override void ResetContentChanged(EldeRaDocument doc) => Value?.ResetContentChanged(doc);
+
+        public override void Write(Writer.PdfStreamWriterBase w) => w.WriteReference(this);
+
+        public override void WriteIndirectObject(Writer.PdfDocStreamWriter w)
+        {
+            w.BeginObj(ObjID, true);
+            w.Write(Value);
+            w.EndObj();
+        }
+    }
+
+    /// <summary>A value read from a file where it stood as an indirect object, or made to stand so.</summary>
+    public sealed class PdfIndirectValue : PdfIndirectObjectBase
+    {
+        public PdfIndirectValue(IPdfObject value)
+        {
+            Value = value;
+        }
+
+        public override IPdfObject Value { get; set; }
+
+        public override IPdfObject CloneForMerge(MergeDocumentsData data)
+        {
+            if (data.TryGetMapped(this, out var mapped))
+                return mapped;
+            var copy = new PdfIndirectValue(null);
+            data.RegisterMapping(this, copy);
+            copy.Value = Value?.CloneForMerge(data);
+            return copy;
+        }
+    }
+}
