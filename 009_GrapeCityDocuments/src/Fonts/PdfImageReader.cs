@@ -233,7 +233,7 @@ internal class PdfImageReader : ImageDecoder
             }
         }
 
-        uint* target = bitmap.u;
+        uint* target = bitmap.Pixels;
         // Rows are padded to whole bytes. For example, width 5 at 2 bits gives (10 + 7) / 8 = 2
         // bytes. The checked context throws on overflow for huge widths instead of wrapping.
         int rowLength = checked((width * bits) + 7) / 8;
@@ -593,7 +593,7 @@ internal class PdfImageReader : ImageDecoder
         float scale1 = ranges[1].Max;
         float min2 = ranges[2].Min;
         float scale2 = ranges[2].Max;
-        uint* target = bitmap.u;
+        uint* target = bitmap.Pixels;
         // The row holds three components per pixel, padded to whole bytes. For example, width 3 at
         // 2 bits gives (18 + 7) / 8 = 3 bytes.
         int rowLength = checked((width * bits * 3) + 7) / 8;
@@ -812,7 +812,7 @@ internal class PdfImageReader : ImageDecoder
         byte[] row = new byte[rowLength];
         fixed (byte* rowStart = row)
         {
-            uint* target = bitmap.u;
+            uint* target = bitmap.Pixels;
             if (colorKey == null)
             {
                 for (int y = 0; y < height; y++)
