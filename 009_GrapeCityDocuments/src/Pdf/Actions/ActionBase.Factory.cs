@@ -1,0 +1,30 @@
+#nullable enable
+
+using GrapeCity.Documents.Pdf.Spec;
+
+namespace GrapeCity.Documents.Pdf.Actions
+{
+	public abstract partial class ActionBase
+	{
+		/// <summary>
+		/// Makes the action object of an action dictionary read from a file, by its type; an
+		/// action of a type without a class of its own is kept as an <see cref="ActionUnknown"/>.
+		/// </summary>
+		internal static ActionBase? FromPdfDict(EldeRaDocument? doc, IPdfDict? dict)
+		{
+			if (dict == null)
+				return null;
+			switch (dict.GetName(PdfName.Std.S)?.AsString())
+			{
+				case "URI":
+					return new ActionURI(dict);
+				case "JavaScript":
+					return new ActionJavaScript(dict);
+				case "Sound":
+					return new ActionSound(dict);
+				default:
+					return new ActionUnknown(dict);
+			}
+		}
+	}
+}

@@ -1,0 +1,654 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Numerics;
+using GrapeCity.Documents.Fonts;
+using GrapeCity.Documents.Pdf.Graphics;
+using GrapeCity.Documents.Pdf.Graphics.Images;
+using GrapeCity.Documents.Pdf.Layers;
+using GrapeCity.Documents.Pdf.Spec;
+using PdfFont = GrapeCity.Documents.Pdf.Text.Font;
+
+namespace GrapeCity.Documents.Pdf
+{
+    /// <summary>
+    /// How errors in content are handled and what is processed.
+    /// </summary>
+    [Flags]
+    internal enum RenderOptions
+    {
+        /// <summary>Errors are skipped.</summary>
+        Ignore = 0,
+        /// <summary>Errors throw.</summary>
+        Throw = 1,
+        /// <summary>Errors throw with the operator and its position.</summary>
+        Detailed = 2 | Throw,
+        /// <summary>The same as <see cref="Throw"/>.</summary>
+        ThrowExceptions = Throw,
+        /// <summary>Operators are checked strictly (their operand counts and types).</summary>
+        Strict = 4,
+        /// <summary>Paint operators are carried out (not only state and text).</summary>
+        Render = 8,
+        /// <summary>Only text operators are carried out.</summary>
+        TextOnly = 16,
+        /// <summary>Ignore, as content scanners use it.</summary>
+        b = Ignore,
+        /// <summary>Ignore with the text operators only, as font scanners use it.</summary>
+        c = TextOnly,
+    }
+
+    /// <summary>
+    /// The fill rule of a path.
+    /// </summary>
+    internal enum PaintMode
+    {
+        /// <summary>Inside where the outline winds around a point a non-zero number of times (f, W).</summary>
+        NonZero,
+        /// <summary>Inside where a ray crosses the outline an odd number of times (f*, W*).</summary>
+        EvenOdd,
+    }
+
+    /// <summary>
+    /// Runs the operators of a content stream with their graphics state (PDF 1.7, 8 and 9): the
+    /// current transformation matrix, the text state, colors, the path being built and the marked
+    /// content; what is painted goes to the virtual methods that the subclasses (renderers, text
+    /// and layout analysers, resource scanners) override.
+    /// </summary>
+    internal abstract partial class ContentProcessor
+    {
+        /// <summary>Maps the unit square of an image to its placement: y goes down in image space.</summary>
+        internal static readonly Matrix3x2 ImageMatrix = new Matrix3x2(1, 0, 0, -1, 0, 1);
+
+        /// <summary>The same matrix as <see cref="ImageMatrix"/>.</summary>
+        internal static Matrix3x2 ImageSpaceMatrix => ImageMatrix;
+
+        /// <summary>The same matrix as <see cref="ImageMatrix"/>.</summary>
+        internal static Matrix3x2 r => ImageMatrix;
+
+        private readonly List<IPdfObject> m_Operands = new List<IPdfObject>();
+        private int m_MarkedDepth;
+        private readonly Stack<bool> m_MarkedVisible = new Stack<bool>();
+
+        protected ContentProcessor(ContentSource source, Matrix3x2 matrix, PageResources resources, RenderOptions options, ViewState viewState)
+        {
+            Content = source;
+            InitialMatrix = matrix;
+            BaseMatrix = matrix;
+            FormMatrix = matrix;
+            Resources = resources;
+            Options = options;
+            ViewState = viewState;
+            State = new GraphicsContext { Ctm = matrix, bgn = matrix };
+        }
+
+        protected ContentProcessor(ContentSource source, Matrix3x2 matrix, PageResources resources, RenderOptions options, PdfStreamInfo streamInfo)
+            : this(source, matrix, resources, options, (ViewState)null)
+        {
+            StreamInfo = streamInfo;
+        }
+
+        #region state
+
+        /// <summary>Gets or sets the content being read.</summary>
+        internal ContentSource Content { get; set; }
+
+        /// <summary>Gets the document of the content.</summary>
+        internal EldeRaDocument Document => Content?.Document;
+
+        /// <summary>Gets or sets the resources the names of the content refer to.</summary>
+        internal PageResources Resources { get; set; }
+
+        internal RenderOptions Options { get; }
+
+        internal ViewState ViewState { get; }
+
+        internal PdfStreamInfo StreamInfo { get; }
+
+        /// <summary>The matrix the content started with (from its space to the device).</summary>
+        internal Matrix3x2 InitialMatrix { get; }
+
+        /// <summary>The matrix of the page, under any form being drawn.</summary>
+        internal Matrix3x2 BaseMatrix { get; set; }
+
+        /// <summary>The matrix of the form XObject being drawn (its CTM at the Do operator).</summary>
+        internal Matrix3x2 FormMatrix { get; set; }
+
+        /// <summary>Gets or sets the current graphics state.</summary>
+        internal GraphicsContext State { get; set; }
+
+        /// <summary>The current graphics state (the same as <see cref="State"/>).</summary>
+        internal GraphicsContext CurrentState => State;
+
+        /// <summary>The current text state, which is part of the graphics state.</summary>
+        internal GraphicsContext TextState => State;
+
+        /// <summary>The current graphics state (the name the font code uses).</summary>
+        internal GraphicsContext d => State;
+
+        /// <summary>The current graphics state (the name the image scanners use).</summary>
+        internal GraphicsContext u => State;
+
+        /// <summary>The saved graphics states (q).</summary>
+        internal readonly Stack<GraphicsContext> StateStack = new Stack<GraphicsContext>();
+
+        /// <summary>The path being built.</summary>
+        internal PathBuilder CurrentPath { get; set; } = new PathBuilder();
+
+        /// <summary>Saves the graphics state (q).</summary>
+        internal void PushState()
+        {
+            StateStack.Push(State);
+            State = State.hr();
+            State.ClipCount = 0;
+        }
+
+        /// <summary>Restores the graphics state saved last (Q), undoing the clips set since.</summary>
+        internal void PopState()
+        {
+            if (StateStack.Count == 0)
+                return;
+            for (int i = 0; i < State.ClipCount; i++)
+                PopClip();
+            State = StateStack.Pop();
+        }
+
+        /// <summary>Returns false while the content is in marked content of a hidden layer.</summary>
+        internal bool IsContentVisible() => m_MarkedVisible.Count == 0 || m_MarkedVisible.Peek();
+
+        /// <summary>Returns true when paint operators are to be carried out here.</summary>
+        internal bool CanPaint() => IsContentVisible();
+
+        /// <summary>Gets the text matrix (Tm).</summary>
+        internal Matrix3x2 GetTextMatrix() => State.bu;
+
+        /// <summary>Gets the text rendering matrix: text space to the device.</summary>
+        internal Matrix3x2 GetTextRenderingMatrix() => State.c();
+
+        /// <summary>The text rendering matrix (<see cref="GetTextRenderingMatrix"/>).</summary>
+        internal Matrix3x2 c() => State.c();
+
+        #endregion
+
+        #region text advance
+
+        /// <summary>The horizontal displacement of shown glyphs (see <see cref="GraphicsContext.a"/>).</summary>
+        internal float f(float advances, int count, int spaces) => State.a(advances, count, spaces);
+
+        /// <summary>The vertical displacement of shown glyphs (see <see cref="GraphicsContext.b"/>).</summary>
+        internal float h(float advances, int count, int spaces) => State.b(advances, count, spaces);
+
+        /// <summary>Moves the text matrix right by dx text space units.</summary>
+        internal void gy(float dx) => State.bu = Matrix3x2.CreateTranslation(dx, 0) * State.bu;
+
+        /// <summary>Moves the text matrix up by dy text space units (vertical writing goes down).</summary>
+        internal void gz(float dy) => State.bu = Matrix3x2.CreateTranslation(0, dy) * State.bu;
+
+        #endregion
+
+        #region running the content
+
+        /// <summary>Reads and runs all the operators of the content.</summary>
+        internal void Process() => RenderContent();
+
+        /// <summary>The same as <see cref="Process"/>.</summary>
+        internal void dd() => RenderContent();
+
+        /// <summary>Runs the content; renderers wrap it in their own set-up.</summary>
+        public virtual void RenderContent() => ProcessContent();
+
+        /// <summary>Reads and runs operators until the end of the content.</summary>
+        internal void ProcessContent()
+        {
+            if (Content == null)
+                return;
+            while (Content.ReadOperator(m_Operands, out var op))
+            {
+                try
+                {
+                    RunOperator(op, m_Operands);
+                }
+                catch (Exception) when ((Options & RenderOptions.Throw) == 0)
+                {
+                    // An operator that cannot be carried out is skipped.
+                }
+            }
+        }
+
+        private float Num(List<IPdfObject> ops, int i) => i < ops.Count && ops[i] is IPdfNumber n ? n.AsFloat() : 0f;
+
+        private float Num(List<IPdfObject> ops, int fromEnd, int count) => Num(ops, ops.Count - count + fromEnd);
+
+        private PdfName NameAt(List<IPdfObject> ops, int i) => i >= 0 && i < ops.Count ? ops[i] as PdfName : null;
+
+        private void RunOperator(string op, List<IPdfObject> ops)
+        {
+            switch (op)
+            {
+                // General graphics state.
+                case "q": PushState(); break;
+                case "Q": PopState(); break;
+                case "cm":
+                    State.Ctm = new Matrix3x2(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6)) * State.Ctm;
+                    break;
+                case "w": State.LineWidth = Num(ops, 0, 1); break;
+                case "gs":
+                    ApplyExtGState(NameAt(ops, ops.Count - 1));
+                    break;
+
+                // Path construction, in user space.
+                case "m": CurrentPath.MoveTo(Num(ops, 0, 2), Num(ops, 1, 2)); break;
+                case "l": CurrentPath.LineTo(Num(ops, 0, 2), Num(ops, 1, 2)); break;
+                case "c": CurrentPath.CurveTo(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6)); break;
+                case "v":
+                    {
+                        var p = CurrentPath.CurrentPoint;
+                        CurrentPath.CurveTo(p.X, p.Y, Num(ops, 0, 4), Num(ops, 1, 4), Num(ops, 2, 4), Num(ops, 3, 4));
+                    }
+                    break;
+                case "y": CurrentPath.CurveTo(Num(ops, 0, 4), Num(ops, 1, 4), Num(ops, 2, 4), Num(ops, 3, 4), Num(ops, 2, 4), Num(ops, 3, 4)); break;
+                case "h": CurrentPath.Close(); break;
+                case "re": CurrentPath.AddRectangle(Num(ops, 0, 4), Num(ops, 1, 4), Num(ops, 2, 4), Num(ops, 3, 4)); break;
+
+                // Path painting; the path is cleared after it, and a pending clip is applied.
+                case "S": Stroke(); EndOfPath(); break;
+                case "s": CloseAndStroke(); EndOfPath(); break;
+                case "f":
+                case "F": Fill(); EndOfPath(); break;
+                case "f*": FillEvenOdd(); EndOfPath(); break;
+                case "B": FillAndStroke(); EndOfPath(); break;
+                case "B*": FillAndStrokeEvenOdd(); EndOfPath(); break;
+                case "b": CloseFillAndStroke(); EndOfPath(); break;
+                case "b*": CloseFillAndStrokeEvenOdd(); EndOfPath(); break;
+                case "n": EndPath(); EndOfPath(); break;
+                case "W": ClipNonZero(); break;
+                case "W*": ClipEvenOdd(); break;
+
+                // Text objects and state.
+                case "BT":
+                    State.bu = Matrix3x2.Identity;
+                    State.bv = Matrix3x2.Identity;
+                    break;
+                case "ET":
+                    FlushPendingClip();
+                    break;
+                case "Tc": State.bo = Num(ops, 0, 1); break;
+                case "Tw": State.bp = Num(ops, 0, 1); break;
+                case "Tz": State.bq = Num(ops, 0, 1); break;
+                case "TL": State.br = Num(ops, 0, 1); break;
+                case "Ts": State.bs = Num(ops, 0, 1); break;
+                case "Tr": State.RenderingMode = (TextRenderingMode)(int)Num(ops, 0, 1); break;
+                case "Tf":
+                    {
+                        var name = NameAt(ops, ops.Count - 2);
+                        float size = Num(ops, 0, 1);
+                        var font = name == null ? null : Resources?.GetFont(name);
+                        State.bm = name;
+                        State.bn = size;
+                        State.Font = font;
+                        RecordFontUsage(name, font, size);
+                    }
+                    break;
+                case "Td":
+                    MoveText(Num(ops, 0, 2), Num(ops, 1, 2));
+                    break;
+                case "TD":
+                    State.br = -Num(ops, 1, 2);
+                    MoveText(Num(ops, 0, 2), Num(ops, 1, 2));
+                    break;
+                case "Tm":
+                    State.bv = new Matrix3x2(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6));
+                    State.bu = State.bv;
+                    break;
+                case "T*":
+                    MoveText(0, -State.br);
+                    break;
+
+                // Text showing: every form is passed on as a TJ array.
+                case "Tj":
+                    if (ops.Count > 0)
+                        ShowTextArray(new PdfArray(ops[ops.Count - 1]));
+                    break;
+                case "'":
+                    MoveText(0, -State.br);
+                    if (ops.Count > 0)
+                        ShowTextArray(new PdfArray(ops[ops.Count - 1]));
+                    break;
+                case "\"":
+                    State.bp = Num(ops, 0, 3);
+                    State.bo = Num(ops, 1, 3);
+                    MoveText(0, -State.br);
+                    if (ops.Count > 0)
+                        ShowTextArray(new PdfArray(ops[ops.Count - 1]));
+                    break;
+                case "TJ":
+                    if (ops.Count > 0 && ops[ops.Count - 1] is PdfArray array)
+                        ShowTextArray(array);
+                    break;
+
+                // XObjects, shadings and inline images.
+                case "Do":
+                    {
+                        var name = NameAt(ops, ops.Count - 1);
+                        var xobject = name == null ? null : Resources?.GetXObject(name);
+                        if (xobject is FormXObject form)
+                            DrawFormXObject(name, form);
+                        else if (xobject is PdfImageBase image)
+                            DoImage(name, image);
+                    }
+                    break;
+                case "sh":
+                    {
+                        var name = NameAt(ops, ops.Count - 1);
+                        var shading = name == null ? null : Resources?.GetShading(name);
+                        if (shading != null)
+                            PaintShading(name, shading);
+                    }
+                    break;
+                case "BI":
+                    if (Content.ReadInlineImage(out var imageDict, out var imageData))
+                        InlineImage(imageDict, imageData);
+                    break;
+
+                // Marked content.
+                case "BMC":
+                    BeginMarkedContent(NameAt(ops, ops.Count - 1));
+                    break;
+                case "BDC":
+                    {
+                        var tag = NameAt(ops, ops.Count - 2);
+                        var last = ops.Count > 0 ? ops[ops.Count - 1] : null;
+                        var propertiesName = last as PdfName;
+                        IPdfDict properties = last as IPdfDict ?? (propertiesName != null ? Resources?.GetProperties(propertiesName) : null);
+                        BeginMarkedContentWithParams(tag, properties, propertiesName);
+                    }
+                    break;
+                case "EMC":
+                    EndMarkedContent();
+                    break;
+
+                default:
+                    // Color operators, line styles and the rest are kept by the subclasses that
+                    // need them.
+                    OtherOperator(op, ops);
+                    break;
+            }
+        }
+
+        private void MoveText(float tx, float ty)
+        {
+            State.bv = Matrix3x2.CreateTranslation(tx, ty) * State.bv;
+            State.bu = State.bv;
+        }
+
+        private void EndOfPath()
+        {
+            CurrentPath.Clear();
+        }
+
+        #endregion
+
+        #region hooks
+
+        /// <summary>Called at Tf with the font resource name, the font (null when not found) and size.</summary>
+        protected virtual void RecordFontUsage(PdfName name, PdfFont font, float size) { }
+
+        /// <summary>Called for the strings (and positioning numbers) of Tj, ', " and TJ.</summary>
+        protected virtual void ShowTextArray(PdfArray array) { }
+
+        /// <summary>Called for a form XObject drawn with Do; the base runs its content in its own state.</summary>
+        protected virtual void DrawFormXObject(PdfName name, FormXObject form) { }
+
+        /// <summary>Called for an image XObject drawn with Do.</summary>
+        protected virtual void DoImage(PdfName name, PdfImageBase image) { }
+
+        /// <summary>Called for an inline image.</summary>
+        protected virtual void InlineImage(PdfDict dict, byte[] data) { }
+
+        /// <summary>Called for a shading painted with sh.</summary>
+        protected virtual void PaintShading(PdfName name, PdfShading shading) { }
+
+        /// <summary>Called for gs with the name of the graphics state parameters to apply.</summary>
+        protected virtual void ApplyExtGState(PdfName name) { }
+
+        /// <summary>Called for operators the base does not carry out (colors, line styles, ...).</summary>
+        protected virtual void OtherOperator(string op, List<IPdfObject> operands) { }
+
+        protected virtual void Stroke() { }
+        protected virtual void CloseAndStroke() { }
+        protected virtual void Fill() { }
+        protected virtual void FillEvenOdd() { }
+        protected virtual void FillAndStroke() { }
+        protected virtual void FillAndStrokeEvenOdd() { }
+        protected virtual void CloseFillAndStroke() { }
+        protected virtual void CloseFillAndStrokeEvenOdd() { }
+        protected virtual void EndPath() { }
+        protected virtual void ClipNonZero() { }
+        protected virtual void ClipEvenOdd() { }
+
+        /// <summary>Applies the clips that text collected; called at ET.</summary>
+        protected virtual void FlushPendingClip() { }
+
+        /// <summary>Removes one clip set in the current state; called at Q for each.</summary>
+        protected virtual void PopClip() { }
+
+        /// <summary>Called at BMC.</summary>
+        protected virtual void BeginMarkedContent(PdfName tag)
+        {
+            m_MarkedDepth++;
+            m_MarkedVisible.Push(IsContentVisible());
+        }
+
+        /// <summary>
+        /// Called at BDC; marked content of an optional content group (tag OC) that the view
+        /// hides makes the content up to its EMC invisible.
+        /// </summary>
+        protected virtual void BeginMarkedContentWithParams(PdfName tag, IPdfDict properties, PdfName propertiesName)
+        {
+            m_MarkedDepth++;
+            bool visible = IsContentVisible();
+            // The properties of OC are an optional content group or membership dictionary, as the
+            // resources wrap it.
+            if (visible && ViewState != null && tag != null && tag.Value == "OC" && properties is OptionalContentIdentifier layer)
+                visible = ViewState.IsLayerActive(layer);
+            m_MarkedVisible.Push(visible);
+        }
+
+        /// <summary>Called at EMC.</summary>
+        protected virtual void EndMarkedContent()
+        {
+            if (m_MarkedDepth == 0)
+                return;
+            m_MarkedDepth--;
+            m_MarkedVisible.Pop();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The graphics state (PDF 1.7, 8.4) with the text state (9.3) in it.
+        /// </summary>
+        internal sealed class GraphicsContext
+        {
+            /// <summary>The current transformation matrix.</summary>
+            public Matrix3x2 an = Matrix3x2.Identity;
+            /// <summary>The matrix the content started with.</summary>
+            public Matrix3x2 bgn = Matrix3x2.Identity;
+            /// <summary>The text matrix (Tm).</summary>
+            public Matrix3x2 bu = Matrix3x2.Identity;
+            /// <summary>The text line matrix.</summary>
+            public Matrix3x2 bv = Matrix3x2.Identity;
+            /// <summary>The current font.</summary>
+            public PdfFont bl;
+            /// <summary>The resource name of the current font.</summary>
+            public PdfName bm;
+            /// <summary>The font size (Tfs); -1 before any Tf.</summary>
+            public float bn = -1f;
+            /// <summary>The character spacing (Tc).</summary>
+            public float bo;
+            /// <summary>The word spacing (Tw).</summary>
+            public float bp;
+            /// <summary>The horizontal scaling in percent (Tz).</summary>
+            public float bq = 100f;
+            /// <summary>The leading (TL).</summary>
+            public float br;
+            /// <summary>The text rise (Ts).</summary>
+            public float bs;
+
+            public TextRenderingMode RenderingMode;
+            public float LineWidth = 1f;
+            public float StrokeAlpha = 1f;
+            public float FillAlpha = 1f;
+            public int ClipCount;
+
+            public Matrix3x2 Ctm { get => an; set => an = value; }
+            public PdfFont Font { get => bl; set => bl = value; }
+            public float FontSize { get => bn; set => bn = value; }
+            public TextRenderingMode TextMode { get => RenderingMode; set => RenderingMode = value; }
+            public float NonstrokeAlpha { get => FillAlpha; set => FillAlpha = value; }
+
+            /// <summary>The CTM relative to the matrix the content started with.</summary>
+            public Matrix3x2 RelativeCtm => Matrix3x2.Invert(bgn, out var inv) ? an * inv : an;
+
+            /// <summary>Gets the text matrix (Tm).</summary>
+            public Matrix3x2 GetTextMatrix() => bu;
+
+            /// <summary>
+            /// The horizontal displacement of glyphs in text space: ((sum of advances) * Tfs +
+            /// Tc * glyphs + Tw * spaces) * Th, where advances are in text space units per unit
+            /// of font size.
+            /// </summary>
+            public float a(float advances, int count, int spaces) => (advances * bn + bo * count + bp * spaces) * bq / 100f;
+
+            /// <summary>The vertical displacement of glyphs: sum of advances * Tfs + Tc * glyphs + Tw * spaces.</summary>
+            public float b(float advances, int count, int spaces) => advances * bn + bo * count + bp * spaces;
+
+            /// <summary>The text rendering matrix: [Tfs*Th 0 0 Tfs 0 Trise] x Tm x CTM.</summary>
+            public Matrix3x2 c() => new Matrix3x2(bn * bq / 100f, 0, 0, bn, 0, bs) * bu * an;
+
+            /// <summary>A copy of the state, as q saves it.</summary>
+            public GraphicsContext hr() => (GraphicsContext)MemberwiseClone();
+        }
+
+        /// <summary>
+        /// A path as the content builds it, in user space: sub-paths of lines and cubic curves.
+        /// </summary>
+        internal sealed class PathBuilder
+        {
+            public readonly List<SubPath> SubPaths = new List<SubPath>();
+            private SubPath m_Current;
+
+            public PointF CurrentPoint => m_Current == null ? PointF.Empty : m_Current.LastPoint;
+
+            public void MoveTo(float x, float y)
+            {
+                m_Current = new SubPath { StartX = x, StartY = y };
+                SubPaths.Add(m_Current);
+            }
+
+            private SubPath Current
+            {
+                get
+                {
+                    if (m_Current == null)
+                        MoveTo(0, 0);
+                    return m_Current;
+                }
+            }
+
+            public void LineTo(float x, float y) => Current.Commands.Add(new LineCommand { X = x, Y = y });
+
+            public void CurveTo(float x1, float y1, float x2, float y2, float x3, float y3) =>
+                Current.Commands.Add(new CurveCommand { X1 = x1, Y1 = y1, X2 = x2, Y2 = y2, X3 = x3, Y3 = y3 });
+
+            /// <summary>Closes the current sub-path; the next segment starts a new one at its start.</summary>
+            public void Close()
+            {
+                if (m_Current == null)
+                    return;
+                m_Current.Closed = true;
+                var start = m_Current;
+                m_Current = null;
+                MoveTo(start.StartX, start.StartY);
+                SubPaths.RemoveAt(SubPaths.Count - 1);
+            }
+
+            /// <summary>Adds a closed rectangle as a sub-path of its own (re).</summary>
+            public void AddRectangle(float x, float y, float width, float height)
+            {
+                MoveTo(x, y);
+                LineTo(x + width, y);
+                LineTo(x + width, y + height);
+                LineTo(x, y + height);
+                m_Current.Closed = true;
+                m_Current = null;
+            }
+
+            public void Clear()
+            {
+                SubPaths.Clear();
+                m_Current = null;
+            }
+
+            public PathBuilder Clone()
+            {
+                var copy = new PathBuilder();
+                foreach (var s in SubPaths)
+                {
+                    var sc = new SubPath { StartX = s.StartX, StartY = s.StartY, Closed = s.Closed };
+                    sc.Commands.AddRange(s.Commands);
+                    copy.SubPaths.Add(sc);
+                }
+                return copy;
+            }
+        }
+
+        internal sealed class SubPath
+        {
+            public float StartX;
+            public float StartY;
+            public bool Closed;
+            public readonly List<PathCommand> Commands = new List<PathCommand>();
+
+            public PointF LastPoint
+            {
+                get
+                {
+                    if (Commands.Count == 0)
+                        return new PointF(StartX, StartY);
+                    var last = Commands[Commands.Count - 1];
+                    return last is LineCommand l ? new PointF(l.X, l.Y) : new PointF(((CurveCommand)last).X3, ((CurveCommand)last).Y3);
+                }
+            }
+        }
+
+        internal abstract class PathCommand
+        {
+        }
+
+        internal sealed class LineCommand : PathCommand
+        {
+            public float X;
+            public float Y;
+        }
+
+        internal sealed class CurveCommand : PathCommand
+        {
+            public float X1, Y1, X2, Y2, X3, Y3;
+        }
+    }
+
+    /// <summary>
+    /// A content source of a page, form or appearance with the resources its names refer to.
+    /// </summary>
+    internal class ContentStream2 : ContentSource
+    {
+        public ContentStream2(EldeRaDocument doc, System.IO.Stream stream, bool suppressErrors, PageResources resources)
+            : base(doc, stream, suppressErrors)
+        {
+            Resources = resources;
+        }
+
+        /// <summary>Gets the resources of the content.</summary>
+        public PageResources Resources { get; }
+    }
+}
