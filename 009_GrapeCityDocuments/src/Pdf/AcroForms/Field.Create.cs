@@ -104,13 +104,4 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 
 		#endregion
 	}
-
-	public partial class FieldCollection
-	{
-		partial void SetOwnerDoc(Field item)
-		{
-			if (m_Owner is AcroForm form)
-				item.SetDoc(form.Doc);
-		}
-	}
 }
