@@ -266,7 +266,7 @@ namespace GrapeCity.Documents.Tests.w006
         }
     
         [Fact]
-        public void ListsAndTabStopsResolveThroughStyles()
+        public void ListsTabStopsAndBordersResolveThroughStyles()
         {
             var path = Path.Combine(_dir, "lists.docx");
             using (var pkg = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
@@ -283,7 +283,10 @@ namespace GrapeCity.Documents.Tests.w006
                     new W.Style(new W.StyleName { Val = "List Para" },
                         new W.StyleParagraphProperties(new W.NumberingProperties(new W.NumberingId { Val = 3 }),
                             new W.Tabs(new W.TabStop { Val = W.TabStopValues.Left, Position = 720 }, new W.TabStop { Val = W.TabStopValues.Center, Position = 1440 })))
-                    { Type = W.StyleValues.Paragraph, StyleId = "ListPara" });
+                    { Type = W.StyleValues.Paragraph, StyleId = "ListPara" },
+                    new W.Style(new W.StyleName { Val = "Grid" }, new W.StyleTableProperties(new W.TableBorders(
+                        new W.TopBorder { Val = W.BorderValues.Single, Size = 8U })))
+                    { Type = W.StyleValues.Table, StyleId = "Grid" });
                 var inList = Para("by style", "ListPara");
                 var second = Para("direct");
                 second.PrependChild(new W.ParagraphProperties(new W.NumberingProperties(new W.NumberingLevelReference { Val = 1 }, new W.NumberingId { Val = 3 })));
@@ -291,7 +294,11 @@ namespace GrapeCity.Documents.Tests.w006
                     new W.TabStop { Val = W.TabStopValues.Right, Position = 2880, Leader = W.TabStopLeaderCharValues.Dot });
                 var outOfList = Para("taken out", "ListPara");
                 outOfList.ParagraphProperties.NumberingProperties = new W.NumberingProperties(new W.NumberingId { Val = 0 });
-                main.Document = new W.Document(new W.Body(inList, second, outOfList));
+                var table = new W.Table(new W.TableProperties(new W.TableStyle { Val = "Grid" }),
+                    new W.TableGrid(new W.GridColumn { Width = "2000" }),
+                    new W.TableRow(new W.TableCell(new W.TableCellProperties(new W.TableCellBorders(
+                        new W.LeftBorder { Val = W.BorderValues.Double, Size = 4U })), Para("cell"))));
+                main.Document = new W.Document(new W.Body(inList, second, outOfList, table));
             }
             var doc = new BrabeVelDocument();
             doc.Load(path);
@@ -307,6 +314,11 @@ namespace GrapeCity.Documents.Tests.w006
             // The paragraph clears the style's stop at 0.5 in and adds one at 2 in.
             var tabs = doc.Body.Paragraphs[0].Format.TabStops.Select(t => (t.Position, t.Alignment, t.Leader));
             Assert.Equal(new[] { (72f, TabStopAlignment.Center, TabStopLeader.None), (144f, TabStopAlignment.Right, TabStopLeader.Dot) }, tabs);
+            // A cell's own border wins; the sides it leaves unset come from the table's style.
+            var borders = doc.Body.Cells[0].Borders;
+            Assert.Equal(LineStyle.Double, borders.Left.LineStyle);
+            Assert.Equal((LineStyle.Single, 1f), (borders.Top.LineStyle, borders.Top.LineWidth));
+            Assert.False(borders.Bottom.IsSet);
         }
     }
 }

@@ -541,6 +541,23 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
+        /// Gets the borders of the paragraph.
+        /// </summary>
+        public ParagraphBorderCollection Borders => new ParagraphBorderCollection(Chain());
+
+        /// <summary>
+        /// Gets the fill color behind the paragraph as RRGGBB hex digits, or null for none.
+        /// </summary>
+        public string ShadingColorHex
+        {
+            get
+            {
+                var fill = Find<W.Shading>(x => true)?.Fill?.Value;
+                return fill == null || fill == "auto" ? null : fill;
+            }
+        }
+
+        /// <summary>
         /// Gets the tab stops that apply to the paragraph.
         /// </summary>
         public TabStopCollection TabStops => new TabStopCollection(Chain());

@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Word
 
     public partial class Table
     {
-        private W.TableProperties Properties => Element.GetFirstChild<W.TableProperties>();
+        internal W.TableProperties Properties => Element.GetFirstChild<W.TableProperties>();
 
         /// <summary>
         /// Gets the horizontal alignment of the table between the margins.
