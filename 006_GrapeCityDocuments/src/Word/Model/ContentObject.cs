@@ -207,6 +207,11 @@ namespace GrapeCity.Documents.Word
                     return Shape.Create(document, e);
                 case W.SdtElement _:
                     return new ContentControl(document, e);
+                case W.Break _:
+                case W.CarriageReturn _:
+                    return new Break(document, e);
+                case W.TabChar _:
+                    return new Tab(document, e);
                 default:
                     return null;
             }

@@ -284,12 +284,18 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
-        /// Adds a line break at the end of the run.
+        /// Adds a break (a line break unless said otherwise) at the end of the run.
         /// </summary>
-        public void AddBreak()
+        public Break AddBreak(BreakType type = BreakType.TextWrapping)
         {
-            Element.AppendChild(new W.Break());
+            var br = new W.Break();
+            if (type == BreakType.Page)
+                br.Type = W.BreakValues.Page;
+            else if (type == BreakType.Column)
+                br.Type = W.BreakValues.Column;
+            Element.AppendChild(br);
             Document.Touch();
+            return new Break(Document, br);
         }
 
         private W.RunProperties Properties()

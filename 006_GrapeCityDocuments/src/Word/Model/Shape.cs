@@ -115,6 +115,18 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
+        /// Gets the range of the text inside the shape (a text box), or null when it holds none.
+        /// </summary>
+        public Range TextFrame
+        {
+            get
+            {
+                var content = Element.Descendants<W.TextBoxContent>().FirstOrDefault();
+                return content == null ? null : new Range(Document, content);
+            }
+        }
+
+        /// <summary>
         /// Gets whether the shape is hidden.
         /// </summary>
         public bool Hidden => Properties()?.Hidden?.Value == true;
