@@ -8,10 +8,72 @@ using W = DocumentFormat.OpenXml.Wordprocessing;
 namespace GrapeCity.Documents.Word
 {
     /// <summary>
+    /// Formatting read from an owner's own properties element, then from the elements it inherits
+    /// (its styles, then the document's defaults), nearest first.
+    /// </summary>
+    public abstract class InheritedProperties
+    {
+        private protected readonly DocumentBase _document;
+        private protected readonly Func<OpenXmlCompositeElement> _read;
+        private protected readonly Func<OpenXmlCompositeElement> _create;
+        private readonly Func<IEnumerable<OpenXmlCompositeElement>> _inherited;
+
+        private protected InheritedProperties(DocumentBase document, Func<OpenXmlCompositeElement> read, Func<OpenXmlCompositeElement> create,
+            Func<IEnumerable<OpenXmlCompositeElement>> inherited)
+        {
+            _document = document;
+            _read = read;
+            _create = create;
+            _inherited = inherited;
+        }
+
+        /// <summary>
+        /// The owner's own properties, then the inherited ones.
+        /// </summary>
+        private protected IEnumerable<OpenXmlCompositeElement> Chain()
+        {
+            var own = _read();
+            if (own != null)
+                yield return own;
+            if (_inherited != null)
+            {
+                foreach (var e in _inherited())
+                {
+                    if (e != null)
+                        yield return e;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The nearest child of the type (that passes the test, when one is given).
+        /// </summary>
+        private protected T Find<T>(Func<T, bool> has = null) where T : OpenXmlElement
+        {
+            foreach (var e in Chain())
+            {
+                var found = e.GetFirstChild<T>();
+                if (found != null && (has == null || has(found)))
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// An on/off property: set when the nearest element of the type is on.
+        /// </summary>
+        private protected bool OnOff<T>() where T : W.OnOffType
+        {
+            var e = Find<T>();
+            return e != null && (e.Val == null || e.Val.Value);
+        }
+    }
+
+    /// <summary>
     /// Character formatting: of a run, a paragraph mark or a style. A value not set here is read
     /// from the styles the owner is based on, then from the document's defaults.
     /// </summary>
-    public class Font
+    public class Font : InheritedProperties
     {
         /// <summary>
         /// The order the format gives the children of run properties; a new child goes to its place.
@@ -24,18 +86,10 @@ namespace GrapeCity.Documents.Word
             "bdr", "shd", "fitText", "vertAlign", "rtl", "cs", "em", "lang", "eastAsianLayout", "specVanish", "oMath",
         };
 
-        private readonly DocumentBase _document;
-        private readonly Func<OpenXmlCompositeElement> _read;
-        private readonly Func<OpenXmlCompositeElement> _create;
-        private readonly Func<IEnumerable<OpenXmlCompositeElement>> _inherited;
-
         internal Font(DocumentBase document, Func<OpenXmlCompositeElement> read, Func<OpenXmlCompositeElement> create,
             Func<IEnumerable<OpenXmlCompositeElement>> inherited = null)
+            : base(document, read, create, inherited)
         {
-            _document = document;
-            _read = read;
-            _create = create;
-            _inherited = inherited;
         }
 
         /// <summary>
@@ -291,38 +345,6 @@ namespace GrapeCity.Documents.Word
             _document.Touch();
         }
 
-        private IEnumerable<OpenXmlCompositeElement> Chain()
-        {
-            var own = _read();
-            if (own != null)
-                yield return own;
-            if (_inherited != null)
-            {
-                foreach (var e in _inherited())
-                {
-                    if (e != null)
-                        yield return e;
-                }
-            }
-        }
-
-        private T Find<T>() where T : OpenXmlElement
-        {
-            foreach (var e in Chain())
-            {
-                var found = e.GetFirstChild<T>();
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
-
-        private bool OnOff<T>() where T : W.OnOffType
-        {
-            var e = Find<T>();
-            return e != null && (e.Val == null || e.Val.Value);
-        }
-
         private void SetOnOff<T>(bool value) where T : W.OnOffType, new()
         {
             var e = Get<T>(true);
@@ -365,20 +387,12 @@ namespace GrapeCity.Documents.Word
     /// Paragraph formatting: of a paragraph or a style. A value not set here is read from the styles
     /// the owner is based on, then from the document's defaults. Lengths are in points.
     /// </summary>
-    public class ParagraphFormat
+    public class ParagraphFormat : InheritedProperties
     {
-        private readonly DocumentBase _document;
-        private readonly Func<OpenXmlCompositeElement> _read;
-        private readonly Func<OpenXmlCompositeElement> _create;
-        private readonly Func<IEnumerable<OpenXmlCompositeElement>> _inherited;
-
         internal ParagraphFormat(DocumentBase document, Func<OpenXmlCompositeElement> read, Func<OpenXmlCompositeElement> create,
             Func<IEnumerable<OpenXmlCompositeElement>> inherited = null)
+            : base(document, read, create, inherited)
         {
-            _document = document;
-            _read = read;
-            _create = create;
-            _inherited = inherited;
         }
 
         /// <summary>
@@ -507,7 +521,7 @@ namespace GrapeCity.Documents.Word
         {
             get
             {
-                var e = Find<W.WidowControl>(x => true);
+                var e = Find<W.WidowControl>();
                 return e == null || e.Val == null || e.Val.Value;
             }
         }
@@ -552,7 +566,7 @@ namespace GrapeCity.Documents.Word
         {
             get
             {
-                var fill = Find<W.Shading>(x => true)?.Fill?.Value;
+                var fill = Find<W.Shading>()?.Fill?.Value;
                 return fill == null || fill == "auto" ? null : fill;
             }
         }
@@ -592,38 +606,6 @@ namespace GrapeCity.Documents.Word
 
         private W.ParagraphProperties Own() =>
             _create() as W.ParagraphProperties ?? throw new InvalidOperationException("Only a paragraph's own formatting can be set.");
-
-        private bool OnOff<T>() where T : W.OnOffType
-        {
-            var e = Find<T>(x => true);
-            return e != null && (e.Val == null || e.Val.Value);
-        }
-
-        private T Find<T>(Func<T, bool> has = null) where T : OpenXmlElement
-        {
-            foreach (var e in Chain())
-            {
-                var found = e.GetFirstChild<T>();
-                if (found != null && (has == null || has(found)))
-                    return found;
-            }
-            return null;
-        }
-
-        private IEnumerable<OpenXmlCompositeElement> Chain()
-        {
-            var own = _read();
-            if (own != null)
-                yield return own;
-            if (_inherited != null)
-            {
-                foreach (var e in _inherited())
-                {
-                    if (e != null)
-                        yield return e;
-                }
-            }
-        }
 
         private static float Twips(string value) =>
             value != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var t) ? t / 20f : 0f;
