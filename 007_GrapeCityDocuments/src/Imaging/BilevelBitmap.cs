@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Imaging
     /// A 1-bit bitmap: each row is Stride bytes, the leftmost pixel in the high bit of the first
     /// byte. A pixel is white when its bit is 0 if LowBitIsWhite, else when it is 1.
     /// </summary>
-    public unsafe class BilevelBitmap : IDisposable
+    public unsafe partial class BilevelBitmap : IDisposable
     {
         private byte* _bits;
         private readonly int _width;
@@ -127,19 +127,6 @@ namespace GrapeCity.Documents.Imaging
                 for (int x = r.Left; x < r.Right; x++)
                     UpdateBit(row, x, blackIsUpdated);
             }
-        }
-
-        /// <summary>
-        /// The pixels as an opaque black and white GcBitmap.
-        /// </summary>
-        public GcBitmap ToGcBitmap()
-        {
-            var b = new GcBitmap(_width, _height, true, _dpiX, _dpiY);
-            uint* dst = b.Pixels;
-            for (int y = 0; y < _height; y++)
-                for (int x = 0; x < _width; x++)
-                    dst[(long)y * _width + x] = this[x, y] ? 0xFFFFFFFF : 0xFF000000;
-            return b;
         }
 
         private void Free()
