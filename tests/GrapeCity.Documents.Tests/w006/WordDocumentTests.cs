@@ -98,8 +98,17 @@ namespace GrapeCity.Documents.Tests.w006
             Assert.Equal("ACME Procurement", again.Body.Sections.Last.Headers[HeaderFooterType.Primary].Body.Paragraphs[0].GetText());
             Assert.True(again.Body.Sections.Last.Headers[HeaderFooterType.Primary].LinkToPrevious);
 
+            string stylesBefore, headerBefore;
+            using (var pkg = WordprocessingDocument.Open(input, false))
+            {
+                stylesBefore = pkg.MainDocumentPart.StyleDefinitionsPart.Styles.OuterXml;
+                headerBefore = pkg.MainDocumentPart.HeaderParts.Single().Header.OuterXml;
+            }
             using (var pkg = WordprocessingDocument.Open(output, false))
             {
+                // Parts the program does not touch are written back as they were read.
+                Assert.Equal(stylesBefore, pkg.MainDocumentPart.StyleDefinitionsPart.Styles.OuterXml);
+                Assert.Equal(headerBefore, pkg.MainDocumentPart.HeaderParts.Single().Header.OuterXml);
                 var body = pkg.MainDocumentPart.Document.Body;
                 // The new paragraph took over the section break, with its header reference.
                 var breakParagraph = body.Elements<W.Paragraph>().Single(p => p.ParagraphProperties?.SectionProperties != null);
