@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Tests.w006
             var tabs = doc.Body.Paragraphs[0].Format.TabStops.Select(t => (t.Position, t.Alignment, t.Leader));
             Assert.Equal(new[] { (72f, TabStopAlignment.Center, TabStopLeader.None), (144f, TabStopAlignment.Right, TabStopLeader.Dot) }, tabs);
             // A cell's own border wins; the sides it leaves unset come from the table's style.
-            var borders = doc.Body.Cells[0].Borders;
+            var borders = doc.Body.Cells[0].Format.Borders;
             Assert.Equal(LineStyle.Double, borders.Left.LineStyle);
             Assert.Equal((LineStyle.Single, 1f), (borders.Top.LineStyle, borders.Top.LineWidth));
             Assert.False(borders.Bottom.IsSet);

@@ -127,11 +127,11 @@ namespace GrapeCity.Documents.Word
     /// The borders of a table or a cell. A cell's own border of a side wins; the table's borders
     /// (its own, else its style's) stand for the sides a cell leaves unset.
     /// </summary>
-    public class TableBorderCollection
+    public class CellBorderCollection
     {
         private readonly OpenXmlElement[] _sources;
 
-        internal TableBorderCollection(params OpenXmlElement[] nearestFirst)
+        internal CellBorderCollection(params OpenXmlElement[] nearestFirst)
         {
             _sources = nearestFirst;
         }
@@ -166,7 +166,7 @@ namespace GrapeCity.Documents.Word
         /// <summary>
         /// Gets the borders of the table: its own, else those of its style.
         /// </summary>
-        public TableBorderCollection Borders => new TableBorderCollection(Properties?.TableBorders, StyleBorders());
+        public CellBorderCollection Borders => new CellBorderCollection(Properties?.TableBorders, StyleBorders());
 
         /// <summary>
         /// The borders the table's style (or a style it is based on) gives, or null.
@@ -184,21 +184,6 @@ namespace GrapeCity.Documents.Word
                 styleId = style?.BasedOn?.Val?.Value;
             }
             return null;
-        }
-    }
-
-    public partial class Cell
-    {
-        /// <summary>
-        /// Gets the borders of the cell: its own per side, else the table's.
-        /// </summary>
-        public TableBorderCollection Borders
-        {
-            get
-            {
-                var table = Row?.Table;
-                return new TableBorderCollection(Properties?.TableCellBorders, table?.Properties?.TableBorders, table?.StyleBorders());
-            }
         }
     }
 }

@@ -128,11 +128,6 @@ namespace GrapeCity.Documents.Word
         public Row Row => Element.Parent is W.TableRow r ? new Row(Document, r) : null;
 
         /// <summary>
-        /// Gets the number of grid columns the cell spans.
-        /// </summary>
-        public int ColumnSpan => Element.GetFirstChild<W.TableCellProperties>()?.GridSpan?.Val?.Value ?? 1;
-
-        /// <summary>
         /// Adds a paragraph holding the text at the end of the cell.
         /// </summary>
         public Paragraph AddParagraph(string text = null) => GetRange().Paragraphs.Add(text);

@@ -68,9 +68,9 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// The space between a cell's border and its content, in points.
     /// </summary>
-    public class CellMargins
+    public class CellPadding
     {
-        internal CellMargins(float top, float left, float bottom, float right)
+        internal CellPadding(float top, float left, float bottom, float right)
         {
             Top = top;
             Left = left;
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Word
         /// <summary>
         /// Reads the margins of a w:tblCellMar or w:tcMar element over the given ones.
         /// </summary>
-        internal static CellMargins Margins(OpenXmlElement margins, CellMargins fallback)
+        internal static CellPadding Margins(OpenXmlElement margins, CellPadding fallback)
         {
             if (margins == null)
                 return fallback;
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Word
                 var w = e?.GetAttributes().FirstOrDefault(a => a.LocalName == "w").Value;
                 return Twips(w, f);
             }
-            return new CellMargins(Side("top", "top", fallback.Top), Side("left", "start", fallback.Left),
+            return new CellPadding(Side("top", "top", fallback.Top), Side("left", "start", fallback.Left),
                 Side("bottom", "bottom", fallback.Bottom), Side("right", "end", fallback.Right));
         }
     }
@@ -141,8 +141,8 @@ namespace GrapeCity.Documents.Word
         /// Gets the default margins of the table's cells (5.4 pt left and right, none above and below,
         /// where the table says nothing).
         /// </summary>
-        public CellMargins CellMargins =>
-            TableUnits.Margins(Properties?.TableCellMarginDefault, new CellMargins(0f, 5.4f, 0f, 5.4f));
+        public CellPadding CellPadding =>
+            TableUnits.Margins(Properties?.TableCellMarginDefault, new CellPadding(0f, 5.4f, 0f, 5.4f));
     }
 
     public partial class Row
@@ -178,10 +178,33 @@ namespace GrapeCity.Documents.Word
 
     public partial class Cell
     {
-        private W.TableCellProperties Properties => Element.GetFirstChild<W.TableCellProperties>();
+        internal W.TableCellProperties Properties => Element.GetFirstChild<W.TableCellProperties>();
+
+        /// <summary>
+        /// Gets the formatting of the cell.
+        /// </summary>
+        public CellFormat Format => new CellFormat(this);
+    }
+
+    /// <summary>
+    /// The formatting of a table cell.
+    /// </summary>
+    public class CellFormat
+    {
+        private readonly Cell _cell;
+
+        internal CellFormat(Cell cell)
+        {
+            _cell = cell;
+        }
+
+        private W.TableCellProperties Properties => _cell.Properties;
 
         /// <summary>Gets the preferred width of the cell.</summary>
         public PreferredWidth PreferredWidth => new PreferredWidth(Properties?.TableCellWidth?.Width?.Value, Properties?.TableCellWidth?.Type);
+
+        /// <summary>Gets the number of grid columns the cell spans.</summary>
+        public int GridSpan => Properties?.GridSpan?.Val?.Value ?? 1;
 
         /// <summary>Gets how the content is placed between the cell's top and bottom.</summary>
         public CellVerticalAlignment VerticalAlignment
@@ -211,6 +234,26 @@ namespace GrapeCity.Documents.Word
             }
         }
 
+        /// <summary>Gets whether the text is squeezed to fit the cell's width.</summary>
+        public bool FitText
+        {
+            get
+            {
+                var f = Properties?.GetFirstChild<W.TableCellFitText>();
+                return f != null && (f.Val == null || f.Val.Value == W.OnOffOnlyValues.On);
+            }
+        }
+
+        /// <summary>Gets whether the text wraps inside the cell (it does unless the cell says no).</summary>
+        public bool WordWrap
+        {
+            get
+            {
+                var n = Properties?.GetFirstChild<W.NoWrap>();
+                return n == null || (n.Val != null && n.Val.Value == W.OnOffOnlyValues.Off);
+            }
+        }
+
         /// <summary>
         /// Gets the fill color of the cell as RRGGBB hex digits, or null for none.
         /// </summary>
@@ -224,15 +267,28 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
-        /// Gets the margins of the cell: its own, else the table's defaults.
+        /// Gets the space between the cell's borders and its content: its own, else the table's
+        /// defaults.
         /// </summary>
-        public CellMargins Margins
+        public CellPadding Padding
         {
             get
             {
-                var table = Row?.Table;
-                var defaults = table?.CellMargins ?? new CellMargins(0f, 5.4f, 0f, 5.4f);
+                var table = _cell.Row?.Table;
+                var defaults = table?.CellPadding ?? new CellPadding(0f, 5.4f, 0f, 5.4f);
                 return TableUnits.Margins(Properties?.TableCellMargin, defaults);
+            }
+        }
+
+        /// <summary>
+        /// Gets the borders of the cell: its own per side, else the table's, else its style's.
+        /// </summary>
+        public CellBorderCollection Borders
+        {
+            get
+            {
+                var table = _cell.Row?.Table;
+                return new CellBorderCollection(Properties?.TableCellBorders, table?.Properties?.TableBorders, table?.StyleBorders());
             }
         }
     }
