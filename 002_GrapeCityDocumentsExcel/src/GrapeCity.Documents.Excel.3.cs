@@ -890,7 +890,12 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public bool ShowFormulas
+		/// <summary>
+		/// Whether the sheet prints its gridlines: the grid print options' flag, which the page setup
+		/// serializer writes as ShowGridLine. (It stood under the name ShowFormulas, which Worksheet2.cs
+		/// gives the show-formulas flag.)
+		/// </summary>
+		public bool PrintGridlines
 		{
 			get
 			{

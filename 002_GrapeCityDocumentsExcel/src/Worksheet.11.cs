@@ -12,8 +12,6 @@ namespace GrapeCity.Documents.Excel
 {
     internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorksheetContext, IDrawingHost, IDrawingHost2, FilterContext
     {
-        public double ColumnOffset { get; set; }
-        public double ColumnPadding { get; set; }
 
         /// <summary>
         /// The result comes from the set's own range list, so its count and shape follow CellRange3

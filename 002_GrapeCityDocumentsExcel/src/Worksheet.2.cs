@@ -12,22 +12,12 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
 {
     #region Fields&Publics
 
-    public bool IsLocked { get; set; }
-
     #region Managed Objects
 
-    public ColorMap Colors { get; }
     #endregion Managed Objects
 
     #region Attached Objects
 
-    public CellFormatter ColumnLayoutInfo { get; }
-
-    public PivotCollection FilterInfo { get; set; }
-
-    public RelationCollection Anchor { get; set; }
-
-    public ContentInfo Content { get; set; }
     #endregion
 
     #region Serialize
@@ -978,7 +968,6 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
     #endregion
 
     public bool ShowFormulas { get => dirtyFlag; set => dirtyFlag = value; }
-
 
     #region IFormattable
 

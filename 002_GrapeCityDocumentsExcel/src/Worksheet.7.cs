@@ -9,13 +9,6 @@ namespace GrapeCity.Documents.Excel
 
     internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorksheetContext, IDrawingHost, IDrawingHost2, FilterContext
     {
-        public int? ActiveIndex { get; set; }
-
-        public int? ExplicitColumnCount { get; set; }
-
-        public CalcContext Layout { get; }
-
-        public CellRange3 Selection2 { get; set; }
 
         /// <summary>
         /// Maps a raw value onto the CellValue fields: int, double, other numeric types and char go

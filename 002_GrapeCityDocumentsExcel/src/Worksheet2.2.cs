@@ -10,33 +10,6 @@ namespace GrapeCity.Documents.Excel
     internal partial class Worksheet2 : DocumentBase, Worksheet3, IWorksheet2, IWorksheet4, IDrawingAnchor,
             IDrawingHost, ICalcHost
     {
-        #region Properties
-        public ItemCollection Rows2 { get; }
-
-        public ViewOptionsCollection Columns2 { get; }
-
-        public DataPoint Calculation { get; set; }
-
-        public SheetViewState Drawing { get; set; }
-
-        public StringList Layout { get; set; }
-
-        public HashSet<string> HiddenNames { get; set; }
-
-        public bool HasFilters { get; }
-
-        public bool HasFilters2 { get; }
-
-        public HashSet<string> HiddenColumns { get; set; }
-
-        public SpreadsheetDocument Book { get; }
-
-        public bool HasCustomFormats { get; }
-
-        public bool HasFilter { get; }
-
-        public int ColumnCount2 { get; }
-        #endregion
 
         /// <summary>
         /// Takes a start row and count and applies the same span to every dependent collection,

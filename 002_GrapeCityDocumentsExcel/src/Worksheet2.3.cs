@@ -6,16 +6,6 @@ namespace GrapeCity.Documents.Excel
 {
     internal partial class Worksheet2 : DocumentBase, Worksheet3, IWorksheet2, IWorksheet4, GrapeCity.Documents.Excel.Drawing.IDrawingAnchor, GrapeCity.Documents.Excel.Drawing.IDrawingHost, ICalcHost
     {
-        public bool IsSelected2 { get; set; }
-        public ICellSelection Styles { get; }
-        public IMergeIndex Comments4 { get; }
-        public SheetShiftBase<AlignmentRecord> Alignments { get; }
-        public bool IsColumnScaled { get; }
-        public bool IsColumnWidthAuto { get; }
-        public double BaseRowHeight { get; set; }
-        public double DefaultRowHeight { get; set; }
-        public Worksheet4 Data { get; set; }
-        public LegacyCommentsSheet CellComments { get; }
 
         /// <summary>
         /// Copies the selected parts of a source range on this sheet to the cell at (row, column)

@@ -11,15 +11,6 @@ namespace GrapeCity.Documents.Excel
     partial class Worksheet2 : DocumentBase, Worksheet3, IWorksheet2, IWorksheet4, IDrawingAnchor, IDrawingHost, ICalcHost
     {
         #region >>> Properties
-        public object Tag2 { get; set; }
-        public SheetLayoutEngine Outline2 { get; set; }
-        public IDrawingSheet Extents { get; }
-        public IHasDrawingContext Pivots { get; }
-        public LegacyCommentsSheet Comments2 { get; }
-        public Dictionary<int, int> RowIndexMap { get; set; }
-        public Dictionary<int, int> ColumnMap { get; set; }
-        public SheetShiftBase<bool> BoolCells { get; }
-        public string CodeName { get; set; }
         #endregion
 
         /// <summary>

@@ -11,9 +11,6 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   internal partial class Worksheet2 : DocumentBase, Worksheet3, IWorksheet2, IWorksheet4, IDrawingAnchor, IDrawingHost, ICalcHost
   {
-    public IFormulaContext Formulas { get; }
-
-    public double DefaultRowHeight4 { get; set; }
 
     public CellFormatList<CellFormat4> ResolveRangeStyle(CalcOperand ranges, ref CellFormatList<CellFormat4> tableRanges,
       bool includeTables = true,

@@ -11,7 +11,6 @@ namespace GrapeCity.Documents.Excel
 {
     internal partial class Worksheet2 : DocumentBase, Worksheet3, IWorksheet2, IWorksheet4, IDrawingAnchor, IDrawingHost, ICalcHost
     {
-        public bool IsProtected { get; set; }
 
         public SheetShiftBase<AlignmentRecord> Alignments
         {
