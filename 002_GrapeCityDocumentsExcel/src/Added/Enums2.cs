@@ -138,18 +138,3 @@ namespace GrapeCity.Documents.Excel
         DataMatrix,
     }
 }
-
-namespace GrapeCity.Documents.Excel.Template
-{
-    /// <summary>
-    /// How far a template cell got in its expansion.
-    /// </summary>
-    internal enum ExpandState
-    {
-        NotExpanded,
-        Expanding,
-        Expanded,
-        Filled,
-        Calculated,
-    }
-}
