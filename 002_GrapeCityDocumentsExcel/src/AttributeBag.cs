@@ -4,12 +4,8 @@ using GrapeCity.Documents.Imaging;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Pdf;
 using GrapeCity.Documents.Pdf.Graphics;
-using DSColors = GrapeCity.Documents.Drawing.Colors;
-using DSColorHelper = GrapeCity.Documents.Drawing.ColorHelper;
 using DSBrush = GrapeCity.Documents.Drawing.Brush;
-using DSPath = GrapeCity.Documents.Drawing.GraphicsPath;
 using DSPen = GrapeCity.Documents.Drawing.Pen;
-using DSFont = GrapeCity.Documents.Drawing.Font;
 
 namespace GrapeCity.Documents.Excel
 {
