@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel.Expressions
             formulaChars = formula.ToCharArray();
             parseContext = context;
             // 分词
-            IList<FormulaToken> elements =  tokenizer.a(formulaChars, context);
+            IList<FormulaToken> elements =  tokenizer.Tokenize(formulaChars, context);
             // Returns null instead of throwing when tokenizing gives no token list.
             if(elements==null)
             {
@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Excel.Expressions
         
         public string StripIgnoredChars(string formula, ParseContext context)
         {
-            IList<char> chars = tokenizer.b(formula.ToCharArray(), context);
+            IList<char> chars = tokenizer.StripIgnoredChars(formula.ToCharArray(), context);
             if(chars!=null)
             {
                 return new string(chars.ToArray());
@@ -116,16 +116,16 @@ namespace GrapeCity.Documents.Excel.Expressions
             FormulaWriter2 writer = new FormulaWriter2();
             WriteFormula(writer, formula, context);
             // The final text is produced relative to the context's base row and column.
-            return writer.h(context.BaseRow, context.BaseColumn);
+            return writer.ToString(context.BaseRow, context.BaseColumn);
         }
         
         public void WriteFormula(FormulaWriter2 writer, ParsedFormula formula, UnParseContext context)
         {
             // A formula with no tree writes nothing.
-            if (formula.c != null)
+            if (formula.Root != null)
             {
                 FormulaWriter visitor = new FormulaWriter(writer, context);
-                formula.c.ayk(visitor);
+                formula.Root.AcceptCore(visitor);
                 
             }
         }
@@ -561,14 +561,14 @@ namespace GrapeCity.Documents.Excel.Expressions
             if (current.IsReference)
             {
                 ReferenceNode referenceNode = CreateReferenceNode(current);
-                referenceNode.Reference.Workbook = WorkbookReference.b(lexVar.Row);
+                referenceNode.Reference.Workbook = WorkbookReference.FromIndex(lexVar.Row);
                 referenceNode.StartIndex = lexVar.Start;
                 return referenceNode;
             }
             if (current.IsName)
             {
                 NameNode nameNode = (NameNode)TerminalValueNodeOfName(current);
-                nameNode.Workbook = WorkbookReference.b(lexVar.Row);
+                nameNode.Workbook = WorkbookReference.FromIndex(lexVar.Row);
                 nameNode.StartIndex = lexVar.Start;
                 return nameNode;
             }
@@ -609,7 +609,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                 {
                     throw new InvalidFormulaException(new string(formulaChars));//公式异常
                 }
-                referenceNode.Reference.Workbook = WorkbookReference.b(lexVar.Row);
+                referenceNode.Reference.Workbook = WorkbookReference.FromIndex(lexVar.Row);
                 referenceNode.StartIndex = lexVar.Start;
                 return referenceNode;
             }
@@ -621,7 +621,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                 {
                     throw new InvalidFormulaException(new string(formulaChars));
                 }
-                nameNode.Workbook = WorkbookReference.b(lexVar.Row);
+                nameNode.Workbook = WorkbookReference.FromIndex(lexVar.Row);
                 nameNode.StartIndex = lexVar.Start;
                 return nameNode;
             }
@@ -653,7 +653,7 @@ namespace GrapeCity.Documents.Excel.Expressions
 
         private static bool IsSingleReference(string text, Tokenizer lexer, ParseContext context)
         {
-            IList<FormulaToken> lexemes = lexer.a(text.ToCharArray(), context);
+            IList<FormulaToken> lexemes = lexer.Tokenize(text.ToCharArray(), context);
             if (lexemes == null)
             {
                 return false;
@@ -864,7 +864,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                 return false;
             }
 
-            var workbook = WorkbookReference.a(result);
+            var workbook = WorkbookReference.FromUri(result);
 
             var fileName = workbook.Name;
             // The final name part must look like "[book]sheet". The sheet part is URI-unescaped,
@@ -1125,9 +1125,9 @@ namespace GrapeCity.Documents.Excel.Expressions
                 TerminalNode myRes;
                 // #REF! is built as a reference with the error flag instead of as an error
                 // constant, so it takes part in reference operators.
-                if(x.Subtype==(int)CalcError.RefError)
+                if(x.Subtype==(int)CalcError.Ref)
                 {
-                    myRes = new ReferenceNode(new Reference() { s = ReferenceFlags.Error });
+                    myRes = new ReferenceNode(new Reference() { Flags = ReferenceFlags.Error });
                 }
                 else
                 {
@@ -1191,9 +1191,9 @@ namespace GrapeCity.Documents.Excel.Expressions
                 }
                 if (next.Kind == TokenKind.Error)
                 {
-                    if (next.Subtype == (int)CalcError.RefError)
+                    if (next.Subtype == (int)CalcError.Ref)
                     {
-                        ReferenceNode myRes = new ReferenceNode(new Reference() { s = ReferenceFlags.Error });
+                        ReferenceNode myRes = new ReferenceNode(new Reference() { Flags = ReferenceFlags.Error });
                         myRes.StartIndex = x.Start;
                         myRes.EndIndex = next.End;
                         myRes.Reference.WorksheetName = sheetName;
@@ -1259,7 +1259,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                     return myRes;
                 }
                 //Sheet1:Sheet2!REF_NAME【全局、局部】!
-                else if (dalName.IsName)
+                else if (NextLx(2).IsName)
                 {
                     dalName = Next();
                     string text3 = TerminalValue_str(dalName, true);//[Sheet2]
@@ -1306,7 +1306,7 @@ namespace GrapeCity.Documents.Excel.Expressions
             }
             else
             {
-                return WorkbookReference.b(workbookIndex);
+                return WorkbookReference.FromIndex(workbookIndex);
             }
         }
 
@@ -1317,14 +1317,14 @@ namespace GrapeCity.Documents.Excel.Expressions
         {
             Reference reference = new Reference()
             {
-                s = (ReferenceFlags)token.Subtype
+                Flags = (ReferenceFlags)token.Subtype
             };
             //行和列
             if (reference.IsRange)
             {
                 // A whole-row or whole-column range token keeps its first and last values in Row
                 // and Column; the Row flag decides which pair they fill.
-                if ((reference.s & ReferenceFlags.Row) == ReferenceFlags.Row)
+                if ((reference.Flags & ReferenceFlags.Row) == ReferenceFlags.Row)
                 {
                     reference.Row = token.Row;
                     reference.LastRow = token.Column;
@@ -1353,15 +1353,15 @@ namespace GrapeCity.Documents.Excel.Expressions
                     ReferenceFlags flag = (ReferenceFlags)next.Subtype;
                     if (next.IsReference && (flag & ReferenceFlags.Range) != ReferenceFlags.Range)
                     {
-                        reference.s |= ReferenceFlags.Range;
+                        reference.Flags |= ReferenceFlags.Range;
                         if ((flag & ReferenceFlags.RowIsRelative) == ReferenceFlags.RowIsRelative)
                         {
-                            reference.s |= ReferenceFlags.LastRowIsRelative;
+                            reference.Flags |= ReferenceFlags.LastRowIsRelative;
                         }
 
                         if ((flag & ReferenceFlags.ColumnIsRelative) == ReferenceFlags.ColumnIsRelative)
                         {
-                            reference.s |= ReferenceFlags.LastColumnIsRelative;
+                            reference.Flags |= ReferenceFlags.LastColumnIsRelative;
                         }
                         reference.LastRow = next.Row;
                         reference.LastColumn = next.Column;
@@ -1371,7 +1371,7 @@ namespace GrapeCity.Documents.Excel.Expressions
                         // column.
                         if (parseContext.IsUnionAllowed)
                         {
-                            reference.g(parseContext.BaseRow, parseContext.BaseColumn);
+                            reference.Rebase(parseContext.BaseRow, parseContext.BaseColumn);
                         }
 
                         ReferenceNode myRes = new ReferenceNode(reference);
@@ -1384,7 +1384,7 @@ namespace GrapeCity.Documents.Excel.Expressions
 
             if (parseContext.IsUnionAllowed)
             {
-                reference.g(parseContext.BaseRow, parseContext.BaseColumn);
+                reference.Rebase(parseContext.BaseRow, parseContext.BaseColumn);
             }
             ReferenceNode referenceNode = new ReferenceNode(reference);
             SetRange(referenceNode, token);

@@ -63,10 +63,10 @@ internal static class FunctionRegistry
 		});
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[]
 		{
-			new gjt(), new gju(), new gjv(), new gjz(), new gka(), new gkb(), new gkw(), new gke(), new gkf(), new gkv(),
-			new gkm(), new gkn(), new gko(), new IndirectFunction(), new gku(), new gkc(), new gkd(), new gkp(), new gkq(), new gkr(),
-			new gjw(), new gjx(), new gjy(), new gks(), new gkg(), new gkh(), new gkx(), new gki(), new gkj(), new gkk(),
-			new gkl(), new gkz(), new gla(), new glb(), new glc(), new gld(), new gle(), new glf()
+			new AddressFunction(), new AreasFunction(), new ChooseFunction(), new ColumnFunction(), new ColumnArrayFunction(), new ColumnsFunction(), new FormulaTextFunction(), new HLookupFunction(), new HlookupFunction(), new HyperlinkFunction(),
+			new IndexRowFunction(), new IndexRowColumnFunction(), new IndexAreaFunction(), new IndirectFunction(), new IndirectSimpleFunction(), new LookupVectorFunction(), new LookupCoreFunction(), new MatchFunction(), new MatchDefaultFunction(), new OffsetFunction(),
+			new RowFunction(), new RowArrayFunction(), new RowsFunction(), new TransposeFunction(), new VLookupFunction(), new VLookupDefaultFunction(), new XLookupFunction(), new XMatchFunction(), new XMatchDefaultFunction(), new XMatchTypeFunction(),
+			new FilterXmlFunction(), new FilterFunction(), new SortFunction(), new SortByFunction(), new UniqueFunction(), new SingleFunction(), new AnchorArrayFunction(), new QueryFunction()
 		});
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[]
 		{
@@ -77,22 +77,22 @@ internal static class FunctionRegistry
 		});
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[]
 		{
-			new glh(), new glo(), new glp(), new ArcCotFunction(), new ArcCotHFunction(),
-			new ArabicFunction(), new glq(), new glr(), new gls(), new glt(),
-			new glu(), new BaseFunction(), new CeilingMathFunction(), new CeilingPreciseFunction(), new glv(),
-			new glg(), new CosFunction(), new CoshFunction(), new CotFunction(), new CotHFunction(),
+			new AbsFunction(), new AcosFunction(), new AcoshFunction(), new ArcCotFunction(), new ArcCotHFunction(),
+			new ArabicFunction(), new AsinFunction(), new AsinhFunction(), new AtanFunction(), new Atan2Function(),
+			new AtanhFunction(), new BaseFunction(), new CeilingMathFunction(), new CeilingPreciseFunction(), new CeilingFunction(),
+			new CombinaFunction(), new CosFunction(), new CoshFunction(), new CotFunction(), new CotHFunction(),
 			new CscFunction(), new CscHFunction(), new DecimalFromBaseFunction(), new DegreesFunction(), new EvenFunction(),
-			new ExpFunction(), new FactDoubleFunction(), new FactFunction(), new gln(), new FloorPreciseFunction(),
-			new glm(), new GcdFunction(), new IntFunction(), new IsoCeilingFunction(), new AggregateFunction(),
+			new ExpFunction(), new FactDoubleFunction(), new FactFunction(), new FloorFunction(), new FloorPreciseFunction(),
+			new FloorMathFunction(), new GcdFunction(), new IntFunction(), new IsoCeilingFunction(), new AggregateFunction(),
 			new LcmFunction(), new LnFunction(), new Log10Function(), new LogFunction(), new DeterminantFunction(),
 			new InverseMatrixFunction(), new MatrixMultiplyFunction(), new ModFunction(), new MRoundFunction(), new MUnitFunction(),
 			new OddFunction(), new PiFunction(), new PowerFunction(), new ProductFunction(), new QuotientFunction(),
 			new RadiansFunction(), new RandBetweenFunction(), new RandFunction(), new RandArrayFunction(), new RomanFunction(),
 			new RoundDownFunction(), new RoundFunction(), new RoundUpFunction(), new SecantFunction(), new HyperbolicSecantFunction(),
 			new SeriesSumFunction(), new SignFunction(), new SinFunction(), new SinhFunction(), new SqrtFunction(),
-			new SqrtPiFunction(), new SubtotalFunction(), new gli(), new glj(), new gll(),
+			new SqrtPiFunction(), new SubtotalFunction(), new SumFunction(), new SumIfFunction(), new SumIfsFunction(),
 			new SumSqFunction(), new SumX2MY2Function(), new SumX2PY2Function(), new SumXMY2Function(), new TanFunction(),
-			new TanhFunction(), new TruncFunction(), new glk(), new MultinomialFunction(), new SequenceFunction(),
+			new TanhFunction(), new TruncFunction(), new SumProductFunction(), new MultinomialFunction(), new SequenceFunction(),
 			new VStackFunction(), new HStackFunction(), new ToRowFunction(), new ToColumnFunction(), new TakeFunction(),
 			new gcf(), new gcj(), new gck(), new gcg(), new gch(),
 			new gci(), new GroupByFunction(), new PivotByFunction()

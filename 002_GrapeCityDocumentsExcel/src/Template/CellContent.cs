@@ -1,5 +1,8 @@
 namespace GrapeCity.Documents.Excel.Template
 {
+    // The template token classes that ExpressionTokens.cs also holds (ObjectPairToken, FunctionToken,
+    // OperatorToken, ArrayToken, NameToken, IntegerToken, ErrorToken, FlagToken) are built from there,
+    // where the template parser and processor find the members they use (First, Callee...).
     /// <summary>
     /// Parsed content of one template cell. Children holds the expression tokens and is null until
     /// assigned.
@@ -41,12 +44,6 @@ namespace GrapeCity.Documents.Excel.Template
     /// Token types of parsed template expressions. Each carries one payload and adds no behavior to
     /// FormulaToken.
     /// </summary>
-    internal class ObjectPairToken : FormulaToken
-    {
-        public object Key;
-        public object Value;
-    }
-
     internal class StyleReferenceToken : FormulaToken
     {
         private CellResult styleSource;
@@ -54,57 +51,6 @@ namespace GrapeCity.Documents.Excel.Template
         {
             get { return this.styleSource; }
             set { this.styleSource = value; }
-        }
-    }
-
-    internal class FunctionToken : FormulaToken
-    {
-        private Function callee;
-        public Function Callee
-        {
-            get { return this.callee; }
-            set { this.callee = value; }
-        }
-    }
-
-    internal class OperatorToken : FormulaToken
-    {
-        private Operator symbol;
-        public Operator Symbol
-        {
-            get { return this.symbol; }
-            set { this.symbol = value; }
-        }
-    }
-
-    internal class ArrayToken : FormulaToken
-    {
-        private Source origin;
-        /// <summary>
-        /// Each entry groups a cell result, a source and an object array. The list is null until
-        /// assigned.
-        /// </summary>
-        private System.Collections.Generic.List<(CellResult, Source, object[])> entries;
-        public Source Origin
-        {
-            get { return this.origin; }
-            set { this.origin = value; }
-        }
-
-        public System.Collections.Generic.List<(CellResult, Source, object[])> Entries
-        {
-            get { return this.entries; }
-            set { this.entries = value; }
-        }
-    }
-
-    internal class NameToken : FormulaToken
-    {
-        private NameTarget nameTarget;
-        public NameTarget NameTarget
-        {
-            get { return this.nameTarget; }
-            set { this.nameTarget = value; }
         }
     }
 
@@ -132,24 +78,6 @@ namespace GrapeCity.Documents.Excel.Template
         }
     }
 
-    internal class IntegerToken : FormulaToken
-    {
-        private int number;
-        public int Number
-        {
-            get { return this.number; }
-            set { this.number = value; }
-        }
-    }
-    internal class ErrorToken : FormulaToken
-    {
-        private PageScope code;
-        public PageScope Code
-        {
-            get { return this.code; }
-            set { this.code = value; }
-        }
-    }
     internal class ParenthesisToken : FormulaToken
     {
         private DeleteMode inner;
@@ -173,16 +101,6 @@ namespace GrapeCity.Documents.Excel.Template
     /// FlagToken, EnabledFlagToken and BoolFlagToken each hold one bool. The token type, not the
     /// value, distinguishes them.
     /// </summary>
-    internal class FlagToken : FormulaToken
-    {
-        private bool flag;
-        public bool Flag
-        {
-            get { return this.flag; }
-            set { this.flag = value; }
-        }
-    }
-
     internal class ExpressionToken : FormulaToken
     {
         private DirectionKind body;
