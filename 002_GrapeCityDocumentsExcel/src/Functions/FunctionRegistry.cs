@@ -94,8 +94,8 @@ internal static class FunctionRegistry
 			new SumSqFunction(), new SumX2MY2Function(), new SumX2PY2Function(), new SumXMY2Function(), new TanFunction(),
 			new TanhFunction(), new TruncFunction(), new SumProductFunction(), new MultinomialFunction(), new SequenceFunction(),
 			new VStackFunction(), new HStackFunction(), new ToRowFunction(), new ToColumnFunction(), new TakeFunction(),
-			new gcf(), new gcj(), new gck(), new gcg(), new gch(),
-			new gci(), new GroupByFunction(), new PivotByFunction()
+			new DropFunction(), new ChooseRowsFunction(), new ChooseColumnsFunction(), new ExpandFunction(), new WrapRowsFunction(),
+			new WrapColumnsFunction(), new GroupByFunction(), new PivotByFunction()
 		});
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[]
 		{
