@@ -185,5 +185,194 @@ namespace GrapeCity.Documents.Tests.p009a
             var nums = catalog.Get<IPdfDict>(PdfName.Std.PageLabels).Get<IPdfArray>(PdfName.Std.Nums);
             Assert.Equal(new[] { 0, 1, 3, 5 }, Enumerable.Range(0, 4).Select(i => ((IPdfNumber)nums.Array[i * 2]).AsInt()));
         }
+
+        /// <summary>
+        /// With object streams on, the writer puts the dictionaries into an object stream and
+        /// keeps streams apart; a cross-reference stream made from its table lets the parser
+        /// find every object again.
+        /// </summary>
+        [Fact]
+        public void ObjectStreamsWrittenAndRead()
+        {
+            var doc = new EldeRaDocument { ObjectStreamLimit = 100, CompressionLevel = CompressionLevel.Optimal };
+            var content = new StreamBuffer(new PdfDict()) { b = Encoding.ASCII.GetBytes("BT (Hello World) Tj ET") };
+            var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.Contents, content));
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
+            var ms = new MemoryStream();
+            var w = new PdfDocStreamWriter(doc, ms);
+            w.Write("%PDF-1.5\n");
+            w.Write(catalog);
+            w.WritePending();
+            w.DeleteContentReferenceToIndirectObjects();
+            Assert.Single(w.WriteDataList);
+            Assert.Equal(3, w.WriteDataList[0].ObjectCount);
+
+            var xref = w.CrossReferences;
+            var rows = new MemoryStream();
+            for (int id = 0; id <= xref.Count; id++)
+            {
+                var e = id < xref.Count ? xref.GetEntry(id) : null;
+                long offset = id == xref.Count ? ms.Position : e.Offset;
+                int type = id == 0 ? 0 : e != null && e.StreamIndex >= 0 ? 2 : 1;
+                long field2 = type == 2 ? w.WriteDataList[e.StreamIndex].ObjID : type == 1 ? offset : 0;
+                int field3 = type == 2 ? (int)e.Offset : type == 0 ? 255 : 0;
+                rows.WriteByte((byte)type);
+                GeneralHelpers.WriteBigEndian(rows, field2, 4);
+                rows.WriteByte((byte)field3);
+            }
+            long startxref = ms.Position;
+            w.BeginObj(new PdfObjID(xref.Count, 0), false);
+            w.BeginDict();
+            w.AddDictEntry(PdfName.Std.Type, PdfName.Std.XRef);
+            w.AddDictEntry(PdfName.Std.W, new[] { 1, 4, 1 });
+            w.AddDictEntry(PdfName.Std.Size, xref.Count + 1);
+            w.AddDictEntryObjRef(PdfName.Std.Root, catalog.ObjID);
+            w.EndStream(rows, null, null, true, EncryptionStreamType.CrossReferenceStream, true);
+            w.EndObj();
+            w.Write("startxref\n" + startxref + "\n%%EOF\n");
+            Assert.DoesNotContain("/Pages", Encoding.Latin1.GetString(ms.ToArray()));
+
+            var readCatalog = Load(ms, PdfCrossRefParser.XrefSource.Stream, out var readPages, out _);
+            var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
+            Assert.Equal("BT (Hello World) Tj ET", Encoding.ASCII.GetString(readPage.Get<PdfStreamObjectBase>(PdfName.Std.Contents).GetData()));
+        }
+
+        /// <summary>
+        /// When startxref points at nothing, and the offsets of the table are wrong, the parser
+        /// finds the objects by scanning the file and the trailer after them.
+        /// </summary>
+        [Fact]
+        public void DamagedCrossReferenceIsRebuilt()
+        {
+            var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.T, PdfString.FromString("kept")));
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
+            var ms = new MemoryStream();
+            var w = new PdfDocStreamWriter(null, ms);
+            w.Write("%PDF-1.4\n");
+            w.Write(catalog);
+            w.WritePending();
+            w.WriteXRefAndTrailer(catalog, null, null, null);
+            var text = Encoding.Latin1.GetString(ms.ToArray());
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"\d{10} 00000 n", "0000000003 00000 n");
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"startxref\n\d+", "startxref\n999999");
+
+            var doc = new EldeRaDocument();
+            doc.objectPool = new ObjectPool(doc);
+            doc.incrementalState = new PdfCrossRefParser(doc, new MemoryStream(Encoding.Latin1.GetBytes(text)));
+            doc.incrementalState.ReadDocumentStructure(new DecryptionOptions(), out var readCatalog, out _, out var readPages, out _, out _);
+            Assert.Equal(PdfName.Std.Catalog, readCatalog.Get<PdfName>(PdfName.Std.Type));
+            var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
+            Assert.Equal("kept", readPage.GetString(PdfName.Std.T, null));
+        }
+
+        /// <summary>
+        /// An incremental update appends a changed object with a cross-reference section whose
+        /// Prev leads to the first one: the newer section wins, the older one gives the rest.
+        /// </summary>
+        [Fact]
+        public void IncrementalUpdateWins()
+        {
+            var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.T, PdfString.FromString("old")));
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
+            var ms = new MemoryStream();
+            var w = new PdfDocStreamWriter(null, ms);
+            w.Write("%PDF-1.4\n");
+            w.Write(catalog);
+            w.WritePending();
+            long firstXref = ms.Position;
+            w.WriteXRefAndTrailer(catalog, null, null, null);
+
+            long changedAt = ms.Position;
+            w.Write($"{page.ObjID.ID} 0 obj\n<</Type/Page/Parent {pages.ObjID.ID} 0 R/T(new)>>\nendobj\n");
+            long secondXref = ms.Position;
+            w.Write($"xref\n{page.ObjID.ID} 1\n{changedAt:D10} 00000 n\r\ntrailer\n<</Size {w.CrossReferences.Count}/Root {catalog.ObjID.ID} 0 R/Prev {firstXref}>>\nstartxref\n{secondXref}\n%%EOF\n");
+
+            var readCatalog = Load(ms, PdfCrossRefParser.XrefSource.Table, out var readPages, out _);
+            var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
+            Assert.Equal("new", readPage.GetString(PdfName.Std.T, null));
+        }
+
+        /// <summary>
+        /// The beads of an article thread are read from their chain (which may loop back), and
+        /// linked again into a closed chain when written.
+        /// </summary>
+        [Fact]
+        public void ArticleThreadBeads()
+        {
+            var b1 = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Bead, PdfName.Std.R, new PdfArray(0f, 0f, 100f, 200f)));
+            var b2 = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Bead, PdfName.Std.R, new PdfArray(0f, 200f, 100f, 400f)));
+            b1.Dict.Set(PdfName.Std.N, b2);
+            b2.Dict.Set(PdfName.Std.N, b1);
+            var thread = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Thread, PdfName.Std.F, b1));
+            var catalog = new PdfDict(PdfName.Std.Threads, new PdfArray(thread));
+
+            var threads = ArticleThreads.b(null, catalog, PdfName.Std.Threads, null, false);
+            var read = Assert.Single(threads);
+            Assert.Equal(2, read.Beads.Count);
+            Assert.Equal(new System.Drawing.RectangleF(0, 200, 100, 200), read.Beads[1].Bounds);
+
+            var added = new GrapeCity.Documents.Pdf.Articles.ArticleBead { Bounds = new System.Drawing.RectangleF(0, 0, 50, 50) };
+            read.Beads.Add(added);
+            threads.PrepareToWrite();
+            Assert.Same(read.Beads[0], ((IPdfDict)added).Get<IPdfDict>(PdfName.Std.N));
+            Assert.Same(added, ((IPdfDict)read.Beads[0]).Get<IPdfDict>(PdfName.Std.V));
+        }
+
+        /// <summary>
+        /// A file attached through the EmbeddedFiles name tree is written (its data compressed)
+        /// and read back by name with the same bytes.
+        /// </summary>
+        [Fact]
+        public void AttachmentRoundTrip()
+        {
+            var names = new PdfDictObject();
+            var tree = EmbeddedFileTree.b(null, names, PdfName.Std.EmbeddedFiles);
+            var data = Encoding.UTF8.GetBytes("<fields><name>Jane</name></fields>");
+            tree.Entries["form.xml"] = new FileSpecification("form.xml", new EmbeddedFileStream(data) { MimeType = "text/xml" });
+            tree.PrepareTree();
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page))), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages, PdfName.Std.Names, names));
+            var ms = new MemoryStream();
+            var w = new PdfDocStreamWriter(null, ms);
+            w.Write("%PDF-1.7\n");
+            w.Write(catalog);
+            w.WritePending();
+            w.WriteXRefAndTrailer(catalog, null, null, null);
+
+            var readCatalog = Load(ms, PdfCrossRefParser.XrefSource.Table, out _, out _);
+            var readTree = EmbeddedFileTree.b(null, readCatalog.Get<IPdfDict>(PdfName.Std.Names), PdfName.Std.EmbeddedFiles);
+            var spec = readTree.Entries["form.xml"];
+            Assert.Equal("form.xml", spec.FileName);
+            Assert.Equal("text/xml", spec.EmbeddedFile.MimeType);
+            using var read = new MemoryStream();
+            spec.EmbeddedFile.GetStream().CopyTo(read);
+            Assert.Equal(data, read.ToArray());
+        }
+
+        /// <summary>
+        /// Content syntax: operands, operators as keywords, and the raw data of an inline image
+        /// up to the EI that stands between white space (an "EI" inside the data is kept).
+        /// </summary>
+        [Fact]
+        public void ContentTokensAndInlineImage()
+        {
+            var bytes = Encoding.Latin1.GetBytes("q 1 0 0 1 72 720 cm BI /W 2 /H 1 /BPC 8 /CS /G ID \u0001EI\u0002 EI Q");
+            var reader = new PdfTokenReader(new MemoryStream(bytes));
+            reader.v(0);
+            var tokens = new List<IPdfObject>();
+            IPdfObject token;
+            while ((token = reader.hg()) != null)
+            {
+                tokens.Add(token);
+                if (token is PdfKeyword { Keyword: "ID" })
+                    Assert.Equal(new byte[] { 1, (byte)'E', (byte)'I', 2 }, reader.ReadInlineImageData());
+            }
+            var keywords = tokens.OfType<PdfKeyword>().Select(k => k.Keyword).ToArray();
+            Assert.Equal(new[] { "q", "cm", "BI", "ID", "Q" }, keywords);
+            Assert.Equal(72, ((PdfNumber)tokens[5]).AsInt());
+        }
     }
 }
