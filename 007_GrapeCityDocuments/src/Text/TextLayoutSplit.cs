@@ -241,6 +241,19 @@ namespace GrapeCity.Documents.Text
             return result;
         }
 
+        /// <summary>
+        /// Takes back the rest that <see cref="Split"/> gave away: this layout holds the whole
+        /// text again (it never gave its text away, only its lines) and is laid out anew in its
+        /// own bounds.
+        /// </summary>
+        public void JoinSplit(TextLayout rest)
+        {
+            if (rest == null)
+                throw new ArgumentNullException(nameof(rest));
+            LastLineIsEndOfParagraph = rest.LastLineIsEndOfParagraph;
+            PerformLayout(_useObjectRects);
+        }
+
         int CountFittingLines()
         {
             if (!MaxHeight.HasValue)

@@ -75,6 +75,8 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(2, tl.Lines.Count);
             Assert.Equal(2, rest.Lines.Count);
             Assert.True(rest.Lines[0].GlyphRuns[0].GlyphCount == 5);
+            tl.JoinSplit(rest);
+            Assert.Equal(4, tl.Lines.Count);
 
             // Keeping a paragraph's lines together moves the whole paragraph to the rest.
             var wrapped = new TextLayout(72) { MaxWidth = 30, MaxHeight = lineHeight * 1.5f };
