@@ -173,9 +173,19 @@ namespace GrapeCity.Documents.Text
         public GlyphInfo GlyphLinkedList => _lines.Count > 0 && _lines[0].GlyphRuns.Count > 0 ? _lines[0].GlyphRuns[0].FirstGlyph : null;
         #endregion
 
-        /// <summary>Moves the laid out lines and objects by the offset.</summary>
+        /// <summary>
+        /// Moves the laid out lines and objects, and the layout's text box with them: the left
+        /// and top margins grow by the offset and so do the maximum width and height, so the right
+        /// and bottom margins keep their size.
+        /// </summary>
         public void ApplyOffset(float dx, float dy)
         {
+            MarginLeft += dx;
+            MarginTop += dy;
+            if (MaxWidth.HasValue)
+                MaxWidth += dx;
+            if (MaxHeight.HasValue)
+                MaxHeight += dy;
             foreach (var line in _lines)
             {
                 line.X += dx;
