@@ -194,7 +194,35 @@ namespace GrapeCity.Documents.Text
                 }
             }
             ApplyKerning(items);
+            ApplyBreakRules(items);
             return items;
+        }
+
+        const string ClosingPunctuation = ")]}.,;:!?%\u00BB\u2019\u201D\u3001\u3002\uFF0C\uFF0E\uFF09\u300D\u300F\u3011\u3015\u3009\u300B\uFF01\uFF1F\u30FC\u3005";
+        const string OpeningPunctuation = "([{\u00AB\u2018\u201C\uFF08\u300C\u300E\u3010\u3014\u3008\u300A";
+
+        /// <summary>
+        /// Adjusts the break opportunities: a line may break before an ideograph, but never before
+        /// closing punctuation nor after opening punctuation.
+        /// </summary>
+        static void ApplyBreakRules(List<Item> items)
+        {
+            for (int i = 0; i < items.Count; i++)
+            {
+                var it = items[i];
+                bool closing = it.CodePoint <= 0xFFFF && ClosingPunctuation.IndexOf((char)it.CodePoint) >= 0;
+                bool opening = it.CodePoint <= 0xFFFF && OpeningPunctuation.IndexOf((char)it.CodePoint) >= 0;
+                if (opening)
+                    it.BreakAfter = false;
+                if (i == 0)
+                    continue;
+                var prev = items[i - 1];
+                if (closing && !prev.IsSpace)
+                    prev.BreakAfter = false;
+                else if (IsIdeographic(it.CodePoint) && !closing && !prev.IsSpace && prev.Object == null
+                    && !(prev.CodePoint <= 0xFFFF && OpeningPunctuation.IndexOf((char)prev.CodePoint) >= 0))
+                    prev.BreakAfter = true;
+            }
         }
 
         Item MakeItem(int cp, int index, ResolvedFormat rf)
