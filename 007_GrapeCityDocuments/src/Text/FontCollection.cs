@@ -305,7 +305,7 @@ namespace GrapeCity.Documents.Text
         /// The font of the family that best matches the style: the exact bold and italic one,
         /// else the one that matches in italic, else in weight, else any of the family.
         /// </summary>
-        public Font FindFamilyName(string fontFamilyName, bool bold = false, bool italic = false)
+        public virtual Font FindFamilyName(string fontFamilyName, bool bold = false, bool italic = false)
         {
             if (string.IsNullOrEmpty(fontFamilyName))
                 return null;
@@ -508,6 +508,42 @@ namespace GrapeCity.Documents.Text
         {
             foreach (var dir in GetFontDirectories())
                 RegisterDirectory(dir, true);
+        }
+
+        /// <summary>
+        /// Families installed under other names with the same metrics (as the machine's font
+        /// configuration aliases them): a family that is not installed is looked up by these.
+        /// </summary>
+        static readonly Dictionary<string, string[]> s_substitutes = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["Times New Roman"] = new[] { "Liberation Serif", "Tinos", "DejaVu Serif" },
+            ["Times"] = new[] { "Liberation Serif", "Tinos", "DejaVu Serif" },
+            ["Arial"] = new[] { "Liberation Sans", "Arimo", "DejaVu Sans" },
+            ["Helvetica"] = new[] { "Liberation Sans", "Arimo", "DejaVu Sans" },
+            ["Courier New"] = new[] { "Liberation Mono", "Cousine", "DejaVu Sans Mono" },
+            ["Courier"] = new[] { "Liberation Mono", "Cousine", "DejaVu Sans Mono" },
+            ["Arial Narrow"] = new[] { "Liberation Sans Narrow" },
+            ["Calibri"] = new[] { "Carlito", "Liberation Sans", "DejaVu Sans" },
+            ["Cambria"] = new[] { "Caladea", "Liberation Serif", "DejaVu Serif" },
+            ["Segoe UI"] = new[] { "DejaVu Sans", "Liberation Sans" },
+            ["Verdana"] = new[] { "DejaVu Sans", "Liberation Sans" },
+            ["Tahoma"] = new[] { "DejaVu Sans", "Liberation Sans" },
+            ["Georgia"] = new[] { "DejaVu Serif", "Liberation Serif" },
+        };
+
+        /// <summary>The family's font, or (when it is not installed) the font of a metric-compatible family.</summary>
+        public override Font FindFamilyName(string fontFamilyName, bool bold = false, bool italic = false)
+        {
+            var font = base.FindFamilyName(fontFamilyName, bold, italic);
+            if (font != null || fontFamilyName == null || !s_substitutes.TryGetValue(fontFamilyName, out var subs))
+                return font;
+            foreach (var sub in subs)
+            {
+                font = base.FindFamilyName(sub, bold, italic);
+                if (font != null)
+                    return font;
+            }
+            return null;
         }
 
         static IEnumerable<string> GetFontDirectories()

@@ -97,6 +97,13 @@ namespace GrapeCity.Documents.Tests.p007a
             var fallback = fc.ChooseFallbackFont(0x2200, null, false, false);
             Assert.True(fallback.ContainsCodePoint(0x2200));
             Assert.Null(fc.ChooseFallbackFont(0x10FFFD, null, false, false));
+
+            // The system fonts stand in a metric-compatible family for a family they lack; a plain
+            // collection does not.
+            var arial = FontCollection.SystemFonts.FindFamilyName("Arial", true, false);
+            Assert.Contains(arial.FontFamilyName, new[] { "Arial", "Liberation Sans", "Arimo", "DejaVu Sans" });
+            Assert.True(arial.FontBold);
+            Assert.Null(fc.FindFamilyName("Arial"));
         }
     }
 }
