@@ -80,7 +80,11 @@ namespace GrapeCity.Documents.Drawing
                         else if (run.InlineObject == null && !run.IsTab && run.GlyphCount > 0 && format.Font != null)
                             InternalDrawGlyphRun(textLayout, run, new PointF(x, baseline - run.BaselineOffset), saved);
                         Transform = saved;
-                        DrawDecorations(run, format, x, baseline);
+                        // Underlines and strikethroughs stop at the end of the line's content
+                        // (white space at the end of a line is not decorated).
+                        float decorated = Math.Min(run.Length, line.Width - run.Offset);
+                        if (decorated > 0f && !run.TrimDecorations)
+                            DrawDecorations(run, format, x, baseline, decorated);
                     }
                 }
             }
@@ -186,7 +190,7 @@ namespace GrapeCity.Documents.Drawing
             Transform = saved;
         }
 
-        void DrawDecorations(GlyphRun run, TextFormat format, float x, float baseline)
+        void DrawDecorations(GlyphRun run, TextFormat format, float x, float baseline, float length)
         {
             var font = format.Font;
             if (font == null || !(format.Underline || format.DoubleUnderline || format.Strikethrough))
@@ -196,14 +200,14 @@ namespace GrapeCity.Documents.Drawing
             if (format.Underline || format.DoubleUnderline)
             {
                 float y = baseline - font.UnderlinePosition * k;
-                FillRectangle(new RectangleF(x, y, run.Length, thickness), format.ForeColor);
+                FillRectangle(new RectangleF(x, y, length, thickness), format.ForeColor);
                 if (format.DoubleUnderline)
-                    FillRectangle(new RectangleF(x, y + thickness * 2f, run.Length, thickness), format.ForeColor);
+                    FillRectangle(new RectangleF(x, y + thickness * 2f, length, thickness), format.ForeColor);
             }
             if (format.Strikethrough)
             {
                 float st = Math.Max(font.StrikethroughThickness * k, 0.5f);
-                FillRectangle(new RectangleF(x, baseline - font.StrikethroughPosition * k, run.Length, st), format.ForeColor);
+                FillRectangle(new RectangleF(x, baseline - font.StrikethroughPosition * k, length, st), format.ForeColor);
             }
         }
     }

@@ -102,6 +102,12 @@ namespace GrapeCity.Documents.Text
 
         public GlyphInfo PrevGlyph { get; set; }
 
+        /// <summary>The horizontal advance, in font units (the advance of a glyph in a horizontal line).</summary>
+        public int XAdvance => (Flags & GlyphFlags.Vertical) != 0 ? 0 : GlyphAdvance;
+
+        /// <summary>The vertical advance, in font units (the advance of a glyph in a vertical line).</summary>
+        public int YAdvance => (Flags & GlyphFlags.Vertical) != 0 ? GlyphAdvance : 0;
+
         public bool ClusterStart => (Flags & GlyphFlags.ClusterStart) != 0;
 
         public bool Vertical => (Flags & GlyphFlags.Vertical) != 0;
@@ -145,6 +151,31 @@ namespace GrapeCity.Documents.Text
 
         public bool Vertical { get; internal set; }
 
+        public bool IsVertical => Vertical;
+
+        public bool IsVerticalRun => Vertical;
+
+        /// <summary>True for glyphs set upright in a vertical line by emulation (rotated back).</summary>
+        public bool EmulatedUpright { get; internal set; }
+
+        /// <summary>The baseline shift of the run in a vertical line.</summary>
+        public float VerticalBaselineOffset { get; internal set; }
+
+        /// <summary>The run is white space at the end of its line: underlines and strikethroughs leave it out.</summary>
+        public bool TrimDecorations { get; internal set; }
+
+        /// <summary>Decorations are drawn glyph by glyph (not as one line over the run).</summary>
+        public bool DecoratePerGlyph { get; internal set; }
+
+        /// <summary>The run stands for a line break.</summary>
+        public bool IsLineBreak { get; internal set; }
+
+        /// <summary>The part of the line the run lies in.</summary>
+        public LineSection LineSection { get; internal set; }
+
+        /// <summary>The leader of a tab run.</summary>
+        public TabStopLeader TabStopLeader => TabStop?.Leader ?? TabStopLeader.None;
+
         /// <summary>The object of an inline object run; null for text.</summary>
         public InlineObject InlineObject { get; internal set; }
 
@@ -167,6 +198,21 @@ namespace GrapeCity.Documents.Text
                     yield return g;
             }
         }
+    }
+
+    /// <summary>
+    /// A part of a line between the rectangles the line keeps out of: its runs and the width of
+    /// their content.
+    /// </summary>
+    public class LineSection
+    {
+        /// <summary>The start of the section from the line's start.</summary>
+        public float Offset { get; internal set; }
+
+        /// <summary>The width of the section's glyphs, trailing white space left out.</summary>
+        public float ContentLength { get; internal set; }
+
+        public List<GlyphRun> GlyphRuns { get; } = new List<GlyphRun>();
     }
 
     /// <summary>
@@ -198,6 +244,9 @@ namespace GrapeCity.Documents.Text
         public bool LastLineInParagraph { get; internal set; }
 
         public List<GlyphRun> GlyphRuns { get; } = new List<GlyphRun>();
+
+        /// <summary>The sections of the line (one: a line is laid out in the widest free part of its room).</summary>
+        public List<LineSection> Sections { get; } = new List<LineSection>();
     }
 
     public partial class TextLayout

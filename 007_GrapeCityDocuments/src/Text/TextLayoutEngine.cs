@@ -584,6 +584,14 @@ namespace GrapeCity.Documents.Text
                 trailing += items[i].Advance;
             float lineWidth = Math.Max(0f, x - trailing);
             line.Width = lineWidth;
+            var section = new LineSection { ContentLength = lineWidth };
+            section.GlyphRuns.AddRange(line.GlyphRuns);
+            line.Sections.Add(section);
+            foreach (var r in line.GlyphRuns)
+            {
+                r.LineSection = section;
+                r.TrimDecorations = r.Offset >= lineWidth - 0.001f && r.InlineObject == null;
+            }
 
             float room = float.IsPositiveInfinity(width) ? lineWidth : width;
             var align = TextAlignment;
