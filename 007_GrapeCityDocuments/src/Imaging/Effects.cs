@@ -179,64 +179,91 @@ namespace GrapeCity.Documents.Imaging
         {
             if (_radius == 0 || r.Width <= 0 || r.Height <= 0)
                 return;
-            double sigma = Math.Max(_radius / 3.0, 0.5);
-            var k = new float[2 * _radius + 1];
-            for (int i = -_radius; i <= _radius; i++)
-                k[i + _radius] = (float)Math.Exp(-i * i / (2 * sigma * sigma));
             int w = r.Width, h = r.Height;
-            var a = new float[4, w * h];
+            var planes = new float[4][];
+            for (int ch = 0; ch < 4; ch++)
+                planes[ch] = new float[w * h];
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
                     uint c = p[(y + r.Top) * width + x + r.Left];
                     float al = c >> 24;
-                    a[3, y * w + x] = al;
+                    planes[3][y * w + x] = al;
                     for (int ch = 0; ch < 3; ch++)
-                        a[ch, y * w + x] = ((c >> (ch * 8)) & 0xFF) * al / 255f;
+                        planes[ch][y * w + x] = ((c >> (ch * 8)) & 0xFF) * al / 255f;
                 }
-            a = Pass(a, w, h, k, true);
-            a = Pass(a, w, h, k, false);
+            foreach (var plane in planes)
+                GaussianBlur.Blur(plane, w, h, _radius, _mode, null);
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
                     int i = y * w + x;
-                    float al = Math.Clamp(a[3, i], 0f, 255f);
+                    float al = Math.Clamp(planes[3][i], 0f, 255f);
                     uint outc = (uint)(al + 0.5f) << 24;
                     if (al > 0f)
                         for (int ch = 0; ch < 3; ch++)
-                            outc |= (uint)Math.Clamp(a[ch, i] * 255f / al + 0.5f, 0f, 255f) << (ch * 8);
+                            outc |= (uint)Math.Clamp(planes[ch][i] * 255f / al + 0.5f, 0f, 255f) << (ch * 8);
                     p[(y + r.Top) * width + x + r.Left] = outc;
                 }
         }
+    }
 
-        private float[,] Pass(float[,] src, int w, int h, float[] k, bool horizontal)
+    /// <summary>
+    /// The separable Gaussian blur of one plane of values that GaussianBlurEffect and
+    /// GrayscaleBitmap share: the standard deviation is a third of the radius; past the edges the
+    /// plane repeats (Wrap), or the values there are borderValue, or (with no border value) they
+    /// are left out of the average (Crop).
+    /// </summary>
+    internal static class GaussianBlur
+    {
+        public static void Blur(float[] plane, int w, int h, int radius, GaussianBlurBorderMode mode, float? borderValue)
         {
-            var dst = new float[4, w * h];
-            int n = horizontal ? w : h;
+            if (radius < 0)
+                throw new ArgumentOutOfRangeException(nameof(radius));
+            if (radius == 0)
+                return;
+            double sigma = Math.Max(radius / 3.0, 0.5);
+            var k = new float[2 * radius + 1];
+            for (int i = -radius; i <= radius; i++)
+                k[i + radius] = (float)Math.Exp(-i * i / (2 * sigma * sigma));
+            var tmp = new float[plane.Length];
+            Pass(plane, tmp, w, h, k, radius, true, mode, borderValue);
+            Pass(tmp, plane, w, h, k, radius, false, mode, borderValue);
+        }
+
+        private static void Pass(float[] src, float[] dst, int w, int h, float[] k, int radius, bool rows, GaussianBlurBorderMode mode, float? borderValue)
+        {
+            int len = rows ? w : h;
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                 {
-                    int pos = horizontal ? x : y;
-                    float wsum = 0f;
-                    float s0 = 0f, s1 = 0f, s2 = 0f, s3 = 0f;
-                    for (int t = -_radius; t <= _radius; t++)
+                    int pos = rows ? x : y;
+                    float sum = 0f, wsum = 0f;
+                    for (int t = -radius; t <= radius; t++)
                     {
                         int q = pos + t;
-                        if (q < 0 || q >= n)
+                        float kw = k[t + radius];
+                        if (q < 0 || q >= len)
                         {
-                            if (_mode != GaussianBlurBorderMode.Wrap)
+                            if (mode == GaussianBlurBorderMode.Wrap)
+                            {
+                                q = ((q % len) + len) % len;
+                            }
+                            else
+                            {
+                                if (borderValue != null)
+                                {
+                                    sum += borderValue.Value * kw;
+                                    wsum += kw;
+                                }
                                 continue;
-                            q = ((q % n) + n) % n;
+                            }
                         }
-                        int i = horizontal ? y * w + q : q * w + x;
-                        float kw = k[t + _radius];
+                        sum += src[rows ? y * w + q : q * w + x] * kw;
                         wsum += kw;
-                        s0 += src[0, i] * kw; s1 += src[1, i] * kw; s2 += src[2, i] * kw; s3 += src[3, i] * kw;
                     }
-                    int o = y * w + x;
-                    dst[0, o] = s0 / wsum; dst[1, o] = s1 / wsum; dst[2, o] = s2 / wsum; dst[3, o] = s3 / wsum;
+                    dst[y * w + x] = sum / wsum;
                 }
-            return dst;
         }
     }
 

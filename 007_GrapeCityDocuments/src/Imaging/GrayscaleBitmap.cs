@@ -193,54 +193,10 @@ namespace GrapeCity.Documents.Imaging
 
         private void Blur(int radius, GaussianBlurBorderMode mode, byte? borderValue)
         {
-            if (radius < 0)
-                throw new ArgumentOutOfRangeException(nameof(radius));
-            if (radius == 0)
-                return;
-            double sigma = Math.Max(radius / 3.0, 0.5);
-            var k = new float[2 * radius + 1];
-            for (int i = -radius; i <= radius; i++)
-                k[i + radius] = (float)Math.Exp(-i * i / (2 * sigma * sigma));
             var a = new float[(long)_width * _height];
             for (long i = 0; i < a.Length; i++)
                 a[i] = _pixels[i];
-            var b = new float[a.Length];
-            for (int pass = 0; pass < 2; pass++)
-            {
-                bool rows = pass == 0;
-                int len = rows ? _width : _height;
-                for (int y = 0; y < _height; y++)
-                    for (int x = 0; x < _width; x++)
-                    {
-                        int pos = rows ? x : y;
-                        float sum = 0f, wsum = 0f;
-                        for (int t = -radius; t <= radius; t++)
-                        {
-                            int q = pos + t;
-                            float kw = k[t + radius];
-                            if (q < 0 || q >= len)
-                            {
-                                if (mode == GaussianBlurBorderMode.Wrap)
-                                {
-                                    q = ((q % len) + len) % len;
-                                }
-                                else
-                                {
-                                    if (borderValue != null)
-                                    {
-                                        sum += borderValue.Value * kw;
-                                        wsum += kw;
-                                    }
-                                    continue;
-                                }
-                            }
-                            sum += a[rows ? y * _width + q : q * _width + x] * kw;
-                            wsum += kw;
-                        }
-                        b[y * _width + x] = sum / wsum;
-                    }
-                var tmp = a; a = b; b = tmp;
-            }
+            GaussianBlur.Blur(a, _width, _height, radius, mode, borderValue);
             for (long i = 0; i < a.Length; i++)
                 _pixels[i] = (byte)Math.Clamp((int)(a[i] + 0.5f), 0, 255);
         }

@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Imaging
             }
         }
 
-        private static readonly int[] ZigZag =
+        internal static readonly int[] ZigZag =
         {
             0, 1, 8, 16, 9, 2, 3, 10, 17, 24, 32, 25, 18, 11, 4, 5, 12, 19, 26, 33, 40, 48, 41, 34, 27, 20, 13, 6, 7, 14, 21, 28,
             35, 42, 49, 56, 57, 50, 43, 36, 29, 22, 15, 23, 30, 37, 44, 51, 58, 59, 52, 45, 38, 31, 39, 46, 53, 60, 61, 54, 47, 55, 62, 63,
@@ -471,7 +471,8 @@ namespace GrapeCity.Documents.Imaging
             }
         }
 
-        private static readonly float[] CosTable = BuildCos();
+        /// <summary>C(u)/2 * cos((2x+1)u pi/16) at [x * 8 + u]: the 8-point DCT basis, shared with JpegEncoder.</summary>
+        internal static readonly float[] CosTable = BuildCos();
 
         private static float[] BuildCos()
         {

@@ -49,11 +49,7 @@ namespace GrapeCity.Documents.Imaging
             0xe2, 0xe3, 0xe4, 0xe5, 0xe6, 0xe7, 0xe8, 0xe9, 0xea, 0xf2, 0xf3, 0xf4, 0xf5, 0xf6, 0xf7, 0xf8, 0xf9, 0xfa,
         };
 
-        private static readonly int[] ZigZag =
-        {
-            0, 1, 8, 16, 9, 2, 3, 10, 17, 24, 32, 25, 18, 11, 4, 5, 12, 19, 26, 33, 40, 48, 41, 34, 27, 20, 13, 6, 7, 14, 21, 28,
-            35, 42, 49, 56, 57, 50, 43, 36, 29, 22, 15, 23, 30, 37, 44, 51, 58, 59, 52, 45, 38, 31, 39, 46, 53, 60, 61, 54, 47, 55, 62, 63,
-        };
+        private static readonly int[] ZigZag = JpegDecoder.ZigZag;
 
         private readonly Stream s;
         private int bitBuf, bitCount;
@@ -187,16 +183,7 @@ namespace GrapeCity.Documents.Imaging
             Marker(0xC4, body);
         }
 
-        private static readonly float[] CosTable = BuildCos();
-
-        private static float[] BuildCos()
-        {
-            var t = new float[64];
-            for (int x = 0; x < 8; x++)
-                for (int u = 0; u < 8; u++)
-                    t[x * 8 + u] = (float)((u == 0 ? Math.Sqrt(0.5) : 1.0) * Math.Cos((2 * x + 1) * u * Math.PI / 16) / 2);
-            return t;
-        }
+        private static readonly float[] CosTable = JpegDecoder.CosTable;
 
         private readonly float[] tmp = new float[64];
         private readonly int[] quant = new int[64];
