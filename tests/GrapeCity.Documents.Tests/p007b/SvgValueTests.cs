@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Numerics;
+using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Svg;
 using Xunit;
 
@@ -54,6 +55,52 @@ namespace GrapeCity.Documents.Tests.p007b
             Assert.True(SvgColor.Parse("currentColor").IsCurrentColor);
             Assert.False(SvgColor.TryParse("WindowText", out _)); // a system colour, no CSS name
             Assert.False(SvgColor.TryParse("#12345", out _));
+        }
+
+        // Records what a path is given, one line per call.
+        private sealed class PathLog : IPath
+        {
+            public readonly List<string> Log = new List<string>();
+            public bool FigureStarted { get; private set; }
+            public bool FigureHasSegments { get; private set; }
+            private static string F(PointF p) => $"{p.X:0.##},{p.Y:0.##}";
+            public void SetFillMode(FillMode fillMode) { }
+            public FillMode GetFillMode() => default;
+            public void BeginFigure(PointF p) { FigureStarted = true; FigureHasSegments = false; Log.Add("B " + F(p)); }
+            public void AddLine(PointF p) { FigureHasSegments = true; Log.Add("L " + F(p)); }
+            public void AddBezier(PointF a, PointF b, PointF c) { FigureHasSegments = true; Log.Add($"C {F(a)} {F(b)} {F(c)}"); }
+            public void AddQuadraticBezier(PointF a, PointF b) { FigureHasSegments = true; Log.Add($"Q {F(a)} {F(b)}"); }
+            public void AddArc(ArcSegment a) { FigureHasSegments = true; Log.Add($"A {F(a.Point)} {a.Size.Width},{a.Size.Height} {a.ArcSize} {a.SweepDirection}"); }
+            public void EndFigure(FigureEnd e) { FigureStarted = false; Log.Add("E " + e); }
+            public void CancelFigure() { FigureStarted = false; Log.Add("X"); }
+            public void AddRect(RectangleF r, FigureEnd e) { }
+            public void AddEllipse(RectangleF r, FigureEnd e) { }
+            public void Close() { }
+            public RectangleF GetBounds(Matrix3x2 m) => RectangleF.Empty;
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void PathDataParsesAndBuilds()
+        {
+            // Implicit lines after a move, relative commands, smooth curves, packed arc flags, and
+            // an error that keeps what came before it.
+            var d = SvgPathData.Parse("M10 10 20 10l0 10h-5v5 C0,0 5,5 10,0 s10-5 20 0 q5 5 10 0t10 0 a5 5 0 1010 0 z m1 1 # junk");
+            Assert.Equal(12, d.Segments.Count);
+            var log = new PathLog();
+            d.AddTo(log);
+            Assert.Equal(new[]
+            {
+                "B 10,10", "L 20,10", "L 20,20", "L 15,20", "L 15,25",
+                "C 0,0 5,5 10,0", "C 15,-5 20,-5 30,0", "Q 35,5 40,0", "Q 45,-5 50,0",
+                "A 60,0 5,5 Large Counterclockwise", "E Closed", "B 10,10", "X", "B 11,11", "X",
+            }, log.Log);
+            Assert.True(SvgPathData.Parse("L 1 1").IsEmpty);
+            var pb = new SvgPathBuilder();
+            pb.AddMoveTo(false, 1, 2);
+            pb.AddEllipticalArc(false, 3, 3, 0, ArcSize.Small, SweepDirection.Clockwise, 7, 2);
+            pb.AddClosePath(true);
+            Assert.Equal("M 1 2 A 3 3 0 0 1 7 2 z", pb.ToPathData().ToString());
         }
     }
 }
