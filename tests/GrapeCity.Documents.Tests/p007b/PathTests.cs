@@ -73,5 +73,43 @@ namespace GrapeCity.Documents.Tests.p007b
             Assert.Equal(11f, Bounds(corner.Widen(new Pen(2f) { LineJoin = PenLineJoin.Miter }), Matrix3x2.Identity).Right, 3);
             Assert.Equal(11f, Bounds(corner.Widen(new Pen(2f) { LineJoin = PenLineJoin.Bevel }), Matrix3x2.Identity).Right, 3);
         }
+
+        [Fact]
+        public void RegionsCombineAndCover()
+        {
+            // Two overlapping squares: their union and their intersection, in device space.
+            var a = new Region(new RectangularFigure(0, 0, 4, 4));
+            var b = new GraphicsPath(new IFigure[] { new RectangularFigure(2, 2, 4, 4) });
+            var union = a.Clone().CombineWithPath(b, RegionCombineMode.Union, Matrix3x2.Identity);
+            var inter = a.Clone().CombineWithPath(b, RegionCombineMode.Intersect, Matrix3x2.Identity);
+            Assert.True(union.a(Matrix3x2.Identity));
+            Assert.Equal((0f, 6f, 0f, 6f), (union.r, union.s, union.t, union.u));
+            Assert.Equal(new[] { (0f, 6f) }, union.GetSpans(3f).ToArray());
+            Assert.True(inter.a(Matrix3x2.CreateScale(2)));
+            Assert.Equal(new[] { (4f, 8f) }, inter.GetSpans(5f).ToArray());
+            Assert.Empty(inter.GetSpans(2f));
+            Assert.False(new Region(new RectangularFigure(0, 0, 1, 1)).CombineWithPath(
+                new GraphicsPath(new IFigure[] { new RectangularFigure(5, 5, 1, 1) }), RegionCombineMode.Intersect, Matrix3x2.Identity).a(Matrix3x2.Identity));
+
+            // A ring: the alternate rule leaves the hole out, the winding rule (both squares
+            // drawn the same way) fills it.
+            var ring = new GraphicsPath(FillMode.Alternate, new IFigure[] { new RectangularFigure(0, 0, 10, 10), new RectangularFigure(3, 3, 4, 4) });
+            var alt = new Region(ring, false);
+            alt.a(Matrix3x2.Identity);
+            Assert.Equal(new[] { (0f, 3f), (7f, 10f) }, alt.GetSpans(5f).ToArray());
+            var wind = new Region(ring, true);
+            wind.a(Matrix3x2.Identity);
+            Assert.Equal(new[] { (0f, 10f) }, wind.GetSpans(5f).ToArray());
+
+            // Coverage of a pixel row: half-covered edge pixels, and a triangle's slope.
+            var half = new Region(new RectangularFigure(0.5f, 0f, 2f, 1f));
+            half.a(Matrix3x2.Identity);
+            var cov = new float[4];
+            half.AddCoverage(0, 0, cov, 4, false);
+            Assert.Equal(new[] { 0.5f, 1f, 0.5f, 0f }, cov);
+            var aliased = new float[4];
+            half.AddCoverage(0, 0, aliased, 4, true);
+            Assert.Equal(new[] { 1f, 1f, 0f, 0f }, aliased);
+        }
     }
 }
