@@ -580,9 +580,9 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return PdfObjectHelper.Get<Metadata, Jbig2Globals>(m_PdfObject, PdfName.Std.Metadata, afh,
+				return PdfObjectHelper.Get<Metadata, PdfDict>(m_PdfObject, PdfName.Std.Metadata, afh,
 
-					Metadata.a);
+					Metadata.Create);
 			}
 
 			set

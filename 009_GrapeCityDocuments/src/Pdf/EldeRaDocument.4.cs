@@ -109,8 +109,8 @@ namespace GrapeCity.Documents.Pdf
       if (!(objectRef.a() is PdfStreamObjectBase streamObjectBase))
         return (Stream) null;
       if (decode)
-        return streamObjectBase.g();
-      return streamObjectBase.d(true);
+        return streamObjectBase.GetDecodedStream();
+      return streamObjectBase.GetRawStream();
     }
 
     public PdfObjID RegisterPdfObject(IPdfObject ipo)
@@ -719,9 +719,9 @@ namespace GrapeCity.Documents.Pdf
           if (this.objectPool.i(index) is IndirectObjectRef objectRef)
           {
             IPdfObject obj = objectRef.a();
-            if (obj is Jbig2Globals globals)
+            if (obj is PdfStreamObjectBase globals)
             {
-              using (Stream stream = globals.d(false))
+              using (Stream stream = globals.GetRawStream())
                 snapshot.stats.StreamsSize += (int) stream.Length;
             }
             if (obj is IPdfDict pdfDict)
