@@ -17,6 +17,19 @@ namespace GrapeCity.Documents.Fonts
     /// <summary>The position of the stream (one after the byte under the reader).</summary>
     protected new long a => aa.Position;
 
+    /// <summary>The file read.</summary>
+    public Stream SourceStream => aa;
+
+    /// <summary>
+    /// The position of the file, saved and put back around reads when the file is also written
+    /// (an incremental update saved into the stream the document was loaded from).
+    /// </summary>
+    public long StreamPosition
+    {
+      get => aa.Position;
+      set => aa.Position = value;
+    }
+
     /// <summary>
     /// Reads the object where the reader stands: an indirect object gives a PdfIndirectObject
     /// (for a stream, with the position of its data; the reader then stands after "endobj"),

@@ -102,7 +102,7 @@ namespace GrapeCity.Documents.Pdf
       if (this.incrementalState == null)
         return (Stream) null;
       // Only generation 0 is looked up, so the object number alone identifies the object.
-      IndirectObjectRef objectRef = this.objectPool.h(new PdfObjID(objID, (ushort) 0)) as IndirectObjectRef;
+      IndirectObjectRef objectRef = this.objectPool.Find(new PdfObjID(objID, (ushort) 0)) as IndirectObjectRef;
       if (objectRef == null)
         return (Stream) null;
       // Returns null when there is no loaded file, no such object, or the object is not a stream.

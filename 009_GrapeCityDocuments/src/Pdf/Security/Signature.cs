@@ -278,7 +278,7 @@ namespace GrapeCity.Documents.Pdf.Security
 
             // The signed ranges are read from the loaded source in 8 KB chunks; when ByteRange is
             // null or malformed this stream gets null.
-            using (var s = new RangeStream(doc.incrementalState.Source, ByteRanges))
+            using (var s = new RangeStream(doc.incrementalState.SourceStream, ByteRanges))
             {
                 byte[] buff = new byte[8192];
                 int len;
