@@ -33,6 +33,35 @@ namespace GrapeCity.Documents.Pdf.Wrappers
         /// <summary>The bit of m_PdfFlags that IsParsed keeps; subclasses use the lower bits.</summary>
         private const int FlagParsed = 1 << 30;
 
+        /// <summary>The items of an array entry that are of type T (null when the entry is missing).</summary>
+        internal T[] GetArray<T>(PdfName key, bool silent) where T : class, IPdfObject
+        {
+            if (!(m_PdfObject.Get<IPdfArray>(key, silent) is IPdfArray array))
+                return null;
+            var result = new System.Collections.Generic.List<T>(array.Array.Count);
+            foreach (var item in array.Array)
+                if (item.Resolve() is T value)
+                    result.Add(value);
+            return result.ToArray();
+        }
+
+        /// <summary>The numbers of an array entry; false when it is missing or holds something else.</summary>
+        internal bool TryGetIntArray(PdfName key, out long[] values, bool silent)
+        {
+            values = null;
+            if (!(m_PdfObject.Get<IPdfArray>(key, silent) is IPdfArray array))
+                return false;
+            var result = new long[array.Array.Count];
+            for (int i = 0; i < result.Length; i++)
+            {
+                if (!(array.Array[i].Resolve() is IPdfNumber n))
+                    return false;
+                result[i] = (long)n.Number;
+            }
+            values = result;
+            return true;
+        }
+
         /// <summary>Sets a text entry; null or empty text removes it.</summary>
         internal void SetStringNotEmpty(PdfName key, string value) => m_PdfObject.SetString(key, string.IsNullOrEmpty(value) ? null : value);
 
