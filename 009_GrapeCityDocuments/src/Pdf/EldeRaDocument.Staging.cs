@@ -38,6 +38,33 @@ namespace GrapeCity.Documents.Pdf
           set { fileIdentifier = value; }
         }
 
+        int minimumVersionCode = 10;
+        string explicitPdfVersion;
+
+        /// <summary>
+        /// Gets or sets the PDF version (e.g. "1.4") (EldeRaDocument.cs; there the default comes
+        /// from the conformance level, here from PDF/A none: 1.3, raised to minimumVersionCode).
+        /// </summary>
+        public string PdfVersion
+        {
+            get
+            {
+                if (explicitPdfVersion != null)
+                    return explicitPdfVersion;
+                int ver = Math.Max(13, minimumVersionCode);
+                return string.Format("{0}.{1}", ver / 10, ver % 10);
+            }
+            set
+            {
+                if (string.IsNullOrEmpty(value))
+                    explicitPdfVersion = null;
+                else if (value.Length != 3 || (value[0] != '1' && value[0] != '2') || value[1] != '.' || !char.IsDigit(value[2]))
+                    throw new System.Exception(string.Format("Invalid PdfVersion format (supported values are '1.0' through '2.9': {0}", value));
+                else
+                    explicitPdfVersion = value;
+            }
+        }
+
         bool commentsEnabled;
         System.IO.Compression.CompressionLevel compressionLevel = System.IO.Compression.CompressionLevel.Fastest;
         DocumentInfo documentInfo;

@@ -159,6 +159,12 @@ namespace GrapeCity.Documents.Pdf.Spec
             Set(dict, key, value == null ? null : PdfString.FromString(value));
         }
 
+        /// <summary>Sets a string entry; a null or empty string removes the entry.</summary>
+        public static void SetStringNotEmpty(this IPdfDict dict, PdfName key, string value)
+        {
+            SetString(dict, key, string.IsNullOrEmpty(value) ? null : value);
+        }
+
         public static void SetName(this IPdfDict dict, PdfName key, string value)
         {
             Set(dict, key, value == null ? null : PdfName.GetOrCreate(value));
@@ -215,6 +221,16 @@ namespace GrapeCity.Documents.Pdf.Spec
         {
             return IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfBool b ? b.Bool : defValue;
         }
+
+        /// <summary>The text of a string (or name) entry; null when there is none.</summary>
+        public static string GetString(this IPdfDict dict, PdfName key) => GetString(dict, key, null);
+
+        /// <summary>
+        /// The wrapper of a dictionary entry, made by create the first time (it then takes the
+        /// entry's place, see PdfObjectHelper.Get); null when the entry is missing or not a dictionary.
+        /// </summary>
+        public static TW TryGet<TW>(this IPdfDict dict, PdfName key, EldeRaDocument doc, Func<EldeRaDocument, IPdfDict, TW> create) where TW : class
+            => Fonts.PdfObjectHelper.Get(dict, key, doc, create);
 
         public static string GetString(this IPdfDict dict, PdfName key, string defValue)
         {

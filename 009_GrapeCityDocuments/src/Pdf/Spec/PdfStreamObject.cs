@@ -175,6 +175,13 @@ namespace GrapeCity.Documents.Pdf.Spec
             SetData(stream);
         }
 
+        /// <summary>A stream whose data the content object builds (the XMP model of the metadata).</summary>
+        public StreamPdfObject(PdfStreamContent impl)
+            : base(new PdfDict())
+        {
+            Impl = impl;
+        }
+
         internal StreamPdfObject(PdfDict dict, PdfStreamContent impl)
             : base(dict)
         {

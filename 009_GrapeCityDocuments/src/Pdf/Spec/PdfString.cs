@@ -37,6 +37,7 @@ namespace GrapeCity.Documents.Pdf.Spec
         public static readonly PdfString Empty = new PdfString(Array.Empty<byte>());
         public static readonly PdfString Identity = FromString("Identity");
         public static readonly PdfString Adobe = FromString("Adobe");
+        public static readonly PdfString sRGB = FromString("sRGB");
 
 
         private byte[] m_Bytes;
