@@ -141,6 +141,66 @@ namespace GrapeCity.Documents.Pdf.Security
             }
         }
 
+        private Org.BouncyCastle.X509.X509Certificate m_DocumentCertificate;
+        private System.Collections.Generic.List<Org.BouncyCastle.X509.X509Certificate> m_OtherCertificates;
+
+        /// <summary>The signer's certificate (null when the value holds none).</summary>
+        public Org.BouncyCastle.X509.X509Certificate DocumentCertificate
+        {
+            get
+            {
+                LoadCertificates();
+                return m_DocumentCertificate;
+            }
+        }
+
+        /// <summary>The other certificates the value carries (candidates for the signer's chain).</summary>
+        public System.Collections.Generic.List<Org.BouncyCastle.X509.X509Certificate> NonDocumentCertificates
+        {
+            get
+            {
+                LoadCertificates();
+                return m_OtherCertificates;
+            }
+        }
+
+        private void LoadCertificates()
+        {
+            if (m_OtherCertificates != null)
+                return;
+            m_OtherCertificates = new System.Collections.Generic.List<Org.BouncyCastle.X509.X509Certificate>();
+            var parser = new Org.BouncyCastle.X509.X509CertificateParser();
+            try
+            {
+                if (m_SubFilter == SubFilterX509RsaSha1)
+                {
+                    if (m_Certificate != null)
+                        m_DocumentCertificate = parser.ReadCertificate(m_Certificate);
+                    return;
+                }
+                var cms = new SignedCms();
+                cms.Decode(m_Contents);
+                X509Certificate2 signer = cms.SignerInfos.Count > 0 ? cms.SignerInfos[0].Certificate : null;
+                if (signer != null)
+                    m_DocumentCertificate = parser.ReadCertificate(signer.RawData);
+                foreach (var cert in cms.Certificates)
+                {
+                    if (signer != null && cert.RawData.AsSpan().SequenceEqual(signer.RawData))
+                        continue;
+                    m_OtherCertificates.Add(parser.ReadCertificate(cert.RawData));
+                }
+            }
+            catch (CryptographicException)
+            {
+                // A value that cannot be read names no signer.
+                m_DocumentCertificate = null;
+            }
+            catch (Org.BouncyCastle.Security.Certificates.CertificateException)
+            {
+                m_DocumentCertificate = null;
+            }
+        }
+
         public void Dispose() => m_Data.Dispose();
     }
 }
