@@ -193,5 +193,74 @@ namespace GrapeCity.Documents.Pdf.Security
                 return null;
             }
         }
+
+        /// <summary>
+        /// Asks an RFC 3161 time-stamp server (with HTTP basic authentication when a user name
+        /// is given) for a token over the hash, made with hashAlgorithm; returns the encoded
+        /// token, or null when the server cannot be reached or refuses.
+        /// </summary>
+        public static byte[] RequestTimeStampToken(string serverUrl, string userName, string password, OID hashAlgorithm, byte[] hash)
+        {
+            if (string.IsNullOrEmpty(serverUrl) || hash == null)
+                return null;
+            hashAlgorithm ??= OID.HashAlgorithms.SHA256;
+            try
+            {
+                var generator = new Org.BouncyCastle.Tsp.TimeStampRequestGenerator();
+                generator.SetCertReq(true);
+                var nonce = new Org.BouncyCastle.Math.BigInteger(64, new SecureRandom());
+                var request = generator.Generate(hashAlgorithm.Value, hash, nonce);
+                using (var client = new HttpClient { Timeout = s_Timeout })
+                using (var content = new ByteArrayContent(request.GetEncoded()))
+                {
+                    content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/timestamp-query");
+                    if (!string.IsNullOrEmpty(userName))
+                    {
+                        var credentials = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(userName + ":" + (password ?? string.Empty)));
+                        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", credentials);
+                    }
+                    using (var response = client.PostAsync(serverUrl, content).GetAwaiter().GetResult())
+                    {
+                        if (!response.IsSuccessStatusCode)
+                            return null;
+                        var bytes = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+                        var tsResponse = new Org.BouncyCastle.Tsp.TimeStampResponse(bytes);
+                        tsResponse.Validate(request);
+                        return tsResponse.TimeStampToken?.GetEncoded();
+                    }
+                }
+            }
+            catch (HttpRequestException)
+            {
+                return null;
+            }
+            catch (System.Threading.Tasks.TaskCanceledException)
+            {
+                return null;
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+            catch (Org.BouncyCastle.Tsp.TspException)
+            {
+                return null;
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+            catch (UriFormatException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>A token over the hash of the stream's data (see RequestTimeStampToken).</summary>
+        public static byte[] RequestTimeStampToken(string serverUrl, string userName, string password, OID hashAlgorithm, Stream data)
+        {
+            hashAlgorithm ??= OID.HashAlgorithms.SHA256;
+            return RequestTimeStampToken(serverUrl, userName, password, hashAlgorithm, hashAlgorithm.ComputeHash(data));
+        }
     }
 }
