@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Pdf
             return PdfCollection<FileSpecification>.Create<AssociatedFiles>(doc, dict, name, canCreate, CreateFromObject);
         }
 
-        private protected override PdfCollection<FileSpecification> CreateMergeTarget(MergeDocumentsData data)
+        private protected override PdfCollection<FileSpecification> CreateForMerge(MergeDocumentsData data)
         {
             return new AssociatedFiles();
         }
