@@ -77,6 +77,8 @@ namespace GrapeCity.Documents.Drawing
                             FillRectangle(new RectangleF(x, origin.Y + line.Position, run.Length, line.Height), format.BackColor);
                         if (run.InlineObject != null || run.IsTab || run.GlyphCount == 0 || format.Font == null)
                         {
+                            if (run.IsTab && run.TabStop != null && run.TabStop.Leader != TabStopLeader.None && format.Font != null)
+                                DrawTabLeader(run, format, x, baseline, saved);
                             DrawDecorations(run, format, x, baseline);
                             continue;
                         }
@@ -92,7 +94,10 @@ namespace GrapeCity.Documents.Drawing
                         }
                         float em = run.FontUnitsToSize * upem;
                         var matrix = Matrix3x2.CreateScale(em) * Matrix3x2.CreateTranslation(x, baseline - run.BaselineOffset) * saved;
-                        DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
+                        if (format.FillBrush == null && format.StrokePen == null && !format.Hollow)
+                            DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
+                        else
+                            FillAndStrokeGlyphs(format, glyphs, advances, matrix, em);
                         Transform = saved;
                         DrawDecorations(run, format, x, baseline);
                     }
@@ -102,6 +107,72 @@ namespace GrapeCity.Documents.Drawing
             {
                 Transform = saved;
             }
+        }
+
+        /// <summary>
+        /// Draws glyphs filled with the format's brush (or fore colour, unless hollow) and stroked
+        /// with its pen (a hollow format without a pen is stroked in the fore colour).
+        /// </summary>
+        void FillAndStrokeGlyphs(TextFormat format, ushort[] glyphs, float[] advances, Matrix3x2 matrix, float em)
+        {
+            using (var path = CreateGlyphsPath(format.Font, glyphs, advances, glyphs.Length))
+            {
+                // Glyph paths have y growing downward from the baseline; the matrix flips them up.
+                var flip = Matrix3x2.Identity;
+                flip.M22 = -1f;
+                var saved = Transform;
+                Transform = flip * matrix;
+                if (!format.Hollow)
+                {
+                    if (format.FillBrush != null)
+                        FillPath(path, format.FillBrush);
+                    else
+                        FillPath(path, format.ForeColor);
+                }
+                var pen = format.StrokePen ?? (format.Hollow ? new Pen(format.ForeColor, 1f) : null);
+                if (pen != null)
+                {
+                    // The pen width is in layout units; the path is in ems.
+                    var scaled = pen.Clone();
+                    scaled.Width = em > 0f ? pen.Width / em : pen.Width;
+                    DrawPath(path, scaled);
+                }
+                Transform = saved;
+            }
+        }
+
+        /// <summary>Fills a tab's room with its leader: dots, middle dots, hyphens, or a line.</summary>
+        void DrawTabLeader(GlyphRun run, TextFormat format, float x, float baseline, Matrix3x2 saved)
+        {
+            var font = format.Font;
+            float k = run.FontUnitsToSize;
+            if (run.TabStop.Leader == TabStopLeader.Underline)
+            {
+                FillRectangle(new RectangleF(x, baseline - font.UnderlinePosition * k, run.Length, Math.Max(font.UnderlineThickness * k, 0.5f)), format.ForeColor);
+                return;
+            }
+            int ch = run.TabStop.Leader == TabStopLeader.Hyphen ? '-' : run.TabStop.Leader == TabStopLeader.MiddleDot ? 0xB7 : '.';
+            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx);
+            ushort glyph = tables.MapChar(ch);
+            float adv = tables.GetGlyphWidth(glyph) * k;
+            if (glyph == 0 || adv <= 0f)
+                return;
+            // Whole leader characters, flush with the end of the tab's room.
+            int count = (int)Math.Floor(run.Length / adv) - 1;
+            if (count <= 0)
+                return;
+            var glyphs = new ushort[count];
+            var advances = new float[count];
+            float upem = font.UnitsPerEm;
+            for (int i = 0; i < count; i++)
+            {
+                glyphs[i] = glyph;
+                advances[i] = adv / k / upem;
+            }
+            float start = x + run.Length - count * adv;
+            var matrix = Matrix3x2.CreateScale(k * upem) * Matrix3x2.CreateTranslation(start, baseline - run.BaselineOffset) * saved;
+            DrawGlyphs(font, glyphs, advances, null, count, format.ForeColor, matrix);
+            Transform = saved;
         }
 
         void DrawDecorations(GlyphRun run, TextFormat format, float x, float baseline)
