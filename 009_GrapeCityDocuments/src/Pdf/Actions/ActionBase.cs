@@ -9,24 +9,42 @@ namespace GrapeCity.Documents.Pdf.Actions
 	/// Base class of actions (PDF 1.7, 12.6): a dictionary with Type Action and the action type in
 	/// S; what it does is given by the other entries of each type.
 	/// </summary>
-	public abstract partial class ActionBase : PdfDictWrapper
+	public abstract partial class ActionBase : DocAction, IPdfDict
 	{
-		internal ActionBase(IPdfDict? dict) : base(dict ?? new PdfDict())
+		/// <summary>The dictionary of the action.</summary>
+		private protected IPdfDict m_Dict;
+
+		internal ActionBase(IPdfDict? dict)
 		{
+			m_Dict = dict ?? new PdfDict();
 		}
 
 		/// <summary>Makes a new action dictionary of an action type.</summary>
-		private protected ActionBase(PdfName type) : base(new PdfDict())
+		private protected ActionBase(PdfName type) : this((IPdfDict?)null)
 		{
-			m_PdfObject.Set(PdfName.Std.Type, PdfName.Std.Action);
-			m_PdfObject.Set(PdfName.Std.S, type);
+			m_Dict.Set(PdfName.Std.Type, PdfName.Std.Action);
+			m_Dict.Set(PdfName.Std.S, type);
 		}
 
-		/// <summary>Gets the dictionary of the action.</summary>
-		private protected IPdfDict m_Dict => m_PdfObject;
+		public override IPdfObject PdfObject
+		{
+			get => m_Dict;
+			internal set => m_Dict = (IPdfDict)value;
+		}
+
+		/// <summary>An action without entries is not written.</summary>
+		internal override bool Empty => m_Dict == null || m_Dict.Dict.Count == 0;
+
+		System.Collections.Generic.IDictionary<PdfName, IPdfObject> IPdfDict.Dict => m_Dict.Dict;
+
+		bool IPdfDict.Changed
+		{
+			get => m_Dict.Changed;
+			set => m_Dict.Changed = value;
+		}
 
 		/// <summary>Gets the action type (S).</summary>
-		internal string? ActionType => m_PdfObject.GetName(PdfName.Std.S)?.AsString();
+		internal string? ActionType => m_Dict.GetName(PdfName.Std.S)?.AsString();
 	}
 
 	/// <summary>An action that opens a web address (URI).</summary>
