@@ -136,7 +136,7 @@ namespace GrapeCity.Documents.Pdf
         /// A destination whose page is not part of the merge is dropped by returning null. A
         /// destination with no resolvable page is still copied.
         /// </summary>
-        private protected override PdfWrapperBase? CreateMergeTarget(MergeDocumentsData data)
+        private protected override PdfWrapperBase? CreateForMerge(MergeDocumentsData data)
         {
             var pg = Page;
             if (pg != null && !data.PageProcessed(pg))
