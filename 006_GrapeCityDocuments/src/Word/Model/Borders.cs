@@ -124,14 +124,14 @@ namespace GrapeCity.Documents.Word
     }
 
     /// <summary>
-    /// The borders of a table or a cell. A cell's own border of a side wins; the table's borders
-    /// (its own, else its style's) stand for the sides a cell leaves unset.
+    /// The borders of a table: each side from the first of its sources that gives it (the table's
+    /// own borders, then its style's).
     /// </summary>
-    public class CellBorderCollection
+    public class TableBorderCollection
     {
         private readonly OpenXmlElement[] _sources;
 
-        internal CellBorderCollection(params OpenXmlElement[] nearestFirst)
+        internal TableBorderCollection(params OpenXmlElement[] nearestFirst)
         {
             _sources = nearestFirst;
         }
@@ -161,13 +161,19 @@ namespace GrapeCity.Documents.Word
         public Border TopRightToBottomLeft => Side("tr2bl");
     }
 
+    /// <summary>
+    /// The borders of a cell: its own per side, else the table's (its own, else its style's).
+    /// </summary>
+    public class CellBorderCollection : TableBorderCollection
+    {
+        internal CellBorderCollection(params OpenXmlElement[] nearestFirst)
+            : base(nearestFirst)
+        {
+        }
+    }
+
     public partial class Table
     {
-        /// <summary>
-        /// Gets the borders of the table: its own, else those of its style.
-        /// </summary>
-        public CellBorderCollection Borders => new CellBorderCollection(Properties?.TableBorders, StyleBorders());
-
         /// <summary>
         /// The borders the table's style (or a style it is based on) gives, or null.
         /// </summary>

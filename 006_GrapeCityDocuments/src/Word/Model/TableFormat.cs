@@ -109,9 +109,49 @@ namespace GrapeCity.Documents.Word
         }
     }
 
+    /// <summary>
+    /// How a row's height is given.
+    /// </summary>
+    public enum HeightRule
+    {
+        /// <summary>The row grows with its content.</summary>
+        Auto = 0,
+        /// <summary>The height is the least the row takes.</summary>
+        AtLeast = 1,
+        /// <summary>The height is exact.</summary>
+        Exact = 2,
+    }
+
     public partial class Table
     {
         internal W.TableProperties Properties => Element.GetFirstChild<W.TableProperties>();
+
+        /// <summary>
+        /// Gets the formatting of the table.
+        /// </summary>
+        public TableFormat Format => new TableFormat(this);
+
+        /// <summary>
+        /// The default padding of the table's cells (5.4 pt left and right, none above and below,
+        /// where the table says nothing).
+        /// </summary>
+        internal CellPadding CellPadding =>
+            TableUnits.Margins(Properties?.TableCellMarginDefault, new CellPadding(0f, 5.4f, 0f, 5.4f));
+    }
+
+    /// <summary>
+    /// The formatting of a table.
+    /// </summary>
+    public class TableFormat
+    {
+        private readonly Table _table;
+
+        internal TableFormat(Table table)
+        {
+            _table = table;
+        }
+
+        private W.TableProperties Properties => _table.Properties;
 
         /// <summary>
         /// Gets the horizontal alignment of the table between the margins.
@@ -131,32 +171,88 @@ namespace GrapeCity.Documents.Word
             }
         }
 
+        /// <summary>Gets whether the columns adjust to their content (not a fixed layout).</summary>
+        public bool AllowAutoFit => Properties?.TableLayout?.Type?.Value != W.TableLayoutValues.Fixed;
+
+        /// <summary>Gets whether the table runs right to left.</summary>
+        public bool Bidi
+        {
+            get
+            {
+                var b = Properties?.BiDiVisual;
+                return b != null && (b.Val == null || b.Val.Value == W.OnOffOnlyValues.On);
+            }
+        }
+
         /// <summary>Gets the preferred width of the table.</summary>
         public PreferredWidth PreferredWidth => new PreferredWidth(Properties?.TableWidth?.Width?.Value, Properties?.TableWidth?.Type);
 
         /// <summary>Gets the indent of the table from the start margin, in points.</summary>
-        public float Indent => TableUnits.Twips(Properties?.TableIndentation?.Width?.Value.ToString(CultureInfo.InvariantCulture), 0f);
+        public float Indent => (Properties?.TableIndentation?.Width?.Value ?? 0) / 20f;
+
+        /// <summary>Gets the space between cells, in points.</summary>
+        public float Spacing => TableUnits.Twips(Properties?.TableCellSpacing?.Width?.Value, 0f);
+
+        /// <summary>Gets whether text flows around the table (it floats).</summary>
+        public bool WrapAroundText => Properties?.TablePositionProperties != null;
 
         /// <summary>
-        /// Gets the default margins of the table's cells (5.4 pt left and right, none above and below,
-        /// where the table says nothing).
+        /// Gets the default padding of the table's cells (5.4 pt left and right, none above and
+        /// below, where the table says nothing).
         /// </summary>
-        public CellPadding CellPadding =>
-            TableUnits.Margins(Properties?.TableCellMarginDefault, new CellPadding(0f, 5.4f, 0f, 5.4f));
+        public CellPadding Padding => _table.CellPadding;
+
+        /// <summary>
+        /// Gets the borders of the table: its own, else those of its style.
+        /// </summary>
+        public TableBorderCollection Borders => new TableBorderCollection(Properties?.TableBorders, _table.StyleBorders());
     }
 
     public partial class Row
     {
-        private W.TableRowProperties Properties => Element.GetFirstChild<W.TableRowProperties>();
+        internal W.TableRowProperties Properties => Element.GetFirstChild<W.TableRowProperties>();
 
-        /// <summary>Gets the height of the row in points; 0 when the row grows with its content.</summary>
+        /// <summary>
+        /// Gets the formatting of the row.
+        /// </summary>
+        public RowFormat Format => new RowFormat(this);
+    }
+
+    /// <summary>
+    /// The formatting of a table row.
+    /// </summary>
+    public class RowFormat
+    {
+        private readonly Row _row;
+
+        internal RowFormat(Row row)
+        {
+            _row = row;
+        }
+
+        private W.TableRowProperties Properties => _row.Properties;
+
+        /// <summary>Gets the height of the row in points; 0 when it grows with its content.</summary>
         public float Height => (Properties?.GetFirstChild<W.TableRowHeight>()?.Val?.Value ?? 0U) / 20f;
 
-        /// <summary>Gets whether the height is exact (else it is the least height).</summary>
-        public bool HeightIsExact => Properties?.GetFirstChild<W.TableRowHeight>()?.HeightType?.Value == W.HeightRuleValues.Exact;
+        /// <summary>Gets how the height is given.</summary>
+        public HeightRule HeightRule
+        {
+            get
+            {
+                var h = Properties?.GetFirstChild<W.TableRowHeight>();
+                if (h == null || (h.Val?.Value ?? 0U) == 0U)
+                    return HeightRule.Auto;
+                if (h.HeightType?.Value == W.HeightRuleValues.Exact)
+                    return HeightRule.Exact;
+                if (h.HeightType?.Value == W.HeightRuleValues.Auto)
+                    return HeightRule.Auto;
+                return HeightRule.AtLeast;
+            }
+        }
 
-        /// <summary>Gets whether the row repeats at the top of each page as a header.</summary>
-        public bool IsHeader
+        /// <summary>Gets whether the row repeats at the top of each page as a heading.</summary>
+        public bool HeadingFormat
         {
             get
             {
@@ -165,13 +261,13 @@ namespace GrapeCity.Documents.Word
             }
         }
 
-        /// <summary>Gets whether the row is kept on one page.</summary>
-        public bool CantSplit
+        /// <summary>Gets whether the row may break across pages (it may unless it says no).</summary>
+        public bool AllowBreakAcrossPages
         {
             get
             {
                 var c = Properties?.GetFirstChild<W.CantSplit>();
-                return c != null && (c.Val == null || c.Val.Value == W.OnOffOnlyValues.On);
+                return !(c != null && (c.Val == null || c.Val.Value == W.OnOffOnlyValues.On));
             }
         }
     }
