@@ -240,6 +240,18 @@ namespace GrapeCity.Documents.Word
         public FillType Type => TypeOf(FillElement()?.LocalName);
 
         /// <summary>
+        /// Gets the color of a solid fill, or null when the shape is filled otherwise.
+        /// </summary>
+        public SolidColor SolidFill
+        {
+            get
+            {
+                var fill = FillElement();
+                return fill == null || fill.LocalName != "solidFill" ? null : SolidColor.Read(_shape.Document, fill);
+            }
+        }
+
+        /// <summary>
         /// Gets the image of an image fill, or null when the shape is filled otherwise. An image
         /// stored in the document is an <see cref="EmbeddedImageData"/>.
         /// </summary>
