@@ -18,6 +18,16 @@ namespace GrapeCity.Documents.Word
     }
 
     /// <summary>
+    /// What follows a list number before the paragraph's text (w:suff).
+    /// </summary>
+    public enum ListTrailingCharacter
+    {
+        Tab = 0,
+        Space = 1,
+        Nothing = 2,
+    }
+
+    /// <summary>
     /// A list as paragraphs refer to it (a numbering instance, w:num), with the levels of its
     /// definition (w:abstractNum) and the instance's overrides applied.
     /// </summary>
@@ -177,6 +187,22 @@ namespace GrapeCity.Documents.Word
                 if (jc.Value == W.LevelJustificationValues.Right)
                     return ListNumberAlignment.Right;
                 return ListNumberAlignment.Left;
+            }
+        }
+
+        /// <summary>Gets what follows the number (a tab where the level says nothing).</summary>
+        public ListTrailingCharacter TrailingCharacter
+        {
+            get
+            {
+                var suffix = _element.LevelSuffix?.Val;
+                if (suffix == null)
+                    return ListTrailingCharacter.Tab;
+                if (suffix.Value == W.LevelSuffixValues.Space)
+                    return ListTrailingCharacter.Space;
+                if (suffix.Value == W.LevelSuffixValues.Nothing)
+                    return ListTrailingCharacter.Nothing;
+                return ListTrailingCharacter.Tab;
             }
         }
 
