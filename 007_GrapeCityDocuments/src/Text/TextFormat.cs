@@ -28,6 +28,21 @@ namespace GrapeCity.Documents.Text
     }
 
     /// <summary>
+    /// The style of a font: regular, bold, italic, or both.
+    /// </summary>
+    [Flags]
+    public enum FontStyle
+    {
+        Regular = 0,
+        Bold = 1,
+        Italic = 2,
+        BoldItalic = Bold | Italic,
+        /// <summary>Slanted; a family without an oblique face uses its italic one.</summary>
+        Oblique = 4,
+        Normal = Regular,
+    }
+
+    /// <summary>
     /// An OpenType feature turned on or off (with a parameter for features that take one, such as
     /// the alternate to choose).
     /// </summary>
@@ -156,6 +171,17 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>Italic: the italic face of the family when found by name, else emulated (slanted).</summary>
         public bool FontItalic { get; set; }
+
+        /// <summary><see cref="FontBold"/> and <see cref="FontItalic"/> as one value (oblique counts as italic).</summary>
+        public FontStyle FontStyle
+        {
+            get => (FontBold ? FontStyle.Bold : FontStyle.Regular) | (FontItalic ? FontStyle.Italic : FontStyle.Regular);
+            set
+            {
+                FontBold = (value & FontStyle.Bold) != 0;
+                FontItalic = (value & (FontStyle.Italic | FontStyle.Oblique)) != 0;
+            }
+        }
         #endregion
 
         #region colours and outlines
@@ -186,6 +212,27 @@ namespace GrapeCity.Documents.Text
         public bool Strikethrough { get; set; }
 
         public bool HasDecorations => Underline || DoubleUnderline || Strikethrough;
+
+        public bool HasTextDecoration => HasDecorations;
+
+        /// <summary>True when the run asks for bold but its font has no bold face, so bold is emulated.</summary>
+        public bool EmbeddedBold => FontBold && Font != null && !Font.FontBold;
+
+        /// <summary>The same as <see cref="TransformToFullWidth"/>.</summary>
+        public bool ForceFullWidthChars
+        {
+            get => TransformToFullWidth;
+            set => TransformToFullWidth = value;
+        }
+
+        /// <summary>
+        /// True when the glyph advances of runs of this format already include
+        /// <see cref="CharWidthFactor"/>; a layout's glyph advances are in font units without it.
+        /// </summary>
+        public bool CharWidthFactorApplied { get; internal set; }
+
+        /// <summary>True when the format is laid out in vertical lines.</summary>
+        public bool VerticalMode { get; internal set; }
 
         public bool Subscript { get; set; }
 

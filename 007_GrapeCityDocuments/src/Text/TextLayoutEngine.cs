@@ -12,6 +12,7 @@ namespace GrapeCity.Documents.Text
             internal Font Font;
             internal FontTables Tables;
             internal KernTable Kern;
+            internal GposTable Gpos;
             internal float EmSize;
             internal float UnitsToSize;
             internal float Ascent;
@@ -145,7 +146,12 @@ namespace GrapeCity.Documents.Text
                 if (inline is InlineObject io)
                 {
                     var rf = Resolve(resolved, format, null);
-                    items.Add(new Item { CodePoint = 0xFFFC, CodePointIndex = index++, Format = rf, Object = io, Advance = io.Width, BreakAfter = true });
+                    // An object may allow or forbid breaks around it.
+                    if (io.MayNotBreakBefore && items.Count > 0)
+                        items[items.Count - 1].BreakAfter = false;
+                    else if (items.Count > 0)
+                        items[items.Count - 1].BreakAfter = true;
+                    items.Add(new Item { CodePoint = 0xFFFC, CodePointIndex = index++, Format = rf, Object = io, Advance = io.Width, BreakAfter = !io.MayNotBreakAfter });
                     continue;
                 }
                 var text = ((TextRun)inline).Text;
@@ -201,9 +207,10 @@ namespace GrapeCity.Documents.Text
             {
                 var a = items[i - 1];
                 var b = items[i];
-                if (a.Format != b.Format || a.Format.Kern == null || a.Object != null || b.Object != null)
+                if (a.Format != b.Format || (a.Format.Kern == null && a.Format.Gpos == null) || a.Object != null || b.Object != null)
                     continue;
-                short k = a.Format.Kern.GetKerning(a.Glyph, b.Glyph);
+                // GPOS pair kerning comes first; the 'kern' table serves fonts without it.
+                short k = a.Format.Gpos != null ? a.Format.Gpos.GetKerning(a.Glyph, b.Glyph) : a.Format.Kern.GetKerning(a.Glyph, b.Glyph);
                 if (k != 0)
                 {
                     a.AdvanceUnits += k;
@@ -219,7 +226,7 @@ namespace GrapeCity.Documents.Text
             var font = fallback ?? format.Font ?? ResolveFontByName(format);
             if (font == null)
                 throw new InvalidOperationException("The text format has no font, and no font was found for it.");
-            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern);
+            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern, TableTag.GPOS);
             float emSize = (format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * Resolution / 72f) * FontScaleFactor;
             if (format.Subscript || format.Superscript)
                 emSize *= 0.58f;
@@ -234,6 +241,7 @@ namespace GrapeCity.Documents.Text
                 Font = font,
                 Tables = tables,
                 Kern = kerning ? tables.KerningTable : null,
+                Gpos = kerning && tables.GlyphPositioning != null && tables.GlyphPositioning.HasKerning ? tables.GlyphPositioning : null,
                 EmSize = emSize,
                 UnitsToSize = k,
                 Ascent = font.HorizontalAscender * k,
@@ -341,13 +349,28 @@ namespace GrapeCity.Documents.Text
         int FitLine(List<Item> items, int start, int end, float left, float width)
         {
             if (WrapMode == WrapMode.NoWrap || float.IsPositiveInfinity(width))
+            {
+                for (int i = start; i < end; i++)
+                {
+                    var o = items[i].Object;
+                    if (o != null && o.MustBreakBefore && i > start)
+                        return i;
+                    if (o != null && o.MustBreakAfter && i + 1 < end)
+                        return i + 1;
+                }
                 return end;
+            }
             float x = 0f;
             int lastBreak = -1;
             for (int i = start; i < end; i++)
             {
                 var it = items[i];
-                float adv = it.IsTab ? TabAdvance(left + x, left) : it.Advance;
+                // An object that must start or end a line breaks it.
+                if (i > start && it.Object != null && it.Object.MustBreakBefore)
+                    return i;
+                if (it.Object != null && it.Object.MustBreakAfter && i + 1 < end)
+                    return i + 1;
+                float adv = it.IsTab ? TabAdvance(left + x, left, items, i, end, out _) : it.Advance;
                 // Spaces at the end of a line may hang past the width.
                 if (!it.IsSpace && x + adv > width && i > start)
                 {
@@ -370,12 +393,43 @@ namespace GrapeCity.Documents.Text
             return end;
         }
 
-        float TabAdvance(float x, float lineLeft)
+        /// <summary>
+        /// The advance of the tab at <paramref name="index"/>, whose line starts at
+        /// <paramref name="lineLeft"/> and which is at <paramref name="x"/>: up to the next tab stop
+        /// after x (positions from the left margin), placing the text that follows it (up to the
+        /// next tab) as the stop aligns it; past the last stop, up to the next multiple of
+        /// <see cref="DefaultTabStops"/>.
+        /// </summary>
+        float TabAdvance(float x, float lineLeft, List<Item> items, int index, int end, out TabStop stop)
         {
-            float stop = DefaultTabStops > 0 ? DefaultTabStops : 36f;
-            float rel = x - lineLeft;
-            float next = ((int)Math.Floor(rel / stop) + 1) * stop;
-            return next - rel;
+            stop = null;
+            float rel = x - MarginLeft;
+            if (TabStops != null)
+            {
+                foreach (var ts in TabStops)
+                    if (ts.Position > rel + 0.01f && (stop == null || ts.Position < stop.Position))
+                        stop = ts;
+            }
+            if (stop == null)
+            {
+                float step = DefaultTabStops > 0 ? DefaultTabStops : 36f;
+                float r = x - lineLeft;
+                return ((int)Math.Floor(r / step + 0.0001f) + 1) * step - r;
+            }
+            float room = stop.Position - rel;
+            if (stop.Alignment == TabStopAlignment.Leading)
+                return room;
+            // The width of the text after the tab, up to the next tab (or, for a separator stop,
+            // up to the separator character).
+            float seg = 0f;
+            for (int i = index + 1; i < end && !items[i].IsTab; i++)
+            {
+                if (stop.Alignment == TabStopAlignment.Separator && items[i].CodePoint == stop.Separator)
+                    break;
+                seg += items[i].Advance;
+            }
+            float adv = stop.Alignment == TabStopAlignment.Center ? room - seg / 2f : room - seg;
+            return Math.Max(0f, adv);
         }
 
         void AddEmptyLine(List<Item> items, Item breakItem, ref float y, bool paragraphEnd)
@@ -449,7 +503,10 @@ namespace GrapeCity.Documents.Text
                     line.GlyphRuns.Add(run);
                     prev = null;
                 }
-                float adv = it.IsTab ? TabAdvance(left + x, left) : it.Advance;
+                TabStop stop = null;
+                float adv = it.IsTab ? TabAdvance(left + x, left, items, i, end, out stop) : it.Advance;
+                if (it.IsTab)
+                    run.TabStop = stop;
                 var g = new GlyphInfo
                 {
                     GlyphIndex = it.Glyph,

@@ -217,13 +217,19 @@ namespace GrapeCity.Documents.Fonts
     #endregion
 
     #region objects
-    /// <summary>Reads a dictionary where the reader stands (after white space).</summary>
+    /// <summary>
+    /// Reads a dictionary whose "&lt;&lt;" the reader stands in (on its first or its second
+    /// '&lt;', as the scan of a damaged file leaves it).
+    /// </summary>
     public IPdfDict a()
     {
       k();
       if (ab != '<')
         throw new PdfException("A dictionary was expected.");
-      return hg() as IPdfDict ?? throw new PdfException("A dictionary was expected.");
+      ab = aa.ReadByte();
+      if (ab == '<')
+        ab = aa.ReadByte();
+      return ReadDictBody();
     }
 
     /// <summary>Reads the next direct object; null at the end of the data or at a closing delimiter.</summary>
@@ -506,6 +512,37 @@ namespace GrapeCity.Documents.Fonts
       var s = CreateDecryptedString();
       s.Flags |= PdfStringFlags.HexFormat;
       return s;
+    }
+
+    /// <summary>
+    /// Reads the data of an inline image, the reader standing after the ID operator: one white
+    /// space byte, then the bytes up to "EI" that stands between white space (or at the end);
+    /// the reader then stands after EI.
+    /// </summary>
+    public byte[] ReadInlineImageData()
+    {
+      if (ab >= 0 && d((byte) ab))
+        ab = aa.ReadByte();
+      var data = new List<byte>();
+      while (ab >= 0)
+      {
+        if (ab == 'E' && data.Count > 0 && d(data[data.Count - 1]))
+        {
+          long mark = aa.Position;
+          int next = aa.ReadByte();
+          int after = next == 'I' ? aa.ReadByte() : -2;
+          if (next == 'I' && (after < 0 || c(after)))
+          {
+            data.RemoveAt(data.Count - 1);
+            ab = after;
+            return data.ToArray();
+          }
+          aa.Position = mark;
+        }
+        data.Add((byte) ab);
+        ab = aa.ReadByte();
+      }
+      return data.ToArray();
     }
 
     /// <summary>The string of the bytes of the last token; a document reader decrypts it.</summary>
