@@ -671,9 +671,9 @@ namespace GrapeCity.Documents.Rendering
               // stays right for lines that are not shown.
               if( b.ShouldPrint )
               {
-                float lineBaseline = lines[ k ].w;
+                float lineBaseline = lines[ k ].Position + lines[ k ].Baseline;
                 TextLayout number = CreateNumberLayout( fonts, b.CurrentNumber, FlowDirection.LeftToRight );
-                float numberBaseline = number.Lines[ 0 ].w;
+                float numberBaseline = number.Lines[ 0 ].Position + number.Lines[ 0 ].Baseline;
                 RectangleF bounds = number.ContentRectangle;
                 TextFragment numberFragment = new TextFragment( number );
                 LayoutRect numberRect = numberFragment.AttachToPage( page );

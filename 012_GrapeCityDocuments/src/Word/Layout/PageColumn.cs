@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							spacing = fragment.TextLayout.ParagraphSpacing;
 						}
-						bottom = rect.P0Y + lastLine.ab - spacing;
+						bottom = rect.P0Y + (lastLine.Position + lastLine.Height + lastLine.Spacing) - spacing;
 						// Only a fragment that is not hidden closes the group. Clearing inGroup
 						// makes the next drawn fragment start a new group with its own extent and
 						// top border.
@@ -376,7 +376,7 @@ namespace GrapeCity.Documents.Word.Layout
 						}
 						// The end edge is right here and grows with X, so the padding at 323 is
 						// added.
-						right = rect.P0X + lastLine.ab - spacing;
+						right = rect.P0X + (lastLine.Position + lastLine.Height + lastLine.Spacing) - spacing;
 						if (!fragment.IsHidden)
 						{
 							inGroup = false;
@@ -514,7 +514,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							spacing = fragment.TextLayout.ParagraphSpacing;
 						}
-						right = rect.P0X - lastLine.ab + spacing;
+						right = rect.P0X - (lastLine.Position + lastLine.Height + lastLine.Spacing) + spacing;
 						if (!fragment.IsHidden)
 						{
 							inGroup = false;
