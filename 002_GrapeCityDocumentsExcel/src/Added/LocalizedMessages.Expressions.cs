@@ -12,7 +12,6 @@ namespace GrapeCity.Documents.Excel.Resources
             new ResourceEntry("Expression_ArrayZeroBased", new Dictionary<string, string> { { "en", "The lower bounds of the array elements should be zero." } }),
             new ResourceEntry("Expression_EmptyNodeAsArguments", new Dictionary<string, string> { { "en", "An empty node cannot be an operand." } }),
             new ResourceEntry("Expression_MismatchOperands", new Dictionary<string, string> { { "en", "The operator {0} needs {1} operands but has {2}." } }),
-            new ResourceEntry("Expression_InvalidName", new Dictionary<string, string> { { "en", "The name is invalid." } }),
             new ResourceEntry("Expression_InvalidNumber", new Dictionary<string, string> { { "en", "The number {0} is not a finite number." } }),
         });
 
@@ -31,9 +30,6 @@ namespace GrapeCity.Documents.Excel.Resources
 
         /// <summary>{0} is the operator, {1} the operands it needs, {2} the operands it has.</summary>
         public static string Expression_MismatchOperands => expressionMessages.GetString("Expression_MismatchOperands");
-
-        /// <summary>The message for a name that is not a valid defined name.</summary>
-        public static string dv => expressionMessages.GetString("Expression_InvalidName");
 
         /// <summary>The table's "Invalid calculation error value detected."</summary>
         public static string InvalidErrorValue => resourceLookup.GetString("Exception_InvalidCalcError");
