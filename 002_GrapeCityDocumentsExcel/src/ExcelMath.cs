@@ -758,25 +758,6 @@ namespace GrapeCity.Documents.Excel
     }
 }
 
-namespace GrapeCity.Documents.Excel
-{
-
-    /// <summary>
-    /// The string split options.
-    /// </summary>
-    internal enum ListSeparator
-    {
-        /// <summary>
-        /// The space.
-        /// </summary>
-        Space,
-
-        /// <summary>
-        /// The comma.
-        /// </summary>
-        Comma
-    }
-}
 
 namespace GrapeCity.Documents.Excel
 {
@@ -819,18 +800,6 @@ namespace GrapeCity.Documents.Excel
     }
 }
 
-namespace GrapeCity.Documents.Excel
-{
-    /// <summary>
-    /// T is covariant (out), so an ICopyable&lt;Derived&gt; can be used as an
-    /// ICopyable&lt;Base&gt;. T may appear only in output positions.
-    /// </summary>
-    internal interface ICopyable<out T>
-    {
-
-        T Clone();
-    }
-}
 
 namespace GrapeCity.Documents.Excel
 {

@@ -53,17 +53,4 @@ namespace GrapeCity.Documents.Excel
         internal const int MaxRows = 1048576;
         internal const int MaxColumns = 16384;
     }
-
-    /// <summary>
-    /// Mutable struct. Reading or passing it makes a copy, so setting a field on the copy leaves
-    /// the stored value unchanged.
-    /// </summary>
-    internal struct ShapeBounds
-    {
-        public double Left;
-        public double Top;
-        public double Width;
-        public double Height;
-        public int Order;
-    }
 }
