@@ -102,15 +102,15 @@ namespace GrapeCity.Documents.Pdf
       if (this.incrementalState == null)
         return (Stream) null;
       // Only generation 0 is looked up, so the object number alone identifies the object.
-      IndirectObjectRef objectRef = this.objectPool.h(new PdfObjID(objID, (ushort) 0)) as IndirectObjectRef;
+      IndirectObjectRef objectRef = this.objectPool.Find(new PdfObjID(objID, (ushort) 0)) as IndirectObjectRef;
       if (objectRef == null)
         return (Stream) null;
       // Returns null when there is no loaded file, no such object, or the object is not a stream.
       if (!(objectRef.a() is PdfStreamObjectBase streamObjectBase))
         return (Stream) null;
       if (decode)
-        return streamObjectBase.g();
-      return streamObjectBase.d(true);
+        return streamObjectBase.GetDecodedStream();
+      return streamObjectBase.GetRawStream();
     }
 
     public PdfObjID RegisterPdfObject(IPdfObject ipo)
@@ -719,9 +719,9 @@ namespace GrapeCity.Documents.Pdf
           if (this.objectPool.i(index) is IndirectObjectRef objectRef)
           {
             IPdfObject obj = objectRef.a();
-            if (obj is Jbig2Globals globals)
+            if (obj is PdfStreamObjectBase globals)
             {
-              using (Stream stream = globals.d(false))
+              using (Stream stream = globals.GetRawStream())
                 snapshot.stats.StreamsSize += (int) stream.Length;
             }
             if (obj is IPdfDict pdfDict)
