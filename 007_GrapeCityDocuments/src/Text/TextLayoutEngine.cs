@@ -491,12 +491,12 @@ namespace GrapeCity.Documents.Text
                 X = MarginLeft,
                 Height = height,
                 Baseline = rf.Ascent * LineSpacingScaleFactor,
-                Spacing = rf.LineGap,
+                Spacing = rf.LineGap * LineSpacingScaleFactor + (paragraphEnd ? ParagraphSpacing : 0f),
                 CodePointIndex = breakItem.CodePointIndex,
                 LastLineInParagraph = paragraphEnd,
             };
             _lines.Add(line);
-            y += height + rf.LineGap * LineSpacingScaleFactor;
+            y += height + line.Spacing;
         }
 
         void AddLine(List<Item> items, int start, int end, float left, float width, ref float y, bool lastInParagraph)
@@ -522,7 +522,8 @@ namespace GrapeCity.Documents.Text
                 Height = lineHeight,
                 // Extra height from the line spacing rules goes above the text.
                 Baseline = ascent * LineSpacingScaleFactor + (lineHeight - natural),
-                Spacing = gap * LineSpacingScaleFactor,
+                // The paragraph spacing goes after the last line of each paragraph.
+                Spacing = gap * LineSpacingScaleFactor + (lastInParagraph ? ParagraphSpacing : 0f),
                 CodePointIndex = items[start].CodePointIndex,
                 CodePointCount = end - start,
                 LastLineInParagraph = lastInParagraph,

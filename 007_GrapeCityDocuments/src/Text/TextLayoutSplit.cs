@@ -150,6 +150,15 @@ namespace GrapeCity.Documents.Text
         /// <summary>Sideways text in vertical lines is turned counterclockwise instead of clockwise.</summary>
         public bool RotateSidewaysCounterclockwise { get; set; }
 
+        /// <summary>
+        /// Extra spacing after the last line of each paragraph, in the layout's units
+        /// (kept in that line's <see cref="TextLine.Spacing"/>). The default is 0.
+        /// </summary>
+        public float ParagraphSpacing { get; set; }
+
+        /// <summary>True when the layout holds anchored objects (<see cref="AnchoredObjects"/>).</summary>
+        public bool HasAnchors => AnchoredObjects.Count > 0;
+
         /// <summary>True when the content, margins included, fits in <see cref="MaxHeight"/>.</summary>
         public bool ContentHeightFitsInBounds => !MaxHeight.HasValue || ContentY + ContentHeight + MarginBottom <= MaxHeight.Value + 0.01f;
 

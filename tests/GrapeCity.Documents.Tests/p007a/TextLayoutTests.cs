@@ -31,6 +31,21 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void ParagraphSpacingFollowsEachParagraphsLastLine()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 10 };
+            var plain = new TextLayout(72);
+            plain.Append("A\r\nB", format);
+            plain.PerformLayout();
+            var spaced = new TextLayout(72) { ParagraphSpacing = 6 };
+            spaced.Append("A\r\nB", format);
+            spaced.PerformLayout();
+            Assert.Equal(plain.Lines[1].Position + 6, spaced.Lines[1].Position, 3);
+            Assert.Equal(plain.Lines[1].Spacing + 6, spaced.Lines[1].Spacing, 3);
+            Assert.False(spaced.HasAnchors);
+        }
+
+        [Fact]
         public void WrapsBetweenWordsAndAlignsLines()
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };
