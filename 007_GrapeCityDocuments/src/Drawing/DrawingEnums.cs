@@ -118,10 +118,17 @@ namespace GrapeCity.Documents.Drawing
     public enum GcGraphicsFeatures
     {
         None = 0,
+        /// <summary>
+        /// The surface makes transparency groups and soft masks (<see cref="GcGraphics.CreateTransparencyGroup"/>,
+        /// <see cref="GcGraphics.CreateTransparencyMask"/>, <see cref="GcGraphics.Composite"/>).
+        /// </summary>
+        TransparencyGroups = 1,
         /// <summary>The surface draws paths given in device space, ignoring its current transform.</summary>
-        DrawPathNoTransform = 1,
-        /// <summary>The surface supports transparency groups and soft masks.</summary>
-        TransparencyGroups = 2,
+        DrawPathNoTransform = 2,
+        /// <summary>The surface honours <see cref="GcGraphics.BlendMode"/>.</summary>
+        BlendModes = 8,
+        /// <summary>The surface fills with an <see cref="ImageBrush"/> itself (tiles are not replayed one by one).</summary>
+        ImageBrushes = 16,
     }
 
     /// <summary>

@@ -88,6 +88,12 @@ namespace GrapeCity.Documents.Drawing
     {
         /// <summary>The device bounds of the group.</summary>
         Rectangle Bounds { get; }
+
+        /// <summary>
+        /// The surface to draw the group's content on; its pixels start at the group's top left
+        /// corner (<see cref="Bounds"/>.Location on the surface that made it).
+        /// </summary>
+        GcGraphics Graphics { get; }
     }
 
     /// <summary>
