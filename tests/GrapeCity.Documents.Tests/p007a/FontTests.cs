@@ -104,6 +104,12 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Contains(arial.FontFamilyName, new[] { "Arial", "Liberation Sans", "Arimo", "DejaVu Sans" });
             Assert.True(arial.FontBold);
             Assert.Null(fc.FindFamilyName("Arial"));
+            if (System.IO.File.Exists("/usr/share/fonts/truetype/liberation/LiberationSerif-Italic.ttf"))
+            {
+                var times = FontCollection.SystemFonts.FindFamilyName("Times New Roman", false, true);
+                Assert.Equal("Liberation Serif", times.FontFamilyName);
+                Assert.True(times.FontItalic && !times.FontBold);
+            }
         }
     }
 }
