@@ -34,7 +34,11 @@ namespace GrapeCity.Documents.Text
             internal bool IsTab;
             internal bool BreakAfter;
             internal InlineObject Object;
+            /// <summary>The bidirectional embedding level (odd: right to left).</summary>
+            internal byte Level;
         }
+
+        bool _hasBidi;
 
         /// <summary>
         /// Lays the text out in lines: fonts are resolved (with fallback fonts for characters a
@@ -51,6 +55,7 @@ namespace GrapeCity.Documents.Text
             Formats.Clear();
             HasMissingGlyphs = false;
             var items = BuildItems();
+            _hasBidi = ResolveBidiLevels(items);
             ComputeCodePointFlags(items);
             float y = MarginTop;
             int start = 0;
@@ -533,12 +538,18 @@ namespace GrapeCity.Documents.Text
             float x = 0f;
             GlyphRun run = null;
             GlyphInfo prev = null;
-            for (int i = start; i < end; i++)
+            // Right-to-left text is put in visual order; a run holds one level.
+            int[] order = _hasBidi ? VisualOrder(items, start, end) : null;
+            byte runLevel = 0;
+            for (int v = start; v < end; v++)
             {
+                int i = order != null ? order[v - start] : v;
                 var it = items[i];
+                byte level = order != null ? DisplayLevel(items, i, end) : (byte)0;
                 bool own = it.IsTab || it.Object != null;
-                if (run == null || own || run.IsTab || run.InlineObject != null || !ReferenceEquals(run.Format, it.Format.Format) || run.FontUnitsToSize != it.Format.UnitsToSize)
+                if (run == null || own || run.IsTab || run.InlineObject != null || !ReferenceEquals(run.Format, it.Format.Format) || run.FontUnitsToSize != it.Format.UnitsToSize || level != runLevel)
                 {
+                    runLevel = level;
                     run = new GlyphRun
                     {
                         Format = FormatWithFont(it.Format),
@@ -548,7 +559,7 @@ namespace GrapeCity.Documents.Text
                         CodePointIndex = it.CodePointIndex,
                         IsTab = it.IsTab,
                         InlineObject = it.Object,
-                        RightToLeft = false,
+                        RightToLeft = (level & 1) != 0,
                     };
                     line.GlyphRuns.Add(run);
                     prev = null;
@@ -563,8 +574,11 @@ namespace GrapeCity.Documents.Text
                     GlyphAdvance = it.IsTab && it.Format.UnitsToSize > 0 ? (int)Math.Round(adv / it.Format.UnitsToSize) : it.AdvanceUnits,
                     CodePointIndex = it.CodePointIndex,
                     Flags = GlyphFlags.ClusterStart | (it.IsTab ? GlyphFlags.IsTab : 0) | (it.Object != null ? GlyphFlags.IsInlineObject : 0),
+                    BidiLevel = level,
                     PrevGlyph = prev,
                 };
+                if (it.CodePointIndex < run.CodePointIndex)
+                    run.CodePointIndex = it.CodePointIndex;
                 if (prev != null)
                     prev.NextGlyph = g;
                 else
@@ -610,7 +624,13 @@ namespace GrapeCity.Documents.Text
                     line.Width = lineWidth = room;
                     break;
             }
-            line.X = left + Math.Max(0f, shift);
+            // In a right-to-left line the trailing spaces are at the visual start: they hang
+            // out before the line's start edge.
+            float hang = order != null && RightToLeft ? trailing : 0f;
+            if (hang > 0f)
+                foreach (var r in line.GlyphRuns)
+                    r.TrimDecorations = r.Offset + r.Length <= hang + 0.001f && r.InlineObject == null;
+            line.X = left + Math.Max(0f, shift) - hang;
             _lines.Add(line);
             y += line.Height + line.Spacing;
         }

@@ -45,6 +45,45 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.False(spaced.HasAnchors);
         }
 
+        static int[] VisualCodePoints(TextLine line)
+        {
+            var list = new System.Collections.Generic.List<int>();
+            foreach (var run in line.GlyphRuns)
+                for (var g = run.FirstGlyph; g != null; g = g == run.LastGlyph ? null : g.NextGlyph)
+                    list.Add(g.CodePointIndex);
+            return list.ToArray();
+        }
+
+        [Fact]
+        public void RightToLeftTextIsPutInVisualOrder()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 10 };
+            // Left-to-right paragraph: the Hebrew word reads from the right, in a run of its own.
+            var ltr = new TextLayout(72);
+            ltr.Append("ab \u05D0\u05D1\u05D2 (c)", format);
+            ltr.PerformLayout();
+            Assert.Equal(new[] { 0, 1, 2, 5, 4, 3, 6, 7, 8, 9 }, VisualCodePoints(ltr.Lines[0]));
+            Assert.Contains(ltr.Lines[0].GlyphRuns, r => r.RightToLeft && r.CodePointIndex == 3 && r.GlyphCount == 3);
+
+            // Right-to-left paragraph: the Latin word goes to the left of the Hebrew one, the line
+            // is aligned to the right edge, and a bracket is mirrored.
+            var rtl = new TextLayout(72) { RightToLeft = true, MaxWidth = 200 };
+            rtl.Append("\u05D0\u05D1\u05D2 abc (", format);
+            rtl.PerformLayout();
+            var line = rtl.Lines[0];
+            Assert.Equal(new[] { 8, 7, 4, 5, 6, 3, 2, 1, 0 }, VisualCodePoints(line));
+            Assert.Equal(200, line.X + line.Width, 2);
+            var tables = DejaVu.CreateFontTables(TableTag.cmap, TableTag.hmtx);
+            Assert.Equal(tables.MapChar(')'), line.GlyphRuns[0].FirstGlyph.GlyphIndex);
+
+            // Plain left-to-right text is left as it is.
+            var plain = new TextLayout(72);
+            plain.Append("a (b)", format);
+            plain.PerformLayout();
+            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, VisualCodePoints(plain.Lines[0]));
+            Assert.All(plain.Lines[0].GlyphRuns, r => Assert.False(r.RightToLeft));
+        }
+
         [Fact]
         public void WrapsBetweenWordsAndAlignsLines()
         {
