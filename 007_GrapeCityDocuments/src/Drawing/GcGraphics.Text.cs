@@ -72,7 +72,9 @@ namespace GrapeCity.Documents.Drawing
                     foreach (var run in line.GlyphRuns)
                     {
                         var format = run.Format;
-                        float x = origin.X + line.X + run.Offset;
+                        // A right-to-left run's offset is its right end.
+                        float left = run.RightToLeft ? run.Offset - run.Length : run.Offset;
+                        float x = origin.X + line.X + left;
                         if (format.BackColor.A != 0)
                             FillRectangle(new RectangleF(x, origin.Y + line.Position, run.Length, line.Height), format.BackColor);
                         if (run.IsTab && run.TabStop != null && run.TabStop.Leader != TabStopLeader.None && format.Font != null)
@@ -82,7 +84,7 @@ namespace GrapeCity.Documents.Drawing
                         Transform = saved;
                         // Underlines and strikethroughs stop at the end of the line's content
                         // (white space at the end of a line is not decorated).
-                        float decorated = Math.Min(run.Length, line.Width - run.Offset);
+                        float decorated = run.RightToLeft ? run.Length : Math.Min(run.Length, line.Width - left);
                         if (decorated > 0f && !run.TrimDecorations)
                             DrawDecorations(run, format, x, baseline, decorated);
                     }
@@ -101,6 +103,9 @@ namespace GrapeCity.Documents.Drawing
         /// this: the run gives the font (<c>run.Format.Font</c>), the size
         /// (<c>run.FontUnitsToSize * Font.UnitsPerEm</c>), the glyphs with their advances in font
         /// units, and their code points (<c>textLayout.GetText(glyph.CodePointIndex, 1)</c>).
+        /// <paramref name="baselineStart"/> is the run's left end; in a <see cref="GlyphRun.RightToLeft"/>
+        /// run the glyphs are in logical order from the right end leftward, so drawn left to
+        /// right they come last first.
         /// </summary>
         protected virtual void InternalDrawGlyphRun(TextLayout textLayout, GlyphRun run, PointF baselineStart, Matrix3x2 transform)
         {
@@ -111,8 +116,9 @@ namespace GrapeCity.Documents.Drawing
             int i = 0;
             foreach (var g in run.Glyphs)
             {
-                glyphs[i] = g.GlyphIndex;
-                advances[i] = g.GlyphAdvance / upem * (format.HasCharWidthFactor ? format.CharWidthFactor : 1f);
+                int at = run.RightToLeft ? run.GlyphCount - 1 - i : i;
+                glyphs[at] = g.GlyphIndex;
+                advances[at] = g.GlyphAdvance / upem * (format.HasCharWidthFactor ? format.CharWidthFactor : 1f);
                 i++;
             }
             float em = run.FontUnitsToSize * upem;

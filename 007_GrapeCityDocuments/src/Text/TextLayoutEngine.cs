@@ -627,12 +627,41 @@ namespace GrapeCity.Documents.Text
             // In a right-to-left line the trailing spaces are at the visual start: they hang
             // out before the line's start edge.
             float hang = order != null && RightToLeft ? trailing : 0f;
+            if (order != null)
+                foreach (var r in line.GlyphRuns)
+                    if (r.RightToLeft)
+                        MakeRightToLeft(r);
             if (hang > 0f)
                 foreach (var r in line.GlyphRuns)
                     r.TrimDecorations = r.Offset + r.Length <= hang + 0.001f && r.InlineObject == null;
             line.X = left + Math.Max(0f, shift) - hang;
             _lines.Add(line);
             y += line.Height + line.Spacing;
+        }
+
+        /// <summary>
+        /// Turns a run built in visual order into a right-to-left run: its glyphs go in logical
+        /// order (the first one is the rightmost) and its <see cref="GlyphRun.Offset"/> is its
+        /// right end, from where the glyphs advance leftward.
+        /// </summary>
+        static void MakeRightToLeft(GlyphRun run)
+        {
+            GlyphInfo first = null, g = run.FirstGlyph;
+            for (int k = 0; k < run.GlyphCount && g != null; k++)
+            {
+                var next = g.NextGlyph;
+                g.NextGlyph = first;
+                if (first != null)
+                    first.PrevGlyph = g;
+                g.PrevGlyph = null;
+                first = g;
+                g = next;
+            }
+            run.LastGlyph = run.FirstGlyph;
+            if (run.LastGlyph != null)
+                run.LastGlyph.NextGlyph = null;
+            run.FirstGlyph = first;
+            run.Offset += run.Length;
         }
 
         /// <summary>Spreads the extra width over the spaces of the line (over every glyph when distributed or when it has no space).</summary>

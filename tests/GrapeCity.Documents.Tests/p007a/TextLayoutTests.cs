@@ -48,9 +48,12 @@ namespace GrapeCity.Documents.Tests.p007a
         static int[] VisualCodePoints(TextLine line)
         {
             var list = new System.Collections.Generic.List<int>();
+            // A right-to-left run holds its glyphs in logical order, from its right end.
             foreach (var run in line.GlyphRuns)
-                for (var g = run.FirstGlyph; g != null; g = g == run.LastGlyph ? null : g.NextGlyph)
-                    list.Add(g.CodePointIndex);
+            {
+                var codes = run.Glyphs.Select(g => g.CodePointIndex);
+                list.AddRange(run.RightToLeft ? codes.Reverse() : codes);
+            }
             return list.ToArray();
         }
 
@@ -74,7 +77,12 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(new[] { 8, 7, 4, 5, 6, 3, 2, 1, 0 }, VisualCodePoints(line));
             Assert.Equal(200, line.X + line.Width, 2);
             var tables = DejaVu.CreateFontTables(TableTag.cmap, TableTag.hmtx);
-            Assert.Equal(tables.MapChar(')'), line.GlyphRuns[0].FirstGlyph.GlyphIndex);
+            Assert.Equal(tables.MapChar(')'), line.GlyphRuns[0].Glyphs.Single(g => g.CodePointIndex == 8).GlyphIndex);
+            // The run's offset is its right end.
+            var hebrew = line.GlyphRuns.Single(r => r.CodePointIndex == 0);
+            Assert.True(hebrew.RightToLeft);
+            Assert.Equal(line.Width, hebrew.Offset, 2);
+            Assert.Equal(0, hebrew.FirstGlyph.CodePointIndex);
 
             // Plain left-to-right text is left as it is.
             var plain = new TextLayout(72);
