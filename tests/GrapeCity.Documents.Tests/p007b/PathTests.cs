@@ -111,5 +111,31 @@ namespace GrapeCity.Documents.Tests.p007b
             half.AddCoverage(0, 0, aliased, 4, true);
             Assert.Equal(new[] { 1f, 1f, 0f, 0f }, aliased);
         }
+
+        [Fact]
+        public void BlendModesFollowTheCompositingFormulas()
+        {
+            (float, float, float) B(BlendMode m, (float r, float g, float b) src, (float r, float g, float b) dst)
+            {
+                var f = GrapeCity.Documents.Buffers.ContourFlags.GetBlendFunction(m);
+                float r = src.r, g = src.g, b = src.b;
+                f(ref r, ref g, ref b, dst.r, dst.g, dst.b);
+                return ((float)Math.Round(r, 3), (float)Math.Round(g, 3), (float)Math.Round(b, 3));
+            }
+            var s = (0.2f, 0.5f, 0.8f);
+            var d = (0.6f, 0.5f, 0.1f);
+            Assert.Equal(s, B(BlendMode.Normal, s, d));
+            Assert.Equal((0.12f, 0.25f, 0.08f), B(BlendMode.Multiply, s, d));
+            Assert.Equal((0.68f, 0.75f, 0.82f), B(BlendMode.Screen, s, d));
+            Assert.Equal((0.4f, 0f, 0.7f), B(BlendMode.Difference, s, d));
+            Assert.Equal((0.2f, 0.5f, 0.1f), B(BlendMode.Darken, s, d));
+            // Overlay is hard light with the roles swapped: backdrop 0.6 > 0.5 screens.
+            Assert.Equal((0.36f, 0.5f, 0.16f), B(BlendMode.Overlay, s, d));
+            // Luminosity keeps the backdrop's hue and saturation with the source's luminosity.
+            var lum = B(BlendMode.Luminosity, s, d);
+            Assert.Equal(0.3f * 0.2f + 0.59f * 0.5f + 0.11f * 0.8f, 0.3f * lum.Item1 + 0.59f * lum.Item2 + 0.11f * lum.Item3, 2);
+            GrapeCity.Documents.Buffers.ContourFlags.aj(0x80FF4000u, out float a, out float rr, out float gg, out float bb);
+            Assert.Equal((128 / 255f, 1f, 64 / 255f, 0f), (a, rr, gg, bb));
+        }
     }
 }
