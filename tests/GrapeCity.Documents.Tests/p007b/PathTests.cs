@@ -137,5 +137,27 @@ namespace GrapeCity.Documents.Tests.p007b
             GrapeCity.Documents.Buffers.ContourFlags.aj(0x80FF4000u, out float a, out float rr, out float gg, out float bb);
             Assert.Equal((128 / 255f, 1f, 64 / 255f, 0f), (a, rr, gg, bb));
         }
+
+        [Fact]
+        public unsafe void ImageSamplersMapDevicePixelsToTheImage()
+        {
+            using var img = new GcBitmap(2, 2, false);
+            img.Pixels[0] = 0xFFFF0000; img.Pixels[1] = 0xFF00FF00; img.Pixels[2] = 0xFF0000FF; img.Pixels[3] = 0xFFFFFFFF;
+            var row = new uint[6];
+            // Drawn into (0, 0, 4, 4): each image pixel covers 2 x 2 device pixels.
+            new NearestNeighborAlphaDraw(img, new RectangleF(0, 0, 4, 4), 1f).GetRow(0, 3, 6, Matrix3x2.Identity, row);
+            Assert.Equal(new uint[] { 0xFF0000FF, 0xFF0000FF, 0xFFFFFFFF, 0xFFFFFFFF, 0, 0 }, row);
+            new NearestNeighborOpaqueDraw(img, new RectangleF(0, 0, 4, 4), 0.5f).GetRow(0, 0, 1, Matrix3x2.Identity, row);
+            Assert.Equal(0x80FF0000u, row[0]);
+            // Between the red and the green pixel centres the linear sampler mixes them.
+            new LinearAlphaDraw(img, new RectangleF(0, 0, 4, 4), 1f).GetRow(1, 0, 2, Matrix3x2.Identity, row);
+            Assert.True(((row[0] >> 16) & 0xFF) > ((row[0] >> 8) & 0xFF) && ((row[1] >> 8) & 0xFF) > ((row[1] >> 16) & 0xFF));
+            // Drawn into (0, 0, 1, 1) the downscaler averages all four pixels into one.
+            var down = new DownscaleAlphaDraw(img, new RectangleF(0, 0, 1, 1), 1f, Matrix3x2.Identity);
+            Assert.True(down.ownMapper);
+            down.GetRow(0, 0, 1, Matrix3x2.Identity, row);
+            Assert.Equal(0xFF808080u, row[0]);
+            Assert.False(new DownscaleOpaqueDraw(img, new RectangleF(0, 0, 1, 1), 1f, Matrix3x2.CreateRotation(0.5f)).ownMapper);
+        }
     }
 }
