@@ -159,5 +159,30 @@ namespace GrapeCity.Documents.Tests.p007b
             Assert.Equal(0xFF808080u, row[0]);
             Assert.False(new DownscaleOpaqueDraw(img, new RectangleF(0, 0, 1, 1), 1f, Matrix3x2.CreateRotation(0.5f)).ownMapper);
         }
+
+        [Fact]
+        public void GradientFillsFollowTheBrushGeometry()
+        {
+            var row = new uint[4];
+            var lin = new GrapeCity.Documents.Buffers.LinearGradientFill(new LinearGradientBrush(Color.Black, Color.White), new RectangleF(0, 0, 100, 10));
+            lin.GetRow(0, 0, 1, Matrix3x2.CreateTranslation(49.5f, 0), row);
+            Assert.InRange(row[0] & 0xFF, 126u, 129u);
+            lin.GetRow(0, 0, 1, Matrix3x2.CreateTranslation(-50f, 0), row);
+            Assert.Equal(0xFF000000u, row[0]); // padded past the start
+            // Radial: the centre takes the start colour, past the end circle nothing unless the
+            // brush covers the rectangle; a focal start circle shifts the gradient.
+            var rb = new RadialGradientBrush(Color.Red, Color.Blue);
+            var rad = new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10));
+            rad.GetRow(4, 4, 2, Matrix3x2.CreateTranslation(0.5f, 0.5f), row);
+            Assert.Equal(0xFFFF0000u, row[0]);
+            rad.GetRow(0, 0, 1, Matrix3x2.Identity, row); // a corner, outside the end circle
+            Assert.Equal(0u, row[0]);
+            rb.CoverRectangle = true;
+            new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10)).GetRow(0, 0, 1, Matrix3x2.Identity, row);
+            Assert.Equal(0xFF0000FFu, row[0]);
+            rb.CenterOfStartCircle = new PointF(0.25f, 0.5f);
+            new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10)).GetRow(2, 4, 1, Matrix3x2.CreateTranslation(0f, 0.5f), row);
+            Assert.Equal(0xFFFF0000u, row[0]); // the focal point itself
+        }
     }
 }
