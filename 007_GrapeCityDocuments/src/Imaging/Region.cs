@@ -282,6 +282,45 @@ namespace GrapeCity.Documents.Drawing
             return result;
         }
 
+        /// <summary>The scanline spans of this region, for the renderer's sub-row sampling (after a()).</summary>
+        internal ScanlineSpans GetScanlineSpans() => new ScanlineSpans(this);
+
+        /// <summary>
+        /// Answers, line after line, which parts of a horizontal line the region covers, as a
+        /// flat array of span ends reused from call to call.
+        /// </summary>
+        internal sealed class ScanlineSpans
+        {
+            private readonly Region _region;
+            private float[] _edges = new float[16];
+
+            internal ScanlineSpans(Region region)
+            {
+                _region = region;
+            }
+
+            /// <summary>
+            /// The spans at device y cut to [clipLeft, clipRight], as start, end pairs in edges;
+            /// returns the number of values (twice the number of spans).
+            /// </summary>
+            internal int a(out float[] edges, float yLine, float clipLeft, float clipRight)
+            {
+                int n = 0;
+                foreach (var (x0, x1) in _region.GetSpans(yLine))
+                {
+                    float lo = Math.Max(x0, clipLeft), hi = Math.Min(x1, clipRight);
+                    if (lo >= hi)
+                        continue;
+                    if (n + 2 > _edges.Length)
+                        Array.Resize(ref _edges, _edges.Length * 2);
+                    _edges[n++] = lo;
+                    _edges[n++] = hi;
+                }
+                edges = _edges;
+                return n;
+            }
+        }
+
         /// <summary>
         /// Adds, for pixel row yRow, the share of each pixel from left (index 0 of coverage) that
         /// the region covers, from 0 to 1, sampled on subRows lines across the row; aliased takes

@@ -184,5 +184,23 @@ namespace GrapeCity.Documents.Tests.p007b
             new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10)).GetRow(2, 4, 1, Matrix3x2.CreateTranslation(0f, 0.5f), row);
             Assert.Equal(0xFFFF0000u, row[0]); // the focal point itself
         }
+
+        [Fact]
+        public void ScanlineCrossingsAndClipping()
+        {
+            var outer = new[] { new PointF(0, 0), new PointF(4, 0), new PointF(4, 4), new PointF(0, 4) };
+            var inner = new[] { new PointF(1, 1), new PointF(3, 1), new PointF(3, 3), new PointF(1, 3) };
+            var edges = new float[8];
+            int n = GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 2f);
+            Assert.Equal(new[] { 0f, 1f, 3f, 4f }, edges.Take(n).ToArray());
+            Assert.Equal(2, GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 0f)); // top edge row: the sides only
+            n = GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 2f);
+            n = GrapeCity.Documents.Buffers.ContourFlags.i(edges, n, 0.5f, 0.9f);
+            Assert.Equal(new[] { 0.5f, 0.9f }, edges.Take(n).ToArray());
+            var region = new Region(new IFigure[] { new PolygonFigure(outer), new PolygonFigure(inner) });
+            region.a(Matrix3x2.Identity);
+            n = region.GetScanlineSpans().a(out var spans, 2f, 0.5f, 10f);
+            Assert.Equal(new[] { 0.5f, 1f, 3f, 4f }, spans.Take(n).ToArray());
+        }
     }
 }
