@@ -202,5 +202,18 @@ namespace GrapeCity.Documents.Tests.p007b
             n = region.GetScanlineSpans().a(out var spans, 2f, 0.5f, 10f);
             Assert.Equal(new[] { 0.5f, 1f, 3f, 4f }, spans.Take(n).ToArray());
         }
+
+        [Fact]
+        public void PixelHelpersPaintSourceOver()
+        {
+            Assert.Equal(0xFF80007Fu, GrapeCity.Documents.Buffers.ContourFlags.Blend(0xFF0000FFu, 0x80FF0000u));
+            Assert.Equal(0xFF0000FFu, GrapeCity.Documents.Buffers.ContourFlags.BlendCoverage(0xFF0000FFu, 0x80FF0000u, 0f));
+            // Over a transparent pixel of an opaque target the colour is mixed with black.
+            Assert.Equal(0xFF800000u, GrapeCity.Documents.Buffers.ContourFlags.BlendOpaque(0x00000000u, 0x80FF0000u));
+            Assert.Equal(0xFFFF0000u, GrapeCity.Documents.Buffers.ContourFlags.BlendOpaqueCoverage(0xFF000000u, 0xFFFF0000u, 1f));
+            Assert.Equal(0x40123456u, GrapeCity.Documents.Buffers.ContourFlags.ApplyGrayMask(0x80123456u, 128));
+            Assert.False(GrapeCity.Documents.Buffers.ContourFlags.IsVisible(0x00FFFFFFu));
+            Assert.Equal(0xFF123456u, GrapeCity.Documents.Buffers.ContourFlags.MakeOpaque(0x00123456u, true));
+        }
     }
 }
