@@ -40,10 +40,13 @@ namespace GrapeCity.Documents.Text
         /// Lays the text out in lines: fonts are resolved (with fallback fonts for characters a
         /// font lacks), glyphs mapped and kerned, lines broken at the width (between words, or
         /// between characters for <see cref="WrapMode.CharWrap"/> and for words longer than the
-        /// line), aligned, and placed from the top margin. Returns false when no line fits.
+        /// line), aligned, and placed from the top margin. With <paramref name="hasObjectRects"/>
+        /// false, <see cref="ObjectRects"/> and anchored objects are not looked at (the lines use
+        /// the whole width). Returns false when no line fits.
         /// </summary>
-        public bool PerformLayout(bool recalculateGlyphs = true)
+        public bool PerformLayout(bool hasObjectRects = true)
         {
+            _useObjectRects = hasObjectRects;
             _lines.Clear();
             Formats.Clear();
             HasMissingGlyphs = false;
@@ -77,6 +80,7 @@ namespace GrapeCity.Documents.Text
         }
 
         CodePointFlags[] _cpFlags = new CodePointFlags[0];
+        bool _useObjectRects = true;
 
         /// <summary>The properties of each code point of the text, set by <see cref="PerformLayout"/>.</summary>
         public CodePointFlags[] CodePointFlags => _cpFlags;
@@ -85,7 +89,7 @@ namespace GrapeCity.Documents.Text
 
         void ComputeCodePointFlags(List<Item> items)
         {
-            var flags = new CodePointFlags[items.Count];
+            var flags = new CodePointFlags[items.Count == 0 ? 0 : items[items.Count - 1].CodePointIndex + 1];
             bool prevSpace = true, prevBreak = true;
             for (int i = 0; i < items.Count; i++)
             {
@@ -124,7 +128,7 @@ namespace GrapeCity.Documents.Text
                     f |= GrapeCity.Documents.Text.CodePointFlags.Arabic;
                 if (cp >= 0x1F300 && cp <= 0x1FAFF || cp >= 0x2600 && cp <= 0x27BF)
                     f |= GrapeCity.Documents.Text.CodePointFlags.ExtendedPictographic;
-                flags[i] = f;
+                flags[it.CodePointIndex] = f;
                 prevSpace = it.IsSpace || IsLineBreak(cp) || char.IsPunctuation(Str(cp), 0);
                 prevBreak = it.BreakAfter;
             }
@@ -137,6 +141,15 @@ namespace GrapeCity.Documents.Text
 
         List<Item> BuildItems()
         {
+            // The inlines may have been changed through Inlines: their positions are set again.
+            int at = 0;
+            foreach (var inline in _inlines)
+            {
+                inline.CodePointIndex = at;
+                if (inline is TextRun run)
+                    inline.CodePointCount = CountCodePoints(run.Text);
+                at += inline.CodePointCount;
+            }
             var items = new List<Item>();
             var resolved = new Dictionary<(TextFormat, Font), ResolvedFormat>();
             int index = 0;
@@ -161,7 +174,11 @@ namespace GrapeCity.Documents.Text
                     if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]))
                         cp = char.ConvertToUtf32(text[i], text[++i]);
                     if (cp == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
+                    {
+                        // The CR of a CRLF takes its code point index but makes no item.
+                        index++;
                         continue;
+                    }
                     if (cp == '\r')
                         cp = '\n';
                     var rf = Resolve(resolved, format, null);
@@ -177,7 +194,35 @@ namespace GrapeCity.Documents.Text
                 }
             }
             ApplyKerning(items);
+            ApplyBreakRules(items);
             return items;
+        }
+
+        const string ClosingPunctuation = ")]}.,;:!?%\u00BB\u2019\u201D\u3001\u3002\uFF0C\uFF0E\uFF09\u300D\u300F\u3011\u3015\u3009\u300B\uFF01\uFF1F\u30FC\u3005";
+        const string OpeningPunctuation = "([{\u00AB\u2018\u201C\uFF08\u300C\u300E\u3010\u3014\u3008\u300A";
+
+        /// <summary>
+        /// Adjusts the break opportunities: a line may break before an ideograph, but never before
+        /// closing punctuation nor after opening punctuation.
+        /// </summary>
+        static void ApplyBreakRules(List<Item> items)
+        {
+            for (int i = 0; i < items.Count; i++)
+            {
+                var it = items[i];
+                bool closing = it.CodePoint <= 0xFFFF && ClosingPunctuation.IndexOf((char)it.CodePoint) >= 0;
+                bool opening = it.CodePoint <= 0xFFFF && OpeningPunctuation.IndexOf((char)it.CodePoint) >= 0;
+                if (opening)
+                    it.BreakAfter = false;
+                if (i == 0)
+                    continue;
+                var prev = items[i - 1];
+                if (closing && !prev.IsSpace)
+                    prev.BreakAfter = false;
+                else if (IsIdeographic(it.CodePoint) && !closing && !prev.IsSpace && prev.Object == null
+                    && !(prev.CodePoint <= 0xFFFF && OpeningPunctuation.IndexOf((char)prev.CodePoint) >= 0))
+                    prev.BreakAfter = true;
+            }
         }
 
         Item MakeItem(int cp, int index, ResolvedFormat rf)
@@ -308,10 +353,14 @@ namespace GrapeCity.Documents.Text
             float l = MarginLeft + (RightToLeft ? 0f : indent);
             float r = MaxWidth.HasValue ? MaxWidth.Value - MarginRight - (RightToLeft ? indent : 0f) : float.PositiveInfinity;
             var free = new List<(float l, float r)> { (l, r) };
-            var rects = new List<ObjectRect>(ObjectRects);
-            foreach (var ao in AnchoredObjects)
-                if (ao.WrapWithText && ao.ObjectRect != null)
-                    rects.Add(ao.GetWrapRect());
+            var rects = new List<ObjectRect>();
+            if (_useObjectRects)
+            {
+                rects.AddRange(ObjectRects);
+                foreach (var ao in AnchoredObjects)
+                    if (ao.WrapWithText && ao.ObjectRect != null)
+                        rects.Add(ao.GetWrapRect());
+            }
             foreach (var rc in rects)
             {
                 if (rc.Bottom <= y || rc.Top >= y + height)
