@@ -171,6 +171,11 @@ namespace GrapeCity.Documents.Tests.p007b
             Assert.Equal(0xFF000000u, row[0]); // padded past the start
             // Radial: the centre takes the start colour, past the end circle nothing unless the
             // brush covers the rectangle; a focal start circle shifts the gradient.
+            // A hatch repeats its 8 x 8 pattern over device pixels.
+            var hatch = new GrapeCity.Documents.Buffers.HatchBrushFill(new HatchBrush(HatchStyle.Vertical) { ForeColor = Color.Black, BackColor = Color.White });
+            var hrow = new uint[10];
+            hatch.GetRow(0, 3, 10, Matrix3x2.Identity, hrow);
+            Assert.Equal(new uint[] { 0xFF000000, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFF000000, 0xFFFFFFFF }, hrow);
             var rb = new RadialGradientBrush(Color.Red, Color.Blue);
             var rad = new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10));
             rad.GetRow(4, 4, 2, Matrix3x2.CreateTranslation(0.5f, 0.5f), row);
