@@ -179,6 +179,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName LZW = GetOrCreate("LZW");
             public static readonly PdfName LZWDecode = GetOrCreate("LZWDecode");
             public static readonly PdfName Lang = GetOrCreate("Lang");
+            public static readonly PdfName Last = GetOrCreate("Last");
             public static readonly PdfName Length = GetOrCreate("Length");
             public static readonly PdfName Length1 = GetOrCreate("Length1");
             public static readonly PdfName Length2 = GetOrCreate("Length2");
@@ -207,6 +208,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Name = GetOrCreate("Name");
             public static readonly PdfName Names = GetOrCreate("Names");
             public static readonly PdfName NeedAppearances = GetOrCreate("NeedAppearances");
+            public static readonly PdfName Next = GetOrCreate("Next");
             public static readonly PdfName Night = GetOrCreate("Night");
             public static readonly PdfName None = GetOrCreate("None");
             public static readonly PdfName Nums = GetOrCreate("Nums");
