@@ -38,6 +38,26 @@ namespace GrapeCity.Documents.Pdf.Spec
         /// <summary>The object, followed through references, as T; null when it is of another type.</summary>
         public static T o<T>(this IPdfObject obj) where T : class => Resolve(obj) as T;
 
+        /// <summary>
+        /// The object a reference points to: the wrapper the document keeps for it when one was
+        /// made (a page, a structure element...), else the object itself; false when it is missing.
+        /// </summary>
+        public static bool TryGetObject(this IPdfRef r, out IPdfObject obj)
+        {
+            obj = null;
+            if (r == null)
+                return false;
+            if (r is PdfRef pr && pr.Document != null && pr.Document.GetParsedObject(pr.ObjID) is IPdfObject wrapper)
+                obj = wrapper;
+            else
+                obj = r.Ref;
+            return obj != null;
+        }
+
+        /// <summary>The object a reference points to as a T (see Resolve); false when it is missing or of another type.</summary>
+        public static bool TryResolve<T>(this IPdfRef r, out T value, bool silent = true) where T : class
+            => TryAs(r, out value, silent);
+
         internal static bool TryAs<T>(IPdfObject value, out T result, bool silent) where T : class
         {
             value = Resolve(value);

@@ -65,6 +65,9 @@ namespace GrapeCity.Documents.Pdf.Spec
 
         public static PdfNumber Create(double value) => new PdfNumber(value);
 
+        /// <summary>A number, or null for no value (an entry left out, or null in an array).</summary>
+        public static PdfNumber Create(float? value) => value.HasValue ? new PdfNumber(value.Value) : null;
+
         public double Number => m_Value;
 
         public bool IsInteger => m_IsInteger || (m_Value == Math.Floor(m_Value) && Math.Abs(m_Value) < int.MaxValue);
