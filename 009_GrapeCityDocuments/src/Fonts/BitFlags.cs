@@ -14,6 +14,17 @@ namespace GrapeCity.Documents.Fonts
     /// <summary>An empty array of bytes, shared.</summary>
     internal static readonly byte[] b = Array.Empty<byte>();
 
+    /// <summary>The ASCII bytes of the hexadecimal digits 0-9 and A-F.</summary>
+    internal static readonly byte[] HexDigits = System.Text.Encoding.ASCII.GetBytes("0123456789ABCDEF");
+
+    /// <summary>True when both arrays hold the same bytes (two nulls are equal).</summary>
+    internal static bool AreEqual(byte[] x, byte[] y)
+    {
+      if (x == null || y == null)
+        return x == y;
+      return ((ReadOnlySpan<byte>)x).SequenceEqual(y);
+    }
+
     /// <summary>True when any bit of mask is set in flags.</summary>
     internal static bool f(int flags, int mask) => (flags & mask) != 0;
 

@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Fonts
 			IPdfDictExt.Remove(m_PdfObject, PdfName.Std.Perms);
 
 			IPdfDict ocp;
-			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.OCProperties, out ocp, forceResolve: true))
+			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.OCProperties, out ocp))
 				afj.Load(afh.incrementalState, ocp);
 			// Each sub-object is placed into the parsed dictionary even when the key was absent,
 			// so the written catalog always refers to the live wrapper rather than to the parsed
@@ -67,17 +67,17 @@ namespace GrapeCity.Documents.Fonts
 			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.OCProperties, afj);
 
 			IPdfDict dss;
-			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.DSS, out dss, forceResolve: true))
+			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.DSS, out dss))
 				afk.Load(afh.incrementalState, dss);
 			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.DSS, afk);
 
 			IPdfDict af;
-			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.AcroForm, out af, forceResolve: true))
+			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.AcroForm, out af))
 				afl.ParseForm(af);
 			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.AcroForm, afl);
 
 			IPdfDict pages;
-			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.Pages, out pages, forceResolve: true))
+			if (IPdfDictExt.TryGet(pdfDict, PdfName.Std.Pages, out pages))
 				afm.Load(pages);
 			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.Pages, afm);
 
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Fonts
 		private IPdfDict GetAdditionalActions(bool create)
 		{
 			IPdfDict aa;
-			if (IPdfDictExt.TryGet(m_PdfObject, PdfName.Std.AA, out aa, forceResolve: true))
+			if (IPdfDictExt.TryGet(m_PdfObject, PdfName.Std.AA, out aa))
 				return aa;
 
 			if (!create)
@@ -240,7 +240,7 @@ namespace GrapeCity.Documents.Fonts
 			StructTreeResolved = true;
 
 			IPdfDict str;
-			if (IPdfDictExt.TryGet(m_PdfObject, PdfName.Std.StructTreeRoot, out str, forceResolve: true))
+			if (IPdfDictExt.TryGet(m_PdfObject, PdfName.Std.StructTreeRoot, out str))
 				afn.Load(str);
 			IPdfDictExt.SetSilent(m_PdfObject, PdfName.Std.StructTreeRoot, afn);
 		}
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Fonts
 				// version for no reason.
 				if (PageMode == value)
 					return;
-				IPdfDictExt.l<PageMode>(m_PdfObject, PdfName.Std.PageMode, value, PageMode.UseNone);
+				IPdfDictExt.SetEnum<PageMode>(m_PdfObject, PdfName.Std.PageMode, value, PageMode.UseNone);
 
 				// The required PDF version is raised to match the mode: UseOC needs 1.5 and
 				// UseAttachments needs 1.6.
@@ -289,7 +289,7 @@ namespace GrapeCity.Documents.Fonts
 			{
 				if (PageLayout == value)
 					return;
-				IPdfDictExt.l(
+				IPdfDictExt.SetEnum(
 					m_PdfObject,
 					PdfName.Std.PageLayout,
 					value,
@@ -689,7 +689,7 @@ namespace GrapeCity.Documents.Fonts
 			IPdfDict aa = this.GetAdditionalActions(false);
 			if (aa == null)
 				return false;
-			return IPdfDictExt.Get<IPdfObject>(aa, ev, forceResolve: true) != null;
+			return IPdfDictExt.Get<IPdfObject>(aa, ev) != null;
 		}
 
 		public ActionJavaScript GetAdditionalAction(PdfName ev)

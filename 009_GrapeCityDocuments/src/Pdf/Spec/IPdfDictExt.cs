@@ -270,6 +270,30 @@ namespace GrapeCity.Documents.Pdf.Spec
         /// <summary>
         /// An enumeration stored as a name whose text is the member's name; an unknown or missing name gives the default.
         /// </summary>
+        /// <summary>Sets an enum entry as the name of the value; the default value removes the entry.</summary>
+        public static void SetEnum<T>(this IPdfDict dict, PdfName key, T value, T defValue) where T : struct, Enum
+        {
+            Set(dict, key, EqualityComparer<T>.Default.Equals(value, defValue) ? null : PdfName.GetOrCreate(value.ToString()));
+        }
+
+        /// <summary>Sets an optional enum entry; null or the default value removes the entry.</summary>
+        public static void SetEnum<T>(this IPdfDict dict, PdfName key, T? value, T? defValue) where T : struct, Enum
+        {
+            Set(dict, key, value == null || Nullable.Equals(value, defValue) ? null : PdfName.GetOrCreate(value.Value.ToString()));
+        }
+
+        /// <summary>Sets a name entry; null or the default value removes the entry.</summary>
+        public static void SetName(this IPdfDict dict, PdfName key, string value, string defValue)
+        {
+            SetName(dict, key, value == defValue ? null : value);
+        }
+
+        /// <summary>Sets a string entry; null or the default value removes the entry.</summary>
+        public static void SetString(this IPdfDict dict, PdfName key, string value, string defValue)
+        {
+            SetString(dict, key, value == defValue ? null : value);
+        }
+
         public static T GetEnum<T>(this IPdfDict dict, PdfName key, T defValue) where T : struct, Enum
         {
             if (IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfName n && Enum.TryParse<T>(n.Name.AsString(), false, out var v))

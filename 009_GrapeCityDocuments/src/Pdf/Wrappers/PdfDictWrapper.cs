@@ -33,6 +33,15 @@ namespace GrapeCity.Documents.Pdf.Wrappers
         /// <summary>The bit of m_PdfFlags that IsParsed keeps; subclasses use the lower bits.</summary>
         private const int FlagParsed = 1 << 30;
 
+        /// <summary>True once the wrapper was set up from its dictionary (Load) or made ready anew.</summary>
+        internal bool IsInitialized
+        {
+            get => (m_PdfFlags & FlagInitialized) != 0;
+            set => m_PdfFlags = value ? m_PdfFlags | FlagInitialized : m_PdfFlags & ~FlagInitialized;
+        }
+
+        private const int FlagInitialized = 1 << 29;
+
         /// <summary>The items of an array entry that are of type T (null when the entry is missing).</summary>
         internal T[] GetArray<T>(PdfName key, bool silent) where T : class, IPdfObject
         {

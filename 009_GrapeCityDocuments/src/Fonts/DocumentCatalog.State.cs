@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.AcroForms;
+using GrapeCity.Documents.Pdf.Layers;
+using GrapeCity.Documents.Pdf.Security;
+using GrapeCity.Documents.Pdf.Spec;
+using GrapeCity.Documents.Pdf.Structure;
+
+namespace GrapeCity.Documents.Fonts
+{
+    // The state DocumentCatalog.cs works on (the first commit does not declare it). Written ahead
+    // of the types it needs (AcroForm, OptionalContentProperties, StructTreeRoot); it comes in
+    // with DocumentCatalog.cs (staging.props).
+    internal partial class DocumentCatalog
+    {
+        /// <summary>The document.</summary>
+        internal EldeRaDocument afh;
+
+        /// <summary>The version given when the catalog has no Version entry.</summary>
+        private PdfName afi;
+
+        /// <summary>Optional content (layers).</summary>
+        private OptionalContentProperties afj;
+
+        /// <summary>The document security store (DSS).</summary>
+        private DocumentSecurityStore afk;
+
+        /// <summary>The interactive form.</summary>
+        private AcroForm afl;
+
+        /// <summary>The root of the page tree.</summary>
+        private PageTreeNode afm;
+
+        /// <summary>The structure tree.</summary>
+        private StructTreeRoot afn;
+
+        /// <summary>The outline, once asked for.</summary>
+        private OutlineTree afo;
+
+        private ViewerPreferences afp;
+
+        /// <summary>The catalog's Dests dictionary (named destinations of PDF 1.1).</summary>
+        private NamedDestinations afq;
+
+        /// <summary>The Names dictionary.</summary>
+        private NameDictionaryWrapper afr;
+
+        /// <summary>Named destinations of both kinds, by name.</summary>
+        private DestinationNameDictionary afs;
+
+        private PageLabelTree aft;
+
+        /// <summary>True once the catalog was read from a file (Load).</summary>
+        private bool t_;
+
+        /// <summary>The document (the security store reads it).</summary>
+        internal EldeRaDocument Doc => afh;
+
+        internal partial class NamedDestinations
+        {
+            private DocumentCatalog p;
+            private DestinationMap q;
+
+            private protected partial class DestinationMap
+            {
+                private readonly NamedDestinations afu;
+
+                partial class DestinationEnumerator
+                {
+                    private readonly IEnumerator<KeyValuePair<PdfName, IPdfObject>> afv;
+                    private KeyValuePair<PdfName, IDestination> b;
+                }
+            }
+        }
+
+        internal partial class DestinationNameDictionary
+        {
+            private readonly DocumentCatalog afy;
+            private readonly NamedDestinations afz;
+            private readonly DestinationTree aga;
+        }
+
+        internal partial class NameDictionaryWrapper
+        {
+            private DocumentCatalog p;
+            private DestinationTree l;
+            private EmbeddedFileTree r;
+            private JavaScriptTree s;
+        }
+    }
+}
