@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Fonts
 		{
 			get
 			{
-				return AssociatedFiles.b(afh, this.m_PdfObject, PdfName.Std.AF, true);
+				return AssociatedFiles.CreateFromDict(afh, this.m_PdfObject, PdfName.Std.AF, true);
 			}
 		}
 
@@ -600,12 +600,12 @@ namespace GrapeCity.Documents.Fonts
 				// The old object is detached before the new one is stored and attached, so there
 				// is never more than one attached metadata object.
 				if (old != null)
-					old.d();
+					old.DetachDocument();
 
 				IPdfDictExt.Set(m_PdfObject, PdfName.Std.Metadata, (IPdfObject)value);
 
 				if (value != null)
-					value.e(afh);
+					value.SetDocument(afh);
 			}
 		}
 
