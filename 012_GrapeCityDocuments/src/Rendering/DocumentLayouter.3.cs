@@ -571,7 +571,7 @@ namespace GrapeCity.Documents.Rendering
         SplitResult result = layout.Split(options, out TextLayout rest);
         if (result == SplitResult.Split)
         {
-          layout.di(rest);
+          layout.JoinSplit(rest);
         }
         // A partial split still counts as fitting, because the first lines can start here.
         return result != SplitResult.FitNone;

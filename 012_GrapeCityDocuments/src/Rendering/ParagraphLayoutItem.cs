@@ -307,9 +307,9 @@ namespace GrapeCity.Documents.Rendering
             {
                 for (int i = list.Count - 2; i >= 0; i--)
                 {
-                    list[i].di(list[i + 1]);
+                    list[i].JoinSplit(list[i + 1]);
                 }
-                textLayout.di(list[0]);
+                textLayout.JoinSplit(list[0]);
                 list.Clear();
             }
             // Replaces anchoredObjects with the linked layout's own list. This step is skipped

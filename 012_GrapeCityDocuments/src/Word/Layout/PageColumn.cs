@@ -161,9 +161,9 @@ namespace GrapeCity.Documents.Word.Layout
 							fillOpen = true;
 							inGroup = true;
 							// The insets push the border outward from the text extent. For
-							// example, P0X 50, dv 10 and LeftInset 4 give left = 56.
-							left = rect.P0X + layout.dv - borders.LeftInset;
-							right = rect.P0X + layout.dz - layout.dw + borders.RightInset;
+							// example, P0X 50, MarginLeft 10 and LeftInset 4 give left = 56.
+							left = rect.P0X + layout.MarginLeft - borders.LeftInset;
+							right = rect.P0X + layout.MaxWidth.Value - layout.MarginRight + borders.RightInset;
 							edgeTop = rect.P0Y + lines[0].Position - borders.TopInset;
 							fillTop = edgeTop;
 							if (borders.HasTop)
@@ -323,8 +323,8 @@ namespace GrapeCity.Documents.Word.Layout
 							inGroup = true;
 							// The layout's far edge maps to top and its near edge maps to bottom,
 							// so the insets are taken from the opposite sides to the first branch.
-							top = rect.P0Y - layout.dz + layout.dw - borders.RightInset;
-							bottom = rect.P0Y - layout.dv + borders.LeftInset;
+							top = rect.P0Y - layout.MaxWidth.Value + layout.MarginRight - borders.RightInset;
+							bottom = rect.P0Y - layout.MarginLeft + borders.LeftInset;
 							edgeLeft = rect.P0X + lines[0].Position - borders.TopInset;
 							fillLeft = edgeLeft;
 							if (borders.HasTop)
@@ -459,8 +459,8 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							fillOpen = true;
 							inGroup = true;
-							top = rect.P0Y + layout.dv - borders.LeftInset;
-							bottom = rect.P0Y + layout.dz - layout.dw + borders.RightInset;
+							top = rect.P0Y + layout.MarginLeft - borders.LeftInset;
+							bottom = rect.P0Y + layout.MaxWidth.Value - layout.MarginRight + borders.RightInset;
 							// The top border sits on the larger-X side of the group, so its stroke
 							// centre is offset by +width/2.
 							edgeLeft = rect.P0X - lines[0].Position + borders.TopInset;
@@ -597,8 +597,8 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							fillOpen = true;
 							inGroup = true;
-							top = rect.P0Y + layout.dx - borders.LeftInset;
-							bottom = rect.P0Y + layout.ea - layout.dy + borders.RightInset;
+							top = rect.P0Y + layout.MarginTop - borders.LeftInset;
+							bottom = rect.P0Y + layout.MaxHeight.Value - layout.MarginBottom + borders.RightInset;
 							edgeLeft = rect.P0X + lines[0].y + borders.TopInset;
 							fillLeft = edgeLeft;
 							if (borders.HasTop)
@@ -728,8 +728,8 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							fillOpen = true;
 							inGroup = true;
-							left = rect.P0X + layout.dx - borders.LeftInset;
-							right = rect.P0X + layout.ea - layout.dy + borders.RightInset;
+							left = rect.P0X + layout.MarginTop - borders.LeftInset;
+							right = rect.P0X + layout.MaxHeight.Value - layout.MarginBottom + borders.RightInset;
 							edgeTop = rect.P0Y - lines[0].y - borders.TopInset;
 							fillTop = edgeTop;
 							if (borders.HasTop)
