@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Rendering
           layout.JoinSplit(rest);
         }
         // A partial split still counts as fitting, because the first lines can start here.
-        return result != SplitResult.FitNone;
+        return result != SplitResult.CannotSplit;
       }
       else if (item.Kind == LayoutItemKind.Table2)
       {
@@ -918,7 +918,7 @@ namespace GrapeCity.Documents.Rendering
               }
             }
 
-            if (result != SplitResult.FitNone)
+            if (result != SplitResult.CannotSplit)
             {
               AvoidObjectOverlap(cursor, layout, true);
 
@@ -969,7 +969,7 @@ namespace GrapeCity.Documents.Rendering
             ClearLastFragmentFlags(cursor);
 
             bool restApplied = false;
-            if (result == SplitResult.FitNone)
+            if (result == SplitResult.CannotSplit)
             {
               // On FitNone the paragraph has not started yet, so its whole layout is prepared with
               // the next column's bounds. Otherwise only the anchored objects are placed again for

@@ -494,7 +494,7 @@ namespace GrapeCity.Documents.Rendering
             {
                 var ao = ragObjs[i];
                 if (ao.WrapWithText)
-                    objWidth = Math.Max(objWidth, ao.Width);
+                    objWidth = Math.Max(objWidth, ao.ObjectRect.Width);
             }
 
             if (objWidth > 0)
