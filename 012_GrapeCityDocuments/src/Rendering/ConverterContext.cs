@@ -496,6 +496,7 @@ namespace GrapeCity.Documents.Rendering
       {
         var pn = newSect.PageNumbers;
         if (pn.RestartPageNumbering) _pageNumber = pn.StartingNumber;
+        else _pageNumber++;
         // The number style is stored on the shared layout document, so it holds for all following
         // pages until another section sets one.
         _layoutDocument.NumberStyle = pn.NumberStyle;

@@ -791,7 +791,7 @@ namespace GrapeCity.Documents.Rendering
       this.section = section;
       this.context = context;
       GrapeCity.Documents.Word.PageSetup pageSetup = section.PageSetup;
-      if (pageSetup.ab)
+      if (pageSetup.PageNumbering != null)
       {
         this.pageNumbers = pageSetup.PageNumbering;
       }
@@ -799,7 +799,7 @@ namespace GrapeCity.Documents.Rendering
       this.bookFold = pageSetup.MultiPagePrinting.Type == GrapeCity.Documents.Word.MultiPagePrintingType.Repeat;
       this.bidi = pageSetup.Bidi;
       this.margin = pageSetup.Margin;
-      if (pageSetup.v)
+      if (pageSetup.Borders != null)
       {
         this.pageBorders = pageSetup.Borders;
       }
@@ -813,7 +813,7 @@ namespace GrapeCity.Documents.Rendering
         this.verticalText = true;
         this.verticalTextFlipped = true;
       }
-      if (pageSetup.ad)
+      if (pageSetup.Size != null)
       {
         this.pageWidth = pageSetup.Size.Width;
         this.pageHeight = pageSetup.Size.Height;
@@ -842,12 +842,12 @@ namespace GrapeCity.Documents.Rendering
       {
         this.footerEven = new HeaderFooterLayout(section.Footers[GrapeCity.Documents.Word.HeaderFooterType.EvenPages], context);
       }
-      if (pageSetup.ae)
+      if (pageSetup.TextColumns != null)
       {
         GrapeCity.Documents.Word.TextColumnCollection textColumnCollection = pageSetup.TextColumns;
         this.lineBetween = textColumnCollection.LineBetween;
         this.evenlySpaced = textColumnCollection.EvenlySpaced;
-        this.columnWidth = textColumnCollection.i;
+        this.columnWidth = textColumnCollection.Spacing;
         this.columnGap = textColumnCollection.j;
         int count = textColumnCollection.Count;
         TextColumnInfo[] array = new TextColumnInfo[count];
@@ -858,7 +858,7 @@ namespace GrapeCity.Documents.Rendering
         this.columns = array;
       }
       this.content = ModelConverter.GetContentBlocks(section.Children, context);
-      if (pageSetup.z)
+      if (pageSetup.LineNumbering != null)
       {
         GrapeCity.Documents.Word.LineNumbering lineNumbering = pageSetup.LineNumbering;
         if (lineNumbering.Active)

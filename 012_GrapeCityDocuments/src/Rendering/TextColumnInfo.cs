@@ -42,8 +42,8 @@ namespace GrapeCity.Documents.Rendering
         internal TextColumnInfo(TextColumn column)
 		{
             this.column = column;
-            width = column.f;
-            spaceAfter = column.e;
+            width = column.Width;
+            spaceAfter = column.SpaceAfter;
         }
     }
 }
