@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Rendering
 						// once the cell already has items.
 						if (!BuildParagraph(list, paragraphBox, ref flag, TextDirection.Horizontal, true, false) && (i < count - 1 || list.Count == 0))
 						{
-							Style style = paragraphBox.ParagraphStyle ?? gcLayout.WordCell.t() ?? gcLayout.OwnerTable.SourceTable.t();
+							Style style = paragraphBox.ParagraphStyle ?? gcLayout.WordCell.t() ?? gcLayout.OwnerTable.SourceTable.Style;
 							if (style != null)
 							{
 								TextLayout textLayout = CreateStyleLayout(paragraphBox, ref flag, style, TextDirection.Horizontal, true);
@@ -257,7 +257,7 @@ namespace GrapeCity.Documents.Rendering
 			// height.
 			if (list.Count == 0)
 			{
-				Style style2 = gcLayout.WordCell.t() ?? gcLayout.OwnerTable.SourceTable.t();
+				Style style2 = gcLayout.WordCell.t() ?? gcLayout.OwnerTable.SourceTable.Style;
 				if (style2 != null)
 				{
 					TextLayout textLayout2 = CreateStyleTextLayout(gcLayout.Section, style2);

@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Rendering
       parent = lastParagraph;
       GrapeCity.Documents.Word.ParagraphFormat pargraphFormat = paragraph.Format;
       format = pargraphFormat; 
-      GrapeCity.Documents.Word.Style style = ((GrapeCity.Documents.Word.FormattedContentObject)paragraph).t();
+      GrapeCity.Documents.Word.Style style = paragraph.Style;
       this.style = style;
       if (paragraph.h)
       {
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Rendering
 
     private void ApplyListFormat(DocumentLayoutContext doc)
     {
-      GrapeCity.Documents.Word.ListFormat paragraphLFormat = this.format.a;
+      GrapeCity.Documents.Word.ListFormat paragraphLFormat = this.paragraph.ListFormat;
       GrapeCity.Documents.Word.ListFormat styleLFormat = this.style.ListFormat;
       int listID = paragraphLFormat.b;
       GrapeCity.Documents.Word.ListTemplate listTemplate = paragraphLFormat.Template;
@@ -215,13 +215,13 @@ namespace GrapeCity.Documents.Rendering
       }
 
       ListLevelInfo[] array;
-      int tmplID = listTemplate.k;
+      int tmplID = listTemplate.Id;
       if (tmplID < 0)
       {
         Dictionary<GrapeCity.Documents.Word.ListTemplate, ListLevelInfo[]> linkedCache = doc.ListTemplateCache;
         if (!linkedCache.TryGetValue(listTemplate, out array))
         {
-          array = new ListLevelInfo[listTemplate.ListLevels.Count];
+          array = new ListLevelInfo[listTemplate.Levels.Count];
           linkedCache.Add(listTemplate, array);
         }
       }
@@ -240,7 +240,7 @@ namespace GrapeCity.Documents.Rendering
         }
         if (!idListCache.TryGetValue(tmplID, out array))
         {
-          array = new ListLevelInfo[listTemplate.ListLevels.Count];
+          array = new ListLevelInfo[listTemplate.Levels.Count];
           idListCache.Add(tmplID, array);
         }
       }
