@@ -28,6 +28,6 @@ namespace GrapeCity.Documents.Excel
 
 		public bool IsDirty;
 
-		public List<CellRef> Children = new List<CellRef>();
+		public List<IndexRecordRef> Children = new List<IndexRecordRef>();
 	}
 }

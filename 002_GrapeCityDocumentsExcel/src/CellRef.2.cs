@@ -1,9 +1,10 @@
 namespace GrapeCity.Documents.Excel
 {
 	/// <summary>
-	/// A column reference; IsAbsolute marks it as fixed rather than relative.
+	/// A column reference of a metadata index record; IsAbsolute marks it as fixed rather than
+	/// relative. (Another class than CellRef, the cell position of CellRef.cs.)
 	/// </summary>
-	internal class CellRef
+	internal class IndexRecordRef
 	{
 		public int Column;
 

@@ -241,7 +241,7 @@ namespace GrapeCity.Documents.Excel
 			writer.WriteEndElement();
 		}
 
-		public static void WriteIndexRecord(XmlWriter writer, string prefix, string localName, string ns, CellRef cellRef)
+		public static void WriteIndexRecord(XmlWriter writer, string prefix, string localName, string ns, IndexRecordRef cellRef)
 		{
 			writer.WriteStartElement(localName);
 			writer.WriteAttributeString("x", cellRef.Column.ToString());

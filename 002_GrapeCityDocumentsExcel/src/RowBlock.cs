@@ -13,6 +13,6 @@ namespace GrapeCity.Documents.Excel
 
 		public DataLabelPosition Owner;
 
-		public List<CellRef> Cells = new List<CellRef>();
+		public List<IndexRecordRef> Cells = new List<IndexRecordRef>();
 	}
 }
