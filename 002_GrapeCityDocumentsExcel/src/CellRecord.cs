@@ -4,9 +4,10 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
 	/// <summary>
-	/// Plain holder for one cell record; every field is public and set directly, with no checks.
+	/// Plain holder for one metadata type record; every field is public and set directly, with no
+	/// checks. (Another class than the rich value record CellRecord of im.cs.)
 	/// </summary>
-	internal class CellRecord
+	internal class MetadataRecord
 	{
 		public int Index;
 

@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel
 			writer.WriteEndElement();
 		}
 
-		public static void WriteCellStyleRecord(XmlWriter writer, string prefix, string localName, string ns, CellRecord record)
+		public static void WriteCellStyleRecord(XmlWriter writer, string prefix, string localName, string ns, MetadataRecord record)
 		{
 			writer.WriteStartElement(localName);
 			if (record.Index != 0)

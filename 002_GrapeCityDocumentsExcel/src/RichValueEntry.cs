@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   internal class RichValueEntry
   {
-    public CellRecord Kind;
+    public MetadataRecord Kind;
     public RowBlock Layout;
     public RichValueKey Key;
     public RichValueRef Index;
