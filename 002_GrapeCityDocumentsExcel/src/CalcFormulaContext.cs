@@ -927,11 +927,15 @@ namespace GrapeCity.Documents.Excel
         public string Target3;
     }
 
-    internal class HyperlinkInfo
+    /// <summary>
+    /// A calculated member of a pivot cache, as PivotCacheReader reads it and PivotXmlWriter writes
+    /// it. (It stood under the name HyperlinkInfo, which HyperlinkInfo.cs gives the hyperlink.)
+    /// </summary>
+    internal class CalculatedMember
     {
-        public HyperlinkInfo Copy()
+        public CalculatedMember Copy()
         {
-            return (HyperlinkInfo)MemberwiseClone();
+            return (CalculatedMember)MemberwiseClone();
         }
 
         public string Name5;

@@ -2005,7 +2005,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private static void ReadCalculatedMember(XmlReader reader, PivotCache2 cacheInfo)
         {
-            HyperlinkInfo cm = new HyperlinkInfo();
+            CalculatedMember cm = new CalculatedMember();
             while (reader.MoveToNextAttribute())
             {
                 switch (reader.LocalName)
