@@ -150,6 +150,11 @@ namespace GrapeCity.Documents.Text
 
         public bool IsTab { get; internal set; }
 
+        /// <summary>The tab stop a tab run goes to (its alignment and leader), or null for a default stop.</summary>
+        public TabStop TabStop { get; internal set; }
+
+        public bool TabWithAlignment => TabStop != null && TabStop.Alignment != TabStopAlignment.Leading;
+
         public bool IsEllipsis { get; internal set; }
 
         /// <summary>The glyphs of the run, in order.</summary>
@@ -269,6 +274,9 @@ namespace GrapeCity.Documents.Text
         /// <summary>The width of a tab stop when no tab stops are given.</summary>
         public float DefaultTabStops { get; set; } = 36f;
 
+        /// <summary>The tab stops of the paragraphs, with positions from the left margin; null uses <see cref="DefaultTabStops"/> only.</summary>
+        public List<TabStop> TabStops { get; set; }
+
         /// <summary>Rectangles that lines keep out of.</summary>
         public List<ObjectRect> ObjectRects
         {
@@ -369,6 +377,35 @@ namespace GrapeCity.Documents.Text
             _lines.Clear();
             ObjectRects.Clear();
             AnchoredObjects.Clear();
+        }
+
+        /// <summary>The text of <paramref name="codePointCount"/> code points from <paramref name="codePointIndex"/> (objects show as U+FFFC).</summary>
+        public string GetText(int codePointIndex, int codePointCount)
+        {
+            var sb = new System.Text.StringBuilder();
+            int end = codePointIndex + codePointCount;
+            foreach (var inline in _inlines)
+            {
+                int a = Math.Max(codePointIndex, inline.CodePointIndex);
+                int b = Math.Min(end, inline.CodePointIndex + inline.CodePointCount);
+                if (a >= b)
+                    continue;
+                if (inline is TextRun tr)
+                {
+                    int cp = 0;
+                    for (int i = 0; i < tr.Text.Length && cp < b - inline.CodePointIndex; i++, cp++)
+                    {
+                        bool pair = char.IsHighSurrogate(tr.Text[i]) && i + 1 < tr.Text.Length && char.IsLowSurrogate(tr.Text[i + 1]);
+                        if (cp >= a - inline.CodePointIndex)
+                            sb.Append(pair ? tr.Text.Substring(i, 2) : tr.Text[i].ToString());
+                        if (pair)
+                            i++;
+                    }
+                }
+                else
+                    sb.Append('\uFFFC', b - a);
+            }
+            return sb.ToString();
         }
 
         static int CountCodePoints(string s)

@@ -12,6 +12,7 @@ namespace GrapeCity.Documents.Text
             internal Font Font;
             internal FontTables Tables;
             internal KernTable Kern;
+            internal GposTable Gpos;
             internal float EmSize;
             internal float UnitsToSize;
             internal float Ascent;
@@ -39,10 +40,13 @@ namespace GrapeCity.Documents.Text
         /// Lays the text out in lines: fonts are resolved (with fallback fonts for characters a
         /// font lacks), glyphs mapped and kerned, lines broken at the width (between words, or
         /// between characters for <see cref="WrapMode.CharWrap"/> and for words longer than the
-        /// line), aligned, and placed from the top margin. Returns false when no line fits.
+        /// line), aligned, and placed from the top margin. With <paramref name="hasObjectRects"/>
+        /// false, <see cref="ObjectRects"/> and anchored objects are not looked at (the lines use
+        /// the whole width). Returns false when no line fits.
         /// </summary>
-        public bool PerformLayout(bool recalculateGlyphs = true)
+        public bool PerformLayout(bool hasObjectRects = true)
         {
+            _useObjectRects = hasObjectRects;
             _lines.Clear();
             Formats.Clear();
             HasMissingGlyphs = false;
@@ -76,6 +80,7 @@ namespace GrapeCity.Documents.Text
         }
 
         CodePointFlags[] _cpFlags = new CodePointFlags[0];
+        bool _useObjectRects = true;
 
         /// <summary>The properties of each code point of the text, set by <see cref="PerformLayout"/>.</summary>
         public CodePointFlags[] CodePointFlags => _cpFlags;
@@ -84,7 +89,7 @@ namespace GrapeCity.Documents.Text
 
         void ComputeCodePointFlags(List<Item> items)
         {
-            var flags = new CodePointFlags[items.Count];
+            var flags = new CodePointFlags[items.Count == 0 ? 0 : items[items.Count - 1].CodePointIndex + 1];
             bool prevSpace = true, prevBreak = true;
             for (int i = 0; i < items.Count; i++)
             {
@@ -123,7 +128,7 @@ namespace GrapeCity.Documents.Text
                     f |= GrapeCity.Documents.Text.CodePointFlags.Arabic;
                 if (cp >= 0x1F300 && cp <= 0x1FAFF || cp >= 0x2600 && cp <= 0x27BF)
                     f |= GrapeCity.Documents.Text.CodePointFlags.ExtendedPictographic;
-                flags[i] = f;
+                flags[it.CodePointIndex] = f;
                 prevSpace = it.IsSpace || IsLineBreak(cp) || char.IsPunctuation(Str(cp), 0);
                 prevBreak = it.BreakAfter;
             }
@@ -136,6 +141,15 @@ namespace GrapeCity.Documents.Text
 
         List<Item> BuildItems()
         {
+            // The inlines may have been changed through Inlines: their positions are set again.
+            int at = 0;
+            foreach (var inline in _inlines)
+            {
+                inline.CodePointIndex = at;
+                if (inline is TextRun run)
+                    inline.CodePointCount = CountCodePoints(run.Text);
+                at += inline.CodePointCount;
+            }
             var items = new List<Item>();
             var resolved = new Dictionary<(TextFormat, Font), ResolvedFormat>();
             int index = 0;
@@ -145,7 +159,12 @@ namespace GrapeCity.Documents.Text
                 if (inline is InlineObject io)
                 {
                     var rf = Resolve(resolved, format, null);
-                    items.Add(new Item { CodePoint = 0xFFFC, CodePointIndex = index++, Format = rf, Object = io, Advance = io.Width, BreakAfter = true });
+                    // An object may allow or forbid breaks around it.
+                    if (io.MayNotBreakBefore && items.Count > 0)
+                        items[items.Count - 1].BreakAfter = false;
+                    else if (items.Count > 0)
+                        items[items.Count - 1].BreakAfter = true;
+                    items.Add(new Item { CodePoint = 0xFFFC, CodePointIndex = index++, Format = rf, Object = io, Advance = io.Width, BreakAfter = !io.MayNotBreakAfter });
                     continue;
                 }
                 var text = ((TextRun)inline).Text;
@@ -155,7 +174,11 @@ namespace GrapeCity.Documents.Text
                     if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]))
                         cp = char.ConvertToUtf32(text[i], text[++i]);
                     if (cp == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
+                    {
+                        // The CR of a CRLF takes its code point index but makes no item.
+                        index++;
                         continue;
+                    }
                     if (cp == '\r')
                         cp = '\n';
                     var rf = Resolve(resolved, format, null);
@@ -171,7 +194,35 @@ namespace GrapeCity.Documents.Text
                 }
             }
             ApplyKerning(items);
+            ApplyBreakRules(items);
             return items;
+        }
+
+        const string ClosingPunctuation = ")]}.,;:!?%\u00BB\u2019\u201D\u3001\u3002\uFF0C\uFF0E\uFF09\u300D\u300F\u3011\u3015\u3009\u300B\uFF01\uFF1F\u30FC\u3005";
+        const string OpeningPunctuation = "([{\u00AB\u2018\u201C\uFF08\u300C\u300E\u3010\u3014\u3008\u300A";
+
+        /// <summary>
+        /// Adjusts the break opportunities: a line may break before an ideograph, but never before
+        /// closing punctuation nor after opening punctuation.
+        /// </summary>
+        static void ApplyBreakRules(List<Item> items)
+        {
+            for (int i = 0; i < items.Count; i++)
+            {
+                var it = items[i];
+                bool closing = it.CodePoint <= 0xFFFF && ClosingPunctuation.IndexOf((char)it.CodePoint) >= 0;
+                bool opening = it.CodePoint <= 0xFFFF && OpeningPunctuation.IndexOf((char)it.CodePoint) >= 0;
+                if (opening)
+                    it.BreakAfter = false;
+                if (i == 0)
+                    continue;
+                var prev = items[i - 1];
+                if (closing && !prev.IsSpace)
+                    prev.BreakAfter = false;
+                else if (IsIdeographic(it.CodePoint) && !closing && !prev.IsSpace && prev.Object == null
+                    && !(prev.CodePoint <= 0xFFFF && OpeningPunctuation.IndexOf((char)prev.CodePoint) >= 0))
+                    prev.BreakAfter = true;
+            }
         }
 
         Item MakeItem(int cp, int index, ResolvedFormat rf)
@@ -201,9 +252,10 @@ namespace GrapeCity.Documents.Text
             {
                 var a = items[i - 1];
                 var b = items[i];
-                if (a.Format != b.Format || a.Format.Kern == null || a.Object != null || b.Object != null)
+                if (a.Format != b.Format || (a.Format.Kern == null && a.Format.Gpos == null) || a.Object != null || b.Object != null)
                     continue;
-                short k = a.Format.Kern.GetKerning(a.Glyph, b.Glyph);
+                // GPOS pair kerning comes first; the 'kern' table serves fonts without it.
+                short k = a.Format.Gpos != null ? a.Format.Gpos.GetKerning(a.Glyph, b.Glyph) : a.Format.Kern.GetKerning(a.Glyph, b.Glyph);
                 if (k != 0)
                 {
                     a.AdvanceUnits += k;
@@ -219,7 +271,7 @@ namespace GrapeCity.Documents.Text
             var font = fallback ?? format.Font ?? ResolveFontByName(format);
             if (font == null)
                 throw new InvalidOperationException("The text format has no font, and no font was found for it.");
-            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern);
+            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern, TableTag.GPOS);
             float emSize = (format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * Resolution / 72f) * FontScaleFactor;
             if (format.Subscript || format.Superscript)
                 emSize *= 0.58f;
@@ -234,6 +286,7 @@ namespace GrapeCity.Documents.Text
                 Font = font,
                 Tables = tables,
                 Kern = kerning ? tables.KerningTable : null,
+                Gpos = kerning && tables.GlyphPositioning != null && tables.GlyphPositioning.HasKerning ? tables.GlyphPositioning : null,
                 EmSize = emSize,
                 UnitsToSize = k,
                 Ascent = font.HorizontalAscender * k,
@@ -300,10 +353,14 @@ namespace GrapeCity.Documents.Text
             float l = MarginLeft + (RightToLeft ? 0f : indent);
             float r = MaxWidth.HasValue ? MaxWidth.Value - MarginRight - (RightToLeft ? indent : 0f) : float.PositiveInfinity;
             var free = new List<(float l, float r)> { (l, r) };
-            var rects = new List<ObjectRect>(ObjectRects);
-            foreach (var ao in AnchoredObjects)
-                if (ao.WrapWithText && ao.ObjectRect != null)
-                    rects.Add(ao.GetWrapRect());
+            var rects = new List<ObjectRect>();
+            if (_useObjectRects)
+            {
+                rects.AddRange(ObjectRects);
+                foreach (var ao in AnchoredObjects)
+                    if (ao.WrapWithText && ao.ObjectRect != null)
+                        rects.Add(ao.GetWrapRect());
+            }
             foreach (var rc in rects)
             {
                 if (rc.Bottom <= y || rc.Top >= y + height)
@@ -341,13 +398,28 @@ namespace GrapeCity.Documents.Text
         int FitLine(List<Item> items, int start, int end, float left, float width)
         {
             if (WrapMode == WrapMode.NoWrap || float.IsPositiveInfinity(width))
+            {
+                for (int i = start; i < end; i++)
+                {
+                    var o = items[i].Object;
+                    if (o != null && o.MustBreakBefore && i > start)
+                        return i;
+                    if (o != null && o.MustBreakAfter && i + 1 < end)
+                        return i + 1;
+                }
                 return end;
+            }
             float x = 0f;
             int lastBreak = -1;
             for (int i = start; i < end; i++)
             {
                 var it = items[i];
-                float adv = it.IsTab ? TabAdvance(left + x, left) : it.Advance;
+                // An object that must start or end a line breaks it.
+                if (i > start && it.Object != null && it.Object.MustBreakBefore)
+                    return i;
+                if (it.Object != null && it.Object.MustBreakAfter && i + 1 < end)
+                    return i + 1;
+                float adv = it.IsTab ? TabAdvance(left + x, left, items, i, end, out _) : it.Advance;
                 // Spaces at the end of a line may hang past the width.
                 if (!it.IsSpace && x + adv > width && i > start)
                 {
@@ -370,12 +442,43 @@ namespace GrapeCity.Documents.Text
             return end;
         }
 
-        float TabAdvance(float x, float lineLeft)
+        /// <summary>
+        /// The advance of the tab at <paramref name="index"/>, whose line starts at
+        /// <paramref name="lineLeft"/> and which is at <paramref name="x"/>: up to the next tab stop
+        /// after x (positions from the left margin), placing the text that follows it (up to the
+        /// next tab) as the stop aligns it; past the last stop, up to the next multiple of
+        /// <see cref="DefaultTabStops"/>.
+        /// </summary>
+        float TabAdvance(float x, float lineLeft, List<Item> items, int index, int end, out TabStop stop)
         {
-            float stop = DefaultTabStops > 0 ? DefaultTabStops : 36f;
-            float rel = x - lineLeft;
-            float next = ((int)Math.Floor(rel / stop) + 1) * stop;
-            return next - rel;
+            stop = null;
+            float rel = x - MarginLeft;
+            if (TabStops != null)
+            {
+                foreach (var ts in TabStops)
+                    if (ts.Position > rel + 0.01f && (stop == null || ts.Position < stop.Position))
+                        stop = ts;
+            }
+            if (stop == null)
+            {
+                float step = DefaultTabStops > 0 ? DefaultTabStops : 36f;
+                float r = x - lineLeft;
+                return ((int)Math.Floor(r / step + 0.0001f) + 1) * step - r;
+            }
+            float room = stop.Position - rel;
+            if (stop.Alignment == TabStopAlignment.Leading)
+                return room;
+            // The width of the text after the tab, up to the next tab (or, for a separator stop,
+            // up to the separator character).
+            float seg = 0f;
+            for (int i = index + 1; i < end && !items[i].IsTab; i++)
+            {
+                if (stop.Alignment == TabStopAlignment.Separator && items[i].CodePoint == stop.Separator)
+                    break;
+                seg += items[i].Advance;
+            }
+            float adv = stop.Alignment == TabStopAlignment.Center ? room - seg / 2f : room - seg;
+            return Math.Max(0f, adv);
         }
 
         void AddEmptyLine(List<Item> items, Item breakItem, ref float y, bool paragraphEnd)
@@ -449,7 +552,10 @@ namespace GrapeCity.Documents.Text
                     line.GlyphRuns.Add(run);
                     prev = null;
                 }
-                float adv = it.IsTab ? TabAdvance(left + x, left) : it.Advance;
+                TabStop stop = null;
+                float adv = it.IsTab ? TabAdvance(left + x, left, items, i, end, out stop) : it.Advance;
+                if (it.IsTab)
+                    run.TabStop = stop;
                 var g = new GlyphInfo
                 {
                     GlyphIndex = it.Glyph,

@@ -115,6 +115,18 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
+        /// Gets the range of the text inside the shape (a text box), or null when it holds none.
+        /// </summary>
+        public Range TextFrame
+        {
+            get
+            {
+                var content = Element.Descendants<W.TextBoxContent>().FirstOrDefault();
+                return content == null ? null : new Range(Document, content);
+            }
+        }
+
+        /// <summary>
         /// Gets whether the shape is hidden.
         /// </summary>
         public bool Hidden => Properties()?.Hidden?.Value == true;
@@ -226,6 +238,18 @@ namespace GrapeCity.Documents.Word
         /// Gets the type of the fill.
         /// </summary>
         public FillType Type => TypeOf(FillElement()?.LocalName);
+
+        /// <summary>
+        /// Gets the color of a solid fill, or null when the shape is filled otherwise.
+        /// </summary>
+        public SolidColor SolidFill
+        {
+            get
+            {
+                var fill = FillElement();
+                return fill == null || fill.LocalName != "solidFill" ? null : SolidColor.Read(_shape.Document, fill);
+            }
+        }
 
         /// <summary>
         /// Gets the image of an image fill, or null when the shape is filled otherwise. An image

@@ -68,9 +68,9 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// The space between a cell's border and its content, in points.
     /// </summary>
-    public class CellMargins
+    public class CellPadding
     {
-        internal CellMargins(float top, float left, float bottom, float right)
+        internal CellPadding(float top, float left, float bottom, float right)
         {
             Top = top;
             Left = left;
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Word
         /// <summary>
         /// Reads the margins of a w:tblCellMar or w:tcMar element over the given ones.
         /// </summary>
-        internal static CellMargins Margins(OpenXmlElement margins, CellMargins fallback)
+        internal static CellPadding Margins(OpenXmlElement margins, CellPadding fallback)
         {
             if (margins == null)
                 return fallback;
@@ -104,14 +104,54 @@ namespace GrapeCity.Documents.Word
                 var w = e?.GetAttributes().FirstOrDefault(a => a.LocalName == "w").Value;
                 return Twips(w, f);
             }
-            return new CellMargins(Side("top", "top", fallback.Top), Side("left", "start", fallback.Left),
+            return new CellPadding(Side("top", "top", fallback.Top), Side("left", "start", fallback.Left),
                 Side("bottom", "bottom", fallback.Bottom), Side("right", "end", fallback.Right));
         }
     }
 
+    /// <summary>
+    /// How a row's height is given.
+    /// </summary>
+    public enum HeightRule
+    {
+        /// <summary>The row grows with its content.</summary>
+        Auto = 0,
+        /// <summary>The height is the least the row takes.</summary>
+        AtLeast = 1,
+        /// <summary>The height is exact.</summary>
+        Exact = 2,
+    }
+
     public partial class Table
     {
-        private W.TableProperties Properties => Element.GetFirstChild<W.TableProperties>();
+        internal W.TableProperties Properties => Element.GetFirstChild<W.TableProperties>();
+
+        /// <summary>
+        /// Gets the formatting of the table.
+        /// </summary>
+        public TableFormat Format => new TableFormat(this);
+
+        /// <summary>
+        /// The default padding of the table's cells (5.4 pt left and right, none above and below,
+        /// where the table says nothing).
+        /// </summary>
+        internal CellPadding CellPadding =>
+            TableUnits.Margins(Properties?.TableCellMarginDefault, new CellPadding(0f, 5.4f, 0f, 5.4f));
+    }
+
+    /// <summary>
+    /// The formatting of a table.
+    /// </summary>
+    public class TableFormat
+    {
+        private readonly Table _table;
+
+        internal TableFormat(Table table)
+        {
+            _table = table;
+        }
+
+        private W.TableProperties Properties => _table.Properties;
 
         /// <summary>
         /// Gets the horizontal alignment of the table between the margins.
@@ -131,32 +171,88 @@ namespace GrapeCity.Documents.Word
             }
         }
 
+        /// <summary>Gets whether the columns adjust to their content (not a fixed layout).</summary>
+        public bool AllowAutoFit => Properties?.TableLayout?.Type?.Value != W.TableLayoutValues.Fixed;
+
+        /// <summary>Gets whether the table runs right to left.</summary>
+        public bool Bidi
+        {
+            get
+            {
+                var b = Properties?.BiDiVisual;
+                return b != null && (b.Val == null || b.Val.Value == W.OnOffOnlyValues.On);
+            }
+        }
+
         /// <summary>Gets the preferred width of the table.</summary>
         public PreferredWidth PreferredWidth => new PreferredWidth(Properties?.TableWidth?.Width?.Value, Properties?.TableWidth?.Type);
 
         /// <summary>Gets the indent of the table from the start margin, in points.</summary>
-        public float Indent => TableUnits.Twips(Properties?.TableIndentation?.Width?.Value.ToString(CultureInfo.InvariantCulture), 0f);
+        public float Indent => (Properties?.TableIndentation?.Width?.Value ?? 0) / 20f;
+
+        /// <summary>Gets the space between cells, in points.</summary>
+        public float Spacing => TableUnits.Twips(Properties?.TableCellSpacing?.Width?.Value, 0f);
+
+        /// <summary>Gets whether text flows around the table (it floats).</summary>
+        public bool WrapAroundText => Properties?.TablePositionProperties != null;
 
         /// <summary>
-        /// Gets the default margins of the table's cells (5.4 pt left and right, none above and below,
-        /// where the table says nothing).
+        /// Gets the default padding of the table's cells (5.4 pt left and right, none above and
+        /// below, where the table says nothing).
         /// </summary>
-        public CellMargins CellMargins =>
-            TableUnits.Margins(Properties?.TableCellMarginDefault, new CellMargins(0f, 5.4f, 0f, 5.4f));
+        public CellPadding Padding => _table.CellPadding;
+
+        /// <summary>
+        /// Gets the borders of the table: its own, else those of its style.
+        /// </summary>
+        public TableBorderCollection Borders => new TableBorderCollection(Properties?.TableBorders, _table.StyleBorders());
     }
 
     public partial class Row
     {
-        private W.TableRowProperties Properties => Element.GetFirstChild<W.TableRowProperties>();
+        internal W.TableRowProperties Properties => Element.GetFirstChild<W.TableRowProperties>();
 
-        /// <summary>Gets the height of the row in points; 0 when the row grows with its content.</summary>
+        /// <summary>
+        /// Gets the formatting of the row.
+        /// </summary>
+        public RowFormat Format => new RowFormat(this);
+    }
+
+    /// <summary>
+    /// The formatting of a table row.
+    /// </summary>
+    public class RowFormat
+    {
+        private readonly Row _row;
+
+        internal RowFormat(Row row)
+        {
+            _row = row;
+        }
+
+        private W.TableRowProperties Properties => _row.Properties;
+
+        /// <summary>Gets the height of the row in points; 0 when it grows with its content.</summary>
         public float Height => (Properties?.GetFirstChild<W.TableRowHeight>()?.Val?.Value ?? 0U) / 20f;
 
-        /// <summary>Gets whether the height is exact (else it is the least height).</summary>
-        public bool HeightIsExact => Properties?.GetFirstChild<W.TableRowHeight>()?.HeightType?.Value == W.HeightRuleValues.Exact;
+        /// <summary>Gets how the height is given.</summary>
+        public HeightRule HeightRule
+        {
+            get
+            {
+                var h = Properties?.GetFirstChild<W.TableRowHeight>();
+                if (h == null || (h.Val?.Value ?? 0U) == 0U)
+                    return HeightRule.Auto;
+                if (h.HeightType?.Value == W.HeightRuleValues.Exact)
+                    return HeightRule.Exact;
+                if (h.HeightType?.Value == W.HeightRuleValues.Auto)
+                    return HeightRule.Auto;
+                return HeightRule.AtLeast;
+            }
+        }
 
-        /// <summary>Gets whether the row repeats at the top of each page as a header.</summary>
-        public bool IsHeader
+        /// <summary>Gets whether the row repeats at the top of each page as a heading.</summary>
+        public bool HeadingFormat
         {
             get
             {
@@ -165,23 +261,46 @@ namespace GrapeCity.Documents.Word
             }
         }
 
-        /// <summary>Gets whether the row is kept on one page.</summary>
-        public bool CantSplit
+        /// <summary>Gets whether the row may break across pages (it may unless it says no).</summary>
+        public bool AllowBreakAcrossPages
         {
             get
             {
                 var c = Properties?.GetFirstChild<W.CantSplit>();
-                return c != null && (c.Val == null || c.Val.Value == W.OnOffOnlyValues.On);
+                return !(c != null && (c.Val == null || c.Val.Value == W.OnOffOnlyValues.On));
             }
         }
     }
 
     public partial class Cell
     {
-        private W.TableCellProperties Properties => Element.GetFirstChild<W.TableCellProperties>();
+        internal W.TableCellProperties Properties => Element.GetFirstChild<W.TableCellProperties>();
+
+        /// <summary>
+        /// Gets the formatting of the cell.
+        /// </summary>
+        public CellFormat Format => new CellFormat(this);
+    }
+
+    /// <summary>
+    /// The formatting of a table cell.
+    /// </summary>
+    public class CellFormat
+    {
+        private readonly Cell _cell;
+
+        internal CellFormat(Cell cell)
+        {
+            _cell = cell;
+        }
+
+        private W.TableCellProperties Properties => _cell.Properties;
 
         /// <summary>Gets the preferred width of the cell.</summary>
         public PreferredWidth PreferredWidth => new PreferredWidth(Properties?.TableCellWidth?.Width?.Value, Properties?.TableCellWidth?.Type);
+
+        /// <summary>Gets the number of grid columns the cell spans.</summary>
+        public int GridSpan => Properties?.GridSpan?.Val?.Value ?? 1;
 
         /// <summary>Gets how the content is placed between the cell's top and bottom.</summary>
         public CellVerticalAlignment VerticalAlignment
@@ -211,6 +330,26 @@ namespace GrapeCity.Documents.Word
             }
         }
 
+        /// <summary>Gets whether the text is squeezed to fit the cell's width.</summary>
+        public bool FitText
+        {
+            get
+            {
+                var f = Properties?.GetFirstChild<W.TableCellFitText>();
+                return f != null && (f.Val == null || f.Val.Value == W.OnOffOnlyValues.On);
+            }
+        }
+
+        /// <summary>Gets whether the text wraps inside the cell (it does unless the cell says no).</summary>
+        public bool WordWrap
+        {
+            get
+            {
+                var n = Properties?.GetFirstChild<W.NoWrap>();
+                return n == null || (n.Val != null && n.Val.Value == W.OnOffOnlyValues.Off);
+            }
+        }
+
         /// <summary>
         /// Gets the fill color of the cell as RRGGBB hex digits, or null for none.
         /// </summary>
@@ -224,15 +363,28 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
-        /// Gets the margins of the cell: its own, else the table's defaults.
+        /// Gets the space between the cell's borders and its content: its own, else the table's
+        /// defaults.
         /// </summary>
-        public CellMargins Margins
+        public CellPadding Padding
         {
             get
             {
-                var table = Row?.Table;
-                var defaults = table?.CellMargins ?? new CellMargins(0f, 5.4f, 0f, 5.4f);
+                var table = _cell.Row?.Table;
+                var defaults = table?.CellPadding ?? new CellPadding(0f, 5.4f, 0f, 5.4f);
                 return TableUnits.Margins(Properties?.TableCellMargin, defaults);
+            }
+        }
+
+        /// <summary>
+        /// Gets the borders of the cell: its own per side, else the table's, else its style's.
+        /// </summary>
+        public CellBorderCollection Borders
+        {
+            get
+            {
+                var table = _cell.Row?.Table;
+                return new CellBorderCollection(Properties?.TableCellBorders, table?.Properties?.TableBorders, table?.StyleBorders());
             }
         }
     }

@@ -10,12 +10,19 @@ namespace GrapeCity.Documents.Pdf.Spec
     /// </summary>
     public static class IPdfObjectExt
     {
-        /// <summary>Follows references until a value is reached (null for a dangling reference).</summary>
+        /// <summary>Follows references (and indirect values) until a value is reached (null for a dangling reference).</summary>
         public static IPdfObject Resolve(this IPdfObject obj)
         {
-            for (int depth = 0; obj is IPdfRef r && depth < 32; depth++)
-                obj = r.Ref;
-            return obj is IPdfRef ? null : obj;
+            for (int depth = 0; depth < 32; depth++)
+            {
+                if (obj is IPdfRef r)
+                    obj = r.Ref;
+                else if (obj is PdfIndirectObjectBase held)
+                    obj = held.Value;
+                else
+                    break;
+            }
+            return obj is IPdfRef || obj is PdfIndirectObjectBase ? null : obj;
         }
 
         /// <summary>The object followed through references as T; null (logged unless silent) when it is of another type.</summary>
@@ -152,6 +159,12 @@ namespace GrapeCity.Documents.Pdf.Spec
             Set(dict, key, value == null ? null : PdfString.FromString(value));
         }
 
+        /// <summary>Sets a string entry; a null or empty string removes the entry.</summary>
+        public static void SetStringNotEmpty(this IPdfDict dict, PdfName key, string value)
+        {
+            SetString(dict, key, string.IsNullOrEmpty(value) ? null : value);
+        }
+
         public static void SetName(this IPdfDict dict, PdfName key, string value)
         {
             Set(dict, key, value == null ? null : PdfName.GetOrCreate(value));
@@ -208,6 +221,16 @@ namespace GrapeCity.Documents.Pdf.Spec
         {
             return IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfBool b ? b.Bool : defValue;
         }
+
+        /// <summary>The text of a string (or name) entry; null when there is none.</summary>
+        public static string GetString(this IPdfDict dict, PdfName key) => GetString(dict, key, null);
+
+        /// <summary>
+        /// The wrapper of a dictionary entry, made by create the first time (it then takes the
+        /// entry's place, see PdfObjectHelper.Get); null when the entry is missing or not a dictionary.
+        /// </summary>
+        public static TW TryGet<TW>(this IPdfDict dict, PdfName key, EldeRaDocument doc, Func<EldeRaDocument, IPdfDict, TW> create) where TW : class
+            => Fonts.PdfObjectHelper.Get(dict, key, doc, create);
 
         public static string GetString(this IPdfDict dict, PdfName key, string defValue)
         {

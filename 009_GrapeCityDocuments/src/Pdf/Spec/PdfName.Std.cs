@@ -14,6 +14,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName AESV2 = GetOrCreate("AESV2");
             public static readonly PdfName AESV3 = GetOrCreate("AESV3");
             public static readonly PdfName AF = GetOrCreate("AF");
+            public static readonly PdfName AFRelationship = GetOrCreate("AFRelationship");
             public static readonly PdfName AHx = GetOrCreate("AHx");
             public static readonly PdfName AN = GetOrCreate("AN");
             public static readonly PdfName AP = GetOrCreate("AP");
@@ -36,6 +37,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Background = GetOrCreate("Background");
             public static readonly PdfName BaseEncoding = GetOrCreate("BaseEncoding");
             public static readonly PdfName BaseFont = GetOrCreate("BaseFont");
+            public static readonly PdfName Bead = GetOrCreate("Bead");
             public static readonly PdfName BitsPerComponent = GetOrCreate("BitsPerComponent");
             public static readonly PdfName BlackIs1 = GetOrCreate("BlackIs1");
             public static readonly PdfName Blue = GetOrCreate("Blue");
@@ -86,6 +88,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName DV = GetOrCreate("DV");
             public static readonly PdfName Day = GetOrCreate("Day");
             public static readonly PdfName DecodeParms = GetOrCreate("DecodeParms");
+            public static readonly PdfName Desc = GetOrCreate("Desc");
             public static readonly PdfName DescendantFonts = GetOrCreate("DescendantFonts");
             public static readonly PdfName Dest = GetOrCreate("Dest");
             public static readonly PdfName DestOutputProfile = GetOrCreate("DestOutputProfile");
@@ -105,6 +108,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName DocOpen = GetOrCreate("DocOpen");
             public static readonly PdfName Domain = GetOrCreate("Domain");
             public static readonly PdfName E = GetOrCreate("E");
+            public static readonly PdfName EF = GetOrCreate("EF");
             public static readonly PdfName EarlyChange = GetOrCreate("EarlyChange");
             public static readonly PdfName Embedded = GetOrCreate("Embedded");
             public static readonly PdfName EmbeddedFile = GetOrCreate("EmbeddedFile");
@@ -121,6 +125,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName Ff = GetOrCreate("Ff");
             public static readonly PdfName FieldMDP = GetOrCreate("FieldMDP");
             public static readonly PdfName Fields = GetOrCreate("Fields");
+            public static readonly PdfName Filespec = GetOrCreate("Filespec");
             public static readonly PdfName Filter = GetOrCreate("Filter");
             public static readonly PdfName First = GetOrCreate("First");
             public static readonly PdfName Fit = GetOrCreate("Fit");
@@ -213,6 +218,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName OCSP = GetOrCreate("OCSP");
             public static readonly PdfName OCSPs = GetOrCreate("OCSPs");
             public static readonly PdfName OE = GetOrCreate("OE");
+            public static readonly PdfName ObjStm = GetOrCreate("ObjStm");
             public static readonly PdfName Off = GetOrCreate("Off");
             public static readonly PdfName Open = GetOrCreate("Open");
             public static readonly PdfName OpenAction = GetOrCreate("OpenAction");
@@ -237,6 +243,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName PageLayout = GetOrCreate("PageLayout");
             public static readonly PdfName PageMode = GetOrCreate("PageMode");
             public static readonly PdfName Pages = GetOrCreate("Pages");
+            public static readonly PdfName Params = GetOrCreate("Params");
             public static readonly PdfName Parent = GetOrCreate("Parent");
             public static readonly PdfName ParentTree = GetOrCreate("ParentTree");
             public static readonly PdfName Pattern = GetOrCreate("Pattern");
@@ -310,6 +317,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName TR = GetOrCreate("TR");
             public static readonly PdfName TU = GetOrCreate("TU");
             public static readonly PdfName Text = GetOrCreate("Text");
+            public static readonly PdfName Thread = GetOrCreate("Thread");
             public static readonly PdfName Threads = GetOrCreate("Threads");
             public static readonly PdfName Thumb = GetOrCreate("Thumb");
             public static readonly PdfName Title = GetOrCreate("Title");
@@ -329,6 +337,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName U = GetOrCreate("U");
             public static readonly PdfName U3D = GetOrCreate("U3D");
             public static readonly PdfName UE = GetOrCreate("UE");
+            public static readonly PdfName UF = GetOrCreate("UF");
             public static readonly PdfName UserProperties = GetOrCreate("UserProperties");
             public static readonly PdfName V = GetOrCreate("V");
             public static readonly PdfName V2 = GetOrCreate("V2");
