@@ -272,34 +272,5 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 	}
-	public class ComboBoxCellItem
-	{
-		private object value;
-
-		private string text;
-
-		public object Value
-		{
-			get
-			{
-				return value;
-			}
-			set
-			{
-				this.value = value;
-			}
-		}
-
-		public string Text
-		{
-			get
-			{
-				return text;
-			}
-			set
-			{
-				text = value;
-			}
-		}
-    }    
+    
 }
