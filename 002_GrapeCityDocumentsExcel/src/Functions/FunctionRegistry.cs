@@ -105,8 +105,8 @@ internal static class FunctionRegistry
 			new LowerFunction(), new MidbFunction(), new MidFunction(), new NumberValueFunction(), new NumberValueSeparatorFunction(),
 			new NumberValueFullFunction(), new ProperFunction(), new ReplaceFunction(), new ReplacebFunction(), new ReptFunction(),
 			new RightbFunction(), new RightFunction(), new SearchbFunction(), new SearchFunction(), new SubstituteTextFunction(),
-			new SubstituteInstanceFunction(), new TextJoinFunction(), new TextFunction(), new TrimFunction(), new UnicharFunction(),
-			new UnicodeFunction(), new UpperFunction(), new ValueFunction(), new AscFunction(), new DbcsFunction(),
+			new SubstituteInstanceFunction(), new TextJoinFunction(), new TFunction(), new TrimFunction(), new UnicharFunction(),
+			new UnicodeFunction(), new UpperFunction(), new ValueConversionFunction(), new AscFunction(), new DbcsFunction(),
 			new TextSplitFunction(), new TextBeforeFunction(), new TextAfterFunction(), new ArrayToTextFunction(), new ValueToTextFunction()
 		});
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[]

@@ -1366,9 +1366,9 @@ namespace GrapeCity.Documents.Excel.Functions
     /// T returns text values unchanged, returns empty text for numbers, logicals and blanks, and
     /// passes errors through.
     /// </summary>
-    internal class TextFunction : Excel.TextFunction
+    internal class TFunction : Excel.TextFunction
     {
-        public TextFunction() : base("T")
+        public TFunction() : base("T")
         {
             this.RequiredArguments = new ParameterList(ArgumentKind.Element, 1);
             this.ReturnsArray = true;
@@ -1522,9 +1522,9 @@ namespace GrapeCity.Documents.Excel.Functions
     /// VALUE returns numbers as they are and treats blank as 0. Text is parsed with the workbook
     /// number format, and parse failures set the error through v.
     /// </summary>
-    internal class ValueFunction : NumberFunction
+    internal class ValueConversionFunction : NumberFunction
     {
-        public ValueFunction() : base("VALUE")
+        public ValueConversionFunction() : base("VALUE")
         {
             this.RequiredArguments = new ParameterList(ArgumentKind.Element, 1);
         }
