@@ -5,10 +5,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public FDistributionInverseRight() : base(new string[]{"FINV", "F.INV.RT"})
         {
-            this.RequiredArguments = new ParameterList(new ParameterDescriptor2[]{new ParameterDescriptor2(ArgumentKind.Number), new ParameterDescriptor2(ArgumentKind.Number), new ParameterDescriptor2(ArgumentKind.Number)});
+            this.RequiredArguments = new ParameterList(new ParameterDescriptor[]{new ParameterDescriptor(ExpectedValueTypes.Number), new ParameterDescriptor(ExpectedValueTypes.Number), new ParameterDescriptor(ExpectedValueTypes.Number)});
         }
         
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             double probability = args.GetNumber(context, 0);
             double degrees1 = args.GetNumber(context, 1);

@@ -6,15 +6,15 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public FTest() : base(new string[]{"FTEST", "F.TEST"})
         {
-            this.RequiredArguments = new ParameterList(new ParameterDescriptor2[]{new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value)});
+            this.RequiredArguments = new ParameterList(new ParameterDescriptor[]{new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value)});
             this.AcceptsBlanks = true;
         }
         
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
-            EvalArgument sample1 = args.GetValue(context, 0);
-            EvalArgument sample2 = args.GetValue(context, 1);
-            FunctionRegistry.CheckArgsNotNull(new EvalArgument[]{sample1, sample2});
+            RangeReference sample1 = args.GetValue(context, 0);
+            RangeReference sample2 = args.GetValue(context, 1);
+            FunctionRegistry.CheckArgsNotNull(new RangeReference[]{sample1, sample2});
             if (sample1 == null || sample2 == null)
             {
                 context.Error = CalcError.Value;

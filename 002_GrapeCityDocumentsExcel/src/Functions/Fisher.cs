@@ -5,10 +5,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public Fisher() : base(new string[]{"FISHER"})
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Number, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
         
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             double value = args.GetNumber(context, 0);
             // The input must lie strictly inside (-1, 1), because the logarithm below is undefined

@@ -5,10 +5,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public FisherInverse() : base(new string[]{"FISHERINV"})
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Number, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
         
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             double value = args.GetNumber(context, 0);
             double numerator = System.Math.Exp(2.0 * value) - 1.0;

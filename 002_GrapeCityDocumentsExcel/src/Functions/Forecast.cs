@@ -4,22 +4,22 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public Forecast() : base(new string[]{"FORECAST", "FORECAST.LINEAR"})
         {
-            this.RequiredArguments = new ParameterList(new ParameterDescriptor2[]{new ParameterDescriptor2(ArgumentKind.Number), new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value)});
+            this.RequiredArguments = new ParameterList(new ParameterDescriptor[]{new ParameterDescriptor(ExpectedValueTypes.Number), new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value)});
             this.AcceptsBlanks = true;
         }
         
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             double x = args.GetNumber(context, 0);
-            EvalArgument knownY = args.GetValue(context, 1);
-            EvalArgument knownX = args.GetValue(context, 2);
+            RangeReference knownY = args.GetValue(context, 1);
+            RangeReference knownX = args.GetValue(context, 2);
             // A missing known_y's or known_x's argument gives #VALUE!.
-            if (FunctionArgumentChecks.AnyMissing(new EvalArgument[]{knownX, knownY}))
+            if (FunctionArgumentChecks.AnyMissing(new RangeReference[]{knownX, knownY}))
             {
                 context.Error = CalcError.Value;
                 return 0.0;
             }
-            if (!FunctionArgumentChecks.AllMatchCriteria(0, CriteriaTypes.Number, CompareOperator.GreaterThan, new EvalArgument[]{knownX, knownY}))
+            if (!FunctionArgumentChecks.AllMatchCriteria(0, CriteriaTypes.Number, CompareOperator.GreaterThan, new RangeReference[]{knownX, knownY}))
             {
                 context.Error = CalcError.Value;
                 return 0.0;
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0.0;
             }
             // When this check fails, the result is #DIV/0!.
-            if (!FunctionArgumentChecks.AllEmpty(new EvalArgument[]{knownX, knownY}))
+            if (!FunctionArgumentChecks.AllEmpty(new RangeReference[]{knownX, knownY}))
             {
                 context.Error = CalcError.Div0;
                 return 0.0;

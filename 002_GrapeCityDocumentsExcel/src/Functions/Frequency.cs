@@ -7,27 +7,27 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public Frequency() : base(new string[]{"FREQUENCY"})
         {
-            this.RequiredArguments = new ParameterList(new ParameterDescriptor2[]{new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value)});
+            this.RequiredArguments = new ParameterList(new ParameterDescriptor[]{new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value)});
             this.AcceptsBlanks = true;
         }
         
-        public override EvalArgument Evaluate2(EvalContext context, FunctionArgs args)
+        public override RangeReference Evaluate2(ICalcState context, IEvaluationContext args)
         {
-            EvalArgument data = args.GetValue(context, 0);
-            EvalArgument bins = args.GetValue(context, 1);
+            RangeReference data = args.GetValue(context, 0);
+            RangeReference bins = args.GetValue(context, 1);
             CellRange4 result = new CellRange4(context.Options, true);
-            if (FunctionArgumentChecks.AnyMissing(new EvalArgument[]{data, bins}))
+            if (FunctionArgumentChecks.AnyMissing(new RangeReference[]{data, bins}))
             {
                 context.Error = CalcError.Value;
                 return result;
             }
             // Scalar data that is not a single cell must be numeric.
-            if (data.Kind == OperandKind.Scalar && !data.IsSingleCell && !FunctionArgumentChecks.AllMatchCriteria(0, CriteriaTypes.Number, CompareOperator.GreaterThan, new EvalArgument[]{data}))
+            if (data.Kind == OperandKind.Scalar && !data.IsSingleCell && !FunctionArgumentChecks.AllMatchCriteria(0, CriteriaTypes.Number, CompareOperator.GreaterThan, new RangeReference[]{data}))
             {
                 context.Error = CalcError.Value;
                 return result;
             }
-            if (!FunctionArgumentChecks.AllMatchCriteria(0, CriteriaTypes.Number, CompareOperator.GreaterThan, new EvalArgument[]{bins}))
+            if (!FunctionArgumentChecks.AllMatchCriteria(0, CriteriaTypes.Number, CompareOperator.GreaterThan, new RangeReference[]{bins}))
             {
                 context.Error = CalcError.Value;
                 return result;

@@ -11,12 +11,12 @@ namespace GrapeCity.Documents.Excel.Functions
 
         #region Argument checks
 
-        internal static bool HasSingleItem(EvalArgument param)
+        internal static bool HasSingleItem(RangeReference param)
         {
             return param.AreaCount == 1;
         }
 
-        internal static bool IsEmptyOrSingle(EvalArgument param)
+        internal static bool IsEmptyOrSingle(RangeReference param)
         {
             // True when the argument is a non-cell with Kind 0, or when a single cell or reference
             // holds exactly one non-empty value.
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel.Functions
                    param.Kind == OperandKind.Reference && param.CountNonEmpty(CriteriaTypes.All) == 1;
         }
 
-        internal static bool IsEmptyRange(EvalArgument param)
+        internal static bool IsEmptyRange(RangeReference param)
         {
             return param.Kind == 0 && param.IsSingleCell;
         }
@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// <summary>
         /// A null item or an EmptyOperand marks an omitted argument.
         /// </summary>
-        internal static bool HasMissingArgument(FunctionArgs table)
+        internal static bool HasMissingArgument(IEvaluationContext table)
         {
             foreach (Operand arg in ((ParamList)table).Items)
             {
@@ -41,18 +41,18 @@ namespace GrapeCity.Documents.Excel.Functions
             return false;
         }
 
-        internal static bool AnyMissing(params EvalArgument[] refs)
+        internal static bool AnyMissing(params RangeReference[] refs)
         {
-            foreach (EvalArgument m in refs)
+            foreach (RangeReference m in refs)
             {
                 if (m == null) return true;
             }
             return false;
         }
 
-        internal static bool AllEmpty(params EvalArgument[] refs)
+        internal static bool AllEmpty(params RangeReference[] refs)
         {
-            foreach (EvalArgument r in refs)
+            foreach (RangeReference r in refs)
             {
                 // Returns false as soon as any argument has Kind 0 and is not a single cell. An
                 // empty array returns true.
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// <summary>
         /// Compares the non-empty counts of two arguments. An unknown operator returns false.
         /// </summary>
-        internal static bool CompareValues(EvalArgument param1, EvalArgument param2, CriteriaTypes op = CriteriaTypes.All, CompareOperator comparison = CompareOperator.EqualsTo)
+        internal static bool CompareValues(RangeReference param1, RangeReference param2, CriteriaTypes op = CriteriaTypes.All, CompareOperator comparison = CompareOperator.EqualsTo)
         {
             int i1 = param1.CountNonEmpty(op);
             int i2 = param2.CountNonEmpty(op);
@@ -98,14 +98,14 @@ namespace GrapeCity.Documents.Excel.Functions
         /// True when every argument's non-empty count stands in the given relation to param. The
         /// loop stops at the first failure, and no arguments gives true.
         /// </summary>
-        internal static bool AllMatchCriteria(int param, CriteriaTypes op = CriteriaTypes.All, CompareOperator comparison = CompareOperator.EqualsTo, params EvalArgument[] refs)
+        internal static bool AllMatchCriteria(int param, CriteriaTypes op = CriteriaTypes.All, CompareOperator comparison = CompareOperator.EqualsTo, params RangeReference[] refs)
         {
             bool res = true;
 
             switch (comparison)
             {
                 case CompareOperator.EqualsTo:
-                    foreach (EvalArgument r in refs)
+                    foreach (RangeReference r in refs)
                     {
                         if (r.CountNonEmpty(op) != param)
                         {
@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     break;
                 case CompareOperator.NotEqualsTo:
-                    foreach (EvalArgument r in refs)
+                    foreach (RangeReference r in refs)
                     {
                         if (r.CountNonEmpty(op) == param)
                         {
@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     break;
                 case CompareOperator.GreaterThan:
-                    foreach (EvalArgument r in refs)
+                    foreach (RangeReference r in refs)
                     {
                         if (r.CountNonEmpty(op) <= param)
                         {
@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     break;
                 case CompareOperator.GreaterThanOrEqualsTo:
-                    foreach (EvalArgument r in refs)
+                    foreach (RangeReference r in refs)
                     {
                         if (r.CountNonEmpty(op) < param)
                         {
@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     break;
                 case CompareOperator.LessThan:
-                    foreach (EvalArgument r in refs)
+                    foreach (RangeReference r in refs)
                     {
                         if (r.CountNonEmpty(op) >= param)
                         {
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     break;
                 case CompareOperator.LessThanOrEqualsTo:
-                    foreach (EvalArgument r in refs)
+                    foreach (RangeReference r in refs)
                     {
                         if (r.CountNonEmpty(op) > param)
                         {
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return res;
         }
 
-        internal static bool CanConvertToNumber(EvalArgument param)
+        internal static bool CanConvertToNumber(RangeReference param)
         {
             bool res = false;
 
@@ -206,14 +206,14 @@ namespace GrapeCity.Documents.Excel.Functions
         /// References and single cells add their non-empty count. Other arguments count as one
         /// each, and null arguments are skipped.
         /// </summary>
-        internal static int CountValues(CriteriaTypes op, params EvalArgument[] refs)
+        internal static int CountValues(CriteriaTypes op, params RangeReference[] refs)
         {
             if (refs == null)
                 return 0;
 
             int res = 0;
 
-            foreach (EvalArgument argument in refs)
+            foreach (RangeReference argument in refs)
             {
                 if (argument != null)
                 {

@@ -5,10 +5,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public GammaDistribution() : base(new string[]{"GAMMADIST", "GAMMA.DIST"})
         {
-            this.RequiredArguments = new ParameterList(new ParameterDescriptor2[]{new ParameterDescriptor2(ArgumentKind.Number), new ParameterDescriptor2(ArgumentKind.Number), new ParameterDescriptor2(ArgumentKind.Number), new ParameterDescriptor2(ArgumentKind.Logical)});
+            this.RequiredArguments = new ParameterList(new ParameterDescriptor[]{new ParameterDescriptor(ExpectedValueTypes.Number), new ParameterDescriptor(ExpectedValueTypes.Number), new ParameterDescriptor(ExpectedValueTypes.Number), new ParameterDescriptor(ExpectedValueTypes.Logical)});
         }
         
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             double x = args.GetNumber(context, 0);
             double alpha = args.GetNumber(context, 1);

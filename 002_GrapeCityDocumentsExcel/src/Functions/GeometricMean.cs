@@ -6,10 +6,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public GeometricMean() : base(new string[]{"GEOMEAN"})
         {
-            this.RepeatedArguments = new ParameterList(new ArgumentKind[]{ArgumentKind.Value});
+            this.RepeatedArguments = new ParameterList(new ExpectedValueTypes[]{ExpectedValueTypes.Value});
         }
         
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             // Any missing argument gives #NUM!.
             if (FunctionArgumentChecks.HasMissingArgument(args))
@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 context.Error = CalcError.Num;
                 return 0.0;
             }
-            FunctionArgs numbers = args.Nest(0);
+            IEvaluationContext numbers = args.Nest(0);
             if (numbers == null || numbers.Depth < 1)
             {
                 throw new ArgumentException("numbers");
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel.Functions
             int count = 0;
             for (int i = 0; i < numbers.Depth; i++)
             {
-                EvalArgument argument = numbers.GetValue(context, i);
+                RangeReference argument = numbers.GetValue(context, i);
                 context.Error = argument.Calculate(true);
                 if (context.Error != CalcError.None)
                 {

@@ -16,20 +16,20 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public GroupByFunction() : base(new string[] { "GROUPBY" })
         {
-            RequiredArguments = new ParameterList(new ParameterDescriptor2[] { new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value),
-                                            new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value)});
+            RequiredArguments = new ParameterList(new ParameterDescriptor[] { new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value),
+                                            new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value)});
             AcceptsBlanks = true;
         }
 
-        public override EvalArgument Evaluate2(EvalContext context, FunctionArgs args)
+        public override RangeReference Evaluate2(ICalcState context, IEvaluationContext args)
         {
-            EvalArgument arr = args.GetValue(context, 0);
-            EvalArgument fieldNames = args.GetValue(context, 1);
-            EvalArgument fieldHeaders = args.GetValue(context, 3);
-            EvalArgument totalDepth = args.GetValue(context, 4);
-            EvalArgument sortOrder = args.GetValue(context, 5);
-            EvalArgument fieldsSort = args.GetValue(context, 6);
-            EvalArgument fieldRelationship = args.GetValue(context, 7);
+            RangeReference arr = args.GetValue(context, 0);
+            RangeReference fieldNames = args.GetValue(context, 1);
+            RangeReference fieldHeaders = args.GetValue(context, 3);
+            RangeReference totalDepth = args.GetValue(context, 4);
+            RangeReference sortOrder = args.GetValue(context, 5);
+            RangeReference fieldsSort = args.GetValue(context, 6);
+            RangeReference fieldRelationship = args.GetValue(context, 7);
             // The relationship flag is 1 for table layout; any other accepted value (0) keeps the
             // hierarchy layout, and the check below rejects anything outside 0..1.
             bool fieldRelationshipArray = fieldRelationship == null ? false : Convert.ToInt32(fieldRelationship.EvaluateNumber(context)) == 1;
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return CreateValueError(context);
             }
 
-            EvalArgument dataRange = args.GetValue(context, 2);
+            RangeReference dataRange = args.GetValue(context, 2);
             if (dataRange == null)
             {
                 return CreateValueError(context);
@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 dataRangeValue[0, 0] = dataRange.GetCell(0, 0);
                 if (!dataRange.IsWhole)
                 {
-                    EvalArgument data1 = new CellRange4(context.Options, true);
+                    RangeReference data1 = new CellRange4(context.Options, true);
                     if (context.Error == CalcError.None)
                     {
                         context.Error = CalcError.Value;
@@ -530,8 +530,8 @@ namespace GrapeCity.Documents.Excel.Functions
                         groupCells[i++, 0] = bb.GetCell();
                     }
 
-                    var groupArgs = new List<EvalArgument>();
-                    EvalArgument groupData = new CellRange4(context.Options, true);
+                    var groupArgs = new List<RangeReference>();
+                    RangeReference groupData = new CellRange4(context.Options, true);
                     if (cc.Count + current.Offset > 0)
                     {
                         groupData.OnSetArea(groupCells);
@@ -544,7 +544,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
 
                     groupArgs.Add(groupData);
-                    var groupAndTotalArgs = new List<EvalArgument>(groupArgs);
+                    var groupAndTotalArgs = new List<RangeReference>(groupArgs);
                     // The second lambda argument is always the grand-total group of the same value
                     // column (the root's groups), which allows ratios such as a percent of total.
                     var zz = scope[root][rowIndex].GetItems();
@@ -555,7 +555,7 @@ namespace GrapeCity.Documents.Excel.Functions
                         totalCells[i++, 0] = va.GetCell();
                     }
 
-                    EvalArgument totalData = new CellRange4(context.Options, true);
+                    RangeReference totalData = new CellRange4(context.Options, true);
                     if (zz.Count + scope[root][rowIndex].Offset > 0)
                     {
                         totalData.OnSetArea(totalCells);
@@ -593,7 +593,7 @@ namespace GrapeCity.Documents.Excel.Functions
                             else
                             {
                                 context.Error = CalcError.Value;
-                                EvalArgument data = new CellRange4(context.Options, true);
+                                RangeReference data = new CellRange4(context.Options, true);
                                 return data;
                             }
 
@@ -972,7 +972,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return oa;
         }
 
-        private static EvalArgument CreateValueError(EvalContext context)
+        private static RangeReference CreateValueError(ICalcState context)
         {
             var data1 = new CellRange4(context.Options, true);
             data1.OnSetError(CalcError.Value);

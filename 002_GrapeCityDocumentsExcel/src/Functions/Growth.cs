@@ -5,21 +5,21 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public Growth() : base(new string[]{"GROWTH"})
         {
-            this.RequiredArguments = new ParameterList(new ParameterDescriptor2[]{new ParameterDescriptor2(ArgumentKind.Value), new ParameterDescriptor2(ArgumentKind.Value, null, false, false), new ParameterDescriptor2(ArgumentKind.Value, null, false, false), new ParameterDescriptor2(ArgumentKind.Value, null, false, false)});
+            this.RequiredArguments = new ParameterList(new ParameterDescriptor[]{new ParameterDescriptor(ExpectedValueTypes.Value), new ParameterDescriptor(ExpectedValueTypes.Value, null, false, false), new ParameterDescriptor(ExpectedValueTypes.Value, null, false, false), new ParameterDescriptor(ExpectedValueTypes.Value, null, false, false)});
             this.AcceptsBlanks = true;
         }
         
-        public override EvalArgument Evaluate2(EvalContext context, FunctionArgs args)
+        public override RangeReference Evaluate2(ICalcState context, IEvaluationContext args)
         {
-            EvalArgument knownY = args.GetValue(context, 0);
+            RangeReference knownY = args.GetValue(context, 0);
             if (knownY == null || knownY.ValueType == CellValueType2.Empty)
             {
                 context.Error = CalcError.Value;
                 return null;
             }
-            EvalArgument knownX = args.GetValue(context, 1);
-            EvalArgument newX = args.GetValue(context, 2);
-            EvalArgument constArg = args.GetValue(context, 3);
+            RangeReference knownX = args.GetValue(context, 1);
+            RangeReference newX = args.GetValue(context, 2);
+            RangeReference constArg = args.GetValue(context, 3);
             // With no const argument, the const dimensions default to 1 by 1.
             int constRows = (constArg == null) ? 1 : constArg.RowCount;
             int constColumns = (constArg == null) ? 1 : constArg.ColumnCount;
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return result;
         }
         
-        private static double[,] CalculateGrowth(EvalContext context, double[,] knownY, double[,] knownX, double[,] newX, bool useConst, bool singleValue)
+        private static double[,] CalculateGrowth(ICalcState context, double[,] knownY, double[,] knownX, double[,] newX, bool useConst, bool singleValue)
         {
             int yRows = knownY.GetLength(0);
             int yColumns = knownY.GetLength(1);
@@ -473,14 +473,14 @@ namespace GrapeCity.Documents.Excel.Functions
             return null;
         }
         
-        public static bool IsNumericOrEmpty(EvalArgument argument)
+        public static bool IsNumericOrEmpty(RangeReference argument)
         {
             // An omitted argument counts as acceptable.
             if (argument == null)
             {
                 return true;
             }
-            if (!FunctionArgumentChecks.AllEmpty(new EvalArgument[]{argument}) && argument.ValueType != CellValueType2.Number)
+            if (!FunctionArgumentChecks.AllEmpty(new RangeReference[]{argument}) && argument.ValueType != CellValueType2.Number)
             {
                 return false;
             }

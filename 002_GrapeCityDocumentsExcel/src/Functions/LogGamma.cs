@@ -4,10 +4,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public LogGamma() : base(new string[]{"GAMMALN", "GAMMALN.PRECISE"})
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Number, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
         
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             double value = args.GetNumber(context, 0);
             CalcError calcError = context.Error;

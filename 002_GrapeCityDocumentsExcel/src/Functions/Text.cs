@@ -15,10 +15,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public CharFunction() : base("CHAR")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Number, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             double number = args.GetNumber(context, 0);
             // Only codes 1 through 255 are accepted. The double is cast straight to a char, so a
@@ -43,10 +43,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public UnicharFunction():base("UNICHAR")
         {
-            RequiredArguments = new ParameterList(ArgumentKind.Number, 1);
+            RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             double m = args.GetNumber(context, 0);
             // An error from reading the argument is returned as is, before the conversion can
@@ -97,10 +97,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public CleanFunction() : base("CLEAN")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
 
@@ -129,10 +129,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public UnicodeFunction() : base("UNICODE")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             if (context.Error != 0) return 0;
@@ -167,10 +167,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public CodeFunction() : base("CODE")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             if (context.Error != 0) return 0;
@@ -218,15 +218,15 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ConcatenateFunction() : base("CONCATENATE")
         {
-            this.RepeatedArguments = new ParameterList(ArgumentKind.Text);
+            this.RepeatedArguments = new ParameterList(ExpectedValueTypes.Text);
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             StringBuilder builder = new StringBuilder();
             for (int i = 0; i < args.Depth; i++)
             {
-                EvalArgument p = args.GetValue(context, i);
+                RangeReference p = args.GetValue(context, i);
                 if (p == null) continue;
                 builder.Append(p.GetText(context));
             }
@@ -245,12 +245,12 @@ namespace GrapeCity.Documents.Excel.Functions
         public DollarFunction() : base("DOLLAR")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Number),
-                new ParameterDescriptor2(ArgumentKind.Number, 2d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 2d, false, false)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             double number = args.GetNumber(context, 0);
             double decimals = args.GetNumber(context, 1);
@@ -287,10 +287,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ExactFunction() : base("EXACT")
         {
-            this.RequiredArguments = new ParameterList(new ParameterDescriptor2(ArgumentKind.Element), new ParameterDescriptor2(ArgumentKind.Element));
+            this.RequiredArguments = new ParameterList(new ParameterDescriptor(ExpectedValueTypes.Element), new ParameterDescriptor(ExpectedValueTypes.Element));
         }
 
-        public override bool EvaluateBool(EvalContext context, FunctionArgs args)
+        public override bool EvaluateBool(ICalcState context, IEvaluationContext args)
         {
             var scope = args.Scope;
 
@@ -358,13 +358,13 @@ namespace GrapeCity.Documents.Excel.Functions
         public FindFunction() : base("FIND")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, 1d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false)
                 );
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s1 = args.GetText(context, 0);
             string s2 = args.GetText(context, 1);
@@ -406,13 +406,13 @@ namespace GrapeCity.Documents.Excel.Functions
         public FindbFunction() : base("FINDB")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, 1d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false)
                 );
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s1 = args.GetText(context, 0);
             string s2 = args.GetText(context, 1);
@@ -492,13 +492,13 @@ namespace GrapeCity.Documents.Excel.Functions
         public FixedFunction() : base("FIXED")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Number),
-                new ParameterDescriptor2(ArgumentKind.Number, 2d, false, false),
-                new ParameterDescriptor2(ArgumentKind.Logical, false, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 2d, false, false),
+                new ParameterDescriptor(ExpectedValueTypes.Logical, false, false, false)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             double num = args.GetNumber(context, 0);
             double dec = args.GetNumber(context, 1);
@@ -573,12 +573,12 @@ namespace GrapeCity.Documents.Excel.Functions
         public LeftFunction() : base("LEFT")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, 1d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             double m = args.GetNumber(context, 1);
@@ -611,12 +611,12 @@ namespace GrapeCity.Documents.Excel.Functions
         public LeftbFunction() : base("LEFTB")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, 1d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             double m = args.GetNumber(context, 1);
@@ -666,10 +666,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public LenFunction() : base("LEN")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
 
@@ -687,10 +687,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public LenbFunction() : base("LENB")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             var fo = args.Settings.Format;
@@ -713,10 +713,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public LowerFunction() : base("LOWER")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
 
@@ -737,13 +737,13 @@ namespace GrapeCity.Documents.Excel.Functions
         public MidFunction() : base("MID")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number),
-                new ParameterDescriptor2(ArgumentKind.Number)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             double m = args.GetNumber(context, 1);
@@ -756,7 +756,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// ExtractMid is shared by MID and MIDB in double-byte cultures. d1 is 1-based on entry and
         /// shifted to 0-based here.
         /// </summary>
-        public static string ExtractMid(EvalContext context, string s1, double d1, double d2)
+        public static string ExtractMid(ICalcState context, string s1, double d1, double d2)
         {
             if (string.IsNullOrEmpty(s1)) return string.Empty;
 
@@ -791,13 +791,13 @@ namespace GrapeCity.Documents.Excel.Functions
         public MidbFunction() : base("MIDB")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number),
-                new ParameterDescriptor2(ArgumentKind.Number)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             double m = args.GetNumber(context, 1);
@@ -838,10 +838,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ProperFunction() : base("PROPER")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
 
@@ -864,14 +864,14 @@ namespace GrapeCity.Documents.Excel.Functions
         public ReplaceFunction() : base("REPLACE")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number),
-                new ParameterDescriptor2(ArgumentKind.Number),
-                new ParameterDescriptor2(ArgumentKind.Text)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Text)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s1 = args.GetText(context, 0); // old
             double m = args.GetNumber(context, 1); // start
@@ -913,14 +913,14 @@ namespace GrapeCity.Documents.Excel.Functions
         public ReplacebFunction() : base("REPLACEB")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number),
-                new ParameterDescriptor2(ArgumentKind.Number),
-                new ParameterDescriptor2(ArgumentKind.Text)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Text)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s1 = args.GetText(context, 0); // old
             double m = args.GetNumber(context, 1); // start
@@ -977,12 +977,12 @@ namespace GrapeCity.Documents.Excel.Functions
         public ReptFunction() : base("REPT")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             // A count that cannot be converted to an integer is reported as #VALUE! here rather
@@ -1020,12 +1020,12 @@ namespace GrapeCity.Documents.Excel.Functions
         public RightFunction() : base("RIGHT")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, 1d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             double m = args.GetNumber(context, 1);
@@ -1056,12 +1056,12 @@ namespace GrapeCity.Documents.Excel.Functions
         public RightbFunction() : base("RIGHTB")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, 1d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
             double m = args.GetNumber(context, 1);
@@ -1106,13 +1106,13 @@ namespace GrapeCity.Documents.Excel.Functions
         public SearchFunction() : base("SEARCH")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, 1d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false)
                 );
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s1 = args.GetText(context, 0);
             string s2 = args.GetText(context, 1);
@@ -1125,7 +1125,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// FindPosition is shared by SEARCH and SEARCHB in double-byte cultures. It returns a
         /// 1-based index and sets #VALUE! when there is no match.
         /// </summary>
-        public static double FindPosition(EvalContext context, string findText, string withinText, double startIndex)
+        public static double FindPosition(ICalcState context, string findText, string withinText, double startIndex)
         {
             if (context.Error != 0) return 0;
 
@@ -1181,13 +1181,13 @@ namespace GrapeCity.Documents.Excel.Functions
         public SearchbFunction() : base("SEARCHB")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, 1d, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false)
                 );
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s1 = args.GetText(context, 0);
             string s2 = args.GetText(context, 1);
@@ -1301,13 +1301,13 @@ namespace GrapeCity.Documents.Excel.Functions
         public SubstituteTextFunction() : base("SUBSTITUTE")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Text)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Text)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string inputText = args.GetText(context, 0);
             string oldText = args.GetText(context, 1);
@@ -1329,14 +1329,14 @@ namespace GrapeCity.Documents.Excel.Functions
         public SubstituteInstanceFunction() : base("SUBSTITUTE")
         {
             this.RequiredArguments = new ParameterList(
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Text),
-                new ParameterDescriptor2(ArgumentKind.Number, double.NaN, false, false)
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Text),
+                new ParameterDescriptor(ExpectedValueTypes.Number, double.NaN, false, false)
                 );
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s1 = args.GetText(context, 0); // text
             string s2 = args.GetText(context, 1); // old
@@ -1370,13 +1370,13 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public TFunction() : base("T")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Element, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Element, 1);
             this.ReturnsArray = true;
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
-            EvalArgument p = args.GetValue(context, 0);
+            RangeReference p = args.GetValue(context, 0);
 
             if (context.Error != 0) return string.Empty;
             // A reference with no areas gives #NULL!.
@@ -1391,7 +1391,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return TextFunction.ConvertValue(context, args, value);
         }
 
-        private static string ConvertValue(EvalContext context, FunctionArgs args, CalcValue value)
+        private static string ConvertValue(ICalcState context, IEvaluationContext args, CalcValue value)
         {
             switch (value.Kind)
             {
@@ -1410,10 +1410,10 @@ namespace GrapeCity.Documents.Excel.Functions
             }
         }
 
-        public override EvalArgument EvaluateRef(EvalContext context, FunctionArgs args)
+        public override RangeReference EvaluateRef(ICalcState context, IEvaluationContext args)
         {
-            EvalArgument p = args.GetValue(context, 0);
-            EvalArgument result = new CellRange4(context.Options, true);
+            RangeReference p = args.GetValue(context, 0);
+            RangeReference result = new CellRange4(context.Options, true);
 
             // Single non-reference values are evaluated cell by cell into a grid. Any other input
             // falls back to scalar evaluation.
@@ -1468,10 +1468,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public TrimFunction() : base("TRIM")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
 
@@ -1500,10 +1500,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public UpperFunction() : base("UPPER")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Text, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Text, 1);
         }
 
-        public override string EvaluateText(EvalContext context, FunctionArgs args)
+        public override string EvaluateText(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
 
@@ -1526,10 +1526,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ValueConversionFunction() : base("VALUE")
         {
-            this.RequiredArguments = new ParameterList(ArgumentKind.Element, 1);
+            this.RequiredArguments = new ParameterList(ExpectedValueTypes.Element, 1);
         }
 
-        protected override double EvaluateNumber2(EvalContext context, FunctionArgs args)
+        protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             CalcValue value = args.GetCellInfo(context, 0);
             if (context.Error != 0) return 0;
