@@ -6,21 +6,21 @@ namespace GrapeCity.Documents.Excel.Functions
 
     // Returns the arccosine, or inverse cosine, of a number.
     // https://support.microsoft.com/en-us/office/acos-function-cb73973d-b261-46ed-974e-92fb9d214e51
-    internal class AcosFunction : FunctionBase2
+    internal class AcosFunction : NumberFunction
     {
         public AcosFunction() : base(new[] { "ACOS" })
         {
-            ArgTypes = new ArgSpecList(ArgType.Number, 1);
+            RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
 
-        protected override double Evaluate(EvalContext a, ArgumentList b)
+        protected override double EvaluateNumber2(ICalcState a, IEvaluationContext b)
         {
-            double x = b.GetNumberBoxed(a, 0);
+            double x = b.GetNumber(a, 0);
             // The valid domain is [-1, 1]. ACOS(1.5) reports #NUM!.
             if (x < -1 || x > 1)
             {
                 // number out of range
-                a.CalcErr = CalcError.Num;
+                a.Error = CalcError.Num;
                 return 0;
             }
 

@@ -6,21 +6,21 @@ namespace GrapeCity.Documents.Excel.Functions
 
     // Returns the inverse hyperbolic cosine of a number.
     // https://support.microsoft.com/en-us/office/acosh-function-dcd9d72a-5d9b-4ee5-a247-30ff2c250418
-    internal class AcoshFunction : FunctionBase2
+    internal class AcoshFunction : NumberFunction
     {
         public AcoshFunction() : base(new[] { "ACOSH" })
         {
-            ArgTypes = new ArgSpecList(ArgType.Number, 1);
+            RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
 
-        protected override double Evaluate(EvalContext a, ArgumentList b)
+        protected override double EvaluateNumber2(ICalcState a, IEvaluationContext b)
         {
-            double x = b.GetNumberBoxed(a, 0);
+            double x = b.GetNumber(a, 0);
             // The valid domain is x >= 1, which keeps the square root real.
             if (x < 1)
             {
                 // number out of range
-                a.CalcErr = CalcError.Num;
+                a.Error = CalcError.Num;
                 return 0;
             }
 

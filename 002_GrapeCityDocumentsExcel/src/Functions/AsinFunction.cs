@@ -6,21 +6,21 @@ namespace GrapeCity.Documents.Excel.Functions
 
     // Returns the arcsine, or inverse sine, of a number.
     // https://support.microsoft.com/en-us/office/asin-function-81fc4bf6-fa0a-4fe8-8e3f-f17bf2739e20
-    internal class AsinFunction : FunctionBase2
+    internal class AsinFunction : NumberFunction
     {
         public AsinFunction() : base(new[] { "ASIN" })
         {
-            ArgTypes = new ArgSpecList(ArgType.Number, 1);
+            RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
 
-        protected override double Evaluate(EvalContext a, ArgumentList b)
+        protected override double EvaluateNumber2(ICalcState a, IEvaluationContext b)
         {
-            double x = b.GetNumberBoxed(a, 0);
+            double x = b.GetNumber(a, 0);
             // The valid domain is [-1, 1]. Anything outside it reports #NUM!.
             if (x < -1 || x > 1)
             {
                 // number out of range
-                a.CalcErr = CalcError.Num;
+                a.Error = CalcError.Num;
                 return 0;
             }
 

@@ -6,22 +6,22 @@ namespace GrapeCity.Documents.Excel.Functions
 
     // Returns the arctangent from x- and y-coordinates.
     // https://support.microsoft.com/en-us/office/atan2-function-c04e007a-56af-41fb-9743-188444212b91
-    internal class Atan2Function : FunctionBase2
+    internal class Atan2Function : NumberFunction
     {
         public Atan2Function() : base(new[] { "ATAN2" })
         {
-            ArgTypes = new ArgSpecList(new[] {
-                new ArgSpec(ArgType.Number),
-                new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ParameterList(new[] {
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number) });
         }
 
-        protected override double Evaluate(EvalContext a, ArgumentList b)
+        protected override double EvaluateNumber2(ICalcState a, IEvaluationContext b)
         {
-            double x = b.GetNumberBoxed(a, 0), y = b.GetNumberBoxed(a, 1);
+            double x = b.GetNumber(a, 0), y = b.GetNumber(a, 1);
             // The origin has no angle, so it reports #DIV/0!.
             if (x == 0 && y == 0)
             {
-                a.CalcErr = CalcError.Div0;
+                a.Error = CalcError.Div0;
                 return 0;
             }
 

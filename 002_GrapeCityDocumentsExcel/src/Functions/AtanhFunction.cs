@@ -6,21 +6,21 @@ namespace GrapeCity.Documents.Excel.Functions
 
     // Returns the inverse hyperbolic tangent of a number.
     // https://support.microsoft.com/en-us/office/atanh-function-1dc3e493-4a92-4374-8b02-ccef43516212
-    internal class AtanhFunction : FunctionBase2
+    internal class AtanhFunction : NumberFunction
     {
         public AtanhFunction() : base(new[] { "ATANH" })
         {
-            ArgTypes = new ArgSpecList(ArgType.Number, 1);
+            RequiredArguments = new ParameterList(ExpectedValueTypes.Number, 1);
         }
 
-        protected override double Evaluate(EvalContext a, ArgumentList b)
+        protected override double EvaluateNumber2(ICalcState a, IEvaluationContext b)
         {
             var err = CalcError.None;
-            double x = b.GetNumberBoxed(a, 0);
+            double x = b.GetNumber(a, 0);
             double ret = AtanhValue(ref err, x);
             if (err != CalcError.None)
             {
-                a.CalcErr = err;
+                a.Error = err;
             }
 
             return ret;

@@ -6,22 +6,22 @@ namespace GrapeCity.Documents.Excel.Functions
 
     // Rounds a number down to the nearest integer or to the nearest multiple of significance.
     // https://support.microsoft.com/en-us/office/floor-math-function-c302b599-fbdb-4177-ba19-2c2b1249a2f5
-    internal class FloorMathFunction : FunctionBase2
+    internal class FloorMathFunction : NumberFunction
     {
         public FloorMathFunction() : base(new[] { "FLOOR.MATH" })
      {
          // Significance defaults to 1 and mode defaults to 0 when omitted.
-         ArgTypes = new ArgSpecList(new[] {
-             new ArgSpec(ArgType.Number), 
-             new ArgSpec(ArgType.Number, 1d, false, false),
-             new ArgSpec(ArgType.Number, 0d, false, false) });
+         RequiredArguments = new ParameterList(new[] {
+             new ParameterDescriptor(ExpectedValueTypes.Number), 
+             new ParameterDescriptor(ExpectedValueTypes.Number, 1d, false, false),
+             new ParameterDescriptor(ExpectedValueTypes.Number, 0d, false, false) });
      }
 
-        protected override double Evaluate(EvalContext a, ArgumentList b)
+        protected override double EvaluateNumber2(ICalcState a, IEvaluationContext b)
         {
-            double num = b.GetNumberBoxed(a, 0);
-            double sig = b.GetNumberBoxed(a, 1);
-            double mode = b.GetNumberBoxed(a, 2);
+            double num = b.GetNumber(a, 0);
+            double sig = b.GetNumber(a, 1);
+            double mode = b.GetNumber(a, 2);
 
             // A zero number or a zero significance gives 0, not an error.
             if (num == 0 || sig == 0)
@@ -32,13 +32,13 @@ namespace GrapeCity.Documents.Excel.Functions
             if (num < 0 && mode != 0)
             {
                 // If number is negative and mode is nonzero, it is rounded toward zero.
-                return CellReader.Ceiling(num / Math.Abs(sig)) * Math.Abs(sig);
+                return MathHelpers.CeilingWithTolerance(num / Math.Abs(sig)) * Math.Abs(sig);
             }
             else
             {
                 // The sign of significance is ignored. For example, -5.5 with 2 floors -2.75 to
                 // -3, giving -6. With a nonzero mode it takes the ceiling, -2, giving -4.
-                return CellReader.Floor(num / Math.Abs(sig)) * Math.Abs(sig);
+                return MathHelpers.FloorWithTolerance(num / Math.Abs(sig)) * Math.Abs(sig);
             }
         }
     }
