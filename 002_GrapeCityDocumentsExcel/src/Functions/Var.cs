@@ -1043,9 +1043,9 @@ namespace GrapeCity.Documents.Excel.Functions
     #endregion
 
     #region HypGeomDist
-    internal class HypGeomDistFunction : FunctionBase2
+    internal class HypGeomDistributionFunction : FunctionBase2
     {
-        public HypGeomDistFunction() : base(new[] { "HYPGEOM.DIST" })
+        public HypGeomDistributionFunction() : base(new[] { "HYPGEOM.DIST" })
         {
             Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
@@ -1237,9 +1237,9 @@ namespace GrapeCity.Documents.Excel.Functions
     #endregion
 
     #region NegBinomDist
-    internal class NegBinomDistFunction : FunctionBase2
+    internal class NegBinomDistributionFunction : FunctionBase2
     {
-        public NegBinomDistFunction() : base(new[] { "NEGBINOM.DIST" })
+        public NegBinomDistributionFunction() : base(new[] { "NEGBINOM.DIST" })
         {
             Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
