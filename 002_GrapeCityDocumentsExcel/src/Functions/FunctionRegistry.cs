@@ -105,8 +105,8 @@ internal static class FunctionRegistry
 			new LowerFunction(), new MidbFunction(), new MidFunction(), new NumberValueFunction(), new NumberValueSeparatorFunction(),
 			new NumberValueFullFunction(), new ProperFunction(), new ReplaceFunction(), new ReplacebFunction(), new ReptFunction(),
 			new RightbFunction(), new RightFunction(), new SearchbFunction(), new SearchFunction(), new SubstituteTextFunction(),
-			new SubstituteInstanceFunction(), new TextJoinFunction(), new TextFunction(), new TrimFunction(), new UnicharFunction(),
-			new UnicodeFunction(), new UpperFunction(), new ValueFunction(), new AscFunction(), new DbcsFunction(),
+			new SubstituteInstanceFunction(), new TextJoinFunction(), new TFunction(), new TrimFunction(), new UnicharFunction(),
+			new UnicodeFunction(), new UpperFunction(), new ValueConversionFunction(), new AscFunction(), new DbcsFunction(),
 			new TextSplitFunction(), new TextBeforeFunction(), new TextAfterFunction(), new ArrayToTextFunction(), new ValueToTextFunction()
 		});
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[]
@@ -156,29 +156,29 @@ internal static class FunctionRegistry
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[]
 		{
 			new AverageDeviationFunction(), new AverageAFunction(), new AverageFunction(), new AverageIfFunction(), new AverageIfsFunction(),
-			new BetaDistFunction(), new BetaInverse(), new BetaDistribution(), new grr(), new BinomialDistribution(),
-			new gsq(), new grs(), new ChiDistribution(), new ChiInverse(), new grt(),
-			new gru(), new grv(), new ChiTest(), new CombinationMath(), new Confidence(),
-			new grw(), new Correlation(), new CountNonEmpty(), new CountBlank(), new CountNumbers(),
-			new CountIf(), new CountIfs(), new Covariance(), new grx(), new CriticalBinomial(),
+			new BetaDistFunction(), new BetaInverse(), new BetaDistribution(), new BetaInvFunction(), new BinomialDistribution(),
+			new BinomDistRange(), new BinomInvFunction(), new ChiDistribution(), new ChiInverse(), new ChiSqDistFunction(),
+			new ChiSqInvFunction(), new ChiSqInvRightTailFunction(), new ChiTest(), new CombinationMath(), new Confidence(),
+			new ConfidenceTFunction(), new Correlation(), new CountNonEmpty(), new CountBlank(), new CountNumbers(),
+			new CountIf(), new CountIfs(), new Covariance(), new CovarianceSampleFunction(), new CriticalBinomial(),
 			new DevelopmentSumSquares(), new ExponentialDistribution(), new FDistribution(), new FDistributionInverseRight(), new Fisher(),
-			new FisherInverse(), new Forecast(), new Frequency(), new FTest(), new gry(),
-			new gsa(), new GammaDistribution(), new gsr(), new GammaInverse(), new LogGamma(),
-			new Gauss(), new GeometricMean(), new Growth(), new gps(), new gpt(),
-			new gsc(), new gpv(), new gpw(), new gpx(), new gpy(),
-			new gpz(), new gqa(), new gqe(), new gsb(), new gqf(),
-			new gqg(), new MaxIfs(), new gqi(), new gqh(), new MinFunction(),
-			new MinIfs(), new ModeFunction(), new gsd(), new NegBinomDistFunction(), new gse(),
-			new NormalDistribution(), new InverseNormal(), new gqb(), new gsf(), new PearsonFunction(),
-			new PercentOfFunction(), new PercentileFunction(), new gsg(), new PercentRankFunction(), new gsh(),
-			new gsp(), new PermutFunction(), new Phi(), new PoissonFunction(), new ProbFunction(),
-			new gqt(), new gsi(), new gqu(), new gsj(), new gqv(),
-			new gqw(), new SkewP(), new gqx(), new gqy(), new gqz(),
-			new gra(), new StdDevFunction(), new grc(), new grd(), new gre(),
-			new grz(), new grf(), new grg(), new grh(), new gri(),
-			new grj(), new gsk(), new gsl(), new gsm(), new gsn(),
-			new grk(), new grl(), new grm(), new grn(), new gso(),
-			new grq(), new gro(), new grp()
+			new FisherInverse(), new Forecast(), new Frequency(), new FTest(), new FDistFunction(),
+			new Gamma(), new GammaDistribution(), new FInvFunction(), new GammaInverse(), new LogGamma(),
+			new Gauss(), new GeometricMean(), new Growth(), new HarMeanFunction(), new HypGeomDistributionFunction(),
+			new HypGeomDistFunction(), new InterceptFunction(), new KurtFunction(), new LargeFunction(), new LinestFunction(),
+			new gpz(), new InverseLogNormal(), new LogNormDistFunction(), new LogNormalDistribution(), new MaxFunction(),
+			new MaxAFunction(), new MaxIfs(), new MedianFunction(), new MinAFunction(), new MinFunction(),
+			new MinIfs(), new ModeFunction(), new ModeMultFunction(), new NegBinomDistributionFunction(), new NegBinomDistFunction(),
+			new NormalDistribution(), new InverseNormal(), new NormSDistFunction2(), new InverseStandardNormal(), new PearsonFunction(),
+			new PercentOfFunction(), new PercentileFunction(), new PercentileExcFunction(), new PercentRankFunction(), new PercentRankExc(),
+			new PermutationA(), new PermutFunction(), new Phi(), new PoissonFunction(), new ProbFunction(),
+			new QuartileFunction(), new QuartileExc(), new RankFunction(), new RankAvg(), new RsqFunction(),
+			new SkewFunction(), new SkewP(), new SlopeFunction(), new SmallFunction(), new StandardizeFunction(),
+			new gra(), new StdDevFunction(), new PopulationStdevFunction(), new StdevAFunction(), new PopulationStdevAFunction(),
+			new SteyxFunction(), new TDist(), new TDist2T(), new TDistRT(), new TDistFunction(),
+			new TInv(), new TInvFunction(), new TrendFunction(), new TrimMeanFunction(), new TTestFunction(),
+			new VarianceFunction(), new VarP2(), new VarianceAFunction(), new VarpFunction(), new VarpaFunction(),
+			new WeibullFunction(), new ZTestOneTailFunction(), new ZTestWithSigmaFunction()
 		});
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[] { new UrlEncodeFunction(), new WebServiceFunction(), new ImageFunction() });
 		RegisterFunctions(new GrapeCity.Documents.Excel.FunctionBase[] { new GetPivotDataFunction() });
