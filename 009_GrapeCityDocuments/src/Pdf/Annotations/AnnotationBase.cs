@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 	/// on the page (P), flags (F), a color (C) and appearance streams (AP) with the current
 	/// appearance state (AS).
 	/// </summary>
-	public abstract class AnnotationBase : PdfDictWrapper
+	public abstract partial class AnnotationBase : PdfDictWrapper
 	{
 		private Page? m_Page;
 
