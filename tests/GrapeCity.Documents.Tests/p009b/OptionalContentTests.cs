@@ -32,3 +32,35 @@ namespace GrapeCity.Documents.Tests.p009b
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.p009b
+{
+    public class OptionalContentConfigurationTests
+    {
+        [Fact]
+        public void ConfigurationListsAndRemovingALayer()
+        {
+            var notes = new GrapeCity.Documents.Pdf.Layers.OptionalContentGroup { Name = "Notes" };
+            var art = new GrapeCity.Documents.Pdf.Layers.OptionalContentGroup { Name = "Art" };
+            var config = new GrapeCity.Documents.Pdf.Layers.OptionalContentConfiguration();
+            Assert.Equal(GrapeCity.Documents.Pdf.Layers.LayersBaseState.ON, config.BaseState);
+            Assert.False(config.HasON);
+            config.ON.Add(notes);
+            config.OFF.Add(art);
+            config.Order.Add(notes);
+            config.Order.Add(new PdfArray(art, notes));
+            var ua = new GrapeCity.Documents.Pdf.Layers.UsageApplication { Event = "View", Category = new[] { "View" } };
+            ua.Groups.Add(notes);
+            config.UsageApplications.Add(ua);
+            Assert.True(config.HasON && config.HasOFF && config.HasUsageApplications);
+            Assert.Same(ua, config.UsageApplications.FindByCategory(new[] { "View" }));
+
+            config.OnRemoveLayer(notes);
+            Assert.Empty(config.ON);
+            Assert.Empty(ua.Groups);
+            // The layer leaves nested arrays of the order too.
+            var nested = (IPdfArray)Assert.Single(config.Order);
+            Assert.Same(art, Assert.Single(nested.Array));
+        }
+    }
+}

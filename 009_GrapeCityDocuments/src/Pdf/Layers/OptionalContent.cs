@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Pdf.Layers
     /// <summary>
     /// An optional content group: a layer that content can belong to (PDF 1.7, 8.11.2).
     /// </summary>
-    public class OptionalContentGroup : OptionalContentIdentifier
+    public partial class OptionalContentGroup : OptionalContentIdentifier
     {
         private OptionalContentUsage m_Usage;
 
@@ -368,36 +368,6 @@ namespace GrapeCity.Documents.Pdf.Layers
         {
             get => Enum.TryParse<OptionalContentMembershipVisibilityPolicy>(m_PdfObject.GetName(OCNames.P)?.AsString(), out var p) ? p : OptionalContentMembershipVisibilityPolicy.AnyOn;
             set => m_PdfObject.Set(OCNames.P, PdfName.GetOrCreate(value.ToString()));
-        }
-    }
-
-    /// <summary>
-    /// A usage application of a configuration (AS): for an event (View, Print, Export), the
-    /// categories of usage to apply to the groups listed.
-    /// </summary>
-    public class UsageApplication
-    {
-        /// <summary>Gets or sets the event (View, Print or Export).</summary>
-        public string Event { get; set; }
-
-        /// <summary>Gets or sets the categories (View, Print, Export, Zoom, User, Language).</summary>
-        public string[] Category { get; set; }
-
-        /// <summary>Gets the groups the usage applies to.</summary>
-        public List<OptionalContentGroup> Groups { get; } = new List<OptionalContentGroup>();
-
-        /// <summary>Returns true when both lists hold the same categories, in any order.</summary>
-        public static bool CategoriesMatch(string[] a, string[] b)
-        {
-            if (a == null || b == null)
-                return a == b;
-            if (a.Length != b.Length)
-                return false;
-            var set = new HashSet<string>(a);
-            foreach (var c in b)
-                if (!set.Contains(c))
-                    return false;
-            return true;
         }
     }
 }
