@@ -363,11 +363,17 @@ namespace GrapeCity.Documents.Pdf.Layers
             }
         }
 
-        /// <summary>Gets or sets the visibility policy (P); AnyOn when not given.</summary>
-        public OptionalContentMembershipVisibilityPolicy VisibilityPolicy
+        /// <summary>Gets or sets the visibility policy (P); null when not given, which means AnyOn.</summary>
+        public OptionalContentMembershipVisibilityPolicy? VisibilityPolicy
         {
-            get => Enum.TryParse<OptionalContentMembershipVisibilityPolicy>(m_PdfObject.GetName(OCNames.P)?.AsString(), out var p) ? p : OptionalContentMembershipVisibilityPolicy.AnyOn;
-            set => m_PdfObject.Set(OCNames.P, PdfName.GetOrCreate(value.ToString()));
+            get => Enum.TryParse<OptionalContentMembershipVisibilityPolicy>(m_PdfObject.GetName(OCNames.P)?.AsString(), out var p) ? p : (OptionalContentMembershipVisibilityPolicy?)null;
+            set
+            {
+                if (value == null)
+                    m_PdfObject.Remove(OCNames.P);
+                else
+                    m_PdfObject.Set(OCNames.P, PdfName.GetOrCreate(value.Value.ToString()));
+            }
         }
     }
 }

@@ -5,7 +5,6 @@ using GrapeCity.Documents.Pdf.Localization;
 using System.Linq;
 using GrapeCity.Documents.Pdf.Annotations;
 using GrapeCity.Documents.Pdf.Graphics;
-using GrapeCity.Documents.Pdf.Graphics.Actions;
 using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Pdf.Layers
