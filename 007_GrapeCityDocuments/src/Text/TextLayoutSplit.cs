@@ -173,9 +173,19 @@ namespace GrapeCity.Documents.Text
         public GlyphInfo GlyphLinkedList => _lines.Count > 0 && _lines[0].GlyphRuns.Count > 0 ? _lines[0].GlyphRuns[0].FirstGlyph : null;
         #endregion
 
-        /// <summary>Moves the laid out lines and objects by the offset.</summary>
+        /// <summary>
+        /// Moves the laid out lines and objects, and the layout's text box with them: the left
+        /// and top margins grow by the offset and so do the maximum width and height, so the right
+        /// and bottom margins keep their size.
+        /// </summary>
         public void ApplyOffset(float dx, float dy)
         {
+            MarginLeft += dx;
+            MarginTop += dy;
+            if (MaxWidth.HasValue)
+                MaxWidth += dx;
+            if (MaxHeight.HasValue)
+                MaxHeight += dy;
             foreach (var line in _lines)
             {
                 line.X += dx;
@@ -204,7 +214,7 @@ namespace GrapeCity.Documents.Text
             if (options == null)
                 throw new ArgumentNullException(nameof(options));
             if (_lines.Count == 0)
-                PerformLayout(true);
+                PerformLayout(_useObjectRects);
             int n = CountFittingLines();
             if (n >= _lines.Count)
                 return SplitResult.FitAll;
@@ -239,6 +249,19 @@ namespace GrapeCity.Documents.Text
             else
                 rest = made;
             return result;
+        }
+
+        /// <summary>
+        /// Takes back the rest that <see cref="Split"/> gave away: this layout holds the whole
+        /// text again (it never gave its text away, only its lines) and is laid out anew in its
+        /// own bounds.
+        /// </summary>
+        public void JoinSplit(TextLayout rest)
+        {
+            if (rest == null)
+                throw new ArgumentNullException(nameof(rest));
+            LastLineIsEndOfParagraph = rest.LastLineIsEndOfParagraph;
+            PerformLayout(_useObjectRects);
         }
 
         int CountFittingLines()

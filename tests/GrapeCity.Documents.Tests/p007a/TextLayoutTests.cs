@@ -25,6 +25,9 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(Width("Hello", 12), tl.ContentWidth, 3);
             Assert.Equal(DejaVu.HorizontalAscender * 12f / DejaVu.UnitsPerEm, line.Baseline, 3);
             Assert.Equal(5, line.GlyphRuns[0].GlyphCount);
+            tl.Append("\U0001F600!");
+            tl.AppendInlineObject(null, 5, 5);
+            Assert.Equal("lo\U0001F600!\uFFFC", tl.GetText(3, 5));
         }
 
         [Fact]
@@ -32,7 +35,7 @@ namespace GrapeCity.Documents.Tests.p007a
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };
             var tl = new TextLayout(72) { MaxWidth = Width("Hello Wor", 10), TextAlignment = TextAlignment.Trailing };
-            tl.Append("Hello World\nX", format);
+            tl.Append("Hello World\r\nX", format);
             tl.PerformLayout();
             Assert.Equal(3, tl.Lines.Count);
             Assert.Equal(6, tl.Lines[1].CodePointIndex);
@@ -41,6 +44,9 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(tl.MaxWidth.Value, tl.Lines[0].X + tl.Lines[0].Width, 2);
             Assert.Equal(tl.MaxWidth.Value, tl.Lines[2].X + tl.Lines[2].Width, 2);
             Assert.True(tl.Lines[0].LastLineInParagraph == false && tl.Lines[1].LastLineInParagraph);
+            // A CRLF is one line break; the line after it starts at the code point after the LF.
+            Assert.Equal(13, tl.Lines[2].CodePointIndex);
+            Assert.Equal("X", tl.GetText(tl.Lines[2].CodePointIndex, 1));
 
             // A word longer than the width is broken between characters.
             var narrow = new TextLayout(72) { MaxWidth = Width("Hel", 10) };
@@ -69,6 +75,8 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(2, tl.Lines.Count);
             Assert.Equal(2, rest.Lines.Count);
             Assert.True(rest.Lines[0].GlyphRuns[0].GlyphCount == 5);
+            tl.JoinSplit(rest);
+            Assert.Equal(4, tl.Lines.Count);
 
             // Keeping a paragraph's lines together moves the whole paragraph to the rest.
             var wrapped = new TextLayout(72) { MaxWidth = 30, MaxHeight = lineHeight * 1.5f };
