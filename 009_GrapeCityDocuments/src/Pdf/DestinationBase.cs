@@ -213,10 +213,9 @@ namespace GrapeCity.Documents.Pdf
                 return pg;
             else if (obj is IPdfRef r)
             {
-                var doc = r.Ref?.Doc;
+                var doc = (r as PdfRef)?.Document;
                 if (doc != null)
                 {
-                    doc.Lock.AssertReadLock();
                     if (r.TryGetObject(out obj))
                     {
                         if (obj is StructElement pg2)

@@ -191,6 +191,20 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 		/// <summary>Gets whether the field holds a signature.</summary>
 		internal bool IsSigned => PdfValue is IPdfDict;
 
+		internal static readonly PdfName LockName = PdfName.GetOrCreate("Lock");
+
+		/// <summary>
+		/// Gets or sets the fields locked once this field is signed (the Lock entry of the field,
+		/// PDF 32000-1 table 232); null when the field has none.
+		/// </summary>
+		public SignatureLockedFields? LockedFields
+		{
+			get => m_PdfObject.TryGet<IPdfDict>(LockName, out var d, true) && d != null
+				? (d as SignatureLockedFields ?? new SignatureLockedFields(d))
+				: null;
+			set => m_PdfObject.Set(LockName, value == null ? null : (IPdfObject)value.PdfObject);
+		}
+
 		/// <summary>Gets the widget of the field, adding one when it has none.</summary>
 		public WidgetAnnotation Widget
 		{
