@@ -446,12 +446,12 @@ namespace GrapeCity.Documents.Excel
                                     {
                                         if (reader.LocalName == "lpwstr")//几个类型
                                         {
-                                            doc_prop.Storage = CellValueType.String;
+                                            doc_prop.Storage = PropertyValueType.String;
                                             doc_prop.Data = reader.ReadElementContentAsString();
                                         }
                                         else if (reader.LocalName == "i4")
                                         {
-                                            doc_prop.Storage = CellValueType.Int32;
+                                            doc_prop.Storage = PropertyValueType.Int32;
 
                                             int text_int = 0;
                                             // Values that do not parse leave Data unset but keep
@@ -463,7 +463,7 @@ namespace GrapeCity.Documents.Excel
                                         }
                                         else if (reader.LocalName == "r8")
                                         {
-                                            doc_prop.Storage = CellValueType.Double;
+                                            doc_prop.Storage = PropertyValueType.Double;
 
                                             double text_double = 0;
                                             // Doubles use the invariant culture, so "1.5" reads
@@ -475,7 +475,7 @@ namespace GrapeCity.Documents.Excel
                                         }
                                         else if (reader.LocalName == "filetime")
                                         {
-                                            doc_prop.Storage = CellValueType.DateTime;
+                                            doc_prop.Storage = PropertyValueType.DateTime;
 
                                             var text_str = reader.ReadElementContentAsString();
                                             if (!string.IsNullOrEmpty(text_str))
@@ -488,7 +488,7 @@ namespace GrapeCity.Documents.Excel
                                         }
                                         else if (reader.LocalName == "bool")
                                         {
-                                            doc_prop.Storage = CellValueType.Boolean;
+                                            doc_prop.Storage = PropertyValueType.Boolean;
                                             bool text_bool = false;
                                             if (bool.TryParse(reader.ReadElementContentAsString(), out text_bool))
                                             {
@@ -538,30 +538,30 @@ namespace GrapeCity.Documents.Excel
                                                 // from the cell, overriding the declared type.
                                                 if (doc_prop.Data is string)
                                                 {
-                                                    doc_prop.Storage = CellValueType.String;
+                                                    doc_prop.Storage = PropertyValueType.String;
                                                 }
                                                 else if (doc_prop.Data is DateTime)
                                                 {
-                                                    doc_prop.Storage = CellValueType.DateTime;
+                                                    doc_prop.Storage = PropertyValueType.DateTime;
                                                 }
                                                 else if (doc_prop.Data is int)
                                                 {
-                                                    doc_prop.Storage = CellValueType.Int32;
+                                                    doc_prop.Storage = PropertyValueType.Int32;
                                                 }
                                                 else if (doc_prop.Data is double)
                                                 {
-                                                    doc_prop.Storage = CellValueType.Double;
+                                                    doc_prop.Storage = PropertyValueType.Double;
                                                 }
                                                 else if (doc_prop.Data is bool)
                                                 {
-                                                    doc_prop.Storage = CellValueType.Boolean;
+                                                    doc_prop.Storage = PropertyValueType.Boolean;
                                                 }
                                                 else if (doc_prop.Data is CalcError)
                                                 {
                                                     // Errors are stored as their display text, so the
                                                     // property becomes a string.
                                                     doc_prop.Data = CalcErrors.GetErrorText((CalcError)doc_prop.Data);
-                                                    doc_prop.Storage = CellValueType.String;
+                                                    doc_prop.Storage = PropertyValueType.String;
                                                 }
                                             }
                                         }

@@ -264,19 +264,19 @@ namespace GrapeCity.Documents.Excel
 
                         switch (property.Storage)
                         {
-                            case CellValueType.Int32:
+                            case PropertyValueType.Int32:
                                 customWriter.WriteElementString("vt", "i4", null, ((int)property.Data).ToString());
                                 break;
-                            case CellValueType.Boolean:
+                            case PropertyValueType.Boolean:
                                 customWriter.WriteElementString("vt", "bool", null, (bool)property.Data ? "true" : "false");
                                 break;
-                            case CellValueType.DateTime:
+                            case PropertyValueType.DateTime:
                                 customWriter.WriteElementString("vt", "filetime", null, ((DateTime)property.Data).ToString("s") + "Z");
                                 break;
-                            case CellValueType.String:
+                            case PropertyValueType.String:
                                 customWriter.WriteElementString("vt", "lpwstr", null, (string)property.Data);
                                 break;
-                            case CellValueType.Double:
+                            case PropertyValueType.Double:
                                 customWriter.WriteElementString("vt", "r8", null, ((double)property.Data).ToString(System.Globalization.CultureInfo.InvariantCulture));
                                 break;
                         }

@@ -27,19 +27,19 @@ namespace GrapeCity.Documents.Excel
 			// A storage type other than these five leaves propertyType at its default.
 			switch (this.info.Storage)
 			{
-				case CellValueType.Int32:
+				case PropertyValueType.Int32:
 					propertyType = PropertyType.Number;
 					break;
-				case CellValueType.Boolean:
+				case PropertyValueType.Boolean:
 					propertyType = PropertyType.Boolean;
 					break;
-				case CellValueType.DateTime:
+				case PropertyValueType.DateTime:
 					propertyType = PropertyType.DateTime;
 					break;
-				case CellValueType.String:
+				case PropertyValueType.String:
 					propertyType = PropertyType.String;
 					break;
-				case CellValueType.Double:
+				case PropertyValueType.Double:
 					propertyType = PropertyType.Double;
 					break;
 			}
@@ -522,31 +522,31 @@ namespace GrapeCity.Documents.Excel
 					if (value is string)
 					{
 						propertyType = PropertyType.String;
-						info.Storage = CellValueType.String;
+						info.Storage = PropertyValueType.String;
 						return;
 					}
 					if (value is DateTime)
 					{
 						propertyType = PropertyType.DateTime;
-						info.Storage = CellValueType.DateTime;
+						info.Storage = PropertyValueType.DateTime;
 						return;
 					}
 					if (value is int)
 					{
 						propertyType = PropertyType.Number;
-						info.Storage = CellValueType.Int32;
+						info.Storage = PropertyValueType.Int32;
 						return;
 					}
 					if (value is double)
 					{
 						propertyType = PropertyType.Double;
-						info.Storage = CellValueType.Double;
+						info.Storage = PropertyValueType.Double;
 						return;
 					}
 					if (value is bool)
 					{
 						propertyType = PropertyType.Boolean;
-						info.Storage = CellValueType.Boolean;
+						info.Storage = PropertyValueType.Boolean;
 					}
 				}
 			}

@@ -426,7 +426,11 @@ namespace GrapeCity.Documents.Excel
         Always, OnCall,
     }
 
-    internal enum DefinedNameKind
+    /// <summary>
+    /// What a defined name refers to. (Enums.cs has the kinds of the names a custom view defines
+    /// under the name DefinedNameKind.)
+    /// </summary>
+    internal enum DefinedNameTarget
     {
         Sheet,
         PrintArea,
@@ -538,11 +542,6 @@ namespace GrapeCity.Documents.Excel
         TriStateToggle = -3, TriStateMixed = -2, True = -1, False = 0, CTrue = 1,
     }
 
-    internal enum SelectionScope
-    {
-        Cell, Row, Column,
-    }
-
     internal enum VisibilityMode
     {
         Show, Hide, Auto,
@@ -624,9 +623,10 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// Empty is the first member, so it is the default value of an uninitialized field.
+    /// The value type of a document property. Empty is the first member, so it is the default value
+    /// of an uninitialized field. (Enums.cs has a cell value kind under the name CellValueType.)
     /// </summary>
-    internal enum CellValueType
+    internal enum PropertyValueType
     {
         Empty, Int32, Boolean, DateTime, String, Double,
 
