@@ -111,5 +111,114 @@ namespace GrapeCity.Documents.Tests.p007b
             half.AddCoverage(0, 0, aliased, 4, true);
             Assert.Equal(new[] { 1f, 1f, 0f, 0f }, aliased);
         }
+
+        [Fact]
+        public void BlendModesFollowTheCompositingFormulas()
+        {
+            (float, float, float) B(BlendMode m, (float r, float g, float b) src, (float r, float g, float b) dst)
+            {
+                var f = GrapeCity.Documents.Buffers.ContourFlags.GetBlendFunction(m);
+                float r = src.r, g = src.g, b = src.b;
+                f(ref r, ref g, ref b, dst.r, dst.g, dst.b);
+                return ((float)Math.Round(r, 3), (float)Math.Round(g, 3), (float)Math.Round(b, 3));
+            }
+            var s = (0.2f, 0.5f, 0.8f);
+            var d = (0.6f, 0.5f, 0.1f);
+            Assert.Equal(s, B(BlendMode.Normal, s, d));
+            Assert.Equal((0.12f, 0.25f, 0.08f), B(BlendMode.Multiply, s, d));
+            Assert.Equal((0.68f, 0.75f, 0.82f), B(BlendMode.Screen, s, d));
+            Assert.Equal((0.4f, 0f, 0.7f), B(BlendMode.Difference, s, d));
+            Assert.Equal((0.2f, 0.5f, 0.1f), B(BlendMode.Darken, s, d));
+            // Overlay is hard light with the roles swapped: backdrop 0.6 > 0.5 screens.
+            Assert.Equal((0.36f, 0.5f, 0.16f), B(BlendMode.Overlay, s, d));
+            // Luminosity keeps the backdrop's hue and saturation with the source's luminosity.
+            var lum = B(BlendMode.Luminosity, s, d);
+            Assert.Equal(0.3f * 0.2f + 0.59f * 0.5f + 0.11f * 0.8f, 0.3f * lum.Item1 + 0.59f * lum.Item2 + 0.11f * lum.Item3, 2);
+            GrapeCity.Documents.Buffers.ContourFlags.aj(0x80FF4000u, out float a, out float rr, out float gg, out float bb);
+            Assert.Equal((128 / 255f, 1f, 64 / 255f, 0f), (a, rr, gg, bb));
+        }
+
+        [Fact]
+        public unsafe void ImageSamplersMapDevicePixelsToTheImage()
+        {
+            using var img = new GcBitmap(2, 2, false);
+            img.Pixels[0] = 0xFFFF0000; img.Pixels[1] = 0xFF00FF00; img.Pixels[2] = 0xFF0000FF; img.Pixels[3] = 0xFFFFFFFF;
+            var row = new uint[6];
+            // Drawn into (0, 0, 4, 4): each image pixel covers 2 x 2 device pixels.
+            new NearestNeighborAlphaDraw(img, new RectangleF(0, 0, 4, 4), 1f).GetRow(0, 3, 6, Matrix3x2.Identity, row);
+            Assert.Equal(new uint[] { 0xFF0000FF, 0xFF0000FF, 0xFFFFFFFF, 0xFFFFFFFF, 0, 0 }, row);
+            new NearestNeighborOpaqueDraw(img, new RectangleF(0, 0, 4, 4), 0.5f).GetRow(0, 0, 1, Matrix3x2.Identity, row);
+            Assert.Equal(0x80FF0000u, row[0]);
+            // Between the red and the green pixel centres the linear sampler mixes them.
+            new LinearAlphaDraw(img, new RectangleF(0, 0, 4, 4), 1f).GetRow(1, 0, 2, Matrix3x2.Identity, row);
+            Assert.True(((row[0] >> 16) & 0xFF) > ((row[0] >> 8) & 0xFF) && ((row[1] >> 8) & 0xFF) > ((row[1] >> 16) & 0xFF));
+            // Drawn into (0, 0, 1, 1) the downscaler averages all four pixels into one.
+            var down = new DownscaleAlphaDraw(img, new RectangleF(0, 0, 1, 1), 1f, Matrix3x2.Identity);
+            Assert.True(down.ownMapper);
+            down.GetRow(0, 0, 1, Matrix3x2.Identity, row);
+            Assert.Equal(0xFF808080u, row[0]);
+            Assert.False(new DownscaleOpaqueDraw(img, new RectangleF(0, 0, 1, 1), 1f, Matrix3x2.CreateRotation(0.5f)).ownMapper);
+        }
+
+        [Fact]
+        public void GradientFillsFollowTheBrushGeometry()
+        {
+            var row = new uint[4];
+            var lin = new GrapeCity.Documents.Buffers.LinearGradientFill(new LinearGradientBrush(Color.Black, Color.White), new RectangleF(0, 0, 100, 10));
+            lin.GetRow(0, 0, 1, Matrix3x2.CreateTranslation(49.5f, 0), row);
+            Assert.InRange(row[0] & 0xFF, 126u, 129u);
+            lin.GetRow(0, 0, 1, Matrix3x2.CreateTranslation(-50f, 0), row);
+            Assert.Equal(0xFF000000u, row[0]); // padded past the start
+            // Radial: the centre takes the start colour, past the end circle nothing unless the
+            // brush covers the rectangle; a focal start circle shifts the gradient.
+            // A hatch repeats its 8 x 8 pattern over device pixels.
+            var hatch = new GrapeCity.Documents.Buffers.HatchBrushFill(new HatchBrush(HatchStyle.Vertical) { ForeColor = Color.Black, BackColor = Color.White });
+            var hrow = new uint[10];
+            hatch.GetRow(0, 3, 10, Matrix3x2.Identity, hrow);
+            Assert.Equal(new uint[] { 0xFF000000, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFF000000, 0xFFFFFFFF }, hrow);
+            var rb = new RadialGradientBrush(Color.Red, Color.Blue);
+            var rad = new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10));
+            rad.GetRow(4, 4, 2, Matrix3x2.CreateTranslation(0.5f, 0.5f), row);
+            Assert.Equal(0xFFFF0000u, row[0]);
+            rad.GetRow(0, 0, 1, Matrix3x2.Identity, row); // a corner, outside the end circle
+            Assert.Equal(0u, row[0]);
+            rb.CoverRectangle = true;
+            new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10)).GetRow(0, 0, 1, Matrix3x2.Identity, row);
+            Assert.Equal(0xFF0000FFu, row[0]);
+            rb.CenterOfStartCircle = new PointF(0.25f, 0.5f);
+            new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10)).GetRow(2, 4, 1, Matrix3x2.CreateTranslation(0f, 0.5f), row);
+            Assert.Equal(0xFFFF0000u, row[0]); // the focal point itself
+        }
+
+        [Fact]
+        public void ScanlineCrossingsAndClipping()
+        {
+            var outer = new[] { new PointF(0, 0), new PointF(4, 0), new PointF(4, 4), new PointF(0, 4) };
+            var inner = new[] { new PointF(1, 1), new PointF(3, 1), new PointF(3, 3), new PointF(1, 3) };
+            var edges = new float[8];
+            int n = GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 2f);
+            Assert.Equal(new[] { 0f, 1f, 3f, 4f }, edges.Take(n).ToArray());
+            Assert.Equal(2, GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 0f)); // top edge row: the sides only
+            n = GrapeCity.Documents.Buffers.ContourFlags.n(new[] { outer, inner }, edges, 2f);
+            n = GrapeCity.Documents.Buffers.ContourFlags.i(edges, n, 0.5f, 0.9f);
+            Assert.Equal(new[] { 0.5f, 0.9f }, edges.Take(n).ToArray());
+            var region = new Region(new IFigure[] { new PolygonFigure(outer), new PolygonFigure(inner) });
+            region.a(Matrix3x2.Identity);
+            n = region.GetScanlineSpans().a(out var spans, 2f, 0.5f, 10f);
+            Assert.Equal(new[] { 0.5f, 1f, 3f, 4f }, spans.Take(n).ToArray());
+        }
+
+        [Fact]
+        public void PixelHelpersPaintSourceOver()
+        {
+            Assert.Equal(0xFF80007Fu, GrapeCity.Documents.Buffers.ContourFlags.Blend(0xFF0000FFu, 0x80FF0000u));
+            Assert.Equal(0xFF0000FFu, GrapeCity.Documents.Buffers.ContourFlags.BlendCoverage(0xFF0000FFu, 0x80FF0000u, 0f));
+            // Over a transparent pixel of an opaque target the colour is mixed with black.
+            Assert.Equal(0xFF800000u, GrapeCity.Documents.Buffers.ContourFlags.BlendOpaque(0x00000000u, 0x80FF0000u));
+            Assert.Equal(0xFFFF0000u, GrapeCity.Documents.Buffers.ContourFlags.BlendOpaqueCoverage(0xFF000000u, 0xFFFF0000u, 1f));
+            Assert.Equal(0x40123456u, GrapeCity.Documents.Buffers.ContourFlags.ApplyGrayMask(0x80123456u, 128));
+            Assert.False(GrapeCity.Documents.Buffers.ContourFlags.IsVisible(0x00FFFFFFu));
+            Assert.Equal(0xFF123456u, GrapeCity.Documents.Buffers.ContourFlags.MakeOpaque(0x00123456u, true));
+        }
     }
 }

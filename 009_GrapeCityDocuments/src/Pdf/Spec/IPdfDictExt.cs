@@ -38,6 +38,26 @@ namespace GrapeCity.Documents.Pdf.Spec
         /// <summary>The object, followed through references, as T; null when it is of another type.</summary>
         public static T o<T>(this IPdfObject obj) where T : class => Resolve(obj) as T;
 
+        /// <summary>
+        /// The object a reference points to: the wrapper the document keeps for it when one was
+        /// made (a page, a structure element...), else the object itself; false when it is missing.
+        /// </summary>
+        public static bool TryGetObject(this IPdfRef r, out IPdfObject obj)
+        {
+            obj = null;
+            if (r == null)
+                return false;
+            if (r is PdfRef pr && pr.Document != null && pr.Document.GetParsedObject(pr.ObjID) is IPdfObject wrapper)
+                obj = wrapper;
+            else
+                obj = r.Ref;
+            return obj != null;
+        }
+
+        /// <summary>The object a reference points to as a T (see Resolve); false when it is missing or of another type.</summary>
+        public static bool TryResolve<T>(this IPdfRef r, out T value, bool silent = true) where T : class
+            => TryAs(r, out value, silent);
+
         internal static bool TryAs<T>(IPdfObject value, out T result, bool silent) where T : class
         {
             value = Resolve(value);
@@ -250,6 +270,30 @@ namespace GrapeCity.Documents.Pdf.Spec
         /// <summary>
         /// An enumeration stored as a name whose text is the member's name; an unknown or missing name gives the default.
         /// </summary>
+        /// <summary>Sets an enum entry as the name of the value; the default value removes the entry.</summary>
+        public static void SetEnum<T>(this IPdfDict dict, PdfName key, T value, T defValue) where T : struct, Enum
+        {
+            Set(dict, key, EqualityComparer<T>.Default.Equals(value, defValue) ? null : PdfName.GetOrCreate(value.ToString()));
+        }
+
+        /// <summary>Sets an optional enum entry; null or the default value removes the entry.</summary>
+        public static void SetEnum<T>(this IPdfDict dict, PdfName key, T? value, T? defValue) where T : struct, Enum
+        {
+            Set(dict, key, value == null || Nullable.Equals(value, defValue) ? null : PdfName.GetOrCreate(value.Value.ToString()));
+        }
+
+        /// <summary>Sets a name entry; null or the default value removes the entry.</summary>
+        public static void SetName(this IPdfDict dict, PdfName key, string value, string defValue)
+        {
+            SetName(dict, key, value == defValue ? null : value);
+        }
+
+        /// <summary>Sets a string entry; null or the default value removes the entry.</summary>
+        public static void SetString(this IPdfDict dict, PdfName key, string value, string defValue)
+        {
+            SetString(dict, key, value == defValue ? null : value);
+        }
+
         public static T GetEnum<T>(this IPdfDict dict, PdfName key, T defValue) where T : struct, Enum
         {
             if (IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfName n && Enum.TryParse<T>(n.Name.AsString(), false, out var v))
