@@ -98,6 +98,9 @@ namespace GrapeCity.Documents.Text
 
         public byte BidiLevel { get; set; }
 
+        /// <summary>True for the glyph of the ellipsis that ends trimmed text.</summary>
+        public bool IsEllipsis { get; internal set; }
+
         public GlyphInfo NextGlyph { get; set; }
 
         public GlyphInfo PrevGlyph { get; set; }

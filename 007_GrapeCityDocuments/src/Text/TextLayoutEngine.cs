@@ -56,6 +56,7 @@ namespace GrapeCity.Documents.Text
             HasMissingGlyphs = false;
             var items = BuildItems();
             _hasBidi = ResolveBidiLevels(items);
+            SetCodePointFormats(items);
             ComputeCodePointFlags(items);
             float y = MarginTop;
             int start = 0;

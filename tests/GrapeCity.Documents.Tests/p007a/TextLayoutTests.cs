@@ -93,6 +93,26 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void CodePointsAndTheirFormatsWithResolvedFonts()
+        {
+            var liberation = Font.FromFile("/usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf");
+            var format = new TextFormat { Font = liberation ?? DejaVu, FontSize = 10 };
+            var tl = new TextLayout(72);
+            tl.Append("a\r\n\U0001D400\u2200", format);
+            tl.AppendInlineObject("x", 4, 4);
+            Assert.Equal(new[] { 'a', '\r', '\n', 0x1D400, 0x2200, 0xFFFC }, tl.CodePoints);
+            Assert.Same(format, tl.CodePointFormats[4]);
+            tl.PerformLayout();
+            Assert.Single(tl.InlineObjects);
+            var formats = tl.CodePointFormats;
+            Assert.Equal(6, formats.Length);
+            Assert.Same(formats[1], formats[2]);
+            // Each code point's font is one that has its glyph (a fallback font where needed).
+            Assert.True(formats[4].Font.ContainsCodePoint(0x2200));
+            Assert.Equal(10, formats[4].FontSize);
+        }
+
+        [Fact]
         public void WrapsBetweenWordsAndAlignsLines()
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };

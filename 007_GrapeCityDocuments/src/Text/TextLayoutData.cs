@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Text
+{
+    public partial class TextLayout
+    {
+        int[] _codePoints;
+        TextFormat[] _codePointFormats;
+
+        /// <summary>
+        /// The layout's text as code points, indexed like <see cref="GlyphInfo.CodePointIndex"/>
+        /// (an inline object is U+FFFC).
+        /// </summary>
+        public int[] CodePoints
+        {
+            get
+            {
+                int count = 0;
+                foreach (var inline in _inlines)
+                    count += inline is TextRun tr ? CountCodePoints(tr.Text) : 1;
+                if (_codePoints == null || _codePoints.Length != count)
+                {
+                    var list = new List<int>(count);
+                    foreach (var inline in _inlines)
+                    {
+                        if (inline is TextRun run)
+                        {
+                            var text = run.Text;
+                            for (int i = 0; i < text.Length; i++)
+                            {
+                                int cp = text[i];
+                                if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]))
+                                    cp = char.ConvertToUtf32(text[i], text[++i]);
+                                list.Add(cp);
+                            }
+                        }
+                        else
+                            list.Add(0xFFFC);
+                    }
+                    _codePoints = list.ToArray();
+                }
+                return _codePoints;
+            }
+        }
+
+        /// <summary>
+        /// The format of each code point, indexed like <see cref="GlyphInfo.CodePointIndex"/>: after
+        /// <see cref="PerformLayout"/> its <see cref="TextFormat.Font"/> is the font the code point's
+        /// glyph comes from (a fallback font where the format's font lacks the character); before,
+        /// the formats as appended.
+        /// </summary>
+        public TextFormat[] CodePointFormats
+        {
+            get
+            {
+                int count = CodePoints.Length;
+                if (_codePointFormats == null || _codePointFormats.Length != count)
+                {
+                    var formats = new TextFormat[count];
+                    int at = 0;
+                    foreach (var inline in _inlines)
+                    {
+                        var format = (inline as FormattableInline)?.Format ?? DefaultFormat;
+                        int n = inline is TextRun tr ? CountCodePoints(tr.Text) : 1;
+                        for (int k = 0; k < n && at < count; k++)
+                            formats[at++] = format;
+                    }
+                    _codePointFormats = formats;
+                }
+                return _codePointFormats;
+            }
+        }
+
+        /// <summary>Sets <see cref="CodePointFormats"/> from the laid out items (fonts resolved).</summary>
+        void SetCodePointFormats(List<Item> items)
+        {
+            _codePoints = null;
+            _codePointFormats = null;
+            var formats = CodePointFormats;
+            var withFont = new Dictionary<ResolvedFormat, TextFormat>();
+            foreach (var it in items)
+            {
+                if (it.CodePointIndex < 0 || it.CodePointIndex >= formats.Length || it.Format == null)
+                    continue;
+                if (!withFont.TryGetValue(it.Format, out var f))
+                    withFont[it.Format] = f = FormatWithFont(it.Format);
+                formats[it.CodePointIndex] = f;
+                // The CR of a CRLF has no item: it takes the format of the LF after it.
+                if (it.CodePointIndex > 0 && it.CodePoint == '\n' && CodePoints[it.CodePointIndex - 1] == '\r')
+                    formats[it.CodePointIndex - 1] = f;
+            }
+        }
+
+        /// <summary>The inline objects of the layout, in text order.</summary>
+        public IReadOnlyList<InlineObject> InlineObjects
+        {
+            get
+            {
+                var list = new List<InlineObject>();
+                foreach (var inline in _inlines)
+                    if (inline is InlineObject io)
+                        list.Add(io);
+                return list;
+            }
+        }
+    }
+}
