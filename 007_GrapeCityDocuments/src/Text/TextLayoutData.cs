@@ -91,6 +91,42 @@ namespace GrapeCity.Documents.Text
             }
         }
 
+        GlyphInfo _firstGlyph;
+
+        /// <summary>
+        /// Links the glyphs of all lines into one list in text (logical) order, as
+        /// <see cref="GlyphLinkedList"/> gives it: each run's glyphs are a stretch of that list
+        /// (<see cref="GlyphRun.FirstGlyph"/>, <see cref="GlyphRun.GlyphCount"/>), and walking
+        /// <see cref="GlyphCount"/> glyphs from the first one visits them all.
+        /// </summary>
+        void LinkGlyphs()
+        {
+            var all = new List<GlyphInfo>();
+            foreach (var line in _lines)
+                foreach (var run in line.GlyphRuns)
+                {
+                    var g = run.FirstGlyph;
+                    for (int i = 0; i < run.GlyphCount && g != null; i++, g = g.NextGlyph)
+                        all.Add(g);
+                }
+            // Stable: glyphs of one code point keep their order.
+            var sorted = new List<(GlyphInfo glyph, int order)>(all.Count);
+            for (int i = 0; i < all.Count; i++)
+                sorted.Add((all[i], i));
+            sorted.Sort((a, b) => a.glyph.CodePointIndex != b.glyph.CodePointIndex ? a.glyph.CodePointIndex.CompareTo(b.glyph.CodePointIndex) : a.order.CompareTo(b.order));
+            GlyphInfo prev = null;
+            foreach (var (g, _) in sorted)
+            {
+                g.PrevGlyph = prev;
+                if (prev != null)
+                    prev.NextGlyph = g;
+                prev = g;
+            }
+            if (prev != null)
+                prev.NextGlyph = null;
+            _firstGlyph = sorted.Count > 0 ? sorted[0].glyph : null;
+        }
+
         /// <summary>The inline objects of the layout, in text order.</summary>
         public IReadOnlyList<InlineObject> InlineObjects
         {

@@ -78,6 +78,7 @@ namespace GrapeCity.Documents.Text
                 firstInParagraph = paragraphEnd;
                 start = hardBreak ? end + 1 : end;
             }
+            LinkGlyphs();
             ApplyParagraphAlignment();
             ComputeContent();
             if ((HonorLastLineSpacing || AddSpacingAfterLastLine) && _lines.Count > 0)
@@ -771,6 +772,7 @@ namespace GrapeCity.Documents.Text
                 if (keep < _lines.Count)
                 {
                     _lines.RemoveRange(keep, _lines.Count - keep);
+                    LinkGlyphs();
                     ComputeContent();
                 }
             }

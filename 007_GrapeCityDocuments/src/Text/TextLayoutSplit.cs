@@ -178,8 +178,11 @@ namespace GrapeCity.Documents.Text
             }
         }
 
-        /// <summary>The first glyph of the first line's first run (the glyphs of a run are linked).</summary>
-        public GlyphInfo GlyphLinkedList => _lines.Count > 0 && _lines[0].GlyphRuns.Count > 0 ? _lines[0].GlyphRuns[0].FirstGlyph : null;
+        /// <summary>
+        /// The first glyph of the layout: all glyphs are linked through <see cref="GlyphInfo.NextGlyph"/>
+        /// in text order, <see cref="GlyphCount"/> of them.
+        /// </summary>
+        public GlyphInfo GlyphLinkedList => _lines.Count > 0 ? _firstGlyph : null;
         #endregion
 
         /// <summary>
@@ -233,6 +236,7 @@ namespace GrapeCity.Documents.Text
 
             rest = CreateRest(_lines[n].CodePointIndex, options, _lines[n - 1].LastLineInParagraph);
             _lines.RemoveRange(n, _lines.Count - n);
+            LinkGlyphs();
             LastLineIsEndOfParagraph = _lines[n - 1].LastLineInParagraph;
             ComputeContent();
             if (options.AddSpacingAfterLastLine)

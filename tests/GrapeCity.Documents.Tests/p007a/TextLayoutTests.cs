@@ -110,6 +110,15 @@ namespace GrapeCity.Documents.Tests.p007a
             // Each code point's font is one that has its glyph (a fallback font where needed).
             Assert.True(formats[4].Font.ContainsCodePoint(0x2200));
             Assert.Equal(10, formats[4].FontSize);
+
+            // All glyphs are linked in text order, across runs and lines.
+            var g = tl.GlyphLinkedList;
+            var seen = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < tl.GlyphCount; i++, g = g.NextGlyph)
+                seen.Add(g.CodePointIndex);
+            Assert.Null(g);
+            Assert.Equal(seen.OrderBy(x => x), seen);
+            Assert.Equal(tl.Lines.Sum(l => l.GlyphRuns.Sum(r => r.GlyphCount)), seen.Count);
         }
 
         [Fact]
