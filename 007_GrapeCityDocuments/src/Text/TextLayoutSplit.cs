@@ -4,17 +4,24 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Text
 {
     /// <summary>
-    /// The direction text flows in.
+    /// The direction the lines of a layout follow one another in. The callers use two sets of
+    /// names: <see cref="TopToBottom"/> (also <see cref="LeftToRight"/>) for horizontal lines, the
+    /// default, and <see cref="VerticalRightToLeft"/> / <see cref="VerticalLeftToRight"/> (also
+    /// <see cref="RightToLeft"/>) for vertical lines. The reading direction of horizontal text is
+    /// <see cref="TextLayout.RightToLeft"/>.
     /// </summary>
     public enum FlowDirection
     {
-        LeftToRight,
-        RightToLeft,
+        /// <summary>Horizontal lines, placed from top to bottom (the default).</summary>
+        TopToBottom = 0,
+        /// <summary>Horizontal lines (the same as <see cref="TopToBottom"/>).</summary>
+        LeftToRight = TopToBottom,
         /// <summary>Vertical lines, read top to bottom, placed from right to left.</summary>
-        VerticalRightToLeft,
+        VerticalRightToLeft = 1,
+        /// <summary>Vertical lines placed from right to left (the same as <see cref="VerticalRightToLeft"/>).</summary>
+        RightToLeft = VerticalRightToLeft,
         /// <summary>Vertical lines, read top to bottom, placed from left to right.</summary>
-        VerticalLeftToRight,
-        TopToBottom = VerticalRightToLeft,
+        VerticalLeftToRight = 2,
     }
 
     /// <summary>
@@ -133,19 +140,18 @@ namespace GrapeCity.Documents.Text
         /// <summary>The character used for hyphenation.</summary>
         public int HyphenCodePoint { get; set; } = 0x2010;
 
-        public FlowDirection FlowDirection
-        {
-            get => _flowDirection;
-            set
-            {
-                _flowDirection = value;
-                RightToLeft = value == FlowDirection.RightToLeft;
-            }
-        }
-        FlowDirection _flowDirection;
+        /// <summary>
+        /// The direction the lines follow one another in (see <see cref="FlowDirection"/>); the
+        /// default is <see cref="FlowDirection.TopToBottom"/>.
+        /// </summary>
+        public FlowDirection FlowDirection { get; set; } = FlowDirection.TopToBottom;
 
-        /// <summary>The text flows in vertical lines.</summary>
-        public bool VerticalDirection => _flowDirection == FlowDirection.VerticalLeftToRight || _flowDirection == FlowDirection.VerticalRightToLeft;
+        /// <summary>
+        /// True when the lines are laid out vertically. This layout sets its lines horizontally
+        /// whatever <see cref="FlowDirection"/> says (vertical layout is not written yet), so the
+        /// renderers, which read this to draw the lines, get false.
+        /// </summary>
+        public bool VerticalDirection => false;
 
         /// <summary>Sideways text in vertical lines is turned counterclockwise instead of clockwise.</summary>
         public bool RotateSidewaysCounterclockwise { get; set; }
