@@ -491,14 +491,26 @@ namespace GrapeCity.Documents.Text
         void AddEmptyLine(List<Item> items, Item breakItem, ref float y, bool paragraphEnd)
         {
             var rf = breakItem.Format;
-            float height = (rf.Ascent + rf.Descent) * LineSpacingScaleFactor;
+            float natural = (rf.Ascent + rf.Descent) * LineSpacingScaleFactor;
+            float gapSpacing = rf.LineGap * LineSpacingScaleFactor;
+            float height = natural;
+            if (UniformLineSpacing > 0f)
+            {
+                height = UniformLineSpacing;
+                gapSpacing = 0f;
+            }
+            else if (MinimalLineSpacing > natural + gapSpacing)
+            {
+                height = MinimalLineSpacing;
+                gapSpacing = 0f;
+            }
             var line = new TextLine
             {
                 Position = y,
                 X = MarginLeft,
                 Height = height,
-                Baseline = rf.Ascent * LineSpacingScaleFactor,
-                Spacing = rf.LineGap * LineSpacingScaleFactor + (paragraphEnd ? ParagraphSpacing : 0f),
+                Baseline = rf.Ascent * LineSpacingScaleFactor + (height - natural),
+                Spacing = gapSpacing + (paragraphEnd ? ParagraphSpacing : 0f),
                 CodePointIndex = breakItem.CodePointIndex,
                 LastLineInParagraph = paragraphEnd,
             };
@@ -522,7 +534,20 @@ namespace GrapeCity.Documents.Text
                 gap = Math.Max(gap, it.Format.LineGap);
             }
             float natural = (ascent + descent) * LineSpacingScaleFactor;
-            float lineHeight = UniformLineSpacing > 0f ? UniformLineSpacing : Math.Max(natural, MinimalLineSpacing);
+            float gapSpacing = gap * LineSpacingScaleFactor;
+            float lineHeight = natural;
+            // A uniform spacing is the whole distance from line to line, gap included; so is a
+            // minimal spacing when it is more than the line with its gap.
+            if (UniformLineSpacing > 0f)
+            {
+                lineHeight = UniformLineSpacing;
+                gapSpacing = 0f;
+            }
+            else if (MinimalLineSpacing > natural + gapSpacing)
+            {
+                lineHeight = MinimalLineSpacing;
+                gapSpacing = 0f;
+            }
             var line = new TextLine
             {
                 Position = y,
@@ -530,7 +555,7 @@ namespace GrapeCity.Documents.Text
                 // Extra height from the line spacing rules goes above the text.
                 Baseline = ascent * LineSpacingScaleFactor + (lineHeight - natural),
                 // The paragraph spacing goes after the last line of each paragraph.
-                Spacing = gap * LineSpacingScaleFactor + (lastInParagraph ? ParagraphSpacing : 0f),
+                Spacing = gapSpacing + (lastInParagraph ? ParagraphSpacing : 0f),
                 CodePointIndex = items[start].CodePointIndex,
                 CodePointCount = end - start,
                 LastLineInParagraph = lastInParagraph,

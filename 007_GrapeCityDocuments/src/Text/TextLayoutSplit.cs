@@ -116,10 +116,10 @@ namespace GrapeCity.Documents.Text
         /// <summary>The spacing after the last line is added to the content height.</summary>
         public bool AddSpacingAfterLastLine { get; set; }
 
-        /// <summary>When set (greater than 0), every line is this high.</summary>
+        /// <summary>When set (greater than 0), every line is this high, and lines follow one another at this distance (no line gap).</summary>
         public float UniformLineSpacing { get; set; }
 
-        /// <summary>When set (greater than 0), no line is less high.</summary>
+        /// <summary>When set (greater than 0), lines follow one another at no less than this distance (line gap included).</summary>
         public float MinimalLineSpacing { get; set; }
 
         /// <summary>

@@ -43,6 +43,21 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(plain.Lines[1].Position + 6, spaced.Lines[1].Position, 3);
             Assert.Equal(plain.Lines[1].Spacing + 6, spaced.Lines[1].Spacing, 3);
             Assert.False(spaced.HasAnchors);
+
+            // Exact and minimal spacing are the distance from line to line, gap included.
+            var exact = new TextLayout(72) { UniformLineSpacing = 20 };
+            exact.Append("A\r\nB\r\n\r\nC", format);
+            exact.PerformLayout();
+            Assert.Equal(20, exact.Lines[1].Position - exact.Lines[0].Position, 3);
+            Assert.Equal(20, exact.Lines[3].Position - exact.Lines[2].Position, 3);
+            float pitch = plain.Lines[1].Position - plain.Lines[0].Position;
+            var atLeast = new TextLayout(72) { MinimalLineSpacing = pitch - 0.5f };
+            atLeast.Append("A\r\nB", format);
+            atLeast.PerformLayout();
+            Assert.Equal(pitch, atLeast.Lines[1].Position - atLeast.Lines[0].Position, 3);
+            atLeast.MinimalLineSpacing = pitch + 5;
+            atLeast.PerformLayout();
+            Assert.Equal(pitch + 5, atLeast.Lines[1].Position - atLeast.Lines[0].Position, 3);
         }
 
         static int[] VisualCodePoints(TextLine line)
