@@ -598,7 +598,7 @@ namespace GrapeCity.Documents.Text
                 var g = new GlyphInfo
                 {
                     GlyphIndex = it.Glyph,
-                    GlyphAdvance = it.IsTab && it.Format.UnitsToSize > 0 ? (int)Math.Round(adv / it.Format.UnitsToSize) : it.AdvanceUnits,
+                    GlyphAdvance = it.IsTab && it.Format.UnitsToSize > 0 ? (int)Math.Round(adv / it.Format.UnitsToSize) : AdvanceWithOffset(it),
                     CodePointIndex = it.CodePointIndex,
                     Flags = GlyphFlags.ClusterStart | (it.IsTab ? GlyphFlags.IsTab : 0) | (it.Object != null ? GlyphFlags.IsInlineObject : 0),
                     BidiLevel = level,
@@ -731,6 +731,20 @@ namespace GrapeCity.Documents.Text
                     shift += each;
                 }
             }
+        }
+
+        /// <summary>
+        /// The glyph's advance in font units with the format's <see cref="TextFormat.GlyphAdvanceOffset"/>
+        /// (letter spacing) in it, so that renderers placing glyphs by their advances (times the
+        /// format's CharWidthFactor) put them where the layout measured them.
+        /// </summary>
+        int AdvanceWithOffset(Item it)
+        {
+            var f = it.Format.Format;
+            if (f.GlyphAdvanceOffset == 0f || it.Format.UnitsToSize <= 0f || it.Object != null)
+                return it.AdvanceUnits;
+            float cwf = f.HasCharWidthFactor ? f.CharWidthFactor : 1f;
+            return it.AdvanceUnits + (int)Math.Round(f.GlyphAdvanceOffset * Resolution / 72f / (it.Format.UnitsToSize * cwf));
         }
 
         static TextFormat FormatWithFont(ResolvedFormat rf)

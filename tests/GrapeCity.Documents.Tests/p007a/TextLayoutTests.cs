@@ -137,6 +137,21 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void LetterSpacingIsInTheGlyphAdvances()
+        {
+            var tl = new TextLayout(72);
+            tl.Append("Wave", new TextFormat { Font = DejaVu, FontSize = 20, GlyphAdvanceOffset = 3, CharWidthFactor = 0.8f });
+            tl.PerformLayout();
+            var run = tl.Lines[0].GlyphRuns[0];
+            float placed = run.Glyphs.Sum(g => g.GlyphAdvance) * run.FontUnitsToSize * 0.8f;
+            Assert.Equal(run.Length, placed, 0);
+            var plain = new TextLayout(72);
+            plain.Append("Wave", new TextFormat { Font = DejaVu, FontSize = 20, CharWidthFactor = 0.8f });
+            plain.PerformLayout();
+            Assert.Equal(4 * 3, run.Length - plain.Lines[0].GlyphRuns[0].Length, 2);
+        }
+
+        [Fact]
         public void WrapsBetweenWordsAndAlignsLines()
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };
