@@ -123,8 +123,18 @@ namespace GrapeCity.Documents.Drawing
             }
             float em = run.FontUnitsToSize * upem;
             var matrix = Matrix3x2.CreateScale(em) * Matrix3x2.CreateTranslation(baselineStart.X, baselineStart.Y) * transform;
+            // Italic asked of a font that is not italic is emulated by slanting the glyphs (y grows
+            // downward in glyph space, so points above the baseline move right).
+            if (format.FontItalic && !format.Font.FontItalic)
+                matrix = new Matrix3x2(1f, 0f, -0.2f, 1f, 0f, 0f) * matrix;
             if (format.FillBrush == null && format.StrokePen == null && !format.Hollow)
+            {
                 DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
+                // Bold asked of a font that is not bold: the glyphs are drawn again a little
+                // to the right.
+                if (format.EmbeddedBold)
+                    DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, Matrix3x2.CreateTranslation(0.03f, 0f) * matrix);
+            }
             else
                 FillAndStrokeGlyphs(format, glyphs, advances, matrix, em);
             Transform = transform;
