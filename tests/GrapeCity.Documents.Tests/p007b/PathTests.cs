@@ -220,5 +220,29 @@ namespace GrapeCity.Documents.Tests.p007b
             Assert.False(GrapeCity.Documents.Buffers.ContourFlags.IsVisible(0x00FFFFFFu));
             Assert.Equal(0xFF123456u, GrapeCity.Documents.Buffers.ContourFlags.MakeOpaque(0x00123456u, true));
         }
+
+        [Fact]
+        public void RegionsPaintIntoBitmaps()
+        {
+            using var bmp = new GcBitmap(10, 10, true);
+            bmp.Clear(0xFFFFFFFF);
+            using var updated = new BilevelBitmap(10, 10);
+            var region = new Region(new RectangularFigure(2.5f, 2f, 5f, 4f));
+            Assert.True(region.a(Matrix3x2.Identity));
+            RegionPainter.Paint(bmp, region, 0, 10, 0, 10, 0xFFFF0000, null, Matrix3x2.Identity, BlendMode.Normal, false, 5, null, updated);
+            Assert.Equal(0xFFFF0000u, bmp[4, 3]);
+            Assert.InRange((bmp[2, 3] >> 8) & 0xFF, 126u, 129u); // half covered: red half over white
+            Assert.Equal(0xFFFFFFFFu, bmp[8, 3]);
+            Assert.Equal(0xFFFFFFFFu, bmp[4, 6]);
+            Assert.True(updated[4, 3]); // painted pixels set their bit
+            Assert.False(updated[8, 3]);
+            // Multiply darkens the red by the gray; a linear gradient source paints its colours.
+            RegionPainter.Paint(bmp, region, 0, 10, 0, 10, 0xFF808080, null, Matrix3x2.Identity, BlendMode.Multiply, true, 1, null, null);
+            Assert.Equal(0xFF800000u, bmp[4, 3]);
+            var grad = new GrapeCity.Documents.Buffers.LinearGradientFill(new LinearGradientBrush(Color.Black, Color.White), new RectangleF(0, 0, 10, 10));
+            RegionPainter.Paint(bmp, new Region(new RectangularFigure(0, 8, 10, 2)) is var r2 && r2.a(Matrix3x2.Identity) ? r2 : null,
+                0, 10, 0, 10, 0, grad, Matrix3x2.Identity, BlendMode.Normal, true, 1, null, null);
+            Assert.True((bmp[1, 9] & 0xFF) < (bmp[8, 9] & 0xFF));
+        }
     }
 }
