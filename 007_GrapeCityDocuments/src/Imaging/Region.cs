@@ -61,6 +61,12 @@ namespace GrapeCity.Documents.Drawing
             _root = new Node { Figures = figures ?? Array.Empty<IFigure>() };
         }
 
+        /// <summary>The area of figures, by the winding rule when winding is true, else by the even-odd rule.</summary>
+        internal Region(IFigure[] figures, bool winding)
+        {
+            _root = new Node { Figures = figures ?? Array.Empty<IFigure>(), Winding = winding };
+        }
+
         public Region(RectangularFigure figure)
             : this(new IFigure[] { figure })
         {

@@ -22,8 +22,10 @@ namespace GrapeCity.Documents.Imaging
         /// </summary>
         public static unsafe void Paint(GcBitmap target, Region region, int top, int bottom, int left, int right,
             uint color, FillSource source, Matrix3x2 deviceToUser, BlendMode blendMode, bool aliased, int subRows,
-            GrayscaleBitmap mask, BilevelBitmap updated)
+            GrayscaleBitmap mask, BilevelBitmap updated, GcBitmap background = null, bool modifyBackground = false)
         {
+            if (background == target)
+                background = null;
             if (target.Premultiplied && !target.Opaque)
                 throw new InvalidOperationException("Translucent bitmaps must not be premultiplied.");
             top = Math.Max(top, 0);
@@ -43,6 +45,7 @@ namespace GrapeCity.Documents.Imaging
                 region.AddCoverage(y, left, coverage, subRows, aliased);
                 source?.GetRow(left, y, width, deviceToUser, colors);
                 uint* row = target.Pixels + (long)y * target.PixelWidth;
+                uint* back = background != null ? background.Pixels + (long)y * background.PixelWidth : null;
                 byte* bits = updated != null && y < updated.PixelHeight ? updated.GetRowPointer(y) : null;
                 for (int i = 0; i < width; i++)
                 {
@@ -55,13 +58,16 @@ namespace GrapeCity.Documents.Imaging
                         col = x < mask.PixelWidth && y < mask.PixelHeight ? ContourFlags.ApplyGrayMask(col, mask.Pixels[(long)y * mask.PixelWidth + x]) : col & 0xFFFFFFu;
                     if (!ContourFlags.IsVisible(col))
                         continue;
-                    uint dst = row[x];
+                    bool marked = bits != null && x < updated.PixelWidth && (bits[x >> 3] & (0x80 >> (x & 7))) != 0;
+                    uint dst = back != null && !marked ? back[x] : row[x];
                     if (blend != null)
                         row[x] = ContourFlags.Compose(dst, col, blend, c, opaque);
                     else if (opaque)
                         row[x] = c >= 1f ? ContourFlags.BlendOpaque(dst, col) : ContourFlags.BlendOpaqueCoverage(dst, col, c);
                     else
                         row[x] = c >= 1f ? ContourFlags.Blend(dst, col) : ContourFlags.BlendCoverage(dst, col, c);
+                    if (back != null && modifyBackground)
+                        back[x] = row[x];
                     if (bits != null && x < updated.PixelWidth)
                         updated.SetBit(bits, x);
                 }

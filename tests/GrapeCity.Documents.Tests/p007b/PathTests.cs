@@ -244,5 +244,24 @@ namespace GrapeCity.Documents.Tests.p007b
                 0, 10, 0, 10, 0, grad, Matrix3x2.Identity, BlendMode.Normal, true, 1, null, null);
             Assert.True((bmp[1, 9] & 0xFF) < (bmp[8, 9] & 0xFF));
         }
+
+        [Fact]
+        public void RendererRowsBlendOverTheBackgroundUntilPainted()
+        {
+            // The target holds only changed pixels; the background holds the original image.
+            using var target = new GcBitmap(4, 1, true);
+            using var background = new GcBitmap(4, 1, true);
+            background.Clear(0xFF0000FF);
+            using var updated = new BilevelBitmap(4, 1);
+            var square = new[] { new[] { new PointF(0, 0), new PointF(2, 0), new PointF(2, 1), new PointF(0, 1) } };
+            var r = new BitmapRenderer();
+            r.c(0, 1, 0, 4, square, 0x80FF0000, true, target, background, null, updated, true, false, 4, BlendMode.Normal, false, true);
+            Assert.Equal(0xFF80007Fu, target[0, 0]); // half red over the background's blue
+            Assert.Equal(0u, target[2, 0]);         // not covered: untouched
+            Assert.True(updated[0, 0]);
+            // Painted again, the pixel now blends over its own new value.
+            r.c(0, 1, 0, 4, square, 0x80FF0000, true, target, background, null, updated, true, false, 4, BlendMode.Normal, false, true);
+            Assert.Equal(0xFFC0003Fu, target[0, 0]);
+        }
     }
 }
