@@ -176,6 +176,11 @@ namespace GrapeCity.Documents.Tests.p007b
             var hrow = new uint[10];
             hatch.GetRow(0, 3, 10, Matrix3x2.Identity, hrow);
             Assert.Equal(new uint[] { 0xFF000000, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFF000000, 0xFFFFFFFF }, hrow);
+            // An image brush repeats the bitmap from the user origin, at its size in 1/96 inch.
+            using var tile = new GcBitmap(2, 1, true);
+            tile[0, 0] = 0xFFFF0000; tile[1, 0] = 0xFF00FF00;
+            new GrapeCity.Documents.Buffers.ImageBrushFill(new ImageBrush(tile) { Opacity = 0.5f }).GetRow(0, 0, 4, Matrix3x2.Identity, hrow);
+            Assert.Equal(new uint[] { 0x80FF0000, 0x8000FF00, 0x80FF0000, 0x8000FF00 }, hrow.Take(4).ToArray());
             var rb = new RadialGradientBrush(Color.Red, Color.Blue);
             var rad = new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10));
             rad.GetRow(4, 4, 2, Matrix3x2.CreateTranslation(0.5f, 0.5f), row);
