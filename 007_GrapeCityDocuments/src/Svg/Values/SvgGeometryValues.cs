@@ -22,33 +22,48 @@ namespace GrapeCity.Documents.Svg
                     i++;
                 if (i >= s.Length)
                     break;
-                int start = i;
-                if (s[i] == '+' || s[i] == '-')
-                    i++;
-                bool dot = false, digits = false;
-                while (i < s.Length && (char.IsDigit(s[i]) || (s[i] == '.' && !dot)))
-                {
-                    dot |= s[i] == '.';
-                    digits |= s[i] != '.';
-                    i++;
-                }
-                if (digits && i < s.Length && (s[i] == 'e' || s[i] == 'E'))
-                {
-                    int e = i + 1;
-                    if (e < s.Length && (s[e] == '+' || s[e] == '-'))
-                        e++;
-                    if (e < s.Length && char.IsDigit(s[e]))
-                    {
-                        i = e;
-                        while (i < s.Length && char.IsDigit(s[i]))
-                            i++;
-                    }
-                }
-                if (!digits)
-                    throw new FormatException("Bad number in '" + s + "' at " + start + ".");
-                list.Add(float.Parse(s.Substring(start, i - start), NumberStyles.Float, CultureInfo.InvariantCulture));
+                if (!TryReadNumber(s, ref i, out float v))
+                    throw new FormatException("Bad number in '" + s + "' at " + i + ".");
+                list.Add(v);
             }
             return list;
+        }
+
+        /// <summary>
+        /// Reads one number at i (a sign, digits with at most one point, an exponent) and moves i
+        /// past it; false, with i unchanged, when there is none.
+        /// </summary>
+        public static bool TryReadNumber(string s, ref int i, out float value)
+        {
+            value = 0f;
+            int start = i;
+            if (i < s.Length && (s[i] == '+' || s[i] == '-'))
+                i++;
+            bool dot = false, digits = false;
+            while (i < s.Length && (char.IsDigit(s[i]) || (s[i] == '.' && !dot)))
+            {
+                dot |= s[i] == '.';
+                digits |= s[i] != '.';
+                i++;
+            }
+            if (digits && i < s.Length && (s[i] == 'e' || s[i] == 'E'))
+            {
+                int e = i + 1;
+                if (e < s.Length && (s[e] == '+' || s[e] == '-'))
+                    e++;
+                if (e < s.Length && char.IsDigit(s[e]))
+                {
+                    i = e;
+                    while (i < s.Length && char.IsDigit(s[i]))
+                        i++;
+                }
+            }
+            if (!digits)
+            {
+                i = start;
+                return false;
+            }
+            return float.TryParse(s.Substring(start, i - start), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
     }
 

@@ -144,7 +144,7 @@ namespace GrapeCity.Documents.Svg
                     }
                     else
                     {
-                        ok = TryReadNumber(s, ref i, out v[k]);
+                        ok = SvgNumberReader.TryReadNumber(s, ref i, out v[k]);
                     }
                 }
                 if (!ok)
@@ -161,39 +161,6 @@ namespace GrapeCity.Documents.Svg
         {
             while (i < s.Length && (char.IsWhiteSpace(s[i]) || (s[i] == ',' && comma)))
                 i++;
-        }
-
-        private static bool TryReadNumber(string s, ref int i, out float value)
-        {
-            value = 0f;
-            int start = i;
-            if (i < s.Length && (s[i] == '+' || s[i] == '-'))
-                i++;
-            bool digits = false, dot = false;
-            while (i < s.Length && (char.IsDigit(s[i]) || (s[i] == '.' && !dot)))
-            {
-                dot |= s[i] == '.';
-                digits |= s[i] != '.';
-                i++;
-            }
-            if (digits && i < s.Length && (s[i] == 'e' || s[i] == 'E'))
-            {
-                int e = i + 1;
-                if (e < s.Length && (s[e] == '+' || s[e] == '-'))
-                    e++;
-                if (e < s.Length && char.IsDigit(s[e]))
-                {
-                    i = e;
-                    while (i < s.Length && char.IsDigit(s[i]))
-                        i++;
-                }
-            }
-            if (!digits)
-            {
-                i = start;
-                return false;
-            }
-            return float.TryParse(s.Substring(start, i - start), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
 
         public override string ToString()
