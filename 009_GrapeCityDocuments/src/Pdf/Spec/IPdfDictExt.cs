@@ -233,6 +233,23 @@ namespace GrapeCity.Documents.Pdf.Spec
             return false;
         }
 
+        /// <summary>An int entry; null when there is none.</summary>
+        public static int? GetInt(this IPdfDict dict, PdfName key) => TryGetInt(dict, key, out var v) ? v : (int?)null;
+
+        /// <summary>A rectangle entry (an array of four numbers: two opposite corners), normalized; null when there is none.</summary>
+        public static System.Drawing.RectangleF? GetRect(this IPdfDict dict, PdfName key)
+        {
+            var values = GetFloatArray(dict, key);
+            if (values == null || values.Length < 4)
+                return null;
+            float x = Math.Min(values[0], values[2]);
+            float y = Math.Min(values[1], values[3]);
+            return new System.Drawing.RectangleF(x, y, Math.Max(values[0], values[2]) - x, Math.Max(values[1], values[3]) - y);
+        }
+
+        /// <summary>Sets a rectangle entry (lower left and upper right corners).</summary>
+        public static void SetRect(this IPdfDict dict, PdfName key, System.Drawing.RectangleF rect) => Set(dict, key, new PdfArray(rect));
+
         public static int GetInt(this IPdfDict dict, PdfName key, int defValue) => TryGetInt(dict, key, out var v) ? v : defValue;
 
         public static float GetFloat(this IPdfDict dict, PdfName key, float defValue) => TryGetFloat(dict, key, out var v) ? v : defValue;
