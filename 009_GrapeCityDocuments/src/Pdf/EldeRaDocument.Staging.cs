@@ -38,6 +38,15 @@ namespace GrapeCity.Documents.Pdf
           set { fileIdentifier = value; }
         }
 
+        // Signing state of a save (pl.cs): the writer, the offsets of the Contents and ByteRange
+        // placeholders, the room kept for the value, and what signs or time-stamps.
+        internal Writer.PdfDocStreamWriter streamWriter;
+        internal long PreviousSignatureOffset;
+        internal int SignatureContentSize;
+        internal long SignatureOffset;
+        internal SignatureProperties SignatureProperties;
+        internal TimeStampProperties TimeStampProperties;
+
         int minimumVersionCode = 10;
         string explicitPdfVersion;
 

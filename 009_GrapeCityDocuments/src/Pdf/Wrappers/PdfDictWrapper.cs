@@ -42,6 +42,34 @@ namespace GrapeCity.Documents.Pdf.Wrappers
 
         private const int FlagInitialized = 1 << 29;
 
+        // Entry access for the wrappers' own code (calls without 'this.', which do not reach the
+        // IPdfDict extension methods).
+
+        private protected bool ContainsKey(PdfName key) => m_PdfObject.ContainsKey(key);
+
+        private protected void Set(PdfName key, IPdfObject value) => m_PdfObject.Set(key, value);
+
+        private protected T Get<T>(PdfName key, bool silent = true) where T : class, IPdfObject => m_PdfObject.Get<T>(key, silent);
+
+        private protected bool TryGet<T>(PdfName key, out T value, bool silent = true) where T : class, IPdfObject => m_PdfObject.TryGet(key, out value, silent);
+
+        /// <summary>An int entry; 0 when there is none.</summary>
+        private protected int GetInt(PdfName key) => m_PdfObject.GetInt(key, 0);
+
+        /// <summary>The text of a name entry; null when there is none.</summary>
+        private protected string GetName(PdfName key) => m_PdfObject.GetName(key)?.AsString();
+
+        /// <summary>Sets a name entry; null or empty removes it.</summary>
+        private protected void SetNameNotEmpty(PdfName key, string value) => m_PdfObject.SetName(key, string.IsNullOrEmpty(value) ? null : value);
+
+        private protected string GetString(PdfName key) => m_PdfObject.GetString(key);
+
+        /// <summary>The bytes of a string entry; null when there is none.</summary>
+        private protected byte[] GetPdfStringBytes(PdfName key) => m_PdfObject.Get<PdfString>(key)?.Bytes;
+
+        /// <summary>Sets a string entry from bytes; null removes it.</summary>
+        private protected void SetPdfStringBytes(PdfName key, byte[] value) => m_PdfObject.Set(key, value == null ? null : new PdfString(value));
+
         /// <summary>The items of an array entry that are of type T (null when the entry is missing).</summary>
         internal T[] GetArray<T>(PdfName key, bool silent) where T : class, IPdfObject
         {

@@ -139,6 +139,8 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public void WriteLongValue(long value) => WriteKeyword(value.ToString(CultureInfo.InvariantCulture));
 
+        public void WriteLong(long value) => WriteLongValue(value);
+
         /// <summary>A real number with up to the given count of decimals, never in exponent form.</summary>
         public void WriteFloat(float value, int decimals) => WriteKeyword(FormatReal(value, decimals));
 
@@ -211,6 +213,9 @@ namespace GrapeCity.Documents.Pdf.Writer
             else
                 WriteLiteralString(bytes);
         }
+
+        /// <summary>Writes &lt;hex&gt;, encrypted as a string of the current object when encrypt is true (a signature value is written as it is).</summary>
+        public void WriteHexString(byte[] bytes, bool encrypt) => WriteHexString(encrypt ? GetStringBytes(new PdfString(bytes)) : bytes);
 
         public void WriteHexString(byte[] bytes)
         {
