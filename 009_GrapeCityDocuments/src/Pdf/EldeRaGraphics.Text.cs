@@ -15,13 +15,26 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>The fonts drawn with, by the resource names the content uses for them.</summary>
         private readonly List<KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>> m_Fonts = new List<KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>>();
 
+        /// <summary>Resource names the content must not give to its fonts (already used by the resources it joins).</summary>
+        private HashSet<string> m_ReservedNames;
+
+        /// <summary>Keeps a resource name from being given to a font this graphics draws with.</summary>
+        internal void ReserveResourceName(string name)
+        {
+            (m_ReservedNames ??= new HashSet<string>()).Add(name);
+        }
+
         /// <summary>Gets the resource name of a font, giving it the next free name (F1, F2...) at its first use.</summary>
         internal PdfName GetFontName(GrapeCity.Documents.Text.Font font)
         {
             foreach (var kv in m_Fonts)
                 if (ReferenceEquals(kv.Value, font))
                     return kv.Key;
-            var name = PdfName.GetOrCreate("F" + (m_Fonts.Count + 1));
+            PdfName name;
+            int n = m_Fonts.Count + 1;
+            do
+                name = PdfName.GetOrCreate("F" + n++);
+            while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
             m_Fonts.Add(new KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>(name, font));
             return name;
         }
