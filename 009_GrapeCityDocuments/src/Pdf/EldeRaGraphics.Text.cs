@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 using GrapeCity.Documents.Pdf.Spec;
+using System.Numerics;
 using GrapeCity.Documents.Text;
 
 namespace GrapeCity.Documents.Pdf
@@ -98,6 +99,79 @@ namespace GrapeCity.Documents.Pdf
             m_Writer.StartNewLine();
             m_Writer.WriteString(new PdfString(EncodeWinAnsi(text)));
             m_Writer.WriteOperator("Tj");
+            m_Writer.StartNewLine();
+            m_Writer.WriteOperator("ET");
+            WriteOp("Q");
+        }
+
+        /// <summary>
+        /// Writes a run of a laid out text as PDF text (so that it can be extracted), not as glyph
+        /// outlines: the run's font as a resource (a standard font by name), WinAnsi codes of each
+        /// glyph's characters, and each glyph placed at its pen position from the layout (Td moves),
+        /// so the viewer's widths for the font do not move the text. Runs filled with a brush,
+        /// stroked or hollow are drawn as outlines by the base.
+        /// </summary>
+        protected override void InternalDrawGlyphRun(TextLayout textLayout, GlyphRun run, PointF baselineStart, Matrix3x2 transform)
+        {
+            var format = run.Format;
+            var font = format?.Font;
+            if (font == null || format.FillBrush != null || format.StrokePen != null || format.Hollow || run.Vertical)
+            {
+                base.InternalDrawGlyphRun(textLayout, run, baselineStart, transform);
+                return;
+            }
+            float em = run.FontUnitsToSize * font.UnitsPerEm;
+            if (!(em > 0f))
+                return;
+            float widthFactor = format.HasCharWidthFactor && !format.CharWidthFactorApplied ? format.CharWidthFactor : 1f;
+
+            // Text space: x to the right, y up, one unit an em; placed at the run's baseline start.
+            var toLayout = new Matrix3x2(em * widthFactor, 0, 0, -em, baselineStart.X, baselineStart.Y);
+            float scale = 72f / m_Resolution;
+            var toPdf = transform * Matrix3x2.CreateScale(scale) * new Matrix3x2(1, 0, 0, -1, 0, m_CanvasSize.Height * scale);
+            var tm = toLayout * toPdf;
+
+            var name = GetFontName(font);
+            WriteOp("q");
+            WriteColor(format.ForeColor, true);
+            m_Writer.StartNewLine();
+            m_Writer.WriteOperator("BT");
+            m_Writer.WriteName(name);
+            m_Writer.WriteFloat(1f, 4);
+            m_Writer.WriteOperator("Tf");
+            WriteOp("Tm", tm.M11, tm.M12, tm.M21, tm.M22, tm.M31, tm.M32);
+
+            // The pen position (in ems) of the last glyph written, and of the current glyph.
+            float lastX = 0f, penX = 0f;
+            int lastCodePoint = -1;
+            float upem = font.UnitsPerEm;
+            foreach (var g in run.Glyphs)
+            {
+                int count = 1 + Math.Max(0, g.ExtraCodePointCount);
+                // A glyph after the first of a cluster that shows the same characters writes none.
+                if (g.CodePointIndex != lastCodePoint)
+                {
+                    var text = textLayout.GetText(g.CodePointIndex, count);
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        float x = penX + g.XPlacement / upem;
+                        float y = g.YPlacement / upem;
+                        WriteOp("Td", x - lastX, y);
+                        m_Writer.StartNewLine();
+                        m_Writer.WriteString(new PdfString(EncodeWinAnsi(text)));
+                        m_Writer.WriteOperator("Tj");
+                        // Td moves from the start of the last line; the vertical shift is undone
+                        // with the next move.
+                        lastX = x;
+                        if (y != 0f)
+                        {
+                            WriteOp("Td", 0f, -y);
+                        }
+                    }
+                    lastCodePoint = g.CodePointIndex;
+                }
+                penX += g.GlyphAdvance / upem;
+            }
             m_Writer.StartNewLine();
             m_Writer.WriteOperator("ET");
             WriteOp("Q");
