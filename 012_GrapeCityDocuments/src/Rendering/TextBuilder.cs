@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Rendering
       parent = lastParagraph;
       GrapeCity.Documents.Word.ParagraphFormat pargraphFormat = paragraph.Format;
       format = pargraphFormat; 
-      GrapeCity.Documents.Word.Style style = ((GrapeCity.Documents.Word.FormattedContentObject)paragraph).t();
+      GrapeCity.Documents.Word.Style style = paragraph.Style;
       this.style = style;
       if (paragraph.h)
       {
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Rendering
 
     private void ApplyListFormat(DocumentLayoutContext doc)
     {
-      GrapeCity.Documents.Word.ListFormat paragraphLFormat = this.format.a;
+      GrapeCity.Documents.Word.ListFormat paragraphLFormat = this.paragraph.ListFormat;
       GrapeCity.Documents.Word.ListFormat styleLFormat = this.style.ListFormat;
       int listID = paragraphLFormat.b;
       GrapeCity.Documents.Word.ListTemplate listTemplate = paragraphLFormat.Template;
@@ -215,13 +215,13 @@ namespace GrapeCity.Documents.Rendering
       }
 
       ListLevelInfo[] array;
-      int tmplID = listTemplate.k;
+      int tmplID = listTemplate.Id;
       if (tmplID < 0)
       {
         Dictionary<GrapeCity.Documents.Word.ListTemplate, ListLevelInfo[]> linkedCache = doc.ListTemplateCache;
         if (!linkedCache.TryGetValue(listTemplate, out array))
         {
-          array = new ListLevelInfo[listTemplate.ListLevels.Count];
+          array = new ListLevelInfo[listTemplate.Levels.Count];
           linkedCache.Add(listTemplate, array);
         }
       }
@@ -240,7 +240,7 @@ namespace GrapeCity.Documents.Rendering
         }
         if (!idListCache.TryGetValue(tmplID, out array))
         {
-          array = new ListLevelInfo[listTemplate.ListLevels.Count];
+          array = new ListLevelInfo[listTemplate.Levels.Count];
           idListCache.Add(tmplID, array);
         }
       }
@@ -791,7 +791,7 @@ namespace GrapeCity.Documents.Rendering
       this.section = section;
       this.context = context;
       GrapeCity.Documents.Word.PageSetup pageSetup = section.PageSetup;
-      if (pageSetup.ab)
+      if (pageSetup.PageNumbering != null)
       {
         this.pageNumbers = pageSetup.PageNumbering;
       }
@@ -799,7 +799,7 @@ namespace GrapeCity.Documents.Rendering
       this.bookFold = pageSetup.MultiPagePrinting.Type == GrapeCity.Documents.Word.MultiPagePrintingType.Repeat;
       this.bidi = pageSetup.Bidi;
       this.margin = pageSetup.Margin;
-      if (pageSetup.v)
+      if (pageSetup.Borders != null)
       {
         this.pageBorders = pageSetup.Borders;
       }
@@ -813,7 +813,7 @@ namespace GrapeCity.Documents.Rendering
         this.verticalText = true;
         this.verticalTextFlipped = true;
       }
-      if (pageSetup.ad)
+      if (pageSetup.Size != null)
       {
         this.pageWidth = pageSetup.Size.Width;
         this.pageHeight = pageSetup.Size.Height;
@@ -842,12 +842,12 @@ namespace GrapeCity.Documents.Rendering
       {
         this.footerEven = new HeaderFooterLayout(section.Footers[GrapeCity.Documents.Word.HeaderFooterType.EvenPages], context);
       }
-      if (pageSetup.ae)
+      if (pageSetup.TextColumns != null)
       {
         GrapeCity.Documents.Word.TextColumnCollection textColumnCollection = pageSetup.TextColumns;
         this.lineBetween = textColumnCollection.LineBetween;
         this.evenlySpaced = textColumnCollection.EvenlySpaced;
-        this.columnWidth = textColumnCollection.i;
+        this.columnWidth = textColumnCollection.Spacing;
         this.columnGap = textColumnCollection.j;
         int count = textColumnCollection.Count;
         TextColumnInfo[] array = new TextColumnInfo[count];
@@ -858,7 +858,7 @@ namespace GrapeCity.Documents.Rendering
         this.columns = array;
       }
       this.content = ModelConverter.GetContentBlocks(section.Children, context);
-      if (pageSetup.z)
+      if (pageSetup.LineNumbering != null)
       {
         GrapeCity.Documents.Word.LineNumbering lineNumbering = pageSetup.LineNumbering;
         if (lineNumbering.Active)
