@@ -230,6 +230,11 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
+        /// Gets the range of the control's content.
+        /// </summary>
+        public Range Content => GetRange();
+
+        /// <summary>
         /// Returns the range of the control's content.
         /// </summary>
         public override Range GetRange()

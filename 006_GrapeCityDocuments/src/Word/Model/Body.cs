@@ -40,12 +40,6 @@ namespace GrapeCity.Documents.Word
         public ContentKind Kind => ContentKind.Body;
 
         /// <summary>
-        /// Gets the top-level content objects of the body (paragraphs, tables, content controls).
-        /// </summary>
-        public System.Collections.Generic.IEnumerable<ContentObject> Children =>
-            Blocks().Select(e => ContentFactory.Wrap(Document, e)).Where(c => c != null);
-
-        /// <summary>
         /// Gets whether the body holds no content.
         /// </summary>
         public bool IsEmpty => !Blocks().Any();

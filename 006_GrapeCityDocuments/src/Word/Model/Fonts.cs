@@ -318,7 +318,58 @@ namespace GrapeCity.Documents.Word
     }
 
     /// <summary>
-    /// The document's theme, as far as text uses it.
+    /// The colors of a theme, by their scheme names (dk1, lt1, dk2, lt2, accent1..6, hlink,
+    /// folHlink; tx1/bg1/tx2/bg2 stand for the dark and light ones).
+    /// </summary>
+    public class ColorScheme
+    {
+        private readonly A.ColorScheme _scheme;
+
+        internal ColorScheme(A.ColorScheme scheme)
+        {
+            _scheme = scheme;
+        }
+
+        /// <summary>Gets the name of the scheme, or null.</summary>
+        public string Name => _scheme?.Name?.Value;
+
+        /// <summary>
+        /// Gets the color of the name; empty when the scheme lacks it.
+        /// </summary>
+        public System.Drawing.Color this[string name]
+        {
+            get
+            {
+                switch (name)
+                {
+                    case "tx1": name = "dk1"; break;
+                    case "bg1": name = "lt1"; break;
+                    case "tx2": name = "dk2"; break;
+                    case "bg2": name = "lt2"; break;
+                }
+                var entry = _scheme?.ChildElements.FirstOrDefault(c => c.LocalName == name);
+                switch (entry?.ChildElements.FirstOrDefault())
+                {
+                    case A.RgbColorModelHex hex:
+                        return FromHex(hex.Val?.Value);
+                    case A.SystemColor sys:
+                        return FromHex(sys.LastColor?.Value);
+                    default:
+                        return System.Drawing.Color.Empty;
+                }
+            }
+        }
+
+        internal static System.Drawing.Color FromHex(string hex)
+        {
+            if (hex != null && hex.Length == 6 && int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v))
+                return System.Drawing.Color.FromArgb(255, (v >> 16) & 0xFF, (v >> 8) & 0xFF, v & 0xFF);
+            return System.Drawing.Color.Empty;
+        }
+    }
+
+    /// <summary>
+    /// The document's theme, as far as text and fills use it.
     /// </summary>
     public class Theme
     {
@@ -327,10 +378,18 @@ namespace GrapeCity.Documents.Word
             var theme = document.Package.MainPart.ThemePart?.Theme;
             Name = theme?.Name?.Value;
             FontScheme = new FontScheme(theme?.ThemeElements?.FontScheme);
+            HasColorScheme = theme?.ThemeElements?.ColorScheme != null;
+            ColorScheme = new ColorScheme(theme?.ThemeElements?.ColorScheme);
         }
 
         /// <summary>Gets the name of the theme, or null.</summary>
         public string Name { get; }
+
+        /// <summary>Gets whether the theme has colors.</summary>
+        public bool HasColorScheme { get; }
+
+        /// <summary>Gets the colors of the theme (empty colors when it has none).</summary>
+        public ColorScheme ColorScheme { get; }
 
         /// <summary>Gets the fonts of the theme (empty names when the document has no theme).</summary>
         public FontScheme FontScheme { get; }

@@ -536,6 +536,8 @@ namespace GrapeCity.Documents.Word
             {
                 int? numId = null;
                 int? level = null;
+                var own = _read();
+                bool ownList = false;
                 foreach (var props in Chain())
                 {
                     var numPr = props.GetFirstChild<W.NumberingProperties>();
@@ -545,12 +547,13 @@ namespace GrapeCity.Documents.Word
                     if (numPr.NumberingId != null)
                     {
                         numId = numPr.NumberingId.Val?.Value;
+                        ownList = ReferenceEquals(props, own);
                         break;
                     }
                 }
                 if (numId == null || numId.Value == 0)
-                    return new ListFormat(null, -1);
-                return new ListFormat(_document.ListTemplates.FindById(numId.Value), level ?? 0);
+                    return new ListFormat(null, -1, ownList);
+                return new ListFormat(_document.ListTemplates.FindById(numId.Value), level ?? 0, ownList);
             }
         }
 
@@ -713,9 +716,7 @@ namespace GrapeCity.Documents.Word
     {
         internal WordColor(string hex)
         {
-            RGB = System.Drawing.Color.Empty;
-            if (!string.IsNullOrEmpty(hex) && hex.Length == 6 && int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var rgb))
-                RGB = System.Drawing.Color.FromArgb(255, (rgb >> 16) & 0xFF, (rgb >> 8) & 0xFF, rgb & 0xFF);
+            RGB = ColorScheme.FromHex(hex);
         }
 
         /// <summary>Gets the color; empty when automatic.</summary>

@@ -54,6 +54,13 @@ namespace GrapeCity.Documents.Word
         public string Name => Definition()?.GetFirstChild<W.AbstractNumDefinitionName>()?.Val?.Value;
 
         /// <summary>
+        /// Gets the id of the numbering style the list's definition is linked to (w:styleLink or
+        /// w:numStyleLink), or null.
+        /// </summary>
+        public string StyleLink =>
+            Definition()?.GetFirstChild<W.StyleLink>()?.Val?.Value ?? Definition()?.GetFirstChild<W.NumberingStyleLink>()?.Val?.Value;
+
+        /// <summary>
         /// Gets the levels of the list (nine in a well-formed list).
         /// </summary>
         public ListLevelCollection Levels
@@ -246,11 +253,15 @@ namespace GrapeCity.Documents.Word
         private readonly ListTemplate _template;
         private readonly int _level;
 
-        internal ListFormat(ListTemplate template, int level)
+        internal ListFormat(ListTemplate template, int level, bool ownList)
         {
             _template = template;
             _level = level;
+            HasOwnList = ownList;
         }
+
+        /// <summary>Gets whether the list is set on the owner itself (not through its style).</summary>
+        public bool HasOwnList { get; }
 
         /// <summary>Gets the list, or null when the paragraph is in none.</summary>
         public ListTemplate Template => _template;

@@ -76,6 +76,11 @@ namespace GrapeCity.Documents.Word
         internal string StyleId => ParagraphElement.ParagraphProperties?.ParagraphStyleId?.Val?.Value;
 
         /// <summary>
+        /// Gets whether the paragraph mark has run properties of its own.
+        /// </summary>
+        public bool HasMarkFormatting => ParagraphElement.ParagraphProperties?.ParagraphMarkRunProperties?.HasChildren == true;
+
+        /// <summary>
         /// Gets the next paragraph of the same story, or null.
         /// </summary>
         public Paragraph Next

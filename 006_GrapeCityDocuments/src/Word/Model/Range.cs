@@ -45,6 +45,12 @@ namespace GrapeCity.Documents.Word
         public ContentObject ParentObject => _section != null ? null : ContentFactory.Wrap(_document, _container);
 
         /// <summary>
+        /// Gets the top-level content objects of the range (paragraphs, tables, content controls...).
+        /// </summary>
+        public IEnumerable<ContentObject> Children =>
+            Blocks().Select(e => ContentFactory.Wrap(_document, e)).Where(c => c != null);
+
+        /// <summary>
         /// Gets the sections this range lies in.
         /// </summary>
         public SectionCollection Sections => new SectionCollection(this);

@@ -255,6 +255,7 @@ namespace GrapeCity.Documents.Word
             }
             int count = Math.Max(1, (int)(cols?.ColumnCount?.Value ?? 1));
             float width = (textWidth - Spacing * (count - 1)) / count;
+            EvenColumnWidth = width;
             for (int i = 0; i < count; i++)
                 _columns.Add(new TextColumn(width, i < count - 1 ? Spacing : 0f));
         }
@@ -264,6 +265,9 @@ namespace GrapeCity.Documents.Word
 
         /// <summary>Gets whether the columns are of one width.</summary>
         public bool EvenlySpaced { get; }
+
+        /// <summary>Gets the width of each column when they are evenly spaced, else null.</summary>
+        public float? EvenColumnWidth { get; }
 
         /// <summary>Gets the space between evenly spaced columns.</summary>
         public float Spacing { get; }

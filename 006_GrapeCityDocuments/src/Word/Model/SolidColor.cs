@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using DocumentFormat.OpenXml;
 using A = DocumentFormat.OpenXml.Drawing;
@@ -53,40 +52,9 @@ namespace GrapeCity.Documents.Word
             return new SolidColor(rgb, Math.Max(0f, Math.Min(1f, transparency)));
         }
 
-        private static System.Drawing.Color FromHex(string hex)
-        {
-            if (hex != null && hex.Length == 6 && int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v))
-                return System.Drawing.Color.FromArgb(255, (v >> 16) & 0xFF, (v >> 8) & 0xFF, v & 0xFF);
-            return System.Drawing.Color.Empty;
-        }
+        private static System.Drawing.Color FromHex(string hex) => ColorScheme.FromHex(hex);
 
-        /// <summary>
-        /// A theme color by its scheme name; the text and background names map to the dark and
-        /// light colors as the document's default color map does.
-        /// </summary>
-        private static System.Drawing.Color FromScheme(DocumentBase document, string name)
-        {
-            var scheme = document.Package.MainPart.ThemePart?.Theme?.ThemeElements?.ColorScheme;
-            if (scheme == null || name == null)
-                return System.Drawing.Color.Empty;
-            switch (name)
-            {
-                case "tx1": name = "dk1"; break;
-                case "bg1": name = "lt1"; break;
-                case "tx2": name = "dk2"; break;
-                case "bg2": name = "lt2"; break;
-            }
-            var entry = scheme.ChildElements.FirstOrDefault(c => c.LocalName == name);
-            var value = entry?.ChildElements.FirstOrDefault();
-            switch (value)
-            {
-                case A.RgbColorModelHex hex:
-                    return FromHex(hex.Val?.Value);
-                case A.SystemColor sys:
-                    return FromHex(sys.LastColor?.Value);
-                default:
-                    return System.Drawing.Color.Empty;
-            }
-        }
+        private static System.Drawing.Color FromScheme(DocumentBase document, string name) =>
+            name == null ? System.Drawing.Color.Empty : document.Theme.ColorScheme[name];
     }
 }

@@ -296,8 +296,14 @@ namespace GrapeCity.Documents.Word
 
         private W.TableCellProperties Properties => _cell.Properties;
 
+        /// <summary>Gets whether the cell gives its preferred width.</summary>
+        public bool HasPreferredWidth => Properties?.TableCellWidth != null;
+
         /// <summary>Gets the preferred width of the cell.</summary>
         public PreferredWidth PreferredWidth => new PreferredWidth(Properties?.TableCellWidth?.Width?.Value, Properties?.TableCellWidth?.Type);
+
+        /// <summary>Gets whether the cell gives its own padding.</summary>
+        public bool HasPadding => Properties?.TableCellMargin != null;
 
         /// <summary>Gets the number of grid columns the cell spans.</summary>
         public int GridSpan => Properties?.GridSpan?.Val?.Value ?? 1;
