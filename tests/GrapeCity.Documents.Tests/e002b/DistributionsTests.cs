@@ -1,0 +1,63 @@
+using GrapeCity.Documents.Excel;
+using GrapeCity.Documents.Excel.Functions;
+using System.Linq;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    // The distributions the statistical worksheet functions compute with, against values of the
+    // closed forms (binomial sums for integer beta parameters, exact counts) and published tables.
+    public class DistributionsTests
+    {
+        [Fact]
+        public void GammaAndNormal()
+        {
+            Assert.Equal(System.Math.Log(24), Distributions.GammaLog(5), 12);
+            Assert.Equal(0.5723649429247001, Distributions.GammaLog(0.5), 12);
+            Assert.Equal(0.9750021048517795, Distributions.pnorm(1.96), 14);
+            // The far tail keeps its digits: Φ(-8) = 6.2209605742718e-16.
+            Assert.Equal(6.2209605742718, Distributions.pnorm(-8) * 1e16, 10);
+        }
+
+        [Fact]
+        public void IncompleteBetaAndItsDistributions()
+        {
+            var error = CalcError.None;
+            // I_0.4(2, 3) = P(Bin(4, 0.4) >= 2) = 0.5248.
+            Assert.Equal(0.5248, Distributions.ad(ref error, 2, 3, 0.4), 12);
+            Assert.Equal(0.9276767777118597, Distributions.FDistributionLowerTail(ref error, 3, 4, 10), 10);
+            Assert.Equal(0.3632610939112487, Distributions.HypergeomPdf(ref error, 1, 4, 8, 20), 12);
+            Assert.Equal(120, Distributions.Combin(ref error, 10, 3));
+            Assert.Equal(CalcError.None, error);
+            Distributions.ad(ref error, 2, 3, 1.5);
+            Assert.Equal(CalcError.Num, error);
+        }
+
+        // T.DIST(2, 10, TRUE), T.DIST.2T(2, 10), T.INV(0.975, 10) and the two-tailed 5% quantile
+        // at 9 degrees of freedom.
+        [Fact]
+        public void StudentT()
+        {
+            Assert.Equal(0.9633059826146273, Distributions.TDisit(2, 10, 4).Values.Single(), 10);
+            Assert.Equal(0.0733880347707454, Distributions.TDisit(2, 10, 2).Values.Single(), 10);
+            Assert.Equal(CalcError.Num, Distributions.TDisit(2, 0.5, 4).Keys.Single());
+            var error = CalcError.None;
+            Assert.Equal(2.228138851986, Distributions.TInv(ref error, 0.975, 10, 4), 9);
+            Assert.Equal(-2.228138851986, Distributions.TInv(ref error, 0.025, 10, 4), 9);
+            Assert.Equal(2.262157162740, Distributions.GetTQuantile(ref error, 0.05, 9, 2), 9);
+        }
+
+        // CHISQ.INV(0.95, 1) through the root search over the lower tail.
+        [Fact]
+        public void ChiSquareInverseBySearch()
+        {
+            double probability = 0.95;
+            var root = Distributions.FindValueOfInverseTransformation(x =>
+            {
+                var lower = Distributions.ChiSquareDistributionLowerTail(x, 1);
+                return new System.Collections.Generic.Dictionary<CalcError, double> { { CalcError.None, probability - lower.Values.First() } };
+            }, 0.5, 1);
+            Assert.Equal(3.841458820694124, root.Values.Single(), 9);
+        }
+    }
+}
