@@ -17,6 +17,10 @@ namespace GrapeCity.Documents.Tests.e002b
             Assert.Equal(0.9750021048517795, Distributions.pnorm(1.96), 14);
             // The far tail keeps its digits: Φ(-8) = 6.2209605742718e-16.
             Assert.Equal(6.2209605742718, Distributions.pnorm(-8) * 1e16, 10);
+            // NORM.S.INV in the centre and both tails.
+            Assert.Equal(1.959963984540054, Distributions.NormalQuantile(0.975), 12);
+            Assert.Equal(-6.361340902404056, Distributions.NormalQuantile(1e-10), 10);
+            Assert.Equal(5.199337582290662, Distributions.NormalQuantile(0.9999999), 10);
         }
 
         [Fact]
