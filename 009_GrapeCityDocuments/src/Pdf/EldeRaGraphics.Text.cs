@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 using GrapeCity.Documents.Pdf.Spec;
+using System.Numerics;
 using GrapeCity.Documents.Text;
 
 namespace GrapeCity.Documents.Pdf
@@ -15,13 +16,26 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>The fonts drawn with, by the resource names the content uses for them.</summary>
         private readonly List<KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>> m_Fonts = new List<KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>>();
 
+        /// <summary>Resource names the content must not give to its fonts (already used by the resources it joins).</summary>
+        private HashSet<string> m_ReservedNames;
+
+        /// <summary>Keeps a resource name from being given to a font this graphics draws with.</summary>
+        internal void ReserveResourceName(string name)
+        {
+            (m_ReservedNames ??= new HashSet<string>()).Add(name);
+        }
+
         /// <summary>Gets the resource name of a font, giving it the next free name (F1, F2...) at its first use.</summary>
         internal PdfName GetFontName(GrapeCity.Documents.Text.Font font)
         {
             foreach (var kv in m_Fonts)
                 if (ReferenceEquals(kv.Value, font))
                     return kv.Key;
-            var name = PdfName.GetOrCreate("F" + (m_Fonts.Count + 1));
+            PdfName name;
+            int n = m_Fonts.Count + 1;
+            do
+                name = PdfName.GetOrCreate("F" + n++);
+            while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
             m_Fonts.Add(new KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>(name, font));
             return name;
         }
@@ -85,6 +99,79 @@ namespace GrapeCity.Documents.Pdf
             m_Writer.StartNewLine();
             m_Writer.WriteString(new PdfString(EncodeWinAnsi(text)));
             m_Writer.WriteOperator("Tj");
+            m_Writer.StartNewLine();
+            m_Writer.WriteOperator("ET");
+            WriteOp("Q");
+        }
+
+        /// <summary>
+        /// Writes a run of a laid out text as PDF text (so that it can be extracted), not as glyph
+        /// outlines: the run's font as a resource (a standard font by name), WinAnsi codes of each
+        /// glyph's characters, and each glyph placed at its pen position from the layout (Td moves),
+        /// so the viewer's widths for the font do not move the text. Runs filled with a brush,
+        /// stroked or hollow are drawn as outlines by the base.
+        /// </summary>
+        protected override void InternalDrawGlyphRun(TextLayout textLayout, GlyphRun run, PointF baselineStart, Matrix3x2 transform)
+        {
+            var format = run.Format;
+            var font = format?.Font;
+            if (font == null || format.FillBrush != null || format.StrokePen != null || format.Hollow || run.Vertical)
+            {
+                base.InternalDrawGlyphRun(textLayout, run, baselineStart, transform);
+                return;
+            }
+            float em = run.FontUnitsToSize * font.UnitsPerEm;
+            if (!(em > 0f))
+                return;
+            float widthFactor = format.HasCharWidthFactor && !format.CharWidthFactorApplied ? format.CharWidthFactor : 1f;
+
+            // Text space: x to the right, y up, one unit an em; placed at the run's baseline start.
+            var toLayout = new Matrix3x2(em * widthFactor, 0, 0, -em, baselineStart.X, baselineStart.Y);
+            float scale = 72f / m_Resolution;
+            var toPdf = transform * Matrix3x2.CreateScale(scale) * new Matrix3x2(1, 0, 0, -1, 0, m_CanvasSize.Height * scale);
+            var tm = toLayout * toPdf;
+
+            var name = GetFontName(font);
+            WriteOp("q");
+            WriteColor(format.ForeColor, true);
+            m_Writer.StartNewLine();
+            m_Writer.WriteOperator("BT");
+            m_Writer.WriteName(name);
+            m_Writer.WriteFloat(1f, 4);
+            m_Writer.WriteOperator("Tf");
+            WriteOp("Tm", tm.M11, tm.M12, tm.M21, tm.M22, tm.M31, tm.M32);
+
+            // The pen position (in ems) of the last glyph written, and of the current glyph.
+            float lastX = 0f, penX = 0f;
+            int lastCodePoint = -1;
+            float upem = font.UnitsPerEm;
+            foreach (var g in run.Glyphs)
+            {
+                int count = 1 + Math.Max(0, g.ExtraCodePointCount);
+                // A glyph after the first of a cluster that shows the same characters writes none.
+                if (g.CodePointIndex != lastCodePoint)
+                {
+                    var text = textLayout.GetText(g.CodePointIndex, count);
+                    if (!string.IsNullOrEmpty(text))
+                    {
+                        float x = penX + g.XPlacement / upem;
+                        float y = g.YPlacement / upem;
+                        WriteOp("Td", x - lastX, y);
+                        m_Writer.StartNewLine();
+                        m_Writer.WriteString(new PdfString(EncodeWinAnsi(text)));
+                        m_Writer.WriteOperator("Tj");
+                        // Td moves from the start of the last line; the vertical shift is undone
+                        // with the next move.
+                        lastX = x;
+                        if (y != 0f)
+                        {
+                            WriteOp("Td", 0f, -y);
+                        }
+                    }
+                    lastCodePoint = g.CodePointIndex;
+                }
+                penX += g.GlyphAdvance / upem;
+            }
             m_Writer.StartNewLine();
             m_Writer.WriteOperator("ET");
             WriteOp("Q");

@@ -176,6 +176,11 @@ namespace GrapeCity.Documents.Tests.p007b
             var hrow = new uint[10];
             hatch.GetRow(0, 3, 10, Matrix3x2.Identity, hrow);
             Assert.Equal(new uint[] { 0xFF000000, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF, 0xFF000000, 0xFFFFFFFF }, hrow);
+            // An image brush repeats the bitmap from the user origin, at its size in 1/96 inch.
+            using var tile = new GcBitmap(2, 1, true);
+            tile[0, 0] = 0xFFFF0000; tile[1, 0] = 0xFF00FF00;
+            new GrapeCity.Documents.Buffers.ImageBrushFill(new ImageBrush(tile) { Opacity = 0.5f }).GetRow(0, 0, 4, Matrix3x2.Identity, hrow);
+            Assert.Equal(new uint[] { 0x80FF0000, 0x8000FF00, 0x80FF0000, 0x8000FF00 }, hrow.Take(4).ToArray());
             var rb = new RadialGradientBrush(Color.Red, Color.Blue);
             var rad = new GrapeCity.Documents.Buffers.RadialGradientFill(rb, new RectangleF(0, 0, 10, 10));
             rad.GetRow(4, 4, 2, Matrix3x2.CreateTranslation(0.5f, 0.5f), row);
@@ -219,6 +224,49 @@ namespace GrapeCity.Documents.Tests.p007b
             Assert.Equal(0x40123456u, GrapeCity.Documents.Buffers.ContourFlags.ApplyGrayMask(0x80123456u, 128));
             Assert.False(GrapeCity.Documents.Buffers.ContourFlags.IsVisible(0x00FFFFFFu));
             Assert.Equal(0xFF123456u, GrapeCity.Documents.Buffers.ContourFlags.MakeOpaque(0x00123456u, true));
+        }
+
+        [Fact]
+        public void RegionsPaintIntoBitmaps()
+        {
+            using var bmp = new GcBitmap(10, 10, true);
+            bmp.Clear(0xFFFFFFFF);
+            using var updated = new BilevelBitmap(10, 10);
+            var region = new Region(new RectangularFigure(2.5f, 2f, 5f, 4f));
+            Assert.True(region.a(Matrix3x2.Identity));
+            RegionPainter.Paint(bmp, region, 0, 10, 0, 10, 0xFFFF0000, null, Matrix3x2.Identity, BlendMode.Normal, false, 5, null, updated);
+            Assert.Equal(0xFFFF0000u, bmp[4, 3]);
+            Assert.InRange((bmp[2, 3] >> 8) & 0xFF, 126u, 129u); // half covered: red half over white
+            Assert.Equal(0xFFFFFFFFu, bmp[8, 3]);
+            Assert.Equal(0xFFFFFFFFu, bmp[4, 6]);
+            Assert.True(updated[4, 3]); // painted pixels set their bit
+            Assert.False(updated[8, 3]);
+            // Multiply darkens the red by the gray; a linear gradient source paints its colours.
+            RegionPainter.Paint(bmp, region, 0, 10, 0, 10, 0xFF808080, null, Matrix3x2.Identity, BlendMode.Multiply, true, 1, null, null);
+            Assert.Equal(0xFF800000u, bmp[4, 3]);
+            var grad = new GrapeCity.Documents.Buffers.LinearGradientFill(new LinearGradientBrush(Color.Black, Color.White), new RectangleF(0, 0, 10, 10));
+            RegionPainter.Paint(bmp, new Region(new RectangularFigure(0, 8, 10, 2)) is var r2 && r2.a(Matrix3x2.Identity) ? r2 : null,
+                0, 10, 0, 10, 0, grad, Matrix3x2.Identity, BlendMode.Normal, true, 1, null, null);
+            Assert.True((bmp[1, 9] & 0xFF) < (bmp[8, 9] & 0xFF));
+        }
+
+        [Fact]
+        public void RendererRowsBlendOverTheBackgroundUntilPainted()
+        {
+            // The target holds only changed pixels; the background holds the original image.
+            using var target = new GcBitmap(4, 1, true);
+            using var background = new GcBitmap(4, 1, true);
+            background.Clear(0xFF0000FF);
+            using var updated = new BilevelBitmap(4, 1);
+            var square = new[] { new[] { new PointF(0, 0), new PointF(2, 0), new PointF(2, 1), new PointF(0, 1) } };
+            var r = new BitmapRenderer();
+            r.c(0, 1, 0, 4, square, 0x80FF0000, true, target, background, null, updated, true, false, 4, BlendMode.Normal, false, true);
+            Assert.Equal(0xFF80007Fu, target[0, 0]); // half red over the background's blue
+            Assert.Equal(0u, target[2, 0]);         // not covered: untouched
+            Assert.True(updated[0, 0]);
+            // Painted again, the pixel now blends over its own new value.
+            r.c(0, 1, 0, 4, square, 0x80FF0000, true, target, background, null, updated, true, false, 4, BlendMode.Normal, false, true);
+            Assert.Equal(0xFFC0003Fu, target[0, 0]);
         }
     }
 }
