@@ -229,6 +229,12 @@ namespace GrapeCity.Documents.Text
         /// <summary>The start of the line from the left of the layout, in layout units.</summary>
         public float X { get; internal set; }
 
+        /// <summary>
+        /// The width of the white space that hangs at the visual start of a right-to-left line
+        /// (its trailing spaces), before its <see cref="Width"/> of content; 0 otherwise.
+        /// </summary>
+        internal float LeadingHang { get; set; }
+
         public float Height { get; internal set; }
 
         /// <summary>The distance from the top of the line to its baseline.</summary>

@@ -662,6 +662,7 @@ namespace GrapeCity.Documents.Text
                 foreach (var r in line.GlyphRuns)
                     r.TrimDecorations = r.Offset + r.Length <= hang + 0.001f && r.InlineObject == null;
             line.X = left + Math.Max(0f, shift) - hang;
+            line.LeadingHang = hang;
             _lines.Add(line);
             y += line.Height + line.Spacing;
         }
@@ -786,8 +787,8 @@ namespace GrapeCity.Documents.Text
             float minX = float.MaxValue, maxX = float.MinValue;
             foreach (var line in _lines)
             {
-                minX = Math.Min(minX, line.X);
-                maxX = Math.Max(maxX, line.X + line.Width);
+                minX = Math.Min(minX, line.X + line.LeadingHang);
+                maxX = Math.Max(maxX, line.X + line.LeadingHang + line.Width);
             }
             var last = _lines[_lines.Count - 1];
             ContentX = minX;

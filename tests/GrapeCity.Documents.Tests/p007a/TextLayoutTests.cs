@@ -91,6 +91,12 @@ namespace GrapeCity.Documents.Tests.p007a
             var line = rtl.Lines[0];
             Assert.Equal(new[] { 8, 7, 4, 5, 6, 3, 2, 1, 0 }, VisualCodePoints(line));
             Assert.Equal(200, line.X + line.Width, 2);
+            // Trailing spaces of a right-to-left line hang at its left, outside the content.
+            var hanging = new TextLayout(72) { RightToLeft = true, MaxWidth = 200 };
+            hanging.Append("\u05D0\u05D1   ", format);
+            hanging.PerformLayout();
+            Assert.Equal(200, hanging.ContentX + hanging.ContentWidth, 2);
+            Assert.True(hanging.Lines[0].X < hanging.ContentX);
             var tables = DejaVu.CreateFontTables(TableTag.cmap, TableTag.hmtx);
             Assert.Equal(tables.MapChar(')'), line.GlyphRuns[0].Glyphs.Single(g => g.CodePointIndex == 8).GlyphIndex);
             // The run's offset is its right end.
