@@ -352,11 +352,105 @@ namespace GrapeCity.Documents.Text
         }
     }
 
-    /// <summary>The 'GSUB' table.</summary>
+    /// <summary>
+    /// The 'GSUB' table, with the single substitutions (lookup type 1, also inside extension
+    /// lookups) of the Arabic positional forms: the features 'isol', 'init', 'medi' and 'fina'.
+    /// </summary>
     internal class GsubTable : LayoutTable
     {
+        static readonly string[] s_formFeatures = { "isol", "init", "medi", "fina" };
+        readonly Dictionary<uint, Dictionary<ushort, ushort>> _single = new Dictionary<uint, Dictionary<ushort, ushort>>();
+
         internal unsafe GsubTable(byte* p) : base(TableTag.GSUB, p)
         {
+            int lookupList = BigEndian.ReadUShortBeAt(p, 8);
+            if (lookupList == 0)
+                return;
+            foreach (var name in s_formFeatures)
+            {
+                uint tag = (uint)name[0] << 24 | (uint)name[1] << 16 | (uint)name[2] << 8 | name[3];
+                for (int f = 0; f < FeatureTags.Length; f++)
+                {
+                    if (FeatureTags[f] != tag)
+                        continue;
+                    if (!_single.TryGetValue(tag, out var map))
+                        _single[tag] = map = new Dictionary<ushort, ushort>();
+                    foreach (var li in FeatureLookups[f])
+                    {
+                        if (li >= LookupTypes.Length)
+                            continue;
+                        byte* lookup = p + lookupList + BigEndian.ReadUShortBeAt(p + lookupList, 2 + li * 2);
+                        int type = BigEndian.ReadUShortBeAt(lookup, 0);
+                        int count = BigEndian.ReadUShortBeAt(lookup, 4);
+                        for (int k = 0; k < count; k++)
+                        {
+                            byte* sub = lookup + BigEndian.ReadUShortBeAt(lookup, 6 + k * 2);
+                            int subType = type;
+                            if (type == 7)
+                            {
+                                subType = BigEndian.ReadUShortBeAt(sub, 2);
+                                sub += BigEndian.ReadBe32At(sub, 4);
+                            }
+                            if (subType == 1)
+                                ReadSingle(sub, map);
+                        }
+                    }
+                }
+            }
+        }
+
+        static unsafe void ReadSingle(byte* sub, Dictionary<ushort, ushort> map)
+        {
+            int format = BigEndian.ReadUShortBeAt(sub, 0);
+            var covered = ReadCoverage(sub + BigEndian.ReadUShortBeAt(sub, 2));
+            if (format == 1)
+            {
+                int delta = (short)BigEndian.ReadUShortBeAt(sub, 4);
+                foreach (var g in covered)
+                    if (!map.ContainsKey(g))
+                        map[g] = (ushort)(g + delta);
+            }
+            else if (format == 2)
+            {
+                int n = BigEndian.ReadUShortBeAt(sub, 4);
+                for (int i = 0; i < covered.Count && i < n; i++)
+                    if (!map.ContainsKey(covered[i]))
+                        map[covered[i]] = BigEndian.ReadUShortBeAt(sub, 6 + i * 2);
+            }
+        }
+
+        /// <summary>The glyphs of a coverage table, in coverage index order.</summary>
+        static unsafe List<ushort> ReadCoverage(byte* c)
+        {
+            var list = new List<ushort>();
+            int format = BigEndian.ReadUShortBeAt(c, 0);
+            int n = BigEndian.ReadUShortBeAt(c, 2);
+            if (format == 1)
+            {
+                for (int i = 0; i < n; i++)
+                    list.Add(BigEndian.ReadUShortBeAt(c, 4 + i * 2));
+            }
+            else if (format == 2)
+            {
+                for (int i = 0; i < n; i++)
+                {
+                    int start = BigEndian.ReadUShortBeAt(c, 4 + i * 6);
+                    int end = BigEndian.ReadUShortBeAt(c, 6 + i * 6);
+                    for (int g = start; g <= end; g++)
+                        list.Add((ushort)g);
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// The glyph that a single substitution of the feature ('isol', 'init', 'medi' or 'fina')
+        /// puts for <paramref name="glyph"/>; the glyph itself when there is none.
+        /// </summary>
+        internal ushort Substitute(string feature, ushort glyph)
+        {
+            uint tag = (uint)feature[0] << 24 | (uint)feature[1] << 16 | (uint)feature[2] << 8 | feature[3];
+            return _single.TryGetValue(tag, out var map) && map.TryGetValue(glyph, out var g) ? g : glyph;
         }
     }
 

@@ -200,6 +200,7 @@ namespace GrapeCity.Documents.Text
                     items.Add(MakeItem(cp, index++, rf));
                 }
             }
+            ApplyJoiningForms(items);
             ApplyKerning(items);
             ApplyBreakRules(items);
             return items;
@@ -278,7 +279,7 @@ namespace GrapeCity.Documents.Text
             var font = fallback ?? format.Font ?? ResolveFontByName(format);
             if (font == null)
                 throw new InvalidOperationException("The text format has no font, and no font was found for it.");
-            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern, TableTag.GPOS);
+            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern, TableTag.GPOS, TableTag.GSUB);
             float emSize = (format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * Resolution / 72f) * FontScaleFactor;
             if (format.Subscript || format.Superscript)
                 emSize *= 0.58f;

@@ -158,6 +158,24 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void ArabicLettersTakeTheirJoiningForms()
+        {
+            var tables = DejaVu.CreateFontTables(TableTag.cmap);
+            var tl = new TextLayout(72);
+            // beh yeh teh, then alef (joins only the letter before it) and beh alone.
+            tl.Append("\u0628\u064A\u062A \u0627\u0628", new TextFormat { Font = DejaVu, FontSize = 10 });
+            tl.PerformLayout();
+            var glyphs = tl.Lines[0].GlyphRuns.SelectMany(r => r.Glyphs).ToDictionary(g => g.CodePointIndex, g => g.GlyphIndex);
+            // The presentation forms the font maps to the same glyphs: initial, medial, final, isolated.
+            Assert.NotEqual(tables.MapChar(0x0628), glyphs[0]);
+            Assert.Equal(tables.MapChar(0xFE91), glyphs[0]);
+            Assert.Equal(tables.MapChar(0xFEF4), glyphs[1]);
+            Assert.Equal(tables.MapChar(0xFE96), glyphs[2]);
+            Assert.Equal(tables.MapChar(0x0627), glyphs[4]);
+            Assert.Equal(tables.MapChar(0x0628), glyphs[5]);
+        }
+
+        [Fact]
         public void WrapsBetweenWordsAndAlignsLines()
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };
