@@ -241,9 +241,16 @@ namespace GrapeCity.Documents.Text
             if (IsLineBreak(cp))
                 return it;
             ushort glyph = rf.Tables.MapChar(it.IsTab ? ' ' : (cp == 0xA0 ? (rf.Font.ContainsCodePoint(0xA0) ? 0xA0 : ' ') : cp));
+            var f = rf.Format;
+            if (cp == 0xAD)
+            {
+                // A soft hyphen shows nothing unless a line breaks after it (see ShowSoftHyphen).
+                it.Glyph = rf.Tables.MapChar(' ');
+                it.BreakAfter = true;
+                return it;
+            }
             it.Glyph = glyph;
             it.AdvanceUnits = rf.Tables.GetGlyphWidth(glyph);
-            var f = rf.Format;
             it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
             // Lines may break after spaces and hyphens, and around ideographs.
             it.BreakAfter = it.IsSpace || cp == '-' || cp == 0x2010 || cp == 0xAD || IsIdeographic(cp);
@@ -519,8 +526,28 @@ namespace GrapeCity.Documents.Text
             y += height + line.Spacing;
         }
 
+        /// <summary>
+        /// A line that breaks after a soft hyphen shows it as <see cref="HyphenCodePoint"/> (a
+        /// hyphen-minus where the font lacks that).
+        /// </summary>
+        void ShowSoftHyphen(Item it)
+        {
+            var rf = it.Format;
+            if (HyphenCodePoint <= 0 || rf?.Tables == null)
+                return;
+            ushort glyph = rf.Tables.MapChar(HyphenCodePoint);
+            if (glyph == 0)
+                glyph = rf.Tables.MapChar('-');
+            it.Glyph = glyph;
+            it.AdvanceUnits = rf.Tables.GetGlyphWidth(glyph);
+            var f = rf.Format;
+            it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
+        }
+
         void AddLine(List<Item> items, int start, int end, float left, float width, ref float y, bool lastInParagraph)
         {
+            if (end > start && !lastInParagraph && items[end - 1].CodePoint == 0xAD)
+                ShowSoftHyphen(items[end - 1]);
             float ascent = 0f, descent = 0f, gap = 0f;
             for (int i = start; i < end; i++)
             {

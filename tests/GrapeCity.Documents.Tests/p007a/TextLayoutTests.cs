@@ -176,6 +176,26 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void SoftHyphenShowsOnlyWhereTheLineBreaks()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 10 };
+            var wide = new TextLayout(72);
+            wide.Append("hyphen\u00ADation", format);
+            wide.PerformLayout();
+            Assert.Equal(Width("hyphenation", 10), wide.ContentWidth, 2);
+
+            var narrow = new TextLayout(72) { MaxWidth = Width("hyphenat", 10) };
+            narrow.Append("hyphen\u00ADation", format);
+            narrow.PerformLayout();
+            Assert.Equal(2, narrow.Lines.Count);
+            var tables = DejaVu.CreateFontTables(TableTag.cmap);
+            var last = narrow.Lines[0].GlyphRuns.Last().LastGlyph;
+            Assert.Equal(6, last.CodePointIndex);
+            Assert.Equal(tables.MapChar(0x2010), last.GlyphIndex);
+            Assert.True(last.GlyphAdvance > 0);
+        }
+
+        [Fact]
         public void WrapsBetweenWordsAndAlignsLines()
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };
