@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Text
                     if (cp == '\r')
                         cp = '\n';
                     var rf = Resolve(resolved, format, null);
-                    if (!IsLineBreak(cp) && cp != '\t' && !rf.Font.ContainsCodePoint(cp) && !char.IsControl((char)Math.Min(cp, 0xFFFF)))
+                    if (!IsLineBreak(cp) && cp != '\t' && !IsDefaultIgnorable(cp) && !rf.Font.ContainsCodePoint(cp) && !char.IsControl((char)Math.Min(cp, 0xFFFF)))
                     {
                         var fallback = FindFallback(cp, rf);
                         if (fallback != null)
@@ -242,6 +242,15 @@ namespace GrapeCity.Documents.Text
                 return it;
             ushort glyph = rf.Tables.MapChar(it.IsTab ? ' ' : (cp == 0xA0 ? (rf.Font.ContainsCodePoint(0xA0) ? 0xA0 : ' ') : cp));
             var f = rf.Format;
+            if (IsDefaultIgnorable(cp) && cp != 0xAD)
+            {
+                // Format characters (zero width space and joiners, direction marks, word
+                // joiner, byte order mark) show nothing and take no room; a zero width space
+                // is a place to break.
+                it.Glyph = rf.Tables.MapChar(' ');
+                it.BreakAfter = cp == 0x200B;
+                return it;
+            }
             if (cp == 0xAD)
             {
                 // A soft hyphen shows nothing unless a line breaks after it (see ShowSoftHyphen).
@@ -256,6 +265,10 @@ namespace GrapeCity.Documents.Text
             it.BreakAfter = it.IsSpace || cp == '-' || cp == 0x2010 || cp == 0xAD || IsIdeographic(cp);
             return it;
         }
+
+        /// <summary>The invisible format characters a layout shows as nothing (U+00AD, U+200B-U+200F, U+202A-U+202E, U+2060-U+2064, U+FEFF).</summary>
+        static bool IsDefaultIgnorable(int cp) =>
+            cp == 0xAD || (cp >= 0x200B && cp <= 0x200F) || (cp >= 0x202A && cp <= 0x202E) || (cp >= 0x2060 && cp <= 0x2064) || cp == 0xFEFF;
 
         static bool IsIdeographic(int cp) =>
             (cp >= 0x2E80 && cp <= 0x9FFF) || (cp >= 0xAC00 && cp <= 0xD7AF) || (cp >= 0xF900 && cp <= 0xFAFF)

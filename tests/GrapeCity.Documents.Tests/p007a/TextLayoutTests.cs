@@ -193,6 +193,14 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(6, last.CodePointIndex);
             Assert.Equal(tables.MapChar(0x2010), last.GlyphIndex);
             Assert.True(last.GlyphAdvance > 0);
+
+            // Zero width space and direction marks take no room; the line may break at the former.
+            var marks = new TextLayout(72) { MaxWidth = Width("hyphenat", 10) };
+            marks.Append("\u200Fhyphen\u200Bation", format);
+            marks.PerformLayout();
+            Assert.Equal(2, marks.Lines.Count);
+            Assert.Equal(Width("hyphen", 10), marks.Lines[0].Width, 2);
+            Assert.False(marks.HasMissingGlyphs);
         }
 
         [Fact]
