@@ -105,6 +105,13 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(line.Width, hebrew.Offset, 2);
             Assert.Equal(0, hebrew.FirstGlyph.CodePointIndex);
 
+            // A list label with a right-to-left mark after it (as the Word layout writes them)
+            // keeps its order.
+            var label = new TextLayout(72);
+            label.Append("1.\u200FText", format);
+            label.PerformLayout();
+            Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6 }, VisualCodePoints(label.Lines[0]));
+
             // Plain left-to-right text is left as it is.
             var plain = new TextLayout(72);
             plain.Append("a (b)", format);
