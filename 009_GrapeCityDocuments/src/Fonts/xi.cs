@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Fonts
 		/// Picks one font by ranking the candidates on nine criteria in turn; each pass sorts only
 		/// the run still tied for best, and the loop stops as soon as one candidate leads alone.
 		/// </summary>
-		public Font SelectBestFont(IList<Font> fonts, string familyName, FontWeight weight, FontStretch stretch, bool italic, Dictionary<uint, FontGlyphMap> charUsage, FontDescriptor descriptor)
+		public override Font SelectBestFont(IList<Font> fonts, string familyName, FontWeight weight, FontStretch stretch, bool italic, Dictionary<uint, FontGlyphMap> charUsage, FontDescriptor descriptor)
 		{
 			List<FontCandidate> list = new List<FontCandidate>();
 			MatchCriteria criteria = new MatchCriteria(familyName, weight, stretch, italic, charUsage, descriptor);
