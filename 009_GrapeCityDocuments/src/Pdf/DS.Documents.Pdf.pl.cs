@@ -181,6 +181,8 @@ namespace GrapeCity.Documents.Pdf
             SaveGeneration++;
             foreach (var page in Catalog._allPages.Items)
             {
+                // Drawing on a page whose Graphics was never disposed goes into its content first.
+                page.FlushGraphics();
                 page.UpdateObjID(SaveGeneration);
             }
 

@@ -259,6 +259,18 @@ namespace GrapeCity.Documents.Pdf.Spec
             return IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfBool b ? b.Bool : defValue;
         }
 
+        /// <summary>The wrapper of an entry, made by create the first time (it then takes the entry's place; see PdfObjectHelper.Get).</summary>
+        public static TW Get<TW, TO>(this IPdfDict dict, PdfName key, EldeRaDocument doc, Func<EldeRaDocument, TO, TW> create)
+            where TW : class
+            where TO : class, IPdfObject
+            => Fonts.PdfObjectHelper.Get(dict, key, doc, create);
+
+        /// <summary>The wrapper of an entry (see Get); when the entry is missing, a new wrapper put in its place.</summary>
+        public static TW GetOrCreate<TW, TO>(this IPdfDict dict, PdfName key, EldeRaDocument doc, Func<TW> createNew, Func<EldeRaDocument, TO, TW> load)
+            where TW : class
+            where TO : class, IPdfObject
+            => Fonts.PdfObjectHelper.GetOrCreate(dict, key, doc, createNew, load);
+
         /// <summary>The text of a string (or name) entry; null when there is none.</summary>
         public static string GetString(this IPdfDict dict, PdfName key) => GetString(dict, key, null);
 

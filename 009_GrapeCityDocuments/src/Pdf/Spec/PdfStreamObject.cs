@@ -78,6 +78,24 @@ namespace GrapeCity.Documents.Pdf.Spec
         /// <summary>The data as stored (encoded), from its start.</summary>
         public abstract Stream GetRawStream();
 
+        /// <summary>
+        /// Replaces the data with plain (unfiltered) bytes: the Filter and DecodeParms entries go.
+        /// Works on streams read from a file (StreamBuffer) and made in memory (StreamPdfObject);
+        /// other streams build their data themselves.
+        /// </summary>
+        internal void SetPlainData(byte[] data)
+        {
+            data ??= Array.Empty<byte>();
+            if (this is StreamBuffer loaded)
+                loaded.SetData(data);
+            else if (this is StreamPdfObject made)
+                made.SetData(new MemoryStream(data, false));
+            else
+                throw new NotSupportedException("The data of a " + GetType().Name + " cannot be replaced.");
+            Dict.Remove(PdfName.Std.Filter);
+            Dict.Remove(PdfName.Std.DecodeParms);
+        }
+
         /// <summary>The data with the filters applied but an image filter; null when a filter fails.</summary>
         public PdfStreamInfo GetStreamInfo()
         {
