@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Fonts
         internal EldeRaDocument afh;
 
         /// <summary>The version given when the catalog has no Version entry.</summary>
-        private PdfName afi;
+        internal PdfName afi;
 
         /// <summary>Optional content (layers).</summary>
         private OptionalContentProperties afj;
@@ -55,6 +55,22 @@ namespace GrapeCity.Documents.Fonts
 
         /// <summary>The document (the security store reads it).</summary>
         internal EldeRaDocument Doc => afh;
+
+        /// <summary>The catalog dictionary.</summary>
+        internal IPdfDict PdfDict => m_PdfObject;
+
+        internal AcroForm AcroForm => afl;
+
+        /// <summary>The root of the page tree (its Items are the pages).</summary>
+        internal PageTreeNode PageTree => afm;
+
+        internal PageTreeNode _allPages => afm;
+
+        internal OptionalContentProperties OptionalContent => afj;
+
+        internal OptionalContentProperties _optionalContent => afj;
+
+        internal DocumentSecurityStore SecurityStore => afk;
 
         internal partial class NamedDestinations
         {

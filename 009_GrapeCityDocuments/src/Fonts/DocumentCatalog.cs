@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Fonts
 			StructTreeResolved = false;
 			t_ = true;
 
-			afh.av(pdfDict, this);
+			afh.AddParsedObject(pdfDict, this);
 
 			EldeRaDocument.ParserLog?.EndOperation();
 		}
@@ -749,7 +749,7 @@ namespace GrapeCity.Documents.Fonts
 				//we don't know which of these keys are destinations, so just resolve all and destinations we have here will already be resolved and wrapped 
 				foreach (PdfName key in dict.Dict.Keys.ToArray())
 					PdfObjectHelper.Get<IDestination, IPdfObject>(dict, key, doc, (d, o) => (IDestination)DocAction.b(d, o));
-				return new NamedDestinations(doc.ahx, dict);
+				return new NamedDestinations(doc.Catalog, dict);
 			}
 
 			private protected override Pdf.Wrappers.PdfWrapperBase CreateForMerge(MergeDocumentsData mdd)
@@ -1108,7 +1108,7 @@ namespace GrapeCity.Documents.Fonts
 
 			internal static NameDictionaryWrapper Create(EldeRaDocument doc, IPdfDict dict)
 			{
-				return new NameDictionaryWrapper(doc.ahx, dict);
+				return new NameDictionaryWrapper(doc.Catalog, dict);
 			}
 
 			private protected override Pdf.Wrappers.PdfWrapperBase CreateForMerge(MergeDocumentsData mdd)

@@ -13,6 +13,9 @@ namespace GrapeCity.Documents.Fonts
         /// <summary>The pages of the document, in order.</summary>
         internal PageCollection api;
 
+        /// <summary>The pages of the document, in order.</summary>
+        internal PageCollection Items => api;
+
         /// <summary>True once the tree was read from a file (Load); a tree never loaded is built anew on save.</summary>
         private bool t_;
 

@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Pdf
         IPdfDict catDict;
         IPdfDict infoDict;
         IPdfDict pageTree;
-        this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out this.ahx.afi);
+        this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out this.Catalog.afi);
         if (infoDict != null)
           this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.a));
         else
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Pdf
         // The page tree read by the parser is put back into the catalog before the catalog is
         // loaded.
         IPdfDictExt.Set(catDict, PdfName.Std.Pages, (IPdfObject) pageTree);
-        this.ahx.Load(catDict);
+        this.Catalog.Load(catDict);
         this.SaveCount = this.objectPool.e;
         // The loaded file's startxref offset is kept for later writes that chain to it.
         this.PreviousXRefOffset = this.incrementalState.StartXrefOffset;
@@ -367,15 +367,15 @@ namespace GrapeCity.Documents.Pdf
       }
       if (!sameDoc && options.CopyNamedDestinations)
       {
-        DocumentCatalog.NamedDestinations srcDests = sourceDoc.ahx.Dests;
-        DocumentCatalog.NamedDestinations destDests = this.ahx.Dests;
+        DocumentCatalog.NamedDestinations srcDests = sourceDoc.Catalog.Dests;
+        DocumentCatalog.NamedDestinations destDests = this.Catalog.Dests;
         foreach (KeyValuePair<PdfName, IPdfObject> keyValuePair in srcDests.Dictionary)
         {
           if (!IPdfDictExt.ContainsKey(destDests, keyValuePair.Key))
             IPdfDictExt.Set((IPdfDict) destDests, keyValuePair.Key, data.CloneObject<IPdfObject>(keyValuePair.Value));
         }
-        DestinationTree srcNames = sourceDoc.ahx.Names.b;
-        DestinationTree destNames = this.ahx.Names.b;
+        DestinationTree srcNames = sourceDoc.Catalog.Names.b;
+        DestinationTree destNames = this.Catalog.Names.b;
         // BeginUpdate and EndUpdate bracket the bulk adds to the name tree. Existing names are
         // never overwritten.
         destNames.axf.BeginUpdate();
@@ -482,7 +482,7 @@ namespace GrapeCity.Documents.Pdf
       }
       if (!sameDoc && options.CopyAssociatedFiles)
       {
-        foreach (FileSpecification attachedFile in sourceDoc.ahx.AssociatedFiles)
+        foreach (FileSpecification attachedFile in sourceDoc.Catalog.AssociatedFiles)
         {
           FileSpecification fileSpecification;
           // Only associated files that were already cloned during the merge are added. Nothing new
@@ -502,7 +502,7 @@ namespace GrapeCity.Documents.Pdf
           // Source label ranges are shifted by the insertion point. With 10 target pages, a source
           // range keyed 0 becomes key 10, and its StartPageNumber also grows by 10.
           newRange.StartPageNumber += insertIndex;
-          this.ahx.PageLabels.axf.Add(pageLabelingRange.Key + insertIndex, newRange);
+          this.Catalog.PageLabels.axf.Add(pageLabelingRange.Key + insertIndex, newRange);
         }
       }
       if (!sameDoc && options.CopyArticleThreads && sourceDoc.ArticleThreads.Count > 0)
@@ -659,7 +659,7 @@ namespace GrapeCity.Documents.Pdf
       rewriter.Document = this;
       // Scanning stops at the first visit that returns false, whether it comes from the open
       // action, a named document action, a page or a field.
-      if (this.ahx.HasOpenAction() && !rewriter.Visit((object) this.ahx.OpenAction as ActionBase, new Action<ActionBase>(rewriter.SetCurrentAction)) || !rewriter.RewriteNamedAction(PdfName.Std.WC) || !rewriter.RewriteNamedAction(PdfName.Std.WS) || !rewriter.RewriteNamedAction(PdfName.Std.DS) || !rewriter.RewriteNamedAction(PdfName.Std.WP) || !rewriter.RewriteNamedAction(PdfName.Std.DP))
+      if (this.Catalog.HasOpenAction() && !rewriter.Visit((object) this.Catalog.OpenAction as ActionBase, new Action<ActionBase>(rewriter.SetCurrentAction)) || !rewriter.RewriteNamedAction(PdfName.Std.WC) || !rewriter.RewriteNamedAction(PdfName.Std.WS) || !rewriter.RewriteNamedAction(PdfName.Std.DS) || !rewriter.RewriteNamedAction(PdfName.Std.WP) || !rewriter.RewriteNamedAction(PdfName.Std.DP))
         return;
       foreach (Page page in (Collection<Page>) this.Pages)
       {

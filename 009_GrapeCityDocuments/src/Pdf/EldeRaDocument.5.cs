@@ -378,11 +378,11 @@ namespace GrapeCity.Documents.Pdf
 
                 if (options.DiscardOutlines)
                 {
-                    ahx.p();
+                    Catalog.RemoveOutlines();
                 }
-                else if (options.KeepObjectStreams && ahx.o())
+                else if (options.KeepObjectStreams && Catalog.HasOutlines())
                 {
-                    ahx.v.f();
+                    Catalog.v.f();
                 }
 
                 // Action types are collected into one set so the document is scanned only once,
@@ -609,7 +609,7 @@ namespace GrapeCity.Documents.Pdf
         {
             // An empty document returns before the mode check, so no exception is thrown even when
             // the document is busy.
-            var pages = ahx.afm.api;
+            var pages = Catalog.PageTree.Items;
             if (pages.Count <= 0)
             {
                 return;

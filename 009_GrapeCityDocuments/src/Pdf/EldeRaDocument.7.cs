@@ -588,14 +588,14 @@ namespace GrapeCity.Documents.Pdf
 				saver.Owner = this;
 				saver.ActionName = name;
 				// Named actions that do not exist are skipped and reported as success.
-				if (!this.Document.ahx.w(saver.ActionName))
+				if (!this.Document.Catalog.HasAdditionalAction(saver.ActionName))
 				{
 					return true;
 				}
 				// The setter casts the replacement to ActionJavaScript, so a visitor that returns
 				// another non-null action type here throws InvalidCastException; a null result
 				// does not throw.
-				return this.Visit(this.Document.ahx.x(saver.ActionName), new Action<ActionBase>(saver.SaveJavaScript));
+				return this.Visit(this.Document.Catalog.GetAdditionalAction(saver.ActionName), new Action<ActionBase>(saver.SaveJavaScript));
 			}
 		}
 		class ActionSaver
@@ -603,7 +603,7 @@ namespace GrapeCity.Documents.Pdf
 			public PdfName ActionName;
 			public ActionRewriter Owner;
 
-			public void SaveJavaScript(ActionBase a) => this.Owner.Document.ahx.y(ActionName, (ActionJavaScript)a);
+			public void SaveJavaScript(ActionBase a) => this.Owner.Document.Catalog.y(ActionName, (ActionJavaScript)a);
 		}
 		class ActionTypeScanner
 		{

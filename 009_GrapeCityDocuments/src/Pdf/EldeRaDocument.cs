@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Pdf
             documentInfo = new DocumentInfo();
             securityModule.Reset();
             incrementalState = null;
-            __xref.Clear();
+            Catalog.Reset3();
             // Version floor 10 means "1.0", so GetVersionString is not raised above the
             // conformance-level default.
             minimumVersionCode = 10;
@@ -358,7 +358,7 @@ namespace GrapeCity.Documents.Pdf
         {
             // Page texts are joined with no separator between pages, as the summary states.
             StringBuilder sb = new StringBuilder();
-            var pages = __xref.PageTreeHandler.Pages;
+            var pages = Catalog.PageTree.Items;
             for (int i = 0; i < pages.Count; i++)
             {
                 sb.Append(pages[i].GetText(viewState, ignoreErrors));
@@ -386,7 +386,7 @@ namespace GrapeCity.Documents.Pdf
         /// <returns></returns>
         public Page NewPage()
         {
-            return __xref.PageTreeHandler.Pages.Add();
+            return Catalog.PageTree.Items.Add();
         }
 
         #region StartDoc
@@ -407,7 +407,7 @@ namespace GrapeCity.Documents.Pdf
             // resource state is reset so nothing left from an earlier save leaks into this stream.
             IsIncrementalUpdate = false;
             CrossReferences.Reset();
-            __xref.Reset();
+            Catalog.ResetKeepingVersion();
             fontHandlerList.Clear();
             imageHandlers.Clear();
             colorCache.Clear();
@@ -440,7 +440,7 @@ namespace GrapeCity.Documents.Pdf
             {
                 // Earlier pages have already been stored as new pages were added, so only the last
                 // page still needs storing before the document body and trailer are written.
-                var p = __xref.PageTreeHandler.Pages.Last;
+                var p = Catalog.PageTree.Items.Last;
                 if (p != null)
                     p.StorePage(streamWriter);
 
@@ -469,7 +469,7 @@ namespace GrapeCity.Documents.Pdf
         [EditorBrowsable(EditorBrowsableState.Never)]
         public IPdfDict CatalogDictionary
         {
-            get { return __xref.PdfDict; }
+            get { return Catalog.PdfDict; }
         }
 
 
@@ -479,8 +479,8 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public PageMode PageMode
         {
-            get { return __xref.PageMode; }
-            set { __xref.PageMode = value; }
+            get { return Catalog.PageMode; }
+            set { Catalog.PageMode = value; }
         }
 
             /// <summary>
@@ -490,8 +490,8 @@ namespace GrapeCity.Documents.Pdf
             /// </summary>
             public PageLayout? PageLayout
             {
-                get { return __xref.PageLayout; }
-                set { __xref.PageLayout = value; }
+                get { return Catalog.PageLayout; }
+                set { Catalog.PageLayout = value; }
             }
 
         /// <summary>
@@ -499,7 +499,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public DocumentSecurityStore SecurityStore
         {
-            get { return __xref.SecurityStore; }
+            get { return Catalog.SecurityStore; }
         }
 
         /// <summary>
@@ -507,7 +507,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public OptionalContentProperties OptionalContent
         {
-            get { return __xref.OptionalContent; }
+            get { return Catalog.OptionalContent; }
         }
 
         /// <summary>
@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Pdf
         /// Generally used when <see cref="EldeRaDocument.ConformanceLevel"/> is Pdf/A.
         /// </summary>
         public IList<OutputIntent> OutputIntents {
-          get { return __xref.OutputIntents; }
+          get { return Catalog.OutputIntents; }
         }
 
         /// <summary>
@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public IDictionary<int, PageLabelingRange> PageLabelingRanges
         {
-            get { return __xref.PageLabels.Ranges; }
+            get { return Catalog.PageLabels.Ranges; }
         }
 
         /// <summary>
@@ -582,7 +582,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public IList<ArticleThread> ArticleThreads
         {
-            get { return __xref.Articles; }
+            get { return Catalog.Threads; }
         }
 
         #endregion Compressed public properties
@@ -679,7 +679,7 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public AssociatedFiles AssociatedFiles
     {
-      get { return __xref.Files; }
+      get { return Catalog.AssociatedFiles; }
     }
 
     /// <summary>
@@ -687,7 +687,7 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public OutlineNodeCollection Outlines
     {
-      get { return __xref.Outlines.Items; }
+      get { return Catalog.Outlines.Items; }
     }
 
         /// <summary>
@@ -695,7 +695,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public IDictionary<string, IDestination> NamedDestinations
         {
-            get { return __xref.NamedDestinations; }
+            get { return Catalog.DestinationsByName; }
         }
 
         /// <summary>
@@ -703,7 +703,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public IDictionary<PdfName, IDestination> DestinationsDests
         {
-            get { return __xref.DestinationsDests.Destinations; }
+            get { return Catalog.Dests.TypedDestinations; }
         }
 
         /// <summary>
@@ -711,7 +711,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public IDictionary<PdfString, IDestination> DestinationsNamesDests
         {
-            get { return __xref.DestinationsNamesDests.Tree.Destinations; }
+            get { return Catalog.Names.Destinations.axf; }
         }
 
     /// <summary>
@@ -719,7 +719,7 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public IDictionary<string, FileSpecification> EmbeddedFiles
     {
-      get { return __xref.EmbeddedFiles; }
+      get { return Catalog.EmbeddedDestinations; }
     }
 
     /// <summary>
@@ -727,7 +727,7 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public IDictionary<string, ActionJavaScript> JavaScripts
     {
-      get { return __xref.JavaScripts; }
+      get { return Catalog.EmbeddedScripts; }
     }
 
     /// <summary>
@@ -735,8 +735,8 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public Metadata Metadata
     {
-      get { return __xref.Metadata; }
-      set { __xref.Metadata = value; }
+      get { return Catalog.Metadata; }
+      set { Catalog.Metadata = value; }
     }
 
     /// <summary>
@@ -744,7 +744,7 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public AcroForm AcroForm
     {
-      get { return __xref.Form; }
+      get { return Catalog.AcroForm; }
     }
 
     /// <summary>
@@ -816,14 +816,14 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public Structure.StructTreeRoot StructTreeRoot
     {
-      get { return __xref.StructTreeRoot; }
+      get { return Catalog.StructTreeRoot; }
     }
 
     /// <summary>
     /// Gets a <see cref="Structure.MarkInfo"/> object representing the document’s objects.
     /// </summary>
     public MarkInfo MarkInfo {
-      get { return __xref.MarkInfo; }
+      get { return Catalog.MarkInfo; }
     }
 
     /// <summary>
@@ -831,8 +831,8 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public DocAction OpenAction
     {
-      get { return __xref.OpenAction; }
-      set { __xref.OpenAction = value; }
+      get { return Catalog.OpenAction; }
+      set { Catalog.OpenAction = value; }
     }
 
     /// <summary>
@@ -841,8 +841,8 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public ActionJavaScript WillCloseAction
     {
-      get { return __xref.GetAction(PdfName.Std.WC); }
-      set { __xref.SetAction(PdfName.Std.WC, value); }
+      get { return Catalog.GetAdditionalAction(PdfName.Std.WC); }
+      set { Catalog.SetAdditionalAction(PdfName.Std.WC, value); }
     }
 
         /// <summary>
@@ -851,8 +851,8 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public ActionJavaScript WillSaveAction
         {
-            get { return __xref.GetAction(PdfName.Std.WS); }
-            set { __xref.SetAction(PdfName.Std.WS, value); }
+            get { return Catalog.GetAdditionalAction(PdfName.Std.WS); }
+            set { Catalog.SetAdditionalAction(PdfName.Std.WS, value); }
         }
 
         /// <summary>
@@ -861,8 +861,8 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public ActionJavaScript DidSaveAction
         {
-            get { return __xref.GetAction(PdfName.Std.DS); }
-            set { __xref.SetAction(PdfName.Std.DS, value); }
+            get { return Catalog.GetAdditionalAction(PdfName.Std.DS); }
+            set { Catalog.SetAdditionalAction(PdfName.Std.DS, value); }
         }
 
         /// <summary>
@@ -871,8 +871,8 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public ActionJavaScript WillPrintAction
         {
-            get { return __xref.GetAction(PdfName.Std.WP); }
-            set { __xref.SetAction(PdfName.Std.WP, value); }
+            get { return Catalog.GetAdditionalAction(PdfName.Std.WP); }
+            set { Catalog.SetAdditionalAction(PdfName.Std.WP, value); }
         }
 
         /// <summary>
@@ -881,8 +881,8 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public ActionJavaScript DidPrintAction
         {
-            get { return __xref.GetAction(PdfName.Std.DP); }
-            set { __xref.SetAction(PdfName.Std.DP, value); }
+            get { return Catalog.GetAdditionalAction(PdfName.Std.DP); }
+            set { Catalog.SetAdditionalAction(PdfName.Std.DP, value); }
         }
         #endregion Catalog properties
         #region viewer preferences
@@ -890,7 +890,7 @@ namespace GrapeCity.Documents.Pdf
     /// Gets viewer preferences on how to visually present the document. 
     /// </summary>
     public ViewerPreferences ViewerPreferences {
-      get { return __xref.ViewerPreferences; }
+      get { return Catalog.ViewerPreferences; }
     }
         #endregion viewer preferences
 
@@ -920,8 +920,8 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         public PdfAConformanceLevel ConformanceLevel
         {
-          get { return __xref.ConformanceLevel; }
-          set { __xref.ConformanceLevel = value; }
+          get { return Catalog.PdfAConformanceLevel; }
+          set { Catalog.PdfAConformanceLevel = value; }
         }
 
         /// <summary>
@@ -1027,7 +1027,7 @@ namespace GrapeCity.Documents.Pdf
   /// </summary>
   public PageCollection Pages
   {
-    get { return __xref.PageTreeHandler.Pages; }
+    get { return Catalog.PageTree.Items; }
   }
 
         /// <summary>
@@ -1039,7 +1039,7 @@ namespace GrapeCity.Documents.Pdf
             {
                 // If no explicit version is set, the version is derived from ConformanceLevel and
                 // minimumVersionCode.
-                return __xref.Version != null ? __xref.Version : GetVersionString(ConformanceLevel);
+                return Catalog.Version != null ? Catalog.Version : GetVersionString(ConformanceLevel);
             }
 
             set
@@ -1048,11 +1048,11 @@ namespace GrapeCity.Documents.Pdf
                 // "2.0" pass, while "1.10" and "3.0" throw. Null or empty clears the explicit
                 // version.
                 if (string.IsNullOrEmpty(value))
-                    __xref.Version = null;
+                    Catalog.Version = null;
                 else if (value.Length != 3 || (value[0] != '1' && value[0] != '2') || value[1] != '.' || !char.IsDigit(value[2]))
                     throw new System.Exception(string.Format("Invalid PdfVersion format (supported values are '1.0' through '2.9': {0}", value));
                 else
-                    __xref.Version = value;
+                    Catalog.Version = value;
             }
         }
 
@@ -1063,12 +1063,12 @@ namespace GrapeCity.Documents.Pdf
         {
             get
             {
-                return __xref.Lang;
+                return Catalog.Language;
             }
 
             set
             {
-                __xref.Lang = value;
+                Catalog.Language = value;
             }
         }
 
@@ -1221,7 +1221,7 @@ namespace GrapeCity.Documents.Pdf
       RenderOptions errors = ignoreErrors ? RenderOptions.Ignore : RenderOptions.Detailed;
       collector.ImageInfos = new PdfImageInfoCollection();
       var wrefs = new HashSet<AnnotationBase>();
-      foreach (Page pd in __xref.PageTreeHandler.Pages)
+      foreach (Page pd in Catalog.PageTree.Items)
         pd.GetSinglyReferencedImages(dpiX, dpiY, errors, collector.ImageInfos, wrefs);
 
       // Widget appearances are registered after the page content, so images found there are added
