@@ -296,6 +296,47 @@ namespace GrapeCity.Documents.Tests.p009a
         }
 
         /// <summary>
+        /// A loaded file written again, with a new object referenced before the loaded ones
+        /// (their numbers must not clash), then written a second time by a new writer: every
+        /// object is there each time.
+        /// </summary>
+        [Fact]
+        public void LoadedFileRewrittenTwice()
+        {
+            var page = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Page, PdfName.Std.T, PdfString.FromString("p")));
+            var pages = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Pages, PdfName.Std.Kids, new PdfArray(page), PdfName.Std.Count, PdfNumber.Std.V1));
+            var catalog = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Pages, pages));
+            var file = new MemoryStream();
+            var w = new PdfDocStreamWriter(null, file);
+            w.Write("%PDF-1.4\n");
+            w.Write(catalog);
+            w.WritePending();
+            w.WriteXRefAndTrailer(catalog, null, null, null);
+
+            var loadedCatalog = Load(file, PdfCrossRefParser.XrefSource.Table, out _, out _);
+            var info = new PdfDictObject(new PdfDict(PdfName.Std.Title, PdfString.FromString("added")));
+            var rootDict = new PdfDictObject(new PdfDict(PdfName.Std.Type, PdfName.Std.Catalog, PdfName.Std.Metadata, info));
+            foreach (var kv in loadedCatalog.Dict)
+                if (kv.Key != PdfName.Std.Type)
+                    rootDict.Dict[kv.Key] = kv.Value;
+
+            for (int save = 0; save < 2; save++)
+            {
+                var ms = new MemoryStream();
+                var w2 = new PdfDocStreamWriter(null, ms);
+                w2.Write("%PDF-1.4\n");
+                w2.Write(rootDict);
+                w2.WritePending();
+                w2.WriteXRefAndTrailer(rootDict, null, null, null);
+
+                var read = Load(ms, PdfCrossRefParser.XrefSource.Table, out var readPages, out _);
+                Assert.Equal("added", read.Get<IPdfDict>(PdfName.Std.Metadata).GetString(PdfName.Std.Title));
+                var readPage = (IPdfDict)readPages.GetRefArray(PdfName.Std.Kids)[0].Ref;
+                Assert.Equal("p", readPage.GetString(PdfName.Std.T));
+            }
+        }
+
+        /// <summary>
         /// The beads of an article thread are read from their chain (which may loop back), and
         /// linked again into a closed chain when written.
         /// </summary>

@@ -59,15 +59,20 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// </summary>
         public PdfObjID GetObjID(IPdfObject obj)
         {
-            if (!obj.ObjIDGenerated || obj.ObjID.IsEmpty())
+            // A number from an earlier save or from the loaded file counts only once this
+            // table holds it for the object; each object is queued once per writer.
+            if (!obj.ObjIDGenerated || obj.ObjID.IsEmpty() || !m_XRef.Holds(obj.ObjID.ID, obj))
             {
                 var id = obj.ObjID.IsEmpty() ? m_XRef.Reserve(obj) : m_XRef.Register(obj.ObjID, obj);
                 obj.ObjID = id;
                 obj.ObjIDGenerated = true;
-                m_Pending.Enqueue(obj);
             }
+            if (m_Queued.Add(obj))
+                m_Pending.Enqueue(obj);
             return obj.ObjID;
         }
+
+        private readonly HashSet<IPdfObject> m_Queued = new HashSet<IPdfObject>(ReferenceEqualityComparer.Instance);
 
         public override void WriteReference(IPdfObject obj) => WriteObjRef(GetObjID(obj));
 

@@ -73,8 +73,27 @@ namespace GrapeCity.Documents.Pdf.Writer
         {
             while (m_Entries.Count <= id.ID)
                 m_Entries.Add(new XRefEntry());
+            // A number another object holds already (a loaded object keeping its number, a new
+            // one that took it first) is not shared: this object gets a new number.
+            var owner = m_Entries[id.ID].Object;
+            if (id.ID == 0 || (owner != null && !Holds(id.ID, obj)))
+                return Reserve(obj);
             m_Entries[id.ID].Object = obj;
             return id;
+        }
+
+        /// <summary>Whether the number belongs to the object (or to the object it wraps, or that wraps it).</summary>
+        public bool Holds(int id, IPdfObject obj)
+        {
+            var owner = GetEntry(id)?.Object;
+            return owner != null && ReferenceEquals(Core(owner), Core(obj));
+        }
+
+        private static IPdfObject Core(IPdfObject obj)
+        {
+            while (obj is Wrappers.PdfWrapperBase w && w.PdfObject != null && !ReferenceEquals(w.PdfObject, obj))
+                obj = w.PdfObject;
+            return obj;
         }
 
         /// <summary>Gives an object its number now (it is written later): a new one, or the one it has.</summary>
