@@ -72,6 +72,12 @@ namespace GrapeCity.Documents.Fonts
 
         internal DocumentSecurityStore SecurityStore => afk;
 
+        /// <summary>The document-level scripts (JavaScript name tree of the Names dictionary).</summary>
+        internal JavaScriptTree _jsscript => Names.JavaScript;
+
+        /// <summary>The attached files (EmbeddedFiles name tree of the Names dictionary).</summary>
+        internal EmbeddedFileTree _embeddedFileDictionary => Names.EmbeddedFiles;
+
         internal partial class NamedDestinations
         {
             private DocumentCatalog p;

@@ -88,6 +88,9 @@ namespace GrapeCity.Documents.Fonts
       m_PdfObject.Changed = true;
     }
 
+    /// <summary>Writes the entries into the dictionary before a save (see PrepareTree).</summary>
+    internal void PrepareToWrite() => PrepareTree();
+
     /// <summary>The tree stored under key in the parent dictionary, put there when it is missing.</summary>
     private protected static TTree GetOrCreate<TTree>(EldeRaDocument doc, IPdfDict parent, PdfName key, Func<EldeRaDocument, IPdfDict, TTree> create)
       where TTree : NameTreeView<T>

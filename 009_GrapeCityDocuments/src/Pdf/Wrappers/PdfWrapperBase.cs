@@ -123,6 +123,16 @@ namespace GrapeCity.Documents.Pdf.Wrappers
 
         bool IPdfObject.Empty => Empty;
 
+        /// <summary>
+        /// Before a save (of the given generation): the number the object had is confirmed again
+        /// by that save's writer, which keeps it when no other object holds it.
+        /// </summary>
+        internal void UpdateObjID(int saveGeneration)
+        {
+            if (saveGeneration > 0 && PdfObject != null)
+                PdfObject.ObjIDGenerated = false;
+        }
+
         int IPdfObject.DocID => PdfObject?.DocID ?? int.MaxValue;
 
         IPdfObject IPdfObject.CloneForMerge(MergeDocumentsData data) => CloneForMerge(data);
