@@ -61,6 +61,9 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>When set, the signature certifies the document and allows only these changes (DocMDP).</summary>
         public AccessPermissions? DocumentAccessPermissions { get; set; }
+
+        /// <summary>How the signature field shows the signature (caption, image); null leaves the field's appearance.</summary>
+        public SignatureAppearance SignatureAppearance { get; set; }
     }
 
     /// <summary>How a document is time-stamped when saved: the field (a new one when null) and the time-stamp source.</summary>
@@ -80,5 +83,8 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>Makes the time-stamp token.</summary>
         public ITimeStampGenerator TimeStamp { get; set; }
+
+        /// <summary>How the field shows the time stamp; null leaves the field's appearance.</summary>
+        public SignatureAppearance SignatureAppearance { get; set; }
     }
 }
