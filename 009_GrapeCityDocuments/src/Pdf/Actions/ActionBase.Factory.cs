@@ -10,6 +10,9 @@ namespace GrapeCity.Documents.Pdf.Actions
 		/// Makes the action object of an action dictionary read from a file, by its type; an
 		/// action of a type without a class of its own is kept as an <see cref="ActionUnknown"/>.
 		/// </summary>
+		/// <summary>The action of a dictionary (see <see cref="FromPdfDict"/>).</summary>
+		internal static ActionBase? Create(EldeRaDocument? doc, IPdfDict? dict) => FromPdfDict(doc, dict);
+
 		internal static ActionBase? FromPdfDict(EldeRaDocument? doc, IPdfDict? dict)
 		{
 			if (dict == null)

@@ -39,6 +39,79 @@ namespace GrapeCity.Documents.Pdf.Annotations
             set => m_BorderValue = value;
         }
 
+        /// <summary>
+        /// Builds the normal appearance (the AP N form) of the annotation from its properties; the
+        /// base has none to build. A kind that draws itself overrides it (a link draws its border).
+        /// </summary>
+        internal virtual void BuildAppearance()
+        {
+        }
+
+        /// <summary>Gets the document of the annotation: that of its page; null when it is on none.</summary>
+        internal EldeRaDocument? Doc => Page?.Doc;
+
+        /// <summary>Gets the rectangle of the annotation in PDF space (Rect), y up.</summary>
+        internal RectangleF PdfRect => Rect;
+
+        private FormXObject? m_AppearanceXObject;
+
+        /// <summary>Gets the normal appearance (AP N) as a form; null when it has none or it is a state dictionary.</summary>
+        internal FormXObject? GetAppearanceXObject()
+        {
+            if (m_AppearanceXObject != null)
+                return m_AppearanceXObject;
+            if (!TryGetAppearanceDict(out var ap))
+                return null;
+            var n = ap.Get<IPdfDict>(PdfName.Std.N, true);
+            if (n is PdfStreamObjectBase)
+                m_AppearanceXObject = new FormXObject(Doc!, n);
+            return m_AppearanceXObject;
+        }
+
+        /// <summary>Sets a form as the normal appearance (AP N); returns whether it changed.</summary>
+        internal bool SetAppearanceXObject(FormXObject? fxo)
+        {
+            if (ReferenceEquals(fxo, m_AppearanceXObject) && fxo != null)
+                return false;
+            m_AppearanceXObject = fxo;
+            var ap = m_PdfObject.Get<IPdfDict>(AnnotNames.AP, true);
+            if (fxo == null)
+            {
+                ap?.Set(PdfName.Std.N, null);
+                return true;
+            }
+            if (ap == null)
+            {
+                ap = new PdfDict();
+                m_PdfObject.Set(AnnotNames.AP, ap);
+            }
+            ap.Set(PdfName.Std.N, fxo.PdfObject);
+            return true;
+        }
+
+        /// <summary>Makes an empty form of the size of the annotation, for its appearance.</summary>
+        internal FormXObject CreateBorderXObject()
+        {
+            var r = Rect;
+            return new FormXObject(Doc!, new RectangleF(0f, 0f, r.Width, r.Height));
+        }
+
+        /// <summary>Rebuilds the appearance after a property changed; by default <see cref="BuildAppearance"/>.</summary>
+        internal virtual void UpdateAppearance() => BuildAppearance();
+
+        /// <summary>
+        /// Draws the annotation straight on a page's graphics (when a page is rendered or its
+        /// annotations are flattened) with m mapping the page to the graphics and dm the device
+        /// matrix; the base draws nothing.
+        /// </summary>
+        internal virtual void DrawAppearance(Page page, GrapeCity.Documents.Drawing.GcGraphics g, System.Numerics.Matrix3x2 m, System.Numerics.Matrix3x2 dm)
+        {
+        }
+
+        /// <summary>Draws the annotation on a page; by default <see cref="DrawAppearance"/>.</summary>
+        internal virtual void DrawOnPage(Page page, GrapeCity.Documents.Drawing.GcGraphics g, System.Numerics.Matrix3x2 m, System.Numerics.Matrix3x2 dm)
+            => DrawAppearance(page, g, m, dm);
+
         /// <summary>Gets the color a new annotation of the kind gets: black unless a kind says otherwise.</summary>
         private protected virtual Color GetDefaultColor() => Color.Black;
 

@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
         internal override void BuildAppearance()
         {
-            if (!Border.NoBorder(null))
+            if (Border.NoBorder(null))
                 return;
             // An existing appearance form is reused rather than replaced, so other references to
             // it stay valid.
@@ -124,7 +124,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
         internal override void DrawAppearance(Page page, GcGraphics g, Matrix3x2 m, Matrix3x2 dm)
         {
-            if (!Border.NoBorder(null))
+            if (Border.NoBorder(null))
                 return;
             // The PDF rectangle is mapped to page coordinates first. Then m is applied while
             // drawing.
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
         /// </summary>
         public DestinationBase Dest
         {
-            get => m_PdfObject.Get<DestinationBase, IPdfObject>(PdfName.Std.Dest, Doc, DestinationBase.FromObject);
+            get => GrapeCity.Documents.Fonts.PdfObjectHelper.Get<DestinationBase, IPdfObject>(m_PdfObject, PdfName.Std.Dest, Doc, DestinationBase.FromObject);
             set => m_PdfObject.Set(PdfName.Std.Dest, value);
         }
 
@@ -146,7 +146,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
         /// </summary>
         public ActionBase Action
         {
-            get => m_PdfObject.Get<ActionBase, IPdfDict>(PdfName.Std.A, Doc, ActionBase.Create);
+            get => GrapeCity.Documents.Fonts.PdfObjectHelper.Get<ActionBase, IPdfDict>(m_PdfObject, PdfName.Std.A, Doc, ActionBase.Create);
             set => m_PdfObject.Set(PdfName.Std.A, value);
         }
 
