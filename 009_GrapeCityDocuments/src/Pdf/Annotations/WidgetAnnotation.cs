@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 	/// <summary>
 	/// A widget annotation: the part of a form field shown on a page.
 	/// </summary>
-	public class WidgetAnnotation : AnnotationBase
+	public partial class WidgetAnnotation : AnnotationBase
 	{
 		private Field? m_Field;
 		private Border? m_Border;
