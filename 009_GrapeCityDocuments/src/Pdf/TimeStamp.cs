@@ -108,12 +108,19 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         byte[] ITimeStampGenerator.GetTimeStampToken(byte[] hashOfSignature)
         {
-            return SecurityUtils.TimestampToken(this, hashOfSignature);
+            return SecurityUtils.RequestTimeStampToken(_serverUrl, _userName, _password, _hashAlgorithm, hashOfSignature);
         }
 
         byte[] ITimeStampGenerator.GetTimeStampToken(Stream streamOfSignatureContent)
         {
-            return SecurityUtils.TimestampToken(this, streamOfSignatureContent);
+            // A custom hash method hashes the content and names its algorithm; otherwise the
+            // content is hashed with HashAlgorithm.
+            if (_hashMethod != null)
+            {
+                _hashMethod(null, streamOfSignatureContent, out var hash, out var oid);
+                return SecurityUtils.RequestTimeStampToken(_serverUrl, _userName, _password, oid, hash);
+            }
+            return SecurityUtils.RequestTimeStampToken(_serverUrl, _userName, _password, _hashAlgorithm, streamOfSignatureContent);
         }
     }
 }
