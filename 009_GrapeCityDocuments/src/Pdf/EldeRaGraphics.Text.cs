@@ -177,6 +177,41 @@ namespace GrapeCity.Documents.Pdf
             WriteOp("Q");
         }
 
+        private int m_MarkedContentDepth;
+
+        /// <summary>
+        /// Begins a marked-content sequence with a tag (BDC with the tag's properties inline, or
+        /// BMC); each must be ended with <see cref="EndMarkedContent"/>.
+        /// </summary>
+        public void BeginMarkedContent(GrapeCity.Documents.Pdf.MarkedContent.TagBase tag)
+        {
+            if (tag == null)
+                throw new ArgumentNullException(nameof(tag));
+            m_Writer.StartNewLine();
+            m_Writer.WriteName(PdfName.GetOrCreate(tag.Name));
+            var props = tag.GetProperties();
+            if (props != null)
+            {
+                m_Writer.Write(props);
+                m_Writer.WriteOperator("BDC");
+            }
+            else
+            {
+                m_Writer.WriteOperator("BMC");
+            }
+            m_MarkedContentDepth++;
+        }
+
+        /// <summary>Ends the marked-content sequence begun last (EMC).</summary>
+        public void EndMarkedContent()
+        {
+            if (m_MarkedContentDepth <= 0)
+                throw new InvalidOperationException("No marked content to end.");
+            m_MarkedContentDepth--;
+            m_Writer.StartNewLine();
+            m_Writer.WriteOperator("EMC");
+        }
+
         /// <summary>Encodes text in WinAnsiEncoding (code page 1252); other characters become '?'.</summary>
         internal static byte[] EncodeWinAnsi(string text)
         {

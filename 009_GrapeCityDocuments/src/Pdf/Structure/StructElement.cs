@@ -66,6 +66,14 @@ namespace GrapeCity.Documents.Pdf.Structure
         /// <summary>Gets whether the element has child elements.</summary>
         public bool HasChildren => m_Children.Count > 0;
 
+        private List<ContentItemBase> m_ContentItems;
+
+        /// <summary>Gets the content items of the element (marked content it owns), in order after its child elements.</summary>
+        public IList<ContentItemBase> ContentItems => m_ContentItems ??= new List<ContentItemBase>();
+
+        /// <summary>Gets whether the element has content items.</summary>
+        public bool HasContentItems => m_ContentItems != null && m_ContentItems.Count > 0;
+
         /// <summary>Adds a child element.</summary>
         public void AddChild(StructElement child)
         {
@@ -108,6 +116,23 @@ namespace GrapeCity.Documents.Pdf.Structure
                 SetOrRemove(PdfName.Std.A, m_Attributes.ToPdfObject());
             if (m_Classes != null && m_Classes.Changed)
                 SetOrRemove(PdfName.Std.C, m_Classes.ToPdfObject());
+            if (HasChildren || HasContentItems)
+            {
+                // K: the children (their dictionaries, brought up to date), then the content items.
+                var k = new PdfArray();
+                foreach (var child in m_Children)
+                {
+                    child.UpdatePdfObject();
+                    k.Add(child.PdfObject);
+                }
+                if (m_ContentItems != null)
+                    foreach (var item in m_ContentItems)
+                        k.Add(item.ToPdfObject(DefaultPage));
+                m_PdfObject.Set(PdfName.Std.K, k.Count == 1 ? k[0] : k);
+                // The page of the content, when it can be referenced.
+                if (DefaultPage?.PdfObject is IPdfObject pg && pg.Indirect)
+                    m_PdfObject.Set(McidContentItemLink.s_Pg, pg);
+            }
         }
 
         private void SetOrRemove(PdfName key, IPdfObject value)
