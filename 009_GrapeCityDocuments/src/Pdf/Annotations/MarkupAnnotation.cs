@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
         /// Reply maps to the PDF name R and Group to Group. Reply is also the value returned when
         /// RT is absent.
         /// </summary>
-        static readonly HashMap<AnnotationReferenceType> referenceTypeMapping = new HashMap<AnnotationReferenceType>(AnnotationReferenceType.Reply,
+        static readonly GrapeCity.Documents.Fonts.EnumPdfMap<AnnotationReferenceType> referenceTypeMapping = new GrapeCity.Documents.Fonts.EnumPdfMap<AnnotationReferenceType>(AnnotationReferenceType.Reply,
             Tuple.Create(AnnotationReferenceType.Reply, (IPdfObject)PdfName.Std.R),
             Tuple.Create(AnnotationReferenceType.Group, (IPdfObject)PdfName.Std.Group)
             );
@@ -136,12 +136,12 @@ namespace GrapeCity.Documents.Pdf.Annotations
         public AnnotationReferenceType ReferenceType
         {
             // A missing RT entry reads as Reply.
-            get => m_PdfObject.Get(PdfName.Std.RT, referenceTypeMapping, AnnotationReferenceType.Reply);
+            get => GrapeCity.Documents.Fonts.EnumPdfMapExt.GetEnum(m_PdfObject, PdfName.Std.RT, referenceTypeMapping, AnnotationReferenceType.Reply);
             set
             {
                 if (ReferenceType == value)
                     return;
-                m_PdfObject.Set(PdfName.Std.RT, value, referenceTypeMapping);
+                GrapeCity.Documents.Fonts.EnumPdfMapExt.SetEnum(m_PdfObject, PdfName.Std.RT, value, referenceTypeMapping, AnnotationReferenceType.Reply);
             }
         }
 
