@@ -131,3 +131,40 @@ namespace GrapeCity.Documents.Rendering
     Line,
   }
 }
+
+namespace GrapeCity.Documents.Rendering
+{
+  /// <summary>
+  /// How text runs in a section, column or text frame: horizontally (the default), or turned by
+  /// 270 or 90 degrees with its lines laid out horizontally in the turned box, or vertically (East
+  /// Asian vertical layout, lines from right to left). The default value is horizontal text.
+  /// </summary>
+  internal enum TextDirection
+  {
+    /// <summary>Horizontal lines, left to right, top to bottom.</summary>
+    a,
+    /// <summary>Horizontal lines in a box turned 270 degrees: text reads from bottom to top.</summary>
+    b,
+    /// <summary>Vertical layout in a box turned 270 degrees.</summary>
+    c,
+    /// <summary>Horizontal lines in a box turned 90 degrees: text reads from top to bottom.</summary>
+    d,
+    /// <summary>Vertical layout in the box as it is: East Asian vertical text.</summary>
+    e,
+    Horizontal = a,
+    lrtb = a,
+    BottomToTop = b,
+    VerticalUpward = b,
+    HorizontalVertical = b,
+    Rotated270 = b,
+    lrbt = b,
+    Vertical = c,
+    tbrl = c,
+    HorizontalRotated = d,
+    Rotated90 = d,
+    VerticalRotated = e,
+    VerticalDownward = e,
+    EastAsian = e,
+    btlr = e,
+  }
+}
