@@ -93,8 +93,8 @@ namespace GrapeCity.Documents.Excel.Functions
             // #NUM!.
             try
             {
-                dateResult1 = DateConverter.a(result1);
-                dateResult2 = DateConverter.a(result2);
+                dateResult1 = OleDateConverter.ToDateTimeRounded(result1);
+                dateResult2 = OleDateConverter.ToDateTimeRounded(result2);
             }
             catch (System.ArgumentOutOfRangeException)
             {

@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel.Functions
                         return 0;
                 }
 
-                DateTime dt = DateConverter.ToDateTime(dblArray0);
+                DateTime dt = OleDateConverter.ToDateTime(dblArray0);
                 var calendar = a.Settings.Culture.Calendar;
 
                 double retVal;
@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     return 0.0;
                 }
 
-                DateTime location = DateConverter.ToDateTime(dblStartDate);
+                DateTime location = OleDateConverter.ToDateTime(dblStartDate);
                 List<DateTime> holidays = new List<DateTime>();
 
                 if (reHolidaysMulti != null)
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                     rc.Error = error;
                                     return 0.0;
                                 }
-                                DateTime holidayValue = DateConverter.ToDateTime(dblDate);
+                                DateTime holidayValue = OleDateConverter.ToDateTime(dblDate);
                                 holidays.Add(holidayValue);
                             }
                         }
@@ -367,9 +367,9 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 // Both dates are rebuilt from year, month and day alone so that a time-of-day
                 // never shifts a difference.
-                DateTime dEarlier = DateConverter.ToDateTime(daSrc1);
+                DateTime dEarlier = OleDateConverter.ToDateTime(daSrc1);
                 dEarlier = new DateTime(dEarlier.Year, dEarlier.Month, dEarlier.Day);
-                DateTime dLater = DateConverter.ToDateTime(daSrc2);
+                DateTime dLater = OleDateConverter.ToDateTime(daSrc2);
                 dLater = new DateTime(dLater.Year, dLater.Month, dLater.Day);
 
                 // A later date before the earlier one is #NUM!; equal dates are allowed and give
@@ -533,7 +533,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 // the first valid day.
                 if (NumberConverter.ToIntOrSetError(dblDate, rc, CalcError.Num) == 0)
                     dblDate++;
-                DateTime dt = DateConverter.ToDateTime(dblDate);
+                DateTime dt = OleDateConverter.ToDateTime(dblDate);
                 double nRange = a.GetNumber(rc, 1);
                 // AddMonths clamps the day to the target month's length, and any day is fine here
                 // because the next step moves to the month end.
@@ -683,7 +683,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     return 0;
                 }
 
-                DateTime location = DateConverter.ToDateTime(dblStartDate);
+                DateTime location = OleDateConverter.ToDateTime(dblStartDate);
 
                 // A fractional day count is truncated, and a count that truncates to 0 returns the
                 // original start serial unchanged, fraction included.
@@ -903,8 +903,8 @@ namespace GrapeCity.Documents.Excel.Functions
                     return 0;
                 }
 
-                DateTime location_start = DateConverter.ToDateTime(dblStartDate);
-                DateTime location_end = DateConverter.ToDateTime(dblDays);
+                DateTime location_start = OleDateConverter.ToDateTime(dblStartDate);
+                DateTime location_end = OleDateConverter.ToDateTime(dblDays);
 
                 int startDate = NumberConverter.ToIntOrSetError(dblStartDate, rc, CalcError.Num);
                 int endDate = NumberConverter.ToIntOrSetError(dblDays, rc, CalcError.Num);

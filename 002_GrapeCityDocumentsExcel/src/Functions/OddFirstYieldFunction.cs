@@ -62,10 +62,10 @@ namespace GrapeCity.Documents.Excel.Functions
             // The search interval is clamped to [0, 1000], so a negative yield is never returned.
             parme.X = System.Math.Max(parme.X, 0);
             parme.Y = System.Math.Min(parme.Y, 1000);
-            DateTime settlement = DateConverter.a(settlementSerial);
-            DateTime maturity = DateConverter.a(maturitySerial);
-            DateTime issue = DateConverter.a(issueSerial);
-            DateTime firstCoupon = DateConverter.a(firstCouponSerial);
+            DateTime settlement = OleDateConverter.ToDateTimeRounded(settlementSerial);
+            DateTime maturity = OleDateConverter.ToDateTimeRounded(maturitySerial);
+            DateTime issue = OleDateConverter.ToDateTimeRounded(issueSerial);
+            DateTime firstCoupon = OleDateConverter.ToDateTimeRounded(firstCouponSerial);
             bool flag = BondMath.e(ref parme, settlement, maturity, issue, firstCoupon, rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num), guess);
             if (flag)
             {

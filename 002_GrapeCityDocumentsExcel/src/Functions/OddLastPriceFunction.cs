@@ -45,8 +45,8 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return 0;
             }
-            return BondMath.w(DateConverter.a(settlement),
-                DateConverter.a(maturity), DateConverter.a(lastInterest), 
+            return BondMath.w(OleDateConverter.ToDateTimeRounded(settlement),
+                OleDateConverter.ToDateTimeRounded(maturity), OleDateConverter.ToDateTimeRounded(lastInterest), 
                 rate, yld, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
         }
     }

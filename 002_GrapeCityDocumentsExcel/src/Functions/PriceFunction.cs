@@ -32,8 +32,8 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return 0;
             }
-            return FinanceMath.af(DateConverter.a(settlement), 
-                DateConverter.a(maturity), rate, yld, redemption, 
+            return FinanceMath.af(OleDateConverter.ToDateTimeRounded(settlement), 
+                OleDateConverter.ToDateTimeRounded(maturity), rate, yld, redemption, 
                 NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
         }
     }

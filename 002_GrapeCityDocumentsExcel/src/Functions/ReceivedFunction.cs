@@ -38,17 +38,17 @@ namespace GrapeCity.Documents.Excel.Functions
             double basis = args.GetNumber(state, 4);
             // The dates are compared as converted DateTime values, and settlement must come
             // strictly before maturity.
-            if (System.DateTime.Compare(DateConverter.a(settlement), DateConverter.a(maturity)) >= 0 || investment <= 0 || discount <= 0 || basis < 0 || 4 < basis)
+            if (System.DateTime.Compare(OleDateConverter.ToDateTimeRounded(settlement), OleDateConverter.ToDateTimeRounded(maturity)) >= 0 || investment <= 0 || discount <= 0 || basis < 0 || 4 < basis)
             {
                 state.Error = CalcError.Num;
                 return 0;
             }
             double days, yearDays, divisor;
             CalcError error = state.Error;
-            days = BondMath.aq(ref error, DateConverter.a(settlement), DateConverter.a(
+            days = BondMath.aq(ref error, OleDateConverter.ToDateTimeRounded(settlement), OleDateConverter.ToDateTimeRounded(
                 maturity), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             state.Error = error;
-            yearDays = FinanceMath.i(DateConverter.a(settlement), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
+            yearDays = FinanceMath.i(OleDateConverter.ToDateTimeRounded(settlement), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num));
             if (days <= 0 || yearDays <= 0)
             {
                 state.Error = CalcError.Num;

@@ -21,8 +21,8 @@ namespace GrapeCity.Documents.Excel.Functions
             double settlementSerial = args.GetNumber(state, 0);
             double maturitySerial = args.GetNumber(state, 1);
             double discount = args.GetNumber(state, 2);
-            DateTime settlement = DateConverter.a(settlementSerial);
-            DateTime maturity = DateConverter.a(maturitySerial);
+            DateTime settlement = OleDateConverter.ToDateTimeRounded(settlementSerial);
+            DateTime maturity = OleDateConverter.ToDateTimeRounded(maturitySerial);
             // These checks set an error but do not return, so the calculation below still runs;
             // later checks may overwrite the error.
             if (DateTime.Compare(settlement, maturity) >= 0 || discount <= 0)

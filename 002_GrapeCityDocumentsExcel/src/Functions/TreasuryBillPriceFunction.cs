@@ -22,9 +22,9 @@ namespace GrapeCity.Documents.Excel.Functions
             double maturitySerial = args.GetNumber(state, 1);
             double discount = args.GetNumber(state, 2);
             DateTime settlement = 
-                DateConverter.a(settlementSerial);
+                OleDateConverter.ToDateTimeRounded(settlementSerial);
             DateTime maturity = 
-                DateConverter.a(maturitySerial);
+                OleDateConverter.ToDateTimeRounded(maturitySerial);
             // The error is set without returning, and the price is still computed below.
             if (DateTime.Compare(settlement, maturity) >= 0 || discount <= 0)
             {

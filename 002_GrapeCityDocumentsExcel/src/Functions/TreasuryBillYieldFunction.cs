@@ -23,9 +23,9 @@ namespace GrapeCity.Documents.Excel.Functions
             double maturitySerial = args.GetNumber(state, 1);
             double price = args.GetNumber(state, 2);
             System.DateTime settlement = 
-                DateConverter.a(settlementSerial);
+                OleDateConverter.ToDateTimeRounded(settlementSerial);
             System.DateTime maturity = 
-                DateConverter.a(maturitySerial);
+                OleDateConverter.ToDateTimeRounded(maturitySerial);
             // The error is set without returning; with equal dates, days is zero and the 360 /
             // days term becomes infinite.
             if (System.DateTime.Compare(settlement, maturity) >= 0 || price <= 0)

@@ -34,8 +34,8 @@ namespace GrapeCity.Documents.Excel.Functions
                 state.Error = CalcError.Num;
                 return 0;
             }
-            DateTime settlement = DateConverter.a(settlementSerial);
-            DateTime maturity = DateConverter.a(maturitySerial);
+            DateTime settlement = OleDateConverter.ToDateTimeRounded(settlementSerial);
+            DateTime maturity = OleDateConverter.ToDateTimeRounded(maturitySerial);
             // With at most one coupon period to go, the yield has a closed form and no iteration
             // is needed.
             if (FinanceMath.s(settlement, maturity, NumberConverter.ToIntOrSetError(frequency, state, 

@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel.Functions
       date = date.AddMonths(month - 1).AddDays(day - 1);
       // Dates that AddMonths accepts can still fall outside the range the serial conversion
       // supports.
-      if (DateConverter.IsOutOfRange(date)) { context.Error = CalcError.Num; return 0d; }
+      if (!OleDateConverter.IsValidOaDate(OleDateConverter.ToOaDateAdjusted(date))) { context.Error = CalcError.Num; return 0d; }
       return OleDateConverter.ToOaDateAdjusted(date);
     }
   }
@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel.Functions
           if (startSerial == 60) { startDay = 29; startMonth = 2; startYear = 1900; }
           else
           {
-            start = DateConverter.FromSerial(startDate);
+            start = OleDateConverter.ToDateTimeRounded(startDate);
             startDay = start.Day;
             startMonth = start.Month;
             startYear = start.Year;
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel.Functions
           if (endSerial == 60) { endDay = 29; endMonth = 2; endYear = 1900; }
           else
           {
-            end = DateConverter.FromSerial(endDate);
+            end = OleDateConverter.ToDateTimeRounded(endDate);
             endDay = end.Day;
             endMonth = end.Month;
             endYear = end.Year;
@@ -346,7 +346,7 @@ namespace GrapeCity.Documents.Excel.Functions
       double serial = args.GetNumber(context, 0);
       try
       {
-        System.DateTime time = DateConverter.FromSerial(serial);
+        System.DateTime time = OleDateConverter.ToDateTimeRounded(serial);
         return time.Hour;
       }
       catch
@@ -380,7 +380,7 @@ namespace GrapeCity.Documents.Excel.Functions
       double serial = args.GetNumber(context, 0);
       try
       {
-        System.DateTime time = DateConverter.FromSerial(serial);
+        System.DateTime time = OleDateConverter.ToDateTimeRounded(serial);
         return time.Minute;
       }
       catch
@@ -441,7 +441,7 @@ namespace GrapeCity.Documents.Excel.Functions
       double serial = args.GetNumber(context, 0);
       try
       {
-        System.DateTime time = DateConverter.FromSerial(serial);
+        System.DateTime time = OleDateConverter.ToDateTimeRounded(serial);
         return time.Second;
       }
       catch
