@@ -180,7 +180,10 @@ namespace GrapeCity.Documents.Excel.Functions
             return ad(ref error, a, b, x);
         }
 
-        private static double BetaContinuedFraction(double a, double b, double x)
+        /// <summary>
+        /// The continued fraction of I_x(a, b) without its front factor x^a (1-x)^b / B(a, b).
+        /// </summary>
+        public static double BetaContinuedFraction(double a, double b, double x)
         {
             const double tiny = 1e-300;
             double qab = a + b;

@@ -65,3 +65,27 @@ namespace GrapeCity.Documents.Tests.e002b
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using GrapeCity.Documents.Excel;
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // BETADIST and BETAINV on a scaled interval invert each other; GAMMA(5) = 24.
+    public class MathHelperTests
+    {
+        [Fact]
+        public void BetaDistributionAndItsInverse()
+        {
+            var error = CalcError.None;
+            // BETADIST(4, 2, 3, 0, 10) = I_0.4(2, 3) = 0.5248.
+            Assert.Equal(0.5248, MathHelper.al(ref error, 4, 2, 3, 0, 10), 12);
+            Assert.Equal(4, (double)MathHelper.ah(ref error, 0.5248, 2, 3, 0, 10), 9);
+            Assert.Equal(24, MathHelper.ar(5), 9);
+            Assert.Equal(CalcError.None, error);
+            MathHelper.al(ref error, 11, 2, 3, 0, 10);
+            Assert.Equal(CalcError.Num, error);
+        }
+    }
+}

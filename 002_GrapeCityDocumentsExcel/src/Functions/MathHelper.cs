@@ -1,0 +1,97 @@
+using System;
+
+namespace GrapeCity.Documents.Excel.Functions
+{
+    /// <summary>
+    /// The special functions the statistical worksheet functions of the NumberFunction engine call
+    /// under these short names (GAMMALN, GAUSS, GAMMADIST, BETADIST, BETAINV, FDIST, FINV); they
+    /// compute through Distributions. The members that read argument ranges are written with
+    /// the range types.
+    /// </summary>
+    internal static partial class MathHelper
+    {
+        /// <summary>ln Γ(x).</summary>
+        public static double at(double x)
+        {
+            return Distributions.GammaLog(x);
+        }
+
+        /// <summary>ln Γ(x), as GAMMALN reads it.</summary>
+        public static double ap(double x)
+        {
+            return Distributions.GammaLog(x);
+        }
+
+        /// <summary>Γ(x).</summary>
+        public static double ar(double x)
+        {
+            return Math.Exp(Distributions.GammaLog(x));
+        }
+
+        /// <summary>ln B(a, b).</summary>
+        public static double aq(double a, double b)
+        {
+            return Distributions.LogBeta(a, b);
+        }
+
+        /// <summary>The standard normal cumulative probability Φ(z).</summary>
+        public static double av(double z)
+        {
+            return Distributions.pnorm(z);
+        }
+
+        /// <summary>
+        /// The continued fraction of the incomplete beta function, without its front factor
+        /// x^a (1-x)^b / B(a, b): I_x(a, b) = front * au(a, b, x) / a.
+        /// </summary>
+        public static double au(double a, double b, double x)
+        {
+            return Distributions.BetaContinuedFraction(a, b, x);
+        }
+
+        /// <summary>
+        /// The beta distribution's cumulative probability at x on [lower, upper]: I_t(a, b) with t =
+        /// (x - lower) / (upper - lower); x outside the interval, a or b of 0 or less, or an empty
+        /// interval is #NUM!.
+        /// </summary>
+        public static double al(ref CalcError error, double x, double a, double b, double lower, double upper)
+        {
+            if (a <= 0d || b <= 0d || lower >= upper || x < lower || x > upper)
+            {
+                error = CalcError.Num;
+                return 0d;
+            }
+            return Distributions.ad(ref error, a, b, (x - lower) / (upper - lower));
+        }
+
+        /// <summary>
+        /// The inverse of al: the x on [lower, upper] whose cumulative beta probability is p, found
+        /// by halving, as a boxed number; p outside (0, 1], a or b of 0 or less, or an empty
+        /// interval is #NUM!.
+        /// </summary>
+        public static object ah(ref CalcError error, double p, double a, double b, double lower, double upper)
+        {
+            if (p <= 0d || p > 1d || a <= 0d || b <= 0d || lower >= upper)
+            {
+                error = CalcError.Num;
+                return 0d;
+            }
+            double low = 0d;
+            double high = 1d;
+            for (int i = 0; i < 200; i++)
+            {
+                double middle = (low + high) / 2d;
+                CalcError inner = CalcError.None;
+                if (Distributions.ad(ref inner, a, b, middle) < p)
+                {
+                    low = middle;
+                }
+                else
+                {
+                    high = middle;
+                }
+            }
+            return lower + (low + high) / 2d * (upper - lower);
+        }
+    }
+}
