@@ -89,3 +89,27 @@ namespace GrapeCity.Documents.Tests.e002b
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // PMT, IPMT and PPMT of a 36-month loan of 8000 at 10% a year: the payment, the first interest
+    // and the principal share of period 10; and the day-count years.
+    public class FinanceMathTests
+    {
+        [Fact]
+        public void LoanPaymentsAndInterest()
+        {
+            double rate = 0.1 / 12;
+            double payment = FinanceMath.x(rate, 36, 8000, 0, 0);
+            Assert.Equal(-258.1375, payment, 4);
+            Assert.Equal(-66.6667, FinanceMath.aa(8000, payment, rate, 0), 4);
+            Assert.Equal(-206.3192, payment - FinanceMath.aa(8000, payment, rate, 9), 4);
+            Assert.Equal(-100, FinanceMath.x(0, 10, 1000, 0, 0));
+            Assert.Equal(366, FinanceMath.i(new System.DateTime(2024, 5, 1), 1));
+            Assert.Equal(0, FinanceMath.i(new System.DateTime(2024, 5, 1), 5));
+        }
+    }
+}
