@@ -1,0 +1,80 @@
+using System;
+
+namespace GrapeCity.Documents.Excel.Functions
+{
+    /// <summary>
+    /// The coupon dates of a bond: they fall every 12 / frequency months counted back from
+    /// maturity, on month ends when maturity is a month end. t is the last coupon date on or before
+    /// settlement (COUPPCD), r the next one (COUPNCD), s the number of coupons payable after
+    /// settlement (COUPNUM) and p the days of the coupon period holding settlement under a
+    /// day-count basis (COUPDAYS); dates come back as serial numbers.
+    /// </summary>
+    internal static partial class FinanceMath
+    {
+        public static double t(DateTime settlement, DateTime maturity, int frequency)
+        {
+            DateTime previous, next;
+            FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
+            return OleDateConverter.ToOaDateAdjusted(previous);
+        }
+
+        public static double r(DateTime settlement, DateTime maturity, int frequency)
+        {
+            DateTime previous, next;
+            FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
+            return OleDateConverter.ToOaDateAdjusted(next);
+        }
+
+        public static double s(DateTime settlement, DateTime maturity, int frequency)
+        {
+            DateTime previous, next;
+            return FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
+        }
+
+        /// <summary>
+        /// The days of the coupon period: the actual days for basis 1, 365 / frequency for basis 3
+        /// and 360 / frequency for the 360-day bases (0, 2, 4).
+        /// </summary>
+        public static double p(DateTime settlement, DateTime maturity, int frequency, int basis)
+        {
+            switch (basis)
+            {
+                case 1:
+                    DateTime previous, next;
+                    FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
+                    return (next - previous).TotalDays;
+                case 3:
+                    return 365d / frequency;
+                default:
+                    return 360d / frequency;
+            }
+        }
+
+        /// <summary>
+        /// Steps back from maturity one coupon at a time until a coupon date falls on or before
+        /// settlement; gives the number of coupons after settlement. Each date is taken from
+        /// maturity directly, so a 31st does not drift to the 30th.
+        /// </summary>
+        private static int FindCouponPeriod(DateTime settlement, DateTime maturity, int frequency, out DateTime previous, out DateTime next)
+        {
+            int months = 12 / frequency;
+            bool monthEnd = maturity.Day == DateTime.DaysInMonth(maturity.Year, maturity.Month);
+            next = maturity;
+            int count = 0;
+            while (true)
+            {
+                count++;
+                previous = maturity.AddMonths(-months * count);
+                if (monthEnd)
+                {
+                    previous = new DateTime(previous.Year, previous.Month, DateTime.DaysInMonth(previous.Year, previous.Month));
+                }
+                if (previous <= settlement)
+                {
+                    return count;
+                }
+                next = previous;
+            }
+        }
+    }
+}
