@@ -431,7 +431,7 @@ namespace GrapeCity.Documents.Pdf
           }
         }
       }
-      if (!sameDoc && options.OutlineMergeMode != OutlineMergeModes.DoNotMerge)
+      if (!sameDoc && options.OutlineMergeMode != OutlineMergeMode.DoNotMerge)
       {
         OutlineNodeCollection destOutlines = options.DestinationOutlines != null ? options.DestinationOutlines : this.Outlines;
         foreach (OutlineNode outlineNode in (Collection<OutlineNode>) sourceDoc.Outlines)
