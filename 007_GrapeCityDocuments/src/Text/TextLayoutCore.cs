@@ -98,6 +98,9 @@ namespace GrapeCity.Documents.Text
 
         public byte BidiLevel { get; set; }
 
+        /// <summary>True for the glyph of the ellipsis that ends trimmed text.</summary>
+        public bool IsEllipsis { get; internal set; }
+
         public GlyphInfo NextGlyph { get; set; }
 
         public GlyphInfo PrevGlyph { get; set; }
@@ -225,6 +228,12 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>The start of the line from the left of the layout, in layout units.</summary>
         public float X { get; internal set; }
+
+        /// <summary>
+        /// The width of the white space that hangs at the visual start of a right-to-left line
+        /// (its trailing spaces), before its <see cref="Width"/> of content; 0 otherwise.
+        /// </summary>
+        internal float LeadingHang { get; set; }
 
         public float Height { get; internal set; }
 

@@ -65,3 +65,51 @@ namespace GrapeCity.Documents.Tests.e002b
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using GrapeCity.Documents.Excel;
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // BETADIST and BETAINV on a scaled interval invert each other; GAMMA(5) = 24.
+    public class MathHelperTests
+    {
+        [Fact]
+        public void BetaDistributionAndItsInverse()
+        {
+            var error = CalcError.None;
+            // BETADIST(4, 2, 3, 0, 10) = I_0.4(2, 3) = 0.5248.
+            Assert.Equal(0.5248, MathHelper.al(ref error, 4, 2, 3, 0, 10), 12);
+            Assert.Equal(4, (double)MathHelper.ah(ref error, 0.5248, 2, 3, 0, 10), 9);
+            Assert.Equal(24, MathHelper.ar(5), 9);
+            Assert.Equal(CalcError.None, error);
+            MathHelper.al(ref error, 11, 2, 3, 0, 10);
+            Assert.Equal(CalcError.Num, error);
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // PMT, IPMT and PPMT of a 36-month loan of 8000 at 10% a year: the payment, the first interest
+    // and the principal share of period 10; and the day-count years.
+    public class FinanceMathTests
+    {
+        [Fact]
+        public void LoanPaymentsAndInterest()
+        {
+            double rate = 0.1 / 12;
+            double payment = FinanceMath.x(rate, 36, 8000, 0, 0);
+            Assert.Equal(-258.1375, payment, 4);
+            Assert.Equal(-66.6667, FinanceMath.aa(8000, payment, rate, 0), 4);
+            Assert.Equal(-206.3192, payment - FinanceMath.aa(8000, payment, rate, 9), 4);
+            Assert.Equal(-100, FinanceMath.x(0, 10, 1000, 0, 0));
+            Assert.Equal(366, FinanceMath.i(new System.DateTime(2024, 5, 1), 1));
+            Assert.Equal(0, FinanceMath.i(new System.DateTime(2024, 5, 1), 5));
+        }
+    }
+}

@@ -43,6 +43,21 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(plain.Lines[1].Position + 6, spaced.Lines[1].Position, 3);
             Assert.Equal(plain.Lines[1].Spacing + 6, spaced.Lines[1].Spacing, 3);
             Assert.False(spaced.HasAnchors);
+
+            // Exact and minimal spacing are the distance from line to line, gap included.
+            var exact = new TextLayout(72) { UniformLineSpacing = 20 };
+            exact.Append("A\r\nB\r\n\r\nC", format);
+            exact.PerformLayout();
+            Assert.Equal(20, exact.Lines[1].Position - exact.Lines[0].Position, 3);
+            Assert.Equal(20, exact.Lines[3].Position - exact.Lines[2].Position, 3);
+            float pitch = plain.Lines[1].Position - plain.Lines[0].Position;
+            var atLeast = new TextLayout(72) { MinimalLineSpacing = pitch - 0.5f };
+            atLeast.Append("A\r\nB", format);
+            atLeast.PerformLayout();
+            Assert.Equal(pitch, atLeast.Lines[1].Position - atLeast.Lines[0].Position, 3);
+            atLeast.MinimalLineSpacing = pitch + 5;
+            atLeast.PerformLayout();
+            Assert.Equal(pitch + 5, atLeast.Lines[1].Position - atLeast.Lines[0].Position, 3);
         }
 
         static int[] VisualCodePoints(TextLine line)
@@ -76,6 +91,12 @@ namespace GrapeCity.Documents.Tests.p007a
             var line = rtl.Lines[0];
             Assert.Equal(new[] { 8, 7, 4, 5, 6, 3, 2, 1, 0 }, VisualCodePoints(line));
             Assert.Equal(200, line.X + line.Width, 2);
+            // Trailing spaces of a right-to-left line hang at its left, outside the content.
+            var hanging = new TextLayout(72) { RightToLeft = true, MaxWidth = 200 };
+            hanging.Append("\u05D0\u05D1   ", format);
+            hanging.PerformLayout();
+            Assert.Equal(200, hanging.ContentX + hanging.ContentWidth, 2);
+            Assert.True(hanging.Lines[0].X < hanging.ContentX);
             var tables = DejaVu.CreateFontTables(TableTag.cmap, TableTag.hmtx);
             Assert.Equal(tables.MapChar(')'), line.GlyphRuns[0].Glyphs.Single(g => g.CodePointIndex == 8).GlyphIndex);
             // The run's offset is its right end.
@@ -90,6 +111,88 @@ namespace GrapeCity.Documents.Tests.p007a
             plain.PerformLayout();
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, VisualCodePoints(plain.Lines[0]));
             Assert.All(plain.Lines[0].GlyphRuns, r => Assert.False(r.RightToLeft));
+        }
+
+        [Fact]
+        public void CodePointsAndTheirFormatsWithResolvedFonts()
+        {
+            var liberation = Font.FromFile("/usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf");
+            var format = new TextFormat { Font = liberation ?? DejaVu, FontSize = 10 };
+            var tl = new TextLayout(72);
+            tl.Append("a\r\n\U0001D400\u2200", format);
+            tl.AppendInlineObject("x", 4, 4);
+            Assert.Equal(new[] { 'a', '\r', '\n', 0x1D400, 0x2200, 0xFFFC }, tl.CodePoints);
+            Assert.Same(format, tl.CodePointFormats[4]);
+            tl.PerformLayout();
+            Assert.Single(tl.InlineObjects);
+            var formats = tl.CodePointFormats;
+            Assert.Equal(6, formats.Length);
+            Assert.Same(formats[1], formats[2]);
+            // Each code point's font is one that has its glyph (a fallback font where needed).
+            Assert.True(formats[4].Font.ContainsCodePoint(0x2200));
+            Assert.Equal(10, formats[4].FontSize);
+
+            // All glyphs are linked in text order, across runs and lines.
+            var g = tl.GlyphLinkedList;
+            var seen = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < tl.GlyphCount; i++, g = g.NextGlyph)
+                seen.Add(g.CodePointIndex);
+            Assert.Null(g);
+            Assert.Equal(seen.OrderBy(x => x), seen);
+            Assert.Equal(tl.Lines.Sum(l => l.GlyphRuns.Sum(r => r.GlyphCount)), seen.Count);
+        }
+
+        [Fact]
+        public void LetterSpacingIsInTheGlyphAdvances()
+        {
+            var tl = new TextLayout(72);
+            tl.Append("Wave", new TextFormat { Font = DejaVu, FontSize = 20, GlyphAdvanceOffset = 3, CharWidthFactor = 0.8f });
+            tl.PerformLayout();
+            var run = tl.Lines[0].GlyphRuns[0];
+            float placed = run.Glyphs.Sum(g => g.GlyphAdvance) * run.FontUnitsToSize * 0.8f;
+            Assert.Equal(run.Length, placed, 0);
+            var plain = new TextLayout(72);
+            plain.Append("Wave", new TextFormat { Font = DejaVu, FontSize = 20, CharWidthFactor = 0.8f });
+            plain.PerformLayout();
+            Assert.Equal(4 * 3, run.Length - plain.Lines[0].GlyphRuns[0].Length, 2);
+        }
+
+        [Fact]
+        public void ArabicLettersTakeTheirJoiningForms()
+        {
+            var tables = DejaVu.CreateFontTables(TableTag.cmap);
+            var tl = new TextLayout(72);
+            // beh yeh teh, then alef (joins only the letter before it) and beh alone.
+            tl.Append("\u0628\u064A\u062A \u0627\u0628", new TextFormat { Font = DejaVu, FontSize = 10 });
+            tl.PerformLayout();
+            var glyphs = tl.Lines[0].GlyphRuns.SelectMany(r => r.Glyphs).ToDictionary(g => g.CodePointIndex, g => g.GlyphIndex);
+            // The presentation forms the font maps to the same glyphs: initial, medial, final, isolated.
+            Assert.NotEqual(tables.MapChar(0x0628), glyphs[0]);
+            Assert.Equal(tables.MapChar(0xFE91), glyphs[0]);
+            Assert.Equal(tables.MapChar(0xFEF4), glyphs[1]);
+            Assert.Equal(tables.MapChar(0xFE96), glyphs[2]);
+            Assert.Equal(tables.MapChar(0x0627), glyphs[4]);
+            Assert.Equal(tables.MapChar(0x0628), glyphs[5]);
+        }
+
+        [Fact]
+        public void SoftHyphenShowsOnlyWhereTheLineBreaks()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 10 };
+            var wide = new TextLayout(72);
+            wide.Append("hyphen\u00ADation", format);
+            wide.PerformLayout();
+            Assert.Equal(Width("hyphenation", 10), wide.ContentWidth, 2);
+
+            var narrow = new TextLayout(72) { MaxWidth = Width("hyphenat", 10) };
+            narrow.Append("hyphen\u00ADation", format);
+            narrow.PerformLayout();
+            Assert.Equal(2, narrow.Lines.Count);
+            var tables = DejaVu.CreateFontTables(TableTag.cmap);
+            var last = narrow.Lines[0].GlyphRuns.Last().LastGlyph;
+            Assert.Equal(6, last.CodePointIndex);
+            Assert.Equal(tables.MapChar(0x2010), last.GlyphIndex);
+            Assert.True(last.GlyphAdvance > 0);
         }
 
         [Fact]
