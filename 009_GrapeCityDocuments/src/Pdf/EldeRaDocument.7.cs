@@ -13,7 +13,7 @@ using GrapeCity.Documents.Pdf.Graphics.Navigation;
 using GrapeCity.Documents.Pdf.Graphics;
 
 // Metadata
-using GrapeCity.Documents.Pdf.Metadata;
+using UserProp = GrapeCity.Documents.Pdf.Metadata.UserProp;
 using GrapeCity.Documents.Pdf.Annotations;
 using System.Numerics;
 using GrapeCity.Documents.Pdf.Operators;
