@@ -23,3 +23,30 @@ namespace GrapeCity.Documents.Tests.p009b
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.p009b
+{
+    public class PageAnnotationsReadTests
+    {
+        [Fact]
+        public void AnnotationsOfAPageReadAreListed()
+        {
+            var pageDict = new PdfDict();
+            pageDict.Set(PdfName.Std.Type, PdfName.Std.Page);
+            var annots = new PdfArray();
+            var link = new PdfDict();
+            link.Set(PdfName.Std.Subtype, PdfName.GetOrCreate("Link"));
+            annots.Add(link);
+            var text = new PdfDict();
+            text.Set(PdfName.Std.Subtype, PdfName.GetOrCreate("Text"));
+            annots.Add(text);
+            pageDict.Set(PdfName.GetOrCreate("Annots"), annots);
+            var page = new GrapeCity.Documents.Pdf.Page(pageDict);
+            Assert.Equal(2, page.Annotations.Count);
+            Assert.IsType<LinkAnnotation>(page.Annotations[0]);
+            Assert.Same(page, page.Annotations[1].Page);
+            // Listing them does not change the array.
+            Assert.Equal(2, annots.Array.Count);
+        }
+    }
+}

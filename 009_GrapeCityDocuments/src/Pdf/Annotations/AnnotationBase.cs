@@ -78,6 +78,9 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		/// <summary>Gets the subtype of the annotation (Widget, Link, Popup...).</summary>
 		internal PdfName? Subtype => m_PdfObject.GetName(PdfName.Std.Subtype);
 
+		/// <summary>Sets the page of an annotation read from the page's Annots, leaving its P entry as it is.</summary>
+		internal void AttachToPage(Page page) => m_Page = page;
+
 		/// <summary>Gets the page of the annotation; set when it is added to the page's annotations.</summary>
 		public Page? Page
 		{

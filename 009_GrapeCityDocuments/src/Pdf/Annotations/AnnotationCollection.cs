@@ -15,6 +15,35 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		internal AnnotationCollection(Page page)
 		{
 			m_Page = page;
+			Load();
+		}
+
+		/// <summary>
+		/// Wraps the annotations the page's Annots array holds (a page read from a document): the
+		/// wrapper the document already made for one (a field's widget) is used when there is one.
+		/// The array is left as it is.
+		/// </summary>
+		private void Load()
+		{
+			var annots = GetAnnots(false);
+			if (annots == null)
+				return;
+			foreach (var item in annots.Array)
+			{
+				if (item == null)
+					continue;
+				var a = item as AnnotationBase;
+				if (a == null && item is IPdfRef r && r.TryGetObject(out var target))
+					a = target as AnnotationBase;
+				if (a == null)
+					a = GrapeCity.Documents.Fonts.PdfObjectHelper.GetDirectObject<AnnotationBase, IPdfDict>(m_Page.Doc, item, AnnotationBase.Create);
+				if (a == null)
+					continue;
+				if (a.Page == null)
+					a.AttachToPage(m_Page);
+				// Straight into the list: the item is in Annots already.
+				base.InsertItem(Count, a);
+			}
 		}
 
 		private IPdfArray GetAnnots(bool create)
