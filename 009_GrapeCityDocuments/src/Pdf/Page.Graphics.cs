@@ -113,6 +113,6 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>The entry as stored in the page dictionary, a reference left unresolved.</summary>
         private IPdfObject GetRawEntry(PdfName key)
-            => m_PdfObject is PdfDict d && d.Dict.TryGetValue(key, out var v) ? v : null;
+            => m_PdfObject.Dict.TryGetValue(key, out var v) ? v : null;
     }
 }

@@ -20,9 +20,10 @@ namespace GrapeCity.Documents.Pdf
         {
         }
 
-        private static PdfDict NewPageDict()
+        private static IPdfDict NewPageDict()
         {
-            var dict = new PdfDict();
+            // A page is an indirect object: the page tree refers to it, and so do its annotations (P).
+            var dict = new PdfDictObject();
             dict.Set(PdfName.Std.Type, PdfName.Std.Page);
             return dict;
         }

@@ -88,12 +88,12 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 		private bool m_AppearanceInvalid;
 		private int m_CalculationOrderIndex = -1;
 
-		internal Field(IPdfDict? dict) : base(dict ?? new PdfDict())
+		internal Field(IPdfDict? dict) : base(dict ?? new PdfDictObject())
 		{
 		}
 
 		/// <summary>Initializes a new instance of the <see cref="Field"/> class.</summary>
-		protected Field() : base(new PdfDict())
+		protected Field() : base(new PdfDictObject())
 		{
 		}
 

@@ -64,12 +64,12 @@ namespace GrapeCity.Documents.Pdf.Annotations
 	{
 		private Page? m_Page;
 
-		internal AnnotationBase(IPdfDict? dict) : base(dict ?? new PdfDict())
+		internal AnnotationBase(IPdfDict? dict) : base(dict ?? new PdfDictObject())
 		{
 		}
 
 		/// <summary>Makes a new annotation of the given subtype.</summary>
-		internal AnnotationBase(PdfName subtype) : base(new PdfDict())
+		internal AnnotationBase(PdfName subtype) : base(new PdfDictObject())
 		{
 			m_PdfObject.Set(PdfName.Std.Type, AnnotNames.Annot);
 			m_PdfObject.Set(PdfName.Std.Subtype, subtype);

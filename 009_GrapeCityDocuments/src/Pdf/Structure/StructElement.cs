@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Pdf.Structure
         private AttrClsRevisionCollection m_Classes;
         private readonly List<StructElement> m_Children = new List<StructElement>();
 
-        internal StructElement(IPdfDict dict) : base(dict ?? new PdfDict())
+        internal StructElement(IPdfDict dict) : base(dict ?? new PdfDictObject())
         {
         }
 
