@@ -792,7 +792,7 @@ namespace GrapeCity.Documents.Rendering
           break;
         case TextDirection.Vertical:
         case TextDirection.VerticalRotated:
-          layout.FlowDirection = FlowDirection.LeftToRight;
+          layout.FlowDirection = FlowDirection.VerticalRightToLeft;
           break;
       }
 

@@ -710,7 +710,7 @@ namespace GrapeCity.Documents.Rendering
               if( b.ShouldPrint )
               {
                 float linePosition = lines[ k ].x;
-                TextLayout number = CreateNumberLayout( fonts, b.CurrentNumber, FlowDirection.TopToBottomRightToLeft );
+                TextLayout number = CreateNumberLayout( fonts, b.CurrentNumber, FlowDirection.VerticalRightToLeft );
                 float numberPosition = number.Lines[ 0 ].x;
                 RectangleF bounds = number.ContentRectangle;
                 TextFragment numberFragment = new TextFragment( number );
