@@ -113,3 +113,40 @@ namespace GrapeCity.Documents.Tests.e002b
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using System;
+    using GrapeCity.Documents.Excel;
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // The year fraction of the bond functions under each day-count basis, and the US 30/360
+    // rule for the end of February.
+    public class YearFractionTests
+    {
+        [Theory]
+        [InlineData(0, 0.580555556)]
+        [InlineData(1, 0.576502732)]
+        [InlineData(2, 0.586111111)]
+        [InlineData(3, 0.578082192)]
+        [InlineData(4, 0.580555556)]
+        public void WithinOneYear(int basis, double expected)
+        {
+            var error = CalcError.None;
+            Assert.Equal(expected, BondMath.aq(ref error, new DateTime(2012, 1, 1), new DateTime(2012, 7, 30), basis), 8);
+        }
+
+        [Fact]
+        public void LongSpansAndMonthEnds()
+        {
+            var error = CalcError.None;
+            // 911 days over the average of 2011-2013 (1096 / 3 days).
+            Assert.Equal(911 / (1096 / 3.0), BondMath.aq(ref error, new DateTime(2011, 1, 1), new DateTime(2013, 6, 30), 1), 12);
+            Assert.Equal(30 / 360.0, BondMath.aq(ref error, new DateTime(2011, 2, 28), new DateTime(2011, 3, 31), 0), 12);
+            Assert.Equal(CalcError.None, error);
+            BondMath.aq(ref error, new DateTime(2011, 2, 28), new DateTime(2011, 3, 31), 5);
+            Assert.Equal(CalcError.Num, error);
+        }
+    }
+}
