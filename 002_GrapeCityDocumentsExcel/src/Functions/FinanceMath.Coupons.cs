@@ -6,8 +6,9 @@ namespace GrapeCity.Documents.Excel.Functions
     /// The coupon dates of a bond: they fall every 12 / frequency months counted back from
     /// maturity, on month ends when maturity is a month end. t is the last coupon date on or before
     /// settlement (COUPPCD), r the next one (COUPNCD), s the number of coupons payable after
-    /// settlement (COUPNUM) and p the days of the coupon period holding settlement under a
-    /// day-count basis (COUPDAYS); dates come back as serial numbers.
+    /// settlement (COUPNUM), p the days of the coupon period holding settlement under a day-count
+    /// basis (COUPDAYS), o the days from its start to settlement (COUPDAYBS) and q those from
+    /// settlement to its end (COUPDAYSNC); dates come back as serial numbers.
     /// </summary>
     internal static partial class FinanceMath
     {
@@ -48,6 +49,36 @@ namespace GrapeCity.Documents.Excel.Functions
                 default:
                     return 360d / frequency;
             }
+        }
+
+        /// <summary>
+        /// Days from the coupon period's start to settlement: 30/360 for basis 0 (US) and 4
+        /// (European), actual days otherwise.
+        /// </summary>
+        public static double o(DateTime settlement, DateTime maturity, int frequency, int basis)
+        {
+            DateTime previous, next;
+            FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
+            if (basis == 0 || basis == 4)
+            {
+                return BondMath.Days360(previous, settlement, basis == 4);
+            }
+            return (settlement.Date - previous.Date).TotalDays;
+        }
+
+        /// <summary>
+        /// Days from settlement to the next coupon date: for the 30/360 bases the period's days
+        /// less those before settlement, actual days otherwise.
+        /// </summary>
+        public static double q(DateTime settlement, DateTime maturity, int frequency, int basis)
+        {
+            if (basis == 0 || basis == 4)
+            {
+                return p(settlement, maturity, frequency, basis) - o(settlement, maturity, frequency, basis);
+            }
+            DateTime previous, next;
+            FindCouponPeriod(settlement, maturity, frequency, out previous, out next);
+            return (next.Date - settlement.Date).TotalDays;
         }
 
         /// <summary>
