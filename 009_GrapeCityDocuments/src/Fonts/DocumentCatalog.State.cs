@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Fonts
         internal EldeRaDocument afh;
 
         /// <summary>The version given when the catalog has no Version entry.</summary>
-        private PdfName afi;
+        internal PdfName afi;
 
         /// <summary>Optional content (layers).</summary>
         private OptionalContentProperties afj;
@@ -55,6 +55,28 @@ namespace GrapeCity.Documents.Fonts
 
         /// <summary>The document (the security store reads it).</summary>
         internal EldeRaDocument Doc => afh;
+
+        /// <summary>The catalog dictionary.</summary>
+        internal IPdfDict PdfDict => m_PdfObject;
+
+        internal AcroForm AcroForm => afl;
+
+        /// <summary>The root of the page tree (its Items are the pages).</summary>
+        internal PageTreeNode PageTree => afm;
+
+        internal PageTreeNode _allPages => afm;
+
+        internal OptionalContentProperties OptionalContent => afj;
+
+        internal OptionalContentProperties _optionalContent => afj;
+
+        internal DocumentSecurityStore SecurityStore => afk;
+
+        /// <summary>The document-level scripts (JavaScript name tree of the Names dictionary).</summary>
+        internal JavaScriptTree _jsscript => Names.JavaScript;
+
+        /// <summary>The attached files (EmbeddedFiles name tree of the Names dictionary).</summary>
+        internal EmbeddedFileTree _embeddedFileDictionary => Names.EmbeddedFiles;
 
         internal partial class NamedDestinations
         {
