@@ -215,14 +215,14 @@ internal class PdfImageReader : ImageDecoder
         int count = 1 << bits;
         uint[] palette = new uint[count];
         float min = ranges[0].Min;
-        // The range's Max field is used as the per-sample step, not as an upper bound. The decoded
+        // The range's Range field is the per-sample step, not an upper bound. The decoded
         // value is min + sample * scale.
-        float scale = ranges[0].Max;
+        float scale = ranges[0].Range;
         float[] values = new float[1];
         for (int sample = 0; sample < count; sample++)
         {
             // Samples matched by the colour key get maskedColor directly and are never converted.
-            if (colorKey != null && colorKey.a(sample))
+            if (colorKey != null && colorKey.Test(sample))
             {
                 palette[sample] = maskedColor;
             }
@@ -265,7 +265,7 @@ internal class PdfImageReader : ImageDecoder
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private static unsafe void WriteRgbPixel(ref uint* target, int c0, int c1, int c2, ColorKeyMask colorKey, ColorSpaceConverter converter, uint maskedColor, float[] values, float min0, float scale0, float min1, float scale1, float min2, float scale2)
     {
-        if (colorKey != null && colorKey.b(c0, c1, c2))
+        if (colorKey != null && colorKey.Test(c0, c1, c2))
         {
             *target = maskedColor;
         }
@@ -582,17 +582,17 @@ internal class PdfImageReader : ImageDecoder
     }
 
     /// <summary>
-    /// Used only for three-component colour spaces. As in the gray path, each range's Max is the
+    /// Used only for three-component colour spaces. As in the gray path, each range's Range is the
     /// per-sample step.
     /// </summary>
     private static unsafe void DecodeRgbBitmap(Stream stream, GcImaging.GcBitmap bitmap, int width, int height, int bits, DecodeRange[] ranges, ColorKeyMask colorKey, uint maskedColor, ColorSpaceConverter converter)
     {
         float min0 = ranges[0].Min;
-        float scale0 = ranges[0].Max;
+        float scale0 = ranges[0].Range;
         float min1 = ranges[1].Min;
-        float scale1 = ranges[1].Max;
+        float scale1 = ranges[1].Range;
         float min2 = ranges[2].Min;
-        float scale2 = ranges[2].Max;
+        float scale2 = ranges[2].Range;
         uint* target = bitmap.Pixels;
         // The row holds three components per pixel, padded to whole bytes. For example, width 3 at
         // 2 bits gives (18 + 7) / 8 = 3 bytes.
@@ -643,7 +643,7 @@ internal class PdfImageReader : ImageDecoder
 
         DecodeRange[] ranges = ImageDecoder.GetDecodeRanges(decode, DecodeDefaults.b, 1, bits);
         float min = ranges[0].Min;
-        float scale = ranges[0].Max;
+        float scale = ranges[0].Range;
         // Builds a lookup table with one output byte for every possible sample, for example 2
         // entries at 1 bit and 65536 at 16 bits.
         int count = 1 << bits;
@@ -849,7 +849,7 @@ internal class PdfImageReader : ImageDecoder
                         int red = *src++;
                         int green = *src++;
                         int blue = *src++;
-                        if (colorKey.b(red, green, blue))
+                        if (colorKey.Test(red, green, blue))
                         {
                             color = 0;
                         }
@@ -913,7 +913,7 @@ internal class PdfImageReader : ImageDecoder
         internal void WritePixel(int x)
         {
             uint color;
-            if (this.ColorKey != null && this.ColorKey.d(this.Components))
+            if (this.ColorKey != null && this.ColorKey.Test(this.Components))
             {
                 color = this.OpaqueColor;
             }
@@ -922,7 +922,7 @@ internal class PdfImageReader : ImageDecoder
                 for (int component = 0; component < this.ComponentCount; component++)
                 {
                     DecodeRange range = this.DecodeRanges[component];
-                    this.ComponentValues[component] = range.Min + (this.Components[component] * range.Max);
+                    this.ComponentValues[component] = range.Min + (this.Components[component] * range.Range);
                 }
 
                 this.ColorSpace.ig(this.ComponentValues, out color);

@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Fonts
 
 		public ColorSpace2 GetColorSpace()
 		{
-			return PdfObjectHelper.Get<ColorSpace2, IPdfObject>(m_PdfObject, PdfName.Std.ColorSpace, null, new Func<EldeRaDocument, IPdfObject, ColorSpace2>(ColorSpace2.e));
+			return PdfObjectHelper.Get<ColorSpace2, IPdfObject>(m_PdfObject, PdfName.Std.ColorSpace, null, new Func<EldeRaDocument, IPdfObject, ColorSpace2>(ColorSpace2.Create));
 		}
 
 		public static PdfShading CreateAxialColor(EldeRaDocument doc, PointF startPoint, PointF endPoint, Color startColor, Color endColor, IList<GradientStop> stops)

@@ -1,0 +1,481 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.Spec;
+using GrapeCity.Documents.Pdf.Wrappers;
+
+namespace GrapeCity.Documents.Fonts
+{
+    /// <summary>
+    /// A colour space of the content and of images (PDF 1.7, 8.6): its number of components, how
+    /// colour operands become a paint, and how components convert to RGB. The device spaces are
+    /// names; the others are arrays whose first item names the family.
+    /// </summary>
+    public abstract class ColorSpace2 : PdfWrapperBase
+    {
+        private IPdfObject m_PdfObject;
+        private ColorSpaceConverter m_Converter;
+
+        /// <summary>The DeviceGray space.</summary>
+        internal static readonly ColorSpace2 a = new DecodeDefaults();
+
+        /// <summary>The DeviceRGB space.</summary>
+        internal static readonly ColorSpace2 b = new ii();
+
+        /// <summary>The DeviceCMYK space.</summary>
+        internal static readonly ColorSpace2 c = new ie();
+
+        /// <summary>The Pattern space with no underlying space (coloured patterns and shadings).</summary>
+        internal static readonly ColorSpace2 d = new im(PdfName.Std.Pattern, null);
+
+        private protected ColorSpace2(IPdfObject pdfObject)
+        {
+            m_PdfObject = pdfObject;
+        }
+
+        /// <inheritdoc />
+        public override IPdfObject PdfObject
+        {
+            get => m_PdfObject;
+            internal set => m_PdfObject = value;
+        }
+
+        /// <summary>Gets the number of components of a colour of the space.</summary>
+        internal abstract int x { get; }
+
+        /// <summary>Gets the converter of the components to RGB, made once.</summary>
+        internal ColorSpaceConverter ia() => m_Converter ??= CreateConverter();
+
+        private protected abstract ColorSpaceConverter CreateConverter();
+
+        /// <summary>Makes the paint of the components (already read as numbers).</summary>
+        private protected virtual PatternPaint CreatePaint(float[] components) => new PatternPaint(this, components);
+
+        /// <summary>
+        /// Reads a colour from operands: the x numbers that start at index start. For the Pattern
+        /// space the last operand is the pattern's name, looked up in patterns when given. Returns
+        /// null when the operands do not fit the space.
+        /// </summary>
+        internal virtual PatternPaint hz(IPdfObject[] operands, int start, IPdfDict patterns)
+        {
+            float[] components;
+            if (!TryReadNumbers(operands, start, x, out components))
+                return null;
+            return CreatePaint(components);
+        }
+
+        private protected static bool TryReadNumbers(IPdfObject[] operands, int start, int count, out float[] values)
+        {
+            values = null;
+            if (operands == null || start < 0 || operands.Length - start < count)
+                return false;
+            values = new float[count];
+            for (int i = 0; i < count; i++)
+            {
+                if (!(operands[start + i].Resolve() is IPdfNumber number))
+                    return false;
+                values[i] = number.AsFloat();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Makes the colour space of a name or an array of a resource dictionary or an image;
+        /// null when it is not a colour space.
+        /// </summary>
+        internal static ColorSpace2 Create(EldeRaDocument doc, IPdfObject obj)
+        {
+            if (obj is ColorSpace2 existing)
+                return existing;
+            var resolved = obj.Resolve();
+            if (resolved is IPdfName name)
+                return FromFamily(name.Name, null, obj);
+            if (!(resolved is IPdfArray array) || array.Count() == 0)
+                return null;
+            var family = array.Get<IPdfName>(0, true)?.Name;
+            if (family == null)
+                return null;
+            return FromFamily(family, array, obj);
+        }
+
+        private static ColorSpace2 FromFamily(PdfName family, IPdfArray array, IPdfObject obj)
+        {
+            switch (family.AsString())
+            {
+                case "DeviceGray":
+                case "G":
+                    return array == null ? a : new DecodeDefaults(obj);
+                case "DeviceRGB":
+                case "RGB":
+                    return array == null ? b : new ii(obj);
+                case "DeviceCMYK":
+                case "CMYK":
+                    return array == null ? c : new ie(obj);
+                case "Pattern":
+                    if (array == null || array.Count() < 2)
+                        return array == null ? d : new im(obj, null);
+                    return new im(obj, Create(null, array.GetItem(1)));
+            }
+            if (array == null || array.Count() < 2)
+                return null;
+            switch (family.AsString())
+            {
+                case "CalGray":
+                    return new CalGrayColorSpace2(obj, array.Get<IPdfDict>(1, true));
+                case "CalRGB":
+                    return new CalRgbColorSpace2(obj, array.Get<IPdfDict>(1, true));
+                case "Lab":
+                    return new LabColorSpace2(obj, array.Get<IPdfDict>(1, true));
+                case "ICCBased":
+                    return IccBasedColorSpace2.Create(obj, array.Get<IPdfDict>(1, true));
+                case "Indexed":
+                case "I":
+                    return IndexedColorSpace2.Create(obj, array);
+                case "Separation":
+                    return TintColorSpace2.Create(obj, array, 1);
+                case "DeviceN":
+                    var names = array.Get<IPdfArray>(1, true);
+                    return names == null ? null : TintColorSpace2.Create(obj, array, names.Count());
+            }
+            return null;
+        }
+
+        /// <summary>Gets the family name of the space.</summary>
+        public override string ToString()
+        {
+            var o = PdfObject?.Resolve();
+            if (o is IPdfName name)
+                return name.Name.AsString();
+            if (o is IPdfArray array && array.Get<IPdfName>(0, true) is IPdfName family)
+                return family.Name.AsString();
+            return GetType().Name;
+        }
+
+        /// <summary>
+        /// Converts the components of a colour, each within its decode range, to RGB.
+        /// </summary>
+        internal abstract class ColorSpaceConverter
+        {
+            /// <summary>Gets the colour as 0xFFRRGGBB; false (and 0) when the components make none.</summary>
+            internal abstract bool ig(float[] components, out uint color);
+
+            /// <summary>
+            /// Gets the decode range an image sample of the component maps to when the image has
+            /// no Decode array (PDF 1.7, table 90).
+            /// </summary>
+            internal virtual void GetDefaultDecode(int component, int bitsPerComponent, out float min, out float max)
+            {
+                min = 0f;
+                max = 1f;
+            }
+
+            /// <summary>Makes 0xFFRRGGBB of components between 0 and 1, clamped.</summary>
+            internal static uint ToArgb(float r, float g, float b)
+            {
+                return 0xFF000000u | ((uint)ToByte(r) << 16) | ((uint)ToByte(g) << 8) | ToByte(b);
+            }
+
+            internal static byte ToByte(float value)
+            {
+                if (!(value > 0f))
+                    return 0;
+                if (value >= 1f)
+                    return 255;
+                return (byte)(value * 255f + 0.5f);
+            }
+        }
+
+        /// <summary>
+        /// A colour as set by a colour operator: the space and its components (for patterns also
+        /// the pattern's name).
+        /// </summary>
+        public class PatternPaint : IEquatable<PatternPaint>
+        {
+            /// <summary>The colour space of the paint.</summary>
+            internal readonly ColorSpace2 z;
+
+            /// <summary>The components, as the operands gave them.</summary>
+            internal readonly float[] Components;
+
+            internal PatternPaint(ColorSpace2 space, float[] components)
+            {
+                z = space;
+                Components = components ?? new float[0];
+            }
+
+            /// <summary>Gets the colour with the given alpha; false when the paint has no single colour.</summary>
+            internal virtual bool id(int alpha, out Color color)
+            {
+                if (z.ia().ig(Components, out uint argb))
+                {
+                    color = Color.FromArgb(alpha, (int)((argb >> 16) & 255), (int)((argb >> 8) & 255), (int)(argb & 255));
+                    return true;
+                }
+                color = Color.Empty;
+                return false;
+            }
+
+            /// <summary>Writes the operands of the colour operator.</summary>
+            internal virtual void ib(ContentWriter wr)
+            {
+                foreach (var value in Components)
+                    wr.WriteFloat(value);
+            }
+
+            /// <summary>Tells whether two paints set the same colour.</summary>
+            internal bool ic(PatternPaint other) => Equals(other);
+
+            /// <inheritdoc />
+            public virtual bool Equals(PatternPaint other)
+            {
+                if (ReferenceEquals(this, other))
+                    return true;
+                if (other == null || other.GetType() != GetType())
+                    return false;
+                if (!ReferenceEquals(z, other.z) && !Equals(z?.PdfObject?.Resolve(), other.z?.PdfObject?.Resolve()))
+                    return false;
+                return Components.SequenceEqual(other.Components);
+            }
+
+            /// <inheritdoc />
+            public override bool Equals(object obj) => Equals(obj as PatternPaint);
+
+            /// <inheritdoc />
+            public override int GetHashCode()
+            {
+                int hash = GetType().GetHashCode();
+                foreach (var value in Components)
+                    hash = hash * 31 + value.GetHashCode();
+                return hash;
+            }
+
+            /// <inheritdoc />
+            public override string ToString() => string.Join(" ", Components.Select(v => v.ToString(CultureInfo.InvariantCulture)));
+        }
+    }
+
+    /// <summary>
+    /// Wraps the converter of another space (the alternate of an ICC based space), with decode
+    /// ranges of its own.
+    /// </summary>
+    internal sealed class ColorSpaceWrapper : ColorSpace2.ColorSpaceConverter
+    {
+        /// <summary>The converter the components go through.</summary>
+        internal readonly ColorSpace2.ColorSpaceConverter g;
+
+        private readonly float[] m_Ranges;
+
+        internal ColorSpaceWrapper(ColorSpace2.ColorSpaceConverter inner, float[] ranges)
+        {
+            g = inner;
+            m_Ranges = ranges;
+        }
+
+        internal override bool ig(float[] components, out uint color) => g.ig(components, out color);
+
+        internal override void GetDefaultDecode(int component, int bitsPerComponent, out float min, out float max)
+        {
+            if (m_Ranges != null && m_Ranges.Length >= 2 * component + 2)
+            {
+                min = m_Ranges[2 * component];
+                max = m_Ranges[2 * component + 1];
+            }
+            else
+                g.GetDefaultDecode(component, bitsPerComponent, out min, out max);
+        }
+    }
+
+    /// <summary>The converters of the device spaces.</summary>
+    internal static class ColorSpaceDefaults
+    {
+        /// <summary>DeviceGray: one component, 0 black, 1 white.</summary>
+        internal static readonly ColorSpace2.ColorSpaceConverter a = new GrayConverter();
+
+        /// <summary>DeviceRGB: red, green, blue.</summary>
+        internal static readonly ColorSpace2.ColorSpaceConverter b = new RgbConverter();
+
+        /// <summary>DeviceCMYK: cyan, magenta, yellow, black.</summary>
+        internal static readonly ColorSpace2.ColorSpaceConverter c = new CmykConverter();
+
+        private sealed class GrayConverter : ColorSpace2.ColorSpaceConverter
+        {
+            internal override bool ig(float[] components, out uint color)
+            {
+                color = ToArgb(components[0], components[0], components[0]);
+                return true;
+            }
+        }
+
+        private sealed class RgbConverter : ColorSpace2.ColorSpaceConverter
+        {
+            internal override bool ig(float[] components, out uint color)
+            {
+                color = ToArgb(components[0], components[1], components[2]);
+                return true;
+            }
+        }
+
+        /// <summary>The plain conversion of PDF 1.7, 10.3.5: each of red, green and blue is 1 - min(1, colour + black).</summary>
+        private sealed class CmykConverter : ColorSpace2.ColorSpaceConverter
+        {
+            internal override bool ig(float[] components, out uint color)
+            {
+                float k = components[3];
+                color = ToArgb(1f - Math.Min(1f, components[0] + k), 1f - Math.Min(1f, components[1] + k), 1f - Math.Min(1f, components[2] + k));
+                return true;
+            }
+        }
+    }
+
+    /// <summary>The DeviceGray space.</summary>
+    internal sealed class DecodeDefaults : ColorSpace2
+    {
+        /// <summary>The converter of gray samples (also of masks and other one-byte data).</summary>
+        internal static readonly ColorSpaceConverter b = ColorSpaceDefaults.a;
+
+        internal DecodeDefaults() : base(PdfName.Std.DeviceGray) { }
+
+        internal DecodeDefaults(IPdfObject obj) : base(obj) { }
+
+        internal override int x => 1;
+
+        private protected override ColorSpaceConverter CreateConverter() => b;
+
+        private protected override PatternPaint CreatePaint(float[] components) => new aaq(this, components);
+
+        /// <summary>A gray colour (g, G).</summary>
+        internal sealed class aaq : PatternPaint
+        {
+            internal aaq(ColorSpace2 space, float[] components) : base(space, components) { }
+
+            /// <summary>The gray level of the colour (the mean of its red, green and blue).</summary>
+            internal aaq(Color color) : base(a, new[] { (color.R + color.G + color.B) / (3f * 255f) }) { }
+        }
+    }
+
+    /// <summary>The DeviceRGB space.</summary>
+    internal sealed class ii : ColorSpace2
+    {
+        internal ii() : base(PdfName.Std.DeviceRGB) { }
+
+        internal ii(IPdfObject obj) : base(obj) { }
+
+        internal override int x => 3;
+
+        private protected override ColorSpaceConverter CreateConverter() => ColorSpaceDefaults.b;
+
+        private protected override PatternPaint CreatePaint(float[] components) => new aav(this, components);
+
+        /// <summary>An RGB colour (rg, RG).</summary>
+        internal sealed class aav : PatternPaint
+        {
+            internal aav(ColorSpace2 space, float[] components) : base(space, components) { }
+
+            internal aav(Color color) : base(b, new[] { color.R / 255f, color.G / 255f, color.B / 255f }) { }
+        }
+    }
+
+    /// <summary>The DeviceCMYK space.</summary>
+    internal sealed class ie : ColorSpace2
+    {
+        internal ie() : base(PdfName.Std.DeviceCMYK) { }
+
+        internal ie(IPdfObject obj) : base(obj) { }
+
+        internal override int x => 4;
+
+        private protected override ColorSpaceConverter CreateConverter() => ColorSpaceDefaults.c;
+
+        private protected override PatternPaint CreatePaint(float[] components) => new aam(this, components);
+
+        /// <summary>A CMYK colour (k, K).</summary>
+        internal sealed class aam : PatternPaint
+        {
+            internal aam(ColorSpace2 space, float[] components) : base(space, components) { }
+        }
+    }
+
+    /// <summary>
+    /// The Pattern space (PDF 1.7, 8.7.3): the colour is a pattern, named by the last operand;
+    /// uncoloured tiling patterns take the components of the underlying space before it.
+    /// </summary>
+    internal sealed class im : ColorSpace2
+    {
+        /// <summary>The underlying space of uncoloured patterns; null for coloured ones.</summary>
+        internal readonly ColorSpace2 Underlying;
+
+        internal im(IPdfObject obj, ColorSpace2 underlying) : base(obj)
+        {
+            Underlying = underlying;
+        }
+
+        internal override int x => Underlying?.x ?? 0;
+
+        private protected override ColorSpaceConverter CreateConverter() => Underlying?.ia();
+
+        internal override PatternPaint hz(IPdfObject[] operands, int start, IPdfDict patterns)
+        {
+            if (operands == null || operands.Length <= start || !(operands[operands.Length - 1].Resolve() is IPdfName name))
+                return null;
+            PatternPaint underlying = null;
+            if (Underlying != null)
+            {
+                underlying = Underlying.hz(operands, start, null);
+                if (underlying == null)
+                    return null;
+            }
+            IPdfObject pattern = null;
+            if (patterns != null && patterns.Dict.TryGetValue(name.Name, out var entry))
+                pattern = entry?.Resolve();
+            return new ShadingPaint(this, name.Name, pattern, underlying);
+        }
+
+        /// <summary>A pattern (a tiling pattern or a shading) set as the colour.</summary>
+        internal sealed class ShadingPaint : PatternPaint
+        {
+            /// <summary>The name of the pattern in the resources.</summary>
+            internal readonly PdfName PatternName;
+
+            /// <summary>The pattern's dictionary or stream; null when it was not looked up.</summary>
+            internal readonly IPdfObject Pattern;
+
+            /// <summary>The colour of an uncoloured tiling pattern; null otherwise.</summary>
+            internal readonly PatternPaint UnderlyingPaint;
+
+            internal ShadingPaint(ColorSpace2 space, PdfName patternName, IPdfObject pattern, PatternPaint underlying)
+                : base(space, underlying?.Components)
+            {
+                PatternName = patternName;
+                Pattern = pattern;
+                UnderlyingPaint = underlying;
+            }
+
+            /// <summary>Only an uncoloured pattern has one colour: the one of its components.</summary>
+            internal override bool id(int alpha, out Color color)
+            {
+                if (UnderlyingPaint != null)
+                    return UnderlyingPaint.id(alpha, out color);
+                color = Color.Empty;
+                return false;
+            }
+
+            internal override void ib(ContentWriter wr)
+            {
+                base.ib(wr);
+                wr.WriteName(PatternName);
+            }
+
+            public override bool Equals(PatternPaint other)
+            {
+                return base.Equals(other) && ((ShadingPaint)other).PatternName == PatternName;
+            }
+
+            public override int GetHashCode() => base.GetHashCode() ^ (PatternName?.GetHashCode() ?? 0);
+
+            public override string ToString() => (base.ToString() + " " + PatternName).TrimStart();
+        }
+    }
+}
