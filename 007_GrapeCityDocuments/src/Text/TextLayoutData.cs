@@ -6,6 +6,12 @@ namespace GrapeCity.Documents.Text
     {
         int[] _codePoints;
         TextFormat[] _codePointFormats;
+        // The inlines the cached code points were made from (their texts do not change).
+        int _cachedInlineCount = -1;
+        Inline _cachedFirstInline, _cachedLastInline;
+
+        bool CodePointCacheValid => _codePoints != null && _cachedInlineCount == _inlines.Count
+            && (_inlines.Count == 0 || (ReferenceEquals(_cachedFirstInline, _inlines[0]) && ReferenceEquals(_cachedLastInline, _inlines[_inlines.Count - 1])));
 
         /// <summary>
         /// The layout's text as code points, indexed like <see cref="GlyphInfo.CodePointIndex"/>
@@ -15,12 +21,9 @@ namespace GrapeCity.Documents.Text
         {
             get
             {
-                int count = 0;
-                foreach (var inline in _inlines)
-                    count += inline is TextRun tr ? CountCodePoints(tr.Text) : 1;
-                if (_codePoints == null || _codePoints.Length != count)
+                if (!CodePointCacheValid)
                 {
-                    var list = new List<int>(count);
+                    var list = new List<int>();
                     foreach (var inline in _inlines)
                     {
                         if (inline is TextRun run)
@@ -38,6 +41,10 @@ namespace GrapeCity.Documents.Text
                             list.Add(0xFFFC);
                     }
                     _codePoints = list.ToArray();
+                    _codePointFormats = null;
+                    _cachedInlineCount = _inlines.Count;
+                    _cachedFirstInline = _inlines.Count > 0 ? _inlines[0] : null;
+                    _cachedLastInline = _inlines.Count > 0 ? _inlines[_inlines.Count - 1] : null;
                 }
                 return _codePoints;
             }
@@ -75,7 +82,6 @@ namespace GrapeCity.Documents.Text
         void SetCodePointFormats(List<Item> items)
         {
             _codePoints = null;
-            _codePointFormats = null;
             var formats = CodePointFormats;
             var withFont = new Dictionary<ResolvedFormat, TextFormat>();
             foreach (var it in items)
