@@ -360,12 +360,15 @@ namespace GrapeCity.Documents.Text
     {
         static readonly string[] s_formFeatures = { "isol", "init", "medi", "fina" };
         readonly Dictionary<uint, Dictionary<ushort, ushort>> _single = new Dictionary<uint, Dictionary<ushort, ushort>>();
+        /// <summary>The required ligatures ('rlig', lookup type 4): by first glyph, the other components and the ligature.</summary>
+        readonly Dictionary<ushort, List<(ushort[] rest, ushort ligature)>> _requiredLigatures = new Dictionary<ushort, List<(ushort[], ushort)>>();
 
         internal unsafe GsubTable(byte* p) : base(TableTag.GSUB, p)
         {
             int lookupList = BigEndian.ReadUShortBeAt(p, 8);
             if (lookupList == 0)
                 return;
+            ReadRequiredLigatures(p, lookupList);
             foreach (var name in s_formFeatures)
             {
                 uint tag = (uint)name[0] << 24 | (uint)name[1] << 16 | (uint)name[2] << 8 | name[3];
@@ -397,6 +400,66 @@ namespace GrapeCity.Documents.Text
                     }
                 }
             }
+        }
+
+        unsafe void ReadRequiredLigatures(byte* p, int lookupList)
+        {
+            for (int f = 0; f < FeatureTags.Length; f++)
+            {
+                if (FeatureTags[f] != 0x726C6967u) // 'rlig'
+                    continue;
+                foreach (var li in FeatureLookups[f])
+                {
+                    if (li >= LookupTypes.Length)
+                        continue;
+                    byte* lookup = p + lookupList + BigEndian.ReadUShortBeAt(p + lookupList, 2 + li * 2);
+                    int type = BigEndian.ReadUShortBeAt(lookup, 0);
+                    int count = BigEndian.ReadUShortBeAt(lookup, 4);
+                    for (int k = 0; k < count; k++)
+                    {
+                        byte* sub = lookup + BigEndian.ReadUShortBeAt(lookup, 6 + k * 2);
+                        int subType = type;
+                        if (type == 7)
+                        {
+                            subType = BigEndian.ReadUShortBeAt(sub, 2);
+                            sub += BigEndian.ReadBe32At(sub, 4);
+                        }
+                        if (subType != 4 || BigEndian.ReadUShortBeAt(sub, 0) != 1)
+                            continue;
+                        var covered = ReadCoverage(sub + BigEndian.ReadUShortBeAt(sub, 2));
+                        int sets = BigEndian.ReadUShortBeAt(sub, 4);
+                        for (int i = 0; i < sets && i < covered.Count; i++)
+                        {
+                            byte* set = sub + BigEndian.ReadUShortBeAt(sub, 6 + i * 2);
+                            int ligs = BigEndian.ReadUShortBeAt(set, 0);
+                            for (int j = 0; j < ligs; j++)
+                            {
+                                byte* lig = set + BigEndian.ReadUShortBeAt(set, 2 + j * 2);
+                                int comps = BigEndian.ReadUShortBeAt(lig, 2);
+                                var rest = new ushort[Math.Max(0, comps - 1)];
+                                for (int c = 0; c < rest.Length; c++)
+                                    rest[c] = BigEndian.ReadUShortBeAt(lig, 4 + c * 2);
+                                if (!_requiredLigatures.TryGetValue(covered[i], out var list))
+                                    _requiredLigatures[covered[i]] = list = new List<(ushort[], ushort)>();
+                                list.Add((rest, BigEndian.ReadUShortBeAt(lig, 0)));
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The required ligature ('rlig') of <paramref name="first"/> followed by <paramref name="second"/>
+        /// (such as lam with alef), or 0 when the font has none.
+        /// </summary>
+        internal ushort RequiredLigature(ushort first, ushort second)
+        {
+            if (_requiredLigatures.TryGetValue(first, out var list))
+                foreach (var (rest, ligature) in list)
+                    if (rest.Length == 1 && rest[0] == second)
+                        return ligature;
+            return 0;
         }
 
         static unsafe void ReadSingle(byte* sub, Dictionary<ushort, ushort> map)

@@ -36,6 +36,10 @@ namespace GrapeCity.Documents.Text
             internal InlineObject Object;
             /// <summary>The bidirectional embedding level (odd: right to left).</summary>
             internal byte Level;
+            /// <summary>The count of the code points after this one that its glyph (a ligature) shows too.</summary>
+            internal int ExtraCodePoints;
+            /// <summary>The code point is shown by the glyph of the one before it (a ligature): it has no glyph.</summary>
+            internal bool Merged;
         }
 
         bool _hasBidi;
@@ -613,6 +617,9 @@ namespace GrapeCity.Documents.Text
             {
                 int i = order != null ? order[v - start] : v;
                 var it = items[i];
+                // A code point shown by the ligature before it has no glyph of its own.
+                if (it.Merged)
+                    continue;
                 byte level = order != null ? DisplayLevel(items, i, end) : (byte)0;
                 bool own = it.IsTab || it.Object != null;
                 if (run == null || own || run.IsTab || run.InlineObject != null || !ReferenceEquals(run.Format, it.Format.Format) || run.FontUnitsToSize != it.Format.UnitsToSize || level != runLevel)
@@ -641,6 +648,7 @@ namespace GrapeCity.Documents.Text
                     GlyphIndex = it.Glyph,
                     GlyphAdvance = it.IsTab && it.Format.UnitsToSize > 0 ? (int)Math.Round(adv / it.Format.UnitsToSize) : AdvanceWithOffset(it),
                     CodePointIndex = it.CodePointIndex,
+                    ExtraCodePointCount = it.ExtraCodePoints,
                     Flags = GlyphFlags.ClusterStart | (it.IsTab ? GlyphFlags.IsTab : 0) | (it.Object != null ? GlyphFlags.IsInlineObject : 0),
                     BidiLevel = level,
                     PrevGlyph = prev,
@@ -653,7 +661,7 @@ namespace GrapeCity.Documents.Text
                     run.FirstGlyph = g;
                 run.LastGlyph = g;
                 run.GlyphCount++;
-                run.CodePointCount++;
+                run.CodePointCount += 1 + it.ExtraCodePoints;
                 run.Length += adv;
                 prev = g;
                 if (it.Object != null)

@@ -91,6 +91,31 @@ namespace GrapeCity.Documents.Text
                 var f = it.Format.Format;
                 it.Advance = it.AdvanceUnits * it.Format.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
             }
+            if (kinds == null)
+                return;
+            // Required ligatures (lam with alef): the first letter takes the ligature glyph and
+            // shows the second one's code point too; the second shows nothing.
+            for (int i = 0; i + 1 < n; i++)
+            {
+                var a = items[i];
+                var b = items[i + 1];
+                if (a.Object != null || b.Object != null || a.Merged || a.CodePoint < 0x0600 || b.CodePoint < 0x0600
+                    || !ReferenceEquals(a.Format, b.Format) || a.Format?.Tables?.GlyphSubstitution == null)
+                    continue;
+                var tables = a.Format.Tables;
+                ushort ligature = tables.GlyphSubstitution.RequiredLigature(a.Glyph, b.Glyph);
+                if (ligature == 0)
+                    continue;
+                var f = a.Format.Format;
+                a.Glyph = ligature;
+                a.AdvanceUnits = tables.GetGlyphWidth(ligature);
+                a.Advance = a.AdvanceUnits * a.Format.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
+                a.ExtraCodePoints++;
+                b.Merged = true;
+                b.AdvanceUnits = 0;
+                b.Advance = 0f;
+                i++;
+            }
         }
     }
 }

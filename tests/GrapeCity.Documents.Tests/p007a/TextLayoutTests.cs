@@ -180,6 +180,14 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(tables.MapChar(0xFE96), glyphs[2]);
             Assert.Equal(tables.MapChar(0x0627), glyphs[4]);
             Assert.Equal(tables.MapChar(0x0628), glyphs[5]);
+
+            // Lam with alef is one required ligature glyph showing both code points.
+            var lamAlef = new TextLayout(72);
+            lamAlef.Append("\u0644\u0627", new TextFormat { Font = DejaVu, FontSize = 10 });
+            lamAlef.PerformLayout();
+            var lig = Assert.Single(lamAlef.Lines[0].GlyphRuns.SelectMany(r => r.Glyphs));
+            Assert.Equal(tables.MapChar(0xFEFB), lig.GlyphIndex);
+            Assert.Equal(1, lig.ExtraCodePointCount);
         }
 
         [Fact]
