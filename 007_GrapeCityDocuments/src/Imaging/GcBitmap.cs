@@ -17,18 +17,6 @@ namespace GrapeCity.Documents.Imaging
     }
 
     /// <summary>
-    /// How pixels are sampled when a bitmap is scaled.
-    /// </summary>
-    public enum InterpolationMode
-    {
-        NearestNeighbor,
-        Linear,
-        Cubic,
-        /// <summary>Averages the source pixels each target pixel covers; Linear when enlarging.</summary>
-        Downscale,
-    }
-
-    /// <summary>
     /// The ways FlipRotate turns a bitmap.
     /// </summary>
     public enum FlipRotateAction
