@@ -150,3 +150,50 @@ namespace GrapeCity.Documents.Tests.e002b
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using GrapeCity.Documents.Excel;
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // The engineering functions' base conversions (two's complement at ten digits) and Bessel
+    // functions against their integral representations, in the series and large-argument ranges.
+    public class EngineeringTests
+    {
+        [Fact]
+        public void BaseConversions()
+        {
+            Assert.Equal(-1, ArgumentReader.ParseBase("1111111111", 2, out int read));
+            Assert.Equal(10, read);
+            Assert.Equal(100, ArgumentReader.ParseBase("1100100", 2, out read));
+            Assert.Equal((2L, 2), (ArgumentReader.ParseBase("102", 2, out read), read));
+            Assert.Equal("FFFFFFFFFF", ArgumentReader.ToBase(-1, 16, 0));
+            Assert.Equal("00064", ArgumentReader.ToBase(100, 16, 5));
+            Assert.Equal("7777777000", ArgumentReader.ToBase(-512, 8, 0));
+        }
+
+        [Theory]
+        [InlineData('J', 1.9, 2, 0.3299257277)]
+        [InlineData('I', 1.5, 1, 0.981666428)]
+        [InlineData('K', 1.5, 1, 0.2773878005)]
+        [InlineData('Y', 2.5, 1, 0.1459181380)]
+        [InlineData('K', 5.0, 0, 0.0036910983)]
+        [InlineData('K', 3.0, 1, 0.0401564311)]
+        [InlineData('J', 30.0, 0, -0.0863679835)]
+        [InlineData('Y', 30.0, 0, -0.1172957317)]
+        [InlineData('K', 0.5, 2, 7.5501835512)]
+        public void BesselFunctions(char kind, double x, int n, double expected)
+        {
+            var error = CalcError.None;
+            double value = kind switch
+            {
+                'J' => ArgumentReader.BesselIJ(ref error, x, n, false),
+                'I' => ArgumentReader.BesselIJ(ref error, x, n, true),
+                'K' => ArgumentReader.BesselK(n, x),
+                _ => ArgumentReader.BesselY(n, x),
+            };
+            Assert.Equal(expected, value, 8);
+        }
+    }
+}
