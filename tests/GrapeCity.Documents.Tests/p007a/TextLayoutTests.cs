@@ -105,6 +105,13 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(line.Width, hebrew.Offset, 2);
             Assert.Equal(0, hebrew.FirstGlyph.CodePointIndex);
 
+            // A list label with a right-to-left mark after it (as the Word layout writes them)
+            // keeps its order.
+            var label = new TextLayout(72);
+            label.Append("1.\u200FText", format);
+            label.PerformLayout();
+            Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6 }, VisualCodePoints(label.Lines[0]));
+
             // Plain left-to-right text is left as it is.
             var plain = new TextLayout(72);
             plain.Append("a (b)", format);
@@ -193,6 +200,14 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(6, last.CodePointIndex);
             Assert.Equal(tables.MapChar(0x2010), last.GlyphIndex);
             Assert.True(last.GlyphAdvance > 0);
+
+            // Zero width space and direction marks take no room; the line may break at the former.
+            var marks = new TextLayout(72) { MaxWidth = Width("hyphenat", 10) };
+            marks.Append("\u200Fhyphen\u200Bation", format);
+            marks.PerformLayout();
+            Assert.Equal(2, marks.Lines.Count);
+            Assert.Equal(Width("hyphen", 10), marks.Lines[0].Width, 2);
+            Assert.False(marks.HasMissingGlyphs);
         }
 
         [Fact]

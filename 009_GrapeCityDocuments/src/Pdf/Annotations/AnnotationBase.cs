@@ -64,12 +64,12 @@ namespace GrapeCity.Documents.Pdf.Annotations
 	{
 		private Page? m_Page;
 
-		internal AnnotationBase(IPdfDict? dict) : base(dict ?? new PdfDict())
+		internal AnnotationBase(IPdfDict? dict) : base(dict ?? new PdfDictObject())
 		{
 		}
 
 		/// <summary>Makes a new annotation of the given subtype.</summary>
-		internal AnnotationBase(PdfName subtype) : base(new PdfDict())
+		internal AnnotationBase(PdfName subtype) : base(new PdfDictObject())
 		{
 			m_PdfObject.Set(PdfName.Std.Type, AnnotNames.Annot);
 			m_PdfObject.Set(PdfName.Std.Subtype, subtype);
@@ -77,6 +77,9 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
 		/// <summary>Gets the subtype of the annotation (Widget, Link, Popup...).</summary>
 		internal PdfName? Subtype => m_PdfObject.GetName(PdfName.Std.Subtype);
+
+		/// <summary>Sets the page of an annotation read from the page's Annots, leaving its P entry as it is.</summary>
+		internal void AttachToPage(Page page) => m_Page = page;
 
 		/// <summary>Gets the page of the annotation; set when it is added to the page's annotations.</summary>
 		public Page? Page
