@@ -36,6 +36,10 @@ namespace GrapeCity.Documents.Text
             internal InlineObject Object;
             /// <summary>The bidirectional embedding level (odd: right to left).</summary>
             internal byte Level;
+            /// <summary>The count of the code points after this one that its glyph (a ligature) shows too.</summary>
+            internal int ExtraCodePoints;
+            /// <summary>The code point is shown by the glyph of the one before it (a ligature): it has no glyph.</summary>
+            internal bool Merged;
         }
 
         bool _hasBidi;
@@ -56,6 +60,7 @@ namespace GrapeCity.Documents.Text
             HasMissingGlyphs = false;
             var items = BuildItems();
             _hasBidi = ResolveBidiLevels(items);
+            SetCodePointFormats(items);
             ComputeCodePointFlags(items);
             float y = MarginTop;
             int start = 0;
@@ -77,6 +82,7 @@ namespace GrapeCity.Documents.Text
                 firstInParagraph = paragraphEnd;
                 start = hardBreak ? end + 1 : end;
             }
+            LinkGlyphs();
             ApplyParagraphAlignment();
             ComputeContent();
             if ((HonorLastLineSpacing || AddSpacingAfterLastLine) && _lines.Count > 0)
@@ -187,7 +193,7 @@ namespace GrapeCity.Documents.Text
                     if (cp == '\r')
                         cp = '\n';
                     var rf = Resolve(resolved, format, null);
-                    if (!IsLineBreak(cp) && cp != '\t' && !rf.Font.ContainsCodePoint(cp) && !char.IsControl((char)Math.Min(cp, 0xFFFF)))
+                    if (!IsLineBreak(cp) && cp != '\t' && !IsDefaultIgnorable(cp) && !rf.Font.ContainsCodePoint(cp) && !char.IsControl((char)Math.Min(cp, 0xFFFF)))
                     {
                         var fallback = FindFallback(cp, rf);
                         if (fallback != null)
@@ -198,6 +204,7 @@ namespace GrapeCity.Documents.Text
                     items.Add(MakeItem(cp, index++, rf));
                 }
             }
+            ApplyJoiningForms(items);
             ApplyKerning(items);
             ApplyBreakRules(items);
             return items;
@@ -238,14 +245,34 @@ namespace GrapeCity.Documents.Text
             if (IsLineBreak(cp))
                 return it;
             ushort glyph = rf.Tables.MapChar(it.IsTab ? ' ' : (cp == 0xA0 ? (rf.Font.ContainsCodePoint(0xA0) ? 0xA0 : ' ') : cp));
+            var f = rf.Format;
+            if (IsDefaultIgnorable(cp) && cp != 0xAD)
+            {
+                // Format characters (zero width space and joiners, direction marks, word
+                // joiner, byte order mark) show nothing and take no room; a zero width space
+                // is a place to break.
+                it.Glyph = rf.Tables.MapChar(' ');
+                it.BreakAfter = cp == 0x200B;
+                return it;
+            }
+            if (cp == 0xAD)
+            {
+                // A soft hyphen shows nothing unless a line breaks after it (see ShowSoftHyphen).
+                it.Glyph = rf.Tables.MapChar(' ');
+                it.BreakAfter = true;
+                return it;
+            }
             it.Glyph = glyph;
             it.AdvanceUnits = rf.Tables.GetGlyphWidth(glyph);
-            var f = rf.Format;
             it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
             // Lines may break after spaces and hyphens, and around ideographs.
             it.BreakAfter = it.IsSpace || cp == '-' || cp == 0x2010 || cp == 0xAD || IsIdeographic(cp);
             return it;
         }
+
+        /// <summary>The invisible format characters a layout shows as nothing (U+00AD, U+200B-U+200F, U+202A-U+202E, U+2060-U+2064, U+FEFF).</summary>
+        static bool IsDefaultIgnorable(int cp) =>
+            cp == 0xAD || (cp >= 0x200B && cp <= 0x200F) || (cp >= 0x202A && cp <= 0x202E) || (cp >= 0x2060 && cp <= 0x2064) || cp == 0xFEFF;
 
         static bool IsIdeographic(int cp) =>
             (cp >= 0x2E80 && cp <= 0x9FFF) || (cp >= 0xAC00 && cp <= 0xD7AF) || (cp >= 0xF900 && cp <= 0xFAFF)
@@ -276,7 +303,7 @@ namespace GrapeCity.Documents.Text
             var font = fallback ?? format.Font ?? ResolveFontByName(format);
             if (font == null)
                 throw new InvalidOperationException("The text format has no font, and no font was found for it.");
-            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern, TableTag.GPOS);
+            var tables = font.CreateFontTables(TableTag.cmap, TableTag.hmtx, TableTag.kern, TableTag.GPOS, TableTag.GSUB);
             float emSize = (format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * Resolution / 72f) * FontScaleFactor;
             if (format.Subscript || format.Superscript)
                 emSize *= 0.58f;
@@ -489,14 +516,26 @@ namespace GrapeCity.Documents.Text
         void AddEmptyLine(List<Item> items, Item breakItem, ref float y, bool paragraphEnd)
         {
             var rf = breakItem.Format;
-            float height = (rf.Ascent + rf.Descent) * LineSpacingScaleFactor;
+            float natural = (rf.Ascent + rf.Descent) * LineSpacingScaleFactor;
+            float gapSpacing = rf.LineGap * LineSpacingScaleFactor;
+            float height = natural;
+            if (UniformLineSpacing > 0f)
+            {
+                height = UniformLineSpacing;
+                gapSpacing = 0f;
+            }
+            else if (MinimalLineSpacing > natural + gapSpacing)
+            {
+                height = MinimalLineSpacing;
+                gapSpacing = 0f;
+            }
             var line = new TextLine
             {
                 Position = y,
                 X = MarginLeft,
                 Height = height,
-                Baseline = rf.Ascent * LineSpacingScaleFactor,
-                Spacing = rf.LineGap * LineSpacingScaleFactor + (paragraphEnd ? ParagraphSpacing : 0f),
+                Baseline = rf.Ascent * LineSpacingScaleFactor + (height - natural),
+                Spacing = gapSpacing + (paragraphEnd ? ParagraphSpacing : 0f),
                 CodePointIndex = breakItem.CodePointIndex,
                 LastLineInParagraph = paragraphEnd,
             };
@@ -504,8 +543,28 @@ namespace GrapeCity.Documents.Text
             y += height + line.Spacing;
         }
 
+        /// <summary>
+        /// A line that breaks after a soft hyphen shows it as <see cref="HyphenCodePoint"/> (a
+        /// hyphen-minus where the font lacks that).
+        /// </summary>
+        void ShowSoftHyphen(Item it)
+        {
+            var rf = it.Format;
+            if (HyphenCodePoint <= 0 || rf?.Tables == null)
+                return;
+            ushort glyph = rf.Tables.MapChar(HyphenCodePoint);
+            if (glyph == 0)
+                glyph = rf.Tables.MapChar('-');
+            it.Glyph = glyph;
+            it.AdvanceUnits = rf.Tables.GetGlyphWidth(glyph);
+            var f = rf.Format;
+            it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
+        }
+
         void AddLine(List<Item> items, int start, int end, float left, float width, ref float y, bool lastInParagraph)
         {
+            if (end > start && !lastInParagraph && items[end - 1].CodePoint == 0xAD)
+                ShowSoftHyphen(items[end - 1]);
             float ascent = 0f, descent = 0f, gap = 0f;
             for (int i = start; i < end; i++)
             {
@@ -520,7 +579,20 @@ namespace GrapeCity.Documents.Text
                 gap = Math.Max(gap, it.Format.LineGap);
             }
             float natural = (ascent + descent) * LineSpacingScaleFactor;
-            float lineHeight = UniformLineSpacing > 0f ? UniformLineSpacing : Math.Max(natural, MinimalLineSpacing);
+            float gapSpacing = gap * LineSpacingScaleFactor;
+            float lineHeight = natural;
+            // A uniform spacing is the whole distance from line to line, gap included; so is a
+            // minimal spacing when it is more than the line with its gap.
+            if (UniformLineSpacing > 0f)
+            {
+                lineHeight = UniformLineSpacing;
+                gapSpacing = 0f;
+            }
+            else if (MinimalLineSpacing > natural + gapSpacing)
+            {
+                lineHeight = MinimalLineSpacing;
+                gapSpacing = 0f;
+            }
             var line = new TextLine
             {
                 Position = y,
@@ -528,7 +600,7 @@ namespace GrapeCity.Documents.Text
                 // Extra height from the line spacing rules goes above the text.
                 Baseline = ascent * LineSpacingScaleFactor + (lineHeight - natural),
                 // The paragraph spacing goes after the last line of each paragraph.
-                Spacing = gap * LineSpacingScaleFactor + (lastInParagraph ? ParagraphSpacing : 0f),
+                Spacing = gapSpacing + (lastInParagraph ? ParagraphSpacing : 0f),
                 CodePointIndex = items[start].CodePointIndex,
                 CodePointCount = end - start,
                 LastLineInParagraph = lastInParagraph,
@@ -545,6 +617,9 @@ namespace GrapeCity.Documents.Text
             {
                 int i = order != null ? order[v - start] : v;
                 var it = items[i];
+                // A code point shown by the ligature before it has no glyph of its own.
+                if (it.Merged)
+                    continue;
                 byte level = order != null ? DisplayLevel(items, i, end) : (byte)0;
                 bool own = it.IsTab || it.Object != null;
                 if (run == null || own || run.IsTab || run.InlineObject != null || !ReferenceEquals(run.Format, it.Format.Format) || run.FontUnitsToSize != it.Format.UnitsToSize || level != runLevel)
@@ -571,8 +646,9 @@ namespace GrapeCity.Documents.Text
                 var g = new GlyphInfo
                 {
                     GlyphIndex = it.Glyph,
-                    GlyphAdvance = it.IsTab && it.Format.UnitsToSize > 0 ? (int)Math.Round(adv / it.Format.UnitsToSize) : it.AdvanceUnits,
+                    GlyphAdvance = it.IsTab && it.Format.UnitsToSize > 0 ? (int)Math.Round(adv / it.Format.UnitsToSize) : AdvanceWithOffset(it),
                     CodePointIndex = it.CodePointIndex,
+                    ExtraCodePointCount = it.ExtraCodePoints,
                     Flags = GlyphFlags.ClusterStart | (it.IsTab ? GlyphFlags.IsTab : 0) | (it.Object != null ? GlyphFlags.IsInlineObject : 0),
                     BidiLevel = level,
                     PrevGlyph = prev,
@@ -585,7 +661,7 @@ namespace GrapeCity.Documents.Text
                     run.FirstGlyph = g;
                 run.LastGlyph = g;
                 run.GlyphCount++;
-                run.CodePointCount++;
+                run.CodePointCount += 1 + it.ExtraCodePoints;
                 run.Length += adv;
                 prev = g;
                 if (it.Object != null)
@@ -635,6 +711,7 @@ namespace GrapeCity.Documents.Text
                 foreach (var r in line.GlyphRuns)
                     r.TrimDecorations = r.Offset + r.Length <= hang + 0.001f && r.InlineObject == null;
             line.X = left + Math.Max(0f, shift) - hang;
+            line.LeadingHang = hang;
             _lines.Add(line);
             y += line.Height + line.Spacing;
         }
@@ -706,6 +783,20 @@ namespace GrapeCity.Documents.Text
             }
         }
 
+        /// <summary>
+        /// The glyph's advance in font units with the format's <see cref="TextFormat.GlyphAdvanceOffset"/>
+        /// (letter spacing) in it, so that renderers placing glyphs by their advances (times the
+        /// format's CharWidthFactor) put them where the layout measured them.
+        /// </summary>
+        int AdvanceWithOffset(Item it)
+        {
+            var f = it.Format.Format;
+            if (f.GlyphAdvanceOffset == 0f || it.Format.UnitsToSize <= 0f || it.Object != null)
+                return it.AdvanceUnits;
+            float cwf = f.HasCharWidthFactor ? f.CharWidthFactor : 1f;
+            return it.AdvanceUnits + (int)Math.Round(f.GlyphAdvanceOffset * Resolution / 72f / (it.Format.UnitsToSize * cwf));
+        }
+
         static TextFormat FormatWithFont(ResolvedFormat rf)
         {
             if (ReferenceEquals(rf.Format.Font, rf.Font))
@@ -745,8 +836,8 @@ namespace GrapeCity.Documents.Text
             float minX = float.MaxValue, maxX = float.MinValue;
             foreach (var line in _lines)
             {
-                minX = Math.Min(minX, line.X);
-                maxX = Math.Max(maxX, line.X + line.Width);
+                minX = Math.Min(minX, line.X + line.LeadingHang);
+                maxX = Math.Max(maxX, line.X + line.LeadingHang + line.Width);
             }
             var last = _lines[_lines.Count - 1];
             ContentX = minX;
@@ -770,6 +861,7 @@ namespace GrapeCity.Documents.Text
                 if (keep < _lines.Count)
                 {
                     _lines.RemoveRange(keep, _lines.Count - keep);
+                    LinkGlyphs();
                     ComputeContent();
                 }
             }

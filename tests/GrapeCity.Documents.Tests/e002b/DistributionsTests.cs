@@ -65,3 +65,135 @@ namespace GrapeCity.Documents.Tests.e002b
         }
     }
 }
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using GrapeCity.Documents.Excel;
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // BETADIST and BETAINV on a scaled interval invert each other; GAMMA(5) = 24.
+    public class MathHelperTests
+    {
+        [Fact]
+        public void BetaDistributionAndItsInverse()
+        {
+            var error = CalcError.None;
+            // BETADIST(4, 2, 3, 0, 10) = I_0.4(2, 3) = 0.5248.
+            Assert.Equal(0.5248, MathHelper.al(ref error, 4, 2, 3, 0, 10), 12);
+            Assert.Equal(4, (double)MathHelper.ah(ref error, 0.5248, 2, 3, 0, 10), 9);
+            Assert.Equal(24, MathHelper.ar(5), 9);
+            Assert.Equal(CalcError.None, error);
+            MathHelper.al(ref error, 11, 2, 3, 0, 10);
+            Assert.Equal(CalcError.Num, error);
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // PMT, IPMT and PPMT of a 36-month loan of 8000 at 10% a year: the payment, the first interest
+    // and the principal share of period 10; and the day-count years.
+    public class FinanceMathTests
+    {
+        [Fact]
+        public void LoanPaymentsAndInterest()
+        {
+            double rate = 0.1 / 12;
+            double payment = FinanceMath.x(rate, 36, 8000, 0, 0);
+            Assert.Equal(-258.1375, payment, 4);
+            Assert.Equal(-66.6667, FinanceMath.aa(8000, payment, rate, 0), 4);
+            Assert.Equal(-206.3192, payment - FinanceMath.aa(8000, payment, rate, 9), 4);
+            Assert.Equal(-100, FinanceMath.x(0, 10, 1000, 0, 0));
+            Assert.Equal(366, FinanceMath.i(new System.DateTime(2024, 5, 1), 1));
+            Assert.Equal(0, FinanceMath.i(new System.DateTime(2024, 5, 1), 5));
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using System;
+    using GrapeCity.Documents.Excel;
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // The year fraction of the bond functions under each day-count basis, and the US 30/360
+    // rule for the end of February.
+    public class YearFractionTests
+    {
+        [Theory]
+        [InlineData(0, 0.580555556)]
+        [InlineData(1, 0.576502732)]
+        [InlineData(2, 0.586111111)]
+        [InlineData(3, 0.578082192)]
+        [InlineData(4, 0.580555556)]
+        public void WithinOneYear(int basis, double expected)
+        {
+            var error = CalcError.None;
+            Assert.Equal(expected, BondMath.aq(ref error, new DateTime(2012, 1, 1), new DateTime(2012, 7, 30), basis), 8);
+        }
+
+        [Fact]
+        public void LongSpansAndMonthEnds()
+        {
+            var error = CalcError.None;
+            // 911 days over the average of 2011-2013 (1096 / 3 days).
+            Assert.Equal(911 / (1096 / 3.0), BondMath.aq(ref error, new DateTime(2011, 1, 1), new DateTime(2013, 6, 30), 1), 12);
+            Assert.Equal(30 / 360.0, BondMath.aq(ref error, new DateTime(2011, 2, 28), new DateTime(2011, 3, 31), 0), 12);
+            Assert.Equal(CalcError.None, error);
+            BondMath.aq(ref error, new DateTime(2011, 2, 28), new DateTime(2011, 3, 31), 5);
+            Assert.Equal(CalcError.Num, error);
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Tests.e002b
+{
+    using GrapeCity.Documents.Excel;
+    using GrapeCity.Documents.Excel.Functions;
+    using Xunit;
+
+    // The engineering functions' base conversions (two's complement at ten digits) and Bessel
+    // functions against their integral representations, in the series and large-argument ranges.
+    public class EngineeringTests
+    {
+        [Fact]
+        public void BaseConversions()
+        {
+            Assert.Equal(-1, ArgumentReader.ParseBase("1111111111", 2, out int read));
+            Assert.Equal(10, read);
+            Assert.Equal(100, ArgumentReader.ParseBase("1100100", 2, out read));
+            Assert.Equal((2L, 2), (ArgumentReader.ParseBase("102", 2, out read), read));
+            Assert.Equal("FFFFFFFFFF", ArgumentReader.ToBase(-1, 16, 0));
+            Assert.Equal("00064", ArgumentReader.ToBase(100, 16, 5));
+            Assert.Equal("7777777000", ArgumentReader.ToBase(-512, 8, 0));
+        }
+
+        [Theory]
+        [InlineData('J', 1.9, 2, 0.3299257277)]
+        [InlineData('I', 1.5, 1, 0.981666428)]
+        [InlineData('K', 1.5, 1, 0.2773878005)]
+        [InlineData('Y', 2.5, 1, 0.1459181380)]
+        [InlineData('K', 5.0, 0, 0.0036910983)]
+        [InlineData('K', 3.0, 1, 0.0401564311)]
+        [InlineData('J', 30.0, 0, -0.0863679835)]
+        [InlineData('Y', 30.0, 0, -0.1172957317)]
+        [InlineData('K', 0.5, 2, 7.5501835512)]
+        public void BesselFunctions(char kind, double x, int n, double expected)
+        {
+            var error = CalcError.None;
+            double value = kind switch
+            {
+                'J' => ArgumentReader.BesselIJ(ref error, x, n, false),
+                'I' => ArgumentReader.BesselIJ(ref error, x, n, true),
+                'K' => ArgumentReader.BesselK(n, x),
+                _ => ArgumentReader.BesselY(n, x),
+            };
+            Assert.Equal(expected, value, 8);
+        }
+    }
+}
