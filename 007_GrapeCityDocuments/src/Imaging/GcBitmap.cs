@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
+using GrapeCity.Documents.Drawing;
 
 namespace GrapeCity.Documents.Imaging
 {

@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Tests.p007b
 
             using var big = new GcBitmap(4, 4, true);
             big.Clear(0xFF204060);
-            using var small = big.Resize(2, 2, InterpolationMode.Downscale);
+            using var small = big.Resize(2, 2, GrapeCity.Documents.Drawing.InterpolationMode.Downscale);
             Assert.Equal(0xFF204060u, small[1, 1]);
 
             using var mask = src.ToGrayscaleBitmap(ColorChannel.Alpha);
