@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
+using GrapeCity.Documents.Drawing;
 
 namespace GrapeCity.Documents.Imaging
 {
@@ -14,18 +15,6 @@ namespace GrapeCity.Documents.Imaging
         Green,
         Red,
         Alpha,
-    }
-
-    /// <summary>
-    /// How pixels are sampled when a bitmap is scaled.
-    /// </summary>
-    public enum InterpolationMode
-    {
-        NearestNeighbor,
-        Linear,
-        Cubic,
-        /// <summary>Averages the source pixels each target pixel covers; Linear when enlarging.</summary>
-        Downscale,
     }
 
     /// <summary>
