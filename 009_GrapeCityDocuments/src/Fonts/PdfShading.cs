@@ -5,7 +5,7 @@ using System.Linq;
 using System.Numerics;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Pdf;
-using GrapeCity.Documents.Pdf.Parser;
+using GrapeCity.Documents.Pdf.Log;
 using GrapeCity.Documents.Pdf.Spec;
 using GrapeCity.Documents.Pdf.Wrappers;
 

@@ -72,6 +72,45 @@ namespace GrapeCity.Documents.Tests.p009c
             Assert.False(none.ia().ig(new[] { 1f }, out _));
         }
 
+        /// <summary>A stitching function picks its part by Bounds and maps it through Encode; a sampled one interpolates its table.</summary>
+        [Fact]
+        public void StitchingAndSampledFunctions()
+        {
+            var stitch = new PdfDictObject();
+            stitch.Set(N("FunctionType"), new PdfNumber(3));
+            stitch.Set(N("Domain"), new PdfArray(0f, 1f));
+            stitch.Set(N("Functions"), new PdfArray(Function2(new[] { 0f }, new[] { 1f }), Function2(new[] { 1f }, new[] { 0f })));
+            stitch.Set(N("Bounds"), new PdfArray(0.5f));
+            stitch.Set(N("Encode"), new PdfArray(0f, 1f, 0f, 1f));
+            var loaded = FunctionLoader.b(null, new PdfDictObject { }, N("Function"), true);
+            Assert.Null(loaded);
+            var holder = new PdfDictObject();
+            holder.Set(N("Function"), stitch);
+            loaded = FunctionLoader.b(null, holder, N("Function"), true);
+            var f = loaded[0].d(1);
+            var output = new float[1];
+            f.ij(new[] { 0.25f }, 0, output, 0, 1);
+            Assert.Equal(0.5f, output[0], 3);
+            f.ij(new[] { 0.75f }, 0, output, 0, 1);
+            Assert.Equal(0.5f, output[0], 3);
+            f.ij(new[] { 0.5f }, 0, output, 0, 1);
+            Assert.Equal(1f, output[0], 3);
+
+            // 8-bit samples 0, 255, 51 over Domain [0 1]: 0.25 lies halfway between the first two.
+            var sampled = new StreamPdfObject(new MemoryStream(new byte[] { 0, 255, 51 }));
+            sampled.Set(N("FunctionType"), new PdfNumber(0));
+            sampled.Set(N("Domain"), new PdfArray(0f, 1f));
+            sampled.Set(N("Range"), new PdfArray(0f, 1f));
+            sampled.Set(N("Size"), new PdfArray(new PdfNumber(3)));
+            sampled.Set(N("BitsPerSample"), new PdfNumber(8));
+            var g = SoftMaskLoader.Load(sampled).d(1);
+            g.ij(new[] { 0.25f }, 0, output, 0, 1);
+            Assert.Equal(0.5f, output[0], 3);
+            g.ij(new[] { 1f }, 0, output, 0, 1);
+            Assert.Equal(0.2f, output[0], 3);
+            Assert.Null(SoftMaskLoader.Load(sampled).d(3));
+        }
+
         private static PdfStreamInfo Samples(params byte[] data) => new PdfStreamInfo(null, null, false, null, new MemoryStream(data), data.Length);
 
         /// <summary>Samples are unpacked by bits per component, mapped through Decode, and keyed by the colour key mask.</summary>

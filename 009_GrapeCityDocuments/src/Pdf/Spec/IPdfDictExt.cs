@@ -414,6 +414,37 @@ namespace GrapeCity.Documents.Pdf.Spec
             return result;
         }
 
+        /// <summary>The numbers of an array entry; false when the entry is missing or holds a non-number.</summary>
+        public static bool TryGetFloatArray(this IPdfDict dict, PdfName key, out float[] values, bool silent = true)
+        {
+            values = GetFloatArray(dict, key, silent);
+            return values != null;
+        }
+
+        /// <summary>The booleans of an array entry (a shading's Extend); false when the entry is missing or holds a non-boolean.</summary>
+        public static bool TryGetBoolArray(this IPdfDict dict, PdfName key, out bool[] values, bool silent = true)
+        {
+            values = null;
+            if (!(IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfArray a))
+                return false;
+            var result = new bool[a.Array.Count];
+            for (int i = 0; i < result.Length; i++)
+            {
+                if (!(IPdfObjectExt.Resolve(a.Array[i]) is IPdfBool b))
+                    return false;
+                result[i] = b.Bool;
+            }
+            values = result;
+            return true;
+        }
+
+        /// <summary>The items of an array entry, as they stand (a shading's Background); false when the entry is no array.</summary>
+        public static bool TryGetArray(this IPdfDict dict, PdfName key, out IPdfObject[] items, bool silent)
+        {
+            items = IPdfObjectExt.Resolve(Raw(dict, key)) is IPdfArray a ? new List<IPdfObject>(a.Array).ToArray() : null;
+            return items != null;
+        }
+
         /// <summary>The references held by an array entry (a page's Kids, a form's Fields).</summary>
         public static IPdfRef[] GetRefArray(this IPdfDict dict, PdfName key, bool silent = true)
         {
