@@ -218,8 +218,8 @@ namespace GrapeCity.Documents.Fonts
         // Codes are sorted so the code-space ranges and bfchar entries come out in ascending
         // order.
         List<uint> codes = this.glyphNames.Select<KeyValuePair<uint, string>, uint>((Func<KeyValuePair<uint, string>, uint>) (pair => pair.Key)).OrderBy<uint, uint>((Func<uint, uint>) (key => key)).ToList<uint>();
-        List<CMapTable.ry>[] ranges = new List<CMapTable.ry>[4];
-        ranges[1] = CMapTable.ry.a(codes);
+        List<CMapTable.CMapPair>[] ranges = new List<CMapTable.CMapPair>[4];
+        ranges[1] = CMapTable.CMapPair.a(codes);
         if (ranges[1].Count > 0)
           writer.WriteCodeMappings(ranges, ranges[1].Count);
         if (codes.Count > 0)

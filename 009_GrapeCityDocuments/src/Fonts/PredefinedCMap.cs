@@ -575,7 +575,7 @@ namespace GrapeCity.Documents.Fonts
         {
             CMapStreamWriter writer = new CMapStreamWriter(a);
             writer.WriteCMapBody(n, o, this.SyntaxType, m, l);
-            var e = new List<ry>[4];
+            var e = new List<CMapPair>[4];
             int f = 0;
             for (int i = 0; i < 4; ++i)
             {
