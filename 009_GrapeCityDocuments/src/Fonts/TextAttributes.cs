@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Linq;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Pdf;

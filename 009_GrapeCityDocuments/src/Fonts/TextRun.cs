@@ -1,4 +1,3 @@
-using System.Drawing.Drawing2D;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using GrapeCity.Documents.Drawing;
