@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Fonts
                        key == PdfName.Std.Pattern ||
                        key == PdfName.Std.ColorSpace )
                     {
-                        var dict = item.Value.ToIPdfObject() as IPdfDict;
+                        var dict = item.Value.Resolve() as IPdfDict;
                         if (dict != null)
                         {
                             if (dict.Count() <= 0)
@@ -124,7 +124,7 @@ namespace GrapeCity.Documents.Fonts
                     }
                     else if( key == PdfName.Std.ProcSet)
                     {
-                        var array = item.Value.ToIPdfObject() as IPdfArray;
+                        var array = item.Value.Resolve() as IPdfArray;
                         if (array != null)
                         {
                             if (array.Count() <= 0)
@@ -395,8 +395,8 @@ namespace GrapeCity.Documents.Fonts
         /// </summary>
         bool m_HFonts
         {
-            get { return BitFlags.Get(m_PdfFlags, FontLoadedFlag); }
-            set { BitFlags.Set(ref m_PdfFlags, FontLoadedFlag, value); }
+            get { return BitFlags.f(m_PdfFlags, FontLoadedFlag); }
+            set { BitFlags.g(ref m_PdfFlags, FontLoadedFlag, value); }
         }
 
         /// <summary>
@@ -435,8 +435,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HExGStates
         {
-            get { return BitFlags.Get(m_PdfFlags, ExtGStateLoadedFlag); }
-            set { BitFlags.Set(ref m_PdfFlags, ExtGStateLoadedFlag, value); }
+            get { return BitFlags.f(m_PdfFlags, ExtGStateLoadedFlag); }
+            set { BitFlags.g(ref m_PdfFlags, ExtGStateLoadedFlag, value); }
         }
 
         public ExtGStateMap ExtGStates
@@ -456,8 +456,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HXObjects
         {
-            get { return BitFlags.Get(m_PdfFlags, XObjectLoadedFlag); }
-            set { BitFlags.Set(ref m_PdfFlags, XObjectLoadedFlag, value); }
+            get { return BitFlags.f(m_PdfFlags, XObjectLoadedFlag); }
+            set { BitFlags.g(ref m_PdfFlags, XObjectLoadedFlag, value); }
         }
 
         /// <summary>
@@ -490,8 +490,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HShading
         {
-            get { return BitFlags.Get(m_PdfFlags, ShadingLoadedFlag); }
-            set { BitFlags.Set(ref m_PdfFlags, ShadingLoadedFlag, value); }
+            get { return BitFlags.f(m_PdfFlags, ShadingLoadedFlag); }
+            set { BitFlags.g(ref m_PdfFlags, ShadingLoadedFlag, value); }
         }
 
         public ShadingMap Shadings
@@ -511,8 +511,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HPattern
         {
-            get { return BitFlags.Get(m_PdfFlags, PatternLoadedFlag); }
-            set { BitFlags.Set(ref m_PdfFlags, PatternLoadedFlag, value); }
+            get { return BitFlags.f(m_PdfFlags, PatternLoadedFlag); }
+            set { BitFlags.g(ref m_PdfFlags, PatternLoadedFlag, value); }
         }
 
         public PatternMap Patterns
@@ -532,8 +532,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HColorSpace
         {
-            get { return BitFlags.Get(m_PdfFlags, ColorSpaceLoadedFlag); }
-            set { BitFlags.Set(ref m_PdfFlags, ColorSpaceLoadedFlag, value); }
+            get { return BitFlags.f(m_PdfFlags, ColorSpaceLoadedFlag); }
+            set { BitFlags.g(ref m_PdfFlags, ColorSpaceLoadedFlag, value); }
         }
 
         public ColorSpaceMap ColorSpaces
@@ -553,8 +553,8 @@ namespace GrapeCity.Documents.Fonts
 
         bool m_HProperty
         {
-            get { return BitFlags.Get(m_PdfFlags, PropertiesLoadedFlag); }
-            set { BitFlags.Set(ref m_PdfFlags, PropertiesLoadedFlag, value); }
+            get { return BitFlags.f(m_PdfFlags, PropertiesLoadedFlag); }
+            set { BitFlags.g(ref m_PdfFlags, PropertiesLoadedFlag, value); }
         }
 
         public PropertiesMap Properties

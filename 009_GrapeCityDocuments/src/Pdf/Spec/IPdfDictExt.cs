@@ -122,6 +122,9 @@ namespace GrapeCity.Documents.Pdf.Spec
 
         public static bool ContainsKey(this IPdfDict dict, PdfName key) => dict.Dict.ContainsKey(key);
 
+        /// <summary>The entry of the key as it stands (a reference is not resolved); false when there is none.</summary>
+        public static bool TryGetValue(this IPdfDict dict, PdfName key, out IPdfObject value) => dict.Dict.TryGetValue(key, out value);
+
         public static void Clear(this IPdfDict dict)
         {
             if (dict.Dict.Count == 0)
