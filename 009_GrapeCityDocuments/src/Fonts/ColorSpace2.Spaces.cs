@@ -232,7 +232,7 @@ namespace GrapeCity.Documents.Fonts
             if (array.Count() < 4)
                 return null;
             var baseSpace = ColorSpace2.Create(null, array.GetItem(1));
-            if (baseSpace == null || baseSpace is im || baseSpace is IndexedColorSpace2 || !array.TryGetInt(2, out int hival) || hival < 0)
+            if (baseSpace == null || baseSpace is PatternColorSpace || baseSpace is IndexedColorSpace2 || !array.TryGetInt(2, out int hival) || hival < 0)
                 return null;
             hival = Math.Min(hival, 255);
             byte[] lookup = null;
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Fonts
                 return null;
             var alternate = ColorSpace2.Create(null, array.GetItem(2));
             var tint = SoftMaskLoader.Load(array.GetItem(3));
-            if (alternate == null || alternate is im || tint == null || tint.c() != n)
+            if (alternate == null || alternate is PatternColorSpace || tint == null || tint.c() != n)
                 return null;
             bool none = n == 1 && array.Get<IPdfName>(1, true)?.Name.AsString() == "None";
             return new TintColorSpace2(obj, n, none, alternate, tint);

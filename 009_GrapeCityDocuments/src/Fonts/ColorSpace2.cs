@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Fonts
         internal static readonly ColorSpace2 c = new ie();
 
         /// <summary>The Pattern space with no underlying space (coloured patterns and shadings).</summary>
-        internal static readonly ColorSpace2 d = new im(PdfName.Std.Pattern, null);
+        internal static readonly ColorSpace2 d = new PatternColorSpace(PdfName.Std.Pattern, null);
 
         private protected ColorSpace2(IPdfObject pdfObject)
         {
@@ -116,8 +116,8 @@ namespace GrapeCity.Documents.Fonts
                     return array == null ? c : new ie(obj);
                 case "Pattern":
                     if (array == null || array.Count() < 2)
-                        return array == null ? d : new im(obj, null);
-                    return new im(obj, Create(null, array.GetItem(1)));
+                        return array == null ? d : new PatternColorSpace(obj, null);
+                    return new PatternColorSpace(obj, Create(null, array.GetItem(1)));
             }
             if (array == null || array.Count() < 2)
                 return null;
@@ -402,12 +402,12 @@ namespace GrapeCity.Documents.Fonts
     /// The Pattern space (PDF 1.7, 8.7.3): the colour is a pattern, named by the last operand;
     /// uncoloured tiling patterns take the components of the underlying space before it.
     /// </summary>
-    internal sealed class im : ColorSpace2
+    internal sealed class PatternColorSpace : ColorSpace2
     {
         /// <summary>The underlying space of uncoloured patterns; null for coloured ones.</summary>
         internal readonly ColorSpace2 Underlying;
 
-        internal im(IPdfObject obj, ColorSpace2 underlying) : base(obj)
+        internal PatternColorSpace(IPdfObject obj, ColorSpace2 underlying) : base(obj)
         {
             Underlying = underlying;
         }
@@ -416,25 +416,27 @@ namespace GrapeCity.Documents.Fonts
 
         private protected override ColorSpaceConverter CreateConverter() => Underlying?.ia();
 
+        /// <summary>
+        /// The last operand names the pattern; an uncoloured pattern (with an underlying space)
+        /// takes its colour from the operands before it (a TilePaint), any other is a ShadingPaint.
+        /// </summary>
         internal override PatternPaint hz(IPdfObject[] operands, int start, IPdfDict patterns)
         {
             if (operands == null || operands.Length <= start || !(operands[operands.Length - 1].Resolve() is IPdfName name))
                 return null;
-            PatternPaint underlying = null;
-            if (Underlying != null)
-            {
-                underlying = Underlying.hz(operands, start, null);
-                if (underlying == null)
-                    return null;
-            }
             IPdfObject pattern = null;
             if (patterns != null && patterns.Dict.TryGetValue(name.Name, out var entry))
                 pattern = entry?.Resolve();
-            return new ShadingPaint(this, name.Name, pattern, underlying);
+            if (Underlying != null)
+            {
+                var underlying = Underlying.hz(operands, start, null);
+                return underlying == null ? null : new PdfArrayWrapper.TilePaint(this, name.Name, pattern, underlying);
+            }
+            return new ShadingPaint(this, name.Name, pattern);
         }
 
-        /// <summary>A pattern (a tiling pattern or a shading) set as the colour.</summary>
-        internal sealed class ShadingPaint : PatternPaint
+        /// <summary>Writes the components (if any) and the pattern's name; compares by both.</summary>
+        internal abstract class NamedPatternPaint : PatternPaint
         {
             /// <summary>The name of the pattern in the resources.</summary>
             internal readonly PdfName PatternName;
@@ -442,24 +444,11 @@ namespace GrapeCity.Documents.Fonts
             /// <summary>The pattern's dictionary or stream; null when it was not looked up.</summary>
             internal readonly IPdfObject Pattern;
 
-            /// <summary>The colour of an uncoloured tiling pattern; null otherwise.</summary>
-            internal readonly PatternPaint UnderlyingPaint;
-
-            internal ShadingPaint(ColorSpace2 space, PdfName patternName, IPdfObject pattern, PatternPaint underlying)
-                : base(space, underlying?.Components)
+            private protected NamedPatternPaint(ColorSpace2 space, float[] components, PdfName patternName, IPdfObject pattern)
+                : base(space, components)
             {
                 PatternName = patternName;
                 Pattern = pattern;
-                UnderlyingPaint = underlying;
-            }
-
-            /// <summary>Only an uncoloured pattern has one colour: the one of its components.</summary>
-            internal override bool id(int alpha, out Color color)
-            {
-                if (UnderlyingPaint != null)
-                    return UnderlyingPaint.id(alpha, out color);
-                color = Color.Empty;
-                return false;
             }
 
             internal override void ib(ContentWriter wr)
@@ -470,12 +459,27 @@ namespace GrapeCity.Documents.Fonts
 
             public override bool Equals(PatternPaint other)
             {
-                return base.Equals(other) && ((ShadingPaint)other).PatternName == PatternName;
+                return base.Equals(other) && ((NamedPatternPaint)other).PatternName == PatternName;
             }
 
             public override int GetHashCode() => base.GetHashCode() ^ (PatternName?.GetHashCode() ?? 0);
 
             public override string ToString() => (base.ToString() + " " + PatternName).TrimStart();
+        }
+
+        /// <summary>A pattern that has its own colours (a coloured tiling pattern or a shading); it has no single colour.</summary>
+        internal sealed class ShadingPaint : NamedPatternPaint
+        {
+            internal ShadingPaint(ColorSpace2 space, PdfName patternName, IPdfObject pattern)
+                : base(space, null, patternName, pattern)
+            {
+            }
+
+            internal override bool id(int alpha, out Color color)
+            {
+                color = Color.Empty;
+                return false;
+            }
         }
     }
 }

@@ -1488,7 +1488,7 @@ namespace GrapeCity.Documents.Fonts {
 				opCount++;
 				return;
 			}
-			im.ShadingPaint shading = color as im.ShadingPaint;
+			PatternColorSpace.ShadingPaint shading = color as PatternColorSpace.ShadingPaint;
 			if (shading != null)
 			{
 				if (stroking)

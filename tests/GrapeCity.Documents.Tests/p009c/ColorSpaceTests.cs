@@ -111,6 +111,23 @@ namespace GrapeCity.Documents.Tests.p009c
             Assert.Null(SoftMaskLoader.Load(sampled).d(3));
         }
 
+        /// <summary>Pattern operands: the name comes last; an uncoloured pattern takes its colour from the underlying space.</summary>
+        [Fact]
+        public void PatternOperands()
+        {
+            var operands = new IPdfObject[] { new PdfNumber(1), new PdfNumber(0), new PdfNumber(0), N("P1") };
+            var uncoloured = ColorSpace2.Create(null, new PdfArray(N("Pattern"), N("DeviceRGB")));
+            var tile = Assert.IsType<GrapeCity.Documents.Pdf.Wrappers.PdfArrayWrapper.TilePaint>(uncoloured.hz(operands, 0, null));
+            Assert.Equal(N("P1"), tile.PatternName);
+            Assert.True(tile.id(255, out var red));
+            Assert.Equal(System.Drawing.Color.FromArgb(255, 255, 0, 0), red);
+            Assert.Null(uncoloured.hz(new IPdfObject[] { new PdfNumber(1), N("P1") }, 0, null));
+
+            var shading = Assert.IsType<PatternColorSpace.ShadingPaint>(ColorSpace2.d.hz(new IPdfObject[] { N("Sh") }, 0, null));
+            Assert.False(shading.id(255, out _));
+            Assert.NotEqual<ColorSpace2.PatternPaint>(shading, ColorSpace2.d.hz(new IPdfObject[] { N("Other") }, 0, null));
+        }
+
         private static PdfStreamInfo Samples(params byte[] data) => new PdfStreamInfo(null, null, false, null, new MemoryStream(data), data.Length);
 
         /// <summary>Samples are unpacked by bits per component, mapped through Decode, and keyed by the colour key mask.</summary>

@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Pdf.Wrappers
     /// <summary>
     /// A wrapper over an array; it can be used wherever an array is expected.
     /// </summary>
-    public class PdfArrayWrapper : PdfWrapperBase, IPdfArray
+    public partial class PdfArrayWrapper : PdfWrapperBase, IPdfArray
     {
         private protected IPdfArray m_PdfObject;
 
