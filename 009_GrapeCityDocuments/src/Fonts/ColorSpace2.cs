@@ -350,9 +350,6 @@ namespace GrapeCity.Documents.Fonts
         internal sealed class aaq : PatternPaint
         {
             internal aaq(ColorSpace2 space, float[] components) : base(space, components) { }
-
-            /// <summary>The gray level of the colour (the mean of its red, green and blue).</summary>
-            internal aaq(Color color) : base(a, new[] { (color.R + color.G + color.B) / (3f * 255f) }) { }
         }
     }
 

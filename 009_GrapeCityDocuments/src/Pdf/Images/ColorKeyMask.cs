@@ -17,14 +17,6 @@ namespace GrapeCity.Documents.Pdf
             m_Ranges = ranges ?? throw new ArgumentNullException(nameof(ranges));
         }
 
-        /// <summary>Reads the mask of an image's Mask array; null when the array does not hold 2 values a component.</summary>
-        internal static ColorKeyMask Create(int[] ranges, int componentCount)
-        {
-            if (ranges == null || componentCount <= 0 || ranges.Length != 2 * componentCount)
-                return null;
-            return new ColorKeyMask(ranges);
-        }
-
         private bool In(int component, int value) => value >= m_Ranges[2 * component] && value <= m_Ranges[2 * component + 1];
 
         /// <summary>Tells whether a one-component sample is masked.</summary>
