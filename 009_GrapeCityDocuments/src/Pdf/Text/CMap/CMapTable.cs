@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             /// Gets the CID mappings as ranges of consecutive codes mapped to consecutive CIDs, in
             /// code order; null when there are none.
             /// </summary>
-            internal List<ry> c()
+            internal List<ry> CidRanges()
             {
                 if (aui.Count == 0)
                     return null;
@@ -75,6 +75,22 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
                 }
                 result.Add(current);
                 return result;
+            }
+
+            /// <summary>
+            /// Gets the code space ranges of the codes this table maps (to text, CIDs or notdef
+            /// CIDs), in code order; null when it maps none.
+            /// </summary>
+            internal List<CMapPair> c()
+            {
+                var codes = new HashSet<uint>(auh.Keys);
+                codes.UnionWith(aui.Keys);
+                codes.UnionWith(auj.Keys);
+                if (codes.Count == 0)
+                    return null;
+                var sorted = new List<uint>(codes);
+                sorted.Sort();
+                return CMapPair.a(sorted);
             }
 
             /// <summary>Returns true when both tables hold the same mappings.</summary>
@@ -109,30 +125,6 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
                 End = end;
                 Value = value;
             }
-
-            /// <summary>
-            /// Makes code space ranges that hold sorted codes: one range per run of codes with the
-            /// same high bytes.
-            /// </summary>
-            internal static List<ry> a(List<uint> codes)
-            {
-                var result = new List<ry>();
-                foreach (var code in codes)
-                {
-                    if (result.Count > 0)
-                    {
-                        var last = result[result.Count - 1];
-                        if ((last.Start & 0xFFFFFF00) == (code & 0xFFFFFF00))
-                        {
-                            last.End = Math.Max(last.End, code);
-                            result[result.Count - 1] = last;
-                            continue;
-                        }
-                    }
-                    result.Add(new ry(code, code, 0));
-                }
-                return result;
-            }
         }
 
         /// <summary>A code and the Unicode value it maps to, as written in a bfchar section.</summary>
@@ -140,6 +132,30 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
         {
             public uint code;
             public uint unicode;
+
+            /// <summary>
+            /// Makes code space ranges (code = low, unicode = high) that hold sorted codes: one
+            /// range per run of codes with the same high bytes.
+            /// </summary>
+            internal static List<CMapPair> a(List<uint> codes)
+            {
+                var result = new List<CMapPair>();
+                foreach (var code in codes)
+                {
+                    if (result.Count > 0)
+                    {
+                        var last = result[result.Count - 1];
+                        if ((last.code & 0xFFFFFF00) == (code & 0xFFFFFF00))
+                        {
+                            last.unicode = Math.Max(last.unicode, code);
+                            result[result.Count - 1] = last;
+                            continue;
+                        }
+                    }
+                    result.Add(new CMapPair { code = code, unicode = code });
+                }
+                return result;
+            }
         }
 
         /// <summary>The mappings by code length: r[0] for 1-byte codes ... r[3] for 4-byte codes.</summary>
@@ -376,7 +392,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             for (int k = 0; k < 4; k++)
             {
                 string format = "X" + (2 * (k + 1));
-                var cidRanges = r[k].c();
+                var cidRanges = r[k].CidRanges();
                 if (cidRanges != null)
                 {
                     sb.Append(cidRanges.Count).Append(" begincidrange\n");
