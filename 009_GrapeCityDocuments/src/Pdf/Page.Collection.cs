@@ -1,3 +1,6 @@
+using GrapeCity.Documents.Fonts;
+using GrapeCity.Documents.Pdf.Spec;
+
 namespace GrapeCity.Documents.Pdf
 {
     public partial class Page
@@ -16,6 +19,33 @@ namespace GrapeCity.Documents.Pdf
                 m_Owner = value;
                 m_Doc = value?.Doc;
             }
+        }
+
+        /// <summary>
+        /// Gets the resources of the page or, when it has none, of the nearest node above it; from
+        /// is the node they are inherited from, null when they are on the page itself.
+        /// </summary>
+        internal PageResources t(out IPdfDict from)
+        {
+            from = null;
+            IPdfDict dict = m_PdfObject;
+            for (int depth = 0; dict != null && depth < 64; depth++)
+            {
+                if (dict.ContainsKey(PdfName.Std.Resources))
+                {
+                    var res = GrapeCity.Documents.Fonts.PdfObjectHelper.Get<PageResources, IPdfDict>(dict, PdfName.Std.Resources, m_Doc, PageResources.Wrap);
+                    if (res != null)
+                    {
+                        from = depth == 0 ? null : dict;
+                        return res;
+                    }
+                }
+                var parent = dict.Get<IPdfDict>(PdfName.Std.Parent, true);
+                if (parent == null && depth == 0)
+                    parent = au?.Resolve() as IPdfDict;
+                dict = parent;
+            }
+            return null;
         }
 
         /// <summary>Called when the page leaves its collection: it no longer belongs to the document.</summary>
