@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Tests.p009d
             IDictionary<string, string> map = RoleMapDict.Load(null, dict);
 
             // Only entries whose value is a name are roles.
-            Assert.Equal(1, map.Count);
+            Assert.Single(map);
             Assert.Equal("H1", map["Heading"]);
             Assert.False(map.ContainsKey("Bad"));
             Assert.Throws<KeyNotFoundException>(() => map["Bad"]);

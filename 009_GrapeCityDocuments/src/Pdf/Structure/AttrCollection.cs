@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Pdf.Structure
         {
             // Reads the value stored under key in dict and builds the collection from it through
             // Create.
-            return PdfCollection<Attr>.CreateMaybe<AttrCollection>(doc, dict, key, true, Create);
+            return PdfCollection<Attr>.Create<AttrCollection>(doc, dict, key, true, Create);
         }
 
         /// <summary>
