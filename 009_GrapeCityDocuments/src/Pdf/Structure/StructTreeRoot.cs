@@ -198,7 +198,7 @@ namespace GrapeCity.Documents.Pdf.Structure
             // changes.
             _ParentTreeCDict = StructParentTree.Parse(_Items);
 
-            Doc.SetCachedWrapper(dict, this);
+            Doc.AddParsedObject(dict, this);
 
             IsInitialized = true;
 
