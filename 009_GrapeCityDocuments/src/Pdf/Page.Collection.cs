@@ -48,6 +48,9 @@ namespace GrapeCity.Documents.Pdf
             return null;
         }
 
+        /// <summary>Gets the resources the content of the page runs with (its own or inherited ones); null when it has none.</summary>
+        internal PageResources InternalResources => t(out _);
+
         /// <summary>Called when the page leaves its collection: it no longer belongs to the document.</summary>
         internal void OnRemove()
         {

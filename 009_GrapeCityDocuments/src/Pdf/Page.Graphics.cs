@@ -111,6 +111,33 @@ namespace GrapeCity.Documents.Pdf
                 fontDict.Set(kv.Key, kv.Value);
         }
 
+        /// <summary>
+        /// Gets the decoded content of the page (what a pending graphics drew included): the
+        /// streams of Contents one after the other, a line break between two so that tokens do
+        /// not run together; null when the page has no content.
+        /// </summary>
+        internal Stream GetStream()
+        {
+            FlushGraphics();
+            var contents = m_PdfObject.Get<IPdfObject>(PdfName.Std.Contents, true);
+            if (contents is PdfStreamObjectBase single)
+                return single.GetStream();
+            if (!(contents is IPdfArray array))
+                return null;
+            var result = new MemoryStream();
+            foreach (var item in array.Array)
+            {
+                if (!(item.Resolve() is PdfStreamObjectBase part))
+                    continue;
+                if (result.Length > 0)
+                    result.WriteByte((byte)'\n');
+                using (var data = part.GetStream())
+                    data?.CopyTo(result);
+            }
+            result.Position = 0;
+            return result;
+        }
+
         /// <summary>The entry as stored in the page dictionary, a reference left unresolved.</summary>
         private IPdfObject GetRawEntry(PdfName key)
             => m_PdfObject.Dict.TryGetValue(key, out var v) ? v : null;
