@@ -1365,6 +1365,8 @@ namespace GrapeCity.Documents.Fonts
                 this.FillRule = fillMode;
             }
 
+            public GrapeCity.Documents.Drawing.FillMode GetFillMode() => this.FillRule;
+
             public void TransformPath(Matrix3x2 matrix)
             {
                 foreach (PathFigure figure in this)

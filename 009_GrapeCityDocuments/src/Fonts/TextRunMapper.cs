@@ -224,7 +224,7 @@ namespace GrapeCity.Documents.Fonts {
 
 		private TextRunMapper.GlyphInfoEntry CreateGlyphEntry(EldeRaDocument doc, GrapeCity.Documents.Text.TextLayout tl, GlyphInfo g, byte[] buf, bool forceUseAscentDescent)
 		{
-			GrapeCity.Documents.Text.Font font = tl.Formats[g.CodePointIndex].Font;
+			GrapeCity.Documents.Text.Font font = tl.CodePointFormats[g.CodePointIndex].Font;
 			FontBase fontHandler = doc.FontHandlers.GetFontHandler(font).j;
 			GlyphEntry glyph = fontHandler.ap(g.GlyphIndex, forceUseAscentDescent);
 			if (glyph == null)
@@ -400,7 +400,7 @@ namespace GrapeCity.Documents.Fonts {
 			GlyphInfo glyphInfo = textLayout.GlyphLinkedList;
 			for (int k = 0; k < glyphCount; k++)
 			{
-				GrapeCity.Documents.Text.Font glyphFont = textLayout.Formats[glyphInfo.CodePointIndex].Font;
+				GrapeCity.Documents.Text.Font glyphFont = textLayout.CodePointFormats[glyphInfo.CodePointIndex].Font;
 				TextRunMapper.GlyphInfoEntry entry2 = null;
 				if (object.ReferenceEquals(glyphFont, nativeFont))
 				{
