@@ -450,7 +450,7 @@ namespace GrapeCity.Documents.Imaging
 
 		internal BitmapRenderer(GcBitmap bmp)
 		{
-			BitmapLock.b(bmp.ba_);
+			BitmapLock.b(bmp.IsDisposed);
 			bitmap = bmp;
 		}
 
@@ -517,13 +517,13 @@ namespace GrapeCity.Documents.Imaging
 				}
 				// The destination and the mask share the same row stride, pixelWidth. That is why
 				// both are sized to match the destination.
-				uint* ptr = gcBitmap.bb_ + top * pixelWidth;
-				byte* ptr2 = grayscaleBitmap.bf_ + top * pixelWidth;
+				uint* ptr = gcBitmap.Pixels + top * pixelWidth;
+				byte* ptr2 = grayscaleBitmap.Pixels + top * pixelWidth;
 				for (int i = top; i < bottom; i++)
 				{
 					for (int j = left; j < right; j++)
 					{
-						ptr[j] = ContourFlags.v(color, ptr2[j]);
+						ptr[j] = ContourFlags.ApplyGrayMask(color, ptr2[j]);
 					}
 					ptr2 += pixelWidth;
 					ptr += pixelWidth;
@@ -724,9 +724,9 @@ namespace GrapeCity.Documents.Imaging
 			context.k = true;
 			if (context.h == null)
 			{
-				// With no background bitmap and a color that ContourFlags.cb rejects, the method
+				// With no background bitmap and a color that ContourFlags.IsVisible rejects, the method
 				// returns before any work is done.
-				if (!ContourFlags.cb(context.e))
+				if (!ContourFlags.IsVisible(context.e))
 				{
 					return;
 				}
@@ -1039,9 +1039,9 @@ namespace GrapeCity.Documents.Imaging
 				RadialGradientBrush radialGradientBrush = brush as RadialGradientBrush;
 				if (radialGradientBrush != null)
 				{
-					if (radialGradientBrush.dw_)
+					if (radialGradientBrush.CenterOfStartCircle.HasValue)
 					{
-						context.e = new FocalGradientShader(radialGradientBrush, brushBounds);
+						context.e = new RadialGradientFill(radialGradientBrush, brushBounds);
 					}
 					else
 					{
@@ -1271,9 +1271,9 @@ namespace GrapeCity.Documents.Imaging
 				RadialGradientBrush radialGradientBrush = brush as RadialGradientBrush;
 				if (radialGradientBrush != null)
 				{
-					if (radialGradientBrush.dw_)
+					if (radialGradientBrush.CenterOfStartCircle.HasValue)
 					{
-						context.e = new FocalGradientShader(radialGradientBrush, brushBounds);
+						context.e = new RadialGradientFill(radialGradientBrush, brushBounds);
 					}
 					else
 					{

@@ -1,3 +1,4 @@
+using GrapeCity.Documents.Drawing;
 namespace GrapeCity.Documents.Imaging {
 	public partial class BitmapRenderer {
 		// -- private instance methods
@@ -18,7 +19,7 @@ namespace GrapeCity.Documents.Imaging {
 			if (background == null) {
 				// With no background bitmap, the target doubles as its own background. A colour
 				// that cb rejects is then skipped entirely before any work is done.
-				if (!GrapeCity.Documents.Buffers.ContourFlags.cb(color)) {
+				if (!GrapeCity.Documents.Buffers.ContourFlags.IsVisible(color)) {
 					return;
 				}
 				background = target;
@@ -147,8 +148,8 @@ namespace GrapeCity.Documents.Imaging {
 					GrapeCity.Documents.Drawing.RadialGradientBrush radialBrush = brush as GrapeCity.Documents.Drawing.RadialGradientBrush;
 					if (radialBrush != null) {
 						// The dw_ flag selects the focal variant of the radial gradient.
-						if (radialBrush.dw_) {
-							fill = new GrapeCity.Documents.Buffers.FocalGradientShader(radialBrush, brushBounds);
+						if (radialBrush.CenterOfStartCircle.HasValue) {
+							fill = new GrapeCity.Documents.Buffers.RadialGradientFill(radialBrush, brushBounds);
 						}
 						else {
 							fill = new GrapeCity.Documents.Buffers.RadialGradientFill(radialBrush, brushBounds);
@@ -250,8 +251,8 @@ namespace GrapeCity.Documents.Imaging {
 			else {
 				GrapeCity.Documents.Drawing.RadialGradientBrush radialBrush = brush as GrapeCity.Documents.Drawing.RadialGradientBrush;
 				if (radialBrush != null) {
-					if (radialBrush.dw_) {
-						fill = new GrapeCity.Documents.Buffers.FocalGradientShader(radialBrush, brushBounds);
+					if (radialBrush.CenterOfStartCircle.HasValue) {
+						fill = new GrapeCity.Documents.Buffers.RadialGradientFill(radialBrush, brushBounds);
 					}
 					else {
 						fill = new GrapeCity.Documents.Buffers.RadialGradientFill(radialBrush, brushBounds);

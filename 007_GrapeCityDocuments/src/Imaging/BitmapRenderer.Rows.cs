@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>Fills a clip region with a colour (no blend mode).</summary>
-        internal void b(int top, int bottom, int left, int right, uint color, GcBitmap target, GcBitmap background,
+        internal static void b(int top, int bottom, int left, int right, uint color, GcBitmap target, GcBitmap background,
             GrayscaleBitmap grayscale, BilevelBitmap bilevel, Region region, bool aliased, bool highQuality)
         {
             RegionPainter.Paint(target, region, top, bottom, left, right, color, null, Matrix3x2.Identity, BlendMode.Normal,
@@ -57,6 +57,32 @@ namespace GrapeCity.Documents.Imaging
             BlendMode blendMode, bool aliased, bool highQuality)
         {
             RegionPainter.Paint(target, region, top, bottom, left, right, color, null, Matrix3x2.Identity, blendMode,
+                aliased, SubRows(highQuality), grayscale, bilevel, useBackground ? background : null, modifyBackground);
+        }
+            /// <summary>Fills a region (already mapped to device space) with the colours of a fill source.</summary>
+        internal void i(int top, int bottom, int left, int right, FillSource fill, Matrix3x2 deviceToUser, GcBitmap target,
+            GcBitmap background, GrayscaleBitmap grayscale, BilevelBitmap bilevel, bool useBackground, bool modifyBackground,
+            Region region, BlendMode blendMode, bool aliased, bool highQuality)
+        {
+            RegionPainter.Paint(target, region, top, bottom, left, right, 0, fill, deviceToUser, blendMode,
+                aliased, SubRows(highQuality), grayscale, bilevel, useBackground ? background : null, modifyBackground);
+        }
+
+        /// <summary>Fills the flattened figures of a path with a fill that works in device space (a hatch).</summary>
+        internal void k(int top, int bottom, int left, int right, PointF[][] points, FillSource fill, bool winding,
+            GcBitmap target, GcBitmap background, GrayscaleBitmap grayscale, BilevelBitmap bilevel, bool useBackground,
+            bool modifyBackground, int maxIntersections, BlendMode blendMode, bool aliased, bool highQuality)
+        {
+            RegionPainter.Paint(target, PolygonRegion(points, winding), top, bottom, left, right, 0, fill, Matrix3x2.Identity,
+                blendMode, aliased, SubRows(highQuality), grayscale, bilevel, useBackground ? background : null, modifyBackground);
+        }
+
+        /// <summary>Fills a region (already mapped to device space) with a fill that works in device space (a hatch).</summary>
+        internal void m(int top, int bottom, int left, int right, FillSource fill, GcBitmap target, GcBitmap background,
+            GrayscaleBitmap grayscale, BilevelBitmap bilevel, bool useBackground, bool modifyBackground, Region region,
+            BlendMode blendMode, bool aliased, bool highQuality)
+        {
+            RegionPainter.Paint(target, region, top, bottom, left, right, 0, fill, Matrix3x2.Identity, blendMode,
                 aliased, SubRows(highQuality), grayscale, bilevel, useBackground ? background : null, modifyBackground);
         }
     }

@@ -51,5 +51,42 @@ namespace GrapeCity.Documents.Buffers
             }
             return n;
         }
+            /// <summary>
+        /// As n, but only the figures whose flag is set take part (flags holds one entry a figure;
+        /// a cleared one is left out of the fill).
+        /// </summary>
+        internal static int r(PointF[][] points, float[] edges, bool[] flags, float y)
+        {
+            int count = 0;
+            for (int f = 0; f < points.Length; f++)
+            {
+                var poly = points[f];
+                if (poly == null || (flags != null && f < flags.Length && !flags[f]))
+                    continue;
+                for (int i = 0; i < poly.Length; i++)
+                {
+                    var a = poly[i];
+                    var b = poly[(i + 1) % poly.Length];
+                    if ((a.Y <= y && y < b.Y) || (b.Y <= y && y < a.Y))
+                        edges[count++] = a.X + (y - a.Y) * (b.X - a.X) / (b.Y - a.Y);
+                }
+            }
+            Array.Sort(edges, 0, count);
+            return count;
+        }
+            /// <summary>
+        /// Checks a transform set on the renderer: its entries must be finite and it must be
+        /// invertible, since the renderer maps device pixels back through its inverse.
+        /// </summary>
+        internal static void fm(System.Numerics.Matrix3x2 m)
+        {
+            if (!float.IsFinite(m.M11) || !float.IsFinite(m.M12) || !float.IsFinite(m.M21) || !float.IsFinite(m.M22)
+                || !float.IsFinite(m.M31) || !float.IsFinite(m.M32) || m.GetDeterminant() == 0f)
+                throw new ArgumentException("The transform must be finite and invertible.", nameof(m));
+        }
+
+        /// <summary>A point mapped by a transform.</summary>
+        internal static PointF gd(PointF p, System.Numerics.Matrix3x2 m) =>
+            new PointF(p.X * m.M11 + p.Y * m.M21 + m.M31, p.X * m.M12 + p.Y * m.M22 + m.M32);
     }
 }

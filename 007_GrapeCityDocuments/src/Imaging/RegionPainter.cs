@@ -35,8 +35,8 @@ namespace GrapeCity.Documents.Imaging
             if (left >= right || top >= bottom)
                 return;
             int width = right - left;
-            var coverage = new float[width];
-            var colors = source != null ? new uint[width] : null;
+            var coverage = DefaultSurfaceFactory.Instance.Coverage(width);
+            var colors = source != null ? DefaultSurfaceFactory.Instance.Colors(width) : null;
             var blend = blendMode == BlendMode.Normal ? null : ContourFlags.GetBlendFunction(blendMode);
             bool opaque = target.Opaque;
             for (int y = top; y < bottom; y++)
