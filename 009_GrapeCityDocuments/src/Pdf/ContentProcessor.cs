@@ -67,6 +67,8 @@ namespace GrapeCity.Documents.Pdf
 
         private readonly List<IPdfObject> m_Operands = new List<IPdfObject>();
         private int m_MarkedDepth;
+        /// <summary>The clip W or W* asked for, applied when the path is painted (or ended with n).</summary>
+        private PaintMode? m_PendingClip;
         private readonly Stack<bool> m_MarkedVisible = new Stack<bool>();
 
         protected ContentProcessor(ContentSource source, Matrix3x2 matrix, PageResources resources, RenderOptions options, ViewState viewState)
@@ -260,8 +262,8 @@ namespace GrapeCity.Documents.Pdf
                 case "b": CloseFillAndStroke(); EndOfPath(); break;
                 case "b*": CloseFillAndStrokeEvenOdd(); EndOfPath(); break;
                 case "n": EndPath(); EndOfPath(); break;
-                case "W": ClipNonZero(); break;
-                case "W*": ClipEvenOdd(); break;
+                case "W": m_PendingClip = PaintMode.NonZero; ClipNonZero(); break;
+                case "W*": m_PendingClip = PaintMode.EvenOdd; ClipEvenOdd(); break;
 
                 // Text objects and state.
                 case "BT":
@@ -382,6 +384,14 @@ namespace GrapeCity.Documents.Pdf
 
         private void EndOfPath()
         {
+            // A clip takes effect after the painting of the path it was set on (PDF 1.7, 8.5.4),
+            // and is undone with the graphics state it was set in.
+            if (m_PendingClip.HasValue)
+            {
+                ClipToPath(CurrentPath, m_PendingClip.Value);
+                State.ClipCount++;
+                m_PendingClip = null;
+            }
             CurrentPath.Clear();
         }
 
@@ -392,14 +402,23 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Called at Tf with the font resource name, the font (null when not found) and size.</summary>
         protected virtual void RecordFontUsage(PdfName name, PdfFont font, float size) { }
 
-        /// <summary>Called for the strings (and positioning numbers) of Tj, ', " and TJ.</summary>
-        protected virtual void ShowTextArray(PdfArray array) { }
+        /// <summary>Called for the strings (and positioning numbers) of Tj, ', " and TJ; by default shows them through <see cref="ApplyDashPattern"/>.</summary>
+        protected virtual void ShowTextArray(PdfArray array) => ApplyDashPattern(array);
 
-        /// <summary>Called for a form XObject drawn with Do; the base runs its content in its own state.</summary>
-        protected virtual void DrawFormXObject(PdfName name, FormXObject form) { }
+        /// <summary>Shows the strings (and positioning numbers) of a TJ array (the renderers' hook).</summary>
+        protected virtual void ApplyDashPattern(PdfArray textArray) { }
 
-        /// <summary>Called for an image XObject drawn with Do.</summary>
-        protected virtual void DoImage(PdfName name, PdfImageBase image) { }
+        /// <summary>Called for a form XObject drawn with Do; by default painted through <see cref="PaintFormXObject"/>.</summary>
+        protected virtual void DrawFormXObject(PdfName name, FormXObject form) => PaintFormXObject(name, form);
+
+        /// <summary>Paints a form XObject (the renderers' hook).</summary>
+        protected virtual void PaintFormXObject(PdfName name, FormXObject form) { }
+
+        /// <summary>Called for an image XObject drawn with Do; by default painted through <see cref="PaintImage"/>.</summary>
+        protected virtual void DoImage(PdfName name, PdfImageBase image) => PaintImage(name, image);
+
+        /// <summary>Paints an image XObject (the renderers' hook).</summary>
+        protected virtual void PaintImage(PdfName name, PdfImageBase image) { }
 
         /// <summary>Called for an inline image.</summary>
         protected virtual void InlineImage(PdfDict dict, byte[] data) { }
@@ -407,20 +426,62 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Called for a shading painted with sh.</summary>
         protected virtual void PaintShading(PdfName name, PdfShading shading) { }
 
-        /// <summary>Called for gs with the name of the graphics state parameters to apply.</summary>
-        protected virtual void ApplyExtGState(PdfName name) { }
+        /// <summary>
+        /// Called for gs with the name of the graphics state parameters to apply; by default sets
+        /// the alpha constants (CA, ca), the blend mode (BM, through <see cref="SetBlendMode"/>)
+        /// and the soft mask (SMask: a mask dictionary built through <see cref="BuildSoftMask"/>,
+        /// /None for none; set through <see cref="SetSoftMask"/>).
+        /// </summary>
+        protected virtual void ApplyExtGState(PdfName name)
+        {
+            var gs = name == null ? null : Resources?.GetExtGState(name);
+            if (gs == null)
+                return;
+            if (gs.StrokeAlpha.HasValue)
+                State.StrokeAlpha = gs.StrokeAlpha.Value;
+            if (gs.FillAlpha.HasValue)
+                State.FillAlpha = gs.FillAlpha.Value;
+            if (gs.BlendMode.HasValue)
+                SetBlendMode(gs.BlendMode.Value);
+            var dict = (IPdfDict)gs;
+            if (dict.Dict.ContainsKey(s_SMask))
+            {
+                var mask = dict.Get<IPdfDict>(s_SMask, true);
+                State.ActiveSoftMask = mask == null ? null : BuildSoftMask(mask as SoftMask ?? new SoftMask(Document, mask));
+                SetSoftMask(State.ActiveSoftMask);
+            }
+        }
+
+        private static readonly PdfName s_SMask = PdfName.GetOrCreate("SMask");
+
+        /// <summary>Sets the blend mode of what is painted next (the renderers' hook).</summary>
+        protected virtual void SetBlendMode(PdfBlendMode blendMode) { }
+
+        /// <summary>Makes the mask of a soft mask dictionary (the renderers' hook); null when none is made.</summary>
+        protected virtual SoftMaskResult BuildSoftMask(SoftMask softMask) => null;
+
+        /// <summary>Sets the soft mask of what is painted next; null for none (the renderers' hook).</summary>
+        protected virtual void SetSoftMask(SoftMaskResult softMask) { }
+
+        /// <summary>Paints the current path: stroked and/or filled with the given rule (the renderers' hook).</summary>
+        protected virtual void PaintPath(bool stroke, PaintMode? fill) { }
+
+        /// <summary>Adds the path to the clip with the given rule (the renderers' hook); undone by <see cref="PopClip"/>.</summary>
+        protected virtual void ClipToPath(PathBuilder path, PaintMode mode) { }
 
         /// <summary>Called for operators the base does not carry out (colors, line styles, ...).</summary>
         protected virtual void OtherOperator(string op, List<IPdfObject> operands) { }
 
-        protected virtual void Stroke() { }
-        protected virtual void CloseAndStroke() { }
-        protected virtual void Fill() { }
-        protected virtual void FillEvenOdd() { }
-        protected virtual void FillAndStroke() { }
-        protected virtual void FillAndStrokeEvenOdd() { }
-        protected virtual void CloseFillAndStroke() { }
-        protected virtual void CloseFillAndStrokeEvenOdd() { }
+        // The path painting operators; by default each paints through PaintPath, the closing ones
+        // after closing the current sub-path.
+        protected virtual void Stroke() => PaintPath(true, null);
+        protected virtual void CloseAndStroke() { CurrentPath.Close(); PaintPath(true, null); }
+        protected virtual void Fill() => PaintPath(false, PaintMode.NonZero);
+        protected virtual void FillEvenOdd() => PaintPath(false, PaintMode.EvenOdd);
+        protected virtual void FillAndStroke() => PaintPath(true, PaintMode.NonZero);
+        protected virtual void FillAndStrokeEvenOdd() => PaintPath(true, PaintMode.EvenOdd);
+        protected virtual void CloseFillAndStroke() { CurrentPath.Close(); PaintPath(true, PaintMode.NonZero); }
+        protected virtual void CloseFillAndStrokeEvenOdd() { CurrentPath.Close(); PaintPath(true, PaintMode.EvenOdd); }
         protected virtual void EndPath() { }
         protected virtual void ClipNonZero() { }
         protected virtual void ClipEvenOdd() { }
@@ -499,6 +560,8 @@ namespace GrapeCity.Documents.Pdf
             public float StrokeAlpha = 1f;
             public float FillAlpha = 1f;
             public int ClipCount;
+            /// <summary>The soft mask set by gs (SMask); null for none. A saved state shares it; the renderer disposes it.</summary>
+            public SoftMaskResult ActiveSoftMask;
 
             public Matrix3x2 Ctm { get => an; set => an = value; }
             public PdfFont Font { get => bl; set => bl = value; }
