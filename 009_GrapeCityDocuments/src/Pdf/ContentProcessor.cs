@@ -369,11 +369,111 @@ namespace GrapeCity.Documents.Pdf
                     break;
 
                 default:
-                    // Color operators, line styles and the rest are kept by the subclasses that
-                    // need them.
+                    // Colors and line styles are kept in the state; they and the rest go on to
+                    // the subclasses that need them.
+                    SetColorOrLineStyle(op, ops);
                     OtherOperator(op, ops);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Carries out the color operators (CS, cs, SC, SCN, sc, scn, G, g, RG, rg, K, k) and the
+        /// line style ones (J, j, M, d) on the current state; other operators are left alone.
+        /// </summary>
+        private void SetColorOrLineStyle(string op, List<IPdfObject> ops)
+        {
+            switch (op)
+            {
+                case "J": State.LineCap = (int)Num(ops, 0, 1); break;
+                case "j": State.LineJoin = (int)Num(ops, 0, 1); break;
+                case "M": State.MiterLimit = Num(ops, 0, 1); break;
+                case "d":
+                    if (ops.Count >= 2 && ops[ops.Count - 2] is IPdfArray dashes)
+                    {
+                        var lengths = new float[dashes.Array.Count];
+                        for (int i = 0; i < lengths.Length; i++)
+                            lengths[i] = dashes.Array[i].Resolve() is IPdfNumber n ? n.AsFloat() : 0f;
+                        State.DashArray = lengths;
+                        State.DashPhase = Num(ops, 0, 1);
+                    }
+                    break;
+                case "CS":
+                case "cs":
+                    {
+                        var name = NameAt(ops, ops.Count - 1);
+                        var space = name == null ? null : (Resources?.GetColorSpace(name) ?? ColorSpace2.Create(Document, name));
+                        if (space == null)
+                            break;
+                        // A new space starts with its initial color: all components 0 (black in
+                        // DeviceCMYK too, whose K is 1).
+                        var components = new float[space.x];
+                        if (space == ColorSpace2.c)
+                            components[3] = 1f;
+                        var paint = new ColorSpace2.PatternPaint(space, components);
+                        if (op == "CS")
+                            State.StrokePaint = paint;
+                        else
+                            State.FillPaint = paint;
+                    }
+                    break;
+                case "SC":
+                case "SCN":
+                    State.StrokePaint = State.StrokePaint?.z.hz(ops.ToArray(), 0, PatternResources()) ?? State.StrokePaint;
+                    break;
+                case "sc":
+                case "scn":
+                    State.FillPaint = State.FillPaint?.z.hz(ops.ToArray(), 0, PatternResources()) ?? State.FillPaint;
+                    break;
+                case "G": State.StrokePaint = DevicePaint(ColorSpace2.a, ops) ?? State.StrokePaint; break;
+                case "g": State.FillPaint = DevicePaint(ColorSpace2.a, ops) ?? State.FillPaint; break;
+                case "RG": State.StrokePaint = DevicePaint(ColorSpace2.b, ops) ?? State.StrokePaint; break;
+                case "rg": State.FillPaint = DevicePaint(ColorSpace2.b, ops) ?? State.FillPaint; break;
+                case "K": State.StrokePaint = DevicePaint(ColorSpace2.c, ops) ?? State.StrokePaint; break;
+                case "k": State.FillPaint = DevicePaint(ColorSpace2.c, ops) ?? State.FillPaint; break;
+            }
+        }
+
+        /// <summary>The color of a device space from the last operands (as many as the space has components).</summary>
+        private static ColorSpace2.PatternPaint DevicePaint(ColorSpace2 space, List<IPdfObject> ops)
+            => space.hz(ops.ToArray(), ops.Count - space.x, null);
+
+        /// <summary>The Pattern dictionary of the resources, where scn looks up pattern names.</summary>
+        private IPdfDict PatternResources() => (Resources as IPdfDict)?.Get<IPdfDict>(PdfName.Std.Pattern, true);
+
+        /// <summary>
+        /// Makes a pen of the given color and width with the line style of the state: line cap
+        /// (J: butt, round, projecting square), line join (j: miter, round, bevel), miter limit
+        /// (M) and dash pattern (d, in line widths as the pen takes it).
+        /// </summary>
+        internal GrapeCity.Documents.Drawing.Pen CreatePen(Color color, float lineWidth)
+        {
+            var pen = new GrapeCity.Documents.Drawing.Pen(color, lineWidth);
+            switch (State.LineCap)
+            {
+                case 1: pen.LineCap = GrapeCity.Documents.Drawing.PenLineCap.Round; break;
+                case 2: pen.LineCap = GrapeCity.Documents.Drawing.PenLineCap.Square; break;
+                default: pen.LineCap = GrapeCity.Documents.Drawing.PenLineCap.Flat; break;
+            }
+            switch (State.LineJoin)
+            {
+                case 1: pen.LineJoin = GrapeCity.Documents.Drawing.PenLineJoin.Round; break;
+                case 2: pen.LineJoin = GrapeCity.Documents.Drawing.PenLineJoin.Bevel; break;
+                default: pen.LineJoin = GrapeCity.Documents.Drawing.PenLineJoin.Miter; break;
+            }
+            pen.MiterLimit = State.MiterLimit;
+            var dashes = State.DashArray;
+            // An empty array, or one of zeros only, draws a solid line.
+            if (dashes != null && dashes.Length > 0 && Array.Exists(dashes, v => v > 0))
+            {
+                float unit = lineWidth > 0 ? lineWidth : 1f;
+                var pattern = new float[dashes.Length];
+                for (int i = 0; i < pattern.Length; i++)
+                    pattern[i] = dashes[i] / unit;
+                pen.DashPattern = pattern;
+                pen.DashOffset = State.DashPhase / unit;
+            }
+            return pen;
         }
 
         private void MoveText(float tx, float ty)
@@ -562,6 +662,29 @@ namespace GrapeCity.Documents.Pdf
             public int ClipCount;
             /// <summary>The soft mask set by gs (SMask); null for none. A saved state shares it; the renderer disposes it.</summary>
             public SoftMaskResult ActiveSoftMask;
+            /// <summary>The line cap style (J), join style (j) and miter limit (M).</summary>
+            public int LineCap;
+            public int LineJoin;
+            public float MiterLimit = 10f;
+            /// <summary>The dash array and phase (d); null for a solid line.</summary>
+            public float[] DashArray;
+            public float DashPhase;
+            /// <summary>The current stroking and nonstroking colors with their spaces; black in DeviceGray at first.</summary>
+            public ColorSpace2.PatternPaint StrokePaint = new ColorSpace2.PatternPaint(ColorSpace2.a, new float[] { 0f });
+            public ColorSpace2.PatternPaint FillPaint = new ColorSpace2.PatternPaint(ColorSpace2.a, new float[] { 0f });
+
+            /// <summary>Gets the nonstroking color with the alpha of ca; false for a paint of no single color (a pattern).</summary>
+            public bool TryGetFillColor(out Color color) => TryGetColor(FillPaint, FillAlpha, out color);
+
+            /// <summary>Gets the stroking color with the alpha of CA; false for a paint of no single color (a pattern).</summary>
+            public bool TryGetStrokeColor(out Color color) => TryGetColor(StrokePaint, StrokeAlpha, out color);
+
+            private static bool TryGetColor(ColorSpace2.PatternPaint paint, float alpha, out Color color)
+            {
+                color = Color.Empty;
+                int a = (int)Math.Round(Math.Max(0f, Math.Min(1f, alpha)) * 255f);
+                return paint != null && paint.id(a, out color);
+            }
 
             public Matrix3x2 Ctm { get => an; set => an = value; }
             public PdfFont Font { get => bl; set => bl = value; }
