@@ -57,5 +57,27 @@ namespace GrapeCity.Documents.Tests.p007c
             Assert.Equal(0xFF0000FFu, bmp[10, 10]);
             Assert.Throws<System.ArgumentException>(() => r.Transform = new Matrix3x2(0, 0, 0, 0, 1, 1));
         }
+            [Fact]
+        public void BitmapGraphicsMapsUnitsToPixels()
+        {
+            using var bmp = new GcBitmap(20, 20, true, 96f, 96f);
+            using (var g = bmp.CreateGraphics(Color.White))
+            {
+                g.Resolution = 48f; // one unit is two pixels
+                g.FillRectangle(new RectangleF(2, 2, 4, 4), Color.Red);
+                g.DrawLine(new PointF(0, 8.5f), new PointF(10, 8.5f), Color.Blue, 1f);
+            }
+            Assert.Equal(0xFFFF0000u, bmp[4, 4]);
+            Assert.Equal(0xFFFF0000u, bmp[11, 11]);
+            Assert.Equal(0xFFFFFFFFu, bmp[12, 12]);
+            Assert.Equal(0xFFFFFFFFu, bmp[3, 3]);
+            Assert.Equal(0xFF0000FFu, bmp[5, 16]); // the line covers pixel rows 16 and 17
+            Assert.Equal(0xFFFFFFFFu, bmp[5, 18]);
+            // GetGraphics keeps what is drawn and moves the coordinates by its pixel offset.
+            using (var g = bmp.GetGraphics(-10, -10))
+                g.FillRectangle(new RectangleF(10, 10, 2, 2), Color.Lime);
+            Assert.Equal(0xFF00FF00u, bmp[1, 1]);
+            Assert.Equal(0xFFFF0000u, bmp[4, 4]);
+        }
     }
 }

@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Numerics;
+using GrapeCity.Documents.Drawing;
+
+namespace GrapeCity.Documents.Imaging
+{
+    /// <summary>
+    /// A drawing surface over a <see cref="GcBitmap"/>: paths, shapes and images drawn on it are
+    /// filled into the bitmap's pixels by a <see cref="BitmapRenderer"/>. Coordinates are in dots
+    /// of <see cref="Resolution"/> per inch (the bitmap's own resolution at first, so one unit is
+    /// one pixel), mapped by <see cref="Transform"/> and then moved by the pixel offset the
+    /// graphics was made with.
+    /// </summary>
+    public sealed class GcBitmapGraphics : GcGraphics
+    {
+        private readonly GcBitmap _bitmap;
+        private readonly BitmapRenderer _renderer;
+        private readonly Vector2 _offset;
+        private float _resolution;
+        private Matrix3x2 _transform = Matrix3x2.Identity;
+
+        internal GcBitmapGraphics(GcBitmap bitmap, float offsetX, float offsetY)
+        {
+            _bitmap = bitmap ?? throw new ArgumentNullException(nameof(bitmap));
+            _renderer = new BitmapRenderer(bitmap);
+            _offset = new Vector2(offsetX, offsetY);
+            _resolution = bitmap.DpiX;
+            UpdateRendererTransform();
+        }
+
+        /// <summary>The bitmap drawn into.</summary>
+        public GcBitmap Bitmap => _bitmap;
+
+        /// <summary>The renderer that fills the bitmap's pixels.</summary>
+        public BitmapRenderer Renderer => _renderer;
+
+        public override float Resolution
+        {
+            get => _resolution;
+            set
+            {
+                if (!(value > 0f))
+                    throw new ArgumentOutOfRangeException(nameof(value));
+                _resolution = value;
+                UpdateRendererTransform();
+            }
+        }
+
+        public override float? SurfaceResolution => _bitmap.DpiX;
+
+        public override Matrix3x2 Transform
+        {
+            get => _transform;
+            set
+            {
+                _transform = value;
+                UpdateRendererTransform();
+            }
+        }
+
+        private void UpdateRendererTransform()
+        {
+            var toPixels = Matrix3x2.CreateScale(_bitmap.DpiX / _resolution, _bitmap.DpiY / _resolution);
+            _renderer.Transform = _transform * toPixels * Matrix3x2.CreateTranslation(_offset);
+        }
+
+        protected override IPath InternalCreatePath() => new BitmapPath();
+
+        protected override void InternalDrawPath(IPath path, Pen pen)
+        {
+            if (pen == null || pen.Color.A == 0)
+                return;
+            _renderer.BlendMode = BlendMode;
+            _renderer.FillPath(((BitmapPath)path).ToPath().Widen(pen), pen.Color);
+        }
+
+        protected override void InternalFillPath(IPath path, Color color)
+        {
+            _renderer.BlendMode = BlendMode;
+            _renderer.FillPath(((BitmapPath)path).ToPath(), color);
+        }
+
+        protected override void InternalFillPath(IPath path, Brush brush, RectangleF? bounds, Matrix3x2? brushTransform)
+        {
+            _renderer.BlendMode = BlendMode;
+            var gp = ((BitmapPath)path).ToPath();
+            if (brushTransform.HasValue)
+            {
+                // The brush is laid out in its own space: draw through the brush transform and
+                // map the path back into that space first.
+                if (!Matrix3x2.Invert(brushTransform.Value, out var inverse))
+                    return;
+                var saved = _renderer.Transform;
+                _renderer.Transform = brushTransform.Value * saved;
+                gp = ((BitmapPath)path).ToPath(inverse);
+                if (bounds.HasValue)
+                    _renderer.FillPath(gp, brush, bounds.Value);
+                else
+                    _renderer.FillPath(gp, brush);
+                _renderer.Transform = saved;
+                return;
+            }
+            if (bounds.HasValue)
+                _renderer.FillPath(gp, brush, bounds.Value);
+            else
+                _renderer.FillPath(gp, brush);
+        }
+
+        /// <summary>
+        /// The path GcBitmapGraphics hands out: its figures are built by a <see cref="PathBuilder"/>
+        /// and turned into the <see cref="GraphicsPath"/> the renderer fills.
+        /// </summary>
+        private sealed class BitmapPath : IPath
+        {
+            private readonly PathBuilder _builder = new PathBuilder();
+            private FillMode _fillMode = FillMode.Alternate;
+            private PointF _current;
+            private readonly List<PointF> _points = new List<PointF>();
+
+            public bool FigureStarted => _builder.FigureStarted;
+
+            public bool FigureHasSegments => _builder.FigureHasSegments;
+
+            public void SetFillMode(FillMode fillMode) => _fillMode = fillMode;
+
+            public FillMode GetFillMode() => _fillMode;
+
+            public void BeginFigure(PointF point)
+            {
+                _builder.BeginFigure(point.X, point.Y);
+                _current = point;
+                _points.Add(point);
+            }
+
+            public void AddLine(PointF point)
+            {
+                _builder.AddLine(point.X, point.Y);
+                _current = point;
+                _points.Add(point);
+            }
+
+            public void AddBezier(PointF controlPoint1, PointF controlPoint2, PointF endPoint)
+            {
+                _builder.AddCubicBezier(controlPoint1, controlPoint2, endPoint);
+                _current = endPoint;
+                _points.Add(controlPoint1);
+                _points.Add(controlPoint2);
+                _points.Add(endPoint);
+            }
+
+            public void AddQuadraticBezier(PointF controlPoint, PointF endPoint)
+            {
+                _builder.AddQuadraticBezier(controlPoint, endPoint);
+                _current = endPoint;
+                _points.Add(controlPoint);
+                _points.Add(endPoint);
+            }
+
+            public void AddArc(ArcSegment arc)
+            {
+                var points = arc.ToBeziers(_current);
+                for (int i = 0; i + 2 < points.Count; i += 3)
+                    AddBezier(points[i], points[i + 1], points[i + 2]);
+            }
+
+            public void EndFigure(FigureEnd figureEnd) => _builder.EndFigure(figureEnd == FigureEnd.Closed);
+
+            public void CancelFigure() => _builder.CancelFigure();
+
+            public void AddRect(RectangleF rect, FigureEnd figureEnd)
+            {
+                BeginFigure(new PointF(rect.Left, rect.Top));
+                AddLine(new PointF(rect.Right, rect.Top));
+                AddLine(new PointF(rect.Right, rect.Bottom));
+                AddLine(new PointF(rect.Left, rect.Bottom));
+                EndFigure(figureEnd);
+            }
+
+            public void AddEllipse(RectangleF rect, FigureEnd figureEnd)
+            {
+                // Four cubic curves; k places the control points that best fit a quarter circle.
+                const float k = 0.5522848f;
+                float cx = rect.Left + rect.Width / 2, cy = rect.Top + rect.Height / 2;
+                float rx = rect.Width / 2, ry = rect.Height / 2;
+                BeginFigure(new PointF(cx + rx, cy));
+                AddBezier(new PointF(cx + rx, cy + k * ry), new PointF(cx + k * rx, cy + ry), new PointF(cx, cy + ry));
+                AddBezier(new PointF(cx - k * rx, cy + ry), new PointF(cx - rx, cy + k * ry), new PointF(cx - rx, cy));
+                AddBezier(new PointF(cx - rx, cy - k * ry), new PointF(cx - k * rx, cy - ry), new PointF(cx, cy - ry));
+                AddBezier(new PointF(cx + k * rx, cy - ry), new PointF(cx + rx, cy - k * ry), new PointF(cx + rx, cy));
+                EndFigure(figureEnd);
+            }
+
+            public void Close()
+            {
+                if (_builder.FigureStarted)
+                    _builder.EndFigure(true);
+            }
+
+            public RectangleF GetBounds(Matrix3x2 transform)
+            {
+                if (_points.Count == 0)
+                    return RectangleF.Empty;
+                float l = float.MaxValue, t = float.MaxValue, r = float.MinValue, b = float.MinValue;
+                foreach (var p in _points)
+                {
+                    var v = Vector2.Transform(new Vector2(p.X, p.Y), transform);
+                    l = Math.Min(l, v.X); t = Math.Min(t, v.Y);
+                    r = Math.Max(r, v.X); b = Math.Max(b, v.Y);
+                }
+                return RectangleF.FromLTRB(l, t, r, b);
+            }
+
+            internal GraphicsPath ToPath() => ToPath(Matrix3x2.Identity);
+
+            internal GraphicsPath ToPath(Matrix3x2 transform) => _builder.ToPath(_fillMode, transform);
+
+            public void Dispose() => _builder.Clear();
+        }
+    }
+}
