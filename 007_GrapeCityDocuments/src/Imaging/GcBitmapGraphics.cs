@@ -20,6 +20,7 @@ namespace GrapeCity.Documents.Imaging
         private readonly Vector2 _offset;
         private float _resolution;
         private Matrix3x2 _transform = Matrix3x2.Identity;
+        private readonly Stack<Region> _clips = new Stack<Region>();
 
         internal GcBitmapGraphics(GcBitmap bitmap, float offsetX, float offsetY)
         {
@@ -62,8 +63,37 @@ namespace GrapeCity.Documents.Imaging
 
         private void UpdateRendererTransform()
         {
-            var toPixels = Matrix3x2.CreateScale(_bitmap.DpiX / _resolution, _bitmap.DpiY / _resolution);
-            _renderer.Transform = _transform * toPixels * Matrix3x2.CreateTranslation(_offset);
+            _renderer.Transform = ToDevice(_transform);
+        }
+
+        /// <summary>A transform of this surface's units followed by the mapping to the bitmap's pixels.</summary>
+        private Matrix3x2 ToDevice(Matrix3x2 transform) =>
+            transform * Matrix3x2.CreateScale(_bitmap.DpiX / _resolution, _bitmap.DpiY / _resolution) * Matrix3x2.CreateTranslation(_offset);
+
+        /// <summary>The renderer clips to the intersection of the pushed clips, in device pixels.</summary>
+        protected override void InternalPushClip(ClipEntry clip)
+        {
+            GraphicsPath area;
+            if (clip.Path is BitmapPath bp)
+                area = bp.ToPath();
+            else
+            {
+                var rp = new BitmapPath();
+                rp.AddRect(clip.Rect ?? RectangleF.Empty, FigureEnd.Closed);
+                area = rp.ToPath();
+            }
+            var region = _renderer.ClipRegion?.Clone()
+                ?? new Region(new RectangularFigure(new RectangleF(0, 0, _bitmap.PixelWidth, _bitmap.PixelHeight)));
+            region.CombineWithPath(area, RegionCombineMode.Intersect, ToDevice(clip.Transform));
+            _clips.Push(_renderer.ClipRegion);
+            _renderer.ClipRegion = region;
+            base.InternalPushClip(clip);
+        }
+
+        protected override void InternalPopClip(ClipEntry clip)
+        {
+            _renderer.ClipRegion = _clips.Count > 0 ? _clips.Pop() : null;
+            base.InternalPopClip(clip);
         }
 
         protected override IPath InternalCreatePath() => new BitmapPath();

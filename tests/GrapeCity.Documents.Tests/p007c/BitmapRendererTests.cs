@@ -78,6 +78,16 @@ namespace GrapeCity.Documents.Tests.p007c
                 g.FillRectangle(new RectangleF(10, 10, 2, 2), Color.Lime);
             Assert.Equal(0xFF00FF00u, bmp[1, 1]);
             Assert.Equal(0xFFFF0000u, bmp[4, 4]);
+            // A clip keeps a fill inside it until it is popped.
+            using (var g = bmp.GetGraphics())
+            {
+                using (g.PushClip(new RectangleF(0, 0, 10, 20)))
+                    g.FillRectangle(new RectangleF(0, 0, 20, 2), Color.Black);
+                g.FillRectangle(new RectangleF(0, 19, 20, 1), Color.Black);
+            }
+            Assert.Equal(0xFF000000u, bmp[9, 1]);
+            Assert.Equal(0xFFFFFFFFu, bmp[10, 1]);
+            Assert.Equal(0xFF000000u, bmp[15, 19]);
         }
     }
 }
