@@ -51,6 +51,9 @@ namespace GrapeCity.Documents.Imaging
 
         public override float? SurfaceResolution => _bitmap.DpiX;
 
+        /// <summary>The renderer composes by blend mode and fills with image brushes.</summary>
+        public override GcGraphicsFeatures Features => GcGraphicsFeatures.BlendModes | GcGraphicsFeatures.ImageBrushes;
+
         public override Matrix3x2 Transform
         {
             get => _transform;

@@ -88,6 +88,14 @@ namespace GrapeCity.Documents.Tests.p007c
             Assert.Equal(0xFF000000u, bmp[9, 1]);
             Assert.Equal(0xFFFFFFFFu, bmp[10, 1]);
             Assert.Equal(0xFF000000u, bmp[15, 19]);
+            // The graphics' blend mode reaches the renderer: yellow multiplied over red and white.
+            using (var g = bmp.GetGraphics())
+            {
+                g.BlendMode = BlendMode.Multiply;
+                g.FillRectangle(new RectangleF(0, 4, 20, 1), Color.Yellow);
+            }
+            Assert.Equal(0xFFFF0000u, bmp[5, 4]);
+            Assert.Equal(0xFFFFFF00u, bmp[15, 4]);
         }
     }
 }
