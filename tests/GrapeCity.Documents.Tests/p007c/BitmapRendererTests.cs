@@ -57,5 +57,45 @@ namespace GrapeCity.Documents.Tests.p007c
             Assert.Equal(0xFF0000FFu, bmp[10, 10]);
             Assert.Throws<System.ArgumentException>(() => r.Transform = new Matrix3x2(0, 0, 0, 0, 1, 1));
         }
+            [Fact]
+        public void BitmapGraphicsMapsUnitsToPixels()
+        {
+            using var bmp = new GcBitmap(20, 20, true, 96f, 96f);
+            using (var g = bmp.CreateGraphics(Color.White))
+            {
+                g.Resolution = 48f; // one unit is two pixels
+                g.FillRectangle(new RectangleF(2, 2, 4, 4), Color.Red);
+                g.DrawLine(new PointF(0, 8.5f), new PointF(10, 8.5f), Color.Blue, 1f);
+            }
+            Assert.Equal(0xFFFF0000u, bmp[4, 4]);
+            Assert.Equal(0xFFFF0000u, bmp[11, 11]);
+            Assert.Equal(0xFFFFFFFFu, bmp[12, 12]);
+            Assert.Equal(0xFFFFFFFFu, bmp[3, 3]);
+            Assert.Equal(0xFF0000FFu, bmp[5, 16]); // the line covers pixel rows 16 and 17
+            Assert.Equal(0xFFFFFFFFu, bmp[5, 18]);
+            // GetGraphics keeps what is drawn and moves the coordinates by its pixel offset.
+            using (var g = bmp.GetGraphics(-10, -10))
+                g.FillRectangle(new RectangleF(10, 10, 2, 2), Color.Lime);
+            Assert.Equal(0xFF00FF00u, bmp[1, 1]);
+            Assert.Equal(0xFFFF0000u, bmp[4, 4]);
+            // A clip keeps a fill inside it until it is popped.
+            using (var g = bmp.GetGraphics())
+            {
+                using (g.PushClip(new RectangleF(0, 0, 10, 20)))
+                    g.FillRectangle(new RectangleF(0, 0, 20, 2), Color.Black);
+                g.FillRectangle(new RectangleF(0, 19, 20, 1), Color.Black);
+            }
+            Assert.Equal(0xFF000000u, bmp[9, 1]);
+            Assert.Equal(0xFFFFFFFFu, bmp[10, 1]);
+            Assert.Equal(0xFF000000u, bmp[15, 19]);
+            // The graphics' blend mode reaches the renderer: yellow multiplied over red and white.
+            using (var g = bmp.GetGraphics())
+            {
+                g.BlendMode = BlendMode.Multiply;
+                g.FillRectangle(new RectangleF(0, 4, 20, 1), Color.Yellow);
+            }
+            Assert.Equal(0xFFFF0000u, bmp[5, 4]);
+            Assert.Equal(0xFFFFFF00u, bmp[15, 4]);
+        }
     }
 }
