@@ -130,6 +130,22 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>The current graphics state (the name the image scanners use).</summary>
         internal GraphicsContext u => State;
 
+        /// <summary>
+        /// The resources of the content around the form being run (outermost first); a name not
+        /// found in <see cref="Resources"/> is looked up in them, innermost first.
+        /// </summary>
+        internal readonly List<PageResources> ResourceStack = new List<PageResources>();
+
+        /// <summary>Looks a resource up in the current resources, then in those of the content around them.</summary>
+        private T Lookup<T>(Func<PageResources, T> get) where T : class
+        {
+            var found = Resources == null ? null : get(Resources);
+            for (int i = ResourceStack.Count - 1; found == null && i >= 0; i--)
+                if (ResourceStack[i] != null)
+                    found = get(ResourceStack[i]);
+            return found;
+        }
+
         /// <summary>The saved graphics states (q).</summary>
         internal readonly Stack<GraphicsContext> StateStack = new Stack<GraphicsContext>();
 
@@ -208,6 +224,7 @@ namespace GrapeCity.Documents.Pdf
                 try
                 {
                     RunOperator(op, m_Operands);
+                    OperatorDone(op, m_Operands);
                 }
                 catch (Exception) when ((Options & RenderOptions.Throw) == 0)
                 {
@@ -277,13 +294,13 @@ namespace GrapeCity.Documents.Pdf
                 case "Tw": State.bp = Num(ops, 0, 1); break;
                 case "Tz": State.bq = Num(ops, 0, 1); break;
                 case "TL": State.br = Num(ops, 0, 1); break;
-                case "Ts": State.bs = Num(ops, 0, 1); break;
+                case "Ts": State.bt = Num(ops, 0, 1); break;
                 case "Tr": State.RenderingMode = (TextRenderingMode)(int)Num(ops, 0, 1); break;
                 case "Tf":
                     {
                         var name = NameAt(ops, ops.Count - 2);
                         float size = Num(ops, 0, 1);
-                        var font = name == null ? null : Resources?.GetFont(name);
+                        var font = name == null ? null : Lookup(r => r.GetFont(name));
                         State.bm = name;
                         State.bn = size;
                         State.Font = font;
@@ -331,7 +348,7 @@ namespace GrapeCity.Documents.Pdf
                 case "Do":
                     {
                         var name = NameAt(ops, ops.Count - 1);
-                        var xobject = name == null ? null : Resources?.GetXObject(name);
+                        var xobject = name == null ? null : Lookup(r => r.GetXObject(name));
                         if (xobject is FormXObject form)
                             DrawFormXObject(name, form);
                         else if (xobject is PdfImageBase image)
@@ -341,7 +358,7 @@ namespace GrapeCity.Documents.Pdf
                 case "sh":
                     {
                         var name = NameAt(ops, ops.Count - 1);
-                        var shading = name == null ? null : Resources?.GetShading(name);
+                        var shading = name == null ? null : Lookup(r => r.GetShading(name));
                         if (shading != null)
                             PaintShading(name, shading);
                     }
@@ -360,7 +377,7 @@ namespace GrapeCity.Documents.Pdf
                         var tag = NameAt(ops, ops.Count - 2);
                         var last = ops.Count > 0 ? ops[ops.Count - 1] : null;
                         var propertiesName = last as PdfName;
-                        IPdfDict properties = last as IPdfDict ?? (propertiesName != null ? Resources?.GetProperties(propertiesName) : null);
+                        IPdfDict properties = last as IPdfDict ?? (propertiesName != null ? Lookup(r => r.GetProperties(propertiesName)) : null);
                         BeginMarkedContentWithParams(tag, properties, propertiesName);
                     }
                     break;
@@ -402,7 +419,7 @@ namespace GrapeCity.Documents.Pdf
                 case "cs":
                     {
                         var name = NameAt(ops, ops.Count - 1);
-                        var space = name == null ? null : (Resources?.GetColorSpace(name) ?? ColorSpace2.Create(Document, name));
+                        var space = name == null ? null : (Lookup(r => r.GetColorSpace(name)) ?? ColorSpace2.Create(Document, name));
                         if (space == null)
                             break;
                         // A new space starts with its initial color: all components 0 (black in
@@ -503,7 +520,10 @@ namespace GrapeCity.Documents.Pdf
         protected virtual void RecordFontUsage(PdfName name, PdfFont font, float size) { }
 
         /// <summary>Called for the strings (and positioning numbers) of Tj, ', " and TJ; by default shows them through <see cref="ApplyDashPattern"/>.</summary>
-        protected virtual void ShowTextArray(PdfArray array) => ApplyDashPattern(array);
+        protected virtual void ShowTextArray(PdfArray array) => s(array);
+
+        /// <summary>The strings (and positioning numbers) of a text-showing operator (the name the document's scanners override); by default shown through <see cref="ApplyDashPattern"/>.</summary>
+        protected virtual void s(PdfArray array) => ApplyDashPattern(array);
 
         /// <summary>Shows the strings (and positioning numbers) of a TJ array (the renderers' hook).</summary>
         protected virtual void ApplyDashPattern(PdfArray textArray) { }
@@ -515,7 +535,10 @@ namespace GrapeCity.Documents.Pdf
         protected virtual void PaintFormXObject(PdfName name, FormXObject form) { }
 
         /// <summary>Called for an image XObject drawn with Do; by default painted through <see cref="PaintImage"/>.</summary>
-        protected virtual void DoImage(PdfName name, PdfImageBase image) => PaintImage(name, image);
+        protected virtual void DoImage(PdfName name, PdfImageBase image) => OnImage(name, image);
+
+        /// <summary>An image XObject drawn with Do (the name the image scanners override); by default painted through <see cref="PaintImage"/>.</summary>
+        protected virtual void OnImage(PdfName name, PdfImageBase image) => PaintImage(name, image);
 
         /// <summary>Paints an image XObject (the renderers' hook).</summary>
         protected virtual void PaintImage(PdfName name, PdfImageBase image) { }
@@ -534,7 +557,7 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         protected virtual void ApplyExtGState(PdfName name)
         {
-            var gs = name == null ? null : Resources?.GetExtGState(name);
+            var gs = name == null ? null : Lookup(r => r.GetExtGState(name));
             if (gs == null)
                 return;
             if (gs.StrokeAlpha.HasValue)
@@ -568,6 +591,9 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>Adds the path to the clip with the given rule (the renderers' hook); undone by <see cref="PopClip"/>.</summary>
         protected virtual void ClipToPath(PathBuilder path, PaintMode mode) { }
+
+        /// <summary>Called after each operator has been carried out, with its operands.</summary>
+        protected virtual void OperatorDone(string op, List<IPdfObject> operands) { }
 
         /// <summary>Called for operators the base does not carry out (colors, line styles, ...).</summary>
         protected virtual void OtherOperator(string op, List<IPdfObject> operands) { }
@@ -653,7 +679,7 @@ namespace GrapeCity.Documents.Pdf
             /// <summary>The leading (TL).</summary>
             public float br;
             /// <summary>The text rise (Ts).</summary>
-            public float bs;
+            public float bt;
 
             public TextRenderingMode RenderingMode;
             public float LineWidth = 1f;
@@ -692,6 +718,45 @@ namespace GrapeCity.Documents.Pdf
             public TextRenderingMode TextMode { get => RenderingMode; set => RenderingMode = value; }
             public float NonstrokeAlpha { get => FillAlpha; set => FillAlpha = value; }
 
+            // The short names the text, font and layout code reads the state under.
+            /// <summary>The text rendering mode (Tr).</summary>
+            public TextRenderingMode bs { get => RenderingMode; set => RenderingMode = value; }
+            /// <summary>The line width (w).</summary>
+            public float ao { get => LineWidth; set => LineWidth = value; }
+            /// <summary>The line cap style (J).</summary>
+            public int ap { get => LineCap; set => LineCap = value; }
+            /// <summary>The line join style (j).</summary>
+            public int aq { get => LineJoin; set => LineJoin = value; }
+            /// <summary>The miter limit (M).</summary>
+            public float ar { get => MiterLimit; set => MiterLimit = value; }
+            /// <summary>The dash array (d); null for a solid line.</summary>
+            public float[] @as { get => DashArray; set => DashArray = value; }
+            /// <summary>The dash phase (d).</summary>
+            public float at { get => DashPhase; set => DashPhase = value; }
+            /// <summary>The stroking alpha (CA).</summary>
+            public float av { get => StrokeAlpha; set => StrokeAlpha = value; }
+            /// <summary>The nonstroking alpha (ca).</summary>
+            public float aw { get => FillAlpha; set => FillAlpha = value; }
+            /// <summary>The stroking color with its space.</summary>
+            public ColorSpace2.PatternPaint ax { get => StrokePaint; set => StrokePaint = value; }
+            /// <summary>The nonstroking color with its space.</summary>
+            public ColorSpace2.PatternPaint ay { get => FillPaint; set => FillPaint = value; }
+
+            /// <summary>Gets the nonstroking color with the alpha of ca (<see cref="TryGetFillColor"/>).</summary>
+            public bool d(out Color color) => TryGetFillColor(out color);
+
+            /// <summary>Takes over all the values of another state (the caller's state a form is run with).</summary>
+            public void hb(GraphicsContext other)
+            {
+                if (other == null)
+                    return;
+                an = other.an; bgn = other.bgn; bu = other.bu; bv = other.bv;
+                bl = other.bl; bm = other.bm; bn = other.bn; bo = other.bo; bp = other.bp; bq = other.bq; br = other.br; bt = other.bt;
+                RenderingMode = other.RenderingMode; LineWidth = other.LineWidth; StrokeAlpha = other.StrokeAlpha; FillAlpha = other.FillAlpha;
+                ActiveSoftMask = other.ActiveSoftMask; LineCap = other.LineCap; LineJoin = other.LineJoin; MiterLimit = other.MiterLimit;
+                DashArray = other.DashArray; DashPhase = other.DashPhase; StrokePaint = other.StrokePaint; FillPaint = other.FillPaint;
+            }
+
             /// <summary>The CTM relative to the matrix the content started with.</summary>
             public Matrix3x2 RelativeCtm => Matrix3x2.Invert(bgn, out var inv) ? an * inv : an;
 
@@ -709,7 +774,7 @@ namespace GrapeCity.Documents.Pdf
             public float b(float advances, int count, int spaces) => advances * bn + bo * count + bp * spaces;
 
             /// <summary>The text rendering matrix: [Tfs*Th 0 0 Tfs 0 Trise] x Tm x CTM.</summary>
-            public Matrix3x2 c() => new Matrix3x2(bn * bq / 100f, 0, 0, bn, 0, bs) * bu * an;
+            public Matrix3x2 c() => new Matrix3x2(bn * bq / 100f, 0, 0, bn, 0, bt) * bu * an;
 
             /// <summary>A copy of the state, as q saves it.</summary>
             public GraphicsContext hr() => (GraphicsContext)MemberwiseClone();
