@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Pdf
 
     private void WriteLinearizedDocument()
     {
-      PageCollection pages = catalog.PageTree.Pages;
+      PageCollection pages = Catalog.PageTree.Pages;
       int pageCount = pages.Count;
       Page firstPage;
       PageEntry firstEntry;
@@ -87,33 +87,33 @@ namespace GrapeCity.Documents.Pdf
       var embeddedEntries = new List<EmbeddedFileEntry>();
       EmbeddedFileStreams = new List<EmbeddedFileStream>();
 
-      NamedDestinations dests = catalog.Dests;
+      NamedDestinations dests = Catalog.Dests;
       dests.PrepareForWrite();
 
-      NameDictionaryWrapper namesDict = catalog.Names;
+      NameDictionaryWrapper namesDict = Catalog.Names;
       namesDict.PrepareForWrite();
 
       DestinationTree destinations = namesDict.Destinations;
       destinations.PrepareTree();
 
-      catalog.AcroForm.PrepareForWrite();
+      Catalog.AcroForm.PrepareForWrite();
 
-      PageLabelTree pageLabels = catalog.PageLabels;
+      PageLabelTree pageLabels = Catalog.PageLabels;
       pageLabels.PrepareTree();
 
-      OutlineTree outlines = catalog.Outlines;
+      OutlineTree outlines = Catalog.Outlines;
       outlines.PrepareForWrite();
 
-      OutputIntentCollection outputIntents = catalog.OutputIntents;
+      OutputIntentCollection outputIntents = Catalog.OutputIntents;
       foreach (OutputIntent oi in outputIntents)
         oi.PrepareForWrite();
 
-      ViewerPreferences viewerPreferences = catalog.ViewerPreferences;
-      catalog.PageTree.PrepareForWrite();
-      Metadata metadata = catalog.Metadata;
+      ViewerPreferences viewerPreferences = Catalog.ViewerPreferences;
+      Catalog.PageTree.PrepareForWrite();
+      Metadata metadata = Catalog.Metadata;
       PrepareForSave();
 
-      PageMode pageMode = catalog.PageMode;
+      PageMode pageMode = Catalog.PageMode;
 
       // The stream writer must be a LinearizedStreamWriter here; any other type throws
       // InvalidCastException.
@@ -164,15 +164,15 @@ namespace GrapeCity.Documents.Pdf
       {
         docStreamWriter.Stream = memStream;
         WriteIfOwned(outlines);
-        WriteIfOwned(catalog.AcroForm);
+        WriteIfOwned(Catalog.AcroForm);
         WriteIfOwned(dests);
         WriteIfOwned(namesDict);
         WriteIfOwned(destinations);
-        WriteIfOwned(catalog.PageTree);
+        WriteIfOwned(Catalog.PageTree);
         WriteIfOwned(metadata);
-        WriteIfOwned(catalog.StructTreeRoot);
+        WriteIfOwned(Catalog.StructTreeRoot);
         WriteIfOwned(pageLabels);
-        WriteIfOwned(catalog.Threads);
+        WriteIfOwned(Catalog.Threads);
 
         // With this filter, objects reached from the catalog go to collector.collected and are
         // written after the pages, keeping them out of the first-page section.
@@ -185,11 +185,11 @@ namespace GrapeCity.Documents.Pdf
         docStreamWriter.WriteObject(viewerPreferences);
 
         docStreamWriter.ObjectFilter = collector.Accept;
-        docStreamWriter.WriteObject(catalog.AcroForm);
+        docStreamWriter.WriteObject(Catalog.AcroForm);
         docStreamWriter.ObjectFilter = null;
 
-        docStreamWriter.WriteObject(catalog.OpenAction);
-        docStreamWriter.WriteObject(catalog.TrailerId);
+        docStreamWriter.WriteObject(Catalog.OpenAction);
+        docStreamWriter.WriteObject(Catalog.TrailerId);
         docStreamWriter.WriteObject(securityModule.EncryptHandler);
 
         // Evaluates to -1 when there is no encrypt handler or its ID is empty; null compared with
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Pdf
         CollectObjects(entry.resources, firstResources, sharedSet, ref sharedItemCount);
       }
 
-      CollectObjects(catalog.AcroForm.DefaultResources, firstResources, sharedSet, ref sharedItemCount);
+      CollectObjects(Catalog.AcroForm.DefaultResources, firstResources, sharedSet, ref sharedItemCount);
 
       // Space reserved for the primary hint stream, built at primaryHintStreamPos once all offsets
       // are known. It is written now so that the page objects that follow get final offsets.
@@ -339,7 +339,7 @@ namespace GrapeCity.Documents.Pdf
         primaryHintStreamSize += 16;
 
       primaryHintStreamSize += 16;
-      if (!catalog.AcroForm.ObjID.IsEmpty())
+      if (!Catalog.AcroForm.ObjID.IsEmpty())
         primaryHintStreamSize += GetEntrySize(0);
 
       long primaryHintStreamPos = theStream.Position;
@@ -397,20 +397,20 @@ namespace GrapeCity.Documents.Pdf
       int sharedLastId = CrossReferences.LastWrittenId;
       int sharedObjectCount = CrossReferences.WrittenCount;
 
-      docStreamWriter.WriteObject(catalog.PageTree);
+      docStreamWriter.WriteObject(Catalog.PageTree);
 
       if (outlines.Nodes.Count > 0 && pageMode != PageMode.UseOutlines && pageMode != PageMode.Unset)
         outlinesTracker = CreateXrefWriter(docStreamWriter, outlines);
 
       docStreamWriter.WriteObject(metadata);
-      docStreamWriter.WriteObject(catalog.StructTreeRoot);
+      docStreamWriter.WriteObject(Catalog.StructTreeRoot);
       docStreamWriter.WriteObject(pageLabels);
-      docStreamWriter.WriteObject(catalog.Threads);
+      docStreamWriter.WriteObject(Catalog.Threads);
 
-      if (catalog.AcroForm.Fields.Count > 0)
+      if (Catalog.AcroForm.Fields.Count > 0)
       {
         fieldsTracker = new StreamPositionTracker(docStreamWriter);
-        foreach (Field field in catalog.AcroForm.Fields)
+        foreach (Field field in Catalog.AcroForm.Fields)
         {
           docStreamWriter.WriteObject(field);
         }
@@ -487,7 +487,7 @@ namespace GrapeCity.Documents.Pdf
         docStreamWriter.WriteCrossRefTableItem(objNum);
       }
 
-      docStreamWriter.WriteCrossRefTableTrailer(0, CrossReferences.ObjectCount, lastEmbedded, catalog.ObjID.ID, firstEncryptionObjID, true, true, 0);
+      docStreamWriter.WriteCrossRefTableTrailer(0, CrossReferences.ObjectCount, lastEmbedded, Catalog.ObjID.ID, firstEncryptionObjID, true, true, 0);
 
       // Write second half of xref table and trailer
       docStreamWriter.Seek(lastEmbedded, SeekOrigin.Begin);

@@ -5,11 +5,9 @@ using GrapeCity.Documents.Imaging;
 using GrapeCity.Documents.Fonts;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Pdf.Spec;
-using GrapeCity.Documents.Pdf.Core;
 using GrapeCity.Documents.Pdf.Wrappers;
 using GrapeCity.Documents.Pdf.Text;
 using GrapeCity.Documents.Pdf.Graphics.Images;
-using GrapeCity.Documents.Pdf.Graphics.Navigation;
 using GrapeCity.Documents.Pdf.Graphics;
 
 // Metadata
@@ -20,7 +18,6 @@ using GrapeCity.Documents.Pdf.Operators;
 using System.IO;
 using GrapeCity.Documents.Pdf.Actions;
 using GrapeCity.Documents.Pdf.AcroForms;
-using GrapeCity.Documents.Pdf.Portable;
 using System.ComponentModel;
 
 namespace GrapeCity.Documents.Pdf
@@ -240,12 +237,12 @@ namespace GrapeCity.Documents.Pdf
 			{
 			}
 
-			protected override void s(PdfArray Rect)
+			protected override void ApplyDashPattern(PdfArray Rect)
 			{
-				// Nothing is done for a rectangle when there is no handler to receive it.
+				// Nothing is done for a text array when there is no font to lay it out.
 				if (u.bl == null)
 					return;
-				u.bl.k(this, Rect, true);
+				u.bl.Layout(this, Rect, true);
 			}
 
 			public static void Process(ContentSource Source, PageResources Resources)

@@ -1,3 +1,4 @@
+#if STAGED009
 using System;
 
 namespace GrapeCity.Documents.Pdf
@@ -175,3 +176,4 @@ namespace GrapeCity.Documents.Pdf
         }
     }
 }
+#endif

@@ -63,8 +63,7 @@ namespace GrapeCity.Documents.Pdf
                 return;
 
             // Content streams are appended: a single stream becomes an array of streams.
-            var stream = new StreamPdfObject();
-            stream.SetData(new MemoryStream(bytes));
+            var stream = new PageContentStream(new MemoryStream(bytes));
             var old = m_PdfObject.Get<IPdfObject>(PdfName.Std.Contents, true);
             if (old == null)
                 m_PdfObject.Set(PdfName.Std.Contents, stream);

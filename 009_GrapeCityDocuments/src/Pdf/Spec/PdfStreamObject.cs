@@ -176,7 +176,7 @@ namespace GrapeCity.Documents.Pdf.Spec
     /// A stream object made in memory: its data, or the content object that builds it.
     /// The data is written as given (the dictionary names its filters, none by default).
     /// </summary>
-    public sealed class StreamPdfObject : PdfStreamObjectBase
+    public class StreamPdfObject : PdfStreamObjectBase
     {
         private byte[] m_Data;
 
