@@ -2,6 +2,7 @@ namespace GrapeCity.Documents.ColorSpaces
 {
     using Common;
     using Drawing;
+    using Fonts;
     using Pdf;
     using Pdf.Layers;
     using Pdf.Recognition;
@@ -80,7 +81,7 @@ namespace GrapeCity.Documents.ColorSpaces
             fragment = new TextMapFragment();
             int i1;
             int i2;
-            var len1 = this[lineIndex1].b();
+            var len1 = this[lineIndex1].CharCount;
 
             if (lineIndex1 == lineIndex2)
             {
@@ -103,7 +104,7 @@ namespace GrapeCity.Documents.ColorSpaces
             }
 
             var sb = new StringBuilder();
-            var len2 = this[lineIndex2].b();
+            var len2 = this[lineIndex2].CharCount;
 
             if (charIndex1 < len1)
             {
@@ -120,7 +121,7 @@ namespace GrapeCity.Documents.ColorSpaces
                 if (sb.Length > 0)
                     sb.Append(GetLineSeparator(l - 1, l));
                 AddWholeLine(l, fragment);
-                sb.Append(Text.Substring(this[l].bcm, this[l].bcn));
+                sb.Append(Text.Substring(this[l].StartIndex, this[l].Length));
             }
 
             // A negative end position takes nothing from the last line.
@@ -192,19 +193,19 @@ namespace GrapeCity.Documents.ColorSpaces
                 var l = this[i];
                 // Lines sharing one transform object reuse the rotated point. It is recomputed
                 // only when the reference changes, rotating by the negated angle.
-                if (l.d != dir)
+                if (l.Transform != dir)
                 {
-                    dir = l.d;
-                    var cos = (float)Math.Cos(-dir.bck);
-                    var sin = (float)Math.Sin(-dir.bck);
-                    point = PolygonMath.am(x, y, cos, sin);
+                    dir = l.Transform;
+                    var cos = (float)Math.Cos(-dir.Angle);
+                    var sin = (float)Math.Sin(-dir.Angle);
+                    point = BitFlags.Rotate(x, y, cos, sin);
                 }
 
-                if (l.c(i, point, ref arg))
+                if (l.HitTest(i, point, ref arg))
                 {
                     result.Pos.LineIndex = i;
                     result.IsInside = true;
-                    l.d(point, out result.Pos.CharIndex, out result.Pos.IsTrailing, out result.Bounds);
+                    l.HitTestChar(point, out result.Pos.CharIndex, out result.Pos.IsTrailing, out result.Bounds);
                     return result;
                 }
             }
@@ -229,10 +230,10 @@ namespace GrapeCity.Documents.ColorSpaces
                 var line = this[index];
                 // The point is projected with the chosen line's own transform, not the one cached
                 // by the loop above.
-                var projPoint = PolygonMath.am(x, y, line.d.c, line.d.b);
+                var projPoint = BitFlags.Rotate(x, y, line.Transform.InverseCos, line.Transform.InverseSin);
                 result.Pos.LineIndex = index;
                 result.IsInside = false;
-                line.d(projPoint, out result.Pos.CharIndex, out result.Pos.IsTrailing, out result.Bounds);
+                line.HitTestChar(projPoint, out result.Pos.CharIndex, out result.Pos.IsTrailing, out result.Bounds);
             }
             else
             {
@@ -252,15 +253,15 @@ namespace GrapeCity.Documents.ColorSpaces
             ThrowIfInvalid();
             ITextLine l = this[pos.LineIndex];
             int count = l.Count;
-            bool space = CharUtils.c(l.GetText(pos.CharIndex, 1));
+            bool space = string.IsNullOrWhiteSpace(l.GetText(pos.CharIndex, 1));
 
             startIndex = pos.CharIndex - 1;
-            while (startIndex >= 0 && CharUtils.c(l.GetText(startIndex, 1)) == space)
+            while (startIndex >= 0 && string.IsNullOrWhiteSpace(l.GetText(startIndex, 1)) == space)
                 --startIndex;
             ++startIndex;
 
             int endIndex = pos.CharIndex + 1;
-            while (endIndex < count && CharUtils.c(l.GetText(endIndex, 1)) == space)
+            while (endIndex < count && string.IsNullOrWhiteSpace(l.GetText(endIndex, 1)) == space)
                 ++endIndex;
 
             coords = l.GetCoords(startIndex, endIndex - startIndex);
@@ -278,11 +279,11 @@ namespace GrapeCity.Documents.ColorSpaces
             while (line < lineCount)
             {
                 var l = this[line];
-                if (index < l.bcm + l.bcn)
+                if (index < l.StartIndex + l.Length)
                 {
                     // An offset in the gap before a line, such as a separator, belongs to no
                     // character: pos is -1 and the result is false.
-                    if (index < l.bcm)
+                    if (index < l.StartIndex)
                     {
                         pos = -1;
                         return false;
@@ -295,7 +296,7 @@ namespace GrapeCity.Documents.ColorSpaces
                         while (x < rs.Count)
                         {
                             var c = rs[x];
-                            if (index >= c.b && index < c.d)
+                            if (index >= c.Start && index < c.End)
                                 return true;
                             x++;
                             pos++;
@@ -308,7 +309,7 @@ namespace GrapeCity.Documents.ColorSpaces
             // When no character holds the offset, the result is the last position of the last
             // line, with false. With no lines at all the indexer throws.
             line = lineCount - 1;
-            pos = this[line].b() - 1;
+            pos = this[line].CharCount - 1;
             return false;
         }
 
@@ -331,7 +332,7 @@ namespace GrapeCity.Documents.ColorSpaces
             }
             else
             {
-                var found = PolygonMath.cd(findTextParams.Text, Text, 0, Text.Length, int.MaxValue, true, findTextParams.MatchCase, findTextParams.WholeWord);
+                var found = BitFlags.FindAll(findTextParams.Text, Text, 0, Text.Length, int.MaxValue, true, findTextParams.MatchCase, findTextParams.WholeWord);
                 if (found == null || found.Count <= 0)
                     return;
                 tags = new Tuple<int, int>[found.Count];
@@ -359,11 +360,11 @@ namespace GrapeCity.Documents.ColorSpaces
                 // Within one line, visual positions can run opposite to text order, so they are
                 // swapped to keep BuildFragment's start before its end.
                 if (line1 == line2 && pos1 > pos2)
-                    PolygonMath.br(ref pos1, ref pos2);
+                    BitFlags.br(ref pos1, ref pos2);
                 this.BuildFragment(line1, pos1, line2, pos2, out var fragmentMap, out var fragmentText);
                 // nearText and nearPos are passed by reference and carry over from one match to
                 // the next.
-                PolygonMath.ce(Text, start, length, ref nearText, ref nearPos);
+                BitFlags.GetNearText(Text, start, length, ref nearText, ref nearPos);
                 var bounds = new Quadrilateral[fragmentMap.Count];
                 // One quadrilateral for each line piece of the match.
                 for (int i = 0; i < bounds.Length; i++)
@@ -390,7 +391,7 @@ namespace GrapeCity.Documents.ColorSpaces
             // Orders the two positions so BuildFragment always gets the earlier one first.
             if (first.LineIndex > second.LineIndex || first.LineIndex == second.LineIndex && first.PosInLine > second.PosInLine)
             {
-                PolygonMath.br(ref first, ref second);
+                BitFlags.br(ref first, ref second);
             }
             BuildFragment(first.LineIndex, first.PosInLine, second.LineIndex, second.PosInLine, out fragment, out fragmentText);
         }
@@ -414,9 +415,9 @@ namespace GrapeCity.Documents.ColorSpaces
         public void GetFragmentFromPos(MapPos pos, out TextMapFragment result, out string fragmentText)
         {
             ThrowIfInvalid();
-            // bcn of the last line is passed as the end and is clamped to that line's length in
+            // Length of the last line is passed as the end and is clamped to that line's length in
             // BuildFragment.
-            BuildFragment(pos.LineIndex, pos.PosInLine, Count - 1, this[Count - 1].bcn, out result, out fragmentText);
+            BuildFragment(pos.LineIndex, pos.PosInLine, Count - 1, this[Count - 1].Length, out result, out fragmentText);
         }
 
         /// <summary>
@@ -434,7 +435,7 @@ namespace GrapeCity.Documents.ColorSpaces
                 result = null;
                 return;
             }
-            BuildFragment(0, 0, Count - 1, this[Count - 1].bcn, out result, out fragmentText);
+            BuildFragment(0, 0, Count - 1, this[Count - 1].Length, out result, out fragmentText);
         }
 
         /// <summary>
@@ -510,11 +511,11 @@ namespace GrapeCity.Documents.ColorSpaces
         /// Analyzes the page directly. The operator list is built separately, over a media box at
         /// render size with origin 0, only when includeOpList is set.
         /// </summary>
-        public static PageTextMap Create(Page page, ViewState viewState, float dpiX, float dpiY, ParseErrorMode flags, bool includeOpList)
+        public static PageTextMap Create(Page page, ViewState viewState, float dpiX, float dpiY, RenderOptions flags, bool includeOpList)
         {
             var rOpts = page.Doc.RecognitionOptions;
-            var textParams = PageLayoutAnalyzer.FromPage(page, viewState, dpiX, dpiY, flags, includeOpList, rOpts, null);
-            var result = RecognitionOptions.a(page, textParams, rOpts);
+            var textParams = PageContentLayout.FromPage(page, viewState, dpiX, dpiY, flags, includeOpList, rOpts, null);
+            var result = RecognitionOptions.CreateContext(page, textParams, rOpts);
             if (includeOpList)
             {
                 var size = page.GetRenderSize(dpiX, dpiY);
@@ -529,14 +530,14 @@ namespace GrapeCity.Documents.ColorSpaces
         /// Builds the operator list first and analyzes text from it, so text and operators share
         /// one media box. The list is kept only when includeOpList is set.
         /// </summary>
-        public static PageTextMap CreateFromView(Page page, ViewState viewState, float dpiX, float dpiY, ParseErrorMode flags, bool includeOpList)
+        public static PageTextMap CreateFromView(Page page, ViewState viewState, float dpiX, float dpiY, RenderOptions flags, bool includeOpList)
         {
             var rOpts = page.Doc.RecognitionOptions;
             var size = page.GetRenderSize(dpiX, dpiY);
             var mediaBox = new RectangleF(0, 0, size.Width, size.Height);
             var ol = OperatorList.d(page, mediaBox, viewState, dpiX, dpiY, flags, includeOpList);
-            var textParams = PageLayoutAnalyzer.FromOperators(ol, mediaBox, rOpts, null);
-            var result = RecognitionOptions.a(page, textParams, rOpts);
+            var textParams = PageContentLayout.FromOperators(ol, mediaBox, rOpts, null);
+            var result = RecognitionOptions.CreateContext(page, textParams, rOpts);
             if (includeOpList)
                 result.Operators = ol;
             return result;
@@ -583,9 +584,9 @@ namespace GrapeCity.Documents.ColorSpaces
             min = int.MaxValue; max = int.MinValue;
             for (int i = 0; i < len; i++)
             {
-                TextChar t = l.e(charIdx + i);
-                min = Math.Min(min, t.b);
-                max = Math.Max(max, t.b);
+                TextChar t = l.GetChar(charIdx + i);
+                min = Math.Min(min, t.Start);
+                max = Math.Max(max, t.Start);
             }
         }
 
@@ -597,7 +598,7 @@ namespace GrapeCity.Documents.ColorSpaces
         {
             var line1 = this[l1];
             var line2 = this[l2];
-            return Text.Substring(line1.bcm + line1.bcn, line2.bcm - (line1.bcm + line1.bcn));
+            return Text.Substring(line1.StartIndex + line1.Length, line2.StartIndex - (line1.StartIndex + line1.Length));
         }
 
         internal struct HitTestState
@@ -643,8 +644,8 @@ namespace GrapeCity.Documents.ColorSpaces
                     int max = int.MinValue;
                     foreach (TextChar c in f)
                     {
-                        min = Math.Min(min, c.b);
-                        max = Math.Max(max, c.d);
+                        min = Math.Min(min, c.Start);
+                        max = Math.Max(max, c.End);
                     }
                     f.StartIndex = min;
                     f.Length = max - min;
@@ -691,7 +692,7 @@ namespace GrapeCity.Documents.ColorSpaces
         {
             TextMap.ThrowIfInvalid();
             var coords = GetBounds();
-            return Transform.a(coords);
+            return Transform.ToPage(coords);
         }
 
         /// <summary>
@@ -715,7 +716,7 @@ namespace GrapeCity.Documents.ColorSpaces
             {
                 TextLine line = this[i];
                 TextLine prevLine = this[i - 1];
-                if (line.a() < prevLine.a())
+                if (line.Top < prevLine.Top)
                 {
                     result.Add(BuildOutline(startLineIdx, i - startLineIdx));
                     startLineIdx = i;
@@ -804,7 +805,7 @@ namespace GrapeCity.Documents.ColorSpaces
             OutlineBuilder outline;
             outline.Points = new List<PointF>();
             var line = this[lineIdx];
-            var leftBottomRect = line.e;
+            var leftBottomRect = line.First;
             AddPoint(leftBottomRect, leftBottomRect.Bounds.Left, leftBottomRect.Bounds.Top, ref outline);
             for (int i = 0; i < line.Count - 1; i++)
             {
@@ -813,20 +814,20 @@ namespace GrapeCity.Documents.ColorSpaces
                 AddPoint(run1, run2.Bounds.Left, run1.Bounds.Top, ref outline);
                 AddPoint(run2, run2.Bounds.Left, run2.Bounds.Top, ref outline);
             }
-            var rightBottomRect = line.f;
+            var rightBottomRect = line.Last;
             AddPoint(rightBottomRect, rightBottomRect.Bounds.Right, rightBottomRect.Bounds.Top, ref outline);
 
             for (int i = 0; i < lineCount - 1; i++)
             {
-                var run1 = this[lineIdx + i].f;
-                var run2 = this[lineIdx + i + 1].f;
+                var run1 = this[lineIdx + i].Last;
+                var run2 = this[lineIdx + i + 1].Last;
                 // Between stacked lines the step is at mid-gap: a bottom of 20 and a next top of
                 // 30 give y 25.
                 var y = run1.Bounds.Bottom + (run2.Bounds.Top - run1.Bounds.Bottom) / 2;
                 AddPoint(run1, run1.Bounds.Right, y, ref outline);
                 AddPoint(run2, run2.Bounds.Right, y, ref outline);
             }
-            var rightBottomRect2 = this[lineIdx + lineCount - 1].f;
+            var rightBottomRect2 = this[lineIdx + lineCount - 1].Last;
             AddPoint(rightBottomRect2, rightBottomRect2.Bounds.Right, rightBottomRect2.Bounds.Bottom, ref outline);
 
             line = this[lineIdx + lineCount - 1];
@@ -837,13 +838,13 @@ namespace GrapeCity.Documents.ColorSpaces
                 AddPoint(run1, run2.Bounds.Right, run1.Bounds.Bottom, ref outline);
                 AddPoint(run2, run2.Bounds.Right, run2.Bounds.Bottom, ref outline);
             }
-            var leftBottomRect2 = this[lineIdx + lineCount - 1].e;
+            var leftBottomRect2 = this[lineIdx + lineCount - 1].First;
             AddPoint(leftBottomRect2, leftBottomRect2.Bounds.Left, leftBottomRect2.Bounds.Bottom, ref outline);
 
             for (int i = lineCount - 1; i > 0; i--)
             {
-                var run1 = this[lineIdx + i].e;
-                var run2 = this[lineIdx + i - 1].e;
+                var run1 = this[lineIdx + i].First;
+                var run2 = this[lineIdx + i - 1].First;
                 var y = run2.Bounds.Bottom + (run1.Bounds.Top - run2.Bounds.Bottom) / 2;
                 AddPoint(run1, run1.Bounds.Left, y, ref outline);
                 AddPoint(run2, run2.Bounds.Left, y, ref outline);
@@ -854,7 +855,7 @@ namespace GrapeCity.Documents.ColorSpaces
 
         /// <summary>
         /// Each point is mapped through its own fragment's transform. A point equal to the previous
-        /// one, as judged by QuadGeometry.f, is dropped so that touching fragments add no duplicate
+        /// one, as judged by FloatComparer.f, is dropped so that touching fragments add no duplicate
         /// vertex.
         /// </summary>
         private static void AddPoint(TextRunFragment glyph, float right, float bottom, ref OutlineBuilder outline)
@@ -864,7 +865,7 @@ namespace GrapeCity.Documents.ColorSpaces
             if (outline.Points.Count > 0)
             {
                 PointF previous = outline.Points[outline.Points.Count - 1];
-                if (QuadGeometry.f(previous.X, p.X) && QuadGeometry.f(previous.Y, p.Y))
+                if (FloatComparer.AreEqual(previous.X, p.X) && FloatComparer.AreEqual(previous.Y, p.Y))
                 {
                     return;
                 }
@@ -876,7 +877,7 @@ namespace GrapeCity.Documents.ColorSpaces
     internal class TextRun : List<TextRunFragment>, ITextRun, IReadOnlyList<ITextRunFragment>
     {
         public TextParagraph Paragraph;
-        public TextStyle Attrs;
+        public TextAttributes Attrs;
         public int StartIndex;
         public int Length;
 

@@ -2,6 +2,7 @@ namespace GrapeCity.Documents.ColorSpaces
 {
     using Common;
     using Drawing;
+    using Fonts;
     using Pdf;
     using Pdf.TextMap;
     using System.Collections;
@@ -20,9 +21,9 @@ namespace GrapeCity.Documents.ColorSpaces
         public int StartIndex;
         public int Length;
 
-        public PageTextMap TextMap => Line?.g;
+        public PageTextMap TextMap => Line?.TextMap;
 
-        public TextStyle Attrs => Run?.Attrs;
+        public TextAttributes Attrs => Run?.Attrs;
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public string GetText()
@@ -33,16 +34,16 @@ namespace GrapeCity.Documents.ColorSpaces
 
         /// <summary>
         /// Maps a rectangle in layout units into the fragment's space. x is taken from Bounds.X and
-        /// divided by Attrs.b; y is measured down from Baseline and divided by Attrs.c, with the
-        /// height negated. Bounds.X 100, r.X 110 and Attrs.b 2 give x 5.
+        /// divided by Attrs.HorizontalScale; y is measured down from Baseline and divided by Attrs.VerticalScale, with the
+        /// height negated. Bounds.X 100, r.X 110 and Attrs.HorizontalScale 2 give x 5.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public Quadrilateral ToQuadrilateral(RectangleF r)
         {
-            r.X = (r.X - Bounds.X) / Attrs.b;
-            r.Width /= Attrs.b;
-            r.Y = (Baseline - r.Top) / Attrs.c;
-            r.Height /= -Attrs.c;
+            r.X = (r.X - Bounds.X) / Attrs.HorizontalScale;
+            r.Width /= Attrs.HorizontalScale;
+            r.Y = (Baseline - r.Top) / Attrs.VerticalScale;
+            r.Height /= -Attrs.VerticalScale;
             return Drawing.Extensions.Transform(Matrix, r);
         }
 
@@ -55,8 +56,8 @@ namespace GrapeCity.Documents.ColorSpaces
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public PointF ToPointXY(float x, float y)
         {
-            x = (x - Bounds.X) / Attrs.b;
-            y = (Baseline - y) / Attrs.c;
+            x = (x - Bounds.X) / Attrs.HorizontalScale;
+            y = (Baseline - y) / Attrs.VerticalScale;
             return Drawing.Extensions.Transform(Matrix, x, y);
         }
 
@@ -83,11 +84,11 @@ namespace GrapeCity.Documents.ColorSpaces
             r.X = Bounds.X;
             for (int k = 0; k < ind; k++)
             {
-                r.X += this[k].a;
+                r.X += this[k].Width;
             }
             for (int k = 0; k < cou; k++)
             {
-                r.Width += this[k + ind].a;
+                r.Width += this[k + ind].Width;
             }
             r.Y = Bounds.Y;
             r.Height = Bounds.Height;

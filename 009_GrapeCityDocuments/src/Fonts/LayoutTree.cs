@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Fonts
 
             foreach (var firstLevelNode in this.Lines)
             {
-                clone.Lines.Add(firstLevelNode.a(bag));
+                clone.Lines.Add(firstLevelNode.Clone(bag));
             }
             foreach (var multiLineNode in this.Segments)
             {

@@ -4,6 +4,8 @@ using System.Drawing;
 using System.Text;
 using GrapeCity.Documents.Common;
 using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.Recognition;
+using GrapeCity.Documents.ColorSpaces;
 namespace GrapeCity.Documents.Fonts
 {
     /// <summary>
@@ -46,8 +48,8 @@ namespace GrapeCity.Documents.Fonts
             {
                 RectangleF bounds = line[index].Word.LineBounds;
                 // The first token whose left edge compares with the new token's left edge under
-                // FloatComparer.i marks the insertion point.
-                if (FloatComparer.i(state.Bounds.Left, bounds.Left))
+                // FloatComparer.IsLessOrEqual marks the insertion point.
+                if (FloatComparer.IsLessOrEqual(state.Bounds.Left, bounds.Left))
                 {
                     break;
                 }
@@ -83,13 +85,13 @@ namespace GrapeCity.Documents.Fonts
         /// </summary>
         private static bool CanInsertBefore(TextToken next, ref ScanState state)
         {
-            if (FloatComparer.i(state.Bounds.Right, next.Word.LineBounds.Left))
+            if (FloatComparer.IsLessOrEqual(state.Bounds.Right, next.Word.LineBounds.Left))
             {
                 return true;
             }
             RectangleF last = state.Token.Word[state.Token.Word.Count - 1].Bounds;
             RectangleF first = next.Word[0].Bounds;
-            return FloatComparer.m(last.Left, first.Left);
+            return FloatComparer.IsLess(last.Left, first.Left);
         }
 
         /// <summary>
@@ -98,13 +100,13 @@ namespace GrapeCity.Documents.Fonts
         /// </summary>
         private static bool CanInsertAfter(TextToken previous, ref ScanState state)
         {
-            if (FloatComparer.k(state.Bounds.Left, previous.Word.LineBounds.Right))
+            if (FloatComparer.IsGreater(state.Bounds.Left, previous.Word.LineBounds.Right))
             {
                 return true;
             }
             RectangleF first = state.Token.Word[0].Bounds;
             RectangleF last = previous.Word[previous.Word.Count - 1].Bounds;
-            return FloatComparer.o(first.Left, last.Left);
+            return FloatComparer.IsGreaterOrEqual(first.Left, last.Left);
         }
 
         /// <summary>
@@ -154,7 +156,7 @@ namespace GrapeCity.Documents.Fonts
                             // Overlap of the token's vertical range with the current line's
                             // accumulated range; for a fresh block the range is MaxValue..MinValue
                             // and the null-line check takes over.
-                            float overlap = BitFlags.ai(line.MinTop, line.MaxBottom, bounds.Bounds.Top, bounds.Bounds.Bottom);
+                            float overlap = BitFlags.Overlap(line.MinTop, line.MaxBottom, bounds.Bounds.Top, bounds.Bounds.Bottom);
                             if (line.Line == null || overlap < threshold)
                             {
                                 StartNewLine(ref block, ref line, ref token, ref bounds);
@@ -186,15 +188,15 @@ namespace GrapeCity.Documents.Fonts
         /// Appends one text piece both to the row and to the span list; state.Index numbers pieces
         /// in creation order within the current line, restarting at 0 per line.
         /// </summary>
-        private static TextFormatting.FormattedText AddSegment(TextLineSegment row, string text, float width, TextGlyph glyph, ref SpanState span, ref BuildState state)
+        private static TextFormatting.FormattedText AddSegment(TextRunFragment row, string text, float width, TextGlyph glyph, ref SpanState span, ref BuildState state)
         {
-            TextSegment segment = new TextSegment();
-            segment.a = width;
-            segment.c = text.Length;
+            TextChar segment = new TextChar();
+            segment.Width = width;
+            segment.Length = text.Length;
             TextFormatting.FormattedText formatted = new TextFormatting.FormattedText();
-            formatted.a = segment;
-            formatted.b = text;
-            formatted.c = state.Index;
+            formatted.Segment = segment;
+            formatted.Text = text;
+            formatted.Index = state.Index;
             int index = state.Index;
             state.Index = index + 1;
             row.Add(segment);
@@ -216,8 +218,8 @@ namespace GrapeCity.Documents.Fonts
                 top = System.Math.Min(top, bounds.Top);
                 bottom = System.Math.Max(bottom, bounds.Bottom);
             }
-            TextLineSegment row = null;
-            BlockColumn column = null;
+            TextRunFragment row = null;
+            ColorSpaces.TextRun column = null;
             for (int i = 0; i < count; i++)
             {
                 TextLine2 word = state.Line[i + start].Word;
@@ -231,7 +233,7 @@ namespace GrapeCity.Documents.Fonts
                     // A gap wider than CoefSpacing times the larger of the two attribute b values
                     // is treated as a word break. Example: spacing 0.3 and values 10 and 12 make
                     // any gap above 3.6 a space.
-                    if (gap > span.Spacing * System.Math.Max(previous.Attributes.b, word.Attributes.b))
+                    if (gap > span.Spacing * System.Math.Max(previous.Attributes.HorizontalScale, word.Attributes.HorizontalScale))
                     {
                         AddSegment(row, " ", gap, null, ref span, ref state);
                     }
@@ -241,28 +243,28 @@ namespace GrapeCity.Documents.Fonts
                     }
                     else
                     {
-                        row[row.Count - 1].a += gap;
+                        row[row.Count - 1].Width += gap;
                     }
-                    row.bda.Width += gap;
+                    row.Bounds.Width += gap;
                 }
                 // A new column and row start for the first word or whenever the attributes differ
                 // beyond the 0.000666 tolerance.
-                if (row == null || !column.b.a(word.Attributes, 0.000666f))
+                if (row == null || !column.Attrs.MatchesWithin(word.Attributes, 0.000666f))
                 {
-                    column = new BlockColumn();
-                    state.Box.bcw.Add(column);
-                    column.a = state.Box;
-                    column.b = word.Attributes;
-                    row = new TextLineSegment();
+                    column = new ColorSpaces.TextRun();
+                    state.Box.Runs.Add(column);
+                    column.Paragraph = state.Box;
+                    column.Attrs = word.Attributes;
+                    row = new TextRunFragment();
                     state.Run.Add(row);
                     column.Add(row);
-                    row.bcx = state.Run;
-                    row.bcy = column;
-                    row.bcz = word.Baseline;
-                    row.bda = word.GetPaddedBounds();
-                    row.bda.Y = top;
-                    row.bda.Height = bottom - top;
-                    row.bdb = word.Transform;
+                    row.Line = state.Run;
+                    row.Run = column;
+                    row.Baseline = word.Baseline;
+                    row.Bounds = word.GetPaddedBounds();
+                    row.Bounds.Y = top;
+                    row.Bounds.Height = bottom - top;
+                    row.Matrix = word.Transform;
                     for (int j = 0; j < word.Count; j++)
                     {
                         TextGlyph glyph = word[j];
@@ -273,7 +275,7 @@ namespace GrapeCity.Documents.Fonts
                 for (int j = 0; j < word.Count; j++)
                 {
                     TextGlyph glyph = word[j];
-                    row.bda.Width += glyph.Advance;
+                    row.Bounds.Width += glyph.Advance;
                     AddSegment(row, glyph.GetText(), glyph.Advance, glyph, ref span, ref state);
                 }
             }
@@ -283,7 +285,7 @@ namespace GrapeCity.Documents.Fonts
         /// Builds the page text: lines in order of their smallest StartIndex, joined with CRLF,
         /// with every run and box recording its start offset and length in the final string.
         /// </summary>
-        private PageContext BuildPageContext(Page page, LineComparer comparer)
+        private PageTextMap BuildPageContext(Page page, LineComparer comparer)
         {
             SpanState span;
             span.Spacing = comparer.Options.CoefSpacing;
@@ -293,9 +295,9 @@ namespace GrapeCity.Documents.Fonts
                 lines.AddRange(block.Lines);
             }
             lines.Sort(comparer.CompareByMinOrder);
-            PageContext context = new PageContext(page);
+            PageTextMap context = new PageTextMap(page);
             // One FontEntry per distinct block angle, shared by all lines at that angle.
-            Dictionary<float, FontEntry> fonts = new Dictionary<float, FontEntry>();
+            Dictionary<float, LineTransform> fonts = new Dictionary<float, LineTransform>();
             StringBuilder text = new StringBuilder();
             span.Segments = new List<TextFormatting.FormattedText>();
             BuildState state = default(BuildState);
@@ -307,21 +309,21 @@ namespace GrapeCity.Documents.Fonts
                     text.Append("\r\n");
                 }
                 state.Line = lines[i];
-                FontEntry font = null;
+                LineTransform font = null;
                 if (!fonts.TryGetValue(state.Line.Block.Source.Angle, out font))
                 {
-                    font = new FontEntry(state.Line.Block.Source.Angle);
+                    font = new LineTransform(state.Line.Block.Source.Angle);
                     fonts.Add(state.Line.Block.Source.Angle, font);
                 }
-                state.Box = new TextBlock();
-                context.bcp.Add(state.Box);
-                state.Box.bcs = context;
-                state.Box.bct = font;
-                state.Box.bcu = text.Length;
-                state.Run = new LayoutLines();
+                state.Box = new TextParagraph();
+                context.ParagraphList.Add(state.Box);
+                state.Box.TextMap = context;
+                state.Box.Transform = font;
+                state.Box.StartIndex = text.Length;
+                state.Run = new ColorSpaces.TextLine();
                 state.Box.Add(state.Run);
-                state.Run.bci = state.Box;
-                state.Run.bcj = text.Length;
+                state.Run.Paragraph = state.Box;
+                state.Run.StartIndex = text.Length;
                 span.Segments.Clear();
                 state.Index = 0;
                 int leading;
@@ -337,20 +339,20 @@ namespace GrapeCity.Documents.Fonts
                 AddTokens(leading, state.Line.Count - leading, ref span, ref state);
                 // Segments are post-processed before offsets are assigned, so offsets follow the
                 // final order.
-                TextFormatting.f(span.Segments);
+                TextFormatting.Reorder(span.Segments);
                 foreach (TextFormatting.FormattedText item in span.Segments)
                 {
-                    item.a.b = text.Length;
-                    text.Append(item.b);
+                    item.Segment.Start = text.Length;
+                    text.Append(item.Text);
                 }
                 // Length is measured after appending, so it covers exactly this line's text
                 // without the CRLF before the next line.
-                state.Run.bck = text.Length - state.Run.bcj;
+                state.Run.Length = text.Length - state.Run.StartIndex;
                 context.Add(state.Run);
-                state.Box.bcv = text.Length - state.Box.bcu;
-                state.Box.a();
+                state.Box.Length = text.Length - state.Box.StartIndex;
+                state.Box.UpdateRunBounds();
             }
-            context.bcr = text.ToString();
+            context.Text = text.ToString();
             return context;
         }
 
@@ -358,7 +360,7 @@ namespace GrapeCity.Documents.Fonts
         /// Each baseline of the layout becomes a block, then lines are formed; the callback fires
         /// once, after all lines exist.
         /// </summary>
-        private void BuildBlocks(PageContentLayout layout, RecognitionOptions2 options, LineComparer comparer, LayoutCallback callback)
+        private void BuildBlocks(PageContentLayout layout, AcrobatLikeRecognitionOptions options, LineComparer comparer, LayoutCallback callback)
         {
             foreach (PageLayout2 baseline in layout.Baselines)
             {
@@ -386,7 +388,7 @@ namespace GrapeCity.Documents.Fonts
         /// Hands the built blocks to the caller and resets Blocks, so the builder can be reused
         /// without sharing those lists.
         /// </summary>
-        public List<TextLineGroup> LayoutBlocks(PageContentLayout layout, RecognitionOptions2 options, LayoutCallback callback)
+        public List<TextLineGroup> LayoutBlocks(PageContentLayout layout, AcrobatLikeRecognitionOptions options, LayoutCallback callback)
         {
             LineComparer comparer = new LineComparer(options);
             BuildBlocks(layout, options, comparer, callback);
@@ -395,7 +397,7 @@ namespace GrapeCity.Documents.Fonts
             return blocks;
         }
 
-        public PageContext LayoutToPage(Page page, PageContentLayout layout, RecognitionOptions2 options, LayoutCallback callback)
+        public PageTextMap LayoutToPage(Page page, PageContentLayout layout, AcrobatLikeRecognitionOptions options, LayoutCallback callback)
         {
             LineComparer comparer = new LineComparer(options);
             BuildBlocks(layout, options, comparer, callback);
@@ -404,9 +406,9 @@ namespace GrapeCity.Documents.Fonts
 
         private class LineComparer
         {
-            public readonly RecognitionOptions2 Options;
+            public readonly AcrobatLikeRecognitionOptions Options;
 
-            public LineComparer(RecognitionOptions2 options)
+            public LineComparer(AcrobatLikeRecognitionOptions options)
             {
                 Options = options;
             }
@@ -469,9 +471,9 @@ namespace GrapeCity.Documents.Fonts
 
             public TextLine Line;
 
-            public LayoutLines Run;
+            public ColorSpaces.TextLine Run;
 
-            public TextBlock Box;
+            public TextParagraph Box;
         }
     }
 }

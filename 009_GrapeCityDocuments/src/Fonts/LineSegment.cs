@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Fonts
             clone.Parent = (TextBlock2)this.Parent?.Clone(bag);
             foreach (var line in this)
             {
-                clone.Add(line.a(bag));
+                clone.Add(line.Clone(bag));
             }
             return clone;
         }
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Fonts
         /// </summary>
         public LineEntry Last => base[Count - 1];
 
-        public int Order => this.First.bgi.Order;
+        public int Order => this.First.Line.Order;
 
         private class SizeBucket
         {
@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Fonts
 
         /// <summary>
         /// Returns the typical line height: 0 when there are no entries, and the FullBounds height
-        /// when there is one entry. Entries flagged with LineFlags.b are skipped.
+        /// when there is one entry. Entries flagged with LineFlags.Aligned are skipped.
         /// </summary>
         public float EstimateSpacing(float maskMax)
         {
@@ -63,16 +63,16 @@ namespace GrapeCity.Documents.Fonts
             }
             if (this.Count <= 1)
             {
-                return base[0].bgi.FullBounds.Height;
+                return base[0].Line.FullBounds.Height;
             }
 
             var lineHeightList = new List<SizeBucket>();
             var sum = 0f;
             foreach (LineEntry aQ2 in this)
             {
-                if ((aQ2.bgj & LineFlags.b) == 0)
+                if ((aQ2.Flags & LineFlags.Aligned) == 0)
                 {
-                    float height = aQ2.bgi.FullBounds.Height;
+                    float height = aQ2.Line.FullBounds.Height;
 
                     //一行的高度应该与已有的某一个高度类似
                     var result = lineHeightList.FirstOrDefault(item => Math.Abs(item.Height - height) < maskMax * Math.Min(height, item.Height));
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Fonts
                         lineHeightList.Add(result);
                     }
                     // The bucket is weighted by glyph count, so longer lines count for more.
-                    result.Count += aQ2.bgi.Count;
+                    result.Count += aQ2.Line.Count;
                     sum += height;
                 }
             }
@@ -120,13 +120,13 @@ namespace GrapeCity.Documents.Fonts
             for (int i = 0; i < this.Count; i++)
             {
                 var line = base[i];
-                var re = line.bgi.FullBounds;
+                var re = line.Line.FullBounds;
 
                 left = Math.Min(left, re.Left);
                 right = Math.Max(right, re.Right);
 
                 // Flagged entries widen the bounds horizontally but never change top or bottom.
-                if ((line.bgj & LineFlags.b) == 0)
+                if ((line.Flags & LineFlags.Aligned) == 0)
                 {
                     top = Math.Min(top, re.Top);
                     bottom = Math.Max(bottom, re.Bottom);
@@ -144,12 +144,12 @@ namespace GrapeCity.Documents.Fonts
             for (int i = 0; i < this.Count; i++)
             {
                 var line = base[i];
-                var re = line.bgi.LineBounds;
+                var re = line.Line.LineBounds;
 
                 left = Math.Min(left, re.Left);
                 right = Math.Max(right, re.Right);
 
-                if ((line.bgj & LineFlags.b) == 0)
+                if ((line.Flags & LineFlags.Aligned) == 0)
                 {
                     top = Math.Min(top, re.Top);
                     bottom = Math.Max(bottom, re.Bottom);
@@ -167,11 +167,11 @@ namespace GrapeCity.Documents.Fonts
             for (int i = 0; i < this.Count; i++)
             {
                 var line = base[i];
-                var re = line.bgi.GetPaddedBounds();
+                var re = line.Line.GetPaddedBounds();
                 left = Math.Min(left, re.Left);
                 right = Math.Max(right, re.Right);
 
-                if ((line.bgj & LineFlags.b) == 0)
+                if ((line.Flags & LineFlags.Aligned) == 0)
                 {
                     top = Math.Min(top, re.Top);
                     bottom = Math.Max(bottom, re.Bottom);
@@ -185,10 +185,10 @@ namespace GrapeCity.Documents.Fonts
         /// </summary>
         public string GetText()
         {
-            StringBuilder builder = new StringBuilder(this.First.bgi.GetText());
+            StringBuilder builder = new StringBuilder(this.First.Line.GetText());
             for (int i = 1; i < this.Count; i++)
             {
-                builder.Append((base[i]).bgi.GetText());
+                builder.Append((base[i]).Line.GetText());
             }
             return builder.ToString();
         }
@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Fonts
         public Quadrilateral[] GetOutlineQuads()
         {
             //算左（这个在后面的在这里被重复计算了，就是上一个的右边）
-            float left = this.First.bgi.FullBounds.X;
+            float left = this.First.Line.FullBounds.X;
             
             int count = this.Count;
             Quadrilateral[] backlist = new Quadrilateral[count];
@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Fonts
             {
                 var oneline = base[i];//这一行
 
-                RectangleF rec = oneline.bgi.FullBounds;//这一行的文本框
+                RectangleF rec = oneline.Line.FullBounds;//这一行的文本框
                 float right;//右边
 
                 // The last line ends at its own right edge. Any other line ends at its own right
@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Fonts
                 else
                 {
                     //如果这一行比下一行文本矩形高，肯定在判断；如果比下一行矩形矮，那么在下一行判定
-                    RectangleF rec2 = base[i + 1].bgi.FullBounds;
+                    RectangleF rec2 = base[i + 1].Line.FullBounds;
                     if (rec.Height > rec2.Height)
                         right = rec.Right;
                     else
@@ -234,7 +234,7 @@ namespace GrapeCity.Documents.Fonts
                 }
 
                 var newRec = RectangleF.FromLTRB(left, rec.Top, right, rec.Bottom);
-                backlist[i] = oneline.bgi.ToQuadrilateral(newRec);
+                backlist[i] = oneline.Line.ToQuadrilateral(newRec);
 
                 // Each quad starts where the previous one ended, so the quads form a continuous
                 // strip.
@@ -284,13 +284,13 @@ namespace GrapeCity.Documents.Fonts
             var backlist = new Quadrilateral[count];
 
             //算左（这个在后面的在这里被重复计算了，就是上一个的右边）
-            float left = base[0].bgi.LineBounds.X;
+            float left = base[0].Line.LineBounds.X;
 
             for (int i = 0; i < count; i++)
             {
                 var oneline = base[i];//这一行
 
-                RectangleF rec = oneline.bgi.LineBounds;//这一行的文本框
+                RectangleF rec = oneline.Line.LineBounds;//这一行的文本框
                 float right;//右边
 
                 if (i == count - 1)
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Fonts
                 else
                 {
                     //如果这一行比下一行文本矩形高，肯定在判断；如果比下一行矩形矮，那么在下一行判定
-                    RectangleF rec2 = base[i + 1].bgi.LineBounds;
+                    RectangleF rec2 = base[i + 1].Line.LineBounds;
                     if (rec.Height > rec2.Height)
                         right = rec.Right;
                     else
@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Fonts
                 }
 
                 var newRec = RectangleF.FromLTRB(left, rec.Top, right, rec.Bottom);
-                backlist[i] = oneline.bgi.ToQuadrilateral(newRec);
+                backlist[i] = oneline.Line.ToQuadrilateral(newRec);
 
                 left = right;
             }
@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Fonts
                 PointF pointf = builder.Points[builder.Points.Count - 1];
                 // Skips a point equal to the last one added, so corners shared by neighbouring
                 // quads appear only once.
-                if (FloatComparer.f(pointf.X, point.X) && FloatComparer.f(pointf.Y, point.Y))
+                if (FloatComparer.AreEqual(pointf.X, point.X) && FloatComparer.AreEqual(pointf.Y, point.Y))
                 {
                     return;
                 }
@@ -362,7 +362,7 @@ namespace GrapeCity.Documents.Fonts
             if (builder.Points.Count > 0)
             {
                 PointF pointf = builder.Points[builder.Points.Count - 1];
-                if (FloatComparer.f(pointf.X, point.X) && FloatComparer.f(pointf.Y, point.Y))
+                if (FloatComparer.AreEqual(pointf.X, point.X) && FloatComparer.AreEqual(pointf.Y, point.Y))
                 {
                     return;
                 }

@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Fonts
         {
             float sin = Sin;
             float cos = Cos;
-            return BitFlags.am(x, y, cos, sin);
+            return BitFlags.Rotate(x, y, cos, sin);
         }
 
         /// <summary>
@@ -67,10 +67,10 @@ namespace GrapeCity.Documents.Fonts
             // The corners go left-bottom, left-top, right-top, right-bottom, so A and B share the
             // left edge; the outline code in LineSegment relies on this corner order.
             return new Quadrilateral(
-                 BitFlags.am(rect.Left, rect.Bottom, cos, sin),
-                 BitFlags.am(rect.Left, rect.Top, cos, sin),
-                 BitFlags.am(rect.Right, rect.Top, cos, sin),
-                 BitFlags.am(rect.Right, rect.Bottom, cos, sin)
+                 BitFlags.Rotate(rect.Left, rect.Bottom, cos, sin),
+                 BitFlags.Rotate(rect.Left, rect.Top, cos, sin),
+                 BitFlags.Rotate(rect.Right, rect.Top, cos, sin),
+                 BitFlags.Rotate(rect.Right, rect.Bottom, cos, sin)
                             );
         }
 
@@ -116,13 +116,13 @@ namespace GrapeCity.Documents.Fonts
                     var four = firstLevelNode.GetLineQuad();
                     // A line fully inside the rect is copied whole through Slice, so the clip
                     // never shares glyph objects with this layout.
-                    if (FloatComparer.aa(rect, four))
+                    if (FloatComparer.Contains(rect, four))
                     {
                         node = firstLevelNode.Slice(0, firstLevelNode.Count);
                         node.Block = clip;
                         clip.Lines.Add(node); //外部矩形包含此内部矩形
                     }
-                    else if (FloatComparer.k(FloatComparer.x(rectQuad, four), tolerance))
+                    else if (FloatComparer.IsGreater(FloatComparer.OverlapRatio(rectQuad, four), tolerance))
                     {
                         //如果包含矩形的单词（或域）外边10%的范围(以范围内至多余10%)则说明这个矩形在单词（或域）的位置内
                         node = firstLevelNode.Slice(0, firstLevelNode.Count);
@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Fonts
                     ///包含不完整的一行
                     ///超出范围的则过滤掉（包含情况下）
                     /// </summary>
-                    else if (FloatComparer.w(rect, four))
+                    else if (FloatComparer.Overlaps(rect, four))
                     {
                         // This finds the first glyph that lies inside the rect or overlaps it
                         // within tolerance; if none does, the line is dropped.
@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Fonts
                         for (; firstLine < firstLevelNode.Count; firstLine++)
                         {
                             var line = firstLevelNode.GetGlyphQuad(firstLine);
-                            if (FloatComparer.aa(rect, line) || FloatComparer.k(FloatComparer.x(rectQuad, line), tolerance)) //当前节点直接包含 或 相似
+                            if (FloatComparer.Contains(rect, line) || FloatComparer.IsGreater(FloatComparer.OverlapRatio(rectQuad, line), tolerance)) //当前节点直接包含 或 相似
                             {
                                 break;
                             }
@@ -151,13 +151,13 @@ namespace GrapeCity.Documents.Fonts
                         if (firstLine < firstLevelNode.Count)
                         {
                             // The run extends while glyphs stay inside the rect; it stops at the
-                            // first glyph outside it, or at one whose overlap test with m fails
+                            // first glyph outside it, or at one whose overlap test with IsLess fails
                             // the tolerance.
                             int lineEnd = firstLine + 1;//每行最后的索引值
                             for (; lineEnd < firstLevelNode.Count; lineEnd++)
                             {
                                 var line = firstLevelNode.GetGlyphQuad(lineEnd);
-                                if (!FloatComparer.aa(rect, line) || FloatComparer.m(FloatComparer.x(rectQuad, line), tolerance))
+                                if (!FloatComparer.Contains(rect, line) || FloatComparer.IsLess(FloatComparer.OverlapRatio(rectQuad, line), tolerance))
                                 {
                                     break;
                                 }
@@ -177,13 +177,13 @@ namespace GrapeCity.Documents.Fonts
                 foreach (var image in this.Images)
                 {
                     var four = image.Bounds;
-                    if (FloatComparer.aa(rect, four))
+                    if (FloatComparer.Contains(rect, four))
                     {
                         // Images are added by reference, not cloned, so their Page still points at
                         // this layout.
                         clip.Images.Add(image);
                     }
-                    else if (FloatComparer.k(FloatComparer.x(rectQuad, four), tolerance))
+                    else if (FloatComparer.IsGreater(FloatComparer.OverlapRatio(rectQuad, four), tolerance))
                     {
                         clip.Images.Add(image);
                     }

@@ -5,6 +5,7 @@ namespace GrapeCity.Documents.Fonts
     using System.Drawing;
     using System.Text;
     using GrapeCity.Documents.Pdf.Recognition;
+    using GrapeCity.Documents.ColorSpaces;
 
     internal class RecognitionLayoutBuilder
     {
@@ -39,7 +40,7 @@ namespace GrapeCity.Documents.Fonts
                 {
                     LineEntry line = tree.Lines[i];
                     RectangleF lineBounds = line.Line.LineBounds;
-                    float maxGap = line.Line.Attributes.CharWidth * linearization;
+                    float maxGap = line.Line.Attributes.HorizontalScale * linearization;
                     for (int j = i + 1; j < count; j++)
                     {
                         LineEntry next = tree.Lines[j];
@@ -48,7 +49,7 @@ namespace GrapeCity.Documents.Fonts
                         {
                             float gap = nextBounds.Left - lineBounds.Right;
                             float overlap = BitFlags.Overlap(lineBounds.Top, lineBounds.Bottom, nextBounds.Top, nextBounds.Bottom);
-                            float minWidth = Math.Min(line.Line.Attributes.CharWidth, next.Line.Attributes.CharWidth);
+                            float minWidth = Math.Min(line.Line.Attributes.HorizontalScale, next.Line.Attributes.HorizontalScale);
                             // A line is linked as a right neighbor only when the horizontal gap is
                             // positive and smaller than linearization times the narrower char
                             // width, and the two lines overlap vertically.
@@ -68,7 +69,7 @@ namespace GrapeCity.Documents.Fonts
                                             RectangleF neighborBounds = neighbor.Line.LineBounds;
                                             float distance = nextBounds.Left - neighborBounds.Right;
                                             float neighborOverlap = BitFlags.Overlap(nextBounds.Top, nextBounds.Bottom, neighborBounds.Top, neighborBounds.Bottom);
-                                            if (distance > -Math.Min(next.Line.Attributes.CharWidth, neighbor.Line.Attributes.CharWidth) * horzOverlay &&
+                                            if (distance > -Math.Min(next.Line.Attributes.HorizontalScale, neighbor.Line.Attributes.HorizontalScale) * horzOverlay &&
                                                 neighborOverlap > 0)
                                             {
                                                 break;
@@ -227,12 +228,12 @@ namespace GrapeCity.Documents.Fonts
                     if (holder.Cluster.First.LeftCount > 1 && holder.Cluster.First.RightCount == 0 && !HasNeighbors(1, holder.Cluster.Count - 1, ref holder))
                     {
                         float right = holder.Cluster.First.LeftNeighbors[0].Line.FullBounds.Right;
-                        float width = holder.Cluster.First.LeftNeighbors[0].Line.Attributes.CharWidth;
+                        float width = holder.Cluster.First.LeftNeighbors[0].Line.Attributes.HorizontalScale;
                         int k = 1;
                         for (; k < holder.Cluster.First.LeftNeighbors.Count; k++)
                         {
                             LineEntry neighbor = holder.Cluster.First.LeftNeighbors[k];
-                            if (Math.Abs(right - neighbor.Line.FullBounds.Right) > Math.Min(width, neighbor.Line.Attributes.CharWidth) * precision)
+                            if (Math.Abs(right - neighbor.Line.FullBounds.Right) > Math.Min(width, neighbor.Line.Attributes.HorizontalScale) * precision)
                             {
                                 break;
                             }
@@ -260,12 +261,12 @@ namespace GrapeCity.Documents.Fonts
                     else if (holder.Cluster.Last.RightCount > 1 && holder.Cluster.First.LeftCount == 0 && !HasNeighbors(0, holder.Cluster.Count - 2, ref holder))
                     {
                         float left = holder.Cluster.Last.RightNeighbors[0].Line.FullBounds.Left;
-                        float width = holder.Cluster.Last.RightNeighbors[0].Line.Attributes.CharWidth;
+                        float width = holder.Cluster.Last.RightNeighbors[0].Line.Attributes.HorizontalScale;
                         int k = 1;
                         for (; k < holder.Cluster.Last.RightNeighbors.Count; k++)
                         {
                             LineEntry neighbor = holder.Cluster.Last.RightNeighbors[k];
-                            if (Math.Abs(left - neighbor.Line.FullBounds.Left) > Math.Min(width, neighbor.Line.Attributes.CharWidth) * precision)
+                            if (Math.Abs(left - neighbor.Line.FullBounds.Left) > Math.Min(width, neighbor.Line.Attributes.HorizontalScale) * precision)
                             {
                                 break;
                             }
@@ -743,12 +744,12 @@ namespace GrapeCity.Documents.Fonts
 
         #region Формирование текстовой плоскости
 
-        private PageContext BuildPageContext(GrapeCity.Documents.Pdf.Page page, LayoutContext context)
+        private PageTextMap BuildPageContext(GrapeCity.Documents.Pdf.Page page, LayoutContext context)
         {
             SpacingState spacing;
             spacing.Coefficient = context.Options.CoefSpacing;
-            PageContext result = new PageContext(page);
-            Dictionary<float, FontEntry> fonts = new Dictionary<float, FontEntry>();
+            PageTextMap result = new PageTextMap(page);
+            Dictionary<float, LineTransform> fonts = new Dictionary<float, LineTransform>();
             StringBuilder text = new StringBuilder();
             spacing.Segments = new List<TextFormatting.FormattedText>();
             int index;
@@ -764,19 +765,19 @@ namespace GrapeCity.Documents.Fonts
                         text.Append("\r\n");
                     }
 
-                    state.Block = new TextBlock();
-                    result.Blocks.Add(state.Block);
-                    state.Block.Page = result;
-                    state.Block.Start = text.Length;
-                    FontEntry font;
+                    state.Block = new TextParagraph();
+                    result.ParagraphList.Add(state.Block);
+                    state.Block.TextMap = result;
+                    state.Block.StartIndex = text.Length;
+                    LineTransform font;
                     // One FontEntry is shared per page angle across all blocks.
                     if (!fonts.TryGetValue(block.Layout.Page.Angle, out font))
                     {
-                        font = new FontEntry(block.Layout.Page.Angle);
+                        font = new LineTransform(block.Layout.Page.Angle);
                         fonts.Add(block.Layout.Page.Angle, font);
                     }
 
-                    state.Block.Font = font;
+                    state.Block.Transform = font;
                     state.Column = null;
                     for (int k = 0; k < block.Runs.Count; k++)
                     {
@@ -787,9 +788,9 @@ namespace GrapeCity.Documents.Fonts
                             text.Append(" ");
                         }
 
-                        word.Lines = new LayoutLines();
-                        word.Lines.Block = state.Block;
-                        word.Lines.Start = text.Length;
+                        word.Lines = new ColorSpaces.TextLine();
+                        word.Lines.Paragraph = state.Block;
+                        word.Lines.StartIndex = text.Length;
                         spacing.Segments.Clear();
                         word.Counter = 0;
                         int alignedCount = 0;
@@ -815,13 +816,13 @@ namespace GrapeCity.Documents.Fonts
                             text.Append(item.Text);
                         }
 
-                        word.Lines.Length = text.Length - word.Lines.Start;
+                        word.Lines.Length = text.Length - word.Lines.StartIndex;
                         result.Add(word.Lines);
                         state.Block.Add(word.Lines);
                     }
 
-                    state.Block.Length = text.Length - state.Block.Start;
-                    state.Block.Complete();
+                    state.Block.Length = text.Length - state.Block.StartIndex;
+                    state.Block.UpdateRunBounds();
                 }
             }
 
@@ -848,7 +849,7 @@ namespace GrapeCity.Documents.Fonts
             return result;
         }
 
-        public PageContext Recognize(GrapeCity.Documents.Pdf.Page page, PageContentLayout layout, AdvancedRecognitionOptions options, ProgressCallback progress)
+        public PageTextMap Recognize(GrapeCity.Documents.Pdf.Page page, PageContentLayout layout, AdvancedRecognitionOptions options, ProgressCallback progress)
         {
             LayoutContext context = new LayoutContext(this, options);
             foreach (PageLayout2 baseline in layout.Baselines)
@@ -943,7 +944,7 @@ namespace GrapeCity.Documents.Fonts
                     RectangleF second = y.GetGlyphBounds();
                     // Runs whose left edges lie within precision char widths of each other are
                     // treated as one column and ordered by Y; all others are ordered by X.
-                    if (System.Math.Abs(first.X - second.X) < System.Math.Min(x.First.Line.Attributes.CharWidth, y.First.Line.Attributes.CharWidth) * this.Precision)
+                    if (System.Math.Abs(first.X - second.X) < System.Math.Min(x.First.Line.Attributes.HorizontalScale, y.First.Line.Attributes.HorizontalScale) * this.Precision)
                     {
                         return System.Math.Sign(first.Y - second.Y);
                     }
@@ -1040,15 +1041,15 @@ namespace GrapeCity.Documents.Fonts
 
         private struct BlockState
         {
-            public BlockColumn Column;
-            public TextBlock Block;
+            public ColorSpaces.TextRun Column;
+            public TextParagraph Block;
         }
 
         private struct WordState
         {
             public int Counter;
             public LineSegment Segment;
-            public LayoutLines Lines;
+            public ColorSpaces.TextLine Lines;
         }
 
         private struct SourceClusterHolder
@@ -1200,9 +1201,9 @@ namespace GrapeCity.Documents.Fonts
             return (first.Bounds.Left - second.Bounds.Left) > (tolerance.Value * height);
         }
 
-        private static TextFormatting.FormattedText AddSegment(TextLineSegment line, string text, float width, TextGlyph glyph, ref SpacingState spacing, ref WordState word)
+        private static TextFormatting.FormattedText AddSegment(TextRunFragment line, string text, float width, TextGlyph glyph, ref SpacingState spacing, ref WordState word)
         {
-            TextSegment segment = new TextSegment();
+            TextChar segment = new TextChar();
             segment.Width = width;
             segment.Length = text.Length;
             TextFormatting.FormattedText item = new TextFormatting.FormattedText();
@@ -1227,7 +1228,7 @@ namespace GrapeCity.Documents.Fonts
             }
 
             // Добавляем линии в строку.
-            TextLineSegment lineSegment = null;
+            TextRunFragment lineSegment = null;
             for (int k = 0; k < count; k++)
             {
                 TextLine2 line = word.Segment[k + start].Line;
@@ -1239,7 +1240,7 @@ namespace GrapeCity.Documents.Fonts
                     lineSegment = word.Lines[word.Lines.Count - 1];
                     TextLine2 previous = word.Segment[k + start - 1].Line;
                     float gap = line.FullBounds.X - previous.FullBounds.Right;
-                    if (gap > spacing.Coefficient * System.Math.Max(previous.Attributes.CharWidth, line.Attributes.CharWidth))
+                    if (gap > spacing.Coefficient * System.Math.Max(previous.Attributes.HorizontalScale, line.Attributes.HorizontalScale))
                     {
                         AddSegment(lineSegment, " ", gap, null, ref spacing, ref word);
                     }
@@ -1262,29 +1263,29 @@ namespace GrapeCity.Documents.Fonts
 
                 // A new text line segment starts when the attributes differ from the current
                 // column's; similar attributes extend the current segment.
-                if (lineSegment == null || !state.Column.Attributes.IsSimilar(line.Attributes, 0.000666f))
+                if (lineSegment == null || !state.Column.Attrs.MatchesWithin(line.Attributes, 0.000666f))
                 {
                     // Добавляем строку в блок.
-                    if (state.Column == null || !state.Column.Attributes.IsSimilar(line.Attributes, 0.000666f))
+                    if (state.Column == null || !state.Column.Attrs.MatchesWithin(line.Attributes, 0.000666f))
                     {
-                        state.Column = new BlockColumn();
-                        state.Block.Columns.Add(state.Column);
-                        state.Column.Block = state.Block;
-                        state.Column.Attributes = line.Attributes;
+                        state.Column = new ColorSpaces.TextRun();
+                        state.Block.Runs.Add(state.Column);
+                        state.Column.Paragraph = state.Block;
+                        state.Column.Attrs = line.Attributes;
                     }
 
-                    lineSegment = new TextLineSegment();
+                    lineSegment = new TextRunFragment();
                     word.Lines.Add(lineSegment);
                     state.Column.Add(lineSegment);
-                    lineSegment.Owner = word.Lines;
-                    lineSegment.Column = state.Column;
+                    lineSegment.Line = word.Lines;
+                    lineSegment.Run = state.Column;
                     lineSegment.Baseline = line.Baseline;
                     lineSegment.Bounds = line.GetPaddedBounds();
                     // Every new line segment takes the shared top and bottom computed across the
                     // whole group.
                     lineSegment.Bounds.Y = top;
                     lineSegment.Bounds.Height = bottom - top;
-                    lineSegment.Transform = line.Transform;
+                    lineSegment.Matrix = line.Transform;
                     for (int g = 0; g < line.Count; g++)
                     {
                         TextGlyph glyph = line[g];

@@ -59,13 +59,17 @@ namespace GrapeCity.Documents.Fonts
             }
         }
 
+        /// <summary>
+        /// Uses the smaller of the two scales; with horizontal 12 and vertical 10 the reported size
+        /// is 10.
+        /// </summary>
+        public float FontSize => Math.Min(HorizontalScale, VerticalScale);
+
         float ITextAttrs.FontSize
         {
             get
             {
-                // Uses the smaller of the two scales; with horizontal 12 and vertical 10 the
-                // reported size is 10.
-                return Math.Min(HorizontalScale, VerticalScale);
+                return FontSize;
             }
         }
 

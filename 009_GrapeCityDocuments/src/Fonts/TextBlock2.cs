@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Fonts
             {
                 foreach (var bPline in bPgroup)
                 {
-                    hno = Math.Min(hno, bPline.bgi.StartIndex);
+                    hno = Math.Min(hno, bPline.Line.StartIndex);
                 }
             }
             return hno;

@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Fonts
         }
 
         /// <summary>
-        /// Skips a point equal to the last added one under FloatComparer.f, so shared corners of
+        /// Skips a point equal to the last added one under FloatComparer.AreEqual, so shared corners of
         /// adjacent quads appear once.
         /// </summary>
         private static void AddPoint(PointF point, ref UpperOutline outline)
@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Fonts
             if (outline.Points.Count > 0)
             {
                 PointF last = outline.Points[outline.Points.Count - 1];
-                if (FloatComparer.f(last.X, point.X) && FloatComparer.f(last.Y, point.Y))
+                if (FloatComparer.AreEqual(last.X, point.X) && FloatComparer.AreEqual(last.Y, point.Y))
                 {
                     return;
                 }
@@ -290,7 +290,7 @@ namespace GrapeCity.Documents.Fonts
             if (outline.Points.Count > 0)
             {
                 PointF last = outline.Points[outline.Points.Count - 1];
-                if (FloatComparer.f(last.X, point.X) && FloatComparer.f(last.Y, point.Y))
+                if (FloatComparer.AreEqual(last.X, point.X) && FloatComparer.AreEqual(last.Y, point.Y))
                 {
                     return;
                 }

@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Fonts
 				int num3 = 1;
 				// Scores are compared through FloatComparer.f, so values it treats as equal count
 				// as a tie and stay in the running.
-				while (num3 < num && FloatComparer.f(list[num3].GetScore(i), num2))
+				while (num3 < num && FloatComparer.AreEqual(list[num3].GetScore(i), num2))
 				{
 					num3++;
 				}
