@@ -119,10 +119,10 @@ namespace GrapeCity.Documents.Pdf
         /// rewritten through a new writer. dest may be replaced, so callers must use the value it
         /// holds on return.
         /// </summary>
-        private protected static GX.PdfWriter BuildContentStream(EldeRaDocument doc, Stream src, ref Stream/*in,out*/ dest, GX.PageResources request, UnitConverter cv)
+        private protected static GX.PdfWriter BuildContentStream(EldeRaDocument doc, Stream src, ref Stream/*in,out*/ dest, GrapeCity.Documents.Fonts.PageResources request, UnitConverter cv)
         {
             GX.PdfWriter result;
-            var reader = new GX.PdfReader(new GX.ContentStreamReader(doc, src, false, request), request, cv);
+            var reader = new GX.PdfReader(new ContentStream2(doc, src, false, request), request, cv);
             reader.ReadContentStream();
             // Parsing consumed src, so it is rewound before it is copied or appended to.
             src.Seek(0, SeekOrigin.Begin);

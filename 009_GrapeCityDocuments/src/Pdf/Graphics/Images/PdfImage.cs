@@ -63,6 +63,20 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
             }
         }
 
+        /// <summary>A stencil mask: the pixels whose sample reads 0 (after the Decode array) are painted in the color.</summary>
+        private static GcBitmap StencilMask(byte[] bytes, int width, int height, Color color)
+        {
+            var mask = GeneralHelpers.CreateSizedBitmap(width, height, false);
+            uint paint = (uint)color.ToArgb();
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    int i = y * width + x;
+                    mask[x, y] = bytes != null && i < bytes.Length && bytes[i] < 128 ? paint : 0u;
+                }
+            return mask;
+        }
+
         /// <summary>Multiplies the alpha of the pixels by the samples of the SMask image (scaled to the image).</summary>
         private void ApplySoftMask(GcBitmap bitmap)
         {
@@ -225,6 +239,13 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
             if (width <= 0 || height <= 0)
                 return null;
             var source = new ImageSource(dict);
+            if (info.ImageFilter == PdfName.Std.CCITTFaxDecode)
+            {
+                // Fax data decodes to one bit a pixel: a stencil mask, or gray samples.
+                if (dict.GetBool(PdfName.GetOrCreate("ImageMask"), false))
+                    return StencilMask(CcittFaxFilter.Instance.ReadBytes(doc, source, info, width, height), width, height, color);
+                return CcittFaxFilter.Instance.ReadBitmap(doc, source, info, width, height, null, ColorSpace2.a, (uint)color.ToArgb(), 0u);
+            }
             if (info.ImageFilter != null)
             {
                 // DCT (and JPX) data is a whole image file of its own.
@@ -236,16 +257,7 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
             {
                 // Sample 0 paints (with the Decode array [1 0], sample 1 does): ReadBytes maps
                 // through the Decode array, so a painted pixel reads as 0.
-                var bytes = PdfImageReader.Instance.ReadBytes(doc, source, info, width, height);
-                var mask = GeneralHelpers.CreateSizedBitmap(width, height, false);
-                uint paint = (uint)color.ToArgb();
-                for (int y = 0; y < height; y++)
-                    for (int x = 0; x < width; x++)
-                    {
-                        int i = y * width + x;
-                        mask[x, y] = i < bytes.Length && bytes[i] < 128 ? paint : 0u;
-                    }
-                return mask;
+                return StencilMask(PdfImageReader.Instance.ReadBytes(doc, source, info, width, height), width, height, color);
             }
             var space = ColorSpace2.Create(doc, dict.Get<IPdfObject>(PdfName.Std.ColorSpace, true)) ?? ColorSpace2.a;
             ColorKeyMask colorKey = null;
@@ -257,6 +269,20 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
                 colorKey = new ColorKeyMask(ranges);
             }
             return PdfImageReader.Instance.ReadBitmap(doc, source, info, width, height, colorKey, space, (uint)color.ToArgb(), 0u);
+        }
+
+        /// <summary>A stencil mask: the pixels whose sample reads 0 (after the Decode array) are painted in the color.</summary>
+        private static GcBitmap StencilMask(byte[] bytes, int width, int height, Color color)
+        {
+            var mask = GeneralHelpers.CreateSizedBitmap(width, height, false);
+            uint paint = (uint)color.ToArgb();
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    int i = y * width + x;
+                    mask[x, y] = bytes != null && i < bytes.Length && bytes[i] < 128 ? paint : 0u;
+                }
+            return mask;
         }
 
         /// <summary>Multiplies the alpha of each pixel by the mask sample over it (the mask is w x h samples, scaled to the bitmap).</summary>
