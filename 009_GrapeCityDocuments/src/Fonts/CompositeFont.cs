@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Fonts
       GlyphInfo2 glyph;
       // A glyph already collected for the font is reused; otherwise its info is built.
       if (!this.atl.a(glyphId, out glyph))
-        glyph = this.b(glyphId);
+        glyph = this.CreateGlyphInfo(glyphId);
       CompositeFont.CompositeFontState state = vertical ? this.verticalState : this.horizontalState;
       if (state.type0Font == null)
         state.type0Font = this.CreateType0Font(vertical);

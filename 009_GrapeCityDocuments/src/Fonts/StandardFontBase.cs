@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Fonts
 
     public override GlyphEntry AddGlyph(ushort glyphId, string text, bool vertical)
     {
-      GlyphInfo2 glyph = this.b(glyphId);
+      GlyphInfo2 glyph = this.CreateGlyphInfo(glyphId);
       GlyphEntry entry = new GlyphEntry();
       entry.b = glyph;
       entry.c = (Font) this.type1Font;

@@ -16,7 +16,7 @@ using GrapeCity.Documents.Pdf;
 namespace GrapeCity.Documents.Pdf.Text
 {
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	public abstract class Font : PdfDictWrapper
+	public abstract partial class Font : PdfDictWrapper
 	{
         /// <summary>
         /// Bit in m_PdfFlags that records whether ToUnicode was already read, so that a missing
@@ -736,7 +736,7 @@ namespace GrapeCity.Documents.Pdf.Text
         {
             public string Text;
         }
-        internal abstract class FontRenderer
+        internal abstract partial class FontRenderer
         {
             /// <summary>
             /// Initial size of the per-code arrays. EnsureCapacity replaces them all together.

@@ -540,7 +540,7 @@ namespace GrapeCity.Documents.Pdf.Text
       {
         if (this.fontTables.bz != null)
           return Font.FontRenderer.a(this.fontTables.bz, this.SourceFont.UnitsPerEm);
-        return this.fontTables.bb != null ? Font.FontRenderer.GetCffBounds(this.fontTables.bb) : Font.FontRenderer.c(this.fontTables.bc);
+        return this.fontTables.bb != null ? Font.FontRenderer.GetCffBounds(this.fontTables.bb) : RectangleF.Empty;
       }
 
       /// <summary>
@@ -564,7 +564,7 @@ namespace GrapeCity.Documents.Pdf.Text
         if (this.fontTables.bz != null)
           glyph.GlyphBounds = Font.FontRenderer.e(this.fontTables.bz, glyph.CharIndex, this.SourceFont.UnitsPerEm, 1f);
         else
-          glyph.GlyphBounds = this.fontTables.bb == null ? Font.FontRenderer.g(this.fontTables.bc, glyph.CharIndex) : Font.FontRenderer.GetCffGlyphBounds(this.fontTables.bb, glyph.CharIndex);
+          glyph.GlyphBounds = this.fontTables.bb == null ? RectangleF.Empty : Font.FontRenderer.GetCffGlyphBounds(this.fontTables.bb, glyph.CharIndex);
         return glyph;
       }
 

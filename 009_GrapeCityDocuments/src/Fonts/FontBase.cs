@@ -1,0 +1,324 @@
+using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.Spec;
+using GrapeCity.Documents.Pdf.Text;
+using GrapeCity.Documents.Pdf.Text.CMap;
+using GrapeCity.Documents.Text;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+
+namespace GrapeCity.Documents.Fonts
+{
+  /// <summary>
+  /// A glyph of the font being embedded: its id, its advance in thousandths of an em (d), and
+  /// for vertical writing its vertical advance (e, w1y), and the position vector (f = vx, g = vy).
+  /// </summary>
+  internal sealed class GlyphInfo2
+  {
+    public ushort a;
+    public int d;
+    public float e;
+    public float f;
+    public float g;
+  }
+
+  /// <summary>
+  /// A glyph as it is shown with a PDF font: atg holds the code length in its high byte and the
+  /// code in the low bytes; b is the glyph, c the PDF font the code belongs to.
+  /// </summary>
+  internal sealed class GlyphEntry
+  {
+    public uint atg;
+    public GlyphInfo2 b;
+    public GrapeCity.Documents.Pdf.Text.Font c;
+
+    /// <summary>The code's length in bytes (1 or 2).</summary>
+    public int CodeLength => (int) (this.atg >> 24);
+
+    /// <summary>The code.</summary>
+    public uint Code => this.atg & 0xFFFFFFU;
+
+    /// <summary>Writes the code big-endian into buf from byteCount on, and moves byteCount past it.</summary>
+    public void a(byte[] buf, ref int byteCount)
+    {
+      int length = this.CodeLength;
+      uint code = this.Code;
+      for (int i = length - 1; i >= 0; --i)
+        buf[byteCount++] = (byte) (code >> (8 * i));
+    }
+  }
+
+  /// <summary>
+  /// The embedder of one font of the machine into a document: keeps the PDF font object it makes
+  /// (GetFont), assigns PDF codes to the glyphs drawn (AddGlyph, GetGlyph), and fills the font
+  /// descriptor, widths and font program before the document is written.
+  /// </summary>
+  internal abstract class FontBase
+  {
+    /// <summary>The CIDSystemInfo of ToUnicode CMaps: Adobe, UCS, 0.</summary>
+    internal static readonly PdfDict ati = new PdfDict(PdfName.Std.Registry, (IPdfObject) new PdfString("Adobe"), PdfName.Std.Ordering, (IPdfObject) new PdfString("UCS"), PdfName.Std.Supplement, (IPdfObject) PdfNumber.Std.V0);
+
+    /// <summary>The handler of the font.</summary>
+    internal readonly FontHandler atk;
+
+    /// <summary>The glyphs of the font used so far, by glyph id.</summary>
+    internal readonly FontBase.GlyphCollection atl = new FontBase.GlyphCollection();
+
+    private FontTables tables;
+
+    protected FontBase(FontHandler handler)
+    {
+      this.atk = handler ?? throw new ArgumentNullException(nameof(handler));
+    }
+
+    /// <summary>The font of the machine.</summary>
+    internal GrapeCity.Documents.Text.Font a => this.atk.Font;
+
+    /// <summary>The tables of the font (metrics, glyph names, character map).</summary>
+    internal FontTables b
+    {
+      get
+      {
+        if (this.tables == null)
+          this.tables = this.a.CreateFontTables(TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx, TableTag.post, TableTag.cmap, TableTag.CFF);
+        return this.tables;
+      }
+    }
+
+    /// <summary>The document the font is written into.</summary>
+    internal EldeRaDocument c => this.atk.Document;
+
+    public abstract GrapeCity.Documents.Pdf.Text.Font GetFont();
+
+    public abstract bool OwnsFont(GrapeCity.Documents.Pdf.Text.Font font);
+
+    public abstract GlyphEntry GetGlyph(ushort glyphId, bool vertical);
+
+    public abstract GlyphEntry AddGlyph(ushort glyphId, string text, bool vertical);
+
+    /// <summary>Sets the widths of the font object before it is written.</summary>
+    public virtual void ApplyFontDescriptor()
+    {
+    }
+
+    /// <summary>Sets the name and the font program of the descriptor before it is written.</summary>
+    public virtual void UpdateFontDescriptor()
+    {
+    }
+
+    /// <summary>Gets the entry of a glyph already given a code, or null.</summary>
+    internal GlyphEntry ap(ushort glyphId, bool vertical) => this.GetGlyph(glyphId, vertical);
+
+    /// <summary>Gives a glyph a code (text is what it shows, for ToUnicode).</summary>
+    internal GlyphEntry aq(ushort glyphId, string text, bool vertical) => this.AddGlyph(glyphId, text, vertical);
+
+    /// <summary>
+    /// Builds the metrics of a glyph (in thousandths of an em) and adds it to the glyphs used.
+    /// </summary>
+    internal GlyphInfo2 CreateGlyphInfo(ushort glyphId)
+    {
+      GlyphInfo2 glyph;
+      if (this.atl.a(glyphId, out glyph))
+        return glyph;
+      GrapeCity.Documents.Text.Font font = this.a;
+      float scale = 1000f / font.UnitsPerEm;
+      glyph = new GlyphInfo2();
+      glyph.a = glyphId;
+      glyph.d = (int) Math.Round(this.b.GetGlyphWidth(glyphId) * scale);
+      // Vertical metrics: the advance downward (negative w1y) and the position vector from the
+      // horizontal origin to the vertical one (half the width, and the ascent or the glyph's
+      // vertical origin when the font has one).
+      float height = this.b.GetGlyphHeight(glyphId);
+      glyph.e = -(height > 0 ? height * scale : 1000f);
+      glyph.f = glyph.d / 2f;
+      short originY = this.b.GetGlyphVertOriginY(glyphId);
+      glyph.g = originY != 0 ? originY * scale : font.AscentPdf;
+      this.atl.Add(glyph);
+      return glyph;
+    }
+
+    /// <summary>
+    /// The BaseFont name: the PostScript name (without spaces), after a six-letter subset tag
+    /// when the font is embedded as a subset and withTag is true.
+    /// </summary>
+    internal string e(bool withTag)
+    {
+      GrapeCity.Documents.Text.Font font = this.a;
+      string name = font.PostScriptName;
+      if (string.IsNullOrEmpty(name))
+        name = font.FullFontName;
+      if (string.IsNullOrEmpty(name))
+        name = font.FontFamilyName ?? "Font";
+      name = name.Replace(" ", string.Empty);
+      FontEmbedMode mode = this.atk.i;
+      if (withTag && (mode == FontEmbedMode.EmbedSubset || mode == FontEmbedMode.EmbedSubsetNoForms) && !this.atk.f())
+        name = this.atk.SubsetTag + "+" + name;
+      return name;
+    }
+
+    /// <summary>The descriptor flags of a font.</summary>
+    internal static FontDescriptorFlags f(GrapeCity.Documents.Text.Font font)
+    {
+      FontDescriptorFlags flags = font.IsSymbolicFont ? FontDescriptorFlags.Symbolic : FontDescriptorFlags.Nonsymbolic;
+      if (font.IsFixedPitch)
+        flags |= FontDescriptorFlags.FixedPitch;
+      if (font.IsSerifFont)
+        flags |= FontDescriptorFlags.Serif;
+      if (font.IsScriptFont)
+        flags |= FontDescriptorFlags.Script;
+      if (font.FontItalic)
+        flags |= FontDescriptorFlags.Italic;
+      return flags;
+    }
+
+    /// <summary>The glyphs used, by glyph id.</summary>
+    internal sealed class GlyphCollection : IEnumerable<GlyphInfo2>
+    {
+      private readonly Dictionary<ushort, GlyphInfo2> glyphs = new Dictionary<ushort, GlyphInfo2>();
+
+      public int Count => this.glyphs.Count;
+
+      public bool a(ushort glyphId, out GlyphInfo2 glyph) => this.glyphs.TryGetValue(glyphId, out glyph);
+
+      public void Add(GlyphInfo2 glyph) => this.glyphs[glyph.a] = glyph;
+
+      public IEnumerator<GlyphInfo2> GetEnumerator() => this.glyphs.Values.GetEnumerator();
+
+      IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
+    }
+
+    /// <summary>The glyphs given codes in one PDF font, by glyph id.</summary>
+    internal sealed class GlyphDictionary
+    {
+      private readonly Dictionary<ushort, GlyphEntry> entries = new Dictionary<ushort, GlyphEntry>();
+
+      public int Count => this.entries.Count;
+
+      public void Add(GlyphEntry entry) => this.entries[entry.b.a] = entry;
+
+      public bool a(ushort glyphId, out GlyphEntry entry) => this.entries.TryGetValue(glyphId, out entry);
+    }
+
+    /// <summary>
+    /// The ToUnicode CMap of a simple font: one-byte codes; d[code] = text sets a code's text.
+    /// </summary>
+    internal class CMapState : CMapTable
+    {
+      public readonly CodeTexts d;
+
+      public CMapState()
+      {
+        this.auf = PdfName.Std.AdobeIdentityUCS;
+        this.o = FontBase.ati;
+        this.p = "Adobe";
+        this.q = "UCS";
+        this.m = new PdfNumber(2);
+        this.d = new CodeTexts(this);
+      }
+
+      internal override DictSyntaxType SyntaxType => DictSyntaxType.Pdf;
+
+      /// <summary>Sets the texts of one-byte codes.</summary>
+      internal sealed class CodeTexts
+      {
+        private readonly CMapState owner;
+
+        public CodeTexts(CMapState owner) => this.owner = owner;
+
+        public string this[int code]
+        {
+          get => this.owner.r[0].auh.TryGetValue((uint) code, out string text) ? text : null;
+          set
+          {
+            if (string.IsNullOrEmpty(value))
+              this.owner.r[0].auh.Remove((uint) code);
+            else
+              this.owner.r[0].auh[(uint) code] = value;
+          }
+        }
+      }
+    }
+
+    /// <summary>A font program stream: the data the writer gives, of the kind subtype names.</summary>
+    internal sealed class FontProgramSource : ContentStreamSet
+    {
+      public FontProgramSource(FontBase.FontProgramWriter writer, PdfName subtype)
+        : base(new FontDataSource(writer))
+      {
+        this.d = subtype;
+        // A TrueType program gives its length as Length1.
+        if (subtype == PdfName.Std.TrueType)
+          this.m_PdfObject.Set(PdfName.Std.Length1, new PdfNumber(writer.GetData().Length));
+      }
+    }
+
+    /// <summary>Makes the data of a font program (whole or subset), once, when it is written.</summary>
+    internal abstract class FontProgramWriter : StreamSource
+    {
+      protected readonly FontBase owner;
+      private byte[] data;
+
+      protected FontProgramWriter(FontBase owner) => this.owner = owner;
+
+      public byte[] GetData() => this.data ?? (this.data = this.CreateData());
+
+      protected abstract byte[] CreateData();
+
+      public Stream OpenStream() => new MemoryStream(this.GetData(), false);
+    }
+
+    /// <summary>The whole compact font program (the font's CFF table).</summary>
+    internal sealed class FullFontWriter : FontProgramWriter
+    {
+      public FullFontWriter(FontBase owner) : base(owner)
+      {
+      }
+
+      protected override byte[] CreateData() => SfntData.GetTable(SfntData.GetFontFile(this.owner.a), "CFF ");
+    }
+
+    /// <summary>The whole TrueType program (the font file).</summary>
+    internal sealed class FullFontDataWriter : FontProgramWriter
+    {
+      public FullFontDataWriter(FontBase owner) : base(owner)
+      {
+      }
+
+      protected override byte[] CreateData() => SfntData.ToSingleFont(SfntData.GetFontFile(this.owner.a), this.owner.a);
+    }
+
+    /// <summary>
+    /// The compact font program of a subset. A CFF's charstrings are not rewritten here: the whole
+    /// CFF table is embedded, which holds the glyphs used.
+    /// </summary>
+    internal sealed class SubsetFontWriter : FontProgramWriter
+    {
+      public SubsetFontWriter(FontBase owner) : base(owner)
+      {
+      }
+
+      protected override byte[] CreateData() => SfntData.GetTable(SfntData.GetFontFile(this.owner.a), "CFF ");
+    }
+
+    /// <summary>
+    /// The TrueType program of a subset: the font file with the outlines of the glyphs not used
+    /// (nor referred to by a composite glyph used) emptied in glyf and loca, and the tables a PDF
+    /// reader does not need left out.
+    /// </summary>
+    internal sealed class SubsetFontDataWriter : FontProgramWriter
+    {
+      public SubsetFontDataWriter(FontBase owner) : base(owner)
+      {
+      }
+
+      protected override byte[] CreateData()
+      {
+        var used = new HashSet<int> { 0 };
+        foreach (GlyphInfo2 glyph in this.owner.atl)
+          used.Add(glyph.a);
+        return SfntData.Subset(SfntData.ToSingleFont(SfntData.GetFontFile(this.owner.a), this.owner.a), used);
+      }
+    }
+  }
+}

@@ -1,0 +1,73 @@
+using System.Drawing;
+using GrapeCity.Documents.Fonts;
+using GrapeCity.Documents.Text;
+
+namespace GrapeCity.Documents.Pdf.Text
+{
+  public abstract partial class Font
+  {
+    /// <summary>Gets or sets the embedded font program (of the font's descriptor).</summary>
+    internal abstract ContentStreamSet UnderlyingFontData { get; set; }
+
+    internal abstract partial class FontRenderer
+    {
+      /// <summary>
+      /// The bounds of all the glyphs of a TrueType glyph table, in ems (the rectangle's Y is its
+      /// top, y growing upward as in font space); empty for a font without outlines.
+      /// </summary>
+      protected static RectangleF a(GlyfTable glyf, int unitsPerEm)
+      {
+        if (glyf == null)
+          return RectangleF.Empty;
+        float left = float.MaxValue, right = float.MinValue, bottom = float.MaxValue, top = float.MinValue;
+        bool hasGlyphs = false;
+        foreach (var g in glyf.Glyphs)
+        {
+          if (g == null)
+            continue;
+          hasGlyphs = true;
+          left = System.Math.Min(left, g.XMin);
+          right = System.Math.Max(right, g.XMax);
+          bottom = System.Math.Min(bottom, g.YMin);
+          top = System.Math.Max(top, g.YMax);
+        }
+        if (!hasGlyphs)
+          return RectangleF.Empty;
+        float scale = 1f / unitsPerEm;
+        return new RectangleF(left * scale, top * scale, (right - left) * scale, (top - bottom) * scale);
+      }
+
+      /// <summary>
+      /// The bounds of a glyph of a TrueType glyph table, in ems, stretched horizontally by
+      /// scaleX; empty for a glyph without outline.
+      /// </summary>
+      protected static RectangleF e(GlyfTable glyf, ushort glyphId, int unitsPerEm, float scaleX)
+      {
+        if (glyf == null || glyphId >= glyf.Glyphs.Length || glyf.Glyphs[glyphId] == null)
+          return RectangleF.Empty;
+        var g = glyf.Glyphs[glyphId];
+        float scale = 1f / unitsPerEm;
+        return new RectangleF(g.XMin * scale * scaleX, g.YMax * scale, (g.XMax - g.XMin) * scale * scaleX, (g.YMax - g.YMin) * scale);
+      }
+    }
+  }
+
+  /// <summary>The names the PDF font renderers give the tables of a font's FontTables.</summary>
+  internal static class FontTablesNames
+  {
+    extension(FontTables tables)
+    {
+      /// <summary>The TrueType outlines (glyf), or null.</summary>
+      internal GlyfTable bz => tables.GlyfDrawData;
+
+      /// <summary>The compact outlines (CFF), or null.</summary>
+      internal CffTable bb => tables.CompactFontData;
+    }
+
+    extension(GlyfTable glyf)
+    {
+      /// <summary>The glyphs by glyph id (null for a glyph without outline).</summary>
+      internal GlyfTable.GlyfGlyph[] g => glyf.Glyphs;
+    }
+  }
+}
