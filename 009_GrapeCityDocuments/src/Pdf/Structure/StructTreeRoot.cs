@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Pdf.Structure
     /// Provides access to the structure tree root object of the PDF document's logical structure hierarchy.
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class StructTreeRoot : PdfDictWrapper, IStructTreeHost, IPdfObject
+    public partial class StructTreeRoot : PdfDictWrapper, IStructTreeHost, IPdfObject
     {
         readonly DocumentCatalog _Doc;
         readonly StructTreeItemCollection _Items;
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Pdf.Structure
                     {
                         if (seTree.TryGet(i, out IPdfRef seRef))
                         {
-                            if (Doc.FindObject(seRef.Ref.ObjID) is StructElement sElement)
+                            if (Doc.GetParsedObject(seRef.Ref.ObjID) is StructElement sElement)
                             {
                                 // Skips elements that already hold an MCR or a page content item
                                 // for this MCID, so rescanning the same parent tree does not add
@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Pdf.Structure
             _IDTree = null;
             m_PdfObject = dict;
 
-            if (m_PdfObject.TryGetArray(PdfName.Std.K, out IPdfObject[] k))
+            if (m_PdfObject.TryGetArray(PdfName.Std.K, out IPdfObject[] k, true))
             {
                 _Items.BeginUpdate();
                 foreach (var item in k)
