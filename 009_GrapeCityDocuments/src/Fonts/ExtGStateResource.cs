@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Drawing;
 using System.Numerics;
 using GrapeCity.Documents.Drawing;
@@ -23,6 +25,18 @@ namespace GrapeCity.Documents.Fonts
         internal static ExtGStateResource Create(EldeRaDocument doc, IPdfDict pdfDict) => new ExtGStateResource(pdfDict);
 
         private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData data) => new ExtGStateResource(null);
+
+        /// <summary>Gets the resources of a tiling pattern's content; null for other patterns or none.</summary>
+        internal PageResources i => m_PdfObject?.Get<IPdfDict>(PdfName.GetOrCreate("Resources")) is IPdfDict res ? PageResources.Wrap(null, res) : null;
+
+        /// <summary>Gives the content of a tiling pattern (its decoded stream) to the callback; a pattern with no content gives nothing.</summary>
+        internal void c(Func<Stream, bool> use)
+        {
+            if (m_PdfObject is PdfStreamObjectBase stream)
+                using (var data = stream.GetStream())
+                    if (data != null)
+                        use(data);
+        }
 
         /// <summary>Gets what paints the pattern, read once; null when the pattern is of no known type.</summary>
         internal PatternInstance GetInstance(EldeRaDocument doc)

@@ -165,6 +165,34 @@ namespace GrapeCity.Documents.Fonts
         /// <param name="where"></param>
         /// <param name="objList"></param>
         /// <returns>where が false を返したときは false</returns>
+        /// <summary>
+        /// Calls predicate for the associated files (AF) of the forms and images of these
+        /// resources and of the forms nested in them, each collection once (seen holds those
+        /// already reported); false as soon as predicate returns false.
+        /// </summary>
+        public bool VisitAssociatedFiles(HashSet<AssociatedFiles> seen, Func<AssociatedFiles, bool> predicate)
+        {
+            bool Visit(PageResources res)
+            {
+                if (!res.HasXObjects())
+                    return true;
+                foreach (var xObject in res.XObjects.Keys)
+                {
+                    AssociatedFiles files = null;
+                    if (xObject is FormXObject form && form.HasAssociatedFiles)
+                        files = form.AssociatedFiles;
+                    else if (xObject is GrapeCity.Documents.Pdf.Graphics.Images.PdfImageObjectBase image)
+                        files = image.AssociatedFiles;
+                    if (files != null && seen.Add(files) && !predicate(files))
+                        return false;
+                }
+                return true;
+            }
+            if (!Visit(this))
+                return false;
+            return VisitFormXObjects(Visit, new HashSet<PageResources> { this });
+        }
+
         public bool VisitFormXObjects(Func<PageResources, bool> where, HashSet<PageResources> objList)
         {
             // HasXObjects avoids building the XObject map when the dictionary has no XObject key.

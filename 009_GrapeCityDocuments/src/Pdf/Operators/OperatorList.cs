@@ -10,6 +10,13 @@ namespace GrapeCity.Documents.Pdf.Operators
   public class OperatorList : List<OperatorBase>
   {
     /// <summary>
+    /// Reads the operators of content (see <see cref="OperatorListBuilder"/>); without readForms
+    /// the Do operators of forms are kept without the forms' operators.
+    /// </summary>
+    internal static OperatorList b(ContentSource content, System.Numerics.Matrix3x2 matrix, GrapeCity.Documents.Fonts.PageResources resources, RenderOptions options, GrapeCity.Documents.Pdf.Layers.ViewState viewState, bool readForms)
+      => OperatorListBuilder.Build(content, matrix, resources, options, viewState, readForms);
+
+    /// <summary>
     /// Calls the visitor for each operator, in order, going into the operators of form
     /// XObjects after their Do operator. The position passed tells the level and index of each
     /// operator. Returns true (and stops) as soon as the visitor returns true.

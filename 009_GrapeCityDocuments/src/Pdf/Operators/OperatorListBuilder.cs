@@ -25,6 +25,8 @@ namespace GrapeCity.Documents.Pdf.Operators
         private const int MaxFormDepth = 32;
 
         private readonly int m_Depth;
+        /// <summary>Whether the content of form XObjects is read into their Do operators.</summary>
+        private bool m_ReadForms = true;
         private OperatorBase m_Made;
         private PdfFont.TextLayout2 m_Layout;
         private GraphicsContext m_LayoutState;
@@ -56,6 +58,33 @@ namespace GrapeCity.Documents.Pdf.Operators
                 builder.Process();
                 return builder.Result;
             }
+        }
+
+        /// <summary>
+        /// Reads the operators of a page in the device space of the given resolutions (pixels,
+        /// origin at the top left of the shown page, y down), as the text map measures them.
+        /// </summary>
+        public static OperatorList Build(Page page, ViewState viewState, float dpiX, float dpiY, RenderOptions options)
+        {
+            using (var stream = page.GetStream())
+            {
+                if (stream == null)
+                    return new OperatorList();
+                var builder = new OperatorListBuilder(new ContentSource(page.Doc, stream, (options & RenderOptions.Throw) == 0), page.GetUserToDeviceMatrix(dpiX, dpiY, false), page.InternalResources, options, viewState);
+                builder.Process();
+                return builder.Result;
+            }
+        }
+
+        /// <summary>
+        /// Reads the operators of content with the given matrix and resources; without readForms
+        /// the Do operators of forms are kept without the forms' operators.
+        /// </summary>
+        public static OperatorList Build(ContentSource content, Matrix3x2 matrix, PageResources resources, RenderOptions options, ViewState viewState, bool readForms)
+        {
+            var builder = new OperatorListBuilder(content, matrix, resources, options, viewState) { m_ReadForms = readForms };
+            builder.Process();
+            return builder.Result;
         }
 
         /// <summary>Reads the operators of a content stream with the given resources and matrix.</summary>
@@ -110,7 +139,7 @@ namespace GrapeCity.Documents.Pdf.Operators
         {
             var state = Snapshot();
             var op = new DoFormXObject(name, state, Resources, form);
-            if (m_Depth < MaxFormDepth)
+            if (m_ReadForms && m_Depth < MaxFormDepth)
             {
                 var matrix = form.Matrix * State.Ctm;
                 using (var stream = form.GetStream())

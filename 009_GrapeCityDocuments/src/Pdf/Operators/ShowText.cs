@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Pdf.Operators
             }
             else if (t1.Glyph == null && t2.Glyph == null)
             {
-              if (!FloatComparer.f(t1.Advance, t2.Advance))
+              if (!FloatComparer.AreEqual(t1.Advance, t2.Advance))
               {
                 return false;
               }

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Pdf.Renderer
         }
 
         /// <summary>The pixels the rectangle covers through the matrix of the graphics.</summary>
-        private static RectangleF DeviceBounds(GcGraphics graphics, RectangleF bounds)
+        internal static RectangleF DeviceBounds(GcGraphics graphics, RectangleF bounds)
         {
             var m = graphics.GetMatrix();
             var p0 = Vector2.Transform(new Vector2(bounds.Left, bounds.Top), m);

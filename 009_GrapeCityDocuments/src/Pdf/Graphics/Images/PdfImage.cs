@@ -9,11 +9,31 @@ using GrapeCity.Documents.Pdf.Wrappers;
 namespace GrapeCity.Documents.Pdf.Graphics.Images
 {
     /// <summary>
+    /// Base of the images that stand as XObjects (as opposed to inline images): they can have
+    /// associated files.
+    /// </summary>
+    public abstract class PdfImageObjectBase : PdfImageBase
+    {
+        private protected PdfImageObjectBase(IPdfDict dict) : base(dict)
+        {
+        }
+
+        /// <summary>Gets the document of the image.</summary>
+        public abstract EldeRaDocument Doc { get; }
+
+        /// <summary>Gets whether the image has associated files (a non-empty AF array).</summary>
+        public bool HasAssociatedFiles => PdfObjectHelper.GetArrayCount(m_PdfObject, PdfName.Std.AF, true) > 0;
+
+        /// <summary>Gets the files associated with the image (AF), made when it has none.</summary>
+        public AssociatedFiles AssociatedFiles => AssociatedFiles.CreateFromDict(Doc, m_PdfObject, PdfName.Std.AF, true);
+    }
+
+    /// <summary>
     /// An image XObject (PDF 1.7, 8.9.5): a stream of samples with its colour space, decode
     /// array, and masks (a stencil image mask, a colour key Mask array, or an SMask image of
     /// alpha values).
     /// </summary>
-    public class PdfImage : PdfImageBase
+    public class PdfImage : PdfImageObjectBase
     {
         private static readonly PdfName s_Mask = PdfName.GetOrCreate("Mask");
         private static readonly PdfName s_SMask = PdfName.GetOrCreate("SMask");
@@ -26,7 +46,7 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
         }
 
         /// <summary>Gets the document of the image.</summary>
-        public EldeRaDocument Doc => m_Doc;
+        public override EldeRaDocument Doc => m_Doc;
 
         private protected override byte[] GetRawData()
         {
