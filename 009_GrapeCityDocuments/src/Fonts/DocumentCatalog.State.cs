@@ -83,6 +83,13 @@ namespace GrapeCity.Documents.Fonts
             private DocumentCatalog p;
             private DestinationMap q;
 
+            /// <summary>Before a linearized save: every entry is read as a destination (wrapped), so the written ones are the wrappers.</summary>
+            internal void PrepareForWrite()
+            {
+                foreach (PdfName key in System.Linq.Enumerable.ToArray(m_PdfObject.Dict.Keys))
+                    PdfObjectHelper.Get<IDestination, IPdfObject>(m_PdfObject, key, Document, (d, o) => (IDestination)DocAction.b(d, o));
+            }
+
             private protected partial class DestinationMap
             {
                 private readonly NamedDestinations afu;
@@ -108,6 +115,14 @@ namespace GrapeCity.Documents.Fonts
             private DestinationTree l;
             private EmbeddedFileTree r;
             private JavaScriptTree s;
+
+            /// <summary>Before a linearized save: the name trees in use are brought up to date.</summary>
+            internal void PrepareForWrite()
+            {
+                l?.PrepareTree();
+                r?.PrepareTree();
+                s?.PrepareTree();
+            }
         }
     }
 }

@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Pdf
         private static string runtimeLicenseKey;
         private static string designTimeLicenseKey;
         [ThreadStatic]
-        private static ICMapProvider cMapProvider;
+        private static GrapeCity.Documents.Pdf.Text.ICMapProvider cMapProvider;
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         [ThreadStatic]
         public static Log.Log ParserLog;
@@ -200,7 +200,7 @@ namespace GrapeCity.Documents.Pdf
             }
 
             Catalog.AcroForm.PrepareToWrite();
-            Catalog._allPages.PrepareToWrite();
+            Catalog._allPages.Update();
 
             // 搜集所有页面关联的注释
             var annotationSet = new HashSet<Annotations.AnnotationBase>();
@@ -227,15 +227,15 @@ namespace GrapeCity.Documents.Pdf
             // written in order.
             if (Linearized)
             {
-                foreach (IDestination kv in Catalog.Dests.Entries.Values)
+                foreach (IDestination kv in Catalog.Dests.TypedDestinations.Values)
                 {
-                    var pdfWrapper = kv as PdfWrapperBase;
-                    pdfWrapper?.PrepareRefPageToWrite();
+                    var pdfWrapper = kv as Destination;
+                    pdfWrapper?.PrepareRefPageToWrite(this);
                 }
-                foreach (IDestination kv in Catalog.Names.Dests.Entries.Values)
+                foreach (IDestination kv in Catalog.Names.Destinations.Entries.Values)
                 {
-                    var pdfWrapper = kv as PdfWrapperBase;
-                    pdfWrapper?.PrepareRefPageToWrite();
+                    var pdfWrapper = kv as Destination;
+                    pdfWrapper?.PrepareRefPageToWrite(this);
                 }
             }
 
@@ -641,7 +641,7 @@ namespace GrapeCity.Documents.Pdf
             {
                 if (Handle != DocumentMode.Prepared)
                 {
-                    PrepareFirstPageInDoc();
+                    PrepareForSave();
                 }
 
                 CrossReferences.ResetForSave();
@@ -653,7 +653,7 @@ namespace GrapeCity.Documents.Pdf
                     if (incrementalState != null && incrementalState.SourceStream != outputStream && outputStream.Length <= 0)
                     {
                         incrementalState.SourceStream.Seek(0, SeekOrigin.Begin);
-                        BitFlags.CopyStream(incrementalState.SourceStream, outputStream, false);
+                        BitFlags.CopyTo(incrementalState.SourceStream, outputStream, false);
                     }
                     else
                     {
@@ -701,7 +701,7 @@ namespace GrapeCity.Documents.Pdf
                     if (signature.SignatureField is SignatureField signatureField
                         && signatureField.LockedFields != null)
                     {
-                        signatureField.LockedFields.ForEach(Catalog.AcroForm.Fields, LockField);
+                        signatureField.LockedFields.ForEach(Catalog.AcroForm.Fields, Callbacks.Instance.LockField);
                         var reference = GrapeCity.Documents.Pdf.Security.Signature.CreateSignatureReference(
                             PdfName.Std.MD5, signatureFilterName,
                             PdfNumber.Std.V0, PdfNumber.Std.V0, PdfName.Std.FieldMDP,
@@ -742,7 +742,7 @@ namespace GrapeCity.Documents.Pdf
                 }
 
                 if (IsLinearizedSave)
-                    WriteLinearized();
+                    WriteLinearizedDocument();
                 else
                     WriteDocumentBody();
                 streamWriter.Flush();

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Pdf
     /// <summary>
     /// Defines a destination.
     /// </summary>
-    public abstract class Destination : DestinationBase, IPdfArray, IDestination
+    public abstract partial class Destination : DestinationBase, IPdfArray, IDestination
     {
         /// <summary>
         /// Set while coordinate operands are in page (top-left) space and still need converting to
@@ -320,6 +320,7 @@ namespace GrapeCity.Documents.Pdf
         /// Gets the target page, or null if it can't be resolved.
         /// </summary>
         public Page? Page => AsPage(m_Array);
+
 
         /// <summary>
         /// Gets the target structure element, or null if it can't be resolved.

@@ -817,7 +817,7 @@ namespace GrapeCity.Documents.Pdf
 				string text = LicenseInfo.GetWatermarkText(out firstPageOnly);
 				if (!string.IsNullOrEmpty(text))
 				{
-					PageCollection pages = DocumentHost.Engine.PageItems;
+					PageCollection pages = Pages;
 					int count = firstPageOnly ? 1 : pages.Count;
 					for (int i = 0; i < count; i++)
 						DrawWatermarkText(pages[i].Graphics, text);
@@ -888,7 +888,7 @@ namespace GrapeCity.Documents.Pdf
 			writer.IndirectSerializationFilter = IsNotPage;
 			var tracker = new StreamPositionTracker(writer);
 
-			DocumentHost.WriteResources(streamWriter);
+			writer.WriteObject(outline);
 			tracker.Capture(writer);
 
 			// The filter is cleared so later serialization on this writer includes every object

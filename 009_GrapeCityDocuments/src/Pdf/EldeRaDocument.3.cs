@@ -28,33 +28,33 @@ namespace GrapeCity.Documents.Pdf
       if (current == first)
         return;
 
-      hintStreamItemSize += current.Fonts.GetItemCount() + current.XObjects.GetItemCount() + current.ExtGStates.GetItemCount() + current.Shadings.GetItemCount() + current.Patterns.GetItemCount() + current.ColorSpaces.GetItemCount() + current.Properties.GetItemCount();
+      hintStreamItemSize += current.Fonts.Count + current.XObjects.Count + current.ExtGStates.Count + current.Shadings.Count + current.Patterns.Count + current.ColorSpaces.Count + current.Properties.Count;
 
-      foreach (Font obj in current.Fonts.Items.Where(o => !first.Fonts.ContainsItem(o)))
+      foreach (Font obj in current.Fonts.Keys.Where(o => !first.Fonts.Contains(o)))
         set.Add(obj);
 
-      foreach (PdfWrapperBase wrapperBase in current.XObjects.Items.Where(o => !first.XObjects.ContainsItem(o)))
+      foreach (PdfWrapperBase wrapperBase in current.XObjects.Keys.Where(o => !first.XObjects.Contains(o)))
         set.Add(wrapperBase);
 
-      foreach (ColorValue colorValue in current.ExtGStates.Items.Where(o => !first.ExtGStates.ContainsItem(o)))
+      foreach (ColorValue colorValue in current.ExtGStates.Keys.Where(o => !first.ExtGStates.Contains(o)))
         set.Add(colorValue);
 
-      foreach (PdfShading shading in current.Shadings.Items.Where(o => !first.Shadings.ContainsItem(o)))
+      foreach (PdfShading shading in current.Shadings.Keys.Where(o => !first.Shadings.Contains(o)))
         set.Add(shading);
 
-      foreach (ExtGStateResource extGState in current.Patterns.Items.Where(o => !first.Patterns.ContainsItem(o)))
+      foreach (ExtGStateResource extGState in current.Patterns.Keys.Where(o => !first.Patterns.Contains(o)))
         set.Add(extGState);
 
-      foreach (ColorSpace2 colorSpace in current.ColorSpaces.Items.Where(o => !first.ColorSpaces.ContainsItem(o)))
+      foreach (ColorSpace2 colorSpace in current.ColorSpaces.Keys.Where(o => !first.ColorSpaces.Contains(o)))
         set.Add(colorSpace);
 
-      foreach (PdfDictWrapper pdfDictWrapper in current.Properties.Items.Where(o => !first.Properties.ContainsItem(o)))
+      foreach (PdfDictWrapper pdfDictWrapper in current.Properties.Keys.Where(o => !first.Properties.Contains(o)))
         set.Add(pdfDictWrapper);
     }
 
     private void WriteLinearizedDocument()
     {
-      PageCollection pages = Catalog.PageTree.Pages;
+      PageCollection pages = Catalog.PageTree.Items;
       int pageCount = pages.Count;
       Page firstPage;
       PageEntry firstEntry;
@@ -87,10 +87,10 @@ namespace GrapeCity.Documents.Pdf
       var embeddedEntries = new List<EmbeddedFileEntry>();
       EmbeddedFileStreams = new List<EmbeddedFileStream>();
 
-      NamedDestinations dests = Catalog.Dests;
+      DocumentCatalog.NamedDestinations dests = Catalog.Dests;
       dests.PrepareForWrite();
 
-      NameDictionaryWrapper namesDict = Catalog.Names;
+      DocumentCatalog.NameDictionaryWrapper namesDict = Catalog.Names;
       namesDict.PrepareForWrite();
 
       DestinationTree destinations = namesDict.Destinations;
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Pdf
         oi.PrepareForWrite();
 
       ViewerPreferences viewerPreferences = Catalog.ViewerPreferences;
-      Catalog.PageTree.PrepareForWrite();
+      Catalog.PageTree.Update();
       Metadata metadata = Catalog.Metadata;
       PrepareForSave();
 
@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Pdf
         // With this filter, objects reached from the catalog go to collector.collected and are
         // written after the pages, keeping them out of the first-page section.
         docStreamWriter.ObjectFilter = collector.Accept;
-        docStreamWriter.WriteObject(catalog);
+        docStreamWriter.WriteObject(Catalog);
         docStreamWriter.ObjectFilter = null;
 
         foreach (OutputIntent oi in outputIntents)
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Pdf
         docStreamWriter.ObjectFilter = null;
 
         docStreamWriter.WriteObject(Catalog.OpenAction);
-        docStreamWriter.WriteObject(Catalog.TrailerId);
+        docStreamWriter.WriteObject(documentInfo);
         docStreamWriter.WriteObject(securityModule.EncryptHandler);
 
         // Evaluates to -1 when there is no encrypt handler or its ID is empty; null compared with
@@ -214,7 +214,7 @@ namespace GrapeCity.Documents.Pdf
 
         // Outlines go into the first-page section only when they are shown on open; otherwise they
         // are written after the shared objects.
-        if (outlines.Nodes.Count > 0)
+        if (outlines.Items.Count > 0)
         {
           if (pageMode == PageMode.UseOutlines || pageMode == PageMode.Unset)
           {
@@ -268,15 +268,15 @@ namespace GrapeCity.Documents.Pdf
         // entry being the standard 20 bytes. It is filled with blanks now and overwritten at
         // xrefStart later, so the real table must never exceed it.
         int firstXrefLen = 6;
-        firstXrefLen += PdfStreamWriterBase.MAX_INT_LEN + 1 + PdfStreamWriterBase.MAX_INT_LEN + 2;
+        firstXrefLen += PdfStreamWriterBase.MaxLongDigits + 1 + PdfStreamWriterBase.MaxLongDigits + 2;
         firstXrefLen += xrefNumberSet.Count * 20;
         firstXrefLen += 9;
         firstXrefLen += 4;
-        firstXrefLen += 6 + PdfStreamWriterBase.MAX_INT_LEN + 2;
         firstXrefLen += 6 + PdfStreamWriterBase.MaxLongDigits + 2;
-        firstXrefLen += 6 + PdfStreamWriterBase.MAX_INT_LEN + 4 + 2;
-        firstXrefLen += 6 + PdfStreamWriterBase.MAX_INT_LEN + 4 + 2;
-        firstXrefLen += 9 + PdfStreamWriterBase.MAX_INT_LEN + 4 + 2;
+        firstXrefLen += 6 + PdfStreamWriterBase.MaxLongDigits + 2;
+        firstXrefLen += 6 + PdfStreamWriterBase.MaxLongDigits + 4 + 2;
+        firstXrefLen += 6 + PdfStreamWriterBase.MaxLongDigits + 4 + 2;
+        firstXrefLen += 9 + PdfStreamWriterBase.MaxLongDigits + 4 + 2;
         firstXrefLen += 77;
         firstXrefLen += 4;
         firstXrefLen += 11;
@@ -303,7 +303,7 @@ namespace GrapeCity.Documents.Pdf
 
         memStream.Seek(0, SeekOrigin.Begin);
         // afterSaveToOrigTargetPos marks the end of the first-page section and later becomes /E.
-        BitFlags.CopyStream(memStream, theStream, false);
+        BitFlags.CopyTo(memStream, theStream, false);
         afterSaveToOrigTargetPos = theStream.Position;
       }
       finally
@@ -323,7 +323,7 @@ namespace GrapeCity.Documents.Pdf
 
       // Space reserved for the primary hint stream, built at primaryHintStreamPos once all offsets
       // are known. It is written now so that the page objects that follow get final offsets.
-      int primaryHintStreamSize = PdfStreamWriterBase.MAX_INT_LEN + 6 + 2;
+      int primaryHintStreamSize = PdfStreamWriterBase.MaxLongDigits + 6 + 2;
       primaryHintStreamSize += 4;
       primaryHintStreamSize += (3 + PdfStreamWriterBase.MaxLongDigits + 2) * 5;
       primaryHintStreamSize += 4;
@@ -333,7 +333,7 @@ namespace GrapeCity.Documents.Pdf
       primaryHintStreamSize += 36 + (pages.Count * 160 + sharedItemCount * 40) / 8;
       primaryHintStreamSize += 24 + (sharedItemCount + firstPageObjectCount) * 192 / 8;
 
-      if (outlines.Nodes.Count > 0)
+      if (outlines.Items.Count > 0)
         primaryHintStreamSize += 16;
       if (!dests.Empty)
         primaryHintStreamSize += 16;
@@ -351,7 +351,7 @@ namespace GrapeCity.Documents.Pdf
       docStreamWriter.Stream = theStream;
 
       var pageStreams = new PageStreamSet();
-      pageStreams.SharedObjects = sharedSet;
+      pageStreams.excludedObjects = sharedSet;
 
       for (int i = 1; i < entries.Length; i++)
       {
@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Pdf
 
       docStreamWriter.WriteObject(Catalog.PageTree);
 
-      if (outlines.Nodes.Count > 0 && pageMode != PageMode.UseOutlines && pageMode != PageMode.Unset)
+      if (outlines.Items.Count > 0 && pageMode != PageMode.UseOutlines && pageMode != PageMode.Unset)
         outlinesTracker = CreateXrefWriter(docStreamWriter, outlines);
 
       docStreamWriter.WriteObject(metadata);
@@ -427,12 +427,12 @@ namespace GrapeCity.Documents.Pdf
         destinationsTracker = new StreamPositionTracker(docStreamWriter);
         foreach (IDestination dest in dests.Dictionary.Values)
         {
-          docStreamWriter.WriteObject(dest);
+          docStreamWriter.WriteObject((IPdfObject)dest);
         }
 
         foreach (IDestination dest in destinations.Entries.Values)
         {
-          docStreamWriter.WriteObject(dest);
+          docStreamWriter.WriteObject((IPdfObject)dest);
         }
 
         destinationsTracker.Capture(docStreamWriter);
@@ -544,7 +544,7 @@ namespace GrapeCity.Documents.Pdf
             PageResources rs = entry.resources;
             if (rs != null)
             {
-              WriteInt32(hintStreamBuf, rs.Fonts.GetItemCount() + rs.XObjects.GetItemCount() + rs.ExtGStates.GetItemCount() + rs.Shadings.GetItemCount() + rs.Patterns.GetItemCount() + rs.ColorSpaces.GetItemCount());
+              WriteInt32(hintStreamBuf, rs.Fonts.Count + rs.XObjects.Count + rs.ExtGStates.Count + rs.Shadings.Count + rs.Patterns.Count + rs.ColorSpaces.Count);
             }
           }
         }
@@ -562,41 +562,41 @@ namespace GrapeCity.Documents.Pdf
           // section. Any other resource is indexed from the shared section, shifted by
           // firstPageObjectCount so shared indices follow the first-page ones. With 5 first-page
           // objects, the third shared object gets 7.
-          foreach (Font font in rs.Fonts.Items)
+          foreach (Font font in rs.Fonts.Keys)
           {
-            if (firstResources.Fonts.ContainsItem(font))
+            if (firstResources.Fonts.Contains(font))
               WriteInt32(hintStreamBuf, xrefOrder[font.ObjID.ID] - firstPageFirstIndex);
             else
               WriteInt32(hintStreamBuf, xrefOrder[font.ObjID.ID] - sharedFirstIndex + firstPageObjectCount);
           }
 
-          foreach (PdfWrapperBase xObject in rs.XObjects.Items)
+          foreach (PdfWrapperBase xObject in rs.XObjects.Keys)
           {
-            if (firstResources.XObjects.ContainsItem(xObject))
+            if (firstResources.XObjects.Contains(xObject))
               WriteInt32(hintStreamBuf, xrefOrder[xObject.ObjID.ID] - firstPageFirstIndex);
             else
               WriteInt32(hintStreamBuf, xrefOrder[xObject.ObjID.ID] - sharedFirstIndex + firstPageObjectCount);
           }
 
-          foreach (ColorValue gs in rs.ExtGStates.Items)
+          foreach (ColorValue gs in rs.ExtGStates.Keys)
           {
-            if (firstResources.ExtGStates.ContainsItem(gs))
+            if (firstResources.ExtGStates.Contains(gs))
               WriteInt32(hintStreamBuf, xrefOrder[gs.ObjID.ID] - firstPageFirstIndex);
             else
               WriteInt32(hintStreamBuf, xrefOrder[gs.ObjID.ID] - sharedFirstIndex + firstPageObjectCount);
           }
 
-          foreach (PdfShading sh in rs.Shadings.Items)
+          foreach (PdfShading sh in rs.Shadings.Keys)
           {
-            if (firstResources.Shadings.ContainsItem(sh))
+            if (firstResources.Shadings.Contains(sh))
               WriteInt32(hintStreamBuf, xrefOrder[sh.ObjID.ID] - firstPageFirstIndex);
             else
               WriteInt32(hintStreamBuf, xrefOrder[sh.ObjID.ID] - sharedFirstIndex + firstPageObjectCount);
           }
 
-          foreach (ExtGStateResource pattern in rs.Patterns.Items)
+          foreach (ExtGStateResource pattern in rs.Patterns.Keys)
           {
-            if (firstResources.Patterns.ContainsItem(pattern))
+            if (firstResources.Patterns.Contains(pattern))
               WriteInt32(hintStreamBuf, xrefOrder[pattern.ObjID.ID] - firstPageFirstIndex);
             else
               WriteInt32(hintStreamBuf, xrefOrder[pattern.ObjID.ID] - sharedFirstIndex + firstPageObjectCount);
@@ -608,7 +608,7 @@ namespace GrapeCity.Documents.Pdf
           PageResources rs = entries[i].resources;
           if (rs != null)
           {
-            int count = rs.Fonts.GetItemCount() + rs.XObjects.GetItemCount() + rs.ExtGStates.GetItemCount() + rs.Shadings.GetItemCount() + rs.Patterns.GetItemCount() + rs.ColorSpaces.GetItemCount();
+            int count = rs.Fonts.Count + rs.XObjects.Count + rs.ExtGStates.Count + rs.Shadings.Count + rs.Patterns.Count + rs.ColorSpaces.Count;
             for (int j = 0; j < count; j++)
             {
               hintStreamBuf.WriteByte(0);

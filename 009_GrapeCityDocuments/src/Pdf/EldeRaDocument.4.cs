@@ -33,7 +33,8 @@ namespace GrapeCity.Documents.Pdf
         IPdfDict catDict;
         IPdfDict infoDict;
         IPdfDict pageTree;
-        this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out this.Catalog.afi);
+        this.incrementalState.ReadDocumentStructure(decryptionOptions, out catDict, out infoDict, out pageTree, out this.IsLinearizedSave, out string headerVersion);
+        this.Catalog.afi = headerVersion == null ? null : PdfName.GetOrCreate(headerVersion);
         if (infoDict != null)
           this.documentInfo = PdfObjectHelper.GetDirectObject<DocumentInfo, IPdfDict>(this, infoDict, (Action<DocumentInfo>) null, new Func<EldeRaDocument, IPdfDict, DocumentInfo>(DocumentInfo.a));
         else
@@ -147,7 +148,7 @@ namespace GrapeCity.Documents.Pdf
       while (enumerator.MoveNext())
       {
         Page page = data.SourceDoc.Pages[enumerator.Current - 1];
-        PageResources resources = page.g_;
+        PageResources resources = page.InternalResources;
         if (resources != null)
         {
           data.mergeTarget = resources;
@@ -360,7 +361,7 @@ namespace GrapeCity.Documents.Pdf
         Page srcPage = sourceDoc.Pages[pageIndex];
         // mergeTarget is set per page before cloning, so resource handling during the clone sees
         // that page's resources.
-        data.mergeTarget = srcPage.g_;
+        data.mergeTarget = srcPage.InternalResources;
         Page newPage = data.CloneObject<Page>(srcPage);
         this.Pages.Insert(index, newPage);
         ++index;
@@ -374,15 +375,15 @@ namespace GrapeCity.Documents.Pdf
           if (!IPdfDictExt.ContainsKey(destDests, keyValuePair.Key))
             IPdfDictExt.Set((IPdfDict) destDests, keyValuePair.Key, data.CloneObject<IPdfObject>(keyValuePair.Value));
         }
-        DestinationTree srcNames = sourceDoc.Catalog.Names.b;
-        DestinationTree destNames = this.Catalog.Names.b;
+        DestinationTree srcNames = sourceDoc.Catalog.Names.Destinations;
+        DestinationTree destNames = this.Catalog.Names.Destinations;
         // BeginUpdate and EndUpdate bracket the bulk adds to the name tree. Existing names are
         // never overwritten.
         destNames.axf.BeginUpdate();
         foreach (KeyValuePair<PdfString, IDestination> keyValuePair in (IEnumerable<KeyValuePair<PdfString, IDestination>>) srcNames.axf)
         {
           if (!destNames.axf.ContainsKey(keyValuePair.Key))
-            destNames.axf.Add(keyValuePair.Key, data.CloneObject<IDestination>(keyValuePair.Value));
+            destNames.axf.Add(keyValuePair.Key, (IDestination)data.CloneObject<IPdfObject>((IPdfObject)keyValuePair.Value));
         }
         destNames.axf.EndUpdate();
         destNames.e();
@@ -467,7 +468,7 @@ namespace GrapeCity.Documents.Pdf
           }
         }
         StructTreeItemCollection destinationStructTreeItems = options.DestinationStructTreeItems != null ? options.DestinationStructTreeItems : destStructTree.Items;
-        StructIdTree idTree = destStructTree.dn;
+        StructIdTree idTree = destStructTree.IDTree;
         foreach (StructTreeItem srcItem in srcStructTree.Items)
         {
           StructTreeItem newItem = data.CloneObject<StructTreeItem>(srcItem);
@@ -500,8 +501,8 @@ namespace GrapeCity.Documents.Pdf
         {
           PageLabelingRange newRange = data.CloneObject<PageLabelingRange>(pageLabelingRange.Value);
           // Source label ranges are shifted by the insertion point. With 10 target pages, a source
-          // range keyed 0 becomes key 10, and its StartPageNumber also grows by 10.
-          newRange.StartPageNumber += insertIndex;
+          // range keyed 0 becomes key 10, and its first number (St) also grows by 10.
+          newRange.FirstNumber += insertIndex;
           this.Catalog.PageLabels.axf.Add(pageLabelingRange.Key + insertIndex, newRange);
         }
       }
@@ -707,9 +708,9 @@ namespace GrapeCity.Documents.Pdf
             snapshot.stats.PagesSize += this.GetStreamLength((object) contentStream.PdfObject);
           }
         }
-        PageResources resources = page.g_;
+        PageResources resources = page.InternalResources;
         if (resources != null)
-          this.bo(resources, ref snapshot);
+          this.CollectResources(resources, ref snapshot);
       }
       if (this.incrementalState != null)
       {

@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Pdf
                     pageScope.Page = pagesEnumerator.Current;
                     using (var stream = pageScope.Page.GetStream()) {
                         if (stream != null) {
-                            PageResources scannedResourceRefs = pageScope.Page.g_;
+                            PageResources scannedResourceRefs = pageScope.Page.InternalResources;
                             FormStreamProcessor.Process(new ContentStream2(this, stream, false, scannedResourceRefs), scannedResourceRefs);
                         }
                     }
@@ -382,7 +382,7 @@ namespace GrapeCity.Documents.Pdf
                 }
                 else if (options.KeepObjectStreams && Catalog.HasOutlines())
                 {
-                    Catalog.v.f();
+                    Catalog.Outlines.PrepareForWrite();
                 }
 
                 // Action types are collected into one set so the document is scanned only once,
@@ -616,11 +616,11 @@ namespace GrapeCity.Documents.Pdf
             }
             // Rendering is only allowed while the document is idle. Otherwise an
             // InvalidOperationException is thrown.
-            if (this.Handle != DocumentMode.Idle)
+            if (this.Handle != DocumentMode.None)
             {
                 throw new System.InvalidOperationException();
             }
-            this.ag();
+            this.ApplyTrialWatermark();
             if (options == null)
             {
                 options = SaveAsImageOptions.Default;

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Pdf
         {
             // Nothing is written to the stream when the document has no pages, and the writer is
             // never created.
-            var pages = DocumentHost.Engine.PageItems;
+            var pages = Pages;
             if (pages.Count <= 0)
                 return;
             if (options == null)
@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Pdf
         {
             // Checked before opening the file, so an empty document neither creates nor truncates
             // filePath.
-            if (DocumentHost.Engine.PageItems.Count <= 0)
+            if (Pages.Count <= 0)
                 return;
             using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
                 SaveAsTiff(stream, viewState, pageRange, options, frameSettings);
@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Pdf
             Common.OutputRange? pageRange = null, SaveAsImageOptions? options = null,
             System.Xml.XmlWriterSettings? xmlSettings = null)
         {
-            var pages = DocumentHost.Engine.PageItems;
+            var pages = Pages;
             if (pages.Count <= 0)
                 return;
             // Export is refused unless Handle is the default DocumentMode.
@@ -423,6 +423,7 @@ namespace GrapeCity.Documents.Pdf
             public string key;
             public string name;
             public readonly List<string> values = new List<string>();
+            public string richText;
             public readonly List<FieldEntry> children = new List<FieldEntry>();
         }
 
@@ -445,7 +446,7 @@ namespace GrapeCity.Documents.Pdf
             public PageEntry(Page page)
             {
                 this.page = page;
-                this.resources = page.g_;
+                this.resources = page.InternalResources;
             }
         }
 
@@ -493,9 +494,9 @@ namespace GrapeCity.Documents.Pdf
 
         private class FontGroup
         {
-            public ContentStreamSet resource;
-            public GrapeCity.Documents.Text.Font font;
-            public List<Font> fontsInUse = new List<GrapeCity.Documents.Pdf.Text.Font>();
+            public ContentStreamSet PdfStream;
+            public GrapeCity.Documents.Text.Font Font;
+            public List<Font> PdfFonts = new List<GrapeCity.Documents.Pdf.Text.Font>();
         }
 
         private abstract class ObjectVisitor
@@ -604,10 +605,10 @@ namespace GrapeCity.Documents.Pdf
                 bool hasX = priorityIds.Contains(x);
                 bool hasY = priorityIds.Contains(y);
                 if (hasX)
-                    return hasY ? Math.Sign(objectTable.p(x) - objectTable.p(y)) : 1;
+                    return hasY ? Math.Sign(objectTable.GetOffset(x) - objectTable.GetOffset(y)) : 1;
                 if (hasY)
                     return -1;
-                return Math.Sign(objectTable.p(x) - objectTable.p(y));
+                return Math.Sign(objectTable.GetOffset(x) - objectTable.GetOffset(y));
             }
         }
         #endregion

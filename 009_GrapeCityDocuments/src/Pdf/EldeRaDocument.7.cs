@@ -424,10 +424,10 @@ namespace GrapeCity.Documents.Pdf
 						// before the stream is parsed with them.
 						PageContext.Page.ae(Annotation, f, PageContext.Transform, out var transform, out var resources);
 						var entry = new FormEntry(f);
-						entry.b = OperatorList.b(new ContentStream2(PageContext.Pruner.Document, s2, true, resources), transform, resources, RenderOptions.b, null, false);
+						entry.operators = OperatorList.b(new ContentStream2(PageContext.Pruner.Document, s2, true, resources), transform, resources, RenderOptions.b, null, false);
 						// Registers images used by this appearance so they are not pruned; the
 						// form is queued for later handling.
-						entry.a(PageContext.Pruner.ImageInfoList, PageContext.Pruner.RetainedImages);
+						entry.CollectImageOperators(PageContext.Pruner.ImageInfoList, PageContext.Pruner.RetainedImages);
 						PageContext.Pruner.PendingForms.Add(entry);
 					}
 				return true;
@@ -436,7 +436,7 @@ namespace GrapeCity.Documents.Pdf
 		class FieldNameFilter
 		{
 			public FieldEntry FieldKey;
-			public bool MatchesName(Field b) => b.Name == FieldKey.a;
+			public bool MatchesName(Field b) => b.Name == FieldKey.key;
 		}
 		class NameList
 		{
@@ -450,7 +450,7 @@ namespace GrapeCity.Documents.Pdf
 			/// <summary>
 			/// Compares against the name at Index, which must be within Source.Names.
 			/// </summary>
-			public bool MatchesAtIndex(FieldEntry n) => n.a == Source.Names[Index];
+			public bool MatchesAtIndex(FieldEntry n) => n.key == Source.Names[Index];
 		}
 		class NameListIndexFilter
 		{
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Pdf
 			public int Index;
 			public Func<FieldEntry, bool> Predicate;
 
-			public bool MatchesAtIndex(FieldEntry k) => k.a == Names[Index];
+			public bool MatchesAtIndex(FieldEntry k) => k.key == Names[Index];
 		}
 		class UnusedResourceFilter
 		{
@@ -600,7 +600,7 @@ namespace GrapeCity.Documents.Pdf
 			public PdfName ActionName;
 			public ActionRewriter Owner;
 
-			public void SaveJavaScript(ActionBase a) => this.Owner.Document.Catalog.y(ActionName, (ActionJavaScript)a);
+			public void SaveJavaScript(ActionBase a) => this.Owner.Document.Catalog.SetAdditionalAction(ActionName, (ActionJavaScript)a);
 		}
 		class ActionTypeScanner
 		{
@@ -663,7 +663,7 @@ namespace GrapeCity.Documents.Pdf
 					if (stream != null)
 					{
 						// A form without its own resources falls back to the page resources.
-						var res = f.bn_ ?? Page.g_;
+						var res = f.bn_ ?? Page.InternalResources;
 						FormStreamProcessor.Process(new ContentStream2(Replacer.Document, stream, false, res), res);
 					}
 				return true;
@@ -679,7 +679,7 @@ namespace GrapeCity.Documents.Pdf
 		class FontGroupFilter
 		{
 			public ContentStreamSet Target;
-			public bool MatchesOwner (FontGroup i) => i.a == Target;
+			public bool MatchesOwner (FontGroup i) => i.PdfStream == Target;
 		}
 		class ImageCollector2
 		{

@@ -1137,7 +1137,7 @@ namespace GrapeCity.Documents.Pdf
             Dictionary<uint, FontGlyphMap> glyphs = new Dictionary<uint, FontGlyphMap>();
             foreach (Page p in Pages)
             {
-                PageResources pr = p.PdfResources;
+                PageResources pr = p.InternalResources;
                 // Page content is parsed only when the page's resources reference the font.
                 // Annotations are always checked, because their appearances carry their own
                 // resources.
@@ -1188,7 +1188,7 @@ namespace GrapeCity.Documents.Pdf
       var pr = new HashSet<PageResources>();
       foreach (Page p in Pages)
       {
-        PageResources r = p.PdfResources;
+        PageResources r = p.InternalResources;
         if (r != null)
           r.CollectFonts(fonts, pr);
         foreach (AnnotationBase ap in p.Annotations)
@@ -1283,11 +1283,11 @@ namespace GrapeCity.Documents.Pdf
 
         // Operators are read at 72 dpi, where one user unit equals one device unit, with errors
         // ignored.
-        operationsForPage.Operations = page.GetOperators(null, 72, 72, true);
+        operationsForPage.operators = page.GetOperators(null, 72, 72, true);
 
         // Marks operators that draw images in the list, and records in RetainedImages any images
         // that must stay.
-        operationsForPage.AddImagesWithResources(images, pruner.RetainedImages);
+        operationsForPage.CollectImageOperators(images, pruner.RetainedImages);
         operationsLists.Add(operationsForPage);
 
         pageContext.Transform = page.GetUserToDeviceMatrix(72, 72, false);
@@ -1304,15 +1304,15 @@ namespace GrapeCity.Documents.Pdf
 
       foreach (FormEntry operationsForPage in operationsLists)
       {
-        if (operationsForPage.OperationIndicesOfImagesToRemove.Count > 0)
+        if (operationsForPage.removableIndices.Count > 0)
         {
           // Each removal shifts later items down by one, so the offset corrects each index. This
           // relies on the indices being in ascending order. For example, the indices 2 and 5
           // remove positions 2 and then 4.
           int offset = 0;
-          foreach (int idx in operationsForPage.OperationIndicesOfImagesToRemove)
+          foreach (int idx in operationsForPage.removableIndices)
           {
-            operationsForPage.Operations.RemoveAt(idx - offset);
+            operationsForPage.operators.RemoveAt(idx - offset);
             offset++;
           }
 
@@ -1320,12 +1320,12 @@ namespace GrapeCity.Documents.Pdf
           // page's content streams with a single one.
           MemoryStream ms = new MemoryStream();
           ContentWriter writer = new ContentWriter(this, ms, null, false);
-          for (int i = 0; i < operationsForPage.Operations.Count; i++)
+          for (int i = 0; i < operationsForPage.operators.Count; i++)
           {
-            operationsForPage.Operations[i].StoreOp(writer);
+            operationsForPage.operators[i].StoreOp(writer);
           }
           
-          Page p = (Page)operationsForPage.Page;
+          Page p = (Page)operationsForPage.pageDict;
           p.ContentStreams.Clear();
           p.ContentStreams.Add().SetContent(ms, false);
         }
@@ -1333,24 +1333,24 @@ namespace GrapeCity.Documents.Pdf
 
       foreach (FormEntry operationsForForm in pruner.PendingForms)
       {
-        if (operationsForForm.OperationIndicesOfImagesToRemove.Count > 0)
+        if (operationsForForm.removableIndices.Count > 0)
         {
           // Uses the same ascending-index compaction as for pages, applied to form XObjects.
           int offset = 0;
-          foreach (int idx in operationsForForm.OperationIndicesOfImagesToRemove)
+          foreach (int idx in operationsForForm.removableIndices)
           {
-            operationsForForm.Operations.RemoveAt(idx - offset);
+            operationsForForm.operators.RemoveAt(idx - offset);
             offset++;
           }
 
           MemoryStream ms = new MemoryStream();
           ContentWriter writer = new ContentWriter(this, ms, null, false);
-          for (int i = 0; i < operationsForForm.Operations.Count; i++)
+          for (int i = 0; i < operationsForForm.operators.Count; i++)
           {
-            operationsForForm.Operations[i].StoreOp(writer);
+            operationsForForm.operators[i].StoreOp(writer);
           }
 
-          FormXObject form = (FormXObject)operationsForForm.Page;
+          FormXObject form = (FormXObject)operationsForForm.pageDict;
           form.SetContent(ms, false);
         }
       }

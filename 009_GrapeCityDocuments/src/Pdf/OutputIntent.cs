@@ -53,6 +53,13 @@ namespace GrapeCity.Documents.Pdf
       m_PdfObject.Set(PdfName.Std.S, PdfName.Std.GTS_PDFA1);
     }
 
+    /// <summary>Before a (linearized) save: an intent read from a file that lacks its Type gets it.</summary>
+    internal void PrepareForWrite()
+    {
+      if (!m_PdfObject.ContainsKey(PdfName.Std.Type))
+        m_PdfObject.Set(PdfName.Std.Type, PdfName.Std.OutputIntent);
+    }
+
     private protected override PdfWrapperBase CreateForMerge(MergeDocumentsData mergeData)
     {
       // Output intents are not carried over when documents are merged; any attempt throws.

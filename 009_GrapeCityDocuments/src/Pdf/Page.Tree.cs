@@ -11,8 +11,16 @@ namespace GrapeCity.Documents.Pdf
         /// </summary>
         internal IPdfObject au;
 
-        /// <summary>Makes the wrapper of a page dictionary read from a file (the page tree's loader).</summary>
-        internal static Page c(EldeRaDocument doc, IPdfDict dict) => new Page(dict);
+        /// <summary>
+        /// Makes the wrapper of a page dictionary read from a file (the page tree's loader); it is
+        /// kept by the document, so references to the page (structure tree, destinations) find it.
+        /// </summary>
+        internal static Page c(EldeRaDocument doc, IPdfDict dict)
+        {
+            var page = new Page(dict);
+            doc?.AddParsedObject(dict, page);
+            return page;
+        }
 
         /// <summary>Gets the media box as the page or its page tree holds it; from is the node it is inherited from, null when it is on the page itself.</summary>
         internal RectangleF? q(out IPdfDict from) => FindInherited(PdfName.Std.MediaBox, (d, k) => d.GetRect(k), out from);

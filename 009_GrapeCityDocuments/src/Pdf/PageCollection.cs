@@ -71,9 +71,8 @@ namespace GrapeCity.Documents.Pdf
         if (index != Count)
           ThrowReadOnly();
 
-        // The current last page's size and orientation links are fixed up before it stops being
-        // last.
-        Last?.FixupSizeAndOrientationLinks(Doc.streamWriter);
+        // The current last page is written out before it stops being last.
+        Last?.StorePage(Doc.streamWriter);
       }
 
       item.Owner = this;
@@ -140,7 +139,7 @@ namespace GrapeCity.Documents.Pdf
         Doc = d,
         isCloneNeeded = false
       };
-      dt.mergeTarget = sourcePage.EldeRaDocumentData;
+      dt.mergeTarget = sourcePage.InternalResources;
       Page page = dt.CloneObject(sourcePage);
 
       if (cloneFields)

@@ -65,6 +65,16 @@ namespace GrapeCity.Documents.Pdf.Layers
 			
 		}
 
+		/// <summary>
+		/// Before a save: properties that list layers get the default configuration (D) the
+		/// syntax requires, when they have none.
+		/// </summary>
+		internal void PrepareToWrite()
+		{
+			if (HasGroups && !HasDefaultConfig)
+				m_PdfObject.Set(PdfName.Std.D, new PdfDict());
+		}
+
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		internal OptionalContentGroupCollection GetGroupCollection()
 		{
@@ -96,7 +106,7 @@ namespace GrapeCity.Documents.Pdf.Layers
 			{
 				// The configuration is created when the D entry is missing, so reading this
 				// property can add a default configuration to the dictionary.
-				var res = PdfObjectHelper.Get<OptionalContentConfiguration, IPdfDict>(m_PdfObject, PdfName.Std.D, Doc,
+				var res = PdfObjectHelper.GetOrCreate<OptionalContentConfiguration, IPdfDict>(m_PdfObject, PdfName.Std.D, Doc,
 					() => new OptionalContentConfiguration(),
 					(doc, dict) => OptionalContentConfiguration.Get(doc, dict));
 				// The back reference is set on every access, so a configuration that was loaded

@@ -312,6 +312,15 @@ namespace GrapeCity.Documents.Pdf.Writer
             m_NeedSpace = false;
         }
 
+        /// <summary>Opens an entry whose value (an array) follows.</summary>
+        public void BeginArrayEntry(PdfName key)
+        {
+            WriteName(key);
+            BeginArray();
+        }
+
+        public void EndArrayEntry() => EndArray();
+
         public void BeginEntry(PdfName key) => WriteName(key);
 
         public void EndEntry()

@@ -41,15 +41,6 @@ namespace GrapeCity.Documents.Pdf
 
         public void EndDictEntry() => EndDict();
 
-        /// <summary>Opens an entry whose value (an array) follows.</summary>
-        public void BeginArrayEntry(PdfName key)
-        {
-            WriteName(key);
-            BeginArray();
-        }
-
-        public void EndArrayEntry() => EndArray();
-
         /// <summary>A text entry as a string (text with rich-text markup is a string as well).</summary>
         public void AddDictEntryRichString(PdfName key, string value)
         {

@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         }
 
         /// <summary>The numbers of the objects written so far, in the order they were written.</summary>
-        public ICollection<int> GetPriorityIds() => new HashSet<int>(m_Written);
+        public HashSet<int> GetPriorityIds() => new HashSet<int>(m_Written);
 
         /// <summary>Notes that the object is the index-th one of object stream streamIndex.</summary>
         public void SetStreamIndex(int id, int streamIndex, int index)
@@ -209,6 +209,18 @@ namespace GrapeCity.Documents.Pdf.Writer
             WrittenCount = 0;
             FirstWrittenId = 0;
             LastWrittenId = 0;
+            m_Written.Clear();
+        }
+
+        /// <summary>
+        /// Ends a save: the objects keep their numbers and the offsets of this save (an
+        /// incremental save appends after them), and the bookkeeping of the write (positions of
+        /// references patched while writing, the list of objects written) is let go.
+        /// </summary>
+        public void MergeSharedResourcesToDocument()
+        {
+            foreach (var e in m_Entries)
+                e.ReferencePositions = null;
             m_Written.Clear();
         }
 
