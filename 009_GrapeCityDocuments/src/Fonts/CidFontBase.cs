@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Fonts
       GrapeCity.Documents.Text.Font font = base.a;
       // For CFF outlines the CFF table is kept only when it is CID-keyed, so MapToSid maps glyph
       // ids only in that case.
-      if (font.cn)
+      if (font.HasCffTable)
       {
         FontTables tables = font.CreateFontTables(new TableTag[] { TableTag.CFF });
         if (tables.bb != null && tables.bb.IsCIDFont)
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Fonts
         descriptor.d = fontFile;
         return;
       }
-      PdfName subtype = base.a.cn ? PdfName.Std.CIDFontType0C : PdfName.Std.TrueType;
+      PdfName subtype = base.a.HasCffTable ? PdfName.Std.CIDFontType0C : PdfName.Std.TrueType;
       // With NoEmbedding no font program is attached.
       switch (this.atk.i)
       {
@@ -159,9 +159,9 @@ namespace GrapeCity.Documents.Fonts
           code = 0U;
           return false;
         }
-        code = (uint) bytes[offset] << 8;
+        code = (uint) bytes.Bytes[offset] << 8;
         ++offset;
-        code |= (uint) bytes[offset];
+        code |= (uint) bytes.Bytes[offset];
         ++offset;
         return true;
       }

@@ -138,6 +138,15 @@ namespace GrapeCity.Documents.Fonts
       return glyph;
     }
 
+    /// <summary>The ids of the glyphs used, with glyph 0 (.notdef), which a font program must keep.</summary>
+    internal HashSet<ushort> UsedGlyphIds()
+    {
+      var ids = new HashSet<ushort> { 0 };
+      foreach (GlyphInfo2 glyph in this.atl)
+        ids.Add(glyph.a);
+      return ids;
+    }
+
     /// <summary>
     /// The BaseFont name: the PostScript name (without spaces), after a six-letter subset tag
     /// when the font is embedded as a subset and withTag is true.
@@ -275,50 +284,37 @@ namespace GrapeCity.Documents.Fonts
       {
       }
 
-      protected override byte[] CreateData() => SfntData.GetTable(SfntData.GetFontFile(this.owner.a), "CFF ");
+      protected override byte[] CreateData() => new FontWriter().WholeCffToArray(this.owner.a);
     }
 
-    /// <summary>The whole TrueType program (the font file).</summary>
+    /// <summary>The whole TrueType program (a font of a collection written as a font file of its own).</summary>
     internal sealed class FullFontDataWriter : FontProgramWriter
     {
       public FullFontDataWriter(FontBase owner) : base(owner)
       {
       }
 
-      protected override byte[] CreateData() => SfntData.ToSingleFont(SfntData.GetFontFile(this.owner.a), this.owner.a);
+      protected override byte[] CreateData() => new FontWriter().WholeFontToArray(this.owner.a);
     }
 
-    /// <summary>
-    /// The compact font program of a subset. A CFF's charstrings are not rewritten here: the whole
-    /// CFF table is embedded, which holds the glyphs used.
-    /// </summary>
+    /// <summary>The compact font program of the glyphs used (glyph 0 always).</summary>
     internal sealed class SubsetFontWriter : FontProgramWriter
     {
       public SubsetFontWriter(FontBase owner) : base(owner)
       {
       }
 
-      protected override byte[] CreateData() => SfntData.GetTable(SfntData.GetFontFile(this.owner.a), "CFF ");
+      protected override byte[] CreateData() => new FontWriter().CffGlyphsToArray(this.owner.a, this.owner.UsedGlyphIds());
     }
 
-    /// <summary>
-    /// The TrueType program of a subset: the font file with the outlines of the glyphs not used
-    /// (nor referred to by a composite glyph used) emptied in glyf and loca, and the tables a PDF
-    /// reader does not need left out.
-    /// </summary>
+    /// <summary>The TrueType program of the glyphs used (glyph 0 always), with the tables a PDF reader needs.</summary>
     internal sealed class SubsetFontDataWriter : FontProgramWriter
     {
       public SubsetFontDataWriter(FontBase owner) : base(owner)
       {
       }
 
-      protected override byte[] CreateData()
-      {
-        var used = new HashSet<int> { 0 };
-        foreach (GlyphInfo2 glyph in this.owner.atl)
-          used.Add(glyph.a);
-        return SfntData.Subset(SfntData.ToSingleFont(SfntData.GetFontFile(this.owner.a), this.owner.a), used);
-      }
+      protected override byte[] CreateData() => new FontWriter().GlyphsToArray(this.owner.a, this.owner.UsedGlyphIds(), FontSubsetFlags.PdfRenderer);
     }
   }
 }

@@ -18,6 +18,8 @@ namespace GrapeCity.Documents.Pdf.Text
         private static readonly PdfName s_W2 = PdfName.GetOrCreate("W2");
         private static readonly PdfName s_DW = PdfName.GetOrCreate("DW");
         private static readonly PdfName s_DW2 = PdfName.GetOrCreate("DW2");
+        internal static readonly PdfName s_CIDFontType0 = PdfName.GetOrCreate("CIDFontType0");
+        internal static readonly PdfName s_CIDFontType2 = PdfName.GetOrCreate("CIDFontType2");
 
         private FontDescriptor m_Descriptor;
         private CidFontMetrics m_Metrics;
@@ -35,7 +37,7 @@ namespace GrapeCity.Documents.Pdf.Text
         {
             if (d == null)
                 return null;
-            if (d.Get<PdfName>(PdfName.Std.Subtype, true) == PdfName.Std.CIDFontType0)
+            if (d.Get<PdfName>(PdfName.Std.Subtype, true) == s_CIDFontType0)
                 return new CIDFontType0(d);
             return new CIDFontType2(d);
         }
@@ -235,7 +237,7 @@ namespace GrapeCity.Documents.Pdf.Text
                     m.ask = info.GetString(PdfName.Std.Registry);
                     m.asl = info.GetString(PdfName.Std.Ordering);
                 }
-                if (font.TryGetFloat(s_DW, out float dw, true))
+                if (font.TryGetFloat(s_DW, out float dw))
                     m.e = dw;
                 if (font.TryGet(s_DW2, out IPdfArray dw2, true) && dw2.Count() >= 2)
                 {
@@ -300,7 +302,7 @@ namespace GrapeCity.Documents.Pdf.Text
     {
         internal CIDFontType0(IPdfDict d) : base(d) { }
 
-        internal CIDFontType0() : base(PdfName.Std.CIDFontType0) { }
+        internal CIDFontType0() : base(s_CIDFontType0) { }
     }
 
     /// <summary>A CID font with TrueType outlines; CIDToGIDMap maps its CIDs to glyph ids.</summary>
@@ -312,7 +314,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
         internal CIDFontType2(IPdfDict d) : base(d) { }
 
-        internal CIDFontType2() : base(PdfName.Std.CIDFontType2) { }
+        internal CIDFontType2() : base(s_CIDFontType2) { }
 
         /// <summary>Gets or sets the CID to glyph id map (null: the CIDs are the glyph ids).</summary>
         internal CidGlyphMap a

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Drawing;
+using GrapeCity.Documents.Pdf.Spec;
 using GrapeCity.Documents.Fonts;
 using GrapeCity.Documents.Text;
 
@@ -9,8 +11,21 @@ namespace GrapeCity.Documents.Pdf.Text
     /// <summary>Gets or sets the embedded font program (of the font's descriptor).</summary>
     internal abstract ContentStreamSet UnderlyingFontData { get; set; }
 
+    /// <summary>The embedded font program (the same as <see cref="UnderlyingFontData"/>).</summary>
+    internal ContentStreamSet f
+    {
+      get => UnderlyingFontData;
+      set => UnderlyingFontData = value;
+    }
+
+    /// <summary>Lays out the glyphs of a text array (the same as <see cref="Layout"/>).</summary>
+    internal TextLayout2 k(ContentProcessor rd, PdfArray args, bool incTextLength) => Layout(rd, args, incTextLength);
+
     internal abstract partial class FontRenderer
     {
+      /// <summary>The glyphs read so far, by PDF code (the same as <see cref="Glyphs"/>).</summary>
+      public Dictionary<uint, GlyphInfo2> k => Glyphs;
+
       /// <summary>
       /// The bounds of all the glyphs of a TrueType glyph table, in ems (the rectangle's Y is its
       /// top, y growing upward as in font space); empty for a font without outlines.

@@ -436,7 +436,7 @@ namespace GrapeCity.Documents.Pdf.Text
 			// The renderer is created lazily and kept until ResetRenderer, so cached glyphs
 			// survive between calls.
 			if (m_Renderer == null)
-				m_Renderer = CreateRenderer(((DocumentWrapper)rf).a);
+				m_Renderer = CreateRenderer(rf.Document);
 			m_Renderer.ApplyPositioning(rf, a);
 		}
 
@@ -464,7 +464,7 @@ namespace GrapeCity.Documents.Pdf.Text
 			m_Renderer.GetMetrics(out ascent, out descent, out capHeight);
 			// Only when both ascent and descent are zero are they replaced with 0.8 and 0.2 of the
 			// em. A single zero value is kept.
-			if (FloatComparer.f(ascent, 0f) && FloatComparer.f(descent, 0f))
+			if (FloatComparer.AreEqual(ascent, 0f) && FloatComparer.AreEqual(descent, 0f))
 			{
 				ascent = DefaultAscent;
 				descent = DefaultDescent;
@@ -473,13 +473,13 @@ namespace GrapeCity.Documents.Pdf.Text
 			// renderer used.
 			descent = Math.Abs(descent);
 			// A missing cap height defaults to half the em.
-			if (FloatComparer.f(capHeight, 0f)) capHeight = 0.5f;
+			if (FloatComparer.AreEqual(capHeight, 0f)) capHeight = 0.5f;
 		}
 
 		private HorizontalLayout LayoutHorizontal(ContentProcessor rd, PdfArray a, bool incTextLength)
 		{
 			float ascent, descent, capHeight;
-			GetMetrics(((DocumentWrapper)rd).a, out ascent, out descent, out capHeight);
+			GetMetrics(rd.Document, out ascent, out descent, out capHeight);
 
 			HorizontalLayout res = new HorizontalLayout();
 
@@ -550,7 +550,7 @@ namespace GrapeCity.Documents.Pdf.Text
 		private VerticalLayout LayoutVertical(ContentProcessor rf, PdfArray a, bool incTextLength)
 		{
 			if (m_Renderer == null)
-				m_Renderer = CreateRenderer(((DocumentWrapper)rf).a);
+				m_Renderer = CreateRenderer(rf.Document);
 
 			VerticalLayout res = new VerticalLayout();
 

@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Pdf.Text
                 return true;
             }
             var fd = Descriptor;
-            if (fd != null && fd.PdfObject is IPdfDict d && d.TryGetFloat(s_MissingWidth, out width, true))
+            if (fd != null && fd.PdfObject is IPdfDict d && d.TryGetFloat(s_MissingWidth, out width))
                 return true;
             width = 0f;
             return false;
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Pdf.Text
                 codeLength = 0;
                 return false;
             }
-            code = s[index++];
+            code = s.Bytes[index++];
             codeLength = 1;
             return true;
         }

@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Pdf.Text
         {
             if (!m_PdfObject.TryGet(s_CharProcs, out IPdfDict procs, true))
                 return;
-            foreach (var key in procs.Keys)
+            foreach (var key in new List<PdfName>(procs.Dict.Keys))
             {
                 if (procs.Get<IPdfObject>(key, true)?.Resolve() is PdfStreamObjectBase proc)
                 {
