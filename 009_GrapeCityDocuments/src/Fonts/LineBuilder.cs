@@ -296,7 +296,7 @@ namespace GrapeCity.Documents.Fonts
             }
             lines.Sort(comparer.CompareByMinOrder);
             PageTextMap context = new PageTextMap(page);
-            // One FontEntry per distinct block angle, shared by all lines at that angle.
+            // One LineTransform per distinct block angle, shared by all lines at that angle.
             Dictionary<float, LineTransform> fonts = new Dictionary<float, LineTransform>();
             StringBuilder text = new StringBuilder();
             span.Segments = new List<TextFormatting.FormattedText>();

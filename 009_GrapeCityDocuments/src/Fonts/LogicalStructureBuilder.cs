@@ -12,6 +12,7 @@ using GrapeCity.Documents.Pdf.Recognition.Structure;
 using GrapeCity.Documents.Pdf.Spec;
 using GrapeCity.Documents.Pdf.Structure;
 using GrapeCity.Documents.Pdf.TextMap;
+using GrapeCity.Documents.ColorSpaces;
 
 namespace GrapeCity.Documents.Fonts
 {
@@ -37,7 +38,7 @@ namespace GrapeCity.Documents.Fonts
     {
       foreach (StructElement structElement in this.Document.StructTreeRoot.Items)
       {
-        Element element = Element.b(this.Structure, structElement, this);
+        Element element = Element.Create(this.Structure, structElement, this);
         if (element != null)
           this.Structure.Elements.Add(element);
       }
@@ -60,7 +61,7 @@ namespace GrapeCity.Documents.Fonts
         // The stream is disposed as soon as parsing ends, so the operator list must not depend on
         // reading it afterwards.
         using (Stream stream = page.GetStream())
-          list = OperatorList.c(page, stream, new RectangleF(0.0f, 0.0f, renderSize.Width, renderSize.Height), this.RenderWidth, this.RenderHeight, this.UseAlternateMode ? RenderOptions.TextOnly : RenderOptions.Render, this.Structure.d, this.IncludeHiddenContent);
+          list = OperatorList.c(page, stream, new RectangleF(0.0f, 0.0f, renderSize.Width, renderSize.Height), this.RenderWidth, this.RenderHeight, this.UseAlternateMode ? RenderOptions.TextOnly : RenderOptions.Render, this.Structure.ViewState, this.IncludeHiddenContent);
         content = LogicalStructureBuilder.PageMarkedContent.Create(page, list, this.Options, viewArea);
         this.pageContents.Add(page, content);
       }
@@ -103,18 +104,18 @@ namespace GrapeCity.Documents.Fonts
     /// within a paragraph by a single space; each span and paragraph records its start offset and
     /// length in that buffer.
     /// </summary>
-    private static PageContext BuildPageContext(Page page, List<TextLineGroup> groups, LogicalStructureBuilder.TextLineComparer comparer)
+    private static PageTextMap BuildPageContext(Page page, List<TextLineGroup> groups, LogicalStructureBuilder.TextLineComparer comparer)
     {
       float spacing = comparer.Options.CoefSpacing;
-      PageContext pageContext = new PageContext(page);
-      Dictionary<float, FontEntry> entries = new Dictionary<float, FontEntry>();
+      PageTextMap pageContext = new PageTextMap(page);
+      Dictionary<float, LineTransform> entries = new Dictionary<float, LineTransform>();
       StringBuilder text = new StringBuilder();
       List<TextFormatting.FormattedText> runs = new List<TextFormatting.FormattedText>();
-      BlockColumn section = null;
-      TextBlock paragraph = null;
+      ColorSpaces.TextRun section = null;
+      TextParagraph paragraph = null;
       int runIndex = 0;
       TextLine line = null;
-      LayoutLines span = null;
+      ColorSpaces.TextLine span = null;
       for (int i = 0; i < groups.Count; i++)
       {
         TextLineGroup group = groups[i];
@@ -123,19 +124,19 @@ namespace GrapeCity.Documents.Fonts
           // No separator goes before the first paragraph, so offsets begin at zero.
           if (text.Length > 0)
             text.Append("\r\n");
-          paragraph = new TextBlock();
-          pageContext.bcp.Add(paragraph);
-          paragraph.bcs = pageContext;
-          paragraph.bcu = text.Length;
-          FontEntry entry;
-          // Paragraphs of equal angle share one FontEntry keyed by the float angle, so only
+          paragraph = new TextParagraph();
+          pageContext.ParagraphList.Add(paragraph);
+          paragraph.TextMap = pageContext;
+          paragraph.StartIndex = text.Length;
+          LineTransform entry;
+          // Paragraphs of equal angle share one LineTransform keyed by the float angle, so only
           // exactly equal angles share.
           if (!entries.TryGetValue(group.Source.Angle, out entry))
           {
-            entry = new FontEntry(group.Source.Angle);
+            entry = new LineTransform(group.Source.Angle);
             entries.Add(group.Source.Angle, entry);
           }
-          paragraph.bct = entry;
+          paragraph.Transform = entry;
           // Lines are put into reading order before their text is appended, because offsets depend
           // on append order.
           group.Lines.Sort(new Comparison<TextLine>(comparer.Compare));
@@ -146,9 +147,9 @@ namespace GrapeCity.Documents.Fonts
             line = group.Lines[j];
             if (j > 0)
               text.Append(" ");
-            span = new LayoutLines();
-            span.bci = paragraph;
-            span.bcj = text.Length;
+            span = new ColorSpaces.TextLine();
+            span.Paragraph = paragraph;
+            span.StartIndex = text.Length;
             runs.Clear();
             runIndex = 0;
             int leading = 0;
@@ -159,36 +160,36 @@ namespace GrapeCity.Documents.Fonts
             if (leading > 0)
               AddWords(0, leading);
             AddWords(leading, line.Count - leading);
-            TextFormatting.f(runs);
+            TextFormatting.Reorder(runs);
             foreach (TextFormatting.FormattedText item in runs)
             {
-              // Each run records where its text starts in the buffer, after TextFormatting.f has
+              // Each run records where its text starts in the buffer, after TextFormatting.Reorder has
               // reordered the runs.
-              item.a.b = text.Length;
-              text.Append(item.b);
+              item.Segment.Start = text.Length;
+              text.Append(item.Text);
             }
-            span.bck = text.Length - span.bcj;
+            span.Length = text.Length - span.StartIndex;
             pageContext.Add(span);
             paragraph.Add(span);
           }
-          paragraph.bcv = text.Length - paragraph.bcu;
-          paragraph.a();
+          paragraph.Length = text.Length - paragraph.StartIndex;
+          paragraph.UpdateRunBounds();
         }
       }
-      pageContext.bcr = text.ToString();
+      pageContext.Text = text.ToString();
       return pageContext;
 
       // Appends one run to a segment and the run list; runIndex gives runs their original order
       // within the line.
-      TextFormatting.FormattedText AddRun(TextLineSegment target, string value, float width)
+      TextFormatting.FormattedText AddRun(TextRunFragment target, string value, float width)
       {
-        TextSegment metrics = new TextSegment();
-        metrics.a = width;
-        metrics.c = value.Length;
+        TextChar metrics = new TextChar();
+        metrics.Width = width;
+        metrics.Length = value.Length;
         TextFormatting.FormattedText run = new TextFormatting.FormattedText();
-        run.a = metrics;
-        run.b = value;
-        run.c = runIndex;
+        run.Segment = metrics;
+        run.Text = value;
+        run.Index = runIndex;
         runIndex++;
         target.Add(metrics);
         runs.Add(run);
@@ -207,7 +208,7 @@ namespace GrapeCity.Documents.Fonts
           top = Math.Min(top, bounds.Top);
           bottom = Math.Max(bottom, bounds.Bottom);
         }
-        TextLineSegment segment = null;
+        TextRunFragment segment = null;
         for (int k = 0; k < count; ++k)
         {
           TextLine2 word = line[k + first].Word;
@@ -220,33 +221,33 @@ namespace GrapeCity.Documents.Fonts
             segment = span[span.Count - 1];
             TextLine2 previous = line[k + first - 1].Word;
             float gap = word.FullBounds.X - previous.FullBounds.Right;
-            if (gap > spacing * Math.Max(previous.Attributes.b, word.Attributes.b))
+            if (gap > spacing * Math.Max(previous.Attributes.HorizontalScale, word.Attributes.HorizontalScale))
               AddRun(segment, " ", gap);
             else
-              segment[segment.Count - 1].a += gap;
-            segment.bda.Width += gap;
+              segment[segment.Count - 1].Width += gap;
+            segment.Bounds.Width += gap;
           }
           // A new segment starts when the attributes differ beyond the 0.000666 tolerance; a new
           // column starts only if the current column's attributes differ as well.
-          if (segment == null || !section.b.a(word.Attributes, 0.000666f))
+          if (segment == null || !section.Attrs.MatchesWithin(word.Attributes, 0.000666f))
           {
-            if (section == null || !section.b.a(word.Attributes, 0.000666f))
+            if (section == null || !section.Attrs.MatchesWithin(word.Attributes, 0.000666f))
             {
-              section = new BlockColumn();
-              paragraph.bcw.Add(section);
-              section.a = paragraph;
-              section.b = word.Attributes;
+              section = new ColorSpaces.TextRun();
+              paragraph.Runs.Add(section);
+              section.Paragraph = paragraph;
+              section.Attrs = word.Attributes;
             }
-            segment = new TextLineSegment();
+            segment = new TextRunFragment();
             span.Add(segment);
             section.Add(segment);
-            segment.bcx = span;
-            segment.bcy = section;
-            segment.bcz = word.Baseline;
-            segment.bda = word.GetPaddedBounds();
-            segment.bda.Y = top;
-            segment.bda.Height = bottom - top;
-            segment.bdb = word.Transform;
+            segment.Line = span;
+            segment.Run = section;
+            segment.Baseline = word.Baseline;
+            segment.Bounds = word.GetPaddedBounds();
+            segment.Bounds.Y = top;
+            segment.Bounds.Height = bottom - top;
+            segment.Matrix = word.Transform;
             for (int g = 0; g < word.Count; ++g)
             {
               TextGlyph glyph = word[g];
@@ -259,7 +260,7 @@ namespace GrapeCity.Documents.Fonts
             {
               TextGlyph glyph = word[g];
               // Widens the segment by each glyph's advance, keeping its origin and height.
-              segment.bda = new RectangleF(new PointF(segment.bda.X, segment.bda.Y), new SizeF(segment.bda.Width + glyph.Advance, segment.bda.Height));
+              segment.Bounds = new RectangleF(new PointF(segment.Bounds.X, segment.Bounds.Y), new SizeF(segment.Bounds.Width + glyph.Advance, segment.Bounds.Height));
               AddRun(segment, glyph.GetText(), glyph.Advance);
             }
           }
@@ -287,7 +288,7 @@ namespace GrapeCity.Documents.Fonts
             ContentItem contentItem = item as ContentItem;
             if (contentItem != null)
             {
-              BeginMarkedContentWithParams markedContent = contentItem.bde.MarkedContent;
+              BeginMarkedContentWithParams markedContent = contentItem.Entry.MarkedContent;
               OperatorList list;
               if (!operators.TryGetValue(item.Page, out list))
               {
@@ -317,14 +318,14 @@ namespace GrapeCity.Documents.Fonts
     /// </summary>
     public static IList<ITextParagraph> GetParagraphs(Element element)
     {
-      StructureRecognitionOptions options = element.LogicalStructure.bdh;
-      float width = element.LogicalStructure.b;
-      float height = element.LogicalStructure.c;
+      StructureRecognitionOptions options = element.LogicalStructure.Options;
+      float width = element.LogicalStructure.RenderWidth;
+      float height = element.LogicalStructure.RenderHeight;
       Dictionary<Page, OperatorList> operators = new Dictionary<Page, OperatorList>();
       CollectOperators(element, operators);
       LineBuilder lineBuilder = new LineBuilder();
       LogicalStructureBuilder.TextLineComparer comparer = new LogicalStructureBuilder.TextLineComparer(options);
-      List<PageContext> pages = new List<PageContext>();
+      List<PageTextMap> pages = new List<PageTextMap>();
       int count = 0;
       foreach (KeyValuePair<Page, OperatorList> pair in operators)
       {
@@ -332,21 +333,21 @@ namespace GrapeCity.Documents.Fonts
         RectangleF bounds = new RectangleF(0.0f, 0.0f, size.Width, size.Height);
         PageContentLayout layout = PageContentLayout.FromOperators(pair.Value, bounds, options, null);
         List<TextLineGroup> groups = lineBuilder.LayoutBlocks(layout, options, null);
-        PageContext page = BuildPageContext(pair.Key, groups, comparer);
+        PageTextMap page = BuildPageContext(pair.Key, groups, comparer);
         if (page != null)
         {
           pages.Add(page);
-          count += page.bcp.Count;
+          count += page.ParagraphList.Count;
         }
       }
       // Dictionary order is not page order, so pages are sorted by index before flattening.
-      pages.Sort((x, y) => Math.Sign(x.bco.Index - y.bco.Index));
+      pages.Sort((x, y) => Math.Sign(x.OwnerPage.Index - y.OwnerPage.Index));
       ITextParagraph[] result = new ITextParagraph[count];
       int index = 0;
-      foreach (PageContext page in pages)
+      foreach (PageTextMap page in pages)
       {
-        for (int k = 0; k < page.bcp.Count; k++, index++)
-          result[index] = page.bcp[k];
+        for (int k = 0; k < page.ParagraphList.Count; k++, index++)
+          result[index] = page.ParagraphList[k];
       }
       return result;
     }
@@ -354,7 +355,7 @@ namespace GrapeCity.Documents.Fonts
     public static PdfImageInfoCollection GetContentItemContent(ContentItem item)
     {
       PdfImageInfoCollection images = new PdfImageInfoCollection();
-      AnnotationImageLocator.CollectImageLocations(item.Page, null, null, item.bde.MarkedContent.Operators, images);
+      AnnotationImageLocator.CollectImageLocations(item.Page, null, null, item.Entry.MarkedContent.Operators, images);
       return images;
     }
 
@@ -364,21 +365,21 @@ namespace GrapeCity.Documents.Fonts
     /// </summary>
     public static ITextParagraph GetContentItemParagraph(ContentItem item)
     {
-      StructureRecognitionOptions options = item.LogicalStructure.bdh;
-      float width = item.LogicalStructure.b;
-      float height = item.LogicalStructure.c;
+      StructureRecognitionOptions options = item.LogicalStructure.Options;
+      float width = item.LogicalStructure.RenderWidth;
+      float height = item.LogicalStructure.RenderHeight;
       LineBuilder lineBuilder = new LineBuilder();
       LogicalStructureBuilder.TextLineComparer comparer = new LogicalStructureBuilder.TextLineComparer(options);
       SizeF size = item.Page.GetRenderSize(width, height);
       RectangleF bounds = new RectangleF(0.0f, 0.0f, size.Width, size.Height);
-      PageContentLayout layout = PageContentLayout.FromOperators(item.bde.MarkedContent.Operators, bounds, options, null);
+      PageContentLayout layout = PageContentLayout.FromOperators(item.Entry.MarkedContent.Operators, bounds, options, null);
       List<TextLineGroup> groups = lineBuilder.LayoutBlocks(layout, options, null);
-      PageContext page = BuildPageContext(item.Page, groups, comparer);
+      PageTextMap page = BuildPageContext(item.Page, groups, comparer);
       if (page == null)
         return null;
-      if (page.Count <= 0 || page.bcp.Count <= 0)
+      if (page.Count <= 0 || page.ParagraphList.Count <= 0)
         return null;
-      return page.bcp[0];
+      return page.ParagraphList[0];
     }
 
     public static LogicalStructure Create(EldeRaDocument document, ViewState viewState, float width, float height, bool useAlternateMode, StructureRecognitionOptions options)
@@ -459,9 +460,9 @@ namespace GrapeCity.Documents.Fonts
 
     public class TextLineComparer
     {
-      public readonly RecognitionOptions2 Options;
+      public readonly AcrobatLikeRecognitionOptions Options;
 
-      public TextLineComparer(RecognitionOptions2 options)
+      public TextLineComparer(AcrobatLikeRecognitionOptions options)
       {
         this.Options = options;
       }

@@ -770,7 +770,7 @@ namespace GrapeCity.Documents.Fonts
                     state.Block.TextMap = result;
                     state.Block.StartIndex = text.Length;
                     LineTransform font;
-                    // One FontEntry is shared per page angle across all blocks.
+                    // One LineTransform is shared per page angle across all blocks.
                     if (!fonts.TryGetValue(block.Layout.Page.Angle, out font))
                     {
                         font = new LineTransform(block.Layout.Page.Angle);

@@ -10,8 +10,6 @@ using GrapeCity.Documents.Pdf;
 using GrapeCity.Documents.Pdf.Graphics;
 using GrapeCity.Documents.Imaging;
 using GrapeCity.Documents.Pdf.Text;
-using GrapeCity.Documents.Pdf.Graphics.Shading;
-using GrapeCity.Documents.Pdf.Graphics.Text;
 using L = GrapeCity.Documents.Pdf.Localization;
 
 namespace GrapeCity.Documents.Fonts

@@ -1,6 +1,7 @@
 namespace GrapeCity.Documents.Fonts
 {
 	using System.Collections.Generic;
+	using GrapeCity.Documents.Pdf;
 	using GrapeCity.Documents.Pdf.Spec;
 
 	internal class ByteListComparer : IEqualityComparer<IList<byte>>
@@ -62,7 +63,7 @@ namespace GrapeCity.Documents.Fonts
 		/// <summary>
 		/// Copies the given graphics state so content runs with the caller's current settings.
 		/// </summary>
-		public DrawFormXObjectSkipper(ContentSource source, PageResources resources, GraphicsState2 state) : base(source, System.Numerics.Matrix3x2.Identity, resources, RenderOptions.c, null)
+		public DrawFormXObjectSkipper(ContentSource source, PageResources resources, ContentProcessor.GraphicsContext state) : base(source, System.Numerics.Matrix3x2.Identity, resources, RenderOptions.c, null)
 		{
 			if (state != null)
 			{
@@ -73,7 +74,7 @@ namespace GrapeCity.Documents.Fonts
 		/// <summary>
 		/// Left empty so nested form XObjects are not processed.
 		/// </summary>
-		protected override void DrawFormXObject(PdfName name, GrapeCity.Documents.Pdf.Graphics.FormXObject form)
+		protected override void DrawFormXObject(PdfName name, FormXObject form)
 		{
 		}
 	}

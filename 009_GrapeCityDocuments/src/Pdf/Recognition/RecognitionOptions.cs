@@ -152,3 +152,18 @@ namespace GrapeCity.Documents.Pdf.Recognition
         }
     }
 }
+
+namespace GrapeCity.Documents.Pdf.Recognition
+{
+    /// <summary>
+    /// The settings of reading the text of a logical structure: the text of each marked-content
+    /// sequence is joined into lines as <see cref="AcrobatLikeRecognitionOptions"/> does.
+    /// </summary>
+    public class StructureRecognitionOptions : AcrobatLikeRecognitionOptions
+    {
+        /// <summary>
+        /// The settings used where none are given.
+        /// </summary>
+        public static readonly StructureRecognitionOptions Default = new StructureRecognitionOptions();
+    }
+}
