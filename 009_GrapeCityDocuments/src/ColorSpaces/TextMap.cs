@@ -440,7 +440,7 @@ namespace GrapeCity.Documents.ColorSpaces
 
         /// <summary>
         /// Requires an operator list, which is present only when the map was created with
-        /// includeOpList. When TextEditor.c returns null, nothing changes and the map stays valid.
+        /// includeOpList. When TextRunMapper.Build returns null, nothing changes and the map stays valid.
         /// </summary>
         public void ReplaceText(TextMapFragment fragment, string text, GrapeCity.Documents.Text.Font font, float? fontSize)
         {
@@ -448,11 +448,11 @@ namespace GrapeCity.Documents.ColorSpaces
             if (Operators == null)
                 throw new ArgumentException(Pdf.Localization.Strings.ContentNeedsToBeRead);
 
-            TextEditor dltn = TextEditor.c(this, fragment);
+            TextRunMapper dltn = TextRunMapper.Build(this, fragment);
             if (dltn == null)
                 return;
 
-            dltn.ac(text, font, fontSize);
+            dltn.ReplaceText(text, font, fontSize);
 
             // The map is marked out of date before the page content is replaced, so it stays
             // invalid even if SetContent throws. Callers need a fresh map afterwards.
@@ -466,17 +466,17 @@ namespace GrapeCity.Documents.ColorSpaces
             if (Operators == null)
                 throw new ArgumentException(Pdf.Localization.Strings.ContentNeedsToBeRead);
 
-            TextEditor dltn = TextEditor.c(this, fragment);
+            TextRunMapper dltn = TextRunMapper.Build(this, fragment);
             if (dltn == null)
                 return;
 
             switch (mode)
             {
                 case DeleteTextMode.Standard:
-                    dltn.ac(null, null, null);
+                    dltn.ReplaceText(null, null, null);
                     break;
                 case DeleteTextMode.PreserveSpace:
-                    dltn.ab();
+                    dltn.ApplyKerning();
                     break;
                 default:
                     throw new ArgumentException("mode");
@@ -497,11 +497,11 @@ namespace GrapeCity.Documents.ColorSpaces
             if (renderingAttrs == null || renderingAttrs.IsEmpty())
                 return;
 
-            TextEditor dltn = TextEditor.c(this, fragment);
+            TextRunMapper dltn = TextRunMapper.Build(this, fragment);
             if (dltn == null)
                 return;
 
-            dltn.ag(renderingAttrs);
+            dltn.ApplyRenderingAttrs(renderingAttrs);
 
             IsInvalidated = true;
             this.OwnerPage.SetContent(this, true);

@@ -95,6 +95,25 @@ namespace GrapeCity.Documents.ColorSpaces
         }
 
         /// <summary>
+        /// Finds the fragment (by index) holding the character at a line position and the position
+        /// in it; past the end gives the last character.
+        /// </summary>
+        public void FindChar(int index, out int fragmentIndex, out int indexInFragment)
+        {
+            for (fragmentIndex = 0; fragmentIndex < Count; fragmentIndex++)
+            {
+                if (index < this[fragmentIndex].Count)
+                {
+                    indexInFragment = Math.Max(index, 0);
+                    return;
+                }
+                index -= this[fragmentIndex].Count;
+            }
+            fragmentIndex = Count - 1;
+            indexInFragment = fragmentIndex >= 0 ? this[fragmentIndex].Count - 1 : -1;
+        }
+
+        /// <summary>
         /// Gets the character at a line position.
         /// </summary>
         public TextChar GetChar(int index)

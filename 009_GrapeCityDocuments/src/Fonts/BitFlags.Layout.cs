@@ -32,6 +32,20 @@ namespace GrapeCity.Documents.Fonts
         }
 
         /// <summary>
+        /// The part of b's area that lies in a: 1 when a holds b, 0 when they do not meet (or b is empty).
+        /// </summary>
+        internal static float CoverRatio(RectangleF a, RectangleF b)
+        {
+            float area = b.Width * b.Height;
+            if (area <= 0)
+                return 0;
+            var common = RectangleF.Intersect(a, b);
+            if (common.Width <= 0 || common.Height <= 0)
+                return 0;
+            return common.Width * common.Height / area;
+        }
+
+        /// <summary>
         /// Finds the occurrences of pattern in text[start, start + length), at most maxCount, from
         /// left to right without overlaps (or, with overlapping set, starting at each character).
         /// A whole-word search skips matches with a letter or digit right before or after them.

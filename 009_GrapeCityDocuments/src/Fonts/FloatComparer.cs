@@ -26,6 +26,40 @@ namespace GrapeCity.Documents.Fonts
 
         public static bool IsLessOrEqual(float a, float b) => b - a > -Epsilon;
 
+        public static bool AreEqual(double a, double b) => Math.Abs(a - b) < Epsilon;
+
+        /// <summary>
+        /// Arrays of the same length with equal items (a dash pattern, for example); null equals
+        /// only null.
+        /// </summary>
+        public static bool AreEqual(float[] a, float[] b)
+        {
+            if (a == null || b == null)
+                return a == b;
+            if (a.Length != b.Length)
+                return false;
+            for (int i = 0; i < a.Length; i++)
+                if (!AreEqual(a[i], b[i]))
+                    return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Rectangles with equal edges.
+        /// </summary>
+        public static bool AreEqual(RectangleF a, RectangleF b)
+        {
+            return AreEqual(a.Left, b.Left) && AreEqual(a.Top, b.Top) && AreEqual(a.Right, b.Right) && AreEqual(a.Bottom, b.Bottom);
+        }
+
+        /// <summary>
+        /// Rectangles that share some area.
+        /// </summary>
+        public static bool Overlaps(RectangleF a, RectangleF b)
+        {
+            return IsLess(a.Left, b.Right) && IsLess(b.Left, a.Right) && IsLess(a.Top, b.Bottom) && IsLess(b.Top, a.Bottom);
+        }
+
         /// <summary>
         /// All four corners of the quadrilateral lie in the rectangle (edges included, with tolerance).
         /// </summary>

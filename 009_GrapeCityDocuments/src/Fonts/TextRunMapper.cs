@@ -1,3 +1,4 @@
+using GrapeCity.Documents.ColorSpaces;
 using GrapeCity.Documents.Common;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Pdf;
@@ -16,14 +17,14 @@ using System.Numerics;
 namespace GrapeCity.Documents.Fonts {
 	internal partial class TextRunMapper
 	{
-		private TextRunMapper(PageContext pdfPage)
+		private TextRunMapper(PageTextMap pdfPage)
 		{
 			this.Page = pdfPage;
 		}
 
-		private static RunFragmentFragment CreateRunPart(LayoutLines rf, int runIndex, int start, int length)
+		private static RunFragmentFragment CreateRunPart(ColorSpaces.TextLine rf, int runIndex, int start, int length)
 		{
-			RectangleF boundsByIndex = rf[runIndex].f(start, length);
+			RectangleF boundsByIndex = rf[runIndex].GetRangeRect(start, length);
 			return new RunFragmentFragment
 			{
 				RunFragmentIndex = runIndex,
@@ -38,19 +39,19 @@ namespace GrapeCity.Documents.Fonts {
 		/// runs, and then the first and last runs are partial while the runs between are taken
 		/// whole.
 		/// </summary>
-		private static TextFragment CreateFragment(LayoutLines rf, int start, int length)
+		private static TextFragment CreateFragment(ColorSpaces.TextLine rf, int start, int length)
 		{
 			TextFragment fragment = new TextFragment();
 			int firstRun;
 			int firstIndex;
-			rf.f(start, out firstRun, out firstIndex);
+			rf.FindChar(start, out firstRun, out firstIndex);
 			if (length < 0)
 			{
-				length = rf.b();
+				length = rf.CharCount;
 			}
 			int lastRun;
 			int lastIndex;
-			rf.f(start + length - 1, out lastRun, out lastIndex);
+			rf.FindChar(start + length - 1, out lastRun, out lastIndex);
 			if (firstRun == lastRun)
 			{
 				RunFragmentFragment part = TextRunMapper.CreateRunPart(rf, firstRun, firstIndex, lastIndex - firstIndex + 1);
@@ -83,10 +84,10 @@ namespace GrapeCity.Documents.Fonts {
 		/// enumerates the page operators to attach the matching show-text operators to those
 		/// fragments.
 		/// </summary>
-		public static TextRunMapper Build(PageContext pdfPage, TextMapFragment fragment)
+		public static TextRunMapper Build(PageTextMap pdfPage, TextMapFragment fragment)
 		{
 			TextRunMapper.ReplacementVisitor visitor = new TextRunMapper.ReplacementVisitor();
-			if (pdfPage.bcq == null)
+			if (pdfPage.Operators == null)
 			{
 				throw new ArgumentException();
 			}
@@ -111,7 +112,7 @@ namespace GrapeCity.Documents.Fonts {
 				{
 					line = new LineGroup
 					{
-						a = matcher.Line.d.bch
+						a = matcher.Line.Transform.Angle
 					};
 					visitor.Owner.Lines.Add(line);
 				}
@@ -141,7 +142,7 @@ namespace GrapeCity.Documents.Fonts {
 					previous = part;
 					if (textLineFragment.Length < 0)
 					{
-						next = textLineFragment.StartIndex + matcher.Line.b();
+						next = textLineFragment.StartIndex + matcher.Line.CharCount;
 					}
 					else
 					{
@@ -149,7 +150,7 @@ namespace GrapeCity.Documents.Fonts {
 					}
 					i++;
 				}
-				int lineLength = matcher.Line.b();
+				int lineLength = matcher.Line.CharCount;
 				if (next < lineLength)
 				{
 					part = TextRunMapper.CreateFragment(matcher.Line, next, lineLength - next);
@@ -158,7 +159,7 @@ namespace GrapeCity.Documents.Fonts {
 				}
 			}
 			visitor.MetricsCache = new Dictionary<ShowTextBase, ShowTextBase.GlyphRunBounds>();
-			OperatorList.Enumerate(pdfPage.bcq, new Func<PdfOperatorPosition, OperatorBase, bool>(visitor.MarkReplacedRuns));
+			OperatorList.Enumerate(pdfPage.Operators, new Func<PdfOperatorPosition, OperatorBase, bool>(visitor.MarkReplacedRuns));
 			return visitor.Owner;
 		}
 
@@ -264,8 +265,8 @@ namespace GrapeCity.Documents.Fonts {
 
 		private TextRunMapper.GlyphRun LayoutWithFont(string s, GrapeCity.Documents.Text.Font font, float fontSize, bool forceUseAscentDescent)
 		{
-			EldeRaDocument doc = this.Page.bco.Doc;
-			GrapeCity.Documents.Text.TextLayout textLayout = this.i(doc, font, s, forceUseAscentDescent);
+			EldeRaDocument doc = this.Page.OwnerPage.Doc;
+			GrapeCity.Documents.Text.TextLayout textLayout = this.CreateTextLayout(doc, font, s, forceUseAscentDescent);
 			if (textLayout == null)
 			{
 				return null;
@@ -380,13 +381,13 @@ namespace GrapeCity.Documents.Fonts {
 					return run;
 				}
 			}
-			EldeRaDocument doc = this.Page.bco.Doc;
+			EldeRaDocument doc = this.Page.OwnerPage.Doc;
 			GrapeCity.Documents.Text.Font nativeFont = font.FindNativeFont(doc, !forceUseAscentDescent);
 			if (nativeFont == null)
 			{
 				return null;
 			}
-			GrapeCity.Documents.Text.TextLayout textLayout = this.i(doc, nativeFont, s, forceUseAscentDescent);
+			GrapeCity.Documents.Text.TextLayout textLayout = this.CreateTextLayout(doc, nativeFont, s, forceUseAscentDescent);
 			if (textLayout == null)
 			{
 				return null;
@@ -655,7 +656,7 @@ namespace GrapeCity.Documents.Fonts {
 			int count = 0;
 			float lineWidth = 0f;
 			int lastSpace = -1;
-			while (count < alignedLinePack.Count && (alignedLinePack[count].CodePoint == 32 || FloatComparer.m(lineWidth, overlapStart)))
+			while (count < alignedLinePack.Count && (alignedLinePack[count].CodePoint == 32 || FloatComparer.IsLess(lineWidth, overlapStart)))
 			{
 				if (alignedLinePack[count].CodePoint == 32)
 				{
@@ -758,7 +759,7 @@ namespace GrapeCity.Documents.Fonts {
 												// The overflow is split only when the fragment has a
 												// continuation and the measured width is over the
 												// fragment's width.
-												if (fragment.e != null && FloatComparer.o(width, fragment.c))
+												if (fragment.e != null && FloatComparer.IsGreaterOrEqual(width, fragment.c))
 												{
 													this.FindAnchorEntry(fragment.e, fragment.f, out nextAnchor, out nextFollowingSamePos);
 													if (nextAnchor != null)
@@ -906,7 +907,7 @@ namespace GrapeCity.Documents.Fonts {
 			}
 			// Vertical fonts, or text rotated by about 90 degrees, advance along y, so the shift
 			// goes to M32 instead of M31.
-			if ((pos.bl != null && pos.bl.IsVertical) || FloatComparer.g(textMatrix.Rotation, 1.5707963267948966))
+			if ((pos.bl != null && pos.bl.IsVertical) || FloatComparer.AreEqual(textMatrix.Rotation, 1.5707963267948966))
 			{
 				// The delta is in page space, so it is scaled into text space by the ratio of the
 				// text-matrix scale to the full-matrix scale.
@@ -1057,7 +1058,7 @@ namespace GrapeCity.Documents.Fonts {
 					if (value != null && xc.a(value.Position, fontManager, out list, out insertAt, out resources))
 					{
 						Matrix3x2 textMatrix;
-						if (FloatComparer.f(value.Offset, 0f))
+						if (FloatComparer.AreEqual(value.Offset, 0f))
 						{
 							textMatrix = value.State.bu;
 						}
@@ -1160,7 +1161,7 @@ namespace GrapeCity.Documents.Fonts {
 						{
 							TextFragment fragment = group2[index2];
 							float delta = fragment.d;
-							bool shifted = !FloatComparer.f(delta, 0f);
+							bool shifted = !FloatComparer.AreEqual(delta, 0f);
 							foreach (FragmentEntry entry in fragment.h)
 							{
 								OperatorList content2;
@@ -1228,7 +1229,7 @@ namespace GrapeCity.Documents.Fonts {
 		/// </summary>
 		public void ApplyKerning()
 		{
-			OperatorList content = this.Page.bcq;
+			OperatorList content = this.Page.Operators;
 			HashSet<ShowTextBase> processed = new HashSet<ShowTextBase>();
 			foreach (LineGroup line in this.Lines)
 			{
@@ -1418,8 +1419,8 @@ namespace GrapeCity.Documents.Fonts {
 		/// </summary>
 		public void ReplaceText(string text, GrapeCity.Documents.Text.Font font, float? fontSize)
 		{
-			OperatorList content = this.Page.bcq;
-			PageResources resources = this.Page.bco.g_;
+			OperatorList content = this.Page.Operators;
+			PageResources resources = this.Page.OwnerPage.g_;
 			this.SplitMarkedRuns(content);
 			Dictionary<TextFragment, TextRunMapper.GlyphRunState> locationsMap = new Dictionary<TextFragment, TextRunMapper.GlyphRunState>();
 			// Null or empty text only deletes the selection.
@@ -1541,8 +1542,8 @@ namespace GrapeCity.Documents.Fonts {
 
 		public void ApplyRenderingAttrs(TextRenderingAttrs attrs)
 		{
-			OperatorList content = this.Page.bcq;
-			PageResources pageResources = this.Page.bco.g_;
+			OperatorList content = this.Page.Operators;
+			PageResources pageResources = this.Page.OwnerPage.g_;
 			this.SplitMarkedRuns(content);
 			ColorValue graphicsState = null;
 			float? strokeAlpha = null;
@@ -1665,13 +1666,13 @@ namespace GrapeCity.Documents.Fonts {
 											operatorList.Insert(insertAt, new SetColorRGBStroking(strokeColor));
 											opCount++;
 										}
-										dashChanged = (!FloatComparer.h(dashPattern, state.@as) || !FloatComparer.f(phase, state.at));
+										dashChanged = (!FloatComparer.AreEqual(dashPattern, state.@as) || !FloatComparer.AreEqual(phase, state.at));
 										if (dashChanged)
 										{
 											operatorList.Insert(insertAt, new SetLineDashPattern(phase, dashPattern));
 											opCount++;
 										}
-										widthChanged = !FloatComparer.f(width, state.ao);
+										widthChanged = !FloatComparer.AreEqual(width, state.ao);
 										if (widthChanged)
 										{
 											operatorList.Insert(insertAt, new SetLineWidth(width));
@@ -1689,7 +1690,7 @@ namespace GrapeCity.Documents.Fonts {
 											operatorList.Insert(insertAt, new SetLineJoinStyle(lineJoin));
 											opCount++;
 										}
-										miterChanged = !FloatComparer.f(miterLimit, state.ar);
+										miterChanged = !FloatComparer.AreEqual(miterLimit, state.ar);
 										if (miterChanged)
 										{
 											operatorList.Insert(insertAt, new SetMiterLimit(miterLimit));
@@ -1774,7 +1775,7 @@ namespace GrapeCity.Documents.Fonts {
 			}
 		}
 
-		public readonly PageContext Page;
+		public readonly PageTextMap Page;
 
 		public readonly List<LineGroup> Lines = new List<LineGroup>();
 
@@ -1917,19 +1918,19 @@ namespace GrapeCity.Documents.Fonts {
 					{
 						foreach (RunFragmentFragment runFragmentFragment in fragment.g)
 						{
-							if (FloatComparer.t(runFragmentFragment.BoundsR, matcher.Metrics.Box))
+							if (FloatComparer.AreEqual(runFragmentFragment.BoundsR, matcher.Metrics.Box))
 							{
 								fragment.h.b(pos, showTextBase);
 								return true;
 							}
-							if (FloatComparer.v(runFragmentFragment.BoundsR, matcher.Metrics.Box))
+							if (FloatComparer.Overlaps(runFragmentFragment.BoundsR, matcher.Metrics.Box))
 							{
 								int first = int.MaxValue;
 								int last = int.MinValue;
 								for (int i = 0; i < matcher.Metrics.Count; i++)
 								{
 									RectangleF bounds = matcher.Metrics[i];
-									if (BitFlags.aj(runFragmentFragment.BoundsR, bounds) > 0.95f || FloatComparer.t(runFragmentFragment.BoundsR, bounds))
+									if (BitFlags.CoverRatio(runFragmentFragment.BoundsR, bounds) > 0.95f || FloatComparer.AreEqual(runFragmentFragment.BoundsR, bounds))
 									{
 										first = Math.Min(first, i);
 										last = Math.Max(last, i);
@@ -1961,17 +1962,17 @@ namespace GrapeCity.Documents.Fonts {
 		{
 			internal bool HasSameBaseline(LineGroup x)
 			{
-				return FloatComparer.f(x.a, this.Line.d.bch);
+				return FloatComparer.AreEqual(x.a, this.Line.Transform.Angle);
 			}
 
-			public LayoutLines Line;
+			public ColorSpaces.TextLine Line;
 		}
 
 		private sealed class MetricsMatcher
 		{
 			internal bool MatchesMetrics(LineGroup x)
 			{
-				return FloatComparer.f(x.a, this.Metrics.Rotation);
+				return FloatComparer.AreEqual(x.a, this.Metrics.Rotation);
 			}
 
 			public ShowTextBase.GlyphRunBounds Metrics;
