@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 	/// Pdf AcroForm contains information about form objects, that is fields, annotations, etc.
 	/// </summary>
 	[EditorBrowsable]
-	public class AcroForm : PdfDictWrapper
+	public partial class AcroForm : PdfDictWrapper
 	{
 		private readonly DocumentCatalog _catalog;
 		private readonly FieldCollection _fields;

@@ -22,6 +22,10 @@ namespace GrapeCity.Documents.Pdf.Annotations
 					return new LinkAnnotation(dict);
 				case "Widget":
 					return new WidgetAnnotation(dict, null);
+				case "Popup":
+					return new PopupAnnotation(dict);
+				case "Redact":
+					return new RedactAnnotation(dict);
 				default:
 					return new UnknownAnnotation(dict);
 			}

@@ -2,6 +2,7 @@ using GrapeCity.Documents.Pdf.Spec;
 using GrapeCity.Documents.Pdf.Wrappers;
 using System.Drawing;
 using GrapeCity.Documents.ColorSpaces;
+using GrapeCity.Documents.Fonts;
 
 namespace GrapeCity.Documents.Pdf.Annotations
 {

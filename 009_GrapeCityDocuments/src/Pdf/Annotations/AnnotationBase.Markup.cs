@@ -1,0 +1,67 @@
+#nullable enable
+
+using GrapeCity.Documents.Pdf.Spec;
+using GrapeCity.Documents.Pdf.Wrappers;
+
+namespace GrapeCity.Documents.Pdf.Annotations
+{
+	public abstract partial class AnnotationBase
+	{
+		private static readonly PdfName s_CA = PdfName.GetOrCreate("CA");
+
+		private float? m_OpacityValue;
+
+		/// <summary>
+		/// Gets or sets the opacity of the annotation, kept in the wrapper: read from CA when first
+		/// needed, written back to CA before the document is saved (see <see cref="PrepareToWrite"/>).
+		/// </summary>
+		private protected float m_Opacity
+		{
+			get => m_OpacityValue ??= m_PdfObject.GetFloat(s_CA, 1f);
+			set => m_OpacityValue = value;
+		}
+
+		/// <summary>Writes the values the annotation keeps outside its dictionary before the document is saved.</summary>
+		internal void PrepareToWrite() => SaveVertexFlags();
+
+		/// <summary>
+		/// Writes the values kept in the wrapper to the dictionary: the opacity (CA); kinds with
+		/// vertices write how their points are given as well.
+		/// </summary>
+		private protected virtual void SaveVertexFlags()
+		{
+			if (m_OpacityValue.HasValue)
+				m_PdfObject.SetFloat(s_CA, m_OpacityValue.Value, 1f);
+		}
+
+		/// <summary>Rebuilds the appearance stream after a property that shows in it changed.</summary>
+		internal void UpdateAppearanceStream() => UpdateAppearance();
+
+		/// <summary>The copy gets a copy of the dictionary and the values the source keeps outside it.</summary>
+		private protected override void MergeInto(PdfWrapperBase source, MergeDocumentsData data)
+		{
+			base.MergeInto(source, data);
+			CopyPropertiesFrom(source, data);
+		}
+
+		/// <summary>Copies the values the source annotation keeps outside its dictionary.</summary>
+		private protected virtual void CopyPropertiesFrom(PdfWrapperBase source, MergeDocumentsData data)
+		{
+			if (source is AnnotationBase annotation)
+				m_OpacityValue = annotation.m_OpacityValue;
+		}
+	}
+
+	/// <summary>Entries of annotation dictionaries.</summary>
+	internal static class AnnotationDictExt
+	{
+		/// <summary>Sets a rich text entry (RC, RV: XHTML kept as a text string); null or empty removes it.</summary>
+		internal static void SetRichTextNotEmpty(this IPdfDict dict, PdfName key, string? value)
+		{
+			if (string.IsNullOrEmpty(value))
+				dict.Remove(key);
+			else
+				dict.Set(key, PdfString.FromString(value));
+		}
+	}
+}
