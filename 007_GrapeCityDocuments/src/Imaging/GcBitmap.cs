@@ -444,13 +444,15 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>
-        /// Draws source over this bitmap at (x, y), blending by its alpha times opacity.
+        /// Draws source (from (srcX, srcY), at most width x height of it) over this bitmap at (x, y),
+        /// blending by its alpha times opacity.
         /// </summary>
-        public void AlphaBlend(GcBitmap source, int x, int y, Rectangle? clipBounds = null, float opacity = 1f)
+        public void AlphaBlend(GcBitmap source, int x, int y, Rectangle? clipBounds = null, float opacity = 1f,
+            int width = int.MaxValue, int height = int.MaxValue, int srcX = 0, int srcY = 0)
         {
             EnsureImage();
             source.EnsureImage();
-            Blit(source, x, y, clipBounds, int.MaxValue, int.MaxValue, 0, 0, true, opacity);
+            Blit(source, x, y, clipBounds, width, height, srcX, srcY, true, opacity);
         }
 
         private void Blit(GcBitmap source, int dstX, int dstY, Rectangle? clipBounds, int width, int height,

@@ -77,11 +77,11 @@ namespace GrapeCity.Documents.Imaging
         protected override void InternalPushClip(ClipEntry clip)
         {
             GraphicsPath area;
-            if (clip.Path is BitmapPath bp)
+            if (clip.Path is Path bp)
                 area = bp.ToPath();
             else
             {
-                var rp = new BitmapPath();
+                var rp = new Path();
                 rp.AddRect(clip.Rect ?? RectangleF.Empty, FigureEnd.Closed);
                 area = rp.ToPath();
             }
@@ -99,26 +99,26 @@ namespace GrapeCity.Documents.Imaging
             base.InternalPopClip(clip);
         }
 
-        protected override IPath InternalCreatePath() => new BitmapPath();
+        protected override IPath InternalCreatePath() => new Path();
 
         protected override void InternalDrawPath(IPath path, Pen pen)
         {
             if (pen == null || pen.Color.A == 0)
                 return;
             _renderer.BlendMode = BlendMode;
-            _renderer.FillPath(((BitmapPath)path).ToPath().Widen(pen), pen.Color);
+            _renderer.FillPath(((Path)path).ToPath().Widen(pen), pen.Color);
         }
 
         protected override void InternalFillPath(IPath path, Color color)
         {
             _renderer.BlendMode = BlendMode;
-            _renderer.FillPath(((BitmapPath)path).ToPath(), color);
+            _renderer.FillPath(((Path)path).ToPath(), color);
         }
 
         protected override void InternalFillPath(IPath path, Brush brush, RectangleF? bounds, Matrix3x2? brushTransform)
         {
             _renderer.BlendMode = BlendMode;
-            var gp = ((BitmapPath)path).ToPath();
+            var gp = ((Path)path).ToPath();
             if (brushTransform.HasValue)
             {
                 // The brush is laid out in its own space: draw through the brush transform and
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Imaging
                     return;
                 var saved = _renderer.Transform;
                 _renderer.Transform = brushTransform.Value * saved;
-                gp = ((BitmapPath)path).ToPath(inverse);
+                gp = ((Path)path).ToPath(inverse);
                 if (bounds.HasValue)
                     _renderer.FillPath(gp, brush, bounds.Value);
                 else
@@ -145,8 +145,10 @@ namespace GrapeCity.Documents.Imaging
         /// The path GcBitmapGraphics hands out: its figures are built by a <see cref="PathBuilder"/>
         /// and turned into the <see cref="GraphicsPath"/> the renderer fills.
         /// </summary>
-        private sealed class BitmapPath : IPath
+        public sealed class Path : IPath
         {
+            private GraphicsPath _path;
+
             private readonly PathBuilder _builder = new PathBuilder();
             private FillMode _fillMode = FillMode.Alternate;
             private PointF _current;
@@ -156,12 +158,13 @@ namespace GrapeCity.Documents.Imaging
 
             public bool FigureHasSegments => _builder.FigureHasSegments;
 
-            public void SetFillMode(FillMode fillMode) => _fillMode = fillMode;
+            public void SetFillMode(FillMode fillMode) { _fillMode = fillMode; _path = null; }
 
             public FillMode GetFillMode() => _fillMode;
 
             public void BeginFigure(PointF point)
             {
+                _path = null;
                 _builder.BeginFigure(point.X, point.Y);
                 _current = point;
                 _points.Add(point);
@@ -169,6 +172,7 @@ namespace GrapeCity.Documents.Imaging
 
             public void AddLine(PointF point)
             {
+                _path = null;
                 _builder.AddLine(point.X, point.Y);
                 _current = point;
                 _points.Add(point);
@@ -176,6 +180,7 @@ namespace GrapeCity.Documents.Imaging
 
             public void AddBezier(PointF controlPoint1, PointF controlPoint2, PointF endPoint)
             {
+                _path = null;
                 _builder.AddCubicBezier(controlPoint1, controlPoint2, endPoint);
                 _current = endPoint;
                 _points.Add(controlPoint1);
@@ -185,6 +190,7 @@ namespace GrapeCity.Documents.Imaging
 
             public void AddQuadraticBezier(PointF controlPoint, PointF endPoint)
             {
+                _path = null;
                 _builder.AddQuadraticBezier(controlPoint, endPoint);
                 _current = endPoint;
                 _points.Add(controlPoint);
@@ -198,7 +204,7 @@ namespace GrapeCity.Documents.Imaging
                     AddBezier(points[i], points[i + 1], points[i + 2]);
             }
 
-            public void EndFigure(FigureEnd figureEnd) => _builder.EndFigure(figureEnd == FigureEnd.Closed);
+            public void EndFigure(FigureEnd figureEnd) { _builder.EndFigure(figureEnd == FigureEnd.Closed); _path = null; }
 
             public void CancelFigure() => _builder.CancelFigure();
 
@@ -246,6 +252,9 @@ namespace GrapeCity.Documents.Imaging
             }
 
             internal GraphicsPath ToPath() => ToPath(Matrix3x2.Identity);
+
+            /// <summary>The figures ended so far (call <see cref="Close"/> first); the same object until the path changes.</summary>
+            public GraphicsPath GraphicsPath => _path ??= ToPath();
 
             internal GraphicsPath ToPath(Matrix3x2 transform) => _builder.ToPath(_fillMode, transform);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Numerics;
 using GrapeCity.Documents.Drawing;
@@ -327,6 +328,41 @@ namespace GrapeCity.Documents.Imaging
                 }
             }
             return new GraphicsPath(FillMode.Winding, result.ToArray());
+        }
+
+        /// <summary>
+        /// The extremes of the figures' points through the transform (curves flattened): the least x with the
+        /// least and greatest y of the points at it, the greatest x with its least and greatest y, the least y
+        /// with the least and greatest x at it, and the greatest y with its least and greatest x; all 0 when
+        /// there are no points.
+        /// </summary>
+        internal void d(Matrix3x2 transform, out float minX, out float minXLowY, out float minXHighY,
+            out float maxX, out float maxXLowY, out float maxXHighY, out float minY, out float minYLowX, out float minYHighX,
+            out float maxY, out float maxYLowX, out float maxYHighX)
+        {
+            const float tolerance = 0.01f;
+            var points = new List<PointF>();
+            foreach (var f in Figures)
+            {
+                f.Flatten(transform);
+                if (f.TransformedPoints != null)
+                    points.AddRange(f.TransformedPoints);
+            }
+            minX = minXLowY = minXHighY = maxX = maxXLowY = maxXHighY = 0f;
+            minY = minYLowX = minYHighX = maxY = maxYLowX = maxYHighX = 0f;
+            if (points.Count == 0)
+                return;
+            minX = points.Min(p => p.X); maxX = points.Max(p => p.X);
+            minY = points.Min(p => p.Y); maxY = points.Max(p => p.Y);
+            float x0 = minX, x1 = maxX, y0 = minY, y1 = maxY;
+            var atMinX = points.Where(p => p.X - x0 <= tolerance).Select(p => p.Y).ToList();
+            var atMaxX = points.Where(p => x1 - p.X <= tolerance).Select(p => p.Y).ToList();
+            var atMinY = points.Where(p => p.Y - y0 <= tolerance).Select(p => p.X).ToList();
+            var atMaxY = points.Where(p => y1 - p.Y <= tolerance).Select(p => p.X).ToList();
+            minXLowY = atMinX.Min(); minXHighY = atMinX.Max();
+            maxXLowY = atMaxX.Min(); maxXHighY = atMaxX.Max();
+            minYLowX = atMinY.Min(); minYHighX = atMinY.Max();
+            maxYLowX = atMaxY.Min(); maxYHighX = atMaxY.Max();
         }
 
         /// <summary>A figure's points in user space, and whether its stroke is closed.</summary>

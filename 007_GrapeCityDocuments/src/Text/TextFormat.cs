@@ -307,4 +307,9 @@ namespace GrapeCity.Documents.Text
         public object GcTag { get; set; }
         #endregion
     }
+
+    /// <summary>An object that the layout's callers attach to text runs and read back from glyph runs' formats.</summary>
+    public interface IGcTag
+    {
+    }
 }

@@ -36,7 +36,8 @@ namespace GrapeCity.Documents.Text
             Format = format;
         }
 
-        public string Text { get; }
+        /// <summary>The run's text; a change shows at the next <see cref="TextLayout.PerformLayout"/>.</summary>
+        public string Text { get; set; }
     }
 
     /// <summary>
@@ -364,7 +365,7 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>Appends text; null format uses <see cref="DefaultFormat"/>.</summary>
-        public TextRun Append(string text, TextFormat format = null) => Append(text, format, null);
+        public TextRun Append(string text, TextFormat format = null) => Append(text, format, (object)null);
 
         /// <summary>Appends text with an object attached to it (as <see cref="TextRun.Tag"/>).</summary>
         public TextRun Append(string text, TextFormat format, object tag)
@@ -376,6 +377,24 @@ namespace GrapeCity.Documents.Text
             _inlines.Add(run);
             return run;
         }
+
+        /// <summary>
+        /// Appends text whose glyph runs carry <paramref name="tag"/> as their format's <see cref="TextFormat.GcTag"/>
+        /// (the run gets its own copy of the format).
+        /// </summary>
+        public TextRun Append(string text, TextFormat format, IGcTag tag) =>
+            Append(text, WithGcTag(format, tag), (object)null);
+
+        /// <summary>Appends code points whose glyph runs carry <paramref name="tag"/> as their format's <see cref="TextFormat.GcTag"/>.</summary>
+        public TextRun Append(int[] codePoints, int start, int count, TextFormat format, IGcTag tag) =>
+            Append(codePoints, start, count, WithGcTag(format, tag), (object)null);
+
+        /// <summary>Appends an object whose format carries <paramref name="tag"/> as its <see cref="TextFormat.GcTag"/>.</summary>
+        public InlineObject AppendInlineObject(object obj, float width, float height, TextFormat format, IGcTag tag) =>
+            AppendInlineObject(obj, width, height, WithGcTag(format, tag), (object)null);
+
+        TextFormat WithGcTag(TextFormat format, IGcTag tag) =>
+            tag == null ? format : new TextFormat(format ?? DefaultFormat) { GcTag = tag };
 
         /// <summary>Appends <paramref name="count"/> characters of the text from <paramref name="start"/>.</summary>
         public TextRun Append(string text, int start, int count, TextFormat format, object tag = null)
@@ -410,7 +429,7 @@ namespace GrapeCity.Documents.Text
         public void AppendLine(TextFormat format = null) => Append("\n", format);
 
         /// <summary>Appends an object that takes its width and height in the line.</summary>
-        public InlineObject AppendInlineObject(object obj, float width, float height) => AppendInlineObject(obj, width, height, null, null);
+        public InlineObject AppendInlineObject(object obj, float width, float height) => AppendInlineObject(obj, width, height, null, (object)null);
 
         /// <summary>Appends an object with the format of its line height and an attached object.</summary>
         public InlineObject AppendInlineObject(object obj, float width, float height, TextFormat format, object tag)

@@ -369,11 +369,36 @@ namespace GrapeCity.Documents.Text
                 float indent = first ? FirstLineIndent : 0f;
                 float lineHeightGuess = items[pos].Format.Ascent + items[pos].Format.Descent;
                 GetLineSpan(y, lineHeightGuess, indent, out float left, out float width);
+                if (first && indent != 0f && CanSkipFirstLineWithIndentation && !RightToLeft)
+                {
+                    // Below each rectangle that keeps the line from its indent, until it starts there.
+                    while (left != MarginLeft + indent && NextFreeY(y, lineHeightGuess) is float below)
+                    {
+                        y = below;
+                        GetLineSpan(y, lineHeightGuess, indent, out left, out width);
+                    }
+                }
                 int lineEnd = FitLine(items, pos, end, left, width);
                 AddLine(items, pos, lineEnd, left, width, ref y, paragraphEnd && lineEnd >= end);
                 pos = lineEnd;
                 first = false;
             }
+        }
+
+        /// <summary>The lowest bottom of the object rectangles that overlap a line at <paramref name="y"/>, or null.</summary>
+        float? NextFreeY(float y, float height)
+        {
+            float? bottom = null;
+            if (!_useObjectRects)
+                return null;
+            var rects = new List<ObjectRect>(ObjectRects);
+            foreach (var ao in AnchoredObjects)
+                if (ao.WrapWithText && ao.ObjectRect != null)
+                    rects.Add(ao.GetWrapRect());
+            foreach (var rc in rects)
+                if (rc.Bottom > y && rc.Top < y + height && rc.Bottom > (bottom ?? y))
+                    bottom = rc.Bottom;
+            return bottom;
         }
 
         /// <summary>
@@ -529,6 +554,8 @@ namespace GrapeCity.Documents.Text
                 height = MinimalLineSpacing;
                 gapSpacing = 0f;
             }
+            if (LineGapBeforeFirstLine && _lines.Count == 0)
+                y += gapSpacing;
             var line = new TextLine
             {
                 Position = y,
@@ -593,6 +620,8 @@ namespace GrapeCity.Documents.Text
                 lineHeight = MinimalLineSpacing;
                 gapSpacing = 0f;
             }
+            if (LineGapBeforeFirstLine && _lines.Count == 0)
+                y += gapSpacing;
             var line = new TextLine
             {
                 Position = y,

@@ -104,6 +104,15 @@ namespace GrapeCity.Documents.Text
         /// <summary>The first line starts a paragraph (it gets the first line indent).</summary>
         public bool FirstLineIsStartOfParagraph { get; set; } = true;
 
+        /// <summary>The first line gets the line gap of its fonts above it too.</summary>
+        public bool LineGapBeforeFirstLine { get; set; }
+
+        /// <summary>
+        /// A paragraph's first line with an indent that an object rectangle keeps from starting at its
+        /// indent moves down below that rectangle instead of starting beside it.
+        /// </summary>
+        public bool CanSkipFirstLineWithIndentation { get; set; }
+
         /// <summary>The last line ends a paragraph (it is not justified).</summary>
         public bool LastLineIsEndOfParagraph { get; set; } = true;
 
@@ -328,6 +337,7 @@ namespace GrapeCity.Documents.Text
             rest.MaxHeight = options.RestMaxHeight > 0 ? options.RestMaxHeight : (float?)null;
             rest.MarginLeft = options.RestMarginLeft;
             rest.MarginTop = options.RestMarginTop;
+            rest.LineGapBeforeFirstLine = options.LineGapBeforeFirstLine;
             rest.MarginRight = options.RestMarginRight;
             rest.MarginBottom = options.RestMarginBottom;
             if (options.RestObjectRects != null)
@@ -380,6 +390,8 @@ namespace GrapeCity.Documents.Text
             FontScaleFactor = source.FontScaleFactor;
             HonorLastLineSpacing = source.HonorLastLineSpacing;
             AddSpacingAfterLastLine = source.AddSpacingAfterLastLine;
+            LineGapBeforeFirstLine = source.LineGapBeforeFirstLine;
+            CanSkipFirstLineWithIndentation = source.CanSkipFirstLineWithIndentation;
             UniformLineSpacing = source.UniformLineSpacing;
             MinimalLineSpacing = source.MinimalLineSpacing;
             JustifiedSpaceExtension = source.JustifiedSpaceExtension;

@@ -149,6 +149,26 @@ namespace GrapeCity.Documents.Tests.p007a
             Assert.Equal(tl.Lines.Sum(l => l.GlyphRuns.Sum(r => r.GlyphCount)), seen.Count);
         }
 
+        sealed class Tag : IGcTag { }
+
+        [Fact]
+        public void TaggedRunsCarryTheirTagsOnTheirGlyphRunsAndTheFirstLineCanTakeItsGap()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 10, LineGap = 4 };
+            Tag a = new Tag(), b = new Tag();
+            var tl = new TextLayout(72);
+            tl.Append("one ", format, a);
+            tl.Append("two", format, b);
+            tl.PerformLayout();
+            Assert.Equal(new object[] { a, b }, tl.Lines[0].GlyphRuns.Select(r => r.Format.GcTag));
+            Assert.Null(format.GcTag);
+
+            Assert.Equal(0, tl.Lines[0].Position, 3);
+            tl.LineGapBeforeFirstLine = true;
+            tl.PerformLayout();
+            Assert.Equal(4, tl.Lines[0].Position, 3);
+        }
+
         [Fact]
         public void LetterSpacingIsInTheGlyphAdvances()
         {
