@@ -51,6 +51,13 @@ namespace GrapeCity.Documents.Drawing
         public virtual GcGraphicsFeatures Features => GcGraphicsFeatures.None;
 
         /// <summary>
+        /// Whether this surface blends by <paramref name="blendMode"/>: Normal always, the others where
+        /// <see cref="Features"/> include <see cref="GcGraphicsFeatures.BlendModes"/>.
+        /// </summary>
+        public virtual bool IsBlendModeSupported(BlendMode blendMode) =>
+            blendMode == BlendMode.Normal || (Features & GcGraphicsFeatures.BlendModes) != 0;
+
+        /// <summary>
         /// True when an image passed to DrawImage is used up by the call, so the caller may
         /// dispose of it right after; false when the surface keeps a reference to it (a document
         /// that writes the image when it is saved).

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Drawing
     /// </summary>
     /// <seealso cref="IGlyphPathCache" />
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class GlyphPathCache : IGlyphPathCache
+    public class GlyphPathCache : IGlyphPathCache, IDisposable
     {
         /// <summary>
         /// One-element buffers reused for every lookup; because they are shared, a single instance
