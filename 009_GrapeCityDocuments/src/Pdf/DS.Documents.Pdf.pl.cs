@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Pdf
                 article.UpdateObjID(SaveGeneration);
             }
 
-            Catalog.AcroForm.PrepareToWrite();
+            Catalog.AcroForm.PrepareForWrite();
             Catalog._allPages.Update();
 
             // 搜集所有页面关联的注释

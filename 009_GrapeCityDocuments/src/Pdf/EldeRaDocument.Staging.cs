@@ -1,4 +1,3 @@
-#if STAGED009
 using System;
 
 namespace GrapeCity.Documents.Pdf
@@ -9,6 +8,7 @@ namespace GrapeCity.Documents.Pdf
     /// </summary>
     public partial class EldeRaDocument
     {
+#if STAGED009_PL
         /// <summary>The log of the document being read on this thread; null when nothing is read.</summary>
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         [ThreadStatic]
@@ -28,7 +28,9 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>The file identifiers (pl.cs).</summary>
         FileID fileIdentifier;
+#endif
 
+#if STAGED009_DOC
         /// <summary>Gets the class that is responsible for document encryption and access rights (EldeRaDocument.cs).</summary>
         public Security.Security Security => securityModule ??= new Security.Security(this);
 
@@ -38,7 +40,9 @@ namespace GrapeCity.Documents.Pdf
           get { return fileIdentifier; }
           set { fileIdentifier = value; }
         }
+#endif
 
+#if STAGED009_PL
         // Signing state of a save (pl.cs): the writer, the offsets of the Contents and ByteRange
         // placeholders, the room kept for the value, and what signs or time-stamps.
         internal Writer.PdfDocStreamWriter streamWriter;
@@ -49,6 +53,8 @@ namespace GrapeCity.Documents.Pdf
         internal TimeStampProperties TimeStampProperties;
 
         int minimumVersionCode = 10;
+#endif
+#if STAGED009_DOC
         string explicitPdfVersion;
 
         /// <summary>
@@ -75,10 +81,14 @@ namespace GrapeCity.Documents.Pdf
             }
         }
 
+#endif
+#if STAGED009_PL
         bool commentsEnabled;
         System.IO.Compression.CompressionLevel compressionLevel = System.IO.Compression.CompressionLevel.Fastest;
         DocumentInfo documentInfo;
 
+#endif
+#if STAGED009_DOC
         /// <summary>Gets or sets whether comments are written into the file (EldeRaDocument.cs).</summary>
         public bool WriteComments
         {
@@ -100,16 +110,22 @@ namespace GrapeCity.Documents.Pdf
             set { documentInfo = value; }
         }
 
+#endif
+#if STAGED009_PL
         /// <summary>The parser of the loaded file (pl.cs).</summary>
         internal Fonts.PdfCrossRefParser incrementalState;
 
         /// <summary>The objects of the loaded file by number (pl.cs).</summary>
         internal Fonts.ObjectPool objectPool;
 
+#endif
+#if STAGED009_3
         /// <summary>The object of a number; null when the pool has none (EldeRaDocument.3.cs).</summary>
         internal Spec.IPdfObject GetObjectById(Spec.PdfObjID id) => (objectPool?.Find(id) as Fonts.IndirectObjectRef)?.Resolve();
+#endif
     }
 
+#if STAGED009_8
     /// <summary>
     /// The state of a merge of documents. It stands in EldeRaDocument.8.cs; while that file is out
     /// of the build the object map below (the same members there) keeps copies unique, and
@@ -133,10 +149,12 @@ namespace GrapeCity.Documents.Pdf
             return objectMap.TryGetValue(source, out dest);
         }
     }
+#endif
 }
 
 namespace GrapeCity.Documents.Pdf
 {
+#if STAGED009_8
     /// <summary>
     /// Options used to decrypt a password protected document. The members stand in
     /// EldeRaDocument.8.cs; this copy of them leaves when that file comes in.
@@ -175,5 +193,5 @@ namespace GrapeCity.Documents.Pdf
             set => _throwExceptionIfUnsupportedSecurityOptions = value;
         }
     }
-}
 #endif
+}

@@ -1,0 +1,36 @@
+using System.Drawing;
+using GrapeCity.Documents.Drawing;
+using GrapeCity.Documents.Imaging;
+using GrapeCity.Documents.Svg;
+
+namespace GrapeCity.Documents.Pdf
+{
+    // What saving pages as images asks of a page besides drawing it (Page.Rendering.cs): the
+    // bitmap graphics' settings and an SVG page's background. Staged with the document files.
+    public partial class Page
+    {
+        /// <summary>
+        /// Prepares a bitmap graphics for drawing pages: the interpolation of images. (The bitmap
+        /// renderer keeps no glyph bitmap cache or embedded bitmap glyphs to switch.)
+        /// </summary>
+        internal static void i(GcGraphics graphics, bool useGlyphBitmapCache, bool useFontSbits, InterpolationMode interpolationMode)
+        {
+            if (graphics is GcBitmapGraphics bitmapGraphics)
+                bitmapGraphics.Renderer.InterpolationMode = interpolationMode;
+        }
+
+        /// <summary>Puts a rectangle of the background color under the drawing of an SVG page (none for a transparent color).</summary>
+        internal static void aa(GcSvgDocument svgDoc, Color backColor, float width, float height)
+        {
+            if (backColor.A == 0)
+                return;
+            var rect = new SvgRectElement
+            {
+                Width = new SvgLength(width, SvgLengthUnits.None),
+                Height = new SvgLength(height, SvgLengthUnits.None),
+                Fill = new SvgPaint(backColor),
+            };
+            svgDoc.RootSvg.Children.Insert(0, rect);
+        }
+    }
+}
