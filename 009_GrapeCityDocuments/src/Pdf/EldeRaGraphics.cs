@@ -166,9 +166,9 @@ namespace GrapeCity.Documents.Pdf
             float width = pen.Width * UnitInPoints();
             WriteOp("w", width);
             // PDF line caps: 0 butt, 1 round, 2 projecting square.
-            WriteOp("J", pen.LineCap == PenLineCap.Round ? 1 : pen.LineCap == PenLineCap.Square ? 2 : 0);
+            WriteOp("J", (int)amm[pen.LineCap]);
             // PDF line joins: 0 miter, 1 round, 2 bevel.
-            WriteOp("j", pen.LineJoin == PenLineJoin.Round ? 1 : pen.LineJoin == PenLineJoin.Bevel ? 2 : 0);
+            WriteOp("j", (int)amn[pen.LineJoin]);
             if (pen.LineJoin == PenLineJoin.Miter || pen.LineJoin == PenLineJoin.MiterClipped)
                 WriteOp("M", Math.Max(1f, pen.MiterLimit));
             var dashes = pen.DashPattern;

@@ -119,6 +119,13 @@ namespace GrapeCity.Documents.Pdf
         internal void c() => PrepareFontTK();
 
         /// <summary>
+        /// Before pages are cloned: the font objects are brought up to date with the glyphs used
+        /// so far, so that the copies refer to complete fonts; glyphs the copies add later are
+        /// written with the next update.
+        /// </summary>
+        internal void ResetSubset() => PrepareFontTK();
+
+        /// <summary>
         /// Before the document is written: the widths, the descriptor's name and font program,
         /// and the CID font's metrics of the glyphs used.
         /// </summary>
