@@ -66,8 +66,18 @@ namespace GrapeCity.Documents.Pdf
                 dict.Set(PdfName.Std.Encoding, s_WinAnsiEncoding);
                 fonts.Set(kv.Key, dict);
             }
+            AddHandlerFontResources(fonts);
             return fonts;
         }
+
+        /// <summary>
+        /// Writes a glyph run with the PDF font its font's handler makes (drawn is set when it
+        /// did); without the font handlers in the build nothing is written here.
+        /// </summary>
+        partial void WriteGlyphRunWithFontHandler(TextLayout textLayout, GlyphRun run, Matrix3x2 tm, ref bool drawn);
+
+        /// <summary>Adds the PDF fonts of the font handlers used to the Font resources.</summary>
+        partial void AddHandlerFontResources(PdfDict fonts);
 
         /// <summary>
         /// Draws a line of text with its top left corner at a point: the first baseline lies the
@@ -130,6 +140,12 @@ namespace GrapeCity.Documents.Pdf
             float scale = 72f / m_Resolution;
             var toPdf = transform * Matrix3x2.CreateScale(scale) * new Matrix3x2(1, 0, 0, -1, 0, m_CanvasSize.Height * scale);
             var tm = toLayout * toPdf;
+
+            // With a document, the font's handler may give the run its codes (an embedded font).
+            bool drawn = false;
+            WriteGlyphRunWithFontHandler(textLayout, run, tm, ref drawn);
+            if (drawn)
+                return;
 
             var name = GetFontName(font);
             WriteOp("q");
