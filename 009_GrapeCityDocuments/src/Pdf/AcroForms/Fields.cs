@@ -191,6 +191,15 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 		/// <summary>Gets whether the field holds a signature.</summary>
 		internal bool IsSigned => PdfValue is IPdfDict;
 
+		/// <summary>
+		/// Puts a signature in the field: its value (V) is the signature dictionary, written with
+		/// the document (its contents are filled in when the document is saved).
+		/// </summary>
+		internal void SetSign(Security.Signature signature)
+		{
+			PdfValue = signature;
+		}
+
 		internal static readonly PdfName LockName = PdfName.GetOrCreate("Lock");
 
 		/// <summary>

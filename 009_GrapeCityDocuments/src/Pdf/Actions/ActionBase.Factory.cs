@@ -25,6 +25,12 @@ namespace GrapeCity.Documents.Pdf.Actions
 					return new ActionJavaScript(dict);
 				case "Sound":
 					return new ActionSound(dict);
+				case "SubmitForm":
+					return new ActionSubmitForm(dict);
+				case "ResetForm":
+					return new ActionResetForm(dict);
+				case "ImportData":
+					return new ActionImportData(dict);
 				default:
 					return new ActionUnknown(dict);
 			}

@@ -54,12 +54,6 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		}
 
 		/// <summary>
-		/// Gets the pages the widget is shown on: its page, or none. Clearing it takes the widget off
-		/// its page.
-		/// </summary>
-		internal WidgetPageList Pages => new WidgetPageList(this);
-
-		/// <summary>
 		/// Gives the widget a new, empty normal appearance form the size of its rectangle (the form it
 		/// has is reused, emptied) and returns it, to be drawn on.
 		/// </summary>
@@ -103,25 +97,25 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		internal bool AppearanceChanged => m_AppearanceChanged;
 	}
 
-	/// <summary>The pages a widget is shown on: a view of its page.</summary>
-	internal sealed class WidgetPageList : IEnumerable<Page>
+	/// <summary>The pages an annotation (a widget) is shown on: a view of its page.</summary>
+	internal sealed class AnnotationPageList : IEnumerable<Page>
 	{
-		private readonly WidgetAnnotation m_Widget;
+		private readonly AnnotationBase m_Widget;
 
-		internal WidgetPageList(WidgetAnnotation widget) => m_Widget = widget;
+		internal AnnotationPageList(AnnotationBase widget) => m_Widget = widget;
 
 		public int Count => m_Widget.Page != null ? 1 : 0;
 
 		public Page this[int index] => index == 0 && m_Widget.Page != null ? m_Widget.Page : throw new System.ArgumentOutOfRangeException(nameof(index));
 
-		/// <summary>Shows the widget on a page (it leaves the page it was on).</summary>
+		/// <summary>Shows the annotation on a page (it leaves the page it was on).</summary>
 		public void Add(Page page)
 		{
 			Clear();
 			page.Annotations.Add(m_Widget);
 		}
 
-		/// <summary>Takes the widget off its page.</summary>
+		/// <summary>Takes the annotation off its page.</summary>
 		public void Clear()
 		{
 			var page = m_Widget.Page;

@@ -27,6 +27,9 @@ namespace GrapeCity.Documents.Pdf.Structure
 
         private IDictionary<PdfName, IPdfObject> Entries => m_PdfObject.Dict;
 
+        /// <summary>Gets the dictionary the map stands for (its entries as PDF objects).</summary>
+        internal IPdfDict PdfDict => m_PdfObject;
+
         public AttrCollection this[string key]
         {
             get => TryGetValue(key, out var value) ? value : throw new KeyNotFoundException(key);

@@ -1,0 +1,149 @@
+#nullable enable
+
+using System;
+using System.Collections.Generic;
+using GrapeCity.Documents.Fonts;
+using GrapeCity.Documents.Pdf.Layers;
+using GrapeCity.Documents.Pdf.Spec;
+
+namespace GrapeCity.Documents.Pdf.Annotations
+{
+	public abstract partial class AnnotationBase
+	{
+		private static readonly PdfName s_OC = PdfName.GetOrCreate("OC");
+		private static readonly PdfName s_OCGs = PdfName.GetOrCreate("OCGs");
+
+		/// <summary>
+		/// Gets the pages the annotation is shown on: its page, or none. Clearing it takes the
+		/// annotation off its page.
+		/// </summary>
+		internal AnnotationPageList Pages => new AnnotationPageList(this);
+
+		/// <summary>Gets or sets whether the annotation may not be moved, resized or deleted (the Locked flag).</summary>
+		public bool Locked
+		{
+			get => (Flags & AnnotationFlags.Locked) != 0;
+			set => Flags = value ? Flags | AnnotationFlags.Locked : Flags & ~AnnotationFlags.Locked;
+		}
+
+		/// <summary>Gets or sets whether the contents (the value of a widget's field) may not be changed (the LockedContents flag).</summary>
+		public bool LockedContents
+		{
+			get => (Flags & AnnotationFlags.LockedContents) != 0;
+			set => Flags = value ? Flags | AnnotationFlags.LockedContents : Flags & ~AnnotationFlags.LockedContents;
+		}
+
+		/// <summary>Gets whether the annotation has associated files (AF, PDF 2.0).</summary>
+		public bool HasAssociatedFiles => PdfObjectHelper.GetArrayCount(m_PdfObject, PdfName.Std.AF, true) > 0;
+
+		/// <summary>Gets the files associated with the annotation (AF).</summary>
+		public AssociatedFiles AssociatedFiles => AssociatedFiles.CreateFromDict(Doc!, m_PdfObject, PdfName.Std.AF, true);
+
+		/// <summary>
+		/// Calls the visitor for each appearance stream of the annotation (AP: N, R and D, each a
+		/// stream or a dictionary of streams by appearance state) with the dictionary that holds
+		/// it and its key there; stops and returns false as soon as the visitor does.
+		/// </summary>
+		internal bool VisitAppearanceStreams(Func<IPdfDict, PdfName, IPdfDict, bool> visit)
+		{
+			if (!TryGetAppearanceDict(out var ap))
+				return true;
+			foreach (var kind in new List<PdfName>(ap.Dict.Keys))
+			{
+				if (!(ap.Dict[kind]?.Resolve() is IPdfDict entry))
+					continue;
+				if (entry is PdfStreamObjectBase || entry is FormXObject)
+				{
+					if (!visit(ap, kind, entry))
+						return false;
+					continue;
+				}
+				foreach (var state in new List<PdfName>(entry.Dict.Keys))
+				{
+					if (entry.Dict[state]?.Resolve() is IPdfDict stream && (stream is PdfStreamObjectBase || stream is FormXObject))
+					{
+						if (!visit(entry, state, stream))
+							return false;
+					}
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// The form of an appearance stream: the wrapper in the entry when there is one, else a
+		/// new one put in the entry's place, so changes to the form are written with the annotation.
+		/// </summary>
+		private FormXObject GetAppearanceForm(IPdfDict holder, PdfName key, IPdfDict stream)
+		{
+			if (holder.Dict[key] is FormXObject form)
+				return form;
+			if (stream is FormXObject wrapped)
+				return wrapped;
+			form = new FormXObject(Doc!, stream);
+			holder.Dict[key] = form;
+			if (ReferenceEquals(holder.Dict, GetAppearanceDictEntries()) && key == PdfName.Std.N)
+				m_AppearanceXObject = form;
+			return form;
+		}
+
+		private IDictionary<PdfName, IPdfObject>? GetAppearanceDictEntries() => TryGetAppearanceDict(out var ap) ? ap.Dict : null;
+
+		/// <summary>
+		/// Calls the visitor for each appearance form of the annotation with its key (the
+		/// appearance kind, or the state of a state dictionary); the forms take the place of the
+		/// streams, so what the visitor changes in them is written. Stops and returns false as
+		/// soon as the visitor does.
+		/// </summary>
+		internal bool EnumerateUpdatedFormXObjects(Func<PdfName, FormXObject, bool> visit)
+		{
+			return VisitAppearanceStreams((holder, key, stream) => visit(key, GetAppearanceForm(holder, key, stream)));
+		}
+
+		/// <summary>
+		/// Takes the layer off the annotation: an OC entry that is the layer is removed, and an
+		/// optional content membership dictionary loses the layer from its OCGs.
+		/// </summary>
+		internal void RemoveLayer(OptionalContentGroup layer)
+		{
+			if (layer == null || !m_PdfObject.Dict.TryGetValue(s_OC, out var oc) || oc == null)
+				return;
+			if (IsSameObject(oc, layer))
+			{
+				m_PdfObject.Remove(s_OC);
+				return;
+			}
+			if (!(oc.Resolve() is IPdfDict ocmd) || !ocmd.Dict.TryGetValue(s_OCGs, out var ocgs) || ocgs == null)
+				return;
+			if (IsSameObject(ocgs, layer))
+			{
+				ocmd.Remove(s_OCGs);
+				ocmd.Changed = true;
+			}
+			else if (ocgs.Resolve() is IPdfArray array)
+			{
+				for (int i = array.Array.Count - 1; i >= 0; i--)
+				{
+					if (IsSameObject(array.Array[i], layer))
+					{
+						array.Array.RemoveAt(i);
+						array.Changed = true;
+					}
+				}
+			}
+		}
+
+		/// <summary>True when the entry is the wrapper, its dictionary, or a reference to it.</summary>
+		private static bool IsSameObject(IPdfObject entry, Wrappers.PdfWrapperBase wrapper)
+		{
+			if (ReferenceEquals(entry, wrapper))
+				return true;
+			var target = wrapper.PdfObject;
+			if (target == null)
+				return false;
+			if (ReferenceEquals(entry.Resolve(), target) || (entry.Resolve() is Wrappers.PdfWrapperBase w && ReferenceEquals(w.PdfObject, target)))
+				return true;
+			return entry is IPdfRef r && target.Indirect && r.Ref != null && r.Ref.ObjID.Equals(target.ObjID);
+		}
+	}
+}
