@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Pdf
                 {
                     m_GraphicsStream = new MemoryStream();
                     var resources = GetInherited<IPdfDict>(PdfName.Std.Resources);
-                    var g = new EldeRaGraphics(new ContentWriter(m_Doc, m_GraphicsStream, resources, false), Size);
+                    var g = new EldeRaGraphics(new ContentWriter(m_Doc, m_GraphicsStream, resources, false), Size) { Doc = m_Doc };
                     // Names already in the page's font resources are not given to new fonts.
                     var fonts = resources?.Get<IPdfDict>(PdfName.Std.Font, true);
                     if (fonts != null)
@@ -85,10 +85,11 @@ namespace GrapeCity.Documents.Pdf
             }
 
             var fonts = g.BuildFontResources();
-            if (fonts.Dict.Count == 0)
+            var extGStates = g.BuildExtGStateResources();
+            if (fonts.Dict.Count == 0 && (extGStates == null || extGStates.Dict.Count == 0))
                 return;
             // The page gets resources of its own (a copy of the inherited ones) so that adding
-            // fonts does not change other pages.
+            // fonts and graphics states does not change other pages.
             var resources = m_PdfObject.Get<IPdfDict>(PdfName.Std.Resources, true);
             if (resources == null)
             {
@@ -100,14 +101,23 @@ namespace GrapeCity.Documents.Pdf
                 m_PdfObject.Set(PdfName.Std.Resources, own);
                 resources = own;
             }
-            var fontDict = resources.Get<IPdfDict>(PdfName.Std.Font, true);
-            if (fontDict == null)
+            MergeResources(resources, PdfName.Std.Font, fonts);
+            MergeResources(resources, PdfName.Std.ExtGState, extGStates);
+        }
+
+        /// <summary>Adds the entries of a resource dictionary (fonts, graphics states) to the category of the page's resources.</summary>
+        private static void MergeResources(IPdfDict resources, PdfName category, IPdfDict entries)
+        {
+            if (entries == null || entries.Dict.Count == 0)
+                return;
+            var dict = resources.Get<IPdfDict>(category, true);
+            if (dict == null)
             {
-                fontDict = new PdfDict();
-                resources.Set(PdfName.Std.Font, fontDict);
+                dict = new PdfDict();
+                resources.Set(category, dict);
             }
-            foreach (var kv in fonts.Dict)
-                fontDict.Set(kv.Key, kv.Value);
+            foreach (var kv in entries.Dict)
+                dict.Set(kv.Key, kv.Value);
         }
 
         /// <summary>
