@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Pdf
                     foreach (var annotation in pageScope.Page.Annotations) {
                         // The callback delegate is created lazily, once per page, and then reused
                         // for all of that page's annotations.
-                        annotation.al(pageScope.Callback ?? (pageScope.Callback = new System.Func<PdfName, FormXObject, bool>(pageScope.ProcessForm)));
+                        annotation.EnumerateUpdatedFormXObjects(pageScope.Callback ?? (pageScope.Callback = new System.Func<PdfName, FormXObject, bool>(pageScope.ProcessForm)));
                     }
                 }
             }

@@ -386,7 +386,7 @@ namespace GrapeCity.Documents.Pdf
                             // belongs to that form.
                             bool sameOwner = (location.FormXObject == null && ReferenceEquals(location.Page, pageDict))
                                 || ReferenceEquals(location.FormXObject, pageDict);
-                            if (sameOwner && FloatComparer.ad(location.TransformedBounds, bounds))
+                            if (sameOwner && FloatComparer.AreEqual(location.TransformedBounds, bounds))
                             {
                                 removableIndices.Add(i);
                                 found = true;

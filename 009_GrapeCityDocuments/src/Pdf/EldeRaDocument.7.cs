@@ -233,7 +233,7 @@ namespace GrapeCity.Documents.Pdf
 			/// <summary>
 			/// Starts from the identity transform, since only the form's own content is walked.
 			/// </summary>
-			public FormStreamProcessor(ContentSource Source, PageResources Resources) : base(Source, System.Numerics.Matrix3x2.Identity, Resources, RenderOptions.b, (ViewState)null) 
+			public FormStreamProcessor(ContentSource Source, PageResources Resources) : base(Source, System.Numerics.Matrix3x2.Identity, Resources, RenderOptions.b, (Layers.ViewState)null) 
 			{
 			}
 

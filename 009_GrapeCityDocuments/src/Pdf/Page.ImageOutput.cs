@@ -26,8 +26,8 @@ namespace GrapeCity.Documents.Pdf
                 return;
             var rect = new SvgRectElement
             {
-                Width = new SvgLength(width, SvgLengthUnits.None),
-                Height = new SvgLength(height, SvgLengthUnits.None),
+                Width = new SvgLength(width, SvgLengthUnits.Number),
+                Height = new SvgLength(height, SvgLengthUnits.Number),
                 Fill = new SvgPaint(backColor),
             };
             svgDoc.RootSvg.Children.Insert(0, rect);

@@ -1,0 +1,11 @@
+using GrapeCity.Documents.Svg;
+
+namespace GrapeCity.Documents.Fonts
+{
+  // The graphics of SaveAsSvg; staged until 007's SVG model (GcSvgGraphics) is in.
+  internal static partial class GeneralHelpers
+  {
+    /// <summary>A graphics drawing an SVG page of the given size (in its units, 96 a inch).</summary>
+    internal static GcSvgGraphics CreateSvgGraphics(float width, float height) => new GcSvgGraphics(width, height);
+  }
+}
