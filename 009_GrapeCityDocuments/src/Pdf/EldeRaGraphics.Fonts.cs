@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>
         /// Writes a run with the codes of its font's handler in the document: fonts other than the
-        /// standard 14 (and those when the document embeds them) get a PDF font of their own
+        /// standard 14 (and those when they are embedded: StandardFontEmbedMode, PDF/A) get a PDF font of their own
         /// (embedded as the document's FontEmbedMode says), each glyph a code, and its text a
         /// ToUnicode entry. Each glyph is placed at its pen position from the layout (Td).
         /// </summary>
@@ -45,9 +45,11 @@ namespace GrapeCity.Documents.Pdf
             var font = run.Format.Font;
             if (doc == null || doc.FontHandlers == null)
                 return;
-            if (font.Tag is StandardFonts.ok && doc.StandardFontEmbedMode == FontEmbedMode.NotEmbed)
+            var handler = doc.FontHandlers.GetFontHandler(font);
+            // Standard fonts not embedded keep the plain path (named, WinAnsi codes).
+            if (font.Tag is StandardFonts.ok && handler.i == FontEmbedMode.NotEmbed)
                 return;
-            FontBase embedder = doc.FontHandlers.GetFontHandler(font).j;
+            FontBase embedder = handler.j;
             var pdfFont = embedder.GetFont();
             var name = GetPdfFontName(pdfFont);
 

@@ -64,18 +64,25 @@ namespace GrapeCity.Documents.Pdf
             {
                 FontEmbedMode documentMode = Document == null ? FontEmbedMode.EmbedSubset : IsStandardFont ? Document.StandardFontEmbedMode : Document.FontEmbedMode;
                 FontEmbedMode mode = EffectiveEmbedMode(EmbedMode, documentMode);
+                // PDF/A requires every font to be embedded.
+                if (mode == FontEmbedMode.NotEmbed && IsPdfA)
+                    mode = FontEmbedMode.EmbedSubset;
                 if (mode == FontEmbedMode.EmbedSubsetNoForms && UsedInForms)
                     return FontEmbedMode.EmbedFullFont;
                 return mode;
             }
         }
 
+        /// <summary>Whether the document is written to a PDF/A level.</summary>
+        internal bool IsPdfA => Document != null && Document.ConformanceLevel != PdfAConformanceLevel.None;
+
         /// <summary>Whether all the codes of the font may be shown (it serves form fields).</summary>
         internal bool f() => UsedInForms;
 
         /// <summary>
-        /// The embedder of the font, made at its first use: standard fonts as simple Type 1 fonts
-        /// (symbol fonts with their own encoding), other fonts as composite Type 0 fonts.
+        /// The embedder of the font, made at its first use: standard fonts not embedded as simple
+        /// Type 1 fonts by name (symbol fonts with their own encoding), other fonts, and standard
+        /// ones that are embedded (their TrueType stand-ins), as composite Type 0 fonts.
         /// </summary>
         internal FontBase j
         {
@@ -83,7 +90,7 @@ namespace GrapeCity.Documents.Pdf
             {
                 if (m_Embedder == null)
                 {
-                    if (Font.Tag is StandardFonts.ok standard)
+                    if (Font.Tag is StandardFonts.ok standard && i == FontEmbedMode.NotEmbed)
                         m_Embedder = standard.a == "Symbol" || standard.a == "ZapfDingbats" ? (FontBase)StandardSymbolFont.Create(this) : StandardNonSymbolFont.Create(this);
                     else
                         m_Embedder = new CompositeFont(this);
