@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
     /// codes n bytes long are kept in table n - 1; the code space ranges tell how many bytes the
     /// next code of a string takes.
     /// </summary>
-    public class CMapTable
+    public partial class CMapTable
     {
         /// <summary>
         /// The mappings of the codes of one length.
@@ -467,7 +467,7 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
             }
         }
 
-        /// <summary>Makes a CMap the PDF specification names; null for one not known here.</summary>
+        /// <summary>Makes a CMap the PDF specification names (others from EldeRaDocument.CMapProvider); null for one not known.</summary>
         internal static CMapTable a(PdfName name)
         {
             switch (name?.Value)
@@ -477,9 +477,14 @@ namespace GrapeCity.Documents.Pdf.Text.CMap
                 case "Identity-V":
                     return new IdentityCMap(name, true);
                 default:
-                    return null;
+                    CMapTable provided = null;
+                    LoadProvided(name, ref provided);
+                    return provided;
             }
         }
+
+        /// <summary>Reads a CMap of a name from the document's CMap provider, when one is set.</summary>
+        static partial void LoadProvided(PdfName name, ref CMapTable table);
 
         /// <summary>Identity-H and Identity-V: 2-byte codes that are their own CIDs.</summary>
         private sealed class IdentityCMap : CMapTable
