@@ -85,6 +85,9 @@ namespace GrapeCity.Documents.Fonts
             return new PageResources((IPdfDict)null);
         }
 
+        /// <summary>Gets the resource dictionary the wrapper reads.</summary>
+        internal IPdfDict PdfDict => m_PdfObject;
+
         #endregion
 
         /// <summary>
@@ -160,12 +163,6 @@ namespace GrapeCity.Documents.Fonts
         }
 
         /// <summary>
-        /// Form XObject のリソースを再帰的にたどり、未訪問のリソースごとに where を呼び出す。
-        /// </summary>
-        /// <param name="where"></param>
-        /// <param name="objList"></param>
-        /// <returns>where が false を返したときは false</returns>
-        /// <summary>
         /// Calls predicate for the associated files (AF) of the forms and images of these
         /// resources and of the forms nested in them, each collection once (seen holds those
         /// already reported); false as soon as predicate returns false.
@@ -193,6 +190,12 @@ namespace GrapeCity.Documents.Fonts
             return VisitFormXObjects(Visit, new HashSet<PageResources> { this });
         }
 
+        /// <summary>
+        /// Form XObject のリソースを再帰的にたどり、未訪問のリソースごとに where を呼び出す。
+        /// </summary>
+        /// <param name="where"></param>
+        /// <param name="objList"></param>
+        /// <returns>where が false を返したときは false</returns>
         public bool VisitFormXObjects(Func<PageResources, bool> where, HashSet<PageResources> objList)
         {
             // HasXObjects avoids building the XObject map when the dictionary has no XObject key.

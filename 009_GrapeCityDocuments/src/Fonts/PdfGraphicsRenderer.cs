@@ -11,6 +11,7 @@ using GrapeCity.Documents.Pdf.Layers;
 using GrapeCity.Documents.Pdf.Log;
 using GrapeCity.Documents.Pdf.Renderer;
 using GrapeCity.Documents.Pdf.Spec;
+using GrapeCity.Documents.Pdf.Wrappers;
 using GrapeCity.Documents.Svg;
 using PointF = System.Drawing.PointF;
 using RectangleF = System.Drawing.RectangleF;
@@ -1013,7 +1014,7 @@ namespace GrapeCity.Documents.Fonts
                 brushMatrix.M31 += bbox.X;
                 brushMatrix.M32 += bbox.Y;
                 brushMatrix = Matrix3x2.Multiply(Matrix3x2.CreateScale(1f / tileScaleX, 1f / tileScaleY), brushMatrix);
-                var pathBounds = path.GetBounds();
+                var pathBounds = path.GetBounds(Matrix3x2.Identity);
                 brushMatrix *= Matrix3x2.CreateTranslation(-pathBounds.X, -pathBounds.Y);
                 this.CurrentGraphics.SetMatrix(deviceMatrix);
                 var brush = new GrapeCity.Documents.Drawing.ImageBrush(tile);

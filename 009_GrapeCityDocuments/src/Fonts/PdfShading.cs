@@ -47,6 +47,7 @@ namespace GrapeCity.Documents.Fonts
 		}
 
 		private ShadingBase shading;
+		private bool v_;
 
 		private ShadingBase ReadShading(EldeRaDocument doc)
 		{

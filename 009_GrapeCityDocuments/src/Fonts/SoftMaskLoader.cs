@@ -11,10 +11,77 @@ namespace GrapeCity.Documents.Fonts
     /// use it: sampled (type 0), exponential (2), stitching (3) or PostScript calculator (4).
     /// Inputs are clipped to Domain and outputs to Range.
     /// </summary>
-    internal abstract class SoftMaskLoader
+    internal abstract class SoftMaskLoader : GrapeCity.Documents.Pdf.Wrappers.PdfDictWrapper
     {
         private protected float[] m_Domain;
         private protected float[] m_Range;
+
+        private protected SoftMaskLoader() : base(null)
+        {
+        }
+
+        /// <summary>Gets the function's dictionary (or stream).</summary>
+        internal IPdfDict PdfDict => m_PdfObject;
+
+        /// <summary>Reads a function dictionary of a document (as the resource loaders take it); null when it is no valid function.</summary>
+        internal static SoftMaskLoader Create(GrapeCity.Documents.Pdf.EldeRaDocument doc, IPdfDict dict) => Load(dict);
+
+        /// <summary>Gets the samples of a sampled (type 0) function as stored after its filters; null for other functions.</summary>
+        internal static byte[] GetSamples(IPdfDict dict) => (dict as PdfStreamObjectBase)?.GetData();
+
+        /// <summary>
+        /// Gets the evaluator giving the number of outputs (see <see cref="d"/>); for a sampled
+        /// function of one input and one output, a table lookup, an <see cref="IdentityTransferFunction"/>.
+        /// </summary>
+        internal MaskTransferFunction GetFunction(int outputs)
+        {
+            var f = d(outputs);
+            if (f != null && this is SampledFunction && c() == 1 && outputs == 1)
+                return new IdentityTransferFunction(this);
+            return f;
+        }
+
+        /// <summary>A type 2 function of one input from one byte value (0..255) to another: C0 + x * (C1 - C0) on [0 1].</summary>
+        internal static SoftMaskLoader f(GrapeCity.Documents.Pdf.EldeRaDocument doc, byte from, byte to)
+        {
+            var dict = new PdfDict();
+            dict.Set(PdfName.GetOrCreate("FunctionType"), new PdfNumber(2));
+            dict.Set(PdfName.Std.Domain, new PdfArray(new IPdfObject[] { new PdfNumber(0), new PdfNumber(1) }));
+            dict.Set(PdfName.GetOrCreate("C0"), new PdfArray(new IPdfObject[] { new PdfNumber(from / 255f) }));
+            dict.Set(PdfName.GetOrCreate("C1"), new PdfArray(new IPdfObject[] { new PdfNumber(to / 255f) }));
+            dict.Set(PdfName.Std.N, new PdfNumber(1));
+            return Load(dict);
+        }
+
+        /// <summary>
+        /// A type 3 function of one input on [0 1] through the byte values (0..255) of stops:
+        /// from at 0, values[i] at offsets[i] (increasing, inside 0..1), to at 1, linear between.
+        /// </summary>
+        internal static SoftMaskLoader g(GrapeCity.Documents.Pdf.EldeRaDocument doc, byte from, byte to, float[] offsets, byte[] values)
+        {
+            int n = offsets.Length;
+            var functions = new PdfArray();
+            var bounds = new PdfArray();
+            var encode = new PdfArray();
+            byte previous = from;
+            for (int i = 0; i <= n; i++)
+            {
+                byte next = i < n ? values[i] : to;
+                functions.Add(f(doc, previous, next).PdfDict);
+                encode.Add(new PdfNumber(0));
+                encode.Add(new PdfNumber(1));
+                if (i < n)
+                    bounds.Add(new PdfNumber(offsets[i]));
+                previous = next;
+            }
+            var dict = new PdfDict();
+            dict.Set(PdfName.GetOrCreate("FunctionType"), new PdfNumber(3));
+            dict.Set(PdfName.Std.Domain, new PdfArray(new IPdfObject[] { new PdfNumber(0), new PdfNumber(1) }));
+            dict.Set(PdfName.GetOrCreate("Functions"), functions);
+            dict.Set(PdfName.GetOrCreate("Bounds"), bounds);
+            dict.Set(PdfName.GetOrCreate("Encode"), encode);
+            return Load(dict);
+        }
 
         /// <summary>Reads a function dictionary or stream; null when it is no valid function.</summary>
         internal static SoftMaskLoader Load(IPdfObject obj)
@@ -40,6 +107,7 @@ namespace GrapeCity.Documents.Fonts
                 return null;
             function.m_Domain = domain;
             function.m_Range = range;
+            function.m_PdfObject = dict;
             return function;
         }
 
@@ -71,7 +139,7 @@ namespace GrapeCity.Documents.Fonts
         }
 
         /// <summary>Evaluates a function on parts of arrays.</summary>
-        internal sealed class MaskTransferFunction
+        internal class MaskTransferFunction
         {
             private readonly SoftMaskLoader m_Function;
 
@@ -79,6 +147,9 @@ namespace GrapeCity.Documents.Fonts
             {
                 m_Function = function;
             }
+
+            /// <summary>The same as <see cref="ij"/>.</summary>
+            internal void Evaluate(float[] input, int inputOffset, float[] output, int outputOffset, int count) => ij(input, inputOffset, output, outputOffset, count);
 
             /// <summary>Reads the inputs at inputOffset and writes count outputs at outputOffset (0 for outputs the function lacks).</summary>
             internal void ij(float[] input, int inputOffset, float[] output, int outputOffset, int count)
@@ -101,6 +172,14 @@ namespace GrapeCity.Documents.Fonts
                         v = Clip(v, f.m_Range[2 * j], f.m_Range[2 * j + 1]);
                     output[outputOffset + j] = v;
                 }
+            }
+        }
+
+        /// <summary>The evaluator of a sampled function of one input and one output: a lookup table of its samples.</summary>
+        internal sealed class IdentityTransferFunction : MaskTransferFunction
+        {
+            internal IdentityTransferFunction(SoftMaskLoader function) : base(function)
+            {
             }
         }
 

@@ -112,6 +112,9 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>The matrix of the page, under any form being drawn.</summary>
         internal Matrix3x2 BaseMatrix { get; set; }
 
+        /// <summary>The matrix of the page, under any form being drawn (the same as <see cref="BaseMatrix"/>; shading patterns map to it).</summary>
+        internal Matrix3x2 b => BaseMatrix;
+
         /// <summary>The matrix of the form XObject being drawn (its CTM at the Do operator).</summary>
         internal Matrix3x2 FormMatrix { get; set; }
 
@@ -757,8 +760,12 @@ namespace GrapeCity.Documents.Pdf
                 DashArray = other.DashArray; DashPhase = other.DashPhase; StrokePaint = other.StrokePaint; FillPaint = other.FillPaint;
             }
 
-            /// <summary>The CTM relative to the matrix the content started with.</summary>
-            public Matrix3x2 RelativeCtm => Matrix3x2.Invert(bgn, out var inv) ? an * inv : an;
+            /// <summary>The CTM relative to the matrix the content started with (setting it sets the CTM under that matrix).</summary>
+            public Matrix3x2 RelativeCtm
+            {
+                get => Matrix3x2.Invert(bgn, out var inv) ? an * inv : an;
+                set => an = value * bgn;
+            }
 
             /// <summary>Gets the text matrix (Tm).</summary>
             public Matrix3x2 GetTextMatrix() => bu;

@@ -11,6 +11,9 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Gets the resources of the form (the same as <see cref="Resources"/>).</summary>
         internal PageResources bn_ => Resources;
 
+        /// <summary>Gets the transparency group attributes of the form (the same as <see cref="TransparencyGroupInfo"/>).</summary>
+        internal TransparencyInfo bq_ => TransparencyGroupInfo;
+
         /// <summary>Gives the content of the form (its decoded stream) to the callback.</summary>
         internal void d(Func<Stream, bool> use)
         {

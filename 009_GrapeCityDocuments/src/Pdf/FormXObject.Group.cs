@@ -23,12 +23,23 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Gets whether each element of the group is composited with the group's backdrop only.</summary>
         public bool Knockout { get; }
 
+        /// <summary>Gets the colour space of the group (CS); null when it has none.</summary>
+        internal IPdfObject ColorSpace { get; private set; }
+
+        /// <summary>The short names the operator model reads: c isolated, d knockout, b the colour space.</summary>
+        internal bool c => Isolated;
+        internal bool d => Knockout;
+        internal IPdfObject b => ColorSpace;
+
         /// <summary>Gets the attributes of a group dictionary; null when it is no transparency group.</summary>
         internal static TransparencyInfo FromDict(IPdfDict group)
         {
             if (group == null || group.Get<PdfName>(PdfName.Std.S, true) != s_Transparency)
                 return null;
-            return new TransparencyInfo(group.GetBool(PdfName.Std.I, false), group.GetBool(PdfName.Std.K, false));
+            return new TransparencyInfo(group.GetBool(PdfName.Std.I, false), group.GetBool(PdfName.Std.K, false))
+            {
+                ColorSpace = group.Get<IPdfObject>(PdfName.Std.CS, true),
+            };
         }
     }
 

@@ -3,11 +3,14 @@ using System.Numerics;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Pdf.Annotations;
 
-namespace GrapeCity.Documents.Pdf.Graphics
+namespace GrapeCity.Documents.Pdf
 {
     /// <summary>Drawing helpers of annotations and fields on a graphics.</summary>
     internal static class GcGraphicsExt
     {
+        /// <summary>Makes a new, empty path for the graphics (to be filled, stroked or clipped with on it).</summary>
+        internal static IPath CreatePathEx(GcGraphics g) => g.CreatePath();
+
         /// <summary>
         /// Draws an annotation border inside a rectangle, under the matrix m (applied before the
         /// graphics' transform): the pen lies half its width inside the rectangle, so a border never

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Numerics;
 using GrapeCity.Documents.Common;
+using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Fonts;
 using GrapeCity.Documents.Pdf.Spec;
 using Font = GrapeCity.Documents.Pdf.Text.Font;
