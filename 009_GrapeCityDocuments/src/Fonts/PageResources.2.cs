@@ -244,6 +244,9 @@ namespace GrapeCity.Documents.Fonts
 
         public class FontMap : ResourceMap<Font>
         {
+            /// <summary>Gets the font stored under a name (see <see cref="ResourceMap{T0}.TryGetResource"/>).</summary>
+            public bool g(PdfName resourceName, out Font font) => TryGetResource(resourceName, out font);
+
             internal FontMap(IPdfDict pdfObject)
                 : base(pdfObject)
             {

@@ -83,11 +83,6 @@ namespace GrapeCity.Documents.Pdf
             State = new GraphicsContext { Ctm = matrix, bgn = matrix };
         }
 
-        protected ContentProcessor(ContentSource source, Matrix3x2 matrix, PageResources resources, RenderOptions options, PdfStreamInfo streamInfo)
-            : this(source, matrix, resources, options, (ViewState)null)
-        {
-            StreamInfo = streamInfo;
-        }
 
         #region state
 
@@ -103,8 +98,6 @@ namespace GrapeCity.Documents.Pdf
         internal RenderOptions Options { get; }
 
         internal ViewState ViewState { get; }
-
-        internal PdfStreamInfo StreamInfo { get; }
 
         /// <summary>The matrix the content started with (from its space to the device).</summary>
         internal Matrix3x2 InitialMatrix { get; }
@@ -197,6 +190,36 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>The vertical displacement of shown glyphs (see <see cref="GraphicsContext.b"/>).</summary>
         internal float h(float advances, int count, int spaces) => State.b(advances, count, spaces);
+
+        /// <summary>
+        /// Applies the numbers that stand before the first string of a TJ array of horizontal
+        /// text (each moves the text position left by n/1000 of the font size, scaled by Tz);
+        /// position is the index of the first string (the array's length when none).
+        /// </summary>
+        internal void l(PdfArray array, out int position)
+        {
+            position = 0;
+            while (position < array.Count && ((IPdfArray)array).TryGetFloat(position, out float adjustment, true))
+            {
+                gy(-adjustment / 1000f * State.bn * State.bq / 100f);
+                position++;
+            }
+        }
+
+        /// <summary>
+        /// Applies the numbers that stand before the first string of a TJ array of vertical text
+        /// (each moves the text position down by n/1000 of the font size); position is the index
+        /// of the first string (the array's length when none).
+        /// </summary>
+        internal void m(PdfArray array, out int position)
+        {
+            position = 0;
+            while (position < array.Count && ((IPdfArray)array).TryGetFloat(position, out float adjustment, true))
+            {
+                gz(-adjustment / 1000f * State.bn);
+                position++;
+            }
+        }
 
         /// <summary>Moves the text matrix right by dx text space units.</summary>
         internal void gy(float dx) => State.bu = Matrix3x2.CreateTranslation(dx, 0) * State.bu;
@@ -701,6 +724,12 @@ namespace GrapeCity.Documents.Pdf
             /// <summary>The current stroking and nonstroking colors with their spaces; black in DeviceGray at first.</summary>
             public ColorSpace2.PatternPaint StrokePaint = new ColorSpace2.PatternPaint(ColorSpace2.a, new float[] { 0f });
             public ColorSpace2.PatternPaint FillPaint = new ColorSpace2.PatternPaint(ColorSpace2.a, new float[] { 0f });
+
+            /// <summary>The stroking color with its space (the name the text layout reads it under).</summary>
+            public ColorSpace2.PatternPaint StrokeColorSpace => StrokePaint;
+
+            /// <summary>The nonstroking color with its space (the name the text layout reads it under).</summary>
+            public ColorSpace2.PatternPaint NonstrokeColorSpace => FillPaint;
 
             /// <summary>Gets the nonstroking color with the alpha of ca; false for a paint of no single color (a pattern).</summary>
             public bool TryGetFillColor(out Color color) => TryGetColor(FillPaint, FillAlpha, out color);

@@ -13,6 +13,47 @@ namespace GrapeCity.Documents.Pdf.Operators
     /// Reads the operators of content (see <see cref="OperatorListBuilder"/>); without readForms
     /// the Do operators of forms are kept without the forms' operators.
     /// </summary>
+    /// <summary>
+    /// Finds the operator at a position: the list that holds it (the page's, or the operators of
+    /// the form XObjects its index goes into) and its index there; false when the position is
+    /// outside the lists.
+    /// </summary>
+    public bool GetOperator(PdfOperatorPosition position, out OperatorList list, out int index)
+    {
+      return a(position, null, out list, out index, out _);
+    }
+
+    /// <summary>
+    /// Finds the operator at a position as <see cref="GetOperator"/> does, with the resources in
+    /// force there: pageResources on the page's level, inside a form its own resources (else
+    /// those around it).
+    /// </summary>
+    internal bool a(PdfOperatorPosition position, GrapeCity.Documents.Fonts.PageResources pageResources, out OperatorList list, out int index, out GrapeCity.Documents.Fonts.PageResources resources)
+    {
+      list = this;
+      index = -1;
+      resources = pageResources;
+      var path = position.Index;
+      if (path == null || path.Length == 0)
+        return false;
+      for (int level = 0; level < path.Length; level++)
+      {
+        int i = path[level];
+        if (i < 0 || i >= list.Count)
+          return false;
+        if (level == path.Length - 1)
+        {
+          index = i;
+          return true;
+        }
+        if (!(list[i] is DoFormXObject form) || form.Operators == null)
+          return false;
+        resources = form.FormXObject?.InternalResources ?? resources;
+        list = form.Operators;
+      }
+      return false;
+    }
+
     internal static OperatorList b(ContentSource content, System.Numerics.Matrix3x2 matrix, GrapeCity.Documents.Fonts.PageResources resources, RenderOptions options, GrapeCity.Documents.Pdf.Layers.ViewState viewState, bool readForms)
       => OperatorListBuilder.Build(content, matrix, resources, options, viewState, readForms);
 
