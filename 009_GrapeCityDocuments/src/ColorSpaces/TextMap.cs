@@ -17,6 +17,7 @@ namespace GrapeCity.Documents.ColorSpaces
     using System.Text;
     using System.Text.RegularExpressions;
     using OperatorList = Pdf.Operators.OperatorList;
+    using OperatorListBuilder = Pdf.Operators.OperatorListBuilder;
 
     /// <summary>
     /// The page's text as lines. Lines, paragraphs, runs and fragments all index into Text by
@@ -520,7 +521,7 @@ namespace GrapeCity.Documents.ColorSpaces
             {
                 var size = page.GetRenderSize(dpiX, dpiY);
                 var mediaBox = new RectangleF(0, 0, size.Width, size.Height);
-                result.Operators = OperatorList.d(page, mediaBox, viewState, dpiX, dpiY, flags, includeOpList);
+                result.Operators = BuildOperators(page, viewState, dpiX, dpiY, flags);
             }
 
             return result;
@@ -535,12 +536,26 @@ namespace GrapeCity.Documents.ColorSpaces
             var rOpts = page.Doc.RecognitionOptions;
             var size = page.GetRenderSize(dpiX, dpiY);
             var mediaBox = new RectangleF(0, 0, size.Width, size.Height);
-            var ol = OperatorList.d(page, mediaBox, viewState, dpiX, dpiY, flags, includeOpList);
+            var ol = BuildOperators(page, viewState, dpiX, dpiY, flags);
             var textParams = PageContentLayout.FromOperators(ol, mediaBox, rOpts, null);
             var result = RecognitionOptions.CreateContext(page, textParams, rOpts);
             if (includeOpList)
                 result.Operators = ol;
             return result;
+        }
+
+        /// <summary>
+        /// Reads the operators of the page content in device space at the given resolution, the
+        /// space the text map's coordinates are in; null for a page without content.
+        /// </summary>
+        private static OperatorList BuildOperators(Page page, ViewState viewState, float dpiX, float dpiY, RenderOptions flags)
+        {
+            using (var stream = page.GetStream())
+            {
+                if (stream == null)
+                    return null;
+                return OperatorListBuilder.Build(page.Doc, stream, page.InternalResources, page.GetUserToDeviceMatrix(dpiX, dpiY, false), viewState, flags);
+            }
         }
 
         /// <summary>

@@ -32,6 +32,23 @@ namespace GrapeCity.Documents.Fonts
         }
 
         /// <summary>
+        /// The spans [start1, end1] and [start2, end2] share some length.
+        /// </summary>
+        internal static bool IsOverlap(float start1, float end1, float start2, float end2)
+        {
+            return start1 < end2 && start2 < end1;
+        }
+
+        /// <summary>
+        /// The common part of two rectangles; false when they share no area.
+        /// </summary>
+        internal static bool TryIntersect(RectangleF a, RectangleF b, out RectangleF common)
+        {
+            common = RectangleF.Intersect(a, b);
+            return common.Width > 0 && common.Height > 0;
+        }
+
+        /// <summary>
         /// The part of b's area that lies in a: 1 when a holds b, 0 when they do not meet (or b is empty).
         /// </summary>
         internal static float CoverRatio(RectangleF a, RectangleF b)

@@ -74,6 +74,32 @@ namespace GrapeCity.Documents.Fonts
         }
 
         /// <summary>
+        /// The inner quadrilateral lies in the outer one (edges included, with tolerance).
+        /// </summary>
+        public static bool Contains(Quadrilateral outer, Quadrilateral inner)
+        {
+            return ContainsPoint(outer, inner.A) && ContainsPoint(outer, inner.B) && ContainsPoint(outer, inner.C) && ContainsPoint(outer, inner.D);
+        }
+
+        private static bool ContainsPoint(Quadrilateral q, PointF p)
+        {
+            if (q.Contains(p))
+                return true;
+            var pts = q.ToArray();
+            for (int i = 0; i < 4; i++)
+            {
+                PointF a = pts[i], b = pts[(i + 1) & 3];
+                float dx = b.X - a.X, dy = b.Y - a.Y;
+                float len2 = dx * dx + dy * dy;
+                float t = len2 > 0 ? Math.Max(0, Math.Min(1, ((p.X - a.X) * dx + (p.Y - a.Y) * dy) / len2)) : 0;
+                float ex = a.X + t * dx - p.X, ey = a.Y + t * dy - p.Y;
+                if (ex * ex + ey * ey < Epsilon * Epsilon)
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// The two areas share some part (touching boxes of zero-height text count too).
         /// </summary>
         public static bool Overlaps(Quadrilateral a, Quadrilateral b)

@@ -51,14 +51,6 @@ namespace GrapeCity.Documents.Fonts
     /// </summary>
     internal delegate void LayoutProgressCallback(PageContentLayout layout, int stage);
 
-    /// <summary>
-    /// The stages LineBuilder reports.
-    /// </summary>
-    internal enum LayoutStep
-    {
-        LinesCreated,
-    }
-
     internal delegate void LayoutCallback(LineBuilder builder, LayoutStep step);
 
     /// <summary>

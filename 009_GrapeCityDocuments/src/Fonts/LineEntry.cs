@@ -34,6 +34,19 @@ namespace GrapeCity.Documents.Fonts
             Line = line;
         }
 
+        /// <summary>
+        /// The block (paragraph) of the line's cluster, null before blocks are built.
+        /// </summary>
+        public TextBlock2 Block => Segment?.Parent;
+
+        /// <summary>
+        /// Clears the flags the line got in its block, before the block is merged into another.
+        /// </summary>
+        public void ResetFlags()
+        {
+            Flags = LineFlags.None;
+        }
+
         public int LeftCount => LeftNeighbors == null ? 0 : LeftNeighbors.Count;
 
         public int RightCount => RightNeighbors == null ? 0 : RightNeighbors.Count;

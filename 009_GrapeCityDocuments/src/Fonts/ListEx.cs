@@ -3,17 +3,11 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Fonts
 {
     /// <summary>
-    /// A list of items that is also read as a list of the interface they implement, so a model can
-    /// hand out its own list as the public read-only one without copying it.
+    /// A list of items of a class that implements the public interface I, so a model can hand out
+    /// its own list as the public read-only list of I without copying it (IReadOnlyList is
+    /// covariant: a cast of this list to IReadOnlyList&lt;I&gt; holds).
     /// </summary>
-    internal class ListEx<T, I> : List<T>, IReadOnlyList<I> where T : I
+    internal class ListEx<T, I> : List<T> where T : class, I
     {
-        I IReadOnlyList<I>.this[int index] => this[index];
-
-        IEnumerator<I> IEnumerable<I>.GetEnumerator()
-        {
-            foreach (T item in this)
-                yield return item;
-        }
     }
 }

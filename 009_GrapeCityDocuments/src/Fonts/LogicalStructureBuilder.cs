@@ -12,6 +12,7 @@ using GrapeCity.Documents.Pdf.Recognition.Structure;
 using GrapeCity.Documents.Pdf.Spec;
 using GrapeCity.Documents.Pdf.Structure;
 using GrapeCity.Documents.Pdf.TextMap;
+using ContentItemBase = GrapeCity.Documents.Pdf.Recognition.Structure.ContentItemBase;
 using GrapeCity.Documents.ColorSpaces;
 
 namespace GrapeCity.Documents.Fonts
@@ -61,7 +62,7 @@ namespace GrapeCity.Documents.Fonts
         // The stream is disposed as soon as parsing ends, so the operator list must not depend on
         // reading it afterwards.
         using (Stream stream = page.GetStream())
-          list = OperatorList.c(page, stream, new RectangleF(0.0f, 0.0f, renderSize.Width, renderSize.Height), this.RenderWidth, this.RenderHeight, this.UseAlternateMode ? RenderOptions.TextOnly : RenderOptions.Render, this.Structure.ViewState, this.IncludeHiddenContent);
+          list = stream == null ? null : OperatorListBuilder.Build(page.Doc, stream, page.InternalResources, page.GetUserToDeviceMatrix(this.RenderWidth, this.RenderHeight, false), this.IncludeHiddenContent ? null : this.Structure.ViewState, this.UseAlternateMode ? RenderOptions.TextOnly : RenderOptions.Render);
         content = LogicalStructureBuilder.PageMarkedContent.Create(page, list, this.Options, viewArea);
         this.pageContents.Add(page, content);
       }

@@ -396,7 +396,7 @@ namespace GrapeCity.Documents.Fonts
         Font = state.Font,
         HorizontalScale = Math.Abs(decomposed.ScaleX),
         VerticalScale = Math.Abs(decomposed.ScaleY),
-        RenderingMode = mode, StrokeColorSpace = state.StrokeColorSpace, StrokeColorValue = (byte)(state.StrokeAlpha * 255 + 0.5f), NonstrokeColorSpace = state.NonstrokeColorSpace, NonstrokeColorValue = (byte)(state.NonstrokeAlpha * 255 + 0.5f)
+        RenderingMode = mode, StrokeColorSpace = state.StrokePaint, StrokeColorValue = (byte)(state.StrokeAlpha * 255 + 0.5f), NonstrokeColorSpace = state.FillPaint, NonstrokeColorValue = (byte)(state.NonstrokeAlpha * 255 + 0.5f)
       };
 
       float angle = decomposed.Rotation;
@@ -814,7 +814,7 @@ namespace GrapeCity.Documents.Fonts
             // Two lines are connected only if they overlap horizontally by more than
             // CoefHorzOverlay times the smaller scale and vertically by more than the
             // CoefVertOverlay ratio.
-            if (gap < -minScale * horzOverlay && BitFlags.OverlapRatio(lineBounds.Top, lineBounds.Bottom, otherBounds.Top, otherBounds.Bottom) > vertOverlay)
+            if (gap < -minScale * horzOverlay && BitFlags.Overlap(lineBounds.Top, lineBounds.Bottom, otherBounds.Top, otherBounds.Bottom) > vertOverlay)
               nodes.Connect(line, other);
           }
         }

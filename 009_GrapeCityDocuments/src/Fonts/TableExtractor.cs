@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Fonts
             var layout = new PageContentLayout();
             foreach (var segment in region.Items)
             {
-                var block = layout.Baselines.FirstOrDefault(b => FloatComparer.AreClose(b.Angle, segment.Group.Angle));
+                var block = layout.Baselines.FirstOrDefault(b => FloatComparer.AreEqual(b.Angle, segment.Group.Angle));
                 if (block == null)
                 {
                     block = new PageLayout2(segment.Group.Angle);
@@ -437,15 +437,15 @@ namespace GrapeCity.Documents.Fonts
             for(int i = 0; i < cellDefs.Count; i++)
             {
                 var cellDef = cellDefs[i];
-                if (FloatComparer.IsInside(cellDef.Bounds, quadRect))
+                if (FloatComparer.Contains(cellDef.Bounds, quadRect))
                 {
                     matchList.Clear();
                     matchList.Add(new CellCandidate() { Index = i, Weight = 1 });
                     return;
                 }
 
-                var r = FloatComparer.Intersect(cellDef.Bounds, quadRect);
-                if (!FloatComparer.IsEqual(r, 0))
+                var r = FloatComparer.OverlapRatio(cellDef.Bounds, quadRect);
+                if (!FloatComparer.AreEqual(r, 0))
                     matchList.Add(new CellCandidate() { Index = i, Weight = r });
             }
 
@@ -465,15 +465,15 @@ namespace GrapeCity.Documents.Fonts
             {
                 var cur = values[i];
                 var cellDef = cellDefTree.CellList[cur.Index];
-                if (FloatComparer.IsInside(cellDef.Bounds, testQuad))
+                if (FloatComparer.Contains(cellDef.Bounds, testQuad))
                 {
                     matchList.Clear();
                     matchList.Add(new CellCandidate() { Index = cur.Index, Weight = 1 });
                     return;
                 }
 
-                var r = FloatComparer.Intersect(cellDef.Bounds, testQuad);
-                if (!FloatComparer.IsEqual(r, 0))
+                var r = FloatComparer.OverlapRatio(cellDef.Bounds, testQuad);
+                if (!FloatComparer.AreEqual(r, 0))
                     matchList.Add(new CellCandidate() { Index = cur.Index, Weight = r });
             }
             matchList.Sort((CellCandidate a, CellCandidate b) => -Math.Sign(a.Weight - b.Weight));

@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Fonts
             {
                 foreach (var entry in segment)
                 {
-                    entry.e();
+                    entry.ResetFlags();
                 }
             }
         }

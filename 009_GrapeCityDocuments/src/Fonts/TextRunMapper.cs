@@ -1105,7 +1105,7 @@ namespace GrapeCity.Documents.Fonts {
 							}
 							if (byteList.Count > 0)
 							{
-								PdfString pdfString = new PdfString(byteList.Buffer, 0, byteList.Count);
+								PdfString pdfString = new PdfString(byteList.ToArray());
 								ShowText showText = new ShowText(null, null, pdfString);
 								list.Insert(insertAt, showText);
 								showTextBase = showText;
@@ -1420,7 +1420,7 @@ namespace GrapeCity.Documents.Fonts {
 		public void ReplaceText(string text, GrapeCity.Documents.Text.Font font, float? fontSize)
 		{
 			OperatorList content = this.Page.Operators;
-			PageResources resources = this.Page.OwnerPage.g_;
+			PageResources resources = this.Page.OwnerPage.InternalResources;
 			this.SplitMarkedRuns(content);
 			Dictionary<TextFragment, TextRunMapper.GlyphRunState> locationsMap = new Dictionary<TextFragment, TextRunMapper.GlyphRunState>();
 			// Null or empty text only deletes the selection.
@@ -1543,7 +1543,7 @@ namespace GrapeCity.Documents.Fonts {
 		public void ApplyRenderingAttrs(TextRenderingAttrs attrs)
 		{
 			OperatorList content = this.Page.Operators;
-			PageResources pageResources = this.Page.OwnerPage.g_;
+			PageResources pageResources = this.Page.OwnerPage.InternalResources;
 			this.SplitMarkedRuns(content);
 			ColorValue graphicsState = null;
 			float? strokeAlpha = null;
@@ -1628,7 +1628,7 @@ namespace GrapeCity.Documents.Fonts {
 								PageResources resources;
 								if (content.a(entry.bcb, pageResources, out operatorList, out insertAt, out resources))
 								{
-									GraphicsState2 state = entry.bcc.TextState;
+									ContentProcessor.GraphicsContext state = entry.bcc.TextState;
 									int opCount = 0;
 									// An ExtGState is emitted only when a requested alpha differs
 									// from the current one; a null requested alpha never triggers

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GrapeCity.Documents.Fonts;
 using GrapeCity.Documents.Pdf.Layers;
-using GrapeCity.Documents.Pdf.Spec;
 using GrapeCity.Documents.Pdf.Structure;
 using GrapeCity.Documents.Pdf.TextMap;
 
@@ -123,6 +122,28 @@ namespace GrapeCity.Documents.Pdf.Recognition.Structure
     }
 
     /// <summary>
+    /// A piece of page content that belongs to an element.
+    /// </summary>
+    public abstract class ContentItemBase
+    {
+        private protected ContentItemBase(LogicalStructure logicalStructure, Page page)
+        {
+            LogicalStructure = logicalStructure;
+            Page = page;
+        }
+
+        /// <summary>
+        /// Gets the logical structure the item belongs to.
+        /// </summary>
+        public LogicalStructure LogicalStructure { get; }
+
+        /// <summary>
+        /// Gets the page of the content.
+        /// </summary>
+        public Page Page { get; }
+    }
+
+    /// <summary>
     /// A marked-content sequence of a page that belongs to an element.
     /// </summary>
     public class ContentItem : ContentItemBase
@@ -130,16 +151,10 @@ namespace GrapeCity.Documents.Pdf.Recognition.Structure
         internal readonly LogicalStructureBuilder.MarkedContentEntry Entry;
 
         internal ContentItem(LogicalStructure logicalStructure, Page page, LogicalStructureBuilder.MarkedContentEntry entry)
+            : base(logicalStructure, page)
         {
-            LogicalStructure = logicalStructure;
-            Page = page;
             Entry = entry;
         }
-
-        /// <summary>
-        /// Gets the logical structure the item belongs to.
-        /// </summary>
-        public LogicalStructure LogicalStructure { get; }
 
         /// <summary>
         /// Gets the marked-content identifier of the sequence.
@@ -152,11 +167,6 @@ namespace GrapeCity.Documents.Pdf.Recognition.Structure
         public ITextParagraph GetParagraph()
         {
             return LogicalStructureBuilder.GetContentItemParagraph(this);
-        }
-
-        internal override IPdfObject ToPdfObject(Page defaultPage)
-        {
-            return new McidContentItemLink(Mcid, Page).ToPdfObject(defaultPage);
         }
     }
 }
