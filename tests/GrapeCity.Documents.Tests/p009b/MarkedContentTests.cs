@@ -31,10 +31,13 @@ namespace GrapeCity.Documents.Tests.p009b
             part.Children.Add(p);
             p.ContentItems.Add(new McidContentItemLink(0));
             Assert.True(p.HasContentItems);
-            part.UpdatePdfObject();
-            var k = ((IPdfDict)p.PdfObject).Get<IPdfNumber>(PdfName.Std.K);
-            Assert.Equal(0, (int)k.Number);
-            Assert.Same(p.PdfObject, ((IPdfDict)part.PdfObject).Get<IPdfDict>(PdfName.Std.K));
+            part.SaveTag();
+            // K is written as the array of the items: the MCID, and the child element by reference.
+            var k = (IPdfArray)((GrapeCity.Documents.Pdf.Wrappers.PdfWrapperBase)((IPdfDict)p.PdfObject).Dict[PdfName.Std.K]).PdfObject;
+            Assert.Equal(0, (int)((IPdfNumber)((GrapeCity.Documents.Pdf.Wrappers.PdfWrapperBase)k.Array[0]).PdfObject).Number);
+            var partK = (IPdfArray)((GrapeCity.Documents.Pdf.Wrappers.PdfWrapperBase)((IPdfDict)part.PdfObject).Dict[PdfName.Std.K]).PdfObject;
+            Assert.Same(p, partK.Array[0]);
+            Assert.Same(part, ((IPdfDict)p.PdfObject).Dict[PdfName.Std.P]);
         }
     }
 }
