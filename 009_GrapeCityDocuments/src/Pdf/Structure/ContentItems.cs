@@ -9,8 +9,22 @@ namespace GrapeCity.Documents.Pdf.Structure
         /// <summary>Gets or sets the page of the content; null for the element's default page.</summary>
         public Page Page { get; set; }
 
-        /// <summary>The page the content is on: its own, else the default page of its element.</summary>
-        internal Page EffectivePage => Page ?? OwnerElement?.DefaultPage;
+        /// <summary>The page the content is on: its own, else the default page of its element or of the nearest ancestor that has one.</summary>
+        internal Page EffectivePage
+        {
+            get
+            {
+                if (Page != null)
+                    return Page;
+                for (var se = OwnerElement; se != null; se = se.Parent)
+                {
+                    var page = se.DefaultPage;
+                    if (page != null)
+                        return page;
+                }
+                return null;
+            }
+        }
 
         /// <summary>The K entry for the item, for an element whose default page is the one given.</summary>
         internal abstract IPdfObject ToPdfObject(Page defaultPage);
