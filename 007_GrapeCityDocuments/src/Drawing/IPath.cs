@@ -44,10 +44,28 @@ namespace GrapeCity.Documents.Drawing
         void CancelFigure();
 
         /// <summary>Adds a whole rectangle figure (clockwise from the top left corner).</summary>
-        void AddRect(RectangleF rect, FigureEnd figureEnd);
+        void AddRect(RectangleF rect, FigureEnd figureEnd)
+        {
+            BeginFigure(new PointF(rect.Left, rect.Top));
+            AddLine(new PointF(rect.Right, rect.Top));
+            AddLine(new PointF(rect.Right, rect.Bottom));
+            AddLine(new PointF(rect.Left, rect.Bottom));
+            EndFigure(figureEnd);
+        }
 
-        /// <summary>Adds a whole ellipse figure inscribed in the rectangle.</summary>
-        void AddEllipse(RectangleF rect, FigureEnd figureEnd);
+        /// <summary>Adds a whole ellipse figure inscribed in the rectangle (four quarter Beziers).</summary>
+        void AddEllipse(RectangleF rect, FigureEnd figureEnd)
+        {
+            const float k = 0.5522848f;
+            float cx = rect.Left + rect.Width / 2, cy = rect.Top + rect.Height / 2;
+            float rx = rect.Width / 2, ry = rect.Height / 2;
+            BeginFigure(new PointF(cx + rx, cy));
+            AddBezier(new PointF(cx + rx, cy + k * ry), new PointF(cx + k * rx, cy + ry), new PointF(cx, cy + ry));
+            AddBezier(new PointF(cx - k * rx, cy + ry), new PointF(cx - rx, cy + k * ry), new PointF(cx - rx, cy));
+            AddBezier(new PointF(cx - rx, cy - k * ry), new PointF(cx - k * rx, cy - ry), new PointF(cx, cy - ry));
+            AddBezier(new PointF(cx + k * rx, cy - ry), new PointF(cx + rx, cy - k * ry), new PointF(cx + rx, cy));
+            EndFigure(figureEnd);
+        }
 
         /// <summary>Ends building: an open figure is ended, and the path can be drawn.</summary>
         void Close();
