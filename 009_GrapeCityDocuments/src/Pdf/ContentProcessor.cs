@@ -756,9 +756,9 @@ namespace GrapeCity.Documents.Pdf
             /// <summary>The line width (w).</summary>
             public float ao { get => LineWidth; set => LineWidth = value; }
             /// <summary>The line cap style (J).</summary>
-            public int ap { get => LineCap; set => LineCap = value; }
+            public LineCapStyle ap { get => (LineCapStyle)LineCap; set => LineCap = (int)value; }
             /// <summary>The line join style (j).</summary>
-            public int aq { get => LineJoin; set => LineJoin = value; }
+            public LineJoinStyle aq { get => (LineJoinStyle)LineJoin; set => LineJoin = (int)value; }
             /// <summary>The miter limit (M).</summary>
             public float ar { get => MiterLimit; set => MiterLimit = value; }
             /// <summary>The dash array (d); null for a solid line.</summary>

@@ -32,6 +32,8 @@ namespace GrapeCity.Documents.Pdf.Operators
         private GraphicsContext m_LayoutState;
         private PathBuilder m_Path;
         private bool m_PathWritten;
+        /// <summary>The marked content begun and not ended: BDC operators, null for BMC.</summary>
+        private readonly List<BeginMarkedContentWithParams> m_OpenMarked = new List<BeginMarkedContentWithParams>();
 
         public OperatorListBuilder(ContentSource source, Matrix3x2 matrix, PageResources resources, RenderOptions options, ViewState viewState)
             : this(source, matrix, resources, options, viewState, 0)
@@ -206,8 +208,22 @@ namespace GrapeCity.Documents.Pdf.Operators
             m_Made = null;
             m_Layout = null;
             m_LayoutState = null;
-            if (made != null)
-                Result.Add(made);
+            if (made == null)
+                return;
+            Result.Add(made);
+            // Each open marked-content sequence (BDC) holds the operators up to its EMC too.
+            if (made is EndMarkedContent)
+            {
+                if (m_OpenMarked.Count > 0)
+                    m_OpenMarked.RemoveAt(m_OpenMarked.Count - 1);
+            }
+            foreach (var open in m_OpenMarked)
+                if (open != null)
+                    open.Operators.Add(made);
+            if (made is BeginMarkedContentWithParams bdc)
+                m_OpenMarked.Add(bdc);
+            else if (made is BeginMarkedContent)
+                m_OpenMarked.Add(null);
         }
 
         private OperatorBase Make(string op, List<IPdfObject> ops)
@@ -247,8 +263,9 @@ namespace GrapeCity.Documents.Pdf.Operators
                 case "Tw": return new SetWordSpacing(Num(ops, 0));
                 case "w": return new SetLineWidth(Num(ops, 0));
                 case "M": return new SetMiterLimit(Num(ops, 0));
-                case "J": return new SetLineCapStyle((int)Num(ops, 0));
-                case "j": return new SetLineJoinStyle((int)Num(ops, 0));
+                case "J": return new SetLineCapStyle((LineCapStyle)(int)Num(ops, 0));
+                case "j": return new SetLineJoinStyle((LineJoinStyle)(int)Num(ops, 0));
+                case "T*": return MoveToStartNextLine.Instance;
                 case "Tr": return new SetTextRenderingMode((int)Num(ops, 0));
                 case "d": return new SetLineDashPattern(State.DashPhase, State.DashArray);
                 case "Tm": return new SetTextMatrix(State.bv);

@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Pdf.Operators
       {
         var tj = GlyphRun[iq];
         cn += tj.Advance;
-        if (tj.Glyph != null && tj.Glyph.e)
+        if (tj.Glyph != null && tj.Glyph.IsWordSpace)
           ug++;
         ch++;
       }
@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Pdf.Operators
             // glyphs are null, and then with a tolerance from FloatComparer.
             if (t1.Glyph != null && t2.Glyph != null)
             {
-              if (t1.Glyph.a != t2.Glyph.a)
+              if (t1.Glyph.Code != t2.Glyph.Code)
                 return false;
             }
             else if (t1.Glyph == null && t2.Glyph == null)
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Pdf.Operators
         if (iar.Glyph == null)
           runBboxUnits = RectangleF.Empty;
         else
-          runBboxUnits = iar.Glyph.m;
+          runBboxUnits = iar.Glyph.GlyphBounds;
 
         PointF runTransformed;
         float runY, runHeight;
@@ -301,9 +301,9 @@ namespace GrapeCity.Documents.Pdf.Operators
           }
           else
           {
-            // Y comes from the glyph's g minus the right edge of its box, scaled by scaleX, since
+            // Y comes from the glyph's Bearing minus the right edge of its box, scaled by scaleX, since
             // the box lies on its side in this branch.
-            runY = originRotated.Y + ((iar.Glyph.g - runBboxUnits.Right) * scaleX);
+            runY = originRotated.Y + ((iar.Glyph.Bearing - runBboxUnits.Right) * scaleX);
           }
           runHeight = runBboxUnits.Width * scaleX;
         }
@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Pdf.Operators
 
     internal override void WriteOperands(ContentWriter wr)
     {
-      Text.b(wr);
+      wr.WriteString(Text);
     }
   }
 
@@ -437,7 +437,7 @@ namespace GrapeCity.Documents.Pdf.Operators
     {
       wr.WriteFloat(WordSpacing);
       wr.WriteFloat(CharSpacing);
-      Text.b(wr);
+      wr.WriteString(Text);
     }
 
     /// <inheritdoc />

@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Pdf.Operators
   /// <summary>J: sets the line cap style (0 butt, 1 round, 2 projecting square).</summary>
   public class SetLineCapStyle : SetNumberOperator
   {
-    internal SetLineCapStyle(int style) : base(style) { }
+    internal SetLineCapStyle(LineCapStyle style) : base((int)style) { }
     /// <inheritdoc />
     public override string Name => "J";
     internal override void WriteOperands(ContentWriter wr) => wr.WriteInt((int)Value);
@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Pdf.Operators
   /// <summary>j: sets the line join style (0 miter, 1 round, 2 bevel).</summary>
   public class SetLineJoinStyle : SetNumberOperator
   {
-    internal SetLineJoinStyle(int style) : base(style) { }
+    internal SetLineJoinStyle(LineJoinStyle style) : base((int)style) { }
     /// <inheritdoc />
     public override string Name => "j";
     internal override void WriteOperands(ContentWriter wr) => wr.WriteInt((int)Value);
@@ -153,11 +153,25 @@ namespace GrapeCity.Documents.Pdf.Operators
     public override bool IsSame(OperatorBase other) => base.IsSame(other) && other is SetLineDashPattern d && d.Phase == Phase && d.Pattern.AsSpan().SequenceEqual(Pattern);
   }
 
+  /// <summary>T*: moves to the start of the next line (by the leading).</summary>
+  public class MoveToStartNextLine : OperatorBase
+  {
+    /// <summary>The operator (it has no operands, so one serves everywhere).</summary>
+    public static readonly MoveToStartNextLine Instance = new MoveToStartNextLine();
+
+    internal MoveToStartNextLine()
+    {
+    }
+
+    /// <inheritdoc />
+    public override string Name => "T*";
+  }
+
   /// <summary>Tm: sets the text matrix and the text line matrix.</summary>
   public class SetTextMatrix : OperatorBase
   {
-    /// <summary>Gets the matrix.</summary>
-    public readonly Matrix3x2 Matrix;
+    /// <summary>Gets or sets the matrix.</summary>
+    public Matrix3x2 Matrix;
 
     internal SetTextMatrix(Matrix3x2 matrix)
     {
@@ -355,6 +369,8 @@ namespace GrapeCity.Documents.Pdf.Operators
     public readonly IPdfDict Dict;
     /// <summary>Gets the resource name of the property list; null when it stands inline.</summary>
     public readonly PdfName PropertiesName;
+    /// <summary>Gets the operators between this operator and its EMC (they stand in the list of the content too).</summary>
+    public OperatorList Operators { get; } = new OperatorList();
 
     internal BeginMarkedContentWithParams(PdfName tag, IPdfDict dict, PdfName propertiesName)
     {
