@@ -21,17 +21,6 @@ namespace GrapeCity.Documents.ColorSpaces
         }
 
         /// <summary>Copies the rest of src (from its position) to dest; with closeSource, src is disposed after.</summary>
-        internal static void CopyFrom(Stream src, Stream dest, bool closeSource)
-        {
-            try
-            {
-                src.CopyTo(dest);
-            }
-            finally
-            {
-                if (closeSource)
-                    src.Dispose();
-            }
-        }
+        internal static void CopyFrom(Stream src, Stream dest, bool closeSource) => GrapeCity.Documents.Fonts.BitFlags.CopyStream(src, dest, closeSource);
     }
 }

@@ -1315,28 +1315,6 @@ namespace GrapeCity.Documents.Fonts
                 });
             }
 
-            public void AddRect(RectangleF rect, GrapeCity.Documents.Drawing.FigureEnd figureEnd)
-            {
-                this.BeginFigure(new PointF(rect.Left, rect.Top));
-                this.AddLine(new PointF(rect.Right, rect.Top));
-                this.AddLine(new PointF(rect.Right, rect.Bottom));
-                this.AddLine(new PointF(rect.Left, rect.Bottom));
-                this.EndFigure(figureEnd);
-            }
-
-            public void AddEllipse(RectangleF rect, GrapeCity.Documents.Drawing.FigureEnd figureEnd)
-            {
-                // Four quarter arcs as cubic Beziers, k = 0.5523 of the radii off each end.
-                float rx = rect.Width / 2f, ry = rect.Height / 2f, cx = rect.Left + rx, cy = rect.Top + ry;
-                float kx = rx * 0.5523f, ky = ry * 0.5523f;
-                this.BeginFigure(new PointF(cx + rx, cy));
-                this.AddBezier(new PointF(cx + rx, cy + ky), new PointF(cx + kx, cy + ry), new PointF(cx, cy + ry));
-                this.AddBezier(new PointF(cx - kx, cy + ry), new PointF(cx - rx, cy + ky), new PointF(cx - rx, cy));
-                this.AddBezier(new PointF(cx - rx, cy - ky), new PointF(cx - kx, cy - ry), new PointF(cx, cy - ry));
-                this.AddBezier(new PointF(cx + kx, cy - ry), new PointF(cx + rx, cy - ky), new PointF(cx + rx, cy));
-                this.EndFigure(figureEnd);
-            }
-
             public void BeginFigure(PointF point)
             {
                 this.Add(new PathFigure
