@@ -377,10 +377,10 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 				// document leaves the order untouched.
 				if (value != null)
 				{
-					foreach (var field in value)
+					foreach (var @field in value)
 					{
-						if (field.Doc != Doc)
-							throw new ArgumentException(string.Format(Strings.FieldFromDifferentDoc, field.Name), nameof(value));
+						if (@field.Doc != Doc)
+							throw new ArgumentException(string.Format(Strings.FieldFromDifferentDoc, @field.Name), nameof(value));
 					}
 				}
 

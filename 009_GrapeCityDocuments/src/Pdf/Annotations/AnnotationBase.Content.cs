@@ -13,6 +13,17 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		private static readonly PdfName s_OC = PdfName.GetOrCreate("OC");
 		private static readonly PdfName s_OCGs = PdfName.GetOrCreate("OCGs");
 
+		private bool m_AppearanceChanged;
+
+		/// <summary>Records that the appearance changed, so viewers are not asked to rebuild it.</summary>
+		internal void NotifyAppearanceChanged()
+		{
+			m_AppearanceChanged = true;
+		}
+
+		/// <summary>Gets whether the appearance was rebuilt since the annotation was made or read.</summary>
+		internal bool AppearanceChanged => m_AppearanceChanged;
+
 		/// <summary>
 		/// Gets the pages the annotation is shown on: its page, or none. Clearing it takes the
 		/// annotation off its page.

@@ -55,6 +55,18 @@ namespace GrapeCity.Documents.Pdf.Annotations
 	/// <summary>Entries of annotation dictionaries.</summary>
 	internal static class AnnotationDictExt
 	{
+		/// <summary>A number entry; null when there is none.</summary>
+		internal static float? GetFloat(this IPdfDict dict, PdfName key) => dict.TryGetFloat(key, out var v) ? v : (float?)null;
+
+		/// <summary>Sets a number entry; null removes it.</summary>
+		internal static void SetFloat(this IPdfDict dict, PdfName key, float? value)
+		{
+			if (value.HasValue)
+				dict.Set(key, new PdfNumber(value.Value));
+			else
+				dict.Remove(key);
+		}
+
 		/// <summary>Sets a rich text entry (RC, RV: XHTML kept as a text string); null or empty removes it.</summary>
 		internal static void SetRichTextNotEmpty(this IPdfDict dict, PdfName key, string? value)
 		{

@@ -7,6 +7,7 @@ using System.IO;
 using GrapeCity.Documents.Pdf.Graphics;
 using GrapeCity.Documents.Pdf;
 using GrapeCity.Documents.ColorSpaces;
+using GrapeCity.Documents.Fonts;
 using GrapeCity.Documents.Drawing;
 
 namespace GrapeCity.Documents.Pdf.Annotations
@@ -39,11 +40,11 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
     internal override void UpdateAppearance()
     {
-      var appearance = ag();
+      var appearance = GetAppearanceXObject();
       if (appearance == null)
       {
-        appearance = ar();
-        ah(appearance);
+        appearance = CreateBorderXObject();
+        SetAppearanceXObject(appearance);
       }
       else
       {
@@ -132,8 +133,8 @@ namespace GrapeCity.Documents.Pdf.Annotations
       var xoAppearance = new FormXObject(Doc, new RectangleF(0, 0, rc.Width, rc.Height));
       xoAppearance.Graphics.DrawImage(previewImage, xoAppearance.Bounds, null, ImageAlign.StretchImage, 1f);
       // The follow-up call runs only when the assignment returns true.
-      if (ah(xoAppearance))
-        @is();
+      if (SetAppearanceXObject(xoAppearance))
+        NotifyAppearanceChanged();
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using GrapeCity.Documents.ColorSpaces;
+using GrapeCity.Documents.Fonts;
 using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Pdf.Annotations

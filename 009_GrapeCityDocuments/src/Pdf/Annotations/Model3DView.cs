@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Text;
 using GrapeCity.Documents.ColorSpaces;
+using GrapeCity.Documents.Fonts;
 using GrapeCity.Documents.Pdf.Spec;
 using GrapeCity.Documents.Pdf.Util;
 
@@ -122,24 +124,24 @@ namespace GrapeCity.Documents.Pdf.Annotations
             if (!this.TryGet(PdfName.Std.BG, out IPdfDict bg))
                 return true;
 
-            // A missing colour space entry falls back to ColorSpace.Default, matching
+            // A missing colour space entry falls back to DeviceRGB, matching
             // SetBackgroundColor, which writes components without one.
-            var cs = PdfObjectHelper.Get<ColorSpace, IPdfDict>(bg, PdfName.Std.CS, null, ColorSpace.Create) ?? ColorSpace.Default;
+            var cs = PdfObjectHelper.Get<ColorSpace2, IPdfObject>(bg, PdfName.Std.CS, null, ColorSpace2.Create) ?? ColorSpace2.b;
             var c = bg.Get<IPdfObject>(PdfName.Std.C);
             // A background dictionary without components is also treated as the white default.
             if (c == null)
                 return true;
 
-            var cc = cs.Generate(c, null);
+            var cc = cs.hz((c as IPdfArray)?.Array.ToArray() ?? new[] { c }, 0, null);
             // The colour space could not interpret the components, so the colour cannot be
             // determined.
             if (cc == null)
                 return false;
 
-            if (cc.TryGetRGB(255, out value))
+            if (cc.id(255, out value))
                 return true;
 
-            // TryGetRGB has already assigned the out value, so it is reset to keep the documented
+            // id has already assigned the out value, so it is reset to keep the documented
             // white-on-failure result.
             value = Color.White;
             return false;

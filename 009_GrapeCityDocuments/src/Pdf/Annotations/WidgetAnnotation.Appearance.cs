@@ -10,7 +10,6 @@ namespace GrapeCity.Documents.Pdf.Annotations
 	public partial class WidgetAnnotation
 	{
 		private static readonly PdfName s_BG = PdfName.GetOrCreate("BG");
-		private bool m_AppearanceChanged;
 
 		/// <summary>
 		/// Gets or sets the background color of the widget (MK BG); null when it has none (the
@@ -87,14 +86,6 @@ namespace GrapeCity.Documents.Pdf.Annotations
 			return changed || ReferenceEquals(GetAppearanceXObject(), appearance);
 		}
 
-		/// <summary>Records that the appearance changed, so viewers are not asked to rebuild it.</summary>
-		internal void NotifyAppearanceChanged()
-		{
-			m_AppearanceChanged = true;
-		}
-
-		/// <summary>Gets whether the appearance was rebuilt since the widget was made or read.</summary>
-		internal bool AppearanceChanged => m_AppearanceChanged;
 	}
 
 	/// <summary>The pages an annotation (a widget) is shown on: a view of its page.</summary>
