@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Fonts
 		/// <summary>
 		/// Copies the given graphics state so content runs with the caller's current settings.
 		/// </summary>
-		public DrawFormXObjectSkipper(ContentSource source, PageResources resources, ContentProcessor.GraphicsContext state) : base(source, System.Numerics.Matrix3x2.Identity, resources, RenderOptions.c, (GrapeCity.Documents.Pdf.Layers.ViewState)null)
+		public DrawFormXObjectSkipper(ContentSource source, PageResources resources, ContentProcessor.GraphicsContext state) : base(source, System.Numerics.Matrix3x2.Identity, resources, RenderOptions.c, null)
 		{
 			if (state != null)
 			{

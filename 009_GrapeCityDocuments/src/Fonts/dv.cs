@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Fonts
 
 		public readonly PdfImageInfoCollection ImageInfos;
 
-		private AnnotationImageLocator(ContentSource source, Page page, AnnotationBase annotation, FormXObject formObject, Matrix3x2 transform, PageResources resources, PdfImageInfoCollection imageInfos, RenderOptions options) : base(source, transform, resources, options, (PdfStreamInfo)null)
+		private AnnotationImageLocator(ContentSource source, Page page, AnnotationBase annotation, FormXObject formObject, Matrix3x2 transform, PageResources resources, PdfImageInfoCollection imageInfos, RenderOptions options) : base(source, transform, resources, options, (GrapeCity.Documents.Pdf.Layers.ViewState)null)
 		{
 			this.ContentPage = page;
 			this.Annotation = annotation;

@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Fonts
 	internal class FontUsageCollector : ContentProcessor
 	{
 		private HashSet<PdfFont> fonts;
-		public FontUsageCollector(ContentSource source, PageResources resources, HashSet<PdfFont> fonts) : base(source, System.Numerics.Matrix3x2.Identity, resources, RenderOptions.c, (GrapeCity.Documents.Pdf.Layers.ViewState)null)
+		public FontUsageCollector(ContentSource source, PageResources resources, HashSet<PdfFont> fonts) : base(source, System.Numerics.Matrix3x2.Identity, resources, RenderOptions.c, null)
 		{
 			this.fonts = fonts;
 		}
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Fonts
 	{
 		private PdfFont font;
 		private Dictionary<uint, FontGlyphMap> glyphs;
-		public GlyphUsageCollector(ContentSource source, PageResources resources, PdfFont font, Dictionary<uint, FontGlyphMap> glyphs) : base(source, System.Numerics.Matrix3x2.Identity, resources, RenderOptions.c, (GrapeCity.Documents.Pdf.Layers.ViewState)null)
+		public GlyphUsageCollector(ContentSource source, PageResources resources, PdfFont font, Dictionary<uint, FontGlyphMap> glyphs) : base(source, System.Numerics.Matrix3x2.Identity, resources, RenderOptions.c, null)
 		{
 			this.font = font;
 			this.glyphs = glyphs;

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Fonts
 
 	internal class FontSpecParser : ContentProcessor
 	{
-		public FontSpecParser(ContentSource source) : base(source, System.Numerics.Matrix3x2.Identity, null, RenderOptions.c, (GrapeCity.Documents.Pdf.Layers.ViewState)null)
+		public FontSpecParser(ContentSource source) : base(source, System.Numerics.Matrix3x2.Identity, null, RenderOptions.c, null)
 		{
 		}
 
