@@ -1,142 +1,153 @@
 using System;
 using System.Collections.Generic;
-using GrapeCity.Documents.Imaging;
 
 namespace GrapeCity.Documents.Fonts
 {
     /// <summary>
-    /// The code tables of CCITT fax data (ITU T.4 and T.6) for decoding: run lengths of white and
-    /// black by their codes (from the tables the encoder writes with), and the modes of
-    /// two-dimensional rows. Rows are decoded into packed bits, most significant first, 1 for a
-    /// black pixel.
+    /// The code tables of CCITT fax coding (ITU-T T.4 and T.6) and a bit reader over the coded
+    /// data, shared by the Group 3 and Group 4 decoders. Rows are written 1 bit a pixel, most
+    /// significant bit first, 1 for black.
     /// </summary>
     internal abstract class FaxDecoderBase
     {
-        private static readonly Dictionary<int, int> s_White = BuildRuns(false);
-        private static readonly Dictionary<int, int> s_Black = BuildRuns(true);
+        // Terminating codes (run lengths 0..63), then make-up codes (64..1728 step 64).
+        private static readonly string[] WhiteCodes =
+        {
+            "00110101", "000111", "0111", "1000", "1011", "1100", "1110", "1111", "10011", "10100", "00111", "01000", "001000", "000011", "110100", "110101",
+            "101010", "101011", "0100111", "0001100", "0001000", "0010111", "0000011", "0000100", "0101000", "0101011", "0010011", "0100100", "0011000", "00000010", "00000011", "00011010",
+            "00011011", "00010010", "00010011", "00010100", "00010101", "00010110", "00010111", "00101000", "00101001", "00101010", "00101011", "00101100", "00101101", "00000100", "00000101", "00001010",
+            "00001011", "01010010", "01010011", "01010100", "01010101", "00100100", "00100101", "01011000", "01011001", "01011010", "01011011", "01001010", "01001011", "00110010", "00110011", "00110100",
+        };
 
-        /// <summary>The key of a code of some bits: its length above its value.</summary>
-        private static int Key(int length, int value) => (length << 16) | value;
+        private static readonly string[] WhiteMakeupCodes =
+        {
+            "11011", "10010", "010111", "0110111", "00110110", "00110111", "01100100", "01100101", "01101000", "01100111", "011001100", "011001101", "011010010", "011010011",
+            "011010100", "011010101", "011010110", "011010111", "011011000", "011011001", "011011010", "011011011", "010011000", "010011001", "010011010", "011000", "010011011",
+        };
+
+        private static readonly string[] BlackCodes =
+        {
+            "0000110111", "010", "11", "10", "011", "0011", "0010", "00011", "000101", "000100", "0000100", "0000101", "0000111", "00000100", "00000111", "000011000",
+            "0000010111", "0000011000", "0000001000", "00001100111", "00001101000", "00001101100", "00000110111", "00000101000", "00000010111", "00000011000", "000011001010", "000011001011", "000011001100", "000011001101", "000001101000", "000001101001",
+            "000001101010", "000001101011", "000011010010", "000011010011", "000011010100", "000011010101", "000011010110", "000011010111", "000001101100", "000001101101", "000011011010", "000011011011", "000001010100", "000001010101", "000001010110", "000001010111",
+            "000001100100", "000001100101", "000001010010", "000001010011", "000000100100", "000000110111", "000000111000", "000000100111", "000000101000", "000001011000", "000001011001", "000000101011", "000000101100", "000001011010", "000001100110", "000001100111",
+        };
+
+        private static readonly string[] BlackMakeupCodes =
+        {
+            "0000001111", "000011001000", "000011001001", "000001011011", "000000110011", "000000110100", "000000110101", "0000001101100", "0000001101101", "0000001001010", "0000001001011", "0000001001100", "0000001001101", "0000001110010",
+            "0000001110011", "0000001110100", "0000001110101", "0000001110110", "0000001110111", "0000001010010", "0000001010011", "0000001010100", "0000001010101", "0000001011010", "0000001011011", "0000001100100", "0000001100101",
+        };
+
+        // Make-up codes common to both colours (1792..2560 step 64).
+        private static readonly string[] ExtendedMakeupCodes =
+        {
+            "00000001000", "00000001100", "00000001101", "000000010010", "000000010011", "000000010100", "000000010101", "000000010110", "000000010111", "000000011100", "000000011101", "000000011110", "000000011111",
+        };
+
+        private static readonly Dictionary<int, int> WhiteTable = BuildTable(WhiteCodes, WhiteMakeupCodes);
+        private static readonly Dictionary<int, int> BlackTable = BuildTable(BlackCodes, BlackMakeupCodes);
+
+        /// <summary>
+        /// Maps (code length, code) packed as length &lt;&lt; 16 | code to the run length.
+        /// </summary>
+        private static Dictionary<int, int> BuildTable(string[] terminating, string[] makeup)
+        {
+            var table = new Dictionary<int, int>();
+            for (int i = 0; i < terminating.Length; i++)
+                table.Add(Key(terminating[i]), i);
+            for (int i = 0; i < makeup.Length; i++)
+                table.Add(Key(makeup[i]), (i + 1) * 64);
+            for (int i = 0; i < ExtendedMakeupCodes.Length; i++)
+                table.Add(Key(ExtendedMakeupCodes[i]), 1792 + i * 64);
+            return table;
+        }
 
         private static int Key(string code)
         {
-            int value = 0;
-            foreach (char c in code)
-                value = (value << 1) | (c == '1' ? 1 : 0);
-            return Key(code.Length, value);
+            return code.Length << 16 | Convert.ToInt32(code, 2);
         }
 
-        private static Dictionary<int, int> BuildRuns(bool black)
+        protected enum Mode
         {
-            var runs = new Dictionary<int, int>();
-            var term = black ? CcittEncoder.BlackTerm : CcittEncoder.WhiteTerm;
-            var makeup = black ? CcittEncoder.BlackMakeup : CcittEncoder.WhiteMakeup;
-            for (int i = 0; i < term.Length; i++)
-                runs[Key(term[i])] = i;
-            for (int i = 0; i < makeup.Length; i++)
-                runs[Key(makeup[i])] = (i + 1) * 64;
-            for (int i = 0; i < CcittEncoder.ExtendedMakeup.Length; i++)
-                runs[Key(CcittEncoder.ExtendedMakeup[i])] = 1792 + i * 64;
-            return runs;
+            Pass,
+            Horizontal,
+            Vertical,
+            Extension,
+            EndOfLine,
+            Error,
         }
 
-        private byte[] m_Data;
-        private int m_Bit;
-        private int m_End;
-        protected byte[] m_Result;
-        protected int m_Width;
-        protected int m_RowBytes;
+        private byte[] data;
+        private int bitPos;
+        private int bitEnd;
 
-        /// <summary>Starts decoding; with lsbFirst the bits of each byte of the data run from the least significant (fill order 2).</summary>
-        protected void Start(byte[] result, byte[] data, int offset, int width, bool lsbFirst)
+        protected void SetData(byte[] source)
         {
-            m_Result = result;
-            if (lsbFirst)
-            {
-                data = (byte[])data.Clone();
-                for (int i = 0; i < data.Length; i++)
-                {
-                    int v = data[i], r = 0;
-                    for (int k = 0; k < 8; k++, v >>= 1)
-                        r = (r << 1) | (v & 1);
-                    data[i] = (byte)r;
-                }
-            }
-            m_Data = data;
-            m_Bit = offset * 8;
-            m_End = data.Length * 8;
-            m_Width = width;
-            m_RowBytes = (width + 7) >> 3;
+            data = source;
+            bitPos = 0;
+            bitEnd = source.Length * 8;
         }
 
-        protected bool AtEnd => m_Bit >= m_End;
+        protected bool AtEnd => bitPos >= bitEnd;
 
-        /// <summary>Reads one bit; -1 at the end of the data.</summary>
         protected int ReadBit()
         {
-            if (m_Bit >= m_End)
+            if (bitPos >= bitEnd)
                 return -1;
-            int b = (m_Data[m_Bit >> 3] >> (7 - (m_Bit & 7))) & 1;
-            m_Bit++;
-            return b;
+            int bit = (data[bitPos >> 3] >> (7 - (bitPos & 7))) & 1;
+            bitPos++;
+            return bit;
         }
 
-        /// <summary>Looks at the next count bits without reading them (zeros past the end).</summary>
-        protected int PeekBits(int count)
+        protected void AlignToByte()
         {
-            int v = 0;
-            for (int i = 0; i < count; i++)
-            {
-                int pos = m_Bit + i;
-                v = (v << 1) | (pos < m_End ? (m_Data[pos >> 3] >> (7 - (pos & 7))) & 1 : 0);
-            }
-            return v;
+            bitPos = (bitPos + 7) & ~7;
         }
-
-        protected void Skip(int count) => m_Bit += count;
-
-        /// <summary>Moves to the next byte boundary.</summary>
-        protected void AlignToByte() => m_Bit = (m_Bit + 7) & ~7;
 
         /// <summary>
-        /// Skips fill zeros and one end-of-line code (eleven or more zeros, then a 1) when one
-        /// stands next; false when other data stands there.
+        /// Consumes an end-of-line code (eleven or more zeros, then a one) if the data goes on
+        /// with one here; fill zeros before it go with it.
         /// </summary>
-        protected bool SkipEol()
+        protected bool SkipEndOfLine()
         {
-            int start = m_Bit;
+            int pos = bitPos;
             int zeros = 0;
-            while (m_Bit < m_End && PeekBits(1) == 0)
+            while (pos < bitEnd && ((data[pos >> 3] >> (7 - (pos & 7))) & 1) == 0)
             {
-                m_Bit++;
                 zeros++;
+                pos++;
             }
-            if (zeros >= 11 && m_Bit < m_End)
+            if (zeros >= 11 && pos < bitEnd)
             {
-                m_Bit++;
+                bitPos = pos + 1;
                 return true;
             }
-            m_Bit = start;
             return false;
         }
 
-        /// <summary>Reads a run length of a colour: make-up codes and the terminating code; -1 on a bad code.</summary>
+        /// <summary>
+        /// Reads one run of a colour: make-up codes, then the terminating code; -1 on a bad code.
+        /// </summary>
         protected int ReadRun(bool black)
         {
-            var table = black ? s_Black : s_White;
+            var table = black ? BlackTable : WhiteTable;
             int total = 0;
             while (true)
             {
-                int value = 0, length = 0, run = -1;
-                while (run < 0 && length < 13)
+                int code = 0;
+                int length = 0;
+                int run = -1;
+                while (length < 13)
                 {
                     int bit = ReadBit();
                     if (bit < 0)
                         return -1;
-                    value = (value << 1) | bit;
+                    code = code << 1 | bit;
                     length++;
-                    if (table.TryGetValue(Key(length, value), out int found))
-                        run = found;
+                    if (table.TryGetValue(length << 16 | code, out run))
+                        break;
+                    run = -1;
                 }
                 if (run < 0)
                     return -1;
@@ -146,252 +157,277 @@ namespace GrapeCity.Documents.Fonts
             }
         }
 
-        /// <summary>Sets the pixels from..to (not included) of a row black.</summary>
-        protected void FillBlack(int row, int from, int to)
+        /// <summary>
+        /// Reads a two-dimensional mode code; for a vertical mode, offset gives b1's shift (-3..3).
+        /// </summary>
+        protected Mode ReadMode(out int offset)
         {
-            from = Math.Max(from, 0);
-            to = Math.Min(to, m_Width);
-            int rowStart = row * m_RowBytes;
-            for (int x = from; x < to; x++)
-                m_Result[rowStart + (x >> 3)] |= (byte)(0x80 >> (x & 7));
+            offset = 0;
+            // 1 V0, 011 VR1, 010 VL1, 001 H, 0001 P, 000011 VR2, 000010 VL2, 0000011 VR3,
+            // 0000010 VL3, 0000001xxx extension, 000000000001 EOL.
+            int zeros = 0;
+            int bit;
+            while ((bit = ReadBit()) == 0)
+            {
+                zeros++;
+                if (zeros > 12)
+                    return Mode.Error;
+            }
+            if (bit < 0)
+                return Mode.Error;
+            switch (zeros)
+            {
+                case 0:
+                    return Mode.Vertical;
+                case 1:
+                    bit = ReadBit();
+                    if (bit < 0) return Mode.Error;
+                    offset = bit == 1 ? 1 : -1;
+                    return Mode.Vertical;
+                case 2:
+                    return Mode.Horizontal;
+                case 3:
+                    return Mode.Pass;
+                case 4:
+                    bit = ReadBit();
+                    if (bit < 0) return Mode.Error;
+                    offset = bit == 1 ? 2 : -2;
+                    return Mode.Vertical;
+                case 5:
+                    bit = ReadBit();
+                    if (bit < 0) return Mode.Error;
+                    offset = bit == 1 ? 3 : -3;
+                    return Mode.Vertical;
+                case 6:
+                    return Mode.Extension;
+                default:
+                    return zeros >= 11 ? Mode.EndOfLine : Mode.Error;
+            }
         }
 
         /// <summary>
-        /// Decodes a row of runs (one-dimensional coding) into the result; changes gets the
-        /// positions where the colour changes. False on bad data.
+        /// Sets the black pixels [from, to) of a row in the output.
         /// </summary>
-        protected bool DecodeRow1D(int row, List<int> changes)
+        protected static void FillBlack(byte[] output, int rowOffset, int from, int to)
+        {
+            for (int x = from; x < to; x++)
+                output[rowOffset + (x >> 3)] |= (byte)(0x80 >> (x & 7));
+        }
+
+        /// <summary>
+        /// Decodes a row coded one-dimensionally (alternating white and black runs, white first);
+        /// changes receives the positions where the colour changes. False on a bad code.
+        /// </summary>
+        protected bool DecodeRow1D(byte[] output, int rowOffset, int width, List<int> changes)
         {
             changes.Clear();
-            int a0 = 0;
+            int pos = 0;
             bool black = false;
-            while (a0 < m_Width)
+            while (pos < width)
             {
                 int run = ReadRun(black);
-                if (run < 0 || a0 + run > m_Width)
+                if (run < 0)
                     return false;
+                int end = Math.Min(width, pos + run);
                 if (black)
-                    FillBlack(row, a0, a0 + run);
-                a0 += run;
-                changes.Add(a0);
+                    FillBlack(output, rowOffset, pos, end);
+                pos = end;
+                changes.Add(pos);
                 black = !black;
             }
-            // The last position is the row's end, not a change.
-            if (changes.Count > 0 && changes[changes.Count - 1] == m_Width)
-                changes.RemoveAt(changes.Count - 1);
             return true;
         }
 
         /// <summary>
-        /// Decodes a row coded against the one above it (two-dimensional coding: pass,
-        /// horizontal and vertical modes); reference holds the changes of the row above and
-        /// changes gets those of this row. False on bad data.
+        /// Decodes a row coded against the reference row (the colour changes of the row above).
+        /// False on a bad code.
         /// </summary>
-        protected bool DecodeRow2D(int row, List<int> reference, List<int> changes)
+        protected bool DecodeRow2D(byte[] output, int rowOffset, int width, List<int> reference, List<int> changes)
         {
             changes.Clear();
             int a0 = -1;
             bool black = false;
-            while (a0 < m_Width)
+            while (a0 < width)
             {
-                // b1: the first change above, right of a0, to the colour opposite a0's; b2 the next.
+                // b1: the first change on the reference row right of a0 to the colour opposite to
+                // a0's; b2: the next change after it.
                 int i = 0;
                 while (i < reference.Count && (reference[i] <= a0 || (i & 1) != (black ? 1 : 0)))
                     i++;
-                int b1 = i < reference.Count ? reference[i] : m_Width;
-                int b2 = i + 1 < reference.Count ? reference[i + 1] : m_Width;
+                int b1 = i < reference.Count ? reference[i] : width;
+                int b2 = i + 1 < reference.Count ? reference[i + 1] : width;
+                int start = Math.Max(a0, 0);
 
-                if (PeekBits(1) == 1)
+                var mode = ReadMode(out int offset);
+                switch (mode)
                 {
-                    Skip(1);
-                    if (!Vertical(row, ref a0, ref black, b1, changes))
+                    case Mode.Pass:
+                        if (black)
+                            FillBlack(output, rowOffset, start, Math.Min(b2, width));
+                        a0 = b2;
+                        break;
+                    case Mode.Horizontal:
+                        {
+                            int run1 = ReadRun(black);
+                            if (run1 < 0)
+                                return false;
+                            int run2 = ReadRun(!black);
+                            if (run2 < 0)
+                                return false;
+                            int a1 = Math.Min(width, start + run1);
+                            int a2 = Math.Min(width, a1 + run2);
+                            if (black)
+                                FillBlack(output, rowOffset, start, a1);
+                            else
+                                FillBlack(output, rowOffset, a1, a2);
+                            changes.Add(a1);
+                            changes.Add(a2);
+                            a0 = a2;
+                            break;
+                        }
+                    case Mode.Vertical:
+                        {
+                            int a1 = b1 + offset;
+                            if (a1 < start || a1 > width)
+                                return false;
+                            if (black)
+                                FillBlack(output, rowOffset, start, a1);
+                            changes.Add(a1);
+                            a0 = a1;
+                            black = !black;
+                            break;
+                        }
+                    default:
                         return false;
                 }
-                else if (PeekBits(3) == 0b011)
-                {
-                    Skip(3);
-                    b1 += 1;
-                    if (!Vertical(row, ref a0, ref black, b1, changes))
-                        return false;
-                }
-                else if (PeekBits(3) == 0b010)
-                {
-                    Skip(3);
-                    b1 -= 1;
-                    if (!Vertical(row, ref a0, ref black, b1, changes))
-                        return false;
-                }
-                else if (PeekBits(3) == 0b001)
-                {
-                    Skip(3);
-                    int start = Math.Max(a0, 0);
-                    int run1 = ReadRun(black);
-                    int run2 = run1 < 0 ? -1 : ReadRun(!black);
-                    if (run2 < 0 || start + run1 + run2 > m_Width)
-                        return false;
-                    if (black)
-                        FillBlack(row, start, start + run1);
-                    else
-                        FillBlack(row, start + run1, start + run1 + run2);
-                    changes.Add(start + run1);
-                    changes.Add(start + run1 + run2);
-                    a0 = start + run1 + run2;
-                }
-                else if (PeekBits(4) == 0b0001)
-                {
-                    Skip(4);
-                    if (black)
-                        FillBlack(row, a0, b2);
-                    a0 = b2;
-                }
-                else if (PeekBits(6) == 0b000011)
-                {
-                    Skip(6);
-                    if (!Vertical(row, ref a0, ref black, b1 + 2, changes))
-                        return false;
-                }
-                else if (PeekBits(6) == 0b000010)
-                {
-                    Skip(6);
-                    if (!Vertical(row, ref a0, ref black, b1 - 2, changes))
-                        return false;
-                }
-                else if (PeekBits(7) == 0b0000011)
-                {
-                    Skip(7);
-                    if (!Vertical(row, ref a0, ref black, b1 + 3, changes))
-                        return false;
-                }
-                else if (PeekBits(7) == 0b0000010)
-                {
-                    Skip(7);
-                    if (!Vertical(row, ref a0, ref black, b1 - 3, changes))
-                        return false;
-                }
-                else
-                    return false;
             }
-            // Positions at the row's end are no changes.
-            changes.RemoveAll(c => c >= m_Width);
-            return true;
-        }
-
-        /// <summary>Vertical mode: the next change of this row is at a1 (b1 moved by the mode's offset).</summary>
-        private bool Vertical(int row, ref int a0, ref bool black, int a1, List<int> changes)
-        {
-            if (a1 < Math.Max(a0, 0) || a1 > m_Width)
-                return false;
-            if (black)
-                FillBlack(row, a0, a1);
-            changes.Add(a1);
-            a0 = a1;
-            black = !black;
             return true;
         }
     }
 
     /// <summary>
-    /// Decodes Group 3 fax data: modified Huffman (compression 2: one-dimensional rows, each
-    /// starting on a byte) or T.4 (compression 3: rows after end-of-line codes, with the
-    /// two-dimensional option each tagged one- or two-dimensional). Rows that cannot be decoded
-    /// are counted in <see cref="blx"/> and left white.
+    /// Decodes Group 3 fax data (ITU-T T.4): rows coded one-dimensionally (modified Huffman) or,
+    /// with 2D coding, also against the row above, each row after an optional end-of-line code;
+    /// or, for TIFF compression 2, modified Huffman rows that each start on a byte.
     /// </summary>
-    internal sealed class FaxMixedDecoder : FaxDecoderBase
+    internal class FaxMixedDecoder : FaxDecoderBase
     {
-        private int m_Compression = 3;
-        private bool m_TwoDimensional;
-        private bool m_ByteAlign;
-        private bool m_LsbFirst;
+        private int compression = 3;
+        private bool twoDimensional;
+        private bool byteAligned;
 
-        /// <summary>The number of rows that could not be decoded by the last <see cref="b"/>.</summary>
+        /// <summary>
+        /// The number of rows that could not be decoded in the last run.
+        /// </summary>
         public int blx;
 
         /// <summary>
-        /// Sets how the data is coded: the bit order of its bytes, compression 2 (modified
-        /// Huffman) or 3 (T.4), and the T.4 options: bit 0 for two-dimensional coding, bit 2 for
-        /// end-of-line codes ending on byte boundaries (T.6 options do not apply to Group 3).
+        /// Sets the coding: compression 3 (T.4, end-of-line codes) or 2 (modified Huffman rows
+        /// without them); options bit 1 for 2D coding, bit 4 for rows (or their end-of-line codes)
+        /// aligned on bytes.
         /// </summary>
-        public void a(bool msbFirst, int compression, int options, int t6Options)
+        public void a(bool msbFirst, int compression, int options, int reserved)
         {
-            m_LsbFirst = !msbFirst;
-            m_Compression = compression;
-            m_TwoDimensional = (options & 1) != 0;
-            m_ByteAlign = (options & 4) != 0;
+            this.compression = compression;
+            twoDimensional = (options & 1) != 0;
+            byteAligned = (options & 4) != 0;
         }
 
-        /// <summary>Decodes height rows of width pixels from data into result (packed rows, 1 for black).</summary>
+        /// <summary>
+        /// Decodes data into height rows of width pixels; a row that fails is left white and
+        /// counted in blx, and decoding goes on at the next end-of-line code.
+        /// </summary>
         public void b(byte[] result, byte[] data, int width, int height)
         {
             Array.Clear(result, 0, result.Length);
-            Start(result, data, 0, width, m_LsbFirst);
             blx = 0;
+            SetData(data);
+            int rowBytes = (width + 7) >> 3;
             var reference = new List<int>();
             var changes = new List<int>();
             for (int row = 0; row < height && !AtEnd; row++)
             {
+                int rowOffset = row * rowBytes;
+                if (rowOffset + rowBytes > result.Length)
+                    break;
                 bool ok;
-                if (m_Compression == 2)
+                if (compression == 2)
                 {
-                    ok = DecodeRow1D(row, changes);
                     AlignToByte();
+                    ok = DecodeRow1D(result, rowOffset, width, changes);
                 }
                 else
                 {
-                    if (m_ByteAlign)
+                    bool eol = SkipEndOfLine();
+                    if (!eol && byteAligned)
                         AlignToByte();
-                    SkipEol();
-                    bool oneD = !m_TwoDimensional || ReadBit() == 1;
-                    ok = oneD ? DecodeRow1D(row, changes) : DecodeRow2D(row, reference, changes);
+                    bool oneDimensional = true;
+                    if (twoDimensional)
+                        oneDimensional = ReadBit() == 1;
+                    ok = oneDimensional || row == 0
+                        ? DecodeRow1D(result, rowOffset, width, changes)
+                        : DecodeRow2D(result, rowOffset, width, reference, changes);
                 }
                 if (!ok)
                 {
                     blx++;
+                    Array.Clear(result, rowOffset, rowBytes);
                     changes.Clear();
-                    // Resynchronise at the next end-of-line code.
-                    while (!AtEnd && PeekBits(12) != 1)
-                        Skip(1);
                 }
-                reference.Clear();
-                reference.AddRange(changes);
+                var swap = reference;
+                reference = changes;
+                changes = swap;
             }
         }
     }
 
     /// <summary>
-    /// Decodes Group 4 fax data (T.6): every row coded against the one above it, the first
-    /// against a white row.
+    /// Decodes Group 4 fax data (ITU-T T.6): every row coded against the row above, the first
+    /// against an all-white row.
     /// </summary>
-    internal sealed class FaxGroup4Decoder : FaxDecoderBase
+    internal class FaxGroup4Decoder : FaxDecoderBase
     {
-        private readonly int m_Columns;
-        private readonly bool m_LsbFirst;
-        private bool m_ByteAlign;
+        private readonly int columns;
+        private bool byteAligned;
 
-        /// <summary>Makes a decoder of rows of columns pixels; fillOrder 2 for bytes whose bits run from the least significant (TIFF FillOrder).</summary>
         public FaxGroup4Decoder(int fillOrder, int columns)
         {
-            m_Columns = columns;
-            m_LsbFirst = fillOrder == 2;
+            this.columns = columns;
         }
 
-        /// <summary>Sets whether each row starts on a byte boundary (EncodedByteAlign).</summary>
-        public void p(bool encodedByteAlign) => m_ByteAlign = encodedByteAlign;
-
-        /// <summary>Decodes height rows from data (from the byte offset) into result (packed rows, 1 for black); rows after bad data stay white.</summary>
-        public void g(byte[] result, byte[] data, int offset, int height)
+        /// <summary>
+        /// Sets whether each row starts on a byte.
+        /// </summary>
+        public void p(bool encodedByteAlign)
         {
-            Array.Clear(result, 0, result.Length);
-            Start(result, data, offset, m_Columns, m_LsbFirst);
+            byteAligned = encodedByteAlign;
+        }
+
+        /// <summary>
+        /// Decodes rows [startRow, startRow + rowCount) into result; decoding stops at the end of
+        /// the data, at the end-of-block code or at a bad code, leaving the remaining rows white.
+        /// </summary>
+        public void g(byte[] result, byte[] data, int startRow, int rowCount)
+        {
+            SetData(data);
+            int rowBytes = (columns + 7) >> 3;
             var reference = new List<int>();
             var changes = new List<int>();
-            for (int row = 0; row < height && !AtEnd; row++)
+            for (int row = startRow; row < startRow + rowCount && !AtEnd; row++)
             {
-                if (m_ByteAlign)
+                int rowOffset = row * rowBytes;
+                if (rowOffset + rowBytes > result.Length)
+                    break;
+                if (byteAligned)
                     AlignToByte();
-                if (!DecodeRow2D(row, reference, changes))
-                    return;
-                reference.Clear();
-                reference.AddRange(changes);
+                if (!DecodeRow2D(result, rowOffset, columns, reference, changes))
+                {
+                    Array.Clear(result, rowOffset, rowBytes);
+                    break;
+                }
+                var swap = reference;
+                reference = changes;
+                changes = swap;
             }
         }
     }
