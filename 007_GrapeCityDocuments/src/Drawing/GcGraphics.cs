@@ -57,6 +57,12 @@ namespace GrapeCity.Documents.Drawing
         public virtual bool IsBlendModeSupported(BlendMode blendMode) =>
             blendMode == BlendMode.Normal || (Features & GcGraphicsFeatures.BlendModes) != 0;
 
+        /// <summary>How images drawn on this surface are resampled.</summary>
+        public virtual InterpolationMode InterpolationMode { get; set; } = InterpolationMode.Linear;
+
+        /// <summary>Whether images can be resampled by <paramref name="interpolationMode"/> on this surface.</summary>
+        public virtual bool IsInterpolationModeSupported(InterpolationMode interpolationMode) => true;
+
         /// <summary>
         /// True when an image passed to DrawImage is used up by the call, so the caller may
         /// dispose of it right after; false when the surface keeps a reference to it (a document

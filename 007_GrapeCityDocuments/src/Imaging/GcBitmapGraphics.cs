@@ -51,6 +51,13 @@ namespace GrapeCity.Documents.Imaging
 
         public override float? SurfaceResolution => _bitmap.DpiX;
 
+        /// <summary>The renderer's resampling of images.</summary>
+        public override InterpolationMode InterpolationMode
+        {
+            get => _renderer.InterpolationMode;
+            set => _renderer.InterpolationMode = value;
+        }
+
         /// <summary>The renderer composes by blend mode and fills with image brushes.</summary>
         public override GcGraphicsFeatures Features => GcGraphicsFeatures.BlendModes | GcGraphicsFeatures.ImageBrushes;
 
