@@ -386,7 +386,7 @@ namespace GrapeCity.Documents.Pdf
                             // belongs to that form.
                             bool sameOwner = (location.FormXObject == null && ReferenceEquals(location.Page, pageDict))
                                 || ReferenceEquals(location.FormXObject, pageDict);
-                            if (sameOwner && FloatComparer.AreEqual(location.TransformedBounds, bounds))
+                            if (sameOwner && FloatComparer.AreEqual(location.TransformedBounds.ToRect(), bounds.ToRect()))
                             {
                                 removableIndices.Add(i);
                                 found = true;
@@ -626,7 +626,7 @@ namespace GrapeCity.Documents.Pdf
                 var fd = ff.GetFontDescriptor();
                 if (fd != null)
                 {
-                    var e = fd.d;
+                    var e = fd.d as ContentStreamSet;
                     if (e != null && !snapshot.referencedObjects.Contains(e))
                     {
                         snapshot.referencedObjects.Add(e);
@@ -895,7 +895,7 @@ namespace GrapeCity.Documents.Pdf
             while (enm.MoveNext())
             {
                 var idx = enm.Current - 1;
-                var ep = PageContext.g(Pages[idx], findTextParams.ViewState,
+                var ep = GrapeCity.Documents.ColorSpaces.PageTextMap.Create(Pages[idx], findTextParams.ViewState,
                     findTextParams.DpiX, findTextParams.DpiY, findTextParams.IgnoreErrors ? RenderOptions.Ignore : RenderOptions.Throw, true);
                 // Pages without a context are skipped.
                 if (ep != null)
@@ -903,7 +903,7 @@ namespace GrapeCity.Documents.Pdf
                     var tm = new TextMapFragment();
                     // All matches on the page are collected into one fragment before any text is
                     // changed, then replaced in a single call.
-                    ep.FindText(findTextParams, (m, b, _, _) => { tm.Add(m, b); return false; });
+                    ep.FindText(findTextParams, p => tm.Add(p.TextMapFragment));
                     ep.ReplaceText(tm, newText, font, fontSize);
                 }
             }
@@ -922,13 +922,13 @@ namespace GrapeCity.Documents.Pdf
             while (enm.MoveNext())
             {
                 var idx = enm.Current - 1;
-                var ep = PageContext.g(Pages[idx], findTextParams.ViewState,
+                var ep = GrapeCity.Documents.ColorSpaces.PageTextMap.Create(Pages[idx], findTextParams.ViewState,
                     findTextParams.DpiX, findTextParams.DpiY, findTextParams.IgnoreErrors ? RenderOptions.Ignore : RenderOptions.Throw, true);
                 if (ep != null)
                 {
                     var tm = new TextMapFragment();
                     // All matches on the page are collected first, then deleted in a single call.
-                    ep.FindText(findTextParams, (m, b, _, _) => { tm.Add(m, b); return false; });
+                    ep.FindText(findTextParams, p => tm.Add(p.TextMapFragment));
                     ep.DeleteText(tm, mode);
                 }
             }
@@ -948,15 +948,14 @@ namespace GrapeCity.Documents.Pdf
             while (enm.MoveNext())
             {
                 var pageIndex = enm.Current - 1;
-                var ep = PageContext.g(Pages[pageIndex], findTextParams.ViewState,
+                var ep = GrapeCity.Documents.ColorSpaces.PageTextMap.Create(Pages[pageIndex], findTextParams.ViewState,
                     findTextParams.DpiX, findTextParams.DpiY, findTextParams.IgnoreErrors ? RenderOptions.Ignore : RenderOptions.Throw, false);
                 if (ep != null)
-                    ep.FindText(findTextParams, (m, b, s, e) =>
+                    ep.FindText(findTextParams, p =>
                     {
-                        // pageIndex is declared per iteration, so each result carries the 0-based
-                        // index of its own page.
-                        retv.AddRange(m.d(b, pageIndex, s, e));
-                        return false;
+                        // Each result carries the 0-based index of its own page.
+                        p.PageIndex = pageIndex;
+                        retv.Add(p);
                     });
             }
             return retv;

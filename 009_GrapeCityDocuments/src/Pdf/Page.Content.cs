@@ -70,6 +70,26 @@ namespace GrapeCity.Documents.Pdf
             return true;
         }
 
+        /// <summary>Gets the index of the page in its document's pages; -1 for a page in no document.</summary>
+        internal int Index => m_Owner?.IndexOf(this) ?? -1;
+
+        /// <summary>
+        /// Replaces the content of the page by the operators of its text map (after the map's text
+        /// was edited); with updateResources, what the operators add (fonts of new text) joins the
+        /// page's own resources.
+        /// </summary>
+        internal void SetContent(GrapeCity.Documents.ColorSpaces.PageTextMap map, bool updateResources)
+        {
+            IPdfDict resources = updateResources ? OwnResources() : null;
+            var ms = new MemoryStream();
+            var writer = new ContentWriter(m_Doc, ms, resources, false);
+            foreach (var op in map.Operators)
+                op.StoreOp(writer);
+            writer.Flush();
+            ContentStreams.Clear();
+            ContentStreams.Add().SetContent(ms, false);
+        }
+
         /// <summary>Writes the page (and what it refers to) while the document is streamed (StartDoc/EndDoc).</summary>
         internal void StorePage(PdfDocStreamWriter writer)
         {

@@ -90,19 +90,24 @@ namespace GrapeCity.Documents.Pdf
                 return;
             // The page gets resources of its own (a copy of the inherited ones) so that adding
             // fonts and graphics states does not change other pages.
-            var resources = m_PdfObject.Get<IPdfDict>(PdfName.Std.Resources, true);
-            if (resources == null)
-            {
-                var inherited = GetInherited<IPdfDict>(PdfName.Std.Resources);
-                var own = new PdfDict();
-                if (inherited != null)
-                    foreach (var kv in inherited.Dict)
-                        own.Set(kv.Key, kv.Value);
-                m_PdfObject.Set(PdfName.Std.Resources, own);
-                resources = own;
-            }
+            var resources = OwnResources();
             MergeResources(resources, PdfName.Std.Font, fonts);
             MergeResources(resources, PdfName.Std.ExtGState, extGStates);
+        }
+
+        /// <summary>The page's own resource dictionary, made (a copy of the inherited one) when it has none.</summary>
+        private IPdfDict OwnResources()
+        {
+            var resources = m_PdfObject.Get<IPdfDict>(PdfName.Std.Resources, true);
+            if (resources != null)
+                return resources;
+            var inherited = GetInherited<IPdfDict>(PdfName.Std.Resources);
+            var own = new PdfDict();
+            if (inherited != null)
+                foreach (var kv in inherited.Dict)
+                    own.Set(kv.Key, kv.Value);
+            m_PdfObject.Set(PdfName.Std.Resources, own);
+            return own;
         }
 
         /// <summary>Adds the entries of a resource dictionary (fonts, graphics states) to the category of the page's resources.</summary>

@@ -79,6 +79,22 @@ namespace GrapeCity.Documents.Pdf.Spec
         public abstract Stream GetRawStream();
 
         /// <summary>
+        /// A dictionary object in place of this stream for a wrapper that writes new data itself
+        /// (ContentStream.SetContent): the entries but those of the data (Length, Filter,
+        /// DecodeParms).
+        /// </summary>
+        internal PdfDictObject CreateNew()
+        {
+            var dict = new PdfDict();
+            foreach (var kv in Dict)
+            {
+                if (kv.Key != PdfName.Std.Length && kv.Key != PdfName.Std.Filter && kv.Key != PdfName.Std.DecodeParms)
+                    dict.Dict[kv.Key] = kv.Value;
+            }
+            return new PdfDictObject(dict);
+        }
+
+        /// <summary>
         /// Replaces the data with plain (unfiltered) bytes: the Filter and DecodeParms entries go.
         /// Works on streams read from a file (StreamBuffer) and made in memory (StreamPdfObject);
         /// other streams build their data themselves.

@@ -78,6 +78,9 @@ namespace GrapeCity.Documents.Pdf.Spec
 
         public int Count => m_Bytes.Length;
 
+        /// <summary>Gets a byte of the string.</summary>
+        public byte this[int index] => m_Bytes[index];
+
         public bool IsHex => (Flags & PdfStringFlags.HexFormat) != 0;
 
         /// <summary>
