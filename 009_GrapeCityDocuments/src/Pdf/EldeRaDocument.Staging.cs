@@ -28,6 +28,9 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>The file identifiers (pl.cs).</summary>
         FileID fileIdentifier;
+
+        /// <summary>The cross-reference table of the document's saves (pl.cs).</summary>
+        internal Writer.XRefTable CrossReferences;
 #endif
 
 #if STAGED009_DOC

@@ -41,6 +41,15 @@ namespace GrapeCity.Documents.Pdf.Wrappers
         /// <summary>An empty wrapper is not written.</summary>
         internal virtual bool Empty => PdfObject == null || PdfObject.Empty;
 
+        /// <summary>True when the wrapper wraps nothing or an object without entries.</summary>
+        internal bool IsEmpty => PdfObject == null || PdfObject.Empty;
+
+        /// <summary>
+        /// True when the wrapper's content is at hand: made in memory, or read from a file and set
+        /// up from its dictionary (a dictionary wrapper read but not yet set up is not loaded).
+        /// </summary>
+        internal bool IsLoaded => !(this is PdfDictWrapper d) || !d.IsParsed || d.IsInitialized;
+
         internal virtual void WriteIndirectObject(PdfDocStreamWriter w)
         {
             PdfObject.WriteIndirectObject(w);

@@ -25,8 +25,9 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>The number of the indirect object being written (strings are encrypted with it).</summary>
         private PdfObjID m_Current;
 
+        /// <summary>A writer of the document's file: objects are numbered in the document's cross-reference table.</summary>
         public PdfDocStreamWriter(EldeRaDocument doc, Stream stream)
-            : this(doc, stream, new XRefTable(doc))
+            : this(doc, stream, doc?.CrossReferences ?? new XRefTable(doc))
         {
         }
 
@@ -76,12 +77,22 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public override void WriteReference(IPdfObject obj) => WriteObjRef(GetObjID(obj));
 
+        /// <summary>
+        /// Inside an object (or the trailer), writes a value (an indirect object as a reference). At the top level
+        /// (the body of the file) writes an indirect object and then the objects it refers to;
+        /// nothing else stands in the body, so a missing or direct object writes nothing there.
+        /// </summary>
         public override void Write(IPdfObject obj)
         {
-            if (obj != null && obj.Indirect && !InObject)
-                WriteObject(obj);
-            else
+            if (InObject || NestingDepth > 0)
+            {
                 base.Write(obj);
+                return;
+            }
+            if (obj == null || !obj.Indirect)
+                return;
+            WriteObject(obj);
+            WritePending();
         }
 
         /// <summary>Writes an indirect object where the stream stands, unless it was written already or the filter refuses it.</summary>

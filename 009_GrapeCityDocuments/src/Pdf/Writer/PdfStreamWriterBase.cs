@@ -286,11 +286,15 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         internal void WriteValue(IPdfObject obj) => Write(obj);
 
+        /// <summary>How many dictionaries and arrays are open (values written now stand inside one).</summary>
+        private protected int NestingDepth { get; private set; }
+
         public void BeginDict()
         {
             m_Stream.WriteByte((byte)'<');
             m_Stream.WriteByte((byte)'<');
             m_NeedSpace = false;
+            NestingDepth++;
         }
 
         public void EndDict()
@@ -298,18 +302,23 @@ namespace GrapeCity.Documents.Pdf.Writer
             m_Stream.WriteByte((byte)'>');
             m_Stream.WriteByte((byte)'>');
             m_NeedSpace = false;
+            if (NestingDepth > 0)
+                NestingDepth--;
         }
 
         public void BeginArray()
         {
             m_Stream.WriteByte((byte)'[');
             m_NeedSpace = false;
+            NestingDepth++;
         }
 
         public void EndArray()
         {
             m_Stream.WriteByte((byte)']');
             m_NeedSpace = false;
+            if (NestingDepth > 0)
+                NestingDepth--;
         }
 
         /// <summary>Opens an entry whose value (an array) follows.</summary>
