@@ -122,11 +122,12 @@ namespace GrapeCity.Documents.Drawing
                 i++;
             }
             float em = run.FontUnitsToSize * upem;
-            var matrix = Matrix3x2.CreateScale(em) * Matrix3x2.CreateTranslation(baselineStart.X, baselineStart.Y) * transform;
-            // Italic asked of a font that is not italic is emulated by slanting the glyphs (y grows
-            // downward in glyph space, so points above the baseline move right).
+            // DrawGlyphs takes a matrix from font space, where y grows upward from the baseline.
+            var matrix = Matrix3x2.CreateScale(em, -em) * Matrix3x2.CreateTranslation(baselineStart.X, baselineStart.Y) * transform;
+            // Italic asked of a font that is not italic is emulated by slanting the glyphs (points
+            // above the baseline move right).
             if (format.FontItalic && !format.Font.FontItalic)
-                matrix = new Matrix3x2(1f, 0f, -0.2f, 1f, 0f, 0f) * matrix;
+                matrix = new Matrix3x2(1f, 0f, 0.2f, 1f, 0f, 0f) * matrix;
             if (format.FillBrush == null && format.StrokePen == null && !format.Hollow)
             {
                 DrawGlyphs(format.Font, glyphs, advances, null, glyphs.Length, format.ForeColor, matrix);
@@ -148,7 +149,8 @@ namespace GrapeCity.Documents.Drawing
         {
             using (var path = CreateGlyphsPath(format.Font, glyphs, advances, glyphs.Length))
             {
-                // Glyph paths have y growing downward from the baseline; the matrix flips them up.
+                // Glyph paths have y growing downward from the baseline; the flip takes them to
+                // the font space the matrix maps from.
                 var flip = Matrix3x2.Identity;
                 flip.M22 = -1f;
                 var saved = Transform;
@@ -201,7 +203,7 @@ namespace GrapeCity.Documents.Drawing
                 advances[i] = adv / k / upem;
             }
             float start = x + run.Length - count * adv;
-            var matrix = Matrix3x2.CreateScale(k * upem) * Matrix3x2.CreateTranslation(start, baseline - run.BaselineOffset) * saved;
+            var matrix = Matrix3x2.CreateScale(k * upem, -k * upem) * Matrix3x2.CreateTranslation(start, baseline - run.BaselineOffset) * saved;
             DrawGlyphs(font, glyphs, advances, null, count, format.ForeColor, matrix);
             Transform = saved;
         }

@@ -37,7 +37,10 @@ namespace GrapeCity.Documents.Tests.p007a
             // Bold drawn twice, the second time shifted right; both slanted.
             Assert.Equal(2, g.Calls.Count);
             Assert.True(g.Calls[1].matrix.M31 > g.Calls[0].matrix.M31);
-            Assert.True(g.Calls[0].matrix.M21 < 0f);
+            // The matrix maps font space (y up from the baseline) to the page (y down); the slant
+            // moves what is above the baseline to the right.
+            Assert.True(g.Calls[0].matrix.M22 < 0f);
+            Assert.True(g.Calls[0].matrix.M21 > 0f);
             Assert.Equal(new[] { tables.MapChar('a'), tables.MapChar('b') }, g.Calls[0].glyphs);
 
             g.Calls.Clear();

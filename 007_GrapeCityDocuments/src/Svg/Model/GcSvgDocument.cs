@@ -59,9 +59,9 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>Reads a document from gzip-compressed SVG markup (.svgz).</summary>
-        public static GcSvgDocument FromSvgz(Stream stream)
+        public static GcSvgDocument FromSvgz(byte[] data)
         {
-            using (var gz = new GZipStream(stream, CompressionMode.Decompress, true))
+            using (var gz = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
                 return FromStream(gz);
         }
 
@@ -84,11 +84,13 @@ namespace GrapeCity.Documents.Svg
                 Save(fs, settings);
         }
 
-        /// <summary>Writes the document as gzip-compressed SVG markup (.svgz).</summary>
-        public void ToSvgz(Stream stream, XmlWriterSettings settings = null)
+        /// <summary>The document as gzip-compressed SVG markup (.svgz).</summary>
+        public byte[] ToSvgz(XmlWriterSettings settings = null)
         {
-            using (var gz = new GZipStream(stream, CompressionLevel.Optimal, true))
+            var ms = new MemoryStream();
+            using (var gz = new GZipStream(ms, CompressionLevel.Optimal, true))
                 Save(gz, settings);
+            return ms.ToArray();
         }
 
         public void Dispose()
