@@ -51,6 +51,12 @@ namespace GrapeCity.Documents.Fonts
                 }
             }
 
+            /// <summary>Gets the resources of the map (the wrappers, each once).</summary>
+            public IEnumerable<T0> b => NameLookup.Keys;
+
+            /// <summary>Gets the dictionary of the map (names to resources).</summary>
+            public IPdfDict PdfDict => m_PdfObject;
+
             public void ClearEntries()
             {
                 m_PdfObject.Clear();
@@ -238,6 +244,9 @@ namespace GrapeCity.Documents.Fonts
 
         public class FontMap : ResourceMap<Font>
         {
+            /// <summary>Gets the font stored under a name (see <see cref="ResourceMap{T0}.TryGetResource"/>).</summary>
+            public bool g(PdfName resourceName, out Font font) => TryGetResource(resourceName, out font);
+
             internal FontMap(IPdfDict pdfObject)
                 : base(pdfObject)
             {

@@ -11,6 +11,7 @@ using GrapeCity.Documents.Pdf.Layers;
 using GrapeCity.Documents.Pdf.Log;
 using GrapeCity.Documents.Pdf.Renderer;
 using GrapeCity.Documents.Pdf.Spec;
+using GrapeCity.Documents.Pdf.Wrappers;
 using GrapeCity.Documents.Svg;
 using PointF = System.Drawing.PointF;
 using RectangleF = System.Drawing.RectangleF;
@@ -1013,7 +1014,7 @@ namespace GrapeCity.Documents.Fonts
                 brushMatrix.M31 += bbox.X;
                 brushMatrix.M32 += bbox.Y;
                 brushMatrix = Matrix3x2.Multiply(Matrix3x2.CreateScale(1f / tileScaleX, 1f / tileScaleY), brushMatrix);
-                var pathBounds = path.GetBounds();
+                var pathBounds = path.GetBounds(Matrix3x2.Identity);
                 brushMatrix *= Matrix3x2.CreateTranslation(-pathBounds.X, -pathBounds.Y);
                 this.CurrentGraphics.SetMatrix(deviceMatrix);
                 var brush = new GrapeCity.Documents.Drawing.ImageBrush(tile);
@@ -1312,28 +1313,6 @@ namespace GrapeCity.Documents.Fonts
                     SecondControl = new PointF((control.X - end.X) * 2f / 3f + end.X, (control.Y - end.Y) * 2f / 3f + end.Y),
                     Point = end
                 });
-            }
-
-            public void AddRect(RectangleF rect, GrapeCity.Documents.Drawing.FigureEnd figureEnd)
-            {
-                this.BeginFigure(new PointF(rect.Left, rect.Top));
-                this.AddLine(new PointF(rect.Right, rect.Top));
-                this.AddLine(new PointF(rect.Right, rect.Bottom));
-                this.AddLine(new PointF(rect.Left, rect.Bottom));
-                this.EndFigure(figureEnd);
-            }
-
-            public void AddEllipse(RectangleF rect, GrapeCity.Documents.Drawing.FigureEnd figureEnd)
-            {
-                // Four quarter arcs as cubic Beziers, k = 0.5523 of the radii off each end.
-                float rx = rect.Width / 2f, ry = rect.Height / 2f, cx = rect.Left + rx, cy = rect.Top + ry;
-                float kx = rx * 0.5523f, ky = ry * 0.5523f;
-                this.BeginFigure(new PointF(cx + rx, cy));
-                this.AddBezier(new PointF(cx + rx, cy + ky), new PointF(cx + kx, cy + ry), new PointF(cx, cy + ry));
-                this.AddBezier(new PointF(cx - kx, cy + ry), new PointF(cx - rx, cy + ky), new PointF(cx - rx, cy));
-                this.AddBezier(new PointF(cx - rx, cy - ky), new PointF(cx - kx, cy - ry), new PointF(cx, cy - ry));
-                this.AddBezier(new PointF(cx + kx, cy - ry), new PointF(cx + rx, cy - ky), new PointF(cx + rx, cy));
-                this.EndFigure(figureEnd);
             }
 
             public void BeginFigure(PointF point)

@@ -25,11 +25,15 @@ namespace GrapeCity.Documents.Pdf.Operators
         private const int MaxFormDepth = 32;
 
         private readonly int m_Depth;
+        /// <summary>Whether the content of form XObjects is read into their Do operators.</summary>
+        private bool m_ReadForms = true;
         private OperatorBase m_Made;
         private PdfFont.TextLayout2 m_Layout;
         private GraphicsContext m_LayoutState;
         private PathBuilder m_Path;
         private bool m_PathWritten;
+        /// <summary>The marked content begun and not ended: BDC operators, null for BMC.</summary>
+        private readonly List<BeginMarkedContentWithParams> m_OpenMarked = new List<BeginMarkedContentWithParams>();
 
         public OperatorListBuilder(ContentSource source, Matrix3x2 matrix, PageResources resources, RenderOptions options, ViewState viewState)
             : this(source, matrix, resources, options, viewState, 0)
@@ -56,6 +60,33 @@ namespace GrapeCity.Documents.Pdf.Operators
                 builder.Process();
                 return builder.Result;
             }
+        }
+
+        /// <summary>
+        /// Reads the operators of a page in the device space of the given resolutions (pixels,
+        /// origin at the top left of the shown page, y down), as the text map measures them.
+        /// </summary>
+        public static OperatorList Build(Page page, ViewState viewState, float dpiX, float dpiY, RenderOptions options)
+        {
+            using (var stream = page.GetStream())
+            {
+                if (stream == null)
+                    return new OperatorList();
+                var builder = new OperatorListBuilder(new ContentSource(page.Doc, stream, (options & RenderOptions.Throw) == 0), page.GetUserToDeviceMatrix(dpiX, dpiY, false), page.InternalResources, options, viewState);
+                builder.Process();
+                return builder.Result;
+            }
+        }
+
+        /// <summary>
+        /// Reads the operators of content with the given matrix and resources; without readForms
+        /// the Do operators of forms are kept without the forms' operators.
+        /// </summary>
+        public static OperatorList Build(ContentSource content, Matrix3x2 matrix, PageResources resources, RenderOptions options, ViewState viewState, bool readForms)
+        {
+            var builder = new OperatorListBuilder(content, matrix, resources, options, viewState) { m_ReadForms = readForms };
+            builder.Process();
+            return builder.Result;
         }
 
         /// <summary>Reads the operators of a content stream with the given resources and matrix.</summary>
@@ -110,7 +141,7 @@ namespace GrapeCity.Documents.Pdf.Operators
         {
             var state = Snapshot();
             var op = new DoFormXObject(name, state, Resources, form);
-            if (m_Depth < MaxFormDepth)
+            if (m_ReadForms && m_Depth < MaxFormDepth)
             {
                 var matrix = form.Matrix * State.Ctm;
                 using (var stream = form.GetStream())
@@ -177,8 +208,22 @@ namespace GrapeCity.Documents.Pdf.Operators
             m_Made = null;
             m_Layout = null;
             m_LayoutState = null;
-            if (made != null)
-                Result.Add(made);
+            if (made == null)
+                return;
+            Result.Add(made);
+            // Each open marked-content sequence (BDC) holds the operators up to its EMC too.
+            if (made is EndMarkedContent)
+            {
+                if (m_OpenMarked.Count > 0)
+                    m_OpenMarked.RemoveAt(m_OpenMarked.Count - 1);
+            }
+            foreach (var open in m_OpenMarked)
+                if (open != null)
+                    open.Operators.Add(made);
+            if (made is BeginMarkedContentWithParams bdc)
+                m_OpenMarked.Add(bdc);
+            else if (made is BeginMarkedContent)
+                m_OpenMarked.Add(null);
         }
 
         private OperatorBase Make(string op, List<IPdfObject> ops)
@@ -218,8 +263,9 @@ namespace GrapeCity.Documents.Pdf.Operators
                 case "Tw": return new SetWordSpacing(Num(ops, 0));
                 case "w": return new SetLineWidth(Num(ops, 0));
                 case "M": return new SetMiterLimit(Num(ops, 0));
-                case "J": return new SetLineCapStyle((int)Num(ops, 0));
-                case "j": return new SetLineJoinStyle((int)Num(ops, 0));
+                case "J": return new SetLineCapStyle((LineCapStyle)(int)Num(ops, 0));
+                case "j": return new SetLineJoinStyle((LineJoinStyle)(int)Num(ops, 0));
+                case "T*": return MoveToStartNextLine.Instance;
                 case "Tr": return new SetTextRenderingMode((int)Num(ops, 0));
                 case "d": return new SetLineDashPattern(State.DashPhase, State.DashArray);
                 case "Tm": return new SetTextMatrix(State.bv);
