@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Numerics;
 using GrapeCity.Documents.Drawing;
@@ -10,6 +12,85 @@ namespace GrapeCity.Documents.Pdf
     {
         /// <summary>Makes a new, empty path for the graphics (to be filled, stroked or clipped with on it).</summary>
         internal static IPath CreatePathEx(GcGraphics g) => g.CreatePath();
+
+        /// <summary>
+        /// Draws a rectangle: filled with fill (when it shows), then outlined with stroke at the
+        /// given width (0 is the thinnest line the device draws).
+        /// </summary>
+        internal static void x(GcGraphics g, RectangleF rect, Color fill, float width, Color stroke)
+        {
+            if (fill.A > 0)
+                g.FillRectangle(rect, fill);
+            if (stroke.A > 0)
+                g.DrawRectangle(rect, new Pen(stroke, width));
+        }
+
+        /// <summary>
+        /// Draws a closed polygon of the points moved by (dx, dy): filled with fill, outlined with
+        /// stroke at the width and dash pattern (in line widths; none for a solid line). A cloudy
+        /// border effect draws each edge as arcs bulging out of the polygon by the effect's
+        /// intensity.
+        /// </summary>
+        internal static void t(GcGraphics g, IReadOnlyList<PointF> points, float dx, float dy, Color stroke, Color fill, float width, float[] dash, BorderEffect effect)
+        {
+            if (points == null || points.Count < 2)
+                return;
+            var path = g.CreatePath();
+            var start = new PointF(points[0].X + dx, points[0].Y + dy);
+            path.BeginFigure(start);
+            float bulge = effect != null && effect.Style == BorderEffectStyle.Cloudy ? BorderEffect.CloudyBulgePerIntensity * effect.Intensity : 0f;
+            // The outward side of the edges: the polygon's orientation from its signed area.
+            float area = 0;
+            for (int i = 0; i < points.Count; i++)
+            {
+                var p = points[i];
+                var q = points[(i + 1) % points.Count];
+                area += p.X * q.Y - q.X * p.Y;
+            }
+            float side = area >= 0 ? -1f : 1f;
+            for (int i = 0; i < points.Count; i++)
+            {
+                var a = new PointF(points[i].X + dx, points[i].Y + dy);
+                var b = new PointF(points[(i + 1) % points.Count].X + dx, points[(i + 1) % points.Count].Y + dy);
+                if (bulge > 0)
+                    AddCloudyEdge(path, a, b, bulge, side);
+                else
+                    path.AddLine(b);
+            }
+            path.EndFigure(FigureEnd.Closed);
+            path.Close();
+            if (fill.A > 0)
+                g.FillPath(path, fill);
+            if (stroke.A > 0 && width > 0)
+            {
+                var pen = new Pen(stroke, width);
+                if (dash != null && dash.Length > 0)
+                    pen.DashPattern = dash;
+                g.DrawPath(path, pen);
+            }
+        }
+
+        /// <summary>Adds an edge as half circles of about the bulge's radius, on the given side of the edge.</summary>
+        private static void AddCloudyEdge(IPath path, PointF a, PointF b, float bulge, float side)
+        {
+            float ex = b.X - a.X, ey = b.Y - a.Y;
+            float length = (float)Math.Sqrt(ex * ex + ey * ey);
+            if (length <= 0)
+                return;
+            int n = Math.Max(1, (int)Math.Round(length / (2 * bulge)));
+            float ux = ex / length, uy = ey / length;
+            float nx = -uy * side, ny = ux * side;
+            float r = length / (2 * n);
+            const float k = 0.5523f;
+            for (int i = 0; i < n; i++)
+            {
+                var p0 = new PointF(a.X + ux * 2 * r * i, a.Y + uy * 2 * r * i);
+                var top = new PointF(p0.X + ux * r + nx * r, p0.Y + uy * r + ny * r);
+                var p1 = new PointF(p0.X + ux * 2 * r, p0.Y + uy * 2 * r);
+                path.AddBezier(new PointF(p0.X + nx * r * k, p0.Y + ny * r * k), new PointF(top.X - ux * r * k, top.Y - uy * r * k), top);
+                path.AddBezier(new PointF(top.X + ux * r * k, top.Y + uy * r * k), new PointF(p1.X + nx * r * k, p1.Y + ny * r * k), p1);
+            }
+        }
 
         /// <summary>
         /// Draws an annotation border inside a rectangle, under the matrix m (applied before the
