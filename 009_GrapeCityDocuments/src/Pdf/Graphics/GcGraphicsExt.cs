@@ -14,15 +14,15 @@ namespace GrapeCity.Documents.Pdf
         internal static IPath CreatePathEx(GcGraphics g) => g.CreatePath();
 
         /// <summary>
-        /// Draws a rectangle: filled with fill (when it shows), then outlined with stroke at the
-        /// given width (0 is the thinnest line the device draws).
+        /// Draws a rectangle: filled with fillColor (when it shows), then outlined with
+        /// borderColor at borderWidth (when the width is above 0 and the colour shows).
         /// </summary>
-        internal static void x(GcGraphics g, RectangleF rect, Color fill, float width, Color stroke)
+        internal static void x(GcGraphics g, RectangleF rect, Color borderColor, float borderWidth, Color fillColor)
         {
-            if (fill.A > 0)
-                g.FillRectangle(rect, fill);
-            if (stroke.A > 0)
-                g.DrawRectangle(rect, new Pen(stroke, width));
+            if (fillColor.A > 0)
+                g.FillRectangle(rect, fillColor);
+            if (borderColor.A > 0 && borderWidth > 0)
+                g.DrawRectangle(rect, new Pen(borderColor, borderWidth));
         }
 
         /// <summary>
