@@ -25,9 +25,9 @@ namespace GrapeCity.Documents.Tests.p009b
             // A CFF program (with a Subtype) goes to FontFile3, a TrueType one to FontFile2.
             var cff = new PdfDict();
             cff.Set(PdfName.Std.Subtype, PdfName.GetOrCreate("Type1C"));
-            fd.d = cff;
+            fd.d = new GrapeCity.Documents.Fonts.ContentStreamSet(cff);
             Assert.True(dict.ContainsKey(PdfName.GetOrCreate("FontFile3")));
-            fd.d = new PdfDict();
+            fd.d = new GrapeCity.Documents.Fonts.ContentStreamSet(new PdfDict());
             Assert.False(dict.ContainsKey(PdfName.GetOrCreate("FontFile3")));
             Assert.True(dict.ContainsKey(PdfName.GetOrCreate("FontFile2")));
         }

@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// <summary>Gets or sets the embedded font program.</summary>
         internal ContentStreamSet x_
         {
-            get => Descriptor?.d?.Resolve() is IPdfDict program ? program as ContentStreamSet ?? new ContentStreamSet(program) : null;
+            get => Descriptor?.d;
             set
             {
                 var descriptor = Descriptor;

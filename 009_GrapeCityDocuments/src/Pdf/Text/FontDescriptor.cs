@@ -1,3 +1,4 @@
+using GrapeCity.Documents.Fonts;
 using System;
 using System.Drawing;
 using System.IO;
@@ -248,14 +249,24 @@ namespace GrapeCity.Documents.Pdf.Text
         /// Gets or sets the embedded font program (FontFile, FontFile2 or FontFile3); null when the
         /// font is not embedded.
         /// </summary>
-        internal IPdfObject d
+        internal ContentStreamSet d
         {
             get
             {
                 foreach (var key in new[] { FontDescriptorNames.FontFile, FontDescriptorNames.FontFile2, FontDescriptorNames.FontFile3 })
                 {
-                    if (m_PdfObject.TryGet<IPdfObject>(key, out var program, true))
+                    if (!m_PdfObject.Dict.TryGetValue(key, out var entry) || entry == null)
+                        continue;
+                    if (entry is ContentStreamSet program)
                         return program;
+                    if (entry.Resolve() is IPdfDict stream)
+                    {
+                        // The wrapper takes the entry's place, so the same program is given each time.
+                        var wrapper = new ContentStreamSet(stream);
+                        wrapper.d = key == FontDescriptorNames.FontFile ? PdfName.Std.Type1 : key == FontDescriptorNames.FontFile2 ? PdfName.Std.TrueType : stream.GetName(PdfName.Std.Subtype);
+                        m_PdfObject.Dict[key] = wrapper;
+                        return wrapper;
+                    }
                 }
                 return null;
             }
@@ -291,7 +302,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// </summary>
         public Stream GetStreamData()
         {
-            var program = d;
+            IPdfObject program = d?.PdfObject;
             if (program is IPdfRef r)
                 program = r.Ref;
             return (program as PdfStreamObjectBase)?.GetStream();

@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
         internal override ContentStreamSet UnderlyingFontData
         {
-            get => Descriptor?.d?.Resolve() is IPdfDict program ? program as ContentStreamSet ?? new ContentStreamSet(program) : null;
+            get => Descriptor?.d;
             set
             {
                 var fd = Descriptor;
