@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Xml.Linq;
 using GrapeCity.Documents.Drawing;
+using GrapeCity.Documents.Imaging;
 using GrapeCity.Documents.Svg;
 using GrapeCity.Documents.Text;
 using Xunit;
@@ -52,6 +53,24 @@ namespace GrapeCity.Documents.Tests.lead
             var again = GcSvgDocument.FromStream(ms);
             Assert.Equal(new SvgLength(100), again.RootSvg.Height);
             Assert.Equal(xml.ToString(), Write(again).ToString());
+        }
+    
+        [Fact]
+        public void SvgMarkupIsDrawnFittedIntoTheRectangle()
+        {
+            const string markup = "<svg xmlns='http://www.w3.org/2000/svg' width='20' height='10' viewBox='0 0 20 10'>"
+                + "<rect x='0' y='0' width='10' height='10' style='fill:#ff0000'/>"
+                + "<g transform='translate(10 0)' fill='blue'><circle cx='5' cy='5' r='4'/></g>"
+                + "<rect x='0' y='0' width='20' height='10' fill='none' stroke='none'/></svg>";
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
+            using var bmp = new GcBitmap(40, 40, true, 96, 96);
+            using (var g = bmp.CreateGraphics(Color.White))
+                g.DrawSvg(doc, new RectangleF(0, 0, 40, 40));
+            // 20 x 10 fitted into 40 x 40: scaled by 2 and centred vertically (10 to 30).
+            Assert.Equal(Color.Red.ToArgb(), (int)(bmp[10, 20] | 0xFF000000));
+            Assert.Equal(Color.Blue.ToArgb(), (int)(bmp[30, 20] | 0xFF000000));
+            Assert.Equal(Color.White.ToArgb(), (int)(bmp[10, 5] | 0xFF000000));
+            Assert.Equal(Color.White.ToArgb(), (int)(bmp[21, 11] | 0xFF000000));
         }
     }
 }

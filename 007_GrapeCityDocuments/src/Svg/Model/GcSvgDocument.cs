@@ -134,6 +134,21 @@ namespace GrapeCity.Documents.Svg
         /// <summary>The element's text content (of a style or title element, for example), or null.</summary>
         public string Content { get; set; }
 
+        /// <summary>The value of an attribute that has a property of its own, as markup gives it (null when unset).</summary>
+        internal virtual string GetOwnAttribute(string localName) => null;
+
+        /// <summary>An attribute's value: its property's, else the custom attribute's (null when unset).</summary>
+        internal string GetAttribute(string localName)
+        {
+            var own = GetOwnAttribute(localName);
+            if (own != null || CustomAttributes == null)
+                return own;
+            foreach (var a in CustomAttributes)
+                if (a.Name == localName && string.IsNullOrEmpty(a.Namespace))
+                    return a.Value;
+            return null;
+        }
+
         /// <summary>Takes an attribute read from markup; false leaves it to <see cref="CustomAttributes"/>.</summary>
         internal virtual bool ReadAttribute(string localName, string value) => false;
 

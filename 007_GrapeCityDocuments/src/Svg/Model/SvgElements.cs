@@ -39,6 +39,16 @@ namespace GrapeCity.Documents.Svg
             return false;
         }
 
+        internal override string GetOwnAttribute(string localName) => localName switch
+        {
+            "x" => X?.ToString(),
+            "y" => Y?.ToString(),
+            "width" => Width?.ToString(),
+            "height" => Height?.ToString(),
+            "viewBox" => ViewBox?.ToString(),
+            _ => null,
+        };
+
         internal override void WriteOwnAttributes(XmlWriter w)
         {
             WriteLength(w, "x", X);
@@ -82,6 +92,17 @@ namespace GrapeCity.Documents.Svg
             }
             return false;
         }
+
+        internal override string GetOwnAttribute(string localName) => localName switch
+        {
+            "x" => X?.ToString(),
+            "y" => Y?.ToString(),
+            "width" => Width?.ToString(),
+            "height" => Height?.ToString(),
+            "fill" => Fill?.ToString(),
+            "stroke" => Stroke?.ToString(),
+            _ => null,
+        };
 
         internal override void WriteOwnAttributes(XmlWriter w)
         {
