@@ -119,6 +119,28 @@ namespace GrapeCity.Documents.Svg
         /// <summary>The element's local name.</summary>
         public abstract string ElementName { get; }
 
+        /// <summary>The kind of element, by its name (Unknown for names of no kind, and outside the SVG namespace).</summary>
+        public SvgElementType ElementType
+        {
+            get
+            {
+                if (NamespaceUri != GcSvgDocument.SvgNamespace)
+                    return SvgElementType.Unknown;
+                switch (ElementName)
+                {
+                    case "a": return SvgElementType.Anchor;
+                    case "g": return SvgElementType.Group;
+                    case "rect": return SvgElementType.Rectangle;
+                    case "linearGradient": return SvgElementType.LinearGradient;
+                    case "radialGradient": return SvgElementType.RadialGradient;
+                    case "textPath": return SvgElementType.TextPath;
+                    case "tspan": return SvgElementType.TSpan;
+                }
+                return Enum.TryParse(ElementName, true, out SvgElementType type) && ElementName.Length > 0 && char.IsLower(ElementName[0])
+                    ? type : SvgElementType.Unknown;
+            }
+        }
+
         /// <summary>The element's namespace.</summary>
         public virtual string NamespaceUri => GcSvgDocument.SvgNamespace;
 
