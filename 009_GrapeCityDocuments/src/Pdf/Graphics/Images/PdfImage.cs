@@ -83,20 +83,6 @@ namespace GrapeCity.Documents.Pdf.Graphics.Images
             }
         }
 
-        /// <summary>A stencil mask: the pixels whose sample reads 0 (after the Decode array) are painted in the color.</summary>
-        private static GcBitmap StencilMask(byte[] bytes, int width, int height, Color color)
-        {
-            var mask = GeneralHelpers.CreateSizedBitmap(width, height, false);
-            uint paint = (uint)color.ToArgb();
-            for (int y = 0; y < height; y++)
-                for (int x = 0; x < width; x++)
-                {
-                    int i = y * width + x;
-                    mask[x, y] = bytes != null && i < bytes.Length && bytes[i] < 128 ? paint : 0u;
-                }
-            return mask;
-        }
-
         /// <summary>Multiplies the alpha of the pixels by the samples of the SMask image (scaled to the image).</summary>
         private void ApplySoftMask(GcBitmap bitmap)
         {
