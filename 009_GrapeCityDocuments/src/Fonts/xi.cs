@@ -554,8 +554,8 @@ namespace GrapeCity.Documents.Fonts
 
 			public static FontCandidate Create(Font font, MatchCriteria criteria)
 			{
-				// Fonts failing either cl or cm are never candidates.
-				if (!font.cl || !font.cm)
+				// Fonts without the required tables, or that may not be embedded, are never candidates.
+				if (!font.ContainsRequiredTables || !font.CanEmbed)
 				{
 					return null;
 				}
