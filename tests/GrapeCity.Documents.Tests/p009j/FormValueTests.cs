@@ -80,6 +80,38 @@ namespace GrapeCity.Documents.Tests.p009j
         }
 
         [Fact]
+        public void PageAnnotationsAreTheWidgetsOfTheFields()
+        {
+            var doc = new EldeRaDocument();
+            // A text field that is its own widget (8 0 obj), and a radio group (10 0 obj) whose
+            // kid 9 0 obj is its widget.
+            var text = new PdfDictObject();
+            text.ObjID = new PdfObjID(8, 0);
+            foreach (var kv in Field("Tx", "Phone", S("555-0199")).Dict)
+                text.Set(kv.Key, kv.Value);
+            var kid = new PdfDictObject();
+            kid.ObjID = new PdfObjID(9, 0);
+            kid.Set(N("Subtype"), N("Widget"));
+            var radio = new PdfDictObject();
+            radio.ObjID = new PdfObjID(10, 0);
+            radio.Set(N("FT"), N("Btn"));
+            radio.Set(N("Ff"), new PdfNumber(49152));
+            radio.Set(N("T"), S("ContactBy"));
+            radio.Set(N("Kids"), new PdfArray(kid));
+            var phone = GrapeCity.Documents.Pdf.AcroForms.Field.Create(doc, text, null);
+            var contact = GrapeCity.Documents.Pdf.AcroForms.Field.Create(doc, radio, null);
+
+            var pageDict = new PdfDict();
+            pageDict.Set(N("Type"), N("Page"));
+            pageDict.Set(N("Annots"), new PdfArray(new PdfRef(doc, new PdfObjID(8, 0)), new PdfRef(doc, new PdfObjID(9, 0))));
+            var page = Page.c(doc, pageDict);
+            Assert.Equal(2, page.Annotations.Count);
+            Assert.Same(phone.Widgets[0], page.Annotations[0]);
+            Assert.Same(contact.Widgets[0], page.Annotations[1]);
+            Assert.Same(page, contact.Widgets[0].Page);
+        }
+
+        [Fact]
         public void KidsInheritTheValueAndTypeOfTheirParent()
         {
             var doc = new EldeRaDocument();

@@ -70,7 +70,12 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 							field.Children.InternalAdd(child);
 					}
 					else
-						field.Widgets.InternalAdd(new WidgetAnnotation(kid, field));
+					{
+						// The widget is registered, so the page's Annots give this wrapper too.
+						var widget = new WidgetAnnotation(kid, field);
+						doc.AddParsedObject(kid, widget);
+						field.Widgets.InternalAdd(widget);
+					}
 				}
 			}
 			return field;

@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
 					continue;
 				var a = item as AnnotationBase;
 				if (a == null && item is IPdfRef r && r.TryGetObject(out var target))
-					a = target as AnnotationBase;
+					a = target as AnnotationBase ?? OwnWidget(target as AcroForms.Field);
 				if (a == null)
 					a = GrapeCity.Documents.Fonts.PdfObjectHelper.GetDirectObject<AnnotationBase, IPdfDict>(m_Page.Doc, item, AnnotationBase.Create);
 				if (a == null)
@@ -44,6 +44,17 @@ namespace GrapeCity.Documents.Pdf.Annotations
 				// Straight into the list: the item is in Annots already.
 				base.InsertItem(Count, a);
 			}
+		}
+
+		/// <summary>The widget of a field whose dictionary is the widget's too (a field with one widget); null else.</summary>
+		private static AnnotationBase OwnWidget(AcroForms.Field field)
+		{
+			if (field == null)
+				return null;
+			foreach (var w in field.Widgets)
+				if (ReferenceEquals(w.PdfObject, field.PdfObject))
+					return w;
+			return null;
 		}
 
 		private IPdfArray GetAnnots(bool create)
