@@ -310,7 +310,8 @@ namespace GrapeCity.Documents.Pdf.Text
                 glyph.Code = pdfCode;
                 if (!owner.TryGetUnicode(pdfCode, out glyph.Unicode))
                     glyph.Unicode = null;
-                glyph.IsWordSpace = pdfCode == 32;
+                // A word space is a glyph that shows the space character (whatever its code).
+                glyph.IsWordSpace = glyph.Unicode == " ";
                 glyph.CharIndex = FindGlyph(owner, pdfCode, glyph.Unicode);
                 glyph.GlyphIndex = glyph.CharIndex;
                 if (owner.TryGetWidth(pdfCode, out float width))

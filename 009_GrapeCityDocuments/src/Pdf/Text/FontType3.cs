@@ -140,7 +140,8 @@ namespace GrapeCity.Documents.Pdf.Text
                 glyph.Code = pdfCode;
                 if (!Owner.TryGetUnicode(pdfCode, out glyph.Unicode))
                     glyph.Unicode = null;
-                glyph.IsWordSpace = pdfCode == 32;
+                // A word space is a glyph that shows the space character (whatever its code).
+                glyph.IsWordSpace = glyph.Unicode == " ";
                 glyph.GlyphIndex = pdfCode;
                 glyph.CharIndex = (ushort)pdfCode;
                 // Widths are in glyph space: FontMatrix takes them to text space.
