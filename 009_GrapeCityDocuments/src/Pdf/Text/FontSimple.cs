@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Pdf.Text
 
         internal override ContentStreamSet UnderlyingFontData
         {
-            get => Descriptor?.d?.Resolve() is IPdfDict program ? program as ContentStreamSet ?? new ContentStreamSet(program) : null;
+            get => Descriptor?.d;
             set
             {
                 var fd = Descriptor;
@@ -310,7 +310,8 @@ namespace GrapeCity.Documents.Pdf.Text
                 glyph.Code = pdfCode;
                 if (!owner.TryGetUnicode(pdfCode, out glyph.Unicode))
                     glyph.Unicode = null;
-                glyph.IsWordSpace = pdfCode == 32;
+                // A word space is a glyph that shows the space character (whatever its code).
+                glyph.IsWordSpace = glyph.Unicode == " ";
                 glyph.CharIndex = FindGlyph(owner, pdfCode, glyph.Unicode);
                 glyph.GlyphIndex = glyph.CharIndex;
                 if (owner.TryGetWidth(pdfCode, out float width))
