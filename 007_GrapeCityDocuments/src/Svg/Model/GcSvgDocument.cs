@@ -59,9 +59,9 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>Reads a document from gzip-compressed SVG markup (.svgz).</summary>
-        public static GcSvgDocument FromSvgz(Stream stream)
+        public static GcSvgDocument FromSvgz(byte[] data)
         {
-            using (var gz = new GZipStream(stream, CompressionMode.Decompress, true))
+            using (var gz = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
                 return FromStream(gz);
         }
 
@@ -84,11 +84,13 @@ namespace GrapeCity.Documents.Svg
                 Save(fs, settings);
         }
 
-        /// <summary>Writes the document as gzip-compressed SVG markup (.svgz).</summary>
-        public void ToSvgz(Stream stream, XmlWriterSettings settings = null)
+        /// <summary>The document as gzip-compressed SVG markup (.svgz).</summary>
+        public byte[] ToSvgz(XmlWriterSettings settings = null)
         {
-            using (var gz = new GZipStream(stream, CompressionLevel.Optimal, true))
+            var ms = new MemoryStream();
+            using (var gz = new GZipStream(ms, CompressionLevel.Optimal, true))
                 Save(gz, settings);
+            return ms.ToArray();
         }
 
         public void Dispose()
@@ -117,6 +119,28 @@ namespace GrapeCity.Documents.Svg
         /// <summary>The element's local name.</summary>
         public abstract string ElementName { get; }
 
+        /// <summary>The kind of element, by its name (Unknown for names of no kind, and outside the SVG namespace).</summary>
+        public SvgElementType ElementType
+        {
+            get
+            {
+                if (NamespaceUri != GcSvgDocument.SvgNamespace)
+                    return SvgElementType.Unknown;
+                switch (ElementName)
+                {
+                    case "a": return SvgElementType.Anchor;
+                    case "g": return SvgElementType.Group;
+                    case "rect": return SvgElementType.Rectangle;
+                    case "linearGradient": return SvgElementType.LinearGradient;
+                    case "radialGradient": return SvgElementType.RadialGradient;
+                    case "textPath": return SvgElementType.TextPath;
+                    case "tspan": return SvgElementType.TSpan;
+                }
+                return Enum.TryParse(ElementName, true, out SvgElementType type) && ElementName.Length > 0 && char.IsLower(ElementName[0])
+                    ? type : SvgElementType.Unknown;
+            }
+        }
+
         /// <summary>The element's namespace.</summary>
         public virtual string NamespaceUri => GcSvgDocument.SvgNamespace;
 
@@ -131,6 +155,21 @@ namespace GrapeCity.Documents.Svg
 
         /// <summary>The element's text content (of a style or title element, for example), or null.</summary>
         public string Content { get; set; }
+
+        /// <summary>The value of an attribute that has a property of its own, as markup gives it (null when unset).</summary>
+        internal virtual string GetOwnAttribute(string localName) => null;
+
+        /// <summary>An attribute's value: its property's, else the custom attribute's (null when unset).</summary>
+        internal string GetAttribute(string localName)
+        {
+            var own = GetOwnAttribute(localName);
+            if (own != null || CustomAttributes == null)
+                return own;
+            foreach (var a in CustomAttributes)
+                if (a.Name == localName && string.IsNullOrEmpty(a.Namespace))
+                    return a.Value;
+            return null;
+        }
 
         /// <summary>Takes an attribute read from markup; false leaves it to <see cref="CustomAttributes"/>.</summary>
         internal virtual bool ReadAttribute(string localName, string value) => false;
