@@ -30,6 +30,47 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		/// </summary>
 		internal AnnotationPageList Pages => new AnnotationPageList(this);
 
+		private static readonly PdfName s_LE = PdfName.GetOrCreate("LE");
+
+		/// <summary>
+		/// Sets the rectangle of the annotation (Rect) from a rectangle in page space (y down from
+		/// the top of the page's media box); without a page the rectangle is taken as it is.
+		/// </summary>
+		private protected void o(System.Drawing.RectangleF pageRect)
+		{
+			var page = Page;
+			if (page == null)
+			{
+				Rect = pageRect;
+				return;
+			}
+			var box = page.MediaBox;
+			Rect = new System.Drawing.RectangleF(pageRect.X + box.X, box.Y + box.Height - pageRect.Bottom, pageRect.Width, pageRect.Height);
+		}
+
+		private static readonly string[] s_LineEndingNames = { "None", "Square", "Circle", "Diamond", "OpenArrow", "ClosedArrow", "Butt", "ROpenArrow", "RClosedArrow", "Slash" };
+
+		/// <summary>The line ending at the index (0 the start, 1 the end) of the line endings array (LE); None when there is none.</summary>
+		private protected LineEndingStyle h(int index)
+		{
+			var names = m_PdfObject.GetNameArray(s_LE, true);
+			if (names == null || index < 0 || index >= names.Length)
+				return LineEndingStyle.None;
+			int i = Array.IndexOf(s_LineEndingNames, names[index]?.AsString());
+			return i < 0 ? LineEndingStyle.None : (LineEndingStyle)i;
+		}
+
+		/// <summary>Sets the line ending at the index (0 the start, 1 the end) in LE; returns false when it was that already.</summary>
+		private protected bool i(int index, LineEndingStyle style)
+		{
+			if (h(index) == style)
+				return false;
+			var values = new IPdfObject[] { PdfName.GetOrCreate(s_LineEndingNames[(int)h(0)]), PdfName.GetOrCreate(s_LineEndingNames[(int)h(1)]) };
+			values[index] = PdfName.GetOrCreate(s_LineEndingNames[(int)style]);
+			m_PdfObject.Set(s_LE, new PdfArray(values));
+			return true;
+		}
+
 		/// <summary>Gets or sets whether the annotation may not be moved, resized or deleted (the Locked flag).</summary>
 		public bool Locked
 		{

@@ -26,6 +26,8 @@ namespace GrapeCity.Documents.Pdf.Annotations
 					return new PopupAnnotation(dict);
 				case "Redact":
 					return new RedactAnnotation(dict);
+				case "3D":
+					return new Model3DAnnotation(dict);
 				default:
 					return new UnknownAnnotation(dict);
 			}

@@ -32,6 +32,23 @@ namespace GrapeCity.Documents.Pdf.Annotations
 		{
 			if (m_OpacityValue.HasValue)
 				m_PdfObject.SetFloat(s_CA, m_OpacityValue.Value, 1f);
+			// A border changed through the wrapper (width, style, dashes) is written back.
+			if (m_BorderValue != null && !SameBorder(m_BorderValue, Border.FromDict(m_PdfObject)))
+				ApplyBorder();
+		}
+
+		private static bool SameBorder(Border a, Border b)
+		{
+			if (a.Width != b.Width || a.Style != b.Style)
+				return false;
+			var da = a.DashPattern ?? System.Array.Empty<float>();
+			var db = b.DashPattern ?? System.Array.Empty<float>();
+			if (da.Length != db.Length)
+				return false;
+			for (int i = 0; i < da.Length; i++)
+				if (da[i] != db[i])
+					return false;
+			return true;
 		}
 
 		/// <summary>Rebuilds the appearance stream after a property that shows in it changed.</summary>
@@ -55,6 +72,35 @@ namespace GrapeCity.Documents.Pdf.Annotations
 	/// <summary>Entries of annotation dictionaries.</summary>
 	internal static class AnnotationDictExt
 	{
+		/// <summary>A colour entry (gray, RGB or CMYK components); the default when there is none.</summary>
+		internal static System.Drawing.Color GetColor(this IPdfDict dict, PdfName key, System.Drawing.Color defValue)
+		{
+			var c = dict.GetFloatArray(key, true);
+			if (c == null)
+				return defValue;
+			static int B(float v) => (int)System.Math.Round(System.Math.Max(0f, System.Math.Min(1f, v)) * 255);
+			switch (c.Length)
+			{
+				case 1:
+					return System.Drawing.Color.FromArgb(B(c[0]), B(c[0]), B(c[0]));
+				case 3:
+					return System.Drawing.Color.FromArgb(B(c[0]), B(c[1]), B(c[2]));
+				case 4:
+					return System.Drawing.Color.FromArgb(B((1 - c[0]) * (1 - c[3])), B((1 - c[1]) * (1 - c[3])), B((1 - c[2]) * (1 - c[3])));
+				default:
+					return defValue;
+			}
+		}
+
+		/// <summary>Sets a colour entry as RGB components; the default (or a transparent colour) removes it.</summary>
+		internal static void SetColor(this IPdfDict dict, PdfName key, System.Drawing.Color value, System.Drawing.Color defValue)
+		{
+			if (value.ToArgb() == defValue.ToArgb() || value.A == 0)
+				dict.Remove(key);
+			else
+				dict.Set(key, new PdfArray(value.R / 255f, value.G / 255f, value.B / 255f));
+		}
+
 		/// <summary>A number entry; null when there is none.</summary>
 		internal static float? GetFloat(this IPdfDict dict, PdfName key) => dict.TryGetFloat(key, out var v) ? v : (float?)null;
 

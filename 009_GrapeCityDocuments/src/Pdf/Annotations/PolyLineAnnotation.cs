@@ -96,11 +96,11 @@ namespace GrapeCity.Documents.Pdf.Annotations
 
       //generate content of appearance
 
-      var appearance = ag();
+      var appearance = GetAppearanceXObject();
       if (appearance == null)
       {
-        appearance = ar();
-        ah(appearance);
+        appearance = CreateBorderXObject();
+        SetAppearanceXObject(appearance);
       }
       else
       {
@@ -166,7 +166,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       {
         // The follow-up call runs only when the write returns true.
         if (i(0, value))
-          ir();
+          UpdateAppearanceStream();
       }
     }
 
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       set
       {
         if (i(1, value))
-          ir();
+          UpdateAppearanceStream();
       }
     }
 

@@ -64,11 +64,11 @@ namespace GrapeCity.Documents.Pdf.Annotations
       maxy += be;
       var rc = RectangleF.FromLTRB(minx, miny, maxx, maxy);
       o(rc);
-      var appearance = ag();
+      var appearance = GetAppearanceXObject();
       if (appearance == null)
       {
-        appearance = ar();
-        ah(appearance);
+        appearance = CreateBorderXObject();
+        SetAppearanceXObject(appearance);
       }
       else
       {

@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
         if (FillColor == value)
           return;
         m_PdfObject.SetColor(PdfName.Std.IC, value, TransparentColor);
-        ir();
+        UpdateAppearanceStream();
       }
     }
 
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       set
       {
         IPdfDictExt.q(m_PdfObject, PdfName.Std.Vertices, value, ref m_PdfFlags, c_flgTopLeftPoints);
-        ir();
+        UpdateAppearanceStream();
       }
     }
 
@@ -136,7 +136,7 @@ namespace GrapeCity.Documents.Pdf.Annotations
       set
       {
         IPdfDictExt.s(m_PdfObject, PdfName.Std.Vertices, value, ref m_PdfFlags, c_flgTopLeftPoints);
-        ir();
+        UpdateAppearanceStream();
       }
     }
 
@@ -146,8 +146,8 @@ namespace GrapeCity.Documents.Pdf.Annotations
     /// </summary>
     public float LineWidth
     {
-      get { return ck_.Width; }
-      set { ck_.Width = value; }
+      get { return m_Border.Width; }
+      set { m_Border.Width = value; }
     }
 
     /// <summary>
@@ -155,13 +155,13 @@ namespace GrapeCity.Documents.Pdf.Annotations
     /// </summary>
     public float[] LineDashPattern
     {
-      get { return ck_.DashPattern; }
+      get { return m_Border.DashPattern; }
       set
       {
-        ck_.DashPattern = value;
+        m_Border.DashPattern = value;
         // A null or empty pattern switches the style to Solid; any other pattern switches it to
         // Dashed.
-        ck_.Style = (value == null || value.Length == 0) ? BorderStyle.Solid : BorderStyle.Dashed;
+        m_Border.Style = (value == null || value.Length == 0) ? BorderStyle.Solid : BorderStyle.Dashed;
       }
     }
 
