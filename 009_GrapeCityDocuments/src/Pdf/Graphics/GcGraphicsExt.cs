@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>
         /// Draws a closed polygon of the points moved by (dx, dy): filled with fill, outlined with
-        /// stroke at the width and dash pattern (in line widths; none for a solid line). A cloudy
+        /// stroke at the width and dash pattern (in user units; none for a solid line). A cloudy
         /// border effect draws each edge as arcs bulging out of the polygon by the effect's
         /// intensity.
         /// </summary>
@@ -64,8 +64,9 @@ namespace GrapeCity.Documents.Pdf
             if (stroke.A > 0 && width > 0)
             {
                 var pen = new Pen(stroke, width);
+                // PDF dash lengths are in user units; the pen takes them in line widths.
                 if (dash != null && dash.Length > 0)
-                    pen.DashPattern = dash;
+                    pen.DashPattern = Array.ConvertAll(dash, d => d / width);
                 g.DrawPath(path, pen);
             }
         }
