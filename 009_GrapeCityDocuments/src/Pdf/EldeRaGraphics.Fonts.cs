@@ -22,9 +22,17 @@ namespace GrapeCity.Documents.Pdf
             int n = m_Fonts.Count + m_PdfFonts.Count + 1;
             do
                 name = PdfName.GetOrCreate("F" + n++);
-            while ((m_ReservedNames != null && m_ReservedNames.Contains(name.AsString())) || m_Fonts.Exists(kv => kv.Key == name));
+            while (IsFontNameTaken(name));
             m_PdfFonts.Add(new KeyValuePair<PdfName, GrapeCity.Documents.Pdf.Text.Font>(name, font));
             return name;
+        }
+
+        /// <summary>Whether a resource name is reserved or given to a font already (of either kind).</summary>
+        private bool IsFontNameTaken(PdfName name)
+        {
+            if (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()))
+                return true;
+            return m_Fonts.Exists(kv => kv.Key == name) || m_PdfFonts.Exists(kv => kv.Key == name);
         }
 
         partial void AddHandlerFontResources(PdfDict fonts)

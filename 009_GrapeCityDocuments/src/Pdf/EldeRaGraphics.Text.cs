@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Pdf
             int n = m_Fonts.Count + 1;
             do
                 name = PdfName.GetOrCreate("F" + n++);
-            while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
+            while (IsFontNameTaken(name));
             m_Fonts.Add(new KeyValuePair<PdfName, GrapeCity.Documents.Text.Font>(name, font));
             return name;
         }
