@@ -111,6 +111,94 @@ namespace GrapeCity.Documents.Pdf.Spec
     /// </summary>
     public static class IPdfDictExt
     {
+        // Vertices of annotations (Vertices, QuadPoints...): x, y pairs in the page's PDF space, or,
+        // while the bit 'flag' of 'flags' is set, in page space (y down from the top of the media
+        // box), as an annotation given points before it had a page keeps them until it is saved.
+
+        /// <summary>The points of an entry in page space (y down from the top of the media box).</summary>
+        internal static System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> p(IPdfDict dict, PdfName key, int flags, int flag, Page page)
+        {
+            var pts = ReadPoints(dict, key);
+            if (pts != null && (flags & flag) == 0)
+                ConvertPoints(pts, page, true);
+            return pts;
+        }
+
+        /// <summary>Sets the points of an entry given in page space; they are kept so (the flag is set) until t converts them.</summary>
+        internal static void q(IPdfDict dict, PdfName key, System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> value, ref int flags, int flag)
+        {
+            WritePoints(dict, key, value);
+            flags |= flag;
+        }
+
+        /// <summary>The points of an entry in the page's PDF space.</summary>
+        internal static System.Drawing.PointF[] r(IPdfDict dict, PdfName key, int flags, int flag, Page page)
+        {
+            var pts = ReadPoints(dict, key);
+            if (pts != null && (flags & flag) != 0)
+                ConvertPoints(pts, page, false);
+            return pts;
+        }
+
+        /// <summary>Sets the points of an entry given in the page's PDF space (the flag is cleared).</summary>
+        internal static void s(IPdfDict dict, PdfName key, System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> value, ref int flags, int flag)
+        {
+            WritePoints(dict, key, value);
+            flags &= ~flag;
+        }
+
+        /// <summary>Before a save: points kept in page space are written in the page's PDF space (when the page is known).</summary>
+        internal static void t(IPdfDict dict, PdfName key, ref int flags, int flag, Page page)
+        {
+            if ((flags & flag) == 0 || page == null)
+                return;
+            var pts = ReadPoints(dict, key);
+            if (pts != null)
+            {
+                ConvertPoints(pts, page, false);
+                WritePoints(dict, key, pts);
+            }
+            flags &= ~flag;
+        }
+
+        private static System.Drawing.PointF[] ReadPoints(IPdfDict dict, PdfName key)
+        {
+            var a = GetFloatArray(dict, key, true);
+            if (a == null)
+                return null;
+            var pts = new System.Drawing.PointF[a.Length / 2];
+            for (int i = 0; i < pts.Length; i++)
+                pts[i] = new System.Drawing.PointF(a[2 * i], a[2 * i + 1]);
+            return pts;
+        }
+
+        private static void WritePoints(IPdfDict dict, PdfName key, System.Collections.Generic.IReadOnlyList<System.Drawing.PointF> pts)
+        {
+            if (pts == null)
+            {
+                Remove(dict, key);
+                return;
+            }
+            var a = new float[pts.Count * 2];
+            for (int i = 0; i < pts.Count; i++)
+            {
+                a[2 * i] = pts[i].X;
+                a[2 * i + 1] = pts[i].Y;
+            }
+            Set(dict, key, new PdfArray(a));
+        }
+
+        /// <summary>Maps points from the page's PDF space to page space (toPage) or back, in place.</summary>
+        private static void ConvertPoints(System.Drawing.PointF[] pts, Page page, bool toPage)
+        {
+            if (page == null)
+                return;
+            var box = page.MediaBox;
+            float dx = toPage ? -box.X : box.X;
+            for (int i = 0; i < pts.Length; i++)
+                pts[i] = new System.Drawing.PointF(pts[i].X + dx, box.Y + box.Height - pts[i].Y);
+        }
+
         private static IPdfObject Raw(IPdfDict dict, PdfName key)
         {
             if (dict == null)
