@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Pdf
         {
             // Page-by-page writing cannot be nested: calling StartDoc while a StartDoc/EndDoc
             // session is open throws.
-            if (Handle == DocumentMode.Doc)
+            if (Handle == DocumentMode.Streaming)
                 throw new InvalidOperationException();
             if (Linearized)
                 throw new InvalidOperationException(Strings.CannotSaveLinearized);
@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Pdf
             colorCache.Clear();
             ResourceHandlerMap.Clear();
             minimumVersionCode = 10;
-            Handle = DocumentMode.Doc;
+            Handle = DocumentMode.Streaming;
             outputStream = stream;
             streamWriter = new PdfDocStreamWriter(this , outputStream);
             // The encryption handler is initialized before the header is written, because objects
@@ -433,7 +433,7 @@ namespace GrapeCity.Documents.Pdf
         public void EndDoc()
         {
             // Valid only between StartDoc and EndDoc.
-            if (Handle != DocumentMode.Doc)
+            if (Handle != DocumentMode.Streaming)
                 throw new InvalidOperationException();
 
             try

@@ -55,5 +55,28 @@ namespace GrapeCity.Documents.Tests.p009f
             Assert.Contains("First page", again.Pages[0].GetText());
             Assert.Contains("Second page", again.Pages[1].GetText());
         }
+
+        [Fact]
+        public void StreamedDocumentWritesEveryPage()
+        {
+            // StartDoc/EndDoc (job 004's writer) writes each page as the next one is added.
+            var doc = new EldeRaDocument(null);
+            var ms = new MemoryStream();
+            doc.StartDoc(ms);
+            foreach (var text in new[] { "Page one", "Page two" })
+            {
+                var format = new TextFormat { Font = StandardFonts.Times, FontSize = 12 };
+                using (var g = doc.NewPage().Graphics)
+                    g.DrawString(text, format, new System.Drawing.PointF(72, 72));
+            }
+            doc.EndDoc();
+            ms.Position = 0;
+
+            var loaded = new EldeRaDocument();
+            loaded.Load(ms);
+            Assert.Equal(2, loaded.Pages.Count);
+            Assert.Contains("Page one", loaded.Pages[0].GetText());
+            Assert.Contains("Page two", loaded.Pages[1].GetText());
+        }
     }
 }
