@@ -28,6 +28,10 @@ namespace GrapeCity.Documents.Pdf.Annotations
 					return new RedactAnnotation(dict);
 				case "3D":
 					return new Model3DAnnotation(dict);
+				case "Polygon":
+					return new PolygonAnnotation(dict);
+				case "PolyLine":
+					return new PolyLineAnnotation(dict);
 				default:
 					return new UnknownAnnotation(dict);
 			}
