@@ -26,6 +26,8 @@ namespace GrapeCity.Documents.Pdf
 
         private protected override bool Accept(IPdfObject obj) => ObjectFilter == null || ObjectFilter(this, obj);
 
+        private protected override bool WritesReferencedObjects => true;
+
         private protected override bool AcceptReferenced(IPdfObject obj) => IndirectSerializationFilter == null || IndirectSerializationFilter(this, obj);
 
         /// <summary>The header in the width of ObjHeaderPlaceholder; its position is kept for the renumbering.</summary>

@@ -69,7 +69,10 @@ namespace GrapeCity.Documents.Pdf.Writer
                 obj.ObjIDGenerated = true;
             }
             if (m_Queued.Add(obj))
+            {
                 m_Pending.Enqueue(obj);
+                m_Referenced?.Add(obj);
+            }
             return obj.ObjID;
         }
 
@@ -100,13 +103,48 @@ namespace GrapeCity.Documents.Pdf.Writer
         {
             if (obj == null || obj.Empty)
                 return;
-            if (!Accept(obj))
+            if (!WritesReferencedObjects && !Accept(obj))
                 return;
             var id = GetObjID(obj);
             if (m_XRef.GetOffset(id.ID) >= 0)
                 return;
-            obj.WriteIndirectObject(this);
+            if (!WritesReferencedObjects)
+            {
+                obj.WriteIndirectObject(this);
+                return;
+            }
+            // The object, then (depth first, in the order they are met) the objects it refers to
+            // that were not met before and that the filters let through; those refused stay
+            // queued, for the caller to write where they belong.
+            var outer = m_Referenced;
+            var referenced = new List<IPdfObject>();
+            m_Referenced = referenced;
+            try
+            {
+                obj.WriteIndirectObject(this);
+                for (int i = 0; i < referenced.Count; i++)
+                {
+                    var r = referenced[i];
+                    if (r.Empty || m_XRef.GetOffset(r.ObjID.ID) >= 0 || !Accept(r) || !AcceptReferenced(r))
+                        continue;
+                    r.WriteIndirectObject(this);
+                }
+            }
+            finally
+            {
+                m_Referenced = outer;
+            }
         }
+
+        /// <summary>The objects referred to for the first time while WriteObject writes one (a writer of parts only).</summary>
+        private List<IPdfObject> m_Referenced;
+
+        /// <summary>
+        /// Whether WriteObject writes the given object whatever the filter says and then the
+        /// objects it refers to as the filters let them through (a writer of parts, the linearized
+        /// one); else it writes only the object, when the filter accepts it.
+        /// </summary>
+        private protected virtual bool WritesReferencedObjects => false;
 
         public void WriteIndirect(IPdfObject obj) => WriteObject(obj);
 

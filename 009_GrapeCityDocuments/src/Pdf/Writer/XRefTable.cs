@@ -121,11 +121,23 @@ namespace GrapeCity.Documents.Pdf.Writer
             }
         }
 
+        /// <summary>
+        /// Notes that what was written of an object so far went into a buffer copied into the
+        /// file at streamBase: the places of its header and of the references to it (kept for the
+        /// renumbering of a linearized file) move by it.
+        /// </summary>
         public void SetStreamBase(int id, long streamBase)
         {
             var e = GetEntry(id);
-            if (e != null)
-                e.StreamBase = streamBase;
+            if (e == null)
+                return;
+            e.StreamBase = streamBase;
+            // A written object has its offset (its header may stand at the buffer's start, 0).
+            if (e.Offset >= 0 && e.StreamIndex < 0)
+                e.ObjectPosition += streamBase;
+            if (e.ReferencePositions != null)
+                for (int i = 0; i < e.ReferencePositions.Count; i++)
+                    e.ReferencePositions[i] += streamBase;
         }
 
         /// <summary>Notes that an object was written (the counters of the current part).</summary>
