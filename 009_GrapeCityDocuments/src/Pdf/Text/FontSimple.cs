@@ -268,9 +268,10 @@ namespace GrapeCity.Documents.Pdf.Text
         private protected override FontRenderer CreateRenderer(EldeRaDocument doc)
         {
             var native = CreateNativeFont();
+            bool embedded = native != null && IsEmbedded;
             if (native == null && doc != null)
                 native = ResolveNativeFont(doc, false, true);
-            return new SimpleFontRenderer(this, native);
+            return new SimpleFontRenderer(this, native, embedded);
         }
 
         /// <summary>
@@ -283,11 +284,15 @@ namespace GrapeCity.Documents.Pdf.Text
             public readonly GrapeCity.Documents.Text.Font SourceFont;
             private readonly FontTables tables;
 
-            public SimpleFontRenderer(FontSimple owner, GrapeCity.Documents.Text.Font font) : base(owner)
+            /// <summary>Whether the font is drawn with its own embedded program (not a stand-in).</summary>
+            private readonly bool Embedded;
+
+            public SimpleFontRenderer(FontSimple owner, GrapeCity.Documents.Text.Font font, bool embedded) : base(owner)
             {
                 SourceFont = font;
+                Embedded = embedded;
                 if (font != null)
-                    tables = font.CreateFontTables(TableTag.cmap, TableTag.post, TableTag.hhea, TableTag.hmtx);
+                    tables = font.CreateFontTables(TableTag.cmap, TableTag.post, TableTag.hhea, TableTag.hmtx, TableTag.glyf, TableTag.CFF);
             }
 
             protected override RectangleF ComputeBounds()
@@ -296,7 +301,8 @@ namespace GrapeCity.Documents.Pdf.Text
                 if (bbox.HasValue)
                 {
                     var r = bbox.Value;
-                    return new RectangleF(r.X / 1000f, r.Y / 1000f, r.Width / 1000f, r.Height / 1000f);
+                    // As the other renderers' bounds: in ems, y up, the rectangle's Y its top edge.
+                    return new RectangleF(r.X / 1000f, (r.Y + r.Height) / 1000f, r.Width / 1000f, r.Height / 1000f);
                 }
                 if (SourceFont != null)
                     return new RectangleF(0, SourceFont.AscentPdf / 1000f, 1f, (SourceFont.AscentPdf + SourceFont.DescentPdf) / 1000f);
@@ -322,6 +328,11 @@ namespace GrapeCity.Documents.Pdf.Text
                 {
                     glyph.Scale = tables.GetGlyphWidth(glyph.CharIndex) / (float)SourceFont.UnitsPerEm;
                     glyph.Rise = tables.GetGlyphHeight(glyph.CharIndex) / (float)SourceFont.UnitsPerEm;
+                    // The glyph's ink in ems (Y its top); a stand-in font's glyph is stretched to the PDF width.
+                    if (tables.bz != null)
+                        glyph.GlyphBounds = e(tables.bz, glyph.CharIndex, SourceFont.UnitsPerEm, Embedded || glyph.Scale <= 0f ? 1f : glyph.Width / glyph.Scale);
+                    else if (tables.bb != null)
+                        glyph.GlyphBounds = GetCffGlyphBounds(tables.bb, glyph.CharIndex);
                 }
                 glyph.Height = 1f;
                 glyph.Ascent = DefaultAscent;
