@@ -47,17 +47,24 @@ namespace GrapeCity.Documents.Pdf
         /// (embedded as the document's FontEmbedMode says), each glyph a code, and its text a
         /// ToUnicode entry. Each glyph is placed at its pen position from the layout (Td).
         /// </summary>
-        partial void WriteGlyphRunWithFontHandler(TextLayout textLayout, GlyphRun run, Matrix3x2 tm, ref bool drawn)
+        /// <summary>
+        /// Whether text in a font is written through its handler in the document: every font but
+        /// the standard ones that are not embedded (those keep the plain path: named, WinAnsi codes).
+        /// </summary>
+        private bool UsesFontHandler(GrapeCity.Documents.Text.Font font)
         {
             var doc = Doc;
-            var font = run.Format.Font;
             if (doc == null || doc.FontHandlers == null)
+                return false;
+            return !(font.Tag is StandardFonts.ok && doc.FontHandlers.GetFontHandler(font).i == FontEmbedMode.NotEmbed);
+        }
+
+        partial void WriteGlyphRunWithFontHandler(TextLayout textLayout, GlyphRun run, Matrix3x2 tm, ref bool drawn)
+        {
+            var font = run.Format.Font;
+            if (!UsesFontHandler(font))
                 return;
-            var handler = doc.FontHandlers.GetFontHandler(font);
-            // Standard fonts not embedded keep the plain path (named, WinAnsi codes).
-            if (font.Tag is StandardFonts.ok && handler.i == FontEmbedMode.NotEmbed)
-                return;
-            FontBase embedder = handler.j;
+            FontBase embedder = Doc.FontHandlers.GetFontHandler(font).j;
             var pdfFont = embedder.GetFont();
             var name = GetPdfFontName(pdfFont);
 

@@ -90,6 +90,12 @@ namespace GrapeCity.Documents.Pdf
             if (format == null)
                 throw new ArgumentNullException(nameof(format));
             var font = format.Font ?? throw new ArgumentException("The text format has no font.", nameof(format));
+            // A font its handler writes (embedded, or not a standard font) goes through the layout's glyph runs.
+            if (UsesFontHandler(font))
+            {
+                base.DrawString(text, format, point);
+                return;
+            }
             // The size in points: given in points, or in graphics units when the format says so.
             float sizeInUnits = format.FontSizeInGraphicUnits ? format.FontSize : format.FontSize * m_Resolution / 72f;
             float ascent = font.AscentPdf / 1000f * sizeInUnits;
