@@ -1,0 +1,61 @@
+using System.Xml.Linq;
+using GrapeCity.Documents.Pdf;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.jobs
+{
+    /// <summary>Programs 010, 013 and 005 run from their Main on the inputs in their folders.</summary>
+    [Collection("programs")]
+    public class PdfProgramTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("jobs").FullName;
+
+        public void Dispose() => Directory.Delete(_dir, true);
+
+        [Fact]
+        public void HelloWorld_WritesOnePageWithTheTextAnInchFromTheTopLeft()
+        {
+            ProgramRunner.Run("HelloWorld", "010_part", _dir);
+
+            var doc = new EldeRaDocument();
+            using var fs = File.OpenRead(Path.Combine(_dir, "HelloWorld.pdf"));
+            doc.Load(fs);
+            var page = Assert.Single(doc.Pages);
+            Assert.Equal("Hello World", page.GetText().Trim());
+            var font = Assert.Single(doc.GetFonts());
+            Assert.Equal("Times-Roman", font.BaseFont);
+            // The first letter stands at one inch from the left.
+            Assert.Equal(0, page.GetTextMap(72f, 72f).HitTest(72.5f, 78f).Pos.CharIndex);
+        }
+
+        [Fact]
+        public void ExtractText_AnswersEachOptionUntilZero()
+        {
+            var output = ProgramRunner.Run("ExtractText", "013_part", _dir, "1\n2\n3\n4\n7\n0\n", "Consulting_Agreement.pdf");
+
+            Assert.Contains("PDF Text: \n \nConsulting Agreement\nThis Consulting Agreement is made on 1 February 2026", output.Replace("\r\n", "\n"));
+            Assert.Contains("PDF Page Text: \nConsulting Agreement", output.Replace("\r\n", "\n"));
+            var bounds = output.Substring(output.IndexOf("Text extracted from specific bounds:", StringComparison.Ordinal));
+            Assert.Contains("3. Compensation", bounds.Substring(0, bounds.IndexOf("Choose an option:", StringComparison.Ordinal)));
+            Assert.Contains("Total of 2 fonts found in PDF file:", output);
+            Assert.Contains("1. BaseFont: BAAAAA+LiberationSans-Bold; IsEmbedded: True.", output);
+            Assert.Contains("2. BaseFont: CAAAAA+LiberationSerif; IsEmbedded: True.", output);
+            Assert.Contains("Invalid option. Please choose a valid option.", output);
+            Assert.EndsWith("Exiting application. Goodbye!", output.TrimEnd());
+        }
+
+        [Fact]
+        public void ConvertFormDataToXml_WritesEachFieldsValue()
+        {
+            ProgramRunner.Run("Convertpdfformdatatoxml", "005_Convertpdfformdatatoxml", _dir, "", "FillForms_5.pdf");
+
+            var fields = XDocument.Load(Path.Combine(_dir, "sampleFormData.xml")).Root.Elements()
+                .Select(e => (e.Name.LocalName, e.Value)).ToList();
+            Assert.Equal(new[]
+            {
+                ("FullName", "Jane Smith"), ("Email", ""), ("Phone", "555-0199"), ("Newsletter", "Yes"),
+                ("AcceptTerms", "Off"), ("ContactBy", "Phone"), ("Country", "Canada"), ("Interests", ""),
+            }, fields);
+        }
+    }
+}
