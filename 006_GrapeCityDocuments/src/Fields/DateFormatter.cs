@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Fields
                     var hash = 0;
                     foreach (var @char in text)
                     {
-                        hash = HashCombiner.c(hash, @char);
+                        hash = HashCombiner.Combine(hash, @char);
                     }
                     return hash;
                 }

@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Fields
                             case ' ':
                                 if (!_canUseOtherColorsThanBlack)
                                 {
-                                    throw new ArgumentException(FieldMessages.dc);
+                                    throw new ArgumentException(FieldMessages.FieldFormatSpaceRestricted);
                                 }
 
                                 temporaryBank.Append(c);
@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Fields
             // remaining bank
             if (state == ParseState.InQuotes)
             {
-                throw new ArgumentException(FieldMessages.da);
+                throw new ArgumentException(FieldMessages.FieldFormatUnmatchedQuote);
             }
 
             if (!mustEnd)
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Fields
             var whiteSpaceRemoved = raw.TrimStart();
             if (whiteSpaceRemoved.Length == 0)
             {
-                throw new ArgumentException(FieldMessages.dd);
+                throw new ArgumentException(FieldMessages.FieldFormatNoArgument);
             }
 
             var whiteSpaceRemovedAtHead = whiteSpaceRemoved;
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Fields
             {
                 if (endTentatively && c != ' ')
                 {
-                    throw new ArgumentException(FieldMessages.de);
+                    throw new ArgumentException(FieldMessages.FieldFormatExceedQuotedRegion);
                 }
 
                 if (c == '"')

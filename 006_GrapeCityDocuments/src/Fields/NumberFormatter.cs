@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Fields
             // BigInteger conversion.
             if (value > LOW_LIMIT)
             {
-                throw new ArgumentException(FieldMessages.cz);
+                throw new ArgumentException(FieldMessages.FieldArgumentTooLarge);
             }
 
             // Literals that precede the first digit placeholder are emitted first, with their sign
@@ -482,7 +482,7 @@ namespace GrapeCity.Documents.Fields
             // An unterminated single-quoted run makes the whole pattern invalid.
             if (state == QuoteState.Quoted)
             {
-                throw new ArgumentException(FieldMessages.da);
+                throw new ArgumentException(FieldMessages.FieldFormatUnmatchedQuote);
             }
         }
 
@@ -512,7 +512,7 @@ namespace GrapeCity.Documents.Fields
             // 逃げてないのならここには来ないはず
             if (IsDoubleQuotation(c) && !escapeMode)
             {
-                throw new ArgumentException(FieldMessages.db);
+                throw new ArgumentException(FieldMessages.FieldFormatUnmatchedDoubleQuote);
             }
 
             // Literals before any placeholder go into _noDecimals; later literals are attached to
