@@ -413,11 +413,11 @@ namespace GrapeCity.Documents.Fields
 				{
 					if (counter == null)
 					{
-						return listTemplate.r;
+						return listTemplate.Levels[index];
 					}
-					return counter.Template.r;
+					return counter.Template.Levels[index];
 				}
-				return listTemplate.ListLevels[index];
+				return listTemplate.Levels[index];
 			}
 
 			internal string ReplacePlaceholder(Match match)
@@ -442,8 +442,8 @@ namespace GrapeCity.Documents.Fields
 				default:
 					// Legal numbering always formats as decimal, and a style with no formatter
 					// falls back to decimal too.
-					Func<string, CultureInfo, object> formatter = StyleFormatters.x(listLevel.IsLegal ? NumberStyle.Decimal : listLevel.NumberStyle);
-					formatter = formatter ?? StyleFormatters.x(NumberStyle.Decimal);
+					Func<string, CultureInfo, object> formatter = StyleFormatters.FormatHandler(listLevel.IsLegal ? NumberStyle.Decimal : listLevel.NumberStyle);
+					formatter = formatter ?? StyleFormatters.FormatHandler(NumberStyle.Decimal);
 					// A level with no live counter shows its start value, so a parent level that
 					// never appeared still prints a number.
 					count = (counter != null) ? counter.Count : listLevel.StartAt;
@@ -489,12 +489,12 @@ namespace GrapeCity.Documents.Fields
 			// A paragraph with no level still resets deeper counters but gets no number text.
 			if (paragraph.ListFormat.Level == null)
 			{
-				UpdateCounters(template, paragraph.ListFormat.LevelNumber, paragraph.Style.ListFormat.Template.l, false, true, 0);
+				UpdateCounters(template, paragraph.ListFormat.LevelNumber, paragraph.Style.ListFormat.Template.Id, false, true, 0);
 				return null;
 			}
 			int startAt = paragraph.ListFormat.Level.StartAt;
-			int levelCount = paragraph.ListFormat.Template.l;
-			bool isLegal = paragraph.ListFormat.Level.ef_;
+			int levelCount = paragraph.ListFormat.Template.Id;
+			bool isLegal = paragraph.ListFormat.Level.IsLegal;
 			UpdateCounters(template, paragraph.ListFormat.LevelNumber, levelCount, isLegal, false, startAt);
 			return FormatNumber(counters, culture, false);
 		}
