@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// A comment, by its reference mark in the text; its content is in the comments part.
     /// </summary>
-    public class Comment : ContentObject
+    public partial class Comment : ContentObject
     {
         internal static readonly ContentFactory<Comment> Factory =
             new ContentFactory<Comment>(e => e is W.CommentReference, (d, e) => new Comment(d, e));
@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// A content control (structured document tag) around block, row, cell or inline content.
     /// </summary>
-    public class ContentControl : ContentObject
+    public partial class ContentControl : ContentObject
     {
         internal static readonly ContentFactory<ContentControl> Factory =
             new ContentFactory<ContentControl>(e => e is W.SdtElement, (d, e) => new ContentControl(d, e));

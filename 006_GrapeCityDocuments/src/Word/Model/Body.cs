@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// The page size and margins of a section, in points.
     /// </summary>
-    public class PageSetup
+    public partial class PageSetup
     {
         private readonly Section _section;
 

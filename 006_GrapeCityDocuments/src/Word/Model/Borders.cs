@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// The borders of a paragraph, each side from the paragraph or, failing that, its style chain.
     /// </summary>
-    public class ParagraphBorderCollection
+    public class ParagraphBorderCollection : BorderCollection
     {
         private readonly IEnumerable<OpenXmlCompositeElement> _chain;
 
@@ -114,20 +114,20 @@ namespace GrapeCity.Documents.Word
             return new Border(null);
         }
 
-        public Border Top => Side<W.TopBorder>();
-        public Border Left => Side<W.LeftBorder>();
-        public Border Bottom => Side<W.BottomBorder>();
-        public Border Right => Side<W.RightBorder>();
+        public override Border Top => Side<W.TopBorder>();
+        public override Border Left => Side<W.LeftBorder>();
+        public override Border Bottom => Side<W.BottomBorder>();
+        public override Border Right => Side<W.RightBorder>();
 
         /// <summary>Gets the border between paragraphs of the same borders.</summary>
-        public Border Between => Side<W.BetweenBorder>();
+        public Border Inside => Side<W.BetweenBorder>();
     }
 
     /// <summary>
     /// The borders of a table: each side from the first of its sources that gives it (the table's
     /// own borders, then its style's).
     /// </summary>
-    public class TableBorderCollection
+    public class TableBorderCollection : BorderCollection
     {
         private readonly OpenXmlElement[] _sources;
 
@@ -151,10 +151,10 @@ namespace GrapeCity.Documents.Word
             return new Border(null);
         }
 
-        public Border Top => Side("top");
-        public Border Left => Side("left", "start");
-        public Border Bottom => Side("bottom");
-        public Border Right => Side("right", "end");
+        public override Border Top => Side("top");
+        public override Border Left => Side("left", "start");
+        public override Border Bottom => Side("bottom");
+        public override Border Right => Side("right", "end");
         public Border InsideHorizontal => Side("insideH");
         public Border InsideVertical => Side("insideV");
         public Border TopLeftToBottomRight => Side("tl2br");

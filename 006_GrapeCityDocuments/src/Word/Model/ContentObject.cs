@@ -212,6 +212,18 @@ namespace GrapeCity.Documents.Word
                     return new Break(document, e);
                 case W.TabChar _:
                     return new Tab(document, e);
+                case W.SimpleField _:
+                    return new SimpleField(document, e);
+                case W.FieldChar _:
+                    return new FieldChar(document, e);
+                case W.BookmarkStart _:
+                    return new BookmarkStart(document, e);
+                case W.BookmarkEnd _:
+                    return new BookmarkEnd(document, e);
+                case W.CommentRangeStart _:
+                    return new CommentStart(document, e);
+                case W.CommentRangeEnd _:
+                    return new CommentEnd(document, e);
                 default:
                     return null;
             }

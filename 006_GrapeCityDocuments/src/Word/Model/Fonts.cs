@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// A font of the document's font table: how to find it or a similar one.
     /// </summary>
-    public class FontInfo
+    public partial class FontInfo
     {
         private readonly W.Font _font;
 

@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Word
     /// Character formatting: of a run, a paragraph mark or a style. A value not set here is read
     /// from the styles the owner is based on, then from the document's defaults.
     /// </summary>
-    public class Font : InheritedProperties
+    public partial class Font : InheritedProperties
     {
         /// <summary>
         /// The order the format gives the children of run properties; a new child goes to its place.
@@ -299,18 +299,20 @@ namespace GrapeCity.Documents.Word
         public bool Hidden { get => OnOff<W.Vanish>(); set => SetOnOff<W.Vanish>(value); }
 
         /// <summary>
-        /// Gets or sets whether the text is underlined (with a single line when set here).
+        /// Gets or sets the underline of the text (None where nothing sets one).
         /// </summary>
-        public bool Underline
+        public Underline Underline
         {
             get
             {
                 var u = Find<W.Underline>();
-                return u != null && (u.Val == null || u.Val.Value != W.UnderlineValues.None);
+                if (u == null)
+                    return Underline.None;
+                return u.Val == null ? Underline.Single : UnderlineKinds.FromXml(((IEnumValue)u.Val.Value).Value);
             }
             set
             {
-                Get<W.Underline>(true).Val = value ? W.UnderlineValues.Single : W.UnderlineValues.None;
+                Get<W.Underline>(true).Val = new W.UnderlineValues(UnderlineKinds.ToXml(value));
                 _document.Touch();
             }
         }
@@ -387,7 +389,7 @@ namespace GrapeCity.Documents.Word
     /// Paragraph formatting: of a paragraph or a style. A value not set here is read from the styles
     /// the owner is based on, then from the document's defaults. Lengths are in points.
     /// </summary>
-    public class ParagraphFormat : InheritedProperties
+    public partial class ParagraphFormat : InheritedProperties
     {
         internal ParagraphFormat(DocumentBase document, Func<OpenXmlCompositeElement> read, Func<OpenXmlCompositeElement> create,
             Func<IEnumerable<OpenXmlCompositeElement>> inherited = null)
@@ -512,7 +514,10 @@ namespace GrapeCity.Documents.Word
                 var after = Find<W.SpacingBetweenLines>(x => x.After != null || x.AfterAutoSpacing != null);
                 bool beforeAuto = before?.BeforeAutoSpacing != null && before.BeforeAutoSpacing.Value;
                 bool afterAuto = after?.AfterAutoSpacing != null && after.AfterAutoSpacing.Value;
-                return new Spacing(SpaceBefore, beforeAuto, SpaceAfter, afterAuto, LineSpacing, LineSpacingIsMultiple, OnOff<W.ContextualSpacing>());
+                return new Spacing(SpaceBefore, beforeAuto, SpaceAfter, afterAuto, LineSpacing, LineSpacingIsMultiple, OnOff<W.ContextualSpacing>())
+                {
+                    LineSpacingRule = LineSpacingRule,
+                };
             }
         }
 
@@ -674,7 +679,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// Paragraph spacing in points.
     /// </summary>
-    public class Spacing
+    public partial class Spacing
     {
         internal Spacing(float before, bool beforeAuto, float after, bool afterAuto, float line, bool lineIsMultiple, bool contextual)
         {

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// A paragraph.
     /// </summary>
-    public class Paragraph : ContentObject
+    public partial class Paragraph : ContentObject
     {
         internal static readonly ContentFactory<Paragraph> Factory =
             new ContentFactory<Paragraph>(e => e is W.Paragraph, (d, e) => new Paragraph(d, e));

@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// The formatting of a table.
     /// </summary>
-    public class TableFormat
+    public partial class TableFormat
     {
         private readonly Table _table;
 
@@ -285,7 +285,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// The formatting of a table cell.
     /// </summary>
-    public class CellFormat
+    public partial class CellFormat
     {
         private readonly Cell _cell;
 
