@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// A drawing object: a shape, a picture or a group of shapes, inline or anchored.
     /// </summary>
-    public class Shape : ContentObject
+    public partial class Shape : ShapeBase
     {
         internal static readonly ContentFactory<Shape> Factory =
             new ContentFactory<Shape>(e => e is W.Drawing, (d, e) => Create(d, e));
@@ -31,6 +31,8 @@ namespace GrapeCity.Documents.Word
                     return new Picture(document, drawing);
                 case "wgp":
                     return new GroupShape(document, drawing);
+                case "wpc":
+                    return new CanvasShape(document, drawing);
                 default:
                     return new Shape(document, drawing);
             }
@@ -115,14 +117,15 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>
-        /// Gets the range of the text inside the shape (a text box), or null when it holds none.
+        /// Gets the text inside the shape (a text box), or null when it holds none.
         /// </summary>
-        public Range TextFrame
+        public TextFrame TextFrame
         {
             get
             {
                 var content = Element.Descendants<W.TextBoxContent>().FirstOrDefault();
-                return content == null ? null : new Range(Document, content);
+                var bodyPr = ShapeElement?.ChildElements.FirstOrDefault(c => c.LocalName == "bodyPr");
+                return content == null ? null : new TextFrame(Document, content, bodyPr);
             }
         }
 
@@ -196,13 +199,26 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// The fill of a shape or picture.
     /// </summary>
-    public class FillFormat
+    public partial class FillFormat
     {
         private readonly Shape _shape;
+        private readonly DocumentBase _document;
+        private readonly Func<OpenXmlElement> _container;
 
         internal FillFormat(Shape shape)
         {
             _shape = shape;
+            _document = shape.Document;
+        }
+
+        /// <summary>
+        /// The fill of another element than a shape (a line, an effect, text): the first fill
+        /// element among its children.
+        /// </summary>
+        internal FillFormat(DocumentBase document, Func<OpenXmlElement> container)
+        {
+            _document = document;
+            _container = container;
         }
 
         /// <summary>
@@ -210,6 +226,8 @@ namespace GrapeCity.Documents.Word
         /// </summary>
         private OpenXmlElement FillElement()
         {
+            if (_shape == null)
+                return _container()?.ChildElements.FirstOrDefault(c => TypeOf(c.LocalName) != FillType.Inherit);
             var shape = _shape.ShapeElement;
             if (shape == null)
                 return null;
@@ -247,7 +265,7 @@ namespace GrapeCity.Documents.Word
             get
             {
                 var fill = FillElement();
-                return fill == null || fill.LocalName != "solidFill" ? null : SolidColor.Read(_shape.Document, fill);
+                return fill == null || fill.LocalName != "solidFill" ? null : SolidColor.Read(_document, fill);
             }
         }
 
@@ -266,8 +284,8 @@ namespace GrapeCity.Documents.Word
                 if (blip == null)
                     return null;
                 if (blip.Link?.Value != null && blip.Embed?.Value == null)
-                    return new LinkedImageData(_shape.Document, blip);
-                return new EmbeddedImageData(_shape.Document, blip);
+                    return new LinkedImageData(_document, blip);
+                return new EmbeddedImageData(_document, blip);
             }
         }
     }
@@ -275,7 +293,7 @@ namespace GrapeCity.Documents.Word
     /// <summary>
     /// The image of a picture or of an image fill.
     /// </summary>
-    public abstract class ImageData
+    public abstract partial class ImageData
     {
         private readonly DocumentBase _document;
         private readonly A.Blip _blip;

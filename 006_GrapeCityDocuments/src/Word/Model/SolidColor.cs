@@ -32,25 +32,32 @@ namespace GrapeCity.Documents.Word
             if (color == null)
                 return new SolidColor(System.Drawing.Color.Empty, 0f);
             var rgb = System.Drawing.Color.Empty;
-            switch (color)
+            // By local name, so the same colors of text effects (w14) read as the drawing ones.
+            switch (color.LocalName)
             {
-                case A.RgbColorModelHex hex:
-                    rgb = FromHex(hex.Val?.Value);
+                case "srgbClr":
+                    rgb = FromHex(Attribute(color, "val"));
                     break;
-                case A.SystemColor sys:
-                    rgb = FromHex(sys.LastColor?.Value);
+                case "sysClr":
+                    rgb = FromHex(Attribute(color, "lastClr"));
                     break;
-                case A.PresetColor preset:
-                    rgb = System.Drawing.Color.FromName(((IEnumValue)preset.Val.Value).Value);
+                case "prstClr":
+                    rgb = System.Drawing.Color.FromName(Attribute(color, "val") ?? string.Empty);
                     break;
-                case A.SchemeColor scheme:
-                    rgb = FromScheme(document, scheme.Val == null ? null : ((IEnumValue)scheme.Val.Value).Value);
+                case "schemeClr":
+                    rgb = FromScheme(document, Attribute(color, "val"));
                     break;
             }
-            var alpha = color.GetFirstChild<A.Alpha>()?.Val?.Value;
-            float transparency = alpha == null ? 0f : 1f - alpha.Value / 100000f;
-            return new SolidColor(rgb, Math.Max(0f, Math.Min(1f, transparency)));
+            var alphaText = Attribute(color.ChildElements.FirstOrDefault(c => c.LocalName == "alpha"), "val");
+            float transparency = alphaText == null || !int.TryParse(alphaText, out var alpha) ? 0f : 1f - alpha / 100000f;
+            return new SolidColor(rgb, Math.Max(0f, Math.Min(1f, transparency))) { IsSet = true };
         }
+
+        /// <summary>Gets whether the document gives a color here.</summary>
+        public bool IsSet { get; private set; }
+
+        private static string Attribute(OpenXmlElement e, string name) =>
+            e?.GetAttributes().FirstOrDefault(a => a.LocalName == name).Value;
 
         private static System.Drawing.Color FromHex(string hex) => ColorScheme.FromHex(hex);
 
