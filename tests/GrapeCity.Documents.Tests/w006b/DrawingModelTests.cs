@@ -23,10 +23,7 @@ namespace GrapeCity.Documents.Tests.w006b
             "<a:effectLst><a:glow rad=\"63500\"><a:schemeClr val=\"accent1\"/></a:glow><a:outerShdw blurRad=\"50800\" dist=\"38100\" dir=\"2700000\" algn=\"tl\"><a:prstClr val=\"black\"/></a:outerShdw></a:effectLst>" +
             "</wps:spPr><wps:bodyPr anchor=\"ctr\" vert=\"vert270\" lIns=\"0\"><a:spAutoFit/></wps:bodyPr></wps:wsp></a:graphicData></a:graphic></wp:anchor></w:drawing>";
 
-        // A floating shape as the layout reads it: position, size, rotation, wrapping, fill,
-        // outline and effects, in points, degrees and percent.
-        [Fact]
-        public void FloatingShapeFormattingIsRead()
+        private static ShapeBase LoadShape()
         {
             var stream = new MemoryStream();
             using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
@@ -34,8 +31,28 @@ namespace GrapeCity.Documents.Tests.w006b
             stream.Position = 0;
             var word = new BrabeVelDocument();
             word.Load(stream);
+            return word.Body.GetRange().Shapes.First;
+        }
 
-            ShapeBase shape = word.Body.GetRange().Shapes.First;
+        // The outline's pen: width, color, round caps and joins, the long dash-dot pattern of the
+        // round-cap table, and which ends carry arrows.
+        [Fact]
+        public void OutlineBecomesAPen()
+        {
+            var renderer = GrapeCity.Documents.Fields.LineRenderer.Create(LoadShape().Line);
+            var pen = renderer.CreatePen();
+            Assert.Equal((2f, System.Drawing.Color.FromArgb(0, 255, 0).ToArgb()), (pen.Width, pen.Color.ToArgb()));
+            Assert.Equal((GrapeCity.Documents.Drawing.PenLineCap.Round, GrapeCity.Documents.Drawing.PenLineJoin.Round), (pen.LineCap, pen.LineJoin));
+            Assert.Equal(new float[] { 7, 4, 0, 4 }, pen.DashPattern);
+            Assert.Equal((false, true), (renderer.HasHeadEnd, renderer.HasTailEnd));
+        }
+
+        // A floating shape as the layout reads it: position, size, rotation, wrapping, fill,
+        // outline and effects, in points, degrees and percent.
+        [Fact]
+        public void FloatingShapeFormattingIsRead()
+        {
+            ShapeBase shape = LoadShape();
             Assert.Equal(ShapePositionType.Points, shape.Position.Horizontal.Type);
             Assert.Equal(ShapeHorizontalRelativePosition.Page, shape.Position.Horizontal.RelativeTo);
             Assert.Equal(100f, shape.Position.Horizontal.Offset);

@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Word
     public enum LineEndWidth
     {
         Narrow,
-        Middle,
+        Medium,
         Wide,
     }
 
@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Word
     public enum LineEndLength
     {
         Short,
-        Middle,
+        Medium,
         Long,
     }
 
@@ -478,9 +478,9 @@ namespace GrapeCity.Documents.Word
             int t = Array.IndexOf(new[] { "none", "triangle", "stealth", "diamond", "oval", "arrow" }, Drawings.Attribute(end, "type"));
             Type = t < 0 ? LineEndType.None : (LineEndType)t;
             int w = Array.IndexOf(new[] { "sm", "med", "lg" }, Drawings.Attribute(end, "w"));
-            Width = w < 0 ? LineEndWidth.Middle : (LineEndWidth)w;
+            Width = w < 0 ? LineEndWidth.Medium : (LineEndWidth)w;
             int l = Array.IndexOf(new[] { "sm", "med", "lg" }, Drawings.Attribute(end, "len"));
-            Length = l < 0 ? LineEndLength.Middle : (LineEndLength)l;
+            Length = l < 0 ? LineEndLength.Medium : (LineEndLength)l;
         }
 
         public LineEndType Type { get; }
@@ -499,6 +499,24 @@ namespace GrapeCity.Documents.Word
 
         public float DashLength { get; }
         public float SpaceLength { get; }
+    }
+
+    /// <summary>The dashes of a custom dash line (a:custDash), in order.</summary>
+    public class DashStopList : IReadOnlyList<DashStop>
+    {
+        private readonly List<DashStop> _stops;
+
+        internal DashStopList(OpenXmlElement custDash)
+        {
+            _stops = custDash?.ChildElements.Where(c => c.LocalName == "ds")
+                .Select(ds => new DashStop(Drawings.Number(ds, "d") / 1000f, Drawings.Number(ds, "sp") / 1000f)).ToList()
+                ?? new List<DashStop>();
+        }
+
+        public int Count => _stops.Count;
+        public DashStop this[int index] => _stops[index];
+        public IEnumerator<DashStop> GetEnumerator() => _stops.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>
@@ -564,10 +582,7 @@ namespace GrapeCity.Documents.Word
         }
 
         /// <summary>Gets the dashes of a custom dash line.</summary>
-        public IReadOnlyList<DashStop> CustomDashScheme =>
-            (Drawings.Child(_line, "custDash")?.ChildElements.Where(c => c.LocalName == "ds")
-                .Select(ds => new DashStop(Drawings.Number(ds, "d") / 1000f, Drawings.Number(ds, "sp") / 1000f)).ToList()
-             ?? new List<DashStop>());
+        public DashStopList CustomDashScheme => new DashStopList(Drawings.Child(_line, "custDash"));
     }
 
     /// <summary>The outline of a shape, with its line ends.</summary>
