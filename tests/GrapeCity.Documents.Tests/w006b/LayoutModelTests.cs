@@ -60,6 +60,21 @@ namespace GrapeCity.Documents.Tests.w006b
             Assert.Equal("3", field.Children.OfType<Run>().Single().Text);
         }
 
+        // A section's children are its paragraphs and tables, section by section.
+        [Fact]
+        public void SectionChildrenAreItsContent()
+        {
+            var word = Load(main => main.Document = new W.Document(new W.Body(
+                new W.Paragraph(new W.Run(new W.Text("a"))),
+                new W.Paragraph(new W.ParagraphProperties(new W.SectionProperties()), new W.Run(new W.Text("b"))),
+                new W.Table(new W.TableRow(new W.TableCell(new W.Paragraph()))),
+                new W.SectionProperties())));
+
+            var sections = word.Body.Sections;
+            Assert.Equal(new[] { typeof(Paragraph), typeof(Paragraph) }, sections.First.Children.Select(c => c.GetType()));
+            Assert.Equal(new[] { typeof(Table) }, sections.Last.Children.Select(c => c.GetType()));
+        }
+
         // Formatting the layout reads from the format's values.
         [Fact]
         public void ShadingUnderlineSpacingAndPageBordersAreRead()

@@ -79,6 +79,12 @@ namespace GrapeCity.Documents.Word
         public override ContentKind Kind => ContentKind.Section;
 
         /// <summary>
+        /// Gets the top-level content of the section (its paragraphs, tables...), not the
+        /// children of its properties element.
+        /// </summary>
+        public override IEnumerable<ContentObject> Children => GetRange().Children;
+
+        /// <summary>
         /// The section properties; null for a last section whose body has none.
         /// </summary>
         internal W.SectionProperties Properties => Element as W.SectionProperties;

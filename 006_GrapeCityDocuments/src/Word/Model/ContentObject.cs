@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Word
         /// <summary>
         /// Gets the content objects directly inside this one.
         /// </summary>
-        public IEnumerable<ContentObject> Children
+        public virtual IEnumerable<ContentObject> Children
         {
             get
             {
