@@ -172,14 +172,14 @@ namespace GrapeCity.Documents.Rendering
                         case GrapeCity.Documents.Rendering.AnchorReference.Cell2:
                         {
                             rect.Top = borderRect.P0Y + table.TopOffset;
-                            table.EndsNewPage = true;
+                            ((GrapeCity.Documents.Word.Layout.BlockElement)table).EndsNewPage = true;
                             break;
                         }
 
                         case GrapeCity.Documents.Rendering.AnchorReference.Page2:
                         {
                             rect.Top = table.TopOffset;
-                            table.EndsNewPage = true;
+                            ((GrapeCity.Documents.Word.Layout.BlockElement)table).EndsNewPage = true;
                             break;
                         }
                     }
@@ -211,7 +211,7 @@ namespace GrapeCity.Documents.Rendering
                     }
 
                     rect.Top = rect.Bottom - height;
-                    table.EndsNewPage = true;
+                    ((GrapeCity.Documents.Word.Layout.BlockElement)table).EndsNewPage = true;
                     break;
                 }
 
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Rendering
                     }
 
                     rect.Bottom = rect.Top + height;
-                    table.EndsNewPage = true;
+                    ((GrapeCity.Documents.Word.Layout.BlockElement)table).EndsNewPage = true;
                     break;
                 }
             }
@@ -360,7 +360,7 @@ namespace GrapeCity.Documents.Rendering
             // Tables placed relative to the page, the cell or the far edge use the absolute
             // ClipRect.Top. Column-flow tables anchor to the previous block or the column instead,
             // with an offset chosen so the result still lands on ClipRect.Top.
-            if (table.EndsNewPage)
+            if (((GrapeCity.Documents.Word.Layout.BlockElement)table).EndsNewPage)
             {
                 rect.SetTop((GrapeCity.Documents.Layout.LayoutRect)null, GrapeCity.Documents.Layout.AnchorParam.Top, table.ClipRect.Top);
             }

@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Rendering
                   }
                 }
               }
-              else if (result == GrapeCity.Documents.Text.SplitResult.CannotSplit && cursor.IsPageEmpty() && (textLayout.ObjectRects.Count == 0 && !textLayout.du))
+              else if (result == GrapeCity.Documents.Text.SplitResult.CannotSplit && cursor.IsPageEmpty() && (textLayout.ObjectRects.Count == 0 && !textLayout.HasAnchors))
               {
                 textLayout.ObjectRects = null;
                 textLayout.MaxHeight = null;
@@ -404,19 +404,19 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.Page;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.ContentLeftIn;
               break;
             case AlignmentKind.Page2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.Margin;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.ContentLeftOut;
               break;
             case AlignmentKind.Paragraph2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.LeftMargin;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.ContentRightIn;
               break;
             case AlignmentKind.Line:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.RightMargin;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.ContentRightOut;
               break;
             case AlignmentKind.Character:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.Column;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.ContentCenter;
               break;
           }
           break;
@@ -424,22 +424,22 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.Inside;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.CharLeftIn;
               // For character-relative placement, the supplied offset of the anchor character is
               // subtracted from the shape's offset.
               anchoredObject.HorizontalOffset -= offset;
               break;
             case AlignmentKind.Page2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.Outside;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.CharLeftOut;
               break;
             case AlignmentKind.Paragraph2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.OutsideRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.CharRightIn;
               break;
             case AlignmentKind.Line:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.InsideRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.CharRightOut;
               break;
             case AlignmentKind.Character:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.Center;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.CharCenter;
               break;
           }
           break;
@@ -447,23 +447,23 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
               anchoredObject.HorizontalOffset += !isReversed ? rect.P0X : state.Page.Height - rect.P2Y;
               break;
             case AlignmentKind.Page2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
               anchoredObject.HorizontalOffset += !isReversed ? rect.P0X : state.Page.Height - rect.P2Y;
               break;
             case AlignmentKind.Paragraph2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
               anchoredObject.HorizontalOffset += !isReversed ? rect.P1X : state.Page.Height - rect.P0Y;
               break;
             case AlignmentKind.Line:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
               anchoredObject.HorizontalOffset += !isReversed ? rect.P1X : state.Page.Height - rect.P0Y;
               break;
             case AlignmentKind.Character:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageCenter;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedCenter;
               // This is the centre of the margin box. For example, P0X 72 and P1X 540 give 306.
               anchoredObject.HorizontalOffset += !isReversed ? (rect.P0X + rect.P1X) * 0.5f : state.Page.Height - (rect.P0Y + rect.P2Y) * 0.5f;
               break;
@@ -473,21 +473,21 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
               break;
             case AlignmentKind.Page2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
               break;
             case AlignmentKind.Paragraph2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
               anchoredObject.HorizontalOffset += !isReversed ? state.Page.Width : state.Page.Height;
               break;
             case AlignmentKind.Line:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
               anchoredObject.HorizontalOffset += !isReversed ? state.Page.Width : state.Page.Height;
               break;
             case AlignmentKind.Character:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageCenter;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedCenter;
               anchoredObject.HorizontalOffset += !isReversed ? state.Page.Width * 0.5f : state.Page.Height * 0.5f;
               break;
           }
@@ -496,21 +496,21 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
               break;
             case AlignmentKind.Page2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
               break;
             case AlignmentKind.Paragraph2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
               anchoredObject.HorizontalOffset += !isReversed ? rect.P0X : state.Page.Height - rect.P2Y;
               break;
             case AlignmentKind.Line:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
               anchoredObject.HorizontalOffset += !isReversed ? rect.P0X : state.Page.Height - rect.P2Y;
               break;
             case AlignmentKind.Character:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageCenter;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedCenter;
               // This is the centre of the left margin strip. For example, P0X 72 gives 36.
               anchoredObject.HorizontalOffset += !isReversed ? rect.P0X * 0.5f : (state.Page.Height - rect.P2Y) * 0.5f;
               break;
@@ -520,23 +520,23 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
               anchoredObject.HorizontalOffset += !isReversed ? rect.P1X : state.Page.Height - rect.P0Y;
               break;
             case AlignmentKind.Page2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
               anchoredObject.HorizontalOffset += !isReversed ? rect.P1X : state.Page.Height - rect.P0Y;
               break;
             case AlignmentKind.Paragraph2:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
               anchoredObject.HorizontalOffset += !isReversed ? state.Page.Width : state.Page.Height;
               break;
             case AlignmentKind.Line:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
               anchoredObject.HorizontalOffset += !isReversed ? state.Page.Width : state.Page.Height;
               break;
             case AlignmentKind.Character:
-              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageCenter;
+              anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedCenter;
               anchoredObject.HorizontalOffset += !isReversed ? (rect.P1X + state.Page.Width) * 0.5f : state.Page.Height - rect.P0Y * 0.5f;
               break;
           }
@@ -561,14 +561,14 @@ namespace GrapeCity.Documents.Rendering
       {
         case AlignmentKind.Margin:
         case AlignmentKind.Line:
-          anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageRight;
+          anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedLeft;
           break;
         case AlignmentKind.Page2:
         case AlignmentKind.Paragraph2:
-          anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageLeft;
+          anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedRight;
           break;
         case AlignmentKind.Character:
-          anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.PageCenter;
+          anchoredObject.HorizontalPosition = GrapeCity.Documents.Text.HorizontalPosition.FixedCenter;
           break;
       }
       // OffsetX is treated as a percentage here. For example, 50 gives 0.5.

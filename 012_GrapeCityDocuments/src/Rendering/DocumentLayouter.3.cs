@@ -49,19 +49,19 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchored.VerticalPosition = VerticalPosition.Top;
+              anchored.VerticalPosition = VerticalPosition.ParagraphTopIn;
               break;
             case AlignmentKind.Page2:
-              anchored.VerticalPosition = VerticalPosition.Bottom;
+              anchored.VerticalPosition = VerticalPosition.ParagraphTopOut;
               break;
             case AlignmentKind.Paragraph2:
-              anchored.VerticalPosition = VerticalPosition.Middle;
+              anchored.VerticalPosition = VerticalPosition.ParagraphBottomIn;
               break;
             case AlignmentKind.Line:
-              anchored.VerticalPosition = VerticalPosition.Baseline;
+              anchored.VerticalPosition = VerticalPosition.ParagraphBottomOut;
               break;
             case AlignmentKind.Character:
-              anchored.VerticalPosition = VerticalPosition.AtLine;
+              anchored.VerticalPosition = VerticalPosition.ParagraphCenter;
               break;
           }
           break;
@@ -69,22 +69,22 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchored.VerticalPosition = VerticalPosition.AtLineTop;
+              anchored.VerticalPosition = VerticalPosition.LineTopIn;
               // Top-of-line alignment measures from the line top, so the offset of the line inside
               // the paragraph is taken out of the offset.
               anchored.VerticalOffset -= lineOffset;
               break;
             case AlignmentKind.Page2:
-              anchored.VerticalPosition = VerticalPosition.AtLineBottom;
+              anchored.VerticalPosition = VerticalPosition.LineTopOut;
               break;
             case AlignmentKind.Paragraph2:
-              anchored.VerticalPosition = VerticalPosition.AtLineMiddle;
+              anchored.VerticalPosition = VerticalPosition.LineBottomIn;
               break;
             case AlignmentKind.Line:
-              anchored.VerticalPosition = VerticalPosition.AtLineExtTop;
+              anchored.VerticalPosition = VerticalPosition.LineBottomOut;
               break;
             case AlignmentKind.Character:
-              anchored.VerticalPosition = VerticalPosition.AtLineExtBottom;
+              anchored.VerticalPosition = VerticalPosition.LineCenter;
               break;
           }
           break;
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchored.VerticalPosition = VerticalPosition.OuterTop;
+              anchored.VerticalPosition = VerticalPosition.FixedTop;
               if (!vertical)
               {
                 // For the margin reference, the offset is moved to the border rect edge: P0Y is
@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Page2:
-              anchored.VerticalPosition = VerticalPosition.OuterBottom;
+              anchored.VerticalPosition = VerticalPosition.FixedBottom;
               if (!vertical)
               {
                 anchored.VerticalOffset += rect.P0Y;
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Paragraph2:
-              anchored.VerticalPosition = VerticalPosition.OuterBottom;
+              anchored.VerticalPosition = VerticalPosition.FixedBottom;
               if (!vertical)
               {
                 anchored.VerticalOffset += rect.P2Y;
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Line:
-              anchored.VerticalPosition = VerticalPosition.OuterTop;
+              anchored.VerticalPosition = VerticalPosition.FixedTop;
               if (!vertical)
               {
                 anchored.VerticalOffset += rect.P2Y;
@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Character:
-              anchored.VerticalPosition = VerticalPosition.OuterMiddle;
+              anchored.VerticalPosition = VerticalPosition.FixedCenter;
               if (!vertical)
               {
                 // Centered on the margin area, e.g. P0Y=72 and P2Y=720 add 396.
@@ -155,13 +155,13 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchored.VerticalPosition = VerticalPosition.OuterTop;
+              anchored.VerticalPosition = VerticalPosition.FixedTop;
               break;
             case AlignmentKind.Page2:
-              anchored.VerticalPosition = VerticalPosition.OuterBottom;
+              anchored.VerticalPosition = VerticalPosition.FixedBottom;
               break;
             case AlignmentKind.Paragraph2:
-              anchored.VerticalPosition = VerticalPosition.OuterBottom;
+              anchored.VerticalPosition = VerticalPosition.FixedBottom;
               if (!vertical)
               {
                 anchored.VerticalOffset += state.Page.Height;
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Line:
-              anchored.VerticalPosition = VerticalPosition.OuterTop;
+              anchored.VerticalPosition = VerticalPosition.FixedTop;
               if (!vertical)
               {
                 anchored.VerticalOffset += state.Page.Height;
@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Character:
-              anchored.VerticalPosition = VerticalPosition.OuterMiddle;
+              anchored.VerticalPosition = VerticalPosition.FixedCenter;
               if (!vertical)
               {
                 anchored.VerticalOffset += state.Page.Height * 0.5f;
@@ -199,13 +199,13 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchored.VerticalPosition = VerticalPosition.OuterTop;
+              anchored.VerticalPosition = VerticalPosition.FixedTop;
               break;
             case AlignmentKind.Page2:
-              anchored.VerticalPosition = VerticalPosition.OuterBottom;
+              anchored.VerticalPosition = VerticalPosition.FixedBottom;
               break;
             case AlignmentKind.Paragraph2:
-              anchored.VerticalPosition = VerticalPosition.OuterBottom;
+              anchored.VerticalPosition = VerticalPosition.FixedBottom;
               if (!vertical)
               {
                 anchored.VerticalOffset += rect.P0Y;
@@ -216,7 +216,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Line:
-              anchored.VerticalPosition = VerticalPosition.OuterTop;
+              anchored.VerticalPosition = VerticalPosition.FixedTop;
               if (!vertical)
               {
                 anchored.VerticalOffset += rect.P0Y;
@@ -227,7 +227,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Character:
-              anchored.VerticalPosition = VerticalPosition.OuterMiddle;
+              anchored.VerticalPosition = VerticalPosition.FixedCenter;
               if (!vertical)
               {
                 // Centered in the top margin band, which runs from 0 to P0Y, e.g. P0Y=72 adds 36.
@@ -244,7 +244,7 @@ namespace GrapeCity.Documents.Rendering
           switch (alignment)
           {
             case AlignmentKind.Margin:
-              anchored.VerticalPosition = VerticalPosition.OuterTop;
+              anchored.VerticalPosition = VerticalPosition.FixedTop;
               if (!vertical)
               {
                 anchored.VerticalOffset += rect.P2Y;
@@ -255,7 +255,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Page2:
-              anchored.VerticalPosition = VerticalPosition.OuterBottom;
+              anchored.VerticalPosition = VerticalPosition.FixedBottom;
               if (!vertical)
               {
                 anchored.VerticalOffset += rect.P2Y;
@@ -266,7 +266,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Paragraph2:
-              anchored.VerticalPosition = VerticalPosition.OuterBottom;
+              anchored.VerticalPosition = VerticalPosition.FixedBottom;
               if (!vertical)
               {
                 anchored.VerticalOffset += state.Page.Height;
@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Line:
-              anchored.VerticalPosition = VerticalPosition.OuterTop;
+              anchored.VerticalPosition = VerticalPosition.FixedTop;
               if (!vertical)
               {
                 anchored.VerticalOffset += state.Page.Height;
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Rendering
               }
               break;
             case AlignmentKind.Character:
-              anchored.VerticalPosition = VerticalPosition.OuterMiddle;
+              anchored.VerticalPosition = VerticalPosition.FixedCenter;
               if (!vertical)
               {
                 // Centered in the bottom margin band, from P2Y to the page height, e.g. 720 and
@@ -328,14 +328,14 @@ namespace GrapeCity.Documents.Rendering
       {
         case AlignmentKind.Margin:
         case AlignmentKind.Line:
-          anchored.VerticalPosition = VerticalPosition.OuterTop;
+          anchored.VerticalPosition = VerticalPosition.FixedTop;
           break;
         case AlignmentKind.Page2:
         case AlignmentKind.Paragraph2:
-          anchored.VerticalPosition = VerticalPosition.OuterBottom;
+          anchored.VerticalPosition = VerticalPosition.FixedBottom;
           break;
         case AlignmentKind.Character:
-          anchored.VerticalPosition = VerticalPosition.OuterMiddle;
+          anchored.VerticalPosition = VerticalPosition.FixedCenter;
           break;
       }
 

@@ -6,6 +6,7 @@ using GrapeCity.Documents.Text;
 using GrapeCity.Documents.Word;
 using GrapeCity.Documents.Word.Layout;
 using RectangleF = System.Drawing.RectangleF;
+using ParagraphAlignment = GrapeCity.Documents.Word.ParagraphAlignment;
 
 namespace GrapeCity.Documents.Rendering
 {
@@ -906,7 +907,7 @@ namespace GrapeCity.Documents.Rendering
         {
           case Word.TabStopAlignment.Clear:
           case Word.TabStopAlignment.Bar:
-          case Word.TabStopAlignment.Number:
+          case Word.TabStopAlignment.List:
             skip = true;
             break;
           case Word.TabStopAlignment.Left:

@@ -502,14 +502,14 @@ namespace GrapeCity.Documents.Rendering
       switch (preferredWidth.Type)
       {
         case PreferredWidthType.Auto:
-        case PreferredWidthType.Page:
+        case PreferredWidthType.None:
           tableFragment.IsWidthSpecified = false;
           break;
-        case PreferredWidthType.Percentage:
+        case PreferredWidthType.Percent:
           tableFragment.SpecifiedWidth = preferredWidth.Value;
           tableFragment.IsContinued = true;
           break;
-        case PreferredWidthType.Point:
+        case PreferredWidthType.Points:
           tableFragment.SpecifiedWidth = preferredWidth.Value;
           tableFragment.IsContinued = false;
           break;
@@ -538,7 +538,7 @@ namespace GrapeCity.Documents.Rendering
             tableFragment.HorizontalTrack = Rendering.AnchorReference.Page2;
             break;
         }
-        if (horizontal.Type == TablePositionType.Offset)
+        if (horizontal.Type == TablePositionType.Points)
         {
           tableFragment.StartPadding = FragmentAlignment.Near;
         }
@@ -577,7 +577,7 @@ namespace GrapeCity.Documents.Rendering
             tableFragment.VerticalTrack = Rendering.AnchorReference.Page2;
             break;
         }
-        if (vertical.Type == TablePositionType.Offset)
+        if (vertical.Type == TablePositionType.Points)
         {
           tableFragment.EndPadding = FragmentAlignment.Near;
         }
@@ -643,7 +643,7 @@ namespace GrapeCity.Documents.Rendering
       // columnCount.
       for (int cellIndex = 0; cellIndex < widestCount; ++cellIndex)
       {
-        uint gridSpan = Math.Max(1U, widestCells[cellIndex].WordCell.Format.GridSpan);
+        uint gridSpan = Math.Max(1U, (uint)widestCells[cellIndex].WordCell.Format.GridSpan);
         if (gridSpan == 1U)
         {
           gridColumns.Add(new TableGridColumn(tableFragment));

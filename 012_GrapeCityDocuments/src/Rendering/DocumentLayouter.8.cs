@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Rendering
 				case HeightRule.Auto:
 					tableRow.HasMinimumHeight = false;
 					break;
-				case HeightRule.Exactly:
+				case HeightRule.Exact:
 					tableRow.MinimumHeight = rowFormat.Height;
 					break;
 				case HeightRule.AtLeast:
@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Rendering
 				switch (preferredWidth.Type)
 				{
 					case PreferredWidthType.Auto:
-					case PreferredWidthType.Nil:
+					case PreferredWidthType.None:
 						tableCell.HasPreferredWidth = false;
 						break;
 					case PreferredWidthType.Percent:

@@ -989,12 +989,12 @@ namespace GrapeCity.Documents.Rendering
                     AnchoredObject ao = ragObjs[i];
                     var so = (SharedObject)ao.Object;
                     if (so.IsAnchored)
-                        ao.HorizontalPosition = HorizontalPosition.AlignedToMargin;
+                        ao.HorizontalPosition = HorizontalPosition.MarginCenter;
                     else
                         SetHorizontalPosition(ao, so);
 
                     if (so.IsHidden)
-                        ao.VerticalPosition = VerticalPosition.AlignedToMargin;
+                        ao.VerticalPosition = VerticalPosition.MarginCenter;
                     else
                         SetVerticalPosition(ao, so);
                 }
@@ -1012,20 +1012,20 @@ namespace GrapeCity.Documents.Rendering
                 {
                     case AlignmentKind.Margin:
                     case AlignmentKind.MarginAlias:
-                        ao.HorizontalPosition = HorizontalPosition.RelativeToMargin;
+                        ao.HorizontalPosition = HorizontalPosition.MarginLeftIn;
                         break;
                     case AlignmentKind.Page2:
-                        ao.HorizontalPosition = HorizontalPosition.RelativeToPage;
+                        ao.HorizontalPosition = HorizontalPosition.FixedLeft;
                         break;
                     case AlignmentKind.Paragraph2:
                     case AlignmentKind.ParagraphAlias:
-                        ao.HorizontalPosition = HorizontalPosition.RelativeToParagraph;
+                        ao.HorizontalPosition = HorizontalPosition.ParagraphLeftIn;
                         break;
                     case AlignmentKind.Line:
-                        ao.HorizontalPosition = HorizontalPosition.RelativeToLine;
+                        ao.HorizontalPosition = HorizontalPosition.ContentLeftIn;
                         break;
                     case AlignmentKind.Character:
-                        ao.HorizontalPosition = HorizontalPosition.RelativeToCharacter;
+                        ao.HorizontalPosition = HorizontalPosition.CharLeftIn;
                         break;
                 }
             }
@@ -1035,20 +1035,20 @@ namespace GrapeCity.Documents.Rendering
                 {
                     case AlignmentKind.Margin:
                     case AlignmentKind.MarginAlias:
-                        ao.HorizontalPosition = HorizontalPosition.AlignedToMargin;
+                        ao.HorizontalPosition = HorizontalPosition.MarginCenter;
                         break;
                     case AlignmentKind.Page2:
-                        ao.HorizontalPosition = HorizontalPosition.AlignedToPage;
+                        ao.HorizontalPosition = HorizontalPosition.FixedCenter;
                         break;
                     case AlignmentKind.Paragraph2:
                     case AlignmentKind.ParagraphAlias:
-                        ao.HorizontalPosition = HorizontalPosition.AlignedToParagraph;
+                        ao.HorizontalPosition = HorizontalPosition.ParagraphCenter;
                         break;
                     case AlignmentKind.Line:
-                        ao.HorizontalPosition = HorizontalPosition.AlignedToLine;
+                        ao.HorizontalPosition = HorizontalPosition.ContentCenter;
                         break;
                     case AlignmentKind.Character:
-                        ao.HorizontalPosition = HorizontalPosition.AlignedToCharacter;
+                        ao.HorizontalPosition = HorizontalPosition.CharCenter;
                         break;
                 }
             }
@@ -1059,27 +1059,27 @@ namespace GrapeCity.Documents.Rendering
             ao.VerticalOffset = so.OffsetY;
             // Aligned-to-margin is the fallback when TailEnd is not default or the kind is not
             // listed.
-            ao.VerticalPosition = VerticalPosition.AlignedToMargin;
+            ao.VerticalPosition = VerticalPosition.MarginCenter;
             if (so.TailEnd == default)
             {
                 switch (so.Shadow)
                 {
                     case AlignmentKind.Margin:
                     case AlignmentKind.MarginAlias:
-                        ao.VerticalPosition = VerticalPosition.RelativeToMargin;
+                        ao.VerticalPosition = VerticalPosition.MarginTopIn;
                         break;
                     case AlignmentKind.Page2:
-                        ao.VerticalPosition = VerticalPosition.RelativeToPage;
+                        ao.VerticalPosition = VerticalPosition.FixedTop;
                         break;
                     case AlignmentKind.Paragraph2:
                     case AlignmentKind.ParagraphAlias:
-                        ao.VerticalPosition = VerticalPosition.RelativeToParagraph;
+                        ao.VerticalPosition = VerticalPosition.ParagraphTopIn;
                         break;
                     case AlignmentKind.Line:
-                        ao.VerticalPosition = VerticalPosition.RelativeToLine;
+                        ao.VerticalPosition = VerticalPosition.LineTopIn;
                         break;
                     case AlignmentKind.Character:
-                        ao.VerticalPosition = VerticalPosition.RelativeToCharacter;
+                        ao.VerticalPosition = VerticalPosition.LineTopIn;
                         break;
                 }
             }

@@ -709,9 +709,9 @@ namespace GrapeCity.Documents.Rendering
             {
               if( b.ShouldPrint )
               {
-                float linePosition = lines[ k ].x;
+                float linePosition = lines[ k ].Position + lines[ k ].Baseline;
                 TextLayout number = CreateNumberLayout( fonts, b.CurrentNumber, FlowDirection.VerticalRightToLeft );
-                float numberPosition = number.Lines[ 0 ].x;
+                float numberPosition = number.Lines[ 0 ].Position + number.Lines[ 0 ].Baseline;
                 RectangleF bounds = number.ContentRectangle;
                 TextFragment numberFragment = new TextFragment( number );
                 LayoutRect numberRect = numberFragment.AttachToPage( page );

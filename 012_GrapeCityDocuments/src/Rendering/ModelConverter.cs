@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Rendering
         if (font != null)
           return font;
         // The first alternate name that resolves wins, so the order of AlternateNames matters.
-        if (fontInfo.AlternateNames.Count > 0)
+        if (fontInfo.AlternateNames != null)
         {
           foreach (string alternateName in fontInfo.AlternateNames)
           {
@@ -625,7 +625,7 @@ namespace GrapeCity.Documents.Rendering
       CellBorderStyle style = new CellBorderStyle()
       {
         LeftSet = borders.AppliesTo == PageBorderAppliesTo.FirstPage,
-        TopSet = borders.AppliesTo == PageBorderAppliesTo.AllExceptFirstPage,
+        TopSet = borders.AppliesTo == PageBorderAppliesTo.OtherPages,
         RightSet = borders.AlwaysInFront,
         BottomSet = borders.OffsetFrom == PageBorderOffsetFrom.PageEdge,
         DiagonalDown = borders.SurroundsHeader,
@@ -805,73 +805,73 @@ namespace GrapeCity.Documents.Rendering
         case TexturePattern.ThinDiagonalCross:
           pattern = PatternTexture.ThinDiagonalCross;
           break;
-        case TexturePattern.Pct5:
+        case TexturePattern.Percent5:
           pattern = PatternTexture.Percent5;
           break;
-        case TexturePattern.Pct10:
+        case TexturePattern.Percent10:
           pattern = PatternTexture.Percent10;
           break;
-        case TexturePattern.Pct12:
+        case TexturePattern.Percent12:
           pattern = PatternTexture.Percent12_5;
           break;
-        case TexturePattern.Pct15:
+        case TexturePattern.Percent15:
           pattern = PatternTexture.Percent15;
           break;
-        case TexturePattern.Pct20:
+        case TexturePattern.Percent20:
           pattern = PatternTexture.Percent20;
           break;
-        case TexturePattern.Pct25:
+        case TexturePattern.Percent25:
           pattern = PatternTexture.Percent25;
           break;
-        case TexturePattern.Pct30:
+        case TexturePattern.Percent30:
           pattern = PatternTexture.Percent30;
           break;
-        case TexturePattern.Pct35:
+        case TexturePattern.Percent35:
           pattern = PatternTexture.Percent35;
           break;
-        case TexturePattern.Pct37:
+        case TexturePattern.Percent37:
           pattern = PatternTexture.Percent37_5;
           break;
-        case TexturePattern.Pct40:
+        case TexturePattern.Percent40:
           pattern = PatternTexture.Percent40;
           break;
-        case TexturePattern.Pct45:
+        case TexturePattern.Percent45:
           pattern = PatternTexture.Percent45;
           break;
-        case TexturePattern.Pct50:
+        case TexturePattern.Percent50:
           pattern = PatternTexture.Percent50;
           break;
-        case TexturePattern.Pct55:
+        case TexturePattern.Percent55:
           pattern = PatternTexture.Percent55;
           break;
-        case TexturePattern.Pct60:
+        case TexturePattern.Percent60:
           pattern = PatternTexture.Percent60;
           break;
-        case TexturePattern.Pct62:
+        case TexturePattern.Percent62:
           pattern = PatternTexture.Percent62_5;
           break;
-        case TexturePattern.Pct65:
+        case TexturePattern.Percent65:
           pattern = PatternTexture.Percent65;
           break;
-        case TexturePattern.Pct70:
+        case TexturePattern.Percent70:
           pattern = PatternTexture.Percent70;
           break;
-        case TexturePattern.Pct75:
+        case TexturePattern.Percent75:
           pattern = PatternTexture.Percent75;
           break;
-        case TexturePattern.Pct80:
+        case TexturePattern.Percent80:
           pattern = PatternTexture.Percent80;
           break;
-        case TexturePattern.Pct85:
+        case TexturePattern.Percent85:
           pattern = PatternTexture.Percent85;
           break;
-        case TexturePattern.Pct87:
+        case TexturePattern.Percent87:
           pattern = PatternTexture.Percent87_5;
           break;
-        case TexturePattern.Pct90:
+        case TexturePattern.Percent90:
           pattern = PatternTexture.Percent90;
           break;
-        case TexturePattern.Pct95:
+        case TexturePattern.Percent95:
           pattern = PatternTexture.Percent95;
           break;
         // Unlisted textures fall back to Clear.

@@ -2007,8 +2007,8 @@ namespace GrapeCity.Documents.Rendering
             using (var gpath = gcGraphics.CreatePath())
             {
                 gpath.SetFillMode(FillMode.Alternate);
-                IPathExt.AddEllipse(gpath, new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
-                IPathExt.AddEllipse(gpath, new RectangleF(num2, num2, width - num3, height - num3), FigureEnd.Closed);
+                gpath.AddEllipse(new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
+                gpath.AddEllipse(new RectangleF(num2, num2, width - num3, height - num3), FigureEnd.Closed);
                 gpath.Close();
                 fragment.PaintShape(gcGraphics, shape, gpath, fill);
             }
@@ -2069,7 +2069,7 @@ namespace GrapeCity.Documents.Rendering
             float height = shape.Height;
             using (var gpath = gcGraphics.CreatePath())
             {
-                IPathExt.AddEllipse(gpath, new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
+                gpath.AddEllipse(new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
                 gpath.Close();
                 fragment.PaintShape(gcGraphics, shape, gpath, fill);
             }
@@ -2089,8 +2089,8 @@ namespace GrapeCity.Documents.Rendering
             using (var gpath = gcGraphics.CreatePath())
             {
                 gpath.SetFillMode(FillMode.Alternate);
-                IPathExt.AddRect(gpath, new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
-                IPathExt.AddRect(gpath, new RectangleF(num1, num1, width - num2, height - num2), FigureEnd.Closed);
+                gpath.AddRect(new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
+                gpath.AddRect(new RectangleF(num1, num1, width - num2, height - num2), FigureEnd.Closed);
                 gpath.Close();
                 fragment.PaintShape(gcGraphics, shape, gpath, fill);
             }
@@ -2313,7 +2313,7 @@ namespace GrapeCity.Documents.Rendering
             using (var gpath = gcGraphics.CreatePath())
             {
                 float width2 = num9 + num9;
-                IPathExt.AddEllipse(gpath, new RectangleF(num4 - num9, num10 - num9, width2, width2), FigureEnd.Closed);
+                gpath.AddEllipse(new RectangleF(num4 - num9, num10 - num9, width2, width2), FigureEnd.Closed);
                 gpath.Close();
                 fragment.PaintShape(gcGraphics, shape, gpath, fill);
             }
@@ -2321,7 +2321,7 @@ namespace GrapeCity.Documents.Rendering
             using (var gpath = gcGraphics.CreatePath())
             {
                 float width2 = num9 + num9;
-                IPathExt.AddEllipse(gpath, new RectangleF(num4 - num9, height1 - num10 - num9, width2, width2), FigureEnd.Closed);
+                gpath.AddEllipse(new RectangleF(num4 - num9, height1 - num10 - num9, width2, width2), FigureEnd.Closed);
                 gpath.Close();
                 fragment.PaintShape(gcGraphics, shape, gpath, fill);
             }
@@ -2724,7 +2724,7 @@ namespace GrapeCity.Documents.Rendering
             float val4 = a2 - y2;
             using (var gpath = gcGraphics.CreatePath())
             {
-                IPathExt.AddEllipse(gpath, new RectangleF(0.0f, 0.0f, a1, a2), FigureEnd.Closed);
+                gpath.AddEllipse(new RectangleF(0.0f, 0.0f, a1, a2), FigureEnd.Closed);
                 if (flag1)
                 {
                     gpath.SetFillMode(FillMode.Alternate);
@@ -2903,7 +2903,7 @@ namespace GrapeCity.Documents.Rendering
                 // A radius under 0.1 falls back to a plain rectangle.
                 if (num2 < 0.100000001490116)
                 {
-                    IPathExt.AddRect(gpath, new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
+                    gpath.AddRect(new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
                 }
                 else
                 {
@@ -2965,7 +2965,7 @@ namespace GrapeCity.Documents.Rendering
         {
             using (var gpath = gcGraphics.CreatePath())
             {
-                IPathExt.AddRect(gpath, new RectangleF(0.0f, 0.0f, shape.Width, shape.Height), FigureEnd.Closed);
+                gpath.AddRect(new RectangleF(0.0f, 0.0f, shape.Width, shape.Height), FigureEnd.Closed);
                 gpath.Close();
                 fragment.PaintShape(gcGraphics, shape, gpath, fill);
             }
@@ -3054,7 +3054,7 @@ namespace GrapeCity.Documents.Rendering
                 // A radius under 0.1 falls back to a plain rectangle.
                 if (num2 < 0.100000001490116)
                 {
-                    IPathExt.AddRect(gpath, new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
+                    gpath.AddRect(new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
                 }
                 else
                 {
@@ -3291,7 +3291,7 @@ namespace GrapeCity.Documents.Rendering
             {
                 if (num2 < 0.100000001490116)
                 {
-                    IPathExt.AddRect(gpath, new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
+                    gpath.AddRect(new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
                 }
                 else
                 {
@@ -3339,7 +3339,7 @@ namespace GrapeCity.Documents.Rendering
                 // A cut under 0.1 falls back to a plain rectangle.
                 if (num2 < 0.100000001490116)
                 {
-                    IPathExt.AddRect(gpath, new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
+                    gpath.AddRect(new RectangleF(0.0f, 0.0f, width, height), FigureEnd.Closed);
                 }
                 else
                 {

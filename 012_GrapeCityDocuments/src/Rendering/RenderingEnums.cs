@@ -168,3 +168,55 @@ namespace GrapeCity.Documents.Rendering
     btlr = e,
   }
 }
+
+namespace GrapeCity.Documents.Rendering
+{
+  /// <summary>
+  /// How a border edge is drawn, converted from the document's border line style: not at all,
+  /// as one line (solid, dotted or dashed), as two or three parallel lines of equal or
+  /// differing widths, or as a hatched band.
+  /// </summary>
+  internal enum LineEndStyle
+  {
+    /// <summary>No border: the edge takes no space and is not drawn.</summary>
+    None,
+    Solid,
+    Dotted,
+    Dashed,
+    DashDot,
+    DashDotDot,
+    LongDashed,
+    /// <summary>Two lines of equal width.</summary>
+    Double,
+    /// <summary>Three lines of equal width.</summary>
+    Triple,
+    ThinThick,
+    ThickThin,
+    ThinDouble,
+    ThickDouble,
+    ThickThinOuter,
+    ThinDoubleOuter,
+    ThickDoubleThin,
+    ThinDoubleThick,
+    ThickCenterThin,
+    ColoredTriple,
+    ColoredDouble,
+    /// <summary>Takes the space of a border but draws nothing.</summary>
+    Blank,
+    /// <summary>Takes the space of a border but draws nothing, as set by the document.</summary>
+    Hidden,
+    DiagonalHatchLight,
+    DiagonalHatchDark,
+    CustomHatch,
+  }
+
+  /// <summary>
+  /// Where the content of a table cell sits between the cell's top and bottom edges.
+  /// </summary>
+  internal enum CellVerticalAlign
+  {
+    Top,
+    Middle,
+    Bottom,
+  }
+}

@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Rendering
               sharedObject.HeadEnd = HorizontalRelativeTo.h;
               break;
           }
-          sharedObject.IsAnchored = horizontal.Type == ShapePositionType.Percentage;
+          sharedObject.IsAnchored = horizontal.Type == ShapePositionType.Percent;
           sharedObject.OffsetX = horizontal.Offset;
           switch (vertical.Alignment)
           {
@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Rendering
               sharedObject.TailEnd = HorizontalRelativeTo.h;
               break;
           }
-          sharedObject.IsHidden = vertical.Type == ShapePositionType.Percentage;
+          sharedObject.IsHidden = vertical.Type == ShapePositionType.Percent;
           sharedObject.OffsetY = vertical.Offset;
           break;
         // With these directions the axes swap. The horizontal setting fills Shadow, TailEnd and
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Rendering
               sharedObject.TailEnd = HorizontalRelativeTo.h;
               break;
           }
-          sharedObject.IsHidden = horizontal.Type == ShapePositionType.Percentage;
+          sharedObject.IsHidden = horizontal.Type == ShapePositionType.Percent;
           sharedObject.OffsetY = horizontal.Offset;
           // The vertical alignment order is remapped here, with Top and Center swapped and Inside
           // and Outside swapped, to follow the swapped axis.
@@ -352,7 +352,7 @@ namespace GrapeCity.Documents.Rendering
           }
           // The vertical offset is mirrored. A percentage counts from the far side: 30 becomes 100
           // - 30 = 70. An absolute offset is negated: 12 becomes -12.
-          if (vertical.Type == ShapePositionType.Percentage)
+          if (vertical.Type == ShapePositionType.Percent)
           {
             sharedObject.IsAnchored = true;
             sharedObject.OffsetX = 100f - vertical.Offset;
@@ -417,7 +417,7 @@ namespace GrapeCity.Documents.Rendering
           }
           // The horizontal offset is mirrored into OffsetY. A percentage of 25 becomes 75, and an
           // absolute 8 becomes -8.
-          if (horizontal.Type == ShapePositionType.Percentage)
+          if (horizontal.Type == ShapePositionType.Percent)
           {
             sharedObject.IsHidden = true;
             sharedObject.OffsetY = 100f - horizontal.Offset;
@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Rendering
               sharedObject.HeadEnd = HorizontalRelativeTo.h;
               break;
           }
-          sharedObject.IsAnchored = vertical.Type == ShapePositionType.Percentage;
+          sharedObject.IsAnchored = vertical.Type == ShapePositionType.Percent;
           sharedObject.OffsetX = vertical.Offset;
           break;
         // The axes map straight across, as in the first direction, but the margin and page anchors
@@ -552,7 +552,7 @@ namespace GrapeCity.Documents.Rendering
               sharedObject.HeadEnd = HorizontalRelativeTo.h;
               break;
           }
-          sharedObject.IsAnchored = horizontal.Type == ShapePositionType.Percentage;
+          sharedObject.IsAnchored = horizontal.Type == ShapePositionType.Percent;
           sharedObject.OffsetX = horizontal.Offset;
           switch (vertical.Alignment)
           {
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Rendering
               sharedObject.TailEnd = HorizontalRelativeTo.h;
               break;
           }
-          sharedObject.IsHidden = vertical.Type == ShapePositionType.Percentage;
+          sharedObject.IsHidden = vertical.Type == ShapePositionType.Percent;
           sharedObject.OffsetY = vertical.Offset;
           break;
       }

@@ -389,12 +389,12 @@ namespace GrapeCity.Documents.Rendering
     {
       GrapeCity.Documents.Word.TexturePattern aPattern = a.Texture;
       GrapeCity.Documents.Word.TexturePattern bPattern = b.Texture;
-      bool none1 = aPattern == GrapeCity.Documents.Word.TexturePattern.None ||
+      bool none1 = aPattern == GrapeCity.Documents.Word.TexturePattern.Clear ||
                    aPattern == GrapeCity.Documents.Word.TexturePattern.Nil;
-      bool none2 = bPattern == GrapeCity.Documents.Word.TexturePattern.None ||
+      bool none2 = bPattern == GrapeCity.Documents.Word.TexturePattern.Clear ||
                    bPattern == GrapeCity.Documents.Word.TexturePattern.Nil;
-      bool one1 = aPattern == GrapeCity.Documents.Word.TexturePattern.Pct100;
-      bool one2 = bPattern == GrapeCity.Documents.Word.TexturePattern.Pct100;
+      bool one1 = aPattern == GrapeCity.Documents.Word.TexturePattern.Solid;
+      bool one2 = bPattern == GrapeCity.Documents.Word.TexturePattern.Solid;
       System.Drawing.Color color1a = a.BackgroundPatternColor.RGB;
       System.Drawing.Color color1b = b.BackgroundPatternColor.RGB;
       System.Drawing.Color color2a = a.ForegroundPatternColor.RGB;
@@ -804,11 +804,11 @@ namespace GrapeCity.Documents.Rendering
         this.pageBorders = pageSetup.Borders;
       }
       this.sectionStartMode = pageSetup.SectionStart;
-      if (pageSetup.TextFlowDirection == GrapeCity.Documents.Word.TextFlowDirection.TopToBottom)
+      if (pageSetup.TextFlowDirection == GrapeCity.Documents.Word.TextFlowDirection.TopToBottomRightToLeft)
       {
         this.verticalText = true;
       }
-      else if (pageSetup.TextFlowDirection == GrapeCity.Documents.Word.TextFlowDirection.BottomToTop)
+      else if (pageSetup.TextFlowDirection == GrapeCity.Documents.Word.TextFlowDirection.BottomToTopLeftToRight)
       {
         this.verticalText = true;
         this.verticalTextFlipped = true;

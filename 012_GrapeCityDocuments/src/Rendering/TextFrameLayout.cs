@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Rendering
         case TextOrientation.Vertical270:
           this.orientation = (mirrored ? TextDirection.Rotated90 : TextDirection.Rotated270);
           break;
-        case TextOrientation.EastAsianVertical:
+        case TextOrientation.EastAsianVetical:
           this.orientation = TextDirection.EastAsian;
           break;
         default:

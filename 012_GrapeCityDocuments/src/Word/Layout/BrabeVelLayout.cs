@@ -707,7 +707,7 @@ namespace GrapeCity.Documents.Word.Layout
 				var runs = line.GlyphRuns;
 				if (runs != null)
 				{
-					for (int i2 = 0; i2 < runs.Length; i2++)
+					for (int i2 = 0; i2 < runs.Count; i2++)
 					{
 						GlyphRun run = runs[i2];
 						LayoutState fmg;

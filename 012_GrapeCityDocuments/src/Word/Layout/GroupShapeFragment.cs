@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Word.Layout
 
                     // The graphics is shifted by the bounds origin so recorded pixel coordinates
                     // map to bitmap pixel (0,0).
-                    using (var bmg = bmp.CreateGraphics(-r.X, -r.Y))
+                    using (var bmg = bmp.GetGraphics(-r.X, -r.Y))
 					{
 						bmg.Transform = mtx;
 						DrawShapeContent(bmg, sgs, clippingRect, mtx);
@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Word.Layout
 					GcBitmap bmp = new GcBitmap(r.Width, r.Height, false, res, res);
 					bmp.Clear(0xffffff);
 
-                    using (var bmg = bmp.CreateGraphics(-r.X, -r.Y))
+                    using (var bmg = bmp.GetGraphics(-r.X, -r.Y))
 					{
 						bmg.Transform = mtx;
 						FillShape(bmg, sgs, clippingRect, null);
@@ -278,7 +278,7 @@ namespace GrapeCity.Documents.Word.Layout
 							};
 							using (var shadowBmp = CreateShadowBitmap(innerShadow, drawBackground, r, out int sx, out int sy, fa, res))
 							{
-								bmp.AlphaBlend(shadowBmp, sx, sy, null, 1f, int.MaxValue, int.MaxValue, 0, 0);
+								bmp.AlphaBlend(shadowBmp, sx, sy, null, 1f);
 							}
 						}
 					}
@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Word.Layout
 						bmp = ApplyReflection(bmp, shadowOut, gt, ref en, mmMtx, fa, res);
 					}
 
-                    using (var bmg2 = bmp.CreateGraphics(-en.X, -en.Y))
+                    using (var bmg2 = bmp.GetGraphics(-en.X, -en.Y))
 					{
 						bmg2.Transform = mtx;
 						DrawShapeOutlineAndText(bmg2, sgs, clippingRect);

@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Word.Layout
 							inGroup = true;
 							top = rect.P0Y + layout.MarginTop - borders.LeftInset;
 							bottom = rect.P0Y + layout.MaxHeight.Value - layout.MarginBottom + borders.RightInset;
-							edgeLeft = rect.P0X + lines[0].y + borders.TopInset;
+							edgeLeft = rect.P0X + lines[0].Position + borders.TopInset;
 							fillLeft = edgeLeft;
 							if (borders.HasTop)
 							{
@@ -617,7 +617,7 @@ namespace GrapeCity.Documents.Word.Layout
 						}
 						else
 						{
-							float lineLeft = rect.P0X + lines[0].y;
+							float lineLeft = rect.P0X + lines[0].Position;
 							if (!fillOpen)
 							{
 								fillOpen = true;
@@ -648,7 +648,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							spacing = fragment.TextLayout.ParagraphSpacing;
 						}
-						right = rect.P0X + lastLine.v + spacing;
+						right = rect.P0X + (lastLine.Position + lastLine.Height + lastLine.Spacing) + spacing;
 						if (!fragment.IsHidden)
 						{
 							inGroup = false;
@@ -730,7 +730,7 @@ namespace GrapeCity.Documents.Word.Layout
 							inGroup = true;
 							left = rect.P0X + layout.MarginTop - borders.LeftInset;
 							right = rect.P0X + layout.MaxHeight.Value - layout.MarginBottom + borders.RightInset;
-							edgeTop = rect.P0Y - lines[0].y - borders.TopInset;
+							edgeTop = rect.P0Y - lines[0].Position - borders.TopInset;
 							fillTop = edgeTop;
 							if (borders.HasTop)
 							{
@@ -748,7 +748,7 @@ namespace GrapeCity.Documents.Word.Layout
 						}
 						else
 						{
-							float lineTop = rect.P0Y - lines[0].y;
+							float lineTop = rect.P0Y - lines[0].Position;
 							if (!fillOpen)
 							{
 								fillOpen = true;
@@ -779,7 +779,7 @@ namespace GrapeCity.Documents.Word.Layout
 						{
 							spacing = fragment.TextLayout.ParagraphSpacing;
 						}
-						bottom = rect.P0Y - lastLine.v - spacing;
+						bottom = rect.P0Y - (lastLine.Position + lastLine.Height + lastLine.Spacing) - spacing;
 						if (!fragment.IsHidden)
 						{
 							inGroup = false;

@@ -412,7 +412,7 @@ namespace GrapeCity.Documents.Word.Layout
                     if (dest != null)
                         dest.FillRectangle(objRect, Color.Red);
                     else
-                        destG.DrawImage(bitmap, objRect, align: ImageAlign.StretchImage, opacity: shared.Opacity);
+                        destG.DrawImage(bitmap, objRect, null, align: ImageAlign.StretchImage, opacity: shared.Opacity);
                     DrawFilterBorder(destG, shared, objRect);
                 }
                 else
@@ -433,7 +433,7 @@ namespace GrapeCity.Documents.Word.Layout
                         {
                             pg.Transform = matT;
                             DrawBlurShadowForObject(pg, shared, objRect);
-                            pg.DrawImage(bitmap, objRect, align: ImageAlign.StretchImage, opacity: shared.Opacity);
+                            pg.DrawImage(bitmap, objRect, null, align: ImageAlign.StretchImage, opacity: shared.Opacity);
                             var filter = ((SharedObject)shared).Placement.FillOverlay;
                             if (filter != null)
                             {
@@ -453,7 +453,7 @@ namespace GrapeCity.Documents.Word.Layout
                                 {
                                     i.Transform = matT;
                                     DrawBlurShadowForObject(i, shared, objRect);
-                                    i.DrawImage(bitmap, objRect, align: ImageAlign.StretchImage, opacity: shared.Opacity);
+                                    i.DrawImage(bitmap, objRect, null, align: ImageAlign.StretchImage, opacity: shared.Opacity);
                                 }, tmpRect, out left, out top, scale, resolution))
                                 {
                                     tmpBmp.AlphaBlend(tmpBitmap, left, top);

@@ -219,7 +219,7 @@ namespace GrapeCity.Documents.Word.Layout
 			// Clear bitmap using transparent because it may contain alpha channel.
 			im.Clear(0x00FFFFFFu);
 
-			using (var imgr = im.CreateGraphics(-cb.X, -cb.Y))
+			using (var imgr = im.GetGraphics(-cb.X, -cb.Y))
 			{
 				// In this pass Transparent paints the fill but not the outline. The outline comes
 				// last, in the Empty pass below.
@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Word.Layout
 					int ox, oy;
 					using (var ia = ObjectFragment.CreateShadowBitmap(innerShadow, (sgr) => DrawShape(sgr, ds, transOld, Color.Green), cb, out ox, out oy, scale, dpr))
 					{
-						im.AlphaBlend(ia, ox, oy, null, 1f, int.MaxValue, int.MaxValue, 0, 0);
+						im.AlphaBlend(ia, ox, oy, null, 1f);
 					}
 				}
 
@@ -272,7 +272,7 @@ namespace GrapeCity.Documents.Word.Layout
 				im = ObjectFragment.ApplyGlowShadow(im, glow, ref effectRect, scale, dpr);
 			}
 
-			using (var inr = im.CreateGraphics(-effectRect.X, -effectRect.Y))
+			using (var inr = im.GetGraphics(-effectRect.X, -effectRect.Y))
 			{
 				DrawShapeSubShapes(inr, ds, transOld);
 			}

@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Word.Layout
     {
       _layoutInfo = item.Metrics;
       _line = item.TabLayout;
-      _wordParagraph = item.SourceParagraph?.WordParagraph;
+      _wordParagraph = item.SourceParagraph?.Paragraph;
       _startsLine = item.IsInTable;
       _isLastInLine = item.IsCollapsed;
       _isBreak = item.HasBreakBefore;
