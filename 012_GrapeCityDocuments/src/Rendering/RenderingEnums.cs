@@ -220,3 +220,55 @@ namespace GrapeCity.Documents.Rendering
     Bottom,
   }
 }
+
+namespace GrapeCity.Documents.Rendering
+{
+  /// <summary>
+  /// The pattern of a shading (<see cref="Shading2"/>), whose value is its rule: Clear (0) paints
+  /// the fill colour alone and Solid the pattern colour alone; a percentage is the share of the
+  /// pattern colour blended over the fill colour, in thousandths (Percent25 = 250); the hatches
+  /// (negative) draw pattern-coloured lines over the fill colour; Background paints nothing, so
+  /// what lies behind (a cell's table shading) shows.
+  /// </summary>
+  internal enum PatternTexture
+  {
+    Background = -100,
+    HorizontalStripe = -12,
+    VerticalStripe,
+    ReverseDiagonalStripe,
+    DiagonalStripe,
+    HorizontalCross,
+    DiagonalCross,
+    ThinHorizontalStripe,
+    ThinVerticalStripe,
+    ThinReverseDiagonalStripe,
+    ThinDiagonalStripe,
+    ThinHorizontalCross,
+    ThinDiagonalCross,
+    Clear = 0,
+    Percent5 = 50,
+    Percent10 = 100,
+    Percent12_5 = 125,
+    Percent15 = 150,
+    Percent20 = 200,
+    Percent25 = 250,
+    Percent30 = 300,
+    Percent35 = 350,
+    Percent37_5 = 375,
+    Percent40 = 400,
+    Percent45 = 450,
+    Percent50 = 500,
+    Percent55 = 550,
+    Percent60 = 600,
+    Percent62_5 = 625,
+    Percent65 = 650,
+    Percent70 = 700,
+    Percent75 = 750,
+    Percent80 = 800,
+    Percent85 = 850,
+    Percent87_5 = 875,
+    Percent90 = 900,
+    Percent95 = 950,
+    Solid = 1000,
+  }
+}

@@ -112,11 +112,11 @@ namespace GrapeCity.Documents.Rendering
     internal Color ResolveColor()
     {
       PatternTexture current = this.Pattern;
-      // bb yields Color.Empty and paints nothing; patterns up to ez resolve to the fore color, all
+      // Background yields Color.Empty and paints nothing; patterns up to Percent50 resolve to the fore color, all
       // later ones to the back color.
-      if (current != PatternTexture.bb)
+      if (current != PatternTexture.Background)
       {
-        if (current <= PatternTexture.ez)
+        if (current <= PatternTexture.Percent50)
         {
           return this.ForeColor;
         }
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Rendering
 
     internal void FillPattern(GcGraphics graphics, RectangleF rect)
     {
-      if (this.Pattern == PatternTexture.bb)
+      if (this.Pattern == PatternTexture.Background)
       {
         return;
       }
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Rendering
       bool hasBack = (backArgb & 4278190080u) != 0u;
       // Equal colors make every pattern look solid, so one plain fill stands in for the hatch or
       // blend.
-      if (this.Pattern == PatternTexture.a || foreArgb == backArgb)
+      if (this.Pattern == PatternTexture.Clear || foreArgb == backArgb)
       {
         if (hasFore)
         {
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Rendering
         }
         return;
       }
-      if (this.Pattern == PatternTexture.b)
+      if (this.Pattern == PatternTexture.Solid)
       {
         if (hasBack)
         {
@@ -162,9 +162,9 @@ namespace GrapeCity.Documents.Rendering
       {
         return;
       }
-      // Patterns above a carry their blend ratio in the enum value in thousandths; a value of 250
+      // Patterns above Clear carry their blend ratio in the enum value in thousandths; a value of 250
       // mixes 25% of the back color over the fore color.
-      if (this.Pattern > PatternTexture.a)
+      if (this.Pattern > PatternTexture.Clear)
       {
         uint blended = Shading2.BlendColors(foreArgb, backArgb, (int)this.Pattern * 0.001f);
         graphics.FillRectangle(rect, Color.FromArgb((int)blended));
@@ -177,40 +177,40 @@ namespace GrapeCity.Documents.Rendering
       hatchBrush.ForeColor = this.BackColor;
       switch (this.Pattern)
       {
-      case PatternTexture.ap:
+      case PatternTexture.HorizontalStripe:
         hatchBrush.Style = HatchStyle.DarkHorizontal;
         break;
-      case PatternTexture.aq:
+      case PatternTexture.VerticalStripe:
         hatchBrush.Style = HatchStyle.DarkVertical;
         break;
-      case PatternTexture.ar:
+      case PatternTexture.ReverseDiagonalStripe:
         hatchBrush.Style = HatchStyle.DarkUpwardDiagonal;
         break;
-      case PatternTexture.@as:
+      case PatternTexture.DiagonalStripe:
         hatchBrush.Style = HatchStyle.DarkDownwardDiagonal;
         break;
-      case PatternTexture.at:
+      case PatternTexture.HorizontalCross:
         hatchBrush.Style = HatchStyle.DarkCross;
         break;
-      case PatternTexture.au:
+      case PatternTexture.DiagonalCross:
         hatchBrush.Style = HatchStyle.DarkDiagonalCross;
         break;
-      case PatternTexture.av:
+      case PatternTexture.ThinHorizontalStripe:
         hatchBrush.Style = HatchStyle.Horizontal;
         break;
-      case PatternTexture.aw:
+      case PatternTexture.ThinVerticalStripe:
         hatchBrush.Style = HatchStyle.Vertical;
         break;
-      case PatternTexture.ax:
+      case PatternTexture.ThinReverseDiagonalStripe:
         hatchBrush.Style = HatchStyle.LightUpwardDiagonal;
         break;
-      case PatternTexture.ay:
+      case PatternTexture.ThinDiagonalStripe:
         hatchBrush.Style = HatchStyle.LightDownwardDiagonal;
         break;
-      case PatternTexture.az:
+      case PatternTexture.ThinHorizontalCross:
         hatchBrush.Style = HatchStyle.Cross;
         break;
-      case PatternTexture.ba:
+      case PatternTexture.ThinDiagonalCross:
         hatchBrush.Style = HatchStyle.DiagonalCross;
         break;
       }
@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Rendering
       return result << 8 | (uint)((AlphaTable.x[(int)(target & 255u)] * targetWeight + AlphaTable.x[(int)(source & 255u)] * sourceWeight) * alpha + 0.5f);
     }
 
-    internal static readonly Shading2 Default = new Shading2() { ForeColor = Color.Empty, BackColor = Color.Black, Pattern = PatternTexture.a, };
+    internal static readonly Shading2 Default = new Shading2() { ForeColor = Color.Empty, BackColor = Color.Black, Pattern = PatternTexture.Clear, };
   }
 
   /// <summary>
