@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Rendering
             // ColorScheme
 
             var theme = doc.Theme;
-            if (theme.m)
+            if (theme.HasColorScheme)
                 colorScheme = theme.ColorScheme;
 
             fontScheme = theme.FontScheme;

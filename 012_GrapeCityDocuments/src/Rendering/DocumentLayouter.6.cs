@@ -719,7 +719,7 @@ namespace GrapeCity.Documents.Rendering
       TextFormat format;
       // These two flags on the marker font decide whether the paragraph font sizes override the
       // marker's own size.
-      if (!((FontBase)font).af && !((FontBase)font).ag)
+      if (!font.HasOwnSize && !font.HasOwnSizeBi)
       {
         format = CreateTextFormat(font, box.Format.Bidi, box, null, null, box.FontSize, box.FontSizeBi);
       }

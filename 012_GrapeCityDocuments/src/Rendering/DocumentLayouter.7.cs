@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Rendering
             format.ForeColor = Color.Black;
         }
       }
-      FillFormat colorFill = font.Color.b;
+      FillFormat colorFill = font.Fill;
       // A solid colour fill only contributes alpha; the RGB stays as chosen above. Transparency
       // 0.25 gives (0.75 * 255) + 0.5 = 191.75, which truncates to 191. The + 0.5 rounds to the
       // nearest integer.
@@ -170,8 +170,8 @@ namespace GrapeCity.Documents.Rendering
           pen.LineJoin = PenLineJoin.Bevel;
           break;
       }
-      // line.b is scaled by 0.01 to give the miter limit.
-      pen.MiterLimit = line.b * 0.01f;
+      // line.MiterLimit is scaled by 0.01 to give the miter limit.
+      pen.MiterLimit = line.MiterLimit * 0.01f;
       LineDashType dashType = line.DashType;
       // Only dash types 1 to 10 index the dash tables; any other value leaves the pen solid.
       // Non-flat caps use the round table.
@@ -188,14 +188,14 @@ namespace GrapeCity.Documents.Rendering
     private static LinearGradientBrush CreateLinearGradientBrush(GradientFill fill)
     {
       GradientStopList stops = fill.Stops;
-      int lastIndex = ((FormattingBagList<GradientStop>) stops).Count - 1;
+      int lastIndex = stops.Count - 1;
       List<Drawing.GradientStop> gradientStops = (List<Drawing.GradientStop>) null;
       if (lastIndex > 1)
       {
         gradientStops = new List<Drawing.GradientStop>(lastIndex - 1);
         for (int index = 1; index < lastIndex; ++index)
         {
-          GradientStop gradientStop = ((FormattingBagList<GradientStop>) stops)[index];
+          GradientStop gradientStop = stops[index];
           gradientStops.Add(new Drawing.GradientStop(ModelConverter.ToDrawingColor(gradientStop.Color), gradientStop.Position * 0.01f));
         }
       }
@@ -263,9 +263,9 @@ namespace GrapeCity.Documents.Rendering
           y2 = 1f - (float) Math.Tan((45f - remainder) * 0.017453292f);
           break;
       }
-      Color color1 = ModelConverter.ToDrawingColor(((FormattingBagList<GradientStop>) stops)[0].Color);
+      Color color1 = ModelConverter.ToDrawingColor(stops[0].Color);
       PointF point1 = new PointF(x1, y1);
-      Color color2 = ModelConverter.ToDrawingColor(((FormattingBagList<GradientStop>) stops)[lastIndex].Color);
+      Color color2 = ModelConverter.ToDrawingColor(stops[lastIndex].Color);
       PointF point2 = new PointF(x2, y2);
       return new LinearGradientBrush(color1, point1, color2, point2)
       {
@@ -280,14 +280,14 @@ namespace GrapeCity.Documents.Rendering
     private static RadialGradientBrush CreateRadialGradientBrush(GradientFill fill)
     {
       GradientStopList stops = fill.Stops;
-      int lastIndex = ((FormattingBagList<GradientStop>) stops).Count - 1;
+      int lastIndex = stops.Count - 1;
       List<Drawing.GradientStop> gradientStops = (List<Drawing.GradientStop>) null;
       if (lastIndex > 1)
       {
         gradientStops = new List<Drawing.GradientStop>(lastIndex - 1);
         for (int index = 1; index < lastIndex; ++index)
         {
-          GradientStop gradientStop = ((FormattingBagList<GradientStop>) stops)[index];
+          GradientStop gradientStop = stops[index];
           gradientStops.Add(new Drawing.GradientStop(ModelConverter.ToDrawingColor(gradientStop.Color), gradientStop.Position * 0.01f));
         }
       }
@@ -296,7 +296,7 @@ namespace GrapeCity.Documents.Rendering
       float right = fillRectangle.RightEdge;
       float top = fillRectangle.TopEdge;
       float bottom = fillRectangle.BottomEdge;
-      return new RadialGradientBrush(ModelConverter.ToDrawingColor(((FormattingBagList<GradientStop>) stops)[0].Color), ModelConverter.ToDrawingColor(((FormattingBagList<GradientStop>) stops)[lastIndex].Color))
+      return new RadialGradientBrush(ModelConverter.ToDrawingColor(stops[0].Color), ModelConverter.ToDrawingColor(stops[lastIndex].Color))
       {
         // Fill-rectangle edges are percentages, so the centre is ((left + 100 - right) / 2) / 100.
         // With all edges 0 the centre is (0.5, 0.5). With left 100 and right 0 it is (1, 0.5).
@@ -409,7 +409,7 @@ namespace GrapeCity.Documents.Rendering
       {
         shape.ApplyAnchor(direction);
         AnchoredObject anchoredObject;
-        if (wrapType == WrapType.Flow)
+        if (wrapType == WrapType.None)
         {
           anchoredObject = textLayout.AppendAnchoredObject(width, height, false);
         }
@@ -444,19 +444,19 @@ namespace GrapeCity.Documents.Rendering
           switch (sharedObject.Geometry)
           {
             case WrapSideKind.a:
-              anchoredObject.WrapSide = WrapSide.Left;
+              anchoredObject.WrapSide = Text.WrapSide.Left;
               break;
             case WrapSideKind.b:
-              anchoredObject.WrapSide = WrapSide.Right;
+              anchoredObject.WrapSide = Text.WrapSide.Right;
               break;
             case WrapSideKind.c:
-              anchoredObject.WrapSide = WrapSide.Largest;
+              anchoredObject.WrapSide = Text.WrapSide.Largest;
               break;
             case WrapSideKind.d:
-              anchoredObject.WrapSide = WrapSide.Both;
+              anchoredObject.WrapSide = Text.WrapSide.Both;
               break;
             case WrapSideKind.e:
-              anchoredObject.WrapSide = WrapSide.Smallest;
+              anchoredObject.WrapSide = Text.WrapSide.Smallest;
               break;
           }
           // Keeping within bounds is requested per axis, and only when the relative-to value is

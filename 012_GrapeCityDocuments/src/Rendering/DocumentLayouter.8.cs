@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Rendering
 				// A vertical continuation reuses the cell above at the same grid column. Only the
 				// covered columns are claimed, so any remaining span becomes a new cell. The row
 				// span grows only when the cell above starts at this column.
-				if (cellFormat.VerticalMerge == CellMerge.Continue && rowIndex != 0)
+				if (cellFormat.VerticalMerge == CellVerticalMerge.Continue && rowIndex != 0)
 				{
 					TableCell tableCell2 = rows[rowIndex - 1].Cells[columnIndex];
 					int num = Math.Min(colSpan, tableCell2.ColumnIndex + tableCell2.ColumnSpan - columnIndex);
@@ -162,7 +162,7 @@ namespace GrapeCity.Documents.Rendering
 			tableCell.DiagonalUp = ModelConverter.ToBorderLine(borders.TopRightToBottomLeft);
 			tableCell.IsVerticallyMerged = format.FitText;
 			tableCell.IsHorizontallyMerged = format.WordWrap;
-			if (format.e)
+			if (format.HasPadding)
 			{
 				CellPadding padding = format.Padding;
 				tableCell.LeftEdge = new RectBox(padding.Left, padding.Right, padding.Top, padding.Bottom);
@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Rendering
 					color2 = gcLayout.OwnerTable.ShadingColor;
 				}
 			}
-			if (lineItemLayouts != null && format.f)
+			if (lineItemLayouts != null && format.HasPreferredWidth)
 			{
 				PreferredWidth preferredWidth = format.PreferredWidth;
 				switch (preferredWidth.Type)
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Rendering
 						// once the cell already has items.
 						if (!BuildParagraph(list, paragraphBox, ref flag, TextDirection.Horizontal, true, false) && (i < count - 1 || list.Count == 0))
 						{
-							Style style = paragraphBox.ParagraphStyle ?? gcLayout.WordCell.t() ?? gcLayout.OwnerTable.SourceTable.Style;
+							Style style = paragraphBox.ParagraphStyle ?? gcLayout.WordCell.Row.Table.Style ?? gcLayout.OwnerTable.SourceTable.Style;
 							if (style != null)
 							{
 								TextLayout textLayout = CreateStyleLayout(paragraphBox, ref flag, style, TextDirection.Horizontal, true);
@@ -257,7 +257,7 @@ namespace GrapeCity.Documents.Rendering
 			// height.
 			if (list.Count == 0)
 			{
-				Style style2 = gcLayout.WordCell.t() ?? gcLayout.OwnerTable.SourceTable.Style;
+				Style style2 = gcLayout.WordCell.Row.Table.Style ?? gcLayout.OwnerTable.SourceTable.Style;
 				if (style2 != null)
 				{
 					TextLayout textLayout2 = CreateStyleTextLayout(gcLayout.Section, style2);

@@ -312,7 +312,7 @@ namespace GrapeCity.Documents.Rendering
 			this.opacity = 1f - imgData.Transparency;
 			this.hFlip = so.HorizontalFlip;
 			this.vFlip = so.VerticalFlip;
-			bool fillImage = imgData.FillImage;
+			bool fillImage = imgData.HasCrop;
 			if (fillImage)
 			{
 				EdgeExtent crop = imgData.Crop;

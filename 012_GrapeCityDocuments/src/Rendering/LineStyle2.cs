@@ -62,7 +62,7 @@ namespace GrapeCity.Documents.Rendering
         internal static LineStyle2 Create(LineFormat lineFormat)
         {
             var fill = lineFormat.Fill;
-            if (!fill.e) return null;
+            if (!fill.IsSet) return null;
             Color color;
             switch (fill.Type)
             {
@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Rendering
             color = lineColor;
             width = lineFormat.Width;
             // The stored miter value is scaled down by 100, so a stored 800 becomes a limit of 8.
-            miterLimit = lineFormat.b * 0.01f;
+            miterLimit = lineFormat.MiterLimit * 0.01f;
 
             var headEnd = lineFormat.HeadEnd;
             headLength = headEnd.Length;

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Rendering
     /// a named font through the document's font table; when neither finds an entry, the family is
     /// looked up by name. The result is never null while the collection has a default font.
     /// </summary>
-    internal static Font ResolveFont(DocumentLayoutContext context, FontBase font)
+    internal static Font ResolveFont(DocumentLayoutContext context, GrapeCity.Documents.Word.Font font)
     {
       ThemeFont themeFont = null;
       IDictionary<string, string> supplemental = null;
@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Rendering
       bool byName = true;
       string name;
       ThemeFontType themeType;
-      if (!font.c(out name, out themeType))
+      if (!font.TryGetLatinFont(out name, out themeType))
       {
         ModelConverter.SelectThemeFont(fontScheme, themeType, ref themeFont, ref supplemental);
         // The name lookup is used only when the theme gives neither a usable font nor supplemental
@@ -156,9 +156,9 @@ namespace GrapeCity.Documents.Rendering
           }
           // Signature, family and pitch feed the score only when PANOSE data is present.
           signature = fontInfo.Signature;
-          if (fontInfo.m)
+          if (fontInfo.HasFamily)
             family = fontInfo.Family;
-          if (fontInfo.n)
+          if (fontInfo.HasPitch)
           {
             switch (fontInfo.Pitch)
             {
@@ -178,7 +178,7 @@ namespace GrapeCity.Documents.Rendering
         font = fonts.FindFamilyName(themeFont.Name, bold, italic);
         if (font != null)
           return font;
-        if (themeFont.o)
+        if (themeFont.HasPanose)
         {
           panose = new byte[10];
           themeFont.Panose.CopyTo((Array) panose, 0);
@@ -190,9 +190,9 @@ namespace GrapeCity.Documents.Rendering
             if (bits == 0)
               emptyPanose = true;
           }
-          if (themeFont.m)
+          if (themeFont.HasFamily)
             family = themeFont.Family;
-          if (themeFont.n)
+          if (themeFont.HasPitch)
           {
             switch (themeFont.Pitch)
             {
@@ -235,11 +235,11 @@ namespace GrapeCity.Documents.Rendering
       Font font = (Font) null;
       lock (embeddedFont)
       {
-        font = (Font) embeddedFont.o;
+        font = (Font) embeddedFont.LoadedFont;
         if (font == null)
         {
-          font = Font.FromArray(embeddedFont.k, true);
-          embeddedFont.o = (object) font;
+          font = Font.FromArray(embeddedFont.FontData, true);
+          embeddedFont.LoadedFont = (object) font;
         }
       }
       return font;
@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Rendering
         case ThemeFontType.MajorAscii:
         case ThemeFontType.MajorHAnsi:
           ThemeFontCollection majorLatin = fontScheme.MajorFont;
-          if (majorLatin.Latin.b)
+          if (majorLatin.Latin.HasName)
             themeFont = majorLatin.Latin;
           if (majorLatin.Supplemental.Count <= 0)
             break;
@@ -335,9 +335,9 @@ namespace GrapeCity.Documents.Rendering
           break;
         case ThemeFontType.MajorBidi:
           ThemeFontCollection majorBidi = fontScheme.MajorFont;
-          if (majorBidi.ComplexScript.b)
+          if (majorBidi.ComplexScript.HasName)
             themeFont = majorBidi.ComplexScript;
-          else if (majorBidi.Latin.b)
+          else if (majorBidi.Latin.HasName)
             themeFont = majorBidi.Latin;
           if (majorBidi.Supplemental.Count <= 0)
             break;
@@ -345,9 +345,9 @@ namespace GrapeCity.Documents.Rendering
           break;
         case ThemeFontType.MajorEastAsian:
           ThemeFontCollection majorEastAsian = fontScheme.MajorFont;
-          if (majorEastAsian.EastAsian.b)
+          if (majorEastAsian.EastAsian.HasName)
             themeFont = majorEastAsian.EastAsian;
-          else if (majorEastAsian.Latin.b)
+          else if (majorEastAsian.Latin.HasName)
             themeFont = majorEastAsian.Latin;
           if (majorEastAsian.Supplemental.Count <= 0)
             break;
@@ -356,7 +356,7 @@ namespace GrapeCity.Documents.Rendering
         case ThemeFontType.MinorAscii:
         case ThemeFontType.MinorHAnsi:
           ThemeFontCollection minorLatin = fontScheme.MinorFont;
-          if (minorLatin.Latin.b)
+          if (minorLatin.Latin.HasName)
             themeFont = minorLatin.Latin;
           if (minorLatin.Supplemental.Count <= 0)
             break;
@@ -364,9 +364,9 @@ namespace GrapeCity.Documents.Rendering
           break;
         case ThemeFontType.MinorBidi:
           ThemeFontCollection minorBidi = fontScheme.MinorFont;
-          if (minorBidi.ComplexScript.b)
+          if (minorBidi.ComplexScript.HasName)
             themeFont = minorBidi.ComplexScript;
-          else if (minorBidi.Latin.b)
+          else if (minorBidi.Latin.HasName)
             themeFont = minorBidi.Latin;
           if (minorBidi.Supplemental.Count <= 0)
             break;
@@ -374,9 +374,9 @@ namespace GrapeCity.Documents.Rendering
           break;
         case ThemeFontType.MinorEastAsian:
           ThemeFontCollection minorEastAsian = fontScheme.MinorFont;
-          if (minorEastAsian.EastAsian.b)
+          if (minorEastAsian.EastAsian.HasName)
             themeFont = minorEastAsian.EastAsian;
-          else if (minorEastAsian.Latin.b)
+          else if (minorEastAsian.Latin.HasName)
             themeFont = minorEastAsian.Latin;
           if (minorEastAsian.Supplemental.Count <= 0)
             break;
@@ -408,7 +408,7 @@ namespace GrapeCity.Documents.Rendering
           case ContentControl contentControl:
             // Content controls that fail this check are skipped together with all of their
             // children. Otherwise their children are inlined in place.
-            if (!contentControl.j)
+            if (contentControl.Level == ContentControlLevel.Inline)
               continue;
             ModelConverter.CollectContentBlocks(blocks, contentControl.Content.Children, context, ref previous);
             continue;
@@ -460,7 +460,7 @@ namespace GrapeCity.Documents.Rendering
         {
           if (child is Run run)
           {
-            if (!((FontBase) run.Font).Hidden)
+            if (!run.Font.Hidden)
               return true;
             result = false;
             foreach (ContentObject runChild in ((ContentObject) run).Children)
@@ -495,7 +495,7 @@ namespace GrapeCity.Documents.Rendering
         switch (item)
         {
           case ContentControl contentControl:
-            if (!contentControl.j)
+            if (contentControl.Level == ContentControlLevel.Inline)
               continue;
             ModelConverter.CollectLayoutItems(items, contentControl.Content.Children, cell, ref previous);
             continue;
@@ -631,13 +631,13 @@ namespace GrapeCity.Documents.Rendering
         DiagonalDown = borders.SurroundsHeader,
         DiagonalUp = borders.SurroundsFooter
       };
-      if (((BorderCollection) borders).b)
+      if (((BorderCollection) borders).Left.IsSet)
         style.LeftBorder = ModelConverter.ToBorderLine(((BorderCollection) borders).Left);
-      if (((BorderCollection) borders).e)
+      if (((BorderCollection) borders).Right.IsSet)
         style.RightBorder = ModelConverter.ToBorderLine(((BorderCollection) borders).Right);
-      if (((BorderCollection) borders).c)
+      if (((BorderCollection) borders).Top.IsSet)
         style.TopBorder = ModelConverter.ToBorderLine(((BorderCollection) borders).Top);
-      if (((BorderCollection) borders).d)
+      if (((BorderCollection) borders).Bottom.IsSet)
         style.BottomBorder = ModelConverter.ToBorderLine(((BorderCollection) borders).Bottom);
       return style;
     }
@@ -898,14 +898,14 @@ namespace GrapeCity.Documents.Rendering
       TableVerticalPosition vertical = position.Vertical;
       if (horizontal.RelativeTo != TableHorizontalRelativePosition.Margin || vertical.RelativeTo != TableVerticalRelativePosition.Paragraph)
         return true;
-      if (!horizontal.a)
+      if (horizontal.Type != TablePositionType.Alignment)
       {
         if ((double) horizontal.Offset != 0.0)
           return true;
       }
       else if (horizontal.Alignment != TableHorizontalRelativeAlignment.Left)
         return true;
-      if (!vertical.a)
+      if (vertical.Type != TablePositionType.Alignment)
       {
         if ((double) vertical.Offset != 0.0)
           return true;

@@ -279,7 +279,7 @@ namespace GrapeCity.Documents.Rendering
             // When this call returns false, the slot's font comes from the theme scheme. Otherwise
             // the returned name is looked up in the document's font infos. The name is used later
             // as a family name whenever no theme font or font info was resolved.
-            if (!font.c(out themeLatinName, out themeLatin))
+            if (!font.TryGetLatinFont(out themeLatinName, out themeLatin))
             {
                 // Theme font for Latin
                 ModelConverter.SelectThemeFont(fs, themeLatin, ref themeFontLatin, ref supplementLatin);
@@ -296,7 +296,7 @@ namespace GrapeCity.Documents.Rendering
             bool useMinorThemeEastAsia = true;
             string themeEastAsiaName;
             X.ThemeFontType themeEastAsia;
-            if (!font.e(out themeEastAsiaName, out themeEastAsia))
+            if (!font.TryGetEastAsiaFont(out themeEastAsiaName, out themeEastAsia))
             {
                 ModelConverter.SelectThemeFont(fs, themeEastAsia, ref themeFontEastAsia, ref supplementEastAsia);
                 useMinorThemeEastAsia = themeFontEastAsia == null && supplementEastAsia == null;
@@ -310,7 +310,7 @@ namespace GrapeCity.Documents.Rendering
             bool useMinorThemeComplexScript = true;
             string themeComplexScriptName;
             X.ThemeFontType themeComplexScript;
-            if (!font.f(out themeComplexScriptName, out themeComplexScript))
+            if (!font.TryGetComplexScriptFont(out themeComplexScriptName, out themeComplexScript))
             {
                 ModelConverter.SelectThemeFont(fs, themeComplexScript, ref themeFontComplexScript, ref supplementComplexScript);
                 useMinorThemeComplexScript = themeFontComplexScript == null && supplementComplexScript == null;
@@ -325,7 +325,7 @@ namespace GrapeCity.Documents.Rendering
 
             string themeOtherName;
             X.ThemeFontType themeOther;
-            if (!font.d(out themeOtherName, out themeOther))
+            if (!font.TryGetOtherFont(out themeOtherName, out themeOther))
             {
                 ModelConverter.SelectThemeFont(fs, themeOther, ref themeFontOther, ref supplementOther);
                 useMinorThemeOther = themeFontOther == null && supplementOther == null;

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Rendering
     {
       ShapeBase shape = this.shape;
       SharedObject sharedObject = this.sharedObject;
-      if (shape.h)
+      if (shape.HasRotation)
       {
         ShapeRotation rotation = shape.Rotation;
         sharedObject.RotationAngle = rotation.Angle;

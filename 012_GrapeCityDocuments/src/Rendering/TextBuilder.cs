@@ -127,17 +127,17 @@ namespace GrapeCity.Documents.Rendering
       format = pargraphFormat; 
       GrapeCity.Documents.Word.Style style = paragraph.Style;
       this.style = style;
-      if (paragraph.h)
+      if (paragraph.HasMarkFormatting)
       {
         var fntProperties = (((GrapeCity.Documents.Word.FormattedMark)paragraph.Mark).Font);
         font = fntProperties;
-        if (((GrapeCity.Documents.Word.FontBase)fntProperties).af)
+        if (fntProperties.HasOwnSize)
         {
-          fontSize = ((GrapeCity.Documents.Word.FontBase)fntProperties).Size;
+          fontSize = fntProperties.Size;
         }
-        if (((GrapeCity.Documents.Word.FontBase)fntProperties).ag)
+        if (fntProperties.HasOwnSizeBi)
         {
-          fontSizeBi = ((GrapeCity.Documents.Word.FontBase)fntProperties).SizeBi;
+          fontSizeBi = fntProperties.SizeBi;
         }
       }
       tag = bookmarkStart;
@@ -147,8 +147,8 @@ namespace GrapeCity.Documents.Rendering
         GrapeCity.Documents.Word.ParagraphFormat nextFormat = nextPar.Format;
         if (!nextFormat.PageBreakBefore)
         {
-          if (((GrapeCity.Documents.Word.FormattedContentObject)nextPar).a ==
-              ((GrapeCity.Documents.Word.FormattedContentObject)paragraph).a)
+          if (nextPar.GetRange().Sections.First ==
+              paragraph.GetRange().Sections.First)
           {
             this.sameSection = true;
           }
@@ -201,9 +201,9 @@ namespace GrapeCity.Documents.Rendering
     {
       GrapeCity.Documents.Word.ListFormat paragraphLFormat = this.paragraph.ListFormat;
       GrapeCity.Documents.Word.ListFormat styleLFormat = this.style.ListFormat;
-      int listID = paragraphLFormat.b;
+      int listID = paragraphLFormat.Template?.Id ?? 0;
       GrapeCity.Documents.Word.ListTemplate listTemplate = paragraphLFormat.Template;
-      if (listTemplate == null || styleLFormat.b == listID && !paragraphLFormat.c)
+      if (listTemplate == null || (styleLFormat.Template?.Id ?? 0) == listID && !paragraphLFormat.HasOwnList)
       {
         listTemplate = styleLFormat.Template;
         paragraphLFormat = styleLFormat;
@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Rendering
       else
       {
         Dictionary<int, ListLevelInfo[]> idListCache;
-        int linkStyleID = listTemplate.l;
+        int linkStyleID = listTemplate.StyleLink == null ? 0 : System.StringComparer.Ordinal.GetHashCode(listTemplate.StyleLink);
         if (linkStyleID == 0)
         {
           idListCache = doc.ListLevelCache;
@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Rendering
     internal void AddHyperlink(GrapeCity.Documents.Word.Hyperlink hyperlink, List<ParagraphElement> nodeLayouts,
                             DocumentLayoutContext doc, ParagraphBox box)
     {
-      HyperlinkInfo info = new HyperlinkInfo() { e = hyperlink.Address, g = hyperlink.Anchor, h = hyperlink.ScreenTip };
+      HyperlinkInfo info = new HyperlinkInfo() { e = hyperlink.Address?.OriginalString, g = hyperlink.Anchor, h = hyperlink.ScreenTip };
       doc.CurrentItem = info;
       this.b(hyperlink.Children, nodeLayouts, doc, box);
       doc.CurrentItem = null;
@@ -365,8 +365,8 @@ namespace GrapeCity.Documents.Rendering
           return false;
         }
 
-        GrapeCity.Documents.Word.BorderColor colorA = a.Color;
-        GrapeCity.Documents.Word.BorderColor colorB = b.Color;
+        GrapeCity.Documents.Word.WordColor colorA = a.Color;
+        GrapeCity.Documents.Word.WordColor colorB = b.Color;
         System.Drawing.Color aRgba = colorA.RGB;
         System.Drawing.Color bRgba = colorB.RGB;
         if (aRgba != bRgba || a.LineWidth != b.LineWidth)
@@ -374,8 +374,8 @@ namespace GrapeCity.Documents.Rendering
           return false;
         }
 
-        uint spaceA = (uint)(a.e ? (int)a.Space : 0);
-        uint spaceB = (uint)(b.e ? (int)b.Space : 0);
+        uint spaceA = (uint)(a.IsSet ? (int)a.Space : 0);
+        uint spaceB = (uint)(b.IsSet ? (int)b.Space : 0);
         if (spaceA != spaceB)
         {
           return false;
@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Rendering
                   {
                     if (context.ActiveField == null)
                     {
-                      string value = !((GrapeCity.Documents.Word.FontBase)font).Hidden ? text.Value : string.Empty;
+                      string value = !font.Hidden ? text.Value : string.Empty;
                       if ((afterBookmark && value.Length == 0 && this.pendingText == null))
                       {
                         value = "\u200B";
@@ -634,7 +634,7 @@ namespace GrapeCity.Documents.Rendering
                   TextFieldInfo textField = v as TextFieldInfo;
                   if (textField != null)
                   {
-                    cTexts.Add(new ScriptFontRun(!((GrapeCity.Documents.Word.FontBase)font).Hidden ? textField.a : string.Empty,
+                    cTexts.Add(new ScriptFontRun(!font.Hidden ? textField.a : string.Empty,
                         this, this.pendingText));
                     doc.BeginField(complexField);
                     this.pendingText = null;
@@ -796,7 +796,7 @@ namespace GrapeCity.Documents.Rendering
         this.pageNumbers = pageSetup.PageNumbering;
       }
       this.pageVerticalAlignment = pageSetup.VerticalAlignment;
-      this.bookFold = pageSetup.MultiPagePrinting.Type == GrapeCity.Documents.Word.MultiPagePrintingType.Repeat;
+      this.bookFold = pageSetup.MultiPagePrinting.Type == GrapeCity.Documents.Word.MultiPagePrintingType.BookFold;
       this.bidi = pageSetup.Bidi;
       this.margin = pageSetup.Margin;
       if (pageSetup.Borders != null)
@@ -848,7 +848,7 @@ namespace GrapeCity.Documents.Rendering
         this.lineBetween = textColumnCollection.LineBetween;
         this.evenlySpaced = textColumnCollection.EvenlySpaced;
         this.columnWidth = textColumnCollection.Spacing;
-        this.columnGap = textColumnCollection.j;
+        this.columnGap = textColumnCollection.EvenColumnWidth;
         int count = textColumnCollection.Count;
         TextColumnInfo[] array = new TextColumnInfo[count];
         for (int j = 0; j < count; j++)
@@ -857,7 +857,7 @@ namespace GrapeCity.Documents.Rendering
         }
         this.columns = array;
       }
-      this.content = ModelConverter.GetContentBlocks(section.Children, context);
+      this.content = ModelConverter.GetContentBlocks(section.GetRange().Children, context);
       if (pageSetup.LineNumbering != null)
       {
         GrapeCity.Documents.Word.LineNumbering lineNumbering = pageSetup.LineNumbering;

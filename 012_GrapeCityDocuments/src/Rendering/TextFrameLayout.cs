@@ -143,9 +143,9 @@ namespace GrapeCity.Documents.Rendering
           this.orientation = TextDirection.EastAsian;
           break;
         default:
-          // Orientations not listed above fall back to the format's c flag to choose between
-          // vertical and horizontal.
-          if (format.c)
+          // Orientations not listed above are laid out vertically when they are the other
+          // vertical ones (WordArt and Mongolian), else horizontally.
+          if (format.Orientation == TextOrientation.WordArtVertical || format.Orientation == TextOrientation.MongolianVertical)
           {
             this.orientation = TextDirection.Vertical;
           }

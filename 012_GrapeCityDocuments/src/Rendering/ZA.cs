@@ -500,14 +500,14 @@ namespace GrapeCity.Documents.Rendering
       GradientStopList stops = gradient.Stops;
       // count is the index of the last stop; the first and last stops become the brush ends and
       // only the stops between them go to the list. With three stops, one inner stop is listed.
-      int count = ((FormattingBagList<WordGradientStop>)stops).Count - 1;
+      int count = stops.Count - 1;
       List<GradientStop> list = null;
       if (count > 1)
       {
         list = new List<GradientStop>(count - 1);
         for (int i = 1; i < count; i++)
         {
-          WordGradientStop gradientStop = ((FormattingBagList<WordGradientStop>)stops)[i];
+          WordGradientStop gradientStop = stops[i];
           // Stop positions are percentages; 50 becomes 0.5.
           list.Add(new GradientStop(ModelConverter.ToDrawingColor(gradientStop.Color), gradientStop.Position * 0.01f));
         }
@@ -588,13 +588,13 @@ namespace GrapeCity.Documents.Rendering
           y = y2;
           y2 = swapY;
         }
-        this.linearBrush = new LinearGradientBrush(ModelConverter.ToDrawingColor(((FormattingBagList<WordGradientStop>)stops)[0].Color), new PointF(x, y), ModelConverter.ToDrawingColor(((FormattingBagList<WordGradientStop>)stops)[count].Color), new PointF(x2, y2))
+        this.linearBrush = new LinearGradientBrush(ModelConverter.ToDrawingColor(stops[0].Color), new PointF(x, y), ModelConverter.ToDrawingColor(stops[count].Color), new PointF(x2, y2))
         {
           GradientStops = list,
         };
         return;
       }
-      if (gradient.Type == GradientType.Circle)
+      if (gradient.Type == GradientType.Radial)
       {
         EdgeExtent fillRectangle = gradient.FillRectangle;
         float left = fillRectangle.LeftEdge;
@@ -613,7 +613,7 @@ namespace GrapeCity.Documents.Rendering
           top = bottom;
           bottom = temp;
         }
-        this.radialBrush = new RadialGradientBrush(ModelConverter.ToDrawingColor(((FormattingBagList<WordGradientStop>)stops)[0].Color), ModelConverter.ToDrawingColor(((FormattingBagList<WordGradientStop>)stops)[count].Color))
+        this.radialBrush = new RadialGradientBrush(ModelConverter.ToDrawingColor(stops[0].Color), ModelConverter.ToDrawingColor(stops[count].Color))
         {
           // Puts the start circle's center from the fill-rectangle percentages; equal left and
           // right give 0.5, the horizontal center.
@@ -623,7 +623,7 @@ namespace GrapeCity.Documents.Rendering
         };
         return;
       }
-      this.color = ModelConverter.ToDrawingColor(((FormattingBagList<WordGradientStop>)stops)[count].Color);
+      this.color = ModelConverter.ToDrawingColor(stops[count].Color);
     }
 
     public override FillType FillType

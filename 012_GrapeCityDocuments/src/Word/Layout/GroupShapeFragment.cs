@@ -278,7 +278,7 @@ namespace GrapeCity.Documents.Word.Layout
 							};
 							using (var shadowBmp = CreateShadowBitmap(innerShadow, drawBackground, r, out int sx, out int sy, fa, res))
 							{
-								bmp.AlphaBlend(shadowBmp, sx, sy, null, 1f);
+								bmp.AlphaBlend(shadowBmp, sx, sy, null, 1f, int.MaxValue, int.MaxValue, 0, 0);
 							}
 						}
 					}

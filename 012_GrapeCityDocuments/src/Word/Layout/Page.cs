@@ -354,8 +354,8 @@ namespace GrapeCity.Documents.Word.Layout
       }
       children.Insert(index, (SvgElement) new SvgRectElement()
       {
-        Width = new SvgLength?(new SvgLength(width, SvgLengthUnits.None)),
-        Height = new SvgLength?(new SvgLength(height, SvgLengthUnits.None)),
+        Width = new SvgLength?(new SvgLength(width, SvgLengthUnits.Number)),
+        Height = new SvgLength?(new SvgLength(height, SvgLengthUnits.Number)),
         Fill = new SvgPaint(backColor)
       });
     }

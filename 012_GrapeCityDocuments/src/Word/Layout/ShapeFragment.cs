@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Word.Layout
 					int ox, oy;
 					using (var ia = ObjectFragment.CreateShadowBitmap(innerShadow, (sgr) => DrawShape(sgr, ds, transOld, Color.Green), cb, out ox, out oy, scale, dpr))
 					{
-						im.AlphaBlend(ia, ox, oy, null, 1f);
+						im.AlphaBlend(ia, ox, oy, null, 1f, int.MaxValue, int.MaxValue, 0, 0);
 					}
 				}
 
