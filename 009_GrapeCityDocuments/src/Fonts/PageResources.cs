@@ -85,6 +85,9 @@ namespace GrapeCity.Documents.Fonts
             return new PageResources((IPdfDict)null);
         }
 
+        /// <summary>Gets the resource dictionary the wrapper reads.</summary>
+        internal IPdfDict PdfDict => m_PdfObject;
+
         #endregion
 
         /// <summary>
@@ -157,6 +160,34 @@ namespace GrapeCity.Documents.Fonts
             Patterns.ClearEntries();
             ColorSpaces.ClearEntries();
             Properties.ClearEntries();
+        }
+
+        /// <summary>
+        /// Calls predicate for the associated files (AF) of the forms and images of these
+        /// resources and of the forms nested in them, each collection once (seen holds those
+        /// already reported); false as soon as predicate returns false.
+        /// </summary>
+        public bool VisitAssociatedFiles(HashSet<AssociatedFiles> seen, Func<AssociatedFiles, bool> predicate)
+        {
+            bool Visit(PageResources res)
+            {
+                if (!res.HasXObjects())
+                    return true;
+                foreach (var xObject in res.XObjects.Keys)
+                {
+                    AssociatedFiles files = null;
+                    if (xObject is FormXObject form && form.HasAssociatedFiles)
+                        files = form.AssociatedFiles;
+                    else if (xObject is GrapeCity.Documents.Pdf.Graphics.Images.PdfImageObjectBase image)
+                        files = image.AssociatedFiles;
+                    if (files != null && seen.Add(files) && !predicate(files))
+                        return false;
+                }
+                return true;
+            }
+            if (!Visit(this))
+                return false;
+            return VisitFormXObjects(Visit, new HashSet<PageResources> { this });
         }
 
         /// <summary>

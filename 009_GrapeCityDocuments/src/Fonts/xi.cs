@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Fonts
 				int num3 = 1;
 				// Scores are compared through FloatComparer.f, so values it treats as equal count
 				// as a tie and stay in the running.
-				while (num3 < num && FloatComparer.f(list[num3].GetScore(i), num2))
+				while (num3 < num && FloatComparer.AreEqual(list[num3].GetScore(i), num2))
 				{
 					num3++;
 				}
@@ -554,8 +554,8 @@ namespace GrapeCity.Documents.Fonts
 
 			public static FontCandidate Create(Font font, MatchCriteria criteria)
 			{
-				// Fonts failing either cl or cm are never candidates.
-				if (!font.cl || !font.cm)
+				// Fonts without the required tables, or that may not be embedded, are never candidates.
+				if (!font.ContainsRequiredTables || !font.CanEmbed)
 				{
 					return null;
 				}

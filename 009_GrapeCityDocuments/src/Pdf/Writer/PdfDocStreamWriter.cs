@@ -25,8 +25,9 @@ namespace GrapeCity.Documents.Pdf.Writer
         /// <summary>The number of the indirect object being written (strings are encrypted with it).</summary>
         private PdfObjID m_Current;
 
+        /// <summary>A writer of the document's file: objects are numbered in the document's cross-reference table.</summary>
         public PdfDocStreamWriter(EldeRaDocument doc, Stream stream)
-            : this(doc, stream, new XRefTable(doc))
+            : this(doc, stream, doc?.CrossReferences ?? new XRefTable(doc))
         {
         }
 
@@ -68,7 +69,10 @@ namespace GrapeCity.Documents.Pdf.Writer
                 obj.ObjIDGenerated = true;
             }
             if (m_Queued.Add(obj))
+            {
                 m_Pending.Enqueue(obj);
+                m_Referenced?.Add(obj);
+            }
             return obj.ObjID;
         }
 
@@ -76,12 +80,22 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public override void WriteReference(IPdfObject obj) => WriteObjRef(GetObjID(obj));
 
+        /// <summary>
+        /// Inside an object (or the trailer), writes a value (an indirect object as a reference). At the top level
+        /// (the body of the file) writes an indirect object and then the objects it refers to;
+        /// nothing else stands in the body, so a missing or direct object writes nothing there.
+        /// </summary>
         public override void Write(IPdfObject obj)
         {
-            if (obj != null && obj.Indirect && !InObject)
-                WriteObject(obj);
-            else
+            if (InObject || NestingDepth > 0)
+            {
                 base.Write(obj);
+                return;
+            }
+            if (obj == null || !obj.Indirect)
+                return;
+            WriteObject(obj);
+            WritePending();
         }
 
         /// <summary>Writes an indirect object where the stream stands, unless it was written already or the filter refuses it.</summary>
@@ -89,13 +103,48 @@ namespace GrapeCity.Documents.Pdf.Writer
         {
             if (obj == null || obj.Empty)
                 return;
-            if (!Accept(obj))
+            if (!WritesReferencedObjects && !Accept(obj))
                 return;
             var id = GetObjID(obj);
             if (m_XRef.GetOffset(id.ID) >= 0)
                 return;
-            obj.WriteIndirectObject(this);
+            if (!WritesReferencedObjects)
+            {
+                obj.WriteIndirectObject(this);
+                return;
+            }
+            // The object, then (depth first, in the order they are met) the objects it refers to
+            // that were not met before and that the filters let through; those refused stay
+            // queued, for the caller to write where they belong.
+            var outer = m_Referenced;
+            var referenced = new List<IPdfObject>();
+            m_Referenced = referenced;
+            try
+            {
+                obj.WriteIndirectObject(this);
+                for (int i = 0; i < referenced.Count; i++)
+                {
+                    var r = referenced[i];
+                    if (r.Empty || m_XRef.GetOffset(r.ObjID.ID) >= 0 || !Accept(r) || !AcceptReferenced(r))
+                        continue;
+                    r.WriteIndirectObject(this);
+                }
+            }
+            finally
+            {
+                m_Referenced = outer;
+            }
         }
+
+        /// <summary>The objects referred to for the first time while WriteObject writes one (a writer of parts only).</summary>
+        private List<IPdfObject> m_Referenced;
+
+        /// <summary>
+        /// Whether WriteObject writes the given object whatever the filter says and then the
+        /// objects it refers to as the filters let them through (a writer of parts, the linearized
+        /// one); else it writes only the object, when the filter accepts it.
+        /// </summary>
+        private protected virtual bool WritesReferencedObjects => false;
 
         public void WriteIndirect(IPdfObject obj) => WriteObject(obj);
 
