@@ -6,6 +6,7 @@ using GrapeCity.Documents.Text;
 using GrapeCity.Documents.Word;
 using GrapeCity.Documents.Word.Layout;
 using RectangleF = System.Drawing.RectangleF;
+using ParagraphAlignment = GrapeCity.Documents.Word.ParagraphAlignment;
 
 namespace GrapeCity.Documents.Rendering
 {
@@ -718,7 +719,7 @@ namespace GrapeCity.Documents.Rendering
       TextFormat format;
       // These two flags on the marker font decide whether the paragraph font sizes override the
       // marker's own size.
-      if (!((FontBase)font).af && !((FontBase)font).ag)
+      if (!font.HasOwnSize && !font.HasOwnSizeBi)
       {
         format = CreateTextFormat(font, box.Format.Bidi, box, null, null, box.FontSize, box.FontSizeBi);
       }
@@ -906,7 +907,7 @@ namespace GrapeCity.Documents.Rendering
         {
           case Word.TabStopAlignment.Clear:
           case Word.TabStopAlignment.Bar:
-          case Word.TabStopAlignment.Number:
+          case Word.TabStopAlignment.List:
             skip = true;
             break;
           case Word.TabStopAlignment.Left:
