@@ -3368,7 +3368,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             // Data sources registered on this workbook are added to the copy before processing.
-            foreach (System.Collections.Generic.KeyValuePair<string, object> keyValuePair in ((SpreadsheetDocument)Model).Printer.wi())
+            foreach (System.Collections.Generic.KeyValuePair<string, object> keyValuePair in ((SpreadsheetDocument)Model).Printer.GetAllSources())
             {
                 workbook.AddDataSource(keyValuePair.Key, keyValuePair.Value);
             }

@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (sheet.BackgroundPictures.e > 0)
                     {
-                        Drawing.DrawingShape pic = sheet.BackgroundPictures[0];
+                        Drawing.Shape2 pic = sheet.BackgroundPictures[0];
                         Drawing.IPictureFormatCore format = pic.PictureFormat;
                         if (format.Fill != null && format.Fill.Length > 0)
                         {

@@ -1697,7 +1697,7 @@ namespace GrapeCity.Documents.Excel
                             shapes.RemoveAt(j);
                             break;
                         }
-                    Drawing.DrawingShape core = newControl.Core;
+                    Drawing.Shape2 core = newControl.Core;
 
                     string key = shape.Name;
                     // The copy keeps the original control name only if that name is still free in

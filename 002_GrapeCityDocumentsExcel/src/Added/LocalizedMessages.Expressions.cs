@@ -5,7 +5,8 @@ namespace GrapeCity.Documents.Excel.Resources
     internal static partial class LocalizedMessages
     {
         /// <summary>
-        /// Texts of the formula syntax tree (Expressions) that the message table has no entry for.
+        /// Texts of the formula syntax tree (Expressions) and the serial date converter that the message
+        /// table has no entry for.
         /// </summary>
         private static readonly ResourceStore expressionMessages = new ResourceStore(new ResourceEntry[]
         {
@@ -13,6 +14,7 @@ namespace GrapeCity.Documents.Excel.Resources
             new ResourceEntry("Expression_EmptyNodeAsArguments", new Dictionary<string, string> { { "en", "An empty node cannot be an operand." } }),
             new ResourceEntry("Expression_MismatchOperands", new Dictionary<string, string> { { "en", "The operator {0} needs {1} operands but has {2}." } }),
             new ResourceEntry("Expression_InvalidNumber", new Dictionary<string, string> { { "en", "The number {0} is not a finite number." } }),
+            new ResourceEntry("Date_OleDateOutOfRange", new Dictionary<string, string> { { "en", "The date is before the first date a serial date number can hold." } }),
         });
 
         public static string ArrayElementsShouldBeZeroBaseIndex => expressionMessages.GetString("Expression_ArrayZeroBased");
@@ -36,5 +38,8 @@ namespace GrapeCity.Documents.Excel.Resources
 
         /// <summary>{0} is the number.</summary>
         public static string InvalidNumberValue => expressionMessages.GetString("Expression_InvalidNumber");
+
+        /// <summary>The serial date converter's message for a date it cannot turn into a serial number.</summary>
+        public static string OleDateOutOfRangeText => expressionMessages.GetString("Date_OleDateOutOfRange");
     }
 }

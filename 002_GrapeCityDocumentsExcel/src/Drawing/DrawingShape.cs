@@ -9,10 +9,10 @@ using Newtonsoft.Json.Linq;
 
 namespace GrapeCity.Documents.Excel.Drawing
 {
-    internal abstract class DrawingShape : ShapeCollectionBase, IModelHolder<DrawingElement>, IDrawingHost2, IContainer
+    internal abstract class Shape2 : ShapeCollectionBase, IModelHolder<DrawingElement>, IDrawingHost2, IContainer
     {
         #region Constructor
-        public abstract DrawingShape CopyTo(IDrawingHost a);
+        public abstract Shape2 CopyTo(IDrawingHost a);
         protected IDrawingHost Sheet;
         protected double LeftCellOffset = 0f;
         protected double TopCellOffset = 0f;
@@ -114,13 +114,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         bool locked = true;
         bool textLocked = true;
 
-        protected DrawingShape(IDrawingHost a)
+        protected Shape2(IDrawingHost a)
         {
             Sheet = a;
             InitializeFormats();
         }
 
-        protected DrawingShape(IDrawingHost a, string b, double c, double d, double e, double f, PairRange<double> g, PairRange<double> h)
+        protected Shape2(IDrawingHost a, string b, double c, double d, double e, double f, PairRange<double> g, PairRange<double> h)
         {
             Sheet = a;
             Name = b;
@@ -153,12 +153,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             InitializeFormats();
         }
 
-        protected DrawingShape(IDrawingHost a, string b, double c, double d, double e, double f)
+        protected Shape2(IDrawingHost a, string b, double c, double d, double e, double f)
         {
             InitializeCore(a, b, c, d, e, f);
         }
 
-        protected DrawingShape(IDrawingHost a, ChartSettings b, string c, double d, double e, double f, double g, bool h)
+        protected Shape2(IDrawingHost a, ChartSettings b, string c, double d, double e, double f, double g, bool h)
         {
             this.IsPictureShape = h;
             this.DrawingGroup = b;
@@ -905,7 +905,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal void SetZOrder(ZOrderType a)
         {
             ShapeCollection cq = PictureFormat != null && PictureFormat.afj ? Worksheet.BackgroundPictures : Worksheet.Shapes;
-            List<DrawingShape> cr = cq.jw_;
+            List<Shape2> cr = cq.jw_;
             if (ParentGroup != null)
             {
                 cr = ((ShapeGroup)ParentGroup).GroupItems.Items;
@@ -1036,7 +1036,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// 親図形（Container）
         /// </summary>
-        public DrawingShape ParentGroup
+        public Shape2 ParentGroup
         {
             get
             {
@@ -1136,8 +1136,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 int cq = 0;
                 {
-                    DrawingShape cr = ParentGroup;
-                    DrawingShape cs = this;
+                    Shape2 cr = ParentGroup;
+                    Shape2 cs = this;
                     // Each group level adds the shape's index inside that group plus one for the
                     // group itself. A shape at index 2 in a top-level group adds 3 before the
                     // preceding top-level items are counted.
@@ -1150,12 +1150,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     // The top-level list is chosen with the same rule as SetZOrder, so both agree
                     // on which collection holds the shape.
-                    List<DrawingShape> ct = this.PictureFormat != null && PictureFormat.afj ? Sheet.BackgroundPictures.jw_ : Sheet.Shapes.jw_;
+                    List<Shape2> ct = this.PictureFormat != null && PictureFormat.afj ? Sheet.BackgroundPictures.jw_ : Sheet.Shapes.jw_;
                     int cy = ct.IndexOf(cs);
                     int cu = 0;
                     for (int cv = cy - 1; cv >= 0; cv--)
                     {
-                        DrawingShape cw = ct[cv];
+                        Shape2 cw = ct[cv];
                         if (cw is ShapeGroup)
                         {
                             cu += (cw as ShapeGroup).IsPictureShape;
@@ -1312,7 +1312,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// 図形を複製します。
         /// </summary>
         /// <returns>複製した図形</returns>
-        public virtual DrawingShape Duplicate()
+        public virtual Shape2 Duplicate()
         {
             // OwnerSheet.aan is cleared at both ends, so it is empty whenever Duplicate returns
             // normally.
@@ -1321,7 +1321,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             int cr = this.GetShapeIndex();
             // The copy lands one column right and one row down. A shape anchored at column 2, row
             // 2 gives a copy anchored at column 3, row 3.
-            DrawingShape cs = CopyTo(cq, LeftColumn + 1, TopRow + 1, Sheet, cr);
+            Shape2 cs = CopyTo(cq, LeftColumn + 1, TopRow + 1, Sheet, cr);
             if (cs != null)
             {
                 if (IsPictureShape)
@@ -1375,7 +1375,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             UpdateAnchor();
         }
         #endregion
-        internal virtual DrawingShape CloneForSheet(IDrawingHost a)
+        internal virtual Shape2 CloneForSheet(IDrawingHost a)
         {
             return null;
         }
@@ -1453,7 +1453,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cu = FormulaDecoder.i(cq);
             double cv = FormulaDecoder.i(cr);
             double cw = FormulaDecoder.i(cs);
-            DrawingShape cx = ParentGroup;
+            Shape2 cx = ParentGroup;
             // cy starts true when neither this shape nor its direct parent is sideways; in that
             // case the anchor box a is returned.
             bool cy = !this.IsSidewaysRotation(cx.Rotation) && !this.IsSidewaysRotation(Rotation);
@@ -1513,7 +1513,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal Box TransformCorners(Box a)
         {
-            DrawingShape cq = this;
+            Shape2 cq = this;
             // The four corners of the box, in order: top-left, bottom-left, top-right,
             // bottom-right. These are float vectors, so precision drops to about seven significant
             // digits.
@@ -2517,15 +2517,15 @@ namespace GrapeCity.Documents.Excel.Drawing
             else if (this.ShapeModel is RelativeAnchor)
             {
                 RelativeAnchor ct = this.ShapeModel as RelativeAnchor;
-                double cu = this.DrawingGroup.i.b ? FormulaDecoder.l(DrawingShape.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
-                double cv = this.DrawingGroup.i.b ? FormulaDecoder.l(DrawingShape.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
+                double cu = this.DrawingGroup.i.b ? FormulaDecoder.l(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
+                double cv = this.DrawingGroup.i.b ? FormulaDecoder.l(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
                 if (ct.c != null)
                 {
                     // The relative anchor fraction is scaled by the canvas extent, using the
                     // DefaultCanvas constants when DrawingGroup.i.b is set. Half the summed insets
                     // (4) is then subtracted, which undoes the +4 added in CreateModel.
-                    this.LeftPoints = (ct.c.c * cu) - ((DrawingShape.HorizontalInset + DrawingShape.VerticalInset) * 0.5);
-                    this.TopPoints = (ct.c.d * cv) - ((DrawingShape.HorizontalInset + DrawingShape.VerticalInset) * 0.5);
+                    this.LeftPoints = (ct.c.c * cu) - ((Shape2.HorizontalInset + Shape2.VerticalInset) * 0.5);
+                    this.TopPoints = (ct.c.d * cv) - ((Shape2.HorizontalInset + Shape2.VerticalInset) * 0.5);
                 }
                 if (ct.d != null)
                 {
@@ -2671,7 +2671,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (this.IsTextBoxShape)
                 {
                     ((AbsoluteAnchorShape)cq).a = new PointOffset() { c = 0, d = 0 };
-                    ((AbsoluteAnchorShape)cq).b = new SizeExtent() { c = DrawingShape.DefaultCanvasWidthEmu, d = DrawingShape.DefaultCanvasHeightEmu };
+                    ((AbsoluteAnchorShape)cq).b = new SizeExtent() { c = Shape2.DefaultCanvasWidthEmu, d = Shape2.DefaultCanvasHeightEmu };
                 }
                 else
                 {
@@ -2681,11 +2681,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (cq is RelativeAnchor)
             {
-                double cu = this.DrawingGroup.i.b ? FormulaDecoder.l(DrawingShape.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
-                double cv = this.DrawingGroup.i.b ? FormulaDecoder.l(DrawingShape.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
+                double cu = this.DrawingGroup.i.b ? FormulaDecoder.l(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
+                double cv = this.DrawingGroup.i.b ? FormulaDecoder.l(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
                 // Positions become fractions of the canvas, clamped to [0,1]. With left 96,
                 // half-inset 4 and canvas width 500, the fraction is 100/500 = 0.2.
-                double cw = ((this.LeftPoints) + ((DrawingShape.HorizontalInset + DrawingShape.VerticalInset) * 0.5)) / cu;
+                double cw = ((this.LeftPoints) + ((Shape2.HorizontalInset + Shape2.VerticalInset) * 0.5)) / cu;
                 cw = cw < 1f ? (cw > 0f ? cw : 0f) : 1f;
                 double cr = ((this.TopPoints) + (HorizontalInset + VerticalInset) * 0.5) / cv;
                 cr = cr < 1f ? (cr > 0f ? cr : 0f) : 1f;
@@ -3505,7 +3505,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// b and c are the target column and row for the copy's area; the difference from the
         /// area's start is the cell offset applied to the model.
         /// </summary>
-        internal virtual DrawingShape CopyTo(RenderArea a, int b, int c, IDrawingHost d, int e, bool f = false)
+        internal virtual Shape2 CopyTo(RenderArea a, int b, int c, IDrawingHost d, int e, bool f = false)
         {
             int cq = b - a.g;
             int cr = c - a.h;
@@ -3531,7 +3531,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 ApplyModelOffset(cs, cq, cr);
                 return null;
             }
-            DrawingShape ct = CreateCopy(d, f, cq, cr);
+            Shape2 ct = CreateCopy(d, f, cq, cr);
 
             if (this.DrawingGroup != null && ct != null)
             {
@@ -3558,7 +3558,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ct;
         }
 
-        internal virtual DrawingShape CreateCopy(IDrawingHost a, bool b = false, int c = 0, int d = 0)
+        internal virtual Shape2 CreateCopy(IDrawingHost a, bool b = false, int c = 0, int d = 0)
         {
             return null;
         }

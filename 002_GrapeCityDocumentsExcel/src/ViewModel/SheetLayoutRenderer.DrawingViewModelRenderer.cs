@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 								}
 							}
 						}
-						else if (ci.Shape is Drawing.DrawingShape && dpShift.Width != 0 && dpShift.Height != 0)
+						else if (ci.Shape is Drawing.Shape2 && dpShift.Width != 0 && dpShift.Height != 0)
 						{
 							FontStyle2 font = _context.Host.Workbook.GetStyle(0).Font;
 							Forms.IControl control = null;

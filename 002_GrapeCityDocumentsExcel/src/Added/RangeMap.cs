@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Values laid over the cells of a sheet by region: the style index of each cell, the number
+    /// format of each cell, the slot of each pending calculation, the index of the rule or comment
+    /// a cell belongs to. Each value keeps the region (CalcOperand) of the cells that hold it;
+    /// a cell holds at most one value, and a cell without one reads as the map's default value.
+    /// Setting a null value clears the cells.
+    /// The names the callers use: ac/Set a range to a value, ad/Fill a region, ak a range
+    /// cleared, am a region cleared, ah/Crop/IntersectWith keep only a range, ag keep only a
+    /// region, c/GetValue/b the value of a cell, ai/aj whether a range/region holds values, f/h
+    /// the values in a range/region, e the values, ay/GroupByValue each value with its region,
+    /// av all cells holding a value, z lays another map over this one, x copies a range to another
+    /// place of a map, au/Clone a copy, l/IsEmpty.
+    /// </summary>
+    internal sealed class RangeMap<T>
+    {
+        private readonly Dictionary<T, CalcOperand> regions;
+        private readonly T defaultValue;
+        private readonly bool joinEqual;
+
+        public RangeMap()
+            : this(default(T), true)
+        {
+        }
+
+        /// <summary>
+        /// A map whose empty cells read as defaultValue. The cells of one value always form one
+        /// region, whatever joinEqual says.
+        /// </summary>
+        public RangeMap(T defaultValue, bool joinEqual)
+        {
+            this.regions = new Dictionary<T, CalcOperand>(EqualityComparer<T>.Default);
+            this.defaultValue = defaultValue;
+            this.joinEqual = joinEqual;
+        }
+
+        /// <summary>Whether no cell holds a value.</summary>
+        public bool l
+        {
+            get { return this.regions.Count == 0; }
+        }
+
+        public bool IsEmpty
+        {
+            get { return this.l; }
+        }
+
+        public T DefaultValue
+        {
+            get { return this.defaultValue; }
+        }
+
+        // ---- setting ----
+
+        /// <summary>Gives every cell of the range the value (null clears them).</summary>
+        public void ac(CellRange5 range, T value)
+        {
+            CalcOperand region = new CalcOperand();
+            region.o(range);
+            this.ad(region, value);
+        }
+
+        public void Set(CellRange5 range, T value)
+        {
+            this.ac(range, value);
+        }
+
+        /// <summary>Gives every cell of the region the value (null clears them).</summary>
+        public void ad(CalcOperand region, T value)
+        {
+            if (region == null || region.j)
+            {
+                return;
+            }
+            this.am(region);
+            if (value == null)
+            {
+                return;
+            }
+            CalcOperand cells;
+            if (this.regions.TryGetValue(value, out cells))
+            {
+                cells.n(region);
+            }
+            else
+            {
+                this.regions[value] = region.aa();
+            }
+        }
+
+        public void Fill(CalcOperand region, T value)
+        {
+            this.ad(region, value);
+        }
+
+        /// <summary>Clears the cells of the range.</summary>
+        public void ak(CellRange5 range)
+        {
+            foreach (T key in this.regions.Keys.ToArray())
+            {
+                CalcOperand cells = this.regions[key];
+                cells.u(range);
+                if (cells.j)
+                {
+                    this.regions.Remove(key);
+                }
+            }
+        }
+
+        /// <summary>Clears the cells of the range; true when some held a value.</summary>
+        public bool Remove(CellRange5 range)
+        {
+            bool hit = this.ai(range);
+            this.ak(range);
+            return hit;
+        }
+
+        /// <summary>Clears the cells of the region.</summary>
+        public void am(CalcOperand region)
+        {
+            if (region == null)
+            {
+                return;
+            }
+            foreach (T key in this.regions.Keys.ToArray())
+            {
+                CalcOperand cells = this.regions[key];
+                cells.v(region);
+                if (cells.j)
+                {
+                    this.regions.Remove(key);
+                }
+            }
+        }
+
+        /// <summary>Keeps only the values of the cells in the range.</summary>
+        public void ah(CellRange5 range)
+        {
+            foreach (T key in this.regions.Keys.ToArray())
+            {
+                CalcOperand cells = this.regions[key];
+                cells.q(range);
+                if (cells.j)
+                {
+                    this.regions.Remove(key);
+                }
+            }
+        }
+
+        public void Crop(CellRange5 range)
+        {
+            this.ah(range);
+        }
+
+        public void IntersectWith(CellRange5 range)
+        {
+            this.ah(range);
+        }
+
+        /// <summary>Keeps only the values of the cells in the region.</summary>
+        public void ag(CalcOperand region)
+        {
+            foreach (T key in this.regions.Keys.ToArray())
+            {
+                CalcOperand cells = this.regions[key];
+                cells.p(region);
+                if (cells.j)
+                {
+                    this.regions.Remove(key);
+                }
+            }
+        }
+
+        public void IntersectWith(CalcOperand region)
+        {
+            this.ag(region);
+        }
+
+        /// <summary>Lays the values of another map over this one (its empty cells change nothing).</summary>
+        public void z(RangeMap<T> other)
+        {
+            if (other == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<T, CalcOperand> entry in other.regions.ToArray())
+            {
+                this.ad(entry.Value, entry.Key);
+            }
+        }
+
+        /// <summary>
+        /// Copies the values of the source range, moved to the target range's top-left cell, into
+        /// the destination map (the target range is cleared there first).
+        /// </summary>
+        public void x(CellRange5 source, CellRange5 target, RangeMap<T> destination)
+        {
+            int rowOffset = target.Row - source.Row;
+            int columnOffset = target.Column - source.Column;
+            List<KeyValuePair<T, CalcOperand>> moved = new List<KeyValuePair<T, CalcOperand>>();
+            foreach (KeyValuePair<T, CalcOperand> entry in this.regions)
+            {
+                CalcOperand cells = entry.Value.aa();
+                cells.q(source);
+                if (!cells.j)
+                {
+                    cells.x(rowOffset, columnOffset, 0, 0);
+                    moved.Add(new KeyValuePair<T, CalcOperand>(entry.Key, cells));
+                }
+            }
+            destination.ak(target);
+            foreach (KeyValuePair<T, CalcOperand> entry in moved)
+            {
+                destination.ad(entry.Value, entry.Key);
+            }
+        }
+
+        // ---- reading ----
+
+        /// <summary>The value of a cell, or the default value.</summary>
+        public T c(int row, int column)
+        {
+            bool found;
+            return this.b(row, column, out found);
+        }
+
+        public T GetValue(int row, int column)
+        {
+            return this.c(row, column);
+        }
+
+        /// <summary>The value of a cell; found tells whether the cell holds one.</summary>
+        public T b(int row, int column, out bool found)
+        {
+            foreach (KeyValuePair<T, CalcOperand> entry in this.regions)
+            {
+                if (entry.Value.t(row, column))
+                {
+                    found = true;
+                    return entry.Key;
+                }
+            }
+            found = false;
+            return this.defaultValue;
+        }
+
+        /// <summary>Whether a cell of the range holds a value.</summary>
+        public bool ai(CellRange5 range)
+        {
+            foreach (CalcOperand cells in this.regions.Values)
+            {
+                if (cells.r(range))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public bool Intersects(CellRange5 range)
+        {
+            return this.ai(range);
+        }
+
+        /// <summary>Whether a cell of the region holds a value.</summary>
+        public bool aj(CalcOperand region)
+        {
+            foreach (CalcOperand cells in this.regions.Values)
+            {
+                if (cells.s(region))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public bool Intersects(CalcOperand region)
+        {
+            return this.aj(region);
+        }
+
+        /// <summary>The values the cells of the range hold.</summary>
+        public List<T> f(CellRange5 range)
+        {
+            List<T> values = new List<T>();
+            foreach (KeyValuePair<T, CalcOperand> entry in this.regions)
+            {
+                if (entry.Value.r(range))
+                {
+                    values.Add(entry.Key);
+                }
+            }
+            return values;
+        }
+
+        /// <summary>The values the cells of the region hold.</summary>
+        public IEnumerable<T> h(CalcOperand region)
+        {
+            foreach (KeyValuePair<T, CalcOperand> entry in this.regions.ToArray())
+            {
+                if (entry.Value.s(region))
+                {
+                    yield return entry.Key;
+                }
+            }
+        }
+
+        /// <summary>The values the map holds.</summary>
+        public IEnumerable<T> e()
+        {
+            return this.regions.Keys.ToArray();
+        }
+
+        /// <summary>Each value with the region of its cells.</summary>
+        public IEnumerable<KeyValuePair<T, CalcOperand>> ay()
+        {
+            return this.regions.ToArray();
+        }
+
+        public IEnumerable<KeyValuePair<T, CalcOperand>> GroupByValue()
+        {
+            return this.ay();
+        }
+
+        /// <summary>All cells that hold a value.</summary>
+        public CalcOperand av()
+        {
+            CalcOperand all = new CalcOperand();
+            foreach (CalcOperand cells in this.regions.Values)
+            {
+                all.n(cells);
+            }
+            return all;
+        }
+
+        public CalcOperand ToCollection()
+        {
+            return this.av();
+        }
+
+        public IEnumerable<CellRange5> ToRanges()
+        {
+            return this.av().ac();
+        }
+
+        public RangeMap<T> au()
+        {
+            RangeMap<T> copy = new RangeMap<T>(this.defaultValue, this.joinEqual);
+            foreach (KeyValuePair<T, CalcOperand> entry in this.regions)
+            {
+                copy.regions[entry.Key] = entry.Value.aa();
+            }
+            return copy;
+        }
+
+        public RangeMap<T> Clone()
+        {
+            return this.au();
+        }
+    }
+}
