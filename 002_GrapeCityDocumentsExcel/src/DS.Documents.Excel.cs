@@ -968,9 +968,9 @@ namespace GrapeCity.Documents.Excel
                 IWorksheet2 sheet = Model.ActiveSheet;
                 if (sheet == null || sheet.IsHidden)
                     return null;
-                if (sheet.bp == null)
+                if (sheet.Tag2 == null)
                     new WorksheetImpl(sheet);
-                return sheet.bp as IWorksheet;
+                return sheet.Tag2 as IWorksheet;
             }
             internal set
             {
@@ -1674,7 +1674,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // Each loaded sheet gets its wrapper before the swap, so ActiveSheet can return it
                 // without building one.
-                sheet.bp = new WorksheetImpl(sheet);
+                sheet.Tag2 = new WorksheetImpl(sheet);
             }
             ThemeAccess.agi();
             // The workbook switches to the new document only after it has been fully read. An
@@ -2341,7 +2341,7 @@ namespace GrapeCity.Documents.Excel
                 newDocument.SetAutoCalc(true);
                 foreach (IWorksheet2 sheet in newDocument.Worksheets)
                 {
-                    sheet.bp = new WorksheetImpl(sheet);
+                    sheet.Tag2 = new WorksheetImpl(sheet);
                 }
                 ThemeAccess.agi();
                 Model = newDocument;

@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
 
         string CodeName { get; set; }
 
-        string Tag2 { get; set; }
+        object Tag2 { get; set; }
 
         string Comment { get; set; }
 
