@@ -63,5 +63,46 @@ namespace GrapeCity.Documents.Tests.e002c
             Assert.Equal(FormatContext.LanguageCodeId.ja_JP, japanese.cl);
             Assert.Equal(".", invariant.i.DecimalSeparator);
         }
+            // Row heights by runs: unset rows read the default; inserted rows take the height of the
+        // row before them, deleted rows pull the following runs up, equal touching runs join.
+        [Fact]
+        public void RowHeightRunsFollowInsertedAndDeletedRows()
+        {
+            AnchorCollection<double> heights = new AnchorCollection<double>(-1d, false);
+            heights.w(2, 3, 20d);
+            heights.w(10, 2, 30d);
+            heights.w(5, 1, 20d);
+            Assert.Equal("[2, 6) = 20 [10, 12) = 30", heights.ToString());
+            bool isDefault;
+            Assert.Equal(-1d, heights.c(7, out isDefault));
+            Assert.True(isDefault);
+            heights.n(3, 2, heights.b(3));
+            Assert.Equal("[2, 8) = 20 [12, 14) = 30", heights.ToString());
+            heights.o(0, 1);
+            Assert.Equal("[3, 9) = 20 [13, 15) = 30", heights.ToString());
+            heights.q(4, 10);
+            Assert.Equal("[3, 4) = 20 [4, 5) = 30", heights.ToString());
+            heights.ak(0, 4);
+            Assert.Equal(0, heights.a(0));
+            Assert.Equal(-1, heights.a(5));
+            Assert.Equal(30d, heights.b(4));
+        }
+
+        // A1 addresses: rows and columns from 0, a missing part reads -1, letters beyond Z.
+        [Theory]
+        [InlineData("A1", 0, 0)]
+        [InlineData("$AB$12", 11, 27)]
+        [InlineData("XFD1048576", 1048575, 16383)]
+        [InlineData("C", -1, 2)]
+        [InlineData("7", 6, -1)]
+        public void ReadsA1Addresses(string address, int row, int column)
+        {
+            Assert.Equal(row, CellReferenceHelper.a(address));
+            Assert.Equal(column, CellReferenceHelper.c(address));
+            if (column >= 0)
+            {
+                Assert.Equal(address.Replace("$", "").TrimEnd("0123456789".ToCharArray()), CellReferenceHelper.e(column));
+            }
+        }
     }
 }
