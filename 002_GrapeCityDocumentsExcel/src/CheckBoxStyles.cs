@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel
                     controls = controls.au();
                     Dictionary<int, int> indexMap = new Dictionary<int, int>();
                     bool changed = false;
-                    PairRange<int> rowEntries = table.ane();
+                    AnchorCollection<int> rowEntries = table.ane();
                     if (rowEntries != null)
                     {
                         foreach (PositionEntry<int> item in rowEntries)
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel
                         }
                     }
 
-                    PairRange<int> columnEntries = table.and();
+                    AnchorCollection<int> columnEntries = table.and();
                     if (columnEntries != null)
                     {
                         foreach (PositionEntry<int> item2 in columnEntries)
@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel
 
         private static bool ExtractColumnStyles(Worksheet sheet, CellStyleTable table, IntervalSet<int> controls, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles)
         {
-            PairRange<int> entries = FilterFirstRow(sheet.Book.ad, sheet.CellFormats.g.c, IsCheckBoxStyle);
+            AnchorCollection<int> entries = FilterFirstRow(sheet.Book.ad, sheet.CellFormats.g.c, IsCheckBoxStyle);
             if (entries == null || entries.h == 0)
             {
                 return false;
@@ -284,9 +284,9 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
-        private static PairRange<int> FilterEntries(StyleLookup2<AutoIoCellStyle> lookup, PairRange<int> entries, Func<AutoIoCellStyle, bool> predicate)
+        private static AnchorCollection<int> FilterEntries(StyleLookup2<AutoIoCellStyle> lookup, AnchorCollection<int> entries, Func<AutoIoCellStyle, bool> predicate)
         {
-            PairRange<int> result = new PairRange<int>(-1, true);
+            AnchorCollection<int> result = new AnchorCollection<int>(-1, true);
             if (lookup != null && entries != null && predicate != null)
             {
                 foreach (PositionEntry<int> item in entries)
@@ -302,9 +302,9 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
-        private static PairRange<int> FilterFirstRow(StyleLookup2<AutoIoCellStyle> lookup, IntervalSet<int> formats, Func<AutoIoCellStyle, bool> predicate)
+        private static AnchorCollection<int> FilterFirstRow(StyleLookup2<AutoIoCellStyle> lookup, IntervalSet<int> formats, Func<AutoIoCellStyle, bool> predicate)
         {
-            PairRange<int> result = new PairRange<int>(-1, true);
+            AnchorCollection<int> result = new AnchorCollection<int>(-1, true);
             if (lookup == null || formats == null || formats.l || predicate == null)
             {
                 return result;

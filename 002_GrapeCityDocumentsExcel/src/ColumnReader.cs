@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel
             bool mIsTheme = this.width != 0.0;
             if (mIsTheme)
             {
-                PairRange<double> mPr = this.worksheet.RowSpans.ap;
+                AnchorCollection<double> mPr = this.worksheet.RowSpans.ap;
                 // An empty collection always takes the k branch. Otherwise the last stored entry
                 // is compared with firstColumn to choose between k and w.
                 bool mBl = (mPr.h == 0) || (mPr[mPr.h - 1].jbs < this.firstColumn);
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel
             bool mIsTheme2 = this.outlineLevel > 0;
             if (mIsTheme2)
             {
-                PairRange<int> mPr1 = this.worksheet.RowSpans.at;
+                AnchorCollection<int> mPr1 = this.worksheet.RowSpans.at;
                 // This uses the same k/w choice as the width step, applied to the outline-level
                 // collection.
                 bool mBl2 = (mPr1.h == 0) || (mPr1[mPr1.h - 1].jbs < this.firstColumn);

@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel
 			else
 			{
 				HashSet<int> columns = this.sheet.RowSpans.au;
-				PairRange<int> ranges = this.sheet.RowSpans.at;
+				AnchorCollection<int> ranges = this.sheet.RowSpans.at;
 				int min = ranges[0].jbr;
 				int max = ranges[ranges.h - 1].jbs + 1;
 				columns.RemoveWhere((int index) => index < min || index > max);

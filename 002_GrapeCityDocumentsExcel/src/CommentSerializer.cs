@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
     /// Only shapes of type Comment are written, in their order in sheet.Shapes. Threaded comments
     /// go through ThreadedCommentSerializer.
     /// </summary>
-    internal static void WriteComments(Worksheet sheet, JsonWriterBase writer, PairRange<double> columnWidths, PairRange<double> rowHeights)
+    internal static void WriteComments(Worksheet sheet, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
     {
       List<DrawingShape> shapeList = new List<DrawingShape>();
       foreach (DrawingShape shape in sheet.Shapes)
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
     /// shape must be a LegacyCommentShape. The as-cast yields null otherwise, and the first member
     /// access throws.
     /// </summary>
-    internal static void WriteComment(DrawingShape shape, JsonWriterBase writer, PairRange<double> columnWidths, PairRange<double> rowHeights, int zIndex)
+    internal static void WriteComment(DrawingShape shape, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights, int zIndex)
     {
       LegacyCommentShape commentShape = (object) shape as LegacyCommentShape;
       // Location is shifted by 7 on write and back by 7 in ApplyComments, so an offset of 17 is
@@ -429,7 +429,7 @@ namespace GrapeCity.Documents.Excel
     /// shared across all sheets, starts at 0, and skips any name already taken by a non-comment
     /// shape on the record's sheet.
     /// </summary>
-    internal static void ApplyComments(Workbook2 workbook, List<CommentRecord> records, Dictionary<string, PairRange<double>> columnWidths, Dictionary<string, PairRange<double>> rowHeights)
+    internal static void ApplyComments(Workbook2 workbook, List<CommentRecord> records, Dictionary<string, AnchorCollection<double>> columnWidths, Dictionary<string, AnchorCollection<double>> rowHeights)
     {
       // Holds, per sheet index, the names of existing shapes other than comments. Comments are not
       // collected, so clashes are checked only against other shape kinds.
@@ -460,10 +460,10 @@ namespace GrapeCity.Documents.Excel
           // lookup throws.
           Worksheet worksheet = workbook.al[record.Sheet.Name];
           AxisStore columnSpans = worksheet.ColumnSpans;
-          PairRange<double> colWidthInfo = columnWidths[record.Sheet.Name].au();
+          AnchorCollection<double> colWidthInfo = columnWidths[record.Sheet.Name].au();
           colWidthInfo.ac(columnSpans.ao, 0.0);
           AxisStore rowSpans = worksheet.RowSpans;
-          PairRange<double> rowHeightInfo = rowHeights[record.Sheet.Name].au();
+          AnchorCollection<double> rowHeightInfo = rowHeights[record.Sheet.Name].au();
           rowHeightInfo.ac(rowSpans.ao, 0.0);
           IWorksheet ownerSheet = (IWorksheet) record.Sheet.Tag3;
           System.Collections.Generic.HashSet<string> hashSet = dictionary[ownerSheet.Index];
@@ -570,7 +570,7 @@ namespace GrapeCity.Documents.Excel
     /// Applies a record to an existing comment. Location must hold x and y, and Width and Height
     /// must have values, or this throws.
     /// </summary>
-    internal static void ApplyCommentProperties(IComment comment, CommentRecord record, PairRange<double> columnWidths, PairRange<double> rowHeights)
+    internal static void ApplyCommentProperties(IComment comment, CommentRecord record, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
     {
       int num1 = Convert.ToInt32(record.Location["x"], (IFormatProvider) ConverterSettings.e) + 7;
       int num2 = Convert.ToInt32(record.Location["y"], (IFormatProvider) ConverterSettings.e) + 7;

@@ -299,11 +299,11 @@ namespace GrapeCity.Documents.Excel
         /// Tuple members are only Item1 and Item2. Callers rely on the order: the double statistics
         /// first, the bool statistics second.
         /// </summary>
-        Tuple<PairRange<double>, PairRange<bool>> GetRangeStatistics(IList<CellRange> ranges, bool flag = false);
+        Tuple<AnchorCollection<double>, AnchorCollection<bool>> GetRangeStatistics(IList<CellRange> ranges, bool flag = false);
 
         bool HasData();
 
-        PairRange<double> GetSumStatistic(IList<CellRange> ranges);
+        AnchorCollection<double> GetSumStatistic(IList<CellRange> ranges);
 
         bool IsProtected();
 
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Excel
         /// A call that omits range passes null, so implementations receive null there and must
         /// handle it.
         /// </summary>
-        List<int> GetUsedRowIndexes(UsedRangeType type = UsedRangeType.All, PairRange<int> range = null);
+        List<int> GetUsedRowIndexes(UsedRangeType type = UsedRangeType.All, AnchorCollection<int> range = null);
 
         List<int> GetUsedColumnIndexes(UsedRangeType type = UsedRangeType.All);
 

@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
     private static readonly string DashedBorder = "dashed";
     private static readonly string DoubleBorder = "double";
 
-    internal static void WriteThreadedComments(Worksheet sheet, JsonWriterBase writer, PairRange<double> columnWidths, PairRange<double> rowHeights)
+    internal static void WriteThreadedComments(Worksheet sheet, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
     {
       List<DrawingShape> shapeList = new List<DrawingShape>();
       foreach (DrawingShape shape in sheet.Shapes)
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
       }
     }
 
-    internal static void WriteThreadedComment(DrawingShape shape, JsonWriterBase writer, PairRange<double> columnWidths, PairRange<double> rowHeights, int zIndex)
+    internal static void WriteThreadedComment(DrawingShape shape, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights, int zIndex)
     {
       ThreadedCommentShape commentShape = (object) shape as ThreadedCommentShape;
       // Uses the same 7-unit location offset, 14-unit size offset and 160 by 100 size defaults as

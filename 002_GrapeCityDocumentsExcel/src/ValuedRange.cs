@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public int End;
 
-        private PairRange<T> content;
+        private AnchorCollection<T> content;
 
         /// <summary>
         /// Length of the item.
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Content is never null after construction unless a caller assigns null.
         /// </summary>
-        public PairRange<T> Content
+        public AnchorCollection<T> Content
         {
             get { return content; }
             set
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel
 
         public ValuedRange(T value, bool isNull)
         {
-            content = new PairRange<T>(value, isNull);
+            content = new AnchorCollection<T>(value, isNull);
         }
 
         public bool Equals(ValuedRange<T> other)

@@ -301,7 +301,7 @@ namespace GrapeCity.Documents.Excel
                         }
                     }
                 }
-                PairRange<int> rowFormats = worksheet.Tables.ane();
+                AnchorCollection<int> rowFormats = worksheet.Tables.ane();
                 if (rowFormats != null && rowFormats.h > 0)
                 {
                     CellRange3 rowRanges = new CellRange3();
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Excel
                         AddCheckboxStyles(worksheet, rowRanges.ac(), worksheet.CellFormats.f, firstStyle, secondStyle);
                     }
                 }
-                PairRange<int> columnFormats = worksheet.Tables.@and();
+                AnchorCollection<int> columnFormats = worksheet.Tables.@and();
                 if (columnFormats != null && columnFormats.h > 0)
                 {
                     CellRange3 columnRanges = new CellRange3();

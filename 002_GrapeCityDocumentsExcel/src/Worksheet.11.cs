@@ -1266,7 +1266,7 @@ namespace GrapeCity.Documents.Excel
 
         public List<RowRegion> GetRegions(CellRange rect, bool OnlyInRect)
         {
-            PairRange<int> sqlcalc = this.Tables.GetStyleIndexes();
+            AnchorCollection<int> sqlcalc = this.Tables.GetStyleIndexes();
             return GetUsedRegions(rect, OnlyInRect, sqlcalc, false);
         }
 
@@ -1275,7 +1275,7 @@ namespace GrapeCity.Documents.Excel
         /// and ends at usedRows[i + 1], so the last index only closes the final region and never
         /// starts one.
         /// </summary>
-        public List<RowRegion> GetUsedRegions(CellRange rect, bool OnlyInRect, PairRange<int> sqlcalc, bool useCalcValue = false)
+        public List<RowRegion> GetUsedRegions(CellRange rect, bool OnlyInRect, AnchorCollection<int> sqlcalc, bool useCalcValue = false)
         {
             var retList = new List<RowRegion>();
             var usedRows = this.GetUsedRowIndexes(UsedRangeType.All, useCalcValue ? sqlcalc : null);
@@ -1353,12 +1353,12 @@ namespace GrapeCity.Documents.Excel
             return this.Tables.IsEmptyAt(row, column);
         }
 
-        public PairRange<int> GetColumnPositions()
+        public AnchorCollection<int> GetColumnPositions()
         {
             return this.ColumnSpans.Levels;
         }
 
-        public PairRange<int> GetRowPositions()
+        public AnchorCollection<int> GetRowPositions()
         {
             return this.RowSpans.Levels;
         }

@@ -314,7 +314,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
         }
     }
 
-    public PairRange<double> GetSumStatistic(IList<CellRange> addresses)
+    public AnchorCollection<double> GetSumStatistic(IList<CellRange> addresses)
     {
         var usedRange = GetUsedRange(UsedRangeType.Data);
 
@@ -327,7 +327,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
         // Styles are computed once for the combined area. The per-cell loop then reads only from
         // areaStyleInfos.
         var areaStyleInfos = ComputeStyles(unionRange, true, true, true, true, true, true);
-        var result = new PairRange<double>();
+        var result = new AnchorCollection<double>();
         foreach (var address in addresses)
         {
             address.e(usedRange);
@@ -773,7 +773,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
            || formatting.nqx.nom == VerticalAlignment.Justify);
     }
 
-    public Tuple<PairRange<double>, PairRange<bool>> GetRangeStatistics(IList<CellRange> items, bool scaleToFit = false)
+    public Tuple<AnchorCollection<double>, AnchorCollection<bool>> GetRangeStatistics(IList<CellRange> items, bool scaleToFit = false)
     {
         var usedRange = GetUsedRange(UsedRangeType.Data);
 
@@ -784,8 +784,8 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
 
         var areaStyleInfos = ComputeStyles(unionRange, true, true, true, true, true, true);
 
-        var vs = new PairRange<double>();
-        var we = new PairRange<bool>();
+        var vs = new AnchorCollection<double>();
+        var we = new AnchorCollection<bool>();
 
         foreach (var address in items)
         {
@@ -916,7 +916,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
                 }
             }
         }
-        return new Tuple<PairRange<double>, PairRange<bool>>(vs, we);
+        return new Tuple<AnchorCollection<double>, AnchorCollection<bool>>(vs, we);
     }
 
     double MeasureJustifiedWidth(AutoIo.Styles.CellStyle formatting, FontFormat font, double indent)

@@ -518,7 +518,7 @@ namespace GrapeCity.Documents.Excel{
                 this.RowSpans.ap(group.Start, group.Length, num);
             }
         }
-        public PairRange<double> GetColumnSpans(AxisKind2 kind){
+        public AnchorCollection<double> GetColumnSpans(AxisKind2 kind){
             return this.ColumnSpans.ao(kind);
         }
         public double GetRowPixelHeight(int colIx, bool forceAutoFit = true){
@@ -563,7 +563,7 @@ namespace GrapeCity.Documents.Excel{
         public void SetColumnBaseline(int ix, int cnt, double s){
             this.ColumnSpans.al(ix, cnt, s);
         }
-        public PairRange<double> GetRowSpans(AxisKind2 kind){
+        public AnchorCollection<double> GetRowSpans(AxisKind2 kind){
             return this.RowSpans.ao(kind);
         }
         public double GetRowSize(AxisKind2 kind, int rowIndex, bool forceAutoFit = true){
@@ -741,7 +741,7 @@ namespace GrapeCity.Documents.Excel{
         /// single index in au adds both index and index + 1. A null rowStyle is fetched from
         /// Tables.
         /// </summary>
-        public System.Collections.Generic.List<int> GetUsedRowIndexes(UsedRangeType type=UsedRangeType.All,PairRange<int> rowStyle=null){
+        public System.Collections.Generic.List<int> GetUsedRowIndexes(UsedRangeType type=UsedRangeType.All,AnchorCollection<int> rowStyle=null){
             HashSet<int> hashSet = new HashSet<int>();
             if ((type & UsedRangeType.Style) == UsedRangeType.Style)
             {
@@ -789,7 +789,7 @@ namespace GrapeCity.Documents.Excel{
             HashSet<int> hashSet = new HashSet<int>();
             if ((type & UsedRangeType.Style) == UsedRangeType.Style)
             {
-                PairRange<int> styles = this.Tables.@and();
+                AnchorCollection<int> styles = this.Tables.@and();
                 if (styles != null)
                 {
                     // This walks backwards, so the indexes num and num - 1 still point at the

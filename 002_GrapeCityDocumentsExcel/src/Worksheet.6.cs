@@ -1086,7 +1086,7 @@ namespace GrapeCity.Documents.Excel
 		/// b..c inclusive. For runs 3×10 and 2×20 with b=2 and c=3 the sum is 10+20=30. When c &lt;
 		/// b, as with 0 and -1, the sum is 0.
 		/// </summary>
-		private static double SumVisibleSizes(PairRange<double> a, int b, int c)
+		private static double SumVisibleSizes(AnchorCollection<double> a, int b, int c)
 		{
 			int prr = 0;
 			int prl = 0;
@@ -1110,8 +1110,8 @@ namespace GrapeCity.Documents.Excel
 		}
 		public System.Drawing.RectangleF GetBounds(int a, int b, int c, int d)
 		{
-			PairRange<double> pr = this.RowSpans.ao(GrapeCity.Documents.Excel.AxisKind2.Screen);
-			PairRange<double> pr2 = this.ColumnSpans.ao(GrapeCity.Documents.Excel.AxisKind2.Pdf);
+			AnchorCollection<double> pr = this.RowSpans.ao(GrapeCity.Documents.Excel.AxisKind2.Screen);
+			AnchorCollection<double> pr2 = this.ColumnSpans.ao(GrapeCity.Documents.Excel.AxisKind2.Pdf);
 			// av maps each index into the run space; subtracting one makes the inclusive end that
 			// SumVisibleSizes expects.
 			int startRow = this.RowSpans.av(a);

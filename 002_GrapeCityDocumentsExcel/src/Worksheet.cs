@@ -1461,7 +1461,7 @@ namespace GrapeCity.Documents.Excel
         /// set, since it is cleared with u before y adds the new pairs, and bn then runs for that
         /// axis.
         /// </summary>
-        public void SetHiddenRanges(PairRange<int> columns = null, PairRange<int> rows = null)
+        public void SetHiddenRanges(AnchorCollection<int> columns = null, AnchorCollection<int> rows = null)
         {
             if (columns != null)
             {

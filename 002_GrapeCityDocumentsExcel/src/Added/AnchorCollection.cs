@@ -83,7 +83,8 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// A property of the rows or columns of a sheet by runs: row heights, column widths, outline
+    /// A property of the rows or columns of a sheet by runs (the parts of the code that name it
+    /// PairRange or SizeLookup are pointed here): row heights, column widths, outline
     /// levels, styles. The runs (g, h of them) are kept in order and do not overlap; an index no
     /// run holds reads as the default value j. Callers may work on g directly (m opens slots, p
     /// closes them). w sets the value of indexes, k does so after the last run (and joins equal
@@ -227,6 +228,12 @@ namespace GrapeCity.Documents.Excel
         {
             bool isDefault;
             return this.c(index, out isDefault);
+        }
+
+        /// <summary>The size at index, for a collection of row heights or column widths.</summary>
+        public T GetSize(int index)
+        {
+            return this.b(index);
         }
 
         /// <summary>The value at index; isDefault tells that no run holds it.</summary>

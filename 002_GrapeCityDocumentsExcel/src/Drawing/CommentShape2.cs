@@ -323,7 +323,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return (base.TextFrameInternal as FormatConverter<IList<Anchor>>).BuildModel(context, reuse);
         }
 
-        internal double GetHorizontalExtent(SizeLookup<double> sizes)
+        internal double GetHorizontalExtent(AnchorCollection<double> sizes)
         {
             // Width spans from the leading sizes to the right edge in the same units as the
             // lookup.
@@ -332,14 +332,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             return end - start;
         }
 
-        internal double GetVerticalExtent(SizeLookup<double> sizes)
+        internal double GetVerticalExtent(AnchorCollection<double> sizes)
         {
             double end = GetBottomEdge(sizes);
             double start = SumLeadingSizesInclusive(sizes);
             return end - start;
         }
 
-        private double SumLeadingSizesInclusive(SizeLookup<double> sizes)
+        private double SumLeadingSizesInclusive(AnchorCollection<double> sizes)
         {
             double total = 0d;
             for (int i = 0; i <= this.comment.Location.Column; i++)
@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return total;
         }
 
-        private double SumLeadingSizes(SizeLookup<double> sizes)
+        private double SumLeadingSizes(AnchorCollection<double> sizes)
         {
             double total = 0d;
             for (int i = 0; i < this.comment.Location.Row; i++)
@@ -836,7 +836,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.UpdateAnchor();
         }
 
-        internal void ResizeAnchor(int column, int row, double width, double height, SizeLookup<double> columnSizes, SizeLookup<double> rowSizes)
+        internal void ResizeAnchor(int column, int row, double width, double height, AnchorCollection<double> columnSizes, AnchorCollection<double> rowSizes)
         {
             // All four edges are set before UpdateBounds, so the bounds reflect the finished
             // rectangle.
@@ -847,22 +847,22 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.UpdateBounds();
         }
 
-        private void SetBottom(double position, SizeLookup<double> sizes)
+        private void SetBottom(double position, AnchorCollection<double> sizes)
         {
             this.SetBottomEdge(position + SumLeadingSizes(sizes), sizes);
         }
 
-        private void SetTop(double position, SizeLookup<double> sizes)
+        private void SetTop(double position, AnchorCollection<double> sizes)
         {
             this.SetTopEdge(position + SumLeadingSizes(sizes), sizes);
         }
 
-        private void SetRight(double position, SizeLookup<double> sizes)
+        private void SetRight(double position, AnchorCollection<double> sizes)
         {
             this.SetRightEdge(position + SumLeadingSizesInclusive(sizes), sizes);
         }
 
-        private void SetLeft(double position, SizeLookup<double> sizes)
+        private void SetLeft(double position, AnchorCollection<double> sizes)
         {
             this.SetLeftEdge(position + SumLeadingSizesInclusive(sizes), sizes);
         }

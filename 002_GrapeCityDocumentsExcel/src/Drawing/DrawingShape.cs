@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             InitializeFormats();
         }
 
-        protected Shape2(IDrawingHost a, string b, double c, double d, double e, double f, PairRange<double> g, PairRange<double> h)
+        protected Shape2(IDrawingHost a, string b, double c, double d, double e, double f, AnchorCollection<double> g, AnchorCollection<double> h)
         {
             Sheet = a;
             Name = b;
@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Unlike the constructors, this keeps the current name when b is null and does not clamp
         /// negative positions.
         /// </summary>
-        protected void InitializeBounds(IDrawingHost a, string b, double c, double d, double e, double f, PairRange<double> g, PairRange<double> h)
+        protected void InitializeBounds(IDrawingHost a, string b, double c, double d, double e, double f, AnchorCollection<double> g, AnchorCollection<double> h)
         {
             Sheet = a;
             if (b != null)
@@ -1722,7 +1722,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return this.ComputeRightEdge() - this.ComputeLeftEdge();
         }
 
-        internal void RecomputeAnchors(PairRange<double> a, PairRange<double> b)
+        internal void RecomputeAnchors(AnchorCollection<double> a, AnchorCollection<double> b)
         {
             this.ResolveTopRow(LeftPoints, a);
             this.ResolveBottomRow(LeftPoints + WidthPoints, a);
@@ -1735,7 +1735,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Adds the sizes of visible indices before the anchor (sizes &lt;= 0 count as hidden and
         /// add nothing), then the converted offset inside the anchor.
         /// </summary>
-        internal double SumColumnWidthsToRightEdge(PairRange<double> a)
+        internal double SumColumnWidthsToRightEdge(AnchorCollection<double> a)
         {
             double cq = 0;
             for (int cr = 0; cr < this.RightColumn; cr++)
@@ -1750,7 +1750,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return cq;
         }
 
-        internal double SumColumnWidthsToLeft(PairRange<double> a)
+        internal double SumColumnWidthsToLeft(AnchorCollection<double> a)
         {
             double cq = 0;
             for (int cr = 0; cr < this.LeftColumn; cr++)
@@ -1765,7 +1765,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return cq;
         }
 
-        internal double SumRowHeightsToTop(PairRange<double> a)
+        internal double SumRowHeightsToTop(AnchorCollection<double> a)
         {
             double cq = 0;
             for (int cr = 0; cr < this.TopRow; cr++)
@@ -1780,7 +1780,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return cq;
         }
 
-        internal double SumRowHeightsToBottom(PairRange<double> a)
+        internal double SumRowHeightsToBottom(AnchorCollection<double> a)
         {
             double cq = 0;
             for (int cr = 0; cr < this.BottomRow; cr++)
@@ -1803,7 +1803,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// because the test is &lt; 0. A position past every size leaves index and offset
         /// unchanged.
         /// </summary>
-        protected void ResolveTopRow(double a, PairRange<double> b)
+        protected void ResolveTopRow(double a, AnchorCollection<double> b)
         {
             for (int cq = 0; cq < 16384; cq++)
             {
@@ -1822,7 +1822,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        protected void ResolveBottomRow(double a, PairRange<double> b)
+        protected void ResolveBottomRow(double a, AnchorCollection<double> b)
         {
             for (int cq = 0; cq < 16384; cq++)
             {
@@ -1841,7 +1841,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        protected void ResolveRightColumn(double a, PairRange<double> b)
+        protected void ResolveRightColumn(double a, AnchorCollection<double> b)
         {
             for (int cq = 0; cq < 1048576; cq++)
             {
@@ -1860,7 +1860,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        protected void ResolveLeftColumn(double a, PairRange<double> b)
+        protected void ResolveLeftColumn(double a, AnchorCollection<double> b)
         {
             for (int cq = 0; cq < 1048576; cq++)
             {

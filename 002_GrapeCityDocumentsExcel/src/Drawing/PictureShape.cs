@@ -95,7 +95,7 @@ internal static PictureShape CreateFromFileDefault(IDrawingHost sheet, string na
 	// loading a file.
 	return new PictureShape(sheet, name, reference, left, top, width, height, 0);
 }
-internal static PictureShape CreateWithPlacement(IDrawingHost sheet, string name, Stream stream, ImageType imageType, double left, double top, double width, double height, PairRange<double> xRange, PairRange<double> yRange)
+internal static PictureShape CreateWithPlacement(IDrawingHost sheet, string name, Stream stream, ImageType imageType, double left, double top, double width, double height, AnchorCollection<double> xRange, AnchorCollection<double> yRange)
 {
 	return new PictureShape(sheet, name, stream, imageType, left, top, width, height, xRange, yRange);
 }
@@ -182,11 +182,11 @@ internal static PictureShape CreateWithPlacement(IDrawingHost sheet, string name
 			this.pictureFormat.Reference = reference;
 			this.LineFormat = this.CreateLineFormat();
 		}
-		protected PictureShape(IDrawingHost sheet, string name, Stream stream, ImageType imageType, double left, double top, double width, double height, PairRange<double> xRange, PairRange<double> yRange) : base(sheet, name, left, top, width, height, xRange, yRange)
+		protected PictureShape(IDrawingHost sheet, string name, Stream stream, ImageType imageType, double left, double top, double width, double height, AnchorCollection<double> xRange, AnchorCollection<double> yRange) : base(sheet, name, left, top, width, height, xRange, yRange)
 		{
 			this.InitializeImage(stream, imageType);
 		}
-		public void Reinitialize(IDrawingHost sheet, string name, Stream stream, ImageType imageType, Box bounds, PairRange<double> xRange, PairRange<double> yRange)
+		public void Reinitialize(IDrawingHost sheet, string name, Stream stream, ImageType imageType, Box bounds, AnchorCollection<double> xRange, AnchorCollection<double> yRange)
 		{
 			this.Initialize(sheet, name, bounds.Left, bounds.Top, bounds.Width, bounds.Height, xRange, yRange);
 			this.InitializeImage(stream, imageType);

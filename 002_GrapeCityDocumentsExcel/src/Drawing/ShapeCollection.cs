@@ -1420,7 +1420,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     const string BackPicture_Default = "BackgroundPicture ";
 
-    internal Shape2 AddPictureFromMemory(string text_name, MemoryStream cs, ImageType rep_type, double rx, double ry, double rwidth, double rheight, SizeLookup<double> dims, SizeLookup<double> dimw)
+    internal Shape2 AddPictureFromMemory(string text_name, MemoryStream cs, ImageType rep_type, double rx, double ry, double rwidth, double rheight, AnchorCollection<double> dims, AnchorCollection<double> dimw)
     {
       if (String.IsNullOrEmpty(text_name))
       {
@@ -1535,14 +1535,14 @@ namespace GrapeCity.Documents.Excel.Drawing
       return slicer;
     }
 
-    internal Shape2 AddShapeFromEtlWithOffsets(ImageSource2 backing, double x, double y, double rwidth, double rheight, SizeLookup<double> dims, SizeLookup<double> dimw)
+    internal Shape2 AddShapeFromEtlWithOffsets(ImageSource2 backing, double x, double y, double rwidth, double rheight, AnchorCollection<double> dims, AnchorCollection<double> dimw)
     {
       Shape2 slicer = new SlicerShape(sheet, backing, x, y, rwidth, rheight, dims, dimw);
       this.AddShapeInternal(slicer);
       return slicer;
     }
 
-    internal Shape2 AddShapeFromEtsWithOffsets(IShape2 backing, double x, double y, double rwidth, double rheight, SizeLookup<double> dims, SizeLookup<double> dimw)
+    internal Shape2 AddShapeFromEtsWithOffsets(IShape2 backing, double x, double y, double rwidth, double rheight, AnchorCollection<double> dims, AnchorCollection<double> dimw)
     {
       Shape2 slicer = new TableSlicerShape(sheet, backing, x, y, rwidth, rheight, dims, dimw);
       this.AddShapeInternal(slicer);

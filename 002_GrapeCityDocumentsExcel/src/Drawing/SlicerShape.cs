@@ -63,7 +63,7 @@ internal class SlicerShape : Shape2
 		ig = Placement.FreeFloating;
 	}
 
-	public SlicerShape(IDrawingAnchor sl, ImageSource2 slc, double left, double top, double width, double height, SizeLookup<double> w, SizeLookup<double> h)
+	public SlicerShape(IDrawingAnchor sl, ImageSource2 slc, double left, double top, double width, double height, AnchorCollection<double> w, AnchorCollection<double> h)
 		: base(sl, slc.qd, left, top, width, height, w, h)
 	{
 		if (width < 0.0 || height < 0.0)
@@ -73,7 +73,7 @@ internal class SlicerShape : Shape2
 		cache = slc;
 	}
 
-	public void Reinitialize(IDrawingAnchor sl, string name, double left, double top, double width, double height, SizeLookup<double> w, SizeLookup<double> h)
+	public void Reinitialize(IDrawingAnchor sl, string name, double left, double top, double width, double height, AnchorCollection<double> w, AnchorCollection<double> h)
 	{
 		i(sl, name, left, top, width, height, w, h);
 	}

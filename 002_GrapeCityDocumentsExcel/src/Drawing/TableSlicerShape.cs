@@ -60,7 +60,7 @@ internal class TableSlicerShape : Shape2
 		ig = Placement.FreeFloating;
 	}
 
-	public TableSlicerShape(IDrawingAnchor sl, IShape2 slc, double left, double top, double width, double height, SizeLookup<double> w, SizeLookup<double> h)
+	public TableSlicerShape(IDrawingAnchor sl, IShape2 slc, double left, double top, double width, double height, AnchorCollection<double> w, AnchorCollection<double> h)
 		: base(sl, slc.qk, left, top, width, height, w, h)
 	{
 		if (width < 0.0 || height < 0.0)
@@ -70,7 +70,7 @@ internal class TableSlicerShape : Shape2
 		cache = slc;
 	}
 
-	public void Reinitialize(IDrawingAnchor sl, string name, double left, double top, double width, double height, SizeLookup<double> w, SizeLookup<double> h)
+	public void Reinitialize(IDrawingAnchor sl, string name, double left, double top, double width, double height, AnchorCollection<double> w, AnchorCollection<double> h)
 	{
 		i(sl, name, left, top, width, height, w, h);
 	}
@@ -79,7 +79,7 @@ internal class TableSlicerShape : Shape2
 	/// This constructor sets no cache, so SlicerCache stays null and any path that reads cache will
 	/// throw.
 	/// </summary>
-	public TableSlicerShape(IDrawingAnchor sl, string name, double left, double top, double width, double height, SizeLookup<double> w, SizeLookup<double> h)
+	public TableSlicerShape(IDrawingAnchor sl, string name, double left, double top, double width, double height, AnchorCollection<double> w, AnchorCollection<double> h)
 		: base(sl, name, left, top, width, height, w, h)
 	{
 	}

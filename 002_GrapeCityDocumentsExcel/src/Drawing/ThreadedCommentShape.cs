@@ -355,21 +355,21 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// <summary>
 		/// The extent is measured from the comment cell, with the sum of rows before it subtracted.
 		/// </summary>
-		internal double ComputeWidth(SizeLookup<double> a)
+		internal double ComputeWidth(AnchorCollection<double> a)
 		{
 			double num = this.aj(a);
 			double num2 = this.SumBeforeRow(a);
 			return num - num2;
 		}
 
-		internal double ComputeHeight(SizeLookup<double> a)
+		internal double ComputeHeight(AnchorCollection<double> a)
 		{
 			double num = this.ak(a);
 			double num2 = this.SumThroughColumn(a);
 			return num - num2;
 		}
 
-		private double SumThroughColumn(SizeLookup<double> a)
+		private double SumThroughColumn(AnchorCollection<double> a)
 		{
 			double num = 0.0;
 			// Column sum includes the comment's own column, so measures begin at its right edge.
@@ -380,7 +380,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			return num;
 		}
 
-		private double SumBeforeRow(SizeLookup<double> a)
+		private double SumBeforeRow(AnchorCollection<double> a)
 		{
 			double num = 0.0;
 			for (int i = 0; i < this.commentThread.br.Row; i++)
@@ -723,7 +723,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			return this.Name.Replace(" ", "_x0020_");
 		}
 
-		internal void UpdateBounds(int a, int b, double c, double d, SizeLookup<double> e, SizeLookup<double> f)
+		internal void UpdateBounds(int a, int b, double c, double d, AnchorCollection<double> e, AnchorCollection<double> f)
 		{
 			// Start and end are offset by the sizes before the comment cell, the same offsets
 			// ComputeWidth and ComputeHeight subtract.
@@ -734,22 +734,22 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.bbm();
 		}
 
-		private void SetEndRow(double a, SizeLookup<double> b)
+		private void SetEndRow(double a, AnchorCollection<double> b)
 		{
 			base.ao(a + this.SumBeforeRow(b), b);
 		}
 
-		private void SetStartRow(double a, SizeLookup<double> b)
+		private void SetStartRow(double a, AnchorCollection<double> b)
 		{
 			this.ap(a + this.SumBeforeRow(b), b);
 		}
 
-		private void SetEndColumn(double a, SizeLookup<double> b)
+		private void SetEndColumn(double a, AnchorCollection<double> b)
 		{
 			base.an(a + this.SumThroughColumn(b), b);
 		}
 
-		private void SetStartColumn(double a, SizeLookup<double> b)
+		private void SetStartColumn(double a, AnchorCollection<double> b)
 		{
 			base.am(a + this.SumThroughColumn(b), b);
 		}

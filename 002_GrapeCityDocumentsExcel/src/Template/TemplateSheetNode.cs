@@ -13,8 +13,8 @@ namespace GrapeCity.Documents.Excel.Template
         public IWorksheet2 Sheet;
         public bool IsLinked;
         public bool IsDrawn;
-        public PairRange<int> RowKeys;
-        public PairRange<int> ColumnKeys;
+        public AnchorCollection<int> RowKeys;
+        public AnchorCollection<int> ColumnKeys;
         public bool IsSorted;
         private System.Collections.Generic.List<DrawingShape> shapes;
         private System.Collections.Generic.List<Comment2> comments;

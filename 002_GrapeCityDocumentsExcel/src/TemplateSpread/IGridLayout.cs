@@ -22,6 +22,6 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         /// </summary>
         IntervalSet<int> Extent { get; set; }
 
-        void Reposition(IWorksheet2 source, IWorksheet2 target, PairRange<int> rows, PairRange<int> columns);
+        void Reposition(IWorksheet2 source, IWorksheet2 target, AnchorCollection<int> rows, AnchorCollection<int> columns);
     }
 }
