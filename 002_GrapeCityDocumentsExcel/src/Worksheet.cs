@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     using GrapeCity.Documents.Excel.Drawing;
     using GrapeCity.Documents.Excel.Resources;
 
-    internal partial class Worksheet : GrapeCity.Documents.Excel.SheetBase, GrapeCity.Documents.Excel.IWorksheet2, GrapeCity.Documents.Excel.IRangeHost, GrapeCity.Documents.Excel.IWorksheetContext, GrapeCity.Documents.Excel.Drawing.IDrawingHost, GrapeCity.Documents.Excel.Drawing.IDrawingHost2, GrapeCity.Documents.Excel.FilterContext
+    internal partial class Worksheet : GrapeCity.Documents.Excel.DocumentBase, GrapeCity.Documents.Excel.IWorksheet2, GrapeCity.Documents.Excel.IRangeHost, GrapeCity.Documents.Excel.IWorksheetContext, GrapeCity.Documents.Excel.Drawing.IDrawingHost, GrapeCity.Documents.Excel.Drawing.IDrawingHost2, GrapeCity.Documents.Excel.FilterContext
     {
         /// <summary>
         /// Many of the fields below start out null and are created on first read by their property.

@@ -1,8 +1,13 @@
+// The owner-linked base of the model parts stands here as DocumentBase; the files of the other
+// worksheet version (Worksheet.cs, PivotTableModel.cs, Core/Table/TableColumn.cs, EditSession)
+// name it SheetBase and its owner link Owner or Next.
+global using SheetBase = GrapeCity.Documents.Excel.DocumentBase;
+
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A part of a workbook's model that knows the part it belongs to: a sheet its document, a
-    /// filter column its filter, sort settings their sheet. e (Parent) is the owning part; d sets
+    /// filter column its filter, sort settings their sheet. e (Parent, Owner, Next) is the owning part; d sets
     /// a child part, making this part its owner and releasing the part it replaces.
     /// </summary>
     internal abstract class DocumentBase
@@ -17,6 +22,18 @@ namespace GrapeCity.Documents.Excel
         }
 
         public DocumentBase Parent
+        {
+            get { return this.owner; }
+            set { this.owner = value; }
+        }
+
+        public DocumentBase Owner
+        {
+            get { return this.owner; }
+            set { this.owner = value; }
+        }
+
+        public DocumentBase Next
         {
             get { return this.owner; }
             set { this.owner = value; }
