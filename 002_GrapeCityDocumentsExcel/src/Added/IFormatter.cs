@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A number format as the cells are shown through it: the text, sections, colour and alignment
+    /// it gives a number or a text, and what kind of value it shows (dates, times, numbers, text).
+    /// NumberFormatBase2 is the base of the formats that implement it.
+    /// </summary>
+    internal interface IFormatter
+    {
+        /// <summary>The format code.</summary>
+        string Source { get; }
+
+        ValueKind3 StorageType { get; }
+
+        FormatResultKind ResultKind { get; }
+
+        bool IsColorSection { get; }
+
+        bool HasNumericOutput { get; }
+
+        FormatResult Format(string value);
+
+        FormatResult Format(double value);
+
+        FormatResult Format(double value, bool setDatType);
+
+        FormatResult Format(double value, RoundingMode resultMetadata, double originalValue);
+
+        string FormatText(string value);
+
+        IReadOnlyList<FormattedSection> GetSections(double value);
+
+        string FormatNumber(double value);
+
+        string FormatNumber(double value, out ColorName? color);
+
+        string FormatNumber(double value, bool isLargeNumber);
+
+        string FormatNumber(double value, RoundingMode resultMetadata, double originalValue);
+
+        bool IsAlwaysVisible(double value);
+
+        bool IsHidden(double value);
+
+        bool IsBold(double value);
+
+        bool IsEmpty(double value);
+
+        ColorName? GetColor(double value);
+
+        ColorName? GetColor(string value);
+
+        HorizontalAlignment2 GetAlignment(double value);
+
+        /// <summary>The format that applies to the value (the section the value falls in).</summary>
+        IFormatter WithFormat(double value);
+
+        FormatResultKind GetResultKind(double value);
+
+        FormatResultKind GetResultKind(string value);
+    }
+}
