@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
 	/// <summary>
 	/// Items is the live list, not a copy; callers add and remove through it.
 	/// </summary>
-	internal class PropertyBag
+	internal class SupportingPropertyBag
 	{
 		private string name;
 
@@ -98,9 +98,9 @@ namespace GrapeCity.Documents.Excel
 		/// Deep copy: every item is cloned, so the copy's list and items are independent of the
 		/// source.
 		/// </summary>
-		public PropertyBag Clone()
+		public SupportingPropertyBag Clone()
 		{
-			PropertyBag bag = new PropertyBag
+			SupportingPropertyBag bag = new SupportingPropertyBag
 			{
 				Name = Name,
 				Description = Description,

@@ -61,4 +61,24 @@ namespace GrapeCity.Documents.Excel
 
         FormatResultKind GetResultKind(string value);
     }
+
+    /// <summary>
+    /// The room a formatted value has in its cell and the measure of its text, by which the General
+    /// format rounds a number to fit the cell (CellSizeProvider measures in the cell's font).
+    /// </summary>
+    internal interface RoundingMode
+    {
+        double Width { get; }
+
+        double Height { get; }
+
+        /// <summary>Whether text wider than the cell is cut rather than rounded to fit.</summary>
+        bool ClipsText { get; }
+
+        double MeasureTextWidth(string text);
+
+        SizeD MeasureText(string text);
+
+        double MeasureSpanWidth(ICharSource source);
+    }
 }

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
   /// Describes one typed property: its name, default value, value type and the owner class whose
   /// registry holds it.
   /// </summary>
-  internal class PropertyKey
+  internal partial class PropertyKey
   {
     private static Dictionary<Type, Dictionary<string, PropertyKey>> keysByType = new Dictionary<Type, Dictionary<string, PropertyKey>>();
     private string name;
