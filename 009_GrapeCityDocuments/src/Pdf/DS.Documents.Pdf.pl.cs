@@ -503,6 +503,9 @@ namespace GrapeCity.Documents.Pdf
                 throw new InvalidOperationException();
             }
 
+            // Without a valid licence the pages get the trial notice, as they do when saved as images.
+            ApplyTrialWatermark();
+
             if (signature != null)
             {
                 if (signature.SignatureField != null)

@@ -21,9 +21,11 @@ namespace GrapeCity.Documents.Tests.jobs
             using var fs = File.OpenRead(Path.Combine(_dir, "HelloWorld.pdf"));
             doc.Load(fs);
             var page = Assert.Single(doc.Pages);
-            Assert.Equal("Hello World", page.GetText().Trim());
-            var font = Assert.Single(doc.GetFonts());
-            Assert.Equal("Times-Roman", font.BaseFont);
+            // With no licence key the trial notice stands on the page too, in Helvetica.
+            var lines = page.GetText().Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            Assert.Equal(new[] { "Hello World", "Unlicensed copy: created for evaluation only." }, lines.OrderBy(l => l));
+            Assert.Equal(new[] { "Helvetica", "Times-Roman" }, doc.GetFonts().Select(f => f.BaseFont).OrderBy(n => n));
+            Assert.All(doc.GetFonts(), f => Assert.False(f.IsEmbedded));
             // The first letter stands at one inch from the left.
             Assert.Equal(0, page.GetTextMap(72f, 72f).HitTest(72.5f, 78f).Pos.CharIndex);
         }
