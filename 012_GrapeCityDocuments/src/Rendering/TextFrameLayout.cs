@@ -139,13 +139,13 @@ namespace GrapeCity.Documents.Rendering
         case TextOrientation.Vertical270:
           this.orientation = (mirrored ? TextDirection.Rotated90 : TextDirection.Rotated270);
           break;
-        case TextOrientation.EastAsianVertical:
+        case TextOrientation.EastAsianVetical:
           this.orientation = TextDirection.EastAsian;
           break;
         default:
-          // Orientations not listed above fall back to the format's c flag to choose between
-          // vertical and horizontal.
-          if (format.c)
+          // Orientations not listed above are laid out vertically when they are the other
+          // vertical ones (WordArt and Mongolian), else horizontally.
+          if (format.Orientation == TextOrientation.WordArtVertical || format.Orientation == TextOrientation.MongolianVertical)
           {
             this.orientation = TextDirection.Vertical;
           }
