@@ -53,9 +53,15 @@ namespace GrapeCity.Documents.Pdf.Writer
 
         public XRefEntry GetEntry(int id) => id >= 0 && id < m_Entries.Count ? m_Entries[id] : null;
 
-        /// <summary>The next free number.</summary>
+        /// <summary>
+        /// The next free number; the numbers of a loaded file's objects stay theirs (written
+        /// again, they keep them), so new objects are numbered after them.
+        /// </summary>
         public int ReserveObjectId()
         {
+            int fileCount = m_Doc?.incrementalState != null && m_Doc.objectPool != null ? m_Doc.objectPool.e + 1 : 0;
+            while (m_Entries.Count < fileCount)
+                m_Entries.Add(new XRefEntry());
             m_Entries.Add(new XRefEntry());
             return m_Entries.Count - 1;
         }
