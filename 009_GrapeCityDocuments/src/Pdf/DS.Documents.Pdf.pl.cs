@@ -173,6 +173,8 @@ namespace GrapeCity.Documents.Pdf
             Catalog.EnsurePageMode();
             if (incrementalState != null)
                 Catalog.EnsureStructTree();
+            // The structure tree writes its elements' tags and rebuilds its parent tree.
+            Catalog.StructTreeRoot.SaveParentTree();
             if (ConformanceLevel != PdfAConformanceLevel.None)
                 Catalog.EnsurePdfAOutputIntent();
 
@@ -269,7 +271,7 @@ namespace GrapeCity.Documents.Pdf
             streamWriter.Write(MaskConstants.Eol);
 
             // Object 0 is always the head of the free list, with generation 65535.
-            streamWriter.Write("0000000000 65535 f"); // PDF spec(1.7)
+            streamWriter.Write("0000000000 65535 f "); // PDF spec(1.7): 20 bytes with the end of line
             streamWriter.Write(MaskConstants.Eol);
 
             for (int i = 1; i < firstObjID; ++i)

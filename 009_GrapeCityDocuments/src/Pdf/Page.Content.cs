@@ -116,12 +116,17 @@ namespace GrapeCity.Documents.Pdf
                 return result;
             }
 
-            /// <summary>Drops all content of the page.</summary>
-            public void Clear() => m_Page.m_PdfObject.Dict.Remove(PdfName.Std.Contents);
+            /// <summary>Drops all content of the page (what its graphics drew so far included).</summary>
+            public void Clear()
+            {
+                m_Page.FlushGraphics();
+                m_Page.m_PdfObject.Dict.Remove(PdfName.Std.Contents);
+            }
 
-            /// <summary>Appends an empty content stream (drawn last) and returns it.</summary>
+            /// <summary>Appends an empty content stream (drawn after what the page holds, pending drawing included) and returns it.</summary>
             public ContentStream Add()
             {
+                m_Page.FlushGraphics();
                 var stream = new PageContentPart(new PdfDictObject());
                 var entries = Entries();
                 if (entries.Count == 0)

@@ -134,19 +134,21 @@ namespace GrapeCity.Documents.Pdf
         {
             FlushGraphics();
             var contents = m_PdfObject.Get<IPdfObject>(PdfName.Std.Contents, true);
-            if (contents is PdfStreamObjectBase single)
-                return single.GetStream();
-            if (!(contents is IPdfArray array))
+            if (contents == null)
                 return null;
+            var parts = contents is IPdfArray array && !(contents is IPdfDict) ? array.Array : new[] { contents };
             var result = new MemoryStream();
-            foreach (var item in array.Array)
+            foreach (var item in parts)
             {
-                if (!(item.Resolve() is PdfStreamObjectBase part))
-                    continue;
-                if (result.Length > 0)
-                    result.WriteByte((byte)'\n');
-                using (var data = part.GetStream())
-                    data?.CopyTo(result);
+                // A part is a stream object, or a content stream set through ContentStreams.
+                using (var data = item is ContentStream cs ? cs.GetStream() : (item.Resolve() as PdfStreamObjectBase)?.GetStream())
+                {
+                    if (data == null)
+                        continue;
+                    if (result.Length > 0)
+                        result.WriteByte((byte)'\n');
+                    data.CopyTo(result);
+                }
             }
             result.Position = 0;
             return result;

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName ASCIIHexDecode = GetOrCreate("ASCIIHexDecode");
             public static readonly PdfName AcroForm = GetOrCreate("AcroForm");
             public static readonly PdfName Action = GetOrCreate("Action");
-            public static readonly PdfName AdobeIdentityUCS = GetOrCreate("AdobeIdentityUCS");
+            public static readonly PdfName AdobeIdentityUCS = GetOrCreate("Adobe-Identity-UCS");
             public static readonly PdfName Alpha = GetOrCreate("Alpha");
             public static readonly PdfName Annot = GetOrCreate("Annot");
             public static readonly PdfName Artwork = GetOrCreate("Artwork");
@@ -160,8 +160,8 @@ namespace GrapeCity.Documents.Pdf.Spec
             public static readonly PdfName IN = GetOrCreate("IN");
             public static readonly PdfName IRT = GetOrCreate("IRT");
             public static readonly PdfName Identity = GetOrCreate("Identity");
-            public static readonly PdfName IdentityH = GetOrCreate("IdentityH");
-            public static readonly PdfName IdentityV = GetOrCreate("IdentityV");
+            public static readonly PdfName IdentityH = GetOrCreate("Identity-H");
+            public static readonly PdfName IdentityV = GetOrCreate("Identity-V");
             public static readonly PdfName Illustration = GetOrCreate("Illustration");
             public static readonly PdfName ImageB = GetOrCreate("ImageB");
             public static readonly PdfName ImageC = GetOrCreate("ImageC");
