@@ -224,7 +224,8 @@ namespace GrapeCity.Documents.Pdf.Structure
 
         EldeRaDocument IStructItemsHost.Doc => Doc;
 
-        internal override void UpdateParentChild()
+        /// <summary>Gives the items of the element their owner, down the tree.</summary>
+        internal void LinkItems()
         {
             foreach (var item in m_Items)
             {
@@ -233,7 +234,8 @@ namespace GrapeCity.Documents.Pdf.Structure
             }
         }
 
-        internal override void EnsureDefaultPage(int pageObjID)
+        /// <summary>Takes the page with this object number as the default page when the element has none.</summary>
+        internal void AdoptDefaultPage(int pageObjID)
         {
             if (!m_PdfObject.ContainsKey(s_Pg))
             {
@@ -244,7 +246,7 @@ namespace GrapeCity.Documents.Pdf.Structure
         }
 
         /// <summary>Writes the attributes, classes and the parent (P) of the element and of its items.</summary>
-        internal override void SaveTag()
+        internal void SaveElement()
         {
             UpdatePdfObject();
             var parent = Owner?.Host;

@@ -36,22 +36,22 @@ namespace GrapeCity.Documents.Pdf.Structure
         /// <summary>The document of the tree the item is in; null while it is in none.</summary>
         internal EldeRaDocument TreeDoc => Owner?.Host?.Doc;
 
-        /// <summary>Links the items below this one to their owners (after the item was read or put in a tree).</summary>
-        internal virtual void UpdateParentChild()
-        {
-        }
+        /// <summary>
+        /// Links the items below this one to their owners (after the item was read or put in a
+        /// tree); only elements have items below them.
+        /// </summary>
+        internal void UpdateParentChild() => (this as StructElement)?.LinkItems();
 
         /// <summary>
-        /// Takes the page with this object number as the default page when the item has none
-        /// (elements only; content items take their element's).
+        /// Takes the page with this object number as the default page when the item has none;
+        /// only elements have a default page (content items take their element's).
         /// </summary>
-        internal virtual void EnsureDefaultPage(int pageObjID)
-        {
-        }
+        internal void EnsureDefaultPage(int pageObjID) => (this as StructElement)?.AdoptDefaultPage(pageObjID);
 
-        /// <summary>Writes the state the item keeps outside its dictionary before the document is saved.</summary>
-        internal virtual void SaveTag()
-        {
-        }
+        /// <summary>
+        /// Writes the state the item keeps outside its dictionary before the document is saved;
+        /// content items are written whole from their values, elements write theirs here.
+        /// </summary>
+        internal void SaveTag() => (this as StructElement)?.SaveElement();
     }
 }
