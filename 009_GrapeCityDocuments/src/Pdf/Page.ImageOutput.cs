@@ -10,11 +10,15 @@ namespace GrapeCity.Documents.Pdf
     public partial class Page
     {
         /// <summary>
-        /// Prepares a bitmap graphics for drawing pages: the interpolation of images. (The bitmap
-        /// renderer keeps no glyph bitmap cache or embedded bitmap glyphs to switch.)
+        /// Prepares a graphics for drawing pages: the interpolation of images (the bitmap
+        /// renderer's too), when the graphics supports it. (The renderers keep no glyph bitmap
+        /// cache or embedded bitmap glyphs to switch.)
         /// </summary>
         internal static void i(GcGraphics graphics, bool useGlyphBitmapCache, bool useFontSbits, InterpolationMode interpolationMode)
         {
+            if (!graphics.IsInterpolationModeSupported(interpolationMode))
+                return;
+            graphics.InterpolationMode = interpolationMode;
             if (graphics is GcBitmapGraphics bitmapGraphics)
                 bitmapGraphics.Renderer.InterpolationMode = interpolationMode;
         }
