@@ -64,7 +64,14 @@ namespace GrapeCity.Documents.Pdf.Wrappers
             IPdfObject obj = null;
             if (dict != null)
                 dict.Dict.TryGetValue(name, out obj);
-            return createFromObject(doc, obj, canCreate);
+            if (obj is TColl kept)
+                return kept;
+            var result = createFromObject(doc, obj, canCreate);
+            // The collection takes the entry's place, so what is added to it is saved with the
+            // dictionary (an empty one is not written).
+            if (dict != null && result != null)
+                dict.SetSilent(name, result);
+            return result;
         }
 
         #region IList
