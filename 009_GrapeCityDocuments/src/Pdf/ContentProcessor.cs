@@ -172,8 +172,8 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Returns true when paint operators are to be carried out here.</summary>
         internal bool CanPaint() => IsContentVisible();
 
-        /// <summary>Gets the text matrix (Tm).</summary>
-        internal Matrix3x2 GetTextMatrix() => State.bu;
+        /// <summary>Gets the text matrix with the font size, scaling and rise: text space to user space ([Tfs*Th 0 0 Tfs 0 Trise] x Tm).</summary>
+        internal Matrix3x2 GetTextMatrix() => State.GetTextMatrix();
 
         /// <summary>Gets the text rendering matrix: text space to the device.</summary>
         internal Matrix3x2 GetTextRenderingMatrix() => State.c();
@@ -273,7 +273,11 @@ namespace GrapeCity.Documents.Pdf
                 case "q": PushState(); break;
                 case "Q": PopState(); break;
                 case "cm":
-                    State.Ctm = new Matrix3x2(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6)) * State.Ctm;
+                    {
+                        var m = new Matrix3x2(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6));
+                        State.Ctm = m * State.Ctm;
+                        State.RelativeCtm = m * State.RelativeCtm;
+                    }
                     break;
                 case "w": State.LineWidth = Num(ops, 0, 1); break;
                 case "gs":
@@ -782,22 +786,21 @@ namespace GrapeCity.Documents.Pdf
             {
                 if (other == null)
                     return;
-                an = other.an; bgn = other.bgn; bu = other.bu; bv = other.bv;
+                an = other.an; bgn = other.bgn; bu = other.bu; bv = other.bv; RelativeCtm = other.RelativeCtm;
                 bl = other.bl; bm = other.bm; bn = other.bn; bo = other.bo; bp = other.bp; bq = other.bq; br = other.br; bt = other.bt;
                 RenderingMode = other.RenderingMode; LineWidth = other.LineWidth; StrokeAlpha = other.StrokeAlpha; FillAlpha = other.FillAlpha;
                 ActiveSoftMask = other.ActiveSoftMask; LineCap = other.LineCap; LineJoin = other.LineJoin; MiterLimit = other.MiterLimit;
                 DashArray = other.DashArray; DashPhase = other.DashPhase; StrokePaint = other.StrokePaint; FillPaint = other.FillPaint;
             }
 
-            /// <summary>The CTM relative to the matrix the content started with (setting it sets the CTM under that matrix).</summary>
-            public Matrix3x2 RelativeCtm
-            {
-                get => Matrix3x2.Invert(bgn, out var inv) ? an * inv : an;
-                set => an = value * bgn;
-            }
+            /// <summary>
+            /// The CTM relative to the space of the content stream being run (the page's, a form's
+            /// or a glyph's): the cm operators since that content began; identity at its start.
+            /// </summary>
+            public Matrix3x2 RelativeCtm = Matrix3x2.Identity;
 
-            /// <summary>Gets the text matrix (Tm).</summary>
-            public Matrix3x2 GetTextMatrix() => bu;
+            /// <summary>Gets the text matrix with the font size, scaling and rise: text space to user space ([Tfs*Th 0 0 Tfs 0 Trise] x Tm).</summary>
+            public Matrix3x2 GetTextMatrix() => new Matrix3x2(bn * bq / 100f, 0, 0, bn, 0, bt) * bu;
 
             /// <summary>
             /// The horizontal displacement of glyphs in text space: ((sum of advances) * Tfs +
@@ -810,7 +813,7 @@ namespace GrapeCity.Documents.Pdf
             public float b(float advances, int count, int spaces) => advances * bn + bo * count + bp * spaces;
 
             /// <summary>The text rendering matrix: [Tfs*Th 0 0 Tfs 0 Trise] x Tm x CTM.</summary>
-            public Matrix3x2 c() => new Matrix3x2(bn * bq / 100f, 0, 0, bn, 0, bt) * bu * an;
+            public Matrix3x2 c() => GetTextMatrix() * an;
 
             /// <summary>A copy of the state, as q saves it.</summary>
             public GraphicsContext hr() => (GraphicsContext)MemberwiseClone();

@@ -151,6 +151,8 @@ namespace GrapeCity.Documents.Pdf.Operators
                     nested.State.hb(State);
                     nested.State.Ctm = matrix;
                     nested.State.bgn = matrix;
+                    // The CTM relative to the page's space takes the form's matrix too, as the renderer does.
+                    nested.State.RelativeCtm = form.Matrix * State.RelativeCtm;
                     nested.Process();
                     op.Operators = nested.Result;
                 }
