@@ -219,7 +219,7 @@ namespace GrapeCity.Documents.Word.Layout
 			// Clear bitmap using transparent because it may contain alpha channel.
 			im.Clear(0x00FFFFFFu);
 
-			using (var imgr = im.CreateGraphics(-cb.X, -cb.Y))
+			using (var imgr = im.GetGraphics(-cb.X, -cb.Y))
 			{
 				// In this pass Transparent paints the fill but not the outline. The outline comes
 				// last, in the Empty pass below.
@@ -272,7 +272,7 @@ namespace GrapeCity.Documents.Word.Layout
 				im = ObjectFragment.ApplyGlowShadow(im, glow, ref effectRect, scale, dpr);
 			}
 
-			using (var inr = im.CreateGraphics(-effectRect.X, -effectRect.Y))
+			using (var inr = im.GetGraphics(-effectRect.X, -effectRect.Y))
 			{
 				DrawShapeSubShapes(inr, ds, transOld);
 			}
