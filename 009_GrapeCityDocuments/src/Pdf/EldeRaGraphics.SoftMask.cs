@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Pdf
         private SoftMaskBase m_SoftMask = SoftMaskBase.None;
 
         /// <summary>The graphics states used, by the resource names the content uses for them.</summary>
-        private readonly List<KeyValuePair<PdfName, PdfDict>> m_ExtGStates = new List<KeyValuePair<PdfName, PdfDict>>();
+        private readonly List<KeyValuePair<PdfName, PdfDictObject>> m_ExtGStates = new List<KeyValuePair<PdfName, PdfDictObject>>();
 
         /// <summary>
         /// Gets or sets the soft mask of what is drawn from now on; <see cref="SoftMaskBase.None"/>
@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Pdf
                 if (ReferenceEquals(value, m_SoftMask))
                     return;
                 m_SoftMask = value;
-                var state = new PdfDict();
+                var state = new PdfDictObject();
                 state.Set(PdfName.Std.Type, s_ExtGState);
                 state.Set(s_SMask, value.SMaskEntry);
                 PdfName name;
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Pdf
                 do
                     name = PdfName.GetOrCreate("GS" + n++);
                 while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
-                m_ExtGStates.Add(new KeyValuePair<PdfName, PdfDict>(name, state));
+                m_ExtGStates.Add(new KeyValuePair<PdfName, PdfDictObject>(name, state));
                 m_Writer.StartNewLine();
                 m_Writer.WriteName(name);
                 m_Writer.WriteOperator("gs");

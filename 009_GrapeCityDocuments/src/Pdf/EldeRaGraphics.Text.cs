@@ -51,7 +51,8 @@ namespace GrapeCity.Documents.Pdf
             var fonts = new PdfDict();
             foreach (var kv in m_Fonts)
             {
-                var dict = new PdfDict();
+                // An indirect object, as fonts are written (the page refers to it).
+                var dict = new PdfDictObject();
                 dict.Set(PdfName.Std.Type, s_Font);
                 if (kv.Value.Tag is StandardFonts.ok standard)
                 {
