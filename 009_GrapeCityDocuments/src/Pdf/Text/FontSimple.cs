@@ -309,6 +309,22 @@ namespace GrapeCity.Documents.Pdf.Text
                 return new RectangleF(0, DefaultAscent, 1f, DefaultAscent + DefaultDescent);
             }
 
+            /// <summary>
+            /// The descriptor's metrics; a font without a descriptor (the standard 14) takes those
+            /// of the font that stands for it.
+            /// </summary>
+            public override void GetMetrics(out float ascent, out float descent, out float capHeight)
+            {
+                if (Owner.GetFontDescriptor() == null && SourceFont != null)
+                {
+                    ascent = SourceFont.AscentPdf / 1000f;
+                    descent = SourceFont.DescentPdf / 1000f;
+                    capHeight = SourceFont.CapHeightPdf / 1000f;
+                    return;
+                }
+                base.GetMetrics(out ascent, out descent, out capHeight);
+            }
+
             protected override GlyphInfo2 CreateGlyph(uint pdfCode, int pdfCodeLength)
             {
                 var owner = (FontSimple)Owner;
