@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Returns true when paint operators are to be carried out here.</summary>
         internal bool CanPaint() => IsContentVisible();
 
-        /// <summary>Gets the text matrix with the font size, scaling and rise: text space to user space ([Tfs*Th 0 0 Tfs 0 Trise] x Tm).</summary>
+        /// <summary>Gets the text matrix (Tm).</summary>
         internal Matrix3x2 GetTextMatrix() => State.GetTextMatrix();
 
         /// <summary>Gets the text rendering matrix: text space to the device.</summary>
@@ -799,8 +799,8 @@ namespace GrapeCity.Documents.Pdf
             /// </summary>
             public Matrix3x2 RelativeCtm = Matrix3x2.Identity;
 
-            /// <summary>Gets the text matrix with the font size, scaling and rise: text space to user space ([Tfs*Th 0 0 Tfs 0 Trise] x Tm).</summary>
-            public Matrix3x2 GetTextMatrix() => new Matrix3x2(bn * bq / 100f, 0, 0, bn, 0, bt) * bu;
+            /// <summary>Gets the text matrix (Tm).</summary>
+            public Matrix3x2 GetTextMatrix() => bu;
 
             /// <summary>
             /// The horizontal displacement of glyphs in text space: ((sum of advances) * Tfs +
@@ -813,7 +813,7 @@ namespace GrapeCity.Documents.Pdf
             public float b(float advances, int count, int spaces) => advances * bn + bo * count + bp * spaces;
 
             /// <summary>The text rendering matrix: [Tfs*Th 0 0 Tfs 0 Trise] x Tm x CTM.</summary>
-            public Matrix3x2 c() => GetTextMatrix() * an;
+            public Matrix3x2 c() => new Matrix3x2(bn * bq / 100f, 0, 0, bn, 0, bt) * bu * an;
 
             /// <summary>A copy of the state, as q saves it.</summary>
             public GraphicsContext hr() => (GraphicsContext)MemberwiseClone();
