@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Fonts
       {
         if (TextState.Font != null)
         {
-          Matrix3x2 matrix = TextState.GetTextMatrix();
+          Matrix3x2 matrix = TextState.c();
           GrapeCity.Documents.Pdf.Text.Font.TextLayout2 layout = TextState.Font.Layout(this, array, true);
           if (layout != null && layout.Count > 0 && this.IsContentVisible())
             Result.AddText(layout, TextState, matrix, _bounds, this._index, _options, _depth.CurrentDepth);
@@ -348,7 +348,8 @@ namespace GrapeCity.Documents.Fonts
       if (!FloatComparer.Overlaps((Quadrilateral)bounds, quad))
         return;
 
-      float angle = decomposed.Rotation;
+      // The angle of the x axis image: a mirror (the y-down device space) turns nothing.
+      float angle = (float)Math.Atan2(state.Ctm.M12, state.Ctm.M11);
       if (angle < 0)
         angle = (float)(Math.PI * 2) + angle;
       var rotation = Matrix3x2.CreateRotation(-angle);
@@ -399,7 +400,8 @@ namespace GrapeCity.Documents.Fonts
         RenderingMode = mode, StrokeColorSpace = state.StrokePaint, StrokeColorValue = (byte)(state.StrokeAlpha * 255 + 0.5f), NonstrokeColorSpace = state.FillPaint, NonstrokeColorValue = (byte)(state.NonstrokeAlpha * 255 + 0.5f)
       };
 
-      float angle = decomposed.Rotation;
+      // The angle of the x axis image: a mirror (the y-down device space) turns nothing.
+      float angle = (float)Math.Atan2(matrix.M12, matrix.M11);
       // Angles are normalised to the range 0 to 2π, so one block angle is reused for equal
       // rotations written as negative or positive.
       if (angle < 0)
@@ -944,7 +946,7 @@ namespace GrapeCity.Documents.Fonts
         else if (op is ShowTextBase opShowText)
         {
           if (active)
-            AddText(opShowText.GlyphRun, opShowText.TextState, opShowText.TextState.GetTextMatrix(), bounds, index, options, depth.CurrentDepth);
+            AddText(opShowText.GlyphRun, opShowText.TextState, opShowText.TextState.c(), bounds, index, options, depth.CurrentDepth);
           // The index counts text operators, whether they are shown or not. Images and paths reuse
           // the current value.
           ++index;
