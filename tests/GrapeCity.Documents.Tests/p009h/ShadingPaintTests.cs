@@ -1,0 +1,86 @@
+using System.Drawing;
+using System.IO;
+using System.Text;
+using GrapeCity.Documents.Imaging;
+using GrapeCity.Documents.Pdf;
+using GrapeCity.Documents.Pdf.Spec;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.p009h
+{
+    /// <summary>
+    /// Shadings named in the resources are painted by sh (clipped to the current clip) and
+    /// through a shading pattern as the fill colour, with their colour functions.
+    /// </summary>
+    public class ShadingPaintTests
+    {
+        private static PdfName N(string s) => PdfName.GetOrCreate(s);
+
+        private static PdfDict Axial(float x0, float x1)
+        {
+            var function = new PdfDict();
+            function.Set(N("FunctionType"), new PdfNumber(2));
+            function.Set(N("Domain"), new PdfArray(0f, 1f));
+            function.Set(N("C0"), new PdfArray(1f, 0f, 0f));
+            function.Set(N("C1"), new PdfArray(0f, 0f, 1f));
+            function.Set(N("N"), new PdfNumber(1));
+            var shading = new PdfDict();
+            shading.Set(N("ShadingType"), new PdfNumber(2));
+            shading.Set(N("ColorSpace"), N("DeviceRGB"));
+            shading.Set(N("Coords"), new PdfArray(x0, 0f, x1, 0f));
+            shading.Set(N("Function"), function);
+            shading.Set(N("Extend"), new PdfArray(new IPdfObject[] { PdfBool.True, PdfBool.True }));
+            return shading;
+        }
+
+        private static GcBitmap Draw(string content, PdfDict resources)
+        {
+            var doc = new EldeRaDocument();
+            var page = doc.Pages.Add(new SizeF(40, 40));
+            var dict = (IPdfDict)page;
+            dict.Set(PdfName.Std.Resources, resources);
+            var contents = new StreamPdfObject();
+            contents.SetData(new MemoryStream(Encoding.ASCII.GetBytes(content)));
+            dict.Set(PdfName.Std.Contents, contents);
+            var bitmap = new GcBitmap(40, 40, true, 72, 72);
+            using (var g = bitmap.CreateGraphics(Color.White))
+                page.Draw(g, new RectangleF(0, 0, 40, 40), null, false, false, null, false, null);
+            return bitmap;
+        }
+
+        private static Color At(GcBitmap b, int x, int y) => Color.FromArgb((int)b[x, y]);
+
+        [Fact]
+        public void ShAxialRunsFromTheFirstColourToTheSecondInsideTheClip()
+        {
+            var shadings = new PdfDict();
+            shadings.Set(N("Sh1"), Axial(0, 40));
+            var resources = new PdfDict();
+            resources.Set(N("Shading"), shadings);
+            // Clipped to the bottom half (PDF y up): the top half stays white.
+            var b = Draw("q 0 0 40 20 re W n /Sh1 sh Q", resources);
+            var left = At(b, 2, 30);
+            var right = At(b, 37, 30);
+            var middle = At(b, 20, 30);
+            Assert.True(left.R > 200 && left.B < 50, left.ToString());
+            Assert.True(right.B > 200 && right.R < 50, right.ToString());
+            Assert.InRange(middle.R, 90, 165);
+            Assert.Equal(Color.White.ToArgb(), At(b, 20, 10).ToArgb());
+        }
+
+        [Fact]
+        public void ShadingPatternFillsThePath()
+        {
+            var pattern = new PdfDict();
+            pattern.Set(N("PatternType"), new PdfNumber(2));
+            pattern.Set(N("Shading"), Axial(0, 40));
+            var patterns = new PdfDict();
+            patterns.Set(N("P1"), pattern);
+            var resources = new PdfDict();
+            resources.Set(N("Pattern"), patterns);
+            var b = Draw("/Pattern cs /P1 scn 0 0 40 20 re f", resources);
+            Assert.True(At(b, 2, 30).R > 200 && At(b, 37, 30).B > 200, At(b, 2, 30) + " " + At(b, 37, 30));
+            Assert.Equal(Color.White.ToArgb(), At(b, 20, 10).ToArgb());
+        }
+    }
+}
