@@ -9,8 +9,8 @@ using Xunit;
 namespace GrapeCity.Documents.Tests.p009h
 {
     /// <summary>
-    /// Shadings named in the resources are painted by sh (clipped to the current clip) and
-    /// through a shading pattern as the fill colour, with their colour functions.
+    /// Resources of the graphics state that paint: shadings (by sh, inside the clip, and as a
+    /// shading pattern fill) with their colour functions, and the constant alpha of gs.
     /// </summary>
     public class ShadingPaintTests
     {
@@ -81,6 +81,23 @@ namespace GrapeCity.Documents.Tests.p009h
             var b = Draw("/Pattern cs /P1 scn 0 0 40 20 re f", resources);
             Assert.True(At(b, 2, 30).R > 200 && At(b, 37, 30).B > 200, At(b, 2, 30) + " " + At(b, 37, 30));
             Assert.Equal(Color.White.ToArgb(), At(b, 20, 10).ToArgb());
+        }
+        [Fact]
+        public void ExtGStateAlphaBlendsTheFillWithThePage()
+        {
+            var gs = new PdfDict();
+            gs.Set(N("Type"), N("ExtGState"));
+            gs.Set(N("ca"), new PdfNumber(0.5f));
+            var states = new PdfDict();
+            states.Set(N("GS1"), gs);
+            var resources = new PdfDict();
+            resources.Set(N("ExtGState"), states);
+            // Half-opaque red over the white page; after Q the alpha is back to 1.
+            var b = Draw("q /GS1 gs 1 0 0 rg 0 20 40 20 re f Q 1 0 0 rg 0 0 40 20 re f", resources);
+            var blended = At(b, 20, 10);
+            Assert.Equal(255, blended.R);
+            Assert.InRange(blended.G, 120, 135);
+            Assert.Equal(Color.Red.ToArgb(), At(b, 20, 30).ToArgb());
         }
     }
 }
