@@ -38,7 +38,10 @@ namespace GrapeCity.Documents.Tests.jobs
             Assert.Contains("PDF Text: \n \nConsulting Agreement\nThis Consulting Agreement is made on 1 February 2026", output.Replace("\r\n", "\n"));
             Assert.Contains("PDF Page Text: \nConsulting Agreement", output.Replace("\r\n", "\n"));
             var bounds = output.Substring(output.IndexOf("Text extracted from specific bounds:", StringComparison.Ordinal));
-            Assert.Contains("3. Compensation", bounds.Substring(0, bounds.IndexOf("Choose an option:", StringComparison.Ordinal)));
+            // From the hit at (7.1 in, 2 in), in "Delaware" at the end of the second line, on to the one at (3.1 in, 4 in).
+            bounds = bounds.Substring(0, bounds.IndexOf("Choose an option:", StringComparison.Ordinal));
+            Assert.StartsWith("aware corporation", bounds.Substring(bounds.IndexOf(':') + 1).Trim());
+            Assert.Contains("1. Services", bounds);
             Assert.Contains("Total of 2 fonts found in PDF file:", output);
             Assert.Contains("1. BaseFont: BAAAAA+LiberationSans-Bold; IsEmbedded: True.", output);
             Assert.Contains("2. BaseFont: CAAAAA+LiberationSerif; IsEmbedded: True.", output);
