@@ -8,9 +8,7 @@ using GrapeCity.Documents.Pdf.Structure;
 
 namespace GrapeCity.Documents.Fonts
 {
-    // The state DocumentCatalog.cs works on (the first commit does not declare it). Written ahead
-    // of the types it needs (AcroForm, OptionalContentProperties, StructTreeRoot); it comes in
-    // with DocumentCatalog.cs (staging.props).
+    // The state DocumentCatalog.cs works on (the first commit does not declare it).
     internal partial class DocumentCatalog
     {
         /// <summary>The document.</summary>

@@ -2,7 +2,7 @@ using GrapeCity.Documents.Svg;
 
 namespace GrapeCity.Documents.Fonts
 {
-  // The graphics of SaveAsSvg; staged until 007's SVG model (GcSvgGraphics) is in.
+  // The graphics of SaveAsSvg.
   internal static partial class GeneralHelpers
   {
     /// <summary>A graphics drawing an SVG page of the given size (in its units, 96 a inch).</summary>

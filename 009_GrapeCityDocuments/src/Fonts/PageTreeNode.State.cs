@@ -3,8 +3,7 @@ using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Fonts
 {
-    // The state PageTreeNode.cs works on (the first commit does not declare it). Written ahead of
-    // PageCollection; it comes in with PageTreeNode.cs (staging.props).
+    // The state PageTreeNode.cs works on (the first commit does not declare it).
     internal partial class PageTreeNode
     {
         /// <summary>The catalog the page tree belongs to.</summary>

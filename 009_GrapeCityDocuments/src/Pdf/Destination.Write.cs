@@ -3,7 +3,7 @@ using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Pdf
 {
-    // What a save asks of a destination; staged with EldeRaDocument.cs (Pages).
+    // What a save asks of a destination.
     public abstract partial class Destination
     {
         /// <summary>

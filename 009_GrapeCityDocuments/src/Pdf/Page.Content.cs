@@ -10,7 +10,7 @@ using GrapeCity.Documents.Pdf.Writer;
 namespace GrapeCity.Documents.Pdf
 {
     // What the document's save, merge and scan code asks of a page: its content streams as a
-    // collection, its associated files, resources and actions. Staged with ContentStream.cs.
+    // collection, its associated files, resources and actions.
     public partial class Page
     {
         private ContentStreamCollection m_ContentStreams;

@@ -6,7 +6,7 @@ using GrapeCity.Documents.Svg;
 namespace GrapeCity.Documents.Pdf
 {
     // What saving pages as images asks of a page besides drawing it (Page.Rendering.cs): the
-    // bitmap graphics' settings and an SVG page's background. Staged with the document files.
+    // bitmap graphics' settings and an SVG page's background.
     public partial class Page
     {
         /// <summary>

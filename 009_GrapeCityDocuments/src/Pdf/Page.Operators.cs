@@ -6,7 +6,7 @@ using GrapeCity.Documents.Pdf.Operators;
 namespace GrapeCity.Documents.Pdf
 {
     // The page's content as operators (Operators.OperatorListBuilder), and what is edited through
-    // them; staged with the operator model.
+    // them.
     public partial class Page
     {
         /// <summary>
