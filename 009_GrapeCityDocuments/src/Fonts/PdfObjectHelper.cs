@@ -93,6 +93,9 @@ namespace GrapeCity.Documents.Fonts
       if (dict == null || !dict.Dict.TryGetValue(key, out var entry))
         return 0;
       var value = entry.Resolve();
+      // A collection wrapper standing in the entry counts its array.
+      if (value is GrapeCity.Documents.Pdf.Wrappers.PdfWrapperBase wrapper)
+        value = wrapper.PdfObject;
       if (value is IPdfArray array)
         return array.Array.Count;
       return value == null || value is IPdfNull || !singleCounts ? 0 : 1;
