@@ -573,8 +573,8 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Paints an image XObject (the renderers' hook).</summary>
         protected virtual void PaintImage(PdfName name, PdfImageBase image) { }
 
-        /// <summary>Called for an inline image.</summary>
-        protected virtual void InlineImage(PdfDict dict, byte[] data) { }
+        /// <summary>Called for an inline image (BI ... ID data EI); by default painted through <see cref="PaintImage"/>.</summary>
+        protected virtual void InlineImage(PdfDict dict, byte[] data) => PaintImage(null, new PdfInlineImage(Document, dict, data));
 
         /// <summary>Called for a shading painted with sh.</summary>
         protected virtual void PaintShading(PdfName name, PdfShading shading) { }

@@ -10,9 +10,10 @@ namespace GrapeCity.Documents.Tests.p009h
 {
     /// <summary>
     /// Resources of the graphics state that paint: shadings (by sh, inside the clip, and as a
-    /// shading pattern fill) with their colour functions, and the constant alpha of gs.
+    /// shading pattern fill) with their colour functions, the constant alpha of gs, forms
+    /// and inline images.
     /// </summary>
-    public class ShadingPaintTests
+    public class ResourcePaintTests
     {
         private static PdfName N(string s) => PdfName.GetOrCreate(s);
 
@@ -98,6 +99,28 @@ namespace GrapeCity.Documents.Tests.p009h
             Assert.Equal(255, blended.R);
             Assert.InRange(blended.G, 120, 135);
             Assert.Equal(Color.Red.ToArgb(), At(b, 20, 30).ToArgb());
+        }
+        [Fact]
+        public void FormsAndInlineImagesArePaintedUnderTheCtm()
+        {
+            var form = new StreamPdfObject();
+            form.SetData(new MemoryStream(Encoding.ASCII.GetBytes("1 0 0 rg 0 0 10 10 re f")));
+            form.Set(N("Type"), N("XObject"));
+            form.Set(N("Subtype"), N("Form"));
+            form.Set(N("BBox"), new PdfArray(0f, 0f, 10f, 10f));
+            var xobjects = new PdfDict();
+            xobjects.Set(N("Fm1"), form);
+            var resources = new PdfDict();
+            resources.Set(N("XObject"), xobjects);
+            // The form's square, doubled, at (20, 20) in PDF space: the top right of the page.
+            var b = Draw("q 2 0 0 2 20 20 cm /Fm1 Do Q", resources);
+            Assert.Equal(Color.Red.ToArgb(), At(b, 30, 10).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), At(b, 10, 30).ToArgb());
+
+            // A 1 x 1 gray inline image over the bottom left quarter.
+            b = Draw("q 20 0 0 20 0 0 cm BI /W 1 /H 1 /BPC 8 /CS /G ID \u0040 EI Q", new PdfDict());
+            Assert.Equal(Color.FromArgb(64, 64, 64).ToArgb(), At(b, 10, 30).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), At(b, 30, 10).ToArgb());
         }
     }
 }
