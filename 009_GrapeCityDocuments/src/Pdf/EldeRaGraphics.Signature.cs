@@ -13,16 +13,17 @@ namespace GrapeCity.Documents.Pdf
     public partial class EldeRaGraphics
     {
         /// <summary>
-        /// Draws the appearance of a signed signature field in bounds with the default look (see
-        /// the overload with a <see cref="SignatureAppearance"/>): the caption names the signer, the
-        /// date, the reason and the location.
+        /// Draws the appearance of a signed signature field in bounds as the signature's
+        /// <see cref="SignatureProperties.SignatureAppearance"/> says (see the overload with a
+        /// <see cref="SignatureAppearance"/>); its default caption names the signer, the date, the
+        /// reason and the location.
         /// </summary>
         internal void DrawSignatureAppearance(RectangleF bounds, Color? backColor, Border border, SignatureProperties signature)
-            => DrawSignatureAppearance(bounds, backColor, border, null, GetSignatureCaption(signature));
+            => DrawSignatureAppearance(bounds, backColor, border, signature?.SignatureAppearance, GetSignatureCaption(signature));
 
-        /// <summary>Draws the appearance of a time stamp's signature field in bounds with the default look.</summary>
+        /// <summary>Draws the appearance of a time stamp's signature field in bounds as the time stamp's SignatureAppearance says.</summary>
         internal void DrawTimeStampAppearance(RectangleF bounds, Color? backColor, Border border, TimeStampProperties timeStamp)
-            => DrawSignatureAppearance(bounds, backColor, border, null, GetTimeStampCaption(DateTime.Now));
+            => DrawSignatureAppearance(bounds, backColor, border, timeStamp?.SignatureAppearance, GetTimeStampCaption(DateTime.Now));
 
         /// <summary>
         /// Draws a signature field's appearance in bounds: the background (the appearance's color,
