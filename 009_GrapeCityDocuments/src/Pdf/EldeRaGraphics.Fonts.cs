@@ -68,14 +68,7 @@ namespace GrapeCity.Documents.Pdf
             var pdfFont = embedder.GetFont();
             var name = GetPdfFontName(pdfFont);
 
-            WriteOp("q");
-            WriteColor(run.Format.ForeColor, true);
-            m_Writer.StartNewLine();
-            m_Writer.WriteOperator("BT");
-            m_Writer.WriteName(name);
-            m_Writer.WriteFloat(1f, 4);
-            m_Writer.WriteOperator("Tf");
-            WriteOp("Tm", tm.M11, tm.M12, tm.M21, tm.M22, tm.M31, tm.M32);
+            BeginGlyphRun(name, run.Format.ForeColor, tm);
 
             float lastX = 0f, penX = 0f;
             float upem = font.UnitsPerEm;

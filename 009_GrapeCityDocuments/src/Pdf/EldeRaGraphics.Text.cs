@@ -81,6 +81,22 @@ namespace GrapeCity.Documents.Pdf
         partial void AddHandlerFontResources(PdfDict fonts);
 
         /// <summary>
+        /// Begins a glyph run's text object: q, the fill colour, BT, the font at size 1 (the run's
+        /// size is in the text matrix) and the text matrix.
+        /// </summary>
+        private void BeginGlyphRun(PdfName fontName, Color color, Matrix3x2 tm)
+        {
+            WriteOp("q");
+            WriteColor(color, true);
+            m_Writer.StartNewLine();
+            m_Writer.WriteOperator("BT");
+            m_Writer.WriteName(fontName);
+            m_Writer.WriteFloat(1f, 4);
+            m_Writer.WriteOperator("Tf");
+            WriteOp("Tm", tm.M11, tm.M12, tm.M21, tm.M22, tm.M31, tm.M32);
+        }
+
+        /// <summary>
         /// Draws a line of text with its top left corner at a point: the first baseline lies the
         /// font's ascent below it.
         /// </summary>
@@ -154,15 +170,7 @@ namespace GrapeCity.Documents.Pdf
             if (drawn)
                 return;
 
-            var name = GetFontName(font);
-            WriteOp("q");
-            WriteColor(format.ForeColor, true);
-            m_Writer.StartNewLine();
-            m_Writer.WriteOperator("BT");
-            m_Writer.WriteName(name);
-            m_Writer.WriteFloat(1f, 4);
-            m_Writer.WriteOperator("Tf");
-            WriteOp("Tm", tm.M11, tm.M12, tm.M21, tm.M22, tm.M31, tm.M32);
+            BeginGlyphRun(GetFontName(font), format.ForeColor, tm);
 
             // The pen position (in ems) of the last glyph written, and of the current glyph.
             float lastX = 0f, penX = 0f;

@@ -52,12 +52,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// <summary>Gets or sets the font descriptor.</summary>
         public FontDescriptor Descriptor
         {
-            get
-            {
-                if (m_Descriptor == null && m_PdfObject.TryGet(PdfName.Std.FontDescriptor, out IPdfDict d, true))
-                    m_Descriptor = new FontDescriptor(d);
-                return m_Descriptor;
-            }
+            get => FontDescriptor.Of(m_PdfObject, ref m_Descriptor);
             set
             {
                 m_Descriptor = value;
@@ -108,44 +103,15 @@ namespace GrapeCity.Documents.Pdf.Text
         internal void d(EldeRaDocument doc, FontType0 owner)
         {
             var descriptor = Descriptor;
-            if (descriptor == null)
-                return;
-            descriptor.d = null;
-            descriptor.e = null;
-            string name = BaseFont;
-            int plus = name == null ? -1 : name.IndexOf('+');
-            if (plus == 6)
-            {
-                BaseFont = name.Substring(plus + 1);
-                descriptor.ae_ = BaseFont;
-            }
+            if (descriptor != null)
+                BaseFont = descriptor.RemoveProgram(BaseFont);
         }
 
         /// <summary>
         /// The font of the embedded program (TrueType or OpenType), or null when the font is not
         /// embedded or its program cannot be read.
         /// </summary>
-        public GrapeCity.Documents.Text.Font GetNativeFont()
-        {
-            var descriptor = Descriptor;
-            if (descriptor == null || !descriptor.HasFontProgram)
-                return null;
-            try
-            {
-                using (Stream s = descriptor.GetStreamData())
-                {
-                    if (s == null)
-                        return null;
-                    var ms = new MemoryStream();
-                    s.CopyTo(ms);
-                    return GrapeCity.Documents.Text.Font.FromArray(ms.ToArray());
-                }
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-        }
+        public GrapeCity.Documents.Text.Font GetNativeFont() => Descriptor?.CreateProgramFont();
 
         /// <summary>Writes the widths (W, and W2 for vertical metrics) of a font made by an embedder.</summary>
         internal void UpdateMetrics()

@@ -293,6 +293,60 @@ namespace GrapeCity.Documents.Pdf.Text
             }
         }
 
+        /// <summary>The descriptor a font dictionary names, wrapped once (kept in cache).</summary>
+        internal static FontDescriptor Of(IPdfDict font, ref FontDescriptor cache)
+        {
+            if (cache == null && font.TryGet(PdfName.Std.FontDescriptor, out IPdfDict d, true))
+                cache = new FontDescriptor(d);
+            return cache;
+        }
+
+        /// <summary>
+        /// Removes the embedded program (and the CIDSet); gives the font's name without its
+        /// six-letter subset tag, which the descriptor's FontName takes too.
+        /// </summary>
+        internal string RemoveProgram(string baseFont)
+        {
+            d = null;
+            e = null;
+            int plus = baseFont == null ? -1 : baseFont.IndexOf('+');
+            if (plus != 6)
+                return baseFont;
+            baseFont = baseFont.Substring(plus + 1);
+            ae_ = baseFont;
+            return baseFont;
+        }
+
+        /// <summary>The decoded data of the embedded program, or null.</summary>
+        internal byte[] ReadProgram()
+        {
+            using (Stream s = GetStreamData())
+            {
+                if (s == null)
+                    return null;
+                var ms = new MemoryStream();
+                s.CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The font of the embedded program when the font loader reads it (TrueType or OpenType);
+        /// null for none, or for a bare Type 1 or CFF program.
+        /// </summary>
+        internal GrapeCity.Documents.Text.Font CreateProgramFont()
+        {
+            try
+            {
+                byte[] data = HasFontProgram ? ReadProgram() : null;
+                return data == null ? null : GrapeCity.Documents.Text.Font.FromArray(data);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         /// <summary>Gets whether the descriptor holds a font program.</summary>
         public bool HasFontProgram => d != null;
 

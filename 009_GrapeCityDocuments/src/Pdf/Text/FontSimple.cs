@@ -40,12 +40,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// <summary>Gets or sets the font descriptor.</summary>
         public FontDescriptor Descriptor
         {
-            get
-            {
-                if (m_Descriptor == null && m_PdfObject.TryGet(PdfName.Std.FontDescriptor, out IPdfDict d, true))
-                    m_Descriptor = new FontDescriptor(d);
-                return m_Descriptor;
-            }
+            get => FontDescriptor.Of(m_PdfObject, ref m_Descriptor);
             set
             {
                 m_Descriptor = value;
@@ -182,16 +177,8 @@ namespace GrapeCity.Documents.Pdf.Text
         public override void RemoveEmbeddedData(EldeRaDocument doc)
         {
             var fd = Descriptor;
-            if (fd == null || !fd.HasFontProgram)
-                return;
-            fd.d = null;
-            string name = BaseFont;
-            int plus = name == null ? -1 : name.IndexOf('+');
-            if (plus == 6)
-            {
-                BaseFont = name.Substring(plus + 1);
-                fd.ae_ = BaseFont;
-            }
+            if (fd != null && fd.HasFontProgram)
+                BaseFont = fd.RemoveProgram(BaseFont);
         }
 
         public override FontDescriptor GetFontDescriptor() => Descriptor;
@@ -202,29 +189,11 @@ namespace GrapeCity.Documents.Pdf.Text
         /// </summary>
         public override GrapeCity.Documents.Text.Font CreateNativeFont()
         {
-            var fd = Descriptor;
-            if (fd != null && fd.HasFontProgram)
-            {
-                try
-                {
-                    using (Stream s = fd.GetStreamData())
-                    {
-                        if (s != null)
-                        {
-                            var ms = new MemoryStream();
-                            s.CopyTo(ms);
-                            var font = GrapeCity.Documents.Text.Font.FromArray(ms.ToArray());
-                            if (font != null)
-                                return font;
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                    // A program the font loader does not read (a bare Type 1 or CFF) falls
-                    // through to the standard fonts.
-                }
-            }
+            var font = Descriptor?.CreateProgramFont();
+            if (font != null)
+                return font;
+            // A program the font loader does not read (a bare Type 1 or CFF) falls through to the
+            // standard fonts.
             string baseFont = BaseFont;
             if (baseFont != null && StandardFonts.o.TryGetValue(baseFont, out var standard))
                 return standard.c;

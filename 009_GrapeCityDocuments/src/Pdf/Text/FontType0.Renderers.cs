@@ -17,7 +17,8 @@ namespace GrapeCity.Documents.Pdf.Text
     private protected override FontRenderer CreateRenderer(EldeRaDocument doc)
     {
       bool vertical = this.IsVertical;
-      byte[] program = ReadProgram(DescendantFont?.Descriptor);
+      var descriptor = DescendantFont?.Descriptor;
+      byte[] program = descriptor != null && descriptor.HasFontProgram ? descriptor.ReadProgram() : null;
       if (program != null && program.Length > 4)
       {
         GrapeCity.Documents.Text.Font font = null;
@@ -46,20 +47,6 @@ namespace GrapeCity.Documents.Pdf.Text
       }
       GrapeCity.Documents.Text.Font fallback = doc == null ? null : ResolveNativeFont(doc, false, true);
       return new FallbackGlyphRenderer(this, fallback ?? StandardFonts.Helvetica);
-    }
-
-    private static byte[] ReadProgram(FontDescriptor descriptor)
-    {
-      if (descriptor == null || !descriptor.HasFontProgram)
-        return null;
-      using (Stream s = descriptor.GetStreamData())
-      {
-        if (s == null)
-          return null;
-        var ms = new MemoryStream();
-        s.CopyTo(ms);
-        return ms.ToArray();
-      }
     }
 
     /// <summary>A bare CFF font program (FontFile3 of Subtype CIDFontType0C), or null when it is not one.</summary>
