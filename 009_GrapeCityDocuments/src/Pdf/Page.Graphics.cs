@@ -86,13 +86,15 @@ namespace GrapeCity.Documents.Pdf
 
             var fonts = g.BuildFontResources();
             var extGStates = g.BuildExtGStateResources();
-            if (fonts.Dict.Count == 0 && (extGStates == null || extGStates.Dict.Count == 0))
+            var xobjects = g.BuildXObjectResources();
+            if (fonts.Dict.Count == 0 && (extGStates == null || extGStates.Dict.Count == 0) && xobjects == null)
                 return;
             // The page gets resources of its own (a copy of the inherited ones) so that adding
-            // fonts and graphics states does not change other pages.
+            // fonts, graphics states and images does not change other pages.
             var resources = OwnResources();
             MergeResources(resources, PdfName.Std.Font, fonts);
             MergeResources(resources, PdfName.Std.ExtGState, extGStates);
+            MergeResources(resources, PdfName.Std.XObject, xobjects);
         }
 
         /// <summary>The page's own resource dictionary, made (a copy of the inherited one) when it has none.</summary>

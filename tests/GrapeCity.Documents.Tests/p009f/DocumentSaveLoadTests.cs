@@ -78,5 +78,26 @@ namespace GrapeCity.Documents.Tests.p009f
             Assert.Contains("Page one", loaded.Pages[0].GetText());
             Assert.Contains("Page two", loaded.Pages[1].GetText());
         }
+
+        [Fact]
+        public void DrawnImageIsWrittenAsAnImageXObject()
+        {
+            // A picture drawn on a page (job 008's header logo) is an image of the page's
+            // resources, its transparency a soft mask, and the content paints it.
+            var bitmap = new GrapeCity.Documents.Imaging.GcBitmap(4, 3, false);
+            bitmap[1, 1] = 0x80FF0000;
+            var doc = new EldeRaDocument(null);
+            doc.NewPage().Graphics.DrawImage(bitmap, new System.Drawing.RectangleF(72, 72, 40, 30), null, GrapeCity.Documents.Drawing.ImageAlign.StretchImage);
+            var ms = new MemoryStream();
+            doc.Save(ms);
+
+            var text = System.Text.Encoding.Latin1.GetString(ms.ToArray());
+            Assert.Contains("/Subtype /Image /Width 4 /Height 3", text);
+            Assert.Contains("/SMask", text);
+            Assert.Contains("/Im1 Do", text);
+            var loaded = new EldeRaDocument();
+            loaded.Load(new MemoryStream(ms.ToArray()));
+            Assert.Single(loaded.Pages);
+        }
     }
 }
