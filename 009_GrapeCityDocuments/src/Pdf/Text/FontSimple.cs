@@ -261,7 +261,7 @@ namespace GrapeCity.Documents.Pdf.Text
                 SourceFont = font;
                 Embedded = embedded;
                 if (font != null)
-                    tables = font.CreateFontTables(TableTag.cmap, TableTag.post, TableTag.hhea, TableTag.hmtx, TableTag.glyf, TableTag.CFF);
+                    tables = font.CreateFontTables(TableTag.cmap, TableTag.post, TableTag.hhea, TableTag.hmtx, TableTag.GlyfDraw, TableTag.CFF);
             }
 
             protected override RectangleF ComputeBounds()
@@ -324,23 +324,31 @@ namespace GrapeCity.Documents.Pdf.Text
                 return glyph;
             }
 
+            /// <summary>
+            /// The glyph of a code (PDF 1.7, 9.6.6.4): a font without an encoding (symbolic, as
+            /// subsets are written) maps its codes in its own cmap, at 0xF000 + code in a (3,0) one
+            /// or at the code; a font with one finds the glyph of the code's name (post), else of
+            /// its Unicode text.
+            /// </summary>
             private ushort FindGlyph(FontSimple owner, uint code, string unicode)
             {
                 if (SourceFont == null)
                     return 0;
                 var table = owner.GetEncodingTable();
-                string name = table?.GlyphNames[code & 0xFF];
+                if (table == null || Embedded && owner.c == null)
+                {
+                    ushort byCode = tables.MapChar(0xF000 + (int)code);
+                    if (byCode == 0)
+                        byCode = tables.MapChar((int)code);
+                    if (byCode != 0 || table == null)
+                        return byCode;
+                }
+                string name = table.GlyphNames[code & 0xFF];
                 if (!string.IsNullOrEmpty(name) && name != ".notdef" && tables.TryGetGlyphIndex(name, out ushort byName) && byName != 0)
                     return byName;
                 if (!string.IsNullOrEmpty(unicode))
-                {
-                    ushort byChar = tables.MapChar(char.ConvertToUtf32(unicode, 0));
-                    if (byChar != 0)
-                        return byChar;
-                }
-                // Symbolic TrueType fonts map their codes in the (3,0) cmap at 0xF000 + code.
-                ushort bySymbol = tables.MapChar(0xF000 + (int)code);
-                return bySymbol != 0 ? bySymbol : tables.MapChar((int)code);
+                    return tables.MapChar(char.ConvertToUtf32(unicode, 0));
+                return 0;
             }
 
             public override string GetDescription() => "FontSimple.SimpleFontRenderer. FontFamilyName=[" + (SourceFont?.FontFamilyName ?? Owner.BaseFont) + "]";

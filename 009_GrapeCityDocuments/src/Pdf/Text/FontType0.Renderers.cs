@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
         if (font != null)
         {
-          FontTables tables = font.CreateFontTables(TableTag.glyf, TableTag.CFF, TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx);
+          FontTables tables = font.CreateFontTables(TableTag.GlyfDraw, TableTag.CFF, TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx);
           if (vertical)
             return new EmbeddedTrueTypeVerticalRenderer(this, font, tables);
           return new EmbeddedTrueTypeHorizontalRenderer(this, font, tables);
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Pdf.Text
         : base(owner)
       {
         this.SourceFont = font;
-        this.fontTables = font.CreateFontTables(TableTag.cmap, TableTag.glyf, TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx);
+        this.fontTables = font.CreateFontTables(TableTag.cmap, TableTag.GlyfDraw, TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx);
       }
     }
 
