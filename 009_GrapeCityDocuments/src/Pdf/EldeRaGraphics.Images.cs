@@ -32,8 +32,8 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>
         /// Draws the image as an image XObject on each rectangle the alignment gives, clipped to
-        /// clipRect when given. An image of a kind this graphics cannot read is drawn as the base
-        /// graphics draws it.
+        /// clipRect when given, with the opacity given. An image of a kind this graphics cannot
+        /// read is drawn as the base graphics draws it.
         /// </summary>
         protected override void InternalDrawImage(IImage image, RectangleF destRect, RectangleF? clipRect, ImageAlign align, float opacity)
         {
@@ -48,6 +48,8 @@ namespace GrapeCity.Documents.Pdf
             float h = image.VerticalResolution > 0 ? image.Height * Resolution / image.VerticalResolution : image.Height;
             var m = ToPdfMatrix;
             WriteOp("q");
+            if (opacity < 1f)
+                WriteImageOpacity(Math.Max(0f, opacity));
             if (clipRect.HasValue)
             {
                 var c = clipRect.Value;
@@ -76,6 +78,23 @@ namespace GrapeCity.Documents.Pdf
                 WriteOp("Q");
             }
             WriteOp("Q");
+        }
+
+        /// <summary>Sets the opacity of what is painted next (a graphics state with ca), until the enclosing Q.</summary>
+        private void WriteImageOpacity(float opacity)
+        {
+            var state = new PdfDictObject();
+            state.Set(PdfName.Std.Type, s_ExtGState);
+            state.Set(PdfName.GetOrCreate("ca"), new PdfNumber(opacity));
+            PdfName name;
+            int n = m_ExtGStates.Count + 1;
+            do
+                name = PdfName.GetOrCreate("GS" + n++);
+            while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
+            m_ExtGStates.Add(new KeyValuePair<PdfName, PdfDictObject>(name, state));
+            Writer.StartNewLine();
+            Writer.WriteName(name);
+            Writer.WriteOperator("gs");
         }
 
         /// <summary>The resource name of an image, making its XObject at its first use; null when the image cannot be read.</summary>
