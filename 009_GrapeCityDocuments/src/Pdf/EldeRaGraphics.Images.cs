@@ -102,7 +102,9 @@ namespace GrapeCity.Documents.Pdf
         {
             if (m_ImageNames.TryGetValue(image, out var known))
                 return known;
-            var xobject = CreateImageXObject(image);
+            // PDF/A-1 allows no transparency: there an image with alpha is laid on white.
+            var level = Doc?.ConformanceLevel ?? PdfAConformanceLevel.None;
+            var xobject = CreateImageXObject(image, level == PdfAConformanceLevel.PdfA1a || level == PdfAConformanceLevel.PdfA1b);
             if (xobject == null)
                 return null;
             PdfName name;
@@ -117,9 +119,10 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>
         /// The image XObject of an image: JPEG data as it is (DCTDecode); other images as their
-        /// RGB samples (FlateDecode), with their alpha as a soft mask when they are not opaque.
+        /// RGB samples (FlateDecode), with their alpha as a soft mask when they are not opaque
+        /// (or, with noTransparency, laid on white).
         /// </summary>
-        private static IPdfObject CreateImageXObject(IImage image)
+        private static IPdfObject CreateImageXObject(IImage image, bool noTransparency)
         {
             if (image is GrapeCity.Documents.Drawing.Image picture && picture.Encoding == ImageEncoding.Jpeg)
             {
@@ -149,9 +152,24 @@ namespace GrapeCity.Documents.Pdf
                         uint argb = bitmap[x, y];
                         int i = y * width + x;
                         byte a = bitmap.Opaque ? (byte)255 : (byte)(argb >> 24);
-                        rgb[3 * i] = (byte)(argb >> 16);
-                        rgb[3 * i + 1] = (byte)(argb >> 8);
-                        rgb[3 * i + 2] = (byte)argb;
+                        byte r = (byte)(argb >> 16), g = (byte)(argb >> 8), b = (byte)argb;
+                        // The samples of the XObject are straight colours (the mask applies the alpha).
+                        if (bitmap.Premultiplied && a != 0 && a != 255)
+                        {
+                            r = (byte)Math.Min(255, r * 255 / a);
+                            g = (byte)Math.Min(255, g * 255 / a);
+                            b = (byte)Math.Min(255, b * 255 / a);
+                        }
+                        if (noTransparency && a != 255)
+                        {
+                            r = (byte)((r * a + 255 * (255 - a)) / 255);
+                            g = (byte)((g * a + 255 * (255 - a)) / 255);
+                            b = (byte)((b * a + 255 * (255 - a)) / 255);
+                            a = 255;
+                        }
+                        rgb[3 * i] = r;
+                        rgb[3 * i + 1] = g;
+                        rgb[3 * i + 2] = b;
                         alpha[i] = a;
                         opaque &= a == 255;
                     }
