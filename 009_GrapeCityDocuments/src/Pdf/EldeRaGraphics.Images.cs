@@ -48,7 +48,9 @@ namespace GrapeCity.Documents.Pdf
             float h = image.VerticalResolution > 0 ? image.Height * Resolution / image.VerticalResolution : image.Height;
             var m = ToPdfMatrix;
             WriteOp("q");
-            if (opacity < 1f)
+            // PDF/A-1 allows no constant opacity below 1 either.
+            var level = Doc?.ConformanceLevel ?? PdfAConformanceLevel.None;
+            if (opacity < 1f && level != PdfAConformanceLevel.PdfA1a && level != PdfAConformanceLevel.PdfA1b)
                 WriteImageOpacity(Math.Max(0f, opacity));
             if (clipRect.HasValue)
             {
