@@ -32,8 +32,8 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>
         /// Draws the image as an image XObject on each rectangle the alignment gives, clipped to
-        /// clipRect when given. An image of a kind this graphics cannot read is drawn as the base
-        /// graphics draws it.
+        /// clipRect when given, with the opacity given. An image of a kind this graphics cannot
+        /// read is drawn as the base graphics draws it.
         /// </summary>
         protected override void InternalDrawImage(IImage image, RectangleF destRect, RectangleF? clipRect, ImageAlign align, float opacity)
         {
@@ -48,6 +48,10 @@ namespace GrapeCity.Documents.Pdf
             float h = image.VerticalResolution > 0 ? image.Height * Resolution / image.VerticalResolution : image.Height;
             var m = ToPdfMatrix;
             WriteOp("q");
+            // PDF/A-1 allows no constant opacity below 1 either.
+            var level = Doc?.ConformanceLevel ?? PdfAConformanceLevel.None;
+            if (opacity < 1f && level != PdfAConformanceLevel.PdfA1a && level != PdfAConformanceLevel.PdfA1b)
+                WriteImageOpacity(Math.Max(0f, opacity));
             if (clipRect.HasValue)
             {
                 var c = clipRect.Value;
@@ -78,12 +82,31 @@ namespace GrapeCity.Documents.Pdf
             WriteOp("Q");
         }
 
+        /// <summary>Sets the opacity of what is painted next (a graphics state with ca), until the enclosing Q.</summary>
+        private void WriteImageOpacity(float opacity)
+        {
+            var state = new PdfDictObject();
+            state.Set(PdfName.Std.Type, s_ExtGState);
+            state.Set(PdfName.GetOrCreate("ca"), new PdfNumber(opacity));
+            PdfName name;
+            int n = m_ExtGStates.Count + 1;
+            do
+                name = PdfName.GetOrCreate("GS" + n++);
+            while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
+            m_ExtGStates.Add(new KeyValuePair<PdfName, PdfDictObject>(name, state));
+            Writer.StartNewLine();
+            Writer.WriteName(name);
+            Writer.WriteOperator("gs");
+        }
+
         /// <summary>The resource name of an image, making its XObject at its first use; null when the image cannot be read.</summary>
         private PdfName GetImageName(IImage image)
         {
             if (m_ImageNames.TryGetValue(image, out var known))
                 return known;
-            var xobject = CreateImageXObject(image);
+            // PDF/A-1 allows no transparency: there an image with alpha is laid on white.
+            var level = Doc?.ConformanceLevel ?? PdfAConformanceLevel.None;
+            var xobject = CreateImageXObject(image, level == PdfAConformanceLevel.PdfA1a || level == PdfAConformanceLevel.PdfA1b);
             if (xobject == null)
                 return null;
             PdfName name;
@@ -98,9 +121,10 @@ namespace GrapeCity.Documents.Pdf
 
         /// <summary>
         /// The image XObject of an image: JPEG data as it is (DCTDecode); other images as their
-        /// RGB samples (FlateDecode), with their alpha as a soft mask when they are not opaque.
+        /// RGB samples (FlateDecode), with their alpha as a soft mask when they are not opaque
+        /// (or, with noTransparency, laid on white).
         /// </summary>
-        private static IPdfObject CreateImageXObject(IImage image)
+        private static IPdfObject CreateImageXObject(IImage image, bool noTransparency)
         {
             if (image is GrapeCity.Documents.Drawing.Image picture && picture.Encoding == ImageEncoding.Jpeg)
             {
@@ -130,9 +154,24 @@ namespace GrapeCity.Documents.Pdf
                         uint argb = bitmap[x, y];
                         int i = y * width + x;
                         byte a = bitmap.Opaque ? (byte)255 : (byte)(argb >> 24);
-                        rgb[3 * i] = (byte)(argb >> 16);
-                        rgb[3 * i + 1] = (byte)(argb >> 8);
-                        rgb[3 * i + 2] = (byte)argb;
+                        byte r = (byte)(argb >> 16), g = (byte)(argb >> 8), b = (byte)argb;
+                        // The samples of the XObject are straight colours (the mask applies the alpha).
+                        if (bitmap.Premultiplied && a != 0 && a != 255)
+                        {
+                            r = (byte)Math.Min(255, r * 255 / a);
+                            g = (byte)Math.Min(255, g * 255 / a);
+                            b = (byte)Math.Min(255, b * 255 / a);
+                        }
+                        if (noTransparency && a != 255)
+                        {
+                            r = (byte)((r * a + 255 * (255 - a)) / 255);
+                            g = (byte)((g * a + 255 * (255 - a)) / 255);
+                            b = (byte)((b * a + 255 * (255 - a)) / 255);
+                            a = 255;
+                        }
+                        rgb[3 * i] = r;
+                        rgb[3 * i + 1] = g;
+                        rgb[3 * i + 2] = b;
                         alpha[i] = a;
                         opaque &= a == 255;
                     }
