@@ -73,7 +73,12 @@ namespace GrapeCity.Documents.Pdf
             float lastX = 0f, penX = 0f;
             float upem = font.UnitsPerEm;
             var code = new byte[4];
-            foreach (var g in run.Glyphs)
+            // A right-to-left run holds its glyphs in logical order from its right end: they are
+            // placed from the left last first.
+            var glyphs = new List<GlyphInfo>(run.Glyphs);
+            if (run.RightToLeft)
+                glyphs.Reverse();
+            foreach (var g in glyphs)
             {
                 string text = g.ClusterStart ? textLayout.GetText(g.CodePointIndex, 1 + Math.Max(0, g.ExtraCodePointCount)) : null;
                 GlyphEntry entry = embedder.ap(g.GlyphIndex, false) ?? embedder.aq(g.GlyphIndex, text, false);
