@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     using GrapeCity.Documents.Excel.Drawing;
     using GrapeCity.Documents.Excel.Resources;
 
-    internal partial class Worksheet : GrapeCity.Documents.Excel.SheetBase, GrapeCity.Documents.Excel.IWorksheet2, GrapeCity.Documents.Excel.IRangeHost, GrapeCity.Documents.Excel.IWorksheetContext, GrapeCity.Documents.Excel.Drawing.IDrawingHost, GrapeCity.Documents.Excel.Drawing.IDrawingHost2, GrapeCity.Documents.Excel.FilterContext
+    internal partial class Worksheet : GrapeCity.Documents.Excel.DocumentBase, GrapeCity.Documents.Excel.IWorksheet2, GrapeCity.Documents.Excel.IRangeHost, GrapeCity.Documents.Excel.IWorksheetContext, GrapeCity.Documents.Excel.Drawing.IDrawingHost, GrapeCity.Documents.Excel.Drawing.IDrawingHost2, GrapeCity.Documents.Excel.FilterContext
     {
         /// <summary>
         /// Many of the fields below start out null and are created on first read by their property.
@@ -1461,7 +1461,7 @@ namespace GrapeCity.Documents.Excel
         /// set, since it is cleared with u before y adds the new pairs, and bn then runs for that
         /// axis.
         /// </summary>
-        public void SetHiddenRanges(PairRange<int> columns = null, PairRange<int> rows = null)
+        public void SetHiddenRanges(AnchorCollection<int> columns = null, AnchorCollection<int> rows = null)
         {
             if (columns != null)
             {
