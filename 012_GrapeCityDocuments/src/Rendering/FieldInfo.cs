@@ -316,78 +316,15 @@ namespace GrapeCity.Documents.Rendering
       return GrapeCity.Documents.Word.NumberStyle.Decimal;
     }
 
-    /// <summary>Formats by a page numbering or list level number style.</summary>
+    /// <summary>
+    /// Formats by a page numbering or list level number style, through the field formatters of
+    /// the Word part (decimal where a style has none).
+    /// </summary>
     internal static string FormatStyle(int value, GrapeCity.Documents.Word.NumberStyle style)
     {
-      switch (style)
-      {
-        case GrapeCity.Documents.Word.NumberStyle.UpperRoman:
-          return ToRoman(value).ToUpperInvariant();
-        case GrapeCity.Documents.Word.NumberStyle.LowerRoman:
-          return ToRoman(value);
-        case GrapeCity.Documents.Word.NumberStyle.UpperLetter:
-          return ToLetters(value).ToUpperInvariant();
-        case GrapeCity.Documents.Word.NumberStyle.LowerLetter:
-          return ToLetters(value);
-        case GrapeCity.Documents.Word.NumberStyle.Ordinal:
-          return ToOrdinal(value);
-        case GrapeCity.Documents.Word.NumberStyle.Hex:
-          return value.ToString("X");
-        case GrapeCity.Documents.Word.NumberStyle.DecimalZero:
-          return value.ToString("00", CultureInfo.InvariantCulture);
-        case GrapeCity.Documents.Word.NumberStyle.NumberInDash:
-          return "- " + value.ToString(CultureInfo.InvariantCulture) + " -";
-        case GrapeCity.Documents.Word.NumberStyle.None:
-          return string.Empty;
-        default:
-          return value.ToString(CultureInfo.InvariantCulture);
-      }
-    }
-
-    internal static string ToRoman(int value)
-    {
-      if (value <= 0 || value >= 4000)
-        return value.ToString(CultureInfo.InvariantCulture);
-      int[] numbers = { 1000, 900, 500, 400, 100, 90, 50, 40, 10, 9, 5, 4, 1 };
-      string[] digits = { "m", "cm", "d", "cd", "c", "xc", "l", "xl", "x", "ix", "v", "iv", "i" };
-      StringBuilder sb = new StringBuilder();
-      for (int i = 0; i < numbers.Length; i++)
-      {
-        while (value >= numbers[i])
-        {
-          sb.Append(digits[i]);
-          value -= numbers[i];
-        }
-      }
-      return sb.ToString();
-    }
-
-    /// <summary>1 to 26 give a to z, then aa to zz, aaa and so on, as Word numbers with letters.</summary>
-    internal static string ToLetters(int value)
-    {
-      if (value <= 0)
-        return value.ToString(CultureInfo.InvariantCulture);
-      char letter = (char)('a' + (value - 1) % 26);
-      return new string(letter, (value - 1) / 26 + 1);
-    }
-
-    internal static string ToOrdinal(int value)
-    {
-      int tens = value % 100;
-      string suffix;
-      if (tens >= 11 && tens <= 13)
-        suffix = "th";
-      else
-      {
-        switch (value % 10)
-        {
-          case 1: suffix = "st"; break;
-          case 2: suffix = "nd"; break;
-          case 3: suffix = "rd"; break;
-          default: suffix = "th"; break;
-        }
-      }
-      return value.ToString(CultureInfo.InvariantCulture) + suffix;
+      var format = GrapeCity.Documents.Fields.StyleFormatters.FormatHandler(style)
+        ?? GrapeCity.Documents.Fields.StyleFormatters.FormatHandler(GrapeCity.Documents.Word.NumberStyle.Decimal);
+      return (string)format(value.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
     }
   }
 }

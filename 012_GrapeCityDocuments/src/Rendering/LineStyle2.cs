@@ -503,14 +503,14 @@ namespace GrapeCity.Documents.Rendering
                     {
                         float len, wid;
                         if (endWidth == LineEndWidth.Narrow) wid = 1.75f;
-                        else if (endWidth == LineEndWidth.Middle) wid = 2.25f;
+                        else if (endWidth == LineEndWidth.Medium) wid = 2.25f;
                         else wid = 3;
                         if (length == LineEndLength.Short)
                         {
                             len = 3.5f;
                             tipLength = offset;
                         }
-                        else if (length == LineEndLength.Middle)
+                        else if (length == LineEndLength.Medium)
                         {
                             len = 4.5f;
                             tipLength = offset * 2;
@@ -544,10 +544,10 @@ namespace GrapeCity.Documents.Rendering
                     {
                         float w, h;
                         if (endWidth == LineEndWidth.Narrow) h = 1;
-                        else if (endWidth == LineEndWidth.Middle) h = 1.5f;
+                        else if (endWidth == LineEndWidth.Medium) h = 1.5f;
                         else h = 2.5f;
                         if (length == LineEndLength.Short) w = 1;
-                        else if (length == LineEndLength.Middle) w = 1.5f;
+                        else if (length == LineEndLength.Medium) w = 1.5f;
                         else w = 2.5f;
                         // Pulls back to where the diamond is half a unit wide. Example: Middle
                         // width and length with width 1 gives 1.5 * (1 - 0.5 / 1.5) * 1.75 = 1.75.
@@ -559,7 +559,7 @@ namespace GrapeCity.Documents.Rendering
                     {
                         float w;
                         if (length == LineEndLength.Short) w = 1;
-                        else if (length == LineEndLength.Middle) w = 1.5f;
+                        else if (length == LineEndLength.Medium) w = 1.5f;
                         else w = 2.5f;
                         ret = w * offset * 0.5f;
                         tipLength = ret;
@@ -568,7 +568,7 @@ namespace GrapeCity.Documents.Rendering
                 case LineEndType.Stealth:
                     {
                         if (length == LineEndLength.Short) ret = 1;
-                        else if (length == LineEndLength.Middle) ret = 2;
+                        else if (length == LineEndLength.Medium) ret = 2;
                         else ret = 3;
                         ret *= offset;
                         tipLength = ret;
@@ -577,7 +577,7 @@ namespace GrapeCity.Documents.Rendering
                 case LineEndType.Triangle:
                     {
                         if (length == LineEndLength.Short) ret = 2;
-                        else if (length == LineEndLength.Middle) ret = 3;
+                        else if (length == LineEndLength.Medium) ret = 3;
                         else ret = 5;
                         ret *= offset;
                         tipLength = ret;
@@ -630,10 +630,10 @@ namespace GrapeCity.Documents.Rendering
                         {
                             float len, wid;
                             if (endWidth == LineEndWidth.Narrow) wid = 1.75f;
-                            else if (endWidth == LineEndWidth.Middle) wid = 2.25f;
+                            else if (endWidth == LineEndWidth.Medium) wid = 2.25f;
                             else wid = 3;
                             if (length == LineEndLength.Short) len = 3.5f;
-                            else if (length == LineEndLength.Middle) len = 4.5f;
+                            else if (length == LineEndLength.Medium) len = 4.5f;
                             else len = 6;
 
                             var x = (wid - 0.5f) * offset;
@@ -673,10 +673,10 @@ namespace GrapeCity.Documents.Rendering
                         {
                             float len, wid;
                             if (endWidth == LineEndWidth.Narrow) wid = 1;
-                            else if (endWidth == LineEndWidth.Middle) wid = 1.5f;
+                            else if (endWidth == LineEndWidth.Medium) wid = 1.5f;
                             else wid = 2.5f;
                             if (length == LineEndLength.Short) len = 1;
-                            else if (length == LineEndLength.Middle) len = 1.5f;
+                            else if (length == LineEndLength.Medium) len = 1.5f;
                             else len = 2.5f;
 
                             len *= offset;
@@ -692,10 +692,10 @@ namespace GrapeCity.Documents.Rendering
                         {
                             float len, wid;
                             if (endWidth == LineEndWidth.Narrow) wid = 1;
-                            else if (endWidth == LineEndWidth.Middle) wid = 1.5f;
+                            else if (endWidth == LineEndWidth.Medium) wid = 1.5f;
                             else wid = 2.5f;
                             if (length == LineEndLength.Short) len = 1;
-                            else if (length == LineEndLength.Middle) len = 1.5f;
+                            else if (length == LineEndLength.Medium) len = 1.5f;
                             else len = 2.5f;
 
                             len *= offset;
@@ -707,19 +707,19 @@ namespace GrapeCity.Documents.Rendering
                         {
                             float len, notch, wid;
                             if (endWidth == LineEndWidth.Narrow) wid = 1;
-                            else if (endWidth == LineEndWidth.Middle) wid = 1.5f;
+                            else if (endWidth == LineEndWidth.Medium) wid = 1.5f;
                             else wid = 2.5f;
                             // Negative lengths place the body behind the tip, since +X points past
                             // the line end.
                             if (length == LineEndLength.Short) len = -2;
-                            else if (length == LineEndLength.Middle) len = -3;
+                            else if (length == LineEndLength.Medium) len = -3;
                             else len = -5;
 
                             // The notch point is the back middle point drawn between the two
                             // barbs. Its depth of 1, 2 or 3 offsets matches the stealth inset, so
                             // the line ends at the notch.
                             if (length == LineEndLength.Short) notch = -1;
-                            else if (length == LineEndLength.Middle) notch = -2;
+                            else if (length == LineEndLength.Medium) notch = -2;
                             else notch = -3;
 
                             len *= offset;
@@ -736,10 +736,10 @@ namespace GrapeCity.Documents.Rendering
                         {
                             float len, wid;
                             if (endWidth == LineEndWidth.Narrow) wid = 1;
-                            else if (endWidth == LineEndWidth.Middle) wid = 1.5f;
+                            else if (endWidth == LineEndWidth.Medium) wid = 1.5f;
                             else wid = 2.5f;
                             if (length == LineEndLength.Short) len = -2;
-                            else if (length == LineEndLength.Middle) len = -3;
+                            else if (length == LineEndLength.Medium) len = -3;
                             else len = -5;
 
                             len *= offset;
