@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Pdf
         internal bool CanPaint() => IsContentVisible();
 
         /// <summary>Gets the text matrix (Tm).</summary>
-        internal Matrix3x2 GetTextMatrix() => State.bu;
+        internal Matrix3x2 GetTextMatrix() => State.GetTextMatrix();
 
         /// <summary>Gets the text rendering matrix: text space to the device.</summary>
         internal Matrix3x2 GetTextRenderingMatrix() => State.c();
@@ -273,7 +273,11 @@ namespace GrapeCity.Documents.Pdf
                 case "q": PushState(); break;
                 case "Q": PopState(); break;
                 case "cm":
-                    State.Ctm = new Matrix3x2(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6)) * State.Ctm;
+                    {
+                        var m = new Matrix3x2(Num(ops, 0, 6), Num(ops, 1, 6), Num(ops, 2, 6), Num(ops, 3, 6), Num(ops, 4, 6), Num(ops, 5, 6));
+                        State.Ctm = m * State.Ctm;
+                        State.RelativeCtm = m * State.RelativeCtm;
+                    }
                     break;
                 case "w": State.LineWidth = Num(ops, 0, 1); break;
                 case "gs":
@@ -782,19 +786,18 @@ namespace GrapeCity.Documents.Pdf
             {
                 if (other == null)
                     return;
-                an = other.an; bgn = other.bgn; bu = other.bu; bv = other.bv;
+                an = other.an; bgn = other.bgn; bu = other.bu; bv = other.bv; RelativeCtm = other.RelativeCtm;
                 bl = other.bl; bm = other.bm; bn = other.bn; bo = other.bo; bp = other.bp; bq = other.bq; br = other.br; bt = other.bt;
                 RenderingMode = other.RenderingMode; LineWidth = other.LineWidth; StrokeAlpha = other.StrokeAlpha; FillAlpha = other.FillAlpha;
                 ActiveSoftMask = other.ActiveSoftMask; LineCap = other.LineCap; LineJoin = other.LineJoin; MiterLimit = other.MiterLimit;
                 DashArray = other.DashArray; DashPhase = other.DashPhase; StrokePaint = other.StrokePaint; FillPaint = other.FillPaint;
             }
 
-            /// <summary>The CTM relative to the matrix the content started with (setting it sets the CTM under that matrix).</summary>
-            public Matrix3x2 RelativeCtm
-            {
-                get => Matrix3x2.Invert(bgn, out var inv) ? an * inv : an;
-                set => an = value * bgn;
-            }
+            /// <summary>
+            /// The CTM relative to the space of the content stream being run (the page's, a form's
+            /// or a glyph's): the cm operators since that content began; identity at its start.
+            /// </summary>
+            public Matrix3x2 RelativeCtm = Matrix3x2.Identity;
 
             /// <summary>Gets the text matrix (Tm).</summary>
             public Matrix3x2 GetTextMatrix() => bu;
