@@ -72,6 +72,7 @@ namespace GrapeCity.Documents.Tests.w012b
             Assert.Equal(new SizeF(612, 792), pdf.Pages[0].Size);
             Assert.True(pdf.MarkInfo.Marked);
             Assert.Equal(PdfAConformanceLevel.PdfA1b, pdf.Metadata.PdfA);
+            Assert.Contains(pdf.OutputIntents, oi => oi.Subtype == OutputIntent.GTS_PDFA1);
             Assert.All(pdf.GetFonts(), f => Assert.True(f.IsEmbedded, f.BaseFont));
         }
 
