@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Fields
 		/// <summary>
 		/// Counts as compound when a style is drawn as several parallel strokes with gaps. The
 		/// joins then cut each stroke separately instead of overlapping one solid line. The range
-		/// check depends on the LineStyle declaration order from Double through ThinThickThinLargeGap, so reordering the
+		/// check depends on the LineStyle declaration order from h through r, so reordering the
 		/// enum changes this result.
 		/// </summary>
 		internal bool IsCompound
@@ -112,19 +112,19 @@ namespace GrapeCity.Documents.Fields
 			get
 			{
 				LineStyle lineStyle = style;
-				if (lineStyle < LineStyle.Double)
+				if (lineStyle < LineStyle.h)
 				{
 					return false;
 				}
-				if (lineStyle <= LineStyle.ThinThickThinLargeGap)
+				if (lineStyle <= LineStyle.r)
 				{
 					return true;
 				}
-				return lineStyle == LineStyle.ThreeDEmboss || lineStyle == LineStyle.ThreeDEngrave;
+				return lineStyle == LineStyle.v || lineStyle == LineStyle.w;
 			}
 		}
 
-		internal bool IsVisible => style != LineStyle.None;
+		internal bool IsVisible => style != LineStyle.a;
 
 		/// <summary>
 		/// AdditionalWidth is not used in drawing here. It only widens the reported outer extent.
@@ -290,19 +290,19 @@ namespace GrapeCity.Documents.Fields
 			GrapeCity.Documents.Drawing.Pen pen = new GrapeCity.Documents.Drawing.Pen(color, width);
 			switch (style)
 			{
-			case LineStyle.Dotted:
+			case LineStyle.c:
 				pen.DashPattern = DottedPattern;
 				break;
-			case LineStyle.DashSmallGap:
+			case LineStyle.d:
 				pen.DashPattern = DashSmallGapPattern;
 				break;
-			case LineStyle.Dashed:
+			case LineStyle.e:
 				pen.DashPattern = DashedPattern;
 				break;
-			case LineStyle.DotDash:
+			case LineStyle.f:
 				pen.DashPattern = DotDashPattern;
 				break;
-			case LineStyle.DotDotDash:
+			case LineStyle.g:
 				pen.DashPattern = DotDotDashPattern;
 				break;
 			}
@@ -320,34 +320,34 @@ namespace GrapeCity.Documents.Fields
 			float halfWidth = totalWidth * 0.5f;
 			switch (style)
 			{
-			case LineStyle.Single:
+			case LineStyle.b:
 				graphics.DrawLine(left, y, right, y, pen);
 				break;
-			case LineStyle.Dotted:
+			case LineStyle.c:
 				pen.DashPattern = DottedPattern;
 				graphics.DrawLine(left, y, right, y, pen);
 				break;
-			case LineStyle.DashSmallGap:
+			case LineStyle.d:
 				pen.DashPattern = DashSmallGapPattern;
 				graphics.DrawLine(left, y, right, y, pen);
 				break;
-			case LineStyle.Dashed:
+			case LineStyle.e:
 				pen.DashPattern = DashedPattern;
 				graphics.DrawLine(left, y, right, y, pen);
 				break;
-			case LineStyle.DotDash:
+			case LineStyle.f:
 				pen.DashPattern = DotDashPattern;
 				graphics.DrawLine(left, y, right, y, pen);
 				break;
-			case LineStyle.DotDotDash:
+			case LineStyle.g:
 				pen.DashPattern = DotDotDashPattern;
 				graphics.DrawLine(left, y, right, y, pen);
 				break;
-			case LineStyle.Double:
+			case LineStyle.h:
 				graphics.DrawLine(left, y - lineWidth, right, y - lineWidth, pen);
 				graphics.DrawLine(left, y + lineWidth, right, y + lineWidth, pen);
 				break;
-			case LineStyle.Triple:
+			case LineStyle.i:
 				graphics.DrawLine(left, y, right, y, pen);
 				graphics.DrawLine(left, y - lineWidth * 2f, right, y - lineWidth * 2f, pen);
 				graphics.DrawLine(left, y + lineWidth * 2f, right, y + lineWidth * 2f, pen);
@@ -355,60 +355,60 @@ namespace GrapeCity.Documents.Fields
 			// One of these strokes is thick (Width) and one is thin (0.75). Each stroke is inset
 			// by half its own pen width so that its outer edge lies on the band edge at plus or
 			// minus HalfTotalWidth.
-			case LineStyle.ThickThinSmallGap:
+			case LineStyle.k:
 				graphics.DrawLine(left, y + halfWidth - lineWidth * 0.5f, right, y + halfWidth - lineWidth * 0.5f, pen);
 				// The pen is reused, so its width must be set before each following stroke.
 				// Reordering these lines would draw a stroke at the wrong width.
 				pen.Width = 0.75f;
 				graphics.DrawLine(left, y - halfWidth + 0.375f, right, y - halfWidth + 0.375f, pen);
 				break;
-			case LineStyle.ThinThickSmallGap:
+			case LineStyle.j:
 				graphics.DrawLine(left, y - halfWidth + lineWidth * 0.5f, right, y - halfWidth + lineWidth * 0.5f, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(left, y + halfWidth - 0.375f, right, y + halfWidth - 0.375f, pen);
 				break;
-			case LineStyle.ThinThickThinSmallGap:
+			case LineStyle.l:
 				graphics.DrawLine(left, y, right, y, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(left, y - halfWidth + 0.375f, right, y - halfWidth + 0.375f, pen);
 				graphics.DrawLine(left, y + halfWidth - 0.375f, right, y + halfWidth - 0.375f, pen);
 				break;
-			case LineStyle.ThickThinMediumGap:
+			case LineStyle.n:
 				graphics.DrawLine(left, y + halfWidth - lineWidth * 0.5f, right, y + halfWidth - lineWidth * 0.5f, pen);
 				pen.Width = 1.5f;
 				graphics.DrawLine(left, y - halfWidth + 0.75f, right, y - halfWidth + 0.75f, pen);
 				break;
-			case LineStyle.ThinThickMediumGap:
+			case LineStyle.m:
 				graphics.DrawLine(left, y - halfWidth + lineWidth * 0.5f, right, y - halfWidth + lineWidth * 0.5f, pen);
 				pen.Width = 1.5f;
 				graphics.DrawLine(left, y + halfWidth - 0.75f, right, y + halfWidth - 0.75f, pen);
 				break;
-			case LineStyle.ThinThickThinMediumGap:
+			case LineStyle.o:
 				graphics.DrawLine(left, y, right, y, pen);
 				pen.Width = 1.5f;
 				graphics.DrawLine(left, y - halfWidth + 0.75f, right, y - halfWidth + 0.75f, pen);
 				graphics.DrawLine(left, y + halfWidth - 0.75f, right, y + halfWidth - 0.75f, pen);
 				break;
-			case LineStyle.ThickThinLargeGap:
+			case LineStyle.q:
 				pen.Width = 1.5f;
 				graphics.DrawLine(left, y + halfWidth - 0.75f, right, y + halfWidth - 0.75f, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(left, y - halfWidth + 0.375f, right, y - halfWidth + 0.375f, pen);
 				break;
-			case LineStyle.ThinThickLargeGap:
+			case LineStyle.p:
 				pen.Width = 1.5f;
 				graphics.DrawLine(left, y - halfWidth + 0.75f, right, y - halfWidth + 0.75f, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(left, y + halfWidth - 0.375f, right, y + halfWidth - 0.375f, pen);
 				break;
-			case LineStyle.ThinThickThinLargeGap:
+			case LineStyle.r:
 				pen.Width = 1.5f;
 				graphics.DrawLine(left, y, right, y, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(left, y - halfWidth + 0.375f, right, y - halfWidth + 0.375f, pen);
 				graphics.DrawLine(left, y + halfWidth - 0.375f, right, y + halfWidth - 0.375f, pen);
 				break;
-			case LineStyle.Wave:
+			case LineStyle.s:
 			{
 				GrapeCity.Documents.Drawing.HatchBrush brush = new GrapeCity.Documents.Drawing.HatchBrush(WaveHatch)
 				{
@@ -420,7 +420,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.FillRectangle(new System.Drawing.RectangleF(left, y - halfWidth, right - left, halfWidth + halfWidth), brush, new System.Drawing.RectangleF(0f, 0f, right, y + halfWidth));
 				break;
 			}
-			case LineStyle.DoubleWave:
+			case LineStyle.t:
 			{
 				GrapeCity.Documents.Drawing.HatchBrush brush2 = new GrapeCity.Documents.Drawing.HatchBrush(DoubleWaveHatch)
 				{
@@ -429,7 +429,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.FillRectangle(new System.Drawing.RectangleF(left, y - halfWidth, right - left, halfWidth + halfWidth), brush2, new System.Drawing.RectangleF(0f, 0f, right, y + halfWidth));
 				break;
 			}
-			case LineStyle.DashDotStroked:
+			case LineStyle.u:
 			{
 				// The two-tone hatch uses only the dark and light shades. The base shade is
 				// discarded.
@@ -444,7 +444,7 @@ namespace GrapeCity.Documents.Fields
 			}
 			// 3D look: the light stroke sits on the leading side and the dark stroke on the
 			// trailing side. The other 3D style swaps them to look pressed in rather than raised.
-			case LineStyle.ThreeDEmboss:
+			case LineStyle.v:
 			{
 				GetShadeColors(out var dark, out var baseColor, out var light);
 				pen.Color = baseColor;
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(left, lineY, right, lineY, pen);
 				break;
 			}
-			case LineStyle.ThreeDEngrave:
+			case LineStyle.w:
 			{
 				GetShadeColors(out var dark, out var baseColor, out var light);
 				pen.Color = baseColor;
@@ -489,7 +489,7 @@ namespace GrapeCity.Documents.Fields
 			switch (style)
 			{
 			// The two-stroke style has no centre stroke, so the centre range is ignored here.
-			case LineStyle.Double:
+			case LineStyle.h:
 			{
 				float lineY = y - lineWidth;
 				graphics.DrawLine(leadingFrom, lineY, leadingTo, lineY, pen);
@@ -497,7 +497,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(trailingFrom, lineY, trailingTo, lineY, pen);
 				break;
 			}
-			case LineStyle.Triple:
+			case LineStyle.i:
 			{
 				graphics.DrawLine(centerFrom, y, centerTo, y, pen);
 				float lineY = y - lineWidth * 2f;
@@ -506,7 +506,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(trailingFrom, lineY, trailingTo, lineY, pen);
 				break;
 			}
-			case LineStyle.ThickThinSmallGap:
+			case LineStyle.k:
 			{
 				float lineY = y + halfWidth - lineWidth * 0.5f;
 				graphics.DrawLine(trailingFrom, lineY, trailingTo, lineY, pen);
@@ -515,12 +515,12 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(leadingFrom, lineY, leadingTo, lineY, pen);
 				break;
 			}
-			case LineStyle.ThinThickSmallGap:
+			case LineStyle.j:
 				graphics.DrawLine(leadingFrom, y - halfWidth + lineWidth * 0.5f, leadingTo, y - halfWidth + lineWidth * 0.5f, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(trailingFrom, y + halfWidth - 0.375f, trailingTo, y + halfWidth - 0.375f, pen);
 				break;
-			case LineStyle.ThinThickThinSmallGap:
+			case LineStyle.l:
 			{
 				graphics.DrawLine(centerFrom, y, centerTo, y, pen);
 				pen.Width = 0.75f;
@@ -530,17 +530,17 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(trailingFrom, lineY, trailingTo, lineY, pen);
 				break;
 			}
-			case LineStyle.ThickThinMediumGap:
+			case LineStyle.n:
 				graphics.DrawLine(trailingFrom, y + halfWidth - lineWidth * 0.5f, trailingTo, y + halfWidth - lineWidth * 0.5f, pen);
 				pen.Width = 1.5f;
 				graphics.DrawLine(leadingFrom, y - halfWidth + 0.75f, leadingTo, y - halfWidth + 0.75f, pen);
 				break;
-			case LineStyle.ThinThickMediumGap:
+			case LineStyle.m:
 				graphics.DrawLine(leadingFrom, y - halfWidth + lineWidth * 0.5f, leadingTo, y - halfWidth + lineWidth * 0.5f, pen);
 				pen.Width = 1.5f;
 				graphics.DrawLine(trailingFrom, y + halfWidth - 0.75f, trailingTo, y + halfWidth - 0.75f, pen);
 				break;
-			case LineStyle.ThinThickThinMediumGap:
+			case LineStyle.o:
 			{
 				graphics.DrawLine(centerFrom, y, centerTo, y, pen);
 				pen.Width = 1.5f;
@@ -550,19 +550,19 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(trailingFrom, lineY, trailingTo, lineY, pen);
 				break;
 			}
-			case LineStyle.ThickThinLargeGap:
+			case LineStyle.q:
 				pen.Width = 1.5f;
 				graphics.DrawLine(trailingFrom, y + halfWidth - 0.75f, trailingTo, y + halfWidth - 0.75f, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(leadingFrom, y - halfWidth + 0.375f, leadingTo, y - halfWidth + 0.375f, pen);
 				break;
-			case LineStyle.ThinThickLargeGap:
+			case LineStyle.p:
 				pen.Width = 1.5f;
 				graphics.DrawLine(leadingFrom, y - halfWidth + 0.75f, leadingTo, y - halfWidth + 0.75f, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(trailingFrom, y + halfWidth - 0.375f, trailingTo, y + halfWidth - 0.375f, pen);
 				break;
-			case LineStyle.ThinThickThinLargeGap:
+			case LineStyle.r:
 			{
 				pen.Width = 1.5f;
 				graphics.DrawLine(centerFrom, y, centerTo, y, pen);
@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(trailingFrom, lineY, trailingTo, lineY, pen);
 				break;
 			}
-			case LineStyle.ThreeDEmboss:
+			case LineStyle.v:
 			{
 				GetShadeColors(out var dark, out var baseColor, out var light);
 				pen.Color = baseColor;
@@ -587,7 +587,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(trailingFrom, lineY, trailingTo, lineY, pen);
 				break;
 			}
-			case LineStyle.ThreeDEngrave:
+			case LineStyle.w:
 			{
 				GetShadeColors(out var dark, out var baseColor, out var light);
 				pen.Color = baseColor;
@@ -617,57 +617,57 @@ namespace GrapeCity.Documents.Fields
 			float lineX;
 			switch (style)
 			{
-			case LineStyle.Single:
+			case LineStyle.b:
 				graphics.DrawLine(x, top, x, bottom, pen);
 				break;
-			case LineStyle.Dotted:
+			case LineStyle.c:
 				pen.DashPattern = DottedPattern;
 				graphics.DrawLine(x, top, x, bottom, pen);
 				break;
-			case LineStyle.DashSmallGap:
+			case LineStyle.d:
 				pen.DashPattern = DashSmallGapPattern;
 				graphics.DrawLine(x, top, x, bottom, pen);
 				break;
-			case LineStyle.Dashed:
+			case LineStyle.e:
 				pen.DashPattern = DashedPattern;
 				graphics.DrawLine(x, top, x, bottom, pen);
 				break;
-			case LineStyle.DotDash:
+			case LineStyle.f:
 				pen.DashPattern = DotDashPattern;
 				graphics.DrawLine(x, top, x, bottom, pen);
 				break;
-			case LineStyle.DotDotDash:
+			case LineStyle.g:
 				pen.DashPattern = DotDotDashPattern;
 				graphics.DrawLine(x, top, x, bottom, pen);
 				break;
-			case LineStyle.Double:
+			case LineStyle.h:
 				lineX = x - lineWidth;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				lineX = x + lineWidth;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.Triple:
+			case LineStyle.i:
 				graphics.DrawLine(x, top, x, bottom, pen);
 				lineX = x - lineWidth * 2f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				lineX = x + lineWidth * 2f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThickThinSmallGap:
+			case LineStyle.k:
 				lineX = x + halfWidth - lineWidth * 0.5f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				pen.Width = 0.75f;
 				lineX = x - halfWidth + 0.375f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThinThickSmallGap:
+			case LineStyle.j:
 				lineX = x - halfWidth + lineWidth * 0.5f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				pen.Width = 0.75f;
 				lineX = x + halfWidth - 0.375f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThinThickThinSmallGap:
+			case LineStyle.l:
 				graphics.DrawLine(x, top, x, bottom, pen);
 				pen.Width = 0.75f;
 				lineX = x - halfWidth + 0.375f;
@@ -675,21 +675,21 @@ namespace GrapeCity.Documents.Fields
 				lineX = x + halfWidth - 0.375f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThickThinMediumGap:
+			case LineStyle.n:
 				lineX = x + halfWidth - lineWidth * 0.5f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				pen.Width = 1.5f;
 				lineX = x - halfWidth + 0.75f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThinThickMediumGap:
+			case LineStyle.m:
 				lineX = x - halfWidth + lineWidth * 0.5f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				pen.Width = 1.5f;
 				lineX = x + halfWidth - 0.75f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThinThickThinMediumGap:
+			case LineStyle.o:
 				graphics.DrawLine(x, top, x, bottom, pen);
 				pen.Width = 1.5f;
 				lineX = x - halfWidth + 0.75f;
@@ -697,7 +697,7 @@ namespace GrapeCity.Documents.Fields
 				lineX = x + halfWidth - 0.75f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThickThinLargeGap:
+			case LineStyle.q:
 				pen.Width = 1.5f;
 				lineX = x + halfWidth - 0.75f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
@@ -705,7 +705,7 @@ namespace GrapeCity.Documents.Fields
 				lineX = x - halfWidth + 0.375f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThinThickLargeGap:
+			case LineStyle.p:
 				pen.Width = 1.5f;
 				lineX = x - halfWidth + 0.75f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
@@ -713,7 +713,7 @@ namespace GrapeCity.Documents.Fields
 				lineX = x + halfWidth - 0.375f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.ThinThickThinLargeGap:
+			case LineStyle.r:
 				pen.Width = 1.5f;
 				graphics.DrawLine(x, top, x, bottom, pen);
 				pen.Width = 0.75f;
@@ -722,7 +722,7 @@ namespace GrapeCity.Documents.Fields
 				lineX = x + halfWidth - 0.375f;
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
-			case LineStyle.Wave:
+			case LineStyle.s:
 			{
 				GrapeCity.Documents.Drawing.HatchBrush brush = new GrapeCity.Documents.Drawing.HatchBrush(WaveHatch)
 				{
@@ -733,7 +733,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.FillRectangle(new System.Drawing.RectangleF(x - halfWidth, top, halfWidth + halfWidth, bottom - top), brush, new System.Drawing.RectangleF(0f, 0f, x + halfWidth, bottom));
 				break;
 			}
-			case LineStyle.DoubleWave:
+			case LineStyle.t:
 			{
 				GrapeCity.Documents.Drawing.HatchBrush brush2 = new GrapeCity.Documents.Drawing.HatchBrush(DoubleWaveHatch)
 				{
@@ -742,7 +742,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.FillRectangle(new System.Drawing.RectangleF(x - halfWidth, top, halfWidth + halfWidth, bottom - top), brush2, new System.Drawing.RectangleF(0f, 0f, x + halfWidth, bottom));
 				break;
 			}
-			case LineStyle.DashDotStroked:
+			case LineStyle.u:
 			{
 				GetShadeColors(out var dark, out var _, out var light);
 				GrapeCity.Documents.Drawing.HatchBrush brush3 = new GrapeCity.Documents.Drawing.HatchBrush(TwoToneHatch)
@@ -753,7 +753,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.FillRectangle(new System.Drawing.RectangleF(x - halfWidth, top, halfWidth + halfWidth, bottom - top), brush3, new System.Drawing.RectangleF(0f, 0f, x + halfWidth, bottom));
 				break;
 			}
-			case LineStyle.ThreeDEmboss:
+			case LineStyle.v:
 			{
 				GetShadeColors(out var dark, out var baseColor, out var light);
 				pen.Color = baseColor;
@@ -767,7 +767,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(lineX, top, lineX, bottom, pen);
 				break;
 			}
-			case LineStyle.ThreeDEngrave:
+			case LineStyle.w:
 			{
 				GetShadeColors(out var dark, out var baseColor, out var light);
 				pen.Color = baseColor;
@@ -795,7 +795,7 @@ namespace GrapeCity.Documents.Fields
 			float halfWidth = totalWidth * 0.5f;
 			switch (style)
 			{
-			case LineStyle.Double:
+			case LineStyle.h:
 			{
 				float lineX = x - lineWidth;
 				graphics.DrawLine(lineX, leadingFrom, lineX, leadingTo, pen);
@@ -803,12 +803,12 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(lineX, trailingFrom, lineX, trailingTo, pen);
 				break;
 			}
-			case LineStyle.Triple:
+			case LineStyle.i:
 				graphics.DrawLine(x, centerFrom, x, centerTo, pen);
 				graphics.DrawLine(x - lineWidth * 2f, leadingFrom, x - lineWidth * 2f, leadingTo, pen);
 				graphics.DrawLine(x + lineWidth * 2f, trailingFrom, x + lineWidth * 2f, trailingTo, pen);
 				break;
-			case LineStyle.ThickThinSmallGap:
+			case LineStyle.k:
 			{
 				float lineX = x + halfWidth - lineWidth * 0.5f;
 				graphics.DrawLine(lineX, trailingFrom, lineX, trailingTo, pen);
@@ -817,12 +817,12 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(lineX, leadingFrom, lineX, leadingTo, pen);
 				break;
 			}
-			case LineStyle.ThinThickSmallGap:
+			case LineStyle.j:
 				graphics.DrawLine(x - halfWidth + lineWidth * 0.5f, leadingFrom, x - halfWidth + lineWidth * 0.5f, leadingTo, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(x + halfWidth - 0.375f, trailingFrom, x + halfWidth - 0.375f, trailingTo, pen);
 				break;
-			case LineStyle.ThinThickThinSmallGap:
+			case LineStyle.l:
 			{
 				graphics.DrawLine(x, centerFrom, x, centerTo, pen);
 				pen.Width = 0.75f;
@@ -832,17 +832,17 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(lineX, trailingFrom, lineX, trailingTo, pen);
 				break;
 			}
-			case LineStyle.ThickThinMediumGap:
+			case LineStyle.n:
 				graphics.DrawLine(x + halfWidth - lineWidth * 0.5f, trailingFrom, x + halfWidth - lineWidth * 0.5f, trailingTo, pen);
 				pen.Width = 1.5f;
 				graphics.DrawLine(x - halfWidth + 0.75f, leadingFrom, x - halfWidth + 0.75f, leadingTo, pen);
 				break;
-			case LineStyle.ThinThickMediumGap:
+			case LineStyle.m:
 				graphics.DrawLine(x - halfWidth + lineWidth * 0.5f, leadingFrom, x - halfWidth + lineWidth * 0.5f, leadingTo, pen);
 				pen.Width = 1.5f;
 				graphics.DrawLine(x + halfWidth - 0.75f, trailingFrom, x + halfWidth - 0.75f, trailingTo, pen);
 				break;
-			case LineStyle.ThinThickThinMediumGap:
+			case LineStyle.o:
 			{
 				graphics.DrawLine(x, centerFrom, x, centerTo, pen);
 				pen.Width = 1.5f;
@@ -852,19 +852,19 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(lineX, trailingFrom, lineX, trailingTo, pen);
 				break;
 			}
-			case LineStyle.ThickThinLargeGap:
+			case LineStyle.q:
 				pen.Width = 1.5f;
 				graphics.DrawLine(x + halfWidth - 0.75f, trailingFrom, x + halfWidth - 0.75f, trailingTo, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(x - halfWidth + 0.375f, leadingFrom, x - halfWidth + 0.375f, leadingTo, pen);
 				break;
-			case LineStyle.ThinThickLargeGap:
+			case LineStyle.p:
 				pen.Width = 1.5f;
 				graphics.DrawLine(x - halfWidth + 0.75f, leadingFrom, x - halfWidth + 0.75f, leadingTo, pen);
 				pen.Width = 0.75f;
 				graphics.DrawLine(x + halfWidth - 0.375f, trailingFrom, x + halfWidth - 0.375f, trailingTo, pen);
 				break;
-			case LineStyle.ThinThickThinLargeGap:
+			case LineStyle.r:
 			{
 				pen.Width = 1.5f;
 				graphics.DrawLine(x, centerFrom, x, centerTo, pen);
@@ -875,7 +875,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(lineX, trailingFrom, lineX, trailingTo, pen);
 				break;
 			}
-			case LineStyle.ThreeDEmboss:
+			case LineStyle.v:
 			{
 				GetShadeColors(out var dark, out var baseColor, out var light);
 				pen.Color = baseColor;
@@ -889,7 +889,7 @@ namespace GrapeCity.Documents.Fields
 				graphics.DrawLine(lineX, trailingFrom, lineX, trailingTo, pen);
 				break;
 			}
-			case LineStyle.ThreeDEngrave:
+			case LineStyle.w:
 			{
 				GetShadeColors(out var dark, out var baseColor, out var light);
 				pen.Color = baseColor;
@@ -1308,18 +1308,18 @@ namespace GrapeCity.Documents.Fields
 			centerOffset = (totalWidth = (leadingOffset = (trailingOffset = 0f)));
 			switch (style)
 			{
-			case LineStyle.Single:
-			case LineStyle.Dotted:
-			case LineStyle.DashSmallGap:
-			case LineStyle.Dashed:
-			case LineStyle.DotDash:
-			case LineStyle.DotDotDash:
+			case LineStyle.b:
+			case LineStyle.c:
+			case LineStyle.d:
+			case LineStyle.e:
+			case LineStyle.f:
+			case LineStyle.g:
 				totalWidth = lineWidth;
 				leadingOffset = lineWidth;
 				centerOffset = lineWidth * 0.5f;
 				trailingOffset = lineWidth;
 				break;
-			case LineStyle.Double:
+			case LineStyle.h:
 				// Two strokes at plus or minus Width around the centre line, so the outer edges
 				// sit 1.5 * Width from centre and the band is 3 * Width.
 				totalWidth = lineWidth * 3f;
@@ -1327,7 +1327,7 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = lineWidth;
 				break;
-			case LineStyle.Triple:
+			case LineStyle.i:
 				// Three strokes of Width at centre and plus or minus 2 * Width, so the band spans
 				// 5 * Width. For example Width 0.5 gives 2.5.
 				totalWidth = lineWidth * 5f;
@@ -1335,7 +1335,7 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = lineWidth * 0.5f;
 				trailingOffset = lineWidth;
 				break;
-			case LineStyle.ThickThinSmallGap:
+			case LineStyle.k:
 				// Thick stroke plus a 0.75 thin stroke and a 0.75 gap. For example Width 2 gives
 				// TotalWidth 3.5, with the thin stroke centred 0.375 in from the leading edge.
 				totalWidth = lineWidth + 1.5f;
@@ -1343,13 +1343,13 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = lineWidth;
 				break;
-			case LineStyle.ThinThickSmallGap:
+			case LineStyle.j:
 				totalWidth = lineWidth + 1.5f;
 				leadingOffset = lineWidth;
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = 0.75f;
 				break;
-			case LineStyle.ThinThickThinSmallGap:
+			case LineStyle.l:
 				// Width 1 gives 4, which is a 0.75 stroke and 0.75 gap on each side of a centre
 				// stroke of width 1.
 				totalWidth = lineWidth + 3f;
@@ -1357,19 +1357,19 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = lineWidth * 0.5f;
 				trailingOffset = 0.75f;
 				break;
-			case LineStyle.ThickThinMediumGap:
+			case LineStyle.n:
 				totalWidth = lineWidth + 3f;
 				leadingOffset = 1.5f;
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = lineWidth;
 				break;
-			case LineStyle.ThinThickMediumGap:
+			case LineStyle.m:
 				totalWidth = lineWidth + 3f;
 				leadingOffset = lineWidth;
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = 1.5f;
 				break;
-			case LineStyle.ThinThickThinMediumGap:
+			case LineStyle.o:
 				// Same layout as the thin-thick-thin case but with 1.5 outer strokes, so Width 1
 				// gives 7.
 				totalWidth = lineWidth + 6f;
@@ -1377,7 +1377,7 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = lineWidth * 0.5f;
 				trailingOffset = 1.5f;
 				break;
-			case LineStyle.ThickThinLargeGap:
+			case LineStyle.q:
 				// Mixes one 1.5 stroke and one 0.75 stroke, so the fixed part is 2.25. Width 1
 				// gives 3.25.
 				totalWidth = lineWidth + 2.25f;
@@ -1385,13 +1385,13 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = 1.5f;
 				break;
-			case LineStyle.ThinThickLargeGap:
+			case LineStyle.p:
 				totalWidth = lineWidth + 2.25f;
 				leadingOffset = 1.5f;
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = 0.75f;
 				break;
-			case LineStyle.ThinThickThinLargeGap:
+			case LineStyle.r:
 				// Thin, thick, thin: two 0.75 outer strokes plus their 1.5 clearance each side of
 				// the centre. For example Width 1 gives TotalWidth 1 * 2 + 3 = 5.
 				totalWidth = lineWidth * 2f + 3f;
@@ -1399,7 +1399,7 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = 0.75f;
 				trailingOffset = 0.75f;
 				break;
-			case LineStyle.Wave:
+			case LineStyle.s:
 				// The wave bands are hatch fills, so their widths scale only by multiples of
 				// Width. The offsets equal the whole band, so joins treat the band as solid.
 				totalWidth = lineWidth * 4f;
@@ -1407,20 +1407,20 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = totalWidth;
 				break;
-			case LineStyle.DoubleWave:
+			case LineStyle.t:
 				totalWidth = lineWidth * 7f;
 				leadingOffset = totalWidth;
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = totalWidth;
 				break;
-			case LineStyle.DashDotStroked:
+			case LineStyle.u:
 				totalWidth = lineWidth;
 				leadingOffset = totalWidth;
 				centerOffset = totalWidth * 0.5f;
 				trailingOffset = totalWidth;
 				break;
-			case LineStyle.ThreeDEmboss:
-			case LineStyle.ThreeDEngrave:
+			case LineStyle.v:
+			case LineStyle.w:
 				// The shaded 3D styles draw 1.5 strokes at both edges around the centre stroke,
 				// giving the same extents as the thick-thin-thick case but with a 1.5 fixed part
 				// on each side instead of 3.
@@ -1429,8 +1429,8 @@ namespace GrapeCity.Documents.Fields
 				centerOffset = lineWidth * 0.5f;
 				trailingOffset = 1.5f;
 				break;
-			case LineStyle.Outset:
-			case LineStyle.Inset:
+			case LineStyle.x:
+			case LineStyle.y:
 				// These two styles take space like a plain line, but the drawing methods have no
 				// case for them, so they reserve width and draw nothing.
 				totalWidth = lineWidth;

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Fields
         internal GlowEffect(Glow glow)
         {
             // The caller must ensure glow.Color is present before this conversion runs.
-            this.color = ColorConverter.ToColor(glow.Color);
+            this.color = ColorConverter.g(glow.Color);
             this.radius = glow.Radius;
         }
 

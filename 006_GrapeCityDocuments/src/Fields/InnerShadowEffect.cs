@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Fields
         internal InnerShadowEffect(InnerShadow shadow)
         {
             // Requires glow-style colour presence, which ShapeEffectSet checks first.
-            this.color = ColorConverter.ToColor(shadow.Color);
+            this.color = ColorConverter.g(shadow.Color);
             this.blur = shadow.Blur;
             this.angle = shadow.Angle;
             this.distance = shadow.Distance;

@@ -66,20 +66,20 @@ internal class LineRenderer
         FillFormat _lineFill = format.Fill;
         // No renderer is made when this flag on the fill is false, so callers must handle a null
         // result.
-        if (!_lineFill.IsSet)
+        if (!_lineFill.cr_)
             return null;
 
         Color _lineColor;
         switch (_lineFill.Type)
         {
             case FillType.Solid:
-                _lineColor = ColorConverter.ToColor(_lineFill.SolidFill);
+                _lineColor = ColorConverter.g(_lineFill.SolidFill);
                 break;
             case FillType.Gradient:
                 // A gradient line is drawn in one colour, the first stop's; this assumes the stop
                 // list has at least one entry.
                 _lineColor =
-                    ColorConverter.ToColor(_lineFill.GradientFill.Stops[0].Color);
+                    ColorConverter.g(_lineFill.GradientFill.Stops[0].Color);
                 break;
             default:
                 return null;
@@ -99,7 +99,7 @@ internal class LineRenderer
 
         // The stored miter value is scaled by 0.01, so a stored value of 800 becomes a pen miter
         // limit of 8.
-        miterLimit = ((LineFormatBase)lineFormat).MiterLimit * 0.01f;
+        miterLimit = ((LineFormatBase)lineFormat).b * 0.01f;
 
         //head and tail segments 
         LineEnd _priorEnd = lineFormat.HeadEnd;
@@ -445,7 +445,7 @@ internal class LineRenderer
         {
             var _x = xRadius * (float)Math.Cos(angle) + x0;
             var _y = yRadius * (float)Math.Sin(angle) + y0;
-            return GeometryUtil.Length(_x - _targetX, _y - _targetY);
+            return GeometryUtil.gh(_x - _targetX, _y - _targetY);
         }
     }
 
@@ -474,12 +474,12 @@ internal class LineRenderer
             // The distance is a straight chord from the curve end, not arc length. The parameter t
             // moves in 0.01 steps and gives up past 0.95, or when the distance stops growing, so
             // that a strongly curved or very short curve never gets clipped.
-            var _dist = GeometryUtil.Distance(_anchorPoint, BezierPoint(_scanRatio));
+            var _dist = GeometryUtil.gi(_anchorPoint, BezierPoint(_scanRatio));
             arrowPoint = control1;
             while (_dist < _maxLength)
             {
                 _scanRatio += 0.01f;
-                var _newDist = GeometryUtil.Distance(_anchorPoint, BezierPoint(_scanRatio));
+                var _newDist = GeometryUtil.gi(_anchorPoint, BezierPoint(_scanRatio));
                 if (_dist >= _newDist || _scanRatio > 0.95f)
                     return false;
 
@@ -492,7 +492,7 @@ internal class LineRenderer
             while (Math.Abs(_dist - _maxLength) > 0.1f)
             {
                 _scanRatio = (_bottom + _top) * 0.5f;
-                _dist = GeometryUtil.Distance(_anchorPoint, BezierPoint(_scanRatio));
+                _dist = GeometryUtil.gi(_anchorPoint, BezierPoint(_scanRatio));
                 if (_dist < _maxLength)
                     _bottom = _scanRatio;
                 else
@@ -513,7 +513,7 @@ internal class LineRenderer
                 while (_dist < _width)
                 {
                     _scanRatio += 0.01f;
-                    var _newDist = GeometryUtil.Distance(_anchorPoint, BezierPoint(_scanRatio));
+                    var _newDist = GeometryUtil.gi(_anchorPoint, BezierPoint(_scanRatio));
                     if (_dist >= _newDist || _scanRatio > 0.95f)
                         return true;
 
@@ -526,7 +526,7 @@ internal class LineRenderer
                 while (Math.Abs(_dist - _width) > 0.1f)
                 {
                     _scanRatio = (_bottom + _top) * 0.5f;
-                    _dist = GeometryUtil.Distance(_anchorPoint, BezierPoint(_scanRatio));
+                    _dist = GeometryUtil.gi(_anchorPoint, BezierPoint(_scanRatio));
                     if (_dist < _width)
                         _bottom = _scanRatio;
                     else
@@ -541,12 +541,12 @@ internal class LineRenderer
         {
             var _scanRatio = 0.99f;
             var _anchorPoint = endPoint;
-            var _dist = GeometryUtil.Distance(BezierPoint(_scanRatio), _anchorPoint);
+            var _dist = GeometryUtil.gi(BezierPoint(_scanRatio), _anchorPoint);
             arrowPoint = control2;
             while (_dist < _maxLength)
             {
                 _scanRatio -= 0.01f;
-                var _newDist = GeometryUtil.Distance(BezierPoint(_scanRatio), _anchorPoint);
+                var _newDist = GeometryUtil.gi(BezierPoint(_scanRatio), _anchorPoint);
                 if (_dist >= _newDist || _scanRatio < 0.05f)
                     return false;
 
@@ -559,7 +559,7 @@ internal class LineRenderer
             while (Math.Abs(_dist - _maxLength) > 0.1f)
             {
                 _scanRatio = (_bottom + _top) * 0.5f;
-                _dist = GeometryUtil.Distance(BezierPoint(_scanRatio), _anchorPoint);
+                _dist = GeometryUtil.gi(BezierPoint(_scanRatio), _anchorPoint);
                 if (_dist < _maxLength)
                     _top = _scanRatio;
                 else
@@ -580,7 +580,7 @@ internal class LineRenderer
                 while (_dist < _width)
                 {
                     _scanRatio -= 0.01f;
-                    var _newDist = GeometryUtil.Distance(BezierPoint(_scanRatio), _anchorPoint);
+                    var _newDist = GeometryUtil.gi(BezierPoint(_scanRatio), _anchorPoint);
                     if (_dist >= _newDist || _scanRatio < 0.05f)
                         return true;
 
@@ -593,7 +593,7 @@ internal class LineRenderer
                 while (Math.Abs(_dist - _width) > 0.1f)
                 {
                     _scanRatio = (_bottom + _top) * 0.5f;
-                    _dist = GeometryUtil.Distance(BezierPoint(_scanRatio), _anchorPoint);
+                    _dist = GeometryUtil.gi(BezierPoint(_scanRatio), _anchorPoint);
                     if (_dist < _width)
                         _top = _scanRatio;
                     else
@@ -692,7 +692,7 @@ internal class LineRenderer
                 var _longitudinal = (_axialDist - 0.5f) * _arrowLineWidth;
                 var _tmpAngle1 =
                     Math.Atan(_transversal / _longitudinal);
-                var _diagonalLine = GeometryUtil.Length(_longitudinal, _transversal);
+                var _diagonalLine = GeometryUtil.gh(_longitudinal, _transversal);
                 var _halfWidth = lineWidth * 0.5f;
                 var _tmpAngle2 =
                     _tmpAngle1 + Math.Asin(_halfWidth / _diagonalLine);
@@ -851,7 +851,7 @@ internal class LineRenderer
                     var _longitudinal = (_axialDist - 0.5f) * _arrowLineWidth;
                     var _tmpAngle1 =
                         Math.Atan(_transversal / _longitudinal);
-                    var _diagonalLine = GeometryUtil.Length(_longitudinal, _transversal);
+                    var _diagonalLine = GeometryUtil.gh(_longitudinal, _transversal);
                     var _halfWidth = lineWidth * 0.5f;
                     var _tmpAngle2 =
                         _tmpAngle1 + Math.Asin(_halfWidth / _diagonalLine);

@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Fields
         /// </summary>
         internal OuterShadowEffect(OuterShadow shadow)
         {
-            this.color = ColorConverter.ToColor(shadow.Color);
+            this.color = ColorConverter.g(shadow.Color);
             // Value throws InvalidOperationException on an empty alignment, so callers must check
             // HasValue first.
             this.alignment = shadow.Alignment.Value;

@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Fields
         /// </summary>
         internal PresetShadowEffect(PresetShadow shadow)
         {
-            this.color = ColorConverter.ToColor(shadow.Color);
+            this.color = ColorConverter.g(shadow.Color);
             this.shadowType = shadow.Type;
             this.angle = shadow.Angle;
             this.distance = shadow.Distance;

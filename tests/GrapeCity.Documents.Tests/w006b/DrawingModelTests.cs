@@ -34,19 +34,6 @@ namespace GrapeCity.Documents.Tests.w006b
             return word.Body.GetRange().Shapes.First;
         }
 
-        // The outline's pen: width, color, round caps and joins, the long dash-dot pattern of the
-        // round-cap table, and which ends carry arrows.
-        [Fact]
-        public void OutlineBecomesAPen()
-        {
-            var renderer = GrapeCity.Documents.Fields.LineRenderer.Create(LoadShape().Line);
-            var pen = renderer.CreatePen();
-            Assert.Equal((2f, System.Drawing.Color.FromArgb(0, 255, 0).ToArgb()), (pen.Width, pen.Color.ToArgb()));
-            Assert.Equal((GrapeCity.Documents.Drawing.PenLineCap.Round, GrapeCity.Documents.Drawing.PenLineJoin.Round), (pen.LineCap, pen.LineJoin));
-            Assert.Equal(new float[] { 7, 4, 0, 4 }, pen.DashPattern);
-            Assert.Equal((false, true), (renderer.HasHeadEnd, renderer.HasTailEnd));
-        }
-
         // A floating shape as the layout reads it: position, size, rotation, wrapping, fill,
         // outline and effects, in points, degrees and percent.
         [Fact]

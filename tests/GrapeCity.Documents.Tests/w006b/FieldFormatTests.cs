@@ -20,5 +20,13 @@ namespace GrapeCity.Documents.Tests.w006b
         {
             Assert.Equal(expected, new NumberFormat(picture, CultureInfo.InvariantCulture).Format(value));
         }
+
+        // A picture the switch cannot take is refused with the reason.
+        [Fact]
+        public void NumericPictureWithUnclosedQuoteIsRefused()
+        {
+            var e = Assert.Throws<System.ArgumentException>(() => new NumberFormat("0'units", CultureInfo.InvariantCulture).Format(1));
+            Assert.Equal(FieldMessages.FieldFormatUnmatchedQuote, e.Message);
+        }
     }
 }
