@@ -185,26 +185,36 @@ namespace GrapeCity.Documents.Word
         {
             int r = Array.IndexOf(s_relative, Drawings.Attribute(position, "relativeFrom"));
             RelativeTo = r < 0 ? ShapeHorizontalRelativePosition.Column : (ShapeHorizontalRelativePosition)r;
-            var align = Drawings.Child(position, "align");
-            var pct = Drawings.Child(position, "pctPosHOffset");
-            if (align != null)
-            {
-                Type = ShapePositionType.Alignment;
-                Alignment = (ShapeHorizontalRelativeAlignment)Math.Max(0, Array.IndexOf(s_align, align.InnerText));
-            }
-            else if (pct != null)
-            {
-                Type = ShapePositionType.Percent;
-                Offset = Parse(pct.InnerText) / 1000f;
-            }
-            else
-            {
-                Type = ShapePositionType.Points;
-                Offset = Parse(Drawings.Child(position, "posOffset")?.InnerText) / Drawings.EmuPerPoint;
-            }
+            Type = Read(position, "pctPosHOffset", s_align, out int align, out float offset);
+            Alignment = (ShapeHorizontalRelativeAlignment)align;
+            Offset = offset;
         }
 
-        internal static float Parse(string s) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 0f;
+        /// <summary>
+        /// Reads a position element (wp:positionH or wp:positionV): an alignment (its index in the
+        /// names), a percentage (wp14:pctPos?Offset, thousandths) or an offset (wp:posOffset, EMU).
+        /// </summary>
+        internal static ShapePositionType Read(OpenXmlElement position, string percentName, string[] alignNames, out int align, out float offset)
+        {
+            align = 0;
+            offset = 0f;
+            var alignment = Drawings.Child(position, "align");
+            var pct = Drawings.Child(position, percentName);
+            if (alignment != null)
+            {
+                align = Math.Max(0, Array.IndexOf(alignNames, alignment.InnerText));
+                return ShapePositionType.Alignment;
+            }
+            if (pct != null)
+            {
+                offset = Parse(pct.InnerText) / 1000f;
+                return ShapePositionType.Percent;
+            }
+            offset = Parse(Drawings.Child(position, "posOffset")?.InnerText) / Drawings.EmuPerPoint;
+            return ShapePositionType.Points;
+        }
+
+        private static float Parse(string s) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : 0f;
 
         public ShapePositionType Type { get; }
         public ShapeHorizontalRelativeAlignment Alignment { get; }
@@ -226,23 +236,9 @@ namespace GrapeCity.Documents.Word
         {
             int r = Array.IndexOf(s_relative, Drawings.Attribute(position, "relativeFrom"));
             RelativeTo = r < 0 ? ShapeVerticalRelativePosition.Paragraph : (ShapeVerticalRelativePosition)r;
-            var align = Drawings.Child(position, "align");
-            var pct = Drawings.Child(position, "pctPosVOffset");
-            if (align != null)
-            {
-                Type = ShapePositionType.Alignment;
-                Alignment = (ShapeVerticalRelativeAlignment)Math.Max(0, Array.IndexOf(s_align, align.InnerText));
-            }
-            else if (pct != null)
-            {
-                Type = ShapePositionType.Percent;
-                Offset = ShapeHorizontalPosition.Parse(pct.InnerText) / 1000f;
-            }
-            else
-            {
-                Type = ShapePositionType.Points;
-                Offset = ShapeHorizontalPosition.Parse(Drawings.Child(position, "posOffset")?.InnerText) / Drawings.EmuPerPoint;
-            }
+            Type = ShapeHorizontalPosition.Read(position, "pctPosVOffset", s_align, out int align, out float offset);
+            Alignment = (ShapeVerticalRelativeAlignment)align;
+            Offset = offset;
         }
 
         public ShapePositionType Type { get; }
