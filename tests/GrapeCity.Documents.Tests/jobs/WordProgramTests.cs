@@ -1,6 +1,7 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Validation;
+using GrapeCity.Documents.Pdf;
 using Xunit;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
@@ -64,6 +65,24 @@ namespace GrapeCity.Documents.Tests.jobs
             Assert.Equal("http://www.example.com/", main.HyperlinkRelationships.Single(r => r.Id == link.Id).Uri.ToString());
             Assert.Equal("Click to go to website.", link.InnerText);
             AssertNoNewSchemaErrors(doc, "Flyer.docx");
+        }
+
+        [Fact]
+        public void WordToPdfA_LaysTheLetterOutOnPdfA1bPagesWithEmbeddedFonts()
+        {
+            ProgramRunner.Run("WordToPdfA", "004_part", _dir, "", "ProcurementLetter.docx");
+
+            var pdf = new EldeRaDocument();
+            using var fs = File.OpenRead(Path.Combine(_dir, "ProcurementLetter.pdf"));
+            pdf.Load(fs);
+            // The first section on page 1, the appendix section on page 2.
+            Assert.Equal(2, pdf.Pages.Count);
+            Assert.Contains("Procurement Letter", pdf.Pages[0].GetText());
+            Assert.Contains("Height-adjustable desk", pdf.Pages[0].GetText());
+            Assert.Contains("Appendix: Terms of Delivery", pdf.Pages[1].GetText());
+            Assert.Equal(PdfAConformanceLevel.PdfA1b, pdf.Metadata.PdfA);
+            Assert.Contains(pdf.OutputIntents, oi => oi.Subtype == OutputIntent.GTS_PDFA1);
+            Assert.All(pdf.GetFonts(), f => Assert.True(f.IsEmbedded, f.BaseFont));
         }
     }
 }
