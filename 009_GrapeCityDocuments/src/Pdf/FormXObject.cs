@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Pdf
                 FlushGraphics();
         }
 
-        /// <summary>Appends what the current graphics drew to the content, and its fonts to the resources.</summary>
+        /// <summary>Appends what the current graphics drew to the content, and its fonts, graphics states and images to the resources.</summary>
         internal void FlushGraphics()
         {
             var g = m_Graphics;
@@ -133,11 +133,20 @@ namespace GrapeCity.Documents.Pdf
             AddFontResources(m_PdfObject, g);
         }
 
-        /// <summary>Adds the fonts a graphics drew with to the Font entry of a resources holder's Resources.</summary>
+        /// <summary>
+        /// Adds the fonts, graphics states and images a graphics drew with to the Font, ExtGState
+        /// and XObject entries of a resources holder's Resources.
+        /// </summary>
         internal static void AddFontResources(IPdfDict owner, EldeRaGraphics g)
         {
-            var fonts = g.BuildFontResources();
-            if (fonts.Dict.Count == 0)
+            AddResources(owner, PdfName.Std.Font, g.BuildFontResources());
+            AddResources(owner, PdfName.Std.ExtGState, g.BuildExtGStateResources());
+            AddResources(owner, PdfName.Std.XObject, g.BuildXObjectResources());
+        }
+
+        private static void AddResources(IPdfDict owner, PdfName category, PdfDict entries)
+        {
+            if (entries == null || entries.Dict.Count == 0)
                 return;
             var resources = owner.Get<IPdfDict>(PdfName.Std.Resources, true);
             if (resources == null)
@@ -145,14 +154,14 @@ namespace GrapeCity.Documents.Pdf
                 resources = new PdfDict();
                 owner.Set(PdfName.Std.Resources, resources);
             }
-            var fontDict = resources.Get<IPdfDict>(PdfName.Std.Font, true);
-            if (fontDict == null)
+            var dict = resources.Get<IPdfDict>(category, true);
+            if (dict == null)
             {
-                fontDict = new PdfDict();
-                resources.Set(PdfName.Std.Font, fontDict);
+                dict = new PdfDict();
+                resources.Set(category, dict);
             }
-            foreach (var kv in fonts.Dict)
-                fontDict.Set(kv.Key, kv.Value);
+            foreach (var kv in entries.Dict)
+                dict.Set(kv.Key, kv.Value);
         }
 
         /// <summary>Gets the decoded content of the form (what a pending graphics drew included).</summary>
