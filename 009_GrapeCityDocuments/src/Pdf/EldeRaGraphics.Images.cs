@@ -83,21 +83,7 @@ namespace GrapeCity.Documents.Pdf
         }
 
         /// <summary>Sets the opacity of what is painted next (a graphics state with ca), until the enclosing Q.</summary>
-        private void WriteImageOpacity(float opacity)
-        {
-            var state = new PdfDictObject();
-            state.Set(PdfName.Std.Type, s_ExtGState);
-            state.Set(PdfName.GetOrCreate("ca"), new PdfNumber(opacity));
-            PdfName name;
-            int n = m_ExtGStates.Count + 1;
-            do
-                name = PdfName.GetOrCreate("GS" + n++);
-            while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
-            m_ExtGStates.Add(new KeyValuePair<PdfName, PdfDictObject>(name, state));
-            Writer.StartNewLine();
-            Writer.WriteName(name);
-            Writer.WriteOperator("gs");
-        }
+        private void WriteImageOpacity(float opacity) => WriteAlpha(true, opacity);
 
         /// <summary>The resource name of an image, making its XObject at its first use; null when the image cannot be read.</summary>
         private PdfName GetImageName(IImage image)

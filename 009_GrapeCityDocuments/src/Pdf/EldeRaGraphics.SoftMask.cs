@@ -53,19 +53,50 @@ namespace GrapeCity.Documents.Pdf
                 if (ReferenceEquals(value, m_SoftMask))
                     return;
                 m_SoftMask = value;
-                var state = new PdfDictObject();
-                state.Set(PdfName.Std.Type, s_ExtGState);
-                state.Set(s_SMask, value.SMaskEntry);
-                PdfName name;
-                int n = m_ExtGStates.Count + 1;
-                do
-                    name = PdfName.GetOrCreate("GS" + n++);
-                while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
-                m_ExtGStates.Add(new KeyValuePair<PdfName, PdfDictObject>(name, state));
-                m_Writer.StartNewLine();
-                m_Writer.WriteName(name);
-                m_Writer.WriteOperator("gs");
+                WriteExtGState(s_SMask, value.SMaskEntry);
             }
+        }
+
+        /// <summary>The graphics states of the alphas written, by entry (ca or CA) and value, to use each once.</summary>
+        private readonly Dictionary<(string, float), PdfName> m_AlphaStates = new Dictionary<(string, float), PdfName>();
+
+        /// <summary>
+        /// Writes a graphics state (gs) with one entry, made a resource of the content under the
+        /// next free name (GS1, GS2...).
+        /// </summary>
+        private PdfName WriteExtGState(PdfName key, IPdfObject value)
+        {
+            var state = new PdfDictObject();
+            state.Set(PdfName.Std.Type, s_ExtGState);
+            state.Set(key, value);
+            PdfName name;
+            int n = m_ExtGStates.Count + 1;
+            do
+                name = PdfName.GetOrCreate("GS" + n++);
+            while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
+            m_ExtGStates.Add(new KeyValuePair<PdfName, PdfDictObject>(name, state));
+            WriteGs(name);
+            return name;
+        }
+
+        private void WriteGs(PdfName name)
+        {
+            m_Writer.StartNewLine();
+            m_Writer.WriteName(name);
+            m_Writer.WriteOperator("gs");
+        }
+
+        /// <summary>
+        /// Writes the alpha of what is filled (ca) or stroked (CA) next, until the enclosing Q; a
+        /// graphics state of an alpha already written is used again.
+        /// </summary>
+        private void WriteAlpha(bool fill, float alpha)
+        {
+            var key = (fill ? "ca" : "CA", alpha);
+            if (m_AlphaStates.TryGetValue(key, out var name))
+                WriteGs(name);
+            else
+                m_AlphaStates[key] = WriteExtGState(PdfName.GetOrCreate(key.Item1), new PdfNumber(alpha));
         }
 
         /// <summary>
