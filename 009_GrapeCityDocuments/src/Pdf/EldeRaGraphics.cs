@@ -125,9 +125,11 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>
         /// Writes the figures of a path (m, l, c, h) in PDF user space.
         /// </summary>
-        private void WritePath(PdfPath path)
+        private void WritePath(PdfPath path) => WritePath(path, ToPdfMatrix);
+
+        /// <summary>Writes the figures of a path under a matrix to PDF user space.</summary>
+        private void WritePath(PdfPath path, Matrix3x2 m)
         {
-            var m = ToPdfMatrix;
             foreach (var figure in path.Figures)
             {
                 if (figure.Points.Count == 0)
@@ -193,6 +195,52 @@ namespace GrapeCity.Documents.Pdf
         #region GcGraphics
 
         protected override IPath InternalCreatePath() => new PdfPath();
+
+        /// <summary>
+        /// Clips what is drawn until the clip is popped: q, the clip's rectangle or path (under the
+        /// transform it was made with), W n. The rectangle's fill rule is nonzero; a path's is its own.
+        /// </summary>
+        protected override void InternalPushClip(ClipEntry clip)
+        {
+            base.InternalPushClip(clip);
+            float scale = 72f / m_Resolution;
+            var m = clip.Transform * Matrix3x2.CreateScale(scale) * new Matrix3x2(1, 0, 0, -1, 0, m_CanvasSize.Height * scale);
+            WriteOp("q");
+            bool evenOdd = false;
+            if (clip.Path is PdfPath path)
+            {
+                if (path.Figures.Count == 0)
+                    return;
+                WritePath(path, m);
+                evenOdd = path.GetFillMode() != FillMode.Winding;
+            }
+            else if (clip.Rect.HasValue)
+            {
+                var r = clip.Rect.Value;
+                var p0 = ToPdf(new PointF(r.Left, r.Top), m);
+                WriteOp("m", p0.X, p0.Y);
+                foreach (var corner in new[] { new PointF(r.Right, r.Top), new PointF(r.Right, r.Bottom), new PointF(r.Left, r.Bottom) })
+                {
+                    var p = ToPdf(corner, m);
+                    WriteOp("l", p.X, p.Y);
+                }
+                WriteOp("h");
+            }
+            else
+            {
+                // A path of another graphics has no figures to write here: nothing is clipped.
+                return;
+            }
+            WriteOp(evenOdd ? "W*" : "W");
+            WriteOp("n");
+        }
+
+        /// <summary>Ends the clip pushed last (Q).</summary>
+        protected override void InternalPopClip(ClipEntry clip)
+        {
+            WriteOp("Q");
+            base.InternalPopClip(clip);
+        }
 
         protected override void InternalDrawPath(IPath path, Pen pen)
         {
