@@ -104,9 +104,11 @@ namespace GrapeCity.Documents.Pdf
 
         private void WriteColor(Color color, bool fill)
         {
-            // A colour's alpha goes into the graphics state (restored by the enclosing Q).
-            if (color.A != 255)
-                WriteAlpha(fill, color.A / 255f);
+            // A colour's alpha, times the opacity of the transparency layers pushed, goes into the
+            // graphics state (restored by the enclosing Q).
+            float alpha = color.A / 255f * LayerOpacity;
+            if (alpha < 1f)
+                WriteAlpha(fill, alpha);
             m_Writer.StartNewLine();
             m_Writer.WriteFloat(color.R / 255f, 4);
             m_Writer.WriteFloat(color.G / 255f, 4);
