@@ -34,6 +34,25 @@ namespace GrapeCity.Documents.Tests.w006b
             return word.Body.GetRange().Shapes.First;
         }
 
+        // A drawing inside mc:AlternateContent (as LibreOffice writes shapes) is a child of its run,
+        // by the first choice.
+        [Fact]
+        public void ShapesInAlternateContentAreRunChildren()
+        {
+            const string alternate =
+                "<mc:AlternateContent xmlns:mc=\"http://schemas.openxmlformats.org/markup-compatibility/2006\"><mc:Choice Requires=\"wps\">" + Anchored +
+                "</mc:Choice><mc:Fallback><w:pict xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"/></mc:Fallback></mc:AlternateContent>";
+            var stream = new MemoryStream();
+            using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+                doc.AddMainDocumentPart().Document = new W.Document(new W.Body(new W.Paragraph(new W.Run(new AlternateContent(alternate)))));
+            stream.Position = 0;
+            var word = new BrabeVelDocument();
+            word.Load(stream);
+
+            var run = word.Body.Paragraphs.First.GetRange().Runs.First;
+            Assert.Equal(new[] { typeof(Shape) }, run.Children.Select(c => c.GetType()));
+        }
+
         // A floating shape as the layout reads it: position, size, rotation, wrapping, fill,
         // outline and effects, in points, degrees and percent.
         [Fact]

@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Word
         {
             get
             {
-                foreach (var c in ContentWalker.Children(_element))
+                foreach (var c in ContentWalker.ContentChildren(ContentWalker.Children(_element)))
                 {
                     var wrapped = ContentFactory.Wrap(_document, c);
                     if (wrapped != null)

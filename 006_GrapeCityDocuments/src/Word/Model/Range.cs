@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Word
         /// Gets the top-level content objects of the range (paragraphs, tables, content controls...).
         /// </summary>
         public IEnumerable<ContentObject> Children =>
-            Blocks().Select(e => ContentFactory.Wrap(_document, e)).Where(c => c != null);
+            ContentWalker.ContentChildren(Blocks()).Select(e => ContentFactory.Wrap(_document, e)).Where(c => c != null);
 
         /// <summary>
         /// Gets the sections this range lies in.

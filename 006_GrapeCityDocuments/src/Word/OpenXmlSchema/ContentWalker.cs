@@ -62,6 +62,25 @@ namespace GrapeCity.Documents.Word.OpenXmlSchema
         }
 
         /// <summary>
+        /// The content children of an element as objects see them: a markup-compatibility block
+        /// among them stands for its chosen content (so a drawing LibreOffice wraps in mc:Choice is
+        /// a child of its run).
+        /// </summary>
+        internal static IEnumerable<OpenXmlElement> ContentChildren(IEnumerable<OpenXmlElement> children)
+        {
+            foreach (var c in children)
+            {
+                if (c is AlternateContent)
+                {
+                    foreach (var cc in ContentChildren(Children(c)))
+                        yield return cc;
+                }
+                else
+                    yield return c;
+            }
+        }
+
+        /// <summary>
         /// Elements whose inside is not walked: drawings, VML pictures and embedded objects.
         /// </summary>
         internal static bool IsOpaque(OpenXmlElement e) =>
