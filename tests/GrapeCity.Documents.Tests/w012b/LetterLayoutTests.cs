@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using GrapeCity.Documents.Pdf;
 using GrapeCity.Documents.Rendering;
 using GrapeCity.Documents.Word;
 using GrapeCity.Documents.Word.Layout;
@@ -11,7 +10,7 @@ namespace GrapeCity.Documents.Tests.w012b
 {
     /// <summary>
     /// Job 004's letter (004_part/ProcurementLetter.docx: two sections, each with its own header,
-    /// a table of three fixed columns) laid out by BrabeVelLayout and saved as PDF/A-1b.
+    /// a table of three fixed columns) laid out by BrabeVelLayout (the PDF/A save is the job test's).
     /// </summary>
     public class LetterLayoutTests
     {
@@ -56,24 +55,6 @@ namespace GrapeCity.Documents.Tests.w012b
             var second = layout.Pages[1];
             Assert.Equal("Appendix: Terms of Delivery", FirstLine(second.Sections[0].Columns[0].Blocks[0]));
             Assert.Contains("Appendix", FirstLine(second.Header.Blocks[0]));
-        }
-
-        [Fact]
-        public void SavesTaggedPdfAWithTheLettersPages()
-        {
-            var stream = new MemoryStream();
-            using (var layout = new BrabeVelLayout(Load()))
-                layout.SaveAsPdf(stream, null, new PdfOutputSettings { ConformanceLevel = PdfAConformanceLevel.PdfA1b });
-
-            stream.Position = 0;
-            var pdf = new EldeRaDocument();
-            pdf.Load(stream);
-            Assert.Equal(2, pdf.Pages.Count);
-            Assert.Equal(new SizeF(612, 792), pdf.Pages[0].Size);
-            Assert.True(pdf.MarkInfo.Marked);
-            Assert.Equal(PdfAConformanceLevel.PdfA1b, pdf.Metadata.PdfA);
-            Assert.Contains(pdf.OutputIntents, oi => oi.Subtype == OutputIntent.GTS_PDFA1);
-            Assert.All(pdf.GetFonts(), f => Assert.True(f.IsEmbedded, f.BaseFont));
         }
 
         /// <summary>
