@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Pdf
         {
             // Nothing is written to the stream when the document has no pages, and the writer is
             // never created.
-            var pages = DocumentHost.Engine.PageItems;
+            var pages = Pages;
             if (pages.Count <= 0)
                 return;
             if (options == null)
@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Pdf
         {
             // Checked before opening the file, so an empty document neither creates nor truncates
             // filePath.
-            if (DocumentHost.Engine.PageItems.Count <= 0)
+            if (Pages.Count <= 0)
                 return;
             using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite))
                 SaveAsTiff(stream, viewState, pageRange, options, frameSettings);
@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Pdf
             Common.OutputRange? pageRange = null, SaveAsImageOptions? options = null,
             System.Xml.XmlWriterSettings? xmlSettings = null)
         {
-            var pages = DocumentHost.Engine.PageItems;
+            var pages = Pages;
             if (pages.Count <= 0)
                 return;
             // Export is refused unless Handle is the default DocumentMode.
@@ -386,7 +386,7 @@ namespace GrapeCity.Documents.Pdf
                             // belongs to that form.
                             bool sameOwner = (location.FormXObject == null && ReferenceEquals(location.Page, pageDict))
                                 || ReferenceEquals(location.FormXObject, pageDict);
-                            if (sameOwner && FloatComparer.ad(location.TransformedBounds, bounds))
+                            if (sameOwner && FloatComparer.AreEqual(location.TransformedBounds.ToRect(), bounds.ToRect()))
                             {
                                 removableIndices.Add(i);
                                 found = true;
@@ -423,6 +423,7 @@ namespace GrapeCity.Documents.Pdf
             public string key;
             public string name;
             public readonly List<string> values = new List<string>();
+            public string richText;
             public readonly List<FieldEntry> children = new List<FieldEntry>();
         }
 
@@ -445,7 +446,7 @@ namespace GrapeCity.Documents.Pdf
             public PageEntry(Page page)
             {
                 this.page = page;
-                this.resources = page.g_;
+                this.resources = page.InternalResources;
             }
         }
 
@@ -493,9 +494,9 @@ namespace GrapeCity.Documents.Pdf
 
         private class FontGroup
         {
-            public ContentStreamSet resource;
-            public GrapeCity.Documents.Text.Font font;
-            public List<Font> fontsInUse = new List<GrapeCity.Documents.Pdf.Text.Font>();
+            public ContentStreamSet PdfStream;
+            public GrapeCity.Documents.Text.Font Font;
+            public List<Font> PdfFonts = new List<GrapeCity.Documents.Pdf.Text.Font>();
         }
 
         private abstract class ObjectVisitor
@@ -604,10 +605,10 @@ namespace GrapeCity.Documents.Pdf
                 bool hasX = priorityIds.Contains(x);
                 bool hasY = priorityIds.Contains(y);
                 if (hasX)
-                    return hasY ? Math.Sign(objectTable.p(x) - objectTable.p(y)) : 1;
+                    return hasY ? Math.Sign(objectTable.GetOffset(x) - objectTable.GetOffset(y)) : 1;
                 if (hasY)
                     return -1;
-                return Math.Sign(objectTable.p(x) - objectTable.p(y));
+                return Math.Sign(objectTable.GetOffset(x) - objectTable.GetOffset(y));
             }
         }
         #endregion
@@ -625,7 +626,7 @@ namespace GrapeCity.Documents.Pdf
                 var fd = ff.GetFontDescriptor();
                 if (fd != null)
                 {
-                    var e = fd.d;
+                    var e = fd.d as ContentStreamSet;
                     if (e != null && !snapshot.referencedObjects.Contains(e))
                     {
                         snapshot.referencedObjects.Add(e);
@@ -894,7 +895,7 @@ namespace GrapeCity.Documents.Pdf
             while (enm.MoveNext())
             {
                 var idx = enm.Current - 1;
-                var ep = PageContext.g(Pages[idx], findTextParams.ViewState,
+                var ep = GrapeCity.Documents.ColorSpaces.PageTextMap.Create(Pages[idx], findTextParams.ViewState,
                     findTextParams.DpiX, findTextParams.DpiY, findTextParams.IgnoreErrors ? RenderOptions.Ignore : RenderOptions.Throw, true);
                 // Pages without a context are skipped.
                 if (ep != null)
@@ -902,7 +903,7 @@ namespace GrapeCity.Documents.Pdf
                     var tm = new TextMapFragment();
                     // All matches on the page are collected into one fragment before any text is
                     // changed, then replaced in a single call.
-                    ep.FindText(findTextParams, (m, b, _, _) => { tm.Add(m, b); return false; });
+                    ep.FindText(findTextParams, p => tm.Add(p.TextMapFragment));
                     ep.ReplaceText(tm, newText, font, fontSize);
                 }
             }
@@ -921,13 +922,13 @@ namespace GrapeCity.Documents.Pdf
             while (enm.MoveNext())
             {
                 var idx = enm.Current - 1;
-                var ep = PageContext.g(Pages[idx], findTextParams.ViewState,
+                var ep = GrapeCity.Documents.ColorSpaces.PageTextMap.Create(Pages[idx], findTextParams.ViewState,
                     findTextParams.DpiX, findTextParams.DpiY, findTextParams.IgnoreErrors ? RenderOptions.Ignore : RenderOptions.Throw, true);
                 if (ep != null)
                 {
                     var tm = new TextMapFragment();
                     // All matches on the page are collected first, then deleted in a single call.
-                    ep.FindText(findTextParams, (m, b, _, _) => { tm.Add(m, b); return false; });
+                    ep.FindText(findTextParams, p => tm.Add(p.TextMapFragment));
                     ep.DeleteText(tm, mode);
                 }
             }
@@ -947,15 +948,14 @@ namespace GrapeCity.Documents.Pdf
             while (enm.MoveNext())
             {
                 var pageIndex = enm.Current - 1;
-                var ep = PageContext.g(Pages[pageIndex], findTextParams.ViewState,
+                var ep = GrapeCity.Documents.ColorSpaces.PageTextMap.Create(Pages[pageIndex], findTextParams.ViewState,
                     findTextParams.DpiX, findTextParams.DpiY, findTextParams.IgnoreErrors ? RenderOptions.Ignore : RenderOptions.Throw, false);
                 if (ep != null)
-                    ep.FindText(findTextParams, (m, b, s, e) =>
+                    ep.FindText(findTextParams, p =>
                     {
-                        // pageIndex is declared per iteration, so each result carries the 0-based
-                        // index of its own page.
-                        retv.AddRange(m.d(b, pageIndex, s, e));
-                        return false;
+                        // Each result carries the 0-based index of its own page.
+                        p.PageIndex = pageIndex;
+                        retv.Add(p);
                     });
             }
             return retv;

@@ -168,3 +168,107 @@ namespace GrapeCity.Documents.Rendering
     btlr = e,
   }
 }
+
+namespace GrapeCity.Documents.Rendering
+{
+  /// <summary>
+  /// How a border edge is drawn, converted from the document's border line style: not at all,
+  /// as one line (solid, dotted or dashed), as two or three parallel lines of equal or
+  /// differing widths, or as a hatched band.
+  /// </summary>
+  internal enum LineEndStyle
+  {
+    /// <summary>No border: the edge takes no space and is not drawn.</summary>
+    None,
+    Solid,
+    Dotted,
+    Dashed,
+    DashDot,
+    DashDotDot,
+    LongDashed,
+    /// <summary>Two lines of equal width.</summary>
+    Double,
+    /// <summary>Three lines of equal width.</summary>
+    Triple,
+    ThinThick,
+    ThickThin,
+    ThinDouble,
+    ThickDouble,
+    ThickThinOuter,
+    ThinDoubleOuter,
+    ThickDoubleThin,
+    ThinDoubleThick,
+    ThickCenterThin,
+    ColoredTriple,
+    ColoredDouble,
+    /// <summary>Takes the space of a border but draws nothing.</summary>
+    Blank,
+    /// <summary>Takes the space of a border but draws nothing, as set by the document.</summary>
+    Hidden,
+    DiagonalHatchLight,
+    DiagonalHatchDark,
+    CustomHatch,
+  }
+
+  /// <summary>
+  /// Where the content of a table cell sits between the cell's top and bottom edges.
+  /// </summary>
+  internal enum CellVerticalAlign
+  {
+    Top,
+    Middle,
+    Bottom,
+  }
+}
+
+namespace GrapeCity.Documents.Rendering
+{
+  /// <summary>
+  /// The pattern of a shading (<see cref="Shading2"/>), whose value is its rule: Clear (0) paints
+  /// the fill colour alone and Solid the pattern colour alone; a percentage is the share of the
+  /// pattern colour blended over the fill colour, in thousandths (Percent25 = 250); the hatches
+  /// (negative) draw pattern-coloured lines over the fill colour; Background paints nothing, so
+  /// what lies behind (a cell's table shading) shows.
+  /// </summary>
+  internal enum PatternTexture
+  {
+    Background = -100,
+    HorizontalStripe = -12,
+    VerticalStripe,
+    ReverseDiagonalStripe,
+    DiagonalStripe,
+    HorizontalCross,
+    DiagonalCross,
+    ThinHorizontalStripe,
+    ThinVerticalStripe,
+    ThinReverseDiagonalStripe,
+    ThinDiagonalStripe,
+    ThinHorizontalCross,
+    ThinDiagonalCross,
+    Clear = 0,
+    Percent5 = 50,
+    Percent10 = 100,
+    Percent12_5 = 125,
+    Percent15 = 150,
+    Percent20 = 200,
+    Percent25 = 250,
+    Percent30 = 300,
+    Percent35 = 350,
+    Percent37_5 = 375,
+    Percent40 = 400,
+    Percent45 = 450,
+    Percent50 = 500,
+    Percent55 = 550,
+    Percent60 = 600,
+    Percent62_5 = 625,
+    Percent65 = 650,
+    Percent70 = 700,
+    Percent75 = 750,
+    Percent80 = 800,
+    Percent85 = 850,
+    Percent87_5 = 875,
+    Percent90 = 900,
+    Percent95 = 950,
+    Solid = 1000,
+  }
+}

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 	/// Pdf AcroForm contains information about form objects, that is fields, annotations, etc.
 	/// </summary>
 	[EditorBrowsable]
-	public class AcroForm : PdfDictWrapper
+	public partial class AcroForm : PdfDictWrapper
 	{
 		private readonly DocumentCatalog _catalog;
 		private readonly FieldCollection _fields;
@@ -377,10 +377,10 @@ namespace GrapeCity.Documents.Pdf.AcroForms
 				// document leaves the order untouched.
 				if (value != null)
 				{
-					foreach (var field in value)
+					foreach (var @field in value)
 					{
-						if (field.Doc != Doc)
-							throw new ArgumentException(string.Format(Strings.FieldFromDifferentDoc, field.Name), nameof(value));
+						if (@field.Doc != Doc)
+							throw new ArgumentException(string.Format(Strings.FieldFromDifferentDoc, @field.Name), nameof(value));
 					}
 				}
 

@@ -22,6 +22,16 @@ namespace GrapeCity.Documents.Pdf.Annotations
 					return new LinkAnnotation(dict);
 				case "Widget":
 					return new WidgetAnnotation(dict, null);
+				case "Popup":
+					return new PopupAnnotation(dict);
+				case "Redact":
+					return new RedactAnnotation(dict);
+				case "3D":
+					return new Model3DAnnotation(dict);
+				case "Polygon":
+					return new PolygonAnnotation(dict);
+				case "PolyLine":
+					return new PolyLineAnnotation(dict);
 				default:
 					return new UnknownAnnotation(dict);
 			}

@@ -121,11 +121,23 @@ namespace GrapeCity.Documents.Pdf.Writer
             }
         }
 
+        /// <summary>
+        /// Notes that what was written of an object so far went into a buffer copied into the
+        /// file at streamBase: the places of its header and of the references to it (kept for the
+        /// renumbering of a linearized file) move by it.
+        /// </summary>
         public void SetStreamBase(int id, long streamBase)
         {
             var e = GetEntry(id);
-            if (e != null)
-                e.StreamBase = streamBase;
+            if (e == null)
+                return;
+            e.StreamBase = streamBase;
+            // A written object has its offset (its header may stand at the buffer's start, 0).
+            if (e.Offset >= 0 && e.StreamIndex < 0)
+                e.ObjectPosition += streamBase;
+            if (e.ReferencePositions != null)
+                for (int i = 0; i < e.ReferencePositions.Count; i++)
+                    e.ReferencePositions[i] += streamBase;
         }
 
         /// <summary>Notes that an object was written (the counters of the current part).</summary>
@@ -139,7 +151,7 @@ namespace GrapeCity.Documents.Pdf.Writer
         }
 
         /// <summary>The numbers of the objects written so far, in the order they were written.</summary>
-        public ICollection<int> GetPriorityIds() => new HashSet<int>(m_Written);
+        public HashSet<int> GetPriorityIds() => new HashSet<int>(m_Written);
 
         /// <summary>Notes that the object is the index-th one of object stream streamIndex.</summary>
         public void SetStreamIndex(int id, int streamIndex, int index)
@@ -209,6 +221,18 @@ namespace GrapeCity.Documents.Pdf.Writer
             WrittenCount = 0;
             FirstWrittenId = 0;
             LastWrittenId = 0;
+            m_Written.Clear();
+        }
+
+        /// <summary>
+        /// Ends a save: the objects keep their numbers and the offsets of this save (an
+        /// incremental save appends after them), and the bookkeeping of the write (positions of
+        /// references patched while writing, the list of objects written) is let go.
+        /// </summary>
+        public void MergeSharedResourcesToDocument()
+        {
+            foreach (var e in m_Entries)
+                e.ReferencePositions = null;
             m_Written.Clear();
         }
 
