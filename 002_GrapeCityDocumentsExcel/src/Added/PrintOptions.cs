@@ -1,0 +1,97 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// What a sheet prints besides its cells, as a sheet's print setup keeps it (its Orientation
+    /// slot): gridlines (nnu, PrintGridlines; PrintGridlines_Set tells that they were set at all),
+    /// centring on the page (e, HorizontalCentered; f, VerticalCentered), the headings (PrintHeading)
+    /// and whether the row numbers (g, PrintRowHeading) and column letters (h, PrintColHeading) are
+    /// shown, 1 or 0 as the files write them.
+    /// </summary>
+    internal sealed class GridPrintOptions
+    {
+        private bool printGridlines;
+        private bool printGridlinesSet;
+
+        public bool nnu
+        {
+            get { return this.printGridlines; }
+            set
+            {
+                this.printGridlines = value;
+                this.printGridlinesSet = true;
+            }
+        }
+
+        public bool PrintGridlines
+        {
+            get { return this.nnu; }
+            set { this.nnu = value; }
+        }
+
+        public bool PrintGridlines_Set
+        {
+            get { return this.printGridlinesSet; }
+            set { this.printGridlinesSet = value; }
+        }
+
+        public bool e;
+
+        public bool f;
+
+        public bool HorizontalCentered
+        {
+            get { return this.e; }
+            set { this.e = value; }
+        }
+
+        public bool VerticalCentered
+        {
+            get { return this.f; }
+            set { this.f = value; }
+        }
+
+        public bool PrintHeading;
+
+        public int g = 1;
+
+        public int h = 1;
+
+        public int PrintRowHeading
+        {
+            get { return this.g; }
+            set { this.g = value; }
+        }
+
+        public int PrintColHeading
+        {
+            get { return this.h; }
+            set { this.h = value; }
+        }
+    }
+
+    /// <summary>
+    /// The page headers and footers of a sheet, as its print setup keeps them (its Margins slot):
+    /// each a text with its &amp;L, &amp;C and &amp;R sections and codes such as &amp;P, &amp;N
+    /// and &amp;G: e and f the header and footer of odd pages (of all pages when the others are
+    /// not used), g and h those of even pages, i and j those of the first page; b tells that the
+    /// first page has its own, nnx that odd and even pages differ.
+    /// </summary>
+    internal sealed class HeaderFooterOptions
+    {
+        public string e;
+
+        public string f;
+
+        public string g;
+
+        public string h;
+
+        public string i;
+
+        public string j;
+
+        public bool b;
+
+        public bool nnx;
+    }
+}
