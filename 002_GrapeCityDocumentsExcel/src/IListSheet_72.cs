@@ -503,7 +503,7 @@ namespace GrapeCity.Documents.Excel
     {
         Worksheet2 Header { get; }
         GridPrintOptions Orientation { get; set;}
-        Gradient2 Scaling { get; set; }
+        PageMargins Scaling { get; set; }
         PictureShape PaperSize { get; set; }
         HeaderFooterOptions Margins { get; set; }
         ControlModel Footer { get; set; }

@@ -94,4 +94,52 @@ namespace GrapeCity.Documents.Excel
 
         public bool nnx;
     }
+
+    /// <summary>
+    /// The margins of a printed page in inches: left, right, top and bottom, and the distances of
+    /// the header and the footer from the page's edge; a new one has the normal margins (0.7 left
+    /// and right, 0.75 top and bottom, 0.3 header and footer). The parts of the code read them by
+    /// name or by the letters of their versions: a sheet's print setup obp or nnv (left), b, c, d,
+    /// e, f; a chart's h, i, j, k, l, m (left, right, top, bottom, header, footer).
+    /// </summary>
+    internal sealed class PageMargins
+    {
+        public double Left { get; set; } = 0.7;
+
+        public double Right { get; set; } = 0.7;
+
+        public double Top { get; set; } = 0.75;
+
+        public double Bottom { get; set; } = 0.75;
+
+        public double Header { get; set; } = 0.3;
+
+        public double Footer { get; set; } = 0.3;
+
+        public double obp { get { return this.Left; } set { this.Left = value; } }
+
+        public double nnv { get { return this.Left; } set { this.Left = value; } }
+
+        public double b { get { return this.Right; } set { this.Right = value; } }
+
+        public double c { get { return this.Top; } set { this.Top = value; } }
+
+        public double d { get { return this.Bottom; } set { this.Bottom = value; } }
+
+        public double e { get { return this.Header; } set { this.Header = value; } }
+
+        public double f { get { return this.Footer; } set { this.Footer = value; } }
+
+        public double h { get { return this.Left; } set { this.Left = value; } }
+
+        public double i { get { return this.Right; } set { this.Right = value; } }
+
+        public double j { get { return this.Top; } set { this.Top = value; } }
+
+        public double k { get { return this.Bottom; } set { this.Bottom = value; } }
+
+        public double l { get { return this.Header; } set { this.Header = value; } }
+
+        public double m { get { return this.Footer; } set { this.Footer = value; } }
+    }
 }
