@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GrapeCity.Documents.Excel.AutoIo.Styles;
 
 namespace GrapeCity.Documents.Excel
 {

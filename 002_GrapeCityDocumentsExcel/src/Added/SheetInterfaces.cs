@@ -46,6 +46,34 @@ namespace GrapeCity.Documents.Excel
         CellRange5 GetUsedRange(CellRange5 range);
     }
 
+    /// <summary>
+    /// A sheet's auto filter part as the worksheet keeps it (AutoFilterSheet): the filter, whether
+    /// it is on and filtering, its used range, and how it follows cells inserted, deleted, copied
+    /// and shifted.
+    /// </summary>
+    internal interface ISheetModel
+    {
+        AutoFilterColumn AutoFilter { get; }
+
+        bool AutoFilterMode { get; set; }
+
+        bool FilterMode { get; }
+
+        CellRange5 UsedRange { get; }
+
+        CellRange5 GetUsedRange(CellRange5 range);
+
+        bool CanInsertCells(CellRange5 cells, bool shiftColumns);
+
+        bool CanDeleteCells(CellRange5 cells, bool shiftColumns);
+
+        void Copy(CellRange5 source, CellRange5 target, ISheetModel targetSheet);
+
+        void Copy(CellRange5 source, int row, int column, ISheetModel targetSheet);
+
+        void ShiftRange(int row, int count);
+    }
+
     /// <summary>The data sources a workbook's templates are filled from, by name.</summary>
     internal interface IDataSourceRegistry
     {
