@@ -41,6 +41,7 @@ namespace GrapeCity.Documents.Excel
 
         int IndexOf(SheetBase item);
 
+        [System.Runtime.CompilerServices.IndexerName("Items")]
         SheetBase this[int index] { get; }
     }
 
