@@ -4,8 +4,7 @@ namespace GrapeCity.Documents.Excel
     /// Measures cell text for sizing rows and columns and for laying out printed pages: a text in
     /// a font by name, size and style, or a text in a cell's font with its options (rich text
     /// runs, wrapping width or rotation), for the screen or for paper (RenderTarget).
-    /// SharedPdfTextMeasurer measures with PDF fonts; ViewModelRenderer measures as it draws (its
-    /// methods stand there as MeasureTextSize and MeasureTextBlock).
+    /// SharedPdfTextMeasurer measures with PDF fonts; ViewModelRenderer measures as it draws.
     /// </summary>
     internal interface TextMeasurerBase
     {

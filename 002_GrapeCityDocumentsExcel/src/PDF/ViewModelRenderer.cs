@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.PDF
     /// it changes and pops every clip it pushes, so nodes can be drawn in sequence on the same
     /// surface.
     /// </summary>
-    internal abstract class ViewModelRenderer : ckv, TextMeasurerBase
+    internal abstract partial class ViewModelRenderer : ckv, TextMeasurerBase
     {
         private static readonly ILogger logger = AppLogger.CreateLogger<ViewModelRenderer>();
         private readonly GrapeCity.Documents.Drawing.GcGraphics graphics;
@@ -2794,7 +2794,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         // delta re-centres the box after the swap: for a 100 x 20 box, delta is
                         // (20/2 - 100/2) = -40.
                         tl.MarginRight = tl.MarginLeft =
-                                (float)(this.MeasureTextSize(fontName, text.a, text.x.b,
+                                (float)(this.MeasureText(fontName, text.a, text.x.b,
                                     text.x.c)).Width;
                         var tmp = tl.MaxWidth;
                         tl.MaxWidth = tl.MaxHeight;
@@ -2996,7 +2996,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var sin = (float)Math.Sin(radian);
             this.graphics.Transform = Matrix3x2.CreateRotation(degree, new Vector2(anchor.X, anchor.Y)) * this.graphics.Transform;
 
-            var fontHeight = (float)this.MeasureTextSize(tf.Font.FullFontName, tf.FontSize, tf.Font.FontBold,
+            var fontHeight = (float)this.MeasureText(tf.Font.FullFontName, tf.FontSize, tf.Font.FontBold,
                 tf.Font.FontItalic).Height;
 
             var ha = fontHeight * cos;
@@ -4011,7 +4011,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     else
                     {
                         tl.MarginRight = tl.MarginLeft =
-                                (float)(this.MeasureTextSize(fontName, data.ef.b.ndc.r, data.ef.b.ndc.h, data.ef.b.ndc.i)).Width;
+                                (float)(this.MeasureText(fontName, data.ef.b.ndc.r, data.ef.b.ndc.h, data.ef.b.ndc.i)).Width;
                         var tmp = tl.MaxWidth;
                         tl.MaxWidth = tl.MaxHeight;
                         tl.MaxHeight = tmp;
@@ -4437,7 +4437,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 foreach (var run in paragraph.b)
                 {
                     var font = run.a.c;
-                    var w = this.MeasureTextSize(font.ncu, font.r, font.h, font.i).Width;
+                    var w = this.MeasureText(font.ncu, font.r, font.h, font.i).Width;
                     if (max < w) max = w;
                 }
             }
@@ -4693,7 +4693,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// <summary>
         /// Get size by font
         /// </summary>
-        public SizeD MeasureTextSize(string fontName, double size, bool fontBold, bool fontItalic)
+        public SizeD MeasureText(string fontName, double size, bool fontBold, bool fontItalic)
         {
             var key = new FontInfo { Name = fontName, Bold = fontBold, Italic = fontItalic };
             var exists = this.fontSizeCache.TryGetValue(key, out var ret);
@@ -4723,7 +4723,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// <summary>
         /// Measure text
         /// </summary>
-        public SizeD MeasureTextBlock(string text, FontInfo2 font, object runs = null, bool useSimpleFormat = false, double zoom = 0)
+        public SizeD MeasureTextWithOptions(string text, FontInfo2 font, object runs = null, bool useSimpleFormat = false, double zoom = 0)
         {
             var tl = this.graphics.CreateTextLayout();
 
@@ -4735,7 +4735,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
             tl.FontCollection = this.fontCollection as FontCollection;
 
-            var size = this.MeasureTextSize(font.ncu, font.r, font.h, font.i);
+            var size = this.MeasureText(font.ncu, font.r, font.h, font.i);
             if (zoom > 0)
             {
                 tl.MaxWidth = (float)(zoom - size.Width / 2);
