@@ -86,13 +86,15 @@ namespace GrapeCity.Documents.Pdf
 
             var fonts = g.BuildFontResources();
             var extGStates = g.BuildExtGStateResources();
-            if (fonts.Dict.Count == 0 && (extGStates == null || extGStates.Dict.Count == 0))
+            var xobjects = g.BuildXObjectResources();
+            if (fonts.Dict.Count == 0 && (extGStates == null || extGStates.Dict.Count == 0) && xobjects == null)
                 return;
             // The page gets resources of its own (a copy of the inherited ones) so that adding
-            // fonts and graphics states does not change other pages.
+            // fonts, graphics states and images does not change other pages.
             var resources = OwnResources();
             MergeResources(resources, PdfName.Std.Font, fonts);
             MergeResources(resources, PdfName.Std.ExtGState, extGStates);
+            MergeResources(resources, PdfName.Std.XObject, xobjects);
         }
 
         /// <summary>The page's own resource dictionary, made (a copy of the inherited one) when it has none.</summary>
@@ -134,19 +136,21 @@ namespace GrapeCity.Documents.Pdf
         {
             FlushGraphics();
             var contents = m_PdfObject.Get<IPdfObject>(PdfName.Std.Contents, true);
-            if (contents is PdfStreamObjectBase single)
-                return single.GetStream();
-            if (!(contents is IPdfArray array))
+            if (contents == null)
                 return null;
+            var parts = contents is IPdfArray array && !(contents is IPdfDict) ? array.Array : new[] { contents };
             var result = new MemoryStream();
-            foreach (var item in array.Array)
+            foreach (var item in parts)
             {
-                if (!(item.Resolve() is PdfStreamObjectBase part))
-                    continue;
-                if (result.Length > 0)
-                    result.WriteByte((byte)'\n');
-                using (var data = part.GetStream())
-                    data?.CopyTo(result);
+                // A part is a stream object, or a content stream set through ContentStreams.
+                using (var data = item is ContentStream cs ? cs.GetStream() : (item.Resolve() as PdfStreamObjectBase)?.GetStream())
+                {
+                    if (data == null)
+                        continue;
+                    if (result.Length > 0)
+                        result.WriteByte((byte)'\n');
+                    data.CopyTo(result);
+                }
             }
             result.Position = 0;
             return result;

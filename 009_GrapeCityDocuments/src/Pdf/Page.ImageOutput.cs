@@ -6,15 +6,19 @@ using GrapeCity.Documents.Svg;
 namespace GrapeCity.Documents.Pdf
 {
     // What saving pages as images asks of a page besides drawing it (Page.Rendering.cs): the
-    // bitmap graphics' settings and an SVG page's background. Staged with the document files.
+    // bitmap graphics' settings and an SVG page's background.
     public partial class Page
     {
         /// <summary>
-        /// Prepares a bitmap graphics for drawing pages: the interpolation of images. (The bitmap
-        /// renderer keeps no glyph bitmap cache or embedded bitmap glyphs to switch.)
+        /// Prepares a graphics for drawing pages: the interpolation of images (the bitmap
+        /// renderer's too), when the graphics supports it. (The renderers keep no glyph bitmap
+        /// cache or embedded bitmap glyphs to switch.)
         /// </summary>
         internal static void i(GcGraphics graphics, bool useGlyphBitmapCache, bool useFontSbits, InterpolationMode interpolationMode)
         {
+            if (!graphics.IsInterpolationModeSupported(interpolationMode))
+                return;
+            graphics.InterpolationMode = interpolationMode;
             if (graphics is GcBitmapGraphics bitmapGraphics)
                 bitmapGraphics.Renderer.InterpolationMode = interpolationMode;
         }

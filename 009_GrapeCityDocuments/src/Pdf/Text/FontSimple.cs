@@ -40,12 +40,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// <summary>Gets or sets the font descriptor.</summary>
         public FontDescriptor Descriptor
         {
-            get
-            {
-                if (m_Descriptor == null && m_PdfObject.TryGet(PdfName.Std.FontDescriptor, out IPdfDict d, true))
-                    m_Descriptor = new FontDescriptor(d);
-                return m_Descriptor;
-            }
+            get => FontDescriptor.Of(m_PdfObject, ref m_Descriptor);
             set
             {
                 m_Descriptor = value;
@@ -182,16 +177,8 @@ namespace GrapeCity.Documents.Pdf.Text
         public override void RemoveEmbeddedData(EldeRaDocument doc)
         {
             var fd = Descriptor;
-            if (fd == null || !fd.HasFontProgram)
-                return;
-            fd.d = null;
-            string name = BaseFont;
-            int plus = name == null ? -1 : name.IndexOf('+');
-            if (plus == 6)
-            {
-                BaseFont = name.Substring(plus + 1);
-                fd.ae_ = BaseFont;
-            }
+            if (fd != null && fd.HasFontProgram)
+                BaseFont = fd.RemoveProgram(BaseFont);
         }
 
         public override FontDescriptor GetFontDescriptor() => Descriptor;
@@ -202,29 +189,11 @@ namespace GrapeCity.Documents.Pdf.Text
         /// </summary>
         public override GrapeCity.Documents.Text.Font CreateNativeFont()
         {
-            var fd = Descriptor;
-            if (fd != null && fd.HasFontProgram)
-            {
-                try
-                {
-                    using (Stream s = fd.GetStreamData())
-                    {
-                        if (s != null)
-                        {
-                            var ms = new MemoryStream();
-                            s.CopyTo(ms);
-                            var font = GrapeCity.Documents.Text.Font.FromArray(ms.ToArray());
-                            if (font != null)
-                                return font;
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                    // A program the font loader does not read (a bare Type 1 or CFF) falls
-                    // through to the standard fonts.
-                }
-            }
+            var font = Descriptor?.CreateProgramFont();
+            if (font != null)
+                return font;
+            // A program the font loader does not read (a bare Type 1 or CFF) falls through to the
+            // standard fonts.
             string baseFont = BaseFont;
             if (baseFont != null && StandardFonts.o.TryGetValue(baseFont, out var standard))
                 return standard.c;
@@ -268,9 +237,10 @@ namespace GrapeCity.Documents.Pdf.Text
         private protected override FontRenderer CreateRenderer(EldeRaDocument doc)
         {
             var native = CreateNativeFont();
+            bool embedded = native != null && IsEmbedded;
             if (native == null && doc != null)
                 native = ResolveNativeFont(doc, false, true);
-            return new SimpleFontRenderer(this, native);
+            return new SimpleFontRenderer(this, native, embedded);
         }
 
         /// <summary>
@@ -283,11 +253,15 @@ namespace GrapeCity.Documents.Pdf.Text
             public readonly GrapeCity.Documents.Text.Font SourceFont;
             private readonly FontTables tables;
 
-            public SimpleFontRenderer(FontSimple owner, GrapeCity.Documents.Text.Font font) : base(owner)
+            /// <summary>Whether the font is drawn with its own embedded program (not a stand-in).</summary>
+            private readonly bool Embedded;
+
+            public SimpleFontRenderer(FontSimple owner, GrapeCity.Documents.Text.Font font, bool embedded) : base(owner)
             {
                 SourceFont = font;
+                Embedded = embedded;
                 if (font != null)
-                    tables = font.CreateFontTables(TableTag.cmap, TableTag.post, TableTag.hhea, TableTag.hmtx);
+                    tables = font.CreateFontTables(TableTag.cmap, TableTag.post, TableTag.hhea, TableTag.hmtx, TableTag.GlyfDraw, TableTag.CFF);
             }
 
             protected override RectangleF ComputeBounds()
@@ -296,11 +270,28 @@ namespace GrapeCity.Documents.Pdf.Text
                 if (bbox.HasValue)
                 {
                     var r = bbox.Value;
-                    return new RectangleF(r.X / 1000f, r.Y / 1000f, r.Width / 1000f, r.Height / 1000f);
+                    // As the other renderers' bounds: in ems, y up, the rectangle's Y its top edge.
+                    return new RectangleF(r.X / 1000f, (r.Y + r.Height) / 1000f, r.Width / 1000f, r.Height / 1000f);
                 }
                 if (SourceFont != null)
                     return new RectangleF(0, SourceFont.AscentPdf / 1000f, 1f, (SourceFont.AscentPdf + SourceFont.DescentPdf) / 1000f);
                 return new RectangleF(0, DefaultAscent, 1f, DefaultAscent + DefaultDescent);
+            }
+
+            /// <summary>
+            /// The descriptor's metrics; a font without a descriptor (the standard 14) takes those
+            /// of the font that stands for it.
+            /// </summary>
+            public override void GetMetrics(out float ascent, out float descent, out float capHeight)
+            {
+                if (Owner.GetFontDescriptor() == null && SourceFont != null)
+                {
+                    ascent = SourceFont.AscentPdf / 1000f;
+                    descent = SourceFont.DescentPdf / 1000f;
+                    capHeight = SourceFont.CapHeightPdf / 1000f;
+                    return;
+                }
+                base.GetMetrics(out ascent, out descent, out capHeight);
             }
 
             protected override GlyphInfo2 CreateGlyph(uint pdfCode, int pdfCodeLength)
@@ -322,29 +313,42 @@ namespace GrapeCity.Documents.Pdf.Text
                 {
                     glyph.Scale = tables.GetGlyphWidth(glyph.CharIndex) / (float)SourceFont.UnitsPerEm;
                     glyph.Rise = tables.GetGlyphHeight(glyph.CharIndex) / (float)SourceFont.UnitsPerEm;
+                    // The glyph's ink in ems (Y its top); a stand-in font's glyph is stretched to the PDF width.
+                    if (tables.bz != null)
+                        glyph.GlyphBounds = e(tables.bz, glyph.CharIndex, SourceFont.UnitsPerEm, Embedded || glyph.Scale <= 0f ? 1f : glyph.Width / glyph.Scale);
+                    else if (tables.bb != null)
+                        glyph.GlyphBounds = GetCffGlyphBounds(tables.bb, glyph.CharIndex);
                 }
                 glyph.Height = 1f;
                 glyph.Ascent = DefaultAscent;
                 return glyph;
             }
 
+            /// <summary>
+            /// The glyph of a code (PDF 1.7, 9.6.6.4): a font without an encoding (symbolic, as
+            /// subsets are written) maps its codes in its own cmap, at 0xF000 + code in a (3,0) one
+            /// or at the code; a font with one finds the glyph of the code's name (post), else of
+            /// its Unicode text.
+            /// </summary>
             private ushort FindGlyph(FontSimple owner, uint code, string unicode)
             {
                 if (SourceFont == null)
                     return 0;
                 var table = owner.GetEncodingTable();
-                string name = table?.GlyphNames[code & 0xFF];
+                if (table == null || Embedded && owner.c == null)
+                {
+                    ushort byCode = tables.MapChar(0xF000 + (int)code);
+                    if (byCode == 0)
+                        byCode = tables.MapChar((int)code);
+                    if (byCode != 0 || table == null)
+                        return byCode;
+                }
+                string name = table.GlyphNames[code & 0xFF];
                 if (!string.IsNullOrEmpty(name) && name != ".notdef" && tables.TryGetGlyphIndex(name, out ushort byName) && byName != 0)
                     return byName;
                 if (!string.IsNullOrEmpty(unicode))
-                {
-                    ushort byChar = tables.MapChar(char.ConvertToUtf32(unicode, 0));
-                    if (byChar != 0)
-                        return byChar;
-                }
-                // Symbolic TrueType fonts map their codes in the (3,0) cmap at 0xF000 + code.
-                ushort bySymbol = tables.MapChar(0xF000 + (int)code);
-                return bySymbol != 0 ? bySymbol : tables.MapChar((int)code);
+                    return tables.MapChar(char.ConvertToUtf32(unicode, 0));
+                return 0;
             }
 
             public override string GetDescription() => "FontSimple.SimpleFontRenderer. FontFamilyName=[" + (SourceFont?.FontFamilyName ?? Owner.BaseFont) + "]";

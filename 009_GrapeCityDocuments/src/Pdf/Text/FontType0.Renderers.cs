@@ -17,7 +17,8 @@ namespace GrapeCity.Documents.Pdf.Text
     private protected override FontRenderer CreateRenderer(EldeRaDocument doc)
     {
       bool vertical = this.IsVertical;
-      byte[] program = ReadProgram(DescendantFont?.Descriptor);
+      var descriptor = DescendantFont?.Descriptor;
+      byte[] program = descriptor != null && descriptor.HasFontProgram ? descriptor.ReadProgram() : null;
       if (program != null && program.Length > 4)
       {
         GrapeCity.Documents.Text.Font font = null;
@@ -31,7 +32,7 @@ namespace GrapeCity.Documents.Pdf.Text
         }
         if (font != null)
         {
-          FontTables tables = font.CreateFontTables(TableTag.glyf, TableTag.CFF, TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx);
+          FontTables tables = font.CreateFontTables(TableTag.GlyfDraw, TableTag.CFF, TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx);
           if (vertical)
             return new EmbeddedTrueTypeVerticalRenderer(this, font, tables);
           return new EmbeddedTrueTypeHorizontalRenderer(this, font, tables);
@@ -46,20 +47,6 @@ namespace GrapeCity.Documents.Pdf.Text
       }
       GrapeCity.Documents.Text.Font fallback = doc == null ? null : ResolveNativeFont(doc, false, true);
       return new FallbackGlyphRenderer(this, fallback ?? StandardFonts.Helvetica);
-    }
-
-    private static byte[] ReadProgram(FontDescriptor descriptor)
-    {
-      if (descriptor == null || !descriptor.HasFontProgram)
-        return null;
-      using (Stream s = descriptor.GetStreamData())
-      {
-        if (s == null)
-          return null;
-        var ms = new MemoryStream();
-        s.CopyTo(ms);
-        return ms.ToArray();
-      }
     }
 
     /// <summary>A bare CFF font program (FontFile3 of Subtype CIDFontType0C), or null when it is not one.</summary>
@@ -85,7 +72,7 @@ namespace GrapeCity.Documents.Pdf.Text
         : base(owner)
       {
         this.SourceFont = font;
-        this.fontTables = font.CreateFontTables(TableTag.cmap, TableTag.glyf, TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx);
+        this.fontTables = font.CreateFontTables(TableTag.cmap, TableTag.GlyfDraw, TableTag.hhea, TableTag.hmtx, TableTag.vhea, TableTag.vmtx);
       }
     }
 
