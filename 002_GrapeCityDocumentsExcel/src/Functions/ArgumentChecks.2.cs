@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel.Functions;
 
-internal static class ArgumentChecks
+internal static partial class ArgumentChecks
 {
 	/// <summary>
 	/// Passes only a reference with exactly one area. Otherwise it reports #VALUE! for a

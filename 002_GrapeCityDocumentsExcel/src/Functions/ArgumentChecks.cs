@@ -1,7 +1,7 @@
 using System;
 namespace GrapeCity.Documents.Excel.Functions
 {
-internal static class ArgumentChecks
+internal static partial class ArgumentChecks
 {
 	
 	/// <summary>
