@@ -290,7 +290,7 @@ namespace GrapeCity.Documents.Excel
       {
         if (hasRealDigits)
         {
-          realPart = double.Parse(text.Substring(0, splitIndex), CultureSettings.e);
+          realPart = double.Parse(text.Substring(0, splitIndex), FormatContext.e);
         }
         else
         {
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Excel
         else if (hasImaginaryDigits)
         {
           // The unit letter is dropped and the sign is kept; e.g. "3+4i" parses "+4".
-          imaginaryPart = double.Parse(text.Substring(splitIndex, imaginaryLength - 1), CultureSettings.e);
+          imaginaryPart = double.Parse(text.Substring(splitIndex, imaginaryLength - 1), FormatContext.e);
         }
         else
         {
@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel
 
       // Example: (3, -1, "i") gives "3-i"; (0, 2, "j") gives "2j"; (0, 0, _) gives "0".
       if (coef != 0 || power == 0)
-        sb.Append(coef.ToString(CultureSettings.e));
+        sb.Append(coef.ToString(FormatContext.e));
 
       if (power == -1)
       {
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
       }
 
       if (power != -1 && power != 0 && power != 1)
-        sb.Append(power.ToString(CultureSettings.e));
+        sb.Append(power.ToString(FormatContext.e));
 
       if (power != 0)
         sb.Append(suffix);

@@ -1,7 +1,5 @@
 namespace GrapeCity.Documents.Excel {
     using System;
-    using GrapeCity.Documents.Excel.Compatibility;
-    using GrapeCity.Documents.Excel.Interaction;
     using System.Text;
     using System.Text.RegularExpressions;
     /// <summary>
@@ -13,13 +11,13 @@ namespace GrapeCity.Documents.Excel {
         /// One parser per thread, created on first use, so parsers are not shared between threads.
         /// </summary>
         [ThreadStatic]
-        static SheetOptions numberParser;
+        static NumberParser2 numberParser;
         [ThreadStatic]
         static DateParser dateParser;
-        static SheetOptions CachedNumberParser {
+        static NumberParser2 CachedNumberParser {
             get {
                 if (numberParser == null) {
-                    numberParser = new SheetOptions();
+                    numberParser = new NumberParser2();
                 }
                 return numberParser;
             }
@@ -32,10 +30,10 @@ namespace GrapeCity.Documents.Excel {
                 return dateParser;
             }
         }
-        public static void ParseCriteria(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, CultureSettings context, bool useWildcards = true) {
+        public static void ParseCriteria(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true) {
             ValueConverter.ParseCriteriaCore(values, criteria, out op, out operand, context, useWildcards, false);
         }
-        public static void ParseCriteriaWildcard(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, CultureSettings context) {
+        public static void ParseCriteriaWildcard(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context) {
             ValueConverter.ParseCriteriaCore(values, criteria, out op, out operand, context, true, true);
         }
         /// <summary>
@@ -44,7 +42,7 @@ namespace GrapeCity.Documents.Excel {
         /// &lt;&gt;, &gt; or &gt;= sets the operator, and the rest becomes a number, boolean,
         /// error, regex or plain text, tried in that order.
         /// </summary>
-        private static void ParseCriteriaCore(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, CultureSettings context, bool useWildcards, bool appendWildcard) {
+        private static void ParseCriteriaCore(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards, bool appendWildcard) {
             op = CompareOperator.EqualsTo;
             if (criteria.Kind != CellValueType2.Text) {
                 operand = criteria.ToBoxedValue(values);
@@ -193,7 +191,7 @@ namespace GrapeCity.Documents.Excel {
         /// Accepts any built-in numeric type, numeric or date text, booleans as 1 or 0, dates as
         /// OLE date serials and time spans as fractional days, e.g. 12 hours gives 0.5.
         /// </summary>
-        public static bool TryGetNumber(object value, out double number, CultureSettings context) {
+        public static bool TryGetNumber(object value, out double number, FormatContext context) {
             if (value is double || value is int || value is short || value is sbyte || value is long || value is uint || value is ushort || value is byte || value is ulong || value is float || value is decimal) {
                 number = Convert.ToDouble(value);
                 return true;
@@ -216,7 +214,7 @@ namespace GrapeCity.Documents.Excel {
             number = 0.0;
             return false;
         }
-        public static bool TryParseNumberOrError(ref CalcError error, string text, out double number, CultureSettings context) {
+        public static bool TryParseNumberOrError(ref CalcError error, string text, out double number, FormatContext context) {
             if (ValueConverter.TryParseNumber(text, out number, context)) {
                 return true;
             }
@@ -229,9 +227,9 @@ namespace GrapeCity.Documents.Excel {
         /// Full-width text is narrowed first when the culture flag asks for it; number parsing is
         /// tried before date parsing.
         /// </summary>
-        public static bool TryParseNumber(string text, out double number, CultureSettings context) {
+        public static bool TryParseNumber(string text, out double number, FormatContext context) {
             string format = null;
-            if (context.cg) {
+            if (context.SupportsDoubleByte) {
                 text = WidthConverter.i(text, WidthMode.Narrow, context);
             }
             if (CachedNumberParser.c(text, out number, out format, context)) {
@@ -247,9 +245,9 @@ namespace GrapeCity.Documents.Excel {
         /// as the currency sign, or $ if it is empty; then time of day, then date. isDate marks a
         /// time or date result.
         /// </summary>
-        public static bool TryParseDateOrNumber(string text, out double number, out bool isNumber, out bool isDate, CultureSettings context) {
+        public static bool TryParseDateOrNumber(string text, out double number, out bool isNumber, out bool isDate, FormatContext context) {
             char currencySymbol = '$';
-            string currency = context.i.d;
+            string currency = context.i.CurrencySymbol;
             if (!string.IsNullOrEmpty(currency)) {
                 currencySymbol = currency[currency.Length - 1];
             }
@@ -274,7 +272,7 @@ namespace GrapeCity.Documents.Excel {
             isDate = false;
             return false;
         }
-        public static double ParseNumberOrZero(string text, ref CalcError error, CultureSettings context) {
+        public static double ParseNumberOrZero(string text, ref CalcError error, FormatContext context) {
             double number;
             ValueConverter.TryParseNumberOrError(ref error, text, out number, context);
             return number;
@@ -295,7 +293,7 @@ namespace GrapeCity.Documents.Excel {
         /// Text that does not parse becomes 0 with a Value error. A Lambda always sets Value, even
         /// over an earlier error; a user-defined value sets it only if none is recorded.
         /// </summary>
-        public static double ToNumber(CalcValue value, ref CalcError error, IIndexedValues values, CultureSettings context) {
+        public static double ToNumber(CalcValue value, ref CalcError error, IIndexedValues values, FormatContext context) {
             CellValueType2 kind = value.RawKind;
             if (kind == CellValueType2.Number) {
                 return value.Number;
@@ -322,7 +320,7 @@ namespace GrapeCity.Documents.Excel {
             }
             return 0.0;
         }
-        public static string NumberToText(double value, CultureSettings context) {
+        public static string NumberToText(double value, FormatContext context) {
             return Convert.ToString(value, context);
         }
         public static string BoolToText(bool value) {
@@ -341,7 +339,7 @@ namespace GrapeCity.Documents.Excel {
         /// Errors and lambdas give empty text; other kinds with no branch give empty text and no
         /// error.
         /// </summary>
-        public static string ToText(CalcValue value, ref CalcError error, IIndexedValues values, CultureSettings context) {
+        public static string ToText(CalcValue value, ref CalcError error, IIndexedValues values, FormatContext context) {
             if (value.Kind == CellValueType2.Text) {
                 return value.GetText(values);
             }

@@ -505,7 +505,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         public static double ParseWithSeparators(ICalcState a,
                                       NumberFormatProvider b,
-                                      CultureSettings c,
+                                      FormatContext c,
                                       string d,
                                       char e,
                                       char f)
