@@ -145,3 +145,19 @@ namespace GrapeCity.Documents.Imaging
         }
     }
 }
+
+namespace GrapeCity.Documents.Imaging
+{
+    /// <summary>The names the glyph blits of BitmapRenderer give the row and bit helpers.</summary>
+    public unsafe partial class BilevelBitmap
+    {
+        internal byte* GetPointer(int y) => GetRowPointer(y);
+        internal byte* GetLine(int y) => GetRowPointer(y);
+        internal byte* c(int y) => GetRowPointer(y);
+        internal void Set(byte* row, int x) => SetBit(row, x);
+        internal void f(byte* row, int x) => SetBit(row, x);
+        internal void SetConditional(byte* row, int x, bool value) => UpdateBit(row, x, value);
+        internal void ClearBit(byte* row, int x, bool value) => UpdateBit(row, x, value);
+        internal void e(byte* row, int x, bool value) => UpdateBit(row, x, value);
+    }
+}

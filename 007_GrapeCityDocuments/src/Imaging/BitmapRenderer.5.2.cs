@@ -4,6 +4,7 @@ using System.Numerics;
 using DColor = System.Drawing.Color;
 using DRectangleF = System.Drawing.RectangleF;
 using GrapeCity.Documents.Buffers;
+using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Text;
 
 namespace GrapeCity.Documents.Imaging
@@ -1021,7 +1022,7 @@ namespace GrapeCity.Documents.Imaging
         /// </summary>
         private void FillRunBackgrounds(TextLayout layout, float scale, TextLine line, float x, float y)
         {
-            if (layout.FlowDirection == TextFlow.HorizontalTopLeft)
+            if (layout.FlowDirection == FlowDirection.TopToBottom)
             {
                 foreach (GlyphRun glyphRun in line.GlyphRuns)
                 {
@@ -1038,7 +1039,7 @@ namespace GrapeCity.Documents.Imaging
                             bool rightToLeft = glyphRun.RightToLeft;
                             if (inlineObject == null)
                             {
-                                dRectangleF = new DRectangleF(glyphRun.Offset * scale + x, line.Position * scale + y,
+                                dRectangleF = new DRectangleF((line.X + glyphRun.Offset) * scale + x, line.Position * scale + y,
                                     glyphRun.Length * scale, line.Height * scale);
                                 // In right-to-left runs the offset marks the right edge, so the
                                 // rectangle is moved left by its width.

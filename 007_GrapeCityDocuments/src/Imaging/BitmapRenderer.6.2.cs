@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Imaging
                 LineSection? lastls = null;
                 float lastPos = 0;
                 var glyphRuns = curLine.GlyphRuns;
-                for (int i = 0; i < glyphRuns.Length; i++)
+                for (int i = 0; i < glyphRuns.Count; i++)
                 {
                     var gr = glyphRuns[i];
                     if (gr.Length <= 0)
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Imaging
             cur2 = underlines.Count > 0 ? underlines[0] : null!;
 
             var glyphRuns2 = curLine.GlyphRuns;
-            for (int i = 0; i < glyphRuns2.Length; i++)
+            for (int i = 0; i < glyphRuns2.Count; i++)
             {
                 var gr = glyphRuns2[i];
                 if (gr.Length <= 0)
@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Imaging
                             continue;
                         pen = new Pen(
                             fmt.ForeColor,
-                            fmt.StrokePen?.Width ?? ContourFlags.GetFontSizeInGraphicsUnits(fmt, layout0));
+                            fmt.StrokePen?.Width ?? ContourFlags.GetDefaultLineWidth(fmt, layout0));
                     }
                 }
                 else if (brush != null)
@@ -221,8 +221,8 @@ namespace GrapeCity.Documents.Imaging
 
                 float runLength = gr.Length * lScaleFactor0;
                 float fontUnitsToSize = gr.FontUnitsToSize * lScaleFactor0;
-                float grOfsX = gr.Offset * lScaleFactor0 + x;
-                float baselineY = (curLine.Position + gr.BaselineOffset) * lScaleFactor0 + y;
+                float grOfsX = (curLine.X + gr.Offset) * lScaleFactor0 + x;
+                float baselineY = (curLine.Position + curLine.Baseline - gr.BaselineOffset) * lScaleFactor0 + y;
 
                 bool oblique = fmt.FontItalic && !font.IsItalicOrOblique;
                 // Synthetic bold widens each glyph by 2% of the font size in device units. It is
@@ -306,13 +306,13 @@ namespace GrapeCity.Documents.Imaging
                                     {
                                         if (sm.M11 > 0.0001f)
                                         {
-                                            rgglyph = DrawGlyphsAlongX;
+                                            rgglyph = DrawGlyphRunHorizontal;
                                             rgrotate = AddGlyphsAlongX;
                                             grFactor = sm.M11;
                                         }
                                         else if (sm.M11 < -0.0001f)
                                         {
-                                            rgglyph = DrawGlyphsAlongXReversed;
+                                            rgglyph = DrawGlyphsHorizontal;
                                             rgrotate = AddGlyphsAlongXReversed;
                                             grFactor = -sm.M11;
                                         }
@@ -322,13 +322,13 @@ namespace GrapeCity.Documents.Imaging
                                     {
                                         if (sm.M12 > 0.0001f)
                                         {
-                                            rgglyph = DrawGlyphsAlongY;
+                                            rgglyph = DrawGlyphsVertical;
                                             rgrotate = AddGlyphsAlongY;
                                             grFactor = sm.M12;
                                         }
                                         else if (sm.M12 < -0.0001f)
                                         {
-                                            rgglyph = DrawGlyphsAlongYReversed;
+                                            rgglyph = DrawHorizontalGlyphs;
                                             rgrotate = AddGlyphsAlongYReversed;
                                             grFactor = -sm.M12;
                                         }

@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Imaging
       bool layoutVertical = layout.RotateSidewaysCounterclockwise;
       bool previousVertical = false;
       bool isUnderlineVerticalCenter = false;
-      GlyphRun[] glyphRuns = line.GlyphRuns;
+      GlyphRun[] glyphRuns = line.GlyphRuns.ToArray();
       // First pass: runs next to each other with the same line section, a baseline within 0.5 of
       // the previous run and no vertical-centre cluster are merged into one span. The merged span
       // then draws at one averaged position and thickness.
@@ -297,8 +297,8 @@ namespace GrapeCity.Documents.Imaging
         float runLength = run.Length * resolutionScale;
         // Lines advance along x, so the run's baseline offset adds to the line position in x,
         // while the run offset moves along y.
-        float drawX = (line.Position + run.BaselineOffset) * resolutionScale + x;
-        float drawY = run.Offset * resolutionScale + y;
+        float drawX = (line.Position + line.Baseline - run.BaselineOffset) * resolutionScale + x;
+        float drawY = (line.X + run.Offset) * resolutionScale + y;
 
         bool isVertical = run.Vertical;
         bool shouldItalicize = runFormat.FontItalic && !runFont.IsItalicOrOblique;
@@ -361,13 +361,13 @@ namespace GrapeCity.Documents.Imaging
                     {
                       if (fastPathMatrix.M11 > 0.0001f)
                       {
-                        fastPathFunc = DrawTextRun_GlyphsInPlace_GreyscaleFast;
+                        fastPathFunc = DrawGlyphRunHorizontal;
                         fastPath2Func = AddGlyphsAlongX;
                         fastPathScale = fastPathMatrix.M11;
                       }
                       else if (fastPathMatrix.M11 < -0.0001f)
                       {
-                        fastPathFunc = DrawTextRun_GlyphsInPlace_GreyscaleReverseFast;
+                        fastPathFunc = DrawGlyphsHorizontal;
                         fastPath2Func = AddGlyphsAlongXReversed;
                         fastPathScale = -fastPathMatrix.M11;
                       }
@@ -377,13 +377,13 @@ namespace GrapeCity.Documents.Imaging
                     {
                       if (fastPathMatrix.M12 > 0.0001f)
                       {
-                        fastPathFunc = DrawTextRun_GlyphsInPlace_GreyscaleFastRotated;
+                        fastPathFunc = DrawGlyphsVertical;
                         fastPath2Func = AddGlyphsAlongY;
                         fastPathScale = fastPathMatrix.M12;
                       }
                       else if (fastPathMatrix.M12 < -0.0001f)
                       {
-                        fastPathFunc = DrawTextRun_GlyphsInPlace_GreyscaleReverseFastRotated;
+                        fastPathFunc = DrawHorizontalGlyphs;
                         fastPath2Func = AddGlyphsAlongYReversed;
                         fastPathScale = -fastPathMatrix.M12;
                       }
@@ -609,13 +609,13 @@ namespace GrapeCity.Documents.Imaging
                     {
                       if (fastPathMatrix.M11 > 0.0001f)
                       {
-                        fastPathFunc = DrawTextRunRotated_GlyphsInPlace_GreyscaleFast;
+                        fastPathFunc = DrawGlyphRunVertical;
                         fastPath2Func = AddGlyphsWithOffsets;
                         fastPathScale = fastPathMatrix.M11;
                       }
                       else if (fastPathMatrix.M11 < -0.0001f)
                       {
-                        fastPathFunc = DrawTextRunRotated_GlyphsInPlace_GreyscaleReverseFast;
+                        fastPathFunc = DrawGlyphsWithFontTables;
                         fastPath2Func = AddGlyphsWithOffsetsReversed;
                         fastPathScale = -fastPathMatrix.M11;
                       }
@@ -625,13 +625,13 @@ namespace GrapeCity.Documents.Imaging
                     {
                       if (fastPathMatrix.M12 > 0.0001f)
                       {
-                        fastPathFunc = DrawTextRunRotated_GlyphsInPlace_GreyscaleFastRotated;
+                        fastPathFunc = DrawVerticalRunUpward;
                         fastPath2Func = AddGlyphsVerticalOffsets;
                         fastPathScale = fastPathMatrix.M12;
                       }
                       else if (fastPathMatrix.M12 < -0.0001f)
                       {
-                        fastPathFunc = DrawTextRunRotated_GlyphsInPlace_GreyscaleReverseFastRotated;
+                        fastPathFunc = DrawVerticalRunDownward;
                         fastPath2Func = AddGlyphsVerticalOffsetsReversed;
                         fastPathScale = -fastPathMatrix.M12;
                       }

@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Imaging
 		{
 			// The glyph's data is prepared before its contours and flags are read.
 			glyph.b();
-			var contours = glyph.l;
+			var contours = glyph.Contours;
 
 			for (int i = 0; i < contours.Length; i++)
 			{
@@ -328,7 +328,7 @@ namespace GrapeCity.Documents.Imaging
 				}
 				else
 				{
-					var baseGlyph = colrTable.c[baseIndex];
+					var baseGlyph = colrTable.BaseGlyphs[baseIndex];
 					var lim = baseGlyph.e;
 					// Layers run from index e for f entries; f of zero draws nothing for this
 					// glyph.
@@ -406,7 +406,7 @@ namespace GrapeCity.Documents.Imaging
 					}
 					else
 					{
-						var baseGlyph = colrTable.c[baseIndex];
+						var baseGlyph = colrTable.BaseGlyphs[baseIndex];
 						var lim = baseGlyph.e;
 						for (int j = lim + baseGlyph.f, layerIndex = lim; layerIndex < j; layerIndex++)
 						{
@@ -741,7 +741,7 @@ namespace GrapeCity.Documents.Imaging
 		/// MoveCommand closes the figure before it; a figure with no segments is cancelled so stray
 		/// moves leave no empty figures.
 		/// </summary>
-		private static void AppendCharStringPath(CharStringCommand[] commands, PathBuilder builder, float scale, float x, float y)
+		internal static void AppendCharStringPath(CharStringCommand[] commands, PathBuilder builder, float scale, float x, float y)
 		{
 			for (int i = 0; i < commands.Length; i++)
 			{
@@ -820,7 +820,7 @@ namespace GrapeCity.Documents.Imaging
 				}
 				else
 				{
-					var baseGlyph = colrTable.c[baseIndex];
+					var baseGlyph = colrTable.BaseGlyphs[baseIndex];
 					var lim = baseGlyph.e;
 					for (int j = lim + baseGlyph.f, layerIndex = lim; layerIndex < j; layerIndex++)
 					{
@@ -926,7 +926,7 @@ namespace GrapeCity.Documents.Imaging
 				}
 				else
 				{
-					var baseGlyph = colrTable.c[baseIndex];
+					var baseGlyph = colrTable.BaseGlyphs[baseIndex];
 					var lim = baseGlyph.e;
 					for (int j = lim + baseGlyph.f, layerIndex = lim; layerIndex < j; layerIndex++)
 					{

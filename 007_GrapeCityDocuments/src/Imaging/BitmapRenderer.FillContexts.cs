@@ -196,6 +196,19 @@ namespace GrapeCity.Documents.Imaging
             t_coverage = null;
             t_colors = null;
         }
+
+        /// <summary>
+        /// The makers of a font's glyph bitmap cache that the horizontal (B) and vertical (C) text
+        /// paths hand to Font.GetOrCreateBitmapCache, made once.
+        /// </summary>
+        internal static Func<object> SurfaceFactoryB;
+
+        internal static Func<object> SurfaceFactoryC;
+
+        /// <summary>A new glyph bitmap cache for a font.</summary>
+        internal object CreateLargeSurface() => new GlyphBitmapCache();
+
+        internal object CreateWideSurface() => new GlyphBitmapCache();
     }
 
     /// <summary>

@@ -108,6 +108,25 @@ namespace GrapeCity.Documents.Imaging
 
         protected override IPath InternalCreatePath() => new Path();
 
+        /// <summary>
+        /// Draws the layout by the renderer's own text path (glyph bitmaps, hinted outlines,
+        /// decorations). The renderer reads layout units as 1/96 inch, so the layout is scaled
+        /// from its resolution to that for the draw, and the transform put back after it.
+        /// </summary>
+        protected override void InternalDrawTextLayout(Text.TextLayout textLayout, PointF origin)
+        {
+            float k = textLayout.Resolution / 96f;
+            _renderer.Transform = Matrix3x2.CreateScale(k) * ToDevice(_transform);
+            try
+            {
+                _renderer.DrawTextLayout(textLayout, origin.X / k, origin.Y / k);
+            }
+            finally
+            {
+                UpdateRendererTransform();
+            }
+        }
+
         protected override void InternalDrawPath(IPath path, Pen pen)
         {
             if (pen == null || pen.Color.A == 0)

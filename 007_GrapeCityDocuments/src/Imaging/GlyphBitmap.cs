@@ -4,10 +4,13 @@ namespace GrapeCity.Documents.Imaging
 {
     /// <summary>
     /// A glyph rasterized for BitmapRenderer: a bilevel mask sampled Scale times finer than the
-    /// pixels on each axis. The mask is Width lines of Height samples, each line packed into
-    /// Height / 8 bytes with the first sample in the lowest bit; OriginX and OriginY place the mask
-    /// relative to the glyph origin, in samples. A Shifted glyph was rasterized half a pixel off
-    /// and is drawn half a pixel back.
+    /// pixels on each axis. The mask is Height lines (the glyph's rows, top first) of Width samples
+    /// (its columns, left first), each line packed into Width / 8 bytes with the first sample in
+    /// the lowest bit. OriginX is the left edge of the mask right of the glyph origin and OriginY
+    /// its top edge above the baseline, both in samples. A Shifted glyph (one rasterized without
+    /// anti-aliasing) was rasterized half a pixel off and is drawn half a pixel on.
+    /// The blits of BitmapRenderer name the members as the versions they come from did:
+    /// scale/k, matrixX/u, matrixY/v, width/r, height/s, t (the data), mono/m, hasImage/o.
     /// </summary>
     public sealed class GlyphBitmap
     {
@@ -15,12 +18,12 @@ namespace GrapeCity.Documents.Imaging
         {
             if (scale <= 0)
                 throw new ArgumentOutOfRangeException(nameof(scale));
-            if (width < 0)
-                throw new ArgumentOutOfRangeException(nameof(width));
-            if (height < 0 || (height & 7) != 0)
-                throw new ArgumentOutOfRangeException(nameof(height), "The mask height is a whole number of bytes.");
-            if (data != null && data.Length < (height >> 3) * width)
-                throw new ArgumentException("The mask data is shorter than Width lines of Height bits.", nameof(data));
+            if (height < 0)
+                throw new ArgumentOutOfRangeException(nameof(height));
+            if (width < 0 || (width & 7) != 0)
+                throw new ArgumentOutOfRangeException(nameof(width), "The mask line is a whole number of bytes.");
+            if (data != null && data.Length < (width >> 3) * height)
+                throw new ArgumentException("The mask data is shorter than Height lines of Width bits.", nameof(data));
             Scale = scale;
             OriginX = originX;
             OriginY = originY;
@@ -33,16 +36,16 @@ namespace GrapeCity.Documents.Imaging
         /// <summary>Mask samples per pixel on each axis.</summary>
         public int Scale { get; }
 
-        /// <summary>The horizontal place of the mask, in samples.</summary>
+        /// <summary>The left edge of the mask right of the glyph origin, in samples.</summary>
         public int OriginX { get; }
 
-        /// <summary>The vertical place of the mask, in samples.</summary>
+        /// <summary>The top edge of the mask above the baseline, in samples.</summary>
         public int OriginY { get; }
 
-        /// <summary>The number of mask lines.</summary>
+        /// <summary>The samples in each mask line (a multiple of 8).</summary>
         public int Width { get; }
 
-        /// <summary>The samples in each mask line (a multiple of 8).</summary>
+        /// <summary>The number of mask lines.</summary>
         public int Height { get; }
 
         /// <summary>The packed mask.</summary>
@@ -52,5 +55,21 @@ namespace GrapeCity.Documents.Imaging
 
         /// <summary>False for a glyph with no ink (a space), which is not drawn.</summary>
         public bool HasBitmap => Data != null && Width > 0 && Height > 0;
+
+        internal int scale => Scale;
+        internal int k => Scale;
+        internal int matrixX => OriginX;
+        internal int v => OriginY;
+        internal int matrixY => OriginY;
+        internal int u => OriginX;
+        internal int width => Width;
+        internal int r => Width;
+        internal int height => Height;
+        internal int s => Height;
+        internal byte[] t => Data;
+        internal bool mono => Shifted;
+        internal bool m => Shifted;
+        internal bool hasImage => HasBitmap;
+        internal bool o => HasBitmap;
     }
 }

@@ -372,6 +372,8 @@ namespace GrapeCity.Documents.Imaging
             {
                 case PathFigure pf:
                     return (pf.Polyline(FigureBase.Tolerance / 4f), pf.IsClosed);
+                case LineFigure lf:
+                    return (lf.Polyline(), false);
                 case PathBuilder.TransformedFigure tf:
                     {
                         var pts = tf._figure.Polyline(FigureBase.Tolerance / 4f);

@@ -254,6 +254,7 @@ namespace GrapeCity.Documents.Text
             int numBase = BigEndian.ReadUShortBeAt(p, 2);
             int baseOff = BigEndian.ReadBe32At(p, 4);
             int layerOff = BigEndian.ReadBe32At(p, 8);
+            var bases = new List<BaseGlyphRecord>();
             for (int i = 0; i < numBase; i++)
             {
                 byte* b = p + baseOff + i * 6;
@@ -267,7 +268,52 @@ namespace GrapeCity.Documents.Text
                     layers[k] = (BigEndian.ReadUShortBeAt(l, 0), BigEndian.ReadUShortBeAt(l, 2));
                 }
                 Layers[gid] = layers;
+                bases.Add(new BaseGlyphRecord { GlyphIndex = gid, e = first, f = count });
             }
+            BaseGlyphs = bases.ToArray();
+            int numLayers = BigEndian.ReadUShortBeAt(p, 12);
+            d = new LayerRecord[numLayers];
+            for (int i = 0; i < numLayers; i++)
+                d[i] = new LayerRecord { c = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 0), d = BigEndian.ReadUShortBeAt(p + layerOff + i * 4, 2) };
+        }
+
+        /// <summary>A colour glyph: its layers are d[e] to d[e + f - 1].</summary>
+        internal struct BaseGlyphRecord
+        {
+            internal ushort GlyphIndex;
+            internal int e;
+            internal int f;
+        }
+
+        /// <summary>A layer: glyph c painted with palette entry d (0xFFFF: the text colour).</summary>
+        internal struct LayerRecord
+        {
+            internal ushort c;
+            internal ushort d;
+        }
+
+        /// <summary>The colour glyphs, by glyph index (the table keeps them sorted).</summary>
+        internal readonly BaseGlyphRecord[] BaseGlyphs;
+
+        /// <summary>The layers of all colour glyphs.</summary>
+        internal readonly LayerRecord[] d;
+
+        /// <summary>The index in <see cref="BaseGlyphs"/> of the colour glyph, or -1 when the glyph has no layers.</summary>
+        internal int c(int glyphIndex)
+        {
+            int lo = 0, hi = BaseGlyphs.Length - 1;
+            while (lo <= hi)
+            {
+                int mid = (lo + hi) >> 1;
+                int g = BaseGlyphs[mid].GlyphIndex;
+                if (g == glyphIndex)
+                    return mid;
+                if (g < glyphIndex)
+                    lo = mid + 1;
+                else
+                    hi = mid - 1;
+            }
+            return -1;
         }
 
         /// <summary>Adds the layer glyphs of the colour glyphs in the set.</summary>

@@ -38,7 +38,7 @@ using hk = GrapeCity.Documents.Text.EbdtTable;
 
 namespace GrapeCity.Documents.Text
 {
-  public class Font
+  public partial class Font
   {
     internal struct TableEntry
     {

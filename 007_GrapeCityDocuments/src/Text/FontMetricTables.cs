@@ -95,6 +95,12 @@ namespace GrapeCity.Documents.Text
         internal unsafe HheaTable(byte* p) : base(TableTag.hhea, p)
         {
         }
+
+        /// <summary>ascender (font units above the baseline).</summary>
+        internal int Ascender => l;
+
+        /// <summary>descender (negative below the baseline).</summary>
+        internal int Descender => m;
     }
 
     /// <summary>The 'vhea' table.</summary>

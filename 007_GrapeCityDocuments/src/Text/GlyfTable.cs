@@ -21,10 +21,15 @@ namespace GrapeCity.Documents.Text
                 StartIndex = start;
                 EndIndex = end;
             }
+
+            internal int Start => StartIndex;
+            internal int End => EndIndex;
+            internal int cvz => StartIndex;
+            internal int b => EndIndex;
         }
 
         /// <summary>One glyph: its bounds, and its points once <see cref="UpdatePointCash"/> has run.</summary>
-        internal sealed class GlyfGlyph
+        internal class GlyfGlyph
         {
             readonly GlyfTable _table;
             readonly int _index;
@@ -74,6 +79,137 @@ namespace GrapeCity.Documents.Text
             internal float AbsY(int i) => _ys[i];
 
             internal int PointCount => _xs?.Length ?? 0;
+
+            /// <summary>Decodes the points once (<see cref="UpdatePointCash"/>).</summary>
+            internal void Load() => UpdatePointCash();
+
+            internal void b() => UpdatePointCash();
+
+            /// <summary>The contours, the points decoded first.</summary>
+            internal ContourRange[] Contours
+            {
+                get
+                {
+                    UpdatePointCash();
+                    return gpContours;
+                }
+            }
+
+            /// <summary>
+            /// The on-curve flags as 32-bit words, one bit a point (the lowest bit first), with room
+            /// for the four phantom points a hinter adds after the outline points.
+            /// </summary>
+            internal uint[] Flags
+            {
+                get
+                {
+                    if (_flagWords == null)
+                    {
+                        UpdatePointCash();
+                        var words = new uint[(PointCount + 4 + 31) >> 5];
+                        for (int i = 0; i < PointCount; i++)
+                            if ((onCurveBits[i >> 3] & (1 << (i & 7))) != 0)
+                                words[i >> 5] |= 1u << (i & 31);
+                        _flagWords = words;
+                    }
+                    return _flagWords;
+                }
+            }
+            uint[] _flagWords;
+
+            internal uint[] k => Flags;
+
+            /// <summary>The x of point i, in font units.</summary>
+            internal float GetX(int i) => _xs[i];
+
+            /// <summary>The y of point i, in font units.</summary>
+            internal float GetY(int i) => _ys[i];
+
+            internal float h(int i) => _xs[i];
+
+            internal float l(int i) => _ys[i];
+
+            internal short p => MaxY;
+
+            /// <summary>The glyph's hinting instructions (empty when it has none).</summary>
+            internal byte[] Instructions
+            {
+                get
+                {
+                    if (_instructions == null)
+                        _instructions = _table.ReadInstructions(_index);
+                    return _instructions;
+                }
+            }
+            byte[] _instructions;
+        }
+
+        /// <summary>A glyph drawn by its own contours.</summary>
+        internal sealed class SimpleGlyphEntry : GlyfGlyph
+        {
+            internal SimpleGlyphEntry(GlyfTable table, int index, byte[] data) : base(table, index, data)
+            {
+            }
+        }
+
+        /// <summary>A glyph made of other glyphs; its contours are theirs, in the order of <see cref="Components"/>.</summary>
+        internal sealed class CompositeGlyphEntry : GlyfGlyph
+        {
+            internal sealed class ComponentRef
+            {
+                internal int GlyphIndex;
+            }
+
+            internal readonly List<ComponentRef> Components = new List<ComponentRef>();
+
+            internal CompositeGlyphEntry(GlyfTable table, int index, byte[] data) : base(table, index, data)
+            {
+                WalkComponents(data, (glyph, flags) => Components.Add(new ComponentRef { GlyphIndex = glyph }));
+            }
+        }
+
+        /// <summary>Calls the action with each component's glyph index and flags; returns the position after the last component.</summary>
+        static int WalkComponents(byte[] d, Action<int, int> component)
+        {
+            int pos = 10;
+            while (pos + 4 <= d.Length)
+            {
+                int flags = d[pos] << 8 | d[pos + 1];
+                component(d[pos + 2] << 8 | d[pos + 3], flags);
+                pos += 4 + ((flags & 1) != 0 ? 4 : 2);
+                if ((flags & 0x0008) != 0)
+                    pos += 2;
+                else if ((flags & 0x0040) != 0)
+                    pos += 4;
+                else if ((flags & 0x0080) != 0)
+                    pos += 8;
+                if ((flags & 0x0020) == 0)
+                    break;
+            }
+            return pos;
+        }
+
+        /// <summary>The instructions of a glyph: after the contour ends of a simple glyph, after the components of a composite one (when its last component says it has some).</summary>
+        byte[] ReadInstructions(int index)
+        {
+            var d = _data[index];
+            int nContours = (short)(d[0] << 8 | d[1]);
+            int pos;
+            if (nContours >= 0)
+                pos = 10 + nContours * 2;
+            else
+            {
+                int lastFlags = 0;
+                pos = WalkComponents(d, (glyph, flags) => lastFlags = flags);
+                if ((lastFlags & 0x0100) == 0)
+                    return new byte[0];
+            }
+            if (pos + 2 > d.Length)
+                return new byte[0];
+            int len = Math.Min(d[pos] << 8 | d[pos + 1], d.Length - pos - 2);
+            var instructions = new byte[len];
+            Array.Copy(d, pos + 2, instructions, 0, len);
+            return instructions;
         }
 
         readonly byte[][] _data;
@@ -90,7 +226,7 @@ namespace GrapeCity.Documents.Text
                 if (len >= 10)
                 {
                     _data[i] = ByteArrayCopier.k(p + loca.Offsets[i], len);
-                    _glyphs[i] = new GlyfGlyph(this, i, _data[i]);
+                    _glyphs[i] = (short)(_data[i][0] << 8 | _data[i][1]) >= 0 ? new SimpleGlyphEntry(this, i, _data[i]) : new CompositeGlyphEntry(this, i, _data[i]);
                 }
             }
         }
@@ -99,6 +235,44 @@ namespace GrapeCity.Documents.Text
         internal GlyfGlyph[] Glyphs => _glyphs;
 
         internal GlyfGlyph[] GpGlyphEntries => _glyphs;
+
+        internal GlyfGlyph[] b => _glyphs;
+
+        /// <summary>The most points a glyph has, composite glyphs counted with all their components' points.</summary>
+        internal int MaxPointCount
+        {
+            get
+            {
+                if (_maxPointCount < 0)
+                {
+                    var counts = new int[_data.Length];
+                    int max = 0;
+                    for (int i = 0; i < _data.Length; i++)
+                        max = Math.Max(max, CountPoints(i, counts, 0));
+                    _maxPointCount = max;
+                }
+                return _maxPointCount;
+            }
+        }
+        int _maxPointCount = -1;
+
+        /// <summary>The points of a glyph from its header (a simple glyph's last contour end; the sum of a composite's components).</summary>
+        int CountPoints(int index, int[] counts, int depth)
+        {
+            if (index < 0 || index >= _data.Length || _data[index] == null || depth > 8)
+                return 0;
+            if (counts[index] > 0)
+                return counts[index] - 1;
+            var d = _data[index];
+            int nContours = (short)(d[0] << 8 | d[1]);
+            int n = 0;
+            if (nContours > 0)
+                n = (d[8 + nContours * 2] << 8 | d[9 + nContours * 2]) + 1;
+            else if (nContours < 0)
+                WalkComponents(d, (glyph, flags) => n += CountPoints(glyph, counts, depth + 1));
+            counts[index] = n + 1;
+            return n;
+        }
 
         /// <summary>Appends the glyph's points, transformed, to the lists.</summary>
         void AddPoints(int index, System.Numerics.Matrix3x2 m, List<float> xs, List<float> ys, List<bool> on, List<ContourRange> contours, int depth)

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Text
     /// hinting instructions are not run. Caches are kept per font and size for reuse; one cache
     /// serves one caller at a time.
     /// </summary>
-    internal sealed class GlyphOutlineCache : IDisposable
+    internal sealed partial class GlyphOutlineCache : IDisposable
     {
         static readonly ConditionalWeakTable<Font, Dictionary<int, Stack<GlyphOutlineCache>>> s_memoryCache =
             new ConditionalWeakTable<Font, Dictionary<int, Stack<GlyphOutlineCache>>>();

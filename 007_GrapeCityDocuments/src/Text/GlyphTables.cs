@@ -324,6 +324,13 @@ namespace GrapeCity.Documents.Text
 
         internal short GetTopSideBearing(int glyphIndex) => GetBearing(glyphIndex);
 
+        internal ushort GetAdvanceHeight(int glyphIndex) => GetAdvance(glyphIndex);
+
+        /// <summary>The distance from the vertical origin down to the top of the glyph (its top side bearing).</summary>
+        internal short GetVerticalOffset(int glyphIndex) => GetBearing(glyphIndex);
+
+        internal short d(int glyphIndex) => GetBearing(glyphIndex);
+
         internal static void WriteMerged(FontWriter writer, List<TableTagRecord> entries, List<FontTables> sources, int numGlyphs, int numMetrics)
         {
             WriteMerged(writer, entries, TableTag.vmtx, sources, numGlyphs, numMetrics, s => s.VerticalMetrics);
@@ -353,6 +360,8 @@ namespace GrapeCity.Documents.Text
         }
 
         internal short GetGlyphYOrigin(int glyphIndex) => GetVertOriginY(glyphIndex);
+
+        internal short b(int glyphIndex) => GetVertOriginY(glyphIndex);
 
         /// <summary>Writes the table with the entries of the glyphs in the set (all when null).</summary>
         internal void WriteSubset(FontWriter writer, List<TableTagRecord> entries, HashSet<ushort> glyphIndices)

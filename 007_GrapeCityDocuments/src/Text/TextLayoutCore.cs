@@ -119,6 +119,24 @@ namespace GrapeCity.Documents.Text
         public bool EmulatedUpright => (Flags & GlyphFlags.EmulatedUpright) != 0;
 
         public bool MarkClass => (Flags & GlyphFlags.ClassMask) == GlyphFlags.MarkClass;
+
+        /// <summary>
+        /// The horizontal advance of a glyph set upright in vertical text (EmulatedUpright): the
+        /// bitmap renderer centres such a glyph on the column by half of it.
+        /// </summary>
+        internal int HorizontalAdvance { get; set; }
+
+        internal int Width => HorizontalAdvance;
+        internal int ab => HorizontalAdvance;
+        internal int BearingY => HorizontalAdvance;
+
+        /// <summary>How far the origin of a glyph of a right-to-left run lies left of the pen: its advance.</summary>
+        internal int RtlOffset => XAdvance;
+        internal int aa => XAdvance;
+        internal int BearingX => XAdvance;
+
+        /// <summary>The extent of the glyph's ink along the line, taken as its advance (the layout keeps no ink bounds).</summary>
+        internal int InkWidth => GlyphAdvance;
     }
 
     /// <summary>
@@ -173,6 +191,9 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>The run stands for a line break.</summary>
         public bool IsLineBreak { get; internal set; }
+
+        /// <summary>True for a run that draws nothing (a line break).</summary>
+        internal bool undocumentedDoNotRender => IsLineBreak;
 
         /// <summary>The part of the line the run lies in.</summary>
         public LineSection LineSection { get; internal set; }
