@@ -40,12 +40,7 @@ namespace GrapeCity.Documents.Pdf.Text
         /// <summary>Gets or sets the font descriptor.</summary>
         public FontDescriptor Descriptor
         {
-            get
-            {
-                if (m_Descriptor == null && m_PdfObject.TryGet(PdfName.Std.FontDescriptor, out IPdfDict d, true))
-                    m_Descriptor = new FontDescriptor(d);
-                return m_Descriptor;
-            }
+            get => FontDescriptor.Of(m_PdfObject, ref m_Descriptor);
             set
             {
                 m_Descriptor = value;
@@ -182,16 +177,8 @@ namespace GrapeCity.Documents.Pdf.Text
         public override void RemoveEmbeddedData(EldeRaDocument doc)
         {
             var fd = Descriptor;
-            if (fd == null || !fd.HasFontProgram)
-                return;
-            fd.d = null;
-            string name = BaseFont;
-            int plus = name == null ? -1 : name.IndexOf('+');
-            if (plus == 6)
-            {
-                BaseFont = name.Substring(plus + 1);
-                fd.ae_ = BaseFont;
-            }
+            if (fd != null && fd.HasFontProgram)
+                BaseFont = fd.RemoveProgram(BaseFont);
         }
 
         public override FontDescriptor GetFontDescriptor() => Descriptor;
@@ -202,29 +189,11 @@ namespace GrapeCity.Documents.Pdf.Text
         /// </summary>
         public override GrapeCity.Documents.Text.Font CreateNativeFont()
         {
-            var fd = Descriptor;
-            if (fd != null && fd.HasFontProgram)
-            {
-                try
-                {
-                    using (Stream s = fd.GetStreamData())
-                    {
-                        if (s != null)
-                        {
-                            var ms = new MemoryStream();
-                            s.CopyTo(ms);
-                            var font = GrapeCity.Documents.Text.Font.FromArray(ms.ToArray());
-                            if (font != null)
-                                return font;
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                    // A program the font loader does not read (a bare Type 1 or CFF) falls
-                    // through to the standard fonts.
-                }
-            }
+            var font = Descriptor?.CreateProgramFont();
+            if (font != null)
+                return font;
+            // A program the font loader does not read (a bare Type 1 or CFF) falls through to the
+            // standard fonts.
             string baseFont = BaseFont;
             if (baseFont != null && StandardFonts.o.TryGetValue(baseFont, out var standard))
                 return standard.c;
@@ -292,7 +261,7 @@ namespace GrapeCity.Documents.Pdf.Text
                 SourceFont = font;
                 Embedded = embedded;
                 if (font != null)
-                    tables = font.CreateFontTables(TableTag.cmap, TableTag.post, TableTag.hhea, TableTag.hmtx, TableTag.glyf, TableTag.CFF);
+                    tables = font.CreateFontTables(TableTag.cmap, TableTag.post, TableTag.hhea, TableTag.hmtx, TableTag.GlyfDraw, TableTag.CFF);
             }
 
             protected override RectangleF ComputeBounds()
@@ -355,23 +324,31 @@ namespace GrapeCity.Documents.Pdf.Text
                 return glyph;
             }
 
+            /// <summary>
+            /// The glyph of a code (PDF 1.7, 9.6.6.4): a font without an encoding (symbolic, as
+            /// subsets are written) maps its codes in its own cmap, at 0xF000 + code in a (3,0) one
+            /// or at the code; a font with one finds the glyph of the code's name (post), else of
+            /// its Unicode text.
+            /// </summary>
             private ushort FindGlyph(FontSimple owner, uint code, string unicode)
             {
                 if (SourceFont == null)
                     return 0;
                 var table = owner.GetEncodingTable();
-                string name = table?.GlyphNames[code & 0xFF];
+                if (table == null || Embedded && owner.c == null)
+                {
+                    ushort byCode = tables.MapChar(0xF000 + (int)code);
+                    if (byCode == 0)
+                        byCode = tables.MapChar((int)code);
+                    if (byCode != 0 || table == null)
+                        return byCode;
+                }
+                string name = table.GlyphNames[code & 0xFF];
                 if (!string.IsNullOrEmpty(name) && name != ".notdef" && tables.TryGetGlyphIndex(name, out ushort byName) && byName != 0)
                     return byName;
                 if (!string.IsNullOrEmpty(unicode))
-                {
-                    ushort byChar = tables.MapChar(char.ConvertToUtf32(unicode, 0));
-                    if (byChar != 0)
-                        return byChar;
-                }
-                // Symbolic TrueType fonts map their codes in the (3,0) cmap at 0xF000 + code.
-                ushort bySymbol = tables.MapChar(0xF000 + (int)code);
-                return bySymbol != 0 ? bySymbol : tables.MapChar((int)code);
+                    return tables.MapChar(char.ConvertToUtf32(unicode, 0));
+                return 0;
             }
 
             public override string GetDescription() => "FontSimple.SimpleFontRenderer. FontFamilyName=[" + (SourceFont?.FontFamilyName ?? Owner.BaseFont) + "]";
