@@ -109,6 +109,33 @@ namespace GrapeCity.Documents.Imaging
         protected override IPath InternalCreatePath() => new Path();
 
         /// <summary>
+        /// Draws a GcBitmap by the renderer's image drawing (BitmapRenderer.DrawBitmap: the image
+        /// stretched onto each rectangle the alignment gives, through the transform, resampled by
+        /// InterpolationMode). Other images, and premultiplied translucent bitmaps the renderer
+        /// does not take, go through the image brush of GcGraphics.
+        /// </summary>
+        protected override void InternalDrawImage(IImage image, RectangleF destRect, RectangleF? clipRect, ImageAlign align, float opacity)
+        {
+            if (!(image is GcBitmap bmp) || !bmp.HasImage || (bmp.Premultiplied && !bmp.Opaque))
+            {
+                base.InternalDrawImage(image, destRect, clipRect, align, opacity);
+                return;
+            }
+            float w = image.HorizontalResolution > 0 ? image.Width * Resolution / image.HorizontalResolution : image.Width;
+            float h = image.VerticalResolution > 0 ? image.Height * Resolution / image.VerticalResolution : image.Height;
+            IDisposable clip = clipRect.HasValue ? PushClip(clipRect.Value) : null;
+            try
+            {
+                foreach (var r in align.GetImageRects(destRect, w, h))
+                    _renderer.DrawBitmap(bmp, r, opacity);
+            }
+            finally
+            {
+                clip?.Dispose();
+            }
+        }
+
+        /// <summary>
         /// Draws the layout by the renderer's own text path (glyph bitmaps, hinted outlines,
         /// decorations). The renderer reads layout units as 1/96 inch, so the layout is scaled
         /// from its resolution to that for the draw, and the transform put back after it.
@@ -145,6 +172,13 @@ namespace GrapeCity.Documents.Imaging
         {
             _renderer.BlendMode = BlendMode;
             var gp = ((Path)path).ToPath();
+            // An image brush is laid out from the top-left corner of the bounds (the path's
+            // bounds when none are given), in the space of the brush transform.
+            if (brush is ImageBrush)
+            {
+                var anchor = bounds ?? path.GetBounds(Matrix3x2.Identity);
+                brushTransform = (brushTransform ?? Matrix3x2.Identity) * Matrix3x2.CreateTranslation(anchor.X, anchor.Y);
+            }
             if (brushTransform.HasValue)
             {
                 // The brush is laid out in its own space: draw through the brush transform and

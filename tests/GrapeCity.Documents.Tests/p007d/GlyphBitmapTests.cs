@@ -79,5 +79,49 @@ namespace GrapeCity.Documents.Tests.p007d
                 }
             Assert.True(inside > 100);
         }
+
+        [Fact]
+        public void ImageIsStretchedOntoItsRectangleThroughTheTransform()
+        {
+            using var image = new GcBitmap(2, 2, true);
+            image[0, 0] = 0xFFFF0000u; image[1, 0] = 0xFF00FF00u;
+            image[0, 1] = 0xFF0000FFu; image[1, 1] = 0xFFFFFFFFu;
+            using var bmp = new GcBitmap(40, 40, true);
+            using (var g = bmp.CreateGraphics(Color.Black))
+            {
+                g.InterpolationMode = InterpolationMode.NearestNeighbor;
+                g.Transform = Matrix3x2.CreateScale(20);
+                g.DrawImage(image, new RectangleF(0, 0, 1, 1), null, ImageAlign.StretchImage);
+            }
+            Assert.Equal(0xFFFF0000u, bmp[5, 5]);
+            Assert.Equal(0xFF00FF00u, bmp[15, 5]);
+            Assert.Equal(0xFF0000FFu, bmp[5, 15]);
+            Assert.Equal(0xFFFFFFFFu, bmp[15, 15]);
+            Assert.Equal(0xFF000000u, bmp[25, 25]);
+        }
+
+        [Fact]
+        public void ImageBrushTilesFromTheTopLeftOfThePath()
+        {
+            using var tile = new GcBitmap(10, 10, false);
+            tile.Clear(Color.Transparent);
+            for (int y = 0; y < 5; y++)
+                for (int x = 0; x < 5; x++)
+                    tile[x, y] = 0xFFFF0000u;
+            using var bmp = new GcBitmap(40, 40, true);
+            using (var g = bmp.CreateGraphics(Color.White))
+            {
+                var p = g.CreatePath();
+                p.AddRect(new RectangleF(3, 3, 30, 30), FigureEnd.Closed);
+                p.Close();
+                g.FillPath(p, new ImageBrush(tile), null, Matrix3x2.CreateScale(2));
+            }
+            // Cells of 20 x 20 from (3, 3), each red in its top-left 10 x 10.
+            Assert.Equal(0xFFFF0000u, bmp[4, 4]);
+            Assert.Equal(0xFFFF0000u, bmp[12, 12]);
+            Assert.Equal(0xFFFFFFFFu, bmp[14, 4]);
+            Assert.Equal(0xFFFF0000u, bmp[24, 24]);
+            Assert.Equal(0xFFFFFFFFu, bmp[1, 1]);
+        }
     }
 }
