@@ -143,6 +143,7 @@ namespace GrapeCity.Documents.Imaging
         protected override void InternalDrawTextLayout(Text.TextLayout textLayout, PointF origin)
         {
             float k = textLayout.Resolution / 96f;
+            _renderer.BlendMode = BlendMode;
             _renderer.Transform = Matrix3x2.CreateScale(k) * ToDevice(_transform);
             try
             {
