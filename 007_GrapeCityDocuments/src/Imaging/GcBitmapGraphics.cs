@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Imaging
     /// one pixel), mapped by <see cref="Transform"/> and then moved by the pixel offset the
     /// graphics was made with.
     /// </summary>
-    public sealed class GcBitmapGraphics : GcGraphics
+    public sealed partial class GcBitmapGraphics : GcGraphics
     {
         private readonly GcBitmap _bitmap;
         private readonly BitmapRenderer _renderer;
@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Imaging
         }
 
         /// <summary>The renderer composes by blend mode and fills with image brushes.</summary>
-        public override GcGraphicsFeatures Features => GcGraphicsFeatures.BlendModes | GcGraphicsFeatures.ImageBrushes;
+        public override GcGraphicsFeatures Features => GcGraphicsFeatures.BlendModes | GcGraphicsFeatures.ImageBrushes | GcGraphicsFeatures.TransparencyGroups;
 
         public override Matrix3x2 Transform
         {

@@ -123,5 +123,32 @@ namespace GrapeCity.Documents.Tests.p007d
             Assert.Equal(0xFFFF0000u, bmp[24, 24]);
             Assert.Equal(0xFFFFFFFFu, bmp[1, 1]);
         }
+
+        [Fact]
+        public void GroupsCompositeWithAlphaAndMakeLuminositySoftMasks()
+        {
+            using var bmp = new GcBitmap(20, 10, true);
+            using var g = bmp.CreateGraphics(Color.White);
+            // A red group composited at half alpha gives pink.
+            using (var group = g.CreateTransparencyGroup(new Rectangle(0, 0, 20, 10), true, false, false))
+            {
+                group.Graphics.FillRectangle(new RectangleF(0, 0, 20, 10), Color.Red);
+                g.Composite(group, new Rectangle(0, 0, 20, 10), Point.Empty, 0.5f);
+            }
+            uint pink = bmp[5, 5];
+            Assert.Equal(0xFFu, pink >> 16 & 0xFF);
+            Assert.InRange((int)(pink >> 8 & 0xFF), 120, 135);
+            // A mask white on the left half and black on the right lets a blue fill through on the left only.
+            using (var maskGroup = g.CreateTransparencyGroup(new Rectangle(0, 0, 20, 10), true, false, true))
+            {
+                maskGroup.Graphics.FillRectangle(new RectangleF(0, 0, 10, 10), Color.White);
+                maskGroup.Graphics.FillRectangle(new RectangleF(10, 0, 10, 10), Color.Black);
+                g.SetTransparencyMask(g.CreateTransparencyMask(maskGroup, TransparencyMaskType.Luminosity, new Rectangle(0, 0, 20, 10), null));
+            }
+            g.FillRectangle(new RectangleF(0, 0, 20, 10), Color.Blue);
+            g.SetTransparencyMask(null);
+            Assert.Equal(0xFF0000FFu, bmp[3, 5]);
+            Assert.Equal(pink, bmp[15, 5]);
+        }
     }
 }
