@@ -350,7 +350,7 @@ internal static class ContentTypesWriter
         int controlIndex = 1;
         foreach (Worksheet2 sheet in document.Worksheets2)
         {
-            foreach (GrapeCity.Documents.Excel.Forms.ControlSheetState control in sheet.Extents.FormControls)
+            foreach (GrapeCity.Documents.Excel.Forms.FormControlState control in sheet.Extents.FormControls)
             {
                 ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/ctrlProps/ctrlProp" + controlIndex++ + ".xml", "application/vnd.ms-excel.controlproperties+xml");
             }

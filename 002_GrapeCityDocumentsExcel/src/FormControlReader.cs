@@ -11,9 +11,9 @@ namespace GrapeCity.Documents.Excel;
 /// </summary>
 internal class FormControlReader
 {
-	public static ControlSheetState Read(Stream s)
+	public static FormControlState Read(Stream s)
 	{
-		ControlSheetState controlState = new ControlSheetState();
+		FormControlState controlState = new FormControlState();
 		using (XmlReader xmlReader = XmlReader.Create(s))
 		{
 			if (xmlReader.IsEmptyElement)
@@ -44,7 +44,7 @@ internal class FormControlReader
 		return controlState;
 	}
 
-	private static void ReadFormControlPr(ControlSheetState state, XmlReader reader)
+	private static void ReadFormControlPr(FormControlState state, XmlReader reader)
 	{
 		// Attributes not listed here are dropped and are not written back.
 		while (reader.MoveToNextAttribute())
@@ -152,7 +152,7 @@ internal class FormControlReader
 		}
 	}
 
-	private static void ReadItemList(List<ListItemData> items, XmlReader reader)
+	private static void ReadItemList(List<FormItemText> items, XmlReader reader)
 	{
 		if (reader.IsEmptyElement)
 		{
@@ -177,9 +177,9 @@ internal class FormControlReader
 		}
 	}
 
-	private static ListItemData ReadItem(XmlReader reader)
+	private static FormItemText ReadItem(XmlReader reader)
 	{
-		ListItemData result = new ListItemData();
+		FormItemText result = new FormItemText();
 		while (reader.MoveToNextAttribute())
 		{
 			if (reader.Name == "val")
@@ -193,41 +193,41 @@ internal class FormControlReader
 	/// <summary>
 	/// Unknown values become Single, which WriteSelType omits.
 	/// </summary>
-	private static SelectionType ParseSelType(string value)
+	private static ListSelectionMode ParseSelType(string value)
 	{
 		if (value == "multi")
 		{
-			return SelectionType.Multi;
+			return ListSelectionMode.Multi;
 		}
 		if (value == "extended")
 		{
-			return SelectionType.Extended;
+			return ListSelectionMode.Extended;
 		}
-		return SelectionType.Single;
+		return ListSelectionMode.Single;
 	}
 
-	private static FormControlPrType ParseObjectType(string value)
+	private static FormControlKind ParseObjectType(string value)
 	{
 		switch (value)
 		{
 		case "Button":
-			return FormControlPrType.Button;
+			return FormControlKind.Button;
 		case "Radio":
-			return FormControlPrType.Radio;
+			return FormControlKind.Radio;
 		case "GBox":
-			return FormControlPrType.GBox;
+			return FormControlKind.GBox;
 		case "Label":
-			return FormControlPrType.Label;
+			return FormControlKind.Label;
 		case "Scroll":
-			return FormControlPrType.Scroll;
+			return FormControlKind.Scroll;
 		case "Drop":
-			return FormControlPrType.Drop;
+			return FormControlKind.Drop;
 		case "CheckBox":
-			return FormControlPrType.CheckBox;
+			return FormControlKind.CheckBox;
 		case "Spin":
-			return FormControlPrType.Spin;
+			return FormControlKind.Spin;
 		case "List":
-			return FormControlPrType.List;
+			return FormControlKind.List;
 		default:
 			// An objectType outside these nine throws, so an unknown control kind fails the whole
 			// read rather than being skipped.
@@ -239,17 +239,17 @@ internal class FormControlReader
 	/// An explicit "Unchecked" and an unknown value both become Unchecked. The writer omits
 	/// Unchecked, so the attribute does not round-trip.
 	/// </summary>
-	private static gan ParseChecked(string value)
+	private static CheckState ParseChecked(string value)
 	{
 		if (value == "Checked")
 		{
-			return gan.Checked;
+			return CheckState.Checked;
 		}
 		if (value == "Mixed")
 		{
-			return gan.Mixed;
+			return CheckState.Mixed;
 		}
-		return gan.Unchecked;
+		return CheckState.Unchecked;
 	}
 
 	private static void ParseMultiSel(string value, List<int> output)
@@ -273,7 +273,7 @@ internal class FormControlReader
 /// </summary>
 internal class FormControlWriter
 {
-	public static void Write(ControlSheetState state, Stream s)
+	public static void Write(FormControlState state, Stream s)
 	{
 		using XmlWriter xmlWriter = XmlWriter.Create(s);
 		xmlWriter.WriteStartDocument(standalone: true);
@@ -352,27 +352,27 @@ internal class FormControlWriter
 		xmlWriter.WriteEndElement();
 	}
 
-	private static void WriteSelType(ControlSheetState state, XmlWriter w)
+	private static void WriteSelType(FormControlState state, XmlWriter w)
 	{
 		switch (state.am)
 		{
-		case SelectionType.Multi:
+		case ListSelectionMode.Multi:
 			w.WriteAttributeString("seltype", "multi");
 			break;
-		case SelectionType.Extended:
+		case ListSelectionMode.Extended:
 			w.WriteAttributeString("seltype", "extended");
 			break;
 		}
 	}
 
-	private static void WriteChecked(ControlSheetState state, XmlWriter w)
+	private static void WriteChecked(FormControlState state, XmlWriter w)
 	{
 		switch (state.y)
 		{
-		case gan.Checked:
+		case CheckState.Checked:
 			w.WriteAttributeString("checked", "Checked");
 			break;
-		case gan.Mixed:
+		case CheckState.Mixed:
 			w.WriteAttributeString("checked", "Mixed");
 			break;
 		}
@@ -381,14 +381,14 @@ internal class FormControlWriter
 	/// <summary>
 	/// An empty list writes no itemLst element at all.
 	/// </summary>
-	private static void WriteItems(ControlSheetState state, XmlWriter w)
+	private static void WriteItems(FormControlState state, XmlWriter w)
 	{
 		if (state.an.Count <= 0)
 		{
 			return;
 		}
 		w.WriteStartElement("itemLst");
-		foreach (ListItemData item in state.an)
+		foreach (FormItemText item in state.an)
 		{
 			w.WriteStartElement("item");
 			w.WriteAttributeString("val", item.b);
@@ -400,35 +400,35 @@ internal class FormControlWriter
 	/// <summary>
 	/// A value outside these nine cases writes no objectType attribute.
 	/// </summary>
-	private static void WriteObjectType(ControlSheetState state, XmlWriter w)
+	private static void WriteObjectType(FormControlState state, XmlWriter w)
 	{
 		switch (state.u)
 		{
-		case FormControlPrType.Button:
+		case FormControlKind.Button:
 			w.WriteAttributeString("objectType", "Button");
 			break;
-		case FormControlPrType.Radio:
+		case FormControlKind.Radio:
 			w.WriteAttributeString("objectType", "Radio");
 			break;
-		case FormControlPrType.GBox:
+		case FormControlKind.GBox:
 			w.WriteAttributeString("objectType", "GBox");
 			break;
-		case FormControlPrType.Label:
+		case FormControlKind.Label:
 			w.WriteAttributeString("objectType", "Label");
 			break;
-		case FormControlPrType.Scroll:
+		case FormControlKind.Scroll:
 			w.WriteAttributeString("objectType", "Scroll");
 			break;
-		case FormControlPrType.Drop:
+		case FormControlKind.Drop:
 			w.WriteAttributeString("objectType", "Drop");
 			break;
-		case FormControlPrType.CheckBox:
+		case FormControlKind.CheckBox:
 			w.WriteAttributeString("objectType", "CheckBox");
 			break;
-		case FormControlPrType.Spin:
+		case FormControlKind.Spin:
 			w.WriteAttributeString("objectType", "Spin");
 			break;
-		case FormControlPrType.List:
+		case FormControlKind.List:
 			w.WriteAttributeString("objectType", "List");
 			break;
 		}

@@ -1093,8 +1093,8 @@ namespace GrapeCity.Documents.Excel
         IList<GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor> DrawingObjects { get; set; }
         GrapeCity.Documents.Excel.Drawing.eta DrawingOptions { get; set; }
 
-        Dictionary<string, GrapeCity.Documents.Excel.Forms.ControlSheetState> FormControlsByName { get; }
-        List<GrapeCity.Documents.Excel.Forms.ControlSheetState> FormControls { get; }
+        Dictionary<string, GrapeCity.Documents.Excel.Forms.FormControlState> FormControlsByName { get; }
+        List<GrapeCity.Documents.Excel.Forms.FormControlState> FormControls { get; }
         /// <summary>
         /// Control property records kept apart from the live controls.
         /// </summary>

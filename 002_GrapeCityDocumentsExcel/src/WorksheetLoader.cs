@@ -312,7 +312,7 @@ namespace GrapeCity.Documents.Excel
 									// and must already be in the context. A miss throws, so
 									// control property parts have to be read before any worksheet.
 									string text2 = JsonHelper.GetFileName(relationship3.Target);
-									ControlSheetState item3;
+									FormControlState item3;
 									bool flag18 = base.Context.ControlProperties.TryGetValue(text2, out item3);
 									if (flag18)
 									{

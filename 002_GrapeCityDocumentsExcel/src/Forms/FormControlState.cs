@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace GrapeCity.Documents.Excel.Forms
 {
-    internal class FormControlState
+    internal partial class FormControlState
     {
         public FormControlKind LayoutOptions { get; set; }
 

@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel.Forms
 {
-    internal class FormItemText
+    internal partial class FormItemText
     {
         public string Text { get; set; }
 
