@@ -17,8 +17,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     public AxisPair(TemplateRegion region)
     {
-      _vertical = new AxisLayout(region, LineOrientation.Column);
-      _horizontal = new AxisLayout(region, LineOrientation.Row);
+      _vertical = new AxisLayout(region, AxisKind.Column);
+      _horizontal = new AxisLayout(region, AxisKind.Row);
     }
   }
 }

@@ -35,8 +35,8 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
   {
     #region members and properties
 
-    LineOrientation _orientation;
-    OutputMeasurementUnit _unit;
+    AxisKind _orientation;
+    LengthUnit _unit;
     int _maxCount;
     AnchorCollection<int> _sizeOverrides;
     List<AxisRange> _ranges;
@@ -181,22 +181,22 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     #endregion
 
-    public AxisLayout(TemplateRegion region, LineOrientation orientation)
+    public AxisLayout(TemplateRegion region, AxisKind orientation)
     {
       _sizeOverrides = new AnchorCollection<int>();
       Region = region;
       _orientation = orientation;
       // Rows span 1048576 lines sized in points, and columns 16384 sized in characters.
-      if (_orientation == LineOrientation.Row)
+      if (_orientation == AxisKind.Row)
       {
         _maxCount = 1048576;
-        _unit = OutputMeasurementUnit.Point;
+        _unit = LengthUnit.Point;
         DefaultSize = 15d;
       }
       else
       {
         _maxCount = 16384;
-        _unit = OutputMeasurementUnit.Character;
+        _unit = LengthUnit.Character;
         DefaultSize = 9.140625;
       }
     }
@@ -245,11 +245,11 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
           size = data.Extent;
       }
 
-      if (_unit == OutputMeasurementUnit.Point)
+      if (_unit == LengthUnit.Point)
       {
         size = size * 72d / 96d;
       }
-      else if (_unit == OutputMeasurementUnit.Character)
+      else if (_unit == LengthUnit.Character)
       {
         size *= DefaultCharacterWidth;
       }
@@ -356,7 +356,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     {
     }
 
-    public void SetSizeWithUnit(int start, int count, double size, OutputMeasurementUnit unit)
+    public void SetSizeWithUnit(int start, int count, double size, LengthUnit unit)
     {
     }
 
@@ -402,7 +402,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       return fallback.GetValueOrDefault();
     }
 
-    public double GetSizeInUnit(int index, OutputMeasurementUnit unit)
+    public double GetSizeInUnit(int index, LengthUnit unit)
     {
       return GetPointSize(index);
     }
