@@ -154,6 +154,11 @@ namespace GrapeCity.Documents.Pdf
             StateStack.Push(State);
             State = State.hr();
             State.ClipCount = 0;
+            // Content run inside (a pattern cell, a glyph, a form painted as the path is) builds
+            // its own paths: the path being painted is kept aside until Q.
+            m_SavedPaths.Push((CurrentPath, m_PendingClip));
+            CurrentPath = new PathBuilder();
+            m_PendingClip = null;
         }
 
         /// <summary>Restores the graphics state saved last (Q), undoing the clips set since.</summary>
@@ -164,7 +169,12 @@ namespace GrapeCity.Documents.Pdf
             for (int i = 0; i < State.ClipCount; i++)
                 PopClip();
             State = StateStack.Pop();
+            if (m_SavedPaths.Count > 0)
+                (CurrentPath, m_PendingClip) = m_SavedPaths.Pop();
         }
+
+        /// <summary>The paths (and pending clips) of the states saved by <see cref="PushState"/>.</summary>
+        private readonly Stack<(PathBuilder, PaintMode?)> m_SavedPaths = new Stack<(PathBuilder, PaintMode?)>();
 
         /// <summary>Returns false while the content is in marked content of a hidden layer.</summary>
         internal bool IsContentVisible() => m_MarkedVisible.Count == 0 || m_MarkedVisible.Peek();

@@ -10,8 +10,8 @@ namespace GrapeCity.Documents.Tests.p009h
 {
     /// <summary>
     /// Resources of the graphics state that paint: shadings (by sh, inside the clip, and as a
-    /// shading pattern fill) with their colour functions, the constant alpha of gs, forms
-    /// and inline images.
+    /// shading pattern fill) with their colour functions, the constant alpha of gs, tiling
+    /// patterns, forms and inline images.
     /// </summary>
     public class ResourcePaintTests
     {
@@ -121,6 +121,30 @@ namespace GrapeCity.Documents.Tests.p009h
             b = Draw("q 20 0 0 20 0 0 cm BI /W 1 /H 1 /BPC 8 /CS /G ID \u0040 EI Q", new PdfDict());
             Assert.Equal(Color.FromArgb(64, 64, 64).ToArgb(), At(b, 10, 30).ToArgb());
             Assert.Equal(Color.White.ToArgb(), At(b, 30, 10).ToArgb());
+        }
+
+        [Fact]
+        public void TilingPatternRepeatsItsCell()
+        {
+            // A 10 x 10 cell with a red 5 x 5 square at its origin (PDF y up).
+            var tile = new StreamPdfObject();
+            tile.SetData(new MemoryStream(Encoding.ASCII.GetBytes("1 0 0 rg 0 0 5 5 re f")));
+            tile.Set(N("PatternType"), new PdfNumber(1));
+            tile.Set(N("PaintType"), new PdfNumber(1));
+            tile.Set(N("TilingType"), new PdfNumber(1));
+            tile.Set(N("BBox"), new PdfArray(0f, 0f, 10f, 10f));
+            tile.Set(N("XStep"), new PdfNumber(10));
+            tile.Set(N("YStep"), new PdfNumber(10));
+            tile.Set(N("Resources"), new PdfDict());
+            var patterns = new PdfDict();
+            patterns.Set(N("P1"), tile);
+            var resources = new PdfDict();
+            resources.Set(N("Pattern"), patterns);
+            var b = Draw("/Pattern cs /P1 scn 0 0 40 40 re f", resources);
+            foreach (var (x, y) in new[] { (2, 37), (22, 17), (32, 7) })
+                Assert.Equal(Color.Red.ToArgb(), At(b, x, y).ToArgb());
+            foreach (var (x, y) in new[] { (7, 37), (22, 12), (37, 2) })
+                Assert.Equal(Color.White.ToArgb(), At(b, x, y).ToArgb());
         }
     }
 }
