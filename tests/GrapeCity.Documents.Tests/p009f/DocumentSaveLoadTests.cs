@@ -99,5 +99,18 @@ namespace GrapeCity.Documents.Tests.p009f
             loaded.Load(new MemoryStream(ms.ToArray()));
             Assert.Single(loaded.Pages);
         }
+
+        [Fact]
+        public void PdfA1bDocumentCarriesItsOutputIntent()
+        {
+            // Job 004 saves PDF/A-1b: the catalog must name the sRGB output intent the save adds.
+            var doc = new EldeRaDocument(null) { ConformanceLevel = PdfAConformanceLevel.PdfA1b };
+            doc.NewPage();
+            var ms = new MemoryStream();
+            doc.Save(ms);
+
+            var text = System.Text.Encoding.Latin1.GetString(ms.ToArray());
+            Assert.Matches(@"/OutputIntents\s*\[\s*<<[^>]*/S /GTS_PDFA1[^>]*/DestOutputProfile \d+ 0 R", text);
+        }
     }
 }
