@@ -10,8 +10,8 @@ namespace GrapeCity.Documents.Tests.p009h
 {
     /// <summary>
     /// Resources of the graphics state that paint: shadings (by sh, inside the clip, and as a
-    /// shading pattern fill) with their colour functions, the constant alpha of gs, tiling
-    /// patterns, forms and inline images.
+    /// shading pattern fill) with their colour functions, the constant alpha and the soft
+    /// mask of gs, tiling patterns, forms and inline images.
     /// </summary>
     public class ResourcePaintTests
     {
@@ -121,6 +121,35 @@ namespace GrapeCity.Documents.Tests.p009h
             b = Draw("q 20 0 0 20 0 0 cm BI /W 1 /H 1 /BPC 8 /CS /G ID \u0040 EI Q", new PdfDict());
             Assert.Equal(Color.FromArgb(64, 64, 64).ToArgb(), At(b, 10, 30).ToArgb());
             Assert.Equal(Color.White.ToArgb(), At(b, 30, 10).ToArgb());
+        }
+
+        [Fact]
+        public void SoftMaskLetsPaintThroughWhereItsGroupIsLight()
+        {
+            // The mask group: white over the left half (luminosity 1), black elsewhere (0).
+            var group = new StreamPdfObject();
+            group.SetData(new MemoryStream(Encoding.ASCII.GetBytes("0 g 0 0 40 40 re f 1 g 0 0 20 40 re f")));
+            group.Set(N("Type"), N("XObject"));
+            group.Set(N("Subtype"), N("Form"));
+            group.Set(N("BBox"), new PdfArray(0f, 0f, 40f, 40f));
+            var groupAttributes = new PdfDict();
+            groupAttributes.Set(N("S"), N("Transparency"));
+            groupAttributes.Set(N("CS"), N("DeviceRGB"));
+            group.Set(N("Group"), groupAttributes);
+            var mask = new PdfDict();
+            mask.Set(N("Type"), N("Mask"));
+            mask.Set(N("S"), N("Luminosity"));
+            mask.Set(N("G"), group);
+            var gs = new PdfDict();
+            gs.Set(N("Type"), N("ExtGState"));
+            gs.Set(N("SMask"), mask);
+            var states = new PdfDict();
+            states.Set(N("GS1"), gs);
+            var resources = new PdfDict();
+            resources.Set(N("ExtGState"), states);
+            var b = Draw("/GS1 gs 1 0 0 rg 0 0 40 40 re f", resources);
+            Assert.Equal(Color.Red.ToArgb(), At(b, 10, 20).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), At(b, 30, 20).ToArgb());
         }
 
         [Fact]
