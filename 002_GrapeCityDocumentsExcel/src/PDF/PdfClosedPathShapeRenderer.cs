@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 {
                     switch (shapePath.a)
                     {
-                        case PathCommand2.MoveTo:
+                        case PathCommand.MoveTo:
                         {
                             var moveTo = (PathMoveSegment)shapePath;
                             curPoint = new PointF((float)FontMetrics.EmuToPoints((long)moveTo.b), (float)FontMetrics.EmuToPoints((long)moveTo.c));
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         }
 
                             break;
-                        case PathCommand2.ArcTo:
+                        case PathCommand.ArcTo:
                         {
                             var arcTo = (ArcPathCommand)shapePath;
                             // Angles are in 60000ths of a degree, so 5400000 is 90 degrees.
@@ -104,14 +104,14 @@ namespace GrapeCity.Documents.Excel.PDF
                             curPoint = end;
                         }
                             break;
-                        case PathCommand2.LnTo:
+                        case PathCommand.LnTo:
                         {
                             var lnTo = (PathMoveSegment)shapePath;
                             curPoint = new PointF((float)FontMetrics.EmuToPoints((long)lnTo.b), (float)FontMetrics.EmuToPoints((long)lnTo.c));
                             path.AddLine(curPoint);
                         }
                             break;
-                        case PathCommand2.QuadBezTo:
+                        case PathCommand.QuadBezTo:
                         {
                             var quadBezTo = (CurvePathCommand)shapePath;
 
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             curPoint = p3;
                         }
                             break;
-                        case PathCommand2.CubicBezTo:
+                        case PathCommand.CubicBezTo:
                         {
                             var curveTo = (CurvePathCommand)shapePath;
                             var (x2, y2) = curveTo.d[0];
@@ -136,7 +136,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             curPoint = p4;
                         }
                             break;
-                        case PathCommand2.Close:
+                        case PathCommand.Close:
                         {
                             // Only the final Close adds the path; earlier ones only close their
                             // figure.

@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 {
                     switch (shapePath.a)
                     {
-                        case PathCommand2.MoveTo:
+                        case PathCommand.MoveTo:
                         {
                             var moveTo = (PathMoveSegment)shapePath;
                             // Coordinates arrive in EMU and are converted to points before use,
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         }
 
                             break;
-                        case PathCommand2.ArcTo:
+                        case PathCommand.ArcTo:
                         {
                             var arcTo = (ArcPathCommand)shapePath;
                             // Angles are stored in 60000ths of a degree, so 5400000 gives 90
@@ -118,7 +118,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             curPoint = end;
                         }
                             break;
-                        case PathCommand2.LnTo:
+                        case PathCommand.LnTo:
                         {
                             // LnTo carries a single point in the same shape as MoveTo, so it is
                             // read through the same type.
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             path.AddLine(curPoint);
                         }
                             break;
-                        case PathCommand2.QuadBezTo:
+                        case PathCommand.QuadBezTo:
                         {
                             var quadBezTo = (CurvePathCommand)shapePath;
 
@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             curPoint = p3;
                         }
                             break;
-                        case PathCommand2.CubicBezTo:
+                        case PathCommand.CubicBezTo:
                         {
                             var curveTo = (CurvePathCommand)shapePath;
                             var (x2, y2) = curveTo.d[0];
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             curPoint = p4;
                         }
                             break;
-                        case PathCommand2.Close:
+                        case PathCommand.Close:
                         {
                             // Only a Close that is the last command closes the path and adds it
                             // for drawing; an earlier Close just closes the figure and leaves the

@@ -1135,14 +1135,14 @@ namespace GrapeCity.Documents.Excel.PDF
                 {
                     switch (cmd.a)
                     {
-                        case PathCommand2.MoveTo:
+                        case PathCommand.MoveTo:
                         {
                             var cur = (PathMoveSegment)cmd;
                             lastPoint = new PointF((float)FontMetrics.EmuToPoints((long)cur.b), (float)FontMetrics.EmuToPoints((long)cur.c));
                             p.BeginFigure(lastPoint);
                             break;
                         }
-                        case PathCommand2.ArcTo:
+                        case PathCommand.ArcTo:
                         {
                             var cur = (ArcPathCommand)cmd;
                             // Arc angles are stored in 60000ths of a degree. A full turn of ±360
@@ -1184,14 +1184,14 @@ namespace GrapeCity.Documents.Excel.PDF
 
                             break;
                         }
-                        case PathCommand2.LnTo:
+                        case PathCommand.LnTo:
                         {
                             var cur = (PathMoveSegment)cmd;
                             lastPoint = new PointF((float)FontMetrics.EmuToPoints((long)cur.b), (float)FontMetrics.EmuToPoints((long)cur.c));
                             p.AddLine(lastPoint);
                             break;
                         }
-                        case PathCommand2.QuadBezTo:
+                        case PathCommand.QuadBezTo:
                         {
                             var cur = (CurvePathCommand)cmd;
                             var ctrl1 = cur.d[0];
@@ -1202,7 +1202,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             lastPoint = pt;
                             break;
                         }
-                        case PathCommand2.CubicBezTo:
+                        case PathCommand.CubicBezTo:
                         {
                             var cur = (CurvePathCommand)cmd;
                             var ctrl1 = cur.d[0];
@@ -1215,7 +1215,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             lastPoint = pt;
                             break;
                         }
-                        case PathCommand2.Close:
+                        case PathCommand.Close:
                             p.EndFigure(FigureEnd.Closed);
                             p.Close();
                             break;
@@ -1668,14 +1668,14 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 switch (cmd.a)
                 {
-                    case PathCommand2.MoveTo:
+                    case PathCommand.MoveTo:
                     {
                         var cur = (PathMoveSegment)cmd;
                         lastPoint = new PointF((float)FontMetrics.EmuToPoints((long)cur.b), (float)FontMetrics.EmuToPoints((long)cur.c));
                         p.BeginFigure(lastPoint);
                         break;
                     }
-                    case PathCommand2.ArcTo:
+                    case PathCommand.ArcTo:
                     {
                         var cur = (ArcPathCommand)cmd;
                         var sa = cur.g / 60000d;
@@ -1712,14 +1712,14 @@ namespace GrapeCity.Documents.Excel.PDF
 
                         break;
                     }
-                    case PathCommand2.LnTo:
+                    case PathCommand.LnTo:
                     {
                         var cur = (PathMoveSegment)cmd;
                         lastPoint = new PointF((float)FontMetrics.EmuToPoints((long)cur.b), (float)FontMetrics.EmuToPoints((long)cur.c));
                         p.AddLine(lastPoint);
                         break;
                     }
-                    case PathCommand2.QuadBezTo:
+                    case PathCommand.QuadBezTo:
                     {
                         var cur = (CurvePathCommand)cmd;
                         var ctrl1 = cur.d[0];
@@ -1730,7 +1730,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         lastPoint = pt;
                         break;
                     }
-                    case PathCommand2.CubicBezTo:
+                    case PathCommand.CubicBezTo:
                     {
                         var cur = (CurvePathCommand)cmd;
                         var ctrl1 = cur.d[0];
@@ -1743,7 +1743,7 @@ namespace GrapeCity.Documents.Excel.PDF
                         lastPoint = pt;
                         break;
                     }
-                    case PathCommand2.Close:
+                    case PathCommand.Close:
                         p.EndFigure(FigureEnd.Closed);
                         p.Close();
                         break;

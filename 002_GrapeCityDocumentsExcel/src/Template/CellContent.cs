@@ -80,8 +80,8 @@ namespace GrapeCity.Documents.Excel.Template
 
     internal class ParenthesisToken : FormulaToken
     {
-        private DeleteMode inner;
-        public DeleteMode Inner
+        private NoRepeatAction inner;
+        public NoRepeatAction Inner
         {
             get { return this.inner; }
             set { this.inner = value; }

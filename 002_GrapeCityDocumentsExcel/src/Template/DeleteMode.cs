@@ -3,7 +3,7 @@ namespace GrapeCity.Documents.Excel.Template
     /// <summary>
     /// Not flags, so exactly one mode applies; the ordinals differ from the RowFlags bits.
     /// </summary>
-    internal enum DeleteMode
+    internal enum NoRepeatAction
     {
         ClearCells,
         DeleteRows,

@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel.Template
 {
-    internal enum ExpansionStage
+    internal enum ExpandState
     {
         NotExpanded,
 

@@ -3,7 +3,7 @@ namespace GrapeCity.Documents.Excel.Template
     internal enum ExpansionState
     {
         /// <summary>
-        /// ExpansionStage repeats these ordinals 0 to 4 and adds Filled as 5.
+        /// ExpandState repeats these ordinals 0 to 4 and adds Filled as 5.
         /// </summary>
         NotExpanded,
         InQueue,

@@ -2,7 +2,7 @@ using System;
 
 namespace GrapeCity.Documents.Excel.Template
 {
-    internal enum ExpressionOperator : byte
+    internal enum FunctionOperator : byte
     {
         /// <summary>
         /// Backed by byte. Members 0 to 18 share ordinals with OperatorCode, and And starts at 19.

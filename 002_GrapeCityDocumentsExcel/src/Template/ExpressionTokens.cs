@@ -272,13 +272,13 @@ namespace GrapeCity.Documents.Excel.Template
   }
 
   /// <summary>
-  /// Token holding an AlignmentMode prefix.
+  /// Token holding an DirectionKind prefix.
   /// </summary>
   internal class PrefixToken : ExpressionToken
   {
-    private AlignmentMode prefix;
+    private DirectionKind prefix;
 
-    public AlignmentMode Prefix
+    public DirectionKind Prefix
     {
       get
       {

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel.Template
     /// Parts combine as flags; all four set is Integer|Dot|Decimal|Exponent = 15.
     /// </summary>
     [Flags]
-    internal enum NumberParts
+    internal enum NumberFlags
     {
         None = 0,
         Integer = 0x01,

@@ -3,7 +3,7 @@ using System;
 namespace GrapeCity.Documents.Excel.Template
 {
     /// <summary>
-    /// Backed by byte. Ordinals 0 to 18 match the first nineteen members of ExpressionOperator.
+    /// Backed by byte. Ordinals 0 to 18 match the first nineteen members of FunctionOperator.
     /// </summary>
     internal enum OperatorCode : byte
     {

@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Excel.Template
 
         public ReportNode Owner;
         public bool IsMerged;
-        public AlignmentMode Alignment;
+        public DirectionKind Alignment;
         public ReportNode Anchor;
         public ReportNode Leading
         {

@@ -1978,19 +1978,19 @@ namespace GrapeCity.Documents.Excel.Template
             PrefixToken ret = new PrefixToken();
             if (s == "Horizontal".ToUpper())
             {
-                ret.Prefix = AlignmentMode.Horizontal;
+                ret.Prefix = DirectionKind.Horizontal;
             }
             else if (s == "Vertical".ToUpper())
             {
-                ret.Prefix = AlignmentMode.Vertical;
+                ret.Prefix = DirectionKind.Vertical;
             }
             else if (s == "Both".ToUpper())
             {
-                ret.Prefix = AlignmentMode.Both;
+                ret.Prefix = DirectionKind.Both;
             }
             else if (s == "None".ToUpper())
             {
-                ret.Prefix = AlignmentMode.None;
+                ret.Prefix = DirectionKind.None;
             }
             else
             {

@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel.Template
 {
     /// <summary>
-    /// And through Regex mirror the ExpressionOperator members of the same names. Null, Exclamation
+    /// And through Regex mirror the FunctionOperator members of the same names. Null, Exclamation
     /// and the slashes have no operator counterpart.
     /// </summary>
     internal enum TokenKind

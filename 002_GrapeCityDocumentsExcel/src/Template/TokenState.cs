@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Template
     /// <summary>
     /// Adds RegexString, so from StringName on the ordinals sit one above those in ParserState.
     /// </summary>
-    internal enum TokenState
+    internal enum ScanState
     {
         TokenStart,
         Reference,

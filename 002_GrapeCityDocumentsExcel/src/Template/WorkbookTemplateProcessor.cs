@@ -801,7 +801,7 @@ namespace GrapeCity.Documents.Excel.Template
 							TemplateRegion region = layout.View.GetCell(j, k) as TemplateRegion;
 							if (region != null)
 							{
-								if (region.Element.Alignment == AlignmentMode.Vertical || region.Element.Alignment == AlignmentMode.Both)
+								if (region.Element.Alignment == DirectionKind.Vertical || region.Element.Alignment == DirectionKind.Both)
 								{
 									CellRange5 location = region.Location;
 									if (location.EndRow > end && writer.GetColumnsSizeRange(location.Row, location.RowCount) < pageHeight)
@@ -1016,7 +1016,7 @@ namespace GrapeCity.Documents.Excel.Template
 							TemplateRegion region = layout.View.GetCell(k, j) as TemplateRegion;
 							if (region != null)
 							{
-								if (region.Element.Alignment == AlignmentMode.Horizontal || region.Element.Alignment == AlignmentMode.Both)
+								if (region.Element.Alignment == DirectionKind.Horizontal || region.Element.Alignment == DirectionKind.Both)
 								{
 									CellRange5 location = region.Location;
 									if (location.EndColumn > end && writer.GetRowsSizeRange(location.Column, location.ColumnCount) < pageWidth)

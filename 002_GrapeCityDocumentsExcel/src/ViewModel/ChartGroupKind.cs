@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// Values group in tens: lines are 2 and 3, others 11 and 12, areas 21 and 22. Secondary is
     /// always one below primary.
     /// </summary>
-    internal enum ChartGroupKind
+    internal enum AxisSeriesKind
     {
         None = 0,
 

@@ -3,7 +3,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// <summary>
     /// The zero member is Positive, so a default value is Positive rather than Zero.
     /// </summary>
-    internal enum SignKind
+    internal enum RuleCondition
     {
         Positive,
         Negative,

@@ -114,17 +114,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					// bounds.Left + 2.5 * points(26.4) / 13.2.
 					b = FontMetrics.PointsToEmu(bounds.Left + outerX0 * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
 					c = FontMetrics.PointsToEmu(bounds.Top + outerY0 * FontMetrics.PixelsToPoints(bounds.Height) / 13.2),
-					a = PathCommand2.MoveTo
+					a = PathCommand.MoveTo
 				},
 				new PathMoveSegment
 				{
 					b = FontMetrics.PointsToEmu(bounds.Left + outerCapX * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
 					c = FontMetrics.PointsToEmu(bounds.Top + outerCapY * FontMetrics.PixelsToPoints(bounds.Height) / 13.2),
-					a = PathCommand2.LnTo
+					a = PathCommand.LnTo
 				},
 				new ArcPathCommand
 				{
-					a = PathCommand2.ArcTo,
+					a = PathCommand.ArcTo,
 					g = FontMetrics.ToOoxmlAngle(angle1 + 90.0),
 					h = FontMetrics.ToOoxmlAngle(turnAngle),
 					e = FontMetrics.PointsToEmu(capRadius * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
@@ -134,11 +134,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				{
 					b = FontMetrics.PointsToEmu(bounds.Left + x2 * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
 					c = FontMetrics.PointsToEmu(bounds.Top + y2 * FontMetrics.PixelsToPoints(bounds.Height) / 13.2),
-					a = PathCommand2.LnTo
+					a = PathCommand.LnTo
 				},
 				new ArcPathCommand
 				{
-					a = PathCommand2.ArcTo,
+					a = PathCommand.ArcTo,
 					g = FontMetrics.ToOoxmlAngle(angle2 + 90.0),
 					h = FontMetrics.ToOoxmlAngle(-180.0),
 					e = FontMetrics.PointsToEmu(capRadius * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
@@ -148,17 +148,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				{
 					b = FontMetrics.PointsToEmu(bounds.Left + innerJoinX * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
 					c = FontMetrics.PointsToEmu(bounds.Top + innerJoinY * FontMetrics.PixelsToPoints(bounds.Height) / 13.2),
-					a = PathCommand2.LnTo
+					a = PathCommand.LnTo
 				},
 				new PathMoveSegment
 				{
 					b = FontMetrics.PointsToEmu(bounds.Left + innerX0 * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
 					c = FontMetrics.PointsToEmu(bounds.Top + innerY0 * FontMetrics.PixelsToPoints(bounds.Height) / 13.2),
-					a = PathCommand2.LnTo
+					a = PathCommand.LnTo
 				},
 				new ArcPathCommand
 				{
-					a = PathCommand2.ArcTo,
+					a = PathCommand.ArcTo,
 					g = FontMetrics.ToOoxmlAngle(angle1 - 90.0),
 					h = FontMetrics.ToOoxmlAngle(-180.0),
 					e = FontMetrics.PointsToEmu(capRadius * FontMetrics.PixelsToPoints(bounds.Width) / 13.2),
@@ -166,7 +166,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				},
 				new ClosePathSegment
 				{
-					a = PathCommand2.Close
+					a = PathCommand.Close
 				}
 			};
 		}
