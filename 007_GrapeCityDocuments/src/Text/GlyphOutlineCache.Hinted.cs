@@ -61,19 +61,25 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>
         /// Fits the glyph's points to the grid of whole cache units, the advance with them: the
-        /// outline is moved so the left phantom point (the glyph origin) lies at 0, and the right
-        /// phantom point keeps its rounded distance. The glyph's own instructions are not run.
+        /// outline is moved so its origin phantom point (the left one, or the top one for a
+        /// vertical glyph) lies at 0, the other phantom points keeping their rounded distances.
+        /// The glyph's own instructions are not run.
         /// </summary>
         internal void Hint(GlyfTable.GlyfGlyph glyph, int firstPoint, bool keepOrigin, bool vertical)
         {
             int n = glyph.PointCount;
-            if (n + 4 > Points.Length)
+            if (keepOrigin || n + 4 > Points.Length)
                 return;
-            float shift = keepOrigin ? 0f : -Points[n].X;
+            float shift = vertical ? -Points[n + 2].Y : -Points[n].X;
             if (shift == 0f)
                 return;
-            for (int i = firstPoint; i < n + 2; i++)
-                Points[i].X += shift;
+            for (int i = firstPoint; i < n + 4; i++)
+            {
+                if (vertical)
+                    Points[i].Y += shift;
+                else
+                    Points[i].X += shift;
+            }
         }
     }
 }
