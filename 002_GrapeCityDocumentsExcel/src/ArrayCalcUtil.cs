@@ -52,13 +52,13 @@ namespace GrapeCity.Documents.Excel
             {
                 CalcValue2 error = new CalcValue2();
                 error.m = CalcError.Value;
-                var result = new ValueGrid(1, 1, default, ArrayLayout.Default, ArrayFlags.None);
+                var result = new ValueGrid(1, 1, default, ArrayLayout.Default, PoolMode.None);
                 result[0, 0] = error;
                 return result;
             }
             else
             {
-                return ApplyCalcRules(operand.qo(0, ArrayFlags.None), context, true);
+                return ApplyCalcRules(operand.qo(0, PoolMode.None), context, true);
             }
         }
 

@@ -155,7 +155,7 @@ return ParameterNames.Count == count;
 public override bool IsVolatile => false;
 public LambdaFunction(ExpressionOptions options, List<FormulaNode> nodes) : base("LAMBDA")
 {
-gy = CalcMode.CalclateAsArrayInArrayFormula;
+gy = LookupResultMode.CalclateAsArrayInArrayFormula;
 gx = true;
 this.options = options;
 // The last node is the body and every earlier node is a parameter name. An empty list makes Last
@@ -177,7 +177,7 @@ gv = cached.Function.gv;
 
 public LambdaFunction(ExpressionOptions options, FormulaNode body, List<string> names) : base("LAMBDA")
 {
-gy = CalcMode.CalclateAsArrayInArrayFormula;
+gy = LookupResultMode.CalclateAsArrayInArrayFormula;
 gx = true;
 this.options = options;
 this.body = body;

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
 
         public LetFunction(ExpressionOptions calcInfo) : base("LET")
         {
-            gy = CalcMode.CalclateAsArrayInArrayFormula;
+            gy = LookupResultMode.CalclateAsArrayInArrayFormula;
             gx = true;
             options = calcInfo;
         }

@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             m = new ArgSpecList(new[] { ArgType.Number });
             n = new ArgSpecList(new[] { ArgType.Value });
-            this.gy = CalcMode.LookResultAsSingleValue;
+            this.gy = LookupResultMode.LookResultAsSingleValue;
         }
 
         /// <inheritdoc />
@@ -166,7 +166,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 var col = context.jv;
                 var row = 1;
-                ValueGrid marr = new ValueGrid(col, row, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                ValueGrid marr = new ValueGrid(col, row, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                 for (int index = 0; index < context.jv; index++)
                 {
                     marr[index, 0] = new CalcValue2 { j = context.jt + index + 1 };
@@ -191,7 +191,7 @@ namespace GrapeCity.Documents.Excel.Functions
             : base(new[] { "ROW" })
         {
             m = new ArgSpecList(new[] { ArgType.Value });
-            gy = CalcMode.CalclateAsArrayInArrayFormula;
+            gy = LookupResultMode.CalclateAsArrayInArrayFormula;
             this.hc = true;
         }
 
@@ -216,7 +216,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 var col = r1.a(context.js);
                 var row = 1;
-                ValueGrid marr = new ValueGrid(col, row, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                ValueGrid marr = new ValueGrid(col, row, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                 var row1 = 0;
                 // When r1.s is set, r1.m is taken as an offset from context.jt; otherwise r1.m is
                 // used as is.
@@ -366,7 +366,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 var col = context.jw;
                 // In an array formula the result is a row of context.jw numbers from context.ju +
                 // 1: ju 2 and jw 3 give 3, 4, 5.
-                ValueGrid marr = new ValueGrid(row, col, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                ValueGrid marr = new ValueGrid(row, col, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                 for (int index = 0; index < context.jw; index++)
                 {
                     marr[0, index] = new CalcValue2 { j = context.ju + index + 1 };
@@ -390,7 +390,7 @@ namespace GrapeCity.Documents.Excel.Functions
             : base(new[] { "COLUMN" })
         {
             m = new ArgSpecList(new[] { ArgType.Value });
-            gy = CalcMode.CalclateAsArrayInArrayFormula;
+            gy = LookupResultMode.CalclateAsArrayInArrayFormula;
             this.hc = true;
         }
 
@@ -412,7 +412,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 var row = 1;
                 var col = r1.b(context.ju);
-                ValueGrid marr = new ValueGrid(row, col, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                ValueGrid marr = new ValueGrid(row, col, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                 var col1 = 0;
                 if (r1.t)
                 {

@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 , new ArgSpec(ArgType.Number, 0, false, false)
                                 , new ArgSpec(ArgType.Number, 1, false, false)
                                 );
-            this.gy = CalcMode.LookResultAsSingleValue;
+            this.gy = LookupResultMode.LookResultAsSingleValue;
             this.gx = true;
         }
 
@@ -410,7 +410,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 // one copies column i into a one-column grid.
                 if (vertical)
                 {
-                    vs = new ValueGrid(1, return_array.ji, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                    vs = new ValueGrid(1, return_array.ji, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                     for (int ci = 0; ci < return_array.ji; ++ci)
                     {
                         var vi = return_array.qk(i, ci);
@@ -419,7 +419,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
                 else
                 {
-                    vs = new ValueGrid(return_array.jh, 1, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                    vs = new ValueGrid(return_array.jh, 1, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                     for (int ri = 0; ri < return_array.jh; ++ri)
                     {
                         var vi = return_array.qk(ri, i);
@@ -604,7 +604,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 , ArgType.Number
                                 );
             this.gx = true;
-            this.gy = CalcMode.LookResultAsSingleValueInDynamicArrayFormula;
+            this.gy = LookupResultMode.LookResultAsSingleValueInDynamicArrayFormula;
         }
 
         public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
@@ -732,7 +732,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 if (ci == -1)
                 {
                     int iHeight = array.jh;
-                    vs = new ValueGrid(iHeight, iLen, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                    vs = new ValueGrid(iHeight, iLen, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                     for (int ri = 0; ri < iHeight; ++ri)
                     {
                         for (int ci2 = 0; ci2 < iLen; ++ci2)
@@ -743,7 +743,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
                 else
                 {
-                    vs = new ValueGrid(1, iLen, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                    vs = new ValueGrid(1, iLen, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                     for (int ci2 = 0; ci2 < iLen; ++ci2)
                     {
                         vs[0, ci2] = array.qk(ci, ci2);
@@ -769,7 +769,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 , ArgType.Number
                                 );
             this.gx = true;
-            this.gy = CalcMode.LookResultAsSingleValueInDynamicArrayFormula;
+            this.gy = LookupResultMode.LookResultAsSingleValueInDynamicArrayFormula;
         }
 
         public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
@@ -877,7 +877,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 else if (rowIndex == -1)
                 {
                     int iHeight = array.jh;
-                    ValueGrid vs = new ValueGrid(iHeight, 1, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                    ValueGrid vs = new ValueGrid(iHeight, 1, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                     for (int ri = 0; ri < iHeight; ++ri)
                     {
                         vs[ri, 0] = array.qk(ri, colIndex);
@@ -887,7 +887,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 else
                 {
                     int iLen = array.ji;
-                    ValueGrid vs = new ValueGrid(1, iLen, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                    ValueGrid vs = new ValueGrid(1, iLen, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                     for (int ci = 0; ci < iLen; ++ci)
                     {
                         vs[0, ci] = array.qk(rowIndex, ci);
@@ -912,7 +912,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 , ArgType.Number
                                 );
             this.gx = true;
-            this.gy = CalcMode.LookResultAsSingleValueInDynamicArrayFormula;
+            this.gy = LookupResultMode.LookResultAsSingleValueInDynamicArrayFormula;
         }
 
         public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
@@ -1221,7 +1221,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 if (rs.ix == ResultKind.Value || args.hm != ArrayCtrlMode.None)
                 {
-                    ValueGrid vs = new ValueGrid(colCount, rowCount, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+                    ValueGrid vs = new ValueGrid(colCount, rowCount, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                     for (int ci = 0; ci < colCount; ++ci)
                     {
                         for (int ri = 0; ri < rowCount; ++ri)

@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 isNoRow = true;
                 v_row_fields = new CalcResultCell(context.Workbook, true);
-                v_row_fields.SetArray(new ResultArray(v_values.Rows, 1, default(CellValue), ArrayLayout.Default, ArrayFlags.None));
+                v_row_fields.SetArray(new ResultArray(v_values.Rows, 1, default(CellValue), ArrayLayout.Default, PoolMode.None));
             }
 
             bool isNoValues = false;
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 isNoValues = true;
                 v_values = new CalcResultCell(context.Workbook, true);
-                v_values.SetArray(new ResultArray(v_row_fields.Rows, 1, default(CellValue), ArrayLayout.Default, ArrayFlags.None));
+                v_values.SetArray(new ResultArray(v_row_fields.Rows, 1, default(CellValue), ArrayLayout.Default, PoolMode.None));
             }
 
             if (v_row_fields == null || v_row_fields.AreaCount > 1 || v_values == null || v_values.AreaCount > 1)
@@ -92,11 +92,11 @@ namespace GrapeCity.Documents.Excel.Functions
             ResultArray v_funcArray = null;
             if (v_func.IsArray)
             {
-                v_funcArray = v_func.GetArray2D(0, ArrayFlags.None);
+                v_funcArray = v_func.GetArray2D(0, PoolMode.None);
             }
             else
             {
-                v_funcArray = new ResultArray(1, 1, default(CellValue), ArrayLayout.Default, ArrayFlags.None);
+                v_funcArray = new ResultArray(1, 1, default(CellValue), ArrayLayout.Default, PoolMode.None);
                 v_funcArray[0, 0] = v_func.GetValue2DAt(0, 0);
 
                 // A missing function value signals #VALUE! through the context rather than as a
@@ -168,10 +168,10 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
             }
 
-            var rows_array = v_row_fields.GetArray2D(0, ArrayFlags.None);
+            var rows_array = v_row_fields.GetArray2D(0, PoolMode.None);
             var rows_cells = rows_array.Cells;
 
-            var values_array = v_values.GetArray2D(0, ArrayFlags.None);
+            var values_array = v_values.GetArray2D(0, PoolMode.None);
             var values_cells = values_array.Cells;
 
             // Header auto-detection applies when any value column has text in its first row over a
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (v_filter != null)
             {
                 var num_true = false;
-                var filter_array = v_filter.GetArray2D(0, ArrayFlags.None);
+                var filter_array = v_filter.GetArray2D(0, PoolMode.None);
                 row_is_included = new List<bool>();
                 // A filter one row shorter than the data skips the header row. The header row is
                 // marked included so the indexes match the data rows.
@@ -432,7 +432,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     var items = column.GetItems();
                     // Math.Max(1, ...) keeps the array at least one cell. Slots past the real
                     // items stay default, which is how ExtraCount blanks reach the lambda.
-                    var group_values = new ResultArray(Math.Max(1, items.Count + column.ExtraCount), 1, default(CellValue), ArrayLayout.Default, ArrayFlags.None);
+                    var group_values = new ResultArray(Math.Max(1, items.Count + column.ExtraCount), 1, default(CellValue), ArrayLayout.Default, PoolMode.None);
                     var ld = 0;
                     foreach (var item in items)
                     {
@@ -447,7 +447,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     else
                     {
-                        group_values = new ResultArray(1, 1, default(CellValue), ArrayLayout.Default, ArrayFlags.None);
+                        group_values = new ResultArray(1, 1, default(CellValue), ArrayLayout.Default, PoolMode.None);
                         group_values[0, 0] = default(CellValue);
                         group_operand.SetArray(group_values);
                     }
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     var pair_args = new List<Operand>(single_args);
                     var total_column = row_head_to_med_tree[heads_base_tree][total_index];
                     items = total_column.GetItems();
-                    var total_values = new ResultArray(Math.Max(1, items.Count + total_column.ExtraCount), 1, default(CellValue), ArrayLayout.Default, ArrayFlags.None);
+                    var total_values = new ResultArray(Math.Max(1, items.Count + total_column.ExtraCount), 1, default(CellValue), ArrayLayout.Default, PoolMode.None);
                     var ld2 = 0;
                     foreach (var item in items)
                     {
@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     }
                     else
                     {
-                        total_values = new ResultArray(1, 1, default(CellValue), ArrayLayout.Default, ArrayFlags.None);
+                        total_values = new ResultArray(1, 1, default(CellValue), ArrayLayout.Default, PoolMode.None);
                         total_values[0, 0] = default(CellValue);
                         total_operand.SetArray(total_values);
                     }
@@ -687,7 +687,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var horz_heading_width = (!isNoValues ? funcs_across : 0) + (isNoRow ? 0 : rowFieldsNum) +
                                      (isNoValues ? 0 : funcHeaderColumn ? (showHeaders && values_c > 1 ? 2 : 1) : 0);
             // Unfilled cells hold empty text.
-            var results = new ResultArray(array_height, horz_heading_width, CreateText(""), ArrayLayout.Default, ArrayFlags.None);
+            var results = new ResultArray(array_height, horz_heading_width, CreateText(""), ArrayLayout.Default, PoolMode.None);
             if (funcHeaderRow)
             {
                 for (var i = 0; i < funcs_across; ++i)

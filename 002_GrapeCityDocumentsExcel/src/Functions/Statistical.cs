@@ -431,9 +431,9 @@ internal class SteyxFunction : FunctionBase2
         double sumXSquares = 0.0;
         double sumXY = 0.0;
         int count = 0;
-        // Both ranges must hold the same number of values as counted by qp(CompareOption.All);
+        // Both ranges must hold the same number of values as counted by qp(CriteriaTypes.All);
         // otherwise the result is #N/A.
-        if (knownYs.qp(CompareOption.All) != knownXs.qp(CompareOption.All))
+        if (knownYs.qp(CriteriaTypes.All) != knownXs.qp(CriteriaTypes.All))
         {
             context.jz = CalcError.NA;
             return 0.0;
@@ -860,7 +860,7 @@ internal class TrendFunction : ArrayFunctionBase
         {
             int gridRows = rowCount;
             int gridColumns = columnCount;
-            ValueGrid value = new ValueGrid(gridRows, gridColumns, default(CalcValue2), ArrayLayout.Default, ArrayFlags.None);
+            ValueGrid value = new ValueGrid(gridRows, gridColumns, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
             for (int row = 0; row < rowCount; row++)
             {
                 for (int col = 0; col < columnCount; col++)

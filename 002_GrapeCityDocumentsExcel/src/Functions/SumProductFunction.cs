@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             // Rent the range of the first operand
             ArrayBounds op1 = operands[0].GetSafeRange(
-                ArrayFlags.PoolAllocatedItems, out var rent1, true,
+                PoolMode.PoolAllocatedItems, out var rent1, true,
                 new[] { CellValueType.Number, CellValueType.Error });
             // The rent is recorded before the null check so the caller disposes it even when this
             // returns false.
@@ -211,7 +211,7 @@ namespace GrapeCity.Documents.Excel.Functions
             for (int i = 1; i < operands.Length; i++)
             {
                 var op = operands[i].GetSafeRange(
-                    ArrayFlags.PoolAllocatedItems, out var rent, true,
+                    PoolMode.PoolAllocatedItems, out var rent, true,
                     new[] { CellValueType.Number, CellValueType.Error });
                 rents.Add(rent);
                 if (op == null)

@@ -815,12 +815,12 @@ namespace GrapeCity.Documents.Excel.Functions
         /// </summary>
         public static void CheckPairArguments(Operand arg1, Operand arg2, EvalContext ec)
         {
-            int size1 = arg1.GetArrayItemCount(CompareOption.All);
-            int size2 = arg2.GetArrayItemCount(CompareOption.All);
-            int count1 = arg1.GetArrayItemCount(CompareOption.Number);
-            int count2 = arg2.GetArrayItemCount(CompareOption.Number);
-            int emptyCount1 = arg1.GetArrayItemCount(CompareOption.Empty);
-            int emptyCount2 = arg2.GetArrayItemCount(CompareOption.Empty);
+            int size1 = arg1.GetArrayItemCount(CriteriaTypes.All);
+            int size2 = arg2.GetArrayItemCount(CriteriaTypes.All);
+            int count1 = arg1.GetArrayItemCount(CriteriaTypes.Number);
+            int count2 = arg2.GetArrayItemCount(CriteriaTypes.Number);
+            int emptyCount1 = arg1.GetArrayItemCount(CriteriaTypes.Empty);
+            int emptyCount2 = arg2.GetArrayItemCount(CriteriaTypes.Empty);
             if (arg1.Kind == ArgKind.Reference && arg2.Kind == ArgKind.Reference)
             {
                 if (size2 != size1)
@@ -1353,7 +1353,7 @@ namespace GrapeCity.Documents.Excel.Functions
             for (int i = 0; i < numOps; i++)
             {
                 var op = ops[i];
-                var total = op.GetArrayItemCount(CompareOption.All);
+                var total = op.GetArrayItemCount(CriteriaTypes.All);
                 if (ArgHelper.ConversionNeeded(op) && !CellReader.TryCalcDouble(ref error, op, out var converted))
                 {
                     error = CalcError.Value;
