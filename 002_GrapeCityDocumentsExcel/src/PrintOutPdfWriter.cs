@@ -50,7 +50,7 @@ public void PrintOut(Workbook workbook, PdfExporterBase exporter, PrintOutOption
       exporter.SaveAsPdfForPrint(ms, workbook, options, spd.pageSettings.HardMarginY, spd.pageSettings.HardMarginX, index);
       GrapeCity.Documents.Pdf.EldeRaDocument pdf = new GrapeCity.Documents.Pdf.EldeRaDocument(GrapeCity.Documents.Excel.PDF.Importer.DefaultFormatProvider);
       pdf.PdfFontFormat = GrapeCity.Documents.Pdf.PdfFontFormat.Type0Identity;
-      pdf.Load(ms, null);
+      pdf.Load(ms);
       spd.pdf = pdf;
 
       // Each PDF page is scaled to fit the printable area, because the page margins are set to
