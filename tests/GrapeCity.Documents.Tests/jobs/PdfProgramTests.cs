@@ -26,8 +26,12 @@ namespace GrapeCity.Documents.Tests.jobs
             Assert.Equal(new[] { "Hello World", "Unlicensed copy: created for evaluation only." }, lines.OrderBy(l => l));
             Assert.Equal(new[] { "Helvetica", "Times-Roman" }, doc.GetFonts().Select(f => f.BaseFont).OrderBy(n => n));
             Assert.All(doc.GetFonts(), f => Assert.False(f.IsEmbedded));
-            // The first letter stands at one inch from the left.
-            Assert.Equal(0, page.GetTextMap(72f, 72f).HitTest(72.5f, 78f).Pos.CharIndex);
+            // The first letter's box starts one inch from the left, its top about an inch down.
+            var map = page.GetTextMap(72f, 72f);
+            var hit = map.HitTest(73f, 78f);
+            Assert.True(hit.IsInside);
+            Assert.Equal(0, hit.Pos.CharIndex);
+            Assert.False(map.HitTest(73f, 70f).IsInside);
         }
 
         [Fact]
