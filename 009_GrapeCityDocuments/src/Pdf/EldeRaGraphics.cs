@@ -268,8 +268,10 @@ namespace GrapeCity.Documents.Pdf
 
         protected override void InternalFillPath(IPath path, Brush brush, RectangleF? bounds, Matrix3x2? brushTransform)
         {
-            // A solid brush fills with its color; other brushes fill with the color that best
-            // stands for them.
+            // A solid brush fills with its color; a gradient with a shading pattern; other brushes
+            // fill with the color that best stands for them.
+            if (path is PdfPath pdfPath && FillWithGradient(pdfPath, brush, bounds, brushTransform))
+                return;
             var color = brush is SolidBrush solid ? solid.Color : brush.RepresentativeColor;
             InternalFillPath(path, color);
         }

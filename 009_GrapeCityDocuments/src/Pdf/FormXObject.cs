@@ -142,6 +142,7 @@ namespace GrapeCity.Documents.Pdf
             AddResources(owner, PdfName.Std.Font, g.BuildFontResources());
             AddResources(owner, PdfName.Std.ExtGState, g.BuildExtGStateResources());
             AddResources(owner, PdfName.Std.XObject, g.BuildXObjectResources());
+            AddResources(owner, PdfName.Std.Pattern, g.BuildPatternResources());
         }
 
         private static void AddResources(IPdfDict owner, PdfName category, PdfDict entries)

@@ -87,7 +87,8 @@ namespace GrapeCity.Documents.Pdf
             var fonts = g.BuildFontResources();
             var extGStates = g.BuildExtGStateResources();
             var xobjects = g.BuildXObjectResources();
-            if (fonts.Dict.Count == 0 && (extGStates == null || extGStates.Dict.Count == 0) && xobjects == null)
+            var patterns = g.BuildPatternResources();
+            if (fonts.Dict.Count == 0 && (extGStates == null || extGStates.Dict.Count == 0) && xobjects == null && patterns == null)
                 return;
             // The page gets resources of its own (a copy of the inherited ones) so that adding
             // fonts, graphics states and images does not change other pages.
@@ -95,6 +96,7 @@ namespace GrapeCity.Documents.Pdf
             MergeResources(resources, PdfName.Std.Font, fonts);
             MergeResources(resources, PdfName.Std.ExtGState, extGStates);
             MergeResources(resources, PdfName.Std.XObject, xobjects);
+            MergeResources(resources, PdfName.Std.Pattern, patterns);
         }
 
         /// <summary>The page's own resource dictionary, made (a copy of the inherited one) when it has none.</summary>
