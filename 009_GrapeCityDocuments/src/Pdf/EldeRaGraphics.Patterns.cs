@@ -1,23 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
+using System.IO;
 using System.Numerics;
+using System.Text;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Fonts;
 using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Pdf
 {
-    // Gradient brushes drawn on a PDF graphics: each fill becomes a shading pattern of the
-    // content's resources (P1, P2...), an axial or radial shading placed by the pattern's matrix,
-    // painted with /Pattern cs /Pn scn and the path.
+    // Gradient, hatch and image brushes drawn on a PDF graphics: each fill becomes a pattern of
+    // the content's resources (P1, P2...), a shading pattern (an axial or radial shading) or a
+    // tiling pattern placed by the pattern's matrix, painted with /Pattern cs /Pn scn and the path.
     public partial class EldeRaGraphics
     {
         private static readonly PdfName s_PatternType = PdfName.GetOrCreate("PatternType");
         private static readonly PdfName s_Matrix = PdfName.GetOrCreate("Matrix");
 
         /// <summary>The patterns filled with, by the resource names the content uses for them.</summary>
-        private readonly List<KeyValuePair<PdfName, PdfDictObject>> m_Patterns = new List<KeyValuePair<PdfName, PdfDictObject>>();
+        private readonly List<KeyValuePair<PdfName, IPdfDict>> m_Patterns = new List<KeyValuePair<PdfName, IPdfDict>>();
 
         /// <summary>
         /// Fills a path with a gradient brush as a shading pattern. The brush's coordinates are
@@ -59,10 +62,18 @@ namespace GrapeCity.Documents.Pdf
             else
                 return false;
 
-            var name = AddShadingPattern(shading, space);
+            FillWithPattern(path, AddShadingPattern(shading, space), UniformAlpha(gradient));
+            return true;
+        }
+
+        /// <summary>
+        /// Fills a path with a pattern: /Pattern cs /Pn scn, the path, f; with an alpha below 1 in
+        /// the graphics state (none in PDF/A-1, which allows no transparency).
+        /// </summary>
+        private void FillWithPattern(PdfPath path, PdfName name, float alpha)
+        {
             WriteOp("q");
-            // One alpha for all the colours goes into the graphics state; PDF/A-1 allows none.
-            float alpha = UniformAlpha(gradient) * LayerOpacity;
+            alpha *= LayerOpacity;
             var level = Doc?.ConformanceLevel ?? PdfAConformanceLevel.None;
             if (alpha < 1f && level != PdfAConformanceLevel.PdfA1a && level != PdfAConformanceLevel.PdfA1b)
                 WriteAlpha(true, Math.Max(0f, alpha));
@@ -75,8 +86,78 @@ namespace GrapeCity.Documents.Pdf
             WritePath(path);
             WriteOp(path.GetFillMode() == FillMode.Winding ? "f" : "f*");
             WriteOp("Q");
+        }
+
+        /// <summary>
+        /// Fills a path with a hatch or image brush as a tiling pattern (PatternType 1). A hatch
+        /// repeats its 8 x 8 cells of one unit each, in the fore colour over the back colour (a
+        /// transparent one left unpainted), from the top left of the canvas; an image repeats at its
+        /// size in pixels from the top left of the bounds in the brush's space. False when the
+        /// brush is neither or cannot be written.
+        /// </summary>
+        private bool FillWithTiling(PdfPath path, Brush brush, RectangleF? bounds, Matrix3x2? brushTransform)
+        {
+            var cell = new StringBuilder();
+            var resources = new PdfDict();
+            float w, h, alpha = 1f;
+            Matrix3x2 space;
+            if (brush is HatchBrush hatch)
+            {
+                w = h = 8f;
+                // Cells of one unit of the canvas, rows from its top down.
+                float scale = 72f / m_Resolution;
+                space = Matrix3x2.CreateScale(scale) * new Matrix3x2(1, 0, 0, -1, 0, m_CanvasSize.Height * scale);
+                if (hatch.BackColor.A != 0)
+                    cell.Append(Rgb(hatch.BackColor)).Append(" rg 0 0 8 8 re f\n");
+                if (hatch.ForeColor.A != 0)
+                {
+                    cell.Append(Rgb(hatch.ForeColor)).Append(" rg\n");
+                    var rows = hatch.GetPattern();
+                    for (int y = 0; y < 8; y++)
+                        for (int x = 0; x < 8; x++)
+                            if ((rows[y] & (0x80 >> x)) != 0)
+                                cell.Append(x).Append(' ').Append(y).Append(" 1 1 re\n");
+                    cell.Append("f\n");
+                }
+            }
+            else if (brush is ImageBrush imageBrush && imageBrush.Image != null && imageBrush.Image.Width > 0 && imageBrush.Image.Height > 0)
+            {
+                var level = Doc?.ConformanceLevel ?? PdfAConformanceLevel.None;
+                var xobject = CreateImageXObject(imageBrush.Image, level == PdfAConformanceLevel.PdfA1a || level == PdfAConformanceLevel.PdfA1b);
+                if (xobject == null)
+                    return false;
+                var xobjects = new PdfDict();
+                xobjects.Set(PdfName.GetOrCreate("Im1"), xobject);
+                resources.Set(PdfName.Std.XObject, xobjects);
+                w = imageBrush.Image.Width;
+                h = imageBrush.Image.Height;
+                var toBrush = Matrix3x2.Identity;
+                if (brushTransform.HasValue && !Matrix3x2.Invert(brushTransform.Value, out toBrush))
+                    return true;
+                var anchor = bounds ?? path.GetBounds(toBrush);
+                space = Matrix3x2.CreateTranslation(anchor.X, anchor.Y) * (brushTransform ?? Matrix3x2.Identity) * ToPdfMatrix;
+                // The image's first row at the top of the cell (the pattern space's y goes down).
+                cell.Append(string.Format(CultureInfo.InvariantCulture, "q {0} 0 0 {1} 0 {2} cm /Im1 Do Q\n", w, -h, h));
+                alpha = Math.Clamp(imageBrush.Opacity, 0f, 1f);
+            }
+            else
+                return false;
+
+            var pattern = new StreamPdfObject(new MemoryStream(Encoding.ASCII.GetBytes(cell.ToString()), false));
+            pattern.Set(PdfName.Std.Type, PdfName.Std.Pattern);
+            pattern.Set(s_PatternType, new PdfNumber(1));
+            pattern.Set(PdfName.GetOrCreate("PaintType"), new PdfNumber(1));
+            pattern.Set(PdfName.GetOrCreate("TilingType"), new PdfNumber(1));
+            pattern.Set(PdfName.GetOrCreate("BBox"), new PdfArray(new IPdfObject[] { new PdfNumber(0), new PdfNumber(0), new PdfNumber(w), new PdfNumber(h) }));
+            pattern.Set(PdfName.GetOrCreate("XStep"), new PdfNumber(w));
+            pattern.Set(PdfName.GetOrCreate("YStep"), new PdfNumber(h));
+            pattern.Set(PdfName.Std.Resources, resources);
+            FillWithPattern(path, AddPattern(pattern, space), alpha);
             return true;
         }
+
+        private static string Rgb(Color c) =>
+            string.Format(CultureInfo.InvariantCulture, "{0:0.####} {1:0.####} {2:0.####}", c.R / 255f, c.G / 255f, c.B / 255f);
 
         /// <summary>The alpha of the gradient's colours when all have the same, else 1 (the colours are painted opaque).</summary>
         private static float UniformAlpha(GradientBrush gradient)
@@ -98,6 +179,12 @@ namespace GrapeCity.Documents.Pdf
             pattern.Set(PdfName.Std.Type, PdfName.Std.Pattern);
             pattern.Set(s_PatternType, new PdfNumber(2));
             pattern.Set(PdfName.Std.Shading, shading.PdfObject);
+            return AddPattern(pattern, m);
+        }
+
+        /// <summary>Sets the matrix of a pattern and makes it a resource of the content under the next free name.</summary>
+        private PdfName AddPattern(IPdfDict pattern, Matrix3x2 m)
+        {
             pattern.Set(s_Matrix, new PdfArray(new IPdfObject[]
             {
                 new PdfNumber(m.M11), new PdfNumber(m.M12), new PdfNumber(m.M21),
@@ -108,7 +195,7 @@ namespace GrapeCity.Documents.Pdf
             do
                 name = PdfName.GetOrCreate("P" + n++);
             while (m_ReservedNames != null && m_ReservedNames.Contains(name.AsString()));
-            m_Patterns.Add(new KeyValuePair<PdfName, PdfDictObject>(name, pattern));
+            m_Patterns.Add(new KeyValuePair<PdfName, IPdfDict>(name, pattern));
             return name;
         }
 

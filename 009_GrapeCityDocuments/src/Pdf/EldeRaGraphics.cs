@@ -268,9 +268,9 @@ namespace GrapeCity.Documents.Pdf
 
         protected override void InternalFillPath(IPath path, Brush brush, RectangleF? bounds, Matrix3x2? brushTransform)
         {
-            // A solid brush fills with its color; a gradient with a shading pattern; other brushes
-            // fill with the color that best stands for them.
-            if (path is PdfPath pdfPath && FillWithGradient(pdfPath, brush, bounds, brushTransform))
+            // A solid brush fills with its color; a gradient with a shading pattern, a hatch or an
+            // image with a tiling pattern; other brushes with the color that best stands for them.
+            if (path is PdfPath pdfPath && (FillWithGradient(pdfPath, brush, bounds, brushTransform) || FillWithTiling(pdfPath, brush, bounds, brushTransform)))
                 return;
             var color = brush is SolidBrush solid ? solid.Color : brush.RepresentativeColor;
             InternalFillPath(path, color);

@@ -8,8 +8,9 @@ using Xunit;
 namespace GrapeCity.Documents.Tests.p009l
 {
     /// <summary>
-    /// A gradient fill drawn on a page is written as a shading pattern: saved, loaded and drawn
-    /// on a bitmap it goes from the start colour to the end colour, not one flat colour.
+    /// Brush fills drawn on a page are written as patterns: saved, loaded and drawn on a bitmap a
+    /// gradient goes from the start colour to the end colour and a hatch shows its cells, not one
+    /// flat colour.
     /// </summary>
     public class GradientFillTests
     {
@@ -25,7 +26,6 @@ namespace GrapeCity.Documents.Tests.p009l
             }
             var ms = new MemoryStream();
             doc.Save(ms);
-            File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "p009l-gradient.pdf"), ms.ToArray());
             ms.Position = 0;
             var back = new EldeRaDocument();
             back.Load(ms);
@@ -41,6 +41,32 @@ namespace GrapeCity.Documents.Tests.p009l
             Assert.InRange(middle.R, 80, 175);
             Assert.InRange(middle.B, 80, 175);
             Assert.Equal(Color.White.ToArgb(), (int)bitmap[5, 5]);
+        }
+
+        [Fact]
+        public void HatchFillIsSavedAsTilingPatternAndRendersItsCells()
+        {
+            var doc = new EldeRaDocument();
+            var page = doc.Pages.Add(new SizeF(64, 100));
+            using (var path = page.Graphics.CreatePath())
+            {
+                path.AddRect(new RectangleF(0, 0, 64, 100), FigureEnd.Closed);
+                page.Graphics.FillPath(path, new HatchBrush(HatchStyle.Vertical) { ForeColor = Color.Black, BackColor = Color.Lime });
+            }
+            var ms = new MemoryStream();
+            doc.Save(ms);
+            ms.Position = 0;
+            var back = new EldeRaDocument();
+            back.Load(ms);
+
+            var bitmap = new GcBitmap(64, 100, true, 72, 72);
+            using (var g = bitmap.CreateGraphics(Color.White))
+                back.Pages[0].Draw(g, new RectangleF(0, 0, 64, 100), null, false, false, null, false, null);
+            // A line one unit wide at the left of each cell of eight, the back colour between (below
+            // the trial notice at the top).
+            Assert.Equal(Color.Black.ToArgb(), (int)bitmap[8, 95]);
+            Assert.Equal(Color.Lime.ToArgb(), (int)bitmap[12, 95]);
+            Assert.Equal(Color.Black.ToArgb(), (int)bitmap[16, 95]);
         }
     }
 }
