@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Imaging
         {
             var bmp = new GcBitmap(Math.Max(1, bounds.Width), Math.Max(1, bounds.Height), false, _bitmap.DpiX, _bitmap.DpiY);
             bmp.Clear(Color.Transparent);
-            var g = new GcBitmapGraphics(bmp, _offset.X - bounds.X, _offset.Y - bounds.Y)
+            var g = new GcBitmapGraphics(bmp, 0f, 0f)
             {
                 Resolution = _resolution,
                 Transform = _transform,

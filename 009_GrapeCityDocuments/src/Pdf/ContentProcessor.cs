@@ -168,7 +168,11 @@ namespace GrapeCity.Documents.Pdf
                 return;
             for (int i = 0; i < State.ClipCount; i++)
                 PopClip();
+            var mask = State.ActiveSoftMask;
             State = StateStack.Pop();
+            // A soft mask set since the q ends with it: the surface gets back the one saved.
+            if (!ReferenceEquals(mask, State.ActiveSoftMask))
+                SetSoftMask(State.ActiveSoftMask);
             if (m_SavedPaths.Count > 0)
                 (CurrentPath, m_PendingClip) = m_SavedPaths.Pop();
         }

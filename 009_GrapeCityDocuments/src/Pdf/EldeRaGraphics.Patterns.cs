@@ -38,13 +38,15 @@ namespace GrapeCity.Documents.Pdf
             var b = bounds ?? path.GetBounds(toBrush);
             // The pattern space is the brush's space, placed on the page like the path.
             var space = (brushTransform ?? Matrix3x2.Identity) * ToPdfMatrix;
-            PdfShading shading;
+            PdfShading shading, mask = null;
             if (brush is LinearGradientBrush linear)
             {
                 // The axis in the brush's space, so that lines of one colour stay at right angles to it.
                 var p0 = new PointF(b.X + linear.StartPoint.X * b.Width, b.Y + linear.StartPoint.Y * b.Height);
                 var p1 = new PointF(b.X + linear.EndPoint.X * b.Width, b.Y + linear.EndPoint.Y * b.Height);
                 shading = PdfShading.CreateAxialColor(Doc, p0, p1, gradient.StartColor, gradient.EndColor, gradient.GradientStops);
+                if (UniformAlpha(gradient) < 0f)
+                    mask = PdfShading.CreateAxialOpacity(Doc, p0, p1, gradient.StartColor, gradient.EndColor, gradient.GradientStops);
             }
             else if (brush is RadialGradientBrush radial)
             {
@@ -58,11 +60,41 @@ namespace GrapeCity.Documents.Pdf
                 // Inside the start circle the start colour; past the end circle the end colour
                 // only when the brush covers the rectangle.
                 shading = PdfShading.CreateRadialColor(Doc, c0, r0, c1, r1, gradient.StartColor, gradient.EndColor, gradient.GradientStops, true, radial.CoverRectangle, false, false);
+                if (UniformAlpha(gradient) < 0f)
+                    mask = PdfShading.CreateRadialOpacity(Doc, c0, r0, c1, r1, gradient.StartColor, gradient.EndColor, gradient.GradientStops, true, radial.CoverRectangle, false, false);
             }
             else
                 return false;
 
-            FillWithPattern(path, AddShadingPattern(shading, space), UniformAlpha(gradient));
+            var name = AddShadingPattern(shading, space);
+            var level = Doc?.ConformanceLevel ?? PdfAConformanceLevel.None;
+            if (mask == null || level == PdfAConformanceLevel.PdfA1a || level == PdfAConformanceLevel.PdfA1b)
+            {
+                FillWithPattern(path, name, Math.Max(0f, UniformAlpha(gradient)));
+                return true;
+            }
+            // Alphas that change along the gradient: a luminosity soft mask whose group paints the
+            // alphas as a gray shading of the same geometry, over the path's bounds.
+            var box = path.GetBounds(ToPdfMatrix);
+            var group = new PdfDict();
+            group.Set(PdfName.Std.S, PdfName.GetOrCreate("Transparency"));
+            group.Set(PdfName.GetOrCreate("CS"), s_DeviceGray);
+            var shadings = new PdfDict();
+            shadings.Set(PdfName.GetOrCreate("Sh1"), mask.PdfObject);
+            var resources = new PdfDict();
+            resources.Set(PdfName.Std.Shading, shadings);
+            var form = new StreamPdfObject(new MemoryStream(Encoding.ASCII.GetBytes(string.Format(CultureInfo.InvariantCulture,
+                "q {0} {1} {2} {3} {4} {5} cm /Sh1 sh Q\n", space.M11, space.M12, space.M21, space.M22, space.M31, space.M32)), false));
+            form.Set(PdfName.Std.Type, s_XObject);
+            form.Set(PdfName.Std.Subtype, PdfName.GetOrCreate("Form"));
+            form.Set(PdfName.GetOrCreate("BBox"), new PdfArray(new IPdfObject[] { new PdfNumber(box.Left), new PdfNumber(box.Top), new PdfNumber(box.Right), new PdfNumber(box.Bottom) }));
+            form.Set(PdfName.GetOrCreate("Group"), group);
+            form.Set(PdfName.Std.Resources, resources);
+            var softMask = new PdfDict();
+            softMask.Set(PdfName.Std.Type, PdfName.GetOrCreate("Mask"));
+            softMask.Set(PdfName.Std.S, PdfName.GetOrCreate("Luminosity"));
+            softMask.Set(PdfName.GetOrCreate("G"), form);
+            FillWithPattern(path, name, 1f, softMask);
             return true;
         }
 
@@ -70,9 +102,11 @@ namespace GrapeCity.Documents.Pdf
         /// Fills a path with a pattern: /Pattern cs /Pn scn, the path, f; with an alpha below 1 in
         /// the graphics state (none in PDF/A-1, which allows no transparency).
         /// </summary>
-        private void FillWithPattern(PdfPath path, PdfName name, float alpha)
+        private void FillWithPattern(PdfPath path, PdfName name, float alpha, IPdfDict softMask = null)
         {
             WriteOp("q");
+            if (softMask != null)
+                WriteExtGState(s_SMask, softMask);
             alpha *= LayerOpacity;
             var level = Doc?.ConformanceLevel ?? PdfAConformanceLevel.None;
             if (alpha < 1f && level != PdfAConformanceLevel.PdfA1a && level != PdfAConformanceLevel.PdfA1b)
@@ -159,16 +193,16 @@ namespace GrapeCity.Documents.Pdf
         private static string Rgb(Color c) =>
             string.Format(CultureInfo.InvariantCulture, "{0:0.####} {1:0.####} {2:0.####}", c.R / 255f, c.G / 255f, c.B / 255f);
 
-        /// <summary>The alpha of the gradient's colours when all have the same, else 1 (the colours are painted opaque).</summary>
+        /// <summary>The alpha of the gradient's colours when all have the same, else -1 (they go into a soft mask).</summary>
         private static float UniformAlpha(GradientBrush gradient)
         {
             int a = gradient.StartColor.A;
             if (gradient.EndColor.A != a)
-                return 1f;
+                return -1f;
             if (gradient.GradientStops != null)
                 foreach (var s in gradient.GradientStops)
                     if (s != null && s.Color.A != a)
-                        return 1f;
+                        return -1f;
             return a / 255f;
         }
 

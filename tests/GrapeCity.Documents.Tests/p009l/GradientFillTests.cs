@@ -68,5 +68,34 @@ namespace GrapeCity.Documents.Tests.p009l
             Assert.Equal(Color.Lime.ToArgb(), (int)bitmap[12, 95]);
             Assert.Equal(Color.Black.ToArgb(), (int)bitmap[16, 95]);
         }
+
+        [Fact]
+        public void GradientOfChangingAlphaIsSavedWithSoftMaskAndFadesOut()
+        {
+            var doc = new EldeRaDocument();
+            var page = doc.Pages.Add(new SizeF(100, 50));
+            using (var path = page.Graphics.CreatePath())
+            {
+                path.AddRect(new RectangleF(10, 10, 80, 30), FigureEnd.Closed);
+                page.Graphics.FillPath(path, new LinearGradientBrush(Color.Blue, Color.FromArgb(0, Color.Blue)));
+            }
+            var ms = new MemoryStream();
+            doc.Save(ms);
+            ms.Position = 0;
+            var back = new EldeRaDocument();
+            back.Load(ms);
+
+            var bitmap = new GcBitmap(100, 50, true, 72, 72);
+            using (var g = bitmap.CreateGraphics(Color.White))
+                back.Pages[0].Draw(g, new RectangleF(0, 0, 100, 50), null, false, false, null, false, null);
+            // The mask's group lies at the rectangle, off the page's origin: opaque blue at the
+            // left, half blue in the middle, the white page at the right.
+            var left = Color.FromArgb((int)bitmap[12, 35]);
+            var middle = Color.FromArgb((int)bitmap[50, 35]);
+            var right = Color.FromArgb((int)bitmap[88, 35]);
+            Assert.True(left.B > 220 && left.R < 35, $"left {left}");
+            Assert.InRange(middle.R, 80, 175);
+            Assert.True(right.R > 220 && right.B > 220, $"right {right}");
+        }
     }
 }
