@@ -42,6 +42,8 @@ namespace GrapeCity.Documents.Text
     {
         public AnchoredObject(float width, float height)
         {
+            Width = width;
+            Height = height;
             ObjectRect = new ObjectRect(0, 0, width, height) { Tag = this };
             WrapWithText = true;
             WrapSide = WrapSide.Both;
@@ -54,10 +56,16 @@ namespace GrapeCity.Documents.Text
         /// <summary>Any object the caller places (such as the picture).</summary>
         public object Object { get; set; }
 
-        /// <summary>The object's rectangle, set when the layout places it.</summary>
+        /// <summary>The size of the object itself, as it was appended.</summary>
+        internal float Width, Height;
+
+        /// <summary>The index of the code point the object was appended before (its anchor).</summary>
+        internal int AnchorIndex;
+
+        /// <summary>The rectangle text keeps out of (the object grown by the wrap distances), set when the layout places it.</summary>
         public ObjectRect ObjectRect { get; set; }
 
-        /// <summary>The rectangle the object's content takes inside <see cref="ObjectRect"/>, when it differs.</summary>
+        /// <summary>The rectangle of the object itself, inside <see cref="ObjectRect"/>; null until the layout places it.</summary>
         public ObjectRect ContentObjectRect { get; set; }
 
         /// <summary>False when the object is in front of or behind the text, which then ignores it.</summary>
@@ -97,11 +105,22 @@ namespace GrapeCity.Documents.Text
         /// <summary>The distance kept from text below.</summary>
         internal float z;
 
-        /// <summary>The rectangle text keeps out of: <see cref="ObjectRect"/> grown by the wrap distances.</summary>
+        /// <summary>
+        /// The rectangle text keeps out of: <see cref="ObjectRect"/> (which holds the wrap distances),
+        /// stretched to the layout's edge on the side text may not flow on (<see cref="WrapSide.Left"/>
+        /// keeps text on the left only, <see cref="WrapSide.Right"/> on the right only).
+        /// </summary>
         public ObjectRect GetWrapRect()
         {
             var r = ObjectRect;
-            return new ObjectRect { Left = r.Left - w, Top = r.Top - x, Right = r.Right + y, Bottom = r.Bottom + z, Tag = this };
+            return new ObjectRect
+            {
+                Left = WrapSide == WrapSide.Right ? float.MinValue : r.Left,
+                Top = r.Top,
+                Right = WrapSide == WrapSide.Left ? float.MaxValue : r.Right,
+                Bottom = r.Bottom,
+                Tag = this,
+            };
         }
     }
 }

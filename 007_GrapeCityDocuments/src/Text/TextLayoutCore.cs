@@ -463,7 +463,7 @@ namespace GrapeCity.Documents.Text
         /// <summary>Appends an object anchored at the current end of the text.</summary>
         public AnchoredObject AppendAnchoredObject(float width, float height, bool wrapWithText)
         {
-            var ao = new AnchoredObject(width, height) { WrapWithText = wrapWithText };
+            var ao = new AnchoredObject(width, height) { WrapWithText = wrapWithText, AnchorIndex = CodePointCount };
             AnchoredObjects.Add(ao);
             return ao;
         }

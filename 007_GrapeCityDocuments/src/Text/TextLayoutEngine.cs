@@ -48,13 +48,32 @@ namespace GrapeCity.Documents.Text
         /// Lays the text out in lines: fonts are resolved (with fallback fonts for characters a
         /// font lacks), glyphs mapped and kerned, lines broken at the width (between words, or
         /// between characters for <see cref="WrapMode.CharWrap"/> and for words longer than the
-        /// line), aligned, and placed from the top margin. With <paramref name="hasObjectRects"/>
-        /// false, <see cref="ObjectRects"/> and anchored objects are not looked at (the lines use
-        /// the whole width). Returns false when no line fits.
+        /// line), aligned, and placed from the top margin; lines keep out of <see cref="ObjectRects"/>.
+        /// Then each anchored object is placed as its positions say (see <see cref="PlaceAnchoredObjects"/>).
+        /// With <paramref name="hasObjectRects"/> true, the lines are laid out again to flow around
+        /// the objects that wrap with text; with it false the objects are placed only (the caller
+        /// gives their rectangles back through <see cref="ObjectRects"/>). Returns false when no line fits.
         /// </summary>
         public bool PerformLayout(bool hasObjectRects = true)
         {
             _useObjectRects = hasObjectRects;
+            if (AnchoredObjects.Count == 0)
+                return LayoutLines();
+            // The objects are placed from the lines laid out without them; the lines then flow around them.
+            _anchorsPlaced = false;
+            bool fits = LayoutLines();
+            PlaceAnchoredObjects();
+            _anchorsPlaced = true;
+            if (hasObjectRects && AnchoredObjects.Exists(a => a.WrapWithText))
+                fits = LayoutLines();
+            return fits;
+        }
+
+        /// <summary>True once the anchored objects have their rectangles, which the lines then keep out of.</summary>
+        bool _anchorsPlaced = true;
+
+        bool LayoutLines()
+        {
             _lines.Clear();
             Formats.Clear();
             HasMissingGlyphs = false;
@@ -389,16 +408,24 @@ namespace GrapeCity.Documents.Text
         float? NextFreeY(float y, float height)
         {
             float? bottom = null;
-            if (!_useObjectRects)
-                return null;
-            var rects = new List<ObjectRect>(ObjectRects);
-            foreach (var ao in AnchoredObjects)
-                if (ao.WrapWithText && ao.ObjectRect != null)
-                    rects.Add(ao.GetWrapRect());
-            foreach (var rc in rects)
+            foreach (var rc in KeepOutRects())
                 if (rc.Bottom > y && rc.Top < y + height && rc.Bottom > (bottom ?? y))
                     bottom = rc.Bottom;
             return bottom;
+        }
+
+        /// <summary>
+        /// The rectangles lines keep out of: <see cref="ObjectRects"/>, and, when the layout flows
+        /// around its anchored objects, the wrap rectangles of those placed that wrap with text.
+        /// </summary>
+        List<ObjectRect> KeepOutRects()
+        {
+            var rects = new List<ObjectRect>(ObjectRects);
+            if (_useObjectRects && _anchorsPlaced)
+                foreach (var ao in AnchoredObjects)
+                    if (ao.WrapWithText && ao.ObjectRect != null)
+                        rects.Add(ao.GetWrapRect());
+            return rects;
         }
 
         /// <summary>
@@ -410,15 +437,7 @@ namespace GrapeCity.Documents.Text
             float l = MarginLeft + (RightToLeft ? 0f : indent);
             float r = MaxWidth.HasValue ? MaxWidth.Value - MarginRight - (RightToLeft ? indent : 0f) : float.PositiveInfinity;
             var free = new List<(float l, float r)> { (l, r) };
-            var rects = new List<ObjectRect>();
-            if (_useObjectRects)
-            {
-                rects.AddRange(ObjectRects);
-                foreach (var ao in AnchoredObjects)
-                    if (ao.WrapWithText && ao.ObjectRect != null)
-                        rects.Add(ao.GetWrapRect());
-            }
-            foreach (var rc in rects)
+            foreach (var rc in KeepOutRects())
             {
                 if (rc.Bottom <= y || rc.Top >= y + height)
                     continue;
@@ -895,6 +914,151 @@ namespace GrapeCity.Documents.Text
                 }
             }
             return _lines.Count > 0;
+        }
+
+        /// <summary>
+        /// Places each anchored object: its left and top are set from the reference its
+        /// <see cref="AnchoredObject.HorizontalPosition"/> and <see cref="AnchoredObject.VerticalPosition"/>
+        /// name (the character it was appended before and that character's line, the paragraph
+        /// holding it, the content area between the margins, the whole box with the margins), at
+        /// its offsets, or at the offset itself for the Fixed values; it is then kept within
+        /// MinLeft..MaxRight and MinTop..MaxBottom when it is asked to. The object's rectangle goes
+        /// in <see cref="AnchoredObject.ContentObjectRect"/>, and with its wrap distances in
+        /// <see cref="AnchoredObject.ObjectRect"/>.
+        /// </summary>
+        void PlaceAnchoredObjects()
+        {
+            float contentLeft = MarginLeft;
+            float contentRight = MaxWidth.HasValue ? MaxWidth.Value - MarginRight : ContentX + ContentWidth;
+            float contentTop = MarginTop;
+            float contentBottom = MaxHeight.HasValue ? MaxHeight.Value - MarginBottom : ContentY + ContentHeight;
+            foreach (var ao in AnchoredObjects)
+            {
+                float w = ao.Width, h = ao.Height;
+                int li = AnchorLine(ao.AnchorIndex);
+                TextLine line = li >= 0 ? _lines[li] : null;
+                float charLeft = contentLeft, charRight = contentLeft;
+                float lineTop = contentTop, lineBottom = contentTop, paraTop = contentTop, paraBottom = contentTop;
+                if (line != null)
+                {
+                    AnchorCharSpan(line, ao.AnchorIndex, out charLeft, out charRight);
+                    lineTop = line.Position;
+                    lineBottom = line.Position + line.Height;
+                    int first = li, last = li;
+                    while (first > 0 && !_lines[first - 1].LastLineInParagraph)
+                        first--;
+                    while (last < _lines.Count - 1 && !_lines[last].LastLineInParagraph)
+                        last++;
+                    paraTop = _lines[first].Position;
+                    paraBottom = _lines[last].Position + _lines[last].Height;
+                }
+
+                float left;
+                var hp = ao.HorizontalPosition;
+                if (hp >= HorizontalPosition.FixedLeft)
+                    left = ao.HorizontalOffset - (hp == HorizontalPosition.FixedCenter ? w / 2f : hp == HorizontalPosition.FixedRight ? w : 0f);
+                else
+                {
+                    // Five values per reference: the character, the paragraph, the content, the margin.
+                    float l, r;
+                    int group = (int)hp / 5, kind = (int)hp % 5;
+                    switch (group)
+                    {
+                        case 0: l = charLeft; r = charRight; break;
+                        case 1:
+                        case 2: l = contentLeft; r = contentRight; break;
+                        default: l = 0f; r = contentRight + MarginRight; break;
+                    }
+                    // The character's values start with CharCenter; they are put in the others' order:
+                    // 0 left in, 1 left out, 2 center, 3 right in, 4 right out.
+                    if (group == 0)
+                        kind = kind == 0 ? 2 : kind < 3 ? kind - 1 : kind;
+                    switch (kind)
+                    {
+                        case 0: left = l; break;
+                        case 1: left = l - w; break;
+                        case 2: left = (l + r - w) / 2f; break;
+                        case 3: left = r - w; break;
+                        default: left = r; break;
+                    }
+                    left += ao.HorizontalOffset;
+                }
+
+                float top;
+                var vp = ao.VerticalPosition;
+                if (vp >= VerticalPosition.FixedTop)
+                    top = ao.VerticalOffset - (vp == VerticalPosition.FixedCenter ? h / 2f : vp == VerticalPosition.FixedBottom ? h : 0f);
+                else
+                {
+                    // Five values per reference (the line, the paragraph, the content, the margin), each
+                    // in the order center, top in, top out, bottom in, bottom out.
+                    float t, b;
+                    switch ((int)vp / 5)
+                    {
+                        case 0: t = lineTop; b = lineBottom; break;
+                        case 1: t = paraTop; b = paraBottom; break;
+                        case 2: t = contentTop; b = contentBottom; break;
+                        default: t = 0f; b = contentBottom + MarginBottom; break;
+                    }
+                    switch ((int)vp % 5)
+                    {
+                        case 0: top = (t + b - h) / 2f; break;
+                        case 1: top = t; break;
+                        case 2: top = t - h; break;
+                        case 3: top = b - h; break;
+                        default: top = b; break;
+                    }
+                    top += ao.VerticalOffset;
+                }
+
+                if (ao.KeepInHorizontalBounds)
+                {
+                    if (left + w > ao.MaxRight)
+                        left = ao.MaxRight - w;
+                    if (left < ao.MinLeft)
+                        left = ao.MinLeft;
+                }
+                if (ao.KeepInVerticalBounds)
+                {
+                    if (top + h > ao.MaxBottom)
+                        top = ao.MaxBottom - h;
+                    if (top < ao.MinTop)
+                        top = ao.MinTop;
+                }
+                ao.ContentObjectRect = new ObjectRect(left, top, w, h) { Tag = ao };
+                ao.ObjectRect = new ObjectRect { Left = left - ao.w, Top = top - ao.x, Right = left + w + ao.y, Bottom = top + h + ao.z, Tag = ao };
+            }
+        }
+
+        /// <summary>The index of the line holding the code point (the last line for an anchor at the end of the text), or -1 with no lines.</summary>
+        int AnchorLine(int codePointIndex)
+        {
+            for (int i = 0; i + 1 < _lines.Count; i++)
+                if (codePointIndex < _lines[i + 1].CodePointIndex)
+                    return i;
+            return _lines.Count - 1;
+        }
+
+        /// <summary>The left and right of the glyph of the code point in its line (the line's end when the code point is not in it).</summary>
+        static void AnchorCharSpan(TextLine line, int codePointIndex, out float left, out float right)
+        {
+            left = right = line.X + line.LeadingHang + line.Width;
+            foreach (var run in line.GlyphRuns)
+            {
+                float x = line.X + run.Offset;
+                var g = run.FirstGlyph;
+                for (int k = 0; k < run.GlyphCount && g != null; k++, g = g.NextGlyph)
+                {
+                    float adv = run.GlyphCount == 1 ? run.Length : g.GlyphAdvance * run.FontUnitsToSize;
+                    if (codePointIndex >= g.CodePointIndex && codePointIndex <= g.CodePointIndex + g.ExtraCodePointCount)
+                    {
+                        left = run.RightToLeft ? x - adv : x;
+                        right = left + adv;
+                        return;
+                    }
+                    x += run.RightToLeft ? -adv : adv;
+                }
+            }
         }
     }
 }

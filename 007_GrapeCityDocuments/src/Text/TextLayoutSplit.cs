@@ -224,6 +224,14 @@ namespace GrapeCity.Documents.Text
                         run.InlineObject.ObjectRect.Y += dy;
                     }
             }
+            foreach (var ao in AnchoredObjects)
+                if (ao.ContentObjectRect != null)
+                {
+                    ao.ContentObjectRect.X += dx;
+                    ao.ContentObjectRect.Y += dy;
+                    ao.ObjectRect.X += dx;
+                    ao.ObjectRect.Y += dy;
+                }
             ContentX += dx;
             ContentY += dy;
         }
