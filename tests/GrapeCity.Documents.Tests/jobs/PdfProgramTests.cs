@@ -41,6 +41,8 @@ namespace GrapeCity.Documents.Tests.jobs
 
             Assert.Contains("PDF Text: \n \nConsulting Agreement\nThis Consulting Agreement is made on 1 February 2026", output.Replace("\r\n", "\n"));
             Assert.Contains("PDF Page Text: \nConsulting Agreement", output.Replace("\r\n", "\n"));
+            // The bold heading between two gaps is a paragraph of its own.
+            Assert.Contains("(the \"Consultant\").\n1. Services\nA will agreed provide", output.Replace("\r\n", "\n"));
             var bounds = output.Substring(output.IndexOf("Text extracted from specific bounds:", StringComparison.Ordinal));
             // From the hit at (7.1 in, 2 in), in "Delaware" at the end of the second line, on to the one at (3.1 in, 4 in).
             bounds = bounds.Substring(0, bounds.IndexOf("Choose an option:", StringComparison.Ordinal));

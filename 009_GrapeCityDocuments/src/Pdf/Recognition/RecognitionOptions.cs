@@ -123,10 +123,10 @@ namespace GrapeCity.Documents.Pdf.Recognition
         public float CoefClustering { get; set; } = 1.5f;
 
         /// <summary>
-        /// Gets or sets how many times the line spacing in a paragraph may grow before the
-        /// paragraph is split there.
+        /// Gets or sets by how much (a part of the line height) a gap between the lines of a
+        /// block may exceed the block's mean gap before the block is split there (a new paragraph).
         /// </summary>
-        public float CoefInterlineChange { get; set; } = 1.5f;
+        public float CoefInterlineChange { get; set; } = 0.1f;
 
         internal override PageTextMap CreateContext(Page page, PageContentLayout layout)
         {
