@@ -44,6 +44,12 @@ namespace GrapeCity.Documents.Pdf
                 // The axis in the brush's space, so that lines of one colour stay at right angles to it.
                 var p0 = new PointF(b.X + linear.StartPoint.X * b.Width, b.Y + linear.StartPoint.Y * b.Height);
                 var p1 = new PointF(b.X + linear.EndPoint.X * b.Width, b.Y + linear.EndPoint.Y * b.Height);
+                if (p0 == p1)
+                {
+                    // An axis of no length has the start colour everywhere.
+                    InternalFillPath(path, gradient.GetColorAt(0f));
+                    return true;
+                }
                 shading = PdfShading.CreateAxialColor(Doc, p0, p1, gradient.StartColor, gradient.EndColor, gradient.GradientStops);
                 if (UniformAlpha(gradient) < 0f)
                     mask = PdfShading.CreateAxialOpacity(Doc, p0, p1, gradient.StartColor, gradient.EndColor, gradient.GradientStops);
