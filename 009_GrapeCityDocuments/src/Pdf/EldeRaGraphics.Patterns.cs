@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Pdf
             var resources = new PdfDict();
             resources.Set(PdfName.Std.Shading, shadings);
             var form = new StreamPdfObject(new MemoryStream(Encoding.ASCII.GetBytes(string.Format(CultureInfo.InvariantCulture,
-                "q {0} {1} {2} {3} {4} {5} cm /Sh1 sh Q\n", space.M11, space.M12, space.M21, space.M22, space.M31, space.M32)), false));
+                "q {0:0.######} {1:0.######} {2:0.######} {3:0.######} {4:0.######} {5:0.######} cm /Sh1 sh Q\n", space.M11, space.M12, space.M21, space.M22, space.M31, space.M32)), false));
             form.Set(PdfName.Std.Type, s_XObject);
             form.Set(PdfName.Std.Subtype, PdfName.GetOrCreate("Form"));
             form.Set(PdfName.GetOrCreate("BBox"), new PdfArray(new IPdfObject[] { new PdfNumber(box.Left), new PdfNumber(box.Top), new PdfNumber(box.Right), new PdfNumber(box.Bottom) }));
