@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Imaging
             else
             {
                 var rp = new Path();
-                rp.AddRect(clip.Rect ?? RectangleF.Empty, FigureEnd.Closed);
+                ((IPath)rp).AddRect(clip.Rect ?? RectangleF.Empty, FigureEnd.Closed);
                 area = rp.ToPath();
             }
             var region = _renderer.ClipRegion?.Clone()
@@ -268,29 +268,6 @@ namespace GrapeCity.Documents.Imaging
             public void EndFigure(FigureEnd figureEnd) { _builder.EndFigure(figureEnd == FigureEnd.Closed); _path = null; }
 
             public void CancelFigure() => _builder.CancelFigure();
-
-            public void AddRect(RectangleF rect, FigureEnd figureEnd)
-            {
-                BeginFigure(new PointF(rect.Left, rect.Top));
-                AddLine(new PointF(rect.Right, rect.Top));
-                AddLine(new PointF(rect.Right, rect.Bottom));
-                AddLine(new PointF(rect.Left, rect.Bottom));
-                EndFigure(figureEnd);
-            }
-
-            public void AddEllipse(RectangleF rect, FigureEnd figureEnd)
-            {
-                // Four cubic curves; k places the control points that best fit a quarter circle.
-                const float k = 0.5522848f;
-                float cx = rect.Left + rect.Width / 2, cy = rect.Top + rect.Height / 2;
-                float rx = rect.Width / 2, ry = rect.Height / 2;
-                BeginFigure(new PointF(cx + rx, cy));
-                AddBezier(new PointF(cx + rx, cy + k * ry), new PointF(cx + k * rx, cy + ry), new PointF(cx, cy + ry));
-                AddBezier(new PointF(cx - k * rx, cy + ry), new PointF(cx - rx, cy + k * ry), new PointF(cx - rx, cy));
-                AddBezier(new PointF(cx - rx, cy - k * ry), new PointF(cx - k * rx, cy - ry), new PointF(cx, cy - ry));
-                AddBezier(new PointF(cx + k * rx, cy - ry), new PointF(cx + rx, cy - k * ry), new PointF(cx + rx, cy));
-                EndFigure(figureEnd);
-            }
 
             public void Close()
             {
