@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
 
 		public ArrayConstant(int row, int column) : base(row, column)
 		{
-			this.bh = NodeKind.Array;
+			this.bh = ValueTypes.Array;
 		}
 
 		public override FormulaReference Clone()
@@ -102,7 +102,7 @@ namespace GrapeCity.Documents.Excel
 	{
 		public int Index;
 
-		public ReferenceNode(int index, NodeKind kind) : base(0, 0)
+		public ReferenceNode(int index, ValueTypes kind) : base(0, 0)
 		{
 			this.Index = index;
 			this.bh = kind;

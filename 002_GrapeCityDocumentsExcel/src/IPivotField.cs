@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel
         /// Specifies the layout form of the specific field in the PivotTable
         /// report.
         /// </summary>
-        LayoutFormType LayoutForm { get; set; }
+        PivotLayoutForm LayoutForm { get; set; }
 
         /// <summary>
         /// Subtotal either at the top or bottom of each outer-level group.

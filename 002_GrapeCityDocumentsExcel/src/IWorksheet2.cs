@@ -331,9 +331,9 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// range is a nullable CellRange, so a call may pass null to mean no bounding range. mode
-        /// defaults to UsedRangeMode.Default.
+        /// defaults to ExportMode.Default.
         /// </summary>
-        CellRange GetUsedRange(UsedRangeType type, CellRange? range, UsedRangeMode mode = UsedRangeMode.Default, bool flag = false);
+        CellRange GetUsedRange(UsedRangeType type, CellRange? range, ExportMode mode = ExportMode.Default, bool flag = false);
 
         int GetRowOffset(int row, int offset);
 

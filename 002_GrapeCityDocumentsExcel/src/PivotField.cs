@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
 
 		public bool HasCustomFormat;
 
-		public AutoSortMode LayoutMode;
+		public PivotSortMode LayoutMode;
 
 		public string CustomName;
 
@@ -950,7 +950,7 @@ namespace GrapeCity.Documents.Excel
 			IsTabular = true;
 			ValueSortIndex = -1;
 			IsPaginated = true;
-			LayoutMode = AutoSortMode.Manual;
+			LayoutMode = PivotSortMode.Manual;
 			isIncluded = true;
 			ShowTotals = true;
 			Items = new List<PivotFieldItem>();
@@ -1513,7 +1513,7 @@ namespace GrapeCity.Documents.Excel
 			IsFiltered = false;
 			IsDateGrouped = false;
 			HasCustomFormat = false;
-			LayoutMode = AutoSortMode.Manual;
+			LayoutMode = PivotSortMode.Manual;
 			sourceName = null;
 			CustomName = null;
 			subtotals = SubtotalType.Automatic;

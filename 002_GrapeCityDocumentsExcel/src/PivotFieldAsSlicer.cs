@@ -235,11 +235,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (Model.LayoutMode == AutoSortMode.Manual)
+                if (Model.LayoutMode == PivotSortMode.Manual)
                 {
                     return null;
                 }
-                else if (Model.LayoutMode == AutoSortMode.Ascending)
+                else if (Model.LayoutMode == PivotSortMode.Ascending)
                     return SortOrder.Ascending;
                 else
                     return SortOrder.Descending;
@@ -560,19 +560,19 @@ namespace GrapeCity.Documents.Excel
                 Model.IsCompact = value;
             }
         }
-        public LayoutFormType LayoutForm
+        public PivotLayoutForm LayoutForm
         {
             get
             {
                 if (!Model.UseTabularLayout)
                 {
-                    return LayoutFormType.Tabular;
+                    return PivotLayoutForm.Tabular;
                 }
-                return LayoutFormType.Outline;
+                return PivotLayoutForm.Outline;
             }
             set
             {
-                Model.UseTabularLayout = (value == LayoutFormType.Outline);
+                Model.UseTabularLayout = (value == PivotLayoutForm.Outline);
             }
         }
         public SubtotalLocationType LayoutSubtotalLocation
@@ -874,15 +874,15 @@ namespace GrapeCity.Documents.Excel
         {
             if (order == null)
             {
-                Model.LayoutMode = AutoSortMode.Manual;
+                Model.LayoutMode = PivotSortMode.Manual;
             }
             else if (order == SortOrder.Ascending)
             {
-                Model.LayoutMode = AutoSortMode.Ascending;
+                Model.LayoutMode = PivotSortMode.Ascending;
             }
             else
             {
-                Model.LayoutMode = AutoSortMode.Descending;
+                Model.LayoutMode = PivotSortMode.Descending;
             }
             // An empty sort name, or the field's own name compared without case, means sort by
             // this field's labels.
@@ -920,7 +920,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Items are physically reordered only for a label sort. Index items are sorted, and
             // every other item type keeps its order after them.
-            if (Model.LayoutMode != AutoSortMode.Manual && Model.Filter == null)
+            if (Model.LayoutMode != PivotSortMode.Manual && Model.Filter == null)
             {
                 List<PivotFieldItem> list = new List<PivotFieldItem>();
                 List<PivotFieldItem> list2 = new List<PivotFieldItem>();
@@ -962,7 +962,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         int num = CompareItems(a, b, collator);
                         // The mode is read on each comparison; it was set above, before sorting.
-                        if (Model.LayoutMode == AutoSortMode.Descending)
+                        if (Model.LayoutMode == PivotSortMode.Descending)
                         {
                             num *= -1;
                         }

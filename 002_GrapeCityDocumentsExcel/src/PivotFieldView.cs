@@ -344,17 +344,17 @@ namespace GrapeCity.Documents.Excel
       }
     }
 
-    public LayoutFormType LayoutForm
+    public PivotLayoutForm LayoutForm
     {
       get
       {
         if (!this.FieldData.bn)
-          return LayoutFormType.Tabular;
-        return LayoutFormType.Outline;
+          return PivotLayoutForm.Tabular;
+        return PivotLayoutForm.Outline;
       }
       set
       {
-        this.FieldData.bn = value == LayoutFormType.Outline;
+        this.FieldData.bn = value == PivotLayoutForm.Outline;
       }
     }
 

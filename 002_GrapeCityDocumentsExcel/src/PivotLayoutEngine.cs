@@ -2774,7 +2774,7 @@ namespace GrapeCity.Documents.Excel
 				if (fieldIndex >= 0)
 				{
 					comparer.SortField = PivotFields[fieldIndex];
-					if (comparer.SortField.LayoutMode != AutoSortMode.Manual)
+					if (comparer.SortField.LayoutMode != PivotSortMode.Manual)
 					{
 						if (comparer.SortField.Filter != null)
 						{
@@ -5001,7 +5001,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					result = 1;
 				}
-				if (this.SortField.LayoutMode == AutoSortMode.Descending)
+				if (this.SortField.LayoutMode == PivotSortMode.Descending)
 				{
 					result *= -1;
 				}

@@ -14,11 +14,11 @@ namespace GrapeCity.Documents.Excel
         {
             return new TableBodyRange(context, row, column, rowCount, columnCount, flag);
         }
-        public static IRange FromItems(WorkbookContext context, IEnumerable<CellRange> items, PivotRangeKind kind = PivotRangeKind.Cell)
+        public static IRange FromItems(WorkbookContext context, IEnumerable<CellRange> items, SelectionScope kind = SelectionScope.Cell)
         {
             return new TableBodyRange(context, items, kind);
         }
-        public static IRange FromItem(WorkbookContext context, CellRange item, PivotRangeKind kind = PivotRangeKind.Cell)
+        public static IRange FromItem(WorkbookContext context, CellRange item, SelectionScope kind = SelectionScope.Cell)
         {
             // Wraps the single area in a one-element list so it takes the same multi-area path as
             // FromItems.

@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
 
     internal interface IWorksheetContext
     {
-        CalcEngine2 GetSheetByAlias(CellStore2 store);
+        CalcEngine2 GetSheetByAlias(HitTestArea store);
 
         bool TryGetValue(string name, object value, out string result);
 

@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public Tuple<int, int> GetUsedRangeSize(bool ignoreObjects, bool extendedScan, bool useFixedSize, bool ignoreValidations)
         {
-            CellRange usedRange = this.GetUsedRange(UsedRangeType.Data | UsedRangeType.Merge | UsedRangeType.PivotTable, default(CellRange?), UsedRangeMode.Json, false);
+            CellRange usedRange = this.GetUsedRange(UsedRangeType.Data | UsedRangeType.Merge | UsedRangeType.PivotTable, default(CellRange?), ExportMode.Json, false);
             int rows = usedRange.r;
             int columns = usedRange.q;
             if (!ignoreObjects)

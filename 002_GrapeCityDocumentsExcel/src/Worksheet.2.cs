@@ -1074,9 +1074,9 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
 
     #region Ctors
 
-    public Worksheet() : this(CellStore2.Cell) { }
+    public Worksheet() : this(HitTestArea.Cell) { }
 
-    public Worksheet(CellStore2 kind)
+    public Worksheet(HitTestArea kind)
     {
         this.core = kind;
     }

@@ -1070,18 +1070,18 @@ namespace GrapeCity.Documents.Excel
       return result;
     }
 
-    CalcEngine2 IWorksheetContext.GetSheetByAlias(CellStore2 itemType)
+    CalcEngine2 IWorksheetContext.GetSheetByAlias(HitTestArea itemType)
     {
       // A missing previous or next sheet gives null, as does any unlisted item type.
       switch (itemType)
       {
-        case CellStore2.Cell:
+        case HitTestArea.Cell:
           return Next.kn;
 
-        case CellStore2.RowHeader:
+        case HitTestArea.RowHeader:
           return PreviousSheet?.kn;
 
-        case CellStore2.ColumnHeader:
+        case HitTestArea.ColumnHeader:
           return NextSheet?.kn;
       }
 
@@ -1296,7 +1296,7 @@ namespace GrapeCity.Documents.Excel
     /// <param name="usedRangeType">An UsedRangeType enumeration to specify what type of UsedRange to evaluate.</param>
     public Drawing.IUsedRangeView GetUsedRangeView(UsedRangeType usedRangeType)
     {
-      return new DrawingRangeView(this, GetUsedRange(usedRangeType, null, UsedRangeMode.Default, false), PivotRangeKind.Cell);
+      return new DrawingRangeView(this, GetUsedRange(usedRangeType, null, ExportMode.Default, false), SelectionScope.Cell);
     }
 
     /// <summary>
@@ -1307,7 +1307,7 @@ namespace GrapeCity.Documents.Excel
     /// <param name="binaryType">Specifies the BinaryType.</param>
     /// <param name="fromAxis">Indicates whether to find from Axis.</param>
     /// <returns>The evaluated range which could be InvalidRange if there is no used cell of the type.</returns>
-    public CellRange GetUsedRange(UsedRangeType usedRangeType, CellRange? searchRange, UsedRangeMode binaryType = UsedRangeMode.Default, bool fromAxis = false)
+    public CellRange GetUsedRange(UsedRangeType usedRangeType, CellRange? searchRange, ExportMode binaryType = ExportMode.Default, bool fromAxis = false)
     {
       var usedRange = CellRange.jar;
       // Starts are seeded with int.MaxValue and ends with int.MinValue so that the first Math.Min
@@ -1316,7 +1316,7 @@ namespace GrapeCity.Documents.Excel
       var rangeInfo = new RangeBounds { Row = int.MaxValue, Column = int.MinValue, RowSpan = int.MaxValue, ColumnSpan = int.MinValue };
 
       // Json mode never gathers axis bounds, even when the Axis flag is requested.
-      if (binaryType != UsedRangeMode.Json && ((usedRangeType & UsedRangeType.Axis) == UsedRangeType.Axis))
+      if (binaryType != ExportMode.Json && ((usedRangeType & UsedRangeType.Axis) == UsedRangeType.Axis))
       {
         CollectAxisBounds(rangeInfo, searchRange, fromAxis);
       }
@@ -1333,7 +1333,7 @@ namespace GrapeCity.Documents.Excel
 
       if ((usedRangeType & UsedRangeType.Style) == UsedRangeType.Style)
       {
-        ExtendBoundsByContent(rangeInfo, searchRange, binaryType == UsedRangeMode.Json);
+        ExtendBoundsByContent(rangeInfo, searchRange, binaryType == ExportMode.Json);
         ExtendBoundsByRowMetrics(rangeInfo, searchRange);
       }
 
@@ -1420,7 +1420,7 @@ namespace GrapeCity.Documents.Excel
     /// <param name="searchRange">Specifies the search range. If null is specified, the search range is whole worksheet.</param>
     public Drawing.IUsedRangeView GetJsonUsedRangeView(UsedRangeType usedRangeType, CellRange? searchRange)
     {
-      return new DrawingRangeView(this, GetUsedRange(usedRangeType, searchRange, UsedRangeMode.Json, false), PivotRangeKind.Cell);
+      return new DrawingRangeView(this, GetUsedRange(usedRangeType, searchRange, ExportMode.Json, false), SelectionScope.Cell);
     }
 
     private void CollectAxisBounds(RangeBounds rangeInfo, CellRange? searchRange, bool skipFiltered)

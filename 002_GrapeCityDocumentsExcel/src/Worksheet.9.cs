@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel
         /// Shapes and background pictures are consulted only when type includes a chart, comment,
         /// picture, slicer or shape flag. Otherwise bounds are left unchanged.
         /// </summary>
-        private void ExtendBoundsByShapes(UsedRangeType type, RangeBounds bounds, CellRange? range, UsedRangeMode mode = UsedRangeMode.Default)
+        private void ExtendBoundsByShapes(UsedRangeType type, RangeBounds bounds, CellRange? range, ExportMode mode = ExportMode.Default)
         {
             var r1 = CellRange.Empty;
             var r2 = CellRange.Empty;
@@ -1043,7 +1043,7 @@ namespace GrapeCity.Documents.Excel
             string rowSeparator = options.RowSeparator;
             string fieldSeparator = options.ColumnSeparator;
             char quote = options.QuoteChar;
-            var ur = GetUsedRange(UsedRangeType.Data, default(CellRange?), UsedRangeMode.Default, false);
+            var ur = GetUsedRange(UsedRangeType.Data, default(CellRange?), ExportMode.Default, false);
             int sr = ur.Row;
             int sc = ur.Column;
             int rowCount = ur.RowCount;

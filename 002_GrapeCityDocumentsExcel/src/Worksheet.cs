@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
         /// Code in this class should go through the property and not read the field directly,
         /// unless it means to test whether the object exists yet.
         /// </summary>
-        private CellStore2 core;
+        private HitTestArea core;
 
         private CalcEngine2 formatWriter;
 
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
         private const string TrueText = "True";
         private const string FalseText = "False";
         private string displayText;
-        public CellStore2 Host { get => this.core; }
+        public HitTestArea Host { get => this.core; }
         /// <summary>
         /// When a non-null sheet is assigned here, that sheet's Next is pointed back at this one.
         /// Assigning null clears only this side. Assigning the current value is ignored, so the
@@ -850,7 +850,7 @@ namespace GrapeCity.Documents.Excel
                 // When core is set, the workbook is taken from the Next sheet, so Next must be
                 // non-null in that state. Otherwise the result is null if base.e is not a
                 // Workbook2.
-                if (this.core != default(CellStore2))
+                if (this.core != default(HitTestArea))
                 {
                     return this.Next.Book;
                 }

@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
             Dictionary<string, int> nameCounts = new Dictionary<string, int>();
             // Computed once for the sheet and used to cut each column's data range at the last
             // used row. This keeps empty trailing rows from being read as Missing values.
-            CellRange usedRange = worksheet.GetUsedRange(UsedRangeType.Data, new CellRange(0, 0, 1048576, 16384), UsedRangeMode.Default, false);
+            CellRange usedRange = worksheet.GetUsedRange(UsedRangeType.Data, new CellRange(0, 0, 1048576, 16384), ExportMode.Default, false);
             int lastRow = usedRange.LastRow;
             // Each column becomes one field. Column 0 creates one matrix row per value, and later
             // columns append to those rows by position, so every column must yield its values in
