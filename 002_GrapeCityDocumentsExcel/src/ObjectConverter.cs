@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Returns null when the value cannot be read as a number. A null input gives 0, not null.
     /// </summary>
-    public static double? ToNullableDouble(object value, ConverterSettings settings)
+    public static double? ToNullableDouble(object value, FormatContext settings)
     {
       if (value == null)
         return new double?(0.0);
@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
         }
         try
         {
-          return new double?(Convert.ToDouble(value, (IFormatProvider) ConverterSettings.e));
+          return new double?(Convert.ToDouble(value, (IFormatProvider) FormatContext.e));
         }
         catch (InvalidCastException ex)
         {
@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel
         {
           // Convert.ToInt32 rounds to the nearest integer with ties to even (2.5 gives 2, 3.5
           // gives 4), unlike the truncating casts above.
-          return new int?(Convert.ToInt32(value, (IFormatProvider) ConverterSettings.e));
+          return new int?(Convert.ToInt32(value, (IFormatProvider) FormatContext.e));
         }
         catch (InvalidCastException ex)
         {
@@ -88,13 +88,13 @@ namespace GrapeCity.Documents.Excel
       else
       {
         int result;
-        if (value is string && int.TryParse(value as string, NumberStyles.Any, (IFormatProvider) ConverterSettings.e, out result))
+        if (value is string && int.TryParse(value as string, NumberStyles.Any, (IFormatProvider) FormatContext.e, out result))
           return new int?(result);
         // Values that are neither numeric nor parseable strings fall through to Convert. For
         // example, true gives 1.
         try
         {
-          return new int?(Convert.ToInt32(value, (IFormatProvider) ConverterSettings.e));
+          return new int?(Convert.ToInt32(value, (IFormatProvider) FormatContext.e));
         }
         catch (InvalidCastException ex)
         {
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Excel
         return new bool?();
     }
 
-    public static DateTime? ToNullableDateTime(object value, ConverterSettings settings)
+    public static DateTime? ToNullableDateTime(object value, FormatContext settings)
     {
       // Null goes through the same DateConversion.a call that a zero number would.
       if (value == null)
@@ -171,8 +171,8 @@ namespace GrapeCity.Documents.Excel
       else
       {
         DateTime result;
-        // Date strings are parsed with ConverterSettings.e, not with the settings argument.
-        if (value is string && DateTime.TryParse(value as string, (IFormatProvider) ConverterSettings.e, DateTimeStyles.None, out result))
+        // Date strings are parsed with FormatContext.e, not with the settings argument.
+        if (value is string && DateTime.TryParse(value as string, (IFormatProvider) FormatContext.e, DateTimeStyles.None, out result))
           return new DateTime?(result);
       }
       return new DateTime?();
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel
     /// Unlike the nullable variants, a failure throws instead of returning null. Every exception is
     /// rethrown as InvalidCastException.
     /// </summary>
-    public static double ToDouble(object value, ConverterSettings settings)
+    public static double ToDouble(object value, FormatContext settings)
     {
       try
       {
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
         }
         if (value is DateTime)
           return DateConversion.c((DateTime) value);
-        return value is TimeSpan ? ((TimeSpan) value).TotalDays : Convert.ToDouble(value, (IFormatProvider) ConverterSettings.e);
+        return value is TimeSpan ? ((TimeSpan) value).TotalDays : Convert.ToDouble(value, (IFormatProvider) FormatContext.e);
       }
       catch
       {

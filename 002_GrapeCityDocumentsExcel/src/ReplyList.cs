@@ -86,6 +86,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     public List<CommentThread> Items => items;
+    List<CommentThread> IThreadedCommentSheet.bn => items;
 
     public bool IsEmpty => (items.Count == 0);
   }

@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel
         aws.abg();
         aws.abf(XmlNames.c, "sheet");
         aws.abf("name", PromptText.c(sheet.Name));
-        aws.abf("sheetId", sheet.SheetId.ToString(ConverterSettings.e));
+        aws.abf("sheetId", sheet.SheetId.ToString(FormatContext.e));
         // The state attribute is written only for sheets that are not visible.
         if (sheet.Visible != Visibility.Visible)
         {

@@ -77,6 +77,7 @@ namespace GrapeCity.Documents.Excel
         return this.sortedComments;
       }
     }
+    List<CommentThread> IThreadedCommentSheet.bn => this.Comments;
 
     public bool IsEmpty => this.GetIndex().l;
 

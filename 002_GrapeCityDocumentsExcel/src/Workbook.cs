@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel
                 // therefore stay gapless even when some sheets are skipped.
                 if (!item.IsLocked)
                 {
-                    RelationshipWriter.a(writer, string.Concat("rId", keyOffset), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet", string.Concat("worksheets/sheet", fc.ToString(ConverterSettings.e), XmlNames.b), null);
+                    RelationshipWriter.a(writer, string.Concat("rId", keyOffset), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet", string.Concat("worksheets/sheet", fc.ToString(FormatContext.e), XmlNames.b), null);
                     fc += 1;
                     keyOffset += 1;
                 }
@@ -458,14 +458,14 @@ namespace GrapeCity.Documents.Excel
         {
             writer.abg();
             // Both key levels are sorted ascending so the output does not depend on dictionary
-            // order. Keys are written as strings using the ConverterSettings.e format.
+            // order. Keys are written as strings using the FormatContext.e format.
             foreach (var item in value.OrderBy(e => e.Key))
             {
-                writer.abm(item.Key.ToString(ConverterSettings.e));
+                writer.abm(item.Key.ToString(FormatContext.e));
                 writer.abg();
                 foreach(var item2 in item.Value.OrderBy(e => e.Key))
                 {
-                    writer.abm(item2.Key.ToString(ConverterSettings.e));
+                    writer.abm(item2.Key.ToString(FormatContext.e));
                     writer.abg();
                     writer.abm("value");
                     WriteCellValue(writer, item2.Value);
@@ -479,7 +479,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Writes a single value, checked in the order shown. Null goes through abi. CalcError
         /// becomes its error text. Any type not listed is written as a string via Convert.ToString
-        /// with ConverterSettings.e.
+        /// with FormatContext.e.
         /// </summary>
         internal static void WriteCellValue(XmlPartWriter writer, object val)
         {
@@ -545,7 +545,7 @@ namespace GrapeCity.Documents.Excel
                 return;
             }
 
-            writer.abd(Convert.ToString(val, ConverterSettings.e));
+            writer.abd(Convert.ToString(val, FormatContext.e));
         }
 
         private static void WriteFormatStringNames(XmlPartWriter writer, Workbook2 workbook)
@@ -725,7 +725,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void WritePivotCacheRef(XmlPartWriter writer)
         {
-            writer.abf("cacheId", this.cacheId.ToString(ConverterSettings.e));
+            writer.abf("cacheId", this.cacheId.ToString(FormatContext.e));
             // Every call takes one id and advances NextRelId, so writing twice gives two different
             // ids.
             writer.abf("r:id", string.Concat("rId", this.NextRelId++));
@@ -763,17 +763,17 @@ namespace GrapeCity.Documents.Excel
                 writer.abf("showVerticalScroll", "0");
             if (!this.view.y)
                 writer.abf("showSheetTabs", this.view.y ? "1" : "0");
-            writer.abf("xWindow", this.view.z.ToString(ConverterSettings.e));
-            writer.abf("yWindow", this.view.ab.ToString(ConverterSettings.e));
-            writer.abf("windowWidth", this.view.ad.ToString(ConverterSettings.e));
-            writer.abf("windowHeight", this.view.af.ToString(ConverterSettings.e));
+            writer.abf("xWindow", this.view.z.ToString(FormatContext.e));
+            writer.abf("yWindow", this.view.ab.ToString(FormatContext.e));
+            writer.abf("windowWidth", this.view.ad.ToString(FormatContext.e));
+            writer.abf("windowHeight", this.view.af.ToString(FormatContext.e));
             // tabRatio is skipped at 600.
             if (this.view.ah != 600)
-                writer.abf("tabRatio", this.view.ah.ToString(ConverterSettings.e));
+                writer.abf("tabRatio", this.view.ah.ToString(FormatContext.e));
             if (this.view.ai != 0)
-                writer.abf("firstSheet", this.view.ai.ToString(ConverterSettings.e));
+                writer.abf("firstSheet", this.view.ai.ToString(FormatContext.e));
             if (this.view.aj != 0)
-                writer.abf("activeTab", this.view.aj.ToString(ConverterSettings.e));
+                writer.abf("activeTab", this.view.aj.ToString(FormatContext.e));
             if (!this.view.ak)
                 writer.abf("autoFilterDateGrouping", this.view.ak ? "1" : "0");
         }

@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
 
         StyleTable Styles { get; }
 
-        ConverterSettings Culture { get; }
+        FormatContext Culture { get; }
 
         CalcEngine2 ActiveSheet { get; }
 

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
         IDrawingHost, IDrawingHost2, FilterContext
     {
         private void ParseCell(int rowIndex, int columnIndex, char[] s,
-            int valueStartIndex, int valueEndIndex, ParseOptions settings, ConverterSettings context, CalcEngine2 grid)
+            int valueStartIndex, int valueEndIndex, ParseOptions settings, FormatContext context, CalcEngine2 grid)
         {
             // valueEndIndex is inclusive: start 3 and end 5 give three characters. An end below
             // the start means an empty field, and the cell is left untouched.
@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         private void SetParsedValue(int rowIndex, int columnIndex, char[] s, int valueStartIndex, int valueEndIndex,
-            ParseOptions settings, ConverterSettings context, CalcEngine2 grid, ReadOnlySpan<char> text)
+            ParseOptions settings, FormatContext context, CalcEngine2 grid, ReadOnlySpan<char> text)
         {
             string numberFormat = null;
             double d;
@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         private void ApplyCsvValue(int rowIndex, int columnIndex, char[] s, int valueStartIndex, int valueEndIndex,
-            ParseOptions settings, ConverterSettings context, CalcEngine2 grid, ReadOnlySpan<char> text)
+            ParseOptions settings, FormatContext context, CalcEngine2 grid, ReadOnlySpan<char> text)
         {
             CsvParseContext csvParseContext = new CsvParseContext(rowIndex, columnIndex,
                 text.ToString().Replace("\0", string.Empty));
@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         private object ParseValue(ParseOptions settings, char[] s,
-            int valueStartIndex, int valueEndIndex, string sText, ConverterSettings context, out string numberFormat)
+            int valueStartIndex, int valueEndIndex, string sText, FormatContext context, out string numberFormat)
         {
             double doubleVal;
             if (settings.AutoParse && NumberParser.TryParse(
@@ -600,7 +600,7 @@ namespace GrapeCity.Documents.Excel
                     for (int i = 0; i < matches.Count; i++)
                     {
                         Group group = matches[i].Groups[1];
-                        int linkIndex = int.Parse(group.Value, ConverterSettings.Invariant);
+                        int linkIndex = int.Parse(group.Value, FormatContext.Invariant);
                         if (linkIndex > 0)
                         {
                             int mappedIndex;

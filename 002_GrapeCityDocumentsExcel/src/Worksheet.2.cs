@@ -1166,7 +1166,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
         return true;
     }
 
-    private static bool IsValidSheetNameForLanguage(string name, ConverterSettings.LanguageCodeId languageId)
+    private static bool IsValidSheetNameForLanguage(string name, FormatContext.LanguageCodeId languageId)
     {
         for (var i = 0; i < name.Length; i++)
         {
@@ -1182,7 +1182,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
                     return false;
                 // The full-width yen sign is rejected only for ja_JP.
                 case '￥':
-                    if (languageId == ConverterSettings.LanguageCodeId.ja_JP)
+                    if (languageId == FormatContext.LanguageCodeId.ja_JP)
                         return false;
                     break;
             }
@@ -1190,7 +1190,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
         if (name.StartsWith("＇", StringComparison.Ordinal) || name.EndsWith("＇", StringComparison.Ordinal))
             return false;
         // A right single quote at either end is rejected only for ja_JP.
-        if (languageId == ConverterSettings.LanguageCodeId.ja_JP && (name.StartsWith("’", StringComparison.Ordinal) || name.EndsWith("’", StringComparison.Ordinal)))
+        if (languageId == FormatContext.LanguageCodeId.ja_JP && (name.StartsWith("’", StringComparison.Ordinal) || name.EndsWith("’", StringComparison.Ordinal)))
             return false;
         return true;
     }

@@ -492,11 +492,11 @@ namespace GrapeCity.Documents.Excel
 
 		public string SetValueByName(string format, object value)
 		{
-			ConverterSettings culture = Book.Culture;
+			FormatContext culture = Book.Culture;
 			return FormatWithCulture(format, value, culture);
 		}
 
-		public string FormatWithCulture(string format, object value, ConverterSettings culture)
+		public string FormatWithCulture(string format, object value, FormatContext culture)
 		{
 			if (TryGetValue(format, value, out var text))
 			{

@@ -1137,7 +1137,7 @@ namespace GrapeCity.Documents.Excel
             string fieldSeparator,
             char quote,
             string format,
-            ConverterSettings culture,
+            FormatContext culture,
             Object value,
             string rowSeparator,
             bool escapeFormula,

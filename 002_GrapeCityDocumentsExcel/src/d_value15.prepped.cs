@@ -724,9 +724,9 @@ namespace GrapeCity.Documents.Excel
                         foreach (GrapeCity.Documents.Excel.Reader.ReaderProperty rowEntry in sheetValues.Properties)
                         {
                             // Row and column keys are property names parsed as integers with
-                            // ConverterSettings.Culture. A key that does not parse, such as "a1",
+                            // FormatContext.Culture. A key that does not parse, such as "a1",
                             // is skipped together with its contents.
-                            if (int.TryParse(rowEntry.Name, System.Globalization.NumberStyles.Integer, (System.IFormatProvider)ConverterSettings.Culture, out int row))
+                            if (int.TryParse(rowEntry.Name, System.Globalization.NumberStyles.Integer, (System.IFormatProvider)FormatContext.Culture, out int row))
                             {
                                 GrapeCity.Documents.Excel.Reader.ReaderElement rowValues = rowEntry.Value as GrapeCity.Documents.Excel.Reader.ReaderElement;
                                 if (rowValues != null)
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel
                                     System.Collections.Generic.Dictionary<int, object> columns = new System.Collections.Generic.Dictionary<int, object>();
                                     foreach (GrapeCity.Documents.Excel.Reader.ReaderProperty cellEntry in rowValues.Properties)
                                     {
-                                        if (int.TryParse(cellEntry.Name, System.Globalization.NumberStyles.Integer, (System.IFormatProvider)ConverterSettings.Culture, out int column)){
+                                        if (int.TryParse(cellEntry.Name, System.Globalization.NumberStyles.Integer, (System.IFormatProvider)FormatContext.Culture, out int column)){
                                             GrapeCity.Documents.Excel.Reader.ReaderElement cell = cellEntry.Value as GrapeCity.Documents.Excel.Reader.ReaderElement;
                                             if(cell != null){
                                                 // Nested objects and arrays are flattened to text by

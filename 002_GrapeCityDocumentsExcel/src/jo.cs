@@ -931,7 +931,7 @@ namespace GrapeCity.Documents.Excel
                                     ReaderList vContent = c as ReaderList;
                                     if (vContent != null && vContent.Count > 0)
                                     {
-                                        exprCf.a = new FormulaValue((object)ExtValueReader.m(vContent[0] as string), ConverterSettings.e, ValidationType.Custom);
+                                        exprCf.a = new FormulaValue((object)ExtValueReader.m(vContent[0] as string), FormatContext.e, ValidationType.Custom);
                                     }
                                 }
                             }
@@ -989,7 +989,7 @@ namespace GrapeCity.Documents.Excel
                                         // Each f child appends one operand in file order, so a
                                         // rule with two operands depends on the first f coming
                                         // first.
-                                        cellIsCf.ab.Add(new FormulaValue((object)(vContent[0] as string), ConverterSettings.e, ValidationType.Custom));
+                                        cellIsCf.ab.Add(new FormulaValue((object)(vContent[0] as string), FormatContext.e, ValidationType.Custom));
                                     }
                                 }
                             }

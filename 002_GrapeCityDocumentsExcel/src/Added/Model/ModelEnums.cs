@@ -222,8 +222,8 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The sort state kind a slicer cache records; the cache's ShowItemsWithNoData and its
-    /// none-sort-order flag are read from it.
+    /// The cross filter of a slicer cache (how items without data show); written camel-cased as
+    /// the crossFilter attribute (none, showItemsWithNoData, showItemsWithDataAtTop).
     /// </summary>
     internal enum SlicerSortOrderKind
     {
