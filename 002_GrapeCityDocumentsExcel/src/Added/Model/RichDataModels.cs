@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// One key of a rich value structure (the k element): its name (a, n attribute) and its value
+    /// type (b, t attribute; null means a number). Keys are equal when name and type are.
+    /// </summary>
+    internal class RichValueKey2 : IEquatable<RichValueKey2>
+    {
+        public string a;
+        public string b;
+
+        public RichValueKey2()
+        {
+        }
+
+        public RichValueKey2(string name, string type)
+        {
+            a = name;
+            b = type;
+        }
+
+        public string Name => a;
+
+        public string Type => b;
+
+        public bool Equals(RichValueKey2 other)
+        {
+            return other != null && string.Equals(a, other.a, StringComparison.Ordinal) && string.Equals(b, other.b, StringComparison.Ordinal);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as RichValueKey2);
+        }
+
+        public override int GetHashCode()
+        {
+            return (a == null ? 0 : StringComparer.Ordinal.GetHashCode(a)) * 31 + (b == null ? 0 : StringComparer.Ordinal.GetHashCode(b));
+        }
+    }
+
+    /// <summary>
+    /// One array of the rich data arrays part (the a element): a = its rows (r), b = its columns
+    /// (c), c = its values in row order. An array read without r or c has one row or column.
+    /// </summary>
+    internal class RichArrayDescriptor
+    {
+        public int a = 1;
+        public int b = 1;
+        public List<RichArrayItem> c;
+
+        public RichArrayDescriptor()
+        {
+            c = new List<RichArrayItem>();
+        }
+
+        /// <summary>
+        /// An array of one row of the given number of values.
+        /// </summary>
+        public RichArrayDescriptor(int count)
+        {
+            a = 1;
+            b = count;
+            c = new List<RichArrayItem>(count);
+        }
+    }
+
+    /// <summary>
+    /// A rich value type (structure) of the rich value types part: e = its name, d = whether it is
+    /// a property bag type, f = its properties in value order.
+    /// </summary>
+    internal class DescriptorDefinition
+    {
+        public string e;
+        public bool d;
+        public List<CustomProperty2> f = new List<CustomProperty2>();
+
+        public DescriptorDefinition(string name)
+        {
+            e = name;
+        }
+    }
+
+    /// <summary>
+    /// A future metadata type of the metadata part: its name and its keys.
+    /// </summary>
+    internal class MetadataExtension
+    {
+        private readonly string name;
+        private readonly List<MetadataEntry> entries;
+
+        public MetadataExtension(string name, List<MetadataEntry> entries)
+        {
+            this.name = name;
+            this.entries = entries ?? new List<MetadataEntry>();
+        }
+
+        /// <summary>
+        /// A deep copy: the same name, with each key cloned.
+        /// </summary>
+        public MetadataExtension a()
+        {
+            List<MetadataEntry> copy = new List<MetadataEntry>(entries.Count);
+            foreach (MetadataEntry entry in entries)
+                copy.Add(entry.Clone());
+            return new MetadataExtension(name, copy);
+        }
+    }
+}

@@ -1,0 +1,107 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The place of one row or column in a range template cell type, as fractions of the
+    /// template's total height or width: c (Start) where it begins, d (Size) how much it takes.
+    /// </summary>
+    internal class CellTypeSegment
+    {
+        public double? c;
+        public double? d;
+
+        public double? Start
+        {
+            get { return c; }
+            set { c = value; }
+        }
+
+        public double? Size
+        {
+            get { return d; }
+            set { d = value; }
+        }
+    }
+
+    /// <summary>
+    /// A column of a table sheet view as JSON writes it: d = the value (the field it shows),
+    /// e = its name (caption), f = its width.
+    /// </summary>
+    internal class ColumnValue
+    {
+        public string d;
+        public string e;
+        public double? f;
+    }
+
+    /// <summary>
+    /// A person of the persons part (threaded comment authors): g = display name, h = id (without
+    /// its braces), i = user id, j = provider id.
+    /// </summary>
+    internal class Person
+    {
+        public string g;
+        public string h;
+        public string i;
+        public string j;
+
+        public Person()
+        {
+        }
+
+        public Person(string displayName, string id)
+        {
+            g = displayName;
+            h = id;
+        }
+
+        public string Id => h;
+
+        public Person Clone()
+        {
+            return new Person { g = g, h = h, i = i, j = j };
+        }
+    }
+
+    /// <summary>
+    /// The persons of a workbook, in part order (c).
+    /// </summary>
+    internal class PersonList
+    {
+        public System.Collections.Generic.List<Person> c = new System.Collections.Generic.List<Person>();
+
+        /// <summary>
+        /// The person of the given id, or null.
+        /// </summary>
+        public Person Find(string id)
+        {
+            foreach (Person person in c)
+            {
+                if (string.Equals(person.h, id, System.StringComparison.OrdinalIgnoreCase))
+                    return person;
+            }
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// How much a data import wrote: the rows and columns it filled. Empty when nothing was
+    /// imported.
+    /// </summary>
+    public sealed class DataImportResult
+    {
+        /// <summary>Nothing imported.</summary>
+        public static readonly DataImportResult Empty = new DataImportResult(0, 0);
+
+        internal DataImportResult(int rowsImported, int columnsImported)
+        {
+            RowsImported = rowsImported;
+            ColumnsImported = columnsImported;
+        }
+
+        /// <summary>Gets the number of rows written.</summary>
+        public int RowsImported { get; }
+
+        /// <summary>Gets the number of columns written.</summary>
+        public int ColumnsImported { get; }
+    }
+}
