@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel
 
         void SetWidth(CellRange range, int width);
 
-        double MeasureWidth(AxisKind2 axis);
+        double MeasureWidth(RenderTarget axis);
 
         /// <summary>
         /// The result is a nullable CellRange. Reading Value when HasValue is false throws
@@ -361,7 +361,7 @@ namespace GrapeCity.Documents.Excel
 
         double GetRowPixelHeight(int row, bool flag = true);
 
-        double GetTextWidth(AxisKind2 axis, int row, int column, bool flag = true);
+        double GetTextWidth(RenderTarget axis, int row, int column, bool flag = true);
 
         double GetColumnPixelWidth(int column, int row, bool flag = true);
 

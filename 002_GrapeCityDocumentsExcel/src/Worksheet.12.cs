@@ -370,8 +370,8 @@ namespace GrapeCity.Documents.Excel
             var right = list.Max((DrawingShape shape) => shape.Left + shape.Width);
             // Converts the lowest and rightmost edges to the row and column under them, plus one
             // to turn the index into a count.
-            var rowCount = (int)this.GetRowAtOffset(bottom, AxisKind2.Screen) + 1;
-            var columnCount = (int)this.GetColumnAtOffset(right, AxisKind2.Screen) + 1;
+            var rowCount = (int)this.GetRowAtOffset(bottom, RenderTarget.Screen) + 1;
+            var columnCount = (int)this.GetColumnAtOffset(right, RenderTarget.Screen) + 1;
             return new Tuple<int, int>(rowCount, columnCount);
         }
 
@@ -463,8 +463,8 @@ namespace GrapeCity.Documents.Excel
             var width = shape.ao.p.c;
             var top = shape.ao.o.c;
             var height = shape.ao.q.c;
-            var rowCount = (int)this.GetRowAtOffset(top + height, AxisKind2.Screen) + 1;
-            var columnCount = (int)this.GetColumnAtOffset(left + width, AxisKind2.Screen) + 1;
+            var rowCount = (int)this.GetRowAtOffset(top + height, RenderTarget.Screen) + 1;
+            var columnCount = (int)this.GetColumnAtOffset(left + width, RenderTarget.Screen) + 1;
             return new Tuple<int, int>(rowCount, columnCount);
         }
 

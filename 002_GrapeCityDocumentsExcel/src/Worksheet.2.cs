@@ -335,7 +335,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
             for (int row = address.h; row < address.h + address.j; row++)
             {
                 double maxWidth = 0.0;
-                double padding = GetScaledHeight(AxisKind2.Screen, row);
+                double padding = GetScaledHeight(RenderTarget.Screen, row);
                 for (var col = address.g; col < address.g + address.i; col++)
                 {
                     double width;
@@ -693,7 +693,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
     /// </summary>
     double ToPoints(double width, int indentation)
     {
-        var charWidth = MeasureWidth(AxisKind2.Pdf);
+        var charWidth = MeasureWidth(RenderTarget.Pdf);
         var chs = (charWidth * indentation + width) / charWidth;
         return AdjustForZoom(chs);
     }
@@ -719,7 +719,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
             rowHeightTemplate += defaultFontStyle.r * 1.5;
         var multi = (int) Math.Floor(rowHeight/rowHeightTemplate);
         multi = multi < 1 ? 1 : multi;
-        var charWidth = MeasureWidth(AxisKind2.Pdf);
+        var charWidth = MeasureWidth(RenderTarget.Pdf);
 
         var chs = (charWidth * indentation + size.jbb / multi) / charWidth;
         return AdjustForZoom(chs);
@@ -731,7 +731,7 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
     private double AdjustForZoom(double width)
     {
         if (Book.wf == iz.Csyt)
-            width += width / MeasureWidth(AxisKind2.Screen);
+            width += width / MeasureWidth(RenderTarget.Screen);
         return width;
     }
     public bool HasData()
@@ -873,17 +873,17 @@ internal partial class Worksheet : SheetBase, IWorksheet2, IRangeHost, IWorkshee
                         {
                             var hidden = RowSpans.az(i, 1);
                             if (hidden != true)
-                                indent += RowSpans.am(AxisKind2.Pdf, i, false);
+                                indent += RowSpans.am(RenderTarget.Pdf, i, false);
                         }
                         col = maxColumn - 1;
                     }
                     else
-                        indent += RowSpans.am(AxisKind2.Pdf, col, false);
+                        indent += RowSpans.am(RenderTarget.Pdf, col, false);
 
                     // Each indent level takes one character width from the available space.
                     if (zbn.nqx != null && zbn.nqx.non > 0)
                     {
-                        indent -= MeasureWidth(AxisKind2.Pdf) * zbn.nqx.non;
+                        indent -= MeasureWidth(RenderTarget.Pdf) * zbn.nqx.non;
                     }
 
                     double width_2;

@@ -518,7 +518,7 @@ namespace GrapeCity.Documents.Excel{
                 this.RowSpans.ap(group.Start, group.Length, num);
             }
         }
-        public AnchorCollection<double> GetColumnSpans(AxisKind2 kind){
+        public AnchorCollection<double> GetColumnSpans(RenderTarget kind){
             return this.ColumnSpans.ao(kind);
         }
         public double GetRowPixelHeight(int colIx, bool forceAutoFit = true){
@@ -539,10 +539,10 @@ namespace GrapeCity.Documents.Excel{
             }
             return num;
         }
-        public double GetAxisSize(AxisKind2 kind, int colIx, bool hidden_included = true){
+        public double GetAxisSize(RenderTarget kind, int colIx, bool hidden_included = true){
             return this.ColumnSpans.am(kind, colIx, hidden_included);
         }
-        public double GetTextWidth(AxisKind2 kind, int offset, int count, bool hiddenIncluded = true){
+        public double GetTextWidth(RenderTarget kind, int offset, int count, bool hiddenIncluded = true){
             double num = 0;
             for (int i = 0; i < count; i++)
             {
@@ -563,10 +563,10 @@ namespace GrapeCity.Documents.Excel{
         public void SetColumnBaseline(int ix, int cnt, double s){
             this.ColumnSpans.al(ix, cnt, s);
         }
-        public AnchorCollection<double> GetRowSpans(AxisKind2 kind){
+        public AnchorCollection<double> GetRowSpans(RenderTarget kind){
             return this.RowSpans.ao(kind);
         }
-        public double GetRowSize(AxisKind2 kind, int rowIndex, bool forceAutoFit = true){
+        public double GetRowSize(RenderTarget kind, int rowIndex, bool forceAutoFit = true){
             return this.RowSpans.am(kind, rowIndex, forceAutoFit);
         }
         public double GetColumnPixelWidth(int rowIndex, int count, bool forceAutoFit = true){
@@ -575,7 +575,7 @@ namespace GrapeCity.Documents.Excel{
             // less gives 0.
             for (int i = 0; i < count; i++)
             {
-                num += this.GetRowSize(AxisKind2.Pdf, rowIndex + i, forceAutoFit);
+                num += this.GetRowSize(RenderTarget.Pdf, rowIndex + i, forceAutoFit);
             }
             return num;
         }
@@ -598,7 +598,7 @@ namespace GrapeCity.Documents.Excel{
         /// lineStart 10, and an offset of 40 lands on the boundary and returns row 2 with lineStart
         /// 0.
         /// </summary>
-        public int GetRowIndexAtOffset(double hight, AxisKind2 kind, out double lineStart){
+        public int GetRowIndexAtOffset(double hight, RenderTarget kind, out double lineStart){
             double num = (double)hight;
             int num2 = (base.RowCount > 0) ? base.RowCount : int.MaxValue;
             for (int i = 0; i < 1048576; i++)
@@ -606,7 +606,7 @@ namespace GrapeCity.Documents.Excel{
                 bool? hidden = this.RowSpans.az(i, 1);
                 if (!hidden.HasValue || !hidden.Value)
                 {
-                    double rowHeight = this.GetRowSize(AxisKind2.Pdf, i, true);
+                    double rowHeight = this.GetRowSize(RenderTarget.Pdf, i, true);
                     num -= rowHeight;
                     if (DoubleExtensions.IsNearZero(num, kind))
                     {
@@ -623,15 +623,15 @@ namespace GrapeCity.Documents.Excel{
             lineStart = 0;
             return num2;
         }
-        public int GetRowAtOffset(double hight, AxisKind2 kind){
+        public int GetRowAtOffset(double hight, RenderTarget kind){
             double lineStart = default(double);
             return this.GetRowIndexAtOffset(hight, kind, out lineStart);
         }
-        public int GetColumnAtOffset(double width, AxisKind2 kind){
+        public int GetColumnAtOffset(double width, RenderTarget kind){
             double lineStart = default(double);
             return this.GetColumnIndexAtOffset(width, kind, out lineStart);
         }
-        public int GetColumnIndexAtOffset(double width, AxisKind2 kind, out double lineStart){
+        public int GetColumnIndexAtOffset(double width, RenderTarget kind, out double lineStart){
             double num = (double)width;
             // Heights on the Pdf axis pass through FormulaDecoder.h with -1, while other kinds use
             // GetScaledHeight directly.
@@ -643,7 +643,7 @@ namespace GrapeCity.Documents.Excel{
                 if (!hidden.HasValue || !hidden.Value)
                 {
                     double columnWidth;
-                    if (kind == AxisKind2.Pdf)
+                    if (kind == RenderTarget.Pdf)
                     {
                         columnWidth = FormulaDecoder.h(this.GetScaledHeight(kind, i), -1);
                     }
@@ -669,7 +669,7 @@ namespace GrapeCity.Documents.Excel{
             lineStart = 0;
             return num2;
         }
-        public CellRange GetCellRangeFromRect(Box m, AxisKind2 kind){
+        public CellRange GetCellRangeFromRect(Box m, RenderTarget kind){
             int rowIx = this.GetRowAtOffset(m.g, kind);
             int colIx = this.GetColumnAtOffset(m.e, kind);
             int num = this.GetRowAtOffset(m.h, kind);
@@ -677,10 +677,10 @@ namespace GrapeCity.Documents.Excel{
             // The count is inclusive of both ends. For example, rows 3 to 5 give 3.
             return new CellRange(rowIx, colIx, num - rowIx + 1, num2 - colIx + 1);
         }
-        public double MeasureWidth(AxisKind2 kind){
+        public double MeasureWidth(RenderTarget kind){
             if (this.Book == null)
             {
-                if (kind == AxisKind2.Pdf)
+                if (kind == RenderTarget.Pdf)
                 {
                     // When there is no Book, Pdf output scales by 96/72, so 9 becomes 12. Other
                     // kinds return defaultPadding unchanged.

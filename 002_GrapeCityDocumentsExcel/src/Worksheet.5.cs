@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			string formatCode = ((!string.IsNullOrEmpty(format)) ? format : "General");
-			double width = GetScaledHeight(AxisKind2.Screen, column);
+			double width = GetScaledHeight(RenderTarget.Screen, column);
 			return FormatValue(formatCode, value, width);
 		}
 

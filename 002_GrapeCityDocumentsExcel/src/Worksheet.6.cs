@@ -1110,8 +1110,8 @@ namespace GrapeCity.Documents.Excel
 		}
 		public System.Drawing.RectangleF GetBounds(int a, int b, int c, int d)
 		{
-			AnchorCollection<double> pr = this.RowSpans.ao(GrapeCity.Documents.Excel.AxisKind2.Screen);
-			AnchorCollection<double> pr2 = this.ColumnSpans.ao(GrapeCity.Documents.Excel.AxisKind2.Pdf);
+			AnchorCollection<double> pr = this.RowSpans.ao(GrapeCity.Documents.Excel.RenderTarget.Screen);
+			AnchorCollection<double> pr2 = this.ColumnSpans.ao(GrapeCity.Documents.Excel.RenderTarget.Pdf);
 			// av maps each index into the run space; subtracting one makes the inclusive end that
 			// SumVisibleSizes expects.
 			int startRow = this.RowSpans.av(a);

@@ -794,9 +794,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public Drawing.IDrawingHost GetShape(CellResult reference)
         {
-            if (reference.BookIndex > 0)
+            if (reference.SheetIndex > 0)
             {
-                return this.Book.ExternalBooks[reference.BookIndex - 1].GetSheet(reference.SheetIndex);
+                return this.Book.ExternalBooks[reference.SheetIndex - 1].GetSheet(reference.SheetIndex);
             }
 
             return this.Book.Sheets[reference.SheetIndex];
@@ -839,13 +839,13 @@ namespace GrapeCity.Documents.Excel
             return new System.Collections.Generic.List<CellResult>(res.References);
         }
 
-        public double GetScaledHeight(AxisKind2 kind, int index) => this.GetAxisSize(kind, index, false);
+        public double GetScaledHeight(RenderTarget kind, int index) => this.GetAxisSize(kind, index, false);
 
-        public double GetScaledHeightRange(AxisKind2 kind, int start, int end) => this.GetTextWidth(kind, start, end, false);
+        public double GetScaledHeightRange(RenderTarget kind, int start, int end) => this.GetTextWidth(kind, start, end, false);
 
         public double GetPdfHeight(int index)
         {
-            return this.GetRowSize(AxisKind2.Pdf, index, true);
+            return this.GetRowSize(RenderTarget.Pdf, index, true);
         }
 
         public double GetColumnWidth(int index, int count) => this.GetColumnPixelWidth(index, count, false);

@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel
         private int viewMode;
         private int zoomLevel;
         private string sourceName;
-        private AxisInfo axisInfo;
+        private DisplayMode axisInfo;
         private string sourceTarget;
         private string codeName;
         private string codeNameAlt;
@@ -526,7 +526,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        internal AxisInfo AxisData
+        internal DisplayMode AxisData
         {
             get
             {

@@ -653,7 +653,7 @@ namespace GrapeCity.Documents.Excel
                                         }
                                     case "axisPosition":
                                         {
-                                            cfx.bb = (DataBarAxisPosition)Enum.Parse(typeof(DataBarAxisPosition), attr.d as string, true);
+                                            cfx.bb = (CenterMode)Enum.Parse(typeof(CenterMode), attr.d as string, true);
                                             break;
                                         }
                                     // Child elements arrive as an attribute named c_ alongside the
