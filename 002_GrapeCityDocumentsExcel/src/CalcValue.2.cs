@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     /// setter also sets kind to keep them in step.
     /// </summary>
     [StructLayout(LayoutKind.Explicit)]
-    internal struct CalcValue : IEquatable<CalcValue>
+    internal partial struct CalcValue : IEquatable<CalcValue>
     {
         [FieldOffset(0)]
         CellValueType2 kind;

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// Base of every formula function. Each typed subclass implements one primary evaluation and
     /// derives the other result kinds from it.
     /// </summary>
-    internal abstract class FunctionBase : IFunctionInvoker
+    internal abstract partial class FunctionBase : IFunctionInvoker
     {
         private const char ZeroWidthSpace = '\u200B';
         private const char ParenthesizedSmallS = '\u24AE';

@@ -1113,7 +1113,7 @@ namespace GrapeCity.Documents.Excel
 	/// The per-call view that function invokers use to read their arguments by index. Nest gives a
 	/// context for a deeper call level.
 	/// </summary>
-	internal interface IEvaluationContext
+	internal partial interface IEvaluationContext
 	{
 		bool IsInArray { get; }
 
@@ -1284,7 +1284,7 @@ namespace GrapeCity.Documents.Excel
 	/// Mutable evaluation state. Push and Pop bracket a nested level and should be called in pairs,
 	/// so that Level, Depth and the variable scope return to their prior values.
 	/// </summary>
-	internal interface ICalcState
+	internal partial interface ICalcState
 	{
 		IWorksheet3 Sheet { get; }
 

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel;
 /// A range or value operand: value conversion, relative-reference shifting, and exact, approximate,
 /// wildcard and binary lookups along one row or column.
 /// </summary>
-internal abstract class RangeReference
+internal abstract partial class RangeReference
 {
   public bool Dirty { get; set; }
 

@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <inheritdoc />
-        public override string FormatAddress(CalcContext2 context, Dependency args)
+        public override string EvaluateText(CalcContext2 context, Dependency args)
         {
             var vRow = args.oo(context, 0);
             var vCol = args.oo(context, 1);
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <inheritdoc />
-        protected override double CountAreas(CalcContext2 context, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
         {
             var param = args.ol(context, 0);
             if (param == null)
@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <inheritdoc />
-        public override CalcReferenceResult ResolveReference(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             // The index is 1-based and shifted to 0-based, so CHOOSE(2,a,b,c) picks b; an index
             // below 1 or above the count gives #VALUE! and null.
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gz = AxisKind.Row;
         }
 
-        public override CalcReferenceResult ResolveReference(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             var res = new CalcResultCell(args.hr, true);
             // In an array formula the result is a column of context.jv numbers starting at
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.hc = true;
         }
 
-        public override CalcReferenceResult ResolveReference(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             var param0 = args.ol(context, 0);
             var err = CalcError.None;
@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.hc = true;
         }
 
-        protected override double CountRows(CalcContext2 context, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
         {
             var err = CalcError.None;
             var param = args.ol(context, 0);
@@ -357,7 +357,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gz = AxisKind.Column;
         }
 
-        public override CalcReferenceResult ResolveReference(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             var res = new CalcResultCell(args.hr, true);
             if (args.hr.jm == FormulaKind.ArrayFormula)
@@ -394,7 +394,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.hc = true;
         }
 
-        public override CalcReferenceResult ResolveReference(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             var param0 = args.ol(context, 0);
             var err = CalcError.None;
@@ -493,7 +493,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.hc = true;
         }
 
-        protected override double CountColumns(CalcContext2 context, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
         {
             var err = CalcError.None;
             var param = args.ol(context, 0);
@@ -547,7 +547,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <inheritdoc />
-        protected override CalcValue2 EvaluateElement(CalcContext2 context, Dependency args)
+        protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency args)
         {
             var argV = args.on(context, 0);
             var param1 = args.ol(context, 1);
@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <inheritdoc />
-        protected override CalcValue2 EvaluateElement(CalcContext2 context, Dependency args)
+        protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency args)
         {
             var argV = args.on(context, 0);
             var param1 = args.ol(context, 1);
@@ -765,7 +765,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
         /// <inheritdoc />
-        protected override CalcValue2 EvaluateElement(CalcContext2 context, Dependency args)
+        protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency args)
         {
             var ec = CalcError.None;
             var vArgLV = args.on(context, 0);

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Functions
          m = new ArgSpecList(ArgType.Value);
       }
 
-      public override System.Collections.Generic.IEnumerable<CellResult> EvaluateReferences(CalcContext2 a, Dependency b)
+      public override System.Collections.Generic.IEnumerable<CellResult> EnumerateResults(CalcContext2 a, Dependency b)
       {
          var itemsArgs = b.ol(a, 0);
          if (itemsArgs.ix == ResultKind.Reference)
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel.Functions
          gx = true;
       }
 
-      public override CalcReferenceResult Evaluate(CalcContext2 a, Dependency b)
+      public override CalcReferenceResult Evaluate2(CalcContext2 a, Dependency b)
       {
          var arrArg = b.ol(a, 0);
          var incArg = b.ol(a, 1);
@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Excel.Functions
          gx = true;
       }
 
-      public override CalcReferenceResult Evaluate(CalcContext2 a, Dependency b)
+      public override CalcReferenceResult Evaluate2(CalcContext2 a, Dependency b)
       {
          var valueArg = b.ol(a, 0);
          var sortIndexArg = ArgConverter.a(b.oo(a, 1), a, CalcError.Num);
@@ -345,7 +345,7 @@ namespace GrapeCity.Documents.Excel.Functions
          gx = true;
       }
 
-      public override CalcReferenceResult Evaluate(CalcContext2 a, Dependency b)
+      public override CalcReferenceResult Evaluate2(CalcContext2 a, Dependency b)
       {
          var arr = b.ol(a, 0);
          // Arguments after the array come in key/order pairs. With hn=4 (array, key1, order1,
@@ -479,7 +479,7 @@ namespace GrapeCity.Documents.Excel.Functions
          gx = true;
       }
 
-      public override CalcReferenceResult Evaluate(CalcContext2 a, Dependency b)
+      public override CalcReferenceResult Evaluate2(CalcContext2 a, Dependency b)
       {
          var arr = b.ol(a, 0);
          var byCol = b.oq(a, 1);
@@ -696,7 +696,7 @@ namespace GrapeCity.Documents.Excel.Functions
          gz = AxisKind.Row;
       }
 
-      public override CalcReferenceResult Evaluate(CalcContext2 a, Dependency b)
+      public override CalcReferenceResult Evaluate2(CalcContext2 a, Dependency b)
       {
          var arg0 = b.ol(a, 0);
          if (arg0.jd == 1 && arg0.jh == 1 && arg0.ji == 1)
@@ -762,7 +762,7 @@ namespace GrapeCity.Documents.Excel.Functions
          m = new ArgSpecList(ArgType.Value, 255);
       }
 
-      public override CalcReferenceResult Evaluate(CalcContext2 a, Dependency b)
+      public override CalcReferenceResult Evaluate2(CalcContext2 a, Dependency b)
       {
          // The arguments are never read. Every call sets CalcError.Name but still returns a
          // non-null result cell.
@@ -779,7 +779,7 @@ namespace GrapeCity.Documents.Excel.Functions
          m = new ArgSpecList(new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number));
       }
 
-      protected override double Compute(CalcContext2 a, Dependency b)
+      protected override double EvaluateNumber2(CalcContext2 a, Dependency b)
       {
          double arg0 = b.oo(a, 0);
          double arg1 = b.oo(a, 1);
@@ -829,7 +829,7 @@ namespace GrapeCity.Documents.Excel.Functions
          m = new ArgSpecList(ArgType.Number, 1);
       }
 
-      protected override double Compute(CalcContext2 a, Dependency b)
+      protected override double EvaluateNumber2(CalcContext2 a, Dependency b)
       {
          return Math.Abs(b.oo(a, 0));
       }
@@ -843,7 +843,7 @@ namespace GrapeCity.Documents.Excel.Functions
          n = new ArgSpecList(ArgType.Value);
       }
 
-      protected override double Compute(CalcContext2 a, Dependency b)
+      protected override double EvaluateNumber2(CalcContext2 a, Dependency b)
       {
          CalcError calcError = CalcError.None;
          var res = SumValues(ref calcError, b.ok(a, 0), false);
@@ -886,7 +886,7 @@ namespace GrapeCity.Documents.Excel.Functions
          m = new ArgSpecList(new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Element), new ArgSpec(ArgType.Value));
       }
 
-      protected override double Compute(CalcContext2 a, Dependency b)
+      protected override double EvaluateNumber2(CalcContext2 a, Dependency b)
       {
          CalcReferenceResult arg0 = b.ol(a, 0);
          if (a.jz != CalcError.None)
@@ -994,7 +994,7 @@ namespace GrapeCity.Documents.Excel.Functions
          n = new ArgSpecList(ArgType.Value, ArgType.Element);
       }
 
-      protected override double Compute(CalcContext2 a, Dependency b)
+      protected override double EvaluateNumber2(CalcContext2 a, Dependency b)
       {
          CalcReferenceResult arg0 = b.ol(a, 0);
          if (a.jz != CalcError.None)

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 );
         }
 
-        protected override CalcValue2 Evaluate(CalcContext2 context, Dependency args)
+        protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 );
         }
 
-        protected override CalcValue2 Evaluate(CalcContext2 context, Dependency args)
+        protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 );
         }
 
-        protected override CalcValue2 Evaluate(CalcContext2 context, Dependency args)
+        protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gx = true;
         }
 
-        public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             var val = args.on(context, 0);
             var lookup_array = args.ol(context, 1);
@@ -446,7 +446,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gx = true;
         }
 
-        protected override double EvaluateNumber(CalcContext2 context, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gx = true;
         }
 
-        protected override double EvaluateNumber(CalcContext2 context, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -507,7 +507,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gx = true;
         }
 
-        protected override double EvaluateNumber(CalcContext2 context, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -607,7 +607,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gy = LookupResultMode.LookResultAsSingleValueInDynamicArrayFormula;
         }
 
-        public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -772,7 +772,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gy = LookupResultMode.LookResultAsSingleValueInDynamicArrayFormula;
         }
 
-        public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -915,7 +915,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gy = LookupResultMode.LookResultAsSingleValueInDynamicArrayFormula;
         }
 
-        public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -969,7 +969,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 );
         }
 
-        protected override double EvaluateNumber(CalcContext2 context, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -1059,7 +1059,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 );
         }
 
-        protected override double EvaluateNumber(CalcContext2 context, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
         {
             CalcError ret = CalcError.None;
 
@@ -1093,7 +1093,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gv = true;
         }
 
-        public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
 
             var rs = args.ol(context, 0);
@@ -1200,7 +1200,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                 );
         }
 
-        public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             CalcReferenceResult rs = args.ol(context, 0);
 
@@ -1260,7 +1260,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gv = true;
         }
 
-        public override IEnumerable<CellResult> EvaluateReferences(CalcContext2 context, Dependency args)
+        public override IEnumerable<CellResult> EnumerateResults(CalcContext2 context, Dependency args)
         {
             var reference_text = args.op(context, 0);
             var a1_or_r1c1 = args.oq(context, 1);
@@ -1303,7 +1303,7 @@ namespace GrapeCity.Documents.Excel.Functions
             this.gv = true;
         }
 
-        public override IEnumerable<CellResult> EvaluateReferences(CalcContext2 context, Dependency args)
+        public override IEnumerable<CellResult> EnumerateResults(CalcContext2 context, Dependency args)
         {
             var reference_text = args.op(context, 0);
 
@@ -1574,7 +1574,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return vs;
         }
 
-        public override CalcReferenceResult Evaluate(CalcContext2 context, Dependency args)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
         {
             var rg = this.Execute(context, args);
             if (rg == null)

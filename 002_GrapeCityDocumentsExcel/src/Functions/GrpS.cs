@@ -13,10 +13,10 @@ namespace GrapeCity.Documents.Excel.Functions
         public PercentRankExc() : base(new string[] { "PERCENTRANK.EXC" })
         {
             // Significance defaults to 3 digits when omitted.
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number, 3d, false, false) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number, 3d, false, false) });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             // An invalid array or x gives #N/A before any argument is converted to a number.
             if (ArgHelper.HasInvalidArgument(new CalcReferenceResult[] { args.GetValue(ctx, 0), args.GetValue(ctx, 1) }))
@@ -38,10 +38,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public QuartileExc() : base(new string[] { "QUARTILE.EXC" })
         {
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var arr = new[] { args.GetValue(ctx, 0) };
             var dbl = args.GetNumber(ctx, 1);
@@ -82,10 +82,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public RankAvg() : base(new string[] { "RANK.AVG" })
         {
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number, 0d, false, false) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number, 0d, false, false) });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             double target = args.GetNumber(ctx, 0);
             // Argument 0 is read a second time as a value so its type can be checked. Number,
@@ -139,9 +139,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public TDist() : base(new string[] { "T.DIST" })
         {
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var x = args.GetNumber(ctx, 0);
             var deg = args.GetNumber(ctx, 1);
@@ -178,10 +178,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public TDist2T() : base(new string[] { "T.DIST.2T" })
         {
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var x = args.GetNumber(ctx, 0);
             var deg = args.GetNumber(ctx, 1);
@@ -196,10 +196,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public TDistRT() : base(new string[] { "T.DIST.RT" })
         {
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             double x = args.GetNumber(ctx, 0);
             double nu = args.GetNumber(ctx, 1);
@@ -281,10 +281,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public TInv() : base(new string[] { "T.INV" })
         {
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var pRow = args.GetNumber(ctx, 0);
             var v = args.GetNumber(ctx, 1);
@@ -320,10 +320,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public VarP2() : base(new string[] { "VAR.P" })
         {
-            _pRepeat = new ArgSpecList(ArgType.Value, 1);
+            RepeatedArguments = new ArgSpecList(ArgType.Value, 1);
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var error = ctx.error;
             CalcReferenceResult[] mls = ArgHelper.GetValues(ctx, args, 0);
@@ -343,9 +343,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public PermutationA() : base(new string[] { "PERMUTATIONA" })
         {
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             double result;
 
@@ -379,10 +379,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public BinomDistRange() : base(new string[] { "BINOM.DIST.RANGE" })
         {
-            _p = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number, double.NaN, false, false) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number, double.NaN, false, false) });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var numberTrials = args.GetNumber(ctx, 0);
             var probabilityS = args.GetNumber(ctx, 1);
@@ -448,10 +448,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public Gamma() : base(new string[] { "GAMMA" })
         {
-            _p = new ArgSpecList(ArgType.Number, 1);
+            RequiredArguments = new ArgSpecList(ArgType.Number, 1);
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var dblResult = args.GetNumber(ctx, 0);
             if (ctx.error != CalcError.None)
@@ -487,10 +487,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public Gauss() : base(new string[] { "GAUSS" })
         {
-            _p = new ArgSpecList(ArgType.Number, 1);
+            RequiredArguments = new ArgSpecList(ArgType.Number, 1);
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             double result = args.GetNumber(ctx, 0);
             if (ctx.error != CalcError.None)
@@ -511,10 +511,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public Phi() : base(new string[] { "PHI" })
         {
-            _p = new ArgSpecList(ArgType.Number, 1);
+            RequiredArguments = new ArgSpecList(ArgType.Number, 1);
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             double result = args.GetNumber(ctx, 0);
             if (ctx.error != CalcError.None)
@@ -534,10 +534,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public SkewP() : base(new string[] { "SKEW.P" })
         {
-            _pRepeat = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             const CalcError def = CalcError.Value;
             const CalcError def2 = CalcError.Div0;
@@ -632,11 +632,11 @@ namespace GrapeCity.Documents.Excel.Functions
         /// </summary>
         public MaxIfs() : base(new string[] { "MAXIFS" })
         {
-            _p = new ArgSpecList(new ArgType[] { ArgType.Value });
-            _pRepeat = new ArgSpecList(new ArgType[] { ArgType.Value, ArgType.Element });
+            RequiredArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value, ArgType.Element });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var refTarget = args.GetValue(ctx, 0);    // TargetValues
             if (ctx.error != CalcError.None)    // ValueError
@@ -750,11 +750,11 @@ namespace GrapeCity.Documents.Excel.Functions
         /// </summary>
         public MinIfs() : base(new string[] { "MINIFS" })
         {
-            _p = new ArgSpecList(new ArgType[] { ArgType.Value });
-            _pRepeat = new ArgSpecList(new ArgType[] { ArgType.Value, ArgType.Element });
+            RequiredArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value, ArgType.Element });
         }
 
-        protected override double Evaluate(CalcContext2 ctx, Dependency args)
+        protected override double EvaluateNumber2(CalcContext2 ctx, Dependency args)
         {
             var refTarget = args.GetValue(ctx, 0);    // TargetValues
             if (ctx.error != CalcError.None)    // ValueError

@@ -20,7 +20,7 @@ internal class StdevFunction : FunctionBase2
         });
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcError error = CalcError.None;
         CalcReferenceResult[] operands = ArgHelper.l(context, args, 0);
@@ -155,7 +155,7 @@ internal class PopulationStdevAFunction : FunctionBase2
         });
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         Dependency values = ArgHelper.k(args, 0);
         // A missing argument list throws an exception instead of producing a spreadsheet error.
@@ -264,7 +264,7 @@ internal class PopulationStdevFunction : FunctionBase2
         });
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcError error = CalcError.None;
         CalcReferenceResult[] operands = ArgHelper.l(context, args, 0);
@@ -413,7 +413,7 @@ internal class SteyxFunction : FunctionBase2
         this.gx = true;
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcReferenceResult knownYs = args.ol(context, 0);
         CalcReferenceResult knownXs = args.ol(context, 1);
@@ -520,7 +520,7 @@ internal class TDistFunction : FunctionBase2
         });
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         double x = args.oo(context, 0);
         double degreesOfFreedom = args.oo(context, 1);
@@ -620,7 +620,7 @@ internal class TInvFunction : FunctionBase2
         });
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         double probability = args.oo(context, 0);
         double degreesOfFreedom = args.oo(context, 1);
@@ -745,7 +745,7 @@ internal class TrendFunction : ArrayFunctionBase
         this.gx = true;
     }
 
-    public override CalcReferenceResult EvaluateArray(CalcContext2 context, Dependency args)
+    public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
     {
         CalcReferenceResult knownYs = args.ol(context, 0);
         CalcReferenceResult knownXs = args.ol(context, 1);
@@ -1283,7 +1283,7 @@ internal class TrimMeanFunction : FunctionBase2
         });
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcReferenceResult values = args.ol(context, 0);
         double percent = args.oo(context, 1);
@@ -1376,7 +1376,7 @@ internal class TTestFunction : FunctionBase2
         this.gx = true;
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcReferenceResult first = args.ol(context, 0);
         CalcReferenceResult second = args.ol(context, 1);
@@ -1539,7 +1539,7 @@ internal class VarianceAFunction : FunctionBase2
         });
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         Dependency values = ArgHelper.k(args, 0);
         if (values == null || values.hn < 1)
@@ -1633,7 +1633,7 @@ internal class VarianceFunction : FunctionBase2
         });
     }
 
-    protected override double ComputeValue(CalcContext2 context, Dependency args)
+    protected override double EvaluateNumber2(CalcContext2 context, Dependency args)
     {
         CalcError error = CalcError.None;
         CalcReferenceResult[] operands = ArgHelper.l(context, args, 0);

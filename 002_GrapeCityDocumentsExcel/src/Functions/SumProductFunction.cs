@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public SumProductFunction() : base(new[] { "SUMPRODUCT" })
         {
-            VarArgTypes = new ArgSpecList(new[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new[] { ArgType.Value });
             NotFixedNumbOfArgs = true;
         }
 
@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// Every argument must have the same shape as the first. An error value in any argument is
         /// returned as the result, and the function returns 0.
         /// </summary>
-        protected override double Evaluate(EvalContext a, ArgumentList b)
+        protected override double EvaluateNumber2(EvalContext a, ArgumentList b)
         {
             ArgumentList arg1 = b.GetArg(0);
             // A call with no arguments reports #VALUE!.

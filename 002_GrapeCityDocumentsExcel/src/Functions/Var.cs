@@ -11,9 +11,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public VarpaFunction() : base(new[] { "VARPA" })
         {
-            RepeatingArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
         }
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             ArgumentList opIndexer = ArgHelper.Operands(oc, 0);
             // With no arguments this throws instead of returning a spreadsheet error code.
@@ -95,10 +95,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public VarpFunction() : base(new[] { "VARP" })
         {
-            RepeatingArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             CalcError error = ec.Error;
             Operand[] operands = ArgHelper.OperandsWithCase(ec, oc, 0);
@@ -120,10 +120,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ZTestOneTailFunction() : base(new[] { "ZTEST", "Z.TEST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             Operand array = oc.Operand(ec, 0);
             var x = oc.FloatValue(ec, 1);
@@ -203,10 +203,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ZTestWithSigmaFunction() : base(new[] { "ZTEST", "Z.TEST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             Operand array = oc.Operand(ec, 0);
             var x = oc.FloatValue(ec, 1);
@@ -281,10 +281,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public WeibullFunction() : base(new[] { "WEIBULL", "WEIBULL.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var alpha = oc.FloatValue(ec, 1);
@@ -320,9 +320,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public BetaInvFunction() : base(new[] { "BETA.INV" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number, 0d, false, false), new ArgSpec(ArgType.Number, 1d, false, false) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number, 0d, false, false), new ArgSpec(ArgType.Number, 1d, false, false) });
         }
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var probability = oc.FloatValue(ec, 0);
             var alpha = oc.FloatValue(ec, 1);
@@ -522,9 +522,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public BinomInvFunction() : base(new[] { "BINOM.INV" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var n = oc.FloatValue(ec, 0);
             var p = oc.FloatValue(ec, 1);
@@ -580,10 +580,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ChiSqDistFunction() : base(new[] { "CHISQ.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
@@ -625,10 +625,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ChiSqInvFunction() : base(new string[] { "CHISQ.INV" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var probability = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
@@ -667,10 +667,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ChiSqInvRightTailFunction() : base(new string[] { "CHISQ.INV.RT" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var probability = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
@@ -697,10 +697,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ConfidenceTFunction() : base(new string[] { "CONFIDENCE.T" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var alpha = oc.FloatValue(ec, 0);
             var standardDev = oc.FloatValue(ec, 1);
@@ -732,11 +732,11 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public CovarianceSampleFunction() : base(new[] { "COVARIANCE.S" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Value) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Value) });
             UsesExplicitDependencyList = true;
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var arg1 = oc.Operand(ec, 0);
             var arg2 = oc.Operand(ec, 1);
@@ -885,10 +885,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public FDistFunction() : base(new[] { "F.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var deg_freedom1 = oc.FloatValue(ec, 1);
@@ -930,10 +930,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ChiSqDistCompatFunction() : base(new[] { "CHISQ.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
@@ -966,10 +966,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public FInvFunction() : base(new[] { "F.INV" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var probability = oc.FloatValue(ec, 0);
             var deg_freedom1 = oc.FloatValue(ec, 1);
@@ -1009,10 +1009,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public LogNormDistFunction() : base(new[] { "LOGNORM.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var mean = oc.FloatValue(ec, 1);
@@ -1047,9 +1047,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public HypGeomDistributionFunction() : base(new[] { "HYPGEOM.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var sample_s = oc.FloatValue(ec, 1);
@@ -1121,7 +1121,7 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ModeMultFunction() : base(new[] { "MODE.MULT" })
         {
-            RepeatingArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
             UsesExplicitDependencyList = true;
         }
         public override Operand Evaluate(EvalContext ec, ArgumentList oc)
@@ -1241,10 +1241,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public NegBinomDistributionFunction() : base(new[] { "NEGBINOM.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var number_f1 = oc.FloatValue(ec, 0);
             var number_s2 = oc.FloatValue(ec, 1);
@@ -1291,10 +1291,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public NormSDistFunction2() : base(new[] { "NORM.S.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var z = oc.FloatValue(ec, 0);
             var calcPdf = oc.LogicalValue(ec, 1);
@@ -1325,10 +1325,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public PercentileExcFunction() : base(new[] { "PERCENTILE.EXC" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var ops = new[] { oc.Operand(ec, 0) };
             var arg2 = oc.FloatValue(ec, 1);

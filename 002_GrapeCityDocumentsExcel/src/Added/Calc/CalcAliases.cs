@@ -1,0 +1,43 @@
+// The calculation engine stands under two sets of names: the named one (ICalcState, IEvaluationContext,
+// RangeReference, CalcValue, CellGrid3, CellRange4, NumberFunction, ...) and a lettered one that the
+// function files and the engine's callers use (CalcContext2 with jz for the error, Dependency with
+// oo for a number argument, CalcReferenceResult, CalcValue2, ValueGrid, FunctionBase2, ...). They are one
+// engine: the members match one to one in declaration order (CalcContext2.jq..kf are ICalcState.Sheet..
+// IsSuspended, Dependency.hl..hr and oj..oq are IEvaluationContext.IsInArray..Settings and Nest..GetFlag,
+// CalcReferenceResult.iv..ji and kh..km are RangeReference.Dirty..ColumnCount and ValueType..ErrorValue).
+// The lettered names are pointed here at the named classes; the letters are in CalcLetters.cs.
+global using CalcContext2 = GrapeCity.Documents.Excel.ICalcState;
+global using EvalContext = GrapeCity.Documents.Excel.ICalcState;
+global using Dependency = GrapeCity.Documents.Excel.IEvaluationContext;
+global using ArgumentList = GrapeCity.Documents.Excel.IEvaluationContext;
+global using CalcReferenceResult = GrapeCity.Documents.Excel.RangeReference;
+global using CalcValue2 = GrapeCity.Documents.Excel.CalcValue;
+global using ValueGrid = GrapeCity.Documents.Excel.CellGrid3;
+global using CalcResultCell = GrapeCity.Documents.Excel.CellRange4;
+global using ArrayLayout = GrapeCity.Documents.Excel.ZOrderMode;
+// The function bases by the result they compute first: a number (NumberFunction), a text
+// (TextFunction), a range or array (ValueFunction), one element (ElementFunction) or a logical value
+// (LogicalFunction); the argument descriptions are FunctionBase's ParameterList of ParameterDescriptor.
+global using FunctionBase2 = GrapeCity.Documents.Excel.NumberFunction;
+global using TextFunctionBase = GrapeCity.Documents.Excel.TextFunction;
+global using ArrayFunctionBase = GrapeCity.Documents.Excel.ValueFunction;
+global using ValueFunctionBase = GrapeCity.Documents.Excel.ElementFunction;
+global using le = GrapeCity.Documents.Excel.ElementFunction;
+global using lh = GrapeCity.Documents.Excel.LogicalFunction;
+global using ArgSpecList = GrapeCity.Documents.Excel.ParameterList;
+global using ArgSpec = GrapeCity.Documents.Excel.ParameterDescriptor;
+global using ArgType = GrapeCity.Documents.Excel.ExpectedValueTypes;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// What a calculated operand is, under the names the lettered engine compares with
+    /// (CalcReferenceResult.ix): the values of OperandKind, with Const read as Value.
+    /// </summary>
+    internal enum ResultKind
+    {
+        Value = OperandKind.Const,
+        Reference = OperandKind.Reference,
+        Other = OperandKind.Other
+    }
+}

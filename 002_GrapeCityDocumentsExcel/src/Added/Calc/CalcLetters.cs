@@ -1,0 +1,166 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The evaluation state under the letters of the lettered engine (CalcContext2), in the order
+    /// ICalcState declares its members: jq Sheet .. kf IsSuspended, ri Push .. rn HasVariable.
+    /// </summary>
+    internal partial interface ICalcState
+    {
+        IWorksheet3 jq => Sheet;
+        IEvaluationOptions jr => Options;
+        int js => Row;
+        int jt => Column;
+        int ju => Depth;
+        int jv => Index;
+        int jw => Count;
+        int jx { get => CurrentRow; set => CurrentRow = value; }
+        int jy { get => CurrentColumn; set => CurrentColumn = value; }
+        CalcError jz { get => Error; set => Error = value; }
+        bool ka { get => IsArrayContext; set => IsArrayContext = value; }
+        bool kb => IsTopLevel;
+        int kc { get => Level; set => Level = value; }
+        bool kd => IsEmpty;
+        object ke { get => Result; set => Result = value; }
+        bool kf => IsSuspended;
+
+        /// <summary>The error under the names the other function files give it.</summary>
+        CalcError error { get => Error; set => Error = value; }
+        CalcError CalcErr { get => Error; set => Error = value; }
+
+        void ri() => Push();
+        void rj(Dictionary<string, RangeReference> variables) => SetVariables(variables);
+        Dictionary<string, RangeReference> rk() => GetVariables();
+        void rl() => Pop();
+        RangeReference rm(string name) => GetVariable(name);
+        bool rn(string name) => HasVariable(name);
+    }
+
+    /// <summary>
+    /// A call's arguments under the letters of the lettered engine (Dependency): hl IsInArray .. hr
+    /// Settings, oj Nest .. oq GetFlag; and under the names of the operand-list files (ArgumentList).
+    /// </summary>
+    internal partial interface IEvaluationContext
+    {
+        bool hl => IsInArray;
+        FormulaKind hm => Kind;
+        int hn => Depth;
+        FormatContext ho => Culture;
+        IIndexedValues hp => Scope;
+        IFunctionCallInfo hq => CallInfo;
+        IEvaluationOptions hr => Settings;
+
+        IEvaluationContext oj(int depth) => Nest(depth);
+        RangeReference[] ok(ICalcState state, int index) => GetValues(state, index);
+        RangeReference ol(ICalcState state, int index) => GetValue(state, index);
+        IEnumerable<CellReference> om(ICalcState state, int index) => GetReferences(state, index);
+        CalcValue on(ICalcState state, int index) => GetCellInfo(state, index);
+        double oo(ICalcState state, int index) => GetNumber(state, index);
+        string op(ICalcState state, int index) => GetText(state, index);
+        bool oq(ICalcState state, int index) => GetFlag(state, index);
+
+        bool GetBoolean(ICalcState state, int index) => GetFlag(state, index);
+        double FloatValue(ICalcState state, int index) => GetNumber(state, index);
+        bool LogicalValue(ICalcState state, int index) => GetFlag(state, index);
+        /// <summary>The number of arguments (Depth is the operand count of the list).</summary>
+        int Count => Depth;
+        IEvaluationContext GetArg(int index) => Nest(index);
+    }
+
+    /// <summary>
+    /// A calculated operand under the letters of the lettered engine (CalcReferenceResult): iv Dirty
+    /// .. ji ColumnCount, kh ValueType .. km ErrorValue, and its methods by their signatures.
+    /// </summary>
+    internal abstract partial class RangeReference
+    {
+        public bool iv { get => Dirty; set => Dirty = value; }
+        public IEvaluationOptions iw { get => Owner; set => Owner = value; }
+        public ResultKind ix => (ResultKind)Kind;
+        public bool iy => IsBlank;
+        public bool iz => IsSingleCell;
+        public bool ja => IsSingleRow;
+        public bool jb => IsSingleColumn;
+        public IEnumerable<CellReference> jc { get => Cells; set => Cells = value; }
+        public int jd => AreaCount;
+        public int je => AreaStart;
+        public int jf => LastArea;
+        public int jg => FirstRowIndex;
+        public int jh => RowCount;
+        public int ji => ColumnCount;
+        /// <summary>The value kinds as the lettered engine's callers compare them (CellValueType has the same members and values).</summary>
+        public CellValueType kh => (CellValueType)ValueType;
+        public CellValueType ki => (CellValueType)SubType;
+        public double kj => NumberValue;
+        public string kk => TextValue;
+        public bool kl => LogicalValue;
+        public CalcError km => ErrorValue;
+
+        public void pz() => Prepare();
+        public bool qa() => IsEmpty();
+        public CalcError qc(bool force = false) => Calculate(force);
+        public bool qe(out double value) => TryGetNumber(out value);
+        public CalcValue qh() => GetValue();
+        public CalcValue qk(int row, int column) => GetCell(row, column);
+        public double ql(ref CalcError error, out int count, bool ignoreErrors = true) => ToDouble(ref error, out count, ignoreErrors);
+        public CellGrid3 qo(int area = 0, PoolMode mode = PoolMode.None) => GetArea(area, mode);
+        public int qp(CriteriaTypes types = CriteriaTypes.All) => CountNonEmpty(types);
+        public void qv() => OnClear();
+        public void qw(double value) => OnSetNumber(value);
+        public void qx(string value) => OnSetText(value);
+        public void qy(bool value) => OnSetLogical(value);
+        public void qz(CalcError value) => OnSetError(value);
+        public void ra(CalcValue value) => OnSetValue(value);
+        public void rb(CellGrid3 grid) => OnSetArea(grid);
+        public IEnumerable<CellReference> ro(string sheetName, ref CalcError error) => ShiftReferences(sheetName, ref error);
+        public double rp(ICalcState state) => EvaluateNumber(state);
+        public string rq(ICalcState state) => EvaluateText(state);
+        public bool rr(ICalcState state) => EvaluateLogical(state);
+        public CalcValue a(ICalcState state) => Evaluate(state);
+        public int g(CalcValue value, bool byRow = true, int line = 0, int order = 1, bool strict = false) => BinarySearch(value, byRow, line, order, strict);
+        public int h(CalcValue value, bool byRow, int line, int matchType, int searchMode, bool strict) => ApproxSearch(value, byRow, line, matchType, searchMode, strict);
+    }
+
+    /// <summary>
+    /// A calculated value under the letters of the lettered engine (CalcValue2): h RawKind, i Kind,
+    /// j Number, k TextIndex, l Logical, m Error, n Text, o UserIndex, p ObjectValue, q Lambda.
+    /// </summary>
+    internal partial struct CalcValue
+    {
+        public CellValueType h => (CellValueType)RawKind;
+        public CellValueType i => (CellValueType)Kind;
+        public double j { get => Number; set => Number = value; }
+        public int k { get => TextIndex; set => TextIndex = value; }
+        public bool l { get => Logical; set => Logical = value; }
+        public CalcError m { get => Error; set => Error = value; }
+        public string n { get => Text; set => Text = value; }
+        public int o { get => UserIndex; set => UserIndex = value; }
+        public object p { get => ObjectValue; set => ObjectValue = value; }
+        public Operand q { get => Lambda; set => Lambda = value; }
+
+        public string a(IIndexedValues values) => GetText(values);
+    }
+
+    /// <summary>
+    /// The value grid under the letters of the lettered engine (ValueGrid): id Rows, ie Columns,
+    /// ig Size, po GetLength, pp Clone.
+    /// </summary>
+    internal static class ValueGridLetters
+    {
+        extension(CellGrid3 grid)
+        {
+            public int id => grid.Rows;
+            public int ie => grid.Columns;
+            public int ig => grid.Size;
+            public int po(int dimension) => grid.GetLength(dimension);
+            public CellGrid3 pp() => grid.Clone();
+        }
+    }
+
+    /// <summary>The argument lists of the function bases under the letters the function files set.</summary>
+    internal abstract partial class FunctionBase
+    {
+        protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
+        protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
+    }
+}
