@@ -1209,7 +1209,7 @@ namespace GrapeCity.Documents.Excel
       NameRef call = node as NameRef;
       if (call != null)
       {
-        CalcOptions function = null;
+        IFunctionInvoker function = null;
         if (call.i)
         {
           if (call.a == ej.Add)
@@ -1254,17 +1254,17 @@ namespace GrapeCity.Documents.Excel
           call.d = function.gy;
           call.f = function.gz;
           // Trailing q nodes are allowed only after a function whose result kind is Value.
-          if (call.q.Count > 0 && call.bh != NodeKind.Value)
+          if (call.q.Count > 0 && call.bh != ValueTypes.Value)
             throw new InvalidFormulaException("There's a problem with this formula.");
           for (int i = 0; i < call.p.Count; i++)
           {
             FormulaReference argument = call.p[i];
             ArgSpec spec = function.oe(i);
-            NodeKind expected;
+            ValueTypes expected;
             if (spec != null)
               expected = ValueKindMapper.a(spec.e);
             else
-              expected = NodeKind.None;
+              expected = ValueTypes.None;
             // A missing argument is replaced by a node of the expected kind. It carries the spec
             // default, or else 0, null or false, and o marks it as filled in. An expected kind
             // with no case here throws.
@@ -1272,19 +1272,19 @@ namespace GrapeCity.Documents.Excel
             {
               switch (expected)
               {
-                case NodeKind.Number:
+                case ValueTypes.Number:
                   argument = new NumberNode(0, 0, spec != null && spec.f != null ? (double)spec.f : 0d);
                   break;
-                case NodeKind.Text:
+                case ValueTypes.Text:
                   argument = new TextNode(0, 0, spec != null && spec.f != null ? (string)spec.f : null);
                   break;
-                case NodeKind.Logical:
+                case ValueTypes.Logical:
                   argument = new LogicalNode(0, 0, spec != null && spec.f != null && (bool)spec.f);
                   break;
-                case NodeKind.Element:
+                case ValueTypes.Element:
                   argument = new MissingArgNode();
                   break;
-                case NodeKind.Value:
+                case ValueTypes.Value:
                   argument = new MissingArgNode();
                   break;
               }
@@ -1320,7 +1320,7 @@ namespace GrapeCity.Documents.Excel
             types.Add((ArgType)argument.bh);
         }
 
-        call.bh = (NodeKind)call.g.oi(types.ToArray());
+        call.bh = (ValueTypes)call.g.oi(types.ToArray());
       }
     }
 
@@ -1339,10 +1339,10 @@ namespace GrapeCity.Documents.Excel
         else if (resolveAll)
         {
           // Every name matching a registered function gets f, plus g when any overload has hg.
-          IList<CalcOptions> functions;
+          IList<IFunctionInvoker> functions;
           if (gnh.udd.TryGetValue(name.ToUpperInvariant(), out functions))
           {
-            foreach (CalcOptions function in functions)
+            foreach (IFunctionInvoker function in functions)
             {
               if (function.hg)
               {
@@ -1375,10 +1375,10 @@ namespace GrapeCity.Documents.Excel
             continue;
           if (book != null && book.da.DefinedNames.lr(name))
             continue;
-          IList<CalcOptions> candidates;
+          IList<IFunctionInvoker> candidates;
           if (!FormulaDecoder.z(name) && !FormulaDecoder.y(name) && gnh.udd.TryGetValue(name.ToUpperInvariant(), out candidates))
           {
-            foreach (CalcOptions function in candidates)
+            foreach (IFunctionInvoker function in candidates)
             {
               if (function.hg)
               {
@@ -1422,7 +1422,7 @@ namespace GrapeCity.Documents.Excel
     /// checks the count alone. A lone candidate is taken without a count check. Returns null when
     /// nothing fits; candidates must not be empty.
     /// </summary>
-    private CalcOptions SelectOverload(FormulaReference node, IList<CalcOptions> candidates)
+    private IFunctionInvoker SelectOverload(FormulaReference node, IList<IFunctionInvoker> candidates)
     {
       if (candidates.Count <= 1)
         return Accept(node, candidates[0]);
@@ -1477,7 +1477,7 @@ namespace GrapeCity.Documents.Excel
       return null;
     }
 
-    private CalcOptions Accept(FormulaReference node, CalcOptions candidate)
+    private IFunctionInvoker Accept(FormulaReference node, IFunctionInvoker candidate)
     {
       // A function with hg is refused when a defined name of the same name has LAMBDA in its text.
       // The call then stays unbound and the defined name takes over.

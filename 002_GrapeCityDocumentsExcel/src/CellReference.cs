@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     /// Holds one cell, a range, or a whole row or column. Row and column indexes are zero based; a
     /// missing Row or Column flag means the reference spans every row or every column.
     /// </summary>
-    internal struct CellReference : IEquatable<CellReference>
+    internal partial struct CellReference : IEquatable<CellReference>
     {
         // RemoteWorkbookName?!SheetName!CellReference:CellReference
         public string BookName;  // RemoteWorkbookName or RemoteSheetIndex as string

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         [System.Diagnostics.Conditional("DEBUG")]
-        internal static void RecordCall(CalcOptions function, CalcContext2 context)
+        internal static void RecordCall(IFunctionInvoker function, CalcContext2 context)
         {
             // Counting runs only at Information, Debug or Trace. Warning and above turn it off.
             if (Level >= LogLevel.Warning)

@@ -1044,7 +1044,7 @@ namespace GrapeCity.Documents.Excel
 	/// typed ways to evaluate it. MinArgs and MaxArgs bound the argument count, and GetArgument
 	/// takes an index within that count.
 	/// </summary>
-	internal interface IFunctionInvoker
+	internal partial interface IFunctionInvoker
 	{
 		string[] ParameterNames { get; }
 

@@ -54,7 +54,7 @@ return cached.GetName();
 return LambdaSymbol;
 }
 
-public override int ParameterCount
+public override int MinArgs
 {
 get
 {
@@ -103,7 +103,7 @@ get
 CachedFormula cached = body as CachedFormula;
 if (cached != null)
 {
-return (cached.Function.ParameterCount, cached.Function.he);
+return (cached.Function.MinArgs, cached.Function.he);
 }
 
 return null;
@@ -152,7 +152,7 @@ return false;
 return ParameterNames.Count == count;
 }
 
-public override bool IsVolatile => false;
+public override bool IsDeterministic => false;
 public LambdaFunction(ExpressionOptions options, List<FormulaNode> nodes) : base("LAMBDA")
 {
 gy = LookupResultMode.CalclateAsArrayInArrayFormula;
@@ -203,27 +203,27 @@ ParameterNames.Add(name);
 Parameters.Add(new LambdaParameter(name, isOptional));
 }
 
-public override bool EvaluateBoolean(CalcContext2 context, Dependency arguments)
+public override bool EvaluateBool(CalcContext2 context, Dependency arguments)
 {
 return Invoke(context, arguments).rr(context);
 }
 
-public override string EvaluateString(CalcContext2 context, Dependency arguments)
+public override string EvaluateText(CalcContext2 context, Dependency arguments)
 {
 return Invoke(context, arguments).rq(context);
 }
 
-public override CalcReferenceResult EvaluateReference(CalcContext2 context, Dependency arguments)
+public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency arguments)
 {
 return Invoke(context, arguments);
 }
 
-protected override CalcValue2 EvaluateArray(CalcContext2 context, Dependency arguments)
+protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency arguments)
 {
 return Invoke(context, arguments).a(context);
 }
 
-protected override double EvaluateNumber(CalcContext2 context, Dependency arguments)
+protected override double EvaluateNumber2(CalcContext2 context, Dependency arguments)
 {
 return Invoke(context, arguments).rp(context);
 }
@@ -298,13 +298,13 @@ return result;
 static void PrepareArguments(ArgumentList2 arguments, CachedFormula formula, CalcContext2 context)
 {
 var nodes = arguments.d as List<FormulaNode>;
-CalcOptions function = formula.Function;
+IFunctionInvoker function = formula.Function;
 bool hasArray = false;
 for (int i = 0; i < nodes.Count; i++)
 {
 CalcReferenceResult value = arguments.ol(context, i);
 ArgSpec spec = function.oe(i);
-if (value != null && value.iz && TypeHelper.a((NodeKind)Convert.ToInt32(spec.e)))
+if (value != null && value.iz && TypeHelper.a((ValueTypes)Convert.ToInt32(spec.e)))
 {
 nodes[i].n = true;
 hasArray = true;

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
     {
         FormulaNode body;
         readonly ExpressionOptions options;
-        public override bool IsVolatile => false;
+        public override bool IsDeterministic => false;
 
         public LetFunction(ExpressionOptions calcInfo) : base("LET")
         {
@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
             options = calcInfo;
         }
 
-        public override bool EvaluateBoolean(CalcContext2 context, Dependency opeList)
+        public override bool EvaluateBool(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
             var ret = body.EvaluateBoolean(context);
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
             return ret;
         }
 
-        public override string EvaluateString(CalcContext2 context, Dependency opeList)
+        public override string EvaluateText(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
             var ret = body.EvaluateText(context);
@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
             return ret;
         }
 
-        public override CalcReferenceResult EvaluateReference(CalcContext2 context, Dependency opeList)
+        public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
             CalcReferenceResult ret = body.Evaluate(context);
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
             return ret;
         }
 
-        protected override CalcValue2 EvaluateArray(CalcContext2 context, Dependency opeList)
+        protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
             var ret = body.EvaluateToValue(context);
@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
             return ret;
         }
 
-        protected override double EvaluateNumber(CalcContext2 context, Dependency opeList)
+        protected override double EvaluateNumber2(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
             var ret = body.EvaluateNumber(context);

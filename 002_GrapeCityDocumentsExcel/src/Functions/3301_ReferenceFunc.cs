@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel.Functions
         public RowFunction()
             : base(new[] { "ROW" })
         {
-            this.gz = AxisKind.Row;
+            this.ReferenceAxes = ReferenceAxis.Row;
         }
 
         public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)
@@ -354,7 +354,7 @@ namespace GrapeCity.Documents.Excel.Functions
         public ColumnFunction()
             : base(new[] { "COLUMN" })
         {
-            this.gz = AxisKind.Column;
+            this.ReferenceAxes = ReferenceAxis.Column;
         }
 
         public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency args)

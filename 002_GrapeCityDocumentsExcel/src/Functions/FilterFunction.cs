@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel.Functions
       QUERY
    */
 
-   internal class AnchorArrayFunction : FunctionBase
+   internal class AnchorArrayFunction : ReferenceFunction
    {
       public AnchorArrayFunction()
          : base("AnchorArray")
@@ -693,7 +693,7 @@ namespace GrapeCity.Documents.Excel.Functions
          gw = ArgType.Number | ArgType.Text | ArgType.Logical | ArgType.Error | ArgType.CellReference;
          m = new ArgSpecList(ArgType.Value);
          gx = true;
-         gz = AxisKind.Row;
+         ReferenceAxes = ReferenceAxis.Row;
       }
 
       public override CalcReferenceResult Evaluate2(CalcContext2 a, Dependency b)

@@ -1248,7 +1248,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
     }
 
-    internal class IndirectFunction : FunctionBase
+    internal class IndirectFunction : ReferenceFunction
     {
         public IndirectFunction()
             : base("INDIRECT")
@@ -1292,7 +1292,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
     }
 
-    internal class IndirectSimpleFunction : FunctionBase
+    internal class IndirectSimpleFunction : ReferenceFunction
     {
         public IndirectSimpleFunction()
             : base("INDIRECT")

@@ -15,6 +15,8 @@ global using CalcValue2 = GrapeCity.Documents.Excel.CalcValue;
 global using ValueGrid = GrapeCity.Documents.Excel.CellGrid3;
 global using CalcResultCell = GrapeCity.Documents.Excel.CellRange4;
 global using ArrayLayout = GrapeCity.Documents.Excel.ZOrderMode;
+global using CellResult = GrapeCity.Documents.Excel.CellReference;
+global using CellResultKind = GrapeCity.Documents.Excel.CellReferenceFlags;
 // The function bases by the result they compute first: a number (NumberFunction), a text
 // (TextFunction), a range or array (ValueFunction), one element (ElementFunction) or a logical value
 // (LogicalFunction); the argument descriptions are FunctionBase's ParameterList of ParameterDescriptor.

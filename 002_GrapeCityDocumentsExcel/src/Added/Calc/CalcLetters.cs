@@ -157,10 +157,80 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>The argument lists of the function bases under the letters the function files set.</summary>
+    /// <summary>
+    /// A function under the letters of the lettered engine, in the order IFunctionInvoker declares
+    /// its members: gu ParameterNames .. hb IsThreadSafe, hd MinArgs .. hh IsDeterministic; oe
+    /// GetArgument, oi CombineTypes.
+    /// </summary>
+    internal partial interface IFunctionInvoker
+    {
+        string[] gu => ParameterNames;
+        bool gv => IsVolatile2;
+        ExpectedValueTypes gw => ExpectedTypes;
+        bool gx => AcceptsBlanks;
+        LookupResultMode gy => ResultMode;
+        ReferenceAxis gz => ReferenceAxes;
+        bool ha => ReturnsArray;
+        bool hb => IsThreadSafe;
+        int hd => MinArgs;
+        int he => MaxArgs;
+        bool hf => RequiresRange;
+        bool hg => IsElementWise;
+        bool hh => IsDeterministic;
+
+        ParameterDescriptor oe(int index) => GetArgument(index);
+        ExpectedValueTypes oi(ExpectedValueTypes[] types) => CombineTypes(types);
+    }
+
+    /// <summary>
+    /// The settings a function sets in its constructor under the letters the function files use:
+    /// m and n the required and repeated argument lists, gv .. ha as in IFunctionInvoker.
+    /// </summary>
     internal abstract partial class FunctionBase
     {
         protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
         protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
+        public bool gv { get => IsVolatile2; protected set => IsVolatile2 = value; }
+        public ExpectedValueTypes gw { get => ExpectedTypes; protected set => ExpectedTypes = value; }
+        public bool gx { get => AcceptsBlanks; protected set => AcceptsBlanks = value; }
+        public LookupResultMode gy { get => ResultMode; protected set => ResultMode = value; }
+        public bool ha { get => ReturnsArray; protected set => ReturnsArray = value; }
+    }
+
+    /// <summary>
+    /// A cell or range reference under the letters of the lettered engine (CellResult), in the
+    /// order CellReference declares its members: iwc BookName .. iwg Flags, m StartRow .. ab
+    /// IsInvalid; a RowCountFrom, b ColumnCountFrom, f ToR1C1String, g ToA1String.
+    /// </summary>
+    internal partial struct CellReference
+    {
+        public string iwc { get => BookName; set => BookName = value; }
+        public int iwd { get => SheetIndex; set => SheetIndex = value; }
+        public string iwe { get => SheetName; set => SheetName = value; }
+        public string iwf { get => LastSheetName; set => LastSheetName = value; }
+        public CellReferenceFlags iwg { get => Flags; set => Flags = value; }
+        public bool k => HasRow;
+        public bool l => HasColumn;
+        public int m { get => StartRow; set => StartRow = value; }
+        public int n { get => StartColumn; set => StartColumn = value; }
+        public int o { get => EndRow; set => EndRow = value; }
+        public int p { get => EndColumn; set => EndColumn = value; }
+        public bool q => IsAbsolute;
+        public bool r => IsFullyRelative;
+        public bool s => IsRowRelative;
+        public bool t => IsColumnRelative;
+        public bool u => IsRowAbsolute;
+        public bool v => IsLastRowRelative;
+        public bool w => IsLastColumnRelative;
+        public bool x => IsRange;
+        public int y => RowCount;
+        public int z => ColumnCount;
+        public bool aa => HasLastSheet;
+        public bool ab => IsInvalid;
+
+        public int a(int offset) => RowCountFrom(offset);
+        public int b(int offset) => ColumnCountFrom(offset);
+        public string f(string sheetName = null, IDisplayFormat2 format = null) => ToR1C1String(sheetName, format);
+        public string g(int rowOffset, int columnOffset, string sheetName = null) => ToA1String(rowOffset, columnOffset, sheetName);
     }
 }
