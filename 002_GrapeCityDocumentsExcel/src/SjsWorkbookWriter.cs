@@ -12,6 +12,7 @@ using Microsoft.Extensions.Logging;
 
 namespace GrapeCity.Documents.Excel
 {
+    using JsonTokenType = System.Text.Json.JsonTokenType;
     internal class SjsWorkbookWriter
     {
         private static readonly ILogger _logger = AppLogger.CreateLogger<SjsWorkbookWriter>();
