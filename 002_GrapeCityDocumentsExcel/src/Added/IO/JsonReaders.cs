@@ -1,12 +1,14 @@
 // The token kinds the workbook JSON readers compare against are Newtonsoft.Json's, under the names
-// each version of the readers uses.
+// each version of the readers uses; the part readers' JsonReader is Newtonsoft.Json's reader.
 global using JsonTokenType = Newtonsoft.Json.JsonToken;
 global using JsonToken2 = Newtonsoft.Json.JsonToken;
+global using JsonReader = Newtonsoft.Json.JsonReader;
 
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using GrapeCity.Documents.Excel.Reader;
 using Newtonsoft.Json;
@@ -14,45 +16,154 @@ using Newtonsoft.Json;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The reader of the workbook's JSON parts (sheets, styles, parts kept as JSON). It is the JSON
-    /// token reader with the names the part readers call it by: aah for Depth, aai for Read, aaq
-    /// for TokenType, aao for Value, aap for the property name; aaj, aak, aal and aam read the next
+    /// The part readers' names for Newtonsoft.Json's reader: aah for Depth, aai for Read, aaq for
+    /// TokenType, aao for Value, aap for the property name; aaj, aak, aal and aam read the next
     /// value as a bool, int, double or string; aan reads the next value whole, objects as
-    /// <see cref="ReaderElement"/> and arrays as <see cref="ReaderList"/>.
-    /// Attribute values are often written as text ("1", "0", "12.5"), so the typed reads accept
-    /// text as well as JSON numbers and literals.
+    /// <see cref="ReaderElement"/> and arrays as <see cref="ReaderList"/>. Attribute values are
+    /// often written as text ("1", "0", "12.5"), so the typed reads take text as well as JSON
+    /// numbers and literals.
     /// </summary>
-    internal class JsonReader : JsonTokenReader
+    internal static class JsonReaderNames
     {
         /// <summary>
-        /// The current property name, kept once a reader has looked at it (c), until the reader
-        /// moves on.
+        /// The current property name a reader has looked at (c), kept until the reader moves on.
         /// </summary>
         internal class PropertyKey
         {
             public string c;
+
+            internal string path;
         }
 
-        private readonly PropertyKey key = new PropertyKey();
+        private class ReaderState
+        {
+            public readonly PropertyKey Key = new PropertyKey();
 
+            public bool ReadAsElements = true;
+        }
+
+        private static readonly ConditionalWeakTable<JsonReader, ReaderState> states = new ConditionalWeakTable<JsonReader, ReaderState>();
+
+        private static ReaderState StateOf(JsonReader reader) => states.GetOrCreateValue(reader);
+
+        internal static PropertyKey KeyOf(JsonReader reader)
+        {
+            PropertyKey key = StateOf(reader).Key;
+            string path = reader.Path + "|" + reader.TokenType.ToString();
+            if (key.path != path)
+            {
+                key.path = path;
+                key.c = null;
+            }
+            return key;
+        }
+
+        extension(JsonReader reader)
+        {
+            public PropertyKey nt => KeyOf(reader);
+
+            /// <summary>
+            /// Keeps string values as written: text that looks like a date stays text. Formula text
+            /// and names are read with it set.
+            /// </summary>
+            public bool nv
+            {
+                get => reader.DateParseHandling == DateParseHandling.None;
+                set => reader.DateParseHandling = value ? DateParseHandling.None : DateParseHandling.DateTime;
+            }
+
+            /// <summary>
+            /// When set (the default), an object read whole is an element named by its "n_" entry;
+            /// otherwise "n_" stays one of its entries and the element has no name.
+            /// </summary>
+            public bool ReadAsElements
+            {
+                get => StateOf(reader).ReadAsElements;
+                set => StateOf(reader).ReadAsElements = value;
+            }
+
+            public int aah() => reader.Depth;
+
+            public bool aai() => reader.Read();
+
+            public bool aaj() => JsonValues.ToBoolean(JsonValues.ReadScalar(reader, StateOf(reader).ReadAsElements));
+
+            public int aak() => JsonValues.ToInt32(JsonValues.ReadScalar(reader, StateOf(reader).ReadAsElements));
+
+            public double aal() => JsonValues.ToDouble(JsonValues.ReadScalar(reader, StateOf(reader).ReadAsElements));
+
+            public string aam() => JsonValues.ToText(JsonValues.ReadScalar(reader, StateOf(reader).ReadAsElements));
+
+            public object aan() => reader.ReadElement();
+
+            public object aao() => reader.Value;
+
+            public string aap() => reader.Value as string;
+
+            public JsonToken aaq() => reader.TokenType;
+
+            public int GetDepth() => reader.Depth;
+
+            public JsonToken GetTokenType() => reader.TokenType;
+
+            public object GetValue() => reader.Value;
+
+            public string GetPropertyName() => reader.Value as string;
+
+            public bool ReadBoolean() => reader.aaj();
+
+            public int ReadInt32() => reader.aak();
+
+            public string ReadString() => reader.aam();
+
+            /// <summary>
+            /// Moves to the next value and reads it whole.
+            /// </summary>
+            public object ReadElement()
+            {
+                if (!reader.Read())
+                {
+                    throw new JsonReaderException("Error reading from JsonReader. File was truncated.");
+                }
+                return JsonValues.ReadCurrent(reader, StateOf(reader).ReadAsElements);
+            }
+
+            /// <summary>
+            /// Reads the value the reader stands on whole (the root, once the first token is read).
+            /// </summary>
+            public object GetRoot() => JsonValues.ReadCurrent(reader, StateOf(reader).ReadAsElements);
+        }
+    }
+
+    /// <summary>
+    /// The other version's reader of the workbook's JSON parts: Newtonsoft.Json's text reader with
+    /// aaa for Depth, aab for Read, aaj for TokenType, aah for Value, aai for the property name,
+    /// aac/aad/aae/aaf for the typed reads and aag for a value read whole; nj (PreserveRaw) keeps
+    /// strings raw and nh holds the looked-at property name.
+    /// </summary>
+    internal class JsonReader2 : JsonTextReader
+    {
         private bool readAsElements = true;
 
-        public JsonReader(TextReader reader)
+        public JsonReader2(TextReader reader)
             : base(reader)
         {
-            DateParseHandling = DateParseHandling.DateTime;
         }
 
-        public JsonReader(Stream stream)
+        public JsonReader2(Stream stream)
             : this(new StreamReader(stream, Encoding.UTF8, true))
         {
         }
 
-        public PropertyKey nt => key;
+        /// <summary>
+        /// The load options of the part being read, for the readers that read through this one.
+        /// </summary>
+        public LoadOptions Context { get; set; }
+
+        public JsonReaderNames.PropertyKey nh => JsonReaderNames.KeyOf(this);
 
         /// <summary>
-        /// Keeps string values as written: text that looks like a date stays text. Formula text and
-        /// names are read with it set.
+        /// Keeps string values as written: text that looks like a date stays text.
         /// </summary>
         public bool PreserveRaw
         {
@@ -60,26 +171,19 @@ namespace GrapeCity.Documents.Excel
             set => DateParseHandling = value ? DateParseHandling.None : DateParseHandling.DateTime;
         }
 
-        public bool nv
+        public bool nj
         {
             get => PreserveRaw;
             set => PreserveRaw = value;
         }
 
         /// <summary>
-        /// When set, an object read whole is an element named by its "n_" entry; otherwise "n_" is
-        /// kept as one of its entries and the element has no name.
+        /// When set (the default), an object read whole is an element named by its "n_" entry.
         /// </summary>
-        public bool ReadAsElements
+        public bool ExpandVal
         {
             get => readAsElements;
             set => readAsElements = value;
-        }
-
-        public bool ExpandVal
-        {
-            get => ReadAsElements;
-            set => ReadAsElements = value;
         }
 
         /// <summary>
@@ -91,31 +195,25 @@ namespace GrapeCity.Documents.Excel
             set => MaxDepth = value ? (int?)null : 64;
         }
 
-        public override bool Read()
-        {
-            key.c = null;
-            return base.Read();
-        }
+        public int aaa() => Depth;
 
-        public int aah() => Depth;
+        public bool aab() => Read();
 
-        public bool aai() => Read();
+        public bool aac() => JsonValues.ToBoolean(JsonValues.ReadScalar(this, readAsElements));
 
-        public bool aaj() => ReadBoolean();
+        public int aad() => JsonValues.ToInt32(JsonValues.ReadScalar(this, readAsElements));
 
-        public int aak() => ReadInt32();
+        public double aae() => JsonValues.ToDouble(JsonValues.ReadScalar(this, readAsElements));
 
-        public double aal() => ReadDouble();
+        public string aaf() => JsonValues.ToText(JsonValues.ReadScalar(this, readAsElements));
 
-        public string aam() => ReadString();
+        public object aag() => JsonValues.ReadCurrent(this, readAsElements);
 
-        public object aan() => ReadElement();
+        public object aah() => Value;
 
-        public object aao() => Value;
+        public string aai() => Value as string;
 
-        public string aap() => GetPropertyName();
-
-        public JsonToken aaq() => TokenType;
+        public JsonToken aaj() => TokenType;
 
         public int GetDepth() => Depth;
 
@@ -125,110 +223,150 @@ namespace GrapeCity.Documents.Excel
 
         public string GetPropertyName() => Value as string;
 
-        /// <summary>
-        /// Moves to the next value and reads it as a bool: true, a number other than 0, or the
-        /// text "1" or "true".
-        /// </summary>
-        public bool ReadBoolean() => ToBoolean(ReadScalar());
+        public bool ReadBoolean() => aac();
 
-        public int ReadInt32()
+        public bool ReadAsBool() => aac();
+
+        public int ReadInt32() => aad();
+
+        public int ReadAsInt() => aad();
+
+        public string ReadString() => aaf();
+
+        public object ReadValue() => aag();
+
+        public object ReadObject() => aag();
+
+        public object ReadJsonObject() => aag();
+
+        public object CreateReader() => aag();
+
+        /// <summary>
+        /// Drops the looked-at property name, so the next look reads it again.
+        /// </summary>
+        public void Reset()
         {
-            object value = ReadScalar();
-            return value == null ? 0 : Convert.ToInt32(value is string ? double.Parse((string)value, NumberStyles.Float, CultureInfo.InvariantCulture) : value, CultureInfo.InvariantCulture);
+            nh.c = null;
+        }
+    }
+
+    /// <summary>
+    /// Makes the readers of the workbook's JSON parts.
+    /// </summary>
+    internal static class JsonReaderFactory
+    {
+        public static JsonReader2 Create(Stream stream)
+        {
+            return new JsonReader2(stream);
         }
 
-        public double ReadDouble()
+        public static JsonReader2 a(Stream stream)
         {
-            object value = ReadScalar();
-            return value == null ? 0.0 : Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            return Create(stream);
+        }
+    }
+
+    /// <summary>
+    /// Values of the workbook's JSON parts as the part readers take them.
+    /// </summary>
+    internal static class JsonValues
+    {
+        /// <summary>
+        /// Moves to the next value; a scalar comes back as it is, an object or array read whole.
+        /// </summary>
+        internal static object ReadScalar(JsonReader reader, bool namedElements)
+        {
+            if (!reader.Read())
+            {
+                throw new JsonReaderException("Error reading from JsonReader. File was truncated.");
+            }
+            if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
+            {
+                return ReadCurrent(reader, namedElements);
+            }
+            return reader.Value;
+        }
+
+        internal static bool ToBoolean(object value) => JsonHelper.IsTrue(value);
+
+        internal static int ToInt32(object value)
+        {
+            if (value == null)
+            {
+                return 0;
+            }
+            string text = value as string;
+            if (text != null)
+            {
+                return Convert.ToInt32(double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture));
+            }
+            return value is bool ? ((bool)value ? 1 : 0) : Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        }
+
+        internal static double ToDouble(object value)
+        {
+            if (value == null)
+            {
+                return 0.0;
+            }
+            string text = value as string;
+            if (text != null)
+            {
+                return double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
+            }
+            return value is bool ? ((bool)value ? 1.0 : 0.0) : Convert.ToDouble(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
-        /// Moves to the next value and reads it as text; null for a JSON null. A date kept as a date
-        /// is written back in the round-trip form.
+        /// Text for a value: null for JSON null, numbers in the invariant culture, true/false in
+        /// lower case, a date read as a date in the round-trip form.
         /// </summary>
-        public string ReadString()
+        internal static string ToText(object value)
         {
-            object value = ReadScalar();
+            if (value == null)
+            {
+                return null;
+            }
             if (value is DateTime)
             {
                 return ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
             }
-            return value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
-
-        public bool ReadAsBool() => ReadBoolean();
-
-        public int ReadAsInt() => ReadInt32();
-
-        /// <summary>
-        /// Moves to the next value and reads it whole.
-        /// </summary>
-        public object ReadElement()
-        {
-            if (!Read())
+            if (value is bool)
             {
-                throw new JsonReaderException("Unexpected end of JSON.");
+                return (bool)value ? "true" : "false";
             }
-            return ReadCurrent();
+            if (value is double)
+            {
+                return ((double)value).ToString("R", CultureInfo.InvariantCulture);
+            }
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
-        /// Reads the value the reader stands on whole (the root, once the first token is read).
-        /// </summary>
-        public object GetRoot() => ReadCurrent();
-
-        public object ReadValue() => ReadCurrent();
-
-        public object ReadObject() => ReadCurrent();
-
-        public object ReadJsonObject() => ReadCurrent();
-
-        public object CreateReader() => ReadCurrent();
-
-        private object ReadScalar()
-        {
-            if (!Read())
-            {
-                throw new JsonReaderException("Unexpected end of JSON.");
-            }
-            if (TokenType == JsonToken.StartObject || TokenType == JsonToken.StartArray)
-            {
-                return ReadCurrent();
-            }
-            return Value;
-        }
-
-        internal static bool ToBoolean(object value)
-        {
-            return JsonHelper.IsTrue(value);
-        }
-
-        /// <summary>
-        /// The value at the current token: objects become elements, arrays lists, numbers int when
+        /// The value at the current token: objects become elements, arrays lists, integers int when
         /// they fit and double otherwise; the reader ends on the value's last token.
         /// </summary>
-        protected object ReadCurrent()
+        internal static object ReadCurrent(JsonReader reader, bool namedElements)
         {
-            switch (TokenType)
+            switch (reader.TokenType)
             {
                 case JsonToken.StartObject:
                     {
                         string name = null;
                         List<PropertyEntry> entries = new List<PropertyEntry>();
-                        while (Read() && TokenType != JsonToken.EndObject)
+                        while (reader.Read() && reader.TokenType != JsonToken.EndObject)
                         {
-                            if (TokenType != JsonToken.PropertyName)
+                            if (reader.TokenType != JsonToken.PropertyName)
                             {
                                 continue;
                             }
-                            string property = (string)Value;
-                            if (!Read())
+                            string property = (string)reader.Value;
+                            if (!reader.Read())
                             {
                                 break;
                             }
-                            object value = ReadCurrent();
-                            if (readAsElements && property == "n_" && name == null && value is string)
+                            object value = ReadCurrent(reader, namedElements);
+                            if (namedElements && property == "n_" && name == null && value is string)
                             {
                                 name = (string)value;
                             }
@@ -242,105 +380,33 @@ namespace GrapeCity.Documents.Excel
                 case JsonToken.StartArray:
                     {
                         List<object> items = new List<object>();
-                        while (Read() && TokenType != JsonToken.EndArray)
+                        while (reader.Read() && reader.TokenType != JsonToken.EndArray)
                         {
-                            if (TokenType != JsonToken.Comment)
+                            if (reader.TokenType != JsonToken.Comment)
                             {
-                                items.Add(ReadCurrent());
+                                items.Add(ReadCurrent(reader, namedElements));
                             }
                         }
                         return new ReaderList(items);
                     }
                 case JsonToken.Integer:
                     {
-                        long number = Convert.ToInt64(Value, CultureInfo.InvariantCulture);
+                        if (reader.Value is System.Numerics.BigInteger)
+                        {
+                            return (double)(System.Numerics.BigInteger)reader.Value;
+                        }
+                        long number = Convert.ToInt64(reader.Value, CultureInfo.InvariantCulture);
                         return number >= int.MinValue && number <= int.MaxValue ? (object)(int)number : (double)number;
                     }
                 case JsonToken.Float:
-                    return Convert.ToDouble(Value, CultureInfo.InvariantCulture);
+                    return Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
                 case JsonToken.Null:
                 case JsonToken.Undefined:
                 case JsonToken.None:
                     return null;
                 default:
-                    return Value;
+                    return reader.Value;
             }
-        }
-    }
-
-    /// <summary>
-    /// The other version's names for the same reader: aaa for Depth, aab for Read, aaj for
-    /// TokenType, aah for Value, aai for the property name, aac/aad/aae/aaf for the typed reads
-    /// and aag for a value read whole; nj keeps strings raw and nh holds the looked-at property
-    /// name.
-    /// </summary>
-    internal class JsonReader2 : JsonReader
-    {
-        public JsonReader2(TextReader reader)
-            : base(reader)
-        {
-        }
-
-        public JsonReader2(Stream stream)
-            : base(stream)
-        {
-        }
-
-        /// <summary>
-        /// The load options of the part being read, for readers that read through this one.
-        /// </summary>
-        public LoadOptions Context { get; set; }
-
-        public PropertyKey nh => nt;
-
-        public bool nj
-        {
-            get => PreserveRaw;
-            set => PreserveRaw = value;
-        }
-
-        public int aaa() => Depth;
-
-        public bool aab() => Read();
-
-        public bool aac() => ReadBoolean();
-
-        public int aad() => ReadInt32();
-
-        public double aae() => ReadDouble();
-
-        public string aaf() => ReadString();
-
-        public object aag() => ReadCurrent();
-
-        public new object aah() => Value;
-
-        public new string aai() => GetPropertyName();
-
-        public new JsonToken aaj() => TokenType;
-
-        /// <summary>
-        /// Starts again on the look of the current token: the looked-at property name is dropped.
-        /// </summary>
-        public void Reset()
-        {
-            nt.c = null;
-        }
-    }
-
-    /// <summary>
-    /// Makes the JSON readers of the workbook's parts.
-    /// </summary>
-    internal static class JsonReaderFactory
-    {
-        public static JsonReader2 Create(Stream stream)
-        {
-            return new JsonReader2(stream);
-        }
-
-        public static JsonReader2 a(Stream stream)
-        {
-            return Create(stream);
         }
     }
 
