@@ -48,7 +48,7 @@ public void PrintOut(Workbook workbook, PdfExporterBase exporter, PrintOutOption
       // The PDF is built after the paper is chosen, so the hard margins of the selected paper
       // apply.
       exporter.SaveAsPdfForPrint(ms, workbook, options, spd.pageSettings.HardMarginY, spd.pageSettings.HardMarginX, index);
-      GrapeCity.Documents.Pdf.EldeRaDocument pdf = new GrapeCity.Documents.Pdf.EldeRaDocument(GrapeCity.Documents.Excel.PDF.Importer.DefaultFormatProvider);
+      GrapeCity.Documents.Pdf.EldeRaDocument pdf = new GrapeCity.Documents.Pdf.EldeRaDocument(GrapeCity.Documents.Excel.PDF.PdfExporter.LicenseKey);
       pdf.PdfFontFormat = GrapeCity.Documents.Pdf.PdfFontFormat.Type0Identity;
       pdf.Load(ms);
       spd.pdf = pdf;

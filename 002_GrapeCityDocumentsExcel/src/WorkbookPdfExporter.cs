@@ -7,7 +7,7 @@ using GrapeCity.Documents.Excel.ViewModel;
 namespace GrapeCity.Documents.Excel
 {
   /// <summary>
-  /// Adapter that hands every save, print and image request to one lazily created PDF Importer, so
+  /// Adapter that hands every save, print and image request to one lazily created PdfExporter, so
   /// callers depend only on PdfExporterBase.
   /// </summary>
   internal class WorkbookPdfExporter : PdfExporterBase
@@ -21,13 +21,13 @@ namespace GrapeCity.Documents.Excel
 private object _importer;
 
     /// <summary>
-    /// A null index leaves the choice of sheet to the Importer; otherwise it selects the worksheet
+    /// A null index leaves the choice of sheet to the PdfExporter; otherwise it selects the worksheet
     /// to save.
     /// </summary>
     public void SaveAsPdf(Stream stream, Workbook workbook, PdfSaveOptions options, int? index=null)
     {
-      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).SaveToStreamAsPdf(stream,workbook, options, index);
+      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SavePdf(stream,workbook, options, index);
     }
 
     /// <summary>
@@ -36,32 +36,32 @@ private object _importer;
     /// </summary>
     public void SaveAsPdfForPrint(Stream stream, Workbook workbook, PrintOutOptions options, float cutMarginX, float cutMarginY, int? index=null)
     {
-      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).PrintOut(stream, workbook, options, cutMarginX, cutMarginY, index);
+      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).PrintWorkbook(stream, workbook, options, cutMarginX, cutMarginY, index);
     }
 
     public void SaveWorkbooksAsPdf(Stream stream, System.Collections.Generic.IEnumerable<Workbook> workbooks)
     {
-      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).SaveToStreamAsPdf(stream, workbooks);
+      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SavePdfWorkbooks(stream, workbooks);
     }
 
     public void SaveRangeAsImage(Stream stream, WorksheetImpl sheet, GrapeCity.Documents.Excel.Drawing.ImageType imageType, IRange range=null, bool shapes=false, bool ignorePrintArea=true, ImageSaveOptions options=null)
     {
-      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).SaveToStreamAsImage(stream, sheet, imageType, range, shapes, ignorePrintArea, options);
+      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveRangeAsImage(stream, sheet, imageType, range, shapes, ignorePrintArea, options);
     }
 
     public void SaveDrawingAsImage(Stream stream, GrapeCity.Documents.Excel.Drawing.Shape2 shape, GrapeCity.Documents.Excel.Drawing.ImageType imageType, ImageSaveOptions options)
     {
-      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).SaveToStreamAsImage(stream, shape, imageType, options);
+      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveShapeAsImage(stream, shape, imageType, options);
     }
 
     public void SaveDrawingAsPdf(Stream stream, GrapeCity.Documents.Excel.Drawing.Shape2 shape)
     {
-      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).SaveToStreamAsImage(stream, shape);
+      if (_importer==null) _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveShapeAsPng(stream, shape);
     }
 
     /// <summary>
@@ -71,43 +71,43 @@ private object _importer;
     public void SaveSheetPageAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectPrint());
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectPrint());
     }
 
     public void SaveSheetPreviewAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectPDF());
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectPDF());
     }
 
     public void SaveSheetFooterAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectImage());
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectImage());
     }
 
     public void SaveCellsAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).Print(stream, printUnit as CellBlockView, ((CellBlockView)printUnit).GetSaveObjectImageWithHD());
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellBlockView, ((CellBlockView)printUnit).GetSaveObjectImageWithHD());
     }
 
     public void SaveSparklineAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).Print(stream, printUnit as ImageCell, ((ImageCell)printUnit).GetSaveDataChart());
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as ImageCell, ((ImageCell)printUnit).GetSaveDataChart());
     }
 
     public void SaveLayoutAsPdf(Stream stream, double slicerWidth, double slicerHeight, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).GetSaveDataSlicerAsPicture(stream,slicerWidth, slicerHeight, (ClippedGroupShape)printUnit);
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).GetSaveDataSlicerAsPicture(stream,slicerWidth, slicerHeight, (ClippedGroupShape)printUnit);
     }
 
     /// <summary>
@@ -117,22 +117,22 @@ private object _importer;
     public void SaveChartAsPdf(Stream stream, GrapeCity.Documents.Excel.Drawing.ImageType imageType, object printUnit, object obj, double drawingObjectWidth, double drawingObjectHeight)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).ConvertUnsupportedShapeToImage(stream,imageType,printUnit as BarcodeBase,obj as WorksheetImpl, drawingObjectWidth, drawingObjectHeight);
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).ConvertUnsupportedShapeToImage(stream,imageType,printUnit as BarcodeBase,obj as WorksheetImpl, drawingObjectWidth, drawingObjectHeight);
     }
 
     public void SaveTableAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).Print(stream, printUnit as ChartCell, ((ChartCell)printUnit).GetSaveObjectPivotTable_Slicer());
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as ChartCell, ((ChartCell)printUnit).GetSaveObjectPivotTable_Slicer());
     }
 
     public void SaveRangeAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectImagesheet());
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectImagesheet());
     }
 
     /// <summary>
@@ -142,8 +142,8 @@ private object _importer;
     public void SaveCellRangeAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
-        _importer= new GrapeCity.Documents.Excel.PDF.Importer();
-      (_importer as GrapeCity.Documents.Excel.PDF.Importer).Print(stream, printUnit as CellView, ((SheetPageContent)printUnit).GetSheet());
+        _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((SheetPageContent)printUnit).GetSheet());
     }
 
     /// <summary>

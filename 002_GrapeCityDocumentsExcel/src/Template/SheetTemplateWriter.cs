@@ -2068,7 +2068,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
             while (a != null)
             {
-                if (a.Element is SheetScope || a.Element.NodeType == NodeKind.Worksheet)
+                if (a.Element is SheetScope || a.Element.NodeType == ScopeLevel.Worksheet)
                 {
                     break;
                 }
@@ -2494,7 +2494,7 @@ namespace GrapeCity.Documents.Excel.Template
             while (queue.Count > 0)
             {
                 a = queue.Dequeue();
-                if (a.Element.NodeType == NodeKind.Worksheet)
+                if (a.Element.NodeType == ScopeLevel.Worksheet)
                 {
                     return a;
                 }
