@@ -702,28 +702,28 @@ namespace GrapeCity.Documents.Excel
 
         void OutsideSide(ref BorderEdge lineType)
         {
-            // Three steps, in order. A line with a weight but no color type gets index color 64. A
+            // Three steps, in order. A line with a tint but no color type gets index color 64. A
             // colored line with no style becomes Thin. A styled line whose only set part is its
             // style gets an Auto color. Step one can trigger step two.
-            if (lineType.m_borderColor.m_colorTypeValue == ColorKind.None
-                && lineType.m_borderColor.m_weight != 0)
+            if (lineType.nbe.Kind == ColorKind.None
+                && lineType.nbe.Tint != 0)
             {
-                lineType.m_borderColor.m_colorTypeValue = ColorKind.Index;
-                lineType.m_borderColor.m_index = 64;
+                lineType.nbe.Kind = ColorKind.Index;
+                lineType.nbe.Value = 64;
             }
-            if (lineType.m_borderColor.m_colorTypeValue != ColorKind.None
-                && lineType.m_style == BorderLineStyle.None)
+            if (lineType.nbe.Kind != ColorKind.None
+                && lineType.nbf == BorderLineStyle.None)
             {
-                lineType.m_style = BorderLineStyle.Thin;
-                lineType.m_border |= BorderPartFlags.Style;
+                lineType.nbf = BorderLineStyle.Thin;
+                lineType.nbd |= BorderPartFlags.Style;
             }
-            if (lineType.m_style != BorderLineStyle.None
-                && lineType.m_border == BorderPartFlags.Style
-                && lineType.m_borderColor.m_colorTypeValue == ColorKind.None)
+            if (lineType.nbf != BorderLineStyle.None
+                && lineType.nbd == BorderPartFlags.Style
+                && lineType.nbe.Kind == ColorKind.None)
             {
-                lineType.m_borderColor.m_colorTypeValue = ColorKind.Auto;
-                lineType.m_borderColor.m_value |= ColorComponents.ColorType;
-                lineType.m_border |= BorderPartFlags.Color;
+                lineType.nbe.Kind = ColorKind.Auto;
+                lineType.nbe.Flags |= ColorComponents.ColorType;
+                lineType.nbd |= BorderPartFlags.Color;
             }
         }
 

@@ -1,0 +1,451 @@
+using System;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// One edge of a cell border: its line style (nbf), its colour (nbe) and which of the two are
+    /// set (nbd). A part set with no flag counts as unset, so a differential style changes only
+    /// the parts it flags. Style, Color and Flags (and LineStyle) are the same three fields under
+    /// the names the writers use.
+    /// </summary>
+    internal struct BorderEdge : IRangeSet<BorderEdge>, IEquatable<BorderEdge>
+    {
+        public BorderPartFlags nbd;
+
+        public ThemeColor2 nbe;
+
+        public BorderLineStyle nbf;
+
+        public BorderLineStyle Style
+        {
+            get => nbf;
+            set => nbf = value;
+        }
+
+        public BorderLineStyle LineStyle
+        {
+            get => nbf;
+            set => nbf = value;
+        }
+
+        public ThemeColor2 Color
+        {
+            get => nbe;
+            set => nbe = value;
+        }
+
+        public BorderPartFlags Flags
+        {
+            get => nbd;
+            set => nbd = value;
+        }
+
+        /// <summary>The names the time slicer style tables initialise an edge with.</summary>
+        public BorderLineStyle style
+        {
+            get => nbf;
+            set => nbf = value;
+        }
+
+        public ThemeColor2 color
+        {
+            get => nbe;
+            set => nbe = value;
+        }
+
+        public BorderPartFlags edge
+        {
+            get => nbd;
+            set => nbd = value;
+        }
+
+        /// <summary>No line: style None, no colour, and both parts marked as set.</summary>
+        public void Clear()
+        {
+            nbf = BorderLineStyle.None;
+            nbe = default(ThemeColor2);
+            nbd = BorderPartFlags.All;
+        }
+
+        /// <summary>Clear (the edge's form in the style records).</summary>
+        public void aqe() => Clear();
+
+        /// <summary>Forgets the edge: nothing set, nothing flagged.</summary>
+        public void f()
+        {
+            this = default(BorderEdge);
+        }
+
+        /// <summary>Marks both parts as set, with the colour's components all set too.</summary>
+        public void Normalize()
+        {
+            nbd = BorderPartFlags.All;
+            nbe.Normalize();
+        }
+
+        public void aqd() => Normalize();
+
+        public bool IsEmpty()
+        {
+            return nbd == BorderPartFlags.None;
+        }
+
+        /// <summary>
+        /// Merges b in: with overwrite its flagged parts replace these; without, they fill in only
+        /// the parts not set here.
+        /// </summary>
+        public void Add(BorderEdge b, bool overwrite = true)
+        {
+            if ((b.nbd & BorderPartFlags.Style) == BorderPartFlags.Style
+                && (overwrite || (nbd & BorderPartFlags.Style) != BorderPartFlags.Style))
+            {
+                nbf = b.nbf;
+                nbd |= BorderPartFlags.Style;
+            }
+            if ((b.nbd & BorderPartFlags.Color) == BorderPartFlags.Color)
+            {
+                if ((nbd & BorderPartFlags.Color) == BorderPartFlags.Color)
+                    nbe.Add(b.nbe, overwrite);
+                else
+                    nbe = b.nbe;
+                nbd |= BorderPartFlags.Color;
+            }
+        }
+
+        public void aqg(BorderEdge b, bool overwrite) => Add(b, overwrite);
+
+        /// <summary>Whether every part b sets is set here to the same value.</summary>
+        public bool Contains(BorderEdge b)
+        {
+            if ((b.nbd & BorderPartFlags.Style) == BorderPartFlags.Style
+                && ((nbd & BorderPartFlags.Style) != BorderPartFlags.Style || nbf != b.nbf))
+                return false;
+            if ((b.nbd & BorderPartFlags.Color) == BorderPartFlags.Color
+                && ((nbd & BorderPartFlags.Color) != BorderPartFlags.Color || !nbe.Equals(b.nbe)))
+                return false;
+            return true;
+        }
+
+        /// <summary>Unsets the parts that equal b's; true when anything changed.</summary>
+        public bool Remove(BorderEdge b)
+        {
+            bool changed = false;
+            if ((nbd & b.nbd & BorderPartFlags.Style) == BorderPartFlags.Style && nbf == b.nbf)
+            {
+                nbd &= ~BorderPartFlags.Style;
+                changed = true;
+            }
+            if ((nbd & b.nbd & BorderPartFlags.Color) == BorderPartFlags.Color && nbe.Equals(b.nbe))
+            {
+                nbd &= ~BorderPartFlags.Color;
+                changed = true;
+            }
+            return changed;
+        }
+
+        /// <summary>A line of style None keeps no colour.</summary>
+        public void Compact()
+        {
+            if (nbf == BorderLineStyle.None)
+                nbe = default(ThemeColor2);
+            nbe.Compact();
+        }
+
+        public void Trim()
+        {
+            if ((nbd & BorderPartFlags.Style) != BorderPartFlags.Style)
+                nbf = BorderLineStyle.None;
+            if ((nbd & BorderPartFlags.Color) != BorderPartFlags.Color)
+                nbe = default(ThemeColor2);
+        }
+
+        /// <summary>Equal style and colour; with flags, equal set parts too.</summary>
+        public bool IsSameAs(BorderEdge b, bool flags)
+        {
+            if (flags && nbd != b.nbd)
+                return false;
+            return nbf == b.nbf && nbe.IsSameAs(b.nbe, flags);
+        }
+
+        public bool Equals(BorderEdge other)
+        {
+            return nbd == other.nbd && nbf == other.nbf && nbe.Equals(other.nbe);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is BorderEdge other && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(nbd, nbf, nbe);
+        }
+
+        public override string ToString()
+        {
+            return nbf.ToString();
+        }
+    }
+
+    /// <summary>
+    /// The borders of a cell format: the four outer edges (naz left, nba right, nbb top, nbc
+    /// bottom), the inner edges of a range (f horizontal, g vertical), one diagonal edge (h) shared
+    /// by its two directions (i down, j up), the outline flag (k), the free-slot mark of the style
+    /// sheet's border table (l), and which of them are set (nay). The readable names (Left, ...,
+    /// Sides/Flags) are the same fields.
+    /// </summary>
+    internal class BorderCollection : IRangeSet<BorderCollection>, IEquatable<BorderCollection>
+    {
+        public BorderSides nay;
+
+        public BorderEdge naz;
+
+        public BorderEdge nba;
+
+        public BorderEdge nbb;
+
+        public BorderEdge nbc;
+
+        public BorderEdge f;
+
+        public BorderEdge g;
+
+        public BorderEdge h;
+
+        public bool i;
+
+        public bool j;
+
+        public bool k;
+
+        public bool l;
+
+        public BorderSides Flags { get => nay; set => nay = value; }
+
+        public BorderSides Sides { get => nay; set => nay = value; }
+
+        public BorderSides edge { get => nay; set => nay = value; }
+
+        public BorderEdge Left { get => naz; set => naz = value; }
+
+        public BorderEdge Right { get => nba; set => nba = value; }
+
+        public BorderEdge Top { get => nbb; set => nbb = value; }
+
+        public BorderEdge Bottom { get => nbc; set => nbc = value; }
+
+        public BorderEdge Horizontal { get => f; set => f = value; }
+
+        public BorderEdge Vertical { get => g; set => g = value; }
+
+        public BorderEdge Diagonal { get => h; set => h = value; }
+
+        public BorderEdge left { get => naz; set => naz = value; }
+
+        public BorderEdge right { get => nba; set => nba = value; }
+
+        public BorderEdge top { get => nbb; set => nbb = value; }
+
+        public BorderEdge bottom { get => nbc; set => nbc = value; }
+
+        public bool DiagonalDown { get => i; set => i = value; }
+
+        public bool DiagonalUp { get => j; set => j = value; }
+
+        public bool Outline { get => k; set => k = value; }
+
+        /// <summary>A copy (the edges are values, so nothing is shared).</summary>
+        public BorderCollection b()
+        {
+            return (BorderCollection)MemberwiseClone();
+        }
+
+        public BorderCollection Clone() => b();
+
+        private static readonly (BorderSides side, int index)[] Edges =
+        {
+            (BorderSides.Left, 0), (BorderSides.Right, 1), (BorderSides.Top, 2), (BorderSides.Bottom, 3),
+            (BorderSides.Horizontal, 4), (BorderSides.Vertical, 5), (BorderSides.Diagonal, 6),
+        };
+
+        private ref BorderEdge EdgeAt(int index)
+        {
+            switch (index)
+            {
+                case 0: return ref naz;
+                case 1: return ref nba;
+                case 2: return ref nbb;
+                case 3: return ref nbc;
+                case 4: return ref f;
+                case 5: return ref g;
+                default: return ref h;
+            }
+        }
+
+        /// <summary>No borders: every edge cleared and set, no diagonal, no outline.</summary>
+        public void Clear()
+        {
+            foreach (var e in Edges)
+                EdgeAt(e.index).Clear();
+            i = j = k = false;
+            nay = BorderSides.All;
+        }
+
+        public void aqe() => Clear();
+
+        /// <summary>Every part marked as set (the form the border table hashes).</summary>
+        public void Normalize()
+        {
+            foreach (var e in Edges)
+                EdgeAt(e.index).Normalize();
+            nay = BorderSides.All;
+        }
+
+        public void aqd() => Normalize();
+
+        public bool IsEmpty()
+        {
+            return nay == BorderSides.None;
+        }
+
+        /// <summary>
+        /// Merges b in, edge by edge and flag by flag: with overwrite what b sets wins; without, it
+        /// fills in only what is not set here.
+        /// </summary>
+        public void Add(BorderCollection b, bool overwrite = true)
+        {
+            if (b == null)
+                return;
+            foreach (var e in Edges)
+            {
+                if ((b.nay & e.side) != e.side)
+                    continue;
+                ref BorderEdge mine = ref EdgeAt(e.index);
+                if ((nay & e.side) == e.side)
+                    mine.Add(b.EdgeAt(e.index), overwrite);
+                else
+                    mine = b.EdgeAt(e.index);
+                nay |= e.side;
+            }
+            if ((b.nay & BorderSides.DiagonalDown) == BorderSides.DiagonalDown && (overwrite || (nay & BorderSides.DiagonalDown) == 0))
+            {
+                i = b.i;
+                nay |= BorderSides.DiagonalDown;
+            }
+            if ((b.nay & BorderSides.DiagonalUp) == BorderSides.DiagonalUp && (overwrite || (nay & BorderSides.DiagonalUp) == 0))
+            {
+                j = b.j;
+                nay |= BorderSides.DiagonalUp;
+            }
+            if ((b.nay & BorderSides.Outline) == BorderSides.Outline && (overwrite || (nay & BorderSides.Outline) == 0))
+            {
+                k = b.k;
+                nay |= BorderSides.Outline;
+            }
+        }
+
+        public void aqg(BorderCollection b, bool overwrite) => Add(b, overwrite);
+
+        public bool Contains(BorderCollection b)
+        {
+            if (b == null)
+                return true;
+            foreach (var e in Edges)
+            {
+                if ((b.nay & e.side) != e.side)
+                    continue;
+                if ((nay & e.side) != e.side || !EdgeAt(e.index).Contains(b.EdgeAt(e.index)))
+                    return false;
+            }
+            return true;
+        }
+
+        public bool Remove(BorderCollection b)
+        {
+            bool changed = false;
+            foreach (var e in Edges)
+            {
+                if ((nay & b.nay & e.side) != e.side)
+                    continue;
+                ref BorderEdge mine = ref EdgeAt(e.index);
+                if (mine.Remove(b.EdgeAt(e.index)))
+                {
+                    changed = true;
+                    if (mine.IsEmpty())
+                        nay &= ~e.side;
+                }
+            }
+            return changed;
+        }
+
+        /// <summary>
+        /// Drops the parts not set, so that only what the flags say stays (before a merge that
+        /// must not overwrite).
+        /// </summary>
+        public void Trim()
+        {
+            foreach (var e in Edges)
+            {
+                if ((nay & e.side) != e.side)
+                    EdgeAt(e.index) = default(BorderEdge);
+                else
+                    EdgeAt(e.index).Trim();
+            }
+            if ((nay & BorderSides.DiagonalDown) == 0)
+                i = false;
+            if ((nay & BorderSides.DiagonalUp) == 0)
+                j = false;
+            if ((nay & BorderSides.Outline) == 0)
+                k = false;
+        }
+
+        public void aqj() => Trim();
+
+        /// <summary>Every edge compacted; a diagonal with neither direction has no line.</summary>
+        public void Compact()
+        {
+            foreach (var e in Edges)
+                EdgeAt(e.index).Compact();
+            if (!i && !j)
+                h.nbf = BorderLineStyle.None;
+        }
+
+        /// <summary>Equal edges and directions; with flags, equal set parts too.</summary>
+        public bool a(BorderCollection b, bool flags)
+        {
+            if (b == null)
+                return false;
+            if (flags && nay != b.nay)
+                return false;
+            foreach (var e in Edges)
+            {
+                if (!EdgeAt(e.index).IsSameAs(b.EdgeAt(e.index), flags))
+                    return false;
+            }
+            return i == b.i && j == b.j && k == b.k;
+        }
+
+        public bool Equals(BorderCollection other)
+        {
+            return other != null && nay == other.nay && a(other, true);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as BorderCollection);
+        }
+
+        public override int GetHashCode()
+        {
+            var hash = new HashCode();
+            hash.Add(nay);
+            foreach (var e in Edges)
+                hash.Add(EdgeAt(e.index));
+            hash.Add(i);
+            hash.Add(j);
+            hash.Add(k);
+            return hash.ToHashCode();
+        }
+    }
+}
