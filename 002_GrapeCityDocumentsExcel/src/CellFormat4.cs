@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel
             if (Font != null)
             {
                 Font.Compact();
-                if (Font.m_value == FontProperties.None)
+                if (Font.ncr == FontProperties.None)
                     Font = null;
             }
             if (Font != null)
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
             if (Border != null)
             {
                 Border.Compact();
-                if (Border.m_value == BorderSides.None)
+                if (Border.nay == BorderSides.None)
                     Border = null;
             }
             if (Border != null)
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel
             if (Alignment != null)
             {
                 Alignment.Compact();
-                if (Alignment.m_value == AlignmentProperties.None)
+                if (Alignment.nat == AlignmentProperties.None)
                     Alignment = null;
             }
             if (Alignment != null)
@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel
             if (Font != null)
             {
                 Font.Trim();
-                if (Font.m_value == FontProperties.None)
+                if (Font.ncr == FontProperties.None)
                     appliedFlags &= ~StyleParts.Font;
                 else
                     appliedFlags |= StyleParts.Font;
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel
             if (Border != null)
             {
                 Border.Trim();
-                if (Border.m_value == BorderSides.None)
+                if (Border.nay == BorderSides.None)
                     appliedFlags &= ~StyleParts.Border;
                 else
                     appliedFlags |= StyleParts.Border;
@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel
             if (Alignment != null)
             {
                 Alignment.Trim();
-                if (Alignment.m_value == AlignmentProperties.None)
+                if (Alignment.nat == AlignmentProperties.None)
                     appliedFlags &= ~StyleParts.Alignment;
                 else
                     appliedFlags |= StyleParts.Alignment;
@@ -425,12 +425,12 @@ namespace GrapeCity.Documents.Excel
                         // Font is dereferenced without a check, so it must be non-null whenever
                         // its flag is set.
                         changed |= Font.Remove(style.Font);
-                        nodiff |= Font.m_value == FontProperties.None;
+                        nodiff |= Font.ncr == FontProperties.None;
                     }
                     else
                     {
                         changed |= Font.Contains(style.Font);
-                        nodiff |= Font.m_value != FontProperties.None;
+                        nodiff |= Font.ncr != FontProperties.None;
                     }
                 }
                 if (same ? nodiff : !nodiff)
@@ -506,12 +506,12 @@ namespace GrapeCity.Documents.Excel
                     if (same)
                     {
                         changed |= Border.Remove(style.Border);
-                        nodiff |= Border.m_value == BorderSides.None;
+                        nodiff |= Border.nay == BorderSides.None;
                     }
                     else
                     {
                         changed |= Border.Contains(style.Border);
-                        nodiff |= Border.m_value != BorderSides.None;
+                        nodiff |= Border.nay != BorderSides.None;
                     }
                 }
                 if (same ? nodiff : !nodiff)
@@ -532,12 +532,12 @@ namespace GrapeCity.Documents.Excel
                     if (same)
                     {
                         changed |= Alignment.Remove(style.Alignment);
-                        nodiff |= Alignment.m_value == AlignmentProperties.None;
+                        nodiff |= Alignment.nat == AlignmentProperties.None;
                     }
                     else
                     {
                         changed |= Alignment.Contains(style.Alignment);
-                        nodiff |= Alignment.m_value != AlignmentProperties.None;
+                        nodiff |= Alignment.nat != AlignmentProperties.None;
                     }
                 }
                 if (same ? nodiff : !nodiff)
@@ -690,13 +690,13 @@ namespace GrapeCity.Documents.Excel
             // Runs only when the border part is flagged and present.
             if ((appliedFlags & StyleParts.Border) == StyleParts.Border && Border != null)
             {
-                OutsideSide(ref Border.m_horizontal1);
-                OutsideSide(ref Border.m_horizontal2);
-                OutsideSide(ref Border.m_diagonal1);
-                OutsideSide(ref Border.m_diagonal2);
-                OutsideSide(ref Border.m_top);
-                OutsideSide(ref Border.m_left);
-                OutsideSide(ref Border.m_right);
+                OutsideSide(ref Border.nbc);
+                OutsideSide(ref Border.f);
+                OutsideSide(ref Border.h);
+                OutsideSide(ref Border.g);
+                OutsideSide(ref Border.nbb);
+                OutsideSide(ref Border.naz);
+                OutsideSide(ref Border.nba);
             }
         }
 
@@ -735,12 +735,12 @@ namespace GrapeCity.Documents.Excel
             {
                 // A pattern type other than the default with no foreground color gets an Auto
                 // foreground, which is marked as set.
-                if (pattern.m_fillType != default
-                    && pattern.m_foreColor.m_colorTypeValue == ColorKind.None)
+                if (pattern.ncj != default
+                    && pattern.nck.Kind == ColorKind.None)
                 {
-                    pattern.m_foreColor.m_colorTypeValue = ColorKind.Auto;
-                    pattern.m_foreColor.Normalize();
-                    pattern.m_fillColorType |= FillParts.Foreground;
+                    pattern.nck.Kind = ColorKind.Auto;
+                    pattern.nck.Normalize();
+                    pattern.nci |= FillParts.Foreground;
                 }
             }
         }

@@ -143,12 +143,17 @@ namespace GrapeCity.Documents.Excel
             return changed;
         }
 
-        /// <summary>A line of style None keeps no colour.</summary>
+        /// <summary>
+        /// Marks as set the parts the edge has (a line style other than None, a colour of some
+        /// kind); a line of style None keeps no colour.
+        /// </summary>
         public void Compact()
         {
             if (nbf == BorderLineStyle.None)
                 nbe = default(ThemeColor2);
             nbe.Compact();
+            nbd = (nbf != BorderLineStyle.None ? BorderPartFlags.Style : BorderPartFlags.None)
+                | (nbe.Kind != ColorKind.None ? BorderPartFlags.Color : BorderPartFlags.None);
         }
 
         public void Trim()
@@ -379,10 +384,7 @@ namespace GrapeCity.Documents.Excel
             return changed;
         }
 
-        /// <summary>
-        /// Drops the parts not set, so that only what the flags say stays (before a merge that
-        /// must not overwrite).
-        /// </summary>
+        /// <summary>Drops the parts not set, so that only what the flags say stays.</summary>
         public void Trim()
         {
             foreach (var e in Edges)
@@ -400,16 +402,31 @@ namespace GrapeCity.Documents.Excel
                 k = false;
         }
 
-        public void aqj() => Trim();
-
-        /// <summary>Every edge compacted; a diagonal with neither direction has no line.</summary>
+        /// <summary>
+        /// Every edge compacted and the edges that have a line or a colour marked as set, with the
+        /// diagonal directions and the outline that are on: what a stored border holds then
+        /// counts as set, so a merge that must not overwrite only fills in what it lacks.
+        /// </summary>
         public void Compact()
         {
-            foreach (var e in Edges)
-                EdgeAt(e.index).Compact();
             if (!i && !j)
                 h.nbf = BorderLineStyle.None;
+            foreach (var e in Edges)
+            {
+                ref BorderEdge edge = ref EdgeAt(e.index);
+                edge.Compact();
+                if (edge.nbd != BorderPartFlags.None)
+                    nay |= e.side;
+            }
+            if (i)
+                nay |= BorderSides.DiagonalDown;
+            if (j)
+                nay |= BorderSides.DiagonalUp;
+            if (k)
+                nay |= BorderSides.Outline;
         }
+
+        public void aqj() => Compact();
 
         /// <summary>Equal edges and directions; with flags, equal set parts too.</summary>
         public bool a(BorderCollection b, bool flags)

@@ -1,0 +1,157 @@
+using System;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The alignment of a cell format (an &lt;alignment&gt; of the styles part): horizontal (nau)
+    /// and vertical (nav) alignment, indent (naw), wrap (nax), shrink to fit (f), text rotation
+    /// (g, degrees 0..180 with 255 for vertical text), reading order, last-line justification and
+    /// relative indent, and which of them are set (nat). The readable names are the same fields.
+    /// </summary>
+    internal sealed class AlignmentInfo : IEquatable<AlignmentInfo>
+    {
+        public AlignmentProperties nat;
+
+        public HorizontalAlignment nau;
+
+        public VerticalAlignment nav = VerticalAlignment.Bottom;
+
+        public int naw;
+
+        public bool nax;
+
+        public bool f;
+
+        public double g;
+
+        private ReadingOrder readingOrder;
+
+        private bool justifyLastLine;
+
+        private int relativeIndent;
+
+        public AlignmentProperties Flags { get => nat; set => nat = value; }
+
+        public AlignmentProperties AppliedProperties { get => nat; set => nat = value; }
+
+        public HorizontalAlignment Horizontal { get => nau; set => nau = value; }
+
+        public HorizontalAlignment HorizontalAlign { get => nau; set => nau = value; }
+
+        public VerticalAlignment Vertical { get => nav; set => nav = value; }
+
+        public VerticalAlignment VerticalAlign { get => nav; set => nav = value; }
+
+        public int Indent { get => naw; set => naw = value; }
+
+        public bool WrapText { get => nax; set => nax = value; }
+
+        public bool ShrinkToFit { get => f; set => f = value; }
+
+        public double TextRotation { get => g; set => g = value; }
+
+        public double Rotation { get => g; set => g = value; }
+
+        public ReadingOrder ReadingOrder { get => readingOrder; set => readingOrder = value; }
+
+        public bool JustifyLastLine { get => justifyLastLine; set => justifyLastLine = value; }
+
+        public int RelativeIndent { get => relativeIndent; set => relativeIndent = value; }
+
+        /// <summary>A copy.</summary>
+        public AlignmentInfo b()
+        {
+            return (AlignmentInfo)MemberwiseClone();
+        }
+
+        public AlignmentInfo Clone() => b();
+
+        /// <summary>The default alignment (general, bottom, no wrap, no rotation), every part set.</summary>
+        public void Clear()
+        {
+            nau = HorizontalAlignment.General;
+            nav = VerticalAlignment.Bottom;
+            naw = 0;
+            nax = false;
+            f = false;
+            g = 0.0;
+            readingOrder = default(ReadingOrder);
+            justifyLastLine = false;
+            relativeIndent = 0;
+            nat = AlignmentProperties.All;
+        }
+
+        public void aqe() => Clear();
+
+        public void Normalize()
+        {
+            nat = AlignmentProperties.All;
+        }
+
+        public void aqd() => Normalize();
+
+        /// <summary>Marks as set what differs from the default alignment.</summary>
+        public void Compact()
+        {
+            if (nau != HorizontalAlignment.General) nat |= AlignmentProperties.HAlignment;
+            if (nav != VerticalAlignment.Bottom) nat |= AlignmentProperties.VAlignment;
+            if (naw != 0) nat |= AlignmentProperties.Indent;
+            if (nax) nat |= AlignmentProperties.WrapText;
+            if (f) nat |= AlignmentProperties.ShrinkToFit;
+            if (g != 0.0) nat |= AlignmentProperties.TextRotation;
+            if (readingOrder != default(ReadingOrder)) nat |= AlignmentProperties.ReadingOrder;
+            if (justifyLastLine) nat |= AlignmentProperties.JustifyLastLine;
+            if (relativeIndent != 0) nat |= AlignmentProperties.RelativeIndent;
+        }
+
+        public void aqj() => Compact();
+
+        /// <summary>
+        /// Merges b in: with overwrite the parts b sets win; without, they fill in only the parts
+        /// not set here.
+        /// </summary>
+        public void Add(AlignmentInfo b, bool overwrite = true)
+        {
+            if (b == null)
+                return;
+            bool Take(AlignmentProperties part) => (b.nat & part) == part && (overwrite || (nat & part) == 0);
+            if (Take(AlignmentProperties.HAlignment)) { nau = b.nau; nat |= AlignmentProperties.HAlignment; }
+            if (Take(AlignmentProperties.VAlignment)) { nav = b.nav; nat |= AlignmentProperties.VAlignment; }
+            if (Take(AlignmentProperties.Indent)) { naw = b.naw; nat |= AlignmentProperties.Indent; }
+            if (Take(AlignmentProperties.WrapText)) { nax = b.nax; nat |= AlignmentProperties.WrapText; }
+            if (Take(AlignmentProperties.ShrinkToFit)) { f = b.f; nat |= AlignmentProperties.ShrinkToFit; }
+            if (Take(AlignmentProperties.TextRotation)) { g = b.g; nat |= AlignmentProperties.TextRotation; }
+            if (Take(AlignmentProperties.ReadingOrder)) { readingOrder = b.readingOrder; nat |= AlignmentProperties.ReadingOrder; }
+            if (Take(AlignmentProperties.JustifyLastLine)) { justifyLastLine = b.justifyLastLine; nat |= AlignmentProperties.JustifyLastLine; }
+            if (Take(AlignmentProperties.RelativeIndent)) { relativeIndent = b.relativeIndent; nat |= AlignmentProperties.RelativeIndent; }
+        }
+
+        public void aqg(AlignmentInfo b, bool overwrite) => Add(b, overwrite);
+
+        /// <summary>Equal values; with flags, equal set parts too.</summary>
+        public bool a(AlignmentInfo b, bool flags)
+        {
+            if (b == null)
+                return false;
+            if (flags && nat != b.nat)
+                return false;
+            return nau == b.nau && nav == b.nav && naw == b.naw && nax == b.nax && f == b.f && g == b.g
+                && readingOrder == b.readingOrder && justifyLastLine == b.justifyLastLine && relativeIndent == b.relativeIndent;
+        }
+
+        public bool Equals(AlignmentInfo other)
+        {
+            return a(other, true);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as AlignmentInfo);
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(nat, nau, nav, naw, nax, f, g, readingOrder);
+        }
+    }
+}
