@@ -1,0 +1,285 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// What every axis of a chart part has (CT_AxShared): its id and the id of the axis it
+    /// crosses, scaling, whether it is deleted, its side, gridlines, title, number format, tick
+    /// marks and labels, shape and text properties, and where it crosses.
+    /// </summary>
+    internal abstract class Axis2
+    {
+        public IndexedItem v;
+        /// <summary>crossAx</summary>
+        public IndexedItem w;
+        public flr x;
+        /// <summary>delete</summary>
+        public BooleanValue y;
+        public fkt z;
+        /// <summary>majorGridlines</summary>
+        public fji aa;
+        /// <summary>minorGridlines</summary>
+        public fji ab;
+        public fhb ac;
+        public fhw ad;
+        /// <summary>majorTickMark</summary>
+        public fkz ae;
+        /// <summary>minorTickMark</summary>
+        public fkz af;
+        public flb ag;
+        public ShapePropertiesModel ah;
+        public TextPropertiesModel ai;
+        /// <summary>crosses (where crossesAt is not given)</summary>
+        public fkv aj;
+        /// <summary>crossesAt</summary>
+        public ffz ak;
+        public ExtensionModel al;
+    }
+
+    /// <summary>A value axis (CT_ValAx): how it crosses between categories, its units.</summary>
+    internal class ValueAxis : Axis2
+    {
+        public fkx a;
+        /// <summary>majorUnit</summary>
+        public flf b;
+        /// <summary>minorUnit</summary>
+        public flf c;
+        public fln d;
+    }
+
+    /// <summary>A category axis (CT_CatAx): label alignment, offset and skips.</summary>
+    internal class CategoryAxis : Axis2
+    {
+        /// <summary>auto</summary>
+        public BooleanValue a;
+        public fhy b;
+        public fls c;
+        /// <summary>tickLblSkip</summary>
+        public flc d;
+        /// <summary>tickMarkSkip</summary>
+        public flc e;
+        /// <summary>noMultiLvlLbl</summary>
+        public BooleanValue f;
+    }
+
+    /// <summary>A date axis (CT_DateAx): its base time unit and its major and minor units.</summary>
+    internal class DateAxis : Axis2
+    {
+        /// <summary>auto</summary>
+        public BooleanValue a;
+        public fls b;
+        /// <summary>baseTimeUnit</summary>
+        public fle c;
+        /// <summary>majorUnit</summary>
+        public flf d;
+        /// <summary>majorTimeUnit</summary>
+        public fle e;
+        /// <summary>minorUnit</summary>
+        public flf f;
+        /// <summary>minorTimeUnit</summary>
+        public fle g;
+    }
+
+    /// <summary>A series (depth) axis (CT_SerAx): its label and mark skips.</summary>
+    internal class SeriesAxis : Axis2
+    {
+        /// <summary>tickLblSkip</summary>
+        public flc a;
+        /// <summary>tickMarkSkip</summary>
+        public flc b;
+    }
+
+    /// <summary>The scaling of an axis (CT_Scaling): log base, orientation, maximum, minimum.</summary>
+    internal class flr
+    {
+        public flq f;
+        public flp g;
+        /// <summary>max</summary>
+        public ffz h;
+        /// <summary>min</summary>
+        public ffz i;
+        public ExtensionModel j;
+    }
+
+    /// <summary>logBase (CT_LogBase: val, 2 to 1000).</summary>
+    internal class flq
+    {
+        public double b = 10;
+    }
+
+    /// <summary>orientation (CT_Orientation: val).</summary>
+    internal class flp
+    {
+        public AxisOrientation b = AxisOrientation.minMax;
+    }
+
+    /// <summary>axPos (CT_AxPos: val).</summary>
+    internal class fkt
+    {
+        public AxisSide b;
+    }
+
+    /// <summary>majorTickMark, minorTickMark (CT_TickMark: val).</summary>
+    internal class fkz
+    {
+        public TickMark2 b = TickMark2.cross;
+    }
+
+    /// <summary>tickLblPos (CT_TickLblPos: val).</summary>
+    internal class flb
+    {
+        public TickLabelPosition2 b = TickLabelPosition2.nextTo;
+    }
+
+    /// <summary>crosses (CT_Crosses: val).</summary>
+    internal class fkv
+    {
+        public CrossesValue b = CrossesValue.autoZero;
+    }
+
+    /// <summary>crossBetween (CT_CrossBetween: val).</summary>
+    internal class fkx
+    {
+        public CrossBetween b = CrossBetween.between;
+    }
+
+    /// <summary>majorUnit, minorUnit (CT_AxisUnit: val).</summary>
+    internal class flf
+    {
+        public double b;
+    }
+
+    /// <summary>
+    /// The display units of a value axis (CT_DispUnits): a custom unit or a built-in one, and
+    /// the units label.
+    /// </summary>
+    internal class fln
+    {
+        /// <summary>custUnit</summary>
+        public ffz e;
+        public flh f;
+        public flm g;
+        public ExtensionModel h;
+    }
+
+    /// <summary>builtInUnit (CT_BuiltInUnit: val).</summary>
+    internal class flh
+    {
+        public BuiltInUnit c = BuiltInUnit.thousands;
+    }
+
+    /// <summary>The display units label (CT_DispUnitsLbl): layout, text, properties.</summary>
+    internal class flm
+    {
+        public fha e;
+        public fgo f;
+        public ShapePropertiesModel g;
+        public TextPropertiesModel h;
+    }
+
+    /// <summary>lblAlgn (CT_LblAlgn: val).</summary>
+    internal class fhy
+    {
+        public LabelAlignment b = LabelAlignment.ctr;
+    }
+
+    /// <summary>lblOffset (CT_LblOffset: val, 0 to 1000 percent).</summary>
+    internal class fls
+    {
+        public ushort b = 100;
+    }
+
+    /// <summary>tickLblSkip, tickMarkSkip (CT_Skip: val, at least 1).</summary>
+    internal class flc
+    {
+        public int b = 1;
+    }
+
+    /// <summary>baseTimeUnit, majorTimeUnit, minorTimeUnit (CT_TimeUnit: val).</summary>
+    internal class fle
+    {
+        public TimeUnit2 b = TimeUnit2.days;
+    }
+
+    internal enum AxisOrientation
+    {
+        maxMin,
+        minMax,
+    }
+
+    internal enum AxisSide
+    {
+        b,
+        l,
+        r,
+        t,
+    }
+
+    internal enum TickMark2
+    {
+        cross,
+        @in,
+        none,
+        @out,
+    }
+
+    internal enum TickLabelPosition2
+    {
+        high,
+        low,
+        nextTo,
+        none,
+    }
+
+    internal enum CrossesValue
+    {
+        autoZero,
+        max,
+        min,
+    }
+
+    internal enum CrossBetween
+    {
+        between,
+        midCat,
+    }
+
+    internal enum BuiltInUnit
+    {
+        hundreds,
+        thousands,
+        tenThousands,
+        hundredThousands,
+        millions,
+        tenMillions,
+        hundredMillions,
+        billions,
+        trillions,
+    }
+
+    internal enum LabelAlignment
+    {
+        ctr,
+        l,
+        r,
+    }
+
+    internal enum TimeUnit2
+    {
+        days,
+        months,
+        years,
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>Where the other axis crosses an axis.</summary>
+    public enum AxisCrosses
+    {
+        Automatic,
+        Maximum,
+        Minimum,
+        Value,
+    }
+}

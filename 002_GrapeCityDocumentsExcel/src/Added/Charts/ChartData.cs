@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The data of an extended (chartex) chart (cx:chartData): one data item per series data
+    /// block, each with its numeric and string dimensions.
+    /// </summary>
+    internal class ChartDataModel
+    {
+        public List<ChartDataItemModel> e = new List<ChartDataItemModel>();
+
+        public List<ChartDataItemModel> Items
+        {
+            get { return this.e; }
+            set { this.e = value; }
+        }
+    }
+
+    /// <summary>One data block (cx:data): its id and its numeric and string dimensions.</summary>
+    internal class ChartDataItemModel
+    {
+        public List<NumericDimension> e;
+        public List<DimensionModel> f;
+        /// <summary>id, which the series' data id refers to.</summary>
+        public uint h;
+
+        public List<NumericDimension> NumericDimensions
+        {
+            get { return this.e; }
+            set { this.e = value; }
+        }
+
+        public List<DimensionModel> StringDimensions
+        {
+            get { return this.f; }
+            set { this.f = value; }
+        }
+
+        public uint Id
+        {
+            get { return this.h; }
+            set { this.h = value; }
+        }
+    }
+
+    /// <summary>
+    /// A string dimension (cx:strDim): its kind, the formula of its cells, the levels of cached
+    /// values and the formula of its name.
+    /// </summary>
+    internal class DimensionModel
+    {
+        /// <summary>f: the cells' formula.</summary>
+        public FormulaReference e;
+        /// <summary>nf: the name's formula.</summary>
+        public FormulaReference f;
+        public List<DimensionLevelModel> g;
+        public LevelType h;
+
+        public FormulaReference Formula
+        {
+            get { return this.e; }
+            set { this.e = value; }
+        }
+
+        public LevelType Type
+        {
+            get { return this.h; }
+            set { this.h = value; }
+        }
+    }
+
+    /// <summary>
+    /// A level of cached values of a dimension (cx:lvl). The values are not kept: they are read
+    /// again from the dimension's cells.
+    /// </summary>
+    internal class DimensionLevelModel
+    {
+    }
+
+    /// <summary>
+    /// A level of a multi-level string cache. Its values are passed over when read, as the
+    /// categories are read again from their cells.
+    /// </summary>
+    internal class Level
+    {
+    }
+
+    /// <summary>The kinds of a string dimension (ST_StringDimensionType).</summary>
+    internal enum LevelType
+    {
+        cat,
+        colorStr,
+        entityId,
+    }
+}

@@ -1,0 +1,335 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The chart of a chartSpace (CT_Chart): title, 3-D view, floor and walls, plot area, legend
+    /// and how it plots. The readers fill the short fields in the schema's order; the chart
+    /// object reads and writes them through the named properties.
+    /// </summary>
+    internal class ChartModel
+    {
+        public fhb o;
+        /// <summary>autoTitleDeleted</summary>
+        public BooleanValue p;
+        public List<PivotFormat> q;
+        public fhh r;
+        /// <summary>floor</summary>
+        public fhi s;
+        /// <summary>sideWall</summary>
+        public fhi t;
+        /// <summary>backWall</summary>
+        public fhi u;
+        public PlotArea v;
+        public Legend w;
+        /// <summary>plotVisOnly</summary>
+        public BooleanValue x;
+        public DisplayBlanksAs2 y;
+        /// <summary>showDLblsOverMax</summary>
+        public BooleanValue z;
+        /// <summary>dispNaAsBlank (an extension of the chart)</summary>
+        public BooleanValue aa;
+        public ExtensionModel ab;
+
+        public fhb Title
+        {
+            get { return this.o; }
+            set { this.o = value; }
+        }
+
+        public bool AutoTitleDeleted
+        {
+            get { return this.p != null && this.p.b; }
+            set { this.p = new BooleanValue { b = value }; }
+        }
+
+        public List<PivotFormat> PivotFormats
+        {
+            get { return this.q; }
+            set { this.q = value; }
+        }
+
+        public fhh View3D
+        {
+            get { return this.r; }
+            set { this.r = value; }
+        }
+
+        public fhi Floor
+        {
+            get { return this.s; }
+            set { this.s = value; }
+        }
+
+        public fhi SideWall
+        {
+            get { return this.t; }
+            set { this.t = value; }
+        }
+
+        public fhi BackWall
+        {
+            get { return this.u; }
+            set { this.u = value; }
+        }
+
+        public PlotArea PlotArea
+        {
+            get { return this.v; }
+            set { this.v = value; }
+        }
+
+        public Legend Legend
+        {
+            get { return this.w; }
+            set { this.w = value; }
+        }
+
+        public bool PlotVisibleOnly
+        {
+            get { return this.x != null && this.x.b; }
+            set { this.x = new BooleanValue { b = value }; }
+        }
+
+        public DisplayBlanksAs2 DisplayBlanksAs
+        {
+            get { return this.y; }
+            set { this.y = value; }
+        }
+
+        public bool ShowLabelsOverMax
+        {
+            get { return this.z != null && this.z.b; }
+            set { this.z = new BooleanValue { b = value }; }
+        }
+
+        public bool DisplayNaAsBlank
+        {
+            get { return this.aa != null && this.aa.b; }
+            set { this.aa = new BooleanValue { b = value }; }
+        }
+
+        public ExtensionModel ExtensionList
+        {
+            get { return this.ab; }
+            set { this.ab = value; }
+        }
+    }
+
+    /// <summary>
+    /// The plot area (CT_PlotArea): its layout, the chart groups (one per plot kind), the axes,
+    /// the data table, its shape properties, and for an extended chart its region.
+    /// </summary>
+    internal class PlotArea
+    {
+        public fha h;
+        public List<ChartGroup> i = new List<ChartGroup>();
+        /// <summary>The category, value, date and series axes, in the order read.</summary>
+        public List<Axis2> aa = new List<Axis2>();
+        /// <summary>spPr</summary>
+        public ShapePropertiesModel ag;
+        public ExtensionModel ah;
+        /// <summary>plotAreaRegion of an extended chart: its series.</summary>
+        public DrawingCollection ai;
+
+        /// <summary>The series axes among the axes.</summary>
+        public SeriesAxis[] ae
+        {
+            get
+            {
+                var list = new List<SeriesAxis>();
+                foreach (Axis2 axis in this.aa)
+                {
+                    if (axis is SeriesAxis seriesAxis)
+                    {
+                        list.Add(seriesAxis);
+                    }
+                }
+                return list.ToArray();
+            }
+        }
+    }
+
+    /// <summary>The legend (CT_Legend).</summary>
+    internal class Legend
+    {
+        public LegendPosition2 j;
+        public List<LegendEntry> k = new List<LegendEntry>();
+        public fha l;
+        /// <summary>overlay</summary>
+        public BooleanValue m;
+        public ShapePropertiesModel n;
+        public TextPropertiesModel o;
+        public ExtensionModel p;
+    }
+
+    /// <summary>One legend entry (CT_LegendEntry): its index, whether it is deleted, its text.</summary>
+    internal class LegendEntry
+    {
+        public DataPointIndex e;
+        /// <summary>delete</summary>
+        public BooleanValue f;
+        public TextPropertiesModel g;
+        public ExtensionModel h;
+    }
+
+    /// <summary>A title (CT_Title): text, layout, overlay, shape and text properties.</summary>
+    internal class fhb
+    {
+        public fgo i;
+        public fha j;
+        /// <summary>overlay</summary>
+        public BooleanValue k;
+        public ShapePropertiesModel l;
+        public TextPropertiesModel m;
+        public ExtensionModel n;
+    }
+
+    /// <summary>A chart text (CT_Tx): a string reference or rich text.</summary>
+    internal class fgo
+    {
+        public fgn d;
+        public TextPropertiesModel e;
+    }
+
+    /// <summary>A string reference (CT_StrRef): the formula and its cached strings.</summary>
+    internal class fgn
+    {
+        public string d;
+        public fgm e;
+        public ExtensionModel f;
+    }
+
+    /// <summary>Cached strings (CT_StrData): the point count and the points.</summary>
+    internal class fgm
+    {
+        public DataPointIndex d;
+        public List<NamedItem> e = new List<NamedItem>();
+        public ExtensionModel f;
+    }
+
+    /// <summary>One cached string (CT_StrVal): its index and its text.</summary>
+    internal class NamedItem
+    {
+        public string c;
+        public uint d;
+    }
+
+    /// <summary>An unsigned number element (CT_UnsignedInt: val): an index, a count, a thickness.</summary>
+    internal class DataPointIndex
+    {
+        public uint b;
+    }
+
+    /// <summary>An axis id (CT_UnsignedInt: val) that ties axes and chart groups together.</summary>
+    internal class IndexedItem
+    {
+        public uint b;
+    }
+
+    /// <summary>A number element (CT_Double: val).</summary>
+    internal class ffz
+    {
+        public double b;
+    }
+
+    /// <summary>A layout (CT_Layout): an optional manual layout.</summary>
+    internal class fha
+    {
+        public fgz c;
+        public ExtensionModel d;
+    }
+
+    /// <summary>
+    /// A manual layout (CT_ManualLayout): the target, how x, y, w and h are meant (edge or
+    /// factor) and their values as fractions of the chart.
+    /// </summary>
+    internal class fgz
+    {
+        public fgw l;
+        public fgy m;
+        public fgy n;
+        public fgy o;
+        public fgy p;
+        public ffz q;
+        public ffz r;
+        public ffz s;
+        public ffz t;
+        public ExtensionModel u;
+    }
+
+    /// <summary>layoutTarget (CT_LayoutTarget: val).</summary>
+    internal class fgw
+    {
+        public LayoutTarget b = LayoutTarget.outer;
+    }
+
+    /// <summary>xMode, yMode, wMode, hMode (CT_LayoutMode: val).</summary>
+    internal class fgy
+    {
+        public LayoutMode b = LayoutMode.factor;
+    }
+
+    internal enum LayoutTarget
+    {
+        inner,
+        outer,
+    }
+
+    internal enum LayoutMode
+    {
+        edge,
+        factor,
+    }
+
+    /// <summary>The 3-D view (CT_View3D): rotations, height and depth, right angles, perspective.</summary>
+    internal class fhh
+    {
+        public fhc h;
+        public fhd i;
+        public fhe j;
+        public fhf k;
+        /// <summary>rAngAx</summary>
+        public BooleanValue l;
+        public fhg m;
+        public ExtensionModel n;
+    }
+
+    /// <summary>rotX (CT_RotX: val, -90 to 90 degrees).</summary>
+    internal class fhc
+    {
+        public sbyte b;
+    }
+
+    /// <summary>hPercent (CT_HPercent: val, 5 to 500).</summary>
+    internal class fhd
+    {
+        public ushort b = 100;
+    }
+
+    /// <summary>rotY (CT_RotY: val, 0 to 360 degrees).</summary>
+    internal class fhe
+    {
+        public ushort b;
+    }
+
+    /// <summary>depthPercent (CT_DepthPercent: val, 20 to 2000).</summary>
+    internal class fhf
+    {
+        public ushort b = 100;
+    }
+
+    /// <summary>perspective (CT_Perspective: val, 0 to 240).</summary>
+    internal class fhg
+    {
+        public byte b = 30;
+    }
+
+    /// <summary>A floor or wall (CT_Surface): thickness, shape properties.</summary>
+    internal class fhi
+    {
+        public DataPointIndex e;
+        public ShapePropertiesModel f;
+        public ExtensionModel h;
+    }
+}
