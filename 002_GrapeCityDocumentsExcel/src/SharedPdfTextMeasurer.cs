@@ -46,11 +46,11 @@ namespace GrapeCity.Documents.Excel
         // the fonts that are currently configured.
         if (_gdiGraphicsProxy == null || !IsSameFontsFolder())
         {
-          Page page = new GrapeCity.Documents.Pdf.EldeRaDocument(GrapeCity.Documents.Excel.PDF.Importer.DefaultFormatProvider){PdfFontFormat = GrapeCity.Documents.Pdf.PdfFontFormat.Type0Identity}.Pages.Add();
-          _gdiGraphicsProxy = new GrapeCity.Documents.Excel.PDF.GdiGraphics(page, GrapeCity.Documents.Excel.PDF.Importer.CalculationCenter(), null, null, false);
-          // The Importer's folder path is recorded, and the next call compares it with
+          Page page = new GrapeCity.Documents.Pdf.EldeRaDocument(GrapeCity.Documents.Excel.PDF.PdfExporter.LicenseKey){PdfFontFormat = GrapeCity.Documents.Pdf.PdfFontFormat.Type0Identity}.Pages.Add();
+          _gdiGraphicsProxy = new GrapeCity.Documents.Excel.PDF.PdfPageRenderer(page, GrapeCity.Documents.Excel.PDF.PdfExporter.GetFontCollection(), null, null, false);
+          // The exporter's folder path is recorded, and the next call compares it with
           // Workbook.FontsFolderPath.
-          _fontsFolderPath = GrapeCity.Documents.Excel.PDF.Importer._fonts_FolderPath;
+          _fontsFolderPath = GrapeCity.Documents.Excel.PDF.PdfExporter.FontsFolderPath;
         }
         return _gdiGraphicsProxy;
       }

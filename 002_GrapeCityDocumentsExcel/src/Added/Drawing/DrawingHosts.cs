@@ -1,0 +1,274 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.Forms;
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// A sheet that holds drawings (Worksheet, Worksheet2, WorksheetImpl, Chart2): what its shapes,
+    /// charts and pictures read from it - the workbook, the theme's colours and fonts, the shape
+    /// lists, formulas of links evaluated on it, and positions of rows and columns in screen units.
+    /// </summary>
+    internal interface IDrawingHost
+    {
+        string Name { get; }
+
+        IWorkbook2 Workbook { get; }
+
+        ICoreHost aaj { get; }
+
+        evp lo { get; }
+
+        evq lp { get; }
+
+        eyo po { get; }
+
+        ShapeCollection Shapes { get; }
+
+        ShapeCollection BackgroundPictures { get; }
+
+        IShapeAdapter ShapeAdapter { get; }
+
+        IControlShapeSheet ControlSheet { get; }
+
+        IItemSource ItemSource { get; set; }
+
+        ICommentSource CommentSource { get; }
+
+        IDrawingObject DrawingObject { get; }
+
+        /// <summary>The control part of the sheet (a ShapeControlSyncer).</summary>
+        object ControlHost { get; }
+
+        /// <summary>The sheet's own holder of bound controls (a SheetHost).</summary>
+        object aao { get; }
+
+        /// <summary>The sheet as an image exporter.</summary>
+        object bp { get; }
+
+        ColorValue GetThemeColor(ThemeColor2 themeColor);
+
+        ColorValue agy(ThemeColor2 color);
+
+        string GetThemeFont(ThemeFont themeFont);
+
+        string GetThemeFontName(ThemeFont font);
+
+        string agz(ThemeFont font);
+
+        ThemeSchemeInfo GetThemeScheme();
+
+        no aha();
+
+        NumberFormatProvider GetNumberCache();
+
+        object Evaluate(string formula, bool rowRelative = true);
+
+        /// <summary>The sheet a reference of a series or link points at.</summary>
+        IDrawingHost ahk(CellAnchor reference);
+
+        /// <summary>The format of a cell.</summary>
+        CellFormat4 ahm(int row, int column);
+
+        /// <summary>Parses the formula of a link (at row, column; R1C1 or A1; local names or not).</summary>
+        FormulaLink aho(string formula, int row, int column, bool r1c1, bool local);
+
+        /// <summary>Lets go of a link parsed by aho.</summary>
+        void ahp(FormulaLink link);
+
+        /// <summary>The text of a parsed formula.</summary>
+        string ahq(FormulaBase formula, int row, int column, bool? explicitSheetName, bool local);
+
+        /// <summary>The column at a distance from the sheet's left, and the offset in it.</summary>
+        int ahw(double position, AxisKind2 kind, out double offset);
+
+        /// <summary>The row at a distance from the sheet's top, and the offset in it.</summary>
+        int ahx(double position, AxisKind2 kind, out double offset);
+
+        /// <summary>The size of count rows or columns from index on.</summary>
+        double avf(AxisKind2 kind, int index, int count = 1);
+
+        /// <summary>The value of a cell (formatted or not, evaluated or not).</summary>
+        object iv(int row, int column, bool formatted, bool evaluate);
+
+        /// <summary>Evaluates a formula as at a cell.</summary>
+        object sp(string formula, int row, int column, bool r1c1, bool array);
+    }
+
+    /// <summary>
+    /// What a shape reads from the thing that holds it (the sheet or the group around it): theme
+    /// colours and fonts resolved, and the theme's stream.
+    /// </summary>
+    internal interface IDrawingHost2
+    {
+        ShapeCategory Category { get; }
+
+        CellAddress GetColor(ColorValue color);
+
+        CellAddress ResolveColor(ColorValue color);
+
+        string GetThemeFontName(ThemeFont font);
+
+        string ResolveThemeFont(ThemeFont font);
+
+        IStreamProvider GetStreamProvider();
+
+        IStreamProvider ResolveTheme();
+    }
+
+    /// <summary>
+    /// A sheet as its shapes are anchored to it: its shape lists and layout, its comments and
+    /// threaded comments, the legacy VML drawings and the parts that hold them.
+    /// </summary>
+    internal interface IDrawingAnchor
+    {
+        string Name { get; }
+
+        etu Workbook { get; }
+
+        IWorkbook2 Book { get; }
+
+        bool IsChartSheet { get; }
+
+        ShapeCollection Shapes { get; }
+
+        ShapeCollection BackgroundPictures { get; }
+
+        DrawingLayout Layout { get; }
+
+        VmlDrawingDocument VmlDrawing { get; }
+
+        VmlDrawingDocument LegacyVmlDrawing { get; }
+
+        ICollection<CellComment> Comments { get; }
+
+        IEnumerable<CommentThread> CommentsThreaded { get; }
+
+        IDrawingCommentHost pq { get; }
+
+        IDrawingExtents Extents { get; }
+
+        IDrawingViewState ViewState { get; set; }
+
+        IShapeOwner Outlines { get; }
+
+        ISlicerOwner Merges { get; }
+
+        IThreadedCommentHost Sparklines { get; }
+
+        etd aai { get; }
+
+        void AddThreadedComment(CommentThread thread);
+
+        CellFormat4 ahd(int row, int column);
+
+        CellReference ToCellRange(LayoutRect rect, RenderTarget target);
+    }
+
+    /// <summary>A drawing object of a sheet as the public API sees it: its cells and name.</summary>
+    public interface IDrawingObject
+    {
+        IRange TopLeftCell { get; }
+
+        IRange BottomRightCell { get; }
+
+        string Name { get; set; }
+
+        IShapeRange ShapeRange { get; }
+    }
+
+    /// <summary>The shapes a form control is drawn by.</summary>
+    public interface IShapeRange
+    {
+    }
+
+    /// <summary>A shape of a sheet as the public API sees it.</summary>
+    public interface IShape
+    {
+        string Name { get; set; }
+
+        ShapeType Type { get; }
+
+        bool Locked { get; set; }
+
+        Placement Placement { get; set; }
+
+        int ZOrderPosition { get; }
+
+        IControl Control { get; }
+
+        IFillFormat Fill { get; }
+
+        ILineFormat Line { get; }
+
+        IPictureFormat PictureFormat { get; }
+
+        ITextFrame TextFrame { get; }
+
+        void ZOrder(ZOrderType type);
+
+        void Delete();
+    }
+
+    /// <summary>Where a shape moves in the z order of its sheet.</summary>
+    public enum ZOrderType
+    {
+        BringToFront,
+        SendToBack,
+        BringForward,
+        SendBackward
+    }
+
+    /// <summary>The sheet's list of drawing events (ImportReport).</summary>
+    internal interface IShapeAdapter
+    {
+    }
+
+    /// <summary>The sheet's form controls as their shapes see them (ShapeControlSyncer).</summary>
+    internal interface IControlShapeSheet
+    {
+    }
+
+    /// <summary>The relations a sheet's drawings are stored through (RelationCollection).</summary>
+    internal interface IItemSource : IEnumerable<RelationPart>
+    {
+    }
+
+    /// <summary>A sheet's legacy comments as drawings (CommentSheet).</summary>
+    internal interface IDrawingCommentHost
+    {
+    }
+
+    /// <summary>The extents of a sheet's drawing part.</summary>
+    internal interface IDrawingExtents
+    {
+    }
+
+    /// <summary>The view state of a sheet's drawings (SheetViewState).</summary>
+    internal interface IDrawingViewState
+    {
+    }
+
+    /// <summary>A holder of a sheet's shapes (ShapeHolder).</summary>
+    internal interface IShapeOwner
+    {
+    }
+
+    /// <summary>The thing a shape stands in (Shape2 as a group's container).</summary>
+    internal interface IContainer
+    {
+    }
+
+    /// <summary>A cell as a shape's corner sees it.</summary>
+    internal interface IDrawingRange
+    {
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>A list of shapes kept by a slicer or a sheet (ShapeList, Slicer2).</summary>
+    internal interface IShapeContainer
+    {
+        int Count { get; }
+    }
+}
