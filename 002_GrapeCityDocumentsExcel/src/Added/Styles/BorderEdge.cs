@@ -324,7 +324,9 @@ namespace GrapeCity.Documents.Excel
                 return;
             foreach (var e in Edges)
             {
-                if ((b.nay & e.side) != e.side)
+                // An edge counts as given when its side is flagged or the edge itself sets a part
+                // (the range accessors set one edge and leave the sides to it).
+                if ((b.nay & e.side) != e.side && b.EdgeAt(e.index).nbd == BorderPartFlags.None)
                     continue;
                 ref BorderEdge mine = ref EdgeAt(e.index);
                 if ((nay & e.side) == e.side)
