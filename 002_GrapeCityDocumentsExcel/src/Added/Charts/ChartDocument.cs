@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ChartDocument
     {
         /// <summary>date1904</summary>
-        public BooleanValue v;
+        public ffy v;
         /// <summary>lang</summary>
         public LanguageValue w;
         /// <summary>roundedCorners</summary>
-        public BooleanValue x;
+        public ffy x;
         /// <summary>style</summary>
         public ChartStyle y;
         /// <summary>Whether the alternate content of the style was read.</summary>
@@ -42,8 +42,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public bool Date1904
         {
-            get { return this.v != null && this.v.b; }
-            set { this.v = new BooleanValue { b = value }; }
+            get { return this.v != null && this.v.c; }
+            set { this.v = new ffy { c = value }; }
         }
 
         public LanguageValue Language
@@ -54,8 +54,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public bool? RoundedCorners
         {
-            get { return this.x?.b; }
-            set { this.x = value.HasValue ? new BooleanValue { b = value.Value } : null; }
+            get { return this.x?.c; }
+            set { this.x = value.HasValue ? new ffy { c = value.Value } : null; }
         }
 
         public ChartStyle ChartStyle
@@ -138,12 +138,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 
-    /// <summary>A boolean element value (CT_Boolean: val).</summary>
-    internal class BooleanValue
+    /// <summary>
+    /// A boolean element (CT_Boolean): its value, and whether it is written (an element that
+    /// stands in the file without val means true).
+    /// </summary>
+    internal class ffy
     {
-        public bool b = true;
+        public bool c = true;
+        public bool d = true;
 
-        public BooleanValue Clone() => (BooleanValue)this.MemberwiseClone();
+        public ffy Clone() => (ffy)this.MemberwiseClone();
     }
 
     /// <summary>
@@ -171,15 +175,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ChartProtection
     {
         /// <summary>chartObject</summary>
-        public BooleanValue f;
+        public ffy f;
         /// <summary>data</summary>
-        public BooleanValue g;
+        public ffy g;
         /// <summary>formatting</summary>
-        public BooleanValue h;
+        public ffy h;
         /// <summary>selection</summary>
-        public BooleanValue i;
+        public ffy i;
         /// <summary>userInterface</summary>
-        public BooleanValue j;
+        public ffy j;
 
         public ChartProtection Clone()
         {
@@ -200,7 +204,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ExternalData
     {
         /// <summary>autoUpdate</summary>
-        public BooleanValue c;
+        public ffy c;
         /// <summary>r:id</summary>
         public string d;
 

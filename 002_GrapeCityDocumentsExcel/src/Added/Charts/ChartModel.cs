@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public fhb o;
         /// <summary>autoTitleDeleted</summary>
-        public BooleanValue p;
+        public ffy p;
         public List<PivotFormat> q;
         public fhh r;
         /// <summary>floor</summary>
@@ -23,12 +23,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public PlotArea v;
         public Legend w;
         /// <summary>plotVisOnly</summary>
-        public BooleanValue x;
+        public ffy x;
         public DisplayBlanksAs2 y;
         /// <summary>showDLblsOverMax</summary>
-        public BooleanValue z;
+        public ffy z;
         /// <summary>dispNaAsBlank (an extension of the chart)</summary>
-        public BooleanValue aa;
+        public ffy aa;
         public ExtensionModel ab;
 
         public fhb Title
@@ -39,8 +39,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public bool AutoTitleDeleted
         {
-            get { return this.p != null && this.p.b; }
-            set { this.p = new BooleanValue { b = value }; }
+            get { return this.p != null && this.p.c; }
+            set { this.p = new ffy { c = value }; }
         }
 
         public List<PivotFormat> PivotFormats
@@ -87,8 +87,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public bool PlotVisibleOnly
         {
-            get { return this.x != null && this.x.b; }
-            set { this.x = new BooleanValue { b = value }; }
+            get { return this.x != null && this.x.c; }
+            set { this.x = new ffy { c = value }; }
         }
 
         public DisplayBlanksAs2 DisplayBlanksAs
@@ -99,14 +99,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public bool ShowLabelsOverMax
         {
-            get { return this.z != null && this.z.b; }
-            set { this.z = new BooleanValue { b = value }; }
+            get { return this.z != null && this.z.c; }
+            set { this.z = new ffy { c = value }; }
         }
 
         public bool DisplayNaAsBlank
         {
-            get { return this.aa != null && this.aa.b; }
-            set { this.aa = new BooleanValue { b = value }; }
+            get { return this.aa != null && this.aa.c; }
+            set { this.aa = new ffy { c = value }; }
         }
 
         public ExtensionModel ExtensionList
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<LegendEntry> k = new List<LegendEntry>();
         public fha l;
         /// <summary>overlay</summary>
-        public BooleanValue m;
+        public ffy m;
         public ShapePropertiesModel n;
         public TextPropertiesModel o;
         public ExtensionModel p;
@@ -168,7 +168,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public DataPointIndex e;
         /// <summary>delete</summary>
-        public BooleanValue f;
+        public ffy f;
         public TextPropertiesModel g;
         public ExtensionModel h;
     }
@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fgo i;
         public fha j;
         /// <summary>overlay</summary>
-        public BooleanValue k;
+        public ffy k;
         public ShapePropertiesModel l;
         public TextPropertiesModel m;
         public ExtensionModel n;
@@ -290,7 +290,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fhe j;
         public fhf k;
         /// <summary>rAngAx</summary>
-        public BooleanValue l;
+        public ffy l;
         public fhg m;
         public ExtensionModel n;
     }

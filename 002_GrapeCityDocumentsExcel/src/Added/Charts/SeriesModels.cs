@@ -1,0 +1,435 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// What every series of a chart part has (CT_SerShared and the common parts): index, order,
+    /// name, shape properties, marker, data points, data labels, trendlines, error bars. A kind
+    /// of series that gives one of these letters another meaning hides it; the writers reach the
+    /// shared one through this type.
+    /// </summary>
+    internal class DataLabelsBase
+    {
+        public DataPointIndex a;
+        /// <summary>order</summary>
+        public DataPointIndex b;
+        public fgu c;
+        public ShapePropertiesModel d;
+        public fih e;
+        public List<DataPoint> f = new List<DataPoint>();
+        public DataLabels g;
+        public List<TrendlineModel> r = new List<TrendlineModel>();
+        public List<ErrorBarsModel> s = new List<ErrorBarsModel>();
+        public ExtensionModel t;
+    }
+
+    /// <summary>A series with categories and values (cat, val).</summary>
+    internal class BarSeriesModel : DataLabelsBase
+    {
+        public new fgt a;
+        public new fgk b;
+
+        /// <summary>A copy of the series; the parts it holds are shared.</summary>
+        public BarSeriesModel Clone()
+        {
+            var copy = (BarSeriesModel)this.MemberwiseClone();
+            copy.f = new List<DataPoint>(base.f);
+            copy.r = new List<TrendlineModel>(this.r);
+            copy.s = new List<ErrorBarsModel>(this.s);
+            return copy;
+        }
+    }
+
+    /// <summary>A series with x and y values (xVal, yVal).</summary>
+    internal class ScatterSeriesModel : DataLabelsBase
+    {
+        public new fgt a;
+        public new fgk b;
+    }
+
+    /// <summary>A series of a surface chart.</summary>
+    internal class SurfaceSeriesModel : BarSeriesModel
+    {
+    }
+
+    /// <summary>An area series (CT_AreaSer).</summary>
+    internal class fjc : BarSeriesModel
+    {
+    }
+
+    /// <summary>A bar series (CT_BarSer): invertIfNegative and the bar shape.</summary>
+    internal class fjb : BarSeriesModel
+    {
+        public new ffy a;
+        public new fhm f;
+    }
+
+    /// <summary>A line series (CT_LineSer): smooth.</summary>
+    internal class fiy : BarSeriesModel
+    {
+        public new ffy b;
+    }
+
+    /// <summary>A scatter series (CT_ScatterSer): smooth.</summary>
+    internal class fiz : ScatterSeriesModel
+    {
+        public new ffy b;
+    }
+
+    /// <summary>A radar series (CT_RadarSer).</summary>
+    internal class fja : BarSeriesModel
+    {
+    }
+
+    /// <summary>A pie series (CT_PieSer): explosion.</summary>
+    internal class fjd : BarSeriesModel
+    {
+        public new DataPointIndex a;
+    }
+
+    /// <summary>
+    /// A bubble series (CT_BubbleSer): invertIfNegative, bubble sizes, 3-D bubbles.
+    /// </summary>
+    internal class fje : ScatterSeriesModel
+    {
+        public new ffy a;
+        public new fgk c;
+        public new ffy d;
+    }
+
+    /// <summary>A surface series (CT_SurfaceSer).</summary>
+    internal class fjf : BarSeriesModel
+    {
+    }
+
+    /// <summary>One data point's own format (CT_DPt).</summary>
+    internal class DataPoint
+    {
+        public DataPointIndex i;
+        /// <summary>invertIfNegative</summary>
+        public ffy j;
+        public fih k;
+        /// <summary>bubble3D</summary>
+        public ffy l;
+        /// <summary>explosion</summary>
+        public DataPointIndex m;
+        public ShapePropertiesModel n;
+        public ExtensionModel p;
+    }
+
+    /// <summary>A marker (CT_Marker): symbol, size, shape properties.</summary>
+    internal class fih
+    {
+        public fif e;
+        public fig f;
+        public ShapePropertiesModel g;
+        public ExtensionModel h;
+    }
+
+    /// <summary>symbol (CT_MarkerStyle: val).</summary>
+    internal class fif
+    {
+        public ChartSymbol b = ChartSymbol.none;
+    }
+
+    /// <summary>size (CT_MarkerSize: val, 2 to 72).</summary>
+    internal class fig
+    {
+        public byte b = 5;
+    }
+
+    /// <summary>A trendline (CT_Trendline).</summary>
+    internal class TrendlineModel
+    {
+        public string m;
+        public ShapePropertiesModel n;
+        public fik o;
+        public fil p;
+        public fim q;
+        /// <summary>forward</summary>
+        public ffz r;
+        /// <summary>backward</summary>
+        public ffz s;
+        /// <summary>intercept</summary>
+        public ffz t;
+        /// <summary>dispRSqr</summary>
+        public ffy u;
+        /// <summary>dispEq</summary>
+        public ffy v;
+        public fin w;
+        public ExtensionModel x;
+    }
+
+    /// <summary>trendlineType (CT_TrendlineType: val).</summary>
+    internal class fik
+    {
+        public TrendlineKind c = TrendlineKind.linear;
+    }
+
+    /// <summary>order of a polynomial trendline (CT_Order: val, 2 to 6).</summary>
+    internal class fil
+    {
+        public byte b = 2;
+    }
+
+    /// <summary>period of a moving average (CT_Period: val, at least 2).</summary>
+    internal class fim
+    {
+        public uint c = 2;
+    }
+
+    /// <summary>A trendline's label (CT_TrendlineLbl).</summary>
+    internal class fin
+    {
+        public fha g;
+        public fgo h;
+        public fhw i;
+        public ShapePropertiesModel j;
+        public TextPropertiesModel k;
+        public ExtensionModel l;
+    }
+
+    /// <summary>Error bars (CT_ErrBars).</summary>
+    internal class ErrorBarsModel
+    {
+        public fiq j;
+        public fis k;
+        public fiu l;
+        /// <summary>noEndCap</summary>
+        public ffy m;
+        /// <summary>plus</summary>
+        public fgk n;
+        /// <summary>minus</summary>
+        public fgk o;
+        /// <summary>val</summary>
+        public ffz p;
+        public ShapePropertiesModel q;
+        public ExtensionModel r;
+    }
+
+    /// <summary>errDir (CT_ErrDir: val).</summary>
+    internal class fiq
+    {
+        public ErrorDirection b = ErrorDirection.y;
+    }
+
+    /// <summary>errBarType (CT_ErrBarType: val).</summary>
+    internal class fis
+    {
+        public ErrorBarKind b = ErrorBarKind.both;
+    }
+
+    /// <summary>errValType (CT_ErrValType: val).</summary>
+    internal class fiu
+    {
+        public ErrorValueKind b = ErrorValueKind.fixedVal;
+    }
+
+    /// <summary>A series name (CT_SerTx): a string reference or the text itself.</summary>
+    internal class fgu
+    {
+        public fgn c;
+        public string d;
+    }
+
+    /// <summary>
+    /// Categories or x values (CT_AxDataSource): a multi-level string, number or string
+    /// reference, or literal numbers or strings.
+    /// </summary>
+    internal class fgt
+    {
+        public fgs f;
+        public fgj g;
+        public fgi h;
+        public fgn i;
+        public fgm j;
+    }
+
+    /// <summary>Values (CT_NumDataSource): a number reference or literal numbers.</summary>
+    internal class fgk
+    {
+        public fgj c;
+        public fgi d;
+    }
+
+    /// <summary>A number reference (CT_NumRef): the formula and its cached numbers.</summary>
+    internal class fgj
+    {
+        public string e;
+        public fgi g;
+        public ExtensionModel h;
+    }
+
+    /// <summary>Cached numbers (CT_NumData): format code, point count, points.</summary>
+    internal class fgi
+    {
+        public string e;
+        public DataPointIndex f;
+        public List<LabeledItem> g = new List<LabeledItem>();
+        public ExtensionModel h;
+    }
+
+    /// <summary>One cached number (CT_NumVal): its index, value text and format code.</summary>
+    internal class LabeledItem
+    {
+        public string d;
+        public uint e;
+        public string f;
+    }
+
+    /// <summary>A multi-level string reference (CT_MultiLvlStrRef).</summary>
+    internal class fgs
+    {
+        public string d;
+        public fgr e;
+        public ExtensionModel f;
+    }
+
+    /// <summary>A multi-level string cache (CT_MultiLvlStrData): point count and the levels.</summary>
+    internal class fgr
+    {
+        public DataPointIndex d;
+        public List<fgm> e = new List<fgm>();
+        public ExtensionModel f;
+    }
+
+    /// <summary>
+    /// The data labels of a series or a chart group (CT_DLbls): single labels and what all show.
+    /// </summary>
+    internal class DataLabels
+    {
+        public List<fic> a = new List<fic>();
+        /// <summary>showLeaderLines</summary>
+        public ffy b;
+        /// <summary>leaderLines</summary>
+        public fji c;
+        public DataLabelExtensionListModel d;
+        /// <summary>delete</summary>
+        public ffy n;
+        public fhw o;
+        public ShapePropertiesModel p;
+        public TextPropertiesModel q;
+        public DataLabelPositionValue r;
+        /// <summary>showLegendKey</summary>
+        public ffy s;
+        /// <summary>showVal</summary>
+        public ffy t;
+        /// <summary>showCatName</summary>
+        public ffy u;
+        /// <summary>showSerName</summary>
+        public ffy v;
+        /// <summary>showPercent</summary>
+        public ffy w;
+        /// <summary>showBubbleSize</summary>
+        public ffy x;
+        /// <summary>separator</summary>
+        public string y;
+        public ShapeFlags z;
+    }
+
+    /// <summary>One data label (CT_DLbl).</summary>
+    internal class fic
+    {
+        public DataPointIndex a;
+        public fha b;
+        public fgo c;
+        public ChartExtensionListModel d;
+        /// <summary>delete</summary>
+        public ffy n;
+        public fhw o;
+        public ShapePropertiesModel p;
+        public TextPropertiesModel q;
+        public DataLabelPositionValue r;
+        public ffy s;
+        public ffy t;
+        public ffy u;
+        public ffy v;
+        public ffy w;
+        public ffy x;
+        public string y;
+    }
+
+    /// <summary>dLblPos (CT_DLblPos: val).</summary>
+    internal class DataLabelPositionValue
+    {
+        public DataLabelPosition b;
+    }
+
+    /// <summary>The extensions of a data label (extLst).</summary>
+    internal class ChartExtensionListModel
+    {
+        public List<ChartExtensionModel> c = new List<ChartExtensionModel>();
+        /// <summary>Whether the list was read from the file.</summary>
+        public bool d;
+    }
+
+    /// <summary>
+    /// One extension of a data label: its layout, whether its text comes from a cell range, its
+    /// uri.
+    /// </summary>
+    internal class ChartExtensionModel
+    {
+        public fha e;
+        /// <summary>showDataLabelsRange</summary>
+        public ffy g;
+        /// <summary>uri</summary>
+        public string h;
+    }
+
+    /// <summary>The extensions of a series' data labels (extLst).</summary>
+    internal class DataLabelExtensionListModel
+    {
+        public List<DataLabelExtensionModel> c = new List<DataLabelExtensionModel>();
+        public bool d;
+    }
+
+    /// <summary>
+    /// One extension of the data labels of a series: layout, whether the labels show a cell
+    /// range, leader lines, uri.
+    /// </summary>
+    internal class DataLabelExtensionModel
+    {
+        public fha g;
+        /// <summary>showDataLabelsRange</summary>
+        public ffy h;
+        /// <summary>showLeaderLines</summary>
+        public ffy i;
+        /// <summary>leaderLines</summary>
+        public fji j;
+        public ShapePropertiesModel k;
+        /// <summary>uri</summary>
+        public string l;
+    }
+
+    internal enum TrendlineKind
+    {
+        exp,
+        linear,
+        log,
+        movingAvg,
+        poly,
+        power,
+    }
+
+    internal enum ErrorDirection
+    {
+        x,
+        y,
+    }
+
+    internal enum ErrorBarKind
+    {
+        both,
+        minus,
+        plus,
+    }
+
+    internal enum ErrorValueKind
+    {
+        cust,
+        fixedVal,
+        percentage,
+        stdDev,
+        stdErr,
+    }
+}
