@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GrapeCity.Documents.Excel.AutoIo.Styles;
 
 namespace GrapeCity.Documents.Excel
 {
@@ -19,6 +20,10 @@ namespace GrapeCity.Documents.Excel
         }
 
         public virtual ValueKind3 StorageType => ValueKind3.Double;
+
+        public ValueKind3 rz => StorageType;
+
+        public string akp(double value, bool isLargeNumber) => FormatNumber(value, isLargeNumber);
 
         /// <summary>
         /// Text input passes through unchanged as a single section with no color.

@@ -15,6 +15,9 @@ namespace GrapeCity.Documents.Excel
 
         ValueKind3 StorageType { get; }
 
+        /// <summary>StorageType, under the name the value-type cache reads.</summary>
+        ValueKind3 rz { get; }
+
         FormatResultKind ResultKind { get; }
 
         bool IsColorSection { get; }
@@ -38,6 +41,9 @@ namespace GrapeCity.Documents.Excel
         string FormatNumber(double value, out ColorName? color);
 
         string FormatNumber(double value, bool isLargeNumber);
+
+        /// <summary>FormatNumber(value, isLargeNumber), under the name the chart labels call.</summary>
+        string akp(double value, bool isLargeNumber);
 
         string FormatNumber(double value, RoundingMode resultMetadata, double originalValue);
 

@@ -1,0 +1,65 @@
+using System;
+using GrapeCity.Documents.Excel;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.e002h
+{
+    // The text a cell shows for its value under its number format (job 008 prints a sheet's
+    // cells so), in the invariant culture.
+    public class NumberFormatTests
+    {
+        private static string Show(string code, object value)
+        {
+            return new bqy().aky(code, FormatContext.Invariant).aki(value);
+        }
+
+        [Theory]
+        [InlineData("General", 1234.5, "1234.5")]
+        [InlineData("General", 1.0 / 3, "0.3333333333")]
+        [InlineData("General", 123456789012.0, "1.23457E+11")]
+        [InlineData("0.00", 3.14159, "3.14")]
+        [InlineData("#,##0", 1234567.4, "1,234,567")]
+        [InlineData("#,##0.00", -1234.567, "-1,234.57")]
+        [InlineData("#.##", 0.5, ".5")]
+        [InlineData("000-0000", 5551234.0, "555-1234")]
+        [InlineData("0.0%", 0.1234, "12.3%")]
+        [InlineData("#,##0,\"K\"", 1234567.0, "1,235K")]
+        [InlineData("0.00E+00", 12345.0, "1.23E+04")]
+        [InlineData("# ?/?", 1.5, "1 1/2")]
+        [InlineData("$#,##0.00_);($#,##0.00)", -5.0, "($5.00)")]
+        [InlineData("0;-0;\"zero\";@", 0.0, "zero")]
+        [InlineData("[>=100]\"big\";\"small\"", 150.0, "big")]
+        public void Numbers(string code, double value, string expected)
+        {
+            Assert.Equal(expected, Show(code, value));
+        }
+
+        [Theory]
+        // Serial 45292 is 1 January 2024; m is the month unless it follows hours or precedes seconds.
+        [InlineData("yyyy-mm-dd", 45292.0, "2024-01-01")]
+        [InlineData("d-mmm-yy", 45292.0, "1-Jan-24")]
+        [InlineData("dddd, mmmm d", 45292.0, "Monday, January 1")]
+        [InlineData("h:mm AM/PM", 45292.75, "6:00 PM")]
+        [InlineData("hh:mm:ss", 0.5 + 1.0 / 86400, "12:00:01")]
+        [InlineData("[h]:mm", 1.5, "36:00")]
+        [InlineData("m/d/yyyy", 60.0, "2/29/1900")]
+        public void DatesAndTimes(string code, double value, string expected)
+        {
+            Assert.Equal(expected, Show(code, value));
+        }
+
+        [Fact]
+        public void TextLogicalAndColours()
+        {
+            Assert.Equal("Name: Ann", Show("\"Name: \"@", "Ann"));
+            Assert.Equal("Ann", Show("0.00", "Ann"));
+            Assert.Equal("TRUE", Show("0.00", true));
+            Assert.Equal("2024-01-01", Show("yyyy-mm-dd", new DateTime(2024, 1, 1)));
+            var f = new bqy().aky("0;[Red]-0", FormatContext.Invariant);
+            Assert.True(f.rt);
+            Assert.Equal("-5", f.aki(-5.0));
+            Assert.Equal(ColorName.Red, f.akj(-5.0));
+            Assert.Null(f.akj(5.0));
+        }
+    }
+}
