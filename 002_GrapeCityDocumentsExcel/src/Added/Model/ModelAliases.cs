@@ -2,3 +2,6 @@
 // ConverterSettings is FormatContext: the same static e (the invariant format), Invariant,
 // Culture, i (its number format provider) and LanguageCodeId.
 global using ConverterSettings = GrapeCity.Documents.Excel.FormatContext;
+// SheetOptions (Worksheet2's Workbook2 field) is e002h's bqy, the workbook's number format cache:
+// the same aky(formatCode, culture) -> TextFormatter.
+global using SheetOptions = GrapeCity.Documents.Excel.bqy;
