@@ -262,4 +262,58 @@ namespace GrapeCity.Documents.Excel
         b,
         c,
     }
+
+    /// <summary>
+    /// Where a find looks in each cell.
+    /// </summary>
+    public enum FindLookIn
+    {
+        /// <summary>The cell's formula (its value where it has none).</summary>
+        Formulas,
+        /// <summary>The cell's value.</summary>
+        Values,
+        /// <summary>The cell's note.</summary>
+        Comments,
+    }
+
+    /// <summary>
+    /// Whether a find matches the whole cell text or a part of it.
+    /// </summary>
+    public enum LookAt
+    {
+        /// <summary>The text may occur anywhere in the cell.</summary>
+        Part,
+        /// <summary>The text must be the whole cell.</summary>
+        Whole,
+    }
+
+    /// <summary>
+    /// The error checks a range ignores (the attributes of an ignoredError element).
+    /// </summary>
+    [Flags]
+    public enum IgnoredErrorType
+    {
+        /// <summary>No check is ignored.</summary>
+        None = 0,
+        /// <summary>Formulas that evaluate to an error (evalError).</summary>
+        EvaluationError = 1,
+        /// <summary>Dates as text with two-digit years (twoDigitTextYear).</summary>
+        TwoDigitTextYear = 2,
+        /// <summary>Numbers stored as text (numberStoredAsText).</summary>
+        NumberAsText = 4,
+        /// <summary>Formulas unlike those of the cells around (formula).</summary>
+        InconsistentFormula = 8,
+        /// <summary>Formulas that omit adjacent cells (formulaRange).</summary>
+        OmittedCells = 16,
+        /// <summary>Unlocked cells that hold formulas (unlockedFormula).</summary>
+        UnlockedFormulaCells = 32,
+        /// <summary>Formulas that refer to empty cells (emptyCellReference).</summary>
+        EmptyCellReferences = 64,
+        /// <summary>Values a list validation does not allow (listDataValidation).</summary>
+        ListDataValidation = 128,
+        /// <summary>Formulas unlike their table column's formula (calculatedColumn).</summary>
+        InconsistentTableFormula = 256,
+        /// <summary>All checks.</summary>
+        All = 511,
+    }
 }
