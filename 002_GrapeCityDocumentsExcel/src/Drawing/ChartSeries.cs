@@ -4305,14 +4305,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             return this.GetWorkbook().Culture;
         }
-        internal RenderContext GetWorkbook()
+        internal DrawingContext2 GetWorkbook()
         {
             if ((this.SheetData == null) || this.SheetData.Workbook == null)
             {
                 // Without a sheet or workbook, the shared ne.d context supplies the culture.
                 return ne.d;
             }
-            RenderContext workbook = this.SheetData.Workbook;
+            DrawingContext2 workbook = this.SheetData.Workbook;
             return workbook;
         }
 
@@ -4404,7 +4404,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return null;
         }
         #region OOModel.
-        public void baf(GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase model, RenderContext context)
+        public void baf(GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase model, DrawingContext2 context)
         {
             // Kept so the Build*Model methods can write into the element that was loaded.
             this.cachedModel = model;
@@ -4446,7 +4446,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.LoadExtendedModel(extended, context);
             }
         }
-        public GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase BuildModel(RenderContext context, bool reuse = true)
+        public GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase BuildModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase retval = null;
             // Combo and unlisted types produce no element (null).
@@ -4534,7 +4534,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return retval;
         }
-        GrapeCity.Documents.Excel.Drawing.OOModels.ftf BuildExtendedModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ftf BuildExtendedModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.ftf chartSeries = null;
             if (this.extendedModel != null)
@@ -4589,7 +4589,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             return chartSeries;
         }
-        void LoadExtendedModel(GrapeCity.Documents.Excel.Drawing.OOModels.ftf model, RenderContext context)
+        void LoadExtendedModel(GrapeCity.Documents.Excel.Drawing.OOModels.ftf model, DrawingContext2 context)
         {
             this.extendedModel = model;
             if (model.g != null)
@@ -4677,7 +4677,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.seriesLayout = model.m;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.BarSeriesElement BuildBarModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.BarSeriesElement BuildBarModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.BarSeriesElement bar;
             // A cached element of another type is ignored, so a changed chart type starts from a
@@ -4735,7 +4735,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.LineSeriesElement BuildLineModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.LineSeriesElement BuildLineModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.LineSeriesElement line;
             if (this.cachedModel is GrapeCity.Documents.Excel.Drawing.OOModels.LineSeriesElement)
@@ -4781,7 +4781,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.PieSeriesElement BuildPieModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.PieSeriesElement BuildPieModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.PieSeriesElement pie;
             if (this.cachedModel is GrapeCity.Documents.Excel.Drawing.OOModels.PieSeriesElement)
@@ -4809,7 +4809,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.dataPoints.f(model.f, this.GetWorkbook());
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.PictureSeriesElement BuildAreaModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.PictureSeriesElement BuildAreaModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.PictureSeriesElement area;
             if (this.cachedModel is GrapeCity.Documents.Excel.Drawing.OOModels.PictureSeriesElement)
@@ -4841,7 +4841,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadPictureOptions(model.a);
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.CategorySeriesElement BuildRadarModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.CategorySeriesElement BuildRadarModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.CategorySeriesElement radar;
             if (this.cachedModel is GrapeCity.Documents.Excel.Drawing.OOModels.CategorySeriesElement)
@@ -4865,7 +4865,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.dataPoints.f(model.f, this.GetWorkbook());
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.ScatterSeriesElement BuildScatterModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ScatterSeriesElement BuildScatterModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.ScatterSeriesElement scatter;
             if (this.cachedModel is GrapeCity.Documents.Excel.Drawing.OOModels.ScatterSeriesElement)
@@ -4905,7 +4905,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.BubbleSeriesElement BuildBubbleModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.BubbleSeriesElement BuildBubbleModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.BubbleSeriesElement bubbleChart;
             if (this.cachedModel is GrapeCity.Documents.Excel.Drawing.OOModels.BubbleSeriesElement)
@@ -4936,7 +4936,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.dataPoints.f(model.f, this.GetWorkbook());
         }
 
-        void FillCategoryData(GrapeCity.Documents.Excel.Drawing.OOModels.CategoryData data, RenderContext context, bool reuse = true)
+        void FillCategoryData(GrapeCity.Documents.Excel.Drawing.OOModels.CategoryData data, DrawingContext2 context, bool reuse = true)
         {
             ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)data).a = (GrapeCity.Documents.Excel.Drawing.OOModels.UnsignedIntValue)((this.indexOverride != -1) ? this.indexOverride : this.DefaultIndex);
             // Plot order is stored zero-based in the file: automatic order writes DefaultIndex and
@@ -4992,7 +4992,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadExtensionList(data.t);
         }
 
-        List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> BuildAxisIds(RenderContext context, bool reuse = true)
+        List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> BuildAxisIds(DrawingContext2 context, bool reuse = true)
         {
             List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> ids;
             if (this.axisIdModels != null)
@@ -5029,7 +5029,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ids;
         }
 
-        void LoadAxisIds(List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> ids, RenderContext context)
+        void LoadAxisIds(List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb> ids, DrawingContext2 context)
         {
             this.axisIdModels = ids;
             if ((ids != null) && (ids.Count > 0))
@@ -5042,7 +5042,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.ftg BuildDataRefs(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ftg BuildDataRefs(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.ftg ret = null;
             if (this.dataRefsModel != null)
@@ -5067,7 +5067,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ret;
         }
 
-        void LoadDataRefs(GrapeCity.Documents.Excel.Drawing.OOModels.ftg model, RenderContext context)
+        void LoadDataRefs(GrapeCity.Documents.Excel.Drawing.OOModels.ftg model, DrawingContext2 context)
         {
             this.dataRefsModel = model;
             DefinedNames names = this.SheetData.aaj.dn.em;
@@ -5114,7 +5114,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fpx BuildLayoutProperties(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.fpx BuildLayoutProperties(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.fpx retval;
             if (this.layoutPropertiesModel != null)
@@ -5133,7 +5133,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.layoutPropertiesModel = model;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsx BuildFormatOverrides(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.fsx BuildFormatOverrides(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.fsx retval;
             if (this.formatOverridesModel != null)
@@ -5152,7 +5152,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.formatOverridesModel = model;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsq BuildLayoutSettings(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.fsq BuildLayoutSettings(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.fsq retval;
             if (this.layoutSettingsModel != null)
@@ -5207,7 +5207,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return retval;
         }
 
-        void LoadLayoutSettings(GrapeCity.Documents.Excel.Drawing.OOModels.fsq model, RenderContext context)
+        void LoadLayoutSettings(GrapeCity.Documents.Excel.Drawing.OOModels.fsq model, DrawingContext2 context)
         {
             this.layoutSettingsModel = model;
             if (model != null)
@@ -5242,7 +5242,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.frc BuildVisibilitySettings(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.frc BuildVisibilitySettings(DrawingContext2 context, bool reuse = true)
         {
             // Only Waterfall and BoxWhisker write these flags. Other types omit the element.
             if ((this.ChartType != ChartType.Waterfall) && (this.ChartType != ChartType.BoxWhisker))
@@ -5252,7 +5252,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return new GrapeCity.Documents.Excel.Drawing.OOModels.frc() { k = this.showFirstTotalValue, m = this.showMeanLine, o = this.bubbleSizesReady, q = this.isNameLoaded, s = this.autoPlotOrder };
         }
 
-        void LoadVisibilitySettings(GrapeCity.Documents.Excel.Drawing.OOModels.frc model, RenderContext context)
+        void LoadVisibilitySettings(GrapeCity.Documents.Excel.Drawing.OOModels.frc model, DrawingContext2 context)
         {
             this.showFirstTotalValue = model.k;
             this.isNameLoaded = model.q;
@@ -5261,7 +5261,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.autoPlotOrder = model.s;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fso BuildStatistics(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.fso BuildStatistics(DrawingContext2 context, bool reuse = true)
         {
             if (this.ChartType != ChartType.BoxWhisker)
             {
@@ -5270,7 +5270,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return new GrapeCity.Documents.Excel.Drawing.OOModels.fso { c = this.binsAreInclusive ? GrapeCity.Documents.Excel.Drawing.OOModels.fsn.inclusive : GrapeCity.Documents.Excel.Drawing.OOModels.fsn.exclusive };
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsp BuildSubtotals(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.fsp BuildSubtotals(DrawingContext2 context, bool reuse = true)
         {
             if (this.ChartType != ChartType.Waterfall)
             {
@@ -5289,7 +5289,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return retval;
         }
 
-        void LoadSubtotals(GrapeCity.Documents.Excel.Drawing.OOModels.fsp model, RenderContext context)
+        void LoadSubtotals(GrapeCity.Documents.Excel.Drawing.OOModels.fsp model, DrawingContext2 context)
         {
             foreach (uint index in model.b)
             {
@@ -5302,7 +5302,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.frf BuildBinning(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.frf BuildBinning(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.frf retval = new GrapeCity.Documents.Excel.Drawing.OOModels.frf();
             retval.h = GrapeCity.Documents.Excel.Drawing.OOModels.frd.r;
@@ -5343,7 +5343,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return retval;
         }
 
-        void LoadBinning(GrapeCity.Documents.Excel.Drawing.OOModels.frf model, RenderContext context)
+        void LoadBinning(GrapeCity.Documents.Excel.Drawing.OOModels.frf model, DrawingContext2 context)
         {
             // -1 marks an absent field, so a bin width wins over a bin count, and a count wins
             // over the automatic setting.
@@ -5397,7 +5397,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsm BuildExtraOptions(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.fsm BuildExtraOptions(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.fsm retval;
             if (this.extraOptionsModel != null)
@@ -5416,7 +5416,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.extraOptionsModel = model;
         }
 
-        void FillScatterData(GrapeCity.Documents.Excel.Drawing.OOModels.ScatterData data, RenderContext context, bool reuse = true)
+        void FillScatterData(GrapeCity.Documents.Excel.Drawing.OOModels.ScatterData data, DrawingContext2 context, bool reuse = true)
         {
             ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)data).a = (GrapeCity.Documents.Excel.Drawing.OOModels.UnsignedIntValue)(this.indexOverride != -1 ? this.indexOverride : this.DefaultIndex);
 
@@ -5469,7 +5469,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadExtensionList(data.t);
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.DataLabels BuildDataLabels(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.DataLabels BuildDataLabels(DrawingContext2 context, bool reuse = true)
         {
             // Labels are written when the series shows them or when any point asks for them, and
             // only if DataLabels exists.
@@ -5482,7 +5482,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return null;
         }
-        List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> BuildTrendlines(RenderContext context, bool reuse = true)
+        List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> BuildTrendlines(DrawingContext2 context, bool reuse = true)
         {
             List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement>();
             if (this.trendlines.b > 0)
@@ -5509,7 +5509,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.hasDataLabels = false;
             }
         }
-        void LoadTrendlines(List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> models, RenderContext context)
+        void LoadTrendlines(List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> models, DrawingContext2 context)
         {
             if (models != null)
             {
@@ -5523,7 +5523,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        void LoadErrorBars(List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement> models, RenderContext context)
+        void LoadErrorBars(List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement> models, DrawingContext2 context)
         {
             if (models != null && models.Count > 0)
             {
@@ -5548,7 +5548,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
         }
-        List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement> BuildErrorBars(RenderContext context, bool reuse = true)
+        List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement> BuildErrorBars(DrawingContext2 context, bool reuse = true)
         {
             List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement>();
             // X bars are written only for AnchorHelper.as and AnchorHelper.au types and only when
@@ -5688,7 +5688,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
         internal bool UsesDiscardFormulas() => this.SheetData?.Workbook?.mw == InvalidFormulaHandling.DiscardFormulaOnly;
-        GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement BuildSurfaceModel(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement BuildSurfaceModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement surface = new GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement();
             this.FillCategoryData(surface, context, reuse);
@@ -5732,7 +5732,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.SeriesText BuildSeriesText(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.SeriesText BuildSeriesText(DrawingContext2 context, bool reuse = true)
         {
             this.EnsureName();
 
@@ -5775,7 +5775,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return ret;
         }
-        void LoadSeriesText(GrapeCity.Documents.Excel.Drawing.OOModels.SeriesText model, RenderContext context)
+        void LoadSeriesText(GrapeCity.Documents.Excel.Drawing.OOModels.SeriesText model, DrawingContext2 context)
         {
             this.seriesTextModel = model;
             if (model == null)
@@ -5923,7 +5923,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.SetNameCore(title);
             }
         }
-        GrapeCity.Documents.Excel.Drawing.OOModels.MarkerElement BuildMarker(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.MarkerElement BuildMarker(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.MarkerElement marker = new GrapeCity.Documents.Excel.Drawing.OOModels.MarkerElement();
             bool hasContent = false;
@@ -6459,7 +6459,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return cache;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag BuildExtensionList(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag BuildExtensionList(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag ret = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag();
             // The foreground colour is written only when it has changes (bav).
@@ -6482,7 +6482,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ret;
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem BuildForegroundExtension(RenderContext context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem BuildForegroundExtension(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem extension = new GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem();
             GrapeCity.Documents.Excel.Drawing.OOModels.ShapePropertiesHolder holder = new GrapeCity.Documents.Excel.Drawing.OOModels.ShapePropertiesHolder();
@@ -6535,7 +6535,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
         }
-        List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPointElement> BuildDataPoints(RenderContext context, bool reuse = true, bool includeAll = false)
+        List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPointElement> BuildDataPoints(DrawingContext2 context, bool reuse = true, bool includeAll = false)
         {
             List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPointElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPointElement>();
             foreach (var item in this.DataPoints)
