@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ehz CreateRoundedCorners(fgp p)
+        private ehz CreateRoundedCorners(LanguageValue p)
         {
             if (p == null)
             {
