@@ -485,7 +485,7 @@ namespace GrapeCity.Documents.Excel
             return new ejq { b = ElementModel.b(p.b) };
         }
 
-        private ejr CreateSurface(fhi p)
+        private ejr CreateSurface(WallModel p)
         {
             if (p == null)
             {

@@ -4301,7 +4301,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return ret;
         }
 
-        public ConverterSettings GetCulture()
+        public FormatContext GetCulture()
         {
             return this.GetWorkbook().Culture;
         }
@@ -6309,7 +6309,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     else
                     {
-                        point.d = Convert.ToString(item.Value, ConverterSettings.e);
+                        point.d = Convert.ToString(item.Value, FormatContext.e);
                     }
                     cache.g.Add(point);
                 }
@@ -6328,15 +6328,15 @@ namespace GrapeCity.Documents.Excel.Drawing
                     double value = numbers[i].Value;
                     if (double.IsNegativeInfinity(value))
                     {
-                        point.d = Convert.ToString(double.MinValue, ConverterSettings.e);
+                        point.d = Convert.ToString(double.MinValue, FormatContext.e);
                     }
                     else if (double.IsPositiveInfinity(value))
                     {
-                        point.d = Convert.ToString(double.MaxValue, ConverterSettings.e);
+                        point.d = Convert.ToString(double.MaxValue, FormatContext.e);
                     }
                     else
                     {
-                        point.d = Convert.ToString(value, ConverterSettings.e);
+                        point.d = Convert.ToString(value, FormatContext.e);
                     }
                 }
                 else
@@ -6394,8 +6394,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             for (int i = 0; i < items.Length; i++)
             {
                 // Dates are written as formatted text in the workbook culture, and everything else
-                // with ConverterSettings.e.
-                string text = FormulaDecoder.ag(items[i]) ? this.FormatDateValue(items[i]) : Convert.ToString(items[i], ConverterSettings.e);
+                // with FormatContext.e.
+                string text = FormulaDecoder.ag(items[i]) ? this.FormatDateValue(items[i]) : Convert.ToString(items[i], FormatContext.e);
                 cache.e.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.StringPoint()
                 {
                     d = (uint)i,  // Zero-based

@@ -160,12 +160,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public flh f;
         public flm g;
         public ExtensionModel h;
+
+        /// <summary>A copy of the display units; the label and extensions are shared.</summary>
+        public fln a() => (fln)this.MemberwiseClone();
     }
 
     /// <summary>builtInUnit (CT_BuiltInUnit: val).</summary>
     internal class flh
     {
         public BuiltInUnit c = BuiltInUnit.thousands;
+
+        public static explicit operator flh(BuiltInUnit unit) => new flh { c = unit };
     }
 
     /// <summary>The display units label (CT_DispUnitsLbl): layout, text, properties.</summary>

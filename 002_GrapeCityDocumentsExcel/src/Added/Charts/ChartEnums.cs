@@ -66,6 +66,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         BoxWhisker,
         Waterfall,
         Funnel,
+        RegionMap,
     }
 
     /// <summary>The axis group a series or an axis belongs to.</summary>

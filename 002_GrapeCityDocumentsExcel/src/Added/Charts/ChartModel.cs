@@ -12,14 +12,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fhb o;
         /// <summary>autoTitleDeleted</summary>
         public ffy p;
-        public List<PivotFormat> q;
+        public List<PivotFormat> q = new List<PivotFormat>();
         public fhh r;
         /// <summary>floor</summary>
-        public fhi s;
+        public WallModel s;
         /// <summary>sideWall</summary>
-        public fhi t;
+        public WallModel t;
         /// <summary>backWall</summary>
-        public fhi u;
+        public WallModel u;
         public PlotArea v;
         public Legend w;
         /// <summary>plotVisOnly</summary>
@@ -55,19 +55,19 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             set { this.r = value; }
         }
 
-        public fhi Floor
+        public WallModel Floor
         {
             get { return this.s; }
             set { this.s = value; }
         }
 
-        public fhi SideWall
+        public WallModel SideWall
         {
             get { return this.t; }
             set { this.t = value; }
         }
 
-        public fhi BackWall
+        public WallModel BackWall
         {
             get { return this.u; }
             set { this.u = value; }
@@ -85,34 +85,45 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             set { this.w = value; }
         }
 
-        public bool PlotVisibleOnly
+        public bool? PlotVisibleOnly
         {
-            get { return this.x != null && this.x.c; }
-            set { this.x = new ffy { c = value }; }
+            get { return this.x?.c; }
+            set { this.x = value.HasValue ? new ffy { c = value.Value } : null; }
         }
 
-        public DisplayBlanksAs2 DisplayBlanksAs
+        public BlanksAs? DisplayBlanksAs
         {
-            get { return this.y; }
-            set { this.y = value; }
+            get { return this.y?.b; }
+            set { this.y = value.HasValue ? new DisplayBlanksAs2 { b = value.Value } : null; }
         }
 
-        public bool ShowLabelsOverMax
+        public bool? ShowLabelsOverMax
         {
-            get { return this.z != null && this.z.c; }
-            set { this.z = new ffy { c = value }; }
+            get { return this.z?.c; }
+            set { this.z = value.HasValue ? new ffy { c = value.Value } : null; }
         }
 
-        public bool DisplayNaAsBlank
+        public bool? DisplayNaAsBlank
         {
-            get { return this.aa != null && this.aa.c; }
-            set { this.aa = new ffy { c = value }; }
+            get { return this.aa?.c; }
+            set { this.aa = value.HasValue ? new ffy { c = value.Value } : null; }
         }
 
         public ExtensionModel ExtensionList
         {
             get { return this.ab; }
             set { this.ab = value; }
+        }
+
+        /// <summary>A copy with its own list of pivot formats; the parts it holds are shared.</summary>
+        public ChartModel Clone()
+        {
+            var copy = (ChartModel)this.MemberwiseClone();
+            if (this.q != null)
+            {
+                copy.q = new List<PivotFormat>(this.q);
+            }
+            return copy;
         }
     }
 
@@ -231,6 +242,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ffz
     {
         public double b;
+
+        public static explicit operator ffz(double value) => new ffz { b = value };
     }
 
     /// <summary>A layout (CT_Layout): an optional manual layout.</summary>
@@ -326,10 +339,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A floor or wall (CT_Surface): thickness, shape properties.</summary>
-    internal class fhi
+    internal class WallModel
     {
         public DataPointIndex e;
         public ShapePropertiesModel f;
         public ExtensionModel h;
+
+        public ShapePropertiesModel ShapeProperties
+        {
+            get { return this.f; }
+            set { this.f = value; }
+        }
     }
 }
