@@ -471,7 +471,7 @@ namespace GrapeCity.Documents.Excel
                 if (tType2 == CellValueType2.Number)
                     return ValueComparer.CompareNumbers(0, right.Number);
                 if (tType2 == CellValueType2.Text)
-                    return StringCompareHelper.b(string.Empty, right.GetText(values));
+                    return StringCompareHelper.Compare(string.Empty, right.GetText(values));
                 if (tType2 == CellValueType2.Logical)
                     return ValueComparer.CompareLogical(false, right.Logical);
                 if (tType2 == CellValueType2.UserDefined)
@@ -482,7 +482,7 @@ namespace GrapeCity.Documents.Excel
                 if (tType1 == CellValueType2.Number)
                     return ValueComparer.CompareNumbers(left.Number, 0);
                 if (tType1 == CellValueType2.Text)
-                    return StringCompareHelper.b(left.GetText(values), string.Empty);
+                    return StringCompareHelper.Compare(left.GetText(values), string.Empty);
                 if (tType1 == CellValueType2.Logical)
                     return ValueComparer.CompareLogical(left.Logical, false);
                 if (tType1 == CellValueType2.UserDefined)

@@ -76,32 +76,32 @@ namespace GrapeCity.Documents.Excel
             {
                 case CompareOperator.EqualsTo:
                     {
-                        return StringCompareHelper.a(text, criteria) == 0;
+                        return StringCompareHelper.Compare(text, criteria) == 0;
                     }
 
                 case CompareOperator.NotEqualsTo:
                     {
-                        return StringCompareHelper.a(text, criteria) != 0;
+                        return StringCompareHelper.Compare(text, criteria) != 0;
                     }
 
                 case CompareOperator.GreaterThan:
                     {
-                        return StringCompareHelper.a(text, criteria) > 0;
+                        return StringCompareHelper.Compare(text, criteria) > 0;
                     }
 
                 case CompareOperator.GreaterThanOrEqualsTo:
                     {
-                        return StringCompareHelper.a(text, criteria) >= 0;
+                        return StringCompareHelper.Compare(text, criteria) >= 0;
                     }
 
                 case CompareOperator.LessThan:
                     {
-                        return StringCompareHelper.a(text, criteria) < 0;
+                        return StringCompareHelper.Compare(text, criteria) < 0;
                     }
 
                 case CompareOperator.LessThanOrEqualsTo:
                     {
-                        return StringCompareHelper.a(text, criteria) <= 0;
+                        return StringCompareHelper.Compare(text, criteria) <= 0;
                     }
 
                 default:

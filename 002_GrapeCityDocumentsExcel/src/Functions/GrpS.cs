@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             double x = args.GetNumber(ctx, 0);
             double nu = args.GetNumber(ctx, 1);
-            nu = ArgConverter.ToInt(nu, ctx, CalcError.Num);
+            nu = ArgConverter.ToIntOrSetError(nu, ctx, CalcError.Num);
 
             // 1未満の場合は#NUM!エラーを返す
             if (nu < 1)
@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // skipped and A stays 1.
             if (dblXt >= 2)
             {
-                for (int idx = ArgConverter.ToInt(dblN, ctx, CalcError.Num); idx <= dblXt; idx += 2)
+                for (int idx = ArgConverter.ToIntOrSetError(dblN, ctx, CalcError.Num); idx <= dblXt; idx += 2)
                 {
                     dblB = dblB * dblXc * (dblXn - 1) / dblXn;
                     dblA += dblB;
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             var pRow = args.GetNumber(ctx, 0);
             var v = args.GetNumber(ctx, 1);
-            v = ArgConverter.ToInt(v, ctx, CalcError.Num);
+            v = ArgConverter.ToIntOrSetError(v, ctx, CalcError.Num);
             // Probability must lie strictly between 0 and 1, and the degrees, after
             // ArgConverter.ToInt, must lie between 1 and 1e10.
             if (pRow <= 0 || 1 <= pRow || v < 1 || v > Math.Pow(10, 10))
@@ -394,9 +394,9 @@ namespace GrapeCity.Documents.Excel.Functions
             // the single value number_s.
             if (double.IsNaN(numberS2))
                 numberS2 = numberS;
-            var sS = ArgConverter.ToInt(numberS, ctx, CalcError.Num);
-            var sT = ArgConverter.ToInt(numberS2, ctx, CalcError.Num);
-            var dblN = ArgConverter.ToInt(numberTrials, ctx, CalcError.Num);
+            var sS = ArgConverter.ToIntOrSetError(numberS, ctx, CalcError.Num);
+            var sT = ArgConverter.ToIntOrSetError(numberS2, ctx, CalcError.Num);
+            var dblN = ArgConverter.ToIntOrSetError(numberTrials, ctx, CalcError.Num);
             var dblP = probabilityS;
             //If number_s < 0,number_s > number_trials, number_trials < 0 then ERROR
             if ((sS < 0) || (dblN < 0) || (dblN > 2147483646) || (dblN < sS) || (dblP < 0) || (dblP > 1)
@@ -466,7 +466,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 dblResult = Math.Exp(Distributions.GammaLog(dblResult));
             else
             {
-                var val0 = Math.Abs(ArgConverter.ToInt(dblResult, ctx, CalcError.Num));
+                var val0 = Math.Abs(ArgConverter.ToIntOrSetError(dblResult, ctx, CalcError.Num));
                 var val1 = dblResult + val0;
                 // Negative non-integers are handled by a reflection over val1, the part left after
                 // removing val0. Only logs of gamma at positive arguments are used, with the sign

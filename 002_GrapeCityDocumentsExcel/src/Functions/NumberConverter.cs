@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel.Functions;
 
-internal class NumberConverter
+internal partial class NumberConverter
 {
     /// <summary>
     /// Returns 0 and sets the error on context when value is NaN or outside the int range;

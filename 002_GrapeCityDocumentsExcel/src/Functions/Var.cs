@@ -529,7 +529,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var n = oc.FloatValue(ec, 0);
             var p = oc.FloatValue(ec, 1);
             var alpha = oc.FloatValue(ec, 2);
-            var trails = ArgConverter.OperandToInt(n, ec, CalcError.Num);
+            var trails = ArgConverter.ToIntOrSetError(n, ec, CalcError.Num);
             if (trails < 0 || p <= 0 || p >= 1 || alpha <= 0 || alpha >= 1)
             {
                 ec.Error = CalcError.Num;
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0;
             }
             // Truncation happens after the range check, so the check sees the raw value.
-            df = ArgConverter.OperandToInt(df, ec, CalcError.Num);
+            df = ArgConverter.ToIntOrSetError(df, ec, CalcError.Num);
             if (calcPdf)
             {
                 var res = Distributions.ChiSquareDistributionLowerTail(x, df);
@@ -633,7 +633,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var probability = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
             // Degrees of freedom are truncated before the range check here.
-            df = ArgConverter.OperandToInt(df, ec, CalcError.Num);
+            df = ArgConverter.ToIntOrSetError(df, ec, CalcError.Num);
             if (probability < 0 || probability >= 1 || df < 1 || df > Math.Pow(10, 10))
             {
                 ec.Error = CalcError.Num;
@@ -674,7 +674,7 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             var probability = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
-            df = ArgConverter.OperandToInt(df, ec, CalcError.Num);
+            df = ArgConverter.ToIntOrSetError(df, ec, CalcError.Num);
             // Probability 1 is accepted here and maps to a lower-tail probability of 0.
             if (probability <= 0 || probability > 1 || df < 1)
             {
@@ -705,7 +705,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var alpha = oc.FloatValue(ec, 0);
             var standardDev = oc.FloatValue(ec, 1);
             var size = oc.FloatValue(ec, 2);
-            size = ArgConverter.OperandToInt(size, ec, CalcError.Num);
+            size = ArgConverter.ToIntOrSetError(size, ec, CalcError.Num);
             if (alpha <= 0 || alpha >= 1 || standardDev <= 0 || size < 1)
             {
                 ec.Error = CalcError.Num;
@@ -900,8 +900,8 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0;
             }
             // Truncated after the range check, which therefore sees the raw arguments.
-            deg_freedom1 = ArgConverter.OperandToInt(deg_freedom1, ec, CalcError.Num);
-            deg_freedom2 = ArgConverter.OperandToInt(deg_freedom2, ec, CalcError.Num);
+            deg_freedom1 = ArgConverter.ToIntOrSetError(deg_freedom1, ec, CalcError.Num);
+            deg_freedom2 = ArgConverter.ToIntOrSetError(deg_freedom2, ec, CalcError.Num);
             if (cumulative)
             {
                 var error = ec.Error;
@@ -979,8 +979,8 @@ namespace GrapeCity.Documents.Excel.Functions
                 ec.Error = CalcError.Num;
                 return 0;
             }
-            deg_freedom1 = ArgConverter.OperandToInt(deg_freedom1, ec, CalcError.Num);
-            deg_freedom2 = ArgConverter.OperandToInt(deg_freedom2, ec, CalcError.Num);
+            deg_freedom1 = ArgConverter.ToIntOrSetError(deg_freedom1, ec, CalcError.Num);
+            deg_freedom2 = ArgConverter.ToIntOrSetError(deg_freedom2, ec, CalcError.Num);
             var otherProb = 1 - probability;
             // The helper takes operands, so each number is wrapped in a single-value result cell,
             // passed in the order 1 − p, d2/2, d1/2.
@@ -1057,10 +1057,10 @@ namespace GrapeCity.Documents.Excel.Functions
             var number_pop = oc.FloatValue(ec, 3);
             var calcPdf = oc.LogicalValue(ec, 4);
             // All four counts are converted to integers before any range check.
-            var x_i = ArgConverter.OperandToInt(x, ec, CalcError.Num);
-            var sample_si = ArgConverter.OperandToInt(sample_s, ec, CalcError.Num);
-            var pop_si = ArgConverter.OperandToInt(pop_s, ec, CalcError.Num);
-            var pop_si_num = ArgConverter.OperandToInt(number_pop, ec, CalcError.Num);
+            var x_i = ArgConverter.ToIntOrSetError(x, ec, CalcError.Num);
+            var sample_si = ArgConverter.ToIntOrSetError(sample_s, ec, CalcError.Num);
+            var pop_si = ArgConverter.ToIntOrSetError(pop_s, ec, CalcError.Num);
+            var pop_si_num = ArgConverter.ToIntOrSetError(number_pop, ec, CalcError.Num);
             // x must lie between max(0, n − N + K) and min(n, K). For n = 4, K = 5 and N = 6 the
             // lower bound is 3.
             if (x_i < 0 || x_i > Math.Min(sample_si, pop_si))

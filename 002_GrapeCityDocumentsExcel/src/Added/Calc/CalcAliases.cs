@@ -29,6 +29,7 @@ global using lh = GrapeCity.Documents.Excel.LogicalFunction;
 global using ArgSpecList = GrapeCity.Documents.Excel.ParameterList;
 global using ArgSpec = GrapeCity.Documents.Excel.ParameterDescriptor;
 global using ArgType = GrapeCity.Documents.Excel.ExpectedValueTypes;
+global using ArgConverter = GrapeCity.Documents.Excel.Functions.NumberConverter;
 
 namespace GrapeCity.Documents.Excel
 {

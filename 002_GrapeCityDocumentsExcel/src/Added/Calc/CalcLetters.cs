@@ -233,4 +233,14 @@ namespace GrapeCity.Documents.Excel
         public string f(string sheetName = null, IDisplayFormat2 format = null) => ToR1C1String(sheetName, format);
         public string g(int rowOffset, int columnOffset, string sheetName = null) => ToA1String(rowOffset, columnOffset, sheetName);
     }
+
+    namespace Functions
+    {
+        /// <summary>The number-to-int conversions of function arguments under their letters (ArgConverter.a, .b).</summary>
+        internal partial class NumberConverter
+        {
+            public static int a(double value, ICalcState context, CalcError error = CalcError.Num) => ToIntOrSetError(value, context, error);
+            public static int b(double value, ref CalcError error) => ToIntOrRefError(value, ref error);
+        }
+    }
 }
