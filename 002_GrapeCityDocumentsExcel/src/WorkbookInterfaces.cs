@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
 
         StyleTable Styles { get; }
 
-        ConverterSettings Culture { get; }
+        FormatContext Culture { get; }
 
         CalcEngine2 ActiveSheet { get; }
 
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
 
     internal interface IWorksheetContext
     {
-        CalcEngine2 GetSheetByAlias(CellStore2 store);
+        CalcEngine2 GetSheetByAlias(HitTestArea store);
 
         bool TryGetValue(string name, object value, out string result);
 
