@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.Drawing;
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// What the readers of a workbook's JSON parts share while one workbook loads: the workbook
+    /// and its open options, what the workbook part lists (relationships, pivot caches, external
+    /// links, defined names, the person list), what the sheets gather for the steps after them
+    /// (per-sheet relationships, format strings, chart colours, attachments, floating objects)
+    /// and the pictures made along the way.
+    /// </summary>
+    internal class LoadOptions
+    {
+        public LoadOptions(SpreadsheetDocument workbook)
+        {
+            Workbook = workbook;
+        }
+
+        public SpreadsheetDocument Workbook { get; }
+
+        public SpreadsheetDocument Document => Workbook;
+
+        public SjsOpenOptions OpenOptions { get; set; }
+
+        /// <summary>
+        /// The open options the readers test (IncludeStyles, IncludeFormulas).
+        /// </summary>
+        public SjsOpenOptions Settings => OpenOptions;
+
+        public List<PictureModel> Pictures { get; set; } = new List<PictureModel>();
+
+        /// <summary>
+        /// The floating objects (pictures, shapes) the sheets read, made after the sheets.
+        /// </summary>
+        public List<PictureModel> FloatingObjects { get; } = new List<PictureModel>();
+
+        /// <summary>
+        /// The workbook part's relationships by id.
+        /// </summary>
+        public Dictionary<string, Relationship> Relationships { get; } = new Dictionary<string, Relationship>();
+
+        /// <summary>
+        /// The relationship to the person list, when the workbook has one.
+        /// </summary>
+        public Relationship PersonRelationship { get; set; }
+
+        /// <summary>
+        /// The pivot caches' relationship ids by cache id.
+        /// </summary>
+        public Dictionary<int, string> PivotCacheIds { get; } = new Dictionary<int, string>();
+
+        /// <summary>
+        /// The position each pivot cache is read at, by cache id.
+        /// </summary>
+        public Dictionary<int, int> PivotCacheIndexMap { get; } = new Dictionary<int, int>();
+
+        public List<string> ExternalLinkIds { get; } = new List<string>();
+
+        /// <summary>
+        /// The defined names by the index of their sheet (-1 for the workbook).
+        /// </summary>
+        public Dictionary<int, List<CellFormat5>> DefinedNames { get; } = new Dictionary<int, List<CellFormat5>>();
+
+        public Dictionary<string, FormatOptions> FormatStrings { get; } = new Dictionary<string, FormatOptions>();
+
+        public Dictionary<Worksheet2, RangeMap<string>> MetaStyleMap { get; } = new Dictionary<Worksheet2, RangeMap<string>>();
+
+        /// <summary>
+        /// The chart colour styles by part name.
+        /// </summary>
+        public Dictionary<string, DataLabelBlock> ChartColors { get; } = new Dictionary<string, DataLabelBlock>();
+
+        public Dictionary<string, byte[]> Attachments { get; } = new Dictionary<string, byte[]>();
+
+        public Dictionary<string, List<AttachmentEntry>> AttachmentGroups { get; } = new Dictionary<string, List<AttachmentEntry>>();
+
+        public Dictionary<string, List<ImageSource2>> ExternalPictureFilesMap { get; } = new Dictionary<string, List<ImageSource2>>();
+
+        public RichValueTable RichValues { get; set; }
+
+        public Dictionary<Worksheet2, List<Relationship>> TableRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
+
+        public Dictionary<Worksheet2, List<Relationship>> SlicerRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
+
+        public Dictionary<Worksheet2, List<Relationship>> TimelineRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
+
+        public Dictionary<Worksheet2, List<Relationship>> DrawingRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
+
+        public Dictionary<Worksheet2, List<Relationship>> VmlDrawingRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
+
+        public Dictionary<Worksheet2, List<Relationship>> CommentRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
+
+        public Dictionary<Worksheet2, List<Relationship>> ThreadedCommentRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
+
+        public Dictionary<ShapeStyle2, Relationship> ChartRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+
+        public Dictionary<ShapeStyle2, Relationship> ChartExRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+
+        public Dictionary<ShapeStyle2, Relationship> DataChartRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+
+        /// <summary>
+        /// The differential formats read from the style part, by index, and the maps from the
+        /// indexes the sheets use to them.
+        /// </summary>
+        public List<GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.IWorksheetStyleData> Dxf { get; set; }
+
+        public Dictionary<int, int> DxfStyleMap { get; set; }
+
+        public Dictionary<int, int> XfTranslateToDxf { get; set; }
+
+        public Dictionary<int, int> m_dicIdxDxfId => DxfStyleMap;
+    }
+
+    /// <summary>
+    /// A file attached to a sheet or a cell: its name (c) and bytes (d).
+    /// </summary>
+    internal class AttachmentEntry
+    {
+        public AttachmentEntry(string name, byte[] data)
+        {
+            Name = name;
+            Data = data;
+        }
+
+        public string Name { get; }
+
+        public byte[] Data { get; }
+
+        public string c => Name;
+
+        public byte[] d => Data;
+    }
+}
