@@ -4,8 +4,6 @@ using System.IO;
 using System.Text;
 using System.Web;
 using System.Xml;
-using GrapeCity.Documents.Excel.Web;
-using GrapeCity.Documents.Excel.Web.Utils;
 
 namespace GrapeCity.Documents.Excel
 {

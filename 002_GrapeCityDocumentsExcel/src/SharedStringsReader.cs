@@ -1,4 +1,3 @@
-using GrapeCity.Documents.Excel.Analyzer;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
@@ -6,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using GrapeCity.Documents.Excel.DPLCore;
 using GrapeCity.Documents.Imaging;
 
 namespace GrapeCity.Documents.Excel
@@ -242,14 +240,14 @@ namespace GrapeCity.Documents.Excel
                         {
                             if (localName == "alignment")
                             {
-                                // The alignment text must match a CellPlacement member name
+                                // The alignment text must match a TextJustification member name
                                 // exactly.
-                                properties.c = (CellPlacement)Enum.Parse(typeof(CellPlacement), reader.ReadContentAsString());
+                                properties.c = (TextJustification)Enum.Parse(typeof(TextJustification), reader.ReadContentAsString());
                             }
                         }
                         else
                         {
-                            properties.b = (PhoneticType)Enum.Parse(typeof(PhoneticType), reader.ReadContentAsString());
+                            properties.b = (KanaConversion)Enum.Parse(typeof(KanaConversion), reader.ReadContentAsString());
                         }
                     }
                     else

@@ -320,9 +320,9 @@ namespace GrapeCity.Documents.Excel
       writer.WriteStartElement("phoneticPr");
       writer.WriteAttributeString("fontId", pr.FontId.ToString());
       // fullwidthKatakana and left are the defaults, so those values leave their attributes out.
-      if (pr.Type != PhoneticType.fullwidthKatakana)
+      if (pr.Type != KanaConversion.fullwidthKatakana)
         writer.WriteAttributeString("type", pr.Type.ToString());
-      if (pr.Alignment != CellPlacement.left)
+      if (pr.Alignment != TextJustification.left)
         writer.WriteAttributeString("alignment", pr.Alignment.ToString());
       writer.WriteEndElement();
     }

@@ -1,7 +1,6 @@
 using GrapeCity.Documents.Excel.AutoIo;
 using GrapeCity.Documents.Excel.AutoIo.DocumentProperties;
 using GrapeCity.Documents.Excel.AutoIo.Styles;
-using GrapeCity.Documents.Excel.BarCode;
 using GrapeCity.Documents.Excel.Core;
 using GrapeCity.Documents.Excel.Core.ConditionalFormatting;
 using GrapeCity.Documents.Excel.Core.Table;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using GrapeCity.Documents.Excel.AutoIo;
-using GrapeCity.Documents.Excel.Sjs;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Forms;
 using GrapeCity.Documents.Excel.Slicers;
