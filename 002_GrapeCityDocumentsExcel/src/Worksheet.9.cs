@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel
         /// Shapes and background pictures are consulted only when type includes a chart, comment,
         /// picture, slicer or shape flag. Otherwise bounds are left unchanged.
         /// </summary>
-        private void ExtendBoundsByShapes(UsedRangeType type, RangeBounds bounds, CellRange? range, UsedRangeMode mode = UsedRangeMode.Default)
+        private void ExtendBoundsByShapes(UsedRangeType type, RangeBounds bounds, CellRange? range, ExportMode mode = ExportMode.Default)
         {
             var r1 = CellRange.Empty;
             var r2 = CellRange.Empty;
@@ -794,9 +794,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public Drawing.IDrawingHost GetShape(CellResult reference)
         {
-            if (reference.BookIndex > 0)
+            if (reference.SheetIndex > 0)
             {
-                return this.Book.ExternalBooks[reference.BookIndex - 1].GetSheet(reference.SheetIndex);
+                return this.Book.ExternalBooks[reference.SheetIndex - 1].GetSheet(reference.SheetIndex);
             }
 
             return this.Book.Sheets[reference.SheetIndex];
@@ -839,13 +839,13 @@ namespace GrapeCity.Documents.Excel
             return new System.Collections.Generic.List<CellResult>(res.References);
         }
 
-        public double GetScaledHeight(AxisKind2 kind, int index) => this.GetAxisSize(kind, index, false);
+        public double GetScaledHeight(RenderTarget kind, int index) => this.GetAxisSize(kind, index, false);
 
-        public double GetScaledHeightRange(AxisKind2 kind, int start, int end) => this.GetTextWidth(kind, start, end, false);
+        public double GetScaledHeightRange(RenderTarget kind, int start, int end) => this.GetTextWidth(kind, start, end, false);
 
         public double GetPdfHeight(int index)
         {
-            return this.GetRowSize(AxisKind2.Pdf, index, true);
+            return this.GetRowSize(RenderTarget.Pdf, index, true);
         }
 
         public double GetColumnWidth(int index, int count) => this.GetColumnPixelWidth(index, count, false);
@@ -1043,7 +1043,7 @@ namespace GrapeCity.Documents.Excel
             string rowSeparator = options.RowSeparator;
             string fieldSeparator = options.ColumnSeparator;
             char quote = options.QuoteChar;
-            var ur = GetUsedRange(UsedRangeType.Data, default(CellRange?), UsedRangeMode.Default, false);
+            var ur = GetUsedRange(UsedRangeType.Data, default(CellRange?), ExportMode.Default, false);
             int sr = ur.Row;
             int sc = ur.Column;
             int rowCount = ur.RowCount;
@@ -1137,7 +1137,7 @@ namespace GrapeCity.Documents.Excel
             string fieldSeparator,
             char quote,
             string format,
-            ConverterSettings culture,
+            FormatContext culture,
             Object value,
             string rowSeparator,
             bool escapeFormula,
