@@ -940,7 +940,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ehz CreateChartExtensionFlag(ffy p)
+        private ehz CreateChartExtensionFlag(BooleanValue p)
         {
             if (p == null)
             {
@@ -1001,7 +1001,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ehz CreateDataLabelExtensionFlag(ffy p)
+        private ehz CreateDataLabelExtensionFlag(BooleanValue p)
         {
             if (p == null)
             {

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public IndexedItem w;
         public flr x;
         /// <summary>delete</summary>
-        public ffy y;
+        public BooleanValue y;
         public fkt z;
         /// <summary>majorGridlines</summary>
         public fji aa;
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class CategoryAxis : Axis2
     {
         /// <summary>auto</summary>
-        public ffy a;
+        public BooleanValue a;
         public fhy b;
         public fls c;
         /// <summary>tickLblSkip</summary>
@@ -59,14 +59,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>tickMarkSkip</summary>
         public flc e;
         /// <summary>noMultiLvlLbl</summary>
-        public ffy f;
+        public BooleanValue f;
     }
 
     /// <summary>A date axis (CT_DateAx): its base time unit and its major and minor units.</summary>
     internal class DateAxis : Axis2
     {
         /// <summary>auto</summary>
-        public ffy a;
+        public BooleanValue a;
         public fls b;
         /// <summary>baseTimeUnit</summary>
         public fle c;

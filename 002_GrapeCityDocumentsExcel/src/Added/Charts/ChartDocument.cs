@@ -10,11 +10,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ChartDocument
     {
         /// <summary>date1904</summary>
-        public ffy v;
+        public BooleanValue v;
         /// <summary>lang</summary>
         public LanguageValue w;
         /// <summary>roundedCorners</summary>
-        public ffy x;
+        public BooleanValue x;
         /// <summary>style</summary>
         public ChartStyle y;
         /// <summary>Whether the alternate content of the style was read.</summary>
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool Date1904
         {
             get { return this.v != null && this.v.c; }
-            set { this.v = new ffy { c = value }; }
+            set { this.v = new BooleanValue { c = value }; }
         }
 
         public LanguageValue Language
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool? RoundedCorners
         {
             get { return this.x?.c; }
-            set { this.x = value.HasValue ? new ffy { c = value.Value } : null; }
+            set { this.x = value.HasValue ? new BooleanValue { c = value.Value } : null; }
         }
 
         public ChartStyle ChartStyle
@@ -139,18 +139,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
-    /// A boolean element (CT_Boolean): its value, and whether it is written (an element that
-    /// stands in the file without val means true).
-    /// </summary>
-    internal class ffy
-    {
-        public bool c = true;
-        public bool d = true;
-
-        public ffy Clone() => (ffy)this.MemberwiseClone();
-    }
-
-    /// <summary>
     /// A language element (CT_TextLanguageID: val), the culture tag of the chart's text. It
     /// converts from and to its tag.
     /// </summary>
@@ -175,15 +163,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ChartProtection
     {
         /// <summary>chartObject</summary>
-        public ffy f;
+        public BooleanValue f;
         /// <summary>data</summary>
-        public ffy g;
+        public BooleanValue g;
         /// <summary>formatting</summary>
-        public ffy h;
+        public BooleanValue h;
         /// <summary>selection</summary>
-        public ffy i;
+        public BooleanValue i;
         /// <summary>userInterface</summary>
-        public ffy j;
+        public BooleanValue j;
 
         public ChartProtection Clone()
         {
@@ -204,7 +192,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ExternalData
     {
         /// <summary>autoUpdate</summary>
-        public ffy c;
+        public BooleanValue c;
         /// <summary>r:id</summary>
         public string d;
 
@@ -226,5 +214,26 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class DisplayBlanksAs2
     {
         public BlanksAs b = BlanksAs.zero;
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A boolean element (CT_Boolean): its value, and whether it is written (an element that
+    /// stands in the file without val means true).
+    /// </summary>
+    internal class BooleanValue
+    {
+        public bool c = true;
+        public bool d = true;
+
+        public bool Value
+        {
+            get { return this.c; }
+            set { this.c = value; }
+        }
+
+        public BooleanValue Clone() => (BooleanValue)this.MemberwiseClone();
     }
 }

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public fjh f;
         /// <summary>varyColors</summary>
-        public ffy g;
+        public BooleanValue g;
         public List<fjc> h = new List<fjc>();
         public DataLabels i;
         /// <summary>dropLines</summary>
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new fhk a;
         public fjh f;
-        public ffy g;
+        public BooleanValue g;
         public List<fjc> h = new List<fjc>();
         public DataLabels i;
         public fji j;
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new List<fji> b = new List<fji>();
         public fjw e;
         public fju f;
-        public ffy g;
+        public BooleanValue g;
         public List<fjb> h = new List<fjb>();
         public DataLabels i;
         /// <summary>gapWidth</summary>
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fhm b;
         public fjw e;
         public fju f;
-        public ffy g;
+        public BooleanValue g;
         public List<fjb> h = new List<fjb>();
         public DataLabels i;
         public fhk j;
@@ -70,11 +70,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fji a;
         public new fix b;
         /// <summary>marker</summary>
-        public ffy c;
+        public BooleanValue c;
         /// <summary>smooth</summary>
-        public ffy d;
+        public BooleanValue d;
         public fjh f;
-        public ffy g;
+        public BooleanValue g;
         public List<fiy> h = new List<fiy>();
         public DataLabels i;
         public fji j;
@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new fhk a;
         public fjh f;
-        public ffy g;
+        public BooleanValue g;
         public List<fiy> h = new List<fiy>();
         public DataLabels i;
         public fji j;
@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fjs : ChartGroup
     {
         public new fjr a;
-        public ffy e;
+        public BooleanValue e;
         public List<fja> f = new List<fja>();
         public DataLabels g;
     }
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fjp : ChartGroup
     {
         public new fjo a;
-        public ffy e;
+        public BooleanValue e;
         public List<fiz> f = new List<fiz>();
         public DataLabels g;
     }
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>What pie charts share: varyColors, the series, the data labels.</summary>
     internal abstract class fkf : ChartGroup
     {
-        public new ffy a;
+        public new BooleanValue a;
         public List<fjd> e = new List<fjd>();
         public DataLabels f;
     }
@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A surface chart (CT_SurfaceChart): wireframe, series, band formats.</summary>
     internal class fkq : ChartGroup
     {
-        public new ffy a;
+        public new BooleanValue a;
         public new List<fjf> b = new List<fjf>();
         public fko d;
     }
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A 3-D surface chart (CT_Surface3DChart).</summary>
     internal class fkr : ChartGroup
     {
-        public new ffy a;
+        public new BooleanValue a;
         public new List<fjf> b = new List<fjf>();
         public fko d;
     }
@@ -180,14 +180,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A bubble chart (CT_BubbleChart): 3-D bubbles, scale, negative bubbles, what the size shows.</summary>
     internal class fkm : ChartGroup
     {
-        public new ffy a;
+        public new BooleanValue a;
         public List<fje> e = new List<fje>();
         public DataLabels f;
         /// <summary>bubble3D</summary>
-        public ffy g;
+        public BooleanValue g;
         public fhn h;
         /// <summary>showNegBubbles</summary>
-        public ffy i;
+        public BooleanValue i;
         public fhp j;
     }
 

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public fhb o;
         /// <summary>autoTitleDeleted</summary>
-        public ffy p;
+        public BooleanValue p;
         public List<PivotFormat> q = new List<PivotFormat>();
         public fhh r;
         /// <summary>floor</summary>
@@ -23,12 +23,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public PlotArea v;
         public Legend w;
         /// <summary>plotVisOnly</summary>
-        public ffy x;
+        public BooleanValue x;
         public DisplayBlanksAs2 y;
         /// <summary>showDLblsOverMax</summary>
-        public ffy z;
+        public BooleanValue z;
         /// <summary>dispNaAsBlank (an extension of the chart)</summary>
-        public ffy aa;
+        public BooleanValue aa;
         public ExtensionModel ab;
 
         public fhb Title
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool AutoTitleDeleted
         {
             get { return this.p != null && this.p.c; }
-            set { this.p = new ffy { c = value }; }
+            set { this.p = new BooleanValue { c = value }; }
         }
 
         public List<PivotFormat> PivotFormats
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool? PlotVisibleOnly
         {
             get { return this.x?.c; }
-            set { this.x = value.HasValue ? new ffy { c = value.Value } : null; }
+            set { this.x = value.HasValue ? new BooleanValue { c = value.Value } : null; }
         }
 
         public BlanksAs? DisplayBlanksAs
@@ -100,13 +100,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool? ShowLabelsOverMax
         {
             get { return this.z?.c; }
-            set { this.z = value.HasValue ? new ffy { c = value.Value } : null; }
+            set { this.z = value.HasValue ? new BooleanValue { c = value.Value } : null; }
         }
 
         public bool? DisplayNaAsBlank
         {
             get { return this.aa?.c; }
-            set { this.aa = value.HasValue ? new ffy { c = value.Value } : null; }
+            set { this.aa = value.HasValue ? new BooleanValue { c = value.Value } : null; }
         }
 
         public ExtensionModel ExtensionList
@@ -168,7 +168,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<LegendEntry> k = new List<LegendEntry>();
         public fha l;
         /// <summary>overlay</summary>
-        public ffy m;
+        public BooleanValue m;
         public ShapePropertiesModel n;
         public TextPropertiesModel o;
         public ExtensionModel p;
@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public DataPointIndex e;
         /// <summary>delete</summary>
-        public ffy f;
+        public BooleanValue f;
         public TextPropertiesModel g;
         public ExtensionModel h;
     }
@@ -190,7 +190,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fgo i;
         public fha j;
         /// <summary>overlay</summary>
-        public ffy k;
+        public BooleanValue k;
         public ShapePropertiesModel l;
         public TextPropertiesModel m;
         public ExtensionModel n;
@@ -303,7 +303,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fhe j;
         public fhf k;
         /// <summary>rAngAx</summary>
-        public ffy l;
+        public BooleanValue l;
         public fhg m;
         public ExtensionModel n;
     }

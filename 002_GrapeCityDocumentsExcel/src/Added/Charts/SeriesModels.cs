@@ -60,20 +60,20 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A bar series (CT_BarSer): invertIfNegative and the bar shape.</summary>
     internal class fjb : BarSeriesModel
     {
-        public new ffy a;
+        public new BooleanValue a;
         public new fhm f;
     }
 
     /// <summary>A line series (CT_LineSer): smooth.</summary>
     internal class fiy : BarSeriesModel
     {
-        public new ffy b;
+        public new BooleanValue b;
     }
 
     /// <summary>A scatter series (CT_ScatterSer): smooth.</summary>
     internal class fiz : ScatterSeriesModel
     {
-        public new ffy b;
+        public new BooleanValue b;
     }
 
     /// <summary>A radar series (CT_RadarSer).</summary>
@@ -92,9 +92,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class fje : ScatterSeriesModel
     {
-        public new ffy a;
+        public new BooleanValue a;
         public new fgk c;
-        public new ffy d;
+        public new BooleanValue d;
     }
 
     /// <summary>A surface series (CT_SurfaceSer).</summary>
@@ -107,10 +107,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public DataPointIndex i;
         /// <summary>invertIfNegative</summary>
-        public ffy j;
+        public BooleanValue j;
         public fih k;
         /// <summary>bubble3D</summary>
-        public ffy l;
+        public BooleanValue l;
         /// <summary>explosion</summary>
         public DataPointIndex m;
         public ShapePropertiesModel n;
@@ -153,9 +153,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>intercept</summary>
         public ffz t;
         /// <summary>dispRSqr</summary>
-        public ffy u;
+        public BooleanValue u;
         /// <summary>dispEq</summary>
-        public ffy v;
+        public BooleanValue v;
         public fin w;
         public ExtensionModel x;
     }
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fis k;
         public fiu l;
         /// <summary>noEndCap</summary>
-        public ffy m;
+        public BooleanValue m;
         /// <summary>plus</summary>
         public fgk n;
         /// <summary>minus</summary>
@@ -300,28 +300,28 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public List<fic> a = new List<fic>();
         /// <summary>showLeaderLines</summary>
-        public ffy b;
+        public BooleanValue b;
         /// <summary>leaderLines</summary>
         public fji c;
         public DataLabelExtensionListModel d;
         /// <summary>delete</summary>
-        public ffy n;
+        public BooleanValue n;
         public fhw o;
         public ShapePropertiesModel p;
         public TextPropertiesModel q;
         public DataLabelPositionValue r;
         /// <summary>showLegendKey</summary>
-        public ffy s;
+        public BooleanValue s;
         /// <summary>showVal</summary>
-        public ffy t;
+        public BooleanValue t;
         /// <summary>showCatName</summary>
-        public ffy u;
+        public BooleanValue u;
         /// <summary>showSerName</summary>
-        public ffy v;
+        public BooleanValue v;
         /// <summary>showPercent</summary>
-        public ffy w;
+        public BooleanValue w;
         /// <summary>showBubbleSize</summary>
-        public ffy x;
+        public BooleanValue x;
         /// <summary>separator</summary>
         public string y;
         public ShapeFlags z;
@@ -335,17 +335,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fgo c;
         public ChartExtensionListModel d;
         /// <summary>delete</summary>
-        public ffy n;
+        public BooleanValue n;
         public fhw o;
         public ShapePropertiesModel p;
         public TextPropertiesModel q;
         public DataLabelPositionValue r;
-        public ffy s;
-        public ffy t;
-        public ffy u;
-        public ffy v;
-        public ffy w;
-        public ffy x;
+        public BooleanValue s;
+        public BooleanValue t;
+        public BooleanValue u;
+        public BooleanValue v;
+        public BooleanValue w;
+        public BooleanValue x;
         public string y;
     }
 
@@ -371,7 +371,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public fha e;
         /// <summary>showDataLabelsRange</summary>
-        public ffy g;
+        public BooleanValue g;
         /// <summary>uri</summary>
         public string h;
     }
@@ -391,9 +391,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public fha g;
         /// <summary>showDataLabelsRange</summary>
-        public ffy h;
+        public BooleanValue h;
         /// <summary>showLeaderLines</summary>
-        public ffy i;
+        public BooleanValue i;
         /// <summary>leaderLines</summary>
         public fji j;
         public ShapePropertiesModel k;
