@@ -180,6 +180,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fgo f;
         public ShapePropertiesModel g;
         public TextPropertiesModel h;
+
+        /// <summary>A copy of the label; its parts are shared.</summary>
+        public flm a() => (flm)this.MemberwiseClone();
     }
 
     /// <summary>lblAlgn (CT_LblAlgn: val).</summary>

@@ -15,6 +15,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             get { return this.e; }
             set { this.e = value; }
         }
+
+        /// <summary>A copy with its own list of data items; the items are shared.</summary>
+        public ChartDataModel Clone()
+        {
+            var copy = (ChartDataModel)this.MemberwiseClone();
+            if (this.e != null)
+            {
+                copy.e = new List<ChartDataItemModel>(this.e);
+            }
+            return copy;
+        }
     }
 
     /// <summary>One data block (cx:data): its id and its numeric and string dimensions.</summary>

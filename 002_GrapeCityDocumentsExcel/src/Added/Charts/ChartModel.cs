@@ -143,6 +143,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>plotAreaRegion of an extended chart: its series.</summary>
         public DrawingCollection ai;
 
+        public DrawingCollection Region
+        {
+            get { return this.ai; }
+            set { this.ai = value; }
+        }
+
         /// <summary>The series axes among the axes.</summary>
         public SeriesAxis[] ae
         {

@@ -47,9 +47,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fgk b;
     }
 
-    /// <summary>A series of a surface chart.</summary>
-    internal class SurfaceSeriesModel : BarSeriesModel
+    /// <summary>
+    /// Which theme font a font reference takes (ST_FontCollectionIndex: the major or minor font,
+    /// or none).
+    /// </summary>
+    internal enum SurfaceSeriesModel
     {
+        major,
+        minor,
+        none,
     }
 
     /// <summary>An area series (CT_AreaSer).</summary>
@@ -115,6 +121,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public DataPointIndex m;
         public ShapePropertiesModel n;
         public ExtensionModel p;
+
+        /// <summary>A copy of the point's format; the parts it holds are shared.</summary>
+        public DataPoint Clone() => (DataPoint)this.MemberwiseClone();
     }
 
     /// <summary>A marker (CT_Marker): symbol, size, shape properties.</summary>
