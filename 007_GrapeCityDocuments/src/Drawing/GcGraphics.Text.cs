@@ -7,8 +7,11 @@ namespace GrapeCity.Documents.Drawing
 {
     public abstract partial class GcGraphics
     {
-        /// <summary>A text layout in this surface's resolution.</summary>
-        public TextLayout CreateTextLayout() => new TextLayout(Resolution);
+        /// <summary>The fonts that text drawn by this surface looks up first (the system fonts follow); null for the system fonts only.</summary>
+        public FontCollection FontCollection { get; set; }
+
+        /// <summary>A text layout in this surface's resolution, looking fonts up in <see cref="FontCollection"/>.</summary>
+        public TextLayout CreateTextLayout() => new TextLayout(Resolution) { FontCollection = FontCollection };
 
         /// <summary>
         /// Draws a laid out text with its top left corner at <paramref name="origin"/>; the layout
