@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using GrapeCity.Documents.Excel.Formulas;
+using GrapeCity.Documents.Excel.Expressions;
 
 
 namespace GrapeCity.Documents.Excel
@@ -690,7 +690,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         /// <param name="writer"></param>
         /// <param name="format"></param>
-        public void WriteTo(FormulaWriter writer, IDisplayFormat2 format = null)
+        public void WriteTo(FormulaWriter2 writer, IDisplayFormat2 format = null)
         {
             if (SheetName == RefErrorText)
             {
@@ -761,7 +761,7 @@ namespace GrapeCity.Documents.Excel
             // written as [n].
             if (SheetIndex > 0)
             {
-                if (format != null && format.Alignment == CalculationReference.A1 && !format.IsLocked)
+                if (format != null && format.Alignment == OutputFormat.Invalid && !format.IsLocked)
                 {
                     tResult = format.FormatWith(SheetIndex - 1, SheetName);
                     if (!string.IsNullOrEmpty(tResult))
@@ -792,10 +792,10 @@ namespace GrapeCity.Documents.Excel
             if (!string.IsNullOrEmpty(tResult))
             {
                 // add quote and exclamation mark
-                OutputFormat nCalcRef = (OutputFormat)(format != null ? format.Alignment : CalculationReference.A1);
+                OutputFormat nCalcRef = (OutputFormat)(format != null ? format.Alignment : OutputFormat.Invalid);
                 // Book names are always quoted. The whole prefix is quoted when either sheet name
                 // needs it, and embedded quotes are doubled.
-                if (tB || NameQuoting.d(tS, nCalcRef) || NameQuoting.d(LastSheetName, nCalcRef))
+                if (tB || NeedsQuotes(tS) || NeedsQuotes(LastSheetName))
                     tResult = "'" + tResult.Replace("'", "''") + "'";
                 tResult += "!";
             }

@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel
         void SetRangesBool(IEnumerable<CellRange5> a, bool b);
         bool IsRangesAll(IEnumerable<CellRange5> a, bool b);
 
-        void ApplyValidation(int a, int b, int c, int d, biv e, bool f, SortState[] g , bool h);
+        void ApplyValidation(int a, int b, int c, int d, SortOrientation e, bool f, SortState[] g , bool h);
 
         void HideRows(int a, int b, bool c = false);
         void ShowRows(int a, int b, bool c = false);
@@ -1063,7 +1063,7 @@ namespace GrapeCity.Documents.Excel
 
         void MergeRanges(System.Collections.Generic.IEnumerable<CellRange5> a);
 
-        fe GetRuleAt(Worksheet3 a);
+        IConditionalFormats GetRuleAt(Worksheet3 a);
     }
 
     internal interface IFilterEvaluator

@@ -1175,7 +1175,16 @@ namespace GrapeCity.Documents.Excel
 
 		File = 1,
 
-		Json = 2
+		Json = 2,
+
+		/// <summary>Text measured and written for a PDF page.</summary>
+		Pdf = 3,
+
+		/// <summary>
+		/// The formula as shown to the user: ANCHORARRAY and SINGLE in their short forms and
+		/// external sheets under the names the display format gives them.
+		/// </summary>
+		Invalid = 4
 	}
 
 	internal interface IDisplayFormat2

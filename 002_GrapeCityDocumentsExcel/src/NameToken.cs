@@ -248,7 +248,7 @@ namespace GrapeCity.Documents.Excel
 			if (flag9)
 			{
 				OutputFormat outputFormat = (format != null) ? format.Alignment : OutputFormat.Invalid;
-				bool flag10 = flag || NameQuoting.d(text2, outputFormat);
+				bool flag10 = flag || CellReference.NeedsQuotes(text2);
 				if (flag10)
 				{
 					text = "'" + text.Replace("'", "''") + "'";

@@ -1340,7 +1340,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override double ToNumber(ICalcState a)
         {
-            return this.Range.GetNumber(a);
+            return this.Range.EvaluateNumber(a);
         }
 
         /// <summary>
@@ -1348,7 +1348,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override string ToText(ICalcState a)
         {
-            return this.Range.GetText(a);
+            return this.Range.EvaluateText(a);
         }
 
         /// <summary>
@@ -1356,7 +1356,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override bool ToLogical(ICalcState a)
         {
-            return this.Range.GetLogical(a);
+            return this.Range.EvaluateLogical(a);
         }
     }
 
@@ -1454,7 +1454,7 @@ namespace GrapeCity.Documents.Excel
                 int rank = ss.Rank;
                 if (rank > 2)
                 {
-                    throw new NotSupportedException(LocalizedMessages.AddinFuncResultRankErrorText);
+                    throw new NotSupportedException(LocalizedMessages.ExceptionDataWrongRankOfArray);
                 }
 
                 CellGrid3 ary;
@@ -1527,7 +1527,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override double ToNumber(ICalcState a)
         {
-            return this.Resolve(a).GetNumber(a);
+            return this.Resolve(a).EvaluateNumber(a);
         }
 
         /// <summary>
@@ -1535,7 +1535,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override string ToText(ICalcState a)
         {
-            return this.Resolve(a).GetText(a);
+            return this.Resolve(a).EvaluateText(a);
         }
 
         /// <summary>
@@ -1543,7 +1543,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override bool ToLogical(ICalcState a)
         {
-            return this.Resolve(a).GetLogical(a);
+            return this.Resolve(a).EvaluateLogical(a);
         }
     }
 
