@@ -11,9 +11,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public VarpaFunction() : base(new[] { "VARPA" })
         {
-            RepeatingArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
         }
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             ArgumentList opIndexer = ArgHelper.Operands(oc, 0);
             // With no arguments this throws instead of returning a spreadsheet error code.
@@ -95,10 +95,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public VarpFunction() : base(new[] { "VARP" })
         {
-            RepeatingArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             CalcError error = ec.Error;
             Operand[] operands = ArgHelper.OperandsWithCase(ec, oc, 0);
@@ -120,10 +120,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ZTestOneTailFunction() : base(new[] { "ZTEST", "Z.TEST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             Operand array = oc.Operand(ec, 0);
             var x = oc.FloatValue(ec, 1);
@@ -203,10 +203,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ZTestWithSigmaFunction() : base(new[] { "ZTEST", "Z.TEST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             Operand array = oc.Operand(ec, 0);
             var x = oc.FloatValue(ec, 1);
@@ -281,10 +281,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public WeibullFunction() : base(new[] { "WEIBULL", "WEIBULL.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var alpha = oc.FloatValue(ec, 1);
@@ -320,9 +320,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public BetaInvFunction() : base(new[] { "BETA.INV" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number, 0d, false, false), new ArgSpec(ArgType.Number, 1d, false, false) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number, 0d, false, false), new ArgSpec(ArgType.Number, 1d, false, false) });
         }
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var probability = oc.FloatValue(ec, 0);
             var alpha = oc.FloatValue(ec, 1);
@@ -522,14 +522,14 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public BinomInvFunction() : base(new[] { "BINOM.INV" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var n = oc.FloatValue(ec, 0);
             var p = oc.FloatValue(ec, 1);
             var alpha = oc.FloatValue(ec, 2);
-            var trails = ArgConverter.OperandToInt(n, ec, CalcError.Num);
+            var trails = ArgConverter.ToIntOrSetError(n, ec, CalcError.Num);
             if (trails < 0 || p <= 0 || p >= 1 || alpha <= 0 || alpha >= 1)
             {
                 ec.Error = CalcError.Num;
@@ -580,10 +580,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ChiSqDistFunction() : base(new[] { "CHISQ.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0;
             }
             // Truncation happens after the range check, so the check sees the raw value.
-            df = ArgConverter.OperandToInt(df, ec, CalcError.Num);
+            df = ArgConverter.ToIntOrSetError(df, ec, CalcError.Num);
             if (calcPdf)
             {
                 var res = Distributions.ChiSquareDistributionLowerTail(x, df);
@@ -625,15 +625,15 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ChiSqInvFunction() : base(new string[] { "CHISQ.INV" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var probability = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
             // Degrees of freedom are truncated before the range check here.
-            df = ArgConverter.OperandToInt(df, ec, CalcError.Num);
+            df = ArgConverter.ToIntOrSetError(df, ec, CalcError.Num);
             if (probability < 0 || probability >= 1 || df < 1 || df > Math.Pow(10, 10))
             {
                 ec.Error = CalcError.Num;
@@ -667,14 +667,14 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ChiSqInvRightTailFunction() : base(new string[] { "CHISQ.INV.RT" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var probability = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
-            df = ArgConverter.OperandToInt(df, ec, CalcError.Num);
+            df = ArgConverter.ToIntOrSetError(df, ec, CalcError.Num);
             // Probability 1 is accepted here and maps to a lower-tail probability of 0.
             if (probability <= 0 || probability > 1 || df < 1)
             {
@@ -697,15 +697,15 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ConfidenceTFunction() : base(new string[] { "CONFIDENCE.T" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var alpha = oc.FloatValue(ec, 0);
             var standardDev = oc.FloatValue(ec, 1);
             var size = oc.FloatValue(ec, 2);
-            size = ArgConverter.OperandToInt(size, ec, CalcError.Num);
+            size = ArgConverter.ToIntOrSetError(size, ec, CalcError.Num);
             if (alpha <= 0 || alpha >= 1 || standardDev <= 0 || size < 1)
             {
                 ec.Error = CalcError.Num;
@@ -732,11 +732,11 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public CovarianceSampleFunction() : base(new[] { "COVARIANCE.S" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Value) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Value) });
             UsesExplicitDependencyList = true;
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var arg1 = oc.Operand(ec, 0);
             var arg2 = oc.Operand(ec, 1);
@@ -885,10 +885,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public FDistFunction() : base(new[] { "F.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var deg_freedom1 = oc.FloatValue(ec, 1);
@@ -900,8 +900,8 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0;
             }
             // Truncated after the range check, which therefore sees the raw arguments.
-            deg_freedom1 = ArgConverter.OperandToInt(deg_freedom1, ec, CalcError.Num);
-            deg_freedom2 = ArgConverter.OperandToInt(deg_freedom2, ec, CalcError.Num);
+            deg_freedom1 = ArgConverter.ToIntOrSetError(deg_freedom1, ec, CalcError.Num);
+            deg_freedom2 = ArgConverter.ToIntOrSetError(deg_freedom2, ec, CalcError.Num);
             if (cumulative)
             {
                 var error = ec.Error;
@@ -930,10 +930,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ChiSqDistCompatFunction() : base(new[] { "CHISQ.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var df = oc.FloatValue(ec, 1);
@@ -966,10 +966,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public FInvFunction() : base(new[] { "F.INV" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var probability = oc.FloatValue(ec, 0);
             var deg_freedom1 = oc.FloatValue(ec, 1);
@@ -979,8 +979,8 @@ namespace GrapeCity.Documents.Excel.Functions
                 ec.Error = CalcError.Num;
                 return 0;
             }
-            deg_freedom1 = ArgConverter.OperandToInt(deg_freedom1, ec, CalcError.Num);
-            deg_freedom2 = ArgConverter.OperandToInt(deg_freedom2, ec, CalcError.Num);
+            deg_freedom1 = ArgConverter.ToIntOrSetError(deg_freedom1, ec, CalcError.Num);
+            deg_freedom2 = ArgConverter.ToIntOrSetError(deg_freedom2, ec, CalcError.Num);
             var otherProb = 1 - probability;
             // The helper takes operands, so each number is wrapped in a single-value result cell,
             // passed in the order 1 − p, d2/2, d1/2.
@@ -1009,10 +1009,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public LogNormDistFunction() : base(new[] { "LOGNORM.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var mean = oc.FloatValue(ec, 1);
@@ -1047,9 +1047,9 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public HypGeomDistributionFunction() : base(new[] { "HYPGEOM.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var x = oc.FloatValue(ec, 0);
             var sample_s = oc.FloatValue(ec, 1);
@@ -1057,10 +1057,10 @@ namespace GrapeCity.Documents.Excel.Functions
             var number_pop = oc.FloatValue(ec, 3);
             var calcPdf = oc.LogicalValue(ec, 4);
             // All four counts are converted to integers before any range check.
-            var x_i = ArgConverter.OperandToInt(x, ec, CalcError.Num);
-            var sample_si = ArgConverter.OperandToInt(sample_s, ec, CalcError.Num);
-            var pop_si = ArgConverter.OperandToInt(pop_s, ec, CalcError.Num);
-            var pop_si_num = ArgConverter.OperandToInt(number_pop, ec, CalcError.Num);
+            var x_i = ArgConverter.ToIntOrSetError(x, ec, CalcError.Num);
+            var sample_si = ArgConverter.ToIntOrSetError(sample_s, ec, CalcError.Num);
+            var pop_si = ArgConverter.ToIntOrSetError(pop_s, ec, CalcError.Num);
+            var pop_si_num = ArgConverter.ToIntOrSetError(number_pop, ec, CalcError.Num);
             // x must lie between max(0, n − N + K) and min(n, K). For n = 4, K = 5 and N = 6 the
             // lower bound is 3.
             if (x_i < 0 || x_i > Math.Min(sample_si, pop_si))
@@ -1121,7 +1121,7 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public ModeMultFunction() : base(new[] { "MODE.MULT" })
         {
-            RepeatingArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
+            RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
             UsesExplicitDependencyList = true;
         }
         public override Operand Evaluate(EvalContext ec, ArgumentList oc)
@@ -1241,10 +1241,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public NegBinomDistributionFunction() : base(new[] { "NEGBINOM.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var number_f1 = oc.FloatValue(ec, 0);
             var number_s2 = oc.FloatValue(ec, 1);
@@ -1291,10 +1291,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public NormSDistFunction2() : base(new[] { "NORM.S.DIST" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Number), new ArgSpec(ArgType.Logical) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var z = oc.FloatValue(ec, 0);
             var calcPdf = oc.LogicalValue(ec, 1);
@@ -1325,10 +1325,10 @@ namespace GrapeCity.Documents.Excel.Functions
     {
         public PercentileExcFunction() : base(new[] { "PERCENTILE.EXC" })
         {
-            Arguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
+            RequiredArguments = new ArgSpecList(new ArgSpec[] { new ArgSpec(ArgType.Value), new ArgSpec(ArgType.Number) });
         }
 
-        protected override double Evaluate(EvalContext ec, ArgumentList oc)
+        protected override double EvaluateNumber2(EvalContext ec, ArgumentList oc)
         {
             var ops = new[] { oc.Operand(ec, 0) };
             var arg2 = oc.FloatValue(ec, 1);
