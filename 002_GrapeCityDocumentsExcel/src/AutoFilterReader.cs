@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel
                     // The lookup key is d.h plus the item's b: an h of 2 and a b of 3 look up "5".
                     int num1 = this.autoFilter.d.h + visible.b;
                     bool flag1 = false;
-                    bool flag2 = strs.TryGetValue(num1.ToString(ConverterSettings.e), out flag1);
+                    bool flag2 = strs.TryGetValue(num1.ToString(FormatContext.e), out flag1);
                     if (flag2)
                     {
                         // Stored inverted, so a true in the input sets c to false.

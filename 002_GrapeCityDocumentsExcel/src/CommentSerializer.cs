@@ -292,11 +292,11 @@ namespace GrapeCity.Documents.Excel
               reader.abx();
               // Width and height pass through Convert.ToInt32, so a fractional numeric size is
               // rounded to a whole number before being stored as a double.
-              record.Width = new double?((double) Convert.ToInt32(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.Width = new double?((double) Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "height":
               reader.abx();
-              record.Height = new double?((double) Convert.ToInt32(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.Height = new double?((double) Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "fontFamily":
               reader.abx();
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "textDecoration":
               reader.abx();
-              record.TextDecoration = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.TextDecoration = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "foreColor":
               reader.abx();
@@ -344,7 +344,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "opacity":
               reader.abx();
-              record.Opacity = new double?(Convert.ToDouble(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.Opacity = new double?(Convert.ToDouble(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "locked":
               reader.abx();
@@ -372,7 +372,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "borderWidth":
               reader.abx();
-              record.BorderWidth = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.BorderWidth = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "borderStyle":
               reader.abx();
@@ -391,7 +391,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "zIndex":
               reader.abx();
-              record.ZIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.ZIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "showShadow":
               reader.abx();
@@ -399,15 +399,15 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "rowIndex":
               reader.abx();
-              record.RowIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.RowIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "colIndex":
               reader.abx();
-              record.ColIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.ColIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "indicatorSize":
               reader.abx();
-              record.IndicatorSize = new double?(Convert.ToDouble(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.IndicatorSize = new double?(Convert.ToDouble(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             case "indicatorColor":
               reader.abx();
@@ -415,7 +415,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "ignoreDefaultLocation":
               reader.abx();
-              record.IgnoreDefaultLocation = new bool?(Convert.ToBoolean(reader.oj, (IFormatProvider) ConverterSettings.e));
+              record.IgnoreDefaultLocation = new bool?(Convert.ToBoolean(reader.oj, (IFormatProvider) FormatContext.e));
               continue;
             default:
               continue;
@@ -452,8 +452,8 @@ namespace GrapeCity.Documents.Excel
         if (record.RowIndex.HasValue && record.ColIndex.HasValue && record.Width.HasValue && record.Height.HasValue && record.RowIndex.Value >= 0 && record.ColIndex.Value >= 0)
         {
           CellRange range = new CellRange(record.RowIndex.Value, record.ColIndex.Value, 1, 1);
-          int num1 = Convert.ToInt32(record.Location["x"], (IFormatProvider) ConverterSettings.e) + 7;
-          int num2 = Convert.ToInt32(record.Location["y"], (IFormatProvider) ConverterSettings.e) + 7;
+          int num1 = Convert.ToInt32(record.Location["x"], (IFormatProvider) FormatContext.e) + 7;
+          int num2 = Convert.ToInt32(record.Location["y"], (IFormatProvider) FormatContext.e) + 7;
           double num3 = record.Width.Value - (double) CommentSerializer.SizeOffset;
           double num4 = record.Height.Value - (double) CommentSerializer.SizeOffset;
           // columnWidths and rowHeights must hold an entry for every sheet a record names, or the
@@ -572,8 +572,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal static void ApplyCommentProperties(IComment comment, CommentRecord record, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
     {
-      int num1 = Convert.ToInt32(record.Location["x"], (IFormatProvider) ConverterSettings.e) + 7;
-      int num2 = Convert.ToInt32(record.Location["y"], (IFormatProvider) ConverterSettings.e) + 7;
+      int num1 = Convert.ToInt32(record.Location["x"], (IFormatProvider) FormatContext.e) + 7;
+      int num2 = Convert.ToInt32(record.Location["y"], (IFormatProvider) FormatContext.e) + 7;
       double width = record.Width.Value - (double) CommentSerializer.SizeOffset;
       double height = record.Height.Value - (double) CommentSerializer.SizeOffset;
       comment.Text = record.Text;

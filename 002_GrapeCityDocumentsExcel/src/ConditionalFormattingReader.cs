@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel
                             cellIs.a = priority;
                             cellIs.t = stopIfTrue;
                             foreach (string formula in formulas)
-                                cellIs.ab.Add(new FormulaValue((object) formula, ConverterSettings.e, ValidationType.Custom));
+                                cellIs.ab.Add(new FormulaValue((object) formula, FormatContext.e, ValidationType.Custom));
                             this.currentRule = (ConditionalFormatRule?) cellIs;
                             break;
                         case ConditionalFormatType.BeginsWith:
@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel
                             // Only the first formula is used. An empty list leaves the rule's
                             // formula unset.
                             if (formulas != null && formulas.Count > 0)
-                                textRule.c.d(ExtValueReader.m(formulas[0])!, ConverterSettings.e);
+                                textRule.c.d(ExtValueReader.m(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) textRule;
                             break;
                         case ConditionalFormatType.ContainsBlanks:
@@ -178,7 +178,7 @@ namespace GrapeCity.Documents.Excel
                             ((ConditionalFormatRule) expression).a = priority;
                             expression.t = stopIfTrue;
                             if (formulas != null && formulas.Count > 0)
-                                expression.a.d(ExtValueReader.m(formulas[0])!, ConverterSettings.e);
+                                expression.a.d(ExtValueReader.m(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) expression;
                             break;
                         case ConditionalFormatType.TimePeriod:
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel
                             timePeriodRule.t = stopIfTrue;
                             timePeriodRule.b = timePeriod;
                             if (formulas != null && formulas.Count > 0)
-                                timePeriodRule.a.d(ExtValueReader.m(formulas[0])!, ConverterSettings.e);
+                                timePeriodRule.a.d(ExtValueReader.m(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) timePeriodRule;
                             break;
                         case ConditionalFormatType.Top10:

@@ -292,7 +292,7 @@ namespace GrapeCity.Documents.Excel
       if (dataValidation.m == ValidationType.Date || dataValidation.m == ValidationType.Time)
       {
         double result;
-        if (double.TryParse(value, NumberStyles.Float, (IFormatProvider) ConverterSettings.e, out result))
+        if (double.TryParse(value, NumberStyles.Float, (IFormatProvider) FormatContext.e, out result))
           return (object) result;
       }
       return (object) ("=" + value);

@@ -50,9 +50,9 @@ namespace GrapeCity.Documents.Excel
 		{
 			ScenarioData scenario = new ScenarioData((IRangeHost)this.sheet)
 				{
-					k = Convert.ToString(element.e["name"], ConverterSettings.e),
-					l = Convert.ToString(element.e["comment"], ConverterSettings.e),
-					o = Convert.ToString(element.e["userId"], ConverterSettings.e),
+					k = Convert.ToString(element.e["name"], FormatContext.e),
+					l = Convert.ToString(element.e["comment"], FormatContext.e),
+					o = Convert.ToString(element.e["userId"], FormatContext.e),
 					m = ExtValueReader.k(element.e["hidden"]),
 					n = ExtValueReader.k(element.e["locked"])
 				};
@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel
 			// "count" is optional, and p keeps its default when it is absent.
 			if (element.e["count"] != null)
 			{
-				scenario.p = Convert.ToInt32(element.e["count"], ConverterSettings.e);
+				scenario.p = Convert.ToInt32(element.e["count"], FormatContext.e);
 			}
 
 			if (element.d != null)
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel
 		private static ScenarioCell ReadInputCell(ScenarioData scenario, ReaderElement element)
 		{
 			ScenarioCell cell = new ScenarioCell(scenario);
-			string reference = Convert.ToString(element.e["r"], ConverterSettings.e);
+			string reference = Convert.ToString(element.e["r"], FormatContext.e);
 			// An empty or missing "r" leaves the cell position unset. "val" is stored as read,
 			// without conversion.
 			if (!string.IsNullOrEmpty(reference))
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel
 			cell.k = value;
 			if (element.e["numFmtId"] != null)
 			{
-				cell.n = Convert.ToInt32(element.e["numFmtId"], ConverterSettings.e);
+				cell.n = Convert.ToInt32(element.e["numFmtId"], FormatContext.e);
 			}
 
 			cell.l = ExtValueReader.k(element.e["deleted"]);

@@ -19,7 +19,7 @@ internal class StreamJsonWriter : JsonWriterBase
 		currentState = JsonWriteState.None;
 		// UTF-8 without a byte order mark. leaveOpen keeps the stream usable after this writer is
 		// disposed.
-		writer = new FormattedStreamWriter(ConverterSettings.e, stream, new UTF8Encoding(encoderShouldEmitUTF8Identifier: false), 4096, leaveOpen: true);
+		writer = new FormattedStreamWriter(FormatContext.e, stream, new UTF8Encoding(encoderShouldEmitUTF8Identifier: false), 4096, leaveOpen: true);
 	}
 
 	/// <summary>

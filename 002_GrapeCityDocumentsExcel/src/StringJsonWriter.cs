@@ -118,7 +118,7 @@ internal class StringJsonWriter : JsonWriterBase
 	/// </summary>
 	public override void WriteValue(double val)
 	{
-		builder.AppendFormat(ConverterSettings.e, "{0}", val);
+		builder.AppendFormat(FormatContext.e, "{0}", val);
 		currentState = JsonWriteState.EndWriteProperty;
 	}
 
