@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
             base.c = 2;
         }
 
-        public override void ReadContent(JsonReader2 reader)
+        public override void ReadElements(JsonReader2 reader)
         {
             // This part is read without the flag that ReadPackage sets.
             reader.nj = false;

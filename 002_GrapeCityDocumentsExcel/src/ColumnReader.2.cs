@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Runs for each "col" element so that values from the previous column do not carry over.
         /// </summary>
-        public override void ResetColumn()
+        public override void Reset()
         {
             minColumn = 0;
             maxColumn = 0;
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
             collapsed = false;
         }
 
-        public override void ReadColumnAttribute(JsonReader2 reader)
+        public override void ReadAttribute(JsonReader2 reader)
         {
             switch (reader.aah() as string)
             {
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public override void ApplyColumn()
+        public override void Apply()
         {
             // The range is inclusive, so min 3 and max 5 gives a count of 3.
             int num = maxColumn - minColumn + 1;

@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
         /// the outlined span are dropped, and one column past the last range is kept: a span of
         /// 2..5 keeps 2..6.
         /// </summary>
-        public override void EndColumns()
+        public override void Apply()
         {
             if (sheet.Columns.at.h == 0)
             {

@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 		/// With no column ranges, the set is cleared. Otherwise indices outside ranges[0].jbr to
 		/// the last range's jbs + 1 are removed. For example, jbr 2 and jbs 9 keep 2 to 10.
 		/// </summary>
-		public override void EndColumns()
+		public override void Apply()
 		{
 			if (this.sheet.RowSpans.at.h == 0)
 			{

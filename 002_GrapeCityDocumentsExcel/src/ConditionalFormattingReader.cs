@@ -449,9 +449,9 @@ namespace GrapeCity.Documents.Excel
         /// null and the next lines throw. The range and pivot flag are copied first and then reset,
         /// so the next block does not inherit them.
         /// </summary>
-        public override void FinishElement()
+        public override void Apply()
         {
-            base.FinishElement();
+            base.Apply();
             this.currentRule!.bu = this.range;
             this.currentRule.y = this.isPivot;
             this.isPivot = false;

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
 	/// </summary>
 	internal class DefaultStyleReader : JsonConverterBase
 	{
-		public override void ReadDefaultStyle(Stream stream)
+		public override void Read(Stream stream)
 		{
 			using (JsonTokenReader jsonReader = new JsonTokenReader(new StreamReader(stream)))
 			{

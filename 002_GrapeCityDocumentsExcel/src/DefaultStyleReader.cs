@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class DefaultStyleReader : SheetPartBase
     {
-        public override void ReadDefaultStyle(System.IO.Stream a)
+        public override void Read(System.IO.Stream a)
         {
             using (var reader = new JsonStreamReader(new System.IO.StreamReader(a)))
             {

@@ -14,7 +14,7 @@ internal class DefinedNamesReader : JsonConverterBase
         ElementName = "definedNames";
     }
 
-    public override void ReadDefinedNames(JsonReader2 reader)
+    public override void ReadJson(JsonReader2 reader)
     {
         // Raw values are kept so that formula text is read as written.
         reader.PreserveRaw = true;

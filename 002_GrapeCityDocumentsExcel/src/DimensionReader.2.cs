@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
         /// Only the "ref" attribute is used. Each count is one more than the larger index taken
         /// from either end of the reference, so reversed ends give the same size.
         /// </summary>
-        public override void ReadDimensionRef(JsonReader2 reader)
+        public override void ReadAttribute(JsonReader2 reader)
         {
             if (reader.aah() as string != "ref")
                 return;

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
 		/// "A1:C10". A single reference with no colon is sized to reach that cell. ViewSettings
 		/// then receives the resulting column count.
 		/// </summary>
-		public override void ReadRef(JsonReader reader)
+		public override void ReadAttribute(JsonReader reader)
 		{
 			if ((reader.aao() as string) == "ref")
 			{

@@ -42,7 +42,7 @@ internal class ExtensionFormattingReader : JsonConverterBase
     /// Only objects named "ext" whose "c_" entry is an array are looked at. All three sections
     /// depend on IncludeStyles, so loading without styles skips the whole extension list.
     /// </summary>
-    public override void ReadExtLst(JsonReader2 reader)
+    public override void ReadElements(JsonReader2 reader)
     {
         foreach (object item in reader.ReadValue() as JsonArray)
         {
@@ -1053,7 +1053,7 @@ internal class ExtensionFormattingReader : JsonConverterBase
         WorkbookStyleWriter styleWriter = new WorkbookStyleWriter(options);
         using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
         {
-            styleWriter.SaveToStream(stream);
+            styleWriter.Read(stream);
         }
         IWorkbookModel model = worksheet.Book.Events.StyleModel;
         foreach (KeyValuePair<int, List<ConditionalFormat2>> item in rulesByDxfId)

@@ -16,7 +16,7 @@ internal class FloatingObjectsReader : JsonConverterBase
         worksheet = sheet;
     }
 
-    public override void ReadFloatingObjects(JsonReader2 reader)
+    public override void ReadJson(JsonReader2 reader)
     {
         reader.PreserveRaw = KeepRawValues;
         Dictionary<string, object> dictionary = new Dictionary<string, object>();

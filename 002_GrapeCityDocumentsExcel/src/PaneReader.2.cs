@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
             c = 6;
         }
 
-        public override void ReadPaneAttribute(JsonReader2 reader)
+        public override void ReadAttribute(JsonReader2 reader)
         {
             // This relies on StartPane having created view.Pane before any attribute is read.
             PaneSettings pane = view.Pane;
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public override void StartPane()
+        public override void Reset()
         {
             view.Pane = new PaneSettings();
         }

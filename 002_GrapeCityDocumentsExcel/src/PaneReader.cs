@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// BeginPane must run first, because every attribute here is written into view.ad.
 		/// </summary>
-		public override void ReadPaneAttribute(JsonReader reader)
+		public override void ReadAttribute(JsonReader reader)
 		{
 			PaneModel pane = this.view.ad;
 			string key = reader.aao() as string;
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public override void BeginPane()
+		public override void Reset()
 		{
 			this.view.ad = new PaneModel();
 		}

@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
 			this.a = options;
 		}
 
-		public override void ReadStream(System.IO.Stream stream)
+		public override void Read(System.IO.Stream stream)
 		{
 			using (JsonReader2 reader = JsonReaderFactory.a(stream))
 			{

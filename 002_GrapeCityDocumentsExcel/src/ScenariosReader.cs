@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
 			this.c = 2;
 		}
 
-		public override void ReadScenarios(JsonReader reader)
+		public override void ReadArray(JsonReader reader)
 		{
 			int depth = reader.aah();
 			while (reader.aai())

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
             c = 6;
         }
 
-        public override void StartSelection()
+        public override void Reset()
         {
             selection = new Selection2();
         }
@@ -24,12 +24,12 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The selection is added only when its object closes, after all its attributes are set.
         /// </summary>
-        public override void EndSelection()
+        public override void Apply()
         {
             view.Selections.Add(selection);
         }
 
-        public override void ReadSelectionAttribute(JsonReader2 reader)
+        public override void ReadAttribute(JsonReader2 reader)
         {
             string text = reader.aah() as string;
             switch (text)

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
 			this.c = 6;
 		}
 
-		public override void BeginSelection()
+		public override void Reset()
 		{
 			this.selection = new SelectionItem();
 		}
@@ -26,12 +26,12 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// The selection joins the view only when its element ends, after all attributes are read.
 		/// </summary>
-		public override void EndSelection()
+		public override void Apply()
 		{
 			this.view.ae.Add(this.selection);
 		}
 
-		public override void ReadSelectionAttribute(JsonReader reader)
+		public override void ReadAttribute(JsonReader reader)
 		{
 			string key = reader.aao() as string;
 			switch (key)

@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
             return base.HasNumericRef(reader);
         }
 
-        public override void ReadSheetData(JsonReader2 reader)
+        public override void ReadElements(JsonReader2 reader)
         {
             reader.nj = false;
             CellRefSet visibleRows = new CellRefSet();

@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
 			return base.IsNumericKey(reader);
 		}
 
-		public override void ReadSheetData(JsonReader reader)
+		public override void ReadElements(JsonReader reader)
 		{
 			// These per-call lists are cleared on entry so invalid ranges and data-table formulas
 			// do not pile up across calls.

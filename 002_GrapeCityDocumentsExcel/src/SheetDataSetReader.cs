@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
 			this.a("sheetDataSet", 4);
 		}
 
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			// Every loop ends on the EndArray at the depth it started from, so nested arrays do
 			// not end it early.

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
             c = 2;
         }
 
-        public override void StartSheetFormat()
+        public override void Reset()
         {
             // Starts from the sheet's current default height, so a missing "defaultRowHeight"
             // keeps it.
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
             thickBottom = false;
         }
 
-        public override void ReadSheetFormatAttribute(JsonReader2 reader)
+        public override void ReadAttribute(JsonReader2 reader)
         {
             switch (reader.aah() as string)
             {
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public override void EndSheetFormat()
+        public override void Apply()
         {
             if (thickTop)
             {

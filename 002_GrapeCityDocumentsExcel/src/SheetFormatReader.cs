@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
 		/// Starts from the sheet's current default row height, so an absent "defaultRowHeight"
 		/// keeps it.
 		/// </summary>
-		public override void BeginSheetFormat()
+		public override void Reset()
 		{
 			this.defaultRowHeight = this.sheet.ColumnSpans.ad;
 			this.heightFactor = 1d;
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
 			this.thickBottom = false;
 		}
 		
-		public override void ReadSheetFormatAttribute(JsonReader reader)
+		public override void ReadAttribute(JsonReader reader)
 		{
 			switch (reader.aao() as string)
 			{
@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 		
-		public override void EndSheetFormat()
+		public override void Apply()
 		{
 			if (this.thickTop)
 			{

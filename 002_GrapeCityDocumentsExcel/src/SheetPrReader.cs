@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the tab colour and outline settings. Each colour key writes the same ColorValue
 		/// into SheetSettings.k, so later keys in one object refine that same instance.
 		/// </summary>
-		public override void ReadSheetPrContent(JsonReader reader)
+		public override void ReadArray(JsonReader reader)
 		{
 			int depth = reader.aah();
 			while (reader.aai())

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
         /// Reads an array of objects. Within one object the colour accumulates across keys, and
         /// each key writes the partial colour so far; each new object starts from a default colour.
         /// </summary>
-        public override void ReadSheetProperties(JsonReader2 reader)
+        public override void ReadArray(JsonReader2 reader)
         {
             int depth = reader.aaa();
             while (reader.aab())

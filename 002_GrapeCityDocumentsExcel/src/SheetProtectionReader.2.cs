@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Most permission keys are stored negated, so a JSON true becomes false in the model.
         /// </summary>
-        public override void ReadProtectionAttribute(JsonReader2 reader)
+        public override void ReadAttribute(JsonReader2 reader)
         {
             switch (reader.aai())
             {

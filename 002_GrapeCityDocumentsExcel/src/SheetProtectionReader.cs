@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 		/// "sheet" is stored as given and also copied to oaj. Either "password" or "hashValue" sets
 		/// ab.
 		/// </summary>
-		public override void ReadProtection(JsonReader reader)
+		public override void ReadAttribute(JsonReader reader)
 		{
 			switch (reader.aap())
 			{

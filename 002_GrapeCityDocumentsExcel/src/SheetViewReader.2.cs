@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
             c = 4;
         }
 
-        public override void StartSheetView()
+        public override void Reset()
         {
             // Each "sheetView" gets a new view, and the pane and selection readers added here
             // write into that view.
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
             f.Add(new SelectionReader(view));
         }
 
-        public override void EndSheetView()
+        public override void Apply()
         {
             // Without styles the view is never added to the sheet.
             if (!base.a.bs.IncludeStyles)
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
             }
             sheet.Columns2.b.Add(view);
         }
-        public override void ReadSheetViewAttribute(JsonReader2 reader)
+        public override void ReadAttribute(JsonReader2 reader)
         {
             string text = reader.aah() as string;
             switch (text)

@@ -22,14 +22,14 @@ namespace GrapeCity.Documents.Excel
 		/// A new view and its own pane and selection readers are created for each sheetView
 		/// element.
 		/// </summary>
-		public override void BeginSheetView()
+		public override void Reset()
 		{
 			this.view = new DrawingObject(this.sheet);
 			f.Add(new PaneReader(this.view));
 			f.Add(new SelectionReader(this.view));
 		}
 
-		public override void EndSheetView()
+		public override void Apply()
 		{
 			// When styles are excluded, the view is discarded and never added to the sheet.
 			if (!this.a.bs.IncludeStyles)
@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel
 			this.sheet.ColumnLayoutInfo.b.Add(this.view);
 		}
 
-		public override void ReadSheetViewAttribute(JsonReader reader)
+		public override void ReadAttribute(JsonReader reader)
 		{
 			string key = reader.aao() as string;
 			switch (key)

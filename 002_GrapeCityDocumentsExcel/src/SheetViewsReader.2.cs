@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
             c = 2;
         }
 
-        public override void ResetSheetViews()
+        public override void Reset()
         {
             // Existing views are cleared before the views from the file are added.
             sheet.Columns2.b.Clear();

@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
 		/// Existing views are cleared before reading, so loaded views replace earlier ones rather
 		/// than being appended.
 		/// </summary>
-		public override void ResetSheetViews()
+		public override void Reset()
 		{
 			this.sheet.ColumnLayoutInfo.b.Clear();
 		}

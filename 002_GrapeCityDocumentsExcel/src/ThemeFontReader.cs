@@ -34,12 +34,12 @@ namespace GrapeCity.Documents.Excel
         }
         #endregion
 
-        public override void BeginFonts()
+        public override void Reset()
         {
             fonts = new FontSchemeFonts();
         }
 
-        public override void ReadFonts(JsonReader2 reader)
+        public override void ReadArray(JsonReader2 reader)
         {
             // The starting depth is kept so that only the array's own closing bracket, and no
             // nested one, ends the loop.
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// This must run after BeginFonts, or fonts is null and null is stored on the theme.
         /// </summary>
-        public override void ApplyFonts()
+        public override void Apply()
         {
             if (isMajor)
             {

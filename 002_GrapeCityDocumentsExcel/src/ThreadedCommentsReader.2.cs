@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
 
         #endregion
 
-        public override void ReadFrom(Stream stream)
+        public override void Read(Stream stream)
         {
             using (JsonReader2 reader = JsonReaderFactory.a( stream ))
             {

@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
             worksheet = workbook;
         }
 
-        public override void ReadFrom(Stream stream)
+        public override void Read(Stream stream)
         {
             var visitor = new AutoIo.TimelinePart();
             visitor.Load( stream );

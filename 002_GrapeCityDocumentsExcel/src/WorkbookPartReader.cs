@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel
         /// Order matters here: parts and relationships are read before sheets are linked to their
         /// targets, and the lossless options come last, after the sheet list is complete.
         /// </summary>
-        public override void ReadPackage(Stream stream)
+        public override void Read(Stream stream)
         {
             using (JsonReader2 reader = JsonReaderFactory.a(stream))
             {

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
 			Context = values;
 		}
 
-		public override void SaveToStream(Stream stream)
+		public override void Read(Stream stream)
 		{
 			var Context = this.Context;
 

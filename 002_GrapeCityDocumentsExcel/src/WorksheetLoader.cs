@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel
 			});
 		}
 
-		public override void ReadOrder(JsonReader2 reader)
+		public override void ReadAttribute(JsonReader2 reader)
 		{
 			// The order value is read only when the current token is the "order" property name, so
 			// any other token leaves SheetIndex unchanged.
@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public override void ApplyRelationshipsAndFormats()
+		public override void Complete()
 		{
 			foreach (KeyValuePair<string, Hyperlink2> keyValuePair in this.hyperlinks)
 			{
@@ -377,7 +377,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public override void ReadSheetProperty(JsonReader2 reader)
+		public override void ReadProperty(JsonReader2 reader)
 		{
 			GrapeCity.Documents.Excel.Reader.JsonObject reportOptions;
 			JObjectNode fieldAttachment;

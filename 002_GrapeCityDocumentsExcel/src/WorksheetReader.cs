@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel
             PropertyReaders.Add(new SheetExtensionReadingModule(this.sheet) { Context = book });
         }
 
-        public override void ReadOrder(JsonReader a)
+        public override void ReadAttribute(JsonReader a)
         {
             // Only the "order" entry is used, as the sheet's layout version. Any other value is
             // ignored.

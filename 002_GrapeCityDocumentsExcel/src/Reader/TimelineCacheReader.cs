@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel.Reader
         #endregion
 
         #region 公共方法
-        public override void ReadPart(Stream stm)
+        public override void Read(Stream stm)
         {
             TimelineCachePart part = new TimelineCachePart();
             part.ReadStream(stm);

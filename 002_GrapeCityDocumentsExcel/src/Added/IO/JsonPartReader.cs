@@ -171,6 +171,30 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
+        /// The other version's readers take their part's own reader; by default these hand it on
+        /// to the hooks above.
+        /// </summary>
+        public virtual void ReadAttribute(JsonReader2 reader)
+        {
+            ReadAttribute((JsonReader)reader);
+        }
+
+        public virtual void ReadProperty(JsonReader2 reader)
+        {
+            ReadProperty((JsonReader)reader);
+        }
+
+        public virtual void ReadArray(JsonReader2 reader)
+        {
+            ReadArray((JsonReader)reader);
+        }
+
+        public virtual void ReadElements(JsonReader2 reader)
+        {
+            ReadElements((JsonReader)reader);
+        }
+
+        /// <summary>
         /// Ends an element: a reader puts what it gathered in place here. The base reader has
         /// nothing to put.
         /// </summary>
@@ -244,7 +268,7 @@ namespace GrapeCity.Documents.Excel
                     reader.Read();
                     continue;
                 }
-                if (name == "c_" || IsNumericKey(reader))
+                if (name == "c_" || (reader is JsonReader2 ? HasNumericRef((JsonReader2)reader) : IsNumericKey(reader)))
                 {
                     ReadChildren(reader);
                 }
@@ -275,9 +299,9 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                if (!Offer(reader, () => ReadAttribute(reader)))
+                if (!Offer(reader, () => { if (reader2 != null) ReadAttribute(reader2); else ReadAttribute(reader); }))
                 {
-                    Offer(reader, () => ReadProperty(reader));
+                    Offer(reader, () => { if (reader2 != null) ReadProperty(reader2); else ReadProperty(reader); });
                 }
             }
             if (Stands(reader, name))
@@ -296,9 +320,10 @@ namespace GrapeCity.Documents.Excel
             string name = (string)reader.Value;
             if (f.Count == 0)
             {
-                if (!Offer(reader, () => ReadArray(reader)))
+                JsonReader2 reader2 = reader as JsonReader2;
+                if (!Offer(reader, () => { if (reader2 != null) ReadArray(reader2); else ReadArray(reader); }))
                 {
-                    Offer(reader, () => ReadElements(reader));
+                    Offer(reader, () => { if (reader2 != null) ReadElements(reader2); else ReadElements(reader); });
                 }
                 if (Stands(reader, name))
                 {
