@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel
 {
-    internal sealed class CurrencyFormatPatterns : NumberFormatBase
+    internal sealed class CurrencyFormatPatterns : PatternRule
     {
         /// <summary>
         /// Currency symbol of variable length, then an implicit constant, then the grouped integer
