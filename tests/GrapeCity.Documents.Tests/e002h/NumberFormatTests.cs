@@ -61,5 +61,29 @@ namespace GrapeCity.Documents.Tests.e002h
             Assert.Equal(ColorName.Red, f.akj(-5.0));
             Assert.Null(f.akj(5.0));
         }
+
+        [Theory]
+        // A CSV field's number and the format it was written in.
+        [InlineData("12%", 0.12, "0%")]
+        [InlineData(" $1,234.50 ", 1234.5, "\"$\"#,##0.00")]
+        [InlineData("(5)", -5.0, null)]
+        [InlineData("1.5E+3", 1500.0, "0.0E+00")]
+        [InlineData("2024-01-01", 45292.0, "mm/dd/yyyy")]
+        public void TypedNumbers(string text, double number, string format)
+        {
+            var chars = ("[" + text + "]").ToCharArray();
+            Assert.True(new bqy().b(chars, 1, chars.Length - 2, out double value, out string code, FormatContext.Invariant));
+            Assert.Equal(number, value, 9);
+            Assert.Equal(format, code);
+        }
+
+        [Fact]
+        public void TextThatIsNoNumber()
+        {
+            var chars = "12 apples".ToCharArray();
+            Assert.False(new bqy().b(chars, 0, chars.Length - 1, out _, out _, FormatContext.Invariant));
+            chars = "1,23".ToCharArray();
+            Assert.False(new bqy().b(chars, 0, chars.Length - 1, out _, out _, FormatContext.Invariant));
+        }
     }
 }

@@ -113,6 +113,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Whether the format shows numbers as dates or times (its first section does).</summary>
         public bool IsDateTime => sections[0].IsDate;
 
+        /// <summary>Whether the section a number falls in shows it as a date or a time.</summary>
+        public bool IsDateFor(double value) => Choose(value, out _).IsDate;
+
         /// <summary>Whether the first section shows a date (year, month or day), not a time alone.</summary>
         public bool HasDateParts
         {

@@ -13,8 +13,6 @@ namespace GrapeCity.Documents.Excel
             return formatter ??= new View(this);
         }
 
-        public IFormatter GetFormatter() => akh();
-
         /// <summary>
         /// The IFormatter face of a cell number format: the text and colour of a value, the kind of
         /// values it shows (dates, times, numbers), and for General the number fitted to the room a

@@ -58,13 +58,19 @@ namespace GrapeCity.Documents.Excel
         }
 
         public ColorName? GetColor(object value) => engine.GetColor(value);
+
+        /// <summary>The format itself (the form the sheet asks for to test values against it).</summary>
+        public TextFormatter GetFormatter() => this;
+
+        /// <summary>Whether the format shows the number as a date or a time.</summary>
+        public bool IsDateTimeFormat(double value) => engine.IsDateFor(value);
     }
 
     /// <summary>
     /// The workbook's cache of number formats by format code and culture (the format hub the
     /// sheets ask with aky): a format code is parsed once per culture.
     /// </summary>
-    internal sealed class bqy
+    internal sealed partial class bqy
     {
         private readonly ConcurrentDictionary<(string, string), TextFormatter> formats = new ConcurrentDictionary<(string, string), TextFormatter>();
 
@@ -77,5 +83,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         public TextFormatter GetFormatter(string formatCode, FormatContext culture) => aky(formatCode, culture);
+
+        public TextFormatter Parse(string formatCode, FormatContext culture) => aky(formatCode, culture);
     }
 }
