@@ -485,7 +485,7 @@ namespace GrapeCity.Documents.Excel
             return new ejq { b = ElementModel.b(p.b) };
         }
 
-        private ejr CreateSurface(fhi p)
+        private ejr CreateSurface(WallModel p)
         {
             if (p == null)
             {
@@ -940,7 +940,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ehz CreateChartExtensionFlag(ffy p)
+        private ehz CreateChartExtensionFlag(BooleanValue p)
         {
             if (p == null)
             {
@@ -1001,7 +1001,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private ehz CreateDataLabelExtensionFlag(ffy p)
+        private ehz CreateDataLabelExtensionFlag(BooleanValue p)
         {
             if (p == null)
             {

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public IndexedItem w;
         public flr x;
         /// <summary>delete</summary>
-        public ffy y;
+        public BooleanValue y;
         public fkt z;
         /// <summary>majorGridlines</summary>
         public fji aa;
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class CategoryAxis : Axis2
     {
         /// <summary>auto</summary>
-        public ffy a;
+        public BooleanValue a;
         public fhy b;
         public fls c;
         /// <summary>tickLblSkip</summary>
@@ -59,14 +59,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>tickMarkSkip</summary>
         public flc e;
         /// <summary>noMultiLvlLbl</summary>
-        public ffy f;
+        public BooleanValue f;
     }
 
     /// <summary>A date axis (CT_DateAx): its base time unit and its major and minor units.</summary>
     internal class DateAxis : Axis2
     {
         /// <summary>auto</summary>
-        public ffy a;
+        public BooleanValue a;
         public fls b;
         /// <summary>baseTimeUnit</summary>
         public fle c;
@@ -160,12 +160,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public flh f;
         public flm g;
         public ExtensionModel h;
+
+        /// <summary>A copy of the display units; the label and extensions are shared.</summary>
+        public fln a() => (fln)this.MemberwiseClone();
     }
 
     /// <summary>builtInUnit (CT_BuiltInUnit: val).</summary>
     internal class flh
     {
         public BuiltInUnit c = BuiltInUnit.thousands;
+
+        public static explicit operator flh(BuiltInUnit unit) => new flh { c = unit };
     }
 
     /// <summary>The display units label (CT_DispUnitsLbl): layout, text, properties.</summary>
