@@ -401,7 +401,7 @@ namespace GrapeCity.Documents.Svg
                     // is used.
                     if (pa.Align != SvgPreserveAspectRatioAlign.None)
                     {
-                        if (pa.MeetOrSlice == SvgMeetOrSlice.Meet)
+                        if (pa.MeetOrSlice == SvgPreserveAspectRatioMeetOrSlice.Meet)
                         {
                             // Meet keeps the smaller factor, so the whole viewBox fits; e.g. 0.3
                             // and 0.5 both become 0.3.

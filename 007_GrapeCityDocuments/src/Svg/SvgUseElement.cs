@@ -352,7 +352,7 @@ namespace GrapeCity.Documents.Svg
 
       if (referred == null)
       {
-        referred = svgElement.Clone();
+        referred = svgElement.CreateCopy();
         referred.Document = this.Document;
         referred.Parent = this;
         ClonedElements = new SvgElementCollection(this, new SvgElement[] { referred }, 1);

@@ -26,7 +26,10 @@ namespace GrapeCity.Documents.Svg
         {
             RootSvg = root;
             root.Outermost = true;
+            root.Document = this;
         }
+
+        private readonly Dictionary<string, string> _namespaces = new Dictionary<string, string> { ["xlink"] = SvgAttribute.XLinkNamespace };
 
         /// <summary>The outermost svg element.</summary>
         public SvgSvgElement RootSvg { get; private set; }
@@ -45,9 +48,9 @@ namespace GrapeCity.Documents.Svg
                 reader.MoveToContent();
                 if (reader.LocalName != SvgSvgElement.SvgName)
                     throw new XmlException("The document's root is not an svg element.");
-                var root = new SvgSvgElement();
-                root.Read(reader);
-                return new GcSvgDocument(root);
+                var doc = new GcSvgDocument();
+                doc.RootSvg.Read(reader, doc);
+                return doc;
             }
         }
 
@@ -72,7 +75,15 @@ namespace GrapeCity.Documents.Svg
             using (var w = XmlWriter.Create(stream, settings ?? new XmlWriterSettings { Indent = true }))
             {
                 w.WriteStartDocument();
-                RootSvg.WriteTo(w);
+                RootSvg.CreateGraphicsAttributeFactories();
+                try
+                {
+                    RootSvg.WriteTo(w);
+                }
+                finally
+                {
+                    RootSvg.ClearNamespacePrefixes();
+                }
                 w.WriteEndDocument();
             }
         }
@@ -93,6 +104,35 @@ namespace GrapeCity.Documents.Svg
             return ms.ToArray();
         }
 
+        /// <summary>The element of the document with the given id, or null.</summary>
+        public SvgElement GetElementByID(string id)
+        {
+            if (string.IsNullOrEmpty(id))
+                return null;
+            foreach (var e in RootSvg.Descendants())
+                if (e.GetAttribute("id") == id)
+                    return e;
+            return null;
+        }
+
+        /// <summary>The namespace a prefix stands for (as the markup read declared it), or null.</summary>
+        internal string GetNamespaceByPrefix(string prefix) => _namespaces.TryGetValue(prefix, out var ns) ? ns : null;
+
+        /// <summary>The prefix declared for a namespace, or null.</summary>
+        internal string GetPrefixByNamespace(string ns)
+        {
+            foreach (var kv in _namespaces)
+                if (kv.Value == ns)
+                    return kv.Key;
+            return null;
+        }
+
+        internal void AddNamespace(string prefix, string ns)
+        {
+            if (prefix != "xml")
+                _namespaces[prefix] = ns;
+        }
+
         public void Dispose()
         {
             IsDisposed = true;
@@ -102,159 +142,6 @@ namespace GrapeCity.Documents.Svg
         {
             if (IsDisposed)
                 throw new ObjectDisposedException(nameof(GcSvgDocument));
-        }
-    }
-
-    /// <summary>
-    /// An element of an SVG document: its attributes that have no property of their own stand in
-    /// <see cref="CustomAttributes"/>, its child elements in <see cref="Children"/>.
-    /// </summary>
-    public abstract class SvgElement
-    {
-        protected SvgElement()
-        {
-            Children = new SvgElementCollection(this);
-        }
-
-        /// <summary>The element's local name.</summary>
-        public abstract string ElementName { get; }
-
-        /// <summary>The kind of element, by its name (Unknown for names of no kind, and outside the SVG namespace).</summary>
-        public SvgElementType ElementType
-        {
-            get
-            {
-                if (NamespaceUri != GcSvgDocument.SvgNamespace)
-                    return SvgElementType.Unknown;
-                switch (ElementName)
-                {
-                    case "a": return SvgElementType.Anchor;
-                    case "g": return SvgElementType.Group;
-                    case "rect": return SvgElementType.Rectangle;
-                    case "linearGradient": return SvgElementType.LinearGradient;
-                    case "radialGradient": return SvgElementType.RadialGradient;
-                    case "textPath": return SvgElementType.TextPath;
-                    case "tspan": return SvgElementType.TSpan;
-                }
-                return Enum.TryParse(ElementName, true, out SvgElementType type) && ElementName.Length > 0 && char.IsLower(ElementName[0])
-                    ? type : SvgElementType.Unknown;
-            }
-        }
-
-        /// <summary>The element's namespace.</summary>
-        public virtual string NamespaceUri => GcSvgDocument.SvgNamespace;
-
-        /// <summary>The element this one is a child of.</summary>
-        public SvgElement Parent { get; internal set; }
-
-        /// <summary>The child elements.</summary>
-        public SvgElementCollection Children { get; }
-
-        /// <summary>Attributes written as they are (name, value, namespace).</summary>
-        public List<SvgCustomAttribute> CustomAttributes { get; set; }
-
-        /// <summary>The element's text content (of a style or title element, for example), or null.</summary>
-        public string Content { get; set; }
-
-        /// <summary>The value of an attribute that has a property of its own, as markup gives it (null when unset).</summary>
-        internal virtual string GetOwnAttribute(string localName) => null;
-
-        /// <summary>An attribute's value: its property's, else the custom attribute's (null when unset).</summary>
-        internal string GetAttribute(string localName)
-        {
-            var own = GetOwnAttribute(localName);
-            if (own != null || CustomAttributes == null)
-                return own;
-            foreach (var a in CustomAttributes)
-                if (a.Name == localName && string.IsNullOrEmpty(a.Namespace))
-                    return a.Value;
-            return null;
-        }
-
-        /// <summary>Takes an attribute read from markup; false leaves it to <see cref="CustomAttributes"/>.</summary>
-        internal virtual bool ReadAttribute(string localName, string value) => false;
-
-        /// <summary>Writes the attributes that have properties of their own.</summary>
-        internal virtual void WriteOwnAttributes(XmlWriter w)
-        {
-        }
-
-        internal void Read(XmlReader r)
-        {
-            if (r.MoveToFirstAttribute())
-            {
-                do
-                {
-                    if (r.Prefix == "xmlns" || r.LocalName == "xmlns")
-                        continue;
-                    if (r.NamespaceURI.Length != 0 || !ReadAttribute(r.LocalName, r.Value))
-                        (CustomAttributes ??= new List<SvgCustomAttribute>()).Add(new SvgCustomAttribute(r.LocalName, r.Value, r.NamespaceURI.Length == 0 ? null : r.NamespaceURI));
-                }
-                while (r.MoveToNextAttribute());
-                r.MoveToElement();
-            }
-            if (r.IsEmptyElement)
-            {
-                r.Read();
-                return;
-            }
-            r.Read();
-            while (r.NodeType != XmlNodeType.EndElement && !r.EOF)
-            {
-                if (r.NodeType == XmlNodeType.Element)
-                {
-                    var child = Create(r.LocalName, r.NamespaceURI);
-                    Children.Add(child);
-                    child.Read(r);
-                }
-                else if (r.NodeType == XmlNodeType.Text || r.NodeType == XmlNodeType.CDATA)
-                {
-                    Content += r.Value;
-                    r.Read();
-                }
-                else
-                    r.Read();
-            }
-            r.Read();
-        }
-
-        /// <summary>The element class of a name read from markup.</summary>
-        private static SvgElement Create(string localName, string ns)
-        {
-            if (ns == GcSvgDocument.SvgNamespace)
-            {
-                switch (localName)
-                {
-                    case SvgSvgElement.SvgName: return new SvgSvgElement();
-                    case SvgRectElement.SvgName: return new SvgRectElement();
-                }
-            }
-            return new SvgCustomElement(localName, ns);
-        }
-
-        internal virtual void WriteTo(XmlWriter w)
-        {
-            w.WriteStartElement(ElementName, NamespaceUri);
-            WriteOwnAttributes(w);
-            if (CustomAttributes != null)
-                foreach (var a in CustomAttributes)
-                {
-                    if (string.IsNullOrEmpty(a.Namespace))
-                        w.WriteAttributeString(a.Name, a.Value);
-                    else
-                        w.WriteAttributeString(a.Name, a.Namespace, a.Value);
-                }
-            if (Content != null)
-                w.WriteString(Content);
-            foreach (var child in Children)
-                child.WriteTo(w);
-            w.WriteEndElement();
-        }
-
-        internal static void WriteLength(XmlWriter w, string name, SvgLength? length)
-        {
-            if (length.HasValue)
-                w.WriteAttributeString(name, length.Value.ToString());
         }
     }
 
@@ -271,6 +158,9 @@ namespace GrapeCity.Documents.Svg
         public string Name { get; }
 
         public string Value { get; set; }
+
+        /// <summary>Where the attribute stood among the element's attributes when read.</summary>
+        internal int Order { get; set; } = int.MaxValue;
 
         /// <summary>The attribute's namespace, or null for none.</summary>
         public string Namespace { get; }
@@ -291,6 +181,27 @@ namespace GrapeCity.Documents.Svg
         public override string ElementName => _name;
 
         public override string NamespaceUri => _ns;
+
+        /// <summary>An element of no class of its own keeps all its attributes as they are written.</summary>
+        internal override void ReadAttributes(XmlReader reader, GcSvgDocument document)
+        {
+            ReadXmlCore(reader, document, new Dictionary<string, Func<SvgAttribute>>());
+        }
+
+        internal override void ResetAttributes()
+        {
+            WriteXmlCore(new Dictionary<string, Func<SvgAttribute>>());
+        }
+
+        internal override SvgElement Clone() => CopyTo(new SvgCustomElement(_name, _ns));
+
+        /// <summary>Drawn by name: the shapes, images, viewports, groups and links.</summary>
+        internal override bool IsRenderable() => SvgRenderer.IsRenderableName(_name);
+
+        internal override void FinishTransparentRendering(PaintContext context)
+        {
+            context.Renderer.DrawCustomContent(this, context);
+        }
     }
 
     /// <summary>The child elements of an element: adding one makes it the element's child.</summary>
@@ -301,6 +212,21 @@ namespace GrapeCity.Documents.Svg
         internal SvgElementCollection(SvgElement owner)
         {
             _owner = owner;
+        }
+
+        /// <summary>A collection of the first count of items, their parent set to owner.</summary>
+        internal SvgElementCollection(SvgElement owner, SvgElement[] items, int count)
+            : this(owner)
+        {
+            for (int i = 0; i < count; i++)
+                Add(items[i]);
+        }
+
+        public SvgElement[] ToArray()
+        {
+            var a = new SvgElement[Count];
+            CopyTo(a, 0);
+            return a;
         }
 
         protected override void InsertItem(int index, SvgElement item)

@@ -8,16 +8,15 @@ using GrapeCity.Documents.Drawing;
 namespace GrapeCity.Documents.Svg
 {
     /// <summary>
-    /// Draws an SVG document on a <see cref="GcGraphics"/>: nested svg viewports, groups with their
-    /// transforms, opacity and clip paths, and the basic shapes (path, rect, circle, ellipse, line,
-    /// polyline, polygon) and images, with fill, stroke and their opacities, given as attributes
-    /// or in a style attribute and inherited down the tree. Text and paint servers (gradients,
-    /// patterns) are not drawn.
+    /// Draws an SVG document on a <see cref="GcGraphics"/> through its elements (<see cref="PaintContext"/>):
+    /// svg viewports (laid out by the svg element), groups with their transforms, opacity and clip paths,
+    /// and the basic shapes (their outlines built by the shape elements; elements of no class of their own
+    /// by their attributes) and images, with fill, stroke and their opacities, given as attributes or in a
+    /// style attribute and inherited down the tree. Text and paint servers (gradients, patterns) are not drawn.
     /// </summary>
     internal sealed class SvgRenderer
     {
         private readonly GcGraphics _g;
-        private readonly Dictionary<string, SvgElement> _ids = new Dictionary<string, SvgElement>();
 
         private sealed class Style
         {
@@ -27,54 +26,54 @@ namespace GrapeCity.Documents.Svg
             public Style Clone() => (Style)MemberwiseClone();
         }
 
-        private SvgRenderer(GcGraphics g, GcSvgDocument doc)
+        private SvgRenderer(GcGraphics g)
         {
             _g = g;
-            CollectIds(doc.RootSvg);
-        }
-
-        private void CollectIds(SvgElement e)
-        {
-            var id = e.GetAttribute("id");
-            if (id != null)
-                _ids[id] = e;
-            foreach (var c in e.Children)
-                CollectIds(c);
         }
 
         /// <summary>The natural size of the document in the graphics' units (300 x 150 user units when not given).</summary>
         internal static SizeF GetSize(GcGraphics g, GcSvgDocument doc)
         {
+            var size = GetUserSize(doc);
+            return new SizeF(size.Width * g.Resolution / SvgLength.PixelsPerInch, size.Height * g.Resolution / SvgLength.PixelsPerInch);
+        }
+
+        /// <summary>The natural size of the document in user units: its width and height, else its view box's size, else 300 x 150.</summary>
+        private static SizeF GetUserSize(GcSvgDocument doc)
+        {
             var root = doc.RootSvg;
             var vb = root.ViewBox;
-            float w = Length(root.Width, vb?.Width ?? 300f), h = Length(root.Height, vb?.Height ?? 150f);
-            return new SizeF(w * g.Resolution / SvgLength.PixelsPerInch, h * g.Resolution / SvgLength.PixelsPerInch);
+            return new SizeF(Length(root.Width, vb?.Width ?? 300f), Length(root.Height, vb?.Height ?? 150f));
         }
 
         private static float Length(SvgLength? length, float whenAuto) =>
             length == null || length.Value.Units == SvgLengthUnits.Auto || length.Value.Units == SvgLengthUnits.Percentage
                 ? whenAuto : length.Value.ToPixels(whenAuto, 16f);
 
-        /// <summary>Draws the document fitted into bounds (its view box kept in proportion, centred).</summary>
+        /// <summary>
+        /// Draws the document fitted into bounds (kept in proportion, centred): the outermost svg element lays out its
+        /// viewport in the document's natural size, which is scaled into bounds.
+        /// </summary>
         internal static void Draw(GcGraphics g, GcSvgDocument doc, RectangleF bounds, float opacity)
         {
             var root = doc.RootSvg;
-            var size = GetSize(g, doc);
-            var vb = root.ViewBox ?? new SvgViewBox(0, 0, size.Width * SvgLength.PixelsPerInch / g.Resolution, size.Height * SvgLength.PixelsPerInch / g.Resolution);
-            if (vb.Width <= 0 || vb.Height <= 0 || bounds.Width <= 0 || bounds.Height <= 0)
+            var size = GetUserSize(doc);
+            if (size.Width <= 0 || size.Height <= 0 || bounds.Width <= 0 || bounds.Height <= 0)
                 return;
-            float k = Math.Min(bounds.Width / vb.Width, bounds.Height / vb.Height);
-            var m = Matrix3x2.CreateTranslation(-vb.MinX, -vb.MinY) * Matrix3x2.CreateScale(k)
-                * Matrix3x2.CreateTranslation(bounds.X + (bounds.Width - vb.Width * k) / 2f, bounds.Y + (bounds.Height - vb.Height * k) / 2f);
+            float k = Math.Min(bounds.Width / size.Width, bounds.Height / size.Height);
             var saved = g.Transform;
+            var m = Matrix3x2.CreateScale(k)
+                * Matrix3x2.CreateTranslation(bounds.X + (bounds.Width - size.Width * k) / 2f, bounds.Y + (bounds.Height - size.Height * k) / 2f) * saved;
             bool layer = opacity < 1f;
             if (layer)
                 g.PushTransparencyLayer(bounds, opacity);
             try
             {
-                var r = new SvgRenderer(g, doc);
+                var r = new SvgRenderer(g);
+                var context = new PaintContext(r, g, size.Width, size.Height, m) { Style = new Style() };
+                root.PrepareRendering(context);
                 using (g.PushClip(bounds))
-                    r.DrawChildren(root, m * saved, r.Inherit(root, new Style()));
+                    root.Paint(context);
             }
             finally
             {
@@ -85,7 +84,7 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>An attribute, or the same property in the element's style attribute.</summary>
-        private static string Get(SvgElement e, string name)
+        internal static string Get(SvgElement e, string name)
         {
             var style = e.GetAttribute("style");
             if (style != null)
@@ -98,16 +97,20 @@ namespace GrapeCity.Documents.Svg
             return e.GetAttribute(name);
         }
 
-        private static float Num(string s, float dflt)
+        internal static float Num(string s, float dflt)
         {
             if (s == null)
                 return dflt;
             return SvgLength.TryParse(s, out var l) ? l.ToPixels(100f, 16f) : dflt;
         }
 
-        private Style Inherit(SvgElement e, Style parent)
+        /// <summary>Whether the element is not displayed (display none), nor anything under it.</summary>
+        internal static bool IsHidden(SvgElement e) => e.NamespaceUri != GcSvgDocument.SvgNamespace || Get(e, "display") == "none";
+
+        /// <summary>The presentation attributes of an element, on those it inherits.</summary>
+        internal object Inherit(SvgElement e, object parentStyle)
         {
-            var s = parent.Clone();
+            var s = ((Style)parentStyle ?? new Style()).Clone();
             s.Fill = Get(e, "fill") ?? s.Fill;
             s.Stroke = Get(e, "stroke") ?? s.Stroke;
             s.FillRule = Get(e, "fill-rule") ?? s.FillRule;
@@ -117,67 +120,118 @@ namespace GrapeCity.Documents.Svg
             return s;
         }
 
-        private void DrawChildren(SvgElement e, Matrix3x2 m, Style style)
+        /// <summary>The elements of no class of their own that draw, by name.</summary>
+        internal static bool IsRenderableName(string name)
         {
-            foreach (var c in e.Children)
-                DrawElement(c, m, style);
+            switch (name)
+            {
+                case "g": case "a": case "svg": case "image": case "path": case "rect": case "circle":
+                case "ellipse": case "line": case "polyline": case "polygon":
+                    return true;
+            }
+            return false;
         }
 
-        private void DrawElement(SvgElement e, Matrix3x2 m, Style parent)
+        /// <summary>Draws an element (with its transform, presentation attributes, opacity and clip path) and those under it.</summary>
+        internal void DrawElement(SvgElement e, PaintContext context)
         {
-            if (e.NamespaceUri != GcSvgDocument.SvgNamespace || Get(e, "display") == "none")
+            if (IsHidden(e) || !e.CanHaveRenderContent())
                 return;
-            var transform = e.GetAttribute("transform");
-            if (transform != null)
-                m = SvgTransform.CreateTransformMatrix(SvgTransform.ParseList(transform)) * m;
-            var style = Inherit(e, parent);
-            float opacity = Num(Get(e, "opacity"), 1f);
-            if (opacity <= 0f)
-                return;
-            IDisposable clip = null;
-            var clipRef = Get(e, "clip-path");
-            if (clipRef != null && clipRef.StartsWith("url(#", StringComparison.Ordinal) && _ids.TryGetValue(clipRef.Substring(5).TrimEnd(')'), out var clipPath))
+            if (e is SvgSvgElement)
             {
-                var path = _g.CreatePath();
-                foreach (var c in clipPath.Children)
-                    AddShape(path, c, Matrix3x2.Identity);
-                path.Close();
-                _g.Transform = m;
-                clip = _g.PushClip(path);
+                e.Paint(context);
+                return;
             }
-            bool layer = opacity < 1f;
-            if (layer)
-                _g.PushTransparencyLayer(new RectangleF(-1e6f, -1e6f, 2e6f, 2e6f), opacity);
+            context.Save(e);
             try
             {
-                switch (e.ElementName)
+                e.ApplyTransformation(context);
+                e.PopulateState(context);
+                var m = context.Transform;
+                var style = (Style)Inherit(e, context.Style);
+                context.Style = style;
+                float opacity = Num(Get(e, "opacity"), 1f);
+                if (opacity <= 0f)
+                    return;
+                var clip = e.ApplyClipPath(context);
+                bool layer = opacity < 1f;
+                if (layer)
+                    _g.PushTransparencyLayer(new RectangleF(-1e6f, -1e6f, 2e6f, 2e6f), opacity);
+                try
                 {
-                    case "g":
-                    case "a":
-                        DrawChildren(e, m, style);
-                        break;
-                    case "svg":
-                        DrawNested(e, m, style);
-                        break;
-                    case "image":
-                        DrawImage(e, m);
-                        break;
-                    default:
-                        DrawShape(e, m, style);
-                        break;
+                    e.FinishTransparentRendering(context);
+                }
+                finally
+                {
+                    if (layer)
+                        _g.PopTransparencyLayer();
+                    clip?.Dispose();
                 }
             }
             finally
             {
-                if (layer)
-                    _g.PopTransparencyLayer();
-                clip?.Dispose();
+                context.Restore();
             }
         }
 
-        private void DrawNested(SvgElement e, Matrix3x2 m, Style style)
+        /// <summary>The element a property's url(#id) refers to, or null.</summary>
+        internal static SvgElement FindReference(SvgElement e, string value)
+        {
+            if (value == null || !value.StartsWith("url(#", StringComparison.Ordinal))
+                return null;
+            var id = value.Substring(5).TrimEnd(')', ' ', '"', '\'');
+            var doc = e.Document;
+            if (doc != null)
+                return doc.GetElementByID(id);
+            var root = e;
+            while (root.Parent != null)
+                root = root.Parent;
+            foreach (var d in root.Descendants())
+                if (d.GetAttribute("id") == id)
+                    return d;
+            return null;
+        }
+
+        /// <summary>Clips to the shapes of a clip path (in the current user space) until disposed.</summary>
+        internal IDisposable PushClipPath(SvgElement clipPath, PaintContext context)
+        {
+            var path = _g.CreatePath();
+            foreach (var c in clipPath.Children)
+                AddShape(path, c, context);
+            path.Close();
+            _g.Transform = context.Transform;
+            return _g.PushClip(path);
+        }
+
+        /// <summary>Draws a shape's outline with the paints in force.</summary>
+        internal void DrawShapeContent(SvgElement e, PaintContext context) => DrawShape(e, context, (Style)context.Style);
+
+        /// <summary>Draws an element of no class of its own, by its name: a shape, an image, a viewport or a group.</summary>
+        internal void DrawCustomContent(SvgElement e, PaintContext context)
+        {
+            switch (e.ElementName)
+            {
+                case "image":
+                    DrawImage(e, context.Transform);
+                    break;
+                case "svg":
+                    DrawNested(e, context);
+                    break;
+                case "g":
+                case "a":
+                    e.PaintFirstValidChild(context);
+                    break;
+                default:
+                    DrawShape(e, context, (Style)context.Style);
+                    break;
+            }
+        }
+
+        /// <summary>An svg element of another namespace's markup kept as it is: a viewport at x, y.</summary>
+        private void DrawNested(SvgElement e, PaintContext context)
         {
             float x = Num(e.GetAttribute("x"), 0f), y = Num(e.GetAttribute("y"), 0f);
+            var m = context.Transform;
             var vbText = e.GetAttribute("viewBox");
             if (vbText != null)
             {
@@ -188,12 +242,20 @@ namespace GrapeCity.Documents.Svg
             }
             else
                 m = Matrix3x2.CreateTranslation(x, y) * m;
-            DrawChildren(e, m, style);
+            context.UpdateCurrentViewportMatrix(m);
+            e.PaintFirstValidChild(context);
         }
 
         /// <summary>Adds the figures of a basic shape or path element; false when the element is none.</summary>
-        private static bool AddShape(IPath path, SvgElement e, Matrix3x2 m)
+        private static bool AddShape(IPath path, SvgElement e, LayoutContext context)
         {
+            if (e is SvgGeometryElement shape)
+            {
+                shape.BuildPathData(context, false)?.AddTo(path);
+                return true;
+            }
+            if (!(e is SvgCustomElement))
+                return false;
             float A(string name) => Num(e.GetAttribute(name), 0f);
             switch (e.ElementName)
             {
@@ -235,15 +297,15 @@ namespace GrapeCity.Documents.Svg
             return false;
         }
 
-        private void DrawShape(SvgElement e, Matrix3x2 m, Style style)
+        private void DrawShape(SvgElement e, PaintContext context, Style style)
         {
             using (var path = _g.CreatePath())
             {
-                if (!AddShape(path, e, m))
+                if (!AddShape(path, e, context))
                     return;
                 path.Close();
                 path.SetFillMode(style.FillRule == "evenodd" ? FillMode.Alternate : FillMode.Winding);
-                _g.Transform = m;
+                _g.Transform = context.Transform;
                 if (Paint(style.Fill, style.FillOpacity) is Color fill)
                     _g.FillPath(path, fill);
                 if (Paint(style.Stroke, style.StrokeOpacity) is Color stroke && style.StrokeWidth > 0f)

@@ -140,7 +140,7 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>The alignment part of preserveAspectRatio.</summary>
-    public enum SvgAspectRatioAlign
+    public enum SvgPreserveAspectRatioAlign
     {
         None,
         XMinYMin,
@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>Whether preserveAspectRatio fits the whole view box (meet) or fills the viewport (slice).</summary>
-    public enum SvgMeetOrSlice
+    public enum SvgPreserveAspectRatioMeetOrSlice
     {
         Meet,
         Slice,

@@ -178,29 +178,38 @@ namespace GrapeCity.Documents.Svg
     /// </summary>
     public readonly struct SvgPreserveAspectRatio
     {
-        public SvgPreserveAspectRatio(SvgAspectRatioAlign align, SvgMeetOrSlice meetOrSlice = SvgMeetOrSlice.Meet)
+        public SvgPreserveAspectRatio(SvgPreserveAspectRatioAlign align, SvgPreserveAspectRatioMeetOrSlice meetOrSlice = SvgPreserveAspectRatioMeetOrSlice.Meet)
         {
             Align = align;
             MeetOrSlice = meetOrSlice;
         }
 
-        public SvgAspectRatioAlign Align { get; }
-        public SvgMeetOrSlice MeetOrSlice { get; }
+        public SvgPreserveAspectRatioAlign Align { get; }
+        public SvgPreserveAspectRatioMeetOrSlice MeetOrSlice { get; }
 
         /// <summary>xMidYMid meet.</summary>
-        public static readonly SvgPreserveAspectRatio Default = new SvgPreserveAspectRatio(SvgAspectRatioAlign.XMidYMid);
+        public static readonly SvgPreserveAspectRatio Default = new SvgPreserveAspectRatio(SvgPreserveAspectRatioAlign.XMidYMid);
 
         /// <summary>True when the content is centred horizontally.</summary>
-        public bool AlignX() => Align == SvgAspectRatioAlign.XMidYMin || Align == SvgAspectRatioAlign.XMidYMid || Align == SvgAspectRatioAlign.XMidYMax;
+        public bool AlignX() => Align == SvgPreserveAspectRatioAlign.XMidYMin || Align == SvgPreserveAspectRatioAlign.XMidYMid || Align == SvgPreserveAspectRatioAlign.XMidYMax;
 
         /// <summary>True when the content goes to the right edge.</summary>
-        public bool AlignXMax() => Align == SvgAspectRatioAlign.XMaxYMin || Align == SvgAspectRatioAlign.XMaxYMid || Align == SvgAspectRatioAlign.XMaxYMax;
+        public bool AlignXMax() => Align == SvgPreserveAspectRatioAlign.XMaxYMin || Align == SvgPreserveAspectRatioAlign.XMaxYMid || Align == SvgPreserveAspectRatioAlign.XMaxYMax;
 
         /// <summary>True when the content is centred vertically.</summary>
-        public bool AlignY() => Align == SvgAspectRatioAlign.XMinYMid || Align == SvgAspectRatioAlign.XMidYMid || Align == SvgAspectRatioAlign.XMaxYMid;
+        public bool AlignY() => Align == SvgPreserveAspectRatioAlign.XMinYMid || Align == SvgPreserveAspectRatioAlign.XMidYMid || Align == SvgPreserveAspectRatioAlign.XMaxYMid;
 
         /// <summary>True when the content goes to the bottom edge.</summary>
-        public bool AlignYMax() => Align == SvgAspectRatioAlign.XMinYMax || Align == SvgAspectRatioAlign.XMidYMax || Align == SvgAspectRatioAlign.XMaxYMax;
+        public bool AlignYMax() => Align == SvgPreserveAspectRatioAlign.XMinYMax || Align == SvgPreserveAspectRatioAlign.XMidYMax || Align == SvgPreserveAspectRatioAlign.XMaxYMax;
+
+        /// <summary>The same tests under the names the svg element uses.</summary>
+        internal bool IsXMid() => AlignX();
+
+        internal bool IsXMax() => AlignXMax();
+
+        internal bool IsYMid() => AlignY();
+
+        internal bool IsYMax() => AlignYMax();
 
         public static SvgPreserveAspectRatio Parse(string text)
         {
@@ -208,9 +217,9 @@ namespace GrapeCity.Documents.Svg
             int i = 0;
             if (i < parts.Length && parts[i] == "defer")
                 i++;
-            if (i >= parts.Length || !Enum.TryParse(parts[i], true, out SvgAspectRatioAlign align))
+            if (i >= parts.Length || !Enum.TryParse(parts[i], true, out SvgPreserveAspectRatioAlign align))
                 throw new FormatException("Bad preserveAspectRatio: '" + text + "'.");
-            var mos = SvgMeetOrSlice.Meet;
+            var mos = SvgPreserveAspectRatioMeetOrSlice.Meet;
             if (i + 1 < parts.Length && !Enum.TryParse(parts[i + 1], true, out mos))
                 throw new FormatException("Bad preserveAspectRatio: '" + text + "'.");
             return new SvgPreserveAspectRatio(align, mos);
@@ -223,9 +232,9 @@ namespace GrapeCity.Documents.Svg
         public Matrix3x2 GetTransform(SvgViewBox viewBox, RectangleF viewport)
         {
             float sx = viewport.Width / viewBox.Width, sy = viewport.Height / viewBox.Height;
-            if (Align != SvgAspectRatioAlign.None)
+            if (Align != SvgPreserveAspectRatioAlign.None)
             {
-                float s = MeetOrSlice == SvgMeetOrSlice.Meet ? Math.Min(sx, sy) : Math.Max(sx, sy);
+                float s = MeetOrSlice == SvgPreserveAspectRatioMeetOrSlice.Meet ? Math.Min(sx, sy) : Math.Max(sx, sy);
                 sx = sy = s;
             }
             float tx = viewport.X - viewBox.MinX * sx, ty = viewport.Y - viewBox.MinY * sy;
@@ -244,7 +253,7 @@ namespace GrapeCity.Documents.Svg
         {
             var a = Align.ToString();
             a = char.ToLowerInvariant(a[0]) + a.Substring(1);
-            return MeetOrSlice == SvgMeetOrSlice.Meet ? a : a + " slice";
+            return MeetOrSlice == SvgPreserveAspectRatioMeetOrSlice.Meet ? a : a + " slice";
         }
     }
 

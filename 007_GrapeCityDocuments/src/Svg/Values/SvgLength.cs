@@ -57,6 +57,24 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>
+        /// The length in the user units of a layout: percentages of its viewport along axis, em and ex of its font
+        /// size. The element files call this under several names (GetPixelLength, GetOnPixels, ToPixel, ToReal,
+        /// ToUser, UserValue); they are one operation.
+        /// </summary>
+        internal float GetPixelLength(LayoutContext context, LengthAxis axis) =>
+            ToPixels(GetPercentBase(axis, context.ViewportWidth, context.ViewportHeight), context.FontSize);
+
+        internal float GetOnPixels(LayoutContext context, LengthAxis axis) => GetPixelLength(context, axis);
+
+        internal float ToPixel(LayoutContext context, LengthAxis axis) => GetPixelLength(context, axis);
+
+        internal float ToReal(LayoutContext context, LengthAxis axis) => GetPixelLength(context, axis);
+
+        internal float ToUser(LayoutContext context, LengthAxis axis) => GetPixelLength(context, axis);
+
+        internal float UserValue(LayoutContext context, LengthAxis axis) => GetPixelLength(context, axis);
+
+        /// <summary>
         /// What a percentage along axis is of, in a viewport of width x height.
         /// </summary>
         public static float GetPercentBase(LengthAxis axis, float width, float height)

@@ -1,0 +1,70 @@
+using System.Drawing;
+using GrapeCity.Documents.Drawing;
+using GrapeCity.Documents.Imaging;
+using GrapeCity.Documents.Svg;
+using Xunit;
+
+namespace GrapeCity.Documents.Tests.p007f
+{
+    public class SvgElementTests
+    {
+        static int Px(GcBitmap bmp, int x, int y) => (int)(bmp[x, y] | 0xFF000000);
+
+        [Fact]
+        public void ParsedElementsDrawThroughTheirClasses()
+        {
+            // 100 x 100 user units on a 200 x 200 bitmap: every user unit is 2 pixels.
+            const string markup = "<svg xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' width='100' height='100'>"
+                + "<defs><rect id='r' width='10' height='10' fill='#00ff00'/></defs>"
+                + "<rect x='0' y='0' width='50%' height='20' rx='5' fill='#ff0000'/>"
+                + "<g transform='translate(60 0)'><circle cx='10' cy='10' r='10' fill='#0000ff'/></g>"
+                + "<polygon points='0,30 20,30 20,50 0,50' fill='#ff00ff'/>"
+                + "<svg x='30' y='30' width='20' height='20' viewBox='0 0 10 10'><path d='M0 0 H10 V10 H0 Z' fill='#00ffff'/></svg>"
+                + "<use xlink:href='#r' x='60' y='30'/>"
+                + "<switch><rect systemLanguage='xx' x='0' y='60' width='20' height='20' fill='#ff0000'/>"
+                + "<rect x='0' y='60' width='20' height='20' fill='#ffff00'/></switch>"
+                + "<line x1='30' y1='70' x2='50' y2='70' stroke='#000000' stroke-width='4'/></svg>";
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
+            var kids = doc.RootSvg.Children;
+            Assert.IsType<SvgDefsElement>(kids[0]);
+            var rect = Assert.IsType<SvgRectElement>(kids[1]);
+            Assert.Equal(new SvgLength(50, SvgLengthUnits.Percentage), rect.Width);
+            Assert.IsType<SvgCircleElement>(kids[2].Children[0]);
+            Assert.IsType<SvgUseElement>(kids[5]);
+
+            using var bmp = new GcBitmap(200, 200, true, 96, 96);
+            using (var g = bmp.CreateGraphics(Color.White))
+                g.DrawSvg(doc, new RectangleF(0, 0, 200, 200));
+            Assert.Equal(Color.Red.ToArgb(), Px(bmp, 90, 20));        // rect, width 50% of the viewport
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 110, 20));     // beyond it
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 1, 1));        // the rounded corner
+            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 140, 20));      // circle moved by its group
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 123, 3));      // outside the circle
+            Assert.Equal(Color.Magenta.ToArgb(), Px(bmp, 20, 80));    // polygon
+            Assert.Equal(Color.Cyan.ToArgb(), Px(bmp, 90, 90));       // nested svg: view box scaled by 2
+            Assert.Equal(Color.Lime.ToArgb(), Px(bmp, 130, 70));      // use of the defs rect at 60, 30
+            Assert.Equal(Color.Yellow.ToArgb(), Px(bmp, 20, 140));    // switch: the first child whose language fits
+            Assert.Equal(Color.Black.ToArgb(), Px(bmp, 80, 140));     // line stroked
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 80, 150));
+        }
+
+        [Fact]
+        public void TypedAttributesWriteBackAsRead()
+        {
+            const string markup = "<svg xmlns='http://www.w3.org/2000/svg' width='10' height='10'>"
+                + "<rect id='a' x='1' width='5' height='5' fill='red' style='opacity:0.5'/></svg>";
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
+            var rect = (SvgRectElement)doc.RootSvg.Children[0];
+            rect.Height = new SvgLength(7);
+            var copy = (SvgRectElement)rect.CreateCopy();
+            copy.Width = null;
+            var ms = new MemoryStream();
+            doc.Save(ms);
+            var text = System.Text.Encoding.UTF8.GetString(ms.ToArray());
+            // Read order kept, unchanged values as written, a changed one formatted; the copy is apart from the original.
+            Assert.Contains("<rect id=\"a\" x=\"1\" width=\"5\" height=\"7\" fill=\"red\" style=\"opacity:0.5\" />", text);
+            Assert.Null(copy.Width);
+            Assert.Equal(new SvgLength(7), copy.Height);
+        }
+    }
+}
