@@ -4,6 +4,7 @@ using System.ComponentModel;
 using GrapeCity.Documents.Common;
 using GrapeCity.Documents.Buffers;
 using GrapeCity.Documents.Drawing;
+using Matrix = System.Numerics.Matrix3x2;
 
 namespace GrapeCity.Documents.Svg
 {

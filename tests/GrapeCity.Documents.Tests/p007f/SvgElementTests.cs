@@ -15,7 +15,8 @@ namespace GrapeCity.Documents.Tests.p007f
         {
             // 100 x 100 user units on a 200 x 200 bitmap: every user unit is 2 pixels.
             const string markup = "<svg xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' width='100' height='100'>"
-                + "<defs><rect id='r' width='10' height='10' fill='#00ff00'/></defs>"
+                + "<defs><rect id='r' width='10' height='10' fill='#00ff00'/>"
+                + "<linearGradient id='lg'><stop offset='0' stop-color='#ff0000'/><stop offset='100%' stop-color='#0000ff'/></linearGradient></defs>"
                 + "<rect x='0' y='0' width='50%' height='20' rx='5' fill='#ff0000'/>"
                 + "<g transform='translate(60 0)'><circle cx='10' cy='10' r='10' fill='#0000ff'/></g>"
                 + "<polygon points='0,30 20,30 20,50 0,50' fill='#ff00ff'/>"
@@ -23,7 +24,8 @@ namespace GrapeCity.Documents.Tests.p007f
                 + "<use xlink:href='#r' x='60' y='30'/>"
                 + "<switch><rect systemLanguage='xx' x='0' y='60' width='20' height='20' fill='#ff0000'/>"
                 + "<rect x='0' y='60' width='20' height='20' fill='#ffff00'/></switch>"
-                + "<line x1='30' y1='70' x2='50' y2='70' stroke='#000000' stroke-width='4'/></svg>";
+                + "<line x1='30' y1='70' x2='50' y2='70' stroke='#000000' stroke-width='4'/>"
+                + "<rect x='60' y='80' width='40' height='20' fill='url(#lg)'/></svg>";
             var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
             var kids = doc.RootSvg.Children;
             Assert.IsType<SvgDefsElement>(kids[0]);
@@ -46,6 +48,10 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.Equal(Color.Yellow.ToArgb(), Px(bmp, 20, 140));    // switch: the first child whose language fits
             Assert.Equal(Color.Black.ToArgb(), Px(bmp, 80, 140));     // line stroked
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 80, 150));
+            // The gradient runs across the rect's bounds: red at its left, blue at its right.
+            var left = Color.FromArgb(Px(bmp, 122, 180));
+            var right = Color.FromArgb(Px(bmp, 197, 180));
+            Assert.True(left.R > 220 && left.B < 35 && right.B > 220 && right.R < 35, left + " " + right);
         }
 
         [Fact]

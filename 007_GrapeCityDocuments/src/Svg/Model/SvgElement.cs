@@ -190,6 +190,8 @@ namespace GrapeCity.Documents.Svg
 
         internal SvgAttribute GetOrAddAttribute(SvgAttributeType type) => GetOrSetAttribute(type);
 
+        internal SvgAttribute SetAttribute(SvgAttributeType type) => GetOrSetAttribute(type);
+
         /// <summary>Removes the typed attribute of a kind.</summary>
         internal void DetachAttribute(SvgAttributeType type) => _attributes?.RemoveAll(a => a.AttributeType == type);
 
@@ -212,6 +214,8 @@ namespace GrapeCity.Documents.Svg
         internal void OnChanged() => NotifyChanges();
 
         internal void Invalidate() => NotifyChanges();
+
+        internal void InvalidateMe() => NotifyChanges();
 
         /// <summary>An attribute's value as markup: the typed attribute's, else the custom attribute's (null when unset).</summary>
         internal string GetAttribute(string localName)
@@ -333,6 +337,9 @@ namespace GrapeCity.Documents.Svg
                     case SvgTitleElement.SvgName: return new SvgTitleElement();
                     case SvgMetadataElement.SvgName: return new SvgMetadataElement();
                     case SvgStyleElement.SvgName: return new SvgStyleElement();
+                    case SvgLinearGradientElement.SvgName: return new SvgLinearGradientElement();
+                    case SvgRadialGradientElement.SvgName: return new SvgRadialGradientElement();
+                    case SvgStopElement.SvgName: return new SvgStopElement();
                 }
             }
             return new SvgCustomElement(localName, ns);

@@ -8,8 +8,8 @@ namespace GrapeCity.Documents.Svg
     // those they do otherwise (an svg sets up its viewport, a switch takes its first valid child, defs draw nothing).
     public abstract partial class SvgElement
     {
-        /// <summary>Whether the element draws (defs, gradients, clip paths and the like do not).</summary>
-        internal virtual bool IsRenderable() => true;
+        /// <summary>Whether the element draws: graphics elements do (defs do not), paint servers, stops, titles and the like do not.</summary>
+        internal virtual bool IsRenderable() => this is SvgGraphicsElement;
 
         /// <summary>Whether the element draws where it stands in the tree (a symbol draws only through a use element).</summary>
         internal virtual bool CanHaveRenderContent() => IsRenderable();

@@ -308,9 +308,82 @@ namespace GrapeCity.Documents.Svg
                 _g.Transform = context.Transform;
                 if (Paint(style.Fill, style.FillOpacity) is Color fill)
                     _g.FillPath(path, fill);
+                else if (GradientBrush(e, style.Fill, style.FillOpacity, path, context, out var brushTransform) is Brush brush)
+                    _g.FillPath(path, brush, new RectangleF(0f, 0f, 1f, 1f), brushTransform);
                 if (Paint(style.Stroke, style.StrokeOpacity) is Color stroke && style.StrokeWidth > 0f)
                     _g.DrawPath(path, new Pen(stroke, style.StrokeWidth));
             }
+        }
+
+        /// <summary>
+        /// The brush of a paint that refers to a linear or radial gradient (null for other paints): its stops (those of
+        /// the gradient its href names when it has none) with their opacities, its geometry in its units (fractions of
+        /// the shape's bounds for objectBoundingBox, user units for userSpaceOnUse) and its gradientTransform, in a brush
+        /// space the brush transform maps into the user space.
+        /// </summary>
+        private static Brush GradientBrush(SvgElement e, string paint, float opacity, IPath path, LayoutContext context, out Matrix3x2? brushTransform)
+        {
+            brushTransform = null;
+            var gradient = FindReference(e, paint) as SvgGradientElement;
+            if (gradient == null)
+                return null;
+            var href = FindReference(gradient, gradient.Href?.ReferenceType == SvgReferenceType.ID ? "url(#" + gradient.Href.ID + ")" : null) as SvgGradientElement;
+            var stops = new List<GradientStop>();
+            for (var g = gradient; g != null && stops.Count == 0; g = g == gradient ? href : null)
+                foreach (var c in g.Children)
+                    if (c is SvgStopElement stop)
+                    {
+                        var rgb = stop.GetStopColor().Rgb;
+                        float a = rgb.A / 255f * stop.GetStopOpacity() * Math.Clamp(opacity, 0f, 1f);
+                        float offset = Math.Clamp(stop.GetOffset(), 0f, 1f);
+                        if (stops.Count > 0)
+                            offset = Math.Max(offset, stops[stops.Count - 1].Offset);
+                        stops.Add(new GradientStop(Color.FromArgb((int)Math.Round(a * 255f), rgb), offset));
+                    }
+            if (stops.Count == 0)
+                return null;
+            bool bbox = gradient.GetGradientUnits(href) == SvgUnitType.ObjectBoundingBox;
+            var m = gradient.GetGradientTransformMatrix(context, href);
+            if (bbox)
+            {
+                var b = path.GetBounds(Matrix3x2.Identity);
+                if (b.Width <= 0f || b.Height <= 0f)
+                    return null;
+                m = m * Matrix3x2.CreateScale(b.Width, b.Height) * Matrix3x2.CreateTranslation(b.X, b.Y);
+            }
+            brushTransform = m;
+            float L(SvgLength? l, SvgLength dflt, LengthAxis axis)
+            {
+                var v = l ?? dflt;
+                if (!bbox)
+                    return v.GetPixelLength(context, axis);
+                return v.Units == SvgLengthUnits.Percentage ? v.Value / 100f : v.ToPixels(1f, context.FontSize);
+            }
+            GradientBrush brush;
+            if (gradient is SvgRadialGradientElement radial)
+            {
+                var inherited = href as SvgRadialGradientElement;
+                float cx = L(radial.ResolveCenterX(inherited), SvgLength.Percent50, LengthAxis.X), cy = L(radial.ResolveCenterY(inherited), SvgLength.Percent50, LengthAxis.Y);
+                float r = L(radial.ResolveRadius(inherited), SvgLength.Percent50, LengthAxis.Diagonal);
+                float fx = radial.FocalX.HasValue ? L(radial.FocalX, SvgLength.Zero, LengthAxis.X) : cx;
+                float fy = radial.FocalY.HasValue ? L(radial.FocalY, SvgLength.Zero, LengthAxis.Y) : cy;
+                brush = new RadialGradientBrush(stops[0].Color, stops[stops.Count - 1].Color)
+                {
+                    CenterOfEndCircle = new PointF(cx, cy),
+                    RadiusOfEndCircle = r,
+                    CenterOfStartCircle = new PointF(fx, fy),
+                    RadiusOfStartCircle = L(radial.ResolveFocalRadius(inherited), SvgLength.Zero, LengthAxis.Diagonal),
+                };
+            }
+            else
+            {
+                var linear = (SvgLinearGradientElement)gradient;
+                var own = linear.X1.HasValue || linear.Y1.HasValue || linear.X2.HasValue || linear.Y2.HasValue || !(href is SvgLinearGradientElement) ? linear : (SvgLinearGradientElement)href;
+                brush = new LinearGradientBrush(stops[0].Color, new PointF(L(own.X1, SvgLength.Zero, LengthAxis.X), L(own.Y1, SvgLength.Zero, LengthAxis.Y)),
+                    stops[stops.Count - 1].Color, new PointF(L(own.X2, SvgLength.Percent100, LengthAxis.X), L(own.Y2, SvgLength.Zero, LengthAxis.Y)));
+            }
+            brush.GradientStops = stops;
+            return brush;
         }
 
         /// <summary>The colour of a paint with its opacity; null for none and for paint servers.</summary>

@@ -335,6 +335,9 @@ namespace GrapeCity.Documents.Svg
         /// The product of the list's functions: the first one written is applied last, as SVG
         /// says (transform="translate(..) scale(..)" scales, then translates).
         /// </summary>
+        /// <summary>The matrix of a transform list in a layout (transforms take no lengths: the layout changes nothing).</summary>
+        internal static Matrix3x2 CreateTransformMatrix(LayoutContext context, IList<SvgTransform> transforms) => CreateTransformMatrix(transforms);
+
         public static Matrix3x2 CreateTransformMatrix(IList<SvgTransform> transforms)
         {
             var m = Matrix3x2.Identity;
