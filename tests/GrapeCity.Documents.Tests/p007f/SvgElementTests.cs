@@ -13,8 +13,15 @@ namespace GrapeCity.Documents.Tests.p007f
         [Fact]
         public void ParsedElementsDrawThroughTheirClasses()
         {
+            // A 2 x 1 bitmap (red, blue) as a data URL.
+            using var pic = new GcBitmap(2, 1, true);
+            pic[0, 0] = 0xFFFF0000;
+            pic[1, 0] = 0xFF0000FF;
+            var png = new MemoryStream();
+            pic.SaveAsPng(png);
+            var dataUrl = "data:image/png;base64," + System.Convert.ToBase64String(png.ToArray());
             // 100 x 100 user units on a 200 x 200 bitmap: every user unit is 2 pixels.
-            const string markup = "<svg xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' width='100' height='100'>"
+            string markup = "<svg xmlns='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' width='100' height='100'>"
                 + "<defs><rect id='r' width='10' height='10' fill='#00ff00'/>"
                 + "<linearGradient id='lg'><stop offset='0' stop-color='#ff0000'/><stop offset='100%' stop-color='#0000ff'/></linearGradient></defs>"
                 + "<rect x='0' y='0' width='50%' height='20' rx='5' fill='#ff0000'/>"
@@ -25,7 +32,8 @@ namespace GrapeCity.Documents.Tests.p007f
                 + "<switch><rect systemLanguage='xx' x='0' y='60' width='20' height='20' fill='#ff0000'/>"
                 + "<rect x='0' y='60' width='20' height='20' fill='#ffff00'/></switch>"
                 + "<line x1='30' y1='70' x2='50' y2='70' stroke='#000000' stroke-width='4'/>"
-                + "<rect x='60' y='80' width='40' height='20' fill='url(#lg)'/></svg>";
+                + "<rect x='60' y='80' width='40' height='20' fill='url(#lg)'/>"
+                + "<image x='30' y='80' width='20' height='20' xlink:href='" + dataUrl + "'/></svg>";
             var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
             var kids = doc.RootSvg.Children;
             Assert.IsType<SvgDefsElement>(kids[0]);
@@ -52,6 +60,11 @@ namespace GrapeCity.Documents.Tests.p007f
             var left = Color.FromArgb(Px(bmp, 122, 180));
             var right = Color.FromArgb(Px(bmp, 197, 180));
             Assert.True(left.R > 220 && left.B < 35 && right.B > 220 && right.R < 35, left + " " + right);
+            // The image keeps its proportions (xMidYMid meet): 20 x 10 in the middle of its 20 x 20 box.
+            Assert.IsType<SvgImageElement>(kids[kids.Count - 1]);
+            Assert.Equal(Color.Red.ToArgb(), Px(bmp, 66, 180));
+            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 94, 180));
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 80, 166));
         }
 
         [Fact]

@@ -104,6 +104,36 @@ namespace GrapeCity.Documents.Svg
             return ms.ToArray();
         }
 
+        /// <summary>
+        /// The document's natural size in the given units: its width and height, or its view box's size where they
+        /// are missing (or percentages); empty when neither tells.
+        /// </summary>
+        public SizeF GetIntrinsicSize(SvgLengthUnits units)
+        {
+            var root = RootSvg;
+            var vb = root.ViewBox;
+            float? Side(SvgLength? l, float? fromViewBox) =>
+                l.HasValue && l.Value.Units != SvgLengthUnits.Auto && l.Value.Units != SvgLengthUnits.Percentage ? l.Value.ToPixels(0f, 16f) : fromViewBox;
+            var w = Side(root.Width, vb?.Width);
+            var h = Side(root.Height, vb?.Height);
+            if (!w.HasValue || !h.HasValue)
+                return SizeF.Empty;
+            float k = 1f / new SvgLength(1f, units == SvgLengthUnits.Number || units == SvgLengthUnits.Auto ? SvgLengthUnits.Pixels : units).ToPixels(16f, 16f);
+            return new SizeF(w.Value * k, h.Value * k);
+        }
+
+        /// <summary>Draws the document fitted into rect (kept in proportion) on a graphics.</summary>
+        internal void DrawPicture(GrapeCity.Documents.Drawing.GcGraphics g, RectangleF rect)
+        {
+            SvgRenderer.Draw(g, this, rect, 1f);
+        }
+
+        /// <summary>Measures the document drawn into rect: it covers the rectangle at most.</summary>
+        internal void DrawPicture(RenderContext context, RectangleF rect)
+        {
+            context.AddRect(rect);
+        }
+
         /// <summary>The element of the document with the given id, or null.</summary>
         public SvgElement GetElementByID(string id)
         {

@@ -29,6 +29,16 @@ namespace GrapeCity.Documents.Svg
         Auto,
     }
 
+    /// <summary>The image-rendering property: how images are resampled.</summary>
+    public enum SvgImageRendering
+    {
+        Auto,
+        OptimizeSpeed,
+        OptimizeQuality,
+        CrispEdges,
+        Pixelated,
+    }
+
     /// <summary>How an href names what it refers to.</summary>
     public enum SvgReferenceType
     {
@@ -36,32 +46,84 @@ namespace GrapeCity.Documents.Svg
         None,
         /// <summary>An element of the same document: "#id".</summary>
         ID,
-        /// <summary>Any other URL (another file, a data URL).</summary>
+        /// <summary>Any other URL (another file).</summary>
         Url,
+        /// <summary>A data URL of a bitmap image (PNG, JPEG, ...).</summary>
+        Bitmap,
+        /// <summary>A data URL of an SVG image.</summary>
+        Svg,
     }
 
-    /// <summary>An href value: "#id" names an element of the document, anything else is a URL.</summary>
+    /// <summary>
+    /// An href value: "#id" names an element of the document; a data URL of an image holds a bitmap or an SVG document
+    /// (decoded when first asked for; one that does not decode counts as a plain URL); anything else is a URL.
+    /// </summary>
     public class SvgReference
     {
+        private SvgReferenceType? _type;
+        private GrapeCity.Documents.Imaging.GcBitmap _bitmap;
+        private GcSvgDocument _svg;
+
         public SvgReference(string text)
         {
             Text = text ?? string.Empty;
             var t = Text.Trim();
             if (t.Length == 0)
-                ReferenceType = SvgReferenceType.None;
+                _type = SvgReferenceType.None;
             else if (t[0] == '#')
             {
-                ReferenceType = SvgReferenceType.ID;
+                _type = SvgReferenceType.ID;
                 ID = t.Substring(1);
             }
             else
             {
-                ReferenceType = SvgReferenceType.Url;
                 Url = t;
+                if (!t.StartsWith("data:image/", StringComparison.OrdinalIgnoreCase))
+                    _type = SvgReferenceType.Url;
             }
         }
 
-        public SvgReferenceType ReferenceType { get; }
+        public SvgReferenceType ReferenceType
+        {
+            get
+            {
+                if (!_type.HasValue)
+                    _type = Decode();
+                return _type.Value;
+            }
+        }
+
+        /// <summary>The bitmap of a data URL of a bitmap image (null for other references).</summary>
+        public GrapeCity.Documents.Imaging.GcBitmap Bitmap => ReferenceType == SvgReferenceType.Bitmap ? _bitmap : null;
+
+        /// <summary>The document of a data URL of an SVG image (null for other references).</summary>
+        public GcSvgDocument Svg => ReferenceType == SvgReferenceType.Svg ? _svg : null;
+
+        private SvgReferenceType Decode()
+        {
+            int comma = Url.IndexOf(',');
+            if (comma < 0)
+                return SvgReferenceType.Url;
+            var header = Url.Substring(5, comma - 5);
+            var body = Url.Substring(comma + 1);
+            try
+            {
+                byte[] data = header.EndsWith(";base64", StringComparison.OrdinalIgnoreCase)
+                    ? Convert.FromBase64String(body)
+                    : System.Text.Encoding.UTF8.GetBytes(Uri.UnescapeDataString(body));
+                if (header.StartsWith("image/svg+xml", StringComparison.OrdinalIgnoreCase))
+                {
+                    _svg = GcSvgDocument.FromStream(new System.IO.MemoryStream(data));
+                    return SvgReferenceType.Svg;
+                }
+                _bitmap = new GrapeCity.Documents.Imaging.GcBitmap(data);
+                return SvgReferenceType.Bitmap;
+            }
+            catch (Exception)
+            {
+                return SvgReferenceType.Url;
+            }
+        }
 
         /// <summary>The element id of an ID reference.</summary>
         public string ID { get; }

@@ -24,8 +24,8 @@ namespace GrapeCity.Documents.Svg
     /// </summary>
     internal class LayoutContext
     {
-        private readonly Stack<(float w, float h, float font, Matrix3x2 viewport, Matrix3x2 transform)> _saved =
-            new Stack<(float, float, float, Matrix3x2, Matrix3x2)>();
+        private readonly Stack<(float w, float h, float font, Matrix3x2 viewport, Matrix3x2 transform, SvgElement transformed)> _saved =
+            new Stack<(float, float, float, Matrix3x2, Matrix3x2, SvgElement)>();
 
         internal LayoutContext(float viewportWidth, float viewportHeight, Matrix3x2 transform)
         {
@@ -74,11 +74,14 @@ namespace GrapeCity.Documents.Svg
 
         public void SetTransform(Matrix3x2 m) => Transform = m;
 
-        public virtual void Save() => _saved.Push((ViewportWidth, ViewportHeight, FontSize, CurrentViewportMatrix, Transform));
+        /// <summary>The element whose transform the current user space has taken in (it is taken in once).</summary>
+        internal SvgElement TransformedElement { get; set; }
+
+        public virtual void Save() => _saved.Push((ViewportWidth, ViewportHeight, FontSize, CurrentViewportMatrix, Transform, TransformedElement));
 
         public virtual void Restore()
         {
-            (ViewportWidth, ViewportHeight, FontSize, CurrentViewportMatrix, Transform) = _saved.Pop();
+            (ViewportWidth, ViewportHeight, FontSize, CurrentViewportMatrix, Transform, TransformedElement) = _saved.Pop();
         }
 
         /// <summary>Restores what Save kept when disposed.</summary>
@@ -147,6 +150,35 @@ namespace GrapeCity.Documents.Svg
             _drawing.Push(element);
         }
 
+        private readonly Stack<List<IDisposable>> _kept = new Stack<List<IDisposable>>();
+
+        /// <summary>Begins drawing a graphics element: Unmark ends the clips kept for it and restores the state.</summary>
+        public void MarkGraphicsElement(SvgElement element)
+        {
+            Save(element);
+            _kept.Push(new List<IDisposable>());
+        }
+
+        public void Unmark()
+        {
+            var kept = _kept.Pop();
+            for (int i = kept.Count - 1; i >= 0; i--)
+                kept[i].Dispose();
+            EndDraw();
+        }
+
+        /// <summary>Keeps a clip of the element being drawn, to end it at Unmark (at once when no element is marked).</summary>
+        internal void Keep(IDisposable clip)
+        {
+            if (_kept.Count > 0)
+                _kept.Peek().Add(clip);
+            else
+                clip.Dispose();
+        }
+
+        /// <summary>Clips to the box of an element's content (in the current user space) until disposed.</summary>
+        public IDisposable TraceRect(RectangleF rect) => PushClip(rect);
+
         /// <summary>Begins drawing an element: EndDraw restores the state it began with.</summary>
         public void BeginDraw(SvgElement element) => Save(element);
 
@@ -186,6 +218,25 @@ namespace GrapeCity.Documents.Svg
         {
         }
 
+        private readonly Stack<bool> _hiddenStack = new Stack<bool>();
+        private bool _hidden;
+
+        /// <summary>Whether the measure traces the clips of what is drawn (content boxes are clips then).</summary>
+        public bool IsTranceRender { get; set; }
+
+        /// <summary>Clips what is measured after it to an element's content box.</summary>
+        public void TraceRect(RectangleF rect) => CachePattern(rect);
+
+        /// <summary>When the clip in force leaves nothing, what the element measures after it is dropped (until Restore).</summary>
+        public void PopLayerIfHidden()
+        {
+            if (_clip.HasValue && (_clip.Value.Width <= 0f || _clip.Value.Height <= 0f))
+                _hidden = true;
+        }
+
+        /// <summary>Adds the bounds of a path's figures (within the clip in force).</summary>
+        public void AddClippedRect(GrapeCity.Documents.Imaging.GraphicsPath path) => DrawPath(path);
+
         /// <summary>Whether the elements' attribute states (their clips) are taken in while measuring.</summary>
         public bool ProcessAttributes { get; set; } = true;
 
@@ -203,12 +254,14 @@ namespace GrapeCity.Documents.Svg
         {
             base.Save();
             _clips.Push(_clip);
+            _hiddenStack.Push(_hidden);
         }
 
         public override void Restore()
         {
             base.Restore();
             _clip = _clips.Pop();
+            _hidden = _hiddenStack.Pop();
         }
 
         /// <summary>Starts measuring an element: EndMeasure adds what was measured since to the bounds before and restores the state.</summary>
@@ -286,6 +339,8 @@ namespace GrapeCity.Documents.Svg
 
         private void AddBounds(RectangleF r, bool clip)
         {
+            if (_hidden)
+                return;
             if (clip && _clip.HasValue)
                 r = RectangleF.Intersect(r, _clip.Value);
             _bounds = _any ? RectangleF.Union(_bounds, r) : r;

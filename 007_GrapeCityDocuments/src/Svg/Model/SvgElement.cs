@@ -157,6 +157,8 @@ namespace GrapeCity.Documents.Svg
 
         internal static void AddAttribute(Dictionary<string, Func<SvgAttribute>> table, SvgAttributeType type) => AddSvgAttribute(table, type);
 
+        internal static void AddSetter(Dictionary<string, Func<SvgAttribute>> table, SvgAttributeType type) => AddSvgAttribute(table, type);
+
         internal static void AddAttributeFactory(Dictionary<string, Func<SvgAttribute>> table, SvgAttributeType type) => AddSvgAttribute(table, type);
 
         internal static void Add(Dictionary<string, Func<SvgAttribute>> table, SvgAttributeType type) => AddSvgAttribute(table, type);
@@ -217,6 +219,8 @@ namespace GrapeCity.Documents.Svg
 
         internal void InvalidateMe() => NotifyChanges();
 
+        internal void InvalidateGraphics() => NotifyChanges();
+
         /// <summary>An attribute's value as markup: the typed attribute's, else the custom attribute's (null when unset).</summary>
         internal string GetAttribute(string localName)
         {
@@ -276,6 +280,8 @@ namespace GrapeCity.Documents.Svg
         }
 
         internal void CreateAttributes(XmlReader r, GcSvgDocument document, Dictionary<string, Func<SvgAttribute>> table) => ReadXmlCore(r, document, table);
+
+        internal void SetAttributesFromXmlSpecific(XmlReader r, GcSvgDocument document, Dictionary<string, Func<SvgAttribute>> table) => ReadXmlCore(r, document, table);
 
         internal void ParseMe(XmlReader r, GcSvgDocument document, Dictionary<string, Func<SvgAttribute>> table) => ReadXmlCore(r, document, table);
 
@@ -340,6 +346,7 @@ namespace GrapeCity.Documents.Svg
                     case SvgLinearGradientElement.SvgName: return new SvgLinearGradientElement();
                     case SvgRadialGradientElement.SvgName: return new SvgRadialGradientElement();
                     case SvgStopElement.SvgName: return new SvgStopElement();
+                    case SvgImageElement.SvgName: return new SvgImageElement();
                 }
             }
             return new SvgCustomElement(localName, ns);
@@ -369,6 +376,8 @@ namespace GrapeCity.Documents.Svg
         internal void ResetAttributes(Dictionary<string, Func<SvgAttribute>> table) => WriteXmlCore(table);
 
         internal void ResolveLinksMe(Dictionary<string, Func<SvgAttribute>> table) => WriteXmlCore(table);
+
+        internal void PostSetAttributes(Dictionary<string, Func<SvgAttribute>> table) => WriteXmlCore(table);
 
         /// <summary>Writes the attributes: typed and custom, in the order they were read (those set later after them).</summary>
         internal void WriteAttributes(XmlWriter w)
@@ -459,6 +468,9 @@ namespace GrapeCity.Documents.Svg
         internal SvgElement CloneTo(SvgElement target) => CopyTo(target);
 
         internal SvgElement DeepCopy(SvgElement target) => CopyTo(target);
+
+        /// <summary>The same copy (an element with no children, as an image, has nothing deeper to copy).</summary>
+        internal SvgElement ShallowCloneAttributes(SvgElement target) => CopyTo(target);
 
         internal SvgElement CloneInto(SvgElement target) => CopyTo(target);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using GrapeCity.Documents.Drawing;
 
 namespace GrapeCity.Documents.Svg
 {
@@ -44,6 +45,12 @@ namespace GrapeCity.Documents.Svg
 
         /// <summary>Draws what the element holds (its children; a shape its outline) in the state set up for it.</summary>
         internal virtual void FinishTransparentRendering(PaintContext context)
+        {
+            PaintImage(context);
+        }
+
+        /// <summary>Draws what the element shows (the same step under the name the image element overrides).</summary>
+        internal virtual void PaintImage(PaintContext context)
         {
             PaintFirstValidChild(context);
         }
@@ -90,6 +97,12 @@ namespace GrapeCity.Documents.Svg
         /// <summary>Measures what the element holds (its children; a shape its outline).</summary>
         internal virtual void FinishRendering(RenderContext context)
         {
+            RenderImage(context, false);
+        }
+
+        /// <summary>Measures what the element shows (the same step under the name the image element overrides).</summary>
+        internal virtual void RenderImage(RenderContext context, bool checkVisibility)
+        {
             RenderFirstValidChild(context);
         }
 
@@ -104,7 +117,14 @@ namespace GrapeCity.Documents.Svg
         {
             if (!CanHaveRenderContent() || SvgRenderer.IsHidden(this))
                 return;
+            ResetLayout(context);
             ApplyHitTest(context);
+        }
+
+        /// <summary>Sets the layout the element is hit-tested in: the font size it inherits.</summary>
+        internal virtual void ResetLayout(HitTestContext context)
+        {
+            ReadOwnerState(context);
         }
 
         /// <summary>Hit-tests the element in its user space.</summary>
@@ -121,6 +141,9 @@ namespace GrapeCity.Documents.Svg
             foreach (var c in (GetChildElements() ?? Children).ToArray())
                 c.HitTest(context);
         }
+
+        /// <summary>Whether the element clips what it shows to its box (the same as <see cref="ClipsOverflow"/>, which an image overrides).</summary>
+        internal virtual bool ClipsContent() => ClipsOverflow();
 
         /// <summary>Whether the element clips to its viewport (the same as <see cref="ClipsOverflow"/>).</summary>
         internal bool ClipsToViewport() => ClipsOverflow();
@@ -156,9 +179,125 @@ namespace GrapeCity.Documents.Svg
             return null;
         }
 
+        /// <summary>Whether the element is visible (its visibility, inherited, is not hidden or collapse).</summary>
+        internal bool IsVisible()
+        {
+            for (var e = this; e != null; e = e.Parent)
+            {
+                var v = SvgRenderer.Get(e, "visibility");
+                if (v != null && v != "inherit")
+                    return v == "visible";
+            }
+            return true;
+        }
+
+        /// <summary>The element's image-rendering property, inherited.</summary>
+        internal SvgImageRendering GetImageRendering()
+        {
+            for (var e = this; e != null; e = e.Parent)
+            {
+                var v = SvgRenderer.Get(e, "image-rendering");
+                if (v != null && v != "inherit")
+                    return Enum.TryParse(v.Replace("-", string.Empty), true, out SvgImageRendering r) ? r : SvgImageRendering.Auto;
+            }
+            return SvgImageRendering.Auto;
+        }
+
+        /// <summary>Takes the element's transform into the context (and, drawing, into the graphics).</summary>
+        internal void PrepareTransform(LayoutContext context)
+        {
+            ApplyTransformation(context);
+            if (context is PaintContext pc)
+                pc.Graphics.Transform = pc.Transform;
+        }
+
+        /// <summary>Takes the element's clip path into the context, until the element's drawing ends (Unmark or Restore).</summary>
+        internal void PrepareClip(LayoutContext context)
+        {
+            var clip = ApplyClipPath(context);
+            if (clip != null && context is PaintContext pc)
+                pc.Keep(clip);
+        }
+
+        /// <summary>
+        /// With shape-rendering crispEdges, the graphics' user space is moved to whole device pixels (so clip edges
+        /// fall on pixel edges) until the result is disposed; null otherwise.
+        /// </summary>
+        internal IDisposable ApplyClipRenderingAntiAlias(LayoutContext context)
+        {
+            if (!(context is PaintContext pc) || SvgRenderer.Get(this, "shape-rendering") != "crispEdges")
+                return null;
+            var g = pc.Graphics;
+            var saved = g.Transform;
+            var m = saved;
+            m.M31 = (float)Math.Round(m.M31);
+            m.M32 = (float)Math.Round(m.M32);
+            g.Transform = m;
+            return new Restore(() => g.Transform = saved);
+        }
+
+        /// <summary>The graphics' interpolation of images by the element's image-rendering, until the result is disposed.</summary>
+        internal IDisposable ApplyImageRendering(LayoutContext context)
+        {
+            if (!(context is PaintContext pc))
+                return null;
+            var g = pc.Graphics;
+            var saved = g.InterpolationMode;
+            switch (GetImageRendering())
+            {
+                case SvgImageRendering.OptimizeSpeed:
+                case SvgImageRendering.Pixelated:
+                case SvgImageRendering.CrispEdges:
+                    g.InterpolationMode = InterpolationMode.NearestNeighbor;
+                    break;
+                case SvgImageRendering.OptimizeQuality:
+                    g.InterpolationMode = InterpolationMode.Cubic;
+                    break;
+            }
+            return new Restore(() => g.InterpolationMode = saved);
+        }
+
+        /// <summary>The opacity a bitmap is drawn with: the element's opacity.</summary>
+        internal float CalculateMask() => Math.Clamp(SvgRenderer.Num(SvgRenderer.Get(this, "opacity"), 1f), 0f, 1f);
+
+        /// <summary>
+        /// Whether the element is drawn (its opacity above 0); below 1 it is drawn in a layer of the bounds it measures
+        /// (mask) with that opacity (maskOpacity).
+        /// </summary>
+        internal bool TryPushMask(PaintContext context, out bool isMasked, out RenderContext mask, out float maskOpacity)
+        {
+            maskOpacity = CalculateMask();
+            mask = new RenderContext(context.ViewportWidth, context.ViewportHeight, context.Transform) { FontSize = context.FontSize };
+            isMasked = maskOpacity < 1f;
+            if (maskOpacity < 0.0001f)
+                return false;
+            if (isMasked)
+                RenderImage(mask, false);
+            return true;
+        }
+
+        private sealed class Restore : IDisposable
+        {
+            private Action _undo;
+
+            public Restore(Action undo)
+            {
+                _undo = undo;
+            }
+
+            public void Dispose()
+            {
+                _undo?.Invoke();
+                _undo = null;
+            }
+        }
+
         /// <summary>Takes the element's transform attribute into the context's user space.</summary>
         internal void ApplyTransformation(LayoutContext g)
         {
+            if (g.TransformedElement == this)
+                return;
+            g.TransformedElement = this;
             var t = GetAttribute("transform");
             if (t != null)
                 g.SetTransform(SvgTransform.CreateTransformMatrix(SvgTransform.ParseList(t)) * g.Transform);
