@@ -408,7 +408,7 @@ internal override void ReadAttributes(XmlReader xr, GcSvgDocument document)
               var inSpace = true;
               // A break between two Wide or Fullwidth characters is dropped instead of becoming a
               // space, so CJK lines join directly.
-              var d = CharacterProperties.GetEastAsianWidth(state.LastChar);
+              var d = ConditionEvaluator.GetEastAsianWidth(state.LastChar);
               if (d == EastAsianWidth.Wide || d == EastAsianWidth.Fullwidth)
               {
                 while (j < lenM1)
@@ -474,7 +474,7 @@ internal override void ReadAttributes(XmlReader xr, GcSvgDocument document)
                     c1 = ConditionEvaluator.ToCodePoint(c, content[k + 1]);
                   }
                 }
-                d = CharacterProperties.GetEastAsianWidth(c1);
+                d = ConditionEvaluator.GetEastAsianWidth(c1);
                 if (d != EastAsianWidth.Wide && d != EastAsianWidth.Fullwidth)
                   inSpace = false;
               }

@@ -85,5 +85,32 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.Null(copy.Width);
             Assert.Equal(new SvgLength(7), copy.Height);
         }
+    
+        [Fact]
+        public void TextRunsAreAnchoredAndTakeTheirSpansFill()
+        {
+            // "AB" black and "CD" red, the chunk centred on x = 50 with its baseline at y = 30; 2 pixels a unit.
+            const string markup = "<svg xmlns='http://www.w3.org/2000/svg' width='100' height='40'>"
+                + "<text x='50' y='30' font-size='20' font-family='DejaVu Sans' text-anchor='middle'>AB<tspan fill='#ff0000'>CD</tspan></text></svg>";
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
+            Assert.IsType<SvgContentElement>(doc.RootSvg.Children[0].Children[0]);
+            using var bmp = new GcBitmap(200, 80, true, 96, 96);
+            using (var g = bmp.CreateGraphics(Color.White))
+                g.DrawSvg(doc, new RectangleF(0, 0, 200, 80));
+            int blackMin = 999, blackMax = -1, redMin = 999, redMax = -1, inkTop = 999, inkBottom = -1;
+            for (int y = 0; y < 80; y++)
+                for (int x = 0; x < 200; x++)
+                {
+                    var c = Color.FromArgb(Px(bmp, x, y));
+                    bool black = c.R < 60 && c.G < 60 && c.B < 60, red = c.R > 200 && c.G < 60 && c.B < 60;
+                    if (black) { blackMin = System.Math.Min(blackMin, x); blackMax = System.Math.Max(blackMax, x); }
+                    if (red) { redMin = System.Math.Min(redMin, x); redMax = System.Math.Max(redMax, x); }
+                    if (black || red) { inkTop = System.Math.Min(inkTop, y); inkBottom = System.Math.Max(inkBottom, y); }
+                }
+            Assert.True(blackMax < redMin, "the span follows the text");
+            Assert.InRange(blackMin + redMax, 190, 210);   // centred on pixel 100
+            Assert.InRange(inkBottom, 57, 61);              // capitals sit on the baseline (pixel 60)
+            Assert.InRange(inkTop, 28, 36);                 // cap height of a 40-pixel font
+        }
     }
 }

@@ -393,9 +393,63 @@ namespace GrapeCity.Documents.Svg
         }
     }
 
-    /// <summary>Evaluates the conditional attributes (requiredExtensions, systemLanguage) a switch chooses its child by.</summary>
+    /// <summary>The East Asian Width property of a character (Unicode Standard Annex #11).</summary>
+    internal enum EastAsianWidth
+    {
+        Neutral,
+        Ambiguous,
+        Halfwidth,
+        Fullwidth,
+        Narrow,
+        Wide,
+    }
+
+    /// <summary>
+    /// Evaluates the conditional attributes (requiredExtensions, systemLanguage) a switch chooses its child by, and
+    /// the character tests text layout makes (surrogates, East Asian width).
+    /// </summary>
     internal static class ConditionEvaluator
     {
+        internal static bool IsHighSurrogate(int c) => c >= 0xD800 && c <= 0xDBFF;
+
+        internal static bool IsLowSurrogate(int c) => c >= 0xDC00 && c <= 0xDFFF;
+
+        internal static int ToCodePoint(char high, char low) => char.ConvertToUtf32(high, low);
+
+        // The Wide (W) and Fullwidth (F) blocks of UAX #11: Hangul Jamo, the CJK radicals, symbols, kana, Bopomofo,
+        // ideographs, Yi, Hangul syllables, compatibility ideographs, vertical and small forms, fullwidth forms,
+        // and the ideographs of planes 2 and 3; the halfwidth forms and the narrow Latin signs beside them.
+        private static readonly (int first, int last, EastAsianWidth width)[] Blocks =
+        {
+            (0x1100, 0x115F, EastAsianWidth.Wide), (0x231A, 0x231B, EastAsianWidth.Wide), (0x2329, 0x232A, EastAsianWidth.Wide),
+            (0x2E80, 0x303E, EastAsianWidth.Wide), (0x3041, 0x33FF, EastAsianWidth.Wide), (0x3400, 0x4DBF, EastAsianWidth.Wide),
+            (0x4E00, 0x9FFF, EastAsianWidth.Wide), (0xA000, 0xA4CF, EastAsianWidth.Wide), (0xA960, 0xA97F, EastAsianWidth.Wide),
+            (0xAC00, 0xD7A3, EastAsianWidth.Wide), (0xF900, 0xFAFF, EastAsianWidth.Wide), (0xFE10, 0xFE19, EastAsianWidth.Wide),
+            (0xFE30, 0xFE6F, EastAsianWidth.Wide), (0xFF01, 0xFF60, EastAsianWidth.Fullwidth), (0xFF61, 0xFFDC, EastAsianWidth.Halfwidth),
+            (0xFFE0, 0xFFE6, EastAsianWidth.Fullwidth), (0xFFE8, 0xFFEE, EastAsianWidth.Halfwidth), (0x16FE0, 0x18AFF, EastAsianWidth.Wide),
+            (0x1B000, 0x1B2FF, EastAsianWidth.Wide), (0x1F300, 0x1F64F, EastAsianWidth.Wide), (0x1F900, 0x1F9FF, EastAsianWidth.Wide),
+            (0x20000, 0x2FFFD, EastAsianWidth.Wide), (0x30000, 0x3FFFD, EastAsianWidth.Wide),
+        };
+
+        /// <summary>The East Asian width of a code point: Wide or Fullwidth in the blocks above, Narrow for ASCII, else Neutral.</summary>
+        internal static EastAsianWidth GetEastAsianWidth(int codePoint)
+        {
+            if (codePoint >= 0x20 && codePoint <= 0x7E)
+                return EastAsianWidth.Narrow;
+            int lo = 0, hi = Blocks.Length - 1;
+            while (lo <= hi)
+            {
+                int mid = (lo + hi) / 2;
+                if (codePoint < Blocks[mid].first)
+                    hi = mid - 1;
+                else if (codePoint > Blocks[mid].last)
+                    lo = mid + 1;
+                else
+                    return Blocks[mid].width;
+            }
+            return EastAsianWidth.Neutral;
+        }
+
         internal static bool Evaluate(LayoutContext context, SvgElement element)
         {
             var ext = element.GetAttribute("requiredExtensions");

@@ -92,20 +92,31 @@ namespace GrapeCity.Documents.Svg
         /// <summary>The element's text content (of a style or title element, for example), or null.</summary>
         public string Content { get; set; }
 
-        /// <summary>The xml:space of the element ("preserve" keeps the blanks of text), inherited.</summary>
-        internal string XmlSpace
+        /// <summary>The element's own xml:space ("preserve" keeps the blanks of text), or null when it has none.</summary>
+        internal SvgXmlSpace? XmlSpace
         {
             get
             {
-                for (var e = this; e != null; e = e.Parent)
-                {
-                    var a = e.CustomAttributes?.Find(c => c.Name == "space" && c.Namespace == "http://www.w3.org/XML/1998/namespace");
-                    if (a != null)
-                        return a.Value;
-                }
-                return "default";
+                var a = CustomAttributes?.Find(c => c.Name == "space" && c.Namespace == XmlNamespace);
+                if (a == null)
+                    return null;
+                return a.Value == "preserve" ? SvgXmlSpace.Preserve : SvgXmlSpace.Default;
             }
         }
+
+        private const string XmlNamespace = "http://www.w3.org/XML/1998/namespace";
+
+        /// <summary>The xml:space in force for the element: its own, else its parents'.</summary>
+        internal SvgXmlSpace GetXmlSpace()
+        {
+            for (var e = this; e != null; e = e.Parent)
+                if (e.XmlSpace is SvgXmlSpace space)
+                    return space;
+            return SvgXmlSpace.Default;
+        }
+
+        /// <summary>Whether the element takes part in drawing: its display is not none.</summary>
+        internal bool IsDisplayed() => SvgRenderer.Get(this, "display") != "none";
 
         /// <summary>The element's transform attribute, parsed (an empty list when it has none).</summary>
         public virtual List<SvgTransform> Transform
@@ -221,6 +232,8 @@ namespace GrapeCity.Documents.Svg
 
         internal void InvalidateGraphics() => NotifyChanges();
 
+        internal void NotifyChanged() => NotifyChanges();
+
         /// <summary>An attribute's value as markup: the typed attribute's, else the custom attribute's (null when unset).</summary>
         internal string GetAttribute(string localName)
         {
@@ -308,6 +321,12 @@ namespace GrapeCity.Documents.Svg
                     Children.Add(child);
                     child.Read(r, document);
                 }
+                else if (HoldsTextNodes() && (r.NodeType == XmlNodeType.Text || r.NodeType == XmlNodeType.CDATA
+                    || r.NodeType == XmlNodeType.SignificantWhitespace || r.NodeType == XmlNodeType.Whitespace))
+                {
+                    Children.Add(new SvgContentElement { Content = r.Value });
+                    r.Read();
+                }
                 else if (r.NodeType == XmlNodeType.Text || r.NodeType == XmlNodeType.CDATA || r.NodeType == XmlNodeType.SignificantWhitespace)
                 {
                     Content += r.Value;
@@ -317,6 +336,19 @@ namespace GrapeCity.Documents.Svg
                     r.Read();
             }
             r.Read();
+        }
+
+        /// <summary>Whether the text read under the element is kept as content elements among its children (text, tspan, textPath, a link in text).</summary>
+        private bool HoldsTextNodes()
+        {
+            for (var e = this; e != null; e = e.Parent)
+            {
+                if (e is SvgTextContentElement)
+                    return true;
+                if (!(e is SvgAnchorElement))
+                    return false;
+            }
+            return false;
         }
 
         /// <summary>The element class of a name read from markup.</summary>
@@ -347,6 +379,9 @@ namespace GrapeCity.Documents.Svg
                     case SvgRadialGradientElement.SvgName: return new SvgRadialGradientElement();
                     case SvgStopElement.SvgName: return new SvgStopElement();
                     case SvgImageElement.SvgName: return new SvgImageElement();
+                    case SvgTextElement.SvgName: return new SvgTextElement();
+                    case SvgTSpanElement.SvgName: return new SvgTSpanElement();
+                    case SvgTextPathElement.SvgName: return new SvgTextPathElement();
                 }
             }
             return new SvgCustomElement(localName, ns);
@@ -504,5 +539,26 @@ namespace GrapeCity.Documents.Svg
         }
 
         #endregion
+    }
+
+    /// <summary>The xml:space values.</summary>
+    public enum SvgXmlSpace
+    {
+        Default,
+        Preserve,
+    }
+
+    /// <summary>A piece of text among the children of a text element (a text node of the markup).</summary>
+    public sealed class SvgContentElement : SvgElement
+    {
+        public override string ElementName => "#text";
+
+        internal override SvgElement CloneElement() => new SvgContentElement { Content = Content };
+
+        internal override void WriteTo(XmlWriter w)
+        {
+            if (!string.IsNullOrEmpty(Content))
+                w.WriteString(Content);
+        }
     }
 }

@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Svg
         /// <summary>Draws what the element shows (the same step under the name the image element overrides).</summary>
         internal virtual void PaintImage(PaintContext context)
         {
-            PaintFirstValidChild(context);
+            RenderIfVisible(context);
         }
 
         /// <summary>Draws the elements under this one (a switch draws only its first valid child).</summary>
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Svg
         /// <summary>Measures what the element shows (the same step under the name the image element overrides).</summary>
         internal virtual void RenderImage(RenderContext context, bool checkVisibility)
         {
-            RenderFirstValidChild(context);
+            CollectTextRuns(context);
         }
 
         internal virtual void RenderFirstValidChild(RenderContext g)
@@ -434,7 +434,8 @@ namespace GrapeCity.Documents.Svg
         /// <summary>A shape draws its outline with its paints.</summary>
         internal override void FinishTransparentRendering(PaintContext context)
         {
-            context.Renderer.DrawShapeContent(this, context);
+            if (IsVisible())
+                context.Renderer.DrawShapeContent(this, context);
         }
 
         internal override void ApplyHitTest(HitTestContext context)
