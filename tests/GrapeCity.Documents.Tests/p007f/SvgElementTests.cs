@@ -112,5 +112,30 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.InRange(inkBottom, 57, 61);              // capitals sit on the baseline (pixel 60)
             Assert.InRange(inkTop, 28, 36);                 // cap height of a 40-pixel font
         }
+
+        [Fact]
+        public void PatternsTileAndMarkersSitOnVertices()
+        {
+            // A 10 x 10 tile with a red 5 x 5 square fills a 40 x 20 rect; a line ends in a blue 4 x 4 marker square
+            // centred on its end, scaled by the stroke width (2) and turned along the line (downwards).
+            const string markup = "<svg xmlns='http://www.w3.org/2000/svg' width='100' height='100'><defs>"
+                + "<pattern id='p' width='10' height='10' patternUnits='userSpaceOnUse'><rect width='5' height='5' fill='#ff0000'/></pattern>"
+                + "<marker id='m' markerWidth='4' markerHeight='4' refX='2' refY='2' orient='auto'><rect width='4' height='2' fill='#0000ff'/></marker></defs>"
+                + "<rect x='0' y='0' width='40' height='20' fill='url(#p)'/>"
+                + "<line x1='60' y1='10' x2='60' y2='60' stroke='#000000' stroke-width='2' marker-end='url(#m)'/></svg>";
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
+            using var bmp = new GcBitmap(100, 100, true, 96, 96);
+            using (var g = bmp.CreateGraphics(Color.White))
+                g.DrawSvg(doc, new RectangleF(0, 0, 100, 100));
+            Assert.Equal(Color.Red.ToArgb(), Px(bmp, 2, 2));
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 7, 7));
+            Assert.Equal(Color.Red.ToArgb(), Px(bmp, 32, 12));
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 45, 2));      // outside the rect
+            // The marker (8 x 8 after the stroke scale) turned 90 degrees: its blue half lies right of the line's end.
+            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 62, 60));
+            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 62, 57));
+            Assert.NotEqual(Color.Blue.ToArgb(), Px(bmp, 57, 60));
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 66, 60));
+        }
     }
 }

@@ -39,6 +39,13 @@ namespace GrapeCity.Documents.Svg
         Pixelated,
     }
 
+    /// <summary>Where a value is given: in a presentation attribute, or in a property of a style (CSS rules apply).</summary>
+    internal enum SvgContext
+    {
+        Attribute,
+        Property,
+    }
+
     /// <summary>How an href names what it refers to.</summary>
     public enum SvgReferenceType
     {
@@ -159,6 +166,8 @@ namespace GrapeCity.Documents.Svg
 
         internal static SvgException InvalidValue(object value, string attributeName) =>
             new SvgException($"'{value}' is no valid value of the {attributeName} attribute.");
+
+        internal static SvgException ag(SvgAngle value, string attributeName) => InvalidValue(value, attributeName);
     }
 
     /// <summary>
@@ -185,11 +194,18 @@ namespace GrapeCity.Documents.Svg
         /// <summary>Where the attribute stood among the element's attributes when read (written in that order).</summary>
         internal int Order { get; set; } = int.MaxValue;
 
-        /// <summary>Takes the value of markup; false when the text is no valid value.</summary>
-        internal abstract bool ParseValue(string text);
+        /// <summary>Takes the value of markup; false when the text is no valid value. An attribute of no parsing of its own keeps the text.</summary>
+        internal virtual bool ParseValue(string text)
+        {
+            Text = text;
+            return true;
+        }
 
         /// <summary>The value as markup.</summary>
-        internal abstract string FormatValue();
+        internal virtual string FormatValue() => Text ?? string.Empty;
+
+        /// <summary>The name the attribute was read under when a table gives it another besides its own.</summary>
+        internal string ReadName { get; set; }
 
         /// <summary>A copy of the attribute, its value included.</summary>
         internal virtual SvgAttribute Clone() => (SvgAttribute)MemberwiseClone();
@@ -206,13 +222,15 @@ namespace GrapeCity.Documents.Svg
 
         internal static List<SvgAttribute> EnsureList(ref List<SvgAttribute> attributes) => attributes ??= new List<SvgAttribute>();
 
+        internal static List<SvgAttribute> c(ref List<SvgAttribute> attributes) => EnsureList(ref attributes);
+
         internal virtual void WriteTo(XmlWriter writer, SvgElement element)
         {
             var text = Text ?? FormatValue();
             if (AttributeType == SvgAttributeType.XLinkHref)
                 writer.WriteAttributeString("xlink", "href", XLinkNamespace, text);
             else
-                writer.WriteAttributeString(AttributeName, text);
+                writer.WriteAttributeString(ReadName ?? AttributeName, text);
         }
 
         /// <summary>Called when the value is set: the markup read before no longer holds.</summary>
@@ -272,7 +290,7 @@ namespace GrapeCity.Documents.Svg
                 [SvgAttributeType.MarkerHeight] = ("markerHeight", t => new LengthAttribute(t)),
                 [SvgAttributeType.RefX] = ("refX", t => new LengthAttribute(t)),
                 [SvgAttributeType.RefY] = ("refY", t => new LengthAttribute(t)),
-                [SvgAttributeType.OrientAngle] = ("orient", t => new StringAttribute(t)),
+                [SvgAttributeType.OrientAngle] = ("orient", t => new GrapeCity.Documents.Buffers.SvgAngleAttribute(t, SvgContext.Attribute)),
                 [SvgAttributeType.TextX] = ("x", t => new LengthListAttribute(t)),
                 [SvgAttributeType.TextY] = ("y", t => new LengthListAttribute(t)),
                 [SvgAttributeType.TextDX] = ("dx", t => new LengthListAttribute(t)),

@@ -151,6 +151,44 @@ namespace GrapeCity.Documents.Svg
         }
 
         private readonly Stack<List<IDisposable>> _kept = new Stack<List<IDisposable>>();
+        private readonly Stack<SvgElement> _using = new Stack<SvgElement>();
+        private readonly Stack<bool> _attributeFrames = new Stack<bool>();
+
+        /// <summary>The width of the current viewport.</summary>
+        public float Width => ViewportWidth;
+
+        /// <summary>The height of the current viewport.</summary>
+        public float Height => ViewportHeight;
+
+        /// <summary>Saves the state for an element drawn where it is used (PopAttributes restores it).</summary>
+        public void PushAttributes()
+        {
+            Save();
+            _attributeFrames.Push(false);
+        }
+
+        /// <summary>
+        /// Stops an element drawn where it is used (a marker) from being drawn again within its own content: a
+        /// reference cycle throws. The element counts as in use until PopAttributes.
+        /// </summary>
+        public void CheckCancel(SvgElement element)
+        {
+            if (_using.Contains(element))
+                throw SvgException.InvalidOperation(element);
+            _using.Push(element);
+            if (_attributeFrames.Count > 0)
+            {
+                _attributeFrames.Pop();
+                _attributeFrames.Push(true);
+            }
+        }
+
+        public void PopAttributes()
+        {
+            if (_attributeFrames.Count > 0 && _attributeFrames.Pop())
+                _using.Pop();
+            Restore();
+        }
 
         /// <summary>Begins drawing a graphics element: Unmark ends the clips kept for it and restores the state.</summary>
         public void MarkGraphicsElement(SvgElement element)
@@ -220,6 +258,19 @@ namespace GrapeCity.Documents.Svg
 
         private readonly Stack<bool> _hiddenStack = new Stack<bool>();
         private bool _hidden;
+
+        /// <summary>Whether what is measured now shows (it is not in a layer the clips hide).</summary>
+        public bool Visible => !_hidden;
+
+        /// <summary>The width of the current viewport.</summary>
+        public float Width => ViewportWidth;
+
+        /// <summary>The height of the current viewport.</summary>
+        public float Height => ViewportHeight;
+
+        public void PushAttributes() => Save();
+
+        public void PopAttributes() => Restore();
 
         /// <summary>Whether the measure traces the clips of what is drawn (content boxes are clips then).</summary>
         public bool IsTranceRender { get; set; }

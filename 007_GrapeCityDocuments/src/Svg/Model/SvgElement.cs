@@ -176,6 +176,18 @@ namespace GrapeCity.Documents.Svg
 
         internal static void SetAttribute(Dictionary<string, Func<SvgAttribute>> table, SvgAttributeType type) => AddSvgAttribute(table, type);
 
+        /// <summary>Adds an attribute kind under its own name and under another name it may be written with.</summary>
+        internal static void SetAttribute(Dictionary<string, Func<SvgAttribute>> table, SvgAttributeType type, string otherName)
+        {
+            AddSvgAttribute(table, type);
+            table[otherName] = () =>
+            {
+                var a = SvgAttributeTable.Create(type);
+                a.ReadName = otherName;
+                return a;
+            };
+        }
+
         #endregion
 
         #region typed attributes
@@ -379,6 +391,8 @@ namespace GrapeCity.Documents.Svg
                     case SvgRadialGradientElement.SvgName: return new SvgRadialGradientElement();
                     case SvgStopElement.SvgName: return new SvgStopElement();
                     case SvgImageElement.SvgName: return new SvgImageElement();
+                    case SvgMarkerElement.SvgName: return new SvgMarkerElement();
+                    case SvgPatternElement.SvgName: return new SvgPatternElement();
                     case SvgTextElement.SvgName: return new SvgTextElement();
                     case SvgTSpanElement.SvgName: return new SvgTSpanElement();
                     case SvgTextPathElement.SvgName: return new SvgTextPathElement();

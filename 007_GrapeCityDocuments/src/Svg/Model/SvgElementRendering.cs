@@ -292,6 +292,56 @@ namespace GrapeCity.Documents.Svg
             }
         }
 
+        #region markers and patterns
+
+        /// <summary>The graphics element the element is drawn for (a marker: the shape it marks).</summary>
+        internal virtual SvgGraphicsElement Graphics { get; set; }
+
+        /// <summary>Whether what overflows the element's viewport is clipped (the same as <see cref="ClipsOverflow"/>, which markers and patterns override).</summary>
+        internal virtual bool IsOverflowClipped() => ClipsOverflow();
+
+        /// <summary>Sets the style state the element is hit-tested in: the font sizes of its parents and its own.</summary>
+        internal virtual void ApplyStyle(HitTestContext context)
+        {
+            ReadOwnerState(context);
+            PopulateState(context);
+        }
+
+        /// <summary>Measures the content of an element drawn where it is used (a marker at a vertex).</summary>
+        internal virtual void PaintContent(RenderContext context, bool forClipPath)
+        {
+            context.PushAttributes();
+            PaintChildren(context);
+            context.PopAttributes();
+        }
+
+        /// <summary>
+        /// Draws the content of an element drawn where it is used (a marker at a vertex); the caller has pushed the
+        /// state (PushAttributes), which this pops.
+        /// </summary>
+        internal virtual void RenderContent(PaintContext context)
+        {
+            context.CheckCancel(this);
+            RenderChildren(context);
+            context.PopAttributes();
+        }
+
+        internal IDisposable PushClip(LayoutContext context) => ApplyClipPath(context);
+
+        internal IDisposable PushMask(LayoutContext context) => ApplyMask(context);
+
+        internal void PaintChildren(RenderContext context) => RenderFirstValidChild(context);
+
+        internal void RenderChildren(PaintContext context) => PaintFirstValidChild(context);
+
+        /// <summary>The element's viewport begins at the current user space (a marker's at its vertex).</summary>
+        internal void PushViewBox(LayoutContext context) => context.UpdateCurrentViewportMatrix(context.Transform);
+
+        internal bool EnableMask(PaintContext context, out bool layer, out RenderContext bounds, out float opacity) =>
+            NeededToDraw(context, out layer, out bounds, out opacity);
+
+        #endregion
+
         /// <summary>Takes the element's transform attribute into the context's user space.</summary>
         internal void ApplyTransformation(LayoutContext g)
         {

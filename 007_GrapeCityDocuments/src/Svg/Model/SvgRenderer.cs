@@ -227,6 +227,105 @@ namespace GrapeCity.Documents.Svg
             }
         }
 
+        /// <summary>The vertices of a path's figures, with the directions of the segments into and out of each.</summary>
+        private sealed class SvgVertices : IPath
+        {
+            internal sealed class Vertex
+            {
+                public PointF Point;
+                public float? In, Out;
+
+                /// <summary>The direction at the vertex in degrees: out of the start, into the end, halfway between elsewhere.</summary>
+                public float Angle(bool first, bool last)
+                {
+                    float a = Out ?? In ?? 0f, b = In ?? Out ?? 0f;
+                    if (first)
+                        return a;
+                    if (last)
+                        return b;
+                    float d = a - b;
+                    while (d > 180f) d -= 360f;
+                    while (d < -180f) d += 360f;
+                    return b + d / 2f;
+                }
+            }
+
+            internal List<Vertex> Vertices { get; } = new List<Vertex>();
+
+            private PointF _current, _start;
+            private FillMode _fillMode;
+
+            public bool FigureStarted { get; private set; }
+
+            public bool FigureHasSegments { get; private set; }
+
+            private static float? Direction(PointF a, PointF b) =>
+                a == b ? (float?)null : MathF.Atan2(b.Y - a.Y, b.X - a.X) * 180f / MathF.PI;
+
+            private void Segment(PointF outTo, PointF inFrom, PointF end)
+            {
+                var last = Vertices[Vertices.Count - 1];
+                last.Out ??= Direction(_current, outTo) ?? Direction(_current, end);
+                Vertices.Add(new Vertex { Point = end, In = Direction(inFrom, end) ?? Direction(_current, end) });
+                _current = end;
+                FigureHasSegments = true;
+            }
+
+            public void SetFillMode(FillMode fillMode) => _fillMode = fillMode;
+
+            public FillMode GetFillMode() => _fillMode;
+
+            public void BeginFigure(PointF point)
+            {
+                Vertices.Add(new Vertex { Point = point });
+                _current = _start = point;
+                FigureStarted = true;
+                FigureHasSegments = false;
+            }
+
+            public void AddLine(PointF point) => Segment(point, _current, point);
+
+            public void AddBezier(PointF controlPoint1, PointF controlPoint2, PointF endPoint) =>
+                Segment(controlPoint1 == _current ? controlPoint2 : controlPoint1, controlPoint2 == endPoint ? controlPoint1 : controlPoint2, endPoint);
+
+            public void AddQuadraticBezier(PointF controlPoint, PointF endPoint) => Segment(controlPoint, controlPoint, endPoint);
+
+            public void AddArc(ArcSegment arc)
+            {
+                var pts = arc.ToBeziers(_current);
+                if (pts == null || pts.Count < 3)
+                    AddLine(arc.Point);
+                else
+                    Segment(pts[0], pts[pts.Count - 2], arc.Point);
+            }
+
+            public void EndFigure(FigureEnd figureEnd)
+            {
+                if (figureEnd == FigureEnd.Closed && _current != _start)
+                    AddLine(_start);
+                FigureStarted = FigureHasSegments = false;
+            }
+
+            public void CancelFigure()
+            {
+                if (FigureStarted && !FigureHasSegments && Vertices.Count > 0)
+                    Vertices.RemoveAt(Vertices.Count - 1);
+                FigureStarted = FigureHasSegments = false;
+            }
+
+            public void Close() => FigureStarted = FigureHasSegments = false;
+
+            public RectangleF GetBounds(Matrix3x2 transform)
+            {
+                var b = new SvgPathBounds();
+                foreach (var v in Vertices)
+                    b.AddLine(v.Point);
+                return b.GetBounds(transform);
+            }
+
+            public void Dispose() => Vertices.Clear();
+        }
+
         /// <summary>An svg element of another namespace's markup kept as it is: a viewport at x, y.</summary>
         private void DrawNested(SvgElement e, PaintContext context)
         {
@@ -310,9 +409,137 @@ namespace GrapeCity.Documents.Svg
                     _g.FillPath(path, fill);
                 else if (GradientBrush(e, style.Fill, style.FillOpacity, path, context, out var brushTransform) is Brush brush)
                     _g.FillPath(path, brush, new RectangleF(0f, 0f, 1f, 1f), brushTransform);
+                else if (FindReference(e, style.Fill) is SvgPatternElement pattern)
+                    FillPattern(path, pattern, context);
+                _g.Transform = context.Transform;
                 if (Paint(style.Stroke, style.StrokeOpacity) is Color stroke && style.StrokeWidth > 0f)
                     _g.DrawPath(path, new Pen(stroke, style.StrokeWidth));
             }
+            if (e is SvgPathElement || e is SvgLineElement || e is SvgPolylineElement || e is SvgPolygonElement)
+                DrawMarkers((SvgGeometryElement)e, context, style);
+        }
+
+        /// <summary>The presentation attributes an element inherits where it stands in the tree (a marker's or pattern's content).</summary>
+        private Style StyleAt(SvgElement e)
+        {
+            var chain = new List<SvgElement>();
+            for (var p = e; p != null; p = p.Parent)
+                chain.Add(p);
+            object style = new Style();
+            for (int i = chain.Count - 1; i >= 0; i--)
+                style = Inherit(chain[i], style);
+            return (Style)style;
+        }
+
+        /// <summary>A property of the element, else of the first of its parents that has it.</summary>
+        private static string Inherited(SvgElement e, string name)
+        {
+            for (; e != null; e = e.Parent)
+            {
+                var v = Get(e, name);
+                if (v != null && v != "inherit")
+                    return v;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Fills a path with a pattern: its tiles (x, y, width, height in its patternUnits) repeated over the path's
+        /// bounds, through its patternTransform, each drawing the pattern's content (in its patternContentUnits, or
+        /// fitted from its viewBox) clipped to the tile, all clipped to the path.
+        /// </summary>
+        private void FillPattern(IPath path, SvgPatternElement pattern, PaintContext context)
+        {
+            var content = pattern;
+            if (pattern.Children.Count == 0 && pattern.Href?.ReferenceType == SvgReferenceType.ID && pattern.Document?.GetElementByID(pattern.Href.ID) is SvgPatternElement other)
+                content = other;
+            var b = path.GetBounds(Matrix3x2.Identity);
+            bool bbox = pattern.GetPatternUnits() == SvgUnitType.ObjectBoundingBox;
+            float L(SvgLength l, LengthAxis axis, float origin, float size) => !bbox ? l.GetPixelLength(context, axis)
+                : origin + size * (l.Units == SvgLengthUnits.Percentage ? l.Value / 100f : l.ToPixels(1f, context.FontSize));
+            float px = L(pattern.GetX(), LengthAxis.X, b.X, b.Width), py = L(pattern.GetY(), LengthAxis.Y, b.Y, b.Height);
+            float pw = L(pattern.GetWidth(), LengthAxis.X, 0f, b.Width), ph = L(pattern.GetHeight(), LengthAxis.Y, 0f, b.Height);
+            if (pw <= 0f || ph <= 0f || b.Width <= 0f && b.Height <= 0f)
+                return;
+            var pt = SvgTransform.CreateTransformMatrix(pattern.PatternTransform);
+            if (!Matrix3x2.Invert(pt, out var inv))
+                return;
+            var inPattern = new SvgPathBounds();
+            inPattern.BeginFigure(new PointF(b.Left, b.Top));
+            inPattern.AddLine(new PointF(b.Right, b.Top));
+            inPattern.AddLine(new PointF(b.Right, b.Bottom));
+            inPattern.AddLine(new PointF(b.Left, b.Bottom));
+            var r = inPattern.GetBounds(inv);
+            int i0 = (int)Math.Floor((r.Left - px) / pw), i1 = (int)Math.Ceiling((r.Right - px) / pw);
+            int j0 = (int)Math.Floor((r.Top - py) / ph), j1 = (int)Math.Ceiling((r.Bottom - py) / ph);
+            if ((long)(i1 - i0) * (j1 - j0) > 4096)
+                return;
+            var viewBox = pattern.ViewBox;
+            Matrix3x2 contentMatrix = viewBox.HasValue && viewBox.Value.IsValid
+                ? pattern.GetPreserveAspectRatio().GetTransform(viewBox.Value, new RectangleF(0f, 0f, pw, ph))
+                : pattern.GetPatternContentUnits() == SvgUnitType.ObjectBoundingBox ? Matrix3x2.CreateScale(b.Width, b.Height) : Matrix3x2.Identity;
+            var style = StyleAt(pattern);
+            _g.Transform = context.Transform;
+            using (_g.PushClip(path))
+            {
+                for (int j = j0; j < j1; j++)
+                    for (int i = i0; i < i1; i++)
+                    {
+                        var tile = Matrix3x2.CreateTranslation(px + i * pw, py + j * ph) * pt * context.Transform;
+                        context.Save();
+                        context.Style = style;
+                        context.UpdateCurrentViewportMatrix(contentMatrix * tile);
+                        if (viewBox.HasValue && viewBox.Value.IsValid)
+                            context.UpdateCurrentViewport(viewBox.Value.Width, viewBox.Value.Height);
+                        IDisposable clip = null;
+                        if (pattern.IsOverflowClipped())
+                        {
+                            _g.Transform = tile;
+                            clip = _g.PushClip(new RectangleF(0f, 0f, pw, ph));
+                        }
+                        content.PaintFirstValidChild(context);
+                        clip?.Dispose();
+                        context.Restore();
+                    }
+            }
+            _g.Transform = context.Transform;
+        }
+
+        /// <summary>
+        /// Draws the markers of a shape (marker-start, marker-mid, marker-end, or marker for all) at its vertices:
+        /// each turned by its orient (auto: along the path there), scaled by the stroke width for strokeWidth
+        /// markerUnits, its content inheriting from where the marker stands.
+        /// </summary>
+        private void DrawMarkers(SvgGeometryElement e, PaintContext context, Style style)
+        {
+            var all = Inherited(e, "marker");
+            var start = FindReference(e, Inherited(e, "marker-start") ?? all) as SvgMarkerElement;
+            var mid = FindReference(e, Inherited(e, "marker-mid") ?? all) as SvgMarkerElement;
+            var end = FindReference(e, Inherited(e, "marker-end") ?? all) as SvgMarkerElement;
+            if (start == null && mid == null && end == null)
+                return;
+            var vertices = new SvgVertices();
+            e.BuildPathData(context, false)?.AddTo(vertices);
+            var list = vertices.Vertices;
+            for (int k = 0; k < list.Count; k++)
+            {
+                var marker = k == 0 ? start : k == list.Count - 1 ? end : mid;
+                if (marker == null)
+                    continue;
+                var v = list[k];
+                var orient = marker.CustomAttributes?.Find(a => a.Name == "orient" && a.Namespace == null)?.Value?.Trim();
+                float angle = orient == "auto" || orient == "auto-start-reverse"
+                    ? v.Angle(k == 0, k == list.Count - 1) + (orient == "auto-start-reverse" && k == 0 ? 180f : 0f)
+                    : marker.GetOrientAngle().ToDegrees();
+                float scale = marker.GetMarkerUnits() == SvgMarkerUnits.StrokeWidth ? style.StrokeWidth : 1f;
+                context.PushAttributes();
+                context.SetTransform(Matrix3x2.CreateScale(scale) * Matrix3x2.CreateRotation(angle * MathF.PI / 180f)
+                    * Matrix3x2.CreateTranslation(v.Point.X, v.Point.Y) * context.Transform);
+                context.Style = StyleAt(marker);
+                marker.Graphics = e;
+                marker.RenderContent(context);
+            }
+            _g.Transform = context.Transform;
         }
 
         /// <summary>

@@ -94,6 +94,46 @@ namespace GrapeCity.Documents.Svg
             }
         }
 
+        /// <summary>The angle as markup: its number and unit.</summary>
+        public override string ToString()
+        {
+            var v = Value.ToString("0.####", CultureInfo.InvariantCulture);
+            switch (Units)
+            {
+                case SvgAngleUnits.Degrees: return v + "deg";
+                case SvgAngleUnits.Grads: return v + "grad";
+                case SvgAngleUnits.Radians: return v + "rad";
+                case SvgAngleUnits.Turns: return v + "turn";
+                default: return v;
+            }
+        }
+
+        /// <summary>The angle of markup, or null when it is none.</summary>
+        internal static SvgAngle? d(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+                return null;
+            try
+            {
+                return Parse(text);
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Whether the angle is valid where it is given: a finite number; in a property (CSS) a non-zero angle needs
+        /// a unit, in a presentation attribute a plain number is degrees.
+        /// </summary>
+        internal bool c(SvgContext context)
+        {
+            if (float.IsNaN(Value) || float.IsInfinity(Value))
+                return false;
+            return context != SvgContext.Property || Units != SvgAngleUnits.Unspecified || Value == 0f;
+        }
+
         public static SvgAngle Parse(string text)
         {
             var s = text.Trim();
