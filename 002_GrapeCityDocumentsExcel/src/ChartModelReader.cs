@@ -301,7 +301,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "dataPt":
                         {
-                            List<DataPoint> points = new List<DataPoint>();
+                            List<Drawing.OOModels.DataPoint> points = new List<Drawing.OOModels.DataPoint>();
                             reader.abq();
                             int arrayDepth = reader.nz;
                             while (reader.abq() && (reader.nw != JsonTokenType2.EndArray || arrayDepth < reader.nz))
@@ -561,9 +561,9 @@ namespace GrapeCity.Documents.Excel
             return visibility;
         }
 
-        public static DataPoint ReadDataPoint(JsonTokenReader reader)
+        public static Drawing.OOModels.DataPoint ReadDataPoint(JsonTokenReader reader)
         {
-            DataPoint dataPoint = new DataPoint();
+            Drawing.OOModels.DataPoint dataPoint = new Drawing.OOModels.DataPoint();
             int depth = reader.nz;
             while (reader.abq())
             {

@@ -729,7 +729,7 @@ namespace GrapeCity.Documents.Excel
             return items;
         }
 
-        private ell CreateDataPoint(DataPoint p)
+        private ell CreateDataPoint(Drawing.OOModels.DataPoint p)
         {
             if (p == null)
             {
@@ -798,7 +798,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new elr
             {
-                c = BoolAttribute.n<ell, DataPoint>(p.f, this.CreateDataPoint),
+                c = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 d = this.CreateDataLabels(p.g),
                 e = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
                 f = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
@@ -1267,7 +1267,7 @@ namespace GrapeCity.Documents.Excel
             return new enl
             {
                 c = this.CreateMarker(p.e),
-                d = BoolAttribute.n<ell, DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
                 g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
@@ -1374,7 +1374,7 @@ namespace GrapeCity.Documents.Excel
             return new enu
             {
                 c = this.CreateMarker(p.e),
-                d = BoolAttribute.n<ell, DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 g = this.CreateNumberDataSource(p.b),
@@ -1421,7 +1421,7 @@ namespace GrapeCity.Documents.Excel
             return new eny
             {
                 c = this.CreateMarker(p.e),
-                d = BoolAttribute.n<ell, DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
                 g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),
@@ -1473,7 +1473,7 @@ namespace GrapeCity.Documents.Excel
             return new eod
             {
                 c = this.CreateIndexValue(p.a),
-                d = BoolAttribute.n<ell, DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = this.CreateAxisDataSource(((BarSeriesModel)p).a),
                 g = this.CreateNumberDataSource(p.b),
@@ -1560,7 +1560,7 @@ namespace GrapeCity.Documents.Excel
             return new eoo
             {
                 c = BoolAttribute.m(p.a),
-                d = BoolAttribute.n<ell, DataPoint>(((DataLabelsBase)p).f, this.CreateDataPoint),
+                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(((DataLabelsBase)p).f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
                 h = this.CreateAxisDataSource(((BarSeriesModel)p).a),
@@ -1796,7 +1796,7 @@ namespace GrapeCity.Documents.Excel
             return new epl
             {
                 c = BoolAttribute.m(p.a),
-                d = BoolAttribute.n<ell, DataPoint>(p.f, this.CreateDataPoint),
+                d = BoolAttribute.n<ell, Drawing.OOModels.DataPoint>(p.f, this.CreateDataPoint),
                 e = this.CreateDataLabels(p.g),
                 f = BoolAttribute.n<elm, TrendlineModel>(p.r, this.CreateTrendline),
                 g = (elo)new elo().b<ErrorBarsModel>(p.s, this.CreateErrorBars),

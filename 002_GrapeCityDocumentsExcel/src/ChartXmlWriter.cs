@@ -1137,7 +1137,7 @@ internal partial class ChartXmlWriter
       {
         a.WritePropertyName("dPt");
         a.WriteStartArray();
-        foreach (DataPoint b1 in b.f)
+        foreach (Drawing.OOModels.DataPoint b1 in b.f)
           ChartXmlWriter.dd(a, b1);
         a.WriteEndArray();
         a.WriteEmptyProperty();
@@ -1227,7 +1227,7 @@ internal partial class ChartXmlWriter
       {
         a.WritePropertyName("dPt");
         a.WriteStartArray();
-        foreach (DataPoint b1 in b.f)
+        foreach (Drawing.OOModels.DataPoint b1 in b.f)
           ChartXmlWriter.dd(a, b1);
         a.WriteEndArray();
         a.WriteEmptyProperty();
@@ -1317,7 +1317,7 @@ internal partial class ChartXmlWriter
       {
         a.WritePropertyName("dPt");
         a.WriteStartArray();
-        foreach (DataPoint b1 in b.f)
+        foreach (Drawing.OOModels.DataPoint b1 in b.f)
           ChartXmlWriter.dd(a, b1);
         a.WriteEndArray();
         a.WriteEmptyProperty();
