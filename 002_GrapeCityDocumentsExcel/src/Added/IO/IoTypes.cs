@@ -1,0 +1,49 @@
+// An array constant's values are written to the formula text writer under this name.
+global using ValueWriter = GrapeCity.Documents.Excel.FormulaWriter;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Where the HTML export puts the style sheet of the cells: in the page's head (Internal), in a
+    /// file of its own (External) or on each element (Inline).
+    /// </summary>
+    public enum CssExportType
+    {
+        Internal,
+        External,
+        Inline,
+    }
+
+    /// <summary>
+    /// Parses a CSV field in place of the built-in detection: it is given the field's text and
+    /// position and the value and number format found for it, and may set others on the result
+    /// (a null value keeps the one found).
+    /// </summary>
+    public interface ICsvParser
+    {
+        void Parse(CsvParseResult result, CsvParseContext context);
+    }
+
+    /// <summary>
+    /// A mention in a threaded comment: the mentioned person's id (e) and the mention's id (f),
+    /// both without their braces, and where it stands in the text: start (g) and length (h).
+    /// </summary>
+    internal class Mention
+    {
+        public string e;
+
+        public string f;
+
+        public int g;
+
+        public int h;
+
+        public string PersonId => e;
+
+        public string Id => f;
+
+        public int StartIndex => g;
+
+        public int Length => h;
+    }
+}
