@@ -47,3 +47,63 @@ namespace GrapeCity.Documents.Excel
         public int Length => h;
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A file attached to a cell as the sheet JSON keeps it: its content type (f), name (e) and
+    /// content as a data URL (d).
+    /// </summary>
+    internal class AttachmentData2
+    {
+        public string Type { get; set; }
+
+        public string Name { get; set; }
+
+        public string DataUrl { get; set; }
+
+        public string f
+        {
+            get => Type;
+            set => Type = value;
+        }
+
+        public string e
+        {
+            get => Name;
+            set => Name = value;
+        }
+
+        public string d
+        {
+            get => DataUrl;
+            set => DataUrl = value;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
+{
+    /// <summary>
+    /// A timeline cache's period (CT_TimelineCacheTimePeriod): its start and end dates as written,
+    /// "yyyy-MM-ddTHH:mm:ss" (c and d in the schema).
+    /// </summary>
+    internal class TimePeriod2
+    {
+        public string StartDate { get; set; }
+
+        public string EndDate { get; set; }
+
+        public string c
+        {
+            get => StartDate;
+            set => StartDate = value;
+        }
+
+        public string d
+        {
+            get => EndDate;
+            set => EndDate = value;
+        }
+    }
+}

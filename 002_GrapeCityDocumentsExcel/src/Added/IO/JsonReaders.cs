@@ -1,9 +1,3 @@
-// The token kinds the workbook JSON readers compare against are Newtonsoft.Json's, under the names
-// each version of the readers uses; the part readers' JsonReader is Newtonsoft.Json's reader.
-global using JsonTokenType = Newtonsoft.Json.JsonToken;
-global using JsonToken2 = Newtonsoft.Json.JsonToken;
-global using JsonReader = Newtonsoft.Json.JsonReader;
-
 using System;
 using System.Collections.Generic;
 using System.Globalization;

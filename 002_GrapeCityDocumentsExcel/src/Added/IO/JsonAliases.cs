@@ -1,0 +1,7 @@
+// The token kinds the workbook JSON readers compare against are Newtonsoft.Json's, under the names
+// each version of the readers uses; the part readers' JsonReader (JsonTokenStream in the chart
+// model reader) is Newtonsoft.Json's reader.
+global using JsonTokenType = Newtonsoft.Json.JsonToken;
+global using JsonToken2 = Newtonsoft.Json.JsonToken;
+global using JsonReader = Newtonsoft.Json.JsonReader;
+global using JsonTokenStream = Newtonsoft.Json.JsonReader;
