@@ -1,3 +1,6 @@
+// The other version's name for the load context.
+global using DxfXmlWriter = GrapeCity.Documents.Excel.LoadOptions;
+
 using System.Collections.Generic;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
@@ -17,6 +20,16 @@ namespace GrapeCity.Documents.Excel
         {
             Workbook = workbook;
         }
+
+        /// <summary>
+        /// The load context of the other version's workbook (kept as bb).
+        /// </summary>
+        public LoadOptions(Workbook2 workbook)
+        {
+            bb = workbook;
+        }
+
+        public Workbook2 bb;
 
         public SpreadsheetDocument Workbook { get; }
 
@@ -111,6 +124,36 @@ namespace GrapeCity.Documents.Excel
         public Dictionary<int, int> XfTranslateToDxf { get; set; }
 
         public Dictionary<int, int> m_dicIdxDxfId => DxfStyleMap;
+
+        /// <summary>
+        /// The differential formats' ids as the sheets name them, mapped to the book's.
+        /// </summary>
+        public Dictionary<int, int> DifferentialFormats { get; } = new Dictionary<int, int>();
+
+        /// <summary>
+        /// The style maps of the other version: cell format index to style (bf), style index to
+        /// the book's (bh), a format's parent style to its indent (bg), and the cell formats that
+        /// take the default style (bw).
+        /// </summary>
+        public Dictionary<int, int> bf = new Dictionary<int, int>();
+
+        public Dictionary<int, int> bg = new Dictionary<int, int>();
+
+        public Dictionary<int, int> bh = new Dictionary<int, int>();
+
+        public HashSet<int> bw = new HashSet<int>();
+
+        /// <summary>
+        /// The data table formulas the sheet data names, by the cell each stands in.
+        /// </summary>
+        public List<DataTableFormula> cd = new List<DataTableFormula>();
+
+        /// <summary>
+        /// The open options, under the other version's names.
+        /// </summary>
+        public SjsOpenOptions Options => OpenOptions;
+
+        public SjsOpenOptions bs => OpenOptions;
     }
 
     /// <summary>
