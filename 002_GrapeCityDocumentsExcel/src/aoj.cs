@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel
       this.c = 2;
     }
 
-    public override void ReadValue(JsonReader2 reader)
+    public override void ReadProperty(JsonReader2 reader)
     {
       string name = reader.aah() as string;
       // The JSON colHeaderRowHeight goes to BaseRowHeight and rowHeaderColWidth goes to

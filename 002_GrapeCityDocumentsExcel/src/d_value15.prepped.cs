@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel
         /// Read the workbook from a stream.
         /// </summary>
         /// <param name="stream">The stream.</param>
-        public override void ReadFromStream(System.IO.Stream stream)
+        public override void Read(System.IO.Stream stream)
         {
             using(JsonReader reader = JsonReaderFactory.Create(stream)){
                 reader.ReadAsElements = true;

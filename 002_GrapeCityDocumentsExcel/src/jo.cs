@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel
         /// Only ext elements are examined, and their children are read from the c_ entry. Every
         /// branch below also requires IncludeStyles, including data validations.
         /// </summary>
-        public override void aad(JsonReader reader)
+        public override void ReadElements(JsonReader reader)
         {
             object list = reader.aan();
             foreach (object w in (list as ReaderList))
@@ -1243,7 +1243,7 @@ namespace GrapeCity.Documents.Excel
         /// is copied into this book's table. Every rule that used it is then given the new
         /// position.
         /// </summary>
-        public override void aau(JsonReader writer)
+        public override void ReadProperty(JsonReader writer)
         {
             // Every occurrence of "sharedDxfs" in the text is renamed to "dxfs" before it is
             // loaded as XML. Because this is a plain substring replace, it also changes that word
@@ -1289,7 +1289,7 @@ namespace GrapeCity.Documents.Excel
         /// Records the starting depth so that the loop ends only at the array closing at that same
         /// depth. Arrays nested inside a name's value do not stop it early.
         /// </summary>
-        public override void aaa(JsonReader a)
+        public override void ReadArray(JsonReader a)
         {
             a.nv = true;
             int c = a.aah();
