@@ -105,3 +105,36 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public bool? p;
     }
 }
+
+namespace GrapeCity.Documents.Excel.AutoIo.Styles
+{
+    /// <summary>
+    /// A drop-down (or button) of a cell type with its option, as JSON writes it: type (adv),
+    /// submitCommand (adw) and option (adx). The style converter names the same three fields
+    /// Transparency, Background and Pattern.
+    /// </summary>
+    internal class CellDropDown
+    {
+        public int? adv;
+        public string adw;
+        public ButtonOption adx;
+
+        public int? Transparency
+        {
+            get { return adv; }
+            set { adv = value; }
+        }
+
+        public string Background
+        {
+            get { return adw; }
+            set { adw = value; }
+        }
+
+        public ButtonOption Pattern
+        {
+            get { return adx; }
+            set { adx = value; }
+        }
+    }
+}
