@@ -846,7 +846,7 @@ namespace GrapeCity.Documents.Excel
 			return this.titleToIndex.Keys;
 		}
 
-		public object GetValueByName(string columnName)
+		public object GetCellValue(string columnName)
 		{
 			int col;
 			if (!this.titleToIndex.TryGetValue(columnName, out col))

@@ -317,7 +317,7 @@ namespace GrapeCity.Documents.Excel
             var source = target as IRowSource;
             if (source != null)
             {
-                value = source.GetFieldValue(name);
+                value = source.GetCellValue(name);
             }
             else
             {
