@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel
     {
       bool removed = this.items.Remove(item);
       if (item.Connection != null)
-        item.Connection.agw();
+        item.Connection.DetachShape();
       return removed;
     }
 

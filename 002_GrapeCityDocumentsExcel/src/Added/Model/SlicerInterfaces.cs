@@ -1,0 +1,43 @@
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// A slicer of a worksheet as the drawing model handles it: its name (qd), a copy for
+    /// another sheet, and its removal from a sheet.
+    /// </summary>
+    internal interface etl
+    {
+        string qd { get; set; }
+
+        etl CloneForSheet(IDrawingAnchor anchor);
+
+        void RemoveFromSheet(IDrawingAnchor anchor);
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    using GrapeCity.Documents.Excel.Drawing;
+
+    /// <summary>
+    /// The slicers of a sheet or cache as the drawing model adds and removes them.
+    /// </summary>
+    internal interface ISlicerItemSource
+    {
+        int Count { get; }
+
+        void Add(etl slicer);
+
+        etl Add(string name, string caption, string cacheName);
+
+        bool Remove(etl slicer);
+    }
+
+    /// <summary>
+    /// What a slicer is connected to (its public wrapper): told to drop its shape when the slicer
+    /// leaves its list.
+    /// </summary>
+    internal interface ISlicerHost
+    {
+        void DetachShape();
+    }
+}
