@@ -13,6 +13,8 @@ namespace GrapeCity.Documents.Excel
 
     public etp Caches => (etp) new SlicerCacheList((IList<DrawingObject>) this.caches);
 
+    etp etq.qe => this.Caches;
+
     public SlicerCacheCollection3(IWorkbook2 workbook) => this.Workbook = workbook;
 
     public string BuildName(etp caches, string name, string sourceName) => SlicerNameGenerator.CreateTimelineName((SlicerCacheList) caches, name, sourceName);

@@ -41,3 +41,31 @@ namespace GrapeCity.Documents.Excel
         void DetachShape();
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// A list of slicer caches of a workbook: count, add, remove and look up by name.
+    /// </summary>
+    internal interface etp
+    {
+        int Count { get; }
+
+        void Add(DrawingObject item);
+
+        bool Contains(string name);
+
+        bool Remove(DrawingObject item);
+    }
+
+    /// <summary>
+    /// The timeline slicer caches of a workbook (qe) and the removal of the cache a deleted
+    /// timeline shape no longer needs.
+    /// </summary>
+    internal interface etq
+    {
+        etp qe { get; }
+
+        void RemoveCache(IShape2 shape);
+    }
+}
