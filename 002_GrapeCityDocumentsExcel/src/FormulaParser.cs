@@ -239,14 +239,14 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Writes the whole tree, then returns only the text between the formula's start and end
-        /// indexes.
+        /// Writes the whole tree, then reads the text back with its relative references resolved
+        /// against the formula's StartIndex (row) and EndIndex (column).
         /// </summary>
         public static string ToFormulaString(FormulaArrayContext context, ParsedFormula formula)
         {
             var wb = new FormulaWriter();
             WriteFormula(wb, context, formula);
-            return wb.GetText(formula.StartIndex, formula.EndIndex);
+            return wb.ToString(formula.StartIndex, formula.EndIndex);
         }
 
         public static void WriteFormula(FormulaWriter writer, FormulaArrayContext context, ParsedFormula formula)
@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel
                 // root is written as is.
                 if (context.RootNode.IsImplicitIntersection && formula.Alignment == 0 && context.ArrayKind == 0 &&
                     formula.IsInvalid)
-                    writer.Append("@");
+                    writer.e("@");
                 context.RootNode.Write(writer, formula);
             }
         }
