@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel {
         /// </summary>
         public override RangeReference Evaluate2(ICalcState state, IEvaluationContext context) {
             RangeReference range = context.GetValue(state, 0);
-            if (range.Kind == OperandKind.Value && range.IsSingleCell) {
+            if (range.Kind == OperandKind.Const && range.IsSingleCell) {
                 CellGrid3 area = range.GetArea(0, PoolMode.None);
                 int rows = area.GetLength(0);
                 int columns = area.GetLength(1);

@@ -179,17 +179,17 @@ namespace GrapeCity.Documents.Excel
 
 		public override double EvaluateNumber(CalcContext2 evalContext)
 		{
-			return this.Evaluate(evalContext).GetNumber(evalContext);
+			return this.Evaluate(evalContext).EvaluateNumber(evalContext);
 		}
 
 		public override string EvaluateText(CalcContext2 evalContext)
 		{
-			return this.Evaluate(evalContext).GetString(evalContext);
+			return this.Evaluate(evalContext).EvaluateText(evalContext);
 		}
 
 		public override bool EvaluateBoolean(CalcContext2 evalContext)
 		{
-			return this.Evaluate(evalContext).GetBoolean(evalContext);
+			return this.Evaluate(evalContext).EvaluateLogical(evalContext);
 		}
 
 		public string Name => _linkRange.Name;

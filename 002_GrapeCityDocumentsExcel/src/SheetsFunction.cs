@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel {
                     return (SheetFunction.GetSheetIndex(state, secondSheetName) - SheetFunction.GetSheetIndex(state, sheetName)) + 1;
                 }
                 return 1d;
-            } else if (r.Kind == OperandKind.Value) {
+            } else if (r.Kind == OperandKind.Const) {
                 if (r.IsSingleCell) {
                     state.Error = CalcError.NA;
                     return 0d;

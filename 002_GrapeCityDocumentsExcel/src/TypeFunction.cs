@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel {
                 state.Push();
                 return 16;
             }
-            if (range.IsSingleCell && range.Kind == OperandKind.Value) {
+            if (range.IsSingleCell && range.Kind == OperandKind.Const) {
                 return 64;
             }
             CalcValue value = range.Evaluate(state);

@@ -846,7 +846,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				{
 					List<RangeReference> list2 = new List<RangeReference>();
 					bool flag5 = false;
-					bool flag6 = mr != null && mr.Kind == OperandKind.Value;
+					bool flag6 = mr != null && mr.Kind == OperandKind.Const;
 					if (flag6)
 					{
 						mr.Prepare();
@@ -1341,7 +1341,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				{
 					// Non-single-cell array values go through the numeric argument conversion and
 					// count as one entry.
-					bool flag3 = mr.Kind == OperandKind.Value && !mr.IsSingleCell;
+					bool flag3 = mr.Kind == OperandKind.Const && !mr.IsSingleCell;
 					if (flag3)
 					{
 						double val;
@@ -1373,7 +1373,7 @@ namespace GrapeCity.Documents.Excel.Functions
 							case CellValueType2.Logical:
 								// A logical counts unless the operand is a non-single-cell array
 								// value.
-								bool flag5 = mr.Kind != OperandKind.Value || !mr.IsSingleCell;
+								bool flag5 = mr.Kind != OperandKind.Const || !mr.IsSingleCell;
 								if (flag5)
 								{
 									num += (mr.LogicalValue ? 1.0 : 0.0);
@@ -1431,7 +1431,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				bool flag2 = mr != null && !mr.IsBlank;
 				if (flag2)
 				{
-					bool flag3 = mr.Kind == OperandKind.Value && !mr.IsSingleCell;
+					bool flag3 = mr.Kind == OperandKind.Const && !mr.IsSingleCell;
 					if (flag3)
 					{
 						double val;

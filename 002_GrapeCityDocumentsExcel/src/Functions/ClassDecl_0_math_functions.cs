@@ -495,7 +495,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				int i = 0;
 				while (coefficients.IsEmpty())
 				{
-					if (coefficients.ValueType == CellValueType2.None) continue;
+					if (coefficients.ValueType == CellValueType2.Empty) continue;
 					CalcError err2 = ctx.Error;
 					if (!MathHelpers.TryGetDoubleArgument(ref err2, coefficients, out var fResult))
 					{
@@ -512,7 +512,7 @@ namespace GrapeCity.Documents.Excel.Functions
 			}
 			else
 			{
-				if (coefficients.ValueType == CellValueType2.None)
+				if (coefficients.ValueType == CellValueType2.Empty)
 					return 0;
 				CalcError err = ctx.Error;
 				if (!MathHelpers.TryGetDoubleArgument(ref err, coefficients, out var fResult))
@@ -974,7 +974,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				{
 					double dVal;
 					CalcError err = ctx.Error;
-					if (f.ValueType != CellValueType2.None)
+					if (f.ValueType != CellValueType2.Empty)
 					{
 						if (!MathHelpers.TryGetDoubleArgument(ref err, f, out dVal))
 						{
@@ -1054,7 +1054,7 @@ namespace GrapeCity.Documents.Excel.Functions
 						return 0;
 					}
 					//Other than the numbers are ignored
-					else if(akaValue.RawKind == CellValueType2.None)
+					else if(akaValue.RawKind == CellValueType2.Empty)
 					{
 						ctx.Error = CalcError.Div0;
 						return 0;
@@ -1064,12 +1064,12 @@ namespace GrapeCity.Documents.Excel.Functions
 			else
 			{
 				CalcError err = ctx.Error;
-				if (ajaArg.ValueType == CellValueType2.None || ajaArg.ValueType == CellValueType2.Logical || ajaArg.ValueType == CellValueType2.Text || ajaArg.AreaCount > 1)
+				if (ajaArg.ValueType == CellValueType2.Empty || ajaArg.ValueType == CellValueType2.Logical || ajaArg.ValueType == CellValueType2.Text || ajaArg.AreaCount > 1)
 				{
 					ctx.Error = CalcError.Value;
 					return 0;
 				}
-				if (akaArg.ValueType == CellValueType2.None || akaArg.ValueType == CellValueType2.Logical || akaArg.ValueType == CellValueType2.Text || akaArg.AreaCount > 1)
+				if (akaArg.ValueType == CellValueType2.Empty || akaArg.ValueType == CellValueType2.Logical || akaArg.ValueType == CellValueType2.Text || akaArg.AreaCount > 1)
 				{
 					ctx.Error = CalcError.Value;
 					return 0;
@@ -1154,7 +1154,7 @@ namespace GrapeCity.Documents.Excel.Functions
 						ctx.Error = akaValue.Error;
 						return 0;
 					}
-					else if(akaValue.RawKind == CellValueType2.None || ajaValue.RawKind == CellValueType2.None)
+					else if(akaValue.RawKind == CellValueType2.Empty || ajaValue.RawKind == CellValueType2.Empty)
 					{
 						ctx.Error = CalcError.Div0;
 						return 0;
@@ -1201,7 +1201,7 @@ namespace GrapeCity.Documents.Excel.Functions
 					ctx.Error = akaArg.ErrorValue;
 					return 0;
 				}
-				else if (ajaArg.ValueType == CellValueType2.None ||akaArg.ValueType == CellValueType2.None)
+				else if (ajaArg.ValueType == CellValueType2.Empty ||akaArg.ValueType == CellValueType2.Empty)
 				{
 					ctx.Error = CalcError.Value;
 					return 0;
@@ -1292,7 +1292,7 @@ namespace GrapeCity.Documents.Excel.Functions
 						ctx.Error = akaValue.Error;
 						return 0;
 					}
-					else if(akaValue.RawKind == CellValueType2.None || ajaValue.RawKind == CellValueType2.None)
+					else if(akaValue.RawKind == CellValueType2.Empty || ajaValue.RawKind == CellValueType2.Empty)
 					{
 						ctx.Error = CalcError.Div0;
 						return 0;
@@ -1337,7 +1337,7 @@ namespace GrapeCity.Documents.Excel.Functions
 					ctx.Error = akaArg.ErrorValue;
 					return 0;
 				}
-				else if (ajaArg.ValueType == CellValueType2.None || akaArg.ValueType == CellValueType2.None)
+				else if (ajaArg.ValueType == CellValueType2.Empty || akaArg.ValueType == CellValueType2.Empty)
 				{
 					ctx.Error = CalcError.Value;
 					return 0;

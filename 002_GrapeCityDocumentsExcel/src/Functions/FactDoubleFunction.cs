@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Functions
         context.Error = CalcError.Value;
         return 0.0;
       }
-      double number = data1.GetNumber(context);
+      double number = data1.EvaluateNumber(context);
       if (context.Error != CalcError.None)
         return 0.0;
       double num = 1.0;

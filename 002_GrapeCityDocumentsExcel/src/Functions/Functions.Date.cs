@@ -512,7 +512,7 @@ namespace GrapeCity.Documents.Excel.Functions
                         case CellValueType2.Text:
                             CalcError error = rc.Error;
                             // Text is parsed as a number in the active culture.
-                            dblDate = ValueConverter.ParseNumberOrZero(reStartDate.GetText(rc), ref error, a.Settings.Culture);
+                            dblDate = ValueConverter.ParseNumberOrZero(reStartDate.EvaluateText(rc), ref error, a.Settings.Culture);
                             rc.Error = error;
                             if (rc.Error != CalcError.None)
                                 return 0;

@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
                 // When the date cell is empty, a zero value is skipped entirely, and a nonzero
                 // value is placed at date 0.
-                if (datesArg.ValueType == CellValueType2.None)
+                if (datesArg.ValueType == CellValueType2.Empty)
                 {
                     if (value == 0)
                     {

@@ -24,8 +24,8 @@ namespace GrapeCity.Documents.Excel.Functions
         context.Error = CalcError.Value;
         return 0.0;
       }
-      double num1 = data1.GetNumber(context);
-      double num2 = data2.GetNumber(context);
+      double num1 = data1.EvaluateNumber(context);
+      double num2 = data2.EvaluateNumber(context);
       if (context.Error != CalcError.None)
         return 0.0;
       // If either value is zero the result is 0, before the sign check.

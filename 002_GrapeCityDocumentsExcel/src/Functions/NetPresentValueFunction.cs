@@ -62,7 +62,7 @@ RepeatedArguments = new ParameterList(new ExpectedValueTypes[]{ ExpectedValueTyp
                     // takes no period.
                     if (!value.IsSingleCell)
                     {
-                        if (value.ValueType != CellValueType2.None)
+                        if (value.ValueType != CellValueType2.Empty)
                         {
                             double amount;
                             CalcError error = state.Error;

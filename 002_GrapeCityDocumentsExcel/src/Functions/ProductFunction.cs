@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel.Functions
           // cell.
           if (data.IsMultiArea)
           {
-            num *= data.GetNumber(context);
+            num *= data.EvaluateNumber(context);
             if (context.Error != CalcError.None)
               return 0.0;
             flag = true;

@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 RangeReference p = args.GetValue(context, i);
                 if (p == null) continue;
-                builder.Append(p.GetText(context));
+                builder.Append(p.EvaluateText(context));
             }
             return builder.ToString();
         }

@@ -70,7 +70,8 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// A calculated operand under the letters of the lettered engine (CalcReferenceResult): iv Dirty
-    /// .. ji ColumnCount, kh ValueType .. km ErrorValue, and its methods by their signatures.
+    /// .. ji ColumnCount, kh ValueType .. km ErrorValue, and its methods by their signatures (the
+    /// function files name EvaluateNumber/Text/Logical ri/rj/rk, the lambda files rp/rq/rr).
     /// </summary>
     internal abstract partial class RangeReference
     {
@@ -113,6 +114,9 @@ namespace GrapeCity.Documents.Excel
         public void ra(CalcValue value) => OnSetValue(value);
         public void rb(CellGrid3 grid) => OnSetArea(grid);
         public IEnumerable<CellReference> ro(string sheetName, ref CalcError error) => ShiftReferences(sheetName, ref error);
+        public double ri(ICalcState state) => EvaluateNumber(state);
+        public string rj(ICalcState state) => EvaluateText(state);
+        public bool rk(ICalcState state) => EvaluateLogical(state);
         public double rp(ICalcState state) => EvaluateNumber(state);
         public string rq(ICalcState state) => EvaluateText(state);
         public bool rr(ICalcState state) => EvaluateLogical(state);
