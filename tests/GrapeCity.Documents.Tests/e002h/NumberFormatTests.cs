@@ -85,5 +85,15 @@ namespace GrapeCity.Documents.Tests.e002h
             chars = "1,23".ToCharArray();
             Assert.False(new bqy().b(chars, 0, chars.Length - 1, out _, out _, FormatContext.Invariant));
         }
+
+        [Fact]
+        public void FileTextEscapesRoundTrip()
+        {
+            // A control character and a literal "_x0041_" survive the file form.
+            string text = "a\u0001b_x0041_c";
+            string escaped = GrapeCity.Documents.Excel.AutoIo.ColorConverter.b(text);
+            Assert.Equal("a_x0001_b_x005F_x0041_c", escaped);
+            Assert.Equal(text, GrapeCity.Documents.Excel.AutoIo.ColorConverter.Decode(escaped));
+        }
     }
 }
