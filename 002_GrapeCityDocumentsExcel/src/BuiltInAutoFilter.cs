@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public object FirstValue
+        public object Criteria
         {
             get
             {
@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public object SecondValue
+        public object SecondaryCriteria
         {
             get
             {
@@ -101,10 +101,10 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Returns the matched rows as spans in scan order; also records them so GetValueSet can
+        /// Returns the matched rows as spans in scan order; also records them so GetValues can
         /// collect their values later.
         /// </summary>
-        public IEnumerable<IndexSpan> Apply(ICalcHost sheet, int columnOffset, IEnumerable<IndexSpan> regions)
+        public IEnumerable<IndexSpan> GetMatchingRanges(ICalcHost sheet, int columnOffset, IEnumerable<IndexSpan> regions)
         {
             List<IndexSpan> filteredRows = new List<IndexSpan>();
             // Only one or two criteria are supported; an empty list or more than two yields no
@@ -190,7 +190,7 @@ namespace GrapeCity.Documents.Excel
             if (recentMatchedRegion.Begin >= 0 && recentMatchedRegion.Size > 0)
                 filteredRows.Add(recentMatchedRegion);
 
-            // Clearing the cached value set forces GetValueSet to rebuild from the spans recorded
+            // Clearing the cached value set forces GetValues to rebuild from the spans recorded
             // by this run.
             _filteredDataSet = null;
             _filteredData = new List<CellRange5>();
@@ -206,15 +206,15 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The set is cached after the first call, so the valuesAsObject argument only takes effect
-        /// on the first call after Apply.
+        /// on the first call after GetMatchingRanges.
         /// </summary>
-        public HashSet<object> GetValueSet(Worksheet3 sheet, bool valuesAsObject = false)
+        public HashSet<object> GetValues(Worksheet3 sheet, bool valuesAsObject = false)
         {
             if (_filteredDataSet != null)
                 return _filteredDataSet;
 
             _filteredDataSet = new HashSet<object>();
-            // Before Apply has run there are no recorded ranges and an empty set is returned and
+            // Before GetMatchingRanges has run there are no recorded ranges and an empty set is returned and
             // cached.
             if (_filteredData != null)
             {
@@ -330,7 +330,7 @@ namespace GrapeCity.Documents.Excel
                     if (DateTime.TryParse(baseValue.Value, null, System.Globalization.DateTimeStyles.NoCurrentDateDefault, out dtBaseValue))
                     {
                         // The date is rewritten in the condition as an invariant-culture serial
-                        // number, so later reads of Value and FirstValue show the number, not the
+                        // number, so later reads of Value and Criteria show the number, not the
                         // original text.
                         baseValue.Value = OleDateConverter.ToOaDateAdjusted(dtBaseValue).ToString(System.Globalization.CultureInfo.InvariantCulture);
                         filter = new NumericCondition(biOperator, new ValidationValue(baseValue.Value, FormatContext.Current, ValidationType.Custom));

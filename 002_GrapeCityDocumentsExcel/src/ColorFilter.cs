@@ -311,6 +311,16 @@ namespace GrapeCity.Documents.Excel
 			}
 			return this.cachedValues;
 		}
+		object FilterCriteria.Criteria => Color;
+
+		object FilterCriteria.SecondaryCriteria => SecondaryValue;
+
+		AutoFilterOperator FilterCriteria.Operator => Operation;
+
+		IEnumerable<IndexSpan> FilterCriteria.GetMatchingRanges(ICalcHost host, int column, IEnumerable<IndexSpan> rows) => ApplyToSpans(host, column, rows);
+
+		HashSet<object> FilterCriteria.GetValues(Worksheet3 sheet, bool useText) => GetCachedValues(sheet, useText);
+
 		public FilterCriteria Clone()
 		{
 			// The range list and value set are copied so the two filters do not share them.

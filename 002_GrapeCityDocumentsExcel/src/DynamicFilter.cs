@@ -23,9 +23,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool UsesFormattedValue { get => false; set { } }
 
-        public object FirstValue => DynamicType;
+        public object Criteria => DynamicType;
 
-        public object SecondValue => null;
+        public object SecondaryCriteria => null;
 
         public AutoFilterOperator Operator => AutoFilterOperator.Dynamic;
 
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel
             this.DynamicType = dynamicType;
         }
 
-        public IEnumerable<IndexSpan> Apply(ICalcHost sheet, int columnOffset, IEnumerable<IndexSpan> regions)
+        public IEnumerable<IndexSpan> GetMatchingRanges(ICalcHost sheet, int columnOffset, IEnumerable<IndexSpan> regions)
         {
             IndexSpan recentMatchedRegion = new IndexSpan();
             List<IndexSpan> filteredRows = new List<IndexSpan>();
@@ -219,10 +219,10 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The set is built once and cached until the next Apply, so the valuesAsObject argument
+        /// The set is built once and cached until the next GetMatchingRanges, so the valuesAsObject argument
         /// only counts on the first call.
         /// </summary>
-        public HashSet<object> GetValueSet(Worksheet3 sheet, bool valuesAsObject = false)
+        public HashSet<object> GetValues(Worksheet3 sheet, bool valuesAsObject = false)
         {
             if (_filteredDataSet != null)
                 return _filteredDataSet;
@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Range list and value set are copied so the clone's later Apply or GetValueSet does not
+        /// Range list and value set are copied so the clone's later GetMatchingRanges or GetValues does not
         /// change this filter.
         /// </summary>
         public FilterCriteria Clone()
