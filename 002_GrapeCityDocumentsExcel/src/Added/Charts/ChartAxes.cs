@@ -279,15 +279,3 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         years,
     }
 }
-
-namespace GrapeCity.Documents.Excel.Drawing
-{
-    /// <summary>Where the other axis crosses an axis.</summary>
-    public enum AxisCrosses
-    {
-        Automatic,
-        Maximum,
-        Minimum,
-        Value,
-    }
-}

@@ -76,6 +76,15 @@ namespace GrapeCity.Documents.Excel.Drawing
         Secondary,
     }
 
+    /// <summary>Where the other axis crosses an axis.</summary>
+    public enum AxisCrosses
+    {
+        Automatic,
+        Maximum,
+        Minimum,
+        Value,
+    }
+
     /// <summary>The kind of a chart axis.</summary>
     public enum AxisType
     {

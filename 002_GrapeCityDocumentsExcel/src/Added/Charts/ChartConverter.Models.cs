@@ -1,0 +1,304 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.Drawing;
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The conversions between the chart objects and the chart part's model: crossing, display
+    /// units, and the chart type a plot area stands for.
+    /// </summary>
+    internal static partial class ChartConverter
+    {
+        /// <summary>Where the other axis crosses, from the axis model's crosses value.</summary>
+        public static AxisCrosses bq(CrossesValue crosses)
+        {
+            switch (crosses)
+            {
+                case CrossesValue.max:
+                    return AxisCrosses.Maximum;
+                case CrossesValue.min:
+                    return AxisCrosses.Minimum;
+                default:
+                    return AxisCrosses.Automatic;
+            }
+        }
+
+        /// <summary>The display unit of a value axis, from the built-in unit of its model.</summary>
+        public static DisplayUnit dl(BuiltInUnit unit)
+        {
+            switch (unit)
+            {
+                case BuiltInUnit.hundreds:
+                    return DisplayUnit.Hundreds;
+                case BuiltInUnit.thousands:
+                    return DisplayUnit.Thousands;
+                case BuiltInUnit.tenThousands:
+                    return DisplayUnit.TenThousands;
+                case BuiltInUnit.hundredThousands:
+                    return DisplayUnit.HundredThousands;
+                case BuiltInUnit.millions:
+                    return DisplayUnit.Millions;
+                case BuiltInUnit.tenMillions:
+                    return DisplayUnit.TenMillions;
+                case BuiltInUnit.hundredMillions:
+                    return DisplayUnit.HundredMillions;
+                case BuiltInUnit.billions:
+                    return DisplayUnit.ThousandMillions;
+                default:
+                    return DisplayUnit.MillionMillions;
+            }
+        }
+
+        /// <summary>
+        /// The built-in unit a display unit is written as; thousands for a unit that has none
+        /// (the callers write a custom unit or nothing then).
+        /// </summary>
+        public static BuiltInUnit dk(DisplayUnit unit)
+        {
+            switch (unit)
+            {
+                case DisplayUnit.Hundreds:
+                    return BuiltInUnit.hundreds;
+                case DisplayUnit.TenThousands:
+                    return BuiltInUnit.tenThousands;
+                case DisplayUnit.HundredThousands:
+                    return BuiltInUnit.hundredThousands;
+                case DisplayUnit.Millions:
+                    return BuiltInUnit.millions;
+                case DisplayUnit.TenMillions:
+                    return BuiltInUnit.tenMillions;
+                case DisplayUnit.HundredMillions:
+                    return BuiltInUnit.hundredMillions;
+                case DisplayUnit.ThousandMillions:
+                    return BuiltInUnit.billions;
+                case DisplayUnit.MillionMillions:
+                    return BuiltInUnit.trillions;
+                default:
+                    return BuiltInUnit.thousands;
+            }
+        }
+
+        /// <summary>Whether a plot area is an extended chart's (it has a plot area region).</summary>
+        public static bool d(Drawing.OOModels.PlotArea plotArea) => plotArea != null && plotArea.ai != null;
+
+        /// <summary>
+        /// The chart type a plot area stands for: the layout of an extended chart's series, the
+        /// one chart group's kind and settings, a stock with its volume bars, or a combination.
+        /// </summary>
+        public static ChartType GetChartType(Drawing.OOModels.PlotArea plotArea)
+        {
+            if (plotArea == null)
+            {
+                return default(ChartType);
+            }
+            if ((plotArea.i == null || plotArea.i.Count == 0) && plotArea.ai != null)
+            {
+                return GetChartExChartType(plotArea.ai);
+            }
+            if (plotArea.i == null || plotArea.i.Count == 0)
+            {
+                return default(ChartType);
+            }
+            if (plotArea.i.Count == 1)
+            {
+                return GetGroupChartType(plotArea.i[0]);
+            }
+            fjm stock = null;
+            bool hasBars = false;
+            foreach (ChartGroup group in plotArea.i)
+            {
+                if (group is fjm stockGroup)
+                {
+                    stock = stockGroup;
+                }
+                else if (group is fka)
+                {
+                    hasBars = true;
+                }
+            }
+            if (stock != null && hasBars && plotArea.i.Count == 2)
+            {
+                return stock.a.Count >= 4 ? ChartType.StockVOHLC : ChartType.StockVHLC;
+            }
+            return ChartType.Combo;
+        }
+
+        private static ChartType GetChartExChartType(DrawingCollection region)
+        {
+            List<DrawingElement> series = region.Elements;
+            if (series == null || series.Count == 0 || series[0] == null)
+            {
+                return ChartType.Treemap;
+            }
+            foreach (DrawingElement item in series)
+            {
+                if (item != null && item.Title == ChartExType.paretoLine)
+                {
+                    return ChartType.Pareto;
+                }
+            }
+            switch (series[0].Title)
+            {
+                case ChartExType.boxWhisker:
+                    return ChartType.BoxWhisker;
+                case ChartExType.clusteredColumn:
+                    return ChartType.Histogram;
+                case ChartExType.funnel:
+                    return ChartType.Funnel;
+                case ChartExType.regionMap:
+                    return ChartType.RegionMap;
+                case ChartExType.sunburst:
+                    return ChartType.Sunburst;
+                case ChartExType.waterfall:
+                    return ChartType.Waterfall;
+                default:
+                    return ChartType.Treemap;
+            }
+        }
+
+        private static ChartType GetGroupChartType(ChartGroup group)
+        {
+            switch (group)
+            {
+                case fka bar:
+                    return GetBarType(bar.e, bar.f, false);
+                case fkb bar3D:
+                    return GetBarType(bar3D.e, bar3D.f, true);
+                case fjk line:
+                    return GetLineType(line.f, HasMarkers(line.c, line.h));
+                case fjl _:
+                    return ChartType.Line3D;
+                case fkd area:
+                    return Pick(area.f, ChartType.Area, ChartType.AreaStacked, ChartType.AreaStacked100);
+                case fke area3D:
+                    return Pick(area3D.f, ChartType.Area3D, ChartType.AreaStacked3D, ChartType.AreaStacked1003D);
+                case fki doughnut:
+                    return IsExploded(doughnut.e) ? ChartType.DoughnutExploded : ChartType.Doughnut;
+                case fkl ofPie:
+                    return ofPie.a != null && ofPie.a.c == OfPieKind.bar ? ChartType.BarOfPie : ChartType.PieOfPie;
+                case fkh pie3D:
+                    return IsExploded(pie3D.e) ? ChartType.PieExploded3D : ChartType.Pie3D;
+                case fkg pie:
+                    return IsExploded(pie.e) ? ChartType.PieExploded : ChartType.Pie;
+                case fjp scatter:
+                    return GetScatterType(scatter);
+                case fjs radar:
+                    return GetRadarType(radar);
+                case fkq surface:
+                    return surface.a != null && surface.a.c ? ChartType.SurfaceTopViewWireframe : ChartType.SurfaceTopView;
+                case fkr surface3D:
+                    return surface3D.a != null && surface3D.a.c ? ChartType.SurfaceWireframe : ChartType.Surface;
+                case fkm bubble:
+                    return bubble.g != null && bubble.g.c ? ChartType.Bubble3DEffect : ChartType.Bubble;
+                case fjm stock:
+                    return stock.a.Count >= 4 ? ChartType.StockOHLC : ChartType.StockHLC;
+                default:
+                    return default(ChartType);
+            }
+        }
+
+        private static ChartType GetBarType(fjw direction, fju grouping, bool is3D)
+        {
+            bool horizontal = direction != null && direction.c == BarDirection.bar;
+            BarGrouping kind = grouping != null ? grouping.c : BarGrouping.clustered;
+            switch (kind)
+            {
+                case BarGrouping.stacked:
+                    return horizontal ? (is3D ? ChartType.BarStacked3D : ChartType.BarStacked) : (is3D ? ChartType.ColumnStacked3D : ChartType.ColumnStacked);
+                case BarGrouping.percentStacked:
+                    return horizontal ? (is3D ? ChartType.BarStacked1003D : ChartType.BarStacked100) : (is3D ? ChartType.ColumnStacked1003D : ChartType.ColumnStacked100);
+                case BarGrouping.standard:
+                    return horizontal ? (is3D ? ChartType.BarClustered3D : ChartType.BarClustered) : (is3D ? ChartType.Column3D : ChartType.ColumnClustered);
+                default:
+                    return horizontal ? (is3D ? ChartType.BarClustered3D : ChartType.BarClustered) : (is3D ? ChartType.ColumnClustered3D : ChartType.ColumnClustered);
+            }
+        }
+
+        private static ChartType GetLineType(fjh grouping, bool markers)
+        {
+            ChartGrouping kind = grouping != null ? grouping.b : ChartGrouping.standard;
+            switch (kind)
+            {
+                case ChartGrouping.stacked:
+                    return markers ? ChartType.LineMarkersStacked : ChartType.LineStacked;
+                case ChartGrouping.percentStacked:
+                    return markers ? ChartType.LineMarkersStacked100 : ChartType.LineStacked100;
+                default:
+                    return markers ? ChartType.LineMarkers : ChartType.Line;
+            }
+        }
+
+        private static ChartType Pick(fjh grouping, ChartType standard, ChartType stacked, ChartType percentStacked)
+        {
+            ChartGrouping kind = grouping != null ? grouping.b : ChartGrouping.standard;
+            return kind == ChartGrouping.stacked ? stacked : kind == ChartGrouping.percentStacked ? percentStacked : standard;
+        }
+
+        /// <summary>
+        /// A group shows markers unless it turns them off or every series' marker symbol is none.
+        /// </summary>
+        private static bool HasMarkers<T>(BooleanValue groupMarker, List<T> series) where T : DataLabelsBase
+        {
+            if (groupMarker != null && !groupMarker.c)
+            {
+                return false;
+            }
+            if (series == null || series.Count == 0)
+            {
+                return true;
+            }
+            foreach (T item in series)
+            {
+                DataLabelsBase shared = item;
+                if (shared.e == null || shared.e.e == null || shared.e.e.b != ChartSymbol.none)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static bool IsExploded(List<fjd> series)
+        {
+            if (series != null)
+            {
+                foreach (fjd item in series)
+                {
+                    if (item != null && item.a != null && item.a.b > 0)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        private static ChartType GetScatterType(fjp scatter)
+        {
+            ScatterStyle style = scatter.a != null ? scatter.a.b : ScatterStyle.marker;
+            bool markers = HasMarkers(null, scatter.f);
+            switch (style)
+            {
+                case ScatterStyle.smooth:
+                case ScatterStyle.smoothMarker:
+                    return markers ? ChartType.XYScatterSmooth : ChartType.XYScatterSmoothNoMarkers;
+                case ScatterStyle.line:
+                case ScatterStyle.lineMarker:
+                    return markers ? ChartType.XYScatterLines : ChartType.XYScatterLinesNoMarkers;
+                default:
+                    return ChartType.XYScatter;
+            }
+        }
+
+        private static ChartType GetRadarType(fjs radar)
+        {
+            RadarStyle style = radar.a != null ? radar.a.b : RadarStyle.standard;
+            if (style == RadarStyle.filled)
+            {
+                return ChartType.RadarFilled;
+            }
+            return style == RadarStyle.marker && HasMarkers(null, radar.f) ? ChartType.RadarMarkers : ChartType.Radar;
+        }
+    }
+}
