@@ -101,54 +101,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ExtensionModel j;
     }
 
-    /// <summary>logBase (CT_LogBase: val, 2 to 1000).</summary>
-    internal class flq
-    {
-        public double b = 10;
-    }
-
-    /// <summary>orientation (CT_Orientation: val).</summary>
-    internal class flp
-    {
-        public AxisOrientation b = AxisOrientation.minMax;
-    }
-
-    /// <summary>axPos (CT_AxPos: val).</summary>
-    internal class fkt
-    {
-        public AxisSide b;
-    }
-
-    /// <summary>majorTickMark, minorTickMark (CT_TickMark: val).</summary>
-    internal class fkz
-    {
-        public TickMark2 b = TickMark2.cross;
-    }
-
-    /// <summary>tickLblPos (CT_TickLblPos: val).</summary>
-    internal class flb
-    {
-        public TickLabelPosition2 b = TickLabelPosition2.nextTo;
-    }
-
-    /// <summary>crosses (CT_Crosses: val).</summary>
-    internal class fkv
-    {
-        public CrossesValue b = CrossesValue.autoZero;
-    }
-
-    /// <summary>crossBetween (CT_CrossBetween: val).</summary>
-    internal class fkx
-    {
-        public CrossBetween b = CrossBetween.between;
-    }
-
-    /// <summary>majorUnit, minorUnit (CT_AxisUnit: val).</summary>
-    internal class flf
-    {
-        public double b;
-    }
-
     /// <summary>
     /// The display units of a value axis (CT_DispUnits): a custom unit or a built-in one, and
     /// the units label.
@@ -165,14 +117,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fln a() => (fln)this.MemberwiseClone();
     }
 
-    /// <summary>builtInUnit (CT_BuiltInUnit: val).</summary>
-    internal class flh
-    {
-        public BuiltInUnit c = BuiltInUnit.thousands;
-
-        public static explicit operator flh(BuiltInUnit unit) => new flh { c = unit };
-    }
-
     /// <summary>The display units label (CT_DispUnitsLbl): layout, text, properties.</summary>
     internal class flm
     {
@@ -183,99 +127,5 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         /// <summary>A copy of the label; its parts are shared.</summary>
         public flm a() => (flm)this.MemberwiseClone();
-    }
-
-    /// <summary>lblAlgn (CT_LblAlgn: val).</summary>
-    internal class fhy
-    {
-        public LabelAlignment b = LabelAlignment.ctr;
-    }
-
-    /// <summary>lblOffset (CT_LblOffset: val, 0 to 1000 percent).</summary>
-    internal class fls
-    {
-        public ushort b = 100;
-    }
-
-    /// <summary>tickLblSkip, tickMarkSkip (CT_Skip: val, at least 1).</summary>
-    internal class flc
-    {
-        public int b = 1;
-    }
-
-    /// <summary>baseTimeUnit, majorTimeUnit, minorTimeUnit (CT_TimeUnit: val).</summary>
-    internal class fle
-    {
-        public TimeUnit2 b = TimeUnit2.days;
-    }
-
-    internal enum AxisOrientation
-    {
-        maxMin,
-        minMax,
-    }
-
-    internal enum AxisSide
-    {
-        b,
-        l,
-        r,
-        t,
-    }
-
-    internal enum TickMark2
-    {
-        cross,
-        @in,
-        none,
-        @out,
-    }
-
-    internal enum TickLabelPosition2
-    {
-        high,
-        low,
-        nextTo,
-        none,
-    }
-
-    internal enum CrossesValue
-    {
-        autoZero,
-        max,
-        min,
-    }
-
-    internal enum CrossBetween
-    {
-        between,
-        midCat,
-    }
-
-    internal enum BuiltInUnit
-    {
-        hundreds,
-        thousands,
-        tenThousands,
-        hundredThousands,
-        millions,
-        tenMillions,
-        hundredMillions,
-        billions,
-        trillions,
-    }
-
-    internal enum LabelAlignment
-    {
-        ctr,
-        l,
-        r,
-    }
-
-    internal enum TimeUnit2
-    {
-        days,
-        months,
-        years,
     }
 }

@@ -80,28 +80,4 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             set { this.h = value; }
         }
     }
-
-    /// <summary>
-    /// A level of cached values of a dimension (cx:lvl). The values are not kept: they are read
-    /// again from the dimension's cells.
-    /// </summary>
-    internal class DimensionLevelModel
-    {
-    }
-
-    /// <summary>
-    /// A level of a multi-level string cache. Its values are passed over when read, as the
-    /// categories are read again from their cells.
-    /// </summary>
-    internal class Level
-    {
-    }
-
-    /// <summary>The kinds of a string dimension (ST_StringDimensionType).</summary>
-    internal enum LevelType
-    {
-        cat,
-        colorStr,
-        entityId,
-    }
 }

@@ -191,90 +191,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fhp j;
     }
 
-    /// <summary>grouping of area and line charts (CT_Grouping: val).</summary>
-    internal class fjh
-    {
-        public ChartGrouping b = ChartGrouping.standard;
-    }
-
-    /// <summary>grouping of bar charts (CT_BarGrouping: val).</summary>
-    internal class fju
-    {
-        public BarGrouping c = BarGrouping.clustered;
-    }
-
-    /// <summary>barDir (CT_BarDir: val).</summary>
-    internal class fjw
-    {
-        public BarDirection c = BarDirection.col;
-    }
-
-    /// <summary>gapWidth, gapDepth (CT_GapAmount: val, 0 to 500 percent).</summary>
-    internal class fhk
-    {
-        public ushort b = 150;
-    }
-
-    /// <summary>overlap (CT_Overlap: val, -100 to 100 percent).</summary>
-    internal class fhl
-    {
-        public sbyte b;
-    }
-
-    /// <summary>shape of 3-D bars (CT_Shape: val).</summary>
-    internal class fhm
-    {
-        public BarShapeKind b = BarShapeKind.box;
-    }
-
-    /// <summary>firstSliceAng (CT_FirstSliceAng: val, 0 to 360 degrees).</summary>
-    internal class fhq
-    {
-        public ushort b;
-    }
-
-    /// <summary>holeSize (CT_HoleSize: val, 1 to 90 percent).</summary>
-    internal class fhr
-    {
-        public byte b = 10;
-    }
-
-    /// <summary>ofPieType (CT_OfPieType: val).</summary>
-    internal class fkk
-    {
-        public OfPieKind c = OfPieKind.pie;
-    }
-
-    /// <summary>splitType (CT_SplitType: val).</summary>
-    internal class fht
-    {
-        public SplitKind b = SplitKind.auto;
-    }
-
-    /// <summary>custSplit (CT_CustSplit): the points of the second plot.</summary>
-    internal class fhu
-    {
-        public List<DataPointIndex> b = new List<DataPointIndex>();
-    }
-
-    /// <summary>secondPieSize (CT_SecondPieSize: val, 5 to 200 percent).</summary>
-    internal class fhv
-    {
-        public ushort b = 75;
-    }
-
-    /// <summary>radarStyle (CT_RadarStyle: val).</summary>
-    internal class fjr
-    {
-        public RadarStyle b = RadarStyle.standard;
-    }
-
-    /// <summary>scatterStyle (CT_ScatterStyle: val).</summary>
-    internal class fjo
-    {
-        public ScatterStyle b = ScatterStyle.marker;
-    }
-
     /// <summary>bandFmts (CT_BandFmts).</summary>
     internal class fko
     {
@@ -286,18 +202,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public DataPointIndex c;
         public ShapePropertiesModel d;
-    }
-
-    /// <summary>bubbleScale (CT_BubbleScale: val, 0 to 300 percent).</summary>
-    internal class fhn
-    {
-        public uint b = 100;
-    }
-
-    /// <summary>sizeRepresents (CT_SizeRepresents: val).</summary>
-    internal class fhp
-    {
-        public SizeRepresents b = SizeRepresents.area;
     }
 
     /// <summary>upDownBars (CT_UpDownBars): gap width, up bars, down bars.</summary>
@@ -313,74 +217,5 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fiw
     {
         public ShapePropertiesModel b;
-    }
-
-    internal enum ChartGrouping
-    {
-        percentStacked,
-        standard,
-        stacked,
-    }
-
-    internal enum BarGrouping
-    {
-        percentStacked,
-        clustered,
-        standard,
-        stacked,
-    }
-
-    internal enum BarDirection
-    {
-        bar,
-        col,
-    }
-
-    internal enum BarShapeKind
-    {
-        cone,
-        coneToMax,
-        box,
-        cylinder,
-        pyramid,
-        pyramidToMax,
-    }
-
-    internal enum OfPieKind
-    {
-        pie,
-        bar,
-    }
-
-    internal enum SplitKind
-    {
-        auto,
-        cust,
-        percent,
-        pos,
-        val,
-    }
-
-    internal enum RadarStyle
-    {
-        standard,
-        marker,
-        filled,
-    }
-
-    internal enum ScatterStyle
-    {
-        none,
-        line,
-        lineMarker,
-        marker,
-        smooth,
-        smoothMarker,
-    }
-
-    internal enum SizeRepresents
-    {
-        area,
-        w,
     }
 }

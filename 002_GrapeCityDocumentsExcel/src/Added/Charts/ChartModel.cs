@@ -225,33 +225,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ExtensionModel f;
     }
 
-    /// <summary>One cached string (CT_StrVal): its index and its text.</summary>
-    internal class NamedItem
-    {
-        public string c;
-        public uint d;
-    }
-
-    /// <summary>An unsigned number element (CT_UnsignedInt: val): an index, a count, a thickness.</summary>
-    internal class DataPointIndex
-    {
-        public uint b;
-    }
-
-    /// <summary>An axis id (CT_UnsignedInt: val) that ties axes and chart groups together.</summary>
-    internal class IndexedItem
-    {
-        public uint b;
-    }
-
-    /// <summary>A number element (CT_Double: val).</summary>
-    internal class ffz
-    {
-        public double b;
-
-        public static explicit operator ffz(double value) => new ffz { b = value };
-    }
-
     /// <summary>A layout (CT_Layout): an optional manual layout.</summary>
     internal class fha
     {
@@ -277,30 +250,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ExtensionModel u;
     }
 
-    /// <summary>layoutTarget (CT_LayoutTarget: val).</summary>
-    internal class fgw
-    {
-        public LayoutTarget b = LayoutTarget.outer;
-    }
-
-    /// <summary>xMode, yMode, wMode, hMode (CT_LayoutMode: val).</summary>
-    internal class fgy
-    {
-        public LayoutMode b = LayoutMode.factor;
-    }
-
-    internal enum LayoutTarget
-    {
-        inner,
-        outer,
-    }
-
-    internal enum LayoutMode
-    {
-        edge,
-        factor,
-    }
-
     /// <summary>The 3-D view (CT_View3D): rotations, height and depth, right angles, perspective.</summary>
     internal class fhh
     {
@@ -312,36 +261,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue l;
         public fhg m;
         public ExtensionModel n;
-    }
-
-    /// <summary>rotX (CT_RotX: val, -90 to 90 degrees).</summary>
-    internal class fhc
-    {
-        public sbyte b;
-    }
-
-    /// <summary>hPercent (CT_HPercent: val, 5 to 500).</summary>
-    internal class fhd
-    {
-        public ushort b = 100;
-    }
-
-    /// <summary>rotY (CT_RotY: val, 0 to 360 degrees).</summary>
-    internal class fhe
-    {
-        public ushort b;
-    }
-
-    /// <summary>depthPercent (CT_DepthPercent: val, 20 to 2000).</summary>
-    internal class fhf
-    {
-        public ushort b = 100;
-    }
-
-    /// <summary>perspective (CT_Perspective: val, 0 to 240).</summary>
-    internal class fhg
-    {
-        public byte b = 30;
     }
 
     /// <summary>A floor or wall (CT_Surface): thickness, shape properties.</summary>

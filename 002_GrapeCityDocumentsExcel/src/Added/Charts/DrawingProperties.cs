@@ -82,30 +82,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
     }
 
-    /// <summary>
-    /// The head or tail end of a line (CT_LineEndProperties). An end with no settings is the
-    /// plain end (no arrow), which is how the files here write it.
-    /// </summary>
-    internal class LineEndpoint
-    {
-    }
-
     /// <summary>The adjust values of a preset geometry (CT_GeomGuideList, avLst).</summary>
     internal class GuideList
     {
         public System.Collections.Generic.List<ShapeGuide> c = new System.Collections.Generic.List<ShapeGuide>();
-    }
-
-    /// <summary>A percentage (CT_Percentage: val, in thousandths of a percent).</summary>
-    internal class PercentageValue
-    {
-        public int b;
-    }
-
-    /// <summary>A flag element with one boolean value (val).</summary>
-    internal class BooleanFlag
-    {
-        public bool b;
     }
 
     /// <summary>
@@ -116,72 +96,5 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public BodyModel c;
         public NonVisualShapeProperties d;
-    }
-
-    /// <summary>
-    /// An extension of a drawing element's extension list (CT_OfficeArtExtension): its uri and
-    /// the content the subtypes hold.
-    /// </summary>
-    internal class BlipFillItem
-    {
-        /// <summary>uri</summary>
-        public string d;
-    }
-
-    /// <summary>
-    /// The extension of a form control's shape that names the legacy shape it stands for
-    /// (a14:compatExt spid, e.g. "_x0000_s1025").
-    /// </summary>
-    internal class ClientMacroObject : BlipFillItem
-    {
-        /// <summary>spid</summary>
-        public string a;
-
-        public string ShapeIdText
-        {
-            get { return this.a; }
-            set { this.a = value; }
-        }
-    }
-
-    /// <summary>Black and white modes (ST_BlackWhiteMode).</summary>
-    internal enum BlackWhiteMode
-    {
-        clr,
-        auto,
-        gray,
-        ltGray,
-        invGray,
-        grayWhite,
-        blackGray,
-        blackWhite,
-        black,
-        white,
-        hidden,
-    }
-
-    /// <summary>Line caps (ST_LineCap).</summary>
-    internal enum LineCapType
-    {
-        rnd,
-        sq,
-        flat,
-    }
-
-    /// <summary>Compound lines (ST_CompoundLine).</summary>
-    internal enum CompoundLineType
-    {
-        sng,
-        dbl,
-        thickThin,
-        thinThick,
-        tri,
-    }
-
-    /// <summary>Pen alignments (ST_PenAlignment).</summary>
-    internal enum PenAlignment
-    {
-        ctr,
-        @in,
     }
 }

@@ -47,17 +47,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fgk b;
     }
 
-    /// <summary>
-    /// Which theme font a font reference takes (ST_FontCollectionIndex: the major or minor font,
-    /// or none).
-    /// </summary>
-    internal enum SurfaceSeriesModel
-    {
-        major,
-        minor,
-        none,
-    }
-
     /// <summary>An area series (CT_AreaSer).</summary>
     internal class fjc : BarSeriesModel
     {
@@ -135,18 +124,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ExtensionModel h;
     }
 
-    /// <summary>symbol (CT_MarkerStyle: val).</summary>
-    internal class fif
-    {
-        public ChartSymbol b = ChartSymbol.none;
-    }
-
-    /// <summary>size (CT_MarkerSize: val, 2 to 72).</summary>
-    internal class fig
-    {
-        public byte b = 5;
-    }
-
     /// <summary>A trendline (CT_Trendline).</summary>
     internal class TrendlineModel
     {
@@ -167,24 +144,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue v;
         public fin w;
         public ExtensionModel x;
-    }
-
-    /// <summary>trendlineType (CT_TrendlineType: val).</summary>
-    internal class fik
-    {
-        public TrendlineKind c = TrendlineKind.linear;
-    }
-
-    /// <summary>order of a polynomial trendline (CT_Order: val, 2 to 6).</summary>
-    internal class fil
-    {
-        public byte b = 2;
-    }
-
-    /// <summary>period of a moving average (CT_Period: val, at least 2).</summary>
-    internal class fim
-    {
-        public uint c = 2;
     }
 
     /// <summary>A trendline's label (CT_TrendlineLbl).</summary>
@@ -214,24 +173,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ffz p;
         public ShapePropertiesModel q;
         public ExtensionModel r;
-    }
-
-    /// <summary>errDir (CT_ErrDir: val).</summary>
-    internal class fiq
-    {
-        public ErrorDirection b = ErrorDirection.y;
-    }
-
-    /// <summary>errBarType (CT_ErrBarType: val).</summary>
-    internal class fis
-    {
-        public ErrorBarKind b = ErrorBarKind.both;
-    }
-
-    /// <summary>errValType (CT_ErrValType: val).</summary>
-    internal class fiu
-    {
-        public ErrorValueKind b = ErrorValueKind.fixedVal;
     }
 
     /// <summary>A series name (CT_SerTx): a string reference or the text itself.</summary>
@@ -276,14 +217,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public DataPointIndex f;
         public List<LabeledItem> g = new List<LabeledItem>();
         public ExtensionModel h;
-    }
-
-    /// <summary>One cached number (CT_NumVal): its index, value text and format code.</summary>
-    internal class LabeledItem
-    {
-        public string d;
-        public uint e;
-        public string f;
     }
 
     /// <summary>A multi-level string reference (CT_MultiLvlStrRef).</summary>
@@ -408,37 +341,5 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ShapePropertiesModel k;
         /// <summary>uri</summary>
         public string l;
-    }
-
-    internal enum TrendlineKind
-    {
-        exp,
-        linear,
-        log,
-        movingAvg,
-        poly,
-        power,
-    }
-
-    internal enum ErrorDirection
-    {
-        x,
-        y,
-    }
-
-    internal enum ErrorBarKind
-    {
-        both,
-        minus,
-        plus,
-    }
-
-    internal enum ErrorValueKind
-    {
-        cust,
-        fixedVal,
-        percentage,
-        stdDev,
-        stdErr,
     }
 }
