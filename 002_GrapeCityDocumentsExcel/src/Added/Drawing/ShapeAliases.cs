@@ -1,3 +1,11 @@
 // The base class of the shapes stands in Drawing/DrawingShape.cs as Shape2, the name most of its
 // subclasses and callers use; part of the code names it DrawingShape.
 global using DrawingShape = GrapeCity.Documents.Excel.Drawing.Shape2;
+
+// The context shapes and charts read their models with and write them in (its culture, the workbook)
+// is RenderContext; the chart and comment code of another version names it DrawingContext2.
+global using DrawingContext2 = GrapeCity.Documents.Excel.Drawing.RenderContext;
+
+// A picture's colour mode (automatic, grayscale, black and white, washout) stands in IListSheet_72.cs as
+// PictureColorMode; the picture code of another version names it PictureColorType.
+global using PictureColorType = GrapeCity.Documents.Excel.PictureColorMode;
