@@ -1,0 +1,4 @@
+// FontFormat is FontInfo2 under another version's name (the same font record: h bold, i italic,
+// j underline, k strike, l vertical alignment, r size, g scheme; the run-properties writer and
+// the rich text runs take it as a run's font), so the callers are pointed at FontInfo2.
+global using FontFormat = GrapeCity.Documents.Excel.FontInfo2;
