@@ -248,9 +248,12 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
     }
 
-    /// <summary>A holder of a sheet's shapes (ShapeHolder).</summary>
+    /// <summary>The holder of a sheet's slicers (ShapeHolder); another version names the list qa.</summary>
     internal interface IShapeOwner
     {
+        SlicerList Slicers { get; }
+
+        SlicerList qa => this.Slicers;
     }
 
     /// <summary>The thing a shape stands in (Shape2 as a group's container).</summary>
