@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>What a shape or chart builds its drawing model from (Shape2, PictureFormat, ChartSeries).</summary>
     internal interface IModelHolder<T>
     {
-        T BuildModel(RenderContext context, bool reuse = true);
+        T BuildModel(DrawingContext2 context, bool reuse = true);
     }
 
     /// <summary>A comment shape that reads itself from and writes itself to its model (CommentShape2, ThreadedCommentShape).</summary>
