@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			string formatCode = ((!string.IsNullOrEmpty(format)) ? format : "General");
-			double width = GetScaledHeight(AxisKind2.Screen, column);
+			double width = GetScaledHeight(RenderTarget.Screen, column);
 			return FormatValue(formatCode, value, width);
 		}
 
@@ -492,11 +492,11 @@ namespace GrapeCity.Documents.Excel
 
 		public string SetValueByName(string format, object value)
 		{
-			ConverterSettings culture = Book.Culture;
+			FormatContext culture = Book.Culture;
 			return FormatWithCulture(format, value, culture);
 		}
 
-		public string FormatWithCulture(string format, object value, ConverterSettings culture)
+		public string FormatWithCulture(string format, object value, FormatContext culture)
 		{
 			if (TryGetValue(format, value, out var text))
 			{
