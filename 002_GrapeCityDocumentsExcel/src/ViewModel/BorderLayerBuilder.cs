@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 		private readonly PositionedIndex[] rowIndexes;
 		private readonly PositionedIndex[] columnIndexes;
 		public const double Offset = 2d;
-		private readonly ColorConverter defaultColor;
+		private readonly ColorValue defaultColor;
 
 		private CellContext Context
 		{
@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
 		public BorderLayerBuilder(CellContext a, CellRange b, CellRange c, PositionedIndex[] d, PositionedIndex[] e, PageSettings f)
 		{
-			this.defaultColor = ColorConverter.Normalize((ColorConverter)System.Drawing.Color.Black);
+			this.defaultColor = ColorValue.Normalize((ColorValue)System.Drawing.Color.Black);
 			this.Enabled = true;
 			this.context = a;
 			this.viewRange = b;
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 						// default black.
 						if (parsed.Argb != -1)
 						{
-							g = ColorConverter.FromArgb(parsed.Argb);
+							g = ColorValue.FromArgb(parsed.Argb);
 						}
 
 						this.AddShape(d, s, g);
@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			this.Result = d;
 		}
 
-		private void AddShape(DeferredTransform spF, DataValidation3 sp, ColorConverter color)
+		private void AddShape(DeferredTransform spF, DataValidation3 sp, ColorValue color)
 		{
 			foreach (var p in sp.Ranges)
 			{
@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			}
 		}
 
-		private void AddLayer(DeferredTransform a, DataValidation3 sp, RectF b, double stroke, ColorConverter color)
+		private void AddLayer(DeferredTransform a, DataValidation3 sp, RectF b, double stroke, ColorValue color)
 		{
 			// Folded-corner notes and plain markers draw no image. Every other kind becomes a
 			// FilterButtonInfo, with a picture only when SvgText is set.
@@ -414,14 +414,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
 	{
 		public RectF Frame;
 		public RectF? AltFrame;
-		public ColorConverter FillColor;
+		public ColorValue FillColor;
 		public double Thickness;
 		public double Angle;
 		public bool IsFilled;
 		public List<Tuple<double, int, Vector2>> Markers = new List<Tuple<double, int, Vector2>>();
 		public List<GeometryPathModel> Segments = new List<GeometryPathModel>();
 
-		public PathShape(RectF frame, ColorConverter fillColor, RectF? altFrame = null)
+		public PathShape(RectF frame, ColorValue fillColor, RectF? altFrame = null)
 			: base(false)
 		{
 			Frame = frame;
@@ -641,12 +641,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
 	internal class BrushShape : RenderItem
 	{
 		public RectF Frame;
-		public ColorConverter BorderColor;
-		public ColorConverter FillColor;
+		public ColorValue BorderColor;
+		public ColorValue FillColor;
 		public BrushData Pattern;
 		public bool IsVisible;
 
-		public BrushShape(RectF frame, BrushData pattern, ColorConverter fillColor, ColorConverter borderColor)
+		public BrushShape(RectF frame, BrushData pattern, ColorValue fillColor, ColorValue borderColor)
 			: base(false)
 		{
 			Frame = frame;
@@ -677,7 +677,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 		private double fontSize;
 		public RectF Frame;
 		public RectF? AltFrame;
-		public ColorConverter Color;
+		public ColorValue Color;
 		public bool IsBold;
 		public bool IsItalic;
 		public string FontName;

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             this.text = new cku.hxn(this.et, this.eu)
             {
-                d = ColorConverter.w,
+                d = ColorValue.w,
                 af = cku.HorizontalAlignment.Center,
                 ae = cku.VerticalAlignment.Center,
                 e = cku.TextWrapping.Wrap,
@@ -176,9 +176,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         private CheckState visualState;
 
-        private readonly ColorConverter strokeColor = ColorConverter.w;
+        private readonly ColorValue strokeColor = ColorValue.w;
 
-        private readonly ColorConverter fillColor = ColorConverter.ey;
+        private readonly ColorValue fillColor = ColorValue.ey;
 
         private enum CheckState
         {
@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             this.buttonGrid.a.Add(cku.hxg.f);
             this.arrow = new cku.v
             {
-                a = ColorConverter.w,
+                a = ColorValue.w,
                 ae = cku.VerticalAlignment.Center,
                 b = false
             };
@@ -343,9 +343,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         private cku.u overlay;
 
-        private static readonly ColorConverter OverlayColor = ColorConverter.c(8488591);
+        private static readonly ColorValue OverlayColor = ColorValue.c(8488591);
 
-        private static readonly ColorConverter FrameBackground = ColorConverter.ey;
+        private static readonly ColorValue FrameBackground = ColorValue.ey;
     }
 
     /// <summary>

@@ -142,10 +142,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
 		/// <summary>
 		/// In black-and-white printing every text color becomes black.
 		/// </summary>
-		public ColorConverter ApplyBlackAndWhite(ColorConverter c)
+		public ColorValue ApplyBlackAndWhite(ColorValue c)
 		{
 			if (PageOptions.BlackAndWhite)
-				return ColorConverter.Black;
+				return ColorValue.Black;
 			else
 				return c;
 		}

@@ -493,7 +493,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 }
                 else
                 {
-                    var border = new BorderCommand(frame, ColorConverter.Black, 1.0);
+                    var border = new BorderCommand(frame, ColorValue.Black, 1.0);
                     target.Children.Add(border);
                     if (isChecked)
                     {
@@ -505,11 +505,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
             else if (Owner.BottomInset)
             {
-                var circle = new ShadowElement(frame, 1, ColorConverter.Black);
+                var circle = new ShadowElement(frame, 1, ColorValue.Black);
                 target.Children.Add(circle);
                 if (isChecked)
                 {
-                    var dot = new ShadowElement(new RectF(frame.X + frame.Width / 4, frame.Y + frame.Width / 4, frame.Width / 2, frame.Width / 2), 1, ColorConverter.Black, true);
+                    var dot = new ShadowElement(new RectF(frame.X + frame.Width / 4, frame.Y + frame.Width / 4, frame.Width / 2, frame.Width / 2), 1, ColorValue.Black, true);
                     target.Children.Add(dot);
                 }
             }

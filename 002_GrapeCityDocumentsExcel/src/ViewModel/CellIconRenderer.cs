@@ -373,9 +373,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         /// <summary>
         /// With adv set, the background depends on ado. When ado is not false it is the gradient or
-        /// the adk colour; when ado is false it is adk or ColorConverter.cg. A 0.5 grey border
+        /// the adk colour; when ado is false it is adk or ColorValue.cg. A 0.5 grey border
         /// follows in either case. Without adv, an adk colour also gets the border; otherwise the
-        /// fill is a borderless ColorConverter.ey. Title and icon share one DeferredTransform whose
+        /// fill is a borderless ColorValue.ey. Title and icon share one DeferredTransform whose
         /// Bounds is the button rectangle.
         /// </summary>
         private void DrawButton(dmp img, RectF imgR, TextShape titleWithIcon,
@@ -403,19 +403,19 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 }
                 else
                 {
-                    shapes.Children.Add(new PathShape(imgR, ColorConverter.cg, new RectF?()));
+                    shapes.Children.Add(new PathShape(imgR, ColorValue.cg, new RectF?()));
                 }
 
-                shapes.Children.Add(new BorderCommand(imgR, ColorConverter.d(255, 110, 110, 110), 0.5));
+                shapes.Children.Add(new BorderCommand(imgR, ColorValue.d(255, 110, 110, 110), 0.5));
             }
             else if (img.adk != null)
             {
                 shapes.Children.Add(new PathShape(imgR, Book.bx_.ag(ThemeColor2.h(img.adk)), new RectF?()));
-                shapes.Children.Add(new BorderCommand(imgR, ColorConverter.d(255, 110, 110, 110), 0.5));
+                shapes.Children.Add(new BorderCommand(imgR, ColorValue.d(255, 110, 110, 110), 0.5));
             }
             else
             {
-                shapes.Children.Add(new PathShape(imgR, ColorConverter.ey, new RectF?()));
+                shapes.Children.Add(new PathShape(imgR, ColorValue.ey, new RectF?()));
             }
 
             // title
@@ -470,14 +470,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
 
         /// <summary>
-        /// Gradient used for buttons with adv set and no adk colour: ColorConverter.ey at 0 to
+        /// Gradient used for buttons with adv set and no adk colour: ColorValue.ey at 0 to
         /// (212, 221, 236) at 1, at angle 90.
         /// </summary>
         internal GradientFill CreateGradientFill(RectF rc)
         {
             List<GradientStop2> grad = new List<GradientStop2>();
-            GradientStop2 start = new GradientStop2(ColorConverter.ey, 0d);
-            GradientStop2 end = new GradientStop2(ColorConverter.d(255, 212, 221, 236), 1d);
+            GradientStop2 start = new GradientStop2(ColorValue.ey, 0d);
+            GradientStop2 end = new GradientStop2(ColorValue.d(255, 212, 221, 236), 1d);
             grad.Add(start);
             grad.Add(end);
             return new GradientFill(rc, grad, GradientFillType.Linear) { Angle = 90d };
@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             triangle.ak.Color.RGB = GetIconColor(img);
             titleRcs.Children.Add(triangle);
 
-            coz rect = new coz(1d, 0.5, (ColorConverter)triangle.gk.Color.RGB, ColorConverter.ey);
+            coz rect = new coz(1d, 0.5, (ColorValue)triangle.gk.Color.RGB, ColorValue.ey);
             rect.k = 1d;
             rect.n = imgR.jbd + 1d;
             rect.o = imgR.jbe + 1d;
@@ -562,7 +562,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             triangle.ak.Color.RGB = GetIconColor(img);
             titleRcs.Children.Add(triangle);
 
-            coz rect = new coz(1d, 0.5, (ColorConverter)triangle.gk.Color.RGB, ColorConverter.ey);
+            coz rect = new coz(1d, 0.5, (ColorValue)triangle.gk.Color.RGB, ColorValue.ey);
             rect.k = 1d;
             rect.n = imgR.jbd + 1d;
             rect.o = imgR.jbe + 1d;
@@ -1139,10 +1139,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             CellFontInfo font = new CellFontInfo();
             font.nqm = "Microsoft YaHei";
             rt.Body = CellContentBase.CreateFontSettings(font);
-            rt.Color = this.ApplyBlackAndWhite(ColorConverter.d(255, 110, 110, 110));
+            rt.Color = this.ApplyBlackAndWhite(ColorValue.d(255, 110, 110, 110));
             if (img.ado == false)
             {
-                rt.Color = this.ApplyBlackAndWhite(ColorConverter.ap);
+                rt.Color = this.ApplyBlackAndWhite(ColorValue.ap);
             }
 
             rt.HorizontalAlign = ha;
@@ -1411,7 +1411,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             TextShape title = new TextShape();
             title.Body = CellContentBase.CreateFontSettings(bzsValue.nqu);
             title.FontSize = bzsValue.nqu.r;
-            title.Color = c.ado != false ? this.ApplyBlackAndWhite(Book.bx_.ag(bzsValue.nqu.nqk)) : ColorConverter.ap;
+            title.Color = c.ado != false ? this.ApplyBlackAndWhite(Book.bx_.ag(bzsValue.nqu.nqk)) : ColorValue.ap;
             title.FontName = ((CellContentBase)a).FormatText;
             title.HorizontalAlign = ha;
             title.VerticalAlign = va;
@@ -1550,7 +1550,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 var nqvPatternFill = c as bzd;
                 if (nqvPatternFill != null)
                 {
-                    ColorConverter graphicColor;
+                    ColorValue graphicColor;
 
                     switch (nqvPatternFill.nqb)
                     {
@@ -1572,10 +1572,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
                         case BrushData.Gray125:
                         case BrushData.Gray0625:
                             // An unset or automatic foreground colour falls back to
-                            // ColorConverter.ey; nqc supplies the other pattern colour.
+                            // ColorValue.ey; nqc supplies the other pattern colour.
                             if (nqvPatternFill.nqd.noz == 0 || nqvPatternFill.nqd.noz == ColorMode.Auto)
                             {
-                                graphicColor = ColorConverter.ey;
+                                graphicColor = ColorValue.ey;
                             }
                             else
                             {
@@ -1943,7 +1943,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 this.ResolveFormat(b);
                 // This 9 by 9 box has the same size as CheckBoxSize.
                 var df = new RectF(area.jbd + base.BottomInset, area.jbe + (area.jbg - 9d) / 2d, 9d, 9d);
-                BorderCommand rec = new BorderCommand(df, ColorConverter.w, 1d);
+                BorderCommand rec = new BorderCommand(df, ColorValue.w, 1d);
                 a.Children.Add(rec);
                 if (b.IconOptions.k)
                 {
@@ -1978,7 +1978,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             cpa pen = new cpa();
             check.gk = new GrapeCity.Documents.Excel.Drawing.ezc(pen, null, null);
             check.gk.Solid();
-            check.gk.Color.RGB = (System.Drawing.Color)ColorConverter.w;
+            check.gk.Color.RGB = (System.Drawing.Color)ColorValue.w;
             check.gk.JoinStyle = GrapeCity.Documents.Excel.Drawing.LineJoinStyle.Miter;
             var paths = new List<GeometryPathModel>();
             var path = new GeometryPathModel();

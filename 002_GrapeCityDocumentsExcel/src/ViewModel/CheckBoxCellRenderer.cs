@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			RectF boxBounds;
 			RectF fieldBounds;
 			this.ArrangeParts(boxSize, textSize, alignedBounds, horizontalAlignment, verticalAlignment, out boxBounds, out fieldBounds);
-			BorderCommand border = new BorderCommand(boxBounds, ColorConverter.w, 1.0);
+			BorderCommand border = new BorderCommand(boxBounds, ColorValue.w, 1.0);
 			container.Children.Add(border);
 			bool? state = this.GetCheckState();
 			// The indeterminate fill is drawn in the box after g(-2.0) is applied to it. True adds
@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			if (!state.HasValue)
 			{
 				boxBounds.g(-2.0);
-				PathShape fill = new PathShape(boxBounds, ColorConverter.bq, null);
+				PathShape fill = new PathShape(boxBounds, ColorValue.bq, null);
 				container.Children.Add(fill);
 			}
 			else if (state.GetValueOrDefault())
@@ -206,7 +206,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			{
 				format = Book.bx_.bf(0);
 			}
-			ColorConverter color = this.ApplyBlackAndWhite(Book.bx_.ag(format.nqu.nqk));
+			ColorValue color = this.ApplyBlackAndWhite(Book.bx_.ag(format.nqu.nqk));
 			// Line and mark widths scale with r relative to 11, the same r used as the label's
 			// FontSize. For example, r = 22 gives widths of 2.0.
 			double scale = (double)format.nqu.r / 11.0;

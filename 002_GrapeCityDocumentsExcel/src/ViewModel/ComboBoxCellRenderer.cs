@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					jba = arrowBounds.g
 				}
 			};
-			PolygonElement arrow = new PolygonElement(points, ColorConverter.w);
+			PolygonElement arrow = new PolygonElement(points, ColorValue.w);
 			container.Children.Add(arrow);
 			this.fq_ = container;
 		}

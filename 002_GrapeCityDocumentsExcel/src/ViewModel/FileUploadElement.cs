@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         const double DefaultIconMaxTopPadding = 0.22;
         const double DefaultIconMinBottomSpace = 0.24;
         const double DefaultIconMinTopSpace = 0.035;
-        static readonly ColorConverter FileUploadBorderColor = ColorConverter.d(255, 232, 232, 232);
+        static readonly ColorValue FileUploadBorderColor = ColorValue.d(255, 232, 232, 232);
         const double FileUploadBorderWidth = 1.5;
         const double FileUploadBorderPenWidth = 0.8;
         readonly GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle m_control;
@@ -274,7 +274,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         private static RenderItem CreateFileUploadBorderModel(RectF containerBounds)
         {
-            CustomGeometryModel lineModel = new coz(FileUploadBorderWidth, FileUploadBorderPenWidth, ColorConverter.d(255, 214, 214, 214), FileUploadBorderColor)
+            CustomGeometryModel lineModel = new coz(FileUploadBorderWidth, FileUploadBorderPenWidth, ColorValue.d(255, 214, 214, 214), FileUploadBorderColor)
             {
                 n = containerBounds.jbd,
                 o = containerBounds.jbe,

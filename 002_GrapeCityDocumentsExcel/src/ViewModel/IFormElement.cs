@@ -5,12 +5,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal interface IFormElement : ICellRenderer
     {
         /// <summary>
-        /// Scale is settable; ApplyLayout takes a ColorConverter.
+        /// Scale is settable; ApplyLayout takes a ColorValue.
         /// </summary>
         double Scale { get; set; }
 
         void ApplyStyle(RenderItem item);
 
-        void ApplyLayout(ColorConverter converter);
+        void ApplyLayout(ColorValue converter);
     }
 }

@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return new RectF(left, top, width, height);
         }
 
-        private ColorConverter GetIconColor()
+        private ColorValue GetIconColor()
         {
             var format = ResolveFormat(this);
             return ApplyBlackAndWhite(Book.Context.GetColor(format.Font.Color));
@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     internal static class IconShapeFactory
     {
-        internal static RenderItem CreateShapeFor(string iconName, RectF bounds, ColorConverter color)
+        internal static RenderItem CreateShapeFor(string iconName, RectF bounds, ColorValue color)
         {
             if (bounds.Width <= 0 || bounds.Height <= 0)
                 return null;
@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             }
         }
 
-        private static RenderItem CreateMapShape(RectF bounds, ColorConverter color)
+        private static RenderItem CreateMapShape(RectF bounds, ColorValue color)
         {
             var geometry = CreateGeometry(bounds, color);
             double x = bounds.X, y = bounds.Y, w = bounds.Width, h = bounds.Height;
@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return geometry;
         }
 
-        private static RenderItem CreateBuildingShape(RectF bounds, ColorConverter color)
+        private static RenderItem CreateBuildingShape(RectF bounds, ColorValue color)
         {
             var geometry = CreateGeometry(bounds, color);
             double x = bounds.X, y = bounds.Y, w = bounds.Width, h = bounds.Height;
@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return geometry;
         }
 
-        private static CustomGeometryModel CreateGeometry(RectF bounds, ColorConverter color)
+        private static CustomGeometryModel CreateGeometry(RectF bounds, ColorValue color)
         {
             var lineStyle = new LineStyleModel();
             var geometry = new CustomGeometryModel { Frame = bounds, Line = new Drawing.LineFormatModel(lineStyle, null, null) };

@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			}
 			else
 			{
-				ColorConverter color = this.ApplyBlackAndWhite(Book.bx_.ag(ColorParser.f(this.style.w)));
+				ColorValue color = this.ApplyBlackAndWhite(Book.bx_.ag(ColorParser.f(this.style.w)));
 				content.Children.Add(new PathShape(bounds, color, null));
 			}
 			if (!string.IsNullOrEmpty(this.style.bf))
@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				};
 				content.Children.Add(caption);
 			}
-			content.Children.Add(new BorderCommand(bounds, ColorConverter.d(byte.MaxValue, 171, 171, 171), 1.0));
+			content.Children.Add(new BorderCommand(bounds, ColorValue.d(byte.MaxValue, 171, 171, 171), 1.0));
 			root.Children.Add(content);
 			this.fq_ = root;
 		}

@@ -1276,16 +1276,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
             //outline for active cell
             selectionRect.g(0.5);
-            drawList.Children.Add(new BorderCommand(selectionRect, ColorConverter.bq, 2));
+            drawList.Children.Add(new BorderCommand(selectionRect, ColorValue.bq, 2));
             selectionRect.g(-1.5);
-            drawList.Children.Add(new BorderCommand(selectionRect, ColorConverter.ey, 1));
+            drawList.Children.Add(new BorderCommand(selectionRect, ColorValue.ey, 1));
             selectionRect.g(-0.5);
             cellRect.g(-0.5);
 
             cellRect = cellRect.e(selectionRect);
 
             //back
-            ColorConverter gray = ColorConverter.d(0x80, 0x80, 0x80, 0x80);
+            ColorValue gray = ColorValue.d(0x80, 0x80, 0x80, 0x80);
 
             //left
             if (cellRect.e > selectionRect.e)

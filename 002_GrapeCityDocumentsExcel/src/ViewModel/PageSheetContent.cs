@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 if (fillBackground)
                 {
                     // The fill covers only the body's rectangle, not the headers.
-                    PathShape background = new PathShape(this.body.d, (ColorConverter)this.context.g.h.BookView.BackColor, default(System.Nullable<RectF>));
+                    PathShape background = new PathShape(this.body.d, (ColorValue)this.context.g.h.BookView.BackColor, default(System.Nullable<RectF>));
                     result.Children.Add(background);
                 }
             }
@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             result.Children.Add(content);
             if (this.drawBorder)
             {
-                BorderCommand border = new BorderCommand(new RectF(0d, 0d, this.l, this.m), ColorConverter.w, 1d);
+                BorderCommand border = new BorderCommand(new RectF(0d, 0d, this.l, this.m), ColorValue.w, 1d);
                 result.Children.Add(border);
             }
             if (result.Children.Count > 0)
