@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel
         /// Only one of the two payloads is produced. If p.g is an fgg, the text branch is never
         /// tried, even when the fgg yields no flag.
         /// </summary>
-        private ein CreateExtension(fgd p)
+        private ein CreateExtension(ExtensionEntry p)
         {
             if (p == null)
             {
@@ -355,7 +355,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new eir
             {
-                b = new eis { acx = BoolAttribute.n<ein, fgd>(p.c, this.CreateExtension) }
+                b = new eis { acx = BoolAttribute.n<ein, ExtensionEntry>(p.c, this.CreateExtension) }
             };
         }
 
