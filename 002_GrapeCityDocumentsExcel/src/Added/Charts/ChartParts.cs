@@ -75,6 +75,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
+    /// The text properties of a chart element (c:txPr, c:rich): the text body's properties and
+    /// its paragraphs (whose run properties give the element's font).
+    /// </summary>
+    internal class TextPropertiesModel
+    {
+        public BodyProperties BodyProperties { get; set; }
+
+        public List<ParagraphItem> Paragraphs { get; set; } = new List<ParagraphItem>();
+    }
+
+    /// <summary>
     /// The line of a chart element (a:ln): width in EMUs, cap, compound kind, alignment, fill and
     /// dash.
     /// </summary>
