@@ -1,0 +1,171 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A writer of one element of a workbook part kept as JSON, or of a part of its own. An element
+    /// is written as an object: its name as "n_" (none for a nameless element), its attributes
+    /// (<see cref="WriteAttributes"/>) and other entries (<see cref="WriteElement"/>), its children
+    /// in "c_" (what <see cref="WriteContent(JsonWriterBase)"/> writes, then each of
+    /// <see cref="Serializers"/>) and its relationships (<see cref="WriteRelationships"/>). A
+    /// part that is a stream of its own (media, attachments, parts written by another writer)
+    /// overrides <see cref="WriteTo"/> or <see cref="WriteContent(Stream)"/>, and gives its JSON
+    /// text to an element that holds it inline through <see cref="ToStringValue"/>.
+    /// </summary>
+    internal abstract class ExportPart
+    {
+        private readonly string name;
+
+        private readonly List<ExportPart> serializers = new List<ExportPart>();
+
+        protected ExportPart(string name)
+        {
+            this.name = name;
+        }
+
+        protected ExportPart(string name, WorkbookExportContext context)
+            : this(name)
+        {
+            Parent = context;
+        }
+
+        /// <summary>
+        /// The element's name ("n_"); null or empty for an element written without one.
+        /// </summary>
+        public string Name => name;
+
+        /// <summary>
+        /// The export the part belongs to.
+        /// </summary>
+        public WorkbookExportContext Parent { get; set; }
+
+        /// <summary>
+        /// The writers of the element's children, written in order after its own content.
+        /// </summary>
+        public List<ExportPart> Serializers => serializers;
+
+        public List<ExportPart> nq => serializers;
+
+        /// <summary>
+        /// Whether the element is written even when it has nothing in it.
+        /// </summary>
+        public virtual bool IsRequired => false;
+
+        public virtual bool AlwaysWrite => IsRequired;
+
+        /// <summary>
+        /// Whether the part is a part of its own that a relationship points at.
+        /// </summary>
+        public virtual bool IsRelationshipTarget => false;
+
+        /// <summary>
+        /// Whether the part writes its own stream rather than an element of its parent's JSON.
+        /// </summary>
+        public virtual bool IsStreamBased => false;
+
+        public virtual bool IsStandalone => IsStreamBased;
+
+        public virtual bool IsSelfContained => IsStreamBased;
+
+        public virtual bool RequiresStream => IsStreamBased;
+
+        public virtual bool HasRelationships => false;
+
+        /// <summary>
+        /// Prepares what the part writes; runs once before each write.
+        /// </summary>
+        public virtual void Initialize()
+        {
+        }
+
+        public virtual void WriteAttributes(JsonWriterBase writer)
+        {
+        }
+
+        public virtual void WriteElement(JsonWriterBase writer)
+        {
+        }
+
+        /// <summary>
+        /// Writes the element's own children into its "c_" array.
+        /// </summary>
+        public virtual void WriteContent(JsonWriterBase writer)
+        {
+        }
+
+        public virtual void WriteRelationships(JsonWriterBase writer)
+        {
+        }
+
+        /// <summary>
+        /// Writes the part as a stream of its own: its element as JSON text.
+        /// </summary>
+        public virtual void WriteContent(Stream stream)
+        {
+            using (JsonStreamWriter writer = new JsonStreamWriter(stream))
+            {
+                Write(writer);
+            }
+        }
+
+        public virtual void WriteTo(Stream stream)
+        {
+            WriteContent(stream);
+        }
+
+        public virtual void Save(Stream stream)
+        {
+            WriteTo(stream);
+        }
+
+        /// <summary>
+        /// The part's JSON text, for an element that holds the part inline.
+        /// </summary>
+        public virtual string ToStringValue()
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                WriteTo(stream);
+                return new UTF8Encoding(false).GetString(stream.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Writes the part as an element of its parent's JSON.
+        /// </summary>
+        public void Write(JsonWriterBase writer)
+        {
+            Initialize();
+            writer.BeginObject();
+            if (!string.IsNullOrEmpty(name))
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, name);
+            }
+            WriteAttributes(writer);
+            WriteElement(writer);
+            if (serializers.Count > 0 || WritesContent())
+            {
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                WriteContent(writer);
+                foreach (ExportPart child in serializers)
+                {
+                    child.Write(writer);
+                }
+                writer.EndArray();
+            }
+            WriteRelationships(writer);
+            writer.EndObject();
+        }
+
+        /// <summary>
+        /// Whether the part's type writes children of its own (overrides WriteContent for JSON).
+        /// </summary>
+        private bool WritesContent()
+        {
+            return GetType().GetMethod(nameof(WriteContent), new[] { typeof(JsonWriterBase) }).DeclaringType != typeof(ExportPart);
+        }
+    }
+}
