@@ -1324,7 +1324,7 @@ namespace GrapeCity.Documents.Excel
 				// The old name is captured before the collection is rekeyed, because RenameSheet
 				// changes ChartObjects.Name.
 				string oldName = this.ChartObjects.Name;
-				this.Book.Worksheets2.b(oldName, value);
+				this.Book.Worksheets2.RenameReferences(oldName, value);
 				this.ChartObjects.RenameSheet(value);
 			}
 		}
@@ -1335,7 +1335,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void SetNameRef(string a, string b)
 		{
-			this.Book.Worksheets2.b(a, b);
+			this.Book.Worksheets2.RenameReferences(a, b);
 			this.ChartObjects.ReplaceSheetName(a, b);
 		}
 
@@ -1345,7 +1345,7 @@ namespace GrapeCity.Documents.Excel
 		public void SetName(string a)
 		{
 			this.ChartObjects.Name = a;
-			this.Book.Worksheets2.a();
+			this.Book.Worksheets2.ResetIndex();
 		}
 
 		public int ColumnCount
