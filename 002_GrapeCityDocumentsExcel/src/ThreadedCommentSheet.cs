@@ -484,7 +484,7 @@ namespace GrapeCity.Documents.Excel
       // A clone's grid can be null, so it is created lazily over the shared values.
       if (this.grid == null)
         this.grid = new CellGrid2<CommentThread>(this.values);
-      return this.grid.c;
+      return this.grid.Model;
     }
 
     public void InsertCommentThread(CommentThread comment, object cellData, CellRange5 sourceRange, bool move)

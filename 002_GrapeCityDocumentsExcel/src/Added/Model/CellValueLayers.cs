@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A document's table of the values of one kind that cell layers share (styles, formats,
+    /// comments, ...): each distinct value is kept once and cells refer to it by index.
+    /// </summary>
+    internal sealed class SheetContext<T>
+    {
+        private readonly List<T> values = new List<T>();
+        private readonly Dictionary<T, int> indexes = new Dictionary<T, int>();
+
+        /// <summary>
+        /// A table owned by <paramref name="owner"/> (the document or workbook it belongs to).
+        /// </summary>
+        public SheetContext(object owner)
+        {
+            Owner = owner;
+        }
+
+        public object Owner { get; }
+
+        public int Count => values.Count;
+
+        /// <summary>The value at an index; the default value for an index the table does not hold.</summary>
+        public T a(int index)
+        {
+            return index >= 0 && index < values.Count ? values[index] : default(T);
+        }
+
+        /// <summary>
+        /// The index of a value, added at the end when no equal value is there yet. A null value
+        /// is added each time (it has no index of its own to share).
+        /// </summary>
+        public int Add(T value)
+        {
+            int index;
+            if (value != null && indexes.TryGetValue(value, out index))
+                return index;
+            index = values.Count;
+            values.Add(value);
+            if (value != null)
+                indexes[value] = index;
+            return index;
+        }
+    }
+
+    /// <summary>
+    /// A layer of values over the cells of a sheet: the ranges of cells are mapped (Model) to
+    /// indexes of a shared value table, -1 for a cell without a value.
+    /// </summary>
+    internal sealed class CellGrid2<T>
+    {
+        private readonly SheetContext<T> values;
+
+        public CellGrid2(SheetContext<T> values)
+        {
+            this.values = values;
+            Model = new RangeMap<int>(-1, true);
+        }
+
+        /// <summary>The value index of every cell.</summary>
+        public RangeMap<int> Model { get; set; }
+
+        /// <summary>The value of a cell, or the default value when it has none.</summary>
+        public T c(int row, int column)
+        {
+            int index = Model.c(row, column);
+            return index < 0 ? default(T) : values.a(index);
+        }
+
+        /// <summary>Gives the cells of a range the value.</summary>
+        public void Add(CellRange5 range, T value)
+        {
+            Model.ac(range, values.Add(value));
+        }
+
+        /// <summary>Gives the cells of the ranges the value.</summary>
+        public void Add(List<CellRange5> ranges, T value)
+        {
+            int index = values.Add(value);
+            foreach (CellRange5 range in ranges)
+                Model.ac(range, index);
+        }
+
+        /// <summary>The value at an index of the shared table.</summary>
+        public T GetValue(int index)
+        {
+            return values.a(index);
+        }
+
+        public T GetItem(int index)
+        {
+            return values.a(index);
+        }
+
+        public T GetAt(int index)
+        {
+            return values.a(index);
+        }
+    }
+}
