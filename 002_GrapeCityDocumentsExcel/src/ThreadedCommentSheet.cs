@@ -78,6 +78,7 @@ namespace GrapeCity.Documents.Excel
       }
     }
     List<CommentThread> IThreadedCommentSheet.bn => this.Comments;
+    List<CommentThread> CommentsSheet.bn => this.Comments;
 
     public bool IsEmpty => this.GetIndex().l;
 

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The threaded comments of a worksheet: the threads in sheet order, their index over the
+    /// cells, and the edits the sheet passes on when its cells move.
+    /// </summary>
+    internal interface CommentsSheet
+    {
+        /// <summary>The threads in sheet order (by row, then column).</summary>
+        List<CommentThread> bn { get; }
+
+        List<CommentThread> Comments { get; }
+
+        int Count { get; }
+
+        CellRange5 UsedRange { get; }
+
+        /// <summary>The thread index of every cell that has a thread.</summary>
+        RangeMap<int> GetIndex();
+
+        void InsertCommentThread(CommentThread comment, object cellData, CellRange5 sourceRange, bool move);
+
+        void InsertRows(int index, int count);
+
+        void RemoveComment(CellRange5 range);
+
+        void RemoveCommentsInRow(int rowCount, int row, int column);
+
+        /// <summary>Gives every thread a new id.</summary>
+        void RegenerateIds();
+    }
+}
