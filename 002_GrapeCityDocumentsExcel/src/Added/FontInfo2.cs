@@ -88,6 +88,33 @@ namespace GrapeCity.Documents.Excel
 
         public bool IsExtended { get { return this.extend; } }
 
+        // The names another version of the code reads the same fields by (joined with FontFormat).
+        public string nqm { get { return this.ncu; } set { this.ncu = value; } }
+
+        public ref ThemeColor2 nqk => ref this.ncs;
+
+        public int nqn { get { return this.ncv; } set { this.ncv = value; } }
+
+        public int f { get { return this.charSet; } set { this.charSet = value; } }
+
+        public string Font { get { return this.ncu; } set { this.ncu = value; } }
+
+        public double FontSize { get { return this.r; } set { this.r = value; } }
+
+        public ThemeColor2 FontColor { get { return this.ncs; } set { this.ncs = value; } }
+
+        public int FontCharSet { get { return this.charSet; } set { this.charSet = value; } }
+
+        public int FontFamilyId { get { return this.ncv; } set { this.ncv = value; } }
+
+        public ThemeFont FontScheme { get { return this.g; } set { this.g = value; } }
+
+        public ScriptPosition VertAlign { get { return this.l; } set { this.l = value; } }
+
+        public FontProperties RPrProperties { get { return this.ncr; } set { this.ncr = value; } }
+
+        public FontProperties Armed { get { return this.ncr; } set { this.ncr = value; } }
+
         public FontInfo2 Clone()
         {
             return (FontInfo2)this.MemberwiseClone();

@@ -5,33 +5,6 @@ using GrapeCity.Documents.Excel.Drawing.OOModels;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// A preset shadow (ST_PresetShadowVal shdw1 to shdw20; parsed by name from the prst attribute).
-    /// </summary>
-    internal enum fvx
-    {
-        shdw1,
-        shdw2,
-        shdw3,
-        shdw4,
-        shdw5,
-        shdw6,
-        shdw7,
-        shdw8,
-        shdw9,
-        shdw10,
-        shdw11,
-        shdw12,
-        shdw13,
-        shdw14,
-        shdw15,
-        shdw16,
-        shdw17,
-        shdw18,
-        shdw19,
-        shdw20,
-    }
-
-    /// <summary>
     /// An alpha modulate fixed effect (alphaModFix): the amount alpha is multiplied by.
     /// </summary>
     internal class fvj
@@ -99,9 +72,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>prstClr colour</summary>
         public ColorTransforms u;
         /// <summary>blurRad (EMU)</summary>
-        public int v;
+        public long v;
         /// <summary>dist (EMU)</summary>
-        public int w;
+        public long w;
         /// <summary>dir, in 60000ths of a degree</summary>
         public int x;
         /// <summary>sx: the horizontal scale</summary>
@@ -136,7 +109,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>prstClr colour</summary>
         public ColorTransforms o;
         /// <summary>prst: the preset shadow</summary>
-        public fvx p;
+        public ShadowPreset p;
         /// <summary>dist (EMU)</summary>
         public long q;
         /// <summary>dir, in 60000ths of a degree</summary>
