@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
 	/// <summary>
 	/// Document protection hash data, plus an author name shown when none is set.
 	/// </summary>
-	internal class DocumentProtection
+	internal partial class DocumentProtection
 	{
 		private const int DefaultSpinCount = 100000;
 		private const string DefaultAlgorithm = "SHA-512";

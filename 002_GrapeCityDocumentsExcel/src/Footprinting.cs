@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal class LicenseManager
+    partial class LicenseManager
     {
         private readonly LicenseHolder holder;
         private const int DefaultLimit = 10;
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public static readonly LicenseManager Instance = new LicenseManager();
+        internal static readonly LicenseManager Instance = new LicenseManager();
         private int checkCount = 100;
         private int retryCount = 100;
 

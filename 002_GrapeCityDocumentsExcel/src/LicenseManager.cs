@@ -2,7 +2,7 @@ using System;
 
 namespace GrapeCity.Documents.Excel
 {
-    public static class LicenseManager
+    public partial class LicenseManager
     {
 #nullable enable
         /// <summary>
