@@ -138,6 +138,18 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>Clears the cells of the region, as the style shifter names it.</summary>
+        public void RemoveAll(CalcOperand region)
+        {
+            this.am(region);
+        }
+
+        /// <summary>Gives every cell of the range the value, as the style shifter names it.</summary>
+        public void SetValue(CellRange5 range, T value)
+        {
+            this.ac(range, value);
+        }
+
         /// <summary>Keeps only the values of the cells in the range.</summary>
         public void ah(CellRange5 range)
         {

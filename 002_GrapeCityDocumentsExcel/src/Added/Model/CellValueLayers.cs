@@ -79,10 +79,24 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Gives the cells of the ranges the value.</summary>
         public void Add(List<CellRange5> ranges, T value)
         {
+            Add((IEnumerable<CellRange5>)ranges, value);
+        }
+
+        public void Add(IEnumerable<CellRange5> ranges, T value)
+        {
             int index = values.Add(value);
             foreach (CellRange5 range in ranges)
                 Model.ac(range, index);
         }
+
+        /// <summary>Gives the cells of the region the value.</summary>
+        public void Add(CalcOperand region, T value)
+        {
+            Model.ad(region, values.Add(value));
+        }
+
+        /// <summary>The shared value table the indexes point into.</summary>
+        public SheetContext<T> Values => values;
 
         /// <summary>The value at an index of the shared table.</summary>
         public T GetValue(int index)

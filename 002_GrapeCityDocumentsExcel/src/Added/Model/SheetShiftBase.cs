@@ -1,0 +1,188 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A property of a sheet kept in three layers over a shared value table: single cells
+    /// (e, Cells), whole rows (f, Rows; column 0 of the layer) and whole columns (g, Columns; row 0
+    /// of the layer). A cell's value is its own, else its row's, else its column's. Inserting and
+    /// deleting rows or columns moves the layers with the cells.
+    /// </summary>
+    internal class SheetShiftBase<T>
+    {
+        public SheetShiftBase(SheetContext<T> values)
+        {
+            Values = values;
+            e = new CellGrid2<T>(values);
+            f = new CellGrid2<T>(values);
+            g = new CellGrid2<T>(values);
+        }
+
+        /// <summary>The shared value table of the three layers.</summary>
+        public SheetContext<T> Values { get; }
+
+        /// <summary>The cell layer.</summary>
+        public CellGrid2<T> e { get; private set; }
+
+        /// <summary>The row layer.</summary>
+        public CellGrid2<T> f { get; private set; }
+
+        /// <summary>The column layer.</summary>
+        public CellGrid2<T> g { get; private set; }
+
+        public CellGrid2<T> Cells => e;
+
+        public CellGrid2<T> CellStyles => e;
+
+        public CellGrid2<T> Grid => e;
+
+        public CellGrid2<T> Rows => f;
+
+        public CellGrid2<T> RowStyles => f;
+
+        public CellGrid2<T> Columns => g;
+
+        public CellGrid2<T> ColumnStyles => g;
+
+        /// <summary>
+        /// The value of a cell: its own, else its row's, else its column's, else the default. The
+        /// layers hold values cell by cell; a caller that treats a merged area as one cell
+        /// (doIgnoreMergedCell false) asks for the area's top-left cell.
+        /// </summary>
+        public T a(int row, int column, bool doIgnoreMergedCell)
+        {
+            int index = e.Model.c(row, column);
+            if (index < 0)
+                index = f.Model.c(row, 0);
+            if (index < 0)
+                index = g.Model.c(0, column);
+            return index < 0 ? default(T) : Values.a(index);
+        }
+
+        public T Get(int row, int column, bool doIgnoreMergedCell)
+        {
+            return a(row, column, doIgnoreMergedCell);
+        }
+
+        /// <summary>Makes room for <paramref name="count"/> rows before row <paramref name="index"/>.</summary>
+        public virtual void InsertRows(int index, int count)
+        {
+            e.Model = Shift(e.Model, index, count, true);
+            f.Model = Shift(f.Model, index, count, true);
+        }
+
+        /// <summary>Makes room for <paramref name="count"/> columns before column <paramref name="index"/>.</summary>
+        public virtual void InsertColumns(int index, int count)
+        {
+            e.Model = Shift(e.Model, index, count, false);
+            g.Model = Shift(g.Model, index, count, false);
+        }
+
+        /// <summary>Removes <paramref name="count"/> rows from row <paramref name="index"/>.</summary>
+        public virtual void DeleteRows(int index, int count)
+        {
+            e.Model = Shift(e.Model, index, -count, true);
+            f.Model = Shift(f.Model, index, -count, true);
+        }
+
+        /// <summary>Removes <paramref name="count"/> columns from column <paramref name="index"/>.</summary>
+        public virtual void DeleteColumns(int index, int count)
+        {
+            e.Model = Shift(e.Model, index, -count, false);
+            g.Model = Shift(g.Model, index, -count, false);
+        }
+
+        /// <summary>
+        /// A copy over another value table (another workbook's): every value the layers use is
+        /// added to that table and the copy's layers point at it.
+        /// </summary>
+        public SheetShiftBase<T> CloneWith(SheetContext<T> values)
+        {
+            SheetShiftBase<T> copy = new SheetShiftBase<T>(values);
+            copy.e.Model = Remap(e.Model, values);
+            copy.f.Model = Remap(f.Model, values);
+            copy.g.Model = Remap(g.Model, values);
+            return copy;
+        }
+
+        public SheetShiftBase<T> c(SheetContext<T> values)
+        {
+            return CloneWith(values);
+        }
+
+        /// <summary>
+        /// Copies the cell values of <paramref name="source"/> to the block whose top-left cell is
+        /// (<paramref name="row"/>, <paramref name="column"/>) in <paramref name="target"/> (which
+        /// may be this one); the target block is cleared first.
+        /// </summary>
+        public void CopyTo(CellRange5 source, int row, int column, SheetShiftBase<T> target)
+        {
+            CellRange5 destination = new CellRange5(row, column, source.RowCount, source.ColumnCount);
+            RangeMap<int> copied = new RangeMap<int>(-1, true);
+            e.Model.x(source, destination, copied);
+            target.e.Model.ak(destination);
+            RangeMap<int> values = ReferenceEquals(target.Values, Values) ? copied : Remap(copied, target.Values);
+            target.e.Model.z(values);
+        }
+
+        public void ari(CellRange5 source, int row, int column, SheetShiftBase<T> target)
+        {
+            CopyTo(source, row, column, target);
+        }
+
+        /// <summary>
+        /// Fills the block <paramref name="destination"/> of <paramref name="target"/> with the
+        /// cell values of <paramref name="source"/>, repeated across and down as often as the
+        /// source fits (at least once).
+        /// </summary>
+        public void ari(CellRange5 source, CellRange5 destination, SheetShiftBase<T> target)
+        {
+            int rows = System.Math.Max(1, destination.RowCount / System.Math.Max(1, source.RowCount));
+            int columns = System.Math.Max(1, destination.ColumnCount / System.Math.Max(1, source.ColumnCount));
+            for (int r = 0; r < rows; r++)
+            {
+                for (int c = 0; c < columns; c++)
+                    CopyTo(source, destination.Row + r * source.RowCount, destination.Column + c * source.ColumnCount, target);
+            }
+        }
+
+        /// <summary>
+        /// The map with the cells at and after <paramref name="index"/> (rows, or columns) moved by
+        /// <paramref name="count"/>; a negative count deletes that many first. Cells moved past
+        /// the sheet's last row or column are dropped.
+        /// </summary>
+        private static RangeMap<int> Shift(RangeMap<int> map, int index, int count, bool rows)
+        {
+            RangeMap<int> result = new RangeMap<int>(-1, true);
+            int start = count < 0 ? index - count : index;
+            CellRange5 tail = rows
+                ? new CellRange5(start, 0, CalcOperand.MaxRows - start, CalcOperand.MaxColumns)
+                : new CellRange5(0, start, CalcOperand.MaxRows, CalcOperand.MaxColumns - start);
+            CellRange5 changed = rows
+                ? new CellRange5(index, 0, CalcOperand.MaxRows - index, CalcOperand.MaxColumns)
+                : new CellRange5(0, index, CalcOperand.MaxRows, CalcOperand.MaxColumns - index);
+            CellRange5 sheet = new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns);
+            foreach (KeyValuePair<int, CalcOperand> entry in map.ay())
+            {
+                CalcOperand kept = entry.Value.aa();
+                CalcOperand moved = entry.Value.aa();
+                moved.q(tail);
+                kept.u(changed);
+                moved.w(rows ? count : 0, rows ? 0 : count);
+                moved.q(sheet);
+                result.ad(kept, entry.Key);
+                result.ad(moved, entry.Key);
+            }
+            return result;
+        }
+
+        /// <summary>The map with every value index replaced by the value's index in another table.</summary>
+        private RangeMap<int> Remap(RangeMap<int> map, SheetContext<T> values)
+        {
+            RangeMap<int> result = new RangeMap<int>(-1, true);
+            foreach (KeyValuePair<int, CalcOperand> entry in map.ay())
+                result.ad(entry.Value.aa(), values.Add(Values.a(entry.Key)));
+            return result;
+        }
+    }
+}
