@@ -444,7 +444,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					IFunctionInvoker invoker = GrapeCity.Documents.Excel.Functions.FunctionRegistry.FunctionsByName[key][0];
 					wx function = new wx(invoker, new ParamList(invoker, (object[])null), key);
-					return new wx(new wy(this, function, null)
+					return new wx(new LambdaFunction(this, function, null)
 					{
 						g = true
 					}, new ParamList(this, new System.Collections.Generic.List<Operand>()), key);
@@ -467,11 +467,11 @@ namespace GrapeCity.Documents.Excel
 				}
 				if (FontMetrics.IsLambdaFunction(functionToken.FunctionName))
 				{
-					functionToken.Attributes = new wy(this, arguments);
+					functionToken.Attributes = new LambdaFunction(this, arguments);
 				}
 				if (FontMetrics.IsLetFunction(functionToken.FunctionName))
 				{
-					functionToken.Attributes = new wz(this);
+					functionToken.Attributes = new LetFunction(this);
 				}
 				var paramList = new ParamList(this, arguments);
 				var functionOperand = new wx(functionToken.Attributes, paramList, functionToken.FunctionName);

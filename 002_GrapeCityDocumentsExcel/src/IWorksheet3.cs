@@ -1102,7 +1102,7 @@ namespace GrapeCity.Documents.Excel
 		System.Threading.Tasks.Task<object> EvaluateAsync(ICalcState state, IEvaluationContext context);
 	}
 
-	internal interface IFunctionCallInfo
+	internal partial interface IFunctionCallInfo
 	{
 		FormulaKind Kind { get; }
 

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
 /// </summary>
 internal class LambdaFunction : LocalizedTag
 {
-readonly FormulaNode body;
+readonly Operand body;
 List<string> parameterNames;
 List<LambdaParameter> parameters;
 bool? isRangeBased;
@@ -153,7 +153,7 @@ return ParameterNames.Count == count;
 }
 
 public override bool IsDeterministic => false;
-public LambdaFunction(ExpressionOptions options, List<FormulaNode> nodes) : base("LAMBDA")
+public LambdaFunction(ExpressionOptions options, List<Operand> nodes) : base("LAMBDA")
 {
 gy = LookupResultMode.CalclateAsArrayInArrayFormula;
 gx = true;
@@ -161,7 +161,7 @@ this.options = options;
 // The last node is the body and every earlier node is a parameter name. An empty list makes Last
 // throw.
 body = (nodes.Last());
-body.Options = options;
+body.Context = options;
 for (int i = 0; i < nodes.Count - 1; i++)
 {
 var reference = nodes[i] as NameReference;
@@ -175,13 +175,13 @@ gv = cached.Function.gv;
 }
 }
 
-public LambdaFunction(ExpressionOptions options, FormulaNode body, List<string> names) : base("LAMBDA")
+public LambdaFunction(ExpressionOptions options, Operand body, List<string> names) : base("LAMBDA")
 {
 gy = LookupResultMode.CalclateAsArrayInArrayFormula;
 gx = true;
 this.options = options;
 this.body = body;
-this.body.Options = options;
+this.body.Context = options;
 if (names != null)
 {
 for (int i = 0; i < names.Count; i++)
@@ -230,7 +230,7 @@ return Invoke(context, arguments).rp(context);
 
 CalcReferenceResult Invoke(CalcContext2 context, Dependency arguments)
 {
-FormulaNode node = body;
+Operand node = body;
 CachedFormula cached = node as CachedFormula;
 // A parameterless lambda whose body wraps a non-lambda function passes its arguments straight to
 // that function and skips the count check below.
@@ -289,7 +289,7 @@ q = node
 return lambdaResult;
 }
 
-var result = node.Evaluate(context);
+var result = node.Resolve(context);
 context.rk();
 context.rl();
 return result;
@@ -297,7 +297,7 @@ return result;
 
 static void PrepareArguments(ArgumentList2 arguments, CachedFormula formula, CalcContext2 context)
 {
-var nodes = arguments.d as List<FormulaNode>;
+var nodes = arguments.d as List<Operand>;
 IFunctionInvoker function = formula.Function;
 bool hasArray = false;
 for (int i = 0; i < nodes.Count; i++)

@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
 {
     internal class LetFunction : LocalizedTag
     {
-        FormulaNode body;
+        Operand body;
         readonly ExpressionOptions options;
         public override bool IsDeterministic => false;
 
@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
         public override bool EvaluateBool(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
-            var ret = body.EvaluateBoolean(context);
+            var ret = body.ToLogical(context);
             // Bindings are released only after the body's result is computed.
             context.rk();
             return ret;
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
         public override string EvaluateText(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
-            var ret = body.EvaluateText(context);
+            var ret = body.ToText(context);
             context.rk();
             return ret;
         }
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
         public override CalcReferenceResult Evaluate2(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
-            CalcReferenceResult ret = body.Evaluate(context);
+            CalcReferenceResult ret = body.Resolve(context);
             context.rk();
             return ret;
         }
@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
         protected override CalcValue2 EvaluateValue(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
-            var ret = body.EvaluateToValue(context);
+            var ret = body.ToCellValue(context);
             context.rk();
             return ret;
         }
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
         protected override double EvaluateNumber2(CalcContext2 context, Dependency opeList)
         {
             BindVariables(context, opeList);
-            var ret = body.EvaluateNumber(context);
+            var ret = body.ToNumber(context);
             context.rk();
             return ret;
         }
@@ -63,9 +63,9 @@ namespace GrapeCity.Documents.Excel
         void BindVariables(CalcContext2 context, Dependency opeList)
         {
             var variables = new Dictionary<string, CalcReferenceResult>();
-            var opes = new List<FormulaNode>((opeList as ArgumentList2).d);
+            var opes = new List<Operand>((opeList as ArgumentList2).d);
             body = opes[opes.Count - 1];
-            body.hs = options;
+            body.Context = options;
             // The dictionary is handed to the context before the loop fills it, so that same
             // instance receives every binding added below.
             context.rj(variables);
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    value = v.Evaluate(context);
+                    value = v.Resolve(context);
                 }
                 // A pending error replaces the computed value with an error cell. The error is
                 // read before context.ri() is called.

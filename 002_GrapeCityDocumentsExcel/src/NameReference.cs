@@ -1,10 +1,10 @@
 namespace GrapeCity.Documents.Excel
 {
-	internal class NameReference : FormulaNode
+	internal class NameReference : Operand
 	{
 		private readonly DefinedName2 _linkRange;
 
-		public override bool IsVolatile => _linkRange.IsVolatile;
+		public override bool IsVolatile() => _linkRange.IsVolatile;
 
 		public NameReference(DefinedName2 sheetLink)
 		{
@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
 			return true;
 		}
 
-		public override CalcReferenceResult Evaluate(CalcContext2 evalContext)
+		public override CalcReferenceResult Resolve(CalcContext2 evalContext)
 		{
 			bool prepDepdValue = CheckPrecedent(evalContext);
 			EvalState ptgcalc2 = evalContext.LastContext as EvalState;
@@ -172,24 +172,24 @@ namespace GrapeCity.Documents.Excel
 			return result;
 		}
 
-		public override CalcValue2 EvaluateToValue(CalcContext2 evalContext)
+		public override CalcValue2 ToCellValue(CalcContext2 evalContext)
 		{
-			return Evaluate(evalContext).Value(evalContext);
+			return Resolve(evalContext).Evaluate(evalContext);
 		}
 
-		public override double EvaluateNumber(CalcContext2 evalContext)
+		public override double ToNumber(CalcContext2 evalContext)
 		{
-			return this.Evaluate(evalContext).EvaluateNumber(evalContext);
+			return this.Resolve(evalContext).EvaluateNumber(evalContext);
 		}
 
-		public override string EvaluateText(CalcContext2 evalContext)
+		public override string ToText(CalcContext2 evalContext)
 		{
-			return this.Evaluate(evalContext).EvaluateText(evalContext);
+			return this.Resolve(evalContext).EvaluateText(evalContext);
 		}
 
-		public override bool EvaluateBoolean(CalcContext2 evalContext)
+		public override bool ToLogical(CalcContext2 evalContext)
 		{
-			return this.Evaluate(evalContext).EvaluateLogical(evalContext);
+			return this.Resolve(evalContext).EvaluateLogical(evalContext);
 		}
 
 		public string Name => _linkRange.Name;

@@ -669,7 +669,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     // the error.
                     if (ctx.error != CalcError.None)    // ValueError
                     {
-                        ctx.ResetError();
+                        ctx.Push();
                         return 0;
                     }
                     if (refTestList[i] == null)     // 配列以外はうまく取れないのでこの仕様となった。
@@ -695,7 +695,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 CalcHelper.ParseCriteria(refTestList[i].value, me1, out CriteriaInfo comp, out object compValue, refTestList[i].criteriaOption, true);
                 CellRange3 partial = new CellRange3();
                 partial.Add(new CellRange(0, 0, refTestList[i].cl, refTestList[i].rw));
-                partial = refTestList[i].ConvertReferenceTypeNonBlank(partial, ctx.NRP || args.IsDynamicArrayProperty, comp, compValue);
+                partial = refTestList[i].ConvertReferenceTypeNonBlank(partial, ctx.IsSuspended || args.IsInArray, comp, compValue);
                 lstRangeCond.Intersect(partial);
             }
             CalcError ce = CalcError.None;
@@ -783,7 +783,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 {
                     if (ctx.error != CalcError.None)    // ValueError
                     {
-                        ctx.ResetError();
+                        ctx.Push();
                         return 0;
                     }
                     if (refTestList[i] == null)     // 配列以外はうまく取れないのでこの仕様となった。
@@ -805,7 +805,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 CalcHelper.ParseCriteria(refTestList[i].value, me1, out CriteriaInfo comp, out object compValue, refTestList[i].criteriaOption, true);
                 CellRange3 partial = new CellRange3();
                 partial.Add(new CellRange(0, 0, refTestList[i].cl, refTestList[i].rw));
-                partial = refTestList[i].ConvertReferenceTypeNonBlank(partial, ctx.NRP || args.IsDynamicArrayProperty, comp, compValue);
+                partial = refTestList[i].ConvertReferenceTypeNonBlank(partial, ctx.IsSuspended || args.IsInArray, comp, compValue);
                 lstRangeCond.Intersect(partial);
             }
             CalcError ce = CalcError.None;

@@ -15,6 +15,8 @@ global using CalcValue2 = GrapeCity.Documents.Excel.CalcValue;
 global using ValueGrid = GrapeCity.Documents.Excel.CellGrid3;
 global using CalcResultCell = GrapeCity.Documents.Excel.CellRange4;
 global using ArrayLayout = GrapeCity.Documents.Excel.ZOrderMode;
+// A formula's call context (the formula, Formula2, that LAMBDA and LET are made for).
+global using ExpressionOptions = GrapeCity.Documents.Excel.IFunctionCallInfo;
 global using CellResult = GrapeCity.Documents.Excel.CellReference;
 global using CellResultKind = GrapeCity.Documents.Excel.CellReferenceFlags;
 // The function bases by the result they compute first: a number (NumberFunction), a text

@@ -37,6 +37,13 @@ namespace GrapeCity.Documents.Excel
         bool rn(string name) => HasVariable(name);
     }
 
+    /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
+    internal partial interface IFunctionCallInfo
+    {
+        FormulaKind hj => Kind;
+        IEvaluationOptions hk => Options;
+    }
+
     /// <summary>
     /// A call's arguments under the letters of the lettered engine (Dependency): hl IsInArray .. hr
     /// Settings, oj Nest .. oq GetFlag; and under the names of the operand-list files (ArgumentList).
