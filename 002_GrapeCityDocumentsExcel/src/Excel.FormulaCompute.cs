@@ -443,8 +443,8 @@ namespace GrapeCity.Documents.Excel
 						return new ErrorOperand(CalcError.Name);
 					}
 					IFunctionInvoker invoker = GrapeCity.Documents.Excel.Functions.FunctionRegistry.FunctionsByName[key][0];
-					wx function = new wx(invoker, new ParamList(invoker, (object[])null), key);
-					return new wx(new LambdaFunction(this, function, null)
+					CachedFormula function = new CachedFormula(invoker, new ParamList(invoker, (object[])null), key);
+					return new CachedFormula(new LambdaFunction(this, function, null)
 					{
 						g = true
 					}, new ParamList(this, new System.Collections.Generic.List<Operand>()), key);
@@ -474,7 +474,7 @@ namespace GrapeCity.Documents.Excel
 					functionToken.Attributes = new LetFunction(this);
 				}
 				var paramList = new ParamList(this, arguments);
-				var functionOperand = new wx(functionToken.Attributes, paramList, functionToken.FunctionName);
+				var functionOperand = new CachedFormula(functionToken.Attributes, paramList, functionToken.FunctionName);
 				PushArrayRowArguments(functionToken, functionOperand);
 				functionOperand.a = functionToken.ArrayMode;
 				functionOperand.IsNamed = functionToken.IsDynamic;

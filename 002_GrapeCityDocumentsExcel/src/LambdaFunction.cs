@@ -238,7 +238,7 @@ if (cached != null && !(cached.Function is LambdaFunction) &&
 ParameterNames.Count == 0 && arguments.hn > 0)
 {
 PrepareArguments((ArgumentList2)arguments, cached, context);
-return cached.Evaluate(context);
+return cached.Resolve(context);
 }
 
 if (!AcceptsArgumentCount(arguments.hn))
@@ -302,7 +302,7 @@ IFunctionInvoker function = formula.Function;
 bool hasArray = false;
 for (int i = 0; i < nodes.Count; i++)
 {
-CalcReferenceResult value = arguments.ol(context, i);
+CalcReferenceResult value = arguments.GetValue(context, i);
 ArgSpec spec = function.oe(i);
 if (value != null && value.iz && TypeHelper.a((ValueTypes)Convert.ToInt32(spec.e)))
 {

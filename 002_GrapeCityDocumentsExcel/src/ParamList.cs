@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// 计算引擎中多个相邻公式组成的集合类型。
     /// </summary>
-    internal class ParamList : IEvaluationContext
+    internal partial class ParamList : IEvaluationContext
     {
         private IFunctionCallInfo callInfo;
 

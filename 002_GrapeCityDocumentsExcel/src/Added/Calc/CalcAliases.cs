@@ -17,6 +17,8 @@ global using CalcResultCell = GrapeCity.Documents.Excel.CellRange4;
 global using ArrayLayout = GrapeCity.Documents.Excel.ZOrderMode;
 // A formula's call context (the formula, Formula2, that LAMBDA and LET are made for).
 global using ExpressionOptions = GrapeCity.Documents.Excel.IFunctionCallInfo;
+// A call's argument operands (the IEvaluationContext the formula side builds).
+global using ArgumentList2 = GrapeCity.Documents.Excel.ParamList;
 global using CellResult = GrapeCity.Documents.Excel.CellReference;
 global using CellResultKind = GrapeCity.Documents.Excel.CellReferenceFlags;
 // The function bases by the result they compute first: a number (NumberFunction), a text

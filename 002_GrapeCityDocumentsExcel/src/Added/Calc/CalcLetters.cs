@@ -254,4 +254,10 @@ namespace GrapeCity.Documents.Excel
             public static int b(double value, ref CalcError error) => ToIntOrRefError(value, ref error);
         }
     }
+
+    /// <summary>A call's argument operands under their letter (ArgumentList2.d).</summary>
+    internal partial class ParamList
+    {
+        public System.Collections.Generic.IEnumerable<Operand> d => Items;
+    }
 }
