@@ -8,16 +8,15 @@ using GrapeCity.Documents.Drawing;
 namespace GrapeCity.Documents.Svg
 {
     /// <summary>
-    /// Draws an SVG document on a <see cref="GcGraphics"/>: nested svg viewports, groups with their
-    /// transforms, opacity and clip paths, and the basic shapes (path, rect, circle, ellipse, line,
-    /// polyline, polygon) and images, with fill, stroke and their opacities, given as attributes
-    /// or in a style attribute and inherited down the tree. Text and paint servers (gradients,
-    /// patterns) are not drawn.
+    /// Draws an SVG document on a <see cref="GcGraphics"/> through its elements (<see cref="PaintContext"/>):
+    /// svg viewports (laid out by the svg element), groups with their transforms, opacity and clip paths,
+    /// and the basic shapes (their outlines built by the shape elements; elements of no class of their own
+    /// by their attributes) and images, with fill, stroke and their opacities, given as attributes or in a
+    /// style attribute and inherited down the tree. Text and paint servers (gradients, patterns) are not drawn.
     /// </summary>
     internal sealed class SvgRenderer
     {
         private readonly GcGraphics _g;
-        private readonly Dictionary<string, SvgElement> _ids = new Dictionary<string, SvgElement>();
 
         private sealed class Style
         {
@@ -27,54 +26,54 @@ namespace GrapeCity.Documents.Svg
             public Style Clone() => (Style)MemberwiseClone();
         }
 
-        private SvgRenderer(GcGraphics g, GcSvgDocument doc)
+        private SvgRenderer(GcGraphics g)
         {
             _g = g;
-            CollectIds(doc.RootSvg);
-        }
-
-        private void CollectIds(SvgElement e)
-        {
-            var id = e.GetAttribute("id");
-            if (id != null)
-                _ids[id] = e;
-            foreach (var c in e.Children)
-                CollectIds(c);
         }
 
         /// <summary>The natural size of the document in the graphics' units (300 x 150 user units when not given).</summary>
         internal static SizeF GetSize(GcGraphics g, GcSvgDocument doc)
         {
+            var size = GetUserSize(doc);
+            return new SizeF(size.Width * g.Resolution / SvgLength.PixelsPerInch, size.Height * g.Resolution / SvgLength.PixelsPerInch);
+        }
+
+        /// <summary>The natural size of the document in user units: its width and height, else its view box's size, else 300 x 150.</summary>
+        private static SizeF GetUserSize(GcSvgDocument doc)
+        {
             var root = doc.RootSvg;
             var vb = root.ViewBox;
-            float w = Length(root.Width, vb?.Width ?? 300f), h = Length(root.Height, vb?.Height ?? 150f);
-            return new SizeF(w * g.Resolution / SvgLength.PixelsPerInch, h * g.Resolution / SvgLength.PixelsPerInch);
+            return new SizeF(Length(root.Width, vb?.Width ?? 300f), Length(root.Height, vb?.Height ?? 150f));
         }
 
         private static float Length(SvgLength? length, float whenAuto) =>
             length == null || length.Value.Units == SvgLengthUnits.Auto || length.Value.Units == SvgLengthUnits.Percentage
                 ? whenAuto : length.Value.ToPixels(whenAuto, 16f);
 
-        /// <summary>Draws the document fitted into bounds (its view box kept in proportion, centred).</summary>
+        /// <summary>
+        /// Draws the document fitted into bounds (kept in proportion, centred): the outermost svg element lays out its
+        /// viewport in the document's natural size, which is scaled into bounds.
+        /// </summary>
         internal static void Draw(GcGraphics g, GcSvgDocument doc, RectangleF bounds, float opacity)
         {
             var root = doc.RootSvg;
-            var size = GetSize(g, doc);
-            var vb = root.ViewBox ?? new SvgViewBox(0, 0, size.Width * SvgLength.PixelsPerInch / g.Resolution, size.Height * SvgLength.PixelsPerInch / g.Resolution);
-            if (vb.Width <= 0 || vb.Height <= 0 || bounds.Width <= 0 || bounds.Height <= 0)
+            var size = GetUserSize(doc);
+            if (size.Width <= 0 || size.Height <= 0 || bounds.Width <= 0 || bounds.Height <= 0)
                 return;
-            float k = Math.Min(bounds.Width / vb.Width, bounds.Height / vb.Height);
-            var m = Matrix3x2.CreateTranslation(-vb.MinX, -vb.MinY) * Matrix3x2.CreateScale(k)
-                * Matrix3x2.CreateTranslation(bounds.X + (bounds.Width - vb.Width * k) / 2f, bounds.Y + (bounds.Height - vb.Height * k) / 2f);
+            float k = Math.Min(bounds.Width / size.Width, bounds.Height / size.Height);
             var saved = g.Transform;
+            var m = Matrix3x2.CreateScale(k)
+                * Matrix3x2.CreateTranslation(bounds.X + (bounds.Width - size.Width * k) / 2f, bounds.Y + (bounds.Height - size.Height * k) / 2f) * saved;
             bool layer = opacity < 1f;
             if (layer)
                 g.PushTransparencyLayer(bounds, opacity);
             try
             {
-                var r = new SvgRenderer(g, doc);
+                var r = new SvgRenderer(g);
+                var context = new PaintContext(r, g, size.Width, size.Height, m) { Style = new Style() };
+                root.PrepareRendering(context);
                 using (g.PushClip(bounds))
-                    r.DrawChildren(root, m * saved, r.Inherit(root, new Style()));
+                    root.Paint(context);
             }
             finally
             {
@@ -85,7 +84,7 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>An attribute, or the same property in the element's style attribute.</summary>
-        private static string Get(SvgElement e, string name)
+        internal static string Get(SvgElement e, string name)
         {
             var style = e.GetAttribute("style");
             if (style != null)
@@ -98,16 +97,20 @@ namespace GrapeCity.Documents.Svg
             return e.GetAttribute(name);
         }
 
-        private static float Num(string s, float dflt)
+        internal static float Num(string s, float dflt)
         {
             if (s == null)
                 return dflt;
             return SvgLength.TryParse(s, out var l) ? l.ToPixels(100f, 16f) : dflt;
         }
 
-        private Style Inherit(SvgElement e, Style parent)
+        /// <summary>Whether the element is not displayed (display none), nor anything under it.</summary>
+        internal static bool IsHidden(SvgElement e) => e.NamespaceUri != GcSvgDocument.SvgNamespace || Get(e, "display") == "none";
+
+        /// <summary>The presentation attributes of an element, on those it inherits.</summary>
+        internal object Inherit(SvgElement e, object parentStyle)
         {
-            var s = parent.Clone();
+            var s = ((Style)parentStyle ?? new Style()).Clone();
             s.Fill = Get(e, "fill") ?? s.Fill;
             s.Stroke = Get(e, "stroke") ?? s.Stroke;
             s.FillRule = Get(e, "fill-rule") ?? s.FillRule;
@@ -117,67 +120,217 @@ namespace GrapeCity.Documents.Svg
             return s;
         }
 
-        private void DrawChildren(SvgElement e, Matrix3x2 m, Style style)
+        /// <summary>The elements of no class of their own that draw, by name.</summary>
+        internal static bool IsRenderableName(string name)
         {
-            foreach (var c in e.Children)
-                DrawElement(c, m, style);
+            switch (name)
+            {
+                case "g": case "a": case "svg": case "image": case "path": case "rect": case "circle":
+                case "ellipse": case "line": case "polyline": case "polygon":
+                    return true;
+            }
+            return false;
         }
 
-        private void DrawElement(SvgElement e, Matrix3x2 m, Style parent)
+        /// <summary>Draws an element (with its transform, presentation attributes, opacity and clip path) and those under it.</summary>
+        internal void DrawElement(SvgElement e, PaintContext context)
         {
-            if (e.NamespaceUri != GcSvgDocument.SvgNamespace || Get(e, "display") == "none")
+            if (IsHidden(e) || !e.CanHaveRenderContent())
                 return;
-            var transform = e.GetAttribute("transform");
-            if (transform != null)
-                m = SvgTransform.CreateTransformMatrix(SvgTransform.ParseList(transform)) * m;
-            var style = Inherit(e, parent);
-            float opacity = Num(Get(e, "opacity"), 1f);
-            if (opacity <= 0f)
-                return;
-            IDisposable clip = null;
-            var clipRef = Get(e, "clip-path");
-            if (clipRef != null && clipRef.StartsWith("url(#", StringComparison.Ordinal) && _ids.TryGetValue(clipRef.Substring(5).TrimEnd(')'), out var clipPath))
+            if (e is SvgSvgElement)
             {
-                var path = _g.CreatePath();
-                foreach (var c in clipPath.Children)
-                    AddShape(path, c, Matrix3x2.Identity);
-                path.Close();
-                _g.Transform = m;
-                clip = _g.PushClip(path);
+                e.Paint(context);
+                return;
             }
-            bool layer = opacity < 1f;
-            if (layer)
-                _g.PushTransparencyLayer(new RectangleF(-1e6f, -1e6f, 2e6f, 2e6f), opacity);
+            context.Save(e);
             try
             {
-                switch (e.ElementName)
+                e.ApplyTransformation(context);
+                e.PopulateState(context);
+                var m = context.Transform;
+                var style = (Style)Inherit(e, context.Style);
+                context.Style = style;
+                float opacity = Num(Get(e, "opacity"), 1f);
+                if (opacity <= 0f)
+                    return;
+                var clip = e.ApplyClipPath(context);
+                bool layer = opacity < 1f;
+                if (layer)
+                    _g.PushTransparencyLayer(new RectangleF(-1e6f, -1e6f, 2e6f, 2e6f), opacity);
+                try
                 {
-                    case "g":
-                    case "a":
-                        DrawChildren(e, m, style);
-                        break;
-                    case "svg":
-                        DrawNested(e, m, style);
-                        break;
-                    case "image":
-                        DrawImage(e, m);
-                        break;
-                    default:
-                        DrawShape(e, m, style);
-                        break;
+                    e.FinishTransparentRendering(context);
+                }
+                finally
+                {
+                    if (layer)
+                        _g.PopTransparencyLayer();
+                    clip?.Dispose();
                 }
             }
             finally
             {
-                if (layer)
-                    _g.PopTransparencyLayer();
-                clip?.Dispose();
+                context.Restore();
             }
         }
 
-        private void DrawNested(SvgElement e, Matrix3x2 m, Style style)
+        /// <summary>The element a property's url(#id) refers to, or null.</summary>
+        internal static SvgElement FindReference(SvgElement e, string value)
+        {
+            if (value == null || !value.StartsWith("url(#", StringComparison.Ordinal))
+                return null;
+            var id = value.Substring(5).TrimEnd(')', ' ', '"', '\'');
+            var doc = e.Document;
+            if (doc != null)
+                return doc.GetElementByID(id);
+            var root = e;
+            while (root.Parent != null)
+                root = root.Parent;
+            foreach (var d in root.Descendants())
+                if (d.GetAttribute("id") == id)
+                    return d;
+            return null;
+        }
+
+        /// <summary>Clips to the shapes of a clip path (in the current user space) until disposed.</summary>
+        internal IDisposable PushClipPath(SvgElement clipPath, PaintContext context)
+        {
+            var path = _g.CreatePath();
+            foreach (var c in clipPath.Children)
+                AddShape(path, c, context);
+            path.Close();
+            _g.Transform = context.Transform;
+            return _g.PushClip(path);
+        }
+
+        /// <summary>Draws a shape's outline with the paints in force.</summary>
+        internal void DrawShapeContent(SvgElement e, PaintContext context) => DrawShape(e, context, (Style)context.Style);
+
+        /// <summary>Draws an element of no class of its own, by its name: a shape, an image, a viewport or a group.</summary>
+        internal void DrawCustomContent(SvgElement e, PaintContext context)
+        {
+            switch (e.ElementName)
+            {
+                case "image":
+                    DrawImage(e, context.Transform);
+                    break;
+                case "svg":
+                    DrawNested(e, context);
+                    break;
+                case "g":
+                case "a":
+                    e.PaintFirstValidChild(context);
+                    break;
+                default:
+                    DrawShape(e, context, (Style)context.Style);
+                    break;
+            }
+        }
+
+        /// <summary>The vertices of a path's figures, with the directions of the segments into and out of each.</summary>
+        private sealed class SvgVertices : IPath
+        {
+            internal sealed class Vertex
+            {
+                public PointF Point;
+                public float? In, Out;
+
+                /// <summary>The direction at the vertex in degrees: out of the start, into the end, halfway between elsewhere.</summary>
+                public float Angle(bool first, bool last)
+                {
+                    float a = Out ?? In ?? 0f, b = In ?? Out ?? 0f;
+                    if (first)
+                        return a;
+                    if (last)
+                        return b;
+                    float d = a - b;
+                    while (d > 180f) d -= 360f;
+                    while (d < -180f) d += 360f;
+                    return b + d / 2f;
+                }
+            }
+
+            internal List<Vertex> Vertices { get; } = new List<Vertex>();
+
+            private PointF _current, _start;
+            private FillMode _fillMode;
+
+            public bool FigureStarted { get; private set; }
+
+            public bool FigureHasSegments { get; private set; }
+
+            private static float? Direction(PointF a, PointF b) =>
+                a == b ? (float?)null : MathF.Atan2(b.Y - a.Y, b.X - a.X) * 180f / MathF.PI;
+
+            private void Segment(PointF outTo, PointF inFrom, PointF end)
+            {
+                var last = Vertices[Vertices.Count - 1];
+                last.Out ??= Direction(_current, outTo) ?? Direction(_current, end);
+                Vertices.Add(new Vertex { Point = end, In = Direction(inFrom, end) ?? Direction(_current, end) });
+                _current = end;
+                FigureHasSegments = true;
+            }
+
+            public void SetFillMode(FillMode fillMode) => _fillMode = fillMode;
+
+            public FillMode GetFillMode() => _fillMode;
+
+            public void BeginFigure(PointF point)
+            {
+                Vertices.Add(new Vertex { Point = point });
+                _current = _start = point;
+                FigureStarted = true;
+                FigureHasSegments = false;
+            }
+
+            public void AddLine(PointF point) => Segment(point, _current, point);
+
+            public void AddBezier(PointF controlPoint1, PointF controlPoint2, PointF endPoint) =>
+                Segment(controlPoint1 == _current ? controlPoint2 : controlPoint1, controlPoint2 == endPoint ? controlPoint1 : controlPoint2, endPoint);
+
+            public void AddQuadraticBezier(PointF controlPoint, PointF endPoint) => Segment(controlPoint, controlPoint, endPoint);
+
+            public void AddArc(ArcSegment arc)
+            {
+                var pts = arc.ToBeziers(_current);
+                if (pts == null || pts.Count < 3)
+                    AddLine(arc.Point);
+                else
+                    Segment(pts[0], pts[pts.Count - 2], arc.Point);
+            }
+
+            public void EndFigure(FigureEnd figureEnd)
+            {
+                if (figureEnd == FigureEnd.Closed && _current != _start)
+                    AddLine(_start);
+                FigureStarted = FigureHasSegments = false;
+            }
+
+            public void CancelFigure()
+            {
+                if (FigureStarted && !FigureHasSegments && Vertices.Count > 0)
+                    Vertices.RemoveAt(Vertices.Count - 1);
+                FigureStarted = FigureHasSegments = false;
+            }
+
+            public void Close() => FigureStarted = FigureHasSegments = false;
+
+            public RectangleF GetBounds(Matrix3x2 transform)
+            {
+                var b = new SvgPathBounds();
+                foreach (var v in Vertices)
+                    b.AddLine(v.Point);
+                return b.GetBounds(transform);
+            }
+
+            public void Dispose() => Vertices.Clear();
+        }
+
+        /// <summary>An svg element of another namespace's markup kept as it is: a viewport at x, y.</summary>
+        private void DrawNested(SvgElement e, PaintContext context)
         {
             float x = Num(e.GetAttribute("x"), 0f), y = Num(e.GetAttribute("y"), 0f);
+            var m = context.Transform;
             var vbText = e.GetAttribute("viewBox");
             if (vbText != null)
             {
@@ -188,12 +341,20 @@ namespace GrapeCity.Documents.Svg
             }
             else
                 m = Matrix3x2.CreateTranslation(x, y) * m;
-            DrawChildren(e, m, style);
+            context.UpdateCurrentViewportMatrix(m);
+            e.PaintFirstValidChild(context);
         }
 
         /// <summary>Adds the figures of a basic shape or path element; false when the element is none.</summary>
-        private static bool AddShape(IPath path, SvgElement e, Matrix3x2 m)
+        private static bool AddShape(IPath path, SvgElement e, LayoutContext context)
         {
+            if (e is SvgGeometryElement shape)
+            {
+                shape.BuildPathData(context, false)?.AddTo(path);
+                return true;
+            }
+            if (!(e is SvgCustomElement))
+                return false;
             float A(string name) => Num(e.GetAttribute(name), 0f);
             switch (e.ElementName)
             {
@@ -235,20 +396,221 @@ namespace GrapeCity.Documents.Svg
             return false;
         }
 
-        private void DrawShape(SvgElement e, Matrix3x2 m, Style style)
+        private void DrawShape(SvgElement e, PaintContext context, Style style)
         {
             using (var path = _g.CreatePath())
             {
-                if (!AddShape(path, e, m))
+                if (!AddShape(path, e, context))
                     return;
                 path.Close();
                 path.SetFillMode(style.FillRule == "evenodd" ? FillMode.Alternate : FillMode.Winding);
-                _g.Transform = m;
+                _g.Transform = context.Transform;
                 if (Paint(style.Fill, style.FillOpacity) is Color fill)
                     _g.FillPath(path, fill);
+                else if (GradientBrush(e, style.Fill, style.FillOpacity, path, context, out var brushTransform) is Brush brush)
+                    _g.FillPath(path, brush, new RectangleF(0f, 0f, 1f, 1f), brushTransform);
+                else if (FindReference(e, style.Fill) is SvgPatternElement pattern)
+                    FillPattern(path, pattern, context);
+                _g.Transform = context.Transform;
                 if (Paint(style.Stroke, style.StrokeOpacity) is Color stroke && style.StrokeWidth > 0f)
                     _g.DrawPath(path, new Pen(stroke, style.StrokeWidth));
             }
+            if (e is SvgPathElement || e is SvgLineElement || e is SvgPolylineElement || e is SvgPolygonElement)
+                DrawMarkers((SvgGeometryElement)e, context, style);
+        }
+
+        /// <summary>The presentation attributes an element inherits where it stands in the tree (a marker's or pattern's content).</summary>
+        private Style StyleAt(SvgElement e)
+        {
+            var chain = new List<SvgElement>();
+            for (var p = e; p != null; p = p.Parent)
+                chain.Add(p);
+            object style = new Style();
+            for (int i = chain.Count - 1; i >= 0; i--)
+                style = Inherit(chain[i], style);
+            return (Style)style;
+        }
+
+        /// <summary>A property of the element, else of the first of its parents that has it.</summary>
+        private static string Inherited(SvgElement e, string name)
+        {
+            for (; e != null; e = e.Parent)
+            {
+                var v = Get(e, name);
+                if (v != null && v != "inherit")
+                    return v;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Fills a path with a pattern: its tiles (x, y, width, height in its patternUnits) repeated over the path's
+        /// bounds, through its patternTransform, each drawing the pattern's content (in its patternContentUnits, or
+        /// fitted from its viewBox) clipped to the tile, all clipped to the path.
+        /// </summary>
+        private void FillPattern(IPath path, SvgPatternElement pattern, PaintContext context)
+        {
+            var content = pattern;
+            if (pattern.Children.Count == 0 && pattern.Href?.ReferenceType == SvgReferenceType.ID && pattern.Document?.GetElementByID(pattern.Href.ID) is SvgPatternElement other)
+                content = other;
+            var b = path.GetBounds(Matrix3x2.Identity);
+            bool bbox = pattern.GetPatternUnits() == SvgUnitType.ObjectBoundingBox;
+            float L(SvgLength l, LengthAxis axis, float origin, float size) => !bbox ? l.GetPixelLength(context, axis)
+                : origin + size * (l.Units == SvgLengthUnits.Percentage ? l.Value / 100f : l.ToPixels(1f, context.FontSize));
+            float px = L(pattern.GetX(), LengthAxis.X, b.X, b.Width), py = L(pattern.GetY(), LengthAxis.Y, b.Y, b.Height);
+            float pw = L(pattern.GetWidth(), LengthAxis.X, 0f, b.Width), ph = L(pattern.GetHeight(), LengthAxis.Y, 0f, b.Height);
+            if (pw <= 0f || ph <= 0f || b.Width <= 0f && b.Height <= 0f)
+                return;
+            var pt = SvgTransform.CreateTransformMatrix(pattern.PatternTransform);
+            if (!Matrix3x2.Invert(pt, out var inv))
+                return;
+            var inPattern = new SvgPathBounds();
+            inPattern.BeginFigure(new PointF(b.Left, b.Top));
+            inPattern.AddLine(new PointF(b.Right, b.Top));
+            inPattern.AddLine(new PointF(b.Right, b.Bottom));
+            inPattern.AddLine(new PointF(b.Left, b.Bottom));
+            var r = inPattern.GetBounds(inv);
+            int i0 = (int)Math.Floor((r.Left - px) / pw), i1 = (int)Math.Ceiling((r.Right - px) / pw);
+            int j0 = (int)Math.Floor((r.Top - py) / ph), j1 = (int)Math.Ceiling((r.Bottom - py) / ph);
+            if ((long)(i1 - i0) * (j1 - j0) > 4096)
+                return;
+            var viewBox = pattern.ViewBox;
+            Matrix3x2 contentMatrix = viewBox.HasValue && viewBox.Value.IsValid
+                ? pattern.GetPreserveAspectRatio().GetTransform(viewBox.Value, new RectangleF(0f, 0f, pw, ph))
+                : pattern.GetPatternContentUnits() == SvgUnitType.ObjectBoundingBox ? Matrix3x2.CreateScale(b.Width, b.Height) : Matrix3x2.Identity;
+            var style = StyleAt(pattern);
+            _g.Transform = context.Transform;
+            using (_g.PushClip(path))
+            {
+                for (int j = j0; j < j1; j++)
+                    for (int i = i0; i < i1; i++)
+                    {
+                        var tile = Matrix3x2.CreateTranslation(px + i * pw, py + j * ph) * pt * context.Transform;
+                        context.Save();
+                        context.Style = style;
+                        context.UpdateCurrentViewportMatrix(contentMatrix * tile);
+                        if (viewBox.HasValue && viewBox.Value.IsValid)
+                            context.UpdateCurrentViewport(viewBox.Value.Width, viewBox.Value.Height);
+                        IDisposable clip = null;
+                        if (pattern.IsOverflowClipped())
+                        {
+                            _g.Transform = tile;
+                            clip = _g.PushClip(new RectangleF(0f, 0f, pw, ph));
+                        }
+                        content.PaintFirstValidChild(context);
+                        clip?.Dispose();
+                        context.Restore();
+                    }
+            }
+            _g.Transform = context.Transform;
+        }
+
+        /// <summary>
+        /// Draws the markers of a shape (marker-start, marker-mid, marker-end, or marker for all) at its vertices:
+        /// each turned by its orient (auto: along the path there), scaled by the stroke width for strokeWidth
+        /// markerUnits, its content inheriting from where the marker stands.
+        /// </summary>
+        private void DrawMarkers(SvgGeometryElement e, PaintContext context, Style style)
+        {
+            var all = Inherited(e, "marker");
+            var start = FindReference(e, Inherited(e, "marker-start") ?? all) as SvgMarkerElement;
+            var mid = FindReference(e, Inherited(e, "marker-mid") ?? all) as SvgMarkerElement;
+            var end = FindReference(e, Inherited(e, "marker-end") ?? all) as SvgMarkerElement;
+            if (start == null && mid == null && end == null)
+                return;
+            var vertices = new SvgVertices();
+            e.BuildPathData(context, false)?.AddTo(vertices);
+            var list = vertices.Vertices;
+            for (int k = 0; k < list.Count; k++)
+            {
+                var marker = k == 0 ? start : k == list.Count - 1 ? end : mid;
+                if (marker == null)
+                    continue;
+                var v = list[k];
+                var orient = marker.CustomAttributes?.Find(a => a.Name == "orient" && a.Namespace == null)?.Value?.Trim();
+                float angle = orient == "auto" || orient == "auto-start-reverse"
+                    ? v.Angle(k == 0, k == list.Count - 1) + (orient == "auto-start-reverse" && k == 0 ? 180f : 0f)
+                    : marker.GetOrientAngle().ToDegrees();
+                float scale = marker.GetMarkerUnits() == SvgMarkerUnits.StrokeWidth ? style.StrokeWidth : 1f;
+                context.PushAttributes();
+                context.SetTransform(Matrix3x2.CreateScale(scale) * Matrix3x2.CreateRotation(angle * MathF.PI / 180f)
+                    * Matrix3x2.CreateTranslation(v.Point.X, v.Point.Y) * context.Transform);
+                context.Style = StyleAt(marker);
+                marker.Graphics = e;
+                marker.RenderContent(context);
+            }
+            _g.Transform = context.Transform;
+        }
+
+        /// <summary>
+        /// The brush of a paint that refers to a linear or radial gradient (null for other paints): its stops (those of
+        /// the gradient its href names when it has none) with their opacities, its geometry in its units (fractions of
+        /// the shape's bounds for objectBoundingBox, user units for userSpaceOnUse) and its gradientTransform, in a brush
+        /// space the brush transform maps into the user space.
+        /// </summary>
+        private static Brush GradientBrush(SvgElement e, string paint, float opacity, IPath path, LayoutContext context, out Matrix3x2? brushTransform)
+        {
+            brushTransform = null;
+            var gradient = FindReference(e, paint) as SvgGradientElement;
+            if (gradient == null)
+                return null;
+            var href = FindReference(gradient, gradient.Href?.ReferenceType == SvgReferenceType.ID ? "url(#" + gradient.Href.ID + ")" : null) as SvgGradientElement;
+            var stops = new List<GradientStop>();
+            for (var g = gradient; g != null && stops.Count == 0; g = g == gradient ? href : null)
+                foreach (var c in g.Children)
+                    if (c is SvgStopElement stop)
+                    {
+                        var rgb = stop.GetStopColor().Rgb;
+                        float a = rgb.A / 255f * stop.GetStopOpacity() * Math.Clamp(opacity, 0f, 1f);
+                        float offset = Math.Clamp(stop.GetOffset(), 0f, 1f);
+                        if (stops.Count > 0)
+                            offset = Math.Max(offset, stops[stops.Count - 1].Offset);
+                        stops.Add(new GradientStop(Color.FromArgb((int)Math.Round(a * 255f), rgb), offset));
+                    }
+            if (stops.Count == 0)
+                return null;
+            bool bbox = gradient.GetGradientUnits(href) == SvgUnitType.ObjectBoundingBox;
+            var m = gradient.GetGradientTransformMatrix(context, href);
+            if (bbox)
+            {
+                var b = path.GetBounds(Matrix3x2.Identity);
+                if (b.Width <= 0f || b.Height <= 0f)
+                    return null;
+                m = m * Matrix3x2.CreateScale(b.Width, b.Height) * Matrix3x2.CreateTranslation(b.X, b.Y);
+            }
+            brushTransform = m;
+            float L(SvgLength? l, SvgLength dflt, LengthAxis axis)
+            {
+                var v = l ?? dflt;
+                if (!bbox)
+                    return v.GetPixelLength(context, axis);
+                return v.Units == SvgLengthUnits.Percentage ? v.Value / 100f : v.ToPixels(1f, context.FontSize);
+            }
+            GradientBrush brush;
+            if (gradient is SvgRadialGradientElement radial)
+            {
+                var inherited = href as SvgRadialGradientElement;
+                float cx = L(radial.ResolveCenterX(inherited), SvgLength.Percent50, LengthAxis.X), cy = L(radial.ResolveCenterY(inherited), SvgLength.Percent50, LengthAxis.Y);
+                float r = L(radial.ResolveRadius(inherited), SvgLength.Percent50, LengthAxis.Diagonal);
+                float fx = radial.FocalX.HasValue ? L(radial.FocalX, SvgLength.Zero, LengthAxis.X) : cx;
+                float fy = radial.FocalY.HasValue ? L(radial.FocalY, SvgLength.Zero, LengthAxis.Y) : cy;
+                brush = new RadialGradientBrush(stops[0].Color, stops[stops.Count - 1].Color)
+                {
+                    CenterOfEndCircle = new PointF(cx, cy),
+                    RadiusOfEndCircle = r,
+                    CenterOfStartCircle = new PointF(fx, fy),
+                    RadiusOfStartCircle = L(radial.ResolveFocalRadius(inherited), SvgLength.Zero, LengthAxis.Diagonal),
+                };
+            }
+            else
+            {
+                var linear = (SvgLinearGradientElement)gradient;
+                var own = linear.X1.HasValue || linear.Y1.HasValue || linear.X2.HasValue || linear.Y2.HasValue || !(href is SvgLinearGradientElement) ? linear : (SvgLinearGradientElement)href;
+                brush = new LinearGradientBrush(stops[0].Color, new PointF(L(own.X1, SvgLength.Zero, LengthAxis.X), L(own.Y1, SvgLength.Zero, LengthAxis.Y)),
+                    stops[stops.Count - 1].Color, new PointF(L(own.X2, SvgLength.Percent100, LengthAxis.X), L(own.Y2, SvgLength.Zero, LengthAxis.Y)));
+            }
+            brush.GradientStops = stops;
+            return brush;
         }
 
         /// <summary>The colour of a paint with its opacity; null for none and for paint servers.</summary>
