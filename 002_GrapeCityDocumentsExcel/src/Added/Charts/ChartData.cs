@@ -15,6 +15,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             get { return this.e; }
             set { this.e = value; }
         }
+
+        /// <summary>A copy with its own list of data items; the items are shared.</summary>
+        public ChartDataModel Clone()
+        {
+            var copy = (ChartDataModel)this.MemberwiseClone();
+            if (this.e != null)
+            {
+                copy.e = new List<ChartDataItemModel>(this.e);
+            }
+            return copy;
+        }
     }
 
     /// <summary>One data block (cx:data): its id and its numeric and string dimensions.</summary>
@@ -68,29 +79,5 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             get { return this.h; }
             set { this.h = value; }
         }
-    }
-
-    /// <summary>
-    /// A level of cached values of a dimension (cx:lvl). The values are not kept: they are read
-    /// again from the dimension's cells.
-    /// </summary>
-    internal class DimensionLevelModel
-    {
-    }
-
-    /// <summary>
-    /// A level of a multi-level string cache. Its values are passed over when read, as the
-    /// categories are read again from their cells.
-    /// </summary>
-    internal class Level
-    {
-    }
-
-    /// <summary>The kinds of a string dimension (ST_StringDimensionType).</summary>
-    internal enum LevelType
-    {
-        cat,
-        colorStr,
-        entityId,
     }
 }
