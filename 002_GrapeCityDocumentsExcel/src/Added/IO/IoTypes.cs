@@ -107,3 +107,32 @@ namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The next number of each kind of part the sheets of a workbook point at (tables, drawings,
+    /// comments ...), shared by all sheets so that every part gets a name of its own: the first
+    /// table of the workbook is table1.xml, the next one, on whatever sheet, table2.xml.
+    /// </summary>
+    internal class RelationshipCounters
+    {
+        public int pivotTableIndex = 1;
+
+        public int tableIndex = 1;
+
+        public int drawingIndex = 1;
+
+        public int vmlDrawingIndex = 1;
+
+        public int ctrlPropIndex = 1;
+
+        public int slicerIndex = 1;
+
+        public int timelineIndex = 1;
+
+        public int commentsIndex = 1;
+
+        public int threadedCommentIndex = 1;
+    }
+}

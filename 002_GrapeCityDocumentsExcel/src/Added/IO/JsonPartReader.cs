@@ -2,6 +2,8 @@
 global using PackageRelationship = GrapeCity.Documents.Excel.Relationship;
 // The other version's name for the reader of an element of a part kept as JSON.
 global using SheetPartBase = GrapeCity.Documents.Excel.JsonConverterBase;
+// The chart colour part reader's base: a reader of a part from its stream.
+global using ColorPartReaderBase = GrapeCity.Documents.Excel.JsonConverterBase;
 
 using System.Collections.Generic;
 using System.IO;

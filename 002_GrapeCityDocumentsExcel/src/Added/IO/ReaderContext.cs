@@ -1,3 +1,6 @@
+// The sheet reader's name for what notes the properties it does not know.
+global using UnknownPropertyCollector = GrapeCity.Documents.Excel.AutoIo.ReaderContext;
+
 using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.Logging;
@@ -67,6 +70,8 @@ namespace GrapeCity.Documents.Excel.AutoIo
             logger.LogWarning("Unknown property {Property} skipped.", text);
             SkipValue(reader);
         }
+
+        public void Collect(string typeName, string propertyName, JsonReader reader) => HandleUnknownProperty(typeName, propertyName, reader);
 
         public void UnknownPropertyWarning(string typeName, string propertyName, JsonReader reader) => HandleUnknownProperty(typeName, propertyName, reader);
 
