@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 		/// Builds a closed check-mark outline: two thick segments from (x0,y0) through (x1,y1) to
 		/// (x2,y2), with a rounded corner and half-circle caps at both free ends.
 		/// </summary>
-		internal static List<PathCommand> BuildArrowOutline(RectD bounds)
+		internal static List<PathSegment> BuildArrowOutline(RectD bounds)
 		{
 			double originX = 2.5;
 			double originY = 2.0;
@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			// Sweep of the corner arc equals the change in heading between the segments; with
 			// slopes of 45 and -45 degrees this is -90.
 			double turnAngle = angle2 - angle1;
-			return new List<PathCommand>
+			return new List<PathSegment>
 			{
 				new PathMoveSegment
 				{

@@ -79,13 +79,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         string ahq(FormulaBase formula, int row, int column, bool? explicitSheetName, bool local);
 
         /// <summary>The column at a distance from the sheet's left, and the offset in it.</summary>
-        int ahw(double position, AxisKind2 kind, out double offset);
+        int ahw(double position, RenderTarget kind, out double offset);
 
         /// <summary>The row at a distance from the sheet's top, and the offset in it.</summary>
-        int ahx(double position, AxisKind2 kind, out double offset);
+        int ahx(double position, RenderTarget kind, out double offset);
 
         /// <summary>The size of count rows or columns from index on.</summary>
-        double avf(AxisKind2 kind, int index, int count = 1);
+        double avf(RenderTarget kind, int index, int count = 1);
 
         /// <summary>The value of a cell (formatted or not, evaluated or not).</summary>
         object iv(int row, int column, bool formatted, bool evaluate);

@@ -9,3 +9,7 @@ global using DrawingContext2 = GrapeCity.Documents.Excel.ICultureProvider;
 // A picture's colour mode (automatic, grayscale, black and white, washout) stands in IListSheet_72.cs as
 // PictureColorMode; the picture code of another version names it PictureColorType.
 global using PictureColorType = GrapeCity.Documents.Excel.PictureColorMode;
+
+// A path's move or line command is PathMoveSegment (b, c); the view model of another version names it
+// PathPointSegment (X, Y).
+global using PathPointSegment = GrapeCity.Documents.Excel.ViewModel.PathMoveSegment;

@@ -1,0 +1,575 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Numerics;
+using GrapeCity.Documents.Excel.Drawing;
+
+namespace GrapeCity.Documents.Excel.ViewModel
+{
+    /// <summary>
+    /// An item of a printed page's drawing list, as the PDF renderer draws it (ViewModelRenderer.DrawItem):
+    /// its box (h, in points), an optional clip (i), its colour (j) and transparency (k; o: the colour's
+    /// own alpha instead), the flips and rotations applied around points (m) and clip geometries (n).
+    /// Groups hold their items in f. Moves and scales are kept (avg, avh, Offset) and applied to the
+    /// item and all items under it at once (c, DataGroup), scales before moves.
+    /// </summary>
+    internal abstract class RichTextNode
+    {
+        /// <summary>The items of a group, in drawing order (null for a single item).</summary>
+        public List<RichTextNode> f;
+
+        public RectD h;
+
+        public RectD? i;
+
+        public ColorValue j;
+
+        public double k;
+
+        /// <summary>The name of the shape the item draws.</summary>
+        public object l;
+
+        public List<Tuple<double, int, Vector2>> m = new List<Tuple<double, int, Vector2>>();
+
+        public List<FreeformPath> n = new List<FreeformPath>();
+
+        public bool o;
+
+        private double pendingX;
+        private double pendingY;
+        private double pendingScaleX = 1d;
+        private double pendingScaleY = 1d;
+
+        /// <summary>Moves the item (and the items under it) by dx, dy when the moves are applied.</summary>
+        public void avg(double dx, double dy)
+        {
+            this.pendingX += dx;
+            this.pendingY += dy;
+        }
+
+        /// <summary>Scales the item (and the items under it) when the moves are applied.</summary>
+        public void avh(double scaleX, double scaleY)
+        {
+            this.pendingScaleX *= scaleX;
+            this.pendingScaleY *= scaleY;
+            this.pendingX *= scaleX;
+            this.pendingY *= scaleY;
+        }
+
+        public void Offset(double dx, double dy)
+        {
+            this.avg(dx, dy);
+        }
+
+        /// <summary>Applies the kept scales and moves to this item and every item under it.</summary>
+        public void c()
+        {
+            this.Apply(1d, 1d, 0d, 0d);
+        }
+
+        public void DataGroup()
+        {
+            this.c();
+        }
+
+        /// <summary>The item to draw for this content.</summary>
+        public virtual RichTextNode Render()
+        {
+            return this;
+        }
+
+        private void Apply(double scaleX, double scaleY, double dx, double dy)
+        {
+            // The parent's transform is applied after this item's own: scale, then move.
+            double sx = this.pendingScaleX * scaleX;
+            double sy = this.pendingScaleY * scaleY;
+            double tx = this.pendingX * scaleX + dx;
+            double ty = this.pendingY * scaleY + dy;
+            this.pendingX = this.pendingY = 0d;
+            this.pendingScaleX = this.pendingScaleY = 1d;
+            if (sx != 1d || sy != 1d || tx != 0d || ty != 0d)
+            {
+                this.Transform(sx, sy, tx, ty);
+            }
+            if (this.f != null)
+            {
+                foreach (RichTextNode child in this.f)
+                {
+                    child?.Apply(sx, sy, tx, ty);
+                }
+            }
+        }
+
+        /// <summary>Scales this item's own geometry, then moves it (points).</summary>
+        protected virtual void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            this.h = Moved(this.h, scaleX, scaleY, dx, dy);
+            if (this.i.HasValue)
+            {
+                this.i = Moved(this.i.Value, scaleX, scaleY, dx, dy);
+            }
+            for (int index = 0; index < this.m.Count; index++)
+            {
+                Tuple<double, int, Vector2> t = this.m[index];
+                this.m[index] = Tuple.Create(t.Item1, t.Item2, new Vector2((float)(t.Item3.X * scaleX + dx), (float)(t.Item3.Y * scaleY + dy)));
+            }
+            foreach (FreeformPath path in this.n)
+            {
+                path.Transform(scaleX, scaleY, dx, dy);
+            }
+        }
+
+        protected static RectD Moved(RectD rect, double scaleX, double scaleY, double dx, double dy)
+        {
+            rect.Scale(scaleX, scaleY);
+            rect.Move(dx, dy);
+            return rect;
+        }
+
+        protected static Point2D Moved(Point2D point, double scaleX, double scaleY, double dx, double dy)
+        {
+            return new Point2D(point.iuh * scaleX + dx, point.iui * scaleY + dy);
+        }
+
+        protected static void Moved(Point2D[] points, double scaleX, double scaleY, double dx, double dy)
+        {
+            if (points == null)
+            {
+                return;
+            }
+            for (int index = 0; index < points.Length; index++)
+            {
+                points[index] = Moved(points[index], scaleX, scaleY, dx, dy);
+            }
+        }
+    }
+
+    /// <summary>A point of a drawing list item (points).</summary>
+    internal struct Point2D
+    {
+        public double iuh;
+
+        public double iui;
+
+        public Point2D(double x, double y)
+        {
+            this.iuh = x;
+            this.iui = y;
+        }
+
+        public double X => this.iuh;
+
+        public double Y => this.iui;
+    }
+
+    /// <summary>Items drawn inside a clip (g), when it has one.</summary>
+    internal class ClippedGroupShape : RichTextNode
+    {
+        public RectD? g;
+
+        public ClippedGroupShape()
+        {
+            this.f = new List<RichTextNode>();
+        }
+
+        public List<RichTextNode> Shapes => this.f;
+
+        public List<RichTextNode> Items => this.f;
+
+        public RectD? Clip
+        {
+            get { return this.g; }
+            set { this.g = value; }
+        }
+
+        public RectD? ClipRect
+        {
+            get { return this.g; }
+            set { this.g = value; }
+        }
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            if (this.g.HasValue)
+            {
+                this.g = Moved(this.g.Value, scaleX, scaleY, dx, dy);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A freeform shape: its outlines (gi) filled with aj and stroked with gj at width gk, its text
+    /// (gl), the picture its outline clips (gm); gn: the flips and rotations apply.
+    /// </summary>
+    internal class GroupShape : RichTextNode
+    {
+        public IFillFormat aj;
+
+        public List<FreeformPath> gi = new List<FreeformPath>();
+
+        public ILineFormat gj;
+
+        public double gk;
+
+        public TextCell gl;
+
+        public PictureFillData gm;
+
+        public bool gn;
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            foreach (FreeformPath path in this.gi)
+            {
+                path.Transform(scaleX, scaleY, dx, dy);
+            }
+            this.gm?.avh(scaleX, scaleY);
+            this.gm?.avg(dx, dy);
+            this.gm?.c();
+        }
+    }
+
+    /// <summary>A line from em to en, eo wide, dashed by ep (lengths) from eq.</summary>
+    internal class LineShape : RichTextNode
+    {
+        public Point2D em;
+
+        public Point2D en;
+
+        public double eo;
+
+        public List<double> ep;
+
+        public double eq;
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            this.em = Moved(this.em, scaleX, scaleY, dx, dy);
+            this.en = Moved(this.en, scaleX, scaleY, dx, dy);
+        }
+    }
+
+    /// <summary>A rectangle filled with one colour.</summary>
+    internal class RectangleShape : RichTextNode
+    {
+        public RectangleShape(RectD bounds, ColorValue color, RectD? clip)
+        {
+            this.h = bounds;
+            this.j = color;
+            this.i = clip;
+        }
+    }
+
+    /// <summary>A rectangle filled with a gradient: stops p (colour a, transparency b), kind q, angle r, centre s.</summary>
+    internal class GradientRectangleShape : RichTextNode
+    {
+        public List<(ColorValue a, double b)> p = new List<(ColorValue a, double b)>();
+
+        public GradientFillType q;
+
+        public double r;
+
+        public Point2D s;
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            this.s = Moved(this.s, scaleX, scaleY, dx, dy);
+        }
+    }
+
+    /// <summary>A rectangle filled with a hatch of pattern v in fore colour u over back colour t.</summary>
+    internal class HatchRectangleShape : RichTextNode
+    {
+        public ColorValue t;
+
+        public ColorValue u;
+
+        public PatternType2 v;
+    }
+
+    /// <summary>A rectangle filled as a fill format says (pictures and textures).</summary>
+    internal class PatternRectangleShape : RichTextNode
+    {
+        public IFillFormat aj;
+    }
+
+    /// <summary>A filled polygon through gh.</summary>
+    internal class PolygonShape : RichTextNode
+    {
+        public Point2D[] gh;
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            Moved(this.gh, scaleX, scaleY, dx, dy);
+        }
+    }
+
+    /// <summary>A line through gh.</summary>
+    internal class PolylineShape : RichTextNode
+    {
+        public Point2D[] gh;
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            Moved(this.gh, scaleX, scaleY, dx, dy);
+        }
+    }
+
+    /// <summary>A rectangle's outline in colour er, es wide, with its caps, joins and dashes.</summary>
+    internal class RectangleShape2 : RichTextNode
+    {
+        public ColorValue er;
+
+        public double es;
+
+        public LineCapStyle et;
+
+        public LineJoinStyle eu;
+
+        public LineDashStyle ev;
+
+        public RectangleShape2(RectD bounds, ColorValue color, double width)
+        {
+            this.h = bounds;
+            this.er = color;
+            this.es = width;
+        }
+
+        public LineCapStyle CapStyle
+        {
+            get { return this.et; }
+            set { this.et = value; }
+        }
+
+        public LineJoinStyle JoinStyle
+        {
+            get { return this.eu; }
+            set { this.eu = value; }
+        }
+
+        public LineDashStyle DashStyle
+        {
+            get { return this.ev; }
+            set { this.ev = value; }
+        }
+
+        /// <summary>How transparent the outline is (0 opaque, 1 invisible).</summary>
+        public double Transparency
+        {
+            get { return this.k; }
+            set { this.k = value; }
+        }
+    }
+
+    /// <summary>A triangle through gp, outlined eo wide.</summary>
+    internal class TriangleShape : RichTextNode
+    {
+        public double eo;
+
+        public Point2D[] gp;
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            Moved(this.gp, scaleX, scaleY, dx, dy);
+        }
+    }
+
+    /// <summary>An ellipse in its box: filled, or outlined eo wide (gq).</summary>
+    internal class EllipseShape : RichTextNode
+    {
+        public double eo;
+
+        public bool gq;
+    }
+
+    /// <summary>The place of an item that is not drawn (a chart or picture left out).</summary>
+    internal class PlaceholderShape : RichTextNode
+    {
+    }
+
+    /// <summary>
+    /// A picture: its bytes (ez) or stream (fa) of type fk, laid out in the box as fj says, the part of
+    /// the image shown (ew), the box a fill brush is made for (ex), grayscale (ey), its transparency (fb),
+    /// and the fill format it comes from (aj).
+    /// </summary>
+    internal class PictureFillData : RichTextNode
+    {
+        public IFillFormat aj;
+
+        public RectD? ew;
+
+        public RectD ex;
+
+        public bool ey;
+
+        public byte[] ez;
+
+        public Stream fa;
+
+        public double fb;
+
+        public ImageLayout fj;
+
+        public ImageType fk;
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            this.ex = Moved(this.ex, scaleX, scaleY, dx, dy);
+        }
+    }
+
+    /// <summary>
+    /// A barcode: the symbology (fm) and text (fn), the margins left, right, top and bottom (fo..fr),
+    /// the options (fs), the caption's text format (ft), the supplement (fu), the background (fv), and
+    /// the text drawn instead when the code cannot be drawn (fw).
+    /// </summary>
+    internal class BarcodeShape : RichTextNode
+    {
+        public GrapeCity.Documents.Barcode.CodeType fm;
+
+        public string fn;
+
+        public double fo;
+
+        public double fp;
+
+        public double fq;
+
+        public double fr;
+
+        public GrapeCity.Documents.Barcode.BarcodeOptions fs;
+
+        public GrapeCity.Documents.Text.TextFormat ft;
+
+        public string fu;
+
+        public System.Drawing.Color fv;
+
+        public RichTextRun fw;
+    }
+
+    /// <summary>One outline of a shape: its path commands (coordinates in EMU).</summary>
+    internal class FreeformPath
+    {
+        public List<PathSegment> e = new List<PathSegment>();
+
+        public List<PathSegment> Segments => this.e;
+
+        public FreeformPath Clone()
+        {
+            FreeformPath copy = new FreeformPath();
+            foreach (PathSegment segment in this.e)
+            {
+                copy.e.Add(segment.Clone());
+            }
+            return copy;
+        }
+
+        /// <summary>Scales the path, then moves it by dx, dy points.</summary>
+        public void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            foreach (PathSegment segment in this.e)
+            {
+                segment.Transform(scaleX, scaleY, FontMetrics.PointsToEmu(dx), FontMetrics.PointsToEmu(dy));
+            }
+        }
+    }
+
+    /// <summary>A command of a path (a: its kind); points and sizes in EMU.</summary>
+    internal class PathSegment
+    {
+        public PathCommand a;
+
+        public PathCommand Command
+        {
+            get { return this.a; }
+            set { this.a = value; }
+        }
+
+        public virtual PathSegment Clone()
+        {
+            return (PathSegment)this.MemberwiseClone();
+        }
+
+        internal virtual void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+        }
+    }
+
+    /// <summary>A move or a line to the point b, c.</summary>
+    internal class PathMoveSegment : PathSegment
+    {
+        public double b;
+
+        public double c;
+
+        public double X
+        {
+            get { return this.b; }
+            set { this.b = value; }
+        }
+
+        public double Y
+        {
+            get { return this.c; }
+            set { this.c = value; }
+        }
+
+        internal override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            this.b = this.b * scaleX + dx;
+            this.c = this.c * scaleY + dy;
+        }
+    }
+
+    /// <summary>An arc of radii e, f from start angle g sweeping h (60000ths of a degree), turned by i.</summary>
+    internal class ArcPathCommand : PathSegment
+    {
+        public double e;
+
+        public double f;
+
+        public double g;
+
+        public double h;
+
+        public double i;
+
+        internal override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            this.e *= scaleX;
+            this.f *= scaleY;
+        }
+    }
+
+    /// <summary>A quadratic or cubic Bezier through its control points and end point (d).</summary>
+    internal class CurvePathCommand : PathSegment
+    {
+        public List<Tuple<double, double>> d = new List<Tuple<double, double>>();
+
+        public List<Tuple<double, double>> Points => this.d;
+
+        public override PathSegment Clone()
+        {
+            CurvePathCommand copy = (CurvePathCommand)base.Clone();
+            copy.d = new List<Tuple<double, double>>(this.d);
+            return copy;
+        }
+
+        internal override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            for (int index = 0; index < this.d.Count; index++)
+            {
+                this.d[index] = Tuple.Create(this.d[index].Item1 * scaleX + dx, this.d[index].Item2 * scaleY + dy);
+            }
+        }
+    }
+}
