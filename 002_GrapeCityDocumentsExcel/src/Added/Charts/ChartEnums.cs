@@ -76,13 +76,17 @@ namespace GrapeCity.Documents.Excel.Drawing
         Secondary,
     }
 
-    /// <summary>Where the other axis crosses an axis.</summary>
+    /// <summary>
+    /// Where the other axis crosses an axis: automatically, at the maximum or the minimum, or at
+    /// a given value (Custom; Value is its other version's name).
+    /// </summary>
     public enum AxisCrosses
     {
         Automatic,
         Maximum,
         Minimum,
-        Value,
+        Custom,
+        Value = Custom,
     }
 
     /// <summary>The kind of a chart axis.</summary>
