@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     public bool Accept(FilterContext context, int row, int column, object value, bool flag)
     {
       double dFilter;
-      return CalcHelper.f(value, out dFilter, ConverterSettings.e) && this.predicate(dFilter);
+      return CalcHelper.f(value, out dFilter, FormatContext.e) && this.predicate(dFilter);
     }
   }
 }

@@ -7,6 +7,6 @@ namespace GrapeCity.Documents.Excel
   {
     internal static bool IsValueNumeric(object value) => FormulaDecoder.ag(value);
 
-    internal static string FormatValue(object value, ConverterSettings settings) => FormulaDecoder.aj(value, settings);
+    internal static string FormatValue(object value, FormatContext settings) => FormulaDecoder.aj(value, settings);
   }
 }

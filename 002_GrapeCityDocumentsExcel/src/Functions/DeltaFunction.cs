@@ -9,7 +9,7 @@ internal class DeltaFunction : FunctionBase2
 	
 	protected override double ComputeNumber(CalcContext2 context, Dependency args)
 	{
-		ConverterSettings settings = args.ho;
+		FormatContext settings = args.ho;
 		double first = 0d;
 		double second = 0d;
 

@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel.Functions
         }
 
 
-        public static CalcValue2 LookupVertical(ref CalcError ret, CalcValue2 val, CalcReferenceResult lookup_array, double col_index, ConverterSettings ci, bool caseSensitive, bool range_lookup = true)
+        public static CalcValue2 LookupVertical(ref CalcError ret, CalcValue2 val, CalcReferenceResult lookup_array, double col_index, FormatContext ci, bool caseSensitive, bool range_lookup = true)
         {
             CalcValue2 none;
             none = default(CalcValue2);
@@ -1373,7 +1373,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         private static string FormatFormula(string formula, CalcSource source)
         {
-            ConverterSettings iFormat = source.ia;
+            FormatContext iFormat = source.ia;
             string value = source.jl.da.hs(formula, iFormat.m, false, false);
             return value;
         }
@@ -1405,7 +1405,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// Returns the format stored by the most recent ConvertNode call, or null when that node
         /// was text.
         /// </summary>
-        public override string GetDescription(ConverterSettings settings)
+        public override string GetDescription(FormatContext settings)
         {
             return this.numberFormat;
         }
@@ -1439,7 +1439,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return null;
         }
 
-        private ValueGrid SelectValues(string xml, string xPath, ConverterSettings settings)
+        private ValueGrid SelectValues(string xml, string xPath, FormatContext settings)
         {
             var doc = new XmlDocument();
             // With no resolver, external resources named by the document are not fetched while it
@@ -1484,7 +1484,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return mgr;
         }
 
-        public CalcValue2 ConvertNode(XmlNode node, ConverterSettings settings)
+        public CalcValue2 ConvertNode(XmlNode node, FormatContext settings)
         {
             // An element counts as a value only when its sole child is text. Empty elements and
             // those with child elements give #VALUE! in their own cell.
@@ -1640,7 +1640,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 if (index != 0)
                 {
                     builder.Append('[');
-                    builder.Append(index.ToString(ConverterSettings.e.i));
+                    builder.Append(index.ToString(FormatContext.e.i));
                     builder.Append(']');
                 }
             }

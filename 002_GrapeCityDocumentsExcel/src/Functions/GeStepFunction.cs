@@ -9,7 +9,7 @@ internal class GeStepFunction : FunctionBase2
 	
 	protected override double ComputeNumber(CalcContext2 context, Dependency args)
 	{
-		ConverterSettings settings = args.ho;
+		FormatContext settings = args.ho;
 		double step;
 		double number;
 

@@ -17,7 +17,7 @@ internal class Hex2BinFunction : TextFunctionBase
 		if (args.or(1))
 		{
 			hasPlaces = true;
-			ConverterSettings settings = args.ho;
+			FormatContext settings = args.ho;
 			CalcError error = CalcError.None;
 			places = NumberConversion.g(args.on(context, 1), ref error, settings, context);
 			if (error != CalcError.None)

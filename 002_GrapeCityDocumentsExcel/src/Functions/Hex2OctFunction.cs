@@ -18,7 +18,7 @@ internal class Hex2OctFunction : TextFunctionBase
 		if (args.or(1))
 		{
 			hasPlaces = true;
-			ConverterSettings settings = args.ho;
+			FormatContext settings = args.ho;
 
 			CalcError error = CalcError.None;
 			places = NumberConversion.g(args.on(context, 1), ref error, settings, context);
