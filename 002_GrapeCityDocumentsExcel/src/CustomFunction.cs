@@ -401,7 +401,7 @@ namespace GrapeCity.Documents.Excel
       return (RangeReference) range;
     }
 
-    string IFunctionInvoker.Format(CultureSettings culture) => (string) null;
+    string IFunctionInvoker.Format(FormatContext culture) => (string) null;
 
     Task<object> IFunctionInvoker.EvaluateAsync(ICalcState state, IEvaluationContext context) => throw new NotSupportedException();
   }
