@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
   {
     #region PrintOutWriterBase members
 
-public void PrintOut(Workbook workbook, PdfExporterBase exporter, PrintOutOptions options, int? index=null)
+public override void PrintOut(Workbook workbook, PdfExporterBase exporter, PrintOutOptions options, int? index=null)
     {
       SystemPrintDocument spd = new SystemPrintDocument
       {
