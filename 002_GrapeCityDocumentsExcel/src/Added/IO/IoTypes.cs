@@ -136,3 +136,27 @@ namespace GrapeCity.Documents.Excel
         public int threadedCommentIndex = 1;
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The writer of a part a drawing points at (a chart): the relationship id it is written
+    /// under, whether it is a chartEx part, and the part itself written to its stream.
+    /// </summary>
+    internal abstract class PartWriterBase
+    {
+        protected PartWriterBase(string relationshipId)
+        {
+            RelationshipId = relationshipId;
+        }
+
+        public string RelationshipId { get; }
+
+        /// <summary>
+        /// Whether the part is a chartEx part (xl/charts/chartExN.xml) rather than a chart.
+        /// </summary>
+        public virtual bool IsChartEx => false;
+
+        public abstract void WriteTo(System.IO.Stream stream);
+    }
+}
