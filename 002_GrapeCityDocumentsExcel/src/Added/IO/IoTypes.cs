@@ -160,3 +160,24 @@ namespace GrapeCity.Documents.Excel
         public abstract void WriteTo(System.IO.Stream stream);
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// What the package model reader and writer share: a part name as [Content_Types].xml writes
+    /// it ("/xl/activeX/activeX1.xml", escaped as a URI) turned into the name of the package entry
+    /// ("xl/activeX/activeX1.xml").
+    /// </summary>
+    internal abstract class PackageHelpers
+    {
+        public static string a(string partName)
+        {
+            if (string.IsNullOrEmpty(partName))
+            {
+                return partName;
+            }
+            string name = System.Uri.UnescapeDataString(partName);
+            return name.StartsWith("/", System.StringComparison.Ordinal) ? name.Substring(1) : name;
+        }
+    }
+}
