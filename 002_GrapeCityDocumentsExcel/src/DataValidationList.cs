@@ -773,13 +773,13 @@ namespace GrapeCity.Documents.Excel
 		private bool AreEquivalent(DataValidationRule vls, DataValidationRule vld)
 		{
 			return vls.p == vld.p &&
-				vls.m == vld.m &&
+				vls.Type == vld.Type &&
 				vls.v == vld.v &&
 				vls.t == vld.t &&
 				vls.u == vld.u &&
 				vls.s == vld.s &&
 				vls.o == vld.o &&
-				vls.n == vld.n &&
+				vls.Operator == vld.Operator &&
 				vls.x == vld.x &&
 				vls.w == vld.w &&
 				vls.r == vld.r &&
@@ -813,9 +813,9 @@ namespace GrapeCity.Documents.Excel
 				throw new ArgumentException(LocalizedMessages.ck);
 			}
 			var item = new DataValidationRule();
-			item.m = type;
+			item.Type = type;
 			item.t = opera;
-			item.n = compType;
+			item.Operator = compType;
 			item.f(FormulaIndex.Formula1, formula1);
 			item.f(FormulaIndex.Formula2, formula2);
 			item.k = refers;
@@ -864,9 +864,9 @@ namespace GrapeCity.Documents.Excel
 
 		private void UpdateRule(DataValidationRule dvl, ValidationType type, ValidationAlertStyle2 opera, ValidationOperator2 compType, object formula1, object formula2)
 		{
-			dvl.m = type;
+			dvl.Type = type;
 			dvl.t = opera;
-			dvl.n = compType;
+			dvl.Operator = compType;
 			dvl.f(FormulaIndex.Formula1, formula1);
 			dvl.f(FormulaIndex.Formula2, formula2);
 		}

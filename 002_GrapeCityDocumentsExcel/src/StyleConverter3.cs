@@ -559,7 +559,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                 v = dv.n();
                 // A formula is re-set only when its holder reports h. An empty formula result
                 // keeps whatever the copy already holds.
-                if (dv.ai_ != null && dv.ai_.h)
+                if (dv.ai_ != null && dv.ai_.IsFormula)
                 {
                     var f = dv.e(FormulaIndex.Formula1, OutputFormat.General, null, null);
                     if (!string.IsNullOrEmpty(f))
@@ -567,7 +567,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                         v.f(FormulaIndex.Formula1, f);
                     }
                 }
-                if (dv.aj_ != null && dv.aj_.h)
+                if (dv.aj_ != null && dv.aj_.IsFormula)
                 {
                     var vao = dv.e(FormulaIndex.Formula2, OutputFormat.General, null, null);
                     if (!string.IsNullOrEmpty(vao))
