@@ -1,14 +1,20 @@
 namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
-    /// The base of the drawing objects that belong to another one (shapes, charts, their axes
-    /// and formats). Link is the object this one belongs to; a copy made member by member still
-    /// points at the original's owner, so whoever copies cuts it (sets it to null) before the
-    /// copy is attached elsewhere.
+    /// The base of the drawing model objects (shape collections, charts, their axes and
+    /// formats) that hand out a public object standing for them: the object is made on the first
+    /// request and kept here (WorksheetImpl keeps the sheet's shape collection wrapper so). A
+    /// copy made member by member would share it, so whoever copies cuts the link.
     /// </summary>
     internal abstract class ChartBase
     {
-        public ChartBase Link;
+        public object Link;
+
+        public object ShapeContainerHelper
+        {
+            get { return this.Link; }
+            set { this.Link = value; }
+        }
     }
 
     /// <summary>
