@@ -2,6 +2,22 @@ using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
+    /// <summary>A point in 3-D space (a:anchor of a backdrop): x, y and z in EMUs.</summary>
+    internal class Point3D
+    {
+        public long d;
+        public long e;
+        public long f;
+    }
+
+    /// <summary>A vector in 3-D space (a:norm, a:up of a backdrop): dx, dy and dz in EMUs.</summary>
+    internal class Vector3D
+    {
+        public long d;
+        public long e;
+        public long f;
+    }
+
     /// <summary>
     /// A language element (CT_TextLanguageID: val), the culture tag of the chart's text. It
     /// converts from and to its tag.
