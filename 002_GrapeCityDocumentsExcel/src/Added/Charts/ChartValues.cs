@@ -2,6 +2,17 @@ using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
+    /// <summary>
+    /// An axis id of an extended chart's series (cx:axisId: val), which ties the series to the
+    /// axis it is plotted on (a pareto line to its percentage axis).
+    /// </summary>
+    internal class DataLabelItem
+    {
+        public uint? b;
+
+        public DataLabelItem Clone() => (DataLabelItem)this.MemberwiseClone();
+    }
+
     /// <summary>A point in 3-D space (a:anchor of a backdrop): x, y and z in EMUs.</summary>
     internal class Point3D
     {
