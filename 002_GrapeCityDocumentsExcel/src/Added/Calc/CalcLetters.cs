@@ -37,6 +37,13 @@ namespace GrapeCity.Documents.Excel
         bool rn(string name) => HasVariable(name);
     }
 
+    /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
+    internal partial interface IFunctionCallInfo
+    {
+        FormulaKind hj => Kind;
+        IEvaluationOptions hk => Options;
+    }
+
     /// <summary>
     /// A call's arguments under the letters of the lettered engine (Dependency): hl IsInArray .. hr
     /// Settings, oj Nest .. oq GetFlag; and under the names of the operand-list files (ArgumentList).
@@ -70,7 +77,8 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// A calculated operand under the letters of the lettered engine (CalcReferenceResult): iv Dirty
-    /// .. ji ColumnCount, kh ValueType .. km ErrorValue, and its methods by their signatures.
+    /// .. ji ColumnCount, kh ValueType .. km ErrorValue, and its methods by their signatures (the
+    /// function files name EvaluateNumber/Text/Logical ri/rj/rk, the lambda files rp/rq/rr).
     /// </summary>
     internal abstract partial class RangeReference
     {
@@ -113,6 +121,9 @@ namespace GrapeCity.Documents.Excel
         public void ra(CalcValue value) => OnSetValue(value);
         public void rb(CellGrid3 grid) => OnSetArea(grid);
         public IEnumerable<CellReference> ro(string sheetName, ref CalcError error) => ShiftReferences(sheetName, ref error);
+        public double ri(ICalcState state) => EvaluateNumber(state);
+        public string rj(ICalcState state) => EvaluateText(state);
+        public bool rk(ICalcState state) => EvaluateLogical(state);
         public double rp(ICalcState state) => EvaluateNumber(state);
         public string rq(ICalcState state) => EvaluateText(state);
         public bool rr(ICalcState state) => EvaluateLogical(state);
@@ -242,5 +253,11 @@ namespace GrapeCity.Documents.Excel
             public static int a(double value, ICalcState context, CalcError error = CalcError.Num) => ToIntOrSetError(value, context, error);
             public static int b(double value, ref CalcError error) => ToIntOrRefError(value, ref error);
         }
+    }
+
+    /// <summary>A call's argument operands under their letter (ArgumentList2.d).</summary>
+    internal partial class ParamList
+    {
+        public System.Collections.Generic.IEnumerable<Operand> d => Items;
     }
 }

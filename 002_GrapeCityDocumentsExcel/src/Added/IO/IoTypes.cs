@@ -1,0 +1,138 @@
+// An array constant's values are written to the formula text writer under this name.
+global using ValueWriter = GrapeCity.Documents.Excel.FormulaWriter;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Where the HTML export puts the style sheet of the cells: in the page's head (Internal), in a
+    /// file of its own (External) or on each element (Inline).
+    /// </summary>
+    public enum CssExportType
+    {
+        Internal,
+        External,
+        Inline,
+    }
+
+    /// <summary>
+    /// Parses a CSV field in place of the built-in detection: it is given the field's text and
+    /// position and the value and number format found for it, and may set others on the result
+    /// (a null value keeps the one found).
+    /// </summary>
+    public interface ICsvParser
+    {
+        void Parse(CsvParseResult result, CsvParseContext context);
+    }
+
+    /// <summary>
+    /// A mention in a threaded comment: the mentioned person's id (e) and the mention's id (f),
+    /// both without their braces, and where it stands in the text: start (g) and length (h).
+    /// </summary>
+    internal class Mention
+    {
+        public string e;
+
+        public string f;
+
+        public int g;
+
+        public int h;
+
+        public string PersonId => e;
+
+        public string Id => f;
+
+        public int StartIndex => g;
+
+        public int Length => h;
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A file attached to a cell as the sheet JSON keeps it: its content type (f), name (e) and
+    /// content as a data URL (d).
+    /// </summary>
+    internal class AttachmentData2
+    {
+        public string Type { get; set; }
+
+        public string Name { get; set; }
+
+        public string DataUrl { get; set; }
+
+        public string f
+        {
+            get => Type;
+            set => Type = value;
+        }
+
+        public string e
+        {
+            get => Name;
+            set => Name = value;
+        }
+
+        public string d
+        {
+            get => DataUrl;
+            set => DataUrl = value;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
+{
+    /// <summary>
+    /// A timeline cache's period (CT_TimelineCacheTimePeriod): its start and end dates as written,
+    /// "yyyy-MM-ddTHH:mm:ss" (c and d in the schema).
+    /// </summary>
+    internal class TimePeriod2
+    {
+        public string StartDate { get; set; }
+
+        public string EndDate { get; set; }
+
+        public string c
+        {
+            get => StartDate;
+            set => StartDate = value;
+        }
+
+        public string d
+        {
+            get => EndDate;
+            set => EndDate = value;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The next number of each kind of part the sheets of a workbook point at (tables, drawings,
+    /// comments ...), shared by all sheets so that every part gets a name of its own: the first
+    /// table of the workbook is table1.xml, the next one, on whatever sheet, table2.xml.
+    /// </summary>
+    internal class RelationshipCounters
+    {
+        public int pivotTableIndex = 1;
+
+        public int tableIndex = 1;
+
+        public int drawingIndex = 1;
+
+        public int vmlDrawingIndex = 1;
+
+        public int ctrlPropIndex = 1;
+
+        public int slicerIndex = 1;
+
+        public int timelineIndex = 1;
+
+        public int commentsIndex = 1;
+
+        public int threadedCommentIndex = 1;
+    }
+}
