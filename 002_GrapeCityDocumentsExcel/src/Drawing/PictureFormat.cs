@@ -766,7 +766,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       BlipFill sp = null;
       if (this.sourceModel != null)
       {
-        sp = clone ? this.sourceModel : this.sourceModel.a();
+        sp = clone ? this.sourceModel : this.sourceModel.Clone();
       }
       else
       {

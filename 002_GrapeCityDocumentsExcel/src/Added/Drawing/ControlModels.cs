@@ -1,0 +1,82 @@
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// One corner of a control's cell anchor as the drawing part stores it (xdr:from, xdr:to):
+    /// column, column offset in EMUs, row, row offset in EMUs.
+    /// </summary>
+    internal class ColorOffsets
+    {
+        /// <summary>col</summary>
+        public int e;
+        /// <summary>colOff</summary>
+        public long f;
+        /// <summary>row</summary>
+        public int g;
+        /// <summary>rowOff</summary>
+        public long h;
+    }
+
+    /// <summary>
+    /// One corner of a control's cell anchor as the control shape keeps it: a cell index and the
+    /// offset into that cell in points (FormControlImporter turns the offsets into EMUs).
+    /// </summary>
+    internal class InsetValues
+    {
+        public int e;
+        public double f;
+        public int g;
+        public double h;
+    }
+
+    /// <summary>
+    /// The legacy settings of a form control shape: its stored properties, its cell anchor (from
+    /// and to), the fill and line it takes its colours from, and whether it prints.
+    /// </summary>
+    internal class ControlDefinition
+    {
+        public ControlProperties2 e;
+        /// <summary>the cell anchor: c from, d to</summary>
+        public LineFillColors f;
+        /// <summary>the fill and line sources</summary>
+        public ControlTextSource g;
+        /// <summary>prints with the sheet</summary>
+        public bool? h;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The lock flags of a shape's client data: the shape is locked, its text is locked.
+    /// </summary>
+    internal class ControlOptions
+    {
+        /// <summary>locked</summary>
+        public bool c = true;
+        /// <summary>text locked</summary>
+        public bool d = true;
+    }
+
+    /// <summary>The fill and the line a control's colours come from.</summary>
+    internal class ControlTextSource
+    {
+        public FillSource c;
+        public LineSource d;
+    }
+
+    /// <summary>
+    /// The line a control draws with: its weight in points, its colour and the flag that turns
+    /// it off (1 or more).
+    /// </summary>
+    internal class LineSource
+    {
+        /// <summary>weight</summary>
+        public double? h;
+        /// <summary>colour</summary>
+        public string i;
+        /// <summary>no line</summary>
+        public double? j;
+    }
+}

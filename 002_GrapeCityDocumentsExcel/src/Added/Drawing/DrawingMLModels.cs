@@ -1,0 +1,312 @@
+using System.Collections.Generic;
+
+// The DrawingML shape model (a: namespace) that the shapes build when they are saved and read back
+// when they are loaded: transform, preset geometry, fills, blips, lines, effect list, the 3-D scene
+// and shape, and the shape's non-visual properties. The letters are those the shape, picture and
+// reader files use.
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The base of the fills a shape can have (noFill, solidFill, gradFill, blipFill, pattFill,
+    /// grpFill): the shape's fill format writes one of them.
+    /// </summary>
+    internal abstract class ShapeFillBase
+    {
+    }
+
+    /// <summary>
+    /// The group fill (grpFill): the shape takes the fill of the group it belongs to.
+    /// </summary>
+    internal class GroupFill : ShapeFillBase
+    {
+    }
+
+    /// <summary>An offset in EMUs (a:off, a:chOff: x and y).</summary>
+    internal class PointOffset
+    {
+        /// <summary>x</summary>
+        public long c;
+        /// <summary>y</summary>
+        public long d;
+    }
+
+    /// <summary>A size in EMUs (a:ext, a:chExt: cx and cy).</summary>
+    internal class SizeExtent
+    {
+        /// <summary>cx</summary>
+        public long c;
+        /// <summary>cy</summary>
+        public long d;
+    }
+
+    /// <summary>
+    /// The 2-D transform of a shape (a:xfrm): offset, extent, rotation in 60000ths of a degree and
+    /// the flips.
+    /// </summary>
+    internal class Transform2D
+    {
+        /// <summary>off</summary>
+        public PointOffset f;
+        /// <summary>ext</summary>
+        public SizeExtent g;
+        /// <summary>rot</summary>
+        public int h;
+        /// <summary>flipH</summary>
+        public bool i;
+        /// <summary>flipV</summary>
+        public bool j;
+    }
+
+    /// <summary>
+    /// The transform of a group (a:xfrm of grpSpPr): like <see cref="Transform2D"/> plus the child
+    /// offset and extent that the children's coordinates are given in.
+    /// </summary>
+    internal class GroupTransform2D
+    {
+        /// <summary>off</summary>
+        public PointOffset h;
+        /// <summary>ext</summary>
+        public SizeExtent i;
+        /// <summary>chOff</summary>
+        public PointOffset j;
+        /// <summary>chExt</summary>
+        public SizeExtent k;
+        /// <summary>rot</summary>
+        public int l;
+        /// <summary>flipH</summary>
+        public bool m;
+        /// <summary>flipV</summary>
+        public bool n;
+    }
+
+    /// <summary>
+    /// One adjust value of a preset geometry (a:gd): its name and its formula, e.g. "adj" and
+    /// "val 25000".
+    /// </summary>
+    internal class ShapeGuide
+    {
+        /// <summary>name</summary>
+        public string c;
+        /// <summary>fmla</summary>
+        public string d;
+    }
+
+    /// <summary>A preset geometry (a:prstGeom): the shape type and its adjust values.</summary>
+    internal class PresetGeometry2
+    {
+        /// <summary>avLst</summary>
+        public GuideList c;
+        /// <summary>prst</summary>
+        public PresetShapeType d = PresetShapeType.rect;
+    }
+
+    /// <summary>
+    /// An extension list (a:extLst): the extensions in the order they were read, each with its
+    /// uri.
+    /// </summary>
+    internal class ExtensionList
+    {
+        public List<BlipFillItem> b = new List<BlipFillItem>();
+    }
+
+    /// <summary>A rectangle of fractions in 1/100000 (a:srcRect, a:fillRect: l, t, r, b).</summary>
+    internal class Rectangle2
+    {
+        /// <summary>l</summary>
+        public PercentageValue f = new PercentageValue();
+        /// <summary>t</summary>
+        public PercentageValue g = new PercentageValue();
+        /// <summary>r</summary>
+        public PercentageValue h = new PercentageValue();
+        /// <summary>b</summary>
+        public PercentageValue i = new PercentageValue();
+    }
+
+    /// <summary>
+    /// The picture data of a blip: the image bytes and their format.
+    /// </summary>
+    internal class BlipBlob
+    {
+        public byte[] c;
+        public ImageFormat2 d;
+
+        public byte[] Bytes
+        {
+            get { return this.c; }
+            set { this.c = value; }
+        }
+
+        public ImageFormat2 Format
+        {
+            get { return this.d; }
+            set { this.d = value; }
+        }
+
+        /// <summary>A copy with its own copy of the bytes.</summary>
+        public BlipBlob a()
+        {
+            BlipBlob copy = (BlipBlob)this.MemberwiseClone();
+            if (this.c != null)
+            {
+                copy.c = (byte[])this.c.Clone();
+            }
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// A blip (a:blip): the picture and the effects applied to it (alpha, black and white, colour
+    /// change, grayscale, luminance), its extensions and its relationship id.
+    /// </summary>
+    internal class BlipProperties
+    {
+        /// <summary>alphaModFix</summary>
+        public fvj ab;
+        /// <summary>biLevel</summary>
+        public fvm ad;
+        /// <summary>clrChange</summary>
+        public fvo af;
+        /// <summary>grayscl</summary>
+        public fvs aj;
+        /// <summary>lum</summary>
+        public fvv al;
+        /// <summary>the picture data</summary>
+        public BlipBlob an;
+        /// <summary>extLst</summary>
+        public ExtensionList ao;
+        /// <summary>r:embed</summary>
+        public string ap;
+
+        /// <summary>A copy whose picture data is copied too.</summary>
+        public BlipProperties a()
+        {
+            BlipProperties copy = (BlipProperties)this.MemberwiseClone();
+            if (this.an != null)
+            {
+                copy.an = this.an.a();
+            }
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// A picture fill (a:blipFill): the blip, the source rectangle, tile or stretch, the dpi and
+    /// whether it turns with the shape.
+    /// </summary>
+    internal class BlipFill : ShapeFillBase
+    {
+        /// <summary>blip</summary>
+        public BlipProperties a;
+        /// <summary>srcRect</summary>
+        public Rectangle2 b;
+        /// <summary>tile</summary>
+        public TileFill c;
+        /// <summary>stretch</summary>
+        public StretchFill d;
+        /// <summary>dpi</summary>
+        public uint? e;
+        /// <summary>rotWithShape</summary>
+        public bool g = true;
+
+        /// <summary>A copy whose blip is copied too.</summary>
+        public BlipFill Clone()
+        {
+            BlipFill copy = (BlipFill)this.MemberwiseClone();
+            if (this.a != null)
+            {
+                copy.a = this.a.a();
+            }
+            return copy;
+        }
+    }
+
+    /// <summary>A colour change of a blip (a:clrChange): from, to, and whether alpha counts.</summary>
+    internal class fvo
+    {
+        /// <summary>clrFrom</summary>
+        public ColorChoice d;
+        /// <summary>clrTo</summary>
+        public ColorChoice e;
+        /// <summary>useA</summary>
+        public bool f = true;
+    }
+
+    /// <summary>The luminance effect of a blip (a:lum): brightness and contrast.</summary>
+    internal class fvv
+    {
+        /// <summary>bright</summary>
+        public PercentageValue c;
+        /// <summary>contrast</summary>
+        public PercentageValue d;
+    }
+
+    /// <summary>A preset dash of a line (a:prstDash); the line's dash style is carried by the line format.</summary>
+    internal class PresetDash
+    {
+    }
+
+    /// <summary>A custom dash of a line (a:custDash).</summary>
+    internal class CustomDash
+    {
+    }
+
+    /// <summary>A round line join (a:round).</summary>
+    internal class RoundJoin
+    {
+    }
+
+    /// <summary>A bevel line join (a:bevel).</summary>
+    internal class BevelJoin
+    {
+    }
+
+    /// <summary>A miter line join (a:miter).</summary>
+    internal class MiterJoin
+    {
+    }
+
+    /// <summary>The locks and flags of a shape's non-visual shape properties (cNvSpPr).</summary>
+    internal class NonVisualShapeProperties
+    {
+    }
+
+    /// <summary>
+    /// The non-visual drawing properties of a shape (cNvPr): id, name, description, title,
+    /// hidden, the click hyperlink and the extensions.
+    /// </summary>
+    internal class BodyModel
+    {
+        /// <summary>hlinkClick</summary>
+        public GrapeCity.Documents.Excel.Hyperlink2 j;
+        /// <summary>extLst</summary>
+        public ExtensionList l;
+        /// <summary>id</summary>
+        public int m;
+        /// <summary>name</summary>
+        public string n;
+        /// <summary>descr</summary>
+        public string o;
+        /// <summary>title</summary>
+        public string p;
+        /// <summary>hidden</summary>
+        public bool q;
+
+        public int Id
+        {
+            get { return this.m; }
+            set { this.m = value; }
+        }
+
+        public string Name
+        {
+            get { return this.n; }
+            set { this.n = value; }
+        }
+
+        public ExtensionList ExtensionList
+        {
+            get { return this.l; }
+            set { this.l = value; }
+        }
+    }
+}
