@@ -443,8 +443,8 @@ namespace GrapeCity.Documents.Excel
 						return new ErrorOperand(CalcError.Name);
 					}
 					IFunctionInvoker invoker = GrapeCity.Documents.Excel.Functions.FunctionRegistry.FunctionsByName[key][0];
-					wx function = new wx(invoker, new ParamList(invoker, (object[])null), key);
-					return new wx(new wy(this, function, null)
+					CachedFormula function = new CachedFormula(invoker, new ParamList(invoker, (object[])null), key);
+					return new CachedFormula(new LambdaFunction(this, function, null)
 					{
 						g = true
 					}, new ParamList(this, new System.Collections.Generic.List<Operand>()), key);
@@ -467,14 +467,14 @@ namespace GrapeCity.Documents.Excel
 				}
 				if (FontMetrics.IsLambdaFunction(functionToken.FunctionName))
 				{
-					functionToken.Attributes = new wy(this, arguments);
+					functionToken.Attributes = new LambdaFunction(this, arguments);
 				}
 				if (FontMetrics.IsLetFunction(functionToken.FunctionName))
 				{
-					functionToken.Attributes = new wz(this);
+					functionToken.Attributes = new LetFunction(this);
 				}
 				var paramList = new ParamList(this, arguments);
-				var functionOperand = new wx(functionToken.Attributes, paramList, functionToken.FunctionName);
+				var functionOperand = new CachedFormula(functionToken.Attributes, paramList, functionToken.FunctionName);
 				PushArrayRowArguments(functionToken, functionOperand);
 				functionOperand.a = functionToken.ArrayMode;
 				functionOperand.IsNamed = functionToken.IsDynamic;

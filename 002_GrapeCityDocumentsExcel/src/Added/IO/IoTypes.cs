@@ -47,3 +47,92 @@ namespace GrapeCity.Documents.Excel
         public int Length => h;
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A file attached to a cell as the sheet JSON keeps it: its content type (f), name (e) and
+    /// content as a data URL (d).
+    /// </summary>
+    internal class AttachmentData2
+    {
+        public string Type { get; set; }
+
+        public string Name { get; set; }
+
+        public string DataUrl { get; set; }
+
+        public string f
+        {
+            get => Type;
+            set => Type = value;
+        }
+
+        public string e
+        {
+            get => Name;
+            set => Name = value;
+        }
+
+        public string d
+        {
+            get => DataUrl;
+            set => DataUrl = value;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
+{
+    /// <summary>
+    /// A timeline cache's period (CT_TimelineCacheTimePeriod): its start and end dates as written,
+    /// "yyyy-MM-ddTHH:mm:ss" (c and d in the schema).
+    /// </summary>
+    internal class TimePeriod2
+    {
+        public string StartDate { get; set; }
+
+        public string EndDate { get; set; }
+
+        public string c
+        {
+            get => StartDate;
+            set => StartDate = value;
+        }
+
+        public string d
+        {
+            get => EndDate;
+            set => EndDate = value;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The next number of each kind of part the sheets of a workbook point at (tables, drawings,
+    /// comments ...), shared by all sheets so that every part gets a name of its own: the first
+    /// table of the workbook is table1.xml, the next one, on whatever sheet, table2.xml.
+    /// </summary>
+    internal class RelationshipCounters
+    {
+        public int pivotTableIndex = 1;
+
+        public int tableIndex = 1;
+
+        public int drawingIndex = 1;
+
+        public int vmlDrawingIndex = 1;
+
+        public int ctrlPropIndex = 1;
+
+        public int slicerIndex = 1;
+
+        public int timelineIndex = 1;
+
+        public int commentsIndex = 1;
+
+        public int threadedCommentIndex = 1;
+    }
+}
