@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             names.c.Add("Drawing");
             names.c.Add("Chart");
         }
-        public override void ReadFrom(Stream stream)
+        public override void Load(Stream stream)
         {
             using JsonTextReader jsonTextReader = new JsonTextReader(new StreamReader(stream));
             // Dates stay as raw strings, so text that only looks like a date is not turned into a
@@ -35,17 +35,17 @@ namespace GrapeCity.Documents.Excel.AutoIo
             jsonTextReader.DateParseHandling = DateParseHandling.None;
             ChartModel = JsonModelReader.a(jsonTextReader, new ChartReadContext());
         }
-        public override void WriteTo(Stream stream)
+        public override void Save(Stream stream)
         {
             using JsonTextWriter jsonTextWriter = new JsonTextWriter(new StreamWriter(stream));
             JsonModelWriter.a(jsonTextWriter, ChartModel);
         }
-        protected override void RegisterDefaultParts(PartContext context)
+        protected override void AddConverters(PartContext context)
         {
             // The chart relation is added before the base registration runs, so it precedes any
             // parts the base adds.
             context.b.Add(new ChartRelation());
-            base.RegisterDefaultParts(context);
+            base.AddConverters(context);
         }
     }
 }

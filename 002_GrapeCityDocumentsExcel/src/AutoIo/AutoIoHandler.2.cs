@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 		/// CallbackRegistry.qun. A drawing type that has no line here gets no mapping from this
 		/// method, so a new type needs its own entry.
 		/// </summary>
-		protected override void RegisterHandlers(SchemaBuilder builder)
+		protected override void RegisterSchemas(SchemaBuilder builder)
 		{
 			// In this list each type and each qun member appears only once. Keep it that way when
 			// you add lines, because what builder.a does with a repeated type is decided inside

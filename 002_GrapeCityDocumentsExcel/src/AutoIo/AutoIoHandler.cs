@@ -4,7 +4,7 @@ using GrapeCity.Documents.Excel.AutoIo.Drawing;
 
 namespace GrapeCity.Documents.Excel.AutoIo
 {
-    internal class AutoIoHandler : SerializablePart
+    internal partial class AutoIoHandler : SerializablePart
     {
         private DrawingModel model;
 
@@ -16,12 +16,12 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
         public override string PartName => "Drawing";
 
-        protected override void RegisterRelationTypes(ContentNameList a)
+        protected override void AddFolderNames(ContentNameList a)
         {
             a.c.Add("Chart");
         }
 
-        public override void ReadJson(Stream a)
+        public override void Load(Stream a)
         {
             // Disposing the reader also closes the caller's stream, because JsonTextReader closes
             // its StreamReader by default.
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        public override void WriteJson(Stream a)
+        public override void Save(Stream a)
         {
             // Disposing the writer flushes buffered JSON into the stream and then closes it.
             using (var writer = new JsonTextWriter(new StreamWriter(a)))
@@ -43,10 +43,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        protected override void AddDefaultChildren(PartContext a)
+        protected override void AddConverters(PartContext a)
         {
             a.b.Add(new ChartRelation());
-            base.AddDefaultChildren(a);
+            base.AddConverters(a);
         }
     }
 }

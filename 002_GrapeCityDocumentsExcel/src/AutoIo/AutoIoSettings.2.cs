@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
         /// and read back. A type not given a callback here has no handler from this method, so each
         /// new chart or drawing model needs its own line.
         /// </summary>
-        protected override void RegisterHandlers(SchemaBuilder builder)
+        protected override void RegisterSchemas(SchemaBuilder builder)
         {
             // If the cache field is null, the ?? operator builds the delegate and the assignment
             // stores it, and the assignment's value is what gets passed on. If the field is

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
     /// <summary>
     /// Holds one chart, stored as JSON in the package.
     /// </summary>
-    internal class AutoIoSettings : SerializablePart
+    internal partial class AutoIoSettings : SerializablePart
     {
         private ChartModel chartModel;
 
@@ -31,12 +31,12 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        protected override void RegisterContentNames(ContentNameList contentNames)
+        protected override void AddFolderNames(ContentNameList contentNames)
         {
             contentNames.c.Add("Drawing");
         }
 
-        public override void LoadFrom(Stream stream)
+        public override void Load(Stream stream)
         {
             // Disposing the reader also closes the stream, so callers can't use it after loading.
             using (JsonTextReader jsonReader = new JsonTextReader(new StreamReader(stream)))
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        public override void SaveTo(Stream stream)
+        public override void Save(Stream stream)
         {
             // Disposing the writer flushes buffered JSON and closes the stream.
             using (JsonTextWriter jsonWriter = new JsonTextWriter(new StreamWriter(stream)))
@@ -59,11 +59,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        protected override void RegisterItems(PartContext content)
+        protected override void AddConverters(PartContext content)
         {
             content.b.Add(new ChartRelation());
 
-            base.RegisterItems(content);
+            base.AddConverters(content);
         }
 
     }

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 		/// call must be the one written for its type argument; pairing a type with another type's
 		/// handler breaks that element on read and write.
 		/// </summary>
-		protected override void RegisterTypes(SchemaBuilder builder)
+		protected override void RegisterSchemas(SchemaBuilder builder)
 		{
 			// The chart model type is listed first, followed by the text, series and style types
 			// it is made of.
