@@ -181,3 +181,31 @@ namespace GrapeCity.Documents.Excel
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A cell value kept as JSON text of its own (sparkline and barcode formulas' results): the
+    /// text, which one version of the values gives as GetRawJson and the other as ToJsonString;
+    /// each value writes one of them and the other follows it.
+    /// </summary>
+    internal interface RawJsonBase
+    {
+        string GetRawJson() => ToJsonString();
+
+        string ToJsonString() => GetRawJson();
+    }
+
+    /// <summary>
+    /// Opens the resources embedded in the library by name; b is the loader in use.
+    /// </summary>
+    internal abstract class ResourceLoaderBase
+    {
+        public static ResourceLoaderBase b;
+
+        /// <summary>
+        /// The resource of that name, or null when there is none.
+        /// </summary>
+        public abstract System.IO.Stream OpenResource(string a);
+    }
+}
