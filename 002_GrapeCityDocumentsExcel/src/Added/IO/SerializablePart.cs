@@ -213,6 +213,16 @@ namespace GrapeCity.Documents.Excel.AutoIo
         /// The member of the value that takes each kind of token (a JSON integer or text).
         /// </summary>
         public Dictionary<JTokenType, string> Routes { get; } = new Dictionary<JTokenType, string>();
+
+        /// <summary>
+        /// The schema of the value for each kind of token it may come as.
+        /// </summary>
+        public Dictionary<JTokenType, object> Shapes { get; } = new Dictionary<JTokenType, object>();
+
+        /// <summary>
+        /// Whether the value is kept as the JSON it was read as and written back unchanged.
+        /// </summary>
+        public bool IsRaw { get; protected set; }
     }
 
     internal class MemberSchema<TP> : MemberSchema
@@ -249,26 +259,50 @@ namespace GrapeCity.Documents.Excel.AutoIo
             return this;
         }
 
-        public MemberSchema<TP> f(Action<TokenRoutes<TP>> routes)
+        public MemberSchema<TP> f(Action<ListWriter<TP>> routes)
         {
-            routes(new TokenRoutes<TP>(Routes));
+            routes(new ListWriter<TP>(Routes, Shapes));
+            return this;
+        }
+
+        public MemberSchema<TP> ConfigureItems(Action<ListWriter<TP>> routes) => f(routes);
+
+        public MemberSchema<TP> Raw()
+        {
+            IsRaw = true;
             return this;
         }
     }
 
     /// <summary>
-    /// Declares which member of a value takes each kind of JSON token: a(kind).b(member).
+    /// Declares how a member's value is read from each kind of JSON token: a(kind).b(member) names
+    /// the member of the value a token of that kind goes to; Items(kind) gives the schema of the
+    /// value when it comes as that kind (an array whose items are its members by position).
     /// </summary>
-    internal class TokenRoutes<TP>
+    internal class ListWriter<TP>
     {
         private readonly Dictionary<JTokenType, string> routes;
 
-        public TokenRoutes(Dictionary<JTokenType, string> routes)
+        private readonly Dictionary<JTokenType, object> shapes;
+
+        public ListWriter(Dictionary<JTokenType, string> routes, Dictionary<JTokenType, object> shapes)
         {
             this.routes = routes;
+            this.shapes = shapes;
         }
 
         public TokenRoute a(JTokenType kind) => new TokenRoute(routes, kind);
+
+        public TypeSchema<TP> Items(JTokenType kind)
+        {
+            object schema;
+            if (!shapes.TryGetValue(kind, out schema))
+            {
+                schema = new TypeSchema<TP>();
+                shapes[kind] = schema;
+            }
+            return (TypeSchema<TP>)schema;
+        }
 
         internal class TokenRoute
         {
