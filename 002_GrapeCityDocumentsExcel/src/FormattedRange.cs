@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel
             // The cell's interval is cell.h to cell.q. It merges only when the formatting holds
             // exactly one entry whose Start and Length equal cell.g and cell.i, which is the shape
             // FromCell builds.
-            if (Formatting.g != 1 || Formatting.f[0].Start != cell.g || Formatting.f[0].Length != cell.i)
+            if (Formatting.g != 1 || Formatting[0].Start != cell.g || Formatting[0].Length != cell.i)
             {
                 return false;
             }
