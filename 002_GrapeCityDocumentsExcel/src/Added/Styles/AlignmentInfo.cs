@@ -32,6 +32,13 @@ namespace GrapeCity.Documents.Excel
 
         public AlignmentProperties Flags { get => nat; set => nat = value; }
 
+        /// <summary>nat, nau and nav under the letters the pivot layout and the sheet's style model use.</summary>
+        public AlignmentProperties nok { get => nat; set => nat = value; }
+
+        public HorizontalAlignment nol { get => nau; set => nau = value; }
+
+        public VerticalAlignment nom { get => nav; set => nav = value; }
+
         public AlignmentProperties AppliedProperties { get => nat; set => nat = value; }
 
         public HorizontalAlignment Horizontal { get => nau; set => nau = value; }

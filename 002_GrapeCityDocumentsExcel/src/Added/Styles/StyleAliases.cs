@@ -1,0 +1,6 @@
+// Other versions' names of the style records, pointed at the records that stand (rule 1):
+// AlignmentFormat is AlignmentInfo (the same alignment part of a cell format: horizontal and
+// vertical alignment, indent, wrap, shrink, rotation; its letters nok/nol/nom are nat/nau/nav),
+// and AlignmentFlags is AlignmentProperties (the same flags of the set parts).
+global using AlignmentFormat = GrapeCity.Documents.Excel.AlignmentInfo;
+global using AlignmentFlags = GrapeCity.Documents.Excel.AlignmentProperties;
