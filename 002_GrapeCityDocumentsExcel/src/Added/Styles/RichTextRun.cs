@@ -45,6 +45,12 @@ namespace GrapeCity.Documents.Excel
             set => nar = value;
         }
 
+        public FontInfo2 nas
+        {
+            get => nar;
+            set => nar = value;
+        }
+
         public int? Level
         {
             get => f;
