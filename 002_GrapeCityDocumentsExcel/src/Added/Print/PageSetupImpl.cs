@@ -1,0 +1,266 @@
+using System;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The page setup of a worksheet (IWorksheet.PageSetup): margins in points, paper, scaling, the
+    /// header and footer texts (with &amp;P, &amp;N, &amp;G codes) and pictures for odd, first and even
+    /// pages, the rows and columns repeated on every page, and what else is printed. A new sheet
+    /// starts with the spreadsheet defaults: letter paper, portrait, margins of 0.7 in left and
+    /// right, 0.75 in top and bottom, 0.3 in for header and footer, 100 % scale.
+    /// </summary>
+    internal class PageSetupImpl : IPageSetup
+    {
+        private const double PointsPerInch = 72d;
+
+        private readonly IWorksheet2 sheet;
+        private readonly PageSetupPage oddPage = new PageSetupPage();
+        private readonly PageSetupPage firstPage = new PageSetupPage();
+        private readonly PageSetupPage evenPage = new PageSetupPage();
+        private int zoom = 100;
+        private int fitToPagesWide = 1;
+        private int fitToPagesTall = 1;
+
+        public PageSetupImpl(IWorksheet2 sheet)
+        {
+            this.sheet = sheet;
+        }
+
+        /// <summary>The worksheet this page setup belongs to.</summary>
+        public IWorksheet2 Sheet => this.sheet;
+
+        public double LeftMargin { get; set; } = 0.7 * PointsPerInch;
+
+        public double TopMargin { get; set; } = 0.75 * PointsPerInch;
+
+        public double RightMargin { get; set; } = 0.7 * PointsPerInch;
+
+        public double BottomMargin { get; set; } = 0.75 * PointsPerInch;
+
+        public double HeaderMargin { get; set; } = 0.3 * PointsPerInch;
+
+        public double FooterMargin { get; set; } = 0.3 * PointsPerInch;
+
+        public bool CenterHorizontally { get; set; }
+
+        public bool CenterVertically { get; set; }
+
+        public PageOrientation Orientation { get; set; } = PageOrientation.Portrait;
+
+        public PaperSize PaperSize { get; set; } = PaperSize.Letter;
+
+        /// <summary>The paper's width in inches (portrait).</summary>
+        public double PaperWidth => GetPaperInches(this.PaperSize).Width;
+
+        /// <summary>The paper's height in inches (portrait).</summary>
+        public double PaperHeight => GetPaperInches(this.PaperSize).Height;
+
+        public Order Order { get; set; } = Order.DownThenOver;
+
+        public string LeftHeader
+        {
+            get { return this.oddPage.LeftHeader.Text; }
+            set { this.oddPage.LeftHeader.Text = value; }
+        }
+
+        public string CenterHeader
+        {
+            get { return this.oddPage.CenterHeader.Text; }
+            set { this.oddPage.CenterHeader.Text = value; }
+        }
+
+        public string RightHeader
+        {
+            get { return this.oddPage.RightHeader.Text; }
+            set { this.oddPage.RightHeader.Text = value; }
+        }
+
+        public string LeftFooter
+        {
+            get { return this.oddPage.LeftFooter.Text; }
+            set { this.oddPage.LeftFooter.Text = value; }
+        }
+
+        public string CenterFooter
+        {
+            get { return this.oddPage.CenterFooter.Text; }
+            set { this.oddPage.CenterFooter.Text = value; }
+        }
+
+        public string RightFooter
+        {
+            get { return this.oddPage.RightFooter.Text; }
+            set { this.oddPage.RightFooter.Text = value; }
+        }
+
+        public IGraphic LeftHeaderPicture => this.oddPage.LeftHeader.Picture;
+
+        public IGraphic CenterHeaderPicture => this.oddPage.CenterHeader.Picture;
+
+        public IGraphic RightHeaderPicture => this.oddPage.RightHeader.Picture;
+
+        public IGraphic LeftFooterPicture => this.oddPage.LeftFooter.Picture;
+
+        public IGraphic CenterFooterPicture => this.oddPage.CenterFooter.Picture;
+
+        public IGraphic RightFooterPicture => this.oddPage.RightFooter.Picture;
+
+        public bool DifferentFirstPageHeaderFooter { get; set; }
+
+        public bool OddAndEvenPagesHeaderFooter { get; set; }
+
+        /// <summary>The header and footer of the first page (used when DifferentFirstPageHeaderFooter is set).</summary>
+        public IPage FirstPage => this.firstPage;
+
+        /// <summary>The header and footer of even pages (used when OddAndEvenPagesHeaderFooter is set).</summary>
+        public IPage EvenPage => this.evenPage;
+
+        public bool ScaleWithDocHeaderFooter { get; set; } = true;
+
+        public bool AlignMarginsHeaderFooter { get; set; } = true;
+
+        public string PrintArea { get; set; }
+
+        /// <summary>The rows printed at the top of every page, such as "$1:$6".</summary>
+        public string PrintTitleRows { get; set; }
+
+        /// <summary>The columns printed at the left of every page, such as "$A:$B".</summary>
+        public string PrintTitleColumns { get; set; }
+
+        /// <summary>The rows printed at the bottom of every page.</summary>
+        public string PrintTailRows { get; set; }
+
+        /// <summary>The columns printed at the right of every page.</summary>
+        public string PrintTailColumns { get; set; }
+
+        public string PrintPageRange { get; set; }
+
+        public bool PrintGridlines { get; set; }
+
+        public bool PrintHeadings { get; set; }
+
+        public bool BlackAndWhite { get; set; }
+
+        public bool Draft { get; set; }
+
+        public PrintErrors PrintErrors { get; set; } = PrintErrors.Displayed;
+
+        public int FirstPageNumber { get; set; } = 1;
+
+        /// <summary>Whether the sheet is scaled by Zoom (true) or fitted to FitToPagesWide by FitToPagesTall pages.</summary>
+        public bool IsPercentScale { get; set; } = true;
+
+        /// <summary>The scale in percent, 10 to 400.</summary>
+        public int Zoom
+        {
+            get { return this.zoom; }
+            set
+            {
+                if (value < 10 || value > 400)
+                {
+                    throw new ArgumentOutOfRangeException(nameof(value), "The zoom is a percentage from 10 to 400.");
+                }
+                this.zoom = value;
+                this.IsPercentScale = true;
+            }
+        }
+
+        /// <summary>How many pages wide the sheet is fitted to (0: as many as it takes).</summary>
+        public int FitToPagesWide
+        {
+            get { return this.fitToPagesWide; }
+            set
+            {
+                this.fitToPagesWide = Math.Max(0, value);
+                this.IsPercentScale = false;
+            }
+        }
+
+        /// <summary>How many pages tall the sheet is fitted to (0: as many as it takes).</summary>
+        public int FitToPagesTall
+        {
+            get { return this.fitToPagesTall; }
+            set
+            {
+                this.fitToPagesTall = Math.Max(0, value);
+                this.IsPercentScale = false;
+            }
+        }
+
+        /// <summary>
+        /// When the column headings are printed: 0 as the sheet shows them, 1 never, 2 on every page,
+        /// 3 on the first page only. A spreadsheet file prints them only through PrintHeadings.
+        /// </summary>
+        public int ColumnHeaderPrintMode { get; set; } = 1;
+
+        /// <summary>When the row headings are printed (as ColumnHeaderPrintMode).</summary>
+        public int RowHeaderPrintMode { get; set; } = 1;
+
+        /// <summary>The portrait size of a paper in inches (user sizes count as letter).</summary>
+        private static (double Width, double Height) GetPaperInches(PaperSize size)
+        {
+            switch (size)
+            {
+                case PaperSize.Tabloid:
+                    return (11d, 17d);
+                case PaperSize.Ledger:
+                    return (17d, 11d);
+                case PaperSize.Legal:
+                    return (8.5, 14d);
+                case PaperSize.Statement:
+                    return (5.5, 8.5);
+                case PaperSize.Executive:
+                    return (7.25, 10.5);
+                case PaperSize.A3:
+                    return (297d / 25.4, 420d / 25.4);
+                case PaperSize.A4:
+                case PaperSize.A4Small:
+                    return (210d / 25.4, 297d / 25.4);
+                case PaperSize.A5:
+                    return (148d / 25.4, 210d / 25.4);
+                case PaperSize.B4:
+                    return (250d / 25.4, 353d / 25.4);
+                case PaperSize.B5:
+                    return (176d / 25.4, 250d / 25.4);
+                default:
+                    return (8.5, 11d);
+            }
+        }
+    }
+
+    /// <summary>A picture of a header or footer (the &amp;G of its text): its file and its size in points.</summary>
+    internal class PageSetupGraphic : IGraphic
+    {
+        public string Filename { get; set; }
+
+        public double Width { get; set; }
+
+        public double Height { get; set; }
+    }
+
+    /// <summary>One section of a header or footer: its text and its picture.</summary>
+    internal class PageSetupHeaderFooter : IHeaderFooter
+    {
+        private readonly PageSetupGraphic picture = new PageSetupGraphic();
+
+        public string Text { get; set; }
+
+        public IGraphic Picture => this.picture;
+    }
+
+    /// <summary>The six header and footer sections of a kind of page.</summary>
+    internal class PageSetupPage : IPage
+    {
+        public IHeaderFooter LeftHeader { get; } = new PageSetupHeaderFooter();
+
+        public IHeaderFooter CenterHeader { get; } = new PageSetupHeaderFooter();
+
+        public IHeaderFooter RightHeader { get; } = new PageSetupHeaderFooter();
+
+        public IHeaderFooter LeftFooter { get; } = new PageSetupHeaderFooter();
+
+        public IHeaderFooter CenterFooter { get; } = new PageSetupHeaderFooter();
+
+        public IHeaderFooter RightFooter { get; } = new PageSetupHeaderFooter();
+    }
+}
