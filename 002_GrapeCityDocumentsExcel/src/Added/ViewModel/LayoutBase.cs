@@ -29,6 +29,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The height.</summary>
         public double m;
 
+        /// <summary>Whether the box draws its outer border.</summary>
+        public bool f;
+
         /// <summary>Whether the box is drawn at all.</summary>
         public bool Enabled { get; set; } = true;
 

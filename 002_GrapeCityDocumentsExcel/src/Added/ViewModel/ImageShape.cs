@@ -1,0 +1,92 @@
+using System.IO;
+using GrapeCity.Documents.Excel.Drawing;
+
+namespace GrapeCity.Documents.Excel.ViewModel
+{
+    /// <summary>
+    /// A picture of the page's render tree (a cell's picture, a background picture, a file upload's
+    /// icon): the box it is laid out in (ey, also Frame), the clip (ex, also ClipBounds), its bytes
+    /// (fa, also ImageData) or stream, its type (fl, also Kind), how it fills the box (fk), whether it
+    /// is drawn in gray (ez) and whether it repeats as a background (fj).
+    /// </summary>
+    internal class ImageShape : RenderItem
+    {
+        public RectF? ex;
+
+        public RectF ey;
+
+        public bool ez;
+
+        public byte[] fa;
+
+        public bool fj;
+
+        public ImageLayout fk;
+
+        public ImageType fl;
+
+        public MemoryStream ImageStream;
+
+        public ImageShape(RectF frame)
+            : base(false)
+        {
+            this.ey = frame;
+        }
+
+        public RectF Frame
+        {
+            get { return this.ey; }
+            set { this.ey = value; }
+        }
+
+        public RectF ClipBounds
+        {
+            get { return this.ex ?? this.ey; }
+            set { this.ex = value; }
+        }
+
+        public byte[] ImageData
+        {
+            get { return this.fa; }
+            set { this.fa = value; }
+        }
+
+        public ImageType Kind
+        {
+            get { return this.fl; }
+            set { this.fl = value; }
+        }
+
+        public override RenderItem Clone()
+        {
+            return (ImageShape)this.MemberwiseClone();
+        }
+
+        protected override void TranslateSelf(double w, double h)
+        {
+            this.ey.Offset(w, h);
+            if (this.ex.HasValue)
+            {
+                RectF clip = this.ex.Value;
+                clip.Offset(w, h);
+                this.ex = clip;
+            }
+        }
+
+        protected override void ScaleSelf(double w, double h)
+        {
+            this.ey.Scale(w, h);
+            if (this.ex.HasValue)
+            {
+                RectF clip = this.ex.Value;
+                clip.Scale(w, h);
+                this.ex = clip;
+            }
+        }
+    }
+
+    /// <summary>The corner box where the row and column headings of a printed page meet.</summary>
+    internal class CornerHeaderBlock : LayoutBase
+    {
+    }
+}
