@@ -1,3 +1,6 @@
+// The view-model files of another version name a sheet's print model CellContext.
+global using CellContext = GrapeCity.Documents.Excel.PrintContext;
+
 using System.Collections.Generic;
 using System.Drawing;
 using GrapeCity.Documents.Excel.ViewModel;
@@ -97,6 +100,7 @@ namespace GrapeCity.Documents.Excel
     internal class PrintContext
     {
         private int lastRowEnd;
+        private PrintGrid grid;
 
         public PrintContext(WorksheetImpl sheet)
         {
@@ -127,6 +131,25 @@ namespace GrapeCity.Documents.Excel
         }
 
         public bool HasLastRowEnd { get; private set; }
+
+        /// <summary>
+        /// The rows and columns of the sheet up to the end of its print ranges, with their sizes in
+        /// points (made on first use).
+        /// </summary>
+        public PrintGrid Grid
+        {
+            get
+            {
+                if (this.grid == null)
+                {
+                    this.grid = PrintGrid.Create(this.h, GetPrintRanges(this.h));
+                }
+                return this.grid;
+            }
+        }
+
+        /// <summary>The grid the sheet's drawings are placed on (the same rows and columns).</summary>
+        public PrintGrid Drawings => this.Grid;
 
         /// <summary>The cell regions the sheet prints.</summary>
         public IList<CellRange5> GetPrintAreas()
@@ -173,6 +196,61 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             return ranges;
+        }
+    }
+
+    /// <summary>
+    /// The rows and columns of a printed sheet with their sizes in points: where each starts and how
+    /// big a range of cells is on the page; the column headings are one standard row high.
+    /// </summary>
+    internal class PrintGrid
+    {
+        public PrintGrid(ColumnCellList rows, ColumnCellList columns, double columnHeaderHeight)
+        {
+            this.Rows = rows;
+            this.Columns = columns;
+            this.ColumnHeaderHeight = columnHeaderHeight;
+        }
+
+        public ColumnCellList Rows { get; }
+
+        public ColumnCellList Columns { get; }
+
+        public double ColumnHeaderHeight { get; }
+
+        /// <summary>The box of a cell range in points from the sheet's top-left corner.</summary>
+        public RectD GetPageRect(CellRange5 range)
+        {
+            double x = this.Columns.GetOffset(range.Column);
+            double y = this.Rows.GetOffset(range.Row);
+            double width = this.Columns.GetSize(range.Column, range.Column + range.ColumnCount - 1);
+            double height = this.Rows.GetSize(range.Row, range.Row + range.RowCount - 1);
+            return new RectD(x, y, width, height);
+        }
+
+        /// <summary>The grid of the sheet's rows and columns up to the last one its ranges print.</summary>
+        internal static PrintGrid Create(WorksheetImpl sheet, IList<IRange> ranges)
+        {
+            int rowEnd = 0;
+            int columnEnd = 0;
+            foreach (IRange range in ranges)
+            {
+                rowEnd = System.Math.Max(rowEnd, range.LastRow + 1);
+                columnEnd = System.Math.Max(columnEnd, range.LastColumn + 1);
+            }
+            List<ColumnCell> rows = new List<ColumnCell>(rowEnd);
+            for (int row = 0; row < rowEnd; row++)
+            {
+                rows.Add(new ColumnCell(row, sheet.Range[row, 0].Height));
+            }
+            List<ColumnCell> columns = new List<ColumnCell>(columnEnd);
+            for (int column = 0; column < columnEnd; column++)
+            {
+                columns.Add(new ColumnCell(column, sheet.Range[0, column].Width));
+            }
+            // A row past the printed ones has the sheet's standard height.
+            double headerHeight = sheet.Range[rowEnd, 0].Height;
+            return new PrintGrid(new ColumnCellList(rows), new ColumnCellList(columns), headerHeight);
         }
     }
 }
