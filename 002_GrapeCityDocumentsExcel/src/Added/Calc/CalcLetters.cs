@@ -37,6 +37,13 @@ namespace GrapeCity.Documents.Excel
         bool rn(string name) => HasVariable(name);
     }
 
+    /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
+    internal partial interface IFunctionCallInfo
+    {
+        FormulaKind hj => Kind;
+        IEvaluationOptions hk => Options;
+    }
+
     /// <summary>
     /// A call's arguments under the letters of the lettered engine (Dependency): hl IsInArray .. hr
     /// Settings, oj Nest .. oq GetFlag; and under the names of the operand-list files (ArgumentList).
@@ -246,5 +253,11 @@ namespace GrapeCity.Documents.Excel
             public static int a(double value, ICalcState context, CalcError error = CalcError.Num) => ToIntOrSetError(value, context, error);
             public static int b(double value, ref CalcError error) => ToIntOrRefError(value, ref error);
         }
+    }
+
+    /// <summary>A call's argument operands under their letter (ArgumentList2.d).</summary>
+    internal partial class ParamList
+    {
+        public System.Collections.Generic.IEnumerable<Operand> d => Items;
     }
 }
