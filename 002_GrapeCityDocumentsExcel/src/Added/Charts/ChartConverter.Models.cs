@@ -79,6 +79,56 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>The image format a picture of the type is written as (a data uri's format).</summary>
+        public static ImageFormat2 dd(ImageType type)
+        {
+            switch (type)
+            {
+                case ImageType.JPG:
+                    return ImageFormat2.jpg;
+                case ImageType.JPEG:
+                    return ImageFormat2.jpeg;
+                case ImageType.GIF:
+                    return ImageFormat2.gif;
+                case ImageType.ICO:
+                    return ImageFormat2.ico;
+                case ImageType.SVG:
+                    return ImageFormat2.svg;
+                case ImageType.EMF:
+                    return ImageFormat2.emf;
+                case ImageType.WMF:
+                    return ImageFormat2.wmf;
+                default:
+                    return ImageFormat2.png;
+            }
+        }
+
+        /// <summary>The picture type of an image format read from a data uri; Unknown for bitmaps and TIFF.</summary>
+        public static ImageType de(ImageFormat2 format)
+        {
+            switch (format)
+            {
+                case ImageFormat2.png:
+                    return ImageType.PNG;
+                case ImageFormat2.jpg:
+                    return ImageType.JPG;
+                case ImageFormat2.jpeg:
+                    return ImageType.JPEG;
+                case ImageFormat2.gif:
+                    return ImageType.GIF;
+                case ImageFormat2.ico:
+                    return ImageType.ICO;
+                case ImageFormat2.svg:
+                    return ImageType.SVG;
+                case ImageFormat2.emf:
+                    return ImageType.EMF;
+                case ImageFormat2.wmf:
+                    return ImageType.WMF;
+                default:
+                    return ImageType.Unknown;
+            }
+        }
+
         /// <summary>Whether a plot area is an extended chart's (it has a plot area region).</summary>
         public static bool d(Drawing.OOModels.PlotArea plotArea) => plotArea != null && plotArea.ai != null;
 
