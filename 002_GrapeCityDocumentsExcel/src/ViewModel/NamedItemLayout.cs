@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             path.Stroke = true;
             for (int i = 0; i < points.Length; i++)
             {
-                path.Commands.Add(new PointCommandModel { X = MathUtil.ToCoordinate(points[i].Item1), Y = MathUtil.ToCoordinate(points[i].Item2), Command = i == 0 ? PathCommand.MoveTo : PathCommand.LineTo });
+                path.Commands.Add(new PointCommandModel { X = MathUtil.ToCoordinate(points[i].Item1), Y = MathUtil.ToCoordinate(points[i].Item2), Command = i == 0 ? PathCommand.MoveTo : PathCommand.LnTo });
             }
             return path;
         }

@@ -162,17 +162,6 @@ namespace GrapeCity.Documents.Excel
         Gray0625
     }
 
-    /// <summary>How a colour of a chart part is transformed (the presets of the chart styles).</summary>
-    internal enum fwo
-    {
-        none,
-        norm,
-        lighten,
-        lightenLess,
-        darken,
-        darkenLess
-    }
-
     /// <summary>The display units of a chart axis as the model names them.</summary>
     internal enum fpb
     {
@@ -382,28 +371,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         riblet,
         hardEdge,
         artDeco
-    }
-
-    /// <summary>The theme colours a colour of the drawing markup names.</summary>
-    internal enum PresetColorName
-    {
-        bg1,
-        tx1,
-        bg2,
-        tx2,
-        accent1,
-        accent2,
-        accent3,
-        accent4,
-        accent5,
-        accent6,
-        hlink,
-        folHlink,
-        phClr,
-        dk1,
-        lt1,
-        dk2,
-        lt2
     }
 
     /// <summary>The commands of a custom geometry path.</summary>

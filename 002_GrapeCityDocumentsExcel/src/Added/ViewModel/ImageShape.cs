@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using GrapeCity.Documents.Excel.Drawing;
 
@@ -82,6 +83,66 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 clip.Scale(w, h);
                 this.ex = clip;
             }
+        }
+    }
+
+    /// <summary>
+    /// A shape of the render tree drawn from outlines (an icon's arrow, a named item's mark): its box
+    /// (h, also Frame), its outlines (gj, also Paths; kept relative to the box), the line it is
+    /// stroked with (gk, or Line in the other version) and its width (gl, also LineWidth), and its fill (ak).
+    /// </summary>
+    internal class CustomGeometryModel : RenderItem
+    {
+        public RectF h;
+
+        public List<GeometryPathModel> gj = new List<GeometryPathModel>();
+
+        public GrapeCity.Documents.Excel.Drawing.ezc gk;
+
+        public double gl;
+
+        public GrapeCity.Documents.Excel.Drawing.ExtendedFillFormat ak;
+
+        public GrapeCity.Documents.Excel.Drawing.LineFormatModel Line;
+
+        public CustomGeometryModel()
+            : base(false)
+        {
+        }
+
+        public RectF Frame
+        {
+            get { return this.h; }
+            set { this.h = value; }
+        }
+
+        public List<GeometryPathModel> Paths
+        {
+            get { return this.gj; }
+            set { this.gj = value; }
+        }
+
+        public double LineWidth
+        {
+            get { return this.gl; }
+            set { this.gl = value; }
+        }
+
+        public override RenderItem Clone()
+        {
+            CustomGeometryModel copy = (CustomGeometryModel)this.MemberwiseClone();
+            copy.gj = new List<GeometryPathModel>(this.gj);
+            return copy;
+        }
+
+        protected override void TranslateSelf(double w, double h)
+        {
+            this.h.Offset(w, h);
+        }
+
+        protected override void ScaleSelf(double w, double h)
+        {
+            this.h.Scale(w, h);
         }
     }
 

@@ -456,16 +456,39 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public RichTextRun fw;
     }
 
-    /// <summary>One outline of a shape: its path commands (coordinates in EMU).</summary>
+    /// <summary>
+    /// One outline of a shape: its path commands (e, also Segments and Commands), whether it is
+    /// stroked (b, also Stroke) and with the line's own features (c), and how it is filled (d, also Fill).
+    /// </summary>
     internal class FreeformPath
     {
         public List<PathSegment> e = new List<PathSegment>();
 
+        public bool b = true;
+
+        public bool c;
+
+        public GrapeCity.Documents.Excel.Drawing.OOModels.FillModes d = GrapeCity.Documents.Excel.Drawing.OOModels.FillModes.norm;
+
         public List<PathSegment> Segments => this.e;
+
+        public List<PathSegment> Commands => this.e;
+
+        public GrapeCity.Documents.Excel.Drawing.OOModels.FillModes Fill
+        {
+            get { return this.d; }
+            set { this.d = value; }
+        }
+
+        public bool Stroke
+        {
+            get { return this.b; }
+            set { this.b = value; }
+        }
 
         public FreeformPath Clone()
         {
-            FreeformPath copy = new FreeformPath();
+            FreeformPath copy = new FreeformPath { b = this.b, c = this.c, d = this.d };
             foreach (PathSegment segment in this.e)
             {
                 copy.e.Add(segment.Clone());
@@ -489,6 +512,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public PathCommand a;
 
         public PathCommand Command
+        {
+            get { return this.a; }
+            set { this.a = value; }
+        }
+
+        public PathCommand Type
         {
             get { return this.a; }
             set { this.a = value; }

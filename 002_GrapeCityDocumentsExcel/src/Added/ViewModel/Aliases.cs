@@ -1,0 +1,7 @@
+// The render tree of the page (version A of the view model) names the path model and its commands
+// GeometryPathModel, PathCommandModel, PointCommandModel and BezierCommandModel; they are the
+// drawing list's FreeformPath, PathSegment, PathMoveSegment and CurvePathCommand.
+global using GeometryPathModel = GrapeCity.Documents.Excel.ViewModel.FreeformPath;
+global using PathCommandModel = GrapeCity.Documents.Excel.ViewModel.PathSegment;
+global using PointCommandModel = GrapeCity.Documents.Excel.ViewModel.PathMoveSegment;
+global using BezierCommandModel = GrapeCity.Documents.Excel.ViewModel.CurvePathCommand;
