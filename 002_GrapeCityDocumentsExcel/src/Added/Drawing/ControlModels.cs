@@ -3,30 +3,18 @@ using GrapeCity.Documents.Excel.Drawing.OOModels;
 namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
-    /// One corner of a control's cell anchor as the drawing part stores it (xdr:from, xdr:to):
-    /// column, column offset in EMUs, row, row offset in EMUs.
-    /// </summary>
-    internal class ColorOffsets
-    {
-        /// <summary>col</summary>
-        public int e;
-        /// <summary>colOff</summary>
-        public long f;
-        /// <summary>row</summary>
-        public int g;
-        /// <summary>rowOff</summary>
-        public long h;
-    }
-
-    /// <summary>
     /// One corner of a control's cell anchor as the control shape keeps it: a cell index and the
     /// offset into that cell in points (FormControlImporter turns the offsets into EMUs).
     /// </summary>
     internal class InsetValues
     {
+        /// <summary>row</summary>
         public int e;
+        /// <summary>offset into the row</summary>
         public double f;
+        /// <summary>column</summary>
         public int g;
+        /// <summary>offset into the column</summary>
         public double h;
     }
 

@@ -1,0 +1,72 @@
+// The form controls' importer and spinner name a cell anchor corner ColorOffsets; it is the
+// drawing part's marker (xdr:from, xdr:to), AnchorMarker.
+global using ColorOffsets = GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker;
+
+// The anchors of the drawing part (xdr:twoCellAnchor, xdr:oneCellAnchor, xdr:absoluteAnchor) as the
+// shapes load them and write them (Shape2.LoadFromModel / CreateModel).
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>How a two-cell anchored shape moves and sizes with its cells (ST_EditAs).</summary>
+    internal enum EditAsMode
+    {
+        twoCell,
+        oneCell,
+        absolute,
+    }
+
+    /// <summary>
+    /// A corner of a cell anchor (xdr:from, xdr:to): the row, the offset into it in EMUs, the
+    /// column and the offset into it in EMUs.
+    /// </summary>
+    internal class AnchorMarker
+    {
+        /// <summary>row</summary>
+        public int e;
+        /// <summary>rowOff</summary>
+        public long f;
+        /// <summary>col</summary>
+        public int g;
+        /// <summary>colOff</summary>
+        public long h;
+    }
+
+    /// <summary>
+    /// A shape anchored to two cells (xdr:twoCellAnchor): the from and to corners and how it
+    /// follows its cells.
+    /// </summary>
+    internal class AnchorBase : DrawingElement
+    {
+        /// <summary>from</summary>
+        public AnchorMarker c;
+        /// <summary>to</summary>
+        public AnchorMarker e;
+        /// <summary>editAs</summary>
+        public EditAsMode f = EditAsMode.twoCell;
+    }
+
+    /// <summary>A shape anchored to one cell with a size (xdr:oneCellAnchor).</summary>
+    internal class OneCellAnchorShape : DrawingElement
+    {
+        /// <summary>from</summary>
+        public AnchorMarker b;
+        /// <summary>ext</summary>
+        public SizeExtent d;
+    }
+
+    /// <summary>A shape placed at a position on the sheet with a size (xdr:absoluteAnchor).</summary>
+    internal class AbsoluteAnchor : DrawingElement
+    {
+    }
+
+    /// <summary>
+    /// The 3-D settings of a shape, whether they stand in its properties or in the hidden
+    /// extensions (a14:hiddenScene3d, a14:hiddenSp3d): the scene and the shape.
+    /// </summary>
+    internal class ShapeAltText
+    {
+        /// <summary>scene3d</summary>
+        public Scene3D e;
+        /// <summary>sp3d</summary>
+        public Shape3D f;
+    }
+}
