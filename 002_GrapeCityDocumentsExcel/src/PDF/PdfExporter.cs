@@ -578,7 +578,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         private void SetShapeOffset(Shape2 shape, RectD baseOffset, RectD refOffset)
         {
-            if (shape is Drawing.GroupShape groupShape)
+            if (shape is Drawing.ShapeGroup groupShape)
             {
                 var shapes = groupShape.GroupItems;
                 for (int index = 0; index < shapes.c; index++)
@@ -819,9 +819,9 @@ namespace GrapeCity.Documents.Excel.PDF
                     DrawChart(shape, baseOffset, svgCanvas);
                 }
             }
-            else if (shape is Drawing.GroupShape)
+            else if (shape is Drawing.ShapeGroup)
             {
-                DrawGroupShape(shape as Drawing.GroupShape, svgCanvas, imageType == ImageType.GIF);
+                DrawGroupShape(shape as Drawing.ShapeGroup, svgCanvas, imageType == ImageType.GIF);
             }
             else if (shape is SlicerShape)
             {
@@ -1221,7 +1221,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// Item offsets are made relative to the top-most ancestor's origin and pulled back by the
         /// item's line weight. Only the listed item types are drawn inside a group.
         /// </summary>
-        private void DrawGroupShape(Drawing.GroupShape groupShape, ViewModelRenderer gd_, bool isGif)
+        private void DrawGroupShape(Drawing.ShapeGroup groupShape, ViewModelRenderer gd_, bool isGif)
         {
             Shape2 shape = groupShape;
             while (shape.s != null)
@@ -1254,9 +1254,9 @@ namespace GrapeCity.Documents.Excel.PDF
                 {
                     DrawChart(item, shapeOffset, gd_);
                 }
-                else if (item is Drawing.GroupShape)
+                else if (item is Drawing.ShapeGroup)
                 {
-                    DrawGroupShape(item as Drawing.GroupShape, gd_, isGif);
+                    DrawGroupShape(item as Drawing.ShapeGroup, gd_, isGif);
                 }
                 else if (item is SlicerShape)
                 {
