@@ -1067,7 +1067,7 @@ namespace GrapeCity.Documents.Excel
         private static readonly Func<object[], object> IdentityFunc = Identity;
     }
 
-    internal static class CacheKeys
+    internal static partial class CacheKeys
     {
         internal static string GetHashKey(object item, string typeKey, string lookupName, WorkbookModel workbook, Dictionary<string, ulong> hashCache, HashSet<string> unhashable)
         {
