@@ -8,14 +8,14 @@ using GrapeCity.Documents.Excel.Resources;
 namespace GrapeCity.Documents.Excel
 {
     //Comments
-    internal class CommentCollection : IComments, IEnumerable
+    internal class WorksheetCommentCollection : IComments, IEnumerable
     {
         //Data
         private readonly LegacyCommentsSheet _commentsSummary;
         private readonly WorksheetImpl _worksheet;
 
         //Initialize
-        public CommentCollection(WorksheetImpl worksheetImp)
+        public WorksheetCommentCollection(WorksheetImpl worksheetImp)
         {
             _commentsSummary = worksheetImp.SheetDataAccess.CellComments;
             _worksheet = worksheetImp;

@@ -988,7 +988,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (_comments == null)
                 {
-                    _comments = new CommentCollection(this);
+                    _comments = new WorksheetCommentCollection(this);
                 }
                 return _comments;
             }
