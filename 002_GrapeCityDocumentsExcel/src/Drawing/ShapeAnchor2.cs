@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// Grid position of a drawing object: start and end cell, each with an offset inside the cell.
     /// Text form is eight comma-separated values, rows before columns.
     /// </summary>
-    internal class ShapeAnchor2
+    internal partial class ShapeAnchor2
     {
         private int fromColumn;
         private double fromColumnOffset;
