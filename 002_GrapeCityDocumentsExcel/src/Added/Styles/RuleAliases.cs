@@ -2,3 +2,7 @@
 // conditional formatting rule with the same letters (a priority, bu cells, s differential format,
 // y pivot flag, Id, Priority, Range, Ranges).
 global using ConditionalFormatRule = GrapeCity.Documents.Excel.ConditionalFormat2;
+
+// ColumnFilter is FilterCriteria under another version's name: the criteria of one auto filter
+// column that ApplyFilter and the filter column readers pass on.
+global using ColumnFilter = GrapeCity.Documents.Excel.FilterCriteria;
