@@ -6,3 +6,7 @@ global using ConditionalFormatRule = GrapeCity.Documents.Excel.ConditionalFormat
 // ColumnFilter is FilterCriteria under another version's name: the criteria of one auto filter
 // column that ApplyFilter and the filter column readers pass on.
 global using ColumnFilter = GrapeCity.Documents.Excel.FilterCriteria;
+
+// SortCondition is SortFieldData under another version's name (a sort state's condition: b
+// descending, c sort on, d custom list, f differential format, g/h icon).
+global using SortCondition = GrapeCity.Documents.Excel.SortFieldData;
