@@ -119,6 +119,12 @@ namespace GrapeCity.Documents.Excel
 
         public bool IsPreview { get; set; }
 
+        /// <summary>The number of the page being laid out (its header and footer show it).</summary>
+        public int PageNumber { get; set; } = 1;
+
+        /// <summary>The number of pages printed (its header and footer show it).</summary>
+        public int PageCount { get; set; } = 1;
+
         /// <summary>One past the last row of the print ranges, once set.</summary>
         public int LastRowEnd
         {
