@@ -78,6 +78,7 @@ namespace GrapeCity.Documents.Excel
       }
     }
     List<CommentThread> IThreadedCommentSheet.bn => this.Comments;
+    List<CommentThread> CommentsSheet.bn => this.Comments;
 
     public bool IsEmpty => this.GetIndex().l;
 
@@ -484,7 +485,7 @@ namespace GrapeCity.Documents.Excel
       // A clone's grid can be null, so it is created lazily over the shared values.
       if (this.grid == null)
         this.grid = new CellGrid2<CommentThread>(this.values);
-      return this.grid.c;
+      return this.grid.Model;
     }
 
     public void InsertCommentThread(CommentThread comment, object cellData, CellRange5 sourceRange, bool move)
