@@ -1670,12 +1670,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             // of the running total from vs. Otherwise the row adds nothing beyond its start.
             if (!Sheet.uc(TopRow, false))
             {
-                var cs = FormulaDecoder.h(Sheet.avf(AxisKind2.Screen, TopRow), -1);
-                cq = Sheet.vs(AxisKind2.Pdf, TopRow, 1, false) / cs;
+                var cs = FormulaDecoder.h(Sheet.avf(RenderTarget.Screen, TopRow), -1);
+                cq = Sheet.vs(RenderTarget.Pdf, TopRow, 1, false) / cs;
                 cr = Math.Min(this.TopCellOffset, cs);
             }
 
-            return Sheet.vs(AxisKind2.Pdf, 0, TopRow, false) + (cr * cq);
+            return Sheet.vs(RenderTarget.Pdf, 0, TopRow, false) + (cr * cq);
         }
 
         internal double ComputeLeftEdge()
@@ -1694,12 +1694,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cr = 0d;
             if (!Sheet.uc(BottomRow, false))
             {
-                var cs = FormulaDecoder.h(Sheet.avf(AxisKind2.Screen, BottomRow), -1);
-                r = Sheet.vs(AxisKind2.Pdf, BottomRow, 1, false) / cs;
+                var cs = FormulaDecoder.h(Sheet.avf(RenderTarget.Screen, BottomRow), -1);
+                r = Sheet.vs(RenderTarget.Pdf, BottomRow, 1, false) / cs;
                 cr = Math.Min(this.BottomCellOffset, cs);
             }
 
-            return Sheet.vs(AxisKind2.Pdf, 0, BottomRow, false) + (cr * r);
+            return Sheet.vs(RenderTarget.Pdf, 0, BottomRow, false) + (cr * r);
         }
 
         internal double ComputeRightEdge()
@@ -1944,8 +1944,8 @@ namespace GrapeCity.Documents.Excel.Drawing
                 cq = cw.g;
                 cr = cw.e + cu;
             }
-            this.RightColumnIndex = this.Sheet.ahw(cq, AxisKind2.Screen, out this.RightCellOffset);
-            this.BottomRowIndex = this.Sheet.ahx(cr, AxisKind2.Screen, out this.BottomCellOffset);
+            this.RightColumnIndex = this.Sheet.ahw(cq, RenderTarget.Screen, out this.RightCellOffset);
+            this.BottomRowIndex = this.Sheet.ahx(cr, RenderTarget.Screen, out this.BottomCellOffset);
 
             // Any anchor change invalidates both cached bound boxes and clears the matching dirty
             // flag, so later reads use the new cells.
@@ -1972,8 +1972,8 @@ namespace GrapeCity.Documents.Excel.Drawing
                 cr = cw.e;
                 cq = cw.g - cv;
             }
-            this.LeftColumnIndex = this.Sheet.ahw(cq, AxisKind2.Screen, out this.LeftCellOffset);
-            this.TopRowIndex = this.Sheet.ahx(cr, AxisKind2.Screen, out this.TopCellOffset);
+            this.LeftColumnIndex = this.Sheet.ahw(cq, RenderTarget.Screen, out this.LeftCellOffset);
+            this.TopRowIndex = this.Sheet.ahx(cr, RenderTarget.Screen, out this.TopCellOffset);
 
             this.ResetBoundsCache();
             this.IsCellAnchorDirty = false;
@@ -2039,8 +2039,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal double RowToPoints(int a, double b)
         {
-            double cq = FormulaDecoder.h(this.Sheet.avf(AxisKind2.Screen, 0, a), -1);
-            double cr = this.Sheet.avf(AxisKind2.Screen, a, 1);
+            double cq = FormulaDecoder.h(this.Sheet.avf(RenderTarget.Screen, 0, a), -1);
+            double cr = this.Sheet.avf(RenderTarget.Screen, a, 1);
             if (cr > 0f)
             {
                 double cs = FormulaDecoder.h(cr, -1);
@@ -2584,8 +2584,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cv = this.RowToPoints(TopRowIndex, TopCellOffset);
             double ct = cs + cr;
             double cu = cv + cq;
-            this.RightColumnIndex = this.Sheet.ahw(ct, AxisKind2.Screen, out this.RightCellOffset);
-            this.BottomRowIndex = this.Sheet.ahx(cu, AxisKind2.Screen, out this.BottomCellOffset);
+            this.RightColumnIndex = this.Sheet.ahw(ct, RenderTarget.Screen, out this.RightCellOffset);
+            this.BottomRowIndex = this.Sheet.ahx(cu, RenderTarget.Screen, out this.BottomCellOffset);
         }
 
         protected void ApplyTwoCellAnchor(AnchorBase a)

@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       LayoutRect oldBounds;
       // Children are re-anchored before their group, so the group's own update sees child
       // positions that are already current.
-      if (shape is GroupShape)
+      if (shape is ShapeGroup)
       {
         foreach (Shape2 child in shape.GroupItems.Items)
         {
@@ -556,10 +556,10 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       // Children of a group take their numbers before the group does, so a group always ends up
       // above its items.
-      if (shape is GroupShape)
+      if (shape is ShapeGroup)
       {
         AssignGroupZOrder(shape.GroupItems);
-        ((GroupShape)shape).ZOrder = this.nextZOrder++;
+        ((ShapeGroup)shape).ZOrder = this.nextZOrder++;
         return;
       }
 
@@ -582,9 +582,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       foreach (var shape in this.shapes)
       {
-        if (shape is GroupShape)
+        if (shape is ShapeGroup)
         {
-          ApplyGroupConnectors(shape as GroupShape, context);
+          ApplyGroupConnectors(shape as ShapeGroup, context);
         }
         else if (shape is ConnectorShape)
         {
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       foreach (Shape2 shape in (IEnumerable<Shape2>)parent_shape.GroupItems)
       {
-        if (shape is GroupShape)
+        if (shape is ShapeGroup)
         {
           ApplyGroupConnectors(shape, context);
         }
@@ -619,7 +619,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         if (shape.Name == name)
           return shape;
 
-        if (shape is GroupShape)
+        if (shape is ShapeGroup)
         {
           var sp = FindInGroup(shape, name);
           if (sp != null)
@@ -637,7 +637,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         if (shape.Name == name)
           return shape;
 
-        if (shape is GroupShape)
+        if (shape is ShapeGroup)
         {
           var sp = FindInGroup(shape, name);
           if (sp != null)
@@ -658,7 +658,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         if (shape.ZOrder == index)
           return shape;
 
-        if (shape is GroupShape)
+        if (shape is ShapeGroup)
         {
           var sp = FindInGroupById(shape, index);
           if (sp != null)
@@ -882,7 +882,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     private void ApplyThemeStyles(FormatStyleList styles, Shape2 shape, DrawingContext2 context)
     {
-      if (shape is GroupShape)
+      if (shape is ShapeGroup)
       {
         foreach (Shape2 child in (IEnumerable<Shape2>)shape.GroupItems)
         {
@@ -985,7 +985,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return sp;
         }
 
-        if (shape is GroupShape)
+        if (shape is ShapeGroup)
         {
           var sp = FindInGroup(shape, name);
           if (sp != null)
@@ -1003,7 +1003,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         if (shape.ZOrder == n)
           return shape;
 
-        if (shape is GroupShape)
+        if (shape is ShapeGroup)
         {
           var sp = FindInGroupById(shape, n);
           if (sp != null)
@@ -1484,9 +1484,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <param name="y"></param>
     /// <param name="rwidth"></param>
     /// <param name="rheight"></param>
-    public GroupShape AddGroup(double x, double y, double rwidth, double rheight)
+    public ShapeGroup AddGroup(double x, double y, double rwidth, double rheight)
     {
-      GroupShape a = new GroupShape(sheet, GenerateName("Group "), x, y, rwidth, rheight);
+      ShapeGroup a = new ShapeGroup(sheet, GenerateName("Group "), x, y, rwidth, rheight);
 
       this.AddShapeInternal(a);
 
