@@ -211,7 +211,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // Existing non-visual parts are reused only when cloning custom parts; otherwise fresh ones
       // are built and filled from this shape.
       var nonVisualProps = cloneCustomPart && cloneX ? shape.k : new OOModels.fxw();
-      var cNvPr = cloneCustomPart && cloneX && shape.k.c != null ? shape.k.c : new OOModels.ShapeNonVisualProps();
+      var cNvPr = cloneCustomPart && cloneX && shape.k.c != null ? shape.k.c : new OOModels.BodyModel();
       nonVisualProps.c = this.ce(cNvPr);
       nonVisualProps.d = cloneCustomPart && cloneX && shape.k.d != null ? shape.k.d : new OOModels.fso();
       nonVisualProps.d.f = this.im;

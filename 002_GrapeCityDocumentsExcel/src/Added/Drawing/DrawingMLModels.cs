@@ -1,3 +1,9 @@
+// The graphic frame's transform (ffm) is the 2-D transform a:xfrm (Transform2D: off, ext, rot,
+// flips); the chart shape's non-visual drawing properties (ShapeNonVisualProps) are cNvPr (BodyModel:
+// m id, n name, q hidden).
+global using ffm = GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D;
+global using ShapeNonVisualProps = GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel;
+
 using System.Collections.Generic;
 
 // The DrawingML shape model (a: namespace) that the shapes build when they are saved and read back
@@ -28,6 +34,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public long c;
         /// <summary>y</summary>
         public long d;
+
+        public long X { get { return this.c; } set { this.c = value; } }
+
+        public long Y { get { return this.d; } set { this.d = value; } }
     }
 
     /// <summary>A size in EMUs (a:ext, a:chExt: cx and cy).</summary>
@@ -37,6 +47,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public long c;
         /// <summary>cy</summary>
         public long d;
+
+        public long Width { get { return this.c; } set { this.c = value; } }
+
+        public long Height { get { return this.d; } set { this.d = value; } }
     }
 
     /// <summary>
@@ -55,6 +69,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool i;
         /// <summary>flipV</summary>
         public bool j;
+
+        public PointOffset Offset { get { return this.f; } set { this.f = value; } }
+
+        public SizeExtent Extents { get { return this.g; } set { this.g = value; } }
     }
 
     /// <summary>
@@ -77,6 +95,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool m;
         /// <summary>flipV</summary>
         public bool n;
+
+        public PointOffset Offset { get { return this.h; } set { this.h = value; } }
+
+        public SizeExtent Extents { get { return this.i; } set { this.i = value; } }
+
+        public PointOffset ChildOffset { get { return this.j; } set { this.j = value; } }
+
+        public SizeExtent ChildExtents { get { return this.k; } set { this.k = value; } }
     }
 
     /// <summary>
@@ -307,6 +333,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         {
             get { return this.l; }
             set { this.l = value; }
+        }
+
+        /// <summary>A copy with its own extension list.</summary>
+        public BodyModel Clone()
+        {
+            BodyModel copy = (BodyModel)this.MemberwiseClone();
+            if (this.l != null)
+            {
+                copy.l = new ExtensionList();
+                copy.l.b.AddRange(this.l.b);
+            }
+            return copy;
         }
     }
 }

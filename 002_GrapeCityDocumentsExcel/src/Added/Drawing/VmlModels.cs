@@ -162,3 +162,40 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A hyperlink of a sheet as the sheet keeps it (on a range or on a shape): its address and
+    /// the location in the document, the range or shape it is on, its tip and display text, the
+    /// cell style it shows with, the colour a visited link takes, the command it runs and its
+    /// target frame.
+    /// </summary>
+    internal class ImagePart2
+    {
+        /// <summary>the target frame</summary>
+        public int m;
+        /// <summary>the cell style of the link's cells</summary>
+        public CellStyle o;
+        /// <summary>the address</summary>
+        public string nb;
+        /// <summary>the address as entered</summary>
+        public string nd;
+        /// <summary>the range the link is on</summary>
+        public CellRange ne;
+        /// <summary>the shape the link is on</summary>
+        public GrapeCity.Documents.Excel.Drawing.Shape2 nf;
+        /// <summary>the screen tip</summary>
+        public string ng;
+        /// <summary>the location in the document (sub-address)</summary>
+        public string nh;
+        /// <summary>the text to display</summary>
+        public string ni;
+        /// <summary>the link is on a shape</summary>
+        public bool nj;
+        /// <summary>the colour of a visited link</summary>
+        public string nk;
+        /// <summary>the command</summary>
+        public string nm;
+    }
+}
