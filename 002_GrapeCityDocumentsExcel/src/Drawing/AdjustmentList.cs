@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.Drawing
   /// Holds a shape's adjustment values and a separate formula list; nothing here keeps the two
   /// lists the same length.
   /// </summary>
-  internal class AdjustmentList : IAdjustments, IEnumerable
+  internal partial class AdjustmentList : IAdjustments, IEnumerable
   {
     private List<double> values;
     private List<string> formulas;

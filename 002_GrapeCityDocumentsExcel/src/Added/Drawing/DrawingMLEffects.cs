@@ -277,6 +277,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>rad</summary>
         public long b;
+
+        public RadiusValue Clone()
+        {
+            return (RadiusValue)this.MemberwiseClone();
+        }
     }
 
     /// <summary>An alpha modulation with a fixed amount (a).</summary>
@@ -319,6 +324,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ColorTransforms m;
         /// <summary>rad</summary>
         public long n;
+
+        public ColorTransform Clone()
+        {
+            return (ColorTransform)this.MemberwiseClone();
+        }
     }
 
     /// <summary>A hue, saturation and luminance change (a:hsl).</summary>
@@ -375,6 +385,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public RectAlignment aa = RectAlignment.b;
         /// <summary>rotWithShape</summary>
         public bool ab = true;
+
+        public GradientFillEffect Clone()
+        {
+            return (GradientFillEffect)this.MemberwiseClone();
+        }
     }
 
     /// <summary>A relative offset (tx, ty).</summary>

@@ -1,0 +1,112 @@
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The base of the three shadow effects of an effect list (innerShdw fvu, outerShdw fvw,
+    /// prstShdw fvz): the shape's shadow format keeps one of them.
+    /// </summary>
+    internal abstract class fvy
+    {
+        public fvy Clone()
+        {
+            return (fvy)this.MemberwiseClone();
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// The shadow of a shape: it keeps the shadow effect the shape was loaded with (inner, outer
+    /// or preset) and writes it back into the shape's effect list.
+    /// </summary>
+    internal class fcc
+    {
+        private readonly Shape2 owner;
+        private readonly object parent;
+        private fvy model;
+
+        public fcc(Shape2 owner, object parent)
+        {
+            this.owner = owner;
+            this.parent = parent;
+        }
+
+        /// <summary>Loads the shadow effect (null: no shadow).</summary>
+        public void baf(fvy a, RenderContext b)
+        {
+            this.model = a;
+        }
+
+        /// <summary>The shadow effect to write: the kept one, or a copy of it when b is false.</summary>
+        public fvy bai(RenderContext a, bool b = true)
+        {
+            return b || this.model == null ? this.model : this.model.Clone();
+        }
+    }
+
+    /// <summary>The glow of a shape: the glow effect it was loaded with, written back on save.</summary>
+    internal class fcg
+    {
+        private readonly Shape2 owner;
+        private readonly object parent;
+        private ColorTransform model;
+
+        public fcg(Shape2 owner, object parent)
+        {
+            this.owner = owner;
+            this.parent = parent;
+        }
+
+        public void baf(ColorTransform a, RenderContext b)
+        {
+            this.model = a;
+        }
+
+        public ColorTransform bai(RenderContext a, bool b = true)
+        {
+            return b || this.model == null ? this.model : this.model.Clone();
+        }
+    }
+
+    /// <summary>The soft edge of a shape: the radius it was loaded with, written back on save.</summary>
+    internal class fch
+    {
+        private RadiusValue model;
+
+        public void baf(RadiusValue a, RenderContext b)
+        {
+            this.model = a;
+        }
+
+        public RadiusValue bai(RenderContext a, bool b = true)
+        {
+            return b || this.model == null ? this.model : this.model.Clone();
+        }
+    }
+
+    /// <summary>The reflection of a shape: the reflection effect it was loaded with, written back on save.</summary>
+    internal class fce
+    {
+        private readonly Shape2 owner;
+        private readonly object parent;
+        private GradientFillEffect model;
+
+        public fce(Shape2 owner, object parent)
+        {
+            this.owner = owner;
+            this.parent = parent;
+        }
+
+        public void baf(GradientFillEffect a, RenderContext b)
+        {
+            this.model = a;
+        }
+
+        public GradientFillEffect bai(RenderContext a, bool b = true)
+        {
+            return b || this.model == null ? this.model : this.model.Clone();
+        }
+    }
+}
