@@ -510,7 +510,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             GroupContainer fgroupShape = null;
             if (this.groupModel != null)
             {
-                fgroupShape = dataOnly ? this.groupModel : this.groupModel.a();
+                fgroupShape = dataOnly ? this.groupModel : this.groupModel.Clone();
             }
             else
             {

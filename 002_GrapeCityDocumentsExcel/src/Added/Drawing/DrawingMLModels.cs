@@ -103,6 +103,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public PointOffset ChildOffset { get { return this.j; } set { this.j = value; } }
 
         public SizeExtent ChildExtents { get { return this.k; } set { this.k = value; } }
+
+        /// <summary>A copy with its own offsets and extents.</summary>
+        public GroupTransform2D Clone()
+        {
+            GroupTransform2D copy = (GroupTransform2D)this.MemberwiseClone();
+            copy.h = this.h == null ? null : new PointOffset() { c = this.h.c, d = this.h.d };
+            copy.i = this.i == null ? null : new SizeExtent() { c = this.i.c, d = this.i.d };
+            copy.j = this.j == null ? null : new PointOffset() { c = this.j.c, d = this.j.d };
+            copy.k = this.k == null ? null : new SizeExtent() { c = this.k.c, d = this.k.d };
+            return copy;
+        }
     }
 
     /// <summary>
@@ -333,6 +344,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         {
             get { return this.l; }
             set { this.l = value; }
+        }
+
+        public BodyModel a()
+        {
+            return this.Clone();
         }
 
         /// <summary>A copy with its own extension list.</summary>

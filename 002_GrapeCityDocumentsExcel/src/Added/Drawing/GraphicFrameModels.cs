@@ -75,3 +75,89 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The non-visual properties of a group shape (nvGrpSpPr): its drawing properties (cNvPr) and
+    /// its group locks (cNvGrpSpPr).
+    /// </summary>
+    internal class NonVisualGroupProps
+    {
+        /// <summary>cNvPr</summary>
+        public BodyModel c;
+        /// <summary>cNvGrpSpPr</summary>
+        public GroupShapeProperties d;
+
+        /// <summary>A copy with its own drawing properties.</summary>
+        public NonVisualGroupProps a()
+        {
+            NonVisualGroupProps copy = (NonVisualGroupProps)this.MemberwiseClone();
+            copy.c = this.c?.Clone();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// The properties of a group shape (grpSpPr): its transform, one fill (no fill, solid,
+    /// pattern, picture, gradient, group), its effects, its 3-D scene and its extensions.
+    /// </summary>
+    internal class GroupShapeProperties2
+    {
+        /// <summary>xfrm</summary>
+        public GroupTransform2D n;
+        /// <summary>noFill</summary>
+        public AxisLineFormat o;
+        /// <summary>solidFill</summary>
+        public ColorReference p;
+        /// <summary>pattFill</summary>
+        public GradientFill q;
+        /// <summary>blipFill</summary>
+        public BlipFill r;
+        /// <summary>gradFill</summary>
+        public GradientFillModel s;
+        /// <summary>grpFill</summary>
+        public GroupFill t;
+        /// <summary>effectLst</summary>
+        public EffectList u;
+        /// <summary>scene3d</summary>
+        public Scene3D w;
+        /// <summary>extLst</summary>
+        public ExtensionList x;
+
+        /// <summary>A copy with its own transform.</summary>
+        public GroupShapeProperties2 a()
+        {
+            GroupShapeProperties2 copy = (GroupShapeProperties2)this.MemberwiseClone();
+            if (this.n != null)
+            {
+                copy.n = this.n.Clone();
+            }
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// A group shape (xdr:grpSp): its non-visual properties, its properties and the shapes it
+    /// holds, in order.
+    /// </summary>
+    internal class GroupContainer : GroupNode
+    {
+        /// <summary>nvGrpSpPr</summary>
+        public NonVisualGroupProps a;
+        /// <summary>grpSpPr</summary>
+        public GroupShapeProperties2 b;
+        /// <summary>the shapes of the group</summary>
+        public System.Collections.Generic.List<GroupNode> c = new System.Collections.Generic.List<GroupNode>();
+
+        /// <summary>A copy with its own non-visual properties, properties and list of shapes.</summary>
+        public GroupContainer Clone()
+        {
+            GroupContainer copy = (GroupContainer)this.MemberwiseClone();
+            copy.a = this.a?.a();
+            copy.b = this.b?.a();
+            copy.c = new System.Collections.Generic.List<GroupNode>(this.c);
+            return copy;
+        }
+    }
+}

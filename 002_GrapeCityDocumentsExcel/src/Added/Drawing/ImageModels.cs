@@ -1,0 +1,28 @@
+// A picture's data as the drawing, comment, VML and export code pass it (the VML reader names it
+// Drawing.OOModels.ImageSource2; the export and cache code name it unqualified).
+global using ImageSource2 = GrapeCity.Documents.Excel.Drawing.OOModels.ImageSource2;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The data of a picture a part refers to: its bytes, its format, its content type and its
+    /// picture type.
+    /// </summary>
+    internal class ImageSource2
+    {
+        /// <summary>the bytes</summary>
+        public byte[] c;
+        /// <summary>the format</summary>
+        public ImageFormat2 d;
+        private string contentType;
+        private ImageType imageType;
+
+        public byte[] Data { get { return this.c; } set { this.c = value; } }
+
+        public byte[] Value { get { return this.c; } set { this.c = value; } }
+
+        public string ContentType { get { return this.contentType; } set { this.contentType = value; } }
+
+        public ImageType ImageType { get { return this.imageType; } set { this.imageType = value; } }
+    }
+}
