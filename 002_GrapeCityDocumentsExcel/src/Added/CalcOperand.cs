@@ -137,6 +137,18 @@ namespace GrapeCity.Documents.Excel
             return this.ac();
         }
 
+        /// <summary>The region as ranges, as the template engine names it.</summary>
+        public IEnumerable<CellRange5> GetAll()
+        {
+            return this.ac();
+        }
+
+        /// <summary>A copy of the region, as the template engine hands it on.</summary>
+        public CalcOperand ToCollection()
+        {
+            return this.aa();
+        }
+
         /// <summary>
         /// Turns the runs round: runs of rows, each holding the columns of its rows (or back).
         /// The cells stay the same.
@@ -212,6 +224,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         public void AddRange(CalcOperand other)
+        {
+            this.n(other);
+        }
+
+        /// <summary>Adds the cells of another region, as the template engine names it.</summary>
+        public void AddAll(CalcOperand other)
         {
             this.n(other);
         }

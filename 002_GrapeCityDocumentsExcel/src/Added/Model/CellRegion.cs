@@ -94,6 +94,12 @@ namespace GrapeCity.Documents.Excel.Template
             ExpandTo(new CellRegion(range.Row, range.Column, range.RowCount, range.ColumnCount));
         }
 
+        /// <summary>The block as a range of the sheet model.</summary>
+        public static implicit operator CellRange5(CellRegion region)
+        {
+            return new CellRange5(region.g, region.h, region.i, region.j);
+        }
+
         /// <summary>The block as text (first row and column, from 1, and its size), as a key.</summary>
         public override string ToString()
         {
