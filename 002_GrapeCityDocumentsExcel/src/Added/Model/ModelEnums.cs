@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The layout of a pivot row: compact, outline or tabular form.
     /// </summary>
-    internal enum LayoutRowType
+    public enum LayoutRowType
     {
         CompactRow,
         OutlineRow,
