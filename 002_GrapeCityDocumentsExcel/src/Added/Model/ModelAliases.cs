@@ -5,3 +5,6 @@ global using ConverterSettings = GrapeCity.Documents.Excel.FormatContext;
 // SheetOptions (Worksheet2's Workbook2 field) is e002h's bqy, the workbook's number format cache:
 // the same aky(formatCode, culture) -> TextFormatter.
 global using SheetOptions = GrapeCity.Documents.Excel.bqy;
+// CultureComparer (the pivot fields' item comparer, Workbook.Culture.h) is FormatContext's
+// TextComparer: the culture's string comparison.
+global using CultureComparer = GrapeCity.Documents.Excel.FormatContext.TextComparer;
