@@ -17,9 +17,12 @@ namespace GrapeCity.Documents.Excel
     /// av all cells holding a value, z lays another map over this one, x copies a range to another
     /// place of a map, au/Clone a copy, l/IsEmpty.
     /// </summary>
-    internal sealed class RangeMap<T>
+    internal sealed class RangeMap<T> : IEnumerable<RowSpan<T>>
     {
         private readonly Dictionary<T, CalcOperand> regions;
+
+        /// <summary>The map read as bands of rows (built when first asked for; null after a change).</summary>
+        private List<RowSpan<T>> bands;
         private readonly T defaultValue;
         private readonly bool joinEqual;
 
@@ -73,6 +76,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Gives every cell of the region the value (null clears them).</summary>
         public void ad(CalcOperand region, T value)
         {
+            this.bands = null;
             if (region == null || region.j)
             {
                 return;
@@ -101,6 +105,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Clears the cells of the range.</summary>
         public void ak(CellRange5 range)
         {
+            this.bands = null;
             foreach (T key in this.regions.Keys.ToArray())
             {
                 CalcOperand cells = this.regions[key];
@@ -123,6 +128,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Clears the cells of the region.</summary>
         public void am(CalcOperand region)
         {
+            this.bands = null;
             if (region == null)
             {
                 return;
@@ -153,6 +159,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Keeps only the values of the cells in the range.</summary>
         public void ah(CellRange5 range)
         {
+            this.bands = null;
             foreach (T key in this.regions.Keys.ToArray())
             {
                 CalcOperand cells = this.regions[key];
@@ -177,6 +184,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Keeps only the values of the cells in the region.</summary>
         public void ag(CalcOperand region)
         {
+            this.bands = null;
             foreach (T key in this.regions.Keys.ToArray())
             {
                 CalcOperand cells = this.regions[key];
@@ -374,6 +382,171 @@ namespace GrapeCity.Documents.Excel
         public RangeMap<T> Clone()
         {
             return this.au();
+        }
+
+        // ---- bands of rows ----
+
+        /// <summary>
+        /// The map as bands of rows, top to bottom: each band (RowSpan) is a run of rows that hold
+        /// the same values in the same columns; rows without values belong to no band.
+        /// </summary>
+        private List<RowSpan<T>> Bands
+        {
+            get
+            {
+                if (this.bands == null)
+                {
+                    this.bands = this.BuildBands();
+                }
+                return this.bands;
+            }
+        }
+
+        private static int EndOf(int start, int count)
+        {
+            return (int)Math.Min(int.MaxValue, (long)start + count);
+        }
+
+        private List<RowSpan<T>> BuildBands()
+        {
+            List<KeyValuePair<CellRange5, T>> pieces = new List<KeyValuePair<CellRange5, T>>();
+            SortedSet<int> cuts = new SortedSet<int>();
+            foreach (KeyValuePair<T, CalcOperand> entry in this.regions)
+            {
+                foreach (CellRange5 range in entry.Value.ac())
+                {
+                    if (range.RowCount <= 0 || range.ColumnCount <= 0)
+                    {
+                        continue;
+                    }
+                    pieces.Add(new KeyValuePair<CellRange5, T>(range, entry.Key));
+                    cuts.Add(range.Row);
+                    cuts.Add(EndOf(range.Row, range.RowCount));
+                }
+            }
+            List<RowSpan<T>> result = new List<RowSpan<T>>();
+            int[] bounds = cuts.ToArray();
+            EqualityComparer<T> comparer = EqualityComparer<T>.Default;
+            for (int i = 0; i + 1 < bounds.Length; i++)
+            {
+                int top = bounds[i];
+                int bottom = bounds[i + 1];
+                List<RangeEntry<T>> runs = new List<RangeEntry<T>>();
+                foreach (KeyValuePair<CellRange5, T> piece in pieces)
+                {
+                    CellRange5 range = piece.Key;
+                    if (range.Row <= top && EndOf(range.Row, range.RowCount) >= bottom)
+                    {
+                        runs.Add(new RangeEntry<T>(range.Column, EndOf(range.Column, range.ColumnCount)) { ivb = piece.Value });
+                    }
+                }
+                if (runs.Count == 0)
+                {
+                    continue;
+                }
+                runs.Sort((a, b) => a.iuz.CompareTo(b.iuz));
+                AnchorCollection<T> columns = new AnchorCollection<T>(this.defaultValue, false);
+                foreach (RangeEntry<T> run in runs)
+                {
+                    int last = columns.h - 1;
+                    if (last >= 0 && columns.g[last].iva == run.iuz && comparer.Equals(columns.g[last].ivb, run.ivb))
+                    {
+                        columns.g[last].iva = run.iva;
+                    }
+                    else
+                    {
+                        columns.m(columns.h, 1);
+                        columns.g[columns.h - 1] = run;
+                    }
+                }
+                RowSpan<T> band = new RowSpan<T>(top, bottom, columns) { Owner = this };
+                RowSpan<T> previous = result.Count > 0 ? result[result.Count - 1] : null;
+                if (previous != null && previous.ivo == top && previous.SameEntries(band))
+                {
+                    previous.ivo = bottom;
+                }
+                else
+                {
+                    result.Add(band);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>Clears cells without dropping the bands already read (a band's own edit).</summary>
+        internal void ClearCells(int top, int bottom, int left, int right)
+        {
+            if (bottom <= top || right <= left)
+            {
+                return;
+            }
+            CellRange5 range = new CellRange5(top, left, bottom - top, right - left);
+            List<RowSpan<T>> kept = this.bands;
+            this.ak(range);
+            this.bands = kept;
+        }
+
+        /// <summary>The number of bands of rows.</summary>
+        public int k
+        {
+            get { return this.Bands.Count; }
+        }
+
+        public int Count
+        {
+            get { return this.Bands.Count; }
+        }
+
+        /// <summary>The band of rows at a position (top to bottom).</summary>
+        public RowSpan<T> this[int index]
+        {
+            get { return this.Bands[index]; }
+        }
+
+        /// <summary>The position of the last band that starts at or before the row; -1 when none does.</summary>
+        public int FindIndex(int row)
+        {
+            List<RowSpan<T>> list = this.Bands;
+            int low = 0;
+            int high = list.Count - 1;
+            int found = -1;
+            while (low <= high)
+            {
+                int middle = (low + high) >> 1;
+                if (list[middle].ivn <= row)
+                {
+                    found = middle;
+                    low = middle + 1;
+                }
+                else
+                {
+                    high = middle - 1;
+                }
+            }
+            return found;
+        }
+
+        /// <summary>Takes the band at the position out: its cells are cleared.</summary>
+        public void RemoveAt(int index)
+        {
+            List<RowSpan<T>> list = this.Bands;
+            RowSpan<T> band = list[index];
+            foreach (RangeEntry<T> run in band)
+            {
+                this.ClearCells(band.ivn, band.ivo, run.iuz, run.iva);
+            }
+            list.RemoveAt(index);
+            this.bands = list;
+        }
+
+        public IEnumerator<RowSpan<T>> GetEnumerator()
+        {
+            return this.Bands.ToList().GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumerator();
         }
     }
 }
