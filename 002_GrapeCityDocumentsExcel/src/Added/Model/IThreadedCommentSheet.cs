@@ -21,3 +21,22 @@ namespace GrapeCity.Documents.Excel
         int IndexOf(CommentThread item);
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A sheet's threaded comments as the drawing layer reaches them (IDrawingAnchor.Sparklines):
+    /// the thread at a cell, and the threads with their shapes added.
+    /// </summary>
+    internal interface IThreadedCommentHost
+    {
+        /// <summary>Gets the number of threads.</summary>
+        int Count { get; }
+
+        /// <summary>The thread whose cell is the range's top-left cell, or null.</summary>
+        CommentThread GetCommentAt(CellRange5 range);
+
+        /// <summary>Adds a thread and a comment shape for it.</summary>
+        void AddCommentWithShape(CommentThread comment);
+    }
+}
