@@ -714,11 +714,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return sheet.SheetDataAccess.PrintOptions.d;
+				return sheet.SheetDataAccess.PrintOptions.IsCheckCase;
 			}
 			set
 			{
-				sheet.SheetDataAccess.PrintOptions.d = value;
+				sheet.SheetDataAccess.PrintOptions.IsCheckCase = value;
 			}
 		}
 
@@ -726,13 +726,13 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				if (!sheet.SheetDataAccess.PrintOptions.c)
+				if (!sheet.SheetDataAccess.PrintOptions.ColumnSort)
 					return SortOrientation.Columns;
 				return SortOrientation.Rows;
 			}
 			set
 			{
-				sheet.SheetDataAccess.PrintOptions.c = !(value == SortOrientation.Columns);
+				sheet.SheetDataAccess.PrintOptions.ColumnSort = !(value == SortOrientation.Columns);
 			}
 		}
 
