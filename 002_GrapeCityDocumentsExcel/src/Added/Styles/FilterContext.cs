@@ -13,3 +13,12 @@ namespace GrapeCity.Documents.Excel
         FormulaFactory Layout { get; }
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>A test of one cell's value against a filter, on the sheet that holds it.</summary>
+    internal interface IValueFilter
+    {
+        bool Accept(FilterContext context, int row, int column, object value, bool flag);
+    }
+}

@@ -10,3 +10,7 @@ global using ColumnFilter = GrapeCity.Documents.Excel.FilterCriteria;
 // SortCondition is SortFieldData under another version's name (a sort state's condition: b
 // descending, c sort on, d custom list, f differential format, g/h icon).
 global using SortCondition = GrapeCity.Documents.Excel.SortFieldData;
+
+// DateFilterItem is DynamicFilter under another version's name (a dynamic date filter made from
+// its DynamicFilterType, with the from/to values of the file).
+global using DateFilterItem = GrapeCity.Documents.Excel.DynamicFilter;

@@ -85,5 +85,8 @@ namespace GrapeCity.Documents.Excel
         public TextFormatter GetFormatter(string formatCode, FormatContext culture) => aky(formatCode, culture);
 
         public TextFormatter Parse(string formatCode, FormatContext culture) => aky(formatCode, culture);
+
+        /// <summary>aky under the name the TEXT function's format cache is called by.</summary>
+        public TextFormatter akx(string formatCode, FormatContext culture) => aky(formatCode, culture);
     }
 }

@@ -1,0 +1,42 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>A cell decoration's icon: its image, size and where it stands in the cell.</summary>
+    public interface ICellDecorationIcon
+    {
+        string Src { get; }
+
+        int Width { get; }
+
+        int Height { get; }
+
+        IconPosition Position { get; }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.AutoIo
+{
+    /// <summary>A number-or-text value of the colour JSON (NumberValue when it is a number).</summary>
+    internal class ColorSpec
+    {
+        public double? NumberValue;
+
+        public string TextValue;
+
+        public override string ToString() => NumberValue.HasValue ? NumberValue.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : TextValue;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.AutoIo.Styles
+{
+    /// <summary>The font of a JSON cell style: bold (f), italic (e), size (g) and the font names (h, the first is used).</summary>
+    internal class FontInfo2
+    {
+        public bool e;
+
+        public bool f;
+
+        public double g;
+
+        public string[] h;
+    }
+}
