@@ -1,3 +1,6 @@
+// The drawing host's name for the workbook's theme.
+global using ThemeSchemeInfo = GrapeCity.Documents.Excel.Theme2;
+
 using System;
 using System.Collections.Generic;
 using System.Globalization;
