@@ -89,6 +89,17 @@ namespace GrapeCity.Documents.Excel.Drawing
         Value = Custom,
     }
 
+    /// <summary>Where a chart's legend stands.</summary>
+    public enum LegendPosition
+    {
+        Bottom,
+        Corner,
+        Custom,
+        Left,
+        Right,
+        Top,
+    }
+
     /// <summary>The kind of a chart axis.</summary>
     public enum AxisType
     {
