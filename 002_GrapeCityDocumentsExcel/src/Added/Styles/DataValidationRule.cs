@@ -69,6 +69,8 @@ namespace GrapeCity.Documents.Excel
 
         public HighlightStyle HighlightStyle;
 
+        public HighlightStyle z { get => HighlightStyle; set => HighlightStyle = value; }
+
         public CellRangeList Ranges { get => k; set => k = value; }
 
         public CellRangeList Range { get => k; set => k = value; }

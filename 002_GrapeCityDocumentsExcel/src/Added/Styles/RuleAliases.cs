@@ -14,3 +14,7 @@ global using SortCondition = GrapeCity.Documents.Excel.SortFieldData;
 // DateFilterItem is DynamicFilter under another version's name (a dynamic date filter made from
 // its DynamicFilterType, with the from/to values of the file).
 global using DateFilterItem = GrapeCity.Documents.Excel.DynamicFilter;
+
+// DataValidation3 is DataValidationRule under another version's name (the same rule with the
+// same letters: k cells, o ime mode, p..s flags, t style, u..x texts, y sqref, z highlight).
+global using DataValidation3 = GrapeCity.Documents.Excel.DataValidationRule;

@@ -40,3 +40,15 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public string[] h;
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// What a paste gathers while it copies a sheet's parts: the names of the defined names the
+    /// copied formulas refer to (a), copied to the target sheet once the cells are in.
+    /// </summary>
+    internal sealed class PasteContext
+    {
+        public readonly System.Collections.Generic.HashSet<string> a = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+    }
+}
