@@ -42,6 +42,8 @@ namespace GrapeCity.Documents.Excel
 
         public static readonly ColorValue Black = new ColorValue(unchecked((int)0xFF000000));
 
+        public static readonly ColorValue White = new ColorValue(unchecked((int)0xFFFFFFFF));
+
         /// <summary>Opaque black, the color of text and lines that set none.</summary>
         public static readonly ColorValue w = Black;
 

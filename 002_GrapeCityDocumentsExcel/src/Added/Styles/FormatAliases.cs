@@ -1,3 +1,7 @@
 // TextFormatService (the TEXT function's cache of number formats) is bqy, the workbook's cache of
 // number formats by code and culture, under another version's name (rule 1).
 global using TextFormatService = GrapeCity.Documents.Excel.bqy;
+
+// ArgbColor is ColorValue under another version's name (an ARGB colour with Black, White and
+// FromArgb(a, r, g, b)).
+global using ArgbColor = GrapeCity.Documents.Excel.ColorValue;
