@@ -13,6 +13,38 @@ namespace GrapeCity.Documents.Excel
             return formatter ??= new View(this);
         }
 
+        /// <summary>The General format fitted to the room a cell has (the print layout measures with it).</summary>
+        public GeneralFitter GetFormatterForGeneral() => new GeneralFitter(engine);
+
+        /// <summary>
+        /// Lays a number out in the General format within a width: the full General text when it
+        /// fits (or the room is unlimited), else fewer digits, else scientific notation, and null
+        /// when nothing fits (the cell then shows #).
+        /// </summary>
+        internal sealed class GeneralFitter
+        {
+            private readonly NumberFormatEngine engine;
+
+            public GeneralFitter(NumberFormatEngine engine)
+            {
+                this.engine = engine;
+            }
+
+            public string Format(double value, ViewModel.IWidthMeasure measure, double availableWidth)
+            {
+                string text = engine.FormatGeneral(value);
+                if (measure == null || measure.Unlimited || availableWidth <= 0 || measure.MeasureWidth(text) <= availableWidth)
+                    return text;
+                for (int room = text.Length - 1; room > 0; room--)
+                {
+                    string shorter = engine.FormatGeneral(value, room);
+                    if (measure.MeasureWidth(shorter) <= availableWidth)
+                        return shorter;
+                }
+                return null;
+            }
+        }
+
         /// <summary>
         /// The IFormatter face of a cell number format: the text and colour of a value, the kind of
         /// values it shows (dates, times, numbers), and for General the number fitted to the room a
