@@ -814,39 +814,39 @@ namespace GrapeCity.Documents.Excel
         private static AlignmentInfo ToAlignment(StyleOptions alignment)
         {
             AlignmentInfo info = new AlignmentInfo();
-            if (alignment.d(StyleOptions.af))
+            if (alignment.IsSet(StyleOptions.af))
             {
                 info.nau = ToHorizontalAlignment(alignment.a);
                 info.nat |= AlignmentProperties.HAlignment;
             }
-            if (alignment.d(StyleOptions.ag))
+            if (alignment.IsSet(StyleOptions.ag))
             {
                 info.nav = ToVerticalAlignment(alignment.b);
                 info.nat |= AlignmentProperties.VAlignment;
             }
-            if (alignment.d(StyleOptions.ah))
+            if (alignment.IsSet(StyleOptions.ah))
             {
                 info.nax = alignment.c;
                 info.nat |= AlignmentProperties.WrapText;
             }
-            if (alignment.d(StyleOptions.ai))
+            if (alignment.IsSet(StyleOptions.ai))
             {
                 info.naw = alignment.d;
                 info.nat |= AlignmentProperties.Indent;
             }
-            if (alignment.d(StyleOptions.aj))
+            if (alignment.IsSet(StyleOptions.aj))
             {
                 info.f = alignment.e;
                 info.nat |= AlignmentProperties.ShrinkToFit;
             }
             // The vertical-text flag wins over any explicit angle and is stored as the reserved
             // rotation 255, which ToAlignmentSpec turns back into the flag.
-            if (alignment.d(StyleOptions.ak) && alignment.g)
+            if (alignment.IsSet(StyleOptions.ak) && alignment.g)
             {
                 info.g = 255.0;
                 info.nat |= AlignmentProperties.TextRotation;
             }
-            else if (alignment.d(StyleOptions.al))
+            else if (alignment.IsSet(StyleOptions.al))
             {
                 info.g = alignment.f;
                 // Negative rotations are kept as 90 minus the angle so the stored value is
@@ -858,7 +858,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 info.nat |= AlignmentProperties.TextRotation;
             }
-            else if (alignment.d(StyleOptions.ak))
+            else if (alignment.IsSet(StyleOptions.ak))
             {
                 info.g = 0.0;
                 info.nat |= AlignmentProperties.TextRotation;
