@@ -648,37 +648,37 @@ namespace GrapeCity.Documents.Excel
                 return null;
             }
             BorderCollection borders = new BorderCollection();
-            if (border.d(GradientModel.v))
+            if (border.IsSet(GradientModel.v))
             {
                 borders.naz = ToBorderEdge(border.a);
                 borders.nay |= BorderSides.Left;
             }
-            if (border.d(GradientModel.w))
+            if (border.IsSet(GradientModel.w))
             {
                 borders.nba = ToBorderEdge(border.b);
                 borders.nay |= BorderSides.Right;
             }
-            if (border.d(GradientModel.x))
+            if (border.IsSet(GradientModel.x))
             {
                 borders.nbb = ToBorderEdge(border.c);
                 borders.nay |= BorderSides.Top;
             }
-            if (border.d(GradientModel.y))
+            if (border.IsSet(GradientModel.y))
             {
                 borders.nbc = ToBorderEdge(border.d);
                 borders.nay |= BorderSides.Bottom;
             }
-            if (border.d(GradientModel.ab))
+            if (border.IsSet(GradientModel.ab))
             {
                 borders.f = ToBorderEdge(border.e);
                 borders.nay |= BorderSides.Horizontal;
             }
-            if (border.d(GradientModel.ac))
+            if (border.IsSet(GradientModel.ac))
             {
                 borders.g = ToBorderEdge(border.f);
                 borders.nay |= BorderSides.Vertical;
             }
-            if (border.d(GradientModel.ad))
+            if (border.IsSet(GradientModel.ad))
             {
                 borders.h = ToBorderEdge(border.h);
                 // A diagonal whose line style is none is not flagged, so it is left out of the
@@ -693,7 +693,7 @@ namespace GrapeCity.Documents.Excel
             // Only one diagonal edge is stored and it is shared by both directions. When the up
             // diagonal is already set, its edge is kept and the down entry only sets its direction
             // flag, so the down entry's own colour and style are dropped.
-            if (border.d(GradientModel.ae))
+            if (border.IsSet(GradientModel.ae))
             {
                 if ((borders.nay & BorderSides.Diagonal) == 0)
                 {
