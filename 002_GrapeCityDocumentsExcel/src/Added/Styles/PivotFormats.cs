@@ -1,0 +1,57 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A format of a pivot table (a &lt;format&gt; of the pivot table definition): the area it
+    /// formats (lxw), its action (b: apply a format or not), its differential format index (c),
+    /// and its extension list as read (d). The readable names are the same values.
+    /// </summary>
+    internal class CellFormat3
+    {
+        public PivotChangeKind b;
+
+        public int c = -1;
+
+        public string d;
+
+        public Condition lxw;
+
+        public PivotChangeKind Action { get => b; set => b = value; }
+
+        public int DxfIndex { get => c; set => c = value; }
+
+        public string ExtLstRaw { get => d; set => d = value; }
+
+        public Condition PivotArea { get => lxw; set => lxw = value; }
+
+        /// <summary>A copy with its own area.</summary>
+        public CellFormat3 a()
+        {
+            var copy = (CellFormat3)MemberwiseClone();
+            copy.lxw = lxw?.Copy();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// A chart format of a pivot table (a &lt;chartFormat&gt;): the chart (a) and format (b) it
+    /// belongs to, whether it formats a whole series (c), and the area it formats (d).
+    /// </summary>
+    internal class PivotChartFormat
+    {
+        public int a;
+
+        public int b;
+
+        public bool c;
+
+        public Condition d;
+
+        public int Chart { get => a; set => a = value; }
+
+        public int Format { get => b; set => b = value; }
+
+        public bool Series { get => c; set => c = value; }
+
+        public Condition PivotArea { get => d; set => d = value; }
+    }
+}
