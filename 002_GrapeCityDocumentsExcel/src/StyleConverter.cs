@@ -387,7 +387,7 @@ namespace GrapeCity.Documents.Excel
                 info.ncr |= FontProperties.Name;
                 flag = true;
             }
-            if (font.d(BindingModel.l))
+            if (font.IsSet(BindingModel.l))
             {
                 // A size that does not parse, or parses to NaN, still counts as applied for the
                 // shorthand check but sets no size on the record.
@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 flag = true;
             }
-            if (font.d(BindingModel.j))
+            if (font.IsSet(BindingModel.j))
             {
                 if (string.Equals(font.e, "italic"))
                 {
@@ -408,7 +408,7 @@ namespace GrapeCity.Documents.Excel
                 info.ncr |= FontProperties.Italic;
                 flag = true;
             }
-            if (font.d(BindingModel.k))
+            if (font.IsSet(BindingModel.k))
             {
                 // A numeric weight counts as bold only above 500, so 600 is bold and 500 is not. A
                 // non-numeric value counts as bold only when it is exactly "bold".
@@ -436,12 +436,12 @@ namespace GrapeCity.Documents.Excel
                     info.ncr |= FontProperties.Scheme;
                 }
             }
-            if (font.d(BindingModel.h))
+            if (font.IsSet(BindingModel.h))
             {
                 info.ncs = ParseColor(font.b);
                 info.ncr |= FontProperties.Color;
             }
-            if (font.d(BindingModel.n))
+            if (font.IsSet(BindingModel.n))
             {
                 // None clears both underline and strike-through and marks both as applied, so an
                 // explicit none overrides inherited values of both.
@@ -481,7 +481,7 @@ namespace GrapeCity.Documents.Excel
                     info.ncr |= FontProperties.Strike;
                 }
             }
-            if (font.d(BindingModel.m))
+            if (font.IsSet(BindingModel.m))
             {
                 ScriptPosition position = ScriptPosition.Baseline;
                 // Font vertical alignment top means superscript and bottom means subscript. Centre
@@ -503,10 +503,10 @@ namespace GrapeCity.Documents.Excel
             }
             // The font shorthand is read only when no single font field was applied above; any one
             // of those fields makes the shorthand be ignored.
-            if (!flag && font.d(BindingModel.g))
+            if (!flag && font.IsSet(BindingModel.g))
             {
                 RuleEntry shorthand = font.a;
-                if (shorthand.d(RuleEntry.q))
+                if (shorthand.IsSet(RuleEntry.q))
                 {
                     info.ncu = shorthand.d[0].Trim();
                     if (info.ncu.StartsWith("'"))
@@ -515,17 +515,17 @@ namespace GrapeCity.Documents.Excel
                     }
                     info.ncr |= FontProperties.Name;
                 }
-                if (shorthand.d(RuleEntry.l))
+                if (shorthand.IsSet(RuleEntry.l))
                 {
                     info.r = shorthand.c;
                     info.ncr |= FontProperties.Size;
                 }
-                if (shorthand.d(RuleEntry.p))
+                if (shorthand.IsSet(RuleEntry.p))
                 {
                     info.h = shorthand.b;
                     info.ncr |= FontProperties.Bold;
                 }
-                if (shorthand.d(RuleEntry.o))
+                if (shorthand.IsSet(RuleEntry.o))
                 {
                     info.i = shorthand.a;
                     info.ncr |= FontProperties.Italic;
@@ -1319,7 +1319,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // The underline value is reset to none whenever the binding's own underline flag
                 // is not set, which drops the kinds built above in that case.
-                if (!font.d(BindingModel.n))
+                if (!font.IsSet(BindingModel.n))
                 {
                     font.q = FontUnderlineKinds.None;
                 }
