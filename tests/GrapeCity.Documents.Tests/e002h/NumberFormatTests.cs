@@ -29,6 +29,9 @@ namespace GrapeCity.Documents.Tests.e002h
         [InlineData("$#,##0.00_);($#,##0.00)", -5.0, "($5.00)")]
         [InlineData("0;-0;\"zero\";@", 0.0, "zero")]
         [InlineData("[>=100]\"big\";\"small\"", 150.0, "big")]
+        [InlineData("_(* #,##0.00_);_(* (#,##0.00);_(* \"-\"??_);_(@_)", -1234.5, "  (1,234.50)")]
+        [InlineData("[$€-407] #,##0.00", 1234.5, "€ 1,234.50")]
+        [InlineData("#,##0.00 [$€-1]", 1234.5, "1,234.50 €")]
         public void Numbers(string code, double value, string expected)
         {
             Assert.Equal(expected, Show(code, value));
@@ -43,6 +46,9 @@ namespace GrapeCity.Documents.Tests.e002h
         [InlineData("hh:mm:ss", 0.5 + 1.0 / 86400, "12:00:01")]
         [InlineData("[h]:mm", 1.5, "36:00")]
         [InlineData("m/d/yyyy", 60.0, "2/29/1900")]
+        [InlineData("m/d/yyyy h:mm", 45292.5, "1/1/2024 12:00")]
+        [InlineData("mmm-yy", 45292.0, "Jan-24")]
+        [InlineData("[mm]:ss", 0.125, "180:00")]
         public void DatesAndTimes(string code, double value, string expected)
         {
             Assert.Equal(expected, Show(code, value));
