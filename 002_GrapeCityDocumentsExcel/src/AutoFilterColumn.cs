@@ -1,10 +1,7 @@
 using GrapeCity.DataVisualization.TypeScript;
-using GrapeCity.Documents.Excel.Common;
 using System;
 using System.Collections.Generic;
-using GrapeCity.Documents.Excel.Datas;
 using GrapeCity.Documents.Excel.Drawing;
-using GrapeCity.Documents.Excel.Remoting.Protocol;
 
 namespace GrapeCity.Documents.Excel
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GrapeCity.Documents.Excel.Datas;
-using GrapeCity.Documents.Excel.Remoting.Protocol;
 
 namespace GrapeCity.Documents.Excel
 {
