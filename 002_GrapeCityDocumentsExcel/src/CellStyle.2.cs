@@ -431,6 +431,21 @@ namespace GrapeCity.Documents.Excel
             this.Compact();
         }
 
+        /// <summary>Whether other sets no option that this does not set to the same value.</summary>
+        public bool Contains(CellStyleOptions other)
+        {
+            return other == null || ((Flags & other.Flags) == other.Flags && Equals(other));
+        }
+
+        /// <summary>Unsets the options other sets when they are the same here; true when any was.</summary>
+        public bool Remove(CellStyleOptions other)
+        {
+            if (other == null || (Flags & other.Flags) == CellDisplayOptions.None || !Equals(other))
+                return false;
+            Flags &= ~other.Flags;
+            return true;
+        }
+
         /// <summary>
         /// 判断当前对象是否等于参数对象
         /// </summary>
