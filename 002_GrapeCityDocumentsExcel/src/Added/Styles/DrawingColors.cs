@@ -196,6 +196,87 @@ namespace GrapeCity.Documents.Excel
     /// <summary>A DrawingML HslColor as the chart and drawing readers read it: its attributes and its colour changes (a:tint, a:lumMod ...) in the order they come.</summary>
     internal class HslColor
     {
+        /// <summary>An empty colour model (the reader fills it).</summary>
+        public HslColor()
+        {
+        }
+
+        /// <summary>
+        /// The colour on the 0..240 hue/luminance/saturation scale the cell renderer lightens
+        /// and darkens on: l hue, k luminance, m saturation.
+        /// </summary>
+        public HslColor(ColorValue color)
+        {
+            const int max = 240;
+            int r = color.R, g = color.G, b = color.B;
+            int cMax = System.Math.Max(r, System.Math.Max(g, b));
+            int cMin = System.Math.Min(r, System.Math.Min(g, b));
+            k = ((cMax + cMin) * max + 255) / (2 * 255);
+            if (cMax == cMin)
+            {
+                m = 0;
+                l = max * 2 / 3;
+                return;
+            }
+            int delta = cMax - cMin;
+            if (k <= max / 2)
+                m = (delta * max + (cMax + cMin) / 2) / (cMax + cMin);
+            else
+                m = (delta * max + (2 * 255 - cMax - cMin) / 2) / (2 * 255 - cMax - cMin);
+            int rDelta = ((cMax - r) * (max / 6) + delta / 2) / delta;
+            int gDelta = ((cMax - g) * (max / 6) + delta / 2) / delta;
+            int bDelta = ((cMax - b) * (max / 6) + delta / 2) / delta;
+            if (r == cMax)
+                l = bDelta - gDelta;
+            else if (g == cMax)
+                l = max / 3 + rDelta - bDelta;
+            else
+                l = 2 * max / 3 + gDelta - rDelta;
+            if (l < 0)
+                l += max;
+            if (l > max)
+                l -= max;
+        }
+
+        /// <summary>Luminance, 0..240.</summary>
+        public int k;
+
+        /// <summary>Hue, 0..240.</summary>
+        public int l;
+
+        /// <summary>Saturation, 0..240.</summary>
+        public int m;
+
+        /// <summary>The opaque colour of a hue, luminance and saturation on the 0..240 scale (luminance clamped).</summary>
+        public static ColorValue e(int hue, int luminance, int saturation)
+        {
+            const int max = 240;
+            luminance = System.Math.Max(0, System.Math.Min(max, luminance));
+            saturation = System.Math.Max(0, System.Math.Min(max, saturation));
+            hue = ((hue % max) + max) % max;
+            if (saturation == 0)
+            {
+                int grey = luminance * 255 / max;
+                return ColorValue.FromArgb(255, grey, grey, grey);
+            }
+            double magic2 = luminance <= max / 2
+                ? (luminance * (max + saturation) + max / 2) / (double)max
+                : luminance + saturation - (luminance * saturation + max / 2) / (double)max;
+            double magic1 = 2 * luminance - magic2;
+            int Channel(double h)
+            {
+                if (h < 0) h += max;
+                if (h > max) h -= max;
+                double v;
+                if (h < max / 6.0) v = magic1 + (magic2 - magic1) * h / (max / 6.0);
+                else if (h < max / 2.0) v = magic2;
+                else if (h < max * 2 / 3.0) v = magic1 + (magic2 - magic1) * (max * 2 / 3.0 - h) / (max / 6.0);
+                else v = magic1;
+                return (int)System.Math.Round(System.Math.Max(0, System.Math.Min(255, v * 255 / max)));
+            }
+            return ColorValue.FromArgb(255, Channel(hue + max / 3.0), Channel(hue), Channel(hue - max / 3.0));
+        }
+
         public int Hue { get; set; }
 
         public PercentageValue Saturation { get; set; }
