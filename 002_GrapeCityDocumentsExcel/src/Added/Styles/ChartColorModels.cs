@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// A colour modifier of a chart colour style (a:lumMod, a:lumOff ...): its value in
+    /// thousandths of a percent (b; 60000 is 60%).
+    /// </summary>
+    internal class ColorModifierModel
+    {
+        public int b;
+
+        public int Value { get => b; set => b = value; }
+
+        public ColorModifierModel Clone() => (ColorModifierModel)MemberwiseClone();
+    }
+
+    /// <summary>An RGB colour of a chart colour style (a:srgbClr): its red, green and blue bytes (bj).</summary>
+    internal class OoRgbColor
+    {
+        public byte[] bj;
+
+        public byte[] Value { get => bj; set => bj = value; }
+
+        public OoRgbColor Clone()
+        {
+            var copy = (OoRgbColor)MemberwiseClone();
+            copy.bj = (byte[])bj?.Clone();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// A theme colour of a chart colour style (a:schemeClr): the scheme colour (bf) and its
+    /// luminance modulation (@as, a:lumMod) and offset (at, a:lumOff), by which a tint is kept.
+    /// </summary>
+    internal class SchemeColor
+    {
+        public OoThemeColorKind bf;
+
+        public List<ColorModifierModel> @as;
+
+        public List<ColorModifierModel> at;
+
+        public SchemeColor Clone()
+        {
+            var copy = (SchemeColor)MemberwiseClone();
+            copy.@as = @as?.ConvertAll(m => m.Clone());
+            copy.at = at?.ConvertAll(m => m.Clone());
+            return copy;
+        }
+    }
+}
