@@ -1,0 +1,36 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A DrawingML colour (one of a:scrgbClr, a:srgbClr, a:hslClr, a:sysClr, a:schemeClr,
+    /// a:prstClr, as the element names it): afp..afu, which the shape readers also name g..l.
+    /// </summary>
+    internal class ColorChoice
+    {
+        public RgbColor afp;
+
+        public ExtendedColor afq;
+
+        public HslColor afr;
+
+        public SystemColor afs;
+
+        public Drawing.OOModels.PresetColor aft;
+
+        public Drawing.OOModels.ColorTransforms afu;
+
+        public RgbColor g { get => afp; set => afp = value; }
+
+        public ExtendedColor h { get => afq; set => afq = value; }
+
+        public HslColor i { get => afr; set => afr = value; }
+
+        public SystemColor j { get => afs; set => afs = value; }
+
+        public Drawing.OOModels.PresetColor k { get => aft; set => aft = value; }
+
+        public Drawing.OOModels.ColorTransforms l { get => afu; set => afu = value; }
+
+        /// <summary>Whether a colour of some kind is given.</summary>
+        public bool IsEmpty => afp == null && afq == null && afr == null && afs == null && aft == null && afu == null;
+    }
+}
