@@ -18,3 +18,7 @@ global using DateFilterItem = GrapeCity.Documents.Excel.DynamicFilter;
 // DataValidation3 is DataValidationRule under another version's name (the same rule with the
 // same letters: k cells, o ime mode, p..s flags, t style, u..x texts, y sqref, z highlight).
 global using DataValidation3 = GrapeCity.Documents.Excel.DataValidationRule;
+
+// FillColorChoice is ColorChoice under another version's name (a fill's DrawingML colour, with
+// the same six choices g..l).
+global using FillColorChoice = GrapeCity.Documents.Excel.ColorChoice;
