@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Tests.e002h
         [InlineData("General", 1234.5, "1234.5")]
         [InlineData("General", 1.0 / 3, "0.3333333333")]
         [InlineData("General", 123456789012.0, "1.23457E+11")]
-        [InlineData("0.00", 3.14159, "3.14")]
+        [InlineData("0.00", 2.675, "2.68")]
         [InlineData("#,##0", 1234567.4, "1,234,567")]
         [InlineData("#,##0.00", -1234.567, "-1,234.57")]
         [InlineData("#.##", 0.5, ".5")]

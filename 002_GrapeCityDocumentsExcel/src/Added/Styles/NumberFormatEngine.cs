@@ -701,7 +701,7 @@ namespace GrapeCity.Documents.Excel
             else
             {
                 int digits = Math.Max(0, 10 - ((int)Math.Floor(Math.Log10(abs)) + 1));
-                double rounded = Math.Round(value, Math.Min(digits, 15), MidpointRounding.AwayFromZero);
+                double rounded = RoundShown(value, Math.Min(digits, 15));
                 text = rounded.ToString("0.###############", CultureInfo.InvariantCulture);
                 if (nfi.NumberDecimalSeparator != ".")
                     text = text.Replace(".", nfi.NumberDecimalSeparator);
@@ -730,6 +730,18 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             return text;
+        }
+
+        /// <summary>
+        /// Rounds half away from zero on the number as it is shown (its 15 significant decimal
+        /// digits), so that 2.675 with two decimals gives 2.68 although its binary value is a
+        /// little below.
+        /// </summary>
+        private static double RoundShown(double value, int decimals)
+        {
+            if (Math.Abs(value) < 7.9E27)
+                return (double)Math.Round((decimal)value, decimals, MidpointRounding.AwayFromZero);
+            return Math.Round(value, decimals, MidpointRounding.AwayFromZero);
         }
 
         private static string Scientific(double value, int decimals, NumberFormatInfo nfi)
@@ -779,7 +791,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            double rounded = Math.Round(abs, Math.Min(section.FractionDigits, 15), MidpointRounding.AwayFromZero);
+            double rounded = RoundShown(abs, Math.Min(section.FractionDigits, 15));
             string digits = rounded.ToString("F" + Math.Min(section.FractionDigits, 15), CultureInfo.InvariantCulture);
             int point = digits.IndexOf('.');
             string integerDigits = point < 0 ? digits : digits.Substring(0, point);
