@@ -52,3 +52,14 @@ namespace GrapeCity.Documents.Excel
         public readonly System.Collections.Generic.HashSet<string> a = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>One icon of a custom icon set (a cfIcon): its icon set (a) and the icon's index in it (b).</summary>
+    internal struct IconSetEntry
+    {
+        public IconSetType a;
+
+        public int b;
+    }
+}
