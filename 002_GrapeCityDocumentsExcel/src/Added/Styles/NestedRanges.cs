@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The spans nested in a FilterRange: an ordered list of ranges, each of which may nest its
+    /// own (c: whether there are none; e: a deep copy).
+    /// </summary>
+    internal class pk<T> : IEquatable<pk<T>> where T : IComparable<T>, IEquatable<T>
+    {
+        public readonly List<FilterRange<T>> Items = new List<FilterRange<T>>();
+
+        /// <summary>Whether no span is nested.</summary>
+        public bool c => Items.Count == 0;
+
+        /// <summary>A copy whose spans (and theirs) are copies.</summary>
+        public pk<T> e()
+        {
+            var copy = new pk<T>();
+            foreach (FilterRange<T> item in Items)
+                copy.Items.Add(item.Clone());
+            return copy;
+        }
+
+        public bool Equals(pk<T> other)
+        {
+            if (other == null || other.Items.Count != Items.Count)
+                return false;
+            for (int i = 0; i < Items.Count; i++)
+            {
+                if (!Items[i].Equals(other.Items[i]))
+                    return false;
+            }
+            return true;
+        }
+
+        public override bool Equals(object obj) => Equals(obj as pk<T>);
+
+        public override int GetHashCode() => Items.Count;
+    }
+}
