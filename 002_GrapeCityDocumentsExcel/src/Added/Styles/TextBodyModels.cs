@@ -52,3 +52,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<ExtensionModel> ExtensionList;
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>A line break in a paragraph of shape or chart text (a:br), with its run properties (b, a:rPr).</summary>
+    internal class TextLineBreak : IParagraphItem
+    {
+        public fzx b;
+
+        public fzx RunProperties
+        {
+            get => b;
+            set => b = value;
+        }
+    }
+}
