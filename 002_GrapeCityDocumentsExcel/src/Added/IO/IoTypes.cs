@@ -209,3 +209,39 @@ namespace GrapeCity.Documents.Excel
         public abstract System.IO.Stream OpenResource(string a);
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A size given either as a number (c, Value) or as a word such as "auto" (d); the number wins
+    /// when both are set.
+    /// </summary>
+    internal class BoxSizeInfo
+    {
+        public double? c;
+
+        public string d;
+
+        public double? Value
+        {
+            get => c;
+            set => c = value;
+        }
+
+        /// <summary>
+        /// The size as it is written: the number, else the word, else null.
+        /// </summary>
+        public static object a(BoxSizeInfo size)
+        {
+            if (size == null)
+            {
+                return null;
+            }
+            if (size.c.HasValue)
+            {
+                return size.c.Value;
+            }
+            return size.d;
+        }
+    }
+}
