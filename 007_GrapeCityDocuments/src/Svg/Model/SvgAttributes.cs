@@ -241,6 +241,47 @@ namespace GrapeCity.Documents.Svg
         public override string ToString() => Text ?? FormatValue();
     }
 
+    /// <summary>An attribute of one typed value: setting it drops the markup read before.</summary>
+    public abstract class SvgAttribute<T> : SvgAttribute
+    {
+        private protected T _value;
+
+        protected SvgAttribute(SvgAttributeType attributeType)
+            : base(attributeType)
+        {
+        }
+
+        public T Value
+        {
+            get => _value;
+            set { _value = value; OnValueSet(); }
+        }
+    }
+
+    /// <summary>An attribute of a list of values: a copy has its own list.</summary>
+    public abstract class SvgListAttribute<TItem> : SvgAttribute<List<TItem>>
+    {
+        protected SvgListAttribute(SvgAttributeType attributeType)
+            : base(attributeType)
+        {
+            _value = new List<TItem>();
+        }
+
+        /// <summary>The same list as <see cref="SvgAttribute{T}.Value"/> (the text files call it Values).</summary>
+        public List<TItem> Values
+        {
+            get => Value;
+            set => Value = value;
+        }
+
+        internal override SvgAttribute Clone()
+        {
+            var a = (SvgListAttribute<TItem>)base.Clone();
+            a._value = new List<TItem>(_value);
+            return a;
+        }
+    }
+
     /// <summary>The names and kinds of the typed attributes.</summary>
     internal static class SvgAttributeTable
     {
@@ -316,19 +357,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A length (x, width, r, ...).</summary>
-    public class LengthAttribute : SvgAttribute
+    public class LengthAttribute : SvgAttribute<SvgLength>
     {
-        private SvgLength _value;
-
         public LengthAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgLength Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         /// <summary>The same as <see cref="Value"/> (the element files use all three names).</summary>
@@ -351,19 +384,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A keyword of an enumeration (gradientUnits, spreadMethod, overflow, ...).</summary>
-    public class EnumAttribute<T> : SvgAttribute where T : struct, Enum
+    public class EnumAttribute<T> : SvgAttribute<T> where T : struct, Enum
     {
-        private T _value;
-
         public EnumAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public T Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -383,19 +408,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>An href.</summary>
-    public class ReferenceAttribute : SvgAttribute
+    public class ReferenceAttribute : SvgAttribute<SvgReference>
     {
-        private SvgReference _value;
-
         public ReferenceAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgReference Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -408,19 +425,12 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A preserveAspectRatio value.</summary>
-    public class PreserveAspectRatioAttribute : SvgAttribute
+    public class PreserveAspectRatioAttribute : SvgAttribute<SvgPreserveAspectRatio>
     {
-        private SvgPreserveAspectRatio _value = SvgPreserveAspectRatio.Default;
-
         public PreserveAspectRatioAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgPreserveAspectRatio Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
+            _value = SvgPreserveAspectRatio.Default;
         }
 
         internal override bool ParseValue(string text)
@@ -440,19 +450,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A viewBox value.</summary>
-    public class ViewBoxAttribute : SvgAttribute
+    public class ViewBoxAttribute : SvgAttribute<SvgViewBox>
     {
-        private SvgViewBox _value;
-
         public ViewBoxAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgViewBox Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -467,19 +469,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>Path data (d).</summary>
-    public class PathAttribute : SvgAttribute
+    public class PathAttribute : SvgAttribute<SvgPathData>
     {
-        private SvgPathData _value;
-
         public PathAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgPathData Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -499,19 +493,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>The points of a polyline or polygon.</summary>
-    public class SvgPointsAttribute : SvgAttribute
+    public class SvgPointsAttribute : SvgListAttribute<SvgPoint>
     {
-        private List<SvgPoint> _value = new List<SvgPoint>();
-
         public SvgPointsAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public List<SvgPoint> Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -521,29 +507,14 @@ namespace GrapeCity.Documents.Svg
         }
 
         internal override string FormatValue() => string.Join(" ", _value.Select(p => p.X + "," + p.Y));
-
-        internal override SvgAttribute Clone()
-        {
-            var a = (SvgPointsAttribute)base.Clone();
-            a._value = new List<SvgPoint>(_value);
-            return a;
-        }
     }
 
     /// <summary>A transform list (gradientTransform, patternTransform).</summary>
-    public class TransformListAttribute : SvgAttribute
+    public class TransformListAttribute : SvgListAttribute<SvgTransform>
     {
-        private List<SvgTransform> _value = new List<SvgTransform>();
-
         public TransformListAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public List<SvgTransform> Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -560,13 +531,6 @@ namespace GrapeCity.Documents.Svg
         }
 
         internal override string FormatValue() => string.Join(" ", _value);
-
-        internal override SvgAttribute Clone()
-        {
-            var a = (TransformListAttribute)base.Clone();
-            a._value = new List<SvgTransform>(_value);
-            return a;
-        }
     }
 
     /// <summary>A colour (stop-color).</summary>
@@ -591,19 +555,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A fill or stroke paint.</summary>
-    public class PaintAttribute : SvgAttribute
+    public class PaintAttribute : SvgAttribute<SvgPaint>
     {
-        private SvgPaint _value;
-
         public PaintAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgPaint Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         /// <summary>Paint servers (url(#id)) and other values a colour does not cover stay as they are written.</summary>
@@ -674,19 +630,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A list of lengths (the x, y, dx, dy of text).</summary>
-    public class LengthListAttribute : SvgAttribute
+    public class LengthListAttribute : SvgListAttribute<SvgLength>
     {
-        private List<SvgLength> _values = new List<SvgLength>();
-
         public LengthListAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public List<SvgLength> Values
-        {
-            get => _values;
-            set { _values = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -698,74 +646,27 @@ namespace GrapeCity.Documents.Svg
                     return false;
                 list.Add(l);
             }
-            _values = list;
+            _value = list;
             return true;
         }
 
-        internal override string FormatValue() => string.Join(" ", _values);
-
-        internal override SvgAttribute Clone()
-        {
-            var a = (LengthListAttribute)base.Clone();
-            a._values = new List<SvgLength>(_values);
-            return a;
-        }
+        internal override string FormatValue() => string.Join(" ", _value);
     }
 
     /// <summary>A list of numbers (the rotate of text).</summary>
-    public class NumberListAttribute : SvgAttribute
+    public class NumberListAttribute : SvgListAttribute<float>
     {
-        private List<float> _values = new List<float>();
-
         public NumberListAttribute(SvgAttributeType type)
             : base(type)
         {
         }
 
-        public List<float> Values
-        {
-            get => _values;
-            set { _values = value; OnValueSet(); }
-        }
-
         internal override bool ParseValue(string text)
         {
-            _values = SvgNumberReader.ReadNumbers(text ?? string.Empty);
+            _value = SvgNumberReader.ReadNumbers(text ?? string.Empty);
             return true;
         }
 
-        internal override string FormatValue() => string.Join(" ", _values.Select(Format));
-
-        internal override SvgAttribute Clone()
-        {
-            var a = (NumberListAttribute)base.Clone();
-            a._values = new List<float>(_values);
-            return a;
-        }
-    }
-
-    /// <summary>A value kept as its text.</summary>
-    public class StringAttribute : SvgAttribute
-    {
-        private string _value = string.Empty;
-
-        public StringAttribute(SvgAttributeType type)
-            : base(type)
-        {
-        }
-
-        public string Value
-        {
-            get => _value;
-            set { _value = value ?? string.Empty; OnValueSet(); }
-        }
-
-        internal override bool ParseValue(string text)
-        {
-            _value = text ?? string.Empty;
-            return true;
-        }
-
-        internal override string FormatValue() => _value;
+        internal override string FormatValue() => string.Join(" ", _value.Select(Format));
     }
 }

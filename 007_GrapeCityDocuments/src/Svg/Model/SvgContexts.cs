@@ -398,21 +398,7 @@ namespace GrapeCity.Documents.Svg
             _any = true;
         }
 
-        private RectangleF Transformed(RectangleF r)
-        {
-            var m = Transform;
-            var p = new[] { new Vector2(r.Left, r.Top), new Vector2(r.Right, r.Top), new Vector2(r.Left, r.Bottom), new Vector2(r.Right, r.Bottom) };
-            float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
-            foreach (var v in p)
-            {
-                var t = Vector2.Transform(v, m);
-                x0 = Math.Min(x0, t.X);
-                y0 = Math.Min(y0, t.Y);
-                x1 = Math.Max(x1, t.X);
-                y1 = Math.Max(y1, t.Y);
-            }
-            return RectangleF.FromLTRB(x0, y0, x1, y1);
-        }
+        private RectangleF Transformed(RectangleF r) => SvgPathBounds.Transform(r, Transform);
     }
 
     /// <summary>Finds the elements whose geometry holds a point of the device.</summary>
@@ -590,17 +576,19 @@ namespace GrapeCity.Documents.Svg
 
         public void Close() => FigureStarted = FigureHasSegments = false;
 
-        public RectangleF GetBounds(Matrix3x2 transform)
+        public RectangleF GetBounds(Matrix3x2 transform) => IsEmpty ? RectangleF.Empty : Transform(Bounds, transform);
+
+        /// <summary>The bounds of a rectangle's corners through a matrix.</summary>
+        internal static RectangleF Transform(RectangleF r, Matrix3x2 m)
         {
-            if (IsEmpty)
-                return RectangleF.Empty;
-            var b = Bounds;
-            var pts = new[] { new Vector2(b.Left, b.Top), new Vector2(b.Right, b.Top), new Vector2(b.Left, b.Bottom), new Vector2(b.Right, b.Bottom) };
             float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
-            foreach (var v in pts)
+            foreach (var v in new[] { new Vector2(r.Left, r.Top), new Vector2(r.Right, r.Top), new Vector2(r.Left, r.Bottom), new Vector2(r.Right, r.Bottom) })
             {
-                var t = Vector2.Transform(v, transform);
-                x0 = Math.Min(x0, t.X); y0 = Math.Min(y0, t.Y); x1 = Math.Max(x1, t.X); y1 = Math.Max(y1, t.Y);
+                var t = Vector2.Transform(v, m);
+                x0 = Math.Min(x0, t.X);
+                y0 = Math.Min(y0, t.Y);
+                x1 = Math.Max(x1, t.X);
+                y1 = Math.Max(y1, t.Y);
             }
             return RectangleF.FromLTRB(x0, y0, x1, y1);
         }

@@ -523,15 +523,10 @@ namespace GrapeCity.Documents.Svg
 
         public RectangleF GetBounds(Matrix3x2 transform)
         {
-            if (_points.Count == 0)
-                return RectangleF.Empty;
-            float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
+            var b = new SvgPathBounds();
             foreach (var p in _points)
-            {
-                var t = Vector2.Transform(new Vector2(p.X, p.Y), transform);
-                x0 = Math.Min(x0, t.X); y0 = Math.Min(y0, t.Y); x1 = Math.Max(x1, t.X); y1 = Math.Max(y1, t.Y);
-            }
-            return RectangleF.FromLTRB(x0, y0, x1, y1);
+                b.AddLine(p);
+            return b.GetBounds(transform);
         }
 
         public void Dispose() => FigureStarted = false;
