@@ -137,5 +137,23 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.NotEqual(Color.Blue.ToArgb(), Px(bmp, 57, 60));
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 66, 60));
         }
+
+        [Fact]
+        public void AClipPathBuiltInCodeCropsTheDrawing()
+        {
+            // As the spreadsheet part crops an SVG picture: a clipPath with a rect, referred to by the root's ClipPath.
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "<svg xmlns='http://www.w3.org/2000/svg' width='20' height='10'><rect width='20' height='10' fill='url(#none) #ff0000'/></svg>")));
+            var clip = new SvgClipPathElement { ID = "c" };
+            clip.Children.Add(new SvgRectElement { Width = new SvgLength(10), Height = new SvgLength(10) });
+            doc.RootSvg.Children.Add(clip);
+            doc.RootSvg.ClipPath = new SvgReference(clip.ID);
+            Assert.Equal(SvgPaintType.Server, doc.RootSvg.Children[0].Fill.PaintType);
+            using var bmp = new GcBitmap(20, 10, true, 96, 96);
+            using (var g = bmp.CreateGraphics(Color.White))
+                g.DrawSvg(doc, new RectangleF(0, 0, 20, 10));
+            Assert.Equal(Color.Red.ToArgb(), Px(bmp, 5, 5));      // a missing paint server falls back to its colour
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 15, 5));   // clipped away
+        }
     }
 }

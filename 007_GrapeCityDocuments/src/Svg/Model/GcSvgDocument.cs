@@ -163,9 +163,16 @@ namespace GrapeCity.Documents.Svg
                 _namespaces[prefix] = ns;
         }
 
+        /// <summary>Disposes the bitmaps the document's references own.</summary>
         public void Dispose()
         {
+            if (IsDisposed)
+                return;
             IsDisposed = true;
+            foreach (var e in RootSvg.Descendants())
+                foreach (var r in e.References())
+                    if (r.OwnsBitmap)
+                        r.Bitmap?.Dispose();
         }
 
         private void CheckNotDisposed()
@@ -234,6 +241,21 @@ namespace GrapeCity.Documents.Svg
         }
     }
 
+    /// <summary>A clipPath element: the shapes under it clip what refers to it (clip-path); it draws nothing itself.</summary>
+    public class SvgClipPathElement : SvgElement
+    {
+        public const string SvgName = "clipPath";
+
+        public SvgClipPathElement()
+            : base(SvgElementType.ClipPath)
+        {
+        }
+
+        public override string ElementName => SvgName;
+
+        internal override SvgElement CloneElement() => CopyTo(new SvgClipPathElement());
+    }
+
     /// <summary>The child elements of an element: adding one makes it the element's child.</summary>
     public class SvgElementCollection : System.Collections.ObjectModel.Collection<SvgElement>
     {
@@ -297,6 +319,8 @@ namespace GrapeCity.Documents.Svg
         Color,
         /// <summary>The current colour (the color property).</summary>
         CurrentColor,
+        /// <summary>A paint server (gradient, pattern) an url(#id) refers to.</summary>
+        Server,
     }
 
     /// <summary>A fill or stroke paint: none, a colour or the current colour.</summary>
@@ -318,21 +342,58 @@ namespace GrapeCity.Documents.Svg
             PaintType = SvgPaintType.None;
         }
 
+        /// <summary>A paint server (url(#id)), with the paint used when it cannot be found (or null).</summary>
+        public SvgPaint(SvgReference href, SvgPaint fallback = null)
+        {
+            PaintType = SvgPaintType.Server;
+            Href = href;
+            Fallback = fallback;
+        }
+
         /// <summary>The paint that paints nothing.</summary>
         public static SvgPaint None { get; } = new SvgPaint();
+
+        /// <summary>The paint server of a Server paint (null for others).</summary>
+        public SvgReference Href { get; }
+
+        /// <summary>The paint of a Server paint when its server cannot be found.</summary>
+        public SvgPaint Fallback { get; }
 
         public SvgPaintType PaintType { get; }
 
         public SvgColor Color { get; }
 
-        public static SvgPaint Parse(string text)
+        public static SvgPaint Parse(string text) => TryParse(text) ?? throw new FormatException("Bad paint: '" + text + "'.");
+
+        /// <summary>The paint of markup (none, a colour, url(#id) with an optional fallback), or null when it is none of them.</summary>
+        internal static SvgPaint TryParse(string text)
         {
             text = text?.Trim();
             if (text == "none")
                 return None;
-            return new SvgPaint(SvgColor.Parse(text));
+            if (text != null && text.StartsWith("url(", StringComparison.Ordinal))
+            {
+                int close = text.IndexOf(')');
+                if (close < 0)
+                    return null;
+                var target = text.Substring(4, close - 4).Trim().Trim('\'', '"');
+                var rest = text.Substring(close + 1).Trim();
+                SvgPaint fallback = null;
+                if (rest.Length > 0 && (fallback = TryParse(rest)) == null)
+                    return null;
+                return new SvgPaint(SvgReference.Parse(target), fallback);
+            }
+            return SvgColor.TryParse(text, out var c) ? new SvgPaint(c) : null;
         }
 
-        public override string ToString() => PaintType == SvgPaintType.None ? "none" : Color.ToString();
+        public override string ToString()
+        {
+            switch (PaintType)
+            {
+                case SvgPaintType.None: return "none";
+                case SvgPaintType.Server: return "url(" + Href + ")" + (Fallback != null ? " " + Fallback : string.Empty);
+                default: return Color.ToString();
+            }
+        }
     }
 }

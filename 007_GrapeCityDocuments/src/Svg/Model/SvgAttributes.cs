@@ -70,25 +70,54 @@ namespace GrapeCity.Documents.Svg
         private SvgReferenceType? _type;
         private GrapeCity.Documents.Imaging.GcBitmap _bitmap;
         private GcSvgDocument _svg;
+        private string _text;
 
-        public SvgReference(string text)
+        /// <summary>A reference to the element of the document with the given id.</summary>
+        public SvgReference(string id)
         {
-            Text = text ?? string.Empty;
-            var t = Text.Trim();
+            ID = (id ?? string.Empty).TrimStart('#');
+            _type = ID.Length == 0 ? SvgReferenceType.None : SvgReferenceType.ID;
+            _text = ID.Length == 0 ? string.Empty : "#" + ID;
+        }
+
+        /// <summary>
+        /// A reference to a bitmap, written as a data URL of its PNG. When ownsBitmap is true the reference owns it:
+        /// the document it stands in disposes it.
+        /// </summary>
+        public SvgReference(GrapeCity.Documents.Imaging.GcBitmap bitmap, bool ownsBitmap)
+        {
+            _bitmap = bitmap ?? throw new ArgumentNullException(nameof(bitmap));
+            _type = SvgReferenceType.Bitmap;
+            OwnsBitmap = ownsBitmap;
+        }
+
+        private SvgReference()
+        {
+        }
+
+        /// <summary>The reference of href markup: "#id" names an element, anything else is a URL.</summary>
+        internal static SvgReference Parse(string text)
+        {
+            var r = new SvgReference { _text = text ?? string.Empty };
+            var t = r._text.Trim();
             if (t.Length == 0)
-                _type = SvgReferenceType.None;
+                r._type = SvgReferenceType.None;
             else if (t[0] == '#')
             {
-                _type = SvgReferenceType.ID;
-                ID = t.Substring(1);
+                r._type = SvgReferenceType.ID;
+                r.ID = t.Substring(1);
             }
             else
             {
-                Url = t;
+                r.Url = t;
                 if (!t.StartsWith("data:image/", StringComparison.OrdinalIgnoreCase))
-                    _type = SvgReferenceType.Url;
+                    r._type = SvgReferenceType.Url;
             }
+            return r;
         }
+
+        /// <summary>Whether the document the reference stands in disposes its bitmap.</summary>
+        public bool OwnsBitmap { get; }
 
         public SvgReferenceType ReferenceType
         {
@@ -133,13 +162,25 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>The element id of an ID reference.</summary>
-        public string ID { get; }
+        public string ID { get; private set; }
 
         /// <summary>The URL of a URL reference.</summary>
-        public string Url { get; }
+        public string Url { get; private set; }
 
-        /// <summary>The reference as written.</summary>
-        public string Text { get; }
+        /// <summary>The reference as written (a bitmap of no markup as a data URL of its PNG).</summary>
+        public string Text
+        {
+            get
+            {
+                if (_text == null && _bitmap != null)
+                    using (var ms = new System.IO.MemoryStream())
+                    {
+                        _bitmap.SaveAsPng(ms);
+                        _text = "data:image/png;base64," + Convert.ToBase64String(ms.ToArray());
+                    }
+                return _text;
+            }
+        }
 
         public override string ToString() => Text;
     }
@@ -417,7 +458,7 @@ namespace GrapeCity.Documents.Svg
 
         internal override bool ParseValue(string text)
         {
-            _value = new SvgReference(text);
+            _value = SvgReference.Parse(text);
             return true;
         }
 
@@ -562,19 +603,11 @@ namespace GrapeCity.Documents.Svg
         {
         }
 
-        /// <summary>Paint servers (url(#id)) and other values a colour does not cover stay as they are written.</summary>
+        /// <summary>none, a colour, or a paint server (url(#id), with a fallback after it); other values stay as they are written.</summary>
         internal override bool ParseValue(string text)
         {
-            var t = text?.Trim();
-            if (t == "none")
-            {
-                _value = SvgPaint.None;
-                return true;
-            }
-            if (!SvgColor.TryParse(t, out var c))
-                return false;
-            _value = new SvgPaint(c);
-            return true;
+            _value = SvgPaint.TryParse(text);
+            return _value != null;
         }
 
         internal override string FormatValue() => _value?.ToString() ?? "none";

@@ -118,6 +118,71 @@ namespace GrapeCity.Documents.Svg
         /// <summary>Whether the element takes part in drawing: its display is not none.</summary>
         internal bool IsDisplayed() => SvgRenderer.Get(this, "display") != "none";
 
+        /// <summary>The element's id (null when it has none).</summary>
+        public string ID
+        {
+            get => GetAttribute("id");
+            set => SetCustom("id", value);
+        }
+
+        /// <summary>The clip path the element is clipped by (its clip-path property), or null.</summary>
+        public SvgReference ClipPath
+        {
+            get
+            {
+                var v = GetAttribute("clip-path")?.Trim();
+                return v != null && v.StartsWith("url(", StringComparison.Ordinal) && v.EndsWith(")", StringComparison.Ordinal)
+                    ? SvgReference.Parse(v.Substring(4, v.Length - 5).Trim().Trim('\'', '"')) : null;
+            }
+            set => SetCustom("clip-path", value == null ? null : "url(" + value + ")");
+        }
+
+        /// <summary>The fill paint (null: inherited).</summary>
+        public SvgPaint Fill
+        {
+            get => (GetAttribute(SvgAttributeType.Fill) as PaintAttribute)?.Value;
+            set => SetPaint(SvgAttributeType.Fill, value);
+        }
+
+        /// <summary>The stroke paint (null: inherited).</summary>
+        public SvgPaint Stroke
+        {
+            get => (GetAttribute(SvgAttributeType.Stroke) as PaintAttribute)?.Value;
+            set => SetPaint(SvgAttributeType.Stroke, value);
+        }
+
+        private void SetPaint(SvgAttributeType type, SvgPaint value)
+        {
+            if (value == null)
+                DetachAttribute(type);
+            else
+                ((PaintAttribute)GetOrSetAttribute(type)).Value = value;
+            NotifyChanges();
+        }
+
+        /// <summary>Sets (or, with null, removes) an attribute kept as it is written.</summary>
+        private void SetCustom(string name, string value)
+        {
+            var list = CustomAttributes ??= new List<SvgCustomAttribute>();
+            var a = list.Find(c => c.Name == name && c.Namespace == null);
+            if (value == null)
+                list.Remove(a);
+            else if (a != null)
+                a.Value = value;
+            else
+                list.Add(new SvgCustomAttribute(name, value, null));
+            NotifyChanges();
+        }
+
+        /// <summary>The references the element's typed attributes hold.</summary>
+        internal IEnumerable<SvgReference> References()
+        {
+            if (_attributes != null)
+                foreach (var a in _attributes)
+                    if (a is ReferenceAttribute r && r.Value != null)
+                        yield return r.Value;
+        }
+
         /// <summary>The element's transform attribute, parsed (an empty list when it has none).</summary>
         public virtual List<SvgTransform> Transform
         {
@@ -151,6 +216,8 @@ namespace GrapeCity.Documents.Svg
         {
             var table = new Dictionary<string, Func<SvgAttribute>>();
             AddSvgAttribute(table, SvgAttributeType.Overflow);
+            AddSvgAttribute(table, SvgAttributeType.Fill);
+            AddSvgAttribute(table, SvgAttributeType.Stroke);
             return table;
         }
 
@@ -393,6 +460,7 @@ namespace GrapeCity.Documents.Svg
                     case SvgImageElement.SvgName: return new SvgImageElement();
                     case SvgMarkerElement.SvgName: return new SvgMarkerElement();
                     case SvgPatternElement.SvgName: return new SvgPatternElement();
+                    case SvgClipPathElement.SvgName: return new SvgClipPathElement();
                     case SvgTextElement.SvgName: return new SvgTextElement();
                     case SvgTSpanElement.SvgName: return new SvgTSpanElement();
                     case SvgTextPathElement.SvgName: return new SvgTextPathElement();

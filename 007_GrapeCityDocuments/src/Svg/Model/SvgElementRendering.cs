@@ -372,15 +372,20 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>
-        /// Takes the element's presentation attributes into the context (what its children inherit) until the
-        /// result is disposed.
+        /// Takes the element's presentation attributes (what its children inherit) and its clip path into the context
+        /// until the result is disposed.
         /// </summary>
         internal IDisposable InvalidateAttrState(LayoutContext g)
         {
             var state = g.SaveState();
             if (g is PaintContext pc)
                 pc.Style = pc.Renderer.Inherit(this, pc.Style);
-            return state;
+            var clip = ApplyClipPath(g);
+            return clip == null ? state : new Restore(() =>
+            {
+                clip.Dispose();
+                state.Dispose();
+            });
         }
 
         /// <summary>
@@ -427,44 +432,8 @@ namespace GrapeCity.Documents.Svg
         {
         }
 
-        /// <summary>The attribute table of every shape: the graphics element's, with fill and stroke.</summary>
-        internal static new Dictionary<string, Func<SvgAttribute>> GetElementFactory()
-        {
-            var table = SvgGraphicsElement.CreateGraphicsAttributeFactories();
-            AddSvgAttribute(table, SvgAttributeType.Fill);
-            AddSvgAttribute(table, SvgAttributeType.Stroke);
-            return table;
-        }
-
-        internal static Dictionary<string, Func<SvgAttribute>> GetSvgGeometryAttributes() => GetElementFactory();
-
-        /// <summary>The fill paint (null: inherited).</summary>
-        public SvgPaint Fill
-        {
-            get => (GetAttribute(SvgAttributeType.Fill) as PaintAttribute)?.Value;
-            set
-            {
-                if (value == null)
-                    DetachAttribute(SvgAttributeType.Fill);
-                else
-                    ((PaintAttribute)GetOrSetAttribute(SvgAttributeType.Fill)).Value = value;
-                NotifyChanges();
-            }
-        }
-
-        /// <summary>The stroke paint (null: inherited).</summary>
-        public SvgPaint Stroke
-        {
-            get => (GetAttribute(SvgAttributeType.Stroke) as PaintAttribute)?.Value;
-            set
-            {
-                if (value == null)
-                    DetachAttribute(SvgAttributeType.Stroke);
-                else
-                    ((PaintAttribute)GetOrSetAttribute(SvgAttributeType.Stroke)).Value = value;
-                NotifyChanges();
-            }
-        }
+        /// <summary>The attribute table of the shapes (the circle and ellipse files name it so): the graphics element's.</summary>
+        internal static Dictionary<string, Func<SvgAttribute>> GetSvgGeometryAttributes() => CreateGraphicsAttributeFactories();
 
         /// <summary>
         /// The outline in the layout's user space; null when the shape has none (a zero size). With fullDefinition

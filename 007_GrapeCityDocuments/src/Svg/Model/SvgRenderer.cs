@@ -411,8 +411,10 @@ namespace GrapeCity.Documents.Svg
                     _g.FillPath(path, brush, new RectangleF(0f, 0f, 1f, 1f), brushTransform);
                 else if (FindReference(e, style.Fill) is SvgPatternElement pattern)
                     FillPattern(path, pattern, context);
+                else if (Fallback(e, style.Fill, style.FillOpacity) is Color fallback)
+                    _g.FillPath(path, fallback);
                 _g.Transform = context.Transform;
-                if (Paint(style.Stroke, style.StrokeOpacity) is Color stroke && style.StrokeWidth > 0f)
+                if ((Paint(style.Stroke, style.StrokeOpacity) ?? Fallback(e, style.Stroke, style.StrokeOpacity)) is Color stroke && style.StrokeWidth > 0f)
                     _g.DrawPath(path, new Pen(stroke, style.StrokeWidth));
             }
             if (e is SvgPathElement || e is SvgLineElement || e is SvgPolylineElement || e is SvgPolygonElement)
@@ -611,6 +613,15 @@ namespace GrapeCity.Documents.Svg
             }
             brush.GradientStops = stops;
             return brush;
+        }
+
+        /// <summary>The fallback colour of a paint server that cannot be found (url(#id) colour), else null.</summary>
+        private static Color? Fallback(SvgElement e, string paint, float opacity)
+        {
+            if (paint == null || !paint.StartsWith("url(", StringComparison.Ordinal) || FindReference(e, paint) != null)
+                return null;
+            var fallback = SvgPaint.TryParse(paint)?.Fallback;
+            return fallback == null ? null : Paint(fallback.ToString(), opacity);
         }
 
         /// <summary>The colour of a paint with its opacity; null for none and for paint servers.</summary>

@@ -32,6 +32,7 @@ namespace GrapeCity.Documents.Svg
         TSpan,
         Title,
         Use,
+        ClipPath,
     }
 
     /// <summary>
@@ -60,6 +61,8 @@ namespace GrapeCity.Documents.Svg
         Ems,
         Exs,
         Pixels,
+        /// <summary>The same as Pixels (CSS pixels; the spreadsheet part names them so).</summary>
+        CSS_PX = Pixels,
         Centimeters,
         Millimeters,
         Inches,

@@ -199,6 +199,8 @@ namespace GrapeCity.Documents.Svg
         /// <summary>False for a zero or negative width or height, which disables rendering.</summary>
         public bool IsValid => Width > 0f && Height > 0f;
 
+        public RectangleF ToRectangleF() => new RectangleF(MinX, MinY, Width, Height);
+
         public static SvgViewBox Parse(string text)
         {
             var n = SvgNumberReader.ReadNumbers(text ?? string.Empty);
@@ -229,6 +231,9 @@ namespace GrapeCity.Documents.Svg
 
         /// <summary>xMidYMid meet.</summary>
         public static readonly SvgPreserveAspectRatio Default = new SvgPreserveAspectRatio(SvgPreserveAspectRatioAlign.XMidYMid);
+
+        /// <summary>No uniform scaling: the view box is stretched to the viewport.</summary>
+        public static readonly SvgPreserveAspectRatio None = new SvgPreserveAspectRatio(SvgPreserveAspectRatioAlign.None);
 
         /// <summary>True when the content is centred horizontally.</summary>
         public bool AlignX() => Align == SvgPreserveAspectRatioAlign.XMidYMin || Align == SvgPreserveAspectRatioAlign.XMidYMid || Align == SvgPreserveAspectRatioAlign.XMidYMax;
