@@ -114,8 +114,7 @@ namespace GrapeCity.Documents.Svg
     /// </summary>
     internal sealed class PaintContext : LayoutContext
     {
-        private readonly Stack<object> _styles = new Stack<object>();
-        private readonly Stack<SvgElement> _drawing = new Stack<SvgElement>();
+        private readonly List<(object style, SvgElement element)> _saved = new List<(object, SvgElement)>();
 
         internal PaintContext(SvgRenderer renderer, GcGraphics graphics, float viewportWidth, float viewportHeight, Matrix3x2 transform)
             : base(viewportWidth, viewportHeight, transform)
@@ -131,28 +130,26 @@ namespace GrapeCity.Documents.Svg
         /// <summary>The presentation attributes in force (the renderer's style).</summary>
         internal object Style { get; set; }
 
-        public override void Save()
-        {
-            base.Save();
-            _styles.Push(Style);
-        }
+        public override void Save() => Save(null);
 
         public override void Restore()
         {
             base.Restore();
-            Style = _styles.Pop();
+            Style = _saved[_saved.Count - 1].style;
+            _saved.RemoveAt(_saved.Count - 1);
         }
 
-        /// <summary>Saves the state for an element about to be drawn (Restore ends it).</summary>
+        /// <summary>Saves the state for an element about to be drawn (Restore ends it); the element counts as being drawn until then.</summary>
         public void Save(SvgElement element)
         {
-            Save();
-            _drawing.Push(element);
+            base.Save();
+            _saved.Add((Style, element));
         }
 
+        /// <summary>Whether the element is being drawn (its drawing has begun and not ended).</summary>
+        internal bool IsDrawing(SvgElement element) => _saved.Exists(f => f.element == element);
+
         private readonly Stack<List<IDisposable>> _kept = new Stack<List<IDisposable>>();
-        private readonly Stack<SvgElement> _using = new Stack<SvgElement>();
-        private readonly Stack<bool> _attributeFrames = new Stack<bool>();
 
         /// <summary>The width of the current viewport.</summary>
         public float Width => ViewportWidth;
@@ -161,34 +158,20 @@ namespace GrapeCity.Documents.Svg
         public float Height => ViewportHeight;
 
         /// <summary>Saves the state for an element drawn where it is used (PopAttributes restores it).</summary>
-        public void PushAttributes()
-        {
-            Save();
-            _attributeFrames.Push(false);
-        }
+        public void PushAttributes() => Save();
 
         /// <summary>
         /// Stops an element drawn where it is used (a marker) from being drawn again within its own content: a
-        /// reference cycle throws. The element counts as in use until PopAttributes.
+        /// reference cycle throws. The element counts as being drawn until PopAttributes.
         /// </summary>
         public void CheckCancel(SvgElement element)
         {
-            if (_using.Contains(element))
+            if (IsDrawing(element))
                 throw SvgException.InvalidOperation(element);
-            _using.Push(element);
-            if (_attributeFrames.Count > 0)
-            {
-                _attributeFrames.Pop();
-                _attributeFrames.Push(true);
-            }
+            _saved[_saved.Count - 1] = (_saved[_saved.Count - 1].style, element);
         }
 
-        public void PopAttributes()
-        {
-            if (_attributeFrames.Count > 0 && _attributeFrames.Pop())
-                _using.Pop();
-            Restore();
-        }
+        public void PopAttributes() => Restore();
 
         /// <summary>Begins drawing a graphics element: Unmark ends the clips kept for it and restores the state.</summary>
         public void MarkGraphicsElement(SvgElement element)
@@ -220,12 +203,7 @@ namespace GrapeCity.Documents.Svg
         /// <summary>Begins drawing an element: EndDraw restores the state it began with.</summary>
         public void BeginDraw(SvgElement element) => Save(element);
 
-        public void EndDraw()
-        {
-            if (_drawing.Count > 0)
-                _drawing.Pop();
-            Restore();
-        }
+        public void EndDraw() => Restore();
 
         /// <summary>Clips to a rectangle of the current user space until disposed.</summary>
         public IDisposable PushClip(RectangleF rect)

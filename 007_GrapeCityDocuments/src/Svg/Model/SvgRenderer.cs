@@ -452,6 +452,8 @@ namespace GrapeCity.Documents.Svg
         /// </summary>
         private void FillPattern(IPath path, SvgPatternElement pattern, PaintContext context)
         {
+            if (context.IsDrawing(pattern))
+                return;
             var content = pattern;
             if (pattern.Children.Count == 0 && pattern.Href?.ReferenceType == SvgReferenceType.ID && pattern.Document?.GetElementByID(pattern.Href.ID) is SvgPatternElement other)
                 content = other;
@@ -488,7 +490,7 @@ namespace GrapeCity.Documents.Svg
                     for (int i = i0; i < i1; i++)
                     {
                         var tile = Matrix3x2.CreateTranslation(px + i * pw, py + j * ph) * pt * context.Transform;
-                        context.Save();
+                        context.Save(pattern);
                         context.Style = style;
                         context.UpdateCurrentViewportMatrix(contentMatrix * tile);
                         if (viewBox.HasValue && viewBox.Value.IsValid)
