@@ -26,7 +26,8 @@ namespace GrapeCity.Documents.Tests.p007f
                 + "<linearGradient id='lg'><stop offset='0' stop-color='#ff0000'/><stop offset='100%' stop-color='#0000ff'/></linearGradient></defs>"
                 + "<rect x='0' y='0' width='50%' height='20' rx='5' fill='#ff0000'/>"
                 + "<g transform='translate(60 0)'><circle cx='10' cy='10' r='10' fill='#0000ff'/></g>"
-                + "<polygon points='0,30 20,30 20,50 0,50' fill='#ff00ff'/>"
+                + "<style>polygon.m { fill: #ff00ff } .m { fill: #000000 }</style>"
+                + "<polygon class='m' points='0,30 20,30 20,50 0,50' fill='#00ff00'/>"
                 + "<svg x='30' y='30' width='20' height='20' viewBox='0 0 10 10'><path d='M0 0 H10 V10 H0 Z' fill='#00ffff'/></svg>"
                 + "<use xlink:href='#r' x='60' y='30'/>"
                 + "<switch><rect systemLanguage='xx' x='0' y='60' width='20' height='20' fill='#ff0000'/>"
@@ -40,7 +41,7 @@ namespace GrapeCity.Documents.Tests.p007f
             var rect = Assert.IsType<SvgRectElement>(kids[1]);
             Assert.Equal(new SvgLength(50, SvgLengthUnits.Percentage), rect.Width);
             Assert.IsType<SvgCircleElement>(kids[2].Children[0]);
-            Assert.IsType<SvgUseElement>(kids[5]);
+            Assert.IsType<SvgUseElement>(kids[6]);
 
             using var bmp = new GcBitmap(200, 200, true, 96, 96);
             using (var g = bmp.CreateGraphics(Color.White))
@@ -50,7 +51,7 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 1, 1));        // the rounded corner
             Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 140, 20));      // circle moved by its group
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 123, 3));      // outside the circle
-            Assert.Equal(Color.Magenta.ToArgb(), Px(bmp, 20, 80));    // polygon
+            Assert.Equal(Color.Magenta.ToArgb(), Px(bmp, 20, 80));    // polygon: the more specific style rule over its attribute
             Assert.Equal(Color.Cyan.ToArgb(), Px(bmp, 90, 90));       // nested svg: view box scaled by 2
             Assert.Equal(Color.Lime.ToArgb(), Px(bmp, 130, 70));      // use of the defs rect at 60, 30
             Assert.Equal(Color.Yellow.ToArgb(), Px(bmp, 20, 140));    // switch: the first child whose language fits

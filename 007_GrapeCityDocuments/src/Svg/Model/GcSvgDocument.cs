@@ -34,6 +34,9 @@ namespace GrapeCity.Documents.Svg
         /// <summary>The outermost svg element.</summary>
         public SvgSvgElement RootSvg { get; private set; }
 
+        /// <summary>The rules of the document's style elements, read when it is drawn.</summary>
+        internal SvgStyleSheet StyleSheet { get; set; }
+
         /// <summary>True after <see cref="Dispose"/>.</summary>
         public bool IsDisposed { get; private set; }
 

@@ -70,6 +70,7 @@ namespace GrapeCity.Documents.Svg
             try
             {
                 var r = new SvgRenderer(g);
+                doc.StyleSheet = SvgStyleSheet.Read(doc);
                 var context = new PaintContext(r, g, size.Width, size.Height, m) { Style = new Style() };
                 root.PrepareRendering(context);
                 using (g.PushClip(bounds))
@@ -83,7 +84,7 @@ namespace GrapeCity.Documents.Svg
             }
         }
 
-        /// <summary>An attribute, or the same property in the element's style attribute.</summary>
+        /// <summary>A property of an element: of its style attribute, else of the document's style rules, else its attribute.</summary>
         internal static string Get(SvgElement e, string name)
         {
             var style = e.GetAttribute("style");
@@ -94,7 +95,7 @@ namespace GrapeCity.Documents.Svg
                     if (colon > 0 && decl.Substring(0, colon).Trim() == name)
                         return decl.Substring(colon + 1).Trim();
                 }
-            return e.GetAttribute(name);
+            return e.Document?.StyleSheet?.Find(e, name) ?? e.GetAttribute(name);
         }
 
         internal static float Num(string s, float dflt)
