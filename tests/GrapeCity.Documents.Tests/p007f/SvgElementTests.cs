@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Tests.p007f
                 + "<use xlink:href='#r' x='60' y='30'/>"
                 + "<switch><rect systemLanguage='xx' x='0' y='60' width='20' height='20' fill='#ff0000'/>"
                 + "<rect x='0' y='60' width='20' height='20' fill='#ffff00'/></switch>"
-                + "<line x1='30' y1='70' x2='50' y2='70' stroke='#000000' stroke-width='4'/>"
+                + "<line x1='30' y1='70' x2='50' y2='70' stroke='#000000' stroke-width='4' stroke-dasharray='5'/>"
                 + "<rect x='60' y='80' width='40' height='20' fill='url(#lg)'/>"
                 + "<image x='30' y='80' width='20' height='20' xlink:href='" + dataUrl + "'/></svg>";
             var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
@@ -55,7 +55,9 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.Equal(Color.Cyan.ToArgb(), Px(bmp, 90, 90));       // nested svg: view box scaled by 2
             Assert.Equal(Color.Lime.ToArgb(), Px(bmp, 130, 70));      // use of the defs rect at 60, 30
             Assert.Equal(Color.Yellow.ToArgb(), Px(bmp, 20, 140));    // switch: the first child whose language fits
-            Assert.Equal(Color.Black.ToArgb(), Px(bmp, 80, 140));     // line stroked
+            Assert.Equal(Color.Black.ToArgb(), Px(bmp, 64, 140));     // line stroked with dashes of 5
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 74, 140));
+            Assert.Equal(Color.Black.ToArgb(), Px(bmp, 84, 140));
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 80, 150));
             // The gradient runs across the rect's bounds: red at its left, blue at its right.
             var left = Color.FromArgb(Px(bmp, 122, 180));

@@ -20,8 +20,8 @@ namespace GrapeCity.Documents.Svg
 
         private sealed class Style
         {
-            public string Fill = "black", Stroke = "none", FillRule = "nonzero";
-            public float StrokeWidth = 1f, FillOpacity = 1f, StrokeOpacity = 1f;
+            public string Fill = "black", Stroke = "none", FillRule = "nonzero", LineCap = "butt", LineJoin = "miter", DashArray = "none";
+            public float StrokeWidth = 1f, FillOpacity = 1f, StrokeOpacity = 1f, MiterLimit = 4f, DashOffset = 0f;
 
             public Style Clone() => (Style)MemberwiseClone();
         }
@@ -118,6 +118,11 @@ namespace GrapeCity.Documents.Svg
             s.StrokeWidth = Num(Get(e, "stroke-width"), s.StrokeWidth);
             s.FillOpacity = Num(Get(e, "fill-opacity"), s.FillOpacity);
             s.StrokeOpacity = Num(Get(e, "stroke-opacity"), s.StrokeOpacity);
+            s.LineCap = Get(e, "stroke-linecap") ?? s.LineCap;
+            s.LineJoin = Get(e, "stroke-linejoin") ?? s.LineJoin;
+            s.MiterLimit = Num(Get(e, "stroke-miterlimit"), s.MiterLimit);
+            s.DashArray = Get(e, "stroke-dasharray") ?? s.DashArray;
+            s.DashOffset = Num(Get(e, "stroke-dashoffset"), s.DashOffset);
             return s;
         }
 
@@ -416,7 +421,7 @@ namespace GrapeCity.Documents.Svg
                     _g.FillPath(path, fallback);
                 _g.Transform = context.Transform;
                 if ((Paint(style.Stroke, style.StrokeOpacity) ?? Fallback(e, style.Stroke, style.StrokeOpacity)) is Color stroke && style.StrokeWidth > 0f)
-                    _g.DrawPath(path, new Pen(stroke, style.StrokeWidth));
+                    _g.DrawPath(path, PenOf(stroke, style));
             }
             if (e is SvgPathElement || e is SvgLineElement || e is SvgPolylineElement || e is SvgPolygonElement)
                 DrawMarkers((SvgGeometryElement)e, context, style);
@@ -616,6 +621,34 @@ namespace GrapeCity.Documents.Svg
             }
             brush.GradientStops = stops;
             return brush;
+        }
+
+        /// <summary>
+        /// The pen of a stroke: its width, caps, joins and miter limit, and its dashes (stroke-dasharray, an odd list
+        /// taken twice, in user units, as the pen takes them in line widths).
+        /// </summary>
+        private static Pen PenOf(Color color, Style style)
+        {
+            var pen = new Pen(color, style.StrokeWidth)
+            {
+                LineCap = style.LineCap == "round" ? PenLineCap.Round : style.LineCap == "square" ? PenLineCap.Square : PenLineCap.Flat,
+                LineJoin = style.LineJoin == "round" ? PenLineJoin.Round : style.LineJoin == "bevel" ? PenLineJoin.Bevel : PenLineJoin.Miter,
+                MiterLimit = style.MiterLimit,
+            };
+            if (style.DashArray != "none")
+            {
+                var dashes = new List<float>();
+                foreach (var part in style.DashArray.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    dashes.Add(Num(part, 0f));
+                if (dashes.Count % 2 == 1)
+                    dashes.AddRange(dashes.ToArray());
+                if (dashes.Count > 0 && dashes.TrueForAll(d => d >= 0f) && dashes.Exists(d => d > 0f))
+                {
+                    pen.DashPattern = dashes.ConvertAll(d => d / style.StrokeWidth).ToArray();
+                    pen.DashOffset = style.DashOffset / style.StrokeWidth;
+                }
+            }
+            return pen;
         }
 
         /// <summary>The fallback colour of a paint server that cannot be found (url(#id) colour), else null.</summary>
