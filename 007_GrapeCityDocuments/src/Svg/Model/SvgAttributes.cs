@@ -391,10 +391,6 @@ namespace GrapeCity.Documents.Svg
         internal static string GetName(SvgAttributeType type) => Table[type].name;
 
         internal static SvgAttribute Create(SvgAttributeType type) => Table[type].create(type);
-
-        /// <summary>The attribute type a table holds under a markup name.</summary>
-        internal static SvgAttributeType? Find(Dictionary<string, Func<SvgAttribute>> table, string name) =>
-            table.TryGetValue(name, out var f) ? f().AttributeType : (SvgAttributeType?)null;
     }
 
     /// <summary>A length (x, width, r, ...).</summary>

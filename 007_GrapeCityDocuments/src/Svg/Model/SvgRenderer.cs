@@ -9,10 +9,12 @@ namespace GrapeCity.Documents.Svg
 {
     /// <summary>
     /// Draws an SVG document on a <see cref="GcGraphics"/> through its elements (<see cref="PaintContext"/>):
-    /// svg viewports (laid out by the svg element), groups with their transforms, opacity and clip paths,
-    /// and the basic shapes (their outlines built by the shape elements; elements of no class of their own
-    /// by their attributes) and images, with fill, stroke and their opacities, given as attributes or in a
-    /// style attribute and inherited down the tree. Text and paint servers (gradients, patterns) are not drawn.
+    /// svg viewports (laid out by the svg element), groups, uses and switches with their transforms, opacity
+    /// and clip paths, the basic shapes (their outlines built by the shape elements; elements of no class of
+    /// their own by their attributes) with their markers, images and text (the element classes draw those),
+    /// with fill and stroke (colours, linear and radial gradients, patterns) and their opacities, given as
+    /// attributes, by style rules or in a style attribute, and inherited down the tree. Strokes are drawn in
+    /// one colour (a pen carries no brush); filters are not drawn.
     /// </summary>
     internal sealed class SvgRenderer
     {
