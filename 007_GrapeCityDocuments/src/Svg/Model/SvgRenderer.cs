@@ -422,7 +422,8 @@ namespace GrapeCity.Documents.Svg
                 else if (Fallback(e, style.Fill, style.FillOpacity) is Color fallback)
                     _g.FillPath(path, fallback);
                 _g.Transform = context.Transform;
-                if ((Paint(style.Stroke, style.StrokeOpacity) ?? Fallback(e, style.Stroke, style.StrokeOpacity)) is Color stroke && style.StrokeWidth > 0f)
+                if ((Paint(style.Stroke, style.StrokeOpacity) ?? Fallback(e, style.Stroke, style.StrokeOpacity)
+                    ?? (GradientBrush(e, style.Stroke, style.StrokeOpacity, path, context, out _) as GradientBrush)?.GetColorAt(0.5f)) is Color stroke && style.StrokeWidth > 0f)
                     _g.DrawPath(path, PenOf(stroke, style));
             }
             if (e is SvgPathElement || e is SvgLineElement || e is SvgPolylineElement || e is SvgPolygonElement)
@@ -626,8 +627,9 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>
-        /// The pen of a stroke: its width, caps, joins and miter limit, and its dashes (stroke-dasharray, an odd list
-        /// taken twice, in user units, as the pen takes them in line widths).
+        /// The pen of a stroke (a gradient stroke is drawn in the gradient's middle colour, as a pen carries no
+        /// brush): its width, caps, joins and miter limit, and its dashes (stroke-dasharray, an odd list taken
+        /// twice, in user units, as the pen takes them in line widths).
         /// </summary>
         private static Pen PenOf(Color color, Style style)
         {
