@@ -28,10 +28,11 @@ namespace GrapeCity.Documents.Svg
             return overflow != null && (overflow.Value == SvgOverflow.Hidden || overflow.Value == SvgOverflow.Scroll);
         }
 
-        /// <summary>Draws the element with its transform, presentation attributes, opacity and clip path.</summary>
+        /// <summary>Draws the element with its transform, presentation attributes, opacity and clip path (nothing when its display is none).</summary>
         internal virtual void Paint(PaintContext g)
         {
-            RenderWithTransparency(g);
+            if (!SvgRenderer.IsHidden(this))
+                RenderWithTransparency(g);
         }
 
         /// <summary>
