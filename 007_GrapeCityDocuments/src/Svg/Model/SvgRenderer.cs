@@ -422,8 +422,7 @@ namespace GrapeCity.Documents.Svg
                 else if (Fallback(e, style.Fill, style.FillOpacity) is Color fallback)
                     _g.FillPath(path, fallback);
                 _g.Transform = context.Transform;
-                if ((Paint(style.Stroke, style.StrokeOpacity) ?? Fallback(e, style.Stroke, style.StrokeOpacity)
-                    ?? (GradientBrush(e, style.Stroke, style.StrokeOpacity, path, context, out _) as GradientBrush)?.GetColorAt(0.5f)) is Color stroke && style.StrokeWidth > 0f)
+                if ((Paint(style.Stroke, style.StrokeOpacity) ?? ServerColor(e, style.Stroke, style.StrokeOpacity)) is Color stroke && style.StrokeWidth > 0f)
                     _g.DrawPath(path, PenOf(stroke, style));
             }
             if (e is SvgPathElement || e is SvgLineElement || e is SvgPolylineElement || e is SvgPolygonElement)
@@ -567,19 +566,8 @@ namespace GrapeCity.Documents.Svg
             var gradient = FindReference(e, paint) as SvgGradientElement;
             if (gradient == null)
                 return null;
-            var href = FindReference(gradient, gradient.Href?.ReferenceType == SvgReferenceType.ID ? "url(#" + gradient.Href.ID + ")" : null) as SvgGradientElement;
-            var stops = new List<GradientStop>();
-            for (var g = gradient; g != null && stops.Count == 0; g = g == gradient ? href : null)
-                foreach (var c in g.Children)
-                    if (c is SvgStopElement stop)
-                    {
-                        var rgb = stop.GetStopColor().Rgb;
-                        float a = rgb.A / 255f * stop.GetStopOpacity() * Math.Clamp(opacity, 0f, 1f);
-                        float offset = Math.Clamp(stop.GetOffset(), 0f, 1f);
-                        if (stops.Count > 0)
-                            offset = Math.Max(offset, stops[stops.Count - 1].Offset);
-                        stops.Add(new GradientStop(Color.FromArgb((int)Math.Round(a * 255f), rgb), offset));
-                    }
+            var href = HrefOf(gradient);
+            var stops = StopsOf(gradient, href, opacity);
             if (stops.Count == 0)
                 return null;
             bool bbox = gradient.GetGradientUnits(href) == SvgUnitType.ObjectBoundingBox;
@@ -662,6 +650,43 @@ namespace GrapeCity.Documents.Svg
                 return null;
             var fallback = SvgPaint.TryParse(paint)?.Fallback;
             return fallback == null ? null : Paint(fallback.ToString(), opacity);
+        }
+
+        /// <summary>The gradient a gradient's href names, or null.</summary>
+        private static SvgGradientElement HrefOf(SvgGradientElement gradient) =>
+            FindReference(gradient, gradient.Href?.ReferenceType == SvgReferenceType.ID ? "url(#" + gradient.Href.ID + ")" : null) as SvgGradientElement;
+
+        /// <summary>The stops of a gradient (those of the gradient its href names when it has none), with their opacities and the paint's.</summary>
+        private static List<GradientStop> StopsOf(SvgGradientElement gradient, SvgGradientElement href, float opacity)
+        {
+            var stops = new List<GradientStop>();
+            for (var g = gradient; g != null && stops.Count == 0; g = g == gradient ? href : null)
+                foreach (var c in g.Children)
+                    if (c is SvgStopElement stop)
+                    {
+                        var rgb = stop.GetStopColor().Rgb;
+                        float a = rgb.A / 255f * stop.GetStopOpacity() * Math.Clamp(opacity, 0f, 1f);
+                        float offset = Math.Clamp(stop.GetOffset(), 0f, 1f);
+                        if (stops.Count > 0)
+                            offset = Math.Max(offset, stops[stops.Count - 1].Offset);
+                        stops.Add(new GradientStop(Color.FromArgb((int)Math.Round(a * 255f), rgb), offset));
+                    }
+            return stops;
+        }
+
+        /// <summary>
+        /// The one colour a paint server is drawn in where a brush cannot be (strokes, text): a gradient's middle
+        /// colour, else the paint's fallback colour; null when it has neither.
+        /// </summary>
+        internal static Color? ServerColor(SvgElement e, string paint, float opacity)
+        {
+            if (FindReference(e, paint) is SvgGradientElement gradient)
+            {
+                var stops = StopsOf(gradient, HrefOf(gradient), opacity);
+                if (stops.Count > 0)
+                    return new LinearGradientBrush(stops[0].Color, stops[stops.Count - 1].Color) { GradientStops = stops }.GetColorAt(0.5f);
+            }
+            return Fallback(e, paint, opacity);
         }
 
         /// <summary>The colour of a paint with its opacity; null for none and for paint servers.</summary>

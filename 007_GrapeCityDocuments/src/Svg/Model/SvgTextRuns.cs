@@ -354,15 +354,17 @@ namespace GrapeCity.Documents.Svg
             return format;
         }
 
-        /// <summary>The fill colour of an element's text, with its fill-opacity (transparent for none and paint servers).</summary>
+        /// <summary>The fill colour of an element's text, with its fill-opacity (a paint server's one colour; transparent for none).</summary>
         private Color FillOf(SvgElement e)
         {
             var fill = Inherited(e, "fill") ?? "black";
             if (fill == "currentColor")
                 fill = Inherited(e, "color") ?? "black";
-            if (fill == "none" || fill.StartsWith("url(", StringComparison.Ordinal) || !SvgColor.TryParse(fill, out var c) || c.IsCurrentColor)
-                return Color.Transparent;
             float opacity = SvgRenderer.Num(Inherited(e, "fill-opacity"), 1f);
+            if (fill.StartsWith("url(", StringComparison.Ordinal))
+                return SvgRenderer.ServerColor(e, fill, opacity) ?? Color.Transparent;
+            if (fill == "none" || !SvgColor.TryParse(fill, out var c) || c.IsCurrentColor)
+                return Color.Transparent;
             return Color.FromArgb((int)Math.Round(c.Rgb.A * Math.Clamp(opacity, 0f, 1f)), c.Rgb);
         }
 
