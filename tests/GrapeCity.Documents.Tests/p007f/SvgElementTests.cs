@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Tests.p007f
                 + "<defs><rect id='r' width='10' height='10' fill='#00ff00'/>"
                 + "<linearGradient id='lg'><stop offset='0' stop-color='#ff0000'/><stop offset='100%' stop-color='#0000ff'/></linearGradient></defs>"
                 + "<rect x='0' y='0' width='50%' height='20' rx='5' fill='#ff0000'/>"
-                + "<g transform='translate(60 0)'><circle cx='10' cy='10' r='10' fill='#0000ff'/></g>"
+                + "<g transform='translate(60 0)' color='#0000ff'><circle cx='10' cy='10' r='10' fill='currentColor'/></g>"
                 + "<style>polygon.m { fill: #ff00ff } .m { fill: #000000 }</style>"
                 + "<polygon class='m' points='0,30 20,30 20,50 0,50' fill='#00ff00'/>"
                 + "<svg x='30' y='30' width='20' height='20' viewBox='0 0 10 10'><path d='M0 0 H10 V10 H0 Z' fill='#00ffff'/></svg>"
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.Equal(Color.Red.ToArgb(), Px(bmp, 90, 20));        // rect, width 50% of the viewport
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 110, 20));     // beyond it
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 1, 1));        // the rounded corner
-            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 140, 20));      // circle moved by its group
+            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 140, 20));      // circle moved by its group, in its colour
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 123, 3));      // outside the circle
             Assert.Equal(Color.Magenta.ToArgb(), Px(bmp, 20, 80));    // polygon: the more specific style rule over its attribute
             Assert.Equal(Color.Cyan.ToArgb(), Px(bmp, 90, 90));       // nested svg: view box scaled by 2

@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Svg
 
         private sealed class Style
         {
-            public string Fill = "black", Stroke = "none", FillRule = "nonzero", LineCap = "butt", LineJoin = "miter", DashArray = "none";
+            public string Fill = "black", Stroke = "none", FillRule = "nonzero", LineCap = "butt", LineJoin = "miter", DashArray = "none", Color = "black";
             public float StrokeWidth = 1f, FillOpacity = 1f, StrokeOpacity = 1f, MiterLimit = 4f, DashOffset = 0f;
 
             public Style Clone() => (Style)MemberwiseClone();
@@ -114,6 +114,7 @@ namespace GrapeCity.Documents.Svg
         internal object Inherit(SvgElement e, object parentStyle)
         {
             var s = ((Style)parentStyle ?? new Style()).Clone();
+            s.Color = Get(e, "color") ?? s.Color;
             s.Fill = Get(e, "fill") ?? s.Fill;
             s.Stroke = Get(e, "stroke") ?? s.Stroke;
             s.FillRule = Get(e, "fill-rule") ?? s.FillRule;
@@ -413,7 +414,7 @@ namespace GrapeCity.Documents.Svg
                 path.Close();
                 path.SetFillMode(style.FillRule == "evenodd" ? FillMode.Alternate : FillMode.Winding);
                 _g.Transform = context.Transform;
-                if (Paint(style.Fill, style.FillOpacity) is Color fill)
+                if (Paint(style.Fill == "currentColor" ? style.Color : style.Fill, style.FillOpacity) is Color fill)
                     _g.FillPath(path, fill);
                 else if (GradientBrush(e, style.Fill, style.FillOpacity, path, context, out var brushTransform) is Brush brush)
                     _g.FillPath(path, brush, new RectangleF(0f, 0f, 1f, 1f), brushTransform);
@@ -422,7 +423,8 @@ namespace GrapeCity.Documents.Svg
                 else if (Fallback(e, style.Fill, style.FillOpacity) is Color fallback)
                     _g.FillPath(path, fallback);
                 _g.Transform = context.Transform;
-                if ((Paint(style.Stroke, style.StrokeOpacity) ?? ServerColor(e, style.Stroke, style.StrokeOpacity)) is Color stroke && style.StrokeWidth > 0f)
+                if ((Paint(style.Stroke == "currentColor" ? style.Color : style.Stroke, style.StrokeOpacity)
+                    ?? ServerColor(e, style.Stroke, style.StrokeOpacity)) is Color stroke && style.StrokeWidth > 0f)
                     _g.DrawPath(path, PenOf(stroke, style));
             }
             if (e is SvgPathElement || e is SvgLineElement || e is SvgPolylineElement || e is SvgPolygonElement)
