@@ -158,5 +158,15 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.Equal(Color.Red.ToArgb(), Px(bmp, 5, 5));      // a missing paint server falls back to its colour
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 15, 5));   // clipped away
         }
+
+        [Fact]
+        public void AMissingSideOfTheSizeComesFromTheViewBox()
+        {
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "<svg xmlns='http://www.w3.org/2000/svg' height='75pt' viewBox='0 0 200 100'/>")));
+            Assert.Equal(new SizeF(150, 75), doc.GetIntrinsicSize(SvgLengthUnits.Points));
+            Assert.Equal(SizeF.Empty, GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "<svg xmlns='http://www.w3.org/2000/svg' width='50%'/>"))).GetIntrinsicSize(SvgLengthUnits.Pixels));
+        }
     }
 }

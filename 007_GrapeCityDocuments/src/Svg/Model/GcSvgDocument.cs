@@ -108,21 +108,40 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>
-        /// The document's natural size in the given units: its width and height, or its view box's size where they
-        /// are missing (or percentages); empty when neither tells.
+        /// The document's natural size in the given units: its width and height; where one is missing (or auto, or a
+        /// percentage), the view box's proportion gives it from the other, or the view box's size when both are
+        /// missing; empty when neither tells.
         /// </summary>
         public SizeF GetIntrinsicSize(SvgLengthUnits units)
         {
-            var root = RootSvg;
-            var vb = root.ViewBox;
-            float? Side(SvgLength? l, float? fromViewBox) =>
-                l.HasValue && l.Value.Units != SvgLengthUnits.Auto && l.Value.Units != SvgLengthUnits.Percentage ? l.Value.ToPixels(0f, 16f) : fromViewBox;
-            var w = Side(root.Width, vb?.Width);
-            var h = Side(root.Height, vb?.Height);
-            if (!w.HasValue || !h.HasValue)
+            var size = GetPixelSize();
+            if (!size.HasValue)
                 return SizeF.Empty;
             float k = 1f / new SvgLength(1f, units == SvgLengthUnits.Number || units == SvgLengthUnits.Auto ? SvgLengthUnits.Pixels : units).ToPixels(16f, 16f);
-            return new SizeF(w.Value * k, h.Value * k);
+            return new SizeF(size.Value.Width * k, size.Value.Height * k);
+        }
+
+        /// <summary>The natural size in pixels (user units), as <see cref="GetIntrinsicSize"/> tells it; null when it does not.</summary>
+        internal SizeF? GetPixelSize()
+        {
+            var root = RootSvg;
+            var vb = root.ViewBox;
+            float? Side(SvgLength? l) =>
+                l.HasValue && l.Value.Units != SvgLengthUnits.Auto && l.Value.Units != SvgLengthUnits.Percentage ? l.Value.ToPixels(0f, 16f) : (float?)null;
+            float? w = Side(root.Width), h = Side(root.Height);
+            if (vb.HasValue && vb.Value.IsValid)
+            {
+                if (w.HasValue && !h.HasValue)
+                    h = w * vb.Value.Height / vb.Value.Width;
+                else if (h.HasValue && !w.HasValue)
+                    w = h * vb.Value.Width / vb.Value.Height;
+                else if (!w.HasValue)
+                {
+                    w = vb.Value.Width;
+                    h = vb.Value.Height;
+                }
+            }
+            return w.HasValue && h.HasValue ? new SizeF(w.Value, h.Value) : (SizeF?)null;
         }
 
         /// <summary>Draws the document fitted into rect (kept in proportion) on a graphics.</summary>

@@ -40,17 +40,19 @@ namespace GrapeCity.Documents.Svg
             return new SizeF(size.Width * g.Resolution / SvgLength.PixelsPerInch, size.Height * g.Resolution / SvgLength.PixelsPerInch);
         }
 
-        /// <summary>The natural size of the document in user units: its width and height, else its view box's size, else 300 x 150.</summary>
+        /// <summary>
+        /// The natural size of the document in user units (<see cref="GcSvgDocument.GetIntrinsicSize"/>); a side it does
+        /// not tell is 300 wide or 150 high.
+        /// </summary>
         private static SizeF GetUserSize(GcSvgDocument doc)
         {
+            if (doc.GetPixelSize() is SizeF size)
+                return size;
             var root = doc.RootSvg;
-            var vb = root.ViewBox;
-            return new SizeF(Length(root.Width, vb?.Width ?? 300f), Length(root.Height, vb?.Height ?? 150f));
+            float Side(SvgLength? l, float dflt) => l.HasValue && l.Value.Units != SvgLengthUnits.Auto && l.Value.Units != SvgLengthUnits.Percentage
+                ? l.Value.ToPixels(0f, 16f) : dflt;
+            return new SizeF(Side(root.Width, 300f), Side(root.Height, 150f));
         }
-
-        private static float Length(SvgLength? length, float whenAuto) =>
-            length == null || length.Value.Units == SvgLengthUnits.Auto || length.Value.Units == SvgLengthUnits.Percentage
-                ? whenAuto : length.Value.ToPixels(whenAuto, 16f);
 
         /// <summary>
         /// Draws the document fitted into bounds (kept in proportion, centred): the outermost svg element lays out its
