@@ -319,6 +319,7 @@ namespace GrapeCity.Documents.Svg
             var top = _measures.Pop();
             var inner = _bounds;
             bool innerAny = _any;
+            Restore();
             _bounds = top.bounds;
             _any = top.any;
             if (innerAny)
@@ -327,7 +328,6 @@ namespace GrapeCity.Documents.Svg
                     inner = RectangleF.Intersect(inner, top.clip.Value);
                 AddBounds(inner, false);
             }
-            Restore();
         }
 
         /// <summary>Clips what is measured after it to a rectangle of the current user space.</summary>
