@@ -70,25 +70,54 @@ namespace GrapeCity.Documents.Svg
         private SvgReferenceType? _type;
         private GrapeCity.Documents.Imaging.GcBitmap _bitmap;
         private GcSvgDocument _svg;
+        private string _text;
 
-        public SvgReference(string text)
+        /// <summary>A reference to the element of the document with the given id.</summary>
+        public SvgReference(string id)
         {
-            Text = text ?? string.Empty;
-            var t = Text.Trim();
+            ID = (id ?? string.Empty).TrimStart('#');
+            _type = ID.Length == 0 ? SvgReferenceType.None : SvgReferenceType.ID;
+            _text = ID.Length == 0 ? string.Empty : "#" + ID;
+        }
+
+        /// <summary>
+        /// A reference to a bitmap, written as a data URL of its PNG. When ownsBitmap is true the reference owns it:
+        /// the document it stands in disposes it.
+        /// </summary>
+        public SvgReference(GrapeCity.Documents.Imaging.GcBitmap bitmap, bool ownsBitmap)
+        {
+            _bitmap = bitmap ?? throw new ArgumentNullException(nameof(bitmap));
+            _type = SvgReferenceType.Bitmap;
+            OwnsBitmap = ownsBitmap;
+        }
+
+        private SvgReference()
+        {
+        }
+
+        /// <summary>The reference of href markup: "#id" names an element, anything else is a URL.</summary>
+        internal static SvgReference Parse(string text)
+        {
+            var r = new SvgReference { _text = text ?? string.Empty };
+            var t = r._text.Trim();
             if (t.Length == 0)
-                _type = SvgReferenceType.None;
+                r._type = SvgReferenceType.None;
             else if (t[0] == '#')
             {
-                _type = SvgReferenceType.ID;
-                ID = t.Substring(1);
+                r._type = SvgReferenceType.ID;
+                r.ID = t.Substring(1);
             }
             else
             {
-                Url = t;
+                r.Url = t;
                 if (!t.StartsWith("data:image/", StringComparison.OrdinalIgnoreCase))
-                    _type = SvgReferenceType.Url;
+                    r._type = SvgReferenceType.Url;
             }
+            return r;
         }
+
+        /// <summary>Whether the document the reference stands in disposes its bitmap.</summary>
+        public bool OwnsBitmap { get; }
 
         public SvgReferenceType ReferenceType
         {
@@ -133,13 +162,25 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>The element id of an ID reference.</summary>
-        public string ID { get; }
+        public string ID { get; private set; }
 
         /// <summary>The URL of a URL reference.</summary>
-        public string Url { get; }
+        public string Url { get; private set; }
 
-        /// <summary>The reference as written.</summary>
-        public string Text { get; }
+        /// <summary>The reference as written (a bitmap of no markup as a data URL of its PNG).</summary>
+        public string Text
+        {
+            get
+            {
+                if (_text == null && _bitmap != null)
+                    using (var ms = new System.IO.MemoryStream())
+                    {
+                        _bitmap.SaveAsPng(ms);
+                        _text = "data:image/png;base64," + Convert.ToBase64String(ms.ToArray());
+                    }
+                return _text;
+            }
+        }
 
         public override string ToString() => Text;
     }
@@ -241,6 +282,47 @@ namespace GrapeCity.Documents.Svg
         public override string ToString() => Text ?? FormatValue();
     }
 
+    /// <summary>An attribute of one typed value: setting it drops the markup read before.</summary>
+    public abstract class SvgAttribute<T> : SvgAttribute
+    {
+        private protected T _value;
+
+        protected SvgAttribute(SvgAttributeType attributeType)
+            : base(attributeType)
+        {
+        }
+
+        public T Value
+        {
+            get => _value;
+            set { _value = value; OnValueSet(); }
+        }
+    }
+
+    /// <summary>An attribute of a list of values: a copy has its own list.</summary>
+    public abstract class SvgListAttribute<TItem> : SvgAttribute<List<TItem>>
+    {
+        protected SvgListAttribute(SvgAttributeType attributeType)
+            : base(attributeType)
+        {
+            _value = new List<TItem>();
+        }
+
+        /// <summary>The same list as <see cref="SvgAttribute{T}.Value"/> (the text files call it Values).</summary>
+        public List<TItem> Values
+        {
+            get => Value;
+            set => Value = value;
+        }
+
+        internal override SvgAttribute Clone()
+        {
+            var a = (SvgListAttribute<TItem>)base.Clone();
+            a._value = new List<TItem>(_value);
+            return a;
+        }
+    }
+
     /// <summary>The names and kinds of the typed attributes.</summary>
     internal static class SvgAttributeTable
     {
@@ -309,26 +391,14 @@ namespace GrapeCity.Documents.Svg
         internal static string GetName(SvgAttributeType type) => Table[type].name;
 
         internal static SvgAttribute Create(SvgAttributeType type) => Table[type].create(type);
-
-        /// <summary>The attribute type a table holds under a markup name.</summary>
-        internal static SvgAttributeType? Find(Dictionary<string, Func<SvgAttribute>> table, string name) =>
-            table.TryGetValue(name, out var f) ? f().AttributeType : (SvgAttributeType?)null;
     }
 
     /// <summary>A length (x, width, r, ...).</summary>
-    public class LengthAttribute : SvgAttribute
+    public class LengthAttribute : SvgAttribute<SvgLength>
     {
-        private SvgLength _value;
-
         public LengthAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgLength Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         /// <summary>The same as <see cref="Value"/> (the element files use all three names).</summary>
@@ -351,19 +421,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A keyword of an enumeration (gradientUnits, spreadMethod, overflow, ...).</summary>
-    public class EnumAttribute<T> : SvgAttribute where T : struct, Enum
+    public class EnumAttribute<T> : SvgAttribute<T> where T : struct, Enum
     {
-        private T _value;
-
         public EnumAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public T Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -383,24 +445,16 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>An href.</summary>
-    public class ReferenceAttribute : SvgAttribute
+    public class ReferenceAttribute : SvgAttribute<SvgReference>
     {
-        private SvgReference _value;
-
         public ReferenceAttribute(SvgAttributeType type)
             : base(type)
         {
         }
 
-        public SvgReference Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
-        }
-
         internal override bool ParseValue(string text)
         {
-            _value = new SvgReference(text);
+            _value = SvgReference.Parse(text);
             return true;
         }
 
@@ -408,19 +462,12 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A preserveAspectRatio value.</summary>
-    public class PreserveAspectRatioAttribute : SvgAttribute
+    public class PreserveAspectRatioAttribute : SvgAttribute<SvgPreserveAspectRatio>
     {
-        private SvgPreserveAspectRatio _value = SvgPreserveAspectRatio.Default;
-
         public PreserveAspectRatioAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgPreserveAspectRatio Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
+            _value = SvgPreserveAspectRatio.Default;
         }
 
         internal override bool ParseValue(string text)
@@ -440,19 +487,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A viewBox value.</summary>
-    public class ViewBoxAttribute : SvgAttribute
+    public class ViewBoxAttribute : SvgAttribute<SvgViewBox>
     {
-        private SvgViewBox _value;
-
         public ViewBoxAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgViewBox Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -467,19 +506,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>Path data (d).</summary>
-    public class PathAttribute : SvgAttribute
+    public class PathAttribute : SvgAttribute<SvgPathData>
     {
-        private SvgPathData _value;
-
         public PathAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public SvgPathData Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -499,19 +530,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>The points of a polyline or polygon.</summary>
-    public class SvgPointsAttribute : SvgAttribute
+    public class SvgPointsAttribute : SvgListAttribute<SvgPoint>
     {
-        private List<SvgPoint> _value = new List<SvgPoint>();
-
         public SvgPointsAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public List<SvgPoint> Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -521,29 +544,14 @@ namespace GrapeCity.Documents.Svg
         }
 
         internal override string FormatValue() => string.Join(" ", _value.Select(p => p.X + "," + p.Y));
-
-        internal override SvgAttribute Clone()
-        {
-            var a = (SvgPointsAttribute)base.Clone();
-            a._value = new List<SvgPoint>(_value);
-            return a;
-        }
     }
 
     /// <summary>A transform list (gradientTransform, patternTransform).</summary>
-    public class TransformListAttribute : SvgAttribute
+    public class TransformListAttribute : SvgListAttribute<SvgTransform>
     {
-        private List<SvgTransform> _value = new List<SvgTransform>();
-
         public TransformListAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public List<SvgTransform> Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -560,13 +568,6 @@ namespace GrapeCity.Documents.Svg
         }
 
         internal override string FormatValue() => string.Join(" ", _value);
-
-        internal override SvgAttribute Clone()
-        {
-            var a = (TransformListAttribute)base.Clone();
-            a._value = new List<SvgTransform>(_value);
-            return a;
-        }
     }
 
     /// <summary>A colour (stop-color).</summary>
@@ -591,34 +592,18 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A fill or stroke paint.</summary>
-    public class PaintAttribute : SvgAttribute
+    public class PaintAttribute : SvgAttribute<SvgPaint>
     {
-        private SvgPaint _value;
-
         public PaintAttribute(SvgAttributeType type)
             : base(type)
         {
         }
 
-        public SvgPaint Value
-        {
-            get => _value;
-            set { _value = value; OnValueSet(); }
-        }
-
-        /// <summary>Paint servers (url(#id)) and other values a colour does not cover stay as they are written.</summary>
+        /// <summary>none, a colour, or a paint server (url(#id), with a fallback after it); other values stay as they are written.</summary>
         internal override bool ParseValue(string text)
         {
-            var t = text?.Trim();
-            if (t == "none")
-            {
-                _value = SvgPaint.None;
-                return true;
-            }
-            if (!SvgColor.TryParse(t, out var c))
-                return false;
-            _value = new SvgPaint(c);
-            return true;
+            _value = SvgPaint.TryParse(text);
+            return _value != null;
         }
 
         internal override string FormatValue() => _value?.ToString() ?? "none";
@@ -674,19 +659,11 @@ namespace GrapeCity.Documents.Svg
     }
 
     /// <summary>A list of lengths (the x, y, dx, dy of text).</summary>
-    public class LengthListAttribute : SvgAttribute
+    public class LengthListAttribute : SvgListAttribute<SvgLength>
     {
-        private List<SvgLength> _values = new List<SvgLength>();
-
         public LengthListAttribute(SvgAttributeType type)
             : base(type)
         {
-        }
-
-        public List<SvgLength> Values
-        {
-            get => _values;
-            set { _values = value; OnValueSet(); }
         }
 
         internal override bool ParseValue(string text)
@@ -698,74 +675,27 @@ namespace GrapeCity.Documents.Svg
                     return false;
                 list.Add(l);
             }
-            _values = list;
+            _value = list;
             return true;
         }
 
-        internal override string FormatValue() => string.Join(" ", _values);
-
-        internal override SvgAttribute Clone()
-        {
-            var a = (LengthListAttribute)base.Clone();
-            a._values = new List<SvgLength>(_values);
-            return a;
-        }
+        internal override string FormatValue() => string.Join(" ", _value);
     }
 
     /// <summary>A list of numbers (the rotate of text).</summary>
-    public class NumberListAttribute : SvgAttribute
+    public class NumberListAttribute : SvgListAttribute<float>
     {
-        private List<float> _values = new List<float>();
-
         public NumberListAttribute(SvgAttributeType type)
             : base(type)
         {
         }
 
-        public List<float> Values
-        {
-            get => _values;
-            set { _values = value; OnValueSet(); }
-        }
-
         internal override bool ParseValue(string text)
         {
-            _values = SvgNumberReader.ReadNumbers(text ?? string.Empty);
+            _value = SvgNumberReader.ReadNumbers(text ?? string.Empty);
             return true;
         }
 
-        internal override string FormatValue() => string.Join(" ", _values.Select(Format));
-
-        internal override SvgAttribute Clone()
-        {
-            var a = (NumberListAttribute)base.Clone();
-            a._values = new List<float>(_values);
-            return a;
-        }
-    }
-
-    /// <summary>A value kept as its text.</summary>
-    public class StringAttribute : SvgAttribute
-    {
-        private string _value = string.Empty;
-
-        public StringAttribute(SvgAttributeType type)
-            : base(type)
-        {
-        }
-
-        public string Value
-        {
-            get => _value;
-            set { _value = value ?? string.Empty; OnValueSet(); }
-        }
-
-        internal override bool ParseValue(string text)
-        {
-            _value = text ?? string.Empty;
-            return true;
-        }
-
-        internal override string FormatValue() => _value;
+        internal override string FormatValue() => string.Join(" ", _value.Select(Format));
     }
 }

@@ -354,15 +354,17 @@ namespace GrapeCity.Documents.Svg
             return format;
         }
 
-        /// <summary>The fill colour of an element's text, with its fill-opacity (transparent for none and paint servers).</summary>
+        /// <summary>The fill colour of an element's text, with its fill-opacity (a paint server's one colour; transparent for none).</summary>
         private Color FillOf(SvgElement e)
         {
             var fill = Inherited(e, "fill") ?? "black";
             if (fill == "currentColor")
                 fill = Inherited(e, "color") ?? "black";
-            if (fill == "none" || fill.StartsWith("url(", StringComparison.Ordinal) || !SvgColor.TryParse(fill, out var c) || c.IsCurrentColor)
-                return Color.Transparent;
             float opacity = SvgRenderer.Num(Inherited(e, "fill-opacity"), 1f);
+            if (fill.StartsWith("url(", StringComparison.Ordinal))
+                return SvgRenderer.ServerColor(e, fill, opacity) ?? Color.Transparent;
+            if (fill == "none" || !SvgColor.TryParse(fill, out var c) || c.IsCurrentColor)
+                return Color.Transparent;
             return Color.FromArgb((int)Math.Round(c.Rgb.A * Math.Clamp(opacity, 0f, 1f)), c.Rgb);
         }
 
@@ -523,15 +525,10 @@ namespace GrapeCity.Documents.Svg
 
         public RectangleF GetBounds(Matrix3x2 transform)
         {
-            if (_points.Count == 0)
-                return RectangleF.Empty;
-            float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
+            var b = new SvgPathBounds();
             foreach (var p in _points)
-            {
-                var t = Vector2.Transform(new Vector2(p.X, p.Y), transform);
-                x0 = Math.Min(x0, t.X); y0 = Math.Min(y0, t.Y); x1 = Math.Max(x1, t.X); y1 = Math.Max(y1, t.Y);
-            }
-            return RectangleF.FromLTRB(x0, y0, x1, y1);
+                b.AddLine(p);
+            return b.GetBounds(transform);
         }
 
         public void Dispose() => FigureStarted = false;
