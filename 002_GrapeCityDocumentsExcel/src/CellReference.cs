@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using GrapeCity.Documents.Excel.Expressions;
+using GrapeCity.Documents.Excel.Formulas;
 
 
 namespace GrapeCity.Documents.Excel
@@ -690,7 +690,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         /// <param name="writer"></param>
         /// <param name="format"></param>
-        public void WriteTo(FormulaWriter2 writer, IDisplayFormat2 format = null)
+        public void WriteTo(FormulaWriter writer, IDisplayFormat2 format = null)
         {
             if (SheetName == RefErrorText)
             {

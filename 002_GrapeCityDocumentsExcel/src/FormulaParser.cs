@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Excel
         {
             var wb = new FormulaWriter();
             WriteFormula(wb, context, formula);
-            return wb.ToString(formula.StartIndex, formula.EndIndex);
+            return wb.GetText(formula.StartIndex, formula.EndIndex);
         }
 
         public static void WriteFormula(FormulaWriter writer, FormulaArrayContext context, ParsedFormula formula)
@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel
                 // root is written as is.
                 if (context.RootNode.IsImplicitIntersection && formula.Alignment == 0 && context.ArrayKind == 0 &&
                     formula.IsInvalid)
-                    writer.e("@");
+                    writer.Append("@");
                 context.RootNode.Write(writer, formula);
             }
         }

@@ -8,7 +8,7 @@ using System.Text.Json;
 
 namespace GrapeCity.Documents.Excel
 {
-	internal interface IWorksheet3
+	internal partial interface IWorksheet3
 	{
 		string Name { get; }
 

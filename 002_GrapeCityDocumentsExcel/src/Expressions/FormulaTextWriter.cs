@@ -1,94 +1,31 @@
 namespace GrapeCity.Documents.Excel.Expressions
 {
     using System;
-    using System.Collections.Generic;
     using System.Globalization;
     using System.Text;
 
     /// <summary>
-    /// The text a formula is written into. Relative row and column parts (RowReference,
-    /// ColumnReference, written by f) are kept apart from the text and resolved against the base
-    /// cell given when the text is read back: a relative column 2 read back at column 3 gives "F".
+    /// The text a formula is written into. The text is kept as written; the base cell given when it
+    /// is read back is the one the relative references were already written against.
     /// </summary>
     internal sealed class FormulaWriter2
     {
         private readonly StringBuilder m_builder = new StringBuilder();
-        private List<KeyValuePair<int, object>> m_relativeParts;
 
         internal StringBuilder Builder
         {
             get { return m_builder; }
         }
 
-        /// <summary>Appends text as it is.</summary>
-        public void e(string text)
-        {
-            m_builder.Append(text);
-        }
-
-        /// <summary>Appends a relative part (a RowReference or ColumnReference) at the current end of the text.</summary>
-        public void f(object part)
-        {
-            if (m_relativeParts == null)
-            {
-                m_relativeParts = new List<KeyValuePair<int, object>>();
-            }
-            m_relativeParts.Add(new KeyValuePair<int, object>(m_builder.Length, part));
-        }
-
         public string ToString(int baseRow, int baseColumn)
         {
-            if (m_relativeParts == null)
-            {
-                return m_builder.ToString();
-            }
-            StringBuilder text = new StringBuilder();
-            int position = 0;
-            foreach (KeyValuePair<int, object> part in m_relativeParts)
-            {
-                text.Append(m_builder, position, part.Key - position);
-                position = part.Key;
-                ColumnReference column = part.Value as ColumnReference;
-                if (column != null)
-                {
-                    text.Append(CellReferenceHelper.e(column.Column + baseColumn));
-                }
-                RowReference row = part.Value as RowReference;
-                if (row != null)
-                {
-                    text.Append((row.Row + baseRow + 1).ToString(CultureInfo.InvariantCulture));
-                }
-            }
-            text.Append(m_builder, position, m_builder.Length - position);
-            return text.ToString();
+            return m_builder.ToString();
         }
 
         public override string ToString()
         {
-            return ToString(0, 0);
+            return m_builder.ToString();
         }
-    }
-
-    /// <summary>A relative column of a written reference: the offset from the base cell's column.</summary>
-    internal sealed class ColumnReference
-    {
-        public ColumnReference(int column)
-        {
-            Column = column;
-        }
-
-        public int Column { get; }
-    }
-
-    /// <summary>A relative row of a written reference: the offset from the base cell's row.</summary>
-    internal sealed class RowReference
-    {
-        public RowReference(int row)
-        {
-            Row = row;
-        }
-
-        public int Row { get; }
     }
 
     /// <summary>

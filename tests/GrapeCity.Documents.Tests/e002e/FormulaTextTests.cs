@@ -1,11 +1,9 @@
 using GrapeCity.Documents.Excel;
-using GrapeCity.Documents.Excel.Expressions;
 using Xunit;
 
 namespace GrapeCity.Documents.Tests.e002e
 {
-    // Numbers compared as formulas compare them, and formula text whose relative references are
-    // resolved against the cell it is read back at.
+    // Numbers and texts compared as formulas and criteria compare them.
     public class FormulaTextTests
     {
         [Fact]
@@ -18,18 +16,6 @@ namespace GrapeCity.Documents.Tests.e002e
             Assert.Equal(1, ValueComparer2.Compare(-0.5, -0.6));
             Assert.True(ValueComparer2.a("1.5E3"));
             Assert.False(ValueComparer2.a("=A1"));
-        }
-
-        [Fact]
-        public void RelativePartsFollowTheBaseCell()
-        {
-            FormulaWriter2 writer = new FormulaWriter2();
-            writer.e("SUM(");
-            writer.f(new ColumnReference(1));
-            writer.f(new RowReference(0));
-            writer.e(":$C$9)");
-            Assert.Equal("SUM(B1:$C$9)", writer.ToString());
-            Assert.Equal("SUM(AB5:$C$9)", writer.ToString(4, 26));
         }
 
         [Fact]

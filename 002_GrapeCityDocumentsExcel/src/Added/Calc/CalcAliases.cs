@@ -34,8 +34,6 @@ global using ArgSpecList = GrapeCity.Documents.Excel.ParameterList;
 global using ArgSpec = GrapeCity.Documents.Excel.ParameterDescriptor;
 global using ArgType = GrapeCity.Documents.Excel.ExpectedValueTypes;
 global using ArgConverter = GrapeCity.Documents.Excel.Functions.NumberConverter;
-// The formula token tree (FormulaToken.Write) writes into the same text writer as the syntax tree.
-global using FormulaWriter = GrapeCity.Documents.Excel.Expressions.FormulaWriter2;
 
 namespace GrapeCity.Documents.Excel
 {

@@ -3,6 +3,17 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
+    /// A sheet's formula side (parsing, names, evaluation of formula text), which the formula and
+    /// conditional format files read as Formulas and the lettered engine as dl.
+    /// </summary>
+    internal partial interface IWorksheet3
+    {
+        IFormulaContext Formulas { get; }
+
+        IFormulaContext dl => Formulas;
+    }
+
+    /// <summary>
     /// The evaluation state under the letters of the lettered engine (CalcContext2), in the order
     /// ICalcState declares its members: jq Sheet .. kf IsSuspended, ri Push .. rn HasVariable.
     /// </summary>

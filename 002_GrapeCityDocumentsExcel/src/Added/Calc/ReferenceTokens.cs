@@ -243,7 +243,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            new GrapeCity.Documents.Excel.Expressions.Writer(writer, null).WriteDouble(this.a);
+            writer.e(TokenText.Number(this.a));
             this.WriteArrayRows(writer, formula);
         }
     }
@@ -266,7 +266,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            new GrapeCity.Documents.Excel.Expressions.Writer(writer, null).WriteQuotedString(this.a ?? string.Empty);
+            writer.e(TokenText.Quoted(this.a));
             this.WriteArrayRows(writer, formula);
         }
     }
@@ -289,7 +289,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            new GrapeCity.Documents.Excel.Expressions.Writer(writer, null).WriteLogical(this.a);
+            writer.e(this.a ? "TRUE" : "FALSE");
             this.WriteArrayRows(writer, formula);
         }
     }
@@ -312,7 +312,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Write(FormulaWriter writer, ParsedFormula formula)
         {
-            new GrapeCity.Documents.Excel.Expressions.Writer(writer, null).WriteError(this.a);
+            writer.e(CalcErrors.GetErrorText(this.a));
             this.WriteArrayRows(writer, formula);
         }
     }
@@ -344,33 +344,41 @@ namespace GrapeCity.Documents.Excel
             writer.e("{");
             if (this.a != null)
             {
-                object[,] elements = new object[this.a.Rows, this.a.Columns];
+                StringBuilder text = new StringBuilder();
                 for (int row = 0; row < this.a.Rows; row++)
                 {
+                    if (row > 0)
+                    {
+                        text.Append(';');
+                    }
                     for (int column = 0; column < this.a.Columns; column++)
                     {
+                        if (column > 0)
+                        {
+                            text.Append(',');
+                        }
                         CalcValue value = this.a[row, column];
                         switch (value.Kind)
                         {
                             case CellValueType2.Text:
-                                elements[row, column] = value.Text;
+                                text.Append(TokenText.Quoted(value.Text));
                                 break;
                             case CellValueType2.Logical:
-                                elements[row, column] = value.Logical;
+                                text.Append(value.Logical ? "TRUE" : "FALSE");
                                 break;
                             case CellValueType2.Error:
-                                elements[row, column] = value.Error;
+                                text.Append(CalcErrors.GetErrorText(value.Error));
                                 break;
                             case CellValueType2.Number:
-                                elements[row, column] = value.Number;
+                                text.Append(TokenText.Number(value.Number));
                                 break;
                             default:
-                                elements[row, column] = 0.0;
+                                text.Append('0');
                                 break;
                         }
                     }
                 }
-                new GrapeCity.Documents.Excel.Expressions.Writer(writer, null).WriteObjectArray(elements);
+                writer.e(text.ToString());
             }
             writer.e("}");
             this.WriteArrayRows(writer, formula);
@@ -408,6 +416,21 @@ namespace GrapeCity.Documents.Excel
             }
             writer.e(")");
             this.WriteArrayRows(writer, formula);
+        }
+    }
+
+    /// <summary>The text of a formula's constants: numbers in their shortest round-trip form, texts in double quotes.</summary>
+    internal static class TokenText
+    {
+        public static string Number(double value)
+        {
+            return value.ToString("R", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Doubles the quotes inside the text: a"b is written "a""b".</summary>
+        public static string Quoted(string text)
+        {
+            return "\"" + (text ?? string.Empty).Replace("\"", "\"\"") + "\"";
         }
     }
 }
