@@ -287,7 +287,7 @@ namespace GrapeCity.Documents.Excel
 
 namespace GrapeCity.Documents.Excel
 {
-    internal interface IIndexedValues
+    internal partial interface IIndexedValues
     {
 
         /// <summary>

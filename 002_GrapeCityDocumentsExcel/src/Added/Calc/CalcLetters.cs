@@ -2,6 +2,12 @@ using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
 {
+    /// <summary>The indexed values of a workbook under the letter the value cursor reads (wy GetBool).</summary>
+    internal partial interface IIndexedValues
+    {
+        bool wy(int index) => GetBool(index);
+    }
+
     /// <summary>
     /// A sheet's formula side (parsing, names, evaluation of formula text), which the formula and
     /// conditional format files read as Formulas and the lettered engine as dl.
@@ -249,6 +255,11 @@ namespace GrapeCity.Documents.Excel
         public int z => ColumnCount;
         public bool aa => HasLastSheet;
         public bool ab => IsInvalid;
+
+        /// <summary>The sheet parts and flags under the letters the defined-name and template files use.</summary>
+        public int ipo { get => SheetIndex; set => SheetIndex = value; }
+        public string ipp { get => SheetName; set => SheetName = value; }
+        public CellReferenceFlags ohh { get => Flags; set => Flags = value; }
 
         public int a(int offset) => RowCountFrom(offset);
         public int b(int offset) => ColumnCountFrom(offset);
