@@ -3,7 +3,8 @@ using Xunit;
 
 namespace GrapeCity.Documents.Tests.e002e
 {
-    // Numbers and texts compared as formulas and criteria compare them.
+    // Numbers and texts compared as formulas and criteria compare them; the powers and factorials
+    // the math functions scale by.
     public class FormulaTextTests
     {
         [Fact]
@@ -16,6 +17,16 @@ namespace GrapeCity.Documents.Tests.e002e
             Assert.Equal(1, ValueComparer2.Compare(-0.5, -0.6));
             Assert.True(ValueComparer2.a("1.5E3"));
             Assert.False(ValueComparer2.a("=A1"));
+        }
+
+        [Fact]
+        public void PowersOfTenAreExactAndFactorialsStopAtTheDoubleRange()
+        {
+            Assert.Equal(0.001, NumericMath.d(-3));
+            Assert.Equal(1e22, NumericMath.d(22));
+            Assert.Equal(120.0, NumericMath.b(5.9));
+            Assert.False(double.IsInfinity(NumericMath.b(170)));
+            Assert.True(double.IsInfinity(NumericMath.b(171)));
         }
 
         [Fact]
