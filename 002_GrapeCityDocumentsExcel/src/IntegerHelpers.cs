@@ -177,12 +177,12 @@ namespace GrapeCity.Documents.Excel
           double div;
           if (inti < 0)
           {
-            div = NumericMath.d(-inti);
+            div = MathHelpers.PowerOfTen(-inti);
             roundedResult /= div;
           }
           else
           {
-            div = NumericMath.d(inti);
+            div = MathHelpers.PowerOfTen(inti);
             roundedResult *= div;
           }
 

@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel
 {
 	/// <summary>
-	/// Scalar not-equal operator. Both numbers are first normalised through ValueComparer2.h, then
+	/// Scalar not-equal operator. Both numbers are first normalised through MathHelpers.RoundTo15Digits, then
 	/// compared with ==.
 	/// </summary>
 	internal class NotEqualToFunction : LogicalFunction
@@ -15,8 +15,8 @@ namespace GrapeCity.Documents.Excel
 
 		public override bool EvaluateBool(ICalcState state, IEvaluationContext context)
 		{
-			var ll = ValueComparer2.h(context.GetNumber(state, 0));
-			var rr = ValueComparer2.h(context.GetNumber(state, 1));
+			var ll = MathHelpers.RoundTo15Digits(context.GetNumber(state, 0));
+			var rr = MathHelpers.RoundTo15Digits(context.GetNumber(state, 1));
 			return !(ll == rr);
 		}
 	}

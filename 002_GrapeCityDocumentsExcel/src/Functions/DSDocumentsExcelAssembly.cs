@@ -422,7 +422,7 @@ namespace GrapeCity.Documents.Excel.Functions
             double num = 1.0 - probSuccess;
             // Computes p^k * q^(n-k) first; if it underflows to zero, that zero is returned
             // directly.
-            double num2 = NumericMath.c(num, numTrials - numFailures) * NumericMath.c(probSuccess, numFailures);
+            double num2 = Math.Pow(num, numTrials - numFailures) * Math.Pow(probSuccess, numFailures);
             if (num2 <= 0.0)
             {
                 return num2;
@@ -545,7 +545,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // directly.
             if (n < 171)
             {
-                return NumericMath.b(n) / (NumericMath.b(k) * NumericMath.b(n - k));
+                return MathHelpers.Factorial((long)n) / (MathHelpers.Factorial((long)k) * MathHelpers.Factorial((long)(n - k)));
             }
             // Combined with n >= 171, a k this large would overflow, so NaN is returned.
             if (k > 514)

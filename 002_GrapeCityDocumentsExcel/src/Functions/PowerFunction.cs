@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel.Functions
     {
       // The power is computed with the exponent's magnitude, and negative exponents are inverted
       // below. A NaN result, such as from a negative base with a fractional exponent, gives #NUM!.
-      double d = NumericMath.Pow(number, Math.Abs(power));
+      double d = Math.Pow(number, Math.Abs(power));
       if (double.IsNaN(d))
       {
         error = CalcError.Num;
