@@ -102,7 +102,7 @@ internal class StdevFunction : FunctionBase2
                     double result;
                     // A direct value that cannot be read as a number is #VALUE! when iy is set.
                     // Otherwise it is skipped and the conversion error is cleared.
-                    if (!CellReader.n(ref error, operand, out result))
+                    if (!MathHelpers.TryGetDoubleArgument(ref error, operand, out result))
                     {
                         if (operand.iy)
                         {
@@ -219,7 +219,7 @@ internal class PopulationStdevAFunction : FunctionBase2
                     CalcError error = context.jz;
                     // Direct values must convert; a failure ends the call with the conversion
                     // error.
-                    if (!CellReader.n(ref error, operand, out result))
+                    if (!MathHelpers.TryGetDoubleArgument(ref error, operand, out result))
                     {
                         context.jz = error;
                         return 0.0;
@@ -367,7 +367,7 @@ internal class PopulationStdevFunction : FunctionBase2
                     double result;
                     // Unlike the sample version, any direct value that fails to convert ends the
                     // call.
-                    if (!CellReader.n(ref error, operand, out result))
+                    if (!MathHelpers.TryGetDoubleArgument(ref error, operand, out result))
                     {
                         return 0.0;
                     }
@@ -1327,7 +1327,7 @@ internal class TrimMeanFunction : FunctionBase2
         {
             double item;
             CalcError error = context.jz;
-            if (!CellReader.n(ref error, values, out item))
+            if (!MathHelpers.TryGetDoubleArgument(ref error, values, out item))
             {
                 context.jz = error;
                 return 0.0;
@@ -1591,7 +1591,7 @@ internal class VarianceAFunction : FunctionBase2
 
             double result;
             CalcError error = context.jz;
-            if (!CellReader.n(ref error, operand, out result))
+            if (!MathHelpers.TryGetDoubleArgument(ref error, operand, out result))
             {
                 context.jz = error;
                 return 0.0;
@@ -1699,7 +1699,7 @@ internal class VarianceFunction : FunctionBase2
 
             double result;
             // A direct value that fails to convert ends the call.
-            if (!CellReader.n(ref error, operand, out result))
+            if (!MathHelpers.TryGetDoubleArgument(ref error, operand, out result))
             {
                 return 0.0;
             }
