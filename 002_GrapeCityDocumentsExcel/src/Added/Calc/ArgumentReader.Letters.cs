@@ -3,7 +3,7 @@ namespace GrapeCity.Documents.Excel.Functions
     /// <summary>
     /// The argument readers of the engineering, complex-number and finance functions under the
     /// names their files call them by: u and v are ParseBase and ToBase, h is ThrowIfError, g reads
-    /// a value as a number.
+    /// a value as a number, l and j read number arguments within a range.
     /// </summary>
     internal static partial class ArgumentReader
     {
@@ -27,5 +27,37 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             return ValueConverter.ToNumber(value, ref error, state.Options.Scope, culture);
         }
+        /// <summary>
+        /// The number argument at index, truncated to a whole number when truncate is set, or
+        /// #NUM! (and 0) when it lies outside min..max; an argument error is left in the state.
+        /// </summary>
+        public static double GetNumberInRange(ICalcState state, IEvaluationContext context, int index, double min, double max, bool truncate)
+        {
+            double value = context.GetNumber(state, index);
+            if (state.Error != CalcError.None)
+            {
+                return 0.0;
+            }
+            if (truncate)
+            {
+                value = System.Math.Truncate(value);
+            }
+            if (value < min || value > max)
+            {
+                state.Error = CalcError.Num;
+                return 0.0;
+            }
+            return value;
+        }
+
+        /// <summary>The number argument at index truncated to a whole number, within min..max.</summary>
+        public static double GetIntegerInRange(ICalcState state, IEvaluationContext context, int index, double min, double max)
+        {
+            return GetNumberInRange(state, context, index, min, max, true);
+        }
+
+        public static double l(ICalcState state, IEvaluationContext context, int index, double min, double max, bool truncate) => GetNumberInRange(state, context, index, min, max, truncate);
+
+        public static double j(ICalcState state, IEvaluationContext context, int index, double min, double max) => GetIntegerInRange(state, context, index, min, max);
     }
 }
