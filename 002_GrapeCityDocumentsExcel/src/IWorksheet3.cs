@@ -1265,7 +1265,7 @@ namespace GrapeCity.Documents.Excel
 		RandomAccess = 1,
 	}
 
-	internal interface IEvaluationOptions
+	internal partial interface IEvaluationOptions
 	{
 		IIndexedValues Scope { get; }
 

@@ -54,6 +54,12 @@ namespace GrapeCity.Documents.Excel
         bool rn(string name) => HasVariable(name);
     }
 
+    /// <summary>The formula options under the letter the text functions read (hq Culture).</summary>
+    internal partial interface IEvaluationOptions
+    {
+        FormatContext hq => Culture;
+    }
+
     /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
     internal partial interface IFunctionCallInfo
     {
