@@ -114,8 +114,7 @@ namespace GrapeCity.Documents.Svg
     /// </summary>
     internal sealed class PaintContext : LayoutContext
     {
-        private readonly Stack<object> _styles = new Stack<object>();
-        private readonly Stack<SvgElement> _drawing = new Stack<SvgElement>();
+        private readonly List<(object style, SvgElement element)> _saved = new List<(object, SvgElement)>();
 
         internal PaintContext(SvgRenderer renderer, GcGraphics graphics, float viewportWidth, float viewportHeight, Matrix3x2 transform)
             : base(viewportWidth, viewportHeight, transform)
@@ -131,28 +130,26 @@ namespace GrapeCity.Documents.Svg
         /// <summary>The presentation attributes in force (the renderer's style).</summary>
         internal object Style { get; set; }
 
-        public override void Save()
-        {
-            base.Save();
-            _styles.Push(Style);
-        }
+        public override void Save() => Save(null);
 
         public override void Restore()
         {
             base.Restore();
-            Style = _styles.Pop();
+            Style = _saved[_saved.Count - 1].style;
+            _saved.RemoveAt(_saved.Count - 1);
         }
 
-        /// <summary>Saves the state for an element about to be drawn (Restore ends it).</summary>
+        /// <summary>Saves the state for an element about to be drawn (Restore ends it); the element counts as being drawn until then.</summary>
         public void Save(SvgElement element)
         {
-            Save();
-            _drawing.Push(element);
+            base.Save();
+            _saved.Add((Style, element));
         }
 
+        /// <summary>Whether the element is being drawn (its drawing has begun and not ended).</summary>
+        internal bool IsDrawing(SvgElement element) => _saved.Exists(f => f.element == element);
+
         private readonly Stack<List<IDisposable>> _kept = new Stack<List<IDisposable>>();
-        private readonly Stack<SvgElement> _using = new Stack<SvgElement>();
-        private readonly Stack<bool> _attributeFrames = new Stack<bool>();
 
         /// <summary>The width of the current viewport.</summary>
         public float Width => ViewportWidth;
@@ -161,34 +158,20 @@ namespace GrapeCity.Documents.Svg
         public float Height => ViewportHeight;
 
         /// <summary>Saves the state for an element drawn where it is used (PopAttributes restores it).</summary>
-        public void PushAttributes()
-        {
-            Save();
-            _attributeFrames.Push(false);
-        }
+        public void PushAttributes() => Save();
 
         /// <summary>
         /// Stops an element drawn where it is used (a marker) from being drawn again within its own content: a
-        /// reference cycle throws. The element counts as in use until PopAttributes.
+        /// reference cycle throws. The element counts as being drawn until PopAttributes.
         /// </summary>
         public void CheckCancel(SvgElement element)
         {
-            if (_using.Contains(element))
+            if (IsDrawing(element))
                 throw SvgException.InvalidOperation(element);
-            _using.Push(element);
-            if (_attributeFrames.Count > 0)
-            {
-                _attributeFrames.Pop();
-                _attributeFrames.Push(true);
-            }
+            _saved[_saved.Count - 1] = (_saved[_saved.Count - 1].style, element);
         }
 
-        public void PopAttributes()
-        {
-            if (_attributeFrames.Count > 0 && _attributeFrames.Pop())
-                _using.Pop();
-            Restore();
-        }
+        public void PopAttributes() => Restore();
 
         /// <summary>Begins drawing a graphics element: Unmark ends the clips kept for it and restores the state.</summary>
         public void MarkGraphicsElement(SvgElement element)
@@ -220,12 +203,7 @@ namespace GrapeCity.Documents.Svg
         /// <summary>Begins drawing an element: EndDraw restores the state it began with.</summary>
         public void BeginDraw(SvgElement element) => Save(element);
 
-        public void EndDraw()
-        {
-            if (_drawing.Count > 0)
-                _drawing.Pop();
-            Restore();
-        }
+        public void EndDraw() => Restore();
 
         /// <summary>Clips to a rectangle of the current user space until disposed.</summary>
         public IDisposable PushClip(RectangleF rect)
@@ -341,6 +319,7 @@ namespace GrapeCity.Documents.Svg
             var top = _measures.Pop();
             var inner = _bounds;
             bool innerAny = _any;
+            Restore();
             _bounds = top.bounds;
             _any = top.any;
             if (innerAny)
@@ -349,7 +328,6 @@ namespace GrapeCity.Documents.Svg
                     inner = RectangleF.Intersect(inner, top.clip.Value);
                 AddBounds(inner, false);
             }
-            Restore();
         }
 
         /// <summary>Clips what is measured after it to a rectangle of the current user space.</summary>
@@ -398,21 +376,7 @@ namespace GrapeCity.Documents.Svg
             _any = true;
         }
 
-        private RectangleF Transformed(RectangleF r)
-        {
-            var m = Transform;
-            var p = new[] { new Vector2(r.Left, r.Top), new Vector2(r.Right, r.Top), new Vector2(r.Left, r.Bottom), new Vector2(r.Right, r.Bottom) };
-            float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
-            foreach (var v in p)
-            {
-                var t = Vector2.Transform(v, m);
-                x0 = Math.Min(x0, t.X);
-                y0 = Math.Min(y0, t.Y);
-                x1 = Math.Max(x1, t.X);
-                y1 = Math.Max(y1, t.Y);
-            }
-            return RectangleF.FromLTRB(x0, y0, x1, y1);
-        }
+        private RectangleF Transformed(RectangleF r) => SvgPathBounds.Transform(r, Transform);
     }
 
     /// <summary>Finds the elements whose geometry holds a point of the device.</summary>
@@ -590,17 +554,19 @@ namespace GrapeCity.Documents.Svg
 
         public void Close() => FigureStarted = FigureHasSegments = false;
 
-        public RectangleF GetBounds(Matrix3x2 transform)
+        public RectangleF GetBounds(Matrix3x2 transform) => IsEmpty ? RectangleF.Empty : Transform(Bounds, transform);
+
+        /// <summary>The bounds of a rectangle's corners through a matrix.</summary>
+        internal static RectangleF Transform(RectangleF r, Matrix3x2 m)
         {
-            if (IsEmpty)
-                return RectangleF.Empty;
-            var b = Bounds;
-            var pts = new[] { new Vector2(b.Left, b.Top), new Vector2(b.Right, b.Top), new Vector2(b.Left, b.Bottom), new Vector2(b.Right, b.Bottom) };
             float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
-            foreach (var v in pts)
+            foreach (var v in new[] { new Vector2(r.Left, r.Top), new Vector2(r.Right, r.Top), new Vector2(r.Left, r.Bottom), new Vector2(r.Right, r.Bottom) })
             {
-                var t = Vector2.Transform(v, transform);
-                x0 = Math.Min(x0, t.X); y0 = Math.Min(y0, t.Y); x1 = Math.Max(x1, t.X); y1 = Math.Max(y1, t.Y);
+                var t = Vector2.Transform(v, m);
+                x0 = Math.Min(x0, t.X);
+                y0 = Math.Min(y0, t.Y);
+                x1 = Math.Max(x1, t.X);
+                y1 = Math.Max(y1, t.Y);
             }
             return RectangleF.FromLTRB(x0, y0, x1, y1);
         }
