@@ -206,7 +206,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 RichTextRun run = new RichTextRun();
                                 run.noj = null;
-                                run.b = reader.ReadElementContentAsString();
+                                run.naq = reader.ReadElementContentAsString();
                                 comment.Runs.Add(run);
                             }
                             break;

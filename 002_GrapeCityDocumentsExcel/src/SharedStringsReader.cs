@@ -152,8 +152,8 @@ namespace GrapeCity.Documents.Excel
                         {
                             // positioned is set because the reader already sits past the t
                             // element.
-                            run.b = reader.ReadElementContentAsString();
-                            run.b = run.b.Replace("_x000D_", string.Empty);
+                            run.naq = reader.ReadElementContentAsString();
+                            run.naq = run.naq.Replace("_x000D_", string.Empty);
                             positioned = true;
                         }
                     }

@@ -1248,7 +1248,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 		/// members set for the current kind are emitted, and the reader tells the kinds apart by
 		/// typeName and which keys are present.
 		/// </summary>
-		public static void WriteCellTypeOptions(JsonWriter writer, CellStyle value)
+		public static void WriteCellTypeOptions(JsonWriter writer, Styles.CellStyle value)
 		{
 			if (value == null)
 			{

@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
     /// Turns a value of some kind (rich text, images, arrays, errors, raw JSON) into its JSON text
     /// and back, for the cells and properties the workbook JSON holds as text.
     /// </summary>
-    internal interface IJsonSerializer
+    public interface IJsonSerializer
     {
         object Deserialize(string json);
 
