@@ -245,3 +245,14 @@ namespace GrapeCity.Documents.Excel
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.AutoIo.SlicerCache
+{
+    /// <summary>
+    /// The x15 slicerCacheHideItemsWithNoData extension of a slicer cache: an empty element whose
+    /// presence says that items without data are hidden.
+    /// </summary>
+    internal sealed class HideItemsWithNoDataElement
+    {
+    }
+}
