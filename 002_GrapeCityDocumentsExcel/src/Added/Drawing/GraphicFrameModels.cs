@@ -1,0 +1,163 @@
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// What a group shape or a drawing anchor holds: a shape, a group, a graphic frame, a
+    /// connector or a picture.
+    /// </summary>
+    internal interface IDrawingObjectData
+    {
+    }
+
+    /// <summary>The base of the elements a group shape holds (sp, grpSp, graphicFrame, cxnSp, pic).</summary>
+    internal abstract class GroupNode : IDrawingObjectData
+    {
+    }
+
+    /// <summary>
+    /// The non-visual properties of a graphic frame (nvGraphicFramePr): its drawing properties
+    /// (cNvPr) and its frame properties (cNvGraphicFramePr).
+    /// </summary>
+    internal class GraphicFrameNonVisualData
+    {
+        /// <summary>cNvPr</summary>
+        public BodyModel c;
+        /// <summary>cNvGraphicFramePr</summary>
+        public GraphicFrameProperties d;
+
+        public BodyModel Properties { get { return this.c; } set { this.c = value; } }
+
+        public GraphicFrameProperties FrameProperties { get { return this.d; } set { this.d = value; } }
+    }
+
+    /// <summary>
+    /// A graphic frame (xdr:graphicFrame) holding a chart, a slicer or a timeline: its non-visual
+    /// properties, its transform, the graphic, the macro it runs and whether it is published.
+    /// </summary>
+    internal class GraphicFrame : GroupNode
+    {
+        /// <summary>nvGraphicFramePr</summary>
+        public GraphicFrameNonVisualData a;
+        /// <summary>xfrm</summary>
+        public Transform2D b;
+        /// <summary>graphic</summary>
+        public ShapeTextBody c;
+        /// <summary>macro</summary>
+        public string d;
+        /// <summary>fPublished</summary>
+        public bool f;
+
+        public GraphicFrameNonVisualData NonVisualData { get { return this.a; } set { this.a = value; } }
+
+        public Transform2D Transform { get { return this.b; } set { this.b = value; } }
+
+        public ShapeTextBody Graphic { get { return this.c; } set { this.c = value; } }
+
+        /// <summary>A copy with its own non-visual properties and transform.</summary>
+        public GraphicFrame Clone()
+        {
+            GraphicFrame copy = (GraphicFrame)this.MemberwiseClone();
+            if (this.a != null)
+            {
+                copy.a = new GraphicFrameNonVisualData() { c = this.a.c?.Clone(), d = this.a.d };
+            }
+            if (this.b != null)
+            {
+                copy.b = new Transform2D()
+                {
+                    f = this.b.f == null ? null : new PointOffset() { c = this.b.f.c, d = this.b.f.d },
+                    g = this.b.g == null ? null : new SizeExtent() { c = this.b.g.c, d = this.b.g.d },
+                    h = this.b.h,
+                    i = this.b.i,
+                    j = this.b.j,
+                };
+            }
+            return copy;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The non-visual properties of a group shape (nvGrpSpPr): its drawing properties (cNvPr) and
+    /// its group locks (cNvGrpSpPr).
+    /// </summary>
+    internal class NonVisualGroupProps
+    {
+        /// <summary>cNvPr</summary>
+        public BodyModel c;
+        /// <summary>cNvGrpSpPr</summary>
+        public GroupShapeProperties d;
+
+        /// <summary>A copy with its own drawing properties.</summary>
+        public NonVisualGroupProps a()
+        {
+            NonVisualGroupProps copy = (NonVisualGroupProps)this.MemberwiseClone();
+            copy.c = this.c?.Clone();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// The properties of a group shape (grpSpPr): its transform, one fill (no fill, solid,
+    /// pattern, picture, gradient, group), its effects, its 3-D scene and its extensions.
+    /// </summary>
+    internal class GroupShapeProperties2
+    {
+        /// <summary>xfrm</summary>
+        public GroupTransform2D n;
+        /// <summary>noFill</summary>
+        public AxisLineFormat o;
+        /// <summary>solidFill</summary>
+        public ColorReference p;
+        /// <summary>pattFill</summary>
+        public GradientFill q;
+        /// <summary>blipFill</summary>
+        public BlipFill r;
+        /// <summary>gradFill</summary>
+        public GradientFillModel s;
+        /// <summary>grpFill</summary>
+        public GroupFill t;
+        /// <summary>effectLst</summary>
+        public EffectList u;
+        /// <summary>scene3d</summary>
+        public Scene3D w;
+        /// <summary>extLst</summary>
+        public ExtensionList x;
+
+        /// <summary>A copy with its own transform.</summary>
+        public GroupShapeProperties2 a()
+        {
+            GroupShapeProperties2 copy = (GroupShapeProperties2)this.MemberwiseClone();
+            if (this.n != null)
+            {
+                copy.n = this.n.Clone();
+            }
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// A group shape (xdr:grpSp): its non-visual properties, its properties and the shapes it
+    /// holds, in order.
+    /// </summary>
+    internal class GroupContainer : GroupNode
+    {
+        /// <summary>nvGrpSpPr</summary>
+        public NonVisualGroupProps a;
+        /// <summary>grpSpPr</summary>
+        public GroupShapeProperties2 b;
+        /// <summary>the shapes of the group</summary>
+        public System.Collections.Generic.List<GroupNode> c = new System.Collections.Generic.List<GroupNode>();
+
+        /// <summary>A copy with its own non-visual properties, properties and list of shapes.</summary>
+        public GroupContainer Clone()
+        {
+            GroupContainer copy = (GroupContainer)this.MemberwiseClone();
+            copy.a = this.a?.a();
+            copy.b = this.b?.a();
+            copy.c = new System.Collections.Generic.List<GroupNode>(this.c);
+            return copy;
+        }
+    }
+}
