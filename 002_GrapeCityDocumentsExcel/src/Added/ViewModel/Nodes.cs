@@ -457,6 +457,247 @@ namespace GrapeCity.Documents.Excel.ViewModel
     }
 
     /// <summary>
+    /// A run of text on the page: its text (w) in font x at size a (points) and colour j, laid out in
+    /// the box z, aligned by ad (across) and ae (down), wrapped (aa) or shrunk to fit (ab), trimmed with
+    /// an ellipsis as af says, rotated by ag (degrees up to 180; 255: stacked letters), trimmed by
+    /// character (ah), with its last line justified (ai).
+    /// </summary>
+    internal class RichTextRun : RichTextNode
+    {
+        public double a;
+
+        public string w;
+
+        public TextRunFont x = new TextRunFont();
+
+        public RectD z;
+
+        public bool aa;
+
+        public bool ab;
+
+        public HorizontalAlignment ad;
+
+        public VerticalAlignment ae;
+
+        public TextOverflowMode af;
+
+        public int ag;
+
+        public bool ah;
+
+        public bool ai;
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            this.z = Moved(this.z, scaleX, scaleY, dx, dy);
+        }
+    }
+
+    /// <summary>The font of a run of text: its name (a), bold (b), italic (c), underline (d) and strikethrough (e).</summary>
+    internal class TextRunFont
+    {
+        public string a;
+
+        public bool b;
+
+        public bool c;
+
+        public UnderlineType d;
+
+        public bool e;
+    }
+
+    /// <summary>How text that does not fit its box ends: clipped, or cut with an ellipsis after a character.</summary>
+    internal enum TextOverflowMode
+    {
+        Clip,
+        CharacterEllipsis
+    }
+
+    /// <summary>
+    /// The text of a shape or a cell on the page: its paragraphs (eg, also Paragraphs) in the format of
+    /// its text body (ef, also Body), laid out in its box (h, also Bounds) and clip (i, also ClipBounds);
+    /// text that overflows its box across (ei) or down (ej) is centred on ek or el; the box turns with m
+    /// (also Rotations) and the text with eh (also TextRotations).
+    /// </summary>
+    internal class TextCell : RichTextNode
+    {
+        public TextBodyData ef = new TextBodyData();
+
+        public List<ParagraphData> eg = new List<ParagraphData>();
+
+        public List<Tuple<double, Vector2, Vector2>> eh = new List<Tuple<double, Vector2, Vector2>>();
+
+        public bool ei;
+
+        public bool ej;
+
+        public double ek;
+
+        public double el;
+
+        public TextBodyData Body
+        {
+            get { return this.ef; }
+            set { this.ef = value; }
+        }
+
+        public RectD Bounds
+        {
+            get { return this.h; }
+            set { this.h = value; }
+        }
+
+        public RectD? ClipBounds
+        {
+            get { return this.i; }
+            set { this.i = value; }
+        }
+
+        public List<ParagraphData> Paragraphs => this.eg;
+
+        public List<Tuple<double, int, Vector2>> Rotations => this.m;
+
+        public List<Tuple<double, Vector2, Vector2>> TextRotations => this.eh;
+
+        public bool HorizontalOverflowed
+        {
+            get { return this.ei; }
+            set { this.ei = value; }
+        }
+
+        public bool VerticalOverflowed
+        {
+            get { return this.ej; }
+            set { this.ej = value; }
+        }
+
+        public double HorizontalCenter
+        {
+            get { return this.ek; }
+            set { this.ek = value; }
+        }
+
+        public double VerticalCenter
+        {
+            get { return this.el; }
+            set { this.el = value; }
+        }
+
+        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        {
+            base.Transform(scaleX, scaleY, dx, dy);
+            this.ek = this.ek * scaleX + dx;
+            this.el = this.el * scaleY + dy;
+            for (int index = 0; index < this.eh.Count; index++)
+            {
+                Tuple<double, Vector2, Vector2> t = this.eh[index];
+                this.eh[index] = Tuple.Create(t.Item1,
+                    new Vector2((float)(t.Item2.X * scaleX + dx), (float)(t.Item2.Y * scaleY + dy)),
+                    new Vector2((float)(t.Item3.X * scaleX + dx), (float)(t.Item3.Y * scaleY + dy)));
+            }
+        }
+    }
+
+    /// <summary>The text body of a shape or cell: the cell format its text takes its alignment and font from (b, also Format).</summary>
+    internal class TextBodyData
+    {
+        public CellFormat4 b;
+
+        public CellFormat4 Format
+        {
+            get { return this.b; }
+            set { this.b = value; }
+        }
+    }
+
+    /// <summary>A paragraph of a text: its format (a, also Format) and its runs (b, also Runs).</summary>
+    internal class ParagraphData
+    {
+        public ParagraphFormat a;
+
+        public List<RunData> b = new List<RunData>();
+
+        public ParagraphFormat Format
+        {
+            get { return this.a; }
+            set { this.a = value; }
+        }
+
+        public List<RunData> Runs => this.b;
+    }
+
+    /// <summary>A run of a paragraph: its format (a, also Format) and its text (b, also Text).</summary>
+    internal class RunData
+    {
+        public RunFormat a;
+
+        public string b;
+
+        public RunFormat Format
+        {
+            get { return this.a; }
+            set { this.a = value; }
+        }
+
+        public string Text
+        {
+            get { return this.b; }
+            set { this.b = value; }
+        }
+    }
+
+    /// <summary>
+    /// The format of a paragraph: its font and alignment, its indent and left margin, its line spacing
+    /// and the space before and after it (points); its text body gives the cell format.
+    /// </summary>
+    internal class ParagraphFormat
+    {
+        public ParagraphFormat(TextBodyData body)
+        {
+            this.Body = body;
+        }
+
+        public TextBodyData Body { get; }
+
+        public FontInfo2 Font { get; set; }
+
+        public AlignmentInfo Alignment { get; set; }
+
+        public double Indent { get; set; }
+
+        public double LeftMargin { get; set; }
+
+        public double LineSpacing { get; set; }
+
+        public double SpaceBefore { get; set; }
+
+        public double SpaceAfter { get; set; }
+    }
+
+    /// <summary>The format of a run: its font (c, also Font), the paragraph's until the run sets its own.</summary>
+    internal class RunFormat
+    {
+        public RunFormat(ParagraphFormat paragraph)
+        {
+            this.Paragraph = paragraph;
+            this.c = paragraph?.Font;
+        }
+
+        public ParagraphFormat Paragraph { get; }
+
+        public FontInfo2 c;
+
+        public FontInfo2 Font
+        {
+            get { return this.c; }
+            set { this.c = value; }
+        }
+    }
+
+    /// <summary>
     /// One outline of a shape: its path commands (e, also Segments and Commands), whether it is
     /// stroked (b, also Stroke) and with the line's own features (c), and how it is filled (d, also Fill).
     /// </summary>
