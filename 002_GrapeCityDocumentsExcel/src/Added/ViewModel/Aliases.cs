@@ -5,3 +5,7 @@ global using GeometryPathModel = GrapeCity.Documents.Excel.ViewModel.FreeformPat
 global using PathCommandModel = GrapeCity.Documents.Excel.ViewModel.PathSegment;
 global using PointCommandModel = GrapeCity.Documents.Excel.ViewModel.PathMoveSegment;
 global using BezierCommandModel = GrapeCity.Documents.Excel.ViewModel.CurvePathCommand;
+
+// The outline shape the view model's shape builder makes (Bounds, Paths, Fill, Line, LineWeight, Text,
+// Rotations) is the drawing list's freeform GroupShape.
+global using OutlineShape = GrapeCity.Documents.Excel.ViewModel.GroupShape;

@@ -199,8 +199,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
     }
 
     /// <summary>
-    /// A freeform shape: its outlines (gi) filled with aj and stroked with gj at width gk, its text
-    /// (gl), the picture its outline clips (gm); gn: the flips and rotations apply.
+    /// A freeform shape: its outlines (gi, also Paths) filled with aj (also Fill) and stroked with gj
+    /// (also Line) at width gk (also LineWeight), its text (gl, also Text), the picture its outline clips
+    /// (gm); gn: the flips and rotations (m, also Rotations) apply. The shape builders of the view model
+    /// name it OutlineShape.
     /// </summary>
     internal class GroupShape : RichTextNode
     {
@@ -217,6 +219,40 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public PictureFillData gm;
 
         public bool gn;
+
+        public RectD Bounds
+        {
+            get { return this.h; }
+            set { this.h = value; }
+        }
+
+        public List<FreeformPath> Paths => this.gi;
+
+        public IFillFormat Fill
+        {
+            get { return this.aj; }
+            set { this.aj = value; }
+        }
+
+        public ILineFormat Line
+        {
+            get { return this.gj; }
+            set { this.gj = value; }
+        }
+
+        public double LineWeight
+        {
+            get { return this.gk; }
+            set { this.gk = value; }
+        }
+
+        public TextCell Text
+        {
+            get { return this.gl; }
+            set { this.gl = value; }
+        }
+
+        public List<Tuple<double, int, Vector2>> Rotations => this.m;
 
         protected override void Transform(double scaleX, double scaleY, double dx, double dy)
         {
@@ -695,6 +731,51 @@ namespace GrapeCity.Documents.Excel.ViewModel
             get { return this.c; }
             set { this.c = value; }
         }
+    }
+
+    /// <summary>
+    /// A shape placed on the printed sheet: the shape, the geometry it is drawn from (its outlines in
+    /// EMU, the values of its geometry guides, the rotations of it and its groups and of its text), the
+    /// box it is drawn in and the box that decides which pages it falls on (points).
+    /// </summary>
+    internal class DrawingEntry
+    {
+        public Shape2 Shape { get; set; }
+
+        public ShapeModel Model { get; set; }
+
+        public List<FreeformPath> Paths { get; } = new List<FreeformPath>();
+
+        public Dictionary<string, double> GuideValues { get; } = new Dictionary<string, double>();
+
+        public List<Tuple<double, int, Vector2>> Rotations { get; } = new List<Tuple<double, int, Vector2>>();
+
+        public List<Tuple<double, Vector2, Vector2>> TextRotations { get; } = new List<Tuple<double, Vector2, Vector2>>();
+
+        public RectD DrawRect { get; set; }
+
+        public RectD HitRect { get; set; }
+    }
+
+    /// <summary>The geometry a shape is drawn from, as far as its text needs it: the rectangle its text is laid out in (TextRect).</summary>
+    internal class ShapeModel
+    {
+        public GeometryTextRect TextRect { get; set; }
+    }
+
+    /// <summary>
+    /// The rectangle of a shape's geometry that holds its text: each edge is the name of a geometry guide
+    /// or a number (EMU), as the geometry's text rectangle gives it.
+    /// </summary>
+    internal class GeometryTextRect
+    {
+        public string Left { get; set; } = "l";
+
+        public string Top { get; set; } = "t";
+
+        public string Right { get; set; } = "r";
+
+        public string Bottom { get; set; } = "b";
     }
 
     /// <summary>
