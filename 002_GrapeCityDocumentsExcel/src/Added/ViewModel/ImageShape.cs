@@ -151,3 +151,20 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
     }
 }
+
+namespace GrapeCity.Documents.Excel.ViewModel
+{
+    /// <summary>A picture of the workbook's image store (a cell's local or web image): its bytes and their content type (null: unknown).</summary>
+    internal class ImageEntry
+    {
+        public ImageEntry(byte[] data, string contentType)
+        {
+            this.Data = data;
+            this.ContentType = contentType;
+        }
+
+        public byte[] Data { get; }
+
+        public string ContentType { get; }
+    }
+}
