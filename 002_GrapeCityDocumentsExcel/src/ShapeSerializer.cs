@@ -517,7 +517,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (!String.IsNullOrEmpty(alt))
             {
-                oo.ShapeNonVisualProps nvPr = null;
+                oo.BodyModel nvPr = null;
                 switch (shapeType)
                 {
                     case ShapeTypePicture:

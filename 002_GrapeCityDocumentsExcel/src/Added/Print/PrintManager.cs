@@ -195,7 +195,13 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (string area in printArea.Split(','))
             {
+                // A reference may name its sheet ("Sheet1!$A$1:$K$47"); the area is on this sheet.
                 string reference = area.Trim();
+                int sheetEnd = reference.LastIndexOf('!');
+                if (sheetEnd >= 0)
+                {
+                    reference = reference.Substring(sheetEnd + 1);
+                }
                 if (reference.Length > 0)
                 {
                     ranges.Add(sheet.Range[reference]);
