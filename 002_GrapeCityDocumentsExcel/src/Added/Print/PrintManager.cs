@@ -105,7 +105,13 @@ namespace GrapeCity.Documents.Excel
         public PrintContext(WorksheetImpl sheet)
         {
             this.h = sheet;
+            this.Settings = new PrintContextSettings(sheet.ParentWorkbook);
         }
+
+        /// <summary>The workbook the sheet is measured with and the vertical zoom of the print (also g).</summary>
+        public PrintContextSettings Settings { get; }
+
+        public PrintContextSettings g => this.Settings;
 
         /// <summary>The worksheet printed.</summary>
         public WorksheetImpl h;
@@ -209,6 +215,27 @@ namespace GrapeCity.Documents.Excel
             }
             return ranges;
         }
+    }
+
+    /// <summary>
+    /// What a sheet's print model measures with: its workbook (also h; the width of its digits and its
+    /// default style) and the factor the printed height is divided by (ZoomFactor, also g; 1 prints the
+    /// rows at their height).
+    /// </summary>
+    internal class PrintContextSettings
+    {
+        public PrintContextSettings(Workbook workbook)
+        {
+            this.Workbook = workbook;
+        }
+
+        public Workbook Workbook { get; }
+
+        public Workbook h => this.Workbook;
+
+        public double ZoomFactor { get; set; } = 1d;
+
+        public double g => this.ZoomFactor;
     }
 
     /// <summary>
