@@ -35,9 +35,9 @@ namespace GrapeCity.Documents.Excel
 			this.f.Add(new PivotTableExtLstReader());
 		}
 
-		public override void Initialize()
+		public override void Reset()
 		{
-			// A new model is made for each definition. It is created before base.Initialize, so
+			// A new model is made for each definition. It is created before base.Reset, so
 			// children get this instance.
 			this.PivotTable = new PivotTableModel(this.sheet);
 			this.PivotTable.autoRefresh = false;
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel
 			this.PivotTable.isLocked = true;
 			this.PivotTable.useCustomList = true;
 			this.hasIndent = false;
-			base.Initialize();
+			base.Reset();
 		}
 
 		public override void ReadAttribute(JsonReader2 reader)
@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public override void ReadNamedElement(JsonReader2 reader)
+		public override void ReadJson(JsonReader2 reader)
 		{
 			string name = reader.aai();
 			if (name != null)

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
 
 		public PivotTableModel PivotTable { get { return this.pivotTable; } set { this.pivotTable = value; } }
 
-		public override void Initialize()
+		public override void Reset()
 		{
 			foreach (JsonConverterBase child in this.f)
 			{

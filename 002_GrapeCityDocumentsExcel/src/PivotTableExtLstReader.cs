@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
 		/// Depth is taken at the array start. Unknown property names are skipped without reading
 		/// their values.
 		/// </summary>
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadElements(JsonReader2 reader)
 		{
 			int depth = reader.aaa();
 			while (reader.aab())

@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel.Reader
         }
         #endregion
 
-        public override void ReadPart(JsonReader2 op)
+        public override void ReadJson(JsonReader2 op)
         {
             op.Context = Context;
             op.Reset();

@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.Reader
         /// part it belongs to, and the drawing data is stored on the sheet even if it has no
         /// layers.
         /// </summary>
-        public override void ReadStream(Stream stream)
+        public override void Read(Stream stream)
         {
             var documentReader = new VmlDocumentReader();
             documentReader.aza(stream);

@@ -2,9 +2,10 @@ using GrapeCity.Documents.Excel.Drawing;
 
 namespace GrapeCity.Documents.Excel
 {
-    /// <summary>The holder of a sheet's slicers as the slicer code sees it (ShapeHolder).</summary>
+    /// <summary>The holder of a sheet's slicers as the slicer code sees it (ShapeHolder): its slicers as items (qa).</summary>
     internal interface etw : IShapeOwner
     {
+        new ISlicerItemSource qa { get; }
     }
 
     /// <summary>
@@ -19,17 +20,20 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>The holder of a sheet's table slicers (TableSlicerHolder); another version names the list qj.</summary>
+    /// <summary>The holder of a sheet's table slicers (TableSlicerHolder): the slicers' shapes (qj).</summary>
     internal interface etx
     {
-        ShapeList TableSlicers { get; }
-
-        ShapeList qj => this.TableSlicers;
+        IShapeContainer qj { get; }
     }
 
-    /// <summary>A note of a sheet kept as a legacy comment shape (ShapeComment).</summary>
+    /// <summary>A note of a sheet kept as a legacy comment shape (ShapeComment): its cell, its text and the text's runs.</summary>
     internal interface azq
     {
+        CellRange5 CellPosition { get; }
+
+        string Text { get; set; }
+
+        System.Collections.Generic.IList<FontRun> Runs { get; set; }
     }
 }
 

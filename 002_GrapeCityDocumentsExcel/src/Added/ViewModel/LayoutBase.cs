@@ -81,14 +81,27 @@ namespace GrapeCity.Documents.Excel
         {
         }
 
+        /// <summary>Builds the shapes a cell box draws its value with (fq_); a box that is no cell has none.</summary>
+        protected virtual void RenderCellShapes()
+        {
+        }
+
+        /// <summary>Builds the text content of a cell box (fq_); a box that is no cell has none.</summary>
+        protected virtual void BuildContent()
+        {
+        }
+
         /// <summary>
         /// This box's own render items, then each enabled child's content moved to the child's place,
         /// in one container.
         /// </summary>
         protected virtual RenderItem BuildPageContent()
         {
+            // The hooks a kind of box overrides to make its own render items (fq_), in this order.
             this.BuildLayers();
             this.BuildSelectionBorder();
+            this.RenderCellShapes();
+            this.BuildContent();
             DeferredTransform content = new DeferredTransform();
             if (this.fq_ != null)
             {
