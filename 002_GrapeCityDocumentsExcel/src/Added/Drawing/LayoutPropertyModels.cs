@@ -126,3 +126,24 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>A paragraph of a drawing element's text, copied with the element.</summary>
+    internal class ParagraphItem
+    {
+        public ParagraphItem Clone()
+        {
+            return (ParagraphItem)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>The placement of a drawing element (its location), copied with the element.</summary>
+    internal class PictureShapeProperties
+    {
+        public PictureShapeProperties Clone()
+        {
+            return (PictureShapeProperties)this.MemberwiseClone();
+        }
+    }
+}

@@ -1,3 +1,7 @@
+// The shape code of another version names a VML drawing layer ShapeLookup (g kind, i shapes,
+// FindById): it is DrawingLayer.
+global using ShapeLookup = GrapeCity.Documents.Excel.Drawing.DrawingLayer;
+
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel.Drawing
@@ -16,6 +20,40 @@ namespace GrapeCity.Documents.Excel.Drawing
         public DrawingKind Kind { get { return this.g; } set { this.g = value; } }
 
         public List<CommentShape> Shapes { get { return this.i; } set { this.i = value; } }
+
+        /// <summary>The shape of the layer with the given id ("_x0000_s1025"), or null.</summary>
+        public CommentShape FindById(string id)
+        {
+            foreach (CommentShape shape in this.i)
+            {
+                if (shape != null && shape.aa == id)
+                {
+                    return shape;
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// A sheet's form control parts in the x14 controls extension (mc:AlternateContent with the
+    /// x14 choice, c) and outside it (d).
+    /// </summary>
+    internal class ControlExtensionList
+    {
+        public Pair<ChartItemCollection> c;
+        public ChartItemCollection d;
+
+        /// <summary>Removes the controls with the given shape ids from both lists.</summary>
+        public void a(HashSet<int> ids)
+        {
+            if (this.c != null)
+            {
+                this.c.First?.RemoveIds(ids);
+                this.c.Second?.RemoveIds(ids);
+            }
+            this.d?.RemoveIds(ids);
+        }
     }
 
     /// <summary>
@@ -46,6 +84,15 @@ namespace GrapeCity.Documents.Excel
         private Drawing.DrawingData layers = new Drawing.DrawingData();
 
         public Drawing.DrawingData Layers { get { return this.layers; } set { this.layers = value; } }
+    }
+
+    /// <summary>
+    /// The VML drawing of a sheet's header and footer pictures (a layer of graphic shapes, one a
+    /// picture), kept with the page setup.
+    /// </summary>
+    internal class ControlModel
+    {
+        public Drawing.DrawingData b = new Drawing.DrawingData();
     }
 }
 
