@@ -129,4 +129,79 @@ namespace GrapeCity.Documents.Excel.AutoIo.VmlDrawing
         /// <summary>the element's local name</summary>
         public string v;
     }
+
+    /// <summary>
+    /// A child element of a VML shape as read (v:fill, v:stroke, v:shadow, v:path, o:lock,
+    /// v:textbox, v:imagedata, x:ClientData ...): its local name (at), its attributes as written
+    /// under the reader's letters, and its own child options (ap: the x:ClientData entries, the
+    /// text box's div).
+    /// </summary>
+    internal class VmlElement
+    {
+        /// <summary>the local name</summary>
+        public string at;
+        /// <summary>the relationship id of a link</summary>
+        public string f;
+        /// <summary>the target of a link</summary>
+        public string h;
+        public string t;
+        public string u;
+        public string v;
+        public string x;
+        public string y;
+        public string z;
+        public string aa;
+        public string ab;
+        public string ac;
+        public string ad;
+        public string af;
+        public string ah;
+        public string ai;
+        public string aj;
+        public string ak;
+        public string al;
+        public string am;
+        public string an;
+        public string ao;
+        public string aq;
+        public string ar;
+        public string @as;
+        public string au;
+        /// <summary>the child options</summary>
+        public List<VmlOption> ap = new List<VmlOption>();
+    }
+
+    /// <summary>
+    /// A child of a VML element as read: its local name (ar), its text (ap) and its values, one
+    /// for each comma-separated item (aq).
+    /// </summary>
+    internal class VmlOption
+    {
+        public string ar;
+        public string ap;
+        public List<VmlListItemOption> aq = new List<VmlListItemOption>();
+    }
+
+    /// <summary>One value of a VML option as written, e.g. "3" of x:Row or "1, 15, 0, 2" split.</summary>
+    internal class VmlListItemOption
+    {
+        public string d;
+
+        /// <summary>The value as a whole number, or null when it is none.</summary>
+        public int? e()
+        {
+            int value;
+            if (this.d != null && int.TryParse(this.d.Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out value))
+            {
+                return value;
+            }
+            return null;
+        }
+    }
+
+    /// <summary>A group of a legacy drawing part as read (v:group): its child elements (f).</summary>
+    internal class VmlShapeGroup
+    {
+        public List<VmlElement> f = new List<VmlElement>();
+    }
 }
