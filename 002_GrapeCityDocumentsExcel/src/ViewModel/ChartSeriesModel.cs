@@ -1,6 +1,8 @@
 using GrapeCity.DataVisualization.Options;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
+using AxisType = GrapeCity.Documents.Excel.Drawing.AxisType;
+using LegendPosition = GrapeCity.Documents.Excel.Drawing.LegendPosition;
 using System;
 using System.Collections.Generic;
 
