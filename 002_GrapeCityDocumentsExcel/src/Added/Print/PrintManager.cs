@@ -105,7 +105,13 @@ namespace GrapeCity.Documents.Excel
         public PrintContext(WorksheetImpl sheet)
         {
             this.h = sheet;
+            this.Settings = new PrintContextSettings(sheet.ParentWorkbook);
         }
+
+        /// <summary>The workbook the sheet is measured with and the vertical zoom of the print (also g).</summary>
+        public PrintContextSettings Settings { get; }
+
+        public PrintContextSettings g => this.Settings;
 
         /// <summary>The worksheet printed.</summary>
         public WorksheetImpl h;
@@ -195,7 +201,13 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (string area in printArea.Split(','))
             {
+                // A reference may name its sheet ("Sheet1!$A$1:$K$47"); the area is on this sheet.
                 string reference = area.Trim();
+                int sheetEnd = reference.LastIndexOf('!');
+                if (sheetEnd >= 0)
+                {
+                    reference = reference.Substring(sheetEnd + 1);
+                }
                 if (reference.Length > 0)
                 {
                     ranges.Add(sheet.Range[reference]);
@@ -203,6 +215,27 @@ namespace GrapeCity.Documents.Excel
             }
             return ranges;
         }
+    }
+
+    /// <summary>
+    /// What a sheet's print model measures with: its workbook (also h; the width of its digits and its
+    /// default style) and the factor the printed height is divided by (ZoomFactor, also g; 1 prints the
+    /// rows at their height).
+    /// </summary>
+    internal class PrintContextSettings
+    {
+        public PrintContextSettings(Workbook workbook)
+        {
+            this.Workbook = workbook;
+        }
+
+        public Workbook Workbook { get; }
+
+        public Workbook h => this.Workbook;
+
+        public double ZoomFactor { get; set; } = 1d;
+
+        public double g => this.ZoomFactor;
     }
 
     /// <summary>
