@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.Template
 	/// other list. Unequal lengths in any other case fill the extra positions with #N/A. For
 	/// example, [1,2,3] + [10,20] gives [11,22,#N/A].
 	/// </summary>
-	internal class AddFunction : FunctionBase
+	internal class AddFunction : TemplateFunction
 	{
 		public AddFunction() : base("ADD")
 		{
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class SubtractFunction : FunctionBase
+	internal class SubtractFunction : TemplateFunction
 	{
 		public SubtractFunction() : base("SUB")
 		{
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class MultiplyFunction : FunctionBase
+	internal class MultiplyFunction : TemplateFunction
 	{
 		public MultiplyFunction() : base("MUL")
 		{
@@ -216,7 +216,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class DivideFunction : FunctionBase
+	internal class DivideFunction : TemplateFunction
 	{
 		public DivideFunction() : base("DIV")
 		{
@@ -289,7 +289,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class SumFunction : FunctionBase
+	internal class SumFunction : TemplateFunction
 	{
 		public SumFunction() : base("SUM")
 		{
@@ -309,7 +309,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class AverageFunction : FunctionBase
+	internal class AverageFunction : TemplateFunction
 	{
 		/// <summary>
 		/// The registered name is in mixed case, unlike SUM or MAX. This is the name as the code
@@ -329,7 +329,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class CountFunction : FunctionBase
+	internal class CountFunction : TemplateFunction
 	{
 		public CountFunction() : base("COUNT")
 		{
@@ -363,7 +363,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class MaxFunction : FunctionBase
+	internal class MaxFunction : TemplateFunction
 	{
 		public MaxFunction() : base("MAX")
 		{
@@ -386,7 +386,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class MinFunction : FunctionBase
+	internal class MinFunction : TemplateFunction
 	{
 		public MinFunction() : base("MIN")
 		{
@@ -407,7 +407,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class ProductFunction : FunctionBase
+	internal class ProductFunction : TemplateFunction
 	{
 		public ProductFunction() : base("Product")
 		{
@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel.Template
 	/// Sample variance, which divides by n - 1. For example, [2,4,6] has mean 4 and squared
 	/// deviations 4+0+4=8, giving 8/2 = 4.
 	/// </summary>
-	internal class VarianceFunction : FunctionBase
+	internal class VarianceFunction : TemplateFunction
 	{
 		public VarianceFunction() : base("VAR")
 		{
@@ -459,7 +459,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class StdDevFunction : FunctionBase
+	internal class StdDevFunction : TemplateFunction
 	{
 		public StdDevFunction() : base("StdDev")
 		{
@@ -484,7 +484,7 @@ namespace GrapeCity.Documents.Excel.Template
 	/// Population variance, which divides by n. For example, [2,4,6] gives 8/3 ≈ 2.667. A single
 	/// value gives 0, not an error.
 	/// </summary>
-	internal class PopulationVarianceFunction : FunctionBase
+	internal class PopulationVarianceFunction : TemplateFunction
 	{
 		public PopulationVarianceFunction() : base("VARP")
 		{
@@ -507,7 +507,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class PopulationStdDevFunction : FunctionBase
+	internal class PopulationStdDevFunction : TemplateFunction
 	{
 		public PopulationStdDevFunction() : base("StdDevp")
 		{
@@ -528,7 +528,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class ConcatFunction : FunctionBase
+	internal class ConcatFunction : TemplateFunction
 	{
 		public ConcatFunction() : base("Concat")
 		{
@@ -592,7 +592,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class PageNumberFunction : FunctionBase
+	internal class PageNumberFunction : TemplateFunction
 	{
 		public PageNumberFunction() : base("PageNumber")
 		{
@@ -756,7 +756,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 	}
 
-	internal class PageCountFunction : FunctionBase
+	internal class PageCountFunction : TemplateFunction
 	{
 		public PageCountFunction() : base("PageCount")
 		{
