@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal static class CacheKeys
+    internal static partial class CacheKeys
     {
         internal static string BuildHashKey(object source, string sourceKey, string suffix, IBinaryValueEncoder encoder, Dictionary<string, ulong> knownHashes, HashSet<string> missingKeys)
         {
@@ -100,21 +100,6 @@ namespace GrapeCity.Documents.Excel
             }
             hash = (ulong)0;
             return false;
-        }
-
-        private static ulong ComputeHash(byte[] data)
-        {
-            // This is 64-bit FNV-1a: XOR each byte, then multiply by the FNV prime. The multiply
-            // wraps modulo 2^64 in the default unchecked context. An empty array returns the
-            // offset basis unchanged.
-            ulong uInt64_ = 14695981039346656037UL;
-            byte[] numArray = data;
-            for (int i = 0; i < (int)numArray.Length; i++)
-            {
-                uInt64_ = uInt64_ ^ numArray[i];
-                uInt64_ = uInt64_ * (ulong)1099511628211L;
-            }
-            return uInt64_;
         }
     }
     internal class IntListComparer : IComparer<List<int>>

@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel
 {
-    internal class ParsedFormula : IDisplayFormat2
+    internal partial class ParsedFormula : IDisplayFormat2
     {
         public int StartIndex;
 

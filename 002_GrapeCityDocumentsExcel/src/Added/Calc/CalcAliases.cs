@@ -19,6 +19,8 @@ global using ArrayLayout = GrapeCity.Documents.Excel.ZOrderMode;
 global using ExpressionOptions = GrapeCity.Documents.Excel.IFunctionCallInfo;
 // A call's argument operands (the IEvaluationContext the formula side builds).
 global using ArgumentList2 = GrapeCity.Documents.Excel.ParamList;
+// The formula a template expression is written for (its text and base cell).
+global using FormulaContext2 = GrapeCity.Documents.Excel.ParsedFormula;
 global using CellResult = GrapeCity.Documents.Excel.CellReference;
 global using CellResultKind = GrapeCity.Documents.Excel.CellReferenceFlags;
 // The function bases by the result they compute first: a number (NumberFunction), a text

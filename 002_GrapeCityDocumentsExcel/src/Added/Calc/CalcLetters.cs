@@ -265,6 +265,8 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The sheet parts and flags under the letters the defined-name and template files use.</summary>
         public int ipo { get => SheetIndex; set => SheetIndex = value; }
         public string ipp { get => SheetName; set => SheetName = value; }
+        public string ohf { get => SheetName; set => SheetName = value; }
+        public string ohg { get => LastSheetName; set => LastSheetName = value; }
         public CellReferenceFlags ohh { get => Flags; set => Flags = value; }
 
         public int a(int offset) => RowCountFrom(offset);
@@ -287,5 +289,12 @@ namespace GrapeCity.Documents.Excel
     internal partial class ParamList
     {
         public System.Collections.Generic.IEnumerable<Operand> d => Items;
+    }
+
+    /// <summary>The formula being written under the letters the template parser reads: ogi its row (StartIndex), b its column (EndIndex).</summary>
+    internal partial class ParsedFormula
+    {
+        public int ogi => StartIndex;
+        public int b => EndIndex;
     }
 }
