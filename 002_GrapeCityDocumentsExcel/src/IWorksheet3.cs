@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel
 		void SetCalcFlags(bool option1, bool option2);
 	}
 
-	internal interface IFormulaService
+	internal partial interface IFormulaService
 	{
 		bool IsReferenceValid(int row, int column);
 

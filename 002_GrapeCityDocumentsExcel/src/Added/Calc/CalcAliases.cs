@@ -19,6 +19,8 @@ global using ArrayLayout = GrapeCity.Documents.Excel.ZOrderMode;
 global using ExpressionOptions = GrapeCity.Documents.Excel.IFunctionCallInfo;
 // A call's argument operands (the IEvaluationContext the formula side builds).
 global using ArgumentList2 = GrapeCity.Documents.Excel.ParamList;
+// A sheet's formula service (parse formula text, evaluate a parsed formula at a cell).
+global using FormulaFactory = GrapeCity.Documents.Excel.IFormulaService;
 // The formula a template expression is written for (its text and base cell).
 global using FormulaContext2 = GrapeCity.Documents.Excel.ParsedFormula;
 global using CellResult = GrapeCity.Documents.Excel.CellReference;

@@ -9,6 +9,18 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// The formula service under the letters the version-A sheet files use (FormulaFactory): il
+    /// evaluates a parsed formula at a cell (Parse(object, ..)), iu reads formula text (Evaluate(string, ..)).
+    /// </summary>
+    internal partial interface IFormulaService
+    {
+        RangeReference il(object formula, int row, int column, bool option = false) => Parse(formula, row, column, option);
+
+        object iu(string formula, int row, int column, bool? option1 = null, bool option2 = false, FormulaKind kind = FormulaKind.General, bool option3 = true, bool option4 = false)
+            => Evaluate(formula, row, column, option1, option2, kind, option3, option4);
+    }
+
+    /// <summary>
     /// A sheet's formula side (parsing, names, evaluation of formula text), which the formula and
     /// conditional format files read as Formulas and the lettered engine as dl.
     /// </summary>
