@@ -14,5 +14,8 @@ namespace GrapeCity.Documents.Excel
     }
 
     public override FormulaToken Clone() => (FormulaToken) new EmptyToken();
+
+    /// <summary>An empty argument writes no text of its own, so "F(1,,2)" keeps its empty slot.</summary>
+    public override void Write(FormulaWriter writer, ParsedFormula formula) => this.WriteArrayRows(writer, formula);
   }
 }

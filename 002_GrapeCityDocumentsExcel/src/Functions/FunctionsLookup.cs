@@ -1405,7 +1405,7 @@ namespace GrapeCity.Documents.Excel.Functions
         /// Returns the format stored by the most recent ConvertNode call, or null when that node
         /// was text.
         /// </summary>
-        public override string GetDescription(FormatContext settings)
+        public override string Format(FormatContext settings)
         {
             return this.numberFormat;
         }
