@@ -21,6 +21,8 @@ global using ExpressionOptions = GrapeCity.Documents.Excel.IFunctionCallInfo;
 global using ArgumentList2 = GrapeCity.Documents.Excel.ParamList;
 // A sheet's formula service (parse formula text, evaluate a parsed formula at a cell).
 global using FormulaFactory = GrapeCity.Documents.Excel.IFormulaService;
+// The number reader of cell input (a text as a number and the format it was written in).
+global using ValueParseUtil = GrapeCity.Documents.Excel.NumberParser2;
 // The formula a template expression is written for (its text and base cell).
 global using FormulaContext2 = GrapeCity.Documents.Excel.ParsedFormula;
 global using CellResult = GrapeCity.Documents.Excel.CellReference;
