@@ -13,6 +13,7 @@ global using ArgumentList = GrapeCity.Documents.Excel.IEvaluationContext;
 global using CalcReferenceResult = GrapeCity.Documents.Excel.RangeReference;
 global using CalcValue2 = GrapeCity.Documents.Excel.CalcValue;
 global using ValueGrid = GrapeCity.Documents.Excel.CellGrid3;
+global using ResultArray = GrapeCity.Documents.Excel.CellGrid3;
 global using CalcResultCell = GrapeCity.Documents.Excel.CellRange4;
 global using ArrayLayout = GrapeCity.Documents.Excel.ZOrderMode;
 // A formula's call context (the formula, Formula2, that LAMBDA and LET are made for).
