@@ -8,7 +8,7 @@ using System.Text.Json;
 
 namespace GrapeCity.Documents.Excel
 {
-	internal interface IWorksheet3
+	internal partial interface IWorksheet3
 	{
 		string Name { get; }
 
@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel
 		void SetCalcFlags(bool option1, bool option2);
 	}
 
-	internal interface IFormulaService
+	internal partial interface IFormulaService
 	{
 		bool IsReferenceValid(int row, int column);
 
@@ -1265,7 +1265,7 @@ namespace GrapeCity.Documents.Excel
 		RandomAccess = 1,
 	}
 
-	internal interface IEvaluationOptions
+	internal partial interface IEvaluationOptions
 	{
 		IIndexedValues Scope { get; }
 

@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// An inner shadow effect (innerShdw): blur radius, distance, direction and colour.
     /// </summary>
-    internal class fvu
+    internal class fvu : fvy
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor j;
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// An outer shadow effect (outerShdw): blur, distance, direction, scale, skew, alignment and colour.
     /// </summary>
-    internal class fvw
+    internal class fvw : fvy
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor p;
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// A preset shadow effect (prstShdw): preset, distance, direction and colour.
     /// </summary>
-    internal class fvz
+    internal class fvz : fvy
     {
         /// <summary>scrgbClr colour</summary>
         public RgbColor j;
