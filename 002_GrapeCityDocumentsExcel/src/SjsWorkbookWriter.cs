@@ -846,7 +846,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     string path = relationship.Target;
                     path = JsonHelper.ToJsonPartPath(path, "dataCharts/");
-                    JsonStreamReader reader = new JsonStreamReader(chart, data);
+                    Reader.JsonStreamReader reader = new Reader.JsonStreamReader(chart, data);
                     WritePart(package, reader, path);
                 }
             }

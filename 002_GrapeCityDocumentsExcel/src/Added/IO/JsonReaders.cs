@@ -405,10 +405,79 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// Reads JSON values as the workbook's parts write them.
+    /// Reads JSON values as the workbook's parts write them, and names the parts of the JSON
+    /// package.
     /// </summary>
     internal static class JsonHelper
     {
+        public static bool ToBool(object value) => IsTrue(value);
+
+        public static bool ToBoolean(object value) => IsTrue(value);
+
+        public static bool ReadAsBool(object value) => IsTrue(value);
+
+        /// <summary>
+        /// Moves to the next value and reads it whole: an object as an element, an array as a list.
+        /// </summary>
+        public static object ReadValue(JsonReader reader) => JsonValues.ReadScalar(reader, true);
+
+        public static object ReadObject(JsonReader reader) => ReadValue(reader);
+
+        public static object d(JsonReader reader) => ReadValue(reader);
+
+        /// <summary>
+        /// Moves to the next value and gives it as text: a string, number or flag as its text, an
+        /// object or array as its JSON (null for JSON null).
+        /// </summary>
+        public static string c(JsonReader reader)
+        {
+            if (!reader.Read())
+            {
+                throw new JsonReaderException("Error reading from JsonReader. File was truncated.");
+            }
+            if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
+            {
+                return Newtonsoft.Json.Linq.JToken.ReadFrom(reader).ToString(Formatting.None);
+            }
+            return JsonValues.ToText(reader.TokenType == JsonToken.Null ? null : reader.Value);
+        }
+
+        /// <summary>
+        /// The JSON package's part for a relationship target: the target's file name with .json
+        /// for its extension, in the folder given ("../pivotCache/pivotCacheDefinition1.xml" in
+        /// "pivotCache/" is "pivotCache/pivotCacheDefinition1.json").
+        /// </summary>
+        public static string ToJsonPartPath(string target, string folder)
+        {
+            return folder + GetFileName(target) + ".json";
+        }
+
+        /// <summary>
+        /// A part's file name without its folder and extension ("../ctrlProps/ctrlProp1.xml" is
+        /// "ctrlProp1").
+        /// </summary>
+        public static string GetFileName(string target)
+        {
+            if (target == null)
+            {
+                return null;
+            }
+            string name = target.Replace('\\', '/');
+            int slash = name.LastIndexOf('/');
+            if (slash >= 0)
+            {
+                name = name.Substring(slash + 1);
+            }
+            int dot = name.LastIndexOf('.');
+            return dot > 0 ? name.Substring(0, dot) : name;
+        }
+
+        /// <summary>
+        /// A JSON package entry's name without its folder and ".json" ("ctrlProps/ctrlProp1.json"
+        /// is "ctrlProp1"), the key a part is looked up by from its relationship target.
+        /// </summary>
+        public static string TrimJsonFromItemName(string itemName) => GetFileName(itemName);
+
         /// <summary>
         /// True for true, a number other than 0, and the text "1" or "true" (any case).
         /// </summary>
