@@ -412,6 +412,39 @@ namespace GrapeCity.Documents.Excel
     {
         public static bool ToBool(object value) => IsTrue(value);
 
+        /// <summary>
+        /// A colour element (CT_Color in its JSON form): auto, an ARGB value (rgb), a theme colour
+        /// (theme) or a palette index (indexed), each with its tint.
+        /// </summary>
+        public static ThemeColor2 ReadColor(JsonObject element)
+        {
+            ThemeColor2 color = new ThemeColor2();
+            object value;
+            if (IsTrue(element.Entries["auto"]))
+            {
+                color.Kind = ColorKind.Auto;
+            }
+            else if ((value = element.Entries["rgb"]) != null)
+            {
+                color.Kind = ColorKind.RGB;
+                color.Value = ThemeColor2.ParseHex(Convert.ToString(value, CultureInfo.InvariantCulture));
+            }
+            else if ((value = element.Entries["theme"]) != null)
+            {
+                color.Kind = ColorKind.Theme;
+                color.Value = JsonValues.ToInt32(value);
+            }
+            else if ((value = element.Entries["indexed"]) != null)
+            {
+                color.Kind = ColorKind.Index;
+                color.Value = JsonValues.ToInt32(value);
+            }
+            object tint = element.Entries["tint"];
+            color.Tint = tint != null ? JsonValues.ToDouble(tint) : 0.0;
+            color.Flags = ColorComponents.All;
+            return color;
+        }
+
         public static bool ToBoolean(object value) => IsTrue(value);
 
         public static bool ReadAsBool(object value) => IsTrue(value);
