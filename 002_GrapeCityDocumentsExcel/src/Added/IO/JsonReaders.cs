@@ -413,6 +413,12 @@ namespace GrapeCity.Documents.Excel
         public static bool ToBool(object value) => IsTrue(value);
 
         /// <summary>
+        /// A workbook option's flag (allowDynamicArray, tabStripVisible ...): true, a number other
+        /// than 0, or "1"/"true".
+        /// </summary>
+        public static bool k(object value) => IsTrue(value);
+
+        /// <summary>
         /// A colour element (CT_Color in its JSON form): auto, an ARGB value (rgb), a theme colour
         /// (theme) or a palette index (indexed), each with its tint.
         /// </summary>
