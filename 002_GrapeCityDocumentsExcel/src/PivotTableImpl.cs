@@ -244,7 +244,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return null;
                 }
-                return RangeFactory.FromItem(this.context, this.model.PageFieldArea, PivotRangeKind.Cell);
+                return RangeFactory.FromItem(this.context, this.model.PageFieldArea, SelectionScope.Cell);
             }
         }
 
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return RangeFactory.FromItem(this.context, this.model.Area, PivotRangeKind.Cell);
+                return RangeFactory.FromItem(this.context, this.model.Area, SelectionScope.Cell);
             }
         }
 
@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return RangeFactory.FromItems(this.context, this.model.AreaList, PivotRangeKind.Cell);
+                return RangeFactory.FromItems(this.context, this.model.AreaList, SelectionScope.Cell);
             }
         }
 

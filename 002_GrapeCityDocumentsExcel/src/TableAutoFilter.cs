@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public IFilters Filters => _filters ?? (_filters = new FilterCollection(_workbookContext, _table.Content.AutoFilter));
 
-        public IRange Range => RangeFactory.FromItem(_workbookContext, _table.FilterRange, PivotRangeKind.Cell);
+        public IRange Range => RangeFactory.FromItem(_workbookContext, _table.FilterRange, SelectionScope.Cell);
 
         public ISort Sort => _table2!.Sort;
 

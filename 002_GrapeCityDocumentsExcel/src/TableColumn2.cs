@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
                 var range = GetColumnRangeInTable();
                 range.Top += range.Rows - 1;
                 range.Rows = 1;
-                return RangeFactory.FromItem(_workbookContext, range, PivotRangeKind.Cell);
+                return RangeFactory.FromItem(_workbookContext, range, SelectionScope.Cell);
             }
         }
 
@@ -76,14 +76,14 @@ namespace GrapeCity.Documents.Excel
                     range.Rows--;
                 }
 
-                return new TableBodyRange(_workbookContext, range, PivotRangeKind.Cell)
+                return new TableBodyRange(_workbookContext, range, SelectionScope.Cell)
                 {
                     _tableColumn = this
                 };
             }
         }
 
-        public IRange Range => RangeFactory.FromItem(_workbookContext, GetColumnRangeInTable(), PivotRangeKind.Cell);
+        public IRange Range => RangeFactory.FromItem(_workbookContext, GetColumnRangeInTable(), SelectionScope.Cell);
 
         public string DataField
         {

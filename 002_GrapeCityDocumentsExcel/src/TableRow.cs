@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
                 var range = _table.TableRange;
                 range.Rows = 1;
                 range.Top += _index;
-                return RangeFactory.FromItem(_workbookContext, range, PivotRangeKind.Cell);
+                return RangeFactory.FromItem(_workbookContext, range, SelectionScope.Cell);
             }
         }
 

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
                 var range = _table.TableRange;
                 range.Top += range.Rows;
                 range.Rows = 1;
-                RangeFactory.FromItem(_workbookContext, range, PivotRangeKind.Cell).Insert(InsertShiftDirection.Down);
+                RangeFactory.FromItem(_workbookContext, range, SelectionScope.Cell).Insert(InsertShiftDirection.Down);
                 // The table is extended here to take the inserted row only when the totals row is
                 // hidden.
                 if (!_table.ShowTotals)
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel
                     var range = _table.TableRange;
                     range.Top += range.Rows;
                     range.Rows = count;
-                    RangeFactory.FromItem(_workbookContext, range, PivotRangeKind.Cell).Insert(InsertShiftDirection.Down);
+                    RangeFactory.FromItem(_workbookContext, range, SelectionScope.Cell).Insert(InsertShiftDirection.Down);
                     if (!_table.ShowTotals)
                         _table.InsertRowInternal(count);
                 }
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
                     var range = _table.TableRange;//表格的整个区域
                     range.Top += position;//移动到要插入的位置，position以0开关记录，所以直接这么加
                     range.Rows = count;//行数改成插入的行数
-                    RangeFactory.FromItem(_workbookContext, range, PivotRangeKind.Cell).Insert(InsertShiftDirection.Down);
+                    RangeFactory.FromItem(_workbookContext, range, SelectionScope.Cell).Insert(InsertShiftDirection.Down);
                     // With headers hidden, inserting at the first row moves the header range up by
                     // count and grows it by the same count.
                     if (position == 0 && !_table.ShowHeaders)
@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Excel
                 var range = _table.TableRange;
                 range.Top += position;
                 range.Rows = count;
-                RangeFactory.FromItem(_workbookContext, range, PivotRangeKind.Cell).Delete(DeleteShiftDirection.Up);
+                RangeFactory.FromItem(_workbookContext, range, SelectionScope.Cell).Delete(DeleteShiftDirection.Up);
             }
         }
 

@@ -275,7 +275,7 @@ namespace GrapeCity.Documents.Excel.Template
 		{
 			children = new List<TemplateRegion>();
 			Template = node;
-			if (node.NodeType != NodeKind.Worksheet && node.NodeType != NodeKind.Workbook)
+			if (node.NodeType != ScopeLevel.Worksheet && node.NodeType != ScopeLevel.Workbook)
 			{
 				if (node.Leading != null && node.Trailing != null)
 				{
@@ -365,7 +365,7 @@ namespace GrapeCity.Documents.Excel.Template
 		/// </summary>
 		public void Expand(ExpansionQueue queue)
 		{
-			if (Template.NodeType == NodeKind.Worksheet)
+			if (Template.NodeType == ScopeLevel.Worksheet)
 			{
 				ExpandState = ExpandState.Expanded;
 				foreach (TemplateRegion item in Children)
@@ -703,7 +703,7 @@ namespace GrapeCity.Documents.Excel.Template
 					}
 				}
 			}
-			if (list == null || (Template.NodeType != NodeKind.PageDetail && Template.NodeType != NodeKind.PageDetailParent))
+			if (list == null || (Template.NodeType != ScopeLevel.PageDetail && Template.NodeType != ScopeLevel.PageDetailParent))
 			{
 				return list;
 			}
@@ -713,7 +713,7 @@ namespace GrapeCity.Documents.Excel.Template
 			// Template.Level is the page size for detail rows; a page-detail parent always takes
 			// one value per page, and a size of zero or less puts no cap on the page.
 			int pageSize = Template.Level;
-			if (Template.NodeType == NodeKind.PageDetailParent)
+			if (Template.NodeType == ScopeLevel.PageDetailParent)
 			{
 				pageSize = 1;
 			}

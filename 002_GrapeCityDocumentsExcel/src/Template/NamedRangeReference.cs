@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel.Template
       lookup.UseDefaultSort = context.IsFullRender;
       lookup.Value = context.RootNode.RawValue;
       lookup.Options = context.Options;
-      if (context.PageSetup.Definition.NodeType == NodeKind.Worksheet || context.PageSetup.Definition.Direction == ExpansionDirection.None)
+      if (context.PageSetup.Definition.NodeType == ScopeLevel.Worksheet || context.PageSetup.Definition.Direction == ExpansionDirection.None)
       {
         // Only worksheet-level or non-expanding definitions keep the root node's group ordering.
         lookup.SortOrder = context.RootNode.GroupKey;

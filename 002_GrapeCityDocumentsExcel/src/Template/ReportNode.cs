@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
             get
             {
-                return this.NodeType == NodeKind.Workbook || this.NodeType == NodeKind.Worksheet;
+                return this.NodeType == ScopeLevel.Workbook || this.NodeType == ScopeLevel.Worksheet;
             }
         }
 
@@ -224,7 +224,7 @@ namespace GrapeCity.Documents.Excel.Template
         public FillMode Background;
         public FillMode Foreground;
         public CellRegion Padding;
-        public NodeKind NodeType;
+        public ScopeLevel NodeType;
         public PlacementMode Placement;
         public NoRepeatAction Sizing;
 
@@ -394,11 +394,11 @@ namespace GrapeCity.Documents.Excel.Template
 
         public override string ToString()
         {
-            if (NodeType == NodeKind.Workbook)
+            if (NodeType == ScopeLevel.Workbook)
             {
                 return "Workbook";
             }
-            if (NodeType == NodeKind.Worksheet)
+            if (NodeType == ScopeLevel.Worksheet)
             {
                 return "Worksheet";
             }
@@ -469,11 +469,11 @@ namespace GrapeCity.Documents.Excel.Template
                 bounds = Combine(bounds, child.ContentBounds);
                 // A page detail anywhere below turns this node into a page detail parent, except
                 // at workbook or worksheet level.
-                if (child.NodeType == NodeKind.PageDetail || child.NodeType == NodeKind.PageDetailParent)
+                if (child.NodeType == ScopeLevel.PageDetail || child.NodeType == ScopeLevel.PageDetailParent)
                 {
-                    if (this.NodeType != NodeKind.Workbook && this.NodeType != NodeKind.Worksheet)
+                    if (this.NodeType != ScopeLevel.Workbook && this.NodeType != ScopeLevel.Worksheet)
                     {
-                        this.NodeType = NodeKind.PageDetailParent;
+                        this.NodeType = ScopeLevel.PageDetailParent;
                     }
                 }
             }

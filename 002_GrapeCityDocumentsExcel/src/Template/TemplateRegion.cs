@@ -389,7 +389,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         public void Recalculate(CalcContext a, IList<CalcContext> b)
         {
-            if (Element.NodeType != NodeKind.Worksheet)
+            if (Element.NodeType != ScopeLevel.Worksheet)
             {
                 if (Element.IsVisible && Element.Options != null)
                 {

@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel.Template
 		{
 			foreach (ReportNode child in root.Children)
 			{
-				if (child.NodeType == NodeKind.Worksheet)
+				if (child.NodeType == ScopeLevel.Worksheet)
 				{
 					SheetScope scope = (SheetScope)child;
 					if (scope.IsEnabled2)
@@ -604,7 +604,7 @@ namespace GrapeCity.Documents.Excel.Template
 			}
 			foreach (ReportNode child in writer.RootNode.Element.Children)
 			{
-				if (child.NodeType == NodeKind.PageDetail || child.NodeType == NodeKind.PageDetailParent)
+				if (child.NodeType == ScopeLevel.PageDetail || child.NodeType == ScopeLevel.PageDetailParent)
 				{
 					return new global::CalcContext[]
 					{
@@ -630,7 +630,7 @@ namespace GrapeCity.Documents.Excel.Template
 				TemplateRegion region = queue.Dequeue();
 				if (region.Element.FillMode != FillMode2.Overwrite)
 				{
-					if (region.Element.NodeType != NodeKind.Worksheet)
+					if (region.Element.NodeType != ScopeLevel.Worksheet)
 					{
 						int row = region.Row;
 						int column = region.Column;
@@ -1694,7 +1694,7 @@ namespace GrapeCity.Documents.Excel.Template
 				groupRegions = false;
 			}
 			ReportNode root = new ReportNode();
-			root.NodeType = NodeKind.Workbook;
+			root.NodeType = ScopeLevel.Workbook;
 			Dictionary<string, ReportNode> allNodes = new Dictionary<string, ReportNode>();
 			Dictionary<Worksheet3, Dictionary<string, ReportNode>> nodesBySheet = new Dictionary<Worksheet3, Dictionary<string, ReportNode>>();
 			HashSet<int> usedIndexes = ((SpreadsheetDocument)workbook).GetUsedIndexes();
@@ -1726,7 +1726,7 @@ namespace GrapeCity.Documents.Excel.Template
 			// resolved through it.
 			SheetBinding binding = new SheetBinding(sheet as Worksheet2, cellMap);
 			SheetScope scope = new SheetScope();
-			scope.NodeType = NodeKind.Worksheet;
+			scope.NodeType = ScopeLevel.Worksheet;
 			scope.Sheet = sheet;
 			// The layout row and column sets belong to one sheet, so they are reset before each
 			// sheet is collected.
@@ -2874,7 +2874,7 @@ namespace GrapeCity.Documents.Excel.Template
 			int pageDetailCount = 0;
 			foreach (ReportNode node in nodes.Values)
 			{
-				if (node.NodeType == NodeKind.PageDetail)
+				if (node.NodeType == ScopeLevel.PageDetail)
 				{
 					pageDetailCount++;
 				}
@@ -4047,7 +4047,7 @@ namespace GrapeCity.Documents.Excel.Template
 													if (integerToken != null)
 													{
 														node.Level = integerToken.Index;
-														node.NodeType = NodeKind.PageDetail;
+														node.NodeType = ScopeLevel.PageDetail;
 													}
 													else
 													{
