@@ -242,7 +242,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public StretchFill d;
         /// <summary>dpi</summary>
         public uint? e;
-        /// <summary>rotWithShape</summary>
+        /// <summary>
+        /// rotWithShape; the picture format clears it for a fill it cannot show and keeps it
+        /// cleared when it writes the fill back.
+        /// </summary>
         public bool g = true;
 
         /// <summary>A copy whose blip is copied too.</summary>

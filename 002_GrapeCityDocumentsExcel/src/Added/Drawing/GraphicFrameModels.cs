@@ -1,3 +1,7 @@
+// The drawing part writer names a group's non-visual properties GroupNonVisualData: they are
+// nvGrpSpPr, NonVisualGroupProps (c cNvPr, d cNvGrpSpPr).
+global using GroupNonVisualData = GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGroupProps;
+
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
