@@ -113,6 +113,9 @@ namespace GrapeCity.Documents.Excel
 
         public PrintContextSettings g => this.Settings;
 
+        /// <summary>What the sheet's drawings are laid out with (the workbook and the text measurer).</summary>
+        public PrintContextSettings Host => this.Settings;
+
         /// <summary>The worksheet printed.</summary>
         public WorksheetImpl h;
 
@@ -219,8 +222,8 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// What a sheet's print model measures with: its workbook (also h; the width of its digits and its
-    /// default style) and the factor the printed height is divided by (ZoomFactor, also g; 1 prints the
-    /// rows at their height).
+    /// default style), the text measurer, and the factor the printed height is divided by (ZoomFactor,
+    /// also g; 1 prints the rows at their height).
     /// </summary>
     internal class PrintContextSettings
     {
@@ -234,6 +237,9 @@ namespace GrapeCity.Documents.Excel
         public Workbook h => this.Workbook;
 
         public double ZoomFactor { get; set; } = 1d;
+
+        /// <summary>Text is measured as the PDF pages draw it.</summary>
+        public TextMeasurerBase Measurer => SharedPdfTextMeasurer.Instance;
 
         public double g => this.ZoomFactor;
     }
