@@ -74,9 +74,9 @@ namespace GrapeCity.Documents.Excel.Template
             return result;
         }
 
-        public RangeList<T> MapRanges<T>(RangeList<T> ranges) where T : IEquatable<T>
+        public RangeMap<T> MapRanges<T>(RangeMap<T> ranges) where T : IEquatable<T>
         {
-            RangeList<T> result = new RangeList<T>(ranges.o, ranges.p);
+            RangeMap<T> result = new RangeMap<T>(ranges.o, ranges.p);
             foreach (RangeEntry<T> entry in ranges)
             {
                 Span2 span;

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Template
 
         public void SelectRows(int source, int target, int count)
         {
-            RangeList<int> copy = this.ranges.au();
+            RangeMap<int> copy = this.ranges.au();
             // The region spans all 16384 worksheet columns, so only the rows from source to source
             // plus count are kept.
             copy.ah(new CellRegion(source, 0, count, 16384));
@@ -40,14 +40,14 @@ namespace GrapeCity.Documents.Excel.Template
 
         public void SelectColumns(int source, int target, int count)
         {
-            RangeList<int> copy = this.ranges.au();
+            RangeMap<int> copy = this.ranges.au();
             // The region spans all 1048576 worksheet rows, so only the chosen columns are kept.
             copy.ah(new CellRegion(0, source, 1048576, count));
             copy.ar(0, target - source);
             this.ranges.z(copy);
         }
 
-        public RangeList<int> GetRanges()
+        public RangeMap<int> GetRanges()
         {
             if (this.ranges != null)
             {
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Template
             return null;
         }
 
-        public void SetRanges(RangeList<int> ranges)
+        public void SetRanges(RangeMap<int> ranges)
         {
             this.ranges = ranges;
         }
@@ -73,6 +73,6 @@ namespace GrapeCity.Documents.Excel.Template
             this.ranges.aa(start, count, value);
         }
 
-        private RangeList<int> ranges = new RangeList<int>();
+        private RangeMap<int> ranges = new RangeMap<int>();
     }
 }

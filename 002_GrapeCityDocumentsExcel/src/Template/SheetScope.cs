@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel.Template
     public LabelList<int> RowIndexes;
     public LabelList<int> ColumnIndexes;
     public bool IsSpanning;
-    private RangeList<int> regionIndex;
+    private RangeMap<int> regionIndex;
     private System.Collections.Generic.List<ReportNode> nodes;
     private System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ReportBinding>> cache;
 
@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Excel.Template
       // tree afterwards are not seen.
       if (regionIndex == null || nodes == null)
       {
-        regionIndex = new RangeList<int>();
+        regionIndex = new RangeMap<int>();
         nodes = new List<ReportNode>();
         HashSet<ReportNode> visited = new HashSet<ReportNode>();
         // Each node's position in nodes is the int key stored in regionIndex, so the two must be
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel.Template
       }
 
       // Works on a copy so the shared index is not narrowed by this query.
-      RangeList<int> matches = regionIndex.au();
+      RangeMap<int> matches = regionIndex.au();
       matches.ag(regions);
       var bindings = new System.Collections.Generic.List<ReportBinding>();
 
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel.Template
 
       if (regionIndex == null || nodes == null)
       {
-        regionIndex = new RangeList<int>();
+        regionIndex = new RangeMap<int>();
         nodes = new List<ReportNode>();
         HashSet<ReportNode> visited = new HashSet<ReportNode>();
         CollectNodes(this, regionIndex, nodes, visited);
@@ -144,7 +144,7 @@ namespace GrapeCity.Documents.Excel.Template
       // 1048576 rows and 16384 columns are the full sheet height and width, so this tests for a
       // whole column or whole row.
       bool isWholeLine = range.i == 1048576 || range.j == 16384;
-      RangeList<int> matches = regionIndex.au();
+      RangeMap<int> matches = regionIndex.au();
       matches.ah(range);
       var result = new System.Collections.Generic.List<ReportBinding>();
 
@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel.Template
     /// Yields fresh bindings on each enumeration, so the two passes above never share binding
     /// objects.
     /// </summary>
-    private System.Collections.Generic.IEnumerable<ReportBinding> EnumerateBindings(RangeList<int> matches)
+    private System.Collections.Generic.IEnumerable<ReportBinding> EnumerateBindings(RangeMap<int> matches)
     {
       foreach (var pair in matches.ay())
       {
@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Excel.Template
     /// Depth-first walk that records each node once; the visited set stops a node reached twice
     /// from being indexed twice.
     /// </summary>
-    private void CollectNodes(ReportNode node, RangeList<int> index, List<ReportNode> collected, HashSet<ReportNode> visited)
+    private void CollectNodes(ReportNode node, RangeMap<int> index, List<ReportNode> collected, HashSet<ReportNode> visited)
     {
       if (visited.Contains(node))
       {
