@@ -1796,7 +1796,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// </summary>
         private void DrawIconSet(DeferredTransform a, RectF b, CellIconRenderer c)
         {
-            if (!((CellContentBase)c).Mode.HasValue || ((CellContentBase)c).Mode.Value.a == global::IconSetType.IconNoIcons)
+            if (!((CellContentBase)c).Mode.HasValue || ((CellContentBase)c).Mode.Value.a == IconSetType.IconNoIcons)
             {
                 return;
             }
@@ -1842,7 +1842,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             }
 
             var rc = new RectF(ml, no, fg, ih);
-            global::IconSetType iconSet = ((CellContentBase)c).Mode.Value.a;
+            IconSetType iconSet = ((CellContentBase)c).Mode.Value.a;
             DeferredTransform cs = ckt.b(iconSet, ((CellContentBase)c).Mode.Value.b, rc);
             // An icon that reaches outside b is wrapped in a group bounded by b.
             if (rc.e < b.e || rc.f > b.f || rc.g < b.g || rc.h > b.h)
@@ -2047,7 +2047,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             a.Children.Add(rect);
         }
 
-        internal System.IO.Stream GetIconStream(global::IconSetType a, int b)
+        internal System.IO.Stream GetIconStream(IconSetType a, int b)
         {
             var icv = bcm.a(new IconSetEntry { a = a, b = b }).ToString();
             var r = $"GrapeCity.Documents.Excel.Resources.ConditionalFormattingIcons.{icv}.png";
