@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel.Template
 			this.ClearTemplateSheets(target, root);
 			EvalNode evalNode = this.Calculate(root, dataSource, false, cancellationToken);
 			IList<SheetTemplateWriter> writers = this.CreateWriters(evalNode, cancellationToken);
-			IList<global::CalcContext> pages = this.Paginate(writers);
+			IList<CalcContext> pages = this.Paginate(writers);
 			this.PrepareSheets(pages);
 			this.FinalizeSheets(target, pages, cancellationToken);
 		}
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel.Template
 		/// the source sheets are inserted. Sheet i then matches page i, which the finalize loops
 		/// depend on. When the counts are equal, nothing changes.
 		/// </summary>
-		private void SyncSheetOrder(IWorkbook2 workbook, IList<global::CalcContext> pages)
+		private void SyncSheetOrder(IWorkbook2 workbook, IList<CalcContext> pages)
 		{
 			List<string> sheetNames = new List<string>();
 			foreach (Worksheet3 sheet in workbook.Worksheets)
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel.Template
 				sheetNames.Add(sheet.Name);
 			}
 			List<string> pageNames = new List<string>();
-			foreach (global::CalcContext page in pages)
+			foreach (CalcContext page in pages)
 			{
 				if (page.SourceSheet != null)
 				{
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel.Template
 				}
 			}
 		}
-		private void InsertSheetCopy(IWorkbook2 workbook, global::CalcContext page, int index)
+		private void InsertSheetCopy(IWorkbook2 workbook, CalcContext page, int index)
 		{
 			Worksheet3 source = page.SourceSheet;
 			if (source != null)
@@ -175,14 +175,14 @@ namespace GrapeCity.Documents.Excel.Template
 				}
 			}
 		}
-		public void PrepareSheets(IList<global::CalcContext> pages)
+		public void PrepareSheets(IList<CalcContext> pages)
 		{
-			foreach (global::CalcContext page in pages)
+			foreach (CalcContext page in pages)
 			{
 				page.NotifyParent(pages);
 			}
 		}
-		public void FinalizeSheets(IWorkbook2 workbook, IList<global::CalcContext> pages, CancellationToken cancellationToken)
+		public void FinalizeSheets(IWorkbook2 workbook, IList<CalcContext> pages, CancellationToken cancellationToken)
 		{
 			ParserOptions parserOptions = ParserOptionsFactory.Create(workbook.CellMap.TemplateSettings);
 			HashSet<string> usedNames = new HashSet<string>();
@@ -190,7 +190,7 @@ namespace GrapeCity.Documents.Excel.Template
 			this.SyncSheetOrder(workbook, pages);
 			for (int i = 0; i < pages.Count; i++)
 			{
-				global::CalcContext page = pages[i];
+				CalcContext page = pages[i];
 				// Writers that are neither enabled nor spanning are skipped, so their sheets stay
 				// as cleared.
 				if (!(page is SheetTemplateWriter) || !WorkbookTemplateProcessor.IsSheetSkipped((SheetTemplateWriter)page))
@@ -241,7 +241,7 @@ namespace GrapeCity.Documents.Excel.Template
 				int nameIndex = 0;
 				for (int j = 0; j < pages.Count; j++)
 				{
-					global::CalcContext page = pages[j];
+					CalcContext page = pages[j];
 					// This condition must match the one that added to generatedNames, or nameIndex
 					// would point at the wrong entry.
 					if (!(page is SheetTemplateWriter) || ((SheetScope)((SheetTemplateWriter)page).RootNode.Element).IsEnabled2)
@@ -289,7 +289,7 @@ namespace GrapeCity.Documents.Excel.Template
 			ParserOptions parserOptions = ParserOptionsFactory.Create(workbook.CellMap.TemplateSettings);
 			HashSet<string> usedNames = new HashSet<string>();
 			List<string> generatedNames = new List<string>();
-			this.SyncSheetOrder(workbook, writers.Cast<global::CalcContext>().ToList<global::CalcContext>());
+			this.SyncSheetOrder(workbook, writers.Cast<CalcContext>().ToList<CalcContext>());
 			for (int i = 0; i < writers.Count; i++)
 			{
 				SheetTemplateWriter writer = writers[i];
@@ -550,25 +550,25 @@ namespace GrapeCity.Documents.Excel.Template
 		/// Pages are grouped by consecutive runs of the same source name, so page naming counts
 		/// pages per source sheet.
 		/// </summary>
-		private IList<global::CalcContext> Paginate(IList<SheetTemplateWriter> writers)
+		private IList<CalcContext> Paginate(IList<SheetTemplateWriter> writers)
 		{
-			List<global::CalcContext> pages = new List<global::CalcContext>();
+			List<CalcContext> pages = new List<CalcContext>();
 			string sourceName = writers[0].SourceName;
-			List<global::CalcContext> sheetPages = new List<global::CalcContext>();
+			List<CalcContext> sheetPages = new List<CalcContext>();
 			foreach (SheetTemplateWriter writer in writers)
 			{
 				if (!string.Equals(writer.SourceName, sourceName))
 				{
 					this.AddPages(pages, sheetPages, sourceName);
 					sourceName = writer.SourceName;
-					sheetPages = new List<global::CalcContext>();
+					sheetPages = new List<CalcContext>();
 				}
 				sheetPages.AddRange(this.SplitIntoPages(writer));
 			}
 			this.AddPages(pages, sheetPages, sourceName);
 			return pages;
 		}
-		private void AddPages(List<global::CalcContext> pages, List<global::CalcContext> sheetPages, string sourceName)
+		private void AddPages(List<CalcContext> pages, List<CalcContext> sheetPages, string sourceName)
 		{
 			if (sheetPages != null && sheetPages.Count != 0)
 			{
@@ -595,7 +595,7 @@ namespace GrapeCity.Documents.Excel.Template
 		/// children or with PaginateByPaperSize set to False stay as one page. Otherwise the
 		/// laid-out grid is cut into row and column bands that fit the paper.
 		/// </summary>
-		private List<global::CalcContext> SplitIntoPages(SheetTemplateWriter writer)
+		private List<CalcContext> SplitIntoPages(SheetTemplateWriter writer)
 		{
 			LayoutGroup countGroup = this.FindCountPerPageGroup(writer.RootNode);
 			if (countGroup != null)
@@ -606,19 +606,19 @@ namespace GrapeCity.Documents.Excel.Template
 			{
 				if (child.NodeType == ScopeLevel.PageDetail || child.NodeType == ScopeLevel.PageDetailParent)
 				{
-					return new global::CalcContext[]
+					return new CalcContext[]
 					{
 						writer
-					}.ToList<global::CalcContext>();
+					}.ToList<CalcContext>();
 				}
 			}
 			CellFormat5 paginateSetting = writer.SourceSheet.Workbook.CellMap.FindCustomProperty("TemplateOptions.PaginateByPaperSize");
 			if (paginateSetting != null && paginateSetting.Text.Equals("False", StringComparison.OrdinalIgnoreCase))
 			{
-				return new global::CalcContext[]
+				return new CalcContext[]
 				{
 					writer
-				}.ToList<global::CalcContext>();
+				}.ToList<CalcContext>();
 			}
 			PageLayoutBuilder layout = new PageLayoutBuilder();
 			Queue<TemplateRegion> queue = new Queue<TemplateRegion>();
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel.Template
 			}
 			List<PageBand> rowBands = this.SplitRows(writer, layout, pageSize.Height);
 			List<PageBand> columnBands = this.SplitColumns(writer, layout, pageSize.Width);
-			List<global::CalcContext> pages = new List<global::CalcContext>();
+			List<CalcContext> pages = new List<CalcContext>();
 			if (rowBands.Count == 1 && columnBands.Count == 1)
 			{
 				pages.Add(writer);
@@ -1346,7 +1346,7 @@ namespace GrapeCity.Documents.Excel.Template
 		/// follow each other from 0. Merges that start before the band are clipped and placed at
 		/// the band's edge.
 		/// </summary>
-		private global::CalcContext CreatePage(SheetTemplateWriter writer, PageLayoutBuilder layout, PageBand rows, PageBand columns)
+		private CalcContext CreatePage(SheetTemplateWriter writer, PageLayoutBuilder layout, PageBand rows, PageBand columns)
 		{
 			List<PageTreeNode> nodes = new List<PageTreeNode>();
 			int rowOffset = 0;
@@ -1418,9 +1418,9 @@ namespace GrapeCity.Documents.Excel.Template
 		/// CountPerPage "*" pages: the room left for the repeating group is the page size minus
 		/// everything else on the sheet. If that leaves no room, generation throws.
 		/// </summary>
-		private List<global::CalcContext> SplitByCountPerPage(SheetTemplateWriter writer, LayoutGroup group)
+		private List<CalcContext> SplitByCountPerPage(SheetTemplateWriter writer, LayoutGroup group)
 		{
-			List<global::CalcContext> pages = new List<global::CalcContext>();
+			List<CalcContext> pages = new List<CalcContext>();
 			SizeD pageSize = writer.SourceSheet.GetPageSize();
 			int zoom = writer.SourceSheet.GetPrintZoom();
 			if (zoom > 0 && zoom != 100)
