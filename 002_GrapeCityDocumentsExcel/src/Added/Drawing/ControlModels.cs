@@ -32,6 +32,52 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>prints with the sheet</summary>
         public bool? h;
     }
+
+    /// <summary>
+    /// The stored properties of a legacy form control shape as text, as the control shape keeps
+    /// them and the importer parses them into the control state and its client data.
+    /// </summary>
+    internal class ControlProperties2
+    {
+        /// <summary>object type</summary>
+        public string t;
+        /// <summary>selection type</summary>
+        public string u;
+        /// <summary>dx</summary>
+        public string v;
+        /// <summary>linked cell</summary>
+        public string w;
+        /// <summary>list fill range</summary>
+        public string x;
+        /// <summary>min</summary>
+        public string y;
+        /// <summary>max</summary>
+        public string z;
+        /// <summary>inc</summary>
+        public string aa;
+        /// <summary>sel</summary>
+        public string ab;
+        /// <summary>selected items (multiSel)</summary>
+        public string ac;
+        /// <summary>page</summary>
+        public string ad;
+        /// <summary>drop lines</summary>
+        public string ae;
+        /// <summary>macro</summary>
+        public string af;
+        /// <summary>val</summary>
+        public string ag;
+        /// <summary>horizontal</summary>
+        public string ah;
+        /// <summary>checked</summary>
+        public string ai;
+        /// <summary>no 3-D shading (lists)</summary>
+        public string aj;
+        /// <summary>no 3-D shading</summary>
+        public string ak;
+        /// <summary>colored</summary>
+        public string al;
+    }
 }
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
