@@ -401,18 +401,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public int d;
     }
 
-    /// <summary>A soft edge of an effect set: its radius in EMUs.</summary>
-    internal class GlowEffect
-    {
-        /// <summary>rad</summary>
-        public long b;
-
-        public GlowEffect Clone()
-        {
-            return (GlowEffect)this.MemberwiseClone();
-        }
-    }
-
     /// <summary>A tint (a:tint): hue and amount.</summary>
     internal class HueSaturation
     {

@@ -90,6 +90,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 
+    /// <summary>A soft edge of an effect set: its radius in EMUs.</summary>
+    internal class GlowEffect
+    {
+        /// <summary>rad</summary>
+        public long b;
+
+        public GlowEffect Clone()
+        {
+            return (GlowEffect)this.MemberwiseClone();
+        }
+    }
+
     /// <summary>A fill effect of an effect set.</summary>
     internal class FillEffect
     {
