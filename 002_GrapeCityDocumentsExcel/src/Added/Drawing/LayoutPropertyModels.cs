@@ -102,6 +102,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 
+    /// <summary>The line settings of an outline format, carried with it (OutlineFormat.LineSettings).</summary>
+    internal class LineSettings
+    {
+    }
+
     /// <summary>A fill effect of an effect set.</summary>
     internal class FillEffect
     {
