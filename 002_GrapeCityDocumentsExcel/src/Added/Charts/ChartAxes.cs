@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class flm
     {
         public fha e;
-        public fgo f;
+        public SeriesText f;
         public ShapePropertiesModel g;
         public TextPropertiesModel h;
 

@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A group shows markers unless it turns them off or every series' marker symbol is none.
         /// </summary>
-        private static bool HasMarkers<T>(BooleanValue groupMarker, List<T> series) where T : DataLabelsBase
+        private static bool HasMarkers<T>(BooleanValue groupMarker, List<T> series) where T : SeriesBase
         {
             if (groupMarker != null && !groupMarker.c)
             {
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (T item in series)
             {
-                DataLabelsBase shared = item;
+                SeriesBase shared = item;
                 if (shared.e == null || shared.e.e == null || shared.e.e.b != ChartSymbol.none)
                 {
                     return true;
@@ -309,11 +309,11 @@ namespace GrapeCity.Documents.Excel
             return false;
         }
 
-        private static bool IsExploded(List<fjd> series)
+        private static bool IsExploded(List<PieSeriesElement> series)
         {
             if (series != null)
             {
-                foreach (fjd item in series)
+                foreach (PieSeriesElement item in series)
                 {
                     if (item != null && item.a != null && item.a.b > 0)
                     {

@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fjw e;
         public fju f;
         public BooleanValue g;
-        public List<fjb> h = new List<fjb>();
+        public List<BarSeriesElement> h = new List<BarSeriesElement>();
         public DataLabels i;
         /// <summary>gapWidth</summary>
         public fhk j;
@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fjw e;
         public fju f;
         public BooleanValue g;
-        public List<fjb> h = new List<fjb>();
+        public List<BarSeriesElement> h = new List<BarSeriesElement>();
         public DataLabels i;
         public fhk j;
     }
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue d;
         public fjh f;
         public BooleanValue g;
-        public List<fiy> h = new List<fiy>();
+        public List<LineSeriesElement> h = new List<LineSeriesElement>();
         public DataLabels i;
         public fji j;
     }
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fhk a;
         public fjh f;
         public BooleanValue g;
-        public List<fiy> h = new List<fiy>();
+        public List<LineSeriesElement> h = new List<LineSeriesElement>();
         public DataLabels i;
         public fji j;
     }
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A stock chart (CT_StockChart): its line series, drop and high-low lines, up-down bars.</summary>
     internal class fjm : ChartGroup
     {
-        public new List<fiy> a = new List<fiy>();
+        public new List<LineSeriesElement> a = new List<LineSeriesElement>();
         public new DataLabels b;
         public fji h;
         public fji i;
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new fjr a;
         public BooleanValue e;
-        public List<fja> f = new List<fja>();
+        public List<RadarSeriesElement> f = new List<RadarSeriesElement>();
         public DataLabels g;
     }
 
@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new fjo a;
         public BooleanValue e;
-        public List<fiz> f = new List<fiz>();
+        public List<ScatterSeriesElement> f = new List<ScatterSeriesElement>();
         public DataLabels g;
     }
 
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal abstract class fkf : ChartGroup
     {
         public new BooleanValue a;
-        public List<fjd> e = new List<fjd>();
+        public List<PieSeriesElement> e = new List<PieSeriesElement>();
         public DataLabels f;
     }
 
@@ -181,7 +181,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fkm : ChartGroup
     {
         public new BooleanValue a;
-        public List<fje> e = new List<fje>();
+        public List<BubbleSeriesElement> e = new List<BubbleSeriesElement>();
         public DataLabels f;
         /// <summary>bubble3D</summary>
         public BooleanValue g;

@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A title (CT_Title): text, layout, overlay, shape and text properties.</summary>
     internal class fhb
     {
-        public fgo i;
+        public SeriesText i;
         public fha j;
         /// <summary>overlay</summary>
         public BooleanValue k;
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A chart text (CT_Tx): a string reference or rich text.</summary>
-    internal class fgo
+    internal class SeriesText
     {
         public fgn d;
         public TextPropertiesModel e;

@@ -8,25 +8,25 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// of series that gives one of these letters another meaning hides it; the writers reach the
     /// shared one through this type.
     /// </summary>
-    internal class DataLabelsBase
+    internal class SeriesBase
     {
         public DataPointIndex a;
         /// <summary>order</summary>
         public DataPointIndex b;
-        public fgu c;
+        public SeriesText2 c;
         public ShapePropertiesModel d;
-        public fih e;
+        public MarkerElement e;
         public List<DataPoint> f = new List<DataPoint>();
         public DataLabels g;
-        public List<TrendlineModel> r = new List<TrendlineModel>();
-        public List<ErrorBarsModel> s = new List<ErrorBarsModel>();
+        public List<TrendlineElement> r = new List<TrendlineElement>();
+        public List<ErrorBarsElement> s = new List<ErrorBarsElement>();
         public ExtensionModel t;
     }
 
     /// <summary>A series with categories and values (cat, val).</summary>
-    internal class BarSeriesModel : DataLabelsBase
+    internal class BarSeriesModel : SeriesBase
     {
-        public new fgt a;
+        public new SeriesDataSource a;
         public new fgk b;
 
         /// <summary>A copy of the series; the parts it holds are shared.</summary>
@@ -34,16 +34,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         {
             var copy = (BarSeriesModel)this.MemberwiseClone();
             copy.f = new List<DataPoint>(base.f);
-            copy.r = new List<TrendlineModel>(this.r);
-            copy.s = new List<ErrorBarsModel>(this.s);
+            copy.r = new List<TrendlineElement>(this.r);
+            copy.s = new List<ErrorBarsElement>(this.s);
             return copy;
         }
     }
 
     /// <summary>A series with x and y values (xVal, yVal).</summary>
-    internal class ScatterSeriesModel : DataLabelsBase
+    internal class ScatterSeriesModel : SeriesBase
     {
-        public new fgt a;
+        public new SeriesDataSource a;
         public new fgk b;
     }
 
@@ -53,31 +53,31 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A bar series (CT_BarSer): invertIfNegative and the bar shape.</summary>
-    internal class fjb : BarSeriesModel
+    internal class BarSeriesElement : BarSeriesModel
     {
         public new BooleanValue a;
         public new fhm f;
     }
 
     /// <summary>A line series (CT_LineSer): smooth.</summary>
-    internal class fiy : BarSeriesModel
+    internal class LineSeriesElement : BarSeriesModel
     {
         public new BooleanValue b;
     }
 
     /// <summary>A scatter series (CT_ScatterSer): smooth.</summary>
-    internal class fiz : ScatterSeriesModel
+    internal class ScatterSeriesElement : ScatterSeriesModel
     {
         public new BooleanValue b;
     }
 
     /// <summary>A radar series (CT_RadarSer).</summary>
-    internal class fja : BarSeriesModel
+    internal class RadarSeriesElement : BarSeriesModel
     {
     }
 
     /// <summary>A pie series (CT_PieSer): explosion.</summary>
-    internal class fjd : BarSeriesModel
+    internal class PieSeriesElement : BarSeriesModel
     {
         public new DataPointIndex a;
     }
@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>
     /// A bubble series (CT_BubbleSer): invertIfNegative, bubble sizes, 3-D bubbles.
     /// </summary>
-    internal class fje : ScatterSeriesModel
+    internal class BubbleSeriesElement : ScatterSeriesModel
     {
         public new BooleanValue a;
         public new fgk c;
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public DataPointIndex i;
         /// <summary>invertIfNegative</summary>
         public BooleanValue j;
-        public fih k;
+        public MarkerElement k;
         /// <summary>bubble3D</summary>
         public BooleanValue l;
         /// <summary>explosion</summary>
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A marker (CT_Marker): symbol, size, shape properties.</summary>
-    internal class fih
+    internal class MarkerElement
     {
         public fif e;
         public fig f;
@@ -125,7 +125,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A trendline (CT_Trendline).</summary>
-    internal class TrendlineModel
+    internal class TrendlineElement
     {
         public string m;
         public ShapePropertiesModel n;
@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fin
     {
         public fha g;
-        public fgo h;
+        public SeriesText h;
         public fhw i;
         public ShapePropertiesModel j;
         public TextPropertiesModel k;
@@ -158,7 +158,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>Error bars (CT_ErrBars).</summary>
-    internal class ErrorBarsModel
+    internal class ErrorBarsElement
     {
         public fiq j;
         public fis k;
@@ -176,7 +176,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A series name (CT_SerTx): a string reference or the text itself.</summary>
-    internal class fgu
+    internal class SeriesText2
     {
         public fgn c;
         public string d;
@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// Categories or x values (CT_AxDataSource): a multi-level string, number or string
     /// reference, or literal numbers or strings.
     /// </summary>
-    internal class fgt
+    internal class SeriesDataSource
     {
         public fgs f;
         public fgj g;
@@ -223,12 +223,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fgs
     {
         public string d;
-        public fgr e;
+        public MultiLevelStringCache e;
         public ExtensionModel f;
     }
 
     /// <summary>A multi-level string cache (CT_MultiLvlStrData): point count and the levels.</summary>
-    internal class fgr
+    internal class MultiLevelStringCache
     {
         public DataPointIndex d;
         public List<fgm> e = new List<fgm>();
@@ -274,7 +274,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public DataPointIndex a;
         public fha b;
-        public fgo c;
+        public SeriesText c;
         public ChartExtensionListModel d;
         /// <summary>delete</summary>
         public BooleanValue n;

@@ -1,0 +1,16 @@
+// The chart part readers and writers of one version name these classes of the chart model by
+// letters (and two by other names); Drawing/ChartSeries.cs names them as declared here.
+global using fih = GrapeCity.Documents.Excel.Drawing.OOModels.MarkerElement;
+global using fgr = GrapeCity.Documents.Excel.Drawing.OOModels.MultiLevelStringCache;
+global using fgt = GrapeCity.Documents.Excel.Drawing.OOModels.SeriesDataSource;
+global using fgo = GrapeCity.Documents.Excel.Drawing.OOModels.SeriesText;
+global using fgu = GrapeCity.Documents.Excel.Drawing.OOModels.SeriesText2;
+global using fiy = GrapeCity.Documents.Excel.Drawing.OOModels.LineSeriesElement;
+global using fjb = GrapeCity.Documents.Excel.Drawing.OOModels.BarSeriesElement;
+global using fjd = GrapeCity.Documents.Excel.Drawing.OOModels.PieSeriesElement;
+global using fja = GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement;
+global using fiz = GrapeCity.Documents.Excel.Drawing.OOModels.ScatterSeriesElement;
+global using fje = GrapeCity.Documents.Excel.Drawing.OOModels.BubbleSeriesElement;
+global using DataLabelsBase = GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase;
+global using TrendlineModel = GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement;
+global using ErrorBarsModel = GrapeCity.Documents.Excel.Drawing.OOModels.ErrorBarsElement;
