@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fkv aj;
         /// <summary>crossesAt</summary>
         public ffz ak;
-        public ExtensionModel al;
+        public ExtensionListWithFlag al;
     }
 
     /// <summary>A value axis (CT_ValAx): how it crosses between categories, its units.</summary>
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ffz h;
         /// <summary>min</summary>
         public ffz i;
-        public ExtensionModel j;
+        public ExtensionListWithFlag j;
     }
 
     /// <summary>
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ffz e;
         public flh f;
         public flm g;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
 
         /// <summary>A copy of the display units; the label and extensions are shared.</summary>
         public fln a() => (fln)this.MemberwiseClone();

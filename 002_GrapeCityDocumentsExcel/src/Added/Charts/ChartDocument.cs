@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ExternalData ai;
         public PrintSettings aj;
         public UserShapes ak;
-        public ExtensionModel al;
+        public ExtensionListWithFlag al;
         /// <summary>The data of an extended (chartex) chart.</summary>
         public ChartDataModel am;
         /// <summary>The colour style (colorsN.xml) of the chart.</summary>
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             set { this.ak = value; }
         }
 
-        public ExtensionModel ExtensionList
+        public ExtensionListWithFlag ExtensionList
         {
             get { return this.al; }
             set { this.al = value; }

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>axId: the axes the group is plotted on.</summary>
         public List<IndexedItem> a = new List<IndexedItem>();
-        public ExtensionModel b;
+        public ExtensionListWithFlag b;
     }
 
     /// <summary>An area chart (CT_AreaChart).</summary>
@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fjh f;
         /// <summary>varyColors</summary>
         public BooleanValue g;
-        public List<fjc> h = new List<fjc>();
+        public List<PictureSeriesElement> h = new List<PictureSeriesElement>();
         public DataLabels i;
         /// <summary>dropLines</summary>
         public fji j;
@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fhk a;
         public fjh f;
         public BooleanValue g;
-        public List<fjc> h = new List<fjc>();
+        public List<PictureSeriesElement> h = new List<PictureSeriesElement>();
         public DataLabels i;
         public fji j;
     }
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new fjr a;
         public BooleanValue e;
-        public List<RadarSeriesElement> f = new List<RadarSeriesElement>();
+        public List<CategorySeriesElement> f = new List<CategorySeriesElement>();
         public DataLabels g;
     }
 
@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fkq : ChartGroup
     {
         public new BooleanValue a;
-        public new List<fjf> b = new List<fjf>();
+        public new List<RadarSeriesElement> b = new List<RadarSeriesElement>();
         public fko d;
     }
 
@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fkr : ChartGroup
     {
         public new BooleanValue a;
-        public new List<fjf> b = new List<fjf>();
+        public new List<RadarSeriesElement> b = new List<RadarSeriesElement>();
         public fko d;
     }
 
@@ -200,7 +200,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>One band format of a surface chart (CT_BandFmt): its index and shape properties.</summary>
     internal class fkn
     {
-        public DataPointIndex c;
+        public UnsignedIntValue c;
         public ShapePropertiesModel d;
     }
 
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fhk e;
         public fiw f;
         public fiw g;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>upBars, downBars (CT_UpDownBar): their shape properties.</summary>

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue z;
         /// <summary>dispNaAsBlank (an extension of the chart)</summary>
         public BooleanValue aa;
-        public ExtensionModel ab;
+        public ExtensionListWithFlag ab;
 
         public fhb Title
         {
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             set { this.aa = value.HasValue ? new BooleanValue { c = value.Value } : null; }
         }
 
-        public ExtensionModel ExtensionList
+        public ExtensionListWithFlag ExtensionList
         {
             get { return this.ab; }
             set { this.ab = value; }
@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<Axis2> aa = new List<Axis2>();
         /// <summary>spPr</summary>
         public ShapePropertiesModel ag;
-        public ExtensionModel ah;
+        public ExtensionListWithFlag ah;
         /// <summary>plotAreaRegion of an extended chart: its series.</summary>
         public DrawingCollection ai;
 
@@ -177,17 +177,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue m;
         public ShapePropertiesModel n;
         public TextPropertiesModel o;
-        public ExtensionModel p;
+        public ExtensionListWithFlag p;
     }
 
     /// <summary>One legend entry (CT_LegendEntry): its index, whether it is deleted, its text.</summary>
     internal class LegendEntry
     {
-        public DataPointIndex e;
+        public UnsignedIntValue e;
         /// <summary>delete</summary>
         public BooleanValue f;
         public TextPropertiesModel g;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>A title (CT_Title): text, layout, overlay, shape and text properties.</summary>
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue k;
         public ShapePropertiesModel l;
         public TextPropertiesModel m;
-        public ExtensionModel n;
+        public ExtensionListWithFlag n;
     }
 
     /// <summary>A chart text (CT_Tx): a string reference or rich text.</summary>
@@ -214,22 +214,22 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public string d;
         public fgm e;
-        public ExtensionModel f;
+        public ExtensionListWithFlag f;
     }
 
     /// <summary>Cached strings (CT_StrData): the point count and the points.</summary>
     internal class fgm
     {
-        public DataPointIndex d;
-        public List<NamedItem> e = new List<NamedItem>();
-        public ExtensionModel f;
+        public UnsignedIntValue d;
+        public List<StringPoint> e = new List<StringPoint>();
+        public ExtensionListWithFlag f;
     }
 
     /// <summary>A layout (CT_Layout): an optional manual layout.</summary>
     internal class fha
     {
         public fgz c;
-        public ExtensionModel d;
+        public ExtensionListWithFlag d;
     }
 
     /// <summary>
@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ffz r;
         public ffz s;
         public ffz t;
-        public ExtensionModel u;
+        public ExtensionListWithFlag u;
     }
 
     /// <summary>The 3-D view (CT_View3D): rotations, height and depth, right angles, perspective.</summary>
@@ -260,15 +260,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>rAngAx</summary>
         public BooleanValue l;
         public fhg m;
-        public ExtensionModel n;
+        public ExtensionListWithFlag n;
     }
 
     /// <summary>A floor or wall (CT_Surface): thickness, shape properties.</summary>
     internal class WallModel
     {
-        public DataPointIndex e;
+        public UnsignedIntValue e;
         public ShapePropertiesModel f;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
 
         public ShapePropertiesModel ShapeProperties
         {

@@ -175,21 +175,23 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>The extensions of a chart element (c:extLst).</summary>
-    internal class ExtensionModel
+    internal class ExtensionListWithFlag
     {
-        public List<ExtensionEntry> c = new List<ExtensionEntry>();
+        public List<ExtensionItem> c = new List<ExtensionItem>();
+        /// <summary>Whether the list was read from the file (an empty one is written again then).</summary>
+        public bool d;
 
-        public List<ExtensionEntry> Items
+        public List<ExtensionItem> Items
         {
             get { return this.c; }
             set { this.c = value; }
         }
 
         /// <summary>A copy with its own list of entries; the entries are shared.</summary>
-        public ExtensionModel Clone()
+        public ExtensionListWithFlag Clone()
         {
-            var copy = (ExtensionModel)this.MemberwiseClone();
-            copy.c = new List<ExtensionEntry>(this.c);
+            var copy = (ExtensionListWithFlag)this.MemberwiseClone();
+            copy.c = new List<ExtensionItem>(this.c);
             return copy;
         }
     }
@@ -198,7 +200,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// One extension (c:ext): its uri, a flag value some extensions carry, and its content. The
     /// typed contents set the uri of their extension.
     /// </summary>
-    internal class ExtensionEntry
+    internal class ExtensionItem
     {
         internal const string PivotOptionsUri = "{781A3756-C4B2-4CAC-9D66-4F8BD8637D16}";
         internal const string PivotOptions16Uri = "{E28EC0CA-F0BB-4C9C-879D-F8772B89E7AC}";

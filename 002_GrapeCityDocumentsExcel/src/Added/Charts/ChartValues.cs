@@ -108,16 +108,20 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>One cached string (CT_StrVal): its index and its text.</summary>
-    internal class NamedItem
+    internal class StringPoint
     {
         public string c;
         public uint d;
     }
 
     /// <summary>An unsigned number element (CT_UnsignedInt: val): an index, a count, a thickness.</summary>
-    internal class DataPointIndex
+    internal class UnsignedIntValue
     {
         public uint b;
+
+        public static explicit operator UnsignedIntValue(int value) => new UnsignedIntValue { b = (uint)value };
+
+        public static explicit operator UnsignedIntValue(uint value) => new UnsignedIntValue { b = value };
     }
 
     /// <summary>An axis id (CT_UnsignedInt: val) that ties axes and chart groups together.</summary>
@@ -583,7 +587,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>custSplit (CT_CustSplit): the points of the second plot.</summary>
     internal class fhu
     {
-        public List<DataPointIndex> b = new List<DataPointIndex>();
+        public List<UnsignedIntValue> b = new List<UnsignedIntValue>();
     }
 
     /// <summary>secondPieSize (CT_SecondPieSize: val, 5 to 200 percent).</summary>

@@ -10,9 +10,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class SeriesBase
     {
-        public DataPointIndex a;
+        public UnsignedIntValue a;
         /// <summary>order</summary>
-        public DataPointIndex b;
+        public UnsignedIntValue b;
         public SeriesText2 c;
         public ShapePropertiesModel d;
         public MarkerElement e;
@@ -20,19 +20,19 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public DataLabels g;
         public List<TrendlineElement> r = new List<TrendlineElement>();
         public List<ErrorBarsElement> s = new List<ErrorBarsElement>();
-        public ExtensionModel t;
+        public ExtensionListWithFlag t;
     }
 
     /// <summary>A series with categories and values (cat, val).</summary>
-    internal class BarSeriesModel : SeriesBase
+    internal class CategoryData : SeriesBase
     {
         public new SeriesDataSource a;
         public new fgk b;
 
         /// <summary>A copy of the series; the parts it holds are shared.</summary>
-        public BarSeriesModel Clone()
+        public CategoryData Clone()
         {
-            var copy = (BarSeriesModel)this.MemberwiseClone();
+            var copy = (CategoryData)this.MemberwiseClone();
             copy.f = new List<DataPoint>(base.f);
             copy.r = new List<TrendlineElement>(this.r);
             copy.s = new List<ErrorBarsElement>(this.s);
@@ -41,51 +41,51 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A series with x and y values (xVal, yVal).</summary>
-    internal class ScatterSeriesModel : SeriesBase
+    internal class ScatterData : SeriesBase
     {
         public new SeriesDataSource a;
         public new fgk b;
     }
 
     /// <summary>An area series (CT_AreaSer).</summary>
-    internal class fjc : BarSeriesModel
+    internal class PictureSeriesElement : CategoryData
     {
     }
 
     /// <summary>A bar series (CT_BarSer): invertIfNegative and the bar shape.</summary>
-    internal class BarSeriesElement : BarSeriesModel
+    internal class BarSeriesElement : CategoryData
     {
         public new BooleanValue a;
         public new fhm f;
     }
 
     /// <summary>A line series (CT_LineSer): smooth.</summary>
-    internal class LineSeriesElement : BarSeriesModel
+    internal class LineSeriesElement : CategoryData
     {
         public new BooleanValue b;
     }
 
     /// <summary>A scatter series (CT_ScatterSer): smooth.</summary>
-    internal class ScatterSeriesElement : ScatterSeriesModel
+    internal class ScatterSeriesElement : ScatterData
     {
         public new BooleanValue b;
     }
 
     /// <summary>A radar series (CT_RadarSer).</summary>
-    internal class RadarSeriesElement : BarSeriesModel
+    internal class CategorySeriesElement : CategoryData
     {
     }
 
     /// <summary>A pie series (CT_PieSer): explosion.</summary>
-    internal class PieSeriesElement : BarSeriesModel
+    internal class PieSeriesElement : CategoryData
     {
-        public new DataPointIndex a;
+        public new UnsignedIntValue a;
     }
 
     /// <summary>
     /// A bubble series (CT_BubbleSer): invertIfNegative, bubble sizes, 3-D bubbles.
     /// </summary>
-    internal class BubbleSeriesElement : ScatterSeriesModel
+    internal class BubbleSeriesElement : ScatterData
     {
         public new BooleanValue a;
         public new fgk c;
@@ -93,23 +93,23 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A surface series (CT_SurfaceSer).</summary>
-    internal class fjf : BarSeriesModel
+    internal class RadarSeriesElement : CategoryData
     {
     }
 
     /// <summary>One data point's own format (CT_DPt).</summary>
     internal class DataPoint
     {
-        public DataPointIndex i;
+        public UnsignedIntValue i;
         /// <summary>invertIfNegative</summary>
         public BooleanValue j;
         public MarkerElement k;
         /// <summary>bubble3D</summary>
         public BooleanValue l;
         /// <summary>explosion</summary>
-        public DataPointIndex m;
+        public UnsignedIntValue m;
         public ShapePropertiesModel n;
-        public ExtensionModel p;
+        public ExtensionListWithFlag p;
 
         /// <summary>A copy of the point's format; the parts it holds are shared.</summary>
         public DataPoint Clone() => (DataPoint)this.MemberwiseClone();
@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fif e;
         public fig f;
         public ShapePropertiesModel g;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>A trendline (CT_Trendline).</summary>
@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>dispEq</summary>
         public BooleanValue v;
         public fin w;
-        public ExtensionModel x;
+        public ExtensionListWithFlag x;
     }
 
     /// <summary>A trendline's label (CT_TrendlineLbl).</summary>
@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fhw i;
         public ShapePropertiesModel j;
         public TextPropertiesModel k;
-        public ExtensionModel l;
+        public ExtensionListWithFlag l;
     }
 
     /// <summary>Error bars (CT_ErrBars).</summary>
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>val</summary>
         public ffz p;
         public ShapePropertiesModel q;
-        public ExtensionModel r;
+        public ExtensionListWithFlag r;
     }
 
     /// <summary>A series name (CT_SerTx): a string reference or the text itself.</summary>
@@ -207,16 +207,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public string e;
         public fgi g;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>Cached numbers (CT_NumData): format code, point count, points.</summary>
     internal class fgi
     {
         public string e;
-        public DataPointIndex f;
+        public UnsignedIntValue f;
         public List<LabeledItem> g = new List<LabeledItem>();
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>A multi-level string reference (CT_MultiLvlStrRef).</summary>
@@ -224,15 +224,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public string d;
         public MultiLevelStringCache e;
-        public ExtensionModel f;
+        public ExtensionListWithFlag f;
     }
 
     /// <summary>A multi-level string cache (CT_MultiLvlStrData): point count and the levels.</summary>
     internal class MultiLevelStringCache
     {
-        public DataPointIndex d;
+        public UnsignedIntValue d;
         public List<fgm> e = new List<fgm>();
-        public ExtensionModel f;
+        public ExtensionListWithFlag f;
     }
 
     /// <summary>
@@ -272,7 +272,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>One data label (CT_DLbl).</summary>
     internal class fic
     {
-        public DataPointIndex a;
+        public UnsignedIntValue a;
         public fha b;
         public SeriesText c;
         public ChartExtensionListModel d;
