@@ -6535,9 +6535,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
         }
-        List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPointElement> BuildDataPoints(DrawingContext2 context, bool reuse = true, bool includeAll = false)
+        List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPoint> BuildDataPoints(DrawingContext2 context, bool reuse = true, bool includeAll = false)
         {
-            List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPointElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPointElement>();
+            List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPoint> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.DataPoint>();
             foreach (var item in this.DataPoints)
             {
                 // Only points with format changes are written unless every point is requested.
