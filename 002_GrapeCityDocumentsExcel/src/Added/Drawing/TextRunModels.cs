@@ -34,12 +34,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public int? Amount { get { return this.amount; } set { this.amount = value; } }
 
         public int? Percent { get { return this.amount; } set { this.amount = value; } }
+
+        public int? Value { get { return this.amount; } set { this.amount = value; } }
     }
 
     /// <summary>A spacing or bullet size in hundredths of a point (a:spcPts, a:buSzPts: val).</summary>
     internal class SpacingPoints
     {
         public int Points { get; set; }
+
+        public int Value { get { return this.Points; } set { this.Points = value; } }
     }
 
     /// <summary>A line or paragraph spacing (a:lnSpc, a:spcBef, a:spcAft): a percentage or points.</summary>
@@ -49,6 +53,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public SpacingInfo c;
         /// <summary>spcPts</summary>
         public SpacingPoints d;
+
+        public SpacingInfo Percent { get { return this.c; } set { this.c = value; } }
+
+        public SpacingPoints Points { get { return this.d; } set { this.d = value; } }
     }
 
     /// <summary>A tab stop (a:tab): its position in EMUs and alignment.</summary>
@@ -280,6 +288,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public EmptyElementP NoBullet { get { return this.am; } set { this.am = value; } }
 
         public TextJustification? Alignment { get { return this.ax; } set { this.ax = value; } }
+
+        public int? LeftMargin { get { return this.at; } set { this.at = value; } }
+
+        public int? Indent { get { return this.aw; } set { this.aw = value; } }
+
+        public gae LineSpacing { get { return this.ac; } set { this.ac = value; } }
+
+        public gae SpaceBefore { get { return this.ad; } set { this.ad = value; } }
+
+        public gae SpaceAfter { get { return this.ae; } set { this.ae = value; } }
     }
 
     /// <summary>
