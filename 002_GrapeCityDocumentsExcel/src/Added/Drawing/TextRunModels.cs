@@ -1,3 +1,7 @@
+// The part writer's letters name the spacing percentage fzy and the spacing points fzz.
+global using fzy = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingInfo;
+global using fzz = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingPoints;
+
 using System.Collections.Generic;
 
 // The text of drawing shapes (a:p, a:pPr, a:rPr and their parts) as the drawing part writer and the
@@ -29,21 +33,29 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A percentage of spacing or bullet size (a:spcPct, a:buSzPct: val, 100000 = 100%).</summary>
     internal class SpacingInfo
     {
-        private int? amount;
+        /// <summary>val</summary>
+        public PercentageValue b;
 
-        public int? Amount { get { return this.amount; } set { this.amount = value; } }
+        public int? Amount
+        {
+            get { return this.b == null ? (int?)null : this.b.b; }
+            set { this.b = value.HasValue ? new PercentageValue() { b = value.Value } : null; }
+        }
 
-        public int? Percent { get { return this.amount; } set { this.amount = value; } }
+        public int? Percent { get { return this.Amount; } set { this.Amount = value; } }
 
-        public int? Value { get { return this.amount; } set { this.amount = value; } }
+        public int? Value { get { return this.Amount; } set { this.Amount = value; } }
     }
 
     /// <summary>A spacing or bullet size in hundredths of a point (a:spcPts, a:buSzPts: val).</summary>
     internal class SpacingPoints
     {
-        public int Points { get; set; }
+        /// <summary>val</summary>
+        public int b;
 
-        public int Value { get { return this.Points; } set { this.Points = value; } }
+        public int Points { get { return this.b; } set { this.b = value; } }
+
+        public int Value { get { return this.b; } set { this.b = value; } }
     }
 
     /// <summary>A line or paragraph spacing (a:lnSpc, a:spcBef, a:spcAft): a percentage or points.</summary>
@@ -145,6 +157,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BlipFill afr;
         /// <summary>effectLst</summary>
         public EffectList be;
+        /// <summary>effectDag</summary>
+        public EffectContainer bf;
         /// <summary>highlight</summary>
         public ColorChoice bg;
         /// <summary>uLnTx</summary>
@@ -153,6 +167,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisStyleSettings bi;
         /// <summary>uFillTx</summary>
         public EmptyElementT bj;
+        /// <summary>uFill</summary>
+        public FillProperties bk;
         /// <summary>latin</summary>
         public RunProperties bl;
         /// <summary>ea</summary>
