@@ -1,6 +1,9 @@
 // The form controls' importer and spinner name a cell anchor corner ColorOffsets; it is the
 // drawing part's marker (xdr:from, xdr:to), AnchorMarker.
 global using ColorOffsets = GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker;
+// The drawing part writer of another version names it AnchorPoint2 (ColumnIndex, ColumnOffsetEmu,
+// RowIndex, RowOffsetEmu).
+global using AnchorPoint2 = GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker;
 
 // The anchors of the drawing part (xdr:twoCellAnchor, xdr:oneCellAnchor, xdr:absoluteAnchor) as the
 // shapes load them and write them (Shape2.LoadFromModel / CreateModel).
@@ -28,6 +31,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public int g;
         /// <summary>colOff</summary>
         public long h;
+
+        public int RowIndex { get { return this.e; } set { this.e = value; } }
+
+        public long RowOffsetEmu { get { return this.f; } set { this.f = value; } }
+
+        public int ColumnIndex { get { return this.g; } set { this.g = value; } }
+
+        public long ColumnOffsetEmu { get { return this.h; } set { this.h = value; } }
     }
 
     /// <summary>
