@@ -1,6 +1,10 @@
 // The drawing part writer names a group's non-visual properties GroupNonVisualData: they are
 // nvGrpSpPr, NonVisualGroupProps (c cNvPr, d cNvGrpSpPr).
 global using GroupNonVisualData = GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGroupProps;
+// The slicer shape names the alternate content's offset and size PositionXY and SizeWH: they are
+// a:off (PointOffset) and a:ext (SizeExtent).
+global using PositionXY = GrapeCity.Documents.Excel.Drawing.OOModels.PointOffset;
+global using SizeWH = GrapeCity.Documents.Excel.Drawing.OOModels.SizeExtent;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
@@ -161,6 +165,57 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             copy.a = this.a?.a();
             copy.b = this.b?.a();
             copy.c = new System.Collections.Generic.List<GroupNode>(this.c);
+            return copy;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// Content written twice (mc:AlternateContent): the choice for readers that know its
+    /// namespace (a chartex graphic frame, a slicer) and the fallback for the others.
+    /// </summary>
+    internal class AlternateContentShape : GroupNode
+    {
+        public AlternateChoice Choice { get; set; }
+
+        public AlternateFallback Fallback { get; set; }
+
+        /// <summary>A copy of the content (the choice and fallback are shared).</summary>
+        public AlternateContentShape a()
+        {
+            return (AlternateContentShape)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>The fallback of alternate content (mc:Fallback), written as it was read.</summary>
+    internal class AlternateFallback
+    {
+    }
+
+    /// <summary>
+    /// The alternate content of a slicer or timeline shape: whether it is published, its offset
+    /// and size in EMUs and its graphic frame.
+    /// </summary>
+    internal class AlternateChartFrame : AlternateContentShape
+    {
+        /// <summary>fPublished</summary>
+        public bool d;
+        /// <summary>the offset</summary>
+        public PointOffset e;
+        /// <summary>the size</summary>
+        public SizeExtent f;
+        /// <summary>the graphic frame</summary>
+        public GraphicFrame g;
+
+        /// <summary>A copy with its own offset, size and graphic frame.</summary>
+        public new AlternateChartFrame a()
+        {
+            AlternateChartFrame copy = (AlternateChartFrame)this.MemberwiseClone();
+            copy.e = this.e == null ? null : new PointOffset() { c = this.e.c, d = this.e.d };
+            copy.f = this.f == null ? null : new SizeExtent() { c = this.f.c, d = this.f.d };
+            copy.g = this.g?.Clone();
             return copy;
         }
     }
