@@ -51,3 +51,25 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// An automatic numbering bullet of a paragraph (a:buAutoNum): the numbering scheme (Type,
+    /// also Scheme) and the number the paragraphs start at (StartAt, 1 by default).
+    /// </summary>
+    internal class AutoNumber
+    {
+        public AutoNumberScheme Type { get; set; }
+
+        public AutoNumberScheme Scheme
+        {
+            get => Type;
+            set => Type = value;
+        }
+
+        public int StartAt { get; set; } = 1;
+
+        public AutoNumber Clone() => (AutoNumber)MemberwiseClone();
+    }
+}
