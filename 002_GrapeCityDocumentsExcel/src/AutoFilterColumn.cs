@@ -418,7 +418,7 @@ namespace GrapeCity.Documents.Excel
 			AutoFilterColumn copy = (AutoFilterColumn)MemberwiseClone();
 			if (this.definition != null)
 			{
-				copy.definition = this.definition.a();
+				copy.definition = this.definition.Clone();
 				((DocumentBase)copy.definition).e = copy;
 			}
 			if (this.items != null)
