@@ -55,3 +55,38 @@ namespace GrapeCity.Documents.Excel
         public Condition PivotArea { get => d; set => d = value; }
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A format rule of a pivot table's layout: the area it applies to (mkx, Scope) and the index
+    /// of its cell style in the table's styles (c, StyleIndex; -1 none).
+    /// </summary>
+    internal class CellFormatRule
+    {
+        public int c = -1;
+
+        public RuleOptions mkx;
+
+        public int StyleIndex { get => c; set => c = value; }
+
+        public RuleOptions Scope { get => mkx; set => mkx = value; }
+
+        public CellFormatRule Clone() => (CellFormatRule)MemberwiseClone();
+    }
+
+    /// <summary>
+    /// A shared string with phonetic guides (an &lt;si&gt; with rPh runs): its text (a), the
+    /// phonetic runs (b) and the phonetic properties (c).
+    /// </summary>
+    internal class RichTextEntry
+    {
+        public string a;
+
+        public System.Collections.Generic.List<PhoneticRun> b;
+
+        public PhoneticProperties c;
+
+        public string Text => a;
+    }
+}
