@@ -1,10 +1,7 @@
 using GrapeCity.DataVisualization.TypeScript;
-using GrapeCity.Documents.Excel.Common;
 using System;
 using System.Collections.Generic;
-using GrapeCity.Documents.Excel.Datas;
 using GrapeCity.Documents.Excel.Drawing;
-using GrapeCity.Documents.Excel.Remoting.Protocol;
 
 namespace GrapeCity.Documents.Excel
 {
@@ -421,7 +418,7 @@ namespace GrapeCity.Documents.Excel
 			AutoFilterColumn copy = (AutoFilterColumn)MemberwiseClone();
 			if (this.definition != null)
 			{
-				copy.definition = this.definition.a();
+				copy.definition = this.definition.Clone();
 				((DocumentBase)copy.definition).e = copy;
 			}
 			if (this.items != null)

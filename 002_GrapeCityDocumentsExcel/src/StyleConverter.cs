@@ -387,7 +387,7 @@ namespace GrapeCity.Documents.Excel
                 info.ncr |= FontProperties.Name;
                 flag = true;
             }
-            if (font.d(BindingModel.l))
+            if (font.IsSet(BindingModel.l))
             {
                 // A size that does not parse, or parses to NaN, still counts as applied for the
                 // shorthand check but sets no size on the record.
@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 flag = true;
             }
-            if (font.d(BindingModel.j))
+            if (font.IsSet(BindingModel.j))
             {
                 if (string.Equals(font.e, "italic"))
                 {
@@ -408,7 +408,7 @@ namespace GrapeCity.Documents.Excel
                 info.ncr |= FontProperties.Italic;
                 flag = true;
             }
-            if (font.d(BindingModel.k))
+            if (font.IsSet(BindingModel.k))
             {
                 // A numeric weight counts as bold only above 500, so 600 is bold and 500 is not. A
                 // non-numeric value counts as bold only when it is exactly "bold".
@@ -436,12 +436,12 @@ namespace GrapeCity.Documents.Excel
                     info.ncr |= FontProperties.Scheme;
                 }
             }
-            if (font.d(BindingModel.h))
+            if (font.IsSet(BindingModel.h))
             {
                 info.ncs = ParseColor(font.b);
                 info.ncr |= FontProperties.Color;
             }
-            if (font.d(BindingModel.n))
+            if (font.IsSet(BindingModel.n))
             {
                 // None clears both underline and strike-through and marks both as applied, so an
                 // explicit none overrides inherited values of both.
@@ -481,7 +481,7 @@ namespace GrapeCity.Documents.Excel
                     info.ncr |= FontProperties.Strike;
                 }
             }
-            if (font.d(BindingModel.m))
+            if (font.IsSet(BindingModel.m))
             {
                 ScriptPosition position = ScriptPosition.Baseline;
                 // Font vertical alignment top means superscript and bottom means subscript. Centre
@@ -503,10 +503,10 @@ namespace GrapeCity.Documents.Excel
             }
             // The font shorthand is read only when no single font field was applied above; any one
             // of those fields makes the shorthand be ignored.
-            if (!flag && font.d(BindingModel.g))
+            if (!flag && font.IsSet(BindingModel.g))
             {
                 RuleEntry shorthand = font.a;
-                if (shorthand.d(RuleEntry.q))
+                if (shorthand.IsSet(RuleEntry.q))
                 {
                     info.ncu = shorthand.d[0].Trim();
                     if (info.ncu.StartsWith("'"))
@@ -515,17 +515,17 @@ namespace GrapeCity.Documents.Excel
                     }
                     info.ncr |= FontProperties.Name;
                 }
-                if (shorthand.d(RuleEntry.l))
+                if (shorthand.IsSet(RuleEntry.l))
                 {
                     info.r = shorthand.c;
                     info.ncr |= FontProperties.Size;
                 }
-                if (shorthand.d(RuleEntry.p))
+                if (shorthand.IsSet(RuleEntry.p))
                 {
                     info.h = shorthand.b;
                     info.ncr |= FontProperties.Bold;
                 }
-                if (shorthand.d(RuleEntry.o))
+                if (shorthand.IsSet(RuleEntry.o))
                 {
                     info.i = shorthand.a;
                     info.ncr |= FontProperties.Italic;
@@ -648,37 +648,37 @@ namespace GrapeCity.Documents.Excel
                 return null;
             }
             BorderCollection borders = new BorderCollection();
-            if (border.d(GradientModel.v))
+            if (border.IsSet(GradientModel.v))
             {
                 borders.naz = ToBorderEdge(border.a);
                 borders.nay |= BorderSides.Left;
             }
-            if (border.d(GradientModel.w))
+            if (border.IsSet(GradientModel.w))
             {
                 borders.nba = ToBorderEdge(border.b);
                 borders.nay |= BorderSides.Right;
             }
-            if (border.d(GradientModel.x))
+            if (border.IsSet(GradientModel.x))
             {
                 borders.nbb = ToBorderEdge(border.c);
                 borders.nay |= BorderSides.Top;
             }
-            if (border.d(GradientModel.y))
+            if (border.IsSet(GradientModel.y))
             {
                 borders.nbc = ToBorderEdge(border.d);
                 borders.nay |= BorderSides.Bottom;
             }
-            if (border.d(GradientModel.ab))
+            if (border.IsSet(GradientModel.ab))
             {
                 borders.f = ToBorderEdge(border.e);
                 borders.nay |= BorderSides.Horizontal;
             }
-            if (border.d(GradientModel.ac))
+            if (border.IsSet(GradientModel.ac))
             {
                 borders.g = ToBorderEdge(border.f);
                 borders.nay |= BorderSides.Vertical;
             }
-            if (border.d(GradientModel.ad))
+            if (border.IsSet(GradientModel.ad))
             {
                 borders.h = ToBorderEdge(border.h);
                 // A diagonal whose line style is none is not flagged, so it is left out of the
@@ -693,7 +693,7 @@ namespace GrapeCity.Documents.Excel
             // Only one diagonal edge is stored and it is shared by both directions. When the up
             // diagonal is already set, its edge is kept and the down entry only sets its direction
             // flag, so the down entry's own colour and style are dropped.
-            if (border.d(GradientModel.ae))
+            if (border.IsSet(GradientModel.ae))
             {
                 if ((borders.nay & BorderSides.Diagonal) == 0)
                 {
@@ -814,39 +814,39 @@ namespace GrapeCity.Documents.Excel
         private static AlignmentInfo ToAlignment(StyleOptions alignment)
         {
             AlignmentInfo info = new AlignmentInfo();
-            if (alignment.d(StyleOptions.af))
+            if (alignment.IsSet(StyleOptions.af))
             {
                 info.nau = ToHorizontalAlignment(alignment.a);
                 info.nat |= AlignmentProperties.HAlignment;
             }
-            if (alignment.d(StyleOptions.ag))
+            if (alignment.IsSet(StyleOptions.ag))
             {
                 info.nav = ToVerticalAlignment(alignment.b);
                 info.nat |= AlignmentProperties.VAlignment;
             }
-            if (alignment.d(StyleOptions.ah))
+            if (alignment.IsSet(StyleOptions.ah))
             {
                 info.nax = alignment.c;
                 info.nat |= AlignmentProperties.WrapText;
             }
-            if (alignment.d(StyleOptions.ai))
+            if (alignment.IsSet(StyleOptions.ai))
             {
                 info.naw = alignment.d;
                 info.nat |= AlignmentProperties.Indent;
             }
-            if (alignment.d(StyleOptions.aj))
+            if (alignment.IsSet(StyleOptions.aj))
             {
                 info.f = alignment.e;
                 info.nat |= AlignmentProperties.ShrinkToFit;
             }
             // The vertical-text flag wins over any explicit angle and is stored as the reserved
             // rotation 255, which ToAlignmentSpec turns back into the flag.
-            if (alignment.d(StyleOptions.ak) && alignment.g)
+            if (alignment.IsSet(StyleOptions.ak) && alignment.g)
             {
                 info.g = 255.0;
                 info.nat |= AlignmentProperties.TextRotation;
             }
-            else if (alignment.d(StyleOptions.al))
+            else if (alignment.IsSet(StyleOptions.al))
             {
                 info.g = alignment.f;
                 // Negative rotations are kept as 90 minus the angle so the stored value is
@@ -858,7 +858,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 info.nat |= AlignmentProperties.TextRotation;
             }
-            else if (alignment.d(StyleOptions.ak))
+            else if (alignment.IsSet(StyleOptions.ak))
             {
                 info.g = 0.0;
                 info.nat |= AlignmentProperties.TextRotation;
@@ -1319,7 +1319,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // The underline value is reset to none whenever the binding's own underline flag
                 // is not set, which drops the kinds built above in that case.
-                if (!font.d(BindingModel.n))
+                if (!font.IsSet(BindingModel.n))
                 {
                     font.q = FontUnderlineKinds.None;
                 }

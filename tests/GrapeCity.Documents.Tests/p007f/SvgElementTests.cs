@@ -25,13 +25,14 @@ namespace GrapeCity.Documents.Tests.p007f
                 + "<defs><rect id='r' width='10' height='10' fill='#00ff00'/>"
                 + "<linearGradient id='lg'><stop offset='0' stop-color='#ff0000'/><stop offset='100%' stop-color='#0000ff'/></linearGradient></defs>"
                 + "<rect x='0' y='0' width='50%' height='20' rx='5' fill='#ff0000'/>"
-                + "<g transform='translate(60 0)'><circle cx='10' cy='10' r='10' fill='#0000ff'/></g>"
-                + "<polygon points='0,30 20,30 20,50 0,50' fill='#ff00ff'/>"
+                + "<g transform='translate(60 0)' color='#0000ff'><circle cx='10' cy='10' r='10' fill='currentColor'/></g>"
+                + "<style>polygon.m { fill: #ff00ff } .m { fill: #000000 }</style>"
+                + "<polygon class='m' points='0,30 20,30 20,50 0,50' fill='#00ff00'/>"
                 + "<svg x='30' y='30' width='20' height='20' viewBox='0 0 10 10'><path d='M0 0 H10 V10 H0 Z' fill='#00ffff'/></svg>"
                 + "<use xlink:href='#r' x='60' y='30'/>"
                 + "<switch><rect systemLanguage='xx' x='0' y='60' width='20' height='20' fill='#ff0000'/>"
                 + "<rect x='0' y='60' width='20' height='20' fill='#ffff00'/></switch>"
-                + "<line x1='30' y1='70' x2='50' y2='70' stroke='#000000' stroke-width='4'/>"
+                + "<line x1='30' y1='70' x2='50' y2='70' stroke='#000000' stroke-width='4' stroke-dasharray='5'/>"
                 + "<rect x='60' y='80' width='40' height='20' fill='url(#lg)'/>"
                 + "<image x='30' y='80' width='20' height='20' xlink:href='" + dataUrl + "'/></svg>";
             var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
@@ -40,7 +41,7 @@ namespace GrapeCity.Documents.Tests.p007f
             var rect = Assert.IsType<SvgRectElement>(kids[1]);
             Assert.Equal(new SvgLength(50, SvgLengthUnits.Percentage), rect.Width);
             Assert.IsType<SvgCircleElement>(kids[2].Children[0]);
-            Assert.IsType<SvgUseElement>(kids[5]);
+            Assert.IsType<SvgUseElement>(kids[6]);
 
             using var bmp = new GcBitmap(200, 200, true, 96, 96);
             using (var g = bmp.CreateGraphics(Color.White))
@@ -48,13 +49,15 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.Equal(Color.Red.ToArgb(), Px(bmp, 90, 20));        // rect, width 50% of the viewport
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 110, 20));     // beyond it
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 1, 1));        // the rounded corner
-            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 140, 20));      // circle moved by its group
+            Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 140, 20));      // circle moved by its group, in its colour
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 123, 3));      // outside the circle
-            Assert.Equal(Color.Magenta.ToArgb(), Px(bmp, 20, 80));    // polygon
+            Assert.Equal(Color.Magenta.ToArgb(), Px(bmp, 20, 80));    // polygon: the more specific style rule over its attribute
             Assert.Equal(Color.Cyan.ToArgb(), Px(bmp, 90, 90));       // nested svg: view box scaled by 2
             Assert.Equal(Color.Lime.ToArgb(), Px(bmp, 130, 70));      // use of the defs rect at 60, 30
             Assert.Equal(Color.Yellow.ToArgb(), Px(bmp, 20, 140));    // switch: the first child whose language fits
-            Assert.Equal(Color.Black.ToArgb(), Px(bmp, 80, 140));     // line stroked
+            Assert.Equal(Color.Black.ToArgb(), Px(bmp, 64, 140));     // line stroked with dashes of 5
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 74, 140));
+            Assert.Equal(Color.Black.ToArgb(), Px(bmp, 84, 140));
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 80, 150));
             // The gradient runs across the rect's bounds: red at its left, blue at its right.
             var left = Color.FromArgb(Px(bmp, 122, 180));
@@ -136,6 +139,34 @@ namespace GrapeCity.Documents.Tests.p007f
             Assert.Equal(Color.Blue.ToArgb(), Px(bmp, 62, 57));
             Assert.NotEqual(Color.Blue.ToArgb(), Px(bmp, 57, 60));
             Assert.Equal(Color.White.ToArgb(), Px(bmp, 66, 60));
+        }
+
+        [Fact]
+        public void AClipPathBuiltInCodeCropsTheDrawing()
+        {
+            // As the spreadsheet part crops an SVG picture: a clipPath with a rect, referred to by the root's ClipPath.
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "<svg xmlns='http://www.w3.org/2000/svg' width='20' height='10'><rect width='20' height='10' fill='url(#none) #ff0000'/></svg>")));
+            var clip = new SvgClipPathElement { ID = "c" };
+            clip.Children.Add(new SvgRectElement { Width = new SvgLength(10), Height = new SvgLength(10) });
+            doc.RootSvg.Children.Add(clip);
+            doc.RootSvg.ClipPath = new SvgReference(clip.ID);
+            Assert.Equal(SvgPaintType.Server, doc.RootSvg.Children[0].Fill.PaintType);
+            using var bmp = new GcBitmap(20, 10, true, 96, 96);
+            using (var g = bmp.CreateGraphics(Color.White))
+                g.DrawSvg(doc, new RectangleF(0, 0, 20, 10));
+            Assert.Equal(Color.Red.ToArgb(), Px(bmp, 5, 5));      // a missing paint server falls back to its colour
+            Assert.Equal(Color.White.ToArgb(), Px(bmp, 15, 5));   // clipped away
+        }
+
+        [Fact]
+        public void AMissingSideOfTheSizeComesFromTheViewBox()
+        {
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "<svg xmlns='http://www.w3.org/2000/svg' height='75pt' viewBox='0 0 200 100'/>")));
+            Assert.Equal(new SizeF(150, 75), doc.GetIntrinsicSize(SvgLengthUnits.Points));
+            Assert.Equal(SizeF.Empty, GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "<svg xmlns='http://www.w3.org/2000/svg' width='50%'/>"))).GetIntrinsicSize(SvgLengthUnits.Pixels));
         }
     }
 }

@@ -2,6 +2,35 @@ using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
 {
+    /// <summary>The indexed values of a workbook under the letter the value cursor reads (wy GetBool).</summary>
+    internal partial interface IIndexedValues
+    {
+        bool wy(int index) => GetBool(index);
+    }
+
+    /// <summary>
+    /// The formula service under the letters the version-A sheet files use (FormulaFactory): il
+    /// evaluates a parsed formula at a cell (Parse(object, ..)), iu reads formula text (Evaluate(string, ..)).
+    /// </summary>
+    internal partial interface IFormulaService
+    {
+        RangeReference il(object formula, int row, int column, bool option = false) => Parse(formula, row, column, option);
+
+        object iu(string formula, int row, int column, bool? option1 = null, bool option2 = false, FormulaKind kind = FormulaKind.General, bool option3 = true, bool option4 = false)
+            => Evaluate(formula, row, column, option1, option2, kind, option3, option4);
+    }
+
+    /// <summary>
+    /// A sheet's formula side (parsing, names, evaluation of formula text), which the formula and
+    /// conditional format files read as Formulas and the lettered engine as dl.
+    /// </summary>
+    internal partial interface IWorksheet3
+    {
+        IFormulaContext Formulas { get; }
+
+        IFormulaContext dl => Formulas;
+    }
+
     /// <summary>
     /// The evaluation state under the letters of the lettered engine (CalcContext2), in the order
     /// ICalcState declares its members: jq Sheet .. kf IsSuspended, ri Push .. rn HasVariable.
@@ -35,6 +64,12 @@ namespace GrapeCity.Documents.Excel
         void rl() => Pop();
         RangeReference rm(string name) => GetVariable(name);
         bool rn(string name) => HasVariable(name);
+    }
+
+    /// <summary>The formula options under the letter the text functions read (hq Culture).</summary>
+    internal partial interface IEvaluationOptions
+    {
+        FormatContext hq => Culture;
     }
 
     /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
@@ -239,6 +274,13 @@ namespace GrapeCity.Documents.Excel
         public bool aa => HasLastSheet;
         public bool ab => IsInvalid;
 
+        /// <summary>The sheet parts and flags under the letters the defined-name and template files use.</summary>
+        public int ipo { get => SheetIndex; set => SheetIndex = value; }
+        public string ipp { get => SheetName; set => SheetName = value; }
+        public string ohf { get => SheetName; set => SheetName = value; }
+        public string ohg { get => LastSheetName; set => LastSheetName = value; }
+        public CellReferenceFlags ohh { get => Flags; set => Flags = value; }
+
         public int a(int offset) => RowCountFrom(offset);
         public int b(int offset) => ColumnCountFrom(offset);
         public string f(string sheetName = null, IDisplayFormat2 format = null) => ToR1C1String(sheetName, format);
@@ -259,5 +301,12 @@ namespace GrapeCity.Documents.Excel
     internal partial class ParamList
     {
         public System.Collections.Generic.IEnumerable<Operand> d => Items;
+    }
+
+    /// <summary>The formula being written under the letters the template parser reads: ogi its row (StartIndex), b its column (EndIndex).</summary>
+    internal partial class ParsedFormula
+    {
+        public int ogi => StartIndex;
+        public int b => EndIndex;
     }
 }

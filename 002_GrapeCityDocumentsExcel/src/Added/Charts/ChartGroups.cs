@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>axId: the axes the group is plotted on.</summary>
         public List<IndexedItem> a = new List<IndexedItem>();
-        public ExtensionModel b;
+        public ExtensionListWithFlag b;
     }
 
     /// <summary>An area chart (CT_AreaChart).</summary>
@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fjh f;
         /// <summary>varyColors</summary>
         public BooleanValue g;
-        public List<fjc> h = new List<fjc>();
+        public List<PictureSeriesElement> h = new List<PictureSeriesElement>();
         public DataLabels i;
         /// <summary>dropLines</summary>
         public fji j;
@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fhk a;
         public fjh f;
         public BooleanValue g;
-        public List<fjc> h = new List<fjc>();
+        public List<PictureSeriesElement> h = new List<PictureSeriesElement>();
         public DataLabels i;
         public fji j;
     }
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fjw e;
         public fju f;
         public BooleanValue g;
-        public List<fjb> h = new List<fjb>();
+        public List<BarSeriesElement> h = new List<BarSeriesElement>();
         public DataLabels i;
         /// <summary>gapWidth</summary>
         public fhk j;
@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fjw e;
         public fju f;
         public BooleanValue g;
-        public List<fjb> h = new List<fjb>();
+        public List<BarSeriesElement> h = new List<BarSeriesElement>();
         public DataLabels i;
         public fhk j;
     }
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue d;
         public fjh f;
         public BooleanValue g;
-        public List<fiy> h = new List<fiy>();
+        public List<LineSeriesElement> h = new List<LineSeriesElement>();
         public DataLabels i;
         public fji j;
     }
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fhk a;
         public fjh f;
         public BooleanValue g;
-        public List<fiy> h = new List<fiy>();
+        public List<LineSeriesElement> h = new List<LineSeriesElement>();
         public DataLabels i;
         public fji j;
     }
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A stock chart (CT_StockChart): its line series, drop and high-low lines, up-down bars.</summary>
     internal class fjm : ChartGroup
     {
-        public new List<fiy> a = new List<fiy>();
+        public new List<LineSeriesElement> a = new List<LineSeriesElement>();
         public new DataLabels b;
         public fji h;
         public fji i;
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new fjr a;
         public BooleanValue e;
-        public List<fja> f = new List<fja>();
+        public List<CategorySeriesElement> f = new List<CategorySeriesElement>();
         public DataLabels g;
     }
 
@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public new fjo a;
         public BooleanValue e;
-        public List<fiz> f = new List<fiz>();
+        public List<ScatterSeriesElement> f = new List<ScatterSeriesElement>();
         public DataLabels g;
     }
 
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal abstract class fkf : ChartGroup
     {
         public new BooleanValue a;
-        public List<fjd> e = new List<fjd>();
+        public List<PieSeriesElement> e = new List<PieSeriesElement>();
         public DataLabels f;
     }
 
@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fkq : ChartGroup
     {
         public new BooleanValue a;
-        public new List<fjf> b = new List<fjf>();
+        public new List<RadarSeriesElement> b = new List<RadarSeriesElement>();
         public fko d;
     }
 
@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fkr : ChartGroup
     {
         public new BooleanValue a;
-        public new List<fjf> b = new List<fjf>();
+        public new List<RadarSeriesElement> b = new List<RadarSeriesElement>();
         public fko d;
     }
 
@@ -181,7 +181,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fkm : ChartGroup
     {
         public new BooleanValue a;
-        public List<fje> e = new List<fje>();
+        public List<BubbleSeriesElement> e = new List<BubbleSeriesElement>();
         public DataLabels f;
         /// <summary>bubble3D</summary>
         public BooleanValue g;
@@ -200,7 +200,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>One band format of a surface chart (CT_BandFmt): its index and shape properties.</summary>
     internal class fkn
     {
-        public DataPointIndex c;
+        public UnsignedIntValue c;
         public ShapePropertiesModel d;
     }
 
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fhk e;
         public fiw f;
         public fiw g;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>upBars, downBars (CT_UpDownBar): their shape properties.</summary>

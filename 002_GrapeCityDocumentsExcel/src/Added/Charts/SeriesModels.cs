@@ -8,84 +8,84 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// of series that gives one of these letters another meaning hides it; the writers reach the
     /// shared one through this type.
     /// </summary>
-    internal class DataLabelsBase
+    internal class SeriesBase
     {
-        public DataPointIndex a;
+        public UnsignedIntValue a;
         /// <summary>order</summary>
-        public DataPointIndex b;
-        public fgu c;
+        public UnsignedIntValue b;
+        public SeriesText2 c;
         public ShapePropertiesModel d;
-        public fih e;
+        public MarkerElement e;
         public List<DataPoint> f = new List<DataPoint>();
         public DataLabels g;
-        public List<TrendlineModel> r = new List<TrendlineModel>();
-        public List<ErrorBarsModel> s = new List<ErrorBarsModel>();
-        public ExtensionModel t;
+        public List<TrendlineElement> r = new List<TrendlineElement>();
+        public List<ErrorBarsElement> s = new List<ErrorBarsElement>();
+        public ExtensionListWithFlag t;
     }
 
     /// <summary>A series with categories and values (cat, val).</summary>
-    internal class BarSeriesModel : DataLabelsBase
+    internal class CategoryData : SeriesBase
     {
-        public new fgt a;
+        public new SeriesDataSource a;
         public new fgk b;
 
         /// <summary>A copy of the series; the parts it holds are shared.</summary>
-        public BarSeriesModel Clone()
+        public CategoryData Clone()
         {
-            var copy = (BarSeriesModel)this.MemberwiseClone();
+            var copy = (CategoryData)this.MemberwiseClone();
             copy.f = new List<DataPoint>(base.f);
-            copy.r = new List<TrendlineModel>(this.r);
-            copy.s = new List<ErrorBarsModel>(this.s);
+            copy.r = new List<TrendlineElement>(this.r);
+            copy.s = new List<ErrorBarsElement>(this.s);
             return copy;
         }
     }
 
     /// <summary>A series with x and y values (xVal, yVal).</summary>
-    internal class ScatterSeriesModel : DataLabelsBase
+    internal class ScatterData : SeriesBase
     {
-        public new fgt a;
+        public new SeriesDataSource a;
         public new fgk b;
     }
 
     /// <summary>An area series (CT_AreaSer).</summary>
-    internal class fjc : BarSeriesModel
+    internal class PictureSeriesElement : CategoryData
     {
     }
 
     /// <summary>A bar series (CT_BarSer): invertIfNegative and the bar shape.</summary>
-    internal class fjb : BarSeriesModel
+    internal class BarSeriesElement : CategoryData
     {
         public new BooleanValue a;
         public new fhm f;
     }
 
     /// <summary>A line series (CT_LineSer): smooth.</summary>
-    internal class fiy : BarSeriesModel
+    internal class LineSeriesElement : CategoryData
     {
         public new BooleanValue b;
     }
 
     /// <summary>A scatter series (CT_ScatterSer): smooth.</summary>
-    internal class fiz : ScatterSeriesModel
+    internal class ScatterSeriesElement : ScatterData
     {
         public new BooleanValue b;
     }
 
     /// <summary>A radar series (CT_RadarSer).</summary>
-    internal class fja : BarSeriesModel
+    internal class CategorySeriesElement : CategoryData
     {
     }
 
     /// <summary>A pie series (CT_PieSer): explosion.</summary>
-    internal class fjd : BarSeriesModel
+    internal class PieSeriesElement : CategoryData
     {
-        public new DataPointIndex a;
+        public new UnsignedIntValue a;
     }
 
     /// <summary>
     /// A bubble series (CT_BubbleSer): invertIfNegative, bubble sizes, 3-D bubbles.
     /// </summary>
-    internal class fje : ScatterSeriesModel
+    internal class BubbleSeriesElement : ScatterData
     {
         public new BooleanValue a;
         public new fgk c;
@@ -93,39 +93,39 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A surface series (CT_SurfaceSer).</summary>
-    internal class fjf : BarSeriesModel
+    internal class RadarSeriesElement : CategoryData
     {
     }
 
     /// <summary>One data point's own format (CT_DPt).</summary>
     internal class DataPoint
     {
-        public DataPointIndex i;
+        public UnsignedIntValue i;
         /// <summary>invertIfNegative</summary>
         public BooleanValue j;
-        public fih k;
+        public MarkerElement k;
         /// <summary>bubble3D</summary>
         public BooleanValue l;
         /// <summary>explosion</summary>
-        public DataPointIndex m;
+        public UnsignedIntValue m;
         public ShapePropertiesModel n;
-        public ExtensionModel p;
+        public ExtensionListWithFlag p;
 
         /// <summary>A copy of the point's format; the parts it holds are shared.</summary>
         public DataPoint Clone() => (DataPoint)this.MemberwiseClone();
     }
 
     /// <summary>A marker (CT_Marker): symbol, size, shape properties.</summary>
-    internal class fih
+    internal class MarkerElement
     {
         public fif e;
         public fig f;
         public ShapePropertiesModel g;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>A trendline (CT_Trendline).</summary>
-    internal class TrendlineModel
+    internal class TrendlineElement
     {
         public string m;
         public ShapePropertiesModel n;
@@ -143,22 +143,22 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>dispEq</summary>
         public BooleanValue v;
         public fin w;
-        public ExtensionModel x;
+        public ExtensionListWithFlag x;
     }
 
     /// <summary>A trendline's label (CT_TrendlineLbl).</summary>
     internal class fin
     {
         public fha g;
-        public fgo h;
+        public SeriesText h;
         public fhw i;
         public ShapePropertiesModel j;
         public TextPropertiesModel k;
-        public ExtensionModel l;
+        public ExtensionListWithFlag l;
     }
 
     /// <summary>Error bars (CT_ErrBars).</summary>
-    internal class ErrorBarsModel
+    internal class ErrorBarsElement
     {
         public fiq j;
         public fis k;
@@ -172,11 +172,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>val</summary>
         public ffz p;
         public ShapePropertiesModel q;
-        public ExtensionModel r;
+        public ExtensionListWithFlag r;
     }
 
     /// <summary>A series name (CT_SerTx): a string reference or the text itself.</summary>
-    internal class fgu
+    internal class SeriesText2
     {
         public fgn c;
         public string d;
@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// Categories or x values (CT_AxDataSource): a multi-level string, number or string
     /// reference, or literal numbers or strings.
     /// </summary>
-    internal class fgt
+    internal class SeriesDataSource
     {
         public fgs f;
         public fgj g;
@@ -207,32 +207,32 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public string e;
         public fgi g;
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>Cached numbers (CT_NumData): format code, point count, points.</summary>
     internal class fgi
     {
         public string e;
-        public DataPointIndex f;
+        public UnsignedIntValue f;
         public List<LabeledItem> g = new List<LabeledItem>();
-        public ExtensionModel h;
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>A multi-level string reference (CT_MultiLvlStrRef).</summary>
     internal class fgs
     {
         public string d;
-        public fgr e;
-        public ExtensionModel f;
+        public MultiLevelStringCache e;
+        public ExtensionListWithFlag f;
     }
 
     /// <summary>A multi-level string cache (CT_MultiLvlStrData): point count and the levels.</summary>
-    internal class fgr
+    internal class MultiLevelStringCache
     {
-        public DataPointIndex d;
+        public UnsignedIntValue d;
         public List<fgm> e = new List<fgm>();
-        public ExtensionModel f;
+        public ExtensionListWithFlag f;
     }
 
     /// <summary>
@@ -272,9 +272,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>One data label (CT_DLbl).</summary>
     internal class fic
     {
-        public DataPointIndex a;
+        public UnsignedIntValue a;
         public fha b;
-        public fgo c;
+        public SeriesText c;
         public ChartExtensionListModel d;
         /// <summary>delete</summary>
         public BooleanValue n;

@@ -90,6 +90,23 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 
+    /// <summary>A soft edge of an effect set: its radius in EMUs.</summary>
+    internal class GlowEffect
+    {
+        /// <summary>rad</summary>
+        public long b;
+
+        public GlowEffect Clone()
+        {
+            return (GlowEffect)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>The line settings of an outline format, carried with it (OutlineFormat.LineSettings).</summary>
+    internal class LineSettings
+    {
+    }
+
     /// <summary>A fill effect of an effect set.</summary>
     internal class FillEffect
     {
@@ -123,6 +140,27 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public SoftEdgeEffect Clone()
         {
             return (SoftEdgeEffect)this.MemberwiseClone();
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>A paragraph of a drawing element's text, copied with the element.</summary>
+    internal class ParagraphItem
+    {
+        public ParagraphItem Clone()
+        {
+            return (ParagraphItem)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>The placement of a drawing element (its location), copied with the element.</summary>
+    internal class PictureShapeProperties
+    {
+        public PictureShapeProperties Clone()
+        {
+            return (PictureShapeProperties)this.MemberwiseClone();
         }
     }
 }

@@ -1,3 +1,6 @@
+// The drawing host's name for the workbook's theme.
+global using ThemeSchemeInfo = GrapeCity.Documents.Excel.Theme2;
+
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -61,6 +64,37 @@ namespace GrapeCity.Documents.Excel
         {
             get => Ext;
             set => Ext = value;
+        }
+    }
+
+    /// <summary>
+    /// The theme's colour scheme (a:clrScheme): its name (d in the JSON form) and the twelve
+    /// colours by theme colour (dk1, lt1 ... hlink, folHlink); a colour the scheme does not give
+    /// reads as empty.
+    /// </summary>
+    internal class ColorTint
+    {
+        private readonly ColorValue[] colors = new ColorValue[12];
+
+        public string Name { get; set; }
+
+        public string d
+        {
+            get => Name;
+            set => Name = value;
+        }
+
+        public ColorValue this[ThemeColor color]
+        {
+            get => color >= ThemeColor.Light1 && color <= ThemeColor.FollowedHyperlink ? colors[(int)color] : ColorValue.Empty;
+            set
+            {
+                if (color < ThemeColor.Light1 || color > ThemeColor.FollowedHyperlink)
+                {
+                    throw new ArgumentOutOfRangeException(nameof(color));
+                }
+                colors[(int)color] = value;
+            }
         }
     }
 

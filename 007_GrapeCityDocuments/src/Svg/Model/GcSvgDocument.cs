@@ -34,6 +34,9 @@ namespace GrapeCity.Documents.Svg
         /// <summary>The outermost svg element.</summary>
         public SvgSvgElement RootSvg { get; private set; }
 
+        /// <summary>The rules of the document's style elements, read when it is drawn.</summary>
+        internal SvgStyleSheet StyleSheet { get; set; }
+
         /// <summary>True after <see cref="Dispose"/>.</summary>
         public bool IsDisposed { get; private set; }
 
@@ -105,21 +108,40 @@ namespace GrapeCity.Documents.Svg
         }
 
         /// <summary>
-        /// The document's natural size in the given units: its width and height, or its view box's size where they
-        /// are missing (or percentages); empty when neither tells.
+        /// The document's natural size in the given units: its width and height; where one is missing (or auto, or a
+        /// percentage), the view box's proportion gives it from the other, or the view box's size when both are
+        /// missing; empty when neither tells.
         /// </summary>
         public SizeF GetIntrinsicSize(SvgLengthUnits units)
         {
-            var root = RootSvg;
-            var vb = root.ViewBox;
-            float? Side(SvgLength? l, float? fromViewBox) =>
-                l.HasValue && l.Value.Units != SvgLengthUnits.Auto && l.Value.Units != SvgLengthUnits.Percentage ? l.Value.ToPixels(0f, 16f) : fromViewBox;
-            var w = Side(root.Width, vb?.Width);
-            var h = Side(root.Height, vb?.Height);
-            if (!w.HasValue || !h.HasValue)
+            var size = GetPixelSize();
+            if (!size.HasValue)
                 return SizeF.Empty;
             float k = 1f / new SvgLength(1f, units == SvgLengthUnits.Number || units == SvgLengthUnits.Auto ? SvgLengthUnits.Pixels : units).ToPixels(16f, 16f);
-            return new SizeF(w.Value * k, h.Value * k);
+            return new SizeF(size.Value.Width * k, size.Value.Height * k);
+        }
+
+        /// <summary>The natural size in pixels (user units), as <see cref="GetIntrinsicSize"/> tells it; null when it does not.</summary>
+        internal SizeF? GetPixelSize()
+        {
+            var root = RootSvg;
+            var vb = root.ViewBox;
+            float? Side(SvgLength? l) =>
+                l.HasValue && l.Value.Units != SvgLengthUnits.Auto && l.Value.Units != SvgLengthUnits.Percentage ? l.Value.ToPixels(0f, 16f) : (float?)null;
+            float? w = Side(root.Width), h = Side(root.Height);
+            if (vb.HasValue && vb.Value.IsValid)
+            {
+                if (w.HasValue && !h.HasValue)
+                    h = w * vb.Value.Height / vb.Value.Width;
+                else if (h.HasValue && !w.HasValue)
+                    w = h * vb.Value.Width / vb.Value.Height;
+                else if (!w.HasValue)
+                {
+                    w = vb.Value.Width;
+                    h = vb.Value.Height;
+                }
+            }
+            return w.HasValue && h.HasValue ? new SizeF(w.Value, h.Value) : (SizeF?)null;
         }
 
         /// <summary>Draws the document fitted into rect (kept in proportion) on a graphics.</summary>
@@ -163,9 +185,16 @@ namespace GrapeCity.Documents.Svg
                 _namespaces[prefix] = ns;
         }
 
+        /// <summary>Disposes the bitmaps the document's references own.</summary>
         public void Dispose()
         {
+            if (IsDisposed)
+                return;
             IsDisposed = true;
+            foreach (var e in RootSvg.Descendants())
+                foreach (var r in e.References())
+                    if (r.OwnsBitmap)
+                        r.Bitmap?.Dispose();
         }
 
         private void CheckNotDisposed()
@@ -234,6 +263,21 @@ namespace GrapeCity.Documents.Svg
         }
     }
 
+    /// <summary>A clipPath element: the shapes under it clip what refers to it (clip-path); it draws nothing itself.</summary>
+    public class SvgClipPathElement : SvgElement
+    {
+        public const string SvgName = "clipPath";
+
+        public SvgClipPathElement()
+            : base(SvgElementType.ClipPath)
+        {
+        }
+
+        public override string ElementName => SvgName;
+
+        internal override SvgElement CloneElement() => CopyTo(new SvgClipPathElement());
+    }
+
     /// <summary>The child elements of an element: adding one makes it the element's child.</summary>
     public class SvgElementCollection : System.Collections.ObjectModel.Collection<SvgElement>
     {
@@ -297,6 +341,8 @@ namespace GrapeCity.Documents.Svg
         Color,
         /// <summary>The current colour (the color property).</summary>
         CurrentColor,
+        /// <summary>A paint server (gradient, pattern) an url(#id) refers to.</summary>
+        Server,
     }
 
     /// <summary>A fill or stroke paint: none, a colour or the current colour.</summary>
@@ -318,21 +364,58 @@ namespace GrapeCity.Documents.Svg
             PaintType = SvgPaintType.None;
         }
 
+        /// <summary>A paint server (url(#id)), with the paint used when it cannot be found (or null).</summary>
+        public SvgPaint(SvgReference href, SvgPaint fallback = null)
+        {
+            PaintType = SvgPaintType.Server;
+            Href = href;
+            Fallback = fallback;
+        }
+
         /// <summary>The paint that paints nothing.</summary>
         public static SvgPaint None { get; } = new SvgPaint();
+
+        /// <summary>The paint server of a Server paint (null for others).</summary>
+        public SvgReference Href { get; }
+
+        /// <summary>The paint of a Server paint when its server cannot be found.</summary>
+        public SvgPaint Fallback { get; }
 
         public SvgPaintType PaintType { get; }
 
         public SvgColor Color { get; }
 
-        public static SvgPaint Parse(string text)
+        public static SvgPaint Parse(string text) => TryParse(text) ?? throw new FormatException("Bad paint: '" + text + "'.");
+
+        /// <summary>The paint of markup (none, a colour, url(#id) with an optional fallback), or null when it is none of them.</summary>
+        internal static SvgPaint TryParse(string text)
         {
             text = text?.Trim();
             if (text == "none")
                 return None;
-            return new SvgPaint(SvgColor.Parse(text));
+            if (text != null && text.StartsWith("url(", StringComparison.Ordinal))
+            {
+                int close = text.IndexOf(')');
+                if (close < 0)
+                    return null;
+                var target = text.Substring(4, close - 4).Trim().Trim('\'', '"');
+                var rest = text.Substring(close + 1).Trim();
+                SvgPaint fallback = null;
+                if (rest.Length > 0 && (fallback = TryParse(rest)) == null)
+                    return null;
+                return new SvgPaint(SvgReference.Parse(target), fallback);
+            }
+            return SvgColor.TryParse(text, out var c) ? new SvgPaint(c) : null;
         }
 
-        public override string ToString() => PaintType == SvgPaintType.None ? "none" : Color.ToString();
+        public override string ToString()
+        {
+            switch (PaintType)
+            {
+                case SvgPaintType.None: return "none";
+                case SvgPaintType.Server: return "url(" + Href + ")" + (Fallback != null ? " " + Fallback : string.Empty);
+                default: return Color.ToString();
+            }
+        }
     }
 }

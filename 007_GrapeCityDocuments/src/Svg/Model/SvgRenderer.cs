@@ -9,10 +9,12 @@ namespace GrapeCity.Documents.Svg
 {
     /// <summary>
     /// Draws an SVG document on a <see cref="GcGraphics"/> through its elements (<see cref="PaintContext"/>):
-    /// svg viewports (laid out by the svg element), groups with their transforms, opacity and clip paths,
-    /// and the basic shapes (their outlines built by the shape elements; elements of no class of their own
-    /// by their attributes) and images, with fill, stroke and their opacities, given as attributes or in a
-    /// style attribute and inherited down the tree. Text and paint servers (gradients, patterns) are not drawn.
+    /// svg viewports (laid out by the svg element), groups, uses and switches with their transforms, opacity
+    /// and clip paths, the basic shapes (their outlines built by the shape elements; elements of no class of
+    /// their own by their attributes) with their markers, images and text (the element classes draw those),
+    /// with fill and stroke (colours, linear and radial gradients, patterns) and their opacities, given as
+    /// attributes, by style rules or in a style attribute, and inherited down the tree. Strokes are drawn in
+    /// one colour (a pen carries no brush); filters are not drawn.
     /// </summary>
     internal sealed class SvgRenderer
     {
@@ -20,8 +22,8 @@ namespace GrapeCity.Documents.Svg
 
         private sealed class Style
         {
-            public string Fill = "black", Stroke = "none", FillRule = "nonzero";
-            public float StrokeWidth = 1f, FillOpacity = 1f, StrokeOpacity = 1f;
+            public string Fill = "black", Stroke = "none", FillRule = "nonzero", LineCap = "butt", LineJoin = "miter", DashArray = "none", Color = "black";
+            public float StrokeWidth = 1f, FillOpacity = 1f, StrokeOpacity = 1f, MiterLimit = 4f, DashOffset = 0f;
 
             public Style Clone() => (Style)MemberwiseClone();
         }
@@ -38,17 +40,19 @@ namespace GrapeCity.Documents.Svg
             return new SizeF(size.Width * g.Resolution / SvgLength.PixelsPerInch, size.Height * g.Resolution / SvgLength.PixelsPerInch);
         }
 
-        /// <summary>The natural size of the document in user units: its width and height, else its view box's size, else 300 x 150.</summary>
+        /// <summary>
+        /// The natural size of the document in user units (<see cref="GcSvgDocument.GetIntrinsicSize"/>); a side it does
+        /// not tell is 300 wide or 150 high.
+        /// </summary>
         private static SizeF GetUserSize(GcSvgDocument doc)
         {
+            if (doc.GetPixelSize() is SizeF size)
+                return size;
             var root = doc.RootSvg;
-            var vb = root.ViewBox;
-            return new SizeF(Length(root.Width, vb?.Width ?? 300f), Length(root.Height, vb?.Height ?? 150f));
+            float Side(SvgLength? l, float dflt) => l.HasValue && l.Value.Units != SvgLengthUnits.Auto && l.Value.Units != SvgLengthUnits.Percentage
+                ? l.Value.ToPixels(0f, 16f) : dflt;
+            return new SizeF(Side(root.Width, 300f), Side(root.Height, 150f));
         }
-
-        private static float Length(SvgLength? length, float whenAuto) =>
-            length == null || length.Value.Units == SvgLengthUnits.Auto || length.Value.Units == SvgLengthUnits.Percentage
-                ? whenAuto : length.Value.ToPixels(whenAuto, 16f);
 
         /// <summary>
         /// Draws the document fitted into bounds (kept in proportion, centred): the outermost svg element lays out its
@@ -70,6 +74,7 @@ namespace GrapeCity.Documents.Svg
             try
             {
                 var r = new SvgRenderer(g);
+                doc.StyleSheet = SvgStyleSheet.Read(doc);
                 var context = new PaintContext(r, g, size.Width, size.Height, m) { Style = new Style() };
                 root.PrepareRendering(context);
                 using (g.PushClip(bounds))
@@ -83,7 +88,7 @@ namespace GrapeCity.Documents.Svg
             }
         }
 
-        /// <summary>An attribute, or the same property in the element's style attribute.</summary>
+        /// <summary>A property of an element: of its style attribute, else of the document's style rules, else its attribute.</summary>
         internal static string Get(SvgElement e, string name)
         {
             var style = e.GetAttribute("style");
@@ -94,7 +99,7 @@ namespace GrapeCity.Documents.Svg
                     if (colon > 0 && decl.Substring(0, colon).Trim() == name)
                         return decl.Substring(colon + 1).Trim();
                 }
-            return e.GetAttribute(name);
+            return e.Document?.StyleSheet?.Find(e, name) ?? e.GetAttribute(name);
         }
 
         internal static float Num(string s, float dflt)
@@ -111,12 +116,18 @@ namespace GrapeCity.Documents.Svg
         internal object Inherit(SvgElement e, object parentStyle)
         {
             var s = ((Style)parentStyle ?? new Style()).Clone();
+            s.Color = Get(e, "color") ?? s.Color;
             s.Fill = Get(e, "fill") ?? s.Fill;
             s.Stroke = Get(e, "stroke") ?? s.Stroke;
             s.FillRule = Get(e, "fill-rule") ?? s.FillRule;
             s.StrokeWidth = Num(Get(e, "stroke-width"), s.StrokeWidth);
             s.FillOpacity = Num(Get(e, "fill-opacity"), s.FillOpacity);
             s.StrokeOpacity = Num(Get(e, "stroke-opacity"), s.StrokeOpacity);
+            s.LineCap = Get(e, "stroke-linecap") ?? s.LineCap;
+            s.LineJoin = Get(e, "stroke-linejoin") ?? s.LineJoin;
+            s.MiterLimit = Num(Get(e, "stroke-miterlimit"), s.MiterLimit);
+            s.DashArray = Get(e, "stroke-dasharray") ?? s.DashArray;
+            s.DashOffset = Num(Get(e, "stroke-dashoffset"), s.DashOffset);
             return s;
         }
 
@@ -405,15 +416,18 @@ namespace GrapeCity.Documents.Svg
                 path.Close();
                 path.SetFillMode(style.FillRule == "evenodd" ? FillMode.Alternate : FillMode.Winding);
                 _g.Transform = context.Transform;
-                if (Paint(style.Fill, style.FillOpacity) is Color fill)
+                if (Paint(style.Fill == "currentColor" ? style.Color : style.Fill, style.FillOpacity) is Color fill)
                     _g.FillPath(path, fill);
                 else if (GradientBrush(e, style.Fill, style.FillOpacity, path, context, out var brushTransform) is Brush brush)
                     _g.FillPath(path, brush, new RectangleF(0f, 0f, 1f, 1f), brushTransform);
                 else if (FindReference(e, style.Fill) is SvgPatternElement pattern)
                     FillPattern(path, pattern, context);
+                else if (Fallback(e, style.Fill, style.FillOpacity) is Color fallback)
+                    _g.FillPath(path, fallback);
                 _g.Transform = context.Transform;
-                if (Paint(style.Stroke, style.StrokeOpacity) is Color stroke && style.StrokeWidth > 0f)
-                    _g.DrawPath(path, new Pen(stroke, style.StrokeWidth));
+                if ((Paint(style.Stroke == "currentColor" ? style.Color : style.Stroke, style.StrokeOpacity)
+                    ?? ServerColor(e, style.Stroke, style.StrokeOpacity)) is Color stroke && style.StrokeWidth > 0f)
+                    _g.DrawPath(path, PenOf(stroke, style));
             }
             if (e is SvgPathElement || e is SvgLineElement || e is SvgPolylineElement || e is SvgPolygonElement)
                 DrawMarkers((SvgGeometryElement)e, context, style);
@@ -450,6 +464,8 @@ namespace GrapeCity.Documents.Svg
         /// </summary>
         private void FillPattern(IPath path, SvgPatternElement pattern, PaintContext context)
         {
+            if (context.IsDrawing(pattern))
+                return;
             var content = pattern;
             if (pattern.Children.Count == 0 && pattern.Href?.ReferenceType == SvgReferenceType.ID && pattern.Document?.GetElementByID(pattern.Href.ID) is SvgPatternElement other)
                 content = other;
@@ -486,7 +502,7 @@ namespace GrapeCity.Documents.Svg
                     for (int i = i0; i < i1; i++)
                     {
                         var tile = Matrix3x2.CreateTranslation(px + i * pw, py + j * ph) * pt * context.Transform;
-                        context.Save();
+                        context.Save(pattern);
                         context.Style = style;
                         context.UpdateCurrentViewportMatrix(contentMatrix * tile);
                         if (viewBox.HasValue && viewBox.Value.IsValid)
@@ -554,19 +570,8 @@ namespace GrapeCity.Documents.Svg
             var gradient = FindReference(e, paint) as SvgGradientElement;
             if (gradient == null)
                 return null;
-            var href = FindReference(gradient, gradient.Href?.ReferenceType == SvgReferenceType.ID ? "url(#" + gradient.Href.ID + ")" : null) as SvgGradientElement;
-            var stops = new List<GradientStop>();
-            for (var g = gradient; g != null && stops.Count == 0; g = g == gradient ? href : null)
-                foreach (var c in g.Children)
-                    if (c is SvgStopElement stop)
-                    {
-                        var rgb = stop.GetStopColor().Rgb;
-                        float a = rgb.A / 255f * stop.GetStopOpacity() * Math.Clamp(opacity, 0f, 1f);
-                        float offset = Math.Clamp(stop.GetOffset(), 0f, 1f);
-                        if (stops.Count > 0)
-                            offset = Math.Max(offset, stops[stops.Count - 1].Offset);
-                        stops.Add(new GradientStop(Color.FromArgb((int)Math.Round(a * 255f), rgb), offset));
-                    }
+            var href = HrefOf(gradient);
+            var stops = StopsOf(gradient, href, opacity);
             if (stops.Count == 0)
                 return null;
             bool bbox = gradient.GetGradientUnits(href) == SvgUnitType.ObjectBoundingBox;
@@ -611,6 +616,81 @@ namespace GrapeCity.Documents.Svg
             }
             brush.GradientStops = stops;
             return brush;
+        }
+
+        /// <summary>
+        /// The pen of a stroke (a gradient stroke is drawn in the gradient's middle colour, as a pen carries no
+        /// brush): its width, caps, joins and miter limit, and its dashes (stroke-dasharray, an odd list taken
+        /// twice, in user units, as the pen takes them in line widths).
+        /// </summary>
+        private static Pen PenOf(Color color, Style style)
+        {
+            var pen = new Pen(color, style.StrokeWidth)
+            {
+                LineCap = style.LineCap == "round" ? PenLineCap.Round : style.LineCap == "square" ? PenLineCap.Square : PenLineCap.Flat,
+                LineJoin = style.LineJoin == "round" ? PenLineJoin.Round : style.LineJoin == "bevel" ? PenLineJoin.Bevel : PenLineJoin.Miter,
+                MiterLimit = style.MiterLimit,
+            };
+            if (style.DashArray != "none")
+            {
+                var dashes = new List<float>();
+                foreach (var part in style.DashArray.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    dashes.Add(Num(part, 0f));
+                if (dashes.Count % 2 == 1)
+                    dashes.AddRange(dashes.ToArray());
+                if (dashes.Count > 0 && dashes.TrueForAll(d => d >= 0f) && dashes.Exists(d => d > 0f))
+                {
+                    pen.DashPattern = dashes.ConvertAll(d => d / style.StrokeWidth).ToArray();
+                    pen.DashOffset = style.DashOffset / style.StrokeWidth;
+                }
+            }
+            return pen;
+        }
+
+        /// <summary>The fallback colour of a paint server that cannot be found (url(#id) colour), else null.</summary>
+        private static Color? Fallback(SvgElement e, string paint, float opacity)
+        {
+            if (paint == null || !paint.StartsWith("url(", StringComparison.Ordinal) || FindReference(e, paint) != null)
+                return null;
+            var fallback = SvgPaint.TryParse(paint)?.Fallback;
+            return fallback == null ? null : Paint(fallback.ToString(), opacity);
+        }
+
+        /// <summary>The gradient a gradient's href names, or null.</summary>
+        private static SvgGradientElement HrefOf(SvgGradientElement gradient) =>
+            FindReference(gradient, gradient.Href?.ReferenceType == SvgReferenceType.ID ? "url(#" + gradient.Href.ID + ")" : null) as SvgGradientElement;
+
+        /// <summary>The stops of a gradient (those of the gradient its href names when it has none), with their opacities and the paint's.</summary>
+        private static List<GradientStop> StopsOf(SvgGradientElement gradient, SvgGradientElement href, float opacity)
+        {
+            var stops = new List<GradientStop>();
+            for (var g = gradient; g != null && stops.Count == 0; g = g == gradient ? href : null)
+                foreach (var c in g.Children)
+                    if (c is SvgStopElement stop)
+                    {
+                        var rgb = stop.GetStopColor().Rgb;
+                        float a = rgb.A / 255f * stop.GetStopOpacity() * Math.Clamp(opacity, 0f, 1f);
+                        float offset = Math.Clamp(stop.GetOffset(), 0f, 1f);
+                        if (stops.Count > 0)
+                            offset = Math.Max(offset, stops[stops.Count - 1].Offset);
+                        stops.Add(new GradientStop(Color.FromArgb((int)Math.Round(a * 255f), rgb), offset));
+                    }
+            return stops;
+        }
+
+        /// <summary>
+        /// The one colour a paint server is drawn in where a brush cannot be (strokes, text): a gradient's middle
+        /// colour, else the paint's fallback colour; null when it has neither.
+        /// </summary>
+        internal static Color? ServerColor(SvgElement e, string paint, float opacity)
+        {
+            if (FindReference(e, paint) is SvgGradientElement gradient)
+            {
+                var stops = StopsOf(gradient, HrefOf(gradient), opacity);
+                if (stops.Count > 0)
+                    return new LinearGradientBrush(stops[0].Color, stops[stops.Count - 1].Color) { GradientStops = stops }.GetColorAt(0.5f);
+            }
+            return Fallback(e, paint, opacity);
         }
 
         /// <summary>The colour of a paint with its opacity; null for none and for paint servers.</summary>

@@ -1,0 +1,92 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A format of a pivot table (a &lt;format&gt; of the pivot table definition): the area it
+    /// formats (lxw), its action (b: apply a format or not), its differential format index (c),
+    /// and its extension list as read (d). The readable names are the same values.
+    /// </summary>
+    internal class CellFormat3
+    {
+        public PivotChangeKind b;
+
+        public int c = -1;
+
+        public string d;
+
+        public Condition lxw;
+
+        public PivotChangeKind Action { get => b; set => b = value; }
+
+        public int DxfIndex { get => c; set => c = value; }
+
+        public string ExtLstRaw { get => d; set => d = value; }
+
+        public Condition PivotArea { get => lxw; set => lxw = value; }
+
+        /// <summary>A copy with its own area.</summary>
+        public CellFormat3 a()
+        {
+            var copy = (CellFormat3)MemberwiseClone();
+            copy.lxw = lxw?.Copy();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// A chart format of a pivot table (a &lt;chartFormat&gt;): the chart (a) and format (b) it
+    /// belongs to, whether it formats a whole series (c), and the area it formats (d).
+    /// </summary>
+    internal class PivotChartFormat
+    {
+        public int a;
+
+        public int b;
+
+        public bool c;
+
+        public Condition d;
+
+        public int Chart { get => a; set => a = value; }
+
+        public int Format { get => b; set => b = value; }
+
+        public bool Series { get => c; set => c = value; }
+
+        public Condition PivotArea { get => d; set => d = value; }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A format rule of a pivot table's layout: the area it applies to (mkx, Scope) and the index
+    /// of its cell style in the table's styles (c, StyleIndex; -1 none).
+    /// </summary>
+    internal class CellFormatRule
+    {
+        public int c = -1;
+
+        public RuleOptions mkx;
+
+        public int StyleIndex { get => c; set => c = value; }
+
+        public RuleOptions Scope { get => mkx; set => mkx = value; }
+
+        public CellFormatRule Clone() => (CellFormatRule)MemberwiseClone();
+    }
+
+    /// <summary>
+    /// A shared string with phonetic guides (an &lt;si&gt; with rPh runs): its text (a), the
+    /// phonetic runs (b) and the phonetic properties (c).
+    /// </summary>
+    internal class RichTextEntry
+    {
+        public string a;
+
+        public System.Collections.Generic.List<PhoneticRun> b;
+
+        public PhoneticProperties c;
+
+        public string Text => a;
+    }
+}
