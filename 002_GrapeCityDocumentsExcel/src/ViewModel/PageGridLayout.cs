@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GrapeCity.Documents.Excel.Drawing;
-using GrapeCity.Documents.Excel.Win;
-using GrapeCity.Documents.Excel.GcCalc;
-using GrapeCity.Documents.Excel.Drawing.Charts;
 
 namespace GrapeCity.Documents.Excel.ViewModel
 {

@@ -6,10 +6,6 @@ using System.Text;
 using Microsoft.Extensions.Logging;
 using GrapeCity.Documents.Excel.ViewModel;
 using GrapeCity.Documents.Excel.Drawing;
-using GrapeCity.Documents.Excel.Drawing.Charts;
-using GrapeCity.Documents.Excel.Optimized;
-using GrapeCity.Documents.Excel.Win;
-using GrapeCity.Documents.Excel.Utility;
 
 namespace GrapeCity.Documents.Excel.ViewModel
 {
