@@ -13,12 +13,19 @@ global using ArgumentList = GrapeCity.Documents.Excel.IEvaluationContext;
 global using CalcReferenceResult = GrapeCity.Documents.Excel.RangeReference;
 global using CalcValue2 = GrapeCity.Documents.Excel.CalcValue;
 global using ValueGrid = GrapeCity.Documents.Excel.CellGrid3;
+global using ResultArray = GrapeCity.Documents.Excel.CellGrid3;
 global using CalcResultCell = GrapeCity.Documents.Excel.CellRange4;
 global using ArrayLayout = GrapeCity.Documents.Excel.ZOrderMode;
 // A formula's call context (the formula, Formula2, that LAMBDA and LET are made for).
 global using ExpressionOptions = GrapeCity.Documents.Excel.IFunctionCallInfo;
 // A call's argument operands (the IEvaluationContext the formula side builds).
 global using ArgumentList2 = GrapeCity.Documents.Excel.ParamList;
+// A sheet's formula service (parse formula text, evaluate a parsed formula at a cell).
+global using FormulaFactory = GrapeCity.Documents.Excel.IFormulaService;
+// The number reader of cell input (a text as a number and the format it was written in).
+global using ValueParseUtil = GrapeCity.Documents.Excel.NumberParser2;
+// The formula a template expression is written for (its text and base cell).
+global using FormulaContext2 = GrapeCity.Documents.Excel.ParsedFormula;
 global using CellResult = GrapeCity.Documents.Excel.CellReference;
 global using CellResultKind = GrapeCity.Documents.Excel.CellReferenceFlags;
 // The function bases by the result they compute first: a number (NumberFunction), a text
