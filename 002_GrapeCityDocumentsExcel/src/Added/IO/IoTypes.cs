@@ -256,3 +256,53 @@ namespace GrapeCity.Documents.Excel.AutoIo.SlicerCache
     {
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A page break of a sheet (CT_Break): the row or column it comes before (obs, id), the
+    /// extent it spans on the other axis (b, min; c, max), and whether it was set by hand (d, man)
+    /// or by a pivot table (e, pt). a() is a copy.
+    /// </summary>
+    internal class ObjectSettings
+    {
+        public int obs;
+
+        public int b;
+
+        public int c;
+
+        public bool d;
+
+        public bool e;
+
+        public int Id
+        {
+            get => obs;
+            set => obs = value;
+        }
+
+        public int Min
+        {
+            get => b;
+            set => b = value;
+        }
+
+        public int Max
+        {
+            get => c;
+            set => c = value;
+        }
+
+        public bool Manual
+        {
+            get => d;
+            set => d = value;
+        }
+
+        public ObjectSettings a()
+        {
+            return (ObjectSettings)MemberwiseClone();
+        }
+    }
+}
