@@ -20,9 +20,11 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>The holder of a sheet's table slicers (TableSlicerHolder): the slicers' shapes (qj).</summary>
+    /// <summary>The holder of a sheet's table slicers (TableSlicerHolder): their shape list (TableSlicers), also as a shape container (qj).</summary>
     internal interface etx
     {
+        ShapeList TableSlicers { get; }
+
         IShapeContainer qj { get; }
     }
 
