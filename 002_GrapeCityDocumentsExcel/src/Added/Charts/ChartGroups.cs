@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fkb : ChartGroup
     {
         public new fhk a;
-        public new fhm b;
+        public new FlowEnumElement b;
         public fjw e;
         public fju f;
         public BooleanValue g;

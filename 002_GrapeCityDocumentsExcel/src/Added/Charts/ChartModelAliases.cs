@@ -23,3 +23,6 @@ global using DataPointIndex = GrapeCity.Documents.Excel.Drawing.OOModels.Unsigne
 global using NamedItem = GrapeCity.Documents.Excel.Drawing.OOModels.StringPoint;
 global using ExtensionModel = GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionListWithFlag;
 global using ExtensionEntry = GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem;
+global using fhm = GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement;
+global using fif = GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSymbolElement;
+global using fig = GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSizeElement;

@@ -437,15 +437,19 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>symbol (CT_MarkerStyle: val).</summary>
-    internal class fif
+    internal class MarkerSymbolElement
     {
         public ChartSymbol b = ChartSymbol.none;
+
+        public static explicit operator MarkerSymbolElement(ChartSymbol value) => new MarkerSymbolElement { b = value };
     }
 
     /// <summary>size (CT_MarkerSize: val, 2 to 72).</summary>
-    internal class fig
+    internal class MarkerSizeElement
     {
         public byte b = 5;
+
+        public static explicit operator MarkerSizeElement(int value) => new MarkerSizeElement { b = (byte)value };
     }
 
     /// <summary>trendlineType (CT_TrendlineType: val).</summary>
@@ -555,9 +559,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>shape of 3-D bars (CT_Shape: val).</summary>
-    internal class fhm
+    internal class FlowEnumElement
     {
         public BarShapeKind b = BarShapeKind.box;
+
+        public static explicit operator FlowEnumElement(BarShapeKind value) => new FlowEnumElement { b = value };
     }
 
     /// <summary>firstSliceAng (CT_FirstSliceAng: val, 0 to 360 degrees).</summary>

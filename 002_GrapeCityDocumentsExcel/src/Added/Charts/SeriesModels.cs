@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class BarSeriesElement : CategoryData
     {
         public new BooleanValue a;
-        public new fhm f;
+        public new FlowEnumElement f;
     }
 
     /// <summary>A line series (CT_LineSer): smooth.</summary>
@@ -118,8 +118,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A marker (CT_Marker): symbol, size, shape properties.</summary>
     internal class MarkerElement
     {
-        public fif e;
-        public fig f;
+        public MarkerSymbolElement e;
+        public MarkerSizeElement f;
         public ShapePropertiesModel g;
         public ExtensionListWithFlag h;
     }
