@@ -1,6 +1,9 @@
 // The part writer's letters name the spacing percentage fzy and the spacing points fzz.
 global using fzy = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingInfo;
 global using fzz = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingPoints;
+// The chart style entries' default run properties (cs:defRPr, RunPropertiesModel) are run
+// properties (fzx).
+global using RunPropertiesModel = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
 
 using System.Collections.Generic;
 
@@ -225,6 +228,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public uint cq;
         /// <summary>bmk</summary>
         public string cr;
+
+        /// <summary>sz, in hundredths of a point (900 = 9 pt)</summary>
+        public int FontSize { get { return this.bv; } set { this.bv = value; } }
     }
 
     /// <summary>
