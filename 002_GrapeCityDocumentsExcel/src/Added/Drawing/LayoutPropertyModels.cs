@@ -107,6 +107,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
     }
 
+    /// <summary>The protection of a shape of the chartex model (Protection), carried with the shape.</summary>
+    internal class ShapeProtection
+    {
+    }
+
     /// <summary>A fill effect of an effect set.</summary>
     internal class FillEffect
     {
