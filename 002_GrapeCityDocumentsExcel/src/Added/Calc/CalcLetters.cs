@@ -29,6 +29,12 @@ namespace GrapeCity.Documents.Excel
         IFormulaContext Formulas { get; }
 
         IFormulaContext dl => Formulas;
+
+        /// <summary>The sheet's members under the letters the function files call them by (by their signatures).</summary>
+        bool hx(string text, object value, out string result) => TryParseInput(text, value, out result);
+        IWorksheet3 go(CellReference reference) => GetSheetFor(reference);
+        CalcValue hg(int row, int column) => GetCellInfo(row, column);
+        object hp(string name, out string result) => TryLookupValue(name, out result);
     }
 
     /// <summary>
