@@ -9,6 +9,18 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// The formula service under the letters the version-A sheet files use (FormulaFactory): il
+    /// evaluates a parsed formula at a cell (Parse(object, ..)), iu reads formula text (Evaluate(string, ..)).
+    /// </summary>
+    internal partial interface IFormulaService
+    {
+        RangeReference il(object formula, int row, int column, bool option = false) => Parse(formula, row, column, option);
+
+        object iu(string formula, int row, int column, bool? option1 = null, bool option2 = false, FormulaKind kind = FormulaKind.General, bool option3 = true, bool option4 = false)
+            => Evaluate(formula, row, column, option1, option2, kind, option3, option4);
+    }
+
+    /// <summary>
     /// A sheet's formula side (parsing, names, evaluation of formula text), which the formula and
     /// conditional format files read as Formulas and the lettered engine as dl.
     /// </summary>
@@ -17,6 +29,12 @@ namespace GrapeCity.Documents.Excel
         IFormulaContext Formulas { get; }
 
         IFormulaContext dl => Formulas;
+
+        /// <summary>The sheet's members under the letters the function files call them by (by their signatures).</summary>
+        bool hx(string text, object value, out string result) => TryParseInput(text, value, out result);
+        IWorksheet3 go(CellReference reference) => GetSheetFor(reference);
+        CalcValue hg(int row, int column) => GetCellInfo(row, column);
+        object hp(string name, out string result) => TryLookupValue(name, out result);
     }
 
     /// <summary>
@@ -52,6 +70,12 @@ namespace GrapeCity.Documents.Excel
         void rl() => Pop();
         RangeReference rm(string name) => GetVariable(name);
         bool rn(string name) => HasVariable(name);
+    }
+
+    /// <summary>The formula options under the letter the text functions read (hq Culture).</summary>
+    internal partial interface IEvaluationOptions
+    {
+        FormatContext hq => Culture;
     }
 
     /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
@@ -259,6 +283,8 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The sheet parts and flags under the letters the defined-name and template files use.</summary>
         public int ipo { get => SheetIndex; set => SheetIndex = value; }
         public string ipp { get => SheetName; set => SheetName = value; }
+        public string ohf { get => SheetName; set => SheetName = value; }
+        public string ohg { get => LastSheetName; set => LastSheetName = value; }
         public CellReferenceFlags ohh { get => Flags; set => Flags = value; }
 
         public int a(int offset) => RowCountFrom(offset);
@@ -281,5 +307,12 @@ namespace GrapeCity.Documents.Excel
     internal partial class ParamList
     {
         public System.Collections.Generic.IEnumerable<Operand> d => Items;
+    }
+
+    /// <summary>The formula being written under the letters the template parser reads: ogi its row (StartIndex), b its column (EndIndex).</summary>
+    internal partial class ParsedFormula
+    {
+        public int ogi => StartIndex;
+        public int b => EndIndex;
     }
 }
