@@ -17,7 +17,7 @@ internal class AiQueryFunction : AsyncValueFunction
 	public override async Task<object> EvaluateAsync(ICalcState context, IEvaluationContext argumentSet)
 	{
 		// With no request handler set on the workbook the result is #N/A and nothing is sent.
-		if (context.Sheet.Workbook.AIRequestHandler == null)
+		if (context.Sheet.Workbook.AIModelRequestHandler == null)
 		{
 			return CalcError.NA;
 		}

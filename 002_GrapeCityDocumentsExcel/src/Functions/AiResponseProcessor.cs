@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         public static async Task<object> SendAiRequestAsync(ICalcState context, AIModelRequest request)
         {
-            var response = await context.Sheet.Workbook.AIRequestHandler.SendRequestAsync(request);
+            var response = await context.Sheet.Workbook.AIModelRequestHandler.SendRequestAsync(request);
             // A failed request maps to #CONNECT!; a successful reply always goes through
             // ParseResponse, which may still return plain text.
             if (response.IsSuccess)

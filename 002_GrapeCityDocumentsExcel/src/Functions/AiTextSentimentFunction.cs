@@ -16,7 +16,7 @@ internal class AiTextSentimentFunction : AsyncValueFunction
 
 	public override async Task<object> EvaluateAsync(ICalcState context, IEvaluationContext argumentSet)
 	{
-		if (context.Sheet.Workbook.AIRequestHandler == null)
+		if (context.Sheet.Workbook.AIModelRequestHandler == null)
 		{
 			return CalcError.NA;
 		}

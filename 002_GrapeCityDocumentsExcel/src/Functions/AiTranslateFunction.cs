@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
         public override async Task<object> EvaluateAsync(ICalcState context, IEvaluationContext args)
         {
-            if (context.Sheet.Workbook.AIRequestHandler == null)
+            if (context.Sheet.Workbook.AIModelRequestHandler == null)
                 return CalcError.NA;
             var parameter = args.GetValue(context, 0);
             var language = args.GetText(context, 1);

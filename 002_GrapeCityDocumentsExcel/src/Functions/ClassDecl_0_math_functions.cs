@@ -31,8 +31,8 @@ namespace GrapeCity.Documents.Excel.Functions
 				ctx.Error = CalcError.Value;
 				return 0;
 			}
-			double x = xNum.ToNumber(ctx);
-			double y = yNum.ToNumber(ctx);
+			double x = xNum.EvaluateNumber(ctx);
+			double y = yNum.EvaluateNumber(ctx);
 			if (ctx.Error != CalcError.None) return 0;
 			if (y == 0D)
 			{
@@ -234,7 +234,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				}
 				else
 				{
-					iMode = IntegerHelpers.ToInt64Checked(ref err, form.ToNumber(ctx));
+					iMode = IntegerHelpers.ToInt64Checked(ref err, form.EvaluateNumber(ctx));
 					ctx.Error = err;
 					if (ctx.Error != CalcError.None)
 					{

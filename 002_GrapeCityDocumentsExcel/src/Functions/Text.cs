@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (context.Error != 0) return string.Empty;
             // The format provider is cloned so that changing the currency digits does not alter
             // the shared workbook settings.
-            NumberFormatProvider nfi = args.Settings.Format.NumberFormatProvider.Clone();
+            NumberFormatProvider nfi = args.Settings.Culture.NumberFormatProvider.Clone();
             nfi.CurrencyDecimalDigits = NumberConverter.ToIntOrSetError(decimals, context, CalcError.Num) < 0 ? 0 : NumberConverter.ToIntOrSetError(decimals, context, CalcError.Num);
             return r.ToString("C", nfi);
         }
@@ -432,7 +432,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             if (FunctionBase.IsEastAsianLocale(args))
             {
-                int s2DbCount = FunctionBase.MeasureWidth(s2, args.Settings.Format);
+                int s2DbCount = FunctionBase.MeasureWidth(s2, args.Settings.Culture);
 
                 if (s2DbCount < start_num)
                 {
@@ -544,7 +544,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 {
                     format.Append(dec);
                 }
-                return r.ToString(format.ToString(), args.Settings.Format);
+                return r.ToString(format.ToString(), args.Settings.Culture);
             }
 
             else
@@ -558,7 +558,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 {
                     format.Append(dec);
                 }
-                return r.ToString(format.ToString(), args.Settings.Format);
+                return r.ToString(format.ToString(), args.Settings.Culture);
             }
         }
     }
@@ -639,7 +639,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             if (FunctionBase.IsEastAsianLocale(args))
             {
-                int dbL = FunctionBase.MeasureWidth(s, args.Settings.Format);
+                int dbL = FunctionBase.MeasureWidth(s, args.Settings.Culture);
                 // When the byte count exceeds the text's byte width, the whole text is returned.
                 if (dbL < m_int)
                 {
@@ -693,7 +693,7 @@ namespace GrapeCity.Documents.Excel.Functions
         protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             string s = args.GetText(context, 0);
-            var fo = args.Settings.Format;
+            var fo = args.Settings.Culture;
             if (FunctionBase.IsEastAsianLocale(args))
             {
                 return FunctionBase.MeasureWidth(s, fo);
@@ -938,7 +938,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             if (FunctionBase.IsEastAsianLocale(args))
             {
-                int t = FunctionBase.MeasureWidth(s1, args.Settings.Format);//the dblength of s1
+                int t = FunctionBase.MeasureWidth(s1, args.Settings.Culture);//the dblength of s1
                 // The result is built in three parts: the bytes before m, the new text, then the
                 // bytes after m + n - 1. The third call asks for t - m - n + 1 bytes, which is the
                 // remainder after the replaced span.
@@ -1078,7 +1078,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             if (FunctionBase.IsEastAsianLocale(args))
             {
-                int dbL = FunctionBase.MeasureWidth(s, args.Settings.Format);
+                int dbL = FunctionBase.MeasureWidth(s, args.Settings.Culture);
                 if (m_int >= dbL)
                 {
                     return s;
@@ -1543,7 +1543,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
                 case CellValueType2.Text:
                     CalcError v = context.Error;
-                    double d = ValueConverter.ParseNumberOrZero(value.GetText(args.Scope), ref v, args.Settings.Format);
+                    double d = ValueConverter.ParseNumberOrZero(value.GetText(args.Scope), ref v, args.Settings.Culture);
                     context.Error = v;
                     return d;
 
