@@ -53,6 +53,17 @@ namespace GrapeCity.Documents.Excel
             {
                 return this.compareInfo.Compare(x, y, options);
             }
+
+            /// <summary>The culture's plain order of two strings (pivot items, sorting).</summary>
+            public int Compare(string x, string y)
+            {
+                return this.compareInfo.Compare(x, y, CompareOptions.None);
+            }
+
+            public int c(string x, string y)
+            {
+                return this.Compare(x, y);
+            }
         }
 
         /// <summary>The separator of list items (function arguments) of the culture (d).</summary>

@@ -8,3 +8,5 @@ global using SheetOptions = GrapeCity.Documents.Excel.bqy;
 // CultureComparer (the pivot fields' item comparer, Workbook.Culture.h) is FormatContext's
 // TextComparer: the culture's string comparison.
 global using CultureComparer = GrapeCity.Documents.Excel.FormatContext.TextComparer;
+// StringCollator (PivotFieldView's item comparer, c(x, y)) is the same TextComparer.
+global using StringCollator = GrapeCity.Documents.Excel.FormatContext.TextComparer;
