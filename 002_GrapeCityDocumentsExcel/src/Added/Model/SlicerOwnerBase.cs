@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
     /// is the one kind). qj (and Items, as the timeline reader names it) is the list of those
     /// shapes: the holder's own TableSlicers list when it has one (etx), else a list of its own.
     /// </summary>
-    internal abstract class SlicerOwnerBase
+    internal abstract class SlicerOwnerBase : ISlicerOwner
     {
         private ShapeList shapes;
 
@@ -37,5 +37,15 @@ namespace GrapeCity.Documents.Excel
         {
             get { return this.qj.Count; }
         }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>The holder of a sheet's slicer and timeline shapes as the drawing layer reaches it (IDrawingAnchor.Merges).</summary>
+    internal interface ISlicerOwner
+    {
+        /// <summary>The slicer and timeline shapes of the sheet.</summary>
+        ShapeList qj { get; }
     }
 }
