@@ -10,6 +10,9 @@ namespace GrapeCity.Documents.Excel
     /// of the items the header lists (the field settings' item list).
     /// Two nodes are equal when they stand for the same field item (or data field) at the same
     /// depth under equal parents.
+    /// The pivot layout engine names the same node PivotCellNode (global alias in
+    /// PivotNodeAlias.cs): mdz/Field the field, mdy/ItemIndex the item, mea/DataField the data field,
+    /// Parent the parent, Level the depth, p the child nodes, mee the aggregated value of the node.
     /// </summary>
     internal sealed class CellAddress
     {
@@ -31,8 +34,62 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The indexes of the items listed under this node, or null.</summary>
         public List<int> o;
 
+        /// <summary>The child nodes (the items of the next field under this one).</summary>
+        public List<CellAddress> p = new List<CellAddress>();
+
+        /// <summary>The node's aggregated value (a sort-by-value key), or null.</summary>
+        public object mee;
+
         public CellAddress()
         {
+        }
+
+        public PivotField mdz
+        {
+            get { return this.lrw; }
+            set { this.lrw = value; }
+        }
+
+        public PivotField Field
+        {
+            get { return this.lrw; }
+            set { this.lrw = value; }
+        }
+
+        public int mdy
+        {
+            get { return this.lrv; }
+            set { this.lrv = value; }
+        }
+
+        public int ItemIndex
+        {
+            get { return this.lrv; }
+            set { this.lrv = value; }
+        }
+
+        public CellKey mea
+        {
+            get { return this.lrx; }
+            set { this.lrx = value; }
+        }
+
+        public CellKey DataField
+        {
+            get { return this.lrx; }
+            set { this.lrx = value; }
+        }
+
+        public CellAddress Parent
+        {
+            get { return this.cf; }
+            set { this.cf = value; }
+        }
+
+        public int Level
+        {
+            get { return this.lru; }
+            set { this.lru = value; }
         }
 
         public CellAddress(PivotField field, int item, CellAddress parent)
