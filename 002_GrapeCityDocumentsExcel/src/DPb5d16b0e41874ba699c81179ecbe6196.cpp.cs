@@ -45,7 +45,7 @@ using Newtonsoft.Json;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal class SpreadsheetDocument : DocumentBase, IWorkbook2, ICultureProvider, IWorkbookDocument, IWorkbook3, IServiceLocator, Drawing.etu, IBinaryValueEncoder
+    internal partial class SpreadsheetDocument : DocumentBase, IWorkbook2, ICultureProvider, IWorkbookDocument, IWorkbook3, IServiceLocator, Drawing.etu, IBinaryValueEncoder
     {
         private static readonly ILogger logger;
         private SheetCollection worksheets;
