@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using GrapeCity.Documents.Excel.ObjectModel;
 
 namespace GrapeCity.Documents.Excel
 {

@@ -1,23 +1,6 @@
 using System;
-using GrapeCity.Documents.Excel.Core.Print;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Core;
-using GrapeCity.Documents.Excel.Misc;
-using GrapeCity.Documents.Excel.Core.Sheet;
-using GrapeCity.Documents.Excel.Core.Drawing;
-using GrapeCity.Documents.Excel.Core.Scripting;
-using GrapeCity.Documents.Excel.Core.ChartDSCommand;
-using GrapeCity.Documents.Excel.Core.Panes;
-using GrapeCity.Documents.Excel.Serialization;
-using GrapeCity.Documents.Excel.Core.Data;
-using GrapeCity.Documents.Excel.Core.Events;
-using GrapeCity.Documents.Excel.Core.Filter;
-using GrapeCity.Documents.Excel.Core.PivotTables;
-using GrapeCity.Documents.Excel.Style;
-using GrapeCity.Documents.Excel.Core.Style;
-using GrapeCity.Documents.Excel.AddIn;
-using GrapeCity.Documents.Excel.Core.Sheet.Queries;
-using GrapeCity.Documents.Excel.Core.Style.Internal;
 
 namespace GrapeCity.Documents.Excel
 {

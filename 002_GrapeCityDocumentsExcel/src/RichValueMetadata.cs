@@ -1,4 +1,3 @@
-using GrapeCity.Documents.Excel.Core.Style;
 using System.Collections.Generic;
 
 #nullable disable

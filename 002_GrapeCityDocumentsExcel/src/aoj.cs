@@ -5,10 +5,8 @@ using System.Globalization;
 using System.IO;
 using GrapeCity.Documents.Excel.AutoIo;
 using GrapeCity.Documents.Excel.Drawing;
-using GrapeCity.Documents.Excel.Drawing.Picture.Effects;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
-using GrapeCity.Documents.Excel.AutoIo.WorksheetBase;
 
 namespace GrapeCity.Documents.Excel
 {
