@@ -169,6 +169,12 @@ namespace GrapeCity.Documents.Excel
       get { return Range; }
     }
 
+    /// <summary>The cell the thread is on, as the drawing layer names it.</summary>
+    public CellRange5 br
+    {
+      get { return Range; }
+    }
+
 
     /// <summary>
     /// Replies to this threaded comment.
