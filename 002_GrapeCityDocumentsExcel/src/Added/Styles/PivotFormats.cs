@@ -90,3 +90,19 @@ namespace GrapeCity.Documents.Excel
         public string Text => a;
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>The filters of one pivot field: the field's index (e) and its filters (lrl).</summary>
+    internal class PivotFilterSet
+    {
+        public PivotFilterSet(int fieldIndex)
+        {
+            e = fieldIndex;
+        }
+
+        public readonly int e;
+
+        public readonly System.Collections.Generic.List<PivotFieldInfo> lrl = new System.Collections.Generic.List<PivotFieldInfo>();
+    }
+}
