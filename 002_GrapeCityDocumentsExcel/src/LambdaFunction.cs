@@ -270,7 +270,7 @@ context.ri();
 
 // Dictionary.Add throws if two parameter names match after upper-casing, so names that differ only
 // in case cannot both be bound.
-boundArguments.Add(name.ToUpper(context.jq.Workbook.cw), value);
+boundArguments.Add(name.ToUpper(context.jq.Workbook.Styles), value);
 }
 
 context.rj(boundArguments);

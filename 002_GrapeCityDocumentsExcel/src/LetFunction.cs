@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel
 
                 // Names are upper-cased with the workbook's culture, so names differing only in
                 // case collide and Dictionary.Add throws on the duplicate.
-                variables.Add(s.ToUpper(context.jq.Workbook.cw), value);
+                variables.Add(s.ToUpper(context.jq.Workbook.Styles), value);
             }
         }
     }
