@@ -73,3 +73,19 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AutoNumber Clone() => (AutoNumber)MemberwiseClone();
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The fill a form control's colour comes from: its colour text (i) and whether the fill is
+    /// switched off (j, set to a non-zero value when it is).
+    /// </summary>
+    internal class FillSource
+    {
+        public string i;
+
+        public double? j;
+
+        public string Color { get => i; set => i = value; }
+    }
+}
