@@ -67,3 +67,17 @@ namespace GrapeCity.Documents.Excel
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// The two anchor offsets of a form control's fill and line as its definition keeps them:
+    /// from (c) and to (d).
+    /// </summary>
+    internal class LineFillColors
+    {
+        public InsetValues c;
+
+        public InsetValues d;
+    }
+}
