@@ -34,3 +34,41 @@ namespace GrapeCity.Documents.Excel
         public bool IsEmpty => afp == null && afq == null && afr == null && afs == null && aft == null && afu == null;
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A DrawingML colour as the shape JSON reader keeps it (the same six choices under the
+    /// letters afk..afp: scrgb, srgb, hsl, sys, scheme, preset).
+    /// </summary>
+    internal class ColorEntry
+    {
+        public RgbColor afk;
+
+        public ExtendedColor afl;
+
+        public HslColor afm;
+
+        public SystemColor afn;
+
+        public Drawing.OOModels.PresetColor afo;
+
+        public Drawing.OOModels.ColorTransforms afp;
+    }
+
+    /// <summary>A list of DrawingML colours (an a:clrLst), in order.</summary>
+    internal class ColorList
+    {
+        public ColorEntry[] c = new ColorEntry[0];
+    }
+
+    /// <summary>A colour change of a picture (a:clrChange): the colour replaced (d), its replacement (e), and whether alpha counts (f).</summary>
+    internal class ColorChange
+    {
+        public ColorChoice d;
+
+        public ColorChoice e;
+
+        public bool f = true;
+    }
+}

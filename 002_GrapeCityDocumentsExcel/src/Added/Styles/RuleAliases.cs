@@ -22,3 +22,8 @@ global using DataValidation3 = GrapeCity.Documents.Excel.DataValidationRule;
 // FillColorChoice is ColorChoice under another version's name (a fill's DrawingML colour, with
 // the same six choices g..l).
 global using FillColorChoice = GrapeCity.Documents.Excel.ColorChoice;
+
+// LineColorChoice and TextColorChoice are ColorEntry under other names (a line's and a text's
+// DrawingML colour, with the same six choices afk..afp).
+global using LineColorChoice = GrapeCity.Documents.Excel.ColorEntry;
+global using TextColorChoice = GrapeCity.Documents.Excel.ColorEntry;
