@@ -81,3 +81,67 @@ namespace GrapeCity.Documents.Excel.Drawing
         public InsetValues d;
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// A DrawingML pattern fill (a:pattFill): its preset pattern (c, the prst attribute) and its
+    /// foreground (a, a:fgClr) and background (b, a:bgClr) colours.
+    /// </summary>
+    internal class GradientFillModel : ShapeFillBase
+    {
+        public ColorChoice a;
+
+        public ColorChoice b;
+
+        public PresetGeometry c;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    using GrapeCity.Documents.Excel.Drawing.OOModels;
+
+    /// <summary>
+    /// The fill of a shape's properties as one of its kinds: no fill (g), solid (h), gradient (i),
+    /// picture (j), pattern (k) or the group's (l) — NoFill, SolidFill, GradFill, BlipFill,
+    /// PattFill and GrpFill by name.
+    /// </summary>
+    internal class FillProperties
+    {
+        public AxisLineFormat g;
+
+        public ColorReference h;
+
+        public GradientFill i;
+
+        public BlipFill j;
+
+        public GradientFillModel k;
+
+        public GroupFill l;
+
+        public AxisLineFormat NoFill { get => g; set => g = value; }
+
+        public ColorReference SolidFill { get => h; set => h = value; }
+
+        public GradientFill GradFill { get => i; set => i = value; }
+
+        public BlipFill BlipFill { get => j; set => j = value; }
+
+        public GradientFillModel PattFill { get => k; set => k = value; }
+
+        public GroupFill GrpFill { get => l; set => l = value; }
+    }
+
+    /// <summary>
+    /// The hidden fill extension of a shape (a:ext with the hiddenFill element): its extension
+    /// uri (d) and the fill kept there (a).
+    /// </summary>
+    internal class HiddenFillExtension
+    {
+        public string d;
+
+        public FillProperties a;
+    }
+}
