@@ -145,3 +145,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         public FillProperties a;
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>A picture fill stretched over its fill rectangle (a:stretch with a:fillRect, b).</summary>
+    internal class StretchFill
+    {
+        public Rectangle2 b;
+    }
+}
