@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel
 		Iterative = 2,
 	}
 
-	internal interface ICalcEngine
+	internal partial interface ICalcEngine
 	{
 		System.Threading.Tasks.TaskScheduler CalcScheduler { get; }
 
@@ -373,7 +373,7 @@ namespace GrapeCity.Documents.Excel
 		object Lookup(string name);
 	}
 
-	internal interface IFormulaContext : IFormulaService
+	internal partial interface IFormulaContext : IFormulaService
 	{
 		CalcOperand Range { get; }
 

@@ -20,6 +20,19 @@ namespace GrapeCity.Documents.Excel
             => Evaluate(formula, row, column, option1, option2, kind, option3, option4);
     }
 
+    /// <summary>A sheet's formula context under its letters: ek its defined names, ex the one of a name (null when none).</summary>
+    internal partial interface IFormulaContext
+    {
+        INameCollection ek => Names;
+        CellFormat5 ex(string name) => Names[name];
+    }
+
+    /// <summary>The workbook's calculation engine under its letter ex (FindName: the defined name of that name).</summary>
+    internal partial interface ICalcEngine
+    {
+        CellFormat5 ex(string name) => FindName(name);
+    }
+
     /// <summary>
     /// A sheet's formula side (parsing, names, evaluation of formula text), which the formula and
     /// conditional format files read as Formulas and the lettered engine as dl.
