@@ -108,16 +108,20 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>One cached string (CT_StrVal): its index and its text.</summary>
-    internal class NamedItem
+    internal class StringPoint
     {
         public string c;
         public uint d;
     }
 
     /// <summary>An unsigned number element (CT_UnsignedInt: val): an index, a count, a thickness.</summary>
-    internal class DataPointIndex
+    internal class UnsignedIntValue
     {
         public uint b;
+
+        public static explicit operator UnsignedIntValue(int value) => new UnsignedIntValue { b = (uint)value };
+
+        public static explicit operator UnsignedIntValue(uint value) => new UnsignedIntValue { b = value };
     }
 
     /// <summary>An axis id (CT_UnsignedInt: val) that ties axes and chart groups together.</summary>
@@ -433,15 +437,19 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>symbol (CT_MarkerStyle: val).</summary>
-    internal class fif
+    internal class MarkerSymbolElement
     {
         public ChartSymbol b = ChartSymbol.none;
+
+        public static explicit operator MarkerSymbolElement(ChartSymbol value) => new MarkerSymbolElement { b = value };
     }
 
     /// <summary>size (CT_MarkerSize: val, 2 to 72).</summary>
-    internal class fig
+    internal class MarkerSizeElement
     {
         public byte b = 5;
+
+        public static explicit operator MarkerSizeElement(int value) => new MarkerSizeElement { b = (byte)value };
     }
 
     /// <summary>trendlineType (CT_TrendlineType: val).</summary>
@@ -551,9 +559,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>shape of 3-D bars (CT_Shape: val).</summary>
-    internal class fhm
+    internal class FlowEnumElement
     {
         public BarShapeKind b = BarShapeKind.box;
+
+        public static explicit operator FlowEnumElement(BarShapeKind value) => new FlowEnumElement { b = value };
     }
 
     /// <summary>firstSliceAng (CT_FirstSliceAng: val, 0 to 360 degrees).</summary>
@@ -583,7 +593,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>custSplit (CT_CustSplit): the points of the second plot.</summary>
     internal class fhu
     {
-        public List<DataPointIndex> b = new List<DataPointIndex>();
+        public List<UnsignedIntValue> b = new List<UnsignedIntValue>();
     }
 
     /// <summary>secondPieSize (CT_SecondPieSize: val, 5 to 200 percent).</summary>
