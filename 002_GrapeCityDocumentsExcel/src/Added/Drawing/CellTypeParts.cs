@@ -21,4 +21,26 @@ namespace GrapeCity.Documents.Excel
         public double? c;
         public double? d;
     }
+
+    /// <summary>
+    /// The button editor of a button cell type as the style JSON writes it: its type name, its
+    /// margins (top, right, bottom, left), its text and its back colour.
+    /// </summary>
+    internal class ButtonEditor
+    {
+        /// <summary>typeName</summary>
+        public string h;
+        /// <summary>marginTop</summary>
+        public double? i;
+        /// <summary>marginRight</summary>
+        public double? j;
+        /// <summary>marginBottom</summary>
+        public double? k;
+        /// <summary>marginLeft</summary>
+        public double? l;
+        /// <summary>text</summary>
+        public string m;
+        /// <summary>buttonBackColor</summary>
+        public string n;
+    }
 }
