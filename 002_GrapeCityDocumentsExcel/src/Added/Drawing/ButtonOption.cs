@@ -1,0 +1,85 @@
+namespace GrapeCity.Documents.Excel.AutoIo.Styles
+{
+    /// <summary>
+    /// The options of a button cell type's drop-down (colour picker, date-time picker, slider,
+    /// calendar, list, tree, multi-column, work flow ...) as the style JSON writes them, under
+    /// the letters the writer uses; each is written only when set.
+    /// </summary>
+    internal class ButtonOption
+    {
+        /// <summary>colorBlockSize</summary>
+        public int? p;
+        /// <summary>groups</summary>
+        public System.Collections.Generic.IReadOnlyList<ColorScaleRule> q;
+        /// <summary>showTime</summary>
+        public bool? r;
+        /// <summary>calendarPage</summary>
+        public int? s;
+        /// <summary>startDay</summary>
+        public int? t;
+        /// <summary>max</summary>
+        public LengthValue u;
+        /// <summary>min</summary>
+        public LengthValue v;
+        /// <summary>step</summary>
+        public LengthValue w;
+        /// <summary>formatString</summary>
+        public string x;
+        /// <summary>height</summary>
+        public double? y;
+        /// <summary>startYear</summary>
+        public int? z;
+        /// <summary>stopYear</summary>
+        public int? aa;
+        /// <summary>text</summary>
+        public string ab;
+        /// <summary>layout</summary>
+        public LayoutOptions ac;
+        /// <summary>multiSelect</summary>
+        public bool? ad;
+        /// <summary>valueType</summary>
+        public int? ae;
+        /// <summary>scaleVisible</summary>
+        public bool? af;
+        /// <summary>tooltipVisible</summary>
+        public bool? ag;
+        /// <summary>width</summary>
+        public double? ah;
+        /// <summary>direction</summary>
+        public int? ai;
+        /// <summary>marks</summary>
+        public System.Collections.Generic.IReadOnlyList<BoxSizeInfo> aj;
+        /// <summary>items</summary>
+        public System.Collections.Generic.IReadOnlyList<TreeItem> ak;
+        /// <summary>dataSource</summary>
+        public DataSourceValue al;
+        /// <summary>bindingInfos</summary>
+        public System.Collections.Generic.IReadOnlyList<ColumnInfo> am;
+        /// <summary>key</summary>
+        public string an;
+        /// <summary>dropDownDirection</summary>
+        public int? ao;
+        /// <summary>dropDownAlignment</summary>
+        public int? ap;
+        /// <summary>textEllipsis</summary>
+        public bool? aq;
+        /// <summary>showDateRange</summary>
+        public bool? ar;
+        /// <summary>showBuiltInDateRange</summary>
+        public bool? @as;
+        /// <summary>defaultDateTime</summary>
+        public DateTimeValue at;
+        /// <summary>minDate</summary>
+        public string au;
+        /// <summary>maxDate</summary>
+        public string av;
+        /// <summary>masks</summary>
+        public System.Collections.Generic.IReadOnlyList<EmptyValue> aw;
+        /// <summary>showNumberRange</summary>
+        public bool? ax;
+        /// <summary>valuePath</summary>
+        public string ay;
+        /// <summary>the options the writer does not know, written as they are</summary>
+        public Newtonsoft.Json.Linq.JObject az;
+    }
+}
