@@ -44,3 +44,69 @@ namespace GrapeCity.Documents.Excel
         public string n;
     }
 }
+
+namespace GrapeCity.Documents.Excel.AutoIo.Styles
+{
+    /// <summary>
+    /// A button of a cell (the cell style's cellButtons): its colours, caption and its alignment,
+    /// command, enabled state, image (source, type, size), position, button style, visibility,
+    /// width and overlay. The style JSON writer names the values by letter, the reader by name.
+    /// </summary>
+    internal class CellButton
+    {
+        /// <summary>buttonBackColor</summary>
+        public string add;
+        /// <summary>caption</summary>
+        public string ade;
+        /// <summary>captionAlign</summary>
+        public int? adf;
+        /// <summary>command</summary>
+        public string adg;
+        /// <summary>enabled</summary>
+        public bool? adh;
+        /// <summary>hasOverLay</summary>
+        public bool? adi;
+        /// <summary>hoverBackColor</summary>
+        public string adj;
+        /// <summary>imageSize</summary>
+        public ButtonSize adk;
+        /// <summary>imageSrc</summary>
+        public string adl;
+        /// <summary>imageType</summary>
+        public int? adm;
+        /// <summary>position</summary>
+        public int? adn;
+        /// <summary>useButtonStyle</summary>
+        public bool? ado;
+        /// <summary>visibility</summary>
+        public int? adp;
+        /// <summary>width (pixels)</summary>
+        public double? adq;
+
+        public string BackColor { get { return this.add; } set { this.add = value; } }
+
+        public string Caption { get { return this.ade; } set { this.ade = value; } }
+
+        public int? CaptionAlign { get { return this.adf; } set { this.adf = value; } }
+
+        public string Command { get { return this.adg; } set { this.adg = value; } }
+
+        public bool? Enabled { get { return this.adh; } set { this.adh = value; } }
+
+        public string HoverBackColor { get { return this.adj; } set { this.adj = value; } }
+
+        public ButtonSize ImageSize { get { return this.adk; } set { this.adk = value; } }
+
+        public string ImageSrc { get { return this.adl; } set { this.adl = value; } }
+
+        public int? ImageType { get { return this.adm; } set { this.adm = value; } }
+
+        public int? Position { get { return this.adn; } set { this.adn = value; } }
+
+        public bool? UseButtonStyle { get { return this.ado; } set { this.ado = value; } }
+
+        public int? Visibility { get { return this.adp; } set { this.adp = value; } }
+
+        public double? Width { get { return this.adq; } set { this.adq = value; } }
+    }
+}
