@@ -1,0 +1,369 @@
+// Stand-in for the outside charting engine that 002's PDF export hands a chart to (GrapeCity.DataVisualization.Chart):
+// only the types and members 002's renderer calls. It draws nothing. FlexDV builds a plain model from the options it
+// is given (the plot areas with their legends, one pane holding the plots, one point per data value) so that the
+// renderer can mark legend items and points; Layout gives the first plot area the whole size; Render draws nothing.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using GrapeCity.DataVisualization.Options;
+
+namespace GrapeCity.DataVisualization.Chart
+{
+	/// <summary>The slant of a text style.</summary>
+	public enum FontStyle { Normal, Italic, Oblique }
+
+	/// <summary>The direction legend items run in: x across, y down.</summary>
+	public enum Orientation { x, y }
+
+	/// <summary>A width and a height.</summary>
+	public interface ISize
+	{
+		double width { get; }
+		double height { get; }
+	}
+
+	/// <summary>Makes the engine's value types.</summary>
+	public static class DrawingFactory
+	{
+		public static ISize buildSize(double width, double height) => new Size(width, height);
+
+		private sealed class Size : ISize
+		{
+			public Size(double width, double height)
+			{
+				this.width = width;
+				this.height = height;
+			}
+
+			public double width { get; }
+
+			public double height { get; }
+		}
+	}
+
+	/// <summary>A plugin handed to the engine. The stand-in only keeps them registered; it calls none.</summary>
+	public interface IPlugin
+	{
+	}
+
+	/// <summary>The surface the engine would draw a chart on; the caller's renderer. The stand-in draws nothing on it.</summary>
+	public interface IRender
+	{
+	}
+
+	/// <summary>The plugins for one chart, in the order they were registered.</summary>
+	public class PluginCollection : IEnumerable<IPlugin>
+	{
+		private readonly List<IPlugin> plugins = new List<IPlugin>();
+
+		/// <summary>Adds a plugin; one registered already is not added again. A default plugin goes before the others.</summary>
+		public void register(IPlugin plugin, bool isDefault = false)
+		{
+			if (plugin == null || this.plugins.Contains(plugin))
+			{
+				return;
+			}
+			if (isDefault)
+			{
+				this.plugins.Insert(0, plugin);
+			}
+			else
+			{
+				this.plugins.Add(plugin);
+			}
+		}
+
+		/// <summary>Removes a plugin; one that is not registered is passed over.</summary>
+		public void unregister(IPlugin plugin)
+		{
+			this.plugins.Remove(plugin);
+		}
+
+		public int Count => this.plugins.Count;
+
+		public IEnumerator<IPlugin> GetEnumerator() => this.plugins.GetEnumerator();
+
+		IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
+	}
+
+	/// <summary>The legend view plugin (the legend placed beside the chart).</summary>
+	public class SjsLegendViewManagerPlugin : IPlugin
+	{
+	}
+
+	/// <summary>The plugin that writes a trendline's expression.</summary>
+	public class TrendlineExpressionPlugin : IPlugin
+	{
+	}
+
+	/// <summary>The plugin that hides axis labels and ticks between intervals (an axis option's plugin arguments).</summary>
+	public class ExcelIntervalHiddenAxisPlugin : IPlugin
+	{
+		public static readonly ExcelIntervalHiddenAxisPlugin defaultPlugin = new ExcelIntervalHiddenAxisPlugin();
+	}
+
+	/// <summary>The plugin that draws the connector lines of a waterfall chart.</summary>
+	public class ExcelWaterfallOverlayPlugin : IPlugin
+	{
+		public static readonly ExcelWaterfallOverlayPlugin defaultPlugin = new ExcelWaterfallOverlayPlugin();
+	}
+
+	/// <summary>The plugin that fills a chart's legend from its series when there are several.</summary>
+	public class _ExcelLegendInitializerBuilder : IPlugin
+	{
+	}
+
+	/// <summary>A point of a plot: the data value it stands for.</summary>
+	public interface IPointModel
+	{
+		object value { get; }
+	}
+
+	/// <summary>A point of a waterfall plot; "Total" marks a point drawn from the axis as a total.</summary>
+	public interface IWaterfallPointModel : IPointModel
+	{
+		string waterfallType { get; set; }
+	}
+
+	/// <summary>A plot: its name, its type and its points.</summary>
+	public interface IPlotModel
+	{
+		string name { get; }
+		string type { get; }
+		List<IPointModel> points { get; }
+	}
+
+	/// <summary>A pane of a plot area, holding plots.</summary>
+	public interface IPlotsPaneModel
+	{
+		List<IPlotModel> plots { get; }
+	}
+
+	/// <summary>A legend item: its text and whether it shows.</summary>
+	public interface ILegendItemModel
+	{
+		string text { get; }
+		bool visible { get; set; }
+	}
+
+	/// <summary>A legend.</summary>
+	public interface ILegendModel
+	{
+		string title { get; }
+	}
+
+	/// <summary>A legend made of items.</summary>
+	public interface IItemizedLegendModel : ILegendModel
+	{
+		List<ILegendItemModel> items { get; }
+	}
+
+	/// <summary>A plot area: where it stands, its legends and its panes.</summary>
+	public interface IPlotAreaModel
+	{
+		double left { get; }
+		double top { get; }
+		double width { get; }
+		double height { get; }
+		List<ILegendModel> legends { get; }
+		List<IPlotsPaneModel> plotsPanes { get; }
+	}
+
+	/// <summary>The chart model: its plot areas.</summary>
+	public interface IChartModel
+	{
+		List<IPlotAreaModel> plotAreas { get; }
+	}
+
+	/// <summary>
+	/// The chart engine for one chart. The stand-in builds the model from the options (see the file header), gives the
+	/// plot areas the chart's size on Layout and draws nothing on Render.
+	/// </summary>
+	public class FlexDV : IDisposable
+	{
+		private readonly ISize size;
+		private readonly IRender render;
+		private PluginCollection plugins;
+
+		public FlexDV(IDvOption options, ISize size, IRender render, PluginCollection plugins, IOption theme)
+		{
+			this.size = size;
+			this.render = render;
+			this.plugins = plugins;
+			this.Options = options;
+			this.Theme = theme;
+			this.Model = ChartModel.Build(options);
+		}
+
+		/// <summary>The options the chart was made from.</summary>
+		public IDvOption Options { get; }
+
+		/// <summary>The theme given with the options; null for none.</summary>
+		public IOption Theme { get; }
+
+		public IChartModel Model { get; }
+
+		/// <summary>Gives each plot area the chart's whole size: the stand-in lays nothing out inside it.</summary>
+		public void Layout()
+		{
+			foreach (PlotAreaModel area in this.Model.plotAreas)
+			{
+				area.Place(0, 0, this.size?.width ?? 0, this.size?.height ?? 0);
+			}
+		}
+
+		/// <summary>Draws nothing: the stand-in has no drawing of its own.</summary>
+		public void Render()
+		{
+		}
+
+		/// <summary>Lets go of the plugins; the model stays readable.</summary>
+		public void Dispose()
+		{
+			this.plugins = null;
+		}
+
+		private sealed class ChartModel : IChartModel
+		{
+			public List<IPlotAreaModel> plotAreas { get; } = new List<IPlotAreaModel>();
+
+			public static ChartModel Build(IDvOption options)
+			{
+				ChartModel model = new ChartModel();
+				List<IPlotModel> plots = new List<IPlotModel>();
+				if (options?.plots != null)
+				{
+					foreach (IPlotOption plot in options.plots)
+					{
+						plots.Add(new PlotModel(plot, FindData(options, plot)));
+					}
+				}
+				List<IPlotAreaOption> areas = options?.config?.plotAreas;
+				if (areas == null || areas.Count == 0)
+				{
+					areas = new List<IPlotAreaOption> { null };
+				}
+				foreach (IPlotAreaOption area in areas)
+				{
+					PlotAreaModel areaModel = new PlotAreaModel();
+					if (area?.legends != null)
+					{
+						foreach (ILegendOption legend in area.legends)
+						{
+							areaModel.legends.Add(new LegendModel(legend));
+						}
+					}
+					// The plots go into the first plot area's one pane.
+					PlotsPaneModel pane = new PlotsPaneModel();
+					if (model.plotAreas.Count == 0)
+					{
+						pane.plots.AddRange(plots);
+					}
+					areaModel.plotsPanes.Add(pane);
+					model.plotAreas.Add(areaModel);
+				}
+				return model;
+			}
+
+			private static IDataOption FindData(IDvOption options, IPlotOption plot)
+			{
+				if (options.data == null)
+				{
+					return null;
+				}
+				foreach (IDataOption data in options.data)
+				{
+					if (data != null && (plot.data == null || data.name == plot.data))
+					{
+						return data;
+					}
+				}
+				return null;
+			}
+		}
+
+		private sealed class PlotAreaModel : IPlotAreaModel
+		{
+			public double left { get; private set; }
+			public double top { get; private set; }
+			public double width { get; private set; }
+			public double height { get; private set; }
+			public List<ILegendModel> legends { get; } = new List<ILegendModel>();
+			public List<IPlotsPaneModel> plotsPanes { get; } = new List<IPlotsPaneModel>();
+
+			public void Place(double left, double top, double width, double height)
+			{
+				this.left = left;
+				this.top = top;
+				this.width = width;
+				this.height = height;
+			}
+		}
+
+		private sealed class PlotsPaneModel : IPlotsPaneModel
+		{
+			public List<IPlotModel> plots { get; } = new List<IPlotModel>();
+		}
+
+		private sealed class PlotModel : IPlotModel
+		{
+			public PlotModel(IPlotOption plot, IDataOption data)
+			{
+				this.name = plot?.name;
+				this.type = plot?.type;
+				if (data?.values is IEnumerable values && !(data.values is string))
+				{
+					foreach (object value in values)
+					{
+						this.points.Add(new PointModel(value));
+					}
+				}
+			}
+
+			public string name { get; }
+			public string type { get; }
+			public List<IPointModel> points { get; } = new List<IPointModel>();
+		}
+
+		private sealed class PointModel : IWaterfallPointModel
+		{
+			public PointModel(object value)
+			{
+				this.value = value;
+			}
+
+			public object value { get; }
+			public string waterfallType { get; set; }
+		}
+
+		private sealed class LegendModel : IItemizedLegendModel
+		{
+			public LegendModel(ILegendOption legend)
+			{
+				this.title = legend?.title;
+				if (legend?.items != null)
+				{
+					foreach (ILegendItemOption item in legend.items)
+					{
+						this.items.Add(new LegendItemModel(item?.text));
+					}
+				}
+			}
+
+			public string title { get; }
+			public List<ILegendItemModel> items { get; } = new List<ILegendItemModel>();
+		}
+
+		private sealed class LegendItemModel : ILegendItemModel
+		{
+			public LegendItemModel(string text)
+			{
+				this.text = text;
+				this.visible = true;
+			}
+
+			public string text { get; }
+			public bool visible { get; set; }
+		}
+	}
+}
