@@ -1,7 +1,9 @@
 // Stand-in for the outside charting engine that 002's PDF export hands a chart to (GrapeCity.DataVisualization.Chart):
-// only the types and members 002's renderer calls. It draws nothing. FlexDV builds a plain model from the options it
-// is given (the plot areas with their legends, one pane holding the plots, one point per data value) so that the
-// renderer can mark legend items and points; Layout gives the first plot area the whole size; Render draws nothing.
+// only the types and members 002's renderer calls. It draws no series, axes, labels or legends. FlexDV builds a plain
+// model from the options it is given (the plot areas with their legends, one pane holding the plots, one point per
+// data value) so that the renderer can mark legend items and points; Layout places each plot area inside the chart by
+// its plots margin (fractions of the chart's size); Render draws only the chart's background and the plot areas, as
+// rectangles with the styles the options give, through the caller's IRender.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,14 +43,20 @@ namespace GrapeCity.DataVisualization.Chart
 		}
 	}
 
-	/// <summary>A plugin handed to the engine. The stand-in only keeps them registered; it calls none.</summary>
+	/// <summary>
+	/// A plugin handed to the engine, known by the name the options' plugin entries give. The stand-in only keeps them
+	/// registered; it calls none.
+	/// </summary>
 	public interface IPlugin
 	{
+		string name { get; }
 	}
 
-	/// <summary>The surface the engine would draw a chart on; the caller's renderer. The stand-in draws nothing on it.</summary>
+	/// <summary>The surface the engine draws a chart on: the caller's renderer.</summary>
 	public interface IRender
 	{
+		/// <summary>Fills and strokes a rectangle (chart coordinates) with a style's fill, stroke and stroke width.</summary>
+		void drawRect(double x, double y, double width, double height, IStyleOption style);
 	}
 
 	/// <summary>The plugins for one chart, in the order they were registered.</summary>
@@ -89,28 +97,35 @@ namespace GrapeCity.DataVisualization.Chart
 	/// <summary>The legend view plugin (the legend placed beside the chart).</summary>
 	public class SjsLegendViewManagerPlugin : IPlugin
 	{
+		public string name => "SjsLegendViewManagerPlugin";
 	}
 
 	/// <summary>The plugin that writes a trendline's expression.</summary>
 	public class TrendlineExpressionPlugin : IPlugin
 	{
+		public string name => "TrendlineExpressionPlugin";
 	}
 
 	/// <summary>The plugin that hides axis labels and ticks between intervals (an axis option's plugin arguments).</summary>
 	public class ExcelIntervalHiddenAxisPlugin : IPlugin
 	{
+		public string name => "ExcelIntervalHiddenAxisPlugin";
+
 		public static readonly ExcelIntervalHiddenAxisPlugin defaultPlugin = new ExcelIntervalHiddenAxisPlugin();
 	}
 
 	/// <summary>The plugin that draws the connector lines of a waterfall chart.</summary>
 	public class ExcelWaterfallOverlayPlugin : IPlugin
 	{
+		public string name => "ExcelWaterfallOverlayPlugin";
+
 		public static readonly ExcelWaterfallOverlayPlugin defaultPlugin = new ExcelWaterfallOverlayPlugin();
 	}
 
 	/// <summary>The plugin that fills a chart's legend from its series when there are several.</summary>
 	public class _ExcelLegendInitializerBuilder : IPlugin
 	{
+		public string name => "_ExcelLegendInitializerBuilder";
 	}
 
 	/// <summary>A point of a plot: the data value it stands for.</summary>
@@ -203,18 +218,52 @@ namespace GrapeCity.DataVisualization.Chart
 
 		public IChartModel Model { get; }
 
-		/// <summary>Gives each plot area the chart's whole size: the stand-in lays nothing out inside it.</summary>
+		/// <summary>
+		/// Places each plot area inside the chart: its plots margin gives the part of the chart's width and height kept
+		/// free on each side (0.1 = a tenth); with no margin the plot area takes the whole chart.
+		/// </summary>
 		public void Layout()
 		{
+			double width = this.size?.width ?? 0;
+			double height = this.size?.height ?? 0;
 			foreach (PlotAreaModel area in this.Model.plotAreas)
 			{
-				area.Place(0, 0, this.size?.width ?? 0, this.size?.height ?? 0);
+				IMarginOption margin = area.Option?.plotsMargin;
+				if (margin == null)
+				{
+					area.Place(0, 0, width, height);
+				}
+				else
+				{
+					area.Place(margin.left * width, margin.top * height,
+						Math.Max(0, 1 - margin.left - margin.right) * width, Math.Max(0, 1 - margin.top - margin.bottom) * height);
+				}
 			}
 		}
 
-		/// <summary>Draws nothing: the stand-in has no drawing of its own.</summary>
+		/// <summary>
+		/// Draws the chart's background (the config's style) over the whole size, then each plot area's inner style on
+		/// the plot area laid out; nothing else.
+		/// </summary>
 		public void Render()
 		{
+			if (this.render == null)
+			{
+				return;
+			}
+			IStyleOption background = this.Options?.config?.dvStyle;
+			if (background != null)
+			{
+				this.render.drawRect(0, 0, this.size?.width ?? 0, this.size?.height ?? 0, background);
+			}
+			foreach (PlotAreaModel area in this.Model.plotAreas)
+			{
+				IStyleOption style = area.Option?.innerPlotAreaStyle;
+				if (style != null)
+				{
+					this.render.drawRect(area.left, area.top, area.width, area.height, style);
+				}
+			}
 		}
 
 		/// <summary>Lets go of the plugins; the model stays readable.</summary>
@@ -245,7 +294,7 @@ namespace GrapeCity.DataVisualization.Chart
 				}
 				foreach (IPlotAreaOption area in areas)
 				{
-					PlotAreaModel areaModel = new PlotAreaModel();
+					PlotAreaModel areaModel = new PlotAreaModel(area);
 					if (area?.legends != null)
 					{
 						foreach (ILegendOption legend in area.legends)
@@ -284,6 +333,13 @@ namespace GrapeCity.DataVisualization.Chart
 
 		private sealed class PlotAreaModel : IPlotAreaModel
 		{
+			public PlotAreaModel(IPlotAreaOption option)
+			{
+				this.Option = option;
+			}
+
+			public IPlotAreaOption Option { get; }
+
 			public double left { get; private set; }
 			public double top { get; private set; }
 			public double width { get; private set; }
