@@ -60,7 +60,7 @@ namespace GrapeCity.DataVisualization.Chart
 	}
 
 	/// <summary>The plugins for one chart, in the order they were registered.</summary>
-	public class PluginCollection : IEnumerable<IPlugin>
+	public class PluginCollection
 	{
 		private readonly List<IPlugin> plugins = new List<IPlugin>();
 
@@ -86,12 +86,6 @@ namespace GrapeCity.DataVisualization.Chart
 		{
 			this.plugins.Remove(plugin);
 		}
-
-		public int Count => this.plugins.Count;
-
-		public IEnumerator<IPlugin> GetEnumerator() => this.plugins.GetEnumerator();
-
-		IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
 	}
 
 	/// <summary>The legend view plugin (the legend placed beside the chart).</summary>
@@ -128,10 +122,9 @@ namespace GrapeCity.DataVisualization.Chart
 		public string name => "_ExcelLegendInitializerBuilder";
 	}
 
-	/// <summary>A point of a plot: the data value it stands for.</summary>
+	/// <summary>A point of a plot (one data value).</summary>
 	public interface IPointModel
 	{
-		object value { get; }
 	}
 
 	/// <summary>A point of a waterfall plot; "Total" marks a point drawn from the axis as a total.</summary>
@@ -140,11 +133,9 @@ namespace GrapeCity.DataVisualization.Chart
 		string waterfallType { get; set; }
 	}
 
-	/// <summary>A plot: its name, its type and its points.</summary>
+	/// <summary>A plot: its points.</summary>
 	public interface IPlotModel
 	{
-		string name { get; }
-		string type { get; }
 		List<IPointModel> points { get; }
 	}
 
@@ -154,17 +145,15 @@ namespace GrapeCity.DataVisualization.Chart
 		List<IPlotModel> plots { get; }
 	}
 
-	/// <summary>A legend item: its text and whether it shows.</summary>
+	/// <summary>A legend item: whether it shows.</summary>
 	public interface ILegendItemModel
 	{
-		string text { get; }
 		bool visible { get; set; }
 	}
 
 	/// <summary>A legend.</summary>
 	public interface ILegendModel
 	{
-		string title { get; }
 	}
 
 	/// <summary>A legend made of items.</summary>
@@ -173,13 +162,9 @@ namespace GrapeCity.DataVisualization.Chart
 		List<ILegendItemModel> items { get; }
 	}
 
-	/// <summary>A plot area: where it stands, its legends and its panes.</summary>
+	/// <summary>A plot area: its legends and its panes.</summary>
 	public interface IPlotAreaModel
 	{
-		double left { get; }
-		double top { get; }
-		double width { get; }
-		double height { get; }
 		List<ILegendModel> legends { get; }
 		List<IPlotsPaneModel> plotsPanes { get; }
 	}
@@ -191,13 +176,15 @@ namespace GrapeCity.DataVisualization.Chart
 	}
 
 	/// <summary>
-	/// The chart engine for one chart. The stand-in builds the model from the options (see the file header), gives the
-	/// plot areas the chart's size on Layout and draws nothing on Render.
+	/// The chart engine for one chart. The stand-in builds the model from the options (see the file header), places the
+	/// plot areas on Layout and draws the background and plot areas on Render. A theme (the last argument; null for
+	/// none) is not used: the stand-in draws only the colours the options give.
 	/// </summary>
 	public class FlexDV : IDisposable
 	{
 		private readonly ISize size;
 		private readonly IRender render;
+		private readonly IDvOption options;
 		private PluginCollection plugins;
 
 		public FlexDV(IDvOption options, ISize size, IRender render, PluginCollection plugins, IOption theme)
@@ -205,16 +192,9 @@ namespace GrapeCity.DataVisualization.Chart
 			this.size = size;
 			this.render = render;
 			this.plugins = plugins;
-			this.Options = options;
-			this.Theme = theme;
+			this.options = options;
 			this.Model = ChartModel.Build(options);
 		}
-
-		/// <summary>The options the chart was made from.</summary>
-		public IDvOption Options { get; }
-
-		/// <summary>The theme given with the options; null for none.</summary>
-		public IOption Theme { get; }
 
 		public IChartModel Model { get; }
 
@@ -251,7 +231,7 @@ namespace GrapeCity.DataVisualization.Chart
 			{
 				return;
 			}
-			IStyleOption background = this.Options?.config?.dvStyle;
+			IStyleOption background = this.options?.config?.dvStyle;
 			if (background != null)
 			{
 				this.render.drawRect(0, 0, this.size?.width ?? 0, this.size?.height ?? 0, background);
@@ -284,7 +264,7 @@ namespace GrapeCity.DataVisualization.Chart
 				{
 					foreach (IPlotOption plot in options.plots)
 					{
-						plots.Add(new PlotModel(plot, FindData(options, plot)));
+						plots.Add(new PlotModel(FindData(options, plot)));
 					}
 				}
 				List<IPlotAreaOption> areas = options?.config?.plotAreas;
@@ -363,32 +343,23 @@ namespace GrapeCity.DataVisualization.Chart
 
 		private sealed class PlotModel : IPlotModel
 		{
-			public PlotModel(IPlotOption plot, IDataOption data)
+			public PlotModel(IDataOption data)
 			{
-				this.name = plot?.name;
-				this.type = plot?.type;
 				if (data?.values is IEnumerable values && !(data.values is string))
 				{
-					foreach (object value in values)
+					IEnumerator value = values.GetEnumerator();
+					while (value.MoveNext())
 					{
-						this.points.Add(new PointModel(value));
+						this.points.Add(new PointModel());
 					}
 				}
 			}
 
-			public string name { get; }
-			public string type { get; }
 			public List<IPointModel> points { get; } = new List<IPointModel>();
 		}
 
 		private sealed class PointModel : IWaterfallPointModel
 		{
-			public PointModel(object value)
-			{
-				this.value = value;
-			}
-
-			public object value { get; }
 			public string waterfallType { get; set; }
 		}
 
@@ -396,30 +367,21 @@ namespace GrapeCity.DataVisualization.Chart
 		{
 			public LegendModel(ILegendOption legend)
 			{
-				this.title = legend?.title;
 				if (legend?.items != null)
 				{
 					foreach (ILegendItemOption item in legend.items)
 					{
-						this.items.Add(new LegendItemModel(item?.text));
+						this.items.Add(new LegendItemModel());
 					}
 				}
 			}
 
-			public string title { get; }
 			public List<ILegendItemModel> items { get; } = new List<ILegendItemModel>();
 		}
 
 		private sealed class LegendItemModel : ILegendItemModel
 		{
-			public LegendItemModel(string text)
-			{
-				this.text = text;
-				this.visible = true;
-			}
-
-			public string text { get; }
-			public bool visible { get; set; }
+			public bool visible { get; set; } = true;
 		}
 	}
 }
