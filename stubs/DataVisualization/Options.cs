@@ -6,65 +6,65 @@ using GrapeCity.DataVisualization.Chart;
 
 namespace GrapeCity.DataVisualization.Options
 {
-	/// <summary>Option node Option: the values the builders put in, read back as they were set.</summary>
+	/// <summary>Any node of the chart options.</summary>
 	public interface IOption
 	{
 	}
 
-	/// <summary>Option node ValueOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A length or amount and the unit it is given in.</summary>
 	public interface IValueOption : IOption
 	{
 		ValueOptionType? type { get; set; }
 		double value { get; set; }
 	}
 
-	/// <summary>Option node ColorOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A colour option: a plain colour, a gradient or a pattern, as its type says.</summary>
 	public interface IColorOption : IOption
 	{
 		ColorOptionType type { get; }
 	}
 
-	/// <summary>Option node CssColorOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A plain colour as CSS text (#rrggbb, rgba(...)).</summary>
 	public interface ICssColorOption : IColorOption
 	{
 		string color { get; set; }
 	}
 
-	/// <summary>Option node ColorStopOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A gradient stop: its colour and its position from 0 to 1.</summary>
 	public interface IColorStopOption : IOption
 	{
 		string color { get; set; }
 		double? stop { get; set; }
 	}
 
-	/// <summary>Option node LinearGradientOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A linear gradient: its angle in degrees and its stops.</summary>
 	public interface ILinearGradientOption : IColorOption
 	{
 		double angle { get; set; }
 		List<IColorStopOption> colorStops { get; set; }
 	}
 
-	/// <summary>Option node RadialGradientOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A radial gradient: its stops.</summary>
 	public interface IRadialGradientOption : IColorOption
 	{
 		List<IColorStopOption> colorStops { get; set; }
 	}
 
-	/// <summary>Option node PathWithStyleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A path (SVG path text) drawn with a style; a pattern tile is made of these.</summary>
 	public interface IPathWithStyleOption : IOption
 	{
 		string content { get; set; }
 		IStyleOption style { get; set; }
 	}
 
-	/// <summary>Option node PatternOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A pattern fill: its tile paths and its background colour.</summary>
 	public interface IPatternOption : IColorOption
 	{
 		List<IPathWithStyleOption> pattern { get; set; }
 		IColorOption color { get; set; }
 	}
 
-	/// <summary>Option node StyleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>How an element is filled and stroked.</summary>
 	public interface IStyleOption : IOption
 	{
 		IColorOption fill { get; set; }
@@ -74,18 +74,18 @@ namespace GrapeCity.DataVisualization.Options
 		string strokeDasharray { get; set; }
 	}
 
-	/// <summary>Option node LegendStyleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The fill and stroke of a legend box.</summary>
 	public interface ILegendStyleOption : IStyleOption
 	{
 	}
 
-	/// <summary>Option node SelectionStyleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The look of a selected element: whether the selection adorners show.</summary>
 	public interface ISelectionStyleOption : IStyleOption
 	{
 		bool? adorners { get; set; }
 	}
 
-	/// <summary>Option node BaseTextStyleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The font of a text: colour, family, size (points, as text), slant and weight.</summary>
 	public interface IBaseTextStyleOption : IOption
 	{
 		string color { get; set; }
@@ -95,19 +95,19 @@ namespace GrapeCity.DataVisualization.Options
 		string fontWeight { get; set; }
 	}
 
-	/// <summary>Option node TextStyleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The font of a text and its horizontal alignment.</summary>
 	public interface ITextStyleOption : IBaseTextStyleOption
 	{
 		HAlign? alignment { get; set; }
 	}
 
-	/// <summary>Option node LabelStyleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The font of a label and the padding around it.</summary>
 	public interface ILabelStyleOption : ITextStyleOption
 	{
 		IPaddingOption padding { get; set; }
 	}
 
-	/// <summary>Option node PaddingOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>Space inside an element on each side.</summary>
 	public interface IPaddingOption : IOption
 	{
 		IValueOption top { get; set; }
@@ -116,7 +116,7 @@ namespace GrapeCity.DataVisualization.Options
 		IValueOption left { get; set; }
 	}
 
-	/// <summary>Option node MarginOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>Space kept free on each side, as a part of the chart's width or height (0.1 = a tenth).</summary>
 	public interface IMarginOption : IOption
 	{
 		double top { get; set; }
@@ -125,47 +125,47 @@ namespace GrapeCity.DataVisualization.Options
 		double left { get; set; }
 	}
 
-	/// <summary>Option node FormatOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A number format (spreadsheet format text).</summary>
 	public interface IFormatOption : IOption
 	{
 		string value { get; set; }
 	}
 
-	/// <summary>Option node AxisUnitOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>An axis step: its amount and, on a date axis, its unit.</summary>
 	public interface IAxisUnitOption : IOption
 	{
 		double? value { get; set; }
 		DateMode? dateMode { get; set; }
 	}
 
-	/// <summary>Option node ValueScaleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>How values map onto an axis: linear, logarithmic or by order.</summary>
 	public interface IValueScaleOption : IOption
 	{
 		ValueScaleType? type { get; set; }
 	}
 
-	/// <summary>Option node UnitLabelOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The display unit label of a value axis (e.g. "Thousands") and its font.</summary>
 	public interface IUnitLabelOption : IOption
 	{
 		string text { get; set; }
 		ILabelStyleOption textStyle { get; set; }
 	}
 
-	/// <summary>Option node RuleActionPropertyOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>One property a rule sets on its target (a property path and its value).</summary>
 	public interface IRuleActionPropertyOption : IOption
 	{
 		string name { get; set; }
 		object value { get; set; }
 	}
 
-	/// <summary>Option node RuleActionOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>What a rule does: the element it targets and the properties it sets.</summary>
 	public interface IRuleActionOption : IOption
 	{
 		string targetElement { get; set; }
 		List<IRuleActionPropertyOption> properties { get; set; }
 	}
 
-	/// <summary>Option node RuleOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A conditional rule: its type, its condition (expression text) and its actions.</summary>
 	public interface IRuleOption : IOption
 	{
 		string type { get; set; }
@@ -173,7 +173,7 @@ namespace GrapeCity.DataVisualization.Options
 		List<IRuleActionOption> actions { get; set; }
 	}
 
-	/// <summary>Option node ConfigPluginOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A plugin the options ask for: its name, its type and its arguments.</summary>
 	public interface IConfigPluginOption : IOption
 	{
 		string name { get; set; }
@@ -181,7 +181,7 @@ namespace GrapeCity.DataVisualization.Options
 		IOption arguments { get; set; }
 	}
 
-	/// <summary>Option node AxisOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>An axis: its kind and place, the plots on it, its scale, units, ticks, grid lines, labels and title.</summary>
 	public interface IAxisOption : IOption
 	{
 		AxisType? type { get; set; }
@@ -224,20 +224,20 @@ namespace GrapeCity.DataVisualization.Options
 		List<IConfigPluginOption> plugins { get; set; }
 	}
 
-	/// <summary>Option node LegendItemOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A legend item given by its text.</summary>
 	public interface ILegendItemOption : IOption
 	{
 		string text { get; set; }
 	}
 
-	/// <summary>Option node MergeLegendTypeOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>Which legend type a plot's entries are merged into.</summary>
 	public interface IMergeLegendTypeOption : IOption
 	{
 		string plotName { get; set; }
 		LegendType? type { get; set; }
 	}
 
-	/// <summary>Option node LegendsOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>Where the legends stand: a side, or a manual position.</summary>
 	public interface ILegendsOption : IOption
 	{
 		LegendPosition? position { get; set; }
@@ -246,7 +246,7 @@ namespace GrapeCity.DataVisualization.Options
 		Orientation? groupOrientation { get; set; }
 	}
 
-	/// <summary>Option node GlobalLegendOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The settings all legends of a plot area share: place, orientation, font, padding, margin and box style.</summary>
 	public interface IGlobalLegendOption : ILegendsOption
 	{
 		Orientation? orientation { get; set; }
@@ -256,7 +256,7 @@ namespace GrapeCity.DataVisualization.Options
 		ILegendStyleOption style { get; set; }
 	}
 
-	/// <summary>Option node LegendOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>One legend: its title, type, alignment, order, size, item padding, items and merged types.</summary>
 	public interface ILegendOption : IOption
 	{
 		string title { get; set; }
@@ -272,7 +272,7 @@ namespace GrapeCity.DataVisualization.Options
 		List<IMergeLegendTypeOption> merge { get; set; }
 	}
 
-	/// <summary>Option node PlotAreaOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A plot area: its axes, grid cell, style, legends, padding, plots margin and plugins.</summary>
 	public interface IPlotAreaOption : IOption
 	{
 		List<IAxisOption> axes { get; set; }
@@ -286,7 +286,7 @@ namespace GrapeCity.DataVisualization.Options
 		List<IConfigPluginOption> plugins { get; set; }
 	}
 
-	/// <summary>Option node HeaderOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The chart title: its text, font, style, padding and width.</summary>
 	public interface IHeaderOption : IOption
 	{
 		string title { get; set; }
@@ -296,13 +296,13 @@ namespace GrapeCity.DataVisualization.Options
 		IValueOption width { get; set; }
 	}
 
-	/// <summary>Option node PaletteItemOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A palette entry: a colour series and points take in turn.</summary>
 	public interface IPaletteItemOption : IOption
 	{
 		IColorOption color { get; set; }
 	}
 
-	/// <summary>Option node BarOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>Bar settings: overlap and width (fractions of a category) and the funnel direction.</summary>
 	public interface IBarOption : IOption
 	{
 		double? overlap { get; set; }
@@ -310,7 +310,7 @@ namespace GrapeCity.DataVisualization.Options
 		FunnelType? funnelType { get; set; }
 	}
 
-	/// <summary>Option node ConfigOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The chart-wide settings: style, font, selection, palette, title, plot areas and bars.</summary>
 	public interface IConfigOption : IOption
 	{
 		IStyleOption dvStyle { get; set; }
@@ -323,7 +323,7 @@ namespace GrapeCity.DataVisualization.Options
 		IBarOption bar { get; set; }
 	}
 
-	/// <summary>Option node DataOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A data set: its name, its values (rows) and the date formats of its fields.</summary>
 	public interface IDataOption : IOption
 	{
 		string name { get; set; }
@@ -331,7 +331,7 @@ namespace GrapeCity.DataVisualization.Options
 		List<string> dateFormats { get; set; }
 	}
 
-	/// <summary>Option node PlotOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A plot: its name, its type, the data set it draws and its encodings and settings.</summary>
 	public interface IPlotOption : IOption
 	{
 		string name { get; set; }
@@ -341,7 +341,7 @@ namespace GrapeCity.DataVisualization.Options
 		object config { get; set; }
 	}
 
-	/// <summary>Option node DvOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The whole chart: its data sets, its plots and its settings.</summary>
 	public interface IDvOption : IOption
 	{
 		List<IDataOption> data { get; set; }
@@ -349,7 +349,7 @@ namespace GrapeCity.DataVisualization.Options
 		IConfigOption config { get; set; }
 	}
 
-	/// <summary>Option node OverlayOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>An overlay drawn with a plot (bar lines, error bars): its type, where it shows and its style.</summary>
 	public interface IOverlayOption : IOption
 	{
 		string type { get; set; }
@@ -357,19 +357,19 @@ namespace GrapeCity.DataVisualization.Options
 		IStyleOption style { get; set; }
 	}
 
-	/// <summary>Option node BarLineOverlayOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The lines joining the bars of a stacked bar plot.</summary>
 	public interface IBarLineOverlayOption : IOverlayOption
 	{
 	}
 
-	/// <summary>Option node ErrorValueOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A custom error amount above (positive) and below (negative) a point.</summary>
 	public interface IErrorValueOption : IOption
 	{
 		double? positive { get; set; }
 		double? negative { get; set; }
 	}
 
-	/// <summary>Option node ErrorBarOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>Error bars: orientation, direction, kind of error, end caps, the key of the data they stand on, their amounts.</summary>
 	public interface IErrorBarOption : IOverlayOption
 	{
 		ErrorBarOrientation? orientation { get; set; }
@@ -382,7 +382,7 @@ namespace GrapeCity.DataVisualization.Options
 		double? value { get; set; }
 	}
 
-	/// <summary>Option node BarGroupOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>A bar group: its cluster, its key and the field holding its values.</summary>
 	public interface IBarGroupOption : IOption
 	{
 		string cluster { get; set; }
@@ -390,13 +390,13 @@ namespace GrapeCity.DataVisualization.Options
 		string valueField { get; set; }
 	}
 
-	/// <summary>Option node ColorEncodingOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The field whose values colour the points.</summary>
 	public interface IColorEncodingOption : IOption
 	{
 		string field { get; set; }
 	}
 
-	/// <summary>Option node ExcelIntervalHiddenAxisPluginOption: the values the builders put in, read back as they were set.</summary>
+	/// <summary>The arguments of the interval axis plugin: the intervals of labels and ticks.</summary>
 	public interface IExcelIntervalHiddenAxisPluginOption : IOption
 	{
 		double? labelInterval { get; set; }
