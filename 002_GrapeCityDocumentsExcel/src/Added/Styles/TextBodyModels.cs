@@ -154,3 +154,27 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public Rectangle2 b;
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The cached numbers of a chart data reference (c:numCache): their format code (e), the
+    /// declared point count (f, c:ptCount) and the points (g, c:pt) by their own indexes.
+    /// </summary>
+    internal class NumberCache
+    {
+        public string e;
+
+        public UnsignedIntValue f;
+
+        public System.Collections.Generic.List<CachedValue> g = new System.Collections.Generic.List<CachedValue>();
+    }
+
+    /// <summary>Numbers of a chart series (c:numRef / c:numLit): the reference (c) and its cache (d).</summary>
+    internal class NumberSource
+    {
+        public NumberReference c;
+
+        public NumberCache d;
+    }
+}
