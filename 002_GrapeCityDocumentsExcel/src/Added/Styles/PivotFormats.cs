@@ -106,3 +106,17 @@ namespace GrapeCity.Documents.Excel
         public readonly System.Collections.Generic.List<PivotFieldInfo> lrl = new System.Collections.Generic.List<PivotFieldInfo>();
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// One record of a style record list: either the style parts kept in it (Detail: fonts,
+    /// borders, fills) or a whole cell style (Style).
+    /// </summary>
+    internal class FontEntry
+    {
+        public StyleDetail Detail;
+
+        public CellStyle Style;
+    }
+}
