@@ -51,6 +51,19 @@ namespace GrapeCity.Documents.Excel
             set => nar = value;
         }
 
+        /// <summary>The text and the font under the letters the comment runs use.</summary>
+        public string noh
+        {
+            get => naq;
+            set => naq = value;
+        }
+
+        public FontInfo2 noi
+        {
+            get => nar;
+            set => nar = value;
+        }
+
         public int? Level
         {
             get => f;
