@@ -178,3 +178,29 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public NumberCache d;
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A text field of a paragraph (a:fld): its id (g) and type (h), run properties (b, a:rPr),
+    /// paragraph properties (e, a:pPr) and the text shown (f, a:t).
+    /// </summary>
+    internal class TextField : IParagraphItem
+    {
+        public fzx b;
+
+        public ParagraphProperties e;
+
+        public string f;
+
+        public string g;
+
+        public string h;
+
+        public fzx RunProperties
+        {
+            get => b;
+            set => b = value;
+        }
+    }
+}
