@@ -102,9 +102,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
         ShapeCategory Category { get; }
 
-        CellAddress GetColor(ColorValue color);
+        ColorValue GetColor(ColorValue color);
 
-        CellAddress ResolveColor(ColorValue color);
+        ColorValue ResolveColor(ColorValue color);
 
         string GetThemeFontName(ThemeFont font);
 
