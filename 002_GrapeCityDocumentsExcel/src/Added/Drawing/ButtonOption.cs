@@ -83,3 +83,56 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public Newtonsoft.Json.Linq.JObject az;
     }
 }
+
+namespace GrapeCity.Documents.Excel.AutoIo.Styles
+{
+    /// <summary>
+    /// A button or drop-down of a cell format (CellFormat.CellButtons/DropDowns): a cell button
+    /// (the style converter copies the letters add..adq between the two) plus what a drop-down
+    /// adds — its type, submit command, options, corner fold, icons, input pattern, placeholder
+    /// and whether literals and placeholders are left out of the value.
+    /// </summary>
+    internal class ButtonCellType2 : CellButton
+    {
+        /// <summary>pattern</summary>
+        public string adr;
+        /// <summary>placeholder</summary>
+        public string ads;
+        /// <summary>excludeLiteral</summary>
+        public bool? adt;
+        /// <summary>excludePlaceholder</summary>
+        public bool? adu;
+        /// <summary>type</summary>
+        public int? adv;
+        /// <summary>submitCommand</summary>
+        public string adw;
+        /// <summary>option</summary>
+        public ButtonOption adx;
+        /// <summary>cornerFold</summary>
+        public CornerFold2 ady;
+        /// <summary>icons</summary>
+        public System.Collections.Generic.IReadOnlyList<IconImage> adz;
+
+        public string ButtonBackColor { get { return this.add; } set { this.add = value; } }
+
+        public bool? HasOverlay { get { return this.adi; } set { this.adi = value; } }
+
+        public int? Type { get { return this.adv; } set { this.adv = value; } }
+
+        public string SubmitCommand { get { return this.adw; } set { this.adw = value; } }
+
+        public ButtonOption Option { get { return this.adx; } set { this.adx = value; } }
+
+        public CornerFold2 CornerFold { get { return this.ady; } set { this.ady = value; } }
+
+        public System.Collections.Generic.IReadOnlyList<IconImage> Icons { get { return this.adz; } set { this.adz = value; } }
+
+        public string Pattern { get { return this.adr; } set { this.adr = value; } }
+
+        public string Placeholder { get { return this.ads; } set { this.ads = value; } }
+
+        public bool? ExcludeLiteral { get { return this.adt; } set { this.adt = value; } }
+
+        public bool? ExcludePlaceholder { get { return this.adu; } set { this.adu = value; } }
+    }
+}
