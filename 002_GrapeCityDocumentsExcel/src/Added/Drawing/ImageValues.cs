@@ -1,3 +1,5 @@
+global using SparklineImageBase = GrapeCity.Documents.Excel.ImageBase;
+
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
@@ -66,5 +68,16 @@ namespace GrapeCity.Documents.Excel
         {
             return (WebImageValue)this.MemberwiseClone();
         }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The base of the pictures a cell value can show (the sparkline image of the JSON cell
+    /// model); SparklineInfoEx.cs's copy of the sparkline image names it SparklineImageBase.
+    /// </summary>
+    internal abstract class ImageBase
+    {
     }
 }
