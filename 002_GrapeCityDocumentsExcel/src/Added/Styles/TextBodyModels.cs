@@ -67,3 +67,140 @@ namespace GrapeCity.Documents.Excel
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// The two anchor offsets of a form control's fill and line as its definition keeps them:
+    /// from (c) and to (d).
+    /// </summary>
+    internal class LineFillColors
+    {
+        public InsetValues c;
+
+        public InsetValues d;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// A DrawingML pattern fill (a:pattFill): its preset pattern (c, the prst attribute) and its
+    /// foreground (a, a:fgClr) and background (b, a:bgClr) colours.
+    /// </summary>
+    internal class GradientFillModel : ShapeFillBase
+    {
+        public ColorChoice a;
+
+        public ColorChoice b;
+
+        public PresetGeometry c;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    using GrapeCity.Documents.Excel.Drawing.OOModels;
+
+    /// <summary>
+    /// The fill of a shape's properties as one of its kinds: no fill (g), solid (h), gradient (i),
+    /// picture (j), pattern (k) or the group's (l) — NoFill, SolidFill, GradFill, BlipFill,
+    /// PattFill and GrpFill by name.
+    /// </summary>
+    internal class FillProperties
+    {
+        public AxisLineFormat g;
+
+        public ColorReference h;
+
+        public GradientFill i;
+
+        public BlipFill j;
+
+        public GradientFillModel k;
+
+        public GroupFill l;
+
+        public AxisLineFormat NoFill { get => g; set => g = value; }
+
+        public ColorReference SolidFill { get => h; set => h = value; }
+
+        public GradientFill GradFill { get => i; set => i = value; }
+
+        public BlipFill BlipFill { get => j; set => j = value; }
+
+        public GradientFillModel PattFill { get => k; set => k = value; }
+
+        public GroupFill GrpFill { get => l; set => l = value; }
+    }
+
+    /// <summary>
+    /// The hidden fill extension of a shape (a:ext with the hiddenFill element): its extension
+    /// uri (d) and the fill kept there (a).
+    /// </summary>
+    internal class HiddenFillExtension
+    {
+        public string d;
+
+        public FillProperties a;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>A picture fill stretched over its fill rectangle (a:stretch with a:fillRect, b).</summary>
+    internal class StretchFill
+    {
+        public Rectangle2 b;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The cached numbers of a chart data reference (c:numCache): their format code (e), the
+    /// declared point count (f, c:ptCount) and the points (g, c:pt) by their own indexes.
+    /// </summary>
+    internal class NumberCache
+    {
+        public string e;
+
+        public UnsignedIntValue f;
+
+        public System.Collections.Generic.List<CachedValue> g = new System.Collections.Generic.List<CachedValue>();
+    }
+
+    /// <summary>Numbers of a chart series (c:numRef / c:numLit): the reference (c) and its cache (d).</summary>
+    internal class NumberSource
+    {
+        public NumberReference c;
+
+        public NumberCache d;
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A text field of a paragraph (a:fld): its id (g) and type (h), run properties (b, a:rPr),
+    /// paragraph properties (e, a:pPr) and the text shown (f, a:t).
+    /// </summary>
+    internal class TextField : IParagraphItem
+    {
+        public fzx b;
+
+        public ParagraphProperties e;
+
+        public string f;
+
+        public string g;
+
+        public string h;
+
+        public fzx RunProperties
+        {
+            get => b;
+            set => b = value;
+        }
+    }
+}
