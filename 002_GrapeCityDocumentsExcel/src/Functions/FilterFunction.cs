@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Excel.Functions
       }
 
       // Empty values always go last, whatever the sort order
-      private static int CompareValues(IIndexedValueReader reader, CalcValue2 left, CalcValue2 right, int order)
+      private static int CompareValues(IIndexedValues reader, CalcValue2 left, CalcValue2 right, int order)
       {
          if (left.h == CellValueType.Empty)
          {
@@ -331,7 +331,7 @@ namespace GrapeCity.Documents.Excel.Functions
          var err = CalcError.None;
          // The order factor applies only here, after the empty checks. Empties stay last under
          // both 1 and -1, and any error ValueComparer.b reports is dropped.
-         return ValueComparer.b(ref err, reader, left, right, false) * order;
+         return ValueComparer.CompareValues(ref err, reader, left, right, false) * order;
       }
    }
 
@@ -416,7 +416,7 @@ namespace GrapeCity.Documents.Excel.Functions
                      var left = keys[k].qk(x, 0);
                      var right = keys[k].qk(y, 0);
                      var err = CalcError.None;
-                     int c = ValueComparer.b(ref err, a.jr.jk, left, right, false);
+                     int c = ValueComparer.CompareValues(ref err, a.jr.jk, left, right, false);
                      if (c != 0)
                         return c * sortOrders[k];
                   }
@@ -448,7 +448,7 @@ namespace GrapeCity.Documents.Excel.Functions
                      var left = keys[k].qk(0, x);
                      var right = keys[k].qk(0, y);
                      var err = CalcError.None;
-                     int c = ValueComparer.b(ref err, a.jr.jk, left, right, false);
+                     int c = ValueComparer.CompareValues(ref err, a.jr.jk, left, right, false);
                      if (c != 0)
                         return c * sortOrders[k];
                   }
@@ -672,7 +672,7 @@ namespace GrapeCity.Documents.Excel.Functions
                return sortKey.Equals(o.sortKey);
 
             var err = CalcError.None;
-            return ValueComparer.b(ref err, options.hp, value, o.value, true) == 0;
+            return ValueComparer.CompareValues(ref err, options.hp, value, o.value, true) == 0;
          }
 
          public override int GetHashCode()

@@ -85,10 +85,13 @@ namespace GrapeCity.Documents.Excel
         bool rn(string name) => HasVariable(name);
     }
 
-    /// <summary>The formula options under the letter the text functions read (hq Culture).</summary>
+    /// <summary>The formula options under the letters the function files read: hq and ia the culture, ja and jk the indexed values.</summary>
     internal partial interface IEvaluationOptions
     {
         FormatContext hq => Culture;
+        FormatContext ia => Culture;
+        IIndexedValues ja => Scope;
+        IIndexedValues jk => Scope;
     }
 
     /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
