@@ -3,6 +3,9 @@
 // m id, n name, q hidden).
 global using ffm = GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D;
 global using ShapeNonVisualProps = GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel;
+// The picture format names the blip fill's rectangles Rectangle2; the picture serializer names the
+// same element (a:srcRect) SrcRectangle.
+global using Rectangle2 = GrapeCity.Documents.Excel.Drawing.OOModels.SrcRectangle;
 
 using System.Collections.Generic;
 
@@ -147,7 +150,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A rectangle of fractions in 1/100000 (a:srcRect, a:fillRect: l, t, r, b).</summary>
-    internal class Rectangle2
+    internal class SrcRectangle
     {
         /// <summary>l</summary>
         public PercentageValue f = new PercentageValue();
@@ -235,7 +238,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>blip</summary>
         public BlipProperties a;
         /// <summary>srcRect</summary>
-        public Rectangle2 b;
+        public SrcRectangle b;
         /// <summary>tile</summary>
         public TileFill c;
         /// <summary>stretch</summary>
