@@ -4,6 +4,8 @@ global using fzz = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingPoints;
 // The chart style entries' default run properties (cs:defRPr, RunPropertiesModel) are run
 // properties (fzx).
 global using RunPropertiesModel = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
+// The text list styles (e002h) name the run properties fzx outside namespace OOModels.
+global using fzx = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
 
 using System.Collections.Generic;
 
