@@ -3435,14 +3435,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         /// <summary>
         /// RGB colors are converted directly. Theme and other colors need a host implementing
-        /// IDrawingHost2, and fall back to CellAddress.neu without one.
+        /// IDrawingHost2, and fall back to the empty colour without one.
         /// </summary>
-        public CellAddress ResolveColor(ColorValue a)
+        public ColorValue ResolveColor(ColorValue a)
         {
             switch (a.noz)
             {
                 case ColorMode.RGB:
-                    return CellAddress.b(a.npa);
+                    return ColorValue.b(a.npa);
                 default:
                     IDrawingHost2 cq = this.Worksheet as IDrawingHost2;
                     if (cq != null)
@@ -3451,7 +3451,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     else
                     {
-                        return CellAddress.neu;
+                        return ColorValue.Empty;
                     }
             }
         }
