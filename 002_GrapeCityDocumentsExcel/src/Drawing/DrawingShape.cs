@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GrapeCity.Documents.Excel.Drawing
 {
-    internal abstract class Shape2 : ShapeCollectionBase, IModelHolder<DrawingElement>, IDrawingHost2, IContainer
+    internal abstract partial class Shape2 : ShapeCollectionBase, IModelHolder<DrawingElement>, IDrawingHost2, IContainer
     {
         #region Constructor
         public abstract Shape2 CopyTo(IDrawingHost a);
