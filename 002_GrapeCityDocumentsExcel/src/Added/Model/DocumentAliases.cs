@@ -4,3 +4,7 @@
 // gives an IWorkbookDocument, and PivotTable2.cs:2350 takes Sheet.Workbook as an ICoreHost; the
 // same Culture and Worksheets.
 global using ICoreHost = GrapeCity.Documents.Excel.IWorkbookDocument;
+// SheetModel (the style writer's, the template writer's and the print region's sheet) is
+// IWorksheetOperations (Worksheet2.Charts): the same Owner, Layout (StyleSheet), GetIndexRanges,
+// GetIndexRangeList and GetRowIndices; IWorksheetOperations.GetPrintArea itself gives a SheetModel.
+global using SheetModel = GrapeCity.Documents.Excel.IWorksheetOperations;
