@@ -74,6 +74,9 @@ namespace GrapeCity.Documents.Excel
 
         public FontProperties AppliedProperties { get { return this.ncr; } set { this.ncr = value; } }
 
+        /// <summary>Which values the font sets, as the cell view model names them (StyleFlags: None, Size, Color, All).</summary>
+        public FontProperties nqj { get { return this.ncr; } set { this.ncr = value; } }
+
         public bool IsBold { get { return this.h; } }
 
         public bool IsItalic { get { return this.i; } }
