@@ -21,6 +21,13 @@ namespace GrapeCity.Documents.Excel
             set { this.IsLoaded = value; }
         }
 
+        /// <summary>The same setting as the workbook's DataOptions writes it (bzd.cs).</summary>
+        public bool xx
+        {
+            get { return this.IsLoaded; }
+            set { this.IsLoaded = value; }
+        }
+
         /// <summary>The same setting as the pivot field code names it (a cache field without entries hides its group items).</summary>
         public bool pm
         {
