@@ -725,6 +725,13 @@ namespace GrapeCity.Documents.Excel
         public PaneRegion Anchor = PaneRegion.TopLeft;
         public PaneType State;
 
+        /// <summary>The active pane (the region that has the selection), as the sheet API names it.</summary>
+        public PaneRegion ActivePane
+        {
+            get { return this.Anchor; }
+            set { this.Anchor = value; }
+        }
+
         public PaneSettings Clone()
         {
             return (PaneSettings)this.MemberwiseClone();
