@@ -78,3 +78,14 @@ namespace GrapeCity.Documents.Excel
         IVPageBreak Add(IRange Before);
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Marks a public worksheet (IWorksheet) that is this library's own sheet (WorksheetImpl),
+    /// not a caller's implementation of the interface; nothing is called through it.
+    /// </summary>
+    internal interface IWorksheetInternal
+    {
+    }
+}
