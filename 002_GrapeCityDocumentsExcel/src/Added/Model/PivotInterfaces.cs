@@ -47,4 +47,26 @@ namespace GrapeCity.Documents.Excel
         /// <param name="formula">The formula of the item, e.g. "=Apple*2".</param>
         IPivotItem Add(string name, string formula);
     }
+
+    /// <summary>
+    /// Represents the pivot caches of a workbook.
+    /// </summary>
+    public interface IPivotCaches
+    {
+        /// <summary>
+        /// Gets the number of pivot caches.
+        /// </summary>
+        int Count { get; }
+
+        /// <summary>
+        /// Gets a pivot cache by its index.
+        /// </summary>
+        IPivotCache this[int index] { get; }
+
+        /// <summary>
+        /// Creates a pivot cache over source data (a range, or a table).
+        /// </summary>
+        /// <param name="SourceData">The data the cache is built from.</param>
+        IPivotCache Create(object SourceData);
+    }
 }
