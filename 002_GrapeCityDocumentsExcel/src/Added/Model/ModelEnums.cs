@@ -222,6 +222,17 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// How the items of an OLAP slicer cache level are sorted (x14:level sortOrder):
+    /// natural (the data source's order), ascending or descending.
+    /// </summary>
+    internal enum SlicerCacheExtensionSortKind
+    {
+        Natural,
+        Ascending,
+        Descending,
+    }
+
+    /// <summary>
     /// The cross filter of a slicer cache (how items without data show); written camel-cased as
     /// the crossFilter attribute (none, showItemsWithNoData, showItemsWithDataAtTop).
     /// </summary>
