@@ -8,11 +8,11 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class CustomFilterReader : SheetPartBase
     {
-        private readonly CustomFilters filters;
+        private readonly CustomFilter filters;
 
         private CustomFilter condition;
 
-        public CustomFilterReader(CustomFilters filters)
+        public CustomFilterReader(CustomFilter filters)
             : base()
         {
             this.filters = filters;
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
         {
             this.condition = new CustomFilter();
             // The condition is listed at Reset, before its attributes are read.
-            this.filters.k.Add(this.condition);
+            this.filters.Conditions.Add(this.condition);
         }
 
         public override void ReadAttribute(JsonReader reader)

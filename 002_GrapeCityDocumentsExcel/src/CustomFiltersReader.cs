@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     {
         private readonly FilterColumnReader owner;
 
-        private CustomFilters filters;
+        private CustomFilter filters;
 
         public CustomFiltersReader(FilterColumnReader owner)
             : base()
@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
 
             // Created once with the reader and shared with the child, which adds every condition
             // it reads to this same instance.
-            this.filters = new CustomFilters(AutoFilterOperator.Or);
+            this.filters = new CustomFilter(AutoFilterOperator.Or);
             base.f.Add(new CustomFilterReader(this.filters));
             c = 6;
         }
@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel
             if (mIsTheme)
             {
                 // The group starts as Or. An "and" value sets j.
-                this.filters.j = reader.aaj();
+                this.filters.IsAnd = reader.aaj();
             }
         }
 
