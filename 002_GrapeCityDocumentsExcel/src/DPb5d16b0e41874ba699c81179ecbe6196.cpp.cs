@@ -13,39 +13,18 @@ using GrapeCity.Documents.Common;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Excel;
 using GrapeCity.Documents.Excel.AutoIo;
-using GrapeCity.Documents.Excel.AutoIo.Format;
 using GrapeCity.Documents.Excel.AutoIo.Styles;
-using GrapeCity.Documents.Excel.Calculate;
-using GrapeCity.Documents.Excel.Core.Asw;
-using GrapeCity.Documents.Excel.Core.CustomXml;
-using GrapeCity.Documents.Excel.Core.DocumentProperties;
-using GrapeCity.Documents.Excel.Core.Pivot;
 using GrapeCity.Documents.Excel.Core.Table;
-using GrapeCity.Documents.Excel.Cryptography;
 using GrapeCity.Documents.Excel.Drawing;
-using GrapeCity.Documents.Excel.Drawing.Imaging;
-using GrapeCity.Documents.Excel.Drawing.Imaging.Implementation;
-using GrapeCity.Documents.Excel.Drawing.Imaging.Windows;
 using GrapeCity.Documents.Excel.Forms;
 using GrapeCity.Documents.Excel.Functions;
-using GrapeCity.Documents.Excel.Json;
-using GrapeCity.Documents.Excel.Json.JConvert;
-using GrapeCity.Documents.Excel.Json.Linq;
-using GrapeCity.Documents.Excel.Localities;
-using GrapeCity.Documents.Excel.Operation;
-using GrapeCity.Documents.Excel.Pdf;
-using GrapeCity.Documents.Excel.RTD;
 using GrapeCity.Documents.Excel.Resources;
-using GrapeCity.Documents.Excel.Services;
-using GrapeCity.Documents.Excel.Skins;
-using GrapeCity.Documents.Excel.Util;
-using GrapeCity.Documents.Json5;
 using GrapeCity.Documents.Pdf;
 using Newtonsoft.Json;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal class SpreadsheetDocument : DocumentBase, IWorkbook2, ICultureProvider, IWorkbookDocument, IWorkbook3, IServiceLocator, Drawing.etu, IBinaryValueEncoder
+    internal partial class SpreadsheetDocument : DocumentBase, IWorkbook2, ICultureProvider, IWorkbookDocument, IWorkbook3, IServiceLocator, Drawing.etu, IBinaryValueEncoder
     {
         private static readonly ILogger logger;
         private SheetCollection worksheets;

@@ -154,3 +154,53 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public Rectangle2 b;
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The cached numbers of a chart data reference (c:numCache): their format code (e), the
+    /// declared point count (f, c:ptCount) and the points (g, c:pt) by their own indexes.
+    /// </summary>
+    internal class NumberCache
+    {
+        public string e;
+
+        public UnsignedIntValue f;
+
+        public System.Collections.Generic.List<CachedValue> g = new System.Collections.Generic.List<CachedValue>();
+    }
+
+    /// <summary>Numbers of a chart series (c:numRef / c:numLit): the reference (c) and its cache (d).</summary>
+    internal class NumberSource
+    {
+        public NumberReference c;
+
+        public NumberCache d;
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A text field of a paragraph (a:fld): its id (g) and type (h), run properties (b, a:rPr),
+    /// paragraph properties (e, a:pPr) and the text shown (f, a:t).
+    /// </summary>
+    internal class TextField : IParagraphItem
+    {
+        public fzx b;
+
+        public ParagraphProperties e;
+
+        public string f;
+
+        public string g;
+
+        public string h;
+
+        public fzx RunProperties
+        {
+            get => b;
+            set => b = value;
+        }
+    }
+}
