@@ -4,8 +4,10 @@ global using fzz = GrapeCity.Documents.Excel.Drawing.OOModels.SpacingPoints;
 // The chart style entries' default run properties (cs:defRPr, RunPropertiesModel) are run
 // properties (fzx).
 global using RunPropertiesModel = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
-// The text list styles (e002h) name the run properties fzx outside namespace OOModels.
+// The text list styles and text fields (e002h) name the run and paragraph properties outside
+// namespace OOModels.
 global using fzx = GrapeCity.Documents.Excel.Drawing.OOModels.fzx;
+global using ParagraphProperties = GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphProperties;
 
 using System.Collections.Generic;
 
