@@ -1,81 +1,45 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Represents a pane of a worksheet window (a worksheet split or frozen shows two or four).
+    /// One pane of a worksheet window (IWorksheet.ActivePane); the code calls no member of it.
     /// </summary>
     public interface IPane
     {
-        /// <summary>Gets or sets the index of the leftmost column shown in the pane.</summary>
-        int ScrollColumn { get; set; }
-
-        /// <summary>Gets or sets the index of the top row shown in the pane.</summary>
-        int ScrollRow { get; set; }
     }
 
     /// <summary>
-    /// Represents the panes of a worksheet window.
+    /// The panes of a worksheet window (IWorksheet.Panes); the code calls no member of it.
     /// </summary>
     public interface IPanes
     {
-        /// <summary>Gets the number of panes.</summary>
-        int Count { get; }
-
-        /// <summary>Gets a pane by its index (0 top-left, then top-right, bottom-left, bottom-right).</summary>
-        IPane this[int index] { get; }
     }
 
     /// <summary>
-    /// Represents a manual horizontal page break (the rows from Location start a new page).
+    /// A manual horizontal page break; the code calls no member of it.
     /// </summary>
     public interface IHPageBreak
     {
-        /// <summary>Gets or sets the cell the page break is above.</summary>
-        IRange Location { get; set; }
-
-        /// <summary>Deletes the page break.</summary>
-        void Delete();
     }
 
     /// <summary>
-    /// Represents the manual horizontal page breaks of a worksheet.
+    /// The manual horizontal page breaks of a worksheet (IWorksheet.HPageBreaks); the code calls no member of it.
     /// </summary>
     public interface IHPageBreaks
     {
-        /// <summary>Gets the number of page breaks.</summary>
-        int Count { get; }
-
-        /// <summary>Gets a page break by its index.</summary>
-        IHPageBreak this[int index] { get; }
-
-        /// <summary>Adds a page break above the range's first row.</summary>
-        IHPageBreak Add(IRange Before);
     }
 
     /// <summary>
-    /// Represents a manual vertical page break (the columns from Location start a new page).
+    /// A manual vertical page break; the code calls no member of it.
     /// </summary>
     public interface IVPageBreak
     {
-        /// <summary>Gets or sets the cell the page break is to the left of.</summary>
-        IRange Location { get; set; }
-
-        /// <summary>Deletes the page break.</summary>
-        void Delete();
     }
 
     /// <summary>
-    /// Represents the manual vertical page breaks of a worksheet.
+    /// The manual vertical page breaks of a worksheet (IWorksheet.VPageBreaks); the code calls no member of it.
     /// </summary>
     public interface IVPageBreaks
     {
-        /// <summary>Gets the number of page breaks.</summary>
-        int Count { get; }
-
-        /// <summary>Gets a page break by its index.</summary>
-        IVPageBreak this[int index] { get; }
-
-        /// <summary>Adds a page break to the left of the range's first column.</summary>
-        IVPageBreak Add(IRange Before);
     }
 }
 
