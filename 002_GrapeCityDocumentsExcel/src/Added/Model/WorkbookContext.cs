@@ -1,0 +1,207 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The workbook's style, theme and number format host: what SpreadsheetDocument.Events gives.
+    /// sr is the workbook's style sheet (cell formats, fonts, fills, borders, number formats and
+    /// named styles; the style writer and the sheets name it Model and StyleModel), ss the theme
+    /// (Theme gives its Theme2), st the cache of parsed number formats, and sq the document's
+    /// protection flag (IWorkbookDocument.IsProtected3). The al* methods are the named-style
+    /// operations the document passes on (GetProperty, SetProperty, RemoveProperty, ...), the
+    /// resolution of a stored colour (alz), the culture refresh (alv) and the load bracket
+    /// (amd/ame) in which that refresh waits.
+    /// </summary>
+    internal class WorkbookContext
+    {
+        private readonly SpreadsheetDocument document;
+        private int suspendCount;
+        private bool cultureChanged;
+
+        public bool sq;
+        public StyleSheet sr;
+        public WorkbookTheme ss;
+        public bqy st = new bqy();
+
+        public WorkbookContext(SpreadsheetDocument document)
+        {
+            this.document = document;
+            this.sr = new StyleSheet(document, true);
+            this.ss = new WorkbookTheme();
+        }
+
+        public StyleSheet Model
+        {
+            get { return this.sr; }
+        }
+
+        public StyleSheet StyleModel
+        {
+            get { return this.sr; }
+        }
+
+        public Theme2 Theme
+        {
+            get { return this.ss.ThemeStore; }
+        }
+
+        /// <summary>
+        /// Applies the document's culture to the theme. Between amd and ame (a load under way) the
+        /// refresh waits and runs once when the outermost ame closes.
+        /// </summary>
+        public void alv()
+        {
+            if (this.suspendCount > 0)
+            {
+                this.cultureChanged = true;
+                return;
+            }
+            this.ss.ApplyCulture(this.document.Culture);
+        }
+
+        public void amd()
+        {
+            this.suspendCount++;
+        }
+
+        public void ame()
+        {
+            if (this.suspendCount > 0 && --this.suspendCount == 0 && this.cultureChanged)
+            {
+                this.cultureChanged = false;
+                this.alv();
+            }
+        }
+
+        /// <summary>The number of visible named styles.</summary>
+        public int all()
+        {
+            return this.sr.CountVisible();
+        }
+
+        public void alm(string name, CellFormatState style)
+        {
+            this.sr.SetNamedValue(name, style);
+        }
+
+        /// <summary>Removes (custom) or hides (built-in) the named style; false when none is visible under the name.</summary>
+        public bool aln(string name)
+        {
+            return this.sr.HasName(name);
+        }
+
+        public CellFormatState alo(string name)
+        {
+            return this.sr.GetNamedValue(name);
+        }
+
+        public CellFormatState alq(int index)
+        {
+            return this.sr.GetNamedValue(index);
+        }
+
+        /// <summary>The name of the visible named style at index, or null.</summary>
+        public string alr(int index)
+        {
+            CellFormatState style = this.sr.GetNamedValue(index);
+            return style == null ? null : style.FormatCodeText;
+        }
+
+        public bool alt(string name)
+        {
+            return this.sr.GetNamedValue(name) != null;
+        }
+
+        /// <summary>Adds a new named style; false when its name or id is taken.</summary>
+        public bool alu(CellFormatState style)
+        {
+            return this.sr.ContainsValue(style);
+        }
+
+        /// <summary>
+        /// The colour a stored colour stands for: RGB as it is, indexed and automatic colours from
+        /// the style sheet's palette (automatic is the system foreground, entry 64), theme colours
+        /// from the theme; each with its tint.
+        /// </summary>
+        public ColorValue alz(ThemeColor2 color)
+        {
+            switch (color.Kind)
+            {
+                case ColorKind.RGB:
+                    return ColorValue.FromArgb(color.Value).o(color.Tint);
+                case ColorKind.Index:
+                    return this.sr.ConvertUnits(color.Value, color.Tint);
+                case ColorKind.Auto:
+                    return this.sr.ConvertUnits(64, color.Tint);
+                case ColorKind.Theme:
+                    return this.ss.GetThemeColor((ThemeColor)color.Value, color.Tint);
+                default:
+                    return ColorValue.Empty;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The document's context as SpreadsheetDocument creates it; the style sheet's copy of formats
+    /// between workbooks reads the target's style sheet as j.
+    /// </summary>
+    internal class StyleSourceHost : WorkbookContext
+    {
+        public StyleSourceHost(SpreadsheetDocument document) : base(document)
+        {
+        }
+
+        public StyleSheet j
+        {
+            get { return this.sr; }
+        }
+    }
+
+    /// <summary>
+    /// The workbook's theme (WorkbookContext.ss): the loaded theme part (ThemeStore, vh) or, until
+    /// one is loaded, the built-in Office theme; theme colours come from its colour scheme.
+    /// </summary>
+    internal class WorkbookTheme : IThemeColorSource
+    {
+        private Theme2 theme;
+
+        public Theme2 ThemeStore
+        {
+            get
+            {
+                if (this.theme == null)
+                {
+                    this.theme = BuiltinThemes.f(ThemeName.OfficeTheme).b();
+                }
+                return this.theme;
+            }
+            set { this.theme = value; }
+        }
+
+        public Theme2 vh
+        {
+            get { return this.ThemeStore; }
+            set { this.ThemeStore = value; }
+        }
+
+        public ColorValue GetThemeColor(ThemeColor color, double tint)
+        {
+            return this.ThemeStore.m[color].o(tint);
+        }
+
+        /// <summary>
+        /// A theme that came with the document stays; otherwise the built-in theme is taken again,
+        /// so its culture-dependent font names follow the new culture.
+        /// </summary>
+        public void ApplyCulture(FormatContext culture)
+        {
+            if (this.theme == null || this.theme.p)
+            {
+                this.theme = BuiltinThemes.f(ThemeName.OfficeTheme).b();
+            }
+        }
+
+        public void aqc(FormatContext culture)
+        {
+            this.ApplyCulture(culture);
+        }
+    }
+}
