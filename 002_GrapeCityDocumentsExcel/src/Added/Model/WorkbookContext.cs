@@ -43,6 +43,30 @@ namespace GrapeCity.Documents.Excel
             get { return this.ss.ThemeStore; }
         }
 
+        /// <summary>The host under the names the sheets (Document.NamedStyles) and the feature bag loader (Settings.FeatureBags) use.</summary>
+        public WorkbookContext Document
+        {
+            get { return this; }
+        }
+
+        public WorkbookContext Settings
+        {
+            get { return this; }
+        }
+
+        /// <summary>The workbook's table and named style table (the style sheet's NameTable).</summary>
+        public INamedStyles NamedStyles
+        {
+            get { return this.sr.NameTable; }
+        }
+
+        /// <summary>The feature property bags (the style sheet's RangeTable, which the bag writer writes).</summary>
+        public ControlTypeMapper FeatureBags
+        {
+            get { return this.sr.RangeTable; }
+            set { this.sr.RangeTable = value; }
+        }
+
         /// <summary>
         /// Applies the document's culture to the theme. Between amd and ame (a load under way) the
         /// refresh waits and runs once when the outermost ame closes.
@@ -136,6 +160,18 @@ namespace GrapeCity.Documents.Excel
                 default:
                     return ColorValue.Empty;
             }
+        }
+
+        /// <summary>alz as the sheets' colour type (the frozen line colour).</summary>
+        public System.Drawing.Color ResolveColor(ThemeColor2 color)
+        {
+            return (System.Drawing.Color)this.alz(color);
+        }
+
+        /// <summary>Clears the border sides of the differential format at index (a sheet style target's ClearEdges).</summary>
+        public void ama(BorderSides sides, int index)
+        {
+            this.sr.ClearRowBorders(sides, index);
         }
     }
 
