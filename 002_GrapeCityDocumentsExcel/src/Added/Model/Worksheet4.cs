@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// each holding its rows as runs of numbers, text ids, logicals, errors and formulas. Texts are
     /// kept once in the book's string table and the cells keep their ids. A sheet of the Cell area
     /// has a row header and a column header store beside it (its "rh" and "ch" areas, which
-    /// WorksheetCore.FindSheet2 finds by name).
+    /// WorksheetCore.FindSheet2 finds by name). The store also keeps the sheet's merged areas.
     /// </summary>
     internal partial class Worksheet4
     {
@@ -18,6 +18,7 @@ namespace GrapeCity.Documents.Excel
         private Worksheet4 rowHeaderArea;
         private Worksheet4 columnHeaderArea;
         private SpillManager spillStore;
+        private readonly List<CellRange5> merges = new List<CellRange5>();
         private string name;
 
         public Worksheet4(WorksheetCore book, HitTestArea area)
@@ -315,6 +316,13 @@ namespace GrapeCity.Documents.Excel
             {
                 store.InsertSpace(row, count);
             }
+            // Merges below move down; a merge the new rows fall inside grows.
+            for (int i = 0; i < merges.Count; i++)
+            {
+                CellRange5 m = merges[i];
+                m.InsertRows(row, count);
+                merges[i] = m;
+            }
             SpillStore.Invalidate();
         }
 
@@ -417,6 +425,7 @@ namespace GrapeCity.Documents.Excel
             copy.name = name;
             copy.RowCount = RowCount;
             copy.ColumnCount = ColumnCount;
+            copy.merges.AddRange(merges);
             for (int c = 0; c < columns.Count; c++)
             {
                 if (columns[c] == null)
@@ -758,6 +767,139 @@ namespace GrapeCity.Documents.Excel
             {
                 NotifyChanged(WorksheetChangeFlags.ValueChanged);
             }
+        }
+
+        // The merged areas of the sheet: none overlaps another, and a merge covers more than one
+        // cell.
+
+        /// <summary>
+        /// Merges one area: merges it overlaps are dropped first.
+        /// </summary>
+        public void AddRange2(CellRange5 range)
+        {
+            range.Normalize();
+            merges.RemoveAll(m => m.Intersects(range));
+            if (range.RowCount > 1 || range.ColumnCount > 1)
+            {
+                merges.Add(range);
+            }
+        }
+
+        public void MergeRanges(IEnumerable<CellRange5> ranges)
+        {
+            foreach (CellRange5 range in ranges)
+            {
+                AddRange2(range);
+            }
+        }
+
+        /// <summary>
+        /// Unmerges: every merge that overlaps one of the ranges is dropped.
+        /// </summary>
+        public void SetRangesCache(IEnumerable<CellRange5> ranges)
+        {
+            foreach (CellRange5 range in ranges)
+            {
+                CellRange5 area = range;
+                merges.RemoveAll(m => m.Intersects(area));
+            }
+        }
+
+        /// <summary>
+        /// The merges that overlap the range.
+        /// </summary>
+        public IEnumerable<CellRange5> GetRangeOverlaps(CellRange5 range)
+        {
+            List<CellRange5> result = new List<CellRange5>();
+            foreach (CellRange5 m in merges)
+            {
+                if (m.Intersects(range))
+                {
+                    result.Add(m);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Whether a merge overlaps one of the ranges.
+        /// </summary>
+        public bool CanMergeRanges(IEnumerable<CellRange5> ranges)
+        {
+            foreach (CellRange5 range in ranges)
+            {
+                foreach (CellRange5 m in merges)
+                {
+                    if (m.Intersects(range))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The merge that holds the cell, or Empty.
+        /// </summary>
+        public CellRange5 GetRangeAt2(int row, int column)
+        {
+            CellRange5? merge = GetRangeNullable(row, column);
+            return merge.HasValue ? merge.Value : CellRange5.Empty;
+        }
+
+        /// <summary>
+        /// The merge that holds the cell, or null.
+        /// </summary>
+        public CellRange5? GetRangeNullable(int row, int column)
+        {
+            foreach (CellRange5 m in merges)
+            {
+                if (m.ContainsCell(column, row))
+                {
+                    return m;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The kind of value a cell holds (None for an empty cell).
+        /// </summary>
+        public ValueFlags GetShapeAt(int row, int column)
+        {
+            CellValueStore store = GetColumn(column, false);
+            return store == null ? ValueFlags.None : store.GetRunType(row);
+        }
+
+        /// <summary>
+        /// A cell's value as text: a text cell's text, any other value written invariantly, null for
+        /// an empty cell.
+        /// </summary>
+        public string GetStringValue(int row, int column)
+        {
+            object value = GetValue(row, column, true);
+            if (value == null || value is string)
+            {
+                return (string)value;
+            }
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Whether a merge overlaps the block.
+        /// </summary>
+        public bool HasCells(int row, int column, int rowCount, int columnCount)
+        {
+            CellRange5 block = new CellRange5(row, column, rowCount, columnCount);
+            foreach (CellRange5 m in merges)
+            {
+                if (m.Intersects(block))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }
