@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
         private Worksheet4 rowHeaderArea;
         private Worksheet4 columnHeaderArea;
         private SpillManager spillStore;
-        private readonly List<CellRange5> merges = new List<CellRange5>();
+        private WorksheetRangeView mergeView;
         private string name;
 
         public Worksheet4(WorksheetCore book, HitTestArea area)
@@ -316,13 +316,8 @@ namespace GrapeCity.Documents.Excel
             {
                 store.InsertSpace(row, count);
             }
-            // Merges below move down; a merge the new rows fall inside grows.
-            for (int i = 0; i < merges.Count; i++)
-            {
-                CellRange5 m = merges[i];
-                m.InsertRows(row, count);
-                merges[i] = m;
-            }
+            // Merges and auto-merge areas below move down; one the new rows fall inside grows.
+            MergeView.ExpandRow(row, count);
             SpillStore.Invalidate();
         }
 
@@ -359,18 +354,28 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public CellRange5 GetUsedRange(CellRange5 bounds)
         {
+            return GetUsedRangeIn(bounds, false);
+        }
+
+        /// <summary>
+        /// The part of <paramref name="bounds"/> that holds cells; with
+        /// <paramref name="includeSpill"/> the cells that spilled array results cover count too.
+        /// </summary>
+        public CellRange5 GetUsedRangeIn(CellRange5 bounds, bool includeSpill)
+        {
             int firstRow = int.MaxValue, lastRow = -1, firstColumn = int.MaxValue, lastColumn = -1;
             int end = Math.Min(bounds.EndColumn, columns.Count);
             for (int c = Math.Max(bounds.Column, 0); c < end; c++)
             {
                 CellValueStore store = columns[c];
-                if (store == null)
+                if (store == null || store.RunCount == 0)
                 {
                     continue;
                 }
-                for (int i = 0; i < store.RunCount; i++)
+                SpanList runs = store.GetRuns(false, includeSpill);
+                for (int i = 0; i < runs.Count; i++)
                 {
-                    SegmentInfo run = store.Runs[i];
+                    SegmentInfo run = runs[i];
                     int start = Math.Max(run.c, bounds.Row);
                     int stop = Math.Min(run.e, bounds.EndRow);
                     if (start >= stop)
@@ -388,6 +393,27 @@ namespace GrapeCity.Documents.Excel
                 return CellRange5.Empty;
             }
             return new CellRange5(firstRow, firstColumn, lastRow - firstRow + 1, lastColumn - firstColumn + 1);
+        }
+
+        public CellRange5 GetUsedRange2(bool includeSpill)
+        {
+            return GetUsedRangeIn(new CellRange5(0, 0, RowCount, ColumnCount), includeSpill);
+        }
+
+        /// <summary>
+        /// The bounds of the merges within the range.
+        /// </summary>
+        public CellRange5 GetUsedRangeOf(CellRange5 bounds)
+        {
+            return MergeView.GetUsedRange(bounds);
+        }
+
+        /// <summary>
+        /// The bounds of all merges.
+        /// </summary>
+        public CellRange5 UsedArea
+        {
+            get { return MergeView.UsedRange; }
         }
 
         public CellRange5 UsedRange
@@ -425,7 +451,15 @@ namespace GrapeCity.Documents.Excel
             copy.name = name;
             copy.RowCount = RowCount;
             copy.ColumnCount = ColumnCount;
-            copy.merges.AddRange(merges);
+            foreach (CellRange5 merge in GetMergedRanges(false))
+            {
+                copy.MergeView.AddRange(merge);
+            }
+            // The auto-merge entries are copied, not shared: their ranges move with their sheet.
+            foreach (IPivotCellInfo info in AutoMergeRanges.Entries)
+            {
+                copy.MergeView.AddInfo(new DrawingAnchor(info.Range, info.Axis, info.Protection, info.Source, info.Region));
+            }
             for (int c = 0; c < columns.Count; c++)
             {
                 if (columns[c] == null)
@@ -769,28 +803,51 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        // The merged areas of the sheet: none overlaps another, and a merge covers more than one
-        // cell.
-
         /// <summary>
-        /// Merges one area: merges it overlaps are dropped first.
+        /// The sheet's merged areas and auto-merge settings (WorksheetRangeView over this store:
+        /// its RangeCollection2 holds the merges, its RangeSpanCollection the auto-merge entries).
         /// </summary>
-        public void AddRange2(CellRange5 range)
+        private WorksheetRangeView MergeView
         {
-            range.Normalize();
-            merges.RemoveAll(m => m.Intersects(range));
-            if (range.RowCount > 1 || range.ColumnCount > 1)
+            get
             {
-                merges.Add(range);
+                if (mergeView == null)
+                {
+                    mergeView = new WorksheetRangeView(this);
+                }
+                return mergeView;
             }
         }
 
+        public RangeCollection2 CellStore
+        {
+            get { return MergeView.CellStore; }
+        }
+
+        public RangeSpanCollection AutoMergeRanges
+        {
+            get { return MergeView.ShapeStore; }
+        }
+
+        public RangeSpanCollection AutoMergeManager
+        {
+            get { return MergeView.ShapeStore; }
+        }
+
+        /// <summary>
+        /// Merges one area.
+        /// </summary>
+        public void AddRange2(CellRange5 range)
+        {
+            MergeView.AddRange(range);
+        }
+
+        /// <summary>
+        /// Merges the areas; each absorbs the merges it overlaps.
+        /// </summary>
         public void MergeRanges(IEnumerable<CellRange5> ranges)
         {
-            foreach (CellRange5 range in ranges)
-            {
-                AddRange2(range);
-            }
+            MergeView.Clear(ranges);
         }
 
         /// <summary>
@@ -798,27 +855,33 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void SetRangesCache(IEnumerable<CellRange5> ranges)
         {
-            foreach (CellRange5 range in ranges)
-            {
-                CellRange5 area = range;
-                merges.RemoveAll(m => m.Intersects(area));
-            }
+            MergeView.SelectAll(ranges);
+        }
+
+        public IEnumerable<CellRange5> GetRangeOverlaps(CellRange5 range)
+        {
+            return MergeView.GetExpanded(range, false);
+        }
+
+        public IEnumerable<CellRange5> GetRangeSetOverlaps(CalcOperand ranges)
+        {
+            return MergeView.GetExpanded(ranges, false);
         }
 
         /// <summary>
-        /// The merges that overlap the range.
+        /// The merges, with <paramref name="includeAutoMerge"/> also the areas auto-merge makes.
         /// </summary>
-        public IEnumerable<CellRange5> GetRangeOverlaps(CellRange5 range)
+        public List<CellRange5> GetMergedRanges(bool includeAutoMerge)
         {
-            List<CellRange5> result = new List<CellRange5>();
-            foreach (CellRange5 m in merges)
-            {
-                if (m.Intersects(range))
-                {
-                    result.Add(m);
-                }
-            }
-            return result;
+            return MergeView.GetRanges(includeAutoMerge);
+        }
+
+        /// <summary>
+        /// The cells of the merges mapped to their index in GetMergedRanges of the same flag.
+        /// </summary>
+        public RangeMap<int> GetMergedIndexes(bool includeAutoMerge)
+        {
+            return MergeView.GetIndexes(includeAutoMerge);
         }
 
         /// <summary>
@@ -826,17 +889,15 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool CanMergeRanges(IEnumerable<CellRange5> ranges)
         {
-            foreach (CellRange5 range in ranges)
-            {
-                foreach (CellRange5 m in merges)
-                {
-                    if (m.Intersects(range))
-                    {
-                        return true;
-                    }
-                }
-            }
-            return false;
+            return MergeView.ContainsAll(ranges);
+        }
+
+        /// <summary>
+        /// Whether the ranges can be merged (none overlaps another).
+        /// </summary>
+        public bool ContainsRanges(IEnumerable<CellRange5> ranges)
+        {
+            return MergeView.ContainsRanges(ranges);
         }
 
         /// <summary>
@@ -844,8 +905,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public CellRange5 GetRangeAt2(int row, int column)
         {
-            CellRange5? merge = GetRangeNullable(row, column);
-            return merge.HasValue ? merge.Value : CellRange5.Empty;
+            return MergeView.GetRangeAt(row, column);
         }
 
         /// <summary>
@@ -853,14 +913,25 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public CellRange5? GetRangeNullable(int row, int column)
         {
-            foreach (CellRange5 m in merges)
-            {
-                if (m.ContainsCell(column, row))
-                {
-                    return m;
-                }
-            }
-            return null;
+            return MergeView.FindRange(row, column);
+        }
+
+        /// <summary>
+        /// The range grown until no merge (and, with the flag, no auto-merge area) is cut by it.
+        /// </summary>
+        public CellRange5 GetRangeRows(CellRange5 range, bool includeAutoMerge)
+        {
+            return MergeView.Offset(range, includeAutoMerge);
+        }
+
+        public void AddAutoMerge(DrawingAnchor info)
+        {
+            MergeView.AddInfo(info);
+        }
+
+        public void ClearAutoMerge(CellRange5 range)
+        {
+            MergeView.RemoveRange(range);
         }
 
         /// <summary>
@@ -891,15 +962,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool HasCells(int row, int column, int rowCount, int columnCount)
         {
-            CellRange5 block = new CellRange5(row, column, rowCount, columnCount);
-            foreach (CellRange5 m in merges)
-            {
-                if (m.Intersects(block))
-                {
-                    return true;
-                }
-            }
-            return false;
+            return MergeView.ContainsAll(new CellRange5[] { new CellRange5(row, column, rowCount, columnCount) });
         }
     }
 }
