@@ -964,5 +964,132 @@ namespace GrapeCity.Documents.Excel
         {
             return MergeView.ContainsAll(new CellRange5[] { new CellRange5(row, column, rowCount, columnCount) });
         }
+
+        // Row and column changes of the sheet (Worksheet2's DeleteRows, InsertColumns and
+        // DeleteColumns run them on the store): the cells move, and the merges with them.
+
+        /// <summary>
+        /// Deletes rows: the cells below move up, merges shrink or move.
+        /// </summary>
+        public void my(int row, int count)
+        {
+            if (count <= 0)
+            {
+                return;
+            }
+            foreach (CellValueStore store in ValueStores)
+            {
+                store.DeleteRange(row, count);
+            }
+            MergeView.CollapseRow(row, count);
+            SpillStore.Invalidate();
+        }
+
+        /// <summary>
+        /// Inserts empty columns: the columns at and after <paramref name="column"/> move right.
+        /// </summary>
+        public void mz(int column, int count)
+        {
+            if (count <= 0)
+            {
+                return;
+            }
+            if (column < columns.Count)
+            {
+                columns.InsertRange(column, new CellValueStore[count]);
+                RenumberColumns(column);
+            }
+            MergeView.ShowRow(column, count);
+            SpillStore.Invalidate();
+        }
+
+        /// <summary>
+        /// Deletes columns: the columns after them move left.
+        /// </summary>
+        public void na(int column, int count)
+        {
+            if (count <= 0)
+            {
+                return;
+            }
+            if (column < columns.Count)
+            {
+                columns.RemoveRange(column, Math.Min(count, columns.Count - column));
+                RenumberColumns(column);
+            }
+            MergeView.SetRowLevel(column, count);
+            SpillStore.Invalidate();
+        }
+
+        private void RenumberColumns(int from)
+        {
+            for (int c = from; c < columns.Count; c++)
+            {
+                if (columns[c] != null)
+                {
+                    columns[c].StoreIndex = c;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether rows can be inserted at <paramref name="row"/> without pushing a merge off the sheet.
+        /// </summary>
+        public bool IsColumnFree(int row, int count)
+        {
+            return MergeView.IsRowExpanded(row, count);
+        }
+
+        /// <summary>
+        /// Whether columns can be inserted at <paramref name="column"/> without pushing a merge off the sheet.
+        /// </summary>
+        public bool IsRowFree(int column, int count)
+        {
+            return MergeView.IsColumnExpanded(column, count);
+        }
+
+        /// <summary>
+        /// Whether cells can be inserted at the range (shifted right or down) without cutting a merge.
+        /// </summary>
+        public bool ai(CellRange5 range, bool shiftRight)
+        {
+            return MergeView.SetExpanded(range, shiftRight);
+        }
+
+        /// <summary>
+        /// Whether the range's cells can be deleted (shifted left or up) without cutting a merge.
+        /// </summary>
+        public bool aj(CellRange5 range, bool shiftLeft)
+        {
+            return MergeView.SetCollapsed(range, shiftLeft);
+        }
+
+        // Copy and move checks and the copy of the merges to another sheet's store (the target
+        // store of Worksheet2's copy and paste).
+
+        public bool ao(CellRange5 source, CellRange5 destination, Worksheet4 target)
+        {
+            return MergeView.Merge(source, destination, target.MergeView);
+        }
+
+        public bool ap(CellRange5 source, int row, int column, Worksheet4 target)
+        {
+            return MergeView.Merge(source, row, column, target.MergeView);
+        }
+
+        public bool aq(CellRange5 source, int row, int column, Worksheet4 target)
+        {
+            return MergeView.MergeArea(source, row, column, target.MergeView);
+        }
+
+        public void at(CellRange5 source, CellRange5 destination, Worksheet4 target)
+        {
+            MergeView.Copy(source, destination, target.MergeView);
+        }
+
+        public void au(CellRange5 source, int row, int column, Worksheet4 target)
+        {
+            MergeView.Copy(source, row, column, target.MergeView);
+        }
     }
 }
