@@ -1091,5 +1091,17 @@ namespace GrapeCity.Documents.Excel
         {
             MergeView.Copy(source, row, column, target.MergeView);
         }
+
+        /// <summary>
+        /// Drops the spilled-result rows every column lays over its stored cells (when the spills
+        /// are gone).
+        /// </summary>
+        public void ResetColumns()
+        {
+            foreach (CellValueStore store in ValueStores)
+            {
+                store.ClearOverlay();
+            }
+        }
     }
 }
