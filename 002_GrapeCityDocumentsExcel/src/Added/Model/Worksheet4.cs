@@ -1103,5 +1103,79 @@ namespace GrapeCity.Documents.Excel
                 store.ClearOverlay();
             }
         }
+
+        /// <summary>
+        /// Writes one value to every cell of the ranges (as SetValueInRange), telling the spill
+        /// results once at the end when <paramref name="notify"/> is set.
+        /// </summary>
+        public void SetValues(IEnumerable<CellRange5> ranges, object value, bool newEntry, bool notify)
+        {
+            foreach (CellRange5 range in ranges)
+            {
+                SetValueInRange(range.Row, range.Column, range.RowCount, range.ColumnCount, value, newEntry, false);
+            }
+            if (notify)
+            {
+                NotifyChanged(WorksheetChangeFlags.ValueChanged);
+            }
+        }
+
+        /// <summary>
+        /// Reorders the block after a sort: line i of the block (a row, or a column when
+        /// <paramref name="byColumns"/>) goes to line positions[i]. Every cell keeps its kind and
+        /// value (a formula its formula, recalculated).
+        /// </summary>
+        public void FillRange(int row, int column, int rowCount, int columnCount, bool byColumns, int[] positions)
+        {
+            int count = byColumns ? columnCount : rowCount;
+            int across = byColumns ? rowCount : columnCount;
+            CellValueEntry[] line = new CellValueEntry[count];
+            for (int k = 0; k < across; k++)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    line[i] = byColumns ? GetEntry(row + k, column + i) : GetEntry(row + i, column + k);
+                }
+                for (int i = 0; i < count; i++)
+                {
+                    int target = positions[i];
+                    if (byColumns)
+                    {
+                        PutEntry(row + k, column + target, line[i]);
+                    }
+                    else
+                    {
+                        PutEntry(row + target, column + k, line[i]);
+                    }
+                }
+            }
+            SpillStore.Invalidate();
+        }
+
+        private CellValueEntry GetEntry(int row, int column)
+        {
+            CellValueStore store = GetColumn(column, false);
+            if (store == null)
+            {
+                return default(CellValueEntry);
+            }
+            int valueIndex;
+            CellValueEntry entry = store.GetValue(row, out valueIndex, false);
+            // A spilled value belongs to its formula's result, not to the cell; it does not move.
+            if (entry.Flags == ValueFlags.SpillValue)
+            {
+                return default(CellValueEntry);
+            }
+            return entry;
+        }
+
+        private void PutEntry(int row, int column, CellValueEntry entry)
+        {
+            CellValueStore store = GetColumn(column, entry.Flags != ValueFlags.None);
+            if (store != null)
+            {
+                store.SetValue(entry, row, 1);
+            }
+        }
     }
 }
