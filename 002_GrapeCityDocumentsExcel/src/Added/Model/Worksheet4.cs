@@ -719,27 +719,11 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (CellRange5 range in ranges)
             {
-                int end = Math.Min(range.EndColumn, columns.Count);
-                for (int c = Math.Max(range.Column, 0); c < end; c++)
+                foreach (object value in StoredValues(range))
                 {
-                    CellValueStore store = columns[c];
-                    if (store == null)
+                    if (value is double)
                     {
-                        continue;
-                    }
-                    for (int i = 0; i < store.RunCount; i++)
-                    {
-                        SegmentInfo run = store.Runs[i];
-                        int start = Math.Max(run.c, range.Row);
-                        int stop = Math.Min(run.e, range.EndRow);
-                        for (int r = start; r < stop; r++)
-                        {
-                            object value = store.GetValueObject(r, true);
-                            if (value is double)
-                            {
-                                yield return (double)value;
-                            }
-                        }
+                        yield return (double)value;
                     }
                 }
             }
@@ -749,6 +733,28 @@ namespace GrapeCity.Documents.Excel
         /// Whether a cell of the range holds the value (numbers by value, texts ignoring case).
         /// </summary>
         public bool FindValue(CellRange5 range, object value)
+        {
+            foreach (object cell in StoredValues(range))
+            {
+                if (cell is string && value is string)
+                {
+                    if (string.Equals((string)cell, (string)value, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return true;
+                    }
+                }
+                else if (object.Equals(cell, value))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The values of the stored cells of a range, column by column; cells no run holds are passed over.
+        /// </summary>
+        private IEnumerable<object> StoredValues(CellRange5 range)
         {
             int end = Math.Min(range.EndColumn, columns.Count);
             for (int c = Math.Max(range.Column, 0); c < end; c++)
@@ -765,22 +771,10 @@ namespace GrapeCity.Documents.Excel
                     int stop = Math.Min(run.e, range.EndRow);
                     for (int r = start; r < stop; r++)
                     {
-                        object cell = store.GetValueObject(r, true);
-                        if (cell is string && value is string)
-                        {
-                            if (string.Equals((string)cell, (string)value, StringComparison.OrdinalIgnoreCase))
-                            {
-                                return true;
-                            }
-                        }
-                        else if (object.Equals(cell, value))
-                        {
-                            return true;
-                        }
+                        yield return store.GetValueObject(r, true);
                     }
                 }
             }
-            return false;
         }
 
         /// <summary>
