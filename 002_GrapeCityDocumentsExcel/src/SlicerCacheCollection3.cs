@@ -19,6 +19,8 @@ namespace GrapeCity.Documents.Excel
 
     public string BuildName(etp caches, string name, string sourceName) => SlicerNameGenerator.CreateTimelineName((SlicerCacheList) caches, name, sourceName);
 
+    string etq.ahy(etp caches, string name, string sourceName) => this.BuildName(caches, name, sourceName);
+
     /// <summary>
     /// Removes the cache whose field name matches the shape, but only once no slicer on any sheet
     /// uses that field any more.

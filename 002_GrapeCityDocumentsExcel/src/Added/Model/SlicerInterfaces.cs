@@ -67,5 +67,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         etp qe { get; }
 
         void RemoveCache(IShape2 shape);
+
+        /// <summary>A free name for a new timeline cache of the source (SlicerCacheCollection3.BuildName).</summary>
+        string ahy(etp caches, string name, string sourceName);
     }
 }

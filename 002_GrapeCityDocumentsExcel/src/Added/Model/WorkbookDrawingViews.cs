@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// The workbook as its drawings reach it (SpreadsheetDocument is the one kind): the slicer
+    /// caches (kf) and timeline caches (kg), the sheets that hold drawings, a slicer or shape found
+    /// by name, the culture and the measurer of text the chart layout uses.
+    /// </summary>
+    internal interface etu
+    {
+        eto kf { get; }
+
+        etq kg { get; }
+
+        FormatContext Culture { get; }
+
+        IEnumerable<IDrawingAnchor> Worksheets { get; }
+
+        /// <summary>The slicer of a name on any cache of the workbook; null when there is none.</summary>
+        etl auq(string slicerName);
+
+        /// <summary>The shape of a name on the workbook's drawings; null when there is none.</summary>
+        IShape2 aur(string shapeName);
+
+        /// <summary>The text measurer the chart layout sizes its labels with (the PDF one).</summary>
+        object TextMeasurer
+        {
+            get { return SharedPdfTextMeasurer.Instance; }
+        }
+    }
+
+    /// <summary>
+    /// The workbook's slicer caches (SlicerCacheStore is the one kind): the cache list (pv), a
+    /// free cache name for a source (ahq), and the release of a slicer's cache when the slicer
+    /// leaves its sheet (ahp).
+    /// </summary>
+    internal interface eto
+    {
+        SlicerCacheCollection2 pv { get; }
+
+        string ahq(SlicerCacheListBase caches, string sourceName, string name);
+
+        void ahp(Slicer3 slicer);
+    }
+
+    /// <summary>
+    /// What a sheet gives its drawings under po; a worksheet has none (Worksheet2 throws on it).
+    /// No member of it is read.
+    /// </summary>
+    internal interface eyo
+    {
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    using GrapeCity.Documents.Excel.Drawing;
+
+    /// <summary>
+    /// The workbook's slicer caches (SpreadsheetDocument.Charts): the list of caches, their names,
+    /// and dropping a cache once no slicer uses it.
+    /// </summary>
+    internal class SlicerCacheStore : eto
+    {
+        private readonly SpreadsheetDocument document;
+        private readonly SlicerCacheCollection2 caches = new SlicerCacheCollection2();
+
+        public SlicerCacheStore(SpreadsheetDocument document)
+        {
+            this.document = document;
+        }
+
+        public SlicerCacheCollection2 pv
+        {
+            get { return this.caches; }
+        }
+
+        /// <summary>
+        /// A name for a new cache of the source: the name given, else "Slicer_" and the source
+        /// name (with a number added while a cache has it already).
+        /// </summary>
+        public string ahq(SlicerCacheListBase list, string sourceName, string name)
+        {
+            return SlicerNameGenerator.CreateSlicerName((SlicerCacheCollection2)list, sourceName, name);
+        }
+
+        /// <summary>
+        /// The slicer leaves its cache; the cache goes when no slicer is left on it.
+        /// </summary>
+        public void ahp(Slicer3 slicer)
+        {
+            if (slicer == null)
+            {
+                return;
+            }
+            for (int i = 0; i < this.caches.Count; i++)
+            {
+                ISlicerCache2 cache = this.caches[i];
+                SlicerList slicers = cache.py;
+                if (slicers == null || !slicers.Contains(slicer))
+                {
+                    continue;
+                }
+                slicers.Remove(slicer);
+                if (slicers.Count == 0)
+                {
+                    this.caches.RemoveAt(i);
+                }
+                return;
+            }
+        }
+    }
+
+    internal partial class SpreadsheetDocument
+    {
+        eto etu.kf
+        {
+            get { return this.Charts; }
+        }
+
+        etq etu.kg
+        {
+            get { return this.Pictures; }
+        }
+    }
+}
