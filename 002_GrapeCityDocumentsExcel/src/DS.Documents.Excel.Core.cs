@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Gets keys of all comments.
 		/// </summary>
-		public IntervalSet<int> Positions
+		public RangeMap<int> Positions
 		{
 			get
 			{

@@ -429,7 +429,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void ApplyNumberFormats()
 		{
-			IntervalSet<int> formats = new IntervalSet<int>();
+			RangeMap<int> formats = new RangeMap<int>();
 			foreach (PivotField field in PivotFields)
 			{
 				if (field.Axis == AxisType2.AxisCol || field.Axis == AxisType2.AxisRow)

@@ -240,6 +240,16 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>Moves every cell of the map by the offsets (rows, then columns).</summary>
+        public void ar(int rowOffset, int columnOffset)
+        {
+            this.bands = null;
+            foreach (CalcOperand cells in this.regions.Values)
+            {
+                cells.x(rowOffset, columnOffset, 0, 0);
+            }
+        }
+
         // ---- reading ----
 
         /// <summary>The value of a cell, or the default value.</summary>
