@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   internal class CommentRecord
   {
-    public Worksheet Sheet;
+    public Worksheet2 Sheet;
     public string Text;
     public Dictionary<string, object> Location;
     public int? CommentState;
