@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel.Template
     }
 
     /// <summary>
-    /// ReferenceToken, CellReferenceToken, RangeReferenceToken and StyleReferenceToken all hold one
+    /// ReferenceToken, CellAnchorToken, RangeReferenceToken and StyleReferenceToken all hold one
     /// CellResult. Only the token type tells them apart.
     /// </summary>
     internal class ReferenceToken : FormulaToken
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel.Template
         }
     }
 
-    internal class CellReferenceToken : FormulaToken
+    internal class CellAnchorToken : FormulaToken
     {
         private CellResult anchor;
         public CellResult Anchor

@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ICollection<CellComment> Comments { get; }
 
-        IEnumerable<CommentThread> CommentsThreaded { get; }
+        IEnumerable<GrapeCity.Documents.Excel.CommentThread> CommentsThreaded { get; }
 
         IDrawingCommentHost pq { get; }
 
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         etd aai { get; }
 
-        void AddThreadedComment(CommentThread thread);
+        void AddThreadedComment(GrapeCity.Documents.Excel.CommentThread thread);
 
         CellFormat4 ahd(int row, int column);
 
