@@ -158,12 +158,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 k = "cycle",
                 j = "10",
-                g = { new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = GrapeCity.Documents.Excel.Drawing.OOModels.PresetColorName.accent1},
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = GrapeCity.Documents.Excel.Drawing.OOModels.PresetColorName.accent2},
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = GrapeCity.Documents.Excel.Drawing.OOModels.PresetColorName.accent3},
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = GrapeCity.Documents.Excel.Drawing.OOModels.PresetColorName.accent4},
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = GrapeCity.Documents.Excel.Drawing.OOModels.PresetColorName.accent5},
-                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = GrapeCity.Documents.Excel.Drawing.OOModels.PresetColorName.accent6},},
+                g = { new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent1},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent2},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent3},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent4},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent5},
+                    new GrapeCity.Documents.Excel.Drawing.OOModels.PresetColor() { bf = PresetColorName.accent6},},
                 h = {new GrapeCity.Documents.Excel.Drawing.OOModels.ftl(),
                     new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 60000} },
                     new GrapeCity.Documents.Excel.Drawing.OOModels.ftl() { c = new GrapeCity.Documents.Excel.Drawing.OOModels.PercentageTransform(){ b = 80000},
@@ -4539,9 +4539,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             GrapeCity.Documents.Excel.Drawing.OOModels.ftf chartSeries = null;
             if (this.extendedModel != null)
             {
-                // reuse fills the stored extended element itself; otherwise extendedModel.a() is
+                // reuse fills the stored extended element itself; otherwise extendedModel.Clone() is
                 // filled.
-                chartSeries = reuse ? this.extendedModel : this.extendedModel.a();
+                chartSeries = reuse ? this.extendedModel : this.extendedModel.Clone();
             }
             else
             {

@@ -213,12 +213,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fgn
     {
         public string d;
-        public fgm e;
+        public StringCache e;
         public ExtensionListWithFlag f;
     }
 
-    /// <summary>Cached strings (CT_StrData): the point count and the points.</summary>
-    internal class fgm
+    /// <summary>Cached strings (CT_StrData): the point count and the points (the readers name it fgm).</summary>
+    internal class StringCache
     {
         public UnsignedIntValue d;
         public List<StringPoint> e = new List<StringPoint>();

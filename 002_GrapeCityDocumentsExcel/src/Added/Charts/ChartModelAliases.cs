@@ -26,3 +26,4 @@ global using ExtensionEntry = GrapeCity.Documents.Excel.Drawing.OOModels.Extensi
 global using fhm = GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement;
 global using fif = GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSymbolElement;
 global using fig = GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSizeElement;
+global using fgm = GrapeCity.Documents.Excel.Drawing.OOModels.StringCache;

@@ -192,7 +192,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fgj g;
         public fgi h;
         public fgn i;
-        public fgm j;
+        public StringCache j;
     }
 
     /// <summary>Values (CT_NumDataSource): a number reference or literal numbers.</summary>
@@ -231,7 +231,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class MultiLevelStringCache
     {
         public UnsignedIntValue d;
-        public List<fgm> e = new List<fgm>();
+        public List<StringCache> e = new List<StringCache>();
         public ExtensionListWithFlag f;
     }
 

@@ -1,0 +1,294 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// A series of an extended chart (cx:series): its text, shape properties, data points, data
+    /// reference, layout settings and axis ids, with the series attributes (layoutId, hidden,
+    /// ownerIdx, uniqueId, formatIdx). Data labels (g) and trendlines (r) stay on the base, which
+    /// Drawing/ChartSeries.cs reaches by a cast.
+    /// </summary>
+    internal class ftf : SeriesBase
+    {
+        /// <summary>tx</summary>
+        public new SeriesText a;
+        /// <summary>spPr</summary>
+        public new ShapePropertiesModel b;
+        /// <summary>valueColors (kept as read)</summary>
+        public new fpx c;
+        /// <summary>valueColorPositions (kept as read)</summary>
+        public new fsx d;
+        /// <summary>dataPt</summary>
+        public new List<DataPoint> e = new List<DataPoint>();
+        /// <summary>The series index, when one was given.</summary>
+        public new fqa g;
+        /// <summary>layoutPr</summary>
+        public fsq h;
+        /// <summary>axisId</summary>
+        public List<fqb> i = new List<fqb>();
+        /// <summary>extLst</summary>
+        public List<ExtensionItem> l = new List<ExtensionItem>();
+        /// <summary>layoutId</summary>
+        public fqx m;
+        /// <summary>hidden</summary>
+        public bool n;
+        /// <summary>ownerIdx</summary>
+        public uint? o;
+        /// <summary>uniqueId</summary>
+        public new string r;
+        /// <summary>formatIdx</summary>
+        public uint? s;
+        /// <summary>The colour palette the series' points take their colours from.</summary>
+        public ftn u;
+        /// <summary>dataId: the references of the categories and values.</summary>
+        public ftg al;
+
+        /// <summary>
+        /// A copy of the series element; the lists are new, the parts they hold are shared.
+        /// </summary>
+        public ftf Clone()
+        {
+            var copy = (ftf)this.MemberwiseClone();
+            copy.e = this.e != null ? new List<DataPoint>(this.e) : null;
+            copy.i = this.i != null ? new List<fqb>(this.i) : null;
+            copy.l = this.l != null ? new List<ExtensionItem>(this.l) : null;
+            return copy;
+        }
+    }
+
+    /// <summary>The layout of an extended series (ST_SeriesLayout).</summary>
+    internal enum fqx
+    {
+        boxWhisker,
+        clusteredColumn,
+        funnel,
+        paretoLine,
+        regionMap,
+        sunburst,
+        treemap,
+        waterfall,
+    }
+
+    /// <summary>An unsigned index element of an extended series.</summary>
+    internal class fqa
+    {
+        public uint b;
+    }
+
+    /// <summary>An axis id of an extended series (cx:axisId: val).</summary>
+    internal class fqb
+    {
+        public uint b;
+
+        public fqb a()
+        {
+            return (fqb)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>The colours by value of a region map series (cx:valueColors), kept as read.</summary>
+    internal class fpx
+    {
+        public fpx a()
+        {
+            return (fpx)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>The value positions of those colours (cx:valueColorPositions), kept as read.</summary>
+    internal class fsx
+    {
+        public fsx a()
+        {
+            return (fsx)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>The geography of a region map series (cx:geography), kept as read.</summary>
+    internal class fsm
+    {
+        public fsm a()
+        {
+            return (fsm)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>
+    /// The data reference of an extended series: the formulas of its categories (c) and of its
+    /// values (d).
+    /// </summary>
+    internal class ftg
+    {
+        public string c;
+        public string d;
+
+        public ftg a()
+        {
+            return (ftg)this.MemberwiseClone();
+        }
+    }
+
+    /// <summary>
+    /// The layout settings of an extended series (cx:layoutPr): parent label layout, region
+    /// label layout, visibility flags, aggregation, binning, geography, statistics, subtotals.
+    /// </summary>
+    internal class fsq
+    {
+        /// <summary>parentLabelLayout</summary>
+        public fqz j;
+        /// <summary>regionLabelLayout</summary>
+        public frb k;
+        /// <summary>visibility</summary>
+        public frc l;
+        /// <summary>aggregation (categorical bins)</summary>
+        public fre m;
+        /// <summary>binning</summary>
+        public frf n;
+        /// <summary>geography</summary>
+        public fsm o;
+        /// <summary>statistics</summary>
+        public fso p;
+        /// <summary>subtotals</summary>
+        public fsp q;
+        /// <summary>extLst</summary>
+        public List<ExtensionItem> r = new List<ExtensionItem>();
+
+        /// <summary>
+        /// A copy of the settings; the extension list is new, the parts are shared.
+        /// </summary>
+        public fsq a()
+        {
+            var copy = (fsq)this.MemberwiseClone();
+            copy.r = this.r != null ? new List<ExtensionItem>(this.r) : null;
+            return copy;
+        }
+    }
+
+    /// <summary>parentLabelLayout (val).</summary>
+    internal class fqz
+    {
+        public fqy b;
+    }
+
+    /// <summary>
+    /// How the labels of parent categories are laid out (ST_ParentLabelLayout); the members
+    /// match ParentDataLabelOptions one for one.
+    /// </summary>
+    internal enum fqy
+    {
+        none,
+        banner,
+        overlapping,
+    }
+
+    /// <summary>regionLabelLayout (val).</summary>
+    internal class frb
+    {
+        public RegionLabelLayoutKind b;
+    }
+
+    /// <summary>Which region labels a region map shows (ST_RegionLabelLayout).</summary>
+    internal enum RegionLabelLayoutKind
+    {
+        none,
+        bestFitOnly,
+        showAll,
+    }
+
+    /// <summary>
+    /// The visibility flags of an extended series (cx:visibility): connector lines (k), mean
+    /// line (m), mean marker (o), non-outliers (q), outliers (s).
+    /// </summary>
+    internal class frc
+    {
+        public bool k;
+        public bool m;
+        public bool o;
+        public bool q;
+        public bool s;
+    }
+
+    /// <summary>The aggregation of a histogram by category (cx:aggregation): no content.</summary>
+    internal class fre
+    {
+    }
+
+    /// <summary>
+    /// The binning of a histogram (cx:binning): bin size (f) or bin count (g), -1 when absent,
+    /// the closed side of the intervals (h), and the overflow (i) and underflow (j) texts, each
+    /// "auto" or a number.
+    /// </summary>
+    internal class frf
+    {
+        public double f = -1;
+        public long g = -1;
+        public frd? h;
+        public string i;
+        public string j;
+    }
+
+    /// <summary>The closed side of a bin's interval (ST_IntervalClosedSide): left or right.</summary>
+    internal enum frd
+    {
+        l,
+        r,
+    }
+
+    /// <summary>The statistics of a box and whisker series (cx:statistics: quartileMethod).</summary>
+    internal class fso
+    {
+        public fsn c;
+    }
+
+    /// <summary>How quartiles are computed (ST_QuartileMethod).</summary>
+    internal enum fsn
+    {
+        inclusive,
+        exclusive,
+    }
+
+    /// <summary>The subtotal points of a waterfall series (cx:subtotals: idx list).</summary>
+    internal class fsp
+    {
+        public List<uint> b = new List<uint>();
+    }
+
+    /// <summary>
+    /// A colour palette (meth, id, the colours and their brightness variations), as a chart
+    /// colour style gives it.
+    /// </summary>
+    internal class ftn
+    {
+        /// <summary>the colours</summary>
+        public List<PresetColor> g = new List<PresetColor>();
+        /// <summary>the variations, one brightness row each</summary>
+        public List<ftl> h = new List<ftl>();
+        /// <summary>id</summary>
+        public string j;
+        /// <summary>meth: cycle, withinLinear or withinLinearReversed</summary>
+        public string k;
+    }
+
+    /// <summary>A variation of a colour palette: its luminance modulation (c) and offset (d).</summary>
+    internal class ftl
+    {
+        public PercentageTransform c;
+        public PercentageTransform d;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// How the labels of parent categories of a treemap or sunburst series are laid out.
+    /// </summary>
+    public enum ParentDataLabelOptions
+    {
+        /// <summary>No parent labels.</summary>
+        None,
+        /// <summary>Parent labels as banners above their categories.</summary>
+        Banner,
+        /// <summary>Parent labels over their categories.</summary>
+        Overlapping,
+    }
+}
