@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       // Only a change to the number format code concerns charts, since they may show cell formats
       // on their axes and labels.
-      if (e.Format != null && (e.Format.Parts & StyleParts.FormatCode) == StyleParts.FormatCode)
+      if (e.Format != null && (e.Format.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode)
       {
         foreach (var shape in this.shapes)
         {
