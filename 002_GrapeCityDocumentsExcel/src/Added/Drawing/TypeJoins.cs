@@ -1,0 +1,7 @@
+// Names of other versions for classes that stand (rule 1), joined here for the drawing model's area.
+
+// The pivot date grouping (aylt.cs, PivotTable2.cs, PivotDateGroupHelper.cs, DateRangeState.cs,
+// CalcRangeInfo.cs, StateBinding.cs) names the group-by unit CalcAnchor (None, Range, Seconds,
+// Minutes, Hours, Days, Months, Quarters, Years): it is GroupByType, the same members in the same
+// order, which the pivot cache reader fills from fieldGroup/rangePr groupBy.
+global using CalcAnchor = GrapeCity.Documents.Excel.GroupByType;
