@@ -34,9 +34,9 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private bxe scope;
+        private StyleTargets scope;
 
-        public bxe Scope
+        public StyleTargets Scope
         {
             get
             {
@@ -54,10 +54,10 @@ namespace GrapeCity.Documents.Excel
         /// Flags are tested cell, row, column in turn; only the first set one counts, and none
         /// gives null.
         /// </summary>
-        public CellRange3 GetStyles(bxe styleType)
+        public CellRange3 GetStyles(StyleTargets styleType)
         {
             CellRange3 result = null;
-            if ((styleType & bxe.CellStyle) == bxe.CellStyle)
+            if ((styleType & StyleTargets.CellStyle) == StyleTargets.CellStyle)
             {
                 // Dictionary order is undefined, so keys are sorted to emit ranges by ascending
                 // index.
@@ -73,12 +73,12 @@ namespace GrapeCity.Documents.Excel
                     result.Add(range, true);
                 }
             }
-            else if ((styleType & bxe.RowStyle) == bxe.RowStyle)
+            else if ((styleType & StyleTargets.RowStyle) == StyleTargets.RowStyle)
             {
                 // Returns the stored collection itself, not a copy.
                 result = this.Styles.RowStyles;
             }
-            else if ((styleType & bxe.ColumnStyle) == bxe.ColumnStyle)
+            else if ((styleType & StyleTargets.ColumnStyle) == StyleTargets.ColumnStyle)
             {
                 result = this.Styles.ColumnStyles;
             }
