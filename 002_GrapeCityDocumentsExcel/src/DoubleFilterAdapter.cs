@@ -5,9 +5,9 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   internal class DoubleFilterAdapter : IValueFilter
   {
-    private readonly DoubleFilterPredicate predicate;
+    private readonly NumberPredicate predicate;
 
-    internal DoubleFilterAdapter(DoubleFilterPredicate predicate) => this.predicate = predicate;
+    internal DoubleFilterAdapter(NumberPredicate predicate) => this.predicate = predicate;
 
     public bool Accept(FilterContext context, int row, int column, object value, bool flag)
     {

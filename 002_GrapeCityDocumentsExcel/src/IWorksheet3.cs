@@ -926,7 +926,7 @@ namespace GrapeCity.Documents.Excel
 		Column = 32
 	}
 
-	internal interface ITableReference
+	internal partial interface ITableReference
 	{
 		IEnumerable<int> ColumnIndexes { get; }
 

@@ -1371,7 +1371,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
         }
 
-        private static string FormatFormula(string formula, CalcSource source)
+        private static string FormatFormula(string formula, IEvaluationOptions source)
         {
             FormatContext iFormat = source.ia;
             string value = source.jl.da.hs(formula, iFormat.m, false, false);

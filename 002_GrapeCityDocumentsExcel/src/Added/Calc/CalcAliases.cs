@@ -27,6 +27,9 @@ global using ValueParseUtil = GrapeCity.Documents.Excel.NumberParser2;
 // The formula a template expression is written for (its text and base cell).
 global using FormulaContext2 = GrapeCity.Documents.Excel.ParsedFormula;
 global using CellResult = GrapeCity.Documents.Excel.CellReference;
+// A parsed formula as a sheet feature holds it (FormulaFeature.Formula is its ISelectionState.TableRef;
+// SheetFeatureSet and the template writer take it from ICalcEngine.GetTableReference): the table reference.
+global using ConditionalFormula = GrapeCity.Documents.Excel.ITableReference;
 global using CellResultKind = GrapeCity.Documents.Excel.CellReferenceFlags;
 // The function bases by the result they compute first: a number (NumberFunction), a text
 // (TextFunction), a range or array (ValueFunction), one element (ElementFunction) or a logical value

@@ -331,4 +331,10 @@ namespace GrapeCity.Documents.Excel
         public int ogi => StartIndex;
         public int b => EndIndex;
     }
+
+    /// <summary>A feature's parsed formula under the letter FormulaFeature/SheetFeatureSet call: x its copy for another sheet (Intersect).</summary>
+    internal partial interface ITableReference
+    {
+        ITableReference x(IWorksheet3 source, IWorksheet3 target) => Intersect(source, target);
+    }
 }
