@@ -8,11 +8,11 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class AutoFilterReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
         private bool isSpreadFilter;
         private AutoFilter autoFilter;
 
-        public AutoFilterReader(Worksheet worksheet, DxfXmlWriter book)
+        public AutoFilterReader(Worksheet2 worksheet, DxfXmlWriter book)
             : base()
         {
             this.worksheet = worksheet;

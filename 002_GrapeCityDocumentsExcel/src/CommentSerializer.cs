@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
     /// Only shapes of type Comment are written, in their order in sheet.Shapes. Threaded comments
     /// go through ThreadedCommentSerializer.
     /// </summary>
-    internal static void WriteComments(Worksheet sheet, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
+    internal static void WriteComments(Worksheet2 sheet, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
     {
       List<DrawingShape> shapeList = new List<DrawingShape>();
       foreach (DrawingShape shape in sheet.Shapes)
@@ -230,7 +230,7 @@ namespace GrapeCity.Documents.Excel
     /// Reads until the EndArray at the depth current on entry, so arrays nested inside comment
     /// objects do not end the loop.
     /// </summary>
-    internal static IList<CommentRecord> ReadComments(Worksheet sheet, JsonStreamReader reader)
+    internal static IList<CommentRecord> ReadComments(Worksheet2 sheet, JsonStreamReader reader)
     {
       IList<CommentRecord> records = (IList<CommentRecord>) new List<CommentRecord>();
       int depth = reader.ol;
@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel
       // Holds, per sheet index, the names of existing shapes other than comments. Comments are not
       // collected, so clashes are checked only against other shape kinds.
       Dictionary<int, System.Collections.Generic.HashSet<string>> dictionary = new Dictionary<int, System.Collections.Generic.HashSet<string>>();
-      foreach (Worksheet worksheet in workbook.al)
+      foreach (Worksheet2 worksheet in workbook.al)
       {
         System.Collections.Generic.HashSet<string> hashSet = new System.Collections.Generic.HashSet<string>();
         foreach (DrawingShape shape in worksheet.Shapes)
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Excel
           double num4 = record.Height.Value - (double) CommentSerializer.SizeOffset;
           // columnWidths and rowHeights must hold an entry for every sheet a record names, or the
           // lookup throws.
-          Worksheet worksheet = workbook.al[record.Sheet.Name];
+          Worksheet2 worksheet = workbook.al[record.Sheet.Name];
           AxisStore columnSpans = worksheet.ColumnSpans;
           AnchorCollection<double> colWidthInfo = columnWidths[record.Sheet.Name].au();
           colWidthInfo.ac(columnSpans.ao, 0.0);

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class ConditionalFormattingReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
         private FormulaCache formulaCache;
         /// <summary>
         /// Holds the rule built most recently. Each cfRule element replaces it, and FinishElement
@@ -26,7 +26,7 @@ namespace GrapeCity.Documents.Excel
         /// the rule at -1 rather than keeping the raw value.
         /// </summary>
         private Dictionary<int, int> dxfIdMap;
-        public ConditionalFormattingReader(Worksheet sheet, Dictionary<int, int> dxfIdMap)
+        public ConditionalFormattingReader(Worksheet2 sheet, Dictionary<int, int> dxfIdMap)
         {
             this.worksheet = sheet;
             this.b = "conditionalFormatting";
@@ -463,7 +463,7 @@ namespace GrapeCity.Documents.Excel
                 this.formulaCache.bv.Add(this.currentRule);
             this.currentRule = (ConditionalFormatRule?) null;
         }
-        private static bool ValidateFormulas(Worksheet sheet, ConditionalFormatRule item, InvalidFormulaHandling handling)
+        private static bool ValidateFormulas(Worksheet2 sheet, ConditionalFormatRule item, InvalidFormulaHandling handling)
         {
             // The callback logs each invalid formula with the sheet name, range and handling mode.
             // The returned bool decides whether the rule is kept.

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     {
         private readonly CustomFilter filters;
 
-        private CustomFilter condition;
+        private FilterCondition condition;
 
         public CustomFilterReader(CustomFilter filters)
             : base()
@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Reset()
         {
-            this.condition = new CustomFilter();
+            this.condition = new FilterCondition();
             // The condition is listed at Reset, before its attributes are read.
             this.filters.Conditions.Add(this.condition);
         }
@@ -40,28 +40,28 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                this.condition.i = reader.aam();
+                this.condition.Value = reader.aam();
                 return;
             }
             // Reached only for "operator". The parse is case-insensitive and throws on an unknown
             // name.
-            this.condition.h = (CustomFilterOperator)Enum.Parse(typeof(CustomFilterOperator), reader.aam(), true);
+            this.condition.Operator = (ComparisonOperator)Enum.Parse(typeof(ComparisonOperator), reader.aam(), true);
         }
 
         public override void Apply()
         {
-            bool mIsTheme = this.condition.i != null;
+            bool mIsTheme = this.condition.Value != null;
             if (mIsTheme)
             {
-                // A value containing * or ? is treated as a pattern. For example, "ab*" sets j to
-                // "ab*" and f to true, and sets g to true only for NotEqual.
-                Match match = Regex.Match(this.condition.i, "[*?]", RegexOptions.CultureInvariant);
+                // A value containing * or ? is treated as a pattern. For example, "ab*" sets the
+                // pattern to "ab*" and HasWildcard, and IsExactMatch only for NotEqual.
+                Match match = Regex.Match(this.condition.Value, "[*?]", RegexOptions.CultureInvariant);
                 bool mIsTheme1 = match.Success;
                 if (mIsTheme1)
                 {
-                    this.condition.j = this.condition.i;
-                    this.condition.f = true;
-                    this.condition.g = this.condition.h == CustomFilterOperator.NotEqual;
+                    this.condition.ValuePattern = this.condition.Value;
+                    this.condition.HasWildcard = true;
+                    this.condition.IsExactMatch = this.condition.Operator == ComparisonOperator.NotEqual;
                 }
             }
         }

@@ -14,11 +14,11 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   internal class DataValidationsReader : SheetPartBase
   {
-    private readonly Worksheet worksheet;
+    private readonly Worksheet2 worksheet;
     private IDataValidation dataValidations;
     private IList<DataValidation3> validationItems;
 
-    public DataValidationsReader(Worksheet sheet)
+    public DataValidationsReader(Worksheet2 sheet)
     {
       this.worksheet = sheet;
       this.b = "dataValidations";
@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel
       }
     }
 
-    private static bool ValidateFormulas(Worksheet sheet, DataValidation3 item, InvalidFormulaHandling handling) => ConditionalFormatValidator.g(sheet, item, handling, (e, h) => DataValidationsReader.logger.LogWarning((Exception) e, "Catch InvalidFormulaException in data validation formula: sheet[{SheetName}], range[{Range}], handling[{InvalidFormulaHandling}]", new object[3]
+    private static bool ValidateFormulas(Worksheet2 sheet, DataValidation3 item, InvalidFormulaHandling handling) => ConditionalFormatValidator.g(sheet, item, handling, (e, h) => DataValidationsReader.logger.LogWarning((Exception) e, "Catch InvalidFormulaException in data validation formula: sheet[{SheetName}], range[{Range}], handling[{InvalidFormulaHandling}]", new object[3]
     {
       (object) sheet.Name,
       (object) item.y,

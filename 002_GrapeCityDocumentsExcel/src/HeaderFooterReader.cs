@@ -5,11 +5,11 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class HeaderFooterReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
 
-        private HeaderFooter headerFooter;
+        private HeaderFooterOptions headerFooter;
 
-        public HeaderFooterReader(Worksheet worksheet)
+        public HeaderFooterReader(Worksheet2 worksheet)
             : base()
         {
             this.worksheet = worksheet;
@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
         public override void Reset()
         {
             // A new HeaderFooter is made for each object, and Apply replaces the worksheet's one.
-            this.headerFooter = new HeaderFooter();
+            this.headerFooter = new HeaderFooterOptions();
         }
 
         public override void ReadAttribute(JsonReader reader)
@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel
             string str = mIsTheme;
             if (str == "differentOddEven")
             {
-                this.headerFooter.obr = reader.aaj();
+                this.headerFooter.nnx = reader.aaj();
             }
             else if (str == "differentFirst")
             {
@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override void Apply()
         {
-            this.worksheet.CellStoreAccess.zr = this.headerFooter;
+            this.worksheet.PrintSetup.Margins = this.headerFooter;
         }
     }
 }

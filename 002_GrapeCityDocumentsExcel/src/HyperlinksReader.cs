@@ -11,9 +11,9 @@ namespace GrapeCity.Documents.Excel
     {
         private System.Collections.Generic.Dictionary<string, ImagePart2> links;
 
-        private Worksheet worksheet;
+        private Worksheet2 worksheet;
 
-        public HyperlinksReader(Worksheet worksheet, System.Collections.Generic.Dictionary<string, ImagePart2> links)
+        public HyperlinksReader(Worksheet2 worksheet, System.Collections.Generic.Dictionary<string, ImagePart2> links)
             : base()
         {
             this.worksheet = worksheet;

@@ -5,9 +5,9 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class MergeCellsReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
 
-        public MergeCellsReader(Worksheet worksheet)
+        public MergeCellsReader(Worksheet2 worksheet)
             : base()
         {
             this.worksheet = worksheet;

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class PageBreaksReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
 
         private readonly bool isRowBreaks;
 
@@ -16,9 +16,9 @@ namespace GrapeCity.Documents.Excel
         /// The list is created once per reader and never cleared, and Apply hands over this same
         /// instance.
         /// </summary>
-        private System.Collections.Generic.List<ObjectSettings> breaks = new System.Collections.Generic.List<ObjectSettings>();
+        private System.Collections.Generic.List<Annotation> breaks = new System.Collections.Generic.List<Annotation>();
 
-        public PageBreaksReader(Worksheet worksheet, bool isRowBreaks)
+        public PageBreaksReader(Worksheet2 worksheet, bool isRowBreaks)
             : base()
         {
             this.isRowBreaks = isRowBreaks;
@@ -47,9 +47,9 @@ namespace GrapeCity.Documents.Excel
                 bool mIsTheme1 = reader.aaq() == JsonTokenType.StartObject;
                 if (mIsTheme1)
                 {
-                    // One entry per object. Fields that are absent keep their ObjectSettings
+                    // One entry per object. Fields that are absent keep their Annotation
                     // defaults.
-                    ObjectSettings _entry = new ObjectSettings();
+                    Annotation _entry = new Annotation();
                     while (reader.aai())
                     {
                         bool mIsTheme2 = reader.aaq() == JsonTokenType.EndObject && reader.aah() == num + 1;
@@ -64,25 +64,25 @@ namespace GrapeCity.Documents.Excel
                             string str = mIsTheme4;
                             if (str == "id")
                             {
-                                _entry.obs = reader.aak();
+                                _entry.nny = reader.aak();
                             }
                             else
                             {
                                 if (str == "min")
                                 {
-                                    _entry.b = reader.aak();
+                                    _entry.Min = reader.aak();
                                 }
                                 else
                                 {
                                     if (str == "max")
                                     {
-                                        _entry.c = reader.aak();
+                                        _entry.Max = reader.aak();
                                     }
                                     else
                                     {
                                         if (str == "man")
                                         {
-                                            _entry.d = reader.aaj();
+                                            _entry.IsManual = reader.aaj();
                                         }
                                         else
                                         {
@@ -107,11 +107,11 @@ namespace GrapeCity.Documents.Excel
             // Row breaks go to zt and column breaks to zu.
             if (this.isRowBreaks)
             {
-                this.worksheet.CellStoreAccess.zt = this.breaks;
+                this.worksheet.PrintSetup.PrintTitleRows = this.breaks;
             }
             else
             {
-                this.worksheet.CellStoreAccess.zu = this.breaks;
+                this.worksheet.PrintSetup.PrintTitleColumns = this.breaks;
             }
         }
     }

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
     {
         private readonly static ILogger logger;
 
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
 
         private PageSetup pageSetup;
 
@@ -23,17 +23,17 @@ namespace GrapeCity.Documents.Excel
             PageMarginsReader.logger = LoggerFactory.a<PageMarginsReader>();
         }
 
-        public PageMarginsReader(Worksheet worksheet)
+        public PageMarginsReader(Worksheet2 worksheet)
             : base()
         {
             // The worksheet's PageSetup is shared with PageSetupReader and created here if
             // missing, so both readers write to one object.
-            bool mIsTheme = worksheet.CellStoreAccess.zq == null;
+            bool mIsTheme = worksheet.PrintSetup.PaperSize == null;
             if (mIsTheme)
             {
-                worksheet.CellStoreAccess.zq = new PageSetup();
+                worksheet.PrintSetup.PaperSize = new PageSetup();
             }
-            this.pageSetup = worksheet.CellStoreAccess.zq;
+            this.pageSetup = worksheet.PrintSetup.PaperSize;
             this.worksheet = worksheet;
             base.b = "pageMargins";
             c = 2;
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Apply()
         {
-            this.worksheet.CellStoreAccess.zp = this.margins;
+            this.worksheet.PrintSetup.Scaling = this.margins;
         }
     }
 }

@@ -8,11 +8,11 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class PageSetupReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
 
         private PageSetup pageSetup;
 
-        public PageSetupReader(Worksheet worksheet)
+        public PageSetupReader(Worksheet2 worksheet)
             : base()
         {
             this.worksheet = worksheet;
@@ -24,12 +24,12 @@ namespace GrapeCity.Documents.Excel
         {
             // This reuses any PageSetup that PageMarginsReader already created, so values from
             // both readers are kept.
-            bool mIsTheme = this.worksheet.CellStoreAccess.zq == null;
+            bool mIsTheme = this.worksheet.PrintSetup.PaperSize == null;
             if (mIsTheme)
             {
-                this.worksheet.CellStoreAccess.zq = new PageSetup();
+                this.worksheet.PrintSetup.PaperSize = new PageSetup();
             }
-            this.pageSetup = this.worksheet.CellStoreAccess.zq;
+            this.pageSetup = this.worksheet.PrintSetup.PaperSize;
         }
 
         public override void ReadAttribute(JsonReader reader)

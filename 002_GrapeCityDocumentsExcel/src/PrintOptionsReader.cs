@@ -5,15 +5,15 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class PrintOptionsReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
 
-        private SheetViewStore options;
+        private GridPrintOptions options;
 
         private int rowHeader;
 
         private int columnHeader;
 
-        public PrintOptionsReader(Worksheet worksheet)
+        public PrintOptionsReader(Worksheet2 worksheet)
             : base()
         {
             // Header values start at 1 and change only through "headings" or the explicit header
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void Reset()
         {
-            this.options = new SheetViewStore();
+            this.options = new GridPrintOptions();
         }
 
         public override void ReadAttribute(JsonReader reader)
@@ -36,11 +36,11 @@ namespace GrapeCity.Documents.Excel
             string str = mIsTheme;
             if (str == "gridLines")
             {
-                this.options.obo = reader.aaj();
+                this.options.nnu = reader.aaj();
             }
             else if (str == "gridLinesSet")
             {
-                this.options.b = reader.aaj();
+                this.options.PrintGridlines_Set = reader.aaj();
             }
             else if (str == "headings")
             {
@@ -80,7 +80,7 @@ namespace GrapeCity.Documents.Excel
         {
             // The options are installed first and then receive the header values, so the stored
             // object ends up holding them.
-            this.worksheet.CellStoreAccess.zo = this.options;
+            this.worksheet.PrintSetup.Orientation = this.options;
             this.options.g = this.rowHeader;
             this.options.h = this.columnHeader;
         }

@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel
 									// Only the column of the cell reference is used. The row
 									// always comes from the enclosing row object.
 									column = CellRange5.Parse(reader.aaf()).Column;
-									if (column >= sheet.Data.ai.Count)
+									if (column >= sheet.Data.Columns.Count)
 									{
 										sheet.Data.ColumnCount = column + 1;
 									}

@@ -641,7 +641,7 @@ namespace GrapeCity.Documents.Excel
 						if (reader.nw == JsonTokenType2.PropertyName)
 						{
 							key2 = Convert.ToInt32(reader.nx);
-							if (key2 >= table.Data.ai.Count)
+							if (key2 >= table.Data.Columns.Count)
 							{
 								table.Data.ColumnCount = key2 + 1;
 							}
@@ -701,7 +701,7 @@ namespace GrapeCity.Documents.Excel
 								done = true;
 								break;
 							}
-							if (key2 >= sheet.Data.ai.Count)
+							if (key2 >= sheet.Data.Columns.Count)
 							{
 								sheet.Data.ColumnCount = key2 + 1;
 							}

@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
     private static readonly string DashedBorder = "dashed";
     private static readonly string DoubleBorder = "double";
 
-    internal static void WriteThreadedComments(Worksheet sheet, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
+    internal static void WriteThreadedComments(Worksheet2 sheet, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
     {
       List<DrawingShape> shapeList = new List<DrawingShape>();
       foreach (DrawingShape shape in sheet.Shapes)

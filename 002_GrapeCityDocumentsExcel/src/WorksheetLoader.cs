@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
 				Context = options
 			});
 			base.ChildReaders.Add(new SheetProtectionReader(this.worksheet));
-			base.ChildReaders.Add(new ConditionalFormattingReader(this.worksheet, base.Context)
+			base.ChildReaders.Add(new ConditionalFormattingReader(this.worksheet, options.DifferentialFormats)
 			{
 				Context = options
 			});
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				Context = base.Context
 			});
-			base.ChildReaders.Add(new AutoFilterReader(this.worksheet)
+			base.ChildReaders.Add(new AutoFilterReader(this.worksheet, options)
 			{
 				Context = options
 			});

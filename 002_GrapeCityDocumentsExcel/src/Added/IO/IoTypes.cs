@@ -140,30 +140,6 @@ namespace GrapeCity.Documents.Excel
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The writer of a part a drawing points at (a chart): the relationship id it is written
-    /// under, whether it is a chartEx part, and the part itself written to its stream.
-    /// </summary>
-    internal abstract class PartWriterBase
-    {
-        protected PartWriterBase(string relationshipId)
-        {
-            RelationshipId = relationshipId;
-        }
-
-        public string RelationshipId { get; }
-
-        /// <summary>
-        /// Whether the part is a chartEx part (xl/charts/chartExN.xml) rather than a chart.
-        /// </summary>
-        public virtual bool IsChartEx => false;
-
-        public abstract void WriteTo(System.IO.Stream stream);
-    }
-}
-
-namespace GrapeCity.Documents.Excel
-{
-    /// <summary>
     /// What the package model reader and writer share: a part name as [Content_Types].xml writes
     /// it ("/xl/activeX/activeX1.xml", escaped as a URI) turned into the name of the package entry
     /// ("xl/activeX/activeX1.xml").

@@ -72,6 +72,13 @@ namespace GrapeCity.Documents.Excel
         public List<string> ExternalLinkIds { get; } = new List<string>();
 
         /// <summary>
+        /// The sheets the workbook part lists, in its order (be in the other version's names).
+        /// </summary>
+        public List<SheetInfo> Sheets { get; } = new List<SheetInfo>();
+
+        public List<SheetInfo> be => Sheets;
+
+        /// <summary>
         /// The defined names by the index of their sheet (-1 for the workbook).
         /// </summary>
         public Dictionary<int, List<CellFormat5>> DefinedNames { get; } = new Dictionary<int, List<CellFormat5>>();

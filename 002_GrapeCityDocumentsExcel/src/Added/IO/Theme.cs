@@ -36,6 +36,18 @@ namespace GrapeCity.Documents.Excel
 
         public ThemePartStore ThemeImages { get; set; }
 
+        /// <summary>
+        /// Whether the theme is a built-in one (not read from a document's theme part): a built-in
+        /// theme is taken again when the workbook's culture changes.
+        /// </summary>
+        public bool IsBuiltIn { get; set; }
+
+        public bool p
+        {
+            get => IsBuiltIn;
+            set => IsBuiltIn = value;
+        }
+
         public string j
         {
             get => Name;
