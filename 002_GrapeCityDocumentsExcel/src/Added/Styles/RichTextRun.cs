@@ -1,3 +1,5 @@
+// The view model's name for a run of a rich text cell value (CellTextElement, PrintRegion: List<RichTextSegment>).
+global using RichTextSegment = GrapeCity.Documents.Excel.RichTextRun;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -101,5 +103,24 @@ namespace GrapeCity.Documents.Excel
         }
 
         public override string ToString() => naq ?? string.Empty;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.ViewModel
+{
+    /// <summary>
+    /// A cell's text as runs of rich text, each with its own font (null: the cell's font), for a
+    /// width measure that counts runs (IWidthMeasure.MeasureWidth).
+    /// </summary>
+    internal sealed class TextRunList : List<RichTextRun>
+    {
+        public TextRunList()
+        {
+        }
+
+        public TextRunList(IEnumerable<RichTextRun> runs)
+            : base(runs)
+        {
+        }
     }
 }

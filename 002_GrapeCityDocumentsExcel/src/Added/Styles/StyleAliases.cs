@@ -4,3 +4,7 @@
 // and AlignmentFlags is AlignmentProperties (the same flags of the set parts).
 global using AlignmentFormat = GrapeCity.Documents.Excel.AlignmentInfo;
 global using AlignmentFlags = GrapeCity.Documents.Excel.AlignmentProperties;
+// Gradient2 is PageMargins: the JSON page-setup reader (PageSetupSerializer.ReadMargins) fills a
+// sheet's print margins through it by PageMargins' letters (c top, d bottom, nnv left, b right,
+// e header, f footer), and the sheet view model keeps its margins under that name.
+global using Gradient2 = GrapeCity.Documents.Excel.PageMargins;

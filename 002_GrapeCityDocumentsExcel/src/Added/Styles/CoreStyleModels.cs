@@ -1,0 +1,34 @@
+namespace GrapeCity.Documents.Excel.Core.Style
+{
+    /// <summary>
+    /// One string of the metadata part's string table (&lt;metadataStrings&gt;&lt;s v="..."/&gt;):
+    /// b, its value (null: the element carries no v attribute). The metadata writer writes the
+    /// table's items in order; the metadata records point at them by position.
+    /// </summary>
+    internal sealed class SharedStringItem
+    {
+        public string b;
+
+        public string Value
+        {
+            get => b;
+            set => b = value;
+        }
+    }
+
+    /// <summary>
+    /// A cell style as a style bundle of the binary package lists it (im.cs StyleBundle.Styles).
+    /// No member of it is read or written by the code.
+    /// </summary>
+    internal sealed class CellStyle
+    {
+    }
+
+    /// <summary>
+    /// One element of a named table style as INamedStyles.FindStyles lists them by style index or
+    /// name. No member of it is read or written by the code (nothing implements FindStyles).
+    /// </summary>
+    internal sealed class StyleElement
+    {
+    }
+}
