@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Represents threshold value setting.
     /// </summary>
-    internal class ThresholdValue
+    internal partial class ThresholdValue
     {
         /// <summary>
         /// the type of threshold value

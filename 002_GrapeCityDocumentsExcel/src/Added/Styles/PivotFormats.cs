@@ -119,4 +119,15 @@ namespace GrapeCity.Documents.Excel
 
         public CellStyle Style;
     }
+
+    /// <summary>
+    /// The style parts of one record of a style record list (StyleRecordList): a single border or
+    /// fill (Item), or the list of fonts, borders, fills or number formats it was given (Items).
+    /// </summary>
+    internal class StyleDetail
+    {
+        public AutoIo.Styles.BorderItem Item;
+
+        public System.Collections.Generic.List<AutoIo.Styles.ButtonCellType2> Items;
+    }
 }
