@@ -4855,7 +4855,7 @@ namespace GrapeCity.Documents.Excel
 
             return result;
         }
-        private static CalcValue ToCalcValue(object value)
+        internal static CalcValue ToCalcValue(object value)
         {
             CalcValue result = default(CalcValue);
             if (value is double)

@@ -792,7 +792,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         //获取当前单元格应用的val数组，
-        RangeMap<string> IWorksheet4.ij(CellRange5 range)
+        RangeMap<string> IWorksheet4.GetRangeNames(CellRange5 range)
         {
             return GetValueArray(GetCellsRange(), range);
         }
@@ -829,7 +829,7 @@ namespace GrapeCity.Documents.Excel
             return ValueKind3.Double;
         }
 
-        RangeMap<int> IWorksheet4.yj()
+        RangeMap<int> IWorksheet4.GetColumnIndexes()
         {
             return Charts.RowHeights;
         }

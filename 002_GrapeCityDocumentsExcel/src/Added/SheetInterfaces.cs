@@ -35,6 +35,145 @@ namespace GrapeCity.Documents.Excel
         double GetRowSum(int row, int count, bool considerFilteredRowsAndUserHidden = true);
 
         CellRange5 GetUsedRange(UsedRangeType type, CellRange5? within, ExportMode mode = ExportMode.Default, bool exact = false);
+
+        // What Worksheet2 gives its callers through this interface (its explicit Worksheet3
+        // members, the letters the callers read them by): the workbook, the formula service, the
+        // sheet's parts (kw pivot tables, ky hyperlinks, kx data validations, ld tables,
+        // kz conditional formats, lc sparkline groups, le outlines, lf merges, lg the sheet,
+        // kh the cell operations, kd the cell store, la columns, lb rows), the hidden rows (lj) and
+        // columns (lk), values, texts, formulas evaluated at a cell, the page margins and count.
+
+        IWorkbook2 Workbook { get; }
+
+        IFormulaService dl { get; }
+
+        object kw { get; }
+
+        object ky { get; }
+
+        object kx { get; }
+
+        object ld { get; }
+
+        object kz { get; }
+
+        object lc { get; }
+
+        object le { get; }
+
+        object lf { get; }
+
+        object lg { get; }
+
+        int Index { get; }
+
+        object kh { get; }
+
+        object kd { get; }
+
+        object la { get; }
+
+        object lb { get; }
+
+        object Calculate(object formula, int row, int column, bool flag);
+
+        object si(string formula, int row, int column, bool flag);
+
+        bool sx(CellRange5 range, object value);
+
+        object hz(int row, int column, bool flag1, bool flag2);
+
+        string ta(int row, int column);
+
+        IEnumerable<double> @in(IEnumerable<CellRange5> ranges);
+
+        IEnumerable<object> tc(IEnumerable<CellRange5> ranges, bool flag);
+
+        object te(int row, int column);
+
+        ITableFieldInfo[,] tf(int row, int column, int rowCount, int columnCount);
+
+        object to(CalcOperand ranges);
+
+        SizeD se();
+
+        int sf();
+
+        CellRefSet lj { get; }
+
+        CellRefSet lk { get; }
+
+        int ii(CellRange5 range);
+
+        object Shapes { get; }
+
+        object Sparklines { get; }
+
+        object RowStyles { get; }
+
+        void AddTable(object table);
+
+        void SetRangeStyle(CellRange5 range, int index, object criteria, bool flag);
+
+        object tp(CalcOperand ranges, bool option1, bool option2, bool option3, bool option4);
+
+        object vn(int row);
+
+        // Worksheet2's own members that the callers of this interface read.
+
+        string Name { get; set; }
+
+        IWorksheetOperations Charts { get; }
+
+        IPivotEngine Conditions { get; }
+
+        TableCollection2 Tables { get; }
+
+        IDataValidation DataValidations { get; }
+
+        IFormulaContext Formulas { get; }
+
+        Worksheet4 ChartObjects { get; }
+
+        string Encoding { get; set; }
+
+        string Password { get; set; }
+
+        bool IsProtected2 { get; set; }
+
+        void AddPicture(System.IO.Stream stream, string imageType, double left, double top, double width, double height);
+
+        void CloneHeaders(Worksheet3 source, bool flag);
+
+        Worksheet3 CloneTo(IWorkbook2 workbook, int index);
+
+        void CopyImages(Worksheet3 source);
+
+        string GetAddress(int row, int column);
+
+        object GetCellFormula(int row, int column);
+
+        IEnumerable<CellRange5> GetCells(CalcOperand ranges);
+
+        double GetColumnNumber(int index, out bool found);
+
+        double GetNumber(int index, out bool found);
+
+        IEnumerable<double> GetNumericValues(IEnumerable<CellRange5> ranges);
+
+        object GetValueOrBlank(int row, int column, bool queryTableCells = true, bool queryStyleCells = true, bool queryConditionalCells = true);
+
+        IEnumerable<object> GetValues(IEnumerable<CellRange5> ranges, bool convertTime = false);
+
+        bool IsColumnFiltered(int index);
+
+        bool IsColumnHidden2(int index);
+
+        bool IsRowFiltered(int index);
+
+        bool IsRowHidden2(int index);
+
+        void SetRangesValue(IEnumerable<CellRange5> ranges, PartKinds kinds = PartKinds.All, bool clearArrays = true);
     }
 
     /// <summary>
