@@ -722,7 +722,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public GrapeCity.Documents.Excel.Drawing.SheetViewState Drawing
+		public SheetViewState Drawing
 		{
 			get
 			{
@@ -1856,7 +1856,7 @@ namespace GrapeCity.Documents.Excel
 
 		private DataPoint dataPoint;
 
-		private GrapeCity.Documents.Excel.Drawing.SheetViewState cellStyles;
+		private SheetViewState cellStyles;
 
 		private StringList defaultStyle;
 

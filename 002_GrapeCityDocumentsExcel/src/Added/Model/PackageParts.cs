@@ -1,0 +1,57 @@
+// The workbook keeps two package records under two names each: the attached-toolbars part
+// (SpreadsheetDocument.ExtraInfo, document.n: chg where the content types are written,
+// NamedBinaryPart where the package is read and written) and a Default entry of
+// [Content_Types].xml (SpreadsheetDocument.NamedStyleMap: cge / PartContentInfo).
+global using chg = GrapeCity.Documents.Excel.NamedBinaryPart;
+global using cge = GrapeCity.Documents.Excel.PartContentInfo;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A binary part of the package kept as it was read and written back as it is (the attached
+    /// toolbars part): its part name (c) and its bytes (d).
+    /// </summary>
+    internal class NamedBinaryPart
+    {
+        public string c;
+
+        public byte[] d;
+
+        public NamedBinaryPart(string partName, byte[] data)
+        {
+            this.c = partName;
+            this.d = data;
+        }
+    }
+
+    /// <summary>
+    /// A Default entry of the package's [Content_Types].xml: a file extension (d) and the content
+    /// type of the parts that end with it (e).
+    /// </summary>
+    internal class PartContentInfo
+    {
+        public string d;
+
+        public string e;
+
+        /// <summary>
+        /// The extension of a part name, the key the Default entries are found by: the text after
+        /// the last dot of the name's last segment ("xl/embeddings/oleObject1.docx" gives "docx"),
+        /// empty when it has none.
+        /// </summary>
+        public static string a(string partName)
+        {
+            if (string.IsNullOrEmpty(partName))
+            {
+                return string.Empty;
+            }
+            int slash = partName.LastIndexOf('/');
+            int dot = partName.LastIndexOf('.');
+            if (dot < 0 || dot < slash)
+            {
+                return string.Empty;
+            }
+            return partName.Substring(dot + 1);
+        }
+    }
+}
