@@ -28,6 +28,12 @@ namespace GrapeCity.Documents.Excel
             this.ss = new WorkbookTheme();
         }
 
+        /// <summary>The workbook whose styles and formats this is (what the view model's Book.Workbook reads).</summary>
+        public SpreadsheetDocument Workbook
+        {
+            get { return this.document; }
+        }
+
         public StyleSheet Model
         {
             get { return this.sr; }
