@@ -10,3 +10,7 @@ global using SheetOptions = GrapeCity.Documents.Excel.bqy;
 global using CultureComparer = GrapeCity.Documents.Excel.FormatContext.TextComparer;
 // StringCollator (PivotFieldView's item comparer, c(x, y)) is the same TextComparer.
 global using StringCollator = GrapeCity.Documents.Excel.FormatContext.TextComparer;
+// SparklineExValueBase (the base of SparklineInfoEx.cs's sparkline JSON values, which write
+// ToJsonString) is RawJsonBase, the cell value kept as its own JSON text (GetRawJson /
+// ToJsonString), the base SparklineExValueItem.cs names.
+global using SparklineExValueBase = GrapeCity.Documents.Excel.RawJsonBase;
