@@ -51,6 +51,23 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal interface eyo
     {
     }
+
+    /// <summary>
+    /// A sheet's classic comments (notes) as its drawings and templates add to them
+    /// (Worksheet2.Comments): a note added to the list.
+    /// </summary>
+    internal interface etk
+    {
+        void Add(LegacyComment comment);
+    }
+
+    /// <summary>
+    /// What a sheet gives its drawings under Range (Worksheet2.Range, a cfs made once per sheet
+    /// and dropped from sheet copies); no member of it is read.
+    /// </summary>
+    internal interface ete
+    {
+    }
 }
 
 namespace GrapeCity.Documents.Excel
@@ -109,6 +126,25 @@ namespace GrapeCity.Documents.Excel
                 }
                 return;
             }
+        }
+    }
+
+    /// <summary>
+    /// A sheet's range provider as its drawings hold it (Worksheet2.Range): it stands for the sheet
+    /// it was made for.
+    /// </summary>
+    internal class cfs : ete
+    {
+        private readonly Worksheet2 sheet;
+
+        public cfs(Worksheet2 sheet)
+        {
+            this.sheet = sheet;
+        }
+
+        public Worksheet2 Sheet
+        {
+            get { return this.sheet; }
         }
     }
 
