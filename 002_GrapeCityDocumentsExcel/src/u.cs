@@ -192,7 +192,7 @@ namespace GrapeCity.Documents.Excel
     }
 
 
-    internal enum PivotLayoutForm
+    public enum PivotLayoutForm
     {
         Compact,
         Outline,

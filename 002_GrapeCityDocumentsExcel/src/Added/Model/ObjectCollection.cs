@@ -22,6 +22,9 @@ namespace GrapeCity.Documents.Excel
 
         public int Count => items.Count;
 
+        /// <summary>The collection takes adds and removes (what ICollection implementers give as IsReadOnly).</summary>
+        public bool IsReadOnly => false;
+
         public T this[int index]
         {
             get { return items[index]; }
