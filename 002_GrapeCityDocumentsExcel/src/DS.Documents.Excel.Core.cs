@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Excel
 		}
 	}
 
-	internal class CommentCollection : GrapeCity.Documents.Excel.Drawing.DrawingObject, IEnumerable
+	internal class CommentCollection : IEnumerable
 	{
 		/// <summary>
 		/// Index 0 is taken from construction, so strings added later get indices from 1.
