@@ -2,7 +2,7 @@ using System;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal static class CalcErrors
+    internal static partial class CalcErrors
     {
         public static string GetErrorText(CalcError error)
         {

@@ -397,7 +397,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (token is ArrayConstantNode arrayToken)
 			{
-				return new ReferenceOperand(Options, arrayToken.a)
+				return new ReferenceOperand(Options, arrayToken.Values)
 				{
 					IsNamed = token.IsDynamic
 				};

@@ -529,7 +529,7 @@ namespace GrapeCity.Documents.Excel
 
             if (de is ArrayConstantNode atr)
             {
-                return (atr.a.ht, atr.a.hu);
+                return (atr.Values.ht, atr.Values.hu);
             }
 
             if (de is CellReferenceToken bo)

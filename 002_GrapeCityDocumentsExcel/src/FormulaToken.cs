@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
 	/// <summary>
 	/// Base node of a parsed formula tree; each subclass clones itself and writes its own text.
 	/// </summary>
-	internal abstract class FormulaToken
+	internal abstract partial class FormulaToken
 	{
 		private short startPosition;
 		private short endPosition;

@@ -30,6 +30,16 @@ global using CellResult = GrapeCity.Documents.Excel.CellReference;
 // A parsed formula as a sheet feature holds it (FormulaFeature.Formula is its ISelectionState.TableRef;
 // SheetFeatureSet and the template writer take it from ICalcEngine.GetTableReference): the table reference.
 global using ConditionalFormula = GrapeCity.Documents.Excel.ITableReference;
+// A parsed formula's token tree under the names DS.Documents.Excel.Core.cs (ArrayConstant) and the chart
+// series files give it: FormulaReference is FormulaToken (ctor(start, end), Clone, Write(FormulaWriter,
+// ParsedFormula); m/n its positions, p its arguments, bh its value type), WriteContext the formula written.
+global using FormulaReference = GrapeCity.Documents.Excel.FormulaToken;
+global using WriteContext = GrapeCity.Documents.Excel.ParsedFormula;
+// The array constant token is the first commit's ArrayConstant (DS.Documents.Excel.Core.cs: Values, Clone,
+// Write as {1,2;3,4}); the parser and the formula code name it ArrayConstantNode.
+global using ArrayConstantNode = GrapeCity.Documents.Excel.ArrayConstant;
+// The error texts (#DIV/0!, ...) under the name the readers and ArrayConstant use (a GetErrorText, b TryParseErrorText).
+global using ErrorText = GrapeCity.Documents.Excel.CalcErrors;
 global using CellResultKind = GrapeCity.Documents.Excel.CellReferenceFlags;
 // The function bases by the result they compute first: a number (NumberFunction), a text
 // (TextFunction), a range or array (ValueFunction), one element (ElementFunction) or a logical value

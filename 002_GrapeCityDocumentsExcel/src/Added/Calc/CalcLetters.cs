@@ -337,4 +337,20 @@ namespace GrapeCity.Documents.Excel
     {
         ITableReference x(IWorksheet3 source, IWorksheet3 target) => Intersect(source, target);
     }
+
+    /// <summary>The error texts under their letters (ErrorText.a, .b).</summary>
+    internal static partial class CalcErrors
+    {
+        public static string a(CalcError error) => GetErrorText(error);
+        public static bool b(string text, out CalcError error) => TryParseErrorText(text, out error);
+    }
+
+    /// <summary>A formula token under the letters the chart series and DS.Documents.Excel.Core.cs read: m/n its start and end, p its arguments, bh its value type.</summary>
+    internal abstract partial class FormulaToken
+    {
+        public int m => StartPosition;
+        public int n => EndPosition;
+        public System.Collections.Generic.List<FormulaToken> p => Arguments;
+        public ValueTypes bh { get => ValueType; set => ValueType = value; }
+    }
 }
