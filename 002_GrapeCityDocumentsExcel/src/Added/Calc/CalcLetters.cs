@@ -27,10 +27,37 @@ namespace GrapeCity.Documents.Excel
         CellFormat5 ex(string name) => Names[name];
     }
 
-    /// <summary>The workbook's calculation engine under its letter ex (FindName: the defined name of that name).</summary>
+    /// <summary>
+    /// The workbook's calculation engine (SpreadsheetDocument.CellMap, a sheet's FormulaEngine) under the
+    /// letters the workbook, loader, writer, spill and validation files call. Where the meaning is plain
+    /// from every use: ee iterate (calcPr iterate, the circular check's "iterate instead"), eg iterateCount,
+    /// eh iterateDelta, ek the defined names; and the run fa..fi, gi..go, gw in the order ICalcEngine
+    /// declares them (ParseName, GetFunctionId, GetFunctionName, GetConstant, GetRangeGrouper, EvaluateName,
+    /// SetAutoRecalc; GetReferences, GetFlags, GetTableReference, GetCellText (both forms), IsComplete).
+    /// </summary>
     internal partial interface ICalcEngine
     {
         CellFormat5 ex(string name) => FindName(name);
+
+        bool ee { get => IsIterative; set => IsIterative = value; }
+        int eg { get => MaxDepth; set => MaxDepth = value; }
+        double eh { get => Tolerance; set => Tolerance = value; }
+        INameCollection ek => Names;
+
+        CellReference fa(CellFormat5 name) => ParseName(name);
+        int fc(string name) => GetFunctionId(name);
+        string fd(int id) => GetFunctionName(id);
+        object fe(int id) => GetConstant(id);
+        IRangeGrouper ff(ITableSource source) => GetRangeGrouper(source);
+        object fg(string name, int row = 0, int column = 0) => EvaluateName(name, row, column);
+        void fi(bool enabled = true) => SetAutoRecalc(enabled);
+
+        IEnumerable<CellReference> gi(object formula) => GetReferences(formula);
+        Dictionary<StringPairKey, bool> gl() => GetFlags();
+        ITableReference gm(int index) => GetTableReference(index);
+        void go(StackPosition position, out string text) => GetCellText(position, out text);
+        void go(StackPosition position) => GetCellText(position);
+        bool gw() => IsComplete();
     }
 
     /// <summary>
