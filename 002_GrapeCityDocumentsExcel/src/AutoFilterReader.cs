@@ -10,31 +10,31 @@ namespace GrapeCity.Documents.Excel
     {
         private readonly Worksheet2 worksheet;
         private bool isSpreadFilter;
-        private AutoFilter autoFilter;
+        private AutoFilterColumn autoFilter;
 
         public AutoFilterReader(Worksheet2 worksheet, DxfXmlWriter book)
             : base()
         {
             this.worksheet = worksheet;
-            this.autoFilter = worksheet.Pictures.AutoFilter;
+            this.autoFilter = worksheet.Hyperlinks.AutoFilter;
             // Without styles, column filters are read into a detached AutoFilter, so they never
             // reach the worksheet's filter.
             bool mIsTheme = !book.bs.IncludeStyles;
             if (mIsTheme)
             {
-                this.autoFilter = new AutoFilter();
+                this.autoFilter = new AutoFilterColumn();
             }
             base.b = "autoFilter";
             base.f.Add(new FilterColumnReader(this.autoFilter));
             // The sort state reader needs a target before parsing starts, so one is created when
             // missing. Sort conditions always go to the worksheet's filter, even when styles are
             // excluded.
-            bool mIsTheme1 = worksheet.Pictures.AutoFilter.c == null;
+            bool mIsTheme1 = worksheet.Hyperlinks.AutoFilter.Definition == null;
             if (mIsTheme1)
             {
-                worksheet.Pictures.AutoFilter.c = new EditSession();
+                worksheet.Hyperlinks.AutoFilter.Definition = new SortState2();
             }
-            base.f.Add(new SortStateReader(worksheet.Pictures.AutoFilter.c));
+            base.f.Add(new SortStateReader(worksheet.Hyperlinks.AutoFilter.Definition));
             c = 2;
         }
 
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel
         /// This form has no worksheet, so only column filters are read, and Apply leaves the
         /// sheet's filter mode unchanged.
         /// </summary>
-        public AutoFilterReader(AutoFilter autoFilter)
+        public AutoFilterReader(AutoFilterColumn autoFilter)
             : base()
         {
             this.autoFilter = autoFilter;
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
             base.f.Add(new FilterColumnReader(this.autoFilter));
         }
 
-        public void SetAutoFilter(AutoFilter autoFilter)
+        public void SetAutoFilter(AutoFilterColumn autoFilter)
         {
             this.autoFilter = autoFilter;
         }
@@ -64,19 +64,19 @@ namespace GrapeCity.Documents.Excel
                 bool mIsTheme1 = !string.IsNullOrEmpty(str);
                 if (mIsTheme1)
                 {
-                    CellRange osRow = CellRange.i(str);
+                    CellRange5 osRow = CellRange5.Parse(str);
                     // g is moved down by one and i up by one before d is stored.
-                    osRow.g = osRow.g - 1;
-                    osRow.i = osRow.i + 1;
+                    osRow.Row = osRow.Row - 1;
+                    osRow.RowCount = osRow.RowCount + 1;
                     // A g of -1 here means the parsed range had g 0, and that case sets e.
-                    bool mIsTheme2 = osRow.g == -1;
+                    bool mIsTheme2 = osRow.Row == -1;
                     if (mIsTheme2)
                     {
                         this.autoFilter.e = true;
                     }
                     // Passes the full sheet extent of 1048576 rows by 16384 columns.
-                    osRow.e(new CellRange(0, 0, 1048576, 16384));
-                    this.autoFilter.d = osRow;
+                    osRow.Intersect(new CellRange5(0, 0, 1048576, 16384));
+                    this.autoFilter.Range = osRow;
                 }
             }
         }
@@ -147,29 +147,29 @@ namespace GrapeCity.Documents.Excel
                                     {
                                         case "sortByValue":
                                             {
-                                                this.autoFilter.a.c = reader.aaj();
+                                                this.autoFilter.Flags.c = reader.aaj();
                                                 // continue goes on with the while loop and reads the
                                                 // next dialog property.
                                                 continue;
                                             }
                                         case "sortByColor":
                                             {
-                                                this.autoFilter.a.d = reader.aaj();
+                                                this.autoFilter.Flags.d = reader.aaj();
                                                 continue;
                                             }
                                         case "filterByColor":
                                             {
-                                                this.autoFilter.a.ncl = reader.aaj();
+                                                this.autoFilter.Flags.mpd = reader.aaj();
                                                 continue;
                                             }
                                         case "filterByValue":
                                             {
-                                                this.autoFilter.a.b = reader.aaj();
+                                                this.autoFilter.Flags.b = reader.aaj();
                                                 continue;
                                             }
                                         case "listFilterArea":
                                             {
-                                                this.autoFilter.a.e = reader.aaj();
+                                                this.autoFilter.Flags.e = reader.aaj();
                                                 continue;
                                             }
                                         default:
@@ -192,16 +192,16 @@ namespace GrapeCity.Documents.Excel
             bool includeStyles = base.a.bs.IncludeStyles;
             if (includeStyles)
             {
-                foreach (ControlItem visible in this.worksheet.Pictures.AutoFilter.b)
+                foreach (FilterColumn visible in this.worksheet.Hyperlinks.AutoFilter.Items)
                 {
-                    // The lookup key is d.h plus the item's b: an h of 2 and a b of 3 look up "5".
-                    int num1 = this.autoFilter.d.h + visible.b;
+                    // The lookup key is the range's Column plus the item's ColumnIndex: 2 and 3 look up "5".
+                    int num1 = this.autoFilter.Range.Column + visible.ColumnIndex;
                     bool flag1 = false;
                     bool flag2 = strs.TryGetValue(num1.ToString(FormatContext.e), out flag1);
                     if (flag2)
                     {
                         // Stored inverted, so a true in the input sets c to false.
-                        visible.c = !flag1;
+                        visible.ShowButton = flag1;
                     }
                 }
             }

@@ -2,11 +2,11 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// Reads one filterColumn. The child filter reader that applies last sets Filter, which is then
-    /// given to the column item whose b matches colId.
+    /// given to the column item whose ColumnIndex matches colId.
     /// </summary>
     internal class FilterColumnReader : SheetPartBase
     {
-        private readonly AutoFilter autoFilter;
+        private readonly AutoFilterColumn autoFilter;
         private ColumnFilter filter;
         private int columnId;
 
@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public FilterColumnReader(AutoFilter autoFilter)
+        public FilterColumnReader(AutoFilterColumn autoFilter)
         {
             this.autoFilter = autoFilter;
             base.b = "filterColumn";
@@ -43,19 +43,19 @@ namespace GrapeCity.Documents.Excel
             if (mIsTheme)
             {
                 // colId is kept as read, with no 1-based shift, and compared directly with each
-                // item's b.
+                // item's ColumnIndex.
                 this.columnId = reader.aak();
             }
         }
 
         public override void Apply()
         {
-            ControlItem column = null;
+            FilterColumn column = null;
             // Only the first matching item receives the filter. With no match, the filter is
             // dropped.
-            foreach (ControlItem visible in this.autoFilter.b)
+            foreach (FilterColumn visible in this.autoFilter.Items)
             {
-                bool mIsTheme = visible.b != this.columnId;
+                bool mIsTheme = visible.ColumnIndex != this.columnId;
                 if (mIsTheme)
                 {
                     continue;
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
             bool mIsTheme1 = column != null;
             if (mIsTheme1)
             {
-                column.ncr = this.Filter;
+                column.Filter = this.Filter;
             }
         }
     }

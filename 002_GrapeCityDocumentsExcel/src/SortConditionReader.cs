@@ -1,13 +1,13 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Builds one SortCondition per sortCondition object and appends it to the shared sort state.
+    /// Builds one SortFieldData per sortCondition object and appends it to the shared sort state.
     /// </summary>
     internal class SortConditionReader : SheetPartBase
     {
-        private readonly EditSession sortState;
+        private readonly SortState2 sortState;
 
-        private SortCondition condition;
+        private SortFieldData condition;
 
         private ColumnFilter filter;
 
@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public SortConditionReader(EditSession sortState)
+        public SortConditionReader(SortState2 sortState)
             : base()
         {
             base.b = "sortCondition";
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel
         public override void Reset()
         {
             // A new condition for each object keeps values from carrying over between conditions.
-            this.condition = new SortCondition();
+            this.condition = new SortFieldData();
         }
 
         public override void ReadAttribute(JsonReader reader)
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         string strA = reader.aam();
                         // Comparisons are ordinal and case-sensitive. An unrecognised sortBy
-                        // leaves c at the SortCondition default.
+                        // leaves c at the SortFieldData default.
                         bool mIsTheme1 = string.CompareOrdinal(strA, "cellColor") == 0;
                         if (mIsTheme1)
                         {
@@ -77,17 +77,17 @@ namespace GrapeCity.Documents.Excel
                     }
                 case "ref":
                     {
-                        CellRange osRan = CellRange.i(reader.aam());
-                        // Applies the same g/i shift as the auto filter ref.
-                        osRan.g = osRan.g - 1;
-                        osRan.i = osRan.i + 1;
-                        this.condition.ev = osRan;
+                        CellRange5 osRan = CellRange5.Parse(reader.aam());
+                        // Applies the same Row/RowCount shift as the auto filter ref.
+                        osRan.Row = osRan.Row - 1;
+                        osRan.RowCount = osRan.RowCount + 1;
+                        this.condition.ex = osRan;
                         return;
                     }
                 case "customList":
                     {
                         // customList is split on commas.
-                        this.condition.d = VisibilityNames.h(reader.aam(), ',');
+                        this.condition.d = reader.aam().Split(',');
                         return;
                     }
                 case "dxfId":
@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 case "iconSet":
                     {
-                        this.condition.g = IconSetParser.d(reader.aam());
+                        this.condition.g = IconSetCatalog.ParseIconSet(reader.aam());
                         return;
                     }
                 case "iconId":

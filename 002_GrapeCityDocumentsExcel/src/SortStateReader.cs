@@ -3,14 +3,14 @@ using System;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Reads sort state attributes into the shared EditSession. The child reader appends one
+    /// Reads sort state attributes into the shared SortState2. The child reader appends one
     /// condition for each sortCondition object.
     /// </summary>
     internal class SortStateReader : SheetPartBase
     {
-        private readonly EditSession sortState;
+        private readonly SortState2 sortState;
 
-        public SortStateReader(EditSession sortState)
+        public SortStateReader(SortState2 sortState)
             : base()
         {
             this.sortState = sortState;
@@ -25,22 +25,22 @@ namespace GrapeCity.Documents.Excel
             string str = mIsTheme;
             if (str == "columnSort")
             {
-                this.sortState.c = reader.aaj();
+                this.sortState.ColumnSort = reader.aaj();
             }
             else if (str == "caseSensitive")
             {
-                this.sortState.d = reader.aaj();
+                this.sortState.IsCheckCase = reader.aaj();
             }
             else if (str == "sortMethod")
             {
                 // Enum.Parse is case-sensitive here and throws on an unknown method name.
-                this.sortState.e = (SortMethod)Enum.Parse(typeof(SortMethod), reader.aam());
+                this.sortState.SortMethod = (SortMethod)Enum.Parse(typeof(SortMethod), reader.aam());
             }
             else if (str == "ref")
             {
-                // This ref is stored as parsed, without the g/i shift applied to sort condition
-                // and auto filter refs.
-                this.sortState.ev = CellRange.i(reader.aam());
+                // This ref is stored as parsed, without the Row/RowCount shift applied to sort
+                // condition and auto filter refs.
+                this.sortState.ex = CellRange5.Parse(reader.aam());
             }
         }
     }

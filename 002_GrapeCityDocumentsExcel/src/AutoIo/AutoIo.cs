@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.AutoIo {
       writer.WriteEndObject();
     }
 
-    private static void WriteAutoFilter(JsonWriter writer, AutoFilter value)
+    private static void WriteAutoFilter(JsonWriter writer, TimelineCache.AutoFilter value)
     {
       if (value == null)
       {
@@ -224,7 +224,7 @@ namespace GrapeCity.Documents.Excel.AutoIo {
       writer.WriteEndObject();
     }
 
-    private static void WriteFilterColumn(JsonWriter writer, FilterColumn value)
+    private static void WriteFilterColumn(JsonWriter writer, TimelineCache.FilterColumn value)
     {
       if (value == null)
       {
@@ -250,7 +250,7 @@ namespace GrapeCity.Documents.Excel.AutoIo {
       writer.WriteEndObject();
     }
 
-    private static void WriteDynamicFilter(JsonWriter writer, DynamicFilter value)
+    private static void WriteDynamicFilter(JsonWriter writer, TimelineCache.DynamicFilter value)
     {
       if (value == null)
       {
@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Excel.AutoIo {
       writer.WriteEndObject();
     }
 
-    private static void WriteCustomFilter(JsonWriter writer, CustomFilter value)
+    private static void WriteCustomFilter(JsonWriter writer, TimelineCache.CustomFilter value)
     {
       if (value == null)
       {
@@ -334,7 +334,7 @@ namespace GrapeCity.Documents.Excel.AutoIo {
       writer.WriteEndArray();
     }
 
-    private static void WriteCustomFilterList(JsonWriter writer, IReadOnlyList<CustomFilter> value)
+    private static void WriteCustomFilterList(JsonWriter writer, IReadOnlyList<TimelineCache.CustomFilter> value)
     {
       if (value == null)
       {
@@ -342,7 +342,7 @@ namespace GrapeCity.Documents.Excel.AutoIo {
         return;
       }
       writer.WriteStartArray();
-      foreach (CustomFilter item in value)
+      foreach (TimelineCache.CustomFilter item in value)
         WriteCustomFilter(writer, item);
       writer.WriteEndArray();
     }

@@ -2670,7 +2670,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 		/// layout and cells. The nesting is recursive, so the object graph must have no cycles, or
 		/// the writes never end.
 		/// </summary>
-		private static void WriteCellItem(JsonWriter writer, CellItem value)
+		private static void WriteCellItem(JsonWriter writer, Styles.CellItem value)
 		{
 			if (value == null)
 			{
@@ -3505,7 +3505,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteCellItems(JsonWriter writer, IReadOnlyList<CellItem> value)
+		private static void WriteCellItems(JsonWriter writer, IReadOnlyList<Styles.CellItem> value)
 		{
 			if (value == null)
 			{
