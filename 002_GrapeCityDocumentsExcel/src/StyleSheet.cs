@@ -1144,12 +1144,12 @@ namespace GrapeCity.Documents.Excel
             {
                 result.e = style.Format.Alignment.b();
             }
-            result.k = style.IncludeFont;
-            result.j = style.IncludeFill;
-            result.i = style.IncludeProtection;
-            result.h = style.IncludeBorder;
-            result.g = style.IncludeAlignment;
-            result.l = style.IncludeFormatCode;
+            result.h = style.IncludeFont;
+            result.i = style.IncludeFill;
+            result.l = style.IncludeProtection;
+            result.j = style.IncludeBorder;
+            result.k = style.IncludeAlignment;
+            result.g = style.IncludeFormatCode;
             return result;
         }
 
@@ -1162,12 +1162,12 @@ namespace GrapeCity.Documents.Excel
                 o = this.FindNameIndex(style.Format.FormatCode),
                 f = style.Format.Protection,
                 e = (style.Format.Alignment != null) ? style.Format.Alignment.b() : null,
-                k = style.IncludeFont,
-                j = style.IncludeFill,
-                i = style.IncludeProtection,
-                h = style.IncludeBorder,
-                g = style.IncludeAlignment,
-                l = style.IncludeFormatCode
+                h = style.IncludeFont,
+                i = style.IncludeFill,
+                l = style.IncludeProtection,
+                j = style.IncludeBorder,
+                k = style.IncludeAlignment,
+                g = style.IncludeFormatCode
             };
         }
 

@@ -156,4 +156,137 @@ namespace GrapeCity.Documents.Excel
             return HashCode.Combine(s, nhj, nhk, nhl, nho, nhm?.GetHashCode() ?? 0, n, t ? u : -1);
         }
     }
+
+    /// <summary>
+    /// A named style's format in the style sheet (an &lt;xf&gt; of cellStyleXfs): indexes into the
+    /// style sheet's tables (font nhf, fill nhg, border nhh, number format o), its alignment (e) and
+    /// protection (f), and which parts the style applies, in the file's order: g number format,
+    /// h font, i fill, j border, k alignment, l protection (the cell formats based on the style
+    /// take those parts from it: StyleSheet.ApplyCellRef, RemapCellFormats). A value like
+    /// CellFormatRecord; b copies the alignment too. The readable names are the same fields.
+    /// </summary>
+    internal struct CellRefEntry : IEquatable<CellRefEntry>
+    {
+        public int nhf;
+
+        public int nhg;
+
+        public int nhh;
+
+        public int o;
+
+        public AlignmentInfo e;
+
+        public CellProtection f;
+
+        public bool g;
+
+        public bool h;
+
+        public bool i;
+
+        public bool j;
+
+        public bool k;
+
+        public bool l;
+
+        public bool QuotePrefix;
+
+        public int FontId { get => nhf; set => nhf = value; }
+
+        public int FillId { get => nhg; set => nhg = value; }
+
+        public int BorderId { get => nhh; set => nhh = value; }
+
+        public int NumberFormatId { get => o; set => o = value; }
+
+        public AlignmentInfo Alignment { get => e; set => e = value; }
+
+        public CellProtection Protection { get => f; set => f = value; }
+
+        public bool ApplyNumberFormat { get => g; set => g = value; }
+
+        public bool ApplyFont { get => h; set => h = value; }
+
+        public bool ApplyFill { get => i; set => i = value; }
+
+        public bool ApplyBorder { get => j; set => j = value; }
+
+        public bool ApplyAlignment { get => k; set => k = value; }
+
+        public bool ApplyProtection { get => l; set => l = value; }
+
+        /// <summary>The pivot button is not kept by this record.</summary>
+        public bool PivotButton => false;
+
+        /// <summary>A copy whose alignment is its own.</summary>
+        public CellRefEntry b()
+        {
+            CellRefEntry copy = this;
+            copy.e = e?.b();
+            return copy;
+        }
+
+        /// <summary>Whether the other entry is the same named style format.</summary>
+        public bool d(CellRefEntry other) => Equals(other);
+
+        /// <summary>
+        /// The named style as a style state: copies of its font, fill and border from the style
+        /// sheet's tables with their indexes, its alignment, protection and number format code,
+        /// and the parts it applies.
+        /// </summary>
+        public CellFormatState a(StyleSheet sheet)
+        {
+            var format = new CellFormat4();
+            var state = new CellFormatState { Format = format };
+            if (sheet.Borders != null && nhf >= 0 && nhf < sheet.Borders.Length)
+            {
+                format.Font = sheet.Borders[nhf]?.Clone();
+                state.FontIndex = nhf;
+            }
+            if (sheet.Fonts != null && nhg >= 0 && nhg < sheet.Fonts.Length)
+            {
+                format.Fill = sheet.Fonts[nhg]?.Clone();
+                state.FillIndex = nhg;
+            }
+            if (sheet.CellStyles != null && nhh >= 0 && nhh < sheet.CellStyles.Length)
+            {
+                format.Border = sheet.CellStyles[nhh]?.b();
+                state.BorderIndex = nhh;
+            }
+            format.Alignment = e?.b();
+            format.Protection = f;
+            if (sheet.Patterns != null && o >= 0 && o < sheet.Patterns.Length)
+            {
+                format.FormatCode = sheet.Patterns[o].FormulaText;
+                state.FormatCodeText = format.FormatCode;
+            }
+            format.QuotePrefix = QuotePrefix;
+            format.appliedFlags = StyleParts.All;
+            state.IncludeFormatCode = g;
+            state.IncludeFont = h;
+            state.IncludeFill = i;
+            state.IncludeBorder = j;
+            state.IncludeAlignment = k;
+            state.IncludeProtection = l;
+            state.IncludeQuotePrefix = QuotePrefix;
+            return state;
+        }
+
+        public bool Equals(CellRefEntry other)
+        {
+            return nhf == other.nhf && nhg == other.nhg && nhh == other.nhh && o == other.o
+                && (e == null ? other.e == null : e.Equals(other.e)) && f.Equals(other.f)
+                && g == other.g && h == other.h && i == other.i && j == other.j && k == other.k && l == other.l
+                && QuotePrefix == other.QuotePrefix;
+        }
+
+        public override bool Equals(object obj) => obj is CellRefEntry other && Equals(other);
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(nhf, nhg, nhh, o, e?.GetHashCode() ?? 0, g, h, HashCode.Combine(i, j, k, l, QuotePrefix));
+        }
+    }
 }

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// A data bar conditional formatting rule: a bar in each cell whose length follows the cell's
     /// value between the rule's lower and upper thresholds (ikb[0], ikb[1]). Its settings under
     /// the letters the rule API uses and the names the readers use:
-    /// ar/Color/BarFillColor the bar colour, @as/ShowValue whether the value is shown, av/MinLength
+    /// ar/Color/BarFillColor/FillColor the bar colour, @as/ShowValue whether the value is shown, av/MinLength
     /// and aw/MaxLength the shortest and longest bar in percent of the cell, au/Gradient/
     /// GradientFill a gradient bar, ax/Border/ShowBorder a bar border, ay/Direction, az/
     /// NegativeBarColorSameAsPositive and ba/NegativeBarBorderColorSameAsPositive, bb/AxisPosition,
@@ -66,6 +66,8 @@ namespace GrapeCity.Documents.Excel
         public ThemeColor2 Color { get => ar; set => ar = value; }
 
         public ThemeColor2 BarFillColor { get => ar; set => ar = value; }
+
+        public ThemeColor2 FillColor { get => ar; set => ar = value; }
 
         public bool ShowValue { get => @as; set => @as = value; }
 

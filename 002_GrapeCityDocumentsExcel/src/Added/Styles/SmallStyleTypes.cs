@@ -1,0 +1,22 @@
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// The display settings a comment holds (CommentStyle: visible, scale, text, locked,
+    /// priority); a comment's copy takes a copy of them (Clone), the only member the code calls.
+    /// </summary>
+    internal interface IStyle
+    {
+        IStyle Clone();
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The layout part of a form control's import options (SeriesFormatting.Layout, beside its
+    /// format and options). No member of it is read or written by the code.
+    /// </summary>
+    internal struct LayoutInfo
+    {
+    }
+}
