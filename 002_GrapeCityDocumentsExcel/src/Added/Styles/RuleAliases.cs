@@ -27,3 +27,7 @@ global using FillColorChoice = GrapeCity.Documents.Excel.ColorChoice;
 // DrawingML colour, with the same six choices afk..afp).
 global using LineColorChoice = GrapeCity.Documents.Excel.ColorEntry;
 global using TextColorChoice = GrapeCity.Documents.Excel.ColorEntry;
+
+// Threshold is ThresholdEffect (DrawingML's thresh of an a:alphaBiLevel or a:biLevel: one
+// percentage, b), which the shape JSON and XML readers fill alike.
+global using Threshold = GrapeCity.Documents.Excel.Drawing.OOModels.ThresholdEffect;
