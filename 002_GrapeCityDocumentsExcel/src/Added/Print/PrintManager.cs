@@ -166,6 +166,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The grid the sheet's drawings are placed on (the same rows and columns).</summary>
         public PrintGrid Drawings => this.Grid;
 
+        /// <summary>The rows and columns printed (Grid), as the exports name it.</summary>
+        public PrintGrid i => this.Grid;
+
         /// <summary>The cell regions the sheet prints.</summary>
         public IList<CellRange5> GetPrintAreas()
         {
@@ -262,6 +265,15 @@ namespace GrapeCity.Documents.Excel
         public ColumnCellList Columns { get; }
 
         public double ColumnHeaderHeight { get; }
+
+        /// <summary>The rows (Rows), as the exports name them.</summary>
+        public ColumnCellList m => this.Rows;
+
+        /// <summary>The columns (Columns), as the exports name them.</summary>
+        public ColumnCellList n => this.Columns;
+
+        /// <summary>The height of the column headings (ColumnHeaderHeight), as the exports name it.</summary>
+        public double s => this.ColumnHeaderHeight;
 
         /// <summary>The box of a cell range in points from the sheet's top-left corner.</summary>
         public RectD GetPageRect(CellRange5 range)

@@ -37,12 +37,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// <summary>The rows of a printed page (the column letters go above them).</summary>
     internal sealed class RowPageSegment : PageSegment
     {
+        /// <summary>The first row of the page (a page break stands before it), as the exporter names it.</summary>
+        public int u => this.Start;
     }
 
     /// <summary>The columns of a printed page, and the width the row numbers take beside them.</summary>
     internal sealed class ColumnPageSegment : PageSegment
     {
         public double HeaderWidth { get; set; }
+
+        /// <summary>The first column of the page (a page break stands before it), as the exporter names it.</summary>
+        public int v => this.Start;
     }
 
     /// <summary>
