@@ -425,6 +425,19 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public bool gq;
     }
 
+    /// <summary>
+    /// A box outlined eo wide in colour j, with a marker beside it on the side go says (outside left
+    /// or outside right): the picture gr when it has one, else a circled cross in colour j.
+    /// </summary>
+    internal class AxisMarkerShape : RichTextNode
+    {
+        public double eo;
+
+        public AnchorPosition go;
+
+        public GrapeCity.Documents.Drawing.IImage gr;
+    }
+
     /// <summary>The place of an item that is not drawn (a chart or picture left out).</summary>
     internal class PlaceholderShape : RichTextNode
     {
@@ -437,7 +450,49 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// </summary>
     internal class PictureFillData : RichTextNode
     {
+        public PictureFillData()
+        {
+        }
+
+        /// <summary>A picture in the box.</summary>
+        public PictureFillData(RectD bounds)
+        {
+            this.h = bounds;
+        }
+
         public IFillFormat aj;
+
+        /// <summary>Whether a fill picture is tiled (else stretched over the box).</summary>
+        public bool fc;
+
+        /// <summary>Where the tiles start from.</summary>
+        public TextureAlignment fd;
+
+        /// <summary>How far the tiles are moved across and down (points).</summary>
+        public double fe;
+
+        public double ff;
+
+        /// <summary>The size of a tile against the picture's own, across and down (1 is its own size).</summary>
+        public double fg = 1d;
+
+        public double fh = 1d;
+
+        /// <summary>Draws the picture inside its box by dx on the left and right and dy at the top and bottom.</summary>
+        public void a(double dx, double dy)
+        {
+            this.h = Inset(this.h, dx, dy);
+            this.ex = Inset(this.ex, dx, dy);
+            if (this.ew.HasValue)
+            {
+                this.ew = Inset(this.ew.Value, dx, dy);
+            }
+        }
+
+        private static RectD Inset(RectD rect, double dx, double dy)
+        {
+            return new RectD(rect.X + dx, rect.Y + dy, System.Math.Max(0d, rect.Width - 2d * dx), System.Math.Max(0d, rect.Height - 2d * dy));
+        }
 
         public RectD? ew;
 
@@ -706,11 +761,36 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public double LeftMargin { get; set; }
 
-        public double LineSpacing { get; set; }
+        /// <summary>The line spacing against the font's (1: single).</summary>
+        public double LineSpacing { get; set; } = 1d;
 
         public double SpaceBefore { get; set; }
 
         public double SpaceAfter { get; set; }
+
+        /// <summary>Whether the paragraph has a bullet (its first line hangs by the indent).</summary>
+        public bool HasBullet { get; set; }
+
+        /// <summary>The space before the paragraph (SpaceBefore), as the renderer names it.</summary>
+        public float d => (float)this.SpaceBefore;
+
+        /// <summary>The space after the paragraph (SpaceAfter).</summary>
+        public float e => (float)this.SpaceAfter;
+
+        /// <summary>The line spacing (LineSpacing).</summary>
+        public float f => (float)this.LineSpacing;
+
+        /// <summary>The margin of all lines (LeftMargin).</summary>
+        public double g => this.LeftMargin;
+
+        /// <summary>The indent of the first line (Indent).</summary>
+        public double h => this.Indent;
+
+        /// <summary>Whether the paragraph has a bullet (HasBullet).</summary>
+        public bool i => this.HasBullet;
+
+        /// <summary>The paragraph's alignment (Alignment).</summary>
+        public AlignmentInfo k => this.Alignment;
     }
 
     /// <summary>The format of a run: its font (c, also Font), the paragraph's until the run sets its own.</summary>
@@ -806,6 +886,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             get { return this.b; }
             set { this.b = value; }
+        }
+
+        /// <summary>A copy of the path (Clone).</summary>
+        public FreeformPath a()
+        {
+            return this.Clone();
         }
 
         public FreeformPath Clone()
