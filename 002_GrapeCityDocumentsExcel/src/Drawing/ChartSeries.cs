@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private bool hasRichTitle;
         private ewz titleModel;
 
-        private GrapeCity.Documents.Excel.Drawing.OOModels.fqx seriesLayout;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.ChartExType seriesLayout;
 
         private List<GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem> extensions = new List<GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionItem>();
         private readonly List<uint> axisIds = new List<uint>();
@@ -5186,7 +5186,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
 
-            retval.j = new GrapeCity.Documents.Excel.Drawing.OOModels.fqz() { b = (GrapeCity.Documents.Excel.Drawing.OOModels.fqy)this.parentLabelOptions };
+            retval.j = new GrapeCity.Documents.Excel.Drawing.OOModels.ParentLabelLayout() { b = (GrapeCity.Documents.Excel.Drawing.OOModels.LabelAlignment2)this.parentLabelOptions };
             // Parts this class does not model (k, o and r) are copied from the loaded settings so
             // they survive a save.
             if (this.layoutSettingsModel != null)
@@ -5231,7 +5231,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     this.LoadVisibilitySettings(model.l, context);
                 }
-                if (model.q != null && model.q.b != null && model.q.b.Count > 0)
+                if (model.q != null && model.q.Indices != null && model.q.Indices.Count > 0)
                 {
                     this.LoadSubtotals(model.q, context);
                 }
@@ -5242,17 +5242,17 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.frc BuildVisibilitySettings(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.StatisticsVisibility BuildVisibilitySettings(DrawingContext2 context, bool reuse = true)
         {
             // Only Waterfall and BoxWhisker write these flags. Other types omit the element.
             if ((this.ChartType != ChartType.Waterfall) && (this.ChartType != ChartType.BoxWhisker))
             {
                 return null;
             }
-            return new GrapeCity.Documents.Excel.Drawing.OOModels.frc() { k = this.showFirstTotalValue, m = this.showMeanLine, o = this.bubbleSizesReady, q = this.isNameLoaded, s = this.autoPlotOrder };
+            return new GrapeCity.Documents.Excel.Drawing.OOModels.StatisticsVisibility() { k = this.showFirstTotalValue, m = this.showMeanLine, o = this.bubbleSizesReady, q = this.isNameLoaded, s = this.autoPlotOrder };
         }
 
-        void LoadVisibilitySettings(GrapeCity.Documents.Excel.Drawing.OOModels.frc model, DrawingContext2 context)
+        void LoadVisibilitySettings(GrapeCity.Documents.Excel.Drawing.OOModels.StatisticsVisibility model, DrawingContext2 context)
         {
             this.showFirstTotalValue = model.k;
             this.isNameLoaded = model.q;
@@ -5270,28 +5270,28 @@ namespace GrapeCity.Documents.Excel.Drawing
             return new GrapeCity.Documents.Excel.Drawing.OOModels.fso { c = this.binsAreInclusive ? GrapeCity.Documents.Excel.Drawing.OOModels.fsn.inclusive : GrapeCity.Documents.Excel.Drawing.OOModels.fsn.exclusive };
         }
 
-        GrapeCity.Documents.Excel.Drawing.OOModels.fsp BuildSubtotals(DrawingContext2 context, bool reuse = true)
+        GrapeCity.Documents.Excel.Drawing.OOModels.IndexList BuildSubtotals(DrawingContext2 context, bool reuse = true)
         {
             if (this.ChartType != ChartType.Waterfall)
             {
                 return null;
             }
 
-            GrapeCity.Documents.Excel.Drawing.OOModels.fsp retval = new GrapeCity.Documents.Excel.Drawing.OOModels.fsp();
+            GrapeCity.Documents.Excel.Drawing.OOModels.IndexList retval = new GrapeCity.Documents.Excel.Drawing.OOModels.IndexList();
             for (int i = 0; i < this.dataPoints.a; i++)
             {
                 // Records the ad index of every point flagged with o.
                 if (this.dataPoints[i].o)
                 {
-                    retval.b.Add((uint)this.dataPoints[i].ad);
+                    retval.Indices.Add((uint)this.dataPoints[i].ad);
                 }
             }
             return retval;
         }
 
-        void LoadSubtotals(GrapeCity.Documents.Excel.Drawing.OOModels.fsp model, DrawingContext2 context)
+        void LoadSubtotals(GrapeCity.Documents.Excel.Drawing.OOModels.IndexList model, DrawingContext2 context)
         {
-            foreach (uint index in model.b)
+            foreach (uint index in model.Indices)
             {
                 // Indexes without a point are skipped.
                 LabelContext point = this.dataPoints.e((int)index);

@@ -6,7 +6,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// A series of an extended chart (cx:series): its text, shape properties, data points, data
     /// reference, layout settings and axis ids, with the series attributes (layoutId, hidden,
     /// ownerIdx, uniqueId, formatIdx). Data labels (g) and trendlines (r) stay on the base, which
-    /// Drawing/ChartSeries.cs reaches by a cast.
+    /// Drawing/ChartSeries.cs reaches by a cast. The chart model readers and Chart2 read the same
+    /// element as Drawing/OOModels/DrawingElement.cs, another version's shape of it (tx, spPr,
+    /// layoutPr and dataId there are typed otherwise); its layoutPr parts that agree member for
+    /// member (ParentLabelLayout, StatisticsVisibility, IndexList, ChartExType) serve both.
     /// </summary>
     internal class ftf : SeriesBase
     {
@@ -29,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>extLst</summary>
         public List<ExtensionItem> l = new List<ExtensionItem>();
         /// <summary>layoutId</summary>
-        public fqx m;
+        public ChartExType m;
         /// <summary>hidden</summary>
         public bool n;
         /// <summary>ownerIdx</summary>
@@ -54,19 +57,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             copy.l = this.l != null ? new List<ExtensionItem>(this.l) : null;
             return copy;
         }
-    }
-
-    /// <summary>The layout of an extended series (ST_SeriesLayout).</summary>
-    internal enum fqx
-    {
-        boxWhisker,
-        clusteredColumn,
-        funnel,
-        paretoLine,
-        regionMap,
-        sunburst,
-        treemap,
-        waterfall,
     }
 
     /// <summary>An unsigned index element of an extended series.</summary>
@@ -135,11 +125,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fsq
     {
         /// <summary>parentLabelLayout</summary>
-        public fqz j;
+        public ParentLabelLayout j;
         /// <summary>regionLabelLayout</summary>
         public frb k;
         /// <summary>visibility</summary>
-        public frc l;
+        public StatisticsVisibility l;
         /// <summary>aggregation (categorical bins)</summary>
         public fre m;
         /// <summary>binning</summary>
@@ -149,7 +139,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>statistics</summary>
         public fso p;
         /// <summary>subtotals</summary>
-        public fsp q;
+        public IndexList q;
         /// <summary>extLst</summary>
         public List<ExtensionItem> r = new List<ExtensionItem>();
 
@@ -164,23 +154,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 
-    /// <summary>parentLabelLayout (val).</summary>
-    internal class fqz
-    {
-        public fqy b;
-    }
-
-    /// <summary>
-    /// How the labels of parent categories are laid out (ST_ParentLabelLayout); the members
-    /// match ParentDataLabelOptions one for one.
-    /// </summary>
-    internal enum fqy
-    {
-        none,
-        banner,
-        overlapping,
-    }
-
     /// <summary>regionLabelLayout (val).</summary>
     internal class frb
     {
@@ -193,19 +166,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         none,
         bestFitOnly,
         showAll,
-    }
-
-    /// <summary>
-    /// The visibility flags of an extended series (cx:visibility): connector lines (k), mean
-    /// line (m), mean marker (o), non-outliers (q), outliers (s).
-    /// </summary>
-    internal class frc
-    {
-        public bool k;
-        public bool m;
-        public bool o;
-        public bool q;
-        public bool s;
     }
 
     /// <summary>The aggregation of a histogram by category (cx:aggregation): no content.</summary>
@@ -247,12 +207,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         exclusive,
     }
 
-    /// <summary>The subtotal points of a waterfall series (cx:subtotals: idx list).</summary>
-    internal class fsp
-    {
-        public List<uint> b = new List<uint>();
-    }
-
     /// <summary>
     /// A colour palette (meth, id, the colours and their brightness variations), as a chart
     /// colour style gives it.
@@ -280,7 +234,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
-    /// How the labels of parent categories of a treemap or sunburst series are laid out.
+    /// How the labels of parent categories of a treemap or sunburst series are laid out; the
+    /// members match the model's LabelAlignment2 one for one.
     /// </summary>
     public enum ParentDataLabelOptions
     {

@@ -27,3 +27,8 @@ global using fhm = GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement;
 global using fif = GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSymbolElement;
 global using fig = GrapeCity.Documents.Excel.Drawing.OOModels.MarkerSizeElement;
 global using fgm = GrapeCity.Documents.Excel.Drawing.OOModels.StringCache;
+// The extended series' layout parts that the drawing model keeps under readable names, as the
+// chartex part writer names them: parentLabelLayout, visibility, subtotals.
+global using fqz = GrapeCity.Documents.Excel.Drawing.OOModels.ParentLabelLayout;
+global using frc = GrapeCity.Documents.Excel.Drawing.OOModels.StatisticsVisibility;
+global using fsp = GrapeCity.Documents.Excel.Drawing.OOModels.IndexList;
