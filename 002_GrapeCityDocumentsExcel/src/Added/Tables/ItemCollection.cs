@@ -9,7 +9,9 @@ namespace GrapeCity.Documents.Excel
     /// lets the derived list check and complete each item as it comes and goes: an added item is
     /// checked (ValidateAdd), completed (InitializeAdded), stored and announced (OnItemAdded); an item
     /// put in place of another is checked against the one it replaces (ValidateItem); a removed item
-    /// is announced before (OnRemoving) and after (OnItemRemoved) it leaves.
+    /// is announced before (OnRemoving) and after (OnItemRemoved) it leaves. An item that is a
+    /// model part belongs to the list's owner while it is in the list (a table to its sheet's table
+    /// list, a column to its table).
     /// Another version names the owner lx and the items c.
     /// </summary>
     internal class ItemCollection<T> : IEnumerable<T> where T : class
@@ -67,6 +69,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     this.InitializeAdded(value);
                     this.items.Add(value);
+                    this.Attach(value);
                     this.OnItemAdded(value);
                     return;
                 }
@@ -77,9 +80,11 @@ namespace GrapeCity.Documents.Excel
                 }
                 this.InitializeAdded(value);
                 this.items[index] = value;
+                this.Attach(value);
                 if (old != null)
                 {
                     this.OnItemRemoved(old);
+                    this.Detach(old);
                 }
                 this.OnItemAdded(value);
             }
@@ -99,6 +104,7 @@ namespace GrapeCity.Documents.Excel
             this.ValidateAdd(item);
             this.InitializeAdded(item);
             this.items.Insert(index, item);
+            this.Attach(item);
             this.OnItemAdded(item);
         }
 
@@ -119,6 +125,26 @@ namespace GrapeCity.Documents.Excel
             this.OnRemoving(item);
             this.items.RemoveAt(index);
             this.OnItemRemoved(item);
+            this.Detach(item);
+        }
+
+        private void Attach(T item)
+        {
+            DocumentBase part = item as DocumentBase;
+            DocumentBase parent = this.owner as DocumentBase;
+            if (part != null && parent != null)
+            {
+                part.e = parent;
+            }
+        }
+
+        private void Detach(T item)
+        {
+            DocumentBase part = item as DocumentBase;
+            if (part != null && !this.items.Contains(item) && ReferenceEquals(part.e, this.owner))
+            {
+                part.e = null;
+            }
         }
 
         public void Clear()

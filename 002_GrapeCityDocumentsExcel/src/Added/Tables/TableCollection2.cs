@@ -16,9 +16,9 @@ namespace GrapeCity.Documents.Excel.Core.Table
     /// block or at a cell); nd and ne tell whether cells may be inserted or deleted there, tt gives
     /// the block an insert shifts, dh refreshes the tables over a block, ayi clears the tables'
     /// contents in ranges, aye resolves the formulas of the tables once the workbook is loaded,
-    /// ayf gives the tables that meet ranges, afs the table formats of cells, afq/afr the table
-    /// border lines of a block, aft the number formats of a block's table cells, ia the text of a
-    /// cell in a table (its column's name in a header), uz the cells of all tables.
+    /// ayf gives the tables that meet ranges, ia the text of a cell in a table (its column's name in
+    /// a header), uz the cells of all tables. (The table style formats the sheet asks for, afs, afq,
+    /// afr and aft, wait on the style model's CellFormatList.)
     /// </summary>
     internal interface TableCollection2
     {
@@ -83,16 +83,6 @@ namespace GrapeCity.Documents.Excel.Core.Table
         void aye();
 
         IList<TableDefinition> ayf(List<CellRange5> ranges);
-
-        CellFormatList<CellFormat4> afs(CalcOperand ranges, bool includeStyles, bool includeFormats = false);
-
-        CellFormat4 afs(int row, int column);
-
-        CellFormatList<CellFormat4> afq(CellRange5 range);
-
-        CellFormatList<CellFormat4> afr(CellRange5 range);
-
-        RangeMap<string> aft(CellRange5 range);
 
         string ia(int row, int column);
 

@@ -1,0 +1,532 @@
+// The sheet files name a table unqualified without the tables' namespace in scope, and the files of
+// another version name the same table TableItem (its name u, its sheet i, its columns o, its range b).
+global using TableDefinition = GrapeCity.Documents.Excel.Core.Table.TableDefinition;
+global using TableItem = GrapeCity.Documents.Excel.Core.Table.TableDefinition;
+
+using System;
+
+namespace GrapeCity.Documents.Excel.Core.Table
+{
+    /// <summary>
+    /// A table of a sheet (a list object, the table part): its id and name, the cells it covers
+    /// (b, the whole range with its header and totals rows; c the header rows, d the data rows,
+    /// e the totals rows), its columns (o), the settings the table part keeps (type, connection,
+    /// differential formats and cell styles of its parts, insert row, published, the lossless
+    /// settings of the JSON form), its style options, its auto filter (k) and sort state (l).
+    /// A table belongs to the table list of a sheet (TableContainer), which gives it its sheet (i).
+    /// The names of the readers, writers and the template writer for the same settings all stand.
+    /// </summary>
+    internal class TableDefinition : DocumentBase
+    {
+        private readonly ColumnCollection columns;
+        private int id;
+        private string name;
+        private string comment;
+        private CellRange5 range;
+        private int headerRowCount = 1;
+        private int totalsRowCount;
+        private TableStyleOptions styleInfo = new TableStyleOptions();
+        private AutoFilterSheet autoFilter;
+        private SortState2 sortState;
+
+        public TableDefinition()
+        {
+            this.columns = new ColumnCollection(this);
+        }
+
+        /// <summary>The table list the table belongs to, or null.</summary>
+        public TableContainer Container
+        {
+            get { return base.e as TableContainer; }
+        }
+
+        /// <summary>The sheet of the table (through its table list).</summary>
+        public Worksheet2 Worksheet
+        {
+            get { return this.Container?.Worksheet; }
+        }
+
+        public Worksheet2 i
+        {
+            get { return this.Worksheet; }
+        }
+
+        public Worksheet2 Sheet
+        {
+            get { return this.Worksheet; }
+        }
+
+        /// <summary>id: unique among the tables of the workbook.</summary>
+        public int ID
+        {
+            get { return this.id; }
+            set { this.id = value; }
+        }
+
+        public int Id
+        {
+            get { return this.id; }
+            set { this.id = value; }
+        }
+
+        public int s
+        {
+            get { return this.id; }
+            set { this.id = value; }
+        }
+
+        public int ol
+        {
+            get { return this.id; }
+            set { this.id = value; }
+        }
+
+        /// <summary>displayName: the name formulas use for the table.</summary>
+        public string Name
+        {
+            get { return this.name; }
+            set { this.name = value; }
+        }
+
+        public string TableName
+        {
+            get { return this.name; }
+            set { this.name = value; }
+        }
+
+        public string t
+        {
+            get { return this.name; }
+            set { this.name = value; }
+        }
+
+        public string u
+        {
+            get { return this.name; }
+            set { this.name = value; }
+        }
+
+        /// <summary>comment</summary>
+        public string CommentArea
+        {
+            get { return this.comment; }
+            set { this.comment = value; }
+        }
+
+        public string Comment
+        {
+            get { return this.comment; }
+            set { this.comment = value; }
+        }
+
+        public string AltText { get; set; }
+
+        public string AltTextSummary { get; set; }
+
+        /// <summary>ref: the cells of the table, header and totals rows included.</summary>
+        public CellRange5 ActualRange
+        {
+            get { return this.range; }
+            set { this.range = value; }
+        }
+
+        public CellRange5 Range
+        {
+            get { return this.range; }
+            set { this.range = value; }
+        }
+
+        public CellRange5 Area
+        {
+            get { return this.range; }
+        }
+
+        public CellRange5 b
+        {
+            get { return this.range; }
+            set { this.range = value; }
+        }
+
+        /// <summary>The header rows (none when the header row is off).</summary>
+        public CellRange5 c
+        {
+            get { return new CellRange5(this.range.Row, this.range.Column, Math.Min(this.headerRowCount, this.range.RowCount), this.range.ColumnCount); }
+        }
+
+        /// <summary>The data rows: the range without its header and totals rows.</summary>
+        public CellRange5 d
+        {
+            get
+            {
+                int header = Math.Min(this.headerRowCount, this.range.RowCount);
+                int totals = Math.Min(this.totalsRowCount, this.range.RowCount - header);
+                return new CellRange5(this.range.Row + header, this.range.Column, this.range.RowCount - header - totals, this.range.ColumnCount);
+            }
+        }
+
+        public CellRange5 DataRange
+        {
+            get { return this.d; }
+        }
+
+        /// <summary>The totals rows (none when the totals row is off; the table's list is its owner, base.e).</summary>
+        public new CellRange5 e
+        {
+            get
+            {
+                int header = Math.Min(this.headerRowCount, this.range.RowCount);
+                int totals = Math.Min(this.totalsRowCount, this.range.RowCount - header);
+                return new CellRange5(this.range.EndRow - totals, this.range.Column, totals, this.range.ColumnCount);
+            }
+        }
+
+        /// <summary>headerRowCount: 1 with the header row shown, 0 without.</summary>
+        public int HeaderRowCount
+        {
+            get { return this.headerRowCount; }
+            set { this.headerRowCount = value; }
+        }
+
+        /// <summary>totalsRowCount: 1 with the totals row shown, 0 without.</summary>
+        public int TotalsRowCount
+        {
+            get { return this.totalsRowCount; }
+            set { this.totalsRowCount = value; }
+        }
+
+        public bool ShowHeaderRow
+        {
+            get { return this.headerRowCount > 0; }
+            set { this.headerRowCount = value ? Math.Max(1, this.headerRowCount) : 0; }
+        }
+
+        public bool ShowTotals
+        {
+            get { return this.totalsRowCount > 0; }
+            set { this.totalsRowCount = value ? Math.Max(1, this.totalsRowCount) : 0; }
+        }
+
+        /// <summary>totalsRowShown: whether the table has ever shown its totals row (true unless the file says 0).</summary>
+        public bool TotalsRowShown { get; set; } = true;
+
+        /// <summary>tableType</summary>
+        public TableSourceType TableType { get; set; }
+
+        public bool IsQueryTable
+        {
+            get { return this.TableType == TableSourceType.queryTable; }
+            set { this.TableType = value ? TableSourceType.queryTable : TableSourceType.worksheet; }
+        }
+
+        /// <summary>connectionId (query tables)</summary>
+        public int ConnectionID { get; set; }
+
+        public int ConnectionId
+        {
+            get { return this.ConnectionID; }
+            set { this.ConnectionID = value; }
+        }
+
+        /// <summary>dataDxfId, headerRowDxfId, totalsRowDxfId and the border formats: -1 when unset.</summary>
+        public int DataDxfId { get; set; } = -1;
+
+        public int DataFormatId
+        {
+            get { return this.DataDxfId; }
+            set { this.DataDxfId = value; }
+        }
+
+        public int DataFormatIndex
+        {
+            get { return this.DataDxfId; }
+            set { this.DataDxfId = value; }
+        }
+
+        public int HeaderRowDxfId { get; set; } = -1;
+
+        public int HeaderRowFormatId
+        {
+            get { return this.HeaderRowDxfId; }
+            set { this.HeaderRowDxfId = value; }
+        }
+
+        public int TotalsRowDxfId { get; set; } = -1;
+
+        public int TotalsRowFormatId
+        {
+            get { return this.TotalsRowDxfId; }
+            set { this.TotalsRowDxfId = value; }
+        }
+
+        public int HeaderRowBorderFormatId { get; set; } = -1;
+
+        public int TableBorderFormatId { get; set; } = -1;
+
+        public int TotalsRowBorderFormatId { get; set; } = -1;
+
+        /// <summary>dataCellStyle, headerRowCellStyle, totalsRowCellStyle: names of cell styles, or null.</summary>
+        public string DataCellStyle { get; set; }
+
+        public string DataStyleName
+        {
+            get { return this.DataCellStyle; }
+            set { this.DataCellStyle = value; }
+        }
+
+        public string HeaderRowCellStyle { get; set; }
+
+        public string HeaderRowStyleName
+        {
+            get { return this.HeaderRowCellStyle; }
+            set { this.HeaderRowCellStyle = value; }
+        }
+
+        public string TotalsRowCellStyle { get; set; }
+
+        public string TotalsRowStyleName
+        {
+            get { return this.TotalsRowCellStyle; }
+            set { this.TotalsRowCellStyle = value; }
+        }
+
+        /// <summary>insertRow, insertRowShift, published</summary>
+        public bool IsInsertRow { get; set; }
+
+        public bool InsertRow
+        {
+            get { return this.IsInsertRow; }
+            set { this.IsInsertRow = value; }
+        }
+
+        public bool IsInsertRowShift { get; set; }
+
+        public bool InsertRowShift
+        {
+            get { return this.IsInsertRowShift; }
+            set { this.IsInsertRowShift = value; }
+        }
+
+        public bool IsPublished { get; set; }
+
+        public bool Published
+        {
+            get { return this.IsPublished; }
+            set { this.IsPublished = value; }
+        }
+
+        /// <summary>The settings the JSON form keeps beside the table part (its lossless block).</summary>
+        public bool IsExpandBoundRows { get; set; }
+
+        public bool CanAutoExpand { get; set; }
+
+        public string BindingPath { get; set; }
+
+        public bool AutoColumnGeneration { get; set; }
+
+        public bool UseFooterDropDownList { get; set; }
+
+        public bool IsShowResizeHandle { get; set; }
+
+        public string DataManagerTableBinding { get; set; }
+
+        public string DataManagerViewBinding { get; set; }
+
+        /// <summary>The extension list of the table part, kept as read.</summary>
+        public object ExtensionData { get; set; }
+
+        /// <summary>The columns, one a column of the range, left to right.</summary>
+        public ColumnCollection Columns
+        {
+            get { return this.columns; }
+        }
+
+        public ColumnCollection TableColumns
+        {
+            get { return this.columns; }
+        }
+
+        public ColumnCollection o
+        {
+            get { return this.columns; }
+        }
+
+        /// <summary>tableStyleInfo: the style and the parts it shows.</summary>
+        public TableStyleOptions TableStyleInfo
+        {
+            get { return this.styleInfo; }
+            set { this.styleInfo = value ?? new TableStyleOptions(); }
+        }
+
+        public string TableStyle
+        {
+            get { return this.styleInfo.StyleName; }
+            set { this.styleInfo.StyleName = value; }
+        }
+
+        public bool ShowFirstColumn
+        {
+            get { return this.styleInfo.ShowFirstColumn; }
+            set { this.styleInfo.ShowFirstColumn = value; }
+        }
+
+        public bool ShowLastColumn
+        {
+            get { return this.styleInfo.ShowLastColumn; }
+            set { this.styleInfo.ShowLastColumn = value; }
+        }
+
+        public bool ShowRowStripes
+        {
+            get { return this.styleInfo.ShowRowStripes; }
+            set { this.styleInfo.ShowRowStripes = value; }
+        }
+
+        public bool ShowColumnStripes
+        {
+            get { return this.styleInfo.ShowColumnStripes; }
+            set { this.styleInfo.ShowColumnStripes = value; }
+        }
+
+        public bool ShowAutoFilter
+        {
+            get { return this.styleInfo.ShowFilterButton; }
+            set { this.styleInfo.ShowFilterButton = value; }
+        }
+
+        /// <summary>The auto filter of the table (made when first asked for).</summary>
+        public AutoFilterSheet AutoFilter
+        {
+            get
+            {
+                if (this.autoFilter == null)
+                {
+                    AutoFilterSheet filter = new AutoFilterSheet();
+                    base.d(ref this.autoFilter, filter);
+                }
+                return this.autoFilter;
+            }
+            set { base.d(ref this.autoFilter, value); }
+        }
+
+        public AutoFilterSheet AutoFilterSettings
+        {
+            get { return this.AutoFilter; }
+        }
+
+        public AutoFilterSheet Filter
+        {
+            get { return this.AutoFilter; }
+        }
+
+        public AutoFilterSheet k
+        {
+            get { return this.AutoFilter; }
+        }
+
+        /// <summary>The sort state of the table, or null.</summary>
+        public SortState2 SortState
+        {
+            get { return this.sortState; }
+            set { base.d(ref this.sortState, value); }
+        }
+
+        public SortState2 l
+        {
+            get { return this.sortState; }
+            set { base.d(ref this.sortState, value); }
+        }
+
+        /// <summary>
+        /// Gives the table one column a column of its range once its columns are read (or copied):
+        /// missing columns are added at the right with names made from the column before them
+        /// (Column1, Column2 ... when there is none), columns past the range are dropped.
+        /// </summary>
+        public void FinishInitTableColumns()
+        {
+            int count = Math.Max(0, this.range.ColumnCount);
+            while (this.columns.Count > count)
+            {
+                this.columns.RemoveAt(this.columns.Count - 1);
+            }
+            while (this.columns.Count < count)
+            {
+                TableColumn column = new TableColumn();
+                column.Name = this.columns.GenerateName(this.columns.Count, null, true);
+                this.columns.Add(column);
+            }
+        }
+
+        /// <summary>Brings the columns back in step with the range after the table's settings were set.</summary>
+        public void Refresh()
+        {
+            this.FinishInitTableColumns();
+        }
+
+        /// <summary>Adds count new columns at a position of the table (0 the first column).</summary>
+        public void InsertColumns(int position, int count)
+        {
+            for (int n = 0; n < count; n++)
+            {
+                TableColumn column = new TableColumn();
+                column.Name = this.columns.GenerateName(position + n, null, true);
+                this.columns.Insert(position + n, column);
+            }
+        }
+
+        /// <summary>Removes count columns from a position of the table (0 the first column).</summary>
+        public void RemoveColumns(int position, int count)
+        {
+            for (int n = 0; n < count && position < this.columns.Count; n++)
+            {
+                this.columns.RemoveAt(position);
+            }
+        }
+
+        /// <summary>A copy of the table's settings and columns over another range, for another list.</summary>
+        public TableDefinition CloneFor(CellRange5 target)
+        {
+            TableDefinition copy = new TableDefinition();
+            copy.name = this.name;
+            copy.comment = this.comment;
+            copy.AltText = this.AltText;
+            copy.AltTextSummary = this.AltTextSummary;
+            copy.range = target;
+            copy.headerRowCount = this.headerRowCount;
+            copy.totalsRowCount = this.totalsRowCount;
+            copy.TotalsRowShown = this.TotalsRowShown;
+            copy.TableType = this.TableType;
+            copy.ConnectionID = this.ConnectionID;
+            copy.DataDxfId = this.DataDxfId;
+            copy.HeaderRowDxfId = this.HeaderRowDxfId;
+            copy.TotalsRowDxfId = this.TotalsRowDxfId;
+            copy.HeaderRowBorderFormatId = this.HeaderRowBorderFormatId;
+            copy.TableBorderFormatId = this.TableBorderFormatId;
+            copy.TotalsRowBorderFormatId = this.TotalsRowBorderFormatId;
+            copy.DataCellStyle = this.DataCellStyle;
+            copy.HeaderRowCellStyle = this.HeaderRowCellStyle;
+            copy.TotalsRowCellStyle = this.TotalsRowCellStyle;
+            copy.IsInsertRow = this.IsInsertRow;
+            copy.IsInsertRowShift = this.IsInsertRowShift;
+            copy.IsPublished = this.IsPublished;
+            copy.IsExpandBoundRows = this.IsExpandBoundRows;
+            copy.CanAutoExpand = this.CanAutoExpand;
+            copy.BindingPath = this.BindingPath;
+            copy.AutoColumnGeneration = this.AutoColumnGeneration;
+            copy.UseFooterDropDownList = this.UseFooterDropDownList;
+            copy.IsShowResizeHandle = this.IsShowResizeHandle;
+            copy.DataManagerTableBinding = this.DataManagerTableBinding;
+            copy.DataManagerViewBinding = this.DataManagerViewBinding;
+            copy.ExtensionData = this.ExtensionData;
+            copy.styleInfo = this.styleInfo.Clone();
+            if (this.autoFilter != null)
+            {
+                copy.autoFilter = this.autoFilter.CloneFor(copy);
+            }
+            foreach (TableColumn column in this.columns)
+            {
+                copy.columns.Add(column.Clone());
+            }
+            return copy;
+        }
+    }
+}
