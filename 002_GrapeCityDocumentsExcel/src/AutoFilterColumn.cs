@@ -22,6 +22,21 @@ namespace GrapeCity.Documents.Excel
             public bool Filterable = true;
             public bool Visible = true;
             public bool Enabled = true;
+
+            // The letters the sheet serializer and the auto filter reader use for the filter
+            // dialog's options (as SheetSerializer.6.cs reads them by name): b filterByValue,
+            // c sortByValue, d sortByColor, e listFilterArea, mpd/ncl filterByColor.
+            public bool b { get => Sortable; set => Sortable = value; }
+
+            public bool c { get => Filterable; set => Filterable = value; }
+
+            public bool d { get => Visible; set => Visible = value; }
+
+            public bool e { get => Enabled; set => Enabled = value; }
+
+            public bool mpd { get => ShowButton; set => ShowButton = value; }
+
+            public bool ncl { get => ShowButton; set => ShowButton = value; }
         }
 
 		private AutoFilterColumn.FilterFlags flags = new AutoFilterColumn.FilterFlags();
