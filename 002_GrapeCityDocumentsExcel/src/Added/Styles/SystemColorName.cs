@@ -1,18 +1,6 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// How a sort state orders text (the sortMethod attribute of a &lt;sortState&gt;): by code
-    /// points (none), by the Chinese pinyin reading (pinYin) or by stroke count (stroke). The names
-    /// are the file's values, which the table and sort-state readers parse as they are.
-    /// </summary>
-    internal enum SortMethod
-    {
-        none,
-        pinYin,
-        stroke,
-    }
-
-    /// <summary>
     /// The system colours a DrawingML a:sysClr names (its val attribute), in the order of the
     /// file format's list; the readers parse the file's value as it is. Two of the file's names,
     /// "3dDkShadow" and "3dLight", begin with a digit and cannot be member names: they stand here
