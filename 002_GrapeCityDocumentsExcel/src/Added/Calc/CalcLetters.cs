@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
     /// The workbook's calculation engine (SpreadsheetDocument.CellMap, a sheet's FormulaEngine) under the
     /// letters the workbook, loader, writer, spill and validation files call. Where the meaning is plain
     /// from every use: ee iterate (calcPr iterate, the circular check's "iterate instead"), eg iterateCount,
-    /// eh iterateDelta, ek the defined names; and the run fa..fi, gi..go, gw in the order ICalcEngine
+    /// eh iterateDelta, ei the workbook (Host: Worksheet2.8.cs reads CellMap.ei.dy, FeatureBuilder.ei the same), ek the defined names; and the run fa..fi, gi..go, gw in the order ICalcEngine
     /// declares them (ParseName, GetFunctionId, GetFunctionName, GetConstant, GetRangeGrouper, EvaluateName,
     /// SetAutoRecalc; GetReferences, GetFlags, GetTableReference, GetCellText (both forms), IsComplete).
     /// </summary>
@@ -40,6 +40,7 @@ namespace GrapeCity.Documents.Excel
         CellFormat5 ex(string name) => FindName(name);
 
         bool ee { get => IsIterative; set => IsIterative = value; }
+        IWorkbookModel2 ei => Host;
         int eg { get => MaxDepth; set => MaxDepth = value; }
         double eh { get => Tolerance; set => Tolerance = value; }
         INameCollection ek => Names;

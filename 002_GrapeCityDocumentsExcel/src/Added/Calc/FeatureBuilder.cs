@@ -1,0 +1,207 @@
+using System.Collections.Generic;
+using System.Threading;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The workbook's calculation engine, which FeatureFactory makes for each workbook (its CellMap;
+    /// a sheet's FormulaEngine). This part holds what the engine's own callers use of it by its
+    /// class: the workbook it calculates (ei), the workbook-level defined names (ek, owned by this
+    /// engine), the formula parser and writer the names go through (l, x, eu), the locks and the
+    /// count of operations running at once (am, ControllerLocker, EnterConcurrent/ExitConcurrent,
+    /// MonitorScope), the nesting of cell evaluations and the mode a circular reference leaves
+    /// (h, i, jlr; Formula2.Calculate), and the recalculation of changed cells sheet by sheet (ai;
+    /// CalcScheduler). The ICalcEngine members are not written yet.
+    /// </summary>
+    internal partial class FeatureBuilder
+    {
+        private IWorkbookModel2 host;
+        private INameCollection names;
+        private int concurrentCount;
+        private int exclusiveCount;
+        private int evaluationDepth;
+        private readonly ThreadLocal<Stack<bool>> openScopes = new ThreadLocal<Stack<bool>>();
+
+        /// <summary>The lock a scheduler pass over the pending calculations holds (CalcScheduler).</summary>
+        public readonly object am = new object();
+
+        /// <summary>The lock of the operations that must not run beside one another (MonitorScope, isNotReentrant).</summary>
+        public readonly object ControllerLocker = new object();
+
+        /// <summary>
+        /// The mode the current cell's evaluation ended in: None, or Circle/Iterative once it met a
+        /// cell that was still being calculated (Formula2.ApplyCalcState marks the cell by it).
+        /// </summary>
+        public CalcOptions jlr;
+
+        /// <summary>The workbook the engine calculates (ParseState's workbook, the sheets by ei.cy).</summary>
+        public IWorkbookModel2 ei
+        {
+            get { return this.host; }
+            set { this.host = value; }
+        }
+
+        /// <summary>The workbook-level defined names; the collection's owner is this engine.</summary>
+        public INameCollection ek
+        {
+            get
+            {
+                if (this.names == null)
+                {
+                    this.names = new DefinedNameCollection2(this);
+                }
+                return this.names;
+            }
+        }
+
+        /// <summary>Operations running at once (MonitorScope's scopes not yet disposed).</summary>
+        public int ConcurrentCount => Volatile.Read(ref this.concurrentCount);
+
+        /// <summary>Whether an exclusive operation is running.</summary>
+        public bool IsExclusive => Volatile.Read(ref this.exclusiveCount) > 0;
+
+        /// <summary>Registers an operation; exclusive ones are counted apart as well.</summary>
+        public void EnterConcurrent(bool exclusive)
+        {
+            Interlocked.Increment(ref this.concurrentCount);
+            if (exclusive)
+            {
+                Interlocked.Increment(ref this.exclusiveCount);
+            }
+            this.OpenScopes.Push(exclusive);
+        }
+
+        /// <summary>
+        /// Ends the innermost operation this thread registered (a MonitorScope is disposed on the
+        /// thread that made it, inner scopes first).
+        /// </summary>
+        public void ExitConcurrent()
+        {
+            Stack<bool> scopes = this.OpenScopes;
+            if (scopes.Count == 0)
+            {
+                return;
+            }
+            if (scopes.Pop())
+            {
+                Interlocked.Decrement(ref this.exclusiveCount);
+            }
+            Interlocked.Decrement(ref this.concurrentCount);
+        }
+
+        /// <summary>The operations the current thread has open, innermost on top (true: exclusive).</summary>
+        private Stack<bool> OpenScopes
+        {
+            get
+            {
+                Stack<bool> scopes = this.openScopes.Value;
+                if (scopes == null)
+                {
+                    scopes = new Stack<bool>();
+                    this.openScopes.Value = scopes;
+                }
+                return scopes;
+            }
+        }
+
+        /// <summary>A cell's evaluation begins; the outermost one starts with no circular mode.</summary>
+        public void h()
+        {
+            if (this.evaluationDepth++ == 0)
+            {
+                this.jlr = CalcOptions.None;
+            }
+        }
+
+        /// <summary>The cell's evaluation that h began ends.</summary>
+        public void i()
+        {
+            if (this.evaluationDepth > 0)
+            {
+                this.evaluationDepth--;
+            }
+        }
+
+        /// <summary>
+        /// Parses formula text (a defined name's, a cell's) as the state says (A1 or R1C1, array,
+        /// kind). The reader is the sheet scope the text belongs to (a sheet's formula context, null
+        /// for workbook names); names are resolved when the formula is calculated, not here. Null
+        /// when the text does not tokenize.
+        /// </summary>
+        public FormulaArrayContext l(string text, ParseState state, IPackageReader reader)
+        {
+            if (text == null)
+            {
+                return null;
+            }
+            return new FormulaParser().Parse(text, state);
+        }
+
+        /// <summary>Writes a parsed formula back as text, its relative references taken from the formula's cell.</summary>
+        public string x(FormulaArrayContext context, ParsedFormula formula)
+        {
+            return FormulaParser.ToFormulaString(context, formula);
+        }
+
+        /// <summary>
+        /// Renames a defined name inside a name's formula: every name token that names oldName
+        /// (without a sheet or book qualifier of its own) is given newName, and the formula text is
+        /// written again when something changed, as DefinedNameCollection2 does for sheets and tables.
+        /// </summary>
+        public void eu(CellFormat5 entry, string oldName, string newName)
+        {
+            FormulaArrayContext parsed = entry.Value as FormulaArrayContext;
+            if (parsed == null)
+            {
+                ParseState state = new ParseState(this.host, 0, 0, FormulaKind.DefinedName, false, false, false, false, (FormatContext)null, false);
+                parsed = this.l(entry.Text, state, null);
+                if (parsed == null)
+                {
+                    state.IsArray = true;
+                    parsed = this.l(entry.Text, state, null);
+                }
+                if (parsed == null)
+                {
+                    return;
+                }
+                entry.Value = parsed;
+            }
+            bool changed = false;
+            foreach (NameToken token in parsed.GetNodes<NameToken>())
+            {
+                if (token.SheetName == null && token.WorkbookIndex <= 0 && string.Equals(token.Name, oldName, System.StringComparison.OrdinalIgnoreCase))
+                {
+                    token.Name = newName;
+                    changed = true;
+                }
+            }
+            if (changed)
+            {
+                entry.NotifyChanged();
+                entry.Text = this.x(parsed, new ParsedFormula(this.host, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+            }
+        }
+
+        /// <summary>
+        /// Recalculates the changed cells, sheet by sheet: each sheet's formula context
+        /// (WorkbookContext3) calculates its ranges, as CalcScheduler.RecalculateDirty has one sheet's
+        /// context do for its batch. The second argument (a set of sheets to leave out) is null at
+        /// the one call; a sheet in it is skipped.
+        /// </summary>
+        public void ai(Dictionary<IWorksheet3, CalcOperand> changed, HashSet<IWorksheet3> skipped, bool recalculate, bool notify)
+        {
+            foreach (KeyValuePair<IWorksheet3, CalcOperand> item in changed)
+            {
+                if (skipped != null && skipped.Contains(item.Key))
+                {
+                    continue;
+                }
+                WorkbookContext3 context = item.Key.dl as WorkbookContext3;
+                if (context != null)
+                {
+                    context.r(item.Value, recalculate, notify);
+                }
+            }
+        }
+    }
+}
