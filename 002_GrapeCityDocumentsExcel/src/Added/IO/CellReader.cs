@@ -34,6 +34,11 @@ namespace GrapeCity.Documents.Excel
         public bool MoveToNextAttribute() => reader.MoveToNextAttribute();
 
         /// <summary>
+        /// Back from an attribute to its element.
+        /// </summary>
+        public bool MoveToElement() => reader.MoveToElement();
+
+        /// <summary>
         /// The current attribute's name as written, with its prefix ("r:id").
         /// </summary>
         public string GetName() => reader.Name;
