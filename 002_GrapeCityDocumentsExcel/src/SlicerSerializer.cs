@@ -49,8 +49,8 @@ namespace GrapeCity.Documents.Excel
 		/// caches[i] must correspond to slicers[i], and timelineCaches[i] to timelines[i], so each
 		/// cache list needs at least as many entries as its control list.
 		/// </summary>
-		public void WriteSlicers(Worksheet2 sheet, SlicerList slicers, List<SlicerCache3> caches, ShapeList timelines, List<SlicerCache4> timelineCaches, JsonWriter2 writer, SpanList<double> columnWidths,
-			SpanList<double> rowHeights)
+		public void WriteSlicers(Worksheet2 sheet, SlicerList slicers, List<SlicerCache3> caches, ShapeList timelines, List<SlicerCache4> timelineCaches, JsonWriter2 writer, AnchorCollection<double> columnWidths,
+			AnchorCollection<double> rowHeights)
 		{
 			writer.WriteStartArray();
 			for (int i = 0; i < slicers.Count; i++)
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
 			writer.WriteEndArray();
 		}
 
-		void WriteTimeline(Worksheet2 sheet, ShapeItem timeline, SlicerCache4 cache, JsonWriter2 writer, SpanList<double> columnWidths, SpanList<double> rowHeights)
+		void WriteTimeline(Worksheet2 sheet, ShapeItem timeline, SlicerCache4 cache, JsonWriter2 writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
 		{
 			IWorksheet iw = sheet.Tag2 as IWorksheet;
 			writer.WriteStartObject();
@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel
 		}
 
 
-		internal void WriteSlicer(Worksheet2 sheet, Slicer3 slicer, SlicerCache3 cache, JsonWriter2 writer, SpanList<double> columnWidths, SpanList<double> rowHeights)
+		internal void WriteSlicer(Worksheet2 sheet, Slicer3 slicer, SlicerCache3 cache, JsonWriter2 writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
 		{
 			IWorksheet iw = sheet.Tag2 as IWorksheet;
 			writer.WriteStartObject();
@@ -739,7 +739,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		internal static void RestoreSlicer(Slicer3 slicer, SlicerCache3 cache, Shape2 shape, SpanList<double> columnWidths, SpanList<double> rowHeights, Worksheet2 sheet,
+		internal static void RestoreSlicer(Slicer3 slicer, SlicerCache3 cache, Shape2 shape, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights, Worksheet2 sheet,
 			string json)
 		{
 			using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json)))

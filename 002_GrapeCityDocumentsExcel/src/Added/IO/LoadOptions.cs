@@ -151,9 +151,10 @@ namespace GrapeCity.Documents.Excel
         public HashSet<int> bw = new HashSet<int>();
 
         /// <summary>
-        /// The data table formulas the sheet data names, by the cell each stands in.
+        /// The attachments the sheet data's cells name (a cell's "d": the id of its attachment),
+        /// by the cell each belongs to; the sheet data reader clears it for each sheet.
         /// </summary>
-        public List<DataTableFormula> cd = new List<DataTableFormula>();
+        public List<PendingAttachment> cd = new List<PendingAttachment>();
 
         /// <summary>
         /// The open options, under the other version's names.

@@ -80,37 +80,6 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The theme's colour scheme (a:clrScheme): its name (d in the JSON form) and the twelve
-    /// colours by theme colour (dk1, lt1 ... hlink, folHlink); a colour the scheme does not give
-    /// reads as empty.
-    /// </summary>
-    internal class ColorTint
-    {
-        private readonly ColorValue[] colors = new ColorValue[12];
-
-        public string Name { get; set; }
-
-        public string d
-        {
-            get => Name;
-            set => Name = value;
-        }
-
-        public ColorValue this[ThemeColor color]
-        {
-            get => color >= ThemeColor.Light1 && color <= ThemeColor.FollowedHyperlink ? colors[(int)color] : ColorValue.Empty;
-            set
-            {
-                if (color < ThemeColor.Light1 || color > ThemeColor.FollowedHyperlink)
-                {
-                    throw new ArgumentOutOfRangeException(nameof(color));
-                }
-                colors[(int)color] = value;
-            }
-        }
-    }
-
-    /// <summary>
     /// The theme's font scheme: the major (headings) and minor (body) fonts. sm, sn and so are the
     /// JSON form's names of Name, MajorFont and MinorFont.
     /// </summary>
