@@ -286,7 +286,7 @@ namespace GrapeCity.Documents.Excel
                             this.currentRule = (ConditionalFormatRule?) colorScale;
                             break;
                         case ConditionalFormatType.DataBar:
-                            DataBarRule dataBar = new DataBarRule();
+                            DataBarFormat dataBar = new DataBarFormat();
                             dataBar.r = rule_Type;
                             dataBar.a = priority;
                             dataBar.t = stopIfTrue;

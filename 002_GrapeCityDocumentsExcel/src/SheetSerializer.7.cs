@@ -1,12 +1,6 @@
 using GrapeCity.Documents.Excel.Resources;
-using GrapeCity.Documents.Excel.CalcChain;
-using GrapeCity.Documents.Excel.CalcEngine;
 using GrapeCity.Documents.Excel.Drawing;
-using GrapeCity.Documents.Excel.Pictures;
-using GrapeCity.Documents.Excel.Sheets;
-using GrapeCity.Documents.Excel.Workbooks;
 using GrapeCity.Documents.Drawing;
-using GrapeCity.Documents.Excel.Drawing.Shapes;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,14 +1,9 @@
 using GrapeCity.Documents.Excel.AutoIo;
-using GrapeCity.Documents.Excel.AutoIo.DocumentProperties;
 using GrapeCity.Documents.Excel.AutoIo.Styles;
 using GrapeCity.Documents.Excel.Core;
-using GrapeCity.Documents.Excel.Core.ConditionalFormatting;
 using GrapeCity.Documents.Excel.Core.Table;
-using GrapeCity.Documents.Excel.Core.Validation;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
-using GrapeCity.Documents.Excel.Sparklines.Model;
-using GrapeCity.Documents.Excel.Sparklines.Model.Interop;
 using GrapeCity.Documents.Imaging;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

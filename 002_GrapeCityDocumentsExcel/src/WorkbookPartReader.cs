@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void ReadOptions(object options)
         {
-            var document = base.a.bb;
+            var document = base.a.Workbook;
             var json = options as GrapeCity.Documents.Excel.Reader.JsonObject;
             if (json != null)
             {
@@ -120,15 +120,15 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (entry.Name == "scrollbarAppearance")
                     {
-                        base.a.bb.Validations.ax = Convert.ToInt32(entry.Value);
+                        base.a.Workbook.Validations.ax = Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "numbersFitMode")
                     {
-                        base.a.bb.FitMode = (NumbersFitMode)Convert.ToInt32(entry.Value);
+                        base.a.Workbook.FitMode = (NumbersFitMode)Convert.ToInt32(entry.Value);
                     }
                     else if (entry.Name == "allowInvalidFormula")
                     {
-                        base.a.bb.Validations.f = JsonHelper.k(entry.Value);
+                        base.a.Workbook.Validations.f = JsonHelper.k(entry.Value);
                     }
                     else if (entry.Name == "allowSheetReorder")
                     {
@@ -738,7 +738,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            base.a.bb.Views3 = views;
+            base.a.Workbook.Views3 = views;
         }
 
         private void ReadSheets(GrapeCity.Documents.Excel.Reader.JsonObject sheets)
@@ -809,8 +809,8 @@ namespace GrapeCity.Documents.Excel
 
         private void ReadCalcProperties(GrapeCity.Documents.Excel.Reader.JsonObject calcProperties)
         {
-            var document = base.a.bb;
-            var calc = base.a.bb.CellMap;
+            var document = base.a.Workbook;
+            var calc = base.a.Workbook.CellMap;
 
             foreach (var property in calcProperties.Entries)
             {

@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using Newtonsoft.Json;
 using System;
 using GrapeCity.Documents.Excel.AutoIo.WorksheetStyles;
-using GrapeCity.Documents.Excel.AutoIo.PlainTextFormatClasses;
 using GrapeCity.Documents.Excel.AutoIo.Styles;
 
 #pragma warning disable 219

@@ -1,6 +1,5 @@
 using System.IO;
 using GrapeCity.Documents.Excel.AutoIo;
-using GrapeCity.Documents.Excel.AutoIo.DocumentProperties;
 
 namespace GrapeCity.Documents.Excel.Writer
 {

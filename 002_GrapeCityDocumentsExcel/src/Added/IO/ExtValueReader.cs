@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using GrapeCity.Documents.Excel.Reader;
 
@@ -7,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// Reads the values of a part's JSON the way its elements hold them: flags written as "1"/"0"
     /// or true/false (ToBoolean, k), text (ReadString), an element's text content (b: a string, or
     /// the text items of its "c_" list joined), and values kept whole for writing back
-    /// (ReadObject, d).
+    /// (ReadObject, d), a conditional format threshold's value (l) and an element's colour (t).
     /// </summary>
     internal static class ExtValueReader
     {
@@ -49,6 +50,64 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             return text?.ToString();
+        }
+
+        /// <summary>
+        /// A conditional format threshold's value (a cfvo's val) by the threshold's kind: a number
+        /// for the number kinds when the text is one; otherwise a formula, kept with its leading
+        /// "=" (as ThresholdValue.IsFormula tells it). A value read as a number stays a number.
+        /// </summary>
+        public static object l(CfvoType kind, object value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            string text = value as string;
+            if (text == null)
+            {
+                return System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+            }
+            double number;
+            if (kind != CfvoType.Formula && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            {
+                return number;
+            }
+            return text.StartsWith("=", System.StringComparison.Ordinal) ? text : "=" + text;
+        }
+
+        /// <summary>
+        /// The colour a colour element gives (a CT_Color: auto, rgb, theme or indexed, with its
+        /// tint), as FontReader reads a font's colour.
+        /// </summary>
+        public static ThemeColor2 t(ReaderElement element)
+        {
+            ThemeColor2 color = new ThemeColor2();
+            ReaderList attributes = element.e;
+            object value;
+            if (JsonHelper.IsTrue(attributes["auto"] ?? "0"))
+            {
+                color.Kind = ColorKind.Auto;
+            }
+            else if ((value = attributes["rgb"]) != null)
+            {
+                color.Kind = ColorKind.RGB;
+                color.Value = ThemeColor2.ParseHex(JsonValues.ToText(value));
+            }
+            else if ((value = attributes["theme"]) != null)
+            {
+                color.Kind = ColorKind.Theme;
+                color.Value = JsonValues.ToInt32(value);
+            }
+            else if ((value = attributes["indexed"]) != null)
+            {
+                color.Kind = ColorKind.Index;
+                color.Value = JsonValues.ToInt32(value);
+            }
+            value = attributes["tint"];
+            color.Tint = value != null ? JsonValues.ToDouble(value) : 0.0;
+            color.Flags = ColorComponents.All;
+            return color;
         }
     }
 }

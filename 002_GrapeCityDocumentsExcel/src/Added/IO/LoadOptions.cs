@@ -21,16 +21,6 @@ namespace GrapeCity.Documents.Excel
             Workbook = workbook;
         }
 
-        /// <summary>
-        /// The load context of the other version's workbook (kept as bb).
-        /// </summary>
-        public LoadOptions(Workbook2 workbook)
-        {
-            bb = workbook;
-        }
-
-        public Workbook2 bb;
-
         public SpreadsheetDocument Workbook { get; }
 
         public SpreadsheetDocument Document => Workbook;
