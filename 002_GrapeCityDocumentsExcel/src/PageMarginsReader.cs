@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
 
         private readonly Worksheet2 worksheet;
 
-        private PageSetup pageSetup;
+        private SheetPageSetup pageSetup;
 
         private PageMargins margins;
 
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
             bool mIsTheme = worksheet.PrintSetup.PaperSize == null;
             if (mIsTheme)
             {
-                worksheet.PrintSetup.PaperSize = new PageSetup();
+                worksheet.PrintSetup.PaperSize = new SheetPageSetup();
             }
             this.pageSetup = worksheet.PrintSetup.PaperSize;
             this.worksheet = worksheet;

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     {
         private readonly Worksheet2 worksheet;
 
-        private PageSetup pageSetup;
+        private SheetPageSetup pageSetup;
 
         public PageSetupReader(Worksheet2 worksheet)
             : base()
@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
             bool mIsTheme = this.worksheet.PrintSetup.PaperSize == null;
             if (mIsTheme)
             {
-                this.worksheet.PrintSetup.PaperSize = new PageSetup();
+                this.worksheet.PrintSetup.PaperSize = new SheetPageSetup();
             }
             this.pageSetup = this.worksheet.PrintSetup.PaperSize;
         }
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         // cellComments and errors are also parsed case-insensitively and throw on
                         // unknown names.
-                        this.pageSetup.m = (CellCommentsMode)Enum.Parse(typeof(CellCommentsMode), reader.aam(), true);
+                        this.pageSetup.m = (CommentPlacement)Enum.Parse(typeof(CommentPlacement), reader.aam(), true);
                         return;
                     }
                 case "useFirstPageNumber":
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 case "errors":
                     {
-                        this.pageSetup.o = (PrintErrors2)Enum.Parse(typeof(PrintErrors2), reader.aam(), true);
+                        this.pageSetup.o = (ErrorDisplayMode)Enum.Parse(typeof(ErrorDisplayMode), reader.aam(), true);
                         return;
                     }
                 case "horizontalDpi":

@@ -217,7 +217,7 @@ namespace GrapeCity.Documents.Excel
             int level = reader.nz;
 
             GridPrintOptions sheetAreaSettings = new GridPrintOptions();
-            PictureShape sheetOptionSettings = new PictureShape();
+            SheetPageSetup sheetOptionSettings = new SheetPageSetup();
             sheetOptionSettings.g = 0;
             sheetOptionSettings.f = 0;
             HeaderFooterOptions varForPageFootSettings = new HeaderFooterOptions();
@@ -868,7 +868,7 @@ namespace GrapeCity.Documents.Excel
 
         private static void ReadPaperSize(Worksheet2 sheet, JsonTokenReader reader)
         {
-            PictureShape props = sheet.PrintSetup.PaperSize;
+            SheetPageSetup props = sheet.PrintSetup.PaperSize;
             int level = reader.nz;
             while (reader.abq())
             {
