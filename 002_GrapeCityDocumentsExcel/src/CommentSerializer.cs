@@ -429,12 +429,12 @@ namespace GrapeCity.Documents.Excel
     /// shared across all sheets, starts at 0, and skips any name already taken by a non-comment
     /// shape on the record's sheet.
     /// </summary>
-    internal static void ApplyComments(Workbook2 workbook, List<CommentRecord> records, Dictionary<string, AnchorCollection<double>> columnWidths, Dictionary<string, AnchorCollection<double>> rowHeights)
+    internal static void ApplyComments(SpreadsheetDocument workbook, List<CommentRecord> records, Dictionary<string, AnchorCollection<double>> columnWidths, Dictionary<string, AnchorCollection<double>> rowHeights)
     {
       // Holds, per sheet index, the names of existing shapes other than comments. Comments are not
       // collected, so clashes are checked only against other shape kinds.
       Dictionary<int, System.Collections.Generic.HashSet<string>> dictionary = new Dictionary<int, System.Collections.Generic.HashSet<string>>();
-      foreach (Worksheet2 worksheet in workbook.al)
+      foreach (Worksheet2 worksheet in workbook.Worksheets2)
       {
         System.Collections.Generic.HashSet<string> hashSet = new System.Collections.Generic.HashSet<string>();
         foreach (DrawingShape shape in worksheet.Shapes)
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Excel
           double num4 = record.Height.Value - (double) CommentSerializer.SizeOffset;
           // columnWidths and rowHeights must hold an entry for every sheet a record names, or the
           // lookup throws.
-          Worksheet2 worksheet = workbook.al[record.Sheet.Name];
+          Worksheet2 worksheet = workbook.Worksheets2[record.Sheet.Name];
           AxisStore columnSpans = worksheet.ColumnSpans;
           AnchorCollection<double> colWidthInfo = columnWidths[record.Sheet.Name].au();
           colWidthInfo.ac(columnSpans.ao, 0.0);

@@ -415,7 +415,7 @@ namespace GrapeCity.Documents.Excel
             Dictionary<string, StyleReference> namedStyles,
             List<PageSetupData> pageSetups,
             List<PictureModel> pictures,
-            List<CommentItem> comments,
+            List<CommentRecord> comments,
             List<AttributeBag> charts,
             List<AttributeBag> shapes,
             RangeMap<string> styles,
@@ -521,7 +521,7 @@ namespace GrapeCity.Documents.Excel
             Dictionary<string, StyleReference> namedStyles,
             List<PageSetupData> pageSetups,
             List<PictureModel> pictures,
-            List<CommentItem> comments,
+            List<CommentRecord> comments,
             List<AttributeBag> charts,
             List<AttributeBag> shapes,
             RangeMap<string> styles,
@@ -684,7 +684,7 @@ namespace GrapeCity.Documents.Excel
                         case "comments":
                             {
                                 reader.Read();
-                                IList<CommentItem> sheetComments = CommentSerializer.ReadComments(sheet, reader);
+                                IList<CommentRecord> sheetComments = CommentSerializer.ReadComments(sheet, reader);
                                 // Comments are parsed even in data-only mode so their tokens are
                                 // consumed, but they are not kept.
                                 if (IsDataOnly())

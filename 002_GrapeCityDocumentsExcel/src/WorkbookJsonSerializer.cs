@@ -1871,7 +1871,7 @@ namespace GrapeCity.Documents.Excel
           Dictionary<string, StyleReference> stylePool = new Dictionary<string, StyleReference>();
           List<PageSetupData> slicerPlacements = new List<PageSetupData>();
           List<PictureModel> pictures = new List<PictureModel>();
-          List<CommentItem> comments = new List<CommentItem>();
+          List<CommentRecord> comments = new List<CommentRecord>();
           List<AttributeBag> sheetAttributes = new List<AttributeBag>();
           List<AttributeBag> anchorAttributes = new List<AttributeBag>();
           Dictionary<int, PivotCache2> pivotCaches = new Dictionary<int, PivotCache2>();
@@ -1989,7 +1989,7 @@ namespace GrapeCity.Documents.Excel
     /// Reads the top-level workbook object. Sheets and other sections are parsed in document order,
     /// and cross-references are left to FinishReading.
     /// </summary>
-    private void ReadWorkbookProperties(SpreadsheetDocument document, JsonTokenReader reader, Dictionary<CellStyle, Dictionary<string, CacheSet>> styleCaches, List<StyleRangeSelector> styleSelectors, Dictionary<string, StyleReference> stylePool, List<PageSetupData> slicerPlacements, List<PictureModel> pictures, List<CommentItem> comments, List<AttributeBag> sheetAttributes, List<AttributeBag> anchorAttributes, Dictionary<int, PivotCache2> pivotCaches, Dictionary<string, RangeMap<string>> sheetNameMaps, out int activeSheetIndex, IList<JsonError> errors, List<FormatOptions> formatStringNames, ReferenceResolver resolver)
+    private void ReadWorkbookProperties(SpreadsheetDocument document, JsonTokenReader reader, Dictionary<CellStyle, Dictionary<string, CacheSet>> styleCaches, List<StyleRangeSelector> styleSelectors, Dictionary<string, StyleReference> stylePool, List<PageSetupData> slicerPlacements, List<PictureModel> pictures, List<CommentRecord> comments, List<AttributeBag> sheetAttributes, List<AttributeBag> anchorAttributes, Dictionary<int, PivotCache2> pivotCaches, Dictionary<string, RangeMap<string>> sheetNameMaps, out int activeSheetIndex, IList<JsonError> errors, List<FormatOptions> formatStringNames, ReferenceResolver resolver)
     {
       activeSheetIndex = 0;
       int depth = reader.nz;
@@ -2946,7 +2946,7 @@ namespace GrapeCity.Documents.Excel
     /// Sizes are captured before pictures, slicers and comments are placed. Pivot caches are
     /// attached before timelines are linked.
     /// </summary>
-    private void FinishReading(SpreadsheetDocument document, int activeSheetIndex, Dictionary<CellStyle, Dictionary<string, CacheSet>> styleCaches, List<StyleRangeSelector> styleSelectors, Dictionary<string, StyleReference> stylePool, List<PageSetupData> slicerPlacements, List<PictureModel> pictures, List<CommentItem> comments, List<AttributeBag> sheetAttributes, List<AttributeBag> anchorAttributes, Dictionary<int, PivotCache2> pivotCaches, Dictionary<string, RangeMap<string>> sheetNameMaps, List<FormatOptions> formatStringNames, ReferenceResolver resolver)
+    private void FinishReading(SpreadsheetDocument document, int activeSheetIndex, Dictionary<CellStyle, Dictionary<string, CacheSet>> styleCaches, List<StyleRangeSelector> styleSelectors, Dictionary<string, StyleReference> stylePool, List<PageSetupData> slicerPlacements, List<PictureModel> pictures, List<CommentRecord> comments, List<AttributeBag> sheetAttributes, List<AttributeBag> anchorAttributes, Dictionary<int, PivotCache2> pivotCaches, Dictionary<string, RangeMap<string>> sheetNameMaps, List<FormatOptions> formatStringNames, ReferenceResolver resolver)
     {
       resolver.FlushQueue();
       ApplyFormatStringNames(stylePool, formatStringNames);
@@ -3022,7 +3022,7 @@ namespace GrapeCity.Documents.Excel
       PictureSerializer.ApplyPictures(document, pictures, rowSizes, columnSizes);
       yd.g(document);
       this.ApplySlicers(document, slicerPlacements, rowSizes, columnSizes);
-      yh.h(document, comments, rowSizes, columnSizes);
+      CommentSerializer.ApplyComments(document, comments, columnSizes, rowSizes);
       // Each table finishes its own setup once the sheet layout is final.
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
@@ -3923,7 +3923,7 @@ namespace GrapeCity.Documents.Excel
       Dictionary<string, StyleReference> stylePool,
       List<PageSetupData> slicerPlacements,
       List<PictureModel> pictures,
-      List<CommentItem> comments,
+      List<CommentRecord> comments,
       List<AttributeBag> sheetAttributes,
       List<AttributeBag> anchorAttributes,
       Dictionary<string, RangeMap<string>> sheetNameMaps,
