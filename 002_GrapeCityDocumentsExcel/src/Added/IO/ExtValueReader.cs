@@ -109,5 +109,18 @@ namespace GrapeCity.Documents.Excel
             color.Flags = ColorComponents.All;
             return color;
         }
+
+        /// <summary>
+        /// A rule's formula as the rule keeps it: with its leading "=" (the parts write it
+        /// without).
+        /// </summary>
+        public static string m(string formula)
+        {
+            if (formula == null)
+            {
+                return null;
+            }
+            return formula.StartsWith("=", System.StringComparison.Ordinal) ? formula : "=" + formula;
+        }
     }
 }

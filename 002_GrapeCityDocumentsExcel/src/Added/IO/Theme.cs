@@ -77,6 +77,34 @@ namespace GrapeCity.Documents.Excel
             get => Ext;
             set => Ext = value;
         }
+
+        /// <summary>
+        /// A format scheme's style lists as a theme that brings none starts them: empty fill,
+        /// line and background fill lists.
+        /// </summary>
+        public static FormatStyleList a()
+        {
+            return new FormatStyleList();
+        }
+
+        /// <summary>
+        /// A copy whose colour scheme is its own (a built-in theme is copied before its colours
+        /// are changed); the fonts, format scheme and extensions are shared.
+        /// </summary>
+        public Theme2 b()
+        {
+            Theme2 copy = (Theme2)MemberwiseClone();
+            if (ClrScheme != null)
+            {
+                ColorTint colors = new ColorTint { Name = ClrScheme.Name };
+                for (ThemeColor color = ThemeColor.Light1; color <= ThemeColor.FollowedHyperlink; color++)
+                {
+                    colors[color] = ClrScheme[color];
+                }
+                copy.ClrScheme = colors;
+            }
+            return copy;
+        }
     }
 
     /// <summary>
@@ -108,6 +136,11 @@ namespace GrapeCity.Documents.Excel
             get => MinorFont;
             set => MinorFont = value;
         }
+
+        /// <summary>
+        /// The font names by theme font (FontNames[font, workbook]): this scheme's indexer.
+        /// </summary>
+        public ThemeElements FontNames => this;
 
         /// <summary>
         /// The font name a theme font stands for in a workbook: the font the scheme gives the
@@ -216,6 +249,12 @@ namespace GrapeCity.Documents.Excel
         public string OuterXml { get; set; }
 
         public FormatStyleList Scheme { get; set; }
+
+        public FormatStyleList b
+        {
+            get => Scheme;
+            set => Scheme = value;
+        }
 
         public string nis
         {
