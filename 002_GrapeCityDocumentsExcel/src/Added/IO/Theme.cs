@@ -77,36 +77,33 @@ namespace GrapeCity.Documents.Excel
             get => Ext;
             set => Ext = value;
         }
-    }
 
-    /// <summary>
-    /// The theme's colour scheme (a:clrScheme): its name (d in the JSON form) and the twelve
-    /// colours by theme colour (dk1, lt1 ... hlink, folHlink); a colour the scheme does not give
-    /// reads as empty.
-    /// </summary>
-    internal class ColorTint
-    {
-        private readonly ColorValue[] colors = new ColorValue[12];
-
-        public string Name { get; set; }
-
-        public string d
+        /// <summary>
+        /// A format scheme's style lists as a theme that brings none starts them: empty fill,
+        /// line and background fill lists.
+        /// </summary>
+        public static FormatStyleList a()
         {
-            get => Name;
-            set => Name = value;
+            return new FormatStyleList();
         }
 
-        public ColorValue this[ThemeColor color]
+        /// <summary>
+        /// A copy whose colour scheme is its own (a built-in theme is copied before its colours
+        /// are changed); the fonts, format scheme and extensions are shared.
+        /// </summary>
+        public Theme2 b()
         {
-            get => color >= ThemeColor.Light1 && color <= ThemeColor.FollowedHyperlink ? colors[(int)color] : ColorValue.Empty;
-            set
+            Theme2 copy = (Theme2)MemberwiseClone();
+            if (ClrScheme != null)
             {
-                if (color < ThemeColor.Light1 || color > ThemeColor.FollowedHyperlink)
+                ColorTint colors = new ColorTint { Name = ClrScheme.Name };
+                for (ThemeColor color = ThemeColor.Light1; color <= ThemeColor.FollowedHyperlink; color++)
                 {
-                    throw new ArgumentOutOfRangeException(nameof(color));
+                    colors[color] = ClrScheme[color];
                 }
-                colors[(int)color] = value;
+                copy.ClrScheme = colors;
             }
+            return copy;
         }
     }
 
@@ -139,6 +136,11 @@ namespace GrapeCity.Documents.Excel
             get => MinorFont;
             set => MinorFont = value;
         }
+
+        /// <summary>
+        /// The font names by theme font (FontNames[font, workbook]): this scheme's indexer.
+        /// </summary>
+        public ThemeElements FontNames => this;
 
         /// <summary>
         /// The font name a theme font stands for in a workbook: the font the scheme gives the
@@ -247,6 +249,12 @@ namespace GrapeCity.Documents.Excel
         public string OuterXml { get; set; }
 
         public FormatStyleList Scheme { get; set; }
+
+        public FormatStyleList b
+        {
+            get => Scheme;
+            set => Scheme = value;
+        }
 
         public string nis
         {
