@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public CellTypeBody av;
 
         /// <summary>"items": the entries of a combo box or list</summary>
-        public System.Collections.Generic.IReadOnlyList<ListEntry> bb;
+        public System.Collections.Generic.IReadOnlyList<ValueEntry> bb;
 
         /// <summary>whether the check box is drawn checked in its three-state cycle</summary>
         public bool bi;

@@ -1,13 +1,20 @@
-using System.Collections.Generic;
+// ColorValue2 and CellStyleExtension are AutoIo.ElementModel under other names: the number-or-text
+// value of the JSON files (a pivot filter's field and id, a colour's number, a timeline's ids,
+// a cell type's boxSize: a number or "auto", TextLayoutHelper; the chartex writer's values).
+global using ColorValue2 = GrapeCity.Documents.Excel.AutoIo.ElementModel;
+global using CellStyleExtension = GrapeCity.Documents.Excel.AutoIo.ElementModel;
 
-namespace GrapeCity.Documents.Excel
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace GrapeCity.Documents.Excel.AutoIo
 {
     /// <summary>
     /// An integer-or-text value of the JSON files (a pivot filter's field and id, a colour's
-    /// number): IntegerValue (c) when it is a number, StringValue (d, TextValue) otherwise; the
-    /// writer takes the integer first.
+    /// number, a timeline's ids, a cell type's box size): IntegerValue (c) when it is a number,
+    /// StringValue (d, TextValue, Value) otherwise; the writer takes the integer first.
     /// </summary>
-    internal class ColorValue2
+    internal class ElementModel
     {
         public long? c;
 
@@ -19,7 +26,42 @@ namespace GrapeCity.Documents.Excel
 
         public string TextValue { get => d; set => d = value; }
 
-        public override string ToString() => c.HasValue ? c.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : d;
+        public string Value { get => d; set => d = value; }
+
+        public override string ToString() => c.HasValue ? c.Value.ToString(CultureInfo.InvariantCulture) : d;
+
+        /// <summary>A value holding the number.</summary>
+        public static ElementModel FromInt(int value) => new ElementModel { c = value };
+
+        public static ElementModel FromId(long value) => new ElementModel { c = value };
+
+        /// <summary>The value: its number when it has one, else its text (null for no value).</summary>
+        public static object a(ElementModel value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            return value.c.HasValue ? (object)value.c.Value : value.d;
+        }
+
+        /// <summary>
+        /// The value as a whole number: its number, or its text read as one (0 for no value or a
+        /// text that is no whole number).
+        /// </summary>
+        public static int i(ElementModel value)
+        {
+            if (value == null)
+            {
+                return 0;
+            }
+            if (value.c.HasValue)
+            {
+                return (int)value.c.Value;
+            }
+            int number;
+            return int.TryParse(value.d, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) ? number : 0;
+        }
     }
 }
 
