@@ -205,17 +205,6 @@ namespace GrapeCity.Documents.Excel
         Pattern,
     }
 
-    /// <summary>The shading direction of a two-colour gradient fill.</summary>
-    public enum GradientStyle
-    {
-        Horizontal,
-        Vertical,
-        DiagonalUp,
-        DiagonalDown,
-        FromCorner,
-        FromCenter,
-    }
-
     /// <summary>
     /// The marker drawn at a chart series' points.
     /// </summary>
@@ -238,6 +227,17 @@ namespace GrapeCity.Documents.Excel
 
 namespace GrapeCity.Documents.Excel.Drawing
 {
+    /// <summary>The shading direction of a two-colour gradient fill (of a shape, a comment, a chart element).</summary>
+    public enum GradientStyle
+    {
+        Horizontal,
+        Vertical,
+        DiagonalUp,
+        DiagonalDown,
+        FromCorner,
+        FromCenter,
+    }
+
     /// <summary>How a drawing colour is given: not at all, automatic, by RGB or by theme.</summary>
     public enum SolidColorType
     {
