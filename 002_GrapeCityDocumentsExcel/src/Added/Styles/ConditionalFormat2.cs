@@ -65,6 +65,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The cells as a cell set.</summary>
         public CalcOperand c => _workSheet;
 
+        /// <summary>The range list, the cell set and the cell-by-cell flag under the letters ColorScaleRule uses.</summary>
+        protected CellRangeList ijy { get => _DataRange; set => _DataRange = value; }
+
+        protected CalcOperand q { get => _workSheet; set => _workSheet = value; }
+
+        protected bool x { get => _individualCalc; set => _individualCalc = value; }
+
         public CalcOperand RangeSet => _workSheet;
 
         public CalcOperand Range => _workSheet;
