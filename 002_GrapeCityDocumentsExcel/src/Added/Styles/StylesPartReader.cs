@@ -11,8 +11,9 @@ namespace GrapeCity.Documents.Excel
     /// inverse of StyleSheetWriter: custom number formats by id, the fonts, fills and borders
     /// tables, the named styles' formats (cellStyleXfs) and the cell formats (cellXfs) with their
     /// alignment, protection and cell control, the named styles (cellStyles), the differential
-    /// formats (dxfs) and the palette (indexedColors, mruColors). The style sheet's tables are
-    /// emptied first (the built-in number formats stay), so the file's indexes are the sheet's.
+    /// formats (dxfs), the workbook's own table styles (tableStyles) and the palette (indexedColors,
+    /// mruColors). The style sheet's tables are emptied first (the built-in number formats stay),
+    /// so the file's indexes are the sheet's.
     /// A package without a styles part leaves the style sheet as it is.
     /// </summary>
     internal static partial class FontReader
@@ -109,6 +110,9 @@ namespace GrapeCity.Documents.Excel
                                     styles.IndexOfFormat(ReadDxf(reader));
                                 }
                             }
+                            break;
+                        case "tableStyles":
+                            ReadTableStyles(reader, styles);
                             break;
                         case "colors":
                             ReadColors(reader, styles);
@@ -623,6 +627,76 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             return format;
+        }
+
+        /// <summary>
+        /// The workbook's own table styles (tableStyles): the default table and pivot style names,
+        /// and each style's name, what it may format (table, pivot) and its elements (one per part:
+        /// a repeated part updates the element read first), whose formats are differential
+        /// formats by position; as the JSON styles reader takes them (WorkbookStyleWriter).
+        /// </summary>
+        private static void ReadTableStyles(XmlReader reader, StyleSheet styles)
+        {
+            INamedStyles namedStyles = styles.NameTable;
+            TableStyleSettings settings = namedStyles?.StyleSet;
+            if (settings == null)
+            {
+                return;
+            }
+            string defaultTable = reader.GetAttribute("defaultTableStyle");
+            if (defaultTable != null)
+            {
+                settings.TableStyleName = defaultTable;
+            }
+            string defaultPivot = reader.GetAttribute("defaultPivotStyle");
+            if (defaultPivot != null)
+            {
+                settings.PivotStyleName = defaultPivot;
+            }
+            foreach (string name in ChildElements(reader))
+            {
+                if (name != "tableStyle")
+                {
+                    continue;
+                }
+                TableStyleDefinition style = new TableStyleDefinition { IsTotal = false };
+                style.Name = reader.GetAttribute("name");
+                bool? flag;
+                if ((flag = BoolAttribute(reader, "pivot")).HasValue)
+                {
+                    style.IsBanded = flag.Value;
+                }
+                if ((flag = BoolAttribute(reader, "table")).HasValue)
+                {
+                    style.IsActive = flag.Value;
+                }
+                Dictionary<TableStyleElementType, TableStyleElement> elements = new Dictionary<TableStyleElementType, TableStyleElement>();
+                foreach (string item in ChildElements(reader))
+                {
+                    TableStyleElementType type;
+                    if (item != "tableStyleElement" || !EnumAttribute(reader, "type", out type))
+                    {
+                        continue;
+                    }
+                    TableStyleElement element;
+                    if (!elements.TryGetValue(type, out element))
+                    {
+                        element = new TableStyleElement(namedStyles, false) { Type = type };
+                        elements.Add(type, element);
+                    }
+                    int? number;
+                    if ((number = IntAttribute(reader, "dxfId")).HasValue)
+                    {
+                        element.DxfIndex = number.Value;
+                    }
+                    if ((number = IntAttribute(reader, "size")).HasValue && number.Value > 0)
+                    {
+                        element.Size = (uint)number.Value;
+                    }
+                }
+                style.Elements.AddRange(elements.Values);
+                settings.Source.Add(style);
+            }
         }
 
         /// <summary>
