@@ -1,0 +1,41 @@
+using System;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The background image of a cell style (the cell type JSON's "backgroundImage"): its source,
+    /// an image URL or data URL (f, Source). Two are equal when their sources are.
+    /// </summary>
+    internal sealed class BackgroundImage : IEquatable<BackgroundImage>
+    {
+        public string f;
+
+        public string Source
+        {
+            get => f;
+            set => f = value;
+        }
+
+        public bool Equals(BackgroundImage other)
+        {
+            return other != null && string.Equals(f, other.f, StringComparison.Ordinal);
+        }
+
+        public override bool Equals(object obj) => Equals(obj as BackgroundImage);
+
+        public override int GetHashCode() => f == null ? 0 : StringComparer.Ordinal.GetHashCode(f);
+    }
+
+    /// <summary>
+    /// The sheet serializer sets an image's source by the letter of its field (f(source)); a
+    /// method cannot share the field's name, so it stands here, where a call the field cannot take
+    /// finds it.
+    /// </summary>
+    internal static class BackgroundImageSource
+    {
+        public static void f(this BackgroundImage image, string source)
+        {
+            image.Source = source;
+        }
+    }
+}
