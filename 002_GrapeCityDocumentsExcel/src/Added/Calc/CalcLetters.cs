@@ -27,10 +27,37 @@ namespace GrapeCity.Documents.Excel
         CellFormat5 ex(string name) => Names[name];
     }
 
-    /// <summary>The workbook's calculation engine under its letter ex (FindName: the defined name of that name).</summary>
+    /// <summary>
+    /// The workbook's calculation engine (SpreadsheetDocument.CellMap, a sheet's FormulaEngine) under the
+    /// letters the workbook, loader, writer, spill and validation files call. Where the meaning is plain
+    /// from every use: ee iterate (calcPr iterate, the circular check's "iterate instead"), eg iterateCount,
+    /// eh iterateDelta, ek the defined names; and the run fa..fi, gi..go, gw in the order ICalcEngine
+    /// declares them (ParseName, GetFunctionId, GetFunctionName, GetConstant, GetRangeGrouper, EvaluateName,
+    /// SetAutoRecalc; GetReferences, GetFlags, GetTableReference, GetCellText (both forms), IsComplete).
+    /// </summary>
     internal partial interface ICalcEngine
     {
         CellFormat5 ex(string name) => FindName(name);
+
+        bool ee { get => IsIterative; set => IsIterative = value; }
+        int eg { get => MaxDepth; set => MaxDepth = value; }
+        double eh { get => Tolerance; set => Tolerance = value; }
+        INameCollection ek => Names;
+
+        CellReference fa(CellFormat5 name) => ParseName(name);
+        int fc(string name) => GetFunctionId(name);
+        string fd(int id) => GetFunctionName(id);
+        object fe(int id) => GetConstant(id);
+        IRangeGrouper ff(ITableSource source) => GetRangeGrouper(source);
+        object fg(string name, int row = 0, int column = 0) => EvaluateName(name, row, column);
+        void fi(bool enabled = true) => SetAutoRecalc(enabled);
+
+        IEnumerable<CellReference> gi(object formula) => GetReferences(formula);
+        Dictionary<StringPairKey, bool> gl() => GetFlags();
+        ITableReference gm(int index) => GetTableReference(index);
+        void go(StackPosition position, out string text) => GetCellText(position, out text);
+        void go(StackPosition position) => GetCellText(position);
+        bool gw() => IsComplete();
     }
 
     /// <summary>
@@ -330,5 +357,27 @@ namespace GrapeCity.Documents.Excel
     {
         public int ogi => StartIndex;
         public int b => EndIndex;
+    }
+
+    /// <summary>A feature's parsed formula under the letter FormulaFeature/SheetFeatureSet call: x its copy for another sheet (Intersect).</summary>
+    internal partial interface ITableReference
+    {
+        ITableReference x(IWorksheet3 source, IWorksheet3 target) => Intersect(source, target);
+    }
+
+    /// <summary>The error texts under their letters (ErrorText.a, .b).</summary>
+    internal static partial class CalcErrors
+    {
+        public static string a(CalcError error) => GetErrorText(error);
+        public static bool b(string text, out CalcError error) => TryParseErrorText(text, out error);
+    }
+
+    /// <summary>A formula token under the letters the chart series and DS.Documents.Excel.Core.cs read: m/n its start and end, p its arguments, bh its value type.</summary>
+    internal abstract partial class FormulaToken
+    {
+        public int m => StartPosition;
+        public int n => EndPosition;
+        public System.Collections.Generic.List<FormulaToken> p => Arguments;
+        public ValueTypes bh { get => ValueType; set => ValueType = value; }
     }
 }
