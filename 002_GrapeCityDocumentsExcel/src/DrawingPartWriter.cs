@@ -541,7 +541,7 @@ internal partial class DrawingPartWriter
 	/// Children are written in list order. A nested group recurses with the same prefix and
 	/// namespace.
 	/// </summary>
-	public static void WriteGroupShape(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, GroupShape group, DrawingContext context)
+	public static void WriteGroupShape(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, GroupContainer group, DrawingContext context)
 	{
 		ak(writer, prefix, localName, namespaceUri);
 		if (group.a != null)
@@ -562,9 +562,9 @@ internal partial class DrawingPartWriter
 					lt(writer, prefix, "sp", namespaceUri, item as ShapeBody, context, false);
 					continue;
 				}
-				if (item is GroupShape)
+				if (item is GroupContainer)
 				{
-					WriteGroupShape(writer, prefix, "grpSp", namespaceUri, item as GroupShape, context);
+					WriteGroupShape(writer, prefix, "grpSp", namespaceUri, item as GroupContainer, context);
 					continue;
 				}
 				if (item is GraphicFrame)

@@ -569,7 +569,7 @@ namespace GrapeCity.Documents.Excel
             var extRect = new oo.SizeWH();
             var chartPic = new oo.ShapeBody();
             var shapePoint = new oo.ConnectorData();
-            var grpPoint = new oo.GroupShape();
+            var grpPoint = new oo.GroupContainer();
             var clientData = new oo.ClientData();
             var ext = new oo.SizeWH();
             var picPoint = new oo.PictureData();
