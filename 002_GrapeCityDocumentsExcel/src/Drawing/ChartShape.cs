@@ -96,9 +96,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.UnmatchedShapeType, "chart", typeName, this.sheet.Name));
         }
 
-        public override DrawingAnchor BuildModel(DrawingContext2 context, bool reuse = true)
+        public override OOModels.DrawingAnchor BuildModel(DrawingContext2 context, bool reuse = true)
         {
-            DrawingAnchor anchor = base.BuildModel(context, reuse);
+            OOModels.DrawingAnchor anchor = base.BuildModel(context, reuse);
             // Chart-ex types are written only inside the alternate-content choice. The plain
             // graphic frame is dropped so the anchor never carries both forms.
             if (ChartConverter.IsChartExType(this.Core.ChartType))
@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return anchor;
         }
 
-        public override void ApplyModel(DrawingAnchor anchor, DrawingContext2 context)
+        public override void ApplyModel(OOModels.DrawingAnchor anchor, DrawingContext2 context)
         {
             base.ApplyModel(anchor, context);
             // The anchor's own shape decides the path, not the current chart type, because the
@@ -252,7 +252,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public override Shape2 CloneTo(IDrawingAnchor target)
         {
             ChartShape copy = new ChartShape(target);
-            DrawingAnchor model = this.BuildModel(this.Sheet.Workbook, false);
+            OOModels.DrawingAnchor model = this.BuildModel(this.Sheet.Workbook, false);
             copy.ApplyModel(model, target.Workbook);
             this.UpdateSheetReferences(copy, target);
             return copy;

@@ -152,15 +152,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 		}
 
-		public override DrawingAnchor azu(DrawingContext2 a, bool b = true)
+		public override OOModels.DrawingAnchor azu(DrawingContext2 a, bool b = true)
 		{
-			DrawingAnchor result = base.azu(a, b);
+			OOModels.DrawingAnchor result = base.azu(a, b);
 			result.e = (this.CreateModel(a, b) as ConnectorData);
 			result.x = this.cj(b);
 			return result;
 		}
 
-		public override void azt(DrawingAnchor a, DrawingContext2 b)
+		public override void azt(OOModels.DrawingAnchor a, DrawingContext2 b)
 		{
 			base.azt(a, b);
 			this.LoadFromModel(a.e, b);
@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		public override Shape2 CloneForSheet(IDrawingAnchor a)
 		{
 			ConnectorShape clone = new ConnectorShape(a);
-			DrawingAnchor result = this.azu(this.jk_.Workbook, true);
+			OOModels.DrawingAnchor result = this.azu(this.jk_.Workbook, true);
 			clone.azt(result, a.Workbook);
 			return clone;
 		}

@@ -10,7 +10,7 @@ internal class ControlViewFactory : ControlFactoryBase
     /// shape, body or id becomes -1, and a part with a null Id never matches. The item source must
     /// be a RelationCollection or the cast throws.
     /// </summary>
-    public bool ContainsMatchingId(IDrawingHost sheet, DrawingElement element)
+    public bool ContainsMatchingId(IDrawingHost sheet, OOModels.DrawingAnchor element)
     {
         IItemSource source = sheet.ItemSource;
         if (source == null)
@@ -28,7 +28,7 @@ internal class ControlViewFactory : ControlFactoryBase
     /// Same id match against the control extensions, but hidden items never count. ControlHost must
     /// be a ShapeControlSyncer.
     /// </summary>
-    public bool HasEnabledItem(IDrawingHost sheet, DrawingElement element)
+    public bool HasEnabledItem(IDrawingHost sheet, OOModels.DrawingAnchor element)
     {
         ControlExtensionList extensions = ((ShapeControlSyncer)sheet.ControlHost).ControlExtensions;
         if (extensions == null)
@@ -45,7 +45,7 @@ internal class ControlViewFactory : ControlFactoryBase
     /// Matching is by reference, not by id, so a copied shape model finds nothing. Every hit builds
     /// a new FormControlShape.
     /// </summary>
-    public DrawingShape FindControlView(IDrawingHost sheet, DrawingElement element)
+    public DrawingShape FindControlView(IDrawingHost sheet, OOModels.DrawingAnchor element)
     {
         foreach (FormContextBinding binding in ((ShapeControlSyncer)sheet.ControlHost).ControlEntries)
         {

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GrapeCity.Documents.Excel.Drawing
 {
-    internal abstract partial class Shape2 : ShapeCollectionBase, IModelHolder<DrawingElement>, IDrawingHost2, IContainer
+    internal abstract partial class Shape2 : ShapeCollectionBase, IModelHolder<OOModels.DrawingAnchor>, IDrawingHost2, IContainer
     {
         #region Constructor
         public abstract Shape2 CopyTo(IDrawingHost a);
@@ -1104,8 +1104,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal virtual bool VisibleInternal { get { return Visible; } set { Visible = value; } }
 
         protected FormatBase styleReference;
-        protected DrawingElement ShapeModel;
-        public DrawingElement Model { get { return ShapeModel; } }
+        protected OOModels.DrawingAnchor ShapeModel;
+        public OOModels.DrawingAnchor Model { get { return ShapeModel; } }
         public ITextFrame TextFrame { get { return TextFrameBody; } }
 
         /// <summary>
@@ -2462,7 +2462,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Cell-anchored models set cells and mark the point values stale, so they are computed on
         /// first read. An absolute model sets points and marks the cells stale instead.
         /// </summary>
-        public virtual void LoadFromModel(DrawingElement a, RenderContext b)
+        public virtual void LoadFromModel(OOModels.DrawingAnchor a, RenderContext b)
         {
             this.ShapeModel = a;
             if (this.ShapeModel == null)
@@ -2544,7 +2544,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.LoadLocks(this.ShapeModel.x);
         }
 
-        internal void LoadPlaceholderFormula(DrawingElement a)
+        internal void LoadPlaceholderFormula(OOModels.DrawingAnchor a)
         {
             if (a == null)
             {
@@ -2605,9 +2605,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// element of the same anchor kind is built, or for a new shape one chosen from the
         /// picture, text-box and linked-picture flags.
         /// </summary>
-        public virtual DrawingElement CreateModel(RenderContext a, bool b = true)
+        public virtual OOModels.DrawingAnchor CreateModel(RenderContext a, bool b = true)
         {
-            DrawingElement cq = null;
+            OOModels.DrawingAnchor cq = null;
             if (b && this.ShapeModel != null)
             {
                 cq = this.ShapeModel;
@@ -3513,7 +3513,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // IsDuplicating is restored in finally, so it keeps its earlier value even if model
             // creation throws.
             var v = this.IsDuplicating;
-            DrawingElement cs;
+            OOModels.DrawingAnchor cs;
             try
             {
                 this.IsDuplicating = true;
@@ -3567,7 +3567,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// A two-cell model moves both markers and a one-cell model only its from marker. Other
         /// anchor kinds have no cells and are left unchanged.
         /// </summary>
-        internal void OffsetModel(DrawingElement a, int b, int c)
+        internal void OffsetModel(OOModels.DrawingAnchor a, int b, int c)
         {
             if (a == null)
             {
@@ -3593,7 +3593,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// A one-cell model recomputes only its position, so the shape keeps its size.
         /// </summary>
-        internal virtual void ApplyModelOffset(DrawingElement a, int b, int c)
+        internal virtual void ApplyModelOffset(OOModels.DrawingAnchor a, int b, int c)
         {
             if (a == null)
             {

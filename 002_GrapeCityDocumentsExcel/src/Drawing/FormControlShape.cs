@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         public override
         void
-        LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.DrawingElement element, RenderContext context)
+        LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor element, RenderContext context)
         {
             binding.ShapeModel = element.a;
             if (binding.Drawing != null)
@@ -246,19 +246,19 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private
         void
-        ApplyControlOptions(GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions options)
+        ApplyControlOptions(GrapeCity.Documents.Excel.Drawing.OOModels.ClientData options)
         {
             if (options == null) { return; }
 
             binding.Drawing.at.bc = options.c;
             binding.Drawing.at.bg = options.d;
         }
-        private void ApplyEditAs(GrapeCity.Documents.Excel.Drawing.OOModels.DrawingElement element)
+        private void ApplyEditAs(GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor element)
         {
             //NOTE: アンカータイプ
-            if (element is GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase)
+            if (element is GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor)
             {
-                switch (((GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase)element).f)
+                switch (((GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor)element).f)
                 {
                     case GrapeCity.Documents.Excel.Drawing.OOModels.EditAsMode.twoCell:
                         base.PlacementOption = Placement.MoveAndSize;
@@ -416,7 +416,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public 
         override
-        GrapeCity.Documents.Excel.Drawing.OOModels.DrawingElement
+        GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor
         CreateModel
         (
             RenderContext context,
@@ -428,11 +428,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                 b = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateFallback()
             };
             
-            GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase anchor = new GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase()
+            GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor anchor = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor()
             {
                 a = binding.ShapeModel,
                 z = content,
-                x = new GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions()
+                x = new GrapeCity.Documents.Excel.Drawing.OOModels.ClientData()
             };
 
             // The choice points back to the anchor that contains it, so the anchor and content
@@ -470,7 +470,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         void
         SaveAnchor
         (
-            GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase anchor)
+            GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor anchor)
         {
             if (binding == null) { return; }
             if (anchor != null)
@@ -495,7 +495,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         void
         SaveControlOptions
         (
-            GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions options)
+            GrapeCity.Documents.Excel.Drawing.OOModels.ClientData options)
         {
             if (options == null) { return; }
 
@@ -668,7 +668,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         void
         ApplyPlacement
         (
-            GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase anchor)
+            GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor anchor)
         {
             ChartStyle controlAnchor = binding.ShapeSettings.Format.u;
             ControlFormatState format = binding.Drawing.at;

@@ -332,13 +332,13 @@ internal static PictureShape CreateWithPlacement(IDrawingHost sheet, string name
 			}
 			return "_x0000_s" + Guid.NewGuid().ToString();
 		}
-public override GrapeCity.Documents.Excel.Drawing.OOModels.DrawingElement CreateModel(RenderContext context, bool reuse = true)
+public override GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor CreateModel(RenderContext context, bool reuse = true)
 {
-	GrapeCity.Documents.Excel.Drawing.OOModels.DrawingElement element = base.CreateModel(context, reuse);
+	GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor element = base.CreateModel(context, reuse);
 	element.Picture = (this.SaveFormula(context, reuse) as GrapeCity.Documents.Excel.Drawing.OOModels.Picture2);
 	return element;
 }
-public override void LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.DrawingElement element, RenderContext context)
+public override void LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor element, RenderContext context)
 {
 	// A null element leaves the shape unchanged.
 	if (element == null)
@@ -487,7 +487,7 @@ public override void LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.Dr
 			PictureShape copy = new PictureShape(sheet);
 			// Saving without reuse builds cloned model parts, so the copy never shares or changes
 			// the source's loaded model. The copy then loads against the target workbook.
-			GrapeCity.Documents.Excel.Drawing.OOModels.DrawingElement model = this.CreateModel(OwnerSheet.Workbook, false);
+			GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor model = this.CreateModel(OwnerSheet.Workbook, false);
 			copy.LoadFromModel(model, sheet.Workbook);
 			return copy;
 		}

@@ -109,15 +109,15 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        public override void LoadFromModel(DrawingElement shape, RenderContext wb)
+        public override void LoadFromModel(OOModels.DrawingAnchor shape, RenderContext wb)
         {
             base.LoadFromModel(shape, wb);
             this.OnFormulaLoaded(shape.b, wb);
         }
 
-        public override DrawingElement CreateModel(RenderContext wb, bool dataOnly = true)
+        public override OOModels.DrawingAnchor CreateModel(RenderContext wb, bool dataOnly = true)
         {
-            DrawingElement shape = base.CreateModel(wb, dataOnly);
+            OOModels.DrawingAnchor shape = base.CreateModel(wb, dataOnly);
             shape.b = this.SaveFormula(wb, dataOnly) as GroupContainer;
             return shape;
         }
@@ -668,7 +668,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// This method is used to update the group's child shapes' left top width height, after the group shape is redefined.
         /// </summary>
-        internal override void ApplyModelOffset(DrawingElement shape, int rowShift, int columnShift)
+        internal override void ApplyModelOffset(OOModels.DrawingAnchor shape, int rowShift, int columnShift)
         {
             // calculate scale factor.
             double originalWidth = Width;
@@ -712,7 +712,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// This applies the same proportional resize as ApplyModelOffset, but a nested group gets
         /// its previous origin from the caller.
         /// </summary>
-        internal void ResizeChildrenTo(DrawingElement cNvPr, int rowShift, int columnShift, double originalLeft, double originalTop)
+        internal void ResizeChildrenTo(OOModels.DrawingAnchor cNvPr, int rowShift, int columnShift, double originalLeft, double originalTop)
         {
             // calculate scale factor.
             double originalWidth = Width;

@@ -165,9 +165,9 @@ internal class SlicerShape : Shape2
 		return frame;
 	}
 
-	public override DrawingAnchor ToModel(DrawingContext2 ctx, bool cloneIfPossible = true)
+	public override OOModels.DrawingAnchor ToModel(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
-		DrawingAnchor model = base.ToModel(ctx, cloneIfPossible);
+		OOModels.DrawingAnchor model = base.ToModel(ctx, cloneIfPossible);
 		if (model.x == null)
 		{
 			model.x = new ClientData();
@@ -214,7 +214,7 @@ internal class SlicerShape : Shape2
 		return model;
 	}
 
-	public override void ApplyFrom(DrawingAnchor mDrawing, DrawingContext2 ctx)
+	public override void ApplyFrom(OOModels.DrawingAnchor mDrawing, DrawingContext2 ctx)
 	{
 		base.ApplyFrom(mDrawing, ctx);
 		if (mDrawing != null && mDrawing.x != null)
@@ -294,7 +294,7 @@ internal class SlicerShape : Shape2
 	public override Shape2 Duplicate(IDrawingAnchor sl)
 	{
 		// The model is taken as a copy because ApplyFrom changes it for the new shape.
-		DrawingAnchor mdDrawing = ToModel(sl.Workbook, false);
+		OOModels.DrawingAnchor mdDrawing = ToModel(sl.Workbook, false);
 		ImageSource2 cacheCopy = cache.ahw(sl);
 		cacheCopy.qd = EnsureUniqueName(sl, cacheCopy.qd);
 		if (jk_.Workbook == sl.Workbook)

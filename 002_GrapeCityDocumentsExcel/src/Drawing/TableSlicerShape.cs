@@ -86,7 +86,7 @@ internal class TableSlicerShape : Shape2
 
 	public override Shape2 Duplicate(IDrawingAnchor sl)
 	{
-		DrawingAnchor mdDrawing = ToModel(sl.Workbook, false);
+		OOModels.DrawingAnchor mdDrawing = ToModel(sl.Workbook, false);
 		IShape2 cacheCopy = cache.aic(sl);
 		cacheCopy.qk = EnsureUniqueName(sl, cacheCopy.qk);
 		// Within the same workbook, the existing table cache qm is reused with no remapping.
@@ -217,9 +217,9 @@ internal class TableSlicerShape : Shape2
 		return frame;
 	}
 
-	public override DrawingAnchor ToModel(DrawingContext2 ctx, bool cloneIfPossible = true)
+	public override OOModels.DrawingAnchor ToModel(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
-		DrawingAnchor model = base.ToModel(ctx, cloneIfPossible);
+		OOModels.DrawingAnchor model = base.ToModel(ctx, cloneIfPossible);
 		if (model.x == null)
 		{
 			model.x = new ClientData();
@@ -279,7 +279,7 @@ internal class TableSlicerShape : Shape2
 		return model;
 	}
 
-	public override void ApplyFrom(DrawingAnchor mDrawing, DrawingContext2 ctx)
+	public override void ApplyFrom(OOModels.DrawingAnchor mDrawing, DrawingContext2 ctx)
 	{
 		base.ApplyFrom(mDrawing, ctx);
 		if (mDrawing != null && mDrawing.x != null)

@@ -4,6 +4,10 @@ global using ColorOffsets = GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMar
 // The drawing part writer of another version names it AnchorPoint2 (ColumnIndex, ColumnOffsetEmu,
 // RowIndex, RowOffsetEmu).
 global using AnchorPoint2 = GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker;
+// The shapes name the two-cell and one-cell anchors AnchorBase and OneCellAnchorShape; the part
+// readers and the JSON serializer name them TwoCellAnchor and OneCellAnchor.
+global using AnchorBase = GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor;
+global using OneCellAnchorShape = GrapeCity.Documents.Excel.Drawing.OOModels.OneCellAnchor;
 
 // The anchors of the drawing part (xdr:twoCellAnchor, xdr:oneCellAnchor, xdr:absoluteAnchor) as the
 // shapes load them and write them (Shape2.LoadFromModel / CreateModel).
@@ -42,31 +46,71 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
-    /// A shape anchored to two cells (xdr:twoCellAnchor): the from and to corners and how it
-    /// follows its cells.
+    /// A shape anchored to two cells (xdr:twoCellAnchor): the from and to corners (c, e; the
+    /// anchor's connector stays in DrawingAnchor.e) and how it follows its cells (f).
     /// </summary>
-    internal class AnchorBase : DrawingElement
+    internal class TwoCellAnchor : DrawingAnchor
     {
         /// <summary>from</summary>
-        public AnchorMarker c;
+        public new AnchorMarker c;
         /// <summary>to</summary>
-        public AnchorMarker e;
+        public new AnchorMarker e;
         /// <summary>editAs</summary>
         public EditAsMode f = EditAsMode.twoCell;
     }
 
-    /// <summary>A shape anchored to one cell with a size (xdr:oneCellAnchor).</summary>
-    internal class OneCellAnchorShape : DrawingElement
+    /// <summary>A shape anchored to one cell with a size (xdr:oneCellAnchor): from (b) and ext (d).</summary>
+    internal class OneCellAnchor : DrawingAnchor
     {
         /// <summary>from</summary>
         public AnchorMarker b;
         /// <summary>ext</summary>
-        public SizeExtent d;
+        public new SizeExtent d;
     }
 
-    /// <summary>A shape placed at a position on the sheet with a size (xdr:absoluteAnchor).</summary>
-    internal class AbsoluteAnchor : DrawingElement
+    /// <summary>
+    /// A shape of a chart's drawing placed from a corner with a size (cdr:absSizeAnchor): from (b)
+    /// and ext (d).
+    /// </summary>
+    internal class AbsoluteAnchor : DrawingAnchor
     {
+        /// <summary>from</summary>
+        public Point2D b;
+        /// <summary>ext</summary>
+        public new SizeExtent d;
+    }
+
+    /// <summary>
+    /// A shape placed at a position of the sheet with a size (xdr:absoluteAnchor): pos (a, the
+    /// anchor's shape stays in DrawingAnchor.a) and ext (b).
+    /// </summary>
+    internal class AbsoluteAnchorShape : DrawingAnchor
+    {
+        /// <summary>pos</summary>
+        public new PointOffset a;
+        /// <summary>ext</summary>
+        public SizeExtent b;
+    }
+
+    /// <summary>
+    /// A shape of a chart's drawing placed by fractions of the chart (cdr:relSizeAnchor): from (c)
+    /// and to (d), each 0 to 1 across and down.
+    /// </summary>
+    internal class RelativeAnchor : DrawingAnchor
+    {
+        /// <summary>from</summary>
+        public new Point2D c;
+        /// <summary>to</summary>
+        public new Point2D d;
+    }
+
+    /// <summary>A point of a chart's drawing as fractions of the chart (cdr:x, cdr:y).</summary>
+    internal class Point2D
+    {
+        /// <summary>x</summary>
+        public double c;
+        /// <summary>y</summary>
+        public double d;
     }
 
     /// <summary>

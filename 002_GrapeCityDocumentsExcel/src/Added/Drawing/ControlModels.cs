@@ -1,3 +1,6 @@
+// The shapes and the form controls name an anchor's client data ControlOptions (its lock flags).
+global using ControlOptions = GrapeCity.Documents.Excel.Drawing.OOModels.ClientData;
+
 using GrapeCity.Documents.Excel.Drawing.OOModels;
 
 namespace GrapeCity.Documents.Excel.Drawing
@@ -83,9 +86,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
-    /// The lock flags of a shape's client data: the shape is locked, its text is locked.
+    /// The client data of an anchor (xdr:clientData): the shape is locked (c, fLocksWithSheet) and
+    /// its text is locked, or, as the JSON serializer uses it, printed (d, fPrintsWithSheet).
     /// </summary>
-    internal class ControlOptions
+    internal class ClientData
     {
         /// <summary>locked</summary>
         public bool c = true;

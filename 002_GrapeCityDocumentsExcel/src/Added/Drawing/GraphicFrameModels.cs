@@ -174,19 +174,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
     /// Content written twice (mc:AlternateContent): the choice for readers that know its
-    /// namespace (a chartex graphic frame, a slicer) and the fallback for the others.
+    /// namespace (a chartex graphic frame, a slicer; a) and the fallback for the others (b).
     /// </summary>
     internal class AlternateContentShape : GroupNode
     {
-        public AlternateChoice Choice { get; set; }
+        /// <summary>mc:Choice</summary>
+        public AlternateChoice a;
+        /// <summary>mc:Fallback</summary>
+        public AlternateFallback b;
 
-        public AlternateFallback Fallback { get; set; }
+        public AlternateChoice Choice { get { return this.a; } set { this.a = value; } }
 
-        /// <summary>A copy of the content (the choice and fallback are shared).</summary>
-        public AlternateContentShape a()
-        {
-            return (AlternateContentShape)this.MemberwiseClone();
-        }
+        public AlternateFallback Fallback { get { return this.b; } set { this.b = value; } }
     }
 
     /// <summary>The fallback of alternate content (mc:Fallback), written as it was read.</summary>
@@ -209,7 +208,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>the graphic frame</summary>
         public GraphicFrame g;
 
-        /// <summary>A copy with its own offset, size and graphic frame.</summary>
+        /// <summary>A copy with its own offset, size and graphic frame (the choice and fallback are shared).</summary>
         public new AlternateChartFrame a()
         {
             AlternateChartFrame copy = (AlternateChartFrame)this.MemberwiseClone();
