@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         void
         LoadAnchorFromControl(ChartItem settings)
         {
-            ChartStyle anchor = settings?.Format?.u;
+            ControlAnchor anchor = settings?.Format?.u;
             ColorOffsets from = anchor?.g;
             ColorOffsets end = anchor?.h;
             ColorOffsets to = end;
@@ -383,7 +383,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // i for the control anchor. Both must change together. Format.u and its g and h
             // corners must be non-null, or this throws.
             FillLineFormat format = target.Drawing.at.av;
-            ChartStyle anchor = target.ShapeSettings.Format.u;
+            ControlAnchor anchor = target.ShapeSettings.Format.u;
 
             int topRow = TopRow;
             int leftColumn = LeftColumn;
@@ -670,7 +670,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         (
             GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor anchor)
         {
-            ChartStyle controlAnchor = binding.ShapeSettings.Format.u;
+            ControlAnchor controlAnchor = binding.ShapeSettings.Format.u;
             ControlFormatState format = binding.Drawing.at;
 
             // A placement outside these three cases leaves every flag unchanged.

@@ -15,7 +15,7 @@ internal class FormatOptions
     private int? _depth;
     private string _caption;
     private string _tag;
-    private ChartStyle _style;
+    private ControlAnchor _style;
     private byte[] _data;
 
     public FormatOptions()
@@ -25,7 +25,7 @@ internal class FormatOptions
     /// <summary>
     /// Data is not taken here and stays null.
     /// </summary>
-    public FormatOptions(int? startIndex, int? endIndex, int? rowSpan, int? columnSpan, int? offset, int? length, int? depth, string caption, string tag, ChartStyle style)
+    public FormatOptions(int? startIndex, int? endIndex, int? rowSpan, int? columnSpan, int? offset, int? length, int? depth, string caption, string tag, ControlAnchor style)
     {
         StartIndex = startIndex;
         EndIndex = endIndex;
@@ -93,7 +93,7 @@ internal class FormatOptions
         set => _tag = value;
     }
 
-    public ChartStyle Style
+    public ControlAnchor Style
     {
         get => _style;
         set => _style = value;

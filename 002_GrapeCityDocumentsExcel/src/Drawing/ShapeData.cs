@@ -10,7 +10,7 @@ internal class ShapeData
     private string _path;
     private int? _row;
     private int? _column;
-    private ChartStyle _style;
+    private ControlAnchor _style;
     private byte[] _bytes;
 
     public int? Index
@@ -37,7 +37,7 @@ internal class ShapeData
         set => _column = value;
     }
 
-    public ChartStyle Style
+    public ControlAnchor Style
     {
         get => _style;
         set => _style = value;

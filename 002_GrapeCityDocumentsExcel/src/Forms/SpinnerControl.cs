@@ -121,10 +121,10 @@ namespace GrapeCity.Documents.Excel.Forms
 
         public override ChartItem CreateControlPart(DrawingBounds bounds)
         {
-            ChartStyle style;
+            ControlAnchor style;
             FormatOptions options;
 
-            style = new ChartStyle()
+            style = new ControlAnchor()
             {
                 e = 1,
                 f = 1,
