@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel
                 return false;
             }
 
-            IntervalSet<int> controls = table.ahn() ?? new IntervalSet<int>(0, false);
+            RangeMap<int> controls = table.ahn() ?? new RangeMap<int>(0, false);
             controls = controls.au();
             Dictionary<int, int> indexMap = new Dictionary<int, int>();
             // Single | runs the row, column and cell passes every time, so one match does not skip
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
             CellStyleTable table = sheet?.Tables as CellStyleTable;
             if (sheet != null && table != null)
             {
-                IntervalSet<int> controls = table.ahn();
+                RangeMap<int> controls = table.ahn();
                 // A sheet with no control styles has nothing to restore.
                 if (controls != null && !controls.l)
                 {
@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Excel
                         }
                     }
 
-                    IntervalSet<int> cellRanges = table.anc();
+                    RangeMap<int> cellRanges = table.anc();
                     if (cellRanges != null && !cellRanges.l)
                     {
                         foreach (ValuedRange<int> item3 in cellRanges)
@@ -160,9 +160,9 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private static bool ExtractRowStyles(Worksheet sheet, CellStyleTable table, IntervalSet<int> controls, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles)
+        private static bool ExtractRowStyles(Worksheet sheet, CellStyleTable table, RangeMap<int> controls, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles)
         {
-            IntervalSet<int> rowFormats = sheet.CellFormats.f.c;
+            RangeMap<int> rowFormats = sheet.CellFormats.f.c;
             if (rowFormats == null || rowFormats.l)
             {
                 return false;
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel
             return found;
         }
 
-        private static bool ExtractColumnStyles(Worksheet sheet, CellStyleTable table, IntervalSet<int> controls, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles)
+        private static bool ExtractColumnStyles(Worksheet sheet, CellStyleTable table, RangeMap<int> controls, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles)
         {
             AnchorCollection<int> entries = FilterFirstRow(sheet.Book.ad, sheet.CellFormats.g.c, IsCheckBoxStyle);
             if (entries == null || entries.h == 0)
@@ -203,9 +203,9 @@ namespace GrapeCity.Documents.Excel
             return found;
         }
 
-        private static bool ExtractCellStyles(Worksheet sheet, CellStyleTable table, IntervalSet<int> controls, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles)
+        private static bool ExtractCellStyles(Worksheet sheet, CellStyleTable table, RangeMap<int> controls, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles)
         {
-            IntervalSet<int> matches = CollectMatching(sheet.CellFormats.e, IsCheckBoxStyle);
+            RangeMap<int> matches = CollectMatching(sheet.CellFormats.e, IsCheckBoxStyle);
             // CollectMatching never returns null, so only the empty flag is tested.
             if (matches.l)
             {
@@ -224,12 +224,12 @@ namespace GrapeCity.Documents.Excel
             return true;
         }
 
-        private static void ApplyCheckBoxToRange(IntervalSet<int> controls, CellRange range, CellStyleTable table, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles, AutoIoCellStyle style)
+        private static void ApplyCheckBoxToRange(RangeMap<int> controls, CellRange range, CellStyleTable table, Dictionary<int, int> indexMap, Dictionary<int, AutoIoCellStyle> styles, AutoIoCellStyle style)
         {
             // If nothing remains in existing after ah(range), the whole range takes a control
             // style built from base 0. Otherwise each remaining piece builds from its own index,
             // so different pieces can end up with different control styles.
-            IntervalSet<int> existing = controls.au();
+            RangeMap<int> existing = controls.au();
             existing.ah(range);
             if (existing.l)
             {
@@ -254,7 +254,7 @@ namespace GrapeCity.Documents.Excel
         {
             // Matches are collected before formats.c.u() runs, since CollectMatching reads
             // formats.c.
-            IntervalSet<int> kept = CollectMatching(formats, predicate);
+            RangeMap<int> kept = CollectMatching(formats, predicate);
             formats.c.u();
             if (!kept.l)
             {
@@ -262,10 +262,10 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private static IntervalSet<int> CollectMatching(CommentIndex<AutoIoCellStyle> formats, Func<AutoIoCellStyle, bool> predicate)
+        private static RangeMap<int> CollectMatching(CommentIndex<AutoIoCellStyle> formats, Func<AutoIoCellStyle, bool> predicate)
         {
             // Returns an empty set rather than null when the input or predicate is missing.
-            IntervalSet<int> result = new IntervalSet<int>(-1, true);
+            RangeMap<int> result = new RangeMap<int>(-1, true);
             if (formats?.c != null && !formats.c.l && predicate != null)
             {
                 foreach (ValuedRange<int> item in formats.c)
@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
-        private static AnchorCollection<int> FilterFirstRow(StyleLookup2<AutoIoCellStyle> lookup, IntervalSet<int> formats, Func<AutoIoCellStyle, bool> predicate)
+        private static AnchorCollection<int> FilterFirstRow(StyleLookup2<AutoIoCellStyle> lookup, RangeMap<int> formats, Func<AutoIoCellStyle, bool> predicate)
         {
             AnchorCollection<int> result = new AnchorCollection<int>(-1, true);
             if (lookup == null || formats == null || formats.l || predicate == null)
@@ -310,7 +310,7 @@ namespace GrapeCity.Documents.Excel
                 return result;
             }
 
-            IntervalSet<int> copy = formats.au();
+            RangeMap<int> copy = formats.au();
             copy.a();
             if (copy.l)
             {

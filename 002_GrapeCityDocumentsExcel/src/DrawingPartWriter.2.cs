@@ -531,7 +531,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     WorksheetDrawing wsDr = new WorksheetDrawing();
                     wsDr.d = shape.aeu;
-                    foreach (DrawingAnchor anchor in shape.aet)
+                    foreach (Drawing.OOModels.DrawingAnchor anchor in shape.aet)
                     {
                         // Anchors whose d flag is set are left out. If every anchor is excluded,
                         // no drawing part or relationship file is produced for the sheet.
@@ -897,13 +897,13 @@ namespace GrapeCity.Documents.Excel
         {
             if (shapeProperty != null)
             {
-                if (shapeProperty.afr != null)
+                if (shapeProperty.afw != null)
                 {
-                    if (shapeProperty.afr.a != null)
+                    if (shapeProperty.afw.a != null)
                     {
-                        if (shapeProperty.afr.a.an != null)
+                        if (shapeProperty.afw.a.an != null)
                         {
-                            list.Add(new CacheKey(DrawingRelationType.Blip, shapeProperty.afr.a));
+                            list.Add(new CacheKey(DrawingRelationType.Blip, shapeProperty.afw.a));
                         }
                     }
                 }

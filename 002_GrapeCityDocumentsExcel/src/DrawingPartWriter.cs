@@ -255,7 +255,7 @@ internal partial class DrawingPartWriter
 		writer.WriteEndElement();
 	}
 
-	public static void WritePicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureData picture, DrawingContext context)
+	public static void WritePicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
 		ak(writer, prefix, localName, namespaceUri);
 		// The macro attribute is left out when it is null or empty, unlike the shape and connector
@@ -288,7 +288,7 @@ internal partial class DrawingPartWriter
 		writer.WriteEndElement();
 	}
 
-	public static void WriteCdrPicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureData picture, DrawingContext context)
+	public static void WriteCdrPicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
 		ak(writer, prefix, localName, namespaceUri);
 		if (picture.i != "" && picture.i != null)
@@ -321,7 +321,7 @@ internal partial class DrawingPartWriter
 	/// <summary>
 	/// nvPicPr goes under xdr, while blipFill, spPr and style go under the a namespace.
 	/// </summary>
-	public static void WriteXdrPicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureData picture, DrawingContext context)
+	public static void WriteXdrPicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
 		ak(writer, prefix, localName, namespaceUri);
 		if (picture.i != "" && picture.i != null)
@@ -351,7 +351,7 @@ internal partial class DrawingPartWriter
 		writer.WriteEndElement();
 	}
 
-	public static void WriteXdrPictureStyled(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureData picture, DrawingContext context)
+	public static void WriteXdrPictureStyled(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
 		ak(writer, prefix, localName, namespaceUri);
 		if (picture.i != "" && picture.i != null)
@@ -385,7 +385,7 @@ internal partial class DrawingPartWriter
 	/// The blip effects are scanned before anything is written. The flag is needed by spPr, which
 	/// is written after blipFill, and XmlWriter cannot go back to an element once it is written.
 	/// </summary>
-	public static void WriteXdrPictureWithEffects(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureData picture, DrawingContext context)
+	public static void WriteXdrPictureWithEffects(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
 		bool hasBlipExtension = false;
 		// Any null along the blipFill chain leaves the flag false. The scan stops at the first
@@ -580,9 +580,9 @@ internal partial class DrawingPartWriter
 					WriteXdrConnector(writer, prefix, "cxnSp", namespaceUri, item as ConnectorData, context);
 					continue;
 				}
-				if (item is PictureData)
+				if (item is Picture2)
 				{
-					WritePicture(writer, prefix, "pic", namespaceUri, item as PictureData, context);
+					WritePicture(writer, prefix, "pic", namespaceUri, item as Picture2, context);
 					continue;
 				}
 				if (item is AlternateContentShape)

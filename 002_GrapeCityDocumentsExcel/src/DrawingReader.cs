@@ -5,10 +5,10 @@ namespace GrapeCity.Documents.Excel
 {
     internal class DrawingReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
         private string lastId;
 
-        public DrawingReader(Worksheet sheet, string lastId)
+        public DrawingReader(Worksheet2 sheet, string lastId)
         {
             this.worksheet = sheet;
             this.lastId = lastId;

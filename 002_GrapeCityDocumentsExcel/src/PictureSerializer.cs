@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteEndObject();
         }
         
-        internal static void WriteImageObject(DrawingAnchor anchor, JsonWriter2 writer, double offsetX, double offsetY)
+        internal static void WriteImageObject(Drawing.OOModels.DrawingAnchor anchor, JsonWriter2 writer, double offsetX, double offsetY)
         {
             writer.WriteStartObject();
             writer.WriteProperty("name", anchor.v.a.c.n);

@@ -1012,9 +1012,9 @@ namespace GrapeCity.Documents.Excel
 			return GetBorderCells(ranges).b(i, j);
 		}
 
-		public IntervalSet<string> GetTableCellTexts(CellRange selectRange)
+		public RangeMap<string> GetTableCellTexts(CellRange selectRange)
 		{
-			IntervalSet<string> texts = new IntervalSet<string>();
+			RangeMap<string> texts = new RangeMap<string>();
 			for (int i = 0; i < Tables.Count; i++)
 			{
 				var table = Tables[i];

@@ -3117,7 +3117,7 @@ namespace GrapeCity.Documents.Excel
             return formatProvider.GetCellStyles(range);
         }
 
-        internal IntervalSet<string> GetLabelCells(CellRange range)
+        internal RangeMap<string> GetLabelCells(CellRange range)
         {
             return formatProvider.GetCellTexts(range);
         }

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
       // The list is replaced, so shapes added through AddControl survive a reload only if the host
       // drawing already holds them.
       this.Shapes = new List<Shape2>();
-      foreach (DrawingElement element in elements)
+      foreach (Drawing.OOModels.DrawingAnchor element in elements)
         ShapeControlSyncer.CollectFromElement(element, this.Shapes, 0);
     }
 
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
     /// Collects the element's own shape and both group slots. Depth grows only when descending into
     /// containers or alternate content.
     /// </summary>
-    private static void CollectFromElement(DrawingElement element, IList<Shape2> target, int depth)
+    private static void CollectFromElement(Drawing.OOModels.DrawingAnchor element, IList<Shape2> target, int depth)
     {
       if (element == null)
         return;

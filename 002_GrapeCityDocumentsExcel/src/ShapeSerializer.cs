@@ -161,10 +161,10 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteProperty("anchorType", AnchorTypeTwoCell);
                 writer.WritePropertyName("startPoint");
                 writer.WriteStartObject();
-                writer.WriteProperty("row", twoCellModel.c.g);
-                writer.WriteProperty("col", twoCellModel.c.e);
-                writer.WriteProperty("rowOffset", FontMetrics.PixelsToPoints(FontMetrics.EmuToPoints(twoCellModel.c.h)));
-                writer.WriteProperty("colOffset", FontMetrics.PixelsToPoints(FontMetrics.EmuToPoints(twoCellModel.c.f)));
+                writer.WriteProperty("row", twoCellModel.c.RowIndex);
+                writer.WriteProperty("col", twoCellModel.c.ColumnIndex);
+                writer.WriteProperty("rowOffset", FontMetrics.PixelsToPoints(FontMetrics.EmuToPoints(twoCellModel.c.RowOffsetEmu)));
+                writer.WriteProperty("colOffset", FontMetrics.PixelsToPoints(FontMetrics.EmuToPoints(twoCellModel.c.ColumnOffsetEmu)));
                 writer.WriteEndObject();
                 writer.WriteEmptyProperty();
                 writer.WritePropertyName("endPoint");
@@ -563,8 +563,8 @@ namespace GrapeCity.Documents.Excel
             var twoCellAnchor = new oo.TwoCellAnchor();
             var startAnchor = new oo.AlternateTwoCellAnchor();
             var absoluteAnchor = new oo.AbsoluteAnchor();
-            var fromPoint = new oo.AnchorPoint2();
-            var toPoint = new oo.AnchorPoint2();
+            var fromPoint = new oo.AnchorMarker();
+            var toPoint = new oo.AnchorMarker();
             var offPoint = new oo.PositionXY();
             var extRect = new oo.SizeWH();
             var chartPic = new oo.ShapeBody();
@@ -572,7 +572,7 @@ namespace GrapeCity.Documents.Excel
             var grpPoint = new oo.GroupContainer();
             var clientData = new oo.ClientData();
             var ext = new oo.SizeWH();
-            var picPoint = new oo.PictureData();
+            var picPoint = new oo.Picture2();
             var picShape = new oo.GraphicFrame();
             bool hasToPoint = false;
             bool hasFromPoint = false;
@@ -706,22 +706,22 @@ namespace GrapeCity.Documents.Excel
                         case "row":
                             int? ambigousRowIndex = reader.abr();
                             if (!ambigousRowIndex.HasValue) break;
-                            ambigousAnchorPoint.g = ambigousRowIndex.Value;
+                            ambigousAnchorPoint.RowIndex = ambigousRowIndex.Value;
                             break;
                         case "col":
                             int? ambigousColumnIndex = reader.abr();
                             if (!ambigousColumnIndex.HasValue) break;
-                            ambigousAnchorPoint.e = ambigousColumnIndex.Value;
+                            ambigousAnchorPoint.ColumnIndex = ambigousColumnIndex.Value;
                             break;
                         case "rowOffset":
                             double? ambigousRowOffset = reader.abu();
                             if (!ambigousRowOffset.HasValue) break;
-                            ambigousAnchorPoint.h = FontMetrics.PointsToEmu(FontMetrics.PointsToPixels(ambigousRowOffset.Value, -1));
+                            ambigousAnchorPoint.RowOffsetEmu = FontMetrics.PointsToEmu(FontMetrics.PointsToPixels(ambigousRowOffset.Value, -1));
                             break;
                         case "colOffset":
                             double? ambigousColumnOffset = reader.abu();
                             if (!ambigousColumnOffset.HasValue) break;
-                            ambigousAnchorPoint.f = FontMetrics.PointsToEmu(FontMetrics.PointsToPixels(ambigousColumnOffset.Value, -1));
+                            ambigousAnchorPoint.ColumnOffsetEmu = FontMetrics.PointsToEmu(FontMetrics.PointsToPixels(ambigousColumnOffset.Value, -1));
                             break;
                     }
                 }

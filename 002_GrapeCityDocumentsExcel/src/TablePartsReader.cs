@@ -6,9 +6,9 @@ namespace GrapeCity.Documents.Excel
 {
     internal class TablePartsReader : SheetPartBase
     {
-        private readonly Worksheet worksheet;
+        private readonly Worksheet2 worksheet;
         private List<string> sheetRels;
-        public TablePartsReader(Worksheet sheet, List<string> sheetRels)
+        public TablePartsReader(Worksheet2 sheet, List<string> sheetRels)
         {
             this.worksheet = sheet;
             this.sheetRels = sheetRels;

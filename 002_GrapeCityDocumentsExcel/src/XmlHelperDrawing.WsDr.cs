@@ -466,7 +466,7 @@ namespace GrapeCity.Documents.Excel
         }
       }
 
-      foreach (DrawingAnchor oo in dr.Anchors)
+      foreach (Drawing.OOModels.DrawingAnchor oo in dr.Anchors)
       {
         // Unrecognized anchors are written back from their stored alternate content, so content
         // that was not understood is still kept in the output.

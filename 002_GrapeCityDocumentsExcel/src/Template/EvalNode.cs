@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Template
   internal class EvalNode
   {
     private ReportNode template;
-    private EvalState state;
+    private ExpandState state;
     private bool isVolatile;
     private int row;
     private int column;
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.Template
       }
     }
 
-    public EvalState State
+    public ExpandState State
     {
       get
       {
@@ -330,9 +330,9 @@ namespace GrapeCity.Documents.Excel.Template
     {
       // Marking the state before evaluating makes each node calculate at most once, and stops
       // re-entry through formulas that reach back to it.
-      if (this.State < EvalState.Calculated)
+      if (this.State < ExpandState.Calculated)
       {
-        this.State = EvalState.Calculated;
+        this.State = ExpandState.Calculated;
         if (this.Template.Options != null && !this.Template.IsVisible)
         {
           if (this.Template.Relation != NodeRelation.None)

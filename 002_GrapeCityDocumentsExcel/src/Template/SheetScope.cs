@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel.Template
         // Target is set only when the matched regions include the node's own top-left cell.
         if (binding.Regions.r(new CellRegion(binding.Node.RowIndex, binding.Node.ColumnIndex, 1, 1)))
         {
-          binding.Target = asRange || forceRange ? ReferenceKind.Range : ReferenceKind.Cell;
+          binding.Target = asRange || forceRange ? ReferenceKind.Rect : ReferenceKind.Point;
         }
 
         bindings.Add(binding);
@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
           if (binding.Regions.r(new CellRegion(binding.Node.RowIndex, binding.Node.ColumnIndex, 1, 1)))
           {
-            binding.Target = asRange || forceRange ? ReferenceKind.Range : ReferenceKind.Cell;
+            binding.Target = asRange || forceRange ? ReferenceKind.Rect : ReferenceKind.Point;
           }
 
           result.Add(binding);

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         /// Extent is settable. Reposition takes the source and target sheets plus row and column
         /// pairs.
         /// </summary>
-        IntervalSet<int> Extent { get; set; }
+        RangeMap<int> Extent { get; set; }
 
         void Reposition(IWorksheet2 source, IWorksheet2 target, AnchorCollection<int> rows, AnchorCollection<int> columns);
     }

@@ -180,7 +180,7 @@ public void CopyTo(SheetFragmentBase target)
 /// columns have been moved. Each change entry is read as a span at iuz - ivb, moved to iuz, with
 /// length d.
 /// </summary>
-public virtual void MergeSpanChanges(Worksheet3 source, Worksheet3 target, SpanList<int> rowChanges, SpanList<int> columnChanges)
+public virtual void MergeSpanChanges(Worksheet3 source, Worksheet3 target, AnchorCollection<int> rowChanges, AnchorCollection<int> columnChanges)
         {
             RangeMap<int> rowMap = this.GetPart(source as Worksheet2).f.c;
             
@@ -188,8 +188,8 @@ public virtual void MergeSpanChanges(Worksheet3 source, Worksheet3 target, SpanL
 // entirely.
 if (!rowMap.l)
             {
-                SpanList<int> spanList = rowMap[0].e;
-                SpanList<int> moved = new SpanList<int>(-1, true);
+                AnchorCollection<int> spanList = rowMap[0].e;
+                AnchorCollection<int> moved = new AnchorCollection<int>(-1, true);
                 if (rowChanges?.h > 0)
                 {
                     foreach (var entry in rowChanges)
@@ -215,8 +215,8 @@ if (!rowMap.l)
             
 if (!columnMap.l)
             {
-                SpanList<int> spanList = columnMap[0].e;
-                SpanList<int> moved = new SpanList<int>(-1, true);
+                AnchorCollection<int> spanList = columnMap[0].e;
+                AnchorCollection<int> moved = new AnchorCollection<int>(-1, true);
                 if (columnChanges?.h > 0)
                 {
                     foreach (var entry in columnChanges)
@@ -419,7 +419,7 @@ public void ShiftRows(int index, int count)
 /// <summary>
 /// Left empty, so hyperlinks are not carried over when rows or columns move.
 /// </summary>
-public void MergeSpanChanges(Worksheet3 source, Worksheet3 target, SpanList<int> rowChanges, SpanList<int> columnChanges)
+public void MergeSpanChanges(Worksheet3 source, Worksheet3 target, AnchorCollection<int> rowChanges, AnchorCollection<int> columnChanges)
         {
         }
 
@@ -473,7 +473,7 @@ public override SheetContext<string> GetValues(Worksheet2 sheet)
 /// <summary>
 /// Left empty, so cell texts do not take part in moving row or column settings.
 /// </summary>
-public override void MergeSpanChanges(Worksheet3 source, Worksheet3 target, SpanList<int> rowChanges, SpanList<int> columnChanges)
+public override void MergeSpanChanges(Worksheet3 source, Worksheet3 target, AnchorCollection<int> rowChanges, AnchorCollection<int> columnChanges)
         {
         }
     }

@@ -251,7 +251,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         Insert,
         Delete,
         Hidden,
-        UnHidden
+        UnHidden,
+        // Rows or columns copied, cut or resized: the shapes only re-anchor.
+        Resize
     }
 
     /// <summary>The kinds of connectors.</summary>
