@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			ConnectorData model = null;
 			if (this.connectorModel != null)
 			{
-				model = ((b ? this.connectorModel : this.connectorModel.a()));
+				model = ((b ? this.connectorModel : this.connectorModel.Clone()));
 			}
 			else
 			{

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>cxnSp</summary>
         public ConnectorData e;
         /// <summary>pic</summary>
-        public PictureData v;
+        public Picture2 v;
         /// <summary>mc:AlternateContent</summary>
         public AlternateContentShape w;
         /// <summary>clientData</summary>

@@ -1,3 +1,10 @@
+// The shapes and the drawing part writer name a shape's properties (spPr) fxn: they are
+// AxisStyle, the shape properties of the drawing and chart readers (q xfrm, s prstGeom, ...).
+global using fxn = GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle;
+// The drawing part writer names a picture's non-visual properties PictureNonVisualData and a
+// connector's ConnectorNonVisualData.
+global using PictureNonVisualData = GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualPictureProps;
+
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
@@ -11,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>nvSpPr</summary>
         public fxw k;
         /// <summary>spPr</summary>
-        public fxn l;
+        public AxisStyle l;
         /// <summary>style</summary>
         public ShapeStyle2 m;
         /// <summary>txBody</summary>
@@ -59,5 +66,139 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             copy.c = this.c?.Clone();
             return copy;
         }
+    }
+
+    /// <summary>
+    /// A picture of a drawing part (xdr:pic, cdr:pic): its non-visual properties (a, nvPicPr), its
+    /// picture fill (d, blipFill), shape properties (f, spPr), style (g), the macro it runs (i) and
+    /// whether it is published (j, fPublished). (The picture's image data of the renderers is
+    /// Drawing.PictureData, another class.)
+    /// </summary>
+    internal class Picture2 : GroupNode
+    {
+        /// <summary>nvPicPr</summary>
+        public NonVisualPictureProps a;
+        /// <summary>blipFill</summary>
+        public BlipFill d;
+        /// <summary>spPr</summary>
+        public AxisStyle f;
+        /// <summary>style</summary>
+        public ShapeStyle2 g;
+        /// <summary>macro</summary>
+        public string i;
+        /// <summary>fPublished</summary>
+        public bool j;
+
+        public NonVisualPictureProps NonVisualProperties { get { return this.a; } set { this.a = value; } }
+
+        public BlipFill BlipFill { get { return this.d; } set { this.d = value; } }
+
+        public AxisStyle ShapeProperties { get { return this.f; } set { this.f = value; } }
+
+        /// <summary>A copy with its own non-visual properties; the fill, shape properties and style are shared.</summary>
+        public Picture2 Clone()
+        {
+            Picture2 copy = (Picture2)this.MemberwiseClone();
+            copy.a = this.a?.Clone();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// The non-visual properties of a picture (nvPicPr): its drawing properties (c, cNvPr) and its
+    /// picture properties (d, cNvPicPr).
+    /// </summary>
+    internal class NonVisualPictureProps
+    {
+        /// <summary>cNvPr</summary>
+        public BodyModel c;
+        /// <summary>cNvPicPr</summary>
+        public PictureProperties d;
+
+        public BodyModel DrawingProperties { get { return this.c; } set { this.c = value; } }
+
+        public PictureProperties PictureProperties { get { return this.d; } set { this.d = value; } }
+
+        public NonVisualPictureProps Clone()
+        {
+            NonVisualPictureProps copy = (NonVisualPictureProps)this.MemberwiseClone();
+            copy.c = this.c?.Clone();
+            copy.d = this.d?.Clone();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// The picture properties of a picture (cNvPicPr): whether it resizes relative to its original
+    /// size (c, preferRelativeResize; true unless the file says 0), its locks (d, picLocks) and its
+    /// extensions (e, extLst; a linked picture's camera tool formula stands there).
+    /// </summary>
+    internal class PictureProperties
+    {
+        /// <summary>preferRelativeResize</summary>
+        public bool c = true;
+        /// <summary>picLocks</summary>
+        public PictureLocks d;
+        /// <summary>extLst</summary>
+        public ExtensionList e;
+
+        public bool PreferRelativeResize { get { return this.c; } set { this.c = value; } }
+
+        public PictureLocks PictureLocks { get { return this.d; } set { this.d = value; } }
+
+        public ExtensionList ExtensionList { get { return this.e; } set { this.e = value; } }
+
+        /// <summary>A copy with its own extension list.</summary>
+        public PictureProperties Clone()
+        {
+            PictureProperties copy = (PictureProperties)this.MemberwiseClone();
+            if (this.e != null)
+            {
+                copy.e = new ExtensionList();
+                copy.e.b.AddRange(this.e.b);
+            }
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// A connector of a drawing part (xdr:cxnSp): its non-visual properties (a, nvCxnSpPr), shape
+    /// properties (d, spPr), style (f), the macro it runs (g) and whether it is published (i).
+    /// </summary>
+    internal class ConnectorData : GroupNode
+    {
+        /// <summary>nvCxnSpPr</summary>
+        public ConnectorNonVisualData a;
+        /// <summary>spPr</summary>
+        public AxisStyle d;
+        /// <summary>style</summary>
+        public ShapeStyle2 f;
+        /// <summary>macro</summary>
+        public string g;
+        /// <summary>fPublished</summary>
+        public bool i;
+
+        /// <summary>A copy with its own non-visual properties; the shape properties and style are shared.</summary>
+        public ConnectorData Clone()
+        {
+            ConnectorData copy = (ConnectorData)this.MemberwiseClone();
+            if (this.a != null)
+            {
+                copy.a = new ConnectorNonVisualData() { c = this.a.c?.Clone(), d = this.a.d };
+            }
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// The non-visual properties of a connector (nvCxnSpPr): its drawing properties (c, cNvPr) and
+    /// its connection properties (d, cNvCxnSpPr: the shapes it starts and ends at).
+    /// </summary>
+    internal class ConnectorNonVisualData
+    {
+        /// <summary>cNvPr</summary>
+        public BodyModel c;
+        /// <summary>cNvCxnSpPr</summary>
+        public ConnectorProperties d;
     }
 }

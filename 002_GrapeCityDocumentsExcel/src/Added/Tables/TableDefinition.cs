@@ -334,6 +334,24 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// <summary>The extension list of the table part, kept as read.</summary>
         public object ExtensionData { get; set; }
 
+        /// <summary>
+        /// The part the table part relates to (its query table), kept as the bytes read and written
+        /// back as they are; null without one.
+        /// </summary>
+        public byte[] RawPartData { get; set; }
+
+        public byte[] ge_
+        {
+            get { return this.RawPartData; }
+            set { this.RawPartData = value; }
+        }
+
+        public byte[] fw_
+        {
+            get { return this.RawPartData; }
+            set { this.RawPartData = value; }
+        }
+
         /// <summary>The columns, one a column of the range, left to right.</summary>
         public ColumnCollection Columns
         {
@@ -517,6 +535,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
             copy.DataManagerTableBinding = this.DataManagerTableBinding;
             copy.DataManagerViewBinding = this.DataManagerViewBinding;
             copy.ExtensionData = this.ExtensionData;
+            copy.RawPartData = this.RawPartData;
             copy.styleInfo = this.styleInfo.Clone();
             if (this.autoFilter != null)
             {
