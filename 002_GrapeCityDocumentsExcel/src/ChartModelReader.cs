@@ -858,9 +858,9 @@ namespace GrapeCity.Documents.Excel
             return level;
         }
 
-        public static FormulaReference ReadFormulaReference(JsonTokenReader reader)
+        public static Drawing.OOModels.FormulaReference ReadFormulaReference(JsonTokenReader reader)
         {
-            FormulaReference formulaReference = new FormulaReference();
+            Drawing.OOModels.FormulaReference formulaReference = new Drawing.OOModels.FormulaReference();
             int depth = reader.nz;
             while (reader.abq())
             {

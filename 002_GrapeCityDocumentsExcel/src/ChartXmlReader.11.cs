@@ -582,9 +582,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads only the two attributes and never reads child content. The reader is left on the
         /// start tag, so any children are then met by the caller's loop as nodes of its own.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions ReadSheetLockFlags(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ClientData ReadSheetLockFlags(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions result = new GrapeCity.Documents.Excel.Drawing.OOModels.ControlOptions();
+            GrapeCity.Documents.Excel.Drawing.OOModels.ClientData result = new GrapeCity.Documents.Excel.Drawing.OOModels.ClientData();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())

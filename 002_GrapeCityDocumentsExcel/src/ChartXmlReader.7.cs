@@ -608,13 +608,13 @@ namespace GrapeCity.Documents.Excel
                         result.d = ReadPoint2D(reader);
                         break;
                     case "sp":
-                        ((DrawingElement)result).a = ReadShape2(reader);
+                        ((DrawingAnchor)result).a = ReadShape2(reader);
                         break;
                     case "grpSp":
                         result.b = ReadGroupShape(reader);
                         break;
                     case "graphicFrame":
-                        ((DrawingElement)result).c = ReadGraphicFrame(reader);
+                        ((DrawingAnchor)result).c = ReadGraphicFrame(reader);
                         break;
                     case "cxnSp":
                         result.e = ReadConnector(reader);

@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The formula of an extended chart's data dimension (cx:f, cx:nf): its text (d) and the
+    /// direction its cells run in (c), when given. The formula node of the calculation engine is
+    /// another class (GrapeCity.Documents.Excel.FormulaReference).
+    /// </summary>
+    internal class FormulaReference
+    {
+        /// <summary>dir</summary>
+        public TextDirection2? c;
+        /// <summary>the formula text</summary>
+        public string d;
+
+        public string Text
+        {
+            get { return this.d; }
+            set { this.d = value; }
+        }
+
+        public TextDirection2? Direction
+        {
+            get { return this.c; }
+            set { this.c = value; }
+        }
+    }
+
+    /// <summary>The direction a data formula's cells run in (ST_FormulaDirection).</summary>
+    internal enum TextDirection2
+    {
+        col,
+        row,
+    }
+
+    /// <summary>
+    /// A numeric dimension of an extended chart's data (cx:numDim): its kind (h), the formula of
+    /// its cells (e), the levels of cached values (g) and the formula of its name (f).
+    /// </summary>
+    internal class NumericDimension
+    {
+        /// <summary>f: the cells' formula.</summary>
+        public FormulaReference e;
+        /// <summary>nf: the name's formula.</summary>
+        public FormulaReference f;
+        public List<Level> g;
+        public DimensionType h;
+
+        public FormulaReference Formula
+        {
+            get { return this.e; }
+            set { this.e = value; }
+        }
+
+        public DimensionType Type
+        {
+            get { return this.h; }
+            set { this.h = value; }
+        }
+    }
+
+    /// <summary>The kinds of a numeric dimension (ST_NumericDimensionType).</summary>
+    internal enum DimensionType
+    {
+        val,
+        x,
+        y,
+        size,
+        colorVal,
+    }
+
+    /// <summary>
+    /// A reference to an entry of the theme's style matrix (CT_StyleReference: lnRef, fillRef,
+    /// effectRef): the entry's index (q) and the colour it is drawn in: an HSL colour (l), an sRGB
+    /// colour (afq) or a chart style colour (p).
+    /// </summary>
+    internal class ColorReference
+    {
+        /// <summary>idx</summary>
+        public uint q;
+        /// <summary>hslClr</summary>
+        public HslColor l;
+        /// <summary>srgbClr</summary>
+        public ExtendedColor afq;
+        /// <summary>cs:styleClr</summary>
+        public ColorValueModel p;
+
+        public uint Index
+        {
+            get { return this.q; }
+            set { this.q = value; }
+        }
+
+        public ColorValueModel StyleColor
+        {
+            get { return this.p; }
+            set { this.p = value; }
+        }
+    }
+}
