@@ -5,11 +5,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
 		public string Name;
 		public SeriesOptions Options;
 		public AxisSeriesKind Data;
-		public global::GrapeCity.Documents.Excel.Drawing.euv Drawing;
+		public global::GrapeCity.Documents.Excel.Drawing.ChartGroupItem Drawing;
 		/// <summary>
 		/// Arguments are stored as given, so null is accepted for any of them.
 		/// </summary>
-		public SeriesBinding(string name, AxisSeriesKind data, SeriesOptions options, global::GrapeCity.Documents.Excel.Drawing.euv drawing)
+		public SeriesBinding(string name, AxisSeriesKind data, SeriesOptions options, global::GrapeCity.Documents.Excel.Drawing.ChartGroupItem drawing)
 		{
 			this.Name = name;
 			this.Data = data;

@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private static ChartType GetGroupChartType(ChartGroup group)
+        internal static ChartType GetGroupChartType(ChartGroup group)
         {
             switch (group)
             {

@@ -4,3 +4,6 @@
 // AxisGroup), the series' ApplyChartType, ApplySplit, AxisGroup, XValues, Set*Formula).
 global using ChartSettings = GrapeCity.Documents.Excel.Drawing.Chart2;
 global using SeriesFormulas = GrapeCity.Documents.Excel.Drawing.ChartSeries;
+// The chart option builder of the other version names the series ewh and the chart group euv.
+global using ewh = GrapeCity.Documents.Excel.Drawing.ChartSeries;
+global using euv = GrapeCity.Documents.Excel.Drawing.ChartGroupItem;
