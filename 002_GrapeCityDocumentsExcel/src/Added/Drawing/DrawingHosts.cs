@@ -16,10 +16,6 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ICoreHost aaj { get; }
 
-        evp lo { get; }
-
-        evq lp { get; }
-
         eyo po { get; }
 
         ShapeCollection Shapes { get; }
@@ -31,8 +27,6 @@ namespace GrapeCity.Documents.Excel.Drawing
         IControlShapeSheet ControlSheet { get; }
 
         IItemSource ItemSource { get; set; }
-
-        ICommentSource CommentSource { get; }
 
         IDrawingObject DrawingObject { get; }
 
