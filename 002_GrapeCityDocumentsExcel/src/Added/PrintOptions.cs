@@ -74,7 +74,8 @@ namespace GrapeCity.Documents.Excel
     /// each a text with its &amp;L, &amp;C and &amp;R sections and codes such as &amp;P, &amp;N
     /// and &amp;G: e and f the header and footer of odd pages (of all pages when the others are
     /// not used), g and h those of even pages, i and j those of the first page; b tells that the
-    /// first page has its own, nnx that odd and even pages differ.
+    /// first page has its own, nnx that odd and even pages differ, c that they scale with the sheet and
+    /// d that they line up with the margins.
     /// </summary>
     internal sealed class HeaderFooterOptions
     {
@@ -93,6 +94,12 @@ namespace GrapeCity.Documents.Excel
         public bool b;
 
         public bool nnx;
+
+        /// <summary>Whether the headers and footers scale with the sheet (scaleWithDoc; true unless a file says not).</summary>
+        public bool c = true;
+
+        /// <summary>Whether the headers and footers line up with the page margins (alignWithMargins; true unless a file says not).</summary>
+        public bool d = true;
     }
 
     /// <summary>

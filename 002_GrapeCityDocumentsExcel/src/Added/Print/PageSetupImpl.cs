@@ -24,6 +24,131 @@ namespace GrapeCity.Documents.Excel
         public PageSetupImpl(IWorksheet2 sheet)
         {
             this.sheet = sheet;
+            IPageSetup2 loaded = sheet?.PrintSetup;
+            if (loaded != null)
+            {
+                this.Load(loaded);
+            }
+        }
+
+        /// <summary>
+        /// Takes what the sheet's print setup holds (the parts a loaded file brought): the page setup
+        /// record (paper, orientation, order, scale, fit, first page, black and white, draft, errors),
+        /// the margins (inches, kept here in points), the print options (gridlines, headings, centring)
+        /// and the headers and footers of odd, even and first pages, each split into its left, center
+        /// and right sections.
+        /// </summary>
+        private void Load(IPageSetup2 loaded)
+        {
+            SheetPageSetup setup = loaded.PaperSize;
+            if (setup != null)
+            {
+                if (Enum.IsDefined(typeof(PaperSize), setup.nnw))
+                {
+                    this.PaperSize = setup.nnw;
+                }
+                this.Orientation = setup.i == PageOrientation2.Landscape ? PageOrientation.Landscape : PageOrientation.Portrait;
+                this.Order = setup.h == PageOrder.OverThenDown ? Order.OverThenDown : Order.DownThenOver;
+                if (setup.d >= 10 && setup.d <= 400)
+                {
+                    this.zoom = setup.d;
+                }
+                this.fitToPagesWide = Math.Max(0, setup.f);
+                this.fitToPagesTall = Math.Max(0, setup.g);
+                if (setup.n)
+                {
+                    this.FirstPageNumber = setup.e;
+                }
+                this.BlackAndWhite = setup.k;
+                this.Draft = setup.l;
+                this.PrintErrors = (PrintErrors)(int)setup.o;
+            }
+            PageMargins margins = loaded.Scaling;
+            if (margins != null)
+            {
+                this.LeftMargin = margins.Left * PointsPerInch;
+                this.RightMargin = margins.Right * PointsPerInch;
+                this.TopMargin = margins.Top * PointsPerInch;
+                this.BottomMargin = margins.Bottom * PointsPerInch;
+                this.HeaderMargin = margins.Header * PointsPerInch;
+                this.FooterMargin = margins.Footer * PointsPerInch;
+            }
+            GridPrintOptions options = loaded.Orientation;
+            if (options != null)
+            {
+                this.PrintGridlines = options.PrintGridlines;
+                this.PrintHeadings = options.PrintHeading;
+                this.CenterHorizontally = options.HorizontalCentered;
+                this.CenterVertically = options.VerticalCentered;
+            }
+            HeaderFooterOptions headerFooter = loaded.Margins;
+            if (headerFooter != null)
+            {
+                SetSections(this.oddPage, headerFooter.e, headerFooter.f);
+                SetSections(this.evenPage, headerFooter.g, headerFooter.h);
+                SetSections(this.firstPage, headerFooter.i, headerFooter.j);
+                this.DifferentFirstPageHeaderFooter = headerFooter.b;
+                this.OddAndEvenPagesHeaderFooter = headerFooter.nnx;
+                this.ScaleWithDocHeaderFooter = headerFooter.c;
+                this.AlignMarginsHeaderFooter = headerFooter.d;
+            }
+        }
+
+        /// <summary>Sets a kind of page's header and footer sections from their texts (null leaves them empty).</summary>
+        private static void SetSections(PageSetupPage page, string header, string footer)
+        {
+            string[] headers = SplitSections(header);
+            page.LeftHeader.Text = headers[0];
+            page.CenterHeader.Text = headers[1];
+            page.RightHeader.Text = headers[2];
+            string[] footers = SplitSections(footer);
+            page.LeftFooter.Text = footers[0];
+            page.CenterFooter.Text = footers[1];
+            page.RightFooter.Text = footers[2];
+        }
+
+        /// <summary>
+        /// The left, center and right sections of a header or footer text (&amp;L, &amp;C and &amp;R start
+        /// them; text before any of them is centred; &amp;&amp; is an ampersand and starts nothing).
+        /// A section the text does not have is null.
+        /// </summary>
+        internal static string[] SplitSections(string text)
+        {
+            string[] sections = new string[3];
+            if (string.IsNullOrEmpty(text))
+            {
+                return sections;
+            }
+            System.Text.StringBuilder[] parts = new System.Text.StringBuilder[3];
+            int current = 1;
+            for (int index = 0; index < text.Length; index++)
+            {
+                char c = text[index];
+                if (c == '&' && index + 1 < text.Length)
+                {
+                    char code = char.ToUpperInvariant(text[index + 1]);
+                    int section = code == 'L' ? 0 : code == 'C' ? 1 : code == 'R' ? 2 : -1;
+                    if (section >= 0)
+                    {
+                        current = section;
+                        parts[current] = parts[current] ?? new System.Text.StringBuilder();
+                        index++;
+                        continue;
+                    }
+                    // Any other code (an ampersand included) stays in the section with its character.
+                    parts[current] = parts[current] ?? new System.Text.StringBuilder();
+                    parts[current].Append(c).Append(text[index + 1]);
+                    index++;
+                    continue;
+                }
+                parts[current] = parts[current] ?? new System.Text.StringBuilder();
+                parts[current].Append(c);
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                sections[i] = parts[i]?.ToString();
+            }
+            return sections;
         }
 
         /// <summary>The worksheet this page setup belongs to.</summary>
@@ -197,7 +322,7 @@ namespace GrapeCity.Documents.Excel
         public int RowHeaderPrintMode { get; set; } = 1;
 
         /// <summary>The portrait size of a paper in inches (user sizes count as letter).</summary>
-        private static (double Width, double Height) GetPaperInches(PaperSize size)
+        internal static (double Width, double Height) GetPaperInches(PaperSize size)
         {
             switch (size)
             {
