@@ -350,5 +350,17 @@ namespace GrapeCity.Documents.Excel
             }
             return style == RadarStyle.marker && HasMarkers(null, radar.f) ? ChartType.RadarMarkers : ChartType.Radar;
         }
+
+        /// <summary>
+        /// Whether an anchor holds its chart as alternate content (mc:AlternateContent), as an
+        /// extended chart's graphic frame is written: the choice's graphic frame refers to a chart
+        /// part.
+        /// </summary>
+        public static bool IsChartExAnchor(DrawingAnchor anchor)
+        {
+            return anchor?.w?.a?.f?.c?.b?.f != null;
+        }
+
+        public static bool c(DrawingAnchor anchor) => IsChartExAnchor(anchor);
     }
 }
