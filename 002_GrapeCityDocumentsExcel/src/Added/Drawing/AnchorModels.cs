@@ -104,6 +104,23 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new Point2D d;
     }
 
+    /// <summary>
+    /// The shapes drawn over a chart (the chart drawing part, c:userShapes): the anchors placed by
+    /// fractions of the chart (c, relSizeAnchor) and those placed from a corner with a size (d,
+    /// absSizeAnchor), each in the order read.
+    /// </summary>
+    internal class UserShapeList
+    {
+        /// <summary>relSizeAnchor</summary>
+        public System.Collections.Generic.List<RelativeAnchor> c = new System.Collections.Generic.List<RelativeAnchor>();
+        /// <summary>absSizeAnchor</summary>
+        public System.Collections.Generic.List<AbsoluteAnchor> d = new System.Collections.Generic.List<AbsoluteAnchor>();
+
+        public System.Collections.Generic.List<RelativeAnchor> RelativeAnchors { get { return this.c; } set { this.c = value; } }
+
+        public System.Collections.Generic.List<AbsoluteAnchor> AbsoluteAnchors { get { return this.d; } set { this.d = value; } }
+    }
+
     /// <summary>A point of a chart's drawing as fractions of the chart (cdr:x, cdr:y).</summary>
     internal class Point2D
     {

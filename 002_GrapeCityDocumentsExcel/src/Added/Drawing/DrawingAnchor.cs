@@ -69,4 +69,20 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             return this.MemberwiseClone();
         }
     }
+
+    /// <summary>
+    /// A sheet's drawing part as it is written (xdr:wsDr): its anchors in order (c) and the
+    /// alternate content it holds beside them (d).
+    /// </summary>
+    internal class WorksheetDrawing
+    {
+        /// <summary>the anchors</summary>
+        public System.Collections.Generic.List<DrawingAnchor> c = new System.Collections.Generic.List<DrawingAnchor>();
+        /// <summary>mc:AlternateContent beside the anchors</summary>
+        public System.Collections.Generic.IList<AlternateContentShape> d;
+
+        public System.Collections.Generic.List<DrawingAnchor> Anchors { get { return this.c; } }
+
+        public System.Collections.Generic.IList<AlternateContentShape> AlternateContents { get { return this.d; } set { this.d = value; } }
+    }
 }

@@ -13,13 +13,15 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// its linked pictures, and the events by which the shapes follow the sheet's rows and columns
     /// (before and after they are inserted, deleted, hidden, shown, copied or resized), its shifted
     /// cell blocks and the number formats of its cells.
-    /// The names of another version: aet = Anchors, aex = LinkedPictureLayers, aev tells whether the
+    /// The names of another version: aet = Anchors, aex = LinkedPictureLayers, aeu the drawing
+    /// part's alternate content beside its anchors, aev tells whether the
     /// sheet has a drawing part to write, aew whether anything follows number formats, bba a shifted
     /// cell block, bbb a number format change.
     /// </summary>
-    internal class DrawingLayout
+    internal class DrawingLayout : eyx
     {
         private readonly List<OOModels.DrawingAnchor> anchors = new List<OOModels.DrawingAnchor>();
+        private readonly List<OOModels.AlternateContentShape> alternateContents = new List<OOModels.AlternateContentShape>();
         private readonly DrawingData linkedPictureLayers = new DrawingData();
 
         /// <summary>Raised before rows or columns change (the shapes drop their computed layout).</summary>
@@ -43,6 +45,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         public IList<OOModels.DrawingAnchor> aet
         {
             get { return this.anchors; }
+        }
+
+        /// <summary>The alternate content the sheet's drawing part holds beside its anchors, kept as read.</summary>
+        public IList<OOModels.AlternateContentShape> aeu
+        {
+            get { return this.alternateContents; }
         }
 
         /// <summary>The VML layers that hold the sheet's linked pictures.</summary>
@@ -172,6 +180,19 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return references;
         }
+    }
+
+    /// <summary>
+    /// A sheet's drawing layer as the drawing part writers of another version reach it: whether the
+    /// sheet has a drawing part (aev), its anchors (aet) and the alternate content beside them (aeu).
+    /// </summary>
+    internal interface eyx
+    {
+        bool aev { get; }
+
+        IList<OOModels.DrawingAnchor> aet { get; }
+
+        IList<OOModels.AlternateContentShape> aeu { get; }
     }
 
     /// <summary>

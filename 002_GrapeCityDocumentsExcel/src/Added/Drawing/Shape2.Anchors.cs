@@ -11,6 +11,12 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </summary>
     internal abstract partial class Shape2
     {
+        /// <summary>The group the shape stands in (its parent group), or null.</summary>
+        public override ShapeCollectionBase a
+        {
+            get { return this.ParentGroup; }
+        }
+
         internal void OnRowsColumnsInserted(List<CellReference> ranges, Placement placement)
         {
             foreach (CellReference range in ranges)
