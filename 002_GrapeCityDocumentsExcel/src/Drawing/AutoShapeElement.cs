@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       var nonVisualProps = cloneCustomPart && cloneX ? shape.k : new OOModels.fxw();
       var cNvPr = cloneCustomPart && cloneX && shape.k.c != null ? shape.k.c : new OOModels.BodyModel();
       nonVisualProps.c = this.ce(cNvPr);
-      nonVisualProps.d = cloneCustomPart && cloneX && shape.k.d != null ? shape.k.d : new OOModels.fso();
+      nonVisualProps.d = cloneCustomPart && cloneX && shape.k.d != null ? shape.k.d : new OOModels.NonVisualShapeProperties();
       nonVisualProps.d.f = this.im;
       return nonVisualProps;
     }
@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       LoadNonVisualShapeProperties(nonVisualProps.d);
     }
 
-    private void LoadNonVisualShapeProperties(OOModels.fso cNvSpPr)
+    private void LoadNonVisualShapeProperties(OOModels.NonVisualShapeProperties cNvSpPr)
     {
       if (cNvSpPr == null)
         return;

@@ -6,9 +6,6 @@ global using ShapeNonVisualProps = GrapeCity.Documents.Excel.Drawing.OOModels.Bo
 // The picture format names the blip fill's rectangles Rectangle2; the picture serializer names the
 // same element (a:srcRect) SrcRectangle.
 global using Rectangle2 = GrapeCity.Documents.Excel.Drawing.OOModels.SrcRectangle;
-// The chart drawing readers name a shape's cNvSpPr NonVisualShapeProperties (IsTextBox, ShapeLocks,
-// ExtensionList); the shapes name it fso (f the text box flag).
-global using NonVisualShapeProperties = GrapeCity.Documents.Excel.Drawing.OOModels.fso;
 
 using System.Collections.Generic;
 
@@ -313,22 +310,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
     /// <summary>
     /// The non-visual shape properties of a shape (cNvSpPr): whether the shape is a text box (f,
-    /// txBox), its locks and its extensions.
+    /// txBox).
     /// </summary>
-    internal class fso
+    internal class NonVisualShapeProperties
     {
         /// <summary>txBox</summary>
         public bool f;
-        /// <summary>spLocks</summary>
-        public ShapeLocks g;
-        /// <summary>extLst</summary>
-        public ExtensionList h;
 
         public bool IsTextBox { get { return this.f; } set { this.f = value; } }
-
-        public ShapeLocks ShapeLocks { get { return this.g; } set { this.g = value; } }
-
-        public ExtensionList ExtensionList { get { return this.h; } set { this.h = value; } }
     }
 
     /// <summary>

@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>cNvPr</summary>
         public BodyModel c;
         /// <summary>cNvSpPr</summary>
-        public fso d;
+        public NonVisualShapeProperties d;
 
         public BodyModel Body { get { return this.c; } set { this.c = value; } }
 
@@ -200,5 +200,36 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BodyModel c;
         /// <summary>cNvCxnSpPr</summary>
         public ConnectorProperties d;
+    }
+
+    /// <summary>
+    /// The locks of a picture (a:picLocks) as the picture format reads them: whether its aspect ratio
+    /// is locked (q, noChangeAspect).
+    /// </summary>
+    internal class PictureLocks
+    {
+        /// <summary>noChangeAspect</summary>
+        public bool q;
+
+        public bool NoChangeAspect { get { return this.q; } set { this.q = value; } }
+    }
+
+    /// <summary>
+    /// The connection properties of a connector (cNvCxnSpPr): the shapes and connection sites it
+    /// starts at (stCxn) and ends at (endCxn); null where it is not glued.
+    /// </summary>
+    internal class ConnectorProperties
+    {
+        public ShapeIdReference StartConnection { get; set; }
+
+        public ShapeIdReference EndConnection { get; set; }
+    }
+
+    /// <summary>A connection of a connector (a:stCxn, a:endCxn): the shape (id) and its connection site (idx).</summary>
+    internal class ShapeIdReference
+    {
+        public uint Id { get; set; }
+
+        public uint Index { get; set; }
     }
 }
