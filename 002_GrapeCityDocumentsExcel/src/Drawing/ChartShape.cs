@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // frame is replaced.
             frame.Transform = this.BuildTransform();
             frame.Graphic = new ShapeTextBody();
-            frame.Graphic.GraphicData = new ShapeStyle2();
+            frame.Graphic.GraphicData = new GraphicData();
             frame.Graphic.GraphicData.Uri = "http://schemas.openxmlformats.org/drawingml/2006/chart";
             if (frame.Graphic.GraphicData.Content == null)
                 frame.Graphic.GraphicData.Content = new GraphicDataContent();

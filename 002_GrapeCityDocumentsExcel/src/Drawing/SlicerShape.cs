@@ -145,7 +145,7 @@ internal class SlicerShape : Shape2
 				},
 				c = new ShapeTextBody
 				{
-					b = new ShapeStyle2
+					b = new GraphicData
 					{
 						i = new SlicerProperties
 						{

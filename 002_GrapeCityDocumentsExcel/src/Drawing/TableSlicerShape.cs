@@ -199,7 +199,7 @@ internal class TableSlicerShape : Shape2
 				},
 				c = new ShapeTextBody
 				{
-					b = new ShapeStyle2
+					b = new GraphicData
 					{
 						j = new TimelineProperties
 						{
@@ -246,7 +246,7 @@ internal class TableSlicerShape : Shape2
 		}
 		if (model.w.a.f.c.b == null)
 		{
-			model.w.a.f.c.b = new ShapeStyle2();
+			model.w.a.f.c.b = new GraphicData();
 		}
 		if (model.w.a.f.c.b.j == null)
 		{

@@ -219,3 +219,54 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>The graphic of a graphic frame (a:graphic): its graphic data (b).</summary>
+    internal class ShapeTextBody
+    {
+        /// <summary>graphicData</summary>
+        public GraphicData b;
+
+        public GraphicData GraphicData { get { return this.b; } set { this.b = value; } }
+    }
+
+    /// <summary>
+    /// The graphic data of a graphic frame (a:graphicData): what kind of graphic it holds (Uri: a
+    /// chart, a slicer, a timeline), the chart it shows (Content), or the slicer (i) or timeline (j)
+    /// it stands for.
+    /// </summary>
+    internal class GraphicData
+    {
+        public string Uri { get; set; }
+
+        public GraphicDataContent Content { get; set; }
+
+        /// <summary>sle:slicer</summary>
+        public SlicerProperties i;
+        /// <summary>tsle:timeslicer</summary>
+        public TimelineProperties j;
+    }
+
+    /// <summary>The chart a graphic frame shows (c:chart): the chart model and its animation.</summary>
+    internal class GraphicDataContent
+    {
+        public object Chart { get; set; }
+
+        public AnimationModel Animation { get; set; }
+    }
+
+    /// <summary>The slicer a graphic frame stands for (sle:slicer): its name (b).</summary>
+    internal class SlicerProperties
+    {
+        /// <summary>name</summary>
+        public string b;
+    }
+
+    /// <summary>The timeline a graphic frame stands for (tsle:timeslicer): its name (b).</summary>
+    internal class TimelineProperties
+    {
+        /// <summary>name</summary>
+        public string b;
+    }
+}
