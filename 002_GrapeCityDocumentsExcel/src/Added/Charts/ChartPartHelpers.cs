@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.AutoIo.Chart;
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The conversions of the chart model's values into the chart part's elements that
+    /// ChartStylePart makes: a boolean element (m), a list of elements (n) and a boolean
+    /// attribute that is left out at its default (g).
+    /// </summary>
+    internal static partial class BoolAttribute
+    {
+        /// <summary>
+        /// The element of a boolean value ("1" or "0"); none for a value the model does not hold.
+        /// </summary>
+        public static ehz m(BooleanValue value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            return new ehz { b = value.c ? "1" : "0" };
+        }
+
+        /// <summary>
+        /// The elements made of the model's items, in their order; none when the model holds no
+        /// list, an empty list for an empty one.
+        /// </summary>
+        public static List<TOut> n<TOut, TIn>(IEnumerable<TIn> items, Func<TIn, TOut> convert)
+        {
+            if (items == null)
+            {
+                return null;
+            }
+            var list = new List<TOut>();
+            foreach (TIn item in items)
+            {
+                list.Add(convert(item));
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// A boolean attribute's text ("1" or "0"), or null, which leaves the attribute out, when
+        /// the text is the attribute's default.
+        /// </summary>
+        public static string g(bool value, string defaultText)
+        {
+            string text = value ? "1" : "0";
+            return text == defaultText ? null : text;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>The content of an extension that holds one flag (its value and whether it was written).</summary>
+    internal class fgg
+    {
+        public BooleanValue b;
+    }
+
+    /// <summary>The content of an extension that holds one text (an id).</summary>
+    internal class fnu
+    {
+        public string c;
+    }
+}
