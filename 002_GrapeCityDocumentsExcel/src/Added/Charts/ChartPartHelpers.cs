@@ -62,6 +62,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue b;
     }
 
+    /// <summary>
+    /// The chart's reference to its user shapes part (c:userShapes): the id of the relationship
+    /// to the drawing part that holds them.
+    /// </summary>
+    internal class fgc
+    {
+        public string b;
+    }
+
     /// <summary>The content of an extension that holds one text (an id).</summary>
     internal class fnu
     {
