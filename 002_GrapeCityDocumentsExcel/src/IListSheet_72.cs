@@ -504,12 +504,22 @@ namespace GrapeCity.Documents.Excel
         Worksheet2 Header { get; }
         GridPrintOptions Orientation { get; set;}
         PageMargins Scaling { get; set; }
-        PictureShape PaperSize { get; set; }
+        SheetPageSetup PaperSize { get; set; }
         HeaderFooterOptions Margins { get; set; }
         ControlModel Footer { get; set; }
         IList<Annotation> PrintTitleRows { get; set; }
         IList<Annotation> PrintTitleColumns { get; set; }
         bool CenterOnPage { get; set; }
+        GridPrintOptions zh { get; set; }
+        PageMargins zi { get; set; }
+        SheetPageSetup zj { get; set; }
+        HeaderFooterOptions zk { get; set; }
+        ControlModel zl { get; set; }
+        IList<Annotation> zm { get; }
+        IList<Annotation> zn { get; }
+        IList<Annotation> RowBreaks { get; }
+        IList<Annotation> ColumnBreaks { get; }
+        bool FixedPageBreaks { get; set; }
         SizeD GetPaperSize(PaperSize a, bool b);
         SizeD GetPageMargins();
         int GetPageCount();
