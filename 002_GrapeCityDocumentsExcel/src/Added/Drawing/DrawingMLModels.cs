@@ -308,9 +308,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
     }
 
-    /// <summary>The locks and flags of a shape's non-visual shape properties (cNvSpPr).</summary>
+    /// <summary>
+    /// The non-visual shape properties of a shape (cNvSpPr): whether the shape is a text box (f,
+    /// txBox).
+    /// </summary>
     internal class NonVisualShapeProperties
     {
+        /// <summary>txBox</summary>
+        public bool f;
+
+        public bool IsTextBox { get { return this.f; } set { this.f = value; } }
     }
 
     /// <summary>
