@@ -147,6 +147,41 @@ namespace GrapeCity.Documents.Excel
         public List<PendingAttachment> cd = new List<PendingAttachment>();
 
         /// <summary>
+        /// The product that wrote the file and its version, as the workbook part's version entry
+        /// gives them (ay, az; null when the version does not parse).
+        /// </summary>
+        public WorkbookProducer ay;
+
+        public System.Version az;
+
+        /// <summary>
+        /// The workbook's renamed named styles (old name to new name), when it gives any.
+        /// </summary>
+        public Dictionary<string, string> ci;
+
+        /// <summary>
+        /// The workbook part's lists under the workbook part reader's names: bd the relationships
+        /// by id, bo the person list's relationship, bl the defined names by sheet, bm the pivot
+        /// caches' relationship ids, bt the external links' relationship ids, cj the format
+        /// strings by name.
+        /// </summary>
+        public Dictionary<string, Relationship> bd => Relationships;
+
+        public Relationship bo
+        {
+            get => PersonRelationship;
+            set => PersonRelationship = value;
+        }
+
+        public Dictionary<int, List<CellFormat5>> bl => DefinedNames;
+
+        public Dictionary<int, string> bm => PivotCacheIds;
+
+        public List<string> bt => ExternalLinkIds;
+
+        public Dictionary<string, FormatOptions> cj => FormatStrings;
+
+        /// <summary>
         /// The open options, under the other version's names.
         /// </summary>
         public SjsOpenOptions Options => OpenOptions;
