@@ -1,4 +1,3 @@
-using GrapeCity.Documents.Drawing.Internal;
 using System;
 using System.Collections;
 using System.Collections.Generic;

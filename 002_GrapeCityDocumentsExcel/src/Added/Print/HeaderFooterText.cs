@@ -119,6 +119,50 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return result;
         }
 
+        /// <summary>
+        /// The left, center and right sections of a header or footer text (&amp;L, &amp;C and &amp;R start
+        /// them; text before any of them is centred; &amp;&amp; is an ampersand and starts nothing).
+        /// A section the text does not have is null.
+        /// </summary>
+        internal static string[] SplitSections(string text)
+        {
+            string[] sections = new string[3];
+            if (string.IsNullOrEmpty(text))
+            {
+                return sections;
+            }
+            System.Text.StringBuilder[] parts = new System.Text.StringBuilder[3];
+            int current = 1;
+            for (int index = 0; index < text.Length; index++)
+            {
+                char c = text[index];
+                if (c == '&' && index + 1 < text.Length)
+                {
+                    char code = char.ToUpperInvariant(text[index + 1]);
+                    int section = code == 'L' ? 0 : code == 'C' ? 1 : code == 'R' ? 2 : -1;
+                    if (section >= 0)
+                    {
+                        current = section;
+                        parts[current] = parts[current] ?? new System.Text.StringBuilder();
+                        index++;
+                        continue;
+                    }
+                    // Any other code (an ampersand included) stays in the section with its character.
+                    parts[current] = parts[current] ?? new System.Text.StringBuilder();
+                    parts[current].Append(c).Append(text[index + 1]);
+                    index++;
+                    continue;
+                }
+                parts[current] = parts[current] ?? new System.Text.StringBuilder();
+                parts[current].Append(c);
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                sections[i] = parts[i]?.ToString();
+            }
+            return sections;
+        }
+
         /// <summary>The +n or -n after &amp;P (0 when there is none).</summary>
         private static int ReadOffset(string code, ref int i)
         {

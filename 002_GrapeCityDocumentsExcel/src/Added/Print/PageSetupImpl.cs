@@ -97,59 +97,16 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Sets a kind of page's header and footer sections from their texts (null leaves them empty).</summary>
         private static void SetSections(PageSetupPage page, string header, string footer)
         {
-            string[] headers = SplitSections(header);
+            string[] headers = ViewModel.HeaderFooterText.SplitSections(header);
             page.LeftHeader.Text = headers[0];
             page.CenterHeader.Text = headers[1];
             page.RightHeader.Text = headers[2];
-            string[] footers = SplitSections(footer);
+            string[] footers = ViewModel.HeaderFooterText.SplitSections(footer);
             page.LeftFooter.Text = footers[0];
             page.CenterFooter.Text = footers[1];
             page.RightFooter.Text = footers[2];
         }
 
-        /// <summary>
-        /// The left, center and right sections of a header or footer text (&amp;L, &amp;C and &amp;R start
-        /// them; text before any of them is centred; &amp;&amp; is an ampersand and starts nothing).
-        /// A section the text does not have is null.
-        /// </summary>
-        internal static string[] SplitSections(string text)
-        {
-            string[] sections = new string[3];
-            if (string.IsNullOrEmpty(text))
-            {
-                return sections;
-            }
-            System.Text.StringBuilder[] parts = new System.Text.StringBuilder[3];
-            int current = 1;
-            for (int index = 0; index < text.Length; index++)
-            {
-                char c = text[index];
-                if (c == '&' && index + 1 < text.Length)
-                {
-                    char code = char.ToUpperInvariant(text[index + 1]);
-                    int section = code == 'L' ? 0 : code == 'C' ? 1 : code == 'R' ? 2 : -1;
-                    if (section >= 0)
-                    {
-                        current = section;
-                        parts[current] = parts[current] ?? new System.Text.StringBuilder();
-                        index++;
-                        continue;
-                    }
-                    // Any other code (an ampersand included) stays in the section with its character.
-                    parts[current] = parts[current] ?? new System.Text.StringBuilder();
-                    parts[current].Append(c).Append(text[index + 1]);
-                    index++;
-                    continue;
-                }
-                parts[current] = parts[current] ?? new System.Text.StringBuilder();
-                parts[current].Append(c);
-            }
-            for (int i = 0; i < 3; i++)
-            {
-                sections[i] = parts[i]?.ToString();
-            }
-            return sections;
-        }
 
         /// <summary>The worksheet this page setup belongs to.</summary>
         public IWorksheet2 Sheet => this.sheet;
