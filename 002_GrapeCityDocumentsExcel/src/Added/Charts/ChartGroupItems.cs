@@ -6,8 +6,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
     /// A chart group: the series of one group type (bar, line, pie ...) that are plotted on one
-    /// axis group, with the group's gap width and overlap. The chart option builder of the other
-    /// version names it euv and reads it by letters (b, ak, g, n).
+    /// axis group, with the group's gap width and overlap, whether its points vary their colours,
+    /// and how a pie of pie or bar of pie splits its points off to the second plot. The chart
+    /// option builder of the other version names it euv and reads it by letters (b, ak, g, n), the
+    /// series name it BarGroupModel (w, x, aa, o).
     /// </summary>
     internal class ChartGroupItem
     {
@@ -16,6 +18,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         private readonly AxisGroup axisGroup;
         private int gapWidth = 150;
         private int overlap;
+        private bool varyByCategories;
+        private ChartSplitType splitType = ChartSplitType.SplitByPosition;
+        private double splitValue = 2;
 
         public ChartGroupItem(Chart2 chart, ChartGroupType groupType, AxisGroup axisGroup)
         {
@@ -42,6 +47,30 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get { return this.overlap; }
             set { this.overlap = Math.Max(-100, Math.Min(100, value)); }
+        }
+
+        /// <summary>Whether each point (category) of the group's series takes its own colour.</summary>
+        public bool VaryByCategories
+        {
+            get { return this.varyByCategories; }
+            set { this.varyByCategories = value; }
+        }
+
+        /// <summary>How a pie of pie or bar of pie chooses the points of its second plot.</summary>
+        public ChartSplitType SplitType
+        {
+            get { return this.splitType; }
+            set { this.splitType = value; }
+        }
+
+        /// <summary>
+        /// The split's threshold: the number of last points (by position), the value or the
+        /// percentage below which a point goes to the second plot.
+        /// </summary>
+        public double SplitValue
+        {
+            get { return this.splitValue; }
+            set { this.splitValue = value; }
         }
 
         /// <summary>The chart's series of this group's type on this group's axes, in their order.</summary>
@@ -77,11 +106,21 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public int n => this.overlap;
 
+        public ChartSplitType w => this.splitType;
+
+        /// <summary>The split threshold as a whole number (points by position).</summary>
+        public int x => (int)this.splitValue;
+
+        public bool aa => this.varyByCategories;
+
+        public Chart2 o => this.chart;
+
         /// <summary>
         /// Takes the group's settings from the plot area of a chart part: the plot area's groups of
         /// this type are written primary axis first, so the first one is the primary group's and
         /// the second the secondary group's. A bar group gives its gap width and overlap, a 3-D bar
-        /// group its gap width.
+        /// group its gap width, a pie of pie its gap width and split, and every group that writes
+        /// varyColors whether its points vary their colours.
         /// </summary>
         public void ApplyPlotArea(PlotArea plotArea, DrawingContext2 context)
         {
@@ -116,9 +155,96 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     this.GapWidth = bar3D.j.b;
                 }
+                this.LoadVaryColors(group);
+                if (group is fkl ofPie)
+                {
+                    this.LoadSplit(ofPie);
+                }
                 return;
             }
         }
+
+        private void LoadVaryColors(ChartGroup group)
+        {
+            BooleanValue varyColors = null;
+            switch (group)
+            {
+                case fka bar:
+                    varyColors = bar.g;
+                    break;
+                case fkb bar3D:
+                    varyColors = bar3D.g;
+                    break;
+                case fjk line:
+                    varyColors = line.g;
+                    break;
+                case fjl line3D:
+                    varyColors = line3D.g;
+                    break;
+                case fkd area:
+                    varyColors = area.g;
+                    break;
+                case fke area3D:
+                    varyColors = area3D.g;
+                    break;
+                case fjs radar:
+                    varyColors = radar.e;
+                    break;
+                case fjp scatter:
+                    varyColors = scatter.e;
+                    break;
+                case fkf pie:
+                    varyColors = pie.a;
+                    break;
+            }
+            if (varyColors != null)
+            {
+                this.varyByCategories = varyColors.c;
+            }
+        }
+
+        private void LoadSplit(fkl ofPie)
+        {
+            if (ofPie.b != null)
+            {
+                this.GapWidth = ofPie.b.b;
+            }
+            if (ofPie.c != null)
+            {
+                switch (ofPie.c.b)
+                {
+                    case SplitKind.cust:
+                        this.splitType = ChartSplitType.SplitByCustomSplit;
+                        break;
+                    case SplitKind.percent:
+                        this.splitType = ChartSplitType.SplitByPercentValue;
+                        break;
+                    case SplitKind.val:
+                        this.splitType = ChartSplitType.SplitByValue;
+                        break;
+                    default:
+                        this.splitType = ChartSplitType.SplitByPosition;
+                        break;
+                }
+            }
+            if (ofPie.d != null)
+            {
+                this.splitValue = ofPie.d.b;
+            }
+        }
+    }
+
+    /// <summary>How a pie of pie or bar of pie chart chooses the points of its second plot.</summary>
+    public enum ChartSplitType
+    {
+        /// <summary>The last points, by position.</summary>
+        SplitByPosition = 1,
+        /// <summary>The points below a value.</summary>
+        SplitByValue = 2,
+        /// <summary>The points below a percentage of the total.</summary>
+        SplitByPercentValue = 3,
+        /// <summary>The points chosen one by one.</summary>
+        SplitByCustomSplit = 4,
     }
 
     /// <summary>

@@ -7,3 +7,5 @@ global using SeriesFormulas = GrapeCity.Documents.Excel.Drawing.ChartSeries;
 // The chart option builder of the other version names the series ewh and the chart group euv.
 global using ewh = GrapeCity.Documents.Excel.Drawing.ChartSeries;
 global using euv = GrapeCity.Documents.Excel.Drawing.ChartGroupItem;
+// The series reads its chart group (ChartSeries.SplitSettings, Chart2.GetChartGroup) as BarGroupModel.
+global using BarGroupModel = GrapeCity.Documents.Excel.Drawing.ChartGroupItem;
