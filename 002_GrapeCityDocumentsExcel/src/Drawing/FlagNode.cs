@@ -5,17 +5,17 @@ namespace GrapeCity.Documents.Excel.Drawing;
 /// <summary>
 /// Node in a tree of change flags. Each enum value is treated as a bit mask inside a 64-bit field.
 /// </summary>
-internal class FlagNode<T> : ChartBase, fbl<T>
+internal class FlagNode<T> : ChartBase, IChildNode<T>
 {
 	protected ulong flags;
 
-	protected fbl<T> parent;
+	protected IChildNode<T> parent;
 
-	protected List<fbl<T>> children = new List<fbl<T>>();
+	protected List<IChildNode<T>> children = new List<IChildNode<T>>();
 
 	private int suspendCount;
 
-	public FlagNode(fbl<T> p = null)
+	public FlagNode(IChildNode<T> p = null)
 	{
 		flags = 0uL;
 		parent = p;
@@ -41,7 +41,7 @@ internal class FlagNode<T> : ChartBase, fbl<T>
 		// the node is suspended. Each child then passes the clear on to its own children.
 		if (!IsSuspended && children.Count > 0)
 		{
-			foreach (fbl<T> item in children)
+			foreach (IChildNode<T> item in children)
 			{
 				item.SetFlag(prop, false);
 			}
@@ -114,7 +114,7 @@ internal class FlagNode<T> : ChartBase, fbl<T>
 		return false;
 	}
 
-	public fbl<T> Parent
+	public IChildNode<T> Parent
 	{
 		get
 		{
@@ -141,9 +141,9 @@ internal class FlagNode<T> : ChartBase, fbl<T>
 		}
 	}
 
-	public fbl<T>[] Children => children.ToArray();
+	public IChildNode<T>[] Children => children.ToArray();
 
-	public void AddChild(fbl<T> child)
+	public void AddChild(IChildNode<T> child)
 	{
 		if (!children.Contains(child))
 		{
@@ -151,21 +151,21 @@ internal class FlagNode<T> : ChartBase, fbl<T>
 		}
 	}
 
-	public void RemoveChild(fbl<T> child)
+	public void RemoveChild(IChildNode<T> child)
 	{
 		children.Remove(child);
 	}
 
-	public void ReparentChildren(fbl<T> newParent)
+	public void ReparentChildren(IChildNode<T> newParent)
 	{
 		// The list is copied first because each reparent removes the child from this list.
-		foreach (fbl<T> item in new List<fbl<T>>(children))
+		foreach (IChildNode<T> item in new List<IChildNode<T>>(children))
 		{
 			item.Parent = newParent;
 		}
 	}
 
-	protected virtual void OnParentChanged(fbl<T> value)
+	protected virtual void OnParentChanged(IChildNode<T> value)
 	{
 	}
 

@@ -8,7 +8,6 @@ namespace GrapeCity.Documents.Excel.Drawing
   using System.Collections.Generic;
   using GrapeCity.Documents.Svg;
   using GrapeCity.Documents.Excel.Drawing.OOModels;
-  using GrapeCity.Documents.Excel.Interop;
   using GrapeCity.Documents.Excel.Resources;
   internal class PictureFormat : FormatBase<PictureProperty>, IPictureFormatCore, IPictureFormat, IModelHolder<BlipFill>
   {

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// straight, elbow, curve) and the shapes and connection sites its ends are glued to, as read
     /// from and written to the connector's connection properties (azt loads them, azu builds them).
     /// </summary>
-    internal class fag
+    internal class fag : fbz
     {
         private readonly IDrawingAnchor sheet;
         private readonly ConnectorShape connector;

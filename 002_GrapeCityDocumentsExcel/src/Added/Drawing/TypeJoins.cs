@@ -5,3 +5,4 @@
 // Minutes, Hours, Days, Months, Quarters, Years): it is GroupByType, the same members in the same
 // order, which the pivot cache reader fills from fieldGroup/rangePr groupBy.
 global using CalcAnchor = GrapeCity.Documents.Excel.GroupByType;
+
