@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel
                 // resolving indexes into the structures and records it loads.
                 RichDataLoader.LoadRichData(zipArchive, book);
 
-                SheetsWriter.a(zipArchive, book);
+                MetadataXmlReader.ReadMetadataPart(zipArchive, book);
 
                 FeaturePropertyBagLoader.LoadFeaturePropertyBag(zipArchive, book);
 
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel
 
                 if (format.IsNoFlag)
                 {
-                    DrawingWriter.a(zipArchive, book, useProgressMonitor);
+                    PackageModelReader.ReadPackage(zipArchive, book, useProgressMonitor);
                 }
 
                 // Persons are read before the worksheets, so the list of threaded comment authors

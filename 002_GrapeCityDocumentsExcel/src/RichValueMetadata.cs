@@ -18,6 +18,19 @@ namespace GrapeCity.Documents.Excel
     public ElementGroup Groups;
     public dad Format;
 
+    /// <summary>The metadata parts under the letter the loader reads them by (Entries).</summary>
+    public List<ContentPart> d => this.Entries;
+
+    /// <summary>The cell references still to be resolved (PendingLinks), as the loader reads them.</summary>
+    public List<RangeBounds> f => this.PendingLinks;
+
+    /// <summary>The resolved values of those references, in their order (Extras), as the loader sets them.</summary>
+    public List<object> g
+    {
+      get => this.Extras;
+      set => this.Extras = value;
+    }
+
     /// <summary>
     /// Added at most once. The dynamic-array part and its link are appended together, and the
     /// link's FirstIndex is the part count after the append.
