@@ -502,6 +502,22 @@ namespace GrapeCity.Documents.Excel
         public bool ShowRuler, ShowFormulaBar, Visible = true;
         private bool? printGridlines, printHeadings;
 
+        /// <summary>
+        /// Whether the view shows the gridlines: the sheet's own flag (Worksheet2.ShowGridlines); o is
+        /// the letter the PDF export saves and restores it by around an image export.
+        /// </summary>
+        public bool ShowGridlines
+        {
+            get => this.worksheet.ShowGridlines;
+            set => this.worksheet.ShowGridlines = value;
+        }
+
+        public bool o
+        {
+            get => this.ShowGridlines;
+            set => this.ShowGridlines = value;
+        }
+
         public bool? PrintGridlines
         {
             get => printGridlines;

@@ -3,7 +3,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Row-level operations of a sheet, built on the filter contract it extends.
     /// </summary>
-    internal interface ISheet : IFilterSheet
+    internal partial interface ISheet : IFilterSheet
     {
         Worksheet3 Sheet { get; }
 

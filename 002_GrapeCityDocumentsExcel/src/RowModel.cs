@@ -2558,6 +2558,14 @@ namespace GrapeCity.Documents.Excel
                 return this.CollapsedRows;
             }
         }
+        Worksheet3 ISheet.Sheet
+        {
+            get
+            {
+                return this.sheet;
+            }
+        }
+
         Worksheet3 ISheet.bp
         {
             get

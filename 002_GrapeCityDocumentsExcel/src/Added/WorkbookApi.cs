@@ -13,6 +13,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The sheet's name, unique in its workbook.</summary>
         string Name { get; set; }
 
+        /// <summary>The workbook the sheet belongs to.</summary>
+        IWorkbook Workbook { get; }
+
         /// <summary>The sheet's position in the workbook's Worksheets, from 0.</summary>
         int Index { get; set; }
 

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The row or column axis of a sheet under the letters RowModel implements it by and the view
+    /// and export code reads: whether summaries sit below their details (an), the hidden ranges
+    /// (ao), the outline levels (at), the collapsed rows (au), the size overrides (ap), the
+    /// messages (aq), the range sets by pattern, border, format, wrap, lock and secondary flag
+    /// (aw, ax, ay, az, ba, bc) and the sheet (bp).
+    /// </summary>
+    internal partial interface ISheet
+    {
+        bool an { get; }
+
+        CellRefSet ao { get; }
+
+        AnchorCollection<int> at { get; }
+
+        HashSet<int> au { get; }
+
+        Worksheet3 bp { get; }
+
+        AnchorCollection<double> ap { get; }
+
+        AnchorCollection<string> aq { get; }
+
+        CellRefSet aw { get; }
+
+        CellRefSet ax { get; }
+
+        CellRefSet ay { get; }
+
+        CellRefSet az { get; }
+
+        CellRefSet ba { get; }
+
+        CellRefSet bc { get; }
+    }
+}
