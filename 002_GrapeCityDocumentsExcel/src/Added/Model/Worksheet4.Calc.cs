@@ -286,5 +286,308 @@ namespace GrapeCity.Documents.Excel
             }
             return result;
         }
+
+        // ---- the rest of IWorksheet3: the store's own parts and what the view answers ----
+
+        /// <summary>The store of a part of the sheet: the cells (this one) or the row or column header area.</summary>
+        public IWorksheet3 CreateView(HitTestArea area)
+        {
+            switch (area)
+            {
+                case HitTestArea.Cell:
+                    return this;
+                case HitTestArea.RowHeader:
+                    return this.RowHeaderArea;
+                case HitTestArea.ColumnHeader:
+                    return this.ColumnHeaderArea;
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>Whether the cell is inside a merged area.</summary>
+        public bool IsMergedCell(int row, int column)
+        {
+            return GetRangeNullable(row, column).HasValue;
+        }
+
+        /// <summary>The merged area that holds the cell (as the merge store gives it).</summary>
+        public CellRange5 GetRangeAt(int row, int column)
+        {
+            return GetRangeAt2(row, column);
+        }
+
+        /// <summary>The merged area that holds the cell, else the cell itself.</summary>
+        public CellRange5 GetCellRange(int row, int column)
+        {
+            CellRange5? merged = GetRangeNullable(row, column);
+            return merged.HasValue ? merged.Value : new CellRange5(row, column, 1, 1);
+        }
+
+        /// <summary>The merged areas (auto-merge areas too) that reach into the row.</summary>
+        public IEnumerable<CellRange5> GetRangesInRow(int row)
+        {
+            foreach (CellRange5 range in GetMergedRanges(true))
+            {
+                if (row >= range.Row && row < range.EndRow)
+                {
+                    yield return range;
+                }
+            }
+        }
+
+        /// <summary>The ranges grown until no merge (with the flag, no auto-merge area either) is cut by them.</summary>
+        public CalcOperand ExpandRange(CalcOperand ranges, bool includeAutoMerge)
+        {
+            CalcOperand result = new CalcOperand();
+            foreach (CellRange5 range in ranges.ac())
+            {
+                result.o(GetRangeRows(range, includeAutoMerge));
+            }
+            return result;
+        }
+
+        /// <summary>The part of the ranges that lies within the cells the store holds.</summary>
+        public CalcOperand TrimRange(CalcOperand ranges)
+        {
+            CalcOperand result = new CalcOperand();
+            CellRange5 used = GetUsedRange2(true);
+            if (used.IsEmpty)
+            {
+                return result;
+            }
+            foreach (CellRange5 range in ranges.ac())
+            {
+                if (range.Intersects(used))
+                {
+                    CellRange5 part = range;
+                    part.Intersect(used);
+                    result.o(part);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>The ranges the sheet has chosen for the engine (SelectRange sets them).</summary>
+        public CalcOperand Selection
+        {
+            get { return SelectedRanges; }
+            set { SelectedRanges = value; }
+        }
+
+        /// <summary>
+        /// Chooses the ranges: the view takes them (it marks and registers their formulas and
+        /// refreshes the cells); the store keeps them as its selection.
+        /// </summary>
+        public void SelectRange(CalcOperand ranges)
+        {
+            SelectedRanges = ranges;
+            if (Views != null)
+            {
+                ((IWorksheet4)Views).SetPageSetup(ranges);
+            }
+        }
+
+        /// <summary>The text the view gives a cell (a table's text at it).</summary>
+        public string GetText(int row, int column)
+        {
+            return Views != null ? ((IWorksheet4)Views).GetText(row, column) : GetStringValue(row, column);
+        }
+
+        /// <summary>The range of a table of the book found by its name (empty when there is none).</summary>
+        public CellRange5 GetRangeByName(string name)
+        {
+            return Views != null ? ((IWorksheet4)Views).GetCellByAddress(name) : CellRange5.Empty;
+        }
+
+        /// <summary>Gives a column (by sheet column) of the named table its data formula.</summary>
+        public void SetDefinedName(string name, int index, string formula)
+        {
+            if (Views != null)
+            {
+                ((IWorksheet4)Views).SetFormula(name, index, formula);
+            }
+        }
+
+        /// <summary>The ranges of the sheet's tables, as the view lists them.</summary>
+        public IList<CellRange5> GetMergedRanges()
+        {
+            return Views != null ? ((IWorksheet4)Views).GetMergedCells() : new List<CellRange5>();
+        }
+
+        /// <summary>The values a range of cells holds, by the view's range names.</summary>
+        public RangeMap<string> GetRangeNames(CellRange5 range)
+        {
+            return Views != null ? ((IWorksheet4)Views).GetRangeNames(range) : new RangeMap<string>();
+        }
+
+        /// <summary>The formula id of the formula cell at the position's slot.</summary>
+        public int GetCellIndex(StackPosition position)
+        {
+            return position.Offset < 0 ? -1 : columns[position.Column].FormulaValues[position.Offset].ReferenceId;
+        }
+
+        /// <summary>Gives the formula cell at the position's slot a formula id (its result is cleared).</summary>
+        public void SetRowHeight(StackPosition position, int formulaId)
+        {
+            if (position.Offset >= 0)
+            {
+                columns[position.Column].FormulaValues[position.Offset].ReferenceId = formulaId;
+            }
+        }
+
+        /// <summary>Gives every formula cell of the ranges a formula id (their results are cleared).</summary>
+        public void SetRowHeight(CalcOperand ranges, int formulaId)
+        {
+            foreach (CellRange5 range in ranges.ac())
+            {
+                ForEachFormulaSlot(range, (store, row, offset) => store.FormulaValues[offset].ReferenceId = formulaId);
+            }
+        }
+
+        /// <summary>Sets the calculation state of the formula cell at the position's slot.</summary>
+        public void SetCellFormat(StackPosition position, CalcState state)
+        {
+            if (position.Offset >= 0)
+            {
+                columns[position.Column].FormulaValues[position.Offset].State = state;
+            }
+        }
+
+        /// <summary>Writes a number result with its calculation state into the formula cell at the position's slot.</summary>
+        public void SetCellFormatWithScale(StackPosition position, CalcState state, double value)
+        {
+            if (position.Offset >= 0)
+            {
+                CellValue3 cell = columns[position.Column].FormulaValues[position.Offset];
+                cell.SetNumber(value);
+                cell.State = state;
+                columns[position.Column].FormulaValues[position.Offset] = cell;
+            }
+        }
+
+        /// <summary>The formula cells in a calculation state (e.g. every Dirty cell).</summary>
+        public CalcOperand FindCells(CalcState state)
+        {
+            CalcOperand result = new CalcOperand();
+            ForEachFormulaSlot(CellRange5.MaxRange, (store, row, offset) =>
+            {
+                if (store.FormulaValues[offset].State == state)
+                {
+                    result.o(new CellRange5(row, store.StoreIndex, 1, 1));
+                }
+            });
+            return result;
+        }
+
+        /// <summary>
+        /// The formula ids of the formula cells by cell; with <paramref name="includeUnregistered"/>
+        /// cells without an id (0) are listed too, with <paramref name="dirtyOnly"/> only cells
+        /// still to be calculated.
+        /// </summary>
+        public RangeMap<int> FindCells(bool includeUnregistered = true, bool dirtyOnly = false)
+        {
+            RangeMap<int> result = new RangeMap<int>(-1, true);
+            ForEachFormulaSlot(CellRange5.MaxRange, (store, row, offset) =>
+            {
+                CellValue3 cell = store.FormulaValues[offset];
+                if ((includeUnregistered || cell.ReferenceId > 0) && (!dirtyOnly || cell.State == CalcState.Dirty))
+                {
+                    result.ac(new CellRange5(row, store.StoreIndex, 1, 1), cell.ReferenceId);
+                }
+            });
+            return result;
+        }
+
+        /// <summary>Moves every formula cell in one calculation state to another (e.g. Calculating back to Dirty).</summary>
+        public void CopyCellFormat(CalcState source, CalcState target)
+        {
+            ForEachFormulaSlot(CellRange5.MaxRange, (store, row, offset) =>
+            {
+                if (store.FormulaValues[offset].State == source)
+                {
+                    store.FormulaValues[offset].State = target;
+                }
+            });
+        }
+
+        /// <summary>The spilled array results as the spill store reports them.</summary>
+        public QueryResult GetPrintSettings()
+        {
+            return SpillStore.GetSpillSnapshot();
+        }
+
+        /// <summary>A cell's number (a number or a formula's numeric result); 0 for any other cell.</summary>
+        public double GetNumber(int row, int column)
+        {
+            object value = GetValue(row, column, true);
+            return value is double ? (double)value : 0d;
+        }
+
+        /// <summary>
+        /// A cell's value as the sheet shows it: formatted by the cell's number format (the view's
+        /// format code at the cell) in the book's culture; an empty cell gives an empty text.
+        /// </summary>
+        public string FormatValue(int row, int column, bool option1 = false, bool option2 = false, bool option3 = false)
+        {
+            object value = GetValue(row, column, true);
+            if (value == null)
+            {
+                return string.Empty;
+            }
+            if (Views == null)
+            {
+                return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            string code = ((IWorksheet4)Views).GetFormula(row, column);
+            return Views.Workbook2.aky(string.IsNullOrEmpty(code) ? "General" : code, book.Styles).aki(value);
+        }
+
+        /// <summary>
+        /// A cell's text: formatted (FormatValue) unless <paramref name="formatted"/> is false, when
+        /// the value is written invariantly.
+        /// </summary>
+        public string GetFormattedText(int row, int column, bool? formatted, bool useCache, bool legacyReader)
+        {
+            if (formatted == false)
+            {
+                return GetStringValue(row, column);
+            }
+            return FormatValue(row, column);
+        }
+
+        /// <summary>The spills are worked out again from the formula results.</summary>
+        public void Refresh()
+        {
+            SpillStore.Refresh();
+        }
+
+        /// <summary>Calls the action for every stored formula cell of the range: its column store, row and slot.</summary>
+        private void ForEachFormulaSlot(CellRange5 range, Action<CellValueStore, int, int> action)
+        {
+            int end = (int)Math.Min((long)range.Column + range.ColumnCount, columns.Count);
+            for (int c = Math.Max(range.Column, 0); c < end; c++)
+            {
+                CellValueStore store = columns[c];
+                if (store == null)
+                {
+                    continue;
+                }
+                for (int i = 0; i < store.RunCount; i++)
+                {
+                    SegmentInfo run = store.Runs[i];
+                    if (run.iml != ValueFlags.Formula)
+                    {
+                        continue;
+                    }
+                    int start = Math.Max(run.c, range.Row);
+                    int stop = (int)Math.Min(run.e, (long)range.Row + range.RowCount);
+                    for (int r = start; r < stop; r++)
+                    {
+                        action(store, r, r - run.c + run.b);
+                    }
+                }
+            }
+        }
     }
 }

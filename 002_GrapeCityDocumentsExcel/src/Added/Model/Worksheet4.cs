@@ -199,12 +199,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The formula text of a cell, null when it holds none.
+        /// The number format code of a cell as the sheet view gives it (the format of the cell's
+        /// style); the callers parse it into a formatter (Worksheet2.3.cs). Null without a view.
         /// </summary>
         public string GetFormula(int row, int column)
         {
-            CellValueStore store = GetColumn(column, false);
-            return store == null ? null : store.GetFormulaText(row);
+            return Views != null ? ((IWorksheet4)Views).GetFormula(row, column) : null;
         }
 
         public void SetNumberCell(int row, int column, double value)
