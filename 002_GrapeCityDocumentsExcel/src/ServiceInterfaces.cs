@@ -36,23 +36,6 @@ namespace GrapeCity.Documents.Excel
         Stream OpenStream(string name);
     }
 
-    /// <summary>
-    /// The other version's names of the image exporter ExcelMath.cs declares (its ToImage pair
-    /// stands there): a range exported as an image and an image's size, read or measured.
-    /// </summary>
-    internal partial interface IImageExporter
-    {
-        void ExportRange(Stream stream, string format, CellRange5 range, bool flag) => ExportImage(stream, format, range, flag);
-
-        /// <summary>
-        /// Neither tuple item has a name, so implementations and callers must agree on which double
-        /// is which. The stream overload below returns the same shape.
-        /// </summary>
-        Tuple<double, double> GetImageSize(string fileName) => MeasureImage(fileName);
-
-        Tuple<double, double> GetImageSizeFromStream(Stream stream) => MeasureImage(stream);
-    }
-
     internal interface INameLookup
     {
         IReadOnlyCollection<string> GetNames();
