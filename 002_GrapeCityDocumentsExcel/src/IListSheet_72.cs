@@ -1330,7 +1330,7 @@ namespace GrapeCity.Documents.Excel
     /// Model of a workbook's sheets, names, styles and calculation state as the formula side sees
     /// it.
     /// </summary>
-    internal interface IWorkbookModel2
+    internal partial interface IWorkbookModel2
     {
         string SheetName { get; }
         string SheetCodeName { get; }

@@ -29,22 +29,43 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The workbook's calculation engine (SpreadsheetDocument.CellMap, a sheet's FormulaEngine) under the
-    /// letters the workbook, loader, writer, spill and validation files call. Where the meaning is plain
-    /// from every use: ee iterate (calcPr iterate, the circular check's "iterate instead"), eg iterateCount,
-    /// eh iterateDelta, ei the workbook (Host: Worksheet2.8.cs reads CellMap.ei.dy, FeatureBuilder.ei the same), ek the defined names; and the run fa..fi, gi..go, gw in the order ICalcEngine
-    /// declares them (ParseName, GetFunctionId, GetFunctionName, GetConstant, GetRangeGrouper, EvaluateName,
-    /// SetAutoRecalc; GetReferences, GetFlags, GetTableReference, GetCellText (both forms), IsComplete).
+    /// letters the workbook, loader, writer, spill and validation files call. The letters follow the
+    /// order ICalcEngine declares its members in, properties and methods each in their own run: the
+    /// properties ds CalcScheduler .. ep IsSynced (eg int and eh double are the calcPr iterateCount and
+    /// iterateDelta, ei the workbook, ek the names: the types check at every use), the methods et Reset,
+    /// eu DefineName, ev Recalculate, ew NeedsRecalc, ex FindName .. fi SetAutoRecalc, and gi..gw where
+    /// the declared list has gaps (gi GetReferences, gl GetFlags, gm GetTableReference, go GetCellText,
+    /// gw IsComplete). The first commit's names of these members are guesses the callers contradict
+    /// (SpreadsheetDocument.IsSaved reads IsCalculating, EnableCalculation IsEnabled, Initialize and
+    /// Restore call BeginCalc and EndCalc): the letters go by position, not by name. The named forms some
+    /// files use stand here too: DefinedNames the names, FormulaSettings/References/Sheets the workbook,
+    /// ParseReference EvaluateName (SparklineSerializer calls fg the same way), BeginBatch and
+    /// SuspendCalculation the BeginScope using-scope, RenameSheetReference (Worksheet2.9.cs) eu.
     /// </summary>
     internal partial interface ICalcEngine
     {
-        CellFormat5 ex(string name) => FindName(name);
-
-        bool ee { get => IsIterative; set => IsIterative = value; }
-        IWorkbookModel2 ei => Host;
+        bool dv => IsCalculating;
+        bool dw => IsDirty;
+        bool dx => IsIterative;
+        bool ec => IsReady;
+        bool ed { get => UseCache; set => UseCache = value; }
+        bool ee { get => IsTraced; set => IsTraced = value; }
+        bool ef => IsPaused;
         int eg { get => MaxDepth; set => MaxDepth = value; }
         double eh { get => Tolerance; set => Tolerance = value; }
+        IWorkbookModel2 ei => Host;
+        bool ej { get => AllowVolatile; set => AllowVolatile = value; }
         INameCollection ek => Names;
+        bool el { get => IsEnabled; set => IsEnabled = value; }
+        bool en => IsCancelled;
+        bool eo => IsFrozen;
+        bool ep => IsSynced;
 
+        void et() => Reset();
+        void eu(CellFormat5 name, string text, string formula) => DefineName(name, text, formula);
+        void ev() => Recalculate();
+        bool ew(IWorksheet3 sheet, int index) => NeedsRecalc(sheet, index);
+        CellFormat5 ex(string name) => FindName(name);
         CellReference fa(CellFormat5 name) => ParseName(name);
         int fc(string name) => GetFunctionId(name);
         string fd(int id) => GetFunctionName(id);
@@ -59,6 +80,54 @@ namespace GrapeCity.Documents.Excel
         void go(StackPosition position, out string text) => GetCellText(position, out text);
         void go(StackPosition position) => GetCellText(position);
         bool gw() => IsComplete();
+
+        INameCollection DefinedNames => Names;
+        IWorkbookModel2 FormulaSettings => Host;
+        IWorkbookModel2 References => Host;
+        IWorkbookModel2 Sheets => Host;
+        object ParseReference(string reference, int row, int column) => EvaluateName(reference, row, column);
+        System.IDisposable BeginBatch(bool option1, bool option2) => BeginScope(option1, option2);
+        System.IDisposable SuspendCalculation(bool option1, bool option2) => BeginScope(option1, option2);
+        void RenameSheetReference(CellFormat5 name, string oldSheetName, string newSheetName) => DefineName(name, oldSheetName, newSheetName);
+    }
+
+    /// <summary>
+    /// The workbook as the calculation engine sees it (IWorkbookModel2) under the letters the formula,
+    /// function and name files call, in the order it declares its members, properties and methods each
+    /// in their own run: cu Styles, cw ActiveSheet, cx Calculation, cy Sheets, cz Names (the engine:
+    /// FormulaFeature calls GetKindId on it), da Fonts, db Borders, de SheetIndexes (a Dictionary&lt;int,
+    /// int&gt; where FormulaFeature reads it), di WebRequestHandler (IMAGE's web requests), GetAll the sheets (EnumerateSheets; the engine's Sheets is the workbook); dv FindSheet,
+    /// dy AddSheet (the reference resolver: Worksheet2.8.cs's ResolveReference passes (name, area, table,
+    /// column, out row, out column)), ea RemoveSheet (a range for a reference, as Formula2.ResolveName
+    /// uses it; GetRangeReference the same), ed GetSheetIndex, ee GetSheetName, ef GetSheetByIndex,
+    /// ek CopySheet (an external book's resolver), em SetActiveSheet, en MoveSheet, ep ApplyOptions.
+    /// The declared names are guesses; the letters go by position, and each use's types check.
+    /// </summary>
+    internal partial interface IWorkbookModel2
+    {
+        FormatContext cu => Styles;
+        IWorksheet3 cw => ActiveSheet;
+        StringTable cx => Calculation;
+        ISheetCollection cy => Sheets;
+        ICalcEngine cz => Names;
+        DynamicTable da => Fonts;
+        DynamicTable db => Borders;
+        Dictionary<int, int> de { get => SheetIndexes; set => SheetIndexes = value; }
+        IWebRequestHandler di => WebRequestHandler;
+        ISheetCollection SheetsByName => Sheets;
+        IEnumerable<IWorksheet3> GetAll(bool option) => EnumerateSheets(option);
+
+        IWorksheet3 dv(string name, bool option) => FindSheet(name, option);
+        CellReference dy(string name, TableArea area, string table, string column, out int row, out int columnIndex) => AddSheet(name, area, table, column, out row, out columnIndex);
+        RangeReference ea(CellReference reference, bool option = false) => RemoveSheet(reference, option);
+        RangeReference GetRangeReference(CellReference reference, bool option = false) => RemoveSheet(reference, option);
+        int ed(int index, string name) => GetSheetIndex(index, name);
+        string ee(int index, int sheet) => GetSheetName(index, sheet);
+        IWorksheet3 ef(int index, string name) => GetSheetByIndex(index, name);
+        CellReference ek(int index, string name, TableArea area, string table, string column, out int row, out int columnIndex) => CopySheet(index, name, area, table, column, out row, out columnIndex);
+        void em(RangeReference reference) => SetActiveSheet(reference);
+        int en(int index, IWorkbookModel2 target) => MoveSheet(index, target);
+        Operand ep(Operand operand) => ApplyOptions(operand);
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// The workbook's calculation engine, which FeatureFactory makes for each workbook (its CellMap;
     /// a sheet's FormulaEngine). This part holds what the engine's own callers use of it by its
     /// class: the workbook it calculates (ei), the workbook-level defined names (ek, owned by this
-    /// engine), the formula parser and writer the names go through (l, x, eu), the locks and the
+    /// engine), the formula parser and writer the names go through (l, x) and a sheet renamed inside a name's formula (eu, RenameSheetReference), the locks and the
     /// count of operations running at once (am, ControllerLocker, EnterConcurrent/ExitConcurrent,
     /// MonitorScope), the nesting of cell evaluations and the mode a circular reference leaves
     /// (h, i, jlr; Formula2.Calculate), and the recalculation of changed cells sheet by sheet (ai;
@@ -144,11 +144,14 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Renames a defined name inside a name's formula: every name token that names oldName
-        /// (without a sheet or book qualifier of its own) is given newName, and the formula text is
-        /// written again when something changed, as DefinedNameCollection2 does for sheets and tables.
+        /// Renames a sheet inside a defined name's formula (DefinedNameCollection2.SetRefersTo; the
+        /// engine's RenameSheetReference, which Worksheet2.9.cs calls when a sheet's names are copied
+        /// to a sheet of another name): every reference into this workbook whose sheet, or whose last
+        /// sheet of a 3-D range, is oldSheetName, and every name qualified by that sheet, is given
+        /// newSheetName; the formula text is written again when something changed, as
+        /// DefinedNameCollection2 does for tables. A formula that does not parse is left as it is.
         /// </summary>
-        public void eu(CellFormat5 entry, string oldName, string newName)
+        public void eu(CellFormat5 entry, string oldSheetName, string newSheetName)
         {
             FormulaArrayContext parsed = entry.Value as FormulaArrayContext;
             if (parsed == null)
@@ -167,11 +170,28 @@ namespace GrapeCity.Documents.Excel
                 entry.Value = parsed;
             }
             bool changed = false;
+            foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
+            {
+                if (token.n.BookName != null || token.n.SheetIndex > 0)
+                {
+                    continue;
+                }
+                if (token.n.SheetName == oldSheetName)
+                {
+                    token.n.SheetName = newSheetName;
+                    changed = true;
+                }
+                if (token.n.LastSheetName == oldSheetName)
+                {
+                    token.n.LastSheetName = newSheetName;
+                    changed = true;
+                }
+            }
             foreach (NameToken token in parsed.GetNodes<NameToken>())
             {
-                if (token.SheetName == null && token.WorkbookIndex <= 0 && string.Equals(token.Name, oldName, System.StringComparison.OrdinalIgnoreCase))
+                if (token.WorkbookIndex <= 0 && token.SheetName == oldSheetName)
                 {
-                    token.Name = newName;
+                    token.SheetName = newSheetName;
                     changed = true;
                 }
             }
@@ -181,6 +201,9 @@ namespace GrapeCity.Documents.Excel
                 entry.Text = this.x(parsed, new ParsedFormula(this.host, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
             }
         }
+
+        /// <summary>The engine's name for eu: a sheet renamed inside a defined name's formula.</summary>
+        public void RenameSheetReference(CellFormat5 entry, string oldSheetName, string newSheetName) => this.eu(entry, oldSheetName, newSheetName);
 
         /// <summary>
         /// Recalculates the changed cells, sheet by sheet: each sheet's formula context
