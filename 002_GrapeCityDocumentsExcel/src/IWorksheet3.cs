@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel
 		List<string> GetRangeAddresses(CellRange5 range);
 	}
 
-	internal interface INameCollection : IEnumerable<CellFormat5>, IEnumerable
+	internal partial interface INameCollection : IEnumerable<CellFormat5>, IEnumerable
 	{
 		int Count { get; }
 

@@ -450,4 +450,30 @@ namespace GrapeCity.Documents.Excel
         public System.Collections.Generic.List<FormulaToken> p => Arguments;
         public ValueTypes bh { get => ValueType; set => ValueType = value; }
     }
+
+    /// <summary>
+    /// A scope's defined names under the letters the loader, writers and workbook call, in the order
+    /// INameCollection declares them (methods in their own run, overloads sharing one): ez Count; ln
+    /// RemoveName, lp Contains, lq TryGetName (WorkbookLoader: "if lp(name) then ln(name), then Add"),
+    /// ma AddHidden (PageSetupSerializer: name, formula and three flags); ContainsName the same as Contains.
+    /// </summary>
+    internal partial interface INameCollection
+    {
+        int ez => Count;
+        void ln(string name) => RemoveName(name);
+        bool lp(string name) => Contains(name);
+        bool lq(string name, out CellFormat5 data) => TryGetName(name, out data);
+        void ma(string name, string formula, bool option1, bool option2 = false, bool option3 = false) => AddHidden(name, formula, option1, option2, option3);
+        bool ContainsName(string name) => Contains(name);
+    }
+
+    /// <summary>
+    /// A sheet's formula context under the two letters whose signatures name one declared member each:
+    /// ko Fetch (SheetSerializer.10.cs: formula, index, origin, flag, kind), le CreateIterator (a SearchContext).
+    /// </summary>
+    internal partial interface IFormulaContext
+    {
+        int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
+        SearchContext le(bool option) => CreateIterator(option);
+    }
 }
