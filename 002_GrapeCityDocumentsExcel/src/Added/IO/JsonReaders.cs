@@ -465,6 +465,59 @@ namespace GrapeCity.Documents.Excel
         public static object d(JsonReader reader) => ReadValue(reader);
 
         /// <summary>
+        /// A sheet's or cell's tag: the next value read whole.
+        /// </summary>
+        public static object ReadTag(JsonReader reader) => ReadValue(reader);
+
+        /// <summary>
+        /// A cell's alternative text: the next value read whole (null for JSON null).
+        /// </summary>
+        public static object e(JsonReader reader) => ReadValue(reader);
+
+        /// <summary>
+        /// A cell's binding path: the next value as text.
+        /// </summary>
+        public static string f(JsonReader reader) => JsonValues.ToText(ReadValue(reader));
+
+        /// <summary>
+        /// A defined name's formula: the text its element holds (its "c_").
+        /// </summary>
+        public static string ReadFormula(JsonReader reader) => ExtValueReader.b(reader);
+
+        /// <summary>
+        /// A formula as a rule or validation keeps it: with its leading "=".
+        /// </summary>
+        public static string NormalizeFormula(string formula) => ExtValueReader.m(formula);
+
+        /// <summary>
+        /// A conditional format threshold's value by its kind (ExtValueReader.l).
+        /// </summary>
+        public static object ParseCfvoValue(CfvoType kind, object value) => ExtValueReader.l(kind, value);
+
+        /// <summary>
+        /// A scroll bar's or tab strip's visibility: a flag (shown or hidden), a number (the
+        /// mode's value), or the mode's name.
+        /// </summary>
+        public static VisibilityMode n(object value)
+        {
+            if (value is bool flag)
+            {
+                return flag ? VisibilityMode.Show : VisibilityMode.Hide;
+            }
+            string text = value as string;
+            if (text != null)
+            {
+                VisibilityMode mode;
+                if (System.Enum.TryParse(text, true, out mode))
+                {
+                    return mode;
+                }
+                return IsTrue(text) ? VisibilityMode.Show : VisibilityMode.Hide;
+            }
+            return value == null ? VisibilityMode.Auto : (VisibilityMode)JsonValues.ToInt32(value);
+        }
+
+        /// <summary>
         /// Moves to the next value and gives it as text: a string, number or flag as its text, an
         /// object or array as its JSON (null for JSON null).
         /// </summary>
