@@ -16,10 +16,6 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ICoreHost aaj { get; }
 
-        evp lo { get; }
-
-        evq lp { get; }
-
         eyo po { get; }
 
         ShapeCollection Shapes { get; }
@@ -31,8 +27,6 @@ namespace GrapeCity.Documents.Excel.Drawing
         IControlShapeSheet ControlSheet { get; }
 
         IItemSource ItemSource { get; set; }
-
-        ICommentSource CommentSource { get; }
 
         IDrawingObject DrawingObject { get; }
 
@@ -141,7 +135,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ICollection<CellComment> Comments { get; }
 
-        IEnumerable<CommentThread> CommentsThreaded { get; }
+        IEnumerable<GrapeCity.Documents.Excel.CommentThread> CommentsThreaded { get; }
 
         IDrawingCommentHost pq { get; }
 
@@ -157,7 +151,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         etd aai { get; }
 
-        void AddThreadedComment(CommentThread thread);
+        void AddThreadedComment(GrapeCity.Documents.Excel.CommentThread thread);
 
         CellFormat4 ahd(int row, int column);
 

@@ -174,19 +174,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
     /// Content written twice (mc:AlternateContent): the choice for readers that know its
-    /// namespace (a chartex graphic frame, a slicer) and the fallback for the others.
+    /// namespace (a chartex graphic frame, a slicer; a) and the fallback for the others (b).
     /// </summary>
     internal class AlternateContentShape : GroupNode
     {
-        public AlternateChoice Choice { get; set; }
+        /// <summary>mc:Choice</summary>
+        public AlternateChoice a;
+        /// <summary>mc:Fallback</summary>
+        public AlternateFallback b;
 
-        public AlternateFallback Fallback { get; set; }
+        public AlternateChoice Choice { get { return this.a; } set { this.a = value; } }
 
-        /// <summary>A copy of the content (the choice and fallback are shared).</summary>
-        public AlternateContentShape a()
-        {
-            return (AlternateContentShape)this.MemberwiseClone();
-        }
+        public AlternateFallback Fallback { get { return this.b; } set { this.b = value; } }
     }
 
     /// <summary>The fallback of alternate content (mc:Fallback), written as it was read.</summary>
@@ -209,7 +208,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>the graphic frame</summary>
         public GraphicFrame g;
 
-        /// <summary>A copy with its own offset, size and graphic frame.</summary>
+        /// <summary>A copy with its own offset, size and graphic frame (the choice and fallback are shared).</summary>
         public new AlternateChartFrame a()
         {
             AlternateChartFrame copy = (AlternateChartFrame)this.MemberwiseClone();
@@ -218,5 +217,56 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             copy.g = this.g?.Clone();
             return copy;
         }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>The graphic of a graphic frame (a:graphic): its graphic data (b).</summary>
+    internal class ShapeTextBody
+    {
+        /// <summary>graphicData</summary>
+        public GraphicData b;
+
+        public GraphicData GraphicData { get { return this.b; } set { this.b = value; } }
+    }
+
+    /// <summary>
+    /// The graphic data of a graphic frame (a:graphicData): what kind of graphic it holds (Uri: a
+    /// chart, a slicer, a timeline), the chart it shows (Content), or the slicer (i) or timeline (j)
+    /// it stands for.
+    /// </summary>
+    internal class GraphicData
+    {
+        public string Uri { get; set; }
+
+        public GraphicDataContent Content { get; set; }
+
+        /// <summary>sle:slicer</summary>
+        public SlicerProperties i;
+        /// <summary>tsle:timeslicer</summary>
+        public TimelineProperties j;
+    }
+
+    /// <summary>The chart a graphic frame shows (c:chart): the chart model and its animation.</summary>
+    internal class GraphicDataContent
+    {
+        public object Chart { get; set; }
+
+        public AnimationModel Animation { get; set; }
+    }
+
+    /// <summary>The slicer a graphic frame stands for (sle:slicer): its name (b).</summary>
+    internal class SlicerProperties
+    {
+        /// <summary>name</summary>
+        public string b;
+    }
+
+    /// <summary>The timeline a graphic frame stands for (tsle:timeslicer): its name (b).</summary>
+    internal class TimelineProperties
+    {
+        /// <summary>name</summary>
+        public string b;
     }
 }
