@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
   /// Base node of the view tree; each item has one parent, a child list made on first use, and
   /// dirty flags that Update clears.
   /// </summary>
-  internal abstract class ViewModelItem
+  internal abstract partial class ViewModelItem
   {
     protected ViewModelItem() { }
 

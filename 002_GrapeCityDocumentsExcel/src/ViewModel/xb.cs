@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			{
 				if (cells != null)
 				{
-					RowGroup group = new RowGroup();
+					ColumnBand group = new ColumnBand();
 					group.a(context, cells, height, flag);
 					group.Left = offset;
 					Children.Add(group);

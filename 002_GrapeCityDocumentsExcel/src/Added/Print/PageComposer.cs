@@ -109,10 +109,10 @@ namespace GrapeCity.Documents.Excel
                     CellLayoutPass block = new CellLayoutPass(this.context.f);
                     block.Zoom = zoom;
                     block.a(this.context, rows[0], columns[0], rows[1], columns[1], settings, this.printTransparentCell, true, this.borderOptions, false);
-                    block.j = x;
-                    block.k = y;
-                    x += block.l;
-                    height = block.m;
+                    block.Left = x;
+                    block.Top = y;
+                    x += block.Width;
+                    height = block.Height;
                     blocks.Add(block);
                 }
                 width = x;
@@ -121,20 +121,20 @@ namespace GrapeCity.Documents.Excel
             double cellsWidth = width;
             double cellsHeight = y;
 
-            cmf rowHeadings = null;
-            cmi columnHeadings = null;
+            RowBand rowHeadings = null;
+            ColumnBand columnHeadings = null;
             if (info.RowHeaderVisible && !settings.Draft)
             {
-                rowHeadings = new cmf();
-                rowHeadings.a(this.context, this.Cells(rowRuns, true, zoom), Math.Max(0d, info.RowHeaderWidth) * zoom);
+                rowHeadings = new RowBand();
+                rowHeadings.Layout(this.context, this.Cells(rowRuns, true, zoom), Math.Max(0d, info.RowHeaderWidth) * zoom);
             }
             if (info.ColumnHeaderVisible)
             {
-                columnHeadings = new cmi();
+                columnHeadings = new ColumnBand();
                 columnHeadings.a(this.context, this.Cells(columnRuns, false, zoom), this.context.Grid.ColumnHeaderHeight * zoom, settings.Draft);
             }
-            double headingWidth = rowHeadings != null ? rowHeadings.l : 0d;
-            double headingHeight = columnHeadings != null ? columnHeadings.m : 0d;
+            double headingWidth = rowHeadings != null ? rowHeadings.Width : 0d;
+            double headingHeight = columnHeadings != null ? columnHeadings.Height : 0d;
 
             double left = settings.LeftMargin;
             double top = settings.TopMargin;
@@ -161,29 +161,31 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (CellLayoutPass block in blocks)
             {
-                RichTextNode node = block.a();
-                node.avg(left + headingWidth + block.j, top + headingHeight + block.k);
-                items.Add(node);
+                AddPart(items, block.Build(), left + headingWidth + block.Left, top + headingHeight + block.Top);
             }
             if (rowHeadings != null)
             {
-                RichTextNode node = rowHeadings.a();
-                node.avg(left, top + headingHeight);
-                items.Add(node);
+                AddPart(items, rowHeadings.Build(), left, top + headingHeight);
             }
             if (columnHeadings != null)
             {
-                RichTextNode node = columnHeadings.a();
-                node.avg(left + headingWidth, top);
-                items.Add(node);
+                AddPart(items, columnHeadings.Build(), left + headingWidth, top);
             }
             if (rowHeadings != null && columnHeadings != null)
             {
-                cml corner = new cml();
-                corner.l = headingWidth;
-                corner.m = headingHeight;
-                RichTextNode node = corner.a();
-                node.avg(left, top);
+                CornerBand corner = new CornerBand();
+                corner.Width = headingWidth;
+                corner.Height = headingHeight;
+                AddPart(items, corner.Build(), left, top);
+            }
+        }
+
+        /// <summary>A part's drawing list moved to its place on the page (a part with nothing to draw gives null).</summary>
+        private static void AddPart(List<RichTextNode> items, RichTextNode node, double x, double y)
+        {
+            if (node != null)
+            {
+                node.Offset(x, y);
                 items.Add(node);
             }
         }

@@ -1,5 +1,10 @@
-// The PDF exporter names a printed row or column with its size cob: the print grid's ColumnCell.
+// The PDF exporter names a printed row or column with its size cob (the print grid's ColumnCell), the row
+// numbers beside a page's cells cmf (RowBand), the column letters above them cmi (ColumnBand) and the box
+// where they meet cml (CornerBand).
 global using cob = GrapeCity.Documents.Excel.ViewModel.ColumnCell;
+global using cmf = GrapeCity.Documents.Excel.ViewModel.RowBand;
+global using cmi = GrapeCity.Documents.Excel.ViewModel.ColumnBand;
+global using cml = GrapeCity.Documents.Excel.ViewModel.CornerBand;
 
 using System;
 using System.Collections.Generic;
@@ -7,46 +12,9 @@ using System.Globalization;
 
 namespace GrapeCity.Documents.Excel.ViewModel
 {
-    /// <summary>
-    /// A part of a printed page as the PDF and image exports lay it out: where it stands in its parent
-    /// (j, k), its size (l, m, points) and the parts laid over it (i, drawn in list order). a() builds
-    /// the part's drawing list: its own items, then each part under it moved to its place.
-    /// </summary>
-    internal abstract class PrintLayoutPart
+    /// <summary>The lines and labels the parts of a printed page draw.</summary>
+    internal static class PrintLayoutItems
     {
-        public readonly List<PrintLayoutPart> i = new List<PrintLayoutPart>();
-
-        /// <summary>The left edge in the parent.</summary>
-        public double j;
-
-        /// <summary>The top edge in the parent.</summary>
-        public double k;
-
-        /// <summary>The width.</summary>
-        public double l;
-
-        /// <summary>The height.</summary>
-        public double m;
-
-        /// <summary>The drawing list of the part and the parts under it, in the part's own coordinates.</summary>
-        public RichTextNode a()
-        {
-            ClippedGroupShape group = new ClippedGroupShape();
-            this.Build(group.f);
-            foreach (PrintLayoutPart part in this.i)
-            {
-                RichTextNode node = part.a();
-                node.avg(part.j, part.k);
-                group.f.Add(node);
-            }
-            return group;
-        }
-
-        /// <summary>Adds the part's own items (the base part has none).</summary>
-        protected virtual void Build(List<RichTextNode> items)
-        {
-        }
-
         /// <summary>A line of the page.</summary>
         internal static LineShape MakeLine(double x1, double y1, double x2, double y2, ColorValue color, double width, List<double> dashes, RectD? clip)
         {
@@ -76,6 +44,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.ae = VerticalAlignment.Center;
             return run;
         }
+
+        /// <summary>The items as one group (the content of a part).</summary>
+        internal static RichTextNode Group(List<RichTextNode> items)
+        {
+            ClippedGroupShape group = new ClippedGroupShape();
+            group.f.AddRange(items);
+            return group;
+        }
     }
 
     /// <summary>
@@ -83,7 +59,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// corner between them), its size (l, m; also pageWidth, pageHeight) and the page settings the
     /// parts were laid out with.
     /// </summary>
-    internal class PrintPageModel : PrintLayoutPart
+    internal class PrintPageModel : ViewModelItem
     {
         public PrintPageModel(PageSettings settings)
         {
@@ -92,24 +68,24 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public PageSettings Settings { get; }
 
-        public List<PrintLayoutPart> sheets => this.i;
+        public ViewModelItemList sheets => this.Children;
 
         public double pageWidth
         {
-            get { return this.l; }
-            set { this.l = value; }
+            get { return this.Width; }
+            set { this.Width = value; }
         }
 
         public double pageHeight
         {
-            get { return this.m; }
-            set { this.m = value; }
+            get { return this.Height; }
+            set { this.Height = value; }
         }
 
-        /// <summary>The drawing list of the page (a).</summary>
+        /// <summary>The drawing list of the page (Build).</summary>
         public RichTextNode GetSaveObjectPrintDualMode()
         {
-            return this.a();
+            return this.Build();
         }
     }
 
@@ -121,7 +97,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// the gridlines when the page settings print them. A merged area is drawn once over its whole
     /// extent and clipped to the block. Sizes are multiplied by Zoom.
     /// </summary>
-    internal class CellLayoutPass : PrintLayoutPart
+    internal class CellLayoutPass : ViewModelItem
     {
         internal const string DefaultFontName = "Calibri";
         private const double DefaultFontSize = 11d;
@@ -167,8 +143,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             this.lastColumn = lastColumn;
             this.rowSizes = this.Sizes(firstRow, lastRow, true);
             this.columnSizes = this.Sizes(firstColumn, lastColumn, false);
-            this.l = Sum(this.columnSizes);
-            this.m = Sum(this.rowSizes);
+            this.Width = Sum(this.columnSizes);
+            this.Height = Sum(this.rowSizes);
+            this.MarkDirty();
         }
 
         public void AddData(PrintContext context, int firstRow, int firstColumn, int lastRow, int lastColumn, PageSettings settings,
@@ -177,10 +154,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             this.a(context, firstRow, firstColumn, lastRow, lastColumn, settings, printTransparentCell, showDrawingObjects, borderOptions, formFields);
         }
 
-        /// <summary>The drawing list of the block (a).</summary>
+        /// <summary>The drawing list of the block (Build).</summary>
         public RichTextNode GetPageViewModel()
         {
-            return this.a();
+            return this.Build();
         }
 
         private double[] Sizes(int start, int end, bool isRow)
@@ -243,14 +220,22 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return position;
         }
 
-        protected override void Build(List<RichTextNode> items)
+        /// <summary>Lays the cells out again (the block's content) when it was changed.</summary>
+        protected override void OnUpdate()
         {
-            if (this.context == null || this.l <= 0d || this.m <= 0d)
+            List<RichTextNode> items = new List<RichTextNode>();
+            this.LayOut(items);
+            this.ModelContent = items.Count > 0 ? PrintLayoutItems.Group(items) : null;
+        }
+
+        private void LayOut(List<RichTextNode> items)
+        {
+            if (this.context == null || this.Width <= 0d || this.Height <= 0d)
             {
                 return;
             }
             IWorksheet sheet = this.context.Worksheet;
-            RectD block = new RectD(0d, 0d, this.l, this.m);
+            RectD block = new RectD(0d, 0d, this.Width, this.Height);
             List<RichTextNode> fills = new List<RichTextNode>();
             List<RichTextNode> gridlines = new List<RichTextNode>();
             List<RichTextNode> texts = new List<RichTextNode>();
@@ -273,8 +258,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     }
                     if (this.settings.PrintGridlines && !this.settings.Draft)
                     {
-                        gridlines.Add(MakeLine(box.Right, box.Top, box.Right, box.Bottom, gridlineColor, 0.5d, null, block));
-                        gridlines.Add(MakeLine(box.Left, box.Bottom, box.Right, box.Bottom, gridlineColor, 0.5d, null, block));
+                        gridlines.Add(PrintLayoutItems.MakeLine(box.Right, box.Top, box.Right, box.Bottom, gridlineColor, 0.5d, null, block));
+                        gridlines.Add(PrintLayoutItems.MakeLine(box.Left, box.Bottom, box.Right, box.Bottom, gridlineColor, 0.5d, null, block));
                     }
                     IRange cell = sheet.Range[r, c];
                     if (!this.settings.Draft)
@@ -474,11 +459,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 // Two thin lines, one on each side of the edge.
                 double dx = y1 == y2 ? 0d : width / 3d;
                 double dy = y1 == y2 ? width / 3d : 0d;
-                borders.Add(MakeLine(x1 - dx, y1 - dy, x2 - dx, y2 - dy, color, width / 3d, null, lineClip));
-                borders.Add(MakeLine(x1 + dx, y1 + dy, x2 + dx, y2 + dy, color, width / 3d, null, lineClip));
+                borders.Add(PrintLayoutItems.MakeLine(x1 - dx, y1 - dy, x2 - dx, y2 - dy, color, width / 3d, null, lineClip));
+                borders.Add(PrintLayoutItems.MakeLine(x1 + dx, y1 + dy, x2 + dx, y2 + dy, color, width / 3d, null, lineClip));
                 return;
             }
-            borders.Add(MakeLine(x1, y1, x2, y2, color, width, GetDashes(style), lineClip));
+            borders.Add(PrintLayoutItems.MakeLine(x1, y1, x2, y2, color, width, GetDashes(style), lineClip));
         }
 
         /// <summary>The width of a border line of a style (points).</summary>
@@ -526,42 +511,58 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
     }
 
-    /// <summary>The row numbers printed beside the cells (l wide), one box a row, from the top (k: where the cells start below the column letters).</summary>
-    internal class cmf : PrintLayoutPart
+    /// <summary>
+    /// The row numbers printed beside a page's cells (Width wide), one box a row from the top, at the
+    /// rows' printed heights; the cells start below the column letters (Top).
+    /// </summary>
+    internal class RowBand : ViewModelItem
     {
         private const double FontSize = 10d;
         private ColumnCell[] rows = new ColumnCell[0];
 
-        public void a(PrintContext context, ColumnCell[] rows, double width)
+        public void Layout(PrintContext context, ColumnCell[] rows, double width)
         {
             this.rows = rows ?? new ColumnCell[0];
-            this.l = width;
-            this.m = 0d;
+            double height = 0d;
             foreach (ColumnCell row in this.rows)
             {
-                this.m += row.Size;
+                height += row.Size;
             }
+            this.Width = width;
+            this.Height = height;
+            this.MarkDirty();
         }
 
-        protected override void Build(List<RichTextNode> items)
+        public void a(PrintContext context, ColumnCell[] rows, double width)
         {
+            this.Layout(context, rows, width);
+        }
+
+        protected override void OnUpdate()
+        {
+            List<RichTextNode> items = new List<RichTextNode>();
             ColorValue lineColor = ColorValue.FromRgb(0x9B, 0x9B, 0x9B);
             double y = 0d;
             foreach (ColumnCell row in this.rows)
             {
                 if (row.Size > 0d)
                 {
-                    RectD box = new RectD(0d, y, this.l, row.Size);
-                    items.Add(MakeLabel((row.Index + 1).ToString(CultureInfo.InvariantCulture), box, FontSize));
+                    RectD box = new RectD(0d, y, this.Width, row.Size);
+                    items.Add(PrintLayoutItems.MakeLabel((row.Index + 1).ToString(CultureInfo.InvariantCulture), box, FontSize));
                     items.Add(new RectangleShape2(box, lineColor, 0.5d));
                 }
                 y += row.Size;
             }
+            this.ModelContent = items.Count > 0 ? PrintLayoutItems.Group(items) : null;
         }
     }
 
-    /// <summary>The column letters printed above the cells (m high), one box a column, from the left (j: where the cells start beside the row numbers); in draft the boxes are left out.</summary>
-    internal class cmi : PrintLayoutPart
+    /// <summary>
+    /// The column letters printed above a page's cells (Height high), one box a column from the left,
+    /// at the columns' printed widths; the cells start beside the row numbers (Left). In draft the
+    /// boxes are left out.
+    /// </summary>
+    internal class ColumnBand : ViewModelItem
     {
         private const double FontSize = 10d;
         private ColumnCell[] columns = new ColumnCell[0];
@@ -571,24 +572,27 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             this.columns = columns ?? new ColumnCell[0];
             this.draft = draft;
-            this.m = height;
-            this.l = 0d;
+            double width = 0d;
             foreach (ColumnCell column in this.columns)
             {
-                this.l += column.Size;
+                width += column.Size;
             }
+            this.Width = width;
+            this.Height = height;
+            this.MarkDirty();
         }
 
-        protected override void Build(List<RichTextNode> items)
+        protected override void OnUpdate()
         {
+            List<RichTextNode> items = new List<RichTextNode>();
             ColorValue lineColor = ColorValue.FromRgb(0x9B, 0x9B, 0x9B);
             double x = 0d;
             foreach (ColumnCell column in this.columns)
             {
                 if (column.Size > 0d)
                 {
-                    RectD box = new RectD(x, 0d, column.Size, this.m);
-                    items.Add(MakeLabel(ColumnName(column.Index), box, FontSize));
+                    RectD box = new RectD(x, 0d, column.Size, this.Height);
+                    items.Add(PrintLayoutItems.MakeLabel(ColumnName(column.Index), box, FontSize));
                     if (!this.draft)
                     {
                         items.Add(new RectangleShape2(box, lineColor, 0.5d));
@@ -596,6 +600,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 }
                 x += column.Size;
             }
+            this.ModelContent = items.Count > 0 ? PrintLayoutItems.Group(items) : null;
         }
 
         /// <summary>The letters of a column (0 is A, 26 is AA).</summary>
@@ -612,15 +617,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
     }
 
-    /// <summary>The box where the row numbers meet the column letters (l by m).</summary>
-    internal class cml : PrintLayoutPart
+    /// <summary>The box where the row numbers meet the column letters (Width by Height).</summary>
+    internal class CornerBand : ViewModelItem
     {
-        protected override void Build(List<RichTextNode> items)
+        protected override void OnUpdate()
         {
-            if (this.l > 0d && this.m > 0d)
-            {
-                items.Add(new RectangleShape2(new RectD(0d, 0d, this.l, this.m), ColorValue.FromRgb(0x9B, 0x9B, 0x9B), 0.5d));
-            }
+            this.ModelContent = this.Width > 0d && this.Height > 0d
+                ? new RectangleShape2(new RectD(0d, 0d, this.Width, this.Height), ColorValue.FromRgb(0x9B, 0x9B, 0x9B), 0.5d)
+                : null;
         }
     }
 }

@@ -425,19 +425,6 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public bool gq;
     }
 
-    /// <summary>
-    /// A box outlined eo wide in colour j, with a marker beside it on the side go says (outside left
-    /// or outside right): the picture gr when it has one, else a circled cross in colour j.
-    /// </summary>
-    internal class AxisMarkerShape : RichTextNode
-    {
-        public double eo;
-
-        public AnchorPosition go;
-
-        public GrapeCity.Documents.Drawing.IImage gr;
-    }
-
     /// <summary>The place of an item that is not drawn (a chart or picture left out).</summary>
     internal class PlaceholderShape : RichTextNode
     {

@@ -103,6 +103,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public double RowHeaderWidth { get; }
 
         public double ZoomFactor { get; }
+
+        /// <summary>The width of the row numbers beside the page's cells (RowHeaderWidth; the print model does not change it).</summary>
+        public double GetContentWidth(PrintContext context)
+        {
+            return this.RowHeaderWidth;
+        }
+
+        /// <summary>The height of the column letters above the page's cells: one standard row of the print model's grid.</summary>
+        public double g(PrintContext context)
+        {
+            return context.Grid.ColumnHeaderHeight;
+        }
     }
 
     /// <summary>
