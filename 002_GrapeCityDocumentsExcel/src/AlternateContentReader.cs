@@ -188,33 +188,34 @@ namespace GrapeCity.Documents.Excel
             return anchor;
         }
 
-        private esw ReadMarker(IReadOnlyList<dhr> _this)
+        private AnchorMarker ReadMarker(IReadOnlyList<dhr> _this)
         {
             if (_this == null)
             {
                 return default;
             }
 
-            var marker = new esw();
+            // A marker child that is left out keeps 0.
+            var marker = new AnchorMarker();
             foreach (var item in _this)
             {
                 var name = item.l;
                 switch (name)
                 {
                     case "col":
-                        marker.e = ReadInt(item.k);
+                        marker.ColumnIndex = ReadInt(item.k) ?? 0;
                         break;
 
                     case "colOff":
-                        marker.f = ReadInt(item.k);
+                        marker.ColumnOffsetEmu = ReadInt(item.k) ?? 0;
                         break;
 
                     case "row":
-                        marker.g = ReadInt(item.k);
+                        marker.RowIndex = ReadInt(item.k) ?? 0;
                         break;
 
                     case "rowOff":
-                        marker.h = ReadInt(item.k);
+                        marker.RowOffsetEmu = ReadInt(item.k) ?? 0;
                         break;
                 }
             }

@@ -691,7 +691,7 @@ namespace GrapeCity.Documents.Excel
             return false;
         }
 
-        private void CollectDrawingShapes(GroupContainer group, List<ChartShape> charts, List<PictureShape> pictures)
+        private void CollectDrawingShapes(ShapeGroup group, List<ChartShape> charts, List<PictureShape> pictures)
         {
             foreach (Shape2 item in group.GroupItems.Where(ShapeFilters.Instance.IsDrawable))
             {
@@ -708,7 +708,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    CollectDrawingShapes(item as GroupContainer, charts, pictures);
+                    CollectDrawingShapes(item as ShapeGroup, charts, pictures);
                 }
             }
         }
