@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// Reads the mergeCells array and clears the contents of each listed range.
+    /// Reads the mergeCells array and merges each listed range.
     /// </summary>
     internal class MergeCellsReader : SheetPartBase
     {
@@ -44,20 +44,20 @@ namespace GrapeCity.Documents.Excel
                             string str1 = str;
                             if (str1 == "ref")
                             {
-                                CellRange osRow = CellRange.i(reader.aam());
+                                CellRange5 osRow = CellRange5.Parse(reader.aam());
                                 // 16384 and 1048576 are the sheet's column and row limits.
-                                bool mIsTheme4 = osRow.k;
+                                bool mIsTheme4 = osRow.IsEntireRow;
                                 if (mIsTheme4)
                                 {
-                                    osRow.j = 16384;
+                                    osRow.ColumnCount = 16384;
                                 }
-                                bool mIsTheme5 = osRow.l;
+                                bool mIsTheme5 = osRow.IsEntireColumn;
                                 if (mIsTheme5)
                                 {
-                                    osRow.i = 1048576;
+                                    osRow.RowCount = 1048576;
                                 }
-                                // The shown code only calls ClearContents for each range.
-                                this.worksheet.ClearContents(osRow);
+                                // ClearCells adds the range to the sheet's merged ranges (ChartObjects.AddRange2).
+                                this.worksheet.ClearCells(osRow);
                             }
                         }
                     }
