@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
-using Newtonsoft.Json;
 
 namespace GrapeCity.Documents.Excel
 {
@@ -81,7 +80,7 @@ namespace GrapeCity.Documents.Excel
                 },
             };
             SheetViewState styles = new DefaultSheetViewState();
-            XmlElementNode root = null;
+            XmlElementForm root = null;
             using (Stream stream = entry.Open())
             using (XmlReader reader = XmlReader.Create(stream, Settings))
             {
@@ -89,7 +88,17 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                     {
-                        root = ReadElement(reader, sheet, book, styles, options);
+                        // The cells go straight into the sheet; every other element is kept in
+                        // its JSON element form for the element readers.
+                        root = XmlElementForm.Read(reader, child =>
+                        {
+                            if (child.LocalName != "sheetData" || child.Depth != 1)
+                            {
+                                return false;
+                            }
+                            ReadSheetData(child, sheet, book, styles, options);
+                            return true;
+                        });
                         break;
                     }
                 }
@@ -239,61 +248,6 @@ namespace GrapeCity.Documents.Excel
                     data.SetFormatNumber(row, column, book.CellMap.fc(b(text)), data.RowCount);
                     break;
             }
-        }
-
-        /// <summary>
-        /// Reads the element the reader stands on into a node; the sheetData child is read into
-        /// the sheet on the way and left out of the node.
-        /// </summary>
-        private static XmlElementNode ReadElement(XmlReader reader, Worksheet2 sheet, SpreadsheetDocument book, SheetViewState styles, ImportOptions options)
-        {
-            XmlElementNode node = new XmlElementNode(reader.LocalName);
-            if (reader.MoveToFirstAttribute())
-            {
-                do
-                {
-                    if (reader.Prefix == "xmlns" || reader.Name == "xmlns")
-                    {
-                        continue;
-                    }
-                    node.Attributes.Add(new KeyValuePair<string, string>(reader.Name, reader.Value));
-                }
-                while (reader.MoveToNextAttribute());
-                reader.MoveToElement();
-            }
-            if (reader.IsEmptyElement)
-            {
-                return node;
-            }
-            int depth = reader.Depth;
-            while (reader.Read())
-            {
-                switch (reader.NodeType)
-                {
-                    case XmlNodeType.Element:
-                        if (reader.LocalName == "sheetData" && reader.Depth == 1)
-                        {
-                            ReadSheetData(reader, sheet, book, styles, options);
-                        }
-                        else
-                        {
-                            node.Children.Add(ReadElement(reader, sheet, book, styles, options));
-                        }
-                        break;
-                    case XmlNodeType.Text:
-                    case XmlNodeType.CDATA:
-                    case XmlNodeType.SignificantWhitespace:
-                        node.Children.Add(reader.Value);
-                        break;
-                    case XmlNodeType.EndElement:
-                        if (reader.Depth == depth)
-                        {
-                            return node;
-                        }
-                        break;
-                }
-            }
-            return node;
         }
 
         /// <summary>
@@ -522,71 +476,6 @@ namespace GrapeCity.Documents.Excel
         private static bool IsTrue(string value)
         {
             return value == "1" || value == "true";
-        }
-
-        /// <summary>
-        /// An element of a part as the JSON element readers take it: its name ("n_"), its
-        /// attributes in order, and its children (elements and text) in "c_": the text itself
-        /// when that is all the element holds.
-        /// </summary>
-        private sealed class XmlElementNode
-        {
-            public XmlElementNode(string name)
-            {
-                Name = name;
-            }
-
-            public string Name { get; }
-
-            public List<KeyValuePair<string, string>> Attributes { get; } = new List<KeyValuePair<string, string>>();
-
-            public List<object> Children { get; } = new List<object>();
-
-            public string ToJson()
-            {
-                StringBuilder text = new StringBuilder();
-                using (JsonTextWriter writer = new JsonTextWriter(new StringWriter(text, CultureInfo.InvariantCulture)))
-                {
-                    Write(writer);
-                }
-                return text.ToString();
-            }
-
-            private void Write(JsonTextWriter writer)
-            {
-                writer.WriteStartObject();
-                writer.WritePropertyName("n_");
-                writer.WriteValue(Name);
-                foreach (KeyValuePair<string, string> attribute in Attributes)
-                {
-                    writer.WritePropertyName(attribute.Key);
-                    writer.WriteValue(attribute.Value);
-                }
-                if (Children.Count == 1 && Children[0] is string)
-                {
-                    writer.WritePropertyName("c_");
-                    writer.WriteValue((string)Children[0]);
-                }
-                else if (Children.Count > 0)
-                {
-                    writer.WritePropertyName("c_");
-                    writer.WriteStartArray();
-                    foreach (object child in Children)
-                    {
-                        XmlElementNode element = child as XmlElementNode;
-                        if (element != null)
-                        {
-                            element.Write(writer);
-                        }
-                        else
-                        {
-                            writer.WriteValue((string)child);
-                        }
-                    }
-                    writer.WriteEndArray();
-                }
-                writer.WriteEndObject();
-            }
         }
 
         /// <summary>
