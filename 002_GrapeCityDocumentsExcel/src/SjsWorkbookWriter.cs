@@ -804,9 +804,9 @@ namespace GrapeCity.Documents.Excel
 
         private static void ReadCharts(SpreadsheetDocument workbook, IPackage package, LoadOptions data)
         {
-            foreach (KeyValuePair<ShapeStyle2, Relationship> item in data.ChartRelationships)
+            foreach (KeyValuePair<GraphicData, Relationship> item in data.ChartRelationships)
             {
-                ShapeStyle2 chart = item.Key;
+                GraphicData chart = item.Key;
                 Relationship relationship = item.Value;
                 if (relationship != null)
                 {
@@ -822,9 +822,9 @@ namespace GrapeCity.Documents.Excel
 
         private static void ReadChartExs(IPackage package, LoadOptions data)
         {
-            foreach (KeyValuePair<ShapeStyle2, Relationship> item in data.ChartExRelationships)
+            foreach (KeyValuePair<GraphicData, Relationship> item in data.ChartExRelationships)
             {
-                ShapeStyle2 chart = item.Key;
+                GraphicData chart = item.Key;
                 Relationship relationship = item.Value;
                 if (relationship != null)
                 {
@@ -838,9 +838,9 @@ namespace GrapeCity.Documents.Excel
 
         private static void ReadDataCharts(IPackage package, LoadOptions data)
         {
-            foreach (KeyValuePair<ShapeStyle2, Relationship> item in data.DataChartRelationships)
+            foreach (KeyValuePair<GraphicData, Relationship> item in data.DataChartRelationships)
             {
-                ShapeStyle2 chart = item.Key;
+                GraphicData chart = item.Key;
                 Relationship relationship = item.Value;
                 if (relationship != null)
                 {

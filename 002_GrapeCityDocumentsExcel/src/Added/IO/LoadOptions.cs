@@ -104,11 +104,11 @@ namespace GrapeCity.Documents.Excel
 
         public Dictionary<Worksheet2, List<Relationship>> ThreadedCommentRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
 
-        public Dictionary<ShapeStyle2, Relationship> ChartRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+        public Dictionary<GraphicData, Relationship> ChartRelationships { get; } = new Dictionary<GraphicData, Relationship>();
 
-        public Dictionary<ShapeStyle2, Relationship> ChartExRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+        public Dictionary<GraphicData, Relationship> ChartExRelationships { get; } = new Dictionary<GraphicData, Relationship>();
 
-        public Dictionary<ShapeStyle2, Relationship> DataChartRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+        public Dictionary<GraphicData, Relationship> DataChartRelationships { get; } = new Dictionary<GraphicData, Relationship>();
 
         /// <summary>
         /// The differential formats read from the style part, by index, and the maps from the
