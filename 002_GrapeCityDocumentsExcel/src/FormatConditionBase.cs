@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
   /// Shared state for the conditional format wrappers: the rule, its range, its sheet, the sheet's
   /// rule collection and a lazily resolved differential style.
   /// </summary>
-  internal class FormatConditionBase : IFormatTarget
+  internal partial class FormatConditionBase : IFormatTarget
   {
     public ConditionalFormat2 rule;
     public RangeImpl range;

@@ -1,11 +1,11 @@
-using System.Collections.Generic;
-using System.Linq;
-
 // ConditionalFormatValue is ThresholdValue under the letters the conditional formatting reader
 // uses (iqo its kind, b its value, c whether the value itself counts: gte), and ValueObjectType
 // is CfvoType (the kinds of a cfvo: min, max, num, percent, formula, percentile, autoMin, autoMax).
 global using ConditionalFormatValue = GrapeCity.Documents.Excel.ThresholdValue;
 global using ValueObjectType = GrapeCity.Documents.Excel.CfvoType;
+
+using System.Collections.Generic;
+using System.Linq;
 
 namespace GrapeCity.Documents.Excel
 {

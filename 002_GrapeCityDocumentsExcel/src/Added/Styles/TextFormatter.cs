@@ -1,3 +1,8 @@
+// NumberFormatter is TextFormatter under the view model's name: the cell formatter the workbook's
+// format cache hands out (CellTextElement, PrintRegion, CellIconRenderer, CellContentBase:
+// Book.bx_.bi(code), akr the text of a value, HasColor, GetColor).
+global using NumberFormatter = GrapeCity.Documents.Excel.TextFormatter;
+
 using System.Collections.Concurrent;
 
 namespace GrapeCity.Documents.Excel
@@ -48,6 +53,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         public string Format(object value) => engine.Format(value);
+
+        /// <summary>The text of a cell value, as the view model names it.</summary>
+        public string akr(object value) => engine.Format(value);
 
         public string FormatValue(double value) => engine.FormatNumber(value);
 
