@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// A cell format whose parts count only where appliedFlags has the matching StyleParts bit. A
     /// part object may exist while its bit is off.
     /// </summary>
-    internal class CellFormat4 : IRangeSet<CellFormat4>, System.IEquatable<CellFormat4>, ICopyable<CellFormat4>
+    internal partial class CellFormat4 : IRangeSet<CellFormat4>, System.IEquatable<CellFormat4>, ICopyable<CellFormat4>
     {
         /// <summary>
         /// このスタイルの有効なプロパティ
