@@ -20,3 +20,14 @@ namespace GrapeCity.Documents.Excel
     {
     }
 }
+
+namespace GrapeCity.Documents.Excel.Template
+{
+    /// <summary>
+    /// The cell format a template cell's content carries (CellContent.CellFormat). No member of
+    /// it is read or written by the code.
+    /// </summary>
+    internal class Format2
+    {
+    }
+}
