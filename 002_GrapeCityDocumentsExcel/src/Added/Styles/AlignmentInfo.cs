@@ -61,6 +61,11 @@ namespace GrapeCity.Documents.Excel
 
         public ReadingOrder ReadingOrder { get => readingOrder; set => readingOrder = value; }
 
+        /// <summary>The reading order and the wrap switch under the letters the page renderers use.</summary>
+        public ReadingOrder h { get => readingOrder; set => readingOrder = value; }
+
+        public bool i { get => nax; set => nax = value; }
+
         public bool JustifyLastLine { get => justifyLastLine; set => justifyLastLine = value; }
 
         public int RelativeIndent { get => relativeIndent; set => relativeIndent = value; }

@@ -22,6 +22,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         IColorFormat Color { get; }
 
         double Position { get; set; }
+
+        /// <summary>How transparent the stop's colour is, from 0 (opaque) to 1 (clear).</summary>
+        double Transparency { get; set; }
     }
 
     /// <summary>The colour stops of a gradient fill or line.</summary>
