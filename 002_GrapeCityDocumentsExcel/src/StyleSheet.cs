@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal class StyleSheet : IWorkbookModel
+    internal partial class StyleSheet : IWorkbookModel
     {
         public StyleSheet(ICultureProvider context, bool initializeDefaults = false)
         {
