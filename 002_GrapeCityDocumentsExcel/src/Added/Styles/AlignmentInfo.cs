@@ -118,6 +118,48 @@ namespace GrapeCity.Documents.Excel
 
         public void aqj() => Compact();
 
+        /// <summary>Rebuilds the set parts from the values without clearing any: what differs from the default is marked set.</summary>
+        public void Trim() => Compact();
+
+        /// <summary>Whether every part is set.</summary>
+        public bool IsEmpty() => nat == AlignmentProperties.All;
+
+        /// <summary>Unsets the parts set here to the same value as in b; true when any was unset.</summary>
+        public bool Contains(AlignmentInfo b) => Diff(b, false);
+
+        /// <summary>Unsets the parts set here that b does not set to the same value; true when any was unset.</summary>
+        public bool Remove(AlignmentInfo b) => Diff(b, true);
+
+        /// <summary>
+        /// The parts set here compared with b's: a part differs when b does not set it or sets it
+        /// to another value; with same the differing parts are unset, else the equal ones.
+        /// </summary>
+        private bool Diff(AlignmentInfo b, bool same)
+        {
+            bool changed = false;
+            void Part(AlignmentProperties part, bool equal)
+            {
+                if ((nat & part) != part)
+                    return;
+                bool diff = b == null || (b.nat & part) != part || !equal;
+                if (same ? diff : !diff)
+                {
+                    nat &= ~part;
+                    changed = true;
+                }
+            }
+            Part(AlignmentProperties.HAlignment, b != null && nau == b.nau);
+            Part(AlignmentProperties.VAlignment, b != null && nav == b.nav);
+            Part(AlignmentProperties.Indent, b != null && naw == b.naw);
+            Part(AlignmentProperties.WrapText, b != null && nax == b.nax);
+            Part(AlignmentProperties.ShrinkToFit, b != null && f == b.f);
+            Part(AlignmentProperties.TextRotation, b != null && g == b.g);
+            Part(AlignmentProperties.ReadingOrder, b != null && readingOrder == b.readingOrder);
+            Part(AlignmentProperties.JustifyLastLine, b != null && justifyLastLine == b.justifyLastLine);
+            Part(AlignmentProperties.RelativeIndent, b != null && relativeIndent == b.relativeIndent);
+            return changed;
+        }
+
         /// <summary>
         /// Merges b in: with overwrite the parts b sets win; without, they fill in only the parts
         /// not set here.

@@ -85,9 +85,10 @@ namespace GrapeCity.Documents.Excel
 
         public void aqd() => Normalize();
 
+        /// <summary>Whether both parts are set (the form of a stored border).</summary>
         public bool IsEmpty()
         {
-            return nbd == BorderPartFlags.None;
+            return nbd == BorderPartFlags.All;
         }
 
         /// <summary>
@@ -114,31 +115,42 @@ namespace GrapeCity.Documents.Excel
 
         public void aqg(BorderEdge b, bool overwrite) => Add(b, overwrite);
 
-        /// <summary>Whether every part b sets is set here to the same value.</summary>
+        /// <summary>Unsets the parts set here to the same value as in b; true when any was unset.</summary>
         public bool Contains(BorderEdge b)
         {
-            if ((b.nbd & BorderPartFlags.Style) == BorderPartFlags.Style
-                && ((nbd & BorderPartFlags.Style) != BorderPartFlags.Style || nbf != b.nbf))
-                return false;
-            if ((b.nbd & BorderPartFlags.Color) == BorderPartFlags.Color
-                && ((nbd & BorderPartFlags.Color) != BorderPartFlags.Color || !nbe.Equals(b.nbe)))
-                return false;
-            return true;
+            return Diff(b, false);
         }
 
-        /// <summary>Unsets the parts that equal b's; true when anything changed.</summary>
+        /// <summary>Unsets the parts set here that b does not set to the same value; true when any was unset.</summary>
         public bool Remove(BorderEdge b)
         {
+            return Diff(b, true);
+        }
+
+        /// <summary>
+        /// The parts set here compared with b's: a part differs when b does not set it or sets it
+        /// to another value; with same the differing parts are unset, else the equal ones.
+        /// </summary>
+        private bool Diff(BorderEdge b, bool same)
+        {
             bool changed = false;
-            if ((nbd & b.nbd & BorderPartFlags.Style) == BorderPartFlags.Style && nbf == b.nbf)
+            if ((nbd & BorderPartFlags.Style) == BorderPartFlags.Style)
             {
-                nbd &= ~BorderPartFlags.Style;
-                changed = true;
+                bool diff = (b.nbd & BorderPartFlags.Style) != BorderPartFlags.Style || nbf != b.nbf;
+                if (same ? diff : !diff)
+                {
+                    nbd &= ~BorderPartFlags.Style;
+                    changed = true;
+                }
             }
-            if ((nbd & b.nbd & BorderPartFlags.Color) == BorderPartFlags.Color && nbe.Equals(b.nbe))
+            if ((nbd & BorderPartFlags.Color) == BorderPartFlags.Color)
             {
-                nbd &= ~BorderPartFlags.Color;
-                changed = true;
+                bool diff = (b.nbd & BorderPartFlags.Color) != BorderPartFlags.Color || !nbe.Equals(b.nbe);
+                if (same ? diff : !diff)
+                {
+                    nbd &= ~BorderPartFlags.Color;
+                    changed = true;
+                }
             }
             return changed;
         }
@@ -156,12 +168,13 @@ namespace GrapeCity.Documents.Excel
                 | (nbe.Kind != ColorKind.None ? BorderPartFlags.Color : BorderPartFlags.None);
         }
 
+        /// <summary>Marks as set the parts that hold something (flags are only added).</summary>
         public void Trim()
         {
-            if ((nbd & BorderPartFlags.Style) != BorderPartFlags.Style)
-                nbf = BorderLineStyle.None;
-            if ((nbd & BorderPartFlags.Color) != BorderPartFlags.Color)
-                nbe = default(ThemeColor2);
+            if (nbf != BorderLineStyle.None)
+                nbd |= BorderPartFlags.Style;
+            if (nbe.Kind != ColorKind.None)
+                nbd |= BorderPartFlags.Color;
         }
 
         /// <summary>Equal style and colour; with flags, equal set parts too.</summary>
@@ -309,9 +322,17 @@ namespace GrapeCity.Documents.Excel
 
         public void aqd() => Normalize();
 
+        /// <summary>Whether every side and every part of every edge is set (the form of a stored border).</summary>
         public bool IsEmpty()
         {
-            return nay == BorderSides.None;
+            if (nay != BorderSides.All)
+                return false;
+            foreach (var e in Edges)
+            {
+                if (!EdgeAt(e.index).IsEmpty())
+                    return false;
+            }
+            return true;
         }
 
         /// <summary>
@@ -354,54 +375,80 @@ namespace GrapeCity.Documents.Excel
 
         public void aqg(BorderCollection b, bool overwrite) => Add(b, overwrite);
 
+        /// <summary>Unsets what is set here to the same value as in b, edge by edge; true when anything was unset.</summary>
         public bool Contains(BorderCollection b)
         {
-            if (b == null)
-                return true;
-            foreach (var e in Edges)
-            {
-                if ((b.nay & e.side) != e.side)
-                    continue;
-                if ((nay & e.side) != e.side || !EdgeAt(e.index).Contains(b.EdgeAt(e.index)))
-                    return false;
-            }
-            return true;
+            return Diff(b, false);
         }
 
+        /// <summary>Unsets what is set here that b does not set to the same value; true when anything was unset.</summary>
         public bool Remove(BorderCollection b)
+        {
+            return Diff(b, true);
+        }
+
+        /// <summary>
+        /// The sides set here compared with b's, part by part: with same what differs is unset,
+        /// else what is equal; a side whose edge keeps no part is unset too.
+        /// </summary>
+        private bool Diff(BorderCollection b, bool same)
         {
             bool changed = false;
             foreach (var e in Edges)
             {
-                if ((nay & b.nay & e.side) != e.side)
+                if ((nay & e.side) != e.side)
                     continue;
                 ref BorderEdge mine = ref EdgeAt(e.index);
-                if (mine.Remove(b.EdgeAt(e.index)))
+                if (b == null || (b.nay & e.side) != e.side)
                 {
-                    changed = true;
-                    if (mine.IsEmpty())
+                    if (same)
+                    {
+                        mine.nbd = BorderPartFlags.None;
                         nay &= ~e.side;
+                        changed = true;
+                    }
+                    continue;
                 }
+                if (same ? mine.Remove(b.EdgeAt(e.index)) : mine.Contains(b.EdgeAt(e.index)))
+                    changed = true;
+                if (mine.nbd == BorderPartFlags.None)
+                    nay &= ~e.side;
             }
+            changed |= DiffSwitch(b, BorderSides.DiagonalDown, i, b?.i ?? false, same);
+            changed |= DiffSwitch(b, BorderSides.DiagonalUp, j, b?.j ?? false, same);
+            changed |= DiffSwitch(b, BorderSides.Outline, k, b?.k ?? false, same);
             return changed;
         }
 
-        /// <summary>Drops the parts not set, so that only what the flags say stays.</summary>
+        private bool DiffSwitch(BorderCollection b, BorderSides side, bool mine, bool theirs, bool same)
+        {
+            if ((nay & side) != side)
+                return false;
+            bool diff = b == null || (b.nay & side) != side || mine != theirs;
+            if (same ? diff : !diff)
+            {
+                nay &= ~side;
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>Marks as set the edges and switches that hold something (flags are only added).</summary>
         public void Trim()
         {
             foreach (var e in Edges)
             {
-                if ((nay & e.side) != e.side)
-                    EdgeAt(e.index) = default(BorderEdge);
-                else
-                    EdgeAt(e.index).Trim();
+                ref BorderEdge edge = ref EdgeAt(e.index);
+                edge.Trim();
+                if (edge.nbd != BorderPartFlags.None)
+                    nay |= e.side;
             }
-            if ((nay & BorderSides.DiagonalDown) == 0)
-                i = false;
-            if ((nay & BorderSides.DiagonalUp) == 0)
-                j = false;
-            if ((nay & BorderSides.Outline) == 0)
-                k = false;
+            if (i)
+                nay |= BorderSides.DiagonalDown;
+            if (j)
+                nay |= BorderSides.DiagonalUp;
+            if (k)
+                nay |= BorderSides.Outline;
         }
 
         /// <summary>

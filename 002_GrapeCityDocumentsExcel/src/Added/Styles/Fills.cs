@@ -40,6 +40,24 @@ namespace GrapeCity.Documents.Excel
 
         public void aqe() => Clear();
 
+        /// <summary>Whether the fill sets anything.</summary>
+        public abstract bool IsEnabled { get; }
+
+        /// <summary>Rebuilds the set parts from the values without clearing any (flags are only added).</summary>
+        public abstract void Trim();
+
+        /// <summary>Whether every part is set.</summary>
+        public abstract bool IsEmpty();
+
+        /// <summary>Unsets the parts set here to the same value as in b; true when any was unset.</summary>
+        public abstract bool Contains(SortFormat b);
+
+        /// <summary>Unsets the parts set here that b does not set to the same value; true when any was unset.</summary>
+        public abstract bool Remove(SortFormat b);
+
+        /// <summary>With same, Remove (keep what equals b); else Contains (keep what differs).</summary>
+        public bool Compare(SortFormat b, bool same) => same ? Remove(b) : Contains(b);
+
         public bool Equals(SortFormat other)
         {
             return Equals(other, true);
@@ -168,6 +186,44 @@ namespace GrapeCity.Documents.Excel
             nck = default(ThemeColor2);
             ncl = default(ThemeColor2);
             nci = FillParts.All;
+        }
+
+        public override bool IsEnabled => nci != FillParts.None;
+
+        public override void Trim()
+        {
+            if (ncj != PatternType2.None)
+                nci |= FillParts.PatterType;
+            if (nck.Kind != ColorKind.None)
+                nci |= FillParts.Foreground;
+            if (ncl.Kind != ColorKind.None)
+                nci |= FillParts.Background;
+        }
+
+        public override bool IsEmpty() => nci == FillParts.All;
+
+        public override bool Contains(SortFormat b) => Diff(b as PatternFill, false);
+
+        public override bool Remove(SortFormat b) => Diff(b as PatternFill, true);
+
+        private bool Diff(PatternFill b, bool same)
+        {
+            bool changed = false;
+            void Part(FillParts part, bool equal)
+            {
+                if ((nci & part) != part)
+                    return;
+                bool diff = b == null || (b.nci & part) != part || !equal;
+                if (same ? diff : !diff)
+                {
+                    nci &= ~part;
+                    changed = true;
+                }
+            }
+            Part(FillParts.PatterType, b != null && ncj == b.ncj);
+            Part(FillParts.Foreground, b != null && nck.Equals(b.nck));
+            Part(FillParts.Background, b != null && ncl.Equals(b.ncl));
+            return changed;
         }
 
         /// <summary>
@@ -357,6 +413,58 @@ namespace GrapeCity.Documents.Excel
                     stop.ncp.Normalize();
                 }
             }
+        }
+
+        public override bool IsEnabled => ncm != GradientParts.None;
+
+        public override void Trim() => Compact();
+
+        public override bool IsEmpty()
+        {
+            GradientParts all = GradientParts.Degree | GradientParts.Left | GradientParts.Right | GradientParts.Top
+                | GradientParts.Bottom | GradientParts.Stops | GradientParts.FillType;
+            return (ncm & all) == all;
+        }
+
+        public override bool Contains(SortFormat b) => Diff(b as GradientFill3, false);
+
+        public override bool Remove(SortFormat b) => Diff(b as GradientFill3, true);
+
+        private bool Diff(GradientFill3 b, bool same)
+        {
+            bool changed = false;
+            void Part(GradientParts part, bool equal)
+            {
+                if ((ncm & part) != part)
+                    return;
+                bool diff = b == null || (b.ncm & part) != part || !equal;
+                if (same ? diff : !diff)
+                {
+                    ncm &= ~part;
+                    changed = true;
+                }
+            }
+            Part(GradientParts.Degree, b != null && a == b.a);
+            Part(GradientParts.Left, b != null && c == b.c);
+            Part(GradientParts.Right, b != null && d == b.d);
+            Part(GradientParts.Top, b != null && e == b.e);
+            Part(GradientParts.Bottom, b != null && m == b.m);
+            Part(GradientParts.FillType, b != null && ncn == b.ncn);
+            Part(GradientParts.Stops, b != null && StopsEqual(n, b.n));
+            return changed;
+        }
+
+        private static bool StopsEqual(List<GradientStop3> x, List<GradientStop3> y)
+        {
+            int count = x?.Count ?? 0;
+            if (count != (y?.Count ?? 0))
+                return false;
+            for (int i = 0; i < count; i++)
+            {
+                if (!x[i].Equals(y[i]))
+                    return false;
+            }
+            return true;
         }
 
         public override void Clear()
