@@ -146,7 +146,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             // Width allows at least three digits. For example, a last row end of 12345 gives 5
             // digit widths, and 42 gives 3.
             int length = Math.Max(lastRow.ToString().Length, 3);
-            return (double)(this.context.Settings.Workbook.GetMaxDigitWidth(RenderTarget.Pdf) * length) + 0.36363636363636365 * this.context.Settings.Workbook.GetStyle(0).Font.Size;
+            return (double)(this.context.Settings.Workbook.GetModelWidth(RenderTarget.Pdf) * length) + 0.36363636363636365 * this.context.Settings.Workbook.GetStyle(0).Font.Size;
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 IPageSetup pageSetup = worksheet.PageSetup;
                 if (!firstPageNumber.HasValue)
                 {
-                    if ((worksheet.SheetDataAccess.PrintInfo.PageSetupInfo != null && worksheet.SheetDataAccess.PrintInfo.PageSetupInfo.UseFirstPageNumber) && !numberedSheets.Contains(worksheet))
+                    if ((worksheet.SheetDataAccess.PrintSetup.PaperSize != null && worksheet.SheetDataAccess.PrintSetup.PaperSize.n) && !numberedSheets.Contains(worksheet))
                     {
                         numberedSheets.Add(worksheet);
                         pageNumber = pageSetup.FirstPageNumber;
@@ -353,7 +353,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             // Manual page breaks count only when not fitting to pages in this direction.
             if (pageSetup.IsPercentScale || (isRow ? pageSetup.FitToPagesTall : pageSetup.FitToPagesWide) <= 0)
             {
-                foreach (Annotation pageBreak in (isRow ? printContext.Worksheet.SheetDataAccess.PrintInfo.RowPageBreaks : printContext.Worksheet.SheetDataAccess.PrintInfo.ColumnPageBreaks))
+                foreach (Annotation pageBreak in (isRow ? printContext.Worksheet.SheetDataAccess.PrintSetup.PrintTitleRows : printContext.Worksheet.SheetDataAccess.PrintSetup.PrintTitleColumns))
                 {
                     // A break is kept only if it lies strictly inside the range and its span
                     // overlaps the range's other axis.
@@ -373,7 +373,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 // Row heading width is recomputed from this range's own last row; the row header
                 // width passed in is used only for columns.
                 int length = Math.Max((range.Row + range.RowCount - 1).ToString().Length, 3);
-                headerWidth = (double)(printContext.Settings.Workbook.GetMaxDigitWidth(RenderTarget.Pdf) * length) + 0.36363636363636365 * printContext.Settings.Workbook.GetStyle(0).Font.Size;
+                headerWidth = (double)(printContext.Settings.Workbook.GetModelWidth(RenderTarget.Pdf) * length) + 0.36363636363636365 * printContext.Settings.Workbook.GetStyle(0).Font.Size;
             }
             SizeD printableSize = this.GetPrintableSize(pageSetup);
             int printHeadings = pageSetup.ColumnHeaderPrintMode;
@@ -382,8 +382,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
             // headings and the columns pass checks row headings, because those are the headings
             // that take up space in each direction.
             bool headerOnFirstPageOnly = (!isRow ? rowHeadings == 3 : printHeadings == 3);
-            bool printColumnHeader = this.ShouldPrintHeader(printHeadings, printContext.Worksheet.SheetDataAccess.SheetView.ColumnHeaderVisible);
-            bool printRowHeader = this.ShouldPrintHeader(rowHeadings, printContext.Worksheet.SheetDataAccess.SheetView.RowHeaderVisible);
+            bool printColumnHeader = this.ShouldPrintHeader(printHeadings, printContext.Worksheet.SheetDataAccess.SheetView.ShowColumnHeaders);
+            bool printRowHeader = this.ShouldPrintHeader(rowHeadings, printContext.Worksheet.SheetDataAccess.SheetView.ShowRowHeaders);
             bool printColumnHeaders = printContext.Worksheet.PageSetup.PrintHeadings | printColumnHeader;
             bool printRowHeaders = printContext.Worksheet.PageSetup.PrintHeadings | printRowHeader;
             double scale = this.GetScale(printContext, range, titleRows.Start, titleRows.End, titleColumns.Start, titleColumns.End, tailRows.Start, tailRows.End, tailColumns.Start, tailColumns.End, printableSize, headerWidth, printColumnHeaders, printRowHeaders);
@@ -437,7 +437,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 // progress would be possible.
                 if (titleSize >= available || tailSize >= available || titleSize + tailSize >= available)
                 {
-                    InvalidOperationException invalidOperationException = new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.VerticalPaginateErrorText);
+                    InvalidOperationException invalidOperationException = new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionPDFRepeatHeightTooLarge);
                     Logger.LogError(invalidOperationException, "Vertical paginate failed.", Array.Empty<object>());
                     throw invalidOperationException;
                 }
@@ -522,7 +522,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 // Same guard as for rows: titles plus tails must leave space for content.
                 if (titleSize >= available || tailSize >= available || titleSize + tailSize >= available)
                 {
-                    InvalidOperationException invalidOperationException = new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.HorizontalPaginateErrorText);
+                    InvalidOperationException invalidOperationException = new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionPDFRepeatWidthTooLarge);
                     Logger.LogError(invalidOperationException, "Horizontal paginate failed.", Array.Empty<object>());
                     throw invalidOperationException;
                 }
