@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     private static readonly Dictionary<string, List<string>> StockLabels;
 
-    private static readonly Dictionary<GrapeCity.Documents.Excel.Drawing.OOModels.fks, AxisPosition> AxisPositions;
+    private static readonly Dictionary<GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide, AxisPosition> AxisPositions;
 
 
     static ChartOptionsBuilder()
@@ -96,22 +96,22 @@ namespace GrapeCity.Documents.Excel.ViewModel
           }
         }
       };
-      ChartOptionsBuilder.AxisPositions = new Dictionary<GrapeCity.Documents.Excel.Drawing.OOModels.fks, AxisPosition>
+      ChartOptionsBuilder.AxisPositions = new Dictionary<GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide, AxisPosition>
       {
         {
-          GrapeCity.Documents.Excel.Drawing.OOModels.fks.b,
+          GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide.b,
           AxisPosition.Bottom
         },
         {
-          GrapeCity.Documents.Excel.Drawing.OOModels.fks.t,
+          GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide.t,
           AxisPosition.Top
         },
         {
-          GrapeCity.Documents.Excel.Drawing.OOModels.fks.l,
+          GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide.l,
           AxisPosition.Bottom
         },
         {
-          GrapeCity.Documents.Excel.Drawing.OOModels.fks.r,
+          GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide.r,
           AxisPosition.Top
         }
       };
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
       if (axis.cp)
       {
-        GrapeCity.Documents.Excel.Drawing.OOModels.fks position = axis.bg();
+        GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide position = axis.bg();
         return ChartOptionsBuilder.AxisPositions[position];
       }
 
