@@ -498,7 +498,7 @@ namespace GrapeCity.Documents.Excel
                     ooModel.w.a = (ooModel.w.a ?? new oo.AlternateChoice());
                     ooModel.w.a.f = (ooModel.c ?? new oo.GraphicFrame());
                     ooModel.w.a.f.c = (ooModel.w.a.f.c ?? new oo.ShapeTextBody());
-                    ooModel.w.a.f.c.b = (ooModel.w.a.f.c.b ?? new oo.ShapeStyle2());
+                    ooModel.w.a.f.c.b = (ooModel.w.a.f.c.b ?? new oo.GraphicData());
                     ooModel.w.a.f.c.b.j = (ooModel.w.a.f.c.b.j ?? new oo.TimelineProperties());
                     ooModel.w.a.f.c.b.j.b = ooModel?.c?.a?.c?.n ?? name;
                     ooModel.c = null;
@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel
                     ooModel.w.a = (ooModel.w.a ?? new oo.AlternateChoice());
                     ooModel.w.a.f = (ooModel.c ?? new oo.GraphicFrame());
                     ooModel.w.a.f.c = (ooModel.w.a.f.c ?? new oo.ShapeTextBody());
-                    ooModel.w.a.f.c.b = (ooModel.w.a.f.c.b ?? new oo.ShapeStyle2());
+                    ooModel.w.a.f.c.b = (ooModel.w.a.f.c.b ?? new oo.GraphicData());
                     ooModel.w.a.f.c.b.i = (ooModel.w.a.f.c.b.i ?? new oo.SlicerProperties());
                     ooModel.w.a.f.c.b.i.b = ooModel?.c?.a?.c?.n ?? name;
                     ooModel.c = null;
