@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>cxnSp</summary>
         public ConnectorData e;
         /// <summary>pic</summary>
-        public PictureData v;
+        public Picture2 v;
         /// <summary>mc:AlternateContent</summary>
         public AlternateContentShape w;
         /// <summary>clientData</summary>
@@ -68,5 +68,21 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         {
             return this.MemberwiseClone();
         }
+    }
+
+    /// <summary>
+    /// A sheet's drawing part as it is written (xdr:wsDr): its anchors in order (c) and the
+    /// alternate content it holds beside them (d).
+    /// </summary>
+    internal class WorksheetDrawing
+    {
+        /// <summary>the anchors</summary>
+        public System.Collections.Generic.List<DrawingAnchor> c = new System.Collections.Generic.List<DrawingAnchor>();
+        /// <summary>mc:AlternateContent beside the anchors</summary>
+        public System.Collections.Generic.IList<AlternateContentShape> d;
+
+        public System.Collections.Generic.List<DrawingAnchor> Anchors { get { return this.c; } }
+
+        public System.Collections.Generic.IList<AlternateContentShape> AlternateContents { get { return this.d; } set { this.d = value; } }
     }
 }
