@@ -646,11 +646,11 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Consumes the rest of the current object without storing anything and always returns
-        /// PageOrientation2.default.
+        /// ChartPageOrientation.default.
         /// </summary>
-        public static PageOrientation2 ReadDefaultOrientation(JsonTokenReader a)
+        public static ChartPageOrientation ReadDefaultOrientation(JsonTokenReader a)
         {
-            PageOrientation2 ch = PageOrientation2.@default;
+            ChartPageOrientation ch = ChartPageOrientation.@default;
             var c = a.Depth;
             while (a.Read())
             {
@@ -689,13 +689,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Reads page setup. "orientation" is a raw integer cast to PageOrientation2, so a number
+        /// Reads page setup. "orientation" is a raw integer cast to ChartPageOrientation, so a number
         /// outside the enum is kept as it is and not rejected. "paperSize", "firstPageNumber" and
         /// "copies" throw OverflowException if they are negative.
         /// </summary>
-        public static PageSetup ReadPageSetup(JsonTokenReader a)
+        public static ChartPageSetup ReadPageSetup(JsonTokenReader a)
         {
-            PageSetup ch = new PageSetup();
+            ChartPageSetup ch = new ChartPageSetup();
             var c = a.Depth;
             while (a.Read())
             {
@@ -718,7 +718,7 @@ namespace GrapeCity.Documents.Excel
 
                         case "orientation":
                             a.Read();
-                            ch.l = (PageOrientation2) Convert.ToInt32(a.Value);
+                            ch.l = (ChartPageOrientation) Convert.ToInt32(a.Value);
                             break;
 
                         case "blackAndWhite":
@@ -760,9 +760,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads print settings by handing each known section to its own reader.
         /// </summary>
-        public static PrintSettings ReadPrintSettings(JsonTokenReader a)
+        public static ChartPrintSettings ReadPrintSettings(JsonTokenReader a)
         {
-            PrintSettings ch = new PrintSettings();
+            ChartPrintSettings ch = new ChartPrintSettings();
             var c = a.Depth;
             while (a.Read())
             {

@@ -2077,7 +2077,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private eqr CreatePrintSettings(PrintSettings p)
+        private eqr CreatePrintSettings(ChartPrintSettings p)
         {
             if (p == null)
             {
@@ -2128,7 +2128,7 @@ namespace GrapeCity.Documents.Excel
             };
         }
 
-        private equ CreatePageSetup(PageSetup p)
+        private equ CreatePageSetup(ChartPageSetup p)
         {
             if (p == null)
             {

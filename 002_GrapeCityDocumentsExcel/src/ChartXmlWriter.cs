@@ -280,7 +280,7 @@ internal partial class ChartXmlWriter
     a.WriteEndObject();
   }
 
-  public static void WritePlaceholder(JsonWriter2 a, PageOrientation2 b)
+  public static void WritePlaceholder(JsonWriter2 a, ChartPageOrientation b)
   {
     a.WriteStartObject();
     a.WriteEndObject();
@@ -303,7 +303,7 @@ internal partial class ChartXmlWriter
     a.WriteEndObject();
   }
 
-  public static void WritePageSetup(JsonWriter2 a, PageSetup b)
+  public static void WritePageSetup(JsonWriter2 a, ChartPageSetup b)
   {
     a.WriteStartObject();
     if (b != null)
@@ -321,7 +321,7 @@ internal partial class ChartXmlWriter
     a.WriteEndObject();
   }
 
-  public static void WritePrintSettings(JsonWriter2 a, PrintSettings b)
+  public static void WritePrintSettings(JsonWriter2 a, ChartPrintSettings b)
   {
     a.WriteStartObject();
     if (b != null)

@@ -99,3 +99,46 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The print settings of a chart sheet's chart (c:printSettings): its header and footer (e),
+    /// page margins (f), page setup (g) and the id of its legacy header/footer drawing (h).
+    /// </summary>
+    internal class ChartPrintSettings
+    {
+        public HeaderFooter e;
+        public PageMargins f;
+        public ChartPageSetup g;
+        /// <summary>legacyDrawingHF: its relationship id.</summary>
+        public string h;
+    }
+
+    /// <summary>
+    /// The page setup of a chart's print settings (c:pageSetup): paper size (j), first page number
+    /// (k), orientation (l), black and white (m), draft (n), whether the first page number is used
+    /// (o), horizontal (p) and vertical (q) resolution and the number of copies (r), with the
+    /// schema's defaults.
+    /// </summary>
+    internal class ChartPageSetup
+    {
+        public uint j = 1;
+        public uint k = 1;
+        public ChartPageOrientation l;
+        public bool m;
+        public bool n;
+        public bool o;
+        public int p = 600;
+        public int q = 600;
+        public uint r = 1;
+    }
+
+    /// <summary>The orientation of a chart's printed page (ST_PageSetupOrientation).</summary>
+    internal enum ChartPageOrientation
+    {
+        @default,
+        portrait,
+        landscape,
+    }
+}

@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>txPr</summary>
         public TextPropertiesModel ah;
         public ExternalData ai;
-        public PrintSettings aj;
+        public ChartPrintSettings aj;
         public UserShapes ak;
         public ExtensionListWithFlag al;
         /// <summary>The data of an extended (chartex) chart.</summary>
