@@ -4,6 +4,7 @@ using System.IO;
 using GrapeCity.Documents.Excel.AutoIo.Chart;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
+using ChartModel = GrapeCity.Documents.Excel.Drawing.OOModels.ChartModel;
 using Newtonsoft.Json;
 #nullable disable
 namespace GrapeCity.Documents.Excel;
