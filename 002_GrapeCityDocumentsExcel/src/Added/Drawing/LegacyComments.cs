@@ -1,3 +1,8 @@
+// A comment shape hands the text of its frame on as a list of rich text runs that it names Anchor
+// (ShapeContainer.Anchors, CommentShape2's text frame model; ShapeCollection gives them to the
+// comment as its runs): they are the shared-string runs, RichTextRun (FontRun).
+global using Anchor = GrapeCity.Documents.Excel.RichTextRun;
+
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -119,6 +124,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         public IList<RichTextRun> Runs
+        {
+            get { return this.l; }
+            set { this.l = value; }
+        }
+
+        /// <summary>The runs as the comment shape hands them on (ShapeContainer.Anchors).</summary>
+        public IList<RichTextRun> Anchors
         {
             get { return this.l; }
             set { this.l = value; }

@@ -6,3 +6,4 @@
 // order, which the pivot cache reader fills from fieldGroup/rangePr groupBy.
 global using CalcAnchor = GrapeCity.Documents.Excel.GroupByType;
 
+
