@@ -1,3 +1,7 @@
+// The comment serializer names a note's shape LegacyCommentShape (Fill, Line, Locked, TextFrame,
+// Width, Height, Visible, PlacementOption): it is the comment shape of the drawing model,
+// CommentShape2.
+global using LegacyCommentShape = GrapeCity.Documents.Excel.Drawing.CommentShape2;
 // A comment shape hands the text of its frame on as a list of rich text runs that it names Anchor
 // (ShapeContainer.Anchors, CommentShape2's text frame model; ShapeCollection gives them to the
 // comment as its runs): they are the shared-string runs, RichTextRun (FontRun).
