@@ -382,7 +382,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.ab = cell.ShrinkToFit;
             run.ad = alignment;
             run.ae = cell.VerticalAlignment;
-            run.ag = cell.Orientation;
+            // A cell's text turns up by 1 to 90 degrees and down by -1 to -90 (drawn as 91 to 180), or
+            // stands stacked (255).
+            int orientation = cell.Orientation;
+            run.ag = orientation < 0 && orientation >= -90 ? 90 - orientation : orientation;
             texts.Add(run);
         }
 
