@@ -13,8 +13,10 @@ namespace GrapeCity.Documents.Excel
     /// section's picture where a text has &amp;G, at the picture's own width and height), and inside
     /// the margins the cells it prints: the title rows and columns repeated before the page's own
     /// rows and columns, the tail rows and columns after them, with their fills, texts and borders,
-    /// the gridlines when the page settings print them, the headings when the page shows them, and
-    /// the sheet's background picture when the export prints it. Sizes are scaled by the page's
+    /// the gridlines when the page settings print them, the headings when the page shows them, the
+    /// sheet's drawings that fall on the page's own cells (PageDrawingBuilder, with the form controls
+    /// when the export draws them), and the sheet's background picture when the export prints it.
+    /// Sizes are scaled by the page's
     /// zoom; the cell area is centred when the page settings say so.
     /// </summary>
     internal class chr
@@ -28,6 +30,7 @@ namespace GrapeCity.Documents.Excel
         private readonly bool printBackgroundPicture;
         private readonly bool printTransparentCell;
         private readonly Dictionary<BorderLineStyle, CustomBorderStyle> borderOptions;
+        private readonly bool formFields;
         private RichTextNode content;
 
         /// <summary>The width of the page (points).</summary>
@@ -40,8 +43,8 @@ namespace GrapeCity.Documents.Excel
         /// A page of the sheet's print model. pageIndex is where the page stands in the document (its
         /// number when the page was not numbered), pageCount the number &amp;N prints; the flags say
         /// whether the sheet's background picture is printed and whether cell fills that are partly
-        /// transparent are printed; borderOptions gives border styles other widths. Form fields are
-        /// not drawn on a printed sheet page (formFields).
+        /// transparent are printed; borderOptions gives border styles other widths; formFields draws
+        /// the sheet's form controls as they are (the drawing layer's forms).
         /// </summary>
         public chr(PrintContext context, bool includeAutoMergedCells, PageInfo page, int pageIndex, int pageCount,
             bool printBackgroundPicture, bool printTransparentCell, Dictionary<BorderLineStyle, CustomBorderStyle> borderOptions, bool formFields)
@@ -54,6 +57,7 @@ namespace GrapeCity.Documents.Excel
             this.pageCount = pageCount;
             this.printBackgroundPicture = printBackgroundPicture;
             this.printTransparentCell = printTransparentCell;
+            this.formFields = formFields;
             this.borderOptions = borderOptions;
             this.l = page.PageSettings.PaperWidth;
             this.m = page.PageSettings.PaperHeight;
@@ -159,9 +163,27 @@ namespace GrapeCity.Documents.Excel
                 picture.fk = Drawing.ImageType.Unknown;
                 items.Add(picture);
             }
+            CellLayoutPass body = null;
             foreach (CellLayoutPass block in blocks)
             {
                 AddPart(items, block.Build(), left + headingWidth + block.Left, top + headingHeight + block.Top);
+                if (block.Row == range.Row && block.Column == range.Column)
+                {
+                    body = block;
+                }
+            }
+            if (body != null)
+            {
+                // The sheet's drawings (pictures, shapes, charts, controls) that fall on the page's
+                // own cells, laid out from their top-left corner; they are drawn at the page's zoom.
+                PageDrawingBuilder drawings = new PageDrawingBuilder(this.context,
+                    new CellRange5(range.Row, range.Column, range.RowCount, range.ColumnCount), settings, this.formFields);
+                RichTextNode layer = drawings.Build();
+                if (layer != null && zoom != 1d)
+                {
+                    layer.avh(zoom, zoom);
+                }
+                AddPart(items, layer, left + headingWidth + body.Left, top + headingHeight + body.Top);
             }
             if (rowHeadings != null)
             {

@@ -123,6 +123,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The factor sizes and fonts are printed at (1 is 100 %).</summary>
         public double Zoom { get; set; } = 1d;
 
+        /// <summary>The block's first row.</summary>
+        public int Row => this.firstRow;
+
+        /// <summary>The block's first column.</summary>
+        public int Column => this.firstColumn;
+
         /// <summary>
         /// Lays out the cells of rows firstRow to lastRow and columns firstColumn to lastColumn of the
         /// print model's sheet with the page settings; printTransparentCell prints fills that are
