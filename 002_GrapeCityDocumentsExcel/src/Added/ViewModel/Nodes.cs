@@ -370,6 +370,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public LineDashStyle ev;
 
+        /// <summary>The radius of the outline's soft edges (points; 0 for none).</summary>
+        public double SoftEdgeRadius { get; set; }
+
+        /// <summary>The turns of the soft edges' shadows (angle, flip, centre).</summary>
+        public List<Tuple<double, int, Vector2>> SoftEdges { get; set; } = new List<Tuple<double, int, Vector2>>();
+
         public RectangleShape2(RectD bounds, ColorValue color, double width)
         {
             this.h = bounds;
@@ -464,6 +470,62 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public double fg = 1d;
 
         public double fh = 1d;
+
+        /// <summary>The clip of the picture (i).</summary>
+        public RectD? ClipRect
+        {
+            get { return this.i; }
+            set { this.i = value; }
+        }
+
+        /// <summary>The box a fill brush is made for (ew).</summary>
+        public RectD? SourceRect
+        {
+            get { return this.ew; }
+            set { this.ew = value; }
+        }
+
+        public bool Grayscale
+        {
+            get { return this.ey; }
+            set { this.ey = value; }
+        }
+
+        public byte[] ImageData
+        {
+            get { return this.ez; }
+            set { this.ez = value; }
+        }
+
+        public IFillFormat Fill
+        {
+            get { return this.aj; }
+            set { this.aj = value; }
+        }
+
+        public double PictureTransparency
+        {
+            get { return this.fb; }
+            set { this.fb = value; }
+        }
+
+        public ImageType ImageType
+        {
+            get { return this.fk; }
+            set { this.fk = value; }
+        }
+
+        /// <summary>The radius of the picture's soft edges (points; 0 for none).</summary>
+        public double SoftEdgeRadius { get; set; }
+
+        /// <summary>The turns of the soft edges' shadows (angle, flip, centre).</summary>
+        public List<Tuple<double, int, Vector2>> SoftEdges { get; set; }
+
+        /// <summary>Whether the picture can be drawn (its image could be read).</summary>
+        public bool IsRenderable { get; set; } = true;
+
+        /// <summary>The angle of the picture's shadow (degrees).</summary>
+        public double ShadowAngle { get; set; }
 
         /// <summary>Draws the picture inside its box by dx on the left and right and dy at the top and bottom.</summary>
         public void a(double dx, double dy)
