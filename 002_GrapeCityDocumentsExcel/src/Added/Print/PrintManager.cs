@@ -111,6 +111,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The workbook the sheet is measured with and the vertical zoom of the print (also g).</summary>
         public PrintContextSettings Settings { get; }
 
+        /// <summary>The settings (Settings), as the preview names them.</summary>
+        public PrintContextSettings Options => this.Settings;
+
         public PrintContextSettings g => this.Settings;
 
         /// <summary>What the sheet's drawings are laid out with (the workbook and the text measurer).</summary>
@@ -245,6 +248,9 @@ namespace GrapeCity.Documents.Excel
         public TextMeasurerBase Measurer => SharedPdfTextMeasurer.Instance;
 
         public double g => this.ZoomFactor;
+
+        /// <summary>The factor the printed height is divided by (ZoomFactor), as the preview names it.</summary>
+        public double PrintPreviewScale => this.ZoomFactor;
     }
 
     /// <summary>
@@ -283,6 +289,12 @@ namespace GrapeCity.Documents.Excel
             double width = this.Columns.GetSize(range.Column, range.Column + range.ColumnCount - 1);
             double height = this.Rows.GetSize(range.Row, range.Row + range.RowCount - 1);
             return new RectD(x, y, width, height);
+        }
+
+        /// <summary>The box of a cell range (GetPageRect), as the exports name it.</summary>
+        public RectD l(CellRange5 range)
+        {
+            return this.GetPageRect(range);
         }
 
         /// <summary>The grid of the sheet's rows and columns up to the last one its ranges print.</summary>
