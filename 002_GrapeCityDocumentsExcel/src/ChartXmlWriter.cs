@@ -4,6 +4,7 @@ using System.IO;
 using GrapeCity.Documents.Excel.AutoIo.Chart;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
+using ChartModel = GrapeCity.Documents.Excel.Drawing.OOModels.ChartModel;
 using Newtonsoft.Json;
 #nullable disable
 namespace GrapeCity.Documents.Excel;
@@ -280,7 +281,7 @@ internal partial class ChartXmlWriter
     a.WriteEndObject();
   }
 
-  public static void WritePlaceholder(JsonWriter2 a, PageOrientation2 b)
+  public static void WritePlaceholder(JsonWriter2 a, ChartPageOrientation b)
   {
     a.WriteStartObject();
     a.WriteEndObject();
@@ -303,7 +304,7 @@ internal partial class ChartXmlWriter
     a.WriteEndObject();
   }
 
-  public static void WritePageSetup(JsonWriter2 a, PageSetup b)
+  public static void WritePageSetup(JsonWriter2 a, ChartPageSetup b)
   {
     a.WriteStartObject();
     if (b != null)
@@ -321,7 +322,7 @@ internal partial class ChartXmlWriter
     a.WriteEndObject();
   }
 
-  public static void WritePrintSettings(JsonWriter2 a, PrintSettings b)
+  public static void WritePrintSettings(JsonWriter2 a, ChartPrintSettings b)
   {
     a.WriteStartObject();
     if (b != null)

@@ -123,6 +123,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The factor sizes and fonts are printed at (1 is 100 %).</summary>
         public double Zoom { get; set; } = 1d;
 
+        /// <summary>The block's first row.</summary>
+        public int Row => this.firstRow;
+
+        /// <summary>The block's first column.</summary>
+        public int Column => this.firstColumn;
+
         /// <summary>
         /// Lays out the cells of rows firstRow to lastRow and columns firstColumn to lastColumn of the
         /// print model's sheet with the page settings; printTransparentCell prints fills that are
@@ -382,7 +388,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             run.ab = cell.ShrinkToFit;
             run.ad = alignment;
             run.ae = cell.VerticalAlignment;
-            run.ag = cell.Orientation;
+            // A cell's text turns up by 1 to 90 degrees and down by -1 to -90 (drawn as 91 to 180), or
+            // stands stacked (255).
+            int orientation = cell.Orientation;
+            run.ag = orientation < 0 && orientation >= -90 ? 90 - orientation : orientation;
             texts.Add(run);
         }
 
