@@ -1,0 +1,125 @@
+using System;
+using System.Globalization;
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The chart part's JSON (the sjs chart, ChartXmlWriter): the value elements, written as their
+    /// bare value where a property names them (as the legend position is read), and the chartex
+    /// data's formula and numeric dimension objects, written as ChartModelReader reads them.
+    /// </summary>
+    internal partial class ChartXmlWriter
+    {
+        /// <summary>A boolean element (CT_Boolean): its value.</summary>
+        public static void ar(JsonWriter2 a, BooleanValue b)
+        {
+            a.WriteValue(b.c);
+        }
+
+        /// <summary>An unsigned number element (CT_UnsignedInt: an index, a count): its value.</summary>
+        public static void au(JsonWriter2 a, UnsignedIntValue b)
+        {
+            a.WriteValue((double)b.b);
+        }
+
+        /// <summary>The language of a chart (c:lang): its tag.</summary>
+        public static void bj(JsonWriter2 a, LanguageValue b)
+        {
+            a.WriteValue(b.b);
+        }
+
+        /// <summary>The legacy header and footer drawing of a chart's print settings: its relationship id.</summary>
+        public static void aw(JsonWriter2 a, string b)
+        {
+            a.WriteValue(b);
+        }
+
+        /// <summary>A chartex data formula: its direction (when given) and its text.</summary>
+        public static void hq(JsonWriter2 a, Drawing.OOModels.FormulaReference b)
+        {
+            a.WriteStartObject();
+            if (b.c.HasValue)
+            {
+                a.WriteProperty("dir", (int)b.c.Value);
+            }
+            if (b.d != null)
+            {
+                a.WriteProperty("formula", b.d);
+            }
+            a.WriteEndObject();
+        }
+
+        /// <summary>
+        /// A chartex numeric dimension: its kind, the formula of its cells, its levels and the
+        /// formula of its name.
+        /// </summary>
+        public static void hs(JsonWriter2 a, NumericDimension b)
+        {
+            a.WriteStartObject();
+            a.WriteProperty("type", (int)b.h);
+            if (b.e != null)
+            {
+                a.WritePropertyName("f");
+                ChartXmlWriter.hq(a, b.e);
+                a.WriteEmptyProperty();
+            }
+            if (b.g != null && b.g.Count > 0)
+            {
+                a.WritePropertyName("lvl");
+                a.WriteStartArray();
+                foreach (Level level in b.g)
+                {
+                    // A level's cached points are not kept, so each level is an empty object, as
+                    // ChartModelReader.ReadLevel reads it.
+                    a.WriteStartObject();
+                    a.WriteEndObject();
+                }
+                a.WriteEndArray();
+                a.WriteEmptyProperty();
+            }
+            if (b.f != null)
+            {
+                a.WritePropertyName("nf");
+                ChartXmlWriter.hq(a, b.f);
+                a.WriteEmptyProperty();
+            }
+            a.WriteEndObject();
+        }
+
+        /// <summary>
+        /// A level of a string dimension: its cached points are not kept, so it is an empty object,
+        /// as ChartModelReader.ReadLevelItem reads it.
+        /// </summary>
+        public static void ht(JsonWriter2 a, DimensionLevelModel b)
+        {
+            a.WriteStartObject();
+            a.WriteEndObject();
+        }
+    }
+
+    /// <summary>The value elements of the chart part's JSON, read as ChartXmlWriter writes them.</summary>
+    internal partial class ChartModelReader
+    {
+        /// <summary>A boolean element: the value after its property name.</summary>
+        private static BooleanValue @as(JsonTokenReader a)
+        {
+            a.Read();
+            return new BooleanValue { c = Convert.ToBoolean(a.Value, CultureInfo.InvariantCulture) };
+        }
+
+        /// <summary>An unsigned number element: the value after its property name.</summary>
+        private static UnsignedIntValue au(JsonTokenReader a)
+        {
+            a.Read();
+            return new UnsignedIntValue { b = Convert.ToUInt32(a.Value, CultureInfo.InvariantCulture) };
+        }
+
+        /// <summary>The legacy header and footer drawing's relationship id.</summary>
+        private static string aw(JsonTokenReader a)
+        {
+            a.Read();
+            return Convert.ToString(a.Value, CultureInfo.InvariantCulture);
+        }
+    }
+}
