@@ -32,3 +32,5 @@ global using fgm = GrapeCity.Documents.Excel.Drawing.OOModels.StringCache;
 global using fqz = GrapeCity.Documents.Excel.Drawing.OOModels.ParentLabelLayout;
 global using frc = GrapeCity.Documents.Excel.Drawing.OOModels.StatisticsVisibility;
 global using fsp = GrapeCity.Documents.Excel.Drawing.OOModels.IndexList;
+// The axis display units of the axis objects (euj.cs): the chart model's dispUnits.
+global using fpc = GrapeCity.Documents.Excel.Drawing.OOModels.fln;

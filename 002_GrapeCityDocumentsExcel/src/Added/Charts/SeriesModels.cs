@@ -47,15 +47,19 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new fgk b;
     }
 
-    /// <summary>An area series (CT_AreaSer).</summary>
+    /// <summary>An area series (CT_AreaSer): how a picture fill is laid out.</summary>
     internal class PictureSeriesElement : CategoryData
     {
+        /// <summary>pictureOptions</summary>
+        public new PictureOptions a;
     }
 
-    /// <summary>A bar series (CT_BarSer): invertIfNegative and the bar shape.</summary>
+    /// <summary>A bar series (CT_BarSer): invertIfNegative, how a picture fill is laid out, the bar shape.</summary>
     internal class BarSeriesElement : CategoryData
     {
         public new BooleanValue a;
+        /// <summary>pictureOptions</summary>
+        public new PictureOptions e;
         public new FlowEnumElement f;
     }
 
