@@ -643,9 +643,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads sp: the macro, textlink, fLocksText and fPublished attributes, and the non-visual,
         /// shape property, style and text body children.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.Shape2 ReadShape2(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody ReadShape2(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.Shape2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.Shape2();
+            GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody result = new GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())
@@ -653,16 +653,16 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.LocalName)
                     {
                         case "macro":
-                            result.q = reader.ReadContentAsString();
+                            result.o = reader.ReadContentAsString();
                             break;
                         case "textlink":
-                            result.r = reader.ReadContentAsString();
+                            result.p = reader.ReadContentAsString();
                             break;
                         case "fLocksText":
-                            result.s = reader.ReadContentAsBoolean();
+                            result.q = reader.ReadContentAsBoolean();
                             break;
                         case "fPublished":
-                            result.t = reader.ReadContentAsBoolean();
+                            result.r = reader.ReadContentAsBoolean();
                             break;
                     }
             }
@@ -679,16 +679,16 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "nvSpPr":
-                            result.m = ChartXmlReader.ReadNonVisualShapeProps(reader);
+                            result.k = ChartXmlReader.ReadNonVisualShapeProps(reader);
                             break;
                         case "spPr":
-                            result.n = ChartXmlReader.ReadShapeProperties(reader);
+                            result.l = ChartXmlReader.ReadShapeProperties(reader);
                             break;
                         case "style":
-                            result.o = ChartXmlReader.ReadShapeStyle2(reader);
+                            result.m = ChartXmlReader.ReadShapeStyle2(reader);
                             break;
                         case "txBody":
-                            result.p = ChartXmlReader.ReadTextBody(reader);
+                            result.n = ChartXmlReader.ReadTextBody(reader);
                             break;
                     }
                 }
@@ -741,9 +741,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads cxnSp: the macro and fPublished attributes and the non-visual, shape property and
         /// style children. No text body is read for a connector.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.Connector ReadConnector(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorData ReadConnector(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.Connector result = new GrapeCity.Documents.Excel.Drawing.OOModels.Connector();
+            GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorData result = new GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorData();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())
