@@ -5,7 +5,6 @@ namespace GrapeCity.Documents.Excel.Drawing
   using System.Globalization;
   using GrapeCity.Documents.Drawing;
   using GrapeCity.Documents.Excel.Resources;
-  using OOModels = GrapeCity.Documents.Excel.Drawing.OOModels;
 
   internal class AutoShapeElement : Shape2
   {

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Returns true when some entry in the owner's list has the anchor's id; a null list gives
         /// false.
         /// </summary>
-        public bool MatchesIdInList(IDrawingAnchor owner, DrawingAnchor anchor)
+        public bool MatchesIdInList(IDrawingAnchor owner, OOModels.DrawingAnchor anchor)
         {
             etd drawings = owner.aai;
             if (drawings == null)
@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Same id test as MatchesIdInShapes's sibling, but only shapes whose flag j is set can
         /// match.
         /// </summary>
-        public bool MatchesIdInShapes(IDrawingAnchor owner, DrawingAnchor anchor)
+        public bool MatchesIdInShapes(IDrawingAnchor owner, OOModels.DrawingAnchor anchor)
         {
             eta shapes = ((gw)owner.aah).cb;
             if (shapes == null)
@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Matches by reference, not by id, so only the same anchor instance counts; returns null
         /// when no control holds it.
         /// </summary>
-        public Shape2 FindControlByObject(IDrawingAnchor owner, DrawingAnchor anchor)
+        public Shape2 FindControlByObject(IDrawingAnchor owner, OOModels.DrawingAnchor anchor)
         {
             foreach (GrapeCity.Documents.Excel.Forms.ControlProperties control in ((gw)owner.aah).ce)
             {

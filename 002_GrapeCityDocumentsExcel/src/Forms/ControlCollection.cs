@@ -162,7 +162,7 @@ namespace GrapeCity.Documents.Excel.Forms
       return result;
     }
 
-    private int GetNextShapeId(ShapeGroup slot = null)
+    private int GetNextShapeId(Drawing.ShapeGroup slot = null)
     {
       ShapeCollection shapes = ((DrawingSheetHost)Worksheet).InnerSheet.Shapes;
 
@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Excel.Forms
       return Guid.NewGuid().ToString();
     }
 
-    internal TControl AddControl<TControl>(double left, double top, double width, double height, FormContextBinding source = null, ShapeGroup group = null) where TControl : ControlBase, new()
+    internal TControl AddControl<TControl>(double left, double top, double width, double height, FormContextBinding source = null, Drawing.ShapeGroup group = null) where TControl : ControlBase, new()
     {
       TControl result = new TControl() { Sheet = this };
       ControlPeer formControlHelper = result.CreateRenderer();

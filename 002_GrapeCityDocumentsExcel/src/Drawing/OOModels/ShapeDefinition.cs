@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// global:: picks the top-level TextBody type. The field named transform uses the TextBody
         /// type that is in scope in this namespace.
         /// </summary>
-        private global::TextBody textBody;
+        private TextBody textBody;
         private PictureShapeProperties location;
         private TextBody transform;
         private ShapeFlags flags;
@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             return result;
         }
 
-        public global::TextBody TextBody
+        public TextBody TextBody
         {
             get
             {

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class ShapeGroup
     {
-        private global::TextBody textBody;
+        private TextBody textBody;
         private PictureShapeProperties location;
         private TextBody transform;
         private ShapeFlags flags;
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             return result;
         }
 
-        public global::TextBody TextBody
+        public TextBody TextBody
         {
             get
             {
