@@ -1054,7 +1054,6 @@ namespace GrapeCity.Documents.Excel
         /// Builds a rule from a range, a value map and the range list it applies to.
         /// </summary>
         bxy CreateRule(CellRange5 a, RangeMap<int> b, System.Collections.Generic.IList<CellRange5> c);
-        pp<int> CombineSpans(System.Collections.Generic.IList<IndexSpan> a, System.Collections.Generic.IList<IndexSpan> b);
         ConditionalFormat AddRule(System.Collections.Generic.IList<int> a, int b, int c, object d);
         ConditionalFormat AddRuleAt(int a, int b);
 
@@ -1331,7 +1330,7 @@ namespace GrapeCity.Documents.Excel
     /// Model of a workbook's sheets, names, styles and calculation state as the formula side sees
     /// it.
     /// </summary>
-    internal interface IWorkbookModel2
+    internal partial interface IWorkbookModel2
     {
         string SheetName { get; }
         string SheetCodeName { get; }
