@@ -604,7 +604,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
       // The third and fourth values are capped at 40, so a larger linked area is exported only in
       // part.
-      var mmsp = new CellRange(formulaResult.m, formulaResult.n, Math.Min(formulaResult.y, 40), Math.Min(formulaResult.z, 40));
+      var mmsp = new CellRange5(formulaResult.m, formulaResult.n, Math.Min(formulaResult.y, 40), Math.Min(formulaResult.z, 40));
       using (var ms = new MemoryStream())
       {
         string sn = null;

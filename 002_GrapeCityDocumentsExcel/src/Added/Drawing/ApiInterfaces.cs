@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>A control of a cell (check box or others) over a range.</summary>
-    internal interface ICellControl
+    public interface ICellControl
     {
     }
 
