@@ -1,7 +1,6 @@
 using GrapeCity.Documents.Fields;
 using GrapeCity.Documents.Word.DataObject;
 using GrapeCity.Documents.Word.OpenXmlSchema;
-using GrapeCity.Documents.Word.Resources;
 using System;
 
 namespace GrapeCity.Documents.Word
