@@ -1182,6 +1182,12 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>The sheet model under the letter the range formats read it by (SheetDataAccess).</summary>
+        internal IWorksheet2 bv_ => _core;
+
+        /// <summary>The sheet's workbook as the culture provider the range fonts and formats take.</summary>
+        internal ICultureProvider bs_ => _core.Workbook as ICultureProvider;
+
         internal int SelectionRow
         {
             get
