@@ -576,5 +576,25 @@ namespace GrapeCity.Documents.Excel
         {
             this.Copy(destination, PasteType.Default);
         }
+
+        // ---- used part, recalculation marks, height ----
+
+        /// <summary>The part of the first area the sheet uses (values, styles and the other parts the type names); null when none.</summary>
+        public IRange GetUsedRange(UsedRangeType type = UsedRangeType.All)
+        {
+            CellRange5 used = this.Core.GetUsedRange(type, this.First);
+            return used.IsEmpty ? null : new RangeImpl(this.sheet, used, SelectionScope.Cell);
+        }
+
+        public IRange UsedRange => this.GetUsedRange(UsedRangeType.All);
+
+        /// <summary>Marks the formulas of the areas to be calculated again.</summary>
+        public void Dirty()
+        {
+            this.Core.Dirty(this.areas);
+        }
+
+        /// <summary>The height of the first area's rows, as the sheet sums its row heights.</summary>
+        public double Height => this.sheet.GetRowHeightRange(this.Row, this.RowCount);
     }
 }
