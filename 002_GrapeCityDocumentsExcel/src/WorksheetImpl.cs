@@ -2000,6 +2000,84 @@ namespace GrapeCity.Documents.Excel
         }
 
         #region IDrawingHost Members
+        // The interface's other names for the theme colour and font (Worksheet2 gives agy/agz),
+        // and what the sheet model answers for this sheet.
+        ColorValue Drawing.IDrawingHost.agy(ThemeColor2 color)
+        {
+            return ((Drawing.IDrawingHost)this).GetThemeColor(color);
+        }
+
+        string Drawing.IDrawingHost.agz(ThemeFont font)
+        {
+            return ((Drawing.IDrawingHost)this).GetThemeFont(font);
+        }
+
+        string Drawing.IDrawingHost.GetThemeFontName(ThemeFont font)
+        {
+            return ((Drawing.IDrawingHost)this).GetThemeFont(font);
+        }
+
+        no Drawing.IDrawingHost.aha()
+        {
+            return SpreadsheetDocument.CurrentApplication;
+        }
+
+        IWorkbook2 Drawing.IDrawingHost.Workbook
+        {
+            get { return _core.Workbook as IWorkbook2; }
+        }
+
+        ICoreHost Drawing.IDrawingHost.aaj
+        {
+            get { return _core.Workbook; }
+        }
+
+        Drawing.eyo Drawing.IDrawingHost.po
+        {
+            get { return ((Drawing.IDrawingHost)_core).po; }
+        }
+
+        /// <summary>The model's shape lists (the public Shapes/BackgroundPictures wrap them).</summary>
+        Drawing.ShapeCollection Drawing.IDrawingHost.Shapes
+        {
+            get { return _core.Shapes; }
+        }
+
+        Drawing.ShapeCollection Drawing.IDrawingHost.BackgroundPictures
+        {
+            get { return _core.BackgroundPictures; }
+        }
+
+        /// <summary>This sheet, which exports ranges as images.</summary>
+        object Drawing.IDrawingHost.bp
+        {
+            get { return this; }
+        }
+
+        int Drawing.IDrawingHost.ahw(double position, RenderTarget kind, out double offset)
+        {
+            return _core.GetColumnAt(position, kind, out offset);
+        }
+
+        int Drawing.IDrawingHost.ahx(double position, RenderTarget kind, out double offset)
+        {
+            return _core.GetRowAt(position, kind, out offset);
+        }
+
+        CellFormat4 Drawing.IDrawingHost.ahm(int row, int column)
+        {
+            return _core.GetCellFormat(row, column);
+        }
+
+        object Drawing.IDrawingHost.iv(int row, int column, bool formatted, bool evaluate)
+        {
+            if (formatted)
+            {
+                return _core.GetCellText(row, column, true);
+            }
+            return _core.GetCellValue(row, column, false, evaluate);
+        }
+
         ColorValue Drawing.IDrawingHost.GetThemeColor(ThemeColor2 themeColor)
         {
             return ParentWorkbook.GetModelStyle(themeColor);
