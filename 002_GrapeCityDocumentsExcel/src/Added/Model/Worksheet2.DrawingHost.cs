@@ -71,5 +71,17 @@ namespace GrapeCity.Documents.Excel
             }
             return this.GetCellValue(row, column, false, evaluate);
         }
+
+        /// <summary>A worksheet is no chart sheet.</summary>
+        bool IDrawingAnchor.IsChartSheet
+        {
+            get { return false; }
+        }
+
+        /// <summary>The format of a cell, for the shapes anchored on it.</summary>
+        CellFormat4 IDrawingAnchor.ahd(int row, int column)
+        {
+            return this.GetCellFormat(row, column);
+        }
     }
 }
