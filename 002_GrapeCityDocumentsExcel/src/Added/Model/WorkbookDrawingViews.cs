@@ -1,3 +1,8 @@
+// A note of a cell as the comment shapes and the shape list name it (CellComment: Location,
+// Range, Anchors, Author, Clone, Detach) is the classic comment the sheet's note list holds
+// (LegacyComment: the cell, the author, the runs, the shape options).
+global using CellComment = GrapeCity.Documents.Excel.LegacyComment;
+
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel.Drawing
