@@ -8,3 +8,7 @@ global using ICoreHost = GrapeCity.Documents.Excel.IWorkbookDocument;
 // IWorksheetOperations (Worksheet2.Charts): the same Owner, Layout (StyleSheet), GetIndexRanges,
 // GetIndexRangeList and GetRowIndices; IWorksheetOperations.GetPrintArea itself gives a SheetModel.
 global using SheetModel = GrapeCity.Documents.Excel.IWorksheetOperations;
+// Workbook2 (the other version's internal workbook model, Workbook.cs kept out) is, in the files
+// that stay, SpreadsheetDocument: CheckBoxStyles.cs's style map over a workbook's sheets and
+// ImageEmbedder.cs take the workbook model under that name.
+global using Workbook2 = GrapeCity.Documents.Excel.SpreadsheetDocument;
