@@ -73,6 +73,15 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal interface ete
     {
     }
+
+    /// <summary>
+    /// A note of a comment list as the drawing side holds it (DS.Documents.Excel.Core.cs's
+    /// Comment2 is the one kind): a copy of it (cb).
+    /// </summary>
+    internal interface IComment2
+    {
+        IComment2 cb();
+    }
 }
 
 namespace GrapeCity.Documents.Excel
