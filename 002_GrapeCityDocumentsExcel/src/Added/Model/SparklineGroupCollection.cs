@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
     /// A sheet's sparkline groups (Worksheet2.Filters): the groups, the sheet they sit on and the
     /// workbook model their source formulas are parsed by; the sparklines follow the sheet's row
     /// and column inserts, pastes, merges and clears, and sheet renames reach their source formulas.
-    /// A sparkline sits at the cell of its Range (g the row, h the column).
+    /// A sparkline sits at the cell of its Range (Row2, Column2).
     /// </summary>
     internal class SparklineGroupCollection
     {
@@ -61,17 +61,20 @@ namespace GrapeCity.Documents.Excel
 
         private static int RowOf(Sparkline2 sparkline)
         {
-            return sparkline.Range.g;
+            return sparkline.Range.Row2;
         }
 
         private static int ColumnOf(Sparkline2 sparkline)
         {
-            return sparkline.Range.h;
+            return sparkline.Range.Column2;
         }
 
         private static void MoveTo(Sparkline2 sparkline, int row, int column)
         {
-            sparkline.Range = new CellRange(row, column, 1, 1);
+            CellRange moved = sparkline.Range.Copy();
+            moved.Row2 = row;
+            moved.Column2 = column;
+            sparkline.Range = moved;
         }
 
         private static bool IsIn(CellRange5 range, int row, int column)
@@ -100,8 +103,8 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (CellRange range in ranges)
             {
-                int row = range.g;
-                int column = range.h;
+                int row = range.Row2;
+                int column = range.Column2;
                 this.RemoveWhere((r, c) => r == row && c == column);
             }
         }

@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The sheet the reference names (this one when it names none); null for a sheet the book lacks.</summary>
         public IWorksheet3 GetSheetFor(CellReference reference)
         {
-            if (reference == null || string.IsNullOrEmpty(reference.SheetName))
+            if (string.IsNullOrEmpty(reference.SheetName))
             {
                 return this;
             }
