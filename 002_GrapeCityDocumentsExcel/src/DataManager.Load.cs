@@ -388,9 +388,9 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private static CellStyle CreateCheckBox2013ControlProperties(bool v)
+        private static AutoIo.Styles.CellStyle CreateCheckBox2013ControlProperties(bool v)
         {
-            var result = new CellStyle()
+            var result = new AutoIo.Styles.CellStyle()
             {
                 bh = "5",
                 ay = new BoxSizeInfo()
@@ -410,7 +410,7 @@ namespace GrapeCity.Documents.Excel
         /// Splits the ranges into two groups. Cells found by the BoolCells lookup with true go to
         /// the checked group, and all other cells go to the unchecked group.
         /// </summary>
-        private static void AddCheckBox(Worksheet2 sheet, IEnumerable<CellRange5> addresses, CellGrid2<CellStyle> props, CellStyle controlOnFalse, CellStyle controlOnTrue)
+        private static void AddCheckBox(Worksheet2 sheet, IEnumerable<CellRange5> addresses, CellGrid2<AutoIo.Styles.CellStyle> props, AutoIo.Styles.CellStyle controlOnFalse, AutoIo.Styles.CellStyle controlOnTrue)
         {
             var list = addresses?.ToList();
             if (list == null || list.Count == 0)
