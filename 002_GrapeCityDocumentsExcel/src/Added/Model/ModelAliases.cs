@@ -14,3 +14,7 @@ global using StringCollator = GrapeCity.Documents.Excel.FormatContext.TextCompar
 // ToJsonString) is RawJsonBase, the cell value kept as its own JSON text (GetRawJson /
 // ToJsonString), the base SparklineExValueItem.cs names.
 global using SparklineExValueBase = GrapeCity.Documents.Excel.RawJsonBase;
+// AlignmentRecord (Worksheet2.Alignments' per-cell value, SpreadsheetDocument.FormatCache's item) is
+// the cell's attached file as the sheet JSON keeps it, AttachmentData2 (Type, Name, DataUrl): the
+// attachments object maps an id to one, a cell's "d" names the id (e002p, requests 07:48).
+global using AlignmentRecord = GrapeCity.Documents.Excel.AttachmentData2;

@@ -225,30 +225,11 @@ namespace GrapeCity.Documents.Excel
         public CalcOperand GetEntireRange(CellRange5 range)
         {
             CalcOperand result = new CalcOperand();
-            int end = Math.Min(range.EndColumn, columns.Count);
-            for (int c = Math.Max(range.Column, 0); c < end; c++)
+            foreach (var (store, run, column, row, _) in StoredSlots(range, r => r.iml == ValueFlags.Error || r.iml == ValueFlags.Formula))
             {
-                CellValueStore store = columns[c];
-                if (store == null)
+                if (run.iml == ValueFlags.Error || store.GetValueObject(row, true) is CalcError)
                 {
-                    continue;
-                }
-                for (int i = 0; i < store.RunCount; i++)
-                {
-                    SegmentInfo run = store.Runs[i];
-                    if (run.iml != ValueFlags.Error && run.iml != ValueFlags.Formula)
-                    {
-                        continue;
-                    }
-                    int start = Math.Max(run.c, range.Row);
-                    int stop = Math.Min(run.e, range.EndRow);
-                    for (int r = start; r < stop; r++)
-                    {
-                        if (run.iml == ValueFlags.Error || store.GetValueObject(r, true) is CalcError)
-                        {
-                            result.o(new CellRange5(r, c, 1, 1));
-                        }
-                    }
+                    result.o(new CellRange5(row, column, 1, 1));
                 }
             }
             return result;
@@ -257,31 +238,12 @@ namespace GrapeCity.Documents.Excel
         private CalcOperand FormulaCellsCalling(CellRange5 range, string call)
         {
             CalcOperand result = new CalcOperand();
-            int end = Math.Min(range.EndColumn, columns.Count);
-            for (int c = Math.Max(range.Column, 0); c < end; c++)
+            foreach (var (store, _, column, row, _) in StoredSlots(range, r => r.iml == ValueFlags.Formula))
             {
-                CellValueStore store = columns[c];
-                if (store == null)
+                string text = store.GetFormulaText(row);
+                if (text != null && text.IndexOf(call, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    continue;
-                }
-                for (int i = 0; i < store.RunCount; i++)
-                {
-                    SegmentInfo run = store.Runs[i];
-                    if (run.iml != ValueFlags.Formula)
-                    {
-                        continue;
-                    }
-                    int start = Math.Max(run.c, range.Row);
-                    int stop = Math.Min(run.e, range.EndRow);
-                    for (int r = start; r < stop; r++)
-                    {
-                        string text = store.GetFormulaText(r);
-                        if (text != null && text.IndexOf(call, StringComparison.OrdinalIgnoreCase) >= 0)
-                        {
-                            result.o(new CellRange5(r, c, 1, 1));
-                        }
-                    }
+                    result.o(new CellRange5(row, column, 1, 1));
                 }
             }
             return result;
@@ -565,28 +527,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Calls the action for every stored formula cell of the range: its column store, row and slot.</summary>
         private void ForEachFormulaSlot(CellRange5 range, Action<CellValueStore, int, int> action)
         {
-            int end = (int)Math.Min((long)range.Column + range.ColumnCount, columns.Count);
-            for (int c = Math.Max(range.Column, 0); c < end; c++)
+            foreach (var (store, _, _, row, slot) in StoredSlots(range, r => r.iml == ValueFlags.Formula))
             {
-                CellValueStore store = columns[c];
-                if (store == null)
-                {
-                    continue;
-                }
-                for (int i = 0; i < store.RunCount; i++)
-                {
-                    SegmentInfo run = store.Runs[i];
-                    if (run.iml != ValueFlags.Formula)
-                    {
-                        continue;
-                    }
-                    int start = Math.Max(run.c, range.Row);
-                    int stop = (int)Math.Min(run.e, (long)range.Row + range.RowCount);
-                    for (int r = start; r < stop; r++)
-                    {
-                        action(store, r, r - run.c + run.b);
-                    }
-                }
+                action(store, row, slot);
             }
         }
     }

@@ -756,7 +756,19 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private IEnumerable<object> StoredValues(CellRange5 range)
         {
-            int end = Math.Min(range.EndColumn, columns.Count);
+            foreach (var (store, _, _, row, _) in StoredSlots(range, null))
+            {
+                yield return store.GetValueObject(row, true);
+            }
+        }
+
+        /// <summary>
+        /// The stored cells of a range, column by column: the column's store, the run that holds the
+        /// cell, the column, the row and its slot in the run's values; <paramref name="take"/> (when given) picks the runs.
+        /// </summary>
+        private IEnumerable<(CellValueStore Store, SegmentInfo Run, int Column, int Row, int Slot)> StoredSlots(CellRange5 range, Func<SegmentInfo, bool> take)
+        {
+            int end = (int)Math.Min((long)range.Column + range.ColumnCount, columns.Count);
             for (int c = Math.Max(range.Column, 0); c < end; c++)
             {
                 CellValueStore store = columns[c];
@@ -767,11 +779,15 @@ namespace GrapeCity.Documents.Excel
                 for (int i = 0; i < store.RunCount; i++)
                 {
                     SegmentInfo run = store.Runs[i];
+                    if (take != null && !take(run))
+                    {
+                        continue;
+                    }
                     int start = Math.Max(run.c, range.Row);
-                    int stop = Math.Min(run.e, range.EndRow);
+                    int stop = (int)Math.Min(run.e, (long)range.Row + range.RowCount);
                     for (int r = start; r < stop; r++)
                     {
-                        yield return store.GetValueObject(r, true);
+                        yield return (store, run, c, r, r - run.c + run.b);
                     }
                 }
             }
