@@ -214,6 +214,9 @@ namespace GrapeCity.Documents.Excel
             Flags = ProtectionFlags.None;
         }
 
+        /// <summary>Clear under the letter the style path calls it by (Worksheet2.6.cs), as the other parts name it.</summary>
+        public void aqe() => Clear();
+
         /// <summary>
         /// Marks both properties as set without changing their values.
         /// </summary>
