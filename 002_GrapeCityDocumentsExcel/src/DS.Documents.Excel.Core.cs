@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Excel
 
 		internal Comment2 GetComment(int row, int column)
 		{
-			return this.index.c(row, column);
+			return this.index.Get(row, column);
 		}
 
 		private void AddSortedComment(int key)
