@@ -2100,6 +2100,48 @@ namespace GrapeCity.Documents.Excel
                 throw new InvalidOperationException();
             }
         }
+
+        /// <summary>The members a drawing asks of its host that the sheet model answers.</summary>
+        private Drawing.IDrawingHost CoreHost
+        {
+            get { return (Drawing.IDrawingHost)_core; }
+        }
+
+        ThemeSchemeInfo Drawing.IDrawingHost.GetThemeScheme()
+        {
+            return this.CoreHost.GetThemeScheme();
+        }
+
+        double Drawing.IDrawingHost.avf(RenderTarget kind, int index, int count)
+        {
+            return this.CoreHost.avf(kind, index, count);
+        }
+
+        object Drawing.IDrawingHost.ControlHost
+        {
+            get { return this.CoreHost.ControlHost; }
+        }
+
+        object Drawing.IDrawingHost.aao
+        {
+            get { return this.CoreHost.aao; }
+        }
+
+        Drawing.IControlShapeSheet Drawing.IDrawingHost.ControlSheet
+        {
+            get { return this.CoreHost.ControlSheet; }
+        }
+
+        Drawing.IShapeAdapter Drawing.IDrawingHost.ShapeAdapter
+        {
+            get { return this.CoreHost.ShapeAdapter; }
+        }
+
+        Drawing.IItemSource Drawing.IDrawingHost.ItemSource
+        {
+            get { return this.CoreHost.ItemSource; }
+            set { this.CoreHost.ItemSource = value; }
+        }
         #endregion
 
         #region IWorksheetDrawing Members

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using GrapeCity.Documents.Excel.Drawing;
 
 namespace GrapeCity.Documents.Excel
@@ -82,6 +83,75 @@ namespace GrapeCity.Documents.Excel
         CellFormat4 IDrawingAnchor.ahd(int row, int column)
         {
             return this.GetCellFormat(row, column);
+        }
+
+        /// <summary>The workbook's theme (its colour and font schemes), as a chart asks its host.</summary>
+        ThemeSchemeInfo IDrawingHost.GetThemeScheme()
+        {
+            return this.Book.Events.Theme;
+        }
+
+        /// <summary>
+        /// The height of count rows from index on in kind's units (so avf(kind, 0, a) is the top of
+        /// row a): the rows' sizes as the sheet measures them, hidden rows counting 0.
+        /// </summary>
+        double IDrawingHost.avf(RenderTarget kind, int index, int count)
+        {
+            double sum = 0d;
+            for (int i = 0; i < count; i++)
+            {
+                sum += this.GetAverage(kind, index + i);
+            }
+            return sum;
+        }
+
+        /// <summary>The form controls' host: none until the sheet has controls (the Forms family is not joined yet).</summary>
+        object IDrawingHost.ControlHost
+        {
+            get { return null; }
+        }
+
+        /// <summary>The form controls' sheet object: none until the sheet has controls.</summary>
+        object IDrawingHost.aao
+        {
+            get { return null; }
+        }
+
+        IControlShapeSheet IDrawingHost.ControlSheet
+        {
+            get { return null; }
+        }
+
+        IShapeAdapter IDrawingHost.ShapeAdapter
+        {
+            get { return null; }
+        }
+
+        /// <summary>The parts the sheet's controls list their items from, as a control sets them.</summary>
+        IItemSource IDrawingHost.ItemSource { get; set; }
+
+        /// <summary>The drawing object of the public sheet this model belongs to.</summary>
+        IDrawingObject IDrawingHost.DrawingObject
+        {
+            get { return ((IDrawingHost)this.Tag2).DrawingObject; }
+        }
+
+        /// <summary>The sheet's drawing layer (its pictures, shapes and charts by anchor).</summary>
+        DrawingLayout IDrawingAnchor.Layout
+        {
+            get { return this.Pictures; }
+        }
+
+        /// <summary>The sheet's threaded comments.</summary>
+        IEnumerable<CommentThread> IDrawingAnchor.CommentsThreaded
+        {
+            get { return this.CommentsThreaded; }
+        }
+
+        /// <summary>Adds a threaded comment to the sheet's list.</summary>
+        void IDrawingAnchor.AddThreadedComment(CommentThread thread)
+        {
+            this.CommentsThreaded.Add(thread);
         }
     }
 }
