@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial interface ISheet
     {
-        bool an { get; }
+        bool an { get; set; }
 
         CellRefSet ao { get; }
 
