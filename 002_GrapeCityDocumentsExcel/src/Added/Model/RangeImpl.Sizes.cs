@@ -25,6 +25,16 @@ namespace GrapeCity.Documents.Excel
             set { this.sheet.SetRowsHeightPixel(this.areas, value); }
         }
 
+        /// <summary>
+        /// The first row's height in points (the unit Height sums in, RenderTarget.Pdf); set: every
+        /// row of the areas, through the sheet's pixel setter at 96 pixels to 72 points.
+        /// </summary>
+        public double RowHeight
+        {
+            get { return this.sheet.GetRowHeight(RenderTarget.Pdf, this.Row); }
+            set { this.sheet.SetRowsHeightPixel(this.areas, value * 96d / 72d); }
+        }
+
         /// <summary>The width of the first area's columns, as the sheet sums them.</summary>
         public double Width
         {

@@ -531,6 +531,21 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>The areas, each grown until no merged area it touches is cut (the sheet's merge view).</summary>
+        public IRange EntireMergeArea
+        {
+            get
+            {
+                List<CellRange5> grown = new List<CellRange5>(this.areas.Count);
+                foreach (CellRange5 area in this.areas)
+                {
+                    CellRange5 whole = this.Core.GetMergeArea(area, false);
+                    grown.Add(whole.IsEmpty ? area : whole);
+                }
+                return new RangeImpl(this.sheet, grown, this.scope);
+            }
+        }
+
         // ---- clearing, inserting, deleting, copying ----
 
         public void Clear()
