@@ -546,6 +546,21 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>Makes the range the sheet's selection (grown over merged areas; its first cell active).</summary>
+        public void Select()
+        {
+            this.sheet.SetSelection(this);
+        }
+
+        /// <summary>
+        /// Makes the range's first cell the active cell: inside the selection only the active cell
+        /// moves, else the range becomes the selection.
+        /// </summary>
+        public void Activate()
+        {
+            this.sheet.SetActiveSelection(this);
+        }
+
         // ---- clearing, inserting, deleting, copying ----
 
         public void Clear()
