@@ -880,7 +880,7 @@ namespace GrapeCity.Documents.Excel
         /// <inheritdoc/>
         public etf ds(UsedRangeType type)
         {
-            return new PrintRange(this, GetUsedRange(type, default, ExportMode.Default, false), SelectionScope.Cell);
+            return new etf(this, GetUsedRange(type, default, ExportMode.Default, false), SelectionScope.Cell);
         }
 
 
@@ -959,7 +959,7 @@ namespace GrapeCity.Documents.Excel
         /// <inheritdoc/>
         public etf dt(UsedRangeType type, CellRange5? within)
         {
-            return new PrintRange(this, GetUsedRange(type, within, ExportMode.Json, false), SelectionScope.Cell);
+            return new etf(this, GetUsedRange(type, within, ExportMode.Json, false), SelectionScope.Cell);
         }
 
         private void ExpandByAxes(CellBounds bounds, CellRange5? within, bool exact)
