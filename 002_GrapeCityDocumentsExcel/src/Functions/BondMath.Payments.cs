@@ -6,7 +6,9 @@ namespace GrapeCity.Documents.Excel.Functions
     /// The loan, depreciation and held-to-maturity rules of the financial functions, under the short
     /// names their files call: am the principal and an the interest paid between two periods of a
     /// loan (CUMPRINC, CUMIPMT), ao the linear and ap the degressive French depreciation of a period
-    /// (AMORLINC, AMORDEGRC), a the annual yield of a security paying interest at maturity (YIELDMAT).
+    /// (AMORLINC, AMORDEGRC), a the annual yield of a security paying interest at maturity (YIELDMAT),
+    /// y the modified duration (MDURATION), and the euro currencies' fixed rates and precisions
+    /// (EUROCONVERT: TryGetEuroRate, GetCurrencyPrecision).
     /// </summary>
     internal static partial class BondMath
     {
@@ -186,6 +188,61 @@ namespace GrapeCity.Documents.Excel.Functions
             double yield = (1d + issueToMaturity * rate) / (price / 100d + issueToSettlement * rate) - 1d;
             return yield / settlementToMaturity;
         }
+
+        /// <summary>
+        /// The modified duration (MDURATION) of a bond: its Macaulay duration (FinanceMath.v) over
+        /// one plus the yield of a coupon period.
+        /// </summary>
+        public static double y(double settlement, double maturity, double couponRate, double ytm, int frequency, int basis)
+        {
+            return FinanceMath.v(settlement, maturity, couponRate, ytm, frequency, basis) / (1d + ytm / frequency);
+        }
+
+        /// <summary>
+        /// The fixed rate of a euro member currency (EUROCONVERT): its units per euro, by ISO code in
+        /// any case; false for a code that is no euro currency.
+        /// </summary>
+        public static bool TryGetEuroRate(string code, out double rate)
+        {
+            int index = EuroCurrencyIndex(code);
+            rate = index < 0 ? 0d : EuroRates[index];
+            return index >= 0;
+        }
+
+        /// <summary>
+        /// The decimals a euro currency's amounts are rounded to when they are calculated
+        /// (roundingDecimals, which EUROCONVERT rounds to without full precision) and shown
+        /// (displayDecimals); 2 and 2 for a code that is no euro currency.
+        /// </summary>
+        public static void GetCurrencyPrecision(string code, out int roundingDecimals, out int displayDecimals)
+        {
+            int index = EuroCurrencyIndex(code);
+            roundingDecimals = index < 0 ? 2 : EuroRoundingDecimals[index];
+            displayDecimals = index < 0 ? 2 : EuroDisplayDecimals[index];
+        }
+
+        private static int EuroCurrencyIndex(string code)
+        {
+            if (code == null)
+            {
+                return -1;
+            }
+            for (int i = 0; i < EuroCodes.Length; i++)
+            {
+                if (string.Equals(EuroCodes[i], code, StringComparison.OrdinalIgnoreCase))
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        // The euro and the currencies it replaced, with their irrevocable conversion rates and
+        // their calculation and display precisions.
+        private static readonly string[] EuroCodes = { "BEF", "LUF", "DEM", "ESP", "FRF", "IEP", "ITL", "NLG", "ATS", "PTE", "FIM", "GRD", "SIT", "EUR" };
+        private static readonly double[] EuroRates = { 40.3399, 40.3399, 1.95583, 166.386, 6.55957, 0.787564, 1936.27, 2.20371, 13.7603, 200.482, 5.94573, 340.75, 239.64, 1.0 };
+        private static readonly int[] EuroRoundingDecimals = { 0, 0, 2, 0, 2, 2, 0, 2, 2, 1, 2, 0, 2, 2 };
+        private static readonly int[] EuroDisplayDecimals = { 0, 0, 2, 0, 2, 2, 0, 2, 2, 2, 2, 2, 2, 2 };
     }
 
     /// <summary>
@@ -251,5 +308,11 @@ namespace GrapeCity.Documents.Excel.Functions
             price += last;
             return weighted / price / frequency;
         }
+    }
+
+    /// <summary>The year fraction between two serial dates under a day-count basis under the letter YIELDDISC calls (a = YearFrac).</summary>
+    internal static partial class DiscountMath
+    {
+        public static double a(ref CalcError error, double start, double end, double basis) => YearFrac(ref error, start, end, basis);
     }
 }

@@ -21,6 +21,7 @@ namespace GrapeCity.Documents.Tests.e002n
             // PRICE and DURATION of semiannual bonds.
             Assert.Equal(94.63436, FinanceMath.af(new DateTime(2008, 2, 15), new DateTime(2017, 11, 15), 0.0575, 0.065, 100, 2, 0), 5);
             Assert.Equal(10.9191453, FinanceMath.v(43282, 54058, 0.08, 0.09, 2, 1), 6);
+            Assert.Equal(5.73567, BondMath.y(39448, 42370, 0.08, 0.09, 2, 1), 5);
 
             // YIELDMAT: bought 15 Mar 2008, issued 8 Nov 2007, matures 3 Nov 2008.
             CalcError error = CalcError.None;

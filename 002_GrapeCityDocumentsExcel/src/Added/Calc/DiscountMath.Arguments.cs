@@ -15,6 +15,9 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             return System.Math.Truncate(ValueConverter.ToNumber(argument.Evaluate(state), ref error, scope, culture));
         }
+        /// <summary>The argument read as a whole number under the name EDATE's file calls (TruncateArgument).</summary>
+        public static double ReadNumber(ICalcState state, ref CalcError error, IIndexedValues scope, RangeReference argument, FormatContext culture) => TruncateArgument(state, ref error, scope, argument, culture);
+
         /// <summary>The value read as a number and truncated to a whole number; a conversion error is left in error.</summary>
         public static double TruncateValue(ref CalcError error, IIndexedValues scope, CalcValue value, FormatContext culture)
         {
