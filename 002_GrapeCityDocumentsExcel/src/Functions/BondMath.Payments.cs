@@ -7,7 +7,8 @@ namespace GrapeCity.Documents.Excel.Functions
     /// names their files call: am the principal and an the interest paid between two periods of a
     /// loan (CUMPRINC, CUMIPMT), ao the linear and ap the degressive French depreciation of a period
     /// (AMORLINC, AMORDEGRC), a the annual yield of a security paying interest at maturity (YIELDMAT),
-    /// y the modified duration (MDURATION), and the euro currencies' fixed rates and precisions
+    /// y the modified duration (MDURATION), w and v the price and yield of a bond with an odd last
+    /// coupon period (ODDLPRICE, ODDLYIELD), and the euro currencies' fixed rates and precisions
     /// (EUROCONVERT: TryGetEuroRate, GetCurrencyPrecision).
     /// </summary>
     internal static partial class BondMath
@@ -235,6 +236,82 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
             }
             return -1;
+        }
+
+        /// <summary>
+        /// The price per 100 of face value (ODDLPRICE) of a bond whose last coupon period, from
+        /// lastInterest to maturity, is odd: the redemption and the last coupon (its share of the
+        /// quasi-coupon periods the odd period spans) discounted by simple interest over the days
+        /// from settlement to maturity, less the interest accrued since lastInterest.
+        /// </summary>
+        public static double w(DateTime settlement, DateTime maturity, DateTime lastInterest, double rate, double yld, double redemption, int frequency, int basis)
+        {
+            double counted, accrued, remaining;
+            OddLastPeriod(settlement, maturity, lastInterest, frequency, basis, out counted, out accrued, out remaining);
+            double coupon = 100d * rate / frequency;
+            return (redemption + counted * coupon) / (1d + remaining * yld / frequency) - accrued * coupon;
+        }
+
+        /// <summary>
+        /// The yield (ODDLYIELD) of a bond with an odd last period bought at price (per 100 of face
+        /// value): what it pays at maturity over what it cost with the accrued interest, per year of
+        /// the time from settlement to maturity.
+        /// </summary>
+        public static double v(DateTime settlement, DateTime maturity, DateTime lastInterest, double rate, double price, double redemption, int frequency, int basis)
+        {
+            double counted, accrued, remaining;
+            OddLastPeriod(settlement, maturity, lastInterest, frequency, basis, out counted, out accrued, out remaining);
+            double coupon = 100d * rate / frequency;
+            double cost = price + accrued * coupon;
+            return (redemption + counted * coupon - cost) / cost * (frequency / remaining);
+        }
+
+        /// <summary>
+        /// The odd last period measured in the quasi-coupon periods it spans (each 12 / frequency
+        /// months on from lastInterest, on month ends when lastInterest is one): over those periods,
+        /// the sum of the days each counts up to maturity (counted), of the days accrued in each before
+        /// settlement (accrued) and of the days in each from settlement to maturity (remaining), each
+        /// over the normal length of its period under the day-count basis.
+        /// </summary>
+        private static void OddLastPeriod(DateTime settlement, DateTime maturity, DateTime lastInterest, int frequency, int basis, out double counted, out double accrued, out double remaining)
+        {
+            int months = 12 / frequency;
+            bool monthEnd = lastInterest.Day == DateTime.DaysInMonth(lastInterest.Year, lastInterest.Month);
+            counted = 0d;
+            accrued = 0d;
+            remaining = 0d;
+            DateTime start = lastInterest;
+            for (int i = 1; start < maturity; i++)
+            {
+                DateTime end = lastInterest.AddMonths(i * months);
+                if (monthEnd)
+                {
+                    end = new DateTime(end.Year, end.Month, DateTime.DaysInMonth(end.Year, end.Month));
+                }
+                double normal = basis == 1 ? (end - start).TotalDays : (basis == 3 ? 365d : 360d) / frequency;
+                DateTime countedEnd = end < maturity ? end : maturity;
+                counted += OddDays(start, countedEnd, basis) / normal;
+                if (settlement > start)
+                {
+                    accrued += OddDays(start, settlement < countedEnd ? settlement : countedEnd, basis) / normal;
+                }
+                DateTime remainingStart = settlement > start ? settlement : start;
+                if (remainingStart < countedEnd)
+                {
+                    remaining += OddDays(remainingStart, countedEnd, basis) / normal;
+                }
+                start = end;
+            }
+        }
+
+        /// <summary>Days between two dates under a day-count basis: 30/360 for 0 (US) and 4 (European), actual days otherwise.</summary>
+        private static double OddDays(DateTime start, DateTime end, int basis)
+        {
+            if (basis == 0 || basis == 4)
+            {
+                return Days360(start, end, basis == 4);
+            }
+            return (end.Date - start.Date).TotalDays;
         }
 
         // The euro and the currencies it replaced, with their irrevocable conversion rates and
