@@ -324,7 +324,8 @@ namespace GrapeCity.Documents.Excel.Functions
 
     /// <summary>
     /// The price and duration of a bond paying periodic coupons, over the coupon dates: af the price
-    /// per 100 of face value (PRICE), v the Macaulay duration in years (DURATION).
+    /// per 100 of face value (PRICE), v the Macaulay duration in years (DURATION), ad the price of a
+    /// bond with an odd first coupon period (ODDFPRICE).
     /// </summary>
     internal static partial class FinanceMath
     {
@@ -384,6 +385,78 @@ namespace GrapeCity.Documents.Excel.Functions
             weighted += (coupons + offset) * last;
             price += last;
             return weighted / price / frequency;
+        }
+
+        /// <summary>
+        /// The price per 100 of face value (ODDFPRICE) of a bond whose first coupon period, from
+        /// issue to firstCoupon, is odd (shorter or longer than a regular one): the redemption, the
+        /// first coupon (its share of the quasi-coupon periods, of 12 / frequency months counted back
+        /// from firstCoupon, that the odd period spans) and the regular coupons after it, each
+        /// discounted at yld over the periods from settlement to the day it is paid, less the
+        /// interest accrued from issue to settlement.
+        /// </summary>
+        public static double ad(DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double yld, double redemption, int frequency, int basis)
+        {
+            int months = 12 / frequency;
+            bool monthEnd = firstCoupon.Day == DateTime.DaysInMonth(firstCoupon.Year, firstCoupon.Month);
+            double oddShare = 0d;
+            double accruedShare = 0d;
+            double toFirstCoupon = 0d;
+            DateTime end = firstCoupon;
+            for (int i = 1; end > issue; i++)
+            {
+                DateTime start = firstCoupon.AddMonths(-i * months);
+                if (monthEnd)
+                {
+                    start = new DateTime(start.Year, start.Month, DateTime.DaysInMonth(start.Year, start.Month));
+                }
+                double normal = basis == 1 ? (end - start).TotalDays : (basis == 3 ? 365d : 360d) / frequency;
+                DateTime from = issue > start ? issue : start;
+                oddShare += QuasiDays(from, end, basis) / normal;
+                if (settlement > from)
+                {
+                    accruedShare += QuasiDays(from, settlement < end ? settlement : end, basis) / normal;
+                }
+                if (settlement < end)
+                {
+                    toFirstCoupon += QuasiDays(settlement > start ? settlement : start, end, basis) / normal;
+                }
+                end = start;
+            }
+            // The regular coupons: every 12 / frequency months after the first one, up to maturity.
+            int regular = 0;
+            while (true)
+            {
+                DateTime next = firstCoupon.AddMonths((regular + 1) * months);
+                if (monthEnd)
+                {
+                    next = new DateTime(next.Year, next.Month, DateTime.DaysInMonth(next.Year, next.Month));
+                }
+                if (next > maturity)
+                {
+                    break;
+                }
+                regular++;
+            }
+            double coupon = 100d * rate / frequency;
+            double discount = 1d + yld / frequency;
+            double price = redemption / Math.Pow(discount, toFirstCoupon + regular);
+            price += coupon * oddShare / Math.Pow(discount, toFirstCoupon);
+            for (int k = 1; k <= regular; k++)
+            {
+                price += coupon / Math.Pow(discount, toFirstCoupon + k);
+            }
+            return price - coupon * accruedShare;
+        }
+
+        /// <summary>Days between two dates under a day-count basis: 30/360 for 0 (US) and 4 (European), actual days otherwise.</summary>
+        private static double QuasiDays(DateTime start, DateTime end, int basis)
+        {
+            if (basis == 0 || basis == 4)
+            {
+                return BondMath.Days360(start, end, basis == 4);
+            }
+            return (end.Date - start.Date).TotalDays;
         }
     }
 

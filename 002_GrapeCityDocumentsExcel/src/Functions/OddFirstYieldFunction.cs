@@ -67,9 +67,9 @@ namespace GrapeCity.Documents.Excel.Functions
             DateTime issue = OleDateConverter.ToDateTimeRounded(issueSerial);
             DateTime firstCoupon = OleDateConverter.ToDateTimeRounded(firstCouponSerial);
             bool flag = BondMath.e(ref parme, settlement, maturity, issue, firstCoupon, rate, price, redemption, NumberConverter.ToIntOrSetError(frequency, state, CalcError.Num), NumberConverter.ToIntOrSetError(basis, state, CalcError.Num), guess);
-            if (flag)
+            if (!flag)
             {
-                // If the first attempt succeeds, the code probes guesses 1E-10, 2E-10, 4E-10 and
+                // If the first attempt fails, the code probes guesses 1E-10, 2E-10, 4E-10 and
                 // so on, doubling until it reaches the upper bound, and then tries once more to
                 // settle on a root.
                 for (guess = 1E-10; guess < parme.Y; guess *= 2)

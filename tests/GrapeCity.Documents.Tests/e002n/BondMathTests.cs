@@ -22,6 +22,8 @@ namespace GrapeCity.Documents.Tests.e002n
             Assert.Equal(94.63436, FinanceMath.af(new DateTime(2008, 2, 15), new DateTime(2017, 11, 15), 0.0575, 0.065, 100, 2, 0), 5);
             Assert.Equal(10.9191453, FinanceMath.v(43282, 54058, 0.08, 0.09, 2, 1), 6);
             Assert.Equal(5.73567, BondMath.y(39448, 42370, 0.08, 0.09, 2, 1), 5);
+            // ODDFPRICE: a short odd first period (issued 15 Oct 2008, first coupon 1 Mar 2009).
+            Assert.Equal(113.597717, FinanceMath.ad(new DateTime(2008, 11, 11), new DateTime(2021, 3, 1), new DateTime(2008, 10, 15), new DateTime(2009, 3, 1), 0.0785, 0.0625, 100, 2, 1), 6);
             // ODDLPRICE / ODDLYIELD: bonds whose last coupon period is odd (two and one quasi-coupon periods).
             Assert.Equal(99.87829, BondMath.w(new DateTime(2008, 2, 7), new DateTime(2008, 6, 15), new DateTime(2007, 10, 15), 0.0375, 0.0405, 100, 2, 0), 5);
             Assert.Equal(0.045192, BondMath.v(new DateTime(2008, 4, 20), new DateTime(2008, 6, 15), new DateTime(2007, 12, 24), 0.0375, 99.875, 100, 2, 0), 6);

@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
     /// <summary>
     /// The rate solvers of YIELD (c Newton, f a probe, n bisection over the price at a yield less
-    /// the price paid), IRR (ac: Newton over the net present value of evenly spaced cash flows) and
+    /// the price paid), ODDFYIELD (e, h, q the same over ODDFPRICE), IRR (ac: Newton over the net present value of evenly spaced cash flows) and
     /// XIRR (d Newton, g a probe, o bisection over the net present value of dated cash flows).
     /// </summary>
     internal static partial class BondMath
@@ -225,6 +225,21 @@ namespace GrapeCity.Documents.Excel.Functions
         public static bool n(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, double rate, double price, double redemption, int frequency, int basis)
         {
             return FinanceMath.Bisection(ref state, y => FinanceMath.af(settlement, maturity, rate, y, redemption, frequency, basis) - price);
+        }
+
+        public static bool e(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis, double guess)
+        {
+            return FinanceMath.Newton(ref state, y => FinanceMath.ad(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price, guess);
+        }
+
+        public static void h(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis, double yield)
+        {
+            FinanceMath.Probe(ref state, y => FinanceMath.ad(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price, yield);
+        }
+
+        public static bool q(ref ChartAreaLayout state, DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double price, double redemption, int frequency, int basis)
+        {
+            return FinanceMath.Bisection(ref state, y => FinanceMath.ad(settlement, maturity, issue, firstCoupon, rate, y, redemption, frequency, basis) - price);
         }
 
         public static bool ac(ref ChartAreaLayout state, double[] values, double guess)
