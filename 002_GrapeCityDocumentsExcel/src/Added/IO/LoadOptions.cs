@@ -104,11 +104,11 @@ namespace GrapeCity.Documents.Excel
 
         public Dictionary<Worksheet2, List<Relationship>> ThreadedCommentRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
 
-        public Dictionary<ShapeStyle2, Relationship> ChartRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+        public Dictionary<GraphicData, Relationship> ChartRelationships { get; } = new Dictionary<GraphicData, Relationship>();
 
-        public Dictionary<ShapeStyle2, Relationship> ChartExRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+        public Dictionary<GraphicData, Relationship> ChartExRelationships { get; } = new Dictionary<GraphicData, Relationship>();
 
-        public Dictionary<ShapeStyle2, Relationship> DataChartRelationships { get; } = new Dictionary<ShapeStyle2, Relationship>();
+        public Dictionary<GraphicData, Relationship> DataChartRelationships { get; } = new Dictionary<GraphicData, Relationship>();
 
         /// <summary>
         /// The differential formats read from the style part, by index, and the maps from the
@@ -145,6 +145,41 @@ namespace GrapeCity.Documents.Excel
         /// by the cell each belongs to; the sheet data reader clears it for each sheet.
         /// </summary>
         public List<PendingAttachment> cd = new List<PendingAttachment>();
+
+        /// <summary>
+        /// The product that wrote the file and its version, as the workbook part's version entry
+        /// gives them (ay, az; null when the version does not parse).
+        /// </summary>
+        public WorkbookProducer ay;
+
+        public System.Version az;
+
+        /// <summary>
+        /// The workbook's renamed named styles (old name to new name), when it gives any.
+        /// </summary>
+        public Dictionary<string, string> ci;
+
+        /// <summary>
+        /// The workbook part's lists under the workbook part reader's names: bd the relationships
+        /// by id, bo the person list's relationship, bl the defined names by sheet, bm the pivot
+        /// caches' relationship ids, bt the external links' relationship ids, cj the format
+        /// strings by name.
+        /// </summary>
+        public Dictionary<string, Relationship> bd => Relationships;
+
+        public Relationship bo
+        {
+            get => PersonRelationship;
+            set => PersonRelationship = value;
+        }
+
+        public Dictionary<int, List<CellFormat5>> bl => DefinedNames;
+
+        public Dictionary<int, string> bm => PivotCacheIds;
+
+        public List<string> bt => ExternalLinkIds;
+
+        public Dictionary<string, FormatOptions> cj => FormatStrings;
 
         /// <summary>
         /// The open options, under the other version's names.
