@@ -259,8 +259,18 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class PrintGrid
     {
+        private readonly WorksheetImpl sheet;
+        private List<DrawingEntry> entries;
+
         public PrintGrid(ColumnCellList rows, ColumnCellList columns, double columnHeaderHeight)
+            : this(null, rows, columns, columnHeaderHeight)
         {
+        }
+
+        /// <summary>The grid of a sheet, whose drawings the pages print (GetEntries).</summary>
+        public PrintGrid(WorksheetImpl sheet, ColumnCellList rows, ColumnCellList columns, double columnHeaderHeight)
+        {
+            this.sheet = sheet;
             this.Rows = rows;
             this.Columns = columns;
             this.ColumnHeaderHeight = columnHeaderHeight;
@@ -291,6 +301,39 @@ namespace GrapeCity.Documents.Excel
             return new RectD(x, y, width, height);
         }
 
+        /// <summary>
+        /// The sheet's visible drawings still to be printed, in z-order, each with the box it is drawn in
+        /// and the box that decides which pages it falls on (points from the sheet's top-left corner).
+        /// The list is made once and shared by the pages: a page takes out the drawings that lie wholly
+        /// on it (pageRect), and those crossing its edges stay for the pages beside it.
+        /// </summary>
+        public List<DrawingEntry> GetEntries(RectD pageRect)
+        {
+            if (this.entries == null)
+            {
+                this.entries = new List<DrawingEntry>();
+                if (this.sheet != null && this.sheet.SheetDataAccess.Shapes != null)
+                {
+                    List<Drawing.Shape2> shapes = new List<Drawing.Shape2>(this.sheet.SheetDataAccess.Shapes);
+                    shapes.Sort((x, y) => x.ZOrder.CompareTo(y.ZOrder));
+                    foreach (Drawing.Shape2 shape in shapes)
+                    {
+                        if (!shape.Visible)
+                        {
+                            continue;
+                        }
+                        RectD box = new RectD(shape.Left, shape.Top, shape.Width, shape.Height);
+                        DrawingEntry entry = new DrawingEntry();
+                        entry.Shape = shape;
+                        entry.DrawRect = box;
+                        entry.HitRect = box;
+                        this.entries.Add(entry);
+                    }
+                }
+            }
+            return this.entries;
+        }
+
         /// <summary>The box of a cell range (GetPageRect), as the exports name it.</summary>
         public RectD l(CellRange5 range)
         {
@@ -319,7 +362,7 @@ namespace GrapeCity.Documents.Excel
             }
             // A row past the printed ones has the sheet's standard height.
             double headerHeight = sheet.Range[rowEnd, 0].Height;
-            return new PrintGrid(new ColumnCellList(rows), new ColumnCellList(columns), headerHeight);
+            return new PrintGrid(sheet, new ColumnCellList(rows), new ColumnCellList(columns), headerHeight);
         }
     }
 }
