@@ -327,6 +327,14 @@ namespace GrapeCity.Documents.Excel
                         entry.Shape = shape;
                         entry.DrawRect = box;
                         entry.HitRect = box;
+                        if (shape.Rotation != 0d)
+                        {
+                            // The shape turns about its centre (kept in EMU, as the drawing list keeps
+                            // rotation centres).
+                            System.Numerics.Vector2 center = new System.Numerics.Vector2(FontMetrics.PointsToEmu(box.X + box.Width / 2d), FontMetrics.PointsToEmu(box.Y + box.Height / 2d));
+                            entry.Rotations.Add(System.Tuple.Create(shape.Rotation, 0, center));
+                            entry.Transform = true;
+                        }
                         this.entries.Add(entry);
                     }
                 }

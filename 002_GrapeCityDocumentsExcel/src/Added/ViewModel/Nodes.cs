@@ -220,6 +220,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public bool gn;
 
+        /// <summary>Whether the group's turns and flips (m) are applied when it is drawn (gn).</summary>
+        public bool Transform
+        {
+            get { return this.gn; }
+            set { this.gn = value; }
+        }
+
         public RectD Bounds
         {
             get { return this.h; }
@@ -884,6 +891,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public RectD DrawRect { get; set; }
 
         public RectD HitRect { get; set; }
+
+        /// <summary>Whether the shape is drawn turned (its Rotations applied).</summary>
+        public bool Transform { get; set; }
     }
 
     /// <summary>The geometry a shape is drawn from, as far as its text needs it: the rectangle its text is laid out in (TextRect).</summary>
