@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             this.pendingScaleX = this.pendingScaleY = 1d;
             if (sx != 1d || sy != 1d || tx != 0d || ty != 0d)
             {
-                this.Transform(sx, sy, tx, ty);
+                this.MoveAndScale(sx, sy, tx, ty);
             }
             if (this.f != null)
             {
@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
 
         /// <summary>Scales this item's own geometry, then moves it (points).</summary>
-        protected virtual void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected virtual void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             this.h = Moved(this.h, scaleX, scaleY, dx, dy);
             if (this.i.HasValue)
@@ -188,9 +188,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set { this.g = value; }
         }
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             if (this.g.HasValue)
             {
                 this.g = Moved(this.g.Value, scaleX, scaleY, dx, dy);
@@ -261,9 +261,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public List<Tuple<double, int, Vector2>> Rotations => this.m;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             foreach (FreeformPath path in this.gi)
             {
                 path.Transform(scaleX, scaleY, dx, dy);
@@ -287,9 +287,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public double eq;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.em = Moved(this.em, scaleX, scaleY, dx, dy);
             this.en = Moved(this.en, scaleX, scaleY, dx, dy);
         }
@@ -317,9 +317,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public Point2D s;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.s = Moved(this.s, scaleX, scaleY, dx, dy);
         }
     }
@@ -345,9 +345,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
         public Point2D[] gh;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             Moved(this.gh, scaleX, scaleY, dx, dy);
         }
     }
@@ -357,9 +357,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
         public Point2D[] gh;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             Moved(this.gh, scaleX, scaleY, dx, dy);
         }
     }
@@ -423,9 +423,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public Point2D[] gp;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             Moved(this.gp, scaleX, scaleY, dx, dy);
         }
     }
@@ -566,9 +566,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public ImageType fk;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.ex = Moved(this.ex, scaleX, scaleY, dx, dy);
         }
     }
@@ -635,9 +635,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public bool ai;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.z = Moved(this.z, scaleX, scaleY, dx, dy);
         }
     }
@@ -733,9 +733,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set { this.el = value; }
         }
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.ek = this.ek * scaleX + dx;
             this.el = this.el * scaleY + dy;
             for (int index = 0; index < this.eh.Count; index++)
