@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.Drawing;
+using GrapeCity.Documents.Excel.Forms;
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// A sheet's legacy drawing and form controls as the part readers and writers reach them (the
+    /// letters of another version; IDrawingSheet gives them names): the VML drawing of its comments
+    /// and controls (bz), its x14 controls (cb), the control states read from the control property
+    /// parts (Controls) and the same by relationship id (ControlsById, cc), and the control property
+    /// records (ce).
+    /// </summary>
+    internal interface etc
+    {
+        DrawingData bz { get; set; }
+
+        eta cb { get; set; }
+
+        List<FormControlState> Controls { get; }
+
+        Dictionary<string, FormControlState> ControlsById { get; }
+
+        Dictionary<string, FormControlState> cc { get; }
+
+        List<ControlProperties> ce { get; }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The drawing sheet of a worksheet (Worksheet2.Extents): the VML drawing of its comments and
+    /// controls, its drawing anchors (the sheet's drawing layer), its x14 controls, its form control
+    /// states by order, by relationship id and by name, and the control property records kept apart
+    /// from the live controls (a control's properties go there when the control is deleted and leave
+    /// when it comes back).
+    /// </summary>
+    internal sealed class gw : IDrawingSheet
+    {
+        private readonly Worksheet2 sheet;
+        private readonly List<FormControlState> controls = new List<FormControlState>();
+        private readonly Dictionary<string, FormControlState> controlsById = new Dictionary<string, FormControlState>();
+        private readonly Dictionary<string, FormControlState> controlsByName = new Dictionary<string, FormControlState>();
+        private readonly List<ControlProperties> history = new List<ControlProperties>();
+
+        public gw(Worksheet2 sheet)
+        {
+            this.sheet = sheet;
+        }
+
+        /// <summary>The VML drawing of the sheet's comments and controls, or null.</summary>
+        public DrawingData DrawingContext { get; set; }
+
+        public DrawingData bz
+        {
+            get { return this.DrawingContext; }
+            set { this.DrawingContext = value; }
+        }
+
+        /// <summary>The anchors of the sheet's drawing part (the sheet's drawing layer); setting replaces them.</summary>
+        public IList<Drawing.OOModels.DrawingAnchor> DrawingObjects
+        {
+            get { return this.sheet.Pictures.Anchors; }
+            set
+            {
+                IList<Drawing.OOModels.DrawingAnchor> anchors = this.sheet.Pictures.Anchors;
+                if (ReferenceEquals(anchors, value))
+                {
+                    return;
+                }
+                anchors.Clear();
+                if (value != null)
+                {
+                    foreach (Drawing.OOModels.DrawingAnchor anchor in value)
+                    {
+                        anchors.Add(anchor);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The sheet's x14 controls (mc:AlternateContent of x14:controls), or null.</summary>
+        public eta DrawingOptions { get; set; }
+
+        public eta cb
+        {
+            get { return this.DrawingOptions; }
+            set { this.DrawingOptions = value; }
+        }
+
+        public List<FormControlState> FormControls
+        {
+            get { return this.controls; }
+        }
+
+        public List<FormControlState> Controls
+        {
+            get { return this.controls; }
+        }
+
+        public Dictionary<string, FormControlState> ControlsById
+        {
+            get { return this.controlsById; }
+        }
+
+        public Dictionary<string, FormControlState> cc
+        {
+            get { return this.controlsById; }
+        }
+
+        public Dictionary<string, FormControlState> FormControlsByName
+        {
+            get { return this.controlsByName; }
+        }
+
+        public List<ControlProperties> FormControlsHistory
+        {
+            get { return this.history; }
+        }
+
+        public List<ControlProperties> ce
+        {
+            get { return this.history; }
+        }
+
+        public void AddControl(ControlProperties properties)
+        {
+            if (properties != null && !this.history.Contains(properties))
+            {
+                this.history.Add(properties);
+            }
+        }
+
+        public void RemoveControl(ControlProperties properties)
+        {
+            this.history.Remove(properties);
+        }
+
+        /// <summary>Drops the sheet's form controls: their states and their property records.</summary>
+        public void ClearControls()
+        {
+            this.controls.Clear();
+            this.controlsById.Clear();
+            this.controlsByName.Clear();
+            this.history.Clear();
+        }
+    }
+}
