@@ -9,7 +9,7 @@ using GrapeCity.Documents.Excel.Resources;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal struct ThemeColor2 : IRangeSet<ThemeColor2>, IEquatable<ThemeColor2>
+    internal partial struct ThemeColor2 : IRangeSet<ThemeColor2>, IEquatable<ThemeColor2>
     {
         public ColorKind Kind;
         public int Value;
