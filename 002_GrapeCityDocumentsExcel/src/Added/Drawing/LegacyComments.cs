@@ -1,3 +1,12 @@
+// The comment serializer names a note's shape LegacyCommentShape (Fill, Line, Locked, TextFrame,
+// Width, Height, Visible, PlacementOption): it is the comment shape of the drawing model,
+// CommentShape2.
+global using LegacyCommentShape = GrapeCity.Documents.Excel.Drawing.CommentShape2;
+// A comment shape hands the text of its frame on as a list of rich text runs that it names Anchor
+// (ShapeContainer.Anchors, CommentShape2's text frame model; ShapeCollection gives them to the
+// comment as its runs): they are the shared-string runs, RichTextRun (FontRun).
+global using Anchor = GrapeCity.Documents.Excel.RichTextRun;
+
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -119,6 +128,13 @@ namespace GrapeCity.Documents.Excel
         }
 
         public IList<RichTextRun> Runs
+        {
+            get { return this.l; }
+            set { this.l = value; }
+        }
+
+        /// <summary>The runs as the comment shape hands them on (ShapeContainer.Anchors).</summary>
+        public IList<RichTextRun> Anchors
         {
             get { return this.l; }
             set { this.l = value; }

@@ -13,8 +13,10 @@ namespace GrapeCity.Documents.Excel
     /// section's picture where a text has &amp;G, at the picture's own width and height), and inside
     /// the margins the cells it prints: the title rows and columns repeated before the page's own
     /// rows and columns, the tail rows and columns after them, with their fills, texts and borders,
-    /// the gridlines when the page settings print them, the headings when the page shows them, and
-    /// the sheet's background picture when the export prints it. Sizes are scaled by the page's
+    /// the gridlines when the page settings print them, the headings when the page shows them, the
+    /// sheet's drawings that fall on the page's own cells (PageDrawingBuilder, with the form controls
+    /// when the export draws them), and the sheet's background picture when the export prints it.
+    /// Sizes are scaled by the page's
     /// zoom; the cell area is centred when the page settings say so.
     /// </summary>
     internal class chr
@@ -28,6 +30,7 @@ namespace GrapeCity.Documents.Excel
         private readonly bool printBackgroundPicture;
         private readonly bool printTransparentCell;
         private readonly Dictionary<BorderLineStyle, CustomBorderStyle> borderOptions;
+        private readonly bool formFields;
         private RichTextNode content;
 
         /// <summary>The width of the page (points).</summary>
@@ -40,8 +43,8 @@ namespace GrapeCity.Documents.Excel
         /// A page of the sheet's print model. pageIndex is where the page stands in the document (its
         /// number when the page was not numbered), pageCount the number &amp;N prints; the flags say
         /// whether the sheet's background picture is printed and whether cell fills that are partly
-        /// transparent are printed; borderOptions gives border styles other widths. Form fields are
-        /// not drawn on a printed sheet page (formFields).
+        /// transparent are printed; borderOptions gives border styles other widths; formFields draws
+        /// the sheet's form controls as they are (the drawing layer's forms).
         /// </summary>
         public chr(PrintContext context, bool includeAutoMergedCells, PageInfo page, int pageIndex, int pageCount,
             bool printBackgroundPicture, bool printTransparentCell, Dictionary<BorderLineStyle, CustomBorderStyle> borderOptions, bool formFields)
@@ -54,6 +57,7 @@ namespace GrapeCity.Documents.Excel
             this.pageCount = pageCount;
             this.printBackgroundPicture = printBackgroundPicture;
             this.printTransparentCell = printTransparentCell;
+            this.formFields = formFields;
             this.borderOptions = borderOptions;
             this.l = page.PageSettings.PaperWidth;
             this.m = page.PageSettings.PaperHeight;
@@ -109,10 +113,10 @@ namespace GrapeCity.Documents.Excel
                     CellLayoutPass block = new CellLayoutPass(this.context.f);
                     block.Zoom = zoom;
                     block.a(this.context, rows[0], columns[0], rows[1], columns[1], settings, this.printTransparentCell, true, this.borderOptions, false);
-                    block.j = x;
-                    block.k = y;
-                    x += block.l;
-                    height = block.m;
+                    block.Left = x;
+                    block.Top = y;
+                    x += block.Width;
+                    height = block.Height;
                     blocks.Add(block);
                 }
                 width = x;
@@ -121,20 +125,20 @@ namespace GrapeCity.Documents.Excel
             double cellsWidth = width;
             double cellsHeight = y;
 
-            cmf rowHeadings = null;
-            cmi columnHeadings = null;
+            RowBand rowHeadings = null;
+            ColumnBand columnHeadings = null;
             if (info.RowHeaderVisible && !settings.Draft)
             {
-                rowHeadings = new cmf();
-                rowHeadings.a(this.context, this.Cells(rowRuns, true, zoom), Math.Max(0d, info.RowHeaderWidth) * zoom);
+                rowHeadings = new RowBand();
+                rowHeadings.Layout(this.context, this.Cells(rowRuns, true, zoom), Math.Max(0d, info.RowHeaderWidth) * zoom);
             }
             if (info.ColumnHeaderVisible)
             {
-                columnHeadings = new cmi();
+                columnHeadings = new ColumnBand();
                 columnHeadings.a(this.context, this.Cells(columnRuns, false, zoom), this.context.Grid.ColumnHeaderHeight * zoom, settings.Draft);
             }
-            double headingWidth = rowHeadings != null ? rowHeadings.l : 0d;
-            double headingHeight = columnHeadings != null ? columnHeadings.m : 0d;
+            double headingWidth = rowHeadings != null ? rowHeadings.Width : 0d;
+            double headingHeight = columnHeadings != null ? columnHeadings.Height : 0d;
 
             double left = settings.LeftMargin;
             double top = settings.TopMargin;
@@ -159,31 +163,51 @@ namespace GrapeCity.Documents.Excel
                 picture.fk = Drawing.ImageType.Unknown;
                 items.Add(picture);
             }
+            CellLayoutPass body = null;
             foreach (CellLayoutPass block in blocks)
             {
-                RichTextNode node = block.a();
-                node.avg(left + headingWidth + block.j, top + headingHeight + block.k);
-                items.Add(node);
+                AddPart(items, block.Build(), left + headingWidth + block.Left, top + headingHeight + block.Top);
+                if (block.Row == range.Row && block.Column == range.Column)
+                {
+                    body = block;
+                }
+            }
+            if (body != null)
+            {
+                // The sheet's drawings (pictures, shapes, charts, controls) that fall on the page's
+                // own cells, laid out from their top-left corner; they are drawn at the page's zoom.
+                PageDrawingBuilder drawings = new PageDrawingBuilder(this.context,
+                    new CellRange5(range.Row, range.Column, range.RowCount, range.ColumnCount), settings, this.formFields);
+                RichTextNode layer = drawings.Build();
+                if (layer != null && zoom != 1d)
+                {
+                    layer.avh(zoom, zoom);
+                }
+                AddPart(items, layer, left + headingWidth + body.Left, top + headingHeight + body.Top);
             }
             if (rowHeadings != null)
             {
-                RichTextNode node = rowHeadings.a();
-                node.avg(left, top + headingHeight);
-                items.Add(node);
+                AddPart(items, rowHeadings.Build(), left, top + headingHeight);
             }
             if (columnHeadings != null)
             {
-                RichTextNode node = columnHeadings.a();
-                node.avg(left + headingWidth, top);
-                items.Add(node);
+                AddPart(items, columnHeadings.Build(), left + headingWidth, top);
             }
             if (rowHeadings != null && columnHeadings != null)
             {
-                cml corner = new cml();
-                corner.l = headingWidth;
-                corner.m = headingHeight;
-                RichTextNode node = corner.a();
-                node.avg(left, top);
+                CornerBand corner = new CornerBand();
+                corner.Width = headingWidth;
+                corner.Height = headingHeight;
+                AddPart(items, corner.Build(), left, top);
+            }
+        }
+
+        /// <summary>A part's drawing list moved to its place on the page (a part with nothing to draw gives null).</summary>
+        private static void AddPart(List<RichTextNode> items, RichTextNode node, double x, double y)
+        {
+            if (node != null)
+            {
+                node.Offset(x, y);
                 items.Add(node);
             }
         }
