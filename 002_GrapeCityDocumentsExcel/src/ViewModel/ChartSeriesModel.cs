@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         else if (this.IsHierarchyChart || this.IsSunburst)
           widthRatio = new double?(1.0);
         else
-          widthRatio = this.IsStockHLC && this.Series.Count > 0 && this.Series[this.Series.Count - 1].df == MarkerStyle.None ? new double?(0.0) : new double?();
+          widthRatio = this.IsStockHLC && this.Series.Count > 0 && this.Series[this.Series.Count - 1].Marker == MarkerStyle.None ? new double?(0.0) : new double?();
         return widthRatio;
       }
     }
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
           foreach (ewh item in this.chart.SeriesCollection.ho_)
           {
-            if (ChartConverter.al(item.ct))
+            if (ChartConverter.al(item.ChartType))
               return true;
           }
         }
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
       foreach (ewh item in this.Series)
       {
-        if (item.cr == axisGroup && ChartConverter.ak(item.ct))
+        if (item.AxisGroup == axisGroup && ChartConverter.ak(item.ChartType))
           return true;
       }
       return false;
@@ -207,8 +207,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
       // supplies the data; null if none.
       foreach (ewh item in this.OrderedSeries)
       {
-        if (item.cr == axisGroup && !item.dr())
-          return item.dt;
+        if (item.AxisGroup == axisGroup && !item.dr())
+          return item.XValues;
       }
       return (object[]) null;
     }
@@ -232,7 +232,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         List<ewh> groupSeries = groups[name];
         ewh first = groupSeries[0];
         // Falls back to the second value when the first series' field is unset.
-        ColorEncodingSource item = new ColorEncodingSource(first.hb_ == default ? first.cu : first.hb_, this)
+        ColorEncodingSource item = new ColorEncodingSource(first.ChartTypeOverride == default ? first.ChartType : first.ChartTypeOverride, this)
         {
           nvd = name,
           nuq = seriesOptions,
@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           nuz = dictionary,
           nva = this.chart.BlankCellDisplay,
           nvb = this.chart.IsFormatted,
-          nvc = first.cr == AxisGroup.Primary,
+          nvc = first.AxisGroup == AxisGroup.Primary,
           nve = seriesOptions.IsVisible,
           nvf = seriesOptions.IsSmooth
         };
@@ -336,7 +336,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       for (int index = 0; index < this.Series.Count; ++index)
       {
         ewh item = this.Series[index];
-        double?[] values = item.ds;
+        double?[] values = item.Values;
         // Series with null or empty values are skipped, so they belong to no group or binding.
         if (values != null && values.Length != 0)
         {
@@ -351,8 +351,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
             // Only the series at index 0 is flagged as first, so if it was skipped no binding gets
             // the flag.
             SeriesOptions seriesOptions = ChartOptionsBuilder.CreateSeriesOptions(item, chartType, index == 0);
-            AxisSeriesKind kind = ChartOptionsBuilder.GetSeriesKind(item.cr, seriesOptions.Name);
-            bindings.Add(new SeriesBinding(key, kind, seriesOptions, item.dh));
+            AxisSeriesKind kind = ChartOptionsBuilder.GetSeriesKind(item.AxisGroup, seriesOptions.Name);
+            bindings.Add(new SeriesBinding(key, kind, seriesOptions, item.SplitSettings));
           }
           else
             groups[key].Add(item);
