@@ -435,7 +435,7 @@ namespace GrapeCity.Documents.Excel
         private static readonly ILogger Logger = AppLogger.CreateLogger<ThemeColor2>();
     }
 
-    internal class ConditionalFormat : IEquatable<ConditionalFormat>, ICopyable<ConditionalFormat>
+    internal partial class ConditionalFormat : IEquatable<ConditionalFormat>, ICopyable<ConditionalFormat>
     {
         public ConditionalFormat()
         {

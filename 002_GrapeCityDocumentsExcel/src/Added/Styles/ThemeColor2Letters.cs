@@ -28,3 +28,15 @@ namespace GrapeCity.Documents.Excel
         public static ThemeColor2 h(string text) => Parse(text);
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A cell's conditional format result: Prefix is its icon (what a rule draws before the
+    /// text, the room the sheet's column fitting leaves for it).
+    /// </summary>
+    internal partial class ConditionalFormat
+    {
+        public IconSetSpec? Prefix { get => IconSet; set => IconSet = value; }
+    }
+}
