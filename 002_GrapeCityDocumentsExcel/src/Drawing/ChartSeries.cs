@@ -267,7 +267,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (value != this.axisGroup)
                 {
                     this.axisGroup = value;
-                    this.Chart.y(ezz.Series, this, "AxisGroup", null, null);
+                    this.Chart.NotifyChange(ChartChangeTarget.Series, this, "AxisGroup", null, null);
                 }
             }
         }
@@ -277,7 +277,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             get
             {
                 // A null shape follows the chart's shape; ResetBarShape restores that.
-                return this.barShape == null ? this.Chart.x : this.barShape.Value;
+                return this.barShape == null ? this.Chart.ColumnShape : this.barShape.Value;
             }
             set
             {
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         throw new InvalidOperationException(ResourceStrings.ExceptionDrawingChange3DOfSeries2);
                     }
-                    if ((this.Chart.gj_ != null) && !AnchorHelper.q(value))
+                    if ((this.Chart.LinkedTable != null) && !AnchorHelper.q(value))
                     {
                         throw new NotSupportedException(ResourceStrings.ExceptionInvalidChartTypePivotChart2);
                     }
@@ -319,7 +319,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
                     // Runs after the cache reset so the defaults apply to a fresh element.
                     this.ApplyChartTypeDefaults();
-                    this.Chart.y(ezz.Series, this, "ChartType", null, null);
+                    this.Chart.NotifyChange(ChartChangeTarget.Series, this, "ChartType", null, null);
                 }
             }
         }
@@ -377,9 +377,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             set
             {
-                // Ignored while SplitSettings.o.gj_ is set. A leading '=' is removed once, and the
+                // Ignored while the chart is linked to a pivot table. A leading '=' is removed once, and the
                 // text is parsed only when it differs from the current formula.
-                if (this.SplitSettings.o.gj_ != null)
+                if (this.SplitSettings.Chart.LinkedTable != null)
                 {
                     return;
                 }
@@ -402,7 +402,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             set
             {
-                if (this.SplitSettings.o.gj_ != null)
+                if (this.SplitSettings.Chart.LinkedTable != null)
                 {
                     return;
                 }
@@ -612,12 +612,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             set
             {
-                if (this.SplitSettings.o.gj_ != null)
+                if (this.SplitSettings.Chart.LinkedTable != null)
                 {
                     return;
                 }
                 this.SetValues(value);
-                this.Chart.y(ezz.Series, this, "Values", value, null);
+                this.Chart.NotifyChange(ChartChangeTarget.Series, this, "Values", value, null);
 
                 // Values set without categories make the category range 0..count.
                 if (null != value && this.xValues == null)
@@ -634,12 +634,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             set
             {
-                if (this.SplitSettings.o.gj_ != null)
+                if (this.SplitSettings.Chart.LinkedTable != null)
                 {
                     return;
                 }
                 this.SetXValues(value);
-                this.Chart.y(ezz.Series, this, "XValues", value, null);
+                this.Chart.NotifyChange(ChartChangeTarget.Series, this, "XValues", value, null);
 
                 // Clearing categories on a series with points resets the category range to
                 // 0..PointCount.
@@ -778,7 +778,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 // ignored.
                 if ((this.PlotOrder != value) && (value > 0) && (value <= this.chart.b))
                 {
-                    this.Chart.y(ezz.Series, this, "PlotOrder", value, this.PlotOrder);
+                    this.Chart.NotifyChange(ChartChangeTarget.Series, this, "PlotOrder", value, this.PlotOrder);
                 }
             }
         }
@@ -802,7 +802,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public override void Delete()
         {
-            if (this.SplitSettings.o.gj_ != null)
+            if (this.SplitSettings.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -996,7 +996,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (value != this.isMultiLevel)
                 {
                     this.isMultiLevel = value;
-                    this.Chart.y(ezz.Series, this, "IsMultiLevelXValues", null, null);
+                    this.Chart.NotifyChange(ChartChangeTarget.Series, this, "IsMultiLevelXValues", null, null);
                 }
             }
         }
@@ -1400,7 +1400,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             get => this.valueRange;
             set
             {
-                if ((object)value != this.valueRange) { this.valueRange = value; this.Chart.y(ezz.Series, this, "ValuesMinMax", null, null); }
+                if ((object)value != this.valueRange) { this.valueRange = value; this.Chart.NotifyChange(ChartChangeTarget.Series, this, "ValuesMinMax", null, null); }
             }
         }
         internal ScaleRange XValueRange
@@ -1408,7 +1408,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             get => this.xValueRange;
             set
             {
-                if ((object)value != this.xValueRange) { this.xValueRange = value; this.Chart.y(ezz.Series, this, "XValuesMinMax", null, null); }
+                if ((object)value != this.xValueRange) { this.xValueRange = value; this.Chart.NotifyChange(ChartChangeTarget.Series, this, "XValuesMinMax", null, null); }
             }
         }
         internal bool XValuesAreDates
@@ -1422,7 +1422,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (value != this.xValuesAreDates)
                 {
                     this.xValuesAreDates = value;
-                    this.Chart.y(ezz.Series, this, "AreAllXValuesDateTime", null, null);
+                    this.Chart.NotifyChange(ChartChangeTarget.Series, this, "AreAllXValuesDateTime", null, null);
                 }
             }
         }
@@ -1841,11 +1841,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                         // their formula text.
                         if (categoryArg is ArrayConstant)
                         {
-                            this.Chart.y(ezz.Series, this, "XValues", this.xValues, null);
+                            this.Chart.NotifyChange(ChartChangeTarget.Series, this, "XValues", this.xValues, null);
                         }
                         else
                         {
-                            this.Chart.y(ezz.Series, this, "XValuesFormula", categoryText, null);
+                            this.Chart.NotifyChange(ChartChangeTarget.Series, this, "XValuesFormula", categoryText, null);
                         }
                     }
 
@@ -2323,16 +2323,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void SetXValueRanges(List<CellAnchor> ranges)
         {
-            if (!AnchorHelper.e(this.ChartType) && this.Chart.gj_ == null)
+            if (!AnchorHelper.e(this.ChartType) && this.Chart.LinkedTable == null)
             {
                 // Categories become multi-level when the first range has both y and z above 1.
                 // Pivot charts decide from their frames below instead.
                 this.IsMultiLevel = ranges?.Count > 0 && ranges[0].y > 1 && ranges[0].z > 1;
             }
 
-            if (this.Chart.gj_ != null && this.Chart.gj_.dn.Count > 1)
+            if (this.Chart.LinkedTable != null && this.Chart.LinkedTable.dn.Count > 1)
             {
-                foreach (var subtotal in this.Chart.gj_.gd)
+                foreach (var subtotal in this.Chart.LinkedTable.gd)
                 {
                     // A frame spanning several levels or starting below level 0 makes the
                     // categories multi-level.
@@ -2410,7 +2410,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         List<object> ReadXValueObjects(List<CellAnchor> ranges)
         {
             // Range reading is replaced by the pivot frames whenever gj_ is set.
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 var sheet = this.SheetData.ahk(ranges[0]);
                 return this.ReadPivotCategories(sheet);
@@ -2684,7 +2684,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             var ret = new List<object>();
 
             var sheet = this.SheetData.ahk(ranges[0]);
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 ret = this.ReadPivotCategories(sheet);
                 return ret;
@@ -2731,7 +2731,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private List<object> ReadPivotCategories(IDrawingHost sheet)
         {
             var ret = new List<object>();
-            var pivot = this.Chart.gj_;
+            var pivot = this.Chart.LinkedTable;
             this.pivotCategoryLevels = new List<Dictionary<int, string>>(pivot.dn.Count);
             this.pivotValues = new Dictionary<int, object>();
             // Label rows are read from fd + fy, counted per frame index, and columns from ff
@@ -2935,7 +2935,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void OnNameFormulaChanged(object sender, EventArgs e)
         {
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -2949,7 +2949,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void OnNameFormulaDirty(object sender, EventArgs e)
         {
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -2958,7 +2958,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void OnXValuesFormulaChanged(object sender, EventArgs e)
         {
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -2973,7 +2973,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void OnXValuesFormulaDirty(object sender, EventArgs e)
         {
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -3005,7 +3005,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void OnValuesFormulaChanged(object sender, EventArgs e)
         {
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -3019,7 +3019,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void OnValuesFormulaDirty(object sender, EventArgs e)
         {
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -3060,7 +3060,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void OnBubbleSizesFormulaChanged(object sender, EventArgs e)
         {
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -3074,7 +3074,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void OnBubbleSizesFormulaDirty(object sender, EventArgs e)
         {
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 return;
             }
@@ -3098,7 +3098,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
                     // A multi-cell name concatenates all cell texts row by row with no separator:
                     // "Q" and "1" give "Q1".
-                    if (this.Chart.gj_ == null)
+                    if (this.Chart.LinkedTable == null)
                     {
                         for (i = range.m; i <= range.o; i++)
                         {
@@ -3111,7 +3111,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     else
                     {
                         var list = new List<string>();
-                        for (i = this.Chart.gj_.fd + this.Chart.gj_.fx; i <= range.o; i++)
+                        for (i = this.Chart.LinkedTable.fd + this.Chart.LinkedTable.fx; i <= range.o; i++)
                         {
                             var text = this.GetCellText(sheet, i, range.n);
                             if (!string.IsNullOrEmpty(text))
@@ -3123,7 +3123,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         // ", and falls back to the localized subtotal name when dp is empty.
                         this.name = string.Join(" - ", list);
 
-                        if (this.Chart.gj_.dp.Count == 0)
+                        if (this.Chart.LinkedTable.dp.Count == 0)
                         {
                             this.name = ResourceStrings.OutlineSubtotalSum((CultureInfo)(this.SheetData.aaj.Culture));
                         }
@@ -3161,7 +3161,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if ((dataRanges != null) && (dataRanges.Count > 0))
             {
                 List<object> objs = null;
-                if (this.Chart.gj_ != null)
+                if (this.Chart.LinkedTable != null)
                 {
                     objs = this.ReadPivotValues(dataRanges);
                 }
@@ -3335,7 +3335,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private void EnsureName()
         {
             if (this.nameDirty
-                && TryGetFormulaResult(this.nameFormula, out var target) && this.Chart.gj_ == null)
+                && TryGetFormulaResult(this.nameFormula, out var target) && this.Chart.LinkedTable == null)
             {
                 this.ApplyNameNode(target.t.m);
             }
@@ -3343,7 +3343,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private void EnsureXValues()
         {
             if (this.xValuesDirty
-                && TryGetFormulaResult(this.xValuesFormula, out var target) && this.Chart.gj_ == null)
+                && TryGetFormulaResult(this.xValuesFormula, out var target) && this.Chart.LinkedTable == null)
             {
                 this.ApplyXValuesNode(target.t.m);
             }
@@ -3351,7 +3351,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private void EnsureBubbleSizes()
         {
             if (this.bubbleSizesDirty
-                && TryGetFormulaResult(this.bubbleSizesFormula, out var target) && this.Chart.gj_ == null)
+                && TryGetFormulaResult(this.bubbleSizesFormula, out var target) && this.Chart.LinkedTable == null)
             {
                 this.ApplyBubbleSizesNode(target.t.m);
             }
@@ -3361,7 +3361,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // Values are re-read from their formula only when a dirty notification arrived since
             // the last apply. The same rule holds for the name, categories and bubble sizes.
             if (this.valuesDirty
-                && TryGetFormulaResult(this.valuesFormula, out var target) && this.Chart.gj_ == null)
+                && TryGetFormulaResult(this.valuesFormula, out var target) && this.Chart.LinkedTable == null)
             {
                 this.ApplyValuesNode(target.t.m);
             }
@@ -3392,7 +3392,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.EnsureXValues();
 
             // This branch returns xValues as stored, without resizing to the point count.
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 // This branch returns xValues as stored, with no formatting.
                 return this.xValues;
@@ -4327,7 +4327,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (retval is double number)
             {
-                var valueAxis = this.Chart.m.a(AxisType.Value, this.AxisGroup);
+                var valueAxis = this.Chart.Axes.GetAxis(AxisType.Value, this.AxisGroup);
                 if (valueAxis != null && valueAxis.bw != DisplayUnit.None)
                 {
                     // Numbers are shown in the value axis display unit, e.g. 2500000 with a unit
@@ -4348,7 +4348,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (value is double number)
             {
-                var valueAxis = this.Chart.m.a(AxisType.Value, this.AxisGroup);
+                var valueAxis = this.Chart.Axes.GetAxis(AxisType.Value, this.AxisGroup);
                 if (valueAxis != null && valueAxis.bw != DisplayUnit.None)
                 {
                     value = number / valueAxis.ak(valueAxis.bw);
@@ -6290,7 +6290,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return cache;
             }
 
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 // This path writes the values collected by ReadPivotCategories with their own
                 // indexes: errors become #N/A and text becomes "0".
@@ -6410,7 +6410,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             GrapeCity.Documents.Excel.Drawing.OOModels.MultiLevelStringCache cache = new GrapeCity.Documents.Excel.Drawing.OOModels.MultiLevelStringCache();
 
-            if (this.Chart.gj_ != null)
+            if (this.Chart.LinkedTable != null)
             {
                 cache.d = (GrapeCity.Documents.Excel.Drawing.OOModels.UnsignedIntValue)(this.pivotLastIndex + 1);
                 // Pivot levels are written from the last level to the first, and only levels that
@@ -6568,7 +6568,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         #region Methods.
         private BarGroupModel GetGroup()
         {
-            return this.Chart.z(this.chartType, this.axisGroup);
+            return this.Chart.GetChartGroup(this.chartType, this.axisGroup);
         }
         #endregion
     }
