@@ -298,7 +298,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (value != this.chartType)
                 {
                     // Checks run in this order: unsupported types first, then a change in
-                    // AnchorHelper.ba, then the restriction when gj_ is set.
+                    // AnchorHelper.ba, then the restriction when the chart is linked to a pivot table.
                     if (value == default(ChartType) || AnchorHelper.at(value) || AnchorHelper.bg(value))
                     {
                         throw new NotSupportedException(ResourceStrings.ExceptionDrawingInvalidChartType2);
@@ -2409,7 +2409,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         List<object> ReadXValueObjects(List<CellAnchor> ranges)
         {
-            // Range reading is replaced by the pivot frames whenever gj_ is set.
+            // Range reading is replaced by the pivot frames whenever the chart is linked to a pivot table.
             if (this.Chart.LinkedTable != null)
             {
                 var sheet = this.SheetData.ahk(ranges[0]);
