@@ -143,6 +143,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             return this.Clone();
         }
 
+        /// <summary>The client data of the shape (x:ClientData), as a control's property record reads it.</summary>
+        public AnchorData c()
+        {
+            return this.at;
+        }
+
         /// <summary>Reads a picture's stream from its start into bytes.</summary>
         public static byte[] e(Stream stream)
         {
