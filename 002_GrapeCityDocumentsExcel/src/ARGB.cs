@@ -9,7 +9,7 @@ using GrapeCity.Documents.Excel.Resources;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal struct ThemeColor2 : IRangeSet<ThemeColor2>, IEquatable<ThemeColor2>
+    internal partial struct ThemeColor2 : IRangeSet<ThemeColor2>, IEquatable<ThemeColor2>
     {
         public ColorKind Kind;
         public int Value;
@@ -435,7 +435,7 @@ namespace GrapeCity.Documents.Excel
         private static readonly ILogger Logger = AppLogger.CreateLogger<ThemeColor2>();
     }
 
-    internal class ConditionalFormat : IEquatable<ConditionalFormat>, ICopyable<ConditionalFormat>
+    internal partial class ConditionalFormat : IEquatable<ConditionalFormat>, ICopyable<ConditionalFormat>
     {
         public ConditionalFormat()
         {
