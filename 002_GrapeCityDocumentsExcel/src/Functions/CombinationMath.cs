@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Functions
 	/// <summary>
 	/// Hosts COMBIN and also the shared Combin helper that HYPGEOMDIST uses.
 	/// </summary>
-	internal class CombinationMath : NumberFunction
+	internal partial class CombinationMath : NumberFunction
 	{
 		public CombinationMath() : base(new[] { "COMBIN" })
 		{

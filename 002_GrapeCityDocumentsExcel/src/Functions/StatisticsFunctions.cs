@@ -548,9 +548,25 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 return 0d;
             }
+            CalcError error = CalcError.None;
+            double result = a(ref error, x, mean, deviation, cumulative);
+            if (error != CalcError.None)
+            {
+                context.Error = error;
+                return 0d;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The normal density at x (or, cumulative, the probability up to x) for mean and deviation,
+        /// as GAMMADIST's large-alpha approximation calls it; a deviation of 0 or less is #NUM!.
+        /// </summary>
+        public static double a(ref CalcError error, double x, double mean, double deviation, bool cumulative)
+        {
             if (deviation <= 0d)
             {
-                context.Error = CalcError.Num;
+                error = CalcError.Num;
                 return 0d;
             }
             double z = (x - mean) / deviation;
@@ -558,14 +574,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 return Math.Exp(-z * z / 2d) / (deviation * Math.Sqrt(2d * Math.PI));
             }
-            CalcError error = CalcError.None;
-            double result = NormSDistFunction.NormalCdf(ref error, z);
-            if (error != CalcError.None)
-            {
-                context.Error = error;
-                return 0d;
-            }
-            return result;
+            return NormSDistFunction.NormalCdf(ref error, z);
         }
     }
 
@@ -600,13 +609,29 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 return 0d;
             }
-            if (probability <= 0d || probability >= 1d || deviation <= 0d)
+            CalcError error = CalcError.None;
+            double value = a(ref error, probability, mean, deviation);
+            if (error != CalcError.None)
             {
-                context.Error = CalcError.Num;
+                context.Error = error;
                 return 0d;
             }
-            double value = mean + deviation * Distributions.NormalQuantile(probability);
             return logNormal ? Math.Exp(value) : value;
+        }
+
+        /// <summary>
+        /// The value whose cumulative normal probability (for mean and deviation) is probability, as
+        /// GAMMAINV's starting value calls it; a probability outside (0, 1) or a deviation of 0 or
+        /// less is #NUM!.
+        /// </summary>
+        public static double a(ref CalcError error, double probability, double mean, double deviation)
+        {
+            if (probability <= 0d || probability >= 1d || deviation <= 0d)
+            {
+                error = CalcError.Num;
+                return 0d;
+            }
+            return mean + deviation * Distributions.NormalQuantile(probability);
         }
     }
 

@@ -408,6 +408,12 @@ namespace GrapeCity.Documents.Excel
 
     namespace Functions
     {
+        /// <summary>COMBIN's count under the letter NEGBINOMDIST calls (a = Combin).</summary>
+        internal partial class CombinationMath
+        {
+            public static double a(ref CalcError error, double number, double chosen) => Combin(ref error, number, chosen);
+        }
+
         /// <summary>The number-to-int conversions of function arguments under their letters (ArgConverter.a, .b).</summary>
         internal partial class NumberConverter
         {
