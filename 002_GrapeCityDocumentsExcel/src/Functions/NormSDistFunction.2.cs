@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return result;
         }
 
-        private static double Erf(double x)
+        internal static double Erf(double x)
         {
             double absX = Math.Abs(x);
             if (absX < 0.84375)

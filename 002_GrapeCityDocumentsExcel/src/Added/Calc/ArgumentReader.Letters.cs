@@ -27,6 +27,65 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             return ValueConverter.ToNumber(value, ref error, state.Options.Scope, culture);
         }
+        /// <summary>The value as a number under the names COMPLEX's power and MULTINOMIAL call (g).</summary>
+        public static double GetNumber(CalcValue value, ref CalcError error, FormatContext culture, ICalcState state) => g(value, ref error, culture, state);
+
+        public static double ToNumber(CalcValue value, ref CalcError error, FormatContext culture, ICalcState state) => g(value, ref error, culture, state);
+
+        /// <summary>
+        /// The number argument at index (NEGBINOMDIST's counts and probability): a number as it is,
+        /// text read as a number in the culture, an error passed on; an empty argument is #NUM!
+        /// and any other value #VALUE!.
+        /// </summary>
+        public static double k(ICalcState state, IEvaluationContext context, int index)
+        {
+            CalcValue value = context.GetCellInfo(state, index);
+            if (state.Error != CalcError.None)
+            {
+                return 0d;
+            }
+            switch (value.Kind)
+            {
+                case CellValueType2.Number:
+                    return value.Number;
+                case CellValueType2.Text:
+                    CalcError error = CalcError.None;
+                    double number = ValueConverter.ParseNumberOrZero(value.GetText(state.Options.Scope), ref error, state.Options.Culture);
+                    if (error != CalcError.None)
+                    {
+                        state.Error = error;
+                    }
+                    return number;
+                case CellValueType2.Error:
+                    state.Error = value.Error;
+                    return 0d;
+                case CellValueType2.Empty:
+                    state.Error = CalcError.Num;
+                    return 0d;
+                default:
+                    state.Error = CalcError.Value;
+                    return 0d;
+            }
+        }
+
+        /// <summary>
+        /// The error function from 0 to x (ERF.PRECISE, ERFC.PRECISE), or between x and upper when
+        /// upper is given.
+        /// </summary>
+        public static double a(ref CalcError error, double x, double? upper)
+        {
+            return upper.HasValue ? NormSDistFunction.Erf(upper.Value) - NormSDistFunction.Erf(x) : NormSDistFunction.Erf(x);
+        }
+
+        /// <summary>
+        /// The error function of ERF: from 0 to lower when upper is 0 (the one-argument form, which
+        /// ERF, ERFC pass as 0), else from lower to upper.
+        /// </summary>
+        public static double e(ref CalcError error, double lower, double upper)
+        {
+            return upper == 0d ? NormSDistFunction.Erf(lower) : NormSDistFunction.Erf(upper) - NormSDistFunction.Erf(lower);
+        }
+
         /// <summary>
         /// The number argument at index, truncated to a whole number when truncate is set, or
         /// #NUM! (and 0) when it lies outside min..max; an argument error is left in the state.
