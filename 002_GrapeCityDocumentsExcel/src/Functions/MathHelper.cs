@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
     /// The special functions the statistical worksheet functions of the NumberFunction engine call
-    /// under these short names (GAMMALN, GAUSS, GAMMADIST, BETADIST, BETAINV, FDIST, FINV); they
+    /// under these short names (GAMMALN, GAUSS, GAMMADIST, BETADIST (t, v), BETAINV (as), FDIST, FINV); they
     /// compute through Distributions. The members that read argument ranges are written with
     /// the range types.
     /// </summary>
@@ -47,6 +47,45 @@ namespace GrapeCity.Documents.Excel.Functions
         public static double au(double a, double b, double x)
         {
             return Distributions.BetaContinuedFraction(a, b, x);
+        }
+
+        /// <summary>The standard beta distribution's cumulative probability at x in [0, 1] (BETADIST): I_x(a, b).</summary>
+        public static double t(ref CalcError error, double x, double a, double b)
+        {
+            return Distributions.ad(ref error, a, b, x);
+        }
+
+        /// <summary>
+        /// The standard beta distribution's density at x in [0, 1] (BETA.DIST not cumulative):
+        /// x^(a-1) (1-x)^(b-1) / B(a, b); a or b of 0 or less is #NUM!.
+        /// </summary>
+        public static double v(ref CalcError error, double x, double a, double b)
+        {
+            if (a <= 0d || b <= 0d)
+            {
+                error = CalcError.Num;
+                return 0d;
+            }
+            if (x <= 0d || x >= 1d)
+            {
+                if ((x == 0d && a < 1d) || (x == 1d && b < 1d))
+                {
+                    error = CalcError.Num;
+                    return 0d;
+                }
+                if ((x == 0d && a == 1d) || (x == 1d && b == 1d))
+                {
+                    return Math.Exp(-Distributions.LogBeta(a, b));
+                }
+                return 0d;
+            }
+            return Math.Exp((a - 1d) * Math.Log(x) + (b - 1d) * Math.Log(1d - x) - Distributions.LogBeta(a, b));
+        }
+
+        /// <summary>I_x(a, b) in the argument order BETAINV's Newton steps call it.</summary>
+        public static double @as(double x, double a, double b, ref CalcError error)
+        {
+            return Distributions.ad(ref error, a, b, x);
         }
 
         /// <summary>

@@ -41,5 +41,15 @@ namespace GrapeCity.Documents.Tests.e002n
             Assert.Equal(776.0, BondMath.ap(ref error, 2400, 39679, 39813, 300, 1, 0.15, 1), 9);
             Assert.Equal(CalcError.None, error);
         }
+
+        [Fact]
+        public void BetaDistributionGivesTheDocumentedValues()
+        {
+            // BETADIST(2, 8, 10, 1, 3) and BETA.DIST(2, 8, 10, FALSE, 1, 3): x rescaled to 0.5.
+            CalcError error = CalcError.None;
+            Assert.Equal(0.6854706, MathHelper.t(ref error, 0.5, 8, 10), 7);
+            Assert.Equal(1.4837646, MathHelper.v(ref error, 0.5, 8, 10) / 2, 7);
+            Assert.Equal(CalcError.None, error);
+        }
     }
 }
