@@ -689,9 +689,9 @@ namespace GrapeCity.Documents.Excel
             return absoluteAnchor;
         }
 
-        private static oo.AnchorPoint2 ParseAnchorPoint(JsonTokenReader reader)
+        private static oo.AnchorMarker ParseAnchorPoint(JsonTokenReader reader)
         {
-            var ambigousAnchorPoint = new oo.AnchorPoint2();
+            var ambigousAnchorPoint = new oo.AnchorMarker();
             var depth = reader.nz;
             while (reader.abq())
             {

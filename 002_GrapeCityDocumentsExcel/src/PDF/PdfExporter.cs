@@ -1415,19 +1415,19 @@ namespace GrapeCity.Documents.Excel.PDF
                     {
                         // The live break list is cleared before the saved entries are re-added, so
                         // entries added during pagination do not remain.
-                        sheet.Rows.ap.u();
+                        sheet.Rows.ap.av();
                         foreach (RangeEntry<double> item in (IEnumerable<RangeEntry<double>>)landscape)
                         {
-                            sheet.Rows.ao(item.iuz, item.d, item.ivb);
+                            sheet.Rows.ap.w(item.iuz, item.d, item.ivb);
                         }
                     }
 
                     if (portrait != null)
                     {
-                        sheet.Columns.ap.u();
+                        sheet.Columns.ap.av();
                         foreach (RangeEntry<double> item in (IEnumerable<RangeEntry<double>>)portrait)
                         {
-                            sheet.Columns.ao(item.iuz, item.d, item.ivb);
+                            sheet.Columns.ap.w(item.iuz, item.d, item.ivb);
                         }
                     }
                 }

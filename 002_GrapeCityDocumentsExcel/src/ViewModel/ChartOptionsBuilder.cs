@@ -459,7 +459,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       return ChartConverter.x(color, useTheme, ignoreTransparency, allowEmpty);
     }
 
-    public static List<IErrorValueOption> BuildErrorValues(ewq errorBar)
+    public static List<IErrorValueOption> BuildErrorValues(ErrorBarModel errorBar)
     {
       List<IErrorValueOption> errorValues = new List<IErrorValueOption>();
       object[] categories = errorBar.z.dt;
@@ -1123,7 +1123,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         ChartOptionsBuilder.CategoryNameField);
     }
 
-    public static string BuildNumberTemplate(evv label, string field)
+    public static string BuildNumberTemplate(SeriesDataLabels label, string field)
     {
       string numberFormat = label.NumberFormat;
 
@@ -1153,7 +1153,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         format);
     }
 
-    public static string BuildTooltip(evv label, string categoryField, string seriesField, string valueField, SeriesOptions options, int levels)
+    public static string BuildTooltip(SeriesDataLabels label, string categoryField, string seriesField, string valueField, SeriesOptions options, int levels)
     {
       bool showValue = label.ah;
       bool showCategory = label.ac;
@@ -1211,7 +1211,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       return null;
     }
 
-    public static _RuleOption CreateDetailRule(string type, ewh series, evs point, bool asText)
+    public static _RuleOption CreateDetailRule(string type, ewh series, LabelContext point, bool asText)
     {
       object category = point.g();
       object value = point.e();
@@ -1293,7 +1293,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       return null;
     }
 
-    public static void AddBarLineOverlay(euz lines, double scale, List<IOverlayOption> overlays)
+    public static void AddBarLineOverlay(ChartFormatSection lines, double scale, List<IOverlayOption> overlays)
     {
       _BarLineOverlayOption overlay = new _BarLineOverlayOption();
       overlay.type = "BarLine";
@@ -1318,7 +1318,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       overlays.Add(overlay);
     }
 
-    public static void AddErrorBarOverlay(ewq errorBar, string detailKey, double scale, List<IOverlayOption> overlays)
+    public static void AddErrorBarOverlay(ErrorBarModel errorBar, string detailKey, double scale, List<IOverlayOption> overlays)
     {
       // Nothing is drawn when the include value is 0.
       if (errorBar.q == 0)
