@@ -15,13 +15,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>pictureFormat (CT_PictureFormat: val).</summary>
     internal class PictureFormat
     {
-        public PictureFormatKind b = PictureFormatKind.stretch;
+        public PictureLayoutKind b = PictureLayoutKind.stretch;
 
-        public static explicit operator PictureFormat(PictureFormatKind value) => new PictureFormat { b = value };
+        public static explicit operator PictureFormat(PictureLayoutKind value) => new PictureFormat { b = value };
     }
 
     /// <summary>How a picture fills its bar or area (ST_PictureFormat).</summary>
-    internal enum PictureFormatKind
+    internal enum PictureLayoutKind
     {
         stretch,
         stack,
