@@ -299,6 +299,6 @@ namespace GrapeCity.Documents.Excel
     {
         /// <summary>useAnimation, or null where not set.</summary>
         public bool? c;
-        public HoverStyleModel d;
+        public AutoIo.Chart.HoverStyleModel d;
     }
 }
