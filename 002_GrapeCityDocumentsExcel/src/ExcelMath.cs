@@ -1526,6 +1526,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         Tuple<double, bool> GetRowHeightAndWrap(int row1Index, int col1Index);
 
+        bool SetRowVisible(int row1Index, bool visible);
+
         /// <summary>
         /// Gets the address.
         /// </summary>

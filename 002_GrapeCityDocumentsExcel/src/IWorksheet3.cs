@@ -24,7 +24,19 @@ namespace GrapeCity.Documents.Excel
 
 		CellRange5 UsedRange { get; }
 
+		IWorksheet3 CreateView(HitTestArea area);
+
+		void SetValues(IList<CellRun> runs, int row, int column);
+
+		bool IsMergedCell(int row, int column);
+
 		void ClearRange(CellRange5 range);
+
+		void SelectRange(CalcOperand ranges);
+
+		void SetHiddenRows(bool[] hidden);
+
+		bool TryGetCellValue(CalcOperand ranges, ref ParseState2 state);
 
 		bool TryParseInput(string text, object value, out string result);
 
@@ -38,11 +50,35 @@ namespace GrapeCity.Documents.Excel
 
 		void ApplyStyle(int row, int column, int count, CellValue3 style, CellGrid3 grid);
 
+		string GetText(int row, int column);
+
+		CellRange5 GetRangeByName(string name);
+
+		void SetDefinedName(string name, int index, string formula);
+
+		IList<CellRange5> GetMergedRanges();
+
+		int GetCellIndex(StackPosition position);
+
+		void SetRowHeight(StackPosition position, int height);
+
+		void SetRowHeight(CalcOperand ranges, int height);
+
+		void SetCellFormat(StackPosition position, CalcState state);
+
+		void SetCellFormatWithScale(StackPosition position, CalcState state, double scale);
+
+		RangeMap<int> FindCells(bool option1 = true, bool option2 = false);
+
+		CalcOperand FindCells(CalcState state);
+
 		IWorksheet3 GetSheetFor(CellReference reference);
 
 		ValueFlags GetShapeAt(int row, int column);
 
 		string GetFormula(int row, int column);
+
+		RangeMap<string> GetRangeNames(CellRange5 range);
 
 		CellRefSet GetPageSetup();
 
@@ -54,7 +90,25 @@ namespace GrapeCity.Documents.Excel
 
 		CalcOperand GetEntireRange(CellRange5 range);
 
+		IEnumerable<CellRange5> GetRangesInRow(int row);
+
+		CellRange5 GetRangeAt(int row, int column);
+
+		CalcOperand ExpandRange(CalcOperand ranges, bool option);
+
+		CalcOperand TrimRange(CalcOperand ranges);
+
+		CellRange5 GetCellRange(int row, int column);
+
+		CalcOperand Selection { get; set; }
+
+		QueryResult GetPrintSettings();
+
 		IEnumerable<double> GetNumericValues(IEnumerable<CellRange5> ranges);
+
+		double GetNumber(int row, int column);
+
+		string FormatValue(int row, int column, bool option1 = false, bool option2 = false, bool option3 = false);
 
 		CalcValue GetCellInfo(int row, int column);
 
@@ -74,7 +128,11 @@ namespace GrapeCity.Documents.Excel
 
 		object TryLookupValue(string name, out string result);
 
+		void Refresh();
+
 		CellRange5 GetUsedRange(CellRange5 range);
+
+		void CopyCellFormat(CalcState source, CalcState target);
 	}
 
 	internal interface ICalcEngineProvider
