@@ -88,5 +88,127 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             return text.ToString();
         }
+
+        /// <summary>
+        /// SUBSTITUTE with an instance: only the instance-th occurrence of oldText (counted from the
+        /// left, case-sensitive, occurrences not overlapping) is replaced; text without it, or an
+        /// empty oldText, comes back as it is; an instance below 1 is #VALUE!.
+        /// </summary>
+        public static string SubstituteInstance(ref CalcError error, string text, string oldText, string newText, double instance)
+        {
+            if (instance < 1d)
+            {
+                error = CalcError.Value;
+                return string.Empty;
+            }
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(oldText))
+            {
+                return text ?? string.Empty;
+            }
+            long wanted = (long)System.Math.Truncate(instance);
+            int position = -1;
+            for (long found = 0; found < wanted; found++)
+            {
+                position = text.IndexOf(oldText, position < 0 ? 0 : position + oldText.Length, System.StringComparison.Ordinal);
+                if (position < 0)
+                {
+                    return text;
+                }
+            }
+            return text.Substring(0, position) + (newText ?? string.Empty) + text.Substring(position + oldText.Length);
+        }
+
+        /// <summary>
+        /// PROPER: the first letter of each word upper case and the others lower case, a word
+        /// beginning after any character that is no letter (so "2-way" becomes "2-Way"), in the
+        /// culture the formula is calculated in.
+        /// </summary>
+        public static string ToProperCase(IEvaluationOptions options, string text)
+        {
+            System.Globalization.CultureInfo culture = options?.Culture != null ? (System.Globalization.CultureInfo)options.Culture : System.Globalization.CultureInfo.InvariantCulture;
+            StringBuilder result = new StringBuilder(text.Length);
+            bool afterLetter = false;
+            foreach (char c in text)
+            {
+                result.Append(afterLetter ? char.ToLower(c, culture) : char.ToUpper(c, culture));
+                afterLetter = char.IsLetter(c);
+            }
+            return result.ToString();
+        }
+
+        /// <summary>
+        /// A search text with wildcards as a regular expression: * any run of characters, ? any one
+        /// character, ~ before *, ? or ~ that character itself; everything else literal.
+        /// </summary>
+        public static string WildcardToPattern(string text)
+        {
+            StringBuilder pattern = new StringBuilder();
+            for (int i = 0; i < text.Length; i++)
+            {
+                char c = text[i];
+                if (c == '~' && i + 1 < text.Length && (text[i + 1] == '*' || text[i + 1] == '?' || text[i + 1] == '~'))
+                {
+                    pattern.Append(System.Text.RegularExpressions.Regex.Escape(text[++i].ToString()));
+                }
+                else if (c == '*')
+                {
+                    pattern.Append(".*");
+                }
+                else if (c == '?')
+                {
+                    pattern.Append('.');
+                }
+                else
+                {
+                    pattern.Append(System.Text.RegularExpressions.Regex.Escape(c.ToString()));
+                }
+            }
+            return pattern.ToString();
+        }
+
+        /// <summary>
+        /// TEXTSPLIT's pieces of a line: the text cut at every occurrence of any of the delimiters
+        /// (tried in their order at each position), empty pieces kept when keepEmpty is set (the
+        /// caller drops them itself when asked to ignore them).
+        /// </summary>
+        public static string[] a(string text, string[] delimiters, bool keepEmpty)
+        {
+            return text.Split(delimiters, keepEmpty ? System.StringSplitOptions.None : System.StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        /// <summary>
+        /// The argument's cell for result position (row, column) as a logical value: a logical as it
+        /// is, a number true unless 0, text TRUE or FALSE (in any case), an empty or omitted argument
+        /// false, an error cell its error and other text #VALUE!.
+        /// </summary>
+        public static bool GetBoolean(ICalcState context, RangeReference argument, ref CalcError error, int row, int column)
+        {
+            CalcValue value = t(argument, row, column);
+            switch (value.Kind)
+            {
+                case CellValueType2.Logical:
+                    return value.Logical;
+                case CellValueType2.Number:
+                    return value.Number != 0d;
+                case CellValueType2.Text:
+                    if (string.Equals(value.Text, "TRUE", System.StringComparison.OrdinalIgnoreCase))
+                    {
+                        return true;
+                    }
+                    if (!string.Equals(value.Text, "FALSE", System.StringComparison.OrdinalIgnoreCase))
+                    {
+                        error = CalcError.Value;
+                    }
+                    return false;
+                case CellValueType2.Error:
+                    error = value.Error;
+                    return false;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>GetBoolean under the letter TEXTSPLIT calls it by (ignore_empty per result cell).</summary>
+        public static bool u(ICalcState context, RangeReference argument, ref CalcError error, int row, int column) => GetBoolean(context, argument, ref error, row, column);
     }
 }
