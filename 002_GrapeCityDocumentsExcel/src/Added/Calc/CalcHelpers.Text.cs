@@ -27,6 +27,24 @@ namespace GrapeCity.Documents.Excel.Functions
 
         public static string m(ref CalcError error, IIndexedValues scope, CalcValue value, FormatContext culture) => ToText(ref error, scope, value, culture);
 
+        /// <summary>
+        /// A value as VALUETOTEXT and ARRAYTOTEXT show it: an error as its text (#DIV/0! ...), any
+        /// other value as text in the call's culture (a value with no text form gives "").
+        /// </summary>
+        public static string ValueToText(IEvaluationContext context, CalcValue value)
+        {
+            if (value.Kind == CellValueType2.Error)
+            {
+                return CalcErrors.GetErrorText(value.Error);
+            }
+            CalcError error = CalcError.None;
+            string text = ValueConverter.ToText(value, ref error, context.Scope, context.Culture);
+            return error == CalcError.None ? (text ?? string.Empty) : string.Empty;
+        }
+
+        /// <summary>ValueToText under the letter ARRAYTOTEXT calls it by.</summary>
+        public static string n(IEvaluationContext context, CalcValue value) => ValueToText(context, value);
+
         /// <summary>Whether an argument is a reference of more than one area, which the text functions refuse.</summary>
         public static bool x(List<RangeReference> arguments)
         {
