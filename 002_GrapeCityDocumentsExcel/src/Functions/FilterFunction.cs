@@ -835,7 +835,7 @@ namespace GrapeCity.Documents.Excel.Functions
       }
    }
 
-   internal class SumFunction : FunctionBase2
+   internal partial class SumFunction : FunctionBase2
    {
       public SumFunction()
          : base("SUM")

@@ -160,6 +160,22 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             return result;
         }
+
+        /// <summary>MAX over the arguments as SUBTOTAL and AGGREGATE hand them on: the largest number, 0 when there is none, 0 and the error at an error.</summary>
+        public static double ComputeMax(ref CalcError error, RangeReference[] values)
+        {
+            List<double> numbers = StatisticsSamples.Collect(ref error, values, false);
+            if (error != CalcError.None || numbers.Count == 0)
+            {
+                return 0d;
+            }
+            double result = numbers[0];
+            foreach (double number in numbers)
+            {
+                result = Math.Max(result, number);
+            }
+            return result;
+        }
     }
 
     /// <summary>

@@ -408,6 +408,12 @@ namespace GrapeCity.Documents.Excel
 
     namespace Functions
     {
+        /// <summary>SUM over the arguments under the name SUBTOTAL and AGGREGATE call (ComputeSum = SumValues).</summary>
+        internal partial class SumFunction
+        {
+            public static double ComputeSum(ref CalcError error, RangeReference[] values, bool ignoreError) => SumValues(ref error, values, ignoreError);
+        }
+
         /// <summary>COMBIN's count under the letter NEGBINOMDIST calls (a = Combin).</summary>
         internal partial class CombinationMath
         {

@@ -2,6 +2,7 @@ using System;
 
 namespace GrapeCity.Documents.Excel.Functions
 {
+    /// <summary>The helpers of FLOOR and of the variance over argument ranges (staged with ICalcState and RangeReference).</summary>
     internal static partial class MathHelper
     {
         /// <summary>
@@ -34,5 +35,47 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             return Math.Floor(quotient) * significance;
         }
+
+        /// <summary>
+        /// The variance of the numbers among the arguments (VARP and VAR.P through SUBTOTAL,
+        /// AGGREGATE and VAR.P itself, which all pass true, true): over all n numbers when population
+        /// is set, over n - 1 otherwise; numbersOnly leaves out text and logical values in references.
+        /// Too few numbers is #DIV/0!, an error value its error.
+        /// </summary>
+        public static double ComputeVarP(ref CalcError error, RangeReference[] values, bool population, bool numbersOnly)
+        {
+            System.Collections.Generic.List<double> numbers = StatisticsSamples.Collect(ref error, values, !numbersOnly);
+            if (error != CalcError.None)
+            {
+                return 0d;
+            }
+            int count = numbers.Count;
+            if (count == 0 || (!population && count < 2))
+            {
+                error = CalcError.Div0;
+                return 0d;
+            }
+            double mean = 0d;
+            foreach (double number in numbers)
+            {
+                mean += number;
+            }
+            mean /= count;
+            double squares = 0d;
+            foreach (double number in numbers)
+            {
+                squares += (number - mean) * (number - mean);
+            }
+            return squares / (population ? count : count - 1);
+        }
+
+        /// <summary>ComputeVarP under the letter AGGREGATE calls it by.</summary>
+        public static double b(ref CalcError error, RangeReference[] values, bool population, bool numbersOnly) => ComputeVarP(ref error, values, population, numbersOnly);
+    }
+
+    internal static partial class Distributions
+    {
+        /// <summary>The variance of VAR.P's arguments (MathHelper.ComputeVarP).</summary>
+        public static double VARImpl(ref CalcError error, RangeReference[] values, bool population, bool numbersOnly) => MathHelper.ComputeVarP(ref error, values, population, numbersOnly);
     }
 }
