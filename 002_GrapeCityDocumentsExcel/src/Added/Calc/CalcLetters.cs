@@ -425,6 +425,20 @@ namespace GrapeCity.Documents.Excel
         {
             public static int a(double value, ICalcState context, CalcError error = CalcError.Num) => ToIntOrSetError(value, context, error);
             public static int b(double value, ref CalcError error) => ToIntOrRefError(value, ref error);
+
+            /// <summary>
+            /// QUARTILE's quart as a whole number (truncated): 0 to 4; anything outside is #NUM!
+            /// (and -1, which no quartile maps).
+            /// </summary>
+            public static int QuartileNIdxChk(double quart, ref CalcError error)
+            {
+                if (double.IsNaN(quart) || quart < 0d || quart >= 5d)
+                {
+                    error = CalcError.Num;
+                    return -1;
+                }
+                return (int)System.Math.Truncate(quart);
+            }
         }
     }
 

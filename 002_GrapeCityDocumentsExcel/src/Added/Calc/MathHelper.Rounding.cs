@@ -69,6 +69,37 @@ namespace GrapeCity.Documents.Excel.Functions
             return squares / (population ? count : count - 1);
         }
 
+        /// <summary>
+        /// HARMEAN's reciprocals of an argument that is an array rather than a cell or a reference:
+        /// each number adds 1 / x to sum and 1 to count, a negative one is #NUM!, an error value its
+        /// error; text and logical values in the array are left out.
+        /// </summary>
+        public static void af(ref CalcError error, RangeReference values, ref double sum, ref int count)
+        {
+            for (int row = 0; row < values.RowCount; row++)
+            {
+                for (int column = 0; column < values.ColumnCount; column++)
+                {
+                    CalcValue cell = values.GetCell(row, column);
+                    if (cell.Kind == CellValueType2.Error)
+                    {
+                        error = cell.Error;
+                        return;
+                    }
+                    if (cell.Kind == CellValueType2.Number)
+                    {
+                        if (cell.Number < 0d)
+                        {
+                            error = CalcError.Num;
+                            return;
+                        }
+                        sum += 1d / cell.Number;
+                        count++;
+                    }
+                }
+            }
+        }
+
         /// <summary>ComputeVarP under the letter AGGREGATE calls it by.</summary>
         public static double b(ref CalcError error, RangeReference[] values, bool population, bool numbersOnly) => ComputeVarP(ref error, values, population, numbersOnly);
     }
