@@ -18,6 +18,17 @@ namespace GrapeCity.Documents.Excel
 
         object iu(string formula, int row, int column, bool? option1 = null, bool option2 = false, FormulaKind kind = FormulaKind.General, bool option3 = true, bool option4 = false)
             => Evaluate(formula, row, column, option1, option2, kind, option3, option4);
+
+        /// <summary>The cell references of formula text (jk, PivotConditionResolver: Tokenize).</summary>
+        List<CellReference> jk(string formula) => Tokenize(formula);
+
+        /// <summary>A parsed formula's text as at a cell (jm, and ToFormulaString as SheetSerializer calls it: ToFormulaText).</summary>
+        string jm(object formula, int row, int column, bool? option1 = null, OutputFormat format = OutputFormat.General, bool option2 = true) => ToFormulaText(formula, row, column, option1, format, option2);
+
+        string ToFormulaString(object formula, int row, int column, bool? option1 = null, OutputFormat format = OutputFormat.General, bool option2 = true) => ToFormulaText(formula, row, column, option1, format, option2);
+
+        /// <summary>A formula's displayed text as at a cell (a table column's totals formula: ToText).</summary>
+        string ToDisplayText(object formula, int row, int column, bool? option1 = null, OutputFormat format = OutputFormat.General, bool option2 = true) => ToText(formula, row, column, option1, format, option2);
     }
 
     /// <summary>A sheet's formula context under its letters: ek its defined names, ex the one of a name (null when none).</summary>
@@ -44,6 +55,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial interface ICalcEngine
     {
+        System.Threading.Tasks.TaskScheduler ds => CalcScheduler;
         bool dv => IsCalculating;
         bool dw => IsDirty;
         bool dx => IsIterative;
@@ -119,6 +131,7 @@ namespace GrapeCity.Documents.Excel
 
         IWorksheet3 dv(string name, bool option) => FindSheet(name, option);
         CellReference dy(string name, TableArea area, string table, string column, out int row, out int columnIndex) => AddSheet(name, area, table, column, out row, out columnIndex);
+        CellReference Resolve(string name, TableArea area, string table, string column, out int row, out int columnIndex) => AddSheet(name, area, table, column, out row, out columnIndex);
         RangeReference ea(CellReference reference, bool option = false) => RemoveSheet(reference, option);
         RangeReference GetRangeReference(CellReference reference, bool option = false) => RemoveSheet(reference, option);
         int ed(int index, string name) => GetSheetIndex(index, name);
@@ -316,6 +329,9 @@ namespace GrapeCity.Documents.Excel
         {
             public int id => grid.Rows;
             public int ie => grid.Columns;
+            // The same two under the letters of the sheet model's build (FormulaArrayContext).
+            public int ht => grid.Rows;
+            public int hu => grid.Columns;
             public int ig => grid.Size;
             public int po(int dimension) => grid.GetLength(dimension);
             public CellGrid3 pp() => grid.Clone();
