@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
     /// Only shapes of type Comment are written, in their order in sheet.Shapes. Threaded comments
     /// go through ThreadedCommentSerializer.
     /// </summary>
-    internal static void WriteComments(Worksheet2 sheet, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
+    internal static void WriteComments(Worksheet2 sheet, JsonWriter2 writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
     {
       List<DrawingShape> shapeList = new List<DrawingShape>();
       foreach (DrawingShape shape in sheet.Shapes)
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
     /// shape must be a LegacyCommentShape. The as-cast yields null otherwise, and the first member
     /// access throws.
     /// </summary>
-    internal static void WriteComment(DrawingShape shape, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights, int zIndex)
+    internal static void WriteComment(DrawingShape shape, JsonWriter2 writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights, int zIndex)
     {
       LegacyCommentShape commentShape = (object) shape as LegacyCommentShape;
       // Location is shifted by 7 on write and back by 7 in ApplyComments, so an offset of 17 is
@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty("right", FormulaDecoder.g(textFrame.MarginRight));
         writer.WriteProperty("bottom", FormulaDecoder.g(textFrame.MarginBottom));
         writer.WriteEndObject();
-        writer.EndProperty();
+        writer.WriteEmptyProperty();
       }
       // zIndex is always written, unlike the optional properties around it.
       writer.WriteProperty(CommentSerializer.ZIndexKey, zIndex);
@@ -175,21 +175,21 @@ namespace GrapeCity.Documents.Excel
       writer.WriteEndObject();
     }
 
-    private static void WriteLocation(double x, double y, JsonWriterBase writer)
+    private static void WriteLocation(double x, double y, JsonWriter2 writer)
     {
       writer.WritePropertyName(CommentSerializer.LocationKey);
       writer.WriteStartObject();
       writer.WriteProperty("x", x);
       writer.WriteProperty("y", y);
       writer.WriteEndObject();
-      writer.EndProperty();
+      writer.WriteEmptyProperty();
     }
 
     /// <summary>
     /// Any dash type not listed, including unknown values, is written as solid. The round trip is
     /// lossy: both dot kinds read back as SquareDot, and every dash variant reads back as Dash.
     /// </summary>
-    private static void WriteBorderStyle(LineDashType dashType, JsonWriterBase writer)
+    private static void WriteBorderStyle(LineDashType dashType, JsonWriter2 writer)
     {
       switch (dashType)
       {
@@ -217,7 +217,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The ThinThin line style takes precedence over the dash style and is written as double.
     /// </summary>
-    private static void WriteLineStyle(LegacyCommentShape shape, JsonWriterBase writer)
+    private static void WriteLineStyle(LegacyCommentShape shape, JsonWriter2 writer)
     {
       ILineFormat line = shape.Line;
       if (line.Style == LineStyle.ThinThin)

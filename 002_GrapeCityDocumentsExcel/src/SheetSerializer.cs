@@ -484,7 +484,7 @@ if ((legacyComments != null && legacyComments.bl != null && legacyComments.bl.g 
 {
 writer.WritePropertyName("comments");
 writer.WriteStartArray();
-yh.a(sheet, writer, columnAnchors, rowAnchors);
+CommentSerializer.WriteComments(sheet, writer, columnAnchors, rowAnchors);
 writer.WriteEndArray();
 writer.WriteEmptyProperty();
 }

@@ -37,5 +37,27 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
             return text == "1" || text == "true";
         }
+
+        /// <summary>
+        /// An attribute's flag, as h reads it (the timeline cache reader's name).
+        /// </summary>
+        public static bool Parse(string text, string defaultText)
+        {
+            return h(text, defaultText);
+        }
+
+        /// <summary>
+        /// An attribute's value as a member of the enum named by it (in any case); the default
+        /// when the attribute is left out or names no member.
+        /// </summary>
+        public static T k<T>(string text, T defaultValue) where T : struct, System.Enum
+        {
+            T value;
+            if (text != null && System.Enum.TryParse(text, true, out value))
+            {
+                return value;
+            }
+            return defaultValue;
+        }
     }
 }
