@@ -230,15 +230,15 @@ namespace GrapeCity.Documents.Excel
     /// Reads until the EndArray at the depth current on entry, so arrays nested inside comment
     /// objects do not end the loop.
     /// </summary>
-    internal static IList<CommentRecord> ReadComments(Worksheet2 sheet, JsonStreamReader reader)
+    internal static IList<CommentRecord> ReadComments(Worksheet2 sheet, JsonTokenReader reader)
     {
       IList<CommentRecord> records = (IList<CommentRecord>) new List<CommentRecord>();
-      int depth = reader.ol;
+      int depth = reader.nz;
       CommentCollection comments = new CommentCollection();
       ((ImportResult) (object) sheet.Formulas2).bl = comments;
-      while (reader.abx() && (reader.oi != JsonTokenKind.EndArray || depth != reader.ol))
+      while (reader.abq() && (reader.nw != JsonTokenKind.EndArray || depth != reader.nz))
       {
-        if (reader.oi == JsonTokenKind.StartObject)
+        if (reader.nw == JsonTokenKind.StartObject)
         {
           CommentRecord record = new CommentRecord();
           record.Sheet = sheet;
@@ -260,74 +260,74 @@ namespace GrapeCity.Documents.Excel
     /// Reads one comment object, stopping at the EndObject at the entry depth. Each known key
     /// advances once to its value token, and keys not listed are ignored.
     /// </summary>
-    internal static void ReadCommentProperties(JsonStreamReader reader, CommentRecord record)
+    internal static void ReadCommentProperties(JsonTokenReader reader, CommentRecord record)
     {
-      int depth = reader.ol;
-      while (reader.abx() && (reader.oi != JsonTokenKind.EndObject || depth != reader.ol))
+      int depth = reader.nz;
+      while (reader.abq() && (reader.nw != JsonTokenKind.EndObject || depth != reader.nz))
       {
-        if (reader.oi == JsonTokenKind.PropertyName)
+        if (reader.nw == JsonTokenKind.PropertyName)
         {
-          switch (reader.oj as string)
+          switch (reader.nx as string)
           {
             case "text":
-              reader.abx();
-              record.Text = reader.oj as string;
+              reader.abq();
+              record.Text = reader.nx as string;
               continue;
             case "location":
               // The default x and y are removed, so the location holds only what the JSON object
               // supplies.
               record.Location.Clear();
-              reader.abx();
+              reader.abq();
               ColorParser.bo(record.Location, reader);
               continue;
             case "displayMode":
-              reader.abx();
-              record.DisplayMode = new int?(Convert.ToInt32(reader.oj));
+              reader.abq();
+              record.DisplayMode = new int?(Convert.ToInt32(reader.nx));
               continue;
             case "commentState":
-              reader.abx();
-              record.CommentState = new int?(Convert.ToInt32(reader.oj));
+              reader.abq();
+              record.CommentState = new int?(Convert.ToInt32(reader.nx));
               continue;
             case "width":
-              reader.abx();
+              reader.abq();
               // Width and height pass through Convert.ToInt32, so a fractional numeric size is
               // rounded to a whole number before being stored as a double.
-              record.Width = new double?((double) Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
+              record.Width = new double?((double) Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "height":
-              reader.abx();
-              record.Height = new double?((double) Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.Height = new double?((double) Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "fontFamily":
-              reader.abx();
-              record.FontFamily = reader.oj as string;
+              reader.abq();
+              record.FontFamily = reader.nx as string;
               continue;
             case "fontStyle":
-              reader.abx();
-              record.FontStyle = reader.oj as string;
+              reader.abq();
+              record.FontStyle = reader.nx as string;
               continue;
             case "fontSize":
-              reader.abx();
-              string fontSize = reader.oj as string;
+              reader.abq();
+              string fontSize = reader.nx as string;
               // Parses the text form written by WriteComment, such as "11pt", through
               // FontSizeParser.
               record.FontSize = new double?(FontSizeParser.b(fontSize).c);
               continue;
             case "fontWeight":
-              reader.abx();
-              record.FontWeight = reader.oj as string;
+              reader.abq();
+              record.FontWeight = reader.nx as string;
               continue;
             case "textDecoration":
-              reader.abx();
-              record.TextDecoration = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.TextDecoration = new int?(Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "foreColor":
-              reader.abx();
-              record.ForeColor = new ColorValue?(ColorParser.f(reader.oj as string));
+              reader.abq();
+              record.ForeColor = new ColorValue?(ColorParser.f(reader.nx as string));
               continue;
             case "backColor":
-              reader.abx();
-              string backColor = reader.oj as string;
+              reader.abq();
+              string backColor = reader.nx as string;
               // Two named system colours map to fixed RGB values, compared case-insensitively. Any
               // other string goes to ColorParser.f.
               if ("infoBackground [80]".Equals(backColor, StringComparison.OrdinalIgnoreCase))
@@ -343,79 +343,79 @@ namespace GrapeCity.Documents.Excel
               record.BackColor = new ColorValue?(ColorParser.f(backColor));
               continue;
             case "opacity":
-              reader.abx();
-              record.Opacity = new double?(Convert.ToDouble(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.Opacity = new double?(Convert.ToDouble(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "locked":
-              reader.abx();
-              record.Locked = new bool?(Convert.ToBoolean(reader.oj));
+              reader.abq();
+              record.Locked = new bool?(Convert.ToBoolean(reader.nx));
               continue;
             case "lockText":
-              reader.abx();
-              record.LockText = new bool?(Convert.ToBoolean(reader.oj));
+              reader.abq();
+              record.LockText = new bool?(Convert.ToBoolean(reader.nx));
               continue;
             case "dynamicMove":
-              reader.abx();
-              record.DynamicMove = new bool?(Convert.ToBoolean(reader.oj));
+              reader.abq();
+              record.DynamicMove = new bool?(Convert.ToBoolean(reader.nx));
               continue;
             case "dynamicSize":
-              reader.abx();
-              record.DynamicSize = new bool?(Convert.ToBoolean(reader.oj));
+              reader.abq();
+              record.DynamicSize = new bool?(Convert.ToBoolean(reader.nx));
               continue;
             case "horizontalAlign":
-              reader.abx();
-              record.HorizontalAlign = new int?(Convert.ToInt32(reader.oj));
+              reader.abq();
+              record.HorizontalAlign = new int?(Convert.ToInt32(reader.nx));
               continue;
             case "autoSize":
-              reader.abx();
-              record.AutoSize = new bool?(Convert.ToBoolean(reader.oj));
+              reader.abq();
+              record.AutoSize = new bool?(Convert.ToBoolean(reader.nx));
               continue;
             case "borderWidth":
-              reader.abx();
-              record.BorderWidth = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.BorderWidth = new int?(Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "borderStyle":
-              reader.abx();
-              record.BorderStyle = reader.oj as string;
+              reader.abq();
+              record.BorderStyle = reader.nx as string;
               continue;
             case "borderColor":
-              reader.abx();
-              record.BorderColor = new ColorValue?(ColorParser.f(reader.oj as string));
+              reader.abq();
+              record.BorderColor = new ColorValue?(ColorParser.f(reader.nx as string));
               continue;
             case "padding":
-              reader.abx();
+              reader.abq();
               // Each padding key replaces the whole dictionary, so a repeated padding object keeps
               // only the last one.
               record.Padding = new Dictionary<string, object>();
               ColorParser.bo(record.Padding, reader);
               continue;
             case "zIndex":
-              reader.abx();
-              record.ZIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.ZIndex = new int?(Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "showShadow":
-              reader.abx();
-              record.ShowShadow = new bool?(Convert.ToBoolean(reader.oj));
+              reader.abq();
+              record.ShowShadow = new bool?(Convert.ToBoolean(reader.nx));
               continue;
             case "rowIndex":
-              reader.abx();
-              record.RowIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.RowIndex = new int?(Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "colIndex":
-              reader.abx();
-              record.ColIndex = new int?(Convert.ToInt32(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.ColIndex = new int?(Convert.ToInt32(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "indicatorSize":
-              reader.abx();
-              record.IndicatorSize = new double?(Convert.ToDouble(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.IndicatorSize = new double?(Convert.ToDouble(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             case "indicatorColor":
-              reader.abx();
-              record.IndicatorColor = reader.oj as string;
+              reader.abq();
+              record.IndicatorColor = reader.nx as string;
               continue;
             case "ignoreDefaultLocation":
-              reader.abx();
-              record.IgnoreDefaultLocation = new bool?(Convert.ToBoolean(reader.oj, (IFormatProvider) FormatContext.e));
+              reader.abq();
+              record.IgnoreDefaultLocation = new bool?(Convert.ToBoolean(reader.nx, (IFormatProvider) FormatContext.e));
               continue;
             default:
               continue;
