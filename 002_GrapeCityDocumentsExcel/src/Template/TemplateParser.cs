@@ -1,4 +1,5 @@
 using GrapeCity.Documents.Excel.Resources;
+using GrapeCity.Documents.Excel.Expressions;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
