@@ -9,3 +9,6 @@ global using BezierCommandModel = GrapeCity.Documents.Excel.ViewModel.CurvePathC
 // The outline shape the view model's shape builder makes (Bounds, Paths, Fill, Line, LineWeight, Text,
 // Rotations) is the drawing list's freeform GroupShape.
 global using OutlineShape = GrapeCity.Documents.Excel.ViewModel.GroupShape;
+
+// The PDF exporter makes a shape's entry of the drawing list (its shape, drawing box and placing box) as ShapeContext.
+global using ShapeContext = GrapeCity.Documents.Excel.ViewModel.DrawingEntry;
