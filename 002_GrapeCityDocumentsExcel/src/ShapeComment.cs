@@ -124,20 +124,20 @@ namespace GrapeCity.Documents.Excel
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
                 var reader = new JsonTokenReader(new StreamReader(stream));
-                var item = new CommentItem();
-                item.a = _workSheetImp.SheetDataAccess as Worksheet2;
+                var item = new CommentRecord();
+                item.Sheet = _workSheetImp.SheetDataAccess as Worksheet2;
                 // Default size and offset used when the JSON omits them.
-                item.g = 100;
-                item.f = 160;
-                item.c = new Dictionary<string, object>();
-                item.c.Add("x", 10);
-                item.c.Add("y", -18);
-                yh.g(reader, item);
+                item.Height = 100;
+                item.Width = 160;
+                item.Location = new Dictionary<string, object>();
+                item.Location.Add("x", 10);
+                item.Location.Add("y", -18);
+                CommentSerializer.ReadCommentProperties(reader, item);
                 var firstSizes = new AnchorCollection<double>();
                 var secondSizes = new AnchorCollection<double>();
                 // The scale lists are filled before the values are applied.
                 StyleConverter3.ApplyChartFontScale(_workSheetImp.SheetDataAccess as Worksheet2, firstSizes, secondSizes);
-                yh.i(this, item, firstSizes, secondSizes);
+                CommentSerializer.ApplyCommentProperties(this, item, firstSizes, secondSizes);
             }
         }
 
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel
             var firstSizes = new AnchorCollection<double>();
             var secondSizes = new AnchorCollection<double>();
             StyleConverter3.ApplyChartFontScale(_workSheetImp.SheetDataAccess as Worksheet2, firstSizes, secondSizes);
-            yh.b((Shape as fdg).a, writer, secondSizes, firstSizes, Shape.ZOrderPosition);
+            CommentSerializer.WriteComment((Shape as fdg).a, writer, secondSizes, firstSizes, Shape.ZOrderPosition);
             return writer.ToString();
         }
     }

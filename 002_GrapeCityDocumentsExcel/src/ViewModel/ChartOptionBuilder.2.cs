@@ -1971,7 +1971,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     private IHeaderOption CreateHeader(ChartShape shape, int scale)
     {
-      ChartTitle title = this._chart.Title;
+      ChartTitle2 title = this._chart.Title;
       if (title == null)
         return (IHeaderOption) null;
       IHeaderOption headerOption = (IHeaderOption) new _HeaderOption();
@@ -2032,7 +2032,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       return headerOption;
     }
 
-    private string GetTitleText(ChartShape shape, ChartTitle title)
+    private string GetTitleText(ChartShape shape, ChartTitle2 title)
     {
       if (!string.IsNullOrEmpty(title.Text))
         return title.Text;
@@ -2047,7 +2047,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     }
 
     private IStyleOption CreateAreaStyle(
-        PlotArea area,
+        ChartPlotArea area,
         bool isPrint,
         bool useTheme,
         bool isDark = false)
@@ -2060,7 +2060,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     }
 
     private ITextStyleOption CreateAreaTextStyle(
-        PlotArea area,
+        ChartPlotArea area,
         bool isPrint,
         int scale,
         bool useTheme,

@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         VmlDrawingDocument LegacyVmlDrawing { get; }
 
-        ICollection<CellComment> Comments { get; }
+        etk Comments { get; }
 
         IEnumerable<GrapeCity.Documents.Excel.CommentThread> CommentsThreaded { get; }
 
