@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private List<CellAnchor> bubbleSizeRanges = new List<CellAnchor>();
         private FormulaLink bubbleSizesFormula;
         private bool bubbleSizesDirty;
-        private readonly bps formatCache = new bps();
+        private readonly bqy formatCache = new bqy();
 
         private string name;
         private object[] xValues;
@@ -4095,7 +4095,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     continue;
                 }
 
-                var formatter = this.formatCache.a(formatText, this.GetCulture(), false);
+                var formatter = this.formatCache.aky(formatText, this.GetCulture());
                 var text = formatter.akr(objs[j]);
                 objects.Add(text);
             }
@@ -4163,7 +4163,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     continue;
                 }
 
-                var formatter = this.formatCache.a(formatText, this.GetCulture(), false);
+                var formatter = this.formatCache.aky(formatText, this.GetCulture());
                 var text = formatter.akr(objs[i]);
                 ret.Add(text);
             }
@@ -4233,7 +4233,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                     }
                                     else
                                     {
-                                        var formatter = this.formatCache.a(formatText, this.GetCulture(), false);
+                                        var formatter = this.formatCache.aky(formatText, this.GetCulture());
                                         sb.Append(formatter.akr(item));
                                     }
                                 }
@@ -4280,7 +4280,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 }
                                 else
                                 {
-                                    var formatter = this.formatCache.a(formatText, this.GetCulture(), false);
+                                    var formatter = this.formatCache.aky(formatText, this.GetCulture());
                                     sb.Append(formatter.akr(item));
                                 }
                             }
@@ -4358,11 +4358,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             // An explicit format beats the source cell format, which beats plain ToString.
             if (!string.IsNullOrEmpty(format))
             {
-                return this.formatCache.a(format, this.GetCulture(), false).akr(value);
+                return this.formatCache.aky(format, this.GetCulture()).akr(value);
             }
             if (!string.IsNullOrEmpty(sourceFormat))
             {
-                return this.formatCache.a(sourceFormat, this.GetCulture(), false).akr(value);
+                return this.formatCache.aky(sourceFormat, this.GetCulture()).akr(value);
             }
             return value.ToString();
         }
