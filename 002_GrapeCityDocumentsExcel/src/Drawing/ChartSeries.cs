@@ -5014,10 +5014,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb>();
             }
-            foreach (AxisModel axis in this.Chart.m)
+            foreach (Axis2 axis in this.Chart.Axes)
             {
-                if (axis.c == this.axisGroup &&
-                    axis.d == AxisType.Value)
+                if (axis.AxisGroup == this.axisGroup &&
+                    axis.Type == AxisType.Value)
                 {
                     ids.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.fqb()
                     {
