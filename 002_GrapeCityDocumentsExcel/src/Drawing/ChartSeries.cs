@@ -1807,7 +1807,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // Parse errors are rethrown with the chart name so the failing series can be
                 // located.
-                throw new InvalidFormulaException($"The formula on the chart \"{this.Chart.g}\" series is invalid! [{ex.Message}]");
+                throw new InvalidFormulaException($"The formula on the chart \"{this.Chart.Container.Name}\" series is invalid! [{ex.Message}]");
             }
 
             if (parsed != null)
@@ -5828,7 +5828,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (model.e != null)
             {
-                this.titleModel = new ewz(this.Chart.i, this.Chart.n.b as eyr, null, null);
+                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b as eyr, null, null);
                 this.titleModel.baf(model, context);
 
                 this.SetNameCore(this.titleModel.e);
