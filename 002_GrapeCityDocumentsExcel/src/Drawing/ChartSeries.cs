@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.chart = chart;
             // A missing type follows the chart's j, and the enum default falls back to
             // ColumnClustered.
-            this.chartType = (chartType == null) ? this.chart.a.j : chartType.Value;
+            this.chartType = (chartType == null) ? this.chart.a.ChartType : chartType.Value;
             if (this.chartType == default(ChartType))
             {
                 this.chartType = ChartType.ColumnClustered;
@@ -843,7 +843,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.indexOverride = value;
             }
         }
-        internal ChartType DefaultChartType => this.chart.a.j;
+        internal ChartType DefaultChartType => this.chart.a.ChartType;
 
         public int PointCount
         {
@@ -1459,7 +1459,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         internal void ApplyChartType(ChartType? chartType = default, AxisGroup? axisGroup = default)
         {
-            this.chartType = (chartType == null) ? this.chart.a.j : chartType.Value;
+            this.chartType = (chartType == null) ? this.chart.a.ChartType : chartType.Value;
             this.chartTypeOverride = this.chartType;
             this.cachedModel = null; // Resets the cached model.
 

@@ -9,3 +9,5 @@ global using ewh = GrapeCity.Documents.Excel.Drawing.ChartSeries;
 global using euv = GrapeCity.Documents.Excel.Drawing.ChartGroupItem;
 // The series reads its chart group (ChartSeries.SplitSettings, Chart2.GetChartGroup) as BarGroupModel.
 global using BarGroupModel = GrapeCity.Documents.Excel.Drawing.ChartGroupItem;
+// The series read their collection (ChartSeries.ParentGroup) as eyc.
+global using eyc = GrapeCity.Documents.Excel.Drawing.SeriesCollection2;
