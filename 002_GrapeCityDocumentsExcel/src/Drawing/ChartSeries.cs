@@ -890,7 +890,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal int DefaultIndex => this.chart.f(this);
 
-        public IDrawingHost SheetData => this.chart.a.i.g;
+        public IDrawingHost SheetData => this.chart.a.Container.Worksheet;
 
         public BinsType BinsType
         {
