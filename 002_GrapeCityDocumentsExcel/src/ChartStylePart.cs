@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
         public override void WriteContent(Stream stream)
         {
             var settings = new AutoIoSettings { Chart = this.CreateChartModel(this.chart) };
-            settings.SaveTo(stream);
+            settings.Save(stream);
         }
 
         /// <summary>
