@@ -223,6 +223,20 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public string k;
     }
 
+    /// <summary>The text data of an extended series' text (cx:txData): its formula (c) and its value (d).</summary>
+    internal class fqm
+    {
+        public fpz c;
+        /// <summary>v</summary>
+        public string d;
+    }
+
+    /// <summary>A formula of an extended chart's text (cx:f): its text.</summary>
+    internal class fpz
+    {
+        public string d;
+    }
+
     /// <summary>A variation of a colour palette: its luminance modulation (c) and offset (d).</summary>
     internal class ftl
     {

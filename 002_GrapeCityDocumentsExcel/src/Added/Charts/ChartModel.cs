@@ -207,6 +207,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public fgn d;
         public TextPropertiesModel e;
+        /// <summary>txData: the text of an extended series (its formula and its value).</summary>
+        public fqm f;
+
+        /// <summary>A copy of the text; its parts are shared.</summary>
+        public SeriesText a() => (SeriesText)this.MemberwiseClone();
     }
 
     /// <summary>A string reference (CT_StrRef): the formula and its cached strings.</summary>
