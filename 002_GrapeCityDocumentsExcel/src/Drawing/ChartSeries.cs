@@ -5534,7 +5534,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         this.hasErrorBars = true;
                         // Only an explicit X direction goes to the X bars; everything else,
                         // including a missing direction, is loaded as Y bars.
-                        if ((model.j != null) && (model.j.b == GrapeCity.Documents.Excel.Drawing.OOModels.fle.x))
+                        if ((model.j != null) && (model.j.b == GrapeCity.Documents.Excel.Drawing.OOModels.ErrorDirection.x))
                         {
                             this.hasXErrorBars = true;
                             this.XErrorBars.baf(model, context);
