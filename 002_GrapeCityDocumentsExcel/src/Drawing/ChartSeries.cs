@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private List<CellAnchor> bubbleSizeRanges = new List<CellAnchor>();
         private FormulaLink bubbleSizesFormula;
         private bool bubbleSizesDirty;
-        private readonly bps formatCache = new bps();
+        private readonly bqy formatCache = new bqy();
 
         private string name;
         private object[] xValues;
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.chart = chart;
             // A missing type follows the chart's j, and the enum default falls back to
             // ColumnClustered.
-            this.chartType = (chartType == null) ? this.chart.a.j : chartType.Value;
+            this.chartType = (chartType == null) ? this.chart.a.ChartType : chartType.Value;
             if (this.chartType == default(ChartType))
             {
                 this.chartType = ChartType.ColumnClustered;
@@ -843,7 +843,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.indexOverride = value;
             }
         }
-        internal ChartType DefaultChartType => this.chart.a.j;
+        internal ChartType DefaultChartType => this.chart.a.ChartType;
 
         public int PointCount
         {
@@ -890,7 +890,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal int DefaultIndex => this.chart.f(this);
 
-        public IDrawingHost SheetData => this.chart.a.i.g;
+        public IDrawingHost SheetData => this.chart.a.Container.Worksheet;
 
         public BinsType BinsType
         {
@@ -1459,7 +1459,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         internal void ApplyChartType(ChartType? chartType = default, AxisGroup? axisGroup = default)
         {
-            this.chartType = (chartType == null) ? this.chart.a.j : chartType.Value;
+            this.chartType = (chartType == null) ? this.chart.a.ChartType : chartType.Value;
             this.chartTypeOverride = this.chartType;
             this.cachedModel = null; // Resets the cached model.
 
@@ -1807,7 +1807,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // Parse errors are rethrown with the chart name so the failing series can be
                 // located.
-                throw new InvalidFormulaException($"The formula on the chart \"{this.Chart.g}\" series is invalid! [{ex.Message}]");
+                throw new InvalidFormulaException($"The formula on the chart \"{this.Chart.Container.Name}\" series is invalid! [{ex.Message}]");
             }
 
             if (parsed != null)
@@ -4095,7 +4095,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     continue;
                 }
 
-                var formatter = this.formatCache.a(formatText, this.GetCulture(), false);
+                var formatter = this.formatCache.aky(formatText, this.GetCulture());
                 var text = formatter.akr(objs[j]);
                 objects.Add(text);
             }
@@ -4163,7 +4163,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     continue;
                 }
 
-                var formatter = this.formatCache.a(formatText, this.GetCulture(), false);
+                var formatter = this.formatCache.aky(formatText, this.GetCulture());
                 var text = formatter.akr(objs[i]);
                 ret.Add(text);
             }
@@ -4233,7 +4233,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                     }
                                     else
                                     {
-                                        var formatter = this.formatCache.a(formatText, this.GetCulture(), false);
+                                        var formatter = this.formatCache.aky(formatText, this.GetCulture());
                                         sb.Append(formatter.akr(item));
                                     }
                                 }
@@ -4280,7 +4280,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 }
                                 else
                                 {
-                                    var formatter = this.formatCache.a(formatText, this.GetCulture(), false);
+                                    var formatter = this.formatCache.aky(formatText, this.GetCulture());
                                     sb.Append(formatter.akr(item));
                                 }
                             }
@@ -4358,11 +4358,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             // An explicit format beats the source cell format, which beats plain ToString.
             if (!string.IsNullOrEmpty(format))
             {
-                return this.formatCache.a(format, this.GetCulture(), false).akr(value);
+                return this.formatCache.aky(format, this.GetCulture()).akr(value);
             }
             if (!string.IsNullOrEmpty(sourceFormat))
             {
-                return this.formatCache.a(sourceFormat, this.GetCulture(), false).akr(value);
+                return this.formatCache.aky(sourceFormat, this.GetCulture()).akr(value);
             }
             return value.ToString();
         }
@@ -5014,10 +5014,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 ids = new List<GrapeCity.Documents.Excel.Drawing.OOModels.fqb>();
             }
-            foreach (AxisModel axis in this.Chart.m)
+            foreach (Axis2 axis in this.Chart.Axes)
             {
-                if (axis.c == this.axisGroup &&
-                    axis.d == AxisType.Value)
+                if (axis.AxisGroup == this.axisGroup &&
+                    axis.Type == AxisType.Value)
                 {
                     ids.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.fqb()
                     {
@@ -5534,7 +5534,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         this.hasErrorBars = true;
                         // Only an explicit X direction goes to the X bars; everything else,
                         // including a missing direction, is loaded as Y bars.
-                        if ((model.j != null) && (model.j.b == GrapeCity.Documents.Excel.Drawing.OOModels.fle.x))
+                        if ((model.j != null) && (model.j.b == GrapeCity.Documents.Excel.Drawing.OOModels.ErrorDirection.x))
                         {
                             this.hasXErrorBars = true;
                             this.XErrorBars.baf(model, context);
@@ -5828,7 +5828,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (model.e != null)
             {
-                this.titleModel = new ewz(this.Chart.i, this.Chart.n.b as eyr, null, null);
+                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b as eyr, null, null);
                 this.titleModel.baf(model, context);
 
                 this.SetNameCore(this.titleModel.e);
