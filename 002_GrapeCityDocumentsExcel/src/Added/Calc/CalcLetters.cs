@@ -408,11 +408,37 @@ namespace GrapeCity.Documents.Excel
 
     namespace Functions
     {
+        /// <summary>SUM over the arguments under the name SUBTOTAL and AGGREGATE call (ComputeSum = SumValues).</summary>
+        internal partial class SumFunction
+        {
+            public static double ComputeSum(ref CalcError error, RangeReference[] values, bool ignoreError) => SumValues(ref error, values, ignoreError);
+        }
+
+        /// <summary>COMBIN's count under the letter NEGBINOMDIST calls (a = Combin).</summary>
+        internal partial class CombinationMath
+        {
+            public static double a(ref CalcError error, double number, double chosen) => Combin(ref error, number, chosen);
+        }
+
         /// <summary>The number-to-int conversions of function arguments under their letters (ArgConverter.a, .b).</summary>
         internal partial class NumberConverter
         {
             public static int a(double value, ICalcState context, CalcError error = CalcError.Num) => ToIntOrSetError(value, context, error);
             public static int b(double value, ref CalcError error) => ToIntOrRefError(value, ref error);
+
+            /// <summary>
+            /// QUARTILE's quart as a whole number (truncated): 0 to 4; anything outside is #NUM!
+            /// (and -1, which no quartile maps).
+            /// </summary>
+            public static int QuartileNIdxChk(double quart, ref CalcError error)
+            {
+                if (double.IsNaN(quart) || quart < 0d || quart >= 5d)
+                {
+                    error = CalcError.Num;
+                    return -1;
+                }
+                return (int)System.Math.Truncate(quart);
+            }
         }
     }
 
