@@ -61,10 +61,20 @@ namespace GrapeCity.Documents.Excel
 
         public ReadingOrder ReadingOrder { get => readingOrder; set => readingOrder = value; }
 
-        /// <summary>The reading order and the wrap switch under the letters the page renderers use.</summary>
+        /// <summary>
+        /// The parts after the rotation under the letters the page renderers use, in the order
+        /// they are kept: h the reading order, i justify-last-line, j the relative indent; and
+        /// non/noo the indent and the wrap switch of the nok/nol/nom letter set.
+        /// </summary>
         public ReadingOrder h { get => readingOrder; set => readingOrder = value; }
 
-        public bool i { get => nax; set => nax = value; }
+        public bool i { get => justifyLastLine; set => justifyLastLine = value; }
+
+        public int j { get => relativeIndent; set => relativeIndent = value; }
+
+        public int non { get => naw; set => naw = value; }
+
+        public bool noo { get => nax; set => nax = value; }
 
         public bool JustifyLastLine { get => justifyLastLine; set => justifyLastLine = value; }
 
