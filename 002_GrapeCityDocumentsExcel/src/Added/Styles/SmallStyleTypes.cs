@@ -31,3 +31,15 @@ namespace GrapeCity.Documents.Excel.Template
     {
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// Orders numbers from the smallest up (the colour scale's percentile threshold sorts the
+    /// range's numbers with it); NaN comes first, as double.CompareTo puts it.
+    /// </summary>
+    internal sealed class gr : System.Collections.Generic.IComparer<double>
+    {
+        public int Compare(double x, double y) => x.CompareTo(y);
+    }
+}

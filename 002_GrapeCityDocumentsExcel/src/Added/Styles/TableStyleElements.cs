@@ -166,6 +166,12 @@ namespace GrapeCity.Documents.Excel
             return this.styles.RemoveAll(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)) > 0;
         }
 
+        /// <summary>Takes the style out of the list (the workbook's RemoveName); false when it was not in it.</summary>
+        public bool b(TableStyleDefinition style)
+        {
+            return this.styles.Remove(style);
+        }
+
         /// <summary>The styles by the kinds of object they format; every kind has a list, empty or not.</summary>
         public Dictionary<string, List<TableStyleDefinition>> d()
         {
