@@ -1,3 +1,6 @@
+// IParagraphItem is ParagraphRunBase under the chart text reader's name.
+global using IParagraphItem = GrapeCity.Documents.Excel.ParagraphRunBase;
+
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
@@ -56,15 +59,24 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>A line break in a paragraph of shape or chart text (a:br), with its run properties (b, a:rPr).</summary>
-    internal class TextLineBreak : IParagraphItem
+    internal class TextLineBreak : ParagraphRunBase
     {
         public fzx b;
 
-        public fzx RunProperties
+        public override fzx RunProperties
         {
             get => b;
             set => b = value;
         }
+    }
+
+    /// <summary>
+    /// An item of a paragraph of shape or chart text (a text run, a line break, a field): the
+    /// paragraph's run list holds them in order, and each has its run properties (a:rPr).
+    /// </summary>
+    internal abstract class ParagraphRunBase
+    {
+        public abstract fzx RunProperties { get; set; }
     }
 }
 
@@ -170,6 +182,26 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public System.Collections.Generic.List<CachedValue> g = new System.Collections.Generic.List<CachedValue>();
     }
 
+    /// <summary>One cached point of a chart data reference (c:pt): its index (e, idx), its format code (f) and its value text (d, c:v).</summary>
+    internal class CachedValue
+    {
+        public uint e;
+
+        public string f;
+
+        public string d;
+    }
+
+    /// <summary>A chart's number reference (c:numRef): the formula (e, c:f), its cached numbers (g, c:numCache) and its extension list (h).</summary>
+    internal class NumberReference
+    {
+        public string e;
+
+        public NumberCache g;
+
+        public ExtensionListWithFlag h;
+    }
+
     /// <summary>Numbers of a chart series (c:numRef / c:numLit): the reference (c) and its cache (d).</summary>
     internal class NumberSource
     {
@@ -185,7 +217,7 @@ namespace GrapeCity.Documents.Excel
     /// A text field of a paragraph (a:fld): its id (g) and type (h), run properties (b, a:rPr),
     /// paragraph properties (e, a:pPr) and the text shown (f, a:t).
     /// </summary>
-    internal class TextField : IParagraphItem
+    internal class TextField : ParagraphRunBase
     {
         public fzx b;
 
@@ -197,7 +229,7 @@ namespace GrapeCity.Documents.Excel
 
         public string h;
 
-        public fzx RunProperties
+        public override fzx RunProperties
         {
             get => b;
             set => b = value;
