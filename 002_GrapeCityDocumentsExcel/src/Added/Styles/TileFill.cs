@@ -82,3 +82,69 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>
+    /// The preset pattern of a DrawingML pattern fill (a:pattFill's prst, ST_PresetPatternVal),
+    /// which the pattern fill model keeps (GradientFillModel.c); the names are the file's values,
+    /// which the readers parse as they are.
+    /// </summary>
+    internal enum PresetGeometry
+    {
+        pct5,
+        pct10,
+        pct20,
+        pct25,
+        pct30,
+        pct40,
+        pct50,
+        pct60,
+        pct70,
+        pct75,
+        pct80,
+        pct90,
+        horz,
+        vert,
+        ltHorz,
+        ltVert,
+        dkHorz,
+        dkVert,
+        narHorz,
+        narVert,
+        dashHorz,
+        dashVert,
+        cross,
+        dnDiag,
+        upDiag,
+        ltDnDiag,
+        ltUpDiag,
+        dkDnDiag,
+        dkUpDiag,
+        wdDnDiag,
+        wdUpDiag,
+        dashDnDiag,
+        dashUpDiag,
+        diagCross,
+        smCheck,
+        lgCheck,
+        smGrid,
+        lgGrid,
+        dotGrid,
+        smConfetti,
+        lgConfetti,
+        horzBrick,
+        diagBrick,
+        solidDmnd,
+        openDmnd,
+        dotDmnd,
+        plaid,
+        sphere,
+        weave,
+        divot,
+        shingle,
+        wave,
+        trellis,
+        zigZag,
+    }
+}
