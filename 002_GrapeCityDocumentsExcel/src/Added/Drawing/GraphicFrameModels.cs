@@ -270,3 +270,33 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public string b;
     }
 }
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>The group properties of a group shape (cNvGrpSpPr): its locks (c, grpSpLocks).</summary>
+    internal class GroupShapeProperties
+    {
+        /// <summary>grpSpLocks</summary>
+        public GroupLocks c;
+
+        /// <summary>A copy with its own locks.</summary>
+        public GroupShapeProperties a()
+        {
+            GroupShapeProperties copy = (GroupShapeProperties)this.MemberwiseClone();
+            if (this.c != null)
+            {
+                copy.c = new GroupLocks() { n = this.c.n };
+            }
+            return copy;
+        }
+    }
+
+    /// <summary>The locks of a group shape (a:grpSpLocks) as the group reads them: its aspect ratio is locked (n, noChangeAspect).</summary>
+    internal class GroupLocks
+    {
+        /// <summary>noChangeAspect</summary>
+        public bool n;
+
+        public bool NoChangeAspect { get { return this.n; } set { this.n = value; } }
+    }
+}
