@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
 	/// A defined name or parameter reference, optionally qualified by workbook index or name and
 	/// sheet.
 	/// </summary>
-	internal class NameToken : FormulaOperandBase
+	internal partial class NameToken : FormulaOperandBase
 	{
 		private int workbookIndex;
 		private string bookName;

@@ -518,4 +518,14 @@ namespace GrapeCity.Documents.Excel
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
         SearchContext le(bool option) => CreateIterator(option);
     }
+
+    /// <summary>
+    /// A name in a formula under the letter DefinedNameCollection2 reads: r whether it is a scoped
+    /// name (a LET or LAMBDA parameter, resolved through the function registry: IsScoped), which a
+    /// sheet's names never qualify. Its properties run m WorkbookIndex .. r IsScoped in declared order.
+    /// </summary>
+    internal partial class NameToken
+    {
+        public bool r => IsScoped;
+    }
 }
