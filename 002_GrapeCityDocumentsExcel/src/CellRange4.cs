@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace GrapeCity.Documents.Excel
 {
-	internal class CellRange4 : RangeReference
+	internal partial class CellRange4 : RangeReference
 	{
 		private OperandKind kind;
 

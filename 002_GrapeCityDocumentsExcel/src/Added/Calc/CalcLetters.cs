@@ -297,6 +297,18 @@ namespace GrapeCity.Documents.Excel
         public CalcValue a(ICalcState state) => Evaluate(state);
         public int g(CalcValue value, bool byRow = true, int line = 0, int order = 1, bool strict = false) => BinarySearch(value, byRow, line, order, strict);
         public int h(CalcValue value, bool byRow, int line, int matchType, int searchMode, bool strict) => ApproxSearch(value, byRow, line, matchType, searchMode, strict);
+
+        // The walk over a result's values under the names GrpS.cs's functions use (Reset, MoveNext,
+        // Current: Prepare, IsEmpty (which moves to the next value and tells whether there is one),
+        // GetValue), and its sum, check, cell and evaluation (ToDouble, Calculate, GetCell, Evaluate).
+        public void Reset() => Prepare();
+        public bool MoveNext() => IsEmpty();
+        public CalcValue Current => GetValue();
+        public bool IsError => ValueType == CellValueType2.Error;
+        public double Sum(ref CalcError error, out int count, bool ignoreErrors = true) => ToDouble(ref error, out count, ignoreErrors);
+        public CalcError Check(bool force = false) => Calculate(force);
+        public CalcValue CalcResult(int row, int column) => GetCell(row, column);
+        public CalcValue Eval(ICalcState state) => Evaluate(state);
     }
 
     /// <summary>
@@ -527,5 +539,18 @@ namespace GrapeCity.Documents.Excel
     internal partial class NameToken
     {
         public bool r => IsScoped;
+    }
+
+    /// <summary>
+    /// A result cell under the names the function files of other builds set it by: d and
+    /// SetArrayValues its numbers (SetNumbers), f its reference (SetReference), SetSingleValue one
+    /// number (OnSetNumber).
+    /// </summary>
+    internal partial class CellRange4
+    {
+        public void d(double[,] numbers) => SetNumbers(numbers);
+        public void SetArrayValues(double[,] numbers) => SetNumbers(numbers);
+        public void f(CellReference reference) => SetReference(reference);
+        public void SetSingleValue(double number) => OnSetNumber(number);
     }
 }
