@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel
 {
-    internal struct DeferredValueType
+    internal partial struct DeferredValueType
     {
         private string m_formulaText;
         private ValueKind3 m_valueType;

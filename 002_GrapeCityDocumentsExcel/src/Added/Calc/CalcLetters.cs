@@ -553,4 +553,10 @@ namespace GrapeCity.Documents.Excel
         public void f(CellReference reference) => SetReference(reference);
         public void SetSingleValue(double number) => OnSetNumber(number);
     }
+
+    /// <summary>A style's number format code under the letter the sheet's value formatting reads (Worksheet2.4.cs: g = FormulaText).</summary>
+    internal partial struct DeferredValueType
+    {
+        public string g => FormulaText;
+    }
 }
