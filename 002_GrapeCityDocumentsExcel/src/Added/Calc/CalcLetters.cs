@@ -100,6 +100,8 @@ namespace GrapeCity.Documents.Excel
         object ParseReference(string reference, int row, int column) => EvaluateName(reference, row, column);
         System.IDisposable BeginBatch(bool option1, bool option2) => BeginScope(option1, option2);
         System.IDisposable SuspendCalculation(bool option1, bool option2) => BeginScope(option1, option2);
+        /// <summary>The same using-scope under the letter Worksheet2.5.cs's range writes open it by (the engine's one IDisposable (bool, bool) member).</summary>
+        System.IDisposable jf(bool option1, bool option2) => BeginScope(option1, option2);
         void RenameSheetReference(CellFormat5 name, string oldSheetName, string newSheetName) => DefineName(name, oldSheetName, newSheetName);
     }
 
