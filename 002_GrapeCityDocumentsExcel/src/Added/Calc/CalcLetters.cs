@@ -36,6 +36,8 @@ namespace GrapeCity.Documents.Excel
     {
         INameCollection ek => Names;
         CellFormat5 ex(string name) => Names[name];
+        /// <summary>The sheet's defined name of that name (SpreadsheetDocument's external name lookup), as ex.</summary>
+        CellFormat5 FindName(string name) => Names[name];
     }
 
     /// <summary>
