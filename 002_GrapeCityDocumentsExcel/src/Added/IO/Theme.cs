@@ -336,4 +336,65 @@ namespace GrapeCity.Documents.Excel
 
         public string Type { get; set; }
     }
+
+    /// <summary>
+    /// The themes a workbook can take without a theme part of its own (f). This library carries
+    /// the Office theme, the theme a new workbook has: its colour scheme (window text and
+    /// window, the dark and light second colours, six accents, the hyperlink colours) and its
+    /// font scheme (Calibri Light for headings, Calibri for the body). A theme name it does not
+    /// carry gives the Office theme as well, as the theme readers do for a name they do not
+    /// know. Callers copy the theme (b()) before they change it.
+    /// </summary>
+    internal static class BuiltinThemes
+    {
+        private static Theme2 officeTheme;
+
+        public static Theme2 f(ThemeName name)
+        {
+            if (officeTheme == null)
+            {
+                officeTheme = CreateOfficeTheme();
+            }
+            return officeTheme;
+        }
+
+        private static Theme2 CreateOfficeTheme()
+        {
+            ColorTint colors = new ColorTint { Name = "Office" };
+            colors[ThemeColor.Dark1] = ColorValue.FromValue(0x000000);
+            colors[ThemeColor.Light1] = ColorValue.FromValue(0xFFFFFF);
+            colors[ThemeColor.Dark2] = ColorValue.FromValue(0x44546A);
+            colors[ThemeColor.Light2] = ColorValue.FromValue(0xE7E6E6);
+            colors[ThemeColor.Accent1] = ColorValue.FromValue(0x4472C4);
+            colors[ThemeColor.Accent2] = ColorValue.FromValue(0xED7D31);
+            colors[ThemeColor.Accent3] = ColorValue.FromValue(0xA5A5A5);
+            colors[ThemeColor.Accent4] = ColorValue.FromValue(0xFFC000);
+            colors[ThemeColor.Accent5] = ColorValue.FromValue(0x5B9BD5);
+            colors[ThemeColor.Accent6] = ColorValue.FromValue(0x70AD47);
+            colors[ThemeColor.Hyperlink] = ColorValue.FromValue(0x0563C1);
+            colors[ThemeColor.FollowedHyperlink] = ColorValue.FromValue(0x954F72);
+            Theme2 theme = new Theme2
+            {
+                Name = "Office Theme",
+                ClrScheme = colors,
+                FormatScheme = new ThemeFormatScheme { Name = "Office", Scheme = Theme2.a() },
+                IsBuiltIn = true,
+            };
+            theme.FontScheme.Name = "Office";
+            theme.FontScheme.MajorFont = SchemeFonts("Calibri Light");
+            theme.FontScheme.MinorFont = SchemeFonts("Calibri");
+            return theme;
+        }
+
+        private static FontSchemeFonts SchemeFonts(string latin)
+        {
+            return new FontSchemeFonts
+            {
+                LatinFont = new EastAsianFont { Typeface = latin },
+                EastAsianFont = new EastAsianFont { Typeface = string.Empty },
+                ComplexScriptFont = new EastAsianFont { Typeface = string.Empty },
+                nip = new List<ScriptFont>(),
+            };
+        }
+    }
 }
