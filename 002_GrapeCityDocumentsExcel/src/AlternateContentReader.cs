@@ -1,5 +1,4 @@
 using GrapeCity.Documents.Excel.AutoIo;
-using GrapeCity.Documents.Excel.AutoIo.WorksheetControls;
 using GrapeCity.Documents.Excel.Drawing;
 using System;
 using System.Collections.Generic;
@@ -188,7 +187,7 @@ namespace GrapeCity.Documents.Excel
             return anchor;
         }
 
-        private AnchorMarker ReadMarker(IReadOnlyList<dhr> _this)
+        private Drawing.OOModels.AnchorMarker ReadMarker(IReadOnlyList<dhr> _this)
         {
             if (_this == null)
             {
@@ -196,7 +195,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             // A marker child that is left out keeps 0.
-            var marker = new AnchorMarker();
+            var marker = new Drawing.OOModels.AnchorMarker();
             foreach (var item in _this)
             {
                 var name = item.l;

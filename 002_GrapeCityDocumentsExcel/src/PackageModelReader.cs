@@ -6,7 +6,7 @@ using GrapeCity.Documents.Excel.Forms;
 
 namespace GrapeCity.Documents.Excel;
 
-internal class PackageModelReader : PackageHelpers
+internal partial class PackageModelReader : PackageHelpers
 {
 	/// <summary>
 	/// Content types are read once and shared, because the ActiveX and toolbar lookups both depend

@@ -5,7 +5,6 @@ using GrapeCity.Documents.Excel.AutoIo;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Forms;
 using GrapeCity.Documents.Excel.Reader;
-using GrapeCity.Documents.Excel.PivotTables;
 using System.IO;
 using System.Linq;
 
