@@ -1,0 +1,343 @@
+using System.Collections.Generic;
+using System.Globalization;
+using GrapeCity.Documents.Excel.AutoIo;
+using Newtonsoft.Json.Linq;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// An element of a sheet part's markup as the JSON sheet part keeps it ({"n_": name,
+    /// attributes..., "c_": children or text}): its name, attributes and children (elements and
+    /// texts). The classes below show one level of a sheet's x14 controls markup each
+    /// (AlternateContent / Choice / controls / AlternateContent / Choice / control / controlPr /
+    /// anchor / from, to / col, colOff, row, rowOff) under the names AlternateContentReader reads
+    /// them by.
+    /// </summary>
+    internal class MarkupElement
+    {
+        public MarkupElement(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; set; }
+
+        public Dictionary<string, string> Attributes { get; } = new Dictionary<string, string>();
+
+        public List<object> Children { get; } = new List<object>();
+
+        public string Attribute(string name)
+        {
+            string value;
+            return Attributes.TryGetValue(name, out value) ? value : null;
+        }
+
+        public List<T> Elements<T>(System.Func<MarkupElement, T> view)
+        {
+            List<T> list = new List<T>();
+            foreach (object child in Children)
+            {
+                MarkupElement element = child as MarkupElement;
+                if (element != null)
+                {
+                    list.Add(view(element));
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// An element read from its JSON form; null for anything that is no object.
+        /// </summary>
+        public static MarkupElement From(JToken token)
+        {
+            JObject item = token as JObject;
+            if (item == null)
+            {
+                return null;
+            }
+            MarkupElement element = new MarkupElement((string)item["n_"]);
+            foreach (JProperty property in item.Properties())
+            {
+                if (property.Name == "n_")
+                {
+                    continue;
+                }
+                if (property.Name == "c_")
+                {
+                    AddChildren(element, property.Value);
+                    continue;
+                }
+                element.Attributes[property.Name] = Text(property.Value);
+            }
+            return element;
+        }
+
+        public static void AddChildren(MarkupElement element, JToken content)
+        {
+            JArray items = content as JArray;
+            if (items == null)
+            {
+                if (content != null && content.Type != JTokenType.Null)
+                {
+                    element.Children.Add(content.Type == JTokenType.Object ? (object)From(content) : Text(content));
+                }
+                return;
+            }
+            foreach (JToken item in items)
+            {
+                if (item.Type == JTokenType.Object)
+                {
+                    element.Children.Add(From(item));
+                }
+                else if (item.Type != JTokenType.Null)
+                {
+                    element.Children.Add(Text(item));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A value as the markup writes it: a flag as "1" or "0", a number in invariant form.
+        /// </summary>
+        private static string Text(JToken value)
+        {
+            switch (value.Type)
+            {
+                case JTokenType.Null:
+                    return null;
+                case JTokenType.Boolean:
+                    return (bool)value ? "1" : "0";
+                case JTokenType.Object:
+                case JTokenType.Array:
+                    return value.ToString(Newtonsoft.Json.Formatting.None);
+                default:
+                    return ((JValue)value).ToString(CultureInfo.InvariantCulture);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Reads the markup of an element kept in a JSON sheet part (aa: the "c_" value the reader
+    /// stands on, the children of the AlternateContent element).
+    /// </summary>
+    internal static class dgk
+    {
+        public static List<AlternateContentChoice> aa(JsonReader2 reader, ReaderContext context)
+        {
+            MarkupElement holder = new MarkupElement(null);
+            MarkupElement.AddChildren(holder, JToken.ReadFrom(reader));
+            return holder.Elements(element => new AlternateContentChoice(element));
+        }
+    }
+
+    /// <summary>The AlternateContent element read (c its name, d its Choice elements).</summary>
+    internal class dhf
+    {
+        public string c;
+
+        public List<AlternateContentChoice> d = new List<AlternateContentChoice>();
+    }
+
+    /// <summary>A Choice of the outer AlternateContent (c its name, d the controls elements).</summary>
+    internal class AlternateContentChoice
+    {
+        private readonly MarkupElement element;
+
+        public AlternateContentChoice(MarkupElement element)
+        {
+            this.element = element;
+        }
+
+        public string c => element.Name;
+
+        public List<ControlsElement> d => element.Elements(child => new ControlsElement(child));
+    }
+
+    /// <summary>The x14:controls element (h its name, g the AlternateContent of each control).</summary>
+    internal class ControlsElement
+    {
+        private readonly MarkupElement element;
+
+        public ControlsElement(MarkupElement element)
+        {
+            this.element = element;
+        }
+
+        public string h => element.Name;
+
+        public List<ControlAlternateContent> g => element.Elements(child => new ControlAlternateContent(child));
+    }
+
+    /// <summary>A control's AlternateContent (k its name, j its Choice elements).</summary>
+    internal class ControlAlternateContent
+    {
+        private readonly MarkupElement element;
+
+        public ControlAlternateContent(MarkupElement element)
+        {
+            this.element = element;
+        }
+
+        public string k => element.Name;
+
+        public List<ControlChoice> j => element.Elements(child => new ControlChoice(child));
+    }
+
+    /// <summary>A control's Choice (h its name, g its control elements).</summary>
+    internal class ControlChoice
+    {
+        private readonly MarkupElement element;
+
+        public ControlChoice(MarkupElement element)
+        {
+            this.element = element;
+        }
+
+        public string h => element.Name;
+
+        public List<dhq> g => element.Elements(child => new dhq(child));
+    }
+
+    /// <summary>
+    /// An x14:control (i its name): its shapeId (e), name (f), r:id (g) and children (h, the
+    /// controlPr).
+    /// </summary>
+    internal class dhq
+    {
+        private readonly MarkupElement element;
+
+        public dhq(MarkupElement element)
+        {
+            this.element = element;
+        }
+
+        public string i => element.Name;
+
+        public MarkupNumber e => new MarkupNumber(element.Attribute("shapeId"));
+
+        public string f => element.Attribute("name");
+
+        public string g => element.Attribute("r:id");
+
+        public List<dhr> h => element.Elements(child => new dhr(child));
+    }
+
+    /// <summary>
+    /// An element with flags and children: a controlPr (l its name; f locked, g defaultSize, h
+    /// print, i disabled, j recalcAlways) or a marker's col, colOff, row, rowOff; k its children.
+    /// </summary>
+    internal class dhr
+    {
+        private readonly MarkupElement element;
+
+        public dhr(MarkupElement element)
+        {
+            this.element = element;
+        }
+
+        public string l => element.Name;
+
+        public string f => element.Attribute("locked");
+
+        public string g => element.Attribute("defaultSize");
+
+        public string h => element.Attribute("print");
+
+        public string i => element.Attribute("disabled");
+
+        public string j => element.Attribute("recalcAlways");
+
+        public List<dhs> k
+        {
+            get
+            {
+                List<dhs> list = new List<dhs>();
+                foreach (object child in element.Children)
+                {
+                    list.Add(new dhs(child));
+                }
+                return list;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A child of such an element: an element (a, the anchor) or a text (e(), as a number).
+    /// </summary>
+    internal class dhs
+    {
+        private readonly object content;
+
+        public dhs(object content)
+        {
+            this.content = content;
+        }
+
+        public ControlAnchorElement a => content is MarkupElement element ? new ControlAnchorElement(element) : null;
+
+        public int? e()
+        {
+            return new MarkupNumber(content as string).e();
+        }
+    }
+
+    /// <summary>
+    /// An x14:anchor (h its name; e moveWithCells, f sizeWithCells; g its from and to markers).
+    /// </summary>
+    internal class ControlAnchorElement
+    {
+        private readonly MarkupElement element;
+
+        public ControlAnchorElement(MarkupElement element)
+        {
+            this.element = element;
+        }
+
+        public string h => element.Name;
+
+        public string e => element.Attribute("moveWithCells");
+
+        public string f => element.Attribute("sizeWithCells");
+
+        public List<AnchorMarkerElement> g => element.Elements(child => new AnchorMarkerElement(child));
+    }
+
+    /// <summary>A from or to marker (i its name; h its col, colOff, row and rowOff).</summary>
+    internal class AnchorMarkerElement
+    {
+        private readonly MarkupElement element;
+
+        public AnchorMarkerElement(MarkupElement element)
+        {
+            this.element = element;
+        }
+
+        public string i => element.Name;
+
+        public List<dhr> h => element.Elements(child => new dhr(child));
+    }
+
+    /// <summary>
+    /// A number kept as text in the markup (e(): the whole number, null when there is none).
+    /// </summary>
+    internal readonly struct MarkupNumber
+    {
+        private readonly string text;
+
+        public MarkupNumber(string text)
+        {
+            this.text = text;
+        }
+
+        public int? e()
+        {
+            int value;
+            if (text != null && int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
+            {
+                return value;
+            }
+            return null;
+        }
+    }
+}
