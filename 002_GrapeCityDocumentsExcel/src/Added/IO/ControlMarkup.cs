@@ -139,14 +139,25 @@ namespace GrapeCity.Documents.Excel
         public List<AlternateContentChoice> d = new List<AlternateContentChoice>();
     }
 
-    /// <summary>A Choice of the outer AlternateContent (c its name, d the controls elements).</summary>
-    internal class AlternateContentChoice
+    /// <summary>
+    /// A view of one markup element under the names one level of the markup is read by.
+    /// </summary>
+    internal abstract class MarkupView
     {
-        private readonly MarkupElement element;
+        protected readonly MarkupElement element;
 
-        public AlternateContentChoice(MarkupElement element)
+        protected MarkupView(MarkupElement element)
         {
             this.element = element;
+        }
+    }
+
+    /// <summary>A Choice of the outer AlternateContent (c its name, d the controls elements).</summary>
+    internal class AlternateContentChoice : MarkupView
+    {
+        public AlternateContentChoice(MarkupElement element)
+            : base(element)
+        {
         }
 
         public string c => element.Name;
@@ -155,13 +166,11 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>The x14:controls element (h its name, g the AlternateContent of each control).</summary>
-    internal class ControlsElement
+    internal class ControlsElement : MarkupView
     {
-        private readonly MarkupElement element;
-
         public ControlsElement(MarkupElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string h => element.Name;
@@ -170,13 +179,11 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>A control's AlternateContent (k its name, j its Choice elements).</summary>
-    internal class ControlAlternateContent
+    internal class ControlAlternateContent : MarkupView
     {
-        private readonly MarkupElement element;
-
         public ControlAlternateContent(MarkupElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string k => element.Name;
@@ -185,13 +192,11 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>A control's Choice (h its name, g its control elements).</summary>
-    internal class ControlChoice
+    internal class ControlChoice : MarkupView
     {
-        private readonly MarkupElement element;
-
         public ControlChoice(MarkupElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string h => element.Name;
@@ -203,13 +208,11 @@ namespace GrapeCity.Documents.Excel
     /// An x14:control (i its name): its shapeId (e), name (f), r:id (g) and children (h, the
     /// controlPr).
     /// </summary>
-    internal class dhq
+    internal class dhq : MarkupView
     {
-        private readonly MarkupElement element;
-
         public dhq(MarkupElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string i => element.Name;
@@ -227,13 +230,11 @@ namespace GrapeCity.Documents.Excel
     /// An element with flags and children: a controlPr (l its name; f locked, g defaultSize, h
     /// print, i disabled, j recalcAlways) or a marker's col, colOff, row, rowOff; k its children.
     /// </summary>
-    internal class dhr
+    internal class dhr : MarkupView
     {
-        private readonly MarkupElement element;
-
         public dhr(MarkupElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string l => element.Name;
@@ -285,13 +286,11 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// An x14:anchor (h its name; e moveWithCells, f sizeWithCells; g its from and to markers).
     /// </summary>
-    internal class ControlAnchorElement
+    internal class ControlAnchorElement : MarkupView
     {
-        private readonly MarkupElement element;
-
         public ControlAnchorElement(MarkupElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string h => element.Name;
@@ -304,13 +303,11 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>A from or to marker (i its name; h its col, colOff, row and rowOff).</summary>
-    internal class AnchorMarkerElement
+    internal class AnchorMarkerElement : MarkupView
     {
-        private readonly MarkupElement element;
-
         public AnchorMarkerElement(MarkupElement element)
+            : base(element)
         {
-            this.element = element;
         }
 
         public string i => element.Name;
