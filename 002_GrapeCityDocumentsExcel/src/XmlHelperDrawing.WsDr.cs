@@ -802,20 +802,6 @@ namespace GrapeCity.Documents.Excel
       writer.WriteEndElement();
     }
 
-    public static void WriteSpacingPercent(XmlWriter writer, string prefix, string localName, string ns, SpacingInfo spacing)
-    {
-      WriteStartElement(writer, prefix, localName, ns);
-      writer.WriteAttributeString("val", spacing.Amount.Value.ToString(FormatContext.InvariantCultureInfo));
-      writer.WriteEndElement();
-    }
-
-    public static void WriteSpacingPoints(XmlWriter writer, string prefix, string localName, string ns, SpacingPoints spacing)
-    {
-      WriteStartElement(writer, prefix, localName, ns);
-      writer.WriteAttributeString("val", spacing.Points.ToString(FormatContext.InvariantCultureInfo));
-      writer.WriteEndElement();
-    }
-
     public static void WriteEmptyElementL(XmlWriter writer, string prefix, string localName, string ns, EmptyElementL element)
     {
       WriteStartElement(writer, prefix, localName, ns);
