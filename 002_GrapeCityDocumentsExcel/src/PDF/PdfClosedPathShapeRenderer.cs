@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// <summary>
         /// The logger is created under the other renderer's type name.
         /// </summary>
-        private static readonly ILogger _defaultLogger = AppLogger.CreateLogger2<PdfShapeRenderer>();
+        private static readonly ILogger _defaultLogger = AppLogger.CreateLogger<PdfShapeRenderer>();
 
         public PdfClosedPathShapeRenderer(GcGraphics g, IFontCollection fonts, IShrinkToFitSettings shrinkToFitSettings = null, bool isOpenTypeFirst = false) : base(g, fonts,
             shrinkToFitSettings, isOpenTypeFirst)

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.PDF
     /// </summary>
     internal class PdfShapeRenderer : ViewModelRenderer
     {
-        private static readonly ILogger _defaultLogger = AppLogger.CreateLogger2<PdfShapeRenderer>();
+        private static readonly ILogger _defaultLogger = AppLogger.CreateLogger<PdfShapeRenderer>();
 
         public PdfShapeRenderer(GcGraphics g, IFontCollection fonts, IShrinkToFitSettings shrinkToFitSettings = null, bool isOpenTypeFirst = false) : base(g, fonts,
             shrinkToFitSettings, isOpenTypeFirst)
