@@ -1,5 +1,8 @@
 namespace GrapeCity.Documents.Excel.Template
 {
+    // The template's tokens (FormulaToken in this file) are TemplateToken, not the formula token tree's FormulaToken.
+    using FormulaToken = GrapeCity.Documents.Excel.Template.TemplateToken;
+
     // The template token classes that ExpressionTokens.cs also holds (ObjectPairToken, FunctionToken,
     // OperatorToken, ArrayToken, NameToken, IntegerToken, ErrorToken, FlagToken) are built from there,
     // where the template parser and processor find the members they use (First, Callee...).

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel.Template
 {
+    // The template's tokens (FormulaToken in this file) are TemplateToken, not the formula token tree's FormulaToken.
+    using FormulaToken = GrapeCity.Documents.Excel.Template.TemplateToken;
+
 	internal class FormulaTokenizer
 	{
 		/// <summary>

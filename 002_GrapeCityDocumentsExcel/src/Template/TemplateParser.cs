@@ -8,6 +8,9 @@ using System.Text;
 
 namespace GrapeCity.Documents.Excel.Template
 {
+    // The template's tokens (FormulaToken in this file) are TemplateToken, not the formula token tree's FormulaToken.
+    using FormulaToken = GrapeCity.Documents.Excel.Template.TemplateToken;
+
     internal class TemplateParser
     {
         private const string AndKeyword = "and";
