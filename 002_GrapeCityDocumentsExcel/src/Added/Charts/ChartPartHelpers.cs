@@ -8,7 +8,8 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The conversions of the chart model's values into the chart part's elements that
     /// ChartStylePart makes: a boolean element (m), a list of elements (n) and a boolean
-    /// attribute that is left out at its default (g).
+    /// attribute that is left out at its default (g, FromBool); and the readings of boolean (h)
+    /// and whole number (j) attributes the drawing readers take.
     /// </summary>
     internal static partial class BoolAttribute
     {
@@ -50,6 +51,37 @@ namespace GrapeCity.Documents.Excel
         {
             string text = value ? "1" : "0";
             return text == defaultText ? null : text;
+        }
+
+        /// <summary>g under the name the slicer cache part writes its flags by.</summary>
+        public static string FromBool(bool value, string defaultText) => g(value, defaultText);
+
+        /// <summary>
+        /// A boolean attribute's value: "1", "t" or "true" (any case) are true, other texts false;
+        /// a missing attribute takes the default (false when none is given).
+        /// </summary>
+        public static bool h(string text, bool? defaultValue)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return defaultValue ?? false;
+            }
+            string value = text.Trim();
+            return value == "1" || string.Equals(value, "t", StringComparison.OrdinalIgnoreCase) || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// A whole number attribute's value in the invariant form; a missing attribute, or one that
+        /// is no number, takes the default.
+        /// </summary>
+        public static int? j(string text, int? defaultValue)
+        {
+            int value;
+            if (!string.IsNullOrEmpty(text) && int.TryParse(text.Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out value))
+            {
+                return value;
+            }
+            return defaultValue;
         }
     }
 }
