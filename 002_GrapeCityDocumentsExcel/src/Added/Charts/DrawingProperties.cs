@@ -33,6 +33,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>sp3d</summary>
         public Shape3D ac;
         public ExtensionList ad;
+
+        /// <summary>A copy of the shape properties; the parts they hold are shared.</summary>
+        public AxisStyle Clone() => (AxisStyle)this.MemberwiseClone();
+
+        /// <summary>Clone under the name the connector shape calls it by.</summary>
+        public AxisStyle a() => this.Clone();
     }
 
     /// <summary>
