@@ -35,6 +35,37 @@ namespace GrapeCity.Documents.Excel
             a.WriteValue(b);
         }
 
+        /// <summary>
+        /// An extension list, as the chart and data label extension lists are written: its entries
+        /// ("ext", each with its uri) and whether it was read ("dumy"). The entries' contents (a
+        /// pivot chart's options) are not kept in this form.
+        /// </summary>
+        public static void ay(JsonWriter2 a, ExtensionListWithFlag b)
+        {
+            a.WriteStartObject();
+            if (b != null)
+            {
+                if (b.c != null && b.c.Count > 0)
+                {
+                    a.WritePropertyName("ext");
+                    a.WriteStartArray();
+                    foreach (ExtensionItem item in b.c)
+                    {
+                        a.WriteStartObject();
+                        if (item.h != null)
+                        {
+                            a.WriteProperty("uri", item.h);
+                        }
+                        a.WriteEndObject();
+                    }
+                    a.WriteEndArray();
+                    a.WriteEmptyProperty();
+                }
+                a.WriteProperty("dumy", b.d);
+            }
+            a.WriteEndObject();
+        }
+
         /// <summary>A chartex data formula: its direction (when given) and its text.</summary>
         public static void hq(JsonWriter2 a, Drawing.OOModels.FormulaReference b)
         {
@@ -113,6 +144,65 @@ namespace GrapeCity.Documents.Excel
         {
             a.Read();
             return new UnsignedIntValue { b = Convert.ToUInt32(a.Value, CultureInfo.InvariantCulture) };
+        }
+
+        /// <summary>An extension list as ChartXmlWriter.ay writes it: its entries' uris and its read flag.</summary>
+        private static ExtensionListWithFlag ay(JsonTokenReader a)
+        {
+            var list = new ExtensionListWithFlag();
+            int depth = a.Depth;
+            while (a.Read())
+            {
+                if (a.TokenType == JsonTokenType2.EndObject && depth >= a.Depth)
+                {
+                    break;
+                }
+                if (a.TokenType != JsonTokenType2.PropertyName)
+                {
+                    continue;
+                }
+                switch ((string)a.Value)
+                {
+                    case "ext":
+                        a.Read();
+                        int arrayDepth = a.Depth;
+                        while (a.Read())
+                        {
+                            if (a.TokenType == JsonTokenType2.EndArray && arrayDepth >= a.Depth)
+                            {
+                                break;
+                            }
+                            if (a.TokenType == JsonTokenType2.StartObject)
+                            {
+                                list.c.Add(ReadExtensionItem(a));
+                            }
+                        }
+                        break;
+                    case "dumy":
+                        a.Read();
+                        list.d = Convert.ToBoolean(a.Value, CultureInfo.InvariantCulture);
+                        break;
+                }
+            }
+            return list;
+        }
+
+        private static ExtensionItem ReadExtensionItem(JsonTokenReader a)
+        {
+            var item = new ExtensionItem();
+            int depth = a.Depth;
+            while (a.Read())
+            {
+                if (a.TokenType == JsonTokenType2.EndObject && depth >= a.Depth)
+                {
+                    break;
+                }
+                if (a.TokenType == JsonTokenType2.PropertyName && (string)a.Value == "uri")
+                {
+                    item.h = a.ReadAsString();
+                }
+            }
+            return item;
         }
 
         /// <summary>The legacy header and footer drawing's relationship id.</summary>
