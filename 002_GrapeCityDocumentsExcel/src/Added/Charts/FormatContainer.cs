@@ -1,0 +1,69 @@
+using System;
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// A chart element with a format of its own (a series, a point): a node of the change-flag
+    /// tree whose flags (one bit a value of T) mark the settings changed from their defaults
+    /// (Dirty sets one, bbh clears it again, bav tells whether any changed), with the element's
+    /// format (c), made on first use by CreateDefaultFormat.
+    /// </summary>
+    internal abstract class FormatContainer<T> : FlagNode<T>
+    {
+        /// <summary>The element's format, once made or set.</summary>
+        protected ewm suu;
+
+        protected FormatContainer(IChildNode<T> parent)
+            : base(parent)
+        {
+        }
+
+        /// <summary>The element's format.</summary>
+        public IChartFormat c
+        {
+            get { return this.suu ?? (this.suu = this.CreateDefaultFormat()); }
+            set { this.suu = value as ewm; }
+        }
+
+        /// <summary>Whether the element's own format differs from the automatic one.</summary>
+        public bool b => this.suu != null && this.suu.bav(false);
+
+        /// <summary>The element's format as a new element has it: its line format.</summary>
+        protected virtual ewm CreateDefaultFormat()
+        {
+            return this.CreateLineFormat();
+        }
+
+        /// <summary>The element's line (and fill) format with its automatic colours.</summary>
+        protected abstract ewm CreateLineFormat();
+
+        /// <summary>The setting is back at its default.</summary>
+        public void bbh(T setting)
+        {
+            this.ClearFlag(setting);
+        }
+
+        /// <summary>Whether any setting of the element (or, with inclParent, of those above) changed.</summary>
+        public virtual bool bav(bool inclParent = false)
+        {
+            return this.HasChanges(inclParent);
+        }
+
+        /// <summary>Removes the element.</summary>
+        public abstract void Delete();
+    }
+
+    /// <summary>The settings of a chart series that it tracks as changed from their defaults (one bit each).</summary>
+    [Flags]
+    internal enum FormatState
+    {
+        None = 0,
+        MarkerSize = 1,
+        MarkerStyle = 2,
+        Has3DEffect = 4,
+        InvertIfNegative = 8,
+        Explosion = 16,
+        PictureType = 32,
+        PictureUnit = 64,
+    }
+}
