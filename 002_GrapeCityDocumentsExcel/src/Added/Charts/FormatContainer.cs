@@ -6,7 +6,8 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// A chart element with a format of its own (a series, a point): a node of the change-flag
     /// tree whose flags (one bit a value of T) mark the settings changed from their defaults
     /// (Dirty sets one, bbh clears it again, bav tells whether any changed), with the element's
-    /// format (c), made on first use by CreateDefaultFormat.
+    /// format (c), made on first use by CreateDefaultFormat, loaded from (a) and written to (b)
+    /// the chart part's shape properties.
     /// </summary>
     internal abstract class FormatContainer<T> : FlagNode<T>
     {
@@ -25,8 +26,17 @@ namespace GrapeCity.Documents.Excel.Drawing
             set { this.suu = value as ewm; }
         }
 
-        /// <summary>Whether the element's own format differs from the automatic one.</summary>
-        public bool b => this.suu != null && this.suu.bav(false);
+        /// <summary>Takes the element's format from the chart part's shape properties.</summary>
+        public void a(OOModels.ShapePropertiesModel model, DrawingContext2 context)
+        {
+            ((ewm)this.c).baf(model, context);
+        }
+
+        /// <summary>The element's format as the chart part's shape properties.</summary>
+        public OOModels.ShapePropertiesModel b(DrawingContext2 context, bool reuse = true)
+        {
+            return ((ewm)this.c).BuildModel(context, reuse);
+        }
 
         /// <summary>The element's format as a new element has it: its line format.</summary>
         protected virtual ewm CreateDefaultFormat()
