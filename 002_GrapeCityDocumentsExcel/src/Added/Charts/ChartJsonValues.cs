@@ -205,6 +205,13 @@ namespace GrapeCity.Documents.Excel
             return item;
         }
 
+        /// <summary>The language of a chart: its tag, the value after its property name.</summary>
+        private static LanguageValue bl(JsonTokenReader a)
+        {
+            a.Read();
+            return new LanguageValue { b = Convert.ToString(a.Value, CultureInfo.InvariantCulture) };
+        }
+
         /// <summary>The legacy header and footer drawing's relationship id.</summary>
         private static string aw(JsonTokenReader a)
         {
