@@ -66,6 +66,29 @@ namespace GrapeCity.Documents.Excel
             a.WriteEndObject();
         }
 
+        /// <summary>
+        /// A chart's colour map override (c:clrMapOvr): the theme colour each of the twelve
+        /// scheme colours stands for, by the attribute names, as numbers (the enum values, as the
+        /// page setup's orientation is written).
+        /// </summary>
+        public static void jj(JsonWriter2 a, fnf b)
+        {
+            a.WriteStartObject();
+            a.WriteProperty("bg1", (int)b.o);
+            a.WriteProperty("tx1", (int)b.p);
+            a.WriteProperty("bg2", (int)b.q);
+            a.WriteProperty("tx2", (int)b.r);
+            a.WriteProperty("accent1", (int)b.s);
+            a.WriteProperty("accent2", (int)b.t);
+            a.WriteProperty("accent3", (int)b.u);
+            a.WriteProperty("accent4", (int)b.v);
+            a.WriteProperty("accent5", (int)b.w);
+            a.WriteProperty("accent6", (int)b.x);
+            a.WriteProperty("hlink", (int)b.y);
+            a.WriteProperty("folHlink", (int)b.z);
+            a.WriteEndObject();
+        }
+
         /// <summary>A chartex data formula: its direction (when given) and its text.</summary>
         public static void hq(JsonWriter2 a, Drawing.OOModels.FormulaReference b)
         {
@@ -210,6 +233,67 @@ namespace GrapeCity.Documents.Excel
         {
             a.Read();
             return new LanguageValue { b = Convert.ToString(a.Value, CultureInfo.InvariantCulture) };
+        }
+
+        /// <summary>A chart's colour map override as ChartXmlWriter.jj writes it; a colour not given keeps its default.</summary>
+        private static fnf ju(JsonTokenReader a)
+        {
+            var map = new fnf();
+            int depth = a.Depth;
+            while (a.Read())
+            {
+                if (a.TokenType == JsonTokenType2.EndObject && depth >= a.Depth)
+                {
+                    break;
+                }
+                if (a.TokenType != JsonTokenType2.PropertyName)
+                {
+                    continue;
+                }
+                string name = (string)a.Value;
+                a.Read();
+                var color = (OoThemeColorKind)Convert.ToInt32(a.Value, CultureInfo.InvariantCulture);
+                switch (name)
+                {
+                    case "bg1":
+                        map.o = color;
+                        break;
+                    case "tx1":
+                        map.p = color;
+                        break;
+                    case "bg2":
+                        map.q = color;
+                        break;
+                    case "tx2":
+                        map.r = color;
+                        break;
+                    case "accent1":
+                        map.s = color;
+                        break;
+                    case "accent2":
+                        map.t = color;
+                        break;
+                    case "accent3":
+                        map.u = color;
+                        break;
+                    case "accent4":
+                        map.v = color;
+                        break;
+                    case "accent5":
+                        map.w = color;
+                        break;
+                    case "accent6":
+                        map.x = color;
+                        break;
+                    case "hlink":
+                        map.y = color;
+                        break;
+                    case "folHlink":
+                        map.z = color;
+                        break;
+                }
+            }
+            return map;
         }
 
         /// <summary>The legacy header and footer drawing's relationship id.</summary>
