@@ -142,6 +142,12 @@ namespace GrapeCity.Documents.Excel
 
         public Drawing.CommentShapeOptions ShapeOptions { get; set; }
 
+        /// <summary>A copy with its own list of the same runs (CommentShape2's name: Clone).</summary>
+        public LegacyComment Clone()
+        {
+            return this.a();
+        }
+
         /// <summary>A copy with its own list of the same runs.</summary>
         public LegacyComment a()
         {

@@ -327,6 +327,22 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
+    /// A text run of shape text (a:r): its text (a, a:t) and its run properties (b, a:rPr). The
+    /// paragraph's run list holds it with the line breaks and fields (ParagraphRunBase).
+    /// </summary>
+    internal class TextRunElement : ParagraphRunBase
+    {
+        /// <summary>t</summary>
+        public string a;
+        /// <summary>rPr</summary>
+        public fzx b;
+
+        public string Text { get { return this.a; } set { this.a = value; } }
+
+        public override fzx RunProperties { get { return this.b; } set { this.b = value; } }
+    }
+
+    /// <summary>
     /// A paragraph of shape text (a:p): its properties, its runs (text runs, line breaks,
     /// fields) and the properties of its end mark.
     /// </summary>
