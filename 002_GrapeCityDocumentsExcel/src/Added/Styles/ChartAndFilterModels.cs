@@ -3,6 +3,9 @@
 // a cell type's boxSize: a number or "auto", TextLayoutHelper; the chartex writer's values).
 global using ColorValue2 = GrapeCity.Documents.Excel.AutoIo.ElementModel;
 global using CellStyleExtension = GrapeCity.Documents.Excel.AutoIo.ElementModel;
+// The chart animation's hover style, named from outside the AutoIo.Chart namespace (ChartParts.cs
+// AnimationModel, ChartXmlWriter.WriteHoverStyle).
+global using HoverStyleModel = GrapeCity.Documents.Excel.AutoIo.Chart.HoverStyleModel;
 
 using System.Collections.Generic;
 using System.Globalization;
