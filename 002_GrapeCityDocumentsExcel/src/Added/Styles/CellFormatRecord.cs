@@ -92,6 +92,17 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The pivot button is not kept by this record.</summary>
         public bool PivotButton => false;
 
+        /// <summary>
+        /// The cell format 0 of a new style sheet: every index 0 (the first font, fill and border,
+        /// the General number format, the Normal style), no alignment, no part of its own.
+        /// </summary>
+        public static CellFormatRecord a()
+        {
+            return default(CellFormatRecord);
+        }
+
+        public static CellFormatRecord CreateDefault() => a();
+
         /// <summary>A copy whose alignment is its own.</summary>
         public CellFormatRecord b()
         {
