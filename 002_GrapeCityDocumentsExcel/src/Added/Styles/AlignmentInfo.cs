@@ -74,6 +74,13 @@ namespace GrapeCity.Documents.Excel
 
         public int non { get => naw; set => naw = value; }
 
+        /// <summary>The horizontal and vertical alignment and the set parts under the JSON sheet reader's names.</summary>
+        public HorizontalAlignment HorizontalAlignment { get => nau; set => nau = value; }
+
+        public VerticalAlignment VerticalAlignment { get => nav; set => nav = value; }
+
+        public AlignmentProperties SetFlags { get => nat; set => nat = value; }
+
         public bool noo { get => nax; set => nax = value; }
 
         public bool JustifyLastLine { get => justifyLastLine; set => justifyLastLine = value; }

@@ -34,6 +34,9 @@ namespace GrapeCity.Documents.Excel
             set => nbe = value;
         }
 
+        /// <summary>The set parts under the JSON sheet reader's name.</summary>
+        public BorderPartFlags SetParts { get => nbd; set => nbd = value; }
+
         public BorderPartFlags Flags
         {
             get => nbd;
@@ -268,6 +271,20 @@ namespace GrapeCity.Documents.Excel
         public BorderEdge bottom { get => nbc; set => nbc = value; }
 
         public bool DiagonalDown { get => i; set => i = value; }
+
+        /// <summary>The inside edges (as variables, for the JSON sheet reader's ref arguments), the diagonal switches and the set sides under that reader's names.</summary>
+        public ref BorderEdge InsideHorizontal => ref f;
+
+        public ref BorderEdge InsideVertical => ref g;
+
+        public bool ShowDiagonalDown { get => i; set => i = value; }
+
+        public bool ShowDiagonalUp { get => j; set => j = value; }
+
+        public BorderSides SetSides { get => nay; set => nay = value; }
+
+        /// <summary>A copy of the border (what the styles part writer compacts and writes).</summary>
+        public BorderCollection ToBorder() => b();
 
         public bool DiagonalUp { get => j; set => j = value; }
 

@@ -12,6 +12,9 @@ namespace GrapeCity.Documents.Excel
     {
         public bool a;
 
+        /// <summary>Whether the fill is one the user set on the cell (the JSON writer writes those); a new fill is.</summary>
+        public bool vi = true;
+
         public abstract SortFormat Clone();
 
         /// <summary>
@@ -89,7 +92,6 @@ namespace GrapeCity.Documents.Excel
 
         public ThemeColor2 ncl;
 
-        public bool vi = true;
 
         public FillParts Flags { get => nci; set => nci = value; }
 
