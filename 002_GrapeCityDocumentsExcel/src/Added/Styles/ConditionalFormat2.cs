@@ -65,6 +65,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The cells as a cell set.</summary>
         public CalcOperand c => _workSheet;
 
+        /// <summary>The cell set and the id under the letters the pivot table and the conditional formatting reader use.</summary>
+        public CalcOperand by => _workSheet;
+
+        public string d { get => Id; set => Id = value; }
+
         /// <summary>The range list, the cell set and the cell-by-cell flag under the letters ColorScaleRule uses.</summary>
         protected CellRangeList ijy { get => _DataRange; set => _DataRange = value; }
 
