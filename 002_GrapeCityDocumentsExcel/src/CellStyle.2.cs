@@ -630,7 +630,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// TableStyle的元素信息
     /// </summary>
-    internal class StyleReference
+    internal partial class StyleReference
     {
         public StyleTargets kind;
         public CellFormat4 style;
