@@ -153,28 +153,18 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private bool Diff(AlignmentInfo b, bool same)
         {
-            bool changed = false;
-            void Part(AlignmentProperties part, bool equal)
-            {
-                if ((nat & part) != part)
-                    return;
-                bool diff = b == null || (b.nat & part) != part || !equal;
-                if (same ? diff : !diff)
-                {
-                    nat &= ~part;
-                    changed = true;
-                }
-            }
-            Part(AlignmentProperties.HAlignment, b != null && nau == b.nau);
-            Part(AlignmentProperties.VAlignment, b != null && nav == b.nav);
-            Part(AlignmentProperties.Indent, b != null && naw == b.naw);
-            Part(AlignmentProperties.WrapText, b != null && nax == b.nax);
-            Part(AlignmentProperties.ShrinkToFit, b != null && f == b.f);
-            Part(AlignmentProperties.TextRotation, b != null && g == b.g);
-            Part(AlignmentProperties.ReadingOrder, b != null && readingOrder == b.readingOrder);
-            Part(AlignmentProperties.JustifyLastLine, b != null && justifyLastLine == b.justifyLastLine);
-            Part(AlignmentProperties.RelativeIndent, b != null && relativeIndent == b.relativeIndent);
-            return changed;
+            var diff = new PartDiff((long)nat, b == null ? 0 : (long)b.nat, same);
+            diff.Part((long)AlignmentProperties.HAlignment, b != null && nau == b.nau);
+            diff.Part((long)AlignmentProperties.VAlignment, b != null && nav == b.nav);
+            diff.Part((long)AlignmentProperties.Indent, b != null && naw == b.naw);
+            diff.Part((long)AlignmentProperties.WrapText, b != null && nax == b.nax);
+            diff.Part((long)AlignmentProperties.ShrinkToFit, b != null && f == b.f);
+            diff.Part((long)AlignmentProperties.TextRotation, b != null && g == b.g);
+            diff.Part((long)AlignmentProperties.ReadingOrder, b != null && readingOrder == b.readingOrder);
+            diff.Part((long)AlignmentProperties.JustifyLastLine, b != null && justifyLastLine == b.justifyLastLine);
+            diff.Part((long)AlignmentProperties.RelativeIndent, b != null && relativeIndent == b.relativeIndent);
+            nat = (AlignmentProperties)diff.Flags;
+            return diff.Changed;
         }
 
         /// <summary>

@@ -136,26 +136,11 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private bool Diff(BorderEdge b, bool same)
         {
-            bool changed = false;
-            if ((nbd & BorderPartFlags.Style) == BorderPartFlags.Style)
-            {
-                bool diff = (b.nbd & BorderPartFlags.Style) != BorderPartFlags.Style || nbf != b.nbf;
-                if (same ? diff : !diff)
-                {
-                    nbd &= ~BorderPartFlags.Style;
-                    changed = true;
-                }
-            }
-            if ((nbd & BorderPartFlags.Color) == BorderPartFlags.Color)
-            {
-                bool diff = (b.nbd & BorderPartFlags.Color) != BorderPartFlags.Color || !nbe.Equals(b.nbe);
-                if (same ? diff : !diff)
-                {
-                    nbd &= ~BorderPartFlags.Color;
-                    changed = true;
-                }
-            }
-            return changed;
+            var diff = new PartDiff((long)nbd, (long)b.nbd, same);
+            diff.Part((long)BorderPartFlags.Style, nbf == b.nbf);
+            diff.Part((long)BorderPartFlags.Color, nbe.Equals(b.nbe));
+            nbd = (BorderPartFlags)diff.Flags;
+            return diff.Changed;
         }
 
         /// <summary>
@@ -431,33 +416,28 @@ namespace GrapeCity.Documents.Excel
                 if (mine.nbd == BorderPartFlags.None)
                     nay &= ~e.side;
             }
-            changed |= DiffSwitch(b, BorderSides.DiagonalDown, i, b?.i ?? false, same);
-            changed |= DiffSwitch(b, BorderSides.DiagonalUp, j, b?.j ?? false, same);
-            changed |= DiffSwitch(b, BorderSides.Outline, k, b?.k ?? false, same);
-            return changed;
-        }
-
-        private bool DiffSwitch(BorderCollection b, BorderSides side, bool mine, bool theirs, bool same)
-        {
-            if ((nay & side) != side)
-                return false;
-            bool diff = b == null || (b.nay & side) != side || mine != theirs;
-            if (same ? diff : !diff)
-            {
-                nay &= ~side;
-                return true;
-            }
-            return false;
+            var switches = new PartDiff((long)nay, b == null ? 0 : (long)b.nay, same);
+            switches.Part((long)BorderSides.DiagonalDown, b != null && i == b.i);
+            switches.Part((long)BorderSides.DiagonalUp, b != null && j == b.j);
+            switches.Part((long)BorderSides.Outline, b != null && k == b.k);
+            nay = (BorderSides)switches.Flags;
+            return changed | switches.Changed;
         }
 
         /// <summary>Marks as set the edges and switches that hold something (flags are only added).</summary>
         public void Trim()
         {
             foreach (var e in Edges)
+                EdgeAt(e.index).Trim();
+            MarkHeldSides();
+        }
+
+        /// <summary>Marks as set the sides whose edge sets a part, and the diagonal directions and the outline that are on.</summary>
+        private void MarkHeldSides()
+        {
+            foreach (var e in Edges)
             {
-                ref BorderEdge edge = ref EdgeAt(e.index);
-                edge.Trim();
-                if (edge.nbd != BorderPartFlags.None)
+                if (EdgeAt(e.index).nbd != BorderPartFlags.None)
                     nay |= e.side;
             }
             if (i)
@@ -478,18 +458,8 @@ namespace GrapeCity.Documents.Excel
             if (!i && !j)
                 h.nbf = BorderLineStyle.None;
             foreach (var e in Edges)
-            {
-                ref BorderEdge edge = ref EdgeAt(e.index);
-                edge.Compact();
-                if (edge.nbd != BorderPartFlags.None)
-                    nay |= e.side;
-            }
-            if (i)
-                nay |= BorderSides.DiagonalDown;
-            if (j)
-                nay |= BorderSides.DiagonalUp;
-            if (k)
-                nay |= BorderSides.Outline;
+                EdgeAt(e.index).Compact();
+            MarkHeldSides();
         }
 
         public void aqj() => Compact();

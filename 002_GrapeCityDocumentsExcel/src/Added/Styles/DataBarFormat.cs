@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
     /// extended flag, is its opposite: only extended rules have the options beyond colour, value
     /// and thresholds.
     /// </summary>
-    internal class DataBarFormat : ConditionalFormat2
+    internal class DataBarFormat : ThresholdRule
     {
         public ThemeColor2 ar;
 
@@ -54,7 +54,6 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The extension entries the rule was read with, kept as they were read.</summary>
         public List<object> ExtensionItems = new List<object>();
 
-        private RuleThresholds thresholds;
 
         public DataBarFormat()
         {
@@ -103,28 +102,8 @@ namespace GrapeCity.Documents.Excel
 
         public List<ThresholdValue> iqp { get => ikb; set => ikb = value; }
 
-        public override bool CanApply(Worksheet3 wb, int row, int column, object value)
-        {
-            if (value == null || this.ikb.Count < 2 || CellValueConverter.b(value, wb.Workbook.Culture) == null)
-            {
-                return false;
-            }
-            if (this.thresholds == null)
-            {
-                this.thresholds = new RuleThresholds(wb, this.Context);
-            }
-            return true;
-        }
-
-        public override void ResetThresholds()
-        {
-            this.thresholds = null;
-        }
-
-        public override void ResetCache()
-        {
-            this.ResetThresholds();
-        }
+        /// <summary>A bar needs a lower and an upper threshold.</summary>
+        protected override bool HasThresholds => this.ikb.Count >= 2;
 
         /// <summary>
         /// The bar of a cell: the rule's colours and lengths with the two threshold values it is
@@ -163,6 +142,42 @@ namespace GrapeCity.Documents.Excel
             copy.ExtensionItems = new List<object>(this.ExtensionItems);
             copy.ResetThresholds();
             return copy;
+        }
+    }
+
+    /// <summary>
+    /// A rule measured against thresholds over its cells (data bars, icon sets): it applies to a
+    /// cell holding a number once it has the thresholds it needs, and keeps the thresholds' values
+    /// (their lowest and highest numbers) until they are reset.
+    /// </summary>
+    internal abstract class ThresholdRule : ConditionalFormat2
+    {
+        protected RuleThresholds thresholds;
+
+        /// <summary>Whether the rule has the thresholds it needs.</summary>
+        protected abstract bool HasThresholds { get; }
+
+        public override bool CanApply(Worksheet3 wb, int row, int column, object value)
+        {
+            if (value == null || !this.HasThresholds || CellValueConverter.b(value, wb.Workbook.Culture) == null)
+            {
+                return false;
+            }
+            if (this.thresholds == null)
+            {
+                this.thresholds = new RuleThresholds(wb, this.Context);
+            }
+            return true;
+        }
+
+        public override void ResetThresholds()
+        {
+            this.thresholds = null;
+        }
+
+        public override void ResetCache()
+        {
+            this.ResetThresholds();
         }
     }
 

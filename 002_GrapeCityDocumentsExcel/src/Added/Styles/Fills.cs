@@ -167,12 +167,7 @@ namespace GrapeCity.Documents.Excel
         {
             nck.Compact();
             ncl.Compact();
-            if (ncj != PatternType2.None)
-                nci |= FillParts.PatterType;
-            if (nck.Kind != ColorKind.None)
-                nci |= FillParts.Foreground;
-            if (ncl.Kind != ColorKind.None)
-                nci |= FillParts.Background;
+            Trim();
         }
 
         public override void Normalize()
@@ -192,6 +187,7 @@ namespace GrapeCity.Documents.Excel
 
         public override bool IsEnabled => nci != FillParts.None;
 
+        /// <summary>Marks set the pattern and the colours the fill has.</summary>
         public override void Trim()
         {
             if (ncj != PatternType2.None)
@@ -210,22 +206,12 @@ namespace GrapeCity.Documents.Excel
 
         private bool Diff(PatternFill b, bool same)
         {
-            bool changed = false;
-            void Part(FillParts part, bool equal)
-            {
-                if ((nci & part) != part)
-                    return;
-                bool diff = b == null || (b.nci & part) != part || !equal;
-                if (same ? diff : !diff)
-                {
-                    nci &= ~part;
-                    changed = true;
-                }
-            }
-            Part(FillParts.PatterType, b != null && ncj == b.ncj);
-            Part(FillParts.Foreground, b != null && nck.Equals(b.nck));
-            Part(FillParts.Background, b != null && ncl.Equals(b.ncl));
-            return changed;
+            var diff = new PartDiff((long)nci, b == null ? 0 : (long)b.nci, same);
+            diff.Part((long)FillParts.PatterType, b != null && ncj == b.ncj);
+            diff.Part((long)FillParts.Foreground, b != null && nck.Equals(b.nck));
+            diff.Part((long)FillParts.Background, b != null && ncl.Equals(b.ncl));
+            nci = (FillParts)diff.Flags;
+            return diff.Changed;
         }
 
         /// <summary>
@@ -434,26 +420,16 @@ namespace GrapeCity.Documents.Excel
 
         private bool Diff(GradientFill3 b, bool same)
         {
-            bool changed = false;
-            void Part(GradientParts part, bool equal)
-            {
-                if ((ncm & part) != part)
-                    return;
-                bool diff = b == null || (b.ncm & part) != part || !equal;
-                if (same ? diff : !diff)
-                {
-                    ncm &= ~part;
-                    changed = true;
-                }
-            }
-            Part(GradientParts.Degree, b != null && a == b.a);
-            Part(GradientParts.Left, b != null && c == b.c);
-            Part(GradientParts.Right, b != null && d == b.d);
-            Part(GradientParts.Top, b != null && e == b.e);
-            Part(GradientParts.Bottom, b != null && m == b.m);
-            Part(GradientParts.FillType, b != null && ncn == b.ncn);
-            Part(GradientParts.Stops, b != null && StopsEqual(n, b.n));
-            return changed;
+            var diff = new PartDiff((long)ncm, b == null ? 0 : (long)b.ncm, same);
+            diff.Part((long)GradientParts.Degree, b != null && a == b.a);
+            diff.Part((long)GradientParts.Left, b != null && c == b.c);
+            diff.Part((long)GradientParts.Right, b != null && d == b.d);
+            diff.Part((long)GradientParts.Top, b != null && e == b.e);
+            diff.Part((long)GradientParts.Bottom, b != null && m == b.m);
+            diff.Part((long)GradientParts.FillType, b != null && ncn == b.ncn);
+            diff.Part((long)GradientParts.Stops, b != null && StopsEqual(n, b.n));
+            ncm = (GradientParts)diff.Flags;
+            return diff.Changed;
         }
 
         private static bool StopsEqual(List<GradientStop3> x, List<GradientStop3> y)

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
     /// @as/ShowValue whether the value is shown beside the icon, bh whether the thresholds are
     /// percents (the file's percent attribute) and bi whether the icons go in reverse order.
     /// </summary>
-    internal class IconSetRule : ConditionalFormat2
+    internal class IconSetRule : ThresholdRule
     {
         public IconSetType2 b = IconSetType2.Icon3TrafficLights1;
 
@@ -32,7 +32,6 @@ namespace GrapeCity.Documents.Excel
 
         public bool IsCustom;
 
-        private RuleThresholds thresholds;
 
         public IconSetRule()
         {
@@ -45,28 +44,8 @@ namespace GrapeCity.Documents.Excel
 
         public List<ThresholdValue> Thresholds { get => iqu; set => iqu = value; }
 
-        public override bool CanApply(Worksheet3 wb, int row, int column, object value)
-        {
-            if (value == null || this.iqu.Count == 0 || CellValueConverter.b(value, wb.Workbook.Culture) == null)
-            {
-                return false;
-            }
-            if (this.thresholds == null)
-            {
-                this.thresholds = new RuleThresholds(wb, this.Context);
-            }
-            return true;
-        }
-
-        public override void ResetThresholds()
-        {
-            this.thresholds = null;
-        }
-
-        public override void ResetCache()
-        {
-            this.ResetThresholds();
-        }
+        /// <summary>Icons need at least one threshold.</summary>
+        protected override bool HasThresholds => this.iqu.Count > 0;
 
         /// <summary>
         /// The icon of a cell: the position of the highest threshold the value reaches (counted

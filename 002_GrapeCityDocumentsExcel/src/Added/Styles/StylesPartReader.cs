@@ -473,69 +473,53 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// A named style's format (cellStyleXfs): its table indexes, and the parts it applies,
-        /// which a named style applies unless the file says "0".
+        /// An &lt;xf&gt; of cellStyleXfs or cellXfs as read: its table indexes, the named style
+        /// it is based on, the quote prefix, which parts it applies (Apply: number format, font,
+        /// fill, border, alignment, protection; an attribute left out counts as the given
+        /// default), its alignment and protection (locked unless it says otherwise) and the cell
+        /// control of its xfComplement extension (-1 none).
         /// </summary>
-        private static CellRefEntry ReadStyleXf(XmlReader reader)
+        private sealed class XfData
         {
-            CellRefEntry entry = new CellRefEntry();
-            entry.NumberFormatId = IntAttribute(reader, "numFmtId") ?? 0;
-            entry.FontId = IntAttribute(reader, "fontId") ?? 0;
-            entry.FillId = IntAttribute(reader, "fillId") ?? 0;
-            entry.BorderId = IntAttribute(reader, "borderId") ?? 0;
-            entry.QuotePrefix = BoolAttribute(reader, "quotePrefix") ?? false;
-            entry.ApplyNumberFormat = BoolAttribute(reader, "applyNumberFormat") ?? true;
-            entry.ApplyFont = BoolAttribute(reader, "applyFont") ?? true;
-            entry.ApplyFill = BoolAttribute(reader, "applyFill") ?? true;
-            entry.ApplyBorder = BoolAttribute(reader, "applyBorder") ?? true;
-            entry.ApplyAlignment = BoolAttribute(reader, "applyAlignment") ?? true;
-            entry.ApplyProtection = BoolAttribute(reader, "applyProtection") ?? true;
-            entry.Protection = new CellProtection { IsLocked = true };
-            foreach (string name in ChildElements(reader))
-            {
-                if (name == "alignment")
-                {
-                    entry.Alignment = ReadAlignment(reader);
-                }
-                else if (name == "protection")
-                {
-                    entry.Protection = ReadProtection(reader);
-                }
-            }
-            return entry;
+            public int NumberFormat;
+            public int Font;
+            public int Fill;
+            public int Border;
+            public int StyleXf;
+            public bool QuotePrefix;
+            public readonly bool[] Apply = new bool[6];
+            public AlignmentInfo Alignment;
+            public CellProtection Protection = new CellProtection { IsLocked = true };
+            public int Complement = -1;
         }
 
-        /// <summary>
-        /// A cell format (cellXfs): its table indexes, the named style it is based on, the parts
-        /// it sets itself (only those the file marks), its alignment and protection, and the cell
-        /// control of its xfComplement extension.
-        /// </summary>
-        private static CellFormatRecord ReadCellXf(XmlReader reader)
+        private static readonly string[] ApplyAttributes =
         {
-            CellFormatRecord record = new CellFormatRecord();
-            record.NumberFormatId = IntAttribute(reader, "numFmtId") ?? 0;
-            record.FontId = IntAttribute(reader, "fontId") ?? 0;
-            record.FillId = IntAttribute(reader, "fillId") ?? 0;
-            record.BorderId = IntAttribute(reader, "borderId") ?? 0;
-            record.StyleXfId = IntAttribute(reader, "xfId") ?? 0;
-            record.QuotePrefix = BoolAttribute(reader, "quotePrefix") ?? false;
-            record.ApplyNumberFormat = BoolAttribute(reader, "applyNumberFormat") ?? false;
-            record.ApplyFont = BoolAttribute(reader, "applyFont") ?? false;
-            record.ApplyFill = BoolAttribute(reader, "applyFill") ?? false;
-            record.ApplyBorder = BoolAttribute(reader, "applyBorder") ?? false;
-            record.ApplyAlignment = BoolAttribute(reader, "applyAlignment") ?? false;
-            record.ApplyProtection = BoolAttribute(reader, "applyProtection") ?? false;
-            record.Protection = new CellProtection { IsLocked = true };
-            record.ComplementIndex = -1;
+            "applyNumberFormat", "applyFont", "applyFill", "applyBorder", "applyAlignment", "applyProtection",
+        };
+
+        private static XfData ReadXf(XmlReader reader, bool applyByDefault)
+        {
+            XfData xf = new XfData();
+            xf.NumberFormat = IntAttribute(reader, "numFmtId") ?? 0;
+            xf.Font = IntAttribute(reader, "fontId") ?? 0;
+            xf.Fill = IntAttribute(reader, "fillId") ?? 0;
+            xf.Border = IntAttribute(reader, "borderId") ?? 0;
+            xf.StyleXf = IntAttribute(reader, "xfId") ?? 0;
+            xf.QuotePrefix = BoolAttribute(reader, "quotePrefix") ?? false;
+            for (int i = 0; i < ApplyAttributes.Length; i++)
+            {
+                xf.Apply[i] = BoolAttribute(reader, ApplyAttributes[i]) ?? applyByDefault;
+            }
             foreach (string name in ChildElements(reader))
             {
                 if (name == "alignment")
                 {
-                    record.Alignment = ReadAlignment(reader);
+                    xf.Alignment = ReadAlignment(reader);
                 }
                 else if (name == "protection")
                 {
-                    record.Protection = ReadProtection(reader);
+                    xf.Protection = ReadProtection(reader);
                 }
                 else if (name == "extLst")
                 {
@@ -546,14 +530,63 @@ namespace GrapeCity.Documents.Excel
                             int? index;
                             if (item == "xfComplement" && (index = IntAttribute(reader, "i")).HasValue)
                             {
-                                record.HasComplement = true;
-                                record.ComplementIndex = index.Value;
+                                xf.Complement = index.Value;
                             }
                         }
                     }
                 }
             }
-            return record;
+            return xf;
+        }
+
+        /// <summary>A named style's format (cellStyleXfs): it applies every part the file does not say "0" for.</summary>
+        private static CellRefEntry ReadStyleXf(XmlReader reader)
+        {
+            XfData xf = ReadXf(reader, true);
+            return new CellRefEntry
+            {
+                o = xf.NumberFormat,
+                nhf = xf.Font,
+                nhg = xf.Fill,
+                nhh = xf.Border,
+                QuotePrefix = xf.QuotePrefix,
+                g = xf.Apply[0],
+                h = xf.Apply[1],
+                i = xf.Apply[2],
+                j = xf.Apply[3],
+                k = xf.Apply[4],
+                l = xf.Apply[5],
+                e = xf.Alignment,
+                f = xf.Protection,
+            };
+        }
+
+        /// <summary>
+        /// A cell format (cellXfs): it sets itself only the parts the file marks, and is based on
+        /// the named style xfId.
+        /// </summary>
+        private static CellFormatRecord ReadCellXf(XmlReader reader)
+        {
+            XfData xf = ReadXf(reader, false);
+            return new CellFormatRecord
+            {
+                s = xf.NumberFormat,
+                nhj = xf.Font,
+                nhk = xf.Fill,
+                nhl = xf.Border,
+                nho = xf.StyleXf,
+                n = xf.QuotePrefix,
+                nhp = xf.Apply[0],
+                nhq = xf.Apply[1],
+                nhr = xf.Apply[2],
+                k = xf.Apply[3],
+                l = xf.Apply[4],
+                m = xf.Apply[5],
+                nhm = xf.Alignment,
+                nhn = xf.Protection,
+                t = xf.Complement >= 0,
+                u = xf.Complement,
+            };
         }
 
         /// <summary>
