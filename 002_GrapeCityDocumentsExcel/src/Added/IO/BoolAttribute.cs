@@ -59,5 +59,19 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
             return defaultValue;
         }
+
+        /// <summary>
+        /// An attribute's value as the enum member it names (as written); none when it is left
+        /// out or names no member.
+        /// </summary>
+        public static T? l<T>(string text) where T : struct, System.Enum
+        {
+            T value;
+            if (text != null && System.Enum.TryParse(text, false, out value))
+            {
+                return value;
+            }
+            return null;
+        }
     }
 }
