@@ -49,6 +49,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public Relationship PersonRelationship { get; set; }
 
+        public Relationship PersonList => PersonRelationship;
+
         /// <summary>
         /// The pivot caches' relationship ids by cache id.
         /// </summary>
@@ -76,6 +78,17 @@ namespace GrapeCity.Documents.Excel
         public Dictionary<string, FormatOptions> FormatStrings { get; } = new Dictionary<string, FormatOptions>();
 
         public Dictionary<Worksheet2, RangeMap<string>> MetaStyleMap { get; } = new Dictionary<Worksheet2, RangeMap<string>>();
+
+        /// <summary>
+        /// The sheets' cell format texts (each sheet's loader publishes its map here; the loader
+        /// applies them once all sheets are read): MetaStyleMap under the sheet loader's name.
+        /// </summary>
+        public Dictionary<Worksheet2, RangeMap<string>> CellIndexes => MetaStyleMap;
+
+        /// <summary>
+        /// The form controls' property parts read before the sheets, by part file name.
+        /// </summary>
+        public Dictionary<string, Forms.FormControlState> ControlProperties { get; } = new Dictionary<string, Forms.FormControlState>();
 
         /// <summary>
         /// The chart colour styles by part name.
@@ -145,6 +158,8 @@ namespace GrapeCity.Documents.Excel
         /// by the cell each belongs to; the sheet data reader clears it for each sheet.
         /// </summary>
         public List<PendingAttachment> cd = new List<PendingAttachment>();
+
+        public List<PendingAttachment> DocumentParts => cd;
 
         /// <summary>
         /// The product that wrote the file and its version, as the workbook part's version entry
