@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
         private readonly bool useVmlDrawingRight;
         private RelationshipCounters rels;
         private readonly string sheetStyleInsert;
-        private readonly JObjectNode attachments;
+        private readonly JObjectNode attachments = new JObjectNode();
         private readonly int sheetNumber;
         private int excelSheetIndex;
         private WorksheetLayout result;
