@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel.Writer
 			// defaults; ShowHeader is always written.
 			return new GrapeCity.Documents.Excel.AutoIo.Slicer.SlicerItem()
 			
-			{Name=slicer.Name,Cache=slicer.CacheName,Caption=slicer.Caption,Level=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(slicer.Level),Visible=GrapeCity.Documents.Excel.AutoIo.BoolAttribute.FromBool(slicer.Visible,"1"),Style=slicer.StyleName,Selected=GrapeCity.Documents.Excel.AutoIo.BoolAttribute.FromBool(slicer.IsSelected,"0"),Id=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromId(slicer.Id),Options=new GrapeCity.Documents.Excel.AutoIo.Slicer.SlicerOptions(){ShowHeader=new bool?(slicer.ShowHeader)}};
+			{Name=slicer.Name,Cache=slicer.CacheName,Caption=slicer.Caption,Level=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(slicer.Level),Visible=GrapeCity.Documents.Excel.BoolAttribute.FromBool(slicer.Visible,"1"),Style=slicer.StyleName,Selected=GrapeCity.Documents.Excel.BoolAttribute.FromBool(slicer.IsSelected,"0"),Id=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromId(slicer.Id),Options=new GrapeCity.Documents.Excel.AutoIo.Slicer.SlicerOptions(){ShowHeader=new bool?(slicer.ShowHeader)}};
 			
 			
 		}

@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel.Writer
 					
 				PivotCacheId=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(filter.Limit),
 					
-				SingleRangeFilterState=GrapeCity.Documents.Excel.AutoIo.BoolAttribute.FromBool(filter.IsActive,"1"),
+				SingleRangeFilterState=GrapeCity.Documents.Excel.BoolAttribute.FromBool(filter.IsActive,"1"),
 					
 				FilterType=filter.FilterType.ToString(),
 					
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel.Writer
 			// UseWholeDay defaults to "1".
 			return new GrapeCity.Documents.Excel.AutoIo.TimelineCache.PivotFilter()
 			
-			{UseWholeDay=GrapeCity.Documents.Excel.AutoIo.BoolAttribute.FromBool(settings.ShowNoData,"1"),
+			{UseWholeDay=GrapeCity.Documents.Excel.BoolAttribute.FromBool(settings.ShowNoData,"1"),
 					
 				Field=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(settings.ItemIndex),
 					

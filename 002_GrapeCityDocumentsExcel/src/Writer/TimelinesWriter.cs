@@ -92,13 +92,13 @@ namespace GrapeCity.Documents.Excel.Writer
 					
 				Label=timeline.Label,
 					
-				Visible=GrapeCity.Documents.Excel.AutoIo.BoolAttribute.FromBool(timeline.Visible,"1"),
+				Visible=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Visible,"1"),
 					
-				Locked=GrapeCity.Documents.Excel.AutoIo.BoolAttribute.FromBool(timeline.Locked,"1"),
+				Locked=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Locked,"1"),
 					
-				Printable=GrapeCity.Documents.Excel.AutoIo.BoolAttribute.FromBool(timeline.Printable,"1"),
+				Printable=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Printable,"1"),
 					
-				Selectable=GrapeCity.Documents.Excel.AutoIo.BoolAttribute.FromBool(timeline.Selectable,"1"),
+				Selectable=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Selectable,"1"),
 					
 				Id=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(timeline.Id),
 					

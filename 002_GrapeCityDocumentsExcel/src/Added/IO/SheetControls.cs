@@ -118,21 +118,22 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// A form control's properties (x14:controlPr): the flags its element gives (l locked, p
-    /// default size, m print, q disabled, r recalculate always; unset when left out), the cell
+    /// default size, m print, q disabled, r recalculate always; 1 or 0, unset when left out, as
+    /// BoolAttribute.j reads them), the cell
     /// it is linked to (s), the relationship id of its picture (t) and the picture's bytes once
     /// read (v), and where it is anchored (u).
     /// </summary>
     internal class esy
     {
-        public bool? l;
+        public int? l;
 
-        public bool? m;
+        public int? m;
 
-        public bool? p;
+        public int? p;
 
-        public bool? q;
+        public int? q;
 
-        public bool? r;
+        public int? r;
 
         public string s;
 
