@@ -82,32 +82,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static ThemeColor2 t(ReaderElement element)
         {
-            ThemeColor2 color = new ThemeColor2();
             ReaderList attributes = element.e;
-            object value;
-            if (JsonHelper.IsTrue(attributes["auto"] ?? "0"))
-            {
-                color.Kind = ColorKind.Auto;
-            }
-            else if ((value = attributes["rgb"]) != null)
-            {
-                color.Kind = ColorKind.RGB;
-                color.Value = ThemeColor2.ParseHex(JsonValues.ToText(value));
-            }
-            else if ((value = attributes["theme"]) != null)
-            {
-                color.Kind = ColorKind.Theme;
-                color.Value = JsonValues.ToInt32(value);
-            }
-            else if ((value = attributes["indexed"]) != null)
-            {
-                color.Kind = ColorKind.Index;
-                color.Value = JsonValues.ToInt32(value);
-            }
-            value = attributes["tint"];
-            color.Tint = value != null ? JsonValues.ToDouble(value) : 0.0;
-            color.Flags = ColorComponents.All;
-            return color;
+            return FontReader.Color(name => JsonValues.ToText(attributes[name]));
         }
 
         /// <summary>

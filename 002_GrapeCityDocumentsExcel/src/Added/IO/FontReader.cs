@@ -122,28 +122,36 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         internal static ThemeColor2 Color(XmlReader reader)
         {
+            return Color(name => reader.GetAttribute(name));
+        }
+
+        /// <summary>
+        /// A CT_Color from its attributes as the given lookup gives them (null for one left out).
+        /// </summary>
+        internal static ThemeColor2 Color(Func<string, string> attribute)
+        {
             ThemeColor2 color = new ThemeColor2();
             string value;
-            if (IsOn(reader.GetAttribute("auto") ?? "0"))
+            if (IsOn(attribute("auto") ?? "0"))
             {
                 color.Kind = ColorKind.Auto;
             }
-            else if ((value = reader.GetAttribute("rgb")) != null)
+            else if ((value = attribute("rgb")) != null)
             {
                 color.Kind = ColorKind.RGB;
                 color.Value = ThemeColor2.ParseHex(value);
             }
-            else if ((value = reader.GetAttribute("theme")) != null)
+            else if ((value = attribute("theme")) != null)
             {
                 color.Kind = ColorKind.Theme;
                 color.Value = int.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
             }
-            else if ((value = reader.GetAttribute("indexed")) != null)
+            else if ((value = attribute("indexed")) != null)
             {
                 color.Kind = ColorKind.Index;
                 color.Value = int.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
             }
-            string tint = reader.GetAttribute("tint");
+            string tint = attribute("tint");
             color.Tint = tint != null ? double.Parse(tint, NumberStyles.Float, CultureInfo.InvariantCulture) : 0.0;
             color.Flags = ColorComponents.All;
             return color;
