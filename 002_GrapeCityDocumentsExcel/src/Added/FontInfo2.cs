@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     /// sheet uses: ncu name, r size, h bold, i italic, j underline, k strike, l vertical
     /// alignment, m shadow, n outline, ncs colour, g scheme, ncv family.
     /// </summary>
-    internal sealed class FontInfo2 : IEquatable<FontInfo2>
+    internal sealed partial class FontInfo2 : IEquatable<FontInfo2>
     {
         public string ncu;
         public double r;
