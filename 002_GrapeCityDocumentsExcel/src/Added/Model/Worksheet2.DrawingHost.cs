@@ -1,0 +1,157 @@
+using System.Collections.Generic;
+using GrapeCity.Documents.Excel.Drawing;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The sheet model as the host of its drawings (IDrawingHost) for the members Worksheet2 does
+    /// not give under the interface's other names: the theme colour and font (its agy/agz), the
+    /// workbook, positions of rows and columns by distance, a cell's format and value, and the
+    /// public sheet it belongs to as the image exporter.
+    /// </summary>
+    internal partial class Worksheet2
+    {
+        ColorValue IDrawingHost.GetThemeColor(ThemeColor2 themeColor)
+        {
+            return ((IDrawingHost)this).agy(themeColor);
+        }
+
+        string IDrawingHost.GetThemeFont(ThemeFont themeFont)
+        {
+            return ((IDrawingHost)this).agz(themeFont);
+        }
+
+        string IDrawingHost.GetThemeFontName(ThemeFont font)
+        {
+            return ((IDrawingHost)this).agz(font);
+        }
+
+        IWorkbook2 IDrawingHost.Workbook
+        {
+            get { return this.Book; }
+        }
+
+        ICoreHost IDrawingHost.aaj
+        {
+            get { return this.Book; }
+        }
+
+        /// <summary>The public sheet this model belongs to, which exports ranges as images.</summary>
+        object IDrawingHost.bp
+        {
+            get { return this.Tag2; }
+        }
+
+        /// <summary>The number formats of the workbook, as the public sheet gives them.</summary>
+        NumberFormatProvider IDrawingHost.GetNumberCache()
+        {
+            return ((IDrawingHost)this.Tag2).GetNumberCache();
+        }
+
+        int IDrawingHost.ahw(double position, RenderTarget kind, out double offset)
+        {
+            return this.GetColumnAt(position, kind, out offset);
+        }
+
+        int IDrawingHost.ahx(double position, RenderTarget kind, out double offset)
+        {
+            return this.GetRowAt(position, kind, out offset);
+        }
+
+        CellFormat4 IDrawingHost.ahm(int row, int column)
+        {
+            return this.GetCellFormat(row, column);
+        }
+
+        /// <summary>A cell's value for a drawing: its shown text when formatted, else its value.</summary>
+        object IDrawingHost.iv(int row, int column, bool formatted, bool evaluate)
+        {
+            if (formatted)
+            {
+                return this.GetCellText(row, column, true);
+            }
+            return this.GetCellValue(row, column, false, evaluate);
+        }
+
+        /// <summary>A worksheet is no chart sheet.</summary>
+        bool IDrawingAnchor.IsChartSheet
+        {
+            get { return false; }
+        }
+
+        /// <summary>The format of a cell, for the shapes anchored on it.</summary>
+        CellFormat4 IDrawingAnchor.ahd(int row, int column)
+        {
+            return this.GetCellFormat(row, column);
+        }
+
+        /// <summary>The workbook's theme (its colour and font schemes), as a chart asks its host.</summary>
+        ThemeSchemeInfo IDrawingHost.GetThemeScheme()
+        {
+            return this.Book.Events.Theme;
+        }
+
+        /// <summary>
+        /// The height of count rows from index on in kind's units (so avf(kind, 0, a) is the top of
+        /// row a): the rows' sizes as the sheet measures them, hidden rows counting 0.
+        /// </summary>
+        double IDrawingHost.avf(RenderTarget kind, int index, int count)
+        {
+            double sum = 0d;
+            for (int i = 0; i < count; i++)
+            {
+                sum += this.GetAverage(kind, index + i);
+            }
+            return sum;
+        }
+
+        /// <summary>The form controls' host: none until the sheet has controls (the Forms family is not joined yet).</summary>
+        object IDrawingHost.ControlHost
+        {
+            get { return null; }
+        }
+
+        /// <summary>The form controls' sheet object: none until the sheet has controls.</summary>
+        object IDrawingHost.aao
+        {
+            get { return null; }
+        }
+
+        IControlShapeSheet IDrawingHost.ControlSheet
+        {
+            get { return null; }
+        }
+
+        IShapeAdapter IDrawingHost.ShapeAdapter
+        {
+            get { return null; }
+        }
+
+        /// <summary>The parts the sheet's controls list their items from, as a control sets them.</summary>
+        IItemSource IDrawingHost.ItemSource { get; set; }
+
+        /// <summary>The drawing object of the public sheet this model belongs to.</summary>
+        IDrawingObject IDrawingHost.DrawingObject
+        {
+            get { return ((IDrawingHost)this.Tag2).DrawingObject; }
+        }
+
+        /// <summary>The sheet's drawing layer (its pictures, shapes and charts by anchor).</summary>
+        DrawingLayout IDrawingAnchor.Layout
+        {
+            get { return this.Pictures; }
+        }
+
+        /// <summary>The sheet's threaded comments.</summary>
+        IEnumerable<CommentThread> IDrawingAnchor.CommentsThreaded
+        {
+            get { return this.CommentsThreaded; }
+        }
+
+        /// <summary>Adds a threaded comment to the sheet's list.</summary>
+        void IDrawingAnchor.AddThreadedComment(CommentThread thread)
+        {
+            this.CommentsThreaded.Add(thread);
+        }
+    }
+}
