@@ -6,7 +6,10 @@ namespace GrapeCity.Documents.Excel.Functions
     /// The loan, depreciation and held-to-maturity rules of the financial functions, under the short
     /// names their files call: am the principal and an the interest paid between two periods of a
     /// loan (CUMPRINC, CUMIPMT), ao the linear and ap the degressive French depreciation of a period
-    /// (AMORLINC, AMORDEGRC), a the annual yield of a security paying interest at maturity (YIELDMAT).
+    /// (AMORLINC, AMORDEGRC), a the annual yield of a security paying interest at maturity (YIELDMAT),
+    /// y the modified duration (MDURATION), w and v the price and yield of a bond with an odd last
+    /// coupon period (ODDLPRICE, ODDLYIELD), and the euro currencies' fixed rates and precisions
+    /// (EUROCONVERT: TryGetEuroRate, GetCurrencyPrecision).
     /// </summary>
     internal static partial class BondMath
     {
@@ -186,11 +189,143 @@ namespace GrapeCity.Documents.Excel.Functions
             double yield = (1d + issueToMaturity * rate) / (price / 100d + issueToSettlement * rate) - 1d;
             return yield / settlementToMaturity;
         }
+
+        /// <summary>
+        /// The modified duration (MDURATION) of a bond: its Macaulay duration (FinanceMath.v) over
+        /// one plus the yield of a coupon period.
+        /// </summary>
+        public static double y(double settlement, double maturity, double couponRate, double ytm, int frequency, int basis)
+        {
+            return FinanceMath.v(settlement, maturity, couponRate, ytm, frequency, basis) / (1d + ytm / frequency);
+        }
+
+        /// <summary>
+        /// The fixed rate of a euro member currency (EUROCONVERT): its units per euro, by ISO code in
+        /// any case; false for a code that is no euro currency.
+        /// </summary>
+        public static bool TryGetEuroRate(string code, out double rate)
+        {
+            int index = EuroCurrencyIndex(code);
+            rate = index < 0 ? 0d : EuroRates[index];
+            return index >= 0;
+        }
+
+        /// <summary>
+        /// The decimals a euro currency's amounts are rounded to when they are calculated
+        /// (roundingDecimals, which EUROCONVERT rounds to without full precision) and shown
+        /// (displayDecimals); 2 and 2 for a code that is no euro currency.
+        /// </summary>
+        public static void GetCurrencyPrecision(string code, out int roundingDecimals, out int displayDecimals)
+        {
+            int index = EuroCurrencyIndex(code);
+            roundingDecimals = index < 0 ? 2 : EuroRoundingDecimals[index];
+            displayDecimals = index < 0 ? 2 : EuroDisplayDecimals[index];
+        }
+
+        private static int EuroCurrencyIndex(string code)
+        {
+            if (code == null)
+            {
+                return -1;
+            }
+            for (int i = 0; i < EuroCodes.Length; i++)
+            {
+                if (string.Equals(EuroCodes[i], code, StringComparison.OrdinalIgnoreCase))
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The price per 100 of face value (ODDLPRICE) of a bond whose last coupon period, from
+        /// lastInterest to maturity, is odd: the redemption and the last coupon (its share of the
+        /// quasi-coupon periods the odd period spans) discounted by simple interest over the days
+        /// from settlement to maturity, less the interest accrued since lastInterest.
+        /// </summary>
+        public static double w(DateTime settlement, DateTime maturity, DateTime lastInterest, double rate, double yld, double redemption, int frequency, int basis)
+        {
+            double counted, accrued, remaining;
+            OddLastPeriod(settlement, maturity, lastInterest, frequency, basis, out counted, out accrued, out remaining);
+            double coupon = 100d * rate / frequency;
+            return (redemption + counted * coupon) / (1d + remaining * yld / frequency) - accrued * coupon;
+        }
+
+        /// <summary>
+        /// The yield (ODDLYIELD) of a bond with an odd last period bought at price (per 100 of face
+        /// value): what it pays at maturity over what it cost with the accrued interest, per year of
+        /// the time from settlement to maturity.
+        /// </summary>
+        public static double v(DateTime settlement, DateTime maturity, DateTime lastInterest, double rate, double price, double redemption, int frequency, int basis)
+        {
+            double counted, accrued, remaining;
+            OddLastPeriod(settlement, maturity, lastInterest, frequency, basis, out counted, out accrued, out remaining);
+            double coupon = 100d * rate / frequency;
+            double cost = price + accrued * coupon;
+            return (redemption + counted * coupon - cost) / cost * (frequency / remaining);
+        }
+
+        /// <summary>
+        /// The odd last period measured in the quasi-coupon periods it spans (each 12 / frequency
+        /// months on from lastInterest, on month ends when lastInterest is one): over those periods,
+        /// the sum of the days each counts up to maturity (counted), of the days accrued in each before
+        /// settlement (accrued) and of the days in each from settlement to maturity (remaining), each
+        /// over the normal length of its period under the day-count basis.
+        /// </summary>
+        private static void OddLastPeriod(DateTime settlement, DateTime maturity, DateTime lastInterest, int frequency, int basis, out double counted, out double accrued, out double remaining)
+        {
+            int months = 12 / frequency;
+            bool monthEnd = lastInterest.Day == DateTime.DaysInMonth(lastInterest.Year, lastInterest.Month);
+            counted = 0d;
+            accrued = 0d;
+            remaining = 0d;
+            DateTime start = lastInterest;
+            for (int i = 1; start < maturity; i++)
+            {
+                DateTime end = lastInterest.AddMonths(i * months);
+                if (monthEnd)
+                {
+                    end = new DateTime(end.Year, end.Month, DateTime.DaysInMonth(end.Year, end.Month));
+                }
+                double normal = basis == 1 ? (end - start).TotalDays : (basis == 3 ? 365d : 360d) / frequency;
+                DateTime countedEnd = end < maturity ? end : maturity;
+                counted += OddDays(start, countedEnd, basis) / normal;
+                if (settlement > start)
+                {
+                    accrued += OddDays(start, settlement < countedEnd ? settlement : countedEnd, basis) / normal;
+                }
+                DateTime remainingStart = settlement > start ? settlement : start;
+                if (remainingStart < countedEnd)
+                {
+                    remaining += OddDays(remainingStart, countedEnd, basis) / normal;
+                }
+                start = end;
+            }
+        }
+
+        /// <summary>Days between two dates under a day-count basis: 30/360 for 0 (US) and 4 (European), actual days otherwise.</summary>
+        private static double OddDays(DateTime start, DateTime end, int basis)
+        {
+            if (basis == 0 || basis == 4)
+            {
+                return Days360(start, end, basis == 4);
+            }
+            return (end.Date - start.Date).TotalDays;
+        }
+
+        // The euro and the currencies it replaced, with their irrevocable conversion rates and
+        // their calculation and display precisions.
+        private static readonly string[] EuroCodes = { "BEF", "LUF", "DEM", "ESP", "FRF", "IEP", "ITL", "NLG", "ATS", "PTE", "FIM", "GRD", "SIT", "EUR" };
+        private static readonly double[] EuroRates = { 40.3399, 40.3399, 1.95583, 166.386, 6.55957, 0.787564, 1936.27, 2.20371, 13.7603, 200.482, 5.94573, 340.75, 239.64, 1.0 };
+        private static readonly int[] EuroRoundingDecimals = { 0, 0, 2, 0, 2, 2, 0, 2, 2, 1, 2, 0, 2, 2 };
+        private static readonly int[] EuroDisplayDecimals = { 0, 0, 2, 0, 2, 2, 0, 2, 2, 2, 2, 2, 2, 2 };
     }
 
     /// <summary>
     /// The price and duration of a bond paying periodic coupons, over the coupon dates: af the price
-    /// per 100 of face value (PRICE), v the Macaulay duration in years (DURATION).
+    /// per 100 of face value (PRICE), v the Macaulay duration in years (DURATION), ad the price of a
+    /// bond with an odd first coupon period (ODDFPRICE).
     /// </summary>
     internal static partial class FinanceMath
     {
@@ -251,5 +386,83 @@ namespace GrapeCity.Documents.Excel.Functions
             price += last;
             return weighted / price / frequency;
         }
+
+        /// <summary>
+        /// The price per 100 of face value (ODDFPRICE) of a bond whose first coupon period, from
+        /// issue to firstCoupon, is odd (shorter or longer than a regular one): the redemption, the
+        /// first coupon (its share of the quasi-coupon periods, of 12 / frequency months counted back
+        /// from firstCoupon, that the odd period spans) and the regular coupons after it, each
+        /// discounted at yld over the periods from settlement to the day it is paid, less the
+        /// interest accrued from issue to settlement.
+        /// </summary>
+        public static double ad(DateTime settlement, DateTime maturity, DateTime issue, DateTime firstCoupon, double rate, double yld, double redemption, int frequency, int basis)
+        {
+            int months = 12 / frequency;
+            bool monthEnd = firstCoupon.Day == DateTime.DaysInMonth(firstCoupon.Year, firstCoupon.Month);
+            double oddShare = 0d;
+            double accruedShare = 0d;
+            double toFirstCoupon = 0d;
+            DateTime end = firstCoupon;
+            for (int i = 1; end > issue; i++)
+            {
+                DateTime start = firstCoupon.AddMonths(-i * months);
+                if (monthEnd)
+                {
+                    start = new DateTime(start.Year, start.Month, DateTime.DaysInMonth(start.Year, start.Month));
+                }
+                double normal = basis == 1 ? (end - start).TotalDays : (basis == 3 ? 365d : 360d) / frequency;
+                DateTime from = issue > start ? issue : start;
+                oddShare += QuasiDays(from, end, basis) / normal;
+                if (settlement > from)
+                {
+                    accruedShare += QuasiDays(from, settlement < end ? settlement : end, basis) / normal;
+                }
+                if (settlement < end)
+                {
+                    toFirstCoupon += QuasiDays(settlement > start ? settlement : start, end, basis) / normal;
+                }
+                end = start;
+            }
+            // The regular coupons: every 12 / frequency months after the first one, up to maturity.
+            int regular = 0;
+            while (true)
+            {
+                DateTime next = firstCoupon.AddMonths((regular + 1) * months);
+                if (monthEnd)
+                {
+                    next = new DateTime(next.Year, next.Month, DateTime.DaysInMonth(next.Year, next.Month));
+                }
+                if (next > maturity)
+                {
+                    break;
+                }
+                regular++;
+            }
+            double coupon = 100d * rate / frequency;
+            double discount = 1d + yld / frequency;
+            double price = redemption / Math.Pow(discount, toFirstCoupon + regular);
+            price += coupon * oddShare / Math.Pow(discount, toFirstCoupon);
+            for (int k = 1; k <= regular; k++)
+            {
+                price += coupon / Math.Pow(discount, toFirstCoupon + k);
+            }
+            return price - coupon * accruedShare;
+        }
+
+        /// <summary>Days between two dates under a day-count basis: 30/360 for 0 (US) and 4 (European), actual days otherwise.</summary>
+        private static double QuasiDays(DateTime start, DateTime end, int basis)
+        {
+            if (basis == 0 || basis == 4)
+            {
+                return BondMath.Days360(start, end, basis == 4);
+            }
+            return (end.Date - start.Date).TotalDays;
+        }
+    }
+
+    /// <summary>The year fraction between two serial dates under a day-count basis under the letter YIELDDISC calls (a = YearFrac).</summary>
+    internal static partial class DiscountMath
+    {
+        public static double a(ref CalcError error, double start, double end, double basis) => YearFrac(ref error, start, end, basis);
     }
 }
