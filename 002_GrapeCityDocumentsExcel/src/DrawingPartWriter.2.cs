@@ -489,7 +489,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Writes a text run under the caller's prefix and namespace.
         /// </summary>
-        public static void WriteTextRun(XmlWriter writer, string prefix, string localName, string nsUri, TextRun r, Drawing.DrawingContext ctx)
+        public static void WriteTextRun(XmlWriter writer, string prefix, string localName, string nsUri, TextRunElement r, Drawing.DrawingContext ctx)
         {
             ak(writer, prefix, localName, nsUri);
 

@@ -13,6 +13,12 @@ namespace GrapeCity.Documents.Excel
 
 		public List<RichValueStructure> UniqueItems;
 
+		/// <summary>The rich-value rows under the first-commit letter DataManager.Load reads.</summary>
+		public List<RowRecord> jhk => this.RowRecords;
+
+		/// <summary>The shared structures under the first-commit letter DataManager.Load reads.</summary>
+		public List<RichValueStructure> jhl => this.UniqueItems;
+
 		public List<NamedSection> ItemSections;
 
 		public List<ExtensionGroup> ExtensionGroups;

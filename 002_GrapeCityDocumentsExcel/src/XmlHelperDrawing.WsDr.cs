@@ -524,9 +524,9 @@ namespace GrapeCity.Documents.Excel
         {
           foreach (ParagraphRunBase oo in paragraph.TextRuns)
           {
-            if (oo is TextRun)
+            if (oo is Drawing.OOModels.TextRunElement)
             {
-              WriteTextRun(writer, prefix, "r", ns, oo as TextRun, context);
+              WriteTextRun(writer, prefix, "r", ns, oo as Drawing.OOModels.TextRunElement, context);
               continue;
             }
 

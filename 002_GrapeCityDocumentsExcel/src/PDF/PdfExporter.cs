@@ -841,7 +841,7 @@ namespace GrapeCity.Documents.Excel.PDF
             }
 
             g.Transform = lastTransform;
-            string printingMessage = skipWatermark ? null : GetImageWatermarkText(shape.jk_.aac as SpreadsheetDocument);
+            string printingMessage = skipWatermark ? null : GetImageWatermarkText(shape.Worksheet.Workbook as SpreadsheetDocument);
 
             if (!string.IsNullOrEmpty(printingMessage))
             {
@@ -868,7 +868,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
         private static void DrawControl(Shape2 shape, RectD shapeOffset, ViewModelRenderer t)
         {
-            WorksheetImpl worksheet = (WorksheetImpl)shape.jk_.bp;
+            WorksheetImpl worksheet = (WorksheetImpl)shape.Worksheet.bp;
             FontInfo2 metricProvider = worksheet.ParentWorkbook.GetSheetStyleInfo(0).ndc;
             RichTextNode controlView = clu.a(worksheet.Controls[shape.Name], t, shapeOffset, metricProvider, null).a();
             controlView.c();
@@ -881,12 +881,12 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         private void DrawSignatureLine(Shape2 a, RectD b, ViewModelRenderer c)
         {
-            foreach (ISignature item in (((SpreadsheetDocument)a.jk_.Workbook).Workbook as Workbook).Signatures)
+            foreach (ISignature item in (((SpreadsheetDocument)a.Worksheet.Workbook).Workbook as Workbook).Signatures)
             {
                 var signatureLine = item.SignatureLineShape;
                 if (signatureLine != null && ((fdr)signatureLine).a.js_.m == ((SignatureShape)a).js_.m)
                 {
-                    var signatureLineView = new cng(item, b, c, null, ((WorksheetImpl)a.jk_.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
+                    var signatureLineView = new cng(item, b, c, null, ((WorksheetImpl)a.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
                     var view = signatureLineView.a();
                     view.c();
@@ -999,10 +999,10 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             double weight = (shape.Line.Weight > 0.0) ? shape.Line.Weight : 0.0;
             shapeOffset.Move(weight, weight);
-            ChartOptionBuilder optionBuilder = new ChartOptionBuilder(shape as Drawing.ChartShape, shape.jk_, shapeOffset.Height);
+            ChartOptionBuilder optionBuilder = new ChartOptionBuilder(shape as Drawing.ChartShape, shape.Worksheet, shapeOffset.Height);
             if (shapeOffset.Width > 0.0d && shapeOffset.Height > 0.0d)
             {
-                ViewModel.ChartShape chartView = new ViewModel.ChartShape(shapeOffset, shape.jk_.bp as WorksheetImpl, optionBuilder.TextStyles, optionBuilder.ExtraOptions, optionBuilder.RuleActions);
+                ViewModel.ChartShape chartView = new ViewModel.ChartShape(shapeOffset, shape.Worksheet.bp as WorksheetImpl, optionBuilder.TextStyles, optionBuilder.ExtraOptions, optionBuilder.RuleActions);
                 chartView.fz = ((Drawing.ChartShape)shape).Core;
                 chartView.fy = optionBuilder.Options;
                 t.DrawItem(chartView);
@@ -1062,7 +1062,7 @@ namespace GrapeCity.Documents.Excel.PDF
             cko.ey = pictureData.ColorType == PictureColorType.Grayscale || pictureData.ColorType == PictureColorType.BlackAndWhite;
             cko.ez = pictureData.ir_;
 
-            cko.l = pictureShape.q;
+            cko.l = pictureShape.Rotation;
             cko.aj = pictureShape.Fill;
             cko.fb = (d) ? 0 : pictureData.Transparency;
 
@@ -1099,7 +1099,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
                             shapeBorderView.gj = pictureShape.Line;
                             shapeBorderView.gk = pictureShape.Line.Weight;
-                            shapeBorderView.l = pictureShape.q;
+                            shapeBorderView.l = pictureShape.Rotation;
                             List<FreeformPath> transBorder = new List<FreeformPath>();
                             foreach (var itemModel in itModels)
                             {
@@ -1121,7 +1121,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.et = pictureShape.Line.CapStyle;
                             shapeBorderView.eu = pictureShape.Line.JoinStyle;
                             shapeBorderView.ev = pictureShape.Line.DashStyle;
-                            shapeBorderView.l = pictureShape.q;
+                            shapeBorderView.l = pictureShape.Rotation;
                             foreach (var grayLine in tupleList)
                             {
                                 shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
@@ -1140,7 +1140,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.h = new RectD(0, 0, boundOffset.Width, boundOffset.Height);
                             shapeBorderView.gj = pictureShape.Line;
                             shapeBorderView.gk = pictureShape.Line.Weight;
-                            shapeBorderView.l = pictureShape.q;
+                            shapeBorderView.l = pictureShape.Rotation;
                             List<FreeformPath> transBorder = new List<FreeformPath>();
                             foreach (var itemModel in itModels)
                             {
@@ -1164,7 +1164,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             shapeBorderView.et = pictureShape.Line.CapStyle;
                             shapeBorderView.eu = pictureShape.Line.JoinStyle;
                             shapeBorderView.ev = pictureShape.Line.DashStyle;
-                            shapeBorderView.l = pictureShape.q;
+                            shapeBorderView.l = pictureShape.Rotation;
                             foreach (var grayLine in tupleList)
                             {
                                 shapeBorderView.m.Add(new Tuple<double, int, Vector2>(grayLine.Item1, grayLine.Item2, grayLine.Item3));
@@ -1180,29 +1180,29 @@ namespace GrapeCity.Documents.Excel.PDF
         }
 
         /// <summary>
-        /// Adds an entry for the shape, then walks up through s using each ancestor's own bounds.
-        /// The flip code is 1 for aez alone, 2 for aey alone, and 3 for both. An entry is added
+        /// Adds an entry for the shape, then walks up through ParentGroup using each ancestor's own bounds.
+        /// The flip code is 1 for IsFlippedVertical alone, 2 for IsFlippedHorizontal alone, and 3 for both. An entry is added
         /// only when the fill's ag.iu_ is set.
         /// </summary>
         private void ReadGrayLine(List<Tuple<double, int, Vector2>> lines, Shape2 shape, RectD offset)
         {
-            if (shape.q != 0 || shape.aey || shape.aez)
+            if (shape.Rotation != 0 || shape.IsFlippedHorizontal || shape.IsFlippedVertical)
             {
                 RectD bound = offset;
                 double cx = bound.Left + bound.Width * 0.5;
                 double cy = bound.Top + bound.Height * 0.5;
 
-                var rotate = shape.q;
+                var rotate = shape.Rotation;
                 int flip = 0;
-                if (shape.aez && shape.aey)
+                if (shape.IsFlippedVertical && shape.IsFlippedHorizontal)
                 {
                     flip = 3;
                 }
-                else if (shape.aez)
+                else if (shape.IsFlippedVertical)
                 {
                     flip = 1;
                 }
-                else if (shape.aey)
+                else if (shape.IsFlippedHorizontal)
                 {
                     flip = 2;
                 }
@@ -1213,8 +1213,8 @@ namespace GrapeCity.Documents.Excel.PDF
                     lines.Add(new Tuple<double, int, Vector2>(rotate, flip, center));
                 }
             }
-            if (shape.s != null)
-                ReadGrayLine(lines, shape.s, shape.s.iv_);
+            if (shape.ParentGroup != null)
+                ReadGrayLine(lines, shape.ParentGroup, shape.ParentGroup.iv_);
         }
 
         /// <summary>
@@ -1224,9 +1224,9 @@ namespace GrapeCity.Documents.Excel.PDF
         private void DrawGroupShape(Drawing.ShapeGroup groupShape, ViewModelRenderer gd_, bool isGif)
         {
             Shape2 shape = groupShape;
-            while (shape.s != null)
+            while (shape.ParentGroup != null)
             {
-                shape = shape.s;
+                shape = shape.ParentGroup;
             }
 
             foreach (Shape2 item in (IEnumerable<Shape2>)groupShape.GroupItems)
@@ -1275,14 +1275,14 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         private void DrawSlicer(Shape2 shape, RectD shapeOffset, ViewModelRenderer gd_)
         {
-            foreach (var slicerCacheAny in ((WorksheetImpl)shape.jk_.bp).ParentWorkbook.SlicerCaches)
+            foreach (var slicerCacheAny in ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.SlicerCaches)
             {
                 ISlicerCache slicerCache = (ISlicerCache)slicerCacheAny;
                 foreach (ISlicer slicerEx in slicerCache.Slicers)
                 {
                     if (shape.Name == slicerEx.Name)
                     {
-                        cnk slicerView = new cnk(slicerEx, shapeOffset, gd_, null, ((WorksheetImpl)shape.jk_.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
+                        cnk slicerView = new cnk(slicerEx, shapeOffset, gd_, null, ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
                         var view = ((ViewModelItem)slicerView).Build();
                         view.c();
@@ -1295,20 +1295,20 @@ namespace GrapeCity.Documents.Excel.PDF
 
         private void DrawTableSlicer(Shape2 shape, RectD shapeOffset, ViewModelRenderer gd_)
         {
-            foreach (DrawingObject tableCharchartXmlInfo in ((WorksheetImpl)shape.jk_.bp).ParentWorkbook.Model.Pictures.qe)
+            foreach (DrawingObject tableCharchartXmlInfo in ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.Model.Pictures.qe)
             {
                 foreach (IShape2 tableInfo in tableCharchartXmlInfo.qi)
                 {
                     if (shape.Name == tableInfo.qk)
                     {
-                        ITableStyle tableStyleObj = ((WorksheetImpl)shape.jk_.bp).ParentWorkbook.TableStyles[tableInfo.qv];
+                        ITableStyle tableStyleObj = ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.TableStyles[tableInfo.qv];
 
                         // A missing table style falls back to the workbook's default style.
                         if (tableStyleObj == null)
                         {
-                            tableStyleObj = ((WorksheetImpl)shape.jk_.bp).ParentWorkbook.TableStyles[((WorksheetImpl)shape.jk_.bp).ParentWorkbook.Model.Events.sr.uh.vo];
+                            tableStyleObj = ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.TableStyles[((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.Model.Events.sr.uh.vo];
                         }
-                        var tableView = new TimelineRenderer(tableInfo, tableCharchartXmlInfo, shapeOffset, gd_, ((WorksheetImpl)shape.jk_.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc, tableStyleObj);
+                        var tableView = new TimelineRenderer(tableInfo, tableCharchartXmlInfo, shapeOffset, gd_, ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc, tableStyleObj);
 
                         var view = ((ViewModelItem)tableView).Build();
                         view.c();
