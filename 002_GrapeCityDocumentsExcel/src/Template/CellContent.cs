@@ -190,15 +190,15 @@ namespace GrapeCity.Documents.Excel.Template
     /// </summary>
     internal class RangePairToken : FormulaToken
     {
-        private IRowEvaluator start;
-        private IRowEvaluator end;
-        public IRowEvaluator Start
+        private Criteria start;
+        private Criteria end;
+        public Criteria Start
         {
             get { return this.start; }
             set { this.start = value; }
         }
 
-        public IRowEvaluator End
+        public Criteria End
         {
             get { return this.end; }
             set { this.end = value; }

@@ -14,9 +14,10 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     public StringTable SheetSettings => this.Workbook.FormulaContext;
 
     /// <summary>
-    /// Throws InvalidCastException if the workbook's CellMap is not a FeatureBuilder.
+    /// The data sources the workbook's templates are filled from (IWorkbook.AddDataSource's
+    /// registry, which the workbook keeps as its Printer).
     /// </summary>
-    public xl DataSource => (this.Workbook.CellMap as FeatureBuilder).ap;
+    public IDataSourceRegistry DataSource => this.Workbook.Printer;
 
     public StyleSheet StyleSet
     {
