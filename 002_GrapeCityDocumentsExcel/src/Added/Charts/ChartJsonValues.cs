@@ -35,6 +35,60 @@ namespace GrapeCity.Documents.Excel
             a.WriteValue(b);
         }
 
+        /// <summary>
+        /// An extension list, as the chart and data label extension lists are written: its entries
+        /// ("ext", each with its uri) and whether it was read ("dumy"). The entries' contents (a
+        /// pivot chart's options) are not kept in this form.
+        /// </summary>
+        public static void ay(JsonWriter2 a, ExtensionListWithFlag b)
+        {
+            a.WriteStartObject();
+            if (b != null)
+            {
+                if (b.c != null && b.c.Count > 0)
+                {
+                    a.WritePropertyName("ext");
+                    a.WriteStartArray();
+                    foreach (ExtensionItem item in b.c)
+                    {
+                        a.WriteStartObject();
+                        if (item.h != null)
+                        {
+                            a.WriteProperty("uri", item.h);
+                        }
+                        a.WriteEndObject();
+                    }
+                    a.WriteEndArray();
+                    a.WriteEmptyProperty();
+                }
+                a.WriteProperty("dumy", b.d);
+            }
+            a.WriteEndObject();
+        }
+
+        /// <summary>
+        /// A chart's colour map override (c:clrMapOvr): the theme colour each of the twelve
+        /// scheme colours stands for, by the attribute names, as numbers (the enum values, as the
+        /// page setup's orientation is written).
+        /// </summary>
+        public static void jj(JsonWriter2 a, fnf b)
+        {
+            a.WriteStartObject();
+            a.WriteProperty("bg1", (int)b.o);
+            a.WriteProperty("tx1", (int)b.p);
+            a.WriteProperty("bg2", (int)b.q);
+            a.WriteProperty("tx2", (int)b.r);
+            a.WriteProperty("accent1", (int)b.s);
+            a.WriteProperty("accent2", (int)b.t);
+            a.WriteProperty("accent3", (int)b.u);
+            a.WriteProperty("accent4", (int)b.v);
+            a.WriteProperty("accent5", (int)b.w);
+            a.WriteProperty("accent6", (int)b.x);
+            a.WriteProperty("hlink", (int)b.y);
+            a.WriteProperty("folHlink", (int)b.z);
+            a.WriteEndObject();
+        }
+
         /// <summary>A chartex data formula: its direction (when given) and its text.</summary>
         public static void hq(JsonWriter2 a, Drawing.OOModels.FormulaReference b)
         {
@@ -113,6 +167,133 @@ namespace GrapeCity.Documents.Excel
         {
             a.Read();
             return new UnsignedIntValue { b = Convert.ToUInt32(a.Value, CultureInfo.InvariantCulture) };
+        }
+
+        /// <summary>An extension list as ChartXmlWriter.ay writes it: its entries' uris and its read flag.</summary>
+        private static ExtensionListWithFlag ay(JsonTokenReader a)
+        {
+            var list = new ExtensionListWithFlag();
+            int depth = a.Depth;
+            while (a.Read())
+            {
+                if (a.TokenType == JsonTokenType2.EndObject && depth >= a.Depth)
+                {
+                    break;
+                }
+                if (a.TokenType != JsonTokenType2.PropertyName)
+                {
+                    continue;
+                }
+                switch ((string)a.Value)
+                {
+                    case "ext":
+                        a.Read();
+                        int arrayDepth = a.Depth;
+                        while (a.Read())
+                        {
+                            if (a.TokenType == JsonTokenType2.EndArray && arrayDepth >= a.Depth)
+                            {
+                                break;
+                            }
+                            if (a.TokenType == JsonTokenType2.StartObject)
+                            {
+                                list.c.Add(ReadExtensionItem(a));
+                            }
+                        }
+                        break;
+                    case "dumy":
+                        a.Read();
+                        list.d = Convert.ToBoolean(a.Value, CultureInfo.InvariantCulture);
+                        break;
+                }
+            }
+            return list;
+        }
+
+        private static ExtensionItem ReadExtensionItem(JsonTokenReader a)
+        {
+            var item = new ExtensionItem();
+            int depth = a.Depth;
+            while (a.Read())
+            {
+                if (a.TokenType == JsonTokenType2.EndObject && depth >= a.Depth)
+                {
+                    break;
+                }
+                if (a.TokenType == JsonTokenType2.PropertyName && (string)a.Value == "uri")
+                {
+                    item.h = a.ReadAsString();
+                }
+            }
+            return item;
+        }
+
+        /// <summary>The language of a chart: its tag, the value after its property name.</summary>
+        private static LanguageValue bl(JsonTokenReader a)
+        {
+            a.Read();
+            return new LanguageValue { b = Convert.ToString(a.Value, CultureInfo.InvariantCulture) };
+        }
+
+        /// <summary>A chart's colour map override as ChartXmlWriter.jj writes it; a colour not given keeps its default.</summary>
+        private static fnf ju(JsonTokenReader a)
+        {
+            var map = new fnf();
+            int depth = a.Depth;
+            while (a.Read())
+            {
+                if (a.TokenType == JsonTokenType2.EndObject && depth >= a.Depth)
+                {
+                    break;
+                }
+                if (a.TokenType != JsonTokenType2.PropertyName)
+                {
+                    continue;
+                }
+                string name = (string)a.Value;
+                a.Read();
+                var color = (OoThemeColorKind)Convert.ToInt32(a.Value, CultureInfo.InvariantCulture);
+                switch (name)
+                {
+                    case "bg1":
+                        map.o = color;
+                        break;
+                    case "tx1":
+                        map.p = color;
+                        break;
+                    case "bg2":
+                        map.q = color;
+                        break;
+                    case "tx2":
+                        map.r = color;
+                        break;
+                    case "accent1":
+                        map.s = color;
+                        break;
+                    case "accent2":
+                        map.t = color;
+                        break;
+                    case "accent3":
+                        map.u = color;
+                        break;
+                    case "accent4":
+                        map.v = color;
+                        break;
+                    case "accent5":
+                        map.w = color;
+                        break;
+                    case "accent6":
+                        map.x = color;
+                        break;
+                    case "hlink":
+                        map.y = color;
+                        break;
+                    case "folHlink":
+                        map.z = color;
+                        break;
+                }
+            }
+            return map;
         }
 
         /// <summary>The legacy header and footer drawing's relationship id.</summary>
