@@ -71,15 +71,29 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// A whole number attribute's value in the invariant form; a missing attribute, or one that
-        /// is no number, takes the default.
+        /// A whole number or boolean attribute's value: a number in the invariant form, or a
+        /// boolean text ("true"/"t" as 1, "false"/"f" as 0, as the controls' x14 flags are kept);
+        /// a missing attribute, or one that is neither, takes the default.
         /// </summary>
         public static int? j(string text, int? defaultValue)
         {
-            int value;
-            if (!string.IsNullOrEmpty(text) && int.TryParse(text.Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out value))
+            if (string.IsNullOrEmpty(text))
             {
-                return value;
+                return defaultValue;
+            }
+            string value = text.Trim();
+            int number;
+            if (int.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out number))
+            {
+                return number;
+            }
+            if (string.Equals(value, "true", StringComparison.OrdinalIgnoreCase) || string.Equals(value, "t", StringComparison.OrdinalIgnoreCase))
+            {
+                return 1;
+            }
+            if (string.Equals(value, "false", StringComparison.OrdinalIgnoreCase) || string.Equals(value, "f", StringComparison.OrdinalIgnoreCase))
+            {
+                return 0;
             }
             return defaultValue;
         }
