@@ -4,6 +4,9 @@ global using ColorOffsets = GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMar
 // The drawing part writer of another version names it AnchorPoint2 (ColumnIndex, ColumnOffsetEmu,
 // RowIndex, RowOffsetEmu).
 global using AnchorPoint2 = GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker;
+// The form control importer (AlternateContentReader) reads the marker outside the model
+// namespace under its own name.
+global using AnchorMarker = GrapeCity.Documents.Excel.Drawing.OOModels.AnchorMarker;
 // The shapes name the two-cell and one-cell anchors AnchorBase and OneCellAnchorShape; the part
 // readers and the JSON serializer name them TwoCellAnchor and OneCellAnchor.
 global using AnchorBase = GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor;

@@ -61,4 +61,17 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal interface fbz
     {
     }
+
+    /// <summary>
+    /// The parts of a shape's style (ShapeStyleState, the a:style references) as change flags of
+    /// its node: the fill, the line and the font reference. Each is a bit of the node's mask.
+    /// </summary>
+    [System.Flags]
+    internal enum fbh
+    {
+        None = 0,
+        Fill = 1,
+        Line = 2,
+        Font = 4,
+    }
 }
