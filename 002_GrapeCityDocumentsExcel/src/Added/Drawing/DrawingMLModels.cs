@@ -6,6 +6,9 @@ global using ShapeNonVisualProps = GrapeCity.Documents.Excel.Drawing.OOModels.Bo
 // The picture format names the blip fill's rectangles Rectangle2; the picture serializer names the
 // same element (a:srcRect) SrcRectangle.
 global using Rectangle2 = GrapeCity.Documents.Excel.Drawing.OOModels.SrcRectangle;
+// The part readers and models outside the drawing namespace (ChartXmlReader.ReadExtensionList, the
+// workbook view model) name the a:extLst model by its own name.
+global using ExtensionList = GrapeCity.Documents.Excel.Drawing.OOModels.ExtensionList;
 
 using System.Collections.Generic;
 
