@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel
 		void CopyCellFormat(CalcState source, CalcState target);
 	}
 
-	internal interface ICalcEngineProvider
+	internal partial interface ICalcEngineProvider
 	{
 		ICalcEngine GetCalcEngine();
 	}

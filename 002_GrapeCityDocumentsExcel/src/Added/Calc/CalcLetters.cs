@@ -40,6 +40,12 @@ namespace GrapeCity.Documents.Excel
         CellFormat5 FindName(string name) => Names[name];
     }
 
+    /// <summary>The engine's maker under the letter the workbook's model (WorksheetCore.Names) calls it by: es GetCalcEngine.</summary>
+    internal partial interface ICalcEngineProvider
+    {
+        ICalcEngine es() => GetCalcEngine();
+    }
+
     /// <summary>
     /// The workbook's calculation engine (SpreadsheetDocument.CellMap, a sheet's FormulaEngine) under the
     /// letters the workbook, loader, writer, spill and validation files call. The letters follow the
