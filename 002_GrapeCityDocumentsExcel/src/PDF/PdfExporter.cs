@@ -1025,10 +1025,10 @@ namespace GrapeCity.Documents.Excel.PDF
         void DrawPicture(Shape2 a, ViewModelRenderer c, RectD b, bool d)
         {
             PictureShape pictureShape = (PictureShape)a;
-            double baseX = b.X + ((PictureData)pictureShape.PictureFormat).ag();
-            double baseY = b.Y + ((PictureData)pictureShape.PictureFormat).ah();
-            double baseWidth = ((PictureData)pictureShape.PictureFormat).ae();
-            double baseHeight = ((PictureData)pictureShape.PictureFormat).af();
+            double baseX = b.X + ((PictureData)pictureShape.PictureFormat).GetOffsetX();
+            double baseY = b.Y + ((PictureData)pictureShape.PictureFormat).GetOffsetY();
+            double baseWidth = ((PictureData)pictureShape.PictureFormat).GetScaleX();
+            double baseHeight = ((PictureData)pictureShape.PictureFormat).GetScaleY();
             RectD shapeOffset = new RectD(baseX, baseY, baseWidth, baseHeight);
             double num = (pictureShape.Line.Weight > 0.0) ? pictureShape.Line.Weight : 0.0;
             shapeOffset.Move(num, num);

@@ -1009,7 +1009,7 @@ namespace GrapeCity.Documents.Excel.Template
     /// </summary>
     internal class ValueGroup : EvalSettings, IEnumerable
     {
-        public ValueGroup(ObjectDataSource scope, IndexedNode node, int index)
+        public ValueGroup(ObjectDataSource scope, TableDataSourceNode node, int index)
         {
             this.Scope = scope;
 
@@ -1018,7 +1018,7 @@ namespace GrapeCity.Documents.Excel.Template
             this.Cells.Add(node, vl);
         }
 
-        public ValueGroup(ObjectDataSource scope, IndexedNode node, IndexSet indexes)
+        public ValueGroup(ObjectDataSource scope, TableDataSourceNode node, IndexSet indexes)
         {
             this.Scope = scope;
             this.Cells.Add(node, indexes);
@@ -1038,9 +1038,9 @@ namespace GrapeCity.Documents.Excel.Template
             }
         }
 
-        private Dictionary<IndexedNode, IndexSet> cells = new Dictionary<IndexedNode, IndexSet>();
+        private Dictionary<TableDataSourceNode, IndexSet> cells = new Dictionary<TableDataSourceNode, IndexSet>();
 
-        public Dictionary<IndexedNode, IndexSet> Cells
+        public Dictionary<TableDataSourceNode, IndexSet> Cells
         {
             get
             {

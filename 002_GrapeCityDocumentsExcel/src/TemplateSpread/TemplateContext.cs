@@ -14,10 +14,9 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     public StringTable SheetSettings => this.Workbook.FormulaContext;
 
     /// <summary>
-    /// The data sources the workbook's templates are filled from (IWorkbook.AddDataSource's
-    /// registry, which the workbook keeps as its Printer).
+    /// Throws InvalidCastException if the workbook's CellMap is not a FeatureBuilder.
     /// </summary>
-    public IDataSourceRegistry DataSource => this.Workbook.Printer;
+    public xl DataSource => (this.Workbook.CellMap as FeatureBuilder).ap;
 
     public StyleSheet StyleSet
     {
