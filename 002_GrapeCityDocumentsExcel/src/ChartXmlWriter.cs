@@ -958,19 +958,29 @@ internal partial class ChartXmlWriter
 
   public static void WriteChartExtensionList(JsonWriter2 a, ChartExtensionListModel b)
   {
+    ChartXmlWriter.WriteExtensionList(a, b?.c, b?.d, ChartXmlWriter.WriteChartExtension);
+  }
+
+  /// <summary>
+  /// An extension list (the chart's, a data label's, ...): its entries under "ext", each written
+  /// by <paramref name="writeItem" />, and its read flag under "dumy"; an absent list
+  /// (<paramref name="read" /> null) is an empty object.
+  /// </summary>
+  internal static void WriteExtensionList<T>(JsonWriter2 a, List<T> items, bool? read, Action<JsonWriter2, T> writeItem)
+  {
     a.WriteStartObject();
-    if (b != null)
+    if (read.HasValue)
     {
-      if (b.c != null && b.c.Count > 0)
+      if (items != null && items.Count > 0)
       {
         a.WritePropertyName("ext");
         a.WriteStartArray();
-        foreach (ChartExtensionModel b1 in b.c)
-          ChartXmlWriter.WriteChartExtension(a, b1);
+        foreach (T item in items)
+          writeItem(a, item);
         a.WriteEndArray();
         a.WriteEmptyProperty();
       }
-      a.WriteProperty("dumy", b.d);
+      a.WriteProperty("dumy", read.Value);
     }
     a.WriteEndObject();
   }
@@ -1006,21 +1016,7 @@ internal partial class ChartXmlWriter
 
   public static void WriteDataLabelExtensionList(JsonWriter2 a, DataLabelExtensionListModel b)
   {
-    a.WriteStartObject();
-    if (b != null)
-    {
-      if (b.c != null && b.c.Count > 0)
-      {
-        a.WritePropertyName("ext");
-        a.WriteStartArray();
-        foreach (DataLabelExtensionModel b1 in b.c)
-          ChartXmlWriter.WriteDataLabelExtension(a, b1);
-        a.WriteEndArray();
-        a.WriteEmptyProperty();
-      }
-      a.WriteProperty("dumy", b.d);
-    }
-    a.WriteEndObject();
+    ChartXmlWriter.WriteExtensionList(a, b?.c, b?.d, ChartXmlWriter.WriteDataLabelExtension);
   }
 
   public static void WriteDataLabelExtension(JsonWriter2 a, DataLabelExtensionModel b)

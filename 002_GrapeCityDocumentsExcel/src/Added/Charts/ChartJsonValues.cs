@@ -42,28 +42,15 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static void ay(JsonWriter2 a, ExtensionListWithFlag b)
         {
-            a.WriteStartObject();
-            if (b != null)
+            WriteExtensionList(a, b?.c, b?.d, (w, item) =>
             {
-                if (b.c != null && b.c.Count > 0)
+                w.WriteStartObject();
+                if (item.h != null)
                 {
-                    a.WritePropertyName("ext");
-                    a.WriteStartArray();
-                    foreach (ExtensionItem item in b.c)
-                    {
-                        a.WriteStartObject();
-                        if (item.h != null)
-                        {
-                            a.WriteProperty("uri", item.h);
-                        }
-                        a.WriteEndObject();
-                    }
-                    a.WriteEndArray();
-                    a.WriteEmptyProperty();
+                    w.WriteProperty("uri", item.h);
                 }
-                a.WriteProperty("dumy", b.d);
-            }
-            a.WriteEndObject();
+                w.WriteEndObject();
+            });
         }
 
         /// <summary>
@@ -173,18 +160,9 @@ namespace GrapeCity.Documents.Excel
         private static ExtensionListWithFlag ay(JsonTokenReader a)
         {
             var list = new ExtensionListWithFlag();
-            int depth = a.Depth;
-            while (a.Read())
+            ReadProperties(a, name =>
             {
-                if (a.TokenType == JsonTokenType2.EndObject && depth >= a.Depth)
-                {
-                    break;
-                }
-                if (a.TokenType != JsonTokenType2.PropertyName)
-                {
-                    continue;
-                }
-                switch ((string)a.Value)
+                switch (name)
                 {
                     case "ext":
                         a.Read();
@@ -206,13 +184,30 @@ namespace GrapeCity.Documents.Excel
                         list.d = Convert.ToBoolean(a.Value, CultureInfo.InvariantCulture);
                         break;
                 }
-            }
+            });
             return list;
         }
 
         private static ExtensionItem ReadExtensionItem(JsonTokenReader a)
         {
             var item = new ExtensionItem();
+            ReadProperties(a, name =>
+            {
+                if (name == "uri")
+                {
+                    item.h = a.ReadAsString();
+                }
+            });
+            return item;
+        }
+
+        /// <summary>
+        /// Walks the object the reader stands in, to its end: each property's name is handed to
+        /// <paramref name="property" /> with the reader on it (the handler reads the value it wants;
+        /// values it leaves are passed over).
+        /// </summary>
+        private static void ReadProperties(JsonTokenReader a, Action<string> property)
+        {
             int depth = a.Depth;
             while (a.Read())
             {
@@ -220,12 +215,12 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (a.TokenType == JsonTokenType2.PropertyName && (string)a.Value == "uri")
+                if (a.TokenType != JsonTokenType2.PropertyName)
                 {
-                    item.h = a.ReadAsString();
+                    continue;
                 }
+                property((string)a.Value);
             }
-            return item;
         }
 
         /// <summary>The language of a chart: its tag, the value after its property name.</summary>
@@ -239,18 +234,8 @@ namespace GrapeCity.Documents.Excel
         private static fnf ju(JsonTokenReader a)
         {
             var map = new fnf();
-            int depth = a.Depth;
-            while (a.Read())
+            ReadProperties(a, name =>
             {
-                if (a.TokenType == JsonTokenType2.EndObject && depth >= a.Depth)
-                {
-                    break;
-                }
-                if (a.TokenType != JsonTokenType2.PropertyName)
-                {
-                    continue;
-                }
-                string name = (string)a.Value;
                 a.Read();
                 var color = (OoThemeColorKind)Convert.ToInt32(a.Value, CultureInfo.InvariantCulture);
                 switch (name)
@@ -292,7 +277,7 @@ namespace GrapeCity.Documents.Excel
                         map.z = color;
                         break;
                 }
-            }
+            });
             return map;
         }
 

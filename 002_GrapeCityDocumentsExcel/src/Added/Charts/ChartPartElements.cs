@@ -739,8 +739,13 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
         public string b;
     }
 
-    /// <summary>Made by ChartStylePart.CreateLineSeries.</summary>
-    internal class enl
+    /// <summary>
+    /// The elements a line series (c:ser of c:lineChart) and a scatter series (c:ser of
+    /// c:scatterChart) share, as ChartStylePart fills them: c marker, d data points, e data
+    /// labels, f trendlines, g error bars, h/i the two data sources (cat/val, xVal/yVal),
+    /// j smooth, k extension list, l idx, m order, n tx, o spPr.
+    /// </summary>
+    internal abstract class MarkerSeriesElement
     {
         public ely c;
         public List<ell> d;
@@ -755,6 +760,11 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
         public eim m;
         public elx n;
         public object o;
+    }
+
+    /// <summary>Made by ChartStylePart.CreateLineSeries.</summary>
+    internal class enl : MarkerSeriesElement
+    {
     }
 
     /// <summary>Made by ChartStylePart.CreateLineChart.</summary>
@@ -846,21 +856,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
     }
 
     /// <summary>Made by ChartStylePart.CreateScatterSeries.</summary>
-    internal class eny
+    internal class eny : MarkerSeriesElement
     {
-        public ely c;
-        public List<ell> d;
-        public emh e;
-        public List<elm> f;
-        public elo g;
-        public enc h;
-        public emw i;
-        public ehz j;
-        public eir k;
-        public eim l;
-        public eim m;
-        public elx n;
-        public object o;
     }
 
     /// <summary>Made by ChartStylePart.CreateScatterChart.</summary>
