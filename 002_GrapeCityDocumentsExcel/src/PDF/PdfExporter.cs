@@ -886,9 +886,9 @@ namespace GrapeCity.Documents.Excel.PDF
                 var signatureLine = item.SignatureLineShape;
                 if (signatureLine != null && ((fdr)signatureLine).a.js_.m == ((SignatureShape)a).js_.m)
                 {
-                    var signatureLineView = new cng(item, b, c, null, ((WorksheetImpl)a.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
+                    var signatureLineView = new SignatureRender(item, b, c, null, ((WorksheetImpl)a.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
-                    var view = signatureLineView.a();
+                    var view = signatureLineView.Build();
                     view.c();
                     c.DrawItem(view);
                     return;
@@ -1282,7 +1282,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 {
                     if (shape.Name == slicerEx.Name)
                     {
-                        cnk slicerView = new cnk(slicerEx, shapeOffset, gd_, null, ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
+                        SlicerRender slicerView = new SlicerRender(slicerEx, shapeOffset, gd_, null, ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
                         var view = ((ViewModelItem)slicerView).Build();
                         view.c();
