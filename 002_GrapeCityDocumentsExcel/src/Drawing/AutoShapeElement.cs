@@ -96,18 +96,18 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     #region Import/Export
-    public override void ReadFromOoModel(OOModels.DrawingAnchor app, DrawingContext2 context)
+    public override void LoadFromModel(OOModels.DrawingAnchor app, DrawingContext2 context)
     {
-      base.ReadFromOoModel(app, context);
+      base.LoadFromModel(app, context);
       // The base reads the anchor first; the shape body is loaded after it.
       this.bc(app);
-      this.LoadShapeData(app.a, context);
+      this.OnFormulaLoaded(app.a, context);
     }
 
-    public override OOModels.DrawingAnchor CreateOoModel(DrawingContext2 context, bool cloneCustomPart = true)
+    public override OOModels.DrawingAnchor BuildModel(DrawingContext2 context, bool cloneCustomPart = true)
     {
-      var ret = base.CreateOoModel(context, cloneCustomPart);
-      ret.a = this.CreateShapeData(context, cloneCustomPart) as OOModels.ShapeBody;
+      var ret = base.BuildModel(context, cloneCustomPart);
+      ret.a = this.SaveFormula(context, cloneCustomPart) as OOModels.ShapeBody;
       return ret;
     }
 
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
     }
 
-    internal override void LoadShapeData(OOModels.IDrawingObjectData model, DrawingContext2 context)
+    internal override void OnFormulaLoaded(OOModels.GroupNode model, DrawingContext2 context)
     {
       if (model == null)
       {
@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // The last argument is the cell formula the text is linked to.
       this.LoadTextBody(shape.n, shape.p, context);  // TextBody // index formula
     }
-    internal override OOModels.IDrawingObjectData CreateShapeData(DrawingContext2 context, bool cloneCustomPart = true)
+    internal override OOModels.GroupNode SaveFormula(DrawingContext2 context, bool cloneCustomPart = true)
     {
       OOModels.ShapeBody shape = null;
       if (this.shapeBody != null)
@@ -297,7 +297,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
 
-    protected override void ValidateName(string relId)
+    protected override void ThrowIfNameTaken(string relId)
     {
       if (!ay(relId))
       {

@@ -2836,7 +2836,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				while (enumerator.MoveNext())
 				{
-					DrawingAnchor anchor = enumerator.Current.ToModel(context, reuse);
+					DrawingAnchor anchor = enumerator.Current.BuildModel(context, reuse);
 					if (anchor is UserShapeEntryModel)
 					{
 						userShapes.Shapes.RelativeAnchors.Add(anchor as UserShapeEntryModel);

@@ -90,7 +90,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return new ChartShape(sheet);
         }
 
-        protected override void ValidateName(string typeName)
+        protected override void ThrowIfNameTaken(string typeName)
         {
             if (!MatchType(typeName))
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.UnmatchedShapeType, "chart", typeName, this.sheet.Name));
@@ -135,9 +135,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             return anchor;
         }
 
-        public override void ApplyModel(OOModels.DrawingAnchor anchor, DrawingContext2 context)
+        public override void LoadFromModel(OOModels.DrawingAnchor anchor, DrawingContext2 context)
         {
-            base.ApplyModel(anchor, context);
+            base.LoadFromModel(anchor, context);
             // The anchor's own shape decides the path, not the current chart type, because the
             // chart is recreated while it loads.
             if (ChartConverter.IsChartExAnchor(anchor))
@@ -227,14 +227,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             return frame;
         }
 
-        internal override void LoadDrawing(IDrawingObjectData data, DrawingContext2 context)
+        internal override void OnFormulaLoaded(OOModels.GroupNode data, DrawingContext2 context)
         {
             // Expects a GraphicFrame; the frame is kept so later saves can reuse it.
             this.graphicFrame = data as GraphicFrame;
             this.LoadGraphicFrame(this.graphicFrame, context, false);
         }
 
-        internal override IDrawingObjectData SaveDrawing(DrawingContext2 context, bool reuse = true)
+        internal override OOModels.GroupNode SaveFormula(DrawingContext2 context, bool reuse = true)
         {
             return this.BuildGraphicFrame(this.graphicFrame, context, reuse);
         }
@@ -262,7 +262,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// A new chart name is generated only when the current name already exists in the sheet's
         /// shapes.
         /// </summary>
-        internal override void UpdateName()
+        internal override void OnCopied()
         {
             ShapeCollection shapes = this.sheet.Shapes;
             if (shapes == null)

@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.ConfigCommentDefault();
         }
 
-        protected override void DetachComment()
+        protected override void OnDeleted()
         {
             // A shape with no comment has nothing to detach.
             if (this.comment == null)
@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return false;
         }
 
-        protected override void ValidateName(string typeName)
+        protected override void ThrowIfNameTaken(string typeName)
         {
             if (!MatchType(typeName))
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.UnmatchedShapeType, "comment", typeName, this.sheet.Name));
@@ -815,7 +815,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return bounds;
         }
 
-        internal override void UpdateName()
+        internal override void OnCopied()
         {
             ShapeCollection shapes = this.sheet.Shapes;
             if (shapes == null)

@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 		}
 
-		public override bool aey
+		public override bool IsFlippedHorizontal
 		{
 			get
 			{
@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 		}
 
-		public override bool aez
+		public override bool IsFlippedVertical
 		{
 			get
 			{
@@ -139,7 +139,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.connectorKind = this.GetAdjustCount(b);
 		}
 
-		protected override void EnsureValidName(string a)
+		protected override void ThrowIfNameTaken(string a)
 		{
 			if (!base.ay(a))
 			{
@@ -152,18 +152,18 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 		}
 
-		public override OOModels.DrawingAnchor azu(DrawingContext2 a, bool b = true)
+		public override OOModels.DrawingAnchor BuildModel(DrawingContext2 a, bool b = true)
 		{
-			OOModels.DrawingAnchor result = base.azu(a, b);
-			result.e = (this.CreateModel(a, b) as ConnectorData);
+			OOModels.DrawingAnchor result = base.BuildModel(a, b);
+			result.e = this.SaveFormula(a, b) as ConnectorData;
 			result.x = this.cj(b);
 			return result;
 		}
 
-		public override void azt(OOModels.DrawingAnchor a, DrawingContext2 b)
+		public override void LoadFromModel(OOModels.DrawingAnchor a, DrawingContext2 b)
 		{
-			base.azt(a, b);
-			this.LoadFromModel(a.e, b);
+			base.LoadFromModel(a, b);
+			this.OnFormulaLoaded(a.e, b);
 		}
 
 		private ConnectorNonVisualData BuildNonVisualData(DrawingContext2 a, bool b = true)
@@ -197,7 +197,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.connectorFormat.azt(a.d, b);
 		}
 
-		internal override void LoadFromModel(IDrawingObjectData a, DrawingContext2 b)
+		/// <summary>The connector's own part of the drawing (xdr:cxnSp), as the anchor or its group holds it.</summary>
+		internal override void OnFormulaLoaded(OOModels.GroupNode a, DrawingContext2 b)
 		{
 			this.connectorModel = (a as ConnectorData);
 			ConnectorData model = (ConnectorData)a;
@@ -208,7 +209,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.connectorKind = AnchorFlagsConverter.d(model.d.s.d);
 		}
 
-		internal override IDrawingObjectData CreateModel(DrawingContext2 a, bool b = true)
+		internal override OOModels.GroupNode SaveFormula(DrawingContext2 a, bool b = true)
 		{
 			ConnectorData model = null;
 			if (this.connectorModel != null)
@@ -264,7 +265,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			return values;
 		}
 
-		public override fse bbj()
+		public override fse CreateMinorFontTheme()
 		{
 			return new fse
 			{
@@ -301,7 +302,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.connectorFormat.azt(this.connectorModel.a.d, a);
 		}
 
-		protected override ShapeStyleState CreateConnectorPart()
+		protected override ShapeStyleState CreateStyleReference()
 		{
 			return new ShapeStyleState(this, 0, 1, 0);
 		}
@@ -318,15 +319,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 		public override Shape2 CloneForSheet(IDrawingAnchor a)
 		{
 			ConnectorShape clone = new ConnectorShape(a);
-			OOModels.DrawingAnchor result = this.azu(this.jk_.Workbook, true);
-			clone.azt(result, a.Workbook);
+			OOModels.DrawingAnchor result = this.BuildModel(this.jk_.Workbook, true);
+			clone.LoadFromModel(result, a.Workbook);
 			return clone;
 		}
 
 		/// <summary>
 		/// Renames only when another shape already has the current name.
 		/// </summary>
-		internal override void RefreshConnectorName()
+		internal override void OnCopied()
 		{
 			ShapeCollection shapes = this.sug.Shapes;
 			if (shapes == null)

@@ -2605,7 +2605,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// element of the same anchor kind is built, or for a new shape one chosen from the
         /// picture, text-box and linked-picture flags.
         /// </summary>
-        public virtual OOModels.DrawingAnchor CreateModel(RenderContext a, bool b = true)
+        public virtual OOModels.DrawingAnchor BuildModel(RenderContext a, bool b = true)
         {
             OOModels.DrawingAnchor cq = null;
             if (b && this.ShapeModel != null)
@@ -3519,7 +3519,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.IsDuplicating = true;
                 // Passing false always builds a fresh model element, so the offsets below never
                 // move the source shape's own model.
-                cs = CreateModel(d.Workbook, false);
+                cs = BuildModel(d.Workbook, false);
             }
             finally
             {

@@ -417,7 +417,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         public 
         override
         GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor
-        CreateModel
+        BuildModel
         (
             RenderContext context,
             bool attach = true)

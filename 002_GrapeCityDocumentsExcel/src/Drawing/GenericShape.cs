@@ -22,7 +22,7 @@ internal class GenericShape : Shape2
 	{
 	}
 
-	internal override void ApplyAnchor(IDrawingObjectData mdShapeProps, DrawingContext2 ctx)
+	internal override void OnFormulaLoaded(OOModels.GroupNode mdShapeProps, DrawingContext2 ctx)
 	{
 		// The data is kept even when s is null, so BuildDrawingData can still return it unchanged.
 		content = mdShapeProps as AlternateContentShape;
@@ -49,7 +49,7 @@ internal class GenericShape : Shape2
 		}
 	}
 
-	internal override IDrawingObjectData BuildDrawingData(DrawingContext2 ctx, bool cloneIfPossible = true)
+	internal override OOModels.GroupNode SaveFormula(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
 		if (s != null && content != null && content.a != null && content.a.f != null && content.a.f.b != null)
 		{
@@ -72,7 +72,7 @@ internal class GenericShape : Shape2
 		return null;
 	}
 
-	protected override void ValidateName(string n)
+	protected override void ThrowIfNameTaken(string n)
 	{
 		if (!ay(n))
 		{
@@ -83,8 +83,8 @@ internal class GenericShape : Shape2
 	public override Shape2 Duplicate(IDrawingAnchor sl)
 	{
 		GenericShape obj = new GenericShape(sl);
-		DrawingAnchor mdDrawing = ToModel(jk_.Workbook, true);
-		obj.ApplyFrom(mdDrawing, sl.Workbook);
+		DrawingAnchor mdDrawing = BuildModel(jk_.Workbook, true);
+		obj.LoadFromModel(mdDrawing, sl.Workbook);
 		return obj;
 	}
 }

@@ -760,7 +760,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         this.ApplyFillRect(sp.d.b);
     }
 
-    public BlipFill ToModel(nd wb, bool clone = true)
+    public BlipFill BuildModel(nd wb, bool clone = true)
     {
       BlipFill sp = null;
       if (this.sourceModel != null)

@@ -332,9 +332,9 @@ internal static PictureShape CreateWithPlacement(IDrawingHost sheet, string name
 			}
 			return "_x0000_s" + Guid.NewGuid().ToString();
 		}
-public override GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor CreateModel(RenderContext context, bool reuse = true)
+public override GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor BuildModel(RenderContext context, bool reuse = true)
 {
-	GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor element = base.CreateModel(context, reuse);
+	GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor element = base.BuildModel(context, reuse);
 	element.Picture = (this.SaveFormula(context, reuse) as GrapeCity.Documents.Excel.Drawing.OOModels.Picture2);
 	return element;
 }
@@ -436,7 +436,7 @@ public override void LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.Dr
 				picture = new GrapeCity.Documents.Excel.Drawing.OOModels.Picture2();
 			}
 			picture.NonVisualProperties = this.SaveNonVisualPictureProps(reuse);
-			picture.BlipFill = this.pictureFormat.ToModel(context, reuse);
+			picture.BlipFill = this.pictureFormat.BuildModel(context, reuse);
 			GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle shapeProperties;
 			if (this.pictureModel != null && this.pictureModel.ShapeProperties != null)
 			{

@@ -115,9 +115,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.OnFormulaLoaded(shape.b, wb);
         }
 
-        public override OOModels.DrawingAnchor CreateModel(RenderContext wb, bool dataOnly = true)
+        public override OOModels.DrawingAnchor BuildModel(RenderContext wb, bool dataOnly = true)
         {
-            OOModels.DrawingAnchor shape = base.CreateModel(wb, dataOnly);
+            OOModels.DrawingAnchor shape = base.BuildModel(wb, dataOnly);
             shape.b = this.SaveFormula(wb, dataOnly) as GroupContainer;
             return shape;
         }
@@ -835,7 +835,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 group.IsDuplicating = true;
                 // The model is built against the source's workbook and loaded against the
                 // destination's workbook.
-                var shape = this.CreateModel(OwnerSheet.Workbook, false);
+                var shape = this.BuildModel(OwnerSheet.Workbook, false);
                 group.LoadFromModel(shape, workBook.Workbook);
             }
             finally

@@ -77,7 +77,7 @@ internal class ShapeStyleState : FlagNode<fbh>, FormatConverter<fxq>
 
 	public int LineType => lineType;
 
-	public void ApplyFrom(fxq mDSp, DrawingContext2 ctx)
+	public void ApplyModel(fxq mDSp, DrawingContext2 ctx)
 	{
 		if (mDSp != null)
 		{
@@ -88,7 +88,7 @@ internal class ShapeStyleState : FlagNode<fbh>, FormatConverter<fxq>
 		}
 	}
 
-	public fxq ToModel(DrawingContext2 ctx, bool cloneIfPossible = true)
+	public fxq BuildModel(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
 		fxq model = null;
 		// Without a source a new model is built. With a source, cloneIfPossible set to true reuses

@@ -82,11 +82,11 @@ internal class SlicerShape : Shape2
 	/// Slicer names are not checked here; uniqueness is handled by EnsureUniqueName when the shape
 	/// is copied.
 	/// </summary>
-	protected override void ValidateName(string n)
+	protected override void ThrowIfNameTaken(string n)
 	{
 	}
 
-	internal override void ApplyAnchor(IDrawingObjectData mdShapeProps, DrawingContext2 ctx)
+	internal override void OnFormulaLoaded(OOModels.GroupNode mdShapeProps, DrawingContext2 ctx)
 	{
 		frame = mdShapeProps as AlternateChartFrame;
 		if (s != null)
@@ -105,7 +105,7 @@ internal class SlicerShape : Shape2
 		}
 	}
 
-	internal override IDrawingObjectData BuildDrawingData(DrawingContext2 ctx, bool cloneIfPossible = true)
+	internal override OOModels.GroupNode SaveFormula(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
 		if (frame != null)
 		{
@@ -165,9 +165,9 @@ internal class SlicerShape : Shape2
 		return frame;
 	}
 
-	public override OOModels.DrawingAnchor ToModel(DrawingContext2 ctx, bool cloneIfPossible = true)
+	public override OOModels.DrawingAnchor BuildModel(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
-		OOModels.DrawingAnchor model = base.ToModel(ctx, cloneIfPossible);
+		OOModels.DrawingAnchor model = base.BuildModel(ctx, cloneIfPossible);
 		if (model.x == null)
 		{
 			model.x = new ClientData();
@@ -175,7 +175,7 @@ internal class SlicerShape : Shape2
 		model.x.c = r;
 		// When the built frame is not an AlternateContentShape, the chain is rebuilt empty below
 		// so the flags always have somewhere to go.
-		model.w = BuildDrawingData(ctx, cloneIfPossible) as AlternateContentShape;
+		model.w = SaveFormula(ctx, cloneIfPossible) as AlternateContentShape;
 		if (model.w == null)
 		{
 			model.w = new AlternateContentShape();
@@ -214,9 +214,9 @@ internal class SlicerShape : Shape2
 		return model;
 	}
 
-	public override void ApplyFrom(OOModels.DrawingAnchor mDrawing, DrawingContext2 ctx)
+	public override void LoadFromModel(OOModels.DrawingAnchor mDrawing, DrawingContext2 ctx)
 	{
-		base.ApplyFrom(mDrawing, ctx);
+		base.LoadFromModel(mDrawing, ctx);
 		if (mDrawing != null && mDrawing.x != null)
 		{
 			r = mDrawing.x.c;
@@ -242,7 +242,7 @@ internal class SlicerShape : Shape2
 		}
 	}
 
-	protected override void RemoveCacheEntry()
+	protected override void OnDeleted()
 	{
 		if (cache != null)
 		{
@@ -294,7 +294,7 @@ internal class SlicerShape : Shape2
 	public override Shape2 Duplicate(IDrawingAnchor sl)
 	{
 		// The model is taken as a copy because ApplyFrom changes it for the new shape.
-		OOModels.DrawingAnchor mdDrawing = ToModel(sl.Workbook, false);
+		OOModels.DrawingAnchor mdDrawing = BuildModel(sl.Workbook, false);
 		ImageSource2 cacheCopy = cache.ahw(sl);
 		cacheCopy.qd = EnsureUniqueName(sl, cacheCopy.qd);
 		if (jk_.Workbook == sl.Workbook)
@@ -352,7 +352,7 @@ internal class SlicerShape : Shape2
 		}
 		sl.le.qa.Add(cacheCopy);
 		SlicerShape obj = new SlicerShape(sl, cacheCopy);
-		obj.ApplyFrom(mdDrawing, sl.Workbook);
+		obj.LoadFromModel(mdDrawing, sl.Workbook);
 		return obj;
 	}
 }

@@ -86,7 +86,7 @@ internal class TableSlicerShape : Shape2
 
 	public override Shape2 Duplicate(IDrawingAnchor sl)
 	{
-		OOModels.DrawingAnchor mdDrawing = ToModel(sl.Workbook, false);
+		OOModels.DrawingAnchor mdDrawing = BuildModel(sl.Workbook, false);
 		IShape2 cacheCopy = cache.aic(sl);
 		cacheCopy.qk = EnsureUniqueName(sl, cacheCopy.qk);
 		// Within the same workbook, the existing table cache qm is reused with no remapping.
@@ -117,7 +117,7 @@ internal class TableSlicerShape : Shape2
 		}
 		sl.lf.qj.Add(cacheCopy);
 		TableSlicerShape obj = new TableSlicerShape(sl, cacheCopy);
-		obj.ApplyFrom(mdDrawing, sl.Workbook);
+		obj.LoadFromModel(mdDrawing, sl.Workbook);
 		return obj;
 	}
 
@@ -140,7 +140,7 @@ internal class TableSlicerShape : Shape2
 		return name;
 	}
 
-	internal override void ApplyAnchor(IDrawingObjectData mdShapeProps, DrawingContext2 ctx)
+	internal override void OnFormulaLoaded(OOModels.GroupNode mdShapeProps, DrawingContext2 ctx)
 	{
 		frame = mdShapeProps as TimeSlicerFrame;
 		if (s != null)
@@ -159,7 +159,7 @@ internal class TableSlicerShape : Shape2
 		}
 	}
 
-	internal override IDrawingObjectData BuildDrawingData(DrawingContext2 ctx, bool cloneIfPossible = true)
+	internal override OOModels.GroupNode SaveFormula(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
 		if (frame != null)
 		{
@@ -217,15 +217,15 @@ internal class TableSlicerShape : Shape2
 		return frame;
 	}
 
-	public override OOModels.DrawingAnchor ToModel(DrawingContext2 ctx, bool cloneIfPossible = true)
+	public override OOModels.DrawingAnchor BuildModel(DrawingContext2 ctx, bool cloneIfPossible = true)
 	{
-		OOModels.DrawingAnchor model = base.ToModel(ctx, cloneIfPossible);
+		OOModels.DrawingAnchor model = base.BuildModel(ctx, cloneIfPossible);
 		if (model.x == null)
 		{
 			model.x = new ClientData();
 		}
 		model.x.c = r;
-		model.w = BuildDrawingData(ctx, cloneIfPossible) as AlternateContentShape;
+		model.w = SaveFormula(ctx, cloneIfPossible) as AlternateContentShape;
 		if (model.w == null)
 		{
 			model.w = new AlternateContentShape();
@@ -279,9 +279,9 @@ internal class TableSlicerShape : Shape2
 		return model;
 	}
 
-	public override void ApplyFrom(OOModels.DrawingAnchor mDrawing, DrawingContext2 ctx)
+	public override void LoadFromModel(OOModels.DrawingAnchor mDrawing, DrawingContext2 ctx)
 	{
-		base.ApplyFrom(mDrawing, ctx);
+		base.LoadFromModel(mDrawing, ctx);
 		if (mDrawing != null && mDrawing.x != null)
 		{
 			r = mDrawing.x.c;
@@ -320,7 +320,7 @@ internal class TableSlicerShape : Shape2
 		return Duplicate(worksheet);
 	}
 
-	protected override void RemoveCacheEntry()
+	protected override void OnDeleted()
 	{
 		if (cache != null)
 		{

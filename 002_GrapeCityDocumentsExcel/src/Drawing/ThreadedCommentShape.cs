@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.ApplyDefaultLine();
 		}
 
-		protected override void RemoveCommentFromSheet()
+		protected override void OnDeleted()
 		{
 			if (this.commentThread == null)
 			{
@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			return false;
 		}
 
-		protected override void EnsureValidName(string a)
+		protected override void ThrowIfNameTaken(string a)
 		{
 			if (!base.ay(a))
 			{
@@ -683,12 +683,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 		}
 
-		public void RestoreFromShape(ShapeEntry a, DrawingContext2 b)
+		void FormatConverter<ShapeEntry>.ApplyModel(ShapeEntry a, DrawingContext2 b)
 		{
 			this.ApplyModel(a.Shape);
 		}
 
-		ShapeEntry FormatConverter<ShapeEntry>.azu(DrawingContext2 a, bool b)
+		ShapeEntry FormatConverter<ShapeEntry>.BuildModel(DrawingContext2 a, bool b)
 		{
 			return new ShapeEntry
 			{

@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.Forms
         public TControl CreateInCollection(ControlCollection collection, double left, double top, ShapeGroup group = null)
         {
             TouchShapes();
-            DrawingShape.CreateModel(null, true);
+            DrawingShape.BuildModel(null, true);
             // The new control takes this control's Width, Height and ControlModel, so only the
             // position differs. It is not registered here; callers register it after any further
             // move.

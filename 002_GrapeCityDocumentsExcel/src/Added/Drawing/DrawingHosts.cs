@@ -92,19 +92,16 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// What a shape reads from the thing that holds it (the sheet or the group around it): theme
     /// colours and fonts resolved, and the theme's stream.
     /// </summary>
+    /// <remarks>
+    /// Version A's sheet (Worksheet.9.cs, kept out) names the same answers Category, GetColor,
+    /// GetThemeFontName and GetStreamProvider; no version-B file reads them through this interface,
+    /// and Shape2 gives them as ObjectKind, ResolveColor, ResolveThemeFont and ResolveTheme.
+    /// </remarks>
     internal interface IDrawingHost2
     {
-        ShapeCategory Category { get; }
-
-        ColorValue GetColor(ColorValue color);
-
         ColorValue ResolveColor(ColorValue color);
 
-        string GetThemeFontName(ThemeFont font);
-
         string ResolveThemeFont(ThemeFont font);
-
-        IStreamProvider GetStreamProvider();
 
         IStreamProvider ResolveTheme();
     }
