@@ -3210,7 +3210,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             if (!(a == null))
             {
-                this.styleReference.baf(a, b);
+                this.styleReference.ApplyModel(a, b);
             }
             else
             {
@@ -3229,7 +3229,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return null;
             }
 
-            ShapeStyle2 cq = this.styleReference.bai(a, b);
+            ShapeStyle2 cq = this.styleReference.BuildModel(a, b);
             // A style without a fill reference gets index 0 with accent1.
             if (cq.g == null)
             {
