@@ -462,7 +462,7 @@ namespace GrapeCity.Documents.Excel
       else
       {
         engine = ((WorkbookContext3) this.owner).s;
-        sheet = ((WorkbookContext3) this.owner).ex;
+        sheet = ((WorkbookContext3) this.owner).Sheet;
       }
       if (formula.StartsWith("=", StringComparison.Ordinal))
       {
@@ -539,7 +539,7 @@ namespace GrapeCity.Documents.Excel
       else
       {
         engine = ((WorkbookContext3) this.owner).s;
-        sheet = ((WorkbookContext3) this.owner).ex;
+        sheet = ((WorkbookContext3) this.owner).Sheet;
       }
       CellFormat5 entry = this[name];
       if (entry.Value == null)

@@ -1022,9 +1022,9 @@ namespace GrapeCity.Documents.Excel
 						for (int j = item2.iux; j < item2.iuy; j++)
 						{
 							StackPosition position = sheet.GetCell(j, i);
-							// Only cells still marked NotCalculated are queued, so already
+							// Only cells still marked Dirty (not calculated) are queued, so already
 							// computed or pending cells are not queued again.
-							if (sheet.GetStyle(position.Column, position.Offset).State == CalcState.NotCalculated)
+							if (sheet.GetStyle(position.Column, position.Offset).State == CalcState.Dirty)
 							{
 								sheet.Workbook.Names.go(position);
 							}
@@ -1464,7 +1464,7 @@ namespace GrapeCity.Documents.Excel
 			string text = null;
 			// The visit key is qualified by owner name and "!" so same-named names in different
 			// scopes are not mixed up.
-			text = ((owner == null) ? name.FontName : (owner.ex.Name + "!" + name.FontName));
+			text = ((owner == null) ? name.FontName : (owner.SheetName + "!" + name.FontName));
 			if (visited == null)
 			{
 				visited = new System.Collections.Generic.HashSet<string>();

@@ -801,8 +801,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return true;
             }
-            CalcValue calc = value as CalcValue;
-            return calc != null && calc.ErrorValue != CalcError.None;
+            return value is CalcValue calc && calc.Kind == CellValueType2.Error;
         }
 
         /// <summary>

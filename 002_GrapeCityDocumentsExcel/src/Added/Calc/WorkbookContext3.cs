@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
     /// whose owner this context is, and the IPackageReader the engine parses the sheet's formulas
     /// with); and the recalculation of the sheet's cells (r), which FeatureBuilder.ai and the
     /// scheduler hand the changed ranges to. The letters the first-commit files call it by by its
-    /// class: s the engine, ex the sheet, at a name renamed, i/j names whose results are dropped,
+    /// class: s the engine, Sheet the sheet, ex a sheet-level name, at a name renamed, i/j names whose results are dropped,
     /// r the recalculation, az the first Compute, ResetNames.
     /// </summary>
     internal partial class WorkbookContext3 : IFormulaContext, IPackageReader
@@ -59,7 +59,14 @@ namespace GrapeCity.Documents.Excel
         public FeatureBuilder s => this.engine;
 
         /// <summary>The sheet whose formulas this context keeps.</summary>
-        public IWorksheet3 ex => this.sheet;
+        public IWorksheet3 Sheet => this.sheet;
+
+        /// <summary>The sheet's defined name of that name (null when the sheet defines none), as IFormulaContext.ex.</summary>
+        public CellFormat5 ex(string name)
+        {
+            CellFormat5 entry;
+            return name != null && this.Names.TryGetName(name, out entry) ? entry : null;
+        }
 
         /// <summary>The workbook the sheet is in.</summary>
         private IWorkbookModel2 Book => this.engine.ei;
@@ -327,7 +334,7 @@ namespace GrapeCity.Documents.Excel
                 return reference == null ? null : reference.GetArea(0, PoolMode.None);
             }
             CalcValue value = compiled.EvaluateValue(this.sheet, row, column, new CellRange5(row, column, 1, 1), out pending, option3, null);
-            return value == null ? null : value.Value;
+            return value.ToObject(this.Book as IIndexedValues);
         }
 
         /// <summary>
@@ -403,13 +410,13 @@ namespace GrapeCity.Documents.Excel
             return value is FormulaArrayContext || value is Formula2;
         }
 
-        /// <summary>The kind of a formula: a registered id's kind, an array for "{=...}" text, else General; None for no formula.</summary>
+        /// <summary>The kind of a formula: a registered id's kind, an array for "{=...}" text, else General.</summary>
         public FormulaKind GetFormulaKind(object value)
         {
             if (value is int id)
             {
                 FormulaEntry entry = this.Entry(id);
-                return entry == null ? FormulaKind.None : entry.Kind;
+                return entry == null ? FormulaKind.General : entry.Kind;
             }
             if (value is Formula2 compiled)
             {
@@ -420,7 +427,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return FormulaKind.ArrayFormula;
             }
-            return this.IsFormula(value) ? FormulaKind.General : FormulaKind.None;
+            return FormulaKind.General;
         }
 
         /// <summary>Splits argument text at the top-level commas (not inside quotes, brackets, braces or parentheses).</summary>
@@ -600,7 +607,10 @@ namespace GrapeCity.Documents.Excel
             Formula2 compiled = this.Compiled(this.Entry(index));
             if (compiled == null)
             {
-                return null;
+                // An id that names no formula here is a broken reference.
+                CalcValue missing = default(CalcValue);
+                missing.Error = CalcError.Ref;
+                return missing;
             }
             return compiled.EvaluateValue(this.sheet, row, column, range, out found, option, state as CalcRequest);
         }
@@ -1209,9 +1219,9 @@ namespace GrapeCity.Documents.Excel
                         {
                             continue;
                         }
-                        if (recalculate && value.State != CalcState.NotCalculated)
+                        if (recalculate && value.State != CalcState.Dirty)
                         {
-                            value.State = CalcState.NotCalculated;
+                            value.State = CalcState.Dirty;
                             this.sheet.SetStyle(position.Column, position.Offset, value);
                         }
                         CalcOperand cells;
