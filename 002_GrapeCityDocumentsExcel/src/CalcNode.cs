@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
   /// A node in a calculation tree, keyed by its expression; children are matched by reference
   /// equality of their Operand.
   /// </summary>
-  internal class CalcNode
+  internal partial class CalcNode
   {
     private CalcRequest host;
     public CalcState2 state;

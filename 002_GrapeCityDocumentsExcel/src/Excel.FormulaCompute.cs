@@ -362,7 +362,7 @@ namespace GrapeCity.Documents.Excel
 						target.ArrayRows.Add(null);
 						continue;
 					}
-					NotImplementedToken converted = new NotImplementedToken(row.StartPosition, row.EndPosition);
+					FormulaToken converted = new ArgumentListNode(row.StartPosition, row.EndPosition);
 					System.Collections.Generic.List<FormulaToken> arguments = row.Arguments;
 					foreach (FormulaToken item in arguments)
 					{
@@ -1263,7 +1263,7 @@ namespace GrapeCity.Documents.Excel
 			RangeReference[] values2 = Dependencies.values;
 			foreach (RangeReference reference2 in values2)
 			{
-				CellReference[] cells = reference2.Cells;
+				System.Collections.Generic.IEnumerable<CellReference> cells = reference2.Cells;
 				foreach (CellReference cell in cells)
 				{
 					if (!cell.IsAbsolute)

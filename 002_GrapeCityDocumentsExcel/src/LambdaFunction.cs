@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
 /// Holds a formula body with named parameters and evaluates it with the call's arguments bound to
 /// those names.
 /// </summary>
-internal class LambdaFunction : LocalizedTag
+internal partial class LambdaFunction : LocalizedTag
 {
 readonly Operand body;
 List<string> parameterNames;

@@ -11,6 +11,9 @@ namespace GrapeCity.Documents.Excel
         private ParamList arguments;
         private readonly string name;
 
+        /// <summary>The array mode the call was written with (FunctionToken.ArrayMode; Formula2.CreateNode sets it).</summary>
+        public ArrayKind a;
+
         public CachedFormula(IFunctionInvoker function, ParamList arguments, string name)
         {
             this.function = function;

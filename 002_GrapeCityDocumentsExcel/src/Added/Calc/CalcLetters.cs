@@ -100,6 +100,10 @@ namespace GrapeCity.Documents.Excel
         void go(StackPosition position, out string text) => GetCellText(position, out text);
         void go(StackPosition position) => GetCellText(position);
         bool gw() => IsComplete();
+        /// <summary>An asynchronous calculation queued (Formula2's FormulaCalcItem, a request whose precedents wait): Track.</summary>
+        void je(object item) => Track(item);
+        /// <summary>A cell read while circular or iterative (SpillManager): the engine notes the circular reference it met.</summary>
+        void iy();
 
         INameCollection DefinedNames => Names;
         IWorkbookModel2 FormulaSettings => Host;
@@ -568,5 +572,21 @@ namespace GrapeCity.Documents.Excel
     internal partial struct DeferredValueType
     {
         public string g => FormulaText;
+    }
+
+    /// <summary>A node of a request's precedent tree under the letter Formula2 reads it by: n its result is ready (not waiting on an asynchronous result).</summary>
+    internal partial class CalcNode
+    {
+        public bool n => this.state != CalcState2.Wait;
+    }
+
+    /// <summary>A LAMBDA's flag under the letter Formula2 sets it by: g a function used by name as a value (IsRangeBased: its argument count is the function's).</summary>
+    internal partial class LambdaFunction
+    {
+        public bool g
+        {
+            get { return this.IsRangeBased; }
+            set { this.IsRangeBased = value; }
+        }
     }
 }

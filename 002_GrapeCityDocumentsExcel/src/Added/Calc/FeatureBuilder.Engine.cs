@@ -1255,6 +1255,12 @@ namespace GrapeCity.Documents.Excel
             return builder.ToString();
         }
 
+        /// <summary>A cell was read while circular or iterative (SpillManager): the evaluation met a circular reference.</summary>
+        public void iy()
+        {
+            this.jlr |= CalcOptions.Circle;
+        }
+
         /// <summary>An asynchronous calculation to follow (a function's pending result): it is queued on the scheduler.</summary>
         public void Track(object item)
         {

@@ -58,6 +58,9 @@ namespace GrapeCity.Documents.Excel
             this.ValueType = ValueTypes.RangeReference;
         }
 
+        /// <summary>The workbook index under the letter the formula compiler reads it by (Formula2.ConvertToken).</summary>
+        public int a => this.WorkbookIndex;
+
         public string TableName
         {
             get { return this.w; }
