@@ -1,5 +1,8 @@
 namespace GrapeCity.Documents.Excel.Template
 {
+    // The template's tokens (FormulaToken in this file) are TemplateToken, not the formula token tree's FormulaToken.
+    using FormulaToken = GrapeCity.Documents.Excel.Template.TemplateToken;
+
     // The template token classes that ExpressionTokens.cs also holds (ObjectPairToken, FunctionToken,
     // OperatorToken, ArrayToken, NameToken, IntegerToken, ErrorToken, FlagToken) are built from there,
     // where the template parser and processor find the members they use (First, Callee...).
@@ -187,15 +190,15 @@ namespace GrapeCity.Documents.Excel.Template
     /// </summary>
     internal class RangePairToken : FormulaToken
     {
-        private IRowEvaluator start;
-        private IRowEvaluator end;
-        public IRowEvaluator Start
+        private Criteria start;
+        private Criteria end;
+        public Criteria Start
         {
             get { return this.start; }
             set { this.start = value; }
         }
 
-        public IRowEvaluator End
+        public Criteria End
         {
             get { return this.end; }
             set { this.end = value; }

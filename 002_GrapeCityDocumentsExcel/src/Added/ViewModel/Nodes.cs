@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             this.pendingScaleX = this.pendingScaleY = 1d;
             if (sx != 1d || sy != 1d || tx != 0d || ty != 0d)
             {
-                this.Transform(sx, sy, tx, ty);
+                this.MoveAndScale(sx, sy, tx, ty);
             }
             if (this.f != null)
             {
@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
 
         /// <summary>Scales this item's own geometry, then moves it (points).</summary>
-        protected virtual void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected virtual void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
             this.h = Moved(this.h, scaleX, scaleY, dx, dy);
             if (this.i.HasValue)
@@ -188,9 +188,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set { this.g = value; }
         }
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             if (this.g.HasValue)
             {
                 this.g = Moved(this.g.Value, scaleX, scaleY, dx, dy);
@@ -219,6 +219,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public PictureFillData gm;
 
         public bool gn;
+
+        /// <summary>Whether the group's turns and flips (m) are applied when it is drawn (gn).</summary>
+        public bool Transform
+        {
+            get { return this.gn; }
+            set { this.gn = value; }
+        }
 
         public RectD Bounds
         {
@@ -254,9 +261,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public List<Tuple<double, int, Vector2>> Rotations => this.m;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             foreach (FreeformPath path in this.gi)
             {
                 path.Transform(scaleX, scaleY, dx, dy);
@@ -280,9 +287,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public double eq;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.em = Moved(this.em, scaleX, scaleY, dx, dy);
             this.en = Moved(this.en, scaleX, scaleY, dx, dy);
         }
@@ -310,9 +317,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public Point2D s;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.s = Moved(this.s, scaleX, scaleY, dx, dy);
         }
     }
@@ -338,9 +345,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
         public Point2D[] gh;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             Moved(this.gh, scaleX, scaleY, dx, dy);
         }
     }
@@ -350,9 +357,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
         public Point2D[] gh;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             Moved(this.gh, scaleX, scaleY, dx, dy);
         }
     }
@@ -416,9 +423,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public Point2D[] gp;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             Moved(this.gp, scaleX, scaleY, dx, dy);
         }
     }
@@ -559,9 +566,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public ImageType fk;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.ex = Moved(this.ex, scaleX, scaleY, dx, dy);
         }
     }
@@ -628,9 +635,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public bool ai;
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.z = Moved(this.z, scaleX, scaleY, dx, dy);
         }
     }
@@ -726,9 +733,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set { this.el = value; }
         }
 
-        protected override void Transform(double scaleX, double scaleY, double dx, double dy)
+        protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
         {
-            base.Transform(scaleX, scaleY, dx, dy);
+            base.MoveAndScale(scaleX, scaleY, dx, dy);
             this.ek = this.ek * scaleX + dx;
             this.el = this.el * scaleY + dy;
             for (int index = 0; index < this.eh.Count; index++)
@@ -869,6 +876,23 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// </summary>
     internal class DrawingEntry
     {
+        public DrawingEntry()
+        {
+        }
+
+        /// <summary>
+        /// The entry of a shape drawn in drawRect and placed by hitRect; the shape keeps both as the
+        /// offsets it is drawn at (iv_) and placed by (iw_), as the PDF and image exports read them.
+        /// </summary>
+        public DrawingEntry(Shape2 shape, RectD drawRect, RectD hitRect)
+        {
+            this.Shape = shape;
+            this.DrawRect = drawRect;
+            this.HitRect = hitRect;
+            shape.iv_ = drawRect;
+            shape.iw_ = hitRect;
+        }
+
         public Shape2 Shape { get; set; }
 
         public ShapeModel Model { get; set; }
@@ -884,6 +908,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public RectD DrawRect { get; set; }
 
         public RectD HitRect { get; set; }
+
+        /// <summary>Whether the shape is drawn turned (its Rotations applied).</summary>
+        public bool Transform { get; set; }
     }
 
     /// <summary>The geometry a shape is drawn from, as far as its text needs it: the rectangle its text is laid out in (TextRect).</summary>
