@@ -152,9 +152,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.ApplyNonVisualProperties(frame.NonVisualData.Properties);
 
-            // A missing graphic, data, content or chart element gives a null type name to
-            // ParseChartType rather than throwing here.
-            ChartType chartType = ChartConverter.ParseChartType(((ChartDocument)frame.Graphic?.GraphicData?.Content?.Chart)?.ChartElement?.TypeName);
+            // The chart's type is read from its plot area; a missing graphic, data, content or
+            // plot area gives ParseChartType a null type name rather than throwing here.
+            ChartDocument document = frame.Graphic?.GraphicData?.Content?.Chart as ChartDocument;
+            ChartType chartType = document?.Chart?.PlotArea != null ? ChartConverter.GetChartType(document.Chart.PlotArea) : ChartConverter.ParseChartType(null);
             // The typed constructor is needed for chart-ex content; a classic chart takes its type
             // from the loaded document instead.
             if (isChartEx || ChartConverter.IsChartExType(chartType))

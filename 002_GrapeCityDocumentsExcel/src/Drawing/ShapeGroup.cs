@@ -196,12 +196,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                 else if (fshape is AlternateContent)
                 {
                     AlternateContent fgraphicFrame = fshape as AlternateContent;
-                    if (fgraphicFrame != null && fgraphicFrame.a != null && fgraphicFrame.a.h != null 
-                        && fgraphicFrame.a.h.c != null && fgraphicFrame.a.h.c.b != null)
+                    if (fgraphicFrame != null && fgraphicFrame.a != null && fgraphicFrame.a.f != null 
+                        && fgraphicFrame.a.f.c != null && fgraphicFrame.a.f.c.b != null)
                     {
-                        if (fgraphicFrame.a.h.c.b.i != null)
+                        if (fgraphicFrame.a.f.c.b.i != null)
                         {
-                            var relId = fgraphicFrame.a.h.c.b.i.b;
+                            var relId = fgraphicFrame.a.f.c.b.i.b;
                             if (!string.IsNullOrEmpty(relId))
                             {
                                 var chartsheet = base.OwnerSheet.Workbook.avb(relId);
@@ -215,9 +215,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                         // When both references resolve, the ShapeLock from j replaces the chart
                         // item from i. When neither resolves, item stays null and nothing is
                         // added.
-                        if (fgraphicFrame.a.h.c.b.j != null)
+                        if (fgraphicFrame.a.f.c.b.j != null)
                         {
-                            var relId = fgraphicFrame.a.h.c.b.j.b;
+                            var relId = fgraphicFrame.a.f.c.b.j.b;
                             if (!string.IsNullOrEmpty(relId))
                             {
                                 var worksheet = base.OwnerSheet.Workbook.avc(relId);

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return false;
             }
-            foreach (ess res in drawings as SheetViewState)
+            foreach (ess res in drawings.All())
             {
                 int? m = res.m;
                 // A missing id anywhere along the anchor's chain becomes -1.
