@@ -291,8 +291,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     #endregion
 
-    internal override Shape2 CreateShape(IDrawingAnchor parent, bool cloneCustomPart = false, int row = 0, int column = 0)
+    internal override Shape2 CreateCopy(IDrawingHost host, bool cloneCustomPart = false, int row = 0, int column = 0)
     {
+        IDrawingAnchor parent = (IDrawingAnchor)host;
       return new AutoShapeElement(parent);
     }
 
@@ -312,8 +313,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// Clone AutoShapeElement.
     /// </summary>
     /// <param name="parent"></param>
-    public override Shape2 CloneShape(IDrawingAnchor parent)
+    internal override Shape2 CloneForSheet(IDrawingHost host)
     {
+        IDrawingAnchor parent = (IDrawingAnchor)host;
       var cloneShape = new AutoShapeElement(parent);
       // The model is built without custom parts so the clone does not share them with this shape.
       OOModels.DrawingAnchor app = this.CreateOoModel(jk_.Workbook, cloneCustomPart: false);

@@ -85,8 +85,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return ChartConverter.IsChartExType(this.Core.ChartType); }
         }
 
-        internal override Shape2 CreateEmpty(IDrawingAnchor sheet)
+        public override Shape2 CopyTo(IDrawingHost host)
         {
+            IDrawingAnchor sheet = (IDrawingAnchor)host;
             return new ChartShape(sheet);
         }
 
@@ -240,8 +241,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             return this.BuildGraphicFrame(this.graphicFrame, context, reuse);
         }
 
-        internal override Shape2 Duplicate(IDrawingAnchor sheet, bool keepName = false, int rowOffset = 0, int columnOffset = 0)
+        internal override Shape2 CreateCopy(IDrawingHost host, bool keepName = false, int rowOffset = 0, int columnOffset = 0)
         {
+            IDrawingAnchor sheet = (IDrawingAnchor)host;
             return new ChartShape(sheet);
         }
 
@@ -250,11 +252,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// are not shared with the copy. Sheet references are then retargeted to the destination
         /// sheet.
         /// </summary>
-        public override Shape2 CloneTo(IDrawingAnchor target)
+        internal override Shape2 CloneForSheet(IDrawingHost host)
         {
+            IDrawingAnchor target = (IDrawingAnchor)host;
             ChartShape copy = new ChartShape(target);
             OOModels.DrawingAnchor model = this.BuildModel(this.Sheet.Workbook, false);
-            copy.ApplyModel(model, target.Workbook);
+            copy.LoadFromModel(model, target.Workbook);
             this.UpdateSheetReferences(copy, target);
             return copy;
         }

@@ -892,8 +892,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 base.isVisible = true;
         }
 
-        public override Shape2 CloneTo(IDrawingAnchor target)
+        internal override Shape2 CloneForSheet(IDrawingHost host)
         {
+            IDrawingAnchor target = (IDrawingAnchor)host;
             // A memberwise clone shares references, so the link is cut, the comment is cloned and
             // the text frame is reset before state is re-applied.
             var dest = (CommentShape2)MemberwiseClone();

@@ -307,8 +307,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 			return new ShapeStyleState(this, 0, 1, 0);
 		}
 
-		internal override Shape2 CreateConnector(IDrawingAnchor a, bool b = false, int c = 0, int d = 0)
+		internal override Shape2 CreateCopy(IDrawingHost host, bool b = false, int c = 0, int d = 0)
 		{
+			IDrawingAnchor a = (IDrawingAnchor)host;
 			return new ConnectorShape(a);
 		}
 
@@ -316,8 +317,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// Clones by writing the full model from this workbook and reading it into a new shape on
 		/// the target sheet.
 		/// </summary>
-		public override Shape2 CloneForSheet(IDrawingAnchor a)
+		internal override Shape2 CloneForSheet(IDrawingHost host)
 		{
+			IDrawingAnchor a = (IDrawingAnchor)host;
 			ConnectorShape clone = new ConnectorShape(a);
 			OOModels.DrawingAnchor result = this.BuildModel(this.jk_.Workbook, true);
 			clone.LoadFromModel(result, a.Workbook);

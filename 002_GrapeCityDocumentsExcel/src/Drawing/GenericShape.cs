@@ -80,8 +80,9 @@ internal class GenericShape : Shape2
 		}
 	}
 
-	public override Shape2 Duplicate(IDrawingAnchor sl)
+	internal override Shape2 CloneForSheet(IDrawingHost host)
 	{
+		IDrawingAnchor sl = (IDrawingAnchor)host;
 		GenericShape obj = new GenericShape(sl);
 		DrawingAnchor mdDrawing = BuildModel(jk_.Workbook, true);
 		obj.LoadFromModel(mdDrawing, sl.Workbook);

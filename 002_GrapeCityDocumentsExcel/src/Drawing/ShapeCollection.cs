@@ -1624,7 +1624,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// Each clone is added to a new collection for target. Cloned notes and threaded comments are
     /// also registered with the target sheet, so that they save with their cells. Shapes whose
-    /// CloneTo returns null are dropped.
+    /// CloneForSheet returns null are dropped.
     /// </summary>
     public ShapeCollection CloneTo(IDrawingAnchor target, bool moveing = false)
     {
@@ -1633,7 +1633,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         var shape = this.shapes[i];
 
-        var sp = shape.CloneTo(target);
+        var sp = shape.CloneForSheet(target);
         if (sp != null)
         {
           r.AddShapeInternal(sp);

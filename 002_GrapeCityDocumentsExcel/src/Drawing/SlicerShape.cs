@@ -250,8 +250,9 @@ internal class SlicerShape : Shape2
 		}
 	}
 
-	internal override Shape2 AddToWorkbook(IDrawingAnchor worksheet, bool fromCopy = false, int xDelta = 0, int yDelta = 0)
+	internal override Shape2 CreateCopy(IDrawingHost host, bool fromCopy = false, int xDelta = 0, int yDelta = 0)
 	{
+		IDrawingAnchor worksheet = (IDrawingAnchor)host;
 		// Within the same workbook only the per-sheet cache entry is copied, and it shares the
 		// workbook slicer cache. fromCopy skips renaming because the caller is expected to handle
 		// names.
@@ -291,8 +292,9 @@ internal class SlicerShape : Shape2
 		return name;
 	}
 
-	public override Shape2 Duplicate(IDrawingAnchor sl)
+	internal override Shape2 CloneForSheet(IDrawingHost host)
 	{
+		IDrawingAnchor sl = (IDrawingAnchor)host;
 		// The model is taken as a copy because ApplyFrom changes it for the new shape.
 		OOModels.DrawingAnchor mdDrawing = BuildModel(sl.Workbook, false);
 		ImageSource2 cacheCopy = cache.ahw(sl);

@@ -84,8 +84,9 @@ internal class TableSlicerShape : Shape2
 	{
 	}
 
-	public override Shape2 Duplicate(IDrawingAnchor sl)
+	internal override Shape2 CloneForSheet(IDrawingHost host)
 	{
+		IDrawingAnchor sl = (IDrawingAnchor)host;
 		OOModels.DrawingAnchor mdDrawing = BuildModel(sl.Workbook, false);
 		IShape2 cacheCopy = cache.aic(sl);
 		cacheCopy.qk = EnsureUniqueName(sl, cacheCopy.qk);
@@ -305,8 +306,9 @@ internal class TableSlicerShape : Shape2
 		}
 	}
 
-	internal override Shape2 AddToWorkbook(IDrawingAnchor worksheet, bool fromCopy = false, int xDelta = 0, int yDelta = 0)
+	internal override Shape2 CreateCopy(IDrawingHost host, bool fromCopy = false, int xDelta = 0, int yDelta = 0)
 	{
+		IDrawingAnchor worksheet = (IDrawingAnchor)host;
 		if (jk_.Workbook == worksheet.Workbook)
 		{
 			IShape2 cacheCopy = cache.aic(worksheet);

@@ -787,8 +787,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// <summary>
 		/// The clone gets its own thread copy and is rebuilt from this shape's model.
 		/// </summary>
-		public override Shape2 CloneForSheet(IDrawingAnchor a)
+		internal override Shape2 CloneForSheet(IDrawingHost host)
 		{
+			IDrawingAnchor a = (IDrawingAnchor)host;
 			ThreadedCommentShape clone = (ThreadedCommentShape)MemberwiseClone();
 			clone.sug = a;
 			if (this.commentThread != null)

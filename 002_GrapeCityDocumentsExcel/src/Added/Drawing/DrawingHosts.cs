@@ -108,21 +108,25 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// A sheet as its shapes are anchored to it: its shape lists and layout, its comments and
-    /// threaded comments, the legacy VML drawings and the parts that hold them.
+    /// threaded comments, the legacy VML drawings and the parts that hold them. It is a drawing
+    /// host with more (Worksheet2 is both): the shapes are made on IDrawingHost (Shape2's
+    /// constructors and copies) while the shape list and the comment shapes hold the sheet as
+    /// IDrawingAnchor, so an anchor sheet passes as a host wherever a shape is made on it.
     /// </summary>
-    internal interface IDrawingAnchor
+    internal interface IDrawingAnchor : IDrawingHost
     {
-        string Name { get; }
+        new string Name { get; }
 
-        etu Workbook { get; }
+        /// <summary>The workbook as the shapes' comments and slicers reach it (etu).</summary>
+        new etu Workbook { get; }
 
         IWorkbook2 Book { get; }
 
         bool IsChartSheet { get; }
 
-        ShapeCollection Shapes { get; }
+        new ShapeCollection Shapes { get; }
 
-        ShapeCollection BackgroundPictures { get; }
+        new ShapeCollection BackgroundPictures { get; }
 
         DrawingLayout Layout { get; }
 
