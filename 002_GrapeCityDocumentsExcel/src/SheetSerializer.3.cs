@@ -166,7 +166,7 @@ internal partial class SheetSerializer
         double defaultPixelWidth = FontMetrics.ToPixelWidth(sheet.Columns.af, defaultWidth, showLogMessage: false);
         sizes = new AnchorCollection<double>(defaultPixelWidth, isSizeZeroMeansHidden: true);
         CellRefSet visibleColumns = sheet.Columns.at.at();
-        PrintRange usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
+        etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
         // The last boundary only closes a segment, so no column at or beyond it is written.
         for (int i = 0; i < sortedBoundaries.Count - 1; i++)
         {
@@ -255,7 +255,7 @@ internal partial class SheetSerializer
         }
         if (ad(sheet))
         {
-            PrintRange usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
+            etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
             rowCount = Math.Min(rowCount, usedRange.zv + usedRange.h);
         }
         for (int row = 0; row < rowCount; row++)
@@ -485,7 +485,7 @@ internal partial class SheetSerializer
         // whichever is larger) is removed.
         if (ad(sheet) && target != ReferenceTarget.Cell)
         {
-            PrintRange usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
+            etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
             rowCount = Math.Max(usedRange.zv + usedRange.h, rowCount);
             columnCount = Math.Max(usedRange.zw + usedRange.i, columnCount);
             result.ak(new CellRange5(0, columnCount, int.MaxValue, int.MaxValue - columnCount));
@@ -498,15 +498,15 @@ internal partial class SheetSerializer
     /// Any failure while reading the used range falls back to a single cell at row 0, column 0, so
     /// callers can always add row and column plus count.
     /// </summary>
-    private PrintRange SafeGetUsedRange(Worksheet2 sheet, UsedRangeType usedRangeType)
+    private etf SafeGetUsedRange(Worksheet2 sheet, UsedRangeType usedRangeType)
     {
         try
         {
-            return (PrintRange)sheet.dt(usedRangeType, null);
+            return sheet.dt(usedRangeType, null);
         }
         catch (Exception)
         {
-            return new PrintRange(sheet, new CellRange5(0, 0, 1, 1), SelectionScope.Cell);
+            return new etf(sheet, new CellRange5(0, 0, 1, 1), SelectionScope.Cell);
         }
     }
 
