@@ -531,6 +531,36 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>The areas, each grown until no merged area it touches is cut (the sheet's merge view).</summary>
+        public IRange EntireMergeArea
+        {
+            get
+            {
+                List<CellRange5> grown = new List<CellRange5>(this.areas.Count);
+                foreach (CellRange5 area in this.areas)
+                {
+                    CellRange5 whole = this.Core.GetMergeArea(area, false);
+                    grown.Add(whole.IsEmpty ? area : whole);
+                }
+                return new RangeImpl(this.sheet, grown, this.scope);
+            }
+        }
+
+        /// <summary>Makes the range the sheet's selection (grown over merged areas; its first cell active).</summary>
+        public void Select()
+        {
+            this.sheet.SetSelection(this);
+        }
+
+        /// <summary>
+        /// Makes the range's first cell the active cell: inside the selection only the active cell
+        /// moves, else the range becomes the selection.
+        /// </summary>
+        public void Activate()
+        {
+            this.sheet.SetActiveSelection(this);
+        }
+
         // ---- clearing, inserting, deleting, copying ----
 
         public void Clear()
