@@ -870,7 +870,7 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             WorksheetImpl worksheet = (WorksheetImpl)shape.Worksheet.bp;
             FontInfo2 metricProvider = worksheet.ParentWorkbook.GetSheetStyleInfo(0).ndc;
-            RichTextNode controlView = clu.a(worksheet.Controls[shape.Name], t, shapeOffset, metricProvider, null).a();
+            RichTextNode controlView = ControlRenderFactory.Create(worksheet.Controls[shape.Name], t, shapeOffset, metricProvider, null).Build();
             controlView.c();
             t.DrawItem(controlView);
         }
