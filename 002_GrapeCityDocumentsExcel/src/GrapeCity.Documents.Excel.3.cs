@@ -722,15 +722,16 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public SheetViewState Drawing
+		/// <summary>The sheet's embedded objects (oleObjects), which the loader resolves and the shapes find by id.</summary>
+		public GrapeCity.Documents.Excel.Drawing.etd Drawing
 		{
 			get
 			{
-				return this.cellStyles;
+				return this.oleObjects;
 			}
 			set
 			{
-				this.cellStyles = value;
+				this.oleObjects = value;
 			}
 		}
 
@@ -1856,7 +1857,7 @@ namespace GrapeCity.Documents.Excel
 
 		private DataPoint dataPoint;
 
-		private SheetViewState cellStyles;
+		private GrapeCity.Documents.Excel.Drawing.etd oleObjects;
 
 		private StringList defaultStyle;
 

@@ -1388,11 +1388,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return Drawing;
+                return Drawing as IDrawingViewState;
             }
             set
             {
-                Drawing = (SheetViewState)value;
+                Drawing = value as GrapeCity.Documents.Excel.Drawing.etd;
             }
         }
 

@@ -142,6 +142,57 @@ namespace GrapeCity.Documents.Excel
             get { return this.Pictures; }
         }
 
+        /// <summary>The sheet's embedded objects, which the shapes find by id (ShapeLocator).</summary>
+        etd IDrawingAnchor.aai
+        {
+            get { return this.Drawing; }
+        }
+
+        private VmlDrawingDocument vmlDrawing;
+        private VmlDrawingDocument legacyVmlDrawing;
+
+        /// <summary>
+        /// The sheet's VML drawing (one per sheet): its layers are the notes-and-controls VML the
+        /// reader puts on the sheet's extents (Extents.bz), the same list.
+        /// </summary>
+        VmlDrawingDocument IDrawingAnchor.VmlDrawing
+        {
+            get
+            {
+                if (this.vmlDrawing == null)
+                {
+                    this.vmlDrawing = new VmlDrawingDocument();
+                }
+                DrawingData layers = this.Extents.bz;
+                if (layers == null)
+                {
+                    // One list of layers for both: what a shape adds here the writer finds there.
+                    this.Extents.bz = this.vmlDrawing.Layers;
+                }
+                else
+                {
+                    this.vmlDrawing.Layers = layers;
+                }
+                return this.vmlDrawing;
+            }
+        }
+
+        /// <summary>
+        /// The sheet's second VML drawing (its other layers, which a shape list prunes when they are
+        /// empty): one per sheet, empty until layers are added to it.
+        /// </summary>
+        VmlDrawingDocument IDrawingAnchor.LegacyVmlDrawing
+        {
+            get
+            {
+                if (this.legacyVmlDrawing == null)
+                {
+                    this.legacyVmlDrawing = new VmlDrawingDocument();
+                }
+                return this.legacyVmlDrawing;
+            }
+        }
+
         /// <summary>The sheet's threaded comments.</summary>
         IEnumerable<CommentThread> IDrawingAnchor.CommentsThreaded
         {
