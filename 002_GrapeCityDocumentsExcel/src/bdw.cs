@@ -482,7 +482,7 @@ namespace GrapeCity.Documents.Excel
                             // ZoomToFill both become 2, and None becomes 3. Any value not listed
                             // also stays 0.
                             int layout = 0;
-                            switch (((GrapeCity.Documents.Excel.Drawing.PictureData)backgroundPicture.PictureFormat).ae)
+                            switch (((GrapeCity.Documents.Excel.Drawing.PictureFormat)backgroundPicture.PictureFormat).Layout)
                             {
                                 case GrapeCity.Documents.Excel.Drawing.ImageLayout.None:
                                     layout = 3;

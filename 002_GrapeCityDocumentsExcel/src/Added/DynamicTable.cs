@@ -48,6 +48,28 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
+        /// Puts an object in place of the one at an index (a placeholder the loader registered
+        /// before the value was resolved); the use count stays. An index out of the table is passed over.
+        /// </summary>
+        public void h(int index, object value)
+        {
+            if (index < 0 || index >= items.Count)
+            {
+                return;
+            }
+            object old = items[index];
+            if (old != null && lookup.TryGetValue(old, out int oldIndex) && oldIndex == index)
+            {
+                lookup.Remove(old);
+            }
+            items[index] = value;
+            if (value != null && !lookup.ContainsKey(value))
+            {
+                lookup[value] = index;
+            }
+        }
+
+        /// <summary>
         /// The object at an index; null for an index out of the table.
         /// </summary>
         public object b(int index)

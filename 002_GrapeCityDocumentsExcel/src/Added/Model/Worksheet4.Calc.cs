@@ -249,6 +249,62 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
+        // ---- formula cells as the file readers hand them (SheetDataReader.2.cs, ExternalLinkHelper.cs) ----
+
+        private readonly Dictionary<int, int> sharedFormulas = new Dictionary<int, int>();
+
+        /// <summary>The workbook's table of cell objects (WorksheetCore.da), where a user-defined cell value's id points.</summary>
+        public DynamicTable ag
+        {
+            get { return book.da; }
+        }
+
+        /// <summary>The sheet's formula context under the letter the readers call it by (IWorksheet3.dl).</summary>
+        public IFormulaContext dl
+        {
+            get { return Calculator; }
+        }
+
+        /// <summary>
+        /// A cell's own formula: the text is registered with the sheet's formula context (r1c1 when
+        /// the file wrote it so) and the cell keeps its id and cached result; dirty: no cached result
+        /// was read, so the cell is calculated.
+        /// </summary>
+        public void eo(int row, int column, string formula, double cachedValue, CellValueType2 valueType, bool r1c1, bool a1, bool? dirty)
+        {
+            int formulaId = Calculator.Compute(formula, new IntPoint(row, column), r1c1, false, a1, false, FormulaKind.General);
+            ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
+        }
+
+        /// <summary>
+        /// The formula of a block (an array formula, or a formula the file wrote over a range): its
+        /// text registered for the block and anchored on it, the first cell holding its id and result.
+        /// </summary>
+        public void eq(int row, int column, string formula, CellRange5 range, double cachedValue, CellValueType2 valueType, bool isArray, bool r1c1, bool a1, bool? dirty)
+        {
+            string written;
+            int formulaId = Calculator.Query(formula, range, r1c1, isArray, true, a1, out written);
+            ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
+        }
+
+        /// <summary>
+        /// The first cell of a shared formula: the text is registered at this cell and the id kept
+        /// under the file's shared index, which the other cells of the formula name (GetSharedFormula).
+        /// </summary>
+        public void ep(int row, int column, int sharedIndex, double cachedValue, CellValueType2 valueType, string formula, CellRange5 range, bool? dirty, bool r1c1)
+        {
+            int formulaId = Calculator.Compute(formula, new IntPoint(row, column), r1c1, false, !r1c1, false, FormulaKind.General);
+            sharedFormulas[sharedIndex] = formulaId;
+            ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
+        }
+
+        /// <summary>The formula id registered under a shared index of the file (-1 when none is).</summary>
+        public int GetSharedFormula(int sharedIndex)
+        {
+            int formulaId;
+            return sharedFormulas.TryGetValue(sharedIndex, out formulaId) ? formulaId : -1;
+        }
+
         // ---- the rest of IWorksheet3: the store's own parts and what the view answers ----
 
         /// <summary>The store of a part of the sheet: the cells (this one) or the row or column header area.</summary>
