@@ -2460,6 +2460,13 @@ namespace GrapeCity.Documents.Excel
             this.hiddenRanges.af();
             this.outlineLevels.av();
         }
+        CellRefSet ISheet.HiddenRanges
+        {
+            get
+            {
+                return hiddenRanges;
+            }
+        }
         CellRefSet ISheet.ao
         {
             get

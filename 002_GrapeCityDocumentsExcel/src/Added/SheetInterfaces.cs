@@ -174,6 +174,20 @@ namespace GrapeCity.Documents.Excel
         bool IsRowHidden2(int index);
 
         void SetRangesValue(IEnumerable<CellRange5> ranges, PartKinds kinds = PartKinds.All, bool clearArrays = true);
+
+        // The letters the row and column model (RowModel) calls its sheet by.
+
+        /// <summary>Rows (isRow) or columns are about to change (inserted, deleted, resized ...).</summary>
+        void ul(CellRefSet spans, bool isRow, RangeAction action);
+
+        /// <summary>Rows (isRow) or columns have changed.</summary>
+        void uk(CellRefSet spans, bool isRow, RangeAction action);
+
+        /// <summary>The width of a digit of the sheet's default font in the target's units.</summary>
+        double ts(RenderTarget target);
+
+        /// <summary>Fits the heights of the rows of the ranges to their contents (wrapped or unlocked rows).</summary>
+        void up(List<CellRange5> ranges, bool includeMerged);
     }
 
     /// <summary>

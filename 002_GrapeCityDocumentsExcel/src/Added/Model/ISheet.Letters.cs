@@ -11,6 +11,12 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial interface ISheet
     {
+        /// <summary>The hidden rows (columns) as a set of spans, which the sheet readers mark (the same set as ao).</summary>
+        CellRefSet HiddenRanges { get; }
+
+        /// <summary>Sets the size of count rows (columns) from index, in pixels, as the sheet readers give a row's height.</summary>
+        void ApplyHeight(int index, int count, double size);
+
         bool an { get; set; }
 
         CellRefSet ao { get; }
