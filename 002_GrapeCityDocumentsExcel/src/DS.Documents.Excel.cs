@@ -1910,7 +1910,7 @@ namespace GrapeCity.Documents.Excel
             foreach (IWorksheet2 sheet in Model.Worksheets)
             {
                 // One sheet whose flag is false is enough to force a calculation before writing.
-                needsCalculation |= !(sheet as Worksheet2).BoolCells.e.c.l;
+                needsCalculation |= !(sheet as Worksheet2).BoolCells.e.Model.l;
             }
             if (settings.ReadOnly | needsCalculation)
             {

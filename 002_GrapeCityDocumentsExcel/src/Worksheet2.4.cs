@@ -880,12 +880,12 @@ namespace GrapeCity.Documents.Excel
             {
                 d.ac(item, 10);
             }
-            if (!CellTypes.e.c.l)
+            if (!CellTypes.e.Model.l)
             {
-                CalcOperand typeRanges = CellTypes.e.c.av();
+                CalcOperand typeRanges = CellTypes.e.Model.av();
                 d.ad(typeRanges, 10);
             }
-            if (!CellStyles.e.c.l)
+            if (!CellStyles.e.Model.l)
             {
                 var buttonRanges = new CalcOperand();
                 foreach (var item2 in CellStyles.e.c)
@@ -908,9 +908,9 @@ namespace GrapeCity.Documents.Excel
                     d.ad(buttonRanges, 10);
                 }
             }
-            if (!RowStyles.e.c.l)
+            if (!RowStyles.e.Model.l)
             {
-                var styleRanges = RowStyles.e.c.av();
+                var styleRanges = RowStyles.e.Model.av();
                 d.ad(styleRanges, 10);
             }
             List<IndexSpan> list = Rows.aw(b, c, false).ToList();

@@ -717,7 +717,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (value != null)
             {
-                BoolCells.e.c.v(range);
+                BoolCells.e.Model.v(range);
                 return;
             }
             // Only cells inside the extent PageSetup tracks are visited. The loops use < EndRow

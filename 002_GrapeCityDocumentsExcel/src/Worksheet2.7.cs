@@ -761,7 +761,7 @@ namespace GrapeCity.Documents.Excel
 
         CalcOperand IWorksheet4.GetPageSetup()
         {
-            return flagCache?.e.c.av();
+            return flagCache?.e.Model.av();
         }
 
         string IWorksheet4.GetDisplayText(int row, int column)
@@ -1053,16 +1053,16 @@ namespace GrapeCity.Documents.Excel
                 var value = within.Value;
                 // The extra style areas are clipped to the within range before being merged, so
                 // they cannot widen the result past it.
-                value.Intersect(CellTypes.e.c.n);
+                value.Intersect(CellTypes.e.Model.n);
                 var value2 = within.Value;
-                value2.Intersect(CellStyles.e.c.n);
+                value2.Intersect(CellStyles.e.Model.n);
                 extra.ExpandTo(value);
                 extra.ExpandTo(value2);
             }
             else
             {
-                extra.ExpandTo(CellTypes.e.c.n);
-                extra.ExpandTo(CellStyles.e.c.n);
+                extra.ExpandTo(CellTypes.e.Model.n);
+                extra.ExpandTo(CellStyles.e.Model.n);
             }
             if (!extra.IsEmpty)
             {

@@ -102,6 +102,26 @@ namespace GrapeCity.Documents.Excel
             this.ad(region, value);
         }
 
+        /// <summary>The smallest range that holds every cell with a value (empty when none has one).</summary>
+        public CellRange5 n
+        {
+            get
+            {
+                CellRange5 bounds = CellRange5.Empty;
+                foreach (CalcOperand cells in this.regions.Values)
+                {
+                    bounds.ExpandTo(cells.k);
+                }
+                return bounds;
+            }
+        }
+
+        /// <summary>Clears the cells of the range (ak under the letter the sheet model calls it by).</summary>
+        public void v(CellRange5 range)
+        {
+            this.ak(range);
+        }
+
         /// <summary>Clears the cells of the range.</summary>
         public void ak(CellRange5 range)
         {
