@@ -305,6 +305,36 @@ namespace GrapeCity.Documents.Excel
             return sharedFormulas.TryGetValue(sharedIndex, out formulaId) ? formulaId : -1;
         }
 
+        // ---- calculation as the workbook model asks it (WorksheetCore's flush and refresh, Worksheet2) ----
+
+        /// <summary>
+        /// Calculates the sheet's formula cells not yet calculated (Dirty) through the sheet's
+        /// formula context; cells of other sheets are left to their own sheets.
+        /// </summary>
+        public void CalculateDirty()
+        {
+            CalcOperand dirty = FindCells(CalcState.Dirty);
+            WorkbookContext3 context = Calculator as WorkbookContext3;
+            if (context != null && !dirty.IsEmpty)
+            {
+                context.r(dirty, false, false);
+            }
+        }
+
+        /// <summary>Every formula cell is to be calculated again: calculated and waiting cells become Dirty.</summary>
+        public void ResetCalculation()
+        {
+            CopyCellFormat(CalcState.Valid, CalcState.Dirty);
+            CopyCellFormat(CalcState.Calculating, CalcState.Dirty);
+            CopyCellFormat(CalcState.AsyncWait, CalcState.Dirty);
+        }
+
+        /// <summary>Brings the cells' results up to date before the sheet is read (the cells not yet calculated).</summary>
+        public void Recalculate()
+        {
+            CalculateDirty();
+        }
+
         // ---- the rest of IWorksheet3: the store's own parts and what the view answers ----
 
         /// <summary>The store of a part of the sheet: the cells (this one) or the row or column header area.</summary>
