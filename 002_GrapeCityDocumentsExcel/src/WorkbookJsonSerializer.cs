@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Excel
           int layout = 0;
           // The JSON layout codes are Stretch 0, Center 1, Zoom and ZoomToFill 2, None 3. Tile
           // keeps the initial 0, so it reads back as Stretch.
-          switch (((PictureData) (object) picture.PictureFormat).ae)
+          switch (((PictureData) (object) picture.PictureFormat).Layout)
           {
             case ImageLayout.None:
               layout = 3;
@@ -2195,7 +2195,7 @@ namespace GrapeCity.Documents.Excel
               // The bitmap is decoded only to learn its pixel size. The raw stream is what gets
               // attached.
               bitmap = new GcBitmap((Stream) image, 0, new Rectangle?(), false);
-              bitmap.ApplyLicenseKey(PictureData.io_);
+              bitmap.ApplyLicenseKey(PictureData.LicenseKey);
               continue;
             case "backgroundImageLayout":
               int? layoutValue = reader.abr();
@@ -2432,7 +2432,7 @@ namespace GrapeCity.Documents.Excel
       if (image == null)
         return;
       foreach (Worksheet2 sheet in document.Worksheets2)
-        ((PictureData) (object) sheet.BackgroundPictures.AddPictureDefaultSize((Stream) image, type, 0.0, 0.0, (object) bitmap == null ? 100 : bitmap.PixelWidth, (object) bitmap == null ? 100 : bitmap.PixelHeight, true).PictureFormat).ae = layout;
+        ((PictureData) (object) sheet.BackgroundPictures.AddPictureDefaultSize((Stream) image, type, 0.0, 0.0, (object) bitmap == null ? 100 : bitmap.PixelWidth, (object) bitmap == null ? 100 : bitmap.PixelHeight, true).PictureFormat).Layout = layout;
     }
 
     /// <summary>

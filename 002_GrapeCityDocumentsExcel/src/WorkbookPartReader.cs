@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel
                                 // The bitmap is built from the same stream that is stored
                                 // alongside it, so that stream must stay open.
                                 base.a.ac.d = new GcBitmap(base.a.ac.a);
-                                base.a.ac.d.ApplyLicenseKey(PictureData.io_);
+                                base.a.ac.d.ApplyLicenseKey(PictureData.LicenseKey);
                             }
                         }
                     }
