@@ -107,11 +107,17 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
+            // The cells are in before the dimension is read (the file gives it first), so the
+            // sheet keeps at least the rows and columns its cells reach.
+            int rowCount = sheet.Data.RowCount;
+            int columnCount = sheet.Data.ColumnCount;
             SheetPartReader partReader = new SheetPartReader(sheet, context, styles);
             using (MemoryStream json = new MemoryStream(Encoding.UTF8.GetBytes(root.ToJson())))
             {
                 partReader.Read(json);
             }
+            sheet.Data.RowCount = Math.Max(sheet.Data.RowCount, rowCount);
+            sheet.Data.ColumnCount = Math.Max(sheet.Data.ColumnCount, columnCount);
         }
 
         /// <summary>
