@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using GrapeCity.Documents.Excel.AutoIo;
 using Newtonsoft.Json.Linq;
 
 namespace GrapeCity.Documents.Excel
@@ -114,20 +113,6 @@ namespace GrapeCity.Documents.Excel
                 default:
                     return ((JValue)value).ToString(CultureInfo.InvariantCulture);
             }
-        }
-    }
-
-    /// <summary>
-    /// Reads the markup of an element kept in a JSON sheet part (aa: the "c_" value the reader
-    /// stands on, the children of the AlternateContent element).
-    /// </summary>
-    internal static class dgk
-    {
-        public static List<AlternateContentChoice> aa(JsonReader2 reader, ReaderContext context)
-        {
-            MarkupElement holder = new MarkupElement(null);
-            MarkupElement.AddChildren(holder, JToken.ReadFrom(reader));
-            return holder.Elements(element => new AlternateContentChoice(element));
         }
     }
 
