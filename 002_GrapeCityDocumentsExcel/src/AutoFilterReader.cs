@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
     /// Reads the auto filter object: its range, per-column filters, sort state, and the visibility
     /// of filter buttons and dialog options.
     /// </summary>
-    internal class AutoFilterReader : SheetPartBase
+    internal partial class AutoFilterReader : SheetPartBase
     {
         private readonly Worksheet2 worksheet;
         private bool isSpreadFilter;
