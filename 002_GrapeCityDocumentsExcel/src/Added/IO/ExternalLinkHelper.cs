@@ -107,6 +107,29 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
+            // A column's style index is its "style" in the file and "e" for the column reader
+            // (the JSON sheet part's name; a cell's "s" is read above).
+            foreach (object child in root.Children)
+            {
+                XmlElementForm cols = child as XmlElementForm;
+                if (cols == null || cols.Name != "cols")
+                {
+                    continue;
+                }
+                foreach (object item in cols.Children)
+                {
+                    XmlElementForm column = item as XmlElementForm;
+                    if (column == null)
+                    {
+                        continue;
+                    }
+                    int index = column.Attributes.FindIndex(attribute => attribute.Key == "style");
+                    if (index >= 0)
+                    {
+                        column.Attributes[index] = new KeyValuePair<string, string>("e", column.Attributes[index].Value);
+                    }
+                }
+            }
             // The cells are in before the dimension is read (the file gives it first), so the
             // sheet keeps at least the rows and columns its cells reach.
             int rowCount = sheet.Data.RowCount;
