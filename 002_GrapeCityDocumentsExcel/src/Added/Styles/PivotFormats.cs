@@ -104,6 +104,12 @@ namespace GrapeCity.Documents.Excel
         public readonly int e;
 
         public readonly System.Collections.Generic.List<PivotFieldInfo> lrl = new System.Collections.Generic.List<PivotFieldInfo>();
+
+        /// <summary>
+        /// The field's filter as a slicer on the field shows it (SlicerCache4, SlicerDisplaySettings:
+        /// its type and criteria): the first of the field's filters, or null when it has none.
+        /// </summary>
+        public PivotFieldInfo f => lrl.Count > 0 ? lrl[0] : null;
     }
 }
 
