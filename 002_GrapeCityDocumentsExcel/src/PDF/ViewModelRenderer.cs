@@ -114,8 +114,8 @@ namespace GrapeCity.Documents.Excel.PDF
                 this.DrawGroupShape(controlView as GroupShape);
             else if (controlView is TextCell)
                 this.DrawTextCell(controlView as TextCell, true);
-            else if (controlView is ChartShape)
-                this.DrawChart(controlView as ChartShape);
+            else if (controlView is ViewModel.ChartShape)
+                this.DrawChart(controlView as ViewModel.ChartShape);
             else if (controlView is PlaceholderShape)
                 this.DrawPlaceholderShape(controlView as PlaceholderShape);
             else if (controlView is TriangleShape)
@@ -1267,7 +1267,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// chart's origin to the shape's top-left corner. Registered plugins are removed again
         /// after rendering so the shared plugin instances are not left attached.
         /// </summary>
-        private void DrawChart(ChartShape chart)
+        private void DrawChart(ViewModel.ChartShape chart)
         {
             GrapeCity.DataVisualization.Chart.ISize size = DrawingFactory.buildSize(chart.h.Width,
                 chart.h.Height);
@@ -1347,7 +1347,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// Marks points that the first series flags as totals. This assumes the first plot area,
         /// pane and plot hold that series.
         /// </summary>
-        private static void MarkWaterfallTotals(ChartShape chart, GrapeCity.DataVisualization.Chart.FlexDV flex)
+        private static void MarkWaterfallTotals(ViewModel.ChartShape chart, GrapeCity.DataVisualization.Chart.FlexDV flex)
         {
             if (chart.fz.SeriesCollection == null || chart.fz.SeriesCollection.b == 0)
             {

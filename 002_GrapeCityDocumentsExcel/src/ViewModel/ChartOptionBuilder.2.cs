@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     private object[] _secondaryCategories;
 
-    public ChartOptionBuilder(ChartShape shape, IDrawingAnchor anchor, double height)
+    public ChartOptionBuilder(Drawing.ChartShape shape, IDrawingAnchor anchor, double height)
     {
       // The core chart, anchor and height are stored before BuildOptions runs, because it reads
       // them.
@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public List<IOption> ExtraOptions => this._model.IsXYScatterSmoothNoMarkers;
 
-    public _DvOption BuildOptions(ChartShape shape, IDrawingAnchor anchor)
+    public _DvOption BuildOptions(Drawing.ChartShape shape, IDrawingAnchor anchor)
     {
       _DvOption dvOption = new _DvOption();
       ChartSeriesModel model = new ChartSeriesModel(shape);
@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     private IConfigOption BuildConfig(
         ChartSeriesModel model,
-        ChartShape shape,
+        Drawing.ChartShape shape,
         List<IColorOption> colors,
         IDrawingAnchor anchor)
     {
@@ -1969,7 +1969,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       return AllSeriesMatch(chart, group, new Func<ChartType, bool>(ChartConverter.IsStacked));
     }
 
-    private IHeaderOption CreateHeader(ChartShape shape, int scale)
+    private IHeaderOption CreateHeader(Drawing.ChartShape shape, int scale)
     {
       ChartTitle2 title = this._chart.Title;
       if (title == null)
@@ -2032,7 +2032,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       return headerOption;
     }
 
-    private string GetTitleText(ChartShape shape, ChartTitle2 title)
+    private string GetTitleText(Drawing.ChartShape shape, ChartTitle2 title)
     {
       if (!string.IsNullOrEmpty(title.Text))
         return title.Text;

@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
   internal class ChartSeriesModel : ChartTypeTraits
   {
     private readonly Chart2 chart;
-    private readonly ChartShape chartShape;
+    private readonly Drawing.ChartShape chartShape;
     private readonly List<IRuleActionPropertyOption> ruleActions = new List<IRuleActionPropertyOption>();
     private readonly List<IOption> options = new List<IOption>();
     private readonly List<ITextStyleOption> textStyles = new List<ITextStyleOption>();
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// Order matters: grouping reads Series, and ordering reads SeriesGroups, so each step needs
     /// the one before it.
     /// </summary>
-    public ChartSeriesModel(ChartShape shape)
+    public ChartSeriesModel(Drawing.ChartShape shape)
       : base(shape.Core.ChartType)
     {
       this.chartShape = shape;
@@ -309,7 +309,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       this.ColorStyle = colorEntry;
     }
 
-    private static GraphicFrame FindGraphicFrame(ChartShape shape)
+    private static GraphicFrame FindGraphicFrame(Drawing.ChartShape shape)
     {
       // A directly linked frame wins; otherwise the drawing's objects are searched for a frame
       // named like the shape.
