@@ -146,13 +146,13 @@ internal class ShapeDrawingBuilder : ViewModelItem
     double height = picture.GetHeight();
     RectD imageBounds = new RectD(x, y, width, height);
     RectD shapeBounds = outline.Bounds;
-    PictureRender render = new PictureRender(imageBounds);
-    render.ClipBounds = new RectD?(shapeBounds);
+    PictureFillData render = new PictureFillData(imageBounds);
+    render.ClipRect = new RectD?(shapeBounds);
     render.ShapeBounds = shapeBounds;
     // Grayscale is forced when the page prints in black and white, even for colour pictures.
-    render.IsGrayscale = this.pageSettings.BlackAndWhite || picture.ColorType == PictureColorType.Grayscale || picture.ColorType == PictureColorType.BlackAndWhite;
-    render.Image = picture.Image;
-    render.Transparency = fill.Transparency;
+    render.Grayscale = this.pageSettings.BlackAndWhite || picture.ColorType == PictureColorType.Grayscale || picture.ColorType == PictureColorType.BlackAndWhite;
+    render.ImageData = picture.Image;
+    render.PictureTransparency = fill.Transparency;
     render.Transform = outline.Transform;
     render.SourceRect = picture.SourceRect;
     render.TextureAlignment = fill.TextureAlignment;

@@ -522,6 +522,69 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set { this.fk = value; }
         }
 
+        /// <summary>The box of the shape a picture fill fills (ex): the tiles are laid out from it.</summary>
+        public RectD ShapeBounds
+        {
+            get { return this.ex; }
+            set { this.ex = value; }
+        }
+
+        /// <summary>Whether the shape's turns and flips apply to its picture fill (the outline's Transform).</summary>
+        public bool Transform { get; set; }
+
+        /// <summary>The turns and flips the picture is drawn with (m; angle, flip, centre).</summary>
+        public List<Tuple<double, int, Vector2>> Rotations
+        {
+            get { return this.m; }
+            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+        }
+
+        public TextureAlignment TextureAlignment
+        {
+            get { return this.fd; }
+            set { this.fd = value; }
+        }
+
+        public double TextureOffsetX
+        {
+            get { return this.fe; }
+            set { this.fe = value; }
+        }
+
+        public double TextureOffsetY
+        {
+            get { return this.ff; }
+            set { this.ff = value; }
+        }
+
+        public double TextureHorizontalScale
+        {
+            get { return this.fg; }
+            set { this.fg = value; }
+        }
+
+        public double TextureVerticalScale
+        {
+            get { return this.fh; }
+            set { this.fh = value; }
+        }
+
+        private object tileInfo;
+
+        /// <summary>
+        /// The tile element of the picture's fill (a:tile), or null when the picture is stretched
+        /// over the box: a picture with one is tiled (fc).
+        /// </summary>
+        public object TileInfo
+        {
+            get { return this.tileInfo; }
+            set
+            {
+                this.tileInfo = value;
+                this.fc = value != null;
+            }
+        }
+
         /// <summary>The radius of the picture's soft edges (points; 0 for none).</summary>
         public double SoftEdgeRadius { get; set; }
 
