@@ -801,8 +801,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return true;
             }
-            CalcValue calc = value as CalcValue;
-            return calc != null && calc.ErrorValue != CalcError.None;
+            return value is CalcValue calc && calc.Kind == CellValueType2.Error;
         }
 
         /// <summary>
@@ -1254,6 +1253,12 @@ namespace GrapeCity.Documents.Excel
                 builder.Insert(token.StartPosition + offset, names[token.Name]);
             }
             return builder.ToString();
+        }
+
+        /// <summary>A cell was read while circular or iterative (SpillManager): the evaluation met a circular reference.</summary>
+        public void iy()
+        {
+            this.jlr |= CalcOptions.Circle;
         }
 
         /// <summary>An asynchronous calculation to follow (a function's pending result): it is queued on the scheduler.</summary>
