@@ -2000,6 +2000,84 @@ namespace GrapeCity.Documents.Excel
         }
 
         #region IDrawingHost Members
+        // The interface's other names for the theme colour and font (Worksheet2 gives agy/agz),
+        // and what the sheet model answers for this sheet.
+        ColorValue Drawing.IDrawingHost.agy(ThemeColor2 color)
+        {
+            return ((Drawing.IDrawingHost)this).GetThemeColor(color);
+        }
+
+        string Drawing.IDrawingHost.agz(ThemeFont font)
+        {
+            return ((Drawing.IDrawingHost)this).GetThemeFont(font);
+        }
+
+        string Drawing.IDrawingHost.GetThemeFontName(ThemeFont font)
+        {
+            return ((Drawing.IDrawingHost)this).GetThemeFont(font);
+        }
+
+        no Drawing.IDrawingHost.aha()
+        {
+            return SpreadsheetDocument.CurrentApplication;
+        }
+
+        IWorkbook2 Drawing.IDrawingHost.Workbook
+        {
+            get { return _core.Workbook as IWorkbook2; }
+        }
+
+        ICoreHost Drawing.IDrawingHost.aaj
+        {
+            get { return _core.Workbook; }
+        }
+
+        Drawing.eyo Drawing.IDrawingHost.po
+        {
+            get { return ((Drawing.IDrawingHost)_core).po; }
+        }
+
+        /// <summary>The model's shape lists (the public Shapes/BackgroundPictures wrap them).</summary>
+        Drawing.ShapeCollection Drawing.IDrawingHost.Shapes
+        {
+            get { return _core.Shapes; }
+        }
+
+        Drawing.ShapeCollection Drawing.IDrawingHost.BackgroundPictures
+        {
+            get { return _core.BackgroundPictures; }
+        }
+
+        /// <summary>This sheet, which exports ranges as images.</summary>
+        object Drawing.IDrawingHost.bp
+        {
+            get { return this; }
+        }
+
+        int Drawing.IDrawingHost.ahw(double position, RenderTarget kind, out double offset)
+        {
+            return _core.GetColumnAt(position, kind, out offset);
+        }
+
+        int Drawing.IDrawingHost.ahx(double position, RenderTarget kind, out double offset)
+        {
+            return _core.GetRowAt(position, kind, out offset);
+        }
+
+        CellFormat4 Drawing.IDrawingHost.ahm(int row, int column)
+        {
+            return _core.GetCellFormat(row, column);
+        }
+
+        object Drawing.IDrawingHost.iv(int row, int column, bool formatted, bool evaluate)
+        {
+            if (formatted)
+            {
+                return _core.GetCellText(row, column, true);
+            }
+            return _core.GetCellValue(row, column, false, evaluate);
+        }
+
         ColorValue Drawing.IDrawingHost.GetThemeColor(ThemeColor2 themeColor)
         {
             return ParentWorkbook.GetModelStyle(themeColor);
@@ -2021,6 +2099,48 @@ namespace GrapeCity.Documents.Excel
             {
                 throw new InvalidOperationException();
             }
+        }
+
+        /// <summary>The members a drawing asks of its host that the sheet model answers.</summary>
+        private Drawing.IDrawingHost CoreHost
+        {
+            get { return (Drawing.IDrawingHost)_core; }
+        }
+
+        ThemeSchemeInfo Drawing.IDrawingHost.GetThemeScheme()
+        {
+            return this.CoreHost.GetThemeScheme();
+        }
+
+        double Drawing.IDrawingHost.avf(RenderTarget kind, int index, int count)
+        {
+            return this.CoreHost.avf(kind, index, count);
+        }
+
+        object Drawing.IDrawingHost.ControlHost
+        {
+            get { return this.CoreHost.ControlHost; }
+        }
+
+        object Drawing.IDrawingHost.aao
+        {
+            get { return this.CoreHost.aao; }
+        }
+
+        Drawing.IControlShapeSheet Drawing.IDrawingHost.ControlSheet
+        {
+            get { return this.CoreHost.ControlSheet; }
+        }
+
+        Drawing.IShapeAdapter Drawing.IDrawingHost.ShapeAdapter
+        {
+            get { return this.CoreHost.ShapeAdapter; }
+        }
+
+        Drawing.IItemSource Drawing.IDrawingHost.ItemSource
+        {
+            get { return this.CoreHost.ItemSource; }
+            set { this.CoreHost.ItemSource = value; }
         }
         #endregion
 

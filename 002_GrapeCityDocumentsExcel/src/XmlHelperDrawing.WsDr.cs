@@ -524,9 +524,9 @@ namespace GrapeCity.Documents.Excel
         {
           foreach (ParagraphRunBase oo in paragraph.TextRuns)
           {
-            if (oo is TextRun)
+            if (oo is Drawing.OOModels.TextRunElement)
             {
-              WriteTextRun(writer, prefix, "r", ns, oo as TextRun, context);
+              WriteTextRun(writer, prefix, "r", ns, oo as Drawing.OOModels.TextRunElement, context);
               continue;
             }
 
@@ -799,20 +799,6 @@ namespace GrapeCity.Documents.Excel
     public static void WriteEmptyElementI(XmlWriter writer, string prefix, string localName, string ns, EmptyElementI element)
     {
       WriteStartElement(writer, prefix, localName, ns);
-      writer.WriteEndElement();
-    }
-
-    public static void WriteSpacingPercent(XmlWriter writer, string prefix, string localName, string ns, SpacingInfo spacing)
-    {
-      WriteStartElement(writer, prefix, localName, ns);
-      writer.WriteAttributeString("val", spacing.Amount.Value.ToString(FormatContext.InvariantCultureInfo));
-      writer.WriteEndElement();
-    }
-
-    public static void WriteSpacingPoints(XmlWriter writer, string prefix, string localName, string ns, SpacingPoints spacing)
-    {
-      WriteStartElement(writer, prefix, localName, ns);
-      writer.WriteAttributeString("val", spacing.Points.ToString(FormatContext.InvariantCultureInfo));
       writer.WriteEndElement();
     }
 

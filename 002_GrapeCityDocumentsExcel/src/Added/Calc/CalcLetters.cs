@@ -18,6 +18,17 @@ namespace GrapeCity.Documents.Excel
 
         object iu(string formula, int row, int column, bool? option1 = null, bool option2 = false, FormulaKind kind = FormulaKind.General, bool option3 = true, bool option4 = false)
             => Evaluate(formula, row, column, option1, option2, kind, option3, option4);
+
+        /// <summary>The cell references of formula text (jk, PivotConditionResolver: Tokenize).</summary>
+        List<CellReference> jk(string formula) => Tokenize(formula);
+
+        /// <summary>A parsed formula's text as at a cell (jm, and ToFormulaString as SheetSerializer calls it: ToFormulaText).</summary>
+        string jm(object formula, int row, int column, bool? option1 = null, OutputFormat format = OutputFormat.General, bool option2 = true) => ToFormulaText(formula, row, column, option1, format, option2);
+
+        string ToFormulaString(object formula, int row, int column, bool? option1 = null, OutputFormat format = OutputFormat.General, bool option2 = true) => ToFormulaText(formula, row, column, option1, format, option2);
+
+        /// <summary>A formula's displayed text as at a cell (a table column's totals formula: ToText).</summary>
+        string ToDisplayText(object formula, int row, int column, bool? option1 = null, OutputFormat format = OutputFormat.General, bool option2 = true) => ToText(formula, row, column, option1, format, option2);
     }
 
     /// <summary>A sheet's formula context under its letters: ek its defined names, ex the one of a name (null when none).</summary>
@@ -25,6 +36,14 @@ namespace GrapeCity.Documents.Excel
     {
         INameCollection ek => Names;
         CellFormat5 ex(string name) => Names[name];
+        /// <summary>The sheet's defined name of that name (SpreadsheetDocument's external name lookup), as ex.</summary>
+        CellFormat5 FindName(string name) => Names[name];
+    }
+
+    /// <summary>The engine's maker under the letter the workbook's model (WorksheetCore.Names) calls it by: es GetCalcEngine.</summary>
+    internal partial interface ICalcEngineProvider
+    {
+        ICalcEngine es() => GetCalcEngine();
     }
 
     /// <summary>
@@ -44,6 +63,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial interface ICalcEngine
     {
+        System.Threading.Tasks.TaskScheduler ds => CalcScheduler;
         bool dv => IsCalculating;
         bool dw => IsDirty;
         bool dx => IsIterative;
@@ -80,6 +100,10 @@ namespace GrapeCity.Documents.Excel
         void go(StackPosition position, out string text) => GetCellText(position, out text);
         void go(StackPosition position) => GetCellText(position);
         bool gw() => IsComplete();
+        /// <summary>An asynchronous calculation queued (Formula2's FormulaCalcItem, a request whose precedents wait): Track.</summary>
+        void je(object item) => Track(item);
+        /// <summary>A cell read while circular or iterative (SpillManager): the engine notes the circular reference it met.</summary>
+        void iy();
 
         INameCollection DefinedNames => Names;
         IWorkbookModel2 FormulaSettings => Host;
@@ -88,6 +112,8 @@ namespace GrapeCity.Documents.Excel
         object ParseReference(string reference, int row, int column) => EvaluateName(reference, row, column);
         System.IDisposable BeginBatch(bool option1, bool option2) => BeginScope(option1, option2);
         System.IDisposable SuspendCalculation(bool option1, bool option2) => BeginScope(option1, option2);
+        /// <summary>The same using-scope under the letter Worksheet2.5.cs's range writes open it by (the engine's one IDisposable (bool, bool) member).</summary>
+        System.IDisposable jf(bool option1, bool option2) => BeginScope(option1, option2);
         void RenameSheetReference(CellFormat5 name, string oldSheetName, string newSheetName) => DefineName(name, oldSheetName, newSheetName);
     }
 
@@ -119,6 +145,7 @@ namespace GrapeCity.Documents.Excel
 
         IWorksheet3 dv(string name, bool option) => FindSheet(name, option);
         CellReference dy(string name, TableArea area, string table, string column, out int row, out int columnIndex) => AddSheet(name, area, table, column, out row, out columnIndex);
+        CellReference Resolve(string name, TableArea area, string table, string column, out int row, out int columnIndex) => AddSheet(name, area, table, column, out row, out columnIndex);
         RangeReference ea(CellReference reference, bool option = false) => RemoveSheet(reference, option);
         RangeReference GetRangeReference(CellReference reference, bool option = false) => RemoveSheet(reference, option);
         int ed(int index, string name) => GetSheetIndex(index, name);
@@ -284,6 +311,18 @@ namespace GrapeCity.Documents.Excel
         public CalcValue a(ICalcState state) => Evaluate(state);
         public int g(CalcValue value, bool byRow = true, int line = 0, int order = 1, bool strict = false) => BinarySearch(value, byRow, line, order, strict);
         public int h(CalcValue value, bool byRow, int line, int matchType, int searchMode, bool strict) => ApproxSearch(value, byRow, line, matchType, searchMode, strict);
+
+        // The walk over a result's values under the names GrpS.cs's functions use (Reset, MoveNext,
+        // Current: Prepare, IsEmpty (which moves to the next value and tells whether there is one),
+        // GetValue), and its sum, check, cell and evaluation (ToDouble, Calculate, GetCell, Evaluate).
+        public void Reset() => Prepare();
+        public bool MoveNext() => IsEmpty();
+        public CalcValue Current => GetValue();
+        public bool IsError => ValueType == CellValueType2.Error;
+        public double Sum(ref CalcError error, out int count, bool ignoreErrors = true) => ToDouble(ref error, out count, ignoreErrors);
+        public CalcError Check(bool force = false) => Calculate(force);
+        public CalcValue CalcResult(int row, int column) => GetCell(row, column);
+        public CalcValue Eval(ICalcState state) => Evaluate(state);
     }
 
     /// <summary>
@@ -316,6 +355,9 @@ namespace GrapeCity.Documents.Excel
         {
             public int id => grid.Rows;
             public int ie => grid.Columns;
+            // The same two under the letters of the sheet model's build (FormulaArrayContext).
+            public int ht => grid.Rows;
+            public int hu => grid.Columns;
             public int ig => grid.Size;
             public int po(int dimension) => grid.GetLength(dimension);
             public CellGrid3 pp() => grid.Clone();
@@ -408,11 +450,37 @@ namespace GrapeCity.Documents.Excel
 
     namespace Functions
     {
+        /// <summary>SUM over the arguments under the name SUBTOTAL and AGGREGATE call (ComputeSum = SumValues).</summary>
+        internal partial class SumFunction
+        {
+            public static double ComputeSum(ref CalcError error, RangeReference[] values, bool ignoreError) => SumValues(ref error, values, ignoreError);
+        }
+
+        /// <summary>COMBIN's count under the letter NEGBINOMDIST calls (a = Combin).</summary>
+        internal partial class CombinationMath
+        {
+            public static double a(ref CalcError error, double number, double chosen) => Combin(ref error, number, chosen);
+        }
+
         /// <summary>The number-to-int conversions of function arguments under their letters (ArgConverter.a, .b).</summary>
         internal partial class NumberConverter
         {
             public static int a(double value, ICalcState context, CalcError error = CalcError.Num) => ToIntOrSetError(value, context, error);
             public static int b(double value, ref CalcError error) => ToIntOrRefError(value, ref error);
+
+            /// <summary>
+            /// QUARTILE's quart as a whole number (truncated): 0 to 4; anything outside is #NUM!
+            /// (and -1, which no quartile maps).
+            /// </summary>
+            public static int QuartileNIdxChk(double quart, ref CalcError error)
+            {
+                if (double.IsNaN(quart) || quart < 0d || quart >= 5d)
+                {
+                    error = CalcError.Num;
+                    return -1;
+                }
+                return (int)System.Math.Truncate(quart);
+            }
         }
     }
 
@@ -475,5 +543,50 @@ namespace GrapeCity.Documents.Excel
     {
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
         SearchContext le(bool option) => CreateIterator(option);
+    }
+
+    /// <summary>
+    /// A name in a formula under the letter DefinedNameCollection2 reads: r whether it is a scoped
+    /// name (a LET or LAMBDA parameter, resolved through the function registry: IsScoped), which a
+    /// sheet's names never qualify. Its properties run m WorkbookIndex .. r IsScoped in declared order.
+    /// </summary>
+    internal partial class NameToken
+    {
+        public bool r => IsScoped;
+    }
+
+    /// <summary>
+    /// A result cell under the names the function files of other builds set it by: d and
+    /// SetArrayValues its numbers (SetNumbers), f its reference (SetReference), SetSingleValue one
+    /// number (OnSetNumber).
+    /// </summary>
+    internal partial class CellRange4
+    {
+        public void d(double[,] numbers) => SetNumbers(numbers);
+        public void SetArrayValues(double[,] numbers) => SetNumbers(numbers);
+        public void f(CellReference reference) => SetReference(reference);
+        public void SetSingleValue(double number) => OnSetNumber(number);
+    }
+
+    /// <summary>A style's number format code under the letter the sheet's value formatting reads (Worksheet2.4.cs: g = FormulaText).</summary>
+    internal partial struct DeferredValueType
+    {
+        public string g => FormulaText;
+    }
+
+    /// <summary>A node of a request's precedent tree under the letter Formula2 reads it by: n its result is ready (not waiting on an asynchronous result).</summary>
+    internal partial class CalcNode
+    {
+        public bool n => this.state != CalcState2.Wait;
+    }
+
+    /// <summary>A LAMBDA's flag under the letter Formula2 sets it by: g a function used by name as a value (IsRangeBased: its argument count is the function's).</summary>
+    internal partial class LambdaFunction
+    {
+        public bool g
+        {
+            get { return this.IsRangeBased; }
+            set { this.IsRangeBased = value; }
+        }
     }
 }

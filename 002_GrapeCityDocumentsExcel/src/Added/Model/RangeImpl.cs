@@ -531,6 +531,36 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>The areas, each grown until no merged area it touches is cut (the sheet's merge view).</summary>
+        public IRange EntireMergeArea
+        {
+            get
+            {
+                List<CellRange5> grown = new List<CellRange5>(this.areas.Count);
+                foreach (CellRange5 area in this.areas)
+                {
+                    CellRange5 whole = this.Core.GetMergeArea(area, false);
+                    grown.Add(whole.IsEmpty ? area : whole);
+                }
+                return new RangeImpl(this.sheet, grown, this.scope);
+            }
+        }
+
+        /// <summary>Makes the range the sheet's selection (grown over merged areas; its first cell active).</summary>
+        public void Select()
+        {
+            this.sheet.SetSelection(this);
+        }
+
+        /// <summary>
+        /// Makes the range's first cell the active cell: inside the selection only the active cell
+        /// moves, else the range becomes the selection.
+        /// </summary>
+        public void Activate()
+        {
+            this.sheet.SetActiveSelection(this);
+        }
+
         // ---- clearing, inserting, deleting, copying ----
 
         public void Clear()
@@ -576,5 +606,25 @@ namespace GrapeCity.Documents.Excel
         {
             this.Copy(destination, PasteType.Default);
         }
+
+        // ---- used part, recalculation marks, height ----
+
+        /// <summary>The part of the first area the sheet uses (values, styles and the other parts the type names); null when none.</summary>
+        public IRange GetUsedRange(UsedRangeType type = UsedRangeType.All)
+        {
+            CellRange5 used = this.Core.GetUsedRange(type, this.First);
+            return used.IsEmpty ? null : new RangeImpl(this.sheet, used, SelectionScope.Cell);
+        }
+
+        public IRange UsedRange => this.GetUsedRange(UsedRangeType.All);
+
+        /// <summary>Marks the formulas of the areas to be calculated again.</summary>
+        public void Dirty()
+        {
+            this.Core.Dirty(this.areas);
+        }
+
+        /// <summary>The height of the first area's rows, as the sheet sums its row heights.</summary>
+        public double Height => this.sheet.GetRowHeightRange(this.Row, this.RowCount);
     }
 }

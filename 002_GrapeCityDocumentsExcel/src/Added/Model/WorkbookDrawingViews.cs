@@ -1,3 +1,8 @@
+// A note of a cell as the comment shapes and the shape list name it (CellComment: Location,
+// Range, Anchors, Author, Clone, Detach) is the classic comment the sheet's note list holds
+// (LegacyComment: the cell, the author, the runs, the shape options).
+global using CellComment = GrapeCity.Documents.Excel.LegacyComment;
+
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel.Drawing
@@ -67,6 +72,15 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </summary>
     internal interface ete
     {
+    }
+
+    /// <summary>
+    /// A note of a comment list as the drawing side holds it (DS.Documents.Excel.Core.cs's
+    /// Comment2 is the one kind): a copy of it (cb).
+    /// </summary>
+    internal interface IComment2
+    {
+        IComment2 cb();
     }
 }
 
