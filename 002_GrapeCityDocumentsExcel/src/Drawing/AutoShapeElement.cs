@@ -291,6 +291,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     #endregion
 
+    /// <summary>An empty shape of this kind on a sheet; a copy loads its model into it.</summary>
+    public override Shape2 CopyTo(IDrawingHost host)
+    {
+        return new AutoShapeElement((IDrawingAnchor)host);
+    }
+
     internal override Shape2 CreateCopy(IDrawingHost host, bool cloneCustomPart = false, int row = 0, int column = 0)
     {
         IDrawingAnchor parent = (IDrawingAnchor)host;

@@ -307,6 +307,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 			return new ShapeStyleState(this, 0, 1, 0);
 		}
 
+		/// <summary>An empty shape of this kind on a sheet; a copy loads its model into it.</summary>
+		public override Shape2 CopyTo(IDrawingHost host)
+		{
+			return new ConnectorShape((IDrawingAnchor)host);
+		}
+
 		internal override Shape2 CreateCopy(IDrawingHost host, bool b = false, int c = 0, int d = 0)
 		{
 			IDrawingAnchor a = (IDrawingAnchor)host;

@@ -13,6 +13,12 @@ internal class DrawingNode : DrawingShape
     {
     }
 
+    /// <summary>An empty shape of this kind on a sheet; a copy loads its model into it.</summary>
+    public override Shape2 CopyTo(IDrawingHost host)
+    {
+        return new DrawingNode(host);
+    }
+
     public object DrawingGroup
     {
         get => _drawingGroup;

@@ -899,12 +899,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         /// <summary>
         /// Reorders inside the list that owns this shape: the parent group's items if grouped, else
-        /// BackgroundPictures for picture formats flagged afj, else Shapes. An empty list leaves
+        /// BackgroundPictures for background pictures (IsBackground), else Shapes. An empty list leaves
         /// everything unchanged.
         /// </summary>
         internal void SetZOrder(ZOrderType a)
         {
-            ShapeCollection cq = PictureFormat != null && PictureFormat.afj ? Worksheet.BackgroundPictures : Worksheet.Shapes;
+            ShapeCollection cq = PictureFormat != null && PictureFormat.IsBackground ? Worksheet.BackgroundPictures : Worksheet.Shapes;
             List<Shape2> cr = cq.jw_;
             if (ParentGroup != null)
             {
@@ -1150,7 +1150,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     // The top-level list is chosen with the same rule as SetZOrder, so both agree
                     // on which collection holds the shape.
-                    List<Shape2> ct = this.PictureFormat != null && PictureFormat.afj ? Sheet.BackgroundPictures.jw_ : Sheet.Shapes.jw_;
+                    List<Shape2> ct = this.PictureFormat != null && PictureFormat.IsBackground ? Sheet.BackgroundPictures.jw_ : Sheet.Shapes.jw_;
                     int cy = ct.IndexOf(cs);
                     int cu = 0;
                     for (int cv = cy - 1; cv >= 0; cv--)
@@ -1293,9 +1293,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             else
             {
                 // Background pictures live in a separate collection from ordinary shapes, chosen
-                // by the same afj test as SetZOrder.
+                // by the same IsBackground test as SetZOrder.
                 if (this.PictureFormat != null
-                    && this.PictureFormat.afj)
+                    && this.PictureFormat.IsBackground)
                 {
                     Sheet.BackgroundPictures.al(this);
                 }

@@ -80,6 +80,12 @@ internal class GenericShape : Shape2
 		}
 	}
 
+	/// <summary>An empty shape of this kind on a sheet; a copy loads its model into it.</summary>
+	public override Shape2 CopyTo(IDrawingHost host)
+	{
+		return new GenericShape((IDrawingAnchor)host);
+	}
+
 	internal override Shape2 CloneForSheet(IDrawingHost host)
 	{
 		IDrawingAnchor sl = (IDrawingAnchor)host;

@@ -24,6 +24,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     private int transparencyColor;
     private bool transparentBackground;
     private bool decorative = false;
+    private bool isBackground;
     private ImageLayout layout = ImageLayout.Stretch;
     private int zOrder;
     private PictureFormat parent;
@@ -102,6 +103,15 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         this.decorative = value;
       }
+    }
+    /// <summary>
+    /// Whether the picture is a background picture of its sheet (added to the sheet's
+    /// BackgroundPictures): its shape is ordered and deleted there, not among the sheet's shapes.
+    /// </summary>
+    public bool IsBackground
+    {
+      get { return this.isBackground; }
+      internal set { this.isBackground = value; }
     }
     public ImageLayout Layout
     {
@@ -1332,7 +1342,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         imageType = this.imageType,
         owner = this.owner,
         transparencyColor = this.transparencyColor,
-        transparentBackground = this.transparentBackground
+        transparentBackground = this.transparentBackground,
+        isBackground = this.isBackground
       };
     }
     #endregion

@@ -85,6 +85,13 @@ internal static PictureShape CreateWithOptions(IDrawingHost sheet, string name, 
 {
 	return new PictureShape(sheet, name, stream, imageType, left, top, width, height, decorative);
 }
+/// <summary>A picture of the stream's image at left, top with width and height; a background picture of the sheet when background is set.</summary>
+internal static PictureShape CreateFromStream(IDrawingHost sheet, string name, Stream stream, ImageType imageType, double left, double top, double width, double height, bool background)
+{
+	PictureShape shape = new PictureShape(sheet, name, stream, imageType, left, top, width, height);
+	shape.pictureFormat.IsBackground = background;
+	return shape;
+}
 internal static PictureShape CreateFromFile(IDrawingHost sheet, string name, string path, double left, double top, double width, double height, bool decorative = false)
 {
 	return new PictureShape(sheet, name, path, left, top, width, height, decorative);

@@ -87,11 +87,12 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The picture of a shape as the model keeps it: its bytes and image type, its crop, whether it
-    /// is decorative, the link it is read from, and whether it is a background picture (afj).
+    /// is decorative, the link it is read from, and whether it is a background picture of the
+    /// sheet (IsBackground: it then stands in the sheet's BackgroundPictures, not in its Shapes).
     /// </summary>
     internal interface IPictureFormatCore
     {
-        bool afj { get; }
+        bool IsBackground { get; }
 
         Drawing.ICrop Crop { get; }
 
