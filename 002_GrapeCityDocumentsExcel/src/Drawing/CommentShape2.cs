@@ -111,11 +111,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// True as soon as any range contains the comment's cell; an empty list gives false.
         /// </summary>
-        internal override bool MatchesAny(IEnumerable<CellReference> ranges)
+        internal override bool IntersectsAnyRange(IEnumerable<RenderArea> ranges)
         {
-            foreach (CellReference range in ranges)
+            foreach (RenderArea range in ranges)
             {
-                if (range.ContainsRange(this.comment.Location))
+                if (Shape2.AreaHoldsCell(range, this.comment.Location))
                     return true;
             }
             return false;

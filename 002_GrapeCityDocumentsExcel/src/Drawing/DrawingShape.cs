@@ -1317,7 +1317,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // OwnerSheet.aan is cleared at both ends, so it is empty whenever Duplicate returns
             // normally.
             OwnerSheet.aan.Clear();
-            RenderArea cq = new RenderArea(LeftColumn, TopRow, RightColumn - LeftColumn + 1, BottomRow - TopRow + 1);
+            RenderArea cq = new RenderArea(TopRow, LeftColumn, BottomRow - TopRow + 1, RightColumn - LeftColumn + 1);
             int cr = this.GetShapeIndex();
             // The copy lands one column right and one row down. A shape anchored at column 2, row
             // 2 gives a copy anchored at column 3, row 3.

@@ -114,11 +114,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.sug.vz(this.CommentThread.br);
 		}
 
-		internal override bool ContainsAnchor(IEnumerable<CellReference> a)
+		/// <summary>True when some range holds the cell the thread is on.</summary>
+		internal override bool IntersectsAnyRange(IEnumerable<RenderArea> a)
 		{
-			foreach (CellReference current in a)
+			foreach (RenderArea current in a)
 			{
-				if (current.Equals(this.CommentThread.br))
+				if (Shape2.AreaHoldsCell(current, this.CommentThread.br))
 				{
 					return true;
 				}

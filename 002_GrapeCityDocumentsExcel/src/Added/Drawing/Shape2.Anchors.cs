@@ -11,6 +11,12 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </summary>
     internal abstract partial class Shape2
     {
+        /// <summary>Whether a band of rows or columns holds a cell's first row and column (a note's or thread's cell).</summary>
+        internal static bool AreaHoldsCell(RenderArea area, CellRange5 cell)
+        {
+            return cell.Row >= area.o && cell.Row < area.q && cell.Column >= area.p && cell.Column < area.r;
+        }
+
         /// <summary>The group the shape stands in (its parent group), or null.</summary>
         public override ShapeCollectionBase a
         {
