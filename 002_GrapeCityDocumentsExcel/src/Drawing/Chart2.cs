@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 	/// the linked pivot table in step with the chart type and series, and reads and writes the
 	/// Office Open XML chart document.
 	/// </summary>
-	internal class Chart2 : ChartBase, IModelProvider<ChartDocument>, IDrawingHost, IChartHost
+	internal partial class Chart2 : ChartBase, IModelProvider<ChartDocument>, IDrawingHost, IChartHost
 	{
 		public List<Shape2> Series
 		{
