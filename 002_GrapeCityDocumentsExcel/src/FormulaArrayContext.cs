@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
     /// Per-formula state holding the token tree, the chosen evaluation kind and lazily cached facts
     /// about result size, deterministic functions and hyperlinks.
     /// </summary>
-    internal class FormulaArrayContext
+    internal partial class FormulaArrayContext
     {
         #region fields & properties
         char[] formulaChars;

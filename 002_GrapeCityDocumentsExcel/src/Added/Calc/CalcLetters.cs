@@ -589,4 +589,11 @@ namespace GrapeCity.Documents.Excel
             set { this.IsRangeBased = value; }
         }
     }
+
+    /// <summary>A parsed formula under the letters the chart series and links read it by, in its declared order: l the formula's characters, m its root token.</summary>
+    internal partial class FormulaArrayContext
+    {
+        public char[] l => this.FormulaChars;
+        public FormulaToken m => this.RootNode;
+    }
 }

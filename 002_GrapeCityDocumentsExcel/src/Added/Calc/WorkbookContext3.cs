@@ -48,6 +48,7 @@ namespace GrapeCity.Documents.Excel
         private bool circular;
         private bool inArray;
         private string sheetName;
+        private readonly List<FormulaLink> links = new List<FormulaLink>();
 
         public WorkbookContext3(FeatureBuilder engine, IWorksheet3 sheet)
         {
@@ -1248,6 +1249,17 @@ namespace GrapeCity.Documents.Excel
                     this.circular = true;
                 }
             }
+            if (this.engine.ei != null)
+            {
+                foreach (IWorksheet3 other in this.engine.ei.cy)
+                {
+                    WorkbookContext3 context = other.dl as WorkbookContext3;
+                    if (context != null && context.links.Count > 0)
+                    {
+                        context.NotifyLinks(ranges, this.sheet);
+                    }
+                }
+            }
             if (notify)
             {
                 foreach (KeyValuePair<IWorksheet3, CalcOperand> item in this.engine.GetDependents(this.sheet, ranges, true))
@@ -1335,6 +1347,77 @@ namespace GrapeCity.Documents.Excel
             {
                 this.dirty.n(cells);
                 this.Commit();
+            }
+        }
+
+        /// <summary>
+        /// A formula kept outside the cells (IDrawingHost.aho: a chart series', a linked picture's,
+        /// a shape's formula) parsed at a cell of this sheet; text that does not parse gives a link
+        /// whose formula is an error (InvalidFormulaHandling decides upstream whether to throw).
+        /// The link hears of recalculations of the cells it reads until ReleaseLink.
+        /// </summary>
+        public FormulaLink CreateLink(string formula, int row, int column, bool r1c1, bool local)
+        {
+            string text = Body(formula);
+            ParseState state = new ParseState(this.Book, row, column, FormulaKind.General, false, r1c1, false, false, (FormatContext)null, false);
+            FormulaArrayContext parsed = text == null ? null : this.engine.l(text, state, this);
+            FormulaBase target = parsed == null
+                ? new FormulaBase(formula)
+                : new FormulaTarget(text, parsed, new Formula2(text, parsed, this.Book, this, FormulaKind.General), this.engine);
+            FormulaLink link = new FormulaLink(target, this.sheet as Worksheet2);
+            if (parsed != null)
+            {
+                this.links.Add(link);
+            }
+            return link;
+        }
+
+        /// <summary>A link made by CreateLink no longer hears of recalculations (IDrawingHost.ahp).</summary>
+        public void ReleaseLink(FormulaLink link)
+        {
+            if (link != null)
+            {
+                this.links.Remove(link);
+            }
+        }
+
+        /// <summary>The links whose formulas read cells of the ranges (on this sheet) hear that they changed and were recalculated.</summary>
+        private void NotifyLinks(CalcOperand ranges, IWorksheet3 changedSheet)
+        {
+            foreach (FormulaLink link in this.links.ToArray())
+            {
+                FormulaTarget target = link.gp as FormulaTarget;
+                if (target == null)
+                {
+                    continue;
+                }
+                foreach (CellReference reference in target.References)
+                {
+                    if (reference.IsInvalid || reference.BookName != null || reference.SheetIndex > 0)
+                    {
+                        continue;
+                    }
+                    string name = reference.SheetName ?? this.sheet.Name;
+                    if (!string.Equals(name, changedSheet.Name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
+                    CellRange5 cells = new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : changedSheet.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : changedSheet.ColumnCount);
+                    bool hit = false;
+                    foreach (CellRange5 range in ranges.GetRanges())
+                    {
+                        if (range.Intersects(cells))
+                        {
+                            hit = true;
+                            break;
+                        }
+                    }
+                    if (hit)
+                    {
+                        link.Notify(true);
+                        break;
+                    }
+                }
             }
         }
 

@@ -1,0 +1,126 @@
+global using CellItem = GrapeCity.Documents.Excel.FormulaLink;
+global using TextSourceKind = GrapeCity.Documents.Excel.OutputFormat;
+
+using System;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A formula that something outside the cells keeps on a sheet (a chart series' name, values
+    /// and categories, a linked picture, a shape's text, a sparkline's data: IDrawingHost.aho makes
+    /// one through the sheet's formula context, ahp lets it go). It holds the parsed formula (gp: a
+    /// FormulaTarget, or a FormulaBase marked as an error when the text does not parse) and the
+    /// sheet it was made on (gq), and tells its owner when the cells it reads were changed (m,
+    /// dirty) and recalculated (l, changed): the sheet's context raises both after a recalculation
+    /// of cells the formula reads. CellItem is its other name (PictureFormat, the sparklines).
+    /// </summary>
+    internal class FormulaLink
+    {
+        public FormulaLink(FormulaBase formula, Worksheet2 sheet)
+        {
+            this.gp = formula;
+            this.gq = sheet;
+        }
+
+        /// <summary>The parsed formula.</summary>
+        public FormulaBase gp;
+
+        /// <summary>The sheet the formula was made on (its references without a sheet name are this sheet's).</summary>
+        public Worksheet2 gq;
+
+        /// <summary>The cells the formula reads were recalculated.</summary>
+        public event EventHandler l;
+
+        /// <summary>The cells the formula reads were changed.</summary>
+        public event EventHandler m;
+
+        /// <summary>Tells the owner that the formula's cells changed and were recalculated.</summary>
+        internal void Notify(bool recalculated)
+        {
+            EventHandler dirty = this.m;
+            if (dirty != null)
+            {
+                dirty(this, EventArgs.Empty);
+            }
+            if (recalculated)
+            {
+                EventHandler changed = this.l;
+                if (changed != null)
+                {
+                    changed(this, EventArgs.Empty);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A link's formula as given. This base stands for text that did not parse (gb): it keeps the
+    /// text and gives it back as it was; FormulaTarget is a formula that parsed.
+    /// </summary>
+    internal class FormulaBase
+    {
+        private readonly string text;
+
+        public FormulaBase(string text)
+        {
+            this.text = text;
+        }
+
+        /// <summary>The text did not parse (an error formula).</summary>
+        public virtual bool gb => true;
+
+        /// <summary>The formula is no plain reference to cells (a constant, an expression or an error), so it names no cell.</summary>
+        public virtual bool fw => true;
+
+        /// <summary>The formula as text (an error formula: the text as given).</summary>
+        public virtual string nq(IWorksheet3 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
+        {
+            return this.text;
+        }
+    }
+
+    /// <summary>
+    /// A link's formula that parsed: its tree (t; t.m the root token, t.l the characters) and its
+    /// compiled form (u), which evaluates it on a sheet.
+    /// </summary>
+    internal class FormulaTarget : FormulaBase
+    {
+        private readonly FeatureBuilder engine;
+
+        public FormulaTarget(string text, FormulaArrayContext parsed, Formula2 compiled, FeatureBuilder engine) : base(text)
+        {
+            this.t = parsed;
+            this.u = compiled;
+            this.engine = engine;
+        }
+
+        /// <summary>The parsed tree.</summary>
+        public FormulaArrayContext t;
+
+        /// <summary>The compiled formula.</summary>
+        public Formula2 u;
+
+        public override bool gb => false;
+
+        public override bool fw => !(this.t.RootNode is CellReferenceToken) && !(this.t.RootNode is SheetRangeToken);
+
+        /// <summary>The formula written at a cell (option1: with the sheet name always written).</summary>
+        public override string nq(IWorksheet3 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
+        {
+            string written = this.engine.x(this.t, new ParsedFormula(this.engine.ei, row, column, r1c1, format, (string)null, option1, option2, option3, (FormatContext)null, false));
+            return withEquals && written != null ? "=" + written : written;
+        }
+
+        /// <summary>The cell references the formula reads.</summary>
+        internal System.Collections.Generic.IEnumerable<CellReference> References
+        {
+            get
+            {
+                foreach (CellReferenceToken token in this.t.GetNodes<CellReferenceToken>())
+                {
+                    yield return token.n;
+                }
+            }
+        }
+    }
+}
