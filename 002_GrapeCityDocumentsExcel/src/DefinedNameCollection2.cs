@@ -558,7 +558,7 @@ namespace GrapeCity.Documents.Excel
         }
       }
       ParsedFormula options = (ParsedFormula) null;
-      options = format == OutputFormat.General ? new ParsedFormula(this.Engine.ei, sheet.ActiveCell.a, sheet.ActiveCell.b, relativeStyle, OutputFormat.General, (string) null, false, false, false, (FormatContext) null, false) : new ParsedFormula(this.Engine.ei, 0, 0, relativeStyle, format, (string) null, false, false, false, (FormatContext) null, false);
+      options = format == OutputFormat.General ? new ParsedFormula(this.Engine.ei, sheet.ActiveCell.X, sheet.ActiveCell.Y, relativeStyle, OutputFormat.General, (string) null, false, false, false, (FormatContext) null, false) : new ParsedFormula(this.Engine.ei, 0, 0, relativeStyle, format, (string) null, false, false, false, (FormatContext) null, false);
       return engine.x(entry.Value as FormulaArrayContext, options);
     }
 
@@ -660,7 +660,7 @@ namespace GrapeCity.Documents.Excel
           throw new InvalidFormulaException("The formula in defined names is invalid! [" + ex.Message + "]");
         }
         parsed = (FormulaArrayContext) entry.Value;
-        modified = parsed.RenameReference(source.ex.Name, target.ex.Name);
+        modified = parsed.RenameReference(source.Sheet.Name, target.Sheet.Name);
         if (!sameWorkbook)
         {
           // The mapping is cached per source index. When the source has no dictionary, a new one

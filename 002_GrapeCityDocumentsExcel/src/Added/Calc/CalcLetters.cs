@@ -155,6 +155,16 @@ namespace GrapeCity.Documents.Excel
         void em(RangeReference reference) => SetActiveSheet(reference);
         int en(int index, IWorkbookModel2 target) => MoveSheet(index, target);
         Operand ep(Operand operand) => ApplyOptions(operand);
+        /// <summary>The index of an external workbook by the name a reference gives it in brackets ([Book]Sheet!A1; FormulaParser adds one for the 1-based book index).</summary>
+        int GetSheetIndex(string name) => GetSheetId(name);
+        /// <summary>A name is a table's of this workbook (the table resolver finds it; FormulaParser reads Table1[...] only then).</summary>
+        bool IsTableName(string name)
+        {
+            int start, count;
+            return name != null && !AddSheet(name, TableArea.None, null, null, out start, out count).IsInvalid;
+        }
+        /// <summary>A name is a function's (the registry's names, any case): a sheet-qualified name followed by '(' is not one (FormulaParser).</summary>
+        bool IsFunctionName(string name) => name != null && GrapeCity.Documents.Excel.Functions.FunctionRegistry.FunctionsByName.ContainsKey(name.ToUpperInvariant());
     }
 
     /// <summary>
