@@ -282,11 +282,19 @@ namespace GrapeCity.Documents.Excel
             byte[] pictureBytes = null;
             double pictureWidth = 0d;
             double pictureHeight = 0d;
-            if (hasPicture && picture != null && !string.IsNullOrEmpty(picture.Filename) && File.Exists(picture.Filename))
+            if (hasPicture && picture != null)
             {
-                pictureBytes = File.ReadAllBytes(picture.Filename);
-                pictureWidth = picture.Width;
-                pictureHeight = picture.Height;
+                // A loaded file's picture comes with its bytes; one set by the API is read from its file.
+                pictureBytes = (picture as PageSetupGraphic)?.Data;
+                if (pictureBytes == null && !string.IsNullOrEmpty(picture.Filename) && File.Exists(picture.Filename))
+                {
+                    pictureBytes = File.ReadAllBytes(picture.Filename);
+                }
+                if (pictureBytes != null)
+                {
+                    pictureWidth = picture.Width;
+                    pictureHeight = picture.Height;
+                }
             }
             double textHeight = text.Text.Length > 0 ? text.FontSize * 1.25d : 0d;
             double height = Math.Max(textHeight, pictureHeight);
@@ -315,7 +323,7 @@ namespace GrapeCity.Documents.Excel
                 image.ex = image.h;
                 image.ez = pictureBytes;
                 image.fj = ImageLayout.Stretch;
-                image.fk = GetImageType(picture.Filename);
+                image.fk = GetImageType(picture.Filename, pictureBytes);
                 image.ey = settings.BlackAndWhite;
                 items.Add(image);
             }
@@ -337,9 +345,10 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private static Drawing.ImageType GetImageType(string fileName)
+        /// <summary>The picture's type by its file's extension, else by its first bytes.</summary>
+        internal static Drawing.ImageType GetImageType(string fileName, byte[] data)
         {
-            switch (Path.GetExtension(fileName).ToLowerInvariant())
+            switch ((Path.GetExtension(fileName) ?? string.Empty).ToLowerInvariant())
             {
                 case ".png":
                     return Drawing.ImageType.PNG;
@@ -352,9 +361,52 @@ namespace GrapeCity.Documents.Excel
                     return Drawing.ImageType.ICO;
                 case ".svg":
                     return Drawing.ImageType.SVG;
-                default:
-                    return Drawing.ImageType.Unknown;
+                case ".emf":
+                    return Drawing.ImageType.EMF;
+                case ".wmf":
+                    return Drawing.ImageType.WMF;
             }
+            return GetImageType(data);
+        }
+
+        /// <summary>The picture's type by its signature: PNG, JPEG, GIF, ICO, EMF, WMF or SVG text; Unknown otherwise.</summary>
+        internal static Drawing.ImageType GetImageType(byte[] data)
+        {
+            if (data == null || data.Length < 4)
+            {
+                return Drawing.ImageType.Unknown;
+            }
+            if (data[0] == 0x89 && data[1] == 0x50 && data[2] == 0x4E && data[3] == 0x47)
+            {
+                return Drawing.ImageType.PNG;
+            }
+            if (data[0] == 0xFF && data[1] == 0xD8)
+            {
+                return Drawing.ImageType.JPG;
+            }
+            if (data[0] == (byte)'G' && data[1] == (byte)'I' && data[2] == (byte)'F')
+            {
+                return Drawing.ImageType.GIF;
+            }
+            if (data[0] == 0 && data[1] == 0 && data[2] == 1 && data[3] == 0)
+            {
+                return Drawing.ImageType.ICO;
+            }
+            if (data[0] == 0xD7 && data[1] == 0xCD && data[2] == 0xC6 && data[3] == 0x9A)
+            {
+                return Drawing.ImageType.WMF;
+            }
+            if (data.Length >= 44 && data[0] == 1 && data[1] == 0 && data[2] == 0 && data[3] == 0
+                && data[40] == 0x20 && data[41] == 0x45 && data[42] == 0x4D && data[43] == 0x46)
+            {
+                return Drawing.ImageType.EMF;
+            }
+            string head = System.Text.Encoding.UTF8.GetString(data, 0, Math.Min(data.Length, 256)).TrimStart('\uFEFF', ' ', '\t', '\r', '\n');
+            if (head.StartsWith("<svg", StringComparison.Ordinal) || (head.StartsWith("<?xml", StringComparison.Ordinal) && head.Contains("<svg")))
+            {
+                return Drawing.ImageType.SVG;
+            }
+            return Drawing.ImageType.Unknown;
         }
 
         #endregion

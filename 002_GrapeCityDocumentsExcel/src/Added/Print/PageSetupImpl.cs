@@ -92,6 +92,91 @@ namespace GrapeCity.Documents.Excel
                 this.ScaleWithDocHeaderFooter = headerFooter.c;
                 this.AlignMarginsHeaderFooter = headerFooter.d;
             }
+            Drawing.DrawingData drawings = loaded.Footer?.b;
+            if (drawings?.e != null)
+            {
+                foreach (Drawing.DrawingLayer layer in drawings.e)
+                {
+                    if (layer?.i == null || layer.g != Drawing.DrawingKind.GraphicVmlDrawing)
+                    {
+                        continue;
+                    }
+                    foreach (Drawing.CommentShape shape in layer.i)
+                    {
+                        this.SetPicture(shape);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes a header or footer picture of the sheet's VML drawing (legacyDrawingHF). Its id says
+        /// where it goes: LH, CH, RH, LF, CF or RF (left, center, right; header, footer), then
+        /// nothing for odd pages, EVEN or FIRST. Its size is the width and height of its style.
+        /// </summary>
+        private void SetPicture(Drawing.CommentShape shape)
+        {
+            string id = shape?.aa;
+            if (id == null || id.Length < 2)
+            {
+                return;
+            }
+            string suffix = id.Substring(2);
+            PageSetupPage page = suffix.Length == 0 ? this.oddPage
+                : string.Equals(suffix, "EVEN", StringComparison.OrdinalIgnoreCase) ? this.evenPage
+                : string.Equals(suffix, "FIRST", StringComparison.OrdinalIgnoreCase) ? this.firstPage
+                : null;
+            if (page == null)
+            {
+                return;
+            }
+            IHeaderFooter section;
+            switch (id.Substring(0, 2).ToUpperInvariant())
+            {
+                case "LH": section = page.LeftHeader; break;
+                case "CH": section = page.CenterHeader; break;
+                case "RH": section = page.RightHeader; break;
+                case "LF": section = page.LeftFooter; break;
+                case "CF": section = page.CenterFooter; break;
+                case "RF": section = page.RightFooter; break;
+                default: return;
+            }
+            PageSetupGraphic graphic = section.Picture as PageSetupGraphic;
+            if (graphic == null)
+            {
+                return;
+            }
+            graphic.Data = shape.al ?? shape.av?.k?.c;
+            graphic.Width = ToPoints(shape.ao?.p);
+            graphic.Height = ToPoints(shape.ao?.q);
+        }
+
+        /// <summary>A length of a VML style in points (pt, in, cm, mm, pc, px at 96 a inch, or EMU when it has no unit).</summary>
+        internal static double ToPoints(Drawing.FontSizeParser length)
+        {
+            if (length == null)
+            {
+                return 0d;
+            }
+            switch ((length.d ?? "pt").Trim().ToLowerInvariant())
+            {
+                case "pt":
+                    return length.c;
+                case "in":
+                    return length.c * PointsPerInch;
+                case "cm":
+                    return length.c * PointsPerInch / 2.54d;
+                case "mm":
+                    return length.c * PointsPerInch / 25.4d;
+                case "pc":
+                    return length.c * 12d;
+                case "px":
+                    return length.c * 0.75d;
+                case "":
+                    return length.c / 12700d;
+                default:
+                    return length.c;
+            }
         }
 
         /// <summary>Sets a kind of page's header and footer sections from their texts (null leaves them empty).</summary>
@@ -314,6 +399,9 @@ namespace GrapeCity.Documents.Excel
     internal class PageSetupGraphic : IGraphic
     {
         public string Filename { get; set; }
+
+        /// <summary>The picture's bytes when a loaded file brought it (its VML drawing); null for a picture set by file name.</summary>
+        internal byte[] Data { get; set; }
 
         public double Width { get; set; }
 
