@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace GrapeCity.Documents.Excel
 {
-    internal class SpillManager
+    internal partial class SpillManager
     {
         private Worksheet4 sheet;
         private List<CellInfo3> spillCells;
@@ -1258,7 +1258,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     sheet.FormulaEngine.iy();
                 }
-                else if (value.State == CalcState.None)
+                else if (value.State == CalcState.Dirty)
                 {
                     sheet.FormulaEngine.go(position);
                     return !cell.IsCalculated;

@@ -68,6 +68,12 @@ namespace GrapeCity.Documents.Excel
             this.ad(region, value);
         }
 
+        /// <summary>Gives one cell the value (the spill store's cell index, the scheduler's slots).</summary>
+        public void aa(int row, int column, T value)
+        {
+            this.ac(new CellRange5(row, column, 1, 1), value);
+        }
+
         public void Set(CellRange5 range, T value)
         {
             this.ac(range, value);
@@ -338,6 +344,38 @@ namespace GrapeCity.Documents.Excel
                 {
                     yield return entry.Key;
                 }
+            }
+        }
+
+        /// <summary>The values the cells of the ranges hold (each value once).</summary>
+        public IEnumerable<T> g(IEnumerable<CellRange5> ranges)
+        {
+            CalcOperand region = new CalcOperand();
+            foreach (CellRange5 range in ranges)
+            {
+                region.o(range);
+            }
+            return this.h(region);
+        }
+
+        /// <summary>The column after the last column a value reaches (0 for an empty map): the width the map spans.</summary>
+        public int m
+        {
+            get
+            {
+                int end = 0;
+                foreach (CalcOperand cells in this.regions.Values)
+                {
+                    foreach (CellRange5 range in cells.GetRanges())
+                    {
+                        int last = range.ColumnCount == int.MaxValue ? int.MaxValue : range.Column + range.ColumnCount;
+                        if (last > end)
+                        {
+                            end = last;
+                        }
+                    }
+                }
+                return end;
             }
         }
 

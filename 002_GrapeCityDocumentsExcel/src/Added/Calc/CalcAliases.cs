@@ -7,6 +7,8 @@
 // CalcReferenceResult.iv..ji and kh..km are RangeReference.Dirty..ColumnCount and ValueType..ErrorValue).
 // The lettered names are pointed here at the named classes; the letters are in CalcLetters.cs.
 global using CalcContext2 = GrapeCity.Documents.Excel.ICalcState;
+// mq: a calculation value's kind as the spill store reads it (CalcValue.Kind == mq.Empty).
+global using mq = GrapeCity.Documents.Excel.CellValueType2;
 global using EvalContext = GrapeCity.Documents.Excel.ICalcState;
 global using Dependency = GrapeCity.Documents.Excel.IEvaluationContext;
 global using ArgumentList = GrapeCity.Documents.Excel.IEvaluationContext;

@@ -553,6 +553,8 @@ namespace GrapeCity.Documents.Excel
     {
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
         SearchContext le(bool option) => CreateIterator(option);
+        /// <summary>The sheet has formulas that can spill (dynamic arrays): the spill store keeps its spill cells only then (SpillManager, ReferenceRange).</summary>
+        bool dx { get; }
     }
 
     /// <summary>
@@ -605,5 +607,12 @@ namespace GrapeCity.Documents.Excel
     {
         public char[] l => this.FormulaChars;
         public FormulaToken m => this.RootNode;
+    }
+
+    /// <summary>The spill store under the letters a reference's columns read it by (ReferenceRange): d brings the spills up to date (Refresh), r they reach past the sheet's columns (HasOverflow).</summary>
+    internal partial class SpillManager
+    {
+        public void d() => this.Refresh();
+        public bool r => this.HasOverflow;
     }
 }

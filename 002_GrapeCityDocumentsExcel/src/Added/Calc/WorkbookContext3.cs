@@ -92,6 +92,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The cells holding formulas.</summary>
         public CalcOperand Range => this.formulaCells;
 
+        /// <summary>A formula of the sheet is a dynamic array (it can spill).</summary>
+        public bool dx => this.formulas.Exists(entry => entry.Kind == FormulaKind.DynamicArray);
+
         /// <summary>The last recalculation of the sheet met a circular reference.</summary>
         public bool HasCircularRef => this.circular;
 
