@@ -32,6 +32,12 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>A sheet's formula context under its letters: ek its defined names, ex the one of a name (null when none).</summary>
+    /// <summary>A name collection's cached results dropped (NameTable.ClearCache in WorksheetImpl): Refresh.</summary>
+    internal partial interface INameCollection
+    {
+        void ClearCache() => Refresh();
+    }
+
     internal partial interface IFormulaContext
     {
         INameCollection ek => Names;
@@ -100,6 +106,8 @@ namespace GrapeCity.Documents.Excel
         void go(StackPosition position, out string text) => GetCellText(position, out text);
         void go(StackPosition position) => GetCellText(position);
         bool gw() => IsComplete();
+        /// <summary>The workbook's defined names, whose cached results WorksheetImpl clears (NameTable.ClearCache).</summary>
+        INameCollection NameTable => Names;
         /// <summary>An asynchronous calculation queued (Formula2's FormulaCalcItem, a request whose precedents wait): Track.</summary>
         void je(object item) => Track(item);
         /// <summary>A cell read while circular or iterative (SpillManager): the engine notes the circular reference it met.</summary>
@@ -553,6 +561,10 @@ namespace GrapeCity.Documents.Excel
     {
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
         SearchContext le(bool option) => CreateIterator(option);
+        /// <summary>The sheet's formulas compiled again and recalculated (WorksheetCore, after the engine's Reset): Rebuild.</summary>
+        void kl() => Rebuild();
+        /// <summary>The sheet's defined names, whose cached results WorksheetImpl clears (NameTable.ClearCache).</summary>
+        INameCollection NameTable => Names;
         /// <summary>The sheet has formulas that can spill (dynamic arrays): the spill store keeps its spill cells only then (SpillManager, ReferenceRange).</summary>
         bool dx { get; }
     }
