@@ -156,6 +156,8 @@ namespace GrapeCity.Documents.Excel
         CellReference Resolve(string name, TableArea area, string table, string column, out int row, out int columnIndex) => AddSheet(name, area, table, column, out row, out columnIndex);
         RangeReference ea(CellReference reference, bool option = false) => RemoveSheet(reference, option);
         RangeReference GetRangeReference(CellReference reference, bool option = false) => RemoveSheet(reference, option);
+        /// <summary>The same resolver (a reference's range) under the letter the lookup and filter functions call it by (OFFSET's and FILTER's result ranges).</summary>
+        RangeReference eb(CellReference reference, bool option = false) => RemoveSheet(reference, option);
         int ed(int index, string name) => GetSheetIndex(index, name);
         string ee(int index, int sheet) => GetSheetName(index, sheet);
         IWorksheet3 ef(int index, string name) => GetSheetByIndex(index, name);
