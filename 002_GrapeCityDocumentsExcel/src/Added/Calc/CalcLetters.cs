@@ -108,6 +108,14 @@ namespace GrapeCity.Documents.Excel
         bool gw() => IsComplete();
         /// <summary>The workbook's defined names, whose cached results WorksheetImpl clears (NameTable.ClearCache).</summary>
         INameCollection NameTable => Names;
+        /// <summary>The workbook's defined names as the table reader lists them.</summary>
+        INameCollection AllNames => Names;
+        /// <summary>A template option kept as a workbook-level name ("TemplateOptions.PaginateByPaperSize"), or null.</summary>
+        CellFormat5 FindCustomProperty(string name) => FindName(name);
+        /// <summary>A template is copying its shapes to the output sheets (SheetTemplateWriter).</summary>
+        bool IsCopyingShapes { get; set; }
+        /// <summary>A template processor is putting shapes back after a run (WorkbookTemplateProcessor).</summary>
+        bool IsRestoringShapes { get; set; }
         /// <summary>An asynchronous calculation queued (Formula2's FormulaCalcItem, a request whose precedents wait): Track.</summary>
         void je(object item) => Track(item);
         /// <summary>A cell read while circular or iterative (SpillManager): the engine notes the circular reference it met.</summary>

@@ -1255,6 +1255,12 @@ namespace GrapeCity.Documents.Excel
             return builder.ToString();
         }
 
+        /// <summary>A template is copying its shapes to the output sheets.</summary>
+        public bool IsCopyingShapes { get; set; }
+
+        /// <summary>A template processor is putting shapes back after a run.</summary>
+        public bool IsRestoringShapes { get; set; }
+
         /// <summary>A cell was read while circular or iterative (SpillManager): the evaluation met a circular reference.</summary>
         public void iy()
         {
