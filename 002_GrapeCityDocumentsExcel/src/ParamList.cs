@@ -704,7 +704,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return v.Cells;
             }
-            else if (v != null && v.Kind == OperandKind.Cell && !v.IsSingleCell && v.ValueType == CellValueType2.Error)
+            else if (v != null && v.Kind == OperandKind.Const && !v.IsSingleCell && v.ValueType == CellValueType2.Error)
             {
                 a.Error = v.ErrorValue;
             }

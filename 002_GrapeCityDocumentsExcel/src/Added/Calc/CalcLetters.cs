@@ -318,6 +318,8 @@ namespace GrapeCity.Documents.Excel
         public CalcError qc(bool force = false) => Calculate(force);
         public bool qe(out double value) => TryGetNumber(out value);
         public CalcValue qh() => GetValue();
+        /// <summary>The values of an area as a grid, under the letter the asynchronous formula item reads its array result by (FormulaCalcItem; qo elsewhere).</summary>
+        public CellGrid3 qh(int area, PoolMode mode) => GetArea(area, mode);
         public CalcValue qk(int row, int column) => GetCell(row, column);
         public double ql(ref CalcError error, out int count, bool ignoreErrors = true) => ToDouble(ref error, out count, ignoreErrors);
         public CellGrid3 qo(int area = 0, PoolMode mode = PoolMode.None) => GetArea(area, mode);
