@@ -32,6 +32,12 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>A sheet's formula context under its letters: ek its defined names, ex the one of a name (null when none).</summary>
+    /// <summary>A name collection's cached results dropped (NameTable.ClearCache in WorksheetImpl): Refresh.</summary>
+    internal partial interface INameCollection
+    {
+        void ClearCache() => Refresh();
+    }
+
     internal partial interface IFormulaContext
     {
         INameCollection ek => Names;
@@ -100,6 +106,16 @@ namespace GrapeCity.Documents.Excel
         void go(StackPosition position, out string text) => GetCellText(position, out text);
         void go(StackPosition position) => GetCellText(position);
         bool gw() => IsComplete();
+        /// <summary>The workbook's defined names, whose cached results WorksheetImpl clears (NameTable.ClearCache).</summary>
+        INameCollection NameTable => Names;
+        /// <summary>The workbook's defined names as the table reader lists them.</summary>
+        INameCollection AllNames => Names;
+        /// <summary>A template option kept as a workbook-level name ("TemplateOptions.PaginateByPaperSize"), or null.</summary>
+        CellFormat5 FindCustomProperty(string name) => FindName(name);
+        /// <summary>A template is copying its shapes to the output sheets (SheetTemplateWriter).</summary>
+        bool IsCopyingShapes { get; set; }
+        /// <summary>A template processor is putting shapes back after a run (WorkbookTemplateProcessor).</summary>
+        bool IsRestoringShapes { get; set; }
         /// <summary>An asynchronous calculation queued (Formula2's FormulaCalcItem, a request whose precedents wait): Track.</summary>
         void je(object item) => Track(item);
         /// <summary>A cell read while circular or iterative (SpillManager): the engine notes the circular reference it met.</summary>
@@ -148,6 +164,8 @@ namespace GrapeCity.Documents.Excel
         CellReference Resolve(string name, TableArea area, string table, string column, out int row, out int columnIndex) => AddSheet(name, area, table, column, out row, out columnIndex);
         RangeReference ea(CellReference reference, bool option = false) => RemoveSheet(reference, option);
         RangeReference GetRangeReference(CellReference reference, bool option = false) => RemoveSheet(reference, option);
+        /// <summary>The same resolver (a reference's range) under the letter the lookup and filter functions call it by (OFFSET's and FILTER's result ranges).</summary>
+        RangeReference eb(CellReference reference, bool option = false) => RemoveSheet(reference, option);
         int ed(int index, string name) => GetSheetIndex(index, name);
         string ee(int index, int sheet) => GetSheetName(index, sheet);
         IWorksheet3 ef(int index, string name) => GetSheetByIndex(index, name);
@@ -300,6 +318,8 @@ namespace GrapeCity.Documents.Excel
         public CalcError qc(bool force = false) => Calculate(force);
         public bool qe(out double value) => TryGetNumber(out value);
         public CalcValue qh() => GetValue();
+        /// <summary>The values of an area as a grid, under the letter the asynchronous formula item reads its array result by (FormulaCalcItem; qo elsewhere).</summary>
+        public CellGrid3 qh(int area, PoolMode mode) => GetArea(area, mode);
         public CalcValue qk(int row, int column) => GetCell(row, column);
         public double ql(ref CalcError error, out int count, bool ignoreErrors = true) => ToDouble(ref error, out count, ignoreErrors);
         public CellGrid3 qo(int area = 0, PoolMode mode = PoolMode.None) => GetArea(area, mode);
@@ -553,6 +573,12 @@ namespace GrapeCity.Documents.Excel
     {
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
         SearchContext le(bool option) => CreateIterator(option);
+        /// <summary>The sheet's formulas compiled again and recalculated (WorksheetCore, after the engine's Reset): Rebuild.</summary>
+        void kl() => Rebuild();
+        /// <summary>The sheet's defined names, whose cached results WorksheetImpl clears (NameTable.ClearCache).</summary>
+        INameCollection NameTable => Names;
+        /// <summary>The sheet has formulas that can spill (dynamic arrays): the spill store keeps its spill cells only then (SpillManager, ReferenceRange).</summary>
+        bool dx { get; }
     }
 
     /// <summary>
@@ -605,5 +631,12 @@ namespace GrapeCity.Documents.Excel
     {
         public char[] l => this.FormulaChars;
         public FormulaToken m => this.RootNode;
+    }
+
+    /// <summary>The spill store under the letters a reference's columns read it by (ReferenceRange): d brings the spills up to date (Refresh), r they reach past the sheet's columns (HasOverflow).</summary>
+    internal partial class SpillManager
+    {
+        public void d() => this.Refresh();
+        public bool r => this.HasOverflow;
     }
 }
