@@ -2090,7 +2090,7 @@ namespace GrapeCity.Documents.Excel
 
         NumberFormatProvider Drawing.IDrawingHost.GetNumberCache()
         {
-            return Workbook.NumberCache;
+            return this.CoreHost.GetNumberCache();
         }
 
         Drawing.IDrawingObject Drawing.IDrawingHost.DrawingObject
@@ -2135,6 +2135,26 @@ namespace GrapeCity.Documents.Excel
         Drawing.IShapeAdapter Drawing.IDrawingHost.ShapeAdapter
         {
             get { return this.CoreHost.ShapeAdapter; }
+        }
+
+        FormulaLink Drawing.IDrawingHost.aho(string formula, int row, int column, bool r1c1, bool local)
+        {
+            return this.CoreHost.aho(formula, row, column, r1c1, local);
+        }
+
+        void Drawing.IDrawingHost.ahp(FormulaLink link)
+        {
+            this.CoreHost.ahp(link);
+        }
+
+        string Drawing.IDrawingHost.ahq(FormulaBase formula, int row, int column, bool? explicitSheetName, bool local)
+        {
+            return this.CoreHost.ahq(formula, row, column, explicitSheetName, local);
+        }
+
+        object Drawing.IDrawingHost.sp(string formula, int row, int column, bool r1c1, bool array)
+        {
+            return this.CoreHost.sp(formula, row, column, r1c1, array);
         }
 
         Drawing.IItemSource Drawing.IDrawingHost.ItemSource

@@ -42,10 +42,10 @@ namespace GrapeCity.Documents.Excel
             get { return this.Tag2; }
         }
 
-        /// <summary>The number formats of the workbook, as the public sheet gives them.</summary>
+        /// <summary>The number formats of the workbook's culture (its separators and currency).</summary>
         NumberFormatProvider IDrawingHost.GetNumberCache()
         {
-            return ((IDrawingHost)this.Tag2).GetNumberCache();
+            return this.Book.Culture.i;
         }
 
         int IDrawingHost.ahw(double position, RenderTarget kind, out double offset)
@@ -140,6 +140,39 @@ namespace GrapeCity.Documents.Excel
         DrawingLayout IDrawingAnchor.Layout
         {
             get { return this.Pictures; }
+        }
+
+        /// <summary>
+        /// A formula kept outside the cells (a chart series', a linked picture's) parsed at a cell of
+        /// this sheet by the sheet's formula context: a link that hears of recalculations of the
+        /// cells it reads (text that does not parse: a link whose formula is an error).
+        /// </summary>
+        FormulaLink IDrawingHost.aho(string formula, int row, int column, bool r1c1, bool local)
+        {
+            WorkbookContext3 context = this.Formulas as WorkbookContext3;
+            return context != null ? context.CreateLink(formula, row, column, r1c1, local) : new FormulaLink(new FormulaBase(formula), this);
+        }
+
+        /// <summary>A link made by aho no longer hears of recalculations.</summary>
+        void IDrawingHost.ahp(FormulaLink link)
+        {
+            WorkbookContext3 context = this.Formulas as WorkbookContext3;
+            if (context != null)
+            {
+                context.ReleaseLink(link);
+            }
+        }
+
+        /// <summary>A link's formula as text at a cell of this sheet (the sheet's name written when asked).</summary>
+        string IDrawingHost.ahq(FormulaBase formula, int row, int column, bool? explicitSheetName, bool local)
+        {
+            return formula.nq(this.ChartObjects, row, column, false, OutputFormat.General, false, explicitSheetName == true, local, false);
+        }
+
+        /// <summary>A formula parsed at a cell of this sheet, as a series reads its parts: the link's formula.</summary>
+        object IDrawingHost.sp(string formula, int row, int column, bool r1c1, bool array)
+        {
+            return ((IDrawingHost)this).aho(formula, row, column, r1c1, false).gp;
         }
 
         /// <summary>The sheet's embedded objects, which the shapes find by id (ShapeLocator).</summary>
