@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel
         else if ((int)serialNumber == 0)
           return 1;
 
-        var date = DateConverter.a(serialNumber);
+        var date = OleDateConverter.ToDateTimeRounded(serialNumber);
         return date.Month;
       }
       catch
@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel
           return 1900;
         }
 
-        var date = DateConverter.a(serialNumber);
+        var date = OleDateConverter.ToDateTimeRounded(serialNumber);
 
         return date.Year;
       }
@@ -169,7 +169,7 @@ namespace GrapeCity.Documents.Excel
     {
       try
       {
-        var date = DateConverter.a(serial);
+        var date = OleDateConverter.ToDateTimeRounded(serial);
         // Day 0 plus two months is answered as serial 60, which the converter cannot produce.
         if ((int)serial == 0 && (int)months == 2)
         {
@@ -221,7 +221,7 @@ namespace GrapeCity.Documents.Excel
         {
           return 29;
         }
-        var date = DateConverter.a(serial);
+        var date = OleDateConverter.ToDateTimeRounded(serial);
         return date.Day;
       }
       catch

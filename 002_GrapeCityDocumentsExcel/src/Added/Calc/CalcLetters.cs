@@ -110,6 +110,8 @@ namespace GrapeCity.Documents.Excel
         INameCollection NameTable => Names;
         /// <summary>The workbook's defined names as the table reader lists them.</summary>
         INameCollection AllNames => Names;
+        /// <summary>The workbook's sheet of that name (null when none), as the reference functions look a reference's sheet up through the engine (INDIRECT, OFFSET, ROW/COLUMN of another sheet).</summary>
+        IWorksheet3 this[string sheetName] => Host == null || sheetName == null ? null : Host.FindSheet(sheetName, false);
         /// <summary>A template option kept as a workbook-level name ("TemplateOptions.PaginateByPaperSize"), or null.</summary>
         CellFormat5 FindCustomProperty(string name) => FindName(name);
         /// <summary>A template is copying its shapes to the output sheets (SheetTemplateWriter).</summary>
