@@ -143,13 +143,13 @@ namespace GrapeCity.Documents.Excel
 					{
 						result = this.Arguments[this.Arguments.Count - 1].IsArrayLike(includeReferences, includeSingleCell);
 					}
-					else if (this.ArrayMode == ArrayKind.NormalFunc)
+					else if (this.ArrayMode == ArrayKind.Single)
 					{
 						result = base.IsArrayLike(includeReferences, includeSingleCell);
 					}
 					else
 					{
-						result = (ValueKindExtensions.IsSingleValue(this.ValueType) || (this.Signature != LookupResultMode.Normal && this.ArrayMode == ArrayKind.StrongArray));
+						result = (ValueKindExtensions.IsSingleValue(this.ValueType) || (this.Signature != LookupResultMode.None && this.ArrayMode == ArrayKind.StrongArray));
 					}
 				}
 			}

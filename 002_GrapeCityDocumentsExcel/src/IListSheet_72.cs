@@ -1393,7 +1393,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Sheets can be looked up by position or by name; Count bounds the integer indexer.
     /// </summary>
-    internal interface ISheetCollection : IEnumerable<IWorksheet3>
+    internal partial interface ISheetCollection : IEnumerable<IWorksheet3>
     {
         int IndexOfSheet(IWorksheet3 a);
         bool ContainsSheet(IWorksheet3 a);

@@ -26,5 +26,12 @@ namespace GrapeCity.Documents.Excel
     /// The clone keeps Index but not Flag, so a cloned token always starts with Flag false.
     /// </summary>
     public override FormulaToken Clone() => (FormulaToken) new IndexedToken(this.Index);
+
+    /// <summary>
+    /// The token stands in a compiled formula's tree for the Index-th name entry of its snapshot;
+    /// that tree is evaluated, never written back as text (the formula's text comes from its parsed
+    /// tree), so the token writes the entry slot it stands for.
+    /// </summary>
+    public override void Write(FormulaWriter writer, ParsedFormula formula) => writer.e("#" + this.Index.ToString(System.Globalization.CultureInfo.InvariantCulture));
   }
 }

@@ -641,4 +641,11 @@ namespace GrapeCity.Documents.Excel
         public void d() => this.Refresh();
         public bool r => this.HasOverflow;
     }
+
+    /// <summary>The workbook's sheets under the letters SHEET and SHEETS read them by: d the count, eq a sheet's position.</summary>
+    internal partial interface ISheetCollection
+    {
+        int d => Count;
+        int eq(IWorksheet3 sheet) => IndexOfSheet(sheet);
+    }
 }
