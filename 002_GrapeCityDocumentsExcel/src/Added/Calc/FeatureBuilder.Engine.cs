@@ -11,8 +11,9 @@ namespace GrapeCity.Documents.Excel
     /// names are guesses; each member does what its callers' workflow asks of it (SpreadsheetDocument:
     /// IsSaved reads IsCalculating, DeferUpdateDirtyState ShowProgress, EnableCalculation IsEnabled,
     /// Initialize/Restore BeginCalc/EndCalc, a sheet inserted SetFunctionName(index, name), a sheet
-    /// removed RegisterFunction(name, index), SetReadOnly SetBlocking, FlushPendingUpdates Suspend,
-    /// the external links Resume/GetSegments/GetDependencyMap/MarkDirty, Validate Flush/Cancel,
+    /// removed RegisterFunction(name, index), Calculate/RecalculateDirty (SetReadOnly) SetBlocking(full),
+    /// FlushPendingUpdates Suspend, the external links Resume (every name resolved)/GetSegments/
+    /// GetDependencyMap/MarkDirty, Validate Flush/Cancel,
     /// WaitForCalculationToFinish Invalidate). The workbook's model (WorksheetCore) makes the engine
     /// through its ICalcEngineProvider (FeatureFactory) on first use of its Names and hands itself
     /// over as Host; each sheet asks the engine for its formula context (GetFormulaContext).
@@ -38,7 +39,7 @@ namespace GrapeCity.Documents.Excel
         private bool deferred;
         private bool useCache = true;
         private bool allowVolatile = true;
-        private bool blocking;
+        private bool fullPass;
         private bool cancelled;
         private bool calcFlagsOff;
         private int maxDepth = 100;
@@ -146,7 +147,7 @@ namespace GrapeCity.Documents.Excel
             set { this.iterateFlag = value; }
         }
 
-        /// <summary>Calculation is suspended (Suspend/Resume, the BeginScope scopes).</summary>
+        /// <summary>Calculation is held back by open BeginScope scopes.</summary>
         public bool IsPaused => this.suspendCount > 0;
 
         /// <summary>The iteration count (calcPr iterateCount).</summary>
@@ -201,8 +202,8 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The pending asynchronous results were cancelled (Cancel) and not recalculated since.</summary>
         public bool IsCancelled => this.cancelled;
 
-        /// <summary>The workbook is read-only to calculation (SetBlocking).</summary>
-        public bool IsFrozen => this.blocking;
+        /// <summary>A full recalculation of the workbook is running (the spill store then takes each result's area as it is).</summary>
+        public bool IsFrozen => this.fullPass;
 
         /// <summary>Nothing waits: no changed cells, no asynchronous results queued.</summary>
         public bool IsSynced => !this.IsDirty && (this.pending == null || !this.pending.IsPending);
@@ -262,12 +263,15 @@ namespace GrapeCity.Documents.Excel
             }
             this.watch.Restart();
             Interlocked.Increment(ref this.calcDepth);
+            bool outerFull = this.fullPass;
+            this.fullPass = full || outerFull;
             try
             {
                 this.ai(changed, null, full, notify);
             }
             finally
             {
+                this.fullPass = outerFull;
                 Interlocked.Decrement(ref this.calcDepth);
                 this.watch.Stop();
                 this.elapsed = this.watch.Elapsed.TotalSeconds;
@@ -959,10 +963,10 @@ namespace GrapeCity.Documents.Excel
             this.GetCellText(position, out text);
         }
 
-        /// <summary>Flushes the changed cells: they are recalculated now unless calculation is off, suspended, deferred or frozen.</summary>
+        /// <summary>Flushes the changed cells: they are recalculated now unless calculation is off, manual, suspended, deferred or a load is running.</summary>
         public void Flush()
         {
-            if (!this.enabled || !this.autoCalc || this.deferred || this.blocking || this.calcFlagsOff || this.suspendCount > 0 || this.loadDepth > 0)
+            if (!this.enabled || !this.autoCalc || this.deferred || this.calcFlagsOff || this.suspendCount > 0 || this.loadDepth > 0)
             {
                 return;
             }
@@ -984,33 +988,70 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Whether the calculation is complete: no circular mode met and nothing waiting (the
-        /// workbook writes iterative calculation as done only then).
+        /// Whether the calculation has not settled: a circular reference was met (iterative cells)
+        /// or changed cells wait. Workbook.Save recalculates the whole workbook first when it has
+        /// not and iterative calculation is on (the first commit's name reads the other way).
         /// </summary>
         public bool IsComplete()
         {
-            return !this.HasErrors && this.IsSynced;
+            return this.HasErrors || this.IsDirty;
         }
 
-        /// <summary>The workbook is read-only to calculation (SetReadOnly); released, the changes made meanwhile recalculate.</summary>
+        /// <summary>
+        /// The workbook recalculates (the document's SetReadOnly): every formula with true
+        /// (Workbook.Calculate, and Save with iteration), the changed cells with false
+        /// (Workbook.RecalculateDirty); an explicit request runs with manual calculation too.
+        /// </summary>
         public void SetBlocking(bool blocking)
         {
-            this.blocking = blocking;
-            if (!blocking)
+            if (!this.enabled)
             {
-                this.Flush();
+                return;
+            }
+            this.at(blocking, true);
+        }
+
+        /// <summary>
+        /// The pending updates are flushed (the document's FlushPendingUpdates): what changed is
+        /// recalculated now, even inside open scopes, when calculation is on.
+        /// </summary>
+        public void Suspend()
+        {
+            if (this.enabled && this.IsDirty)
+            {
+                this.at(false, true);
             }
         }
 
-        /// <summary>Calculation waits (FlushPendingUpdates; scopes nest): queued results and changed cells are held until Resume.</summary>
-        public void Suspend()
+        /// <summary>
+        /// Every defined name is resolved (parsed from its text, the workbook's and each sheet's),
+        /// as the loader does before it collects the names' external references (GetSegments,
+        /// GetDependencyMap). A name whose text does not parse stays unparsed.
+        /// </summary>
+        public void Resume()
+        {
+            foreach (CellFormat5 entry in this.Names)
+            {
+                this.ParsedName(entry);
+            }
+            this.ForEachSheetNames(names =>
+            {
+                foreach (CellFormat5 entry in names)
+                {
+                    this.ParsedName(entry);
+                }
+            });
+        }
+
+        /// <summary>A scope holds calculation back (scopes nest); queued results wait too.</summary>
+        private void EnterSuspend()
         {
             this.suspendCount++;
             this.Pending.Suspend(false);
         }
 
-        /// <summary>The Suspend this matches ends; the outermost one recalculates what changed.</summary>
-        public void Resume()
+        /// <summary>The scope EnterSuspend opened ends; the outermost one recalculates what changed.</summary>
+        private void ExitSuspend()
         {
             if (this.suspendCount == 0)
             {
@@ -1335,7 +1376,7 @@ namespace GrapeCity.Documents.Excel
                 engine.EnterConcurrent(exclusive);
                 if (suspend)
                 {
-                    engine.Suspend();
+                    engine.EnterSuspend();
                 }
             }
 
@@ -1349,7 +1390,7 @@ namespace GrapeCity.Documents.Excel
                 this.engine = null;
                 if (this.suspend)
                 {
-                    owner.Resume();
+                    owner.ExitSuspend();
                 }
                 owner.ExitConcurrent();
             }

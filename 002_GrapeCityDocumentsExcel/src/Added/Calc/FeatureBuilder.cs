@@ -11,15 +11,10 @@ namespace GrapeCity.Documents.Excel
     /// count of operations running at once (am, ControllerLocker, EnterConcurrent/ExitConcurrent,
     /// MonitorScope), the nesting of cell evaluations and the mode a circular reference leaves
     /// (h, i, jlr; Formula2.Calculate), and the recalculation of changed cells sheet by sheet (ai;
-    /// CalcScheduler). The ICalcEngine members are not written yet; their first-commit names are
-    /// guesses the callers contradict, so they are to be written from the workflows that call them
-    /// (SpreadsheetDocument: IsSaved reads IsCalculating, DeferUpdateDirtyState ShowProgress,
-    /// EnableCalculation IsEnabled, Initialize/Restore call BeginCalc/EndCalc, CreateSheet and
-    /// AddSheet call SetFunctionName(index, name) for a sheet inserted, RemoveSheet calls
-    /// RegisterFunction(name, index) for a sheet removed, SetReadOnly calls SetBlocking (Workbook.
-    /// Calculate calls SetReadOnly(true)), FlushPendingUpdates Suspend; the letters by position
-    /// are in CalcLetters.cs), with the sheet's formula context (WorkbookContext3, IFormulaContext)
-    /// that ai hands each sheet's changed ranges to.
+    /// CalcScheduler). ICalcEngine itself is implemented in FeatureBuilder.Engine.cs, written from the
+    /// workflows that call it (its first-commit member names are guesses the callers contradict),
+    /// with the sheet's formula context (WorkbookContext3, IFormulaContext) that ai hands each
+    /// sheet's changed ranges to.
     /// </summary>
     internal partial class FeatureBuilder
     {
