@@ -11,6 +11,14 @@ namespace GrapeCity.Documents.Excel
     internal interface IWorksheet2
     {
         Worksheet4 ChartObjects { get; }
+        IFormulaContext Formulas { get; }
+        object Tag2 { get; set; }
+        LegacyCommentsSheet CellComments { get; }
+        double ColumnOffsetPoints { get; set; }
+        double DefaultRowHeight4 { get; set; }
+        int? DefaultRowHeight2 { get; set; }
+        int? ForcedColumns { get; set; }
+        CalcOperand Selection2 { get; set; }
         SheetLayoutEngine PageSetup { get; }
         bool TryGetCellText(string a, object b, out string c);
         ISheet Rows { get; }

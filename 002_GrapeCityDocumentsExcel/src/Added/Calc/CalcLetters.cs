@@ -581,6 +581,8 @@ namespace GrapeCity.Documents.Excel
         INameCollection NameTable => Names;
         /// <summary>The sheet has formulas that can spill (dynamic arrays): the spill store keeps its spill cells only then (SpillManager, ReferenceRange).</summary>
         bool dx { get; }
+        /// <summary>The formula id of a shared formula of the file by its shared index (-1 when none); with the flag the cell that asks takes it (the xlsx and JSON sheet readers).</summary>
+        int ke(int sharedIndex, bool flag);
     }
 
     /// <summary>

@@ -24,9 +24,6 @@ namespace GrapeCity.Documents.Excel
     {
         private GrapeCity.Documents.Excel.CalcScheduler pending;
         private readonly Dictionary<IWorksheet3, CalcOperand> dirtyCells = new Dictionary<IWorksheet3, CalcOperand>();
-        private readonly List<string> texts = new List<string>();
-        private readonly Dictionary<string, int> textIndexes = new Dictionary<string, int>(StringComparer.Ordinal);
-        private readonly List<object> constants = new List<object>();
         private readonly List<ITableReference> formulas = new List<ITableReference>();
         private readonly Dictionary<StringPairKey, int> formulaIndexes = new Dictionary<StringPairKey, int>();
         private readonly Dictionary<string, string> aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -533,61 +530,36 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The index of a text in the engine's text table (added when new): the external links'
-        /// cached texts and the cells' formula texts are kept by index.
+        /// The index of a text in the workbook's shared strings (the table the cells' text ids
+        /// index: WorksheetCore.Calculation, the document's FormulaContext), added when new: a
+        /// formula's text result and an external link's cached text are kept by that index, as
+        /// shared-string cells are.
         /// </summary>
         public int GetFunctionId(string name)
         {
-            if (name == null)
+            if (name == null || this.host == null)
             {
                 return -1;
             }
-            lock (this.texts)
-            {
-                int index;
-                if (!this.textIndexes.TryGetValue(name, out index))
-                {
-                    index = this.texts.Count;
-                    this.texts.Add(name);
-                    this.textIndexes.Add(name, index);
-                }
-                return index;
-            }
+            return this.host.Calculation.i(name, false, false);
         }
 
-        /// <summary>The text at an index of the engine's text table (null outside it).</summary>
+        /// <summary>The text at an index of the workbook's shared strings (null outside it).</summary>
         public string GetFunctionName(int id)
         {
-            lock (this.texts)
-            {
-                return id >= 0 && id < this.texts.Count ? this.texts[id] : null;
-            }
+            return this.host == null ? null : this.host.Calculation.e(id);
         }
 
-        /// <summary>The object at an index of the engine's object table (a cell's user-defined value).</summary>
+        /// <summary>The object at an index of the workbook's object table (a cell's user-defined value: WorksheetCore.Fonts, da).</summary>
         public object GetConstant(int id)
         {
-            lock (this.constants)
-            {
-                return id >= 0 && id < this.constants.Count ? this.constants[id] : null;
-            }
+            return this.host == null ? null : this.host.da.b(id);
         }
 
-        /// <summary>The index of an object in the engine's object table, added when new (GetConstant reads it back).</summary>
+        /// <summary>The index of an object in the workbook's object table, added when new with one more use (GetConstant reads it back).</summary>
         public int CountMatches(object value)
         {
-            lock (this.constants)
-            {
-                for (int i = 0; i < this.constants.Count; i++)
-                {
-                    if (ReferenceEquals(this.constants[i], value) || (value != null && value.Equals(this.constants[i])))
-                    {
-                        return i;
-                    }
-                }
-                this.constants.Add(value);
-                return this.constants.Count - 1;
-            }
+            return this.host == null ? -1 : this.host.da.g(value, 1);
         }
 
         /// <summary>The grouping of a table source's rows and headers (the source's own grouper when it has one).</summary>

@@ -37,6 +37,24 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public CalcOptions jlr;
 
+        private xl templateState;
+
+        /// <summary>
+        /// The template data and evaluation state of this workbook (TemplateContext.DataSource),
+        /// made on first use; the template export resets it (k, s) before a run.
+        /// </summary>
+        public xl ap
+        {
+            get
+            {
+                if (this.templateState == null)
+                {
+                    this.templateState = new xl();
+                }
+                return this.templateState;
+            }
+        }
+
         /// <summary>The workbook the engine calculates (ParseState's workbook, the sheets by ei.cy).</summary>
         public IWorkbookModel2 ei
         {

@@ -49,6 +49,7 @@ namespace GrapeCity.Documents.Excel
         private bool inArray;
         private string sheetName;
         private readonly List<FormulaLink> links = new List<FormulaLink>();
+        private readonly Dictionary<int, int> sharedFormulas = new Dictionary<int, int>();
 
         public WorkbookContext3(FeatureBuilder engine, IWorksheet3 sheet)
         {
@@ -1351,6 +1352,30 @@ namespace GrapeCity.Documents.Excel
                 this.dirty.n(cells);
                 this.Commit();
             }
+        }
+
+        /// <summary>
+        /// The shared formula of the file with that shared index is the formula of that id (the
+        /// sheet reader registers the shared formula's first cell, then keeps its id here).
+        /// </summary>
+        public void SetSharedFormula(int sharedIndex, int id)
+        {
+            this.sharedFormulas[sharedIndex] = id;
+        }
+
+        /// <summary>The id of the shared formula with that index (-1 when none); with the flag the asking cell takes it (one more use).</summary>
+        public int ke(int sharedIndex, bool flag)
+        {
+            int id;
+            if (!this.sharedFormulas.TryGetValue(sharedIndex, out id))
+            {
+                return -1;
+            }
+            if (flag)
+            {
+                this.ShiftIndex(id, true);
+            }
+            return id;
         }
 
         /// <summary>
