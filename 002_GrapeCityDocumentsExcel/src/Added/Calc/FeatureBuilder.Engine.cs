@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
         private bool useCache = true;
         private bool allowVolatile = true;
         private bool fullPass;
-        private bool cancelled;
+        private int updateDepth;
         private bool calcFlagsOff;
         private int maxDepth = 100;
         private double tolerance = 0.001;
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
                 this.autoCalc = value;
                 if (value)
                 {
-                    this.Flush();
+                    this.RecalculatePending();
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel
                     this.deferred = value;
                     if (!value)
                     {
-                        this.Flush();
+                        this.RecalculatePending();
                     }
                 }
             }
@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel
                     this.enabled = value;
                     if (value)
                     {
-                        this.Flush();
+                        this.RecalculatePending();
                     }
                 }
             }
@@ -196,8 +196,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Operations are running on the engine (MonitorScope).</summary>
         public bool IsBusy => this.ConcurrentCount > 0;
 
-        /// <summary>The pending asynchronous results were cancelled (Cancel) and not recalculated since.</summary>
-        public bool IsCancelled => this.cancelled;
+        /// <summary>
+        /// A cell met while it is still being calculated is marked circular (SpillManager, when
+        /// iteration is off): so while calculation is on.
+        /// </summary>
+        public bool IsCancelled => this.enabled;
 
         /// <summary>A full recalculation of the workbook is running (the spill store then takes each result's area as it is).</summary>
         public bool IsFrozen => this.fullPass;
@@ -221,7 +224,6 @@ namespace GrapeCity.Documents.Excel
                 this.pending.Resume();
             }
             this.jlr = CalcOptions.None;
-            this.cancelled = false;
             this.tracked.Clear();
             this.Names.Refresh();
         }
@@ -273,7 +275,6 @@ namespace GrapeCity.Documents.Excel
                 this.watch.Stop();
                 this.elapsed = this.watch.Elapsed.TotalSeconds;
             }
-            this.cancelled = false;
         }
 
         /// <summary>Takes the changed cells out of the engine, sheet by sheet.</summary>
@@ -622,7 +623,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (this.loadDepth > 0 && --this.loadDepth == 0)
             {
-                this.Flush();
+                this.RecalculatePending();
             }
         }
 
@@ -767,7 +768,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.AddDirty(item.Key, item.Value);
             }
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>A value is an error: a CalcError, or a result that holds one.</summary>
@@ -935,10 +936,10 @@ namespace GrapeCity.Documents.Excel
             this.GetCellText(position, out text);
         }
 
-        /// <summary>Flushes the changed cells: they are recalculated now unless calculation is off, manual, suspended, deferred or a load is running.</summary>
-        public void Flush()
+        /// <summary>The changed cells are recalculated now unless calculation is off, manual, suspended, deferred, held by an update (Flush/Cancel) or a load is running.</summary>
+        private void RecalculatePending()
         {
-            if (!this.enabled || !this.autoCalc || this.deferred || this.calcFlagsOff || this.suspendCount > 0 || this.loadDepth > 0)
+            if (!this.enabled || !this.autoCalc || this.deferred || this.calcFlagsOff || this.suspendCount > 0 || this.loadDepth > 0 || this.updateDepth > 0)
             {
                 return;
             }
@@ -948,15 +949,22 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        /// <summary>The queued asynchronous results are dropped (Validate's finally).</summary>
+        /// <summary>
+        /// An update of the workbook begins (the document's Validate: the shapes check their
+        /// formulas): changed cells wait until the matching Cancel. Updates nest.
+        /// </summary>
+        public void Flush()
+        {
+            this.updateDepth++;
+        }
+
+        /// <summary>The update Flush began ends; the outermost one recalculates what changed meanwhile.</summary>
         public void Cancel()
         {
-            if (this.pending != null)
+            if (this.updateDepth > 0 && --this.updateDepth == 0)
             {
-                this.pending.Suspend(true);
-                this.pending.Resume();
+                this.RecalculatePending();
             }
-            this.cancelled = true;
         }
 
         /// <summary>
@@ -1033,7 +1041,7 @@ namespace GrapeCity.Documents.Excel
             this.Pending.Resume();
             if (this.suspendCount == 0)
             {
-                this.Flush();
+                this.RecalculatePending();
             }
         }
 
@@ -1086,7 +1094,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The engine stops: queued results are dropped and nothing waits any more.</summary>
         public void Shutdown()
         {
-            this.Cancel();
+            if (this.pending != null)
+            {
+                this.pending.Suspend(true);
+                this.pending.Resume();
+            }
             lock (this.dirtyCells)
             {
                 this.dirtyCells.Clear();
@@ -1210,7 +1222,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             this.ClearCache();
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>
@@ -1286,8 +1298,7 @@ namespace GrapeCity.Documents.Excel
             IChartHost calculation = item as IChartHost;
             if (calculation != null)
             {
-                this.cancelled = false;
-                this.Pending.Add(calculation);
+                    this.Pending.Add(calculation);
             }
             else if (item != null)
             {
@@ -1312,7 +1323,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.pending.WaitForIdle();
             }
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>
@@ -1330,7 +1341,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    this.Flush();
+                    this.RecalculatePending();
                 }
             }
         }
