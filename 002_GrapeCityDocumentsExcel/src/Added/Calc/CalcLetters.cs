@@ -110,6 +110,8 @@ namespace GrapeCity.Documents.Excel
         INameCollection NameTable => Names;
         /// <summary>The workbook's defined names as the table reader lists them.</summary>
         INameCollection AllNames => Names;
+        /// <summary>The workbook's sheet of that name (null when none), as the reference functions look a reference's sheet up through the engine (INDIRECT, OFFSET, ROW/COLUMN of another sheet).</summary>
+        IWorksheet3 this[string sheetName] => Host == null || sheetName == null ? null : Host.FindSheet(sheetName, false);
         /// <summary>A template option kept as a workbook-level name ("TemplateOptions.PaginateByPaperSize"), or null.</summary>
         CellFormat5 FindCustomProperty(string name) => FindName(name);
         /// <summary>A template is copying its shapes to the output sheets (SheetTemplateWriter).</summary>
@@ -579,6 +581,8 @@ namespace GrapeCity.Documents.Excel
         INameCollection NameTable => Names;
         /// <summary>The sheet has formulas that can spill (dynamic arrays): the spill store keeps its spill cells only then (SpillManager, ReferenceRange).</summary>
         bool dx { get; }
+        /// <summary>The formula id of a shared formula of the file by its shared index (-1 when none); with the flag the cell that asks takes it (the xlsx and JSON sheet readers).</summary>
+        int ke(int sharedIndex, bool flag);
     }
 
     /// <summary>
@@ -638,5 +642,12 @@ namespace GrapeCity.Documents.Excel
     {
         public void d() => this.Refresh();
         public bool r => this.HasOverflow;
+    }
+
+    /// <summary>The workbook's sheets under the letters SHEET and SHEETS read them by: d the count, eq a sheet's position.</summary>
+    internal partial interface ISheetCollection
+    {
+        int d => Count;
+        int eq(IWorksheet3 sheet) => IndexOfSheet(sheet);
     }
 }
