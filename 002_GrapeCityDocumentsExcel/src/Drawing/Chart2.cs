@@ -871,7 +871,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			get
 			{
 				// Built from the sheet name, a space, and the shape name.
-				return this.container.Sheet.Name + " " + this.container.Name;
+				return this.container.Worksheet.Name + " " + this.container.Name;
 			}
 		}
 
@@ -2296,7 +2296,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		private bool HasDateCategories(AxisGroup axisGroup)
 		{
 			SeriesFormulas seriesItem = this.seriesCollection.GetSeriesAt(0, new AxisGroup?(axisGroup));
-			return seriesItem != null && seriesItem.XValues != null && ChartConverter.AreDateValues(this.container.Sheet, seriesItem.XValues, this.IsUpdateEnabled);
+			return seriesItem != null && seriesItem.XValues != null && ChartConverter.AreDateValues(this.container.Worksheet, seriesItem.XValues, this.IsUpdateEnabled);
 		}
 
 		/// <summary>
@@ -2865,7 +2865,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			anchors.AddRange(userShapes.Shapes.AbsoluteAnchors);
 			foreach (DrawingAnchor anchor in anchors)
 			{
-				Shape2 shape = AnchorFlagsConverter.CreateShape(this.container.Sheet, anchor, this);
+				Shape2 shape = AnchorFlagsConverter.CreateShape(this.container.Worksheet, anchor, this);
 				if (shape != null)
 				{
 					shape.IsUserShape = true;
@@ -3122,7 +3122,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				return ColorValue.FromRgb(color.Value);
 			}
-			IDrawingHost host = this.container.Sheet as IDrawingHost;
+			IDrawingHost host = this.container.Worksheet;
 			if (host != null)
 			{
 				return host.GetThemeColor(color);
@@ -3132,7 +3132,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
 		public string GetThemeFontName(ThemeFont font)
 		{
-			IDrawingHost host = this.container.Sheet as IDrawingHost;
+			IDrawingHost host = this.container.Worksheet;
 			if (host != null)
 			{
 				return host.GetThemeFontName(font);
@@ -3142,7 +3142,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
 		public ThemeSchemeInfo GetThemeScheme()
 		{
-			IDrawingHost host = this.container.Sheet as IDrawingHost;
+			IDrawingHost host = this.container.Worksheet;
 			if (host != null)
 			{
 				return host.GetThemeScheme();
