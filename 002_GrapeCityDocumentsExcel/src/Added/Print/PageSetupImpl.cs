@@ -286,13 +286,129 @@ namespace GrapeCity.Documents.Excel
 
         public bool AlignMarginsHeaderFooter { get; set; } = true;
 
-        public string PrintArea { get; set; }
+        private string printArea;
+        private string printTitleRows;
+        private string printTitleColumns;
 
-        /// <summary>The rows printed at the top of every page, such as "$1:$6".</summary>
-        public string PrintTitleRows { get; set; }
+        /// <summary>
+        /// The range printed, such as "$A$1:$D$20"; until it is set, the sheet's defined name
+        /// Print_Area (what a loaded file brought).
+        /// </summary>
+        public string PrintArea
+        {
+            get { return this.printArea ?? this.FromDefinedName("_xlnm.Print_Area", null); }
+            set { this.printArea = value; }
+        }
 
-        /// <summary>The columns printed at the left of every page, such as "$A:$B".</summary>
-        public string PrintTitleColumns { get; set; }
+        /// <summary>
+        /// The rows printed at the top of every page, such as "$1:$6"; until they are set, the row
+        /// part of the sheet's defined name Print_Titles.
+        /// </summary>
+        public string PrintTitleRows
+        {
+            get { return this.printTitleRows ?? this.FromDefinedName("_xlnm.Print_Titles", true); }
+            set { this.printTitleRows = value; }
+        }
+
+        /// <summary>
+        /// The columns printed at the left of every page, such as "$A:$B"; until they are set, the
+        /// column part of the sheet's defined name Print_Titles.
+        /// </summary>
+        public string PrintTitleColumns
+        {
+            get { return this.printTitleColumns ?? this.FromDefinedName("_xlnm.Print_Titles", false); }
+            set { this.printTitleColumns = value; }
+        }
+
+        /// <summary>
+        /// The areas of a sheet-level defined name without their sheet names: all of them (rows
+        /// null), only the whole-row areas ("$1:$6", rows true) or only the whole-column areas
+        /// ("$A:$B", rows false); null when the sheet has no such name or area.
+        /// </summary>
+        private string FromDefinedName(string name, bool? rows)
+        {
+            CellFormat5 defined = (this.sheet as Worksheet2)?.Formulas?.ex(name);
+            return SelectAreas(defined?.Text, rows);
+        }
+
+        /// <summary>
+        /// The areas of a name's formula (=Sheet1!$1:$2,Sheet1!$A:$B) without sheet names, joined
+        /// by commas: all of them, or only the whole rows or whole columns.
+        /// </summary>
+        internal static string SelectAreas(string formula, bool? rows)
+        {
+            if (string.IsNullOrWhiteSpace(formula))
+            {
+                return null;
+            }
+            string text = formula.Trim();
+            if (text.StartsWith("=", StringComparison.Ordinal))
+            {
+                text = text.Substring(1);
+            }
+            System.Collections.Generic.List<string> areas = new System.Collections.Generic.List<string>();
+            foreach (string part in SplitAreas(text))
+            {
+                string area = part.Trim();
+                int bang = area.LastIndexOf('!');
+                if (bang >= 0)
+                {
+                    area = area.Substring(bang + 1);
+                }
+                if (area.Length == 0)
+                {
+                    continue;
+                }
+                if (rows.HasValue && IsWholeLines(area, rows.Value) == false)
+                {
+                    continue;
+                }
+                areas.Add(area);
+            }
+            return areas.Count > 0 ? string.Join(",", areas) : null;
+        }
+
+        /// <summary>The areas of a reference list, split at the commas outside quoted sheet names.</summary>
+        private static System.Collections.Generic.IEnumerable<string> SplitAreas(string text)
+        {
+            int start = 0;
+            bool quoted = false;
+            for (int index = 0; index < text.Length; index++)
+            {
+                char c = text[index];
+                if (c == '\'')
+                {
+                    quoted = !quoted;
+                }
+                else if (c == ',' && !quoted)
+                {
+                    yield return text.Substring(start, index - start);
+                    start = index + 1;
+                }
+            }
+            yield return text.Substring(start);
+        }
+
+        /// <summary>Whether an area is whole rows ($1:$6, both ends digits) or whole columns ($A:$B, both ends letters).</summary>
+        private static bool IsWholeLines(string area, bool rows)
+        {
+            string[] ends = area.Replace("$", string.Empty).Split(':');
+            foreach (string end in ends)
+            {
+                if (end.Length == 0)
+                {
+                    return false;
+                }
+                foreach (char c in end)
+                {
+                    if (rows ? !char.IsDigit(c) : !char.IsLetter(c))
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
 
         /// <summary>The rows printed at the bottom of every page.</summary>
         public string PrintTailRows { get; set; }
