@@ -169,7 +169,7 @@ internal static PictureShape CreateWithPlacement(IDrawingHost sheet, string name
 			{
 				// The image type follows the path's extension. PNG is only the default when there
 				// is no path.
-				imageType = LineDashConverter.GetImageTypeFromPath(path);
+				imageType = AnchorFlagsConverter.GetImageType(path);
 				using (Stream stream = provider.OpenStream(path))
 				{
 					this.LoadImage(stream, imageType);

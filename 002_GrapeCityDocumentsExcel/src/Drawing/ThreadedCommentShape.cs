@@ -528,15 +528,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			if (a.b != default)
 			{
-				this.Line.Style = AnchorFlagsConverter.ay(a.b);
+				this.Line.Style = AnchorFlagsConverter.ToLineStyle(a.b);
 			}
 			if (a.a != default)
 			{
-				this.Line.DashStyle = AnchorFlagsConverter.az(a.a);
+				this.Line.DashStyle = AnchorFlagsConverter.ToDashStyle(a.a);
 			}
 			if (a.c > 0)
 			{
-				this.Line.Transparency = AnchorFlagsConverter.bb(a.c);
+				this.Line.Transparency = AnchorFlagsConverter.ToTransparency(a.c);
 			}
 		}
 
@@ -553,7 +553,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			if (this.Line.Transparency > 0.0)
 			{
-				result.c = AnchorFlagsConverter.ba(this.Line.Transparency);
+				result.c = AnchorFlagsConverter.FromTransparency(this.Line.Transparency);
 			}
 			LineFormatImpl lineFormat = this.Line as LineFormatImpl;
 			// When neither dash nor style was set explicitly, the stored values from the cached
@@ -564,11 +564,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			if (lineFormat.IsFlagSet(LinePropertyKind.DashStyle, false))
 			{
-				result.a = AnchorFlagsConverter.aw(this.Line.DashStyle);
+				result.a = AnchorFlagsConverter.FromDashStyle(this.Line.DashStyle);
 			}
 			if (lineFormat.IsFlagSet(LinePropertyKind.Style, false))
 			{
-				result.b = AnchorFlagsConverter.ax(this.Line.Style);
+				result.b = AnchorFlagsConverter.FromLineStyle(this.Line.Style);
 			}
 			return result;
 		}
@@ -616,7 +616,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			if (this.Fill.Transparency > 0.0)
 			{
-				result.af = AnchorFlagsConverter.ba(this.Fill.Transparency);
+				result.af = AnchorFlagsConverter.FromTransparency(this.Fill.Transparency);
 			}
 			return result;
 		}
@@ -626,7 +626,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			// -1 marks no stored transparency.
 			if (a.af != -1)
 			{
-				this.Fill.Transparency = AnchorFlagsConverter.bb(a.af);
+				this.Fill.Transparency = AnchorFlagsConverter.ToTransparency(a.af);
 			}
 		}
 

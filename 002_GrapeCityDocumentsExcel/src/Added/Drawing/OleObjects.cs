@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// drawing host's aai): those written twice for readers that know the x14 namespace
     /// (mc:AlternateContent; d, each with its choice f and fallback g) and the plain ones (c).
     /// </summary>
-    internal class etd
+    internal class etd : IDrawingViewState
     {
         /// <summary>the plain oleObject elements</summary>
         public List<ess> c = new List<ess>();

@@ -1,0 +1,263 @@
+// The picture, shape and serializer code of another version names the drawing model's static
+// converter LineDashConverter; the shape list, the comment shapes and the shape serializer name it
+// AnchorFlagsConverter: one class.
+global using LineDashConverter = GrapeCity.Documents.Excel.Drawing.AnchorFlagsConverter;
+
+using System;
+using System.IO;
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// The drawing model's conversions between the shapes and their file models: the shape an
+    /// anchor of the drawing part holds (CreateShape), how a shape follows its cells and the
+    /// anchor's editAs (bc, bd), the VML line and fill of notes and thread shapes against the line
+    /// format (line style, dash style, opacity and transparency), and the image type of a file
+    /// path or a content type.
+    /// </summary>
+    internal static class AnchorFlagsConverter
+    {
+        /// <summary>
+        /// The shape an anchor of a sheet's (or a chart's) drawing part holds, loaded from it: a
+        /// picture (pic), a group (grpSp), a connector (cxnSp), a chart (graphicFrame), a shape
+        /// (sp), or alternate content, kept as it came (GenericShape). An anchor that holds none of
+        /// them gives null. The shape is made on the sheet (for a chart's user shapes, the sheet the
+        /// chart stands on) and reads the anchor in the workbook's context.
+        /// </summary>
+        internal static Shape2 CreateShape(IDrawingHost sheet, OOModels.DrawingAnchor anchor, Chart2 chart)
+        {
+            if (sheet == null || anchor == null)
+            {
+                return null;
+            }
+            IDrawingAnchor anchorSheet = sheet as IDrawingAnchor;
+            Shape2 shape = null;
+            if (anchor.v != null)
+            {
+                shape = PictureShape.Create(sheet);
+            }
+            else if (anchor.b != null)
+            {
+                shape = new ShapeGroup(sheet);
+            }
+            else if (anchorSheet == null)
+            {
+                // The other kinds are made on a sheet's anchors only.
+                return null;
+            }
+            else if (anchor.e != null)
+            {
+                shape = new ConnectorShape(anchorSheet);
+            }
+            else if (anchor.c != null)
+            {
+                shape = new ChartShape(anchorSheet);
+            }
+            else if (anchor.a != null)
+            {
+                shape = new AutoShapeElement(anchorSheet);
+            }
+            else if (anchor.w != null)
+            {
+                shape = new GenericShape(anchorSheet);
+            }
+            if (shape == null)
+            {
+                return null;
+            }
+            shape.LoadFromModel(anchor, sheet.Workbook);
+            return shape;
+        }
+
+        /// <summary>The anchor's editAs for how a shape follows its cells.</summary>
+        internal static OOModels.EditAsMode bc(Placement placement)
+        {
+            switch (placement)
+            {
+                case Placement.Move:
+                    return OOModels.EditAsMode.oneCell;
+                case Placement.FreeFloating:
+                    return OOModels.EditAsMode.absolute;
+                default:
+                    return OOModels.EditAsMode.twoCell;
+            }
+        }
+
+        /// <summary>How a shape follows its cells, for the anchor's editAs.</summary>
+        internal static Placement bd(OOModels.EditAsMode editAs)
+        {
+            switch (editAs)
+            {
+                case OOModels.EditAsMode.oneCell:
+                    return Placement.Move;
+                case OOModels.EditAsMode.absolute:
+                    return Placement.FreeFloating;
+                default:
+                    return Placement.MoveAndSize;
+            }
+        }
+
+        /// <summary>The line style of a VML stroke's linestyle (the same five, in the same order).</summary>
+        internal static LineStyle ToLineStyle(StrokeDashType style)
+        {
+            switch (style)
+            {
+                case StrokeDashType.thinThin:
+                    return LineStyle.ThinThin;
+                case StrokeDashType.thinThick:
+                    return LineStyle.ThinThick;
+                case StrokeDashType.thickThin:
+                    return LineStyle.ThickThin;
+                case StrokeDashType.thickBetweenThin:
+                    return LineStyle.ThickBetweenThin;
+                default:
+                    return LineStyle.Single;
+            }
+        }
+
+        /// <summary>The VML stroke's linestyle of a line style.</summary>
+        internal static StrokeDashType FromLineStyle(LineStyle style)
+        {
+            switch (style)
+            {
+                case LineStyle.ThinThin:
+                    return StrokeDashType.thinThin;
+                case LineStyle.ThinThick:
+                    return StrokeDashType.thinThick;
+                case LineStyle.ThickThin:
+                    return StrokeDashType.thickThin;
+                case LineStyle.ThickBetweenThin:
+                    return StrokeDashType.thickBetweenThin;
+                default:
+                    return StrokeDashType.single;
+            }
+        }
+
+        /// <summary>
+        /// The dash style of a VML stroke's dashstyle: the short dashes and dots are the system
+        /// dashes (shortdashdotdot, which has none, the long-less DashDotDot); dot is the round dot.
+        /// </summary>
+        internal static LineDashStyle ToDashStyle(FillType2 dash)
+        {
+            switch (dash)
+            {
+                case FillType2.shortdash:
+                    return LineDashStyle.SysDash;
+                case FillType2.shortdot:
+                    return LineDashStyle.SysDot;
+                case FillType2.shortdashdot:
+                    return LineDashStyle.SysDashDot;
+                case FillType2.shortdashdotdot:
+                    return LineDashStyle.DashDotDot;
+                case FillType2.dot:
+                    return LineDashStyle.RoundDot;
+                case FillType2.dash:
+                    return LineDashStyle.Dash;
+                case FillType2.longdash:
+                    return LineDashStyle.LongDash;
+                case FillType2.dashdot:
+                    return LineDashStyle.DashDot;
+                case FillType2.longdashdot:
+                    return LineDashStyle.LongDashDot;
+                case FillType2.longdashdotdot:
+                    return LineDashStyle.LongDashDotDot;
+                default:
+                    return LineDashStyle.Solid;
+            }
+        }
+
+        /// <summary>The VML stroke's dashstyle of a dash style (the square dot as the short dot).</summary>
+        internal static FillType2 FromDashStyle(LineDashStyle dash)
+        {
+            switch (dash)
+            {
+                case LineDashStyle.SquareDot:
+                case LineDashStyle.SysDot:
+                    return FillType2.shortdot;
+                case LineDashStyle.RoundDot:
+                    return FillType2.dot;
+                case LineDashStyle.Dash:
+                    return FillType2.dash;
+                case LineDashStyle.DashDot:
+                    return FillType2.dashdot;
+                case LineDashStyle.DashDotDot:
+                    return FillType2.shortdashdotdot;
+                case LineDashStyle.LongDash:
+                    return FillType2.longdash;
+                case LineDashStyle.LongDashDot:
+                    return FillType2.longdashdot;
+                case LineDashStyle.LongDashDotDot:
+                    return FillType2.longdashdotdot;
+                case LineDashStyle.SysDash:
+                    return FillType2.shortdash;
+                case LineDashStyle.SysDashDot:
+                    return FillType2.shortdashdot;
+                default:
+                    return FillType2.solid;
+            }
+        }
+
+        /// <summary>The transparency (0 opaque .. 1 clear) of a VML opacity (1 opaque .. 0 clear).</summary>
+        internal static double ToTransparency(double opacity)
+        {
+            return Math.Max(0d, Math.Min(1d, 1d - opacity));
+        }
+
+        /// <summary>The VML opacity of a transparency.</summary>
+        internal static double FromTransparency(double transparency)
+        {
+            return Math.Max(0d, Math.Min(1d, 1d - transparency));
+        }
+
+        /// <summary>The image type of a file by its extension; Unknown for another or none.</summary>
+        internal static ImageType GetImageType(string path)
+        {
+            string extension = string.IsNullOrEmpty(path) ? string.Empty : Path.GetExtension(path).TrimStart('.').ToLowerInvariant();
+            switch (extension)
+            {
+                case "png":
+                    return ImageType.PNG;
+                case "jpg":
+                    return ImageType.JPG;
+                case "jpeg":
+                    return ImageType.JPEG;
+                case "gif":
+                    return ImageType.GIF;
+                case "ico":
+                    return ImageType.ICO;
+                case "svg":
+                    return ImageType.SVG;
+                case "emf":
+                    return ImageType.EMF;
+                case "wmf":
+                    return ImageType.WMF;
+                default:
+                    return ImageType.Unknown;
+            }
+        }
+
+        /// <summary>The image type of a content type (image/png, image/svg+xml, image/x-emf ...); Unknown for another.</summary>
+        internal static ImageType ParseImageType(string contentType)
+        {
+            if (string.IsNullOrEmpty(contentType))
+            {
+                return ImageType.Unknown;
+            }
+            string subtype = contentType.Substring(contentType.IndexOf('/') + 1).ToLowerInvariant();
+            if (subtype.StartsWith("x-", StringComparison.Ordinal))
+            {
+                subtype = subtype.Substring(2);
+            }
+            switch (subtype)
+            {
+                case "svg+xml":
+                    return ImageType.SVG;
+                case "vnd.microsoft.icon":
+                case "icon":
+                    return ImageType.ICO;
+                default:
+                    return GetImageType("." + subtype);
+            }
+        }
+    }
+}
