@@ -295,6 +295,12 @@ namespace GrapeCity.Documents.Excel
         {
             int formulaId = Calculator.Compute(formula, new IntPoint(row, column), r1c1, false, !r1c1, false, FormulaKind.General);
             sharedFormulas[sharedIndex] = formulaId;
+            WorkbookContext3 context = Calculator as WorkbookContext3;
+            if (context != null)
+            {
+                // The context answers the other cells of the formula (dl.ke) from its own table.
+                context.SetSharedFormula(sharedIndex, formulaId);
+            }
             ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
         }
 
