@@ -76,6 +76,12 @@ namespace GrapeCity.Documents.Excel
             Model.ac(range, values.Add(value));
         }
 
+        /// <summary>Gives one cell the value (as the sheet readers add a cell's, a row's tag).</summary>
+        public void Add(int row, int column, T value)
+        {
+            Add(new CellRange5(row, column, 1, 1), value);
+        }
+
         /// <summary>Gives the cells of the ranges the value.</summary>
         public void Add(List<CellRange5> ranges, T value)
         {
