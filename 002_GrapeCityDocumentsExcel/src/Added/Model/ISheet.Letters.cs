@@ -17,6 +17,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Sets the size of count rows (columns) from index, in pixels, as the sheet readers give a row's height.</summary>
         void ApplyHeight(int index, int count, double size);
 
+        /// <summary>Hides (or shows) the rows (columns) of the spans, as the sheet readers settle the rows they read.</summary>
+        void SetRangesVisibility(IEnumerable<IndexSpan> spans, bool hidden);
+
         bool an { get; set; }
 
         CellRefSet ao { get; }
