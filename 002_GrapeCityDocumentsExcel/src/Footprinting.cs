@@ -549,6 +549,13 @@ namespace GrapeCity.Documents.Excel
         public bool ShowComments = true;
         public bool ShowObjects = true;
 
+        /// <summary>The top-left cell of the view (Margins) under the name the public sheet sets it by.</summary>
+        public IntPoint TopLeft
+        {
+            get { return this.Margins; }
+            set { this.Margins = value; }
+        }
+
         public IntPoint Margins
         {
             get
@@ -774,6 +781,27 @@ namespace GrapeCity.Documents.Excel
 
         public SelectionType RangeType = SelectionType.MultiRange;
         public CellScope Scope;
+
+        /// <summary>The active cell (ActiveCell) under the name the public sheet sets it by.</summary>
+        public IntPoint SelectedRange
+        {
+            get { return this.ActiveCell; }
+            set { this.ActiveCell = value; }
+        }
+
+        /// <summary>The index of the range that holds the active cell (ActiveIndex), as the public sheet sets it.</summary>
+        public int SelectedCellType
+        {
+            get { return this.ActiveIndex; }
+            set { this.ActiveIndex = value; }
+        }
+
+        /// <summary>The selected ranges (Ranges), as the public sheet reads and sets them.</summary>
+        public List<CellRange5> SelectedRanges
+        {
+            get { return this.Ranges; }
+            set { this.Ranges = value; }
+        }
 
         public Selection2 Clone()
         {
