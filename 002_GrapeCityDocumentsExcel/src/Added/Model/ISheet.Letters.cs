@@ -14,6 +14,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The hidden rows (columns) as a set of spans, which the sheet readers mark (the same set as ao).</summary>
         CellRefSet HiddenRanges { get; }
 
+        /// <summary>The same hidden spans, as the public sheet's paste reads them.</summary>
+        CellRefSet HiddenIndexes => HiddenRanges;
+
         /// <summary>Sets the size of count rows (columns) from index, in pixels, as the sheet readers give a row's height.</summary>
         void ApplyHeight(int index, int count, double size);
 
