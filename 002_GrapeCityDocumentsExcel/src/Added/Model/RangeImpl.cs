@@ -618,6 +618,22 @@ namespace GrapeCity.Documents.Excel
 
         public IRange UsedRange => this.GetUsedRange(UsedRangeType.All);
 
+        /// <summary>Calculates the formula cells of the areas again now, through the sheet's formula context.</summary>
+        public void Calculate()
+        {
+            WorkbookContext3 context = this.Core.Formulas as WorkbookContext3;
+            if (context == null)
+            {
+                return;
+            }
+            CalcOperand cells = new CalcOperand();
+            foreach (CellRange5 area in this.areas)
+            {
+                cells.o(area);
+            }
+            context.r(cells, true, false);
+        }
+
         /// <summary>Marks the formulas of the areas to be calculated again.</summary>
         public void Dirty()
         {
