@@ -3,7 +3,7 @@ using System;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The range's alignment and number format as the print layout reads them (PrintLayoutParts.cs):
+    /// The range's alignment, number format and protection (the print layout reads the first two, PrintLayoutParts.cs):
     /// read from the first cell's format (CellFormat4, as the sheet resolves it), set on every cell of
     /// the areas as a format of that one part (Worksheet2.SetRangesOutline applies only the parts a
     /// format says it sets).
@@ -78,6 +78,53 @@ namespace GrapeCity.Documents.Excel
                 double stored = value < 0 && value >= -90 ? 90 - value : value;
                 this.SetAlignment(AlignmentProperties.TextRotation, a => a.TextRotation = stored);
             }
+        }
+
+        /// <summary>
+        /// Whether the first cell is locked when the sheet is protected (a cell is locked unless its
+        /// format says otherwise); set: every cell of the areas.
+        /// </summary>
+        public bool Locked
+        {
+            get
+            {
+                CellFormat4 format = this.sheet.GetCellFormat(this.Row, this.Column);
+                CellProtection protection = format != null ? format.Protection : default(CellProtection);
+                return (protection.Flags & ProtectionFlags.Locked) == 0 || protection.IsLocked;
+            }
+            set { this.SetProtection(ProtectionFlags.Locked, value); }
+        }
+
+        /// <summary>Whether the first cell's formula is hidden when the sheet is protected; set: every cell of the areas.</summary>
+        public bool FormulaHidden
+        {
+            get
+            {
+                CellFormat4 format = this.sheet.GetCellFormat(this.Row, this.Column);
+                CellProtection protection = format != null ? format.Protection : default(CellProtection);
+                return (protection.Flags & ProtectionFlags.Hidden) != 0 && protection.IsHidden;
+            }
+            set { this.SetProtection(ProtectionFlags.Hidden, value); }
+        }
+
+        /// <summary>Applies a protection that sets only the given part (locked or hidden) to every cell of the areas.</summary>
+        private void SetProtection(ProtectionFlags part, bool value)
+        {
+            CellProtection protection = new CellProtection();
+            if (part == ProtectionFlags.Locked)
+            {
+                protection.IsLocked = value;
+            }
+            else
+            {
+                protection.IsHidden = value;
+            }
+            protection.Flags = part;
+            CellFormat4 format = new CellFormat4();
+            format.Protection = protection;
+            format.appliedFlags = StyleParts.Protection;
+            this.Core.SetRangesOutline(this.areas, format, true);
+            this.j();
         }
 
         /// <summary>The first cell's number format code ("General" when it has none).</summary>
