@@ -79,6 +79,21 @@ namespace GrapeCity.Documents.Excel
             set { this.sheet.SetRowsHiddenProperty(this.areas, value); }
         }
 
+        /// <summary>
+        /// Fits the columns' widths and the rows' heights to the contents of the areas (only the
+        /// columns for whole columns, only the rows for whole rows); merged cells counted when asked.
+        /// </summary>
+        public void AutoFit(bool considerMergedCell)
+        {
+            ((Worksheet2)this.Core).AutoFit(this.areas, (SelectionKinds)(int)this.scope, considerMergedCell);
+            this.j();
+        }
+
+        public void AutoFit()
+        {
+            this.AutoFit(false);
+        }
+
         /// <summary>The range's areas, each a range of its own.</summary>
         public IAreas Areas
         {
