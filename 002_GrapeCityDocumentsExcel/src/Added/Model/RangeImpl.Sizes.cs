@@ -18,6 +18,16 @@ namespace GrapeCity.Documents.Excel
             set { this.sheet.SetColumnsWidthPixel(this.areas, value); }
         }
 
+        /// <summary>
+        /// The first column's width in characters of the default font's digits (the unit the column
+        /// model keeps); set: every column of the areas.
+        /// </summary>
+        public double ColumnWidth
+        {
+            get { return this.sheet.GetColumnWidth(this.Column); }
+            set { this.sheet.SetColumnsWidth(this.areas, value); }
+        }
+
         /// <summary>The first row's height in pixels; set: every row of the areas.</summary>
         public double RowHeightInPixel
         {
