@@ -561,6 +561,36 @@ namespace GrapeCity.Documents.Excel
             this.sheet.SetActiveSelection(this);
         }
 
+        /// <summary>
+        /// The first cell's tag (its own, else its row's, else its column's: the sheet's tag layers,
+        /// Worksheet2.RowOptions); set: the areas' cells, or their rows or columns for a range of
+        /// whole rows or columns.
+        /// </summary>
+        public object Tag
+        {
+            get { return ((Worksheet2)this.Core).RowOptions.a(this.Row, this.Column, false); }
+            set
+            {
+                SheetShiftBase<object> tags = ((Worksheet2)this.Core).RowOptions;
+                foreach (CellRange5 area in this.areas)
+                {
+                    if (this.scope == SelectionScope.Row)
+                    {
+                        tags.f.Add(new CellRange5(area.Row, 0, area.RowCount, 1), value);
+                    }
+                    else if (this.scope == SelectionScope.Column)
+                    {
+                        tags.g.Add(new CellRange5(0, area.Column, 1, area.ColumnCount), value);
+                    }
+                    else
+                    {
+                        tags.e.Add(area, value);
+                    }
+                }
+                this.j();
+            }
+        }
+
         // ---- clearing, inserting, deleting, copying ----
 
         public void Clear()
