@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
       if (line.Style == LineStyle.ThinThin)
         writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.DoubleBorder);
       else
-        CommentSerializer.WriteBorderStyle(LineDashConverter.aw(line.DashStyle), writer);
+        CommentSerializer.WriteBorderStyle(LineDashConverter.FromDashStyle(line.DashStyle), writer);
     }
 
     /// <summary>

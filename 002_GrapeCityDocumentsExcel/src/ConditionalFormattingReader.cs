@@ -391,7 +391,7 @@ namespace GrapeCity.Documents.Excel
                                         if ((value = iconSetElement.e["showValue"]) != null)
                                             iconSet.@as = System.Convert.ToBoolean(System.Convert.ToInt32(value));
                                         if ((value = iconSetElement.e["iconSet"]) != null)
-                                            iconSet.b = IconSetParser.d((value as string)!);
+                                            iconSet.b = IconSetCatalog.ParseIconSet((value as string)!);
                                         if ((value = iconSetElement.e["percent"]) != null)
                                             iconSet.bh = System.Convert.ToBoolean(System.Convert.ToInt32(value));
                                         if ((value = iconSetElement.e["reverse"]) != null)

@@ -19,9 +19,9 @@ namespace GrapeCity.Documents.Excel
 
         public override void Reset()
         {
-            // Starts with no icons, an e of -1 and the Icon operator until attributes override
-            // them.
-            this.filter = new IconFilter(IconSetType.IconNoIcons, -1, AutoFilterOperator.Icon);
+            // Starts with no icons, an icon index of -1 and the Icon operator until attributes
+            // override them.
+            this.filter = new IconFilter(IconSetType2.IconNoIcons, -1, AutoFilterOperator.Icon);
         }
 
         public override void ReadAttribute(JsonReader reader)
@@ -30,13 +30,13 @@ namespace GrapeCity.Documents.Excel
             string str = mIsTheme;
             if (str == "iconId")
             {
-                this.filter.e = reader.aak();
+                this.filter.IconIndex = reader.aak();
                 return;
             }
             if (str == "iconSet")
             {
-                // The icon set name is converted by IconSetParser.d.
-                this.filter.f = IconSetParser.d(reader.aam());
+                // "3Arrows" names IconSetType2.Icon3Arrows.
+                this.filter.IconSet = IconSetCatalog.ParseIconSet(reader.aam());
             }
         }
 

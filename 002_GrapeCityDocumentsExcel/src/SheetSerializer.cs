@@ -205,7 +205,7 @@ columnCount = Math.Max(columnCount, mergeExtent.Item2);
 // Attachments are gathered while cells are written and emitted near the end of the object, so this
 // node has to exist before WriteSheetData runs.
 JObjectNode attachments = new JObjectNode();
-if (sheet.Alignments.e.c.k > 0)
+if (sheet.Alignments.e.Model.k > 0)
 {
 attachments.c(sheet.Alignments, null);
 }
@@ -716,7 +716,7 @@ this.WriteCells(sheet, rowCount, columnCount, writer);
 }
 // This uses the same condition as the attachment collection at the start, so attachments are
 // written only when some were gathered.
-if (sheet.Alignments.e.c.k > 0)
+if (sheet.Alignments.e.Model.k > 0)
 {
 writer.WritePropertyName("attachments");
 SheetSerializer.WriteAttachments(writer, attachments);

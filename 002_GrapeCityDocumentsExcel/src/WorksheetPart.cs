@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
             Serializers.Add(new aoy(worksheet));
             Serializers.Add(new ape(worksheet, Parent));
 
-            if (this.ws.Alignments.e.c.k > 0)
+            if (this.ws.Alignments.e.Model.k > 0)
             {
                 var attachmentList = new List<AttachmentEntry>();
                 this.attachments.c(this.ws.Alignments, attachmentList);
@@ -725,7 +725,7 @@ namespace GrapeCity.Documents.Excel
                 a.WriteRawValue2(this.ws.cu_);
             }
 
-            if (this.ws.Alignments.e.c.k > 0)
+            if (this.ws.Alignments.e.Model.k > 0)
             {
                 a.WritePropertyName2("attachments");
                 Attach(a, this.attachments);
