@@ -158,6 +158,20 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return run;
         }
 
+        /// <summary>The square of a check box or the circle of an option button: at the left, in the middle of the box's height.</summary>
+        protected static RectD MarkBox(RectD box)
+        {
+            double size = Math.Min(MarkSize, box.Height);
+            return new RectD(box.X + 3d, box.Y + (box.Height - size) / 2d, size, size);
+        }
+
+        /// <summary>The text of a check box or option button, right of its mark, in the middle of the box's height.</summary>
+        protected void TextBesideMark(List<RichTextNode> items, RectD mark, RectD box, string text)
+        {
+            double left = mark.Right + 4d;
+            items.Add(this.Text(text, new RectD(left, box.Y, Math.Max(0d, box.Right - left), box.Height), HorizontalAlignment.Left, VerticalAlignment.Center, this.Font.Color));
+        }
+
         /// <summary>A filled box with an outline.</summary>
         protected void Box(List<RichTextNode> items, RectD box, ColorValue fill, ColorValue outline, double width)
         {
@@ -220,8 +234,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         protected override void Compose(List<RichTextNode> items, RectD box)
         {
-            double size = Math.Min(MarkSize, box.Height);
-            RectD mark = new RectD(box.X + 3d, box.Y + (box.Height - size) / 2d, size, size);
+            RectD mark = MarkBox(box);
+            double size = mark.Width;
             this.Box(items, mark, ColorValue.White, ColorValue.Black, 0.75d);
             bool? state = this.control?.IsChecked;
             if (state == true)
@@ -241,8 +255,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
                 items.Add(new RectangleShape(new RectD(mark.X + size * 0.25d, mark.Y + size * 0.25d, size * 0.5d, size * 0.5d), ColorValue.FromRgb(0x80, 0x80, 0x80), this.Bounds));
             }
-            double left = mark.Right + 4d;
-            items.Add(this.Text(this.control?.Text, new RectD(left, box.Y, Math.Max(0d, box.Right - left), box.Height), HorizontalAlignment.Left, VerticalAlignment.Center, this.Font.Color));
+            this.TextBesideMark(items, mark, box, this.control?.Text);
         }
     }
 
@@ -264,8 +277,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         protected override void Compose(List<RichTextNode> items, RectD box)
         {
-            double size = Math.Min(MarkSize, box.Height);
-            RectD mark = new RectD(box.X + 3d, box.Y + (box.Height - size) / 2d, size, size);
+            RectD mark = MarkBox(box);
+            double size = mark.Width;
             EllipseShape face = new EllipseShape();
             face.h = mark;
             face.gq = true;
@@ -284,8 +297,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 dot.j = ColorValue.Black;
                 items.Add(dot);
             }
-            double left = mark.Right + 4d;
-            items.Add(this.Text(this.control?.Text, new RectD(left, box.Y, Math.Max(0d, box.Right - left), box.Height), HorizontalAlignment.Left, VerticalAlignment.Center, this.Font.Color));
+            this.TextBesideMark(items, mark, box, this.control?.Text);
         }
     }
 

@@ -18,8 +18,6 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal class SignatureRender : ViewModelItem
     {
         private const double Margin = 4d;
-        private const string DefaultFontName = "Calibri";
-        private const double DefaultFontSize = 11d;
 
         private readonly ISignature signature;
         private readonly TextMeasurerBase measurer;
@@ -27,22 +25,22 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private readonly double fontSize;
 
         public SignatureRender(ISignature signature, RectD bounds, TextMeasurerBase measurer, PageSettings pageSettings, FontInfo2 font)
-            : this(signature, bounds, measurer, font?.ncu, font != null ? font.r : 0d)
+            : this(signature, bounds, measurer, ControlFont.From(font))
         {
         }
 
         public SignatureRender(ISignature signature, RectD bounds, TextMeasurerBase measurer, PageSettings pageSettings, FontStyle2 font)
-            : this(signature, bounds, measurer, font?.FontName, font != null ? font.FontSize : 0d)
+            : this(signature, bounds, measurer, ControlFont.From(font))
         {
         }
 
-        private SignatureRender(ISignature signature, RectD bounds, TextMeasurerBase measurer, string fontName, double fontSize)
+        private SignatureRender(ISignature signature, RectD bounds, TextMeasurerBase measurer, ControlFont font)
         {
             this.signature = signature;
             this.measurer = measurer;
             this.Bounds = bounds;
-            this.fontName = string.IsNullOrEmpty(fontName) ? DefaultFontName : fontName;
-            this.fontSize = fontSize > 0d ? fontSize : DefaultFontSize;
+            this.fontName = font.Name;
+            this.fontSize = font.Size;
             this.Width = bounds.Width;
             this.Height = bounds.Height;
         }

@@ -17,8 +17,6 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
         private const double Padding = 5d;
         private const double Gap = 3d;
-        private const string DefaultFontName = "Calibri";
-        private const double DefaultFontSize = 11d;
 
         private static readonly ColorValue FrameColor = ColorValue.FromRgb(0xD9, 0xD9, 0xD9);
         private static readonly ColorValue SelectedFill = ColorValue.FromRgb(0xDD, 0xEB, 0xF7);
@@ -33,21 +31,21 @@ namespace GrapeCity.Documents.Excel.ViewModel
         private readonly double fontSize;
 
         public SlicerRender(ISlicer slicer, RectD bounds, TextMeasurerBase measurer, PageSettings pageSettings, FontInfo2 font)
-            : this(slicer, bounds, font?.ncu, font != null ? font.r : 0d)
+            : this(slicer, bounds, ControlFont.From(font))
         {
         }
 
         public SlicerRender(ISlicer slicer, RectD bounds, TextMeasurerBase measurer, PageSettings pageSettings, FontStyle2 font)
-            : this(slicer, bounds, font?.FontName, font != null ? font.FontSize : 0d)
+            : this(slicer, bounds, ControlFont.From(font))
         {
         }
 
-        private SlicerRender(ISlicer slicer, RectD bounds, string fontName, double fontSize)
+        private SlicerRender(ISlicer slicer, RectD bounds, ControlFont font)
         {
             this.slicer = slicer;
             this.Bounds = bounds;
-            this.fontName = string.IsNullOrEmpty(fontName) ? DefaultFontName : fontName;
-            this.fontSize = fontSize > 0d ? fontSize : DefaultFontSize;
+            this.fontName = font.Name;
+            this.fontSize = font.Size;
             this.Width = bounds.Width;
             this.Height = bounds.Height;
         }
