@@ -323,7 +323,7 @@ namespace GrapeCity.Documents.Excel
                 image.ex = image.h;
                 image.ez = pictureBytes;
                 image.fj = ImageLayout.Stretch;
-                image.fk = GetImageType(picture.Filename, pictureBytes);
+                image.fk = PrintAreaText.GetImageType(picture.Filename, pictureBytes);
                 image.ey = settings.BlackAndWhite;
                 items.Add(image);
             }
@@ -345,69 +345,6 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        /// <summary>The picture's type by its file's extension, else by its first bytes.</summary>
-        internal static Drawing.ImageType GetImageType(string fileName, byte[] data)
-        {
-            switch ((Path.GetExtension(fileName) ?? string.Empty).ToLowerInvariant())
-            {
-                case ".png":
-                    return Drawing.ImageType.PNG;
-                case ".jpg":
-                case ".jpeg":
-                    return Drawing.ImageType.JPG;
-                case ".gif":
-                    return Drawing.ImageType.GIF;
-                case ".ico":
-                    return Drawing.ImageType.ICO;
-                case ".svg":
-                    return Drawing.ImageType.SVG;
-                case ".emf":
-                    return Drawing.ImageType.EMF;
-                case ".wmf":
-                    return Drawing.ImageType.WMF;
-            }
-            return GetImageType(data);
-        }
-
-        /// <summary>The picture's type by its signature: PNG, JPEG, GIF, ICO, EMF, WMF or SVG text; Unknown otherwise.</summary>
-        internal static Drawing.ImageType GetImageType(byte[] data)
-        {
-            if (data == null || data.Length < 4)
-            {
-                return Drawing.ImageType.Unknown;
-            }
-            if (data[0] == 0x89 && data[1] == 0x50 && data[2] == 0x4E && data[3] == 0x47)
-            {
-                return Drawing.ImageType.PNG;
-            }
-            if (data[0] == 0xFF && data[1] == 0xD8)
-            {
-                return Drawing.ImageType.JPG;
-            }
-            if (data[0] == (byte)'G' && data[1] == (byte)'I' && data[2] == (byte)'F')
-            {
-                return Drawing.ImageType.GIF;
-            }
-            if (data[0] == 0 && data[1] == 0 && data[2] == 1 && data[3] == 0)
-            {
-                return Drawing.ImageType.ICO;
-            }
-            if (data[0] == 0xD7 && data[1] == 0xCD && data[2] == 0xC6 && data[3] == 0x9A)
-            {
-                return Drawing.ImageType.WMF;
-            }
-            if (data.Length >= 44 && data[0] == 1 && data[1] == 0 && data[2] == 0 && data[3] == 0
-                && data[40] == 0x20 && data[41] == 0x45 && data[42] == 0x4D && data[43] == 0x46)
-            {
-                return Drawing.ImageType.EMF;
-            }
-            string head = System.Text.Encoding.UTF8.GetString(data, 0, Math.Min(data.Length, 256)).TrimStart('\uFEFF', ' ', '\t', '\r', '\n');
-            if (head.StartsWith("<svg", StringComparison.Ordinal) || (head.StartsWith("<?xml", StringComparison.Ordinal) && head.Contains("<svg")))
-            {
-                return Drawing.ImageType.SVG;
-            }
-            return Drawing.ImageType.Unknown;
-        }
 
         #endregion
     }

@@ -151,33 +151,12 @@ namespace GrapeCity.Documents.Excel
             graphic.Height = ToPoints(shape.ao?.q);
         }
 
-        /// <summary>A length of a VML style in points (pt, in, cm, mm, pc, px at 96 a inch, or EMU when it has no unit).</summary>
+        /// <summary>A length of a VML style in points (PrintAreaText.ToPoints of its value and unit).</summary>
         internal static double ToPoints(Drawing.FontSizeParser length)
         {
-            if (length == null)
-            {
-                return 0d;
-            }
-            switch ((length.d ?? "pt").Trim().ToLowerInvariant())
-            {
-                case "pt":
-                    return length.c;
-                case "in":
-                    return length.c * PointsPerInch;
-                case "cm":
-                    return length.c * PointsPerInch / 2.54d;
-                case "mm":
-                    return length.c * PointsPerInch / 25.4d;
-                case "pc":
-                    return length.c * 12d;
-                case "px":
-                    return length.c * 0.75d;
-                case "":
-                    return length.c / 12700d;
-                default:
-                    return length.c;
-            }
+            return length == null ? 0d : PrintAreaText.ToPoints(length.c, length.d);
         }
+
 
         /// <summary>Sets a kind of page's header and footer sections from their texts (null leaves them empty).</summary>
         private static void SetSections(PageSetupPage page, string header, string footer)
@@ -328,87 +307,10 @@ namespace GrapeCity.Documents.Excel
         private string FromDefinedName(string name, bool? rows)
         {
             CellFormat5 defined = (this.sheet as Worksheet2)?.Formulas?.ex(name);
-            return SelectAreas(defined?.Text, rows);
+            return PrintAreaText.SelectAreas(defined?.Text, rows);
         }
 
-        /// <summary>
-        /// The areas of a name's formula (=Sheet1!$1:$2,Sheet1!$A:$B) without sheet names, joined
-        /// by commas: all of them, or only the whole rows or whole columns.
-        /// </summary>
-        internal static string SelectAreas(string formula, bool? rows)
-        {
-            if (string.IsNullOrWhiteSpace(formula))
-            {
-                return null;
-            }
-            string text = formula.Trim();
-            if (text.StartsWith("=", StringComparison.Ordinal))
-            {
-                text = text.Substring(1);
-            }
-            System.Collections.Generic.List<string> areas = new System.Collections.Generic.List<string>();
-            foreach (string part in SplitAreas(text))
-            {
-                string area = part.Trim();
-                int bang = area.LastIndexOf('!');
-                if (bang >= 0)
-                {
-                    area = area.Substring(bang + 1);
-                }
-                if (area.Length == 0)
-                {
-                    continue;
-                }
-                if (rows.HasValue && IsWholeLines(area, rows.Value) == false)
-                {
-                    continue;
-                }
-                areas.Add(area);
-            }
-            return areas.Count > 0 ? string.Join(",", areas) : null;
-        }
 
-        /// <summary>The areas of a reference list, split at the commas outside quoted sheet names.</summary>
-        private static System.Collections.Generic.IEnumerable<string> SplitAreas(string text)
-        {
-            int start = 0;
-            bool quoted = false;
-            for (int index = 0; index < text.Length; index++)
-            {
-                char c = text[index];
-                if (c == '\'')
-                {
-                    quoted = !quoted;
-                }
-                else if (c == ',' && !quoted)
-                {
-                    yield return text.Substring(start, index - start);
-                    start = index + 1;
-                }
-            }
-            yield return text.Substring(start);
-        }
-
-        /// <summary>Whether an area is whole rows ($1:$6, both ends digits) or whole columns ($A:$B, both ends letters).</summary>
-        private static bool IsWholeLines(string area, bool rows)
-        {
-            string[] ends = area.Replace("$", string.Empty).Split(':');
-            foreach (string end in ends)
-            {
-                if (end.Length == 0)
-                {
-                    return false;
-                }
-                foreach (char c in end)
-                {
-                    if (rows ? !char.IsDigit(c) : !char.IsLetter(c))
-                    {
-                        return false;
-                    }
-                }
-            }
-            return true;
-        }
 
         /// <summary>The rows printed at the bottom of every page.</summary>
         public string PrintTailRows { get; set; }
