@@ -68,6 +68,12 @@ namespace GrapeCity.Documents.Excel
             this.ad(region, value);
         }
 
+        /// <summary>Gives one cell the value (the spill store's cell index, the scheduler's slots).</summary>
+        public void aa(int row, int column, T value)
+        {
+            this.ac(new CellRange5(row, column, 1, 1), value);
+        }
+
         public void Set(CellRange5 range, T value)
         {
             this.ac(range, value);
@@ -100,6 +106,26 @@ namespace GrapeCity.Documents.Excel
         public void Fill(CalcOperand region, T value)
         {
             this.ad(region, value);
+        }
+
+        /// <summary>The smallest range that holds every cell with a value (empty when none has one).</summary>
+        public CellRange5 n
+        {
+            get
+            {
+                CellRange5 bounds = CellRange5.Empty;
+                foreach (CalcOperand cells in this.regions.Values)
+                {
+                    bounds.ExpandTo(cells.k);
+                }
+                return bounds;
+            }
+        }
+
+        /// <summary>Clears the cells of the range (ak under the letter the sheet model calls it by).</summary>
+        public void v(CellRange5 range)
+        {
+            this.ak(range);
         }
 
         /// <summary>Clears the cells of the range.</summary>
@@ -338,6 +364,38 @@ namespace GrapeCity.Documents.Excel
                 {
                     yield return entry.Key;
                 }
+            }
+        }
+
+        /// <summary>The values the cells of the ranges hold (each value once).</summary>
+        public IEnumerable<T> g(IEnumerable<CellRange5> ranges)
+        {
+            CalcOperand region = new CalcOperand();
+            foreach (CellRange5 range in ranges)
+            {
+                region.o(range);
+            }
+            return this.h(region);
+        }
+
+        /// <summary>The column after the last column a value reaches (0 for an empty map): the width the map spans.</summary>
+        public int m
+        {
+            get
+            {
+                int end = 0;
+                foreach (CalcOperand cells in this.regions.Values)
+                {
+                    foreach (CellRange5 range in cells.GetRanges())
+                    {
+                        int last = range.ColumnCount == int.MaxValue ? int.MaxValue : range.Column + range.ColumnCount;
+                        if (last > end)
+                        {
+                            end = last;
+                        }
+                    }
+                }
+                return end;
             }
         }
 

@@ -11,8 +11,9 @@ namespace GrapeCity.Documents.Excel
     /// names are guesses; each member does what its callers' workflow asks of it (SpreadsheetDocument:
     /// IsSaved reads IsCalculating, DeferUpdateDirtyState ShowProgress, EnableCalculation IsEnabled,
     /// Initialize/Restore BeginCalc/EndCalc, a sheet inserted SetFunctionName(index, name), a sheet
-    /// removed RegisterFunction(name, index), SetReadOnly SetBlocking, FlushPendingUpdates Suspend,
-    /// the external links Resume/GetSegments/GetDependencyMap/MarkDirty, Validate Flush/Cancel,
+    /// removed RegisterFunction(name, index), Calculate/RecalculateDirty (SetReadOnly) SetBlocking(full),
+    /// FlushPendingUpdates Suspend, the external links Resume (every name resolved)/GetSegments/
+    /// GetDependencyMap/MarkDirty, Validate Flush/Cancel,
     /// WaitForCalculationToFinish Invalidate). The workbook's model (WorksheetCore) makes the engine
     /// through its ICalcEngineProvider (FeatureFactory) on first use of its Names and hands itself
     /// over as Host; each sheet asks the engine for its formula context (GetFormulaContext).
@@ -23,9 +24,6 @@ namespace GrapeCity.Documents.Excel
     {
         private GrapeCity.Documents.Excel.CalcScheduler pending;
         private readonly Dictionary<IWorksheet3, CalcOperand> dirtyCells = new Dictionary<IWorksheet3, CalcOperand>();
-        private readonly List<string> texts = new List<string>();
-        private readonly Dictionary<string, int> textIndexes = new Dictionary<string, int>(StringComparer.Ordinal);
-        private readonly List<object> constants = new List<object>();
         private readonly List<ITableReference> formulas = new List<ITableReference>();
         private readonly Dictionary<StringPairKey, int> formulaIndexes = new Dictionary<StringPairKey, int>();
         private readonly Dictionary<string, string> aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -38,8 +36,8 @@ namespace GrapeCity.Documents.Excel
         private bool deferred;
         private bool useCache = true;
         private bool allowVolatile = true;
-        private bool blocking;
-        private bool cancelled;
+        private bool fullPass;
+        private int updateDepth;
         private bool calcFlagsOff;
         private int maxDepth = 100;
         private double tolerance = 0.001;
@@ -72,7 +70,7 @@ namespace GrapeCity.Documents.Excel
                 this.autoCalc = value;
                 if (value)
                 {
-                    this.Flush();
+                    this.RecalculatePending();
                 }
             }
         }
@@ -118,7 +116,7 @@ namespace GrapeCity.Documents.Excel
                     this.deferred = value;
                     if (!value)
                     {
-                        this.Flush();
+                        this.RecalculatePending();
                     }
                 }
             }
@@ -146,7 +144,7 @@ namespace GrapeCity.Documents.Excel
             set { this.iterateFlag = value; }
         }
 
-        /// <summary>Calculation is suspended (Suspend/Resume, the BeginScope scopes).</summary>
+        /// <summary>Calculation is held back by open BeginScope scopes.</summary>
         public bool IsPaused => this.suspendCount > 0;
 
         /// <summary>The iteration count (calcPr iterateCount).</summary>
@@ -189,7 +187,7 @@ namespace GrapeCity.Documents.Excel
                     this.enabled = value;
                     if (value)
                     {
-                        this.Flush();
+                        this.RecalculatePending();
                     }
                 }
             }
@@ -198,11 +196,14 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Operations are running on the engine (MonitorScope).</summary>
         public bool IsBusy => this.ConcurrentCount > 0;
 
-        /// <summary>The pending asynchronous results were cancelled (Cancel) and not recalculated since.</summary>
-        public bool IsCancelled => this.cancelled;
+        /// <summary>
+        /// A cell met while it is still being calculated is marked circular (SpillManager, when
+        /// iteration is off): so while calculation is on.
+        /// </summary>
+        public bool IsCancelled => this.enabled;
 
-        /// <summary>The workbook is read-only to calculation (SetBlocking).</summary>
-        public bool IsFrozen => this.blocking;
+        /// <summary>A full recalculation of the workbook is running (the spill store then takes each result's area as it is).</summary>
+        public bool IsFrozen => this.fullPass;
 
         /// <summary>Nothing waits: no changed cells, no asynchronous results queued.</summary>
         public bool IsSynced => !this.IsDirty && (this.pending == null || !this.pending.IsPending);
@@ -223,7 +224,6 @@ namespace GrapeCity.Documents.Excel
                 this.pending.Resume();
             }
             this.jlr = CalcOptions.None;
-            this.cancelled = false;
             this.tracked.Clear();
             this.Names.Refresh();
         }
@@ -262,17 +262,19 @@ namespace GrapeCity.Documents.Excel
             }
             this.watch.Restart();
             Interlocked.Increment(ref this.calcDepth);
+            bool outerFull = this.fullPass;
+            this.fullPass = full || outerFull;
             try
             {
                 this.ai(changed, null, full, notify);
             }
             finally
             {
+                this.fullPass = outerFull;
                 Interlocked.Decrement(ref this.calcDepth);
                 this.watch.Stop();
                 this.elapsed = this.watch.Elapsed.TotalSeconds;
             }
-            this.cancelled = false;
         }
 
         /// <summary>Takes the changed cells out of the engine, sheet by sheet.</summary>
@@ -529,61 +531,36 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The index of a text in the engine's text table (added when new): the external links'
-        /// cached texts and the cells' formula texts are kept by index.
+        /// The index of a text in the workbook's shared strings (the table the cells' text ids
+        /// index: WorksheetCore.Calculation, the document's FormulaContext), added when new: a
+        /// formula's text result and an external link's cached text are kept by that index, as
+        /// shared-string cells are.
         /// </summary>
         public int GetFunctionId(string name)
         {
-            if (name == null)
+            if (name == null || this.host == null)
             {
                 return -1;
             }
-            lock (this.texts)
-            {
-                int index;
-                if (!this.textIndexes.TryGetValue(name, out index))
-                {
-                    index = this.texts.Count;
-                    this.texts.Add(name);
-                    this.textIndexes.Add(name, index);
-                }
-                return index;
-            }
+            return this.host.Calculation.i(name, false, false);
         }
 
-        /// <summary>The text at an index of the engine's text table (null outside it).</summary>
+        /// <summary>The text at an index of the workbook's shared strings (null outside it).</summary>
         public string GetFunctionName(int id)
         {
-            lock (this.texts)
-            {
-                return id >= 0 && id < this.texts.Count ? this.texts[id] : null;
-            }
+            return this.host == null ? null : this.host.Calculation.e(id);
         }
 
-        /// <summary>The object at an index of the engine's object table (a cell's user-defined value).</summary>
+        /// <summary>The object at an index of the workbook's object table (a cell's user-defined value: WorksheetCore.Fonts, da).</summary>
         public object GetConstant(int id)
         {
-            lock (this.constants)
-            {
-                return id >= 0 && id < this.constants.Count ? this.constants[id] : null;
-            }
+            return this.host == null ? null : this.host.da.b(id);
         }
 
-        /// <summary>The index of an object in the engine's object table, added when new (GetConstant reads it back).</summary>
+        /// <summary>The index of an object in the workbook's object table, added when new with one more use (GetConstant reads it back).</summary>
         public int CountMatches(object value)
         {
-            lock (this.constants)
-            {
-                for (int i = 0; i < this.constants.Count; i++)
-                {
-                    if (ReferenceEquals(this.constants[i], value) || (value != null && value.Equals(this.constants[i])))
-                    {
-                        return i;
-                    }
-                }
-                this.constants.Add(value);
-                return this.constants.Count - 1;
-            }
+            return this.host == null ? -1 : this.host.da.g(value, 1);
         }
 
         /// <summary>The grouping of a table source's rows and headers (the source's own grouper when it has one).</summary>
@@ -646,7 +623,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (this.loadDepth > 0 && --this.loadDepth == 0)
             {
-                this.Flush();
+                this.RecalculatePending();
             }
         }
 
@@ -791,7 +768,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.AddDirty(item.Key, item.Value);
             }
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>A value is an error: a CalcError, or a result that holds one.</summary>
@@ -959,10 +936,10 @@ namespace GrapeCity.Documents.Excel
             this.GetCellText(position, out text);
         }
 
-        /// <summary>Flushes the changed cells: they are recalculated now unless calculation is off, suspended, deferred or frozen.</summary>
-        public void Flush()
+        /// <summary>The changed cells are recalculated now unless calculation is off, manual, suspended, deferred, held by an update (Flush/Cancel) or a load is running.</summary>
+        private void RecalculatePending()
         {
-            if (!this.enabled || !this.autoCalc || this.deferred || this.blocking || this.calcFlagsOff || this.suspendCount > 0 || this.loadDepth > 0)
+            if (!this.enabled || !this.autoCalc || this.deferred || this.calcFlagsOff || this.suspendCount > 0 || this.loadDepth > 0 || this.updateDepth > 0)
             {
                 return;
             }
@@ -972,45 +949,89 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        /// <summary>The queued asynchronous results are dropped (Validate's finally).</summary>
+        /// <summary>
+        /// An update of the workbook begins (the document's Validate: the shapes check their
+        /// formulas): changed cells wait until the matching Cancel. Updates nest.
+        /// </summary>
+        public void Flush()
+        {
+            this.updateDepth++;
+        }
+
+        /// <summary>The update Flush began ends; the outermost one recalculates what changed meanwhile.</summary>
         public void Cancel()
         {
-            if (this.pending != null)
+            if (this.updateDepth > 0 && --this.updateDepth == 0)
             {
-                this.pending.Suspend(true);
-                this.pending.Resume();
+                this.RecalculatePending();
             }
-            this.cancelled = true;
         }
 
         /// <summary>
-        /// Whether the calculation is complete: no circular mode met and nothing waiting (the
-        /// workbook writes iterative calculation as done only then).
+        /// Whether the calculation has not settled: a circular reference was met (iterative cells)
+        /// or changed cells wait. Workbook.Save recalculates the whole workbook first when it has
+        /// not and iterative calculation is on (the first commit's name reads the other way).
         /// </summary>
         public bool IsComplete()
         {
-            return !this.HasErrors && this.IsSynced;
+            return this.HasErrors || this.IsDirty;
         }
 
-        /// <summary>The workbook is read-only to calculation (SetReadOnly); released, the changes made meanwhile recalculate.</summary>
+        /// <summary>
+        /// The workbook recalculates (the document's SetReadOnly): every formula with true
+        /// (Workbook.Calculate, and Save with iteration), the changed cells with false
+        /// (Workbook.RecalculateDirty); an explicit request runs with manual calculation too.
+        /// </summary>
         public void SetBlocking(bool blocking)
         {
-            this.blocking = blocking;
-            if (!blocking)
+            if (!this.enabled)
             {
-                this.Flush();
+                return;
+            }
+            this.at(blocking, true);
+        }
+
+        /// <summary>
+        /// The pending updates are flushed (the document's FlushPendingUpdates): what changed is
+        /// recalculated now, even inside open scopes, when calculation is on.
+        /// </summary>
+        public void Suspend()
+        {
+            if (this.enabled && this.IsDirty)
+            {
+                this.at(false, true);
             }
         }
 
-        /// <summary>Calculation waits (FlushPendingUpdates; scopes nest): queued results and changed cells are held until Resume.</summary>
-        public void Suspend()
+        /// <summary>
+        /// Every defined name is resolved (parsed from its text, the workbook's and each sheet's),
+        /// as the loader does before it collects the names' external references (GetSegments,
+        /// GetDependencyMap). A name whose text does not parse stays unparsed.
+        /// </summary>
+        public void Resume()
+        {
+            foreach (CellFormat5 entry in this.Names)
+            {
+                this.ParsedName(entry);
+            }
+            this.ForEachSheetNames(names =>
+            {
+                foreach (CellFormat5 entry in names)
+                {
+                    this.ParsedName(entry);
+                }
+            });
+        }
+
+        /// <summary>A scope holds calculation back (scopes nest); queued results wait too.</summary>
+        private void EnterSuspend()
         {
             this.suspendCount++;
             this.Pending.Suspend(false);
         }
 
-        /// <summary>The Suspend this matches ends; the outermost one recalculates what changed.</summary>
-        public void Resume()
+        /// <summary>The scope EnterSuspend opened ends; the outermost one recalculates what changed.</summary>
+        private void ExitSuspend()
         {
             if (this.suspendCount == 0)
             {
@@ -1020,7 +1041,7 @@ namespace GrapeCity.Documents.Excel
             this.Pending.Resume();
             if (this.suspendCount == 0)
             {
-                this.Flush();
+                this.RecalculatePending();
             }
         }
 
@@ -1073,7 +1094,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The engine stops: queued results are dropped and nothing waits any more.</summary>
         public void Shutdown()
         {
-            this.Cancel();
+            if (this.pending != null)
+            {
+                this.pending.Suspend(true);
+                this.pending.Resume();
+            }
             lock (this.dirtyCells)
             {
                 this.dirtyCells.Clear();
@@ -1197,7 +1222,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             this.ClearCache();
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>
@@ -1255,6 +1280,12 @@ namespace GrapeCity.Documents.Excel
             return builder.ToString();
         }
 
+        /// <summary>A template is copying its shapes to the output sheets.</summary>
+        public bool IsCopyingShapes { get; set; }
+
+        /// <summary>A template processor is putting shapes back after a run.</summary>
+        public bool IsRestoringShapes { get; set; }
+
         /// <summary>A cell was read while circular or iterative (SpillManager): the evaluation met a circular reference.</summary>
         public void iy()
         {
@@ -1267,8 +1298,7 @@ namespace GrapeCity.Documents.Excel
             IChartHost calculation = item as IChartHost;
             if (calculation != null)
             {
-                this.cancelled = false;
-                this.Pending.Add(calculation);
+                    this.Pending.Add(calculation);
             }
             else if (item != null)
             {
@@ -1293,7 +1323,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.pending.WaitForIdle();
             }
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>
@@ -1311,7 +1341,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    this.Flush();
+                    this.RecalculatePending();
                 }
             }
         }
@@ -1329,7 +1359,7 @@ namespace GrapeCity.Documents.Excel
                 engine.EnterConcurrent(exclusive);
                 if (suspend)
                 {
-                    engine.Suspend();
+                    engine.EnterSuspend();
                 }
             }
 
@@ -1343,7 +1373,7 @@ namespace GrapeCity.Documents.Excel
                 this.engine = null;
                 if (this.suspend)
                 {
-                    owner.Resume();
+                    owner.ExitSuspend();
                 }
                 owner.ExitConcurrent();
             }
