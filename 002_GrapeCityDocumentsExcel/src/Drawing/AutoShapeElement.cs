@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
 
       shape.k = this.CreateBodyProperties(shape, cloneCustomPart); // NonVisualShapeProperties
-      shape.l = bk(AnchorFlagsConverter.c(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), context, this.AutoShapeType != AutoShapeType.NotPrimitive, cloneCustomPart); // ShapeProperties
+      shape.l = bk(AnchorFlagsConverter.ToShapeGeometry(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), context, this.AutoShapeType != AutoShapeType.NotPrimitive, cloneCustomPart); // ShapeProperties
       // Style and text are written only when the shape properties carry s; otherwise any earlier
       // style and text on the body stay.
       if (shape.l.s != null)
@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       OOModels.DrawingAnchor app = this.CreateOoModel(jk_.Workbook, cloneCustomPart: false);
       OOModels.ShapeBody shape = app.a;
       shape.k = this.CreateBodyProperties(shape);
-      shape.l = this.bk(AnchorFlagsConverter.c(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), jk_.Workbook, this.AutoShapeType != AutoShapeType.NotPrimitive);
+      shape.l = this.bk(AnchorFlagsConverter.ToShapeGeometry(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), jk_.Workbook, this.AutoShapeType != AutoShapeType.NotPrimitive);
       shape.m = this.ca(jk_.Workbook);
 
 
@@ -354,7 +354,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       return cloneShape;
     }
 
-    internal override void SyncWithShapes()
+    internal override void OnCopied()
     {
       ShapeCollection shapesObject = this.sug.Shapes;
       if (shapesObject == null)

@@ -52,6 +52,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>The shape the anchor holds, when it holds one (sp).</summary>
         public ShapeBody Shape { get { return this.a as ShapeBody; } set { this.a = value; } }
 
+        /// <summary>The picture the anchor holds (pic).</summary>
+        public Picture2 Picture { get { return this.v; } set { this.v = value; } }
+
         public AlternateContentShape AlternateContent { get { return this.w; } set { this.w = value; } }
 
         public ClientData ClientData { get { return this.x; } set { this.x = value; } }

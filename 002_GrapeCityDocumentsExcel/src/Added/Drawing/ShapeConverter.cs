@@ -69,6 +69,65 @@ namespace GrapeCity.Documents.Excel.Drawing
             return shape;
         }
 
+        /// <summary>
+        /// The preset geometry a shape of an auto shape type is written with (a picture's frame, a
+        /// shape's spPr): the brackets, braces, arc and line callouts by their office names (the
+        /// fourth line callout as the third: the file format has three), the inverse line; a
+        /// rectangle for the others.
+        /// </summary>
+        internal static OOModels.PresetShapeType ToShapeGeometry(AutoShapeType type)
+        {
+            switch (type)
+            {
+                case AutoShapeType.DoubleBracket:
+                    return OOModels.PresetShapeType.bracketPair;
+                case AutoShapeType.Arc:
+                    return OOModels.PresetShapeType.arc;
+                case AutoShapeType.DoubleBrace:
+                    return OOModels.PresetShapeType.bracePair;
+                case AutoShapeType.LeftBracket:
+                    return OOModels.PresetShapeType.leftBracket;
+                case AutoShapeType.RightBracket:
+                    return OOModels.PresetShapeType.rightBracket;
+                case AutoShapeType.LeftBrace:
+                    return OOModels.PresetShapeType.leftBrace;
+                case AutoShapeType.RightBrace:
+                    return OOModels.PresetShapeType.rightBrace;
+                case AutoShapeType.LineCallout1:
+                    return OOModels.PresetShapeType.borderCallout1;
+                case AutoShapeType.LineCallout2:
+                    return OOModels.PresetShapeType.borderCallout2;
+                case AutoShapeType.LineCallout3:
+                case AutoShapeType.LineCallout4:
+                    return OOModels.PresetShapeType.borderCallout3;
+                case AutoShapeType.LineCallout1AccentBar:
+                    return OOModels.PresetShapeType.accentCallout1;
+                case AutoShapeType.LineCallout2AccentBar:
+                    return OOModels.PresetShapeType.accentCallout2;
+                case AutoShapeType.LineCallout3AccentBar:
+                case AutoShapeType.LineCallout4AccentBar:
+                    return OOModels.PresetShapeType.accentCallout3;
+                case AutoShapeType.LineCallout1NoBorder:
+                    return OOModels.PresetShapeType.callout1;
+                case AutoShapeType.LineCallout2NoBorder:
+                    return OOModels.PresetShapeType.callout2;
+                case AutoShapeType.LineCallout3NoBorder:
+                case AutoShapeType.LineCallout4NoBorder:
+                    return OOModels.PresetShapeType.callout3;
+                case AutoShapeType.LineCallout1BorderandAccentBar:
+                    return OOModels.PresetShapeType.accentBorderCallout1;
+                case AutoShapeType.LineCallout2BorderandAccentBar:
+                    return OOModels.PresetShapeType.accentBorderCallout2;
+                case AutoShapeType.LineCallout3BorderandAccentBar:
+                case AutoShapeType.LineCallout4BorderandAccentBar:
+                    return OOModels.PresetShapeType.accentBorderCallout3;
+                case AutoShapeType.LineInverse:
+                    return OOModels.PresetShapeType.lineInv;
+                default:
+                    return OOModels.PresetShapeType.rect;
+            }
+        }
+
         /// <summary>The anchor's editAs for how a shape follows its cells.</summary>
         internal static OOModels.EditAsMode bc(Placement placement)
         {
