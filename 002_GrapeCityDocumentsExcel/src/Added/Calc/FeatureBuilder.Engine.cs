@@ -466,7 +466,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 continue;
                             }
-                            CellRange5 cells = new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : target.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : target.ColumnCount);
+                            CellRange5 cells = WorkbookContext3.CellsOf(reference, target);
                             CalcOperand known;
                             if (!result.TryGetValue(target, out known))
                             {
@@ -1114,28 +1114,16 @@ namespace GrapeCity.Documents.Excel
         {
             Dictionary<int, List<ExtendedRef>> byBook = new Dictionary<int, List<ExtendedRef>>();
             int books = 0;
-            foreach (CellFormat5 entry in this.Names)
+            foreach (KeyValuePair<CellFormat5, CellReference> item in this.ExternalNameReferences())
             {
-                FormulaArrayContext parsed = this.ParsedName(entry);
-                if (parsed == null)
+                List<ExtendedRef> list;
+                if (!byBook.TryGetValue(item.Value.SheetIndex, out list))
                 {
-                    continue;
+                    list = new List<ExtendedRef>();
+                    byBook.Add(item.Value.SheetIndex, list);
                 }
-                foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
-                {
-                    if (token.n.SheetIndex <= 0)
-                    {
-                        continue;
-                    }
-                    List<ExtendedRef> list;
-                    if (!byBook.TryGetValue(token.n.SheetIndex, out list))
-                    {
-                        list = new List<ExtendedRef>();
-                        byBook.Add(token.n.SheetIndex, list);
-                    }
-                    list.Add(new ExtendedRef { name = entry.FontName, address = entry.Text });
-                    books = Math.Max(books, token.n.SheetIndex);
-                }
+                list.Add(new ExtendedRef { name = item.Key.FontName, address = item.Key.Text });
+                books = Math.Max(books, item.Value.SheetIndex);
             }
             List<ExtendedRef>[] result = new List<ExtendedRef>[books];
             foreach (KeyValuePair<int, List<ExtendedRef>> item in byBook)
@@ -1145,13 +1133,9 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
-        /// <summary>
-        /// The sheets and names of other workbooks the defined names read, by book (1-based): book
-        /// index, then sheet name, then the names read from it.
-        /// </summary>
-        public Dictionary<int, Dictionary<string, HashSet<string>>> GetDependencyMap()
+        /// <summary>The workbook's defined names with each of their references into another workbook (SheetIndex, the book, 1 or more).</summary>
+        private IEnumerable<KeyValuePair<CellFormat5, CellReference>> ExternalNameReferences()
         {
-            Dictionary<int, Dictionary<string, HashSet<string>>> result = new Dictionary<int, Dictionary<string, HashSet<string>>>();
             foreach (CellFormat5 entry in this.Names)
             {
                 FormulaArrayContext parsed = this.ParsedName(entry);
@@ -1161,25 +1145,37 @@ namespace GrapeCity.Documents.Excel
                 }
                 foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
                 {
-                    if (token.n.SheetIndex <= 0)
+                    if (token.n.SheetIndex > 0)
                     {
-                        continue;
+                        yield return new KeyValuePair<CellFormat5, CellReference>(entry, token.n);
                     }
-                    Dictionary<string, HashSet<string>> sheets;
-                    if (!result.TryGetValue(token.n.SheetIndex, out sheets))
-                    {
-                        sheets = new Dictionary<string, HashSet<string>>();
-                        result.Add(token.n.SheetIndex, sheets);
-                    }
-                    string sheetName = token.n.SheetName ?? string.Empty;
-                    HashSet<string> names;
-                    if (!sheets.TryGetValue(sheetName, out names))
-                    {
-                        names = new HashSet<string>();
-                        sheets.Add(sheetName, names);
-                    }
-                    names.Add(entry.FontName);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The sheets and names of other workbooks the defined names read, by book (1-based): book
+        /// index, then sheet name, then the names read from it.
+        /// </summary>
+        public Dictionary<int, Dictionary<string, HashSet<string>>> GetDependencyMap()
+        {
+            Dictionary<int, Dictionary<string, HashSet<string>>> result = new Dictionary<int, Dictionary<string, HashSet<string>>>();
+            foreach (KeyValuePair<CellFormat5, CellReference> item in this.ExternalNameReferences())
+            {
+                Dictionary<string, HashSet<string>> sheets;
+                if (!result.TryGetValue(item.Value.SheetIndex, out sheets))
+                {
+                    sheets = new Dictionary<string, HashSet<string>>();
+                    result.Add(item.Value.SheetIndex, sheets);
+                }
+                string sheetName = item.Value.SheetName ?? string.Empty;
+                HashSet<string> names;
+                if (!sheets.TryGetValue(sheetName, out names))
+                {
+                    names = new HashSet<string>();
+                    sheets.Add(sheetName, names);
+                }
+                names.Add(item.Key.FontName);
             }
             return result;
         }

@@ -190,24 +190,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 entry.Value = parsed;
             }
-            bool changed = false;
-            foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
-            {
-                if (token.n.BookName != null || token.n.SheetIndex > 0)
-                {
-                    continue;
-                }
-                if (token.n.SheetName == oldSheetName)
-                {
-                    token.n.SheetName = newSheetName;
-                    changed = true;
-                }
-                if (token.n.LastSheetName == oldSheetName)
-                {
-                    token.n.LastSheetName = newSheetName;
-                    changed = true;
-                }
-            }
+            bool changed = WorkbookContext3.RenameSheet(parsed, oldSheetName, newSheetName);
             foreach (NameToken token in parsed.GetNodes<NameToken>())
             {
                 if (token.WorkbookIndex <= 0 && token.SheetName == oldSheetName)

@@ -1070,7 +1070,14 @@ namespace GrapeCity.Documents.Excel
             return value is int ? value : parsed;
         }
 
-        private static bool RenameSheet(FormulaArrayContext parsed, string oldName, string newName)
+        /// <summary>The cells an absolute reference covers on a sheet (a whole row or column reaches the sheet's end).</summary>
+        internal static CellRange5 CellsOf(CellReference reference, IWorksheet3 sheet)
+        {
+            return new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : sheet.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : sheet.ColumnCount);
+        }
+
+        /// <summary>A sheet renamed in a parsed formula's references into this workbook (a sheet or the last sheet of a 3-D range); whether one changed.</summary>
+        internal static bool RenameSheet(FormulaArrayContext parsed, string oldName, string newName)
         {
             bool changed = false;
             foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
@@ -1430,7 +1437,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         continue;
                     }
-                    CellRange5 cells = new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : changedSheet.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : changedSheet.ColumnCount);
+                    CellRange5 cells = CellsOf(reference, changedSheet);
                     bool hit = false;
                     foreach (CellRange5 range in ranges.GetRanges())
                     {
