@@ -182,6 +182,12 @@ namespace GrapeCity.Documents.Excel
             return entry.Compiled;
         }
 
+        /// <summary>A parsed formula written as the file keeps it (A1, from the sheet's first cell).</summary>
+        private string FileText(FormulaArrayContext parsed)
+        {
+            return this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+        }
+
         /// <summary>Formula text without its leading '='.</summary>
         private static string Body(string formula)
         {
@@ -1049,7 +1055,7 @@ namespace GrapeCity.Documents.Excel
                 if (entry != null && entry.Parsed != null && RenameSheet(entry.Parsed, oldText, newText))
                 {
                     entry.Compiled = null;
-                    entry.Text = this.engine.x(entry.Parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.FileText(entry.Parsed);
                 }
             }
         }
@@ -1064,7 +1070,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (value is string)
             {
-                string text = this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                string text = this.FileText(parsed);
                 return ((string)value).StartsWith("=", StringComparison.Ordinal) ? "=" + text : text;
             }
             return value is int ? value : parsed;
@@ -1313,7 +1319,7 @@ namespace GrapeCity.Documents.Excel
                 if (changed)
                 {
                     entry.Compiled = null;
-                    entry.Text = this.engine.x(entry.Parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.FileText(entry.Parsed);
                 }
             }
         }
