@@ -36,6 +36,8 @@ namespace GrapeCity.Documents.Excel
     internal partial interface INameCollection
     {
         void ClearCache() => Refresh();
+        /// <summary>A sheet's names take the sheet's final name once its JSON is read (SheetSerializer.4.cs): the references without a sheet name get it (Show).</summary>
+        void UpdateSheetName(string sheetName) => Show(sheetName);
     }
 
     internal partial interface IFormulaContext
