@@ -943,7 +943,15 @@ namespace GrapeCity.Documents.Excel
             {
                 return;
             }
-            if (this.IsDirty)
+            // Changes made while a pass runs (its results written back) wait for the running pass'
+            // caller, which goes round again while cells are left changed, at most MaxDepth times
+            // (a circular chain stops there).
+            if (this.IsCalculating)
+            {
+                return;
+            }
+            int passes = 0;
+            while (this.IsDirty && passes++ < Math.Max(1, this.maxDepth))
             {
                 this.at(false, true);
             }
