@@ -182,6 +182,12 @@ namespace GrapeCity.Documents.Excel
             return entry.Compiled;
         }
 
+        /// <summary>A parsed formula written as the file keeps it (A1, from the sheet's first cell).</summary>
+        private string FileText(FormulaArrayContext parsed)
+        {
+            return this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+        }
+
         /// <summary>Formula text without its leading '='.</summary>
         private static string Body(string formula)
         {
@@ -1049,7 +1055,7 @@ namespace GrapeCity.Documents.Excel
                 if (entry != null && entry.Parsed != null && RenameSheet(entry.Parsed, oldText, newText))
                 {
                     entry.Compiled = null;
-                    entry.Text = this.engine.x(entry.Parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.FileText(entry.Parsed);
                 }
             }
         }
@@ -1064,13 +1070,20 @@ namespace GrapeCity.Documents.Excel
             }
             if (value is string)
             {
-                string text = this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                string text = this.FileText(parsed);
                 return ((string)value).StartsWith("=", StringComparison.Ordinal) ? "=" + text : text;
             }
             return value is int ? value : parsed;
         }
 
-        private static bool RenameSheet(FormulaArrayContext parsed, string oldName, string newName)
+        /// <summary>The cells an absolute reference covers on a sheet (a whole row or column reaches the sheet's end).</summary>
+        internal static CellRange5 CellsOf(CellReference reference, IWorksheet3 sheet)
+        {
+            return new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : sheet.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : sheet.ColumnCount);
+        }
+
+        /// <summary>A sheet renamed in a parsed formula's references into this workbook (a sheet or the last sheet of a 3-D range); whether one changed.</summary>
+        internal static bool RenameSheet(FormulaArrayContext parsed, string oldName, string newName)
         {
             bool changed = false;
             foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
@@ -1306,7 +1319,7 @@ namespace GrapeCity.Documents.Excel
                 if (changed)
                 {
                     entry.Compiled = null;
-                    entry.Text = this.engine.x(entry.Parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.FileText(entry.Parsed);
                 }
             }
         }
@@ -1430,7 +1443,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         continue;
                     }
-                    CellRange5 cells = new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : changedSheet.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : changedSheet.ColumnCount);
+                    CellRange5 cells = CellsOf(reference, changedSheet);
                     bool hit = false;
                     foreach (CellRange5 range in ranges.GetRanges())
                     {
