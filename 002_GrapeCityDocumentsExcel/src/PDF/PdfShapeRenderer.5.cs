@@ -97,8 +97,8 @@ namespace GrapeCity.Documents.Excel.PDF
                     if (sweep == -360) sweep = -359.9;
 
                     //拡大開始位置、拡大方向
-                    var radStart = FormulaDecoder.ToRadians(start);
-                    var radSweep = FormulaDecoder.ToRadians(sweep);
+                    var radStart = FontMetrics.DegreesToRadians(start);
+                    var radSweep = FontMetrics.DegreesToRadians(sweep);
 
                     // 楕円(円)の左右の幅
                     var w = MinimumPadding;
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     seg.SweepDirection = sweep >= 0 ? SweepDirection.Clockwise : SweepDirection.CounterClockwise;
                     seg.Size = new SizeF((float)w, (float)h);
                     seg.ArcSize = Math.Abs(sweep) > 180 ? ArcSize.Large : ArcSize.Small;
-                    PointF endPoint = ComputeArcPoint(p.X, p.Y, w, h, FormulaDecoder.ToRadians(seg.RotationAngle), radStart, radSweep);
+                    PointF endPoint = ComputeArcPoint(p.X, p.Y, w, h, FontMetrics.DegreesToRadians(seg.RotationAngle), radStart, radSweep);
                     seg.Point = endPoint;
                     path.AddArc(seg);
                     p = endPoint;

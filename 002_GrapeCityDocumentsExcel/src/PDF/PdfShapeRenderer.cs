@@ -272,9 +272,9 @@ namespace GrapeCity.Documents.Excel.PDF
 			var matrix = new Matrix3x2(1, 0, 0, 1, 0, 0);
 			for (var i = 0; i < flip.Count; i++)
 			{
-				matrix *= Matrix3x2.CreateRotation((float)FormulaDecoder.s(rotate[i].Item1), rotate[i].Item2);
+				matrix *= Matrix3x2.CreateRotation((float)FontMetrics.DegreesToRadians(rotate[i].Item1), rotate[i].Item2);
 				matrix *= Matrix3x2.CreateTranslation(rotate[i].Item3.X, rotate[i].Item3.Y);
-				matrix *= Matrix3x2.CreateRotation((float)FormulaDecoder.s(flip[i].Item1), flip[i].Item3);
+				matrix *= Matrix3x2.CreateRotation((float)FontMetrics.DegreesToRadians(flip[i].Item1), flip[i].Item3);
 			}
 			graphics.Transform = matrix * baseMatrix;
 		}
@@ -302,7 +302,7 @@ namespace GrapeCity.Documents.Excel.PDF
 				{
 					matrix *= new Matrix3x2(1, 0, 0, -1, 0, val.Item3.Y * 2) * new Matrix3x2(-1, 0, 0, 1, val.Item3.X * 2, 0);
 				}
-				matrix *= Matrix3x2.CreateRotation((float)FormulaDecoder.s(val.Item1), val.Item3);
+				matrix *= Matrix3x2.CreateRotation((float)FontMetrics.DegreesToRadians(val.Item1), val.Item3);
 			}
 			graphics.Transform = matrix * baseMatrix;
 		}
