@@ -1,6 +1,9 @@
 // The chart style reader names a text body's properties TextBodyProperties: they are a:bodyPr,
 // OOModels.BodyProperties.
 global using TextBodyProperties = GrapeCity.Documents.Excel.Drawing.OOModels.BodyProperties;
+// The form controls' text direction (ButtonControl: a:bodyPr vert, ST_TextVerticalType) is
+// named TextVerticalType there: it is TextDirection3.
+global using TextVerticalType = GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3;
 
 using System.Collections.Generic;
 

@@ -7,3 +7,8 @@
 global using CalcAnchor = GrapeCity.Documents.Excel.GroupByType;
 
 
+
+// The form control list of another version (FormControlCollection, SelectorItemCollection) names the
+// kind of a control's formControlPr (objectType: Button, Radio, GBox, Label, Scroll, Drop, CheckBox,
+// Spin, List) FormControlPrType: it is FormControlKind, the same values, which the importer reads.
+global using FormControlPrType = GrapeCity.Documents.Excel.Forms.FormControlKind;
