@@ -4,6 +4,9 @@ global using TextBodyProperties = GrapeCity.Documents.Excel.Drawing.OOModels.Bod
 // The form controls' text direction (ButtonControl: a:bodyPr vert, ST_TextVerticalType) is
 // named TextVerticalType there: it is TextDirection3.
 global using TextVerticalType = GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3;
+// The form control importer names the text anchoring of a:bodyPr (anchor: t, ctr, b, just, dist)
+// TextAnchoring: it is ParagraphAlign.
+global using TextAnchoring = GrapeCity.Documents.Excel.ParagraphAlign;
 
 using System.Collections.Generic;
 
