@@ -630,7 +630,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         if (ms.CanSeek)
           ms.Seek(0, SeekOrigin.Begin);
-        byte[] ba = StreamReader2.a(ms);
+        byte[] ba = XmlEscaping.ReadAllBytes(ms);
         // The export result is stored through the setters, which mark the picture data and type as
         // set on this instance. Reading PictureData runs this method again, but canRecalculate is
         // false at that point.

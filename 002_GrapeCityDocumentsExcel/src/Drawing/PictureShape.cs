@@ -219,7 +219,7 @@ internal static PictureShape CreateWithPlacement(IDrawingHost sheet, string name
 					stream.Seek(0L, SeekOrigin.Begin);
 				}
 				// A null stream leaves a fresh format with no image data.
-				this.pictureFormat.SetImageData(StreamReader2.ReadAllBytes(stream), imageType, PictureFormatKind.PictureShape);
+				this.pictureFormat.SetImageData(XmlEscaping.ReadAllBytes(stream), imageType, PictureFormatKind.PictureShape);
 			}
 		}
 		private void CreatePictureFormat()
