@@ -1003,9 +1003,9 @@ namespace GrapeCity.Documents.Excel
                     continue;
                 }
                 int firstRow = reference.HasRow ? ResolveRow(reference.StartRow, reference.IsRowRelative, row) : 0;
-                int lastRow = reference.HasRow ? ResolveRow(reference.EndRow, reference.IsRowRelative, row) : target.RowCount - 1;
+                int lastRow = reference.HasRow ? ResolveRow(reference.EndRow, reference.IsRange ? reference.IsLastRowRelative : reference.IsRowRelative, row) : target.RowCount - 1;
                 int firstColumn = reference.HasColumn ? ResolveRow(reference.StartColumn, reference.IsColumnRelative, column) : 0;
-                int lastColumn = reference.HasColumn ? ResolveRow(reference.EndColumn, reference.IsColumnRelative, column) : target.ColumnCount - 1;
+                int lastColumn = reference.HasColumn ? ResolveRow(reference.EndColumn, reference.IsRange ? reference.IsLastColumnRelative : reference.IsColumnRelative, column) : target.ColumnCount - 1;
                 CellRange5 cells = new CellRange5(Math.Min(firstRow, lastRow), Math.Min(firstColumn, lastColumn), Math.Abs(lastRow - firstRow) + 1, Math.Abs(lastColumn - firstColumn) + 1);
                 if (cells.Intersects(range))
                 {
