@@ -11,6 +11,14 @@ namespace GrapeCity.Documents.Excel
     internal interface IWorksheet2
     {
         Worksheet4 ChartObjects { get; }
+        IFormulaContext Formulas { get; }
+        object Tag2 { get; set; }
+        LegacyCommentsSheet CellComments { get; }
+        double ColumnOffsetPoints { get; set; }
+        double DefaultRowHeight4 { get; set; }
+        int? DefaultRowHeight2 { get; set; }
+        int? ForcedColumns { get; set; }
+        CalcOperand Selection2 { get; set; }
         SheetLayoutEngine PageSetup { get; }
         bool TryGetCellText(string a, object b, out string c);
         ISheet Rows { get; }
@@ -1393,7 +1401,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Sheets can be looked up by position or by name; Count bounds the integer indexer.
     /// </summary>
-    internal interface ISheetCollection : IEnumerable<IWorksheet3>
+    internal partial interface ISheetCollection : IEnumerable<IWorksheet3>
     {
         int IndexOfSheet(IWorksheet3 a);
         bool ContainsSheet(IWorksheet3 a);

@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
 
       shape.k = this.CreateBodyProperties(shape, cloneCustomPart); // NonVisualShapeProperties
-      shape.l = bk(AnchorFlagsConverter.c(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), context, this.AutoShapeType != AutoShapeType.NotPrimitive, cloneCustomPart); // ShapeProperties
+      shape.l = bk(AnchorFlagsConverter.ToShapeGeometry(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), context, this.AutoShapeType != AutoShapeType.NotPrimitive, cloneCustomPart); // ShapeProperties
       // Style and text are written only when the shape properties carry s; otherwise any earlier
       // style and text on the body stay.
       if (shape.l.s != null)
@@ -291,8 +291,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     #endregion
 
-    internal override Shape2 CreateShape(IDrawingAnchor parent, bool cloneCustomPart = false, int row = 0, int column = 0)
+    /// <summary>An empty shape of this kind on a sheet; a copy loads its model into it.</summary>
+    public override Shape2 CopyTo(IDrawingHost host)
     {
+        return new AutoShapeElement((IDrawingAnchor)host);
+    }
+
+    internal override Shape2 CreateCopy(IDrawingHost host, bool cloneCustomPart = false, int row = 0, int column = 0)
+    {
+        IDrawingAnchor parent = (IDrawingAnchor)host;
       return new AutoShapeElement(parent);
     }
 
@@ -312,14 +319,15 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// Clone AutoShapeElement.
     /// </summary>
     /// <param name="parent"></param>
-    public override Shape2 CloneShape(IDrawingAnchor parent)
+    internal override Shape2 CloneForSheet(IDrawingHost host)
     {
+        IDrawingAnchor parent = (IDrawingAnchor)host;
       var cloneShape = new AutoShapeElement(parent);
       // The model is built without custom parts so the clone does not share them with this shape.
       OOModels.DrawingAnchor app = this.CreateOoModel(jk_.Workbook, cloneCustomPart: false);
       OOModels.ShapeBody shape = app.a;
       shape.k = this.CreateBodyProperties(shape);
-      shape.l = this.bk(AnchorFlagsConverter.c(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), jk_.Workbook, this.AutoShapeType != AutoShapeType.NotPrimitive);
+      shape.l = this.bk(AnchorFlagsConverter.ToShapeGeometry(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), jk_.Workbook, this.AutoShapeType != AutoShapeType.NotPrimitive);
       shape.m = this.ca(jk_.Workbook);
 
 
@@ -346,7 +354,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       return cloneShape;
     }
 
-    internal override void SyncWithShapes()
+    internal override void OnCopied()
     {
       ShapeCollection shapesObject = this.sug.Shapes;
       if (shapesObject == null)

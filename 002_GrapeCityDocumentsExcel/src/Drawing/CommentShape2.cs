@@ -111,11 +111,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// True as soon as any range contains the comment's cell; an empty list gives false.
         /// </summary>
-        internal override bool MatchesAny(IEnumerable<CellReference> ranges)
+        internal override bool IntersectsAnyRange(IEnumerable<RenderArea> ranges)
         {
-            foreach (CellReference range in ranges)
+            foreach (RenderArea range in ranges)
             {
-                if (range.ContainsRange(this.comment.Location))
+                if (Shape2.AreaHoldsCell(range, this.comment.Location))
                     return true;
             }
             return false;
@@ -892,8 +892,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 base.isVisible = true;
         }
 
-        public override Shape2 CloneTo(IDrawingAnchor target)
+        internal override Shape2 CloneForSheet(IDrawingHost host)
         {
+            IDrawingAnchor target = (IDrawingAnchor)host;
             // A memberwise clone shares references, so the link is cut, the comment is cloned and
             // the text frame is reset before state is re-applied.
             var dest = (CommentShape2)MemberwiseClone();

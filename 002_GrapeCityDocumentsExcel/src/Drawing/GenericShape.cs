@@ -80,8 +80,15 @@ internal class GenericShape : Shape2
 		}
 	}
 
-	public override Shape2 Duplicate(IDrawingAnchor sl)
+	/// <summary>An empty shape of this kind on a sheet; a copy loads its model into it.</summary>
+	public override Shape2 CopyTo(IDrawingHost host)
 	{
+		return new GenericShape((IDrawingAnchor)host);
+	}
+
+	internal override Shape2 CloneForSheet(IDrawingHost host)
+	{
+		IDrawingAnchor sl = (IDrawingAnchor)host;
 		GenericShape obj = new GenericShape(sl);
 		DrawingAnchor mdDrawing = BuildModel(jk_.Workbook, true);
 		obj.LoadFromModel(mdDrawing, sl.Workbook);

@@ -24,6 +24,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     private int transparencyColor;
     private bool transparentBackground;
     private bool decorative = false;
+    private bool isBackground;
     private ImageLayout layout = ImageLayout.Stretch;
     private int zOrder;
     private PictureFormat parent;
@@ -102,6 +103,15 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         this.decorative = value;
       }
+    }
+    /// <summary>
+    /// Whether the picture is a background picture of its sheet (added to the sheet's
+    /// BackgroundPictures): its shape is ordered and deleted there, not among the sheet's shapes.
+    /// </summary>
+    public bool IsBackground
+    {
+      get { return this.isBackground; }
+      internal set { this.isBackground = value; }
     }
     public ImageLayout Layout
     {
@@ -620,7 +630,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         if (ms.CanSeek)
           ms.Seek(0, SeekOrigin.Begin);
-        byte[] ba = StreamReader2.a(ms);
+        byte[] ba = XmlEscaping.ReadAllBytes(ms);
         // The export result is stored through the setters, which mark the picture data and type as
         // set on this instance. Reading PictureData runs this method again, but canRecalculate is
         // false at that point.
@@ -1332,7 +1342,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         imageType = this.imageType,
         owner = this.owner,
         transparencyColor = this.transparencyColor,
-        transparentBackground = this.transparentBackground
+        transparentBackground = this.transparentBackground,
+        isBackground = this.isBackground
       };
     }
     #endregion

@@ -114,11 +114,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.sug.vz(this.CommentThread.br);
 		}
 
-		internal override bool ContainsAnchor(IEnumerable<CellReference> a)
+		/// <summary>True when some range holds the cell the thread is on.</summary>
+		internal override bool IntersectsAnyRange(IEnumerable<RenderArea> a)
 		{
-			foreach (CellReference current in a)
+			foreach (RenderArea current in a)
 			{
-				if (current.Equals(this.CommentThread.br))
+				if (Shape2.AreaHoldsCell(current, this.CommentThread.br))
 				{
 					return true;
 				}
@@ -527,15 +528,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			if (a.b != default)
 			{
-				this.Line.Style = AnchorFlagsConverter.ay(a.b);
+				this.Line.Style = AnchorFlagsConverter.ToLineStyle(a.b);
 			}
 			if (a.a != default)
 			{
-				this.Line.DashStyle = AnchorFlagsConverter.az(a.a);
+				this.Line.DashStyle = AnchorFlagsConverter.ToDashStyle(a.a);
 			}
 			if (a.c > 0)
 			{
-				this.Line.Transparency = AnchorFlagsConverter.bb(a.c);
+				this.Line.Transparency = AnchorFlagsConverter.ToTransparency(a.c);
 			}
 		}
 
@@ -552,7 +553,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			if (this.Line.Transparency > 0.0)
 			{
-				result.c = AnchorFlagsConverter.ba(this.Line.Transparency);
+				result.c = AnchorFlagsConverter.FromTransparency(this.Line.Transparency);
 			}
 			LineFormatImpl lineFormat = this.Line as LineFormatImpl;
 			// When neither dash nor style was set explicitly, the stored values from the cached
@@ -563,11 +564,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			if (lineFormat.IsFlagSet(LinePropertyKind.DashStyle, false))
 			{
-				result.a = AnchorFlagsConverter.aw(this.Line.DashStyle);
+				result.a = AnchorFlagsConverter.FromDashStyle(this.Line.DashStyle);
 			}
 			if (lineFormat.IsFlagSet(LinePropertyKind.Style, false))
 			{
-				result.b = AnchorFlagsConverter.ax(this.Line.Style);
+				result.b = AnchorFlagsConverter.FromLineStyle(this.Line.Style);
 			}
 			return result;
 		}
@@ -615,7 +616,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			if (this.Fill.Transparency > 0.0)
 			{
-				result.af = AnchorFlagsConverter.ba(this.Fill.Transparency);
+				result.af = AnchorFlagsConverter.FromTransparency(this.Fill.Transparency);
 			}
 			return result;
 		}
@@ -625,7 +626,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			// -1 marks no stored transparency.
 			if (a.af != -1)
 			{
-				this.Fill.Transparency = AnchorFlagsConverter.bb(a.af);
+				this.Fill.Transparency = AnchorFlagsConverter.ToTransparency(a.af);
 			}
 		}
 
@@ -787,8 +788,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// <summary>
 		/// The clone gets its own thread copy and is rebuilt from this shape's model.
 		/// </summary>
-		public override Shape2 CloneForSheet(IDrawingAnchor a)
+		internal override Shape2 CloneForSheet(IDrawingHost host)
 		{
+			IDrawingAnchor a = (IDrawingAnchor)host;
 			ThreadedCommentShape clone = (ThreadedCommentShape)MemberwiseClone();
 			clone.sug = a;
 			if (this.commentThread != null)

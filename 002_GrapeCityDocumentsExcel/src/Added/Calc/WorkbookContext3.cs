@@ -48,6 +48,8 @@ namespace GrapeCity.Documents.Excel
         private bool circular;
         private bool inArray;
         private string sheetName;
+        private readonly List<FormulaLink> links = new List<FormulaLink>();
+        private readonly Dictionary<int, int> sharedFormulas = new Dictionary<int, int>();
 
         public WorkbookContext3(FeatureBuilder engine, IWorksheet3 sheet)
         {
@@ -90,6 +92,9 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>The cells holding formulas.</summary>
         public CalcOperand Range => this.formulaCells;
+
+        /// <summary>A formula of the sheet is a dynamic array (it can spill).</summary>
+        public bool dx => this.formulas.Exists(entry => entry.Kind == FormulaKind.DynamicArray);
 
         /// <summary>The last recalculation of the sheet met a circular reference.</summary>
         public bool HasCircularRef => this.circular;
@@ -175,6 +180,12 @@ namespace GrapeCity.Documents.Excel
                 entry.Compiled = new Formula2(entry.Text, entry.Parsed, this.Book, this, entry.Kind);
             }
             return entry.Compiled;
+        }
+
+        /// <summary>A parsed formula written as the file keeps it (A1, from the sheet's first cell).</summary>
+        private string FileText(FormulaArrayContext parsed)
+        {
+            return this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
         }
 
         /// <summary>Formula text without its leading '='.</summary>
@@ -992,9 +1003,9 @@ namespace GrapeCity.Documents.Excel
                     continue;
                 }
                 int firstRow = reference.HasRow ? ResolveRow(reference.StartRow, reference.IsRowRelative, row) : 0;
-                int lastRow = reference.HasRow ? ResolveRow(reference.EndRow, reference.IsRowRelative, row) : target.RowCount - 1;
+                int lastRow = reference.HasRow ? ResolveRow(reference.EndRow, reference.IsRange ? reference.IsLastRowRelative : reference.IsRowRelative, row) : target.RowCount - 1;
                 int firstColumn = reference.HasColumn ? ResolveRow(reference.StartColumn, reference.IsColumnRelative, column) : 0;
-                int lastColumn = reference.HasColumn ? ResolveRow(reference.EndColumn, reference.IsColumnRelative, column) : target.ColumnCount - 1;
+                int lastColumn = reference.HasColumn ? ResolveRow(reference.EndColumn, reference.IsRange ? reference.IsLastColumnRelative : reference.IsColumnRelative, column) : target.ColumnCount - 1;
                 CellRange5 cells = new CellRange5(Math.Min(firstRow, lastRow), Math.Min(firstColumn, lastColumn), Math.Abs(lastRow - firstRow) + 1, Math.Abs(lastColumn - firstColumn) + 1);
                 if (cells.Intersects(range))
                 {
@@ -1044,7 +1055,7 @@ namespace GrapeCity.Documents.Excel
                 if (entry != null && entry.Parsed != null && RenameSheet(entry.Parsed, oldText, newText))
                 {
                     entry.Compiled = null;
-                    entry.Text = this.engine.x(entry.Parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.FileText(entry.Parsed);
                 }
             }
         }
@@ -1059,13 +1070,20 @@ namespace GrapeCity.Documents.Excel
             }
             if (value is string)
             {
-                string text = this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                string text = this.FileText(parsed);
                 return ((string)value).StartsWith("=", StringComparison.Ordinal) ? "=" + text : text;
             }
             return value is int ? value : parsed;
         }
 
-        private static bool RenameSheet(FormulaArrayContext parsed, string oldName, string newName)
+        /// <summary>The cells an absolute reference covers on a sheet (a whole row or column reaches the sheet's end).</summary>
+        internal static CellRange5 CellsOf(CellReference reference, IWorksheet3 sheet)
+        {
+            return new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : sheet.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : sheet.ColumnCount);
+        }
+
+        /// <summary>A sheet renamed in a parsed formula's references into this workbook (a sheet or the last sheet of a 3-D range); whether one changed.</summary>
+        internal static bool RenameSheet(FormulaArrayContext parsed, string oldName, string newName)
         {
             bool changed = false;
             foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
@@ -1248,6 +1266,17 @@ namespace GrapeCity.Documents.Excel
                     this.circular = true;
                 }
             }
+            if (this.engine.ei != null)
+            {
+                foreach (IWorksheet3 other in this.engine.ei.cy)
+                {
+                    WorkbookContext3 context = other.dl as WorkbookContext3;
+                    if (context != null && context.links.Count > 0)
+                    {
+                        context.NotifyLinks(ranges, this.sheet);
+                    }
+                }
+            }
             if (notify)
             {
                 foreach (KeyValuePair<IWorksheet3, CalcOperand> item in this.engine.GetDependents(this.sheet, ranges, true))
@@ -1290,7 +1319,7 @@ namespace GrapeCity.Documents.Excel
                 if (changed)
                 {
                     entry.Compiled = null;
-                    entry.Text = this.engine.x(entry.Parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.FileText(entry.Parsed);
                 }
             }
         }
@@ -1335,6 +1364,101 @@ namespace GrapeCity.Documents.Excel
             {
                 this.dirty.n(cells);
                 this.Commit();
+            }
+        }
+
+        /// <summary>
+        /// The shared formula of the file with that shared index is the formula of that id (the
+        /// sheet reader registers the shared formula's first cell, then keeps its id here).
+        /// </summary>
+        public void SetSharedFormula(int sharedIndex, int id)
+        {
+            this.sharedFormulas[sharedIndex] = id;
+        }
+
+        /// <summary>The id of the shared formula with that index (-1 when none); with the flag the asking cell takes it (one more use).</summary>
+        public int ke(int sharedIndex, bool flag)
+        {
+            int id;
+            if (!this.sharedFormulas.TryGetValue(sharedIndex, out id))
+            {
+                return -1;
+            }
+            if (flag)
+            {
+                this.ShiftIndex(id, true);
+            }
+            return id;
+        }
+
+        /// <summary>
+        /// A formula kept outside the cells (IDrawingHost.aho: a chart series', a linked picture's,
+        /// a shape's formula) parsed at a cell of this sheet; text that does not parse gives a link
+        /// whose formula is an error (InvalidFormulaHandling decides upstream whether to throw).
+        /// The link hears of recalculations of the cells it reads until ReleaseLink.
+        /// </summary>
+        public FormulaLink CreateLink(string formula, int row, int column, bool r1c1, bool local)
+        {
+            string text = Body(formula);
+            ParseState state = new ParseState(this.Book, row, column, FormulaKind.General, false, r1c1, false, false, (FormatContext)null, false);
+            FormulaArrayContext parsed = text == null ? null : this.engine.l(text, state, this);
+            FormulaBase target = parsed == null
+                ? new FormulaBase(formula)
+                : new FormulaTarget(text, parsed, new Formula2(text, parsed, this.Book, this, FormulaKind.General), this.engine);
+            FormulaLink link = new FormulaLink(target, this.sheet as Worksheet2);
+            if (parsed != null)
+            {
+                this.links.Add(link);
+            }
+            return link;
+        }
+
+        /// <summary>A link made by CreateLink no longer hears of recalculations (IDrawingHost.ahp).</summary>
+        public void ReleaseLink(FormulaLink link)
+        {
+            if (link != null)
+            {
+                this.links.Remove(link);
+            }
+        }
+
+        /// <summary>The links whose formulas read cells of the ranges (on this sheet) hear that they changed and were recalculated.</summary>
+        private void NotifyLinks(CalcOperand ranges, IWorksheet3 changedSheet)
+        {
+            foreach (FormulaLink link in this.links.ToArray())
+            {
+                FormulaTarget target = link.gp as FormulaTarget;
+                if (target == null)
+                {
+                    continue;
+                }
+                foreach (CellReference reference in target.References)
+                {
+                    if (reference.IsInvalid || reference.BookName != null || reference.SheetIndex > 0)
+                    {
+                        continue;
+                    }
+                    string name = reference.SheetName ?? this.sheet.Name;
+                    if (!string.Equals(name, changedSheet.Name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
+                    CellRange5 cells = CellsOf(reference, changedSheet);
+                    bool hit = false;
+                    foreach (CellRange5 range in ranges.GetRanges())
+                    {
+                        if (range.Intersects(cells))
+                        {
+                            hit = true;
+                            break;
+                        }
+                    }
+                    if (hit)
+                    {
+                        link.Notify(true);
+                        break;
+                    }
+                }
             }
         }
 

@@ -11,6 +11,18 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial interface ISheet
     {
+        /// <summary>The hidden rows (columns) as a set of spans, which the sheet readers mark (the same set as ao).</summary>
+        CellRefSet HiddenRanges { get; }
+
+        /// <summary>The same hidden spans, as the public sheet's paste reads them.</summary>
+        CellRefSet HiddenIndexes => HiddenRanges;
+
+        /// <summary>Sets the size of count rows (columns) from index, in pixels, as the sheet readers give a row's height.</summary>
+        void ApplyHeight(int index, int count, double size);
+
+        /// <summary>Hides (or shows) the rows (columns) of the spans, as the sheet readers settle the rows they read.</summary>
+        void SetRangesVisibility(IEnumerable<IndexSpan> spans, bool hidden);
+
         bool an { get; set; }
 
         CellRefSet ao { get; }

@@ -282,11 +282,19 @@ namespace GrapeCity.Documents.Excel
             byte[] pictureBytes = null;
             double pictureWidth = 0d;
             double pictureHeight = 0d;
-            if (hasPicture && picture != null && !string.IsNullOrEmpty(picture.Filename) && File.Exists(picture.Filename))
+            if (hasPicture && picture != null)
             {
-                pictureBytes = File.ReadAllBytes(picture.Filename);
-                pictureWidth = picture.Width;
-                pictureHeight = picture.Height;
+                // A loaded file's picture comes with its bytes; one set by the API is read from its file.
+                pictureBytes = (picture as PageSetupGraphic)?.Data;
+                if (pictureBytes == null && !string.IsNullOrEmpty(picture.Filename) && File.Exists(picture.Filename))
+                {
+                    pictureBytes = File.ReadAllBytes(picture.Filename);
+                }
+                if (pictureBytes != null)
+                {
+                    pictureWidth = picture.Width;
+                    pictureHeight = picture.Height;
+                }
             }
             double textHeight = text.Text.Length > 0 ? text.FontSize * 1.25d : 0d;
             double height = Math.Max(textHeight, pictureHeight);
@@ -315,7 +323,7 @@ namespace GrapeCity.Documents.Excel
                 image.ex = image.h;
                 image.ez = pictureBytes;
                 image.fj = ImageLayout.Stretch;
-                image.fk = GetImageType(picture.Filename);
+                image.fk = PrintAreaText.GetImageType(picture.Filename, pictureBytes);
                 image.ey = settings.BlackAndWhite;
                 items.Add(image);
             }
@@ -337,25 +345,6 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private static Drawing.ImageType GetImageType(string fileName)
-        {
-            switch (Path.GetExtension(fileName).ToLowerInvariant())
-            {
-                case ".png":
-                    return Drawing.ImageType.PNG;
-                case ".jpg":
-                case ".jpeg":
-                    return Drawing.ImageType.JPG;
-                case ".gif":
-                    return Drawing.ImageType.GIF;
-                case ".ico":
-                    return Drawing.ImageType.ICO;
-                case ".svg":
-                    return Drawing.ImageType.SVG;
-                default:
-                    return Drawing.ImageType.Unknown;
-            }
-        }
 
         #endregion
     }

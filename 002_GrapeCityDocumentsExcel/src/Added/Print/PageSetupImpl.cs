@@ -92,7 +92,71 @@ namespace GrapeCity.Documents.Excel
                 this.ScaleWithDocHeaderFooter = headerFooter.c;
                 this.AlignMarginsHeaderFooter = headerFooter.d;
             }
+            Drawing.DrawingData drawings = loaded.Footer?.b;
+            if (drawings?.e != null)
+            {
+                foreach (Drawing.DrawingLayer layer in drawings.e)
+                {
+                    if (layer?.i == null || layer.g != Drawing.DrawingKind.GraphicVmlDrawing)
+                    {
+                        continue;
+                    }
+                    foreach (Drawing.CommentShape shape in layer.i)
+                    {
+                        this.SetPicture(shape);
+                    }
+                }
+            }
         }
+
+        /// <summary>
+        /// Takes a header or footer picture of the sheet's VML drawing (legacyDrawingHF). Its id says
+        /// where it goes: LH, CH, RH, LF, CF or RF (left, center, right; header, footer), then
+        /// nothing for odd pages, EVEN or FIRST. Its size is the width and height of its style.
+        /// </summary>
+        private void SetPicture(Drawing.CommentShape shape)
+        {
+            string id = shape?.aa;
+            if (id == null || id.Length < 2)
+            {
+                return;
+            }
+            string suffix = id.Substring(2);
+            PageSetupPage page = suffix.Length == 0 ? this.oddPage
+                : string.Equals(suffix, "EVEN", StringComparison.OrdinalIgnoreCase) ? this.evenPage
+                : string.Equals(suffix, "FIRST", StringComparison.OrdinalIgnoreCase) ? this.firstPage
+                : null;
+            if (page == null)
+            {
+                return;
+            }
+            IHeaderFooter section;
+            switch (id.Substring(0, 2).ToUpperInvariant())
+            {
+                case "LH": section = page.LeftHeader; break;
+                case "CH": section = page.CenterHeader; break;
+                case "RH": section = page.RightHeader; break;
+                case "LF": section = page.LeftFooter; break;
+                case "CF": section = page.CenterFooter; break;
+                case "RF": section = page.RightFooter; break;
+                default: return;
+            }
+            PageSetupGraphic graphic = section.Picture as PageSetupGraphic;
+            if (graphic == null)
+            {
+                return;
+            }
+            graphic.Data = shape.al ?? shape.av?.k?.c;
+            graphic.Width = ToPoints(shape.ao?.p);
+            graphic.Height = ToPoints(shape.ao?.q);
+        }
+
+        /// <summary>A length of a VML style in points (PrintAreaText.ToPoints of its value and unit).</summary>
+        internal static double ToPoints(Drawing.FontSizeParser length)
+        {
+            return length == null ? 0d : PrintAreaText.ToPoints(length.c, length.d);
+        }
+
 
         /// <summary>Sets a kind of page's header and footer sections from their texts (null leaves them empty).</summary>
         private static void SetSections(PageSetupPage page, string header, string footer)
@@ -201,13 +265,52 @@ namespace GrapeCity.Documents.Excel
 
         public bool AlignMarginsHeaderFooter { get; set; } = true;
 
-        public string PrintArea { get; set; }
+        private string printArea;
+        private string printTitleRows;
+        private string printTitleColumns;
 
-        /// <summary>The rows printed at the top of every page, such as "$1:$6".</summary>
-        public string PrintTitleRows { get; set; }
+        /// <summary>
+        /// The range printed, such as "$A$1:$D$20"; until it is set, the sheet's defined name
+        /// Print_Area (what a loaded file brought).
+        /// </summary>
+        public string PrintArea
+        {
+            get { return this.printArea ?? this.FromDefinedName("_xlnm.Print_Area", null); }
+            set { this.printArea = value; }
+        }
 
-        /// <summary>The columns printed at the left of every page, such as "$A:$B".</summary>
-        public string PrintTitleColumns { get; set; }
+        /// <summary>
+        /// The rows printed at the top of every page, such as "$1:$6"; until they are set, the row
+        /// part of the sheet's defined name Print_Titles.
+        /// </summary>
+        public string PrintTitleRows
+        {
+            get { return this.printTitleRows ?? this.FromDefinedName("_xlnm.Print_Titles", true); }
+            set { this.printTitleRows = value; }
+        }
+
+        /// <summary>
+        /// The columns printed at the left of every page, such as "$A:$B"; until they are set, the
+        /// column part of the sheet's defined name Print_Titles.
+        /// </summary>
+        public string PrintTitleColumns
+        {
+            get { return this.printTitleColumns ?? this.FromDefinedName("_xlnm.Print_Titles", false); }
+            set { this.printTitleColumns = value; }
+        }
+
+        /// <summary>
+        /// The areas of a sheet-level defined name without their sheet names: all of them (rows
+        /// null), only the whole-row areas ("$1:$6", rows true) or only the whole-column areas
+        /// ("$A:$B", rows false); null when the sheet has no such name or area.
+        /// </summary>
+        private string FromDefinedName(string name, bool? rows)
+        {
+            CellFormat5 defined = (this.sheet as Worksheet2)?.Formulas?.ex(name);
+            return PrintAreaText.SelectAreas(defined?.Text, rows);
+        }
+
+
 
         /// <summary>The rows printed at the bottom of every page.</summary>
         public string PrintTailRows { get; set; }
@@ -314,6 +417,9 @@ namespace GrapeCity.Documents.Excel
     internal class PageSetupGraphic : IGraphic
     {
         public string Filename { get; set; }
+
+        /// <summary>The picture's bytes when a loaded file brought it (its VML drawing); null for a picture set by file name.</summary>
+        internal byte[] Data { get; set; }
 
         public double Width { get; set; }
 
