@@ -323,7 +323,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "foreColor":
               reader.abq();
-              record.ForeColor = new ColorValue?(ColorParser.f(reader.nx as string));
+              record.ForeColor = new ColorValue?(ColorValue.h(reader.nx as string));
               continue;
             case "backColor":
               reader.abq();
@@ -332,15 +332,15 @@ namespace GrapeCity.Documents.Excel
               // other string goes to ColorParser.f.
               if ("infoBackground [80]".Equals(backColor, StringComparison.OrdinalIgnoreCase))
               {
-                record.BackColor = new ColorValue?(ColorParser.f("#FFFFE1"));
+                record.BackColor = new ColorValue?(ColorValue.h("#FFFFE1"));
                 continue;
               }
               if ("window [65]".Equals(backColor, StringComparison.OrdinalIgnoreCase))
               {
-                record.BackColor = new ColorValue?(ColorParser.f("#FFFFFF"));
+                record.BackColor = new ColorValue?(ColorValue.h("#FFFFFF"));
                 continue;
               }
-              record.BackColor = new ColorValue?(ColorParser.f(backColor));
+              record.BackColor = new ColorValue?(ColorValue.h(backColor));
               continue;
             case "opacity":
               reader.abq();
@@ -380,7 +380,7 @@ namespace GrapeCity.Documents.Excel
               continue;
             case "borderColor":
               reader.abq();
-              record.BorderColor = new ColorValue?(ColorParser.f(reader.nx as string));
+              record.BorderColor = new ColorValue?(ColorValue.h(reader.nx as string));
               continue;
             case "padding":
               reader.abq();
