@@ -122,9 +122,9 @@ namespace GrapeCity.Documents.Excel
       else if (font.Strikethrough)
         writer.WriteProperty(CommentSerializer.TextDecorationKey, 2);
       if (font.Color.ColorType != ColorType.Unknown)
-        writer.WriteProperty(CommentSerializer.ForeColorKey, ColorParser.d((CellAddress) font.Color.RGB, font.Color.TintAndShade));
+        writer.WriteProperty(CommentSerializer.ForeColorKey, StyleConverter3.ToHexString((ColorValue) font.Color.RGB, font.Color.TintAndShade));
       if (commentShape.Fill.Color.ColorType != ColorType.Unknown)
-        writer.WriteProperty(CommentSerializer.BackColorKey, ColorParser.d((CellAddress) commentShape.Fill.Color.RGB, commentShape.Fill.Color.TintAndShade));
+        writer.WriteProperty(CommentSerializer.BackColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Fill.Color.RGB, commentShape.Fill.Color.TintAndShade));
       // Opacity is the complement of transparency, so 0.25 transparency writes 0.75. A fully
       // opaque fill omits the key.
       if ((double) commentShape.Fill.Transparency != 0)
@@ -132,13 +132,13 @@ namespace GrapeCity.Documents.Excel
       // locked is written only when false, since true is the default.
       if (!commentShape.Locked)
         writer.WriteProperty(CommentSerializer.LockedKey, commentShape.Locked);
-      ColorParser.bb(commentShape, writer);
+      StyleConverter3.WritePlacement(commentShape, writer);
       // A 1pt border weight is the default and is omitted.
       if (FormulaDecoder.g(commentShape.Line.Weight) != 1.0)
         writer.WriteProperty(CommentSerializer.BorderWidthKey, FormulaDecoder.g(commentShape.Line.Weight));
       CommentSerializer.WriteLineStyle(commentShape, writer);
       if (commentShape.Line.Color.ColorType != ColorType.Unknown)
-        writer.WriteProperty(CommentSerializer.BorderColorKey, ColorParser.d((CellAddress) commentShape.Line.Color.RGB, commentShape.Line.Color.TintAndShade));
+        writer.WriteProperty(CommentSerializer.BorderColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Line.Color.RGB, commentShape.Line.Color.TintAndShade));
       // Padding is written as a left/top/right/bottom object only when the text frame exists and
       // its adapter's f flag is false.
       if (commentShape.TextFrame != null && !((object) commentShape.TextFrame as TextFrameAdapter).f)
@@ -278,7 +278,7 @@ namespace GrapeCity.Documents.Excel
               // supplies.
               record.Location.Clear();
               reader.abq();
-              ColorParser.bo(record.Location, reader);
+              StyleConverter3.ReadPropertiesInto(record.Location, reader);
               continue;
             case "displayMode":
               reader.abq();
@@ -329,7 +329,7 @@ namespace GrapeCity.Documents.Excel
               reader.abq();
               string backColor = reader.nx as string;
               // Two named system colours map to fixed RGB values, compared case-insensitively. Any
-              // other string goes to ColorParser.f.
+              // other string goes to ColorValue.h.
               if ("infoBackground [80]".Equals(backColor, StringComparison.OrdinalIgnoreCase))
               {
                 record.BackColor = new ColorValue?(ColorValue.h("#FFFFE1"));
@@ -387,7 +387,7 @@ namespace GrapeCity.Documents.Excel
               // Each padding key replaces the whole dictionary, so a repeated padding object keeps
               // only the last one.
               record.Padding = new Dictionary<string, object>();
-              ColorParser.bo(record.Padding, reader);
+              StyleConverter3.ReadPropertiesInto(record.Padding, reader);
               continue;
             case "zIndex":
               reader.abq();
@@ -544,7 +544,7 @@ namespace GrapeCity.Documents.Excel
             // An absent dynamicMove or dynamicSize counts as true.
             bool dynamicMove = record.DynamicMove.HasValue ? record.DynamicMove.Value : true;
             bool dynamicSize = record.DynamicSize.HasValue ? record.DynamicSize.Value : true;
-            commentShape.PlacementOption = ColorParser.bc(dynamicMove, dynamicSize);
+            commentShape.PlacementOption = StyleConverter3.GetPlacement(dynamicMove, dynamicSize);
             if (record.BorderWidth.HasValue)
               commentShape.Line.Weight = FormulaDecoder.h(record.BorderWidth.Value, -1);
             CommentSerializer.ApplyBorderStyle(commentShape.Line, record.BorderStyle);
@@ -607,7 +607,7 @@ namespace GrapeCity.Documents.Excel
         comment.Shape.Locked = record.Locked.Value;
       bool dynamicMove = record.DynamicMove.HasValue ? record.DynamicMove.Value : true;
       bool dynamicSize = record.DynamicSize.HasValue ? record.DynamicSize.Value : true;
-      comment.Shape.Placement = ColorParser.bc(dynamicMove, dynamicSize);
+      comment.Shape.Placement = StyleConverter3.GetPlacement(dynamicMove, dynamicSize);
       if (record.BorderWidth.HasValue)
         comment.Shape.Line.Weight = FormulaDecoder.h(record.BorderWidth.Value, -1);
       CommentSerializer.ApplyBorderStyle(comment.Shape.Line, record.BorderStyle);
