@@ -121,7 +121,7 @@ namespace GrapeCity.Documents.Excel
                                             // before it is stored. CellIs keeps all of them in
                                             // order, while text, expression and time-period rules
                                             // use only the first.
-                                            formulaText = FormulaDecoder.ac(formulaText!);
+                                            formulaText = TextDecoder.Decode(formulaText!);
                                             formulas.Add(formulaText);
                                         }
                                     }

@@ -158,7 +158,7 @@ namespace GrapeCity.Documents.Excel
                               string text = (string) formulaValue;
                               if (!string.IsNullOrEmpty(text))
                               {
-                                string formula = FormulaDecoder.ac(text);
+                                string formula = TextDecoder.Decode(text);
                                 // A quoted formula keeps its quotes for Custom validations,
                                 // becoming for example "=\"a,b\"". Other types strip the outer
                                 // quotes, giving a,b. The Length > 1 check keeps a lone quote from

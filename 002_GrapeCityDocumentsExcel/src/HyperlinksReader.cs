@@ -120,19 +120,19 @@ namespace GrapeCity.Documents.Excel
                                         }
                                     case "location":
                                         {
-                                            // location, tooltip and display are all passed through
-                                            // FormulaDecoder.ac.
-                                            _link.nh = FormulaDecoder.ac(reader.aam());
+                                            // location, tooltip and display are ST_Xstring texts: their
+                                            // _xHHHH_ escapes are decoded.
+                                            _link.nh = TextDecoder.Decode(reader.aam());
                                             break;
                                         }
                                     case "tooltip":
                                         {
-                                            _link.ng = FormulaDecoder.ac(reader.aam());
+                                            _link.ng = TextDecoder.Decode(reader.aam());
                                             break;
                                         }
                                     case "display":
                                         {
-                                            _link.ni = FormulaDecoder.ac(reader.aam());
+                                            _link.ni = TextDecoder.Decode(reader.aam());
                                             break;
                                         }
                                     case "lossless":
