@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     internal override Shape2 CreateCopy(IDrawingHost host, bool cloneCustomPart = false, int row = 0, int column = 0)
     {
-        IDrawingAnchor parent = (IDrawingAnchor)host;
+      IDrawingAnchor parent = (IDrawingAnchor)host;
       return new AutoShapeElement(parent);
     }
 
@@ -321,17 +321,17 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <param name="parent"></param>
     internal override Shape2 CloneForSheet(IDrawingHost host)
     {
-        IDrawingAnchor parent = (IDrawingAnchor)host;
+      IDrawingAnchor parent = (IDrawingAnchor)host;
       var cloneShape = new AutoShapeElement(parent);
       // The model is built without custom parts so the clone does not share them with this shape.
-      OOModels.DrawingAnchor app = this.CreateOoModel(jk_.Workbook, cloneCustomPart: false);
-      OOModels.ShapeBody shape = app.a;
+      OOModels.DrawingAnchor app = this.BuildModel(jk_.Workbook, cloneCustomPart: false);
+      OOModels.ShapeBody shape = app.Shape;
       shape.k = this.CreateBodyProperties(shape);
       shape.l = this.bk(AnchorFlagsConverter.ToShapeGeometry(this.AutoShapeType), shape.l != null ? shape.l : new OOModels.AxisStyle(), jk_.Workbook, this.AutoShapeType != AutoShapeType.NotPrimitive);
       shape.m = this.ca(jk_.Workbook);
 
 
-      cloneShape.ReadFromOoModel(app, parent.Workbook);
+      cloneShape.LoadFromModel(app, parent.Workbook);
 
       // The reference is moved from this sheet's context to the clone's, and the short formula is
       // then bound again on the clone's text.

@@ -494,7 +494,7 @@ public override void LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.Dr
 			PictureShape copy = new PictureShape(sheet);
 			// Saving without reuse builds cloned model parts, so the copy never shares or changes
 			// the source's loaded model. The copy then loads against the target workbook.
-			GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor model = this.CreateModel(OwnerSheet.Workbook, false);
+			GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor model = this.BuildModel(OwnerSheet.Workbook, false);
 			copy.LoadFromModel(model, sheet.Workbook);
 			return copy;
 		}
