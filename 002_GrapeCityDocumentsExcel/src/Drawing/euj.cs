@@ -965,9 +965,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             catAx.bt = ChartConverter.bq(valAx.aj.b);
           if (valAx.a != null)
           {
-            // Only the Cross kind sets the flag; any other stored kind clears it, and a missing
-            // setting leaves it unchanged.
-            if (valAx.a.b == fkd.Cross)
+            // crossBetween "between" (the value axis crosses between categories) sets the
+            // category axis's between-categories flag; midCat clears it, and a missing setting
+            // leaves it unchanged.
+            if (valAx.a.b == OOModels.CrossBetween.between)
               catAx.b = true;
             else
               catAx.b = false;
