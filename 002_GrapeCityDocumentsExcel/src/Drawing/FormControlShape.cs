@@ -120,10 +120,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                 MarkLayoutDirty();
             }
 
-            // binding, its ShapeSettings and ShapeModel.m.c are dereferenced without checks here.
+            // binding, its ShapeSettings and ShapeModel.k.c are dereferenced without checks here.
             // They must be set before construction.
             ShapeId = binding.ShapeSettings.Id;
-            Name = binding.ShapeModel.m.c.n;
+            Name = binding.ShapeModel.k.c.n;
             this.AlternativeText = binding.Drawing.ad;
         }
 
@@ -309,7 +309,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             bool attach = true
         )
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.Shape2 shape = null;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody shape = null;
 
             if (binding?.ShapeModel != null)
             {
@@ -317,15 +317,15 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                shape = new GrapeCity.Documents.Excel.Drawing.OOModels.Shape2();
+                shape = new GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody();
             }
 
-            if (shape.m == null)
+            if (shape.k == null)
             {
-                shape.m = new GrapeCity.Documents.Excel.Drawing.OOModels.ClientDataHolder();
+                shape.k = new GrapeCity.Documents.Excel.Drawing.OOModels.fxw();
             }
 
-            shape.m.c = this.SaveNonVisualProperties(shape.m.c ?? new GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel());
+            shape.k.c = this.SaveNonVisualProperties(shape.k.c ?? new GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel());
             
             // There is no AnchorBase here, so no edit-as mode is written, but the placement flags
             // and anchors are still updated.
@@ -356,10 +356,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode node,
             RenderContext context)
         {
-            // Nodes that are not Shape2 are ignored.
+            // Nodes that are not a ShapeBody are ignored.
             if (node == null) { return; }
 
-            GrapeCity.Documents.Excel.Drawing.OOModels.Shape2 shape = node as GrapeCity.Documents.Excel.Drawing.OOModels.Shape2;
+            GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody shape = node as GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody;
             if (shape == null) { return; }
 
             if (binding != null)
@@ -367,9 +367,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 binding.ShapeModel = shape;
             }
 
-            if (shape.m != null)
+            if (shape.k != null)
             {
-                this.LoadNonVisualProperties(shape.m.c);
+                this.LoadNonVisualProperties(shape.k.c);
             }
         }
 
@@ -444,7 +444,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             SaveControlOptions(anchor.x);
 
             GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel body = 
-                binding.ShapeModel?.m?.c;
+                binding.ShapeModel?.k?.c;
 
             SaveShapeState(binding.ShapeModel);
 
@@ -485,9 +485,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             SyncToFormControl(binding);
 
 
-            if (binding.ShapeModel?.n != null)
+            if (binding.ShapeModel?.l != null)
             {
-                binding.ShapeModel.n.q = this.SaveTransform();
+                binding.ShapeModel.l.q = this.SaveTransform();
             }
         }
 
@@ -509,11 +509,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         void
         SaveShapeState
         (
-            GrapeCity.Documents.Excel.Drawing.OOModels.Shape2 shape)
+            GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody shape)
         {
             if (shape == null) { return; }
 
-            GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel body = shape.m?.c;
+            GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel body = shape.k?.c;
 
             // For round-tripped shapes this writes the legacy state: shape.v is set to 7, body.r
             // stores the inverse of the style visibility flag, and client data is rebuilt. An
@@ -545,7 +545,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         void
         WriteClientData
         (
-            GrapeCity.Documents.Excel.Drawing.OOModels.Shape2 shape)
+            GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody shape)
         {
             if (shape == null) { return; }
 

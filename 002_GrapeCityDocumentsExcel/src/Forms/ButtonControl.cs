@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 // decides its value.
                 ControlModel.Drawing.@as.j = text;
 
-                var tx = ControlModel.ShapeModel.p;
+                var tx = ControlModel.ShapeModel.n;
                 tx.d.ar = lIns;
                 // Only the first paragraph is justified. f[0] requires the text body to already
                 // contain a paragraph.
@@ -107,7 +107,7 @@ namespace GrapeCity.Documents.Excel.Forms
             get
             {
                 TextVerticalType? val;
-                val = ControlModel.ShapeModel.p.d.an;
+                val = ControlModel.ShapeModel.n.d.an;
                 if (!val.HasValue)
                 {
                     return TickLabelOrientation.OrientationHorizontal;
@@ -198,7 +198,7 @@ namespace GrapeCity.Documents.Excel.Forms
                         }
                 }
 
-                var tx = ControlModel.ShapeModel.p.d;
+                var tx = ControlModel.ShapeModel.n.d;
                 tx.an = vtType;
                 tx.@as = tIns;
                 tx.aq = lIns;
@@ -272,7 +272,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 ControlModel.Drawing.@as.j = text;
                 ControlModel.Drawing.at.ay = value;
 
-                var tx = ControlModel.ShapeModel.p.d;
+                var tx = ControlModel.ShapeModel.n.d;
                 tx.ax = alignment;
                 tx.@as = tIns;
 

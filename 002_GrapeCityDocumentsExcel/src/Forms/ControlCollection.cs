@@ -247,7 +247,7 @@ namespace GrapeCity.Documents.Excel.Forms
 
     private static void ApplyShapeIdentity(ControlPeer builder, DrawingBounds bounds, FormContextBinding binding)
     {
-      BodyModel forShape = binding.ShapeModel.NonVisualShape.DrawingProperties;
+      BodyModel forShape = binding.ShapeModel.NonVisualShape.Body;
       forShape.Id = bounds.ZOrder;
       // For example, a default name of "Button" and a label of "3" give "Button 3".
       forShape.Name = builder.GetDefaultName() + " " + bounds.Label;
@@ -299,7 +299,7 @@ namespace GrapeCity.Documents.Excel.Forms
         throw new InvalidOperationException("The old name was not found.");
 
       controlsByName[newName] = control;
-      GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel nvSpPr = control.ControlModel.ShapeModel.NonVisualShape.DrawingProperties;
+      GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel nvSpPr = control.ControlModel.ShapeModel.NonVisualShape.Body;
       nvSpPr.Name = newName;
 
       // OriginalName is captured only on the first rename, and later renames keep it.

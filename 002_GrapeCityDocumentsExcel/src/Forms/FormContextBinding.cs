@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Forms
 {
     internal class FormContextBinding
     {
-        public FormContextBinding(VmlShape drawing, Shape2 shapeModel, FormControlState parent, ChartItem shapeSettings)
+        public FormContextBinding(VmlShape drawing, ShapeBody shapeModel, FormControlState parent, ChartItem shapeSettings)
         {
             Drawing = drawing;
             ShapeModel = shapeModel;
@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>
         /// The only member that can be replaced after construction.
         /// </summary>
-        public Shape2 ShapeModel { get; set; }
+        public ShapeBody ShapeModel { get; set; }
 
         public FormControlState Parent { get; }
 
@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// </summary>
         public FormContextBinding Clone()
         {
-            return new FormContextBinding(Drawing.Clone(), ShapeModel.Clone(), Parent.Clone(), ShapeSettings.Clone());
+            return new FormContextBinding(Drawing.Clone(), ShapeModel.a(), Parent.Clone(), ShapeSettings.Clone());
         }
     }
 }
