@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return this.chart.PlotArea.Format.Line; }
         }
 
-        public override PictureFormatImpl PictureFormat
+        public override IPictureFormatCore PictureFormat
         {
             get { return ((ShapeFill)this.chart.PlotArea.Format.Fill).Picture; }
         }
