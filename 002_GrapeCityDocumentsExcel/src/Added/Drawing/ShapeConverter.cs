@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// The drawing model's conversions between the shapes and their file models: the shape an
     /// anchor of the drawing part holds (CreateShape), how a shape follows its cells and the
     /// anchor's editAs (bc, bd), the VML line and fill of notes and thread shapes against the line
-    /// format (line style, dash style, opacity and transparency), and the image type of a file
+    /// format (line style, dash style, opacity in 1/65536 and transparency), and the image type of a file
     /// path or a content type.
     /// </summary>
     internal static class AnchorFlagsConverter
@@ -256,16 +256,22 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        /// <summary>The transparency (0 opaque .. 1 clear) of a VML opacity (1 opaque .. 0 clear).</summary>
-        internal static double ToTransparency(double opacity)
+        /// <summary>The VML unit of opacity: a fixed-point fraction in 1/65536 (65536 opaque).</summary>
+        private const double OpacityUnit = 65536d;
+
+        /// <summary>
+        /// The transparency (0 opaque .. 1 clear) of a VML opacity (in 1/65536: 65536 opaque .. 0
+        /// clear), as the stroke and fill models keep it.
+        /// </summary>
+        internal static double ToTransparency(int opacity)
         {
-            return Math.Max(0d, Math.Min(1d, 1d - opacity));
+            return Math.Max(0d, Math.Min(1d, 1d - opacity / OpacityUnit));
         }
 
-        /// <summary>The VML opacity of a transparency.</summary>
-        internal static double FromTransparency(double transparency)
+        /// <summary>The VML opacity (in 1/65536) of a transparency.</summary>
+        internal static int FromTransparency(double transparency)
         {
-            return Math.Max(0d, Math.Min(1d, 1d - transparency));
+            return (int)Math.Round(Math.Max(0d, Math.Min(1d, 1d - transparency)) * OpacityUnit);
         }
 
         /// <summary>The image type of a file by its extension; Unknown for another or none.</summary>
