@@ -11,8 +11,9 @@ namespace GrapeCity.Documents.Excel
     /// names are guesses; each member does what its callers' workflow asks of it (SpreadsheetDocument:
     /// IsSaved reads IsCalculating, DeferUpdateDirtyState ShowProgress, EnableCalculation IsEnabled,
     /// Initialize/Restore BeginCalc/EndCalc, a sheet inserted SetFunctionName(index, name), a sheet
-    /// removed RegisterFunction(name, index), SetReadOnly SetBlocking, FlushPendingUpdates Suspend,
-    /// the external links Resume/GetSegments/GetDependencyMap/MarkDirty, Validate Flush/Cancel,
+    /// removed RegisterFunction(name, index), Calculate/RecalculateDirty (SetReadOnly) SetBlocking(full),
+    /// FlushPendingUpdates Suspend, the external links Resume (every name resolved)/GetSegments/
+    /// GetDependencyMap/MarkDirty, Validate Flush/Cancel,
     /// WaitForCalculationToFinish Invalidate). The workbook's model (WorksheetCore) makes the engine
     /// through its ICalcEngineProvider (FeatureFactory) on first use of its Names and hands itself
     /// over as Host; each sheet asks the engine for its formula context (GetFormulaContext).
@@ -23,9 +24,6 @@ namespace GrapeCity.Documents.Excel
     {
         private GrapeCity.Documents.Excel.CalcScheduler pending;
         private readonly Dictionary<IWorksheet3, CalcOperand> dirtyCells = new Dictionary<IWorksheet3, CalcOperand>();
-        private readonly List<string> texts = new List<string>();
-        private readonly Dictionary<string, int> textIndexes = new Dictionary<string, int>(StringComparer.Ordinal);
-        private readonly List<object> constants = new List<object>();
         private readonly List<ITableReference> formulas = new List<ITableReference>();
         private readonly Dictionary<StringPairKey, int> formulaIndexes = new Dictionary<StringPairKey, int>();
         private readonly Dictionary<string, string> aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -38,8 +36,8 @@ namespace GrapeCity.Documents.Excel
         private bool deferred;
         private bool useCache = true;
         private bool allowVolatile = true;
-        private bool blocking;
-        private bool cancelled;
+        private bool fullPass;
+        private int updateDepth;
         private bool calcFlagsOff;
         private int maxDepth = 100;
         private double tolerance = 0.001;
@@ -72,7 +70,7 @@ namespace GrapeCity.Documents.Excel
                 this.autoCalc = value;
                 if (value)
                 {
-                    this.Flush();
+                    this.RecalculatePending();
                 }
             }
         }
@@ -118,7 +116,7 @@ namespace GrapeCity.Documents.Excel
                     this.deferred = value;
                     if (!value)
                     {
-                        this.Flush();
+                        this.RecalculatePending();
                     }
                 }
             }
@@ -146,7 +144,7 @@ namespace GrapeCity.Documents.Excel
             set { this.iterateFlag = value; }
         }
 
-        /// <summary>Calculation is suspended (Suspend/Resume, the BeginScope scopes).</summary>
+        /// <summary>Calculation is held back by open BeginScope scopes.</summary>
         public bool IsPaused => this.suspendCount > 0;
 
         /// <summary>The iteration count (calcPr iterateCount).</summary>
@@ -189,7 +187,7 @@ namespace GrapeCity.Documents.Excel
                     this.enabled = value;
                     if (value)
                     {
-                        this.Flush();
+                        this.RecalculatePending();
                     }
                 }
             }
@@ -198,11 +196,14 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Operations are running on the engine (MonitorScope).</summary>
         public bool IsBusy => this.ConcurrentCount > 0;
 
-        /// <summary>The pending asynchronous results were cancelled (Cancel) and not recalculated since.</summary>
-        public bool IsCancelled => this.cancelled;
+        /// <summary>
+        /// A cell met while it is still being calculated is marked circular (SpillManager, when
+        /// iteration is off): so while calculation is on.
+        /// </summary>
+        public bool IsCancelled => this.enabled;
 
-        /// <summary>The workbook is read-only to calculation (SetBlocking).</summary>
-        public bool IsFrozen => this.blocking;
+        /// <summary>A full recalculation of the workbook is running (the spill store then takes each result's area as it is).</summary>
+        public bool IsFrozen => this.fullPass;
 
         /// <summary>Nothing waits: no changed cells, no asynchronous results queued.</summary>
         public bool IsSynced => !this.IsDirty && (this.pending == null || !this.pending.IsPending);
@@ -223,7 +224,6 @@ namespace GrapeCity.Documents.Excel
                 this.pending.Resume();
             }
             this.jlr = CalcOptions.None;
-            this.cancelled = false;
             this.tracked.Clear();
             this.Names.Refresh();
         }
@@ -262,17 +262,19 @@ namespace GrapeCity.Documents.Excel
             }
             this.watch.Restart();
             Interlocked.Increment(ref this.calcDepth);
+            bool outerFull = this.fullPass;
+            this.fullPass = full || outerFull;
             try
             {
                 this.ai(changed, null, full, notify);
             }
             finally
             {
+                this.fullPass = outerFull;
                 Interlocked.Decrement(ref this.calcDepth);
                 this.watch.Stop();
                 this.elapsed = this.watch.Elapsed.TotalSeconds;
             }
-            this.cancelled = false;
         }
 
         /// <summary>Takes the changed cells out of the engine, sheet by sheet.</summary>
@@ -464,7 +466,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 continue;
                             }
-                            CellRange5 cells = new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : target.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : target.ColumnCount);
+                            CellRange5 cells = WorkbookContext3.CellsOf(reference, target);
                             CalcOperand known;
                             if (!result.TryGetValue(target, out known))
                             {
@@ -529,61 +531,36 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The index of a text in the engine's text table (added when new): the external links'
-        /// cached texts and the cells' formula texts are kept by index.
+        /// The index of a text in the workbook's shared strings (the table the cells' text ids
+        /// index: WorksheetCore.Calculation, the document's FormulaContext), added when new: a
+        /// formula's text result and an external link's cached text are kept by that index, as
+        /// shared-string cells are.
         /// </summary>
         public int GetFunctionId(string name)
         {
-            if (name == null)
+            if (name == null || this.host == null)
             {
                 return -1;
             }
-            lock (this.texts)
-            {
-                int index;
-                if (!this.textIndexes.TryGetValue(name, out index))
-                {
-                    index = this.texts.Count;
-                    this.texts.Add(name);
-                    this.textIndexes.Add(name, index);
-                }
-                return index;
-            }
+            return this.host.Calculation.i(name, false, false);
         }
 
-        /// <summary>The text at an index of the engine's text table (null outside it).</summary>
+        /// <summary>The text at an index of the workbook's shared strings (null outside it).</summary>
         public string GetFunctionName(int id)
         {
-            lock (this.texts)
-            {
-                return id >= 0 && id < this.texts.Count ? this.texts[id] : null;
-            }
+            return this.host == null ? null : this.host.Calculation.e(id);
         }
 
-        /// <summary>The object at an index of the engine's object table (a cell's user-defined value).</summary>
+        /// <summary>The object at an index of the workbook's object table (a cell's user-defined value: WorksheetCore.Fonts, da).</summary>
         public object GetConstant(int id)
         {
-            lock (this.constants)
-            {
-                return id >= 0 && id < this.constants.Count ? this.constants[id] : null;
-            }
+            return this.host == null ? null : this.host.da.b(id);
         }
 
-        /// <summary>The index of an object in the engine's object table, added when new (GetConstant reads it back).</summary>
+        /// <summary>The index of an object in the workbook's object table, added when new with one more use (GetConstant reads it back).</summary>
         public int CountMatches(object value)
         {
-            lock (this.constants)
-            {
-                for (int i = 0; i < this.constants.Count; i++)
-                {
-                    if (ReferenceEquals(this.constants[i], value) || (value != null && value.Equals(this.constants[i])))
-                    {
-                        return i;
-                    }
-                }
-                this.constants.Add(value);
-                return this.constants.Count - 1;
-            }
+            return this.host == null ? -1 : this.host.da.g(value, 1);
         }
 
         /// <summary>The grouping of a table source's rows and headers (the source's own grouper when it has one).</summary>
@@ -646,7 +623,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (this.loadDepth > 0 && --this.loadDepth == 0)
             {
-                this.Flush();
+                this.RecalculatePending();
             }
         }
 
@@ -791,7 +768,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.AddDirty(item.Key, item.Value);
             }
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>A value is an error: a CalcError, or a result that holds one.</summary>
@@ -959,58 +936,110 @@ namespace GrapeCity.Documents.Excel
             this.GetCellText(position, out text);
         }
 
-        /// <summary>Flushes the changed cells: they are recalculated now unless calculation is off, suspended, deferred or frozen.</summary>
-        public void Flush()
+        /// <summary>The changed cells are recalculated now unless calculation is off, manual, suspended, deferred, held by an update (Flush/Cancel) or a load is running.</summary>
+        private void RecalculatePending()
         {
-            if (!this.enabled || !this.autoCalc || this.deferred || this.blocking || this.calcFlagsOff || this.suspendCount > 0 || this.loadDepth > 0)
+            if (!this.enabled || !this.autoCalc || this.deferred || this.calcFlagsOff || this.suspendCount > 0 || this.loadDepth > 0 || this.updateDepth > 0)
             {
                 return;
             }
-            if (this.IsDirty)
+            // Changes made while a pass runs (its results written back) wait for the running pass'
+            // caller, which goes round again while cells are left changed, at most MaxDepth times
+            // (a circular chain stops there).
+            if (this.IsCalculating)
+            {
+                return;
+            }
+            int passes = 0;
+            while (this.IsDirty && passes++ < Math.Max(1, this.maxDepth))
             {
                 this.at(false, true);
             }
         }
 
-        /// <summary>The queued asynchronous results are dropped (Validate's finally).</summary>
+        /// <summary>
+        /// An update of the workbook begins (the document's Validate: the shapes check their
+        /// formulas): changed cells wait until the matching Cancel. Updates nest.
+        /// </summary>
+        public void Flush()
+        {
+            this.updateDepth++;
+        }
+
+        /// <summary>The update Flush began ends; the outermost one recalculates what changed meanwhile.</summary>
         public void Cancel()
         {
-            if (this.pending != null)
+            if (this.updateDepth > 0 && --this.updateDepth == 0)
             {
-                this.pending.Suspend(true);
-                this.pending.Resume();
+                this.RecalculatePending();
             }
-            this.cancelled = true;
         }
 
         /// <summary>
-        /// Whether the calculation is complete: no circular mode met and nothing waiting (the
-        /// workbook writes iterative calculation as done only then).
+        /// Whether the calculation has not settled: a circular reference was met (iterative cells)
+        /// or changed cells wait. Workbook.Save recalculates the whole workbook first when it has
+        /// not and iterative calculation is on (the first commit's name reads the other way).
         /// </summary>
         public bool IsComplete()
         {
-            return !this.HasErrors && this.IsSynced;
+            return this.HasErrors || this.IsDirty;
         }
 
-        /// <summary>The workbook is read-only to calculation (SetReadOnly); released, the changes made meanwhile recalculate.</summary>
+        /// <summary>
+        /// The workbook recalculates (the document's SetReadOnly): every formula with true
+        /// (Workbook.Calculate, and Save with iteration), the changed cells with false
+        /// (Workbook.RecalculateDirty); an explicit request runs with manual calculation too.
+        /// </summary>
         public void SetBlocking(bool blocking)
         {
-            this.blocking = blocking;
-            if (!blocking)
+            if (!this.enabled)
             {
-                this.Flush();
+                return;
+            }
+            this.at(blocking, true);
+        }
+
+        /// <summary>
+        /// The pending updates are flushed (the document's FlushPendingUpdates): what changed is
+        /// recalculated now, even inside open scopes, when calculation is on.
+        /// </summary>
+        public void Suspend()
+        {
+            if (this.enabled && this.IsDirty)
+            {
+                this.at(false, true);
             }
         }
 
-        /// <summary>Calculation waits (FlushPendingUpdates; scopes nest): queued results and changed cells are held until Resume.</summary>
-        public void Suspend()
+        /// <summary>
+        /// Every defined name is resolved (parsed from its text, the workbook's and each sheet's),
+        /// as the loader does before it collects the names' external references (GetSegments,
+        /// GetDependencyMap). A name whose text does not parse stays unparsed.
+        /// </summary>
+        public void Resume()
+        {
+            foreach (CellFormat5 entry in this.Names)
+            {
+                this.ParsedName(entry);
+            }
+            this.ForEachSheetNames(names =>
+            {
+                foreach (CellFormat5 entry in names)
+                {
+                    this.ParsedName(entry);
+                }
+            });
+        }
+
+        /// <summary>A scope holds calculation back (scopes nest); queued results wait too.</summary>
+        private void EnterSuspend()
         {
             this.suspendCount++;
             this.Pending.Suspend(false);
         }
 
-        /// <summary>The Suspend this matches ends; the outermost one recalculates what changed.</summary>
-        public void Resume()
+        /// <summary>The scope EnterSuspend opened ends; the outermost one recalculates what changed.</summary>
+        private void ExitSuspend()
         {
             if (this.suspendCount == 0)
             {
@@ -1020,7 +1049,7 @@ namespace GrapeCity.Documents.Excel
             this.Pending.Resume();
             if (this.suspendCount == 0)
             {
-                this.Flush();
+                this.RecalculatePending();
             }
         }
 
@@ -1073,7 +1102,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The engine stops: queued results are dropped and nothing waits any more.</summary>
         public void Shutdown()
         {
-            this.Cancel();
+            if (this.pending != null)
+            {
+                this.pending.Suspend(true);
+                this.pending.Resume();
+            }
             lock (this.dirtyCells)
             {
                 this.dirtyCells.Clear();
@@ -1089,28 +1122,16 @@ namespace GrapeCity.Documents.Excel
         {
             Dictionary<int, List<ExtendedRef>> byBook = new Dictionary<int, List<ExtendedRef>>();
             int books = 0;
-            foreach (CellFormat5 entry in this.Names)
+            foreach (KeyValuePair<CellFormat5, CellReference> item in this.ExternalNameReferences())
             {
-                FormulaArrayContext parsed = this.ParsedName(entry);
-                if (parsed == null)
+                List<ExtendedRef> list;
+                if (!byBook.TryGetValue(item.Value.SheetIndex, out list))
                 {
-                    continue;
+                    list = new List<ExtendedRef>();
+                    byBook.Add(item.Value.SheetIndex, list);
                 }
-                foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
-                {
-                    if (token.n.SheetIndex <= 0)
-                    {
-                        continue;
-                    }
-                    List<ExtendedRef> list;
-                    if (!byBook.TryGetValue(token.n.SheetIndex, out list))
-                    {
-                        list = new List<ExtendedRef>();
-                        byBook.Add(token.n.SheetIndex, list);
-                    }
-                    list.Add(new ExtendedRef { name = entry.FontName, address = entry.Text });
-                    books = Math.Max(books, token.n.SheetIndex);
-                }
+                list.Add(new ExtendedRef { name = item.Key.FontName, address = item.Key.Text });
+                books = Math.Max(books, item.Value.SheetIndex);
             }
             List<ExtendedRef>[] result = new List<ExtendedRef>[books];
             foreach (KeyValuePair<int, List<ExtendedRef>> item in byBook)
@@ -1120,13 +1141,9 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
-        /// <summary>
-        /// The sheets and names of other workbooks the defined names read, by book (1-based): book
-        /// index, then sheet name, then the names read from it.
-        /// </summary>
-        public Dictionary<int, Dictionary<string, HashSet<string>>> GetDependencyMap()
+        /// <summary>The workbook's defined names with each of their references into another workbook (SheetIndex, the book, 1 or more).</summary>
+        private IEnumerable<KeyValuePair<CellFormat5, CellReference>> ExternalNameReferences()
         {
-            Dictionary<int, Dictionary<string, HashSet<string>>> result = new Dictionary<int, Dictionary<string, HashSet<string>>>();
             foreach (CellFormat5 entry in this.Names)
             {
                 FormulaArrayContext parsed = this.ParsedName(entry);
@@ -1136,25 +1153,37 @@ namespace GrapeCity.Documents.Excel
                 }
                 foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
                 {
-                    if (token.n.SheetIndex <= 0)
+                    if (token.n.SheetIndex > 0)
                     {
-                        continue;
+                        yield return new KeyValuePair<CellFormat5, CellReference>(entry, token.n);
                     }
-                    Dictionary<string, HashSet<string>> sheets;
-                    if (!result.TryGetValue(token.n.SheetIndex, out sheets))
-                    {
-                        sheets = new Dictionary<string, HashSet<string>>();
-                        result.Add(token.n.SheetIndex, sheets);
-                    }
-                    string sheetName = token.n.SheetName ?? string.Empty;
-                    HashSet<string> names;
-                    if (!sheets.TryGetValue(sheetName, out names))
-                    {
-                        names = new HashSet<string>();
-                        sheets.Add(sheetName, names);
-                    }
-                    names.Add(entry.FontName);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The sheets and names of other workbooks the defined names read, by book (1-based): book
+        /// index, then sheet name, then the names read from it.
+        /// </summary>
+        public Dictionary<int, Dictionary<string, HashSet<string>>> GetDependencyMap()
+        {
+            Dictionary<int, Dictionary<string, HashSet<string>>> result = new Dictionary<int, Dictionary<string, HashSet<string>>>();
+            foreach (KeyValuePair<CellFormat5, CellReference> item in this.ExternalNameReferences())
+            {
+                Dictionary<string, HashSet<string>> sheets;
+                if (!result.TryGetValue(item.Value.SheetIndex, out sheets))
+                {
+                    sheets = new Dictionary<string, HashSet<string>>();
+                    result.Add(item.Value.SheetIndex, sheets);
+                }
+                string sheetName = item.Value.SheetName ?? string.Empty;
+                HashSet<string> names;
+                if (!sheets.TryGetValue(sheetName, out names))
+                {
+                    names = new HashSet<string>();
+                    sheets.Add(sheetName, names);
+                }
+                names.Add(item.Key.FontName);
             }
             return result;
         }
@@ -1197,7 +1226,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             this.ClearCache();
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>
@@ -1273,8 +1302,7 @@ namespace GrapeCity.Documents.Excel
             IChartHost calculation = item as IChartHost;
             if (calculation != null)
             {
-                this.cancelled = false;
-                this.Pending.Add(calculation);
+                    this.Pending.Add(calculation);
             }
             else if (item != null)
             {
@@ -1299,7 +1327,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.pending.WaitForIdle();
             }
-            this.Flush();
+            this.RecalculatePending();
         }
 
         /// <summary>
@@ -1317,7 +1345,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    this.Flush();
+                    this.RecalculatePending();
                 }
             }
         }
@@ -1335,7 +1363,7 @@ namespace GrapeCity.Documents.Excel
                 engine.EnterConcurrent(exclusive);
                 if (suspend)
                 {
-                    engine.Suspend();
+                    engine.EnterSuspend();
                 }
             }
 
@@ -1349,7 +1377,7 @@ namespace GrapeCity.Documents.Excel
                 this.engine = null;
                 if (this.suspend)
                 {
-                    owner.Resume();
+                    owner.ExitSuspend();
                 }
                 owner.ExitConcurrent();
             }

@@ -49,6 +49,7 @@ namespace GrapeCity.Documents.Excel
         private bool inArray;
         private string sheetName;
         private readonly List<FormulaLink> links = new List<FormulaLink>();
+        private readonly Dictionary<int, int> sharedFormulas = new Dictionary<int, int>();
 
         public WorkbookContext3(FeatureBuilder engine, IWorksheet3 sheet)
         {
@@ -179,6 +180,12 @@ namespace GrapeCity.Documents.Excel
                 entry.Compiled = new Formula2(entry.Text, entry.Parsed, this.Book, this, entry.Kind);
             }
             return entry.Compiled;
+        }
+
+        /// <summary>A parsed formula written as the file keeps it (A1, from the sheet's first cell).</summary>
+        private string FileText(FormulaArrayContext parsed)
+        {
+            return this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
         }
 
         /// <summary>Formula text without its leading '='.</summary>
@@ -996,9 +1003,9 @@ namespace GrapeCity.Documents.Excel
                     continue;
                 }
                 int firstRow = reference.HasRow ? ResolveRow(reference.StartRow, reference.IsRowRelative, row) : 0;
-                int lastRow = reference.HasRow ? ResolveRow(reference.EndRow, reference.IsRowRelative, row) : target.RowCount - 1;
+                int lastRow = reference.HasRow ? ResolveRow(reference.EndRow, reference.IsRange ? reference.IsLastRowRelative : reference.IsRowRelative, row) : target.RowCount - 1;
                 int firstColumn = reference.HasColumn ? ResolveRow(reference.StartColumn, reference.IsColumnRelative, column) : 0;
-                int lastColumn = reference.HasColumn ? ResolveRow(reference.EndColumn, reference.IsColumnRelative, column) : target.ColumnCount - 1;
+                int lastColumn = reference.HasColumn ? ResolveRow(reference.EndColumn, reference.IsRange ? reference.IsLastColumnRelative : reference.IsColumnRelative, column) : target.ColumnCount - 1;
                 CellRange5 cells = new CellRange5(Math.Min(firstRow, lastRow), Math.Min(firstColumn, lastColumn), Math.Abs(lastRow - firstRow) + 1, Math.Abs(lastColumn - firstColumn) + 1);
                 if (cells.Intersects(range))
                 {
@@ -1048,7 +1055,7 @@ namespace GrapeCity.Documents.Excel
                 if (entry != null && entry.Parsed != null && RenameSheet(entry.Parsed, oldText, newText))
                 {
                     entry.Compiled = null;
-                    entry.Text = this.engine.x(entry.Parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.FileText(entry.Parsed);
                 }
             }
         }
@@ -1063,13 +1070,20 @@ namespace GrapeCity.Documents.Excel
             }
             if (value is string)
             {
-                string text = this.engine.x(parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                string text = this.FileText(parsed);
                 return ((string)value).StartsWith("=", StringComparison.Ordinal) ? "=" + text : text;
             }
             return value is int ? value : parsed;
         }
 
-        private static bool RenameSheet(FormulaArrayContext parsed, string oldName, string newName)
+        /// <summary>The cells an absolute reference covers on a sheet (a whole row or column reaches the sheet's end).</summary>
+        internal static CellRange5 CellsOf(CellReference reference, IWorksheet3 sheet)
+        {
+            return new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : sheet.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : sheet.ColumnCount);
+        }
+
+        /// <summary>A sheet renamed in a parsed formula's references into this workbook (a sheet or the last sheet of a 3-D range); whether one changed.</summary>
+        internal static bool RenameSheet(FormulaArrayContext parsed, string oldName, string newName)
         {
             bool changed = false;
             foreach (CellReferenceToken token in parsed.GetNodes<CellReferenceToken>())
@@ -1305,7 +1319,7 @@ namespace GrapeCity.Documents.Excel
                 if (changed)
                 {
                     entry.Compiled = null;
-                    entry.Text = this.engine.x(entry.Parsed, new ParsedFormula(this.Book, 0, 0, false, OutputFormat.File, (string)null, false, false, false, (FormatContext)null, false));
+                    entry.Text = this.FileText(entry.Parsed);
                 }
             }
         }
@@ -1351,6 +1365,30 @@ namespace GrapeCity.Documents.Excel
                 this.dirty.n(cells);
                 this.Commit();
             }
+        }
+
+        /// <summary>
+        /// The shared formula of the file with that shared index is the formula of that id (the
+        /// sheet reader registers the shared formula's first cell, then keeps its id here).
+        /// </summary>
+        public void SetSharedFormula(int sharedIndex, int id)
+        {
+            this.sharedFormulas[sharedIndex] = id;
+        }
+
+        /// <summary>The id of the shared formula with that index (-1 when none); with the flag the asking cell takes it (one more use).</summary>
+        public int ke(int sharedIndex, bool flag)
+        {
+            int id;
+            if (!this.sharedFormulas.TryGetValue(sharedIndex, out id))
+            {
+                return -1;
+            }
+            if (flag)
+            {
+                this.ShiftIndex(id, true);
+            }
+            return id;
         }
 
         /// <summary>
@@ -1405,7 +1443,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         continue;
                     }
-                    CellRange5 cells = new CellRange5(reference.HasRow ? reference.StartRow : 0, reference.HasColumn ? reference.StartColumn : 0, reference.HasRow ? reference.EndRow - reference.StartRow + 1 : changedSheet.RowCount, reference.HasColumn ? reference.EndColumn - reference.StartColumn + 1 : changedSheet.ColumnCount);
+                    CellRange5 cells = CellsOf(reference, changedSheet);
                     bool hit = false;
                     foreach (CellRange5 range in ranges.GetRanges())
                     {
