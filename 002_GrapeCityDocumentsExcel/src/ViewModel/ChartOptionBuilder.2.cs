@@ -2646,7 +2646,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
           Line = { Color = { ObjectThemeColor = ThemeColor.Dark1 }, Weight = 0.75 }
         };
-        ((ShapeColor) (object) format.Line.Color).Brightness = 0.85;
+        ((ColorFill) (object) format.Line.Color).Brightness = 0.85;
         return (IChartFormat) format;
       }
       return section.ChartFormat;

@@ -62,7 +62,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
       ShapeFill solidFill = new ShapeFill(this.shape, null, null, null);
       solidFill.Type = FillType.Solid;
       solidFill.Color.RGB = this.shape.Line.Color.RGB;
-      ((ShapeColor) solidFill.Color).Model = (this.shape.Line.Color as ShapeColor).Model;
+      ((ColorFill) solidFill.Color).Model = (this.shape.Line.Color as ColorFill).Model;
       outline.Fill = solidFill;
     }
     foreach (Tuple<double, int, Vector2> rotation in this.entry.Rotations)
