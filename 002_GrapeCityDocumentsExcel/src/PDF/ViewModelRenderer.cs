@@ -2025,7 +2025,7 @@ namespace GrapeCity.Documents.Excel.PDF
                     // Circle path gradients become radial. GradientVariant 1..4 puts the origin at
                     // a corner, and anything else at the centre. FromCenter always uses the
                     // centre.
-                    if (((ShapeFill)f).al == GrapeCity.Documents.Excel.Drawing.OOModels.fuu.circle)
+                    if (((ShapeFill)f).al == GrapeCity.Documents.Excel.Drawing.OOModels.GradientPathType.circle)
                     {
                         var radialGradient = new RadialGradientBrush(c1, c2)
                         {

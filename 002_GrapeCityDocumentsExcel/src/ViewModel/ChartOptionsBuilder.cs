@@ -1776,7 +1776,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       {
         color = CreateLinearGradient(fill.GradientAngle, fill.GradientStops);
       }
-      else if (((ShapeFill) fill).al == GrapeCity.Documents.Excel.Drawing.OOModels.fuu.circle)
+      else if (((ShapeFill) fill).al == GrapeCity.Documents.Excel.Drawing.OOModels.GradientPathType.circle)
       {
         color = CreateRadialGradient(fill.GradientStyle, fill.GradientStops);
       }
