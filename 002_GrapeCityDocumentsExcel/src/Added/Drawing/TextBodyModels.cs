@@ -1,6 +1,12 @@
 // The chart style reader names a text body's properties TextBodyProperties: they are a:bodyPr,
 // OOModels.BodyProperties.
 global using TextBodyProperties = GrapeCity.Documents.Excel.Drawing.OOModels.BodyProperties;
+// The form controls' text direction (ButtonControl: a:bodyPr vert, ST_TextVerticalType) is
+// named TextVerticalType there: it is TextDirection3.
+global using TextVerticalType = GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3;
+// The form control importer names the text anchoring of a:bodyPr (anchor: t, ctr, b, just, dist)
+// TextAnchoring: it is ParagraphAlign.
+global using TextAnchoring = GrapeCity.Documents.Excel.ParagraphAlign;
 
 using System.Collections.Generic;
 

@@ -18,6 +18,16 @@ namespace GrapeCity.Documents.Excel
             set { this.sheet.SetColumnsWidthPixel(this.areas, value); }
         }
 
+        /// <summary>
+        /// The first column's width in characters of the default font's digits (the unit the column
+        /// model keeps); set: every column of the areas.
+        /// </summary>
+        public double ColumnWidth
+        {
+            get { return this.sheet.GetColumnWidth(this.Column); }
+            set { this.sheet.SetColumnsWidth(this.areas, value); }
+        }
+
         /// <summary>The first row's height in pixels; set: every row of the areas.</summary>
         public double RowHeightInPixel
         {
@@ -77,6 +87,21 @@ namespace GrapeCity.Documents.Excel
         {
             get { return this.sheet.GetRowsHiddenProperty(this.areas) ?? false; }
             set { this.sheet.SetRowsHiddenProperty(this.areas, value); }
+        }
+
+        /// <summary>
+        /// Fits the columns' widths and the rows' heights to the contents of the areas (only the
+        /// columns for whole columns, only the rows for whole rows); merged cells counted when asked.
+        /// </summary>
+        public void AutoFit(bool considerMergedCell)
+        {
+            ((Worksheet2)this.Core).AutoFit(this.areas, (SelectionKinds)(int)this.scope, considerMergedCell);
+            this.j();
+        }
+
+        public void AutoFit()
+        {
+            this.AutoFit(false);
         }
 
         /// <summary>The range's areas, each a range of its own.</summary>
