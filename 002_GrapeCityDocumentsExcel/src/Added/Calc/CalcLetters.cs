@@ -112,6 +112,8 @@ namespace GrapeCity.Documents.Excel
         INameCollection NameTable => Names;
         /// <summary>The workbook's defined names as the table reader lists them.</summary>
         INameCollection AllNames => Names;
+        /// <summary>The workbook's table names, as the template writer asks whether a name is taken (TableNames.Exists).</summary>
+        TableNameSet TableNames => new TableNameSet(Host);
         /// <summary>The workbook's sheet of that name (null when none), as the reference functions look a reference's sheet up through the engine (INDIRECT, OFFSET, ROW/COLUMN of another sheet).</summary>
         IWorksheet3 this[string sheetName] => Host == null || sheetName == null ? null : Host.FindSheet(sheetName, false);
         /// <summary>A template option kept as a workbook-level name ("TemplateOptions.PaginateByPaperSize"), or null.</summary>
@@ -651,5 +653,19 @@ namespace GrapeCity.Documents.Excel
     {
         int d => Count;
         int eq(IWorksheet3 sheet) => IndexOfSheet(sheet);
+    }
+
+    /// <summary>The table names of a workbook (ICalcEngine.TableNames): Exists asks the workbook's table resolver.</summary>
+    internal sealed class TableNameSet
+    {
+        private readonly IWorkbookModel2 workbook;
+
+        public TableNameSet(IWorkbookModel2 workbook)
+        {
+            this.workbook = workbook;
+        }
+
+        /// <summary>A table of the workbook has that name.</summary>
+        public bool Exists(string name) => this.workbook != null && this.workbook.IsTableName(name);
     }
 }
