@@ -4,10 +4,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
     /// How a shape's cell anchor follows inserted and deleted rows, columns and cell ranges (the
-    /// sheet's layout events, ShapeCollection). Cells at or after the insertion point move by the
-    /// count inserted; a corner inside deleted cells lands on the first cell after them, at its
-    /// start. The caller then recomputes the shape's bounds (UpdateAnchor, or UpdateSize and
-    /// UpdatePosition for a shape that moves without sizing).
+    /// sheet's layout events, ShapeCollection): the sheet's ranges are handed to Shape2's own
+    /// shifts (AdjustForInsertedRanges, AdjustForDeletedRanges, ShiftForInsert, ShiftForDelete),
+    /// which follow the shape's placement (a moving-and-sizing shape grows over inserted cells
+    /// inside it).
     /// </summary>
     internal abstract partial class Shape2
     {
@@ -23,144 +23,58 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return this.ParentGroup; }
         }
 
+        /// <summary>Whole rows or columns inserted: the shape follows them as its placement says.</summary>
         internal void OnRowsColumnsInserted(List<CellReference> ranges, Placement placement)
         {
+            this.AdjustForInsertedRanges(ToBands(ranges), placement);
+        }
+
+        /// <summary>Whole rows or columns deleted: the shape follows them as its placement says.</summary>
+        internal void OnRowsColumnsDeleted(List<CellReference> ranges, Placement placement)
+        {
+            this.AdjustForDeletedRanges(ToBands(ranges), placement);
+        }
+
+        /// <summary>Cells inserted into a range, shifting the cells below (Down) or to the right.</summary>
+        internal void OnRangeInserted(CellReference range, CellShiftDirection direction, Placement placement)
+        {
+            this.ShiftForInsert(ToArea(range), direction == CellShiftDirection.Down, placement);
+        }
+
+        /// <summary>Cells deleted from a range, pulling the cells below (Up) or to the right in.</summary>
+        internal void OnRangeDeleted(CellReference range, CellShiftDirection direction, Placement placement)
+        {
+            this.ShiftForDelete(ToArea(range), direction == CellShiftDirection.Up, placement);
+        }
+
+        /// <summary>
+        /// The sheet's inserted or deleted ranges as bands of whole rows (all columns) or whole
+        /// columns (all rows), as Shape2's shifts read them; a range of cells stays as it is.
+        /// </summary>
+        private static List<RenderArea> ToBands(List<CellReference> ranges)
+        {
+            List<RenderArea> bands = new List<RenderArea>(ranges.Count);
             foreach (CellReference range in ranges)
             {
                 if (!range.HasColumn)
                 {
-                    this.InsertRowsInAnchor(range.StartRow, range.RowCount);
+                    bands.Add(new RenderArea(range.StartRow, 0, range.RowCount, int.MaxValue));
                 }
                 else if (!range.HasRow)
                 {
-                    this.InsertColumnsInAnchor(range.StartColumn, range.ColumnCount);
+                    bands.Add(new RenderArea(0, range.StartColumn, int.MaxValue, range.ColumnCount));
                 }
-            }
-        }
-
-        internal void OnRowsColumnsDeleted(List<CellReference> ranges, Placement placement)
-        {
-            // Deleted from the last range to the first, so the earlier ranges' indexes still hold.
-            for (int i = ranges.Count - 1; i >= 0; i--)
-            {
-                CellReference range = ranges[i];
-                if (!range.HasColumn)
+                else
                 {
-                    this.DeleteRowsFromAnchor(range.StartRow, range.RowCount);
-                }
-                else if (!range.HasRow)
-                {
-                    this.DeleteColumnsFromAnchor(range.StartColumn, range.ColumnCount);
+                    bands.Add(ToArea(range));
                 }
             }
+            return bands;
         }
 
-        /// <summary>
-        /// Cells shifted down (or right) by an insertion into a range move the shape only when it
-        /// lies within the range's columns (or rows).
-        /// </summary>
-        internal void OnRangeInserted(CellReference range, CellShiftDirection direction, Placement placement)
+        private static RenderArea ToArea(CellReference range)
         {
-            if (direction == CellShiftDirection.Down && this.WithinColumns(range))
-            {
-                this.InsertRowsInAnchor(range.StartRow, range.RowCount);
-            }
-            else if (direction == CellShiftDirection.Right && this.WithinRows(range))
-            {
-                this.InsertColumnsInAnchor(range.StartColumn, range.ColumnCount);
-            }
-        }
-
-        internal void OnRangeDeleted(CellReference range, CellShiftDirection direction, Placement placement)
-        {
-            if (direction == CellShiftDirection.Up && this.WithinColumns(range))
-            {
-                this.DeleteRowsFromAnchor(range.StartRow, range.RowCount);
-            }
-            else if (direction == CellShiftDirection.Left && this.WithinRows(range))
-            {
-                this.DeleteColumnsFromAnchor(range.StartColumn, range.ColumnCount);
-            }
-        }
-
-        private bool WithinColumns(CellReference range)
-        {
-            return this.LeftColumnIndex >= range.StartColumn && this.RightColumnIndex <= range.EndColumn;
-        }
-
-        private bool WithinRows(CellReference range)
-        {
-            return this.TopRowIndex >= range.StartRow && this.BottomRowIndex <= range.EndRow;
-        }
-
-        private void InsertRowsInAnchor(int at, int count)
-        {
-            if (this.TopRowIndex >= at)
-            {
-                this.TopRowIndex += count;
-            }
-            if (this.BottomRowIndex >= at)
-            {
-                this.BottomRowIndex += count;
-            }
-        }
-
-        private void InsertColumnsInAnchor(int at, int count)
-        {
-            if (this.LeftColumnIndex >= at)
-            {
-                this.LeftColumnIndex += count;
-            }
-            if (this.RightColumnIndex >= at)
-            {
-                this.RightColumnIndex += count;
-            }
-        }
-
-        private void DeleteRowsFromAnchor(int at, int count)
-        {
-            int end = at + count - 1;
-            if (this.TopRowIndex > end)
-            {
-                this.TopRowIndex -= count;
-            }
-            else if (this.TopRowIndex >= at)
-            {
-                this.TopRowIndex = at;
-                this.TopCellOffset = 0;
-            }
-            if (this.BottomRowIndex > end)
-            {
-                this.BottomRowIndex -= count;
-            }
-            else if (this.BottomRowIndex >= at)
-            {
-                this.BottomRowIndex = at;
-                this.BottomCellOffset = 0;
-            }
-        }
-
-        private void DeleteColumnsFromAnchor(int at, int count)
-        {
-            int end = at + count - 1;
-            if (this.LeftColumnIndex > end)
-            {
-                this.LeftColumnIndex -= count;
-            }
-            else if (this.LeftColumnIndex >= at)
-            {
-                this.LeftColumnIndex = at;
-                this.LeftCellOffset = 0;
-            }
-            if (this.RightColumnIndex > end)
-            {
-                this.RightColumnIndex -= count;
-            }
-            else if (this.RightColumnIndex >= at)
-            {
-                this.RightColumnIndex = at;
-                this.RightCellOffset = 0;
-            }
+            return new RenderArea(range.StartRow, range.StartColumn, range.RowCount, range.ColumnCount);
         }
     }
 }
