@@ -12,3 +12,8 @@ global using CalcAnchor = GrapeCity.Documents.Excel.GroupByType;
 // kind of a control's formControlPr (objectType: Button, Radio, GBox, Label, Scroll, Drop, CheckBox,
 // Spin, List) FormControlPrType: it is FormControlKind, the same values, which the importer reads.
 global using FormControlPrType = GrapeCity.Documents.Excel.Forms.FormControlKind;
+
+// The shape list names a rectangle of the sheet in points (left, top, width, height: a shape's
+// cells as drawn, its print bounds, the rectangle a sheet turns into cells by ToCellRange)
+// LayoutRect: it is RectD, the rectangle the sheet's GetCellRange reads.
+global using LayoutRect = GrapeCity.Documents.Excel.RectD;
