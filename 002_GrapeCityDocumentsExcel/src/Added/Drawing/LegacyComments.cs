@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel
     /// (j, uid), the id of its VML shape (k, shapeId), its text runs (l) and the options of its
     /// shape as the JSON form keeps them.
     /// </summary>
-    internal class LegacyComment
+    internal class LegacyComment : Drawing.IComment2
     {
         /// <summary>the cell</summary>
         public CellRange5 h;
@@ -144,6 +144,12 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>A copy with its own list of the same runs (CommentShape2's name: Clone).</summary>
         public LegacyComment Clone()
+        {
+            return this.a();
+        }
+
+        /// <summary>The copy the sheet's comment list makes of a note (CommentSheet adds notes there).</summary>
+        Drawing.IComment2 Drawing.IComment2.cb()
         {
             return this.a();
         }
