@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Excel
     /// Conditional formatting container, kept per sheet and holding both the rules and the ranges
     /// they cover.
     /// </summary>
-    internal interface IConditionalFormats : IFilterSheet
+    internal partial interface IConditionalFormats : IFilterSheet
     {
         Worksheet3 Priority { get; set; }
         System.Collections.Generic.IList<ConditionalFormat2> Rules { get; }

@@ -1,7 +1,8 @@
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// A value of a rich data structure's property-bag array (a v element): its type code (a, the t
+    /// A value of a rich data structure's property-bag array or of a rich data array (a v element of
+    /// rdsupportingpropertybag.xml or rdarray.xml, also named RichArrayItem): its type code (a, the t
     /// attribute) and its text (b).
     /// </summary>
     internal class ArrayItem

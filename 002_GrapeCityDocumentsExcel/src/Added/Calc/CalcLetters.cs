@@ -1,3 +1,9 @@
+// CellRef2: the root token of a chart series' formula when it is a defined name (ChartSeries: evaluated by its text,
+// c its sheet, d the name; cell references and array constants are the other cases): the parsed formula's NameToken.
+global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
+// FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
+// (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
+global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -590,6 +596,15 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// A sheet's conditional formats under the letter the readers and the sheet read its rules by (aoj.cs,
+    /// Worksheet2.7.cs, ConditionalFormattingReader: bv.Add(rule), bv[i].bu): bv the rules in priority order.
+    /// </summary>
+    internal partial interface IConditionalFormats
+    {
+        System.Collections.Generic.IList<ConditionalFormat2> bv => this.Rules;
+    }
+
+    /// <summary>
     /// A name in a formula under the letter DefinedNameCollection2 reads: r whether it is a scoped
     /// name (a LET or LAMBDA parameter, resolved through the function registry: IsScoped), which a
     /// sheet's names never qualify. Its properties run m WorkbookIndex .. r IsScoped in declared order.
@@ -597,6 +612,12 @@ namespace GrapeCity.Documents.Excel
     internal partial class NameToken
     {
         public bool r => IsScoped;
+
+        /// <summary>The sheet that qualifies the name (empty for a workbook name), as the chart series reads it (CellRef2.c: a workbook name gets "[0]!").</summary>
+        public string c => SheetName;
+
+        /// <summary>The name itself, as the chart series reads it (CellRef2.d).</summary>
+        public string d => Name;
     }
 
     /// <summary>
