@@ -797,7 +797,7 @@ namespace GrapeCity.Documents.Excel
 		/// Collects the formats of each table's data range and, when a table has more than one
 		/// range, of its first range; diagonal borders are then stripped.
 		/// </summary>
-		public CellFormatList<CellFormat4> GetCellFormats(CalcOperand area)
+		public CellFormatList<CellFormat4> GetCellFormat(CalcOperand area)
 		{
 			CellFormatList<CellFormat4> formats = new CellFormatList<CellFormat4>();
 			foreach (PivotTableModel table in this.Tables)
@@ -832,11 +832,11 @@ namespace GrapeCity.Documents.Excel
 			return formats;
 		}
 
-		public CellFormat4 GetCellFormats(int row, int column)
+		public CellFormat4 GetCellFormat(int row, int column)
 		{
 			CalcOperand area = new CalcOperand();
 			area.o(new CellRange5(row, column, 1, 1));
-			return this.GetCellFormats(area).b(row, column);
+			return this.GetCellFormat(area).b(row, column);
 		}
 
 		public RangeMap<string> GetTableNameRanges(CellRange5 area)

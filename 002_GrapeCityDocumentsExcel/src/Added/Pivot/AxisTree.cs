@@ -1,0 +1,236 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// One axis (rows or columns) of a pivot table's layout as the layout engine builds it: the
+    /// table (mem), whether it is the row axis (men), the fields on it in order (c; -2 stands for
+    /// the data fields, at position d, -1 when they are not on this axis) and the tree of the items
+    /// shown (e: the root, whose children are the first field's items, theirs the next field's,
+    /// the leaves holding the records of their item path; null when nothing shows).
+    /// <see cref="a"/> lays the tree out as the axis's lines (the rowItems or colItems of the
+    /// table: each line's type, the level its items start at, the items from there down, the data
+    /// field it totals), <see cref="b"/> gives the nodes of one level.
+    /// </summary>
+    internal class AxisTree
+    {
+        public PivotTableModel mem;
+
+        public bool men;
+
+        public List<int> c;
+
+        public int d = -1;
+
+        public PivotCellNode e;
+
+        /// <summary>
+        /// The nodes of a level: -1 the root, 0 the items of the axis's first field, and so on.
+        /// </summary>
+        public IEnumerable<PivotCellNode> b(int level)
+        {
+            List<PivotCellNode> nodes = new List<PivotCellNode>();
+            if (this.e != null)
+            {
+                Collect(this.e, -1, level, nodes);
+            }
+            return nodes;
+        }
+
+        private static void Collect(PivotCellNode node, int depth, int level, List<PivotCellNode> nodes)
+        {
+            if (depth == level)
+            {
+                nodes.Add(node);
+                return;
+            }
+            foreach (PivotCellNode child in node.p)
+            {
+                Collect(child, depth + 1, level, nodes);
+            }
+        }
+
+        /// <summary>
+        /// The lines of the axis, in order. A field in outline or compact form gives each of its
+        /// items a line of its own above the items under it, a field in tabular form shows its item
+        /// on the first line under it; a line starts at the level where its items differ from the
+        /// line above (index) and lists the items from there down (itemIndexes). After the items
+        /// under an item come that item's subtotals (unless an outline field shows them at the top,
+        /// on the item's own line): one automatic total, or one line per subtotal function; one per
+        /// data field when several data fields stand below the field on this axis. The grand total
+        /// comes last (the row axis's when the table shows column grand totals, the column axis's
+        /// when it shows row grand totals); an axis with no items is one data line.
+        /// </summary>
+        public List<SubtotalSettings> a()
+        {
+            List<SubtotalSettings> lines = new List<SubtotalSettings>();
+            if (this.e == null || this.e.p.Count == 0)
+            {
+                SubtotalSettings line = new SubtotalSettings(this.e);
+                line.Function = AggregateType.Data;
+                line.index = 0;
+                lines.Add(line);
+                return lines;
+            }
+            List<int> previous = new List<int>();
+            List<int> path = new List<int>();
+            this.AddLines(this.e, 0, path, previous, lines);
+            bool grand = this.men ? this.mem.showColGrand : this.mem.showRowGrand;
+            if (grand)
+            {
+                foreach (int dataIndex in this.DataFieldsBelow(-1))
+                {
+                    SubtotalSettings line = new SubtotalSettings(this.e);
+                    line.Function = AggregateType.Grand;
+                    line.index = 0;
+                    line.Position = dataIndex;
+                    line.itemIndexes.Add(0);
+                    lines.Add(line);
+                }
+            }
+            return lines;
+        }
+
+        private void AddLines(PivotCellNode node, int depth, List<int> path, List<int> previous, List<SubtotalSettings> lines)
+        {
+            foreach (PivotCellNode child in node.p)
+            {
+                path.Add(child.mdy);
+                PivotField field = child.mdz;
+                bool leaf = child.p.Count == 0;
+                bool outline = field != null && (field.IsOutline || field.IsCompact);
+                if (leaf || outline)
+                {
+                    lines.Add(this.ItemLine(child, depth, path, previous));
+                }
+                this.AddLines(child, depth + 1, path, previous, lines);
+                if (!leaf && field != null && !(outline && field.ShowSubtotalsAtTop))
+                {
+                    this.AddSubtotals(child, depth, field, lines);
+                }
+                path.RemoveAt(path.Count - 1);
+            }
+        }
+
+        private SubtotalSettings ItemLine(PivotCellNode node, int depth, List<int> path, List<int> previous)
+        {
+            int start = 0;
+            while (start < depth && start < previous.Count && previous[start] == path[start])
+            {
+                start++;
+            }
+            SubtotalSettings line = new SubtotalSettings(node);
+            line.Function = AggregateType.Index;
+            line.index = start;
+            line.Position = this.DataFieldOf(node);
+            for (int level = start; level <= depth; level++)
+            {
+                line.itemIndexes.Add(path[level]);
+            }
+            previous.Clear();
+            previous.AddRange(path);
+            return line;
+        }
+
+        private void AddSubtotals(PivotCellNode node, int depth, PivotField field, List<SubtotalSettings> lines)
+        {
+            SubtotalType subtotals = field.Subtotals;
+            if (subtotals == SubtotalType.None)
+            {
+                return;
+            }
+            List<AggregateType> functions = new List<AggregateType>();
+            if (subtotals.HasFlag(SubtotalType.Automatic))
+            {
+                functions.Add(AggregateType.Total);
+            }
+            else
+            {
+                AddIf(functions, subtotals, SubtotalType.Sum, AggregateType.Sum);
+                AddIf(functions, subtotals, SubtotalType.Count, AggregateType.CountA);
+                AddIf(functions, subtotals, SubtotalType.Average, AggregateType.Avg);
+                AddIf(functions, subtotals, SubtotalType.Max, AggregateType.Max);
+                AddIf(functions, subtotals, SubtotalType.Min, AggregateType.Min);
+                AddIf(functions, subtotals, SubtotalType.Product, AggregateType.Product);
+                AddIf(functions, subtotals, SubtotalType.CountNums, AggregateType.Count);
+                AddIf(functions, subtotals, SubtotalType.StdDev, AggregateType.StdDev);
+                AddIf(functions, subtotals, SubtotalType.StdDevP, AggregateType.StdDevP);
+                AddIf(functions, subtotals, SubtotalType.Var, AggregateType.Var);
+                AddIf(functions, subtotals, SubtotalType.VarP, AggregateType.VarP);
+            }
+            foreach (AggregateType function in functions)
+            {
+                foreach (int dataIndex in this.DataFieldsBelow(depth))
+                {
+                    SubtotalSettings line = new SubtotalSettings(node);
+                    line.Function = function;
+                    line.index = depth;
+                    line.Position = dataIndex;
+                    line.itemIndexes.Add(node.mdy);
+                    lines.Add(line);
+                }
+            }
+        }
+
+        private static void AddIf(List<AggregateType> functions, SubtotalType subtotals, SubtotalType flag, AggregateType function)
+        {
+            if ((subtotals & flag) == flag)
+            {
+                functions.Add(function);
+            }
+        }
+
+        /// <summary>
+        /// The data fields a total at this level is repeated for: each of them when there are
+        /// several and they stand on this axis below the level, else the one line (-1).
+        /// </summary>
+        private IEnumerable<int> DataFieldsBelow(int depth)
+        {
+            int count = this.mem.dataFields.Count;
+            if (this.d > depth && count > 1)
+            {
+                for (int index = 0; index < count; index++)
+                {
+                    yield return index;
+                }
+                yield break;
+            }
+            yield return -1;
+        }
+
+        /// <summary>The data field on the node's path (the data level's item), or -1.</summary>
+        private int DataFieldOf(PivotCellNode node)
+        {
+            for (PivotCellNode current = node; current != null && current != this.e; current = current.cf)
+            {
+                if (current.mea != null)
+                {
+                    return this.mem.dataFields.IndexOf(current.mea);
+                }
+            }
+            return -1;
+        }
+    }
+
+    /// <summary>
+    /// The item path of a node of an axis tree, from the node up to the axis's first field: each
+    /// step the field (d, the table's field index; -2 for the data fields), the item (e) and the
+    /// step above (f, null at the first field). Show-values-as calculations compare paths to find
+    /// the base field's item of a cell.
+    /// </summary>
+    internal class ItemPath
+    {
+        public int d;
+
+        public int e;
+
+        public ItemPath f;
+
+        public ItemPath(int field, int item, ItemPath parent)
+        {
+            this.d = field;
+            this.e = item;
+            this.f = parent;
+        }
+    }
+}

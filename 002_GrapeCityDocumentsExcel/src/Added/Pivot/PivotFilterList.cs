@@ -1,0 +1,314 @@
+// A value filter of a pivot field, as the layout engine sorts and cuts an axis by it (its data
+// field t and the auto filter z that holds its criteria), is the filter record itself: the other
+// version's name for PivotFieldInfo.
+global using PivotGroup = GrapeCity.Documents.Excel.PivotFieldInfo;
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The filters of a pivot table (its &lt;filters&gt;), kept per field (v: the field's
+    /// <see cref="PivotFilterSet"/>) and in the order they were added (the enumeration, f). A
+    /// field has at most one label or date filter and one value filter: adding one through the
+    /// table (c) replaces the field's filter of the same group. The label and date filters decide
+    /// which items of a field show (q, and p for a cache record); their criteria are an auto
+    /// filter over the captions of the field's shared items, worked out once per layout (o, after
+    /// n dropped the last results). The value filters (r) cut an axis by the aggregates of its
+    /// items, which the layout engine computes.
+    /// </summary>
+    internal class PivotFilterList : IEnumerable<PivotFieldInfo>
+    {
+        private readonly PivotTableModel table;
+
+        private readonly List<PivotFieldInfo> filters = new List<PivotFieldInfo>();
+
+        private readonly Dictionary<int, PivotFilterSet> sets = new Dictionary<int, PivotFilterSet>();
+
+        /// <summary>Per field, which of its shared items pass its label and date filters.</summary>
+        private readonly Dictionary<int, bool[]> passing = new Dictionary<int, bool[]>();
+
+        /// <summary>The fields on the row and column axes, whose filters apply (null: all).</summary>
+        private HashSet<int> axisFields;
+
+        public PivotFilterList(PivotTableModel table)
+        {
+            this.table = table;
+        }
+
+        public int TotalCount
+        {
+            get { return this.filters.Count; }
+        }
+
+        /// <summary>The number of filters (the JSON writer's name).</summary>
+        public int h
+        {
+            get { return this.filters.Count; }
+        }
+
+        /// <summary>The filters in the order they were added, which is the order they apply in.</summary>
+        public IEnumerable<PivotFieldInfo> f
+        {
+            get { return this.filters; }
+        }
+
+        public IEnumerator<PivotFieldInfo> GetEnumerator()
+        {
+            return this.filters.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumerator();
+        }
+
+        /// <summary>The filters of a field; the set is made on first use and kept.</summary>
+        public PivotFilterSet v(int fieldIndex)
+        {
+            PivotFilterSet set;
+            if (!this.sets.TryGetValue(fieldIndex, out set))
+            {
+                set = new PivotFilterSet(fieldIndex);
+                this.sets.Add(fieldIndex, set);
+            }
+            return set;
+        }
+
+        /// <summary>
+        /// Adds a filter to its field (n). With <paramref name="replace"/>, the field's filters of
+        /// the same group (label and date, or value) go first; filters read from a file are added
+        /// as they stand.
+        /// </summary>
+        public void Add(PivotFieldInfo filter, bool replace)
+        {
+            if (replace)
+            {
+                this.RemoveWhere(filter.n, FilterTypeNames.IsValueFilter(filter.p));
+            }
+            this.v(filter.n).lrl.Add(filter);
+            this.filters.Add(filter);
+            this.passing.Remove(filter.n);
+        }
+
+        /// <summary>
+        /// Adds a filter read from a JSON document, whose criteria come as its kind and values: a
+        /// top-10 kind keeps the top (<paramref name="isTop"/>) or bottom <paramref name="amount"/>
+        /// items, the others compare with the filter's values w and x.
+        /// </summary>
+        public void b(PivotFieldInfo filter, bool isTop, double amount)
+        {
+            filter.z = PivotFilterCriteria.CreateColumn(filter.p, filter.w, filter.x, isTop, amount);
+            this.Add(filter, false);
+        }
+
+        /// <summary>
+        /// Makes a filter of the given type on a field and adds it in place of the field's filter of
+        /// the same group. A value filter measures the data field <paramref name="dataField"/>; a
+        /// top-10 filter keeps the top (<paramref name="isTop"/>) or bottom count, percent or sum
+        /// <paramref name="value1"/>.
+        /// </summary>
+        public PivotFieldInfo c(PivotFilterType type, object value1, object value2, int fieldIndex, int dataField, string name, string description, bool wholeDay, bool isTop)
+        {
+            PivotFilterKind kind = (PivotFilterKind)type;
+            PivotFieldInfo filter = new PivotFieldInfo();
+            filter.n = fieldIndex;
+            filter.p = kind;
+            filter.t = FilterTypeNames.IsValueFilter(kind) ? dataField : -1;
+            filter.u = name;
+            filter.v = description;
+            filter.w = value1 == null ? null : Convert.ToString(value1, System.Globalization.CultureInfo.InvariantCulture);
+            filter.x = value2 == null ? null : Convert.ToString(value2, System.Globalization.CultureInfo.InvariantCulture);
+            filter.y = wholeDay;
+            filter.r = this.NextId();
+            double amount = 0;
+            if (value1 != null && (kind == PivotFilterKind.Count || kind == PivotFilterKind.Percent || kind == PivotFilterKind.Sum))
+            {
+                amount = Convert.ToDouble(value1, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            filter.z = PivotFilterCriteria.CreateColumn(kind, filter.w, filter.x, isTop, amount);
+            this.Add(filter, true);
+            return filter;
+        }
+
+        /// <summary>Removes the label and date filters of a field.</summary>
+        public void t(int fieldIndex)
+        {
+            this.RemoveWhere(fieldIndex, false);
+        }
+
+        /// <summary>Removes the value filters of a field.</summary>
+        public void u(int fieldIndex)
+        {
+            this.RemoveWhere(fieldIndex, true);
+        }
+
+        /// <summary>Drops what the last layout worked out; the next look-up works it out again.</summary>
+        public void n()
+        {
+            this.passing.Clear();
+        }
+
+        /// <summary>
+        /// Starts a layout with these fields on the row and column axes: only their label and date
+        /// filters decide which items and records show.
+        /// </summary>
+        public void o(IEnumerable<int> rowFields, IEnumerable<int> columnFields)
+        {
+            this.axisFields = new HashSet<int>();
+            if (rowFields != null)
+            {
+                this.axisFields.UnionWith(rowFields);
+            }
+            if (columnFields != null)
+            {
+                this.axisFields.UnionWith(columnFields);
+            }
+        }
+
+        /// <summary>
+        /// Whether a cache record (one shared item index per cache field) passes the label and date
+        /// filters of the fields on the axes.
+        /// </summary>
+        public bool p(IList<int> record)
+        {
+            foreach (KeyValuePair<int, PivotFilterSet> entry in this.sets)
+            {
+                if (entry.Key < record.Count && !this.q(entry.Key, record[entry.Key]))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Whether a shared item of a field passes the field's label and date filters (always,
+        /// for a field off the axes or without such filters).
+        /// </summary>
+        public bool q(int fieldIndex, int sharedItemIndex)
+        {
+            if (this.axisFields != null && !this.axisFields.Contains(fieldIndex))
+            {
+                return true;
+            }
+            bool[] pass = this.GetPassing(fieldIndex);
+            if (pass == null || sharedItemIndex < 0 || sharedItemIndex >= pass.Length)
+            {
+                return true;
+            }
+            return pass[sharedItemIndex];
+        }
+
+        /// <summary>
+        /// The value filter of each of the given fields that has one (the first added), by field.
+        /// </summary>
+        public Dictionary<int, PivotFieldInfo> r(IEnumerable<int> fieldIndexes)
+        {
+            Dictionary<int, PivotFieldInfo> result = new Dictionary<int, PivotFieldInfo>();
+            foreach (int fieldIndex in fieldIndexes)
+            {
+                PivotFilterSet set;
+                if (result.ContainsKey(fieldIndex) || !this.sets.TryGetValue(fieldIndex, out set))
+                {
+                    continue;
+                }
+                foreach (PivotFieldInfo filter in set.lrl)
+                {
+                    if (FilterTypeNames.IsValueFilter(filter.p) && filter.z != null)
+                    {
+                        result.Add(fieldIndex, filter);
+                        break;
+                    }
+                }
+            }
+            return result;
+        }
+
+        private void RemoveWhere(int fieldIndex, bool valueFilters)
+        {
+            PivotFilterSet set;
+            if (!this.sets.TryGetValue(fieldIndex, out set))
+            {
+                return;
+            }
+            for (int index = set.lrl.Count - 1; index >= 0; index--)
+            {
+                PivotFieldInfo filter = set.lrl[index];
+                if (FilterTypeNames.IsValueFilter(filter.p) == valueFilters)
+                {
+                    set.lrl.RemoveAt(index);
+                    this.filters.Remove(filter);
+                }
+            }
+            this.passing.Remove(fieldIndex);
+        }
+
+        private int NextId()
+        {
+            int id = 0;
+            foreach (PivotFieldInfo filter in this.filters)
+            {
+                id = Math.Max(id, filter.r + 1);
+            }
+            return id;
+        }
+
+        /// <summary>
+        /// Applies the field's label and date filters, one after the other, to the captions of its
+        /// shared items (each filter sees only the items the ones before it kept); null when the
+        /// field has none.
+        /// </summary>
+        private bool[] GetPassing(int fieldIndex)
+        {
+            bool[] pass;
+            if (this.passing.TryGetValue(fieldIndex, out pass))
+            {
+                return pass;
+            }
+            PivotFilterSet set;
+            if (!this.sets.TryGetValue(fieldIndex, out set) || this.table.cache == null || fieldIndex < 0 || fieldIndex >= this.table.cache.be.Count)
+            {
+                return null;
+            }
+            List<object> captions = new List<object>();
+            foreach (CellValue2 item in this.table.cache.be[fieldIndex].EffectiveItems)
+            {
+                captions.Add(item == null ? null : item.Value);
+            }
+            ValueGrouper host = new ValueGrouper(this.table, captions);
+            List<IndexSpan> rows = new List<IndexSpan> { new IndexSpan(0, captions.Count) };
+            bool any = false;
+            foreach (PivotFieldInfo filter in set.lrl)
+            {
+                if (FilterTypeNames.IsValueFilter(filter.p) || filter.z == null)
+                {
+                    continue;
+                }
+                foreach (FilterColumn column in filter.z.Items)
+                {
+                    if (column.Filter != null)
+                    {
+                        rows = new List<IndexSpan>(column.Filter.GetMatchingRanges(host, -1, rows));
+                        any = true;
+                    }
+                }
+            }
+            if (any)
+            {
+                pass = new bool[captions.Count];
+                foreach (IndexSpan span in rows)
+                {
+                    for (int index = Math.Max(span.Start, 0); index < span.End && index < pass.Length; index++)
+                    {
+                        pass[index] = true;
+                    }
+                }
+            }
+            this.passing[fieldIndex] = pass;
+            return pass;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Joins (rule 1) of the pivot table model (PivotTableModel.2.cs) with the classes that stand under
+// the other version's names (PivotTableModel.cs, kept out, is that version of the same class):
+// PivotRenderer, the model's layout engine (new PivotRenderer(this); RefreshRenderer, Layout,
+// RefreshCells, ClearRenderer, GetItemRanges, GetCellText, IndexOfName, ResetRendererState call it),
+// is PivotLayoutEngine, which the other version makes the same way (new PivotLayoutEngine(this))
+// and calls at the same places: bm = RefreshLayout, bl = RebuildPivotTable, bk =
+// UpdateLayoutMetrics, a = RefreshDisplayRange, aw = GetRangesForItems, j =
+// BuildGetPivotDataFormula, ba = FindFieldIndexByName, c = RefreshItemOrder.
+global using PivotRenderer = GrapeCity.Documents.Excel.PivotLayoutEngine;
+// avr, the model's LayoutBlocks entry (a pivot chart adds itself, Chart2.cs), told before the
+// model resets (aex) and after its layout changed (aew), is the other version's PivotNotifier
+// (Subscribers: OnBeforeReset, OnAfterReset).
+global using avr = GrapeCity.Documents.Excel.PivotNotifier;
