@@ -310,8 +310,8 @@ namespace GrapeCity.Documents.Excel
         string GetQualifiedName();
         string GetFallbackName();
         TableStyleSettings StyleSet { get; set; }
-        List<GrapeCity.Documents.Excel.Core.Style.StyleElement> FindStyles(int index);
-        List<GrapeCity.Documents.Excel.Core.Style.StyleElement> FindStyles(string name);
+        List<TableStyleElement> FindStyles(int index);
+        List<TableStyleElement> FindStyles(string name);
         StyleSheet RootStyle { get; set; }
         /// <summary>
         /// Takes a second INamedStyles, so a name can be resolved against another style table.

@@ -37,9 +37,9 @@ namespace GrapeCity.Documents.Excel
 
 
         /// <summary>
-        /// Copies rows into target at the given destination row and column.
+        /// Copies count rows from source into target, repeated over total rows from the destination row.
         /// </summary>
-        void Copy(int sourceRow, int sourceColumn, int count, int destinationRow, int destinationColumn, ISheet target);
+        void Copy(int source, int count, int destination, int total, ISheet target);
 
 
         void Copy(int sourceRow, int sourceColumn, int count, ISheet target);

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal class RowModel : ISheet, IFilterSheet
+    internal partial class RowModel : ISheet, IFilterSheet
     {
         private bool isLocked;
         private List<RowOutline> outlineGroups;

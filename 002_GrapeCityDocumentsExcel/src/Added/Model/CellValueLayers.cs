@@ -70,6 +70,16 @@ namespace GrapeCity.Documents.Excel
             return index < 0 ? default(T) : values.a(index);
         }
 
+        /// <summary>
+        /// The row and the column after the last cell with a value (the extent a walk over the
+        /// layer's cells stays within); 0 and 0 when no cell has one.
+        /// </summary>
+        public System.Tuple<int, int> e()
+        {
+            CellRange5 bounds = Model.n;
+            return bounds.IsEmpty ? System.Tuple.Create(0, 0) : System.Tuple.Create(bounds.EndRow, bounds.EndColumn);
+        }
+
         /// <summary>Gives the cells of a range the value.</summary>
         public void Add(CellRange5 range, T value)
         {

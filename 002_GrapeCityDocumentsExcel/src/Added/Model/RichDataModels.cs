@@ -69,6 +69,25 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// One property (key) of a rich value type as the rich value reader builds it from the types
+    /// part: d = its name, e = the kind of value it holds (its t attribute), f = whether it is
+    /// shown (false for the hidden keys, whose names start with '_' or '%'). A value keeps its
+    /// property values keyed by these (CellValue2.f).
+    /// </summary>
+    internal class CustomProperty2
+    {
+        public string d;
+        public RichDataKind e;
+        public bool f = true;
+
+        public string Name => d;
+
+        public RichDataKind Kind => e;
+
+        public bool IsVisible => f;
+    }
+
+    /// <summary>
     /// A rich value type (structure) of the rich value types part: e = its name, d = whether it is
     /// a property bag type, f = its properties in value order.
     /// </summary>

@@ -93,6 +93,52 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
+        /// Inserts the cells of the range: the cells from the range to the right of it (shiftRight)
+        /// or below it move by the range's width (height); cells moved past the sheet are dropped.
+        /// </summary>
+        public virtual void InsertCells(CellRange5 range, bool shiftRight)
+        {
+            e.Model = ShiftBlock(e.Model, range, shiftRight, true);
+        }
+
+        /// <summary>
+        /// Deletes the cells of the range: the cells to the right of it (shiftLeft) or below it move
+        /// into its place.
+        /// </summary>
+        public virtual void DeleteCells(CellRange5 range, bool shiftLeft)
+        {
+            e.Model = ShiftBlock(e.Model, range, shiftLeft, false);
+        }
+
+        // The row and column changes under the letters Worksheet2 runs them by on its layers
+        // (BoolCells, RowOptions, ColumnOptions, CellTypes, ...).
+
+        public void arm(int row, int count)
+        {
+            DeleteRows(row, count);
+        }
+
+        public void ale(int column, int count)
+        {
+            InsertColumns(column, count);
+        }
+
+        public void arl(int column, int count)
+        {
+            DeleteColumns(column, count);
+        }
+
+        public void arn(int row, int column, int rowCount, int columnCount, bool shiftRight)
+        {
+            InsertCells(new CellRange5(row, column, rowCount, columnCount), shiftRight);
+        }
+
+        public void ark(int row, int column, int rowCount, int columnCount, bool shiftLeft)
+        {
+            DeleteCells(new CellRange5(row, column, rowCount, columnCount), shiftLeft);
+        }
+
+        /// <summary>
         /// A copy over another value table (another workbook's): every value the layers use is
         /// added to that table and the copy's layers point at it.
         /// </summary>
@@ -169,6 +215,37 @@ namespace GrapeCity.Documents.Excel
                 moved.q(tail);
                 kept.u(changed);
                 moved.w(rows ? count : 0, rows ? 0 : count);
+                moved.q(sheet);
+                result.ad(kept, entry.Key);
+                result.ad(moved, entry.Key);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The map with the cells of the band beside the range (the rows of the range, from its first
+        /// column on, when across; else its columns, from its first row on) moved: by the range's
+        /// size away from it when inserting, into it when deleting (the range's own cells go).
+        /// </summary>
+        private static RangeMap<int> ShiftBlock(RangeMap<int> map, CellRange5 range, bool across, bool insert)
+        {
+            RangeMap<int> result = new RangeMap<int>(-1, true);
+            int size = across ? range.ColumnCount : range.RowCount;
+            CellRange5 band = across
+                ? new CellRange5(range.Row, range.Column, range.RowCount, CalcOperand.MaxColumns - range.Column)
+                : new CellRange5(range.Row, range.Column, CalcOperand.MaxRows - range.Row, range.ColumnCount);
+            CellRange5 tail = insert ? band : across
+                ? new CellRange5(range.Row, range.EndColumn, range.RowCount, System.Math.Max(0, CalcOperand.MaxColumns - range.EndColumn))
+                : new CellRange5(range.EndRow, range.Column, System.Math.Max(0, CalcOperand.MaxRows - range.EndRow), range.ColumnCount);
+            int offset = insert ? size : -size;
+            CellRange5 sheet = new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns);
+            foreach (KeyValuePair<int, CalcOperand> entry in map.ay())
+            {
+                CalcOperand kept = entry.Value.aa();
+                CalcOperand moved = entry.Value.aa();
+                moved.q(tail);
+                kept.u(band);
+                moved.w(across ? 0 : offset, across ? offset : 0);
                 moved.q(sheet);
                 result.ad(kept, entry.Key);
                 result.ad(moved, entry.Key);

@@ -122,5 +122,78 @@ namespace GrapeCity.Documents.Excel
             this.StyleSet.Source.Add(style);
             return style;
         }
+        /// <summary>
+        /// The elements of the workbook's table styles that format with the differential format at
+        /// index (what a change or removal of that format touches).
+        /// </summary>
+        public List<TableStyleElement> FindStyles(int index)
+        {
+            List<TableStyleElement> found = new List<TableStyleElement>();
+            if (this.StyleSet.Source == null)
+            {
+                return found;
+            }
+            foreach (TableStyleDefinition style in this.StyleSet.Source.e())
+            {
+                found.AddRange(style.Elements.Where(element => element.DxfIndex == index));
+            }
+            return found;
+        }
+
+        /// <summary>The elements of the workbook's table style of the name (empty when none is defined).</summary>
+        public List<TableStyleElement> FindStyles(string name)
+        {
+            TableStyleDefinition style = this.GetStyle(name);
+            return style != null ? new List<TableStyleElement>(style.Elements) : new List<TableStyleElement>();
+        }
+
+        /// <summary>The first free name of a new table style ("Table Style 1", "Table Style 2", ...).</summary>
+        public string GetLocalName()
+        {
+            return this.GetFreeName("Table Style ");
+        }
+
+        /// <summary>The first free name of a new pivot table style ("PivotTable Style 1", ...).</summary>
+        public string GetQualifiedName()
+        {
+            return this.GetFreeName("PivotTable Style ");
+        }
+
+        /// <summary>The first free name of a new slicer style ("Slicer Style 1", ...).</summary>
+        public string GetFallbackName()
+        {
+            return this.GetFreeName("Slicer Style ");
+        }
+
+        private string GetFreeName(string prefix)
+        {
+            int number = 1;
+            while (this.HasStyle(prefix + number.ToString(System.Globalization.CultureInfo.InvariantCulture)))
+            {
+                number++;
+            }
+            return prefix + number.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The name under which a style of another table (a table or pivot table copied from another
+        /// workbook) is found here: a built-in or already defined name as it is; a custom style of the
+        /// source is copied into this workbook first; a name neither table knows falls back to the
+        /// default table style.
+        /// </summary>
+        public string ResolveName(string name, INamedStyles source)
+        {
+            if (string.IsNullOrEmpty(name) || this.IsBuiltIn(name) || this.HasStyle(name))
+            {
+                return name;
+            }
+            TableStyleDefinition style = source != null && !ReferenceEquals(source, this) ? source.GetStyle(name) : null;
+            if (style == null)
+            {
+                return this.PrimaryName;
+            }
+            this.StyleSet.Source.Add(style.CloneWithContext(this));
+            return name;
+        }
     }
 }

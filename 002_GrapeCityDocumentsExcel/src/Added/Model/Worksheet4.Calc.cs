@@ -616,6 +616,95 @@ namespace GrapeCity.Documents.Excel
             SpillStore.Refresh();
         }
 
+        /// <summary>
+        /// Fills the cells of the runs (a column span each, with its row spans) with the value of the
+        /// cell at row and column, as a fill of a copied cell over a selection does.
+        /// </summary>
+        public void SetValues(IList<CellRun> runs, int row, int column)
+        {
+            object value = GetValue(row, column, false);
+            foreach (CellRun run in runs)
+            {
+                foreach (IndexSpan span in run.e)
+                {
+                    if (value == null)
+                    {
+                        ClearRange(span.iux, run.ivk, span.c, run.d);
+                    }
+                    else
+                    {
+                        SetValueInRange(span.iux, run.ivk, span.c, run.d, value, false, false);
+                    }
+                }
+            }
+            NotifyChanged(WorksheetChangeFlags.ValueChanged);
+        }
+
+        /// <summary>
+        /// Hides the rows whose flag is set and shows the others (from row 0 on) in the view's hidden
+        /// row set, the set GetPageSetup hands SUBTOTAL and AGGREGATE.
+        /// </summary>
+        public void SetHiddenRows(bool[] hidden)
+        {
+            CellRefSet rows = GetPageSetup();
+            if (rows == null || hidden == null)
+            {
+                return;
+            }
+            for (int row = 0; row < hidden.Length; row++)
+            {
+                rows.Set(row, 1, hidden[row]);
+            }
+        }
+
+        /// <summary>
+        /// Moves the cursor to the next cell of the ranges that holds a value, run by run, row span by
+        /// row span, row by row, column by column: LastIndex is the run, ParentIndex its row span,
+        /// Position the row, NextIndex the column and Depth the number of cells found so far (a
+        /// cursor fresh from ParseState2.Reset starts before the first cell). False when no cell is
+        /// left.
+        /// </summary>
+        public bool TryGetCellValue(CalcOperand ranges, ref ParseState2 state)
+        {
+            if (ranges == null)
+            {
+                return false;
+            }
+            int runIndex = Math.Max(state.LastIndex, 0);
+            bool started = state.LastIndex >= 0;
+            for (; runIndex < ranges.Count; runIndex++)
+            {
+                CellRun run = ranges[runIndex];
+                int spanIndex = started ? Math.Max(state.ParentIndex, 0) : 0;
+                for (; spanIndex < run.e.g; spanIndex++)
+                {
+                    IndexSpan span = run.e[spanIndex];
+                    int row = started ? Math.Max(state.Position, span.iux) : span.iux;
+                    for (; row < span.iuy; row++)
+                    {
+                        int column = started ? state.NextIndex + 1 : run.ivk;
+                        started = false;
+                        for (; column < run.ivl; column++)
+                        {
+                            if (GetValue(row, column, true) != null)
+                            {
+                                state.LastIndex = runIndex;
+                                state.ParentIndex = spanIndex;
+                                state.Position = row;
+                                state.NextIndex = column;
+                                state.Depth++;
+                                return true;
+                            }
+                        }
+                    }
+                    started = false;
+                }
+                started = false;
+            }
+            state.LastIndex = ranges.Count;
+            return false;
+        }
+
         /// <summary>Calls the action for every stored formula cell of the range: its column store, row and slot.</summary>
         private void ForEachFormulaSlot(CellRange5 range, Action<CellValueStore, int, int> action)
         {
