@@ -5,6 +5,8 @@ using GrapeCity.Documents.Excel.AutoIo.Styles;
 
 namespace GrapeCity.Documents.Excel
 {
+    using AutoIoCellStyle = GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle;
+
     /// <summary>
     /// The range's cell data beside values and formats, in the sheet's cell layers (Worksheet2):
     /// the cell type (CellTypes), the binding path (CellTexts), the default value (the sheet's
@@ -22,13 +24,13 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                CellStyle style = this.Core.CellTypes.a(this.Row, this.Column, false);
+                AutoIoCellStyle style = this.Core.CellTypes.a(this.Row, this.Column, false);
                 return style == null ? null : WrapCellType(style);
             }
             set
             {
-                CellStyle style = StyleOfCellType(value);
-                SheetShiftBase<CellStyle> layer = this.Core.CellTypes;
+                AutoIoCellStyle style = StyleOfCellType(value);
+                SheetShiftBase<AutoIoCellStyle> layer = this.Core.CellTypes;
                 foreach (CellRange5 area in this.areas)
                 {
                     this.LayerOf(layer, area).Add(this.LayerArea(area), style);
@@ -38,7 +40,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The cell type object of a stored cell type style, by its type name (as the sheet's own CellType reads it).</summary>
-        internal static BaseCellType WrapCellType(CellStyle style)
+        internal static BaseCellType WrapCellType(AutoIoCellStyle style)
         {
             switch (style.TypeName)
             {
@@ -60,7 +62,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The style a cell type object keeps (null for none or an unknown kind).</summary>
-        internal static CellStyle StyleOfCellType(BaseCellType cellType)
+        internal static AutoIoCellStyle StyleOfCellType(BaseCellType cellType)
         {
             if (cellType is CheckBoxCellType)
             {
@@ -390,7 +392,7 @@ namespace GrapeCity.Documents.Excel
         {
             for (int i = this.items.Count - 1; i >= 0; i--)
             {
-                if (this.items[i].Key.Contains(row, column))
+                if (this.items[i].Key.ContainsCell(column, row))
                 {
                     return this.items[i].Value;
                 }

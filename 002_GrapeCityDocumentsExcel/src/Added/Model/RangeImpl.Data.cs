@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
             SortState condition = new SortState();
             condition.Range = keyArea;
             condition.SortOn = SortOnType.Values;
-            condition.Condition = (SortCondition)(int)order;
+            condition.Condition = new SortFieldData { Range = keyArea, Type = SortOnType.Values, IsDescending = order == SortOrder.Descending };
             this.Core.ApplyValidation(first.Row, first.Column, first.RowCount, first.ColumnCount, orientation, caseSensitive, new[] { condition }, false);
             this.j();
         }
@@ -533,7 +533,7 @@ namespace GrapeCity.Documents.Excel
             foreach (PivotTableModel pivot in this.Core.Conditions.Tables)
             {
                 CellRange5 area = pivot.DataRange;
-                if (area.Contains(this.Row, this.Column) || pivot.RowLabelBounds.Contains(this.Row, this.Column) || pivot.ColLabelBounds.Contains(this.Row, this.Column))
+                if (area.ContainsCell(this.Column, this.Row) || pivot.RowLabelBounds.ContainsCell(this.Column, this.Row) || pivot.ColLabelBounds.ContainsCell(this.Column, this.Row))
                 {
                     return pivot.GetPivotDataFormula(this.Row, this.Column, sameSheet);
                 }

@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (CommentThread thread in this.Core.Sparklines.bn)
                 {
-                    if (thread.Anchor.Contains(this.Row, this.Column))
+                    if (thread.Anchor.ContainsCell(this.Column, this.Row))
                     {
                         return new ThreadedComment(this.sheet, thread);
                     }

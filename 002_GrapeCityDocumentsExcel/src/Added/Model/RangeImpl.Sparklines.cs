@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (CellRange5 area in areas)
             {
-                if (area.Contains(sparkline.Range.Row2, sparkline.Range.Column2))
+                if (area.ContainsCell(sparkline.Range.Column2, sparkline.Range.Row2))
                 {
                     return true;
                 }

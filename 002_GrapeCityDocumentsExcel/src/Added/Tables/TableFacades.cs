@@ -5,6 +5,8 @@ using GrapeCity.Documents.Excel.Core.Table;
 
 namespace GrapeCity.Documents.Excel
 {
+    using CoreTableColumn = GrapeCity.Documents.Excel.Core.Table.TableColumn;
+
     /// <summary>
     /// The tables of a sheet (ITables) over the sheet's table list (Worksheet2.Tables, a
     /// TableContainer): each table seen as a TableWrapper.
@@ -404,7 +406,7 @@ namespace GrapeCity.Documents.Excel
         public string ToJson()
         {
             Newtonsoft.Json.Linq.JArray columns = new Newtonsoft.Json.Linq.JArray();
-            foreach (TableColumn column in this.table.Columns)
+            foreach (CoreTableColumn column in this.table.Columns)
             {
                 columns.Add(new Newtonsoft.Json.Linq.JObject
                 {
@@ -496,7 +498,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                TableColumn column = this.table.Columns[name];
+                CoreTableColumn column = this.table.Columns[name];
                 return column == null ? null : new TableColumnImpl(this.sheet, this.table, column);
             }
         }
@@ -517,9 +519,9 @@ namespace GrapeCity.Documents.Excel
 
         private readonly TableDefinition table;
 
-        private readonly TableColumn column;
+        private readonly CoreTableColumn column;
 
-        public TableColumnImpl(WorksheetImpl sheet, TableDefinition table, TableColumn column)
+        public TableColumnImpl(WorksheetImpl sheet, TableDefinition table, CoreTableColumn column)
         {
             this.sheet = sheet;
             this.table = table;
