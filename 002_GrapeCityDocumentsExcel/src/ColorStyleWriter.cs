@@ -3,6 +3,8 @@
 using GrapeCity.Documents.Excel.AutoIo;
 using GrapeCity.Documents.Excel.AutoIo.Colors;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
+using SchemeColor = GrapeCity.Documents.Excel.Drawing.OOModels.SchemeColor;
+using ColorTransform = GrapeCity.Documents.Excel.AutoIo.Colors.ColorTransform;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -457,7 +457,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public override void WriteSheetData(JsonWriterBase a)
+        public override void WriteElement(JsonWriterBase a)
         {
             a.WritePropertyName2(XmlNames.LosslessFormat);
             a.BeginObject();

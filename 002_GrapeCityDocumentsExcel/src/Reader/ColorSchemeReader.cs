@@ -8,6 +8,8 @@ namespace GrapeCity.Documents.Excel.Reader
     using GrapeCity.Documents.Excel.AutoIo;
     using GrapeCity.Documents.Excel.AutoIo.Colors;
     using GrapeCity.Documents.Excel.Drawing.OOModels;
+    using SchemeColor = GrapeCity.Documents.Excel.Drawing.OOModels.SchemeColor;
+    using ColorTransform = GrapeCity.Documents.Excel.AutoIo.Colors.ColorTransform;
 
     internal class ColorSchemeReader : ColorPartReaderBase
     {
