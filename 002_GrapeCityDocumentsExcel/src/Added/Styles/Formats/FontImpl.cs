@@ -14,6 +14,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         Strikethrough = 16,
         Underline = 32,
         ThemeFont = 64,
+        Script = 128,
     }
 
     /// <summary>
@@ -44,6 +45,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         private TextUnderlineType underline;
 
         private ThemeFont themeFont;
+
+        private ScriptPosition script;
 
         private FontImpl defaultFont;
 
@@ -203,6 +206,33 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
+        /// <summary>Whether the text is set below the line, smaller.</summary>
+        public bool Subscript
+        {
+            get { return this.Source(FontProperty.Script).script == ScriptPosition.Subscript; }
+            set { this.SetScript(ScriptPosition.Subscript, value); }
+        }
+
+        /// <summary>Whether the text is set above the line, smaller.</summary>
+        public bool Superscript
+        {
+            get { return this.Source(FontProperty.Script).script == ScriptPosition.Superscript; }
+            set { this.SetScript(ScriptPosition.Superscript, value); }
+        }
+
+        private void SetScript(ScriptPosition position, bool on)
+        {
+            if (on)
+            {
+                this.script = position;
+            }
+            else if (this.script == position)
+            {
+                this.script = ScriptPosition.Baseline;
+            }
+            this.Dirty(FontProperty.Script);
+        }
+
         public IColorFormat Color => this.color;
 
         /// <summary>The font's colour as the drawing colour it is.</summary>
@@ -263,6 +293,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.ThemeFont = model.Scheme;
             }
+            if ((parts & FontProperties.VertAlign) != 0)
+            {
+                this.script = model.VerticalAlignment;
+                this.Dirty(FontProperty.Script);
+            }
             if ((parts & FontProperties.Color) != 0)
             {
                 ThemeColor2 c = model.Color;
@@ -294,8 +329,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             model.Underline = this.Underline == TextUnderlineType.Double ? UnderlineType.Double
                 : (this.Underline == TextUnderlineType.Single ? UnderlineType.Single : UnderlineType.None);
             model.Scheme = this.ThemeFont;
+            model.VerticalAlignment = this.Source(FontProperty.Script).script;
             FontProperties parts = FontProperties.Name | FontProperties.Size | FontProperties.Bold | FontProperties.Italic
-                | FontProperties.Strike | FontProperties.Underline | FontProperties.Scheme;
+                | FontProperties.Strike | FontProperties.Underline | FontProperties.Scheme | FontProperties.VertAlign;
             ColorValue resolved = this.color.Resolve();
             if (!resolved.IsEmpty)
             {
