@@ -595,6 +595,9 @@ namespace GrapeCity.Documents.Excel
 		public GrapeCity.Documents.Excel.Drawing.IShape Shape =>
 			worksheet.Shapes[Name];
 
+		/// <summary>The shapes the slicer stands for on its sheet: its own one, none once it has left the sheet.</summary>
+		int IShapeContainer.Count => ((WorksheetImpl)worksheet).SheetDataAccess.Shapes.FindShapeByName(Name) != null ? 1 : 0;
+
 		public ITableStyle Style
 		{
 			get => this.worksheet.Workbook.TableStyles[this.slicer.StyleName];

@@ -2107,6 +2107,11 @@ namespace GrapeCity.Documents.Excel
             get { return (Drawing.IDrawingHost)_core; }
         }
 
+        Drawing.IDrawingHost Drawing.IDrawingHost.ahk(CellReference reference)
+        {
+            return this.CoreHost.ahk(reference);
+        }
+
         ThemeSchemeInfo Drawing.IDrawingHost.GetThemeScheme()
         {
             return this.CoreHost.GetThemeScheme();

@@ -241,7 +241,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // rebuilt default text frame.
                     if (FormulaCell != null)
                     {
-                        CellAnchor cq = EvaluateFormula(Sheet, FormulaText);
+                        CellReference cq = EvaluateFormula(Sheet, FormulaText);
                         this.TextFrameBody.e.e = this.Sheet.th(cq.m, cq.n);
                         ReleaseFormulaCell();
                         TextFrameBody = this.CreateDefaultTextFrame(TextFrameBody);
@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         value = value.Substring(1);
                     }
-                    CellAnchor cq = ResolveFormula(value);
+                    CellReference cq = ResolveFormula(value);
                     this.TextFrameBody.e.c(value, cq);
                     FontFormat cr = this.Sheet.ahm(cq.m, cq.n).nqu;
                     // The referenced cell's font is copied only when a first run with a font
@@ -273,9 +273,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        public CellAnchor ResolveFormula(string a)
+        public CellReference ResolveFormula(string a)
         {
-            CellAnchor cq = EvaluateFormula(Sheet, a);
+            CellReference cq = EvaluateFormula(Sheet, a);
             this.FormulaCell = CreateFormulaLink(a);
             return cq;
         }
@@ -367,7 +367,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         #region 共通処理
-        public static CellAnchor EvaluateFormula(IDrawingHost a, string b)
+        public static CellReference EvaluateFormula(IDrawingHost a, string b)
         {
             if (b.StartsWith("=", StringComparison.Ordinal))
             {
@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // back instead of an exception.
             if (!a.Workbook.EnableCalculation)
             {
-                return new CellAnchor() { iwg = FormulaResultKind.Empty };
+                return new CellReference() { iwg = FormulaResultKind.Empty };
             }
 
             object result = null;
@@ -395,13 +395,13 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // Only a single-cell reference is accepted. A CalcError becomes an Error result, and
             // anything else (a multi-cell range, an empty list, a constant) throws.
-            if (result is List<CellAnchor> && (result as List<CellAnchor>).Count == 1)
+            if (result is List<CellReference> && (result as List<CellReference>).Count == 1)
             {
-                return (result as List<CellAnchor>)[0];
+                return (result as List<CellReference>)[0];
             }
             else if (result is CalcError)
             {
-                return new CellAnchor() { iwg = FormulaResultKind.Error };
+                return new CellReference() { iwg = FormulaResultKind.Error };
             }
             else
             {

@@ -210,7 +210,7 @@ internal class TableSlicerShape : Shape2
 				}
 			};
 		}
-		frame.a = Name;
+		frame.Name = Name;
 		frame.b = cache.qk;
 		// Only existence is recorded here; unlike SlicerShape there is no d flag.
 		DrawingObject tableCache = sug.Workbook.kg.qe[cache.qm];

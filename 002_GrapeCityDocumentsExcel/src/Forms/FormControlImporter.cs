@@ -418,9 +418,9 @@ namespace GrapeCity.Documents.Excel.Forms
             {
                 return;
             }
-            // Only the first run of the first paragraph is read, and a run that is not a ListItem
+            // Only the first run of the first paragraph is read, and a run that is not a text run
             // leaves the caption unset. Null run text becomes an empty string.
-            var t = shape?.p?.f?[0]?.e?[0] as ListItem;
+            var t = shape?.p?.f?[0]?.e?[0] as TextRunElement;
             if (t is null)
             {
                 return;

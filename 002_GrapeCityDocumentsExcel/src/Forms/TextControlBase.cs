@@ -70,14 +70,14 @@ namespace GrapeCity.Documents.Excel.Forms
             }
         }
 
-        private ListItem GetFirstListItem()
+        private TextRunElement GetFirstListItem()
         {
             return FindFirstListItem(ControlModel.ShapeModel);
         }
 
-        private static ListItem FindFirstListItem(Shape2 shape)
+        private static TextRunElement FindFirstListItem(Shape2 shape)
         {
-            return (ListItem)shape?.p?.f?.FirstOrDefault()?.e?.FirstOrDefault();
+            return (TextRunElement)shape?.p?.f?.FirstOrDefault()?.e?.FirstOrDefault();
         }
     }
 }

@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         object IDrawingHost.Evaluate(string formula, bool rowRelative) => this.SheetHost is IDrawingHost h ? h.Evaluate(formula, rowRelative) : null;
 
-        IDrawingHost IDrawingHost.ahk(CellAnchor reference) => this.SheetHost is IDrawingHost h ? h.ahk(reference) : null;
+        IDrawingHost IDrawingHost.ahk(CellReference reference) => this.SheetHost is IDrawingHost h ? h.ahk(reference) : null;
 
         CellFormat4 IDrawingHost.ahm(int row, int column) => this.SheetHost is IDrawingHost h ? h.ahm(row, column) : null;
 

@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         object Evaluate(string formula, bool rowRelative = true);
 
         /// <summary>The sheet a reference of a series or link points at.</summary>
-        IDrawingHost ahk(CellAnchor reference);
+        IDrawingHost ahk(CellReference reference);
 
         /// <summary>The format of a cell.</summary>
         CellFormat4 ahm(int row, int column);
