@@ -1,0 +1,78 @@
+namespace GrapeCity.Documents.Excel.ViewModel
+{
+    /// <summary>
+    /// The view of one cell's content as a page or an export lays it out (the cell layout's views,
+    /// a sheet shown in a cell, a cell type's block of items): the print context it is measured in
+    /// (ef_: the sheet, the workbook, the text measurer), the page settings, the cell's format (i;
+    /// null for the workbook's default) and its shown text (di). BuildPage puts the drawing of the
+    /// content in ModelContent; Build gives it (the view is built again when it was marked dirty).
+    /// </summary>
+    internal abstract class CellView : ViewModelItem
+    {
+        /// <summary>The print context the cell is laid out in.</summary>
+        public PrintContext ef_;
+
+        protected CellView(PrintContext context, PageSettings pageSettings)
+        {
+            this.ef_ = context;
+            this.PageSettings = pageSettings;
+        }
+
+        /// <summary>The page settings the cell is laid out with.</summary>
+        public PageSettings PageSettings { get; }
+
+        /// <summary>The cell's format (null: the workbook's default style).</summary>
+        public CellFormat4 i { get; set; }
+
+        /// <summary>The cell's shown text.</summary>
+        public string di { get; set; }
+
+        /// <summary>The text measurer of the print context.</summary>
+        public TextMeasurerBase m
+        {
+            get { return this.ef_.Settings.Measurer; }
+        }
+
+        /// <summary>Lays out the cell's content into ModelContent.</summary>
+        protected abstract void BuildPage();
+
+        protected override void OnUpdate()
+        {
+            base.OnUpdate();
+            this.BuildPage();
+        }
+    }
+
+    /// <summary>
+    /// The view of a cell that shows a value (b): the value as the cell holds it (a number, a text,
+    /// rich text runs, a picture in the cell). The kinds of value lay it out their own way.
+    /// </summary>
+    internal abstract class ValueCell : CellView
+    {
+        /// <summary>The cell's value.</summary>
+        public object b;
+
+        protected ValueCell(PrintContext context, PageSettings pageSettings, object value)
+            : base(context, pageSettings)
+        {
+            this.b = value;
+        }
+    }
+
+    /// <summary>
+    /// The view of a cell that shows a picture (the value is the picture in the cell): whether the
+    /// picture is drawn by the page (a: sized, cropped or made by the cell, as a sparkline is) or
+    /// written as the picture's own bytes.
+    /// </summary>
+    internal abstract class ImageCell : ValueCell
+    {
+        /// <summary>The picture is drawn by the page rather than copied as its bytes.</summary>
+        public bool a;
+
+        protected ImageCell(PrintContext context, PageSettings pageSettings, object value, bool rendered)
+            : base(context, pageSettings, value)
+        {
+            this.a = rendered;
+        }
+    }
+}
