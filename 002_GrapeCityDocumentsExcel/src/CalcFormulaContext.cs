@@ -847,13 +847,13 @@ namespace GrapeCity.Documents.Excel
         public RowGroup Copy()
         {
             var item = (RowGroup)MemberwiseClone();
-            item.Levels = new List<List<CellRange>>();
+            item.Levels = new List<List<PivotTuple>>();
 
             foreach (var range in Levels)
             {
                 // The inner list is added before it is filled; since it is the same object, the
                 // order makes no difference to the result.
-                var r = new List<CellRange>();
+                var r = new List<PivotTuple>();
 
                 item.Levels.Add(r);
                 foreach (var m in range)
@@ -862,7 +862,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            item.Cells2 = new List<CellRange>();
+            item.Cells2 = new List<PivotTuple>();
             foreach (var column in Cells2)
             {
                 item.Cells2.Add(column.Copy());
@@ -871,16 +871,20 @@ namespace GrapeCity.Documents.Excel
             return item;
         }
 
-        public List<List<CellRange>> Levels = new List<List<CellRange>>();
+        public List<List<PivotTuple>> Levels = new List<List<PivotTuple>>();
 
-        public List<CellRange> Cells2 = new List<CellRange>();
+        public List<PivotTuple> Cells2 = new List<PivotTuple>();
     }
 
-    internal class CellRange
+    /// <summary>
+    /// One member tuple of an OLAP pivot cache (a tpl element of a tuple set or query): the
+    /// field (Row2, fld), the hierarchy (Column2, hier) and the item (Span, item).
+    /// </summary>
+    internal class PivotTuple
     {
-        public CellRange Copy()
+        public PivotTuple Copy()
         {
-            return (CellRange)MemberwiseClone();
+            return (PivotTuple)MemberwiseClone();
         }
 
         /// <summary>
@@ -913,7 +917,7 @@ namespace GrapeCity.Documents.Excel
 
         public string Name4;
 
-        public List<CellRange> Cells3 = new List<CellRange>();
+        public List<PivotTuple> Cells3 = new List<PivotTuple>();
     }
 
     internal class NamedRange

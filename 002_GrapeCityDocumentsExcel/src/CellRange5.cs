@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
   /// Rectangle of cells given as a zero-based start plus row and column counts. An int.MaxValue
   /// count means the whole row or column axis.
   /// </summary>
-  internal struct CellRange5 : IEquatable<CellRange5>
+  internal partial struct CellRange5 : IEquatable<CellRange5>
   {
     public static readonly CellRange5 Empty = new CellRange5(0, 0, 0, 0);
     public static readonly CellRange5 MaxRange = new CellRange5(0, 0, 2147483647, 2147483647);

@@ -4,6 +4,10 @@ global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
+// CellRange: the cell rectangle of the pivot, table, comment, sparkline and array files (a value type: CellRange?,
+// default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
+// count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
+global using CellRange = GrapeCity.Documents.Excel.CellRange5;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -593,6 +597,46 @@ namespace GrapeCity.Documents.Excel
         bool dx { get; }
         /// <summary>The formula id of a shared formula of the file by its shared index (-1 when none); with the flag the cell that asks takes it (the xlsx and JSON sheet readers).</summary>
         int ke(int sharedIndex, bool flag);
+    }
+
+    /// <summary>
+    /// A cell rectangle under the names the files that call it CellRange read it by: g its first row, h its first
+    /// column, i its row count, j its column count (ArrayExtensions, PivotLayoutEngine, the comments' order);
+    /// Top/Left its first row and column, Bottom/Right the row and column after its last (TableManager).
+    /// </summary>
+    internal partial struct CellRange5
+    {
+        public int g
+        {
+            get { return this.Row; }
+            set { this.Row = value; }
+        }
+
+        public int h
+        {
+            get { return this.Column; }
+            set { this.Column = value; }
+        }
+
+        public int i
+        {
+            get { return this.RowCount; }
+            set { this.RowCount = value; }
+        }
+
+        public int j
+        {
+            get { return this.ColumnCount; }
+            set { this.ColumnCount = value; }
+        }
+
+        public int Top => this.Row;
+
+        public int Left => this.Column;
+
+        public int Bottom => this.EndRow;
+
+        public int Right => this.EndColumn;
     }
 
     /// <summary>

@@ -114,23 +114,23 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                List<PivotField> fields = new List<PivotField>();
-                if (this.table.Fields != null)
+                List<PivotField> withFormula = new List<PivotField>();
+                if (this.table.fields != null)
                 {
-                    foreach (PivotField field in this.table.Fields)
+                    foreach (PivotField pivotField in this.table.fields)
                     {
-                        if (!string.IsNullOrEmpty(field.Formula))
+                        if (!string.IsNullOrEmpty(pivotField.Formula))
                         {
-                            fields.Add(field);
+                            withFormula.Add(pivotField);
                         }
                     }
                 }
-                this.formulas.RemoveAll(formula => !fields.Contains(formula.Field));
-                foreach (PivotField field in fields)
+                this.formulas.RemoveAll(formula => !withFormula.Contains(formula.Field));
+                foreach (PivotField pivotField in withFormula)
                 {
-                    if (!this.formulas.Exists(formula => formula.Field == field))
+                    if (!this.formulas.Exists(formula => formula.Field == pivotField))
                     {
-                        this.formulas.Add(new PivotFormula(this, field));
+                        this.formulas.Add(new PivotFormula(this, pivotField));
                     }
                 }
                 return this.formulas;
