@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel
         return task.Result;
       // The scheduler and options are captured now, because the continuation runs after this
       // evaluation has ended.
-      TaskScheduler taskScheduler = state.Sheet.Workbook.Calculation.TaskScheduler;
+      TaskScheduler taskScheduler = state.Sheet.Workbook.Names.CalcScheduler;
       IEvaluationOptions options = state.Options;
       task.ContinueWith((Action<Task<object>>) (completed =>
       {

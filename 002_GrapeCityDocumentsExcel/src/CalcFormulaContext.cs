@@ -315,6 +315,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         public List<List<int>> Groups = new List<List<int>>();
+
+        /// <summary>The records (one list of item indexes per record) under the name the cache's readers and writers use.</summary>
+        public List<List<int>> lph => this.Groups;
     }
 
     internal class FormulaNode

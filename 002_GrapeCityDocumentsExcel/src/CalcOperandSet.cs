@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
         public DateTime ModifiedAt;
         public double Scale;
         public bool IsDirty;
-        public List<CalcValue> Entries = new List<CalcValue>();
+        public List<CellValue2> Entries = new List<CellValue2>();
         public CalcRangeInfo Range;
         public List<int> Positions = new List<int>();
         public string Formula;
@@ -79,13 +79,13 @@ namespace GrapeCity.Documents.Excel
         /// the list [A, b] and the row numbers 0, 1, 0, 1. The cache needs at least Entries.Count
         /// rows.
         /// </summary>
-        private List<CalcValue> BuildDistinctEntries()
+        private List<CellValue2> BuildDistinctEntries()
         {
-            List<CalcValue> list = new List<CalcValue>();
-            Dictionary<CalcValue, int> map = new Dictionary<CalcValue, int>();
+            List<CellValue2> list = new List<CellValue2>();
+            Dictionary<CellValue2, int> map = new Dictionary<CellValue2, int>();
             for (int row = 0; row < Entries.Count; row++)
             {
-                CalcValue entry = Entries[row];
+                CellValue2 entry = Entries[row];
                 int idx = 0;
                 if (!map.TryGetValue(entry, out idx))
                 {
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel
         /// With no range, or a range whose column offset is still the default -1, the entries
         /// themselves are the items.
         /// </summary>
-        public List<CalcValue> Items
+        public List<CellValue2> Items
         {
             get
             {
@@ -123,8 +123,8 @@ namespace GrapeCity.Documents.Excel
             CalcOperandSet clone = (CalcOperandSet)MemberwiseClone();
             if (Entries != null)
             {
-                clone.Entries = new List<CalcValue>();
-                foreach (CalcValue entry in Entries)
+                clone.Entries = new List<CellValue2>();
+                foreach (CellValue2 entry in Entries)
                 {
                     clone.Entries.Add(entry.Clone());
                 }

@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
         public DateTime EndDate;
         public double Scale = 1;
         public List<int> Positions = new List<int>();
-        public List<CalcValue> Items = new List<CalcValue>();
+        public List<CellValue2> Items = new List<CellValue2>();
 
         /// <summary>
         /// Positions and items are copied, so edits to the clone stay local.
@@ -30,8 +30,8 @@ namespace GrapeCity.Documents.Excel
         {
             CalcRangeInfo clone = (CalcRangeInfo)MemberwiseClone();
             clone.Positions = new List<int>(Positions);
-            clone.Items = new List<CalcValue>();
-            foreach (CalcValue item in Items)
+            clone.Items = new List<CellValue2>();
+            foreach (CellValue2 item in Items)
             {
                 clone.Items.Add(item.Clone());
             }

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
         // External areas cannot be turned into IRange, so enumeration throws at the first such
         // area. Areas yielded before it have already been returned.
         if (range.Reference.SheetIndex > 0)
-          throw new InvalidOperationException(LocalizedMessages.ExternalReferenceNotSupportedText);
+          throw new InvalidOperationException(LocalizedMessages.ExceptionFormulaCanNotGetRange);
         // Reaches the public worksheet through the internal sheet's view Tag2.
         WorksheetImpl worksheet = (WorksheetImpl) ((Worksheet2) range.Sheet.Views).Tag2;
         yield return worksheet.Range[range.StartRow, range.StartColumnIndex, range.RowCount, range.ColumnCount];

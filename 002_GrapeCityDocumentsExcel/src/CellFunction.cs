@@ -180,7 +180,7 @@ namespace GrapeCity.Documents.Excel {
             if (state.Error != CalcError.None) {
                 return 0d;
             }
-            return gka.a(state, cell);
+            return ColumnArrayFunction.ColumnNumber(state, cell);
         }
         /// <summary>
         /// Maps the evaluated value to a code: "b" for empty, "l" for text, and "v" for everything
@@ -295,7 +295,7 @@ namespace GrapeCity.Documents.Excel {
             if (state.Error != CalcError.None) {
                 return 0d;
             }
-            return gjx.a(state, cell);
+            return RowArrayFunction.RowNumber(state, cell);
         }
         private static Tuple<double, bool> GetWidth(ICalcState state, CellReference cell) {
             IWorksheet3 sheet = GetSheet(state, cell);

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
 	/// A function call or operator node; Op set means operator form, otherwise FunctionName is
 	/// called.
 	/// </summary>
-	internal class FunctionToken : FormulaToken
+	internal partial class FunctionToken : FormulaToken
 	{
 		private OperatorCode op;
 		private int sheetIndex;

@@ -774,6 +774,11 @@ namespace GrapeCity.Documents.Excel
 		Element = 15,
 		Array = 16,
 		CellReference = 32,
+		/// <summary>
+		/// The first reference kind under the name FormulaArrayContext compares a result type with:
+		/// a type below it is a value (scalar or array), not a reference.
+		/// </summary>
+		LookUp = 32,
 		RangeReference = 64,
 		/// <summary>
 		/// SingleReference is 96, the union of CellReference (32) and RangeReference (64); it does

@@ -60,7 +60,7 @@ get
 {
 if (IsRangeBased)
 {
-return(body.Dimension);
+return(body.ArgumentCount);
 }
 else
 {
@@ -304,9 +304,9 @@ for (int i = 0; i < nodes.Count; i++)
 {
 CalcReferenceResult value = arguments.GetValue(context, i);
 ArgSpec spec = function.oe(i);
-if (value != null && value.iz && TypeHelper.a((ValueTypes)Convert.ToInt32(spec.e)))
+if (value != null && value.iz && ValueKindExtensions.IsSingleValue((ValueTypes)Convert.ToInt32(spec.Type)))
 {
-nodes[i].n = true;
+nodes[i].IsEnabled = true;
 hasArray = true;
 }
 }
@@ -316,7 +316,7 @@ formula.Arguments = arguments;
 // array.
 if (hasArray)
 {
-formula.Host = FormulaHost.StrongArray;
+formula.a = ArrayKind.StrongArray;
 }
 }
 

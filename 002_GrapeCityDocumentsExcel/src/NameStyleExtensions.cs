@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
                 if ((styleType & StyleTargets.CellStyle) == StyleTargets.CellStyle)
                 {
                     // Cells are grouped by column, each column holding a set of row references.
-                    if (styleRef.Styles.a.TryGetValue(rect.Value.Column, out var columnAddRef))
+                    if (styleRef.Styles.CellStyles.TryGetValue(rect.Value.Column, out var columnAddRef))
                     {
                         columnAddRef.p(rect.Value.Row, 1);
                     }
@@ -49,16 +49,16 @@ namespace GrapeCity.Documents.Excel
                     {
                         columnAddRef = new CellRefSet();
                         columnAddRef.p(rect.Value.Row, 1);
-                        styleRef.Styles.a.Add(rect.Value.Column, columnAddRef);
+                        styleRef.Styles.CellStyles.Add(rect.Value.Column, columnAddRef);
                     }
                 }
                 else if ((styleType & StyleTargets.RowStyle) == StyleTargets.RowStyle)
                 {
-                    styleRef.Styles.b.o(rect.Value);
+                    styleRef.Styles.RowStyles.o(rect.Value);
                 }
                 else if ((styleType & StyleTargets.ColumnStyle) == StyleTargets.ColumnStyle)
                 {
-                    styleRef.Styles.c.o(rect.Value);
+                    styleRef.Styles.ColumnStyles.o(rect.Value);
                 }
                 styleRef.Scope |= styleType;
             }

@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
         public ParseState()
         {
             Context = FormatContext.e;
-            DecimalSeparator = Context.i.c[0];
+            DecimalSeparator = Context.i.DecimalSeparator[0];
             ListSeparator = Context.j.d[0];
         }
 
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel
             // A null context falls back to the shared default, and the separators below always
             // follow whichever context was chosen.
             Context = context ?? FormatContext.e;
-            DecimalSeparator = Context.i.c[0];
+            DecimalSeparator = Context.i.DecimalSeparator[0];
             ListSeparator = Context.j.d[0];
             IsStrict = isStrict;
         }

@@ -24,11 +24,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                // Relies on the declared order of TokenKind: every kind from Add through Arrow
-                // counts, so inserting a kind inside that span changes this result.
+                // Relies on the declared order of TokenKind: every kind from Add through
+                // GreaterThanOrEqualto counts, so inserting a kind inside that span changes this result.
                 if (Kind >= TokenKind.Add)
                 {
-                    return Kind <= TokenKind.Arrow;
+                    return Kind <= TokenKind.GreaterThanOrEqualto;
                 }
                 return false;
             }
@@ -68,10 +68,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                // Same ordering dependency as IsLiteral, over the span IsError through Custom.
-                if (Kind >= TokenKind.IsError)
+                // Same ordering dependency as IsLiteral, over the operator span Add through
+                // GreaterThanOrEqualto.
+                if (Kind >= TokenKind.Add)
                 {
-                    return Kind <= TokenKind.Custom;
+                    return Kind <= TokenKind.GreaterThanOrEqualto;
                 }
                 return false;
             }

@@ -1,12 +1,12 @@
 namespace GrapeCity.Documents.Excel
 {
   /// <summary>
-  /// Thin wrappers that give the FormulaDecoder calls readable names.
+  /// Thin wrappers over the value helpers: a value is a number, a value's text in a culture.
   /// </summary>
   internal static class ValueHelper
   {
-    internal static bool IsValueNumeric(object value) => FormulaDecoder.ag(value);
+    internal static bool IsValueNumeric(object value) => CellValueConverter.IsNumber(value);
 
-    internal static string FormatValue(object value, FormatContext settings) => FormulaDecoder.aj(value, settings);
+    internal static string FormatValue(object value, FormatContext settings) => CellTextFormatter.Format(value, settings);
   }
 }

@@ -1633,7 +1633,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				bool flag9 = false;
 				// Fast path: a plain equality test against a non-wildcard value can use the index
 				// of matching cells instead of testing every cell.
-				bool flag10 = AverageIfFunction.IsNumericCriterion(item2) && c2 == CompareOperator.NotSet && a.IsSuspended;
+				bool flag10 = AverageIfFunction.IsNumericCriterion(item2) && c2 == CompareOperator.EqualsTo && a.IsSuspended;
 				if (flag10)
 				{
 					CalcOperand pn3 = mr.ToCellValue(item2);

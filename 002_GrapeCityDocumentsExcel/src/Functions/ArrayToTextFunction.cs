@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             StringBuilder stringBuilder = new StringBuilder();
-            var separator = args.Culture.i.j;
+            var separator = args.Culture.j.d;
             var rowCount = array.RowCount;
             var columnCount = array.ColumnCount;
             if (format == 0)

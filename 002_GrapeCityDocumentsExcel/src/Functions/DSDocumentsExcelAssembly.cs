@@ -1126,7 +1126,7 @@ namespace GrapeCity.Documents.Excel.Functions
             int? num = null;
             // An equality test against a number can use an index lookup when the state is
             // suspended; a null index falls back to a full count.
-            if (AverageIfFunction.IsNumericCriterion(crit) && te == CompareOperator.Equal && a.IsSuspended)
+            if (AverageIfFunction.IsNumericCriterion(crit) && te == CompareOperator.EqualsTo && a.IsSuspended)
             {
                 num = av.ToNullableIndex(crit);
             }

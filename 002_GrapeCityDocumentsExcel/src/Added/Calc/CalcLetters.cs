@@ -8,6 +8,11 @@ global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
 // default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
 // count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
 global using CellRange = GrapeCity.Documents.Excel.CellRange5;
+// CalcHelper: the value conversions and criteria parsing of the function files (ParseCriteria, TextToNumber,
+// LogicalToNumber, a/f/u): ValueConverter, which declares ParseCriteria under the same name and the others by theirs.
+global using CalcHelper = GrapeCity.Documents.Excel.ValueConverter;
+// CriteriaInfo: the comparison a criteria text parses to (CalcHelper.a/ParseCriteria's out value): CompareOperator.
+global using CriteriaInfo = GrapeCity.Documents.Excel.CompareOperator;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -307,6 +312,9 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal abstract partial class RangeReference
     {
+        /// <summary>The argument was left out: a LAMBDA parameter no argument was given for is bound to an empty result marked so (LambdaFunction).</summary>
+        public bool e { get; set; }
+
         public bool iv { get => Dirty; set => Dirty = value; }
         public IEvaluationOptions iw { get => Owner; set => Owner = value; }
         public ResultKind ix => (ResultKind)Kind;
@@ -588,6 +596,8 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IFormulaContext
     {
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
+        /// <summary>The cell is part of an array formula's block (an evaluation context there works element by element: EvaluationContext.IsSuspended): HasSpan.</summary>
+        bool ji(int row, int column) => HasSpan(row, column);
         SearchContext le(bool option) => CreateIterator(option);
         /// <summary>The sheet's formulas compiled again and recalculated (WorksheetCore, after the engine's Reset): Rebuild.</summary>
         void kl() => Rebuild();
@@ -637,6 +647,26 @@ namespace GrapeCity.Documents.Excel
         public int Bottom => this.EndRow;
 
         public int Right => this.EndColumn;
+    }
+
+    /// <summary>
+    /// The value conversions under the names the function files call them by (as CalcHelper): a the
+    /// criteria parse (ParseCriteria: values, criteria, out comparison, out operand, culture, wildcards),
+    /// f a value's number (TryGetNumber), u a value's logical (ToBool), TextToNumber (ParseNumberOrZero),
+    /// LogicalToNumber (BoolToNumber).
+    /// </summary>
+    internal static partial class ValueConverter
+    {
+        public static void a(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true)
+            => ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
+
+        public static bool f(object value, out double number, FormatContext context) => TryGetNumber(value, out number, context);
+
+        public static bool u(CalcValue value, ref CalcError error, IIndexedValues values) => ToBool(value, ref error, values);
+
+        public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ParseNumberOrZero(text, ref error, context);
+
+        public static double LogicalToNumber(bool value) => BoolToNumber(value);
     }
 
     /// <summary>
@@ -697,6 +727,12 @@ namespace GrapeCity.Documents.Excel
             get { return this.IsRangeBased; }
             set { this.IsRangeBased = value; }
         }
+    }
+
+    /// <summary>A function node under the letter FormulaArrayContext reads: i the node is an operator (it applies element by element), HasOperator.</summary>
+    internal partial class FunctionToken
+    {
+        public bool i => this.HasOperator;
     }
 
     /// <summary>A parsed formula under the letters the chart series and links read it by, in its declared order: l the formula's characters, m its root token.</summary>
