@@ -34,23 +34,16 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The calculated items of a pivot field (IPivotField.CalculatedItems()): the items of the field
-    /// that the pivot cache keeps a formula for, in the cache's order, with the field they belong
-    /// to. The two pivot field wrappers hand in their own item records (FilterItem for
-    /// PivotFieldView, PivotFieldItem for PivotField2).
+    /// that the pivot cache keeps a formula for, in the cache's order (PivotTableModel.GetFieldItems),
+    /// with the field they belong to.
     /// </summary>
     internal class CalculatedItems : ICalculatedItems
     {
-        private readonly IList items;
+        private readonly List<FilterItem> items;
 
         private readonly IPivotField field;
 
-        public CalculatedItems(List<FilterItem> items, PivotFieldView field)
-        {
-            this.items = items;
-            this.field = field;
-        }
-
-        public CalculatedItems(List<PivotFieldItem> items, PivotField2 field)
+        public CalculatedItems(List<FilterItem> items, PivotField2 field)
         {
             this.items = items;
             this.field = field;
