@@ -150,6 +150,35 @@ namespace GrapeCity.Documents.Imaging
         {
             ToFile(fileName, s => SaveAsGif(s, bounds));
         }
+        /// <summary>
+        /// Writes the bitmap, or the part in bounds, as an ICO file of one image stored as PNG
+        /// (the directory gives 0 for a side of 256 pixels or more).
+        /// </summary>
+        public void SaveAsIco(Stream stream, Rectangle? bounds = null)
+        {
+            var png = new MemoryStream();
+            SaveAsPng(png, bounds);
+            var r = bounds ?? new Rectangle(0, 0, PixelWidth, PixelHeight);
+            var w = new BinaryWriter(stream);
+            w.Write((ushort)0);
+            w.Write((ushort)1);
+            w.Write((ushort)1);
+            w.Write((byte)(r.Width >= 256 ? 0 : r.Width));
+            w.Write((byte)(r.Height >= 256 ? 0 : r.Height));
+            w.Write((byte)0);
+            w.Write((byte)0);
+            w.Write((ushort)1);
+            w.Write((ushort)32);
+            w.Write((uint)png.Length);
+            w.Write((uint)22);
+            w.Write(png.ToArray());
+            w.Flush();
+        }
+
+        public void SaveAsIco(string fileName, Rectangle? bounds = null)
+        {
+            ToFile(fileName, s => SaveAsIco(s, bounds));
+        }
     }
 
     internal enum ImageFileFormat

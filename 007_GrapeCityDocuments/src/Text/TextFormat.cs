@@ -152,6 +152,7 @@ namespace GrapeCity.Documents.Text
             UseBitmapCache = source.UseBitmapCache;
             AllowFontSbits = source.AllowFontSbits;
             BlockGlyphs = source.BlockGlyphs;
+            SkipNormalization = source.SkipNormalization;
         }
 
         #region font
@@ -294,6 +295,12 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>The glyphs are drawn as filled boxes (to hide the text).</summary>
         public bool BlockGlyphs { get; set; }
+
+        /// <summary>
+        /// The text is drawn as given, without Unicode normalization. The layout normalizes no text
+        /// in any case, so text is always drawn as given; the flag is kept with the format's copies.
+        /// </summary>
+        public bool SkipNormalization { get; set; }
         #endregion
 
         /// <summary>The factor from font units to layout units, set on the formats a layout resolves.</summary>

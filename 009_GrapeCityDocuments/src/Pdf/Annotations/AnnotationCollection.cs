@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using GrapeCity.Documents.Pdf.Spec;
 
 namespace GrapeCity.Documents.Pdf.Annotations
@@ -100,6 +102,39 @@ namespace GrapeCity.Documents.Pdf.Annotations
 			foreach (var item in this)
 				RemoveFromAnnots(item);
 			base.ClearItems();
+		}
+
+		/// <summary>
+		/// Sorts the annotations with the comparison (stable: equal ones keep their order), and the
+		/// page's Annots array into the same order.
+		/// </summary>
+		public void Sort(Comparison<AnnotationBase> comparison)
+		{
+			if (comparison == null)
+				throw new ArgumentNullException(nameof(comparison));
+			var sorted = new List<AnnotationBase>(Items);
+			var position = new Dictionary<AnnotationBase, int>(ReferenceEqualityComparer.Instance);
+			for (int i = 0; i < sorted.Count; i++)
+				position[sorted[i]] = i;
+			sorted.Sort((x, y) =>
+			{
+				int c = comparison(x, y);
+				return c != 0 ? c : position[x].CompareTo(position[y]);
+			});
+			for (int i = 0; i < sorted.Count; i++)
+				Items[i] = sorted[i];
+			var annots = GetAnnots(false);
+			if (annots == null)
+				return;
+			// Entries of no annotation in the list go last, in the order they had.
+			var entries = annots.Array.OrderBy(o =>
+			{
+				int i = sorted.FindIndex(item => ReferenceEquals(o, item) || ReferenceEquals(o, item.PdfObject) || (o is IPdfRef r && ReferenceEquals(r.Ref, item.PdfObject)));
+				return i < 0 ? int.MaxValue : i;
+			}).ToList();
+			for (int i = 0; i < entries.Count; i++)
+				annots.Array[i] = entries[i];
+			annots.Changed = true;
 		}
 
 		private void RemoveFromAnnots(AnnotationBase item)
