@@ -232,6 +232,19 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
+        /// The block of rowCount x columnCount cells at the offsets from the first area's top-left
+        /// cell (the data import fills and clears its target through such blocks).
+        /// </summary>
+        public RangeImpl this[int rowOffset, int columnOffset, int rowCount, int columnCount]
+        {
+            get
+            {
+                CellRange5 first = this.First;
+                return new RangeImpl(this.sheet, new CellRange5(first.Row + rowOffset, first.Column + columnOffset, rowCount, columnCount), SelectionScope.Cell);
+            }
+        }
+
+        /// <summary>
         /// The index-th cell of the first area, row by row (the index-th row or column for a rows
         /// or columns range).
         /// </summary>
