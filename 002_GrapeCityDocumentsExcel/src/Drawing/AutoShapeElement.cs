@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         return this.id;
       }
     }
-    public override bool IsTextEditable
+    public bool IsTextEditable
     {
       get
       {

@@ -75,12 +75,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return ShapeType.Chart; }
         }
 
-        public override ShapeKind Kind
+        public ShapeType Kind
         {
-            get { return ShapeKind.Chart; }
+            get { return ShapeType.Chart; }
         }
 
-        public override bool IsChartEx
+        public bool IsChartEx
         {
             get { return ChartConverter.IsChartExType(this.Core.ChartType); }
         }

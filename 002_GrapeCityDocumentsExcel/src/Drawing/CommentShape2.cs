@@ -185,8 +185,15 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.Line.Weight = 1d;
         }
 
-        internal override Shape2 CloneAt(CellReference source, int row, int column, IDrawingAnchor target, int index, bool keepName = false)
+        /// <summary>An empty comment shape on a sheet for the same comment; a copy loads its model into it.</summary>
+        public override Shape2 CopyTo(IDrawingHost host)
         {
+            return new CommentShape2((IDrawingAnchor)host, this.Comment);
+        }
+
+        internal override Shape2 CopyTo(RenderArea source, int row, int column, IDrawingHost host, int index, bool keepName = false)
+        {
+            IDrawingAnchor target = (IDrawingAnchor)host;
             CellReference location = Comment.Location;
             // The move is the distance from source to the target cell. For example, copying from
             // row 2 to row 5 gives a row delta of 3, which shifts the comment location by the same

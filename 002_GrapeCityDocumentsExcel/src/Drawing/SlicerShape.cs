@@ -292,6 +292,12 @@ internal class SlicerShape : Shape2
 		return name;
 	}
 
+	/// <summary>An empty slicer shape on a sheet for the same slicer; a copy loads its model into it.</summary>
+	public override Shape2 CopyTo(IDrawingHost host)
+	{
+		return new SlicerShape((IDrawingAnchor)host, cache);
+	}
+
 	internal override Shape2 CloneForSheet(IDrawingHost host)
 	{
 		IDrawingAnchor sl = (IDrawingAnchor)host;

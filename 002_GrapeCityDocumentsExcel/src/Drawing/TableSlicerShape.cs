@@ -84,6 +84,12 @@ internal class TableSlicerShape : Shape2
 	{
 	}
 
+	/// <summary>An empty timeline shape on a sheet for the same timeline; a copy loads its model into it.</summary>
+	public override Shape2 CopyTo(IDrawingHost host)
+	{
+		return new TableSlicerShape((IDrawingAnchor)host, cache);
+	}
+
 	internal override Shape2 CloneForSheet(IDrawingHost host)
 	{
 		IDrawingAnchor sl = (IDrawingAnchor)host;

@@ -80,6 +80,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// <summary>
 		/// Used for copies: fill and line start with no colour, so ApplyModel must supply them.
 		/// </summary>
+		/// <summary>An empty threaded comment shape on a sheet for the same thread; a copy loads its model into it.</summary>
+		public override Shape2 CopyTo(IDrawingHost host)
+		{
+			return new ThreadedCommentShape((IDrawingAnchor)host, this.commentThread);
+		}
+
 		public ThreadedCommentShape(IDrawingAnchor a, CommentThread b) : base(a)
 		{
 			this.commentThread = b;
@@ -203,8 +209,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// Copies this comment onto the thread at the matching cell of the target sheet, or returns
 		/// null when no thread is there.
 		/// </summary>
-		internal override Shape2 CopyToPosition(CellReference a, int b, int c, IDrawingAnchor d, int e, bool f = false)
+		internal override Shape2 CopyTo(RenderArea a, int b, int c, IDrawingHost host, int e, bool f = false)
 		{
+			IDrawingAnchor d = (IDrawingAnchor)host;
 			CellReference reference = this.CommentThread.br;
 			int num = b - a.Row;
 			int num2 = c - a.Column;

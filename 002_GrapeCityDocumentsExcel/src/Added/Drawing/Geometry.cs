@@ -78,6 +78,12 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The first row.</summary>
         public int o => this.h;
 
+        /// <summary>The first row (as the comment shapes read it).</summary>
+        public int Row => this.h;
+
+        /// <summary>The first column (as the comment shapes read it).</summary>
+        public int Column => this.g;
+
         /// <summary>The first column.</summary>
         public int p => this.g;
 
