@@ -744,7 +744,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				else if (ranges2.k.ContainsRange(source))
 				{
-					table.d(source, row, column, destination.Sheet);
+					table.CopyFormatsTo(source, row, column, destination.Sheet);
 				}
 			}
 		}
@@ -807,14 +807,14 @@ namespace GrapeCity.Documents.Excel
 				dataPart.q(table.DataRange);
 				if (!dataPart.j)
 				{
-					formats.d(table.aw(dataPart.k));
+					formats.d(table.GetCellFormats(dataPart.k));
 				}
 				if (table.AllRanges.Count > 1)
 				{
 					headerPart.q(table.AllRanges[0]);
 					if (!headerPart.j)
 					{
-						formats.d(table.aw(headerPart.k));
+						formats.d(table.GetCellFormats(headerPart.k));
 					}
 				}
 			}
@@ -849,14 +849,14 @@ namespace GrapeCity.Documents.Excel
 				dataPart.Intersect(table.DataRange);
 				if (!dataPart.IsEmpty)
 				{
-					names.z(table.ax(dataPart));
+					names.z(table.GetCellTexts(dataPart));
 				}
 				if (table.AllRanges.Count > 1)
 				{
 					headerPart.Intersect(table.AllRanges[0]);
 					if (!headerPart.IsEmpty)
 					{
-						names.z(table.ax(headerPart));
+						names.z(table.GetCellTexts(headerPart));
 					}
 				}
 			}
@@ -869,7 +869,7 @@ namespace GrapeCity.Documents.Excel
 			CellFormatList<BorderLine> list = new CellFormatList<BorderLine>();
 			foreach (PivotTableModel table in this.Tables)
 			{
-				list.d(table.ay(area));
+				list.d(table.GetRowBorders(area));
 			}
 			list.l(area);
 			return list;
@@ -880,7 +880,7 @@ namespace GrapeCity.Documents.Excel
 			CellFormatList<BorderLine> list = new CellFormatList<BorderLine>();
 			foreach (PivotTableModel table in this.Tables)
 			{
-				list.d(table.az(area));
+				list.d(table.GetColumnBorders(area));
 			}
 			list.l(area);
 			return list;
@@ -986,7 +986,7 @@ namespace GrapeCity.Documents.Excel
 				error = CalcError.Ref;
 				return new List<CellRange5>();
 			}
-			if (table.bf(dataFieldName) == -1)
+			if (table.IndexOfName(dataFieldName) == -1)
 			{
 				error = CalcError.Ref;
 				return new List<CellRange5>();
@@ -1001,7 +1001,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				return new List<CellRange5>();
 			}
-			return table.bd(itemMap, dataFieldName);
+			return table.GetItemRanges(itemMap, dataFieldName);
 		}
 
 		/// <summary>
@@ -1158,7 +1158,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				return null;
 			}
-			return found.be(range.Row, range.Column, flag);
+			return found.GetCellText(range.Row, range.Column, flag);
 		}
 
 		/// <summary>
