@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public bool IsCacheHidden => table.PivotCache.bk[fieldIndex].IsActive;
+		public bool IsCacheHidden => table.cache.bk[fieldIndex].IsActive;
 
 		public bool HasAverageSubtotal
 		{
@@ -384,7 +384,7 @@ namespace GrapeCity.Documents.Excel
 				if (isIncluded != value)
 				{
 					isIncluded = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -400,7 +400,7 @@ namespace GrapeCity.Documents.Excel
 				if (ShowAllRows != value)
 				{
 					ShowAllRows = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -416,7 +416,7 @@ namespace GrapeCity.Documents.Excel
 				if (IncludesEmptyItems != value)
 				{
 					IncludesEmptyItems = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -432,7 +432,7 @@ namespace GrapeCity.Documents.Excel
 				if (IsTabular != value)
 				{
 					IsTabular = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -448,7 +448,7 @@ namespace GrapeCity.Documents.Excel
 				if (isCompact != value)
 				{
 					isCompact = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -464,7 +464,7 @@ namespace GrapeCity.Documents.Excel
 				if (IsVisible != value)
 				{
 					IsVisible = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -493,9 +493,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				// Guarded against an index past the cache field list. The FieldIndex setter has no
 				// such guard.
-				if (sourceName == null && fieldIndex < table.PivotCache.bk.Count)
+				if (sourceName == null && fieldIndex < table.cache.bk.Count)
 				{
-					sourceName = table.PivotCache.bk[fieldIndex].Text;
+					sourceName = table.cache.bk[fieldIndex].Text;
 				}
 				return sourceName;
 			}
@@ -565,7 +565,7 @@ namespace GrapeCity.Documents.Excel
 					fieldIndex = value;
 					// Changing the index replaces the source name and drops any display name set
 					// earlier.
-					sourceName = table.PivotCache.bk[value].Text;
+					sourceName = table.cache.bk[value].Text;
 					displayName = null;
 				}
 			}
@@ -618,9 +618,9 @@ namespace GrapeCity.Documents.Excel
 						// A layout refresh is requested only when more than one field shares this
 						// field's row or column axis.
 						RebuildItems();
-						if (axis == AxisType2.AxisRow && table.RowAxisItems.Count > 1 || axis == AxisType2.AxisCol && table.ColumnAxisItems.Count > 1)
+						if (axis == AxisType2.AxisRow && table.rowAxis.Count > 1 || axis == AxisType2.AxisCol && table.colAxis.Count > 1)
 						{
-							table.RequestRefresh();
+							table.Refresh();
 						}
 					}
 				}
@@ -637,7 +637,7 @@ namespace GrapeCity.Documents.Excel
 					// The loop does not stop at a match, so the last DataFields entry with this
 					// field index wins. The setter below uses the same rule but silently does
 					// nothing when no entry exists.
-					foreach (DataFieldModel candidate in table.DataFields)
+					foreach (DataFieldModel candidate in table.dataFields)
 					{
 						if (candidate.h == fieldIndex)
 						{
@@ -657,7 +657,7 @@ namespace GrapeCity.Documents.Excel
 				if (IsDataField && axis == AxisType2.AxisValues)
 				{
 					DataFieldModel dataField = null;
-					foreach (DataFieldModel candidate in table.DataFields)
+					foreach (DataFieldModel candidate in table.dataFields)
 					{
 						if (candidate.h == fieldIndex)
 						{
@@ -684,7 +684,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					throw new NotSupportedException(ResourceStrings.ExceptionPivotPageOnly);
 				}
-				foreach (SortKeyInfo pageField in table.PageFields)
+				foreach (SortKeyInfo pageField in table.pageFields)
 				{
 					if (pageField.First == fieldIndex)
 					{
@@ -706,7 +706,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				NeedsRebuild = false;
 				SortKeyInfo pageField = null;
-				foreach (SortKeyInfo candidate in table.PageFields)
+				foreach (SortKeyInfo candidate in table.pageFields)
 				{
 					if (candidate.First == fieldIndex)
 					{
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					if (selected.Count > 0)
 					{
-						Table.RequestRefresh();
+						Table.Refresh();
 					}
 				}
 				else if (pageField != null && pageField.Third != value)
@@ -765,9 +765,9 @@ namespace GrapeCity.Documents.Excel
 				switch (current)
 				{
 				case AxisType2.AxisPage:
-					for (int i = 0; i < Table.PageFields.Count; i++)
+					for (int i = 0; i < Table.pageFields.Count; i++)
 					{
-						SortKeyInfo pageField = Table.PageFields[i];
+						SortKeyInfo pageField = Table.pageFields[i];
 						if (FieldIndex == pageField.First)
 						{
 							position = i;
@@ -776,17 +776,17 @@ namespace GrapeCity.Documents.Excel
 					}
 					break;
 				case AxisType2.AxisRow:
-					position = Table.RowAxisItems.IndexOf(FieldIndex);
+					position = Table.rowAxis.IndexOf(FieldIndex);
 					break;
 				case AxisType2.AxisCol:
-					position = Table.ColumnAxisItems.IndexOf(FieldIndex);
+					position = Table.colAxis.IndexOf(FieldIndex);
 					break;
 				case AxisType2.AxisValues:
 					if (IsDataField)
 					{
-						for (int j = 0; j < Table.DataFields.Count; j++)
+						for (int j = 0; j < Table.dataFields.Count; j++)
 						{
-							DataFieldModel dataField = Table.DataFields[j];
+							DataFieldModel dataField = Table.dataFields[j];
 							if (FieldIndex == dataField.h)
 							{
 								position = j;
@@ -809,12 +809,12 @@ namespace GrapeCity.Documents.Excel
 					// IndexOutOfRangeException is thrown. After RemoveAt the list is one shorter,
 					// so a target equal to the new count appends. For example, in three entries,
 					// moving 0 to 2 removes it and then Adds it last.
-					if (value >= 0 && value < Table.PageFields.Count)
+					if (value >= 0 && value < Table.pageFields.Count)
 					{
 						int currentPage = 0;
-						for (int i = 0; i < Table.PageFields.Count; i++)
+						for (int i = 0; i < Table.pageFields.Count; i++)
 						{
-							SortKeyInfo pageField = Table.PageFields[i];
+							SortKeyInfo pageField = Table.pageFields[i];
 							if (FieldIndex == pageField.First)
 							{
 								currentPage = i;
@@ -824,15 +824,15 @@ namespace GrapeCity.Documents.Excel
 						if (currentPage != target)
 						{
 							changed = true;
-							SortKeyInfo movedPage = Table.PageFields[currentPage];
-							Table.PageFields.RemoveAt(currentPage);
-							if (target < Table.PageFields.Count)
+							SortKeyInfo movedPage = Table.pageFields[currentPage];
+							Table.pageFields.RemoveAt(currentPage);
+							if (target < Table.pageFields.Count)
 							{
-								Table.PageFields.Insert(target, movedPage);
+								Table.pageFields.Insert(target, movedPage);
 							}
 							else
 							{
-								Table.PageFields.Add(movedPage);
+								Table.pageFields.Add(movedPage);
 							}
 						}
 					}
@@ -842,21 +842,21 @@ namespace GrapeCity.Documents.Excel
 					}
 					break;
 				case AxisType2.AxisRow:
-					if (value >= 0 && value < Table.RowAxisItems.Count)
+					if (value >= 0 && value < Table.rowAxis.Count)
 					{
-						int currentRow = Table.RowAxisItems.IndexOf(FieldIndex);
+						int currentRow = Table.rowAxis.IndexOf(FieldIndex);
 						if (currentRow != target)
 						{
 							changed = true;
-							int movedRow = Table.RowAxisItems[currentRow];
-							Table.RowAxisItems.RemoveAt(currentRow);
-							if (target < Table.RowAxisItems.Count)
+							int movedRow = Table.rowAxis[currentRow];
+							Table.rowAxis.RemoveAt(currentRow);
+							if (target < Table.rowAxis.Count)
 							{
-								Table.RowAxisItems.Insert(target, movedRow);
+								Table.rowAxis.Insert(target, movedRow);
 							}
 							else
 							{
-								Table.RowAxisItems.Add(movedRow);
+								Table.rowAxis.Add(movedRow);
 							}
 						}
 					}
@@ -866,21 +866,21 @@ namespace GrapeCity.Documents.Excel
 					}
 					break;
 				case AxisType2.AxisCol:
-					if (value >= 0 && value < Table.ColumnAxisItems.Count)
+					if (value >= 0 && value < Table.colAxis.Count)
 					{
-						int currentColumn = Table.ColumnAxisItems.IndexOf(FieldIndex);
+						int currentColumn = Table.colAxis.IndexOf(FieldIndex);
 						if (currentColumn != target)
 						{
 							changed = true;
-							int movedColumn = Table.ColumnAxisItems[currentColumn];
-							Table.ColumnAxisItems.RemoveAt(currentColumn);
-							if (target < Table.ColumnAxisItems.Count)
+							int movedColumn = Table.colAxis[currentColumn];
+							Table.colAxis.RemoveAt(currentColumn);
+							if (target < Table.colAxis.Count)
 							{
-								Table.ColumnAxisItems.Insert(target, movedColumn);
+								Table.colAxis.Insert(target, movedColumn);
 							}
 							else
 							{
-								Table.ColumnAxisItems.Add(movedColumn);
+								Table.colAxis.Add(movedColumn);
 							}
 						}
 					}
@@ -892,12 +892,12 @@ namespace GrapeCity.Documents.Excel
 				case AxisType2.AxisValues:
 					if (IsDataField)
 					{
-						if (value >= 0 && value < Table.DataFields.Count)
+						if (value >= 0 && value < Table.dataFields.Count)
 						{
 							int currentData = 0;
-							for (int j = 0; j < Table.DataFields.Count; j++)
+							for (int j = 0; j < Table.dataFields.Count; j++)
 							{
-								DataFieldModel dataField = Table.DataFields[j];
+								DataFieldModel dataField = Table.dataFields[j];
 								if (FieldIndex == dataField.h)
 								{
 									currentData = j;
@@ -907,15 +907,15 @@ namespace GrapeCity.Documents.Excel
 							if (currentData != target)
 							{
 								changed = true;
-								DataFieldModel movedData = Table.DataFields[currentData];
-								Table.DataFields.RemoveAt(currentData);
-								if (target < Table.DataFields.Count)
+								DataFieldModel movedData = Table.dataFields[currentData];
+								Table.dataFields.RemoveAt(currentData);
+								if (target < Table.dataFields.Count)
 								{
-									Table.DataFields.Insert(target, movedData);
+									Table.dataFields.Insert(target, movedData);
 								}
 								else
 								{
-									Table.DataFields.Add(movedData);
+									Table.dataFields.Add(movedData);
 								}
 							}
 						}
@@ -929,7 +929,7 @@ namespace GrapeCity.Documents.Excel
 				if (changed)
 				{
 					// One refresh is requested, and only when an entry actually moved.
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -956,14 +956,14 @@ namespace GrapeCity.Documents.Excel
 			Items = new List<PivotFieldItem>();
 			table = owner;
 			fieldIndex = index;
-			if (table.PivotCache != null)
+			if (table.cache != null)
 			{
-				sourceName = table.PivotCache.bk[index].Text;
+				sourceName = table.cache.bk[index].Text;
 				// A positive Priority on the cache field becomes the initial number format.
 				// Otherwise the format stays -1.
-				if (table.PivotCache.bk[index].Priority > 0)
+				if (table.cache.bk[index].Priority > 0)
 				{
-					NumberFormatId = table.PivotCache.bk[index].Priority;
+					NumberFormatId = table.cache.bk[index].Priority;
 				}
 				// IsVisible is still false here, so this setter changes nothing and requests no
 				// refresh.
@@ -1030,7 +1030,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void ShowGroupedFields()
 		{
-			CalcOperandSet cacheField = table.PivotCache.bk[fieldIndex];
+			CalcOperandSet cacheField = table.cache.bk[fieldIndex];
 			if (cacheField.Range != null)
 			{
 				List<int> indexes = new List<int>();
@@ -1040,7 +1040,7 @@ namespace GrapeCity.Documents.Excel
 				// points back at this field.
 				for (int i = baseIndex - 1; i >= 0; i--)
 				{
-					CalcOperandSet other = table.PivotCache.bk[i];
+					CalcOperandSet other = table.cache.bk[i];
 					if (!other.IsActive && other.Range != null && other.Range.ColumnOffset == fieldIndex)
 					{
 						indexes.Add(i);
@@ -1049,7 +1049,7 @@ namespace GrapeCity.Documents.Excel
 				bool allHidden = true;
 				foreach (int index in indexes)
 				{
-					PivotField field = Table.Fields[index];
+					PivotField field = Table.fields[index];
 					if (!(field.IsCacheHidden ? false : field.Axis == AxisType2.Hidden))
 					{
 						allHidden = false;
@@ -1062,7 +1062,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				foreach (int index in indexes)
 				{
-					PivotField field = Table.Fields[index];
+					PivotField field = Table.fields[index];
 					// Writes the axis field directly, so these fields skip ValidateAxis and the
 					// Axis setter's side effects. Their items are rebuilt here instead, when
 					// empty.
@@ -1073,11 +1073,11 @@ namespace GrapeCity.Documents.Excel
 					}
 					if (axis == AxisType2.AxisRow)
 					{
-						Table.RowAxisItems.Add(field.FieldIndex);
+						Table.rowAxis.Add(field.FieldIndex);
 					}
 					else if (axis == AxisType2.AxisCol)
 					{
-						Table.ColumnAxisItems.Add(field.FieldIndex);
+						Table.colAxis.Add(field.FieldIndex);
 					}
 				}
 			}
@@ -1092,7 +1092,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RebuildItems()
 		{
-			CalcOperandSet cacheField = table.PivotCache.bk[fieldIndex];
+			CalcOperandSet cacheField = table.cache.bk[fieldIndex];
 			List<PivotFieldItem> oldItems = new List<PivotFieldItem>();
 			oldItems.AddRange(Items);
 			Items.Clear();
@@ -1135,7 +1135,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					entryIndex++;
 				}
-				CultureComparer collation = table.Sheet.Workbook.Culture.h;
+				CultureComparer collation = table.Host.Workbook.Culture.h;
 				Comparison<int> compare = delegate(int x, int y)
 				{
 					object left = cacheField.Entries[x].Value;
@@ -1405,7 +1405,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private bool IsSameItem(PivotFieldItem left, PivotFieldItem right)
 		{
-			CalcRangeInfo range = table.PivotCache.bk[fieldIndex].Range;
+			CalcRangeInfo range = table.cache.bk[fieldIndex].Range;
 			if ((range == null || range.ColumnOffset < 0 && !(range.RowOffset < 0)) && left.q != null && right.q != null)
 			{
 				return left.q.Equals(right.q);
@@ -1419,9 +1419,9 @@ namespace GrapeCity.Documents.Excel
 
 		private bool HidesGroupItems(CalcOperandSet cacheField)
 		{
-			if (cacheField.Entries.Count == 0 && table.Host != null && table.Host.bp != null)
+			if (cacheField.Entries.Count == 0 && table.SheetBinding != null && table.SheetBinding.bp != null)
 			{
-				WorkbookModel workbook = table.Host.bp.Workbook as WorkbookModel;
+				WorkbookModel workbook = table.SheetBinding.bp.Workbook as WorkbookModel;
 				if (workbook != null && workbook.pm)
 				{
 					CalcRangeInfo range = cacheField.Range;
@@ -1435,7 +1435,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void ClearSelection(bool refresh = true)
 		{
-			Table.IsRefreshing = true;
+			Table.IsSuspended = true;
 			// Axis is tested first because SelectedPageItem throws off the page axis.
 			if (Axis == AxisType2.AxisPage && SelectedPageItem >= 0)
 			{
@@ -1446,12 +1446,12 @@ namespace GrapeCity.Documents.Excel
 				// false is passed so the refresh is requested once, at the end.
 				ClearSelectedItems(false);
 			}
-			Table.Painter.t(FieldIndex);
-			Table.Painter.u(FieldIndex);
-			Table.IsRefreshing = false;
+			Table.Renderer.t(FieldIndex);
+			Table.Renderer.u(FieldIndex);
+			Table.IsSuspended = false;
 			if (refresh)
 			{
-				Table.RequestRefresh();
+				Table.Refresh();
 			}
 		}
 
@@ -1468,7 +1468,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (refresh)
 			{
-				Table.RequestRefresh();
+				Table.Refresh();
 			}
 		}
 
@@ -1593,13 +1593,13 @@ namespace GrapeCity.Documents.Excel
 			{
 				return ranges;
 			}
-			int position = Table.Fields[fieldIndex].ItemPosition;
+			int position = Table.fields[fieldIndex].ItemPosition;
 			if (Axis == AxisType2.AxisValues)
 			{
 				// With a single data field, the whole data area belongs to it.
-				if (Table.DataFields.Count <= 1)
+				if (Table.dataFields.Count <= 1)
 				{
-					ranges.o(Table.DataArea);
+					ranges.o(Table.DataBounds);
 				}
 				else
 				{
@@ -1607,9 +1607,9 @@ namespace GrapeCity.Documents.Excel
 					// matching row header. Without one, the field gets one column per matching
 					// column header.
 					bool allRowsPresent = true;
-					for (int i = 0; i < Table.RowAxisItems.Count; i++)
+					for (int i = 0; i < Table.rowAxis.Count; i++)
 					{
-						if (Table.RowAxisItems[i] < 0)
+						if (Table.rowAxis[i] < 0)
 						{
 							allRowsPresent = false;
 							break;
@@ -1618,25 +1618,25 @@ namespace GrapeCity.Documents.Excel
 					List<SubtotalSettings> headers;
 					if (allRowsPresent)
 					{
-						headers = Table.ColumnHeaders;
+						headers = Table.ColLabels;
 						for (int i = 0; i < headers.Count; i++)
 						{
 							// A header Position of -1 is counted as belonging to the first data
 							// field, at position 0.
 							if (headers[i].Position == -1 && ItemPosition == 0 || headers[i].Position == ItemPosition)
 							{
-								ranges.o(new CellRange(Table.DataArea.g, Table.DataArea.h + i, Table.DataArea.i, 1));
+								ranges.o(new CellRange(Table.DataBounds.g, Table.DataBounds.h + i, Table.DataBounds.i, 1));
 							}
 						}
 					}
 					else
 					{
-						headers = Table.RowHeaders;
+						headers = Table.RowLabels;
 						for (int i = 0; i < headers.Count; i++)
 						{
 							if (headers[i].Position == -1 && ItemPosition == 0 || headers[i].Position == ItemPosition)
 							{
-								ranges.o(new CellRange(Table.DataArea.g + i, Table.DataArea.h, 1, Table.DataArea.j));
+								ranges.o(new CellRange(Table.DataBounds.g + i, Table.DataBounds.h, 1, Table.DataBounds.j));
 							}
 						}
 					}
@@ -1644,11 +1644,11 @@ namespace GrapeCity.Documents.Excel
 			}
 			else if (Axis == AxisType2.AxisRow)
 			{
-				int firstRow = Table.FirstRow + Table.LabelRowCount;
-				int level = Table.RowAxisItems.IndexOf(FieldIndex);
-				int column = Table.FirstColumn + Table.RowLevelPositions[level];
-				bool showAll = Table.Fields[FieldIndex].IsOutlineCollapsed;
-				List<SubtotalSettings> rowHeaders = Table.RowHeaders;
+				int firstRow = Table.TopRow + Table.RowLabelWidth;
+				int level = Table.rowAxis.IndexOf(FieldIndex);
+				int column = Table.LeftCol + Table.RowGroupIndex[level];
+				bool showAll = Table.fields[FieldIndex].IsOutlineCollapsed;
+				List<SubtotalSettings> rowHeaders = Table.RowLabels;
 				for (int i = 0; i < rowHeaders.Count; i++)
 				{
 					SubtotalSettings header = rowHeaders[i];
@@ -1662,12 +1662,12 @@ namespace GrapeCity.Documents.Excel
 			}
 			else if (Axis == AxisType2.AxisCol)
 			{
-				CellRange columnRange = new CellRange(Table.FirstRow + 1 + position, Table.FirstColumn + Table.DataColumnOffset, 1, Table.DataArea.j);
+				CellRange columnRange = new CellRange(Table.TopRow + 1 + position, Table.LeftCol + Table.ColLabelHeight, 1, Table.DataBounds.j);
 				ranges.o(columnRange);
 			}
 			else if (Axis == AxisType2.AxisPage)
 			{
-				CellRange pageRange = new CellRange(Table.AreaList[0].g + position, Table.AreaList[0].h + 1, 1, 1);
+				CellRange pageRange = new CellRange(Table.AllRanges[0].g + position, Table.AllRanges[0].h + 1, 1, 1);
 				ranges.o(pageRange);
 			}
 			return ranges;
@@ -1679,28 +1679,28 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			int formatId = ((CalcEngine)Table.Sheet.kr).ug.apn(format);
+			int formatId = ((CalcEngine)Table.Host.kr).ug.apn(format);
 			NumberFormatId = formatId;
 			if (IsDataField)
 			{
 				// A data field that is not found in DataFields (position -1) writes its format to
 				// the first entry.
-				Table.DataFields[(ItemPosition == -1) ? 0 : ItemPosition].i = formatId;
+				Table.dataFields[(ItemPosition == -1) ? 0 : ItemPosition].i = formatId;
 			}
-			Table.RequestRefresh();
+			Table.Refresh();
 		}
 
-		internal bool IsHiddenByCache => table.PivotCache.bk[fieldIndex].HasName;
+		internal bool IsHiddenByCache => table.cache.bk[fieldIndex].HasName;
 
 		internal string Formula
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(table.PivotCache.bk[fieldIndex].Name))
+				if (string.IsNullOrEmpty(table.cache.bk[fieldIndex].Name))
 				{
 					return null;
 				}
-				return "=" + table.PivotCache.bk[fieldIndex].Name;
+				return "=" + table.cache.bk[fieldIndex].Name;
 			}
 			set
 			{
@@ -1710,13 +1710,13 @@ namespace GrapeCity.Documents.Excel
 				{
 					value = value.Substring(1);
 				}
-				table.Sheet.sv(value, table.PivotCache.bo_);
-				table.PivotCache.bk[fieldIndex].Name = value;
+				table.Host.sv(value, table.cache.bo_);
+				table.cache.bk[fieldIndex].Name = value;
 				// The cached value and value indexes are cleared so the new formula is not read
 				// against stale results.
-				table.PivotCache.bk[fieldIndex].Value = null;
-				table.PivotCache.bk[fieldIndex].ValueIndexes.Clear();
-				table.PivotCache.cz();
+				table.cache.bk[fieldIndex].Value = null;
+				table.cache.bk[fieldIndex].ValueIndexes.Clear();
+				table.cache.cz();
 			}
 		}
 
@@ -1724,7 +1724,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			// Returns null when this field has no page entry.
 			int index = FieldIndex;
-			return Table.PageFields.Find((SortKeyInfo pageField) => pageField.First == index);
+			return Table.pageFields.Find((SortKeyInfo pageField) => pageField.First == index);
 		}
 	}
 }

@@ -60,9 +60,9 @@ namespace GrapeCity.Documents.Excel
                 else
                 {
                     if (x.Orientation == PivotFieldOrientation.ColumnField)
-                        xi = x._pivotTable.ColumnAxisItems.IndexOf(-2);
+                        xi = x._pivotTable.colAxis.IndexOf(-2);
                     else
-                        xi = x._pivotTable.RowAxisItems.IndexOf(-2);
+                        xi = x._pivotTable.rowAxis.IndexOf(-2);
                 }
                 int yi;
                 if (y.Field != null)
@@ -72,9 +72,9 @@ namespace GrapeCity.Documents.Excel
                 else
                 {
                     if (y.Orientation == PivotFieldOrientation.ColumnField)
-                        yi = y._pivotTable.ColumnAxisItems.IndexOf(-2);
+                        yi = y._pivotTable.colAxis.IndexOf(-2);
                     else
-                        yi = y._pivotTable.RowAxisItems.IndexOf(-2);
+                        yi = y._pivotTable.rowAxis.IndexOf(-2);
                 }
                 // Positions are small non-negative indexes or -1, so the subtraction cannot
                 // overflow.
@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return null;
                 }
-                return Model.Table.GetDataField(Model.Filter)?.Name;
+                return Model.Table.GetDataFieldOf(Model.Filter)?.Name;
             }
         }
         public SortOrder? AutoSortOrder
@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // The base field is stored as an index into the table's field list and returned by
                 // display name.
-                return Model.Table.Fields[_sliceLabelField.BaseFieldIndex].DisplayName;
+                return Model.Table.fields[_sliceLabelField.BaseFieldIndex].DisplayName;
             }
             set
             {
@@ -274,9 +274,9 @@ namespace GrapeCity.Documents.Excel
                 int i;
                 // Match is by exact display name and the first hit wins. Items are rebuilt for an
                 // empty field so that a following BaseItem set can find captions in it.
-                for (i = 0; i < Model.Table.Fields.Count; i++)
+                for (i = 0; i < Model.Table.fields.Count; i++)
                 {
-                    var item = Model.Table.Fields[i];
+                    var item = Model.Table.fields[i];
                     if (item.DisplayName == value)
                     {
                         if (item.Items.Count == 0)
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
                 // The loop ran off the end, so no field has that display name.
-                if (i == Model.Table.Fields.Count)
+                if (i == Model.Table.fields.Count)
                 {
                     throw new NotSupportedException();
                 }
@@ -344,7 +344,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return Next;
                 }
-                return Model.Table.Fields[_sliceLabelField.BaseFieldIndex].Items[_sliceLabelField.BaseItemIndex].Caption;
+                return Model.Table.fields[_sliceLabelField.BaseFieldIndex].Items[_sliceLabelField.BaseItemIndex].Caption;
 
             }
             set
@@ -372,7 +372,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Captions are looked up in the current base field, so BaseField has to be set
                 // before BaseItem.
-                var pivotField = Model.Table.Fields[_sliceLabelField.BaseFieldIndex];
+                var pivotField = Model.Table.fields[_sliceLabelField.BaseFieldIndex];
                 int i;
                 for (i = 0; i < pivotField.Items.Count; i++)
                 {
@@ -417,7 +417,7 @@ namespace GrapeCity.Documents.Excel
             // member is reset to format id 0.
             if (a >= PivotFieldCalculation.PercentDifferenceFrom && a <= PivotFieldCalculation.PercentRunningTotal)
             {
-                int i = ((CalcEngine)Model.Table.Sheet.Styles).NumberFormats.GetFormatId("0.00%");
+                int i = ((CalcEngine)Model.Table.Host.Styles).NumberFormats.GetFormatId("0.00%");
                 _sliceLabelField.NumberFormatId = i;
             }
             else
@@ -426,7 +426,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Cached layout depends on the data field's format and calculation, so it is dropped
             // here.
-            Model.Table.ClearLayoutCache();
+            Model.Table.ResetRendererState();
         }
         public int CurrentPage
         {
@@ -672,13 +672,13 @@ namespace GrapeCity.Documents.Excel
                     switch (value)
                     {
                         case PivotFieldOrientation.RowField:
-                            _pivotFieldDescription.Layout.SwitchAxis(AxisType2.AxisRow);
+                            _pivotFieldDescription.Layout.MoveAxis(AxisType2.AxisRow);
                             return;
                         case PivotFieldOrientation.ColumnField:
-                            _pivotFieldDescription.Layout.SwitchAxis(AxisType2.AxisCol);
+                            _pivotFieldDescription.Layout.MoveAxis(AxisType2.AxisCol);
                             return;
                         case PivotFieldOrientation.Hidden:
-                            _pivotFieldDescription.Layout.SwitchAxis(AxisType2.Hidden);
+                            _pivotFieldDescription.Layout.MoveAxis(AxisType2.Hidden);
                             return;
                         default:
                             throw new InvalidOperationException();
@@ -722,7 +722,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Passing IndexOf of a null data field gives -1 for fields that were not data
                 // fields.
-                Model.Table.MoveField(Model.FieldIndex, Model.Table.DataFields.IndexOf(_sliceLabelField), previousAxis, _isDataField, value == PivotFieldOrientation.Hidden);
+                Model.Table.MoveField(Model.FieldIndex, Model.Table.dataFields.IndexOf(_sliceLabelField), previousAxis, _isDataField, value == PivotFieldOrientation.Hidden);
                 if (_isDataField)
                 {
                     // Re-fetched after the move so that this wrapper points at the data field
@@ -746,9 +746,9 @@ namespace GrapeCity.Documents.Excel
                 if (_slicerPivot == null && _pivotFieldDescription.IsEmpty)
                 {
                     if (_pivotFieldDescription.Orientation == PivotFieldOrientation.ColumnField)
-                        return _pivotFieldDescription.Layout.ColumnAxisItems.IndexOf(-2);
+                        return _pivotFieldDescription.Layout.colAxis.IndexOf(-2);
                     else
-                        return _pivotFieldDescription.Layout.RowAxisItems.IndexOf(-2);
+                        return _pivotFieldDescription.Layout.rowAxis.IndexOf(-2);
                 }
                 return Model.ItemPosition;
             }
@@ -762,26 +762,26 @@ namespace GrapeCity.Documents.Excel
                         // The value must be below the count before removal. After removing -2, a
                         // value equal to the new count appends. Example: [3,-2,5] set to 2 removes
                         // to [3,5], then 2 == Count, so the result is [3,5,-2].
-                        if (value >= 0 && value < _pivotFieldDescription.Layout.ColumnAxisItems.Count)
+                        if (value >= 0 && value < _pivotFieldDescription.Layout.colAxis.Count)
                         {
-                            _pivotFieldDescription.Layout.ColumnAxisItems.Remove(-2);
-                            if (value < _pivotFieldDescription.Layout.ColumnAxisItems.Count)
-                                _pivotFieldDescription.Layout.ColumnAxisItems.Insert(value, -2);
+                            _pivotFieldDescription.Layout.colAxis.Remove(-2);
+                            if (value < _pivotFieldDescription.Layout.colAxis.Count)
+                                _pivotFieldDescription.Layout.colAxis.Insert(value, -2);
                             else
-                                _pivotFieldDescription.Layout.ColumnAxisItems.Add(-2);
-                            _pivotFieldDescription.Layout.RequestRefresh();
+                                _pivotFieldDescription.Layout.colAxis.Add(-2);
+                            _pivotFieldDescription.Layout.Refresh();
                             return;
                         }
                         throw new IndexOutOfRangeException();
                     }
-                    if (value >= 0 && value < _pivotFieldDescription.Layout.RowAxisItems.Count)
+                    if (value >= 0 && value < _pivotFieldDescription.Layout.rowAxis.Count)
                     {
-                        _pivotFieldDescription.Layout.RowAxisItems.Remove(-2);
-                        if (value < _pivotFieldDescription.Layout.RowAxisItems.Count)
-                            _pivotFieldDescription.Layout.RowAxisItems.Insert(value, -2);
+                        _pivotFieldDescription.Layout.rowAxis.Remove(-2);
+                        if (value < _pivotFieldDescription.Layout.rowAxis.Count)
+                            _pivotFieldDescription.Layout.rowAxis.Insert(value, -2);
                         else
-                            _pivotFieldDescription.Layout.RowAxisItems.Add(-2);
-                        _pivotFieldDescription.Layout.RequestRefresh();
+                            _pivotFieldDescription.Layout.rowAxis.Add(-2);
+                        _pivotFieldDescription.Layout.Refresh();
                         return;
                     }
                     throw new IndexOutOfRangeException();
@@ -813,13 +813,13 @@ namespace GrapeCity.Documents.Excel
             };
             // The default name is made unique so that two value fields from one source field can
             // coexist.
-            labelField.Name = Model.Table.MakeUniqueName(labelField.Name);
-            Model.Table.DataFields.Add(labelField);
+            labelField.Name = Model.Table.UniqueDataName(labelField.Name);
+            Model.Table.dataFields.Add(labelField);
             // With more than one value field the table needs a "Values" entry on an axis. It goes
             // on columns only if neither axis already has one.
-            if (Model.Table.DataFields.Count > 1 && !Model.Table.RowAxisItems.Contains(-2) && !Model.Table.ColumnAxisItems.Contains(-2))
+            if (Model.Table.dataFields.Count > 1 && !Model.Table.rowAxis.Contains(-2) && !Model.Table.colAxis.Contains(-2))
             {
-                Model.Table.ColumnAxisItems.Add(-2);
+                Model.Table.colAxis.Add(-2);
             }
             _sliceLabelField = GetValuesField();
         }
@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel
         private DataFieldModel GetValuesField()
         {
             int i = Model.FieldIndex;
-            List<DataFieldModel> dataFields = Model.Table.DataFields;
+            List<DataFieldModel> dataFields = Model.Table.dataFields;
             for (int j = dataFields.Count - 1; j >= 0; j--)
             {
                 DataFieldModel labelField = dataFields[j];
@@ -899,7 +899,7 @@ namespace GrapeCity.Documents.Excel
                 // A sort by value stores a rule whose item index is -2 and whose target is the
                 // data field's index. If no data field has that name, the previous Filter is left
                 // unchanged.
-                DataFieldModel labelField = Model.Table.DataFields.FirstOrDefault<DataFieldModel>((DataFieldModel item) => string.Compare(sortByName, item.Name, StringComparison.OrdinalIgnoreCase) == 0);
+                DataFieldModel labelField = Model.Table.dataFields.FirstOrDefault<DataFieldModel>((DataFieldModel item) => string.Compare(sortByName, item.Name, StringComparison.OrdinalIgnoreCase) == 0);
                 if (labelField != null)
                 {
                     RuleOptions sortData = new RuleOptions
@@ -913,7 +913,7 @@ namespace GrapeCity.Documents.Excel
                         Index = -2,
                         IsActive = false
                     };
-                    item.Targets.Add(Model.Table.DataFields.IndexOf(labelField));
+                    item.Targets.Add(Model.Table.dataFields.IndexOf(labelField));
                     sortData.Items.Add(item);
                     Model.Filter = sortData;
                 }
@@ -933,8 +933,8 @@ namespace GrapeCity.Documents.Excel
                     }
                     list2.Add(pivotItem);
                 }
-                CalcRangeInfo pivotCacheField = Model.Table.PivotCache.CacheFields[Model.FieldIndex].Range;
-                CultureComparer collator = Model.Table.Sheet.Workbook.Culture.TextComparer;
+                CalcRangeInfo pivotCacheField = Model.Table.cache.CacheFields[Model.FieldIndex].Range;
+                CultureComparer collator = Model.Table.Host.Workbook.Culture.TextComparer;
                 // Month and quarter groups sort by item index rather than by value. Ascending then
                 // moves the first item to two places before the end, so [a,b,c,d,e] becomes
                 // [b,c,a,d,e]. Descending reverses the list, then moves the last item to position
@@ -973,7 +973,7 @@ namespace GrapeCity.Documents.Excel
                 Model.Items.AddRange(list);
                 Model.Items.AddRange(list2);
             }
-            Model.Table.RequestRefresh();
+            Model.Table.Refresh();
         }
         private int CompareItems(PivotFieldItem x, PivotFieldItem y, CultureComparer comparer)
         {
@@ -981,7 +981,7 @@ namespace GrapeCity.Documents.Excel
         }
         private object GetSortValue(PivotFieldItem item)
         {
-            CalcOperandSet cacheField = Model.Table.PivotCache.CacheFields[Model.FieldIndex];
+            CalcOperandSet cacheField = Model.Table.cache.CacheFields[Model.FieldIndex];
             object value;
             // Grouped fields take their values from the range items, and the rest from the cache
             // entries. In both, item.Index indexes that list.
@@ -1224,14 +1224,14 @@ namespace GrapeCity.Documents.Excel
         }
         public ICalculatedItems CalculatedItems()
         {
-            CalcOperandSet cacheField = Model.Table.PivotCache.CacheFields[Model.FieldIndex];
+            CalcOperandSet cacheField = Model.Table.cache.CacheFields[Model.FieldIndex];
             CalcRangeInfo groupInfo = cacheField.Range;
             // A grouped child is an active cache field whose range has a negative column offset
             // and a non-negative row offset.
             bool isGroupedChild = cacheField.IsActive && groupInfo != null && groupInfo.ColumnOffset < 0 && !(groupInfo.RowOffset < 0);
             // Calculated items are refused when any cache field has a bounded range, or when this
             // field is grouped without being a grouped child.
-            if (Model.Table.PivotCache.CacheFields.Any((CalcOperandSet a) => a.Range != null && a.Range.IsBounded) || (groupInfo != null && !isGroupedChild))
+            if (Model.Table.cache.CacheFields.Any((CalcOperandSet a) => a.Range != null && a.Range.IsBounded) || (groupInfo != null && !isGroupedChild))
             {
                 throw new NotSupportedException(ResourceStrings.CalculatedItemGroupedField2);
             }
@@ -1259,7 +1259,7 @@ namespace GrapeCity.Documents.Excel
         private List<PivotFieldItem> GetAppropriatePivotItems()
         {
             CalcOperandSet cacheField =
-                 Model.Table.PivotCache.CacheFields[Model.FieldIndex];
+                 Model.Table.cache.CacheFields[Model.FieldIndex];
             // For a derived group field, the items of the base field at RowOffset are used when
             // that base cache field is inactive and has range positions. Otherwise this field's
             // own items are used.
@@ -1268,12 +1268,12 @@ namespace GrapeCity.Documents.Excel
                 int baseIndex = cacheField.Range.RowOffset;
                 // Guards the base index against the table's field count before it is used as an
                 // index.
-                if (baseIndex < Model.Table.Fields.Count)
+                if (baseIndex < Model.Table.fields.Count)
                 {
-                    CalcOperandSet baseCacheField = Model.Table.PivotCache.CacheFields[baseIndex];
+                    CalcOperandSet baseCacheField = Model.Table.cache.CacheFields[baseIndex];
                     if (!baseCacheField.IsActive && baseCacheField.Range != null && baseCacheField.Range.Positions.Count > 0)
                     {
-                        return Model.Table.Fields[baseIndex].Items;
+                        return Model.Table.fields[baseIndex].Items;
                     }
                 }
             }
@@ -1298,7 +1298,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     ndx = Model.NumberFormatId;
                 }
-                return ((WorkbookFormats)Model.Table.Sheet.Workbook.Styles).NumberFormats.Items[ndx].FormatCode;
+                return ((WorkbookFormats)Model.Table.Host.Workbook.Styles).NumberFormats.Items[ndx].FormatCode;
             }
             set
             {
@@ -1307,7 +1307,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return;
                 }
-                int value2 = ((CalcEngine)Model.Table.Sheet.Styles).NumberFormats.GetFormatId(value);
+                int value2 = ((CalcEngine)Model.Table.Host.Styles).NumberFormats.GetFormatId(value);
                 if (_sliceLabelField != null)
                 {
                     _sliceLabelField.NumberFormatId = value2;
@@ -1322,7 +1322,7 @@ namespace GrapeCity.Documents.Excel
                         item.InvalidateText();
                     }
                 }
-                Model.Table.RequestRefresh();
+                Model.Table.Refresh();
             }
         }
         public string Formula
@@ -1336,18 +1336,18 @@ namespace GrapeCity.Documents.Excel
                 Model.Formula = value;
                 // The formula is evaluated into the cache, so the cache is refreshed after every
                 // set.
-                Model.Table.Host.RefreshCache(Model.Table.PivotCache);
+                Model.Table.SheetBinding.RefreshCache(Model.Table.cache);
             }
         }
         public void ClearLabelFilter()
         {
-            Model.Table.Painter.ClearLabelFilters(Model.FieldIndex);
-            Model.Table.RequestRefresh();
+            Model.Table.Renderer.ClearLabelFilters(Model.FieldIndex);
+            Model.Table.Refresh();
         }
         public void ClearValueFilter()
         {
-            Model.Table.Painter.ClearValueFilters(Model.FieldIndex);
-            Model.Table.RequestRefresh();
+            Model.Table.Renderer.ClearValueFilters(Model.FieldIndex);
+            Model.Table.Refresh();
         }
 
         public IPivotFilters PivotFilters
@@ -1358,7 +1358,7 @@ namespace GrapeCity.Documents.Excel
                 // wrapper on each lookup, so each lookup builds it again.
                 if (_pivotFilters == null)
                 {
-                    _pivotFilters = new PivotFilterCollection(Model.Table.Painter.GetFilters(Model.FieldIndex), Model.Table);
+                    _pivotFilters = new PivotFilterCollection(Model.Table.Renderer.GetFilters(Model.FieldIndex), Model.Table);
                 }
 
                 return _pivotFilters;

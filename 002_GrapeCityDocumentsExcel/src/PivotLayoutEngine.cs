@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.Sheet;
+				return model.Host;
 			}
 		}
 
@@ -109,18 +109,18 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.PivotCache;
+				return model.cache;
 			}
 		}
 
 		/// <summary>
-		/// Backed by model.AutoRefresh. It gates every field caption written by this class.
+		/// Backed by model.ShowButtons. It gates every field caption written by this class.
 		/// </summary>
 		public bool ShowHeaders
 		{
 			get
 			{
-				return model.AutoRefresh;
+				return model.ShowButtons;
 			}
 		}
 
@@ -128,11 +128,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.LabelColumnCount;
+				return model.PageSpan;
 			}
 			set
 			{
-				model.LabelColumnCount = value;
+				model.PageSpan = value;
 			}
 		}
 
@@ -140,11 +140,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.LabelRowCount;
+				return model.RowLabelWidth;
 			}
 			set
 			{
-				model.LabelRowCount = value;
+				model.RowLabelWidth = value;
 			}
 		}
 
@@ -152,11 +152,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.DataColumnOffset;
+				return model.ColLabelHeight;
 			}
 			set
 			{
-				model.DataColumnOffset = value;
+				model.ColLabelHeight = value;
 			}
 		}
 
@@ -164,11 +164,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.OutlineIndent;
+				return model.RowNestingDepth;
 			}
 			set
 			{
-				model.OutlineIndent = value;
+				model.RowNestingDepth = value;
 			}
 		}
 
@@ -176,11 +176,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.OutlineLevels;
+				return model.GridDepth;
 			}
 			set
 			{
-				model.OutlineLevels = value;
+				model.GridDepth = value;
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.KeepRowPosition;
+				return model.showRowTotals;
 			}
 		}
 
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.AllowFiltering;
+				return model.RowsHidden;
 			}
 		}
 
@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.Fields;
+				return model.fields;
 			}
 		}
 
@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.DataFields;
+				return model.dataFields;
 			}
 		}
 
@@ -220,7 +220,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.PageFields;
+				return model.pageFields;
 			}
 		}
 
@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.RowAxisItems;
+				return model.rowAxis;
 			}
 		}
 
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.ColumnAxisItems;
+				return model.colAxis;
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.SkipSubtotalPadding;
+				return model.showEmptyRows;
 			}
 		}
 
@@ -252,7 +252,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.ShowSubtotalsFirst;
+				return model.hasGrandTotals;
 			}
 		}
 
@@ -260,11 +260,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.RowLevelPositions;
+				return model.RowGroupIndex;
 			}
 			set
 			{
-				model.RowLevelPositions = value;
+				model.RowGroupIndex = value;
 			}
 		}
 
@@ -272,11 +272,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.RowHeaders;
+				return model.RowLabels;
 			}
 			set
 			{
-				model.RowHeaders = value;
+				model.RowLabels = value;
 			}
 		}
 
@@ -284,11 +284,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.ColumnHeaders;
+				return model.ColLabels;
 			}
 			set
 			{
-				model.ColumnHeaders = value;
+				model.ColLabels = value;
 			}
 		}
 
@@ -296,11 +296,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.FirstRow;
+				return model.TopRow;
 			}
 			set
 			{
-				model.FirstRow = value;
+				model.TopRow = value;
 			}
 		}
 
@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.FirstColumn;
+				return model.LeftCol;
 			}
 		}
 
@@ -316,7 +316,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.RowSpan;
+				return model.RowLabelCount;
 			}
 		}
 
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.ColumnSpan;
+				return model.ColLabelCount;
 			}
 		}
 
@@ -336,11 +336,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				if (model.RowTotalLabel == "Grand Total" || model.RowTotalLabel == "总计")
+				if (model.errorCaption == "Grand Total" || model.errorCaption == "总计")
 				{
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotGrandTotal(this.Culture);
 				}
-				return model.RowTotalLabel;
+				return model.errorCaption;
 			}
 		}
 
@@ -348,7 +348,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.ShowColumnLabels;
+				return model.showDrillIndicators;
 			}
 		}
 
@@ -356,7 +356,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return model.ShowsPageLayout;
+				return model.showValuesAxis;
 			}
 		}
 
@@ -383,19 +383,19 @@ namespace GrapeCity.Documents.Excel
 		public void RefreshDisplayRange()
 		{
 			CellRange dataBounds;
-			if (!model.SourceBounds.s)
+			if (!model.colRange.s)
 			{
-				CellRange sourceBounds = model.SourceBounds;
-				model.Sheet.ClearRange(sourceBounds.g, sourceBounds.h, sourceBounds.i, sourceBounds.j, true);
-				model.Sheet.SetPrintRanges(new System.Collections.Generic.List<CellRange>() { sourceBounds });
-				model.Sheet.NotifyRanges(new System.Collections.Generic.List<CellRange>() { sourceBounds });
+				CellRange sourceBounds = model.colRange;
+				model.Host.ClearRange(sourceBounds.g, sourceBounds.h, sourceBounds.i, sourceBounds.j, true);
+				model.Host.SetPrintRanges(new System.Collections.Generic.List<CellRange>() { sourceBounds });
+				model.Host.NotifyRanges(new System.Collections.Generic.List<CellRange>() { sourceBounds });
 			}
-			dataBounds = model.DataBounds;
-			model.Sheet.ClearRange(dataBounds.g, dataBounds.h, dataBounds.i, dataBounds.j, true);
-			model.Sheet.SetPrintRanges(new System.Collections.Generic.List<CellRange>() { dataBounds });
-			model.Sheet.NotifyRanges(new System.Collections.Generic.List<CellRange>() { dataBounds });
-			model.Sheet.Merge(new CellRange[] { new CellRange(dataBounds.g, dataBounds.h, dataBounds.i, dataBounds.j) });
-			model.ClearRegionCache();
+			dataBounds = model.rowRange;
+			model.Host.ClearRange(dataBounds.g, dataBounds.h, dataBounds.i, dataBounds.j, true);
+			model.Host.SetPrintRanges(new System.Collections.Generic.List<CellRange>() { dataBounds });
+			model.Host.NotifyRanges(new System.Collections.Generic.List<CellRange>() { dataBounds });
+			model.Host.Merge(new CellRange[] { new CellRange(dataBounds.g, dataBounds.h, dataBounds.i, dataBounds.j) });
+			model.ClearCachedBounds();
 		}
 
 		#endregion
@@ -452,7 +452,7 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			((CalcEngine)Sheet.Tables).aoc(formats);
-			model.ApplyAutoFit();
+			model.ApplyGridFormat();
 		}
 
 		#endregion
@@ -465,7 +465,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void ApplyFormatRules()
 		{
-			System.Collections.Generic.List<CellFormatRule> rules = model.Formats;
+			System.Collections.Generic.List<CellFormatRule> rules = model.cellFormats;
 			if (rules == null || rules.Count == 0)
 			{
 				return;
@@ -533,7 +533,7 @@ namespace GrapeCity.Documents.Excel
 					// with 3 rows and 2 columns, row 1 column 0 is slot 2 in outline mode and slot
 					// 1 otherwise. Slots past the page field count stay empty.
 					int index = 0;
-					if (model.OutlineMode)
+					if (model.ShowGridLines)
 					{
 						index = row * columnCount + column;
 					}
@@ -630,7 +630,7 @@ namespace GrapeCity.Documents.Excel
 			bool mergeLabels = true;
 			bool showFieldCaptions = true;
 			CellStyle style = new CellStyle();
-			if (model.ShowsRowTotalsFlag)
+			if (model.ShowPageField)
 			{
 				style.nqx = new AlignmentFormat();
 				style.nqx.nol = HorizontalAlignment.Center;
@@ -644,7 +644,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					if (RowFieldIndexes[index] == -2)
 					{
-						if (model.SkipSubtotalPadding)
+						if (model.showEmptyRows)
 						{
 							mergeLabels = false;
 						}
@@ -672,9 +672,9 @@ namespace GrapeCity.Documents.Excel
 						string caption = null;
 						if (level == 0 && !showFieldCaptions)
 						{
-							if (model.SortLabel != null)
+							if (model.drillCaption != null)
 							{
-								caption = model.SortLabel;
+								caption = model.drillCaption;
 							}
 							else
 							{
@@ -702,7 +702,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			// 列标头以外的单元格，
 			style = new CellStyle();
-			if (model.ShowsRowTotalsFlag && mergeLabels)
+			if (model.ShowPageField && mergeLabels)
 			{
 				style.nqx = new AlignmentFormat();
 				style.nqx.nol = HorizontalAlignment.Center;
@@ -785,7 +785,7 @@ namespace GrapeCity.Documents.Excel
 							}
 						}
 						// 合并列头的单元格
-						if (model.ShowsRowTotalsFlag && mergeLabels)
+						if (model.ShowPageField && mergeLabels)
 						{
 							// The label's block runs to the next row whose depth is at or above
 							// this position, or to the end of the rows. ClearFormats covers that
@@ -803,7 +803,7 @@ namespace GrapeCity.Documents.Excel
 							int span = endRow - row;
 							if (span > 1)
 							{
-								model.Sheet.ClearFormats(new CellRange(startRow + row, column, span, 1));
+								model.Host.ClearFormats(new CellRange(startRow + row, column, span, 1));
 							}
 						}
 					}
@@ -812,10 +812,10 @@ namespace GrapeCity.Documents.Excel
 				{
 					// Grand total text goes in the first label column. The covered width,
 					// OriginColumn + ColumnLabelDepth - startColumn, equals ColumnLabelDepth.
-					model.Sheet.SetText(startRow + row, startColumn, GetGrandTotalText(RowItems[row].Position), true, false);
-					if (model.ShowsRowTotalsFlag && mergeLabels)
+					model.Host.SetText(startRow + row, startColumn, GetGrandTotalText(RowItems[row].Position), true, false);
+					if (model.ShowPageField && mergeLabels)
 					{
-						model.Sheet.ClearFormats(new CellRange(startRow + row, startColumn, 1, this.OriginColumn + ColumnLabelDepth - startColumn));
+						model.Host.ClearFormats(new CellRange(startRow + row, startColumn, 1, this.OriginColumn + ColumnLabelDepth - startColumn));
 					}
 				}
 				else if (RowItems[row].Function == AggregateType.Total)
@@ -869,17 +869,17 @@ namespace GrapeCity.Documents.Excel
 							}
 						}
 					}
-					if (model.ShowsRowTotalsFlag && mergeLabels)
+					if (model.ShowPageField && mergeLabels)
 					{
-						model.Sheet.ClearFormats(new CellRange(startRow + row, column, 1, this.OriginColumn + ColumnLabelDepth - column));
+						model.Host.ClearFormats(new CellRange(startRow + row, column, 1, this.OriginColumn + ColumnLabelDepth - column));
 					}
 				}
 				else if (RowItems[row].Function == AggregateType.Blank)
 				{
 					// 此行全部单元格区域，与左边合并
-					if (model.ShowsRowTotalsFlag && mergeLabels)
+					if (model.ShowPageField && mergeLabels)
 					{
-						model.Sheet.ClearFormats(new CellRange(startRow + row, startColumn, 1, ColumnLabelDepth));
+						model.Host.ClearFormats(new CellRange(startRow + row, startColumn, 1, ColumnLabelDepth));
 					}
 				}
 				else if (RowItems[row].Function != AggregateType.Data)
@@ -921,9 +921,9 @@ namespace GrapeCity.Documents.Excel
 		{
 			int rowIndex = row;
 			// Turns sheet coordinates into offsets into RowItems and ColumnItems.
-			row = rowIndex - model.DataArea.g;
+			row = rowIndex - model.DataBounds.g;
 			int columnIndex = column;
-			column = columnIndex - model.DataArea.h;
+			column = columnIndex - model.DataBounds.h;
 			// 使用的是源数据中的列名（pv.SourcedData/TableRange2）
 			string dataName = null;
 			string separator = ",";
@@ -935,10 +935,10 @@ namespace GrapeCity.Documents.Excel
 			}
 			CellResult reference = new CellResult
 			{
-				m = model.Area.g,
-				n = model.Area.h,
-				o = model.Area.g,
-				p = model.Area.h,
+				m = model.DataRange.g,
+				n = model.DataRange.h,
+				o = model.DataRange.g,
+				p = model.DataRange.h,
 				x = false
 			};
 			string address = reference.g(0, 0, omitSheetName ? null : Sheet.Name);
@@ -980,7 +980,7 @@ namespace GrapeCity.Documents.Excel
 			formula.Append("=GETPIVOTDATA(" + dataName + separator + address);
 			// Pairs are emitted in model.Fields order, not path order. The Remove keeps a name
 			// that occurs twice from being written twice.
-			foreach (PivotField field in model.Fields)
+			foreach (PivotField field in model.fields)
 			{
 				string fieldName = Quote(GetCacheFieldName(field.FieldIndex));
 				if (itemNames.ContainsKey(fieldName))
@@ -1113,7 +1113,7 @@ namespace GrapeCity.Documents.Excel
 			position--;
 			for (; position >= 0 && LevelIndices[position] == level; position--)
 			{
-				indent += model.DisplayIndex;
+				indent += model.PageIndex;
 			}
 			return indent;
 		}
@@ -1229,7 +1229,7 @@ namespace GrapeCity.Documents.Excel
 			// HeaderRowCount, one per column field. Each ColumnItems entry is one sheet column,
 			// starting at OriginColumn + ColumnLabelDepth.
 			CellStyle style = null;
-			if (model.ShowsRowTotalsFlag)
+			if (model.ShowPageField)
 			{
 				style = new CellStyle();
 				style.nqx = new AlignmentFormat();
@@ -1243,7 +1243,7 @@ namespace GrapeCity.Documents.Excel
 			if (ColumnFieldIndexes.Count > 0 && HeaderRowCount > 0 && ShowHeaders)
 			{
 				CellStyle headerStyle = null;
-				if (model.ShowsRowTotalsFlag)
+				if (model.ShowPageField)
 				{
 					headerStyle = new CellStyle();
 					headerStyle.nqx = new AlignmentFormat();
@@ -1254,12 +1254,12 @@ namespace GrapeCity.Documents.Excel
 				// With HasCheckedColumns, one caption goes over the first data column; it is the
 				// values caption when the only column field is -2. Otherwise each column field
 				// gets its own caption.
-				if (model.HasCheckedColumns())
+				if (model.HasRowGrand())
 				{
 					string caption;
-					if (model.RowCaption != null)
+					if (model.valuesCaption != null)
 					{
-						caption = model.RowCaption;
+						caption = model.valuesCaption;
 					}
 					else
 					{
@@ -1388,7 +1388,7 @@ namespace GrapeCity.Documents.Excel
 					SetCell(row, startColumn + column, text, style);
 				}
 				// 合并重复的单元格
-				if (model.ShowsRowTotalsFlag)
+				if (model.ShowPageField)
 				{
 					// spanCounts[level] counts the columns a label at that level has covered so
 					// far. A new label at or below the item's depth closes the previous run with
@@ -1403,7 +1403,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (spanCounts[level] > 1)
 							{
-								model.Sheet.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
+								model.Host.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
 							}
 							spanCounts[level] = 1;
 						}
@@ -1418,7 +1418,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						if (spanCounts[level] > 1)
 						{
-							model.Sheet.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
+							model.Host.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
 							spanCounts[level] = 0;
 							if (ColumnItems[column].Function == AggregateType.Index)
 							{
@@ -1430,11 +1430,11 @@ namespace GrapeCity.Documents.Excel
 					// from their depth down.
 					if (ColumnItems[column].Function == AggregateType.Grand && ColumnFieldIndexes.Count > 1)
 					{
-						model.Sheet.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count, 1));
+						model.Host.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count, 1));
 					}
 					else if (ColumnItems[column].Function == AggregateType.Total && ColumnFieldIndexes.Count - ColumnItems[column].index > 1)
 					{
-						model.Sheet.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count - ColumnItems[column].index, 1));
+						model.Host.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count - ColumnItems[column].index, 1));
 					}
 					else if (column == ColumnItems.Count - 1)
 					{
@@ -1444,7 +1444,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (spanCounts[level] > 1)
 							{
-								model.Sheet.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level] + 1, 1, spanCounts[level]));
+								model.Host.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level] + 1, 1, spanCounts[level]));
 							}
 						}
 					}
@@ -1465,7 +1465,7 @@ namespace GrapeCity.Documents.Excel
 				return;
 			}
 			CellStyle style = null;
-			if (model.ShowsRowTotalsFlag)
+			if (model.ShowPageField)
 			{
 				style = new CellStyle();
 				style.nqx = new AlignmentFormat();
@@ -1506,7 +1506,7 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			// 调整布局范围
-			model.Sheet.Layout.jt(model.Area);
+			model.Host.Layout.jt(model.DataRange);
 		}
 
 		#endregion
@@ -2445,16 +2445,16 @@ namespace GrapeCity.Documents.Excel
 						// 0 otherwise.
 						if (value is CalcError)
 						{
-							if (model.ShowGrandTotalsFlag)
+							if (model.IsRowOrientation)
 							{
-								value = model.Caption;
+								value = model.DataCaption;
 							}
 						}
 						else if (value == null)
 						{
-							if (model.ShowDrillButtonsFlag)
+							if (model.IsColOrientation)
 							{
-								value = model.DisplayLabel;
+								value = model.ValuesLabel;
 							}
 							else
 							{
@@ -2488,7 +2488,7 @@ namespace GrapeCity.Documents.Excel
 				// 手工修改的过滤条件，pv没有计算，需要计算一次
 				if (PivotCache != null && PivotCache.lyr == 0)
 				{
-					model.Recalculate();
+					model.Layout();
 				}
 			}
 
@@ -2570,12 +2570,12 @@ namespace GrapeCity.Documents.Excel
 		{
 			PivotLayoutEngine.PivotFieldNameFilter filter = new PivotLayoutEngine.PivotFieldNameFilter();
 			filter.FieldName = name;
-			if (model.DataFields.Find(filter.NameEquals) != null)
+			if (model.dataFields.Find(filter.NameEquals) != null)
 			{
 				return filter.FieldName;
 			}
 			filter.FieldIndex = this.FindFieldIndexByName(filter.FieldName);
-			System.Collections.Generic.List<DataFieldModel> matches = model.DataFields.FindAll(filter.IndexEquals);
+			System.Collections.Generic.List<DataFieldModel> matches = model.dataFields.FindAll(filter.IndexEquals);
 			DataFieldModel sumField = matches.Find(PivotLayoutEngine.SumFieldFilter.SumPredicateCache ?? (PivotLayoutEngine.SumFieldFilter.SumPredicateCache = new System.Predicate<DataFieldModel>(PivotLayoutEngine.SumFieldFilter.SharedInstance.IsSumField)));
 			if (sumField != null)
 			{
@@ -2596,7 +2596,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			PivotLayoutEngine.CacheFieldNameFilter filter = new PivotLayoutEngine.CacheFieldNameFilter();
 			filter.CacheFieldName = name;
-			CalcOperandSet cacheField = model.PivotCache.Fields.Find(filter.MatchesCacheFieldName);
+			CalcOperandSet cacheField = model.cache.Fields.Find(filter.MatchesCacheFieldName);
 			if (cacheField != null)
 			{
 				return cacheField.Index;
@@ -2617,11 +2617,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			PivotLayoutEngine.PivotFieldLookup lookup = new PivotLayoutEngine.PivotFieldLookup();
 			lookup.LookupName = name;
-			lookup.LookupField = model.PivotCache.Fields.Find(lookup.MatchesCacheField);
-			DataFieldModel dataField = model.DataFields.Find(lookup.MatchesFieldLabel);
+			lookup.LookupField = model.cache.Fields.Find(lookup.MatchesCacheField);
+			DataFieldModel dataField = model.dataFields.Find(lookup.MatchesFieldLabel);
 			if (lookup.LookupField != null)
 			{
-				if (model.DataFields.Find(lookup.MatchesFieldCacheIndex) != null)
+				if (model.dataFields.Find(lookup.MatchesFieldCacheIndex) != null)
 				{
 					return lookup.LookupField.Index;
 				}
@@ -2656,8 +2656,8 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private CellRange GetDataCell(int row, int column)
 		{
-			int cellRow = model.DataArea.g;
-			int cellColumn = model.DataArea.h;
+			int cellRow = model.DataBounds.g;
+			int cellColumn = model.DataBounds.h;
 			if (row == -1)
 			{
 				cellRow += this.RowItems.Count - 1;
@@ -2778,7 +2778,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						if (comparer.SortField.Filter != null)
 						{
-							DataFieldModel dataField = model.GetDataField(comparer.SortField.Filter);
+							DataFieldModel dataField = model.GetDataFieldOf(comparer.SortField.Filter);
 							ConsolidationFunction function = dataField.r;
 							int cacheIndex = PivotFields[dataField.h].FieldIndex;
 							foreach (PivotCellNode parent in axis.b(level - 1))
@@ -2876,20 +2876,20 @@ namespace GrapeCity.Documents.Excel
 				// In outline mode page fields fill rows first, across GridColumns columns.
 				// Otherwise they fill columns first, down GridColumns rows. GridColumns 0 means no
 				// wrapping: one row of all fields in outline mode, one column otherwise.
-				if (model.OutlineMode)
+				if (model.ShowGridLines)
 				{
-					if (model.GridColumns == 0)
+					if (model.PageSize == 0)
 					{
 						this.DataRowCount = 1;
 						this.DataColumnCount = pageFieldCount;
 					}
 					else
 					{
-						this.DataColumnCount = model.GridColumns;
+						this.DataColumnCount = model.PageSize;
 						// Ceiling division. Example: 5 page fields with GridColumns 2 give 2
 						// columns and 5 / 2 = 2 rows, raised to 3 because 2 × 2 < 5.
-						this.DataRowCount = pageFieldCount / model.GridColumns;
-						if (this.DataRowCount * model.GridColumns < pageFieldCount)
+						this.DataRowCount = pageFieldCount / model.PageSize;
+						if (this.DataRowCount * model.PageSize < pageFieldCount)
 						{
 							this.DataRowCount++;
 						}
@@ -2897,16 +2897,16 @@ namespace GrapeCity.Documents.Excel
 				}
 				else
 				{
-					if (model.GridColumns == 0)
+					if (model.PageSize == 0)
 					{
 						this.DataColumnCount = 1;
 						this.DataRowCount = pageFieldCount;
 					}
 					else
 					{
-						this.DataRowCount = model.GridColumns;
-						this.DataColumnCount = pageFieldCount / model.GridColumns;
-						if (this.DataColumnCount * model.GridColumns < pageFieldCount)
+						this.DataRowCount = model.PageSize;
+						this.DataColumnCount = pageFieldCount / model.PageSize;
+						if (this.DataColumnCount * model.PageSize < pageFieldCount)
 						{
 							this.DataColumnCount++;
 						}
@@ -3016,7 +3016,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RebuildPivotTable()
 		{
-			ICoreHost workbook = model.Sheet.Workbook;
+			ICoreHost workbook = model.Host.Workbook;
 			WorkbookFormats formats = ((WorkbookFormats)workbook.kr);
 			workbook.sh();
 			formats.amo();
@@ -3028,7 +3028,7 @@ namespace GrapeCity.Documents.Excel
 				this.RefreshDisplayRange();
 				this.UpdateLayoutMetrics();
 				PivotCache.Recalculate();
-				model.Painter.o(RowFieldIndexes, ColumnFieldIndexes);
+				model.Renderer.o(RowFieldIndexes, ColumnFieldIndexes);
 				RowAxis = this.BuildAxisTree(true);
 				ColumnAxis = this.BuildAxisTree(false);
 				this.ApplyGroupSorts();
@@ -3041,8 +3041,8 @@ namespace GrapeCity.Documents.Excel
 				// changes the nodes' record lists.
 				this.ResetSubtotalMarks();
 				this.CalculateValues();
-				model.DataBounds = model.Area;
-				model.SourceBounds = model.PageFieldArea;
+				model.rowRange = model.DataRange;
+				model.colRange = model.PageRange;
 				this.RefreshDisplayRange();
 				this.WriteLayout();
 				this.ApplyNumberFormats();
@@ -3051,7 +3051,7 @@ namespace GrapeCity.Documents.Excel
 				// Drops the cached visible records so the next caller recomputes them from the
 				// current filters.
 				this.visibleRecords = null;
-				model.ResetSelection();
+				model.ResetRanges();
 			}
 			finally
 			{
@@ -3077,8 +3077,8 @@ namespace GrapeCity.Documents.Excel
 			}
 			this.UpdateLayoutMetrics();
 			PivotCache.Recalculate();
-			model.Painter.n();
-			model.Painter.o(RowFieldIndexes, ColumnFieldIndexes);
+			model.Renderer.n();
+			model.Renderer.o(RowFieldIndexes, ColumnFieldIndexes);
 			RowAxis = this.BuildAxisTree(true);
 			ColumnAxis = this.BuildAxisTree(false);
 			this.ApplyGroupSorts();
@@ -3114,7 +3114,7 @@ namespace GrapeCity.Documents.Excel
 
 		private void ApplyAxisGroupSort(AxisTree axis, System.Collections.Generic.List<int> fieldIndexes)
 		{
-			System.Collections.Generic.Dictionary<int, PivotGroup> groups = model.Painter.r(fieldIndexes);
+			System.Collections.Generic.Dictionary<int, PivotGroup> groups = model.Renderer.r(fieldIndexes);
 			if (groups.Count == 0)
 			{
 				return;
@@ -3124,7 +3124,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<PivotCellNode>> nodesByGroup = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<PivotCellNode>>();
 			// Groups are matched by reference and taken in the order of model.Painter.f, which
 			// decides which group is sorted first.
-			foreach (PivotGroup group in model.Painter.f)
+			foreach (PivotGroup group in model.Renderer.f)
 			{
 				foreach (System.Collections.Generic.KeyValuePair<int, PivotGroup> entry in groups)
 				{
@@ -3268,8 +3268,8 @@ namespace GrapeCity.Documents.Excel
 		private void NotifySubscribers()
 		{
 			System.Collections.Generic.List<CellRange> ranges = new System.Collections.Generic.List<CellRange>();
-			ranges.Add(model.DataArea);
-			foreach (PivotNotifier subscriber in model.Subscribers)
+			ranges.Add(model.DataBounds);
+			foreach (PivotNotifier subscriber in model.LayoutBlocks)
 			{
 				subscriber.afc(Sheet.Name, ranges);
 			}
@@ -3485,7 +3485,7 @@ namespace GrapeCity.Documents.Excel
 				hiddenItems.Add(new bool[cacheField.Items.Count]);
 			}
 			// 隐藏的项
-			foreach (PivotField field in model.Fields)
+			foreach (PivotField field in model.fields)
 			{
 				// 字段在页字段区域时，只保留选中的项
 				if (field.Axis == AxisType2.AxisPage && !field.NeedsRebuild)
@@ -3522,7 +3522,7 @@ namespace GrapeCity.Documents.Excel
 				System.Collections.Generic.List<int> record = PivotCache.RenderResult.mbc[recordIndex];
 				bool visible = true;
 				// 条目 recordIndex 是否有手动过滤条件
-				bool included = model.Painter.p(PivotCache.dataManagerCache.mbc[recordIndex]);
+				bool included = model.Renderer.p(PivotCache.dataManagerCache.mbc[recordIndex]);
 				for (int fieldIndex = 0; fieldIndex < record.Count; fieldIndex++)
 				{
 					// Item indexes below 0, or past the end of the flag array, count as visible.
@@ -3874,8 +3874,8 @@ namespace GrapeCity.Documents.Excel
 		private System.Collections.Generic.IEnumerable<CellRange> BuildRanges(System.Collections.Generic.List<int> rows, System.Collections.Generic.List<int> columns)
 		{
 			// 重叠的区域合并
-			int startRow = model.DataArea.g;
-			int startColumn = model.DataArea.h;
+			int startRow = model.DataBounds.g;
+			int startColumn = model.DataBounds.h;
 			CellRange3 ranges = new CellRange3();
 			foreach (int column in columns)
 			{
@@ -4035,22 +4035,22 @@ namespace GrapeCity.Documents.Excel
 		{
 			RuleOptions options = new RuleOptions();
 			CellRange dataArea =
-				new CellRange(model.DataArea.g, model.DataArea.h, model.DataArea.i, model.DataArea.j);
+				new CellRange(model.DataBounds.g, model.DataBounds.h, model.DataBounds.i, model.DataBounds.j);
 			dataArea.e(range);
 			if (!dataArea.Equals(range))
 			{
 				return null;
 			}
 			System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> selection = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>();
-			int columnOffset = (range.h - model.DataArea.h);
-			int rowOffset = (range.g - model.DataArea.g);
+			int columnOffset = (range.h - model.DataBounds.h);
+			int rowOffset = (range.g - model.DataBounds.g);
 			this.CollectSelection(rowOffset, range.i, selection, this.RowItems);
 			this.CollectSelection(columnOffset, range.j, selection, this.ColumnItems);
 			System.Collections.Generic.List<int> completeFields = new System.Collections.Generic.List<int>();
 			foreach (System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.List<int>> entry in selection)
 			{
 				// Fields with every item covered are dropped, since they narrow nothing.
-				if (model.Fields[entry.Key].Items.Count == entry.Value.Count)
+				if (model.fields[entry.Key].Items.Count == entry.Value.Count)
 				{
 					completeFields.Add(entry.Key);
 				}
@@ -4502,7 +4502,7 @@ namespace GrapeCity.Documents.Excel
 					while (filter.PageIndex < field.Items.Count - 1)
 					{
 						PivotFieldItem item = field.Items[filter.PageIndex];
-						if (!item.t && this.model.Painter.q(field.FieldIndex, filter.PageIndex))
+						if (!item.t && this.model.Renderer.q(field.FieldIndex, filter.PageIndex))
 						{
 							PivotCellNode node = new PivotCellNode(tree)
 							{

@@ -58,8 +58,8 @@ namespace GrapeCity.Documents.Excel
                 // applies to rows alone. Compact layout clears IsExpanded, so that test is always
                 // taken there.
                 info.IsCustomTotal = true;
-                info.IsExpanded &= !_pt.CompactLayout;
-                var rowShowedItems = _pt.RowHeaders;
+                info.IsExpanded &= !_pt.isSingleData;
+                var rowShowedItems = _pt.RowLabels;
                 for (var iter = 0; iter < rowShowedItems.Count; iter++)
                 {
                     if (!MatchesHeader(rowShowedItems[iter], info)) continue;
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel
             {
                 hasColData = true;
                 var info = CreateAggregateInfo(colDataPoints, options, false);
-                var colShowedItems = _pt.ColumnHeaders;
+                var colShowedItems = _pt.ColLabels;
                 for (var iter = 0; iter < colShowedItems.Count; iter++)
                 {
                     if (!MatchesHeader(colShowedItems[iter], info)) continue;
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel
 
             if (pageDataPoints.Count > 0)
             {
-                var rf = _pt.PageFieldArea;
+                var rf = _pt.PageRange;
                 foreach (var pageDataPoint in pageDataPoints)
                 {
                     var itemIndex = pageDataPoint.Index;
@@ -107,10 +107,10 @@ namespace GrapeCity.Documents.Excel
 
             // The option checks below run in this order so that a rule both negated and top never
             // falls into the plain negated or plain top branch.
-            var dataStartRowIsColumnFields = _pt.FirstRow;
-            var dataStartColIsColumnFields = _pt.FirstColumn;
-            var rowAreaRowOffset = _pt.LabelRowCount;
-            var colAreaColOffset = _pt.DataColumnOffset;
+            var dataStartRowIsColumnFields = _pt.TopRow;
+            var dataStartColIsColumnFields = _pt.LeftCol;
+            var rowAreaRowOffset = _pt.RowLabelWidth;
+            var colAreaColOffset = _pt.ColLabelHeight;
             if (options.IsNegated && options.IsTop)
             {
                 AddNegatedTopRanges(options, dataStartRowIsColumnFields, dataStartColIsColumnFields, rowAreaRowOffset, colAreaColOffset, range);
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private IEnumerable<int> GetRowIndexes()
         {
-            var range = _pt.CachedDataAreaValue.i - _pt.CachedRowTotalsAreaValue.i;
+            var range = _pt.CachedDataBounds.i - _pt.CachedRowLabelBounds.i;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
@@ -245,13 +245,13 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private IEnumerable<int> GetAllRowIndexes()
         {
-            var range = _pt.CachedDataAreaValue.i;
+            var range = _pt.CachedDataBounds.i;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
         private IEnumerable<int> GetColumnIndexes()
         {
-            var range = _pt.CachedDataAreaValue.j;
+            var range = _pt.CachedDataBounds.j;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
@@ -261,10 +261,10 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void AddTopRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, List<CellRange> range)
         {
-            var rowAreaRange = _pt.CachedColumnAxisAreaValue;
+            var rowAreaRange = _pt.CachedColLabelBounds;
             var dataStartCol = rowAreaRange.h;
             // -2 is the same value MatchesItem treats as the data field.
-            var hasColData = _pt.ColumnAxisItems.Contains(-2);
+            var hasColData = _pt.colAxis.Contains(-2);
             var colDataPointIndex = GetDataFieldTargets(options);
             if (options.IsStrict)
             {
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (var rowIndex in rowIndexes)
             {
-                var row = rowAreaRange.g + _pt.ColumnAxisItems.Count + rowIndex;
+                var row = rowAreaRange.g + _pt.colAxis.Count + rowIndex;
                 // Each data-field target gets its own column offset from dataStartCol. Without
                 // column data targets, only dataStartCol itself is used.
                 if (hasColData && colDataPointIndex.Count > 0)
@@ -324,16 +324,16 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void AddNegatedTopRanges(RuleOptions options, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset, List<CellRange> range)
         {
-            var datapointRow = dataStartRowIsColumnFields + rowAreaRowOffset + _pt.RowHeaders.Count;
-            var datapointCol = dataStartColIsColumnFields + colAreaColOffset + _pt.ColumnHeaders.Count;
-            var hasRowField = _pt.RowAxisItems.Contains(-2);
-            var hasColField = _pt.ColumnAxisItems.Contains(-2);
+            var datapointRow = dataStartRowIsColumnFields + rowAreaRowOffset + _pt.RowLabels.Count;
+            var datapointCol = dataStartColIsColumnFields + colAreaColOffset + _pt.ColLabels.Count;
+            var hasRowField = _pt.rowAxis.Contains(-2);
+            var hasColField = _pt.colAxis.Contains(-2);
             // With no items, the result is the single range CachedRowTotalsAreaValue after e has
             // been called on it with CachedColumnTotalsAreaValue.
             if (options.Items.Count == 0)
             {
-                var bdr = _pt.CachedRowTotalsAreaValue;
-                bdr.e(_pt.CachedColumnTotalsAreaValue);
+                var bdr = _pt.CachedRowLabelBounds;
+                bdr.e(_pt.CachedButtonRowBounds);
                 range.Add(bdr);
                 return;
             }
@@ -351,11 +351,11 @@ namespace GrapeCity.Documents.Excel
                     // - 3 and target 2 is datapointCol - 1.
                     if (hasColField)
                     {
-                        range.Add(new CellRange(datapointRow - 1, datapointCol - _pt.DataFields.Count + rowItemIndex, 1, 1));
+                        range.Add(new CellRange(datapointRow - 1, datapointCol - _pt.dataFields.Count + rowItemIndex, 1, 1));
                     }
                     else if (hasRowField)
                     {
-                        range.Add(new CellRange(datapointRow - _pt.DataFields.Count + rowItemIndex, datapointCol - 1, 1, 1));
+                        range.Add(new CellRange(datapointRow - _pt.dataFields.Count + rowItemIndex, datapointCol - 1, 1, 1));
                     }
                     else
                     {
@@ -372,16 +372,16 @@ namespace GrapeCity.Documents.Excel
         private void AddNegatedRanges(RuleOptions options, HashSet<int> colFieldItemIndex, int dataStartRow, int rowAreaRowOffset,
             int colAreaColumnOffset, int dataStartCol, List<CellRange> range)
         {
-            var datapointRow = dataStartRow + rowAreaRowOffset + _pt.RowHeaders.Count - 1;
+            var datapointRow = dataStartRow + rowAreaRowOffset + _pt.RowLabels.Count - 1;
 
             if (options.IsStrict)
             {
                 var colOffset = GetCellResult(options.Text).n;
-                if (colOffset == 255) colOffset = _pt.CachedRowAxisAreaValue.j - 1;
+                if (colOffset == 255) colOffset = _pt.CachedGrandRowBounds.j - 1;
                 range.Add(new CellRange(datapointRow, dataStartCol + colOffset, 1, 1));
             }
 
-            var hasRowData = _pt.RowAxisItems.Contains(-2);
+            var hasRowData = _pt.rowAxis.Contains(-2);
             var rowDataPointIndex = GetDataFieldTargets(options);
             IEnumerable<int> colIndexes = colFieldItemIndex;
             // Columns default to the whole data area only when the rule has no items and is not
@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         // Targets count back from datapointRow. With 3 data fields, target 0 lands
                         // two rows above it and target 2 lands on it.
-                        var row = datapointRow - _pt.DataFields.Count + 1 + dpIndex;
+                        var row = datapointRow - _pt.dataFields.Count + 1 + dpIndex;
                         range.Add(new CellRange(row, col, 1, 1));
                     }
                 }
@@ -418,7 +418,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (string.IsNullOrEmpty(cellRegion)) return default(CellResult);
 
-            var list = _pt.Sheet.dn.im(cellRegion);
+            var list = _pt.Host.dn.im(cellRegion);
             if (list == null || list.Count > 1) return default(CellResult);
 
             return list[0];
@@ -476,15 +476,15 @@ namespace GrapeCity.Documents.Excel
         {
             var range = new List<CellRange>();
             if (itemsIndex.Count == 0) return range;
-            if (_pt.RowHeaders == null) return range;
+            if (_pt.RowLabels == null) return range;
 
             // In compact layout every row label uses column offset 0. Otherwise the offset is the
             // position in RowAxisItems of the last row field named by the rule items.
             var colOffset = 0;
-            if (!_pt.CompactLayout)
+            if (!_pt.isSingleData)
             {
-                var lastRowFieldId = GetLastFieldId(options, _pt.RowAxisItems);
-                colOffset = _pt.RowAxisItems.IndexOf(lastRowFieldId);
+                var lastRowFieldId = GetLastFieldId(options, _pt.rowAxis);
+                colOffset = _pt.rowAxis.IndexOf(lastRowFieldId);
             }
 
             if (!string.IsNullOrEmpty(options.Text))
@@ -507,7 +507,7 @@ namespace GrapeCity.Documents.Excel
                     var pageFieldPoint = FindActiveItem(options);
                     if (pageFieldPoint != null && pageFieldPoint.IsEqual)
                     {
-                        colOffset = _pt.DataColumnOffset - 1;
+                        colOffset = _pt.ColLabelHeight - 1;
                     }
                 }
 
@@ -545,7 +545,7 @@ namespace GrapeCity.Documents.Excel
                     // give 2 columns, passed as the fourth CellRange argument.
                     if (isCompactForm)
                     {
-                        height = _pt.FirstColumn + _pt.DataColumnOffset - col;
+                        height = _pt.LeftCol + _pt.ColLabelHeight - col;
                     }
 
                     range.Add(new CellRange(row, col, 1, height));
@@ -587,12 +587,12 @@ namespace GrapeCity.Documents.Excel
         {
             var range = new List<CellRange>();
             if (itemsIndex.Count == 0) return range;
-            if (_pt.ColumnHeaders == null) return range;
+            if (_pt.ColLabels == null) return range;
 
             // Column labels use the row just after the position of the last matched column field.
             // With no match the offset is 0.
-            var lastColPointFieldId = GetLastFieldId(options, _pt.ColumnAxisItems);
-            var rowOffset = _pt.ColumnAxisItems.IndexOf(lastColPointFieldId) + 1;
+            var lastColPointFieldId = GetLastFieldId(options, _pt.colAxis);
+            var rowOffset = _pt.colAxis.IndexOf(lastColPointFieldId) + 1;
             if (!string.IsNullOrEmpty(options.Text))
             {
                 var desPart = GetCellResult(options.Text);
@@ -609,7 +609,7 @@ namespace GrapeCity.Documents.Excel
                     var pageFieldPoint = FindActiveItem(options);
                     if (pageFieldPoint != null && pageFieldPoint.IsEqual)
                     {
-                        rowOffset = _pt.LabelRowCount - 1;
+                        rowOffset = _pt.RowLabelWidth - 1;
                     }
                 }
 
@@ -644,7 +644,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         // A row count reaching down to FirstRow + LabelRowCount. It is passed as
                         // the third CellRange argument, so width counts rows here.
-                        width = _pt.FirstRow + _pt.LabelRowCount - row;
+                        width = _pt.TopRow + _pt.RowLabelWidth - row;
                     }
 
                     range.Add(new CellRange(row, col, width, 1));
@@ -664,9 +664,9 @@ namespace GrapeCity.Documents.Excel
 
             var range = new List<CellRange>();
             // Strict value rules with no column fields cover the column labels area as a whole.
-            if (options.IsStrict && options.Operator == AxisType2.AxisValues && _pt.ColumnAxisItems.Count == 0)
+            if (options.IsStrict && options.Operator == AxisType2.AxisValues && _pt.colAxis.Count == 0)
             {
-                range.Add(_pt.CachedColumnLabelsAreaValue);
+                range.Add(_pt.CachedGrandColSection);
                 return range;
             }
 
@@ -674,13 +674,13 @@ namespace GrapeCity.Documents.Excel
             {
                 case HeaderAnchor.Origin:
                     {
-                        var original = _pt.CachedColumnHeaderAreaValue;
+                        var original = _pt.CachedOrigin;
                         AddAreaRange(options, range, original);
                         return range;
                     }
                 case HeaderAnchor.TopRight:
                     {
-                        var original = _pt.CachedGrandColumnAreaValue;
+                        var original = _pt.CachedTopRight;
                         AddAreaRange(options, range, original);
                         return range;
                     }
@@ -697,10 +697,10 @@ namespace GrapeCity.Documents.Excel
         private List<CellRange> GetButtonRanges(RuleOptions options)
         {
             var range = new List<CellRange>();
-            var dataStartRow = _pt.FirstRow;
-            var dataStartCol = _pt.FirstColumn;
+            var dataStartRow = _pt.TopRow;
+            var dataStartCol = _pt.LeftCol;
             // Without AutoRefresh, only page-field buttons are produced.
-            if (!_pt.AutoRefresh && options.Operator != AxisType2.AxisPage)
+            if (!_pt.ShowButtons && options.Operator != AxisType2.AxisPage)
             {
                 return range;
             }
@@ -708,21 +708,21 @@ namespace GrapeCity.Documents.Excel
             // A field found on both axes is placed as a row button. Row buttons sit on row
             // FirstRow + LabelRowCount - 1 at column Rank. Column buttons sit on FirstRow, past
             // DataColumnOffset.
-            if (_pt.RowAxisItems.Count > 0 && _pt.RowAxisItems.Contains(options.Position))
+            if (_pt.rowAxis.Count > 0 && _pt.rowAxis.Contains(options.Position))
             {
-                var row = dataStartRow + _pt.LabelRowCount - 1;
+                var row = dataStartRow + _pt.RowLabelWidth - 1;
                 var col = dataStartCol + options.Rank;
                 range.Add(new CellRange(row, col, 1, 1));
             }
-            else if (_pt.ColumnAxisItems.Count > 0 && _pt.ColumnAxisItems.Contains(options.Position))
+            else if (_pt.colAxis.Count > 0 && _pt.colAxis.Contains(options.Position))
             {
                 var row = dataStartRow;
-                var col = dataStartCol + _pt.DataColumnOffset + options.Rank;
+                var col = dataStartCol + _pt.ColLabelHeight + options.Rank;
                 range.Add(new CellRange(row, col, 1, 1));
             }
-            else if (_pt.PageFields.Count > 0 && options.Rank >= 0 && GetPageFieldIndex(options.Position) >= 0)
+            else if (_pt.pageFields.Count > 0 && options.Rank >= 0 && GetPageFieldIndex(options.Position) >= 0)
             {
-                var range3 = _pt.PageFieldArea;
+                var range3 = _pt.PageRange;
                 // Page buttons take their grid position from Rank and use the three-column stride
                 // without the +1 used for page items in CollectItemIndexes.
                 GetPageFieldPosition(options.Rank, out var row3Offset, out var col3Offset);
@@ -739,10 +739,10 @@ namespace GrapeCity.Documents.Excel
         private List<CellRange> GetAllRanges()
         {
             var range = new List<CellRange>();
-            var startDataRow = _pt.FirstRow;
-            var startDataCol = _pt.FirstColumn;
-            var startRowOffest = _pt.RowSpan;
-            var startColOffset = _pt.ColumnSpan;
+            var startDataRow = _pt.TopRow;
+            var startDataCol = _pt.LeftCol;
+            var startRowOffest = _pt.RowLabelCount;
+            var startColOffset = _pt.ColLabelCount;
             for (var i = 0; i < startRowOffest; i++)
             {
                 for (var j = 0; j < startColOffset; j++)
@@ -757,13 +757,13 @@ namespace GrapeCity.Documents.Excel
         private bool IsRowField(RuleItem fp)
         {
             var fieldId = fp.Index;
-            return _pt.RowAxisItems.Contains(fieldId);
+            return _pt.rowAxis.Contains(fieldId);
         }
 
         private bool IsColumnField(RuleItem fp)
         {
             var fieldId = fp.Index;
-            return _pt.ColumnAxisItems.Contains(fieldId);
+            return _pt.colAxis.Contains(fieldId);
         }
 
         private bool IsPageField(RuleItem dp)
@@ -776,7 +776,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private int GetPageFieldIndex(int fieldId)
         {
-            var dataFields = _pt.PageFields;
+            var dataFields = _pt.pageFields;
             for (var iter = 0; iter < dataFields.Count; iter++)
             {
                 if (dataFields[iter].First == fieldId)
@@ -795,10 +795,10 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void GetPageFieldPosition(int point, out int row, out int col)
         {
-            var dataFieldRowCount = _pt.OutlineIndent;
-            var dataFieldColCount = _pt.OutlineLevels;
+            var dataFieldRowCount = _pt.RowNestingDepth;
+            var dataFieldColCount = _pt.GridDepth;
 
-            if (_pt.OutlineMode)
+            if (_pt.ShowGridLines)
             {
                 row = dataFieldColCount > 0 ? (point / dataFieldColCount) : 0;
                 col = dataFieldColCount > 0 ? (point % dataFieldColCount) : 0;
@@ -947,7 +947,7 @@ namespace GrapeCity.Documents.Excel
 
             // find the closest axis field item to the data area
             // check the multi-datapoints
-            var fields = isRowField ? _pt.RowAxisItems : _pt.ColumnAxisItems;
+            var fields = isRowField ? _pt.rowAxis : _pt.colAxis;
             RuleItem closestPoint = null;
             var bigestOrder = -1;
             foreach (var dp in dataPoints)
@@ -1026,7 +1026,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (itemInfo.mea != null)
                     {
-                        var index = _pt.DataFields.IndexOf(itemInfo.mea);
+                        var index = _pt.dataFields.IndexOf(itemInfo.mea);
                         // An empty Targets accepts any item of the field.
                         hasMatch = dp.Targets.Count == 0 ||
                                    dp.Targets.Contains(index);
@@ -1047,7 +1047,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         if (itemInfo.mea != null)
                         {
-                            var index = _pt.DataFields.IndexOf(itemInfo.mea);
+                            var index = _pt.dataFields.IndexOf(itemInfo.mea);
                             hasMatch = dp.Targets.Count == 0 ||
                                        dp.Targets.Contains(index);
                             break;
