@@ -1070,7 +1070,7 @@ namespace GrapeCity.Documents.Excel
 							{
 								value = fieldPair.Value;
 							}
-							FilterItem item1 = table.fields[field.Index].at.Find((FilterItem candidate) => string.Equals(value, candidate.t, StringComparison.OrdinalIgnoreCase));
+							FilterItem item1 = table.fields[field.Index].Items.Find((FilterItem candidate) => string.Equals(value, candidate.t, StringComparison.OrdinalIgnoreCase));
 							if (item1 == null)
 							{
 								error = CalcError.Ref;
@@ -1094,7 +1094,7 @@ namespace GrapeCity.Documents.Excel
 								{
 									value2 = fieldPair.Value;
 								}
-								FilterItem item2 = table.fields[field.Index].at.Find((FilterItem candidate) => string.Equals(value2, candidate.t, StringComparison.OrdinalIgnoreCase));
+								FilterItem item2 = table.fields[field.Index].Items.Find((FilterItem candidate) => string.Equals(value2, candidate.t, StringComparison.OrdinalIgnoreCase));
 								if (item2 == null)
 								{
 									error = CalcError.Ref;
@@ -1103,7 +1103,7 @@ namespace GrapeCity.Documents.Excel
 								dictionary.Add(field.Index, item2.x);
 								continue;
 							}
-							FilterItem item3 = table.fields[field.Index].at.Find((FilterItem candidate) => string.Equals(fieldPair.Value, candidate.t, StringComparison.OrdinalIgnoreCase));
+							FilterItem item3 = table.fields[field.Index].Items.Find((FilterItem candidate) => string.Equals(fieldPair.Value, candidate.t, StringComparison.OrdinalIgnoreCase));
 							if (item3 == null)
 							{
 								error = CalcError.Ref;

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
         {
           for (int index = 0; index < pivotTable.fields.Count; ++index)
           {
-            if (pivotTable.fields[index].bq == this.slicerCache.PivotFieldName)
+            if (pivotTable.fields[index].DisplayName == this.slicerCache.PivotFieldName)
             {
               this.ItemIndex = index;
               break;

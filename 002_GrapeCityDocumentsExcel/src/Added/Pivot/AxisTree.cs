@@ -58,8 +58,11 @@ namespace GrapeCity.Documents.Excel
         /// under an item come that item's subtotals (unless an outline field shows them at the top,
         /// on the item's own line): one automatic total, or one line per subtotal function; one per
         /// data field when several data fields stand below the field on this axis. The grand total
-        /// comes last (the row axis's when the table shows column grand totals, the column axis's
-        /// when it shows row grand totals); an axis with no items is one data line.
+        /// comes last (the row axis's when the table shows column grand totals, colGrandTotals held in
+        /// showValuesAxis; the column axis's when it shows row grand totals, rowGrandTotals held in
+        /// showDrillIndicators); an axis with no items is one data line.
+        /// The field's flags by the attributes the package reader sets them from: outline
+        /// (UseTabularLayout), compact (IsCompact), subtotalTop (IsIncluded).
         /// </summary>
         public List<SubtotalSettings> a()
         {
@@ -75,7 +78,7 @@ namespace GrapeCity.Documents.Excel
             List<int> previous = new List<int>();
             List<int> path = new List<int>();
             this.AddLines(this.e, 0, path, previous, lines);
-            bool grand = this.men ? this.mem.showColGrand : this.mem.showRowGrand;
+            bool grand = this.men ? this.mem.showValuesAxis : this.mem.showDrillIndicators;
             if (grand)
             {
                 foreach (int dataIndex in this.DataFieldsBelow(-1))
@@ -98,13 +101,13 @@ namespace GrapeCity.Documents.Excel
                 path.Add(child.mdy);
                 PivotField field = child.mdz;
                 bool leaf = child.p.Count == 0;
-                bool outline = field != null && (field.IsOutline || field.IsCompact);
+                bool outline = field != null && (field.UseTabularLayout || field.IsCompact);
                 if (leaf || outline)
                 {
                     lines.Add(this.ItemLine(child, depth, path, previous));
                 }
                 this.AddLines(child, depth + 1, path, previous, lines);
-                if (!leaf && field != null && !(outline && field.ShowSubtotalsAtTop))
+                if (!leaf && field != null && !(outline && field.IsIncluded))
                 {
                     this.AddSubtotals(child, depth, field, lines);
                 }
