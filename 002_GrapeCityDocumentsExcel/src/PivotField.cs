@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
 
 		private int fieldIndex;
 
-		private List<PivotFieldItem> selectedItems;
+		private List<FilterItem> selectedItems;
 
 		private SubtotalType subtotals;
 
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel
 
 		public string Caption;
 
-		public List<PivotFieldItem> Items;
+		public List<FilterItem> Items;
 
 		public RuleOptions Filter;
 
@@ -540,7 +540,7 @@ namespace GrapeCity.Documents.Excel
 
 		public PivotTableModel Table => table;
 
-		public List<PivotFieldItem> SelectedItems
+		public List<FilterItem> SelectedItems
 		{
 			get
 			{
@@ -720,17 +720,17 @@ namespace GrapeCity.Documents.Excel
 					{
 						pageField.Third = -1;
 					}
-					List<PivotFieldItem> selected = new List<PivotFieldItem>();
+					List<FilterItem> selected = new List<FilterItem>();
 					// Works on a snapshot of SelectedItems, so the loop is unaffected if the
 					// writes change that list.
 					selected.AddRange(SelectedItems);
-					foreach (PivotFieldItem item in selected)
+					foreach (FilterItem item in selected)
 					{
 						// As everywhere in this class, t is written between h = true and h =
 						// false.
-						item.h = true;
-						item.t = false;
-						item.h = false;
+						item.IsLoading = true;
+						item.Hidden = false;
+						item.IsLoading = false;
 					}
 					if (selected.Count > 0)
 					{
@@ -740,16 +740,16 @@ namespace GrapeCity.Documents.Excel
 				else if (pageField != null && pageField.Third != value)
 				{
 					pageField.Third = value;
-					foreach (PivotFieldItem item in Items)
+					foreach (FilterItem item in Items)
 					{
-						if (item.o == AggregateType.Index)
+						if (item.ItemType == PivotSummaryFunction.Index)
 						{
-							item.h = true;
-							item.t = true;
-							item.h = false;
+							item.IsLoading = true;
+							item.Hidden = true;
+							item.IsLoading = false;
 						}
 					}
-					Items[value].t = false;
+					Items[value].Hidden = false;
 				}
 			}
 		}
@@ -936,7 +936,7 @@ namespace GrapeCity.Documents.Excel
 
 		public PivotField(PivotTableModel owner, int index)
 		{
-			selectedItems = new List<PivotFieldItem>();
+			selectedItems = new List<FilterItem>();
 			subtotals = SubtotalType.Automatic;
 			LastSortIndex = -1;
 			isCompact = true;
@@ -953,7 +953,7 @@ namespace GrapeCity.Documents.Excel
 			LayoutMode = PivotSortMode.Manual;
 			isIncluded = true;
 			ShowTotals = true;
-			Items = new List<PivotFieldItem>();
+			Items = new List<FilterItem>();
 			table = owner;
 			fieldIndex = index;
 			if (table.cache != null)
@@ -1093,7 +1093,7 @@ namespace GrapeCity.Documents.Excel
 		public void RebuildItems()
 		{
 			CalcOperandSet cacheField = table.cache.bk[fieldIndex];
-			List<PivotFieldItem> oldItems = new List<PivotFieldItem>();
+			List<FilterItem> oldItems = new List<FilterItem>();
 			oldItems.AddRange(Items);
 			Items.Clear();
 			cacheField.IsDirty = true;
@@ -1162,13 +1162,13 @@ namespace GrapeCity.Documents.Excel
 				ordered.AddRange(missing);
 				foreach (int orderedIndex in ordered)
 				{
-					PivotFieldItem newItem = new PivotFieldItem(this)
+					FilterItem newItem = new FilterItem(this)
 					{
-						aa = orderedIndex
+						Index = orderedIndex
 					};
 					if (cacheField.Entries[orderedIndex].IsReference)
 					{
-						newItem.m = true;
+						newItem.k = true;
 					}
 					Items.Add(newItem);
 				}
@@ -1177,66 +1177,66 @@ namespace GrapeCity.Documents.Excel
 			{
 				for (int groupIndex = 0; groupIndex < cacheField.Range.Items.Count; groupIndex++)
 				{
-					PivotFieldItem groupItem = new PivotFieldItem(this);
-					groupItem.h = true;
-					groupItem.aa = groupIndex;
-					groupItem.u = !HidesGroupItems(cacheField);
-					groupItem.h = false;
+					FilterItem groupItem = new FilterItem(this);
+					groupItem.IsLoading = true;
+					groupItem.Index = groupIndex;
+					groupItem.ShowDetails = !HidesGroupItems(cacheField);
+					groupItem.IsLoading = false;
 					Items.Add(groupItem);
 				}
 			}
-			foreach (AggregateType kind in table.ToSubtotalFunctions(subtotals))
+			foreach (PivotSummaryFunction kind in table.ToSubtotalFunctions(subtotals))
 			{
-				PivotFieldItem subtotalItem = new PivotFieldItem(this)
+				FilterItem subtotalItem = new FilterItem(this)
 				{
-					o = kind
+					ItemType = kind
 				};
 				Items.Add(subtotalItem);
 			}
 			// Collected before SelectedItems and t are touched, so it reflects the state before
 			// this rebuild. Items with m set do not count.
 			bool hadHiddenItems = false;
-			foreach (PivotFieldItem oldItem in oldItems)
+			foreach (FilterItem oldItem in oldItems)
 			{
-				if (oldItem.o == AggregateType.Index && !oldItem.m && oldItem.t)
+				if (oldItem.ItemType == PivotSummaryFunction.Index && !oldItem.k && oldItem.Hidden)
 				{
 					hadHiddenItems = true;
 					break;
 				}
 			}
 			SelectedItems.Clear();
-			foreach (PivotFieldItem item in Items)
+			foreach (FilterItem item in Items)
 			{
-				if (item.o == AggregateType.Index && item.m)
+				if (item.ItemType == PivotSummaryFunction.Index && item.k)
 				{
-					item.h = true;
-					item.t = true;
-					item.h = false;
+					item.IsLoading = true;
+					item.Hidden = true;
+					item.IsLoading = false;
 				}
 			}
 			// Marks which new items found a match in the old list. Each old item claims at most
 			// the first unclaimed-looking match, because the loop breaks after one.
 			bool[] matched = new bool[Items.Count];
-			foreach (PivotFieldItem oldItem in oldItems)
+			foreach (FilterItem oldItem in oldItems)
 			{
-				if (oldItem.o != AggregateType.Index)
+				if (oldItem.ItemType != PivotSummaryFunction.Index)
 				{
 					continue;
 				}
 				for (int i = 0; i < Items.Count; i++)
 				{
-					PivotFieldItem item = Items[i];
-					if (item.o == AggregateType.Index && !item.m && IsSameItem(item, oldItem))
+					FilterItem item = Items[i];
+					if (item.ItemType == PivotSummaryFunction.Index && !item.k && IsSameItem(item, oldItem))
 					{
 						// Old items with m set still mark their match, but they do not copy t, u
 						// or v onto it.
-						if (!oldItem.m)
+						if (!oldItem.k)
 						{
-							item.h = true;
-							item.t = oldItem.t;
-							item.u = oldItem.u;
-							item.v = oldItem.v;
-							item.h = false;
+							item.IsLoading = true;
+							item.Hidden = oldItem.Hidden;
+							item.ShowDetails = oldItem.ShowDetails;
+							item.Name = oldItem.Name;
+							item.IsLoading = false;
 						}
 						matched[i] = true;
 						break;
@@ -1249,12 +1249,12 @@ namespace GrapeCity.Documents.Excel
 			{
 				for (int i = 0; i < Items.Count; i++)
 				{
-					PivotFieldItem item = Items[i];
-					if (item.o == AggregateType.Index && !item.m && !matched[i])
+					FilterItem item = Items[i];
+					if (item.ItemType == PivotSummaryFunction.Index && !item.k && !matched[i])
 					{
-						item.h = true;
-						item.t = true;
-						item.h = false;
+						item.IsLoading = true;
+						item.Hidden = true;
+						item.IsLoading = false;
 					}
 				}
 			}
@@ -1269,13 +1269,13 @@ namespace GrapeCity.Documents.Excel
 		/// Puts value items back into the order they had before the rebuild, keeping non-value
 		/// items after them. Fewer than two value items leaves nothing to order.
 		/// </summary>
-		private void RestoreItemOrder(List<PivotFieldItem> previousItems)
+		private void RestoreItemOrder(List<FilterItem> previousItems)
 		{
-			List<PivotFieldItem> valueItems = new List<PivotFieldItem>();
-			List<PivotFieldItem> otherItems = new List<PivotFieldItem>();
-			foreach (PivotFieldItem item in Items)
+			List<FilterItem> valueItems = new List<FilterItem>();
+			List<FilterItem> otherItems = new List<FilterItem>();
+			foreach (FilterItem item in Items)
 			{
-				if (item.o == AggregateType.Index)
+				if (item.ItemType == PivotSummaryFunction.Index)
 				{
 					valueItems.Add(item);
 				}
@@ -1288,10 +1288,10 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			List<PivotFieldItem> expected = new List<PivotFieldItem>();
-			foreach (PivotFieldItem item in previousItems)
+			List<FilterItem> expected = new List<FilterItem>();
+			foreach (FilterItem item in previousItems)
 			{
-				if (item.o == AggregateType.Index && !item.m)
+				if (item.ItemType == PivotSummaryFunction.Index && !item.k)
 				{
 					expected.Add(item);
 				}
@@ -1304,9 +1304,9 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (!isReordered)
 			{
-				List<PivotFieldItem> regular = new List<PivotFieldItem>();
-				List<PivotFieldItem> extra = new List<PivotFieldItem>();
-				foreach (PivotFieldItem item in valueItems)
+				List<FilterItem> regular = new List<FilterItem>();
+				List<FilterItem> extra = new List<FilterItem>();
+				foreach (FilterItem item in valueItems)
 				{
 					if (item.s)
 					{
@@ -1317,7 +1317,7 @@ namespace GrapeCity.Documents.Excel
 						regular.Add(item);
 					}
 				}
-				extra.Sort((PivotFieldItem x, PivotFieldItem y) => x.aa.CompareTo(y.aa));
+				extra.Sort((FilterItem x, FilterItem y) => x.Index.CompareTo(y.Index));
 				regular.AddRange(extra);
 				if (extra.Count > 0 && ContainsInOrder(expected, regular))
 				{
@@ -1327,13 +1327,13 @@ namespace GrapeCity.Documents.Excel
 			// Once set, isReordered makes every later rebuild reapply the previous order without
 			// the checks above. Only Reset clears it.
 			isReordered = true;
-			List<PivotFieldItem> reordered = new List<PivotFieldItem>();
-			List<PivotFieldItem> remaining = new List<PivotFieldItem>(valueItems);
+			List<FilterItem> reordered = new List<FilterItem>();
+			List<FilterItem> remaining = new List<FilterItem>(valueItems);
 			// Previous items are matched in their old order, and each new item is taken once. New
 			// items with no earlier match follow in sorted order.
-			foreach (PivotFieldItem previous in previousItems)
+			foreach (FilterItem previous in previousItems)
 			{
-				if (previous.o != AggregateType.Index)
+				if (previous.ItemType != PivotSummaryFunction.Index)
 				{
 					continue;
 				}
@@ -1358,14 +1358,14 @@ namespace GrapeCity.Documents.Excel
 		/// order, with gaps allowed. For example, expected [A, C] against [A, B, C] is true, but
 		/// against [C, A] it is false. An empty expected list is always true.
 		/// </summary>
-		private bool ContainsInOrder(List<PivotFieldItem> expected, List<PivotFieldItem> candidates)
+		private bool ContainsInOrder(List<FilterItem> expected, List<FilterItem> candidates)
 		{
 			if (expected.Count == 0)
 			{
 				return true;
 			}
 			int matchedCount = 0;
-			foreach (PivotFieldItem candidate in candidates)
+			foreach (FilterItem candidate in candidates)
 			{
 				if (IsSameItem(candidate, expected[matchedCount]))
 				{
@@ -1379,17 +1379,17 @@ namespace GrapeCity.Documents.Excel
 			return false;
 		}
 
-		public void UpdatePageIndex(SortKeyInfo pageField, PivotFieldItem item)
+		public void UpdatePageIndex(SortKeyInfo pageField, FilterItem item)
 		{
-			if (pageField == null || item == null || item.o != AggregateType.Index)
+			if (pageField == null || item == null || item.ItemType != PivotSummaryFunction.Index)
 			{
 				return;
 			}
 			int found = -1;
 			for (int i = 0; i < Items.Count; i++)
 			{
-				PivotFieldItem candidate = Items[i];
-				if (candidate.o == AggregateType.Index && !candidate.m && IsSameItem(candidate, item))
+				FilterItem candidate = Items[i];
+				if (candidate.ItemType == PivotSummaryFunction.Index && !candidate.k && IsSameItem(candidate, item))
 				{
 					found = i;
 					break;
@@ -1403,7 +1403,7 @@ namespace GrapeCity.Documents.Excel
 		/// Plain fields with both q values set compare by q. A bounded Range with a nonzero Mode
 		/// compares by aa. Every other case compares by y.
 		/// </summary>
-		private bool IsSameItem(PivotFieldItem left, PivotFieldItem right)
+		private bool IsSameItem(FilterItem left, FilterItem right)
 		{
 			CalcRangeInfo range = table.cache.bk[fieldIndex].Range;
 			if ((range == null || range.ColumnOffset < 0 && !(range.RowOffset < 0)) && left.q != null && right.q != null)
@@ -1412,7 +1412,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (range != null && range.IsBounded && range.Mode != 0)
 			{
-				return left.aa == right.aa;
+				return left.Index == right.Index;
 			}
 			return left.y == right.y;
 		}
@@ -1458,13 +1458,13 @@ namespace GrapeCity.Documents.Excel
 		public void ClearSelectedItems(bool refresh = true)
 		{
 			NeedsRebuild = false;
-			List<PivotFieldItem> selected = new List<PivotFieldItem>();
+			List<FilterItem> selected = new List<FilterItem>();
 			selected.AddRange(SelectedItems);
-			foreach (PivotFieldItem item in selected)
+			foreach (FilterItem item in selected)
 			{
-				item.h = true;
-				item.t = false;
-				item.h = false;
+				item.IsLoading = true;
+				item.Hidden = false;
+				item.IsLoading = false;
 			}
 			if (refresh)
 			{
@@ -1549,13 +1549,13 @@ namespace GrapeCity.Documents.Excel
 			clone.IncludesEmptyItems = ShowEmptyItems;
 			clone.IsOutline = IsOutline;
 			clone.TopNCount = TopNCount;
-			clone.Items = new List<PivotFieldItem>();
-			foreach (PivotFieldItem item in Items)
+			clone.Items = new List<FilterItem>();
+			foreach (FilterItem item in Items)
 			{
 				clone.Items.Add(item.c(clone));
 			}
-			clone.SelectedItems = new List<PivotFieldItem>();
-			foreach (PivotFieldItem selected in SelectedItems)
+			clone.SelectedItems = new List<FilterItem>();
+			foreach (FilterItem selected in SelectedItems)
 			{
 				clone.SelectedItems.Add(clone.Items[Items.IndexOf(selected)]);
 			}
@@ -1615,7 +1615,7 @@ namespace GrapeCity.Documents.Excel
 							break;
 						}
 					}
-					List<SubtotalSettings> headers;
+					List<PivotFieldSettings> headers;
 					if (allRowsPresent)
 					{
 						headers = Table.ColLabels;
@@ -1623,7 +1623,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							// A header Position of -1 is counted as belonging to the first data
 							// field, at position 0.
-							if (headers[i].Position == -1 && ItemPosition == 0 || headers[i].Position == ItemPosition)
+							if (headers[i].AutoSortIndex == -1 && ItemPosition == 0 || headers[i].AutoSortIndex == ItemPosition)
 							{
 								ranges.o(new CellRange(Table.DataBounds.g, Table.DataBounds.h + i, Table.DataBounds.i, 1));
 							}
@@ -1634,7 +1634,7 @@ namespace GrapeCity.Documents.Excel
 						headers = Table.RowLabels;
 						for (int i = 0; i < headers.Count; i++)
 						{
-							if (headers[i].Position == -1 && ItemPosition == 0 || headers[i].Position == ItemPosition)
+							if (headers[i].AutoSortIndex == -1 && ItemPosition == 0 || headers[i].AutoSortIndex == ItemPosition)
 							{
 								ranges.o(new CellRange(Table.DataBounds.g + i, Table.DataBounds.h, 1, Table.DataBounds.j));
 							}
@@ -1648,13 +1648,13 @@ namespace GrapeCity.Documents.Excel
 				int level = Table.rowAxis.IndexOf(FieldIndex);
 				int column = Table.LeftCol + Table.RowGroupIndex[level];
 				bool showAll = Table.fields[FieldIndex].IsOutlineCollapsed;
-				List<SubtotalSettings> rowHeaders = Table.RowLabels;
+				List<PivotFieldSettings> rowHeaders = Table.RowLabels;
 				for (int i = 0; i < rowHeaders.Count; i++)
 				{
-					SubtotalSettings header = rowHeaders[i];
+					PivotFieldSettings header = rowHeaders[i];
 					// When IsOutlineCollapsed is true, every row header row gets a cell. Otherwise
 					// only headers whose index span covers this field's level do.
-					if (showAll || (header.index <= level && header.index + header.itemIndexes.Count > level))
+					if (showAll || (header.Position <= level && header.Position + header.SubtotalIndexes.Count > level))
 					{
 						ranges.o(new CellRange(firstRow + i, column, 1, 1));
 					}

@@ -922,11 +922,11 @@ namespace GrapeCity.Documents.Excel
             // every other item type keeps its order after them.
             if (Model.LayoutMode != PivotSortMode.Manual && Model.Filter == null)
             {
-                List<PivotFieldItem> list = new List<PivotFieldItem>();
-                List<PivotFieldItem> list2 = new List<PivotFieldItem>();
-                foreach (PivotFieldItem pivotItem in Model.Items)
+                List<FilterItem> list = new List<FilterItem>();
+                List<FilterItem> list2 = new List<FilterItem>();
+                foreach (FilterItem pivotItem in Model.Items)
                 {
-                    if (pivotItem.ItemType == AggregateType.Index)
+                    if (pivotItem.ItemType == PivotSummaryFunction.Index)
                     {
                         list.Add(pivotItem);
                         continue;
@@ -941,24 +941,24 @@ namespace GrapeCity.Documents.Excel
                 // 1. Both need enough items for these Insert positions to exist.
                 if (pivotCacheField != null && (pivotCacheField.Mode == CalcAnchor.Months || pivotCacheField.Mode == CalcAnchor.Quarters))
                 {
-                    list.Sort((PivotFieldItem a, PivotFieldItem b) => CompareValues((double)a.Index, (double)b.Index, collator));
+                    list.Sort((FilterItem a, FilterItem b) => CompareValues((double)a.Index, (double)b.Index, collator));
                     if (order == SortOrder.Ascending)
                     {
-                        PivotFieldItem item2 = list[0];
+                        FilterItem item2 = list[0];
                         list.RemoveAt(0);
                         list.Insert(list.Count - 2, item2);
                     }
                     else if (order == SortOrder.Descending)
                     {
                         list.Reverse();
-                        PivotFieldItem item3 = list[list.Count - 1];
+                        FilterItem item3 = list[list.Count - 1];
                         list.RemoveAt(list.Count - 1);
                         list.Insert(1, item3);
                     }
                 }
                 else
                 {
-                    list.Sort((PivotFieldItem a, PivotFieldItem b) =>
+                    list.Sort((FilterItem a, FilterItem b) =>
                     {
                         int num = CompareItems(a, b, collator);
                         // The mode is read on each comparison; it was set above, before sorting.
@@ -975,11 +975,11 @@ namespace GrapeCity.Documents.Excel
             }
             Model.Table.Refresh();
         }
-        private int CompareItems(PivotFieldItem x, PivotFieldItem y, CultureComparer comparer)
+        private int CompareItems(FilterItem x, FilterItem y, CultureComparer comparer)
         {
             return CompareValues(GetSortValue(x), GetSortValue(y), comparer);
         }
-        private object GetSortValue(PivotFieldItem item)
+        private object GetSortValue(FilterItem item)
         {
             CalcOperandSet cacheField = Model.Table.cache.CacheFields[Model.FieldIndex];
             object value;
@@ -1117,10 +1117,10 @@ namespace GrapeCity.Documents.Excel
             var mapOriginal = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var mapCaption = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var mapTag = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (PivotFieldItem item in GetAppropriatePivotItems())
+            foreach (FilterItem item in GetAppropriatePivotItems())
             {
                 // Items whose ItemType is the enum default are left out of the maps.
-                if (item != null && item.ItemType != default(AggregateType))
+                if (item != null && item.ItemType != default(PivotSummaryFunction))
                 {
                     string original = item.OriginalName;
                     SetIfNotContains(mapOriginal, original, original);
@@ -1236,7 +1236,7 @@ namespace GrapeCity.Documents.Excel
                 throw new NotSupportedException(ResourceStrings.CalculatedItemGroupedField2);
             }
 
-            List<PivotFieldItem> originalItems;
+            List<FilterItem> originalItems;
            
             originalItems = Model.Table.GetFieldItems(Model);
 
@@ -1256,7 +1256,7 @@ namespace GrapeCity.Documents.Excel
                 return _pivotItemsAsSlicer;
             }
         }
-        private List<PivotFieldItem> GetAppropriatePivotItems()
+        private List<FilterItem> GetAppropriatePivotItems()
         {
             CalcOperandSet cacheField =
                  Model.Table.cache.CacheFields[Model.FieldIndex];
@@ -1315,7 +1315,7 @@ namespace GrapeCity.Documents.Excel
                 else
                 {
                     Model.NumberFormatId = value2;
-                    foreach (PivotFieldItem item in Model.Items)
+                    foreach (FilterItem item in Model.Items)
                     {
                         // Item captions are formatted with the field's number format, so cached
                         // text must be rebuilt.

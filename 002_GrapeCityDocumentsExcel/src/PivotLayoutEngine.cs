@@ -268,7 +268,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public System.Collections.Generic.List<SubtotalSettings> RowItems
+		public System.Collections.Generic.List<PivotFieldSettings> RowItems
 		{
 			get
 			{
@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public System.Collections.Generic.List<SubtotalSettings> ColumnItems
+		public System.Collections.Generic.List<PivotFieldSettings> ColumnItems
 		{
 			get
 			{
@@ -558,14 +558,14 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (pageItem.Third >= 0)
 							{
-								itemText = FormatItemValue(PivotCache.Fields[pageItem.First].Items[field.Items[pageItem.Third].aa].Value);
+								itemText = FormatItemValue(PivotCache.Fields[pageItem.First].Items[field.Items[pageItem.Third].Index].Value);
 							}
 							else if (field.Items.Count - field.SelectedItems.Count - 1 == 1)
 							{
-								PivotFieldItem visibleItem = null;
-								foreach (PivotFieldItem item in field.Items)
+								FilterItem visibleItem = null;
+								foreach (FilterItem item in field.Items)
 								{
-									if (!item.t)
+									if (!item.Hidden)
 									{
 										visibleItem = item;
 										break;
@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel
 								}
 								if (visibleItem != null)
 								{
-									itemText = FormatItemValue(PivotCache.Fields[pageItem.First].Items[visibleItem.aa].Value);
+									itemText = FormatItemValue(PivotCache.Fields[pageItem.First].Items[visibleItem.Index].Value);
 								}
 							}
 							else
@@ -601,12 +601,12 @@ namespace GrapeCity.Documents.Excel
 			{
 				return DataFields[itemIndex].m;
 			}
-			if (PivotFields[fieldIndex].Items[itemIndex].v != null)
+			if (PivotFields[fieldIndex].Items[itemIndex].Name != null)
 			{
-				return PivotFields[fieldIndex].Items[itemIndex].v;
+				return PivotFields[fieldIndex].Items[itemIndex].Name;
 			}
 			int cacheIndex = PivotFields[fieldIndex].FieldIndex;
-			int sharedIndex = PivotFields[fieldIndex].Items[itemIndex].aa;
+			int sharedIndex = PivotFields[fieldIndex].Items[itemIndex].Index;
 			CalcValue value = PivotCache.Fields[cacheIndex].Items[sharedIndex];
 			if (value.Payload != null)
 			{
@@ -722,9 +722,9 @@ namespace GrapeCity.Documents.Excel
 				int startColumn = this.OriginColumn;
 				// Index rows first repeat the stored labels for the levels above the row's depth,
 				// then write one label per item from that depth on.
-				if (RowItems[row].Function == AggregateType.Index)
+				if (RowItems[row].SortMode == PivotSummaryFunction.Index)
 				{
-					for (int level = 0; level < RowItems[row].index; level++)
+					for (int level = 0; level < RowItems[row].Position; level++)
 					{
 						if (lastLabels[level] != null)
 						{
@@ -732,9 +732,9 @@ namespace GrapeCity.Documents.Excel
 							SetCell(startRow + row, column, lastLabels[level], style);
 						}
 					}
-					for (int offset = 0; offset < RowItems[row].itemIndexes.Count; offset++)
+					for (int offset = 0; offset < RowItems[row].SubtotalIndexes.Count; offset++)
 					{
-						int position = RowItems[row].index + offset;
+						int position = RowItems[row].Position + offset;
 						int fieldIndex = RowFieldIndexes[position];
 						if (style.nqx == null && IsMergedHeaderColumn(position))
 						{
@@ -743,7 +743,7 @@ namespace GrapeCity.Documents.Excel
 							style.nqx.nok = AlignmentFlags.HAlignment;
 							style.aqv();
 						}
-						int itemIndex = RowItems[row].itemIndexes[offset];
+						int itemIndex = RowItems[row].SubtotalIndexes[offset];
 						object value = null;
 						// An item index of 1048832 writes a null label instead of looking one up.
 						if (itemIndex != 1048832)
@@ -794,7 +794,7 @@ namespace GrapeCity.Documents.Excel
 							int endRow = RowItems.Count;
 							for (int next = row + 1; next < RowItems.Count; next++)
 							{
-								if (RowItems[next].index <= position)
+								if (RowItems[next].Position <= position)
 								{
 									endRow = next;
 									break;
@@ -808,28 +808,28 @@ namespace GrapeCity.Documents.Excel
 						}
 					}
 				}
-				else if (RowItems[row].Function == AggregateType.Grand)
+				else if (RowItems[row].SortMode == PivotSummaryFunction.Grand)
 				{
 					// Grand total text goes in the first label column. The covered width,
 					// OriginColumn + ColumnLabelDepth - startColumn, equals ColumnLabelDepth.
-					model.Host.SetText(startRow + row, startColumn, GetGrandTotalText(RowItems[row].Position), true, false);
+					model.Host.SetText(startRow + row, startColumn, GetGrandTotalText(RowItems[row].AutoSortIndex), true, false);
 					if (model.ShowPageField && mergeLabels)
 					{
 						model.Host.ClearFormats(new CellRange(startRow + row, startColumn, 1, this.OriginColumn + ColumnLabelDepth - startColumn));
 					}
 				}
-				else if (RowItems[row].Function == AggregateType.Total)
+				else if (RowItems[row].SortMode == PivotSummaryFunction.Default)
 				{
-					int fieldIndex = RowFieldIndexes[RowItems[row].index];
-					int itemIndex = RowItems[row].itemIndexes[0];
+					int fieldIndex = RowFieldIndexes[RowItems[row].Position];
+					int itemIndex = RowItems[row].SubtotalIndexes[0];
 					object itemValue = GetItemValue(fieldIndex, itemIndex);
 					string text = null;
 					// The data field name is added only when this row's field sits before the -2
 					// entry on the axis. FindDataFieldPosition gives -1 when there is none, and
 					// then the plain total text is used.
-					if (RowItems[row].Position >= 0 && RowItems[row].index < this.FindDataFieldPosition(RowFieldIndexes))
+					if (RowItems[row].AutoSortIndex >= 0 && RowItems[row].Position < this.FindDataFieldPosition(RowFieldIndexes))
 					{
-						string dataFieldName = DataFields[RowItems[row].Position].m;
+						string dataFieldName = DataFields[RowItems[row].AutoSortIndex].m;
 						text = string.Format(System.Globalization.CultureInfo.InvariantCulture,
 							GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemDataFieldName(this.Culture), FormatItemValue(itemValue), dataFieldName);
 					}
@@ -838,9 +838,9 @@ namespace GrapeCity.Documents.Excel
 						text = string.Format(System.Globalization.CultureInfo.InvariantCulture,
 							GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemTotal(this.Culture), FormatItemValue(itemValue));
 					}
-					int column = startColumn + LevelIndices[RowItems[row].index];
+					int column = startColumn + LevelIndices[RowItems[row].Position];
 					CellStyle cellStyle = style == null ? null : style.Clone();
-					int indent = GetIndent(RowItems[row].index);
+					int indent = GetIndent(RowItems[row].Position);
 					if (indent > 0)
 					{
 						if (cellStyle == null)
@@ -855,7 +855,7 @@ namespace GrapeCity.Documents.Excel
 					SetCell(startRow + row, column, text, cellStyle);
 					// For outline-collapsed fields, total rows write the stored labels of the
 					// levels above at startColumn + level.
-					for (int level = 0; level < RowItems[row].index; level++)
+					for (int level = 0; level < RowItems[row].Position; level++)
 					{
 						if (RowFieldIndexes[level] >= 0)
 						{
@@ -874,7 +874,7 @@ namespace GrapeCity.Documents.Excel
 						model.Host.ClearFormats(new CellRange(startRow + row, column, 1, this.OriginColumn + ColumnLabelDepth - column));
 					}
 				}
-				else if (RowItems[row].Function == AggregateType.Blank)
+				else if (RowItems[row].SortMode == PivotSummaryFunction.Blank)
 				{
 					// 此行全部单元格区域，与左边合并
 					if (model.ShowPageField && mergeLabels)
@@ -882,18 +882,18 @@ namespace GrapeCity.Documents.Excel
 						model.Host.ClearFormats(new CellRange(startRow + row, startColumn, 1, ColumnLabelDepth));
 					}
 				}
-				else if (RowItems[row].Function != AggregateType.Data)
+				else if (RowItems[row].SortMode != PivotSummaryFunction.Data)
 				{
 					// Any other function is a custom subtotal, labelled with its function name.
 					// Data rows get no label.
-					int fieldIndex = RowFieldIndexes[RowItems[row].index];
-					int itemIndex = RowItems[row].itemIndexes[0];
+					int fieldIndex = RowFieldIndexes[RowItems[row].Position];
+					int itemIndex = RowItems[row].SubtotalIndexes[0];
 					object itemValue = GetItemValue(fieldIndex, itemIndex);
-					string functionName = GetFunctionName(RowItems[row].Function);
+					string functionName = GetFunctionName(RowItems[row].SortMode);
 					string text = null;
-					if (RowItems[row].Position >= 0 && RowItems[row].index < this.FindDataFieldPosition(RowFieldIndexes))
+					if (RowItems[row].AutoSortIndex >= 0 && RowItems[row].Position < this.FindDataFieldPosition(RowFieldIndexes))
 					{
-						DataFieldModel dataField = DataFields[RowItems[row].Position];
+						DataFieldModel dataField = DataFields[RowItems[row].AutoSortIndex];
 						string dataFieldName = PivotFields[dataField.h].DisplayName;
 						text = string.Format(System.Globalization.CultureInfo.InvariantCulture, GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemFunOfFieldName(this.Culture), FormatItemValue(itemValue), functionName, dataFieldName);
 					}
@@ -901,7 +901,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						text = string.Format(System.Globalization.CultureInfo.InvariantCulture, GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemFun(this.Culture), FormatItemValue(itemValue), functionName);
 					}
-					int column = startColumn + LevelIndices[RowItems[row].index];
+					int column = startColumn + LevelIndices[RowItems[row].Position];
 					SetCell(startRow + row, column, text, style);
 				}
 			}
@@ -943,37 +943,37 @@ namespace GrapeCity.Documents.Excel
 			};
 			string address = reference.g(0, 0, omitSheetName ? null : Sheet.Name);
 			var itemsByField = new System.Collections.Generic.Dictionary<int, int>();	// 字段索引-项目索引
-			SubtotalSettings rowItem = RowItems[row];
-			SubtotalSettings columnItem = ColumnItems[column];
+			PivotFieldSettings rowItem = RowItems[row];
+			PivotFieldSettings columnItem = ColumnItems[column];
 			// 列头指定字段的某个项目+行头指定字段的某个项目：指定字段值
-			if (rowItem.pivotField != null)
+			if (rowItem.Source != null)
 			{
 				// The row path is read first, then the column path; CollectItemPath keeps the
 				// first item met for each field.
-				CollectItemPath(rowItem.pivotField, itemsByField, ref dataName);
+				CollectItemPath(rowItem.Source, itemsByField, ref dataName);
 			}
-			if (columnItem.pivotField != null)
+			if (columnItem.Source != null)
 			{
-				CollectItemPath(columnItem.pivotField, itemsByField, ref dataName);
+				CollectItemPath(columnItem.Source, itemsByField, ref dataName);
 			}
 			// 处理字段名
 			var itemNames = new System.Collections.Generic.Dictionary<string, string>();	// 处理后的字段名-处理后的项目名
 			foreach (System.Collections.Generic.KeyValuePair<int, int> entry in itemsByField)
 			{
 				string fieldName = GetCacheFieldName(entry.Key);
-				PivotFieldItem item = PivotFields[entry.Key].Items[entry.Value];
+				FilterItem item = PivotFields[entry.Key].Items[entry.Value];
 				string itemName = GetItemName(entry.Key, item);
 				itemNames[Quote(fieldName)] = Quote(itemName);
 			}
 			dataName = Quote(dataName);
 			// 行、列、总计的字段名格式修改
-			if (rowItem.Function == AggregateType.Grand && rowItem.Position >= 0 || rowItem.Function == AggregateType.Total && rowItem.Position >= 0)
+			if (rowItem.SortMode == PivotSummaryFunction.Grand && rowItem.AutoSortIndex >= 0 || rowItem.SortMode == PivotSummaryFunction.Default && rowItem.AutoSortIndex >= 0)
 			{
-				dataName = Quote(DataFields[rowItem.Position].m);
+				dataName = Quote(DataFields[rowItem.AutoSortIndex].m);
 			}
-			if (columnItem.Function == AggregateType.Grand && columnItem.Position >= 0 || columnItem.Function == AggregateType.Total && columnItem.Position >= 0)
+			if (columnItem.SortMode == PivotSummaryFunction.Grand && columnItem.AutoSortIndex >= 0 || columnItem.SortMode == PivotSummaryFunction.Default && columnItem.AutoSortIndex >= 0)
 			{
-				dataName = Quote(DataFields[columnItem.Position].m);
+				dataName = Quote(DataFields[columnItem.AutoSortIndex].m);
 			}
 			// 排序字段
 			var formula = new System.Text.StringBuilder();
@@ -1007,16 +1007,16 @@ namespace GrapeCity.Documents.Excel
 
 		#region private method
 
-		private string GetItemName(int fieldIndex, PivotFieldItem item)
+		private string GetItemName(int fieldIndex, FilterItem item)
 		{
-			if (item.v != null)
+			if (item.Name != null)
 			{
-				return item.v;
+				return item.Name;
 			}
 			CalcOperandSet cacheField = PivotCache.Fields[fieldIndex];
-			if (item.aa >= 0 && item.aa < cacheField.Items.Count)
+			if (item.Index >= 0 && item.Index < cacheField.Items.Count)
 			{
-				CalcValue value = cacheField.Items[item.aa];
+				CalcValue value = cacheField.Items[item.Index];
 				if (value.Source != null)
 				{
 					return value.Source;
@@ -1159,31 +1159,31 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Functions not listed fall back to the Sum caption.
 		/// </summary>
-		private string GetFunctionName(AggregateType function)
+		private string GetFunctionName(PivotSummaryFunction function)
 		{
 			switch (function)
 			{
-				case AggregateType.Avg:
+				case PivotSummaryFunction.Avg:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunAverage(this.Culture);
-				case AggregateType.Count:
+				case PivotSummaryFunction.Count:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunCount(this.Culture);
-				case AggregateType.CountA:
+				case PivotSummaryFunction.CountA:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunCountNumbers(this.Culture);
-				case AggregateType.Max:
+				case PivotSummaryFunction.Max:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunMax(this.Culture);
-				case AggregateType.Min:
+				case PivotSummaryFunction.Min:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunMin(this.Culture);
-				case AggregateType.Product:
+				case PivotSummaryFunction.Product:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunProduct(this.Culture);
-				case AggregateType.StdDev:
+				case PivotSummaryFunction.StdDev:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunStdDev(this.Culture);
-				case AggregateType.StdDevP:
+				case PivotSummaryFunction.StdDevP:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunStdDevp(this.Culture);
-				case AggregateType.Sum:
+				case PivotSummaryFunction.Sum:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunSum(this.Culture);
-				case AggregateType.Var:
+				case PivotSummaryFunction.Var:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunVar(this.Culture);
-				case AggregateType.VarP:
+				case PivotSummaryFunction.VarP:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunVarp(this.Culture);
 				default:
 					return GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotFunSum(this.Culture);
@@ -1296,23 +1296,23 @@ namespace GrapeCity.Documents.Excel
 			{
 				// For Index items the row is moved up to the top label row to repeat the stored
 				// labels above the item's depth, then moved back.
-				int row = this.OriginRow + HeaderRowCount + ColumnItems[column].index;
-				if (ColumnItems[column].Function == AggregateType.Index)
+				int row = this.OriginRow + HeaderRowCount + ColumnItems[column].Position;
+				if (ColumnItems[column].SortMode == PivotSummaryFunction.Index)
 				{
-					row -= ColumnItems[column].index;
-					for (int level = 0; level < ColumnItems[column].index; level++)
+					row -= ColumnItems[column].Position;
+					for (int level = 0; level < ColumnItems[column].Position; level++)
 					{
 						if (lastLabels[level] != null)
 						{
 							SetCell(row + level, startColumn + column, lastLabels[level], style);
 						}
 					}
-					row += ColumnItems[column].index;
-					for (int offset = 0; offset < ColumnItems[column].itemIndexes.Count; offset++)
+					row += ColumnItems[column].Position;
+					for (int offset = 0; offset < ColumnItems[column].SubtotalIndexes.Count; offset++)
 					{
-						int position = ColumnItems[column].index + offset;
-						int fieldIndex = ColumnFieldIndexes[ColumnItems[column].index + offset];
-						int itemIndex = ColumnItems[column].itemIndexes[offset];
+						int position = ColumnItems[column].Position + offset;
+						int fieldIndex = ColumnFieldIndexes[ColumnItems[column].Position + offset];
+						int itemIndex = ColumnItems[column].SubtotalIndexes[offset];
 						if (itemIndex != 1048832)
 						{
 							object value = GetItemValue(fieldIndex, itemIndex);
@@ -1331,22 +1331,22 @@ namespace GrapeCity.Documents.Excel
 						}
 					}
 				}
-				else if (ColumnItems[column].Function == AggregateType.Grand)
+				else if (ColumnItems[column].SortMode == PivotSummaryFunction.Grand)
 				{
-					SetCell(row, startColumn + column, GetGrandTotalText(ColumnItems[column].Position), style);
+					SetCell(row, startColumn + column, GetGrandTotalText(ColumnItems[column].AutoSortIndex), style);
 				}
-				else if (ColumnItems[column].Function == AggregateType.Blank || ColumnItems[column].Function == AggregateType.Data)
+				else if (ColumnItems[column].SortMode == PivotSummaryFunction.Blank || ColumnItems[column].SortMode == PivotSummaryFunction.Data)
 				{
 				}
-				else if (ColumnItems[column].Function == AggregateType.Total)
+				else if (ColumnItems[column].SortMode == PivotSummaryFunction.Default)
 				{
-					int fieldIndex = ColumnFieldIndexes[ColumnItems[column].index];
-					int itemIndex = ColumnItems[column].itemIndexes[0];
+					int fieldIndex = ColumnFieldIndexes[ColumnItems[column].Position];
+					int itemIndex = ColumnItems[column].SubtotalIndexes[0];
 					object itemValue = GetItemValue(fieldIndex, itemIndex);
 					string text = null;
-					if (ColumnItems[column].Position >= 0 && ColumnItems[column].index < this.FindDataFieldPosition(ColumnFieldIndexes))
+					if (ColumnItems[column].AutoSortIndex >= 0 && ColumnItems[column].Position < this.FindDataFieldPosition(ColumnFieldIndexes))
 					{
-						string dataFieldName = DataFields[ColumnItems[column].Position].m;
+						string dataFieldName = DataFields[ColumnItems[column].AutoSortIndex].m;
 						text = string.Format(System.Globalization.CultureInfo.InvariantCulture,
 							GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemDataFieldName(this.Culture), FormatItemValue(itemValue), dataFieldName);
 					}
@@ -1356,28 +1356,28 @@ namespace GrapeCity.Documents.Excel
 							GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemTotal(this.Culture), FormatItemValue(itemValue));
 					}
 					SetCell(row, startColumn + column, text, style);
-					for (int level = 0; level < ColumnItems[column].index; level++)
+					for (int level = 0; level < ColumnItems[column].Position; level++)
 					{
 						if (ColumnFieldIndexes[level] >= 0)
 						{
 							PivotField field = PivotFields[ColumnFieldIndexes[level]];
 							if (field.IsOutlineCollapsed)
 							{
-								Sheet.SetObject(row + level - ColumnItems[column].index, startColumn + column, lastLabels[level], false);
+								Sheet.SetObject(row + level - ColumnItems[column].Position, startColumn + column, lastLabels[level], false);
 							}
 						}
 					}
 				}
 				else
 				{
-					int fieldIndex = ColumnFieldIndexes[ColumnItems[column].index];
-					int itemIndex = ColumnItems[column].itemIndexes[0];
+					int fieldIndex = ColumnFieldIndexes[ColumnItems[column].Position];
+					int itemIndex = ColumnItems[column].SubtotalIndexes[0];
 					object itemValue = GetItemValue(fieldIndex, itemIndex);
-					string functionName = GetFunctionName(ColumnItems[column].Function);
+					string functionName = GetFunctionName(ColumnItems[column].SortMode);
 					string text = null;
-					if (ColumnItems[column].Position >= 0 && ColumnItems[column].index < this.FindDataFieldPosition(ColumnFieldIndexes))
+					if (ColumnItems[column].AutoSortIndex >= 0 && ColumnItems[column].Position < this.FindDataFieldPosition(ColumnFieldIndexes))
 					{
-						DataFieldModel dataField = DataFields[ColumnItems[column].Position];
+						DataFieldModel dataField = DataFields[ColumnItems[column].AutoSortIndex];
 						string dataFieldName = PivotFields[dataField.h].DisplayName;
 						text = string.Format(System.Globalization.CultureInfo.InvariantCulture, GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemFunOfFieldName(this.Culture), FormatItemValue(itemValue), functionName, dataFieldName);
 					}
@@ -1396,8 +1396,8 @@ namespace GrapeCity.Documents.Excel
 					// new run of 1. Levels above the depth grow by one. Example: a depth-0 label
 					// over columns 0 to 2 is closed over those columns when column 3 brings a new
 					// label.
-					int depth = ColumnItems[column].index;
-					if (ColumnItems[column].Function == AggregateType.Index)
+					int depth = ColumnItems[column].Position;
+					if (ColumnItems[column].SortMode == PivotSummaryFunction.Index)
 					{
 						for (int level = depth; level < ColumnFieldIndexes.Count; level++)
 						{
@@ -1420,7 +1420,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							model.Host.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
 							spanCounts[level] = 0;
-							if (ColumnItems[column].Function == AggregateType.Index)
+							if (ColumnItems[column].SortMode == PivotSummaryFunction.Index)
 							{
 								spanCounts[level]++;
 							}
@@ -1428,13 +1428,13 @@ namespace GrapeCity.Documents.Excel
 					}
 					// Grand total columns cover all label rows; subtotal columns cover the rows
 					// from their depth down.
-					if (ColumnItems[column].Function == AggregateType.Grand && ColumnFieldIndexes.Count > 1)
+					if (ColumnItems[column].SortMode == PivotSummaryFunction.Grand && ColumnFieldIndexes.Count > 1)
 					{
 						model.Host.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count, 1));
 					}
-					else if (ColumnItems[column].Function == AggregateType.Total && ColumnFieldIndexes.Count - ColumnItems[column].index > 1)
+					else if (ColumnItems[column].SortMode == PivotSummaryFunction.Default && ColumnFieldIndexes.Count - ColumnItems[column].Position > 1)
 					{
-						model.Host.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count - ColumnItems[column].index, 1));
+						model.Host.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count - ColumnItems[column].Position, 1));
 					}
 					else if (column == ColumnItems.Count - 1)
 					{
@@ -1599,9 +1599,9 @@ namespace GrapeCity.Documents.Excel
 			int baseField = dataField.p;
 			object[] result = new object[1];
 			AxisType2 axis = PivotFields[baseField].Axis;
-			System.Collections.Generic.List<SubtotalSettings> items;
-			SubtotalSettings item;
-			SubtotalSettings otherItem;
+			System.Collections.Generic.List<PivotFieldSettings> items;
+			PivotFieldSettings item;
+			PivotFieldSettings otherItem;
 			if (axis == AxisType2.AxisRow)
 			{
 				items = RowItems;
@@ -1619,7 +1619,7 @@ namespace GrapeCity.Documents.Excel
 				result[0] = CalcError.NA;
 				return result;
 			}
-			if (!ContainsBaseField(item.pivotField, baseField))
+			if (!ContainsBaseField(item.Source, baseField))
 			{
 				return result;
 			}
@@ -1646,9 +1646,9 @@ namespace GrapeCity.Documents.Excel
 			int baseField = dataField.p;
 			object[] result = new object[2];
 			AxisType2 axis = PivotFields[baseField].Axis;
-			System.Collections.Generic.List<SubtotalSettings> items;
-			SubtotalSettings item;
-			SubtotalSettings otherItem;
+			System.Collections.Generic.List<PivotFieldSettings> items;
+			PivotFieldSettings item;
+			PivotFieldSettings otherItem;
 			if (axis == AxisType2.AxisRow)
 			{
 				items = RowItems;
@@ -1666,7 +1666,7 @@ namespace GrapeCity.Documents.Excel
 				result[0] = CalcError.NA;
 				return result;
 			}
-			if (!ContainsBaseField(item.pivotField, baseField))
+			if (!ContainsBaseField(item.Source, baseField))
 			{
 				if (isPercent)
 				{
@@ -1710,11 +1710,11 @@ namespace GrapeCity.Documents.Excel
 		/// [10, 20, 30] with the current item at slot 1 give a running total of 30 and a total of
 		/// 60. A total of 0 is returned as null.
 		/// </summary>
-		private object[] SumRunningValues(System.Collections.Generic.List<SubtotalSettings> items, SubtotalSettings item, object value, SubtotalSettings otherItem, DataFieldModel dataField, int baseField)
+		private object[] SumRunningValues(System.Collections.Generic.List<PivotFieldSettings> items, PivotFieldSettings item, object value, PivotFieldSettings otherItem, DataFieldModel dataField, int baseField)
 		{
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			int currentIndex = -1;
-			ItemPath itemPath = CalcHelper.h(item.pivotField);
+			ItemPath itemPath = CalcHelper.h(item.Source);
 			for (int index = 0; index < items.Count; index++)
 			{
 				if (items[index].Equals(item))
@@ -1724,22 +1724,22 @@ namespace GrapeCity.Documents.Excel
 				bool sameField = false;
 				bool isBaseField = false;
 				bool sameItem = false;
-				if (items[index].pivotField.mdz != null && item.pivotField.mdz != null)
+				if (items[index].Source.mdz != null && item.Source.mdz != null)
 				{
-					sameField = item.pivotField.mdz.FieldIndex == items[index].pivotField.mdz.FieldIndex && item.Position == items[index].Position;
-					isBaseField = item.pivotField.mdz.FieldIndex == baseField & sameField;
-					sameItem = item.pivotField.mdy == items[index].pivotField.mdy;
+					sameField = item.Source.mdz.FieldIndex == items[index].Source.mdz.FieldIndex && item.AutoSortIndex == items[index].AutoSortIndex;
+					isBaseField = item.Source.mdz.FieldIndex == baseField & sameField;
+					sameItem = item.Source.mdy == items[index].Source.mdy;
 				}
-				else if (items[index].pivotField.mea != null && item.pivotField.mea != null)
+				else if (items[index].Source.mea != null && item.Source.mea != null)
 				{
-					sameField = items[index].pivotField.mea.m.Equals(item.pivotField.mea.m, System.StringComparison.OrdinalIgnoreCase);
+					sameField = items[index].Source.mea.m.Equals(item.Source.mea.m, System.StringComparison.OrdinalIgnoreCase);
 					isBaseField = false;
 					sameItem = true;
 				}
 				// & binds tighter than ||, so this reads isBaseField || (sameField && sameItem).
 				if (isBaseField || sameField & sameItem)
 				{
-					ItemPath otherPath = CalcHelper.h(items[index].pivotField);
+					ItemPath otherPath = CalcHelper.h(items[index].Source);
 					if (CalcHelper.b(itemPath, otherPath, baseField, true))
 					{
 						System.Collections.Generic.IList<int> records = this.IntersectRecords(items[index].Items, otherItem.Items);
@@ -1780,7 +1780,7 @@ namespace GrapeCity.Documents.Excel
 		/// exactly the stored values. Distinct makes ties share a rank. Example: aggregates [5, 3,
 		/// 5, 8] become [3, 5, 8]. 5 ranks 2 either way; 8 ranks 3 ascending and 1 descending.
 		/// </summary>
-		private object RankValue(System.Collections.Generic.List<SubtotalSettings> items, SubtotalSettings item, object value, SubtotalSettings otherItem, DataFieldModel dataField, int baseField, bool ascending)
+		private object RankValue(System.Collections.Generic.List<PivotFieldSettings> items, PivotFieldSettings item, object value, PivotFieldSettings otherItem, DataFieldModel dataField, int baseField, bool ascending)
 		{
 			PivotCellNode parent = this.GetBaseParent(item, baseField);
 			double[] values = new double[items.Count];
@@ -1793,15 +1793,15 @@ namespace GrapeCity.Documents.Excel
 					bool sameField = false;
 					bool isBaseField = false;
 					bool sameItem = false;
-					if (items[index].pivotField.mdz != null && item.pivotField.mdz != null)
+					if (items[index].Source.mdz != null && item.Source.mdz != null)
 					{
-						sameField = item.pivotField.mdz.FieldIndex == items[index].pivotField.mdz.FieldIndex && item.Position == items[index].Position;
-						isBaseField = item.pivotField.mdz.FieldIndex == baseField & sameField;
-						sameItem = item.pivotField.mdy == items[index].pivotField.mdy;
+						sameField = item.Source.mdz.FieldIndex == items[index].Source.mdz.FieldIndex && item.AutoSortIndex == items[index].AutoSortIndex;
+						isBaseField = item.Source.mdz.FieldIndex == baseField & sameField;
+						sameItem = item.Source.mdy == items[index].Source.mdy;
 					}
-					else if (items[index].pivotField.mea != null && item.pivotField.mea != null)
+					else if (items[index].Source.mea != null && item.Source.mea != null)
 					{
-						sameField = items[index].pivotField.mea.m.Equals(item.pivotField.mea.m, System.StringComparison.OrdinalIgnoreCase);
+						sameField = items[index].Source.mea.m.Equals(item.Source.mea.m, System.StringComparison.OrdinalIgnoreCase);
 						isBaseField = false;
 						sameItem = true;
 					}
@@ -1842,9 +1842,9 @@ namespace GrapeCity.Documents.Excel
 		/// Compares the cf of each node on the item's chain, so the item's own node never matches.
 		/// A null ancestor never matches, and RankValue then skips every item.
 		/// </summary>
-		private bool HasAncestor(SubtotalSettings item, PivotCellNode ancestor)
+		private bool HasAncestor(PivotFieldSettings item, PivotCellNode ancestor)
 		{
-			for (PivotCellNode node = item.pivotField; node != null; node = node.cf)
+			for (PivotCellNode node = item.Source; node != null; node = node.cf)
 			{
 				if (node.cf != null && node.cf.Equals(ancestor))
 				{
@@ -1862,9 +1862,9 @@ namespace GrapeCity.Documents.Excel
 		/// Walks cf links while the node has mdz or mea, and returns the cf of the first node whose
 		/// field is baseField. Returns null when the walk ends first.
 		/// </summary>
-		private PivotCellNode GetBaseParent(SubtotalSettings item, int baseField)
+		private PivotCellNode GetBaseParent(PivotFieldSettings item, int baseField)
 		{
-			for (PivotCellNode node = item.pivotField; node.mdz != null || node.mea != null; node = node.cf)
+			for (PivotCellNode node = item.Source; node.mdz != null || node.mea != null; node = node.cf)
 			{
 				if (node.mdz != null && node.mdz.FieldIndex == baseField)
 				{
@@ -1947,9 +1947,9 @@ namespace GrapeCity.Documents.Excel
 		private object[] CalcDifferenceFrom(int row, int column, DataFieldModel dataField, object value)
 		{
 			int index;
-			System.Collections.Generic.List<SubtotalSettings> items;
+			System.Collections.Generic.List<PivotFieldSettings> items;
 			System.Collections.Generic.IList<int> records;
-			SubtotalSettings baseItem;
+			PivotFieldSettings baseItem;
 			int baseItemIndex = dataField.q;
 			int baseField = dataField.p;
 			object[] result = new object[4];
@@ -1974,8 +1974,8 @@ namespace GrapeCity.Documents.Excel
 				return result;
 			}
 			result[1] = AggregateDataField(dataField, records);
-			ItemPath itemPath = CalcHelper.h(items[index].pivotField);
-			ItemPath basePath = CalcHelper.h(baseItem.pivotField);
+			ItemPath itemPath = CalcHelper.h(items[index].Source);
+			ItemPath basePath = CalcHelper.h(baseItem.Source);
 			if (itemPath == null || !this.PathContainsField(itemPath, baseField))
 			{
 				result[0] = null;
@@ -2028,29 +2028,29 @@ namespace GrapeCity.Documents.Excel
 		private object[] CalcParentTotal(int row, int column, DataFieldModel dataField, object value)
 		{
 			System.Collections.Generic.IList<int> records;
-			SubtotalSettings otherItem = null;
+			PivotFieldSettings otherItem = null;
 			PivotCellNode parent = null;
 			int baseField = dataField.p;
 			object[] result = new object[2];
 			result[0] = value;
 			if (PivotFields[baseField].Axis == AxisType2.AxisRow)
 			{
-				if (RowItems[row].Function == AggregateType.Grand || RowItems[row].pivotField.mdz == null)
+				if (RowItems[row].SortMode == PivotSummaryFunction.Grand || RowItems[row].Source.mdz == null)
 				{
 					result[0] = null;
 					return result;
 				}
-				parent = this.FindFieldNode(RowItems[row].pivotField, baseField);
+				parent = this.FindFieldNode(RowItems[row].Source, baseField);
 				otherItem = ColumnItems[column];
 			}
 			else if (PivotFields[baseField].Axis == AxisType2.AxisCol)
 			{
-				if (ColumnItems[column].Function == AggregateType.Grand)
+				if (ColumnItems[column].SortMode == PivotSummaryFunction.Grand)
 				{
 					result[0] = null;
 					return result;
 				}
-				parent = this.FindFieldNode(ColumnItems[column].pivotField, baseField);
+				parent = this.FindFieldNode(ColumnItems[column].Source, baseField);
 				otherItem = RowItems[row];
 			}
 			else
@@ -2118,9 +2118,9 @@ namespace GrapeCity.Documents.Excel
 		/// value names a fixed item. The result is stored in valueCache over the range CalcHelper.e
 		/// returns, so other cells there reuse it.
 		/// </summary>
-		private SubtotalSettings GetBaseItem(System.Collections.Generic.List<SubtotalSettings> items, int baseField, int baseItemIndex, CellAddress3 position, DataFieldModel dataField, AxisDirection direction)
+		private PivotFieldSettings GetBaseItem(System.Collections.Generic.List<PivotFieldSettings> items, int baseField, int baseItemIndex, CellAddress3 position, DataFieldModel dataField, AxisDirection direction)
 		{
-			SubtotalSettings baseItem = valueCache.a(position.a, position.b) as SubtotalSettings;
+			PivotFieldSettings baseItem = valueCache.a(position.a, position.b) as PivotFieldSettings;
 			if (baseItem != null)
 			{
 				return baseItem;
@@ -2159,9 +2159,9 @@ namespace GrapeCity.Documents.Excel
 		/// candidates must hold at least one index. With one candidate, or when CalcHelper.g
 		/// returns null, the first candidate is used.
 		/// </summary>
-		private SubtotalSettings FindBaseItem(System.Collections.Generic.List<SubtotalSettings> items, int baseField, int baseItemIndex, int index)
+		private PivotFieldSettings FindBaseItem(System.Collections.Generic.List<PivotFieldSettings> items, int baseField, int baseItemIndex, int index)
 		{
-			SubtotalSettings baseItem = null;
+			PivotFieldSettings baseItem = null;
 			System.Collections.Generic.List<int> candidates = CalcHelper.c(items, baseField, baseItemIndex);
 			if (candidates.Count > 1)
 			{
@@ -2182,12 +2182,12 @@ namespace GrapeCity.Documents.Excel
 		/// Scans backwards for the nearest item whose path passes CalcHelper.b against this one for
 		/// baseField. If none does, the item is compared with itself.
 		/// </summary>
-		private SubtotalSettings FindPreviousItem(System.Collections.Generic.List<SubtotalSettings> items, int baseField, int index)
+		private PivotFieldSettings FindPreviousItem(System.Collections.Generic.List<PivotFieldSettings> items, int baseField, int index)
 		{
-			ItemPath itemPath = CalcHelper.h(items[index].pivotField);
+			ItemPath itemPath = CalcHelper.h(items[index].Source);
 			for (int previous = index - 1; previous >= 0; previous--)
 			{
-				ItemPath otherPath = CalcHelper.h(items[previous].pivotField);
+				ItemPath otherPath = CalcHelper.h(items[previous].Source);
 				if (CalcHelper.b(itemPath, otherPath, baseField, true))
 				{
 					return items[previous];
@@ -2202,12 +2202,12 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Same as FindPreviousItem, scanning forwards.
 		/// </summary>
-		private SubtotalSettings FindNextItem(System.Collections.Generic.List<SubtotalSettings> items, int baseField, int index)
+		private PivotFieldSettings FindNextItem(System.Collections.Generic.List<PivotFieldSettings> items, int baseField, int index)
 		{
-			ItemPath itemPath = CalcHelper.h(items[index].pivotField);
+			ItemPath itemPath = CalcHelper.h(items[index].Source);
 			for (int next = index + 1; next < items.Count; next++)
 			{
-				ItemPath otherPath = CalcHelper.h(items[next].pivotField);
+				ItemPath otherPath = CalcHelper.h(items[next].Source);
 				if (CalcHelper.b(itemPath, otherPath, baseField, true))
 				{
 					return items[next];
@@ -2234,7 +2234,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				return result;
 			}
-			PivotCellNode root = this.GetRoot(ColumnItems[column].pivotField);
+			PivotCellNode root = this.GetRoot(ColumnItems[column].Source);
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.o, RowItems[row].Items);
 			result[1] = AggregateDataField(dataField, records);
 			valueCache.h[row] = result[1];
@@ -2256,7 +2256,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				return result;
 			}
-			PivotCellNode root = this.GetRoot(RowItems[row].pivotField);
+			PivotCellNode root = this.GetRoot(RowItems[row].Source);
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(root.o, ColumnItems[column].Items);
 			result[1] = AggregateDataField(dataField, records);
 			valueCache.i[column] = result[1];
@@ -2281,7 +2281,7 @@ namespace GrapeCity.Documents.Excel
 				result[1] = cached;
 				return result;
 			}
-			PivotCellNode root = this.GetRoot(RowItems[row].pivotField);
+			PivotCellNode root = this.GetRoot(RowItems[row].Source);
 			result[1] = AggregateDataField(dataField, root.o);
 			valueCache.j.Add(dataField, result[1]);
 			return result;
@@ -2301,11 +2301,11 @@ namespace GrapeCity.Documents.Excel
 			PivotCellNode node = null;
 			if (dataField.o == PivotFieldCalculation.PercentOfParentRow)
 			{
-				node = RowItems[row].pivotField;
+				node = RowItems[row].Source;
 			}
 			else
 			{
-				node = ColumnItems[column].pivotField;
+				node = ColumnItems[column].Source;
 			}
 			if (node == null)
 			{
@@ -2370,39 +2370,39 @@ namespace GrapeCity.Documents.Excel
 			{
 				for (int column = 0; column < ColumnItems.Count; column++)
 				{
-					SubtotalSettings rowItem = RowItems[row];
-					SubtotalSettings columnItem = ColumnItems[column];
+					PivotFieldSettings rowItem = RowItems[row];
+					PivotFieldSettings columnItem = ColumnItems[column];
 					// Cells where either item has Type None or IsEnabled set are skipped. They
 					// stay null, which WriteDataArea leaves blank.
-					if (rowItem.Type != SubtotalType.None && columnItem.Type != SubtotalType.None && !rowItem.IsEnabled && !columnItem.IsEnabled)
+					if (rowItem.SubtotalMode != SubtotalType.None && columnItem.SubtotalMode != SubtotalType.None && !rowItem.ShowAll && !columnItem.ShowAll)
 					{
 						// Subtotal types are reconciled as follows. Equal types are kept, and an
 						// Automatic side takes the other side's type. Two different explicit types
 						// leave the cell empty. Example: row Count with column Automatic uses
 						// Count; row Max with column Min skips the cell.
 						SubtotalType subtotal = SubtotalType.Automatic;
-						if (rowItem.Type == columnItem.Type)
+						if (rowItem.SubtotalMode == columnItem.SubtotalMode)
 						{
-							subtotal = rowItem.Type;
+							subtotal = rowItem.SubtotalMode;
 						}
-						else if (rowItem.Type == SubtotalType.Automatic)
+						else if (rowItem.SubtotalMode == SubtotalType.Automatic)
 						{
-							subtotal = columnItem.Type;
+							subtotal = columnItem.SubtotalMode;
 						}
 						else
 						{
-							if (columnItem.Type != SubtotalType.Automatic)
+							if (columnItem.SubtotalMode != SubtotalType.Automatic)
 							{
 								continue;
 							}
-							subtotal = rowItem.Type;
+							subtotal = rowItem.SubtotalMode;
 						}
 						// The row item's data field position wins over the column item's. With
 						// neither, the first data field is used.
-						int dataIndex = columnItem.Position;
-						if (rowItem.Position >= 0)
+						int dataIndex = columnItem.AutoSortIndex;
+						if (rowItem.AutoSortIndex >= 0)
 						{
-							dataIndex = rowItem.Position;
+							dataIndex = rowItem.AutoSortIndex;
 						}
 						if (dataIndex < 0)
 						{
@@ -2424,7 +2424,7 @@ namespace GrapeCity.Documents.Excel
 						// Cells under a calculated item start from null. ApplyCalculatedFields
 						// then builds the value from results stored by CalculateSingleAxisItems
 						// and CalculateCrossAxisItems.
-						if (hasCalculatedItems && (this.CollectCalculatedItems(rowItem.pivotField, calculatedItems) || this.CollectCalculatedItems(columnItem.pivotField, calculatedItems)))
+						if (hasCalculatedItems && (this.CollectCalculatedItems(rowItem.Source, calculatedItems) || this.CollectCalculatedItems(columnItem.Source, calculatedItems)))
 						{
 							value = null;
 						}
@@ -2550,7 +2550,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					PivotLayoutEngine.EntryIndexFilter filter = new PivotLayoutEngine.EntryIndexFilter();
 					filter.EntryItem = enumerator.Current;
-					PivotFieldItem item = PivotFields[filter.EntryItem.Key].Items.Find(filter.MatchesEntryIndex);
+					FilterItem item = PivotFields[filter.EntryItem.Key].Items.Find(filter.MatchesEntryIndex);
 					result.Add(filter.EntryItem.Key, item.z);
 				}
 			}
@@ -2708,7 +2708,7 @@ namespace GrapeCity.Documents.Excel
 		/// it has a data field name, that name must also equal dataFieldName, ignoring case. With
 		/// nothing selected and no match, [-1] is returned.
 		/// </summary>
-		private System.Collections.Generic.List<int> FindMatchingPositions(System.Collections.Generic.List<SubtotalSettings> items, System.Collections.Generic.Dictionary<int, int> selection, string dataFieldName)
+		private System.Collections.Generic.List<int> FindMatchingPositions(System.Collections.Generic.List<PivotFieldSettings> items, System.Collections.Generic.Dictionary<int, int> selection, string dataFieldName)
 		{
 			PivotLayoutEngine.ItemKeyFilter filter = new PivotLayoutEngine.ItemKeyFilter();
 			filter.ExpectedItemMap = selection;
@@ -2717,12 +2717,12 @@ namespace GrapeCity.Documents.Excel
 			string name = null;
 			for (int index = 0; index < items.Count; index++)
 			{
-				if (items[index].pivotField != null)
+				if (items[index].Source != null)
 				{
-					CollectItemPath(items[index].pivotField, filter.ItemMap, ref name);
-					if (name == null && items[index].Position >= 0)
+					CollectItemPath(items[index].Source, filter.ItemMap, ref name);
+					if (name == null && items[index].AutoSortIndex >= 0)
 					{
-						name = DataFields[items[index].Position].m;
+						name = DataFields[items[index].AutoSortIndex].m;
 					}
 					if (filter.ExpectedItemMap.Keys.Count == filter.ItemMap.Keys.Count)
 					{
@@ -3346,17 +3346,17 @@ namespace GrapeCity.Documents.Excel
 					comparer.SortFieldIndexes.Add(cacheIndex);
 					// orders maps a cache item index to that item's position in the field's Items
 					// list plus one. Entries left at 0 belong to items that are not
-					// AggregateType.Index or have t set; they sort ahead of every listed item and
+					// PivotSummaryFunction.Index or have t set; they sort ahead of every listed item and
 					// give mdy -1. Example: Items [B (aa 1), A (aa 0)] give orders[1] = 1 and
 					// orders[0] = 2, so records holding B come first.
 					int[] orders = new int[PivotCache.Fields[cacheIndex].Items.Count];
-					System.Collections.Generic.List<PivotFieldItem> items = PivotFields[fieldIndex].Items;
+					System.Collections.Generic.List<FilterItem> items = PivotFields[fieldIndex].Items;
 					for (int index = 0; index < items.Count; index++)
 					{
-						PivotFieldItem item = items[index];
-						if (item.o == AggregateType.Index && !item.t)
+						FilterItem item = items[index];
+						if (item.ItemType == PivotSummaryFunction.Index && !item.Hidden)
 						{
-							orders[item.aa] = index + 1;
+							orders[item.Index] = index + 1;
 						}
 					}
 					comparer.SortItemOrders.Add(orders);
@@ -3496,7 +3496,7 @@ namespace GrapeCity.Documents.Excel
 					SortKeyInfo pageItem = field.FindPageField();
 					if (pageItem.Third > -1)
 					{
-						int selectedIndex = field.Items[pageItem.Third].aa;
+						int selectedIndex = field.Items[pageItem.Third].Index;
 						for (int index = 0; index < hiddenItems[field.FieldIndex].Length; index++)
 						{
 							if (index != selectedIndex)
@@ -3508,12 +3508,12 @@ namespace GrapeCity.Documents.Excel
 					}
 				}
 				// 字段有手动过滤条件
-				foreach (PivotFieldItem item in field.Items)
+				foreach (FilterItem item in field.Items)
 				{
-					// Only items of kind AggregateType.Index with t set are hidden here.
-					if (item.o == AggregateType.Index && item.t)
+					// Only items of kind PivotSummaryFunction.Index with t set are hidden here.
+					if (item.ItemType == PivotSummaryFunction.Index && item.Hidden)
 					{
-						hiddenItems[field.FieldIndex][item.aa] = true;
+						hiddenItems[field.FieldIndex][item.Index] = true;
 					}
 				}
 			}
@@ -3673,7 +3673,7 @@ namespace GrapeCity.Documents.Excel
 		/// accepts the cell's row and column nodes, then combines them with function. The first
 		/// stored error is returned as is. No values at all gives null.
 		/// </summary>
-		internal object ApplyCalculatedFields(SubtotalSettings rowItem, SubtotalSettings columnItem, object value, ConsolidationFunction function)
+		internal object ApplyCalculatedFields(PivotFieldSettings rowItem, PivotFieldSettings columnItem, object value, ConsolidationFunction function)
 		{
 			if (calculatedValues == null || calculatedValues.Count == 0)
 			{
@@ -3686,7 +3686,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (CalculatedValue calculated in calculatedValues)
 			{
-				if (calculated.a(rowItem.pivotField, columnItem.pivotField))
+				if (calculated.a(rowItem.Source, columnItem.Source))
 				{
 					if (calculated.f is CalcError)
 					{
@@ -3949,7 +3949,7 @@ namespace GrapeCity.Documents.Excel
 		/// Like FindMatchingPositions, except that each field allows a list of items and the data
 		/// name may be any in dataFieldNames. No match gives an empty list.
 		/// </summary>
-		private System.Collections.Generic.List<int> FindSelectedPositions(System.Collections.Generic.List<SubtotalSettings> items, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> selection, System.Collections.Generic.List<string> dataFieldNames)
+		private System.Collections.Generic.List<int> FindSelectedPositions(System.Collections.Generic.List<PivotFieldSettings> items, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> selection, System.Collections.Generic.List<string> dataFieldNames)
 		{
 			PivotLayoutEngine.ItemSetFilter filter = new PivotLayoutEngine.ItemSetFilter();
 			filter.ItemSets = selection;
@@ -3958,12 +3958,12 @@ namespace GrapeCity.Documents.Excel
 			string name = null;
 			for (int index = 0; index < items.Count; index++)
 			{
-				if (items[index].pivotField != null)
+				if (items[index].Source != null)
 				{
-					CollectItemPath(items[index].pivotField, filter.FieldItemMap, ref name);
-					if (name == null && items[index].Position >= 0)
+					CollectItemPath(items[index].Source, filter.FieldItemMap, ref name);
+					if (name == null && items[index].AutoSortIndex >= 0)
 					{
-						name = this.DataFields[items[index].Position].m;
+						name = this.DataFields[items[index].AutoSortIndex].m;
 					}
 					if (filter.ItemSets.Keys.Count == filter.FieldItemMap.Keys.Count)
 					{
@@ -4075,15 +4075,15 @@ namespace GrapeCity.Documents.Excel
 
 		#region private method
 
-		private void CollectSelection(int start, int end, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> selection, System.Collections.Generic.List<SubtotalSettings> items)
+		private void CollectSelection(int start, int end, System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> selection, System.Collections.Generic.List<PivotFieldSettings> items)
 		{
 			for (int index = start; index < end; index++)
 			{
-				SubtotalSettings item = items[index];
+				PivotFieldSettings item = items[index];
 				string dataName = null;
-				if (item.pivotField != null)
+				if (item.Source != null)
 				{
-					this.CollectSelectedItems(item.pivotField, selection, ref dataName);
+					this.CollectSelectedItems(item.Source, selection, ref dataName);
 				}
 			}
 		}
@@ -4214,7 +4214,7 @@ namespace GrapeCity.Documents.Excel
 		/// Evaluates a calculated item formula. Each condition is aggregated over the records
 		/// matching it together with the outer conditions, then substituted under the key c[item].
 		/// </summary>
-		private object EvaluateCalculatedItem(System.Collections.Generic.IList<int> records, FilterRule rule, DataFieldModel dataField, System.Collections.Generic.List<ConditionItem> conditions, ConsolidationFunction function, bool? isRowFirst = null, SubtotalSettings rowItem = null, SubtotalSettings columnItem = null)
+		private object EvaluateCalculatedItem(System.Collections.Generic.IList<int> records, FilterRule rule, DataFieldModel dataField, System.Collections.Generic.List<ConditionItem> conditions, ConsolidationFunction function, bool? isRowFirst = null, PivotFieldSettings rowItem = null, PivotFieldSettings columnItem = null)
 		{
 			PivotCache.EnsureCalculatedFormula(rule);
 			System.Collections.Generic.Dictionary<string, object> values = new System.Collections.Generic.Dictionary<string, object>();
@@ -4334,31 +4334,31 @@ namespace GrapeCity.Documents.Excel
 			{
 				for (int column = 0; column < ColumnItems.Count; column++)
 				{
-					SubtotalSettings rowItem = RowItems[row];
-					SubtotalSettings columnItem = ColumnItems[column];
-					if (rowItem.Type != SubtotalType.None && columnItem.Type != SubtotalType.None && !rowItem.IsEnabled && !columnItem.IsEnabled)
+					PivotFieldSettings rowItem = RowItems[row];
+					PivotFieldSettings columnItem = ColumnItems[column];
+					if (rowItem.SubtotalMode != SubtotalType.None && columnItem.SubtotalMode != SubtotalType.None && !rowItem.ShowAll && !columnItem.ShowAll)
 					{
 						SubtotalType subtotal = SubtotalType.Automatic;
-						if (rowItem.Type == columnItem.Type)
+						if (rowItem.SubtotalMode == columnItem.SubtotalMode)
 						{
-							subtotal = rowItem.Type;
+							subtotal = rowItem.SubtotalMode;
 						}
-						else if (rowItem.Type == SubtotalType.Automatic)
+						else if (rowItem.SubtotalMode == SubtotalType.Automatic)
 						{
-							subtotal = columnItem.Type;
+							subtotal = columnItem.SubtotalMode;
 						}
 						else
 						{
-							if (columnItem.Type != SubtotalType.Automatic)
+							if (columnItem.SubtotalMode != SubtotalType.Automatic)
 							{
 								continue;
 							}
-							subtotal = rowItem.Type;
+							subtotal = rowItem.SubtotalMode;
 						}
-						int dataIndex = columnItem.Position;
-						if (rowItem.Position >= 0)
+						int dataIndex = columnItem.AutoSortIndex;
+						if (rowItem.AutoSortIndex >= 0)
 						{
-							dataIndex = rowItem.Position;
+							dataIndex = rowItem.AutoSortIndex;
 						}
 						if (dataIndex < 0)
 						{
@@ -4371,13 +4371,13 @@ namespace GrapeCity.Documents.Excel
 						}
 						System.Collections.Generic.IList<int> records = this.IntersectRecords(rowItem.Items, columnItem.Items) ?? this.GetVisibleCombinations();
 						System.Collections.Generic.List<ConditionItem> conditions = new System.Collections.Generic.List<ConditionItem>();
-						bool rowCalculated = this.CollectCalculatedItems(rowItem.pivotField, conditions);
-						bool columnCalculated = this.CollectCalculatedItems(columnItem.pivotField, conditions);
+						bool rowCalculated = this.CollectCalculatedItems(rowItem.Source, conditions);
+						bool columnCalculated = this.CollectCalculatedItems(columnItem.Source, conditions);
 						// True when exactly one side has a calculated item.
 						if (!(rowCalculated && columnCalculated) && (rowCalculated | columnCalculated))
 						{
 							FilterRule rule = PivotCache.GetLastMatchingItem(conditions);
-							if (this.IsLeaf(rowItem.pivotField) && this.IsLeaf(columnItem.pivotField))
+							if (this.IsLeaf(rowItem.Source) && this.IsLeaf(columnItem.Source))
 							{
 								object value;
 								if (DataFields[dataIndex].t)
@@ -4423,31 +4423,31 @@ namespace GrapeCity.Documents.Excel
 			{
 				for (int column = 0; column < ColumnItems.Count; column++)
 				{
-					SubtotalSettings rowItem = RowItems[row];
-					SubtotalSettings columnItem = ColumnItems[column];
-					if (rowItem.Type != SubtotalType.None && columnItem.Type != SubtotalType.None && !rowItem.IsEnabled && !columnItem.IsEnabled)
+					PivotFieldSettings rowItem = RowItems[row];
+					PivotFieldSettings columnItem = ColumnItems[column];
+					if (rowItem.SubtotalMode != SubtotalType.None && columnItem.SubtotalMode != SubtotalType.None && !rowItem.ShowAll && !columnItem.ShowAll)
 					{
 						SubtotalType subtotal = SubtotalType.Automatic;
-						if (rowItem.Type == columnItem.Type)
+						if (rowItem.SubtotalMode == columnItem.SubtotalMode)
 						{
-							subtotal = rowItem.Type;
+							subtotal = rowItem.SubtotalMode;
 						}
-						else if (rowItem.Type == SubtotalType.Automatic)
+						else if (rowItem.SubtotalMode == SubtotalType.Automatic)
 						{
-							subtotal = columnItem.Type;
+							subtotal = columnItem.SubtotalMode;
 						}
 						else
 						{
-							if (columnItem.Type != SubtotalType.Automatic)
+							if (columnItem.SubtotalMode != SubtotalType.Automatic)
 							{
 								continue;
 							}
-							subtotal = rowItem.Type;
+							subtotal = rowItem.SubtotalMode;
 						}
-						int dataIndex = columnItem.Position;
-						if (rowItem.Position >= 0)
+						int dataIndex = columnItem.AutoSortIndex;
+						if (rowItem.AutoSortIndex >= 0)
 						{
-							dataIndex = rowItem.Position;
+							dataIndex = rowItem.AutoSortIndex;
 						}
 						if (dataIndex < 0)
 						{
@@ -4459,9 +4459,9 @@ namespace GrapeCity.Documents.Excel
 							function = this.ToConsolidationFunction(subtotal);
 						}
 						System.Collections.Generic.List<int> records = new System.Collections.Generic.List<int>();
-						bool rowCalculated = this.CollectCalculatedItems(rowItem.pivotField, rowConditions);
-						bool columnCalculated = this.CollectCalculatedItems(columnItem.pivotField, columnConditions);
-						if (rowCalculated && columnCalculated && this.IsLeaf(rowItem.pivotField) && this.IsLeaf(columnItem.pivotField))
+						bool rowCalculated = this.CollectCalculatedItems(rowItem.Source, rowConditions);
+						bool columnCalculated = this.CollectCalculatedItems(columnItem.Source, columnConditions);
+						if (rowCalculated && columnCalculated && this.IsLeaf(rowItem.Source) && this.IsLeaf(columnItem.Source))
 						{
 							bool isRowFirst = PivotCache.IsAfter(rowConditions, columnConditions);
 							// The row conditions are extended with the column ones so that one
@@ -4495,29 +4495,29 @@ namespace GrapeCity.Documents.Excel
 				if (PivotCache.HasItemGroup(field.FieldIndex) || (PivotCache.Fields[field.FieldIndex].Range != null && PivotCache.Fields[field.FieldIndex].Range.ColumnOffset >= 0 && PivotCache.HasItemGroup(PivotCache.Fields[field.FieldIndex].Range.ColumnOffset)) || (otherAxisHasCalculated && level > 0))
 				{
 					CalcOperandSet cacheField = PivotCache.Fields[field.FieldIndex];
-					// PivotFieldItem：字段中的数据项； mdy：索引
+					// FilterItem：字段中的数据项； mdy：索引
 					PivotLayoutEngine.PageIndexFilter filter = new PivotLayoutEngine.PageIndexFilter();
 					filter.PageIndex = 0;
 					// The last entry of field.Items is not visited.
 					while (filter.PageIndex < field.Items.Count - 1)
 					{
-						PivotFieldItem item = field.Items[filter.PageIndex];
-						if (!item.t && this.model.Renderer.q(field.FieldIndex, filter.PageIndex))
+						FilterItem item = field.Items[filter.PageIndex];
+						if (!item.Hidden && this.model.Renderer.q(field.FieldIndex, filter.PageIndex))
 						{
 							PivotCellNode node = new PivotCellNode(tree)
 							{
 								mdz = field,
 								mdy = filter.PageIndex
 							};
-							if (this.IsCalculatedItem(field.FieldIndex, item.aa))
+							if (this.IsCalculatedItem(field.FieldIndex, item.Index))
 							{
-								if (this.IsInGroupRange(parent, field.FieldIndex, item.aa))
+								if (this.IsInGroupRange(parent, field.FieldIndex, item.Index))
 								{
 									PivotCellNode existing = parent.p.Cast<PivotCellNode>().ToList().Find(filter.MatchesPageIndex);
 									// An existing node at this index is replaced only when the
 									// cache field has a range with ColumnOffset ≥ 0 and the item
 									// passes IsItemVisible. Otherwise it is kept.
-									if (existing == null || (cacheField.Range != null && cacheField.Range.ColumnOffset >= 0 && PivotCache.IsItemVisible(field.FieldIndex, item.aa)))
+									if (existing == null || (cacheField.Range != null && cacheField.Range.ColumnOffset >= 0 && PivotCache.IsItemVisible(field.FieldIndex, item.Index)))
 									{
 										if (existing != null)
 										{
@@ -4525,7 +4525,7 @@ namespace GrapeCity.Documents.Excel
 										}
 										FilterRule rule = PivotCache.GetLastMatchingItem(new System.Collections.Generic.List<ConditionItem>()
 										{
-											new ConditionItem(field.FieldIndex, item.aa)
+											new ConditionItem(field.FieldIndex, item.Index)
 										});
 										System.Collections.Generic.List<int> records = new System.Collections.Generic.List<int>();
 										if (cacheField.Range == null || cacheField.Range.ColumnOffset < 0)
@@ -4552,7 +4552,7 @@ namespace GrapeCity.Documents.Excel
 									{
 										// Top-level plain nodes take every cache record holding
 										// the item; deeper ones keep o unset.
-										node.o = this.FindRecordsWithItem(field.FieldIndex, item.aa);
+										node.o = this.FindRecordsWithItem(field.FieldIndex, item.Index);
 									}
 									// The insert index is clamped to the current child count.
 									parent.p.Insert(filter.PageIndex > parent.p.Count ? parent.p.Count : filter.PageIndex, node);
@@ -4595,7 +4595,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						return false;
 					}
-					int sharedIndex = current.mdz.Items[current.mdy].aa;
+					int sharedIndex = current.mdz.Items[current.mdy].Index;
 					return sharedIndex >= 0 && sharedIndex < range.Items.Count && range.Positions[itemIndex] == sharedIndex;
 				}
 			}
@@ -4641,12 +4641,12 @@ namespace GrapeCity.Documents.Excel
 				return;
 			}
 			holder.Field = PivotFields[tree.c[nextLevel]];
-			System.Collections.Generic.List<PivotFieldItem> items = PivotFields[tree.c[nextLevel]].Items;
+			System.Collections.Generic.List<FilterItem> items = PivotFields[tree.c[nextLevel]].Items;
 			bool hasCalculated = false;
 			holder.Index = 0;
 			while (holder.Index < items.Count - 1)
 			{
-				if (this.IsCalculatedItem(holder.Field.FieldIndex, items[holder.Index].aa))
+				if (this.IsCalculatedItem(holder.Field.FieldIndex, items[holder.Index].Index))
 				{
 					hasCalculated = true;
 				}
@@ -4729,7 +4729,7 @@ namespace GrapeCity.Documents.Excel
 				return false;
 			}
 			int fieldIndex = node.mdz.FieldIndex;
-			int itemIndex = node.mdz.Items[node.mdy].aa;
+			int itemIndex = node.mdz.Items[node.mdy].Index;
 			if (this.IsCalculatedItem(fieldIndex, itemIndex))
 			{
 				items.Add(new ConditionItem(fieldIndex, itemIndex));
@@ -4763,7 +4763,7 @@ namespace GrapeCity.Documents.Excel
 		/// the axis isRowFirst selects, and combines them with function. The chosen item's node
 		/// must have a cf. The first stored error is returned as is.
 		/// </summary>
-		private object SumCalculatedSiblings(object value, ConditionItem condition, SubtotalSettings rowItem, SubtotalSettings columnItem, ConsolidationFunction function, bool isRowFirst)
+		private object SumCalculatedSiblings(object value, ConditionItem condition, PivotFieldSettings rowItem, PivotFieldSettings columnItem, ConsolidationFunction function, bool isRowFirst)
 		{
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			if (value != null)
@@ -4773,24 +4773,24 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.IList<PivotCellNode> siblings;
 			if (isRowFirst)
 			{
-				siblings = rowItem.pivotField.cf.p;
+				siblings = rowItem.Source.cf.p;
 			}
 			else
 			{
-				siblings = columnItem.pivotField.cf.p;
+				siblings = columnItem.Source.cf.p;
 			}
 			foreach (PivotCellNode sibling in siblings)
 			{
-				if (sibling.mdz.FieldIndex == condition.a && sibling.mdz.Items[sibling.mdy].aa == condition.b)
+				if (sibling.mdz.FieldIndex == condition.a && sibling.mdz.Items[sibling.mdy].Index == condition.b)
 				{
 					foreach (CalculatedValue calculated in this.calculatedValues)
 					{
 						object calculatedValue = null;
-						if (isRowFirst && calculated.a(sibling, columnItem.pivotField))
+						if (isRowFirst && calculated.a(sibling, columnItem.Source))
 						{
 							calculatedValue = calculated.f;
 						}
-						if (!isRowFirst && calculated.a(rowItem.pivotField, sibling))
+						if (!isRowFirst && calculated.a(rowItem.Source, sibling))
 						{
 							calculatedValue = calculated.f;
 						}
@@ -4891,9 +4891,9 @@ namespace GrapeCity.Documents.Excel
 		{
 			public System.Collections.Generic.KeyValuePair<int, int> EntryItem;
 
-			internal bool MatchesEntryIndex(PivotFieldItem item)
+			internal bool MatchesEntryIndex(FilterItem item)
 			{
-				return item.aa == this.EntryItem.Value;
+				return item.Index == this.EntryItem.Value;
 			}
 		}
 

@@ -854,73 +854,73 @@ namespace GrapeCity.Documents.Excel
             {
                 if (dataPoint.IsNumber)
                 {
-                    info.Aggregate = AggregateType.Sum;
+                    info.Aggregate = PivotSummaryFunction.Sum;
                     break;
                 }
 
                 if (dataPoint.IsLast)
                 {
-                    info.Aggregate = AggregateType.CountA;
+                    info.Aggregate = PivotSummaryFunction.CountA;
                     break;
                 }
 
                 if (dataPoint.IsInverted)
                 {
-                    info.Aggregate = AggregateType.Avg;
+                    info.Aggregate = PivotSummaryFunction.Avg;
                     break;
                 }
 
                 if (dataPoint.IsBetween)
                 {
-                    info.Aggregate = AggregateType.Max;
+                    info.Aggregate = PivotSummaryFunction.Max;
                     break;
                 }
 
                 if (dataPoint.IsGreater)
                 {
-                    info.Aggregate = AggregateType.Min;
+                    info.Aggregate = PivotSummaryFunction.Min;
                     break;
                 }
 
                 if (dataPoint.IsLess)
                 {
-                    info.Aggregate = AggregateType.Product;
+                    info.Aggregate = PivotSummaryFunction.Product;
                     break;
                 }
 
                 if (dataPoint.IsFirst)
                 {
-                    info.Aggregate = AggregateType.Count;
+                    info.Aggregate = PivotSummaryFunction.Count;
                     break;
                 }
 
                 if (dataPoint.IsText)
                 {
-                    info.Aggregate = AggregateType.StdDev;
+                    info.Aggregate = PivotSummaryFunction.StdDev;
                     break;
                 }
 
                 if (dataPoint.IsError)
                 {
-                    info.Aggregate = AggregateType.StdDevP;
+                    info.Aggregate = PivotSummaryFunction.StdDevP;
                     break;
                 }
 
                 if (dataPoint.IsEmpty)
                 {
-                    info.Aggregate = AggregateType.Var;
+                    info.Aggregate = PivotSummaryFunction.Var;
                     break;
                 }
 
                 if (dataPoint.IsDate)
                 {
-                    info.Aggregate = AggregateType.VarP;
+                    info.Aggregate = PivotSummaryFunction.VarP;
                     break;
                 }
 
                 if (dataPoint.IsEqual)
                 {
-                    info.Aggregate = AggregateType.Default;
+                    info.Aggregate = PivotSummaryFunction.Default;
                     break;
                 }
             }
@@ -987,11 +987,11 @@ namespace GrapeCity.Documents.Excel
             public RuleItem TotalField;
             public bool IsCustomTotal;
 
-            public AggregateType Aggregate = AggregateType.Index;
+            public PivotSummaryFunction Aggregate = PivotSummaryFunction.Index;
 
             public bool HasAggregate()
             {
-                return Aggregate != AggregateType.Index;
+                return Aggregate != PivotSummaryFunction.Index;
             }
         }
 
@@ -999,11 +999,11 @@ namespace GrapeCity.Documents.Excel
         /// Every rule item must match the header. A null pivotField never matches, a grand total
         /// needs Function Grand, and a set aggregate needs the same Function.
         /// </summary>
-        private bool MatchesHeader(SubtotalSettings ds, AggregateInfo info)
+        private bool MatchesHeader(PivotFieldSettings ds, AggregateInfo info)
         {
-            if (ds.pivotField == null) return false;
-            if (info.IsGrandTotal && ds.Function != AggregateType.Grand) return false;
-            if (info.HasAggregate() && ds.Function != info.Aggregate) return false;
+            if (ds.Source == null) return false;
+            if (info.IsGrandTotal && ds.SortMode != PivotSummaryFunction.Grand) return false;
+            if (info.HasAggregate() && ds.SortMode != info.Aggregate) return false;
             foreach (var dp in info.Fields)
             {
                 if (!MatchesItem(ds, dp, info)) return false;
@@ -1011,11 +1011,11 @@ namespace GrapeCity.Documents.Excel
             return true;
         }
 
-        private bool MatchesItem(SubtotalSettings ds, RuleItem dp, AggregateInfo info)
+        private bool MatchesItem(PivotFieldSettings ds, RuleItem dp, AggregateInfo info)
         {
             var fieldId = dp.Index;
             var isDataField = fieldId == -2;
-            var itemInfo = ds.pivotField;
+            var itemInfo = ds.Source;
 
             var hasMatch = false;
             // For the row total field when not expanded, only the header's own pivotField is
@@ -1073,9 +1073,9 @@ namespace GrapeCity.Documents.Excel
 
             // With no aggregate, grand total or axis total requested, a header whose own field is
             // this item's field and whose Function is 0 is rejected.
-            if (!info.HasAggregate() && !info.IsGrandTotal && !info.IsAxisTotal && ds.pivotField != null && ds.pivotField.mdz != null &&
-                ds.pivotField.mdz.bx == fieldId &&
-                ds.Function == 0)
+            if (!info.HasAggregate() && !info.IsGrandTotal && !info.IsAxisTotal && ds.Source != null && ds.Source.mdz != null &&
+                ds.Source.mdz.bx == fieldId &&
+                ds.SortMode == 0)
             {
                 return false;
             }
@@ -1083,10 +1083,10 @@ namespace GrapeCity.Documents.Excel
             // The same header shape is also rejected when an axis total is requested without an
             // aggregate. A grand total alone accepts it.
             return !info.IsAxisTotal || info.HasAggregate() ||
-                   (ds.pivotField == null ||
-                    ds.pivotField.mdz == null ||
-                    ds.pivotField.mdz.bx != fieldId ||
-                    ds.Function != 0);
+                   (ds.Source == null ||
+                    ds.Source.mdz == null ||
+                    ds.Source.mdz.bx != fieldId ||
+                    ds.SortMode != 0);
         }
     }
 }

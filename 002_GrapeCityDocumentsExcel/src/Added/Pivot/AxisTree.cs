@@ -64,14 +64,14 @@ namespace GrapeCity.Documents.Excel
         /// The field's flags by the attributes the package reader sets them from: outline
         /// (UseTabularLayout), compact (IsCompact), subtotalTop (IsIncluded).
         /// </summary>
-        public List<SubtotalSettings> a()
+        public List<PivotFieldSettings> a()
         {
-            List<SubtotalSettings> lines = new List<SubtotalSettings>();
+            List<PivotFieldSettings> lines = new List<PivotFieldSettings>();
             if (this.e == null || this.e.p.Count == 0)
             {
-                SubtotalSettings line = new SubtotalSettings(this.e);
-                line.Function = AggregateType.Data;
-                line.index = 0;
+                PivotFieldSettings line = new PivotFieldSettings(this.e);
+                line.SortMode = PivotSummaryFunction.Data;
+                line.Position = 0;
                 lines.Add(line);
                 return lines;
             }
@@ -83,18 +83,18 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (int dataIndex in this.DataFieldsBelow(-1))
                 {
-                    SubtotalSettings line = new SubtotalSettings(this.e);
-                    line.Function = AggregateType.Grand;
-                    line.index = 0;
-                    line.Position = dataIndex;
-                    line.itemIndexes.Add(0);
+                    PivotFieldSettings line = new PivotFieldSettings(this.e);
+                    line.SortMode = PivotSummaryFunction.Grand;
+                    line.Position = 0;
+                    line.AutoSortIndex = dataIndex;
+                    line.SubtotalIndexes.Add(0);
                     lines.Add(line);
                 }
             }
             return lines;
         }
 
-        private void AddLines(PivotCellNode node, int depth, List<int> path, List<int> previous, List<SubtotalSettings> lines)
+        private void AddLines(PivotCellNode node, int depth, List<int> path, List<int> previous, List<PivotFieldSettings> lines)
         {
             foreach (PivotCellNode child in node.p)
             {
@@ -115,67 +115,67 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private SubtotalSettings ItemLine(PivotCellNode node, int depth, List<int> path, List<int> previous)
+        private PivotFieldSettings ItemLine(PivotCellNode node, int depth, List<int> path, List<int> previous)
         {
             int start = 0;
             while (start < depth && start < previous.Count && previous[start] == path[start])
             {
                 start++;
             }
-            SubtotalSettings line = new SubtotalSettings(node);
-            line.Function = AggregateType.Index;
-            line.index = start;
-            line.Position = this.DataFieldOf(node);
+            PivotFieldSettings line = new PivotFieldSettings(node);
+            line.SortMode = PivotSummaryFunction.Index;
+            line.Position = start;
+            line.AutoSortIndex = this.DataFieldOf(node);
             for (int level = start; level <= depth; level++)
             {
-                line.itemIndexes.Add(path[level]);
+                line.SubtotalIndexes.Add(path[level]);
             }
             previous.Clear();
             previous.AddRange(path);
             return line;
         }
 
-        private void AddSubtotals(PivotCellNode node, int depth, PivotField field, List<SubtotalSettings> lines)
+        private void AddSubtotals(PivotCellNode node, int depth, PivotField field, List<PivotFieldSettings> lines)
         {
             SubtotalType subtotals = field.Subtotals;
             if (subtotals == SubtotalType.None)
             {
                 return;
             }
-            List<AggregateType> functions = new List<AggregateType>();
+            List<PivotSummaryFunction> functions = new List<PivotSummaryFunction>();
             if (subtotals.HasFlag(SubtotalType.Automatic))
             {
-                functions.Add(AggregateType.Total);
+                functions.Add(PivotSummaryFunction.Default);
             }
             else
             {
-                AddIf(functions, subtotals, SubtotalType.Sum, AggregateType.Sum);
-                AddIf(functions, subtotals, SubtotalType.Count, AggregateType.CountA);
-                AddIf(functions, subtotals, SubtotalType.Average, AggregateType.Avg);
-                AddIf(functions, subtotals, SubtotalType.Max, AggregateType.Max);
-                AddIf(functions, subtotals, SubtotalType.Min, AggregateType.Min);
-                AddIf(functions, subtotals, SubtotalType.Product, AggregateType.Product);
-                AddIf(functions, subtotals, SubtotalType.CountNums, AggregateType.Count);
-                AddIf(functions, subtotals, SubtotalType.StdDev, AggregateType.StdDev);
-                AddIf(functions, subtotals, SubtotalType.StdDevP, AggregateType.StdDevP);
-                AddIf(functions, subtotals, SubtotalType.Var, AggregateType.Var);
-                AddIf(functions, subtotals, SubtotalType.VarP, AggregateType.VarP);
+                AddIf(functions, subtotals, SubtotalType.Sum, PivotSummaryFunction.Sum);
+                AddIf(functions, subtotals, SubtotalType.Count, PivotSummaryFunction.CountA);
+                AddIf(functions, subtotals, SubtotalType.Average, PivotSummaryFunction.Avg);
+                AddIf(functions, subtotals, SubtotalType.Max, PivotSummaryFunction.Max);
+                AddIf(functions, subtotals, SubtotalType.Min, PivotSummaryFunction.Min);
+                AddIf(functions, subtotals, SubtotalType.Product, PivotSummaryFunction.Product);
+                AddIf(functions, subtotals, SubtotalType.CountNums, PivotSummaryFunction.Count);
+                AddIf(functions, subtotals, SubtotalType.StdDev, PivotSummaryFunction.StdDev);
+                AddIf(functions, subtotals, SubtotalType.StdDevP, PivotSummaryFunction.StdDevP);
+                AddIf(functions, subtotals, SubtotalType.Var, PivotSummaryFunction.Var);
+                AddIf(functions, subtotals, SubtotalType.VarP, PivotSummaryFunction.VarP);
             }
-            foreach (AggregateType function in functions)
+            foreach (PivotSummaryFunction function in functions)
             {
                 foreach (int dataIndex in this.DataFieldsBelow(depth))
                 {
-                    SubtotalSettings line = new SubtotalSettings(node);
-                    line.Function = function;
-                    line.index = depth;
-                    line.Position = dataIndex;
-                    line.itemIndexes.Add(node.mdy);
+                    PivotFieldSettings line = new PivotFieldSettings(node);
+                    line.SortMode = function;
+                    line.Position = depth;
+                    line.AutoSortIndex = dataIndex;
+                    line.SubtotalIndexes.Add(node.mdy);
                     lines.Add(line);
                 }
             }
         }
 
-        private static void AddIf(List<AggregateType> functions, SubtotalType subtotals, SubtotalType flag, AggregateType function)
+        private static void AddIf(List<PivotSummaryFunction> functions, SubtotalType subtotals, SubtotalType flag, PivotSummaryFunction function)
         {
             if ((subtotals & flag) == flag)
             {
