@@ -1419,9 +1419,9 @@ namespace GrapeCity.Documents.Excel
 
 		private bool HidesGroupItems(CalcOperandSet cacheField)
 		{
-			if (cacheField.Entries.Count == 0 && table.SheetBinding != null && table.SheetBinding.bp != null)
+			if (cacheField.Entries.Count == 0 && table.SheetBinding != null && table.SheetBinding.Sheet != null)
 			{
-				WorkbookModel workbook = table.SheetBinding.bp.Workbook as WorkbookModel;
+				WorkbookModel workbook = table.SheetBinding.Sheet.Workbook as WorkbookModel;
 				if (workbook != null && workbook.pm)
 				{
 					CalcRangeInfo range = cacheField.Range;

@@ -1336,17 +1336,17 @@ namespace GrapeCity.Documents.Excel
                 Model.Formula = value;
                 // The formula is evaluated into the cache, so the cache is refreshed after every
                 // set.
-                Model.Table.SheetBinding.RefreshCache(Model.Table.cache);
+                Model.Table.SheetBinding.RefreshTablesOf(Model.Table.cache);
             }
         }
         public void ClearLabelFilter()
         {
-            Model.Table.Renderer.ClearLabelFilters(Model.FieldIndex);
+            Model.Table.Renderer.t(Model.FieldIndex);
             Model.Table.Refresh();
         }
         public void ClearValueFilter()
         {
-            Model.Table.Renderer.ClearValueFilters(Model.FieldIndex);
+            Model.Table.Renderer.u(Model.FieldIndex);
             Model.Table.Refresh();
         }
 
@@ -1358,7 +1358,7 @@ namespace GrapeCity.Documents.Excel
                 // wrapper on each lookup, so each lookup builds it again.
                 if (_pivotFilters == null)
                 {
-                    _pivotFilters = new PivotFilterCollection(Model.Table.Renderer.GetFilters(Model.FieldIndex), Model.Table);
+                    _pivotFilters = new PivotFilterCollection(Model.Table.Renderer.v(Model.FieldIndex), Model.Table);
                 }
 
                 return _pivotFilters;

@@ -3217,7 +3217,7 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reorders nodes by the value of the group's data field over each node's records, limited
 		/// to sortRecords. Errors count as double.MinValue, so they take the lowest place. The list
-		/// is copied before being cleared because it is refilled in place from the ranges group.z.c
+		/// is copied before being cleared because it is refilled in place from the ranges group.z.ApplyToRange
 		/// returns.
 		/// </summary>
 		private void SortNodes(System.Collections.Generic.IList<PivotCellNode> nodes, PivotGroup group)
@@ -3246,10 +3246,10 @@ namespace GrapeCity.Documents.Excel
 			ValueGrouper grouper = new ValueGrouper(model, values);
 			IndexRange range = default(IndexRange);
 			range.Set(0, nodes.Count);
-			System.Collections.Generic.IEnumerable<IndexRange> ranges = group.z.c(grouper, range);
+			System.Collections.Generic.IEnumerable<IndexSpan> ranges = group.z.ApplyToRange(grouper, new IndexSpan(range.Start, range.End));
 			System.Collections.Generic.List<PivotCellNode> original = new System.Collections.Generic.List<PivotCellNode>(nodes);
 			nodes.Clear();
-			foreach (IndexRange part in ranges)
+			foreach (IndexSpan part in ranges)
 			{
 				for (int index = part.Start; index < part.End; index++)
 				{
