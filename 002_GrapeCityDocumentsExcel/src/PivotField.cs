@@ -1625,7 +1625,7 @@ namespace GrapeCity.Documents.Excel
 							// field, at position 0.
 							if (headers[i].AutoSortIndex == -1 && ItemPosition == 0 || headers[i].AutoSortIndex == ItemPosition)
 							{
-								ranges.o(new CellRange(Table.DataBounds.g, Table.DataBounds.h + i, Table.DataBounds.i, 1));
+								ranges.o(new CellRange5(Table.DataBounds.Row, Table.DataBounds.Column + i, Table.DataBounds.RowCount, 1));
 							}
 						}
 					}
@@ -1636,7 +1636,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (headers[i].AutoSortIndex == -1 && ItemPosition == 0 || headers[i].AutoSortIndex == ItemPosition)
 							{
-								ranges.o(new CellRange(Table.DataBounds.g + i, Table.DataBounds.h, 1, Table.DataBounds.j));
+								ranges.o(new CellRange5(Table.DataBounds.Row + i, Table.DataBounds.Column, 1, Table.DataBounds.ColumnCount));
 							}
 						}
 					}
@@ -1656,18 +1656,18 @@ namespace GrapeCity.Documents.Excel
 					// only headers whose index span covers this field's level do.
 					if (showAll || (header.Position <= level && header.Position + header.SubtotalIndexes.Count > level))
 					{
-						ranges.o(new CellRange(firstRow + i, column, 1, 1));
+						ranges.o(new CellRange5(firstRow + i, column, 1, 1));
 					}
 				}
 			}
 			else if (Axis == AxisType2.AxisCol)
 			{
-				CellRange columnRange = new CellRange(Table.TopRow + 1 + position, Table.LeftCol + Table.ColLabelHeight, 1, Table.DataBounds.j);
+				CellRange5 columnRange = new CellRange5(Table.TopRow + 1 + position, Table.LeftCol + Table.ColLabelHeight, 1, Table.DataBounds.ColumnCount);
 				ranges.o(columnRange);
 			}
 			else if (Axis == AxisType2.AxisPage)
 			{
-				CellRange pageRange = new CellRange(Table.AllRanges[0].g + position, Table.AllRanges[0].h + 1, 1, 1);
+				CellRange5 pageRange = new CellRange5(Table.AllRanges[0].Row + position, Table.AllRanges[0].Column + 1, 1, 1);
 				ranges.o(pageRange);
 			}
 			return ranges;

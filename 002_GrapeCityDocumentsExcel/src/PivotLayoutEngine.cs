@@ -382,19 +382,19 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RefreshDisplayRange()
 		{
-			CellRange dataBounds;
+			CellRange5 dataBounds;
 			if (!model.colRange.s)
 			{
-				CellRange sourceBounds = model.colRange;
-				model.Host.ClearRange(sourceBounds.g, sourceBounds.h, sourceBounds.i, sourceBounds.j, true);
-				model.Host.SetPrintRanges(new System.Collections.Generic.List<CellRange>() { sourceBounds });
-				model.Host.NotifyRanges(new System.Collections.Generic.List<CellRange>() { sourceBounds });
+				CellRange5 sourceBounds = model.colRange;
+				model.Host.ClearRange(sourceBounds.Row, sourceBounds.Column, sourceBounds.RowCount, sourceBounds.ColumnCount, true);
+				model.Host.SetPrintRanges(new System.Collections.Generic.List<CellRange5>() { sourceBounds });
+				model.Host.NotifyRanges(new System.Collections.Generic.List<CellRange5>() { sourceBounds });
 			}
 			dataBounds = model.rowRange;
-			model.Host.ClearRange(dataBounds.g, dataBounds.h, dataBounds.i, dataBounds.j, true);
-			model.Host.SetPrintRanges(new System.Collections.Generic.List<CellRange>() { dataBounds });
-			model.Host.NotifyRanges(new System.Collections.Generic.List<CellRange>() { dataBounds });
-			model.Host.Merge(new CellRange[] { new CellRange(dataBounds.g, dataBounds.h, dataBounds.i, dataBounds.j) });
+			model.Host.ClearRange(dataBounds.Row, dataBounds.Column, dataBounds.RowCount, dataBounds.ColumnCount, true);
+			model.Host.SetPrintRanges(new System.Collections.Generic.List<CellRange5>() { dataBounds });
+			model.Host.NotifyRanges(new System.Collections.Generic.List<CellRange5>() { dataBounds });
+			model.Host.Merge(new CellRange5[] { new CellRange5(dataBounds.Row, dataBounds.Column, dataBounds.RowCount, dataBounds.ColumnCount) });
 			model.ClearCachedBounds();
 		}
 
@@ -481,7 +481,7 @@ namespace GrapeCity.Documents.Excel
 					CellStyle ruleStyle = styles.apy(rule.c);
 					if (ruleStyle != null)
 					{
-						System.Collections.Generic.List<CellRange> ranges = rangeBuilder.BuildRanges(rule.mkx);
+						System.Collections.Generic.List<CellRange5> ranges = rangeBuilder.BuildRanges(rule.mkx);
 						if (ranges != null && ranges.Count != 0)
 						{
 							CellStyle style = MergeStyles(ruleStyle, baseStyle);
@@ -803,7 +803,7 @@ namespace GrapeCity.Documents.Excel
 							int span = endRow - row;
 							if (span > 1)
 							{
-								model.Host.ClearFormats(new CellRange(startRow + row, column, span, 1));
+								model.Host.ClearFormats(new CellRange5(startRow + row, column, span, 1));
 							}
 						}
 					}
@@ -815,7 +815,7 @@ namespace GrapeCity.Documents.Excel
 					model.Host.SetText(startRow + row, startColumn, GetGrandTotalText(RowItems[row].AutoSortIndex), true, false);
 					if (model.ShowPageField && mergeLabels)
 					{
-						model.Host.ClearFormats(new CellRange(startRow + row, startColumn, 1, this.OriginColumn + ColumnLabelDepth - startColumn));
+						model.Host.ClearFormats(new CellRange5(startRow + row, startColumn, 1, this.OriginColumn + ColumnLabelDepth - startColumn));
 					}
 				}
 				else if (RowItems[row].SortMode == PivotSummaryFunction.Default)
@@ -871,7 +871,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					if (model.ShowPageField && mergeLabels)
 					{
-						model.Host.ClearFormats(new CellRange(startRow + row, column, 1, this.OriginColumn + ColumnLabelDepth - column));
+						model.Host.ClearFormats(new CellRange5(startRow + row, column, 1, this.OriginColumn + ColumnLabelDepth - column));
 					}
 				}
 				else if (RowItems[row].SortMode == PivotSummaryFunction.Blank)
@@ -879,7 +879,7 @@ namespace GrapeCity.Documents.Excel
 					// 此行全部单元格区域，与左边合并
 					if (model.ShowPageField && mergeLabels)
 					{
-						model.Host.ClearFormats(new CellRange(startRow + row, startColumn, 1, ColumnLabelDepth));
+						model.Host.ClearFormats(new CellRange5(startRow + row, startColumn, 1, ColumnLabelDepth));
 					}
 				}
 				else if (RowItems[row].SortMode != PivotSummaryFunction.Data)
@@ -921,9 +921,9 @@ namespace GrapeCity.Documents.Excel
 		{
 			int rowIndex = row;
 			// Turns sheet coordinates into offsets into RowItems and ColumnItems.
-			row = rowIndex - model.DataBounds.g;
+			row = rowIndex - model.DataBounds.Row;
 			int columnIndex = column;
-			column = columnIndex - model.DataBounds.h;
+			column = columnIndex - model.DataBounds.Column;
 			// 使用的是源数据中的列名（pv.SourcedData/TableRange2）
 			string dataName = null;
 			string separator = ",";
@@ -935,10 +935,10 @@ namespace GrapeCity.Documents.Excel
 			}
 			CellResult reference = new CellResult
 			{
-				m = model.DataRange.g,
-				n = model.DataRange.h,
-				o = model.DataRange.g,
-				p = model.DataRange.h,
+				m = model.DataRange.Row,
+				n = model.DataRange.Column,
+				o = model.DataRange.Row,
+				p = model.DataRange.Column,
 				x = false
 			};
 			string address = reference.g(0, 0, omitSheetName ? null : Sheet.Name);
@@ -1202,7 +1202,7 @@ namespace GrapeCity.Documents.Excel
 			Sheet.SetObject(row, column, value, false);
 			if (style != null)
 			{
-				((CalcEngine)Sheet.Tables).anv(new CellRange(row, column, 1, 1), style);
+				((CalcEngine)Sheet.Tables).anv(new CellRange5(row, column, 1, 1), style);
 			}
 		}
 
@@ -1403,7 +1403,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (spanCounts[level] > 1)
 							{
-								model.Host.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
+								model.Host.ClearFormats(new CellRange5(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
 							}
 							spanCounts[level] = 1;
 						}
@@ -1418,7 +1418,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						if (spanCounts[level] > 1)
 						{
-							model.Host.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
+							model.Host.ClearFormats(new CellRange5(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
 							spanCounts[level] = 0;
 							if (ColumnItems[column].SortMode == PivotSummaryFunction.Index)
 							{
@@ -1430,11 +1430,11 @@ namespace GrapeCity.Documents.Excel
 					// from their depth down.
 					if (ColumnItems[column].SortMode == PivotSummaryFunction.Grand && ColumnFieldIndexes.Count > 1)
 					{
-						model.Host.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count, 1));
+						model.Host.ClearFormats(new CellRange5(row, startColumn + column, ColumnFieldIndexes.Count, 1));
 					}
 					else if (ColumnItems[column].SortMode == PivotSummaryFunction.Default && ColumnFieldIndexes.Count - ColumnItems[column].Position > 1)
 					{
-						model.Host.ClearFormats(new CellRange(row, startColumn + column, ColumnFieldIndexes.Count - ColumnItems[column].Position, 1));
+						model.Host.ClearFormats(new CellRange5(row, startColumn + column, ColumnFieldIndexes.Count - ColumnItems[column].Position, 1));
 					}
 					else if (column == ColumnItems.Count - 1)
 					{
@@ -1444,7 +1444,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (spanCounts[level] > 1)
 							{
-								model.Host.ClearFormats(new CellRange(row - depth + level, startColumn + column - spanCounts[level] + 1, 1, spanCounts[level]));
+								model.Host.ClearFormats(new CellRange5(row - depth + level, startColumn + column - spanCounts[level] + 1, 1, spanCounts[level]));
 							}
 						}
 					}
@@ -1899,7 +1899,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.o, RowItems[row].Items);
 			result[1] = AggregateDataField(dataField, records);
-			CellRange range = CalcHelper.e(dataField.o, row, column, 1, parent.p.Count, AxisDirection.Column);
+			CellRange5 range = CalcHelper.e(dataField.o, row, column, 1, parent.p.Count, AxisDirection.Column);
 			valueCache.b(range, result[1]);
 			return result;
 		}
@@ -1929,7 +1929,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			System.Collections.Generic.IList<int> records = this.IntersectRecords(parent.o, ColumnItems[column].Items);
 			result[1] = AggregateDataField(dataField, records);
-			CellRange range = CalcHelper.e(dataField.o, row, column, parent.p.Count, 1, AxisDirection.Column);
+			CellRange5 range = CalcHelper.e(dataField.o, row, column, parent.p.Count, 1, AxisDirection.Column);
 			valueCache.b(range, result[1]);
 			return result;
 		}
@@ -2146,7 +2146,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				baseItem = this.FindBaseItem(items, baseField, baseItemIndex, index);
 			}
-			CellRange range = CalcHelper.e(dataField.o, position.a, position.b, RowItems.Count, ColumnItems.Count, direction);
+			CellRange5 range = CalcHelper.e(dataField.o, position.a, position.b, RowItems.Count, ColumnItems.Count, direction);
 			valueCache.b(range, baseItem);
 			return baseItem;
 		}
@@ -2481,7 +2481,7 @@ namespace GrapeCity.Documents.Excel
 		/// row or column matches. With one matching row, every matching column is used; with
 		/// several rows, only the first matching column is.
 		/// </summary>
-		internal System.Collections.Generic.List<CellRange> GetRangesForItems(System.Collections.Generic.Dictionary<int, int> items, string dataFieldName)
+		internal System.Collections.Generic.List<CellRange5> GetRangesForItems(System.Collections.Generic.Dictionary<int, int> items, string dataFieldName)
 		{
 			if (RowAxis == null || ColumnAxis == null)
 			{
@@ -2504,7 +2504,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				return null;
 			}
-			System.Collections.Generic.List<CellRange> ranges = new System.Collections.Generic.List<CellRange>();
+			System.Collections.Generic.List<CellRange5> ranges = new System.Collections.Generic.List<CellRange5>();
 			if (rows.Count == 1)
 			{
 				if (columns.Count == 1)
@@ -2654,10 +2654,10 @@ namespace GrapeCity.Documents.Excel
 		/// -1 stands for the last item. Example: with 10 row items, row -1 gives the DataArea row +
 		/// 9.
 		/// </summary>
-		private CellRange GetDataCell(int row, int column)
+		private CellRange5 GetDataCell(int row, int column)
 		{
-			int cellRow = model.DataBounds.g;
-			int cellColumn = model.DataBounds.h;
+			int cellRow = model.DataBounds.Row;
+			int cellColumn = model.DataBounds.Column;
 			if (row == -1)
 			{
 				cellRow += this.RowItems.Count - 1;
@@ -2674,7 +2674,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				cellColumn += column;
 			}
-			return new CellRange(cellRow, cellColumn, 1, 1);
+			return new CellRange5(cellRow, cellColumn, 1, 1);
 		}
 
 		#endregion
@@ -3267,7 +3267,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void NotifySubscribers()
 		{
-			System.Collections.Generic.List<CellRange> ranges = new System.Collections.Generic.List<CellRange>();
+			System.Collections.Generic.List<CellRange5> ranges = new System.Collections.Generic.List<CellRange5>();
 			ranges.Add(model.DataBounds);
 			foreach (PivotNotifier subscriber in model.LayoutBlocks)
 			{
@@ -3839,7 +3839,7 @@ namespace GrapeCity.Documents.Excel
 		/// Maps rule options to data cell ranges. Returns null when options is null or not both
 		/// IsEnabled and IsStrict.
 		/// </summary>
-		internal System.Collections.Generic.List<CellRange> GetCellRanges(RuleOptions options)
+		internal System.Collections.Generic.List<CellRange5> GetCellRanges(RuleOptions options)
 		{
 			if (options == null || this.IsSelectionIgnored(options))
 			{
@@ -3871,11 +3871,11 @@ namespace GrapeCity.Documents.Excel
 		/// One span per selected column, covering each selected row, or every data row when no row
 		/// is listed. CellRange3 combines the spans before they are returned.
 		/// </summary>
-		private System.Collections.Generic.IEnumerable<CellRange> BuildRanges(System.Collections.Generic.List<int> rows, System.Collections.Generic.List<int> columns)
+		private System.Collections.Generic.IEnumerable<CellRange5> BuildRanges(System.Collections.Generic.List<int> rows, System.Collections.Generic.List<int> columns)
 		{
 			// 重叠的区域合并
-			int startRow = model.DataBounds.g;
-			int startColumn = model.DataBounds.h;
+			int startRow = model.DataBounds.Row;
+			int startColumn = model.DataBounds.Column;
 			CellRange3 ranges = new CellRange3();
 			foreach (int column in columns)
 			{
@@ -4031,21 +4031,21 @@ namespace GrapeCity.Documents.Excel
 		/// Collects the items of the rows and columns a range covers. Returns null unless dataArea
 		/// still equals range after dataArea.e(range).
 		/// </summary>
-		internal RuleOptions GetSelectionFromRange(CellRange range)
+		internal RuleOptions GetSelectionFromRange(CellRange5 range)
 		{
 			RuleOptions options = new RuleOptions();
-			CellRange dataArea =
-				new CellRange(model.DataBounds.g, model.DataBounds.h, model.DataBounds.i, model.DataBounds.j);
+			CellRange5 dataArea =
+				new CellRange5(model.DataBounds.Row, model.DataBounds.Column, model.DataBounds.RowCount, model.DataBounds.ColumnCount);
 			dataArea.e(range);
 			if (!dataArea.Equals(range))
 			{
 				return null;
 			}
 			System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> selection = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>();
-			int columnOffset = (range.h - model.DataBounds.h);
-			int rowOffset = (range.g - model.DataBounds.g);
-			this.CollectSelection(rowOffset, range.i, selection, this.RowItems);
-			this.CollectSelection(columnOffset, range.j, selection, this.ColumnItems);
+			int columnOffset = (range.Column - model.DataBounds.Column);
+			int rowOffset = (range.Row - model.DataBounds.Row);
+			this.CollectSelection(rowOffset, range.RowCount, selection, this.RowItems);
+			this.CollectSelection(columnOffset, range.ColumnCount, selection, this.ColumnItems);
 			System.Collections.Generic.List<int> completeFields = new System.Collections.Generic.List<int>();
 			foreach (System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.List<int>> entry in selection)
 			{

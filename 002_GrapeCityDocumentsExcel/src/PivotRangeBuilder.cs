@@ -22,9 +22,9 @@ namespace GrapeCity.Documents.Excel
         /// Returns an empty list for null options. A non-null result from GetAnchorRanges, even an
         /// empty one, ends the work here, so item matching never runs for anchored rules.
         /// </summary>
-        public List<CellRange> BuildRanges(RuleOptions options)
+        public List<CellRange5> BuildRanges(RuleOptions options)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             if (options == null) return range;
 
             var buttonRange = GetAnchorRanges(options);
@@ -95,15 +95,15 @@ namespace GrapeCity.Documents.Excel
                     // Each page field takes a three-column stride, and the +1 selects the column
                     // right of where GetButtonRanges places that field's button: for filterCol 2
                     // the column is rf.h + 7.
-                    rowFieldItemIndex.Add(rf.g + filterRow);
-                    colFieldItemIndex.Add(rf.h + filterCol * 3 + 1);
+                    rowFieldItemIndex.Add(rf.Row + filterRow);
+                    colFieldItemIndex.Add(rf.Column + filterCol * 3 + 1);
                 }
             }
         }
 
-        private List<CellRange> BuildItemRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData)
+        private List<CellRange5> BuildItemRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
 
             // The option checks below run in this order so that a rule both negated and top never
             // falls into the plain negated or plain top branch.
@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     foreach (var colIndex in colFieldItemIndex)
                     {
-                        range.Add(new CellRange(rowIndex, colIndex, 1, 1));
+                        range.Add(new CellRange5(rowIndex, colIndex, 1, 1));
                     }
                 }
                 return range;
@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         private void AddLabelRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData,
-            List<CellRange> range, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset)
+            List<CellRange5> range, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset)
         {
             // Row labels win when the operator names the row axis or row items exist. Column
             // labels are used only otherwise, never both.
@@ -200,7 +200,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void AddDataRanges(HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData,
             int dataStartRow, int rowAreaRowOffset, int dataStartCol, int colAreaColumnOffset,
-            List<CellRange> range)
+            List<CellRange5> range)
         {
             if (rowFieldItemIndex.Count == 0 && colFieldItemIndex.Count == 0) return;
 
@@ -225,7 +225,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     var row = dataStartRow + rowAreaRowOffset + rowIndex;
                     var col = dataStartCol + colAreaColumnOffset + colIndex;
-                    range.Add(new CellRange(row, col, 1, 1));
+                    range.Add(new CellRange5(row, col, 1, 1));
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private IEnumerable<int> GetRowIndexes()
         {
-            var range = _pt.CachedDataBounds.i - _pt.CachedRowLabelBounds.i;
+            var range = _pt.CachedDataBounds.RowCount - _pt.CachedRowLabelBounds.RowCount;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
@@ -245,13 +245,13 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private IEnumerable<int> GetAllRowIndexes()
         {
-            var range = _pt.CachedDataBounds.i;
+            var range = _pt.CachedDataBounds.RowCount;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
         private IEnumerable<int> GetColumnIndexes()
         {
-            var range = _pt.CachedDataBounds.j;
+            var range = _pt.CachedDataBounds.ColumnCount;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
@@ -259,10 +259,10 @@ namespace GrapeCity.Documents.Excel
         /// Strict mode adds one cell picked by the Text region, then still falls through to the
         /// per-row cells below.
         /// </summary>
-        private void AddTopRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, List<CellRange> range)
+        private void AddTopRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, List<CellRange5> range)
         {
             var rowAreaRange = _pt.CachedColLabelBounds;
-            var dataStartCol = rowAreaRange.h;
+            var dataStartCol = rowAreaRange.Column;
             // -2 is the same value MatchesItem treats as the data field.
             var hasColData = _pt.colAxis.Contains(-2);
             var colDataPointIndex = GetDataFieldTargets(options);
@@ -270,12 +270,12 @@ namespace GrapeCity.Documents.Excel
             {
                 var colOffset = GetCellResult(options.Text).m;
                 // A part of 255 is replaced by rowAreaRange.i - 1.
-                if (colOffset == 255) colOffset = rowAreaRange.i - 1;
+                if (colOffset == 255) colOffset = rowAreaRange.RowCount - 1;
                 if (hasColData && colDataPointIndex.Count > 0)
                 {
                     foreach (var datapointIndex in colDataPointIndex)
                     {
-                        range.Add(new CellRange(rowAreaRange.g + colOffset, dataStartCol + datapointIndex, 1, 1));
+                        range.Add(new CellRange5(rowAreaRange.Row + colOffset, dataStartCol + datapointIndex, 1, 1));
                     }
                 }
                 else
@@ -285,9 +285,9 @@ namespace GrapeCity.Documents.Excel
                     if (indexes != 255)
                         rowOffset = indexes;
                     else
-                        rowOffset = rowAreaRange.j - 1;
+                        rowOffset = rowAreaRange.ColumnCount - 1;
 
-                    range.Add(new CellRange(rowAreaRange.g + colOffset, dataStartCol + rowOffset, 1, 1));
+                    range.Add(new CellRange5(rowAreaRange.Row + colOffset, dataStartCol + rowOffset, 1, 1));
                 }
             }
 
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (var rowIndex in rowIndexes)
             {
-                var row = rowAreaRange.g + _pt.colAxis.Count + rowIndex;
+                var row = rowAreaRange.Row + _pt.colAxis.Count + rowIndex;
                 // Each data-field target gets its own column offset from dataStartCol. Without
                 // column data targets, only dataStartCol itself is used.
                 if (hasColData && colDataPointIndex.Count > 0)
@@ -308,12 +308,12 @@ namespace GrapeCity.Documents.Excel
                     foreach (var dpIndex in colDataPointIndex)
                     {
                         var col = dataStartCol + dpIndex;
-                        range.Add(new CellRange(row, col, 1, 1));
+                        range.Add(new CellRange5(row, col, 1, 1));
                     }
                 }
                 else
                 {
-                    range.Add(new CellRange(row, dataStartCol, 1, 1));
+                    range.Add(new CellRange5(row, dataStartCol, 1, 1));
                 }
             }
         }
@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel
         /// Handles rules that are both negated and top. datapointRow and datapointCol lie one past
         /// the header counts, so the -1 terms select the last header line.
         /// </summary>
-        private void AddNegatedTopRanges(RuleOptions options, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset, List<CellRange> range)
+        private void AddNegatedTopRanges(RuleOptions options, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset, List<CellRange5> range)
         {
             var datapointRow = dataStartRowIsColumnFields + rowAreaRowOffset + _pt.RowLabels.Count;
             var datapointCol = dataStartColIsColumnFields + colAreaColOffset + _pt.ColLabels.Count;
@@ -351,15 +351,15 @@ namespace GrapeCity.Documents.Excel
                     // - 3 and target 2 is datapointCol - 1.
                     if (hasColField)
                     {
-                        range.Add(new CellRange(datapointRow - 1, datapointCol - _pt.dataFields.Count + rowItemIndex, 1, 1));
+                        range.Add(new CellRange5(datapointRow - 1, datapointCol - _pt.dataFields.Count + rowItemIndex, 1, 1));
                     }
                     else if (hasRowField)
                     {
-                        range.Add(new CellRange(datapointRow - _pt.dataFields.Count + rowItemIndex, datapointCol - 1, 1, 1));
+                        range.Add(new CellRange5(datapointRow - _pt.dataFields.Count + rowItemIndex, datapointCol - 1, 1, 1));
                     }
                     else
                     {
-                        range.Add(new CellRange(datapointRow - 1, datapointCol - 1, 1, 1));
+                        range.Add(new CellRange5(datapointRow - 1, datapointCol - 1, 1, 1));
                     }
                 }
             }
@@ -370,15 +370,15 @@ namespace GrapeCity.Documents.Excel
         /// one Text-chosen cell on it and then continues.
         /// </summary>
         private void AddNegatedRanges(RuleOptions options, HashSet<int> colFieldItemIndex, int dataStartRow, int rowAreaRowOffset,
-            int colAreaColumnOffset, int dataStartCol, List<CellRange> range)
+            int colAreaColumnOffset, int dataStartCol, List<CellRange5> range)
         {
             var datapointRow = dataStartRow + rowAreaRowOffset + _pt.RowLabels.Count - 1;
 
             if (options.IsStrict)
             {
                 var colOffset = GetCellResult(options.Text).n;
-                if (colOffset == 255) colOffset = _pt.CachedGrandRowBounds.j - 1;
-                range.Add(new CellRange(datapointRow, dataStartCol + colOffset, 1, 1));
+                if (colOffset == 255) colOffset = _pt.CachedGrandRowBounds.ColumnCount - 1;
+                range.Add(new CellRange5(datapointRow, dataStartCol + colOffset, 1, 1));
             }
 
             var hasRowData = _pt.rowAxis.Contains(-2);
@@ -400,12 +400,12 @@ namespace GrapeCity.Documents.Excel
                         // Targets count back from datapointRow. With 3 data fields, target 0 lands
                         // two rows above it and target 2 lands on it.
                         var row = datapointRow - _pt.dataFields.Count + 1 + dpIndex;
-                        range.Add(new CellRange(row, col, 1, 1));
+                        range.Add(new CellRange5(row, col, 1, 1));
                     }
                 }
                 else
                 {
-                    range.Add(new CellRange(datapointRow, col, 1, 1));
+                    range.Add(new CellRange5(datapointRow, col, 1, 1));
                 }
             }
         }
@@ -451,7 +451,7 @@ namespace GrapeCity.Documents.Excel
         /// With Text, the parsed region is placed relative to the area's g and h, and a part of 255
         /// becomes the area's i - 1 or j - 1. Without Text, a single 1x1 cell is added at g, h.
         /// </summary>
-        private void AddAreaRange(RuleOptions options, List<CellRange> range, CellRange areaRange)
+        private void AddAreaRange(RuleOptions options, List<CellRange5> range, CellRange5 areaRange)
         {
             if (areaRange.s) return;
 
@@ -460,21 +460,21 @@ namespace GrapeCity.Documents.Excel
                 var cellRangePart = GetCellResult(options.Text);
                 var cellFromRow = cellRangePart.m;
                 var cellFromCol = cellRangePart.n;
-                if (cellFromRow == 255) cellFromRow = areaRange.i - 1;
-                if (cellFromCol == 255) cellFromCol = areaRange.j - 1;
+                if (cellFromRow == 255) cellFromRow = areaRange.RowCount - 1;
+                if (cellFromCol == 255) cellFromCol = areaRange.ColumnCount - 1;
                 // Spans are end part minus start part plus one: m 2 and o 4 give 3 rows.
                 var cellRowCount = cellRangePart.o - cellRangePart.m + 1;
                 var cellColCount = cellRangePart.p - cellRangePart.n + 1;
-                range.Add(new CellRange(areaRange.g + cellFromRow, areaRange.h + cellFromCol, cellRowCount, cellColCount));
+                range.Add(new CellRange5(areaRange.Row + cellFromRow, areaRange.Column + cellFromCol, cellRowCount, cellColCount));
                 return;
             }
 
-            range.Add(new CellRange(areaRange.g, areaRange.h, 1, 1));
+            range.Add(new CellRange5(areaRange.Row, areaRange.Column, 1, 1));
         }
 
-        private List<CellRange> GetRowLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int rowAreaRowOffset)
+        private List<CellRange5> GetRowLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int rowAreaRowOffset)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             if (itemsIndex.Count == 0) return range;
             if (_pt.RowLabels == null) return range;
 
@@ -522,7 +522,7 @@ namespace GrapeCity.Documents.Excel
                     var datapointIndex = orderedItemIndexList[itemIndex];
                     var row = dataStartRow + rowAreaRowOffset + datapointIndex;
                     var col = dataStartCol + colOffset;
-                    range.Add(new CellRange(row, col, 1, 1));
+                    range.Add(new CellRange5(row, col, 1, 1));
                 }
             }
             else
@@ -542,13 +542,13 @@ namespace GrapeCity.Documents.Excel
 
                     // For an active IsEqual item, the range widens to stop before column
                     // FirstColumn + DataColumnOffset. FirstColumn 2, DataColumnOffset 3 and col 3
-                    // give 2 columns, passed as the fourth CellRange argument.
+                    // give 2 columns, passed as the fourth CellRange5 argument.
                     if (isCompactForm)
                     {
                         height = _pt.LeftCol + _pt.ColLabelHeight - col;
                     }
 
-                    range.Add(new CellRange(row, col, 1, height));
+                    range.Add(new CellRange5(row, col, 1, height));
                 }
             }
             return range;
@@ -583,9 +583,9 @@ namespace GrapeCity.Documents.Excel
             return null;
         }
 
-        private List<CellRange> GetColumnLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int colAreaColOffset)
+        private List<CellRange5> GetColumnLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int colAreaColOffset)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             if (itemsIndex.Count == 0) return range;
             if (_pt.ColLabels == null) return range;
 
@@ -622,7 +622,7 @@ namespace GrapeCity.Documents.Excel
                     var datapointIndex = orderedItemIndexList[itemIndex];
                     var col = dataStartCol + colAreaColOffset + datapointIndex;
                     var row = dataStartRow + rowOffset;
-                    range.Add(new CellRange(row, col, 1, 1));
+                    range.Add(new CellRange5(row, col, 1, 1));
                 }
             }
             else
@@ -643,11 +643,11 @@ namespace GrapeCity.Documents.Excel
                     if (isCompactForm)
                     {
                         // A row count reaching down to FirstRow + LabelRowCount. It is passed as
-                        // the third CellRange argument, so width counts rows here.
+                        // the third CellRange5 argument, so width counts rows here.
                         width = _pt.TopRow + _pt.RowLabelWidth - row;
                     }
 
-                    range.Add(new CellRange(row, col, width, 1));
+                    range.Add(new CellRange5(row, col, width, 1));
                 }
             }
 
@@ -658,11 +658,11 @@ namespace GrapeCity.Documents.Excel
         /// Returns null when the rule has items or its Kind is Normal, which sends BuildRanges on
         /// to item matching.
         /// </summary>
-        private List<CellRange> GetAnchorRanges(RuleOptions options)
+        private List<CellRange5> GetAnchorRanges(RuleOptions options)
         {
             if (options.Items != null && options.Items.Count > 0) return null;
 
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             // Strict value rules with no column fields cover the column labels area as a whole.
             if (options.IsStrict && options.Operator == AxisType2.AxisValues && _pt.colAxis.Count == 0)
             {
@@ -694,9 +694,9 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private List<CellRange> GetButtonRanges(RuleOptions options)
+        private List<CellRange5> GetButtonRanges(RuleOptions options)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             var dataStartRow = _pt.TopRow;
             var dataStartCol = _pt.LeftCol;
             // Without AutoRefresh, only page-field buttons are produced.
@@ -712,13 +712,13 @@ namespace GrapeCity.Documents.Excel
             {
                 var row = dataStartRow + _pt.RowLabelWidth - 1;
                 var col = dataStartCol + options.Rank;
-                range.Add(new CellRange(row, col, 1, 1));
+                range.Add(new CellRange5(row, col, 1, 1));
             }
             else if (_pt.colAxis.Count > 0 && _pt.colAxis.Contains(options.Position))
             {
                 var row = dataStartRow;
                 var col = dataStartCol + _pt.ColLabelHeight + options.Rank;
-                range.Add(new CellRange(row, col, 1, 1));
+                range.Add(new CellRange5(row, col, 1, 1));
             }
             else if (_pt.pageFields.Count > 0 && options.Rank >= 0 && GetPageFieldIndex(options.Position) >= 0)
             {
@@ -726,7 +726,7 @@ namespace GrapeCity.Documents.Excel
                 // Page buttons take their grid position from Rank and use the three-column stride
                 // without the +1 used for page items in CollectItemIndexes.
                 GetPageFieldPosition(options.Rank, out var row3Offset, out var col3Offset);
-                range.Add(new CellRange(range3.g + row3Offset, range3.h + col3Offset * 3, 1, 1));
+                range.Add(new CellRange5(range3.Row + row3Offset, range3.Column + col3Offset * 3, 1, 1));
             }
 
             return range;
@@ -736,9 +736,9 @@ namespace GrapeCity.Documents.Excel
         /// Adds one 1x1 range per cell of RowSpan by ColumnSpan, so a 3 by 4 table gives 12
         /// entries.
         /// </summary>
-        private List<CellRange> GetAllRanges()
+        private List<CellRange5> GetAllRanges()
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             var startDataRow = _pt.TopRow;
             var startDataCol = _pt.LeftCol;
             var startRowOffest = _pt.RowLabelCount;
@@ -747,7 +747,7 @@ namespace GrapeCity.Documents.Excel
             {
                 for (var j = 0; j < startColOffset; j++)
                 {
-                    range.Add(new CellRange(startDataRow + i, startDataCol + j, 1, 1));
+                    range.Add(new CellRange5(startDataRow + i, startDataCol + j, 1, 1));
                 }
             }
 
