@@ -69,6 +69,31 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// One value of a rich data array (the v element of an a element): a = its type (t attribute:
+    /// "d" a number, "s" a text, "b" a logical, "e" an error, "r" a rich value, "a" an array;
+    /// null means a number), b = its text.
+    /// </summary>
+    internal class RichArrayItem
+    {
+        public string a;
+        public string b;
+
+        public RichArrayItem()
+        {
+        }
+
+        public RichArrayItem(string type, string value)
+        {
+            a = type;
+            b = value;
+        }
+
+        public string Type => a;
+
+        public string Value => b;
+    }
+
+    /// <summary>
     /// One property (key) of a rich value type as the rich value reader builds it from the types
     /// part: d = its name, e = the kind of value it holds (its t attribute), f = whether it is
     /// shown (false for the hidden keys, whose names start with '_' or '%'). A value keeps its

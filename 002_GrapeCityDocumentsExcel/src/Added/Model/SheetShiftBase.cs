@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel
         /// <paramref name="count"/>; a negative count deletes that many first. Cells moved past
         /// the sheet's last row or column are dropped.
         /// </summary>
-        private static RangeMap<int> Shift(RangeMap<int> map, int index, int count, bool rows)
+        internal static RangeMap<int> Shift(RangeMap<int> map, int index, int count, bool rows)
         {
             RangeMap<int> result = new RangeMap<int>(-1, true);
             int start = count < 0 ? index - count : index;
@@ -227,7 +227,7 @@ namespace GrapeCity.Documents.Excel
         /// column on, when across; else its columns, from its first row on) moved: by the range's
         /// size away from it when inserting, into it when deleting (the range's own cells go).
         /// </summary>
-        private static RangeMap<int> ShiftBlock(RangeMap<int> map, CellRange5 range, bool across, bool insert)
+        internal static RangeMap<int> ShiftBlock(RangeMap<int> map, CellRange5 range, bool across, bool insert)
         {
             RangeMap<int> result = new RangeMap<int>(-1, true);
             int size = across ? range.ColumnCount : range.RowCount;

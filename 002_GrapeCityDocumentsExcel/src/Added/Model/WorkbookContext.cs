@@ -174,6 +174,12 @@ namespace GrapeCity.Documents.Excel
             return (System.Drawing.Color)this.alz(color);
         }
 
+        /// <summary>A new cell format store of the sheet (Worksheet2.Charts).</summary>
+        public IWorksheetOperations alk(Worksheet2 sheet)
+        {
+            return new SheetFormatStore(sheet);
+        }
+
         /// <summary>Clears the border sides of the differential format at index (a sheet style target's ClearEdges).</summary>
         public void ama(BorderSides sides, int index)
         {
