@@ -1374,34 +1374,34 @@ namespace GrapeCity.Documents.Excel
         var cellStyle = new CellFormat4();
         cellStyle.FormatCode = format;
         cellStyle.appliedFlags = StyleParts.FormatCode;
-        var styleId2 = ((SheetModel)(object)npr).ty.v(0, cellStyle, true, false);
+        var styleId2 = layoutEngine.Layout.ApplyStyle(0, cellStyle, true, false);
         this.NameIndexes.Add(format, styleId2);
       }
 
       this.NameIndexes.TryGetValue(format, out styleId);
-      npr.ClearRange(row, column, styleId);
+      layoutEngine.ClearRange(row, column, styleId);
     }
 
     public void SetQuotePrefix(int row, int column, bool flag)
     {
-      // npr is created when first needed.
-      if (npr is null)
+      // layoutEngine is created when first needed.
+      if (layoutEngine is null)
       {
-        npr = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.alk(this);
       }
       var cellStyle = new CellFormat4();
       cellStyle.QuotePrefix = flag;
       // Only the QuotePrefix flag is applied, so the format marks no other part as set.
       cellStyle.appliedFlags = StyleParts.QuotePrefix;
 
-      npr.ApplyFormatRange(row, column, cellStyle, true, false);
+      layoutEngine.ApplyFormatRange(row, column, cellStyle, true, false);
     }
 
     public void SetQuotePrefix(IEnumerable<CellRange5> ranges, bool flag)
     {
-      if (npr is null)
+      if (layoutEngine is null)
       {
-        npr = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.alk(this);
       }
       var cellStyle = new CellFormat4();
       cellStyle.QuotePrefix = flag;
@@ -1412,20 +1412,20 @@ namespace GrapeCity.Documents.Excel
 
     public void WriteValue(int r, int column, string value)
     {
-      if (npr is null)
+      if (layoutEngine is null)
       {
-        npr = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.alk(this);
       }
-      npr.InsertItem(r, column, value);
+      layoutEngine.InsertItem(r, column, value);
     }
 
     public void SetRangeFormat(int r, int c, BorderCollection k)
     {
-      if (npr is null)
+      if (layoutEngine is null)
       {
-        npr = this.Book.Events.alk(this);
+        layoutEngine = this.Book.Events.alk(this);
       }
-      npr.ApplyCellFont(r, c, k);
+      layoutEngine.ApplyCellFont(r, c, k);
     }
   }
 }
