@@ -23,6 +23,91 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Hides (or shows) the rows (columns) of the spans, as the sheet readers settle the rows they read.</summary>
         void SetRangesVisibility(IEnumerable<IndexSpan> spans, bool hidden);
 
+        // ---- the axis as RowModel implements it, under the names the sheet model (Worksheet2) calls ----
+
+        bool? IsHiddenRange(int index, int count);
+
+        void SetRowVisibility(int index, int count, bool hidden, bool refreshCollapsed = false);
+
+        IEnumerable<IndexSpan> EnumerateRanges(int start, int count, bool skipHidden = false);
+
+        bool IsCollapsedRow(int row);
+
+        HashSet<int> CollapsedRows { get; }
+
+        int MaxOutlineLevel { get; }
+
+        bool SummaryBelow { get; set; }
+
+        bool IsLocked { get; set; }
+
+        AnchorCollection<double> HeightOverrides { get; }
+
+        AnchorCollection<double> HeightOverrideValue { get; }
+
+        CellRange5 UsedRange { get; }
+
+        CellRange5 GetUsedRange(CellRange5 range);
+
+        void InsertRows(int index, int count);
+
+        double GetHeightPixels(int index, bool includeHidden = true);
+
+        double GetRowHeightPoints(int index, bool includeHidden = true);
+
+        double GetRowHeightFor(RenderTarget target, int index, bool includeHidden = true);
+
+        AnchorCollection<double> BuildHeightBoundaries(RenderTarget target);
+
+        void SetHeightInPixels(int index, int count, double pixels);
+
+        /// <summary>Whether count rows (columns) from index are hidden: true, false, or null when only some are.</summary>
+        bool? GetHiddenState(int index, int count) => IsHiddenRange(index, count);
+
+        /// <summary>Hides or shows count rows (columns) from index (with refresh, the collapsed groups are worked out again).</summary>
+        void SetHidden(int index, int count, bool hidden, bool refresh) => SetRowVisibility(index, count, hidden, refresh);
+
+        void SetHidden(IEnumerable<IndexSpan> spans, bool hidden) => SetRangesVisibility(spans, hidden);
+
+        /// <summary>The visible spans from start (count of them, or count visible ones with skipHidden).</summary>
+        IEnumerable<IndexSpan> GetSpans(int start, int count, bool skipHidden) => EnumerateRanges(start, count, skipHidden);
+
+        /// <summary>The hidden spans.</summary>
+        IEnumerable<IndexSpan> Descriptors => HiddenRanges;
+
+        /// <summary>The summary rows of the collapsed groups.</summary>
+        IEnumerable<int> CollapsedPoints => CollapsedRows;
+
+        bool IsCollapsed(int row) => IsCollapsedRow(row);
+
+        int MaxLevel => MaxOutlineLevel;
+
+        /// <summary>A row's height in points (a column's width in characters).</summary>
+        double GetSize(int index, bool includeHidden) => GetRowHeightPoints(index, includeHidden);
+
+        /// <summary>A row's height (a column's width) in the units of the render target.</summary>
+        double GetSizeIn(RenderTarget target, int index, bool includeHidden) => GetRowHeightFor(target, index, includeHidden);
+
+        double GetExtent(RenderTarget target, int index, bool includeHidden) => GetRowHeightFor(target, index, includeHidden);
+
+        /// <summary>A row's height (a column's width) in pixels.</summary>
+        double GetDisplaySize(int index, bool includeHidden) => GetHeightPixels(index, includeHidden);
+
+        /// <summary>The sizes of the visible segments of the axis for the render target.</summary>
+        AnchorCollection<double> GetSizes(RenderTarget target) => BuildHeightBoundaries(target);
+
+        /// <summary>Sets the size of count rows (columns) in their unit (0 or less hides them).</summary>
+        void SetSize(int index, int count, double size) => ApplySize(index, count, size);
+
+        /// <summary>Sets the size of count rows (columns) in pixels.</summary>
+        void SetSizeInUnits(int index, int count, double pixels) => SetHeightInPixels(index, count, pixels);
+
+        /// <summary>Sets the size of count rows (columns) as a fitted or custom size (the sheet is notified).</summary>
+        void SetSizes(int index, int count, double size) => ApplyHeight(index, count, size);
+
+        /// <summary>RowModel's sizing of a span in the axis's unit (its HiddenRanges(index, count, size)).</summary>
+        void ApplySize(int index, int count, double size);
+
         bool an { get; set; }
 
         CellRefSet ao { get; }

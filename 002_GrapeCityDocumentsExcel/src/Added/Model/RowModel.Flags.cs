@@ -16,6 +16,12 @@ namespace GrapeCity.Documents.Excel
             this.SetCollapsedRow(index, value);
         }
 
+        /// <summary>Sets the size of a span in the axis's unit (0 or less hides it), as HiddenRanges does.</summary>
+        public void ApplySize(int index, int count, double size)
+        {
+            this.HiddenRanges(index, count, size);
+        }
+
         /// <summary>Drops every collapsed marker; the groups stay as their outline levels give them.</summary>
         public void ClearRowFlags()
         {
