@@ -1,3 +1,13 @@
+// CellRef2: the root token of a chart series' formula when it is a defined name (ChartSeries: evaluated by its text,
+// c its sheet, d the name; cell references and array constants are the other cases): the parsed formula's NameToken.
+global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
+// FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
+// (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
+global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
+// CellRange: the cell rectangle of the pivot, table, comment, sparkline and array files (a value type: CellRange?,
+// default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
+// count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
+global using CellRange = GrapeCity.Documents.Excel.CellRange5;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -590,6 +600,55 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// A cell rectangle under the names the files that call it CellRange read it by: g its first row, h its first
+    /// column, i its row count, j its column count (ArrayExtensions, PivotLayoutEngine, the comments' order);
+    /// Top/Left its first row and column, Bottom/Right the row and column after its last (TableManager).
+    /// </summary>
+    internal partial struct CellRange5
+    {
+        public int g
+        {
+            get { return this.Row; }
+            set { this.Row = value; }
+        }
+
+        public int h
+        {
+            get { return this.Column; }
+            set { this.Column = value; }
+        }
+
+        public int i
+        {
+            get { return this.RowCount; }
+            set { this.RowCount = value; }
+        }
+
+        public int j
+        {
+            get { return this.ColumnCount; }
+            set { this.ColumnCount = value; }
+        }
+
+        public int Top => this.Row;
+
+        public int Left => this.Column;
+
+        public int Bottom => this.EndRow;
+
+        public int Right => this.EndColumn;
+    }
+
+    /// <summary>
+    /// A sheet's conditional formats under the letter the readers and the sheet read its rules by (aoj.cs,
+    /// Worksheet2.7.cs, ConditionalFormattingReader: bv.Add(rule), bv[i].bu): bv the rules in priority order.
+    /// </summary>
+    internal partial interface IConditionalFormats
+    {
+        System.Collections.Generic.IList<ConditionalFormat2> bv => this.Rules;
+    }
+
+    /// <summary>
     /// A name in a formula under the letter DefinedNameCollection2 reads: r whether it is a scoped
     /// name (a LET or LAMBDA parameter, resolved through the function registry: IsScoped), which a
     /// sheet's names never qualify. Its properties run m WorkbookIndex .. r IsScoped in declared order.
@@ -597,6 +656,12 @@ namespace GrapeCity.Documents.Excel
     internal partial class NameToken
     {
         public bool r => IsScoped;
+
+        /// <summary>The sheet that qualifies the name (empty for a workbook name), as the chart series reads it (CellRef2.c: a workbook name gets "[0]!").</summary>
+        public string c => SheetName;
+
+        /// <summary>The name itself, as the chart series reads it (CellRef2.d).</summary>
+        public string d => Name;
     }
 
     /// <summary>
