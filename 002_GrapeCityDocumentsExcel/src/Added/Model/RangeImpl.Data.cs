@@ -160,7 +160,7 @@ namespace GrapeCity.Documents.Excel
                     IComment note = this.Notes.FindComment(new CellRange5(row, column, 1, 1));
                     return note?.Text;
                 default:
-                    return this.Core.GetCellText(row, column, true);
+                    return this.Core.GetRangeText(row, column, 1, 1);
             }
         }
 

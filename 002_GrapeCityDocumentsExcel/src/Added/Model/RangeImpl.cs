@@ -453,7 +453,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 CellRange5 first = this.First;
-                return this.Core.GetCellText(first.Row, first.Column, true);
+                return this.Core.GetRangeText(first.Row, first.Column, 1, 1);
             }
         }
 
