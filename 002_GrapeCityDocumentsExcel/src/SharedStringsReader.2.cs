@@ -140,10 +140,10 @@ namespace GrapeCity.Documents.Excel
 						run.nas = ReadRunProperties(reader);
 						break;
 					case "t":
-						run.b = reader.ReadElementContentAsString();
+						run.Text = reader.ReadElementContentAsString();
 						// _x000D_ escapes are dropped here, unlike ReadTextRun, which keeps its
 						// text for the caller to decode.
-						run.b = run.b.Replace("_x000D_", string.Empty);
+						run.Text = run.Text.Replace("_x000D_", string.Empty);
 						flag = true;
 						break;
 					}

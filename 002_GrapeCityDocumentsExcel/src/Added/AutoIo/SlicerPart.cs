@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using GrapeCity.Documents.Excel.AutoIo.Slicer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -60,7 +59,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
     /// </summary>
     internal class SlicerPart : SerializablePart
     {
-        public SlicersRoot Root { get; set; }
+        public Slicer.SlicersRoot Root { get; set; }
 
         public override string PartName => "Slicer";
 
@@ -84,7 +83,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        private static void WriteRoot(JsonWriter writer, SlicersRoot root)
+        private static void WriteRoot(JsonWriter writer, Slicer.SlicersRoot root)
         {
             if (root == null)
             {
@@ -100,7 +99,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 {
                     writer.WritePropertyName("slicer");
                     writer.WriteStartArray();
-                    foreach (SlicerItem item in root.Slicers.Items)
+                    foreach (Slicer.SlicerItem item in root.Slicers.Items)
                     {
                         WriteSlicer(writer, item);
                     }
@@ -111,7 +110,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             writer.WriteEndObject();
         }
 
-        private static void WriteSlicer(JsonWriter writer, SlicerItem item)
+        private static void WriteSlicer(JsonWriter writer, Slicer.SlicerItem item)
         {
             if (item == null)
             {
@@ -168,15 +167,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        private static SlicersRoot ReadRoot(JObject root)
+        private static Slicer.SlicersRoot ReadRoot(JObject root)
         {
-            SlicersRoot result = new SlicersRoot();
+            Slicer.SlicersRoot result = new Slicer.SlicersRoot();
             if (root["slicers"] is JObject slicers)
             {
-                result.Slicers = new SlicerList();
+                result.Slicers = new Slicer.SlicerList();
                 if (slicers["slicer"] is JArray items)
                 {
-                    result.Slicers.Items = new List<SlicerItem>();
+                    result.Slicers.Items = new List<Slicer.SlicerItem>();
                     foreach (JToken token in items)
                     {
                         result.Slicers.Items.Add(token as JObject == null ? null : ReadSlicer((JObject)token));
@@ -186,9 +185,9 @@ namespace GrapeCity.Documents.Excel.AutoIo
             return result;
         }
 
-        private static SlicerItem ReadSlicer(JObject item)
+        private static Slicer.SlicerItem ReadSlicer(JObject item)
         {
-            SlicerItem result = new SlicerItem
+            Slicer.SlicerItem result = new Slicer.SlicerItem
             {
                 Name = (string)item["name"],
                 Cache = (string)item["cache"],
@@ -201,7 +200,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             };
             if (item["options"] is JObject options)
             {
-                result.Options = new SlicerOptions { ShowHeader = (bool?)options["showHeader"] };
+                result.Options = new Slicer.SlicerOptions { ShowHeader = (bool?)options["showHeader"] };
             }
             return result;
         }

@@ -1,0 +1,119 @@
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The workbook part's records under the letters the workbook part reader and writer
+    /// (WorkbookLoader, WorkbookWriter) use for their attributes; each letter is the named field
+    /// it stands for (the fields' order and defaults follow the schema's attribute order).
+    /// </summary>
+    internal static class WorkbookPartNames
+    {
+        /// <summary>workbookPr: the workbook's properties.</summary>
+        extension(ViewOptions3 properties)
+        {
+            /// <summary>date1904</summary>
+            public bool b { get => properties.Option1; set => properties.Option1 = value; }
+
+            /// <summary>showObjects</summary>
+            public ShapeSelection c { get => properties.Selection; set => properties.Selection = value; }
+
+            /// <summary>showBorderUnselectedTables</summary>
+            public bool d { get => properties.Option2; set => properties.Option2 = value; }
+
+            /// <summary>filterPrivacy</summary>
+            public bool e { get => properties.Option3; set => properties.Option3 = value; }
+
+            /// <summary>promptedSolutions</summary>
+            public bool f { get => properties.Option4; set => properties.Option4 = value; }
+
+            /// <summary>showInkAnnotation</summary>
+            public bool g { get => properties.Option5; set => properties.Option5 = value; }
+
+            /// <summary>backupFile</summary>
+            public bool h { get => properties.Option6; set => properties.Option6 = value; }
+
+            /// <summary>saveExternalLinkValues</summary>
+            public bool i { get => properties.Option7; set => properties.Option7 = value; }
+
+            /// <summary>updateLinks</summary>
+            public ResizeMode j { get => properties.Resize; set => properties.Resize = value; }
+
+            /// <summary>codeName</summary>
+            public string k { get => properties.Setting; set => properties.Setting = value; }
+
+            /// <summary>hidePivotFieldList</summary>
+            public bool l { get => properties.Option8; set => properties.Option8 = value; }
+
+            /// <summary>showPivotChartFilter</summary>
+            public bool m { get => properties.Option9; set => properties.Option9 = value; }
+
+            /// <summary>allowRefreshQuery</summary>
+            public bool n { get => properties.Option10; set => properties.Option10 = value; }
+
+            /// <summary>publishItems</summary>
+            public bool o { get => properties.Option11; set => properties.Option11 = value; }
+
+            /// <summary>checkCompatibility</summary>
+            public bool p { get => properties.Option12; set => properties.Option12 = value; }
+
+            /// <summary>autoCompressPictures</summary>
+            public bool q { get => properties.Option13; set => properties.Option13 = value; }
+
+            /// <summary>refreshAllConnections</summary>
+            public bool r { get => properties.Option14; set => properties.Option14 = value; }
+
+            /// <summary>defaultThemeVersion (-1 when not given)</summary>
+            public int s { get => properties.Index; set => properties.Index = value; }
+        }
+
+        /// <summary>workbookProtection: the workbook's password and locks.</summary>
+        extension(PasswordProtection protection)
+        {
+            /// <summary>workbookPassword (the legacy hash)</summary>
+            public string noz { get => protection.LegacyHash; set => protection.LegacyHash = value; }
+
+            /// <summary>lockStructure</summary>
+            public bool d { get => protection.Option1; set => protection.Option1 = value; }
+
+            /// <summary>lockWindows</summary>
+            public bool e { get => protection.Option2; set => protection.Option2 = value; }
+
+            /// <summary>workbookSpinCount</summary>
+            public int f { get => protection.SpinCount; set => protection.SpinCount = value; }
+
+            /// <summary>workbookHashValue</summary>
+            public string g { get => protection.HashValue; set => protection.HashValue = value; }
+
+            /// <summary>workbookSaltValue</summary>
+            public string h { get => protection.SaltValue; set => protection.SaltValue = value; }
+
+            /// <summary>whether a password (legacy or hashed) protects the workbook</summary>
+            public bool i { get => protection.Option3; set => protection.Option3 = value; }
+
+            /// <summary>workbookAlgorithmName</summary>
+            public string j { get => protection.AlgorithmName; set => protection.AlgorithmName = value; }
+        }
+
+        /// <summary>fileVersion: the application that saved the workbook.</summary>
+        extension(ApplicationInfo version)
+        {
+            /// <summary>lastEdited</summary>
+            public int b { get => version.Value1; set => version.Value1 = value; }
+
+            /// <summary>lowestEdited</summary>
+            public int c { get => version.Value2; set => version.Value2 = value; }
+
+            /// <summary>rupBuild</summary>
+            public string d { get => version.Title; set => version.Title = value; }
+
+            /// <summary>codeName</summary>
+            public string e { get => version.Subject; set => version.Subject = value; }
+        }
+
+        /// <summary>calcPr: the calculation settings.</summary>
+        extension(CalculationSettings2 settings)
+        {
+            /// <summary>calcMode</summary>
+            public CalculationMode b { get => settings.Mode; set => settings.Mode = value; }
+        }
+    }
+}
