@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
         {
             this.worksheet = sheet;
             this.b = "conditionalFormatting";
-            this.formulaCache = this.worksheet.Cache2;
+            this.formulaCache = this.worksheet.PivotTables;
             this.c = 2;
             this.dxfIdMap = dxfIdMap;
         }

@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
         /// part named by the definition's id, indexes volatile items per field, and keeps every
         /// relationship target not consumed here.
         /// </summary>
-        private static PivotCache2 ReadPivotCacheDefinition(XmlReader reader, IPackage part, Dictionary<string, string> newPartPaths, PivotCacheSet workbookpart)
+        internal static PivotCache2 ReadPivotCacheDefinition(XmlReader reader, IPackage part, Dictionary<string, string> newPartPaths, PivotCacheSet workbookpart)
         {
             // lof is set for the whole load. It is not reset in this method.
             PivotCache2 cacheInfo = new PivotCache2(workbookpart, null) { lof = true };
@@ -2131,7 +2131,7 @@ namespace GrapeCity.Documents.Excel
         /// v="5"/&gt;&lt;n v="5"/&gt; is not possible, but two records each with n v="5" in field 1
         /// both map to the item index 0 that the first one appended.
         /// </summary>
-        private static IndexGroups ReadCacheRecords(XmlReader reader, PivotCache2 cacheInfo)
+        internal static IndexGroups ReadCacheRecords(XmlReader reader, PivotCache2 cacheInfo)
         {
             // One lookup per field, so the same value in the same field reuses one item index.
             // Matching depends on how CellValue2 defines equality.

@@ -708,7 +708,7 @@ writer.WriteRaw(keyValuePair.Value as string);
 writer.WriteEmptyProperty();
 }
 }
-RangeMap<int> defaultData = sheet.PageSetup.cg_.e.c;
+RangeMap<int> defaultData = sheet.PageSetup.cg_.e.Model;
 if (defaultData != null && !defaultData.l)
 {
 writer.WritePropertyName("defaultData");
