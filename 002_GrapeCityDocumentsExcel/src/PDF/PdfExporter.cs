@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel.PDF
         private static string GetPdfWatermarkText(SpreadsheetDocument a)
         {
             string text = null;
-            LicenseManager licenseManager = a.c();
+            LicenseManager licenseManager = a.GetLicenseManager();
             if (licenseManager.IsUsable)
             {
                 _ = a.Culture.ch;
@@ -214,7 +214,7 @@ namespace GrapeCity.Documents.Excel.PDF
         private static string GetImageWatermarkText(SpreadsheetDocument a)
         {
             string text = null;
-            LicenseManager licenseManager = a.c();
+            LicenseManager licenseManager = a.GetLicenseManager();
             if (licenseManager.IsUsable)
             {
                 _ = a.Culture.ch;
@@ -581,7 +581,7 @@ namespace GrapeCity.Documents.Excel.PDF
             if (shape is Drawing.ShapeGroup groupShape)
             {
                 var shapes = groupShape.GroupItems;
-                for (int index = 0; index < shapes.c; index++)
+                for (int index = 0; index < shapes.Count; index++)
                 {
                     SetShapeOffset(shapes[index], shapes[index].iv_, shapes[index].iw_);
                 }
