@@ -22,6 +22,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public byte[] Value { get => bj; set => bj = value; }
 
+        /// <summary>The red, green and blue bytes (as the bullet colour reader names them).</summary>
+        public byte[] Bytes { get => bj; set => bj = value; }
+
         public OoRgbColor Clone()
         {
             var copy = (OoRgbColor)MemberwiseClone();
@@ -41,6 +44,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<ColorModifierModel> @as;
 
         public List<ColorModifierModel> at;
+
+        public OoThemeColorKind Value { get => bf; set => bf = value; }
+
+        /// <summary>a:lumMod (also LuminanceModulations).</summary>
+        public List<ColorModifierModel> LumMod { get => @as; set => @as = value; }
+
+        public List<ColorModifierModel> LuminanceModulations { get => @as; set => @as = value; }
+
+        /// <summary>a:lumOff (also LuminanceOffsets).</summary>
+        public List<ColorModifierModel> LumOff { get => at; set => at = value; }
+
+        public List<ColorModifierModel> LuminanceOffsets { get => at; set => at = value; }
 
         public SchemeColor Clone()
         {

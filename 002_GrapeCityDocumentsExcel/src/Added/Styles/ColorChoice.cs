@@ -1,3 +1,7 @@
+// The bullet colour reader (ShapeDrawingBuilder.GetBulletColor) names the paragraph's bullet colour
+// (a ColorChoice) ColorModel and reads its scheme and RGB colours in the chart style's terms.
+global using ColorModel = GrapeCity.Documents.Excel.ColorChoice;
+
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
@@ -29,6 +33,30 @@ namespace GrapeCity.Documents.Excel
         public Drawing.OOModels.PresetColor k { get => aft; set => aft = value; }
 
         public Drawing.OOModels.ColorTransforms l { get => afu; set => afu = value; }
+
+        /// <summary>The scheme colour (aft) in the chart style's terms: its name and its lumMod/lumOff, or null.</summary>
+        public Drawing.OOModels.SchemeColor SchemeColor
+        {
+            get
+            {
+                if (aft == null)
+                {
+                    return null;
+                }
+                return new Drawing.OOModels.SchemeColor
+                {
+                    bf = aft.bf,
+                    @as = aft.LumModSequence.ConvertAll(m => new Drawing.OOModels.ColorModifierModel { b = m.b }),
+                    at = aft.LumOffSequence.ConvertAll(m => new Drawing.OOModels.ColorModifierModel { b = m.b }),
+                };
+            }
+        }
+
+        /// <summary>The sRGB colour (afq) in the chart style's terms, or null.</summary>
+        public Drawing.OOModels.OoRgbColor RgbColor
+        {
+            get { return afq == null ? null : new Drawing.OOModels.OoRgbColor { bj = afq.ValHex }; }
+        }
 
         /// <summary>Whether a colour of some kind is given.</summary>
         public bool IsEmpty => afp == null && afq == null && afr == null && afs == null && aft == null && afu == null;
