@@ -517,7 +517,7 @@ namespace GrapeCity.Documents.Excel
     /// Wraps one auto-filter column. Criteria, Operator and the style methods throw
     /// InvalidOperationException when the column has no filter; On reports that case as false.
     /// </summary>
-    internal class Filter2 : IFilter, IFormatTarget
+    internal partial class Filter2 : IFilter, IFormatTarget
     {
         public FilterColumn Column
         {
@@ -1063,7 +1063,7 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    internal class LabelOptions : ILabelOptions, IFormatTarget
+    internal partial class LabelOptions : ILabelOptions, IFormatTarget
     {
         internal IFont font;
         internal AutoIo.WorksheetStyles.LabelOptions style;
