@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// or a bound formula whose dirty notifications make the next read re-apply it. This class also
     /// reads and writes the series element of the chart file model.
     /// </summary>
-    internal class ChartSeries : FormatContainer<FormatState>, IModelHolder<GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase>
+    internal partial class ChartSeries : FormatContainer<FormatState>, IModelHolder<GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase>
     {
         private static readonly ILogger logger = GrapeCity.Documents.Excel.LoggerFactory.a<ChartSeries>();
 
@@ -3798,7 +3798,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private ColorFill CreateWhiteFill()
         {
-            return new ColorFill(this.Chart, null) { n = CellAddress.d(0xff, 0xff, 0xff, 0xff) };
+            return new ColorFill(this.Chart, null) { n = ColorValue.d(0xff, 0xff, 0xff, 0xff) };
         }
         private ColorFill CreateThemeFill(int index)
         {
@@ -5487,7 +5487,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement>();
             if (this.trendlines.b > 0)
             {
-                using (IEnumerator<DataPoint> enumerator = this.trendlines.a())
+                using (IEnumerator<ChartTrendline> enumerator = this.trendlines.a())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -5771,7 +5771,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (this.hasRichTitle)
             {
-                return this.titleModel.BuildModel(context, reuse);
+                return this.titleModel.azu(context, reuse);
             }
             return ret;
         }
@@ -5829,7 +5829,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (model.e != null)
             {
                 this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b as eyr, null, null);
-                this.titleModel.baf(model, context);
+                this.titleModel.azt(model, context);
 
                 this.SetNameCore(this.titleModel.e);
                 this.hasRichTitle = true;

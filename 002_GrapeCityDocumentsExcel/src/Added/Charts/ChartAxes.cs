@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>minorTickMark</summary>
         public fkz af;
         public flb ag;
-        public ShapePropertiesModel ah;
+        public AxisStyle ah;
         public TextPropertiesModel ai;
         /// <summary>crosses (where crossesAt is not given)</summary>
         public fkv aj;
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public fha e;
         public SeriesText f;
-        public ShapePropertiesModel g;
+        public AxisStyle g;
         public TextPropertiesModel h;
 
         /// <summary>A copy of the label; its parts are shared.</summary>

@@ -69,35 +69,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         size,
         colorVal,
     }
-
-    /// <summary>
-    /// A reference to an entry of the theme's style matrix (CT_StyleReference: lnRef, fillRef,
-    /// effectRef): the entry's index (q) and the colour it is drawn in: an HSL colour (l), an sRGB
-    /// colour (afq) or a chart style colour (p).
-    /// </summary>
-    internal class ColorReference
-    {
-        /// <summary>idx</summary>
-        public uint q;
-        /// <summary>hslClr</summary>
-        public HslColor l;
-        /// <summary>srgbClr</summary>
-        public ExtendedColor afq;
-        /// <summary>cs:styleClr</summary>
-        public ColorValueModel p;
-
-        public uint Index
-        {
-            get { return this.q; }
-            set { this.q = value; }
-        }
-
-        public ColorValueModel StyleColor
-        {
-            get { return this.p; }
-            set { this.p = value; }
-        }
-    }
 }
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ChartProtection ae;
         public ChartModel af;
         /// <summary>spPr</summary>
-        public ShapePropertiesModel ag;
+        public AxisStyle ag;
         /// <summary>txPr</summary>
         public TextPropertiesModel ah;
         public ExternalData ai;
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             set { this.af = value; }
         }
 
-        public ShapePropertiesModel ShapeProperties
+        public AxisStyle ShapeProperties
         {
             get { return this.ag; }
             set { this.ag = value; }

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>tx</summary>
         public new SeriesText a;
         /// <summary>spPr</summary>
-        public new ShapePropertiesModel b;
+        public new AxisStyle b;
         /// <summary>valueColors (kept as read)</summary>
         public new fpx c;
         /// <summary>valueColorPositions (kept as read)</summary>

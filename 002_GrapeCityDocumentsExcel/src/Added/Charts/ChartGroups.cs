@@ -201,7 +201,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fkn
     {
         public UnsignedIntValue c;
-        public ShapePropertiesModel d;
+        public AxisStyle d;
     }
 
     /// <summary>upDownBars (CT_UpDownBars): gap width, up bars, down bars.</summary>
@@ -216,6 +216,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>upBars, downBars (CT_UpDownBar): their shape properties.</summary>
     internal class fiw
     {
-        public ShapePropertiesModel b;
+        public AxisStyle b;
     }
 }

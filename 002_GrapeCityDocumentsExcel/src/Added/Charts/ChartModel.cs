@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>The category, value, date and series axes, in the order read.</summary>
         public List<Axis2> aa = new List<Axis2>();
         /// <summary>spPr</summary>
-        public ShapePropertiesModel ag;
+        public AxisStyle ag;
         public ExtensionListWithFlag ah;
         /// <summary>plotAreaRegion of an extended chart: its series.</summary>
         public DrawingCollection ai;
@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fha l;
         /// <summary>overlay</summary>
         public BooleanValue m;
-        public ShapePropertiesModel n;
+        public AxisStyle n;
         public TextPropertiesModel o;
         public ExtensionListWithFlag p;
     }
@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fha j;
         /// <summary>overlay</summary>
         public BooleanValue k;
-        public ShapePropertiesModel l;
+        public AxisStyle l;
         public TextPropertiesModel m;
         public ExtensionListWithFlag n;
     }
@@ -272,10 +272,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class WallModel
     {
         public UnsignedIntValue e;
-        public ShapePropertiesModel f;
+        public AxisStyle f;
         public ExtensionListWithFlag h;
 
-        public ShapePropertiesModel ShapeProperties
+        public AxisStyle ShapeProperties
         {
             get { return this.f; }
             set { this.f = value; }

@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class fji
     {
-        public ShapePropertiesModel c;
+        public AxisStyle c;
 
         /// <summary>A copy with its own shape properties.</summary>
         public fji a()

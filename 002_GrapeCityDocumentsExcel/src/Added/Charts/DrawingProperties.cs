@@ -34,6 +34,20 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public Shape3D ac;
         public ExtensionList ad;
 
+        /// <summary>The 3-D scene (scene3d) under the name the chart reads it by.</summary>
+        public Scene3D Scene
+        {
+            get { return this.ab; }
+            set { this.ab = value; }
+        }
+
+        /// <summary>The 3-D shape properties (sp3d) under the name the chart reads them by.</summary>
+        public Shape3D Shape3D
+        {
+            get { return this.ac; }
+            set { this.ac = value; }
+        }
+
         /// <summary>A copy of the shape properties; the parts they hold are shared.</summary>
         public AxisStyle Clone() => (AxisStyle)this.MemberwiseClone();
 

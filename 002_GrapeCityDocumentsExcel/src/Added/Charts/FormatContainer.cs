@@ -27,15 +27,15 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>Takes the element's format from the chart part's shape properties.</summary>
-        public void a(OOModels.ShapePropertiesModel model, DrawingContext2 context)
+        public void a(OOModels.AxisStyle model, DrawingContext2 context)
         {
             ((ewm)this.c).baf(model, context);
         }
 
         /// <summary>The element's format as the chart part's shape properties.</summary>
-        public OOModels.ShapePropertiesModel b(DrawingContext2 context, bool reuse = true)
+        public OOModels.AxisStyle b(DrawingContext2 context, bool reuse = true)
         {
-            return ((ewm)this.c).BuildModel(context, reuse);
+            return ((ewm)this.c).ToModel(context, reuse);
         }
 
         /// <summary>The element's format as a new element has it: its line format.</summary>

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>idx</summary>
         public UnsignedIntValue g;
         /// <summary>spPr</summary>
-        public ShapePropertiesModel h;
+        public AxisStyle h;
         /// <summary>txPr</summary>
         public TextPropertiesModel i;
         /// <summary>marker</summary>

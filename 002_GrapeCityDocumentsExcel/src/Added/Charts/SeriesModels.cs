@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>order</summary>
         public UnsignedIntValue b;
         public SeriesText2 c;
-        public ShapePropertiesModel d;
+        public AxisStyle d;
         public MarkerElement e;
         public List<DataPoint> f = new List<DataPoint>();
         public DataLabels g;
@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue l;
         /// <summary>explosion</summary>
         public UnsignedIntValue m;
-        public ShapePropertiesModel n;
+        public AxisStyle n;
         public ExtensionListWithFlag p;
 
         /// <summary>A copy of the point's format; the parts it holds are shared.</summary>
@@ -124,7 +124,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public MarkerSymbolElement e;
         public MarkerSizeElement f;
-        public ShapePropertiesModel g;
+        public AxisStyle g;
         public ExtensionListWithFlag h;
     }
 
@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class TrendlineElement
     {
         public string m;
-        public ShapePropertiesModel n;
+        public AxisStyle n;
         public fik o;
         public fil p;
         public fim q;
@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fha g;
         public SeriesText h;
         public fhw i;
-        public ShapePropertiesModel j;
+        public AxisStyle j;
         public TextPropertiesModel k;
         public ExtensionListWithFlag l;
     }
@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fgk o;
         /// <summary>val</summary>
         public ffz p;
-        public ShapePropertiesModel q;
+        public AxisStyle q;
         public ExtensionListWithFlag r;
     }
 
@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>delete</summary>
         public BooleanValue n;
         public fhw o;
-        public ShapePropertiesModel p;
+        public AxisStyle p;
         public TextPropertiesModel q;
         public DataLabelPositionValue r;
         /// <summary>showLegendKey</summary>
@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>delete</summary>
         public BooleanValue n;
         public fhw o;
-        public ShapePropertiesModel p;
+        public AxisStyle p;
         public TextPropertiesModel q;
         public DataLabelPositionValue r;
         public BooleanValue s;
@@ -342,7 +342,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue i;
         /// <summary>leaderLines</summary>
         public fji j;
-        public ShapePropertiesModel k;
+        public AxisStyle k;
         /// <summary>uri</summary>
         public string l;
     }

@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>The values a formula of a series' part gives (the custom values of its error bars).</summary>
+    internal partial class ChartSeries
+    {
+        /// <summary>
+        /// Evaluates a formula on the chart's sheet and gives its numbers: the values of the cells
+        /// of the ranges it refers to, or of the array it makes; a value that is no number gives a
+        /// gap. Null when the sheet does not calculate or the formula gives neither.
+        /// </summary>
+        internal List<double?> ReadFormulaValues(string formula)
+        {
+            formula = this.StripFormulaPrefix(formula);
+            if (string.IsNullOrEmpty(formula) || this.SheetData == null || !this.SheetData.Workbook.EnableCalculation)
+            {
+                return null;
+            }
+            object evaluated = this.SheetData.Evaluate(formula, true);
+            List<object> items = null;
+            if (evaluated is List<CellAnchor> ranges)
+            {
+                items = this.ReadCellValues(ranges);
+            }
+            else if (evaluated is Array array)
+            {
+                items = new List<object>();
+                foreach (object item in array)
+                {
+                    items.Add(item);
+                }
+            }
+            if (items == null)
+            {
+                return null;
+            }
+            AnchorHelper.ac(items.ToArray(), out double?[] numbers);
+            return numbers != null ? new List<double?>(numbers) : null;
+        }
+    }
+}
