@@ -63,31 +63,44 @@ namespace GrapeCity.Documents.Excel
             this.j();
         }
 
-        /// <summary>The sides a border collection carries a line for.</summary>
+        /// <summary>
+        /// Whether an edge carries a part to set: its style, or its colour (a colour given alone
+        /// marks the edge's colour part as set, so the sheet's border applier takes it).
+        /// </summary>
+        private static bool Mark(ref BorderEdge edge)
+        {
+            if (edge.nbe.Flags != ColorComponents.None)
+            {
+                edge.nbd |= BorderPartFlags.Color;
+            }
+            return edge.nbd != BorderPartFlags.None;
+        }
+
+        /// <summary>The sides a border collection carries a line (or a line's colour) for.</summary>
         private static BorderSides SidesOf(BorderCollection border)
         {
             BorderSides sides = BorderSides.None;
-            if (border.naz.nbd != BorderPartFlags.None)
+            if (Mark(ref border.naz))
             {
                 sides |= BorderSides.Left;
             }
-            if (border.nba.nbd != BorderPartFlags.None)
+            if (Mark(ref border.nba))
             {
                 sides |= BorderSides.Right;
             }
-            if (border.nbb.nbd != BorderPartFlags.None)
+            if (Mark(ref border.nbb))
             {
                 sides |= BorderSides.Top;
             }
-            if (border.nbc.nbd != BorderPartFlags.None)
+            if (Mark(ref border.nbc))
             {
                 sides |= BorderSides.Bottom;
             }
-            if (border.f.nbd != BorderPartFlags.None)
+            if (Mark(ref border.f))
             {
                 sides |= BorderSides.Horizontal;
             }
-            if (border.g.nbd != BorderPartFlags.None)
+            if (Mark(ref border.g))
             {
                 sides |= BorderSides.Vertical;
             }
