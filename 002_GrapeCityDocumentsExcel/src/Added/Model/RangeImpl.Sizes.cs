@@ -128,6 +128,19 @@ namespace GrapeCity.Documents.Excel
             {
                 get { return new RangeImpl(this.owner.sheet, this.owner.areas[index], this.owner.scope); }
             }
+
+            public IEnumerator<IRange> GetEnumerator()
+            {
+                for (int i = 0; i < this.Count; i++)
+                {
+                    yield return this[i];
+                }
+            }
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+            {
+                return this.GetEnumerator();
+            }
         }
     }
 }

@@ -3,9 +3,9 @@ using System.Drawing;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The contiguous blocks of cells that a range consists of.
+    /// The contiguous blocks of cells that a range consists of (WorksheetImpl walks them with foreach).
     /// </summary>
-    public interface IAreas
+    public interface IAreas : System.Collections.Generic.IEnumerable<IRange>
     {
         /// <summary>Gets the number of blocks.</summary>
         int Count { get; }
