@@ -304,7 +304,10 @@ namespace GrapeCity.Documents.Excel
 
         // ---- standard sizes ----
 
-        /// <summary>Whether every column of the first area has the sheet's standard width; set true: gives them that width.</summary>
+        /// <summary>
+        /// Whether every column of the first area has the sheet's standard width; set true: gives
+        /// them that width (false names no width to give, so the columns keep theirs).
+        /// </summary>
         public bool UseStandardWidth
         {
             get
@@ -329,7 +332,10 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        /// <summary>Whether every row of the first area has the sheet's standard height; set true: gives them that height.</summary>
+        /// <summary>
+        /// Whether every row of the first area has the sheet's standard height; set true: gives
+        /// them that height (false names no height to give, so the rows keep theirs).
+        /// </summary>
         public bool UseStandardHeight
         {
             get
