@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
           {
             for (int index2 = range.Column; index2 < range.Column + range.ColumnCount; ++index2)
             {
-              CellStyle style = this.sheet.SheetDataAccess.CellTypes.a(index1, index2, true);
+              AutoIo.Styles.CellStyle style = this.sheet.SheetDataAccess.CellTypes.a(index1, index2, true);
               // Type name "5" marks a checkbox, the same value CheckBoxCellType sets.
               if (style != null && style.bh == "5")
                 flag1 = true;
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel
     /// Same check as Type, but one grid entry stands for each whole row or column.
     /// </summary>
     private CellControlType GetLineControlType(
-      CellGrid2<CellStyle> grid,
+      CellGrid2<AutoIo.Styles.CellStyle> grid,
       bool isRow)
     {
       bool flag1 = false;
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
         int num2 = isRow ? range.RowCount : range.ColumnCount;
         for (int index = num1; index < num1 + num2; ++index)
         {
-          CellStyle style = isRow ? grid.c(index, 0) : grid.c(0, index);
+          AutoIo.Styles.CellStyle style = isRow ? grid.c(index, 0) : grid.c(0, index);
           if (style != null && style.bh == "5")
             flag1 = true;
           else
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel
     public void SetCheckbox()
     {
       // Setting AutoBoxSize here stores an "auto" box size on the style before it is applied.
-      CellStyle style = new CheckBoxCellType() { AutoBoxSize = true }.Style;
+      AutoIo.Styles.CellStyle style = new CheckBoxCellType() { AutoBoxSize = true }.Style;
       style.ag = "modern";
       style.ah = "checkbox";
       style.ai = new bool?(false);
