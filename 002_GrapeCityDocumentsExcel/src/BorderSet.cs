@@ -20,43 +20,43 @@ namespace GrapeCity.Documents.Excel
 
         public int Left
         {
-            get { return e<int>(LeftProperty); }
-            set { b(LeftProperty, value); }
+            get { return GetValue<int>(LeftProperty); }
+            set { SetValue(LeftProperty, value); }
         }
         public int Right
         {
-            get { return e<int>(RightProperty); }
-            set { b(RightProperty, value); }
+            get { return GetValue<int>(RightProperty); }
+            set { SetValue(RightProperty, value); }
         }
         public int Top
         {
-            get { return e<int>(TopProperty); }
-            set { b(TopProperty, value); }
+            get { return GetValue<int>(TopProperty); }
+            set { SetValue(TopProperty, value); }
         }
         public int Bottom
         {
-            get { return e<int>(BottomProperty); }
-            set { b(BottomProperty, value); }
+            get { return GetValue<int>(BottomProperty); }
+            set { SetValue(BottomProperty, value); }
         }
         public int Horizontal
         {
-            get { return e<int>(HorizontalProperty); }
-            set { b(HorizontalProperty, value); }
+            get { return GetValue<int>(HorizontalProperty); }
+            set { SetValue(HorizontalProperty, value); }
         }
         public int Vertical
         {
-            get { return e<int>(VerticalProperty); }
-            set { b(VerticalProperty, value); }
+            get { return GetValue<int>(VerticalProperty); }
+            set { SetValue(VerticalProperty, value); }
         }
         public int DiagonalUp
         {
-            get { return e<int>(DiagonalUpProperty); }
-            set { b(DiagonalUpProperty, value); }
+            get { return GetValue<int>(DiagonalUpProperty); }
+            set { SetValue(DiagonalUpProperty, value); }
         }
         public int DiagonalDown
         {
-            get { return e<int>(DiagonalDownProperty); }
-            set { b(DiagonalDownProperty, value); }
+            get { return GetValue<int>(DiagonalDownProperty); }
+            set { SetValue(DiagonalDownProperty, value); }
         }
     }
 }

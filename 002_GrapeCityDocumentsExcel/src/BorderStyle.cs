@@ -9,13 +9,13 @@ namespace GrapeCity.Documents.Excel
         public static readonly PropertyKey StyleProperty = PropertyKey.b("Style", GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2.Empty, typeof(GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2), typeof(BorderStyle));
         public int ColorIndex
         {
-            get { return e<int>(ColorIndexProperty); }
-            set { b(ColorIndexProperty, value); }
+            get { return GetValue<int>(ColorIndexProperty); }
+            set { SetValue(ColorIndexProperty, value); }
         }
         public GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2 Style
         {
-            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2>(StyleProperty); }
-            set { b(StyleProperty, value); }
+            get { return GetValue<GrapeCity.Documents.Excel.AutoIo.Styles.BorderLineStyle2>(StyleProperty); }
+            set { SetValue(StyleProperty, value); }
         }
     }
 }

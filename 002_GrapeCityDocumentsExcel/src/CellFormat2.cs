@@ -90,218 +90,218 @@ namespace GrapeCity.Documents.Excel
 
         public int FillId
         {
-            get { return e<int>(FillIdProperty); }
-            set { b(FillIdProperty, value); }
+            get { return GetValue<int>(FillIdProperty); }
+            set { SetValue(FillIdProperty, value); }
         }
         public int FontId
         {
-            get { return e<int>(FontIdProperty); }
-            set { b(FontIdProperty, value); }
+            get { return GetValue<int>(FontIdProperty); }
+            set { SetValue(FontIdProperty, value); }
         }
         public int PartialFontId
         {
-            get { return e<int>(PartialFontIdProperty); }
-            set { b(PartialFontIdProperty, value); }
+            get { return GetValue<int>(PartialFontIdProperty); }
+            set { SetValue(PartialFontIdProperty, value); }
         }
         public GrapeCity.Documents.Excel.AutoIo.Styles.HorizontalAlignment2 HorizontalAlignment
         {
-            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.HorizontalAlignment2>(HorizontalAlignmentProperty); }
-            set { b(HorizontalAlignmentProperty, value); }
+            get { return GetValue<GrapeCity.Documents.Excel.AutoIo.Styles.HorizontalAlignment2>(HorizontalAlignmentProperty); }
+            set { SetValue(HorizontalAlignmentProperty, value); }
         }
         public GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2 VerticalAlignment
         {
-            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2>(VerticalAlignmentProperty); }
-            set { b(VerticalAlignmentProperty, value); }
+            get { return GetValue<GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2>(VerticalAlignmentProperty); }
+            set { SetValue(VerticalAlignmentProperty, value); }
         }
         public int BorderId
         {
-            get { return e<int>(BorderIdProperty); }
-            set { b(BorderIdProperty, value); }
+            get { return GetValue<int>(BorderIdProperty); }
+            set { SetValue(BorderIdProperty, value); }
         }
         public bool Locked
         {
-            get { return e<bool>(LockedProperty); }
-            set { b(LockedProperty, value); }
+            get { return GetValue<bool>(LockedProperty); }
+            set { SetValue(LockedProperty, value); }
         }
         public bool WordWrap
         {
-            get { return e<bool>(WordWrapProperty); }
-            set { b(WordWrapProperty, value); }
+            get { return GetValue<bool>(WordWrapProperty); }
+            set { SetValue(WordWrapProperty, value); }
         }
         public bool ShowEllipsis
         {
-            get { return e<bool>(ShowEllipsisProperty); }
-            set { b(ShowEllipsisProperty, value); }
+            get { return GetValue<bool>(ShowEllipsisProperty); }
+            set { SetValue(ShowEllipsisProperty, value); }
         }
         public bool ShowTip
         {
-            get { return e<bool>(ShowTipProperty); }
-            set { b(ShowTipProperty, value); }
+            get { return GetValue<bool>(ShowTipProperty); }
+            set { SetValue(ShowTipProperty, value); }
         }
         public bool ShrinkToFit
         {
-            get { return e<bool>(ShrinkToFitProperty); }
-            set { b(ShrinkToFitProperty, value); }
+            get { return GetValue<bool>(ShrinkToFitProperty); }
+            set { SetValue(ShrinkToFitProperty, value); }
         }
         public bool TabStop
         {
-            get { return e<bool>(TabStopProperty); }
-            set { b(TabStopProperty, value); }
+            get { return GetValue<bool>(TabStopProperty); }
+            set { SetValue(TabStopProperty, value); }
         }
         public bool QuotePrefix
         {
-            get { return e<bool>(QuotePrefixProperty); }
-            set { b(QuotePrefixProperty, value); }
+            get { return GetValue<bool>(QuotePrefixProperty); }
+            set { SetValue(QuotePrefixProperty, value); }
         }
         public bool IsVerticalText
         {
-            get { return e<bool>(IsVerticalTextProperty); }
-            set { b(IsVerticalTextProperty, value); }
+            get { return GetValue<bool>(IsVerticalTextProperty); }
+            set { SetValue(IsVerticalTextProperty, value); }
         }
         public bool ApplyFont
         {
-            get { return e<bool>(ApplyFontProperty); }
-            set { b(ApplyFontProperty, value); }
+            get { return GetValue<bool>(ApplyFontProperty); }
+            set { SetValue(ApplyFontProperty, value); }
         }
         public bool ApplyFill
         {
-            get { return e<bool>(ApplyFillProperty); }
-            set { b(ApplyFillProperty, value); }
+            get { return GetValue<bool>(ApplyFillProperty); }
+            set { SetValue(ApplyFillProperty, value); }
         }
         public bool ApplyAlignment
         {
-            get { return e<bool>(ApplyAlignmentProperty); }
-            set { b(ApplyAlignmentProperty, value); }
+            get { return GetValue<bool>(ApplyAlignmentProperty); }
+            set { SetValue(ApplyAlignmentProperty, value); }
         }
         public bool ApplyBorder
         {
-            get { return e<bool>(ApplyBorderProperty); }
-            set { b(ApplyBorderProperty, value); }
+            get { return GetValue<bool>(ApplyBorderProperty); }
+            set { SetValue(ApplyBorderProperty, value); }
         }
         public bool ApplyProtection
         {
-            get { return e<bool>(ApplyProtectionProperty); }
-            set { b(ApplyProtectionProperty, value); }
+            get { return GetValue<bool>(ApplyProtectionProperty); }
+            set { SetValue(ApplyProtectionProperty, value); }
         }
         public bool ApplyNumberFormat
         {
-            get { return e<bool>(ApplyNumberFormatProperty); }
-            set { b(ApplyNumberFormatProperty, value); }
+            get { return GetValue<bool>(ApplyNumberFormatProperty); }
+            set { SetValue(ApplyNumberFormatProperty, value); }
         }
         public int TextIndent
         {
-            get { return e<int>(TextIndentProperty); }
-            set { b(TextIndentProperty, value); }
+            get { return GetValue<int>(TextIndentProperty); }
+            set { SetValue(TextIndentProperty, value); }
         }
         public int ImeMode
         {
-            get { return e<int>(ImeModeProperty); }
-            set { b(ImeModeProperty, value); }
+            get { return GetValue<int>(ImeModeProperty); }
+            set { SetValue(ImeModeProperty, value); }
         }
         public double Opacity
         {
-            get { return e<double>(OpacityProperty); }
-            set { b(OpacityProperty, value); }
+            get { return GetValue<double>(OpacityProperty); }
+            set { SetValue(OpacityProperty, value); }
         }
         public int BackgroundImageLayout
         {
-            get { return e<int>(BackgroundImageLayoutProperty); }
-            set { b(BackgroundImageLayoutProperty, value); }
+            get { return GetValue<int>(BackgroundImageLayoutProperty); }
+            set { SetValue(BackgroundImageLayoutProperty, value); }
         }
         public double TextOrientation
         {
-            get { return e<double>(TextOrientationProperty); }
-            set { b(TextOrientationProperty, value); }
+            get { return GetValue<double>(TextOrientationProperty); }
+            set { SetValue(TextOrientationProperty, value); }
         }
         public int BackgroundImage
         {
-            get { return e<int>(BackgroundImageProperty); }
-            set { b(BackgroundImageProperty, value); }
+            get { return GetValue<int>(BackgroundImageProperty); }
+            set { SetValue(BackgroundImageProperty, value); }
         }
         public int StyleName
         {
-            get { return e<int>(StyleNameProperty); }
-            set { b(StyleNameProperty, value); }
+            get { return GetValue<int>(StyleNameProperty); }
+            set { SetValue(StyleNameProperty, value); }
         }
         public int Watermark
         {
-            get { return e<int>(WatermarkProperty); }
-            set { b(WatermarkProperty, value); }
+            get { return GetValue<int>(WatermarkProperty); }
+            set { SetValue(WatermarkProperty, value); }
         }
         public int CellPadding
         {
-            get { return e<int>(CellPaddingProperty); }
-            set { b(CellPaddingProperty, value); }
+            get { return GetValue<int>(CellPaddingProperty); }
+            set { SetValue(CellPaddingProperty, value); }
         }
         public int TextBaseline
         {
-            get { return e<int>(TextBaselineProperty); }
-            set { b(TextBaselineProperty, value); }
+            get { return GetValue<int>(TextBaselineProperty); }
+            set { SetValue(TextBaselineProperty, value); }
         }
         public int LabelOptions
         {
-            get { return e<int>(LabelOptionsProperty); }
-            set { b(LabelOptionsProperty, value); }
+            get { return GetValue<int>(LabelOptionsProperty); }
+            set { SetValue(LabelOptionsProperty, value); }
         }
         public int CellType
         {
-            get { return e<int>(CellTypeProperty); }
-            set { b(CellTypeProperty, value); }
+            get { return GetValue<int>(CellTypeProperty); }
+            set { SetValue(CellTypeProperty, value); }
         }
         public int CellButtons
         {
-            get { return e<int>(CellButtonsProperty); }
-            set { b(CellButtonsProperty, value); }
+            get { return GetValue<int>(CellButtonsProperty); }
+            set { SetValue(CellButtonsProperty, value); }
         }
         public int DropDowns
         {
-            get { return e<int>(DropDownsProperty); }
-            set { b(DropDownsProperty, value); }
+            get { return GetValue<int>(DropDownsProperty); }
+            set { SetValue(DropDownsProperty, value); }
         }
         public int NumberFormatId
         {
-            get { return e<int>(NumberFormatIdProperty); }
-            set { b(NumberFormatIdProperty, value); }
+            get { return GetValue<int>(NumberFormatIdProperty); }
+            set { SetValue(NumberFormatIdProperty, value); }
         }
         public int SheetId
         {
-            get { return e<int>(SheetIdProperty); }
-            set { b(SheetIdProperty, value); }
+            get { return GetValue<int>(SheetIdProperty); }
+            set { SetValue(SheetIdProperty, value); }
         }
         public int Decoration
         {
-            get { return e<int>(DecorationProperty); }
-            set { b(DecorationProperty, value); }
+            get { return GetValue<int>(DecorationProperty); }
+            set { SetValue(DecorationProperty, value); }
         }
         public int Mask
         {
-            get { return e<int>(MaskProperty); }
-            set { b(MaskProperty, value); }
+            get { return GetValue<int>(MaskProperty); }
+            set { SetValue(MaskProperty, value); }
         }
         public bool Hidden
         {
-            get { return e<bool>(HiddenProperty); }
-            set { b(HiddenProperty, value); }
+            get { return GetValue<bool>(HiddenProperty); }
+            set { SetValue(HiddenProperty, value); }
         }
         public bool AllowEditInCell
         {
-            get { return e<bool>(AllowEditInCellProperty); }
-            set { b(AllowEditInCellProperty, value); }
+            get { return GetValue<bool>(AllowEditInCellProperty); }
+            set { SetValue(AllowEditInCellProperty, value); }
         }
         public int XfId
         {
-            get { return e<int>(XfIdProperty); }
-            set { b(XfIdProperty, value); }
+            get { return GetValue<int>(XfIdProperty); }
+            set { SetValue(XfIdProperty, value); }
         }
         public int AlignmentId
         {
-            get { return e<int>(AlignmentIdProperty); }
-            set { b(AlignmentIdProperty, value); }
+            get { return GetValue<int>(AlignmentIdProperty); }
+            set { SetValue(AlignmentIdProperty, value); }
         }
         public int FormatStringId
         {
-            get { return e<int>(FormatStringIdProperty); }
-            set { b(FormatStringIdProperty, value); }
+            get { return GetValue<int>(FormatStringIdProperty); }
+            set { SetValue(FormatStringIdProperty, value); }
         }
     }
 }

@@ -15,25 +15,25 @@ namespace GrapeCity.Documents.Excel
         public static readonly PropertyKey BackgroundIndexProperty = PropertyKey.b("BackgroundIndex", -1, typeof(int), typeof(FillRecord));
         public GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind PatternType
         {
-            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind>(PatternTypeProperty); }
-            set { b(PatternTypeProperty, value); }
+            get { return GetValue<GrapeCity.Documents.Excel.AutoIo.Styles.FillPatternKind>(PatternTypeProperty); }
+            set { SetValue(PatternTypeProperty, value); }
         }
         public int ForegroundIndex
         {
-            get { return e<int>(ForegroundIndexProperty); }
-            set { b(ForegroundIndexProperty, value); }
+            get { return GetValue<int>(ForegroundIndexProperty); }
+            set { SetValue(ForegroundIndexProperty, value); }
         }
         public int BackgroundIndex
         {
-            get { return e<int>(BackgroundIndexProperty); }
-            set { b(BackgroundIndexProperty, value); }
+            get { return GetValue<int>(BackgroundIndexProperty); }
+            set { SetValue(BackgroundIndexProperty, value); }
         }
         /// <summary>
-        /// Sets the inherited i flag on every new fill. GradientFill sets the same flag.
+        /// Every new fill replaces (rather than merges into) the fill it is applied over. GradientFill does the same.
         /// </summary>
         public FillRecord()
         {
-            i = true;
+            ReplaceOnMerge = true;
         }
     }
 }

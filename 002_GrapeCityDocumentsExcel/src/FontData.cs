@@ -29,48 +29,48 @@ namespace GrapeCity.Documents.Excel
         public static readonly PropertyKey FontFamilyIndexProperty = PropertyKey.b("FontFamilyIndex", -1, typeof(int), typeof(FontData));
         public int HtmlFontIndex
         {
-            get { return e<int>(HtmlFontIndexProperty); }
-            set { b(HtmlFontIndexProperty, value); }
+            get { return GetValue<int>(HtmlFontIndexProperty); }
+            set { SetValue(HtmlFontIndexProperty, value); }
         }
         public GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2 VerticalAlignment
         {
-            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2>(VerticalAlignmentProperty); }
-            set { b(VerticalAlignmentProperty, value); }
+            get { return GetValue<GrapeCity.Documents.Excel.AutoIo.Styles.VerticalAlignment2>(VerticalAlignmentProperty); }
+            set { SetValue(VerticalAlignmentProperty, value); }
         }
         public GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds TextDecoration
         {
-            get { return e<GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds>(TextDecorationProperty); }
-            set { b(TextDecorationProperty, value); }
+            get { return GetValue<GrapeCity.Documents.Excel.AutoIo.Styles.FontUnderlineKinds>(TextDecorationProperty); }
+            set { SetValue(TextDecorationProperty, value); }
         }
         public int ForegroundColorIndex
         {
-            get { return e<int>(ForegroundColorIndexProperty); }
-            set { b(ForegroundColorIndexProperty, value); }
+            get { return GetValue<int>(ForegroundColorIndexProperty); }
+            set { SetValue(ForegroundColorIndexProperty, value); }
         }
         public int ThemeFontIndex
         {
-            get { return e<int>(ThemeFontIndexProperty); }
-            set { b(ThemeFontIndexProperty, value); }
+            get { return GetValue<int>(ThemeFontIndexProperty); }
+            set { SetValue(ThemeFontIndexProperty, value); }
         }
         public int FontStyleIndex
         {
-            get { return e<int>(FontStyleIndexProperty); }
-            set { b(FontStyleIndexProperty, value); }
+            get { return GetValue<int>(FontStyleIndexProperty); }
+            set { SetValue(FontStyleIndexProperty, value); }
         }
         public int FontWeightIndex
         {
-            get { return e<int>(FontWeightIndexProperty); }
-            set { b(FontWeightIndexProperty, value); }
+            get { return GetValue<int>(FontWeightIndexProperty); }
+            set { SetValue(FontWeightIndexProperty, value); }
         }
         public int FontSizeIndex
         {
-            get { return e<int>(FontSizeIndexProperty); }
-            set { b(FontSizeIndexProperty, value); }
+            get { return GetValue<int>(FontSizeIndexProperty); }
+            set { SetValue(FontSizeIndexProperty, value); }
         }
         public int FontFamilyIndex
         {
-            get { return e<int>(FontFamilyIndexProperty); }
-            set { b(FontFamilyIndexProperty, value); }
+            get { return GetValue<int>(FontFamilyIndexProperty); }
+            set { SetValue(FontFamilyIndexProperty, value); }
         }
     }
 }

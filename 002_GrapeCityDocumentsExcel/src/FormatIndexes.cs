@@ -9,13 +9,13 @@ namespace GrapeCity.Documents.Excel
         public static readonly PropertyKey AutoFormatIndexProperty = PropertyKey.b("AutoFormatIndex", -1, typeof(int), typeof(FormatIndexes));
         public int StandardFormatIndex
         {
-            get { return e<int>(StandardFormatIndexProperty); }
-            set { b(StandardFormatIndexProperty, value); }
+            get { return GetValue<int>(StandardFormatIndexProperty); }
+            set { SetValue(StandardFormatIndexProperty, value); }
         }
         public int AutoFormatIndex
         {
-            get { return e<int>(AutoFormatIndexProperty); }
-            set { b(AutoFormatIndexProperty, value); }
+            get { return GetValue<int>(AutoFormatIndexProperty); }
+            set { SetValue(AutoFormatIndexProperty, value); }
         }
     }
 }

@@ -24,40 +24,40 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public OwnedList<GradientStop2> Stops
         {
-            get { return e<OwnedList<GradientStop2>>(StopsProperty); }
-            set { b(StopsProperty, value); }
+            get { return GetValue<OwnedList<GradientStop2>>(StopsProperty); }
+            set { SetValue(StopsProperty, value); }
         }
         public double Left
         {
-            get { return e<double>(LeftProperty); }
-            set { b(LeftProperty, value); }
+            get { return GetValue<double>(LeftProperty); }
+            set { SetValue(LeftProperty, value); }
         }
         public double Right
         {
-            get { return e<double>(RightProperty); }
-            set { b(RightProperty, value); }
+            get { return GetValue<double>(RightProperty); }
+            set { SetValue(RightProperty, value); }
         }
         public double Top
         {
-            get { return e<double>(TopProperty); }
-            set { b(TopProperty, value); }
+            get { return GetValue<double>(TopProperty); }
+            set { SetValue(TopProperty, value); }
         }
         public double Bottom
         {
-            get { return e<double>(BottomProperty); }
-            set { b(BottomProperty, value); }
+            get { return GetValue<double>(BottomProperty); }
+            set { SetValue(BottomProperty, value); }
         }
         public double Degree
         {
-            get { return e<double>(DegreeProperty); }
-            set { b(DegreeProperty, value); }
+            get { return GetValue<double>(DegreeProperty); }
+            set { SetValue(DegreeProperty, value); }
         }
         /// <summary>
-        /// Sets the inherited i flag, the same as FillRecord does.
+        /// Replaces (rather than merges into) the fill it is applied over, the same as FillRecord.
         /// </summary>
         public GradientFill()
         {
-            i = true;
+            ReplaceOnMerge = true;
         }
     }
 }

@@ -9,13 +9,13 @@ namespace GrapeCity.Documents.Excel
         public static readonly PropertyKey ColorIndexProperty = PropertyKey.b("ColorIndex", -1, typeof(int), typeof(GradientStop2));
         public double Position
         {
-            get { return e<double>(PositionProperty); }
-            set { b(PositionProperty, value); }
+            get { return GetValue<double>(PositionProperty); }
+            set { SetValue(PositionProperty, value); }
         }
         public int ColorIndex
         {
-            get { return e<int>(ColorIndexProperty); }
-            set { b(ColorIndexProperty, value); }
+            get { return GetValue<int>(ColorIndexProperty); }
+            set { SetValue(ColorIndexProperty, value); }
         }
     }
 }

@@ -13,18 +13,18 @@ namespace GrapeCity.Documents.Excel
 
         public int NumberFormatId
         {
-            get { return e<int>(NumberFormatIdProperty); }
-            set { b(NumberFormatIdProperty, value); }
+            get { return GetValue<int>(NumberFormatIdProperty); }
+            set { SetValue(NumberFormatIdProperty, value); }
         }
         public GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellFormatWrapper FormatCode
         {
-            get { return e<GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellFormatWrapper>(FormatCodeProperty); }
-            set { b(FormatCodeProperty, value); }
+            get { return GetValue<GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellFormatWrapper>(FormatCodeProperty); }
+            set { SetValue(FormatCodeProperty, value); }
         }
         public int Json
         {
-            get { return e<int>(JsonProperty); }
-            set { b(JsonProperty, value); }
+            get { return GetValue<int>(JsonProperty); }
+            set { SetValue(JsonProperty, value); }
         }
         /// <summary>
         /// Any object that is not a NumberFormat, including null, compares as unequal.
