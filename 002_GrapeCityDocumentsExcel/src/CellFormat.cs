@@ -39,32 +39,32 @@ namespace GrapeCity.Documents.Excel
     {
       // Values are stored as object, so the getter's type argument must match the value type
       // registered for the key.
-      get => this.e<BindingModel>(CellFormat.FontProperty);
-      set => this.b(CellFormat.FontProperty, (object) value);
+      get => this.GetValue<BindingModel>(CellFormat.FontProperty);
+      set => this.SetValue(CellFormat.FontProperty, (object) value);
     }
 
     public FillStyle Fill
     {
-      get => this.e<FillStyle>(CellFormat.FillProperty);
-      set => this.b(CellFormat.FillProperty, (object) value);
+      get => this.GetValue<FillStyle>(CellFormat.FillProperty);
+      set => this.SetValue(CellFormat.FillProperty, (object) value);
     }
 
     public GradientModel Border
     {
-      get => this.e<GradientModel>(CellFormat.BorderProperty);
-      set => this.b(CellFormat.BorderProperty, (object) value);
+      get => this.GetValue<GradientModel>(CellFormat.BorderProperty);
+      set => this.SetValue(CellFormat.BorderProperty, (object) value);
     }
 
     public NumberFormatStyle NumberFormat
     {
-      get => this.e<NumberFormatStyle>(CellFormat.NumberFormatProperty);
-      set => this.b(CellFormat.NumberFormatProperty, (object) value);
+      get => this.GetValue<NumberFormatStyle>(CellFormat.NumberFormatProperty);
+      set => this.SetValue(CellFormat.NumberFormatProperty, (object) value);
     }
 
     public StyleOptions Alignment
     {
-      get => this.e<StyleOptions>(CellFormat.AlignmentProperty);
-      set => this.b(CellFormat.AlignmentProperty, (object) value);
+      get => this.GetValue<StyleOptions>(CellFormat.AlignmentProperty);
+      set => this.SetValue(CellFormat.AlignmentProperty, (object) value);
     }
 
     /// <summary>
@@ -72,80 +72,80 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public bool Locked
     {
-      get => this.e<bool>(CellFormat.LockedProperty);
-      set => this.b(CellFormat.LockedProperty, (object) value);
+      get => this.GetValue<bool>(CellFormat.LockedProperty);
+      set => this.SetValue(CellFormat.LockedProperty, (object) value);
     }
 
     public bool Hidden
     {
-      get => this.e<bool>(CellFormat.HiddenProperty);
-      set => this.b(CellFormat.HiddenProperty, (object) value);
+      get => this.GetValue<bool>(CellFormat.HiddenProperty);
+      set => this.SetValue(CellFormat.HiddenProperty, (object) value);
     }
 
     public bool AllowEditInCell
     {
-      get => this.e<bool>(CellFormat.AllowEditInCellProperty);
-      set => this.b(CellFormat.AllowEditInCellProperty, (object) value);
+      get => this.GetValue<bool>(CellFormat.AllowEditInCellProperty);
+      set => this.SetValue(CellFormat.AllowEditInCellProperty, (object) value);
     }
 
     public bool QuotePrefix
     {
-      get => this.e<bool>(CellFormat.QuotePrefixProperty);
-      set => this.b(CellFormat.QuotePrefixProperty, (object) value);
+      get => this.GetValue<bool>(CellFormat.QuotePrefixProperty);
+      set => this.SetValue(CellFormat.QuotePrefixProperty, (object) value);
     }
 
     public CellStyle CellType
     {
-      get => this.e<CellStyle>(CellFormat.CellTypeProperty);
-      set => this.b(CellFormat.CellTypeProperty, (object) value);
+      get => this.GetValue<CellStyle>(CellFormat.CellTypeProperty);
+      set => this.SetValue(CellFormat.CellTypeProperty, (object) value);
     }
 
     public bool ShowEllipsis
     {
-      get => this.e<bool>(CellFormat.ShowEllipsisProperty);
-      set => this.b(CellFormat.ShowEllipsisProperty, (object) value);
+      get => this.GetValue<bool>(CellFormat.ShowEllipsisProperty);
+      set => this.SetValue(CellFormat.ShowEllipsisProperty, (object) value);
     }
 
     public bool ShowTip
     {
-      get => this.e<bool>(CellFormat.ShowTipProperty);
-      set => this.b(CellFormat.ShowTipProperty, (object) value);
+      get => this.GetValue<bool>(CellFormat.ShowTipProperty);
+      set => this.SetValue(CellFormat.ShowTipProperty, (object) value);
     }
 
     public bool TabStop
     {
-      get => this.e<bool>(CellFormat.TabStopProperty);
-      set => this.b(CellFormat.TabStopProperty, (object) value);
+      get => this.GetValue<bool>(CellFormat.TabStopProperty);
+      set => this.SetValue(CellFormat.TabStopProperty, (object) value);
     }
 
     public BackgroundImageLayout BackgroundImageLayout
     {
-      get => this.e<BackgroundImageLayout>(CellFormat.BackgroundImageLayoutProperty);
-      set => this.b(CellFormat.BackgroundImageLayoutProperty, (object) value);
+      get => this.GetValue<BackgroundImageLayout>(CellFormat.BackgroundImageLayoutProperty);
+      set => this.SetValue(CellFormat.BackgroundImageLayoutProperty, (object) value);
     }
 
     public BackgroundImage BackgroundImage
     {
-      get => this.e<BackgroundImage>(CellFormat.BackgroundImageProperty);
-      set => this.b(CellFormat.BackgroundImageProperty, (object) value);
+      get => this.GetValue<BackgroundImage>(CellFormat.BackgroundImageProperty);
+      set => this.SetValue(CellFormat.BackgroundImageProperty, (object) value);
     }
 
     public string Watermark
     {
-      get => this.e<string>(CellFormat.WatermarkProperty);
-      set => this.b(CellFormat.WatermarkProperty, (object) value);
+      get => this.GetValue<string>(CellFormat.WatermarkProperty);
+      set => this.SetValue(CellFormat.WatermarkProperty, (object) value);
     }
 
     public string CellPadding
     {
-      get => this.e<string>(CellFormat.CellPaddingProperty);
-      set => this.b(CellFormat.CellPaddingProperty, (object) value);
+      get => this.GetValue<string>(CellFormat.CellPaddingProperty);
+      set => this.SetValue(CellFormat.CellPaddingProperty, (object) value);
     }
 
     public LabelOptions LabelOptions
     {
-      get => this.e<LabelOptions>(CellFormat.LabelOptionsProperty);
-      set => this.b(CellFormat.LabelOptionsProperty, (object) value);
+      get => this.GetValue<LabelOptions>(CellFormat.LabelOptionsProperty);
+      set => this.SetValue(CellFormat.LabelOptionsProperty, (object) value);
     }
 
     /// <summary>
@@ -153,8 +153,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public IReadOnlyList<ButtonCellType2> CellButtons
     {
-      get => this.e<IReadOnlyList<ButtonCellType2>>(CellFormat.CellButtonsProperty);
-      set => this.b(CellFormat.CellButtonsProperty, (object) value);
+      get => this.GetValue<IReadOnlyList<ButtonCellType2>>(CellFormat.CellButtonsProperty);
+      set => this.SetValue(CellFormat.CellButtonsProperty, (object) value);
     }
 
     /// <summary>
@@ -163,20 +163,20 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public IReadOnlyList<ButtonCellType2> DropDowns
     {
-      get => this.e<IReadOnlyList<ButtonCellType2>>(CellFormat.DropDownsProperty);
-      set => this.b(CellFormat.DropDownsProperty, (object) value);
+      get => this.GetValue<IReadOnlyList<ButtonCellType2>>(CellFormat.DropDownsProperty);
+      set => this.SetValue(CellFormat.DropDownsProperty, (object) value);
     }
 
     public BorderItem Decoration
     {
-      get => this.e<BorderItem>(CellFormat.DecorationProperty);
-      set => this.b(CellFormat.DecorationProperty, (object) value);
+      get => this.GetValue<BorderItem>(CellFormat.DecorationProperty);
+      set => this.SetValue(CellFormat.DecorationProperty, (object) value);
     }
 
     public BorderItem Mask
     {
-      get => this.e<BorderItem>(CellFormat.MaskProperty);
-      set => this.b(CellFormat.MaskProperty, (object) value);
+      get => this.GetValue<BorderItem>(CellFormat.MaskProperty);
+      set => this.SetValue(CellFormat.MaskProperty, (object) value);
     }
 
     /// <summary>
@@ -184,8 +184,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public int XfId
     {
-      get => this.e<int>(CellFormat.XfIdProperty);
-      set => this.b(CellFormat.XfIdProperty, (object) value);
+      get => this.GetValue<int>(CellFormat.XfIdProperty);
+      set => this.SetValue(CellFormat.XfIdProperty, (object) value);
     }
 
     /// <summary>
@@ -193,8 +193,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public string FormatString
     {
-      get => this.e<string>(CellFormat.FormatStringProperty);
-      set => this.b(CellFormat.FormatStringProperty, (object) value);
+      get => this.GetValue<string>(CellFormat.FormatStringProperty);
+      set => this.SetValue(CellFormat.FormatStringProperty, (object) value);
     }
 
     /// <summary>

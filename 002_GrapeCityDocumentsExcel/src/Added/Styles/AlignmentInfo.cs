@@ -190,6 +190,9 @@ namespace GrapeCity.Documents.Excel
         public void aqg(AlignmentInfo b, bool overwrite) => Add(b, overwrite);
 
         /// <summary>Equal values; with flags, equal set parts too.</summary>
+        /// <summary>The comparison under the name the cell format compares its parts by (a).</summary>
+        public bool Equals(AlignmentInfo other, bool flags) => a(other, flags);
+
         public bool a(AlignmentInfo b, bool flags)
         {
             if (b == null)

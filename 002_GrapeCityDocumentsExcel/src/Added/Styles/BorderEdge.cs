@@ -465,6 +465,9 @@ namespace GrapeCity.Documents.Excel
         public void aqj() => Compact();
 
         /// <summary>Equal edges and directions; with flags, equal set parts too.</summary>
+        /// <summary>The comparison under the name the cell format compares its parts by (a).</summary>
+        public bool Equals(BorderCollection other, bool flags) => a(other, flags);
+
         public bool a(BorderCollection b, bool flags)
         {
             if (b == null)

@@ -142,6 +142,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Equal values; with flags, equal set parts too.</summary>
+        /// <summary>The comparison under the name the cell format compares its parts by (a).</summary>
+        public bool Equals(FontInfo2 other, bool flags) => a(other, flags);
+
         public bool a(FontInfo2 b, bool flags)
         {
             if (b == null)

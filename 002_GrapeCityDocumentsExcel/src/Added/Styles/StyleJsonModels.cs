@@ -314,6 +314,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         /// <summary>"excludePlaceholder"</summary>
         public bool? adu;
 
+        /// <summary>A copy of the mask (a cell style's copy takes one of each).</summary>
+        public BorderStyleEntry Clone() => (BorderStyleEntry)this.MemberwiseClone();
     }
 
     /// <summary>The "BorderSource" JSON object of the style files, field by field as the style serializer writes it.</summary>
@@ -329,6 +331,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         public IReadOnlyList<IconImage> Borders { get => adz; set => adz = value; }
 
+        /// <summary>A copy of the decoration (its corner fold and icon list are shared; the style copy does not change them).</summary>
+        public BorderSource Clone() => (BorderSource)this.MemberwiseClone();
     }
 
     /// <summary>The "DateCellType" JSON object of the style files, field by field as the style serializer writes it.</summary>
