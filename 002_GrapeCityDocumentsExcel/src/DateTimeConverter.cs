@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
         /// <param name="date">The <see cref="DateTime"/> to be converted.</param>
         /// <returns>A double-precision floating-point number that contains an OLE Automation date equivalent to the value of date.</returns>
         [Obsolete("Internal use only. Use DateTime.ToOADate instead.")]
-        public static double ToOADate(DateTime date) => DateConversion.d(date);
+        public static double ToOADate(DateTime date) => OleDateConverter.ToOaDateRaw(date);
 
         /// <summary>
         /// Converts the specified OLE Automation date to an equivalent <see cref="DateTime"/>.
@@ -22,6 +22,6 @@ namespace GrapeCity.Documents.Excel
         /// <param name="value">The double-precision floating-point number to be converted.</param>
         /// <returns>An object that represents the converted value.</returns>
         [Obsolete("Internal use only. Use DateTime.FromOADate instead.")]
-        public static DateTime FromOADate(double value) => DateConversion.b(value);
+        public static DateTime FromOADate(double value) => OleDateConverter.ToDateTime(value);
     }
 }

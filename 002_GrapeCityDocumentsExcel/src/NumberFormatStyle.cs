@@ -18,15 +18,15 @@ namespace GrapeCity.Documents.Excel
 
     public int? NumFmtId
     {
-      get => this.e<int?>(NumberFormatStyle.NumFmtIdProperty);
+      get => this.GetValue<int?>(NumberFormatStyle.NumFmtIdProperty);
       // Assigning null stores null under the key, so the id reads as unset again.
-      set => this.b(NumberFormatStyle.NumFmtIdProperty, (object) value);
+      set => this.SetValue(NumberFormatStyle.NumFmtIdProperty, (object) value);
     }
 
     public string FormatCode
     {
-      get => this.e<string>(NumberFormatStyle.FormatCodeProperty);
-      set => this.b(NumberFormatStyle.FormatCodeProperty, (object) value);
+      get => this.GetValue<string>(NumberFormatStyle.FormatCodeProperty);
+      set => this.SetValue(NumberFormatStyle.FormatCodeProperty, (object) value);
     }
 
     /// <summary>
@@ -34,8 +34,8 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public IWorksheetStyleData CustomFormatter
     {
-      get => this.e<IWorksheetStyleData>(NumberFormatStyle.CustomFormatterProperty);
-      set => this.b(NumberFormatStyle.CustomFormatterProperty, (object) value);
+      get => this.GetValue<IWorksheetStyleData>(NumberFormatStyle.CustomFormatterProperty);
+      set => this.SetValue(NumberFormatStyle.CustomFormatterProperty, (object) value);
     }
   }
 }
