@@ -20,16 +20,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         private const string ExternalWorkbookPrefix = "[0]!";
 
         private eyc chart;
-        private CellAnchor? nameCell;
+        private CellReference? nameCell;
         private FormulaLink nameFormula;
         private bool nameDirty;
-        private List<CellAnchor> xValueRanges = new List<CellAnchor>();
+        private List<CellReference> xValueRanges = new List<CellReference>();
         private FormulaLink xValuesFormula;
         private bool xValuesDirty;
-        private List<CellAnchor> valueRanges = new List<CellAnchor>();
+        private List<CellReference> valueRanges = new List<CellReference>();
         private FormulaLink valuesFormula;
         private bool valuesDirty;
-        private List<CellAnchor> bubbleSizeRanges = new List<CellAnchor>();
+        private List<CellReference> bubbleSizeRanges = new List<CellReference>();
         private FormulaLink bubbleSizesFormula;
         private bool bubbleSizesDirty;
         private readonly bqy formatCache = new bqy();
@@ -1085,29 +1085,29 @@ namespace GrapeCity.Documents.Excel.Drawing
             return areaList;
         }
 
-        public bool IntersectsRanges(List<CellAnchor> list, List<RenderArea> list2)
+        public bool IntersectsRanges(List<CellReference> list, List<RenderArea> list2)
         {
             // A missing list on either side means nothing intersects.
             if ((list == null) || (list2 == null))
             {
                 return false;
             }
-            return list.Any((CellAnchor r) => list2.Any((RenderArea area) => area.f(r.l(0, 0))));
+            return list.Any((CellReference r) => list2.Any((RenderArea area) => area.f(r.l(0, 0))));
         }
 
-        internal CellAnchor? GetNameCell()
+        internal CellReference? GetNameCell()
         {
             this.EnsureName();
             return this.nameCell;
         }
 
-        internal List<CellAnchor> GetXValueRanges()
+        internal List<CellReference> GetXValueRanges()
         {
             this.EnsureXValues();
             return this.xValueRanges;
         }
 
-        internal List<CellAnchor> GetValueRanges()
+        internal List<CellReference> GetValueRanges()
         {
             return this.valueRanges;
         }
@@ -1318,7 +1318,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         #endregion
 
         #region Data range members.
-        internal CellAnchor? NameCell
+        internal CellReference? NameCell
         {
             get
             {
@@ -1331,7 +1331,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        public List<CellAnchor> XValueRanges
+        public List<CellReference> XValueRanges
         {
             get
             {
@@ -1340,7 +1340,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        public List<CellAnchor> ValueRanges
+        public List<CellReference> ValueRanges
         {
             get
             {
@@ -1348,7 +1348,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return this.valueRanges;
             }
         }
-        internal List<CellAnchor> BubbleSizeRanges => this.bubbleSizeRanges;
+        internal List<CellReference> BubbleSizeRanges => this.bubbleSizeRanges;
 
         /// <summary>
         /// Determines whether the data of the given kind should be serialized.
@@ -1955,7 +1955,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 // If possible, apply evaluated value in series name
                 if (this.SheetData.Workbook.EnableCalculation)
                 {
-                    var cells = this.SheetData.Evaluate(reference.ToString(), true) as List<CellAnchor>;
+                    var cells = this.SheetData.Evaluate(reference.ToString(), true) as List<CellReference>;
                     if (cells != null && cells.Count > 0)
                     {
                         this.SetNameCell(cells[0]);
@@ -1971,7 +1971,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     throw new ArgumentException(ResourceStrings.ExceptionDrawingSeriesName2);
                 }
-                CellAnchor? cell = cells[0];
+                CellReference? cell = cells[0];
                 this.SetNameCell(cell);
             }
         }
@@ -2061,9 +2061,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 var evaluatedValue = this.SheetData.Evaluate(reference.ToString(), true);
 
-                if (evaluatedValue is List<CellAnchor>)
+                if (evaluatedValue is List<CellReference>)
                 {
-                    this.SetXValueRanges(evaluatedValue as List<CellAnchor>);
+                    this.SetXValueRanges(evaluatedValue as List<CellReference>);
                 }
                 else if (evaluatedValue is Array)
                 {
@@ -2113,7 +2113,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         // xz is given the four coordinates of the 3D area and returns the single
                         // range stored below.
                         var item = this.SheetData.xz(area.w, area.x, area.y, area.z, out var row, out var column);
-                        this.SetValueRanges(new List<CellAnchor> { item });
+                        this.SetValueRanges(new List<CellReference> { item });
                     }
                     break;
                 case CellRef2 reference:
@@ -2178,9 +2178,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 var evaluatedValue = this.SheetData.Evaluate(reference.ToString(), true);
 
-                if (evaluatedValue is List<CellAnchor>)
+                if (evaluatedValue is List<CellReference>)
                 {
-                    this.SetValueRanges(evaluatedValue as List<CellAnchor>);
+                    this.SetValueRanges(evaluatedValue as List<CellReference>);
                 }
                 else if (evaluatedValue is Array)
                 {
@@ -2287,9 +2287,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 var evaluatedValue = this.SheetData.Evaluate(reference.ToString(), true);
 
-                if (evaluatedValue is List<CellAnchor>)
+                if (evaluatedValue is List<CellReference>)
                 {
-                    this.SetBubbleSizeRanges(evaluatedValue as List<CellAnchor>);
+                    this.SetBubbleSizeRanges(evaluatedValue as List<CellReference>);
                 }
                 else if (evaluatedValue is Array)
                 {
@@ -2317,11 +2317,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             return formula;
         }
 
-        private void SetNameCell(CellAnchor? cell)
+        private void SetNameCell(CellReference? cell)
         {
             this.SetNameCellCore(cell);
         }
-        private void SetXValueRanges(List<CellAnchor> ranges)
+        private void SetXValueRanges(List<CellReference> ranges)
         {
             if (!AnchorHelper.e(this.ChartType) && this.Chart.LinkedTable == null)
             {
@@ -2345,41 +2345,41 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.SetXValueRangesCore(ranges);
         }
-        private void SetValueRanges(List<CellAnchor> ranges)
+        private void SetValueRanges(List<CellReference> ranges)
         {
             this.ValidateRanges(ranges);
             this.SetValueRangesCore(ranges);
         }
-        private void SetBubbleSizeRanges(List<CellAnchor> ranges)
+        private void SetBubbleSizeRanges(List<CellReference> ranges)
         {
             this.ValidateRanges(ranges);
             this.SetBubbleSizeRangesCore(ranges);
         }
-        private void SetNameCellCore(CellAnchor? cell)
+        private void SetNameCellCore(CellReference? cell)
         {
             this.StoreNameCell(cell);
             this.ResolveName(cell);
         }
-        private void SetXValueRangesCore(List<CellAnchor> ranges)
+        private void SetXValueRangesCore(List<CellReference> ranges)
         {
             this.StoreXValueRanges(ranges);
             this.ReloadXValues(ranges);
         }
-        private void SetValueRangesCore(List<CellAnchor> ranges)
+        private void SetValueRangesCore(List<CellReference> ranges)
         {
             this.StoreValueRanges(ranges);
             this.ReloadValues(ranges);
         }
-        private void SetBubbleSizeRangesCore(List<CellAnchor> ranges)
+        private void SetBubbleSizeRangesCore(List<CellReference> ranges)
         {
             this.StoreBubbleSizeRanges(ranges);
             this.ReloadBubbleSizes(ranges);
         }
-        private void StoreNameCell(CellAnchor? cell)
+        private void StoreNameCell(CellReference? cell)
         {
             this.nameCell = cell;
         }
-        private void StoreXValueRanges(List<CellAnchor> ranges)
+        private void StoreXValueRanges(List<CellReference> ranges)
         {
             // Empty lists are stored as null, so readers check only for null.
             if ((ranges == null) || (ranges.Count == 0))
@@ -2389,7 +2389,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.xValueRanges = ranges;
         }
-        private void StoreValueRanges(List<CellAnchor> ranges)
+        private void StoreValueRanges(List<CellReference> ranges)
         {
             if ((ranges == null) || (ranges.Count == 0))
             {
@@ -2398,7 +2398,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.valueRanges = ranges;
         }
-        private void StoreBubbleSizeRanges(List<CellAnchor> ranges)
+        private void StoreBubbleSizeRanges(List<CellReference> ranges)
         {
             if ((ranges == null) || (ranges.Count == 0))
             {
@@ -2407,7 +2407,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.bubbleSizeRanges = ranges;
         }
-        List<object> ReadXValueObjects(List<CellAnchor> ranges)
+        List<object> ReadXValueObjects(List<CellReference> ranges)
         {
             // Range reading is replaced by the pivot frames whenever the chart is linked to a pivot table.
             if (this.Chart.LinkedTable != null)
@@ -2418,7 +2418,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             return this.ReadCellValues(ranges);
         }
-        List<object> ReadCellValues(List<CellAnchor> ranges)
+        List<object> ReadCellValues(List<CellReference> ranges)
         {
             List<object> result = new List<object>();
             var dataList = new List<object[,]>();
@@ -2457,7 +2457,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             return result;
         }
-        List<object> ReadPivotValues(List<CellAnchor> ranges)
+        List<object> ReadPivotValues(List<CellReference> ranges)
         {
             var result = new List<object>();
             // Values are read for categories 0..pivotLastIndex, with 0 standing in for a category
@@ -2679,7 +2679,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return sb.ToString();
         }
 
-        private List<object> ReadMultiLevelXValues(List<CellAnchor> ranges)
+        private List<object> ReadMultiLevelXValues(List<CellReference> ranges)
         {
             var ret = new List<object>();
 
@@ -2840,7 +2840,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return FormulaDecoder.aj(value, this.GetCulture());
         }
 
-        internal List<CellStyle> GetBubbleCells(List<CellAnchor> ranges)
+        internal List<CellStyle> GetBubbleCells(List<CellReference> ranges)
         {
             var ret = new List<CellStyle>();
 
@@ -3082,7 +3082,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.bubbleSizesDirty = true;
         }
 
-        private void ResolveName(CellAnchor? cell)
+        private void ResolveName(CellReference? cell)
         {
             // Only a resolvable name cell produces text. A cell with the ab flag, a name formula
             // with fw set, or an unresolved sheet all end with a null name.
@@ -3138,7 +3138,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.name = null;
         }
 
-        private void ReloadXValues(List<CellAnchor> ranges)
+        private void ReloadXValues(List<CellReference> ranges)
         {
             if ((ranges != null) && (ranges.Count > 0))
             {
@@ -3156,7 +3156,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.SetXValueObjects(null);
         }
-        private void ReloadValues(List<CellAnchor> dataRanges)
+        private void ReloadValues(List<CellReference> dataRanges)
         {
             if ((dataRanges != null) && (dataRanges.Count > 0))
             {
@@ -3176,7 +3176,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.SetValueObjects(null);
         }
-        private void ReloadBubbleSizes(List<CellAnchor> dataRanges)
+        private void ReloadBubbleSizes(List<CellReference> dataRanges)
         {
             if ((dataRanges != null) && (dataRanges.Count > 0))
             {
@@ -3682,7 +3682,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return this.bubbleSizes;
         }
 
-        void ValidateRanges(IEnumerable<CellAnchor> list)
+        void ValidateRanges(IEnumerable<CellReference> list)
         {
             if (list == null)
             {
@@ -3692,7 +3692,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             string sheetName = null;
             // All ranges must share iwe, and none may have both y and z above 1. A null list
             // throws.
-            foreach (CellAnchor r in list)
+            foreach (CellReference r in list)
             {
                 if (sheetName == null)
                 {
@@ -3840,9 +3840,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             return base.bav(a);
         }
 
-        private bool IsRangeHidden(List<CellAnchor> dataRanges)
+        private bool IsRangeHidden(List<CellReference> dataRanges)
         {
-            foreach (CellAnchor range in dataRanges)
+            foreach (CellReference range in dataRanges)
             {
                 if (!range.ab)
                 {
@@ -3880,14 +3880,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             return false;
         }
 
-        public void FindPointCell(List<CellAnchor> dataRanges, int valueIndex, out IDrawingHost sheet, out int row, out int col)
+        public void FindPointCell(List<CellReference> dataRanges, int valueIndex, out IDrawingHost sheet, out int row, out int col)
         {
             sheet = null;
             // -1 row and column mean the index lies past the last counted cell. sheet may still
             // hold the last resolved sheet then.
             row = -1; col = -1;
             int count = 0;
-            foreach (CellAnchor range in dataRanges)
+            foreach (CellReference range in dataRanges)
             {
                 if (!range.ab)
                 {
@@ -3992,9 +3992,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     return labels[index];
                 }
             }
-            else if (this.dataLabels.al.q != null && this.dataLabels.al.q.a != null && this.dataLabels.al.q.a.ig > index)
+            else if (this.dataLabels.al.q != null && this.dataLabels.al.q.Values != null && this.dataLabels.al.q.Values.ig > index)
             {
-                return this.dataLabels.al.q.a[0, index].n;
+                return this.dataLabels.al.q.Values[0, index].n;
             }
             return "";
         }
@@ -4693,7 +4693,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.FillCategoryData(bar, context, reuse);
             bar.f = (GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement)AnchorHelper.ck(this.BarShape);
-            bar.a = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)this.InvertIfNegative;
+            bar.a = (GrapeCity.Documents.Excel.BooleanValue)this.InvertIfNegative;
             ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)bar).f = this.BuildDataPoints(context, reuse, false);
 
             if (this.HasPictureFill())
@@ -4748,7 +4748,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.FillCategoryData(line, context, reuse);
-            line.b = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)this.IsSmooth;
+            line.b = (GrapeCity.Documents.Excel.BooleanValue)this.IsSmooth;
             line.e = this.BuildMarker(context, reuse);
             line.f = this.BuildDataPoints(context, reuse, false);
             return line;
@@ -4878,7 +4878,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.FillScatterData(scatter, context, reuse);
-            scatter.b = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)this.IsSmooth;
+            scatter.b = (GrapeCity.Documents.Excel.BooleanValue)this.IsSmooth;
             scatter.e = this.BuildMarker(context, reuse);
             scatter.f = this.BuildDataPoints(context, reuse, false);
             return scatter;
@@ -4919,8 +4919,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.FillScatterData(bubbleChart, context, reuse);
             bubbleChart.c = this.BuildBubbleSizesModel();
-            bubbleChart.d = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)(this.chartType == ChartType.Bubble3DEffect || this.Has3DEffect);
-            bubbleChart.a = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)this.InvertIfNegative;
+            bubbleChart.d = (GrapeCity.Documents.Excel.BooleanValue)(this.chartType == ChartType.Bubble3DEffect || this.Has3DEffect);
+            bubbleChart.a = (GrapeCity.Documents.Excel.BooleanValue)this.InvertIfNegative;
             bubbleChart.t = this.BuildExtensionList(context, reuse);
             bubbleChart.f = this.BuildDataPoints(context, reuse, false);
             return bubbleChart;
@@ -6279,7 +6279,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return source;
         }
-        internal GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache BuildNumRef(string formula, List<CellAnchor> ranges, double?[] numbers)
+        internal GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache BuildNumRef(string formula, List<CellReference> ranges, double?[] numbers)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache cache = new GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache();
             string generalFormat = "General";
@@ -6354,7 +6354,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     if (sheet != null)
                     {
                         List<RenderArea> list = new List<RenderArea>();
-                        foreach (CellAnchor range in ranges)
+                        foreach (CellReference range in ranges)
                         {
                             list.Add(new RenderArea(range.m, range.n, range.y, range.z));
                         }

@@ -356,11 +356,11 @@ namespace GrapeCity.Documents.Excel
         /// extended chart's graphic frame is written: the choice's graphic frame refers to a chart
         /// part.
         /// </summary>
-        public static bool IsChartExAnchor(DrawingAnchor anchor)
+        public static bool IsChartExAnchor(Drawing.OOModels.DrawingAnchor anchor)
         {
             return anchor?.w?.a?.f?.c?.b?.f != null;
         }
 
-        public static bool c(DrawingAnchor anchor) => IsChartExAnchor(anchor);
+        public static bool c(Drawing.OOModels.DrawingAnchor anchor) => IsChartExAnchor(anchor);
     }
 }

@@ -236,9 +236,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     model.w = (GradientFillModel)fillModel;
                 }
-                else if (fillModel is GradientFill)
+                else if ((object)fillModel is GradientFill pattern)
                 {
-                    model.v = (GradientFill)fillModel;
+                    model.v = pattern;
                 }
                 else if (fillModel is BlipFill)
                 {

@@ -200,6 +200,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisStyle l;
         public TextPropertiesModel m;
         public ExtensionListWithFlag n;
+
+        /// <summary>A copy of the title; the parts it holds are shared.</summary>
+        public fhb a() => (fhb)this.MemberwiseClone();
     }
 
     /// <summary>A chart text (CT_Tx): a string reference or rich text.</summary>
@@ -215,7 +218,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A string reference (CT_StrRef): the formula and its cached strings.</summary>
-    internal class fgn
+    internal class StringReference
     {
         public string d;
         public StringCache e;

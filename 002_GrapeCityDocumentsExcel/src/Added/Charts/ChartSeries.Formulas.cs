@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             object evaluated = this.SheetData.Evaluate(formula, true);
             List<object> items = null;
-            if (evaluated is List<CellAnchor> ranges)
+            if (evaluated is List<CellReference> ranges)
             {
                 items = this.ReadCellValues(ranges);
             }

@@ -488,14 +488,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ErrorValueKind b = ErrorValueKind.fixedVal;
     }
 
-    /// <summary>One cached number (CT_NumVal): its index, value text and format code.</summary>
-    internal class LabeledItem
-    {
-        public string d;
-        public uint e;
-        public string f;
-    }
-
     internal enum TrendlineKind
     {
         exp,

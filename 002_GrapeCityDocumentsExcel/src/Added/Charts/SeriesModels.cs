@@ -199,32 +199,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public StringCache j;
     }
 
-    /// <summary>Values (CT_NumDataSource): a number reference or literal numbers.</summary>
-    internal class fgk
-    {
-        public fgj c;
-        public fgi d;
-    }
-
-    /// <summary>A number reference (CT_NumRef): the formula and its cached numbers.</summary>
-    internal class fgj
-    {
-        public string e;
-        public fgi g;
-        public ExtensionListWithFlag h;
-    }
-
-    /// <summary>Cached numbers (CT_NumData): format code, point count, points.</summary>
-    internal class fgi
-    {
-        public string e;
-        public UnsignedIntValue f;
-        public List<LabeledItem> g = new List<LabeledItem>();
-        public ExtensionListWithFlag h;
-    }
-
     /// <summary>A multi-level string reference (CT_MultiLvlStrRef).</summary>
-    internal class fgs
+    internal class MultiLevelStringReference
     {
         public string d;
         public MultiLevelStringCache e;

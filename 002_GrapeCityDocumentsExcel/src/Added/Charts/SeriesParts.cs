@@ -39,6 +39,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.series = series;
             this.textFrame = new TextFrame(series.Chart.Container, series.Chart.PlotArea?.b as FontImpl, null);
+            this.al = new ewy(series);
             this.bbd();
         }
 
@@ -80,6 +81,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         /// <summary>Where the labels stand (null: where the chart type puts them).</summary>
         public DataLabelPosition? y { get; set; }
+
+        /// <summary>The cells the labels take their text from.</summary>
+        public ewy al { get; }
 
         /// <summary>The labels' number format (empty: the source's).</summary>
         public string NumberFormat { get; set; }
@@ -877,5 +881,66 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
         }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing
+{
+    /// <summary>
+    /// The cells a series' data labels take their text from (c15:datalabelsRange): the range
+    /// (gp_) on the chart's sheet, or, without one, the cached array of texts (q); j is the cache
+    /// the part keeps of those texts (c15:dlblRangeCache).
+    /// </summary>
+    internal class ewy
+    {
+        private readonly ChartSeries series;
+
+        public ewy(ChartSeries series)
+        {
+            this.series = series;
+        }
+
+        /// <summary>The range of the labels' texts, or null.</summary>
+        public CellRange5? gp_ { get; set; }
+
+        /// <summary>The labels' texts as a constant array, or null.</summary>
+        public ArrayConstant q { get; set; }
+
+        /// <summary>The texts the part keeps for the labels.</summary>
+        public OOModels.StringCache j { get; set; }
+
+        /// <summary>The shown texts of the cells of a range, row by row.</summary>
+        public List<string> e(CellRange5 range)
+        {
+            List<string> texts = new List<string>();
+            IDrawingHost sheet = this.series.SheetData;
+            if (sheet == null)
+            {
+                return texts;
+            }
+            for (int row = range.Row; row < range.Row + range.RowCount; row++)
+            {
+                for (int column = range.Column; column < range.Column + range.ColumnCount; column++)
+                {
+                    texts.Add(sheet.iv(row, column, true, true)?.ToString() ?? "");
+                }
+            }
+            return texts;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>The cached texts of a series' label range (c15:datalabelsRange's dlblRangeCache).</summary>
+    internal class DataLabelRangeCache
+    {
+        public StringCache c;
+    }
+
+    /// <summary>An extension that carries shape properties (the series' foreground colour: c14:spPr).</summary>
+    internal class ShapePropertiesHolder
+    {
+        public AxisStyle b;
     }
 }
