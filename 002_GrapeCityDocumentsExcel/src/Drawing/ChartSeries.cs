@@ -1070,7 +1070,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<RenderArea> areaList = new List<RenderArea>();
             for (int i = 0; i < ranges.g; i++)
             {
-                IndexRange range = ranges.f[i];
+                IndexRange range = ranges[i];
                 RenderArea area;
                 if (byRow)
                 {
@@ -1092,7 +1092,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return false;
             }
-            return list.Any((CellReference r) => list2.Any((RenderArea area) => area.f(r.l(0, 0))));
+            return list.Any((CellReference r) => list2.Any((RenderArea area) => Intersects(area, r)));
         }
 
         internal CellReference? GetNameCell()
@@ -2826,7 +2826,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             var value = sheet.iv(row, column, true, true);
             // Dates are formatted in the workbook culture; other values use the sheet's displayed
             // text th.
-            if (FormulaDecoder.ag(value))
+            if (value is DateTime)
             {
                 return this.FormatDateValue(value);
             }
@@ -2837,12 +2837,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private string FormatDateValue(object value)
         {
-            return FormulaDecoder.aj(value, this.GetCulture());
+            return ((DateTime)value).ToString(this.GetCulture().ch.DateTimeFormat.ShortDatePattern, this.GetCulture().ch);
         }
 
-        internal List<CellStyle> GetBubbleCells(List<CellReference> ranges)
+        internal List<CellFormat4> GetBubbleCells(List<CellReference> ranges)
         {
-            var ret = new List<CellStyle>();
+            var ret = new List<CellFormat4>();
 
             var dataList = AnchorHelper.du(this.SheetData, ranges, this.SkipBlanks);
 
@@ -2850,7 +2850,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (block != null)
                 {
-                    CellStyle[,] styles = block;
+                    CellFormat4[,] styles = block;
                     var upperBound = styles.GetUpperBound(0);
                     var upperBound2 = styles.GetUpperBound(1);
                     for (var i = styles.GetLowerBound(0); i <= upperBound; i++)
@@ -3753,19 +3753,19 @@ namespace GrapeCity.Documents.Excel.Drawing
             var retval = base.CreateDefaultFormat();
             if (AnchorHelper.aq(this.chartType) && this.chartType != ChartType.RadarFilled)
             {
-                retval.Line.Weight = FormulaDecoder.l(28575L);
+                retval.Line.Weight = FontMetrics.EmuToPoints(28575L);
                 retval.Line.Color.ColorType = SolidColorType.Automatic;
             } else if (AnchorHelper.an(this.chartType))
             {
-                retval.Line.Weight = FormulaDecoder.l(19050L);
+                retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ColorType = SolidColorType.Automatic;
             } else if (AnchorHelper.@as(this.chartType))
             {
-                retval.Line.Weight = FormulaDecoder.l(19050L);
+                retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ColorType = SolidColorType.None;
             } else if (AnchorHelper.aj(this.chartType) || AnchorHelper.o(this.chartType))
             {
-                retval.Line.Weight = FormulaDecoder.l(19050L);
+                retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ObjectThemeColor = ThemeColor.Light1;
             }
             return retval;
@@ -4037,7 +4037,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.EnsureXValues();
 
             var objects = new List<object>();
-            List<CellStyle> outFormats = null;
+            List<CellFormat4> outFormats = null;
             if ((this.xValueRanges != null) && (this.xValueRanges.Count > 0))
             {
                 outFormats = this.GetBubbleCells(this.XValueRanges);
@@ -4061,7 +4061,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     objects.Add(objs[j] as string);
                     continue;
                 }
-                else if (FormulaDecoder.ag(objs[j]))
+                else if (objs[j] is DateTime)
                 {
                     objects.Add(this.FormatDateValue(objs[j]));
                     continue;
@@ -4109,7 +4109,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             var ret = new List<string>();
 
-            List<CellStyle> outFormats = null;
+            List<CellFormat4> outFormats = null;
             if ((this.xValueRanges != null) && (this.xValueRanges.Count > 0))
             {
                 outFormats = this.GetBubbleCells(this.XValueRanges);
@@ -4132,7 +4132,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     ret.Add(objs[i] as string);
                     continue;
                 }
-                else if (FormulaDecoder.ag(objs[i]))
+                else if (objs[i] is DateTime)
                 {
                     ret.Add(this.FormatDateValue(objs[i]));
                     continue;
@@ -4210,7 +4210,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 {
                                     sb.Append(item.ToString());
                                 }
-                                else if (FormulaDecoder.ag(item))
+                                else if (item is DateTime)
                                 {
                                     sb.Append(this.FormatDateValue(item));
                                 }
@@ -4221,7 +4221,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                     // In Columns orientation the style grid is read as [point,
                                     // level], otherwise as [level, point], matching how
                                     // ReadMultiLevelXValues laid out the values.
-                                    var style = styles.GetValue(i, j) as CellStyle;
+                                    var style = styles.GetValue(i, j) as CellFormat4;
                                     if ((style != null) && string.IsNullOrEmpty(formatText))
                                     {
                                         formatText = style.nqz;
@@ -4257,7 +4257,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             {
                                 sb.Append(item.ToString());
                             }
-                            else if (FormulaDecoder.ag(item))
+                            else if (item is DateTime)
                             {
                                 sb.Append(this.FormatDateValue(item));
                             }
@@ -4265,7 +4265,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             {
                                 var formatText = format;
 
-                                var style = styles.GetValue(j, i) as CellStyle;
+                                var style = styles.GetValue(j, i) as CellFormat4;
                                 if ((style != null) && string.IsNullOrEmpty(formatText))
                                 {
                                     formatText = style.nqz;
@@ -4291,7 +4291,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     sb.Append(objs[i].ToString());
                 }
-                else if (FormulaDecoder.ag(objs[i]))
+                else if (objs[i] is DateTime)
                 {
                     sb.Append(this.FormatDateValue(objs[i]));
                 }
@@ -5828,7 +5828,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (model.e != null)
             {
-                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b as eyr, null, null);
+                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b);
                 this.titleModel.azt(model, context);
 
                 this.SetNameCore(this.titleModel.e);
@@ -6362,7 +6362,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         firstCellFormat.aqu();
                         // A format code on the combined first-cell format applies to the whole
                         // cache. Otherwise each point keeps its own non-General format.
-                        if ((firstCellFormat.nqt & CellControlFlags.FormatCode) == CellControlFlags.FormatCode)
+                        if ((firstCellFormat.ndb & StyleParts.FormatCode) == StyleParts.FormatCode)
                         {
                             cache.e = firstCellFormat.nqz;
                         }
@@ -6395,7 +6395,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // Dates are written as formatted text in the workbook culture, and everything else
                 // with FormatContext.e.
-                string text = FormulaDecoder.ag(items[i]) ? this.FormatDateValue(items[i]) : Convert.ToString(items[i], FormatContext.e);
+                string text = (items[i] is DateTime) ? this.FormatDateValue(items[i]) : Convert.ToString(items[i], FormatContext.e);
                 cache.e.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.StringPoint()
                 {
                     d = (uint)i,  // Zero-based
@@ -6552,7 +6552,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             foreach (var item in this.DataPoints)
             {
-                if (this.IsPointChanged(item) && ((FormatContainer<FormatState>)item).b)
+                if (this.IsPointChanged(item) && item.IsVisible)
                 {
                     return false;
                 }

@@ -6,6 +6,14 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>The values a formula of a series' part gives (the custom values of its error bars).</summary>
     internal partial class ChartSeries
     {
+        /// <summary>Whether a changed area of the sheet and the cells of a reference overlap.</summary>
+        private static bool Intersects(RenderArea area, CellReference reference)
+        {
+            long rowEnd = (long)reference.m + reference.y;
+            long columnEnd = (long)reference.n + reference.z;
+            return area.Row < rowEnd && reference.m < area.q && area.Column < columnEnd && reference.n < area.r;
+        }
+
         /// <summary>
         /// Evaluates a formula on the chart's sheet and gives its numbers: the values of the cells
         /// of the ranges it refers to, or of the array it makes; a value that is no number gives a

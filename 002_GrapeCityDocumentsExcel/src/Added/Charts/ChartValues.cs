@@ -793,5 +793,8 @@ namespace GrapeCity.Documents.Excel
         }
 
         public BooleanValue Clone() => (BooleanValue)this.MemberwiseClone();
+
+        /// <summary>A boolean element (val) holding a value.</summary>
+        public static explicit operator BooleanValue(bool value) => new BooleanValue { c = value };
     }
 }

@@ -95,6 +95,19 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// Takes a deleted series out: the plot orders above its own move down by one, and the
         /// chart is told the series collection changed.
         /// </summary>
+        /// <summary>
+        /// The series take their places by their plot order again (after a series' order became
+        /// automatic or fixed); the chart is told the collection changed.
+        /// </summary>
+        public void x()
+        {
+            List<ChartSeries> ordered = new List<ChartSeries>(this.items);
+            ordered.Sort((first, second) => first.PlotOrder.CompareTo(second.PlotOrder));
+            this.items.Clear();
+            this.items.AddRange(ordered);
+            this.chart.NotifyChange(ChartChangeTarget.SeriesCollection, this, "Collection", this.items.Count, this.items.Count);
+        }
+
         public void ap(ChartSeries series)
         {
             int order = series.PlotOrder;

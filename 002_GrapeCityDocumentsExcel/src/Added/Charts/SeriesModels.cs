@@ -3,12 +3,31 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
+    /// The copy of a series model the series writes into when it must leave the loaded one as it
+    /// is (a): a series of the same kind with its own lists of points, trendlines and error bars;
+    /// the other parts are shared. It stands a level under SeriesBase, whose index field is 'a'
+    /// as well.
+    /// </summary>
+    internal abstract class SeriesModel
+    {
+        public SeriesBase a()
+        {
+            SeriesBase copy = (SeriesBase)this.MemberwiseClone();
+            SeriesBase source = (SeriesBase)this;
+            copy.f = new List<DataPoint>(source.f);
+            copy.r = new List<TrendlineElement>(source.r);
+            copy.s = new List<ErrorBarsElement>(source.s);
+            return copy;
+        }
+    }
+
+    /// <summary>
     /// What every series of a chart part has (CT_SerShared and the common parts): index, order,
     /// name, shape properties, marker, data points, data labels, trendlines, error bars. A kind
     /// of series that gives one of these letters another meaning hides it; the writers reach the
     /// shared one through this type.
     /// </summary>
-    internal class SeriesBase
+    internal class SeriesBase : SeriesModel
     {
         public UnsignedIntValue a;
         /// <summary>order</summary>

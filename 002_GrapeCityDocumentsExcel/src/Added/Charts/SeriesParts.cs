@@ -243,6 +243,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Whether the point's values changed since the chart was last laid out.</summary>
         public bool ValuesDirty { get; private set; }
 
+        /// <summary>Whether the point is drawn: its fill or its line shows (a point without a format of its own shows).</summary>
+        public bool IsVisible => this.suu == null || this.suu.Fill.Visible || this.suu.Line.Visible;
+
         /// <summary>Whether the point has a data label of its own.</summary>
         public bool HasOwnLabel { get; set; }
 
