@@ -5,6 +5,7 @@ using System.Linq;
 using System.Numerics;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Excel.Drawing;
+using GradientStop = GrapeCity.Documents.Drawing.GradientStop;
 using GrapeCity.Documents.Excel.ViewModel;
 using GrapeCity.Documents.Text;
 using Microsoft.Extensions.Logging;

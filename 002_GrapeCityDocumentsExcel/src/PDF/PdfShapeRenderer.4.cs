@@ -11,6 +11,7 @@ namespace GrapeCity.Documents.Excel.PDF
     using Documents.Excel.Drawing.OOModels;
 
     using Brush = Documents.Drawing.Brush;
+    using GradientStop = Documents.Drawing.GradientStop;
     using Pen = Documents.Drawing.Pen;
     using SolidBrush = Documents.Drawing.SolidBrush;
 

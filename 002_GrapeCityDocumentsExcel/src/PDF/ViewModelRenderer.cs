@@ -18,6 +18,7 @@ using GrapeCity.Documents.Text;
 using System.Numerics;
 using Microsoft.Extensions.Logging;
 using Brush = GrapeCity.Documents.Drawing.Brush;
+using GradientStop = GrapeCity.Documents.Drawing.GradientStop;
 using DrawingFactory = GrapeCity.DataVisualization.Chart.DrawingFactory;
 using Font = GrapeCity.Documents.Text.Font;
 using FontStyle = GrapeCity.Documents.Text.FontStyle;
