@@ -22,9 +22,9 @@ namespace GrapeCity.Documents.Excel
         /// Returns an empty list for null options. A non-null result from GetAnchorRanges, even an
         /// empty one, ends the work here, so item matching never runs for anchored rules.
         /// </summary>
-        public List<CellRange> BuildRanges(RuleOptions options)
+        public List<CellRange5> BuildRanges(RuleOptions options)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             if (options == null) return range;
 
             var buttonRange = GetAnchorRanges(options);
@@ -58,8 +58,8 @@ namespace GrapeCity.Documents.Excel
                 // applies to rows alone. Compact layout clears IsExpanded, so that test is always
                 // taken there.
                 info.IsCustomTotal = true;
-                info.IsExpanded &= !_pt.CompactLayout;
-                var rowShowedItems = _pt.RowHeaders;
+                info.IsExpanded &= !_pt.isSingleData;
+                var rowShowedItems = _pt.RowLabels;
                 for (var iter = 0; iter < rowShowedItems.Count; iter++)
                 {
                     if (!MatchesHeader(rowShowedItems[iter], info)) continue;
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel
             {
                 hasColData = true;
                 var info = CreateAggregateInfo(colDataPoints, options, false);
-                var colShowedItems = _pt.ColumnHeaders;
+                var colShowedItems = _pt.ColLabels;
                 for (var iter = 0; iter < colShowedItems.Count; iter++)
                 {
                     if (!MatchesHeader(colShowedItems[iter], info)) continue;
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel
 
             if (pageDataPoints.Count > 0)
             {
-                var rf = _pt.PageFieldArea;
+                var rf = _pt.PageRange;
                 foreach (var pageDataPoint in pageDataPoints)
                 {
                     var itemIndex = pageDataPoint.Index;
@@ -95,22 +95,22 @@ namespace GrapeCity.Documents.Excel
                     // Each page field takes a three-column stride, and the +1 selects the column
                     // right of where GetButtonRanges places that field's button: for filterCol 2
                     // the column is rf.h + 7.
-                    rowFieldItemIndex.Add(rf.g + filterRow);
-                    colFieldItemIndex.Add(rf.h + filterCol * 3 + 1);
+                    rowFieldItemIndex.Add(rf.Row + filterRow);
+                    colFieldItemIndex.Add(rf.Column + filterCol * 3 + 1);
                 }
             }
         }
 
-        private List<CellRange> BuildItemRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData)
+        private List<CellRange5> BuildItemRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
 
             // The option checks below run in this order so that a rule both negated and top never
             // falls into the plain negated or plain top branch.
-            var dataStartRowIsColumnFields = _pt.FirstRow;
-            var dataStartColIsColumnFields = _pt.FirstColumn;
-            var rowAreaRowOffset = _pt.LabelRowCount;
-            var colAreaColOffset = _pt.DataColumnOffset;
+            var dataStartRowIsColumnFields = _pt.TopRow;
+            var dataStartColIsColumnFields = _pt.LeftCol;
+            var rowAreaRowOffset = _pt.RowLabelWidth;
+            var colAreaColOffset = _pt.ColLabelHeight;
             if (options.IsNegated && options.IsTop)
             {
                 AddNegatedTopRanges(options, dataStartRowIsColumnFields, dataStartColIsColumnFields, rowAreaRowOffset, colAreaColOffset, range);
@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     foreach (var colIndex in colFieldItemIndex)
                     {
-                        range.Add(new CellRange(rowIndex, colIndex, 1, 1));
+                        range.Add(new CellRange5(rowIndex, colIndex, 1, 1));
                     }
                 }
                 return range;
@@ -175,7 +175,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         private void AddLabelRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData,
-            List<CellRange> range, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset)
+            List<CellRange5> range, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset)
         {
             // Row labels win when the operator names the row axis or row items exist. Column
             // labels are used only otherwise, never both.
@@ -200,7 +200,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void AddDataRanges(HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData,
             int dataStartRow, int rowAreaRowOffset, int dataStartCol, int colAreaColumnOffset,
-            List<CellRange> range)
+            List<CellRange5> range)
         {
             if (rowFieldItemIndex.Count == 0 && colFieldItemIndex.Count == 0) return;
 
@@ -225,7 +225,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     var row = dataStartRow + rowAreaRowOffset + rowIndex;
                     var col = dataStartCol + colAreaColumnOffset + colIndex;
-                    range.Add(new CellRange(row, col, 1, 1));
+                    range.Add(new CellRange5(row, col, 1, 1));
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private IEnumerable<int> GetRowIndexes()
         {
-            var range = _pt.CachedDataAreaValue.i - _pt.CachedRowTotalsAreaValue.i;
+            var range = _pt.CachedDataBounds.RowCount - _pt.CachedRowLabelBounds.RowCount;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
@@ -245,13 +245,13 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private IEnumerable<int> GetAllRowIndexes()
         {
-            var range = _pt.CachedDataAreaValue.i;
+            var range = _pt.CachedDataBounds.RowCount;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
         private IEnumerable<int> GetColumnIndexes()
         {
-            var range = _pt.CachedDataAreaValue.j;
+            var range = _pt.CachedDataBounds.ColumnCount;
             return range <= 0 ? Enumerable.Empty<int>() : Enumerable.Range(0, range);
         }
 
@@ -259,23 +259,23 @@ namespace GrapeCity.Documents.Excel
         /// Strict mode adds one cell picked by the Text region, then still falls through to the
         /// per-row cells below.
         /// </summary>
-        private void AddTopRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, List<CellRange> range)
+        private void AddTopRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, List<CellRange5> range)
         {
-            var rowAreaRange = _pt.CachedColumnAxisAreaValue;
-            var dataStartCol = rowAreaRange.h;
+            var rowAreaRange = _pt.CachedColLabelBounds;
+            var dataStartCol = rowAreaRange.Column;
             // -2 is the same value MatchesItem treats as the data field.
-            var hasColData = _pt.ColumnAxisItems.Contains(-2);
+            var hasColData = _pt.colAxis.Contains(-2);
             var colDataPointIndex = GetDataFieldTargets(options);
             if (options.IsStrict)
             {
                 var colOffset = GetCellResult(options.Text).m;
                 // A part of 255 is replaced by rowAreaRange.i - 1.
-                if (colOffset == 255) colOffset = rowAreaRange.i - 1;
+                if (colOffset == 255) colOffset = rowAreaRange.RowCount - 1;
                 if (hasColData && colDataPointIndex.Count > 0)
                 {
                     foreach (var datapointIndex in colDataPointIndex)
                     {
-                        range.Add(new CellRange(rowAreaRange.g + colOffset, dataStartCol + datapointIndex, 1, 1));
+                        range.Add(new CellRange5(rowAreaRange.Row + colOffset, dataStartCol + datapointIndex, 1, 1));
                     }
                 }
                 else
@@ -285,9 +285,9 @@ namespace GrapeCity.Documents.Excel
                     if (indexes != 255)
                         rowOffset = indexes;
                     else
-                        rowOffset = rowAreaRange.j - 1;
+                        rowOffset = rowAreaRange.ColumnCount - 1;
 
-                    range.Add(new CellRange(rowAreaRange.g + colOffset, dataStartCol + rowOffset, 1, 1));
+                    range.Add(new CellRange5(rowAreaRange.Row + colOffset, dataStartCol + rowOffset, 1, 1));
                 }
             }
 
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (var rowIndex in rowIndexes)
             {
-                var row = rowAreaRange.g + _pt.ColumnAxisItems.Count + rowIndex;
+                var row = rowAreaRange.Row + _pt.colAxis.Count + rowIndex;
                 // Each data-field target gets its own column offset from dataStartCol. Without
                 // column data targets, only dataStartCol itself is used.
                 if (hasColData && colDataPointIndex.Count > 0)
@@ -308,12 +308,12 @@ namespace GrapeCity.Documents.Excel
                     foreach (var dpIndex in colDataPointIndex)
                     {
                         var col = dataStartCol + dpIndex;
-                        range.Add(new CellRange(row, col, 1, 1));
+                        range.Add(new CellRange5(row, col, 1, 1));
                     }
                 }
                 else
                 {
-                    range.Add(new CellRange(row, dataStartCol, 1, 1));
+                    range.Add(new CellRange5(row, dataStartCol, 1, 1));
                 }
             }
         }
@@ -322,18 +322,18 @@ namespace GrapeCity.Documents.Excel
         /// Handles rules that are both negated and top. datapointRow and datapointCol lie one past
         /// the header counts, so the -1 terms select the last header line.
         /// </summary>
-        private void AddNegatedTopRanges(RuleOptions options, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset, List<CellRange> range)
+        private void AddNegatedTopRanges(RuleOptions options, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset, List<CellRange5> range)
         {
-            var datapointRow = dataStartRowIsColumnFields + rowAreaRowOffset + _pt.RowHeaders.Count;
-            var datapointCol = dataStartColIsColumnFields + colAreaColOffset + _pt.ColumnHeaders.Count;
-            var hasRowField = _pt.RowAxisItems.Contains(-2);
-            var hasColField = _pt.ColumnAxisItems.Contains(-2);
+            var datapointRow = dataStartRowIsColumnFields + rowAreaRowOffset + _pt.RowLabels.Count;
+            var datapointCol = dataStartColIsColumnFields + colAreaColOffset + _pt.ColLabels.Count;
+            var hasRowField = _pt.rowAxis.Contains(-2);
+            var hasColField = _pt.colAxis.Contains(-2);
             // With no items, the result is the single range CachedRowTotalsAreaValue after e has
             // been called on it with CachedColumnTotalsAreaValue.
             if (options.Items.Count == 0)
             {
-                var bdr = _pt.CachedRowTotalsAreaValue;
-                bdr.e(_pt.CachedColumnTotalsAreaValue);
+                var bdr = _pt.CachedRowLabelBounds;
+                bdr.e(_pt.CachedButtonRowBounds);
                 range.Add(bdr);
                 return;
             }
@@ -351,15 +351,15 @@ namespace GrapeCity.Documents.Excel
                     // - 3 and target 2 is datapointCol - 1.
                     if (hasColField)
                     {
-                        range.Add(new CellRange(datapointRow - 1, datapointCol - _pt.DataFields.Count + rowItemIndex, 1, 1));
+                        range.Add(new CellRange5(datapointRow - 1, datapointCol - _pt.dataFields.Count + rowItemIndex, 1, 1));
                     }
                     else if (hasRowField)
                     {
-                        range.Add(new CellRange(datapointRow - _pt.DataFields.Count + rowItemIndex, datapointCol - 1, 1, 1));
+                        range.Add(new CellRange5(datapointRow - _pt.dataFields.Count + rowItemIndex, datapointCol - 1, 1, 1));
                     }
                     else
                     {
-                        range.Add(new CellRange(datapointRow - 1, datapointCol - 1, 1, 1));
+                        range.Add(new CellRange5(datapointRow - 1, datapointCol - 1, 1, 1));
                     }
                 }
             }
@@ -370,18 +370,18 @@ namespace GrapeCity.Documents.Excel
         /// one Text-chosen cell on it and then continues.
         /// </summary>
         private void AddNegatedRanges(RuleOptions options, HashSet<int> colFieldItemIndex, int dataStartRow, int rowAreaRowOffset,
-            int colAreaColumnOffset, int dataStartCol, List<CellRange> range)
+            int colAreaColumnOffset, int dataStartCol, List<CellRange5> range)
         {
-            var datapointRow = dataStartRow + rowAreaRowOffset + _pt.RowHeaders.Count - 1;
+            var datapointRow = dataStartRow + rowAreaRowOffset + _pt.RowLabels.Count - 1;
 
             if (options.IsStrict)
             {
                 var colOffset = GetCellResult(options.Text).n;
-                if (colOffset == 255) colOffset = _pt.CachedRowAxisAreaValue.j - 1;
-                range.Add(new CellRange(datapointRow, dataStartCol + colOffset, 1, 1));
+                if (colOffset == 255) colOffset = _pt.CachedGrandRowBounds.ColumnCount - 1;
+                range.Add(new CellRange5(datapointRow, dataStartCol + colOffset, 1, 1));
             }
 
-            var hasRowData = _pt.RowAxisItems.Contains(-2);
+            var hasRowData = _pt.rowAxis.Contains(-2);
             var rowDataPointIndex = GetDataFieldTargets(options);
             IEnumerable<int> colIndexes = colFieldItemIndex;
             // Columns default to the whole data area only when the rule has no items and is not
@@ -399,13 +399,13 @@ namespace GrapeCity.Documents.Excel
                     {
                         // Targets count back from datapointRow. With 3 data fields, target 0 lands
                         // two rows above it and target 2 lands on it.
-                        var row = datapointRow - _pt.DataFields.Count + 1 + dpIndex;
-                        range.Add(new CellRange(row, col, 1, 1));
+                        var row = datapointRow - _pt.dataFields.Count + 1 + dpIndex;
+                        range.Add(new CellRange5(row, col, 1, 1));
                     }
                 }
                 else
                 {
-                    range.Add(new CellRange(datapointRow, col, 1, 1));
+                    range.Add(new CellRange5(datapointRow, col, 1, 1));
                 }
             }
         }
@@ -418,7 +418,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (string.IsNullOrEmpty(cellRegion)) return default(CellResult);
 
-            var list = _pt.Sheet.dn.im(cellRegion);
+            var list = _pt.Host.dn.im(cellRegion);
             if (list == null || list.Count > 1) return default(CellResult);
 
             return list[0];
@@ -451,7 +451,7 @@ namespace GrapeCity.Documents.Excel
         /// With Text, the parsed region is placed relative to the area's g and h, and a part of 255
         /// becomes the area's i - 1 or j - 1. Without Text, a single 1x1 cell is added at g, h.
         /// </summary>
-        private void AddAreaRange(RuleOptions options, List<CellRange> range, CellRange areaRange)
+        private void AddAreaRange(RuleOptions options, List<CellRange5> range, CellRange5 areaRange)
         {
             if (areaRange.s) return;
 
@@ -460,31 +460,31 @@ namespace GrapeCity.Documents.Excel
                 var cellRangePart = GetCellResult(options.Text);
                 var cellFromRow = cellRangePart.m;
                 var cellFromCol = cellRangePart.n;
-                if (cellFromRow == 255) cellFromRow = areaRange.i - 1;
-                if (cellFromCol == 255) cellFromCol = areaRange.j - 1;
+                if (cellFromRow == 255) cellFromRow = areaRange.RowCount - 1;
+                if (cellFromCol == 255) cellFromCol = areaRange.ColumnCount - 1;
                 // Spans are end part minus start part plus one: m 2 and o 4 give 3 rows.
                 var cellRowCount = cellRangePart.o - cellRangePart.m + 1;
                 var cellColCount = cellRangePart.p - cellRangePart.n + 1;
-                range.Add(new CellRange(areaRange.g + cellFromRow, areaRange.h + cellFromCol, cellRowCount, cellColCount));
+                range.Add(new CellRange5(areaRange.Row + cellFromRow, areaRange.Column + cellFromCol, cellRowCount, cellColCount));
                 return;
             }
 
-            range.Add(new CellRange(areaRange.g, areaRange.h, 1, 1));
+            range.Add(new CellRange5(areaRange.Row, areaRange.Column, 1, 1));
         }
 
-        private List<CellRange> GetRowLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int rowAreaRowOffset)
+        private List<CellRange5> GetRowLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int rowAreaRowOffset)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             if (itemsIndex.Count == 0) return range;
-            if (_pt.RowHeaders == null) return range;
+            if (_pt.RowLabels == null) return range;
 
             // In compact layout every row label uses column offset 0. Otherwise the offset is the
             // position in RowAxisItems of the last row field named by the rule items.
             var colOffset = 0;
-            if (!_pt.CompactLayout)
+            if (!_pt.isSingleData)
             {
-                var lastRowFieldId = GetLastFieldId(options, _pt.RowAxisItems);
-                colOffset = _pt.RowAxisItems.IndexOf(lastRowFieldId);
+                var lastRowFieldId = GetLastFieldId(options, _pt.rowAxis);
+                colOffset = _pt.rowAxis.IndexOf(lastRowFieldId);
             }
 
             if (!string.IsNullOrEmpty(options.Text))
@@ -507,7 +507,7 @@ namespace GrapeCity.Documents.Excel
                     var pageFieldPoint = FindActiveItem(options);
                     if (pageFieldPoint != null && pageFieldPoint.IsEqual)
                     {
-                        colOffset = _pt.DataColumnOffset - 1;
+                        colOffset = _pt.ColLabelHeight - 1;
                     }
                 }
 
@@ -522,7 +522,7 @@ namespace GrapeCity.Documents.Excel
                     var datapointIndex = orderedItemIndexList[itemIndex];
                     var row = dataStartRow + rowAreaRowOffset + datapointIndex;
                     var col = dataStartCol + colOffset;
-                    range.Add(new CellRange(row, col, 1, 1));
+                    range.Add(new CellRange5(row, col, 1, 1));
                 }
             }
             else
@@ -542,13 +542,13 @@ namespace GrapeCity.Documents.Excel
 
                     // For an active IsEqual item, the range widens to stop before column
                     // FirstColumn + DataColumnOffset. FirstColumn 2, DataColumnOffset 3 and col 3
-                    // give 2 columns, passed as the fourth CellRange argument.
+                    // give 2 columns, passed as the fourth CellRange5 argument.
                     if (isCompactForm)
                     {
-                        height = _pt.FirstColumn + _pt.DataColumnOffset - col;
+                        height = _pt.LeftCol + _pt.ColLabelHeight - col;
                     }
 
-                    range.Add(new CellRange(row, col, 1, height));
+                    range.Add(new CellRange5(row, col, 1, height));
                 }
             }
             return range;
@@ -583,16 +583,16 @@ namespace GrapeCity.Documents.Excel
             return null;
         }
 
-        private List<CellRange> GetColumnLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int colAreaColOffset)
+        private List<CellRange5> GetColumnLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int colAreaColOffset)
         {
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             if (itemsIndex.Count == 0) return range;
-            if (_pt.ColumnHeaders == null) return range;
+            if (_pt.ColLabels == null) return range;
 
             // Column labels use the row just after the position of the last matched column field.
             // With no match the offset is 0.
-            var lastColPointFieldId = GetLastFieldId(options, _pt.ColumnAxisItems);
-            var rowOffset = _pt.ColumnAxisItems.IndexOf(lastColPointFieldId) + 1;
+            var lastColPointFieldId = GetLastFieldId(options, _pt.colAxis);
+            var rowOffset = _pt.colAxis.IndexOf(lastColPointFieldId) + 1;
             if (!string.IsNullOrEmpty(options.Text))
             {
                 var desPart = GetCellResult(options.Text);
@@ -609,7 +609,7 @@ namespace GrapeCity.Documents.Excel
                     var pageFieldPoint = FindActiveItem(options);
                     if (pageFieldPoint != null && pageFieldPoint.IsEqual)
                     {
-                        rowOffset = _pt.LabelRowCount - 1;
+                        rowOffset = _pt.RowLabelWidth - 1;
                     }
                 }
 
@@ -622,7 +622,7 @@ namespace GrapeCity.Documents.Excel
                     var datapointIndex = orderedItemIndexList[itemIndex];
                     var col = dataStartCol + colAreaColOffset + datapointIndex;
                     var row = dataStartRow + rowOffset;
-                    range.Add(new CellRange(row, col, 1, 1));
+                    range.Add(new CellRange5(row, col, 1, 1));
                 }
             }
             else
@@ -643,11 +643,11 @@ namespace GrapeCity.Documents.Excel
                     if (isCompactForm)
                     {
                         // A row count reaching down to FirstRow + LabelRowCount. It is passed as
-                        // the third CellRange argument, so width counts rows here.
-                        width = _pt.FirstRow + _pt.LabelRowCount - row;
+                        // the third CellRange5 argument, so width counts rows here.
+                        width = _pt.TopRow + _pt.RowLabelWidth - row;
                     }
 
-                    range.Add(new CellRange(row, col, width, 1));
+                    range.Add(new CellRange5(row, col, width, 1));
                 }
             }
 
@@ -658,15 +658,15 @@ namespace GrapeCity.Documents.Excel
         /// Returns null when the rule has items or its Kind is Normal, which sends BuildRanges on
         /// to item matching.
         /// </summary>
-        private List<CellRange> GetAnchorRanges(RuleOptions options)
+        private List<CellRange5> GetAnchorRanges(RuleOptions options)
         {
             if (options.Items != null && options.Items.Count > 0) return null;
 
-            var range = new List<CellRange>();
+            var range = new List<CellRange5>();
             // Strict value rules with no column fields cover the column labels area as a whole.
-            if (options.IsStrict && options.Operator == AxisType2.AxisValues && _pt.ColumnAxisItems.Count == 0)
+            if (options.IsStrict && options.Operator == AxisType2.AxisValues && _pt.colAxis.Count == 0)
             {
-                range.Add(_pt.CachedColumnLabelsAreaValue);
+                range.Add(_pt.CachedGrandColSection);
                 return range;
             }
 
@@ -674,13 +674,13 @@ namespace GrapeCity.Documents.Excel
             {
                 case HeaderAnchor.Origin:
                     {
-                        var original = _pt.CachedColumnHeaderAreaValue;
+                        var original = _pt.CachedOrigin;
                         AddAreaRange(options, range, original);
                         return range;
                     }
                 case HeaderAnchor.TopRight:
                     {
-                        var original = _pt.CachedGrandColumnAreaValue;
+                        var original = _pt.CachedTopRight;
                         AddAreaRange(options, range, original);
                         return range;
                     }
@@ -694,13 +694,13 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private List<CellRange> GetButtonRanges(RuleOptions options)
+        private List<CellRange5> GetButtonRanges(RuleOptions options)
         {
-            var range = new List<CellRange>();
-            var dataStartRow = _pt.FirstRow;
-            var dataStartCol = _pt.FirstColumn;
+            var range = new List<CellRange5>();
+            var dataStartRow = _pt.TopRow;
+            var dataStartCol = _pt.LeftCol;
             // Without AutoRefresh, only page-field buttons are produced.
-            if (!_pt.AutoRefresh && options.Operator != AxisType2.AxisPage)
+            if (!_pt.ShowButtons && options.Operator != AxisType2.AxisPage)
             {
                 return range;
             }
@@ -708,25 +708,25 @@ namespace GrapeCity.Documents.Excel
             // A field found on both axes is placed as a row button. Row buttons sit on row
             // FirstRow + LabelRowCount - 1 at column Rank. Column buttons sit on FirstRow, past
             // DataColumnOffset.
-            if (_pt.RowAxisItems.Count > 0 && _pt.RowAxisItems.Contains(options.Position))
+            if (_pt.rowAxis.Count > 0 && _pt.rowAxis.Contains(options.Position))
             {
-                var row = dataStartRow + _pt.LabelRowCount - 1;
+                var row = dataStartRow + _pt.RowLabelWidth - 1;
                 var col = dataStartCol + options.Rank;
-                range.Add(new CellRange(row, col, 1, 1));
+                range.Add(new CellRange5(row, col, 1, 1));
             }
-            else if (_pt.ColumnAxisItems.Count > 0 && _pt.ColumnAxisItems.Contains(options.Position))
+            else if (_pt.colAxis.Count > 0 && _pt.colAxis.Contains(options.Position))
             {
                 var row = dataStartRow;
-                var col = dataStartCol + _pt.DataColumnOffset + options.Rank;
-                range.Add(new CellRange(row, col, 1, 1));
+                var col = dataStartCol + _pt.ColLabelHeight + options.Rank;
+                range.Add(new CellRange5(row, col, 1, 1));
             }
-            else if (_pt.PageFields.Count > 0 && options.Rank >= 0 && GetPageFieldIndex(options.Position) >= 0)
+            else if (_pt.pageFields.Count > 0 && options.Rank >= 0 && GetPageFieldIndex(options.Position) >= 0)
             {
-                var range3 = _pt.PageFieldArea;
+                var range3 = _pt.PageRange;
                 // Page buttons take their grid position from Rank and use the three-column stride
                 // without the +1 used for page items in CollectItemIndexes.
                 GetPageFieldPosition(options.Rank, out var row3Offset, out var col3Offset);
-                range.Add(new CellRange(range3.g + row3Offset, range3.h + col3Offset * 3, 1, 1));
+                range.Add(new CellRange5(range3.Row + row3Offset, range3.Column + col3Offset * 3, 1, 1));
             }
 
             return range;
@@ -736,18 +736,18 @@ namespace GrapeCity.Documents.Excel
         /// Adds one 1x1 range per cell of RowSpan by ColumnSpan, so a 3 by 4 table gives 12
         /// entries.
         /// </summary>
-        private List<CellRange> GetAllRanges()
+        private List<CellRange5> GetAllRanges()
         {
-            var range = new List<CellRange>();
-            var startDataRow = _pt.FirstRow;
-            var startDataCol = _pt.FirstColumn;
-            var startRowOffest = _pt.RowSpan;
-            var startColOffset = _pt.ColumnSpan;
+            var range = new List<CellRange5>();
+            var startDataRow = _pt.TopRow;
+            var startDataCol = _pt.LeftCol;
+            var startRowOffest = _pt.RowLabelCount;
+            var startColOffset = _pt.ColLabelCount;
             for (var i = 0; i < startRowOffest; i++)
             {
                 for (var j = 0; j < startColOffset; j++)
                 {
-                    range.Add(new CellRange(startDataRow + i, startDataCol + j, 1, 1));
+                    range.Add(new CellRange5(startDataRow + i, startDataCol + j, 1, 1));
                 }
             }
 
@@ -757,13 +757,13 @@ namespace GrapeCity.Documents.Excel
         private bool IsRowField(RuleItem fp)
         {
             var fieldId = fp.Index;
-            return _pt.RowAxisItems.Contains(fieldId);
+            return _pt.rowAxis.Contains(fieldId);
         }
 
         private bool IsColumnField(RuleItem fp)
         {
             var fieldId = fp.Index;
-            return _pt.ColumnAxisItems.Contains(fieldId);
+            return _pt.colAxis.Contains(fieldId);
         }
 
         private bool IsPageField(RuleItem dp)
@@ -776,7 +776,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private int GetPageFieldIndex(int fieldId)
         {
-            var dataFields = _pt.PageFields;
+            var dataFields = _pt.pageFields;
             for (var iter = 0; iter < dataFields.Count; iter++)
             {
                 if (dataFields[iter].First == fieldId)
@@ -795,10 +795,10 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void GetPageFieldPosition(int point, out int row, out int col)
         {
-            var dataFieldRowCount = _pt.OutlineIndent;
-            var dataFieldColCount = _pt.OutlineLevels;
+            var dataFieldRowCount = _pt.RowNestingDepth;
+            var dataFieldColCount = _pt.GridDepth;
 
-            if (_pt.OutlineMode)
+            if (_pt.ShowGridLines)
             {
                 row = dataFieldColCount > 0 ? (point / dataFieldColCount) : 0;
                 col = dataFieldColCount > 0 ? (point % dataFieldColCount) : 0;
@@ -854,73 +854,73 @@ namespace GrapeCity.Documents.Excel
             {
                 if (dataPoint.IsNumber)
                 {
-                    info.Aggregate = AggregateType.Sum;
+                    info.Aggregate = PivotSummaryFunction.Sum;
                     break;
                 }
 
                 if (dataPoint.IsLast)
                 {
-                    info.Aggregate = AggregateType.CountA;
+                    info.Aggregate = PivotSummaryFunction.CountA;
                     break;
                 }
 
                 if (dataPoint.IsInverted)
                 {
-                    info.Aggregate = AggregateType.Avg;
+                    info.Aggregate = PivotSummaryFunction.Avg;
                     break;
                 }
 
                 if (dataPoint.IsBetween)
                 {
-                    info.Aggregate = AggregateType.Max;
+                    info.Aggregate = PivotSummaryFunction.Max;
                     break;
                 }
 
                 if (dataPoint.IsGreater)
                 {
-                    info.Aggregate = AggregateType.Min;
+                    info.Aggregate = PivotSummaryFunction.Min;
                     break;
                 }
 
                 if (dataPoint.IsLess)
                 {
-                    info.Aggregate = AggregateType.Product;
+                    info.Aggregate = PivotSummaryFunction.Product;
                     break;
                 }
 
                 if (dataPoint.IsFirst)
                 {
-                    info.Aggregate = AggregateType.Count;
+                    info.Aggregate = PivotSummaryFunction.Count;
                     break;
                 }
 
                 if (dataPoint.IsText)
                 {
-                    info.Aggregate = AggregateType.StdDev;
+                    info.Aggregate = PivotSummaryFunction.StdDev;
                     break;
                 }
 
                 if (dataPoint.IsError)
                 {
-                    info.Aggregate = AggregateType.StdDevP;
+                    info.Aggregate = PivotSummaryFunction.StdDevP;
                     break;
                 }
 
                 if (dataPoint.IsEmpty)
                 {
-                    info.Aggregate = AggregateType.Var;
+                    info.Aggregate = PivotSummaryFunction.Var;
                     break;
                 }
 
                 if (dataPoint.IsDate)
                 {
-                    info.Aggregate = AggregateType.VarP;
+                    info.Aggregate = PivotSummaryFunction.VarP;
                     break;
                 }
 
                 if (dataPoint.IsEqual)
                 {
-                    info.Aggregate = AggregateType.Default;
+                    info.Aggregate = PivotSummaryFunction.Default;
                     break;
                 }
             }
@@ -947,7 +947,7 @@ namespace GrapeCity.Documents.Excel
 
             // find the closest axis field item to the data area
             // check the multi-datapoints
-            var fields = isRowField ? _pt.RowAxisItems : _pt.ColumnAxisItems;
+            var fields = isRowField ? _pt.rowAxis : _pt.colAxis;
             RuleItem closestPoint = null;
             var bigestOrder = -1;
             foreach (var dp in dataPoints)
@@ -987,11 +987,11 @@ namespace GrapeCity.Documents.Excel
             public RuleItem TotalField;
             public bool IsCustomTotal;
 
-            public AggregateType Aggregate = AggregateType.Index;
+            public PivotSummaryFunction Aggregate = PivotSummaryFunction.Index;
 
             public bool HasAggregate()
             {
-                return Aggregate != AggregateType.Index;
+                return Aggregate != PivotSummaryFunction.Index;
             }
         }
 
@@ -999,11 +999,11 @@ namespace GrapeCity.Documents.Excel
         /// Every rule item must match the header. A null pivotField never matches, a grand total
         /// needs Function Grand, and a set aggregate needs the same Function.
         /// </summary>
-        private bool MatchesHeader(SubtotalSettings ds, AggregateInfo info)
+        private bool MatchesHeader(PivotFieldSettings ds, AggregateInfo info)
         {
-            if (ds.pivotField == null) return false;
-            if (info.IsGrandTotal && ds.Function != AggregateType.Grand) return false;
-            if (info.HasAggregate() && ds.Function != info.Aggregate) return false;
+            if (ds.Source == null) return false;
+            if (info.IsGrandTotal && ds.SortMode != PivotSummaryFunction.Grand) return false;
+            if (info.HasAggregate() && ds.SortMode != info.Aggregate) return false;
             foreach (var dp in info.Fields)
             {
                 if (!MatchesItem(ds, dp, info)) return false;
@@ -1011,11 +1011,11 @@ namespace GrapeCity.Documents.Excel
             return true;
         }
 
-        private bool MatchesItem(SubtotalSettings ds, RuleItem dp, AggregateInfo info)
+        private bool MatchesItem(PivotFieldSettings ds, RuleItem dp, AggregateInfo info)
         {
             var fieldId = dp.Index;
             var isDataField = fieldId == -2;
-            var itemInfo = ds.pivotField;
+            var itemInfo = ds.Source;
 
             var hasMatch = false;
             // For the row total field when not expanded, only the header's own pivotField is
@@ -1026,7 +1026,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (itemInfo.mea != null)
                     {
-                        var index = _pt.DataFields.IndexOf(itemInfo.mea);
+                        var index = _pt.dataFields.IndexOf(itemInfo.mea);
                         // An empty Targets accepts any item of the field.
                         hasMatch = dp.Targets.Count == 0 ||
                                    dp.Targets.Contains(index);
@@ -1047,7 +1047,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         if (itemInfo.mea != null)
                         {
-                            var index = _pt.DataFields.IndexOf(itemInfo.mea);
+                            var index = _pt.dataFields.IndexOf(itemInfo.mea);
                             hasMatch = dp.Targets.Count == 0 ||
                                        dp.Targets.Contains(index);
                             break;
@@ -1073,9 +1073,9 @@ namespace GrapeCity.Documents.Excel
 
             // With no aggregate, grand total or axis total requested, a header whose own field is
             // this item's field and whose Function is 0 is rejected.
-            if (!info.HasAggregate() && !info.IsGrandTotal && !info.IsAxisTotal && ds.pivotField != null && ds.pivotField.mdz != null &&
-                ds.pivotField.mdz.bx == fieldId &&
-                ds.Function == 0)
+            if (!info.HasAggregate() && !info.IsGrandTotal && !info.IsAxisTotal && ds.Source != null && ds.Source.mdz != null &&
+                ds.Source.mdz.bx == fieldId &&
+                ds.SortMode == 0)
             {
                 return false;
             }
@@ -1083,10 +1083,10 @@ namespace GrapeCity.Documents.Excel
             // The same header shape is also rejected when an axis total is requested without an
             // aggregate. A grand total alone accepts it.
             return !info.IsAxisTotal || info.HasAggregate() ||
-                   (ds.pivotField == null ||
-                    ds.pivotField.mdz == null ||
-                    ds.pivotField.mdz.bx != fieldId ||
-                    ds.Function != 0);
+                   (ds.Source == null ||
+                    ds.Source.mdz == null ||
+                    ds.Source.mdz.bx != fieldId ||
+                    ds.SortMode != 0);
         }
     }
 }
