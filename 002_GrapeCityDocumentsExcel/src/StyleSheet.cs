@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel
                     // metrics.
                     if (this.Calculator != null)
                     {
-                        this.digitWidthCache.e = (int)this.Calculator.bs(font.ncu, font.r, font.h, font.i).iuj;
+                        this.digitWidthCache.e = (int)this.Calculator.MeasureText(font.ncu, font.r, font.h, font.i).Width;
                     }
                     else if (graphics != null)
                     {
@@ -181,7 +181,7 @@ namespace GrapeCity.Documents.Excel
                 // graphics context.
                 if (this.Evaluator != null)
                 {
-                    this.digitWidthCache.g = this.Evaluator.bs(font.ncu, font.r, font.h, font.i).iuj;
+                    this.digitWidthCache.g = this.Evaluator.MeasureText(font.ncu, font.r, font.h, font.i).Width;
                 }
                 else
                 {

@@ -84,6 +84,9 @@ namespace GrapeCity.Documents.Excel
 
         public int j() => ToRgb();
 
+        /// <summary>The colour as an ARGB number (ToArgb), as the palettes store it.</summary>
+        public int k() => ToArgb();
+
         public static ColorValue FromArgb(int argb) => new ColorValue(argb);
 
         public static ColorValue b(int argb) => FromArgb(argb);
