@@ -353,13 +353,7 @@ namespace GrapeCity.Documents.Excel
         }
       }
       
-      foreach (ViewModelItem item in layout.Children)
-      {
-        if (item is BorderCell)
-        {
-          borderCell = item as BorderCell;
-        }
-      }
+      borderCell = new BorderCell(sheetData);
       RectD area = printContext.i.l(new CellRange5(printRange.zv, printRange.zw, printRange.h, printRange.i));
       List<Drawing.Shape2> shapes = new List<Drawing.Shape2>();
       foreach (Drawing.Shape2 shape in worksheet.Shapes)

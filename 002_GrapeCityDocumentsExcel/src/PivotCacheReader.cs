@@ -1903,9 +1903,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads the tpl children of a tuples element. Other children are ignored, and an empty
         /// element gives an empty list.
         /// </summary>
-        private static List<CellRange> ReadTuples(XmlReader reader)
+        private static List<PivotTuple> ReadTuples(XmlReader reader)
         {
-            List<CellRange> cgi = new List<CellRange>();
+            List<PivotTuple> cgi = new List<PivotTuple>();
             if (!reader.IsEmptyElement)
             {
                 int depth = reader.Depth;
@@ -1913,7 +1913,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "tpl")
                     {
-                        CellRange cgj = new CellRange();
+                        PivotTuple cgj = new PivotTuple();
                         while (reader.MoveToNextAttribute())
                         {
                             switch (reader.LocalName)

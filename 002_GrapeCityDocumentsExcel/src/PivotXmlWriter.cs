@@ -1501,7 +1501,7 @@ namespace GrapeCity.Documents.Excel
         /// Writes a tpl element for each tuple. Any of fld, hier and item is left out when its
         /// value is negative.
         /// </summary>
-        private static void WritePivotCacheTuples(XmlWriter xmlWriter, List<CellRange> tuples)
+        private static void WritePivotCacheTuples(XmlWriter xmlWriter, List<PivotTuple> tuples)
         {
             foreach (var tuple in tuples)
             {

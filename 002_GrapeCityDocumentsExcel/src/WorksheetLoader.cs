@@ -364,6 +364,7 @@ namespace GrapeCity.Documents.Excel
 			styleContext.Builder.RowHeaderStyleIndex = this.viewState.RowHeaderStyleIndex;
 			styleContext.Builder.ColumnHeaderStyleIndex = this.viewState.ColumnHeaderStyleIndex;
 			styleContext.Builder.HiddenRowColumnStyleIndex = this.viewState.HiddenRowColumnStyleIndex;
+			this.worksheet.ApplyLoadedStyles(this.viewState);
 			this.worksheet.OnLoaded();
 			// Cell indexes are published to the context only when something was recorded, so
 			// sheets with no indexes add no entry.

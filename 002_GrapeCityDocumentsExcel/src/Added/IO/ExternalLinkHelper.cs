@@ -141,6 +141,9 @@ namespace GrapeCity.Documents.Excel
             }
             sheet.Data.RowCount = Math.Max(sheet.Data.RowCount, rowCount);
             sheet.Data.ColumnCount = Math.Max(sheet.Data.ColumnCount, columnCount);
+            // The style indexes the readers collected (cells, rows, column runs) go to the
+            // sheet's format store.
+            sheet.ApplyLoadedStyles(styles);
         }
 
         /// <summary>
