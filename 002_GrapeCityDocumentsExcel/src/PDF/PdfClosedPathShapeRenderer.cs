@@ -168,7 +168,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 foreach (var fillPath in paths)
                 {
                     // Fills only closed paths with a visible, non-clear fill.
-                    if (vmShape.d != ShapeFillType.Clear && fillPath.IsClosed
+                    if (vmShape.d != GrapeCity.Documents.Excel.Drawing.OOModels.FillModes.none && fillPath.IsClosed
                         && vm.aj != null && vm.aj.Visible)
                     {
                         if (vm.gm != null && (vm.aj.Type == FillType.Textured || vm.aj.Type == FillType.Picture))

@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel.PDF
         private static string GetPdfWatermarkText(SpreadsheetDocument a)
         {
             string text = null;
-            LicenseManager licenseManager = a.c();
+            LicenseManager licenseManager = a.GetLicenseManager();
             if (licenseManager.IsUsable)
             {
                 _ = a.Culture.ch;
@@ -214,7 +214,7 @@ namespace GrapeCity.Documents.Excel.PDF
         private static string GetImageWatermarkText(SpreadsheetDocument a)
         {
             string text = null;
-            LicenseManager licenseManager = a.c();
+            LicenseManager licenseManager = a.GetLicenseManager();
             if (licenseManager.IsUsable)
             {
                 _ = a.Culture.ch;
@@ -581,7 +581,7 @@ namespace GrapeCity.Documents.Excel.PDF
             if (shape is Drawing.ShapeGroup groupShape)
             {
                 var shapes = groupShape.GroupItems;
-                for (int index = 0; index < shapes.c; index++)
+                for (int index = 0; index < shapes.Items.Count; index++)
                 {
                     SetShapeOffset(shapes[index], shapes[index].iv_, shapes[index].iw_);
                 }
@@ -884,7 +884,7 @@ namespace GrapeCity.Documents.Excel.PDF
             foreach (ISignature item in (((SpreadsheetDocument)a.Worksheet.Workbook).Workbook as Workbook).Signatures)
             {
                 var signatureLine = item.SignatureLineShape;
-                if (signatureLine != null && ((fdr)signatureLine).a.js_.m == ((SignatureShape)a).js_.m)
+                if (signatureLine != null && ((fdr)signatureLine).a.ShapeId == ((SignatureShape)a).ShapeId)
                 {
                     var signatureLineView = new SignatureRender(item, b, c, null, ((WorksheetImpl)a.Worksheet.bp).ParentWorkbook.GetSheetStyleInfo(0).ndc);
 
@@ -999,7 +999,7 @@ namespace GrapeCity.Documents.Excel.PDF
         {
             double weight = (shape.Line.Weight > 0.0) ? shape.Line.Weight : 0.0;
             shapeOffset.Move(weight, weight);
-            ChartOptionBuilder optionBuilder = new ChartOptionBuilder(shape as Drawing.ChartShape, shape.Worksheet, shapeOffset.Height);
+            ChartOptionBuilder optionBuilder = new ChartOptionBuilder(shape as Drawing.ChartShape, shape.Worksheet as IDrawingAnchor, shapeOffset.Height);
             if (shapeOffset.Width > 0.0d && shapeOffset.Height > 0.0d)
             {
                 ViewModel.ChartShape chartView = new ViewModel.ChartShape(shapeOffset, shape.Worksheet.bp as WorksheetImpl, optionBuilder.TextStyles, optionBuilder.ExtraOptions, optionBuilder.RuleActions);
@@ -1007,7 +1007,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 chartView.fy = optionBuilder.Options;
                 t.DrawItem(chartView);
                 ILineFormat line = ((Drawing.ChartShape)shape).Core.n.c.Line;
-                if (line.Color != null && line.Color.ColorType != ColorType.None)
+                if (line.Color != null && line.Color.ColorType != SolidColorType.None)
                 {
                     RectangleShape2 shapeBorderView = new RectangleShape2(shapeOffset, (ColorValue)line.Color.RGB, line.Weight);
                     shapeBorderView.et = line.CapStyle;
@@ -1060,7 +1060,7 @@ namespace GrapeCity.Documents.Excel.PDF
             cko.ex = shapeOffset;
 
             cko.ey = pictureData.ColorType == PictureColorType.Grayscale || pictureData.ColorType == PictureColorType.BlackAndWhite;
-            cko.ez = pictureData.ir_;
+            cko.ez = pictureData.PictureData;
 
             cko.l = pictureShape.Rotation;
             cko.aj = pictureShape.Fill;
@@ -1068,7 +1068,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
             cko.m = tupleList;
 
-            cko.fj = pictureData.ae;
+            cko.fj = pictureData.Layout;
             cko.fk = pictureData.Type;
 
             List<FreeformPath> transPicture = new List<FreeformPath>();
@@ -1088,8 +1088,8 @@ namespace GrapeCity.Documents.Excel.PDF
                 case FillType.Solid:
                     {
                         // A solid border is skipped when its colour is None or the source is SVG.
-                        if (pictureShape.Line.Color.ColorType == ColorType.None
-                            || pictureData.is_ == ImageType.SVG)
+                        if (pictureShape.Line.Color.ColorType == SolidColorType.None
+                            || pictureData.PictureType == ImageType.SVG)
                         {
                             return;
                         }
@@ -1362,11 +1362,11 @@ namespace GrapeCity.Documents.Excel.PDF
 
             PrintManager pm = new PrintManager();
 
-            Dictionary<IWorksheet2, Tuple<SpanList<double>, SpanList<double>>> plus = new Dictionary<IWorksheet2, Tuple<SpanList<double>, SpanList<double>>>();
+            Dictionary<IWorksheet2, Tuple<AnchorCollection<double>, AnchorCollection<double>>> plus = new Dictionary<IWorksheet2, Tuple<AnchorCollection<double>, AnchorCollection<double>>>();
             foreach (IWorksheet2 sheet in wb.Model.Worksheets)
             {
-                SpanList<double> landscapePageBreaks = null;
-                SpanList<double> portraitPageBreaks = null;
+                AnchorCollection<double> landscapePageBreaks = null;
+                AnchorCollection<double> portraitPageBreaks = null;
 
                 if (sheet.PrintSetup.zj != null)
                 {
@@ -1382,7 +1382,7 @@ namespace GrapeCity.Documents.Excel.PDF
 
                 if (landscapePageBreaks != null || portraitPageBreaks != null)
                 {
-                    plus.Add(sheet, new Tuple<SpanList<double>, SpanList<double>>(landscapePageBreaks, portraitPageBreaks));
+                    plus.Add(sheet, new Tuple<AnchorCollection<double>, AnchorCollection<double>>(landscapePageBreaks, portraitPageBreaks));
                 }
             }
 

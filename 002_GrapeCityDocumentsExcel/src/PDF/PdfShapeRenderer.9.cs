@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 foreach (var fillPath in paths)
                 {
                     // Only closed paths are filled; open paths fall through to the stroke below.
-                    if (vmShape.d != ShapeFillType.Clear && fillPath.IsClosed
+                    if (vmShape.d != GrapeCity.Documents.Excel.Drawing.OOModels.FillModes.none && fillPath.IsClosed
                         && vm.aj != null && vm.aj.Visible)
                     {
                         // Texture and picture fills are drawn by clipping an image to the path,

@@ -878,7 +878,7 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 bool clip;
                 bitmap = img.ToGcBitmap(out clip);
-                bitmap.ApplyLicenseKey(PictureData.io_);
+                bitmap.ApplyLicenseKey(PictureData.LicenseKey);
                 bitmap.ApplyEffect(GrayscaleEffect.Get(GrayscaleStandard.BT709), null);
             }
             else
@@ -1027,7 +1027,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 }
 
                 var image = new GcIco(pic.ez).Frames[maxSizeIndex].ToGcBitmap(true);
-                image.ApplyLicenseKey(PictureData.io_);
+                image.ApplyLicenseKey(PictureData.LicenseKey);
                 return image;
             }
         }
@@ -1061,7 +1061,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 false
             );
 
-            bitmap.ApplyLicenseKey(PictureData.io_);
+            bitmap.ApplyLicenseKey(PictureData.LicenseKey);
 
             using (var g = bitmap.CreateGraphics(Color.White))
             {
@@ -1760,7 +1760,7 @@ namespace GrapeCity.Documents.Excel.PDF
         /// </summary>
         protected Pen CreatePen(ILineFormat l, double weight, bool ausStandardFeatures)
         {
-            if (l.Type == LineType.Visible && l.Color.ColorType == ColorType.None)
+            if (l.Visible && l.Color.ColorType == SolidColorType.None)
             {
                 return null;
             }
@@ -1959,7 +1959,7 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 case FillType.Solid:
 
-                    if (!bg.IsEmpty && f.Color.ColorType != ColorType.None)
+                    if (!bg.IsEmpty && f.Color.ColorType != SolidColorType.None)
                         brush = new SolidBrush(Color.FromArgb(
                             (int)(255 * (1 - f.Transparency)),
                             ausStandardFeatures

@@ -626,7 +626,7 @@ public void Remap(GrapeCity.Documents.Excel.Template.PageMapper mapper)
                         }
                     }
                     CellValueStore store = new CellValueStore(this);
-                    SpanList<int> spans = (new SpanList<int>(-1, false));
+                    AnchorCollection<int> spans = (new AnchorCollection<int>(-1, false));
                     for (int j = 0; j < this.columns[i].Entries.Count; j++)
                     {
                         global::CellRun run = this.columns[i].Entries[j];

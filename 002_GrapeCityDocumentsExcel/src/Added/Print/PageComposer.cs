@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Excel
                 picture.h = new RectD(left + headingWidth, top + headingHeight, cellsWidth, cellsHeight);
                 picture.ex = picture.h;
                 picture.ez = this.context.Worksheet.BackgroundPicture;
-                picture.fj = ImageLayout.Tile;
+                picture.fj = Drawing.ImageLayout.Tile;
                 picture.fk = Drawing.ImageType.Unknown;
                 items.Add(picture);
             }
@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel
                 image.h = new RectD(pictureLeft, top, pictureWidth, pictureHeight);
                 image.ex = image.h;
                 image.ez = pictureBytes;
-                image.fj = ImageLayout.Stretch;
+                image.fj = Drawing.ImageLayout.Stretch;
                 image.fk = PrintAreaText.GetImageType(picture.Filename, pictureBytes);
                 image.ey = settings.BlackAndWhite;
                 items.Add(image);

@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                     picture.h = signBox;
                     picture.ex = signBox;
                     picture.ez = image;
-                    picture.fj = ImageLayout.Zoom;
+                    picture.fj = Drawing.ImageLayout.Zoom;
                     picture.fk = Drawing.ImageType.Unknown;
                     picture.i = clip;
                     items.Add(picture);

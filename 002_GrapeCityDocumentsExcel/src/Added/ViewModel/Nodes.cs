@@ -306,10 +306,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
     }
 
-    /// <summary>A rectangle filled with a gradient: stops p (colour a, transparency b), kind q, angle r, centre s.</summary>
+    /// <summary>A rectangle filled with a gradient: stops p (colour a, transparency b, position c from 0 to 1), kind q, angle r, centre s.</summary>
     internal class GradientRectangleShape : RichTextNode
     {
-        public List<(ColorValue a, double b)> p = new List<(ColorValue a, double b)>();
+        public List<(ColorValue a, double b, double c)> p = new List<(ColorValue a, double b, double c)>();
 
         public GradientFillType q;
 
