@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
   {
     public FillStyle()
     {
-      i = true;
+      ReplaceOnMerge = true;
     }
   }
 }
