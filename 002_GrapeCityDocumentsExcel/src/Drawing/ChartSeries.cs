@@ -1945,7 +1945,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // A text literal goes through the Name setter, which also unbinds the name formula, so
             // such a name is not kept as a formula.
-            if (node is TextNode text)
+            if (node is TextNode2 text)
             {
                 this.Name = text.a;
                 return;
@@ -2217,7 +2217,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void ApplyPlotOrderNode(FormulaReference node)
         {
-            var number = node as NumberNode;
+            var number = node as NumberNode2;
             // 2.5 throws here; 0, negative numbers and non-number nodes throw below, so only whole
             // numbers of 1 or more pass.
             if ((number != null) && ((number.a % 1) != 0))
@@ -2244,7 +2244,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Cleared before applying, for the same reason as the other Apply*Node methods.
             this.bubbleSizesDirty = false;
-            var number = node as NumberNode;
+            var number = node as NumberNode2;
             if ((number != null) && ((number.a % 1) != 0)) // Size value must be a whole number.
             {
                 throw new ArgumentException(ResourceStrings.ExceptionDrawingNotInteger2);

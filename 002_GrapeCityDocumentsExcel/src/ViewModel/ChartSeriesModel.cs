@@ -20,8 +20,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
     private readonly List<IOption> options = new List<IOption>();
     private readonly List<ITextStyleOption> textStyles = new List<ITextStyleOption>();
     private List<ewh> series;
-    private fgz chartStyle;
-    private fgz colorStyle;
+    private ChartStyle chartStyle;
+    private DataLabelBlock colorStyle;
     private Tuple<List<SeriesBinding>, Dictionary<string, List<ewh>>> seriesGroups;
     private List<ewh> orderedSeries;
     public List<string> PrimaryPlotNames = new List<string>();
@@ -35,13 +35,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
       private set => this.series = value;
     }
 
-    public fgz ChartStyle
+    public ChartStyle ChartStyle
     {
       get => this.chartStyle;
       private set => this.chartStyle = value;
     }
 
-    public fgz ColorStyle
+    public DataLabelBlock ColorStyle
     {
       get => this.colorStyle;
       private set => this.colorStyle = value;
@@ -136,10 +136,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
       Chart2 chartModel = this.chart;
       int left = 0;
       int right = 0;
-      ewb legend = chartModel.Legend;
-      int legendLeft = legend != null && chartModel.HasLegend && legend.e == LegendPosition.Left ? 1 : 0;
-      ewb rightLegend = legend;
-      int legendRight = rightLegend != null && chartModel.HasLegend && rightLegend.e == LegendPosition.Right ? 1 : 0;
+      ChartLegend legend = chartModel.Legend;
+      int legendLeft = legend != null && chartModel.HasLegend && legend.Position == LegendPosition.Left ? 1 : 0;
+      ChartLegend rightLegend = legend;
+      int legendRight = rightLegend != null && chartModel.HasLegend && rightLegend.Position == LegendPosition.Right ? 1 : 0;
       // Branches are checked in order, so a type in several families gets the first match's
       // padding; unmatched types get (0, 0).
       if (this.IsPieBased || this.IsRadar)
@@ -155,29 +155,29 @@ namespace GrapeCity.Documents.Excel.ViewModel
       else if (this.IsColumnBased)
       {
         // Column charts pad 20 on any side that has no value axis to take up space.
-        Axis2 primaryAxis = chartModel.Axes.a(AxisType.Value, AxisGroup.Primary);
-        Axis2 secondaryAxis = chartModel.Axes.a(AxisType.Value, AxisGroup.Secondary);
+        Drawing.Axis2 primaryAxis = chartModel.Axes.GetAxis(AxisType.Value, AxisGroup.Primary);
+        Drawing.Axis2 secondaryAxis = chartModel.Axes.GetAxis(AxisType.Value, AxisGroup.Secondary);
         left = primaryAxis == null ? 20 : 0;
         right = secondaryAxis == null ? 20 : 0;
       }
       else if (this.IsAreaChart || this.IsScatterFamily)
       {
         AxisCollection axes = chartModel.Axes;
-        Axis2 primaryAxis = axes.a(AxisType.Value, AxisGroup.Primary);
-        Axis2 secondaryAxis = axes.a(AxisType.Value, AxisGroup.Secondary);
+        Drawing.Axis2 primaryAxis = axes.GetAxis(AxisType.Value, AxisGroup.Primary);
+        Drawing.Axis2 secondaryAxis = axes.GetAxis(AxisType.Value, AxisGroup.Secondary);
         left = primaryAxis == null ? 10 : 0;
         right = secondaryAxis == null ? 10 : 0;
       }
       else if (this.HasGridlessSeries)
       {
         // Gridless series only need right padding, and only when there is no secondary value axis.
-        right = chartModel.Axes.a(AxisType.Value, AxisGroup.Secondary) == null ? 10 : 0;
+        right = chartModel.Axes.GetAxis(AxisType.Value, AxisGroup.Secondary) == null ? 10 : 0;
       }
       else if (this.IsWaterfall)
       {
         AxisCollection axes = chartModel.Axes;
-        Axis2 primaryAxis = axes.a(AxisType.Value, AxisGroup.Primary);
-        Axis2 secondaryAxis = axes.a(AxisType.Value, AxisGroup.Secondary);
+        Drawing.Axis2 primaryAxis = axes.GetAxis(AxisType.Value, AxisGroup.Primary);
+        Drawing.Axis2 secondaryAxis = axes.GetAxis(AxisType.Value, AxisGroup.Secondary);
         left = primaryAxis == null ? 20 : 0;
         right = secondaryAxis == null ? 10 : 0;
       }
@@ -207,7 +207,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       // supplies the data; null if none.
       foreach (ewh item in this.OrderedSeries)
       {
-        if (item.AxisGroup == axisGroup && !item.dr())
+        if (item.AxisGroup == axisGroup && !item.HasNoValues())
           return item.XValues;
       }
       return (object[]) null;
@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           ewh selected = ewhList[0];
           foreach (ewh candidate in ewhList)
           {
-            if (!candidate.hd_)
+            if (!candidate.IsHidden)
             {
               selected = candidate;
               break;
@@ -303,10 +303,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
       // false.
       if (frame == null || frame.c.b.f == null)
         return;
-      fgz styleEntry = ((ChartDocument) frame.c.b.f.e).af.v != null && ((ChartDocument) frame.c.b.f.e).af.v.h != null && ((ChartDocument) frame.c.b.f.e).af.v.h.c != null ? ((ChartDocument) frame.c.b.f.e).af.v.h.c : (fgz) null;
-      this.ChartStyle = styleEntry;
-      fgz colorEntry = ((ChartDocument) frame.c.b.f.e).af.w != null && ((ChartDocument) frame.c.b.f.e).af.w.l != null && ((ChartDocument) frame.c.b.f.e).af.w.l.c != null ? ((ChartDocument) frame.c.b.f.e).af.w.l.c : (fgz) null;
-      this.ColorStyle = colorEntry;
+      ChartDocument document = (ChartDocument) frame.c.b.f.e;
+      this.ChartStyle = document.ChartStyle;
+      this.ColorStyle = document.ColorStyle;
     }
 
     private static GraphicFrame FindGraphicFrame(Drawing.ChartShape shape)
@@ -340,7 +339,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         // Series with null or empty values are skipped, so they belong to no group or binding.
         if (values != null && values.Length != 0)
         {
-          string key = item.ds();
+          string key = item.GroupKey;
           // Series with the same key share one group; only the first series of a key makes the
           // binding and its options.
           if (!groups.ContainsKey(key))

@@ -6,6 +6,22 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>The values a formula of a series' part gives (the custom values of its error bars).</summary>
     internal partial class ChartSeries
     {
+        /// <summary>Whether the series is hidden (an extended chart's hidden series).</summary>
+        internal bool IsHidden => this.isHidden;
+
+        /// <summary>
+        /// The key of the plot the series is drawn in by the chart options: series of the same
+        /// chart type on the same axis group share one ("ColumnClustered1" for the primary axes).
+        /// </summary>
+        internal string GroupKey
+        {
+            get
+            {
+                ChartType type = this.ChartTypeOverride == default(ChartType) ? this.ChartType : this.ChartTypeOverride;
+                return type.ToString() + ((int)this.AxisGroup).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
+
         /// <summary>Whether a changed area of the sheet and the cells of a reference overlap.</summary>
         private static bool Intersects(RenderArea area, CellReference reference)
         {
