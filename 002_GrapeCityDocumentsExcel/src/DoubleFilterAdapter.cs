@@ -1,7 +1,7 @@
 namespace GrapeCity.Documents.Excel
 {
   /// <summary>
-  /// When CalcHelper.f (ValueConverter.TryGetNumber) returns false, the cell is rejected without calling the predicate.
+  /// When CalcHelper.f returns false, the cell is rejected without calling the predicate.
   /// </summary>
   internal class DoubleFilterAdapter : IValueFilter
   {

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel {
     /// Converts between calc value kinds; on failure, methods return a neutral value and record the
     /// first error through the ref parameter, never overwriting an earlier one.
     /// </summary>
-    internal static partial class ValueConverter {
+    internal static class ValueConverter {
         /// <summary>
         /// One parser per thread, created on first use, so parsers are not shared between threads.
         /// </summary>

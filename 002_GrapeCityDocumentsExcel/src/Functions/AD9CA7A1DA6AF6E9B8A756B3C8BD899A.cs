@@ -755,7 +755,7 @@ namespace GrapeCity.Documents.Excel.Functions
 							result2 = CountNonEmpty.CountNonEmptyValues(a, array);
 							break;
 						case 4:
-							result2 = gqg.a(ref calcError, array);
+							result2 = MaxFunction.ComputeMax(ref calcError, array);
 							break;
 						case 5:
 							result2 = MinFunction.ComputeMin(ref calcError, array);
@@ -767,40 +767,40 @@ namespace GrapeCity.Documents.Excel.Functions
 							result2 = StdDevFunction.ComputeStdDev(ref calcError, array);
 							break;
 						case 8:
-							result2 = grd.a(ref calcError, array);
+							result2 = PopulationStdevFunction.ComputePopulationStdev(ref calcError, array);
 							break;
 						case 9:
-							result2 = gli.a(ref calcError, array, flag7);
+							result2 = SumFunction.SumValues(ref calcError, array, flag7);
 							break;
 						case 10:
-							result2 = grl.a(ref calcError, array);
+							result2 = VarianceFunction.ComputeSampleVariance(ref calcError, array);
 							break;
 						case 11:
 							result2 = MathHelper.b(ref calcError, array, true, true);
 							break;
 						case 12:
-							result2 = gqi.a(ref calcError, array);
+							result2 = MedianFunction.ComputeMedian(ref calcError, array);
 							break;
 						case 13:
 							result2 = ModeFunction.ComputeMode(ref calcError, array);
 							break;
 						case 14:
-							result2 = gpx.a(a, array, c.GetNumber(a, 3), true);
+							result2 = LargeFunction.GetLargest(a, array, c.GetNumber(a, 3), true);
 							break;
 						case 15:
-							result2 = gqy.a(a, ref calcError, array, c.GetNumber(a, 3), true);
+							result2 = SmallFunction.ComputeSmall(a, ref calcError, array, c.GetNumber(a, 3), true);
 							break;
 						case 16:
 							result2 = PercentileFunction.ComputePercentile(ref calcError, array, c.GetNumber(a, 3), true);
 							break;
 						case 17:
-							result2 = gqt.a(ref calcError, array, c.GetNumber(a, 3), true);
+							result2 = QuartileFunction.ComputeQuartile(ref calcError, array, c.GetNumber(a, 3), true);
 							break;
 						case 18:
-							result2 = gsg.a(ref calcError, array, c.GetNumber(a, 3), true);
+							result2 = PercentileExcFunction.ComputePercentile(ref calcError, array, c.GetNumber(a, 3), true);
 							break;
 						case 19:
-							result2 = gsi.a(ref calcError, array, c.GetNumber(a, 3), true);
+							result2 = QuartileExc.ComputeQuartile(ref calcError, array, c.GetNumber(a, 3), true);
 							break;
 						}
 						// Errors collected by the aggregate through ref are copied onto the state

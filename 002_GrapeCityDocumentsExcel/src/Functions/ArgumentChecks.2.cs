@@ -63,8 +63,8 @@ internal static partial class ArgumentChecks
 		{
 			return false;
 		}
-		bool flag = function is gkg || function is gkh || function is gki || function is gke || function is gkf || function is gkc || function is gkd || function is glj || function is glk || function is CountIf || function is CountIfs || function is AverageIfFunction || function is AverageIfsFunction;
-		bool flag2 = function is gkp || function is gkq || function is gkj || function is gkk || function is gkl;
+		bool flag = function is DMaxFunction || function is DMinFunction || function is DProductFunction || function is DCountAFunction || function is DGetFunction || function is DAverageFunction || function is DCountFunction || function is SumIfFunction || function is SumIfsFunction || function is CountIf || function is CountIfs || function is AverageIfFunction || function is AverageIfsFunction;
+		bool flag2 = function is DVarFunction || function is DVarpFunction || function is DStdevFunction || function is DStdevpFunction || function is DSumFunction;
 		return flag || flag2;
 	}
 
@@ -77,7 +77,7 @@ internal static partial class ArgumentChecks
 		{
 			return false;
 		}
-		return function is AverageIfFunction || function is CountIf || function is glj;
+		return function is AverageIfFunction || function is CountIf || function is SumIfFunction;
 	}
 
 	public static bool IsArrayOrLambda(IFunctionInvoker function)

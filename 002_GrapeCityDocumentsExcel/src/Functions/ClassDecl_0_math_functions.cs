@@ -740,7 +740,7 @@ namespace GrapeCity.Documents.Excel.Functions
 					break;
 				case 8://STDEVP
 				case 108://STDEVP
-					r = StdDevPFunction.ComputeStdDevP(ref err, args);
+					r = PopulationStdevFunction.ComputePopulationStdev(ref err, args);
 					break;
 				case 9://SUM
 				case 109://SUM
@@ -748,7 +748,7 @@ namespace GrapeCity.Documents.Excel.Functions
 					break;
 				case 10://VAR
 				case 110://VAR
-					r = VarFunction.ComputeVar(ref err, args);
+					r = VarianceFunction.ComputeSampleVariance(ref err, args);
 					break;
 				case 11://VARP
 				case 111://VARP
@@ -1497,7 +1497,7 @@ namespace GrapeCity.Documents.Excel.Functions
 		protected override double EvaluateNumber2(ICalcState ctx, IEvaluationContext fe)
 		{
 			double dValue = fe.GetNumber(ctx, 0);
-			var atan = new ArcTanFunction();
+			var atan = new AtanFunction();
 			// The arctangent is taken of 1/|x|, and the angle is mirrored for negative x. This
 			// keeps the result in (0, pi). For example, -1 gives pi - pi/4 = 3*pi/4.
 			double res = atan.EvaluateNumber(ctx, new ParamList(fe.CallInfo, atan, new object[] { 1.0 / Rnx.Abs(dValue) }));
@@ -1528,7 +1528,7 @@ namespace GrapeCity.Documents.Excel.Functions
 			double dN = fe.GetNumber(ctx, 0);
 			// Uses acoth(x) = atanh(1/x). An input of 0 becomes Infinity, and ComputeArcTanH is
 			// left to report that case.
-			double ret = ArcTanHFunction.ComputeArcTanH(ref err, 1 / dN);
+			double ret = AtanhFunction.AtanhValue(ref err, 1 / dN);
 			if (err != CalcError.None)
 				ctx.Error = err;
 			return ret;

@@ -921,7 +921,7 @@ namespace GrapeCity.Documents.Excel.Functions
          double result = 0.0;
          CriteriaInfo criteriaInfo;
          object criteria;
-         GrapeCity.Documents.Excel.ValueConverter.a(arg0.c, arg, out criteriaInfo, out criteria, arg0.b, true);
+         GrapeCity.Documents.Excel.CalcHelper.a(arg0.c, arg, out criteriaInfo, out criteria, arg0.b, true);
          int argCount = 0;
          CalcError calcError = a.jz;
          if (sumRange == null)
@@ -1055,7 +1055,7 @@ namespace GrapeCity.Documents.Excel.Functions
             CalcValue2 kn2 = array[j + 1]?.a(a) ?? default;
             CriteriaInfo criteriaInfo;
             object criteria;
-            GrapeCity.Documents.Excel.ValueConverter.a(array[j].c, kn2, out criteriaInfo, out criteria, array[j].b, true);
+            GrapeCity.Documents.Excel.CalcHelper.a(array[j].c, kn2, out criteriaInfo, out criteria, array[j].b, true);
             var r = new CellRange3();
             r.o(new CellRange(0, 0, array[j].jh, array[j].ji));
             r = array[j].qq(r, a.kf || b.hl, criteriaInfo, criteria);

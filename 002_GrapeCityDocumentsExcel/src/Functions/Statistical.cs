@@ -779,7 +779,7 @@ internal class TrendFunction : ArrayFunctionBase
                 {
                     CalcValue2 cell = constArg.qk(i, j);
                     constValues[i, j] =
-                        GrapeCity.Documents.Excel.ValueConverter.u(cell, ref calcError, args.hp);
+                        GrapeCity.Documents.Excel.CalcHelper.u(cell, ref calcError, args.hp);
                     if (calcError != 0)
                     {
                         // A const element that fails to convert stores its error in place, so only
@@ -794,7 +794,7 @@ internal class TrendFunction : ArrayFunctionBase
         {
             // A single const value turns the constant term on or off. A conversion error here
             // aborts the whole call.
-            useConstant = GrapeCity.Documents.Excel.ValueConverter.u(constArg.qk(0, 0), ref calcError, args.hp);
+            useConstant = GrapeCity.Documents.Excel.CalcHelper.u(constArg.qk(0, 0), ref calcError, args.hp);
             if (calcError != 0)
             {
                 context.jz = calcError;

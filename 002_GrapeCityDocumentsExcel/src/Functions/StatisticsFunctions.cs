@@ -221,14 +221,25 @@ namespace GrapeCity.Documents.Excel.Functions
         protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
         {
             CalcError error = CalcError.None;
-            List<double> numbers = StatisticsSamples.Collect(ref error, args.GetValues(context, 0), false);
+            double result = ComputeMedian(ref error, args.GetValues(context, 0));
+            if (error != CalcError.None)
+            {
+                context.Error = error;
+                return 0d;
+            }
+            return result;
+        }
+
+        /// <summary>The median of the numbers of the values (AGGREGATE's 12 too); no numbers is #NUM!.</summary>
+        public static double ComputeMedian(ref CalcError error, RangeReference[] values)
+        {
+            List<double> numbers = StatisticsSamples.Collect(ref error, values, false);
             if (error == CalcError.None && numbers.Count == 0)
             {
                 error = CalcError.Num;
             }
             if (error != CalcError.None)
             {
-                context.Error = error;
                 return 0d;
             }
             numbers.Sort();
@@ -256,16 +267,30 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0d;
             }
             CalcError error = CalcError.None;
-            List<double> numbers = StatisticsSamples.Collect(ref error, new[] { array }, false);
+            double result = ComputeSmall(context, ref error, new[] { array }, k, false);
             if (error != CalcError.None)
             {
                 context.Error = error;
                 return 0d;
             }
+            return result;
+        }
+
+        /// <summary>
+        /// The k-th smallest number of the values (AGGREGATE's 15 too, over all its ranges); k below 1
+        /// or past the count is #NUM!.
+        /// </summary>
+        public static double ComputeSmall(ICalcState context, ref CalcError error, RangeReference[] values, double k, bool allRanges)
+        {
+            List<double> numbers = StatisticsSamples.Collect(ref error, values, false);
+            if (error != CalcError.None)
+            {
+                return 0d;
+            }
             int index = (int)Math.Ceiling(k);
             if (index < 1 || index > numbers.Count)
             {
-                context.Error = CalcError.Num;
+                error = CalcError.Num;
                 return 0d;
             }
             numbers.Sort();
@@ -464,13 +489,25 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0d;
             }
             CalcError error = CalcError.None;
-            double result = PercentileFunction.ComputePercentile(ref error, new[] { array }, quart / 4d);
+            double result = ComputeQuartile(ref error, new[] { array }, quart, false);
             if (error != CalcError.None)
             {
                 context.Error = error;
                 return 0d;
             }
             return result;
+        }
+
+        /// <summary>The quart-th quartile (0 to 4) of the values as PERCENTILE.INC gives it (AGGREGATE's 17 too); another quart is #NUM!.</summary>
+        public static double ComputeQuartile(ref CalcError error, RangeReference[] values, double quart, bool allRanges)
+        {
+            quart = Math.Truncate(quart);
+            if (quart < 0d || quart > 4d)
+            {
+                error = CalcError.Num;
+                return 0d;
+            }
+            return PercentileFunction.ComputePercentile(ref error, values, quart / 4d);
         }
     }
 

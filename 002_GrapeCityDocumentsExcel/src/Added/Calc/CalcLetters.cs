@@ -8,9 +8,6 @@ global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
 // default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
 // count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
 global using CellRange = GrapeCity.Documents.Excel.CellRange5;
-// CalcHelper: the value conversions and criteria parsing of the function files (ParseCriteria, TextToNumber,
-// LogicalToNumber, a/f/u): ValueConverter, which declares ParseCriteria under the same name and the others by theirs.
-global using CalcHelper = GrapeCity.Documents.Excel.ValueConverter;
 // CriteriaInfo: the comparison a criteria text parses to (CalcHelper.a/ParseCriteria's out value): CompareOperator.
 global using CriteriaInfo = GrapeCity.Documents.Excel.CompareOperator;
 using System.Collections.Generic;
@@ -650,23 +647,27 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The value conversions under the names the function files call them by (as CalcHelper): a the
-    /// criteria parse (ParseCriteria: values, criteria, out comparison, out operand, culture, wildcards),
-    /// f a value's number (TryGetNumber), u a value's logical (ToBool), TextToNumber (ParseNumberOrZero),
-    /// LogicalToNumber (BoolToNumber).
+    /// The calculation helper of the other version (one static class: the pivot layout engine's item
+    /// paths on f002p's side, the value conversions and criteria parsing here), whose value part is
+    /// ValueConverter under other names: a and ParseCriteria the criteria parse (values, criteria, out
+    /// comparison, out operand, culture, wildcards), f a value's number (TryGetNumber), u a value's
+    /// logical (ToBool), TextToNumber (ParseNumberOrZero), LogicalToNumber (BoolToNumber).
     /// </summary>
-    internal static partial class ValueConverter
+    internal static partial class CalcHelper
     {
         public static void a(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true)
-            => ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
+            => ValueConverter.ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
 
-        public static bool f(object value, out double number, FormatContext context) => TryGetNumber(value, out number, context);
+        public static void ParseCriteria(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true)
+            => ValueConverter.ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
 
-        public static bool u(CalcValue value, ref CalcError error, IIndexedValues values) => ToBool(value, ref error, values);
+        public static bool f(object value, out double number, FormatContext context) => ValueConverter.TryGetNumber(value, out number, context);
 
-        public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ParseNumberOrZero(text, ref error, context);
+        public static bool u(CalcValue value, ref CalcError error, IIndexedValues values) => ValueConverter.ToBool(value, ref error, values);
 
-        public static double LogicalToNumber(bool value) => BoolToNumber(value);
+        public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ValueConverter.ParseNumberOrZero(text, ref error, context);
+
+        public static double LogicalToNumber(bool value) => ValueConverter.BoolToNumber(value);
     }
 
     /// <summary>
