@@ -990,7 +990,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
                 // Empty operands count every criteria type; the others leave out the Empty type,
                 // so blank cells are not counted.
-                num += value.CountNonEmpty((value.Kind == OperandKind.Empty) ? CriteriaTypes.All : tokenTypes);
+                num += value.CountNonEmpty((value.Kind == OperandKind.Const) ? CriteriaTypes.All : tokenTypes);
             }
 
             return (double)num;

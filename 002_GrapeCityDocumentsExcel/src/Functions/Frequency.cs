@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return result;
             }
             // Scalar data that is not a single cell must be numeric.
-            if (data.Kind == OperandKind.Scalar && !data.IsSingleCell && !FunctionArgumentChecks.AllMatchCriteria(0, CriteriaTypes.Number, CompareOperator.GreaterThan, new RangeReference[]{data}))
+            if (data.Kind == OperandKind.Const && !data.IsSingleCell && !FunctionArgumentChecks.AllMatchCriteria(0, CriteriaTypes.Number, CompareOperator.GreaterThan, new RangeReference[]{data}))
             {
                 context.Error = CalcError.Value;
                 return result;

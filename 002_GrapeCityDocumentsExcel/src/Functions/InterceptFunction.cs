@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel.Functions
 				error = CalcError.Value;
 				return;
 			}
-			if (knownX.IsSingleCell && knownX.Kind == OperandKind.None || knownY.IsSingleCell && knownY.Kind == OperandKind.None)
+			if (knownX.IsSingleCell && knownX.Kind == OperandKind.Const || knownY.IsSingleCell && knownY.Kind == OperandKind.Const)
 			{
 				if (knownX.CountNonEmpty(CriteriaTypes.All) != knownY.CountNonEmpty(CriteriaTypes.All))
 				{

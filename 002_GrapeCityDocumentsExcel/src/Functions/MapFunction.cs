@@ -31,7 +31,7 @@ internal class MapFunction : GrapeCity.Documents.Excel.ValueFunction
 				context.Error = CalcError.Value;
 				return ArrayHelpers.ErrorResult(context);
 			}
-			if (!argument.IsSingleCell && argument.Kind == OperandKind.Range)
+			if (!argument.IsSingleCell && argument.Kind == OperandKind.Reference)
 			{
 				num3++;
 			}

@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel.Functions
                         }
                     }
                 }
-                else if (val.IsSingleCell && (val.Kind == OperandKind.Internal))
+                else if (val.IsSingleCell && (val.Kind == OperandKind.Const))
                 {
                     val.Prepare();
                     // For internal arrays, any non-number element gives #N/A instead of being

@@ -6,6 +6,13 @@ using System.Linq;
 
 namespace GrapeCity.Documents.Excel.Functions
 {
+    // The functions here name an evaluated argument Operand, its values CellValue and their kinds
+    // CellValueType (another version's names): in this engine they are RangeReference, CalcValue
+    // and CellValueType2.
+    using Operand = GrapeCity.Documents.Excel.RangeReference;
+    using CellValue = GrapeCity.Documents.Excel.CalcValue;
+    using CellValueType = GrapeCity.Documents.Excel.CellValueType2;
+
     #region VarPA
     internal class VarpaFunction : FunctionBase2
     {
@@ -28,11 +35,11 @@ namespace GrapeCity.Documents.Excel.Functions
             for (var i = 0; i < opIndexer.Count; i++)
             {
                 Operand op = opIndexer.Operand(ec, i);
-                if (op.Kind == ArgKind.Value)
+                if (op.Kind == OperandKind.Const)
                 {
                     double val;
                     var error = ec.Error;
-                    if (!CellReader.TryCalcDouble(ref error, op, out val))
+                    if (!op.TryGetNumberChecked(ref error, out val))
                     {
                         return 0;
                     }
@@ -108,7 +115,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 return 0;
             }
-            double result = Distributions.VarCore(ref error, operands, true, true);
+            double result = MathHelper.ComputeVarP(ref error, operands, true, true);
             ec.Error = error;
             return result;
         }
@@ -155,7 +162,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 double val;
                 var error = ec.Error;
-                if (!CellReader.TryCalcDouble(ref error, array, out val))
+                if (!array.TryGetNumberChecked(ref error, out val))
                 {
                     ec.Error = CalcError.Value;
                     return 0;
@@ -237,7 +244,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 double val;
                 var error = ec.Error;
-                if (!CellReader.TryCalcDouble(ref error, array, out val))
+                if (!array.TryGetNumberChecked(ref error, out val))
                 {
                     ec.Error = error;
                     return 0;
@@ -685,7 +692,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var error = ec.Error;
             // A chi-square with k degrees of freedom is a gamma with shape k/2 and scale 2, so the
             // right-tail inverse is the gamma inverse at 1 − p.
-            var x = GammaHelper.InverseGamma(ref error, otherProb, 0.5 * df, 2);
+            var x = GammaInverse.GammaInverseValue(ref error, otherProb, 0.5 * df, 2);
             ec.Error = error;
             return x;
         }
@@ -821,7 +828,7 @@ namespace GrapeCity.Documents.Excel.Functions
             int count2 = arg2.GetArrayItemCount(CriteriaTypes.Number);
             int emptyCount1 = arg1.GetArrayItemCount(CriteriaTypes.Empty);
             int emptyCount2 = arg2.GetArrayItemCount(CriteriaTypes.Empty);
-            if (arg1.Kind == ArgKind.Reference && arg2.Kind == ArgKind.Reference)
+            if (arg1.Kind == OperandKind.Reference && arg2.Kind == OperandKind.Reference)
             {
                 if (size2 != size1)
                 {
@@ -840,7 +847,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
 
             }
-            if (arg1.Kind == ArgKind.Reference || arg2.Kind == ArgKind.Reference)
+            if (arg1.Kind == OperandKind.Reference || arg2.Kind == OperandKind.Reference)
             {
                 if (size2 != size1)
                 {
@@ -853,8 +860,8 @@ namespace GrapeCity.Documents.Excel.Functions
                     return;
                 }
             }
-            if ((arg1.Kind == ArgKind.Value && arg1.IsIterative) ||
-                (arg2.Kind == ArgKind.Value && arg2.IsIterative))
+            if ((arg1.Kind == OperandKind.Const && arg1.IsIterative) ||
+                (arg2.Kind == OperandKind.Const && arg2.IsIterative))
             {
                 if (size2 != size1)
                 {
@@ -864,8 +871,8 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             // A scalar that is not a number gives #VALUE!, but only if no earlier check has
             // already set an error.
-            if ((arg1.Kind == ArgKind.Value && !arg1.IsIterative) ||
-                (arg2.Kind == ArgKind.Value && !arg2.IsIterative))
+            if ((arg1.Kind == OperandKind.Const && !arg1.IsIterative) ||
+                (arg2.Kind == OperandKind.Const && !arg2.IsIterative))
             {
                 if (arg1.ValueKind != CellValueType.Number || arg2.ValueKind != CellValueType.Number)
                 {
@@ -991,7 +998,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var beta3 = new CalcResultCell(null, true);
             beta3.SetSingleValue(deg_freedom1 / 2);
             var error = ec.Error;
-            var res = BetaIncompleteHelper.IncompleteBeta(ref error, new Operand[] { beta1, beta2, beta3 });
+            var res = BetaInverse.Inverse(ref error, new Operand[] { beta1, beta2, beta3 });
             ec.Error = error;
             if (ec.Error != CalcError.None)
             {
@@ -1124,7 +1131,7 @@ namespace GrapeCity.Documents.Excel.Functions
             RepeatedArguments = new ArgSpecList(new ArgType[] { ArgType.Value });
             UsesExplicitDependencyList = true;
         }
-        public override Operand Evaluate(EvalContext ec, ArgumentList oc)
+        public override Operand Evaluate2(EvalContext ec, ArgumentList oc)
         {
             if (ArgHelper.HasNoArrayArgument(oc))
             {
@@ -1147,7 +1154,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     ec.Error = op.ErrorValue;
                     return null;
                 }
-                else if (op.IsIterative && op.Kind == ArgKind.Reference)
+                else if (op.IsIterative && op.Kind == OperandKind.Reference)
                 {
                     op.ResetLocation();
                     while (op.IterateNext())
@@ -1159,7 +1166,7 @@ namespace GrapeCity.Documents.Excel.Functions
                         }
                     }
                 }
-                else if (op.IsIterative && op.Kind == ArgKind.Value)
+                else if (op.IsIterative && op.Kind == OperandKind.Const)
                 {
                     op.ResetLocation();
                     while (op.IterateNext())
@@ -1354,7 +1361,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 var op = ops[i];
                 var total = op.GetArrayItemCount(CriteriaTypes.All);
-                if (ArgHelper.ConversionNeeded(op) && !CellReader.TryCalcDouble(ref error, op, out var converted))
+                if (ArgHelper.ConversionNeeded(op) && !op.TryGetNumberChecked(ref error, out var converted))
                 {
                     error = CalcError.Value;
                     return 0;
@@ -1390,7 +1397,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     {
                         if (ArgHelper.ConversionNeeded(op))
                         {
-                            if (CellReader.TryCalcDouble(ref error, op, out var value))
+                            if (op.TryGetNumberChecked(ref error, out var value))
                             {
                                 allValues.Add(value);
                             }

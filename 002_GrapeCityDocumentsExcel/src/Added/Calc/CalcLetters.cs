@@ -300,6 +300,10 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The number of arguments (Depth is the operand count of the list).</summary>
         int Count => Depth;
         IEvaluationContext GetArg(int index) => Nest(index);
+        /// <summary>The argument lists' names in Var.cs: Operand an argument's result, OperandsAsList the operands from an index on, Worksheet the formula options.</summary>
+        RangeReference Operand(ICalcState state, int index) => GetValue(state, index);
+        IEvaluationContext OperandsAsList(int index) => Nest(index);
+        IEvaluationOptions Worksheet => Settings;
     }
 
     /// <summary>
@@ -369,6 +373,35 @@ namespace GrapeCity.Documents.Excel
         public void Reset() => Prepare();
         public bool MoveNext() => IsEmpty();
         public CalcValue Current => GetValue();
+
+        // The same walk under the names of Var.cs's functions (ResetLocation, IterateNext, CurrentTerm,
+        // TopTermKind the current value's kind, IterateNextNumber the next number), IsIterative a range
+        // or array rather than one value, ValueKind the value's kind, GetArrayItemCount the count of
+        // values of the kinds given (CountNonEmpty: All the size, Empty the blanks, Number the numbers).
+        public void ResetLocation() => Prepare();
+        public bool IterateNext() => IsEmpty();
+        public CalcValue CurrentTerm() => GetValue();
+        public CellValueType2 TopTermKind => ValueType;
+        public CellValueType2 ValueKind => ValueType;
+        public bool IsIterative => !IsSingleCell;
+        /// <summary>The error the result holds, calculating it first (ZTEST's array check): Calculate.</summary>
+        public CalcError GetError(bool force) => Calculate(force);
+        public int GetArrayItemCount(CriteriaTypes types) => CountNonEmpty(types);
+
+        public bool IterateNextNumber(out double number)
+        {
+            while (IsEmpty())
+            {
+                CalcValue value = GetValue();
+                if (value.Kind == CellValueType2.Number)
+                {
+                    number = value.Number;
+                    return true;
+                }
+            }
+            number = 0d;
+            return false;
+        }
         public bool IsError => ValueType == CellValueType2.Error;
         public double Sum(ref CalcError error, out int count, bool ignoreErrors = true) => ToDouble(ref error, out count, ignoreErrors);
         public CalcError Check(bool force = false) => Calculate(force);
@@ -394,6 +427,11 @@ namespace GrapeCity.Documents.Excel
         public Operand q { get => Lambda; set => Lambda = value; }
 
         public string a(IIndexedValues values) => GetText(values);
+
+        /// <summary>The value under the names Var.cs reads a walked value by (its CellValue).</summary>
+        public double NumberValue => Number;
+        public bool LogicalValue => Logical;
+        public CalcError ErrorValue => Error;
     }
 
     /// <summary>
@@ -446,6 +484,13 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal abstract partial class FunctionBase
     {
+        /// <summary>
+        /// Set by the constructors of functions that read the cells of their range arguments one by one
+        /// (MODE.MULT, COVARIANCE.S in Var.cs): the engine here hands every function its arguments as
+        /// evaluated results, so nothing else reads it.
+        /// </summary>
+        protected bool UsesExplicitDependencyList { get; set; }
+
         protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
         protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
         public bool gv { get => IsVolatile2; protected set => IsVolatile2 = value; }

@@ -80,13 +80,13 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal sealed class CalculatedValue
     {
-        private readonly SubtotalSettings rowItem;
+        private readonly PivotFieldSettings rowItem;
 
-        private readonly SubtotalSettings columnItem;
+        private readonly PivotFieldSettings columnItem;
 
         public readonly object f;
 
-        public CalculatedValue(SubtotalSettings rowItem, SubtotalSettings columnItem, object value)
+        public CalculatedValue(PivotFieldSettings rowItem, PivotFieldSettings columnItem, object value)
         {
             this.rowItem = rowItem;
             this.columnItem = columnItem;
@@ -99,8 +99,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public bool a(PivotCellNode row, PivotCellNode column)
         {
-            return Covers(row, this.rowItem == null ? null : this.rowItem.pivotField)
-                && Covers(column, this.columnItem == null ? null : this.columnItem.pivotField);
+            return Covers(row, this.rowItem == null ? null : this.rowItem.Source)
+                && Covers(column, this.columnItem == null ? null : this.columnItem.Source);
         }
 
         private static bool Covers(PivotCellNode ancestor, PivotCellNode node)
@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Stores the value for every cell of the range (the part of it inside the data area).</summary>
-        public void b(CellRange range, object value)
+        public void b(CellRange5 range, object value)
         {
             int lastRow = System.Math.Min(range.Row + range.RowCount, this.cells.GetLength(0));
             int lastColumn = System.Math.Min(range.Column + range.ColumnCount, this.cells.GetLength(1));
