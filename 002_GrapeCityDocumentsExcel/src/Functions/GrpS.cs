@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // logical and empty pass, and so does an error value.
             CalcReferenceResult arr = args.GetValue(ctx, 0);
             // エラーもチェック対象になり得る
-            if (!arr.IsError && arr.valueType != CellValueType.Number && arr.valueType != CellValueType.Logical && arr.valueType != CellValueType.Empty)
+            if (!arr.IsError && arr.kh != CellValueType.Number && arr.kh != CellValueType.Logical && arr.kh != CellValueType.Empty)
             {
                 ctx.error = CalcError.Value;
                 return 0d;
@@ -105,19 +105,19 @@ namespace GrapeCity.Documents.Excel.Functions
             while (refs.MoveNext())
             {
                 CalcValue2 vref = refs.Current;
-                if (vref.type == CellValueType.Number)
+                if (vref.i == CellValueType.Number)
                 {
-                    if (vref.number < target)
+                    if (vref.Number < target)
                         cntSml++;
-                    else if (vref.number > target)
+                    else if (vref.Number > target)
                         cntGrt++;
                     else
                         cntEqu++;
                 }
                 // refsにErrorが含まれる場合の処理
-                else if (vref.type == CellValueType.Error)
+                else if (vref.i == CellValueType.Error)
                 {
-                    ctx.error = vref.error;
+                    ctx.error = vref.Error;
                     return 0d;
                 }
             }
@@ -578,21 +578,21 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 if (ml == null) continue;
                 double val;
-                if (ml.rt != ResultKind.Value || ml.IsError)
+                if (ml.ix != ResultKind.Value || ml.IsError)
                 {
                     if (!ml.TryGetNumber(out val)) continue;
                 }
                 else
                 {
-                    switch (ml.scalarType)
+                    switch (ml.kh)
                     {
                         case CellValueType.Number:
-                            val = ml.number;
+                            val = ml.NumberValue;
                             break;
                         case CellValueType.Text:
                             // Text given directly as a scalar is converted. A failed conversion
                             // ends the whole evaluation.
-                            val = CalcHelper.TextToNumber(ml.text, ref error, args.Parser.BuiltInValueConvertSetting);
+                            val = CalcHelper.TextToNumber(ml.TextValue, ref error, args.Culture);
                             if (error != CalcError.None)
                             {
                                 ctx.error = error;
@@ -600,7 +600,7 @@ namespace GrapeCity.Documents.Excel.Functions
                             }
                             break;
                         case CellValueType.Logical:
-                            val = CalcHelper.LogicalToNumber(ml.logical);
+                            val = CalcHelper.LogicalToNumber(ml.LogicalValue);
                             break;
                         default:
                             continue;
@@ -641,12 +641,12 @@ namespace GrapeCity.Documents.Excel.Functions
             var refTarget = args.GetValue(ctx, 0);    // TargetValues
             if (ctx.error != CalcError.None)    // ValueError
                 return 0;
-            if (refTarget == null || refTarget.rt != ResultKind.Reference)
+            if (refTarget == null || refTarget.ix != ResultKind.Reference)
             {
                 ctx.error = CalcError.Value;
                 return 0;
             }
-            var forTest = args.GetArgumentForParameterRepeat(1);     // TestRange, TestCriteria
+            var forTest = args.Nest(1);     // TestRange, TestCriteria
             var refTestList = new CalcReferenceResult[forTest.Count];
             for (var i = 0; i < forTest.Count; i++)
             {
@@ -657,7 +657,7 @@ namespace GrapeCity.Documents.Excel.Functions
                         return 0;
                     // Every test range must be a reference whose cl and rw match those of the
                     // target. Anything else gives #VALUE!.
-                    if (refTestList[i] == null || refTestList[i].rt != ResultKind.Reference || refTestList[i].cl != refTarget.cl || refTestList[i].rw != refTarget.rw)
+                    if (refTestList[i] == null || refTestList[i].ix != ResultKind.Reference || refTestList[i].RowCount != refTarget.RowCount || refTestList[i].ColumnCount != refTarget.ColumnCount)
                     {
                         ctx.error = CalcError.Value;    // different type，もしくはdifferent reference：外側で計算する
                         return 0;
@@ -685,34 +685,34 @@ namespace GrapeCity.Documents.Excel.Functions
             // NaN means no matched number has been seen yet. If it is still NaN at the end, 0 is
             // returned.
             double ret = double.NaN;
-            CellRange3 lstRangeCond = new CellRange3();
+            CalcOperand lstRangeCond = new CalcOperand();
             // Candidate cells start as the whole target area, and each test range then narrows
             // them by intersection.
-            lstRangeCond.Add(new CellRange(0, 0, refTarget.cl, refTarget.rw));
+            lstRangeCond.Add(new CellRange(0, 0, refTarget.RowCount, refTarget.ColumnCount));
             for (var i = 0; i < refTestList.Length; i += 2)
             {
                 CalcValue2 me1 = refTestList[i + 1]?.Eval(ctx) ?? default(CalcValue2);
-                CalcHelper.ParseCriteria(refTestList[i].value, me1, out CriteriaInfo comp, out object compValue, refTestList[i].criteriaOption, true);
-                CellRange3 partial = new CellRange3();
-                partial.Add(new CellRange(0, 0, refTestList[i].cl, refTestList[i].rw));
-                partial = refTestList[i].ConvertReferenceTypeNonBlank(partial, ctx.IsSuspended || args.IsInArray, comp, compValue);
-                lstRangeCond.Intersect(partial);
+                CalcHelper.ParseCriteria(refTestList[i].SheetInfo, me1, out CriteriaInfo comp, out object compValue, refTestList[i].CellInfo, true);
+                CalcOperand partial = new CalcOperand();
+                partial.Add(new CellRange(0, 0, refTestList[i].RowCount, refTestList[i].ColumnCount));
+                partial = refTestList[i].Coerce(partial, ctx.IsSuspended || args.IsInArray, comp, compValue);
+                lstRangeCond.IntersectWith(partial);
             }
             CalcError ce = CalcError.None;
             int errRow = -1;
-            foreach (FormattedRange ary in lstRangeCond)
+            foreach (CellRun ary in lstRangeCond)
             {
                 for (var x = ary.Start; x < ary.End; x++)
                 {
-                    foreach (IndexRange aryCoodiRange in (IEnumerable<IndexRange>)ary.Formatting)
+                    foreach (IndexSpan aryCoodiRange in ary.RowSpans)
                     {
                         for (var y = aryCoodiRange.Start; y < aryCoodiRange.End; y++)
                         {
                             CalcValue2 me = refTarget.CalcResult(y, x);
-                            switch (me.type)
+                            switch (me.i)
                             {
                                 case CellValueType.Number:
-                                    if (double.IsNaN(ret) || (me.number > ret)) ret = me.number;
+                                    if (double.IsNaN(ret) || (me.Number > ret)) ret = me.Number;
                                     break;
                                 case CellValueType.Error:
                                     // Of the error cells among the matched cells, the one with the
@@ -720,7 +720,7 @@ namespace GrapeCity.Documents.Excel.Functions
                                     // replace it.
                                     if ((errRow == -1) || (y < errRow))
                                     {
-                                        ce = me.error;
+                                        ce = me.Error;
                                         errRow = y;
                                     }
                                     break;
@@ -759,12 +759,12 @@ namespace GrapeCity.Documents.Excel.Functions
             var refTarget = args.GetValue(ctx, 0);    // TargetValues
             if (ctx.error != CalcError.None)    // ValueError
                 return 0;
-            if (refTarget == null || refTarget.rt != ResultKind.Reference)
+            if (refTarget == null || refTarget.ix != ResultKind.Reference)
             {
                 ctx.error = CalcError.Value;
                 return 0;
             }
-            var forTest = args.GetArgumentForParameterRepeat(1);     // TestRange, TestCriteria
+            var forTest = args.Nest(1);     // TestRange, TestCriteria
             var refTestList = new CalcReferenceResult[forTest.Count];
             for (var i = 0; i < forTest.Count; i++)
             {
@@ -773,7 +773,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 {
                     if (ctx.error != CalcError.None)    // ValueError
                         return 0;
-                    if (refTestList[i] == null || refTestList[i].rt != ResultKind.Reference || refTestList[i].cl != refTarget.cl || refTestList[i].rw != refTarget.rw)
+                    if (refTestList[i] == null || refTestList[i].ix != ResultKind.Reference || refTestList[i].RowCount != refTarget.RowCount || refTestList[i].ColumnCount != refTarget.ColumnCount)
                     {
                         ctx.error = CalcError.Value;    // different type，もしくはdifferent reference：外側で計算する
                         return 0;
@@ -797,39 +797,39 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             // NaN marks that no number has matched yet. If none ever does, the result is 0.
             double ret = double.NaN;
-            CellRange3 lstRangeCond = new CellRange3();
-            lstRangeCond.Add(new CellRange(0, 0, refTarget.cl, refTarget.rw));
+            CalcOperand lstRangeCond = new CalcOperand();
+            lstRangeCond.Add(new CellRange(0, 0, refTarget.RowCount, refTarget.ColumnCount));
             for (var i = 0; i < refTestList.Length; i += 2)
             {
                 CalcValue2 me1 = refTestList[i + 1]?.Eval(ctx) ?? default(CalcValue2);
-                CalcHelper.ParseCriteria(refTestList[i].value, me1, out CriteriaInfo comp, out object compValue, refTestList[i].criteriaOption, true);
-                CellRange3 partial = new CellRange3();
-                partial.Add(new CellRange(0, 0, refTestList[i].cl, refTestList[i].rw));
-                partial = refTestList[i].ConvertReferenceTypeNonBlank(partial, ctx.IsSuspended || args.IsInArray, comp, compValue);
-                lstRangeCond.Intersect(partial);
+                CalcHelper.ParseCriteria(refTestList[i].SheetInfo, me1, out CriteriaInfo comp, out object compValue, refTestList[i].CellInfo, true);
+                CalcOperand partial = new CalcOperand();
+                partial.Add(new CellRange(0, 0, refTestList[i].RowCount, refTestList[i].ColumnCount));
+                partial = refTestList[i].Coerce(partial, ctx.IsSuspended || args.IsInArray, comp, compValue);
+                lstRangeCond.IntersectWith(partial);
             }
             CalcError ce = CalcError.None;
             int errRow = -1;
-            foreach (FormattedRange ary in lstRangeCond)
+            foreach (CellRun ary in lstRangeCond)
             {
                 for (var x = ary.Start; x < ary.End; x++)
                 {
-                    foreach (IndexRange aryCoodiRange in (IEnumerable<IndexRange>)ary.Formatting)
+                    foreach (IndexSpan aryCoodiRange in ary.RowSpans)
                     {
                         for (var y = aryCoodiRange.Start; y < aryCoodiRange.End; y++)
                         {
                             CalcValue2 me = refTarget.CalcResult(y, x);
-                            switch (me.type)
+                            switch (me.i)
                             {
                                 case CellValueType.Number:
-                                    if (double.IsNaN(ret) || (me.number < ret)) ret = me.number;
+                                    if (double.IsNaN(ret) || (me.Number < ret)) ret = me.Number;
                                     break;
                                 // This keeps the same rule as MAXIFS: the error with the smallest
                                 // y wins, and it is reported alongside any minimum.
                                 case CellValueType.Error:
                                     if ((errRow == -1) || (y < errRow))
                                     {
-                                        ce = me.error;
+                                        ce = me.Error;
                                         errRow = y;
                                     }
                                     break;
