@@ -188,7 +188,21 @@ namespace GrapeCity.Documents.Drawing
             RadiusOfEndCircle = 0.5f;
         }
 
+        /// <summary>A gradient from the start colour at <paramref name="gradientOrigin"/> (in parts of the filled bounds) out to the end circle.</summary>
+        public RadialGradientBrush(Color startColor, Color endColor, PointF gradientOrigin)
+            : this(startColor, endColor)
+        {
+            GradientOrigin = gradientOrigin;
+        }
+
         public PointF? CenterOfStartCircle { get; set; }
+
+        /// <summary>The point the gradient starts from (the start circle's centre, of radius <see cref="RadiusOfStartCircle"/>); the end circle's centre when none is set.</summary>
+        public PointF GradientOrigin
+        {
+            get => CenterOfStartCircle ?? CenterOfEndCircle;
+            set => CenterOfStartCircle = value;
+        }
 
         public float RadiusOfStartCircle { get; set; }
 

@@ -102,6 +102,7 @@ namespace GrapeCity.Documents.Text
             ForeColor = Color.Black;
             BackColor = Color.Transparent;
             CharWidthFactor = 1f;
+            GlyphAdvanceFactor = 1f;
             UseBitmapCache = true;
             EnableFontHinting = true;
             AllowFontSbits = true;
@@ -131,6 +132,7 @@ namespace GrapeCity.Documents.Text
             Superscript = source.Superscript;
             CharWidthFactor = source.CharWidthFactor;
             GlyphAdvanceOffset = source.GlyphAdvanceOffset;
+            GlyphAdvanceFactor = source.GlyphAdvanceFactor;
             TransverseOffset = source.TransverseOffset;
             LineGap = source.LineGap;
             NaSpace = source.NaSpace;
@@ -246,6 +248,9 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>Extra space added after each glyph, in points.</summary>
         public float GlyphAdvanceOffset { get; set; }
+
+        /// <summary>The factor the glyphs' advances are multiplied by (1: as the font gives them); the offset is added after it.</summary>
+        public float GlyphAdvanceFactor { get; set; }
 
         /// <summary>The baseline shift, in points (positive raises the text).</summary>
         public float TransverseOffset { get; set; }

@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Text
             }
             it.Glyph = glyph;
             it.AdvanceUnits = rf.Tables.GetGlyphWidth(glyph);
-            it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
+            it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) * f.GlyphAdvanceFactor + f.GlyphAdvanceOffset * Resolution / 72f;
             // Lines may break after spaces and hyphens, and around ideographs.
             it.BreakAfter = it.IsSpace || cp == '-' || cp == 0x2010 || cp == 0xAD || IsIdeographic(cp);
             return it;
@@ -604,7 +604,7 @@ namespace GrapeCity.Documents.Text
             it.Glyph = glyph;
             it.AdvanceUnits = rf.Tables.GetGlyphWidth(glyph);
             var f = rf.Format;
-            it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
+            it.Advance = it.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) * f.GlyphAdvanceFactor + f.GlyphAdvanceOffset * Resolution / 72f;
         }
 
         void AddLine(List<Item> items, int start, int end, float left, float width, ref float y, bool lastInParagraph)
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Text
 
             float room = float.IsPositiveInfinity(width) ? lineWidth : width;
             var align = TextAlignment;
-            if (align == TextAlignment.Justified && lastInParagraph)
+            if (align == TextAlignment.Justified && lastInParagraph && !JustifyLastLine)
                 align = TextAlignment.Leading;
             float shift = 0f;
             switch (align)
@@ -832,17 +832,17 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>
-        /// The glyph's advance in font units with the format's <see cref="TextFormat.GlyphAdvanceOffset"/>
-        /// (letter spacing) in it, so that renderers placing glyphs by their advances (times the
+        /// The glyph's advance in font units with the format's <see cref="TextFormat.GlyphAdvanceFactor"/>
+        /// and <see cref="TextFormat.GlyphAdvanceOffset"/> (letter spacing) in it, so that renderers placing glyphs by their advances (times the
         /// format's CharWidthFactor) put them where the layout measured them.
         /// </summary>
         int AdvanceWithOffset(Item it)
         {
             var f = it.Format.Format;
-            if (f.GlyphAdvanceOffset == 0f || it.Format.UnitsToSize <= 0f || it.Object != null)
+            if ((f.GlyphAdvanceOffset == 0f && f.GlyphAdvanceFactor == 1f) || it.Format.UnitsToSize <= 0f || it.Object != null)
                 return it.AdvanceUnits;
             float cwf = f.HasCharWidthFactor ? f.CharWidthFactor : 1f;
-            return it.AdvanceUnits + (int)Math.Round(f.GlyphAdvanceOffset * Resolution / 72f / (it.Format.UnitsToSize * cwf));
+            return (int)Math.Round(it.AdvanceUnits * f.GlyphAdvanceFactor + f.GlyphAdvanceOffset * Resolution / 72f / (it.Format.UnitsToSize * cwf));
         }
 
         static TextFormat FormatWithFont(ResolvedFormat rf)

@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Text
                 it.Glyph = glyph;
                 it.AdvanceUnits = tables.GetGlyphWidth(glyph);
                 var f = it.Format.Format;
-                it.Advance = it.AdvanceUnits * it.Format.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
+                it.Advance = it.AdvanceUnits * it.Format.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) * f.GlyphAdvanceFactor + f.GlyphAdvanceOffset * Resolution / 72f;
             }
             if (kinds == null)
                 return;
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Text
                 var f = a.Format.Format;
                 a.Glyph = ligature;
                 a.AdvanceUnits = tables.GetGlyphWidth(ligature);
-                a.Advance = a.AdvanceUnits * a.Format.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) + f.GlyphAdvanceOffset * Resolution / 72f;
+                a.Advance = a.AdvanceUnits * a.Format.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) * f.GlyphAdvanceFactor + f.GlyphAdvanceOffset * Resolution / 72f;
                 a.ExtraCodePoints++;
                 b.Merged = true;
                 b.AdvanceUnits = 0;

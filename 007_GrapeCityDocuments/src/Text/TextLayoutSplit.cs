@@ -140,6 +140,9 @@ namespace GrapeCity.Documents.Text
         /// <summary>In justified lines, how much the text may be stretched, as a part of the line width (0: no limit).</summary>
         public float JustifiedTextExtension { get; set; }
 
+        /// <summary>The last line of a justified paragraph is justified too (else it is leading aligned).</summary>
+        public bool JustifyLastLine { get; set; }
+
         /// <summary>Words that do not fit a line may run past its end instead of being broken.</summary>
         public bool AllowOverhangingWords { get; set; }
 
@@ -404,6 +407,7 @@ namespace GrapeCity.Documents.Text
             MinimalLineSpacing = source.MinimalLineSpacing;
             JustifiedSpaceExtension = source.JustifiedSpaceExtension;
             JustifiedTextExtension = source.JustifiedTextExtension;
+            JustifyLastLine = source.JustifyLastLine;
             AllowOverhangingWords = source.AllowOverhangingWords;
             EllipsisCharCode = source.EllipsisCharCode;
             HyphenCodePoint = source.HyphenCodePoint;

@@ -31,6 +31,24 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void AdvanceFactorScalesGlyphsAndJustifyLastLineStretchesTheLastLine()
+        {
+            var scaled = new TextLayout(72);
+            scaled.Append("Hello", new TextFormat { Font = DejaVu, FontSize = 12, GlyphAdvanceFactor = 2 });
+            scaled.PerformLayout();
+            Assert.Equal(Width("Hello", 12) * 2, scaled.ContentWidth, 3);
+
+            var format = new TextFormat { Font = DejaVu, FontSize = 12 };
+            var tl = new TextLayout(72) { MaxWidth = 200, TextAlignment = TextAlignment.Justified };
+            tl.Append("ab cd", format);
+            tl.PerformLayout();
+            Assert.Equal(Width("ab cd", 12), tl.Lines[0].Width, 3);
+            tl.JustifyLastLine = true;
+            tl.PerformLayout();
+            Assert.Equal(200, tl.Lines[0].Width, 3);
+        }
+
+        [Fact]
         public void ParagraphSpacingFollowsEachParagraphsLastLine()
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };
