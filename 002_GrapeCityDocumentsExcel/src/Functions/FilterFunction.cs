@@ -928,7 +928,7 @@ namespace GrapeCity.Documents.Excel.Functions
          {
             // With no sum range, the criteria range also supplies the values that are summed.
             sumRange = arg0;
-            CellRange3 range = new CellRange3();
+            CalcOperand range = new CalcOperand();
             range.o(new CellRange(0, 0, arg0.jh, arg0.ji));
             range = arg0.qq(range, a.kf, criteriaInfo, criteria);
             result = sumRange.ql(ref calcError, range, out argCount);
@@ -946,16 +946,16 @@ namespace GrapeCity.Documents.Excel.Functions
                a.jz = CalcError.Value;
                return 0.0;
             }
-            CellRange3 criteriaRange = null;
+            CalcOperand criteriaRange = null;
             // The rw path is tried only when the criterion is reference-like, criteriaInfo is None
             // and a.kf is set. A null from rw falls back to the general qq match.
-            if (ReferenceHelper.a(criteria) && criteriaInfo == CriteriaInfo.EqualsTo && a.kf)
+            if (AverageIfFunction.IsNumericCriterion(criteria) && criteriaInfo == CriteriaInfo.EqualsTo && a.kf)
             {
-               criteriaRange = arg0.rw(criteria);
+               criteriaRange = arg0.ToCellValue(criteria);
             }
             if (criteriaRange == null)
             {
-               criteriaRange = new CellRange3();
+               criteriaRange = new CalcOperand();
                criteriaRange.o(new CellRange(0, 0, arg0.jh, arg0.ji));
                criteriaRange = arg0.qq(criteriaRange, a.kf, criteriaInfo, criteria);
             }
@@ -1048,7 +1048,7 @@ namespace GrapeCity.Documents.Excel.Functions
             a.jz = CalcError.Value;
             return 0.0;
          }
-         var res = new CellRange3();
+         var res = new CalcOperand();
          res.o(new CellRange(0, 0, arg0.jh, arg0.ji));
          for (int j = 0; j < array.Length; j += 2)
          {
@@ -1056,7 +1056,7 @@ namespace GrapeCity.Documents.Excel.Functions
             CriteriaInfo criteriaInfo;
             object criteria;
             GrapeCity.Documents.Excel.CalcHelper.a(array[j].c, kn2, out criteriaInfo, out criteria, array[j].b, true);
-            var r = new CellRange3();
+            var r = new CalcOperand();
             r.o(new CellRange(0, 0, array[j].jh, array[j].ji));
             r = array[j].qq(r, a.kf || b.hl, criteriaInfo, criteria);
             // Every pair's matching cells are folded into res by p, and the sum range is read once

@@ -1,8 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace GrapeCity.Documents.Excel.Functions
 {
+    // SUMPRODUCT names an evaluated argument Operand, the populated part of its grid ArrayBounds, a walk
+    // over that part ArrayWriter and the value kinds CellValueType (another version's names): in this
+    // engine they are RangeReference, CellRange3, its enumerator and CellValueType2.
+    using Operand = GrapeCity.Documents.Excel.RangeReference;
+    using ArrayBounds = GrapeCity.Documents.Excel.CellRange3;
+    using ArrayWriter = System.Collections.Generic.IEnumerator<GrapeCity.Documents.Excel.CalcValue>;
+    using CellValueType = GrapeCity.Documents.Excel.CellValueType2;
+
     #region SUMPRODUCT
 
     // Returns the sum of the products of corresponding ranges or arrays.
@@ -118,7 +127,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 if (TryGetValueArraysFromRangeOperands(a, operands, rents, ref ret))
                 {
                     foreach (var rent in rents)
-                        rent?.Dispose();
+                        rent?.Release();
                     return ret;
                 }
 
@@ -168,7 +177,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     foreach (var rent in rents)
                     {
                         if (rent == null) continue;
-                        rent.Dispose();
+                        rent.Release();
                     }
                 }
             }
@@ -228,9 +237,9 @@ namespace GrapeCity.Documents.Excel.Functions
             // Calculation
             int rc = cE - cR;
             var iterators = new List<ArrayWriter>();
-            foreach (var op in rents.Select(item => item.GetRange(cR, cE)))
+            foreach (var op in rents.Select(item => item.RowRange(cR, cE)))
             {
-                var iterator = op.CreateIterator();
+                var iterator = op.GetEnumerator();
                 if (iterator == null)
                 {
                     // False makes the caller fall back to the element-wise path.
@@ -249,7 +258,7 @@ namespace GrapeCity.Documents.Excel.Functions
             for (int i = 0; i < end; i++)
             {
                 var i1 = iterators[0];
-                i1.Move();
+                i1.MoveNext();
                 var t = i1.Current;
                 double cnt;
                 switch (t.ValueType)
@@ -279,7 +288,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 for (int j = 1; j < iterators.Count; j++)
                 {
                     var i2 = iterators[j];
-                    i2.Move();
+                    i2.MoveNext();
                     var tt = i2.Current;
                     switch (tt.ValueType)
                     {

@@ -302,6 +302,7 @@ namespace GrapeCity.Documents.Excel
         IEvaluationContext GetArg(int index) => Nest(index);
         /// <summary>The argument lists' names in Var.cs: Operand an argument's result, OperandsAsList the operands from an index on, Worksheet the formula options.</summary>
         RangeReference Operand(ICalcState state, int index) => GetValue(state, index);
+        RangeReference GetObj(ICalcState state, int index) => GetValue(state, index);
         IEvaluationContext OperandsAsList(int index) => Nest(index);
         IEvaluationOptions Worksheet => Settings;
     }
@@ -315,6 +316,24 @@ namespace GrapeCity.Documents.Excel
     {
         /// <summary>The argument was left out: a LAMBDA parameter no argument was given for is bound to an empty result marked so (LambdaFunction).</summary>
         public bool e { get; set; }
+
+        /// <summary>The culture and the indexed values of the result's owner under the letters SUMIF/SUMIFS pass them to the criteria parse by (b, c).</summary>
+        public FormatContext b => CellInfo;
+        public IIndexedValues c => SheetInfo;
+        /// <summary>The sheet of a reference (UNIQUE reads its used range): Workbook.</summary>
+        public IWorksheet3 kg => Workbook;
+        /// <summary>The cells of the region that meet the criterion (SUMIF, SUMIFS): Coerce.</summary>
+        public CalcOperand qq(CalcOperand cells, bool flag, CompareOperator op, object criteria) => Coerce(cells, flag, op, criteria);
+        /// <summary>The sum over the cells of the region (SUMIF, SUMIFS): ToDouble.</summary>
+        public double ql(ref CalcError error, CalcOperand cells, out int count) => ToDouble(ref error, cells, out count);
+        /// <summary>The region of a result made over a new owner, brought to its range (SUMIF's resized sum range, as AGGREGATE's ToRange(true)).</summary>
+        public IndexSpan rd(bool flag) => ToRange(flag);
+        /// <summary>SUMPRODUCT's names: GetSum the sum (ToDouble), GetValueArray the numbers (GetNumbers), GetSafeRange the populated cells (FindMatch), ToValue the value (Evaluate), Release the grid's storage given back (OnReset).</summary>
+        public double GetSum(ref CalcError error, out int count, bool ignoreErrors) => ToDouble(ref error, out count, ignoreErrors);
+        public double[,] GetValueArray(ref CalcError error) => GetNumbers(ref error);
+        public CellRange3 GetSafeRange(PoolMode mode, out CellGrid3 grid, bool zeroIsEmpty, params CellValueType2[] types) => FindMatch(mode, out grid, zeroIsEmpty, types);
+        public CalcValue ToValue(ICalcState state) => Evaluate(state);
+        public void Release() => OnReset();
 
         public bool iv { get => Dirty; set => Dirty = value; }
         public IEvaluationOptions iw { get => Owner; set => Owner = value; }
@@ -429,6 +448,7 @@ namespace GrapeCity.Documents.Excel
         public string a(IIndexedValues values) => GetText(values);
 
         /// <summary>The value under the names Var.cs reads a walked value by (its CellValue).</summary>
+        public CellValueType2 ValueType => Kind;
         public double NumberValue => Number;
         public bool LogicalValue => Logical;
         public CalcError ErrorValue => Error;
@@ -490,6 +510,12 @@ namespace GrapeCity.Documents.Excel
         /// evaluated results, so nothing else reads it.
         /// </summary>
         protected bool UsesExplicitDependencyList { get; set; }
+
+        /// <summary>
+        /// Set by the constructors of functions that take any number of arguments (SUMPRODUCT): here
+        /// that is what their repeated argument group says, so nothing else reads it.
+        /// </summary>
+        protected bool NotFixedNumbOfArgs { get; set; }
 
         protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
         protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
@@ -689,6 +715,9 @@ namespace GrapeCity.Documents.Excel
         public int Bottom => this.EndRow;
 
         public int Right => this.EndColumn;
+
+        /// <summary>The rectangle holds no cell (ANCHORARRAY, the pivot range builder): IsEmpty.</summary>
+        public bool s => this.IsEmpty;
     }
 
     /// <summary>
