@@ -625,7 +625,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             // The single number is 1-based, and 0 becomes -1, which returns the whole input.
             // Negative arguments give values below -1 and #VALUE!.
-            int ci = (int)NumberUtil.h(col_index) - 1;
+            int ci = (int)col_index.RoundTo15Digits() - 1;
             if (ci < -1)
             {
                 context.jz = CalcError.Value;
@@ -1219,7 +1219,7 @@ namespace GrapeCity.Documents.Excel.Functions
             // array or args.hm is not None. Example: 2 rows by 3 columns becomes 3 rows by 2.
             if (rowCount > 1 || colCount > 1)
             {
-                if (rs.ix == ResultKind.Value || args.hm != ArrayCtrlMode.None)
+                if (rs.ix == ResultKind.Value || args.hm != FormulaKind.General)
                 {
                     ValueGrid vs = new ValueGrid(colCount, rowCount, default(CalcValue2), ArrayLayout.Default, PoolMode.None);
                     for (int ci = 0; ci < colCount; ++ci)
@@ -1282,7 +1282,7 @@ namespace GrapeCity.Documents.Excel.Functions
             try
             {
                 // a1 is true for A1 notation, so its negation is passed.
-                return context.jq.dn.fi(reference_text, context, !a1);
+                return context.jq.Formulas.SearchCells(reference_text, context, !a1);
             }
             catch
             { }
@@ -1598,7 +1598,7 @@ namespace GrapeCity.Documents.Excel.Functions
             {
                 // When CellResult.j is true the name is quoted and embedded quotes are doubled:
                 // It's becomes 'It''s'!.
-                if (CellResult.j(sheetName))
+                if (CellResult.NeedsQuotes(sheetName))
                 {
                     builder.Append('\'');
                     builder.Append(sheetName.Replace("'", "''")); // エスケープ

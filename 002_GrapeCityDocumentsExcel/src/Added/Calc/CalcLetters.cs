@@ -218,6 +218,12 @@ namespace GrapeCity.Documents.Excel
         IWorksheet3 go(CellReference reference) => GetSheetFor(reference);
         CalcValue hg(int row, int column) => GetCellInfo(row, column);
         object hp(string name, out string result) => TryLookupValue(name, out result);
+        /// <summary>
+        /// A cell's formula text (FORMULATEXT: null or empty without a formula) under the letter the
+        /// lookup functions call it by; the member's three flags are the formula's array form, the
+        /// full sheet names and the quoting, as WorksheetImpl.GetFormula takes them.
+        /// </summary>
+        string hf(int row, int column, bool option1, bool option2, bool option3) => FormatValue(row, column, option1, option2, option3);
     }
 
     /// <summary>
@@ -328,6 +334,8 @@ namespace GrapeCity.Documents.Excel
         public double ql(ref CalcError error, CalcOperand cells, out int count) => ToDouble(ref error, cells, out count);
         /// <summary>The region of a result made over a new owner, brought to its range (SUMIF's resized sum range, as AGGREGATE's ToRange(true)).</summary>
         public IndexSpan rd(bool flag) => ToRange(flag);
+        /// <summary>One area of a multi-area result (INDEX's area_num): GetItem.</summary>
+        public RangeReference qj(int area) => GetItem(area);
         /// <summary>SUMPRODUCT's names: GetSum the sum (ToDouble), GetValueArray the numbers (GetNumbers), GetSafeRange the populated cells (FindMatch), ToValue the value (Evaluate), Release the grid's storage given back (OnReset).</summary>
         public double GetSum(ref CalcError error, out int count, bool ignoreErrors) => ToDouble(ref error, out count, ignoreErrors);
         public double[,] GetValueArray(ref CalcError error) => GetNumbers(ref error);
@@ -471,6 +479,12 @@ namespace GrapeCity.Documents.Excel
             public int po(int dimension) => grid.GetLength(dimension);
             public CellGrid3 pp() => grid.Clone();
         }
+
+        extension(CellGrid3)
+        {
+            /// <summary>A grid of the values (FILTERXML's node values): FromArray.</summary>
+            public static CellGrid3 a(CalcValue[,] values) => CellGrid3.FromArray(values);
+        }
     }
 
     /// <summary>
@@ -516,6 +530,12 @@ namespace GrapeCity.Documents.Excel
         /// that is what their repeated argument group says, so nothing else reads it.
         /// </summary>
         protected bool NotFixedNumbOfArgs { get; set; }
+
+        /// <summary>
+        /// The result of the function for the same arguments may be kept and given again (FILTERXML
+        /// says so of its parsed documents); the engine here evaluates each call, so none asks it.
+        /// </summary>
+        public virtual bool IsCacheable => false;
 
         protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
         protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
@@ -742,6 +762,9 @@ namespace GrapeCity.Documents.Excel
         public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ValueConverter.ParseNumberOrZero(text, ref error, context);
 
         public static double LogicalToNumber(bool value) => ValueConverter.BoolToNumber(value);
+
+        /// <summary>Text read as a number in a culture, an error set when it is none (the lookup functions' j): ParseNumberOrZero.</summary>
+        public static double j(string text, ref CalcError error, FormatContext context) => ValueConverter.ParseNumberOrZero(text, ref error, context);
     }
 
     /// <summary>
