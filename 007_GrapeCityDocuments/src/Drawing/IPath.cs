@@ -70,6 +70,9 @@ namespace GrapeCity.Documents.Drawing
         /// <summary>Ends building: an open figure is ended, and the path can be drawn.</summary>
         void Close();
 
+        /// <summary>True once <see cref="Close"/> was called: the path is finished.</summary>
+        bool IsClosed { get; }
+
         /// <summary>The bounds of the path with the transform applied to it.</summary>
         RectangleF GetBounds(Matrix3x2 transform);
     }

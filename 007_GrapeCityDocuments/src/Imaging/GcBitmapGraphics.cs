@@ -273,7 +273,10 @@ namespace GrapeCity.Documents.Imaging
             {
                 if (_builder.FigureStarted)
                     _builder.EndFigure(true);
+                IsClosed = true;
             }
+
+            public bool IsClosed { get; private set; }
 
             public RectangleF GetBounds(Matrix3x2 transform)
             {

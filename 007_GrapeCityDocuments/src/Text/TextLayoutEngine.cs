@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Text
                 if (cp >= 0x1F300 && cp <= 0x1FAFF || cp >= 0x2600 && cp <= 0x27BF)
                     f |= GrapeCity.Documents.Text.CodePointFlags.ExtendedPictographic;
                 flags[it.CodePointIndex] = f;
-                prevSpace = it.IsSpace || IsLineBreak(cp) || char.IsPunctuation(Str(cp), 0);
+                prevSpace = it.IsSpace || IsLineBreak(cp) || (WordBoundaryRules == WordBoundaryRules.Unicode && char.IsPunctuation(Str(cp), 0));
                 prevBreak = it.BreakAfter;
             }
             _cpFlags = flags;

@@ -143,6 +143,15 @@ namespace GrapeCity.Documents.Text
         /// <summary>The last line of a justified paragraph is justified too (else it is leading aligned).</summary>
         public bool JustifyLastLine { get; set; }
 
+        /// <summary>
+        /// The rules lines are broken by. The layout has no dictionary based breaking nor tailoring,
+        /// so <see cref="LineBreakingRules.Simplified"/> breaks as <see cref="LineBreakingRules.Unicode"/> does.
+        /// </summary>
+        public LineBreakingRules LineBreakingRules { get; set; }
+
+        /// <summary>The rules words are told apart by: with <see cref="WordBoundaryRules.Simplified"/> only white space ends a word, not punctuation.</summary>
+        public WordBoundaryRules WordBoundaryRules { get; set; }
+
         /// <summary>Words that do not fit a line may run past its end instead of being broken.</summary>
         public bool AllowOverhangingWords { get; set; }
 
@@ -408,6 +417,8 @@ namespace GrapeCity.Documents.Text
             JustifiedSpaceExtension = source.JustifiedSpaceExtension;
             JustifiedTextExtension = source.JustifiedTextExtension;
             JustifyLastLine = source.JustifyLastLine;
+            LineBreakingRules = source.LineBreakingRules;
+            WordBoundaryRules = source.WordBoundaryRules;
             AllowOverhangingWords = source.AllowOverhangingWords;
             EllipsisCharCode = source.EllipsisCharCode;
             HyphenCodePoint = source.HyphenCodePoint;

@@ -396,7 +396,10 @@ namespace GrapeCity.Documents.Pdf
         {
             if (m_Current != null)
                 EndFigure(FigureEnd.Closed);
+            IsClosed = true;
         }
+
+        public bool IsClosed { get; private set; }
 
         public RectangleF GetBounds(Matrix3x2 transform)
         {

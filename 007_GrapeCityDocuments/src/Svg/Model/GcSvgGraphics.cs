@@ -496,7 +496,10 @@ namespace GrapeCity.Documents.Svg
             {
                 if (FigureStarted)
                     EndFigure(FigureEnd.Open);
+                IsClosed = true;
             }
+
+            public bool IsClosed { get; private set; }
 
             public RectangleF GetBounds(Matrix3x2 transform)
             {

@@ -324,7 +324,13 @@ namespace GrapeCity.Documents.Svg
                 FigureStarted = FigureHasSegments = false;
             }
 
-            public void Close() => FigureStarted = FigureHasSegments = false;
+            public void Close()
+            {
+                FigureStarted = FigureHasSegments = false;
+                IsClosed = true;
+            }
+
+            public bool IsClosed { get; private set; }
 
             public RectangleF GetBounds(Matrix3x2 transform)
             {

@@ -521,7 +521,13 @@ namespace GrapeCity.Documents.Svg
 
         public void CancelFigure() => FigureStarted = FigureHasSegments = false;
 
-        public void Close() => FigureStarted = FigureHasSegments = false;
+        public void Close()
+        {
+            FigureStarted = FigureHasSegments = false;
+            IsClosed = true;
+        }
+
+        public bool IsClosed { get; private set; }
 
         public RectangleF GetBounds(Matrix3x2 transform)
         {
