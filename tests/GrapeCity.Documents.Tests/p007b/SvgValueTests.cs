@@ -75,7 +75,8 @@ namespace GrapeCity.Documents.Tests.p007b
             public void CancelFigure() { FigureStarted = false; Log.Add("X"); }
             public void AddRect(RectangleF r, FigureEnd e) { }
             public void AddEllipse(RectangleF r, FigureEnd e) { }
-            public void Close() { }
+            public void Close() => IsClosed = true;
+            public bool IsClosed { get; private set; }
             public RectangleF GetBounds(Matrix3x2 m) => RectangleF.Empty;
             public void Dispose() { }
         }
