@@ -30,7 +30,8 @@ namespace GrapeCity.Documents.Tests.p007a
             public void CancelFigure() => _current = null;
             public void AddRect(RectangleF r, FigureEnd e) { BeginFigure(r.Location); AddLine(new PointF(r.Right, r.Bottom)); EndFigure(e); }
             public void AddEllipse(RectangleF r, FigureEnd e) => AddRect(r, e);
-            public void Close() { if (_current != null) EndFigure(FigureEnd.Open); }
+            public void Close() { if (_current != null) EndFigure(FigureEnd.Open); IsClosed = true; }
+            public bool IsClosed { get; private set; }
             public RectangleF GetBounds(Matrix3x2 transform) => RectangleF.Empty;
             public void Dispose() { }
         }
