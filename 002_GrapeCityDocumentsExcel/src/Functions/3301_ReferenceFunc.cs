@@ -200,9 +200,9 @@ namespace GrapeCity.Documents.Excel.Functions
             var param0 = args.ol(context, 0);
             var err = CalcError.None;
             CalcReferenceResult res = new CalcResultCell(args.hr, true);
-            // If gnl.a fails, an empty cell is returned, with err copied to context.jz only when
+            // If the reference check fails, an empty cell is returned, with err copied to context.jz only when
             // set.
-            if (!gnl.a(ref err, param0))
+            if (!ArgumentChecks.CheckSingleReference(ref err, param0))
             {
                 if (err != CalcError.None)
                     context.jz = err;
@@ -306,7 +306,7 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             var err = CalcError.None;
             var param = args.ol(context, 0);
-            if (!gnl.b(ref err, param))
+            if (!ArgumentChecks.CheckReferenceOrValue(ref err, param))
             {
                 if (err != CalcError.None)
                     context.jz = err;
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
 
             // A single non-number value gives its own error, or #VALUE! for any other type, unless
-            // gnl.b already set err.
+            // CheckReferenceOrValue already set err.
             if (param.iy && param.ki != CellValueType.Number)
             {
                 if (err == CalcError.None)
@@ -336,7 +336,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
 
-            // err may be set even when gnl.b succeeds, and it is still copied to context.jz.
+            // err may be set even when CheckReferenceOrValue succeeds, and it is still copied to context.jz.
             if (err != CalcError.None)
                 context.jz = err;
             return param.jh;
@@ -399,7 +399,7 @@ namespace GrapeCity.Documents.Excel.Functions
             var param0 = args.ol(context, 0);
             var err = CalcError.None;
             CalcReferenceResult res = new CalcResultCell(args.hr, true);
-            if (!gnl.a(ref err, param0))
+            if (!ArgumentChecks.CheckSingleReference(ref err, param0))
             {
                 if (err != CalcError.None) context.jz = err;
                 return res;
@@ -497,7 +497,7 @@ namespace GrapeCity.Documents.Excel.Functions
         {
             var err = CalcError.None;
             var param = args.ol(context, 0);
-            if (!gnl.b(ref err, param))
+            if (!ArgumentChecks.CheckReferenceOrValue(ref err, param))
             {
                 if (err != CalcError.None)
                     context.jz = err;

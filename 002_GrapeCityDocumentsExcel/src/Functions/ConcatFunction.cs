@@ -410,7 +410,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             var culture = b.Culture;
 
-            var params1 = culture.NumberFormat;
+            var params1 = culture.i;
 
             // The culture's own separators are used, so only the text argument is needed in this
             // one-argument form.
@@ -443,7 +443,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             var culture = b.Culture;
-            var params1 = culture.NumberFormat;
+            var params1 = culture.i;
 
             // Only the first character of each separator argument is used; longer strings are
             // accepted but truncated.
@@ -493,7 +493,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
 
             var culture = b.Culture;
-            var params1 = culture.NumberFormat;
+            var params1 = culture.i;
 
             return ParseWithSeparators(a,
                      params1,

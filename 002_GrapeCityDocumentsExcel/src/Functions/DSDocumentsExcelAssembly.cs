@@ -944,7 +944,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return 0.0;
             }
             var f = a.Error;
-            double num2 = gqb.a(ref f, c / 2.0);
+            double num2 = InverseNormal.a(ref f, c / 2.0, 0.0, 1.0);
             a.Error = f;
             // The quantile at alpha/2 is negative, so it is negated to give a positive half-width
             // of z * d / sqrt(e).
@@ -1282,7 +1282,7 @@ namespace GrapeCity.Documents.Excel.Functions
             }
             // This helper may set an error, for example for mismatched inputs, before anything is
             // summed.
-            grx.a(reference, reference2, a);
+            CovarianceSampleFunction.CheckPairArguments(reference, reference2, a);
             if (a.Error != CalcError.None)
             {
                 return 0.0;

@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return 0.0;
           CalcError ce = CalcError.None;
           // Values are floored before use, so 2.9 counts as 2.
-          double valueOrCalc = Math.Floor(ArgumentReader.ToNumber(v, ref ce, context.Options.ConversionOptions, context));
+          double valueOrCalc = Math.Floor(ArgumentReader.ToNumber(v, ref ce, context.Options.Culture, context));
           if (ce != CalcError.None)
           {
             context.Error = ce;
@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel.Functions
           if (context.Error != CalcError.None)
             break;
           CalcError ce = CalcError.None;
-          double valueOrCalc = Math.Floor(ArgumentReader.ToNumber(v, ref ce, context.Options.ConversionOptions, context));
+          double valueOrCalc = Math.Floor(ArgumentReader.ToNumber(v, ref ce, context.Options.Culture, context));
           if (ce != CalcError.None)
           {
             context.Error = ce;

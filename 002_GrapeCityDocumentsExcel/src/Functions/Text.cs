@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 // The code page comes from the workbook culture, so the same text can yield
                 // different codes under different workbook settings. If the code page cannot be
                 // resolved, the result is #VALUE!.
-                enc = Encoding.GetEncoding(context.Sheet.Workbook.Settings.Culture.TextInfo.ANSICodePage);
+                enc = Encoding.GetEncoding(context.Sheet.Workbook.Styles.ch.TextInfo.ANSICodePage);
             }
             catch (Exception)
             {
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel.Functions
             if (context.Error != 0) return string.Empty;
             // The format provider is cloned so that changing the currency digits does not alter
             // the shared workbook settings.
-            NumberFormatProvider nfi = args.Settings.Culture.NumberFormatProvider.Clone();
+            NumberFormatProvider nfi = args.Settings.Culture.i.Clone();
             nfi.CurrencyDecimalDigits = NumberConverter.ToIntOrSetError(decimals, context, CalcError.Num) < 0 ? 0 : NumberConverter.ToIntOrSetError(decimals, context, CalcError.Num);
             return r.ToString("C", nfi);
         }
@@ -1388,7 +1388,7 @@ namespace GrapeCity.Documents.Excel.Functions
 
             CalcValue value = p.GetCell(0, 0);
 
-            return TextFunction.ConvertValue(context, args, value);
+            return TFunction.ConvertValue(context, args, value);
         }
 
         private static string ConvertValue(ICalcState context, IEvaluationContext args, CalcValue value)
@@ -1431,7 +1431,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     {
                         context.CurrentColumn = j;
                         CalcValue cell = default;
-                        cell.Text = TextFunction.ConvertValue(context, args, p.Evaluate(context));
+                        cell.Text = TFunction.ConvertValue(context, args, p.Evaluate(context));
                         resultsMatrix[i, j] = cell;
 
                         // A cell error is written into that cell and the context is pushed, so the

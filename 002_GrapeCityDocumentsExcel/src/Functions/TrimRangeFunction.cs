@@ -182,8 +182,8 @@ namespace GrapeCity.Documents.Excel.Functions
 				return arrayRange;
 			}
 
-			// An error operand in this range of error codes is returned unchanged.
-			if (range.ValueType >= ErrorCode.Div0 && range.ValueType <= ErrorCode.NA)
+			// An error operand is returned unchanged.
+			if (range.ValueType == CellValueType2.Error)
 			{
 				return range;
 			}

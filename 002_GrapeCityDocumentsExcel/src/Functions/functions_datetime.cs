@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel.Functions
     }
     protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
     {
-      return System.Math.Floor(context.Sheet.Workbook.Clock.NowSerial);
+      return System.Math.Floor(System.DateTime.Now.ToOADate());
     }
   }
 
@@ -426,7 +426,7 @@ namespace GrapeCity.Documents.Excel.Functions
     }
     protected override double EvaluateNumber2(ICalcState context, IEvaluationContext args)
     {
-      return context.Sheet.Workbook.Clock.NowSerial;
+      return System.DateTime.Now.ToOADate();
     }
   }
 

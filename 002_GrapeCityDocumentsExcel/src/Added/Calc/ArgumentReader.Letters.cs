@@ -11,6 +11,15 @@ namespace GrapeCity.Documents.Excel.Functions
 
         public static string v(long number, long radix, long places) => ToBase(number, (int)radix, places);
 
+        /// <summary>
+        /// The text is a logical's (TRUE or FALSE in any case, as a logical argument reads as text):
+        /// the base converters (HEX2BIN, HEX2DEC, HEX2OCT) give #VALUE! for it.
+        /// </summary>
+        public static bool i(string text)
+        {
+            return string.Equals(text, "TRUE", System.StringComparison.OrdinalIgnoreCase) || string.Equals(text, "FALSE", System.StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>An argument that holds an error value passes that error to the calculation state.</summary>
         public static void ThrowIfError(RangeReference argument, ICalcState state)
         {

@@ -268,6 +268,8 @@ namespace GrapeCity.Documents.Excel
         FormatContext ia => Culture;
         IIndexedValues ja => Scope;
         IIndexedValues jk => Scope;
+        /// <summary>The formula's kind (ROW and COLUMN give a column of numbers in an array formula): Kind.</summary>
+        FormulaKind jm => Kind;
     }
 
     /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
@@ -536,6 +538,13 @@ namespace GrapeCity.Documents.Excel
         /// says so of its parsed documents); the engine here evaluates each call, so none asks it.
         /// </summary>
         public virtual bool IsCacheable => false;
+
+        /// <summary>
+        /// Set by the constructors of ROW, ROWS, COLUMN and COLUMNS (the letter after IsThreadSafe in
+        /// the other version's IFunctionInvoker): they read where their argument is, not its values.
+        /// The engine here passes every argument as a result that knows its place, so nothing reads it.
+        /// </summary>
+        protected bool hc { get; set; }
 
         protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
         protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
