@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel.Functions
                     return 0.0;
                 }
             }
-            Moments moments;
+            Moments moments = default;
             moments.a = 0;
             moments.b = 0.0;
             moments.c = 0.0;

@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel.Functions
     /// <summary>
     /// The default value has IsEnabled false and Count, Minimum, Maximum and Step all zero.
     /// </summary>
-    internal struct RangeMetrics
+    internal partial struct RangeMetrics
     {
         public int Count;
         public double Minimum;

@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.Functions
                         row=cell.StartRow+(cell.IsRowRelative?a.Row:0);
                         column=cell.StartColumn+(cell.IsColumnRelative?a.Depth:0);
                     }
-                    request.v=new RangeBounds(row,column,rowCount,columnCount);
+                    request.v=new CellRange5(row,column,rowCount,columnCount);
                 }
 
                 if(dateAxisData!=null)
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel.Functions
                             row=cell.StartRow+(cell.IsRowRelative?a.Row:0);
                             column=cell.StartColumn+(cell.IsColumnRelative?a.Depth:0);
                         }
-                        request.s=new RangeBounds(row,column,rowCount,columnCount);
+                        request.s=new CellRange5(row,column,rowCount,columnCount);
                         request.o=true;
                     }
                 }

@@ -639,7 +639,7 @@ internal class TInvFunction : FunctionBase2
         if (degreesOfFreedom > 1E+20)
         {
             CalcError error = context.jz;
-            double normal = DistributionHelper.a(ref error, halfProbability);
+            double normal = InverseNormal.a(ref error, halfProbability, 0.0, 1.0);
             context.jz = error;
             return normal;
         }
@@ -683,7 +683,7 @@ internal class TInvFunction : FunctionBase2
             if (y > 0.05 + coefA)
             {
                 CalcError error = context.jz;
-                double normal = DistributionHelper.a(ref error, 0.5 * tailProbability);
+                double normal = InverseNormal.a(ref error, 0.5 * tailProbability, 0.0, 1.0);
                 context.jz = error;
                 if (context.jz != 0)
                 {

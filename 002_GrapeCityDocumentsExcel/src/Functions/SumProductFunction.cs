@@ -4,11 +4,11 @@ using System.Linq;
 
 namespace GrapeCity.Documents.Excel.Functions
 {
-    // SUMPRODUCT names an evaluated argument Operand, the populated part of its grid ArrayBounds, a walk
-    // over that part ArrayWriter and the value kinds CellValueType (another version's names): in this
-    // engine they are RangeReference, CellRange3, its enumerator and CellValueType2.
+    // SUMPRODUCT names an evaluated argument Operand, the populated part of its grid ArrayBounds (a
+    // global alias of CellRange3), a walk over that part ArrayWriter and the value kinds CellValueType
+    // (another version's names): in this engine they are RangeReference, CellRange3, its enumerator
+    // and CellValueType2.
     using Operand = GrapeCity.Documents.Excel.RangeReference;
-    using ArrayBounds = GrapeCity.Documents.Excel.CellRange3;
     using ArrayWriter = System.Collections.Generic.IEnumerator<GrapeCity.Documents.Excel.CalcValue>;
     using CellValueType = GrapeCity.Documents.Excel.CellValueType2;
 

@@ -19,6 +19,25 @@ namespace GrapeCity.Documents.Excel.Functions
 
         public static void w(ref CellGrid3 grid, CalcError error) => FillWithError(ref grid, error);
 
+        /// <summary>
+        /// A value as a plain object that serializes as a JSON primitive (the AI functions' data): a
+        /// number, text or logical as it is, an error as its text (#DIV/0! ...), a user object's
+        /// text, nothing for an empty value.
+        /// </summary>
+        public static object ToPlainValue(FormatContext culture, IIndexedValues values, CalcValue value)
+        {
+            switch (value.Kind)
+            {
+                case CellValueType2.Error:
+                    return CalcErrors.GetErrorText(value.Error);
+                case CellValueType2.UserDefined:
+                    object user = value.GetObject(values);
+                    return user == null ? null : System.Convert.ToString(user, culture);
+                default:
+                    return value.ToObject(values);
+            }
+        }
+
         /// <summary>The value as text in the culture (numbers formatted, TRUE/FALSE), or its conversion error.</summary>
         public static string ToText(ref CalcError error, IIndexedValues scope, CalcValue value, FormatContext culture)
         {

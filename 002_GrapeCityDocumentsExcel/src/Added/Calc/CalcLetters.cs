@@ -344,6 +344,16 @@ namespace GrapeCity.Documents.Excel
         public CellRange3 GetSafeRange(PoolMode mode, out CellGrid3 grid, bool zeroIsEmpty, params CellValueType2[] types) => FindMatch(mode, out grid, zeroIsEmpty, types);
         public CalcValue ToValue(ICalcState state) => Evaluate(state);
         public void Release() => OnReset();
+        /// <summary>The populated cells of the kinds given (LINEST/TREND's number walk): FindMatch.</summary>
+        public CellRange3 d(params CellValueType[] types)
+        {
+            CellValueType2[] kinds = new CellValueType2[types.Length];
+            for (int index = 0; index < types.Length; index++)
+            {
+                kinds[index] = (CellValueType2)types[index];
+            }
+            return FindMatch(kinds);
+        }
 
         public bool iv { get => Dirty; set => Dirty = value; }
         public IEvaluationOptions iw { get => Owner; set => Owner = value; }
