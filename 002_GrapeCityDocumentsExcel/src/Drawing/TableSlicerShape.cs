@@ -84,6 +84,12 @@ internal class TableSlicerShape : Shape2
 	{
 	}
 
+	/// <summary>An empty timeline shape on a sheet for the same timeline; a copy loads its model into it.</summary>
+	public override Shape2 CopyTo(IDrawingHost host)
+	{
+		return new TableSlicerShape((IDrawingAnchor)host, cache);
+	}
+
 	internal override Shape2 CloneForSheet(IDrawingHost host)
 	{
 		IDrawingAnchor sl = (IDrawingAnchor)host;
@@ -210,7 +216,7 @@ internal class TableSlicerShape : Shape2
 				}
 			};
 		}
-		frame.a = Name;
+		frame.Name = Name;
 		frame.b = cache.qk;
 		// Only existence is recorded here; unlike SlicerShape there is no d flag.
 		DrawingObject tableCache = sug.Workbook.kg.qe[cache.qm];

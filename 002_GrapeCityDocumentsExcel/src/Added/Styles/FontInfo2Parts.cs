@@ -127,6 +127,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Merges b in: with overwrite the parts b sets win; without, they fill in only the parts not set here.</summary>
+        /// <summary>Add under the letter the style sheet's font merge calls it by.</summary>
+        public void aqg(FontInfo2 b, bool overwrite = true) => Add(b, overwrite);
+
         public void Add(FontInfo2 b, bool overwrite = true)
         {
             if (b == null)
@@ -142,6 +145,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Equal values; with flags, equal set parts too.</summary>
+        /// <summary>The comparison under the name the cell format compares its parts by (a).</summary>
+        public bool Equals(FontInfo2 other, bool flags) => a(other, flags);
+
         public bool a(FontInfo2 b, bool flags)
         {
             if (b == null)
