@@ -1110,26 +1110,26 @@ namespace GrapeCity.Documents.Excel
 				List<int> missing = new List<int>();
 				List<int> strings = new List<int>();
 				int entryIndex = 0;
-				foreach (CalcValue entry in cacheField.Entries)
+				foreach (CellValue2 entry in cacheField.Entries)
 				{
 					switch (entry.Kind)
 					{
-					case CalcKind.B:
+					case PivotAxisCode.B:
 						booleans.Add(entryIndex);
 						break;
-					case CalcKind.D:
+					case PivotAxisCode.D:
 						dates.Add(entryIndex);
 						break;
-					case CalcKind.E:
+					case PivotAxisCode.E:
 						errors.Add(entryIndex);
 						break;
-					case CalcKind.M:
+					case PivotAxisCode.M:
 						missing.Add(entryIndex);
 						break;
-					case CalcKind.N:
+					case PivotAxisCode.N:
 						numbers.Add(entryIndex);
 						break;
-					case CalcKind.S:
+					case PivotAxisCode.S:
 						strings.Add(entryIndex);
 						break;
 					}
@@ -1166,7 +1166,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						Index = orderedIndex
 					};
-					if (cacheField.Entries[orderedIndex].IsReference)
+					if (cacheField.Entries[orderedIndex].IsArray)
 					{
 						newItem.k = true;
 					}

@@ -607,10 +607,10 @@ namespace GrapeCity.Documents.Excel
 			}
 			int cacheIndex = PivotFields[fieldIndex].FieldIndex;
 			int sharedIndex = PivotFields[fieldIndex].Items[itemIndex].Index;
-			CalcValue value = PivotCache.Fields[cacheIndex].Items[sharedIndex];
-			if (value.Payload != null)
+			CellValue2 value = PivotCache.Fields[cacheIndex].Items[sharedIndex];
+			if (value.Reference != null)
 			{
-				return value.Payload;
+				return value.Reference;
 			}
 			return value.Value;
 		}
@@ -1016,10 +1016,10 @@ namespace GrapeCity.Documents.Excel
 			CalcOperandSet cacheField = PivotCache.Fields[fieldIndex];
 			if (item.Index >= 0 && item.Index < cacheField.Items.Count)
 			{
-				CalcValue value = cacheField.Items[item.Index];
-				if (value.Source != null)
+				CellValue2 value = cacheField.Items[item.Index];
+				if (value.DisplayText != null)
 				{
-					return value.Source;
+					return value.DisplayText;
 				}
 			}
 			return item.w;
@@ -3590,8 +3590,8 @@ namespace GrapeCity.Documents.Excel
 		#region internal method
 
 		/// <summary>
-		/// The first item of kind CalcKind.E returns its error at once. When every item is of kind
-		/// CalcKind.M the result is null. A function that yields null, or one not listed, gives 0.
+		/// The first item of kind PivotAxisCode.E returns its error at once. When every item is of kind
+		/// PivotAxisCode.M the result is null. A function that yields null, or one not listed, gives 0.
 		/// </summary>
 		internal object AggregateCacheItems(System.Collections.Generic.IList<int> records, int cacheIndex, ConsolidationFunction function)
 		{
@@ -3599,12 +3599,12 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CalcValue value = PivotCache.Fields[cacheIndex].Items[itemIndex];
-				if (value.Kind == CalcKind.E)
+				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				if (value.Kind == PivotAxisCode.E)
 				{
 					return value.ErrorValue;
 				}
-				if (value.Kind != CalcKind.M)
+				if (value.Kind != PivotAxisCode.M)
 				{
 					hasValues = true;
 				}
@@ -3649,7 +3649,7 @@ namespace GrapeCity.Documents.Excel
 				case ConsolidationFunction.Count:
 					result = this.CountValues(records, cacheIndex);
 					break;
-				// Counts distinct cache item indexes of kind CalcKind.N. Example: numeric items
+				// Counts distinct cache item indexes of kind PivotAxisCode.N. Example: numeric items
 				// [4, 4, 7] count 2.
 				case ConsolidationFunction.DistinctCount:
 					result = this.CountDistinctNumbers(records, cacheIndex);
@@ -3716,13 +3716,13 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CalcValue value = PivotCache.Fields[cacheIndex].Items[itemIndex];
-				if (value.Kind == CalcKind.N)
+				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				if (value.Kind == PivotAxisCode.N)
 				{
 					values.Add(value.NumberValue);
 					continue;
 				}
-				if (value.Kind == CalcKind.D)
+				if (value.Kind == PivotAxisCode.D)
 				{
 					values.Add(value.DateValue.ToOADate());
 				}
@@ -3740,13 +3740,13 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CalcValue value = PivotCache.Fields[cacheIndex].Items[itemIndex];
-				if (value.Kind == CalcKind.N)
+				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				if (value.Kind == PivotAxisCode.N)
 				{
 					values.Add(value.NumberValue);
 					continue;
 				}
-				if (value.Kind == CalcKind.D)
+				if (value.Kind == PivotAxisCode.D)
 				{
 					values.Add(value.DateValue.ToOADate());
 				}
@@ -3768,7 +3768,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind != CalcKind.M)
+				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind != PivotAxisCode.M)
 				{
 					count++;
 					found = true;
@@ -3792,7 +3792,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == CalcKind.N)
+				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == PivotAxisCode.N)
 				{
 					count++;
 					found = true;
@@ -3817,7 +3817,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == CalcKind.N && !seen.Contains(itemIndex))
+				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == PivotAxisCode.N && !seen.Contains(itemIndex))
 				{
 					seen.Add(itemIndex);
 					count++;
@@ -4136,7 +4136,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (fieldIndex != -2)
 				{
-					System.Collections.Generic.List<CalcValue> items = PivotCache.Fields[fieldIndex].Items;
+					System.Collections.Generic.List<CellValue2> items = PivotCache.Fields[fieldIndex].Items;
 					for (int index = 0; index < items.Count; index++)
 					{
 						if (this.IsCalculatedItem(fieldIndex, index))
@@ -4223,7 +4223,7 @@ namespace GrapeCity.Documents.Excel
 				object value;
 				// Items flagged IsArray are evaluated through their own rule with the same outer
 				// conditions.
-				if (PivotCache.Fields[condition.a].Items[condition.b].IsArray)
+				if (PivotCache.Fields[condition.a].Items[condition.b].IsVolatile)
 				{
 					System.Collections.Generic.List<ConditionItem> nested = new System.Collections.Generic.List<ConditionItem>() { new ConditionItem(condition.a, condition.b) };
 					value = this.EvaluateCalculatedItem(records, PivotCache.GetLastMatchingItem(nested), dataField, conditions, function, isRowFirst, rowItem, columnItem);

@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel
                 double maxNumber = double.MinValue;
                 DateTime minDate = DateTime.MaxValue;
                 DateTime maxDate = DateTime.MinValue;
-                Dictionary<CalcValue, int> valueIndexes = new Dictionary<CalcValue, int>();
+                Dictionary<CellValue2, int> valueIndexes = new Dictionary<CellValue2, int>();
                 Dictionary<string, int> keyIndexes = new Dictionary<string, int> ();
                 Dictionary<string, int> hashIndexes = new Dictionary<string, int> ();
                 int imageCount = 0;
@@ -128,27 +128,27 @@ namespace GrapeCity.Documents.Excel
                 // reused.
                 if (previous != null && previous.Range == null)
                 {
-                    foreach (CalcValue item in previous.Entries)
+                    foreach (CellValue2 item in previous.Entries)
                     {
-                        if (item.IsArray)
+                        if (item.IsVolatile)
                         {
                             continue;
                         }
 
                         switch (item.Kind)
                         {
-                            case CalcKind.Missing:
+                            case PivotAxisCode.M:
                                 field.IsLocked = true;
                                 break;
-                            case CalcKind.String:
+                            case PivotAxisCode.S:
                                 hasString = true;
                                 hasNonDate = true;
                                 break;
-                            case CalcKind.Boolean:
-                            case CalcKind.Error:
+                            case PivotAxisCode.B:
+                            case PivotAxisCode.E:
                                 hasNonDate = true;
                                 break;
-                            case CalcKind.Number:
+                            case PivotAxisCode.N:
                                 hasNumber = true;
                                 hasNonDate = true;
                                 // Whole-number test. 3.0 keeps the flag, while -2.5 clears it.
@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel
                                 minNumber = Math.Min(minNumber, item.NumberValue);
                                 maxNumber = Math.Max(maxNumber, item.NumberValue);
                                 break;
-                            case CalcKind.Date:
+                            case PivotAxisCode.D:
                                 field.IsMerged = true;
                                 if (item.DateValue < minDate)
                                 {
@@ -177,15 +177,15 @@ namespace GrapeCity.Documents.Excel
                         }
                         switch (item.Kind)
                         {
-                            case CalcKind.String:
+                            case PivotAxisCode.S:
                                 hasString = true;
                                 hasNonDate = true;
                                 break;
-                            case CalcKind.Boolean:
-                            case CalcKind.Error:
+                            case PivotAxisCode.B:
+                            case PivotAxisCode.E:
                                 hasNonDate = true;
                                 break;
-                            case CalcKind.Number:
+                            case PivotAxisCode.N:
                                 hasNumber = true;
                                 hasNonDate = true;
                                 if (item.NumberValue < minNumber)
@@ -202,7 +202,7 @@ namespace GrapeCity.Documents.Excel
                                 }
                                 allIntegers = false;
                                 break;
-                            case CalcKind.Date:
+                            case PivotAxisCode.D:
                                 if (item.DateValue < minDate)
                                 {
                                     minDate = item.DateValue;
@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Excel
                                 }
                                 field.IsMerged = true;
                                 break;
-                            case CalcKind.Missing:
+                            case PivotAxisCode.M:
                                 field.IsLocked = true;
                                 break;
                         }
@@ -224,11 +224,11 @@ namespace GrapeCity.Documents.Excel
                 }
                 foreach (object value in values)
                 {
-                    CalcValue calcValue = new CalcValue();
+                    CellValue2 calcValue = new CellValue2();
                     // A blank cell becomes a Missing entry and locks the field.
                     if (value == null)
                     {
-                        calcValue.Kind = CalcKind.Missing;
+                        calcValue.Kind = PivotAxisCode.M;
                         field.IsLocked = true;
                     }
                     else if (value is LocalImageValue || value is WebImageValue)
@@ -275,10 +275,10 @@ namespace GrapeCity.Documents.Excel
                         // Uses the alt text when present, otherwise a numbered default counted per
                         // column.
                         string displayName = GetImageDisplayName(value, worksheet, ref imageCount);
-                        calcValue.Kind = CalcKind.String;
-                        calcValue.TextValue = displayName;
-                        calcValue.Payload = CloneImageForCache(value);
-                        calcValue.Key = combinedKey;
+                        calcValue.Kind = PivotAxisCode.S;
+                        calcValue.StringValue = displayName;
+                        calcValue.Reference = CloneImageForCache(value);
+                        calcValue.ReferenceKey = combinedKey;
                         hasString = true;
                         hasNonDate = true;
                         int imageIndex;
@@ -316,20 +316,20 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (value is string)
                     {
-                        calcValue.Kind = CalcKind.String;
-                        calcValue.TextValue = value.ToString();
+                        calcValue.Kind = PivotAxisCode.S;
+                        calcValue.StringValue = value.ToString();
                         hasString = true;
                         hasNonDate = true;
                     }
                     else if (value is bool)
                     {
-                        calcValue.Kind = CalcKind.Boolean;
+                        calcValue.Kind = PivotAxisCode.B;
                         calcValue.BoolValue = (bool)value;
                         hasNonDate = true;
                     }
                     else if (value is double)
                     {
-                        calcValue.Kind = CalcKind.Number;
+                        calcValue.Kind = PivotAxisCode.N;
                         double number = (double)value;
                         calcValue.NumberValue = number;
                         if (number < minNumber)
@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (value is DateTime)
                     {
-                        calcValue.Kind = CalcKind.Date;
+                        calcValue.Kind = PivotAxisCode.D;
                         DateTime date = (DateTime)value;
                         calcValue.DateValue = date;
                         if (date < minDate)
@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (value is TimeSpan)
                     {
-                        calcValue.Kind = CalcKind.Date;
+                        calcValue.Kind = PivotAxisCode.D;
                         // The duration is taken as an OLE Automation date, so half a day becomes
                         // noon on day zero of that scale. Durations outside the OLE Automation
                         // range make FromOADate throw.
@@ -382,7 +382,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     else if (value is CalcError)
                     {
-                        calcValue.Kind = CalcKind.Error;
+                        calcValue.Kind = PivotAxisCode.E;
                         calcValue.ErrorValue = (CalcError)value;
                         hasNonDate = true;
                     }
@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     for (int j = 0; j < seen.Length; j++)
                     {
-                        field.Entries[j].IsReference = !seen[j];
+                        field.Entries[j].IsArray = !seen[j];
                     }
                 }
                 field.IsExpanded = hasString;
@@ -425,7 +425,7 @@ namespace GrapeCity.Documents.Excel
                 int k;
                 // Skips leading Missing entries, so k is the first entry with a value, or Count
                 // when there is none.
-                for (k = 0; k < field.Entries.Count && field.Entries[k].Kind == CalcKind.Missing; k++)
+                for (k = 0; k < field.Entries.Count && field.Entries[k].Kind == PivotAxisCode.M; k++)
                 {
                 }
                 // Marks the field read-only when any later non-missing entry differs in kind from
@@ -433,11 +433,11 @@ namespace GrapeCity.Documents.Excel
                 // Missing, Number, Number is not.
                 if (k < field.Entries.Count - 1)
                 {
-                    CalcKind firstKind = field.Entries[k].Kind;
+                    PivotAxisCode firstKind = field.Entries[k].Kind;
                     for (int l = k + 1; l < field.Entries.Count; l++)
                     {
-                        CalcKind kind = field.Entries[l].Kind;
-                        if (kind != firstKind && kind != CalcKind.Missing)
+                        PivotAxisCode kind = field.Entries[l].Kind;
+                        if (kind != firstKind && kind != PivotAxisCode.M)
                         {
                             field.IsReadOnly = true;
                             break;
@@ -637,10 +637,10 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (string label in list)
             {
-                CalcValue item = new CalcValue
+                CellValue2 item = new CellValue2
                 {
-                    Kind = CalcKind.String,
-                    TextValue = label
+                    Kind = PivotAxisCode.S,
+                    StringValue = label
                 };
                 rangeInfo.Items.Add(item);
             }
