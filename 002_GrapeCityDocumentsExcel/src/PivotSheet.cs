@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Excel
 			CalcOperand ranges = new CalcOperand();
 			foreach (PivotTableModel item in this.Tables)
 			{
-				ranges.n(item.AllRanges.c());
+				ranges.n(item.AllRanges.ToGrid());
 			}
 			ranges.q(bounds);
 			if (!ranges.j)
@@ -543,7 +543,7 @@ namespace GrapeCity.Documents.Excel
 			bool result = true;
 			foreach (PivotTableModel table in destination.Tables)
 			{
-				CalcOperand ranges = table.AllRanges.c();
+				CalcOperand ranges = table.AllRanges.ToGrid();
 				if (target.ContainsRange(ranges.k))
 				{
 					if (this != destination || !ranges.r(source))
@@ -570,7 +570,7 @@ namespace GrapeCity.Documents.Excel
 			bool result = true;
 			foreach (PivotTableModel table in destination.Tables)
 			{
-				CalcOperand ranges = table.AllRanges.c();
+				CalcOperand ranges = table.AllRanges.ToGrid();
 				if (target.ContainsRange(ranges.k))
 				{
 					if (this != destination || !ranges.r(source))
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel
 			bool result = true;
 			foreach (PivotTableModel table in destination.Tables)
 			{
-				CalcOperand ranges = table.AllRanges.c();
+				CalcOperand ranges = table.AllRanges.ToGrid();
 				if (!target.ContainsRange(ranges.k) && ranges.r(target))
 				{
 					result = false;
@@ -610,7 +610,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (PivotTableModel table2 in this.Tables)
 			{
-				CalcOperand ranges2 = table2.AllRanges.c();
+				CalcOperand ranges2 = table2.AllRanges.ToGrid();
 				if (!source.ContainsRange(ranges2.k) && ranges2.r(source))
 				{
 					result = false;
@@ -655,7 +655,7 @@ namespace GrapeCity.Documents.Excel
 			for (int num3 = destination.Tables.Count - 1; num3 >= 0; num3--)
 			{
 				PivotTableModel existing = destination.Tables[num3];
-				CalcOperand ranges = existing.AllRanges.c();
+				CalcOperand ranges = existing.AllRanges.ToGrid();
 				if (target.ContainsRange(ranges.k) && (this != destination || !ranges.r(source)))
 				{
 					destination.RemoveTable(existing);
@@ -677,7 +677,7 @@ namespace GrapeCity.Documents.Excel
 			for (int k = 0; k < Tables.Count; k++)
 			{
 				PivotTableModel table = Tables[k];
-				CalcOperand ranges2 = table.AllRanges.c();
+				CalcOperand ranges2 = table.AllRanges.ToGrid();
 				if (source.ContainsRange(ranges2.k))
 				{
 					PivotTableModel copy = table.Clone();
@@ -763,7 +763,7 @@ namespace GrapeCity.Documents.Excel
 			for (int num3 = destination.Tables.Count - 1; num3 >= 0; num3--)
 			{
 				PivotTableModel existing = destination.Tables[num3];
-				CalcOperand ranges = existing.AllRanges.c();
+				CalcOperand ranges = existing.AllRanges.ToGrid();
 				if (target.ContainsRange(ranges.k))
 				{
 					destination.RemoveTable(existing);
@@ -772,7 +772,7 @@ namespace GrapeCity.Documents.Excel
 			for (int num4 = this.Tables.Count - 1; num4 >= 0; num4--)
 			{
 				PivotTableModel table = this.Tables[num4];
-				CalcOperand ranges2 = table.AllRanges.c();
+				CalcOperand ranges2 = table.AllRanges.ToGrid();
 				if (!source.ContainsRange(ranges2.k))
 				{
 					continue;

@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel
                 TableDefinition result = null;
                 foreach (Worksheet3 sheet in this.Workbook.Worksheets)
                 {
-                    foreach (TableDefinition tableView in ((TableContainer)sheet.TableManager).Tables)
+                    foreach (TableDefinition tableView in ((TableContainer)sheet.ld).Tables)
                     {
                         if (this.Filter != null
                             && tableView.Id == this.Filter.TableIndex)
@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             if (sheet.SheetId == twf.SheetId)
                             {
-                                foreach (PivotTableModel ptv in ((PivotSheet)sheet.PivotManager).Tables)
+                                foreach (PivotTableModel ptv in ((PivotSheet)sheet.kz).Tables)
                                 {
                                     // Pivot tables are matched on customListName, only on sheets
                                     // whose SheetId matches the source.
@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel
                 foreach (Worksheet3 worksheet in this.Workbook.Worksheets)
                 {
                     //遍历当前工作表的tlc
-                    foreach (Slicer3 tlc in ((ShapeHolder)worksheet.ShapeManager).Slicers)
+                    foreach (Slicer3 tlc in ((ShapeHolder)worksheet.le).Slicers)
                     {
                         //获取当前工作表tlc对应的slicer的名字
                         if (tlc.CacheName == this.Name)
@@ -296,11 +296,11 @@ namespace GrapeCity.Documents.Excel
             PivotField field = null;
             foreach (PivotField f in pivotTable.fields)
             {
-                if (f.Name == this.SourceName)
+                if (f.DisplayName == this.SourceName)
                 {
                     if (f.Items.Count == 0)
                     {
-                        f.LoadItems();
+                        f.RebuildItems();
                     }
                     field = f;
                     break;
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (PivotField field in pivotTable.fields)
             {
-                if (string.Equals(field.Name, this.SourceName, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(field.DisplayName, this.SourceName, StringComparison.OrdinalIgnoreCase))
                 {
                     result = field.Items;
                     break;
@@ -622,7 +622,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (field.Items.Count == 0)
                     {
-                        field.LoadItems();
+                        field.RebuildItems();
                     }
                     result = field.Items;
                     break;
@@ -719,7 +719,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     foreach (Slicer3 slicer in this.SlicerItemReferences)
                     {
-                        ((ShapeHolder)this.Workbook.Worksheets[slicer.TableName].ShapeManager).RemoveShape(slicer, true);
+                        ((ShapeHolder)this.Workbook.Worksheets[slicer.TableName].le).RemoveShape(slicer, true);
                     }
                 }
                 else
@@ -745,7 +745,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     foreach (Slicer3 slicer in this.SlicerItemReferences)
                     {
-                        ((ShapeHolder)this.Workbook.Worksheets[slicer.TableName].ShapeManager).Slicers.Remove(slicer);
+                        ((ShapeHolder)this.Workbook.Worksheets[slicer.TableName].le).Slicers.Remove(slicer);
                     }
                     ((SlicerCacheCollection)this.Workbook.Charts).SlicerCaches.Remove(this);
                     return;
@@ -816,7 +816,7 @@ namespace GrapeCity.Documents.Excel
                     string tableName = other.Sources[0].TableName;
                     foreach (Worksheet3 sheet in workbook.Worksheets)
                     {
-                        foreach (PivotTableModel pivotTable in ((PivotSheet)sheet.PivotManager).Tables)
+                        foreach (PivotTableModel pivotTable in ((PivotSheet)sheet.kz).Tables)
                         {
                             if (pivotTable.customListName == tableName)
                             {
@@ -1469,7 +1469,7 @@ namespace GrapeCity.Documents.Excel
             PivotField field = null;
             foreach (var f in source.fields)
             {
-                if (f.Name == sourceName)
+                if (f.DisplayName == sourceName)
                 {
                     field = f;
                     break;
@@ -1519,11 +1519,11 @@ namespace GrapeCity.Documents.Excel
             PivotField fieldS = null;
             foreach (var f in source.fields)
             {
-                if (f.Name == sourceName)
+                if (f.DisplayName == sourceName)
                 {
                     if (f.Items.Count == 0)
                     {
-                        f.LoadItems();
+                        f.RebuildItems();
                     }
                     fieldS = f;
                     break;

@@ -216,7 +216,7 @@ namespace GrapeCity.Documents.Excel
             this.Settings.Header = fieldInfo.v;
           }
           // Only the first criteria item is used; this throws if the criteria list is empty.
-          criteria = fieldInfo.z?.Items[0].mpj;
+          criteria = fieldInfo.z?.Items[0].Filter;
           this.Filter.FilterType = fieldInfo.p != PivotFilterKind.Unknown ? new PivotFilterType?((PivotFilterType) fieldInfo.p) : new PivotFilterType?();
         }
         else
@@ -237,8 +237,8 @@ namespace GrapeCity.Documents.Excel
               {
                 this.Filter.ValueRange = new DateRange()
                 {
-                  Start = DateTime.FromOADate(Convert.ToDouble(customFilter.Conditions[0].i)),
-                  End = DateTime.FromOADate(Convert.ToDouble(customFilter.Conditions[0].i))
+                  Start = DateTime.FromOADate(Convert.ToDouble(customFilter.Conditions[0].Value)),
+                  End = DateTime.FromOADate(Convert.ToDouble(customFilter.Conditions[0].Value))
                 };
                 return;
               }
@@ -248,8 +248,8 @@ namespace GrapeCity.Documents.Excel
               {
                 this.Filter.ValueRange = new DateRange()
                 {
-                  Start = DateTime.FromOADate(Convert.ToDouble(customFilter.Conditions[0].i)),
-                  End = DateTime.FromOADate(Convert.ToDouble(customFilter.Conditions[1].i))
+                  Start = DateTime.FromOADate(Convert.ToDouble(customFilter.Conditions[0].Value)),
+                  End = DateTime.FromOADate(Convert.ToDouble(customFilter.Conditions[1].Value))
                 };
                 return;
               }
