@@ -140,7 +140,7 @@ namespace GrapeCity.Documents.Excel
 			table.showNumbers = true;
 			table.showMixed = true;
 			table.showNulls = true;
-			if (pivotCache.bi.f != null && "RichData".Equals(pivotCache.bi.f))
+			if (pivotCache.bi.Header != null && "RichData".Equals(pivotCache.bi.Header))
 			{
 				table.dataRoot = "RichData";
 			}
@@ -1043,13 +1043,13 @@ namespace GrapeCity.Documents.Excel
 							double result = -1.0;
 							if (double.TryParse(fieldPair.Value, out result) && result >= 0.0 && field.Shared != null)
 							{
-								switch (field.Shared.f)
+								switch (field.Shared.Format)
 								{
 								// Day groups count from 1 January of the group's start year, so 32
 								// gives "1-Feb"; the text must match an item caption.
 								case GroupByType.Days:
 								{
-									DateTime d = new DateTime(field.Shared.i.Year, 1, 1).AddDays(result - 1.0);
+									DateTime d = new DateTime(field.Shared.StartDate.Year, 1, 1).AddDays(result - 1.0);
 									value = Convert.ToInt32(d.Day).ToString() + "-" + monthNames[d.Month - 1];
 									break;
 								}
