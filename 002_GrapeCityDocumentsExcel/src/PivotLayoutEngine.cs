@@ -2365,7 +2365,7 @@ namespace GrapeCity.Documents.Excel
 			bool hasCalculatedItems = this.HasCalculatedItems(RowFieldIndexes) || this.HasCalculatedItems(ColumnFieldIndexes);
 			this.CellValues = new object[RowItems.Count, ColumnItems.Count];
 			this.valueCache = new ValueCache(RowItems.Count, ColumnItems.Count);
-			System.Collections.Generic.List<ConditionItem> calculatedItems = new System.Collections.Generic.List<ConditionItem>();
+			System.Collections.Generic.List<FormulaPart> calculatedItems = new System.Collections.Generic.List<FormulaPart>();
 			for (int row = 0; row < RowItems.Count; row++)
 			{
 				for (int column = 0; column < ColumnItems.Count; column++)
@@ -4214,18 +4214,18 @@ namespace GrapeCity.Documents.Excel
 		/// Evaluates a calculated item formula. Each condition is aggregated over the records
 		/// matching it together with the outer conditions, then substituted under the key c[item].
 		/// </summary>
-		private object EvaluateCalculatedItem(System.Collections.Generic.IList<int> records, FilterRule rule, DataFieldModel dataField, System.Collections.Generic.List<ConditionItem> conditions, ConsolidationFunction function, bool? isRowFirst = null, PivotFieldSettings rowItem = null, PivotFieldSettings columnItem = null)
+		private object EvaluateCalculatedItem(System.Collections.Generic.IList<int> records, FilterRule rule, DataFieldModel dataField, System.Collections.Generic.List<FormulaPart> conditions, ConsolidationFunction function, bool? isRowFirst = null, PivotFieldSettings rowItem = null, PivotFieldSettings columnItem = null)
 		{
 			PivotCache.EnsureCalculatedFormula(rule);
 			System.Collections.Generic.Dictionary<string, object> values = new System.Collections.Generic.Dictionary<string, object>();
-			foreach (ConditionItem condition in rule.Conditions)
+			foreach (FormulaPart condition in rule.Conditions)
 			{
 				object value;
 				// Items flagged IsArray are evaluated through their own rule with the same outer
 				// conditions.
 				if (PivotCache.Fields[condition.a].Items[condition.b].IsVolatile)
 				{
-					System.Collections.Generic.List<ConditionItem> nested = new System.Collections.Generic.List<ConditionItem>() { new ConditionItem(condition.a, condition.b) };
+					System.Collections.Generic.List<FormulaPart> nested = new System.Collections.Generic.List<FormulaPart>() { new FormulaPart(condition.a, condition.b) };
 					value = this.EvaluateCalculatedItem(records, PivotCache.GetLastMatchingItem(nested), dataField, conditions, function, isRowFirst, rowItem, columnItem);
 				}
 				else
@@ -4273,7 +4273,7 @@ namespace GrapeCity.Documents.Excel
 		/// Returns a new list of the records whose item at each condition's field a equals its b;
 		/// the input is not changed. No conditions keep every record.
 		/// </summary>
-		internal System.Collections.Generic.IList<int> FilterItemsBySelection(System.Collections.Generic.IList<int> records, System.Collections.Generic.List<ConditionItem> conditions)
+		internal System.Collections.Generic.IList<int> FilterItemsBySelection(System.Collections.Generic.IList<int> records, System.Collections.Generic.List<FormulaPart> conditions)
 		{
 			PivotLayoutEngine.ExcludedItemFilter filter = new PivotLayoutEngine.ExcludedItemFilter();
 			filter.Selection = conditions;
@@ -4291,14 +4291,14 @@ namespace GrapeCity.Documents.Excel
 		/// Appends the records for each condition of the rule, recursing into calculated items. A
 		/// record matching several conditions is added several times.
 		/// </summary>
-		private void CollectCalculatedRecords(System.Collections.Generic.IList<int> records, System.Collections.Generic.List<int> result, FilterRule rule, System.Collections.Generic.List<ConditionItem> conditions)
+		private void CollectCalculatedRecords(System.Collections.Generic.IList<int> records, System.Collections.Generic.List<int> result, FilterRule rule, System.Collections.Generic.List<FormulaPart> conditions)
 		{
 			PivotCache.EnsureCalculatedFormula(rule);
-			foreach (ConditionItem condition in rule.Conditions)
+			foreach (FormulaPart condition in rule.Conditions)
 			{
 				if (this.IsCalculatedItem(condition.a, condition.b))
 				{
-					System.Collections.Generic.List<ConditionItem> nested = new System.Collections.Generic.List<ConditionItem>() { new ConditionItem(condition.a, condition.b) };
+					System.Collections.Generic.List<FormulaPart> nested = new System.Collections.Generic.List<FormulaPart>() { new FormulaPart(condition.a, condition.b) };
 					this.CollectCalculatedRecords(records, result, PivotCache.GetLastMatchingItem(nested), conditions);
 					continue;
 				}
@@ -4370,7 +4370,7 @@ namespace GrapeCity.Documents.Excel
 							function = this.ToConsolidationFunction(subtotal);
 						}
 						System.Collections.Generic.IList<int> records = this.IntersectRecords(rowItem.Items, columnItem.Items) ?? this.GetVisibleCombinations();
-						System.Collections.Generic.List<ConditionItem> conditions = new System.Collections.Generic.List<ConditionItem>();
+						System.Collections.Generic.List<FormulaPart> conditions = new System.Collections.Generic.List<FormulaPart>();
 						bool rowCalculated = this.CollectCalculatedItems(rowItem.Source, conditions);
 						bool columnCalculated = this.CollectCalculatedItems(columnItem.Source, conditions);
 						// True when exactly one side has a calculated item.
@@ -4386,7 +4386,7 @@ namespace GrapeCity.Documents.Excel
 								}
 								else
 								{
-									value = this.EvaluateCalculatedItem(records, rule, DataFields[dataIndex], new System.Collections.Generic.List<ConditionItem>(), function);
+									value = this.EvaluateCalculatedItem(records, rule, DataFields[dataIndex], new System.Collections.Generic.List<FormulaPart>(), function);
 								}
 								this.calculatedValues.Add(new CalculatedValue(rowItem, columnItem, value));
 							}
@@ -4417,8 +4417,8 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			System.Collections.Generic.List<ConditionItem> rowConditions = new System.Collections.Generic.List<ConditionItem>();
-			System.Collections.Generic.List<ConditionItem> columnConditions = new System.Collections.Generic.List<ConditionItem>();
+			System.Collections.Generic.List<FormulaPart> rowConditions = new System.Collections.Generic.List<FormulaPart>();
+			System.Collections.Generic.List<FormulaPart> columnConditions = new System.Collections.Generic.List<FormulaPart>();
 			for (int row = 0; row < RowItems.Count; row++)
 			{
 				for (int column = 0; column < ColumnItems.Count; column++)
@@ -4468,7 +4468,7 @@ namespace GrapeCity.Documents.Excel
 							// rule lookup covers both. Both lists are cleared after each cell.
 							rowConditions.AddRange(columnConditions);
 							FilterRule rule = PivotCache.GetLastMatchingItem(rowConditions);
-							object value = this.EvaluateCalculatedItem(records, rule, DataFields[dataIndex], new System.Collections.Generic.List<ConditionItem>(), function, isRowFirst, rowItem, columnItem);
+							object value = this.EvaluateCalculatedItem(records, rule, DataFields[dataIndex], new System.Collections.Generic.List<FormulaPart>(), function, isRowFirst, rowItem, columnItem);
 							this.calculatedValues.Add(new CalculatedValue(rowItem, columnItem, value));
 						}
 						rowConditions.Clear();
@@ -4523,9 +4523,9 @@ namespace GrapeCity.Documents.Excel
 										{
 											parent.p.Remove(existing);
 										}
-										FilterRule rule = PivotCache.GetLastMatchingItem(new System.Collections.Generic.List<ConditionItem>()
+										FilterRule rule = PivotCache.GetLastMatchingItem(new System.Collections.Generic.List<FormulaPart>()
 										{
-											new ConditionItem(field.FieldIndex, item.Index)
+											new FormulaPart(field.FieldIndex, item.Index)
 										});
 										System.Collections.Generic.List<int> records = new System.Collections.Generic.List<int>();
 										if (cacheField.Range == null || cacheField.Range.ColumnOffset < 0)
@@ -4534,7 +4534,7 @@ namespace GrapeCity.Documents.Excel
 											// record.
 											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.mbc.Count));
 											this.CollectCalculatedRecords(indexList, records, rule,
-												new System.Collections.Generic.List<ConditionItem>());
+												new System.Collections.Generic.List<FormulaPart>());
 										}
 										// Sorted because IntersectRecords needs ascending lists.
 										records.Sort();
@@ -4718,7 +4718,7 @@ namespace GrapeCity.Documents.Excel
 		/// Appends a condition for every calculated item from node upward along cf, and returns
 		/// whether any was found.
 		/// </summary>
-		private bool CollectCalculatedItems(PivotCellNode node, System.Collections.Generic.List<ConditionItem> items)
+		private bool CollectCalculatedItems(PivotCellNode node, System.Collections.Generic.List<FormulaPart> items)
 		{
 			if (node == null)
 			{
@@ -4732,7 +4732,7 @@ namespace GrapeCity.Documents.Excel
 			int itemIndex = node.mdz.Items[node.mdy].Index;
 			if (this.IsCalculatedItem(fieldIndex, itemIndex))
 			{
-				items.Add(new ConditionItem(fieldIndex, itemIndex));
+				items.Add(new FormulaPart(fieldIndex, itemIndex));
 				if (node.cf != null)
 				{
 					this.CollectCalculatedItems(node.cf, items);
@@ -4763,7 +4763,7 @@ namespace GrapeCity.Documents.Excel
 		/// the axis isRowFirst selects, and combines them with function. The chosen item's node
 		/// must have a cf. The first stored error is returned as is.
 		/// </summary>
-		private object SumCalculatedSiblings(object value, ConditionItem condition, PivotFieldSettings rowItem, PivotFieldSettings columnItem, ConsolidationFunction function, bool isRowFirst)
+		private object SumCalculatedSiblings(object value, FormulaPart condition, PivotFieldSettings rowItem, PivotFieldSettings columnItem, ConsolidationFunction function, bool isRowFirst)
 		{
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			if (value != null)
@@ -5080,7 +5080,7 @@ namespace GrapeCity.Documents.Excel
 
 		private sealed class ExcludedItemFilter
 		{
-			public System.Collections.Generic.List<ConditionItem> Selection;
+			public System.Collections.Generic.List<FormulaPart> Selection;
 			public PivotLayoutEngine SelectionOwner;
 
 			/// <summary>
@@ -5088,7 +5088,7 @@ namespace GrapeCity.Documents.Excel
 			/// </summary>
 			internal bool IsExcludedItem(int record)
 			{
-				foreach (ConditionItem condition in this.Selection)
+				foreach (FormulaPart condition in this.Selection)
 				{
 					if (this.SelectionOwner.PivotCache.RenderResult.mbc[record][condition.a] != condition.b)
 					{
