@@ -684,11 +684,11 @@ namespace GrapeCity.Documents.Excel
 				{
 					throw new NotSupportedException(ResourceStrings.ExceptionPivotPageOnly);
 				}
-				foreach (SortKeyInfo pageField in table.pageFields)
+				foreach (PivotItemSettings pageField in table.pageFields)
 				{
-					if (pageField.First == fieldIndex)
+					if (pageField.RowIndex == fieldIndex)
 					{
-						return pageField.Third;
+						return pageField.Order;
 					}
 				}
 				return -1;
@@ -705,10 +705,10 @@ namespace GrapeCity.Documents.Excel
 					throw new ArgumentOutOfRangeException("value", value, "Value must be between -1 and Items.Count - 1.");
 				}
 				NeedsRebuild = false;
-				SortKeyInfo pageField = null;
-				foreach (SortKeyInfo candidate in table.pageFields)
+				PivotItemSettings pageField = null;
+				foreach (PivotItemSettings candidate in table.pageFields)
 				{
-					if (candidate.First == fieldIndex)
+					if (candidate.RowIndex == fieldIndex)
 					{
 						pageField = candidate;
 						break;
@@ -718,7 +718,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					if (pageField != null)
 					{
-						pageField.Third = -1;
+						pageField.Order = -1;
 					}
 					List<FilterItem> selected = new List<FilterItem>();
 					// Works on a snapshot of SelectedItems, so the loop is unaffected if the
@@ -737,9 +737,9 @@ namespace GrapeCity.Documents.Excel
 						Table.Refresh();
 					}
 				}
-				else if (pageField != null && pageField.Third != value)
+				else if (pageField != null && pageField.Order != value)
 				{
-					pageField.Third = value;
+					pageField.Order = value;
 					foreach (FilterItem item in Items)
 					{
 						if (item.ItemType == PivotSummaryFunction.Index)
@@ -767,8 +767,8 @@ namespace GrapeCity.Documents.Excel
 				case AxisType2.AxisPage:
 					for (int i = 0; i < Table.pageFields.Count; i++)
 					{
-						SortKeyInfo pageField = Table.pageFields[i];
-						if (FieldIndex == pageField.First)
+						PivotItemSettings pageField = Table.pageFields[i];
+						if (FieldIndex == pageField.RowIndex)
 						{
 							position = i;
 							break;
@@ -814,8 +814,8 @@ namespace GrapeCity.Documents.Excel
 						int currentPage = 0;
 						for (int i = 0; i < Table.pageFields.Count; i++)
 						{
-							SortKeyInfo pageField = Table.pageFields[i];
-							if (FieldIndex == pageField.First)
+							PivotItemSettings pageField = Table.pageFields[i];
+							if (FieldIndex == pageField.RowIndex)
 							{
 								currentPage = i;
 								break;
@@ -824,7 +824,7 @@ namespace GrapeCity.Documents.Excel
 						if (currentPage != target)
 						{
 							changed = true;
-							SortKeyInfo movedPage = Table.pageFields[currentPage];
+							PivotItemSettings movedPage = Table.pageFields[currentPage];
 							Table.pageFields.RemoveAt(currentPage);
 							if (target < Table.pageFields.Count)
 							{
@@ -1379,7 +1379,7 @@ namespace GrapeCity.Documents.Excel
 			return false;
 		}
 
-		public void UpdatePageIndex(SortKeyInfo pageField, FilterItem item)
+		public void UpdatePageIndex(PivotItemSettings pageField, FilterItem item)
 		{
 			if (pageField == null || item == null || item.ItemType != PivotSummaryFunction.Index)
 			{
@@ -1396,7 +1396,7 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			// -1 is stored when no matching value item exists. Items with m set are never matched.
-			pageField.Third = found;
+			pageField.Order = found;
 		}
 
 		/// <summary>
@@ -1720,11 +1720,11 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public SortKeyInfo FindPageField()
+		public PivotItemSettings FindPageField()
 		{
 			// Returns null when this field has no page entry.
 			int index = FieldIndex;
-			return Table.pageFields.Find((SortKeyInfo pageField) => pageField.First == index);
+			return Table.pageFields.Find((PivotItemSettings pageField) => pageField.RowIndex == index);
 		}
 	}
 }

@@ -216,7 +216,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public System.Collections.Generic.List<SortKeyInfo> ValueItems
+		public System.Collections.Generic.List<PivotItemSettings> ValueItems
 		{
 			get
 			{
@@ -545,20 +545,20 @@ namespace GrapeCity.Documents.Excel
 					{
 						int cellRow = startRow + row;
 						int cellColumn = this.OriginColumn + column * 3;
-						SortKeyInfo pageItem = ValueItems[index];
-						string fieldName = PivotFields[pageItem.First].DisplayName;
+						PivotItemSettings pageItem = ValueItems[index];
+						string fieldName = PivotFields[pageItem.RowIndex].DisplayName;
 						Sheet.SetText(cellRow, cellColumn, fieldName, true, false);
-						PivotField field = PivotFields[pageItem.First];
+						PivotField field = PivotFields[pageItem.RowIndex];
 						string itemText = GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotPageFieldAll(this.Culture);
 						// A selected item (Third ≥ 0) shows that item. When Items.Count -
 						// SelectedItems.Count - 1 equals 1, the first item without t shows. Other
 						// non-empty selections show the multiple-items caption, and no selection
 						// keeps the all-items caption.
-						if (field.SelectedItems.Count > 0 || pageItem.Third >= 0)
+						if (field.SelectedItems.Count > 0 || pageItem.Order >= 0)
 						{
-							if (pageItem.Third >= 0)
+							if (pageItem.Order >= 0)
 							{
-								itemText = FormatItemValue(PivotCache.Fields[pageItem.First].Items[field.Items[pageItem.Third].Index].Value);
+								itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].Items[field.Items[pageItem.Order].Index].Value);
 							}
 							else if (field.Items.Count - field.SelectedItems.Count - 1 == 1)
 							{
@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel
 								}
 								if (visibleItem != null)
 								{
-									itemText = FormatItemValue(PivotCache.Fields[pageItem.First].Items[visibleItem.Index].Value);
+									itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].Items[visibleItem.Index].Value);
 								}
 							}
 							else
@@ -3493,10 +3493,10 @@ namespace GrapeCity.Documents.Excel
 					// A page field with one selected item hides every other item of its cache
 					// field. The continue skips that field's per-item flags, since the selection
 					// already covers them.
-					SortKeyInfo pageItem = field.FindPageField();
-					if (pageItem.Third > -1)
+					PivotItemSettings pageItem = field.FindPageField();
+					if (pageItem.Order > -1)
 					{
-						int selectedIndex = field.Items[pageItem.Third].Index;
+						int selectedIndex = field.Items[pageItem.Order].Index;
 						for (int index = 0; index < hiddenItems[field.FieldIndex].Length; index++)
 						{
 							if (index != selectedIndex)

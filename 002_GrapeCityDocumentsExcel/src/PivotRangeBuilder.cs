@@ -779,7 +779,7 @@ namespace GrapeCity.Documents.Excel
             var dataFields = _pt.pageFields;
             for (var iter = 0; iter < dataFields.Count; iter++)
             {
-                if (dataFields[iter].First == fieldId)
+                if (dataFields[iter].RowIndex == fieldId)
                 {
                     return iter;
                 }
