@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
         /// part named by the definition's id, indexes volatile items per field, and keeps every
         /// relationship target not consumed here.
         /// </summary>
-        private static PivotCache2 ReadPivotCacheDefinition(XmlReader reader, IPackage part, Dictionary<string, string> newPartPaths, PivotCacheSet workbookpart)
+        internal static PivotCache2 ReadPivotCacheDefinition(XmlReader reader, IPackage part, Dictionary<string, string> newPartPaths, PivotCacheSet workbookpart)
         {
             // lof is set for the whole load. It is not reset in this method.
             PivotCache2 cacheInfo = new PivotCache2(workbookpart, null) { lof = true };
@@ -1903,9 +1903,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads the tpl children of a tuples element. Other children are ignored, and an empty
         /// element gives an empty list.
         /// </summary>
-        private static List<CellRange> ReadTuples(XmlReader reader)
+        private static List<PivotTuple> ReadTuples(XmlReader reader)
         {
-            List<CellRange> cgi = new List<CellRange>();
+            List<PivotTuple> cgi = new List<PivotTuple>();
             if (!reader.IsEmptyElement)
             {
                 int depth = reader.Depth;
@@ -1913,7 +1913,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "tpl")
                     {
-                        CellRange cgj = new CellRange();
+                        PivotTuple cgj = new PivotTuple();
                         while (reader.MoveToNextAttribute())
                         {
                             switch (reader.LocalName)
@@ -2131,7 +2131,7 @@ namespace GrapeCity.Documents.Excel
         /// v="5"/&gt;&lt;n v="5"/&gt; is not possible, but two records each with n v="5" in field 1
         /// both map to the item index 0 that the first one appended.
         /// </summary>
-        private static IndexGroups ReadCacheRecords(XmlReader reader, PivotCache2 cacheInfo)
+        internal static IndexGroups ReadCacheRecords(XmlReader reader, PivotCache2 cacheInfo)
         {
             // One lookup per field, so the same value in the same field reuses one item index.
             // Matching depends on how CellValue2 defines equality.

@@ -13,23 +13,23 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// or a bound formula whose dirty notifications make the next read re-apply it. This class also
     /// reads and writes the series element of the chart file model.
     /// </summary>
-    internal class ChartSeries : FormatContainer<FormatState>, IModelHolder<GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase>
+    internal partial class ChartSeries : FormatContainer<FormatState>, IModelHolder<GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase>
     {
         private static readonly ILogger logger = GrapeCity.Documents.Excel.LoggerFactory.a<ChartSeries>();
 
         private const string ExternalWorkbookPrefix = "[0]!";
 
         private eyc chart;
-        private CellAnchor? nameCell;
+        private CellReference? nameCell;
         private FormulaLink nameFormula;
         private bool nameDirty;
-        private List<CellAnchor> xValueRanges = new List<CellAnchor>();
+        private List<CellReference> xValueRanges = new List<CellReference>();
         private FormulaLink xValuesFormula;
         private bool xValuesDirty;
-        private List<CellAnchor> valueRanges = new List<CellAnchor>();
+        private List<CellReference> valueRanges = new List<CellReference>();
         private FormulaLink valuesFormula;
         private bool valuesDirty;
-        private List<CellAnchor> bubbleSizeRanges = new List<CellAnchor>();
+        private List<CellReference> bubbleSizeRanges = new List<CellReference>();
         private FormulaLink bubbleSizesFormula;
         private bool bubbleSizesDirty;
         private readonly bqy formatCache = new bqy();
@@ -1070,7 +1070,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<RenderArea> areaList = new List<RenderArea>();
             for (int i = 0; i < ranges.g; i++)
             {
-                IndexRange range = ranges.f[i];
+                IndexRange range = ranges[i];
                 RenderArea area;
                 if (byRow)
                 {
@@ -1085,29 +1085,29 @@ namespace GrapeCity.Documents.Excel.Drawing
             return areaList;
         }
 
-        public bool IntersectsRanges(List<CellAnchor> list, List<RenderArea> list2)
+        public bool IntersectsRanges(List<CellReference> list, List<RenderArea> list2)
         {
             // A missing list on either side means nothing intersects.
             if ((list == null) || (list2 == null))
             {
                 return false;
             }
-            return list.Any((CellAnchor r) => list2.Any((RenderArea area) => area.f(r.l(0, 0))));
+            return list.Any((CellReference r) => list2.Any((RenderArea area) => Intersects(area, r)));
         }
 
-        internal CellAnchor? GetNameCell()
+        internal CellReference? GetNameCell()
         {
             this.EnsureName();
             return this.nameCell;
         }
 
-        internal List<CellAnchor> GetXValueRanges()
+        internal List<CellReference> GetXValueRanges()
         {
             this.EnsureXValues();
             return this.xValueRanges;
         }
 
-        internal List<CellAnchor> GetValueRanges()
+        internal List<CellReference> GetValueRanges()
         {
             return this.valueRanges;
         }
@@ -1318,7 +1318,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         #endregion
 
         #region Data range members.
-        internal CellAnchor? NameCell
+        internal CellReference? NameCell
         {
             get
             {
@@ -1331,7 +1331,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        public List<CellAnchor> XValueRanges
+        public List<CellReference> XValueRanges
         {
             get
             {
@@ -1340,7 +1340,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        public List<CellAnchor> ValueRanges
+        public List<CellReference> ValueRanges
         {
             get
             {
@@ -1348,7 +1348,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return this.valueRanges;
             }
         }
-        internal List<CellAnchor> BubbleSizeRanges => this.bubbleSizeRanges;
+        internal List<CellReference> BubbleSizeRanges => this.bubbleSizeRanges;
 
         /// <summary>
         /// Determines whether the data of the given kind should be serialized.
@@ -1945,7 +1945,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // A text literal goes through the Name setter, which also unbinds the name formula, so
             // such a name is not kept as a formula.
-            if (node is TextNode text)
+            if (node is TextNode2 text)
             {
                 this.Name = text.a;
                 return;
@@ -1955,7 +1955,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 // If possible, apply evaluated value in series name
                 if (this.SheetData.Workbook.EnableCalculation)
                 {
-                    var cells = this.SheetData.Evaluate(reference.ToString(), true) as List<CellAnchor>;
+                    var cells = this.SheetData.Evaluate(reference.ToString(), true) as List<CellReference>;
                     if (cells != null && cells.Count > 0)
                     {
                         this.SetNameCell(cells[0]);
@@ -1971,7 +1971,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     throw new ArgumentException(ResourceStrings.ExceptionDrawingSeriesName2);
                 }
-                CellAnchor? cell = cells[0];
+                CellReference? cell = cells[0];
                 this.SetNameCell(cell);
             }
         }
@@ -2061,9 +2061,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 var evaluatedValue = this.SheetData.Evaluate(reference.ToString(), true);
 
-                if (evaluatedValue is List<CellAnchor>)
+                if (evaluatedValue is List<CellReference>)
                 {
-                    this.SetXValueRanges(evaluatedValue as List<CellAnchor>);
+                    this.SetXValueRanges(evaluatedValue as List<CellReference>);
                 }
                 else if (evaluatedValue is Array)
                 {
@@ -2113,7 +2113,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         // xz is given the four coordinates of the 3D area and returns the single
                         // range stored below.
                         var item = this.SheetData.xz(area.w, area.x, area.y, area.z, out var row, out var column);
-                        this.SetValueRanges(new List<CellAnchor> { item });
+                        this.SetValueRanges(new List<CellReference> { item });
                     }
                     break;
                 case CellRef2 reference:
@@ -2178,9 +2178,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 var evaluatedValue = this.SheetData.Evaluate(reference.ToString(), true);
 
-                if (evaluatedValue is List<CellAnchor>)
+                if (evaluatedValue is List<CellReference>)
                 {
-                    this.SetValueRanges(evaluatedValue as List<CellAnchor>);
+                    this.SetValueRanges(evaluatedValue as List<CellReference>);
                 }
                 else if (evaluatedValue is Array)
                 {
@@ -2217,7 +2217,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private void ApplyPlotOrderNode(FormulaReference node)
         {
-            var number = node as NumberNode;
+            var number = node as NumberNode2;
             // 2.5 throws here; 0, negative numbers and non-number nodes throw below, so only whole
             // numbers of 1 or more pass.
             if ((number != null) && ((number.a % 1) != 0))
@@ -2244,7 +2244,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Cleared before applying, for the same reason as the other Apply*Node methods.
             this.bubbleSizesDirty = false;
-            var number = node as NumberNode;
+            var number = node as NumberNode2;
             if ((number != null) && ((number.a % 1) != 0)) // Size value must be a whole number.
             {
                 throw new ArgumentException(ResourceStrings.ExceptionDrawingNotInteger2);
@@ -2287,9 +2287,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 var evaluatedValue = this.SheetData.Evaluate(reference.ToString(), true);
 
-                if (evaluatedValue is List<CellAnchor>)
+                if (evaluatedValue is List<CellReference>)
                 {
-                    this.SetBubbleSizeRanges(evaluatedValue as List<CellAnchor>);
+                    this.SetBubbleSizeRanges(evaluatedValue as List<CellReference>);
                 }
                 else if (evaluatedValue is Array)
                 {
@@ -2317,11 +2317,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             return formula;
         }
 
-        private void SetNameCell(CellAnchor? cell)
+        private void SetNameCell(CellReference? cell)
         {
             this.SetNameCellCore(cell);
         }
-        private void SetXValueRanges(List<CellAnchor> ranges)
+        private void SetXValueRanges(List<CellReference> ranges)
         {
             if (!AnchorHelper.e(this.ChartType) && this.Chart.LinkedTable == null)
             {
@@ -2345,41 +2345,41 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.SetXValueRangesCore(ranges);
         }
-        private void SetValueRanges(List<CellAnchor> ranges)
+        private void SetValueRanges(List<CellReference> ranges)
         {
             this.ValidateRanges(ranges);
             this.SetValueRangesCore(ranges);
         }
-        private void SetBubbleSizeRanges(List<CellAnchor> ranges)
+        private void SetBubbleSizeRanges(List<CellReference> ranges)
         {
             this.ValidateRanges(ranges);
             this.SetBubbleSizeRangesCore(ranges);
         }
-        private void SetNameCellCore(CellAnchor? cell)
+        private void SetNameCellCore(CellReference? cell)
         {
             this.StoreNameCell(cell);
             this.ResolveName(cell);
         }
-        private void SetXValueRangesCore(List<CellAnchor> ranges)
+        private void SetXValueRangesCore(List<CellReference> ranges)
         {
             this.StoreXValueRanges(ranges);
             this.ReloadXValues(ranges);
         }
-        private void SetValueRangesCore(List<CellAnchor> ranges)
+        private void SetValueRangesCore(List<CellReference> ranges)
         {
             this.StoreValueRanges(ranges);
             this.ReloadValues(ranges);
         }
-        private void SetBubbleSizeRangesCore(List<CellAnchor> ranges)
+        private void SetBubbleSizeRangesCore(List<CellReference> ranges)
         {
             this.StoreBubbleSizeRanges(ranges);
             this.ReloadBubbleSizes(ranges);
         }
-        private void StoreNameCell(CellAnchor? cell)
+        private void StoreNameCell(CellReference? cell)
         {
             this.nameCell = cell;
         }
-        private void StoreXValueRanges(List<CellAnchor> ranges)
+        private void StoreXValueRanges(List<CellReference> ranges)
         {
             // Empty lists are stored as null, so readers check only for null.
             if ((ranges == null) || (ranges.Count == 0))
@@ -2389,7 +2389,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.xValueRanges = ranges;
         }
-        private void StoreValueRanges(List<CellAnchor> ranges)
+        private void StoreValueRanges(List<CellReference> ranges)
         {
             if ((ranges == null) || (ranges.Count == 0))
             {
@@ -2398,7 +2398,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.valueRanges = ranges;
         }
-        private void StoreBubbleSizeRanges(List<CellAnchor> ranges)
+        private void StoreBubbleSizeRanges(List<CellReference> ranges)
         {
             if ((ranges == null) || (ranges.Count == 0))
             {
@@ -2407,7 +2407,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.bubbleSizeRanges = ranges;
         }
-        List<object> ReadXValueObjects(List<CellAnchor> ranges)
+        List<object> ReadXValueObjects(List<CellReference> ranges)
         {
             // Range reading is replaced by the pivot frames whenever the chart is linked to a pivot table.
             if (this.Chart.LinkedTable != null)
@@ -2418,7 +2418,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             return this.ReadCellValues(ranges);
         }
-        List<object> ReadCellValues(List<CellAnchor> ranges)
+        List<object> ReadCellValues(List<CellReference> ranges)
         {
             List<object> result = new List<object>();
             var dataList = new List<object[,]>();
@@ -2457,7 +2457,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             return result;
         }
-        List<object> ReadPivotValues(List<CellAnchor> ranges)
+        List<object> ReadPivotValues(List<CellReference> ranges)
         {
             var result = new List<object>();
             // Values are read for categories 0..pivotLastIndex, with 0 standing in for a category
@@ -2679,7 +2679,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return sb.ToString();
         }
 
-        private List<object> ReadMultiLevelXValues(List<CellAnchor> ranges)
+        private List<object> ReadMultiLevelXValues(List<CellReference> ranges)
         {
             var ret = new List<object>();
 
@@ -2826,7 +2826,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             var value = sheet.iv(row, column, true, true);
             // Dates are formatted in the workbook culture; other values use the sheet's displayed
             // text th.
-            if (FormulaDecoder.ag(value))
+            if (value is DateTime)
             {
                 return this.FormatDateValue(value);
             }
@@ -2837,12 +2837,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private string FormatDateValue(object value)
         {
-            return FormulaDecoder.aj(value, this.GetCulture());
+            return ((DateTime)value).ToString(this.GetCulture().ch.DateTimeFormat.ShortDatePattern, this.GetCulture().ch);
         }
 
-        internal List<CellStyle> GetBubbleCells(List<CellAnchor> ranges)
+        internal List<CellFormat4> GetBubbleCells(List<CellReference> ranges)
         {
-            var ret = new List<CellStyle>();
+            var ret = new List<CellFormat4>();
 
             var dataList = AnchorHelper.du(this.SheetData, ranges, this.SkipBlanks);
 
@@ -2850,7 +2850,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (block != null)
                 {
-                    CellStyle[,] styles = block;
+                    CellFormat4[,] styles = block;
                     var upperBound = styles.GetUpperBound(0);
                     var upperBound2 = styles.GetUpperBound(1);
                     for (var i = styles.GetLowerBound(0); i <= upperBound; i++)
@@ -3082,7 +3082,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.bubbleSizesDirty = true;
         }
 
-        private void ResolveName(CellAnchor? cell)
+        private void ResolveName(CellReference? cell)
         {
             // Only a resolvable name cell produces text. A cell with the ab flag, a name formula
             // with fw set, or an unresolved sheet all end with a null name.
@@ -3138,7 +3138,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.name = null;
         }
 
-        private void ReloadXValues(List<CellAnchor> ranges)
+        private void ReloadXValues(List<CellReference> ranges)
         {
             if ((ranges != null) && (ranges.Count > 0))
             {
@@ -3156,7 +3156,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.SetXValueObjects(null);
         }
-        private void ReloadValues(List<CellAnchor> dataRanges)
+        private void ReloadValues(List<CellReference> dataRanges)
         {
             if ((dataRanges != null) && (dataRanges.Count > 0))
             {
@@ -3176,7 +3176,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.SetValueObjects(null);
         }
-        private void ReloadBubbleSizes(List<CellAnchor> dataRanges)
+        private void ReloadBubbleSizes(List<CellReference> dataRanges)
         {
             if ((dataRanges != null) && (dataRanges.Count > 0))
             {
@@ -3682,7 +3682,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             return this.bubbleSizes;
         }
 
-        void ValidateRanges(IEnumerable<CellAnchor> list)
+        void ValidateRanges(IEnumerable<CellReference> list)
         {
             if (list == null)
             {
@@ -3692,7 +3692,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             string sheetName = null;
             // All ranges must share iwe, and none may have both y and z above 1. A null list
             // throws.
-            foreach (CellAnchor r in list)
+            foreach (CellReference r in list)
             {
                 if (sheetName == null)
                 {
@@ -3753,19 +3753,19 @@ namespace GrapeCity.Documents.Excel.Drawing
             var retval = base.CreateDefaultFormat();
             if (AnchorHelper.aq(this.chartType) && this.chartType != ChartType.RadarFilled)
             {
-                retval.Line.Weight = FormulaDecoder.l(28575L);
+                retval.Line.Weight = FontMetrics.EmuToPoints(28575L);
                 retval.Line.Color.ColorType = SolidColorType.Automatic;
             } else if (AnchorHelper.an(this.chartType))
             {
-                retval.Line.Weight = FormulaDecoder.l(19050L);
+                retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ColorType = SolidColorType.Automatic;
             } else if (AnchorHelper.@as(this.chartType))
             {
-                retval.Line.Weight = FormulaDecoder.l(19050L);
+                retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ColorType = SolidColorType.None;
             } else if (AnchorHelper.aj(this.chartType) || AnchorHelper.o(this.chartType))
             {
-                retval.Line.Weight = FormulaDecoder.l(19050L);
+                retval.Line.Weight = FontMetrics.EmuToPoints(19050L);
                 retval.Line.Color.ObjectThemeColor = ThemeColor.Light1;
             }
             return retval;
@@ -3798,7 +3798,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
         private ColorFill CreateWhiteFill()
         {
-            return new ColorFill(this.Chart, null) { n = CellAddress.d(0xff, 0xff, 0xff, 0xff) };
+            return new ColorFill(this.Chart, null) { n = ColorValue.d(0xff, 0xff, 0xff, 0xff) };
         }
         private ColorFill CreateThemeFill(int index)
         {
@@ -3840,9 +3840,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             return base.bav(a);
         }
 
-        private bool IsRangeHidden(List<CellAnchor> dataRanges)
+        private bool IsRangeHidden(List<CellReference> dataRanges)
         {
-            foreach (CellAnchor range in dataRanges)
+            foreach (CellReference range in dataRanges)
             {
                 if (!range.ab)
                 {
@@ -3880,14 +3880,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             return false;
         }
 
-        public void FindPointCell(List<CellAnchor> dataRanges, int valueIndex, out IDrawingHost sheet, out int row, out int col)
+        public void FindPointCell(List<CellReference> dataRanges, int valueIndex, out IDrawingHost sheet, out int row, out int col)
         {
             sheet = null;
             // -1 row and column mean the index lies past the last counted cell. sheet may still
             // hold the last resolved sheet then.
             row = -1; col = -1;
             int count = 0;
-            foreach (CellAnchor range in dataRanges)
+            foreach (CellReference range in dataRanges)
             {
                 if (!range.ab)
                 {
@@ -3992,9 +3992,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     return labels[index];
                 }
             }
-            else if (this.dataLabels.al.q != null && this.dataLabels.al.q.a != null && this.dataLabels.al.q.a.ig > index)
+            else if (this.dataLabels.al.q != null && this.dataLabels.al.q.Values != null && this.dataLabels.al.q.Values.ig > index)
             {
-                return this.dataLabels.al.q.a[0, index].n;
+                return this.dataLabels.al.q.Values[0, index].n;
             }
             return "";
         }
@@ -4037,7 +4037,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.EnsureXValues();
 
             var objects = new List<object>();
-            List<CellStyle> outFormats = null;
+            List<CellFormat4> outFormats = null;
             if ((this.xValueRanges != null) && (this.xValueRanges.Count > 0))
             {
                 outFormats = this.GetBubbleCells(this.XValueRanges);
@@ -4061,7 +4061,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     objects.Add(objs[j] as string);
                     continue;
                 }
-                else if (FormulaDecoder.ag(objs[j]))
+                else if (objs[j] is DateTime)
                 {
                     objects.Add(this.FormatDateValue(objs[j]));
                     continue;
@@ -4109,7 +4109,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             var ret = new List<string>();
 
-            List<CellStyle> outFormats = null;
+            List<CellFormat4> outFormats = null;
             if ((this.xValueRanges != null) && (this.xValueRanges.Count > 0))
             {
                 outFormats = this.GetBubbleCells(this.XValueRanges);
@@ -4132,7 +4132,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     ret.Add(objs[i] as string);
                     continue;
                 }
-                else if (FormulaDecoder.ag(objs[i]))
+                else if (objs[i] is DateTime)
                 {
                     ret.Add(this.FormatDateValue(objs[i]));
                     continue;
@@ -4210,7 +4210,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 {
                                     sb.Append(item.ToString());
                                 }
-                                else if (FormulaDecoder.ag(item))
+                                else if (item is DateTime)
                                 {
                                     sb.Append(this.FormatDateValue(item));
                                 }
@@ -4221,7 +4221,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                                     // In Columns orientation the style grid is read as [point,
                                     // level], otherwise as [level, point], matching how
                                     // ReadMultiLevelXValues laid out the values.
-                                    var style = styles.GetValue(i, j) as CellStyle;
+                                    var style = styles.GetValue(i, j) as CellFormat4;
                                     if ((style != null) && string.IsNullOrEmpty(formatText))
                                     {
                                         formatText = style.nqz;
@@ -4257,7 +4257,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             {
                                 sb.Append(item.ToString());
                             }
-                            else if (FormulaDecoder.ag(item))
+                            else if (item is DateTime)
                             {
                                 sb.Append(this.FormatDateValue(item));
                             }
@@ -4265,7 +4265,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             {
                                 var formatText = format;
 
-                                var style = styles.GetValue(j, i) as CellStyle;
+                                var style = styles.GetValue(j, i) as CellFormat4;
                                 if ((style != null) && string.IsNullOrEmpty(formatText))
                                 {
                                     formatText = style.nqz;
@@ -4291,7 +4291,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     sb.Append(objs[i].ToString());
                 }
-                else if (FormulaDecoder.ag(objs[i]))
+                else if (objs[i] is DateTime)
                 {
                     sb.Append(this.FormatDateValue(objs[i]));
                 }
@@ -4693,7 +4693,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.FillCategoryData(bar, context, reuse);
             bar.f = (GrapeCity.Documents.Excel.Drawing.OOModels.FlowEnumElement)AnchorHelper.ck(this.BarShape);
-            bar.a = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)this.InvertIfNegative;
+            bar.a = (GrapeCity.Documents.Excel.BooleanValue)this.InvertIfNegative;
             ((GrapeCity.Documents.Excel.Drawing.OOModels.SeriesBase)bar).f = this.BuildDataPoints(context, reuse, false);
 
             if (this.HasPictureFill())
@@ -4748,7 +4748,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.FillCategoryData(line, context, reuse);
-            line.b = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)this.IsSmooth;
+            line.b = (GrapeCity.Documents.Excel.BooleanValue)this.IsSmooth;
             line.e = this.BuildMarker(context, reuse);
             line.f = this.BuildDataPoints(context, reuse, false);
             return line;
@@ -4878,7 +4878,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
 
             this.FillScatterData(scatter, context, reuse);
-            scatter.b = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)this.IsSmooth;
+            scatter.b = (GrapeCity.Documents.Excel.BooleanValue)this.IsSmooth;
             scatter.e = this.BuildMarker(context, reuse);
             scatter.f = this.BuildDataPoints(context, reuse, false);
             return scatter;
@@ -4919,8 +4919,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             this.FillScatterData(bubbleChart, context, reuse);
             bubbleChart.c = this.BuildBubbleSizesModel();
-            bubbleChart.d = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)(this.chartType == ChartType.Bubble3DEffect || this.Has3DEffect);
-            bubbleChart.a = (GrapeCity.Documents.Excel.Drawing.OOModels.BooleanValue)this.InvertIfNegative;
+            bubbleChart.d = (GrapeCity.Documents.Excel.BooleanValue)(this.chartType == ChartType.Bubble3DEffect || this.Has3DEffect);
+            bubbleChart.a = (GrapeCity.Documents.Excel.BooleanValue)this.InvertIfNegative;
             bubbleChart.t = this.BuildExtensionList(context, reuse);
             bubbleChart.f = this.BuildDataPoints(context, reuse, false);
             return bubbleChart;
@@ -5487,7 +5487,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement> retval = new List<GrapeCity.Documents.Excel.Drawing.OOModels.TrendlineElement>();
             if (this.trendlines.b > 0)
             {
-                using (IEnumerator<DataPoint> enumerator = this.trendlines.a())
+                using (IEnumerator<ChartTrendline> enumerator = this.trendlines.a())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -5771,7 +5771,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (this.hasRichTitle)
             {
-                return this.titleModel.BuildModel(context, reuse);
+                return this.titleModel.azu(context, reuse);
             }
             return ret;
         }
@@ -5828,8 +5828,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (model.e != null)
             {
-                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b as eyr, null, null);
-                this.titleModel.baf(model, context);
+                this.titleModel = new ewz(this.Chart.Container, this.Chart.PlotArea.b);
+                this.titleModel.azt(model, context);
 
                 this.SetNameCore(this.titleModel.e);
                 this.hasRichTitle = true;
@@ -6279,7 +6279,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return source;
         }
-        internal GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache BuildNumRef(string formula, List<CellAnchor> ranges, double?[] numbers)
+        internal GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache BuildNumRef(string formula, List<CellReference> ranges, double?[] numbers)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache cache = new GrapeCity.Documents.Excel.Drawing.OOModels.NumberCache();
             string generalFormat = "General";
@@ -6354,7 +6354,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     if (sheet != null)
                     {
                         List<RenderArea> list = new List<RenderArea>();
-                        foreach (CellAnchor range in ranges)
+                        foreach (CellReference range in ranges)
                         {
                             list.Add(new RenderArea(range.m, range.n, range.y, range.z));
                         }
@@ -6362,7 +6362,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         firstCellFormat.aqu();
                         // A format code on the combined first-cell format applies to the whole
                         // cache. Otherwise each point keeps its own non-General format.
-                        if ((firstCellFormat.nqt & CellControlFlags.FormatCode) == CellControlFlags.FormatCode)
+                        if ((firstCellFormat.ndb & StyleParts.FormatCode) == StyleParts.FormatCode)
                         {
                             cache.e = firstCellFormat.nqz;
                         }
@@ -6395,7 +6395,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // Dates are written as formatted text in the workbook culture, and everything else
                 // with FormatContext.e.
-                string text = FormulaDecoder.ag(items[i]) ? this.FormatDateValue(items[i]) : Convert.ToString(items[i], FormatContext.e);
+                string text = (items[i] is DateTime) ? this.FormatDateValue(items[i]) : Convert.ToString(items[i], FormatContext.e);
                 cache.e.Add(new GrapeCity.Documents.Excel.Drawing.OOModels.StringPoint()
                 {
                     d = (uint)i,  // Zero-based
@@ -6552,7 +6552,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             foreach (var item in this.DataPoints)
             {
-                if (this.IsPointChanged(item) && ((FormatContainer<FormatState>)item).b)
+                if (this.IsPointChanged(item) && item.IsVisible)
                 {
                     return false;
                 }

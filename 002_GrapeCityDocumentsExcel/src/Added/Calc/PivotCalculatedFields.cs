@@ -34,23 +34,16 @@ namespace GrapeCity.Documents.Excel
 
     /// <summary>
     /// The calculated items of a pivot field (IPivotField.CalculatedItems()): the items of the field
-    /// that the pivot cache keeps a formula for, in the cache's order, with the field they belong
-    /// to. The two pivot field wrappers hand in their own item records (FilterItem for
-    /// PivotFieldView, PivotFieldItem for PivotField2).
+    /// that the pivot cache keeps a formula for, in the cache's order (PivotTableModel.GetFieldItems),
+    /// with the field they belong to.
     /// </summary>
     internal class CalculatedItems : ICalculatedItems
     {
-        private readonly IList items;
+        private readonly List<FilterItem> items;
 
         private readonly IPivotField field;
 
-        public CalculatedItems(List<FilterItem> items, PivotFieldView field)
-        {
-            this.items = items;
-            this.field = field;
-        }
-
-        public CalculatedItems(List<PivotFieldItem> items, PivotField2 field)
+        public CalculatedItems(List<FilterItem> items, PivotField2 field)
         {
             this.items = items;
             this.field = field;
@@ -114,23 +107,23 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                List<PivotField> fields = new List<PivotField>();
-                if (this.table.Fields != null)
+                List<PivotField> withFormula = new List<PivotField>();
+                if (this.table.fields != null)
                 {
-                    foreach (PivotField field in this.table.Fields)
+                    foreach (PivotField pivotField in this.table.fields)
                     {
-                        if (!string.IsNullOrEmpty(field.Formula))
+                        if (!string.IsNullOrEmpty(pivotField.Formula))
                         {
-                            fields.Add(field);
+                            withFormula.Add(pivotField);
                         }
                     }
                 }
-                this.formulas.RemoveAll(formula => !fields.Contains(formula.Field));
-                foreach (PivotField field in fields)
+                this.formulas.RemoveAll(formula => !withFormula.Contains(formula.Field));
+                foreach (PivotField pivotField in withFormula)
                 {
-                    if (!this.formulas.Exists(formula => formula.Field == field))
+                    if (!this.formulas.Exists(formula => formula.Field == pivotField))
                     {
-                        this.formulas.Add(new PivotFormula(this, field));
+                        this.formulas.Add(new PivotFormula(this, pivotField));
                     }
                 }
                 return this.formulas;
