@@ -2285,11 +2285,11 @@ namespace GrapeCity.Documents.Excel
             // relative to their boxes.
             foreach (GrapeCity.Documents.Excel.Forms.GroupBoxControl groupBox in System.Linq.Enumerable.OfType<GrapeCity.Documents.Excel.Forms.GroupBoxControl>(controls))
             {
-                controls.Layout.e(groupBox, true);
+                controls.Layout.AddGroupBox(groupBox, true);
             }
             foreach (GrapeCity.Documents.Excel.Forms.OptionButtonControl optionButton in System.Linq.Enumerable.OfType<GrapeCity.Documents.Excel.Forms.OptionButtonControl>(controls))
             {
-                controls.Layout.g(optionButton, true, false);
+                controls.Layout.AssignToGroup(optionButton, true, false);
             }
         }
 
@@ -3613,7 +3613,7 @@ namespace GrapeCity.Documents.Excel
             Model.RecalculateAll();
             foreach (IWorksheet sheet in Worksheets)
             {
-                ((GrapeCity.Documents.Excel.Forms.FormControlCollection)sheet.Controls).Layout.n();
+                ((GrapeCity.Documents.Excel.Forms.FormControlCollection)sheet.Controls).Layout.RefreshLinkedCells();
             }
         }
 

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     /// starts at index and has count entries. The row/column/rowCount/columnCount overloads address
     /// a rectangular block instead.
     /// </summary>
-    internal interface IWorksheetOperations : IFilterSheet
+    internal partial interface IWorksheetOperations : IFilterSheet
     {
         RangeMap<string> ItemNames { get; set; }
         void SetFlagState(bool value);

@@ -833,7 +833,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				// When the flag is set, the stored sort area starts below the header, so one row
 				// above it is added back to report the full table range.
-				if (definition.y)
+				if (definition.ShowHeaderRow)
 				{
 					CellRange5 area = definition.l.ex;
 					area.Row -= 1;
@@ -963,14 +963,14 @@ namespace GrapeCity.Documents.Excel
 
 		public bool MatchCase
 		{
-			get { return sortState.d; }
-			set { sortState.d = value; }
+			get { return sortState.IsCheckCase; }
+			set { sortState.IsCheckCase = value; }
 		}
 
 		public SortOrientation Orientation
 		{
-			get { if (!sortState.c) return SortOrientation.Columns; return SortOrientation.Rows; }
-			set { sortState.c = (value == SortOrientation.Rows); }
+			get { if (!sortState.ColumnSort) return SortOrientation.Columns; return SortOrientation.Rows; }
+			set { sortState.ColumnSort = (value == SortOrientation.Rows); }
 		}
 
 

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     /// references for formulas, holds the shared text and style tables, and compacts the text
     /// table.
     /// </summary>
-    internal class WorksheetCore : IWorkbookModel2, IIndexedValues
+    internal partial class WorksheetCore : IWorkbookModel2, IIndexedValues
     {
         private readonly IWorkbook3 workbook;
         private StringTable stringTable;

@@ -1690,12 +1690,12 @@ namespace GrapeCity.Documents.Excel
                 Drawing.Shape2 shapeBase = shapes[i];
                 if (shapeBase is Drawing.ControlShape impl)
                 {
-                    Forms.FormControl2 shape = (Forms.FormControl2)impl.Control;
+                    Forms.ControlBase shape = (Forms.ControlBase)impl.Control;
                     Forms.FormControlCollection contain = (Forms.FormControlCollection)Controls;
                     // Copying a control appends its drawing core to the shape list. That appended
                     // entry is removed and moved into slot i, so shape order and count stay as
                     // before.
-                    Forms.FormControl2 newControl = shape.Copy(contain, shape.Left, shape.Top, impl.Width, impl.Height);
+                    Forms.ControlBase newControl = shape.Copy(contain, shape.Left, shape.Top, impl.Width, impl.Height);
 
                     for (int j = shapes.Count - 1; j >= 0; j--)
                         if (ReferenceEquals(shapes[j], newControl.Core))

@@ -41,6 +41,9 @@ namespace GrapeCity.Documents.Excel
 
         bool IsLocked { get; set; }
 
+        /// <summary>The default row height (column width) of the axis.</summary>
+        double RowHeight { get; set; }
+
         AnchorCollection<double> HeightOverrides { get; }
 
         AnchorCollection<double> HeightOverrideValue { get; }

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
     {
         public int n = -1;
         public int o = -1;
-        public PivotFilterKind p;
+        public PivotFilterKind p = PivotFilterKind.Unknown;
         public int q;
         public int r = -1;
         public int s = -1;

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
     /// A sheet's sparkline groups (Worksheet2.Filters): the groups, the sheet they sit on and the
     /// workbook model their source formulas are parsed by; the sparklines follow the sheet's row
     /// and column inserts, pastes, merges and clears, and sheet renames reach their source formulas.
-    /// A sparkline sits at the cell of its Range (Row2, Column2).
+    /// A sparkline sits at the cell of its Range (Row, Column).
     /// </summary>
     internal class SparklineGroupCollection
     {
@@ -61,19 +61,19 @@ namespace GrapeCity.Documents.Excel
 
         private static int RowOf(Sparkline2 sparkline)
         {
-            return sparkline.Range.Row2;
+            return sparkline.Range.Row;
         }
 
         private static int ColumnOf(Sparkline2 sparkline)
         {
-            return sparkline.Range.Column2;
+            return sparkline.Range.Column;
         }
 
         private static void MoveTo(Sparkline2 sparkline, int row, int column)
         {
-            CellRange moved = sparkline.Range.Copy();
-            moved.Row2 = row;
-            moved.Column2 = column;
+            CellRange moved = sparkline.Range;
+            moved.Row = row;
+            moved.Column = column;
             sparkline.Range = moved;
         }
 
@@ -103,8 +103,8 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (CellRange range in ranges)
             {
-                int row = range.Row2;
-                int column = range.Column2;
+                int row = range.Row;
+                int column = range.Column;
                 this.RemoveWhere((r, c) => r == row && c == column);
             }
         }

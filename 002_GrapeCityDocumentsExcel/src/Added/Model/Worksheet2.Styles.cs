@@ -2,6 +2,9 @@ namespace GrapeCity.Documents.Excel
 {
     internal partial class Worksheet2
     {
+        /// <summary>Whether the sheet has left its workbook (a reference to it no longer resolves).</summary>
+        public bool mo => this.Book == null || !this.Book.Worksheets2.Contains(this);
+
         /// <summary>
         /// Hands the style indexes a sheet reader kept (cells, rows, runs of columns) to the sheet's
         /// cell format store, once the sheet part is read.

@@ -285,6 +285,10 @@ namespace GrapeCity.Documents.Excel
             string written;
             int formulaId = Calculator.Query(formula, range, r1c1, isArray, true, a1, out written);
             ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
+            if (isArray)
+            {
+                arrayRanges.Add(range);
+            }
         }
 
         /// <summary>
@@ -703,6 +707,68 @@ namespace GrapeCity.Documents.Excel
             }
             state.LastIndex = ranges.Count;
             return false;
+        }
+
+        // ---- the store under the letters and names the calculation ring calls ----
+
+        private readonly List<CellRange5> arrayRanges = new List<CellRange5>();
+
+        /// <summary>The workbook core the store belongs to.</summary>
+        public WorksheetCore ae => book;
+
+        /// <summary>The workbook's calculation engine.</summary>
+        public ICalcEngine ah => book.Names;
+
+        /// <summary>The value at a row of the column store at storeIndex (a formula's result array reads its cells so).</summary>
+        public object br(int row, int storeIndex)
+        {
+            return GetValue(row, storeIndex, false);
+        }
+
+        /// <summary>The cells that hold a formula (a spill stops at them).</summary>
+        public CalcOperand GetFormulaRanges()
+        {
+            CalcOperand result = new CalcOperand();
+            foreach (var (_, _, column, row, _) in StoredSlots(CellRange5.MaxRange, r => r.iml == ValueFlags.Formula))
+            {
+                result.o(new CellRange5(row, column, 1, 1));
+            }
+            return result;
+        }
+
+        /// <summary>The ranges of the array formulas the readers registered (eq); a spill cannot enter them.</summary>
+        public IEnumerable<CellRange5> GetSpillList()
+        {
+            return arrayRanges;
+        }
+
+        /// <summary>Makes the column stores of the area the spills may cover, so spilled values have somewhere to go.</summary>
+        public void ApplyRangeValues(CalcOperand area)
+        {
+            if (area == null)
+            {
+                return;
+            }
+            foreach (CellRange5 range in area.ToRanges())
+            {
+                for (int column = range.Column; column < range.EndColumn; column++)
+                {
+                    GetColumn(column, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Rewinds the store for the next sheet a reader fills with it: no cells, merges, auto-merge
+        /// entries, array formulas or spills are left; the workbook, area and size stay.
+        /// </summary>
+        public void ResetBeginning()
+        {
+            columns.Clear();
+            mergeView = null;
+            arrayRanges.Clear();
+            sharedFormulas.Clear();
+            SpillStore.Invalidate();
         }
 
         /// <summary>Calls the action for every stored formula cell of the range: its column store, row and slot.</summary>
