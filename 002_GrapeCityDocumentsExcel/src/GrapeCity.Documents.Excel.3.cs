@@ -1254,8 +1254,8 @@ namespace GrapeCity.Documents.Excel
 			}
 			// First spans are passed false and second spans true, in that order, so both results
 			// from the filter reach the row model.
-			this.Rows.bc(firstRanges, false);
-			this.Rows.bc(secondRanges, true);
+			this.Rows.SetHidden(firstRanges, false);
+			this.Rows.SetHidden(secondRanges, true);
 			if (tables.Count == 1)
 			{
 				tables[0].be();
@@ -1272,8 +1272,8 @@ namespace GrapeCity.Documents.Excel
 			// Re-applies the sheet filter's current criteria and pushes the two span sets to the
 			// rows.
 			this.Hyperlinks.AutoFilter.a(this, out firstRanges, out secondRanges);
-			this.Rows.bc(firstRanges, false);
-			this.Rows.bc(secondRanges, true);
+			this.Rows.SetHidden(firstRanges, false);
+			this.Rows.SetHidden(secondRanges, true);
 		}
 
 		public void RecalculateTables(System.Collections.Generic.List<int> a)
@@ -1289,8 +1289,8 @@ namespace GrapeCity.Documents.Excel
 						System.Collections.Generic.IEnumerable<IndexSpan> firstRanges = null;
 						System.Collections.Generic.IEnumerable<IndexSpan> secondRanges = null;
 						table.k.AutoFilter.a(this, out firstRanges, out secondRanges);
-						this.Rows.bc(firstRanges, false);
-						this.Rows.bc(secondRanges, true);
+						this.Rows.SetHidden(firstRanges, false);
+						this.Rows.SetHidden(secondRanges, true);
 					}
 				}
 			}

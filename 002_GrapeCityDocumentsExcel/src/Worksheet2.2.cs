@@ -454,7 +454,7 @@ namespace GrapeCity.Documents.Excel
             // rows are left untouched.
             IEnumerable<IndexSpan> spans = this.Hyperlinks.ng(row, column, rowCount, columnCount, shiftLeft);
             if (spans != null)
-                this.Rows.bc(spans, false);
+                this.Rows.SetHidden(spans, false);
             this.Pictures.bba(new CellRange5(row, column, rowCount, columnCount), shiftLeft, false);
             // Workbook state is cleared only when the cell-data shift reports a change.
             if (cellsChanged)

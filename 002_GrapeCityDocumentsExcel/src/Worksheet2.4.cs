@@ -913,11 +913,11 @@ namespace GrapeCity.Documents.Excel
                 var styleRanges = RowStyles.e.Model.av();
                 d.ad(styleRanges, 10);
             }
-            List<IndexSpan> list = Rows.aw(b, c, false).ToList();
+            List<IndexSpan> list = Rows.GetSpans(b, c, false).ToList();
             int offset = 0;
             // offset accumulates the widths of visible column spans, so each span is shifted left
             // to sit directly after the previous one.
-            foreach (var item4 in Columns.aw(0, ChartObjects.GetTotalColumnCount(), false).ToList())
+            foreach (var item4 in Columns.GetSpans(0, ChartObjects.GetTotalColumnCount(), false).ToList())
             {
                 foreach (var item5 in list)
                 {
@@ -968,8 +968,8 @@ namespace GrapeCity.Documents.Excel
         private CalcOperand GetRangeBlocks(CellRange5 a)
         {
             CalcOperand blocks = new CalcOperand();
-            List<IndexSpan> list = Rows.aw(a.Row, a.RowCount, false).ToList();
-            IList<IndexSpan> list2 = Columns.aw(a.Column, a.ColumnCount, false).ToList();
+            List<IndexSpan> list = Rows.GetSpans(a.Row, a.RowCount, false).ToList();
+            IList<IndexSpan> list2 = Columns.GetSpans(a.Column, a.ColumnCount, false).ToList();
             foreach (IndexSpan item in list)
             {
                 foreach (IndexSpan item2 in list2)

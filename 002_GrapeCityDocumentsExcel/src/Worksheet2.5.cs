@@ -19,8 +19,8 @@ namespace GrapeCity.Documents.Excel
             // Both span lists are walked in order, and their lengths must add up to columnCount
             // and rowCount. The offsets used below index straight into the grid, so a shorter or
             // longer total leaves cells unset or goes out of bounds.
-            IList<IndexSpan> columnSpans = Columns.aw(column, columnCount, true).ToList();
-            IList<IndexSpan> rowSpans = Rows.aw(row, rowCount, true).ToList();
+            IList<IndexSpan> columnSpans = Columns.GetSpans(column, columnCount, true).ToList();
+            IList<IndexSpan> rowSpans = Rows.GetSpans(row, rowCount, true).ToList();
             CellData[,] cells = new CellData[columnCount, rowCount];
             for (int i = 0; i < columnCount; i++)
             {
@@ -901,14 +901,14 @@ namespace GrapeCity.Documents.Excel
         {
             // Widths come from the Screen anchors and are changed to pixels. Heights come from the
             // Pdf anchors and stay unconverted.
-            AnchorCollection<double> widths = Columns.an(RenderTarget.Screen);
-            AnchorCollection<double> heights = Rows.an(RenderTarget.Pdf);
-            int firstColumn = Columns.au(column);
-            // au maps the exclusive end to an index, so subtracting 1 makes lastColumn inclusive,
+            AnchorCollection<double> widths = Columns.GetSizes(RenderTarget.Screen);
+            AnchorCollection<double> heights = Rows.GetSizes(RenderTarget.Pdf);
+            int firstColumn = Columns.GetHeightOffset(column);
+            // GetHeightOffset maps the exclusive end to an index, so subtracting 1 makes lastColumn inclusive,
             // as SumOverlap expects.
-            int lastColumn = Columns.au(column + columnCount) - 1;
-            int firstRow = Rows.au(row);
-            int lastRow = Rows.au(row + rowCount) - 1;
+            int lastColumn = Columns.GetHeightOffset(column + columnCount) - 1;
+            int firstRow = Rows.GetHeightOffset(row);
+            int lastRow = Rows.GetHeightOffset(row + rowCount) - 1;
             double x = FontMetrics.PointsToPixels(SumOverlap(widths, 0, firstColumn - 1), -1);
             double width = FontMetrics.PointsToPixels(SumOverlap(widths, firstColumn, lastColumn), -1);
             double y = SumOverlap(heights, 0, firstRow - 1);

@@ -606,8 +606,8 @@ namespace GrapeCity.Documents.Excel
     private CellFormatList<BorderLine> GetHorizontalBorderLines(CellRange5 r, bool isRow, bool fontOnly = false)
     {
       var allData = new CellFormatList<BorderLine>();
-      var columnsInfo = this.Columns.aw(r.Column, r.ColumnCount, true);
-      var rowsInfo = this.Rows.aw(r.Row, r.RowCount, true);
+      var columnsInfo = this.Columns.GetSpans(r.Column, r.ColumnCount, true);
+      var rowsInfo = this.Rows.GetSpans(r.Row, r.RowCount, true);
 
       var columnSum = 0;
       var rowSum = 0;
@@ -642,8 +642,8 @@ namespace GrapeCity.Documents.Excel
     {
       var emptyCell = CreateGridLine(showGridLine);
       var allData = new CellFormatList<BorderLine>();
-      var columnsInfo = this.Columns.aw(r.Column, r.ColumnCount, true);
-      var rowsInfo = this.Rows.aw(r.Row, r.RowCount, true);
+      var columnsInfo = this.Columns.GetSpans(r.Column, r.ColumnCount, true);
+      var rowsInfo = this.Rows.GetSpans(r.Row, r.RowCount, true);
       var columnSum = 0;
       var rowSum = 0;
       foreach (IndexSpan column in columnsInfo)
@@ -735,8 +735,8 @@ namespace GrapeCity.Documents.Excel
     private CellFormatList<BorderLine> GetVerticalBorderLines(CellRange5 r, bool isRow, bool fontOnly = false)
     {
       var allData = new CellFormatList<BorderLine>();
-      var columnsInfo = this.Columns.aw(r.Column, r.ColumnCount, true);
-      var rowsInfo = this.Rows.aw(r.Row, r.RowCount, true);
+      var columnsInfo = this.Columns.GetSpans(r.Column, r.ColumnCount, true);
+      var rowsInfo = this.Rows.GetSpans(r.Row, r.RowCount, true);
       var columnSum = 0;
       var rowSum = 0;
       foreach (IndexSpan column in columnsInfo)
@@ -1107,8 +1107,8 @@ namespace GrapeCity.Documents.Excel
 
     public RangeMap<int> GetRangeValues(int rowFrom, int columnFrom, int rowTo, int columnTo)
     {
-      var rangeColumns = this.Columns.aw(columnFrom, columnTo, true).ToList();
-      var rangeRows = this.Rows.aw(rowFrom, rowTo, true).ToList();
+      var rangeColumns = this.Columns.GetSpans(columnFrom, columnTo, true).ToList();
+      var rangeRows = this.Rows.GetSpans(rowFrom, rowTo, true).ToList();
       var rangeResult = this.FindRanges(rangeColumns, rangeRows, true);
       if (rangeResult.l) return rangeResult;
       var result3 = new RangeMap<int>();
@@ -1144,8 +1144,8 @@ namespace GrapeCity.Documents.Excel
       var result2 = new CellFormatList<ConditionalFormat>();
       // With no ke set, the result is empty rather than null.
       if (this.ke == null) return result2;
-      var columnsInfo = this.Columns.aw(columnFrom, columnTo, true).ToList();
-      var rowsInfo = this.Rows.aw(rowFrom, rowTo, true).ToList();
+      var columnsInfo = this.Columns.GetSpans(columnFrom, columnTo, true).ToList();
+      var rowsInfo = this.Rows.GetSpans(rowFrom, rowTo, true).ToList();
       var rangeResult = this.ke.df(columnsInfo, rowsInfo);
       if (rangeResult == null || rangeResult.d)
       {

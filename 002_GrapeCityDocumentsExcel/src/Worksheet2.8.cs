@@ -563,10 +563,10 @@ namespace GrapeCity.Documents.Excel{
             return this.GetRowSum(index, count, false);
         }
         public CellRange5 ToRowColumnRange(CellRange5 range) {
-            int startRow=this.Rows.au(range.StartRow);
-            int endRow=this.Rows.au(range.EndRow);
-            int startColumn=this.Columns.au(range.StartColumn);
-            int endColumn=this.Columns.au(range.EndColumn);
+            int startRow=this.Rows.GetHeightOffset(range.StartRow);
+            int endRow=this.Rows.GetHeightOffset(range.EndRow);
+            int startColumn=this.Columns.GetHeightOffset(range.StartColumn);
+            int endColumn=this.Columns.GetHeightOffset(range.EndColumn);
             // Each corner is mapped through the row or column index map. The size is then taken as
             // end minus start, so a range that maps to a single index has a size of 0.
             return new CellRange5(startRow, startColumn, endRow - startRow, endColumn - startColumn);
@@ -579,8 +579,8 @@ namespace GrapeCity.Documents.Excel{
             return new CellRange5(startRow, startColumn, endRow - startRow, endColumn - startColumn);
         }
         public CalcOperand GetCellsInRange(int row, int column, int rowCount, int columnCount) {
-            IList<IndexSpan> columnSpans=this.Columns.aw(column, columnCount, true).ToList<IndexSpan>();
-            IList<IndexSpan> rowSpans=this.Rows.aw(row, rowCount, true).ToList<IndexSpan>();
+            IList<IndexSpan> columnSpans=this.Columns.GetSpans(column, columnCount, true).ToList<IndexSpan>();
+            IList<IndexSpan> rowSpans=this.Rows.GetSpans(row, rowCount, true).ToList<IndexSpan>();
             CalcOperand ranges=new CalcOperand();
             for (int i=0; i < rowSpans.Count; i++) {
                 for (int j=0; j < columnSpans.Count; j++) {

@@ -217,14 +217,14 @@ namespace GrapeCity.Documents.Excel
       // Column widths use the screen sizes but row heights use the PDF sizes, and only the heights
       // pass through PixelsToPoints.
       Worksheet2 worksheet = (Worksheet2) ((WorksheetImpl) range.Worksheet).SheetDataAccess;
-      AnchorCollection<double> columns = worksheet.Columns.an(RenderTarget.Screen);
-      AnchorCollection<double> rows = worksheet.Rows.an(RenderTarget.Pdf);
+      AnchorCollection<double> columns = worksheet.Columns.GetSizes(RenderTarget.Screen);
+      AnchorCollection<double> rows = worksheet.Rows.GetSizes(RenderTarget.Pdf);
       // The end positions are mapped from one past the range, less one, to get the last position
       // inside it.
-      int num1 = worksheet.Columns.au(range.Column);
-      int num2 = worksheet.Columns.au(range.Column + range.ColumnCount) - 1;
-      int num3 = worksheet.Rows.au(range.Row);
-      int num4 = worksheet.Rows.au(range.Row + range.RowCount) - 1;
+      int num1 = worksheet.Columns.GetHeightOffset(range.Column);
+      int num2 = worksheet.Columns.GetHeightOffset(range.Column + range.ColumnCount) - 1;
+      int num3 = worksheet.Rows.GetHeightOffset(range.Row);
+      int num4 = worksheet.Rows.GetHeightOffset(range.Row + range.RowCount) - 1;
       // Everything before the first position gives the offset; with first 0 the last index is -1
       // and the sum is 0.
       double num5 = CellInfo.SumSizes(columns, 0, num1 - 1);
@@ -242,12 +242,12 @@ namespace GrapeCity.Documents.Excel
     public static System.Drawing.RectangleF GetAccurateRangeBoundary(IRange range)
     {
       Worksheet2 worksheet = (Worksheet2) ((WorksheetImpl) range.Worksheet).SheetDataAccess;
-      AnchorCollection<double> columns = worksheet.Columns.an(RenderTarget.Screen);
-      AnchorCollection<double> rows = worksheet.Rows.an(RenderTarget.Pdf);
-      int num1 = worksheet.Columns.au(range.Column);
-      int num2 = worksheet.Columns.au(range.Column + range.ColumnCount) - 1;
-      int num3 = worksheet.Rows.au(range.Row);
-      int num4 = worksheet.Rows.au(range.Row + range.RowCount) - 1;
+      AnchorCollection<double> columns = worksheet.Columns.GetSizes(RenderTarget.Screen);
+      AnchorCollection<double> rows = worksheet.Rows.GetSizes(RenderTarget.Pdf);
+      int num1 = worksheet.Columns.GetHeightOffset(range.Column);
+      int num2 = worksheet.Columns.GetHeightOffset(range.Column + range.ColumnCount) - 1;
+      int num3 = worksheet.Rows.GetHeightOffset(range.Row);
+      int num4 = worksheet.Rows.GetHeightOffset(range.Row + range.RowCount) - 1;
       double num5 = CellInfo.SumSizes(columns, 0, num1 - 1);
       double size1 = CellInfo.SumSizes(columns, num1, num2);
       double y = FontMetrics.PixelsToPoints(CellInfo.SumSizes(rows, 0, num3 - 1));

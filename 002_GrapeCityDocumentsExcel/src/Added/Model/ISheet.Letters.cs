@@ -56,6 +56,9 @@ namespace GrapeCity.Documents.Excel
 
         double GetHeightPixels(int index, bool includeHidden = true);
 
+        /// <summary>The number of visible rows (columns) before index (its place among the visible ones).</summary>
+        int GetHeightOffset(int index);
+
         double GetRowHeightPoints(int index, bool includeHidden = true);
 
         double GetRowHeightFor(RenderTarget target, int index, bool includeHidden = true);
