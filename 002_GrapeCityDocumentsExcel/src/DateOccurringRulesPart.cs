@@ -16,7 +16,7 @@ internal class DateOccurringRulesPart : ExportPart
 	/// Collects only DateOccurringRule entries whose Period is 10 or above. Other rule kinds and
 	/// null entries are skipped.
 	/// </summary>
-	public override void WriteRules(JsonWriterBase writer)
+	public override void WriteElement(JsonWriterBase writer)
 	{
 		List<DateOccurringRule> list = new List<DateOccurringRule>();
 		if (_worksheet.PivotTables.Rules != null && _worksheet.PivotTables.Rules.Count > 0)

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
 			this.builder = builder;
 			this.f.Add(new aew(builder));
 			this.f.Add(new SheetDataSetReader(builder, this.sheetRanges));
-			this.a("externalBook", 2);
+			this.b = "externalBook"; this.c = 2;
 		}
 
 		public override void Complete()

@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
 
 		public FilterExtLstReader()
 		{
-			this.a("extLst", 6);
+			this.b = "extLst"; this.c = 6;
 		}
 
 		public override void ReadItems(JsonReader2 reader)

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
 	{
 		public PivotDataFieldsReader(LoadOptions options)
 		{
-			this.a("dataFields", 2);
+			this.b = "dataFields"; this.c = 2;
 			this.f.Add(new afo(options));
 		}
 	}

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
 
 		public PivotFieldFormatsReader()
 		{
-			this.a("format", 6);
+			this.b = "format"; this.c = 6;
 		}
 
 		public override void ReadExtensions(JsonReader2 reader)

@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
 		public PivotFieldItemsReader(LoadOptions options)
 		{
 			this.a = options;
-			this.a("items", 6);
+			this.b = "items"; this.c = 6;
 		}
 
 		public override void ReadItems(JsonReader2 reader)

@@ -25,10 +25,10 @@ namespace GrapeCity.Documents.Excel
 			this.f.Add(this.itemsReader);
 			this.f.Add(this.extLstReader);
 			this.f.Add(this.formatsReader);
-			this.a("pivotField", 4);
+			this.b = "pivotField"; this.c = 4;
 		}
 
-		public override void Initialize()
+		public override void Reset()
 		{
 			// The field's index is the count of fields added so far, so fields must be added in
 			// document order.
@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
 			this.itemsReader.Field = this.field;
 			this.extLstReader.Field = this.field;
 			this.formatsReader.Field = this.field;
-			base.Initialize();
+			base.Reset();
 		}
 
 		public override void ReadAttribute(JsonReader2 reader)

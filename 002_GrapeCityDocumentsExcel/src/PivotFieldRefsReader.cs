@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				elementName = "colFields";
 			}
-			this.a(elementName, 2);
+			this.b = elementName; this.c = 2;
 		}
 
 		public override void ReadExtensions(JsonReader2 reader)

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
 	{
 		public PivotFieldsReader(LoadOptions options)
 		{
-			this.a("pivotFields", 2);
+			this.b = "pivotFields"; this.c = 2;
 			this.f.Add(new PivotFieldReader(options));
 		}
 	}

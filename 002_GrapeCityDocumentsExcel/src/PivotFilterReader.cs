@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel
 		public PivotFilterReader()
 		{
 			this.extLstReader = new FilterExtLstReader();
-			this.a("filter", 4);
+			this.b = "filter"; this.c = 4;
 			this.ResetFilter();
 		}
 

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
 	{
 		public PivotFiltersReader()
 		{
-			this.a("filters", 2);
+			this.b = "filters"; this.c = 2;
 			this.f.Add(new PivotFilterReader());
 		}
 	}

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
 	{
 		public PivotLocationReader()
 		{
-			this.a("location", 2);
+			this.b = "location"; this.c = 2;
 		}
 
 		public override void ReadAttribute(JsonReader2 reader)

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				elementName = "colItems";
 			}
-			this.a(elementName, 2);
+			this.b = elementName; this.c = 2;
 		}
 
 		public override void ReadExtensions(JsonReader2 reader)

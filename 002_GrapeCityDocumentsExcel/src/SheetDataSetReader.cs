@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			this.builder = builder;
 			this.sheetRanges = sheetRanges;
-			this.a("sheetDataSet", 4);
+			this.b = "sheetDataSet"; this.c = 4;
 		}
 
 		public override void ReadArray(JsonReader2 reader)

@@ -16,7 +16,7 @@ internal class SparklineRulesPart : ExportPart
 	/// Writes every SparklineOptions rule in rule order. When there are none, the property is left
 	/// out.
 	/// </summary>
-	public override void WriteRules(JsonWriterBase writer)
+	public override void WriteElement(JsonWriterBase writer)
 	{
 		List<SparklineOptions> list = new List<SparklineOptions>();
 		if (_worksheet.PivotTables.Rules != null && _worksheet.PivotTables.Rules.Count > 0)

@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel.Writer
         }
 
 
-        public override void WriteMetadata(JsonWriterBase writer)
+        public override void WriteElement(JsonWriterBase writer)
         {
             ValueTable table = this.imageCache.GetDrawingSettings();
             // A missing table or missing records gives a count of zero, and the metadata array is
@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel.Writer
         {
             this.imageCache = context.Defaults;
         }
-        public override void WriteStructures(JsonWriterBase writer)
+        public override void WriteElement(JsonWriterBase writer)
         {
             ValueTable table = this.imageCache.GetDrawingSettings();
 
@@ -217,7 +217,7 @@ namespace GrapeCity.Documents.Excel.Writer
         {
             this.imageCache = context.Defaults;
         }
-        public override void WriteValues(JsonWriterBase writer)
+        public override void WriteElement(JsonWriterBase writer)
         {
             ValueTable table = this.imageCache.GetDrawingSettings();
             // count is always equal to the number of values written below.
@@ -325,7 +325,7 @@ namespace GrapeCity.Documents.Excel.Writer
             this.imageCache = context.Defaults;
         }
 
-        public override void WriteRels(JsonWriterBase writer)
+        public override void WriteElement(JsonWriterBase writer)
         {
             writer.WritePropertyName2("rels");
             writer.BeginArray();
@@ -361,7 +361,7 @@ namespace GrapeCity.Documents.Excel.Writer
             this.imageCache = context.Defaults;
         }
 
-        public override void WriteWebImages(JsonWriterBase writer)
+        public override void WriteElement(JsonWriterBase writer)
         {
             writer.WritePropertyName2("webImages");
             writer.BeginArray();

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// A writer of one element of a workbook part kept as JSON, or of a part of its own. An element
     /// is written as an object: its name as "n_" (none for a nameless element), its attributes
     /// (<see cref="WriteAttributes"/>) and other entries (<see cref="WriteElement"/>), its children
-    /// in "c_" (what <see cref="WriteContent(JsonWriterBase)"/> writes, then each of
+    /// in "c_" (<see cref="WriteContent(JsonWriterBase)"/>: by default each of
     /// <see cref="Serializers"/>) and its relationships (<see cref="WriteRelationships"/>). A
     /// part that is a stream of its own (media, attachments, parts written by another writer)
     /// overrides <see cref="WriteTo"/> or <see cref="WriteContent(Stream)"/>, and gives its JSON
@@ -89,10 +89,23 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Writes the element's own children into its "c_" array.
+        /// Writes the element's children: by default the "c_" array of <see cref="Serializers"/>
+        /// (left out when there are none); a part whose children are its own writes its "c_"
+        /// itself.
         /// </summary>
         public virtual void WriteContent(JsonWriterBase writer)
         {
+            if (serializers.Count == 0)
+            {
+                return;
+            }
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (ExportPart child in serializers)
+            {
+                child.Write(writer);
+            }
+            writer.EndArray();
         }
 
         public virtual void WriteRelationships(JsonWriterBase writer)
@@ -138,6 +151,16 @@ namespace GrapeCity.Documents.Excel
         public void Write(JsonWriterBase writer)
         {
             Initialize();
+            WriteBody(writer);
+        }
+
+        /// <summary>
+        /// Writes the element whole: by default the object of its name, attributes, entries,
+        /// children and relationships; a part whose element is a value of another form (an array
+        /// of its items, a pivot area) writes that instead.
+        /// </summary>
+        public virtual void WriteBody(JsonWriterBase writer)
+        {
             writer.BeginObject();
             if (!string.IsNullOrEmpty(name))
             {
@@ -145,27 +168,9 @@ namespace GrapeCity.Documents.Excel
             }
             WriteAttributes(writer);
             WriteElement(writer);
-            if (serializers.Count > 0 || WritesContent())
-            {
-                writer.WritePropertyName2(XmlNames.ColorPrefix);
-                writer.BeginArray();
-                WriteContent(writer);
-                foreach (ExportPart child in serializers)
-                {
-                    child.Write(writer);
-                }
-                writer.EndArray();
-            }
+            WriteContent(writer);
             WriteRelationships(writer);
             writer.EndObject();
-        }
-
-        /// <summary>
-        /// Whether the part's type writes children of its own (overrides WriteContent for JSON).
-        /// </summary>
-        private bool WritesContent()
-        {
-            return GetType().GetMethod(nameof(WriteContent), new[] { typeof(JsonWriterBase) }).DeclaringType != typeof(ExportPart);
         }
     }
 }
