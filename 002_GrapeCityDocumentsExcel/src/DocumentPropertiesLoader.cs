@@ -351,11 +351,11 @@ namespace GrapeCity.Documents.Excel
                                     bipn = "ContentType";
                                     break;
                                 case "contentStatus":
-                                    book.DocumentContentStatus = reader.ReadElementContentAsString();
+                                    book.DocumentStatus = reader.ReadElementContentAsString();
                                     bipn = "ContentStatus";
                                     break;
                                 case "language":
-                                    book.DocumentLanguage = reader.ReadElementContentAsString();
+                                    book.LanguageName = reader.ReadElementContentAsString();
                                     bipn = "Language";
                                     break;
                                 case "version":

@@ -213,14 +213,14 @@ namespace GrapeCity.Documents.Excel
                     if (!string.IsNullOrEmpty(document.AppName))
                         coreWriter.WriteElementString("cp", "contentType", null, document.AppName);
 
-                    if (!string.IsNullOrEmpty(document.xr))
-                        coreWriter.WriteElementString("cp", "contentStatus", null, document.xr);
+                    if (!string.IsNullOrEmpty(document.DocumentStatus))
+                        coreWriter.WriteElementString("cp", "contentStatus", null, document.DocumentStatus);
 
-                    if (!string.IsNullOrEmpty(document.xs))
-                        coreWriter.WriteElementString(DublinCorePrefix, "language", null, document.xs);
+                    if (!string.IsNullOrEmpty(document.LanguageName))
+                        coreWriter.WriteElementString(DublinCorePrefix, "language", null, document.LanguageName);
 
-                    if (!string.IsNullOrEmpty(document.xt))
-                        coreWriter.WriteElementString("cp", "version", null, document.xt);
+                    if (!string.IsNullOrEmpty(document.DocumentVersion))
+                        coreWriter.WriteElementString("cp", "version", null, document.DocumentVersion);
 
                     coreWriter.WriteEndDocument();
                 }

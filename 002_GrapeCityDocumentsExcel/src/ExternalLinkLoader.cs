@@ -124,7 +124,7 @@ namespace GrapeCity.Documents.Excel
                                 if (!sheetAddresses.TryAdd(sheetAddress))
                                 {
                                     throw new FormatException(
-                                        string.Format(System.Globalization.CultureInfo.InvariantCulture, Resources.LocalizedMessages.DuplicateItemText, "external worksheet", sheetAddress, link));
+                                        string.Format(System.Globalization.CultureInfo.InvariantCulture, Resources.LocalizedMessages.ExceptionInvalidArgumentDuplicate, "external worksheet", sheetAddress, link));
                                 }
                             }
                         }
@@ -251,10 +251,10 @@ namespace GrapeCity.Documents.Excel
                             if (id == target)
                             {
                                 ebook.FileName = PathHelper.GetFileName(relTarget);
-                                ebook.DirectoryPath = PathHelper.GetDirectory(relTarget);
+                                ebook.DirectoryName = PathHelper.GetDirectory(relTarget);
                                 if (type == "http://schemas.microsoft.com/office/2006/relationships/xlExternalLinkPath/xlPathMissing")
                                 {
-                                    ebook.IsPathMissing = true;
+                                    ebook.Flag = true;
                                 }
                                 // Long-path relationships after the match are not read.
                                 break;
@@ -267,11 +267,11 @@ namespace GrapeCity.Documents.Excel
             // replaces the folder and file name.
             if (xlStarTarget.Count > 0)//这算是微软的bug。xlstart里独占的工作簿，其链接指向指向的文件名会变成随机，且没有给后缀名。而外部连接里会指明真正的文件名。
             {
-                var xlstartfilename = PathHelper.GetFileName(ebook.DirectoryPath);
+                var xlstartfilename = PathHelper.GetFileName(ebook.DirectoryName);
                 if (xlStarTarget.ContainsKey(xlstartfilename))
                 {
                     var realxlsxtarget = xlStarTarget[xlstartfilename];
-                    ebook.DirectoryPath = PathHelper.GetDirectory(realxlsxtarget);
+                    ebook.DirectoryName = PathHelper.GetDirectory(realxlsxtarget);
                     ebook.FileName = PathHelper.GetFileName(realxlsxtarget);
                 }
             }
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Excel
         {
             // Applies each name at book scope when its index is negative, else to that sheet; a
             // name with no matching sheet is dropped.
-            ebook.DefinedNames = definedName;
+            ebook.NameKeys = definedName;
 
 
             foreach (var item in definedName)

@@ -571,7 +571,7 @@ namespace GrapeCity.Documents.Excel
                     else if (r.LocalName == "srgbClr")
                     {
                         // If a color element holds both forms, the one that appears later wins.
-                        ret = ColorValue.FromArgb(ColorParser.Parse(r.GetAttribute("val")));
+                        ret = ColorValue.FromArgb(unchecked((int)0xFF000000) | ObjectConverter.ParseHex(r.GetAttribute("val")));
                     }
                 }
             }
