@@ -102,8 +102,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         /// <summary>"format"</summary>
         public string ax;
 
-        /// <summary>"boxSize"</summary>
-        public CellStyleExtension ay;
+        /// <summary>"boxSize": a size in pixels or "auto".</summary>
+        public BoxSizeInfo ay;
 
         /// <summary>"direction"</summary>
         public int? az;

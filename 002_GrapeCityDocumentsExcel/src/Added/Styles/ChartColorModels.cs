@@ -47,6 +47,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public OoThemeColorKind Value { get => bf; set => bf = value; }
 
+        /// <summary>The scheme colour (bf) as the chart colour style names it.</summary>
+        public OoThemeColorKind ThemeColor { get => bf; set => bf = value; }
+
+        /// <summary>a:lumMod as the chart colour style names it.</summary>
+        public List<ColorModifierModel> LumMods { get => @as; set => @as = value; }
+
+        /// <summary>a:lumOff as the chart colour style names it.</summary>
+        public List<ColorModifierModel> LumOffs { get => at; set => at = value; }
+
         /// <summary>a:lumMod (also LuminanceModulations).</summary>
         public List<ColorModifierModel> LumMod { get => @as; set => @as = value; }
 

@@ -23,12 +23,4 @@ namespace GrapeCity.Documents.Excel.Core.Style
     internal sealed class CellStyle
     {
     }
-
-    /// <summary>
-    /// One element of a named table style as INamedStyles.FindStyles lists them by style index or
-    /// name. No member of it is read or written by the code (nothing implements FindStyles).
-    /// </summary>
-    internal sealed class StyleElement
-    {
-    }
 }

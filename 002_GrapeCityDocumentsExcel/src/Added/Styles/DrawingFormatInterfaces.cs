@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>The colour stops of a gradient fill or line.</summary>
-    public interface IGradientStops
+    public interface IGradientStops : System.Collections.Generic.IEnumerable<IGradientStop>
     {
         int Count { get; }
 
@@ -55,6 +55,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         IGradientStops GradientStops { get; }
 
         double Transparency { get; set; }
+
+        /// <summary>Whether the fill is drawn.</summary>
+        bool Visible { get; }
 
         /// <summary>Makes the fill a solid fill of its colour.</summary>
         void Solid();

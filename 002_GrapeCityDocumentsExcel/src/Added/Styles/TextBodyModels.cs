@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
     /// The cached numbers of a chart data reference (c:numCache): their format code (e), the
-    /// declared point count (f, c:ptCount) and the points (g, c:pt) by their own indexes.
+    /// declared point count (f, c:ptCount), the points (g, c:pt) by their own indexes and the extension list (h).
     /// </summary>
     internal class NumberCache
     {
@@ -180,6 +180,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public UnsignedIntValue f;
 
         public System.Collections.Generic.List<CachedValue> g = new System.Collections.Generic.List<CachedValue>();
+
+        /// <summary>extLst (the chart part writes it back).</summary>
+        public ExtensionListWithFlag h;
     }
 
     /// <summary>One cached point of a chart data reference (c:pt): its index (e, idx), its format code (f) and its value text (d, c:v).</summary>
@@ -200,6 +203,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public NumberCache g;
 
         public ExtensionListWithFlag h;
+
+        /// <summary>Whether the formula refers to a reference that no longer stands (#REF!); the writer keeps the flag with the reference.</summary>
+        public bool f;
     }
 
     /// <summary>Numbers of a chart series (c:numRef / c:numLit): the reference (c) and its cache (d).</summary>

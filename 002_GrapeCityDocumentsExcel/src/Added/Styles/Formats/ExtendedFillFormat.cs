@@ -68,6 +68,19 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.stops.Clear();
         }
+
+        public IEnumerator<IGradientStop> GetEnumerator()
+        {
+            foreach (GradientStop stop in this.stops)
+            {
+                yield return stop;
+            }
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumerator();
+        }
     }
 
     /// <summary>
