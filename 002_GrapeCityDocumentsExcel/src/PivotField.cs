@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
 
 		private int fieldIndex;
 
-		private List<PivotFieldItem> selectedItems;
+		private List<FilterItem> selectedItems;
 
 		private SubtotalType subtotals;
 
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel
 
 		public string Caption;
 
-		public List<PivotFieldItem> Items;
+		public List<FilterItem> Items;
 
 		public RuleOptions Filter;
 
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public bool IsCacheHidden => table.PivotCache.bk[fieldIndex].IsActive;
+		public bool IsCacheHidden => table.cache.bk[fieldIndex].IsActive;
 
 		public bool HasAverageSubtotal
 		{
@@ -384,7 +384,7 @@ namespace GrapeCity.Documents.Excel
 				if (isIncluded != value)
 				{
 					isIncluded = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -400,7 +400,7 @@ namespace GrapeCity.Documents.Excel
 				if (ShowAllRows != value)
 				{
 					ShowAllRows = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -416,7 +416,7 @@ namespace GrapeCity.Documents.Excel
 				if (IncludesEmptyItems != value)
 				{
 					IncludesEmptyItems = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -432,7 +432,7 @@ namespace GrapeCity.Documents.Excel
 				if (IsTabular != value)
 				{
 					IsTabular = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -448,7 +448,7 @@ namespace GrapeCity.Documents.Excel
 				if (isCompact != value)
 				{
 					isCompact = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -464,7 +464,7 @@ namespace GrapeCity.Documents.Excel
 				if (IsVisible != value)
 				{
 					IsVisible = value;
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
@@ -493,9 +493,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				// Guarded against an index past the cache field list. The FieldIndex setter has no
 				// such guard.
-				if (sourceName == null && fieldIndex < table.PivotCache.bk.Count)
+				if (sourceName == null && fieldIndex < table.cache.bk.Count)
 				{
-					sourceName = table.PivotCache.bk[fieldIndex].Text;
+					sourceName = table.cache.bk[fieldIndex].Text;
 				}
 				return sourceName;
 			}
@@ -540,7 +540,7 @@ namespace GrapeCity.Documents.Excel
 
 		public PivotTableModel Table => table;
 
-		public List<PivotFieldItem> SelectedItems
+		public List<FilterItem> SelectedItems
 		{
 			get
 			{
@@ -565,7 +565,7 @@ namespace GrapeCity.Documents.Excel
 					fieldIndex = value;
 					// Changing the index replaces the source name and drops any display name set
 					// earlier.
-					sourceName = table.PivotCache.bk[value].Text;
+					sourceName = table.cache.bk[value].Text;
 					displayName = null;
 				}
 			}
@@ -618,9 +618,9 @@ namespace GrapeCity.Documents.Excel
 						// A layout refresh is requested only when more than one field shares this
 						// field's row or column axis.
 						RebuildItems();
-						if (axis == AxisType2.AxisRow && table.RowAxisItems.Count > 1 || axis == AxisType2.AxisCol && table.ColumnAxisItems.Count > 1)
+						if (axis == AxisType2.AxisRow && table.rowAxis.Count > 1 || axis == AxisType2.AxisCol && table.colAxis.Count > 1)
 						{
-							table.RequestRefresh();
+							table.Refresh();
 						}
 					}
 				}
@@ -637,7 +637,7 @@ namespace GrapeCity.Documents.Excel
 					// The loop does not stop at a match, so the last DataFields entry with this
 					// field index wins. The setter below uses the same rule but silently does
 					// nothing when no entry exists.
-					foreach (DataFieldModel candidate in table.DataFields)
+					foreach (DataFieldModel candidate in table.dataFields)
 					{
 						if (candidate.h == fieldIndex)
 						{
@@ -657,7 +657,7 @@ namespace GrapeCity.Documents.Excel
 				if (IsDataField && axis == AxisType2.AxisValues)
 				{
 					DataFieldModel dataField = null;
-					foreach (DataFieldModel candidate in table.DataFields)
+					foreach (DataFieldModel candidate in table.dataFields)
 					{
 						if (candidate.h == fieldIndex)
 						{
@@ -684,7 +684,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					throw new NotSupportedException(ResourceStrings.ExceptionPivotPageOnly);
 				}
-				foreach (SortKeyInfo pageField in table.PageFields)
+				foreach (SortKeyInfo pageField in table.pageFields)
 				{
 					if (pageField.First == fieldIndex)
 					{
@@ -706,7 +706,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				NeedsRebuild = false;
 				SortKeyInfo pageField = null;
-				foreach (SortKeyInfo candidate in table.PageFields)
+				foreach (SortKeyInfo candidate in table.pageFields)
 				{
 					if (candidate.First == fieldIndex)
 					{
@@ -720,36 +720,36 @@ namespace GrapeCity.Documents.Excel
 					{
 						pageField.Third = -1;
 					}
-					List<PivotFieldItem> selected = new List<PivotFieldItem>();
+					List<FilterItem> selected = new List<FilterItem>();
 					// Works on a snapshot of SelectedItems, so the loop is unaffected if the
 					// writes change that list.
 					selected.AddRange(SelectedItems);
-					foreach (PivotFieldItem item in selected)
+					foreach (FilterItem item in selected)
 					{
 						// As everywhere in this class, t is written between h = true and h =
 						// false.
-						item.h = true;
-						item.t = false;
-						item.h = false;
+						item.IsLoading = true;
+						item.Hidden = false;
+						item.IsLoading = false;
 					}
 					if (selected.Count > 0)
 					{
-						Table.RequestRefresh();
+						Table.Refresh();
 					}
 				}
 				else if (pageField != null && pageField.Third != value)
 				{
 					pageField.Third = value;
-					foreach (PivotFieldItem item in Items)
+					foreach (FilterItem item in Items)
 					{
-						if (item.o == AggregateType.Index)
+						if (item.ItemType == PivotSummaryFunction.Index)
 						{
-							item.h = true;
-							item.t = true;
-							item.h = false;
+							item.IsLoading = true;
+							item.Hidden = true;
+							item.IsLoading = false;
 						}
 					}
-					Items[value].t = false;
+					Items[value].Hidden = false;
 				}
 			}
 		}
@@ -765,9 +765,9 @@ namespace GrapeCity.Documents.Excel
 				switch (current)
 				{
 				case AxisType2.AxisPage:
-					for (int i = 0; i < Table.PageFields.Count; i++)
+					for (int i = 0; i < Table.pageFields.Count; i++)
 					{
-						SortKeyInfo pageField = Table.PageFields[i];
+						SortKeyInfo pageField = Table.pageFields[i];
 						if (FieldIndex == pageField.First)
 						{
 							position = i;
@@ -776,17 +776,17 @@ namespace GrapeCity.Documents.Excel
 					}
 					break;
 				case AxisType2.AxisRow:
-					position = Table.RowAxisItems.IndexOf(FieldIndex);
+					position = Table.rowAxis.IndexOf(FieldIndex);
 					break;
 				case AxisType2.AxisCol:
-					position = Table.ColumnAxisItems.IndexOf(FieldIndex);
+					position = Table.colAxis.IndexOf(FieldIndex);
 					break;
 				case AxisType2.AxisValues:
 					if (IsDataField)
 					{
-						for (int j = 0; j < Table.DataFields.Count; j++)
+						for (int j = 0; j < Table.dataFields.Count; j++)
 						{
-							DataFieldModel dataField = Table.DataFields[j];
+							DataFieldModel dataField = Table.dataFields[j];
 							if (FieldIndex == dataField.h)
 							{
 								position = j;
@@ -809,12 +809,12 @@ namespace GrapeCity.Documents.Excel
 					// IndexOutOfRangeException is thrown. After RemoveAt the list is one shorter,
 					// so a target equal to the new count appends. For example, in three entries,
 					// moving 0 to 2 removes it and then Adds it last.
-					if (value >= 0 && value < Table.PageFields.Count)
+					if (value >= 0 && value < Table.pageFields.Count)
 					{
 						int currentPage = 0;
-						for (int i = 0; i < Table.PageFields.Count; i++)
+						for (int i = 0; i < Table.pageFields.Count; i++)
 						{
-							SortKeyInfo pageField = Table.PageFields[i];
+							SortKeyInfo pageField = Table.pageFields[i];
 							if (FieldIndex == pageField.First)
 							{
 								currentPage = i;
@@ -824,15 +824,15 @@ namespace GrapeCity.Documents.Excel
 						if (currentPage != target)
 						{
 							changed = true;
-							SortKeyInfo movedPage = Table.PageFields[currentPage];
-							Table.PageFields.RemoveAt(currentPage);
-							if (target < Table.PageFields.Count)
+							SortKeyInfo movedPage = Table.pageFields[currentPage];
+							Table.pageFields.RemoveAt(currentPage);
+							if (target < Table.pageFields.Count)
 							{
-								Table.PageFields.Insert(target, movedPage);
+								Table.pageFields.Insert(target, movedPage);
 							}
 							else
 							{
-								Table.PageFields.Add(movedPage);
+								Table.pageFields.Add(movedPage);
 							}
 						}
 					}
@@ -842,21 +842,21 @@ namespace GrapeCity.Documents.Excel
 					}
 					break;
 				case AxisType2.AxisRow:
-					if (value >= 0 && value < Table.RowAxisItems.Count)
+					if (value >= 0 && value < Table.rowAxis.Count)
 					{
-						int currentRow = Table.RowAxisItems.IndexOf(FieldIndex);
+						int currentRow = Table.rowAxis.IndexOf(FieldIndex);
 						if (currentRow != target)
 						{
 							changed = true;
-							int movedRow = Table.RowAxisItems[currentRow];
-							Table.RowAxisItems.RemoveAt(currentRow);
-							if (target < Table.RowAxisItems.Count)
+							int movedRow = Table.rowAxis[currentRow];
+							Table.rowAxis.RemoveAt(currentRow);
+							if (target < Table.rowAxis.Count)
 							{
-								Table.RowAxisItems.Insert(target, movedRow);
+								Table.rowAxis.Insert(target, movedRow);
 							}
 							else
 							{
-								Table.RowAxisItems.Add(movedRow);
+								Table.rowAxis.Add(movedRow);
 							}
 						}
 					}
@@ -866,21 +866,21 @@ namespace GrapeCity.Documents.Excel
 					}
 					break;
 				case AxisType2.AxisCol:
-					if (value >= 0 && value < Table.ColumnAxisItems.Count)
+					if (value >= 0 && value < Table.colAxis.Count)
 					{
-						int currentColumn = Table.ColumnAxisItems.IndexOf(FieldIndex);
+						int currentColumn = Table.colAxis.IndexOf(FieldIndex);
 						if (currentColumn != target)
 						{
 							changed = true;
-							int movedColumn = Table.ColumnAxisItems[currentColumn];
-							Table.ColumnAxisItems.RemoveAt(currentColumn);
-							if (target < Table.ColumnAxisItems.Count)
+							int movedColumn = Table.colAxis[currentColumn];
+							Table.colAxis.RemoveAt(currentColumn);
+							if (target < Table.colAxis.Count)
 							{
-								Table.ColumnAxisItems.Insert(target, movedColumn);
+								Table.colAxis.Insert(target, movedColumn);
 							}
 							else
 							{
-								Table.ColumnAxisItems.Add(movedColumn);
+								Table.colAxis.Add(movedColumn);
 							}
 						}
 					}
@@ -892,12 +892,12 @@ namespace GrapeCity.Documents.Excel
 				case AxisType2.AxisValues:
 					if (IsDataField)
 					{
-						if (value >= 0 && value < Table.DataFields.Count)
+						if (value >= 0 && value < Table.dataFields.Count)
 						{
 							int currentData = 0;
-							for (int j = 0; j < Table.DataFields.Count; j++)
+							for (int j = 0; j < Table.dataFields.Count; j++)
 							{
-								DataFieldModel dataField = Table.DataFields[j];
+								DataFieldModel dataField = Table.dataFields[j];
 								if (FieldIndex == dataField.h)
 								{
 									currentData = j;
@@ -907,15 +907,15 @@ namespace GrapeCity.Documents.Excel
 							if (currentData != target)
 							{
 								changed = true;
-								DataFieldModel movedData = Table.DataFields[currentData];
-								Table.DataFields.RemoveAt(currentData);
-								if (target < Table.DataFields.Count)
+								DataFieldModel movedData = Table.dataFields[currentData];
+								Table.dataFields.RemoveAt(currentData);
+								if (target < Table.dataFields.Count)
 								{
-									Table.DataFields.Insert(target, movedData);
+									Table.dataFields.Insert(target, movedData);
 								}
 								else
 								{
-									Table.DataFields.Add(movedData);
+									Table.dataFields.Add(movedData);
 								}
 							}
 						}
@@ -929,14 +929,14 @@ namespace GrapeCity.Documents.Excel
 				if (changed)
 				{
 					// One refresh is requested, and only when an entry actually moved.
-					Table.RequestRefresh();
+					Table.Refresh();
 				}
 			}
 		}
 
 		public PivotField(PivotTableModel owner, int index)
 		{
-			selectedItems = new List<PivotFieldItem>();
+			selectedItems = new List<FilterItem>();
 			subtotals = SubtotalType.Automatic;
 			LastSortIndex = -1;
 			isCompact = true;
@@ -953,17 +953,17 @@ namespace GrapeCity.Documents.Excel
 			LayoutMode = PivotSortMode.Manual;
 			isIncluded = true;
 			ShowTotals = true;
-			Items = new List<PivotFieldItem>();
+			Items = new List<FilterItem>();
 			table = owner;
 			fieldIndex = index;
-			if (table.PivotCache != null)
+			if (table.cache != null)
 			{
-				sourceName = table.PivotCache.bk[index].Text;
+				sourceName = table.cache.bk[index].Text;
 				// A positive Priority on the cache field becomes the initial number format.
 				// Otherwise the format stays -1.
-				if (table.PivotCache.bk[index].Priority > 0)
+				if (table.cache.bk[index].Priority > 0)
 				{
-					NumberFormatId = table.PivotCache.bk[index].Priority;
+					NumberFormatId = table.cache.bk[index].Priority;
 				}
 				// IsVisible is still false here, so this setter changes nothing and requests no
 				// refresh.
@@ -1030,7 +1030,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void ShowGroupedFields()
 		{
-			CalcOperandSet cacheField = table.PivotCache.bk[fieldIndex];
+			CalcOperandSet cacheField = table.cache.bk[fieldIndex];
 			if (cacheField.Range != null)
 			{
 				List<int> indexes = new List<int>();
@@ -1040,7 +1040,7 @@ namespace GrapeCity.Documents.Excel
 				// points back at this field.
 				for (int i = baseIndex - 1; i >= 0; i--)
 				{
-					CalcOperandSet other = table.PivotCache.bk[i];
+					CalcOperandSet other = table.cache.bk[i];
 					if (!other.IsActive && other.Range != null && other.Range.ColumnOffset == fieldIndex)
 					{
 						indexes.Add(i);
@@ -1049,7 +1049,7 @@ namespace GrapeCity.Documents.Excel
 				bool allHidden = true;
 				foreach (int index in indexes)
 				{
-					PivotField field = Table.Fields[index];
+					PivotField field = Table.fields[index];
 					if (!(field.IsCacheHidden ? false : field.Axis == AxisType2.Hidden))
 					{
 						allHidden = false;
@@ -1062,7 +1062,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				foreach (int index in indexes)
 				{
-					PivotField field = Table.Fields[index];
+					PivotField field = Table.fields[index];
 					// Writes the axis field directly, so these fields skip ValidateAxis and the
 					// Axis setter's side effects. Their items are rebuilt here instead, when
 					// empty.
@@ -1073,11 +1073,11 @@ namespace GrapeCity.Documents.Excel
 					}
 					if (axis == AxisType2.AxisRow)
 					{
-						Table.RowAxisItems.Add(field.FieldIndex);
+						Table.rowAxis.Add(field.FieldIndex);
 					}
 					else if (axis == AxisType2.AxisCol)
 					{
-						Table.ColumnAxisItems.Add(field.FieldIndex);
+						Table.colAxis.Add(field.FieldIndex);
 					}
 				}
 			}
@@ -1092,8 +1092,8 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RebuildItems()
 		{
-			CalcOperandSet cacheField = table.PivotCache.bk[fieldIndex];
-			List<PivotFieldItem> oldItems = new List<PivotFieldItem>();
+			CalcOperandSet cacheField = table.cache.bk[fieldIndex];
+			List<FilterItem> oldItems = new List<FilterItem>();
 			oldItems.AddRange(Items);
 			Items.Clear();
 			cacheField.IsDirty = true;
@@ -1135,7 +1135,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					entryIndex++;
 				}
-				CultureComparer collation = table.Sheet.Workbook.Culture.h;
+				CultureComparer collation = table.Host.Workbook.Culture.h;
 				Comparison<int> compare = delegate(int x, int y)
 				{
 					object left = cacheField.Entries[x].Value;
@@ -1162,13 +1162,13 @@ namespace GrapeCity.Documents.Excel
 				ordered.AddRange(missing);
 				foreach (int orderedIndex in ordered)
 				{
-					PivotFieldItem newItem = new PivotFieldItem(this)
+					FilterItem newItem = new FilterItem(this)
 					{
-						aa = orderedIndex
+						Index = orderedIndex
 					};
 					if (cacheField.Entries[orderedIndex].IsReference)
 					{
-						newItem.m = true;
+						newItem.k = true;
 					}
 					Items.Add(newItem);
 				}
@@ -1177,66 +1177,66 @@ namespace GrapeCity.Documents.Excel
 			{
 				for (int groupIndex = 0; groupIndex < cacheField.Range.Items.Count; groupIndex++)
 				{
-					PivotFieldItem groupItem = new PivotFieldItem(this);
-					groupItem.h = true;
-					groupItem.aa = groupIndex;
-					groupItem.u = !HidesGroupItems(cacheField);
-					groupItem.h = false;
+					FilterItem groupItem = new FilterItem(this);
+					groupItem.IsLoading = true;
+					groupItem.Index = groupIndex;
+					groupItem.ShowDetails = !HidesGroupItems(cacheField);
+					groupItem.IsLoading = false;
 					Items.Add(groupItem);
 				}
 			}
-			foreach (AggregateType kind in table.ToSubtotalFunctions(subtotals))
+			foreach (PivotSummaryFunction kind in table.ToSubtotalFunctions(subtotals))
 			{
-				PivotFieldItem subtotalItem = new PivotFieldItem(this)
+				FilterItem subtotalItem = new FilterItem(this)
 				{
-					o = kind
+					ItemType = kind
 				};
 				Items.Add(subtotalItem);
 			}
 			// Collected before SelectedItems and t are touched, so it reflects the state before
 			// this rebuild. Items with m set do not count.
 			bool hadHiddenItems = false;
-			foreach (PivotFieldItem oldItem in oldItems)
+			foreach (FilterItem oldItem in oldItems)
 			{
-				if (oldItem.o == AggregateType.Index && !oldItem.m && oldItem.t)
+				if (oldItem.ItemType == PivotSummaryFunction.Index && !oldItem.k && oldItem.Hidden)
 				{
 					hadHiddenItems = true;
 					break;
 				}
 			}
 			SelectedItems.Clear();
-			foreach (PivotFieldItem item in Items)
+			foreach (FilterItem item in Items)
 			{
-				if (item.o == AggregateType.Index && item.m)
+				if (item.ItemType == PivotSummaryFunction.Index && item.k)
 				{
-					item.h = true;
-					item.t = true;
-					item.h = false;
+					item.IsLoading = true;
+					item.Hidden = true;
+					item.IsLoading = false;
 				}
 			}
 			// Marks which new items found a match in the old list. Each old item claims at most
 			// the first unclaimed-looking match, because the loop breaks after one.
 			bool[] matched = new bool[Items.Count];
-			foreach (PivotFieldItem oldItem in oldItems)
+			foreach (FilterItem oldItem in oldItems)
 			{
-				if (oldItem.o != AggregateType.Index)
+				if (oldItem.ItemType != PivotSummaryFunction.Index)
 				{
 					continue;
 				}
 				for (int i = 0; i < Items.Count; i++)
 				{
-					PivotFieldItem item = Items[i];
-					if (item.o == AggregateType.Index && !item.m && IsSameItem(item, oldItem))
+					FilterItem item = Items[i];
+					if (item.ItemType == PivotSummaryFunction.Index && !item.k && IsSameItem(item, oldItem))
 					{
 						// Old items with m set still mark their match, but they do not copy t, u
 						// or v onto it.
-						if (!oldItem.m)
+						if (!oldItem.k)
 						{
-							item.h = true;
-							item.t = oldItem.t;
-							item.u = oldItem.u;
-							item.v = oldItem.v;
-							item.h = false;
+							item.IsLoading = true;
+							item.Hidden = oldItem.Hidden;
+							item.ShowDetails = oldItem.ShowDetails;
+							item.Name = oldItem.Name;
+							item.IsLoading = false;
 						}
 						matched[i] = true;
 						break;
@@ -1249,12 +1249,12 @@ namespace GrapeCity.Documents.Excel
 			{
 				for (int i = 0; i < Items.Count; i++)
 				{
-					PivotFieldItem item = Items[i];
-					if (item.o == AggregateType.Index && !item.m && !matched[i])
+					FilterItem item = Items[i];
+					if (item.ItemType == PivotSummaryFunction.Index && !item.k && !matched[i])
 					{
-						item.h = true;
-						item.t = true;
-						item.h = false;
+						item.IsLoading = true;
+						item.Hidden = true;
+						item.IsLoading = false;
 					}
 				}
 			}
@@ -1269,13 +1269,13 @@ namespace GrapeCity.Documents.Excel
 		/// Puts value items back into the order they had before the rebuild, keeping non-value
 		/// items after them. Fewer than two value items leaves nothing to order.
 		/// </summary>
-		private void RestoreItemOrder(List<PivotFieldItem> previousItems)
+		private void RestoreItemOrder(List<FilterItem> previousItems)
 		{
-			List<PivotFieldItem> valueItems = new List<PivotFieldItem>();
-			List<PivotFieldItem> otherItems = new List<PivotFieldItem>();
-			foreach (PivotFieldItem item in Items)
+			List<FilterItem> valueItems = new List<FilterItem>();
+			List<FilterItem> otherItems = new List<FilterItem>();
+			foreach (FilterItem item in Items)
 			{
-				if (item.o == AggregateType.Index)
+				if (item.ItemType == PivotSummaryFunction.Index)
 				{
 					valueItems.Add(item);
 				}
@@ -1288,10 +1288,10 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			List<PivotFieldItem> expected = new List<PivotFieldItem>();
-			foreach (PivotFieldItem item in previousItems)
+			List<FilterItem> expected = new List<FilterItem>();
+			foreach (FilterItem item in previousItems)
 			{
-				if (item.o == AggregateType.Index && !item.m)
+				if (item.ItemType == PivotSummaryFunction.Index && !item.k)
 				{
 					expected.Add(item);
 				}
@@ -1304,9 +1304,9 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (!isReordered)
 			{
-				List<PivotFieldItem> regular = new List<PivotFieldItem>();
-				List<PivotFieldItem> extra = new List<PivotFieldItem>();
-				foreach (PivotFieldItem item in valueItems)
+				List<FilterItem> regular = new List<FilterItem>();
+				List<FilterItem> extra = new List<FilterItem>();
+				foreach (FilterItem item in valueItems)
 				{
 					if (item.s)
 					{
@@ -1317,7 +1317,7 @@ namespace GrapeCity.Documents.Excel
 						regular.Add(item);
 					}
 				}
-				extra.Sort((PivotFieldItem x, PivotFieldItem y) => x.aa.CompareTo(y.aa));
+				extra.Sort((FilterItem x, FilterItem y) => x.Index.CompareTo(y.Index));
 				regular.AddRange(extra);
 				if (extra.Count > 0 && ContainsInOrder(expected, regular))
 				{
@@ -1327,13 +1327,13 @@ namespace GrapeCity.Documents.Excel
 			// Once set, isReordered makes every later rebuild reapply the previous order without
 			// the checks above. Only Reset clears it.
 			isReordered = true;
-			List<PivotFieldItem> reordered = new List<PivotFieldItem>();
-			List<PivotFieldItem> remaining = new List<PivotFieldItem>(valueItems);
+			List<FilterItem> reordered = new List<FilterItem>();
+			List<FilterItem> remaining = new List<FilterItem>(valueItems);
 			// Previous items are matched in their old order, and each new item is taken once. New
 			// items with no earlier match follow in sorted order.
-			foreach (PivotFieldItem previous in previousItems)
+			foreach (FilterItem previous in previousItems)
 			{
-				if (previous.o != AggregateType.Index)
+				if (previous.ItemType != PivotSummaryFunction.Index)
 				{
 					continue;
 				}
@@ -1358,14 +1358,14 @@ namespace GrapeCity.Documents.Excel
 		/// order, with gaps allowed. For example, expected [A, C] against [A, B, C] is true, but
 		/// against [C, A] it is false. An empty expected list is always true.
 		/// </summary>
-		private bool ContainsInOrder(List<PivotFieldItem> expected, List<PivotFieldItem> candidates)
+		private bool ContainsInOrder(List<FilterItem> expected, List<FilterItem> candidates)
 		{
 			if (expected.Count == 0)
 			{
 				return true;
 			}
 			int matchedCount = 0;
-			foreach (PivotFieldItem candidate in candidates)
+			foreach (FilterItem candidate in candidates)
 			{
 				if (IsSameItem(candidate, expected[matchedCount]))
 				{
@@ -1379,17 +1379,17 @@ namespace GrapeCity.Documents.Excel
 			return false;
 		}
 
-		public void UpdatePageIndex(SortKeyInfo pageField, PivotFieldItem item)
+		public void UpdatePageIndex(SortKeyInfo pageField, FilterItem item)
 		{
-			if (pageField == null || item == null || item.o != AggregateType.Index)
+			if (pageField == null || item == null || item.ItemType != PivotSummaryFunction.Index)
 			{
 				return;
 			}
 			int found = -1;
 			for (int i = 0; i < Items.Count; i++)
 			{
-				PivotFieldItem candidate = Items[i];
-				if (candidate.o == AggregateType.Index && !candidate.m && IsSameItem(candidate, item))
+				FilterItem candidate = Items[i];
+				if (candidate.ItemType == PivotSummaryFunction.Index && !candidate.k && IsSameItem(candidate, item))
 				{
 					found = i;
 					break;
@@ -1403,25 +1403,25 @@ namespace GrapeCity.Documents.Excel
 		/// Plain fields with both q values set compare by q. A bounded Range with a nonzero Mode
 		/// compares by aa. Every other case compares by y.
 		/// </summary>
-		private bool IsSameItem(PivotFieldItem left, PivotFieldItem right)
+		private bool IsSameItem(FilterItem left, FilterItem right)
 		{
-			CalcRangeInfo range = table.PivotCache.bk[fieldIndex].Range;
+			CalcRangeInfo range = table.cache.bk[fieldIndex].Range;
 			if ((range == null || range.ColumnOffset < 0 && !(range.RowOffset < 0)) && left.q != null && right.q != null)
 			{
 				return left.q.Equals(right.q);
 			}
 			if (range != null && range.IsBounded && range.Mode != 0)
 			{
-				return left.aa == right.aa;
+				return left.Index == right.Index;
 			}
 			return left.y == right.y;
 		}
 
 		private bool HidesGroupItems(CalcOperandSet cacheField)
 		{
-			if (cacheField.Entries.Count == 0 && table.Host != null && table.Host.bp != null)
+			if (cacheField.Entries.Count == 0 && table.SheetBinding != null && table.SheetBinding.Sheet != null)
 			{
-				WorkbookModel workbook = table.Host.bp.Workbook as WorkbookModel;
+				WorkbookModel workbook = table.SheetBinding.Sheet.Workbook as WorkbookModel;
 				if (workbook != null && workbook.pm)
 				{
 					CalcRangeInfo range = cacheField.Range;
@@ -1435,7 +1435,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void ClearSelection(bool refresh = true)
 		{
-			Table.IsRefreshing = true;
+			Table.IsSuspended = true;
 			// Axis is tested first because SelectedPageItem throws off the page axis.
 			if (Axis == AxisType2.AxisPage && SelectedPageItem >= 0)
 			{
@@ -1446,29 +1446,29 @@ namespace GrapeCity.Documents.Excel
 				// false is passed so the refresh is requested once, at the end.
 				ClearSelectedItems(false);
 			}
-			Table.Painter.t(FieldIndex);
-			Table.Painter.u(FieldIndex);
-			Table.IsRefreshing = false;
+			Table.Renderer.t(FieldIndex);
+			Table.Renderer.u(FieldIndex);
+			Table.IsSuspended = false;
 			if (refresh)
 			{
-				Table.RequestRefresh();
+				Table.Refresh();
 			}
 		}
 
 		public void ClearSelectedItems(bool refresh = true)
 		{
 			NeedsRebuild = false;
-			List<PivotFieldItem> selected = new List<PivotFieldItem>();
+			List<FilterItem> selected = new List<FilterItem>();
 			selected.AddRange(SelectedItems);
-			foreach (PivotFieldItem item in selected)
+			foreach (FilterItem item in selected)
 			{
-				item.h = true;
-				item.t = false;
-				item.h = false;
+				item.IsLoading = true;
+				item.Hidden = false;
+				item.IsLoading = false;
 			}
 			if (refresh)
 			{
-				Table.RequestRefresh();
+				Table.Refresh();
 			}
 		}
 
@@ -1549,13 +1549,13 @@ namespace GrapeCity.Documents.Excel
 			clone.IncludesEmptyItems = ShowEmptyItems;
 			clone.IsOutline = IsOutline;
 			clone.TopNCount = TopNCount;
-			clone.Items = new List<PivotFieldItem>();
-			foreach (PivotFieldItem item in Items)
+			clone.Items = new List<FilterItem>();
+			foreach (FilterItem item in Items)
 			{
 				clone.Items.Add(item.c(clone));
 			}
-			clone.SelectedItems = new List<PivotFieldItem>();
-			foreach (PivotFieldItem selected in SelectedItems)
+			clone.SelectedItems = new List<FilterItem>();
+			foreach (FilterItem selected in SelectedItems)
 			{
 				clone.SelectedItems.Add(clone.Items[Items.IndexOf(selected)]);
 			}
@@ -1593,13 +1593,13 @@ namespace GrapeCity.Documents.Excel
 			{
 				return ranges;
 			}
-			int position = Table.Fields[fieldIndex].ItemPosition;
+			int position = Table.fields[fieldIndex].ItemPosition;
 			if (Axis == AxisType2.AxisValues)
 			{
 				// With a single data field, the whole data area belongs to it.
-				if (Table.DataFields.Count <= 1)
+				if (Table.dataFields.Count <= 1)
 				{
-					ranges.o(Table.DataArea);
+					ranges.o(Table.DataBounds);
 				}
 				else
 				{
@@ -1607,36 +1607,36 @@ namespace GrapeCity.Documents.Excel
 					// matching row header. Without one, the field gets one column per matching
 					// column header.
 					bool allRowsPresent = true;
-					for (int i = 0; i < Table.RowAxisItems.Count; i++)
+					for (int i = 0; i < Table.rowAxis.Count; i++)
 					{
-						if (Table.RowAxisItems[i] < 0)
+						if (Table.rowAxis[i] < 0)
 						{
 							allRowsPresent = false;
 							break;
 						}
 					}
-					List<SubtotalSettings> headers;
+					List<PivotFieldSettings> headers;
 					if (allRowsPresent)
 					{
-						headers = Table.ColumnHeaders;
+						headers = Table.ColLabels;
 						for (int i = 0; i < headers.Count; i++)
 						{
 							// A header Position of -1 is counted as belonging to the first data
 							// field, at position 0.
-							if (headers[i].Position == -1 && ItemPosition == 0 || headers[i].Position == ItemPosition)
+							if (headers[i].AutoSortIndex == -1 && ItemPosition == 0 || headers[i].AutoSortIndex == ItemPosition)
 							{
-								ranges.o(new CellRange(Table.DataArea.g, Table.DataArea.h + i, Table.DataArea.i, 1));
+								ranges.o(new CellRange5(Table.DataBounds.Row, Table.DataBounds.Column + i, Table.DataBounds.RowCount, 1));
 							}
 						}
 					}
 					else
 					{
-						headers = Table.RowHeaders;
+						headers = Table.RowLabels;
 						for (int i = 0; i < headers.Count; i++)
 						{
-							if (headers[i].Position == -1 && ItemPosition == 0 || headers[i].Position == ItemPosition)
+							if (headers[i].AutoSortIndex == -1 && ItemPosition == 0 || headers[i].AutoSortIndex == ItemPosition)
 							{
-								ranges.o(new CellRange(Table.DataArea.g + i, Table.DataArea.h, 1, Table.DataArea.j));
+								ranges.o(new CellRange5(Table.DataBounds.Row + i, Table.DataBounds.Column, 1, Table.DataBounds.ColumnCount));
 							}
 						}
 					}
@@ -1644,30 +1644,30 @@ namespace GrapeCity.Documents.Excel
 			}
 			else if (Axis == AxisType2.AxisRow)
 			{
-				int firstRow = Table.FirstRow + Table.LabelRowCount;
-				int level = Table.RowAxisItems.IndexOf(FieldIndex);
-				int column = Table.FirstColumn + Table.RowLevelPositions[level];
-				bool showAll = Table.Fields[FieldIndex].IsOutlineCollapsed;
-				List<SubtotalSettings> rowHeaders = Table.RowHeaders;
+				int firstRow = Table.TopRow + Table.RowLabelWidth;
+				int level = Table.rowAxis.IndexOf(FieldIndex);
+				int column = Table.LeftCol + Table.RowGroupIndex[level];
+				bool showAll = Table.fields[FieldIndex].IsOutlineCollapsed;
+				List<PivotFieldSettings> rowHeaders = Table.RowLabels;
 				for (int i = 0; i < rowHeaders.Count; i++)
 				{
-					SubtotalSettings header = rowHeaders[i];
+					PivotFieldSettings header = rowHeaders[i];
 					// When IsOutlineCollapsed is true, every row header row gets a cell. Otherwise
 					// only headers whose index span covers this field's level do.
-					if (showAll || (header.index <= level && header.index + header.itemIndexes.Count > level))
+					if (showAll || (header.Position <= level && header.Position + header.SubtotalIndexes.Count > level))
 					{
-						ranges.o(new CellRange(firstRow + i, column, 1, 1));
+						ranges.o(new CellRange5(firstRow + i, column, 1, 1));
 					}
 				}
 			}
 			else if (Axis == AxisType2.AxisCol)
 			{
-				CellRange columnRange = new CellRange(Table.FirstRow + 1 + position, Table.FirstColumn + Table.DataColumnOffset, 1, Table.DataArea.j);
+				CellRange5 columnRange = new CellRange5(Table.TopRow + 1 + position, Table.LeftCol + Table.ColLabelHeight, 1, Table.DataBounds.ColumnCount);
 				ranges.o(columnRange);
 			}
 			else if (Axis == AxisType2.AxisPage)
 			{
-				CellRange pageRange = new CellRange(Table.AreaList[0].g + position, Table.AreaList[0].h + 1, 1, 1);
+				CellRange5 pageRange = new CellRange5(Table.AllRanges[0].Row + position, Table.AllRanges[0].Column + 1, 1, 1);
 				ranges.o(pageRange);
 			}
 			return ranges;
@@ -1679,28 +1679,28 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			int formatId = ((CalcEngine)Table.Sheet.kr).ug.apn(format);
+			int formatId = ((CalcEngine)Table.Host.kr).ug.apn(format);
 			NumberFormatId = formatId;
 			if (IsDataField)
 			{
 				// A data field that is not found in DataFields (position -1) writes its format to
 				// the first entry.
-				Table.DataFields[(ItemPosition == -1) ? 0 : ItemPosition].i = formatId;
+				Table.dataFields[(ItemPosition == -1) ? 0 : ItemPosition].i = formatId;
 			}
-			Table.RequestRefresh();
+			Table.Refresh();
 		}
 
-		internal bool IsHiddenByCache => table.PivotCache.bk[fieldIndex].HasName;
+		internal bool IsHiddenByCache => table.cache.bk[fieldIndex].HasName;
 
 		internal string Formula
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(table.PivotCache.bk[fieldIndex].Name))
+				if (string.IsNullOrEmpty(table.cache.bk[fieldIndex].Name))
 				{
 					return null;
 				}
-				return "=" + table.PivotCache.bk[fieldIndex].Name;
+				return "=" + table.cache.bk[fieldIndex].Name;
 			}
 			set
 			{
@@ -1710,13 +1710,13 @@ namespace GrapeCity.Documents.Excel
 				{
 					value = value.Substring(1);
 				}
-				table.Sheet.sv(value, table.PivotCache.bo_);
-				table.PivotCache.bk[fieldIndex].Name = value;
+				table.Host.sv(value, table.cache.bo_);
+				table.cache.bk[fieldIndex].Name = value;
 				// The cached value and value indexes are cleared so the new formula is not read
 				// against stale results.
-				table.PivotCache.bk[fieldIndex].Value = null;
-				table.PivotCache.bk[fieldIndex].ValueIndexes.Clear();
-				table.PivotCache.cz();
+				table.cache.bk[fieldIndex].Value = null;
+				table.cache.bk[fieldIndex].ValueIndexes.Clear();
+				table.cache.cz();
 			}
 		}
 
@@ -1724,7 +1724,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			// Returns null when this field has no page entry.
 			int index = FieldIndex;
-			return Table.PageFields.Find((SortKeyInfo pageField) => pageField.First == index);
+			return Table.pageFields.Find((SortKeyInfo pageField) => pageField.First == index);
 		}
 	}
 }

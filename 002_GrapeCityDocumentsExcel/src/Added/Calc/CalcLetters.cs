@@ -1,3 +1,18 @@
+// CellRef2: the root token of a chart series' formula when it is a defined name (ChartSeries: evaluated by its text,
+// c its sheet, d the name; cell references and array constants are the other cases): the parsed formula's NameToken.
+global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
+// FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
+// (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
+global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
+// CellRange: the cell rectangle of the pivot, table, comment, sparkline and array files (a value type: CellRange?,
+// default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
+// count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
+global using CellRange = GrapeCity.Documents.Excel.CellRange5;
+// CalcHelper: the value conversions and criteria parsing of the function files (ParseCriteria, TextToNumber,
+// LogicalToNumber, a/f/u): ValueConverter, which declares ParseCriteria under the same name and the others by theirs.
+global using CalcHelper = GrapeCity.Documents.Excel.ValueConverter;
+// CriteriaInfo: the comparison a criteria text parses to (CalcHelper.a/ParseCriteria's out value): CompareOperator.
+global using CriteriaInfo = GrapeCity.Documents.Excel.CompareOperator;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -297,6 +312,9 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal abstract partial class RangeReference
     {
+        /// <summary>The argument was left out: a LAMBDA parameter no argument was given for is bound to an empty result marked so (LambdaFunction).</summary>
+        public bool e { get; set; }
+
         public bool iv { get => Dirty; set => Dirty = value; }
         public IEvaluationOptions iw { get => Owner; set => Owner = value; }
         public ResultKind ix => (ResultKind)Kind;
@@ -578,6 +596,8 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IFormulaContext
     {
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
+        /// <summary>The cell is part of an array formula's block (an evaluation context there works element by element: EvaluationContext.IsSuspended): HasSpan.</summary>
+        bool ji(int row, int column) => HasSpan(row, column);
         SearchContext le(bool option) => CreateIterator(option);
         /// <summary>The sheet's formulas compiled again and recalculated (WorksheetCore, after the engine's Reset): Rebuild.</summary>
         void kl() => Rebuild();
@@ -590,6 +610,75 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// A cell rectangle under the names the files that call it CellRange read it by: g its first row, h its first
+    /// column, i its row count, j its column count (ArrayExtensions, PivotLayoutEngine, the comments' order);
+    /// Top/Left its first row and column, Bottom/Right the row and column after its last (TableManager).
+    /// </summary>
+    internal partial struct CellRange5
+    {
+        public int g
+        {
+            get { return this.Row; }
+            set { this.Row = value; }
+        }
+
+        public int h
+        {
+            get { return this.Column; }
+            set { this.Column = value; }
+        }
+
+        public int i
+        {
+            get { return this.RowCount; }
+            set { this.RowCount = value; }
+        }
+
+        public int j
+        {
+            get { return this.ColumnCount; }
+            set { this.ColumnCount = value; }
+        }
+
+        public int Top => this.Row;
+
+        public int Left => this.Column;
+
+        public int Bottom => this.EndRow;
+
+        public int Right => this.EndColumn;
+    }
+
+    /// <summary>
+    /// The value conversions under the names the function files call them by (as CalcHelper): a the
+    /// criteria parse (ParseCriteria: values, criteria, out comparison, out operand, culture, wildcards),
+    /// f a value's number (TryGetNumber), u a value's logical (ToBool), TextToNumber (ParseNumberOrZero),
+    /// LogicalToNumber (BoolToNumber).
+    /// </summary>
+    internal static partial class ValueConverter
+    {
+        public static void a(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true)
+            => ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
+
+        public static bool f(object value, out double number, FormatContext context) => TryGetNumber(value, out number, context);
+
+        public static bool u(CalcValue value, ref CalcError error, IIndexedValues values) => ToBool(value, ref error, values);
+
+        public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ParseNumberOrZero(text, ref error, context);
+
+        public static double LogicalToNumber(bool value) => BoolToNumber(value);
+    }
+
+    /// <summary>
+    /// A sheet's conditional formats under the letter the readers and the sheet read its rules by (aoj.cs,
+    /// Worksheet2.7.cs, ConditionalFormattingReader: bv.Add(rule), bv[i].bu): bv the rules in priority order.
+    /// </summary>
+    internal partial interface IConditionalFormats
+    {
+        System.Collections.Generic.IList<ConditionalFormat2> bv => this.Rules;
+    }
+
+    /// <summary>
     /// A name in a formula under the letter DefinedNameCollection2 reads: r whether it is a scoped
     /// name (a LET or LAMBDA parameter, resolved through the function registry: IsScoped), which a
     /// sheet's names never qualify. Its properties run m WorkbookIndex .. r IsScoped in declared order.
@@ -597,6 +686,12 @@ namespace GrapeCity.Documents.Excel
     internal partial class NameToken
     {
         public bool r => IsScoped;
+
+        /// <summary>The sheet that qualifies the name (empty for a workbook name), as the chart series reads it (CellRef2.c: a workbook name gets "[0]!").</summary>
+        public string c => SheetName;
+
+        /// <summary>The name itself, as the chart series reads it (CellRef2.d).</summary>
+        public string d => Name;
     }
 
     /// <summary>
@@ -632,6 +727,12 @@ namespace GrapeCity.Documents.Excel
             get { return this.IsRangeBased; }
             set { this.IsRangeBased = value; }
         }
+    }
+
+    /// <summary>A function node under the letter FormulaArrayContext reads: i the node is an operator (it applies element by element), HasOperator.</summary>
+    internal partial class FunctionToken
+    {
+        public bool i => this.HasOperator;
     }
 
     /// <summary>A parsed formula under the letters the chart series and links read it by, in its declared order: l the formula's characters, m its root token.</summary>

@@ -3,18 +3,37 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
+    /// The copy of a series model the series writes into when it must leave the loaded one as it
+    /// is (a): a series of the same kind with its own lists of points, trendlines and error bars;
+    /// the other parts are shared. It stands a level under SeriesBase, whose index field is 'a'
+    /// as well.
+    /// </summary>
+    internal abstract class SeriesModel
+    {
+        public SeriesBase a()
+        {
+            SeriesBase copy = (SeriesBase)this.MemberwiseClone();
+            SeriesBase source = (SeriesBase)this;
+            copy.f = new List<DataPoint>(source.f);
+            copy.r = new List<TrendlineElement>(source.r);
+            copy.s = new List<ErrorBarsElement>(source.s);
+            return copy;
+        }
+    }
+
+    /// <summary>
     /// What every series of a chart part has (CT_SerShared and the common parts): index, order,
     /// name, shape properties, marker, data points, data labels, trendlines, error bars. A kind
     /// of series that gives one of these letters another meaning hides it; the writers reach the
     /// shared one through this type.
     /// </summary>
-    internal class SeriesBase
+    internal class SeriesBase : SeriesModel
     {
         public UnsignedIntValue a;
         /// <summary>order</summary>
         public UnsignedIntValue b;
         public SeriesText2 c;
-        public ShapePropertiesModel d;
+        public AxisStyle d;
         public MarkerElement e;
         public List<DataPoint> f = new List<DataPoint>();
         public DataLabels g;
@@ -112,7 +131,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue l;
         /// <summary>explosion</summary>
         public UnsignedIntValue m;
-        public ShapePropertiesModel n;
+        public AxisStyle n;
         public ExtensionListWithFlag p;
 
         /// <summary>A copy of the point's format; the parts it holds are shared.</summary>
@@ -124,7 +143,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public MarkerSymbolElement e;
         public MarkerSizeElement f;
-        public ShapePropertiesModel g;
+        public AxisStyle g;
         public ExtensionListWithFlag h;
     }
 
@@ -132,7 +151,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class TrendlineElement
     {
         public string m;
-        public ShapePropertiesModel n;
+        public AxisStyle n;
         public fik o;
         public fil p;
         public fim q;
@@ -156,7 +175,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fha g;
         public SeriesText h;
         public fhw i;
-        public ShapePropertiesModel j;
+        public AxisStyle j;
         public TextPropertiesModel k;
         public ExtensionListWithFlag l;
     }
@@ -175,7 +194,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public fgk o;
         /// <summary>val</summary>
         public ffz p;
-        public ShapePropertiesModel q;
+        public AxisStyle q;
         public ExtensionListWithFlag r;
     }
 
@@ -199,32 +218,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public StringCache j;
     }
 
-    /// <summary>Values (CT_NumDataSource): a number reference or literal numbers.</summary>
-    internal class fgk
-    {
-        public fgj c;
-        public fgi d;
-    }
-
-    /// <summary>A number reference (CT_NumRef): the formula and its cached numbers.</summary>
-    internal class fgj
-    {
-        public string e;
-        public fgi g;
-        public ExtensionListWithFlag h;
-    }
-
-    /// <summary>Cached numbers (CT_NumData): format code, point count, points.</summary>
-    internal class fgi
-    {
-        public string e;
-        public UnsignedIntValue f;
-        public List<LabeledItem> g = new List<LabeledItem>();
-        public ExtensionListWithFlag h;
-    }
-
     /// <summary>A multi-level string reference (CT_MultiLvlStrRef).</summary>
-    internal class fgs
+    internal class MultiLevelStringReference
     {
         public string d;
         public MultiLevelStringCache e;
@@ -253,7 +248,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>delete</summary>
         public BooleanValue n;
         public fhw o;
-        public ShapePropertiesModel p;
+        public AxisStyle p;
         public TextPropertiesModel q;
         public DataLabelPositionValue r;
         /// <summary>showLegendKey</summary>
@@ -283,7 +278,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>delete</summary>
         public BooleanValue n;
         public fhw o;
-        public ShapePropertiesModel p;
+        public AxisStyle p;
         public TextPropertiesModel q;
         public DataLabelPositionValue r;
         public BooleanValue s;
@@ -342,7 +337,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BooleanValue i;
         /// <summary>leaderLines</summary>
         public fji j;
-        public ShapePropertiesModel k;
+        public AxisStyle k;
         /// <summary>uri</summary>
         public string l;
     }
