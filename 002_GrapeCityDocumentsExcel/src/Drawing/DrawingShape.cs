@@ -735,12 +735,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </remarks>
         public double TopInPixel
         {
-            get { return FormulaDecoder.g(TopInPoints); }
+            get { return FormulaDecoder.PixelsToPoints(TopInPoints); }
             set
             {
                 // Pixel writes go through the public point properties, so the anchors and crop are
                 // updated as well.
-                this.Top = FormulaDecoder.h(value, -1);
+                this.Top = FormulaDecoder.PointsToPixels(value, -1);
             }
         }
 
@@ -754,11 +754,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                return FormulaDecoder.g(LeftInPoints);
+                return FormulaDecoder.PixelsToPoints(LeftInPoints);
             }
             set
             {
-                this.Left = FormulaDecoder.h(value, -1);
+                this.Left = FormulaDecoder.PointsToPixels(value, -1);
             }
         }
 
@@ -772,11 +772,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                return FormulaDecoder.g(WidthInPoints);
+                return FormulaDecoder.PixelsToPoints(WidthInPoints);
             }
             set
             {
-                this.Width = FormulaDecoder.h(value, -1);
+                this.Width = FormulaDecoder.PointsToPixels(value, -1);
             }
         }
         /// <summary>
@@ -789,11 +789,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get
             {
-                return FormulaDecoder.g(HeightInPoints);
+                return FormulaDecoder.PixelsToPoints(HeightInPoints);
             }
             set
             {
-                this.Height = FormulaDecoder.h(value, -1);
+                this.Height = FormulaDecoder.PointsToPixels(value, -1);
             }
         }
 
@@ -891,7 +891,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         Box RotatePoint(double a, double b, double c, double d, double e)
         {
-            double cq = FormulaDecoder.s(e);
+            double cq = FormulaDecoder.DegreesToRadians(e);
             double cs = ((a - c) * Math.Cos(cq)) + ((b - d) * Math.Sin(cq)) + c;
             double cr = (-(a - c) * Math.Sin(cq)) + ((b - d) * Math.Cos(cq)) + d;
             return new Box(cs, cr, 0d, 0d);
@@ -1449,10 +1449,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cq = b.jbe;
             double cr = b.jbf;
             double cs = b.jbg;
-            double ct = FormulaDecoder.i(dc);
-            double cu = FormulaDecoder.i(cq);
-            double cv = FormulaDecoder.i(cr);
-            double cw = FormulaDecoder.i(cs);
+            double ct = FormulaDecoder.PointsToEmu(dc);
+            double cu = FormulaDecoder.PointsToEmu(cq);
+            double cv = FormulaDecoder.PointsToEmu(cr);
+            double cw = FormulaDecoder.PointsToEmu(cs);
             Shape2 cx = ParentGroup;
             // cy starts true when neither this shape nor its direct parent is sideways; in that
             // case the anchor box a is returned.
@@ -1479,10 +1479,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                         this.ScaleY = (double)cz.b.n.i.d / cz.b.n.k.d;
                         if (cx.ParentGroup == null)
                         {
-                            ct = (ct - FormulaDecoder.i(da.e)) + FormulaDecoder.i(cx.ScreenBounds.e);
-                            cu = (cu - FormulaDecoder.i(da.g)) + FormulaDecoder.i(cx.ScreenBounds.g);
-                            cv = (cv / FormulaDecoder.i(da.jbf)) * FormulaDecoder.i(cx.ScreenBounds.jbf);
-                            cw = (cw / FormulaDecoder.i(da.jbg)) * FormulaDecoder.i(cx.ScreenBounds.jbg);
+                            ct = (ct - FormulaDecoder.PointsToEmu(da.e)) + FormulaDecoder.PointsToEmu(cx.ScreenBounds.e);
+                            cu = (cu - FormulaDecoder.PointsToEmu(da.g)) + FormulaDecoder.PointsToEmu(cx.ScreenBounds.g);
+                            cv = (cv / FormulaDecoder.PointsToEmu(da.jbf)) * FormulaDecoder.PointsToEmu(cx.ScreenBounds.jbf);
+                            cw = (cw / FormulaDecoder.PointsToEmu(da.jbg)) * FormulaDecoder.PointsToEmu(cx.ScreenBounds.jbg);
                         }
                         else
                         {
@@ -1503,10 +1503,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 // Each value is truncated to long before FormulaDecoder.l, so fractions are
                 // dropped at this step.
-                double dg = FormulaDecoder.l((long)ct);
-                cq = FormulaDecoder.l((long)cu);
-                cr = FormulaDecoder.l((long)cv);
-                cs = FormulaDecoder.l((long)cw);
+                double dg = FormulaDecoder.EmuToPoints((long)ct);
+                cq = FormulaDecoder.EmuToPoints((long)cu);
+                cr = FormulaDecoder.EmuToPoints((long)cv);
+                cs = FormulaDecoder.EmuToPoints((long)cw);
                 return new Box(dg, cq, cr, cs);
             }
         }
@@ -1550,7 +1550,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 for (int cv = 0; cv < cr.Length; cv++)
                 {
-                    cr[cv] = Vector2.Transform(cr[cv], Matrix3x2.CreateRotation((float)FormulaDecoder.s(cq.Rotation), cs));
+                    cr[cv] = Vector2.Transform(cr[cv], Matrix3x2.CreateRotation((float)FormulaDecoder.DegreesToRadians(cq.Rotation), cs));
                 }
             }
 
@@ -1589,7 +1589,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     for (int da = 0; da < cr.Length; da++)
                     {
-                        cr[da] = Vector2.Transform(cr[da], Matrix3x2.CreateRotation((float)FormulaDecoder.s(cq.Rotation), cx));
+                        cr[da] = Vector2.Transform(cr[da], Matrix3x2.CreateRotation((float)FormulaDecoder.DegreesToRadians(cq.Rotation), cx));
                     }
                 }
             }
@@ -1670,7 +1670,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // of the running total from vs. Otherwise the row adds nothing beyond its start.
             if (!Sheet.uc(TopRow, false))
             {
-                var cs = FormulaDecoder.h(Sheet.avf(RenderTarget.Screen, TopRow), -1);
+                var cs = FormulaDecoder.PointsToPixels(Sheet.avf(RenderTarget.Screen, TopRow), -1);
                 cq = Sheet.vs(RenderTarget.Pdf, TopRow, 1, false) / cs;
                 cr = Math.Min(this.TopCellOffset, cs);
             }
@@ -1694,7 +1694,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             double cr = 0d;
             if (!Sheet.uc(BottomRow, false))
             {
-                var cs = FormulaDecoder.h(Sheet.avf(RenderTarget.Screen, BottomRow), -1);
+                var cs = FormulaDecoder.PointsToPixels(Sheet.avf(RenderTarget.Screen, BottomRow), -1);
                 r = Sheet.vs(RenderTarget.Pdf, BottomRow, 1, false) / cs;
                 cr = Math.Min(this.BottomCellOffset, cs);
             }
@@ -1746,7 +1746,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     cq += (double)cs;
                 }
             }
-            cq += FormulaDecoder.g(this.RightCellOffset);
+            cq += FormulaDecoder.PixelsToPoints(this.RightCellOffset);
             return cq;
         }
 
@@ -1761,7 +1761,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     cq += (double)cs;
                 }
             }
-            cq += FormulaDecoder.g(this.LeftCellOffset);
+            cq += FormulaDecoder.PixelsToPoints(this.LeftCellOffset);
             return cq;
         }
 
@@ -1776,7 +1776,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     cq += (double)cs;
                 }
             }
-            cq += FormulaDecoder.g(this.TopCellOffset);
+            cq += FormulaDecoder.PixelsToPoints(this.TopCellOffset);
             return cq;
         }
 
@@ -1791,7 +1791,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     cq += (double)cs;
                 }
             }
-            cq += FormulaDecoder.g(this.BottomCellOffset);
+            cq += FormulaDecoder.PixelsToPoints(this.BottomCellOffset);
             return cq;
         }
 
@@ -1816,7 +1816,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (a < 0)
                 {
                     this.TopRow = cq;
-                    this.TopCellOffset = FormulaDecoder.h(a + cr, -1);
+                    this.TopCellOffset = FormulaDecoder.PointsToPixels(a + cr, -1);
                     return;
                 }
             }
@@ -1835,7 +1835,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (a < 0)
                 {
                     this.BottomRow = cq;
-                    this.BottomCellOffset = FormulaDecoder.h(a + cr, -1);
+                    this.BottomCellOffset = FormulaDecoder.PointsToPixels(a + cr, -1);
                     return;
                 }
             }
@@ -1854,7 +1854,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (a < 0)
                 {
                     this.RightColumn = cq;
-                    this.RightCellOffset = FormulaDecoder.h(a + cr, -1);
+                    this.RightCellOffset = FormulaDecoder.PointsToPixels(a + cr, -1);
                     return;
                 }
             }
@@ -1873,7 +1873,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (a < 0)
                 {
                     this.LeftColumn = cq;
-                    this.LeftCellOffset = FormulaDecoder.h(a + cr, -1);
+                    this.LeftCellOffset = FormulaDecoder.PointsToPixels(a + cr, -1);
                     return;
                 }
             }
@@ -2039,11 +2039,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal double RowToPoints(int a, double b)
         {
-            double cq = FormulaDecoder.h(this.Sheet.avf(RenderTarget.Screen, 0, a), -1);
+            double cq = FormulaDecoder.PointsToPixels(this.Sheet.avf(RenderTarget.Screen, 0, a), -1);
             double cr = this.Sheet.avf(RenderTarget.Screen, a, 1);
             if (cr > 0f)
             {
-                double cs = FormulaDecoder.h(cr, -1);
+                double cs = FormulaDecoder.PointsToPixels(cr, -1);
                 cq += Math.Min(b, cs);
             }
 
@@ -2497,16 +2497,16 @@ namespace GrapeCity.Documents.Excel.Drawing
                 AbsoluteAnchorShape cs = (AbsoluteAnchorShape)this.ShapeModel;
                 if (cs.a != null)
                 {
-                    this.TopPoints = FormulaDecoder.l(cs.a.d);
-                    this.LeftPoints = FormulaDecoder.l(cs.a.c);
+                    this.TopPoints = FormulaDecoder.EmuToPoints(cs.a.d);
+                    this.LeftPoints = FormulaDecoder.EmuToPoints(cs.a.c);
                     this.LeftCellOffset = 0f;
                     this.TopCellOffset = 0f;
                 }
 
                 if (cs.b != null)
                 {
-                    this.WidthPoints = FormulaDecoder.l(cs.b.c);
-                    this.HeightPoints = FormulaDecoder.l(cs.b.d);
+                    this.WidthPoints = FormulaDecoder.EmuToPoints(cs.b.c);
+                    this.HeightPoints = FormulaDecoder.EmuToPoints(cs.b.d);
                 }
 
                 this.PlacementMode = Placement.FreeFloating;
@@ -2517,8 +2517,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             else if (this.ShapeModel is RelativeAnchor)
             {
                 RelativeAnchor ct = this.ShapeModel as RelativeAnchor;
-                double cu = this.DrawingGroup.i.b ? FormulaDecoder.l(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
-                double cv = this.DrawingGroup.i.b ? FormulaDecoder.l(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
+                double cu = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
+                double cv = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
                 if (ct.c != null)
                 {
                     // The relative anchor fraction is scaled by the canvas extent, using the
@@ -2573,12 +2573,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected void ApplyOneCellAnchor(OneCellAnchorShape a)
         {
             this.LeftColumnIndex = a.b.g;
-            this.LeftCellOffset = FormulaDecoder.l(a.b.h);
+            this.LeftCellOffset = FormulaDecoder.EmuToPoints(a.b.h);
             this.TopRowIndex = a.b.e;
-            this.TopCellOffset = FormulaDecoder.l(a.b.f);
+            this.TopCellOffset = FormulaDecoder.EmuToPoints(a.b.f);
 
-            double cq = FormulaDecoder.l(a.d.c);
-            double cr = FormulaDecoder.l(a.d.d);
+            double cq = FormulaDecoder.EmuToPoints(a.d.c);
+            double cr = FormulaDecoder.EmuToPoints(a.d.d);
 
             double cs = this.ColumnToPoints(LeftColumnIndex, LeftCellOffset);
             double cv = this.RowToPoints(TopRowIndex, TopCellOffset);
@@ -2591,13 +2591,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected void ApplyTwoCellAnchor(AnchorBase a)
         {
             this.LeftColumnIndex = a.c.g;
-            this.LeftCellOffset = FormulaDecoder.l(a.c.h);
+            this.LeftCellOffset = FormulaDecoder.EmuToPoints(a.c.h);
             this.TopRowIndex = a.c.e;
-            this.TopCellOffset = FormulaDecoder.l(a.c.f);
+            this.TopCellOffset = FormulaDecoder.EmuToPoints(a.c.f);
             this.RightColumnIndex = a.e.g;
-            this.RightCellOffset = FormulaDecoder.l(a.e.h);
+            this.RightCellOffset = FormulaDecoder.EmuToPoints(a.e.h);
             this.BottomRowIndex = a.e.e;
-            this.BottomCellOffset = FormulaDecoder.l(a.e.f);
+            this.BottomCellOffset = FormulaDecoder.EmuToPoints(a.e.f);
         }
 
         /// <summary>
@@ -2675,14 +2675,14 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 else
                 {
-                    ((AbsoluteAnchorShape)cq).a = new PointOffset() { c = FormulaDecoder.i(this.LeftInPoints), d = FormulaDecoder.i(this.TopInPoints) };
-                    ((AbsoluteAnchorShape)cq).b = new SizeExtent() { c = FormulaDecoder.i(this.WidthInPoints), d = FormulaDecoder.i(this.HeightInPoints) };
+                    ((AbsoluteAnchorShape)cq).a = new PointOffset() { c = FormulaDecoder.PointsToEmu(this.LeftInPoints), d = FormulaDecoder.PointsToEmu(this.TopInPoints) };
+                    ((AbsoluteAnchorShape)cq).b = new SizeExtent() { c = FormulaDecoder.PointsToEmu(this.WidthInPoints), d = FormulaDecoder.PointsToEmu(this.HeightInPoints) };
                 }
             }
             else if (cq is RelativeAnchor)
             {
-                double cu = this.DrawingGroup.i.b ? FormulaDecoder.l(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
-                double cv = this.DrawingGroup.i.b ? FormulaDecoder.l(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
+                double cu = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
+                double cv = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
                 // Positions become fractions of the canvas, clamped to [0,1]. With left 96,
                 // half-inset 4 and canvas width 500, the fraction is 100/500 = 0.2.
                 double cw = ((this.LeftPoints) + ((Shape2.HorizontalInset + Shape2.VerticalInset) * 0.5)) / cu;
@@ -2730,20 +2730,20 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Reading through the properties runs any pending cell recompute before the markers
             // are written.
-            a.b = new AnchorMarker() { g = this.LeftColumn, e = this.TopRow, h = FormulaDecoder.i(this.LeftCellOffset), f = FormulaDecoder.i(this.TopCellOffset) };
-            a.d = new SizeExtent() { c = FormulaDecoder.i(this.WidthInPoints), d = FormulaDecoder.i(this.HeightInPoints) };
+            a.b = new AnchorMarker() { g = this.LeftColumn, e = this.TopRow, h = FormulaDecoder.PointsToEmu(this.LeftCellOffset), f = FormulaDecoder.PointsToEmu(this.TopCellOffset) };
+            a.d = new SizeExtent() { c = FormulaDecoder.PointsToEmu(this.WidthInPoints), d = FormulaDecoder.PointsToEmu(this.HeightInPoints) };
         }
 
         protected void WriteTwoCellAnchor(AnchorBase a)
         {
-            a.c = new AnchorMarker() { g = this.LeftColumn, e = this.TopRow, h = FormulaDecoder.i(this.LeftCellOffset), f = FormulaDecoder.i(this.TopCellOffset) };
+            a.c = new AnchorMarker() { g = this.LeftColumn, e = this.TopRow, h = FormulaDecoder.PointsToEmu(this.LeftCellOffset), f = FormulaDecoder.PointsToEmu(this.TopCellOffset) };
             a.e = this.CreateToAnchor();
             a.f = LineDashConverter.bc(this.PlacementMode);
         }
 
         protected AnchorMarker CreateToAnchor()
         {
-            return new AnchorMarker() { g = this.RightColumn, e = this.BottomRow, h = FormulaDecoder.i(this.RightCellOffset), f = FormulaDecoder.i(this.BottomCellOffset) };
+            return new AnchorMarker() { g = this.RightColumn, e = this.BottomRow, h = FormulaDecoder.PointsToEmu(this.RightCellOffset), f = FormulaDecoder.PointsToEmu(this.BottomCellOffset) };
         }
 
         internal virtual void ClearModel()
@@ -3106,22 +3106,22 @@ namespace GrapeCity.Documents.Excel.Drawing
             // A group child's coordinates are in the group's child space. The scale is the group's
             // converted size divided by its child extent k, and positions are taken relative to
             // its child offset j.
-            this.ScaleX = (double)FormulaDecoder.i(this.parentGroup.Width) / this.parentGroup.IsTextBoxShape.b.n.k.c;
-            this.ScaleY = (double)FormulaDecoder.i(this.parentGroup.Height) / this.parentGroup.IsTextBoxShape.b.n.k.d;
+            this.ScaleX = (double)FormulaDecoder.PointsToEmu(this.parentGroup.Width) / this.parentGroup.IsTextBoxShape.b.n.k.c;
+            this.ScaleY = (double)FormulaDecoder.PointsToEmu(this.parentGroup.Height) / this.parentGroup.IsTextBoxShape.b.n.k.d;
             if (!this.IsSidewaysRotation(this.Rotation))
             {
                 if (a.f != null)
                 {
                     // These are assigned through the public setters, so the cell anchors follow
                     // the loaded transform.
-                    this.Left = FormulaDecoder.l((long)((a.f.c - parentGroup.IsTextBoxShape.b.n.j.c) * ScaleX)) + this.parentGroup.Left;
-                    this.Top = FormulaDecoder.l((long)((a.f.d - parentGroup.IsTextBoxShape.b.n.j.d) * ScaleY)) + this.parentGroup.Top;
+                    this.Left = FormulaDecoder.EmuToPoints((long)((a.f.c - parentGroup.IsTextBoxShape.b.n.j.c) * ScaleX)) + this.parentGroup.Left;
+                    this.Top = FormulaDecoder.EmuToPoints((long)((a.f.d - parentGroup.IsTextBoxShape.b.n.j.d) * ScaleY)) + this.parentGroup.Top;
                 }
 
                 if (a.g != null)
                 {
-                    this.Width = FormulaDecoder.l((long)(a.g.c * this.ScaleX));
-                    this.Height = FormulaDecoder.l((long)(a.g.d * this.ScaleY));
+                    this.Width = FormulaDecoder.EmuToPoints((long)(a.g.c * this.ScaleX));
+                    this.Height = FormulaDecoder.EmuToPoints((long)(a.g.d * this.ScaleY));
                 }
             }
             else
@@ -3129,10 +3129,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                 // For a sideways child the scaled extents are used swapped, and the offset is
                 // recentred by half the difference of the extents. The final Left and Top
                 // assignments then move the unrotated box to that centre.
-                this.Width = FormulaDecoder.l((long)(a.g.c * this.ScaleY));
-                this.Height = FormulaDecoder.l((long)(a.g.d * this.ScaleX));
-                double cq = FormulaDecoder.l(Convert.ToInt64((a.f.c - (a.g.d - a.g.c) / 2d - this.parentGroup.IsTextBoxShape.b.n.j.c) * this.ScaleX)) + this.parentGroup.Left;
-                double cr = FormulaDecoder.l(Convert.ToInt64((a.f.d + (a.g.d - a.g.c) / 2d - this.parentGroup.IsTextBoxShape.b.n.j.d) * this.ScaleY)) + this.parentGroup.Top;
+                this.Width = FormulaDecoder.EmuToPoints((long)(a.g.c * this.ScaleY));
+                this.Height = FormulaDecoder.EmuToPoints((long)(a.g.d * this.ScaleX));
+                double cq = FormulaDecoder.EmuToPoints(Convert.ToInt64((a.f.c - (a.g.d - a.g.c) / 2d - this.parentGroup.IsTextBoxShape.b.n.j.c) * this.ScaleX)) + this.parentGroup.Left;
+                double cr = FormulaDecoder.EmuToPoints(Convert.ToInt64((a.f.d + (a.g.d - a.g.c) / 2d - this.parentGroup.IsTextBoxShape.b.n.j.d) * this.ScaleY)) + this.parentGroup.Top;
                 this.Left = cq + (this.Height - this.Width) / 2d;
                 this.Top = cr - (this.Height - this.Width) / 2d;
             }
@@ -3155,13 +3155,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
 
-            this.Width = FormulaDecoder.l((long)(a.c * this.ScaleX));
-            this.Height = FormulaDecoder.l((long)(a.d * this.ScaleY));
+            this.Width = FormulaDecoder.EmuToPoints((long)(a.c * this.ScaleX));
+            this.Height = FormulaDecoder.EmuToPoints((long)(a.d * this.ScaleY));
         }
 
         protected SizeExtent CreateExtentModel(double a, double b)
         {
-            return new SizeExtent() { c = FormulaDecoder.i(a), d = FormulaDecoder.i(b) };
+            return new SizeExtent() { c = FormulaDecoder.PointsToEmu(a), d = FormulaDecoder.PointsToEmu(b) };
         }
 
         protected void LoadOffset(PointOffset a)
@@ -3171,13 +3171,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
 
-            this.Left = FormulaDecoder.l(a.c);
-            this.Top = FormulaDecoder.l(a.d);
+            this.Left = FormulaDecoder.EmuToPoints(a.c);
+            this.Top = FormulaDecoder.EmuToPoints(a.d);
         }
 
         protected PointOffset CreateOffsetModel(double a, double b)
         {
-            return new PointOffset() { c = FormulaDecoder.i(a), d = FormulaDecoder.i(b) };
+            return new PointOffset() { c = FormulaDecoder.PointsToEmu(a), d = FormulaDecoder.PointsToEmu(b) };
         }
 
         private PresetGeometry2 CreatePresetGeometry(PresetShapeType a, PresetGeometry2 b)

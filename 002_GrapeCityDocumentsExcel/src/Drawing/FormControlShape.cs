@@ -286,19 +286,19 @@ namespace GrapeCity.Documents.Excel.Drawing
             // Both corners then sit at the top-left cell.
             this.LeftColumnIndex = from?.g ?? default;
 
-            this.LeftCellOffset = FormulaDecoder.l(from?.h ?? default);
+            this.LeftCellOffset = FormulaDecoder.EmuToPoints(from?.h ?? default);
 
             this.TopRowIndex = from?.e ?? default;
 
-            this.TopCellOffset = FormulaDecoder.l(from?.f ?? default);
+            this.TopCellOffset = FormulaDecoder.EmuToPoints(from?.f ?? default);
 
             this.RightColumnIndex = to?.g ?? default;
 
-            this.RightCellOffset = FormulaDecoder.l(to?.h ?? default);
+            this.RightCellOffset = FormulaDecoder.EmuToPoints(to?.h ?? default);
 
             this.BottomRowIndex = to?.e ?? default;
 
-            this.BottomCellOffset = FormulaDecoder.l(to?.f ?? default);
+            this.BottomCellOffset = FormulaDecoder.EmuToPoints(to?.f ?? default);
         }
 
         internal override
@@ -396,22 +396,22 @@ namespace GrapeCity.Documents.Excel.Drawing
             double rightOffset = RightOffset;
 
             format.k = topRow;
-            format.l = FormulaDecoder.g(topOffset);
+            format.l = FormulaDecoder.PixelsToPoints(topOffset);
             format.i = leftColumn;
-            format.j = FormulaDecoder.g(leftOffset);
+            format.j = FormulaDecoder.PixelsToPoints(leftOffset);
             anchor.g.e = topRow;
-            anchor.g.f = FormulaDecoder.i(topOffset);
+            anchor.g.f = FormulaDecoder.PointsToEmu(topOffset);
             anchor.g.g = leftColumn;
-            anchor.g.h = FormulaDecoder.i(leftOffset);
+            anchor.g.h = FormulaDecoder.PointsToEmu(leftOffset);
 
             format.o = bottomRow;
-            format.p = FormulaDecoder.g(bottomOffset);
+            format.p = FormulaDecoder.PixelsToPoints(bottomOffset);
             format.m = rightColumn;
-            format.n = FormulaDecoder.g(rightOffset);
+            format.n = FormulaDecoder.PixelsToPoints(rightOffset);
             anchor.h.e = bottomRow;
-            anchor.h.f = FormulaDecoder.i(bottomOffset);
+            anchor.h.f = FormulaDecoder.PointsToEmu(bottomOffset);
             anchor.h.g = rightColumn;
-            anchor.h.h = FormulaDecoder.i(rightOffset);
+            anchor.h.h = FormulaDecoder.PointsToEmu(rightOffset);
         }
 
         public 

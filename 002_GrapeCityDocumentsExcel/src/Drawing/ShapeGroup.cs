@@ -428,30 +428,30 @@ namespace GrapeCity.Documents.Excel.Drawing
             // child offset lands at 60 (before FormulaDecoder.l) right of the parent's Left. The
             // parent must already hold its loaded group model with a child extent, and a zero
             // extent makes the ratio infinite or NaN.
-            this.ScaleX = (double)FormulaDecoder.i(this.parentGroup.Width) / (double)this.parentGroup.IsTextBoxShape.b.n.k.c;
-            this.ScaleY = (double)FormulaDecoder.i(this.parentGroup.Height) / (double)this.parentGroup.IsTextBoxShape.b.n.k.d;
+            this.ScaleX = (double)FormulaDecoder.PointsToEmu(this.parentGroup.Width) / (double)this.parentGroup.IsTextBoxShape.b.n.k.c;
+            this.ScaleY = (double)FormulaDecoder.PointsToEmu(this.parentGroup.Height) / (double)this.parentGroup.IsTextBoxShape.b.n.k.d;
 
             if (!this.IsSidewaysRotation(base.Rotation))
             {
                 if (fgoupTransform.h != null)
                 {
-                    Left = FormulaDecoder.l((Int64)((fgoupTransform.h.c - parentGroup.IsTextBoxShape.b.n.j.c) * ScaleX)) + (parentGroup).Left;
-                    Top = FormulaDecoder.l((Int64)((fgoupTransform.h.d - parentGroup.IsTextBoxShape.b.n.j.d) * ScaleY)) + (parentGroup).Top;
+                    Left = FormulaDecoder.EmuToPoints((Int64)((fgoupTransform.h.c - parentGroup.IsTextBoxShape.b.n.j.c) * ScaleX)) + (parentGroup).Left;
+                    Top = FormulaDecoder.EmuToPoints((Int64)((fgoupTransform.h.d - parentGroup.IsTextBoxShape.b.n.j.d) * ScaleY)) + (parentGroup).Top;
                 }
 
                 if (fgoupTransform.i != null)
                 {
-                    Width = FormulaDecoder.l((Int64)(fgoupTransform.i.c * ScaleX));
-                    Height = FormulaDecoder.l((Int64)(fgoupTransform.i.d * ScaleY));
+                    Width = FormulaDecoder.EmuToPoints((Int64)(fgoupTransform.i.c * ScaleX));
+                    Height = FormulaDecoder.EmuToPoints((Int64)(fgoupTransform.i.d * ScaleY));
                 }
             }
             else
             {
                 // Width height are swapped, should use i instead of h
-                Width = FormulaDecoder.l((Int64)(fgoupTransform.i.c * ScaleY));
-                Height = FormulaDecoder.l((Int64)(fgoupTransform.i.d * ScaleX));
-                Double centerX = FormulaDecoder.l(System.Convert.ToInt64((fgoupTransform.h.c - (fgoupTransform.i.d - fgoupTransform.i.c) / 2d - parentGroup.IsTextBoxShape.b.n.j.c) * ScaleX)) + (parentGroup).Left;
-                Double centerY = FormulaDecoder.l(System.Convert.ToInt64((fgoupTransform.h.d + (fgoupTransform.i.d - fgoupTransform.i.c) / 2d - parentGroup.IsTextBoxShape.b.n.j.d) * ScaleY)) + (parentGroup).Top;
+                Width = FormulaDecoder.EmuToPoints((Int64)(fgoupTransform.i.c * ScaleY));
+                Height = FormulaDecoder.EmuToPoints((Int64)(fgoupTransform.i.d * ScaleX));
+                Double centerX = FormulaDecoder.EmuToPoints(System.Convert.ToInt64((fgoupTransform.h.c - (fgoupTransform.i.d - fgoupTransform.i.c) / 2d - parentGroup.IsTextBoxShape.b.n.j.c) * ScaleX)) + (parentGroup).Left;
+                Double centerY = FormulaDecoder.EmuToPoints(System.Convert.ToInt64((fgoupTransform.h.d + (fgoupTransform.i.d - fgoupTransform.i.c) / 2d - parentGroup.IsTextBoxShape.b.n.j.d) * ScaleY)) + (parentGroup).Top;
                 // The stored box is the unrotated one; shifting by half the size difference gives
                 // the visible box. For example, Width 100 and Height 40 give Left = centerX - 30
                 // and Top = centerY + 30.

@@ -366,7 +366,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>
         /// Convert the length value.
         /// </summary>
-        private static long ToLength(double? value) => FormulaDecoder.i(FormulaDecoder.h(value ?? 0, -1));
+        private static long ToLength(double? value) => FormulaDecoder.PointsToEmu(FormulaDecoder.PointsToPixels(value ?? 0, -1));
 
         /// <summary>
         /// Truncate to an integer.
@@ -543,7 +543,7 @@ namespace GrapeCity.Documents.Excel.Forms
 
                 if (source?.h is double cValue)
                 {
-                    SetLineWeight(control, FormulaDecoder.h(cValue, -1));
+                    SetLineWeight(control, FormulaDecoder.PointsToPixels(cValue, -1));
                     PageIndex = true;
                     PageCount = true;
                 }
@@ -612,7 +612,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             if (settings?.ad > 0)
             {
-                SetLineWeight(control, FormulaDecoder.l(settings.ad));
+                SetLineWeight(control, FormulaDecoder.EmuToPoints(settings.ad));
             }
         }
 
