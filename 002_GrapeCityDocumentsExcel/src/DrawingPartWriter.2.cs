@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static void WriteRunProperties(XmlWriter writer, string prefix, string localName, string nsUri, fzx runProperties, Drawing.DrawingContext ctx)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
             if (runProperties.bs)
             {
                 writer.WriteAttributeString("kumimoji", runProperties.bs ? "1" : "0");
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Excel
 
         public static void WriteSpacingPercent(XmlWriter writer, string prefix, string localName, string nsUri, fzy pct)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
 
             writer.WriteAttributeString("val", pct.b.b.ToString(FormatContext.e));
 
@@ -219,7 +219,7 @@ namespace GrapeCity.Documents.Excel
 
         public static void WriteSpacingPoints(XmlWriter writer, string prefix, string localName, string nsUri, fzz pts)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
 
             writer.WriteAttributeString("val", pts.b.ToString(FormatContext.e));
 
@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel
 
         public static void WriteTab(XmlWriter writer, string prefix, string localName, string nsUri, gab tab)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
 
             writer.WriteAttributeString("pos", tab.e.ToString(FormatContext.e));
             writer.WriteAttributeString("algn", tab.g.ToString());
@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static void WriteTabList(XmlWriter writer, string prefix, string localName, string nsUri, gac tabLst)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
             for (int index1 = 0; index1 < tabLst.c.Count; index1++)
             {
                 if (tabLst.c[index1] != null)
@@ -256,7 +256,7 @@ namespace GrapeCity.Documents.Excel
 
         public static void WriteTextRunWrapper(XmlWriter writer, string prefix, string localName, string nsUri, TextLineBreak br, Drawing.DrawingContext ctx)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
             if (br.b != null)
             {
                 WriteRunProperties(writer, "a", "rPr", ANamespaceUri, br.b, ctx);
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static void WriteSpacing(XmlWriter writer, string prefix, string localName, string nsUri, gae lnSpc)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
 
             // a:spcPct
             if (lnSpc.c != null)
@@ -294,7 +294,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static void WriteParagraphProperties(XmlWriter writer, string prefix, string localName, string nsUri, ParagraphProperties pPr, Drawing.DrawingContext ctx)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
 
             if (pPr.at != null)
             {
@@ -454,7 +454,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static void WriteTextField(XmlWriter writer, string prefix, string localName, string nsUri, TextField tp, Drawing.DrawingContext ctx)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
 
             if (tp.g != null)
             {
@@ -491,7 +491,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static void WriteTextRun(XmlWriter writer, string prefix, string localName, string nsUri, TextRunElement r, Drawing.DrawingContext ctx)
         {
-            ak(writer, prefix, localName, nsUri);
+            WriteStartElement(writer, prefix, localName, nsUri);
 
             // a:rPr
             if (r.b != null)

@@ -14,7 +14,7 @@ internal partial class DrawingPartWriter
 	/// </summary>
 	public static void WriteCdrShape(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, ShapeBody shape, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (shape.o != null)
 		{
 			writer.WriteAttributeString("macro", shape.o);
@@ -58,7 +58,7 @@ internal partial class DrawingPartWriter
 	/// </summary>
 	public static void WriteXdrShape(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, ShapeBody shape, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (shape.o != null)
 		{
 			writer.WriteAttributeString("macro", shape.o);
@@ -96,7 +96,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteXdrConnectorNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, ConnectorNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
@@ -110,7 +110,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteCdrConnectorNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, ConnectorNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
@@ -127,7 +127,7 @@ internal partial class DrawingPartWriter
 	/// </summary>
 	public static void WriteXdrConnector(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, ConnectorData connector, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (connector.g != null)
 		{
 			writer.WriteAttributeString("macro", connector.g);
@@ -153,7 +153,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteCdrConnector(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, ConnectorData connector, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (connector.g != null)
 		{
 			writer.WriteAttributeString("macro", connector.g);
@@ -183,7 +183,7 @@ internal partial class DrawingPartWriter
 	/// </summary>
 	public static void WritePictureNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, prefix, "cNvPr", namespaceUri, nonVisual.c, context, null);
@@ -197,7 +197,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteAPictureNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, "a", "cNvPr", ANamespaceUri, nonVisual.c, context, null);
@@ -211,7 +211,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteCdrPictureNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
@@ -225,7 +225,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteXdrPictureNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
@@ -243,7 +243,7 @@ internal partial class DrawingPartWriter
 	/// </summary>
 	public static void WriteXdrPictureNonVisualLinked(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, PictureNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, nonVisual);
@@ -257,7 +257,7 @@ internal partial class DrawingPartWriter
 
 	public static void WritePicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		// The macro attribute is left out when it is null or empty, unlike the shape and connector
 		// writers, which write an empty macro.
 		if (picture.i != "" && picture.i != null)
@@ -290,7 +290,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteCdrPicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (picture.i != "" && picture.i != null)
 		{
 			writer.WriteAttributeString("macro", picture.i);
@@ -323,7 +323,7 @@ internal partial class DrawingPartWriter
 	/// </summary>
 	public static void WriteXdrPicture(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (picture.i != "" && picture.i != null)
 		{
 			writer.WriteAttributeString("macro", picture.i);
@@ -353,7 +353,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteXdrPictureStyled(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, Picture2 picture, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (picture.i != "" && picture.i != null)
 		{
 			writer.WriteAttributeString("macro", picture.i);
@@ -401,7 +401,7 @@ internal partial class DrawingPartWriter
 				}
 			}
 		}
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (picture.i != "" && picture.i != null)
 		{
 			writer.WriteAttributeString("macro", picture.i);
@@ -433,7 +433,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteXdrGraphicFrameNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, GraphicFrameNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, "xdr", "cNvPr", SpreadsheetDrawingNamespace, nonVisual.c, context, null);
@@ -447,7 +447,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteCdrGraphicFrameNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, GraphicFrameNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, "cdr", "cNvPr", CdrNamespaceUri, nonVisual.c, context, null);
@@ -467,11 +467,11 @@ internal partial class DrawingPartWriter
 	{
 		if (omitNamespace)
 		{
-			ak(writer, prefix, localName, null);
+			WriteStartElement(writer, prefix, localName, null);
 		}
 		else
 		{
-			ak(writer, prefix, localName, namespaceUri);
+			WriteStartElement(writer, prefix, localName, namespaceUri);
 		}
 		if (frame.d != null)
 		{
@@ -499,7 +499,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteCdrGraphicFrame(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, GraphicFrame frame, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (frame.d != null)
 		{
 			writer.WriteAttributeString("macro", frame.d);
@@ -525,7 +525,7 @@ internal partial class DrawingPartWriter
 
 	public static void WriteGroupNonVisual(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, GroupNonVisualData nonVisual, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (nonVisual.c != null)
 		{
 			hn(writer, prefix, "cNvPr", namespaceUri, nonVisual.c, context, null);
@@ -543,7 +543,7 @@ internal partial class DrawingPartWriter
 	/// </summary>
 	public static void WriteGroupShape(System.Xml.XmlWriter writer, string prefix, string localName, string namespaceUri, GroupContainer group, DrawingContext context)
 	{
-		ak(writer, prefix, localName, namespaceUri);
+		WriteStartElement(writer, prefix, localName, namespaceUri);
 		if (group.a != null)
 		{
 			WriteGroupNonVisual(writer, prefix, "nvGrpSpPr", namespaceUri, group.a, context);
