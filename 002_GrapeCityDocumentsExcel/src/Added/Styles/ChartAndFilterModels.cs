@@ -33,6 +33,9 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
         public override string ToString() => c.HasValue ? c.Value.ToString(CultureInfo.InvariantCulture) : d;
 
+        /// <summary>A number's invariant text, as the chart part elements hold their values (signed or unsigned up to uint).</summary>
+        public static string b(long value) => value.ToString(CultureInfo.InvariantCulture);
+
         /// <summary>A value holding the number.</summary>
         public static ElementModel FromInt(int value) => new ElementModel { c = value };
 
