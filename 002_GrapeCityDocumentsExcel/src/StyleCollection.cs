@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
             _fontStyles.Texts = _formatStyles.Texts;
         }
 
-        public StyleSheet Build()
+        public AutoIo.Styles.StyleSheet Build()
         {
             var l_twiffStyles = _formatStyles.BuildModel();
             l_twiffStyles.ag = _fontStyles.BuildModel() as ExtendedStyleSheetModel;
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
         /// Each table's names and texts are cleared before loading, so a repeated Load does not add
         /// to old entries. A null name loads as null.
         /// </summary>
-        public void Load(StyleSheet data, LoadOptions index)
+        public void Load(AutoIo.Styles.StyleSheet data, LoadOptions index)
         {
             _formatStyles.ApplyModel(data, index);
 

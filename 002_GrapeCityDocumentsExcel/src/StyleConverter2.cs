@@ -160,13 +160,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// 构建样式表模型。
         /// </summary>
-        public StyleSheet BuildModel()
+        public AutoIo.Styles.StyleSheet BuildModel()
         {
             // The xlsx converter builds the extended model type. Both converters return it typed
             // as StyleSheet.
             var resultStyleSheet = this.isXlsx
-                ? (StyleSheet)new ExtendedStyleSheetModel()
-                : new StyleSheet();
+                ? (AutoIo.Styles.StyleSheet)new ExtendedStyleSheetModel()
+                : new AutoIo.Styles.StyleSheet();
             // Tags, payloads and texts are only written to the model by the non-xlsx converter.
             // ApplyModel also only reloads them on that path.
             if (!this.isXlsx)
@@ -309,7 +309,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         /// <param name="styleSheet">The style sheet.</param>
         /// <param name="saveState">The load options.</param>
-        public void ApplyModel(StyleSheet styleSheet, LoadOptions saveState)
+        public void ApplyModel(AutoIo.Styles.StyleSheet styleSheet, LoadOptions saveState)
         {
             // On the non-xlsx path these three lists are replaced from the model. The xlsx
             // converter keeps whatever they already hold.
@@ -480,7 +480,7 @@ namespace GrapeCity.Documents.Excel
                     // Only named styles whose record carries a sheet id are grouped by sheet. The
                     // group key is the name of the sheet at that id.
                     var workbookRecord = this.styleFormats.GetAt(kvp.Value);
-                    if (workbookRecord.IsSet(CellFormat2.SheetIdProperty))
+                    if (workbookRecord.HasValue(CellFormat2.SheetIdProperty))
                     {
                         var pivotType = saveState.Sheets[workbookRecord.SheetId].Name;
                         // A style with no built-in mapping is filed under its own name.
@@ -538,22 +538,22 @@ namespace GrapeCity.Documents.Excel
             }
 
             var cellStyle = new CellFormat();
-            if (record.IsSet(CellFormat2.FontIdProperty))
+            if (record.HasValue(CellFormat2.FontIdProperty))
             {
                 cellStyle.Font = this.GetFont(record.FontId);
             }
 
-            if (record.IsSet(CellFormat2.FillIdProperty))
+            if (record.HasValue(CellFormat2.FillIdProperty))
             {
                 cellStyle.Fill = this.GetFill(record.FillId);
             }
 
-            if (record.IsSet(CellFormat2.BorderIdProperty))
+            if (record.HasValue(CellFormat2.BorderIdProperty))
             {
                 cellStyle.Border = this.GetBorder(record.BorderId);
             }
 
-            if (record.IsSet(CellFormat2.NumberFormatIdProperty))
+            if (record.HasValue(CellFormat2.NumberFormatIdProperty))
             {
                 cellStyle.NumberFormat = this.GetNumberFormat(record.NumberFormatId);
             }
@@ -566,71 +566,71 @@ namespace GrapeCity.Documents.Excel
                 cellStyle.Alignment = alignment;
             }
 
-            if (record.IsSet(CellFormat2.LockedProperty))
+            if (record.HasValue(CellFormat2.LockedProperty))
             {
                 cellStyle.Locked = record.Locked;
             }
 
-            if (record.IsSet(CellFormat2.HiddenProperty))
+            if (record.HasValue(CellFormat2.HiddenProperty))
             {
                 cellStyle.Hidden = record.Hidden;
             }
 
-            if (record.IsSet(CellFormat2.AllowEditInCellProperty))
+            if (record.HasValue(CellFormat2.AllowEditInCellProperty))
             {
                 cellStyle.AllowEditInCell = record.AllowEditInCell;
             }
 
-            if (record.IsSet(CellFormat2.QuotePrefixProperty))
+            if (record.HasValue(CellFormat2.QuotePrefixProperty))
             {
                 cellStyle.QuotePrefix = record.QuotePrefix;
             }
 
-            if (record.IsSet(CellFormat2.CellTypeProperty))
+            if (record.HasValue(CellFormat2.CellTypeProperty))
             {
                 cellStyle.CellType = this.payloads.GetAt(record.CellType) as CellStyle;
             }
 
-            if (record.IsSet(CellFormat2.ShowEllipsisProperty))
+            if (record.HasValue(CellFormat2.ShowEllipsisProperty))
             {
                 cellStyle.ShowEllipsis = record.ShowEllipsis;
             }
 
-            if (record.IsSet(CellFormat2.ShowTipProperty))
+            if (record.HasValue(CellFormat2.ShowTipProperty))
             {
                 cellStyle.ShowTip = record.ShowTip;
             }
 
-            if (record.IsSet(CellFormat2.TabStopProperty))
+            if (record.HasValue(CellFormat2.TabStopProperty))
             {
                 cellStyle.TabStop = record.TabStop;
             }
 
-            if (record.IsSet(CellFormat2.CellButtonsProperty))
+            if (record.HasValue(CellFormat2.CellButtonsProperty))
             {
                 var tmp1 = this.payloads.GetAt(record.CellButtons);
                 cellStyle.CellButtons = tmp1 as IReadOnlyList<ButtonCellType2>;
             }
 
-            if (record.IsSet(CellFormat2.DropDownsProperty))
+            if (record.HasValue(CellFormat2.DropDownsProperty))
             {
                 var tmp1 = this.payloads.GetAt(record.DropDowns);
                 cellStyle.DropDowns = tmp1 as IReadOnlyList<ButtonCellType2>;
             }
 
-            if (record.IsSet(CellFormat2.DecorationProperty))
+            if (record.HasValue(CellFormat2.DecorationProperty))
             {
                 var tmp1 = this.payloads.GetAt(record.Decoration);
                 cellStyle.Decoration = tmp1 as BorderItem;
             }
 
-            if (record.IsSet(CellFormat2.MaskProperty))
+            if (record.HasValue(CellFormat2.MaskProperty))
             {
                 var tmp1 = this.payloads.GetAt(record.Mask);
                 cellStyle.Mask = tmp1 as BorderItem;
             }
 
-            if (record.IsSet(CellFormat2.LabelOptionsProperty))
+            if (record.HasValue(CellFormat2.LabelOptionsProperty))
             {
                 var tmp1 = this.texts.GetAt(record.LabelOptions);
                 // Both a null entry and the literal text "null" mean there are no label options,
@@ -641,17 +641,17 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if (record.IsSet(CellFormat2.WatermarkProperty))
+            if (record.HasValue(CellFormat2.WatermarkProperty))
             {
                 cellStyle.Watermark = this.texts.GetAt(record.Watermark);
             }
 
-            if (record.IsSet(CellFormat2.CellPaddingProperty))
+            if (record.HasValue(CellFormat2.CellPaddingProperty))
             {
                 cellStyle.CellPadding = this.texts.GetAt(record.CellPadding);
             }
 
-            if (record.IsSet(CellFormat2.BackgroundImageProperty))
+            if (record.HasValue(CellFormat2.BackgroundImageProperty))
             {
                 // Only the image source travels through texts. Other background image settings are
                 // not restored from the record.
@@ -659,7 +659,7 @@ namespace GrapeCity.Documents.Excel
                 cellStyle.BackgroundImage.Source = this.texts.GetAt(record.BackgroundImage);
             }
 
-            if (record.IsSet(CellFormat2.BackgroundImageLayoutProperty))
+            if (record.HasValue(CellFormat2.BackgroundImageLayoutProperty))
             {
                 cellStyle.BackgroundImageLayout = (BackgroundImageLayout)record.BackgroundImageLayout;
             }
@@ -667,7 +667,7 @@ namespace GrapeCity.Documents.Excel
             // The parent named style is applied after the record's own properties are read.
             // Properties that come later, such as FormatString below, are assigned after the
             // merge.
-            if (record.IsSet(CellFormat2.XfIdProperty))
+            if (record.HasValue(CellFormat2.XfIdProperty))
             {
                 var parentStyle = this.GetNamedStyle(record.XfId, pivotType, out var localIndex);
                 if (parentStyle != null)
@@ -680,7 +680,7 @@ namespace GrapeCity.Documents.Excel
                 cellStyle.XfId = localIndex;
             }
 
-            if (record.IsSet(CellFormat2.FormatStringIdProperty))
+            if (record.HasValue(CellFormat2.FormatStringIdProperty))
             {
                 cellStyle.FormatString = this.texts.GetAt(record.FormatStringId);
             }
@@ -769,27 +769,27 @@ namespace GrapeCity.Documents.Excel
         public int StoreStyle(CellFormat cellStyle, bool forSheetExtend = false)
         {
             var record = new CellFormat2();
-            if (cellStyle.IsSet(CellFormat.XfIdProperty))
+            if (cellStyle.HasValue(CellFormat.XfIdProperty))
             {
                 record.XfId = cellStyle.XfId;
             }
 
-            if (cellStyle.IsSet(CellFormat.FontProperty))
+            if (cellStyle.HasValue(CellFormat.FontProperty))
             {
                 record.FontId = this.StoreFont(cellStyle.Font);
             }
 
-            if (cellStyle.IsSet(CellFormat.FillProperty))
+            if (cellStyle.HasValue(CellFormat.FillProperty))
             {
                 record.FillId = this.StoreFill(cellStyle.Fill);
             }
 
-            if (cellStyle.IsSet(CellFormat.BorderProperty))
+            if (cellStyle.HasValue(CellFormat.BorderProperty))
             {
                 record.BorderId = this.StoreBorder(cellStyle.Border);
             }
 
-            if (cellStyle.IsSet(CellFormat.AlignmentProperty) && cellStyle.Alignment != null)
+            if (cellStyle.HasValue(CellFormat.AlignmentProperty) && cellStyle.Alignment != null)
             {
                 var barAlignment = cellStyle.Alignment;
                 if (barAlignment.IsSet(StyleOptions.HorizontalAlignmentProperty))
@@ -828,54 +828,54 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if (cellStyle.IsSet(CellFormat.NumberFormatProperty))
+            if (cellStyle.HasValue(CellFormat.NumberFormatProperty))
             {
                 // The number format index is the one returned by StoreAlignment, which
                 // GetNumberFormat reads back through formatIndexes.
                 record.NumberFormatId = this.StoreAlignment(cellStyle.NumberFormat);
             }
 
-            if (cellStyle.IsSet(CellFormat.LockedProperty))
+            if (cellStyle.HasValue(CellFormat.LockedProperty))
             {
                 record.Locked = cellStyle.Locked;
             }
 
-            if (cellStyle.IsSet(CellFormat.HiddenProperty))
+            if (cellStyle.HasValue(CellFormat.HiddenProperty))
             {
                 record.Hidden = cellStyle.Hidden;
             }
 
-            if (cellStyle.IsSet(CellFormat.AllowEditInCellProperty))
+            if (cellStyle.HasValue(CellFormat.AllowEditInCellProperty))
             {
                 record.AllowEditInCell = cellStyle.AllowEditInCell;
             }
 
-            if (cellStyle.IsSet(CellFormat.QuotePrefixProperty))
+            if (cellStyle.HasValue(CellFormat.QuotePrefixProperty))
             {
                 record.QuotePrefix = cellStyle.QuotePrefix;
             }
 
-            if (cellStyle.IsSet(CellFormat.CellTypeProperty))
+            if (cellStyle.HasValue(CellFormat.CellTypeProperty))
             {
                 record.CellType = this.payloads.GetOrAddIndex(cellStyle.CellType);
             }
 
-            if (cellStyle.IsSet(CellFormat.ShowEllipsisProperty))
+            if (cellStyle.HasValue(CellFormat.ShowEllipsisProperty))
             {
                 record.ShowEllipsis = cellStyle.ShowEllipsis;
             }
 
-            if (cellStyle.IsSet(CellFormat.ShowTipProperty))
+            if (cellStyle.HasValue(CellFormat.ShowTipProperty))
             {
                 record.ShowTip = cellStyle.ShowTip;
             }
 
-            if (cellStyle.IsSet(CellFormat.TabStopProperty))
+            if (cellStyle.HasValue(CellFormat.TabStopProperty))
             {
                 record.TabStop = cellStyle.TabStop;
             }
 
-            if (cellStyle.IsSet(CellFormat.CellButtonsProperty))
+            if (cellStyle.HasValue(CellFormat.CellButtonsProperty))
             {
                 // The button list is wrapped in a ReadOnlyValueList before being pooled, and a
                 // null list is pooled as null.
@@ -884,51 +884,51 @@ namespace GrapeCity.Documents.Excel
                     : new ReadOnlyValueList<ButtonCellType2>(cellStyle.CellButtons));
             }
 
-            if (cellStyle.IsSet(CellFormat.DropDownsProperty))
+            if (cellStyle.HasValue(CellFormat.DropDownsProperty))
             {
                 record.DropDowns = this.payloads.GetOrAddIndex(cellStyle.DropDowns == null
                     ? null
                     : new ReadOnlyValueList<ButtonCellType2>(cellStyle.DropDowns));
             }
 
-            if (cellStyle.IsSet(CellFormat.DecorationProperty))
+            if (cellStyle.HasValue(CellFormat.DecorationProperty))
             {
                 record.Decoration = this.payloads.GetOrAddIndex(cellStyle.Decoration);
             }
 
-            if (cellStyle.IsSet(CellFormat.MaskProperty))
+            if (cellStyle.HasValue(CellFormat.MaskProperty))
             {
                 record.Mask = this.payloads.GetOrAddIndex(cellStyle.Mask);
             }
 
-            if (cellStyle.IsSet(CellFormat.LabelOptionsProperty))
+            if (cellStyle.HasValue(CellFormat.LabelOptionsProperty))
             {
                 var tmp = WorksheetStyleConverter.SerializeWorksheetStyles(cellStyle.LabelOptions, null);
                 record.LabelOptions = this.texts.GetOrAddIndex(tmp);
             }
 
-            if (cellStyle.IsSet(CellFormat.WatermarkProperty))
+            if (cellStyle.HasValue(CellFormat.WatermarkProperty))
             {
                 record.Watermark = this.texts.GetOrAddIndex(cellStyle.Watermark);
             }
 
-            if (cellStyle.IsSet(CellFormat.CellPaddingProperty))
+            if (cellStyle.HasValue(CellFormat.CellPaddingProperty))
             {
                 record.CellPadding = this.texts.GetOrAddIndex(cellStyle.CellPadding);
             }
 
-            if (cellStyle.IsSet(CellFormat.BackgroundImageProperty))
+            if (cellStyle.HasValue(CellFormat.BackgroundImageProperty))
             {
                 // A background image without a source pools a null text entry.
                 record.BackgroundImage = this.texts.GetOrAddIndex(cellStyle.BackgroundImage?.Source);
             }
 
-            if (cellStyle.IsSet(CellFormat.BackgroundImageLayoutProperty))
+            if (cellStyle.HasValue(CellFormat.BackgroundImageLayoutProperty))
             {
                 record.BackgroundImageLayout = (int)cellStyle.BackgroundImageLayout;
             }
 
-            if (cellStyle.IsSet(CellFormat.FormatStringProperty))
+            if (cellStyle.HasValue(CellFormat.FormatStringProperty))
             {
                 record.FormatStringId = this.texts.GetOrAddIndex(cellStyle.FormatString);
             }
@@ -1031,17 +1031,17 @@ namespace GrapeCity.Documents.Excel
             if (cellStyleProtection != null)
             {
                 var fillRecord = new FillRecord();
-                if (cellStyleProtection.IsSet(BorderInfo.PatternTypeProperty))
+                if (cellStyleProtection.HasValue(BorderInfo.PatternTypeProperty))
                 {
                     fillRecord.PatternType = cellStyleProtection.PatternType;
                 }
 
-                if (cellStyleProtection.IsSet(BorderInfo.ForegroundColorProperty))
+                if (cellStyleProtection.HasValue(BorderInfo.ForegroundColorProperty))
                 {
                     fillRecord.ForegroundIndex = this.tags.GetOrAddIndex(cellStyleProtection.ForegroundColor);
                 }
 
-                if (cellStyleProtection.IsSet(BorderInfo.BackgroundColorProperty))
+                if (cellStyleProtection.HasValue(BorderInfo.BackgroundColorProperty))
                 {
                     fillRecord.BackgroundIndex = this.tags.GetOrAddIndex(cellStyleProtection.BackgroundColor);
                 }
@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Excel
             if (cellStyleProtection1 != null)
             {
                 var gradientFill = new GradientFill();
-                if (cellStyleProtection1.IsSet(ComplexConditionModel.StopsProperty))
+                if (cellStyleProtection1.HasValue(ComplexConditionModel.StopsProperty))
                 {
                     gradientFill.Stops = new OwnedList<GradientStop2>();
                     foreach (var item in cellStyleProtection1.Stops)
@@ -1065,27 +1065,27 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
 
-                if (cellStyleProtection1.IsSet(ComplexConditionModel.LeftProperty))
+                if (cellStyleProtection1.HasValue(ComplexConditionModel.LeftProperty))
                 {
                     gradientFill.Left = cellStyleProtection1.Left;
                 }
 
-                if (cellStyleProtection1.IsSet(ComplexConditionModel.RightProperty))
+                if (cellStyleProtection1.HasValue(ComplexConditionModel.RightProperty))
                 {
                     gradientFill.Right = cellStyleProtection1.Right;
                 }
 
-                if (cellStyleProtection1.IsSet(ComplexConditionModel.TopProperty))
+                if (cellStyleProtection1.HasValue(ComplexConditionModel.TopProperty))
                 {
                     gradientFill.Top = cellStyleProtection1.Top;
                 }
 
-                if (cellStyleProtection1.IsSet(ComplexConditionModel.BottomProperty))
+                if (cellStyleProtection1.HasValue(ComplexConditionModel.BottomProperty))
                 {
                     gradientFill.Bottom = cellStyleProtection1.Bottom;
                 }
 
-                if (cellStyleProtection1.IsSet(ComplexConditionModel.DegreeProperty))
+                if (cellStyleProtection1.HasValue(ComplexConditionModel.DegreeProperty))
                 {
                     gradientFill.Degree = cellStyleProtection1.Degree;
                 }
@@ -1308,37 +1308,37 @@ namespace GrapeCity.Documents.Excel
             // The result may have no fields set. ToCellFormat checks HasValues before attaching
             // it.
             var barAlignment = new StyleOptions();
-            if (record.IsSet(CellFormat2.HorizontalAlignmentProperty))
+            if (record.HasValue(CellFormat2.HorizontalAlignmentProperty))
             {
                 barAlignment.HorizontalAlignment = record.HorizontalAlignment;
             }
 
-            if (record.IsSet(CellFormat2.VerticalAlignmentProperty))
+            if (record.HasValue(CellFormat2.VerticalAlignmentProperty))
             {
                 barAlignment.VerticalAlignment = record.VerticalAlignment;
             }
 
-            if (record.IsSet(CellFormat2.WordWrapProperty))
+            if (record.HasValue(CellFormat2.WordWrapProperty))
             {
                 barAlignment.WordWrap = record.WordWrap;
             }
 
-            if (record.IsSet(CellFormat2.TextIndentProperty))
+            if (record.HasValue(CellFormat2.TextIndentProperty))
             {
                 barAlignment.TextIndent = record.TextIndent;
             }
 
-            if (record.IsSet(CellFormat2.ShrinkToFitProperty))
+            if (record.HasValue(CellFormat2.ShrinkToFitProperty))
             {
                 barAlignment.ShrinkToFit = record.ShrinkToFit;
             }
 
-            if (record.IsSet(CellFormat2.IsVerticalTextProperty))
+            if (record.HasValue(CellFormat2.IsVerticalTextProperty))
             {
                 barAlignment.IsVerticalText = record.IsVerticalText;
             }
 
-            if (record.IsSet(CellFormat2.TextOrientationProperty))
+            if (record.HasValue(CellFormat2.TextOrientationProperty))
             {
                 barAlignment.TextOrientation = record.TextOrientation;
             }
@@ -1354,47 +1354,47 @@ namespace GrapeCity.Documents.Excel
         {
             var font = this.fonts.GetAt(fontIndex);
             var fontModel = new BindingModel();
-            if (font.IsSet(FontData.FontFamilyIndexProperty))
+            if (font.HasValue(FontData.FontFamilyIndexProperty))
             {
                 fontModel.FontFamily = this.fontFamilies.GetAt(font.FontFamilyIndex);
             }
 
-            if (font.IsSet(FontData.FontSizeIndexProperty))
+            if (font.HasValue(FontData.FontSizeIndexProperty))
             {
                 fontModel.FontSize = this.fontSizes.GetAt(font.FontSizeIndex);
             }
 
-            if (font.IsSet(FontData.FontStyleIndexProperty))
+            if (font.HasValue(FontData.FontStyleIndexProperty))
             {
                 fontModel.FontStyle = this.fontStyles.GetAt(font.FontStyleIndex);
             }
 
-            if (font.IsSet(FontData.FontWeightIndexProperty))
+            if (font.HasValue(FontData.FontWeightIndexProperty))
             {
                 fontModel.FontWeight = this.fontWeights.GetAt(font.FontWeightIndex);
             }
 
-            if (font.IsSet(FontData.VerticalAlignmentProperty))
+            if (font.HasValue(FontData.VerticalAlignmentProperty))
             {
                 fontModel.VerticalAlignment = font.VerticalAlignment;
             }
 
-            if (font.IsSet(FontData.TextDecorationProperty))
+            if (font.HasValue(FontData.TextDecorationProperty))
             {
                 fontModel.TextDecoration = font.TextDecoration;
             }
 
-            if (font.IsSet(FontData.HtmlFontIndexProperty))
+            if (font.HasValue(FontData.HtmlFontIndexProperty))
             {
                 fontModel.Font = this.htmlFonts.GetAt(font.HtmlFontIndex);
             }
 
-            if (font.IsSet(FontData.ThemeFontIndexProperty))
+            if (font.HasValue(FontData.ThemeFontIndexProperty))
             {
                 fontModel.ThemeFont = this.texts.GetAt(font.ThemeFontIndex);
             }
 
-            if (font.IsSet(FontData.ForegroundColorIndexProperty))
+            if (font.HasValue(FontData.ForegroundColorIndexProperty))
             {
                 fontModel.Color = this.tags.GetAt(font.ForegroundColorIndex);
             }
@@ -1419,17 +1419,17 @@ namespace GrapeCity.Documents.Excel
             if (cellStyleProtection != null)
             {
                 var barProtection = new BorderInfo();
-                if (cellStyleProtection.IsSet(FillRecord.PatternTypeProperty))
+                if (cellStyleProtection.HasValue(FillRecord.PatternTypeProperty))
                 {
                     barProtection.PatternType = cellStyleProtection.PatternType;
                 }
 
-                if (cellStyleProtection.IsSet(FillRecord.ForegroundIndexProperty))
+                if (cellStyleProtection.HasValue(FillRecord.ForegroundIndexProperty))
                 {
                     barProtection.ForegroundColor = this.tags.GetAt(cellStyleProtection.ForegroundIndex);
                 }
 
-                if (cellStyleProtection.IsSet(FillRecord.BackgroundIndexProperty))
+                if (cellStyleProtection.HasValue(FillRecord.BackgroundIndexProperty))
                 {
                     barProtection.BackgroundColor = this.tags.GetAt(cellStyleProtection.BackgroundIndex);
                 }
@@ -1441,7 +1441,7 @@ namespace GrapeCity.Documents.Excel
             if (gradientFill != null)
             {
                 var gradient = new ComplexConditionModel();
-                if (gradientFill.IsSet(GradientFill.StopsProperty))
+                if (gradientFill.HasValue(GradientFill.StopsProperty))
                 {
                     gradient.Stops = new OwnedList<ComplexConditionItemModel>();
                     foreach (var item in gradientFill.Stops)
@@ -1453,27 +1453,27 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
 
-                if (gradientFill.IsSet(GradientFill.LeftProperty))
+                if (gradientFill.HasValue(GradientFill.LeftProperty))
                 {
                     gradient.Left = gradientFill.Left;
                 }
 
-                if (gradientFill.IsSet(GradientFill.RightProperty))
+                if (gradientFill.HasValue(GradientFill.RightProperty))
                 {
                     gradient.Right = gradientFill.Right;
                 }
 
-                if (gradientFill.IsSet(GradientFill.TopProperty))
+                if (gradientFill.HasValue(GradientFill.TopProperty))
                 {
                     gradient.Top = gradientFill.Top;
                 }
 
-                if (gradientFill.IsSet(GradientFill.BottomProperty))
+                if (gradientFill.HasValue(GradientFill.BottomProperty))
                 {
                     gradient.Bottom = gradientFill.Bottom;
                 }
 
-                if (gradientFill.IsSet(GradientFill.DegreeProperty))
+                if (gradientFill.HasValue(GradientFill.DegreeProperty))
                 {
                     gradient.Degree = gradientFill.Degree;
                 }
@@ -1499,42 +1499,42 @@ namespace GrapeCity.Documents.Excel
             }
 
             var barIndices2 = new GradientModel();
-            if (borderSet.IsSet(BorderSet.LeftProperty))
+            if (borderSet.HasValue(BorderSet.LeftProperty))
             {
                 barIndices2.Left = this.GetBorderSide(borderSet.Left);
             }
 
-            if (borderSet.IsSet(BorderSet.RightProperty))
+            if (borderSet.HasValue(BorderSet.RightProperty))
             {
                 barIndices2.Right = this.GetBorderSide(borderSet.Right);
             }
 
-            if (borderSet.IsSet(BorderSet.TopProperty))
+            if (borderSet.HasValue(BorderSet.TopProperty))
             {
                 barIndices2.Top = this.GetBorderSide(borderSet.Top);
             }
 
-            if (borderSet.IsSet(BorderSet.BottomProperty))
+            if (borderSet.HasValue(BorderSet.BottomProperty))
             {
                 barIndices2.Bottom = this.GetBorderSide(borderSet.Bottom);
             }
 
-            if (borderSet.IsSet(BorderSet.HorizontalProperty))
+            if (borderSet.HasValue(BorderSet.HorizontalProperty))
             {
                 barIndices2.Horizontal = this.GetBorderSide(borderSet.Horizontal);
             }
 
-            if (borderSet.IsSet(BorderSet.VerticalProperty))
+            if (borderSet.HasValue(BorderSet.VerticalProperty))
             {
                 barIndices2.Vertical = this.GetBorderSide(borderSet.Vertical);
             }
 
-            if (borderSet.IsSet(BorderSet.DiagonalDownProperty))
+            if (borderSet.HasValue(BorderSet.DiagonalDownProperty))
             {
                 barIndices2.DiagonalDown = this.GetBorderSide(borderSet.DiagonalDown);
             }
 
-            if (borderSet.IsSet(BorderSet.DiagonalUpProperty))
+            if (borderSet.HasValue(BorderSet.DiagonalUpProperty))
             {
                 barIndices2.DiagonalUp = this.GetBorderSide(borderSet.DiagonalUp);
             }
@@ -1552,12 +1552,12 @@ namespace GrapeCity.Documents.Excel
             var borderStyle = this.borderStyles.GetAt(indices3);
             // The pooled entry is dereferenced without a null check, so the index must refer to a
             // non-null border style.
-            if (borderStyle.IsSet(BorderStyle.StyleProperty))
+            if (borderStyle.HasValue(BorderStyle.StyleProperty))
             {
                 indices3Cou.Style = borderStyle.Style;
             }
 
-            if (borderStyle.IsSet(BorderStyle.ColorIndexProperty))
+            if (borderStyle.HasValue(BorderStyle.ColorIndexProperty))
             {
                 indices3Cou.Color = this.tags.GetAt(borderStyle.ColorIndex);
             }
@@ -1577,12 +1577,12 @@ namespace GrapeCity.Documents.Excel
 
             // When both indexes are set and non-negative, the standard index wins, because it is
             // checked second and overwrites the automatic one.
-            if (formatIndex.IsSet(FormatIndexes.AutoFormatIndexProperty) && formatIndex.AutoFormatIndex >= 0)
+            if (formatIndex.HasValue(FormatIndexes.AutoFormatIndexProperty) && formatIndex.AutoFormatIndex >= 0)
             {
                 numberFormatIndex = formatIndex.AutoFormatIndex;
             }
 
-            if (formatIndex.IsSet(FormatIndexes.StandardFormatIndexProperty) && formatIndex.StandardFormatIndex >= 0)
+            if (formatIndex.HasValue(FormatIndexes.StandardFormatIndexProperty) && formatIndex.StandardFormatIndex >= 0)
             {
                 numberFormatIndex = formatIndex.StandardFormatIndex;
             }
@@ -1603,7 +1603,7 @@ namespace GrapeCity.Documents.Excel
                     // The payload fallback is only tried when no custom formatter came from the
                     // format code, and only when the Json index falls inside payloads. An
                     // out-of-range value is ignored instead of throwing.
-                    if (indices4.CustomFormatter == null && numberFormat.IsSet(NumberFormat.JsonProperty) && numberFormat.Json >= 0 && numberFormat.Json < this.payloads.Count)
+                    if (indices4.CustomFormatter == null && numberFormat.HasValue(NumberFormat.JsonProperty) && numberFormat.Json >= 0 && numberFormat.Json < this.payloads.Count)
                     {
                         var styleData = this.payloads.GetAt(numberFormat.Json) as IWorksheetStyleData;
                         // A payload that is style data with a category replaces the format code
