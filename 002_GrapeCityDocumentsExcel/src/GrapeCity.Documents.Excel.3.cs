@@ -358,11 +358,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.mw;
+				return this.properties;
 			}
 			set
 			{
-				this.mw = value;
+				this.properties = value;
 			}
 		}
 

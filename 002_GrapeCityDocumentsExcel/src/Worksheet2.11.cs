@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel
 
             // A new dictionary is made so later changes on one sheet do not show on the other; the
             // values themselves are shared.
-            target.dd_ = new Dictionary<string, object>(this.dd_);
+            target.properties = new Dictionary<string, object>(this.properties);
 
             if (this.cachedLayouts != null)
             {

@@ -185,7 +185,7 @@ namespace GrapeCity.Documents.Excel
             // data provider, so edits do not reach the source.
             if (this.IsHidden)
             {
-                clone.propertyBag = new Dictionary<string, object>(this.propertyBag);
+                clone.properties = new Dictionary<string, object>(this.properties);
                 clone.dataProvider = this.dataProvider.Clone();
                 a.SheetTabs2.Add(clone);
                 clone.SheetIndex = a.ComputeSheetIndex(-1, true);
@@ -466,9 +466,9 @@ namespace GrapeCity.Documents.Excel
             // but set to null.
             if (string.IsNullOrEmpty(a.FileName))
             {
-                if (clone.propertyBag.TryGetValue("dataRanges", out var dts))
+                if (clone.properties.TryGetValue("dataRanges", out var dts))
                 {
-                    clone.propertyBag["dataRanges"] = null;
+                    clone.properties["dataRanges"] = null;
                 }
             }
 
