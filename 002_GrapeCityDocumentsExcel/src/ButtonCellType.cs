@@ -7,15 +7,15 @@ namespace GrapeCity.Documents.Excel
   /// <summary>Extensions of button.</summary>
   public class ButtonCellType : BaseCellType
   {
-    private CellStyle style;
+    private AutoIo.Styles.CellStyle style;
 
-    internal CellStyle Style
+    internal AutoIo.Styles.CellStyle Style
     {
       get
       {
         // Type name "6" marks a button.
         if (this.style == null)
-          this.style = new CellStyle() { bh = "6" };
+          this.style = new AutoIo.Styles.CellStyle() { bh = "6" };
         return this.style;
       }
     }
@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The given style is shared with the caller, not copied.
     /// </summary>
-    internal ButtonCellType(CellStyle style)
+    internal ButtonCellType(AutoIo.Styles.CellStyle style)
     {
       this.style = style;
     }

@@ -9,20 +9,20 @@ namespace GrapeCity.Documents.Excel
   /// <summary>Extensions of checkbox.</summary>
   public class CheckBoxCellType : BaseCellType
   {
-    private CellStyle style;
+    private AutoIo.Styles.CellStyle style;
 
-    internal CellStyle Style
+    internal AutoIo.Styles.CellStyle Style
     {
       get
       {
         // Created on first use with type name "5", which CellControl treats as a checkbox.
         if (this.style == null)
-          this.style = new CellStyle() { bh = "5" };
+          this.style = new AutoIo.Styles.CellStyle() { bh = "5" };
         return this.style;
       }
     }
 
-    internal CheckBoxCellType(CellStyle style)
+    internal CheckBoxCellType(AutoIo.Styles.CellStyle style)
     {
       // The given style is shared, not copied, so setters change it directly.
       this.style = style;

@@ -10,12 +10,12 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public class CheckBoxListCellType : BaseCellType
     {
-        private CellStyle _properties;
-        internal CheckBoxListCellType(CellStyle properties)
+        private AutoIo.Styles.CellStyle _properties;
+        internal CheckBoxListCellType(AutoIo.Styles.CellStyle properties)
         {
             _properties = properties;
         }
-        internal CellStyle CellStyle
+        internal AutoIo.Styles.CellStyle CellStyle
         {
             get
             {
@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Created lazily with cell type kind "12", so a new instance writes its
                     // settings into one style object.
-                    _properties = new CellStyle() { bh = "12" };
+                    _properties = new AutoIo.Styles.CellStyle() { bh = "12" };
                 }
                 return _properties;
             }

@@ -8,20 +8,20 @@ namespace GrapeCity.Documents.Excel
   /// <summary>Extended types of cells for ComboBox.</summary>
   public class ComboBoxCellType : BaseCellType
   {
-    private CellStyle style;
+    private AutoIo.Styles.CellStyle style;
 
-    internal CellStyle Style
+    internal AutoIo.Styles.CellStyle Style
     {
       get
       {
         // Type name "7" marks a combo box.
         if (this.style == null)
-          this.style = new CellStyle() { bh = "7" };
+          this.style = new AutoIo.Styles.CellStyle() { bh = "7" };
         return this.style;
       }
     }
 
-    internal ComboBoxCellType(CellStyle style)
+    internal ComboBoxCellType(AutoIo.Styles.CellStyle style)
     {
       this.style = style;
     }

@@ -7,20 +7,20 @@ namespace GrapeCity.Documents.Excel
   /// <summary>Extensions of hyper-link.</summary>
   public class HyperLinkCellType : BaseCellType
   {
-    private CellStyle style;
+    private AutoIo.Styles.CellStyle style;
 
-    internal CellStyle Style
+    internal AutoIo.Styles.CellStyle Style
     {
       get
       {
         // Type name "8" marks a hyperlink.
         if (this.style == null)
-          this.style = new CellStyle() { bh = "8" };
+          this.style = new AutoIo.Styles.CellStyle() { bh = "8" };
         return this.style;
       }
     }
 
-    internal HyperLinkCellType(CellStyle style)
+    internal HyperLinkCellType(AutoIo.Styles.CellStyle style)
     {
       this.style = style;
     }

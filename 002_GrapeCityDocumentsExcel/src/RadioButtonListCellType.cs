@@ -10,13 +10,13 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public class RadioButtonListCellType : BaseCellType
     {
-        private CellStyle _properties;
-        internal RadioButtonListCellType(CellStyle properties)
+        private AutoIo.Styles.CellStyle _properties;
+        internal RadioButtonListCellType(AutoIo.Styles.CellStyle properties)
         {
             _properties = properties;
         }
 
-        internal CellStyle CellStyle
+        internal AutoIo.Styles.CellStyle CellStyle
         {
             get
             {
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Created lazily with cell type kind "11"; otherwise behaves like the check
                     // box list type.
-                    _properties = new CellStyle() { bh = "11" };
+                    _properties = new AutoIo.Styles.CellStyle() { bh = "11" };
                 }
                 return _properties;
             }

@@ -17,13 +17,13 @@ namespace GrapeCity.Documents.Excel
         /// Null when the type is built by the public constructor with a null worksheet; CellStyle
         /// then creates the default on first read.
         /// </summary>
-        private CellStyle _properties;
-        internal RangeTemplateCellType(CellStyle properties)
+        private AutoIo.Styles.CellStyle _properties;
+        internal RangeTemplateCellType(AutoIo.Styles.CellStyle properties)
         {
             _properties = properties;
         }
 
-        internal CellStyle CellStyle
+        internal AutoIo.Styles.CellStyle CellStyle
         {
             // Created lazily so every property reads and writes one shared style object, tagged
             // with cell type kind "16".
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (_properties == null)
                 {
-                    _properties = new CellStyle() { bh = "16" };
+                    _properties = new AutoIo.Styles.CellStyle() { bh = "16" };
                 }
                 return _properties;
             }

@@ -257,7 +257,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         value = value.Substring(1);
                     }
                     CellReference cq = ResolveFormula(value);
-                    this.TextFrameBody.e.c(value, cq);
+                    this.TextFrameBody.e.LinkFormula(value, cq);
                     FontFormat cr = this.Sheet.ahm(cq.m, cq.n).nqu;
                     // The referenced cell's font is copied only when a first run with a font
                     // exists. Other runs keep their formatting.

@@ -204,15 +204,15 @@ internal class ShapeStyleState : FlagNode<fbh>, FormatConverter<fxq>
 	/// </summary>
 	public override bool HasChanges(bool inclUnderlying = false)
 	{
-		if (fillFormat != null && fillFormat.baf(false))
+		if (fillFormat != null && fillFormat.bav(false))
 		{
 			return true;
 		}
-		if (lineFormat != null && lineFormat.baf(false))
+		if (lineFormat != null && lineFormat.bav(false))
 		{
 			return true;
 		}
-		if (fontFormat != null && fontFormat.baf(false))
+		if (fontFormat != null && fontFormat.bav(false))
 		{
 			return true;
 		}

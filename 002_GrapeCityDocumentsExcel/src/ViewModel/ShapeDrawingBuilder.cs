@@ -192,7 +192,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
         cell.TextRotations.Add(new Tuple<double, Vector2, Vector2>(textRotation.Item1, center, size));
       }
       ((FontImpl) textRange.Font).DefaultFont = this.shape.Style.Font;
-      FontInfo2 font = ((FormatConverter<FontInfo2>) textRange.Font).CreateOoModel(null, true);
+      FontInfo2 font = ((FormatConverter<FontInfo2>) textRange.Font).BuildModel(null, true);
       font.Compact();
       font.Color = this.ApplyTransparency(font.Color, ((FontImpl) textRange.Font).ColorFormat.Transparency);
       CellFormat4 cellFormat = new CellFormat4();
@@ -237,11 +237,11 @@ internal class ShapeDrawingBuilder : ViewModelItem
           {
             RunData runData = new RunData();
             RunFormat runFormat = new RunFormat(format);
-            FontInfo2 font = ((FormatConverter<FontInfo2>) run.Font).CreateOoModel(null, true);
+            FontInfo2 font = ((FormatConverter<FontInfo2>) run.Font).BuildModel(null, true);
             // Colour fallback order is the run colour, then the shape style font colour, then
             // opaque black.
             if (font.Color.Kind == default(ColorKind))
-              font.Color = ((FormatConverter<FontInfo2>) this.shape.Style.Font).CreateOoModel(null, true).Color;
+              font.Color = ((FormatConverter<FontInfo2>) this.shape.Style.Font).BuildModel(null, true).Color;
             if (font.Color.Kind == default(ColorKind))
             {
               font.Color.Flags = ColorComponents.All;
@@ -271,7 +271,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
           IFontFormat endFont = ((TextRangeFormatter) paragraph).EndParagraphFont;
           if (endFont != null)
           {
-            FontInfo2 font = ((FormatConverter<FontInfo2>) endFont).CreateOoModel(null, true);
+            FontInfo2 font = ((FormatConverter<FontInfo2>) endFont).BuildModel(null, true);
             font.Compact();
             lineBreakFormat.Font = font;
           }
@@ -315,7 +315,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
     ThemeColor2 result = new ThemeColor2();
     if (color == null)
     {
-      result = ((FormatConverter<ThemeColor2>) paragraph.Runs[0].Font.Color).CreateOoModel(null, true);
+      result = ((FormatConverter<ThemeColor2>) paragraph.Runs[0].Font.Color).BuildModel(null, true);
       result.Flags = ColorComponents.All;
       return this.ApplyTransparency(result, 0.0);
     }
@@ -353,7 +353,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
 
   private void ApplyParagraphFormat(TextBody body, int count, int index, ITextRange paragraph, ParagraphFormat format)
   {
-    FontInfo2 font = ((FormatConverter<FontInfo2>) paragraph.Font).CreateOoModel(null, true);
+    FontInfo2 font = ((FormatConverter<FontInfo2>) paragraph.Font).BuildModel(null, true);
     font.Compact();
     font.Color = this.ApplyTransparency(font.Color, ((FontImpl) paragraph.Font).ColorFormat.Transparency);
     format.Font = font;

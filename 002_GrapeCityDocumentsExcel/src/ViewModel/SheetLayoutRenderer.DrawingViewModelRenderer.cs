@@ -388,7 +388,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				else if (shape.IsGroupable)
 					type = 2;
 
-				if (((Drawing.ShapeFill)shape.Fill).FillData.HasPicture)
+				if (shape.Fill.Type == Drawing.FillType.Picture || shape.Fill.Type == Drawing.FillType.Textured)
 				{
 					result.Add(new t(shape.SoftEdgeRadius, type, center));
 				}

@@ -431,9 +431,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
-    /// A theme colour (a:schemeClr): the scheme slot and the changes applied to it in order.
+    /// A theme colour (a:schemeClr): the scheme slot and the changes applied to it, each kind in the
+    /// order it comes (ColorTransformLists); ai keeps them as one list in reading order.
     /// </summary>
-    internal class PresetColor
+    internal class PresetColor : GrapeCity.Documents.Excel.ColorTransformLists
     {
         /// <summary>val</summary>
         public PresetColorName bf;

@@ -286,9 +286,27 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public PercentageValue d;
     }
 
-    /// <summary>A preset dash of a line (a:prstDash); the line's dash style is carried by the line format.</summary>
+    /// <summary>A preset dash of a line (a:prstDash): its dash (c, val), which the line format maps to its dash style.</summary>
     internal class PresetDash
     {
+        /// <summary>val</summary>
+        public PresetDashType c;
+    }
+
+    /// <summary>The preset dashes of a line (ST_PresetLineDashVal), named as the part writes them.</summary>
+    internal enum PresetDashType
+    {
+        solid,
+        dot,
+        dash,
+        lgDash,
+        dashDot,
+        lgDashDot,
+        lgDashDotDot,
+        sysDash,
+        sysDot,
+        sysDashDot,
+        sysDashDotDot
     }
 
     /// <summary>A custom dash of a line (a:custDash).</summary>

@@ -4,3 +4,8 @@
 // The sheet view record of another version (Footprinting.cs's SheetView2, in the root namespace)
 // holds a picture shape under the plain name: it is the drawing model's PictureShape.
 global using PictureShape = GrapeCity.Documents.Excel.Drawing.PictureShape;
+
+// The font of a run of shape text is named eyr where the shapes and chart titles read it
+// (DrawingShape.ApplyCellFont, ChartSeries, the chart option builder): it is the styles' FontImpl
+// (the shape text font with its parent chain and change flags).
+global using eyr = GrapeCity.Documents.Excel.Drawing.FontImpl;
