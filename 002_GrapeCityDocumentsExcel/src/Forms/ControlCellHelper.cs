@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Excel.Forms
             else
             {
                 string text;
-                text = ((TableBodyRange)range).a(true, true, ReferenceStyle.A1, null, sheet);
+                text = ((RangeImpl)range).a(true, true, ReferenceStyle.A1, null, sheet);
                 binding.Parent.Label = text;
                 binding.Drawing.at.bw = text;
             }

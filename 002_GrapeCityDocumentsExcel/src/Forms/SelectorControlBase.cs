@@ -34,9 +34,9 @@ namespace GrapeCity.Documents.Excel.Forms
         }
         else
         {
-          // The range must be a TableBodyRange, or the cast throws InvalidCastException. The
+          // The range must be a RangeImpl, or the cast throws InvalidCastException. The
           // absolute A1 address goes into both Tag and ListFillRange.
-          string formula = ((TableBodyRange)value).GetAddress(true, true, ReferenceStyle.A1, null, Sheet.Worksheet);
+          string formula = ((RangeImpl)value).GetAddress(true, true, ReferenceStyle.A1, null, Sheet.Worksheet);
           ControlModel.Parent.Tag = formula;
           ControlModel.Drawing.ControlFormat.ListFillRange = formula;
         }

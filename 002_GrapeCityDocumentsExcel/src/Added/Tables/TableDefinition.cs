@@ -474,6 +474,32 @@ namespace GrapeCity.Documents.Excel.Core.Table
             }
         }
 
+        /// <summary>
+        /// The table's step once every sheet of the workbook is read (WorkbookLoader): its columns are
+        /// brought in step with its range and their formulas (calculated column, totals row) parsed,
+        /// which may name other sheets and tables read after this one.
+        /// </summary>
+        public void az()
+        {
+            this.FinishInitTableColumns();
+            foreach (TableColumn column in this.columns)
+            {
+                column.ParseFormulas();
+            }
+        }
+
+        /// <summary>The slicer and timeline caches that filter this table, in the order they were attached.</summary>
+        public System.Collections.Generic.List<SlicerCache3> SlicerCaches { get; } = new System.Collections.Generic.List<SlicerCache3>();
+
+        /// <summary>Attaches a slicer or timeline cache to the table (once).</summary>
+        public void AddSlicerCache(SlicerCache3 cache)
+        {
+            if (!this.SlicerCaches.Contains(cache))
+            {
+                this.SlicerCaches.Add(cache);
+            }
+        }
+
         /// <summary>Brings the columns back in step with the range after the table's settings were set.</summary>
         public void Refresh()
         {
