@@ -5,6 +5,7 @@ using System.Linq;
 using System.Numerics;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Excel.Drawing;
+using GradientStop = GrapeCity.Documents.Drawing.GradientStop;
 using GrapeCity.Documents.Excel.ViewModel;
 using GrapeCity.Documents.Text;
 using Microsoft.Extensions.Logging;
@@ -167,7 +168,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 foreach (var fillPath in paths)
                 {
                     // Fills only closed paths with a visible, non-clear fill.
-                    if (vmShape.d != ShapeFillType.Clear && fillPath.IsClosed
+                    if (vmShape.d != GrapeCity.Documents.Excel.Drawing.OOModels.FillModes.none && fillPath.IsClosed
                         && vm.aj != null && vm.aj.Visible)
                     {
                         if (vm.gm != null && (vm.aj.Type == FillType.Textured || vm.aj.Type == FillType.Picture))

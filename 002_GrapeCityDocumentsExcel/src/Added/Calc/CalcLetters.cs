@@ -4,6 +4,12 @@ global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
+// CellRange: the cell rectangle of the pivot, table, comment, sparkline and array files (a value type: CellRange?,
+// default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
+// count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
+global using CellRange = GrapeCity.Documents.Excel.CellRange5;
+// CriteriaInfo: the comparison a criteria text parses to (CalcHelper.a/ParseCriteria's out value): CompareOperator.
+global using CriteriaInfo = GrapeCity.Documents.Excel.CompareOperator;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -303,6 +309,9 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal abstract partial class RangeReference
     {
+        /// <summary>The argument was left out: a LAMBDA parameter no argument was given for is bound to an empty result marked so (LambdaFunction).</summary>
+        public bool e { get; set; }
+
         public bool iv { get => Dirty; set => Dirty = value; }
         public IEvaluationOptions iw { get => Owner; set => Owner = value; }
         public ResultKind ix => (ResultKind)Kind;
@@ -584,6 +593,8 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IFormulaContext
     {
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
+        /// <summary>The cell is part of an array formula's block (an evaluation context there works element by element: EvaluationContext.IsSuspended): HasSpan.</summary>
+        bool ji(int row, int column) => HasSpan(row, column);
         SearchContext le(bool option) => CreateIterator(option);
         /// <summary>The sheet's formulas compiled again and recalculated (WorksheetCore, after the engine's Reset): Rebuild.</summary>
         void kl() => Rebuild();
@@ -593,6 +604,70 @@ namespace GrapeCity.Documents.Excel
         bool dx { get; }
         /// <summary>The formula id of a shared formula of the file by its shared index (-1 when none); with the flag the cell that asks takes it (the xlsx and JSON sheet readers).</summary>
         int ke(int sharedIndex, bool flag);
+    }
+
+    /// <summary>
+    /// A cell rectangle under the names the files that call it CellRange read it by: g its first row, h its first
+    /// column, i its row count, j its column count (ArrayExtensions, PivotLayoutEngine, the comments' order);
+    /// Top/Left its first row and column, Bottom/Right the row and column after its last (TableManager).
+    /// </summary>
+    internal partial struct CellRange5
+    {
+        public int g
+        {
+            get { return this.Row; }
+            set { this.Row = value; }
+        }
+
+        public int h
+        {
+            get { return this.Column; }
+            set { this.Column = value; }
+        }
+
+        public int i
+        {
+            get { return this.RowCount; }
+            set { this.RowCount = value; }
+        }
+
+        public int j
+        {
+            get { return this.ColumnCount; }
+            set { this.ColumnCount = value; }
+        }
+
+        public int Top => this.Row;
+
+        public int Left => this.Column;
+
+        public int Bottom => this.EndRow;
+
+        public int Right => this.EndColumn;
+    }
+
+    /// <summary>
+    /// The calculation helper of the other version (one static class: the pivot layout engine's item
+    /// paths on f002p's side, the value conversions and criteria parsing here), whose value part is
+    /// ValueConverter under other names: a and ParseCriteria the criteria parse (values, criteria, out
+    /// comparison, out operand, culture, wildcards), f a value's number (TryGetNumber), u a value's
+    /// logical (ToBool), TextToNumber (ParseNumberOrZero), LogicalToNumber (BoolToNumber).
+    /// </summary>
+    internal static partial class CalcHelper
+    {
+        public static void a(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true)
+            => ValueConverter.ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
+
+        public static void ParseCriteria(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true)
+            => ValueConverter.ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
+
+        public static bool f(object value, out double number, FormatContext context) => ValueConverter.TryGetNumber(value, out number, context);
+
+        public static bool u(CalcValue value, ref CalcError error, IIndexedValues values) => ValueConverter.ToBool(value, ref error, values);
+
+        public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ValueConverter.ParseNumberOrZero(text, ref error, context);
+
+        public static double LogicalToNumber(bool value) => ValueConverter.BoolToNumber(value);
     }
 
     /// <summary>
@@ -653,6 +728,12 @@ namespace GrapeCity.Documents.Excel
             get { return this.IsRangeBased; }
             set { this.IsRangeBased = value; }
         }
+    }
+
+    /// <summary>A function node under the letter FormulaArrayContext reads: i the node is an operator (it applies element by element), HasOperator.</summary>
+    internal partial class FunctionToken
+    {
+        public bool i => this.HasOperator;
     }
 
     /// <summary>A parsed formula under the letters the chart series and links read it by, in its declared order: l the formula's characters, m its root token.</summary>
