@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (CellRange5 area in areas)
             {
-                if (area.ContainsCell(sparkline.Range.Column2, sparkline.Range.Row2))
+                if (area.ContainsCell(sparkline.Range.Column, sparkline.Range.Row))
                 {
                     return true;
                 }
@@ -87,9 +87,7 @@ namespace GrapeCity.Documents.Excel
                 int column = location.Column + (location.ColumnCount == 1 ? 0 : i);
                 IRange part = byRows ? source.Rows[i] : (location.ColumnCount == 1 && location.RowCount == 1 ? source : source.Columns[i]);
                 Sparkline2 sparkline = new Sparkline2(store);
-                CellRange cell = new CellRange();
-                cell.Row2 = row;
-                cell.Column2 = column;
+                CellRange5 cell = new CellRange5(row, column, 1, 1);
                 sparkline.Range = cell;
                 sparkline.SetFormula(prefix + part.GetAddress(true, true), false);
                 group.Sparklines.Add(sparkline);
@@ -257,7 +255,7 @@ namespace GrapeCity.Documents.Excel
                 List<CellRange5> cells = new List<CellRange5>();
                 foreach (Sparkline2 sparkline in this.group.Sparklines)
                 {
-                    cells.Add(new CellRange5(sparkline.Range.Row2, sparkline.Range.Column2, 1, 1));
+                    cells.Add(new CellRange5(sparkline.Range.Row, sparkline.Range.Column, 1, 1));
                 }
                 return new RangeImpl(this.sheet, cells, SelectionScope.Cell);
             }
@@ -271,9 +269,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         for (int c = area.Column; c < area.Column + area.ColumnCount && i < this.group.Sparklines.Count; c++)
                         {
-                            CellRange cell = new CellRange();
-                            cell.Row2 = r;
-                            cell.Column2 = c;
+                            CellRange5 cell = new CellRange5(r, c, 1, 1);
                             this.group.Sparklines[i++].Range = cell;
                         }
                     }
@@ -385,12 +381,10 @@ namespace GrapeCity.Documents.Excel
 
         public IRange Location
         {
-            get { return new RangeImpl(this.sheet, new CellRange5(this.sparkline.Range.Row2, this.sparkline.Range.Column2, 1, 1), SelectionScope.Cell); }
+            get { return new RangeImpl(this.sheet, new CellRange5(this.sparkline.Range.Row, this.sparkline.Range.Column, 1, 1), SelectionScope.Cell); }
             set
             {
-                CellRange cell = new CellRange();
-                cell.Row2 = value.Row;
-                cell.Column2 = value.Column;
+                CellRange5 cell = new CellRange5(value.Row, value.Column, 1, 1);
                 this.sparkline.Range = cell;
             }
         }
