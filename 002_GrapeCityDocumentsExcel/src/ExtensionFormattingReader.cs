@@ -1044,7 +1044,7 @@ internal class ExtensionFormattingReader : JsonConverterBase
     /// finds or adds each style used by a conditional format in this workbook's style model and
     /// rewrites the rules' dxf index to match.
     /// </summary>
-    public override void MapDxfIds(JsonReader2 reader)
+    public override void ReadProperty(JsonReader2 reader)
     {
         // Renames the property so the standard style loader reads shared dxfs as ordinary dxfs.
         // This is a plain text replacement over the whole JSON.

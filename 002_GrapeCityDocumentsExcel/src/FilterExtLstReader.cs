@@ -25,9 +25,9 @@ namespace GrapeCity.Documents.Excel
 			this.b = "extLst"; this.c = 6;
 		}
 
-		public override void ReadItems(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
-			this.Initialize();
+			this.Reset();
 			// Sets the reader's flag from this converter while reading, then always sets it back
 			// to true.
 			reader.nj = this.e;

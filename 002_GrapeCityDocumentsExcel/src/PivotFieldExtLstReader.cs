@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
 			this.c = 6;
 		}
 
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			int depth = reader.aaa();
 			while (reader.aab())

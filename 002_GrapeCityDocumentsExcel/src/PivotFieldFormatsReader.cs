@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
 			this.b = "format"; this.c = 6;
 		}
 
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			int depth = reader.aaa();
 			while (reader.aab())

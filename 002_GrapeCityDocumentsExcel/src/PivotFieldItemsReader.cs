@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
 			this.b = "items"; this.c = 6;
 		}
 
-		public override void ReadItems(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			reader.nj = this.e;
 			this.ReadItemList(reader);

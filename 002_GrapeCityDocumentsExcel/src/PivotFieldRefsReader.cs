@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel
 			this.b = elementName; this.c = 2;
 		}
 
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			int depth = reader.aaa();
 			while (reader.aab())

@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
 			this.b = elementName; this.c = 2;
 		}
 
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			if (this.isRow)
 			{

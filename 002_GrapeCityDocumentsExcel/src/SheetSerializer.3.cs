@@ -10,27 +10,8 @@ namespace GrapeCity.Documents.Excel;
 
 internal partial class SheetSerializer
 {
-    public SaveOptions2 ColorTheme
-    {
-        set
-        {
-        }
-    }
-
-    public ViewOptions2 ExportOptions
-    {
-        set
-        {
-            exportOptions = value;
-        }
-    }
-
-    public ReferenceResolver ChartSource
-    {
-        set
-        {
-        }
-    }
+    // ColorTheme, ExportOptions and ChartSource are SheetSerializer.cs's (which keep the values
+    // they are given); this part's copies of them are built once, there.
 
     /// <summary>
     /// Writes the selection colours, the active cell and each selected range as an object keyed
