@@ -216,7 +216,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public System.Collections.Generic.List<SortKeyInfo> ValueItems
+		public System.Collections.Generic.List<PivotItemSettings> ValueItems
 		{
 			get
 			{
@@ -545,20 +545,20 @@ namespace GrapeCity.Documents.Excel
 					{
 						int cellRow = startRow + row;
 						int cellColumn = this.OriginColumn + column * 3;
-						SortKeyInfo pageItem = ValueItems[index];
-						string fieldName = PivotFields[pageItem.First].DisplayName;
+						PivotItemSettings pageItem = ValueItems[index];
+						string fieldName = PivotFields[pageItem.RowIndex].DisplayName;
 						Sheet.SetText(cellRow, cellColumn, fieldName, true, false);
-						PivotField field = PivotFields[pageItem.First];
+						PivotField field = PivotFields[pageItem.RowIndex];
 						string itemText = GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotPageFieldAll(this.Culture);
 						// A selected item (Third ≥ 0) shows that item. When Items.Count -
 						// SelectedItems.Count - 1 equals 1, the first item without t shows. Other
 						// non-empty selections show the multiple-items caption, and no selection
 						// keeps the all-items caption.
-						if (field.SelectedItems.Count > 0 || pageItem.Third >= 0)
+						if (field.SelectedItems.Count > 0 || pageItem.Order >= 0)
 						{
-							if (pageItem.Third >= 0)
+							if (pageItem.Order >= 0)
 							{
-								itemText = FormatItemValue(PivotCache.Fields[pageItem.First].Items[field.Items[pageItem.Third].Index].Value);
+								itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].Items[field.Items[pageItem.Order].Index].Value);
 							}
 							else if (field.Items.Count - field.SelectedItems.Count - 1 == 1)
 							{
@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel
 								}
 								if (visibleItem != null)
 								{
-									itemText = FormatItemValue(PivotCache.Fields[pageItem.First].Items[visibleItem.Index].Value);
+									itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].Items[visibleItem.Index].Value);
 								}
 							}
 							else
@@ -607,10 +607,10 @@ namespace GrapeCity.Documents.Excel
 			}
 			int cacheIndex = PivotFields[fieldIndex].FieldIndex;
 			int sharedIndex = PivotFields[fieldIndex].Items[itemIndex].Index;
-			CalcValue value = PivotCache.Fields[cacheIndex].Items[sharedIndex];
-			if (value.Payload != null)
+			CellValue2 value = PivotCache.Fields[cacheIndex].Items[sharedIndex];
+			if (value.Reference != null)
 			{
-				return value.Payload;
+				return value.Reference;
 			}
 			return value.Value;
 		}
@@ -1016,10 +1016,10 @@ namespace GrapeCity.Documents.Excel
 			CalcOperandSet cacheField = PivotCache.Fields[fieldIndex];
 			if (item.Index >= 0 && item.Index < cacheField.Items.Count)
 			{
-				CalcValue value = cacheField.Items[item.Index];
-				if (value.Source != null)
+				CellValue2 value = cacheField.Items[item.Index];
+				if (value.DisplayText != null)
 				{
-					return value.Source;
+					return value.DisplayText;
 				}
 			}
 			return item.w;
@@ -2365,7 +2365,7 @@ namespace GrapeCity.Documents.Excel
 			bool hasCalculatedItems = this.HasCalculatedItems(RowFieldIndexes) || this.HasCalculatedItems(ColumnFieldIndexes);
 			this.CellValues = new object[RowItems.Count, ColumnItems.Count];
 			this.valueCache = new ValueCache(RowItems.Count, ColumnItems.Count);
-			System.Collections.Generic.List<ConditionItem> calculatedItems = new System.Collections.Generic.List<ConditionItem>();
+			System.Collections.Generic.List<FormulaPart> calculatedItems = new System.Collections.Generic.List<FormulaPart>();
 			for (int row = 0; row < RowItems.Count; row++)
 			{
 				for (int column = 0; column < ColumnItems.Count; column++)
@@ -3493,10 +3493,10 @@ namespace GrapeCity.Documents.Excel
 					// A page field with one selected item hides every other item of its cache
 					// field. The continue skips that field's per-item flags, since the selection
 					// already covers them.
-					SortKeyInfo pageItem = field.FindPageField();
-					if (pageItem.Third > -1)
+					PivotItemSettings pageItem = field.FindPageField();
+					if (pageItem.Order > -1)
 					{
-						int selectedIndex = field.Items[pageItem.Third].Index;
+						int selectedIndex = field.Items[pageItem.Order].Index;
 						for (int index = 0; index < hiddenItems[field.FieldIndex].Length; index++)
 						{
 							if (index != selectedIndex)
@@ -3590,8 +3590,8 @@ namespace GrapeCity.Documents.Excel
 		#region internal method
 
 		/// <summary>
-		/// The first item of kind CalcKind.E returns its error at once. When every item is of kind
-		/// CalcKind.M the result is null. A function that yields null, or one not listed, gives 0.
+		/// The first item of kind PivotAxisCode.E returns its error at once. When every item is of kind
+		/// PivotAxisCode.M the result is null. A function that yields null, or one not listed, gives 0.
 		/// </summary>
 		internal object AggregateCacheItems(System.Collections.Generic.IList<int> records, int cacheIndex, ConsolidationFunction function)
 		{
@@ -3599,12 +3599,12 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CalcValue value = PivotCache.Fields[cacheIndex].Items[itemIndex];
-				if (value.Kind == CalcKind.E)
+				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				if (value.Kind == PivotAxisCode.E)
 				{
 					return value.ErrorValue;
 				}
-				if (value.Kind != CalcKind.M)
+				if (value.Kind != PivotAxisCode.M)
 				{
 					hasValues = true;
 				}
@@ -3649,7 +3649,7 @@ namespace GrapeCity.Documents.Excel
 				case ConsolidationFunction.Count:
 					result = this.CountValues(records, cacheIndex);
 					break;
-				// Counts distinct cache item indexes of kind CalcKind.N. Example: numeric items
+				// Counts distinct cache item indexes of kind PivotAxisCode.N. Example: numeric items
 				// [4, 4, 7] count 2.
 				case ConsolidationFunction.DistinctCount:
 					result = this.CountDistinctNumbers(records, cacheIndex);
@@ -3716,13 +3716,13 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CalcValue value = PivotCache.Fields[cacheIndex].Items[itemIndex];
-				if (value.Kind == CalcKind.N)
+				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				if (value.Kind == PivotAxisCode.N)
 				{
 					values.Add(value.NumberValue);
 					continue;
 				}
-				if (value.Kind == CalcKind.D)
+				if (value.Kind == PivotAxisCode.D)
 				{
 					values.Add(value.DateValue.ToOADate());
 				}
@@ -3740,13 +3740,13 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CalcValue value = PivotCache.Fields[cacheIndex].Items[itemIndex];
-				if (value.Kind == CalcKind.N)
+				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				if (value.Kind == PivotAxisCode.N)
 				{
 					values.Add(value.NumberValue);
 					continue;
 				}
-				if (value.Kind == CalcKind.D)
+				if (value.Kind == PivotAxisCode.D)
 				{
 					values.Add(value.DateValue.ToOADate());
 				}
@@ -3768,7 +3768,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind != CalcKind.M)
+				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind != PivotAxisCode.M)
 				{
 					count++;
 					found = true;
@@ -3792,7 +3792,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == CalcKind.N)
+				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == PivotAxisCode.N)
 				{
 					count++;
 					found = true;
@@ -3817,7 +3817,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == CalcKind.N && !seen.Contains(itemIndex))
+				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == PivotAxisCode.N && !seen.Contains(itemIndex))
 				{
 					seen.Add(itemIndex);
 					count++;
@@ -4136,7 +4136,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (fieldIndex != -2)
 				{
-					System.Collections.Generic.List<CalcValue> items = PivotCache.Fields[fieldIndex].Items;
+					System.Collections.Generic.List<CellValue2> items = PivotCache.Fields[fieldIndex].Items;
 					for (int index = 0; index < items.Count; index++)
 					{
 						if (this.IsCalculatedItem(fieldIndex, index))
@@ -4214,18 +4214,18 @@ namespace GrapeCity.Documents.Excel
 		/// Evaluates a calculated item formula. Each condition is aggregated over the records
 		/// matching it together with the outer conditions, then substituted under the key c[item].
 		/// </summary>
-		private object EvaluateCalculatedItem(System.Collections.Generic.IList<int> records, FilterRule rule, DataFieldModel dataField, System.Collections.Generic.List<ConditionItem> conditions, ConsolidationFunction function, bool? isRowFirst = null, PivotFieldSettings rowItem = null, PivotFieldSettings columnItem = null)
+		private object EvaluateCalculatedItem(System.Collections.Generic.IList<int> records, FilterRule rule, DataFieldModel dataField, System.Collections.Generic.List<FormulaPart> conditions, ConsolidationFunction function, bool? isRowFirst = null, PivotFieldSettings rowItem = null, PivotFieldSettings columnItem = null)
 		{
 			PivotCache.EnsureCalculatedFormula(rule);
 			System.Collections.Generic.Dictionary<string, object> values = new System.Collections.Generic.Dictionary<string, object>();
-			foreach (ConditionItem condition in rule.Conditions)
+			foreach (FormulaPart condition in rule.Conditions)
 			{
 				object value;
 				// Items flagged IsArray are evaluated through their own rule with the same outer
 				// conditions.
-				if (PivotCache.Fields[condition.a].Items[condition.b].IsArray)
+				if (PivotCache.Fields[condition.a].Items[condition.b].IsVolatile)
 				{
-					System.Collections.Generic.List<ConditionItem> nested = new System.Collections.Generic.List<ConditionItem>() { new ConditionItem(condition.a, condition.b) };
+					System.Collections.Generic.List<FormulaPart> nested = new System.Collections.Generic.List<FormulaPart>() { new FormulaPart(condition.a, condition.b) };
 					value = this.EvaluateCalculatedItem(records, PivotCache.GetLastMatchingItem(nested), dataField, conditions, function, isRowFirst, rowItem, columnItem);
 				}
 				else
@@ -4273,7 +4273,7 @@ namespace GrapeCity.Documents.Excel
 		/// Returns a new list of the records whose item at each condition's field a equals its b;
 		/// the input is not changed. No conditions keep every record.
 		/// </summary>
-		internal System.Collections.Generic.IList<int> FilterItemsBySelection(System.Collections.Generic.IList<int> records, System.Collections.Generic.List<ConditionItem> conditions)
+		internal System.Collections.Generic.IList<int> FilterItemsBySelection(System.Collections.Generic.IList<int> records, System.Collections.Generic.List<FormulaPart> conditions)
 		{
 			PivotLayoutEngine.ExcludedItemFilter filter = new PivotLayoutEngine.ExcludedItemFilter();
 			filter.Selection = conditions;
@@ -4291,14 +4291,14 @@ namespace GrapeCity.Documents.Excel
 		/// Appends the records for each condition of the rule, recursing into calculated items. A
 		/// record matching several conditions is added several times.
 		/// </summary>
-		private void CollectCalculatedRecords(System.Collections.Generic.IList<int> records, System.Collections.Generic.List<int> result, FilterRule rule, System.Collections.Generic.List<ConditionItem> conditions)
+		private void CollectCalculatedRecords(System.Collections.Generic.IList<int> records, System.Collections.Generic.List<int> result, FilterRule rule, System.Collections.Generic.List<FormulaPart> conditions)
 		{
 			PivotCache.EnsureCalculatedFormula(rule);
-			foreach (ConditionItem condition in rule.Conditions)
+			foreach (FormulaPart condition in rule.Conditions)
 			{
 				if (this.IsCalculatedItem(condition.a, condition.b))
 				{
-					System.Collections.Generic.List<ConditionItem> nested = new System.Collections.Generic.List<ConditionItem>() { new ConditionItem(condition.a, condition.b) };
+					System.Collections.Generic.List<FormulaPart> nested = new System.Collections.Generic.List<FormulaPart>() { new FormulaPart(condition.a, condition.b) };
 					this.CollectCalculatedRecords(records, result, PivotCache.GetLastMatchingItem(nested), conditions);
 					continue;
 				}
@@ -4370,7 +4370,7 @@ namespace GrapeCity.Documents.Excel
 							function = this.ToConsolidationFunction(subtotal);
 						}
 						System.Collections.Generic.IList<int> records = this.IntersectRecords(rowItem.Items, columnItem.Items) ?? this.GetVisibleCombinations();
-						System.Collections.Generic.List<ConditionItem> conditions = new System.Collections.Generic.List<ConditionItem>();
+						System.Collections.Generic.List<FormulaPart> conditions = new System.Collections.Generic.List<FormulaPart>();
 						bool rowCalculated = this.CollectCalculatedItems(rowItem.Source, conditions);
 						bool columnCalculated = this.CollectCalculatedItems(columnItem.Source, conditions);
 						// True when exactly one side has a calculated item.
@@ -4386,7 +4386,7 @@ namespace GrapeCity.Documents.Excel
 								}
 								else
 								{
-									value = this.EvaluateCalculatedItem(records, rule, DataFields[dataIndex], new System.Collections.Generic.List<ConditionItem>(), function);
+									value = this.EvaluateCalculatedItem(records, rule, DataFields[dataIndex], new System.Collections.Generic.List<FormulaPart>(), function);
 								}
 								this.calculatedValues.Add(new CalculatedValue(rowItem, columnItem, value));
 							}
@@ -4417,8 +4417,8 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			System.Collections.Generic.List<ConditionItem> rowConditions = new System.Collections.Generic.List<ConditionItem>();
-			System.Collections.Generic.List<ConditionItem> columnConditions = new System.Collections.Generic.List<ConditionItem>();
+			System.Collections.Generic.List<FormulaPart> rowConditions = new System.Collections.Generic.List<FormulaPart>();
+			System.Collections.Generic.List<FormulaPart> columnConditions = new System.Collections.Generic.List<FormulaPart>();
 			for (int row = 0; row < RowItems.Count; row++)
 			{
 				for (int column = 0; column < ColumnItems.Count; column++)
@@ -4468,7 +4468,7 @@ namespace GrapeCity.Documents.Excel
 							// rule lookup covers both. Both lists are cleared after each cell.
 							rowConditions.AddRange(columnConditions);
 							FilterRule rule = PivotCache.GetLastMatchingItem(rowConditions);
-							object value = this.EvaluateCalculatedItem(records, rule, DataFields[dataIndex], new System.Collections.Generic.List<ConditionItem>(), function, isRowFirst, rowItem, columnItem);
+							object value = this.EvaluateCalculatedItem(records, rule, DataFields[dataIndex], new System.Collections.Generic.List<FormulaPart>(), function, isRowFirst, rowItem, columnItem);
 							this.calculatedValues.Add(new CalculatedValue(rowItem, columnItem, value));
 						}
 						rowConditions.Clear();
@@ -4523,9 +4523,9 @@ namespace GrapeCity.Documents.Excel
 										{
 											parent.p.Remove(existing);
 										}
-										FilterRule rule = PivotCache.GetLastMatchingItem(new System.Collections.Generic.List<ConditionItem>()
+										FilterRule rule = PivotCache.GetLastMatchingItem(new System.Collections.Generic.List<FormulaPart>()
 										{
-											new ConditionItem(field.FieldIndex, item.Index)
+											new FormulaPart(field.FieldIndex, item.Index)
 										});
 										System.Collections.Generic.List<int> records = new System.Collections.Generic.List<int>();
 										if (cacheField.Range == null || cacheField.Range.ColumnOffset < 0)
@@ -4534,7 +4534,7 @@ namespace GrapeCity.Documents.Excel
 											// record.
 											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.mbc.Count));
 											this.CollectCalculatedRecords(indexList, records, rule,
-												new System.Collections.Generic.List<ConditionItem>());
+												new System.Collections.Generic.List<FormulaPart>());
 										}
 										// Sorted because IntersectRecords needs ascending lists.
 										records.Sort();
@@ -4718,7 +4718,7 @@ namespace GrapeCity.Documents.Excel
 		/// Appends a condition for every calculated item from node upward along cf, and returns
 		/// whether any was found.
 		/// </summary>
-		private bool CollectCalculatedItems(PivotCellNode node, System.Collections.Generic.List<ConditionItem> items)
+		private bool CollectCalculatedItems(PivotCellNode node, System.Collections.Generic.List<FormulaPart> items)
 		{
 			if (node == null)
 			{
@@ -4732,7 +4732,7 @@ namespace GrapeCity.Documents.Excel
 			int itemIndex = node.mdz.Items[node.mdy].Index;
 			if (this.IsCalculatedItem(fieldIndex, itemIndex))
 			{
-				items.Add(new ConditionItem(fieldIndex, itemIndex));
+				items.Add(new FormulaPart(fieldIndex, itemIndex));
 				if (node.cf != null)
 				{
 					this.CollectCalculatedItems(node.cf, items);
@@ -4763,7 +4763,7 @@ namespace GrapeCity.Documents.Excel
 		/// the axis isRowFirst selects, and combines them with function. The chosen item's node
 		/// must have a cf. The first stored error is returned as is.
 		/// </summary>
-		private object SumCalculatedSiblings(object value, ConditionItem condition, PivotFieldSettings rowItem, PivotFieldSettings columnItem, ConsolidationFunction function, bool isRowFirst)
+		private object SumCalculatedSiblings(object value, FormulaPart condition, PivotFieldSettings rowItem, PivotFieldSettings columnItem, ConsolidationFunction function, bool isRowFirst)
 		{
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			if (value != null)
@@ -5080,7 +5080,7 @@ namespace GrapeCity.Documents.Excel
 
 		private sealed class ExcludedItemFilter
 		{
-			public System.Collections.Generic.List<ConditionItem> Selection;
+			public System.Collections.Generic.List<FormulaPart> Selection;
 			public PivotLayoutEngine SelectionOwner;
 
 			/// <summary>
@@ -5088,7 +5088,7 @@ namespace GrapeCity.Documents.Excel
 			/// </summary>
 			internal bool IsExcludedItem(int record)
 			{
-				foreach (ConditionItem condition in this.Selection)
+				foreach (FormulaPart condition in this.Selection)
 				{
 					if (this.SelectionOwner.PivotCache.RenderResult.mbc[record][condition.a] != condition.b)
 					{
