@@ -1107,7 +1107,7 @@ namespace GrapeCity.Documents.Excel
             }
             set
             {
-                style.g = ElementModel.b((int)value);
+                style.g = ElementModel.FromInt((int)value);
                 context.j();
             }
         }
@@ -1202,20 +1202,20 @@ namespace GrapeCity.Documents.Excel
                 // A missing font is set to Calibri 11. CurrentFont repeats the same default in
                 // case h is cleared later.
                 if (_style.h == null)
-                    _style.h = new FontInfo2 { g = 11.0, h = new string[] { "Calibri" } };
+                    _style.h = new AutoIo.Styles.FontInfo2 { g = 11.0, h = new string[] { "Calibri" } };
                 _context = context;
                 // Creating this wrapper also calls context.j(), because the default font may have
                 // just been written.
                 _context.j();
             }
 
-            private FontInfo2 CurrentFont
+            private AutoIo.Styles.FontInfo2 CurrentFont
             {
                 get
                 {
                     if (_style.h == null)
                     {
-                        _style.h = new FontInfo2 { g = 11.0, h = new string[] { "Calibri" } };
+                        _style.h = new AutoIo.Styles.FontInfo2 { g = 11.0, h = new string[] { "Calibri" } };
                     }
                     return _style.h;
                 }

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.WorksheetStyles
 
         public ElementModel g;
 
-        public FontInfo2 h;
+        public Styles.FontInfo2 h;
 
         public string i;
 

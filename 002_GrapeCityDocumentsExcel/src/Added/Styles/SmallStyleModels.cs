@@ -38,6 +38,35 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public double g;
 
         public string[] h;
+
+        /// <summary>A copy with its own list of names.</summary>
+        public FontInfo2 Clone()
+        {
+            FontInfo2 copy = (FontInfo2)this.MemberwiseClone();
+            copy.h = (string[])this.h?.Clone();
+            return copy;
+        }
+
+        /// <summary>The font as a cell font: its first name, size, bold and italic set (a size of 0 and no names leave those unset).</summary>
+        public GrapeCity.Documents.Excel.FontInfo2 a()
+        {
+            GrapeCity.Documents.Excel.FontInfo2 font = new GrapeCity.Documents.Excel.FontInfo2();
+            FontProperties parts = FontProperties.Bold | FontProperties.Italic;
+            font.Bold = this.f;
+            font.Italic = this.e;
+            if (this.h != null && this.h.Length > 0)
+            {
+                font.Name = this.h[0];
+                parts |= FontProperties.Name;
+            }
+            if (this.g > 0)
+            {
+                font.Size = this.g;
+                parts |= FontProperties.Size;
+            }
+            font.Flags = parts;
+            return font;
+        }
     }
 }
 
