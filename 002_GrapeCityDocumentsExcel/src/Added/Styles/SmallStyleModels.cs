@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 namespace GrapeCity.Documents.Excel.AutoIo.Styles
 {
     /// <summary>The font of a JSON cell style: bold (f), italic (e), size (g) and the font names (h, the first is used).</summary>
-    internal class FontInfo2
+    internal partial class FontInfo2
     {
         public bool e;
 
@@ -45,27 +45,6 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
             FontInfo2 copy = (FontInfo2)this.MemberwiseClone();
             copy.h = (string[])this.h?.Clone();
             return copy;
-        }
-
-        /// <summary>The font as a cell font: its first name, size, bold and italic set (a size of 0 and no names leave those unset).</summary>
-        public GrapeCity.Documents.Excel.FontInfo2 a()
-        {
-            GrapeCity.Documents.Excel.FontInfo2 font = new GrapeCity.Documents.Excel.FontInfo2();
-            FontProperties parts = FontProperties.Bold | FontProperties.Italic;
-            font.Bold = this.f;
-            font.Italic = this.e;
-            if (this.h != null && this.h.Length > 0)
-            {
-                font.Name = this.h[0];
-                parts |= FontProperties.Name;
-            }
-            if (this.g > 0)
-            {
-                font.Size = this.g;
-                parts |= FontProperties.Size;
-            }
-            font.Flags = parts;
-            return font;
         }
     }
 }
