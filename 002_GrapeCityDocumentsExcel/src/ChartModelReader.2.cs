@@ -375,7 +375,7 @@ namespace GrapeCity.Documents.Excel
                             break;
 
                         case "spPr":
-                            ch.p = pw(a);
+                            ch.p = ReadStyleShapeProperties(a);
                             break;
 
                         case "defRPr":

@@ -1068,7 +1068,7 @@ internal partial class ChartXmlWriter
     {
       foreach (UserShape b1 in b.c.c)
       {
-        if (((DrawingAnchor) b1).c != null)
+        if (((Drawing.OOModels.DrawingAnchor) b1).c != null)
         {
           yd.c(b1, a, c, d);
         }

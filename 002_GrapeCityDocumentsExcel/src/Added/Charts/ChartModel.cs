@@ -137,6 +137,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<ChartGroup> i = new List<ChartGroup>();
         /// <summary>The category, value, date and series axes, in the order read.</summary>
         public List<Axis2> aa = new List<Axis2>();
+        /// <summary>dTable: the chart's data table.</summary>
+        public DataTableModel af;
         /// <summary>spPr</summary>
         public AxisStyle ag;
         public ExtensionListWithFlag ah;

@@ -311,6 +311,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ChartExtensionModel
     {
         public fha e;
+        /// <summary>dlblFieldTable</summary>
+        public DataLabelFieldTable f;
         /// <summary>showDataLabelsRange</summary>
         public BooleanValue g;
         /// <summary>uri</summary>
