@@ -581,7 +581,7 @@ namespace GrapeCity.Documents.Excel.PDF
             if (shape is Drawing.ShapeGroup groupShape)
             {
                 var shapes = groupShape.GroupItems;
-                for (int index = 0; index < shapes.Items.Count; index++)
+                for (int index = 0; index < shapes.Count; index++)
                 {
                     SetShapeOffset(shapes[index], shapes[index].iv_, shapes[index].iw_);
                 }
