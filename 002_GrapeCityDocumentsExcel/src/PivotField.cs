@@ -1586,9 +1586,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Returns an empty set for a negative field index.
 		/// </summary>
-		public CellRange3 GetCellRanges()
+		public CalcOperand GetCellRanges()
 		{
-			CellRange3 ranges = new CellRange3();
+			CalcOperand ranges = new CalcOperand();
 			if (fieldIndex < 0)
 			{
 				return ranges;

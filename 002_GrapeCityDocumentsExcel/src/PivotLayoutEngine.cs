@@ -3869,14 +3869,14 @@ namespace GrapeCity.Documents.Excel
 
 		/// <summary>
 		/// One span per selected column, covering each selected row, or every data row when no row
-		/// is listed. CellRange3 combines the spans before they are returned.
+		/// is listed. CalcOperand combines the spans before they are returned.
 		/// </summary>
 		private System.Collections.Generic.IEnumerable<CellRange5> BuildRanges(System.Collections.Generic.List<int> rows, System.Collections.Generic.List<int> columns)
 		{
 			// 重叠的区域合并
 			int startRow = model.DataBounds.Row;
 			int startColumn = model.DataBounds.Column;
-			CellRange3 ranges = new CellRange3();
+			CalcOperand ranges = new CalcOperand();
 			foreach (int column in columns)
 			{
 				int cellColumn = startColumn + column;

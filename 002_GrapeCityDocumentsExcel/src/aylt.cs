@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel
             // Computed once for the sheet and used to cut each column's data range at the last
             // used row. This keeps empty trailing rows from being read as Missing values.
             CellRange usedRange = worksheet.GetUsedRange(UsedRangeType.Data, new CellRange(0, 0, 1048576, 16384), ExportMode.Default, false);
-            int lastRow = usedRange.LastRow;
+            int lastRow = (usedRange.EndRow - 1);
             // Each column becomes one field. Column 0 creates one matrix row per value, and later
             // columns append to those rows by position, so every column must yield its values in
             // the same row order and at least as many as the first column. The shared header row
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
                 };
                 // Example: with data rows 1 to 99 and the last used row at 40, RowCount becomes 40
                 // - 1 + 1 = 40.
-                if (lastRow < dataRange.LastRow)
+                if (lastRow < (dataRange.EndRow - 1))
                 {
                     dataRange.RowCount = lastRow - dataRange.Row + 1;
                 }
@@ -654,7 +654,7 @@ namespace GrapeCity.Documents.Excel
             IWorksheet2 sheet = pivot == null ? null : pivot.Sheet;
             if (sheet != null && sheet.Workbook != null && sheet.Workbook.Culture != null)
             {
-                return sheet.Workbook.Culture.CultureInfo;
+                return sheet.Workbook.Culture.ch;
             }
             return CultureInfo.CurrentCulture;
         }
