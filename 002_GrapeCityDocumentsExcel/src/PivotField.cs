@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel
 
 		public List<FilterItem> Items;
 
-		public RuleOptions Filter;
+		public Condition Filter;
 
 		public string Comment;
 

@@ -902,16 +902,16 @@ namespace GrapeCity.Documents.Excel
                 DataFieldModel labelField = Model.Table.dataFields.FirstOrDefault<DataFieldModel>((DataFieldModel item) => string.Compare(sortByName, item.Name, StringComparison.OrdinalIgnoreCase) == 0);
                 if (labelField != null)
                 {
-                    RuleOptions sortData = new RuleOptions
+                    Condition sortData = new Condition
                     {
                         IsEnabled = false,
-                        IsStopOnTrue = false,
-                        Rank = 0
+                        IsCompound = false,
+                        Weight = 0
                     };
-                    RuleItem item = new RuleItem
+                    ConditionItem item = new ConditionItem
                     {
                         Index = -2,
-                        IsActive = false
+                        IsCanonical = false
                     };
                     item.Targets.Add(Model.Table.dataFields.IndexOf(labelField));
                     sortData.Items.Add(item);

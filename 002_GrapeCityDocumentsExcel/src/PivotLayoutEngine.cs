@@ -460,12 +460,12 @@ namespace GrapeCity.Documents.Excel
 		#region private method
 
 		/// <summary>
-		/// Applies each rule that has mkx and a non-negative c to the ranges PivotRangeBuilder
+		/// Applies each rule that has an area (lxw) and a non-negative c to the ranges PivotRangeBuilder
 		/// gives. A merged style whose nqt is bzc.None is not applied.
 		/// </summary>
 		private void ApplyFormatRules()
 		{
-			System.Collections.Generic.List<CellFormatRule> rules = model.cellFormats;
+			System.Collections.Generic.List<CellFormat3> rules = model.cellFormats;
 			if (rules == null || rules.Count == 0)
 			{
 				return;
@@ -474,14 +474,14 @@ namespace GrapeCity.Documents.Excel
 			CalcEngine engine = (CalcEngine)Sheet.Tables;
 			CellStyle baseStyle = styles.apq(0);
 			PivotRangeBuilder rangeBuilder = new PivotRangeBuilder(model);
-			foreach (CellFormatRule rule in rules)
+			foreach (CellFormat3 rule in rules)
 			{
-				if (rule.mkx != null && rule.c >= 0)
+				if (rule.lxw != null && rule.c >= 0)
 				{
 					CellStyle ruleStyle = styles.apy(rule.c);
 					if (ruleStyle != null)
 					{
-						System.Collections.Generic.List<CellRange5> ranges = rangeBuilder.BuildRanges(rule.mkx);
+						System.Collections.Generic.List<CellRange5> ranges = rangeBuilder.BuildRanges(rule.lxw);
 						if (ranges != null && ranges.Count != 0)
 						{
 							CellStyle style = MergeStyles(ruleStyle, baseStyle);
@@ -3839,7 +3839,7 @@ namespace GrapeCity.Documents.Excel
 		/// Maps rule options to data cell ranges. Returns null when options is null or not both
 		/// IsEnabled and IsStrict.
 		/// </summary>
-		internal System.Collections.Generic.List<CellRange5> GetCellRanges(RuleOptions options)
+		internal System.Collections.Generic.List<CellRange5> GetCellRanges(Condition options)
 		{
 			if (options == null || this.IsSelectionIgnored(options))
 			{
@@ -3914,9 +3914,9 @@ namespace GrapeCity.Documents.Excel
 
 		#region private method
 
-		private bool IsSelectionIgnored(RuleOptions options)
+		private bool IsSelectionIgnored(Condition options)
 		{
-			if (options.IsEnabled && options.IsStrict)
+			if (options.IsEnabled && options.IsCaseSensitive)
 			{
 				return false;
 			}
@@ -3927,14 +3927,14 @@ namespace GrapeCity.Documents.Excel
 
 		#region private method
 
-		private System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> GetSelectedItems(RuleOptions options)
+		private System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> GetSelectedItems(Condition options)
 		{
 			if (options.Items == null || options.Items.Count == 0)
 			{
 				return null;
 			}
 			System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> selection = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>();
-			foreach (RuleItem item in options.Items)
+			foreach (ConditionItem item in options.Items)
 			{
 				selection.Add(item.Index, item.Targets);
 			}
@@ -4031,9 +4031,9 @@ namespace GrapeCity.Documents.Excel
 		/// Collects the items of the rows and columns a range covers. Returns null unless dataArea
 		/// still equals range after dataArea.e(range).
 		/// </summary>
-		internal RuleOptions GetSelectionFromRange(CellRange5 range)
+		internal Condition GetSelectionFromRange(CellRange5 range)
 		{
-			RuleOptions options = new RuleOptions();
+			Condition options = new Condition();
 			CellRange5 dataArea =
 				new CellRange5(model.DataBounds.Row, model.DataBounds.Column, model.DataBounds.RowCount, model.DataBounds.ColumnCount);
 			dataArea.e(range);
@@ -4062,7 +4062,7 @@ namespace GrapeCity.Documents.Excel
 			options.IsEnabled = true;
 			foreach (System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.List<int>> entry in selection)
 			{
-				options.Items.Add(new RuleItem
+				options.Items.Add(new ConditionItem
 				{
 					Index = entry.Key,
 					Targets = entry.Value

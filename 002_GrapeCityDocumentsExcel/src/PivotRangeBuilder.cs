@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
         /// Returns an empty list for null options. A non-null result from GetAnchorRanges, even an
         /// empty one, ends the work here, so item matching never runs for anchored rules.
         /// </summary>
-        public List<CellRange5> BuildRanges(RuleOptions options)
+        public List<CellRange5> BuildRanges(Condition options)
         {
             var range = new List<CellRange5>();
             if (options == null) return range;
@@ -41,11 +41,11 @@ namespace GrapeCity.Documents.Excel
             return BuildItemRanges(options, rowFieldItemIndex, colFieldItemIndex, hasRowData, hasColData);
         }
 
-        private void CollectItemIndexes(RuleOptions options, ref bool hasRowData, HashSet<int> rowFieldItemIndex, ref bool hasColData, HashSet<int> colFieldItemIndex)
+        private void CollectItemIndexes(Condition options, ref bool hasRowData, HashSet<int> rowFieldItemIndex, ref bool hasColData, HashSet<int> colFieldItemIndex)
         {
-            var rowDataPoints = new List<RuleItem>();
-            var colDataPoints = new List<RuleItem>();
-            var pageDataPoints = new List<RuleItem>();
+            var rowDataPoints = new List<ConditionItem>();
+            var colDataPoints = new List<ConditionItem>();
+            var pageDataPoints = new List<ConditionItem>();
             // An item whose field is on no axis and is not a page field makes SplitItems fail.
             // Both sets and both flags then stay empty.
             if (!SplitItems(options, rowDataPoints, colDataPoints, pageDataPoints)) return;
@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private List<CellRange5> BuildItemRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData)
+        private List<CellRange5> BuildItemRanges(Condition options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData)
         {
             var range = new List<CellRange5>();
 
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel
             var dataStartColIsColumnFields = _pt.LeftCol;
             var rowAreaRowOffset = _pt.RowLabelWidth;
             var colAreaColOffset = _pt.ColLabelHeight;
-            if (options.IsNegated && options.IsTop)
+            if (options.IsNegated && options.IsWildcard)
             {
                 AddNegatedTopRanges(options, dataStartRowIsColumnFields, dataStartColIsColumnFields, rowAreaRowOffset, colAreaColOffset, range);
                 return range;
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel
                 return range;
             }
 
-            if (options.IsTop)
+            if (options.IsWildcard)
             {
                 AddTopRanges(options, rowFieldItemIndex, range);
                 return range;
@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
                     rowAreaRowOffset, dataStartColIsColumnFields, colAreaColOffset,
                     range);
             }
-            else if (options.IsStrict)
+            else if (options.IsCaseSensitive)
             {
                 AddLabelRanges(options, rowFieldItemIndex, colFieldItemIndex, hasRowData, hasColData, range, dataStartRowIsColumnFields, dataStartColIsColumnFields, rowAreaRowOffset, colAreaColOffset);
             }
@@ -174,7 +174,7 @@ namespace GrapeCity.Documents.Excel
             return range;
         }
 
-        private void AddLabelRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData,
+        private void AddLabelRanges(Condition options, HashSet<int> rowFieldItemIndex, HashSet<int> colFieldItemIndex, bool hasRowData, bool hasColData,
             List<CellRange5> range, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset)
         {
             // Row labels win when the operator names the row axis or row items exist. Column
@@ -259,16 +259,16 @@ namespace GrapeCity.Documents.Excel
         /// Strict mode adds one cell picked by the Text region, then still falls through to the
         /// per-row cells below.
         /// </summary>
-        private void AddTopRanges(RuleOptions options, HashSet<int> rowFieldItemIndex, List<CellRange5> range)
+        private void AddTopRanges(Condition options, HashSet<int> rowFieldItemIndex, List<CellRange5> range)
         {
             var rowAreaRange = _pt.CachedColLabelBounds;
             var dataStartCol = rowAreaRange.Column;
             // -2 is the same value MatchesItem treats as the data field.
             var hasColData = _pt.colAxis.Contains(-2);
             var colDataPointIndex = GetDataFieldTargets(options);
-            if (options.IsStrict)
+            if (options.IsCaseSensitive)
             {
-                var colOffset = GetCellResult(options.Text).m;
+                var colOffset = GetCellResult(options.Expression).m;
                 // A part of 255 is replaced by rowAreaRange.i - 1.
                 if (colOffset == 255) colOffset = rowAreaRange.RowCount - 1;
                 if (hasColData && colDataPointIndex.Count > 0)
@@ -281,7 +281,7 @@ namespace GrapeCity.Documents.Excel
                 else
                 {
                     int rowOffset;
-                    var indexes = GetCellResult(options.Text).n;
+                    var indexes = GetCellResult(options.Expression).n;
                     if (indexes != 255)
                         rowOffset = indexes;
                     else
@@ -294,7 +294,7 @@ namespace GrapeCity.Documents.Excel
             IEnumerable<int> rowIndexes = rowFieldItemIndex;
             // With no rule items and no strict mode, every row of the data area is covered,
             // including the rows GetRowIndexes would leave out.
-            if (rowFieldItemIndex.Count == 0 && !options.IsStrict && HasNoItems(options))
+            if (rowFieldItemIndex.Count == 0 && !options.IsCaseSensitive && HasNoItems(options))
             {
                 rowIndexes = GetAllRowIndexes();
             }
@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel
         /// Handles rules that are both negated and top. datapointRow and datapointCol lie one past
         /// the header counts, so the -1 terms select the last header line.
         /// </summary>
-        private void AddNegatedTopRanges(RuleOptions options, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset, List<CellRange5> range)
+        private void AddNegatedTopRanges(Condition options, int dataStartRowIsColumnFields, int dataStartColIsColumnFields, int rowAreaRowOffset, int colAreaColOffset, List<CellRange5> range)
         {
             var datapointRow = dataStartRowIsColumnFields + rowAreaRowOffset + _pt.RowLabels.Count;
             var datapointCol = dataStartColIsColumnFields + colAreaColOffset + _pt.ColLabels.Count;
@@ -338,7 +338,7 @@ namespace GrapeCity.Documents.Excel
                 return;
             }
 
-            foreach (RuleItem dataPoint in options.Items)
+            foreach (ConditionItem dataPoint in options.Items)
             {
                 // Only data-field items (-2) place cells here; all other items are skipped.
                 if (dataPoint.Index != -2)
@@ -369,14 +369,14 @@ namespace GrapeCity.Documents.Excel
         /// Handles negated, non-top rules. datapointRow is the last header row. Strict mode adds
         /// one Text-chosen cell on it and then continues.
         /// </summary>
-        private void AddNegatedRanges(RuleOptions options, HashSet<int> colFieldItemIndex, int dataStartRow, int rowAreaRowOffset,
+        private void AddNegatedRanges(Condition options, HashSet<int> colFieldItemIndex, int dataStartRow, int rowAreaRowOffset,
             int colAreaColumnOffset, int dataStartCol, List<CellRange5> range)
         {
             var datapointRow = dataStartRow + rowAreaRowOffset + _pt.RowLabels.Count - 1;
 
-            if (options.IsStrict)
+            if (options.IsCaseSensitive)
             {
-                var colOffset = GetCellResult(options.Text).n;
+                var colOffset = GetCellResult(options.Expression).n;
                 if (colOffset == 255) colOffset = _pt.CachedGrandRowBounds.ColumnCount - 1;
                 range.Add(new CellRange5(datapointRow, dataStartCol + colOffset, 1, 1));
             }
@@ -386,7 +386,7 @@ namespace GrapeCity.Documents.Excel
             IEnumerable<int> colIndexes = colFieldItemIndex;
             // Columns default to the whole data area only when the rule has no items and is not
             // strict.
-            if (colFieldItemIndex.Count == 0 && !options.IsStrict && HasNoItems(options))
+            if (colFieldItemIndex.Count == 0 && !options.IsCaseSensitive && HasNoItems(options))
             {
                 colIndexes = GetColumnIndexes();
             }
@@ -424,7 +424,7 @@ namespace GrapeCity.Documents.Excel
             return list[0];
         }
 
-        private static bool HasNoItems(RuleOptions options)
+        private static bool HasNoItems(Condition options)
         {
             return options.Items == null || options.Items.Count == 0;
         }
@@ -433,7 +433,7 @@ namespace GrapeCity.Documents.Excel
         /// Collects the targets of every data-field item in item order. Duplicates are kept, so a
         /// target listed twice yields two cells.
         /// </summary>
-        private static List<int> GetDataFieldTargets(RuleOptions options)
+        private static List<int> GetDataFieldTargets(Condition options)
         {
             var list = new List<int>();
             if (options.Items == null) return list;
@@ -451,13 +451,13 @@ namespace GrapeCity.Documents.Excel
         /// With Text, the parsed region is placed relative to the area's g and h, and a part of 255
         /// becomes the area's i - 1 or j - 1. Without Text, a single 1x1 cell is added at g, h.
         /// </summary>
-        private void AddAreaRange(RuleOptions options, List<CellRange5> range, CellRange5 areaRange)
+        private void AddAreaRange(Condition options, List<CellRange5> range, CellRange5 areaRange)
         {
             if (areaRange.IsEmpty) return;
 
-            if (!string.IsNullOrEmpty(options.Text))
+            if (!string.IsNullOrEmpty(options.Expression))
             {
-                var cellRangePart = GetCellResult(options.Text);
+                var cellRangePart = GetCellResult(options.Expression);
                 var cellFromRow = cellRangePart.m;
                 var cellFromCol = cellRangePart.n;
                 if (cellFromRow == 255) cellFromRow = areaRange.RowCount - 1;
@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Excel
             range.Add(new CellRange5(areaRange.Row, areaRange.Column, 1, 1));
         }
 
-        private List<CellRange5> GetRowLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int rowAreaRowOffset)
+        private List<CellRange5> GetRowLabelRanges(Condition options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int rowAreaRowOffset)
         {
             var range = new List<CellRange5>();
             if (itemsIndex.Count == 0) return range;
@@ -487,9 +487,9 @@ namespace GrapeCity.Documents.Excel
                 colOffset = _pt.rowAxis.IndexOf(lastRowFieldId);
             }
 
-            if (!string.IsNullOrEmpty(options.Text))
+            if (!string.IsNullOrEmpty(options.Expression))
             {
-                var regionPart = GetCellResult(options.Text);
+                var regionPart = GetCellResult(options.Expression);
 
                 var fromItemIndex = regionPart.m;
                 // 255 selects the last matched item.
@@ -505,7 +505,7 @@ namespace GrapeCity.Documents.Excel
                 if (regionPart.n == 255)
                 {
                     var pageFieldPoint = FindActiveItem(options);
-                    if (pageFieldPoint != null && pageFieldPoint.IsEqual)
+                    if (pageFieldPoint != null && pageFieldPoint.IsStrict)
                     {
                         colOffset = _pt.ColLabelHeight - 1;
                     }
@@ -529,7 +529,7 @@ namespace GrapeCity.Documents.Excel
             {
                 var isCompactForm = false;
                 var pageFieldPoint = FindActiveItem(options);
-                if (pageFieldPoint != null && pageFieldPoint.IsEqual)
+                if (pageFieldPoint != null && pageFieldPoint.IsStrict)
                 {
                     isCompactForm = true;
                 }
@@ -558,7 +558,7 @@ namespace GrapeCity.Documents.Excel
         /// Returns the Index of the item that appears latest in list. An item not in list is never
         /// chosen, and if none is found the result stays -1.
         /// </summary>
-        private static int GetLastFieldId(RuleOptions options, List<int> list)
+        private static int GetLastFieldId(Condition options, List<int> list)
         {
             var lastFieldId = -1;
             foreach (var dp in options.Items)
@@ -574,16 +574,16 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Returns the first item with IsActive, or null if there is none.
         /// </summary>
-        private static RuleItem FindActiveItem(RuleOptions options)
+        private static ConditionItem FindActiveItem(Condition options)
         {
-            foreach (RuleItem fp in options.Items)
+            foreach (ConditionItem fp in options.Items)
             {
-                if (fp.IsActive) return fp;
+                if (fp.IsCanonical) return fp;
             }
             return null;
         }
 
-        private List<CellRange5> GetColumnLabelRanges(RuleOptions options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int colAreaColOffset)
+        private List<CellRange5> GetColumnLabelRanges(Condition options, HashSet<int> itemsIndex, int dataStartRow, int dataStartCol, int colAreaColOffset)
         {
             var range = new List<CellRange5>();
             if (itemsIndex.Count == 0) return range;
@@ -593,9 +593,9 @@ namespace GrapeCity.Documents.Excel
             // With no match the offset is 0.
             var lastColPointFieldId = GetLastFieldId(options, _pt.colAxis);
             var rowOffset = _pt.colAxis.IndexOf(lastColPointFieldId) + 1;
-            if (!string.IsNullOrEmpty(options.Text))
+            if (!string.IsNullOrEmpty(options.Expression))
             {
-                var desPart = GetCellResult(options.Text);
+                var desPart = GetCellResult(options.Expression);
                 var fromItemIndex = desPart.n;
                 if (fromItemIndex == 255)
                     fromItemIndex = itemsIndex.Count - 1;
@@ -607,7 +607,7 @@ namespace GrapeCity.Documents.Excel
                 if (desPart.m == 255)
                 {
                     var pageFieldPoint = FindActiveItem(options);
-                    if (pageFieldPoint != null && pageFieldPoint.IsEqual)
+                    if (pageFieldPoint != null && pageFieldPoint.IsStrict)
                     {
                         rowOffset = _pt.RowLabelWidth - 1;
                     }
@@ -630,7 +630,7 @@ namespace GrapeCity.Documents.Excel
                 var isCompactForm = false;
                 var pageFieldPoint = FindActiveItem(options);
                 if (pageFieldPoint != null &&
-                    pageFieldPoint.IsEqual)
+                    pageFieldPoint.IsStrict)
                 {
                     isCompactForm = true;
                 }
@@ -658,43 +658,43 @@ namespace GrapeCity.Documents.Excel
         /// Returns null when the rule has items or its Kind is Normal, which sends BuildRanges on
         /// to item matching.
         /// </summary>
-        private List<CellRange5> GetAnchorRanges(RuleOptions options)
+        private List<CellRange5> GetAnchorRanges(Condition options)
         {
             if (options.Items != null && options.Items.Count > 0) return null;
 
             var range = new List<CellRange5>();
             // Strict value rules with no column fields cover the column labels area as a whole.
-            if (options.IsStrict && options.Operator == AxisType2.AxisValues && _pt.colAxis.Count == 0)
+            if (options.IsCaseSensitive && options.Operator == AxisType2.AxisValues && _pt.colAxis.Count == 0)
             {
                 range.Add(_pt.CachedGrandColSection);
                 return range;
             }
 
-            switch (options.Kind)
+            switch (options.Mode)
             {
-                case HeaderAnchor.Origin:
+                case FieldButtonMode.Origin:
                     {
                         var original = _pt.CachedOrigin;
                         AddAreaRange(options, range, original);
                         return range;
                     }
-                case HeaderAnchor.TopRight:
+                case FieldButtonMode.TopRight:
                     {
                         var original = _pt.CachedTopRight;
                         AddAreaRange(options, range, original);
                         return range;
                     }
-                case HeaderAnchor.Button:
+                case FieldButtonMode.Button:
                     return GetButtonRanges(options);
-                case HeaderAnchor.All:
+                case FieldButtonMode.All:
                     return GetAllRanges();
-                case HeaderAnchor.Normal:
+                case FieldButtonMode.Normal:
                 default:
                     return null;
             }
         }
 
-        private List<CellRange5> GetButtonRanges(RuleOptions options)
+        private List<CellRange5> GetButtonRanges(Condition options)
         {
             var range = new List<CellRange5>();
             var dataStartRow = _pt.TopRow;
@@ -708,24 +708,24 @@ namespace GrapeCity.Documents.Excel
             // A field found on both axes is placed as a row button. Row buttons sit on row
             // FirstRow + LabelRowCount - 1 at column Rank. Column buttons sit on FirstRow, past
             // DataColumnOffset.
-            if (_pt.rowAxis.Count > 0 && _pt.rowAxis.Contains(options.Position))
+            if (_pt.rowAxis.Count > 0 && _pt.rowAxis.Contains(options.Priority))
             {
                 var row = dataStartRow + _pt.RowLabelWidth - 1;
-                var col = dataStartCol + options.Rank;
+                var col = dataStartCol + options.Weight;
                 range.Add(new CellRange5(row, col, 1, 1));
             }
-            else if (_pt.colAxis.Count > 0 && _pt.colAxis.Contains(options.Position))
+            else if (_pt.colAxis.Count > 0 && _pt.colAxis.Contains(options.Priority))
             {
                 var row = dataStartRow;
-                var col = dataStartCol + _pt.ColLabelHeight + options.Rank;
+                var col = dataStartCol + _pt.ColLabelHeight + options.Weight;
                 range.Add(new CellRange5(row, col, 1, 1));
             }
-            else if (_pt.pageFields.Count > 0 && options.Rank >= 0 && GetPageFieldIndex(options.Position) >= 0)
+            else if (_pt.pageFields.Count > 0 && options.Weight >= 0 && GetPageFieldIndex(options.Priority) >= 0)
             {
                 var range3 = _pt.PageRange;
                 // Page buttons take their grid position from Rank and use the three-column stride
                 // without the +1 used for page items in CollectItemIndexes.
-                GetPageFieldPosition(options.Rank, out var row3Offset, out var col3Offset);
+                GetPageFieldPosition(options.Weight, out var row3Offset, out var col3Offset);
                 range.Add(new CellRange5(range3.Row + row3Offset, range3.Column + col3Offset * 3, 1, 1));
             }
 
@@ -754,19 +754,19 @@ namespace GrapeCity.Documents.Excel
             return range;
         }
 
-        private bool IsRowField(RuleItem fp)
+        private bool IsRowField(ConditionItem fp)
         {
             var fieldId = fp.Index;
             return _pt.rowAxis.Contains(fieldId);
         }
 
-        private bool IsColumnField(RuleItem fp)
+        private bool IsColumnField(ConditionItem fp)
         {
             var fieldId = fp.Index;
             return _pt.colAxis.Contains(fieldId);
         }
 
-        private bool IsPageField(RuleItem dp)
+        private bool IsPageField(ConditionItem dp)
         {
             return GetPageFieldIndex(dp.Index) >= 0;
         }
@@ -814,9 +814,9 @@ namespace GrapeCity.Documents.Excel
         /// Each item goes to the first list it fits, checked as row, then column, then page.
         /// Returns false at the first item that fits none, which can leave the lists partly filled.
         /// </summary>
-        private bool SplitItems(RuleOptions options, List<RuleItem> rowDataPoints, List<RuleItem> colDataPoints, List<RuleItem> pageDataPoints)
+        private bool SplitItems(Condition options, List<ConditionItem> rowDataPoints, List<ConditionItem> colDataPoints, List<ConditionItem> pageDataPoints)
         {
-            foreach (RuleItem dp in options.Items)
+            foreach (ConditionItem dp in options.Items)
             {
                 if (IsRowField(dp))
                 {
@@ -846,79 +846,79 @@ namespace GrapeCity.Documents.Excel
         /// later items are ignored. With no flag set, Aggregate stays Index and HasAggregate is
         /// false.
         /// </summary>
-        private AggregateInfo CreateAggregateInfo(List<RuleItem> dataPoints, RuleOptions options, bool isRow)
+        private AggregateInfo CreateAggregateInfo(List<ConditionItem> dataPoints, Condition options, bool isRow)
         {
             var info = new AggregateInfo();
             info.Fields = dataPoints;
             foreach (var dataPoint in dataPoints)
             {
-                if (dataPoint.IsNumber)
+                if (dataPoint.IsSorted)
                 {
                     info.Aggregate = PivotSummaryFunction.Sum;
                     break;
                 }
 
-                if (dataPoint.IsLast)
+                if (dataPoint.IsLocal)
                 {
                     info.Aggregate = PivotSummaryFunction.CountA;
                     break;
                 }
 
-                if (dataPoint.IsInverted)
+                if (dataPoint.IsInverse)
                 {
                     info.Aggregate = PivotSummaryFunction.Avg;
                     break;
                 }
 
-                if (dataPoint.IsBetween)
+                if (dataPoint.IsHidden)
                 {
                     info.Aggregate = PivotSummaryFunction.Max;
                     break;
                 }
 
-                if (dataPoint.IsGreater)
+                if (dataPoint.IsLocked2)
                 {
                     info.Aggregate = PivotSummaryFunction.Min;
                     break;
                 }
 
-                if (dataPoint.IsLess)
+                if (dataPoint.IsBlank)
                 {
                     info.Aggregate = PivotSummaryFunction.Product;
                     break;
                 }
 
-                if (dataPoint.IsFirst)
+                if (dataPoint.IsRelative)
                 {
                     info.Aggregate = PivotSummaryFunction.Count;
                     break;
                 }
 
-                if (dataPoint.IsText)
+                if (dataPoint.IsGrouped)
                 {
                     info.Aggregate = PivotSummaryFunction.StdDev;
                     break;
                 }
 
-                if (dataPoint.IsError)
+                if (dataPoint.IsTerminal)
                 {
                     info.Aggregate = PivotSummaryFunction.StdDevP;
                     break;
                 }
 
-                if (dataPoint.IsEmpty)
+                if (dataPoint.IsFallback)
                 {
                     info.Aggregate = PivotSummaryFunction.Var;
                     break;
                 }
 
-                if (dataPoint.IsDate)
+                if (dataPoint.IsPrimary)
                 {
                     info.Aggregate = PivotSummaryFunction.VarP;
                     break;
                 }
 
-                if (dataPoint.IsEqual)
+                if (dataPoint.IsStrict)
                 {
                     info.Aggregate = PivotSummaryFunction.Default;
                     break;
@@ -927,10 +927,10 @@ namespace GrapeCity.Documents.Excel
 
             // Rows read IsNegated and columns read IsTop for the grand total. The axis total also
             // needs the operator of the same axis.
-            info.IsGrandTotal = isRow ? options.IsNegated : options.IsTop;
-            info.IsAxisTotal = isRow ? options.IsTop && options.Operator == AxisType2.AxisRow : options.IsNegated && options.Operator == AxisType2.AxisCol;
+            info.IsGrandTotal = isRow ? options.IsNegated : options.IsWildcard;
+            info.IsAxisTotal = isRow ? options.IsWildcard && options.Operator == AxisType2.AxisRow : options.IsNegated && options.Operator == AxisType2.AxisCol;
             info.IsSingleField = dataPoints.Count == 1;
-            info.IsExpanded = options.IsStrict;
+            info.IsExpanded = options.IsCaseSensitive;
             info.TotalField = FindClosestItem(dataPoints, isRow);
             return info;
         }
@@ -939,7 +939,7 @@ namespace GrapeCity.Documents.Excel
         /// Picks the item whose field appears last in the axis list. An item whose field is not in
         /// that list is never picked, so the result can be null.
         /// </summary>
-        private RuleItem FindClosestItem(List<RuleItem> dataPoints, bool isRowField)
+        private ConditionItem FindClosestItem(List<ConditionItem> dataPoints, bool isRowField)
         {
             if (dataPoints.Count == 0) return null;
 
@@ -948,7 +948,7 @@ namespace GrapeCity.Documents.Excel
             // find the closest axis field item to the data area
             // check the multi-datapoints
             var fields = isRowField ? _pt.rowAxis : _pt.colAxis;
-            RuleItem closestPoint = null;
+            ConditionItem closestPoint = null;
             var bigestOrder = -1;
             foreach (var dp in dataPoints)
             {
@@ -979,12 +979,12 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private class AggregateInfo
         {
-            public List<RuleItem> Fields;
+            public List<ConditionItem> Fields;
             public bool IsGrandTotal;
             public bool IsAxisTotal;
             public bool IsSingleField;
             public bool IsExpanded;
-            public RuleItem TotalField;
+            public ConditionItem TotalField;
             public bool IsCustomTotal;
 
             public PivotSummaryFunction Aggregate = PivotSummaryFunction.Index;
@@ -1011,7 +1011,7 @@ namespace GrapeCity.Documents.Excel
             return true;
         }
 
-        private bool MatchesItem(PivotFieldSettings ds, RuleItem dp, AggregateInfo info)
+        private bool MatchesItem(PivotFieldSettings ds, ConditionItem dp, AggregateInfo info)
         {
             var fieldId = dp.Index;
             var isDataField = fieldId == -2;
