@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel
 
 		#region interface reference
 
-		public IWorksheet2 Sheet
+		public Worksheet3 Sheet
 		{
 			get
 			{

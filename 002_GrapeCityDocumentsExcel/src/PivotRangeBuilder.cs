@@ -1033,7 +1033,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
                 else if (itemInfo.mdz != null &&
-                         itemInfo.mdz.DataFunction == fieldId)
+                         itemInfo.mdz.FieldIndex == fieldId)
                 {
                     hasMatch = dp.Targets.Count == 0 ||
                                dp.Targets.Contains(itemInfo.mdy);
@@ -1058,7 +1058,7 @@ namespace GrapeCity.Documents.Excel
                     }
 
                     if (itemInfo.mdz != null &&
-                        itemInfo.mdz.DataFunction == fieldId)
+                        itemInfo.mdz.FieldIndex == fieldId)
                     {
                         hasMatch = dp.Targets.Count == 0 ||
                                    dp.Targets.Contains(itemInfo.mdy);
@@ -1074,7 +1074,7 @@ namespace GrapeCity.Documents.Excel
             // With no aggregate, grand total or axis total requested, a header whose own field is
             // this item's field and whose Function is 0 is rejected.
             if (!info.HasAggregate() && !info.IsGrandTotal && !info.IsAxisTotal && ds.Source != null && ds.Source.mdz != null &&
-                ds.Source.mdz.DataFunction == fieldId &&
+                ds.Source.mdz.FieldIndex == fieldId &&
                 ds.SortMode == 0)
             {
                 return false;
@@ -1085,7 +1085,7 @@ namespace GrapeCity.Documents.Excel
             return !info.IsAxisTotal || info.HasAggregate() ||
                    (ds.Source == null ||
                     ds.Source.mdz == null ||
-                    ds.Source.mdz.DataFunction != fieldId ||
+                    ds.Source.mdz.FieldIndex != fieldId ||
                     ds.SortMode != 0);
         }
     }
