@@ -14,6 +14,7 @@ namespace GrapeCity.Documents.Excel
     /// a later element's parts over an earlier one's. Header rows and the first column are styled
     /// when the table shows column and row headers, the stripes when it shows row and column
     /// stripes (the style info's flags, held in showNumbers, showMixed, showBlanks and showDates).
+    /// The table's own formats (cellFormats) go over the style's.
     /// </summary>
     internal class PivotDataSource
     {
@@ -52,8 +53,52 @@ namespace GrapeCity.Documents.Excel
                 }
                 result.e(layer, Overlay);
             }
+            this.AddFormatRules(result, range);
             result.l(range);
             return result;
+        }
+
+        /// <summary>
+        /// Lays the table's own formats (its cellFormats: a workbook style over the cells of a pivot
+        /// area, as SetCellFormat records them) over the style's, each over the ones before it.
+        /// </summary>
+        private void AddFormatRules(CellFormatList<CellFormat4> result, CellRange5 range)
+        {
+            if (this.table.cellFormats.Count == 0)
+            {
+                return;
+            }
+            WorkbookContext context = this.table.Host.Workbook.kh as WorkbookContext;
+            IWorkbookModel styles = context == null ? null : context.sr;
+            if (styles == null)
+            {
+                return;
+            }
+            PivotRangeBuilder builder = new PivotRangeBuilder(this.table);
+            foreach (CellFormat3 rule in this.table.cellFormats)
+            {
+                if (rule.lxw == null || rule.c < 0)
+                {
+                    continue;
+                }
+                CellFormat4 format = styles.GetStyleAt(rule.c);
+                List<CellRange5> ranges = format == null ? null : builder.BuildRanges(rule.lxw);
+                if (ranges == null)
+                {
+                    continue;
+                }
+                CellFormatList<CellFormat4> layer = new CellFormatList<CellFormat4>();
+                foreach (CellRange5 part in ranges)
+                {
+                    CellRange5 cells = part;
+                    cells.Intersect(range);
+                    if (!cells.IsEmpty)
+                    {
+                        layer.g(cells, format);
+                    }
+                }
+                result.e(layer, Overlay);
+            }
         }
 
         /// <summary>The number format codes of the data fields over their values in the range.</summary>
