@@ -3400,7 +3400,7 @@ namespace GrapeCity.Documents.Excel
 						node = new PivotCellNode(tree);
 						node.mdy = comparer.SortItemOrders[level][currentRecord[comparer.SortFieldIndexes[level]]] - 1;
 						node.mdz = PivotFields[fieldIndexes[level]];
-						parent.p.Add(node);
+						node.cf = parent; parent.p.Add(node);
 						parent = node;
 					}
 					if (node == null)
@@ -3432,7 +3432,7 @@ namespace GrapeCity.Documents.Excel
 									node = new PivotCellNode(tree);
 									node.mdy = comparer.SortItemOrders[depth][currentRecord[comparer.SortFieldIndexes[depth]]] - 1;
 									node.mdz = PivotFields[fieldIndexes[depth]];
-									parent.p.Add(node);
+									node.cf = parent; parent.p.Add(node);
 									parent = node;
 								}
 							}

@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
     /// PivotNodeAlias.cs): mdz/Field the field, mdy/ItemIndex the item, mea/DataField the data field,
     /// Parent the parent, Level the depth, p the child nodes, mee the aggregated value of the node.
     /// </summary>
-    internal sealed class CellAddress
+    internal sealed partial class CellAddress
     {
         /// <summary>The pivot field of the item, or null for a data field node.</summary>
         public PivotField lrw;

@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The node as the pivot layout engine builds its axis trees of it (PivotCellNode): made for
+    /// an axis (the AxisTree) with an empty record list o, which the engine fills for the leaves
+    /// (the cache records of the leaf's item path); j() gathers the records up the tree, l() links
+    /// each node to its parent, n(level) numbers the levels, m() gives the nodes added after the
+    /// gathering their records, and i() inserts the data fields' level where the data fields stand
+    /// on the axis.
+    /// </summary>
+    internal sealed partial class CellAddress
+    {
+        private AxisTree axisTree;
+
+        public CellAddress(AxisTree tree)
+        {
+            this.axisTree = tree;
+            this.o = new List<int>();
+        }
+
+        /// <summary>The axis tree the node belongs to (null for a node made outside one).</summary>
+        public AxisTree Tree
+        {
+            get { return this.axisTree; }
+        }
+
+        /// <summary>
+        /// Gathers the records up the tree: a node with children holds the records of all of them,
+        /// in ascending order (deepest nodes first); a leaf keeps its own.
+        /// </summary>
+        public void j()
+        {
+            if (this.p.Count == 0)
+            {
+                if (this.o == null)
+                {
+                    this.o = new List<int>();
+                }
+                return;
+            }
+            foreach (CellAddress child in this.p)
+            {
+                child.j();
+            }
+            this.o = UnionOfChildren(this.p);
+        }
+
+        /// <summary>Links every node below this one to its parent (cf).</summary>
+        public void l()
+        {
+            foreach (CellAddress child in this.p)
+            {
+                child.cf = this;
+                child.l();
+            }
+        }
+
+        /// <summary>Numbers the levels: this node takes <paramref name="level"/>, its children the next.</summary>
+        public void n(int level)
+        {
+            this.lru = level;
+            foreach (CellAddress child in this.p)
+            {
+                child.n(level + 1);
+            }
+        }
+
+        /// <summary>
+        /// Gives the nodes that hold no records yet (those added after j(): the plain nodes placed
+        /// beside calculated items) the records of their children, deepest first.
+        /// </summary>
+        public void m()
+        {
+            foreach (CellAddress child in this.p)
+            {
+                child.m();
+            }
+            if (this.p.Count > 0 && (this.o == null || this.o.Count == 0))
+            {
+                this.o = UnionOfChildren(this.p);
+            }
+        }
+
+        /// <summary>
+        /// Inserts the data fields' level at the axis's data position (the tree's d): each node on
+        /// the level above it gets one child per data field of the table, each holding the node's
+        /// records and a copy of the node's former children, so every data field repeats the item
+        /// paths below it.
+        /// </summary>
+        public void i()
+        {
+            if (this.axisTree == null || this.axisTree.d < 0 || this.axisTree.mem == null)
+            {
+                return;
+            }
+            if (this.lru + 1 < this.axisTree.d)
+            {
+                foreach (CellAddress child in this.p)
+                {
+                    child.i();
+                }
+                return;
+            }
+            List<CellKey> dataFields = this.axisTree.mem.dataFields;
+            List<CellAddress> former = new List<CellAddress>(this.p);
+            this.p.Clear();
+            for (int index = 0; index < dataFields.Count; index++)
+            {
+                CellAddress dataNode = new CellAddress(this.axisTree);
+                dataNode.lrx = dataFields[index];
+                dataNode.lrv = index;
+                dataNode.cf = this;
+                dataNode.o = this.o == null ? new List<int>() : new List<int>(this.o);
+                foreach (CellAddress child in former)
+                {
+                    dataNode.p.Add(index == 0 ? child : child.CopyTree());
+                }
+                this.p.Add(dataNode);
+            }
+            this.l();
+            this.n(this.lru);
+        }
+
+        /// <summary>A copy of the node and the nodes below it, for another parent.</summary>
+        private CellAddress CopyTree()
+        {
+            CellAddress copy = new CellAddress(this.axisTree);
+            copy.lrw = this.lrw;
+            copy.lrv = this.lrv;
+            copy.lrx = this.lrx;
+            copy.lru = this.lru;
+            copy.mee = this.mee;
+            copy.o = this.o == null ? null : new List<int>(this.o);
+            foreach (CellAddress child in this.p)
+            {
+                CellAddress childCopy = child.CopyTree();
+                childCopy.cf = copy;
+                copy.p.Add(childCopy);
+            }
+            return copy;
+        }
+
+        private static List<int> UnionOfChildren(List<CellAddress> children)
+        {
+            SortedSet<int> records = new SortedSet<int>();
+            foreach (CellAddress child in children)
+            {
+                if (child.o != null)
+                {
+                    records.UnionWith(child.o);
+                }
+            }
+            return new List<int>(records);
+        }
+    }
+}
