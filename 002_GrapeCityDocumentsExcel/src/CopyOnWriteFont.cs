@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
 
         private readonly IThemeColorSource themeSource;
 
-        private readonly global::RichTextRun run;
+        private readonly RichTextRun run;
 
         /// <summary>
         /// True once fontInfo belongs to this object alone. While false, writing to fontInfo would
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
         /// Initializes a new instance of the <see cref="CopyOnWriteFont"/> class.
         /// </summary>
         /// <exclude/>
-        public CopyOnWriteFont(global::RichTextRun run, Workbook workbook, FontInfo2 fontInfo, bool isOwnCopy)
+        public CopyOnWriteFont(RichTextRun run, Workbook workbook, FontInfo2 fontInfo, bool isOwnCopy)
         {
             this.fontInfo = fontInfo;
             this.workbook = workbook;

@@ -112,6 +112,15 @@ namespace GrapeCity.Documents.Excel
 		{
 			return new ReferenceNode(this.Index, this.bh);
 		}
+
+		/// <summary>
+		/// The node holds only the position of a reference in a list outside the formula; written
+		/// on its own it has no cells to name, so it writes the reference error.
+		/// </summary>
+		public override void Write(ValueWriter writer, WriteContext context)
+		{
+			writer.e(ErrorText.a(CalcError.Ref));
+		}
 	}
 
 	internal class CommentCollection : IEnumerable

@@ -426,7 +426,7 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    internal class RichValueTable
+    internal partial class RichValueTable
     {
         public List<RangeBounds> ValueMetadata
         {

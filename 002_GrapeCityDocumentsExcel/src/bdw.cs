@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Writes the "workbook" part. The order in which children are added in the constructor sets
     /// the order in which their sections are written. The version entry goes into the separate "d"
-    /// list, which WriteWorkbookProperties writes inside the lossless block.
+    /// list, which WriteElement writes inside the lossless block.
     /// </summary>
     internal class WorkbookWriter2 : ExportPart, IIndexable
     {
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public override void WriteWorkbookProperties(JsonWriterBase nsXmlWriter)
+        public override void WriteElement(JsonWriterBase nsXmlWriter)
         {
             var dictionary = book.Validations.bj;
             // The lossless block is skipped entirely only when there are no extra nodes and no
@@ -632,7 +632,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Writes fixed file and product version strings under this part's name.
         /// </summary>
-        public override void WriteVersion(JsonWriterBase nsXmlWriter)
+        public override void WriteElement(JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.WritePropertyName2(a);
             nsXmlWriter.BeginObject();
@@ -666,7 +666,7 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        public override void WriteCacheAttributes(JsonWriterBase nsXmlWriter)
+        public override void WriteAttributes(JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.WriteStringProperty("cacheId", cacheId.ToString(FormatContext.e));
             // Each call uses up one relationship id from this writer's own counter.
@@ -696,7 +696,7 @@ namespace GrapeCity.Documents.Excel
             view = bookView;
         }
 
-        public override void WriteViewAttributes(JsonWriterBase nsXmlWriter)
+        public override void WriteAttributes(JsonWriterBase nsXmlWriter)
         {
             if (view.u != Visibility.Visible)
             {
@@ -773,7 +773,7 @@ namespace GrapeCity.Documents.Excel
                 index = value;
             }
         }
-        public override void WriteSheets(JsonWriterBase nsXmlWriter)
+        public override void WriteContent(JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.WritePropertyName2(XmlNames.ColorPrefix);
             nsXmlWriter.BeginArray();
@@ -824,7 +824,7 @@ namespace GrapeCity.Documents.Excel
             book = root;
         }
 
-        public override void WriteCalcAttributes(JsonWriterBase nsXmlWriter)
+        public override void WriteAttributes(JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.WriteStringProperty("calcId", "0");
             if (book.Tables.b == CalculationMode.Manual)
@@ -867,7 +867,7 @@ namespace GrapeCity.Documents.Excel
             context = ctx;
         }
 
-        public override void WriteDefinedNames(JsonWriterBase nsXmlWriter)
+        public override void WriteContent(JsonWriterBase nsXmlWriter)
         {
             // When unused names are excluded, name usage is worked out once and cached on the
             // shared context, so later writers reuse it.
@@ -940,7 +940,7 @@ namespace GrapeCity.Documents.Excel
                 index = value;
             }
         }
-        public override void WriteExternalReferences(JsonWriterBase nsXmlWriter)
+        public override void WriteContent(JsonWriterBase nsXmlWriter)
         {
             nsXmlWriter.WritePropertyName2(XmlNames.ColorPrefix);
             nsXmlWriter.BeginArray();

@@ -161,7 +161,7 @@ internal class PermissionFlags
             return typeof(EmbeddedResourceLoader).Assembly.GetManifestResourceStream(a);
         }
     }
-    internal class RichValueTable
+    internal partial class RichValueTable
     {
         private List<object> objects = new List<object>();
 

@@ -783,24 +783,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void FillRange(int row, int column, int rowCount, int columnCount, bool fill, int[] values)
         {
-            this.cellStyles = Reorder(this.cellStyles, new CellRange5(row, column, rowCount, columnCount), fill, values, -1);
-            this.valueKinds = Reorder(this.valueKinds, new CellRange5(row, column, rowCount, columnCount), fill, values, 0);
+            this.cellStyles = SheetShiftBase<int>.ReorderLines(this.cellStyles, new CellRange5(row, column, rowCount, columnCount), fill, values, -1);
+            this.valueKinds = SheetShiftBase<int>.ReorderLines(this.valueKinds, new CellRange5(row, column, rowCount, columnCount), fill, values, 0);
             this.Changed();
-        }
-
-        private static RangeMap<int> Reorder(RangeMap<int> map, CellRange5 block, bool byColumns, int[] positions, int empty)
-        {
-            RangeMap<int> moved = new RangeMap<int>(empty, true);
-            for (int i = 0; i < positions.Length; i++)
-            {
-                CellRange5 from = byColumns ? new CellRange5(block.Row, block.Column + i, block.RowCount, 1) : new CellRange5(block.Row + i, block.Column, 1, block.ColumnCount);
-                CellRange5 to = byColumns ? new CellRange5(block.Row, block.Column + positions[i], block.RowCount, 1) : new CellRange5(block.Row + positions[i], block.Column, 1, block.ColumnCount);
-                map.x(from, to, moved);
-            }
-            RangeMap<int> result = map.au();
-            result.ak(block);
-            result.z(moved);
-            return result;
         }
 
         // ---- the store itself ----

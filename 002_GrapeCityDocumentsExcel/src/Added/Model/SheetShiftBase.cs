@@ -110,6 +110,36 @@ namespace GrapeCity.Documents.Excel
             e.Model = ShiftBlock(e.Model, range, shiftLeft, false);
         }
 
+        /// <summary>
+        /// Reorders the lines of the block as a sort does: line i of the block (a column when
+        /// byColumns, else a row) goes to line positions[i].
+        /// </summary>
+        public virtual void CopyRangeStyles(int row, int column, int rowCount, int columnCount, bool byColumns, int[] positions)
+        {
+            e.Model = ReorderLines(e.Model, new CellRange5(row, column, rowCount, columnCount), byColumns, positions, -1);
+        }
+
+        public void Reorder(int row, int column, int rowCount, int columnCount, bool byColumns, int[] positions)
+        {
+            CopyRangeStyles(row, column, rowCount, columnCount, byColumns, positions);
+        }
+
+        /// <summary>The map with the lines of the block moved: line i to line positions[i].</summary>
+        internal static RangeMap<int> ReorderLines(RangeMap<int> map, CellRange5 block, bool byColumns, int[] positions, int empty)
+        {
+            RangeMap<int> moved = new RangeMap<int>(empty, true);
+            for (int i = 0; i < positions.Length; i++)
+            {
+                CellRange5 from = byColumns ? new CellRange5(block.Row, block.Column + i, block.RowCount, 1) : new CellRange5(block.Row + i, block.Column, 1, block.ColumnCount);
+                CellRange5 to = byColumns ? new CellRange5(block.Row, block.Column + positions[i], block.RowCount, 1) : new CellRange5(block.Row + positions[i], block.Column, 1, block.ColumnCount);
+                map.x(from, to, moved);
+            }
+            RangeMap<int> result = map.au();
+            result.ak(block);
+            result.z(moved);
+            return result;
+        }
+
         // The row and column changes under the letters Worksheet2 runs them by on its layers
         // (BoolCells, RowOptions, ColumnOptions, CellTypes, ...).
 
