@@ -98,7 +98,11 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The rich value records and structures (Metadata) under the letter the workbook loader reads them by.</summary>
-        public ValueTable u => this.Metadata;
+        public ValueTable u
+        {
+            get { return this.Metadata; }
+            set { this.Metadata = value; }
+        }
 
         /// <summary>The table of the cells' objects (Fonts, IWorkbookModel2's da) as the loader and the spill store register objects in it.</summary>
         public DynamicTable da => this.Fonts;

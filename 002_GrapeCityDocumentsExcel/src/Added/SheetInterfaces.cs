@@ -188,6 +188,21 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>Fits the heights of the rows of the ranges to their contents (wrapped or unlocked rows).</summary>
         void up(List<CellRange5> ranges, bool includeMerged);
+
+        /// <summary>The heights the rows of the ranges need for their contents (and which of them a merged cell set).</summary>
+        System.Tuple<AnchorCollection<double>, AnchorCollection<bool>> ComputeRowHeights(IList<CellRange5> ranges, bool includeMerged = false);
+
+        /// <summary>The widths the columns of the ranges need for their contents.</summary>
+        AnchorCollection<double> ComputeColumnWidths(IList<CellRange5> ranges);
+
+        System.Tuple<AnchorCollection<double>, AnchorCollection<bool>> uq(IList<CellRange5> ranges, bool includeMerged) => ComputeRowHeights(ranges, includeMerged);
+
+        AnchorCollection<double> us(IList<CellRange5> ranges) => ComputeColumnWidths(ranges);
+
+        /// <summary>The sheet's id in its workbook (the sheetId of the file; Worksheet2 keeps it as UsedRangeCount).</summary>
+        int UsedRangeCount { get; }
+
+        int SheetId => UsedRangeCount;
     }
 
     /// <summary>

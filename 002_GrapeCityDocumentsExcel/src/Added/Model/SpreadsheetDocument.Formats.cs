@@ -9,6 +9,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The style, theme and format host under the letter the sheet's format store is made by (Events).</summary>
         public WorkbookContext kh => this.Events;
 
+        /// <summary>The workbook's pivot caches under the letter the pivot files read them by (Styles).</summary>
+        public PivotCacheRegistry ke => this.Styles;
+
         public TextFormatter GetFormatter(string formatCode)
         {
             return this.Events.st.aky(formatCode, this.Culture);
