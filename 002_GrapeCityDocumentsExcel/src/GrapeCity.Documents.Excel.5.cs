@@ -291,7 +291,7 @@ namespace GrapeCity.Documents.Excel
         void Trim();
     }
 
-    internal interface INamedStyles
+    internal partial interface INamedStyles
     {
         string PrimaryName { get; set; }
         string SecondaryName { get; set; }

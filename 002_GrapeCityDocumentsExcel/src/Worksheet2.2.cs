@@ -62,23 +62,23 @@ namespace GrapeCity.Documents.Excel
                     // Only a split that lies after the start row moves. It moves up by however
                     // many removed rows lie above it. For example, split 5 with row 2 and count 10
                     // gives removed = min(5, 12) - 2 = 3, so the split becomes 2.
-                    if (row < view.Pane.b)
+                    if (row < view.Pane.FrozenColumns)
                     {
-                        int removed = Math.Min(view.Pane.b, row + count) - row;
-                        view.Pane.b -= removed;
+                        int removed = Math.Min(view.Pane.FrozenColumns, row + count) - row;
+                        view.Pane.FrozenColumns -= removed;
                         // If the removed rows swallow the whole frozen area, the split is kept at
                         // 1 rather than 0 or below. For example, row 0 and count 10 with split 5
                         // would give 0.
-                        if (view.Pane.b <= 0)
-                            view.Pane.b = 1;
+                        if (view.Pane.FrozenColumns <= 0)
+                            view.Pane.FrozenColumns = 1;
                     }
 
-                    if (row < view.Pane.c.X)
+                    if (row < view.Pane.FreezeOffset.X)
                     {
-                        int shift = Math.Min(view.Pane.c.X, row + count) - row;
+                        int shift = Math.Min(view.Pane.FreezeOffset.X, row + count) - row;
                         // The top-left visible cell's X moves up the same way and is never set
                         // below 1.
-                        view.Pane.c = new IntPoint { X = Math.Max(view.Pane.c.X - shift, 1), Y = view.Pane.c.Y };
+                        view.Pane.FreezeOffset = new IntPoint { X = Math.Max(view.Pane.FreezeOffset.X - shift, 1), Y = view.Pane.FreezeOffset.Y };
                     }
                 }
             }
@@ -147,12 +147,12 @@ namespace GrapeCity.Documents.Excel
                 {
                     // A split after the start column moves right by the full count. Unlike the
                     // removal path, it has no upper clamp.
-                    if (column < view.Pane.nmi)
-                        view.Pane.nmi += count;
+                    if (column < view.Pane.FrozenRows)
+                        view.Pane.FrozenRows += count;
 
                     // The top-left visible cell's Y moves right but is capped at 16383.
-                    if (column < view.Pane.c.Y)
-                        view.Pane.c = new IntPoint { X = view.Pane.c.X, Y = Math.Min(view.Pane.c.Y + count, 16383) };
+                    if (column < view.Pane.FreezeOffset.Y)
+                        view.Pane.FreezeOffset = new IntPoint { X = view.Pane.FreezeOffset.X, Y = Math.Min(view.Pane.FreezeOffset.Y + count, 16383) };
                 }
             }
 
@@ -208,21 +208,21 @@ namespace GrapeCity.Documents.Excel
             {
                 if (view.Pane != null)
                 {
-                    if (column < view.Pane.nmi)
+                    if (column < view.Pane.FrozenRows)
                     {
                         // The split moves left only by the removed columns that lie before it. For
                         // example, split 4 with column 1 and count 10 gives min(4, 11) - 1 = 3, so
                         // the split becomes 1. If it would reach 0 or below, it is held at 1.
-                        int removed = Math.Min(view.Pane.nmi, column + count) - column;
-                        view.Pane.nmi -= removed;
-                        if (view.Pane.nmi <= 0)
-                            view.Pane.nmi = 1;
+                        int removed = Math.Min(view.Pane.FrozenRows, column + count) - column;
+                        view.Pane.FrozenRows -= removed;
+                        if (view.Pane.FrozenRows <= 0)
+                            view.Pane.FrozenRows = 1;
                     }
 
-                    if (column < view.Pane.c.Y)
+                    if (column < view.Pane.FreezeOffset.Y)
                     {
-                        int shift = Math.Min(view.Pane.c.Y, column + count) - column;
-                        view.Pane.c = new IntPoint { X = view.Pane.c.X, Y = Math.Max(view.Pane.c.Y - shift, 1) };
+                        int shift = Math.Min(view.Pane.FreezeOffset.Y, column + count) - column;
+                        view.Pane.FreezeOffset = new IntPoint { X = view.Pane.FreezeOffset.X, Y = Math.Max(view.Pane.FreezeOffset.Y - shift, 1) };
                     }
                 }
             }

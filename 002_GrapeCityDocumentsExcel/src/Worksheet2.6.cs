@@ -774,7 +774,7 @@ namespace GrapeCity.Documents.Excel
       var nextRange = rangeClone;
       // With fontOnly set, neighbouring columns are never read. Otherwise the column after
       // EndColumn is included when Columns.ah for it is positive.
-      if (!fontOnly && this.Columns.ah(rangeClone.EndColumn, false) > 0d)
+      if (!fontOnly && this.Columns.GetHeightPixels(rangeClone.EndColumn, false) > 0d)
       {
         nextRange.ColumnCount++;
         query.ColumnCount++;
@@ -784,7 +784,7 @@ namespace GrapeCity.Documents.Excel
       // The previous column is considered only when Column > 0, so the range never reaches left of
       // column 0.
       if (!fontOnly && previousRange.Column > 0 &&
-          this.Columns.ah(rangeClone.Column - 1, false) > 0d)
+          this.Columns.GetHeightPixels(rangeClone.Column - 1, false) > 0d)
       {
         previousRange.Column--;
         previousRange.ColumnCount++;
@@ -933,7 +933,7 @@ namespace GrapeCity.Documents.Excel
       query.RowCount++;
 
       var nextRange = rangeClone;
-      if (!fontOnly && this.Rows.ah(rangeClone.EndRow, false) > 0d)
+      if (!fontOnly && this.Rows.GetHeightPixels(rangeClone.EndRow, false) > 0d)
       {
         nextRange.RowCount++;
         query.RowCount++;
@@ -942,7 +942,7 @@ namespace GrapeCity.Documents.Excel
       var previousRange = rangeClone;
       // The previous row is considered only when Row > 0 and fontOnly is not set.
       if (!fontOnly && previousRange.Row > 0 &&
-          this.Rows.ah(rangeClone.Row - 1, false) > 0d)
+          this.Rows.GetHeightPixels(rangeClone.Row - 1, false) > 0d)
       {
         previousRange.Row--;
         previousRange.RowCount++;

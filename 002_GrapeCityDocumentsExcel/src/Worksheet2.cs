@@ -1371,11 +1371,11 @@ namespace GrapeCity.Documents.Excel
                     {
                         view.Pane.SplitRow += count;
                     }
-                    if (row < view.Pane.TopLeftCell.X)
+                    if (row < view.Pane.FreezeOffset.X)
                     {
                         // The top-left row is clamped to 1048575, the last zero-based row index,
                         // so a shift near the bottom never points past the sheet.
-                        view.Pane.TopLeftCell = new IntPoint() { X = Math.Min(view.Pane.TopLeftCell.X + count, 1048575), Y = view.Pane.TopLeftCell.Y };
+                        view.Pane.FreezeOffset = new IntPoint() { X = Math.Min(view.Pane.FreezeOffset.X + count, 1048575), Y = view.Pane.FreezeOffset.Y };
                     }
                 }
             }

@@ -89,7 +89,24 @@ namespace GrapeCity.Documents.Excel
         int MaxLevel => MaxOutlineLevel;
 
         /// <summary>A row's height in points (a column's width in characters).</summary>
-        double GetSize(int index, bool includeHidden) => GetRowHeightPoints(index, includeHidden);
+        double GetSize(int index, bool includeHidden = true) => GetRowHeightPoints(index, includeHidden);
+
+        /// <summary>The axis as the store of its sizes (Sizes.GetSize, Sizes.SetSize).</summary>
+        ISheet Sizes => this;
+
+        /// <summary>The default row height (column width).</summary>
+        double DefaultSize { get => RowHeight; set => RowHeight = value; }
+
+        /// <summary>The explicit sizes by run (as read, without the pending fits HeightOverrides applies first).</summary>
+        AnchorCollection<double> @as => HeightOverrideValue;
+
+        double GetHeightPixels(int index, out bool isDefault, bool includeHidden = true);
+
+        /// <summary>Whether the headers of the axis (row numbers, column letters) show.</summary>
+        bool ShowHeaders { get; set; }
+
+        /// <summary>Whether the sheet's gridlines show (kept on the rows' axis).</summary>
+        bool GridlinesVisible { get; set; }
 
         /// <summary>A row's height (a column's width) in the units of the render target.</summary>
         double GetSizeIn(RenderTarget target, int index, bool includeHidden) => GetRowHeightFor(target, index, includeHidden);

@@ -26,4 +26,10 @@ namespace GrapeCity.Documents.Excel
 
         CellRange5 UsedRange => GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
     }
+
+    /// <summary>The table style table's settings under the letter the slicer list reads them by.</summary>
+    internal partial interface INamedStyles
+    {
+        TableStyleSettings vk => StyleSet;
+    }
 }

@@ -6,6 +6,12 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial class RowModel
     {
+        /// <summary>Whether the axis's headers show (row numbers or column letters).</summary>
+        public bool ShowHeaders { get; set; } = true;
+
+        /// <summary>Whether the sheet's gridlines show; the rows' axis keeps it for the sheet (Worksheet2.ShowGridlines).</summary>
+        public bool GridlinesVisible { get; set; } = true;
+
         public bool GetRowFlag(int index)
         {
             return this.IsCollapsedRow(index);
