@@ -771,6 +771,29 @@ namespace GrapeCity.Documents.Excel
             SpillStore.Invalidate();
         }
 
+        /// <summary>The cells that hold something, each run of a column mapped to the kind of what it holds (its ValueFlags).</summary>
+        public RangeMap<int> GetIndexMap()
+        {
+            RangeMap<int> map = new RangeMap<int>(-1, true);
+            for (int c = 0; c < columns.Count; c++)
+            {
+                CellValueStore store = columns[c];
+                if (store == null)
+                {
+                    continue;
+                }
+                for (int i = 0; i < store.RunCount; i++)
+                {
+                    SegmentInfo run = store.Runs[i];
+                    if (run.e > run.c)
+                    {
+                        map.ac(new CellRange5(run.c, c, run.e - run.c, 1), (int)run.iml);
+                    }
+                }
+            }
+            return map;
+        }
+
         /// <summary>Calls the action for every stored formula cell of the range: its column store, row and slot.</summary>
         private void ForEachFormulaSlot(CellRange5 range, Action<CellValueStore, int, int> action)
         {

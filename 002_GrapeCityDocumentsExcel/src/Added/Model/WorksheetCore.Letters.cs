@@ -27,5 +27,17 @@ namespace GrapeCity.Documents.Excel
         {
             return this.GetSheetByIndex(index, name);
         }
+
+        /// <summary>A new cell store of the area (the host a sheet view makes on first use).</summary>
+        public Worksheet4 c(HitTestArea area)
+        {
+            return this.CreateSheet(area);
+        }
+
+        /// <summary>
+        /// While sheets are copied into this workbook: the indexes of the source's names (or other
+        /// numbered items) mapped to theirs here, filled as they are met; null otherwise.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<int, int> IndexRemap { get; set; }
     }
 }
