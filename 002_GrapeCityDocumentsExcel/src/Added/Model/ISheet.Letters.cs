@@ -102,6 +102,12 @@ namespace GrapeCity.Documents.Excel
 
         double GetHeightPixels(int index, out bool isDefault, bool includeHidden = true);
 
+        /// <summary>Whether one size is fixed for the whole axis (IsLocked), under the letter the template copy reads it by.</summary>
+        bool ae { get => IsLocked; set => IsLocked = value; }
+
+        /// <summary>The default row height (column width), under the letter the template copy reads it by.</summary>
+        double af { get => RowHeight; set => RowHeight = value; }
+
         /// <summary>Whether the headers of the axis (row numbers, column letters) show.</summary>
         bool ShowHeaders { get; set; }
 

@@ -31,5 +31,12 @@ namespace GrapeCity.Documents.Excel
     internal partial interface INamedStyles
     {
         TableStyleSettings vk => StyleSet;
+
+        /// <summary>The default table, slicer and pivot table style names under the letters the workbook reads them by.</summary>
+        string vl { get => PrimaryName; set => PrimaryName = value; }
+
+        string vm { get => SecondaryName; set => SecondaryName = value; }
+
+        string vn { get => TertiaryName; set => TertiaryName = value; }
     }
 }
