@@ -214,7 +214,7 @@ namespace GrapeCity.Documents.Excel
             // several entries.
             if (IsSingleHtmlPage(sheets.Count, options))
             {
-                ((WorksheetImpl)sheets[0]).cy(stream, null, new ImageStore(), options);
+                ((WorksheetImpl)sheets[0]).ToHtml(stream, null, new ImageStore(), options);
                 return;
             }
             SaveHtmlPackage(stream, options, sheets);
@@ -234,7 +234,7 @@ namespace GrapeCity.Documents.Excel
                     ImageStore images = new ImageStore();
                     using (System.IO.Stream entryStream = entry.Open())
                     {
-                        ((WorksheetImpl)sheet).cy(entryStream, null, images, options);
+                        ((WorksheetImpl)sheet).ToHtml(entryStream, null, images, options);
                     }
                     foreach (System.Collections.Generic.KeyValuePair<string, GrapeCity.Documents.Excel.Drawing.Shape2> picture in images.Pictures)
                     {
@@ -312,7 +312,7 @@ namespace GrapeCity.Documents.Excel
             int count = sheets.Count;
             if (IsSingleHtmlPage(count, options))
             {
-                ((WorksheetImpl)sheets[0]).cy(stream, null, new ImageStore(), options);
+                ((WorksheetImpl)sheets[0]).ToHtml(stream, null, new ImageStore(), options);
                 return;
             }
             if (System.IO.Directory.Exists(folder))
@@ -326,7 +326,7 @@ namespace GrapeCity.Documents.Excel
             {
                 using (System.IO.FileStream sheetStream = new System.IO.FileStream(System.IO.Path.Combine(folder, "sheet" + sheet.Index.ToString() + ".htm"), System.IO.FileMode.Create))
                 {
-                    ((WorksheetImpl)sheet).cy(sheetStream, folder, new ImageStore(), options);
+                    ((WorksheetImpl)sheet).ToHtml(sheetStream, folder, new ImageStore(), options);
                 }
                 if (options.ExportCssSeparately)
                 {
@@ -1850,7 +1850,7 @@ namespace GrapeCity.Documents.Excel
             newDocument.Printing = Model.Printing;
             Model = newDocument;
             Model.GetSheet(-1, true, false);
-            ((WorksheetImpl)ActiveSheet).am(stream, options);
+            ((WorksheetImpl)ActiveSheet).FromCsvStream(stream, options);
         }
 
         private void SaveCsv(System.IO.Stream stream, CsvSaveOptions options = null)
@@ -3770,7 +3770,7 @@ namespace GrapeCity.Documents.Excel
 
             foreach (IWorksheet ws in Worksheets)
             {
-                ((WorksheetImpl)ws).dc(imageType);
+                ((WorksheetImpl)ws).ConvertBarcodesToPictures(imageType);
             }
         }
 
