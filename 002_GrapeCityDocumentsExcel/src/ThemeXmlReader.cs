@@ -304,22 +304,22 @@ namespace GrapeCity.Documents.Excel
                         case "noFill":
                             // Each fill parser is expected to leave the reader inside or at the
                             // end of its element, so the depth test below can end the list.
-                            fillStyleLst.Add(ShapeXmlParser.ParseNoFill(r));
+                            fillStyleLst.Add(ChartXmlReader.ReadNoFill(r));
                             continue;
                         case "solidFill":
-                            fillStyleLst.Add(ShapeXmlParser.ParseSolidFill(r));
+                            fillStyleLst.Add(ChartXmlReader.ReadSolidFill(r));
                             continue;
                         case "gradFill":
-                            fillStyleLst.Add(ShapeXmlParser.ParseGradientFill(r));
+                            fillStyleLst.Add(ChartXmlReader.ReadGradientFill(r));
                             continue;
                         case "blipFill":
-                            fillStyleLst.Add(ShapeXmlParser.ParseBlipFill(r));
+                            fillStyleLst.Add(ChartXmlReader.ReadBlipFill(r));
                             continue;
                         case "pattFill":
-                            fillStyleLst.Add(ShapeXmlParser.ParsePatternFill(r));
+                            fillStyleLst.Add(ChartXmlReader.ReadPatternFill(r));
                             continue;
                         case "grpFill":
-                            fillStyleLst.Add(ShapeXmlParser.ParseGroupFill(r));
+                            fillStyleLst.Add(ChartXmlReader.ReadGroupFill(r));
                             continue;
                     }
                 }
@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (r.LocalName == "ln")
                     {
-                        LineStyleLst.Add(ShapeXmlParser.ParseLine(r));
+                        LineStyleLst.Add(ChartXmlReader.ReadLineProperties(r));
                     }
                 }
 

@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (Drawing.Shape2 shape in sheet.Shapes)
                 {
-                    if (shape is Drawing.fbq line)
+                    if (shape is Drawing.SignatureShape line)
                     {
                         book.SignatureManager.BindLine(line);
                     }

@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
     /// package was read with and those added since, each a dce. Signing and deleting act on the
     /// model first: a signature signed since the load waits in h until the package is written
     /// (a(stream) signs the written package with it), a deleted one that stands in the package
-    /// waits in i (b(stream) takes its part out). Signature lines are shapes (Drawing.fbq) whose
+    /// waits in i (b(stream) takes its part out). Signature lines are shapes (Drawing.SignatureShape) whose
     /// pending removal (a deleted sheet) e() carries over to their signatures.
     /// </summary>
     internal sealed class dcg : IEnumerable<dce>
@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
 
         IEnumerator IEnumerable.GetEnumerator() => this.items.GetEnumerator();
 
-        internal dce Add(Drawing.fbq line)
+        internal dce Add(Drawing.SignatureShape line)
         {
             dce signature = new dce(this, line);
             this.items.Add(signature);
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
         {
             foreach (dce signature in this.items.ToArray())
             {
-                if (signature.f != null && signature.f.d == Drawing.fbq.SignaturesCollectionSynchronizationState.PendingRemove)
+                if (signature.f != null && signature.f.d == Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingRemove)
                 {
                     this.Remove(signature);
                 }
@@ -159,9 +159,9 @@ namespace GrapeCity.Documents.Excel.Cryptography
         {
             foreach (dce signature in this.items)
             {
-                if (signature.f != null && signature.f.d == Drawing.fbq.SignaturesCollectionSynchronizationState.PendingAdd)
+                if (signature.f != null && signature.f.d == Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingAdd)
                 {
-                    signature.f.d = Drawing.fbq.SignaturesCollectionSynchronizationState.Synchronized;
+                    signature.f.d = Drawing.SignatureShape.SignaturesCollectionSynchronizationState.Synchronized;
                 }
             }
         }
@@ -191,7 +191,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
         }
 
         /// <summary>The signatures of signature lines get their line shapes: a line with no signature yet becomes an unsigned line signature.</summary>
-        internal void BindLine(Drawing.fbq line)
+        internal void BindLine(Drawing.SignatureShape line)
         {
             Guid id = ((ISignatureSetup)line).Id;
             foreach (dce signature in this.items)
@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
     {
         private readonly dcg manager;
 
-        internal dce(dcg manager, Drawing.fbq line)
+        internal dce(dcg manager, Drawing.SignatureShape line)
         {
             this.manager = manager;
             this.f = line;
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel.Cryptography
         }
 
         /// <summary>The signature line shape (null for an invisible signature).</summary>
-        public Drawing.fbq f;
+        public Drawing.SignatureShape f;
 
         /// <summary>Whether the signature belongs to a signature line.</summary>
         public bool h;
@@ -402,8 +402,8 @@ namespace GrapeCity.Documents.Excel.Cryptography
             {
                 throw new InvalidOperationException("Signature lines cannot be added to a workbook opened for its signatures only.");
             }
-            Drawing.fbq line = Drawing.fbq.Create(worksheet, left, top, width, height);
-            line.d = Drawing.fbq.SignaturesCollectionSynchronizationState.PendingAdd;
+            Drawing.SignatureShape line = Drawing.SignatureShape.Create(worksheet, left, top, width, height);
+            line.d = Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingAdd;
             return this.manager.Add(line);
         }
 
