@@ -72,42 +72,42 @@ private object _importer;
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectPrint());
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsPng(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectPrint());
     }
 
     public void SaveSheetPreviewAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectPDF());
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsPng(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectPDF());
     }
 
     public void SaveSheetFooterAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectImage());
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsPng(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectImage());
     }
 
     public void SaveCellsAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellBlockView, ((CellBlockView)printUnit).GetSaveObjectImageWithHD());
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsPng(stream, printUnit as CellBlockView, ((CellBlockView)printUnit).GetSaveObjectImageWithHD());
     }
 
     public void SaveSparklineAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as ImageCell, ((ImageCell)printUnit).GetSaveDataChart());
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsPng(stream, printUnit as ImageCell, ((ImageCell)printUnit).GetSaveDataChart());
     }
 
     public void SaveLayoutAsPdf(Stream stream, double slicerWidth, double slicerHeight, object printUnit)
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).GetSaveDataSlicerAsPicture(stream,slicerWidth, slicerHeight, (ClippedGroupShape)printUnit);
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsSvg(stream,slicerWidth, slicerHeight, (ClippedGroupShape)printUnit);
     }
 
     /// <summary>
@@ -118,21 +118,21 @@ private object _importer;
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).ConvertUnsupportedShapeToImage(stream,imageType,printUnit as BarcodeBase,obj as WorksheetImpl, drawingObjectWidth, drawingObjectHeight);
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveSizedImage(stream,imageType,printUnit as BarcodeBase,obj as WorksheetImpl, drawingObjectWidth, drawingObjectHeight);
     }
 
     public void SaveTableAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as ChartCell, ((ChartCell)printUnit).GetSaveObjectPivotTable_Slicer());
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsPng(stream, printUnit as ChartCell, ((ChartCell)printUnit).GetSaveObjectPivotTable_Slicer());
     }
 
     public void SaveRangeAsPdf(Stream stream, object printUnit)
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectImagesheet());
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsPng(stream, printUnit as CellView, ((CellView)printUnit).GetSaveObjectImagesheet());
     }
 
     /// <summary>
@@ -143,7 +143,7 @@ private object _importer;
     {
       if (_importer==null)
         _importer= new GrapeCity.Documents.Excel.PDF.PdfExporter();
-      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).Print(stream, printUnit as CellView, ((SheetPageContent)printUnit).GetSheet());
+      (_importer as GrapeCity.Documents.Excel.PDF.PdfExporter).SaveLayoutAsPng(stream, printUnit as CellView, ((SheetPageContent)printUnit).GetSheet());
     }
 
     /// <summary>
@@ -211,7 +211,7 @@ private object _importer;
         {
           printRange = area[0];
         }
-        else throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.PrintEmptyRangeError);
+        else throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionPDFNoContentToPrint);
       }
       PrintContext tag = printManager.GetPrintTag(printRange.Worksheet);
       // This layout is for final output, so preview mode is turned off.
@@ -246,7 +246,7 @@ private object _importer;
         var gridLineGroup = new RectangleShape2(new RectD(0, 0, printVM.pageWidth, printVM.pageHeight), (ColorValue)gridColor, 1d);
         printViewModel = new ClippedGroupShape()
         {
-          children = { printViewModel, (RichTextNode)gridLineGroup }
+          Items = { printViewModel, (RichTextNode)gridLineGroup }
         };
       }
 
