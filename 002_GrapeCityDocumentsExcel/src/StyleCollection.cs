@@ -55,19 +55,19 @@ namespace GrapeCity.Documents.Excel
 
             if (data.@as != null)
             {
-                _borderStyles.Tags.a();
+                _borderStyles.Tags.Clear();
                 if (data.@as.j != null)
                 {
                     foreach (NameModel item in data.@as.j)
                     {
-                        _borderStyles.Tags.e(item?.b);
+                        _borderStyles.Tags.GetOrAddIndex(item?.b);
                     }
                 }
 
-                _borderStyles.Texts.a();
+                _borderStyles.Texts.Clear();
                 if (data.@as.k != null)
                 {
-                    _borderStyles.Texts.d(data.@as.k);
+                    _borderStyles.Texts.ReplaceAll(data.@as.k);
                 }
 
                 if (data.@as.i != null)
@@ -75,18 +75,18 @@ namespace GrapeCity.Documents.Excel
                     _borderStyles.ApplyModel(data.@as.i, index);
                 }
 
-                _fillStyles.Tags.a();
+                _fillStyles.Tags.Clear();
                 if (data.@as.n != null)
                 {
                     foreach (NameModel item in data.@as.n)
                     {
-                        _fillStyles.Tags.e(item?.b);
+                        _fillStyles.Tags.GetOrAddIndex(item?.b);
                     }
                 }
-                _fillStyles.Texts.a();
+                _fillStyles.Texts.Clear();
                 if (data.@as.o != null)
                 {
-                    _fillStyles.Texts.d(data.@as.o);
+                    _fillStyles.Texts.ReplaceAll(data.@as.o);
                 }
                 if (data.@as.m != null)
                 {

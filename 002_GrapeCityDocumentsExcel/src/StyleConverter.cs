@@ -202,32 +202,32 @@ namespace GrapeCity.Documents.Excel
         {
             bool flag = false;
             CellStyleOptions options = new CellStyleOptions();
-            if (style.d(CellFormat.ShowEllipsisProperty))
+            if (style.HasValue(CellFormat.ShowEllipsisProperty))
             {
                 options.ShowEllipsis = style.ShowEllipsis;
                 flag = true;
             }
-            if (style.d(CellFormat.ShowTipProperty))
+            if (style.HasValue(CellFormat.ShowTipProperty))
             {
                 options.ShowTip = style.ShowTip;
                 flag = true;
             }
-            if (style.d(CellFormat.TabStopProperty))
+            if (style.HasValue(CellFormat.TabStopProperty))
             {
                 options.TabStop = style.TabStop;
                 flag = true;
             }
-            if (style.d(CellFormat.CellButtonsProperty) && style.CellButtons != null)
+            if (style.HasValue(CellFormat.CellButtonsProperty) && style.CellButtons != null)
             {
                 options.CellButtons = WorksheetStyleConverter.ToNumberFormatList(style.CellButtons);
                 flag = true;
             }
-            if (style.d(CellFormat.DropDownsProperty))
+            if (style.HasValue(CellFormat.DropDownsProperty))
             {
                 options.DropDowns = WorksheetStyleConverter.ToColorList(style.DropDowns);
                 flag = true;
             }
-            if (style.d(CellFormat.DecorationProperty) && style.Decoration != null)
+            if (style.HasValue(CellFormat.DecorationProperty) && style.Decoration != null)
             {
                 options.Decorations = new List<BorderSource>();
                 options.Decorations.Add(style.Decoration.d);
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Only a custom formatter is carried over here; a plain format code goes into the
             // record through ToStyleRecord instead.
-            if (style.d(CellFormat.NumberFormatProperty))
+            if (style.HasValue(CellFormat.NumberFormatProperty))
             {
                 IWorksheetStyleData formatter = style.NumberFormat?.CustomFormatter;
                 if (formatter != null)
@@ -244,43 +244,43 @@ namespace GrapeCity.Documents.Excel
                     flag = true;
                 }
             }
-            if (style.d(CellFormat.MaskProperty) && style.Mask != null)
+            if (style.HasValue(CellFormat.MaskProperty) && style.Mask != null)
             {
                 options.Masks = new List<BorderStyleEntry>();
                 options.Masks.Add(style.Mask.g);
                 flag = true;
             }
-            if (style.d(CellFormat.LabelOptionsProperty))
+            if (style.HasValue(CellFormat.LabelOptionsProperty))
             {
                 options.LabelData = style.LabelOptions;
                 flag = true;
             }
-            if (style.d(CellFormat.WatermarkProperty))
+            if (style.HasValue(CellFormat.WatermarkProperty))
             {
                 options.WaterMark = style.Watermark;
                 flag = true;
             }
-            if (style.d(CellFormat.CellPaddingProperty))
+            if (style.HasValue(CellFormat.CellPaddingProperty))
             {
                 options.CellPadding = style.CellPadding;
                 flag = true;
             }
-            if (style.d(CellFormat.BackgroundImageProperty))
+            if (style.HasValue(CellFormat.BackgroundImageProperty))
             {
                 options.BackgroundImage = style.BackgroundImage;
                 flag = true;
             }
-            if (style.d(CellFormat.BackgroundImageLayoutProperty))
+            if (style.HasValue(CellFormat.BackgroundImageLayoutProperty))
             {
                 options.ImageLayout = style.BackgroundImageLayout;
                 flag = true;
             }
-            if (style.d(CellFormat.AllowEditInCellProperty))
+            if (style.HasValue(CellFormat.AllowEditInCellProperty))
             {
                 options.AllowEditInCell = style.AllowEditInCell;
                 flag = true;
             }
-            if (style.d(CellFormat.FormatStringProperty))
+            if (style.HasValue(CellFormat.FormatStringProperty))
             {
                 options.Format = new FormatOptions();
                 options.Format.f = style.FormatString;
@@ -304,24 +304,24 @@ namespace GrapeCity.Documents.Excel
                 return null;
             }
             CellFormat4 format = new CellFormat4();
-            if (style.d(CellFormat.FontProperty))
+            if (style.HasValue(CellFormat.FontProperty))
             {
                 format.Font = ToFontInfo(style.Font);
                 format.appliedFlags |= StyleParts.Font;
             }
-            if (style.d(CellFormat.FillProperty))
+            if (style.HasValue(CellFormat.FillProperty))
             {
                 format.Fill = ToFill(style.Fill);
                 // Fills are normalized on the way in so that equal fills compare equal later.
                 format.Fill.Normalize();
                 format.appliedFlags |= StyleParts.Fill;
             }
-            if (style.d(CellFormat.BorderProperty))
+            if (style.HasValue(CellFormat.BorderProperty))
             {
                 format.Border = ToBorders(style.Border);
                 format.appliedFlags |= StyleParts.Border;
             }
-            if (style.d(CellFormat.NumberFormatProperty))
+            if (style.HasValue(CellFormat.NumberFormatProperty))
             {
                 NumberFormatStyle numberFormat = style.NumberFormat;
                 // The "General" fallback never applies here, because a null format code skips this
@@ -332,12 +332,12 @@ namespace GrapeCity.Documents.Excel
                     format.appliedFlags |= StyleParts.FormatCode;
                 }
             }
-            if (style.d(CellFormat.AlignmentProperty))
+            if (style.HasValue(CellFormat.AlignmentProperty))
             {
                 format.Alignment = ToAlignment(style.Alignment);
                 format.appliedFlags |= StyleParts.Alignment;
             }
-            if (style.d(CellFormat.LockedProperty))
+            if (style.HasValue(CellFormat.LockedProperty))
             {
                 // Locked and hidden share the protection part but have separate flags, so either
                 // one can be applied without the other.
@@ -345,13 +345,13 @@ namespace GrapeCity.Documents.Excel
                 format.appliedFlags |= StyleParts.Protection;
                 format.Protection.ncx |= ProtectionFlags.Locked;
             }
-            if (style.d(CellFormat.HiddenProperty))
+            if (style.HasValue(CellFormat.HiddenProperty))
             {
                 format.Protection.e = style.Hidden;
                 format.appliedFlags |= StyleParts.Protection;
                 format.Protection.ncx |= ProtectionFlags.Hidden;
             }
-            if (style.d(CellFormat.QuotePrefixProperty))
+            if (style.HasValue(CellFormat.QuotePrefixProperty))
             {
                 format.QuotePrefix = style.QuotePrefix;
                 format.appliedFlags |= StyleParts.QuotePrefix;
