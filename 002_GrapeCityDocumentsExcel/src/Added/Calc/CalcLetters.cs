@@ -8,9 +8,6 @@ global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
 // default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
 // count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
 global using CellRange = GrapeCity.Documents.Excel.CellRange5;
-// CalcHelper: the value conversions and criteria parsing of the function files (ParseCriteria, TextToNumber,
-// LogicalToNumber, a/f/u): ValueConverter, which declares ParseCriteria under the same name and the others by theirs.
-global using CalcHelper = GrapeCity.Documents.Excel.ValueConverter;
 // CriteriaInfo: the comparison a criteria text parses to (CalcHelper.a/ParseCriteria's out value): CompareOperator.
 global using CriteriaInfo = GrapeCity.Documents.Excel.CompareOperator;
 using System.Collections.Generic;
@@ -303,6 +300,10 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The number of arguments (Depth is the operand count of the list).</summary>
         int Count => Depth;
         IEvaluationContext GetArg(int index) => Nest(index);
+        /// <summary>The argument lists' names in Var.cs: Operand an argument's result, OperandsAsList the operands from an index on, Worksheet the formula options.</summary>
+        RangeReference Operand(ICalcState state, int index) => GetValue(state, index);
+        IEvaluationContext OperandsAsList(int index) => Nest(index);
+        IEvaluationOptions Worksheet => Settings;
     }
 
     /// <summary>
@@ -372,6 +373,35 @@ namespace GrapeCity.Documents.Excel
         public void Reset() => Prepare();
         public bool MoveNext() => IsEmpty();
         public CalcValue Current => GetValue();
+
+        // The same walk under the names of Var.cs's functions (ResetLocation, IterateNext, CurrentTerm,
+        // TopTermKind the current value's kind, IterateNextNumber the next number), IsIterative a range
+        // or array rather than one value, ValueKind the value's kind, GetArrayItemCount the count of
+        // values of the kinds given (CountNonEmpty: All the size, Empty the blanks, Number the numbers).
+        public void ResetLocation() => Prepare();
+        public bool IterateNext() => IsEmpty();
+        public CalcValue CurrentTerm() => GetValue();
+        public CellValueType2 TopTermKind => ValueType;
+        public CellValueType2 ValueKind => ValueType;
+        public bool IsIterative => !IsSingleCell;
+        /// <summary>The error the result holds, calculating it first (ZTEST's array check): Calculate.</summary>
+        public CalcError GetError(bool force) => Calculate(force);
+        public int GetArrayItemCount(CriteriaTypes types) => CountNonEmpty(types);
+
+        public bool IterateNextNumber(out double number)
+        {
+            while (IsEmpty())
+            {
+                CalcValue value = GetValue();
+                if (value.Kind == CellValueType2.Number)
+                {
+                    number = value.Number;
+                    return true;
+                }
+            }
+            number = 0d;
+            return false;
+        }
         public bool IsError => ValueType == CellValueType2.Error;
         public double Sum(ref CalcError error, out int count, bool ignoreErrors = true) => ToDouble(ref error, out count, ignoreErrors);
         public CalcError Check(bool force = false) => Calculate(force);
@@ -397,6 +427,11 @@ namespace GrapeCity.Documents.Excel
         public Operand q { get => Lambda; set => Lambda = value; }
 
         public string a(IIndexedValues values) => GetText(values);
+
+        /// <summary>The value under the names Var.cs reads a walked value by (its CellValue).</summary>
+        public double NumberValue => Number;
+        public bool LogicalValue => Logical;
+        public CalcError ErrorValue => Error;
     }
 
     /// <summary>
@@ -449,6 +484,13 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal abstract partial class FunctionBase
     {
+        /// <summary>
+        /// Set by the constructors of functions that read the cells of their range arguments one by one
+        /// (MODE.MULT, COVARIANCE.S in Var.cs): the engine here hands every function its arguments as
+        /// evaluated results, so nothing else reads it.
+        /// </summary>
+        protected bool UsesExplicitDependencyList { get; set; }
+
         protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
         protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
         public bool gv { get => IsVolatile2; protected set => IsVolatile2 = value; }
@@ -650,23 +692,27 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
-    /// The value conversions under the names the function files call them by (as CalcHelper): a the
-    /// criteria parse (ParseCriteria: values, criteria, out comparison, out operand, culture, wildcards),
-    /// f a value's number (TryGetNumber), u a value's logical (ToBool), TextToNumber (ParseNumberOrZero),
-    /// LogicalToNumber (BoolToNumber).
+    /// The calculation helper of the other version (one static class: the pivot layout engine's item
+    /// paths on f002p's side, the value conversions and criteria parsing here), whose value part is
+    /// ValueConverter under other names: a and ParseCriteria the criteria parse (values, criteria, out
+    /// comparison, out operand, culture, wildcards), f a value's number (TryGetNumber), u a value's
+    /// logical (ToBool), TextToNumber (ParseNumberOrZero), LogicalToNumber (BoolToNumber).
     /// </summary>
-    internal static partial class ValueConverter
+    internal static partial class CalcHelper
     {
         public static void a(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true)
-            => ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
+            => ValueConverter.ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
 
-        public static bool f(object value, out double number, FormatContext context) => TryGetNumber(value, out number, context);
+        public static void ParseCriteria(IIndexedValues values, CalcValue criteria, out CompareOperator op, out object operand, FormatContext context, bool useWildcards = true)
+            => ValueConverter.ParseCriteria(values, criteria, out op, out operand, context, useWildcards);
 
-        public static bool u(CalcValue value, ref CalcError error, IIndexedValues values) => ToBool(value, ref error, values);
+        public static bool f(object value, out double number, FormatContext context) => ValueConverter.TryGetNumber(value, out number, context);
 
-        public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ParseNumberOrZero(text, ref error, context);
+        public static bool u(CalcValue value, ref CalcError error, IIndexedValues values) => ValueConverter.ToBool(value, ref error, values);
 
-        public static double LogicalToNumber(bool value) => BoolToNumber(value);
+        public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ValueConverter.ParseNumberOrZero(text, ref error, context);
+
+        public static double LogicalToNumber(bool value) => ValueConverter.BoolToNumber(value);
     }
 
     /// <summary>
