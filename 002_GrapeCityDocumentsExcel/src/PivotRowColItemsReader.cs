@@ -19,10 +19,10 @@ namespace GrapeCity.Documents.Excel
 			{
 				elementName = "colItems";
 			}
-			this.a(elementName, 2);
+			this.b = elementName; this.c = 2;
 		}
 
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			if (this.isRow)
 			{

@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Excel
 			CalcOperand ranges = new CalcOperand();
 			foreach (PivotTableModel item in this.Tables)
 			{
-				ranges.n(item.AllRanges.c());
+				ranges.n(item.AllRanges.ToGrid());
 			}
 			ranges.q(bounds);
 			if (!ranges.j)
@@ -140,7 +140,7 @@ namespace GrapeCity.Documents.Excel
 			table.showNumbers = true;
 			table.showMixed = true;
 			table.showNulls = true;
-			if (pivotCache.bi.f != null && "RichData".Equals(pivotCache.bi.f))
+			if (pivotCache.bi.Header != null && "RichData".Equals(pivotCache.bi.Header))
 			{
 				table.dataRoot = "RichData";
 			}
@@ -543,7 +543,7 @@ namespace GrapeCity.Documents.Excel
 			bool result = true;
 			foreach (PivotTableModel table in destination.Tables)
 			{
-				CalcOperand ranges = table.AllRanges.c();
+				CalcOperand ranges = table.AllRanges.ToGrid();
 				if (target.ContainsRange(ranges.k))
 				{
 					if (this != destination || !ranges.r(source))
@@ -570,7 +570,7 @@ namespace GrapeCity.Documents.Excel
 			bool result = true;
 			foreach (PivotTableModel table in destination.Tables)
 			{
-				CalcOperand ranges = table.AllRanges.c();
+				CalcOperand ranges = table.AllRanges.ToGrid();
 				if (target.ContainsRange(ranges.k))
 				{
 					if (this != destination || !ranges.r(source))
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel
 			bool result = true;
 			foreach (PivotTableModel table in destination.Tables)
 			{
-				CalcOperand ranges = table.AllRanges.c();
+				CalcOperand ranges = table.AllRanges.ToGrid();
 				if (!target.ContainsRange(ranges.k) && ranges.r(target))
 				{
 					result = false;
@@ -610,7 +610,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (PivotTableModel table2 in this.Tables)
 			{
-				CalcOperand ranges2 = table2.AllRanges.c();
+				CalcOperand ranges2 = table2.AllRanges.ToGrid();
 				if (!source.ContainsRange(ranges2.k) && ranges2.r(source))
 				{
 					result = false;
@@ -655,7 +655,7 @@ namespace GrapeCity.Documents.Excel
 			for (int num3 = destination.Tables.Count - 1; num3 >= 0; num3--)
 			{
 				PivotTableModel existing = destination.Tables[num3];
-				CalcOperand ranges = existing.AllRanges.c();
+				CalcOperand ranges = existing.AllRanges.ToGrid();
 				if (target.ContainsRange(ranges.k) && (this != destination || !ranges.r(source)))
 				{
 					destination.RemoveTable(existing);
@@ -677,7 +677,7 @@ namespace GrapeCity.Documents.Excel
 			for (int k = 0; k < Tables.Count; k++)
 			{
 				PivotTableModel table = Tables[k];
-				CalcOperand ranges2 = table.AllRanges.c();
+				CalcOperand ranges2 = table.AllRanges.ToGrid();
 				if (source.ContainsRange(ranges2.k))
 				{
 					PivotTableModel copy = table.Clone();
@@ -763,7 +763,7 @@ namespace GrapeCity.Documents.Excel
 			for (int num3 = destination.Tables.Count - 1; num3 >= 0; num3--)
 			{
 				PivotTableModel existing = destination.Tables[num3];
-				CalcOperand ranges = existing.AllRanges.c();
+				CalcOperand ranges = existing.AllRanges.ToGrid();
 				if (target.ContainsRange(ranges.k))
 				{
 					destination.RemoveTable(existing);
@@ -772,7 +772,7 @@ namespace GrapeCity.Documents.Excel
 			for (int num4 = this.Tables.Count - 1; num4 >= 0; num4--)
 			{
 				PivotTableModel table = this.Tables[num4];
-				CalcOperand ranges2 = table.AllRanges.c();
+				CalcOperand ranges2 = table.AllRanges.ToGrid();
 				if (!source.ContainsRange(ranges2.k))
 				{
 					continue;
@@ -1043,13 +1043,13 @@ namespace GrapeCity.Documents.Excel
 							double result = -1.0;
 							if (double.TryParse(fieldPair.Value, out result) && result >= 0.0 && field.Shared != null)
 							{
-								switch (field.Shared.f)
+								switch (field.Shared.Format)
 								{
 								// Day groups count from 1 January of the group's start year, so 32
 								// gives "1-Feb"; the text must match an item caption.
 								case GroupByType.Days:
 								{
-									DateTime d = new DateTime(field.Shared.i.Year, 1, 1).AddDays(result - 1.0);
+									DateTime d = new DateTime(field.Shared.StartDate.Year, 1, 1).AddDays(result - 1.0);
 									value = Convert.ToInt32(d.Day).ToString() + "-" + monthNames[d.Month - 1];
 									break;
 								}
