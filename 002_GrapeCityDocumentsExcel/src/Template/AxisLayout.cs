@@ -244,7 +244,7 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     target.rangeMapper.rowMap = mapper.Mapping;
                     // The range map is clipped to the sheet limit for this axis.
-                    target.rangeMapper.rowMap.onq = 1048576;
+                    target.rangeMapper.rowMap.Limit = 1048576;
                 }
             }
             else
@@ -264,7 +264,7 @@ namespace GrapeCity.Documents.Excel.Template
                 if (target.rangeMapper != null)
                 {
                     target.rangeMapper.columnMap = mapper.Mapping;
-                    target.rangeMapper.columnMap.onq = 16384;
+                    target.rangeMapper.columnMap.Limit = 16384;
                 }
             }
 
@@ -508,7 +508,7 @@ namespace GrapeCity.Documents.Excel.Template
                 int offset = segment.Start - line.Context.Start;
                 OffsetRegion(target.Children[childIndex], offset);
                 // The child placed for a gap gets the span length of a single copy.
-                target.Children[childIndex].NestedLayout.j = line.Context.Length;
+                target.Children[childIndex].NestedLayout.End = line.Context.Length;
                 childIndex++;
                 if (childIndex >= target.Children.Count)
                 {

@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
               RangeEntry<double> gap = default(RangeEntry<double>);
               gap.SetBounds(last, entry.Start);
               gap.Value = GetSize(0, sizeCache);
-              sizes.AddEntry(gap, true);
+              sizes.i(gap, true);
             }
             double size = GetSize(entry.Value, sizeCache);
             if (size > 0d)
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
               RangeEntry<double> sized = default(RangeEntry<double>);
               sized.SetBounds(entry.Start, entry.End);
               sized.Value = size;
-              sizes.AddEntry(sized, true);
+              sizes.i(sized, true);
             }
             // Later overrides are taken to start at or after the previous End.
             last = entry.End;
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             RangeEntry<double> tail = default(RangeEntry<double>);
             tail.SetBounds(last, _maxCount);
             tail.Value = GetSize(0, sizeCache);
-            sizes.AddEntry(tail, true);
+            sizes.i(tail, true);
           }
 
           _ranges = new List<AxisRange>();
@@ -221,7 +221,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         RangeEntry<double> entry = default(RangeEntry<double>);
         entry.SetBounds(range.index, range.EndIndex);
         entry.Value = range.size;
-        result.AddEntry(entry, true);
+        result.i(entry, true);
       }
       return result;
     }
@@ -322,7 +322,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     public AxisData GetStyleAt(int index)
     {
       // Style id 0 is the default entry added by AxisDataCollection, so it means no override.
-      int styleId = _sizeOverrides.GetValue(index);
+      int styleId = _sizeOverrides.b(index);
       if (styleId == 0)
         return null;
 
@@ -332,7 +332,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     public void SetStyle(int start, int count, AxisData data)
     {
       int styleId = Context.LayoutOptions.FindIndex(data);
-      _sizeOverrides.SetValue(start, count, styleId);
+      _sizeOverrides.w(start, count, styleId);
     }
 
     /// <summary>
@@ -341,15 +341,16 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
     /// </summary>
     public void ApplyStyle(int start, int count, AxisData data)
     {
-      AnchorCollection<int> existing = _sizeOverrides.Clone();
-      existing.Crop(start, count);
+      AnchorCollection<int> existing = _sizeOverrides.au();
+      existing.ae(start, count);
       AnchorCollection<int> updated = new AnchorCollection<int>();
       foreach (RangeEntry<int> entry in existing)
       {
         int styleId = Context.LayoutOptions.CloneAt(entry.Value, data);
-        updated.Add(entry.Start, entry.Count, styleId, true);
+        updated.k(entry.Start, entry.Count, styleId, true);
       }
-      _sizeOverrides.Merge(updated);
+      foreach (RangeEntry<int> entry in updated)
+        _sizeOverrides.i(entry, true);
     }
 
     public void SetSize(int start, int count, double size)
@@ -366,7 +367,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     public bool IsDefaultSizeAt(int index)
     {
-      int styleId = _sizeOverrides.GetValue(index);
+      int styleId = _sizeOverrides.b(index);
       if (styleId == 0)
         return true;
 
@@ -379,7 +380,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     public bool IsHiddenAt(int index)
     {
-      int styleId = _sizeOverrides.GetValue(index);
+      int styleId = _sizeOverrides.b(index);
       if (styleId == 0)
         return false;
 
@@ -388,7 +389,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
     public double GetPointSize(int index)
     {
-      int styleId = _sizeOverrides.GetValue(index);
+      int styleId = _sizeOverrides.b(index);
       AxisData data = Context.LayoutOptions.GetAt(styleId);
       // Size defaults to -1, so a negative extent means no explicit size and the fallback or
       // default is used.
