@@ -949,7 +949,7 @@ namespace GrapeCity.Documents.Excel.Functions
             CellRange3 criteriaRange = null;
             // The rw path is tried only when the criterion is reference-like, criteriaInfo is None
             // and a.kf is set. A null from rw falls back to the general qq match.
-            if (ReferenceHelper.a(criteria) && criteriaInfo == CriteriaInfo.None && a.kf)
+            if (ReferenceHelper.a(criteria) && criteriaInfo == CriteriaInfo.EqualsTo && a.kf)
             {
                criteriaRange = arg0.rw(criteria);
             }
