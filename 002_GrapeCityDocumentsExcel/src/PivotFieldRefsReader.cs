@@ -15,10 +15,10 @@ namespace GrapeCity.Documents.Excel
 			{
 				elementName = "colFields";
 			}
-			this.a(elementName, 2);
+			this.b = elementName; this.c = 2;
 		}
 
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			int depth = reader.aaa();
 			while (reader.aab())

@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 namespace GrapeCity.Documents.Excel.AutoIo.Styles
 {
     /// <summary>The font of a JSON cell style: bold (f), italic (e), size (g) and the font names (h, the first is used).</summary>
-    internal class FontInfo2
+    internal partial class FontInfo2
     {
         public bool e;
 
@@ -38,6 +38,14 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public double g;
 
         public string[] h;
+
+        /// <summary>A copy with its own list of names.</summary>
+        public FontInfo2 Clone()
+        {
+            FontInfo2 copy = (FontInfo2)this.MemberwiseClone();
+            copy.h = (string[])this.h?.Clone();
+            return copy;
+        }
     }
 }
 
