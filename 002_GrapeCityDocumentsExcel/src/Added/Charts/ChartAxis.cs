@@ -184,6 +184,21 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.IsVisible = !deleted;
         }
 
+        /// <summary>Whether the axis is shown (the chart view model's letter).</summary>
+        public bool cp => this.IsVisible;
+
+        /// <summary>Whether the maximum is automatic (the chart view model's letter).</summary>
+        public bool bh => this.MaximumScaleIsAuto;
+
+        /// <summary>The minimum (the chart view model's letter).</summary>
+        public double bi => this.MinimumScale;
+
+        /// <summary>Whether the minimum is automatic (the chart view model's letter).</summary>
+        public bool bj => this.MinimumScaleIsAuto;
+
+        /// <summary>The display unit's label (the chart view model's letter).</summary>
+        public DisplayUnitLabel by => this.DisplayUnitLabel;
+
         /// <summary>The side of the plot area the axis stands on.</summary>
         public AxisSide Position => this.position;
 
@@ -520,6 +535,30 @@ namespace GrapeCity.Documents.Excel.Drawing
                 minimum = 0;
                 maximum = 1;
             }
+            this.dataMinimum = minimum;
+            this.dataMaximum = maximum;
+            AxisScaleRange scale = this.u(out double unit);
+            if (this.MajorUnitIsAuto)
+            {
+                this.majorUnit = unit;
+            }
+            if (this.MinorUnitIsAuto)
+            {
+                this.minorUnit = this.majorUnit / 5;
+            }
+            if (this.MinimumScaleIsAuto)
+            {
+                this.minimumScale = scale.Minimum;
+            }
+            if (this.MaximumScaleIsAuto)
+            {
+                this.maximumScale = scale.Maximum;
+            }
+        }
+
+        /// <summary>The data the automatic scale is worked out from is the given span (a stacked chart's stacks).</summary>
+        public void SetDataRange(double minimum, double maximum)
+        {
             this.dataMinimum = minimum;
             this.dataMaximum = maximum;
             AxisScaleRange scale = this.u(out double unit);

@@ -362,5 +362,71 @@ namespace GrapeCity.Documents.Excel
         }
 
         public static bool c(Drawing.OOModels.DrawingAnchor anchor) => IsChartExAnchor(anchor);
+
+        /// <summary>
+        /// The ids of the axes the chart groups of an axis group are plotted on: the groups on the
+        /// axes of the first group are the primary ones, the others the secondary ones.
+        /// </summary>
+        public static List<uint> dw(Drawing.OOModels.PlotArea plotArea, AxisGroup axisGroup)
+        {
+            List<uint> ids = new List<uint>();
+            if (plotArea?.i == null || plotArea.i.Count == 0)
+            {
+                return ids;
+            }
+            List<IndexedItem> primary = plotArea.i[0].a;
+            foreach (ChartGroup group in plotArea.i)
+            {
+                bool onPrimary = SameIds(group.a, primary);
+                if (onPrimary == (axisGroup == AxisGroup.Primary))
+                {
+                    foreach (IndexedItem id in group.a)
+                    {
+                        if (!ids.Contains(id.b))
+                        {
+                            ids.Add(id.b);
+                        }
+                    }
+                }
+            }
+            return ids;
+        }
+
+        /// <summary>The ids of every axis a chart group of the plot area is plotted on.</summary>
+        public static List<uint> dx(Drawing.OOModels.PlotArea plotArea)
+        {
+            List<uint> ids = new List<uint>();
+            if (plotArea?.i == null)
+            {
+                return ids;
+            }
+            foreach (ChartGroup group in plotArea.i)
+            {
+                foreach (IndexedItem id in group.a)
+                {
+                    if (!ids.Contains(id.b))
+                    {
+                        ids.Add(id.b);
+                    }
+                }
+            }
+            return ids;
+        }
+
+        private static bool SameIds(List<IndexedItem> first, List<IndexedItem> second)
+        {
+            if (first.Count != second.Count)
+            {
+                return false;
+            }
+            for (int i = 0; i < first.Count; i++)
+            {
+                if (first[i].b != second[i].b)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
     }
 }

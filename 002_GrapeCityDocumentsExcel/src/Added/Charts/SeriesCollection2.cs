@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// them: the series of an axis group, a series' position, removing a series, whether the
     /// series take their data by rows or by columns.
     /// </summary>
-    internal class SeriesCollection2
+    internal partial class SeriesCollection2
     {
         private readonly Chart2 chart;
         private readonly List<ChartSeries> items = new List<ChartSeries>();
