@@ -2112,6 +2112,26 @@ namespace GrapeCity.Documents.Excel
             return this.CoreHost.ahk(reference);
         }
 
+        bool Drawing.IDrawingHost.IsHiddenAt(int index, bool isRow)
+        {
+            return this.CoreHost.IsHiddenAt(index, isRow);
+        }
+
+        string Drawing.IDrawingHost.GetCellText(int row, int column, bool formatted)
+        {
+            return this.CoreHost.GetCellText(row, column, formatted);
+        }
+
+        double Drawing.IDrawingHost.GetRowSum(int row, int count, bool considerFilteredRowsAndUserHidden)
+        {
+            return this.CoreHost.GetRowSum(row, count, considerFilteredRowsAndUserHidden);
+        }
+
+        double Drawing.IDrawingHost.GetColumnWidthInUnits(RenderTarget target, int column, int count, bool considerFilteredRowsAndUserHidden)
+        {
+            return this.CoreHost.GetColumnWidthInUnits(target, column, count, considerFilteredRowsAndUserHidden);
+        }
+
         ThemeSchemeInfo Drawing.IDrawingHost.GetThemeScheme()
         {
             return this.CoreHost.GetThemeScheme();

@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     if (FormulaCell != null)
                     {
                         CellReference cq = EvaluateFormula(Sheet, FormulaText);
-                        this.TextFrameBody.e.e = this.Sheet.th(cq.m, cq.n);
+                        this.TextFrameBody.e.e = this.Sheet.GetCellText(cq.m, cq.n, true);
                         ReleaseFormulaCell();
                         TextFrameBody = this.CreateDefaultTextFrame(TextFrameBody);
                         FormulaCell = null;
@@ -1665,51 +1665,51 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             double cq = 0d;
             double cr = 0d;
-            // When Sheet.uc is false for the row, the offset is clamped to the cell size cs. It is
-            // then scaled by cq, the ratio of the row's vs extent to cs, so it matches the units
-            // of the running total from vs. Otherwise the row adds nothing beyond its start.
-            if (!Sheet.uc(TopRow, false))
+            // When the row is not hidden, the offset is clamped to the cell size cs. It is then
+            // scaled by cq, the ratio of the row's GetRowSum extent to cs, so it matches the units
+            // of the running total from GetRowSum. Otherwise the row adds nothing beyond its start.
+            if (!Sheet.IsHiddenAt(TopRow, true))
             {
                 var cs = FormulaDecoder.PointsToPixels(Sheet.avf(RenderTarget.Screen, TopRow), -1);
-                cq = Sheet.vs(RenderTarget.Pdf, TopRow, 1, false) / cs;
+                cq = Sheet.GetRowSum(TopRow, 1, false) / cs;
                 cr = Math.Min(this.TopCellOffset, cs);
             }
 
-            return Sheet.vs(RenderTarget.Pdf, 0, TopRow, false) + (cr * cq);
+            return Sheet.GetRowSum(0, TopRow, false) + (cr * cq);
         }
 
         internal double ComputeLeftEdge()
         {
             double cq = 0f;
-            if (!Sheet.uc(LeftColumn, true))
+            if (!Sheet.IsHiddenAt(LeftColumn, false))
             {
-                cq = Math.Min(Sheet.vt(LeftColumn, 1), this.LeftCellOffset);
+                cq = Math.Min(Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, LeftColumn, 1, false), this.LeftCellOffset);
             }
-            return Sheet.vt(0, LeftColumn) + (cq);
+            return Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, 0, LeftColumn, false) + (cq);
         }
 
         internal double ComputeBottomEdge()
         {
             double r = 0d;
             double cr = 0d;
-            if (!Sheet.uc(BottomRow, false))
+            if (!Sheet.IsHiddenAt(BottomRow, true))
             {
                 var cs = FormulaDecoder.PointsToPixels(Sheet.avf(RenderTarget.Screen, BottomRow), -1);
-                r = Sheet.vs(RenderTarget.Pdf, BottomRow, 1, false) / cs;
+                r = Sheet.GetRowSum(BottomRow, 1, false) / cs;
                 cr = Math.Min(this.BottomCellOffset, cs);
             }
 
-            return Sheet.vs(RenderTarget.Pdf, 0, BottomRow, false) + (cr * r);
+            return Sheet.GetRowSum(0, BottomRow, false) + (cr * r);
         }
 
         internal double ComputeRightEdge()
         {
             double cq = 0f;
-            if (!Sheet.uc(RightColumn, true))
+            if (!Sheet.IsHiddenAt(RightColumn, false))
             {
-                cq = Math.Min(Sheet.vt(RightColumn, 1), this.RightCellOffset);
+                cq = Math.Min(Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, RightColumn, 1, false), this.RightCellOffset);
             }
-            return Sheet.vt(0, RightColumn) + (cq);
+            return Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, 0, RightColumn, false) + (cq);
         }
 
         internal double ComputeHeight()
@@ -2027,8 +2027,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         internal double ColumnToPoints(int a, double b)
         {
-            double cq = this.Sheet.vt(0, a);
-            double cr = this.Sheet.vt(a, 1);
+            double cq = this.Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, 0, a, false);
+            double cr = this.Sheet.GetColumnWidthInUnits(RenderTarget.Pdf, a, 1, false);
             if (cr > 0f)
             {
                 cq += Math.Min(b, cr);

@@ -67,6 +67,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         IDrawingHost IDrawingHost.ahk(CellReference reference) => this.SheetHost is IDrawingHost h ? h.ahk(reference) : null;
 
+        bool IDrawingHost.IsHiddenAt(int index, bool isRow) => this.SheetHost is IDrawingHost h && h.IsHiddenAt(index, isRow);
+
+        string IDrawingHost.GetCellText(int row, int column, bool formatted) => this.SheetHost is IDrawingHost h ? h.GetCellText(row, column, formatted) : string.Empty;
+
+        double IDrawingHost.GetRowSum(int row, int count, bool considerFilteredRowsAndUserHidden) => this.SheetHost is IDrawingHost h ? h.GetRowSum(row, count, considerFilteredRowsAndUserHidden) : 0d;
+
+        double IDrawingHost.GetColumnWidthInUnits(RenderTarget target, int column, int count, bool considerFilteredRowsAndUserHidden) => this.SheetHost is IDrawingHost h ? h.GetColumnWidthInUnits(target, column, count, considerFilteredRowsAndUserHidden) : 0d;
+
         CellFormat4 IDrawingHost.ahm(int row, int column) => this.SheetHost is IDrawingHost h ? h.ahm(row, column) : null;
 
         FormulaLink IDrawingHost.aho(string formula, int row, int column, bool r1c1, bool local) => this.SheetHost is IDrawingHost h ? h.aho(formula, row, column, r1c1, local) : default;

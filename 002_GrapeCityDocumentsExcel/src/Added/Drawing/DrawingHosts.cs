@@ -60,6 +60,18 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The sheet a reference of a series or link points at.</summary>
         IDrawingHost ahk(CellReference reference);
 
+        /// <summary>Whether a row (isRow) or a column is hidden.</summary>
+        bool IsHiddenAt(int index, bool isRow);
+
+        /// <summary>A cell's text as the sheet shows it (formatted) or its value as text.</summary>
+        string GetCellText(int row, int column, bool formatted);
+
+        /// <summary>The height of count rows from row on, as the PDF measures them (hidden rows 0 when considered).</summary>
+        double GetRowSum(int row, int count, bool considerFilteredRowsAndUserHidden = true);
+
+        /// <summary>The width of count columns from column on, in target's units (hidden columns 0 when considered).</summary>
+        double GetColumnWidthInUnits(RenderTarget target, int column, int count, bool considerFilteredRowsAndUserHidden = true);
+
         /// <summary>The format of a cell.</summary>
         CellFormat4 ahm(int row, int column);
 
