@@ -283,6 +283,9 @@ namespace GrapeCity.Documents.Excel
 
             return scheme;
         }
+        // The format scheme's fills and lines are kept whole, in the element form the parts keep
+        // (XmlElementForm): nothing reads them back as DrawingML models, whose readers
+        // (ChartXmlReader's) stay out of the build with the chart reader.
         private static List<object> ReadFillStyleLst(XmlReader r)
         {
             var fillStyleLst = new List<object>();
@@ -304,22 +307,22 @@ namespace GrapeCity.Documents.Excel
                         case "noFill":
                             // Each fill parser is expected to leave the reader inside or at the
                             // end of its element, so the depth test below can end the list.
-                            fillStyleLst.Add(ChartXmlReader.ReadNoFill(r));
+                            fillStyleLst.Add(XmlElementForm.Read(r, null));
                             continue;
                         case "solidFill":
-                            fillStyleLst.Add(ChartXmlReader.ReadSolidFill(r));
+                            fillStyleLst.Add(XmlElementForm.Read(r, null));
                             continue;
                         case "gradFill":
-                            fillStyleLst.Add(ChartXmlReader.ReadGradientFill(r));
+                            fillStyleLst.Add(XmlElementForm.Read(r, null));
                             continue;
                         case "blipFill":
-                            fillStyleLst.Add(ChartXmlReader.ReadBlipFill(r));
+                            fillStyleLst.Add(XmlElementForm.Read(r, null));
                             continue;
                         case "pattFill":
-                            fillStyleLst.Add(ChartXmlReader.ReadPatternFill(r));
+                            fillStyleLst.Add(XmlElementForm.Read(r, null));
                             continue;
                         case "grpFill":
-                            fillStyleLst.Add(ChartXmlReader.ReadGroupFill(r));
+                            fillStyleLst.Add(XmlElementForm.Read(r, null));
                             continue;
                     }
                 }
@@ -347,7 +350,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (r.LocalName == "ln")
                     {
-                        LineStyleLst.Add(ChartXmlReader.ReadLineProperties(r));
+                        LineStyleLst.Add(XmlElementForm.Read(r, null));
                     }
                 }
 
