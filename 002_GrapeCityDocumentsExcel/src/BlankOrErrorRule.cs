@@ -43,8 +43,8 @@ namespace GrapeCity.Documents.Excel {
                 _DataRange = value;
                 if (_DataRange != null) {
                     _workSheet = _DataRange.ToGrid();
-                    this._Expression.Row = _workSheet._gridLines.Top;
-                    this._Expression.Column = _workSheet._gridLines.Left;
+                    this._Expression.Row = _workSheet.Bounds.Row;
+                    this._Expression.Column = _workSheet.Bounds.Column;
                 } else {
                     _workSheet = null;
                 }

@@ -19,8 +19,8 @@ namespace GrapeCity.Documents.Excel {
                 if (_DataRange != null) {
                     _workSheet = _DataRange.ToGrid();
                     foreach (ValidationValue formula in Formulas) {
-                        formula.Row = _workSheet._gridLines.Top;
-                        formula.Column = _workSheet._gridLines.Left;
+                        formula.Row = _workSheet.Bounds.Row;
+                        formula.Column = _workSheet.Bounds.Column;
                     }
                 } else {
                     _workSheet = null;

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel {
         /// <summary>
         /// A Text value starting with '=' counts as criteria even before the formula is built.
         /// </summary>
-        public override bool HasCriteria => !string.IsNullOrEmpty(FormulaText) || this.Text.StartsWith("=", StringComparison.Ordinal);
+        public override bool HasCriteria => (this._Expression != null && this._Expression.IsFormula) || this.Text.StartsWith("=", StringComparison.Ordinal);
         public TextRuleOperator Kind {
             get => _TextOperator;
             set {
@@ -87,8 +87,8 @@ namespace GrapeCity.Documents.Excel {
                 _DataRange = value;
                 if (_DataRange != null) {
                     _workSheet = _DataRange.ToGrid();
-                    this._Expression.Row = _workSheet._gridLines.Top;
-                    this._Expression.Column = _workSheet._gridLines.Left;
+                    this._Expression.Row = _workSheet.Bounds.Row;
+                    this._Expression.Column = _workSheet.Bounds.Column;
                 } else {
                     _workSheet = null;
                 }
@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel {
             // Fast path for text cells with a literal criterion. BeginsWith and EndsWith return
             // false here and never reach the formula.
             if (CellTextFormatter.IsText(value) && !this.Text.StartsWith("=", StringComparison.Ordinal)) {
-                string colValue = CellTextFormatter.ToText(value, FormatContext.Default);
+                string colValue = CellTextFormatter.Format(value, FormatContext.Default);
                 if (colValue == null) {
                     colValue = string.Empty;
                 }

@@ -21,6 +21,13 @@ namespace GrapeCity.Documents.Excel
 
         public ConditionalRuleType r;
 
+        /// <summary>The rule's kind (r) under the name the blank/error and duplicate rules use.</summary>
+        public ConditionalRuleType _CondType
+        {
+            get { return this.r; }
+            set { this.r = value; }
+        }
+
         public int a;
 
         public int s = -1;
