@@ -392,6 +392,32 @@ namespace GrapeCity.Documents.Excel
             return ids;
         }
 
+        /// <summary>
+        /// Whether a series' categories are dates: every category that is there is a date (and one
+        /// is); with visibleOnly the categories of hidden cells were left out when they were read.
+        /// </summary>
+        public static bool AreDateValues(IDrawingHost sheet, object[] values, bool visibleOnly)
+        {
+            if (values == null)
+            {
+                return false;
+            }
+            bool any = false;
+            foreach (object value in values)
+            {
+                if (value == null)
+                {
+                    continue;
+                }
+                if (!(value is System.DateTime))
+                {
+                    return false;
+                }
+                any = true;
+            }
+            return any;
+        }
+
         /// <summary>The ids of every axis a chart group of the plot area is plotted on.</summary>
         public static List<uint> dx(Drawing.OOModels.PlotArea plotArea)
         {

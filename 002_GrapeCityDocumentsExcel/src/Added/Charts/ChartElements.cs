@@ -113,6 +113,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The size of the title's text when nothing sets it, in points.</summary>
         public virtual int FontSize => 14;
 
+        /// <summary>The text the title shows while no text is given.</summary>
+        public virtual string DefaultText => this.Text;
+
         /// <summary>Whether the title overlays the plot area (the plot area is not made smaller for it).</summary>
         public bool IsOverlay
         {
@@ -182,7 +185,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The text shown while no text is given.</summary>
-        public string DefaultText => "Chart Title";
+        public override string DefaultText => "Chart Title";
 
         /// <summary>The size of the title's text when nothing sets it.</summary>
         public int DefaultFontSize => this.FontSize;

@@ -78,6 +78,84 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The series' marker colour as the chart options write it.</summary>
         internal string GetMarkerColor(bool useTheme, bool ignoreTransparency, bool allowEmpty = false) => this.GetMarkerColorText(useTheme, ignoreTransparency, allowEmpty);
 
+        /// <summary>The series' value ranges (euj.cs's letter).</summary>
+        internal List<CellReference> fa => this.GetValueRanges();
+
+        /// <summary>The series' category ranges (euj.cs's letter).</summary>
+        internal List<CellReference> ez => this.GetXValueRanges();
+
+        /// <summary>How the series' bins are made (euj.cs's letter).</summary>
+        internal BinsType ep => this.BinsType;
+
+        /// <summary>
+        /// The first cell of a list of references (euj.cs's letter): the sheet it is on, its row and
+        /// column; -1 for both when the reference at index is missing or invalid.
+        /// </summary>
+        internal void en(List<CellReference> references, int index, out IDrawingAnchor sheet, out int row, out int column)
+        {
+            sheet = null;
+            row = -1;
+            column = -1;
+            if (references == null || index < 0 || index >= references.Count || references[index].ab)
+            {
+                return;
+            }
+            CellReference reference = references[index];
+            sheet = this.SheetData?.ahk(reference) as IDrawingAnchor;
+            row = reference.m;
+            column = reference.n;
+        }
+
+        // The series under the letters of the chart view model's version (ChartOptionsBuilder.cs).
+
+        /// <summary>The series' index.</summary>
+        internal int cp => this.SeriesIndex;
+
+        /// <summary>The series' axis group.</summary>
+        internal AxisGroup cr => this.AxisGroup;
+
+        /// <summary>The series' type.</summary>
+        internal ChartType ct => this.ChartType;
+
+        /// <summary>The type the series is drawn as.</summary>
+        internal ChartType cu => this.EffectiveChartType;
+
+        /// <summary>The series' format.</summary>
+        internal IChartFormat cw => this.c;
+
+        /// <summary>The series' marker format.</summary>
+        internal IChartFormat dd => this.MarkerFormat;
+
+        /// <summary>The series' marker size.</summary>
+        internal int de => this.MarkerSize;
+
+        /// <summary>The series' name.</summary>
+        internal string dg => this.Name;
+
+        /// <summary>Whether the series has no categories of its own.</summary>
+        internal bool dr() => this.HasNoValues();
+
+        /// <summary>The series' values.</summary>
+        internal double?[] ds => this.Values;
+
+        /// <summary>The series' categories.</summary>
+        internal object[] dt => this.XValues;
+
+        /// <summary>The series' data points.</summary>
+        internal PointMetaCollection dw => this.DataPoints;
+
+        /// <summary>The series' trendlines.</summary>
+        internal TrendlineCollection dx => this.Trendlines;
+
+        /// <summary>The series' plot order.</summary>
+        internal int eg => this.PlotOrder;
+
+        /// <summary>The series' number of points.</summary>
+        internal int ei => this.PointCount;
+
+        /// <summary>The series' chart.</summary>
+        internal Chart2 hn_ => this.Chart;
+
         /// <summary>The chart's bar shape changed: the series drops its own and follows the chart's.</summary>
         internal void ApplyBarShape() => this.ResetBarShape();
 

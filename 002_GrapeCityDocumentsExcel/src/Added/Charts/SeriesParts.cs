@@ -231,6 +231,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The series of the point.</summary>
         public ChartSeries y => this.points.Series;
 
+        /// <summary>The point's format.</summary>
+        public ChartFillFormat Format => (ChartFillFormat)base.c;
+
         /// <summary>The point's index in its series.</summary>
         public int ad => this.index;
 
@@ -439,6 +442,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.placements[modelIndex] = point;
         }
+
+        /// <summary>The point at an index (made on first use), or null past the series' points.</summary>
+        public LabelContext GetPoint(int index) => this[index];
 
         /// <summary>The point at an index if it was made, else null.</summary>
         public LabelContext e(int index)
