@@ -990,7 +990,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 }
                 // Empty operands count every criteria type; the others leave out the Empty type,
                 // so blank cells are not counted.
-                num += value.CountNonEmpty((value.Kind == OperandKind.Empty) ? CriteriaTypes.All : tokenTypes);
+                num += value.CountNonEmpty((value.Kind == OperandKind.Const) ? CriteriaTypes.All : tokenTypes);
             }
 
             return (double)num;
@@ -1126,7 +1126,7 @@ namespace GrapeCity.Documents.Excel.Functions
             int? num = null;
             // An equality test against a number can use an index lookup when the state is
             // suspended; a null index falls back to a full count.
-            if (AverageIfFunction.IsNumericCriterion(crit) && te == CompareOperator.Equal && a.IsSuspended)
+            if (AverageIfFunction.IsNumericCriterion(crit) && te == CompareOperator.EqualsTo && a.IsSuspended)
             {
                 num = av.ToNullableIndex(crit);
             }

@@ -41,6 +41,9 @@ namespace GrapeCity.Documents.Excel
 
         bool IsLocked { get; set; }
 
+        /// <summary>The default row height (column width) of the axis.</summary>
+        double RowHeight { get; set; }
+
         AnchorCollection<double> HeightOverrides { get; }
 
         AnchorCollection<double> HeightOverrideValue { get; }
@@ -52,6 +55,9 @@ namespace GrapeCity.Documents.Excel
         void InsertRows(int index, int count);
 
         double GetHeightPixels(int index, bool includeHidden = true);
+
+        /// <summary>The number of visible rows (columns) before index (its place among the visible ones).</summary>
+        int GetHeightOffset(int index);
 
         double GetRowHeightPoints(int index, bool includeHidden = true);
 
