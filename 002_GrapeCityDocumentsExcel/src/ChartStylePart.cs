@@ -259,7 +259,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new eij
             {
-                c = ElementModel.d(p.d),
+                c = ElementModel.b(p.d),
                 d = new dvw(p.c)
             };
         }
@@ -293,7 +293,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new eim { b = ElementModel.d(p.b) };
+            return new eim { b = ElementModel.b(p.b) };
         }
 
         /// <summary>
@@ -505,7 +505,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new ejs { b = ElementModel.d(p.b) };
+            return new ejs { b = ElementModel.b(p.b) };
         }
 
         private ekp CreateValueAxis(ValueAxis p)
@@ -1147,7 +1147,7 @@ namespace GrapeCity.Documents.Excel
             }
             return new emy
             {
-                d = ElementModel.d(p.e),
+                d = ElementModel.b(p.e),
                 e = new dvw(p.f),
                 f = new dvw(p.d)
             };
@@ -1838,7 +1838,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new epn { b = ElementModel.d(p.b) };
+            return new epn { b = ElementModel.b(p.b) };
         }
 
         private epo CreateSizeRepresents(fhp p)
@@ -2136,15 +2136,15 @@ namespace GrapeCity.Documents.Excel
             }
             return new equ
             {
-                l = ElementModel.d(p.j),
-                o = ElementModel.d(p.k),
+                l = ElementModel.b(p.j),
+                o = ElementModel.b(p.k),
                 p = p.l != 0 ? p.l.ToString() : null,
                 q = BoolAttribute.g(p.m, "0"),
                 r = BoolAttribute.g(p.n, "0"),
                 s = BoolAttribute.g(p.o, "0"),
                 t = ElementModel.b(p.p),
                 u = ElementModel.b(p.q),
-                v = ElementModel.d(p.r)
+                v = ElementModel.b(p.r)
             };
         }
 

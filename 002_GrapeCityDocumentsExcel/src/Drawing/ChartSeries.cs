@@ -2108,7 +2108,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 case ArrayConstant array:
                     this.ApplyValuesArray(array);
                     break;
-                case Area3D2 area:
+                case SheetRangeToken area:
                     {
                         // xz is given the four coordinates of the 3D area and returns the single
                         // range stored below.
@@ -2832,7 +2832,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                return sheet.th(row, column);
+                return sheet.GetCellText(row, column, true);
             }
         }
         private string FormatDateValue(object value)
@@ -2897,11 +2897,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // With InvalidFormulaHandling.Throw the parse error propagates. Otherwise it
                     // is logged and the formula is dropped as null, which the loaders check to
                     // fall back to cached data.
-                    if ((this.SheetData != null) && (this.SheetData.Workbook.mw == InvalidFormulaHandling.Throw))
+                    if ((this.SheetData != null) && (this.SheetData.Workbook.InvalidFormulaMode == InvalidFormulaHandling.Throw))
                     {
                         throw;
                     }
-                    logger.LogWarning(ex, "Catch InvalidFormulaException in chart series formula[{Formula}], handling[{Handling}]", formula, this.SheetData?.Workbook.mw);
+                    logger.LogWarning(ex, "Catch InvalidFormulaException in chart series formula[{Formula}], handling[{Handling}]", formula, this.SheetData?.Workbook.InvalidFormulaMode);
                     ret = null;
                 }
 
@@ -3104,7 +3104,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                         {
                             for (var j = range.n; j <= range.p; j++)
                             {
-                                this.name += sheet.th(i, j);
+                                this.name += sheet.GetCellText(i, j, true);
                             }
                         }
                     }
@@ -5687,7 +5687,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
         }
-        internal bool UsesDiscardFormulas() => this.SheetData?.Workbook?.mw == InvalidFormulaHandling.DiscardFormulaOnly;
+        internal bool UsesDiscardFormulas() => this.SheetData?.Workbook?.InvalidFormulaMode == InvalidFormulaHandling.DiscardFormulaOnly;
         GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement BuildSurfaceModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement surface = new GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement();
