@@ -2117,6 +2117,11 @@ namespace GrapeCity.Documents.Excel
             return this.CoreHost.IsHiddenAt(index, isRow);
         }
 
+        Drawing.ete Drawing.IDrawingHost.Range
+        {
+            get { return this.CoreHost.Range; }
+        }
+
         string Drawing.IDrawingHost.GetCellText(int row, int column, bool formatted)
         {
             return this.CoreHost.GetCellText(row, column, formatted);

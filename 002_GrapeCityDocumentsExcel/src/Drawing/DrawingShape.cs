@@ -484,7 +484,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (LeftColumn >= 0
                     && TopRow >= 0)
                 {
-                    return Sheet.Range[LeftColumn, TopRow];
+                    return Sheet.Range[TopRow, LeftColumn];
                 }
                 else
                 {
@@ -500,7 +500,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (RightColumn >= 0
                     && BottomRow >= 0)
                 {
-                    return Sheet.Range[RightColumn, BottomRow];
+                    return Sheet.Range[BottomRow, RightColumn];
                 }
                 else
                 {

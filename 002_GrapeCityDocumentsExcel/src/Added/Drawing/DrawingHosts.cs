@@ -63,6 +63,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>Whether a row (isRow) or a column is hidden.</summary>
         bool IsHiddenAt(int index, bool isRow);
 
+        /// <summary>The sheet's cells as its drawings read them (Range[row, column]).</summary>
+        ete Range { get; }
+
         /// <summary>A cell's text as the sheet shows it (formatted) or its value as text.</summary>
         string GetCellText(int row, int column, bool formatted);
 
@@ -271,6 +274,20 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>A cell as a shape's corner sees it.</summary>
     internal interface IDrawingRange
     {
+        /// <summary>The cell's column.</summary>
+        int aac { get; }
+
+        /// <summary>The cell's row.</summary>
+        int aad { get; }
+
+        /// <summary>The cell's entire row.</summary>
+        IDrawingRange zy { get; }
+
+        /// <summary>The cell's entire column.</summary>
+        IDrawingRange zz { get; }
+
+        /// <summary>Whether the range is hidden (an entire row or column: it is hidden; a cell: its row or column is).</summary>
+        bool aaf { get; }
     }
 }
 

@@ -68,10 +68,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// What a sheet gives its drawings under Range (Worksheet2.Range, a cfs made once per sheet
-    /// and dropped from sheet copies); no member of it is read.
+    /// and dropped from sheet copies): a cell by row and column, as a shape's corners and a chart
+    /// series' hidden rows and columns read it.
     /// </summary>
     internal interface ete
     {
+        IDrawingRange this[int row, int column] { get; }
     }
 
     /// <summary>
@@ -159,6 +161,11 @@ namespace GrapeCity.Documents.Excel
         public Worksheet2 Sheet
         {
             get { return this.sheet; }
+        }
+
+        public IDrawingRange this[int row, int column]
+        {
+            get { return new SheetCellRange(this.sheet, row, column, SheetCellRange.Extent.Cell); }
         }
     }
 
