@@ -3849,27 +3849,27 @@ namespace GrapeCity.Documents.Excel.Drawing
                     var sheet = this.SheetData.ahk(range);
                     if (sheet != null)
                     {
-                        // A range with y == 1 counts as hidden as soon as its first cell's zy.aaf
-                        // is set, and z == 1 likewise with zz.aaf. Otherwise the first cell
-                        // without the flag in row m or column n ends the search with false.
-                        if (range.y == 1 && sheet.Range[range.m, range.n].zy.aaf)
+                        // A range of one row counts as hidden as soon as that row is hidden, and
+                        // one of one column likewise with its column. Otherwise the first row or
+                        // column that is not hidden ends the search with false.
+                        if (range.y == 1 && sheet.IsHiddenAt(range.m, true))
                         {
                             return true;
                         }
-                        if (range.z == 1 && sheet.Range[range.m, range.n].zz.aaf)
+                        if (range.z == 1 && sheet.IsHiddenAt(range.n, false))
                         {
                             return true;
                         }
                         for (int column = range.n; column < (range.n + range.z); column++)
                         {
-                            if (!sheet.Range[range.m, column].zy.aaf)
+                            if (!sheet.IsHiddenAt(range.m, true))
                             {
                                 return false;
                             }
                         }
                         for (int row = range.m; row < (range.m + range.y); row++)
                         {
-                            if (!sheet.Range[row, range.n].zz.aaf)
+                            if (!sheet.IsHiddenAt(range.n, false))
                             {
                                 return false;
                             }
@@ -3898,13 +3898,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                         {
                             for (int j = range.n; j < (range.n + range.z); j++)
                             {
-                                // With skipBlanks on, cells flagged by zy.aaf or zz.aaf are not
+                                // With skipBlanks on, cells in hidden rows or columns are not
                                 // counted, so valueIndex counts only the remaining cells, walked
                                 // row by row within each range.
                                 if (this.skipBlanks)
                                 {
-                                    IDrawingRange cell = sheet.Range[i, j];
-                                    if (!cell.zy.aaf && !cell.zz.aaf)
+                                    if (!sheet.IsHiddenAt(i, true) && !sheet.IsHiddenAt(j, false))
                                     {
                                         if (valueIndex == count)
                                         {

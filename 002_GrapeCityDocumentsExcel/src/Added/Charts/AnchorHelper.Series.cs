@@ -264,7 +264,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<int> rows = new List<int>();
             for (int row = range.m; row < range.m + range.y; row++)
             {
-                if (!visibleOnly || !host.Range[row, range.n].zy.aaf)
+                if (!visibleOnly || !host.IsHiddenAt(row, true))
                 {
                     rows.Add(row);
                 }
@@ -272,7 +272,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<int> columns = new List<int>();
             for (int column = range.n; column < range.n + range.z; column++)
             {
-                if (!visibleOnly || !host.Range[range.m, column].zz.aaf)
+                if (!visibleOnly || !host.IsHiddenAt(column, false))
                 {
                     columns.Add(column);
                 }
