@@ -146,11 +146,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             continue;
         }
 
-        double top = shape.GetRowPosition(shape.TopRow, shape.TopRowOffset);
-        double left = shape.GetColumnPosition(shape.LeftColumn, shape.LeftColumnOffset);
+        double top = shape.RowToPoints(shape.TopRow, shape.TopOffset);
+        double left = shape.ColumnToPoints(shape.LeftColumn, shape.LeftOffset);
 
-        double bottom = shape.GetRowPosition(shape.BottomRow, shape.BottomRowOffset);
-        double right = shape.GetColumnPosition(shape.RightColumn, shape.RightColumnOffset);
+        double bottom = shape.RowToPoints(shape.BottomRow, shape.BottomOffset);
+        double right = shape.ColumnToPoints(shape.RightColumn, shape.RightOffset);
 
         LayoutRect orig_rect = new LayoutRect(
           left,
@@ -331,7 +331,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
 
       oldBounds = new LayoutRect(shape.Left, shape.Top, shape.Width, shape.Height);
-      if (shape.EffectivePlacement == Placement.MoveAndSize)
+      if (shape.PlacementOption == Placement.MoveAndSize)
       {
         ICrop crop = null;
         if (shape is PictureShape)
@@ -341,11 +341,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         if (e.Kind == VisibilityChange.Insert)
         {
-          shape.OnRowsColumnsInserted(e.Ranges, shape.EffectivePlacement);
+          shape.OnRowsColumnsInserted(e.Ranges, shape.PlacementOption);
         }
         else if (e.Kind == VisibilityChange.Delete)
         {
-          shape.OnRowsColumnsDeleted(e.Ranges, shape.EffectivePlacement);
+          shape.OnRowsColumnsDeleted(e.Ranges, shape.PlacementOption);
         }
 
         // The anchor is not rewritten while the workbook is calculating.
@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
       else
       {
-        if (shape.EffectivePlacement == Placement.FreeFloating)
+        if (shape.PlacementOption == Placement.FreeFloating)
         {
           // A free-floating shape keeps its pixel bounds. Setting them again recomputes the cell
           // anchor from those bounds.
@@ -376,15 +376,15 @@ namespace GrapeCity.Documents.Excel.Drawing
           return;
         }
 
-        if (shape.EffectivePlacement == Placement.Move)
+        if (shape.PlacementOption == Placement.Move)
         {
           if (e.Kind == VisibilityChange.Insert)
           {
-            shape.OnRowsColumnsInserted(e.Ranges, shape.EffectivePlacement);
+            shape.OnRowsColumnsInserted(e.Ranges, shape.PlacementOption);
           }
           else if (e.Kind == VisibilityChange.Delete)
           {
-            shape.OnRowsColumnsDeleted(e.Ranges, shape.EffectivePlacement);
+            shape.OnRowsColumnsDeleted(e.Ranges, shape.PlacementOption);
           }
 
           // Move placement keeps the size: the size is re-derived first, and then the position
@@ -409,32 +409,32 @@ namespace GrapeCity.Documents.Excel.Drawing
         Shape2 current = shape;
         if (current != null)
         {
-          if (current.EffectivePlacement == Placement.MoveAndSize)
+          if (current.PlacementOption == Placement.MoveAndSize)
           {
             if (e.Kind == VisibilityChange.Insert)
             {
-              current.OnRangeInserted(e.Range, e.Direction, current.EffectivePlacement);
+              current.OnRangeInserted(e.Range, e.Direction, current.PlacementOption);
             }
             else if (e.Kind == VisibilityChange.Delete)
             {
-              current.OnRangeDeleted(e.Range, e.Direction, current.EffectivePlacement);
+              current.OnRangeDeleted(e.Range, e.Direction, current.PlacementOption);
             }
 
             current.UpdateAnchor();
           }
-          else if (current.EffectivePlacement == Placement.FreeFloating)
+          else if (current.PlacementOption == Placement.FreeFloating)
           {
             current.SetBounds(current.Top, current.Left, current.Height, current.Width);
           }
-          else if (current.EffectivePlacement == Placement.Move)
+          else if (current.PlacementOption == Placement.Move)
           {
             if (e.Kind == VisibilityChange.Insert)
             {
-              current.OnRangeInserted(e.Range, e.Direction, current.EffectivePlacement);
+              current.OnRangeInserted(e.Range, e.Direction, current.PlacementOption);
             }
             else if (e.Kind == VisibilityChange.Delete)
             {
-              current.OnRangeDeleted(e.Range, e.Direction, current.EffectivePlacement);
+              current.OnRangeDeleted(e.Range, e.Direction, current.PlacementOption);
             }
 
             current.UpdateSize();
@@ -891,47 +891,47 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
       else
       {
-        if (!shape.StyleRef.HasStyleRef)
+        if (!shape.StyleReference.HasSource)
           return;
 
         // Fill index 0 or 1000 means no fill. Indexes 2 to 999 map to FillStyles[index-1]. Indexes
         // above 1001 map to the background list, so 1002 gives BackgroundFillStyles[1]. Index 1001
         // leaves the fill as it is.
-        int fill_index = shape.StyleRef.FillRefIndex;
+        int fill_index = shape.StyleReference.FillType;
         if (fill_index == 0 || fill_index == 1000)
         {
-          ((ShapeColor)shape.StyleRef.Fill.Color).BeginUpdate();
-          shape.StyleRef.Fill.Color.ColorType = SolidColorType.None;
-          ((ShapeColor)shape.StyleRef.Fill.Color).EndUpdate();
+          ((ShapeColor)shape.StyleReference.FillFormat.Color).BeginUpdate();
+          shape.StyleReference.FillFormat.Color.ColorType = SolidColorType.None;
+          ((ShapeColor)shape.StyleReference.FillFormat.Color).EndUpdate();
         }
         else if (styles != null)
         {
           if (fill_index < 1000 && fill_index != 1)
           {
-            shape.StyleRef.Fill.ApplyFillStyle(styles.FillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
+            shape.StyleReference.FillFormat.ApplyFillStyle(styles.FillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
           }
 
           if (fill_index > 1001)
           {
             fill_index -= 1000;
-            shape.StyleRef.Fill.ApplyFillStyle(styles.BackgroundFillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
+            shape.StyleReference.FillFormat.ApplyFillStyle(styles.BackgroundFillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
           }
         }
 
-        int line_index = shape.StyleRef.LineRefIndex;
+        int line_index = shape.StyleReference.LineType;
         // Line index 0 clears the line and ends processing for this shape. Any other index maps to
         // LineStyles[index-1].
         if (line_index == 0)
         {
-          ((ShapeColor)shape.StyleRef.Line.Color).BeginUpdate();
-          shape.StyleRef.Line.Color.ColorType = SolidColorType.None;
-          ((ShapeColor)shape.StyleRef.Line.Color).EndUpdate();
+          ((ShapeColor)shape.StyleReference.LineFormat.Color).BeginUpdate();
+          shape.StyleReference.LineFormat.Color.ColorType = SolidColorType.None;
+          ((ShapeColor)shape.StyleReference.LineFormat.Color).EndUpdate();
           return;
         }
 
         if (styles != null)
         {
-          shape.StyleRef.Line.ApplyLineStyle((styles.LineStyles[line_index - 1] as OOModels.LineStyleEntry).ToLineFormat(), context, true);
+          shape.StyleReference.LineFormat.ApplyLineStyle((styles.LineStyles[line_index - 1] as OOModels.LineStyleEntry).ToLineFormat(), context, true);
         }
       }
     }
@@ -1228,8 +1228,8 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       var l = new List<CellReference>();
 
-      int n = a.BottomRowOffset == 0.0 ? a.BottomRow - 1 : a.BottomRow;
-      int m = a.RightColumnOffset == 0.0 ? a.RightColumn - 1 : a.RightColumn;
+      int n = a.BottomOffset == 0.0 ? a.BottomRow - 1 : a.BottomRow;
+      int m = a.RightOffset == 0.0 ? a.RightColumn - 1 : a.RightColumn;
       int b = a.TopRow;
       int c = a.LeftColumn;
       int r = n - a.TopRow + 1;
