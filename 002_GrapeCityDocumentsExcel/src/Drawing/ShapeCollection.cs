@@ -126,11 +126,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// bounds mapped for PDF and skips hidden or non-printable shapes. Other modes use the
     /// transformed screen bounds.
     /// </summary>
-    internal CellReference GetUsedRange(UsedRangeType a, CellReference? b, ExportMode c = ExportMode.Default)
+    internal CellRange5 GetUsedRange(UsedRangeType a, CellRange5? b, ExportMode c = ExportMode.Default)
     {
       List<Shape2> usedShapes = this.GetShapesOfType(a);
 
-      var r = CellReference.Empty;
+      var r = CellRange5.Empty;
       int mn_x = Int32.MaxValue;
       int mn_gx = Int32.MinValue;
 
@@ -170,12 +170,12 @@ namespace GrapeCity.Documents.Excel.Drawing
           if (!shape.IsDisplayed || !shape.IsPrintable)
             continue;
           LayoutRect bounds = shape.PrintBounds;
-          CellReference cells = sheet.ToCellRange(bounds, RenderTarget.Pdf);
+          CellRange5 cells = sheet.ToCellRange(bounds, RenderTarget.Pdf);
           ub.Add(cells);
         }
         else
         {
-          CellReference cells = sheet.ToCellRange(rc, RenderTarget.Screen);
+          CellRange5 cells = sheet.ToCellRange(rc, RenderTarget.Screen);
           ub.Add(cells);
         }
       }
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         mn_gy = Math.Max(mn_gy, rect.EndColumn);
       }
       // RowCount and ColumnCount are End minus Start, taken from the merged bounds. When nothing
-      // was added, r stays CellReference.Empty.
+      // was added, r stays CellRange5.Empty.
       if (mn_x != Int32.MaxValue && mn_gx != Int32.MinValue)
       {
         r.Row = mn_x;
@@ -841,7 +841,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         foreach (CommentShape comment in layer.Shapes)
         {
-          string key = new CellReference(comment.Row, comment.Column, 1, 1).ToString();
+          string key = new CellRange5(comment.Row, comment.Column, 1, 1).ToString();
           if (dict.ContainsKey(key))
           {
             if (comment.ClientData?.ObjectType == "Note")
@@ -1123,7 +1123,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       return cms;
     }
 
-    internal void NotifyCellsChanged(IEnumerable<CellReference> sp)
+    internal void NotifyCellsChanged(IEnumerable<CellRange5> sp)
     {
       // Walked backwards so that a handler may remove its own shape without shifting the entries
       // still to be visited.
@@ -1138,7 +1138,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// source and a 5-row target give 2 copies, at target rows +0 and +2. A leftover part of the
     /// target gets nothing.
     /// </summary>
-    internal void CopyShapesToRange(CellReference old_area, CellReference new_area, IDrawingAnchor c, bool move = false)
+    internal void CopyShapesToRange(CellRange5 old_area, CellRange5 new_area, IDrawingAnchor c, bool move = false)
     {
       int ct = new_area.RowCount / old_area.RowCount;
       int ce = new_area.ColumnCount / old_area.ColumnCount;
@@ -1161,7 +1161,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <param name="sh">複製先のシート</param>
     /// <param name="new_row">新しいセル範囲の先頭行</param>
     /// <param name="new_column">新しいセル範囲の先頭列</param>
-    internal void CopyShapesToCell(CellReference old_area, int new_row, int new_column, IDrawingAnchor sh, bool move = false)
+    internal void CopyShapesToCell(CellRange5 old_area, int new_row, int new_column, IDrawingAnchor sh, bool move = false)
     {
       // The count is taken before the loop, so clones added to this same sheet are not copied
       // again. Notes and threaded comments are left out of the copy.
@@ -1224,9 +1224,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// trimmed. Example: TopRow 2, BottomRow 6 with offset 0 gives 4 rows, and the interior is rows
     /// 3 and 4 (r-2 = 2). Shapes of 2 by 2 cells or smaller list every cell.
     /// </summary>
-    internal static List<CellReference> GetCellRanges(Shape2 a)
+    internal static List<CellRange5> GetCellRanges(Shape2 a)
     {
-      var l = new List<CellReference>();
+      var l = new List<CellRange5>();
 
       int n = a.BottomOffset == 0.0 ? a.BottomRow - 1 : a.BottomRow;
       int m = a.RightOffset == 0.0 ? a.RightColumn - 1 : a.RightColumn;
@@ -1237,25 +1237,25 @@ namespace GrapeCity.Documents.Excel.Drawing
 
       if (r >= 3 && s >= 3)
       {
-        l.Add(new CellReference(b + 1, c + 1, r - 2, s - 2));
+        l.Add(new CellRange5(b + 1, c + 1, r - 2, s - 2));
       }
       else if (r == 1 && s >= 3)
       {
-        l.Add(new CellReference(b, c + 1, r, s - 2));
+        l.Add(new CellRange5(b, c + 1, r, s - 2));
       }
       else if (s == 1 && r >= 3)
       {
-        l.Add(new CellReference(b + 1, c, r - 2, s));
+        l.Add(new CellRange5(b + 1, c, r - 2, s));
       }
       else if (r == 2 && s >= 3)
       {
-        l.Add(new CellReference(b, c + 1, 1, s - 2));
-        l.Add(new CellReference(b + 1, c + 1, 1, s - 2));
+        l.Add(new CellRange5(b, c + 1, 1, s - 2));
+        l.Add(new CellRange5(b + 1, c + 1, 1, s - 2));
       }
       else if (s == 2 && r >= 3)
       {
-        l.Add(new CellReference(b + 1, c, r - 2, 1));
-        l.Add(new CellReference(b + 1, c + 1, r - 2, 1));
+        l.Add(new CellRange5(b + 1, c, r - 2, 1));
+        l.Add(new CellRange5(b + 1, c + 1, r - 2, 1));
       }
       else if (s <= 2 && r <= 2)
       {
@@ -1263,7 +1263,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
           for (int nx = c; nx < c + s; nx++)
           {
-            l.Add(new CellReference(ny, nx, 1, 1));
+            l.Add(new CellRange5(ny, nx, 1, 1));
           }
         }
       }

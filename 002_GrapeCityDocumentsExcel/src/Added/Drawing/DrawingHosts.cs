@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         CellFormat4 ahd(int row, int column);
 
-        CellReference ToCellRange(LayoutRect rect, RenderTarget target);
+        CellRange5 ToCellRange(LayoutRect rect, RenderTarget target);
     }
 
     /// <summary>A drawing object of a sheet as the public API sees it: its cells and name.</summary>

@@ -22,21 +22,10 @@ namespace GrapeCity.Documents.Excel
             return this.Book.Worksheets2[name];
         }
 
-        /// <summary>
-        /// The cells a rectangle of the sheet (points, as target measures rows and columns) covers, as
-        /// a reference of this sheet from its first to its last cell.
-        /// </summary>
-        CellReference IDrawingAnchor.ToCellRange(LayoutRect rect, RenderTarget target)
+        /// <summary>The cells a rectangle of the sheet (points, as target measures rows and columns) covers.</summary>
+        CellRange5 IDrawingAnchor.ToCellRange(LayoutRect rect, RenderTarget target)
         {
-            CellRange5 range = this.GetCellRange(rect, target);
-            CellReference cells = new CellReference();
-            cells.Flags = CellReferenceFlags.Row | CellReferenceFlags.Column | CellReferenceFlags.Range;
-            cells.StartRow = range.Row;
-            cells.StartColumn = range.Column;
-            cells.EndRow = range.Row + range.RowCount - 1;
-            cells.EndColumn = range.Column + range.ColumnCount - 1;
-            cells.SheetName = this.Name;
-            return cells;
+            return this.GetCellRange(rect, target);
         }
     }
 }
