@@ -174,6 +174,12 @@ namespace GrapeCity.Documents.Excel
             return (System.Drawing.Color)this.alz(color);
         }
 
+        /// <summary>Removes the lines of the border sides from a format (a display format's edges that a neighbour draws).</summary>
+        public void ama(BorderSides sides, CellFormat4 format)
+        {
+            this.sr.ClearBorderEdges(sides, format);
+        }
+
         /// <summary>A new cell format store of the sheet (Worksheet2.Charts).</summary>
         public IWorksheetOperations alk(Worksheet2 sheet)
         {
