@@ -503,8 +503,8 @@ namespace GrapeCity.Documents.Excel
         private bool? printGridlines, printHeadings;
 
         /// <summary>
-        /// Whether the view shows the gridlines: the sheet's own flag (Worksheet2.ShowGridlines); o is
-        /// the letter the PDF export saves and restores it by around an image export.
+        /// Whether the view shows the gridlines: the sheet's own flag (Worksheet2.ShowGridlines); g is
+        /// the letter the model and the writers read it by.
         /// </summary>
         public bool ShowGridlines
         {
@@ -512,10 +512,38 @@ namespace GrapeCity.Documents.Excel
             set => this.worksheet.ShowGridlines = value;
         }
 
-        public bool o
+        public bool g
         {
             get => this.ShowGridlines;
             set => this.ShowGridlines = value;
+        }
+
+        /// <summary>
+        /// Whether the gridlines take the automatic colour (UseDefaults, defaultGridColor); the
+        /// writers and the PDF export read it as o.
+        /// </summary>
+        public bool o
+        {
+            get => this.UseDefaults;
+            set => this.UseDefaults = value;
+        }
+
+        /// <summary>Whether the window is protected (windowProtection; e), as the workbook's protection sets it.</summary>
+        public bool WindowProtection;
+
+        public bool e
+        {
+            get => this.WindowProtection;
+            set => this.WindowProtection = value;
+        }
+
+        /// <summary>Whether the sheet's tab is selected (tabSelected; l), as the workbook's active sheet sets it.</summary>
+        public bool TabSelected;
+
+        public bool l
+        {
+            get => this.TabSelected;
+            set => this.TabSelected = value;
         }
 
         public bool? PrintGridlines
