@@ -1905,7 +1905,7 @@ namespace GrapeCity.Documents.Excel
                 // sits inside the outlined block.
                 CellRange5 range = new CellRange5(5, 3, 10, 16);
                 sheet.ClearCells(range);
-                sheet.th(5, 3, text, true, false);
+                sheet.SetCellText(5, 3, text, true, false);
                 CellFormat4 cellFormat = new CellFormat4();
                 cellFormat.Border = new BorderCollection();
                 cellFormat.appliedFlags |= StyleParts.Border;
@@ -2605,7 +2605,7 @@ namespace GrapeCity.Documents.Excel
                 // The override set is snapshotted and cleared before reinsertion so converted
                 // values do not mix with unconverted ones.
                 AnchorCollection<double> rowHeights = sheet.Rows.HeightOverrideValue.au();
-                sheet.Rows.HeightOverrideValue.u();
+                sheet.Rows.HeightOverrideValue.av();
                 sheet.DefaultRowHeight4 = FontMetrics.PointsToPixels(rowHeights.j, -1);
                 if (sheet.DefaultRowHeight4 != sheet.Rows.DefaultRowHeight)
                 {
@@ -2622,7 +2622,7 @@ namespace GrapeCity.Documents.Excel
                     }, true);
                 }
                 AnchorCollection<double> columnWidths = sheet.Columns.HeightOverrides.au();
-                sheet.Columns.HeightOverrides.u();
+                sheet.Columns.HeightOverrides.av();
                 sheet.ColumnWidthPoints = FontMetrics.FromPixelWidth(columnWidths.j, charWidth.Value, sheet.Columns.IsHidden);
                 foreach (RangeEntry<double> entry in (IEnumerable<RangeEntry<double>>)columnWidths)
                 {
