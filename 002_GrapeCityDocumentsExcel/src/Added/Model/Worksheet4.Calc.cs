@@ -771,6 +771,22 @@ namespace GrapeCity.Documents.Excel
             SpillStore.Invalidate();
         }
 
+        /// <summary>Whether the row (isRow) or column at index is hidden in the sheet view the store serves.</summary>
+        public bool GetBoolValue(int index, bool isRow)
+        {
+            return Views != null && Views.IsHiddenAt(index, isRow);
+        }
+
+        /// <summary>The height of the row (isRow) or the width of the column at index in the sheet view (0 without one).</summary>
+        public double GetDoubleValue(int index, bool isRow)
+        {
+            if (Views == null)
+            {
+                return 0d;
+            }
+            return (isRow ? Views.Rows : Views.Columns).GetSize(index);
+        }
+
         /// <summary>The cells that hold something, each run of a column mapped to the kind of what it holds (its ValueFlags).</summary>
         public RangeMap<int> GetIndexMap()
         {
