@@ -126,11 +126,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// bounds mapped for PDF and skips hidden or non-printable shapes. Other modes use the
     /// transformed screen bounds.
     /// </summary>
-    internal CellReference GetUsedRange(UsedRangeType a, CellReference? b, ExportMode c = ExportMode.Default)
+    internal CellRange5 GetUsedRange(UsedRangeType a, CellRange5? b, ExportMode c = ExportMode.Default)
     {
       List<Shape2> usedShapes = this.GetShapesOfType(a);
 
-      var r = CellReference.Empty;
+      var r = CellRange5.Empty;
       int mn_x = Int32.MaxValue;
       int mn_gx = Int32.MinValue;
 
@@ -146,11 +146,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             continue;
         }
 
-        double top = shape.GetRowPosition(shape.TopRow, shape.TopRowOffset);
-        double left = shape.GetColumnPosition(shape.LeftColumn, shape.LeftColumnOffset);
+        double top = shape.RowToPoints(shape.TopRow, shape.TopOffset);
+        double left = shape.ColumnToPoints(shape.LeftColumn, shape.LeftOffset);
 
-        double bottom = shape.GetRowPosition(shape.BottomRow, shape.BottomRowOffset);
-        double right = shape.GetColumnPosition(shape.RightColumn, shape.RightColumnOffset);
+        double bottom = shape.RowToPoints(shape.BottomRow, shape.BottomOffset);
+        double right = shape.ColumnToPoints(shape.RightColumn, shape.RightOffset);
 
         LayoutRect orig_rect = new LayoutRect(
           left,
@@ -170,12 +170,12 @@ namespace GrapeCity.Documents.Excel.Drawing
           if (!shape.IsDisplayed || !shape.IsPrintable)
             continue;
           LayoutRect bounds = shape.PrintBounds;
-          CellReference cells = sheet.ToCellRange(bounds, RenderTarget.Pdf);
+          CellRange5 cells = sheet.ToCellRange(bounds, RenderTarget.Pdf);
           ub.Add(cells);
         }
         else
         {
-          CellReference cells = sheet.ToCellRange(rc, RenderTarget.Screen);
+          CellRange5 cells = sheet.ToCellRange(rc, RenderTarget.Screen);
           ub.Add(cells);
         }
       }
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         mn_gy = Math.Max(mn_gy, rect.EndColumn);
       }
       // RowCount and ColumnCount are End minus Start, taken from the merged bounds. When nothing
-      // was added, r stays CellReference.Empty.
+      // was added, r stays CellRange5.Empty.
       if (mn_x != Int32.MaxValue && mn_gx != Int32.MinValue)
       {
         r.Row = mn_x;
@@ -331,7 +331,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
 
       oldBounds = new LayoutRect(shape.Left, shape.Top, shape.Width, shape.Height);
-      if (shape.EffectivePlacement == Placement.MoveAndSize)
+      if (shape.PlacementOption == Placement.MoveAndSize)
       {
         ICrop crop = null;
         if (shape is PictureShape)
@@ -341,11 +341,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         if (e.Kind == VisibilityChange.Insert)
         {
-          shape.OnRowsColumnsInserted(e.Ranges, shape.EffectivePlacement);
+          shape.OnRowsColumnsInserted(e.Ranges, shape.PlacementOption);
         }
         else if (e.Kind == VisibilityChange.Delete)
         {
-          shape.OnRowsColumnsDeleted(e.Ranges, shape.EffectivePlacement);
+          shape.OnRowsColumnsDeleted(e.Ranges, shape.PlacementOption);
         }
 
         // The anchor is not rewritten while the workbook is calculating.
@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
       else
       {
-        if (shape.EffectivePlacement == Placement.FreeFloating)
+        if (shape.PlacementOption == Placement.FreeFloating)
         {
           // A free-floating shape keeps its pixel bounds. Setting them again recomputes the cell
           // anchor from those bounds.
@@ -376,15 +376,15 @@ namespace GrapeCity.Documents.Excel.Drawing
           return;
         }
 
-        if (shape.EffectivePlacement == Placement.Move)
+        if (shape.PlacementOption == Placement.Move)
         {
           if (e.Kind == VisibilityChange.Insert)
           {
-            shape.OnRowsColumnsInserted(e.Ranges, shape.EffectivePlacement);
+            shape.OnRowsColumnsInserted(e.Ranges, shape.PlacementOption);
           }
           else if (e.Kind == VisibilityChange.Delete)
           {
-            shape.OnRowsColumnsDeleted(e.Ranges, shape.EffectivePlacement);
+            shape.OnRowsColumnsDeleted(e.Ranges, shape.PlacementOption);
           }
 
           // Move placement keeps the size: the size is re-derived first, and then the position
@@ -409,32 +409,32 @@ namespace GrapeCity.Documents.Excel.Drawing
         Shape2 current = shape;
         if (current != null)
         {
-          if (current.EffectivePlacement == Placement.MoveAndSize)
+          if (current.PlacementOption == Placement.MoveAndSize)
           {
             if (e.Kind == VisibilityChange.Insert)
             {
-              current.OnRangeInserted(e.Range, e.Direction, current.EffectivePlacement);
+              current.OnRangeInserted(e.Range, e.Direction, current.PlacementOption);
             }
             else if (e.Kind == VisibilityChange.Delete)
             {
-              current.OnRangeDeleted(e.Range, e.Direction, current.EffectivePlacement);
+              current.OnRangeDeleted(e.Range, e.Direction, current.PlacementOption);
             }
 
             current.UpdateAnchor();
           }
-          else if (current.EffectivePlacement == Placement.FreeFloating)
+          else if (current.PlacementOption == Placement.FreeFloating)
           {
             current.SetBounds(current.Top, current.Left, current.Height, current.Width);
           }
-          else if (current.EffectivePlacement == Placement.Move)
+          else if (current.PlacementOption == Placement.Move)
           {
             if (e.Kind == VisibilityChange.Insert)
             {
-              current.OnRangeInserted(e.Range, e.Direction, current.EffectivePlacement);
+              current.OnRangeInserted(e.Range, e.Direction, current.PlacementOption);
             }
             else if (e.Kind == VisibilityChange.Delete)
             {
-              current.OnRangeDeleted(e.Range, e.Direction, current.EffectivePlacement);
+              current.OnRangeDeleted(e.Range, e.Direction, current.PlacementOption);
             }
 
             current.UpdateSize();
@@ -841,7 +841,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         foreach (CommentShape comment in layer.Shapes)
         {
-          string key = new CellReference(comment.Row, comment.Column, 1, 1).ToString();
+          string key = new CellRange5(comment.Row, comment.Column, 1, 1).ToString();
           if (dict.ContainsKey(key))
           {
             if (comment.ClientData?.ObjectType == "Note")
@@ -891,47 +891,47 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
       else
       {
-        if (!shape.StyleRef.HasStyleRef)
+        if (!shape.StyleReference.HasSource)
           return;
 
         // Fill index 0 or 1000 means no fill. Indexes 2 to 999 map to FillStyles[index-1]. Indexes
         // above 1001 map to the background list, so 1002 gives BackgroundFillStyles[1]. Index 1001
         // leaves the fill as it is.
-        int fill_index = shape.StyleRef.FillRefIndex;
+        int fill_index = shape.StyleReference.FillType;
         if (fill_index == 0 || fill_index == 1000)
         {
-          ((ShapeColor)shape.StyleRef.Fill.Color).BeginUpdate();
-          shape.StyleRef.Fill.Color.ColorType = SolidColorType.None;
-          ((ShapeColor)shape.StyleRef.Fill.Color).EndUpdate();
+          ((ShapeColor)shape.StyleReference.FillFormat.Color).BeginUpdate();
+          shape.StyleReference.FillFormat.Color.ColorType = SolidColorType.None;
+          ((ShapeColor)shape.StyleReference.FillFormat.Color).EndUpdate();
         }
         else if (styles != null)
         {
           if (fill_index < 1000 && fill_index != 1)
           {
-            shape.StyleRef.Fill.ApplyFillStyle(styles.FillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
+            shape.StyleReference.FillFormat.ApplyFillStyle(styles.FillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
           }
 
           if (fill_index > 1001)
           {
             fill_index -= 1000;
-            shape.StyleRef.Fill.ApplyFillStyle(styles.BackgroundFillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
+            shape.StyleReference.FillFormat.ApplyFillStyle(styles.BackgroundFillStyles[fill_index - 1] as OOModels.LineColorChoice, context, true);
           }
         }
 
-        int line_index = shape.StyleRef.LineRefIndex;
+        int line_index = shape.StyleReference.LineType;
         // Line index 0 clears the line and ends processing for this shape. Any other index maps to
         // LineStyles[index-1].
         if (line_index == 0)
         {
-          ((ShapeColor)shape.StyleRef.Line.Color).BeginUpdate();
-          shape.StyleRef.Line.Color.ColorType = SolidColorType.None;
-          ((ShapeColor)shape.StyleRef.Line.Color).EndUpdate();
+          ((ShapeColor)shape.StyleReference.LineFormat.Color).BeginUpdate();
+          shape.StyleReference.LineFormat.Color.ColorType = SolidColorType.None;
+          ((ShapeColor)shape.StyleReference.LineFormat.Color).EndUpdate();
           return;
         }
 
         if (styles != null)
         {
-          shape.StyleRef.Line.ApplyLineStyle((styles.LineStyles[line_index - 1] as OOModels.LineStyleEntry).ToLineFormat(), context, true);
+          shape.StyleReference.LineFormat.ApplyLineStyle((styles.LineStyles[line_index - 1] as OOModels.LineStyleEntry).ToLineFormat(), context, true);
         }
       }
     }
@@ -1123,7 +1123,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       return cms;
     }
 
-    internal void NotifyCellsChanged(IEnumerable<CellReference> sp)
+    internal void NotifyCellsChanged(IEnumerable<CellRange5> sp)
     {
       // Walked backwards so that a handler may remove its own shape without shifting the entries
       // still to be visited.
@@ -1138,7 +1138,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// source and a 5-row target give 2 copies, at target rows +0 and +2. A leftover part of the
     /// target gets nothing.
     /// </summary>
-    internal void CopyShapesToRange(CellReference old_area, CellReference new_area, IDrawingAnchor c, bool move = false)
+    internal void CopyShapesToRange(CellRange5 old_area, CellRange5 new_area, IDrawingAnchor c, bool move = false)
     {
       int ct = new_area.RowCount / old_area.RowCount;
       int ce = new_area.ColumnCount / old_area.ColumnCount;
@@ -1161,7 +1161,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <param name="sh">複製先のシート</param>
     /// <param name="new_row">新しいセル範囲の先頭行</param>
     /// <param name="new_column">新しいセル範囲の先頭列</param>
-    internal void CopyShapesToCell(CellReference old_area, int new_row, int new_column, IDrawingAnchor sh, bool move = false)
+    internal void CopyShapesToCell(CellRange5 old_area, int new_row, int new_column, IDrawingAnchor sh, bool move = false)
     {
       // The count is taken before the loop, so clones added to this same sheet are not copied
       // again. Notes and threaded comments are left out of the copy.
@@ -1224,12 +1224,12 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// trimmed. Example: TopRow 2, BottomRow 6 with offset 0 gives 4 rows, and the interior is rows
     /// 3 and 4 (r-2 = 2). Shapes of 2 by 2 cells or smaller list every cell.
     /// </summary>
-    internal static List<CellReference> GetCellRanges(Shape2 a)
+    internal static List<CellRange5> GetCellRanges(Shape2 a)
     {
-      var l = new List<CellReference>();
+      var l = new List<CellRange5>();
 
-      int n = a.BottomRowOffset == 0.0 ? a.BottomRow - 1 : a.BottomRow;
-      int m = a.RightColumnOffset == 0.0 ? a.RightColumn - 1 : a.RightColumn;
+      int n = a.BottomOffset == 0.0 ? a.BottomRow - 1 : a.BottomRow;
+      int m = a.RightOffset == 0.0 ? a.RightColumn - 1 : a.RightColumn;
       int b = a.TopRow;
       int c = a.LeftColumn;
       int r = n - a.TopRow + 1;
@@ -1237,25 +1237,25 @@ namespace GrapeCity.Documents.Excel.Drawing
 
       if (r >= 3 && s >= 3)
       {
-        l.Add(new CellReference(b + 1, c + 1, r - 2, s - 2));
+        l.Add(new CellRange5(b + 1, c + 1, r - 2, s - 2));
       }
       else if (r == 1 && s >= 3)
       {
-        l.Add(new CellReference(b, c + 1, r, s - 2));
+        l.Add(new CellRange5(b, c + 1, r, s - 2));
       }
       else if (s == 1 && r >= 3)
       {
-        l.Add(new CellReference(b + 1, c, r - 2, s));
+        l.Add(new CellRange5(b + 1, c, r - 2, s));
       }
       else if (r == 2 && s >= 3)
       {
-        l.Add(new CellReference(b, c + 1, 1, s - 2));
-        l.Add(new CellReference(b + 1, c + 1, 1, s - 2));
+        l.Add(new CellRange5(b, c + 1, 1, s - 2));
+        l.Add(new CellRange5(b + 1, c + 1, 1, s - 2));
       }
       else if (s == 2 && r >= 3)
       {
-        l.Add(new CellReference(b + 1, c, r - 2, 1));
-        l.Add(new CellReference(b + 1, c + 1, r - 2, 1));
+        l.Add(new CellRange5(b + 1, c, r - 2, 1));
+        l.Add(new CellRange5(b + 1, c + 1, r - 2, 1));
       }
       else if (s <= 2 && r <= 2)
       {
@@ -1263,7 +1263,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
           for (int nx = c; nx < c + s; nx++)
           {
-            l.Add(new CellReference(ny, nx, 1, 1));
+            l.Add(new CellRange5(ny, nx, 1, 1));
           }
         }
       }
