@@ -218,6 +218,12 @@ namespace GrapeCity.Documents.Excel
         IWorksheet3 go(CellReference reference) => GetSheetFor(reference);
         CalcValue hg(int row, int column) => GetCellInfo(row, column);
         object hp(string name, out string result) => TryLookupValue(name, out result);
+        /// <summary>
+        /// A cell's formula text (FORMULATEXT: null or empty without a formula) under the letter the
+        /// lookup functions call it by; the member's three flags are the formula's array form, the
+        /// full sheet names and the quoting, as WorksheetImpl.GetFormula takes them.
+        /// </summary>
+        string hf(int row, int column, bool option1, bool option2, bool option3) => FormatValue(row, column, option1, option2, option3);
     }
 
     /// <summary>
@@ -262,6 +268,8 @@ namespace GrapeCity.Documents.Excel
         FormatContext ia => Culture;
         IIndexedValues ja => Scope;
         IIndexedValues jk => Scope;
+        /// <summary>The formula's kind (ROW and COLUMN give a column of numbers in an array formula): Kind.</summary>
+        FormulaKind jm => Kind;
     }
 
     /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
@@ -300,6 +308,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The number of arguments (Depth is the operand count of the list).</summary>
         int Count => Depth;
         IEvaluationContext GetArg(int index) => Nest(index);
+        /// <summary>The argument lists' names in Var.cs: Operand an argument's result, OperandsAsList the operands from an index on, Worksheet the formula options.</summary>
+        RangeReference Operand(ICalcState state, int index) => GetValue(state, index);
+        RangeReference GetObj(ICalcState state, int index) => GetValue(state, index);
+        IEvaluationContext OperandsAsList(int index) => Nest(index);
+        IEvaluationOptions Worksheet => Settings;
     }
 
     /// <summary>
@@ -311,6 +324,26 @@ namespace GrapeCity.Documents.Excel
     {
         /// <summary>The argument was left out: a LAMBDA parameter no argument was given for is bound to an empty result marked so (LambdaFunction).</summary>
         public bool e { get; set; }
+
+        /// <summary>The culture and the indexed values of the result's owner under the letters SUMIF/SUMIFS pass them to the criteria parse by (b, c).</summary>
+        public FormatContext b => CellInfo;
+        public IIndexedValues c => SheetInfo;
+        /// <summary>The sheet of a reference (UNIQUE reads its used range): Workbook.</summary>
+        public IWorksheet3 kg => Workbook;
+        /// <summary>The cells of the region that meet the criterion (SUMIF, SUMIFS): Coerce.</summary>
+        public CalcOperand qq(CalcOperand cells, bool flag, CompareOperator op, object criteria) => Coerce(cells, flag, op, criteria);
+        /// <summary>The sum over the cells of the region (SUMIF, SUMIFS): ToDouble.</summary>
+        public double ql(ref CalcError error, CalcOperand cells, out int count) => ToDouble(ref error, cells, out count);
+        /// <summary>The region of a result made over a new owner, brought to its range (SUMIF's resized sum range, as AGGREGATE's ToRange(true)).</summary>
+        public IndexSpan rd(bool flag) => ToRange(flag);
+        /// <summary>One area of a multi-area result (INDEX's area_num): GetItem.</summary>
+        public RangeReference qj(int area) => GetItem(area);
+        /// <summary>SUMPRODUCT's names: GetSum the sum (ToDouble), GetValueArray the numbers (GetNumbers), GetSafeRange the populated cells (FindMatch), ToValue the value (Evaluate), Release the grid's storage given back (OnReset).</summary>
+        public double GetSum(ref CalcError error, out int count, bool ignoreErrors) => ToDouble(ref error, out count, ignoreErrors);
+        public double[,] GetValueArray(ref CalcError error) => GetNumbers(ref error);
+        public CellRange3 GetSafeRange(PoolMode mode, out CellGrid3 grid, bool zeroIsEmpty, params CellValueType2[] types) => FindMatch(mode, out grid, zeroIsEmpty, types);
+        public CalcValue ToValue(ICalcState state) => Evaluate(state);
+        public void Release() => OnReset();
 
         public bool iv { get => Dirty; set => Dirty = value; }
         public IEvaluationOptions iw { get => Owner; set => Owner = value; }
@@ -369,6 +402,35 @@ namespace GrapeCity.Documents.Excel
         public void Reset() => Prepare();
         public bool MoveNext() => IsEmpty();
         public CalcValue Current => GetValue();
+
+        // The same walk under the names of Var.cs's functions (ResetLocation, IterateNext, CurrentTerm,
+        // TopTermKind the current value's kind, IterateNextNumber the next number), IsIterative a range
+        // or array rather than one value, ValueKind the value's kind, GetArrayItemCount the count of
+        // values of the kinds given (CountNonEmpty: All the size, Empty the blanks, Number the numbers).
+        public void ResetLocation() => Prepare();
+        public bool IterateNext() => IsEmpty();
+        public CalcValue CurrentTerm() => GetValue();
+        public CellValueType2 TopTermKind => ValueType;
+        public CellValueType2 ValueKind => ValueType;
+        public bool IsIterative => !IsSingleCell;
+        /// <summary>The error the result holds, calculating it first (ZTEST's array check): Calculate.</summary>
+        public CalcError GetError(bool force) => Calculate(force);
+        public int GetArrayItemCount(CriteriaTypes types) => CountNonEmpty(types);
+
+        public bool IterateNextNumber(out double number)
+        {
+            while (IsEmpty())
+            {
+                CalcValue value = GetValue();
+                if (value.Kind == CellValueType2.Number)
+                {
+                    number = value.Number;
+                    return true;
+                }
+            }
+            number = 0d;
+            return false;
+        }
         public bool IsError => ValueType == CellValueType2.Error;
         public double Sum(ref CalcError error, out int count, bool ignoreErrors = true) => ToDouble(ref error, out count, ignoreErrors);
         public CalcError Check(bool force = false) => Calculate(force);
@@ -394,6 +456,12 @@ namespace GrapeCity.Documents.Excel
         public Operand q { get => Lambda; set => Lambda = value; }
 
         public string a(IIndexedValues values) => GetText(values);
+
+        /// <summary>The value under the names Var.cs reads a walked value by (its CellValue).</summary>
+        public CellValueType2 ValueType => Kind;
+        public double NumberValue => Number;
+        public bool LogicalValue => Logical;
+        public CalcError ErrorValue => Error;
     }
 
     /// <summary>
@@ -412,6 +480,12 @@ namespace GrapeCity.Documents.Excel
             public int ig => grid.Size;
             public int po(int dimension) => grid.GetLength(dimension);
             public CellGrid3 pp() => grid.Clone();
+        }
+
+        extension(CellGrid3)
+        {
+            /// <summary>A grid of the values (FILTERXML's node values): FromArray.</summary>
+            public static CellGrid3 a(CalcValue[,] values) => CellGrid3.FromArray(values);
         }
     }
 
@@ -446,6 +520,32 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal abstract partial class FunctionBase
     {
+        /// <summary>
+        /// Set by the constructors of functions that read the cells of their range arguments one by one
+        /// (MODE.MULT, COVARIANCE.S in Var.cs): the engine here hands every function its arguments as
+        /// evaluated results, so nothing else reads it.
+        /// </summary>
+        protected bool UsesExplicitDependencyList { get; set; }
+
+        /// <summary>
+        /// Set by the constructors of functions that take any number of arguments (SUMPRODUCT): here
+        /// that is what their repeated argument group says, so nothing else reads it.
+        /// </summary>
+        protected bool NotFixedNumbOfArgs { get; set; }
+
+        /// <summary>
+        /// The result of the function for the same arguments may be kept and given again (FILTERXML
+        /// says so of its parsed documents); the engine here evaluates each call, so none asks it.
+        /// </summary>
+        public virtual bool IsCacheable => false;
+
+        /// <summary>
+        /// Set by the constructors of ROW, ROWS, COLUMN and COLUMNS (the letter after IsThreadSafe in
+        /// the other version's IFunctionInvoker): they read where their argument is, not its values.
+        /// The engine here passes every argument as a result that knows its place, so nothing reads it.
+        /// </summary>
+        protected bool hc { get; set; }
+
         protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
         protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
         public bool gv { get => IsVolatile2; protected set => IsVolatile2 = value; }
@@ -644,6 +744,9 @@ namespace GrapeCity.Documents.Excel
         public int Bottom => this.EndRow;
 
         public int Right => this.EndColumn;
+
+        /// <summary>The rectangle holds no cell (ANCHORARRAY, the pivot range builder): IsEmpty.</summary>
+        public bool s => this.IsEmpty;
     }
 
     /// <summary>
@@ -668,6 +771,9 @@ namespace GrapeCity.Documents.Excel
         public static double TextToNumber(string text, ref CalcError error, FormatContext context) => ValueConverter.ParseNumberOrZero(text, ref error, context);
 
         public static double LogicalToNumber(bool value) => ValueConverter.BoolToNumber(value);
+
+        /// <summary>Text read as a number in a culture, an error set when it is none (the lookup functions' j): ParseNumberOrZero.</summary>
+        public static double j(string text, ref CalcError error, FormatContext context) => ValueConverter.ParseNumberOrZero(text, ref error, context);
     }
 
     /// <summary>
