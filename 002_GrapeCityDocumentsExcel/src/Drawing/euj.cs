@@ -158,6 +158,8 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// Gets excel-specific members for save.
     /// </summary>
+    fln IModelProvider<fln>.ToModel(DrawingContext2 ctx, bool clone) => this.SaveModel(ctx, clone);
+
     public fln SaveModel(DrawingContext2 ctx, bool clone = true)
     {
       fln r = null;
@@ -343,6 +345,8 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// Gets excel-specific members for save.
     /// </summary>
+    fji IModelProvider<fji>.ToModel(DrawingContext2 ctx, bool clone) => this.SaveModel(ctx, clone);
+
     public fji SaveModel(DrawingContext2 ctx, bool clone = true)
     {
       fji r = null;
@@ -610,6 +614,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         linkedToSource = true;
       }
     }
+
+    AxisNumberFormatModel IModelProvider<AxisNumberFormatModel>.ToModel(DrawingContext2 ctx, bool clone) => this.SaveModel(ctx, clone);
 
     public AxisNumberFormatModel SaveModel(DrawingContext2 ctx, bool clone = true)
     {
