@@ -60,6 +60,21 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The sheet a reference of a series or link points at.</summary>
         IDrawingHost ahk(CellReference reference);
 
+        /// <summary>Whether a row (isRow) or a column is hidden.</summary>
+        bool IsHiddenAt(int index, bool isRow);
+
+        /// <summary>The sheet's cells as its drawings read them (Range[row, column]).</summary>
+        ete Range { get; }
+
+        /// <summary>A cell's text as the sheet shows it (formatted) or its value as text.</summary>
+        string GetCellText(int row, int column, bool formatted);
+
+        /// <summary>The height of count rows from row on, as the PDF measures them (hidden rows 0 when considered).</summary>
+        double GetRowSum(int row, int count, bool considerFilteredRowsAndUserHidden = true);
+
+        /// <summary>The width of count columns from column on, in target's units (hidden columns 0 when considered).</summary>
+        double GetColumnWidthInUnits(RenderTarget target, int column, int count, bool considerFilteredRowsAndUserHidden = true);
+
         /// <summary>The format of a cell.</summary>
         CellFormat4 ahm(int row, int column);
 
@@ -156,7 +171,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         CellFormat4 ahd(int row, int column);
 
-        CellReference ToCellRange(LayoutRect rect, RenderTarget target);
+        CellRange5 ToCellRange(LayoutRect rect, RenderTarget target);
     }
 
     /// <summary>A drawing object of a sheet as the public API sees it: its cells and name.</summary>
@@ -259,6 +274,20 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>A cell as a shape's corner sees it.</summary>
     internal interface IDrawingRange
     {
+        /// <summary>The cell's column.</summary>
+        int aac { get; }
+
+        /// <summary>The cell's row.</summary>
+        int aad { get; }
+
+        /// <summary>The cell's entire row.</summary>
+        IDrawingRange zy { get; }
+
+        /// <summary>The cell's entire column.</summary>
+        IDrawingRange zz { get; }
+
+        /// <summary>Whether the range is hidden (an entire row or column: it is hidden; a cell: its row or column is).</summary>
+        bool aaf { get; }
     }
 }
 

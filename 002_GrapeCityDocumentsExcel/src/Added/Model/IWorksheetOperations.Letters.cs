@@ -26,4 +26,17 @@ namespace GrapeCity.Documents.Excel
 
         CellRange5 UsedRange => GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
     }
+
+    /// <summary>The table style table's settings under the letter the slicer list reads them by.</summary>
+    internal partial interface INamedStyles
+    {
+        TableStyleSettings vk => StyleSet;
+
+        /// <summary>The default table, slicer and pivot table style names under the letters the workbook reads them by.</summary>
+        string vl { get => PrimaryName; set => PrimaryName = value; }
+
+        string vm { get => SecondaryName; set => SecondaryName = value; }
+
+        string vn { get => TertiaryName; set => TertiaryName = value; }
+    }
 }
