@@ -175,10 +175,10 @@ namespace GrapeCity.Documents.Excel.Cryptography
         /// The relationship transform's output, canonical: the relationships of the given ids (all
         /// that are no signatures when null) in Id order, each with its TargetMode.
         /// </summary>
-        internal static byte[] TransformRelationships(byte[] part, ICollection<string> ids)
+        internal static byte[] TransformRelationships(byte[] part, ICollection<string> ids, ICollection<string> types = null)
         {
             List<Relationship> relationships = ReadRelationships(part, "")
-                .Where(r => ids == null ? !IsSignatureRelationship(r.Type) : ids.Contains(r.Id))
+                .Where(r => ids == null && types == null ? !IsSignatureRelationship(r.Type) : (ids != null && ids.Contains(r.Id)) || (types != null && types.Contains(r.Type)))
                 .OrderBy(r => r.Id, StringComparer.Ordinal).ToList();
             StringBuilder text = new StringBuilder();
             text.Append("<Relationships xmlns=\"").Append(RelationshipsNamespace).Append("\">");
@@ -463,12 +463,19 @@ namespace GrapeCity.Documents.Excel.Cryptography
                 XmlNode relationshipTransform = reference.SelectSingleNode("ds:Transforms/ds:Transform[@Algorithm='" + RelationshipTransform + "']", names);
                 if (relationshipTransform != null)
                 {
+                    // The relationships are chosen by id (RelationshipReference SourceId) or by
+                    // type (RelationshipsGroupReference SourceType).
                     List<string> ids = new List<string>();
+                    List<string> types = new List<string>();
                     foreach (XmlElement source in relationshipTransform.SelectNodes("mdssi:RelationshipReference", names))
                     {
                         ids.Add(source.GetAttribute("SourceId"));
                     }
-                    data = TransformRelationships(data, ids);
+                    foreach (XmlElement source in relationshipTransform.SelectNodes("mdssi:RelationshipsGroupReference", names))
+                    {
+                        types.Add(source.GetAttribute("SourceType"));
+                    }
+                    data = TransformRelationships(data, ids, types);
                 }
                 string algorithm = (reference.SelectSingleNode("ds:DigestMethod", names) as XmlElement)?.GetAttribute("Algorithm");
                 byte[] digest;
