@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel
 			get
 			{
 				if (font == null)
-					font = new RangeFont(this, range.br_.bs_);
+					font = new RangeFont(this, range.br_.ParentWorkbook);
 				return font;
 			}
 		}
@@ -143,25 +143,25 @@ namespace GrapeCity.Documents.Excel
 			// facing edge of the next visible cell past the hidden run.
 			if (borderIndex == BordersIndex.EdgeLeft && col > 0 && range.br_.bv_.GetLogicalCell(col - 1, 1) == true)
 			{
-				var index = ((Worksheet2)range.br_.bv_).Columns.hk(col - 1);
+				var index = ((Worksheet2)range.br_.bv_).Columns.GetPrevVisibleRow(col - 1);
 				if (index >= 0)
 					line = BorderLine.Max(line, getBorderLine(row, index, BordersIndex.EdgeRight));
 			}
 			else if (borderIndex == BordersIndex.EdgeRight && col < 16384 && range.br_.bv_.GetLogicalCell(col + 1, 1) == true)
 			{
-				var index = ((Worksheet2)range.br_.bv_).Columns.hj(col + 1);
+				var index = ((Worksheet2)range.br_.bv_).Columns.GetNextVisibleRow(col + 1);
 				if (index >= 0)
 					line = BorderLine.Max(line, getBorderLine(row, index, BordersIndex.EdgeLeft));
 			}
 			else if (borderIndex == BordersIndex.EdgeTop && row > 0 && range.br_.bv_.GetBooleanCell(row - 1, 1) == true)
 			{
-				var index = ((Worksheet2)range.br_.bv_).Rows.hk(row - 1);
+				var index = ((Worksheet2)range.br_.bv_).Rows.GetPrevVisibleRow(row - 1);
 				if (index >= 0)
 					line = BorderLine.Max(line, getBorderLine(index, col, BordersIndex.EdgeBottom));
 			}
 			else if (borderIndex == BordersIndex.EdgeBottom && col < 1048576 && range.br_.bv_.GetBooleanCell(row + 1, 1) == true)
 			{
-				var index = ((Worksheet2)range.br_.bv_).Rows.hj(row + 1);
+				var index = ((Worksheet2)range.br_.bv_).Rows.GetNextVisibleRow(row + 1);
 				if (index >= 0)
 					line = BorderLine.Max(line, getBorderLine(index, col, BordersIndex.EdgeTop));
 			}
@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Excel
 			var rgi = new CellRange5(nRow, nCol, 1, 1);
 			// After the loop, rgi holds the last area returned for this cell, which covers a
 			// merged block; for a lone cell it stays the 1x1 range.
-			foreach (var r in range.br_.at(rgi))
+			foreach (var r in range.br_.GetAllCellsCovered(rgi))
 			{
 				rgi = r;
 			}
@@ -183,22 +183,22 @@ namespace GrapeCity.Documents.Excel
 			if (bIndex == BordersIndex.EdgeLeft)
 			{
 				if (nCol == rgi.Column)
-					result = ((Worksheet2)range.br_.bv_).da(false, new CellRange5(nRow, nCol, 1, 1), false).b(nRow, nCol);
+					result = ((Worksheet2)range.br_.bv_).GetHorizontalBorder(false, new CellRange5(nRow, nCol, 1, 1), false).b(nRow, nCol);
 			}
 			else if (bIndex == BordersIndex.EdgeRight)
 			{
 				if (nCol == rgi.EndColumn - 1)
-					result = ((Worksheet2)range.br_.bv_).da(false, new CellRange5(nRow, nCol, 1, 1), false).b(nRow, nCol + 1);
+					result = ((Worksheet2)range.br_.bv_).GetHorizontalBorder(false, new CellRange5(nRow, nCol, 1, 1), false).b(nRow, nCol + 1);
 			}
 			else if (bIndex == BordersIndex.EdgeTop)
 			{
 				if (nRow == rgi.StartRow)
-					result = ((Worksheet2)range.br_.bv_).dc(false, new CellRange5(nRow, nCol, 1, 1), false).b(nRow, nCol);
+					result = ((Worksheet2)range.br_.bv_).GetVerticalBorder(false, new CellRange5(nRow, nCol, 1, 1), false).b(nRow, nCol);
 			}
 			else if (bIndex == BordersIndex.EdgeBottom)
 			{
 				if (nRow == rgi.EndRow - 1)
-					result = ((Worksheet2)range.br_.bv_).dc(false, new CellRange5(nRow, nCol, 1, 1), false).b(nRow + 1, nCol);
+					result = ((Worksheet2)range.br_.bv_).GetVerticalBorder(false, new CellRange5(nRow, nCol, 1, 1), false).b(nRow + 1, nCol);
 			}
 			return result;
 		}
@@ -291,13 +291,13 @@ namespace GrapeCity.Documents.Excel
 		public CellFormat4 GetFormat()
 		{
 			if (parent == null)
-				parent = range.br_.bk(range.bo_);
+				parent = range.br_.GetStyleInfo(range.bo_);
 			return parent;
 		}
 
 		public void ClearEdges(BorderSides sides)
 		{
-			range.br_.bs_.Model.Events.ama(sides, parent);
+			range.br_.ParentWorkbook.Model.Events.ama(sides, parent);
 		}
 
 		public ColorValue ToColor(ThemeColor2 color)
@@ -305,7 +305,7 @@ namespace GrapeCity.Documents.Excel
 			if (color.Kind == ColorKind.RGB)
 				return ColorValue.b(color.Value);
 			if (range != null)
-				return range.br_.bs_.GetModelStyle(color);
+				return range.br_.ParentWorkbook.GetModelStyle(color);
 			return default(ColorValue);
 		}
 	}

@@ -278,12 +278,12 @@ namespace GrapeCity.Documents.Excel
 
 		BorderEdge getPartFromInnerRange(int nRow, int nCol, BordersIndex index)
 		{
-			return getPart(range.br_.bl(nRow, nCol), index);
+			return getPart(range.br_.GetCellFormat(nRow, nCol), index);
 		}
 
 		BorderEdge getPart(int nRow, int nCol, BordersIndex index)
 		{
-			return getPart(range.br_.bl(nRow, nCol), index);
+			return getPart(range.br_.GetCellFormat(nRow, nCol), index);
 		}
 
 		/// <summary>

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     /// drill across (j), character (m) and details shown (s), and whether the reader is still
     /// setting it (f). The readable names are the same values.
     /// </summary>
-    internal class FilterItem
+    internal partial class FilterItem
     {
         public FilterItem(PivotField field)
         {
