@@ -34,6 +34,43 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>crossesAt</summary>
         public ffz ak;
         public ExtensionListWithFlag al;
+        /// <summary>The kind of an extended chart's axis (cx:axis): category or value.</summary>
+        public flu u;
+    }
+
+    /// <summary>The kinds of an extended chart's axis: its categories (Ary) or its values.</summary>
+    internal enum flu
+    {
+        Ary,
+        Value,
+    }
+
+    /// <summary>
+    /// An axis of an extended chart (cx:axis): its id (h) and its category scaling (a, with the gap
+    /// between the bars) or value scaling (b: maximum, minimum, major and minor unit; null where
+    /// automatic).
+    /// </summary>
+    internal class fpf : Axis2
+    {
+        public ChartExCategoryScaling a;
+        public ChartExValueScaling b;
+        /// <summary>id</summary>
+        public uint h;
+    }
+
+    /// <summary>The category scaling of an extended chart's axis (cx:catScaling): the gap width, null where automatic.</summary>
+    internal class ChartExCategoryScaling
+    {
+        public double? GapWidth;
+    }
+
+    /// <summary>The value scaling of an extended chart's axis (cx:valScaling): bounds and units, null where automatic.</summary>
+    internal class ChartExValueScaling
+    {
+        public double? Maximum;
+        public double? Minimum;
+        public double? MajorUnit;
+        public double? MinorUnit;
     }
 
     /// <summary>A value axis (CT_ValAx): how it crosses between categories, its units.</summary>

@@ -766,6 +766,39 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
+        /// <summary>
+        /// Takes an extended chart's axis (a pareto's, a histogram's): what every axis has, and the
+        /// bounds and units its value scaling gives.
+        /// </summary>
+        public void au(fpf model, DrawingContext2 context)
+        {
+            if (model == null)
+            {
+                return;
+            }
+            this.azt(model, context);
+            ChartExValueScaling scaling = model.b;
+            if (scaling != null)
+            {
+                if (scaling.Maximum.HasValue)
+                {
+                    this.MaximumScale = scaling.Maximum.Value;
+                }
+                if (scaling.Minimum.HasValue)
+                {
+                    this.MinimumScale = scaling.Minimum.Value;
+                }
+                if (scaling.MajorUnit.HasValue)
+                {
+                    this.MajorUnit = scaling.MajorUnit.Value;
+                }
+                if (scaling.MinorUnit.HasValue)
+                {
+                    this.MinorUnit = scaling.MinorUnit.Value;
+                }
+            }
+        }
+
         private void LoadScaling(flr scaling)
         {
             if (scaling == null)

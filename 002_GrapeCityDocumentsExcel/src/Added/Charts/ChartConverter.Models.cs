@@ -418,6 +418,20 @@ namespace GrapeCity.Documents.Excel
             return any;
         }
 
+        /// <summary>
+        /// The formula text of a series' ranges: one range as itself, several as a union in
+        /// parentheses; in R1C1 or A1 style, each with the sheet it names.
+        /// </summary>
+        public static string FormatReferences(IList<CellReference> references, bool r1c1)
+        {
+            List<string> parts = new List<string>();
+            foreach (CellReference reference in references)
+            {
+                parts.Add(r1c1 ? reference.ToR1C1String(null, null) : reference.ToA1String(0, 0, reference.SheetName));
+            }
+            return parts.Count == 1 ? parts[0] : "(" + string.Join(",", parts) + ")";
+        }
+
         /// <summary>The ids of every axis a chart group of the plot area is plotted on.</summary>
         public static List<uint> dx(Drawing.OOModels.PlotArea plotArea)
         {

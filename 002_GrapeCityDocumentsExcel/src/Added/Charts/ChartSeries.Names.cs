@@ -156,6 +156,28 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The series' chart.</summary>
         internal Chart2 hn_ => this.Chart;
 
+        /// <summary>The cell the series' name comes from, if it comes from a cell (ChartShape's name for NameCell).</summary>
+        internal CellReference? NameReference
+        {
+            get { return this.NameCell; }
+            set { this.NameCell = value; }
+        }
+
+        /// <summary>The ranges the series' values come from (the list the series keeps).</summary>
+        internal List<CellReference> ValueReferences => this.valueRanges;
+
+        /// <summary>The ranges the series' categories come from.</summary>
+        internal List<CellReference> CategoryReferences => this.xValueRanges;
+
+        /// <summary>The ranges the series' bubble sizes come from.</summary>
+        internal List<CellReference> BubbleSizeReferences => this.bubbleSizeRanges;
+
+        /// <summary>The series takes its name from a formula.</summary>
+        internal void SetNameFormula(string formula, bool r1c1 = false) => this.SetNameFormulaReference(formula, r1c1);
+
+        /// <summary>The series takes its categories from a formula.</summary>
+        internal void SetCategoriesFormula(string formula, bool r1c1 = false) => this.SetXValuesFormula(formula, r1c1);
+
         /// <summary>The chart's bar shape changed: the series drops its own and follows the chart's.</summary>
         internal void ApplyBarShape() => this.ResetBarShape();
 
