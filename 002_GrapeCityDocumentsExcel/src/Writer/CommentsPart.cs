@@ -6,6 +6,10 @@ using GrapeCity.Documents.Excel.AutoIo.Comments;
 
 namespace GrapeCity.Documents.Excel.Writer
 {
+    using CommentCollection = GrapeCity.Documents.Excel.AutoIo.Comments.CommentCollection;
+    using CommentStyle = GrapeCity.Documents.Excel.AutoIo.Comments.CommentStyle;
+    using DataPoint = GrapeCity.Documents.Excel.AutoIo.Comments.DataPoint;
+
     /// <summary>
     /// Writes one sheet's comments part, combining legacy note data with the threaded-comment list
     /// so both land in a single authors section.
@@ -155,10 +159,10 @@ namespace GrapeCity.Documents.Excel.Writer
             element.Subject = CellReferenceHelper.GetColumnName(comment.Range.Column) + (comment.Range.Row + 1);
 
             // Index of the authors
-            element.SubjectColor = ElementModel.FromInt32(comment.AuthorIndex);
+            element.SubjectColor = ElementModel.FromInt(comment.AuthorIndex);
 
             // Guid of the threaded comment
-            element.HeaderColor = ElementModel.FromGuid(comment.ThreadGuid);
+            element.HeaderColor = comment.ThreadGuid == null ? null : new ElementModel { d = comment.ThreadGuid };
 
             element.Replies = CreateCommentTexts(comment);
             element.Style = CreateStyle(comment.ShapeOptions);
@@ -327,7 +331,7 @@ namespace GrapeCity.Documents.Excel.Writer
             switch (color.Kind)
             {
                 case ColorKind.Index:
-                    content.CaptionColor = ElementModel.FromInt32(color.Value);
+                    content.CaptionColor = ElementModel.FromInt(color.Value);
                     break;
                 case ColorKind.RGB:
                     // Alpha is the top byte. Any colour that is not fully opaque is blended
@@ -354,7 +358,7 @@ namespace GrapeCity.Documents.Excel.Writer
 
                     break;
                 case ColorKind.Theme:
-                    content.FooterColor = ElementModel.FromInt32(color.Value);
+                    content.FooterColor = ElementModel.FromInt(color.Value);
                     break;
                 case ColorKind.Auto:
                     content.Caption = "1";

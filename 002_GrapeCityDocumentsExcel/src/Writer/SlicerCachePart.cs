@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel.Writer
             return new SlicerCachePivotTableElement()
             {
                 // tabId
-                TabId = ElementModel.FromInt32(source.SheetId),
+                TabId = ElementModel.FromInt(source.SheetId),
 
                 // name
                 Name = source.TableName,
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel.Writer
 
             return new TabularSlicerCacheElement()
             {
-                PivotCacheId = ElementModel.FromInt32(sortState.SourceColumnIndex),
+                PivotCacheId = ElementModel.FromInt(sortState.SourceColumnIndex),
 
                 SortOrder = VisibilityConverter.ToCamelCase(sortState.Order.ToString()),
 
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel.Writer
             return new TabularItemsElement()
             {
                 // count
-                Count = ElementModel.FromInt32(items.Count),
+                Count = ElementModel.FromInt(items.Count),
 
                 Items = items.Select(CreateItem).ToList(),
             };
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel.Writer
 
             return new TabularItemElement()
             {
-                Index = ElementModel.FromInt32(item.ItemIndex),
+                Index = ElementModel.FromInt(item.ItemIndex),
 
                 Selected = BoolAttribute.FromBool(item.Descending, "0"),
 
