@@ -82,6 +82,51 @@ namespace GrapeCity.Documents.Excel
         public Drawing.OOModels.PresetColor afo;
 
         public Drawing.OOModels.ColorTransforms afp;
+
+        /// <summary>
+        /// The scheme colour (afo) in the chart style's terms (its name and lumMod/lumOff); setting
+        /// one gives the entry that scheme colour.
+        /// </summary>
+        public Drawing.OOModels.SchemeColor SchemeColor
+        {
+            get
+            {
+                if (afo == null)
+                {
+                    return null;
+                }
+                return new Drawing.OOModels.SchemeColor
+                {
+                    bf = afo.bf,
+                    @as = afo.LumModSequence.ConvertAll(m => new Drawing.OOModels.ColorModifierModel { b = m.b }),
+                    at = afo.LumOffSequence.ConvertAll(m => new Drawing.OOModels.ColorModifierModel { b = m.b }),
+                };
+            }
+            set
+            {
+                if (value == null)
+                {
+                    afo = null;
+                    return;
+                }
+                afo = new Drawing.OOModels.PresetColor { bf = value.bf };
+                if (value.@as != null)
+                {
+                    afo.LumModSequence.AddRange(value.@as.ConvertAll(m => new Drawing.OOModels.PercentageTransform { b = m.b }));
+                }
+                if (value.at != null)
+                {
+                    afo.LumOffSequence.AddRange(value.at.ConvertAll(m => new Drawing.OOModels.PercentageTransform { b = m.b }));
+                }
+            }
+        }
+
+        /// <summary>The sRGB colour (afl) in the chart style's terms; setting one gives the entry that colour.</summary>
+        public Drawing.OOModels.OoRgbColor RgbColor
+        {
+            get { return afl == null ? null : new Drawing.OOModels.OoRgbColor { bj = afl.ValHex }; }
+            set { afl = value == null ? null : new ExtendedColor { ValHex = value.bj }; }
+        }
     }
 
     /// <summary>A list of DrawingML colours (an a:clrLst), in order.</summary>

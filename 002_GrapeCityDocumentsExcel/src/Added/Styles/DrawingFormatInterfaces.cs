@@ -79,6 +79,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         TextUnderlineType Underline { get; set; }
 
         IColorFormat Color { get; }
+
+        /// <summary>The theme font (major or minor) the name follows, or none.</summary>
+        ThemeFont ThemeFont { get; set; }
     }
 
     /// <summary>The fill and line of a chart element.</summary>
