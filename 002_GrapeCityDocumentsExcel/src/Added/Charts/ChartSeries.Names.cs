@@ -35,6 +35,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The series' data points.</summary>
         internal PointMetaCollection Points => this.DataPoints;
 
+        /// <summary>The tree of a hierarchical series (treemap, sunburst), from its categories and values as they are now.</summary>
+        internal SeriesHierarchy HierarchyData => new SeriesHierarchy(this);
+
         /// <summary>
         /// The kind the category axis of the series' group is set to (0: automatic, the series'
         /// categories decide it).
