@@ -525,7 +525,9 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The GETPIVOTDATA formula that reads the value of the pivot table cell the range starts
-        /// at (its sheet name left out when the formula goes to a cell of the same sheet).
+        /// at (its sheet name left out when the formula goes to a cell of the same sheet): the
+        /// pivot model's GetCellText(row, column, omitSheetName), which stands where the other
+        /// version's model has GetCellAddress (its layout engine's BuildGetPivotDataFormula).
         /// </summary>
         public string GenerateGetPivotDataFunction(IRange destination = null)
         {
@@ -535,7 +537,7 @@ namespace GrapeCity.Documents.Excel
                 CellRange5 area = pivot.DataRange;
                 if (area.ContainsCell(this.Column, this.Row) || pivot.RowLabelBounds.ContainsCell(this.Column, this.Row) || pivot.ColLabelBounds.ContainsCell(this.Column, this.Row))
                 {
-                    return pivot.GetPivotDataFormula(this.Row, this.Column, sameSheet);
+                    return pivot.GetCellText(this.Row, this.Column, sameSheet);
                 }
             }
             return null;
