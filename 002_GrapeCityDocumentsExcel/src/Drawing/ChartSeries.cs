@@ -2330,13 +2330,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.IsMultiLevel = ranges?.Count > 0 && ranges[0].y > 1 && ranges[0].z > 1;
             }
 
-            if (this.Chart.LinkedTable != null && this.Chart.LinkedTable.dn.Count > 1)
+            if (this.Chart.LinkedTable != null && this.Chart.LinkedTable.rowAxis.Count > 1)
             {
-                foreach (var subtotal in this.Chart.LinkedTable.gd)
+                foreach (var subtotal in this.Chart.LinkedTable.RowLabels)
                 {
                     // A frame spanning several levels or starting below level 0 makes the
                     // categories multi-level.
-                    if (subtotal.itemIndexes.Count > 1 || subtotal.index > 0)
+                    if (subtotal.SubtotalIndexes.Count > 1 || subtotal.Position > 0)
                     {
                         this.IsMultiLevel = true;
                         break;
@@ -2732,42 +2732,42 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             var ret = new List<object>();
             var pivot = this.Chart.LinkedTable;
-            this.pivotCategoryLevels = new List<Dictionary<int, string>>(pivot.dn.Count);
+            this.pivotCategoryLevels = new List<Dictionary<int, string>>(pivot.rowAxis.Count);
             this.pivotValues = new Dictionary<int, object>();
-            // Label rows are read from fd + fy, counted per frame index, and columns from ff
-            // offset by gc for each level.
-            int frameStart = pivot.fd + pivot.fy;
-            int frameStart2 = pivot.ff;
+            // Label rows are read from TopRow + RowLabelWidth, counted per frame index, and columns
+            // from LeftCol offset by RowGroupIndex for each level.
+            int frameStart = pivot.TopRow + pivot.RowLabelWidth;
+            int frameStart2 = pivot.LeftCol;
             this.pivotLastIndex = 0;
 
             var prevIndex = -1;
-            string[] array = new string[pivot.dn.Count];
-            for (var frameIndex = 0; frameIndex < pivot.gd.Count; frameIndex++)
+            string[] array = new string[pivot.rowAxis.Count];
+            for (var frameIndex = 0; frameIndex < pivot.RowLabels.Count; frameIndex++)
             {
-                var frame = pivot.gd[frameIndex];
-                if (frame.Function == AggregateType.Index)
+                var frame = pivot.RowLabels[frameIndex];
+                if (frame.SortMode == PivotSummaryFunction.Index)
                 {
                     Dictionary<int, string> indices = null;
-                    if (this.pivotCategoryLevels.Count <= frame.index)
+                    if (this.pivotCategoryLevels.Count <= frame.Position)
                     {
                         indices = new Dictionary<int, string>();
                         this.pivotCategoryLevels.Add(indices);
                     }
                     else
                     {
-                        indices = this.pivotCategoryLevels[frame.index];
+                        indices = this.pivotCategoryLevels[frame.Position];
                     }
                     // A frame at the same or a shallower level than the previous one starts a new
                     // category. The labels collected for levels 0..prevIndex are joined with
                     // spaces and the category counter advances.
-                    if (prevIndex >= frame.index)
+                    if (prevIndex >= frame.Position)
                     {
                         ret.Add(string.Join(" ", array, 0, prevIndex + 1));
                         this.pivotLastIndex++;
                     }
-                    prevIndex = frame.index;
+                    prevIndex = frame.Position;
                     string value;
-                    if (pivot.dn.Count == 0)
+                    if (pivot.rowAxis.Count == 0)
                     {
                         value = ResourceStrings.OutlineSubtotalSum((CultureInfo)(this.SheetData.aaj.Culture));
                         indices.Add(0, value);
@@ -2775,15 +2775,15 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     else
                     {
-                        value = this.GetCellText(sheet, frameStart + frameIndex, frameStart2 + pivot.gc[frame.index]);
+                        value = this.GetCellText(sheet, frameStart + frameIndex, frameStart2 + pivot.RowGroupIndex[frame.Position]);
                         indices.Add(this.pivotLastIndex, value);
-                        array[frame.index] = value;
+                        array[frame.Position] = value;
                     }
                     // A frame spanning several levels fills the deeper levels from the cells to
                     // its right in the same row.
-                    for (var j = frame.index + 1; j < frame.itemIndexes.Count + frame.index; j++)
+                    for (var j = frame.Position + 1; j < frame.SubtotalIndexes.Count + frame.Position; j++)
                     {
-                        var text = this.GetCellText(sheet, frameStart + frameIndex, frameStart2 + pivot.gc[j]);
+                        var text = this.GetCellText(sheet, frameStart + frameIndex, frameStart2 + pivot.RowGroupIndex[j]);
                         if (this.pivotCategoryLevels.Count <= j)
                         {
                             indices = new Dictionary<int, string>();
@@ -3111,7 +3111,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     else
                     {
                         var list = new List<string>();
-                        for (i = this.Chart.LinkedTable.fd + this.Chart.LinkedTable.fx; i <= range.o; i++)
+                        for (i = this.Chart.LinkedTable.TopRow + this.Chart.LinkedTable.PageSpan; i <= range.o; i++)
                         {
                             var text = this.GetCellText(sheet, i, range.n);
                             if (!string.IsNullOrEmpty(text))
@@ -3120,10 +3120,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                             }
                         }
                         // This branch joins the non-empty cell texts in the name column with " -
-                        // ", and falls back to the localized subtotal name when dp is empty.
+                        // ", and falls back to the localized subtotal name when the table has no data fields.
                         this.name = string.Join(" - ", list);
 
-                        if (this.Chart.LinkedTable.dp.Count == 0)
+                        if (this.Chart.LinkedTable.dataFields.Count == 0)
                         {
                             this.name = ResourceStrings.OutlineSubtotalSum((CultureInfo)(this.SheetData.aaj.Culture));
                         }
