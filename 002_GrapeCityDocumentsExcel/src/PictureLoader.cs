@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						document.ExternalLinkBlobs.Add(XmlEscaping.ReadAllBytes(stream));
 					}
-					((PictureShape)key).t = document.ExternalLinkBlobs.Count - 1;
+					((SheetPageSetup)key).t = document.ExternalLinkBlobs.Count - 1;
 				}
 			}
 		}

@@ -2549,7 +2549,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 				System.Collections.Generic.List<AnchorPoint> list = new System.Collections.Generic.List<AnchorPoint>();
 				foreach (LegendEntry entry in this.legend.Entries.GetEntries())
 				{
-					ShapePropertiesModel format = entry.ToFormatModel(context, reuse);
+					AxisStyle format = entry.ToFormatModel(context, reuse);
 					if (format != null)
 					{
 						list.Add(new AnchorPoint

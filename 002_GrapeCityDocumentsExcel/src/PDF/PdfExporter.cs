@@ -814,7 +814,7 @@ namespace GrapeCity.Documents.Excel.PDF
             {
                 // Charts that ChartConverter.ex rejects draw nothing, though the watermark is
                 // still added.
-                if (ChartConverter.ex(((Drawing.ChartShape)shape).Core.j))
+                if (ChartConverter.ex(((Drawing.ChartShape)shape).Core.ChartType))
                 {
                     DrawChart(shape, baseOffset, svgCanvas);
                 }
@@ -1006,7 +1006,7 @@ namespace GrapeCity.Documents.Excel.PDF
                 chartView.fz = ((Drawing.ChartShape)shape).Core;
                 chartView.fy = optionBuilder.Options;
                 t.DrawItem(chartView);
-                ILineFormat line = ((Drawing.ChartShape)shape).Core.n.c.Line;
+                ILineFormat line = ((Drawing.ChartShape)shape).Core.PlotArea.Format.Line;
                 if (line.Color != null && line.Color.ColorType != SolidColorType.None)
                 {
                     RectangleShape2 shapeBorderView = new RectangleShape2(shapeOffset, (ColorValue)line.Color.RGB, line.Weight);

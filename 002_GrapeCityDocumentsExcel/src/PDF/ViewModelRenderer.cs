@@ -1358,7 +1358,7 @@ namespace GrapeCity.Documents.Excel.PDF
             var plot = flex.Model.plotAreas[0].plotsPanes[0].plots[0];
             var points = plot.points;
 
-            var dataPoints = chart.fz.SeriesCollection[0].dw;
+            var dataPoints = chart.fz.SeriesCollection[0].DataPoints;
             for (var j = 0; j < dataPoints.a; j++)
             {
                 if (dataPoints[j].o)

@@ -48,6 +48,12 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       set => this.allowMerge = value;
     }
 
+    /// <summary>
+    /// The width of a character of the workbook's default font in points (its widest digit), which
+    /// widths given in characters are multiplied by.
+    /// </summary>
+    public double Measure() => this.Workbook.MeasureWidth(RenderTarget.Pdf);
+
     public TemplateContext(SpreadsheetDocument workbook, bool allowMerge)
     {
       this.Workbook = workbook;

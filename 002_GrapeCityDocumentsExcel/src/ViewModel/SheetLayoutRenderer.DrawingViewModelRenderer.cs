@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 							{
 								DrawChart(group, builder, dpShift, _context.Sheet);
 
-								Drawing.ILineFormat line = chart.Core.ChartArea.Format.Line;
+								ILineFormat line = chart.Core.PlotArea.Format.Line;
 								if (line.Color != null && line.Color.ColorType != SolidColorType.None)
 								{
 									var color = new RectangleShape2(dpShift, (ArgbColor)line.Color.RGB, line.Weight);

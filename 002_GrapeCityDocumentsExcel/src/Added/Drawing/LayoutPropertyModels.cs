@@ -159,13 +159,4 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             return (ParagraphItem)this.MemberwiseClone();
         }
     }
-
-    /// <summary>The placement of a drawing element (its location), copied with the element.</summary>
-    internal class PictureShapeProperties
-    {
-        public PictureShapeProperties Clone()
-        {
-            return (PictureShapeProperties)this.MemberwiseClone();
-        }
-    }
 }

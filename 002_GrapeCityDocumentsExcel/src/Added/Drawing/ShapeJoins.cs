@@ -9,3 +9,9 @@ global using PictureShape = GrapeCity.Documents.Excel.Drawing.PictureShape;
 // (DrawingShape.ApplyCellFont, ChartSeries, the chart option builder): it is the styles' FontImpl
 // (the shape text font with its parent chain and change flags).
 global using eyr = GrapeCity.Documents.Excel.Drawing.FontImpl;
+
+// The shape properties (spPr, CT_ShapeProperties) of a chart-ex series (DrawingElement.Location), a
+// format override (AnchorPoint.Location) and the chart drawing's shapes (ShapeGroup, ShapeDefinition,
+// ShapeReference) are named PictureShapeProperties there: it is AxisStyle, the spPr model the chart
+// reader fills.
+global using PictureShapeProperties = GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle;

@@ -36,6 +36,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>Lays out the cell's content into ModelContent.</summary>
         protected abstract void BuildPage();
 
+        /// <summary>The cell's content laid out as a drawing list (built again when it was marked dirty), as a print unit is saved.</summary>
+        public RichTextNode GetPageViewModel()
+        {
+            return this.Build();
+        }
+
         protected override void OnUpdate()
         {
             base.OnUpdate();
@@ -73,6 +79,27 @@ namespace GrapeCity.Documents.Excel.ViewModel
             : base(context, pageSettings, value)
         {
             this.a = rendered;
+        }
+    }
+
+    /// <summary>
+    /// The view of a cell that shows a block of cells of its own (a range of the sheet shown in the
+    /// cell), saved as a picture at a higher resolution.
+    /// </summary>
+    internal abstract class CellBlockView : CellView
+    {
+        protected CellBlockView(PrintContext context, PageSettings pageSettings)
+            : base(context, pageSettings)
+        {
+        }
+    }
+
+    /// <summary>The view of a cell that shows a chart, a pivot table or a slicer drawn into the cell.</summary>
+    internal abstract class ChartCell : CellView
+    {
+        protected ChartCell(PrintContext context, PageSettings pageSettings)
+            : base(context, pageSettings)
+        {
         }
     }
 }
