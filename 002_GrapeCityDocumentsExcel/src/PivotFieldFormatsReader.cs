@@ -9,10 +9,10 @@ namespace GrapeCity.Documents.Excel
 
 		public PivotFieldFormatsReader()
 		{
-			this.a("format", 6);
+			this.b = "format"; this.c = 6;
 		}
 
-		public override void ReadExtensions(JsonReader2 reader)
+		public override void ReadArray(JsonReader2 reader)
 		{
 			int depth = reader.aaa();
 			while (reader.aab())

@@ -606,8 +606,8 @@ namespace GrapeCity.Documents.Excel
     private CellFormatList<BorderLine> GetHorizontalBorderLines(CellRange5 r, bool isRow, bool fontOnly = false)
     {
       var allData = new CellFormatList<BorderLine>();
-      var columnsInfo = this.Columns.aw(r.Column, r.ColumnCount, true);
-      var rowsInfo = this.Rows.aw(r.Row, r.RowCount, true);
+      var columnsInfo = this.Columns.GetSpans(r.Column, r.ColumnCount, true);
+      var rowsInfo = this.Rows.GetSpans(r.Row, r.RowCount, true);
 
       var columnSum = 0;
       var rowSum = 0;
@@ -642,8 +642,8 @@ namespace GrapeCity.Documents.Excel
     {
       var emptyCell = CreateGridLine(showGridLine);
       var allData = new CellFormatList<BorderLine>();
-      var columnsInfo = this.Columns.aw(r.Column, r.ColumnCount, true);
-      var rowsInfo = this.Rows.aw(r.Row, r.RowCount, true);
+      var columnsInfo = this.Columns.GetSpans(r.Column, r.ColumnCount, true);
+      var rowsInfo = this.Rows.GetSpans(r.Row, r.RowCount, true);
       var columnSum = 0;
       var rowSum = 0;
       foreach (IndexSpan column in columnsInfo)
@@ -735,8 +735,8 @@ namespace GrapeCity.Documents.Excel
     private CellFormatList<BorderLine> GetVerticalBorderLines(CellRange5 r, bool isRow, bool fontOnly = false)
     {
       var allData = new CellFormatList<BorderLine>();
-      var columnsInfo = this.Columns.aw(r.Column, r.ColumnCount, true);
-      var rowsInfo = this.Rows.aw(r.Row, r.RowCount, true);
+      var columnsInfo = this.Columns.GetSpans(r.Column, r.ColumnCount, true);
+      var rowsInfo = this.Rows.GetSpans(r.Row, r.RowCount, true);
       var columnSum = 0;
       var rowSum = 0;
       foreach (IndexSpan column in columnsInfo)
@@ -774,7 +774,7 @@ namespace GrapeCity.Documents.Excel
       var nextRange = rangeClone;
       // With fontOnly set, neighbouring columns are never read. Otherwise the column after
       // EndColumn is included when Columns.ah for it is positive.
-      if (!fontOnly && this.Columns.ah(rangeClone.EndColumn, false) > 0d)
+      if (!fontOnly && this.Columns.GetHeightPixels(rangeClone.EndColumn, false) > 0d)
       {
         nextRange.ColumnCount++;
         query.ColumnCount++;
@@ -784,7 +784,7 @@ namespace GrapeCity.Documents.Excel
       // The previous column is considered only when Column > 0, so the range never reaches left of
       // column 0.
       if (!fontOnly && previousRange.Column > 0 &&
-          this.Columns.ah(rangeClone.Column - 1, false) > 0d)
+          this.Columns.GetHeightPixels(rangeClone.Column - 1, false) > 0d)
       {
         previousRange.Column--;
         previousRange.ColumnCount++;
@@ -933,7 +933,7 @@ namespace GrapeCity.Documents.Excel
       query.RowCount++;
 
       var nextRange = rangeClone;
-      if (!fontOnly && this.Rows.ah(rangeClone.EndRow, false) > 0d)
+      if (!fontOnly && this.Rows.GetHeightPixels(rangeClone.EndRow, false) > 0d)
       {
         nextRange.RowCount++;
         query.RowCount++;
@@ -942,7 +942,7 @@ namespace GrapeCity.Documents.Excel
       var previousRange = rangeClone;
       // The previous row is considered only when Row > 0 and fontOnly is not set.
       if (!fontOnly && previousRange.Row > 0 &&
-          this.Rows.ah(rangeClone.Row - 1, false) > 0d)
+          this.Rows.GetHeightPixels(rangeClone.Row - 1, false) > 0d)
       {
         previousRange.Row--;
         previousRange.RowCount++;
@@ -1107,8 +1107,8 @@ namespace GrapeCity.Documents.Excel
 
     public RangeMap<int> GetRangeValues(int rowFrom, int columnFrom, int rowTo, int columnTo)
     {
-      var rangeColumns = this.Columns.aw(columnFrom, columnTo, true).ToList();
-      var rangeRows = this.Rows.aw(rowFrom, rowTo, true).ToList();
+      var rangeColumns = this.Columns.GetSpans(columnFrom, columnTo, true).ToList();
+      var rangeRows = this.Rows.GetSpans(rowFrom, rowTo, true).ToList();
       var rangeResult = this.FindRanges(rangeColumns, rangeRows, true);
       if (rangeResult.l) return rangeResult;
       var result3 = new RangeMap<int>();
@@ -1144,8 +1144,8 @@ namespace GrapeCity.Documents.Excel
       var result2 = new CellFormatList<ConditionalFormat>();
       // With no ke set, the result is empty rather than null.
       if (this.ke == null) return result2;
-      var columnsInfo = this.Columns.aw(columnFrom, columnTo, true).ToList();
-      var rowsInfo = this.Rows.aw(rowFrom, rowTo, true).ToList();
+      var columnsInfo = this.Columns.GetSpans(columnFrom, columnTo, true).ToList();
+      var rowsInfo = this.Rows.GetSpans(rowFrom, rowTo, true).ToList();
       var rangeResult = this.ke.df(columnsInfo, rowsInfo);
       if (rangeResult == null || rangeResult.d)
       {

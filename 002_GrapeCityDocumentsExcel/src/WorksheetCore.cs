@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
     /// references for formulas, holds the shared text and style tables, and compacts the text
     /// table.
     /// </summary>
-    internal class WorksheetCore : IWorkbookModel2, IIndexedValues
+    internal partial class WorksheetCore : IWorkbookModel2, IIndexedValues
     {
         private readonly IWorkbook3 workbook;
         private StringTable stringTable;
@@ -98,7 +98,11 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>The rich value records and structures (Metadata) under the letter the workbook loader reads them by.</summary>
-        public ValueTable u => this.Metadata;
+        public ValueTable u
+        {
+            get { return this.Metadata; }
+            set { this.Metadata = value; }
+        }
 
         /// <summary>The table of the cells' objects (Fonts, IWorkbookModel2's da) as the loader and the spill store register objects in it.</summary>
         public DynamicTable da => this.Fonts;

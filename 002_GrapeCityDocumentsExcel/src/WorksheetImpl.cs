@@ -1690,12 +1690,12 @@ namespace GrapeCity.Documents.Excel
                 Drawing.Shape2 shapeBase = shapes[i];
                 if (shapeBase is Drawing.ControlShape impl)
                 {
-                    Forms.FormControl2 shape = (Forms.FormControl2)impl.Control;
+                    Forms.ControlBase shape = (Forms.ControlBase)impl.Control;
                     Forms.FormControlCollection contain = (Forms.FormControlCollection)Controls;
                     // Copying a control appends its drawing core to the shape list. That appended
                     // entry is removed and moved into slot i, so shape order and count stay as
                     // before.
-                    Forms.FormControl2 newControl = shape.Copy(contain, shape.Left, shape.Top, impl.Width, impl.Height);
+                    Forms.ControlBase newControl = shape.Copy(contain, shape.Left, shape.Top, impl.Width, impl.Height);
 
                     for (int j = shapes.Count - 1; j >= 0; j--)
                         if (ReferenceEquals(shapes[j], newControl.Core))
@@ -2110,6 +2110,31 @@ namespace GrapeCity.Documents.Excel
         Drawing.IDrawingHost Drawing.IDrawingHost.ahk(CellReference reference)
         {
             return this.CoreHost.ahk(reference);
+        }
+
+        bool Drawing.IDrawingHost.IsHiddenAt(int index, bool isRow)
+        {
+            return this.CoreHost.IsHiddenAt(index, isRow);
+        }
+
+        Drawing.ete Drawing.IDrawingHost.Range
+        {
+            get { return this.CoreHost.Range; }
+        }
+
+        string Drawing.IDrawingHost.GetCellText(int row, int column, bool formatted)
+        {
+            return this.CoreHost.GetCellText(row, column, formatted);
+        }
+
+        double Drawing.IDrawingHost.GetRowSum(int row, int count, bool considerFilteredRowsAndUserHidden)
+        {
+            return this.CoreHost.GetRowSum(row, count, considerFilteredRowsAndUserHidden);
+        }
+
+        double Drawing.IDrawingHost.GetColumnWidthInUnits(RenderTarget target, int column, int count, bool considerFilteredRowsAndUserHidden)
+        {
+            return this.CoreHost.GetColumnWidthInUnits(target, column, count, considerFilteredRowsAndUserHidden);
         }
 
         ThemeSchemeInfo Drawing.IDrawingHost.GetThemeScheme()

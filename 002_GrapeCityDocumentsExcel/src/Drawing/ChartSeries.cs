@@ -2108,7 +2108,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 case ArrayConstant array:
                     this.ApplyValuesArray(array);
                     break;
-                case Area3D2 area:
+                case SheetRangeToken area:
                     {
                         // xz is given the four coordinates of the 3D area and returns the single
                         // range stored below.
@@ -2330,13 +2330,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                 this.IsMultiLevel = ranges?.Count > 0 && ranges[0].y > 1 && ranges[0].z > 1;
             }
 
-            if (this.Chart.LinkedTable != null && this.Chart.LinkedTable.dn.Count > 1)
+            if (this.Chart.LinkedTable != null && this.Chart.LinkedTable.rowAxis.Count > 1)
             {
-                foreach (var subtotal in this.Chart.LinkedTable.gd)
+                foreach (var subtotal in this.Chart.LinkedTable.RowLabels)
                 {
                     // A frame spanning several levels or starting below level 0 makes the
                     // categories multi-level.
-                    if (subtotal.itemIndexes.Count > 1 || subtotal.index > 0)
+                    if (subtotal.SubtotalIndexes.Count > 1 || subtotal.Position > 0)
                     {
                         this.IsMultiLevel = true;
                         break;
@@ -2732,42 +2732,42 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             var ret = new List<object>();
             var pivot = this.Chart.LinkedTable;
-            this.pivotCategoryLevels = new List<Dictionary<int, string>>(pivot.dn.Count);
+            this.pivotCategoryLevels = new List<Dictionary<int, string>>(pivot.rowAxis.Count);
             this.pivotValues = new Dictionary<int, object>();
-            // Label rows are read from fd + fy, counted per frame index, and columns from ff
-            // offset by gc for each level.
-            int frameStart = pivot.fd + pivot.fy;
-            int frameStart2 = pivot.ff;
+            // Label rows are read from TopRow + RowLabelWidth, counted per frame index, and columns
+            // from LeftCol offset by RowGroupIndex for each level.
+            int frameStart = pivot.TopRow + pivot.RowLabelWidth;
+            int frameStart2 = pivot.LeftCol;
             this.pivotLastIndex = 0;
 
             var prevIndex = -1;
-            string[] array = new string[pivot.dn.Count];
-            for (var frameIndex = 0; frameIndex < pivot.gd.Count; frameIndex++)
+            string[] array = new string[pivot.rowAxis.Count];
+            for (var frameIndex = 0; frameIndex < pivot.RowLabels.Count; frameIndex++)
             {
-                var frame = pivot.gd[frameIndex];
-                if (frame.Function == AggregateType.Index)
+                var frame = pivot.RowLabels[frameIndex];
+                if (frame.SortMode == PivotSummaryFunction.Index)
                 {
                     Dictionary<int, string> indices = null;
-                    if (this.pivotCategoryLevels.Count <= frame.index)
+                    if (this.pivotCategoryLevels.Count <= frame.Position)
                     {
                         indices = new Dictionary<int, string>();
                         this.pivotCategoryLevels.Add(indices);
                     }
                     else
                     {
-                        indices = this.pivotCategoryLevels[frame.index];
+                        indices = this.pivotCategoryLevels[frame.Position];
                     }
                     // A frame at the same or a shallower level than the previous one starts a new
                     // category. The labels collected for levels 0..prevIndex are joined with
                     // spaces and the category counter advances.
-                    if (prevIndex >= frame.index)
+                    if (prevIndex >= frame.Position)
                     {
                         ret.Add(string.Join(" ", array, 0, prevIndex + 1));
                         this.pivotLastIndex++;
                     }
-                    prevIndex = frame.index;
+                    prevIndex = frame.Position;
                     string value;
-                    if (pivot.dn.Count == 0)
+                    if (pivot.rowAxis.Count == 0)
                     {
                         value = ResourceStrings.OutlineSubtotalSum((CultureInfo)(this.SheetData.aaj.Culture));
                         indices.Add(0, value);
@@ -2775,15 +2775,15 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     else
                     {
-                        value = this.GetCellText(sheet, frameStart + frameIndex, frameStart2 + pivot.gc[frame.index]);
+                        value = this.GetCellText(sheet, frameStart + frameIndex, frameStart2 + pivot.RowGroupIndex[frame.Position]);
                         indices.Add(this.pivotLastIndex, value);
-                        array[frame.index] = value;
+                        array[frame.Position] = value;
                     }
                     // A frame spanning several levels fills the deeper levels from the cells to
                     // its right in the same row.
-                    for (var j = frame.index + 1; j < frame.itemIndexes.Count + frame.index; j++)
+                    for (var j = frame.Position + 1; j < frame.SubtotalIndexes.Count + frame.Position; j++)
                     {
-                        var text = this.GetCellText(sheet, frameStart + frameIndex, frameStart2 + pivot.gc[j]);
+                        var text = this.GetCellText(sheet, frameStart + frameIndex, frameStart2 + pivot.RowGroupIndex[j]);
                         if (this.pivotCategoryLevels.Count <= j)
                         {
                             indices = new Dictionary<int, string>();
@@ -2832,7 +2832,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                return sheet.th(row, column);
+                return sheet.GetCellText(row, column, true);
             }
         }
         private string FormatDateValue(object value)
@@ -2897,11 +2897,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // With InvalidFormulaHandling.Throw the parse error propagates. Otherwise it
                     // is logged and the formula is dropped as null, which the loaders check to
                     // fall back to cached data.
-                    if ((this.SheetData != null) && (this.SheetData.Workbook.mw == InvalidFormulaHandling.Throw))
+                    if ((this.SheetData != null) && (this.SheetData.Workbook.InvalidFormulaMode == InvalidFormulaHandling.Throw))
                     {
                         throw;
                     }
-                    logger.LogWarning(ex, "Catch InvalidFormulaException in chart series formula[{Formula}], handling[{Handling}]", formula, this.SheetData?.Workbook.mw);
+                    logger.LogWarning(ex, "Catch InvalidFormulaException in chart series formula[{Formula}], handling[{Handling}]", formula, this.SheetData?.Workbook.InvalidFormulaMode);
                     ret = null;
                 }
 
@@ -3104,14 +3104,14 @@ namespace GrapeCity.Documents.Excel.Drawing
                         {
                             for (var j = range.n; j <= range.p; j++)
                             {
-                                this.name += sheet.th(i, j);
+                                this.name += sheet.GetCellText(i, j, true);
                             }
                         }
                     }
                     else
                     {
                         var list = new List<string>();
-                        for (i = this.Chart.LinkedTable.fd + this.Chart.LinkedTable.fx; i <= range.o; i++)
+                        for (i = this.Chart.LinkedTable.TopRow + this.Chart.LinkedTable.PageSpan; i <= range.o; i++)
                         {
                             var text = this.GetCellText(sheet, i, range.n);
                             if (!string.IsNullOrEmpty(text))
@@ -3120,10 +3120,10 @@ namespace GrapeCity.Documents.Excel.Drawing
                             }
                         }
                         // This branch joins the non-empty cell texts in the name column with " -
-                        // ", and falls back to the localized subtotal name when dp is empty.
+                        // ", and falls back to the localized subtotal name when the table has no data fields.
                         this.name = string.Join(" - ", list);
 
-                        if (this.Chart.LinkedTable.dp.Count == 0)
+                        if (this.Chart.LinkedTable.dataFields.Count == 0)
                         {
                             this.name = ResourceStrings.OutlineSubtotalSum((CultureInfo)(this.SheetData.aaj.Culture));
                         }
@@ -3849,27 +3849,27 @@ namespace GrapeCity.Documents.Excel.Drawing
                     var sheet = this.SheetData.ahk(range);
                     if (sheet != null)
                     {
-                        // A range with y == 1 counts as hidden as soon as its first cell's zy.aaf
-                        // is set, and z == 1 likewise with zz.aaf. Otherwise the first cell
-                        // without the flag in row m or column n ends the search with false.
-                        if (range.y == 1 && sheet.Range[range.m, range.n].zy.aaf)
+                        // A range of one row counts as hidden as soon as that row is hidden, and
+                        // one of one column likewise with its column. Otherwise the first row or
+                        // column that is not hidden ends the search with false.
+                        if (range.y == 1 && sheet.IsHiddenAt(range.m, true))
                         {
                             return true;
                         }
-                        if (range.z == 1 && sheet.Range[range.m, range.n].zz.aaf)
+                        if (range.z == 1 && sheet.IsHiddenAt(range.n, false))
                         {
                             return true;
                         }
                         for (int column = range.n; column < (range.n + range.z); column++)
                         {
-                            if (!sheet.Range[range.m, column].zy.aaf)
+                            if (!sheet.IsHiddenAt(range.m, true))
                             {
                                 return false;
                             }
                         }
                         for (int row = range.m; row < (range.m + range.y); row++)
                         {
-                            if (!sheet.Range[row, range.n].zz.aaf)
+                            if (!sheet.IsHiddenAt(range.n, false))
                             {
                                 return false;
                             }
@@ -3898,13 +3898,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                         {
                             for (int j = range.n; j < (range.n + range.z); j++)
                             {
-                                // With skipBlanks on, cells flagged by zy.aaf or zz.aaf are not
+                                // With skipBlanks on, cells in hidden rows or columns are not
                                 // counted, so valueIndex counts only the remaining cells, walked
                                 // row by row within each range.
                                 if (this.skipBlanks)
                                 {
-                                    IDrawingRange cell = sheet.Range[i, j];
-                                    if (!cell.zy.aaf && !cell.zz.aaf)
+                                    if (!sheet.IsHiddenAt(i, true) && !sheet.IsHiddenAt(j, false))
                                     {
                                         if (valueIndex == count)
                                         {
@@ -5687,7 +5686,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
         }
-        internal bool UsesDiscardFormulas() => this.SheetData?.Workbook?.mw == InvalidFormulaHandling.DiscardFormulaOnly;
+        internal bool UsesDiscardFormulas() => this.SheetData?.Workbook?.InvalidFormulaMode == InvalidFormulaHandling.DiscardFormulaOnly;
         GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement BuildSurfaceModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement surface = new GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement();

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>The colour stops of a gradient fill or line.</summary>
-    public interface IGradientStops
+    public interface IGradientStops : System.Collections.Generic.IEnumerable<IGradientStop>
     {
         int Count { get; }
 
@@ -56,6 +56,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         double Transparency { get; set; }
 
+        /// <summary>Whether the fill is drawn.</summary>
+        bool Visible { get; }
+
         /// <summary>Makes the fill a solid fill of its colour.</summary>
         void Solid();
     }
@@ -76,6 +79,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         TextUnderlineType Underline { get; set; }
 
         IColorFormat Color { get; }
+
+        /// <summary>The theme font (major or minor) the name follows, or none.</summary>
+        ThemeFont ThemeFont { get; set; }
     }
 
     /// <summary>The fill and line of a chart element.</summary>
