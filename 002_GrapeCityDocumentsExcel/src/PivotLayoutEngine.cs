@@ -4036,7 +4036,7 @@ namespace GrapeCity.Documents.Excel
 			Condition options = new Condition();
 			CellRange5 dataArea =
 				new CellRange5(model.DataBounds.Row, model.DataBounds.Column, model.DataBounds.RowCount, model.DataBounds.ColumnCount);
-			dataArea.e(range);
+			dataArea.Intersect(range);
 			if (!dataArea.Equals(range))
 			{
 				return null;

@@ -328,12 +328,12 @@ namespace GrapeCity.Documents.Excel
             var datapointCol = dataStartColIsColumnFields + colAreaColOffset + _pt.ColLabels.Count;
             var hasRowField = _pt.rowAxis.Contains(-2);
             var hasColField = _pt.colAxis.Contains(-2);
-            // With no items, the result is the single range CachedRowTotalsAreaValue after e has
+            // With no items, the result is the single range CachedRowTotalsAreaValue after Intersect has
             // been called on it with CachedColumnTotalsAreaValue.
             if (options.Items.Count == 0)
             {
                 var bdr = _pt.CachedRowLabelBounds;
-                bdr.e(_pt.CachedButtonRowBounds);
+                bdr.Intersect(_pt.CachedButtonRowBounds);
                 range.Add(bdr);
                 return;
             }
