@@ -618,7 +618,7 @@ namespace GrapeCity.Documents.Excel
 
             // The template must be a CommentShape2 and the picture an eti; both casts throw on any
             // other type.
-            var pic = (GrapeCity.Documents.Excel.Drawing.CommentShape2)((GrapeCity.Documents.Excel.Drawing.CommentShape2)template).CloneAt(range, img.o.g, img.o.h, this, -1, option);
+            var pic = (GrapeCity.Documents.Excel.Drawing.CommentShape2)((GrapeCity.Documents.Excel.Drawing.CommentShape2)template).CopyTo(new RenderArea(range.Row, range.Column, range.RowCount, range.ColumnCount), img.o.g, img.o.h, this, -1, option);
             pic.Comment = img;
             Shapes.AddShapeItem(pic);
         }
@@ -642,7 +642,7 @@ namespace GrapeCity.Documents.Excel
         public void AddShape(object thread, object template, CellRange5 range, bool option)
         {
             var commentThread = (GrapeCity.Documents.Excel.Drawing.CommentThread)thread;
-            var shape = (GrapeCity.Documents.Excel.Drawing.ThreadedCommentShape)((GrapeCity.Documents.Excel.Drawing.ThreadedCommentShape)template).CopyToPosition(range, commentThread.br.g, commentThread.br.h, this, -1, option);
+            var shape = (GrapeCity.Documents.Excel.Drawing.ThreadedCommentShape)((GrapeCity.Documents.Excel.Drawing.ThreadedCommentShape)template).CopyTo(new RenderArea(range.Row, range.Column, range.RowCount, range.ColumnCount), commentThread.br.g, commentThread.br.h, this, -1, option);
             shape.CommentThread = commentThread;
             Shapes.AddShapeItem(shape);
         }
