@@ -696,10 +696,10 @@ namespace GrapeCity.Documents.Excel
             this.range.SetRuns(runs);
         }
 
-        /// <summary>Text runs have no borders: refused, as a display format refuses changes.</summary>
+        /// <summary>A text run has no borders of its own: the edges are its cell's.</summary>
         public void ClearEdges(BorderSides sides)
         {
-            throw new NotSupportedException("A text run has no borders.");
+            this.range.ClearEdges(sides);
         }
 
         public ColorValue ToColor(ThemeColor2 color)
