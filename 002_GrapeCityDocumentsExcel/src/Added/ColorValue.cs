@@ -87,6 +87,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The colour as an ARGB number (ToArgb), as the palettes store it.</summary>
         public int k() => ToArgb();
 
+        /// <summary>The colour as an ARGB number, as the comment records keep it.</summary>
+        public int npa => argb;
+
         public static ColorValue FromArgb(int argb) => new ColorValue(argb);
 
         public static ColorValue b(int argb) => FromArgb(argb);

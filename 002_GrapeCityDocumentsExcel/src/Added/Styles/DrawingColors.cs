@@ -106,6 +106,23 @@ namespace GrapeCity.Documents.Excel
     {
         public byte[] ValHex { get; set; }
 
+        /// <summary>The red, green and blue bytes (ValHex) as the picture and form control readers name them.</summary>
+        public byte[] bj { get => ValHex; set => ValHex = value; }
+
+        /// <summary>The alpha changes (AlphaSequence) as the picture format's colour change names them.</summary>
+        public List<FactorTransform> am
+        {
+            get => AlphaSequence;
+            set
+            {
+                AlphaSequence.Clear();
+                if (value != null)
+                {
+                    AlphaSequence.AddRange(value);
+                }
+            }
+        }
+
         public string Ignorable { get; set; }
 
         public int LegacySpreadsheetColorIndex { get; set; }

@@ -127,6 +127,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>Merges b in: with overwrite the parts b sets win; without, they fill in only the parts not set here.</summary>
+        /// <summary>The theme font (Scheme) as the rich text writers name it.</summary>
+        public ThemeFont ThemeFont { get => g; set => g = value; }
+
         /// <summary>Add under the letter the style sheet's font merge calls it by.</summary>
         public void aqg(FontInfo2 b, bool overwrite = true) => Add(b, overwrite);
 

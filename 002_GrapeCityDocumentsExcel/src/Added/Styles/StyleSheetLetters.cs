@@ -39,6 +39,15 @@ namespace GrapeCity.Documents.Excel
 
         public int aow(CellFormat4 format) => IndexOfFormat(format);
 
+        /// <summary>The number of differential formats (MaxRow), the index the next aow gives.</summary>
+        public int uw => MaxRow;
+
+        /// <summary>The index of a number format code, or -1 (GetNameIndex; apc adds an unknown one).</summary>
+        public int apb(string formatCode) => GetNameIndex(formatCode);
+
+        /// <summary>A copy of the named style with the given cell style id (GetNamedStyleById).</summary>
+        public CellFormatState apg(int styleId) => GetNamedStyleById(styleId);
+
         public int apc(string formatCode) => FindNameIndex(formatCode);
 
         public int apd(ColorValue color, int maxIndex = 64) => ComputeWidth(color, maxIndex);

@@ -17,6 +17,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public List<ParagraphModel> Paragraphs = new List<ParagraphModel>();
 
+        /// <summary>The body properties as the form control writers name them.</summary>
+        public BodyProperties d { get => BodyProperties; set => BodyProperties = value; }
+
+        /// <summary>The paragraphs as the form control writers name them.</summary>
+        public List<ParagraphModel> f { get => Paragraphs; set => Paragraphs = value; }
+
         /// <summary>A copy with its own paragraph list (the paragraphs themselves are shared).</summary>
         public TextBody Clone()
         {
