@@ -191,7 +191,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             return new CommentShape2((IDrawingAnchor)host, this.Comment);
         }
 
-        internal override Shape2 CopyTo(RenderArea source, int row, int column, IDrawingHost host, int index, bool keepName = false)
+        // The base passes the target column, then the target row.
+        internal override Shape2 CopyTo(RenderArea source, int column, int row, IDrawingHost host, int index, bool keepName = false)
         {
             IDrawingAnchor target = (IDrawingAnchor)host;
             CellReference location = Comment.Location;

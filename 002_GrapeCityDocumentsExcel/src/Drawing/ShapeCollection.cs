@@ -1180,7 +1180,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         // the source block.
         if (onik.Any((z) => old_area.ContainsRange(z)))
         {
-          var s = shape.CloneAt(old_area, new_row, new_column, sh, ig + 1, move);
+          var s = shape.CopyTo(new RenderArea(old_area.Row, old_area.Column, old_area.RowCount, old_area.ColumnCount), new_column, new_row, sh, ig + 1, move);
           if (move)
           {
             if (sh != sheet)

@@ -209,7 +209,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// Copies this comment onto the thread at the matching cell of the target sheet, or returns
 		/// null when no thread is there.
 		/// </summary>
-		internal override Shape2 CopyTo(RenderArea a, int b, int c, IDrawingHost host, int e, bool f = false)
+		// The base passes the target column (c here), then the target row (b).
+		internal override Shape2 CopyTo(RenderArea a, int c, int b, IDrawingHost host, int e, bool f = false)
 		{
 			IDrawingAnchor d = (IDrawingAnchor)host;
 			CellReference reference = this.CommentThread.br;
