@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel
         private static bool SourceContains(CellAddress source, int field, int item)
         {
             PivotField pivotField = source.lrw;
-            if (pivotField != null && field == pivotField.bv && item == source.lrv)
+            if (pivotField != null && field == pivotField.FieldIndex && item == source.lrv)
             {
                 return true;
             }
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel
             ChainNode node;
             if (source.lrw != null)
             {
-                int num = source.lrw.bv;
+                int num = source.lrw.FieldIndex;
                 int num1 = source.lrv;
                 node = new ChainNode(num, num1);
             }

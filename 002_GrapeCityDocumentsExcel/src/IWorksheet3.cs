@@ -1424,6 +1424,12 @@ namespace GrapeCity.Documents.Excel
 
 		IEnumerable<Worksheet3> GetWorksheets(bool option);
 
+		/// <summary>The workbook's pivot caches (the sheets' pivot tables read them as Workbook.ke).</summary>
+		PivotCacheRegistry ke { get; }
+
+		/// <summary>The workbook's context (events, styles; read as Workbook.kh by the pivot sheet and the hyperlinks).</summary>
+		WorkbookContext kh { get; }
+
 		void Restore();
 
 		void Initialize();

@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Excel
             Extended = false;
 
             this.SourceKey = col;
-            this.Data = Context.Sheet.d(col, true);
+            this.Data = Context.Sheet.GetColumn(col, true);
             RangeStart = 0;
             RangeEnd = int.MaxValue;
             this.BlockIndex = -1;
