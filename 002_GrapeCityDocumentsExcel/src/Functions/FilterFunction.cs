@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel.Functions
             return default;
          }
          // Any cell that is not a formula gives CalcError.Ref, including an empty cell.
-         if (w.jb(arrRef.m, arrRef.n) != CellInfo.Formula)
+         if (!w.HasFormula(arrRef.m, arrRef.n))
          {
             a.jz = CalcError.Ref;
             return default;

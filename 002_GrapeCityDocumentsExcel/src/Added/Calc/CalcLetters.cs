@@ -224,6 +224,15 @@ namespace GrapeCity.Documents.Excel
         /// full sheet names and the quoting, as WorksheetImpl.GetFormula takes them.
         /// </summary>
         string hf(int row, int column, bool option1, bool option2, bool option3) => FormatValue(row, column, option1, option2, option3);
+        /// <summary>
+        /// The letters of UNIQUE and ANCHORARRAY (FilterFunction.cs), by their place among the members:
+        /// ft brings the range's formulas up to date before its used range is read (ClearRange, as
+        /// ReferenceRange.GetArea and TRIMRANGE call it), gy the array formula block at a cell
+        /// (GetRangeAt), hb the spill range of the formula at a cell (GetCellRange).
+        /// </summary>
+        void ft(CellRange5 range) => ClearRange(range);
+        CellRange5 gy(int row, int column) => GetRangeAt(row, column);
+        CellRange5 hb(int row, int column) => GetCellRange(row, column);
     }
 
     /// <summary>
