@@ -1374,7 +1374,9 @@ namespace GrapeCity.Documents.Excel.Functions
         private static string FormatFormula(string formula, IEvaluationOptions source)
         {
             FormatContext iFormat = source.ia;
-            string value = source.jl.da.hs(formula, iFormat.m, false, false);
+            // This build keeps a formula in one form whatever the culture (RangeImpl.FormulaLocal
+            // reads as Formula), so the cell's formula text is given as it is stored.
+            string value = formula;
             return value;
         }
     }
