@@ -714,6 +714,52 @@ namespace GrapeCity.Documents.Excel
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
         /// <summary>The cell is part of an array formula's block (an evaluation context there works element by element: EvaluationContext.IsSuspended): HasSpan.</summary>
         bool ji(int row, int column) => HasSpan(row, column);
+        /// <summary>Cells of the sheet changed (rows hidden or shown: SUBTOTAL's results change), so the formulas that read them calculate again: Mark.</summary>
+        void InvalidateRanges(CalcOperand ranges) => Mark(ranges);
+        /// <summary>The formula cells of the ranges are brought up to date before a values paste reads them: Select.</summary>
+        void ClearParserCache(IEnumerable<CellRange5> ranges, bool recalculate) => Select(ranges, recalculate);
+        /// <summary>The filtered rows of an auto filter's data changed, so the formulas that read them calculate again (AutoFilterSheet): Mark.</summary>
+        void jr(CellRange5 range) => Mark(range);
+        /// <summary>A template region was written: the changed cells calculate now (intab_cny): Commit.</summary>
+        void jq() => Commit();
+
+        /// <summary>
+        /// The sheet's print area and print titles as its defined names give them (PageSetupSerializer):
+        /// es the print area (_xlnm.Print_Area), et the title columns ($A:$B) and eu the title rows
+        /// ($1:$3) of _xlnm.Print_Titles, whose union lists the rows first; null when the sheet has none.
+        /// </summary>
+        string es => PrintNameText("_xlnm.Print_Area", null);
+        string et => PrintNameText("_xlnm.Print_Titles", false);
+        string eu => PrintNameText("_xlnm.Print_Titles", true);
+
+        private string PrintNameText(string name, bool? rows)
+        {
+            CellFormat5 data;
+            if (Names == null || !Names.TryGetName(name, out data) || data == null || string.IsNullOrEmpty(data.Text))
+            {
+                return null;
+            }
+            string text = data.Text.StartsWith("=", System.StringComparison.Ordinal) ? data.Text.Substring(1) : data.Text;
+            if (rows == null)
+            {
+                return text;
+            }
+            foreach (string part in text.Split(','))
+            {
+                CellRange5 range = CellRange5.Parse(part.Trim());
+                if (range.IsEmpty)
+                {
+                    continue;
+                }
+                if (rows.Value ? range.IsEntireRow : range.IsEntireColumn)
+                {
+                    string reference = part.Trim();
+                    int sheetEnd = reference.LastIndexOf('!');
+                    return sheetEnd >= 0 ? reference.Substring(sheetEnd + 1) : reference;
+                }
+            }
+            return null;
+        }
         SearchContext le(bool option) => CreateIterator(option);
         /// <summary>The sheet's formulas compiled again and recalculated (WorksheetCore, after the engine's Reset): Rebuild.</summary>
         void kl() => Rebuild();

@@ -28,6 +28,11 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The sheet the formula was made on (its references without a sheet name are this sheet's).</summary>
         public Worksheet2 gq;
 
+        /// <summary>The row and column of the cell the formula was made at (its relative references are from there; a sparkline's own cell).</summary>
+        public int gr;
+
+        public int gs;
+
         /// <summary>The cells the formula reads were recalculated.</summary>
         public event EventHandler l;
 
@@ -66,8 +71,14 @@ namespace GrapeCity.Documents.Excel
             this.text = text;
         }
 
+        /// <summary>The formula's text as given.</summary>
+        public string gi => this.text;
+
         /// <summary>The text did not parse (an error formula).</summary>
         public virtual bool gb => true;
+
+        /// <summary>The cell references the formula reads (an error formula reads none).</summary>
+        public virtual System.Collections.Generic.IEnumerable<CellReference> ft => Array.Empty<CellReference>();
 
         /// <summary>The formula is no plain reference to cells (a constant, an expression or an error), so it names no cell.</summary>
         public virtual bool fw => true;
@@ -110,6 +121,8 @@ namespace GrapeCity.Documents.Excel
             string written = this.engine.x(this.t, new ParsedFormula(this.engine.ei, row, column, r1c1, format, (string)null, option1, option2, option3, (FormatContext)null, false));
             return withEquals && written != null ? "=" + written : written;
         }
+
+        public override System.Collections.Generic.IEnumerable<CellReference> ft => this.References;
 
         /// <summary>The cell references the formula reads.</summary>
         internal System.Collections.Generic.IEnumerable<CellReference> References

@@ -880,17 +880,26 @@ namespace GrapeCity.Documents.Excel
             this.hidden = hidden;
         }
 
-        /// <summary>The ranges selected for formula edits (with the option added to the current ones).</summary>
-        public void Select(IEnumerable<CellRange5> ranges, bool option)
+        /// <summary>
+        /// Brings the formula cells of the ranges up to date before their values are read as values
+        /// (WorksheetImpl's values paste calls it as ClearParserCache for a source of more than 100
+        /// cells): with recalculate every formula cell there is calculated again, else only the ones
+        /// not calculated yet. The ranges are kept as the last ones brought up to date.
+        /// </summary>
+        public void Select(IEnumerable<CellRange5> ranges, bool recalculate)
         {
-            if (!option)
+            this.selection.Clear();
+            if (ranges == null)
             {
-                this.selection.Clear();
+                return;
             }
-            if (ranges != null)
+            CalcOperand cells = new CalcOperand();
+            foreach (CellRange5 range in ranges)
             {
-                this.selection.AddRange(ranges);
+                this.selection.Add(range);
+                cells.o(range);
             }
+            this.r(cells, recalculate, false);
         }
 
         /// <summary>The parsed formula of that id.</summary>
@@ -1406,6 +1415,8 @@ namespace GrapeCity.Documents.Excel
                 ? new FormulaBase(formula)
                 : new FormulaTarget(text, parsed, new Formula2(text, parsed, this.Book, this, FormulaKind.General), this.engine);
             FormulaLink link = new FormulaLink(target, this.sheet as Worksheet2);
+            link.gr = row;
+            link.gs = column;
             if (parsed != null)
             {
                 this.links.Add(link);
