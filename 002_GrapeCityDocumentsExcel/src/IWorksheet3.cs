@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel
 		IEnumerable<IValueRow> GetTables(Worksheet3 sheet);
 	}
 
-	internal interface IRangeGrouper
+	internal partial interface IRangeGrouper
 	{
 		IDictionary<IWorksheet3, IList<NodeGroup>> GetRowGroups(Worksheet3 sheet, int row, int column);
 

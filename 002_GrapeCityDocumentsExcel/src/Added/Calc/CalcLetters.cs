@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel
     /// properties ds CalcScheduler .. ep IsSynced (eg int and eh double are the calcPr iterateCount and
     /// iterateDelta, ei the workbook, ek the names: the types check at every use), the methods et Reset,
     /// eu DefineName, ev Recalculate, ew NeedsRecalc, ex FindName .. fi SetAutoRecalc, and gi..gw where
-    /// the declared list has gaps (gi GetReferences, gl GetFlags, gm GetTableReference, go GetCellText,
+    /// the declared list has gaps (gh GetReferences, gi GetFormulaTokens, gl GetFlags, gm GetTableReference, go GetCellText,
     /// gw IsComplete). The first commit's names of these members are guesses the callers contradict
     /// (SpreadsheetDocument.IsSaved reads IsCalculating, EnableCalculation IsEnabled, Initialize and
     /// Restore call BeginCalc and EndCalc): the letters go by position, not by name. The named forms some
@@ -114,7 +114,9 @@ namespace GrapeCity.Documents.Excel
         object fg(string name, int row = 0, int column = 0) => EvaluateName(name, row, column);
         void fi(bool enabled = true) => SetAutoRecalc(enabled);
 
-        IEnumerable<CellReference> gi(object formula) => GetReferences(formula);
+        IEnumerable<CellReference> gh(object formula) => GetReferences(formula);
+        /// <summary>The names a formula calls with the sheet that qualifies each (DataValidationList keeps those without one): GetFormulaTokens.</summary>
+        IEnumerable<NamePair> gi(object formula) => GetFormulaTokens(formula);
         Dictionary<StringPairKey, bool> gl() => GetFlags();
         ITableReference gm(int index) => GetTableReference(index);
         void go(StackPosition position, out string text) => GetCellText(position, out text);
@@ -581,6 +583,13 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial struct CellReference
     {
+        /// <summary>The cells of the rectangle all lie in the reference's area (a comment's cell in the rows or columns a change touches): EndRow and EndColumn are the last ones.</summary>
+        public bool ContainsRange(CellRange5 range)
+        {
+            return range.Row >= StartRow && range.Row + range.RowCount - 1 <= EndRow
+                && range.Column >= StartColumn && range.Column + range.ColumnCount - 1 <= EndColumn;
+        }
+
         public string iwc { get => BookName; set => BookName = value; }
         public int iwd { get => SheetIndex; set => SheetIndex = value; }
         public string iwe { get => SheetName; set => SheetName = value; }
@@ -839,6 +848,21 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>Text read as a number in a culture, an error set when it is none (the lookup functions' j): ParseNumberOrZero.</summary>
         public static double j(string text, ref CalcError error, FormatContext context) => ValueConverter.ParseNumberOrZero(text, ref error, context);
+    }
+
+    /// <summary>
+    /// The reference updater of a rule list (ICalcEngine.ff: a sheet's data validations) under the
+    /// letters DataValidationList calls it by, in the order the members are declared: mg, mh, mi, mj
+    /// the first four (sheet, index, count: rows and columns inserted or deleted), mm the move of a
+    /// range to another sheet (sheet, range, target, row and column offsets).
+    /// </summary>
+    internal partial interface IRangeGrouper
+    {
+        IDictionary<IWorksheet3, IList<NodeGroup>> mg(Worksheet3 sheet, int row, int column) => GetRowGroups(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mh(Worksheet3 sheet, int row, int column) => GetColumnHeaders(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mi(Worksheet3 sheet, int row, int column) => GetRowHeaders(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mj(Worksheet3 sheet, int row, int column) => GetCornerCells(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mm(Worksheet3 sheet, CellRange5 range, Worksheet3 target, int row, int column) => GetPageFields(sheet, range, target, row, column);
     }
 
     /// <summary>
