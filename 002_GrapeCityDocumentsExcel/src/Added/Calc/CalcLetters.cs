@@ -122,6 +122,8 @@ namespace GrapeCity.Documents.Excel
         void go(StackPosition position, out string text) => GetCellText(position, out text);
         void go(StackPosition position) => GetCellText(position);
         bool gw() => IsComplete();
+        /// <summary>A user object's place in the workbook's object table, added when new (the sheet data reader's user-defined cell values): CountMatches.</summary>
+        int jc(object value) => CountMatches(value);
         /// <summary>The workbook's defined names, whose cached results WorksheetImpl clears (NameTable.ClearCache).</summary>
         INameCollection NameTable => Names;
         /// <summary>The workbook's defined names as the table reader lists them.</summary>
@@ -862,7 +864,10 @@ namespace GrapeCity.Documents.Excel
         IDictionary<IWorksheet3, IList<NodeGroup>> mh(Worksheet3 sheet, int row, int column) => GetColumnHeaders(sheet, row, column);
         IDictionary<IWorksheet3, IList<NodeGroup>> mi(Worksheet3 sheet, int row, int column) => GetRowHeaders(sheet, row, column);
         IDictionary<IWorksheet3, IList<NodeGroup>> mj(Worksheet3 sheet, int row, int column) => GetCornerCells(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mk(Worksheet3 sheet, int row, int column, int rowCount, int columnCount, bool option) => GetViewportCells(sheet, row, column, rowCount, columnCount, option);
+        IDictionary<IWorksheet3, IList<NodeGroup>> ml(Worksheet3 sheet, int row, int column, int rowCount, int columnCount, bool option) => GetDataRegions(sheet, row, column, rowCount, columnCount, option);
         IDictionary<IWorksheet3, IList<NodeGroup>> mm(Worksheet3 sheet, CellRange5 range, Worksheet3 target, int row, int column) => GetPageFields(sheet, range, target, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mn(Worksheet3 sheet, CellRange5 range, Worksheet3 target, CellRange5 targetRange) => GetSubtotals(sheet, range, target, targetRange);
     }
 
     /// <summary>
@@ -943,6 +948,13 @@ namespace GrapeCity.Documents.Excel
     {
         public void d() => this.Refresh();
         public bool r => this.HasOverflow;
+
+        /// <summary>The sheet model's names of the spill store (Worksheet2, the template writer): a the spills marked for a refresh (Invalidate), ak a block's spills calculated (AddRegion), ContainsAny whether spills reach into the ranges (IntersectsAny), FindRange the spill that covers a cell (GetSpillExtent), s the spill snapshot (GetSpillSnapshot).</summary>
+        public void a(WorksheetChangeFlags flags) => this.Invalidate(flags);
+        public void ak(CellRange5 range) => this.AddRegion(range);
+        public bool ContainsAny(IEnumerable<CellRange5> ranges) => this.IntersectsAny(ranges);
+        public CellRange5 FindRange(int row, int column) => this.GetSpillExtent(row, column);
+        public QueryResult s() => this.GetSpillSnapshot();
     }
 
     /// <summary>The workbook's sheets under the letters SHEET and SHEETS read them by: d the count, eq a sheet's position.</summary>
