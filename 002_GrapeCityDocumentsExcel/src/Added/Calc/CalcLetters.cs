@@ -479,6 +479,8 @@ namespace GrapeCity.Documents.Excel
         public Operand q { get => Lambda; set => Lambda = value; }
 
         public string a(IIndexedValues values) => GetText(values);
+        /// <summary>The value as a plain object (CellRangeValues): ToObject, the sixth method as GetText is the first (a).</summary>
+        public object f(IIndexedValues values) => ToObject(values);
 
         /// <summary>The value under the names Var.cs reads a walked value by (its CellValue).</summary>
         public CellValueType2 ValueType => Kind;
