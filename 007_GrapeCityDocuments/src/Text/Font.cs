@@ -117,6 +117,11 @@ namespace GrapeCity.Documents.Text
     short m_typoAscender;
     short m_typoDescender;
     short m_typoLineGap;
+    int m_hheaAscender;
+    int m_hheaDescender;
+    int m_winAscent;
+    int m_winDescent;
+    bool m_hasOs2Table;
     float m_italicAngle;
     int m_ascender;
     int m_descender;
@@ -1096,6 +1101,45 @@ namespace GrapeCity.Documents.Text
     internal int TypographicLineGap
     {
       get { return this.m_typoLineGap; }
+    }
+
+    /// <summary>
+    /// The ascent and descent (font units) a line's extent is measured with under the strategy:
+    /// Normal takes the font's own; Excel and EastAsianExcel take the Win metrics on Windows, and
+    /// elsewhere the hhea ones, EastAsianExcel the OS/2 typographic ones instead when the font has
+    /// an OS/2 table with them; Default is Normal on Windows and EastAsianExcel elsewhere. False
+    /// (the font's own given) for Normal, or when the font has none of the metrics asked for.
+    /// </summary>
+    internal bool GetExtensionMetrics(TextExtensionStrategy strategy, out int ascent, out int descent)
+    {
+      bool windows = OperatingSystem.IsWindows();
+      if (strategy == TextExtensionStrategy.Default)
+        strategy = windows ? TextExtensionStrategy.Normal : TextExtensionStrategy.EastAsianExcel;
+      ascent = m_ascender;
+      descent = m_descender;
+      if (strategy == TextExtensionStrategy.Normal)
+        return false;
+      int a, d;
+      if (windows)
+      {
+        a = m_winAscent;
+        d = m_winDescent;
+      }
+      else if (strategy == TextExtensionStrategy.EastAsianExcel && m_hasOs2Table && (m_typoAscender != 0 || m_typoDescender != 0))
+      {
+        a = m_typoAscender;
+        d = m_typoDescender;
+      }
+      else
+      {
+        a = m_hheaAscender;
+        d = m_hheaDescender;
+      }
+      if (a + d <= 0)
+        return false;
+      ascent = a;
+      descent = d;
+      return true;
     }
 
     internal bool UsesLongLocaOffsets
@@ -2620,6 +2664,7 @@ namespace GrapeCity.Documents.Text
       m_unitsPerEm = head.o;
       int em = m_unitsPerEm;
       var os2 = tables.Os2Metrics;
+      m_hasOs2Table = os2 != null;
       if (os2 == null)
       {
         if (this.PostScript)
@@ -2653,6 +2698,10 @@ namespace GrapeCity.Documents.Text
       m_typoAscender = os2.bh;
       m_typoDescender = (short)-os2.bi;
       m_typoLineGap = os2.bj;
+      m_winAscent = os2.bk;
+      m_winDescent = os2.bl;
+      m_hheaAscender = hhea.l;
+      m_hheaDescender = -hhea.m;
 
       if ((os2.be & 0x80) != 0) // USE_TYPO_METRICS
       {

@@ -332,6 +332,8 @@ namespace GrapeCity.Documents.Text
                 foreach (var ff in format.FontFeatures)
                     if (ff.Tag == FeatureTag.kern)
                         kerning = ff.Enabled;
+            // Under the Excel strategies a line's extent is the ascent and descent they pick, with no line gap.
+            bool extended = font.GetExtensionMetrics(TextExtensionStrategy, out int ascent, out int descent);
             rf = new ResolvedFormat
             {
                 Font = font,
@@ -340,9 +342,9 @@ namespace GrapeCity.Documents.Text
                 Gpos = kerning && tables.GlyphPositioning != null && tables.GlyphPositioning.HasKerning ? tables.GlyphPositioning : null,
                 EmSize = emSize,
                 UnitsToSize = k,
-                Ascent = font.HorizontalAscender * k,
-                Descent = font.HorizontalDescender * k,
-                LineGap = format.LineGap.HasValue ? format.LineGap.Value * Resolution / 72f : font.HorizontalLineGap * k,
+                Ascent = extended ? ascent * k : font.HorizontalAscender * k,
+                Descent = extended ? descent * k : font.HorizontalDescender * k,
+                LineGap = format.LineGap.HasValue ? format.LineGap.Value * Resolution / 72f : extended ? 0f : font.HorizontalLineGap * k,
                 Rise = format.TransverseOffset * Resolution / 72f
                     + (format.Superscript ? font.SuperscriptYOffset * k / 0.58f : format.Subscript ? -font.SubscriptYOffset * k / 0.58f : 0f),
             };

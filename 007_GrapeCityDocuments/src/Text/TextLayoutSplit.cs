@@ -152,6 +152,9 @@ namespace GrapeCity.Documents.Text
         /// <summary>The rules words are told apart by: with <see cref="WordBoundaryRules.Simplified"/> only white space ends a word, not punctuation.</summary>
         public WordBoundaryRules WordBoundaryRules { get; set; }
 
+        /// <summary>The font metrics a line's extent is measured with (<see cref="TextExtensionStrategy.Normal"/>: the font's own ascent, descent and line gap).</summary>
+        public TextExtensionStrategy TextExtensionStrategy { get; set; } = TextExtensionStrategy.Normal;
+
         /// <summary>Words that do not fit a line may run past its end instead of being broken.</summary>
         public bool AllowOverhangingWords { get; set; }
 
@@ -419,6 +422,7 @@ namespace GrapeCity.Documents.Text
             JustifyLastLine = source.JustifyLastLine;
             LineBreakingRules = source.LineBreakingRules;
             WordBoundaryRules = source.WordBoundaryRules;
+            TextExtensionStrategy = source.TextExtensionStrategy;
             AllowOverhangingWords = source.AllowOverhangingWords;
             EllipsisCharCode = source.EllipsisCharCode;
             HyphenCodePoint = source.HyphenCodePoint;

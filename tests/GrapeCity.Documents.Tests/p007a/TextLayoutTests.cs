@@ -49,6 +49,24 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void ExcelStrategiesMeasureLinesWithTheirAscentAndNoGap()
+        {
+            float k = 12f / DejaVu.UnitsPerEm;
+            var hhea = DejaVu.CreateFontTables(TableTag.hhea).HorizontalHeader;
+            float Baseline(TextExtensionStrategy strategy)
+            {
+                var tl = new TextLayout(72) { TextExtensionStrategy = strategy };
+                tl.Append("Hg", new TextFormat { Font = DejaVu, FontSize = 12 });
+                tl.PerformLayout();
+                return tl.Lines[0].Baseline;
+            }
+            Assert.Equal(DejaVu.HorizontalAscender * k, Baseline(TextExtensionStrategy.Normal), 3);
+            // Off Windows: Excel takes the hhea ascent, EastAsianExcel the OS/2 typographic one.
+            Assert.Equal(hhea.l * k, Baseline(TextExtensionStrategy.Excel), 3);
+            Assert.Equal(DejaVu.TypographicAscender * k, Baseline(TextExtensionStrategy.EastAsianExcel), 3);
+        }
+
+        [Fact]
         public void ParagraphSpacingFollowsEachParagraphsLastLine()
         {
             var format = new TextFormat { Font = DejaVu, FontSize = 10 };
