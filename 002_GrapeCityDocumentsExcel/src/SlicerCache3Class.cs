@@ -245,7 +245,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (this.items.GetByKey(key) == null)
             {
-                throw new ArgumentException(LocalizedMessages.SlicerItemNotFoundText);
+                throw new ArgumentException(LocalizedMessages.ExceptionSelectedItemNotFound);
             }
             if (selected != this.items.GetByKey(key).IsSelected)
             {
@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (field == null)
             {
-                throw new ArgumentException(LocalizedMessages.SlicerPivotFieldNotFoundText
+                throw new ArgumentException(LocalizedMessages.ExceptionSlicerPivotFieldMissing
                     + this.SourceName);
             }
             pivotTable.Subscribe(this);
@@ -1371,16 +1371,16 @@ namespace GrapeCity.Documents.Excel
             //source：数据源
             if (source == null)
             {
-                throw new ArgumentNullException(LocalizedMessages.SlicerSourceNullText);
+                throw new ArgumentNullException(LocalizedMessages.ExceptionSlicerNullSource);
             }
             //sourceName：字段名，就是列名
             if (sourceName == null)
             {
-                throw new ArgumentNullException(LocalizedMessages.SlicerSourceNameNullText);
+                throw new ArgumentNullException(LocalizedMessages.ExceptionSlicerNullSourceName);
             }
             if (source.Columns[sourceName] == null)
             {
-                throw new ArgumentException(LocalizedMessages.SlicerSourceFieldNotFoundText
+                throw new ArgumentException(LocalizedMessages.ExceptionSlicerSourceNameMissing
                     + sourceName);
             }
             //将name中的特定字符替换为"_"
@@ -1405,7 +1405,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (cacheData.Name == name)
                     {
-                        throw new ArgumentException(LocalizedMessages.SlicerCacheExistsText
+                        throw new ArgumentException(LocalizedMessages.ExceptionSlicerDuplicateNameCache
                             + sourceName);
                     }
                     if (cacheData.Table != null)
@@ -1414,7 +1414,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             if (cacheData.SourceName == sourceName)
                             {
-                                throw new ArgumentException(LocalizedMessages.SlicerCacheExistsText
+                                throw new ArgumentException(LocalizedMessages.ExceptionSlicerDuplicateNameCache
                                     + sourceName);
                             }
                         }
@@ -1433,7 +1433,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (viewField == null)
             {
-                throw new ArgumentException(LocalizedMessages.SlicerTableColumnNotFoundText
+                throw new ArgumentException(LocalizedMessages.ExceptionSlicerTableColumnMissing
                     + sourceName);
             }
 
@@ -1459,12 +1459,12 @@ namespace GrapeCity.Documents.Excel
             //source：数据源
             if (source == null)
             {
-                throw new ArgumentNullException(LocalizedMessages.SlicerSourceNullText);
+                throw new ArgumentNullException(LocalizedMessages.ExceptionSlicerNullSource);
             }
             //sourceName：字段名，就是字段公式名
             if (sourceName == null)
             {
-                throw new ArgumentNullException(LocalizedMessages.SlicerSourceNameNullText);
+                throw new ArgumentNullException(LocalizedMessages.ExceptionSlicerNullSourceName);
             }
             PivotField field = null;
             foreach (var f in source.fields)
@@ -1477,7 +1477,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (field == null)
             {
-                throw new ArgumentException(LocalizedMessages.SlicerSourceFieldNotFoundText
+                throw new ArgumentException(LocalizedMessages.ExceptionSlicerSourceNameMissing
                     + sourceName);
             }
 
@@ -1497,7 +1497,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (cacheData.Name == name)
                     {
-                        throw new ArgumentException(LocalizedMessages.SlicerCacheExistsText
+                        throw new ArgumentException(LocalizedMessages.ExceptionSlicerDuplicateNameCache
                             + sourceName);
                     }
                     if (cacheData.Tables != null && cacheData.Tables.Count > 0)
@@ -1508,7 +1508,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             if (cacheData.SourceName == sourceName)
                             {
-                                throw new ArgumentException(LocalizedMessages.SlicerCacheExistsText
+                                throw new ArgumentException(LocalizedMessages.ExceptionSlicerDuplicateNameCache
                                     + sourceName);
                             }
                         }
@@ -1531,7 +1531,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (fieldS == null)
             {
-                throw new ArgumentException(LocalizedMessages.SlicerPivotFieldNotFoundText
+                throw new ArgumentException(LocalizedMessages.ExceptionSlicerPivotFieldMissing
                     + sourceName);
             }
 
