@@ -359,15 +359,15 @@ namespace GrapeCity.Documents.Excel
         private void LoadTableItems()
         {
             TableDefinition table = this.Table;
-            TableColumn column = table.Columns.GetColumn(this.Filter.ColumnId);
+            Core.Table.TableColumn column = table.Columns.FindByIndex(this.Filter.ColumnId);
             Dictionary<string, object> valueMap = column.GetValueMap();
             HashSet<object> selectedValues = this.GetSelectedTableValues(table, column, valueMap);
             HashSet<object> valuesWithData;
             // Under autofilter, the column values are collected through the filter host; otherwise
             // they are read straight from the column's data rows.
-            if (table.FilterHost.AutoFilterMode)
+            if (table.AutoFilter.AutoFilterMode)
             {
-                valuesWithData = table.FilterHost.GetColumnValues(column.Index, table.Sheet, true);
+                valuesWithData = table.AutoFilter.GetFilterableValues(column.Index, table.Sheet, true);
             }
             else
             {
@@ -421,11 +421,11 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
-        private HashSet<object> GetSelectedTableValues(TableDefinition table, TableColumn column, Dictionary<string, object> valueMap)
+        private HashSet<object> GetSelectedTableValues(TableDefinition table, Core.Table.TableColumn column, Dictionary<string, object> valueMap)
         {
             HashSet<object> result = new HashSet<object>();
             FilterColumn filterColumn = null;
-            foreach (FilterColumn f in table.FilterHost.AutoFilter.FilterColumns)
+            foreach (FilterColumn f in table.AutoFilter.AutoFilter.Items)
             {
                 if (column.Index == f.ColumnIndex)
                 {
@@ -634,7 +634,7 @@ namespace GrapeCity.Documents.Excel
         private void ApplyTableFilter()
         {
             CellRange5 range = CellRange5.Empty;
-            foreach (TableColumn column in this.Table.Columns)
+            foreach (Core.Table.TableColumn column in this.Table.Columns)
             {
                 // The table column is matched by Options against ColumnId, and the range is
                 // narrowed to that single column of the table range.
@@ -658,13 +658,13 @@ namespace GrapeCity.Documents.Excel
             // empty value list.
             if (selectedKeys.Count == 0)
             {
-                this.Table.Sheet.ClearFilter(this.Table.Range, this.Table.Columns.GetColumn(this.Filter.ColumnId).Index);
+                this.Table.Sheet.ClearFilter(this.Table.Range, this.Table.Columns.FindByIndex(this.Filter.ColumnId).Index);
                 return;
             }
             ValuesFilter filter = new ValuesFilter(selectedKeys);
             bool showDropDown = true;
-            int columnIndex = this.Table.Columns.GetColumn(this.Filter.ColumnId).Index;
-            foreach (FilterColumn filterColumn in this.Table.FilterHost.AutoFilter.FilterColumns)
+            int columnIndex = this.Table.Columns.FindByIndex(this.Filter.ColumnId).Index;
+            foreach (FilterColumn filterColumn in this.Table.AutoFilter.AutoFilter.Items)
             {
                 if (filterColumn.ColumnIndex == columnIndex)
                 {
@@ -710,7 +710,7 @@ namespace GrapeCity.Documents.Excel
                 if (this.Table != null)
                 {
                     tableMissing = false;
-                    if (this.Table.Columns.GetColumn(this.Filter.ColumnId) != null)
+                    if (this.Table.Columns.FindByIndex(this.Filter.ColumnId) != null)
                     {
                         columnMissing = false;
                     }
@@ -1422,7 +1422,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            TableColumn viewField = null;
+            Core.Table.TableColumn viewField = null;
             foreach (var f in source.Columns)
             {
                 if (f.Name == sourceName)
