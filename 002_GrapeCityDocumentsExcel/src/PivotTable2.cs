@@ -7,7 +7,7 @@ using GrapeCity.Documents.Excel.Resources;
 
 namespace GrapeCity.Documents.Excel
 {
-	internal class PivotTable2
+	internal partial class PivotTable2
 	{
 		public PivotTable2(TableManager manager, IWorksheet2 worksheet = null)
 		{
@@ -370,12 +370,17 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				// 0 means no id has been drawn yet; Clone resets it so a clone draws its own.
-				if (this.cacheId == 0)
+				// 0 means no id has been drawn yet; Clone resets it so a clone draws its own. A cache
+				// made for a workbook's cache list (no table manager) keeps the id it was given.
+				if (this.cacheId == 0 && this.tableManager != null)
 				{
 					this.cacheId = this.tableManager.NextId();
 				}
 				return this.cacheId;
+			}
+			set
+			{
+				this.cacheId = value;
 			}
 		}
 
