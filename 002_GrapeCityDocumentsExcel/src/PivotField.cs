@@ -1030,18 +1030,18 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void ShowGroupedFields()
 		{
-			CalcOperandSet cacheField = table.cache.bk[fieldIndex];
-			if (cacheField.Range != null)
+			CellFormula cacheField = table.cache.bk[fieldIndex];
+			if (cacheField.Shared != null)
 			{
 				List<int> indexes = new List<int>();
-				int baseIndex = cacheField.Range.RowOffset;
+				int baseIndex = cacheField.Shared.ColumnIndex;
 				indexes.Add(baseIndex);
 				// The scan covers only cache indexes below the base index whose Range.ColumnOffset
 				// points back at this field.
 				for (int i = baseIndex - 1; i >= 0; i--)
 				{
-					CalcOperandSet other = table.cache.bk[i];
-					if (!other.IsActive && other.Range != null && other.Range.ColumnOffset == fieldIndex)
+					CellFormula other = table.cache.bk[i];
+					if (!other.IsActive && other.Shared != null && other.Shared.TopCount == fieldIndex)
 					{
 						indexes.Add(i);
 					}
@@ -1092,7 +1092,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RebuildItems()
 		{
-			CalcOperandSet cacheField = table.cache.bk[fieldIndex];
+			CellFormula cacheField = table.cache.bk[fieldIndex];
 			List<FilterItem> oldItems = new List<FilterItem>();
 			oldItems.AddRange(Items);
 			Items.Clear();
@@ -1100,7 +1100,7 @@ namespace GrapeCity.Documents.Excel
 			isBuilt = true;
 			// A plain field has no Range, or a negative ColumnOffset with a non-negative
 			// RowOffset. IsSameItem repeats this exact test, so the two must change together.
-			bool isPlain = cacheField.Range == null || cacheField.Range.ColumnOffset < 0 && !(cacheField.Range.RowOffset < 0);
+			bool isPlain = cacheField.Shared == null || cacheField.Shared.TopCount < 0 && !(cacheField.Shared.ColumnIndex < 0);
 			if (isPlain)
 			{
 				List<int> booleans = new List<int>();
@@ -1110,7 +1110,7 @@ namespace GrapeCity.Documents.Excel
 				List<int> missing = new List<int>();
 				List<int> strings = new List<int>();
 				int entryIndex = 0;
-				foreach (CellValue2 entry in cacheField.Entries)
+				foreach (CellValue2 entry in cacheField.Items)
 				{
 					switch (entry.Kind)
 					{
@@ -1138,8 +1138,8 @@ namespace GrapeCity.Documents.Excel
 				CultureComparer collation = table.Host.Workbook.Culture.h;
 				Comparison<int> compare = delegate(int x, int y)
 				{
-					object left = cacheField.Entries[x].Value;
-					object right = cacheField.Entries[y].Value;
+					object left = cacheField.Items[x].Value;
+					object right = cacheField.Items[y].Value;
 					// Two strings are compared with the workbook culture's collation. Any other
 					// pair goes through Comparer<object>.Default.
 					int result = ((!(left is string) || !(right is string)) ? Comparer<object>.Default.Compare(left, right) : collation.c((string)left, (string)right));
@@ -1166,7 +1166,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						Index = orderedIndex
 					};
-					if (cacheField.Entries[orderedIndex].IsArray)
+					if (cacheField.Items[orderedIndex].IsArray)
 					{
 						newItem.k = true;
 					}
@@ -1175,7 +1175,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			else
 			{
-				for (int groupIndex = 0; groupIndex < cacheField.Range.Items.Count; groupIndex++)
+				for (int groupIndex = 0; groupIndex < cacheField.Shared.Values.Count; groupIndex++)
 				{
 					FilterItem groupItem = new FilterItem(this);
 					groupItem.IsLoading = true;
@@ -1405,29 +1405,29 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private bool IsSameItem(FilterItem left, FilterItem right)
 		{
-			CalcRangeInfo range = table.cache.bk[fieldIndex].Range;
-			if ((range == null || range.ColumnOffset < 0 && !(range.RowOffset < 0)) && left.q != null && right.q != null)
+			LookupOptions range = table.cache.bk[fieldIndex].Range;
+			if ((range == null || range.TopCount < 0 && !(range.ColumnIndex < 0)) && left.q != null && right.q != null)
 			{
 				return left.q.Equals(right.q);
 			}
-			if (range != null && range.IsBounded && range.Mode != 0)
+			if (range != null && range.Descending && range.Format != 0)
 			{
 				return left.Index == right.Index;
 			}
 			return left.y == right.y;
 		}
 
-		private bool HidesGroupItems(CalcOperandSet cacheField)
+		private bool HidesGroupItems(CellFormula cacheField)
 		{
-			if (cacheField.Entries.Count == 0 && table.SheetBinding != null && table.SheetBinding.Sheet != null)
+			if (cacheField.Items.Count == 0 && table.SheetBinding != null && table.SheetBinding.Sheet != null)
 			{
 				WorkbookModel workbook = table.SheetBinding.Sheet.Workbook as WorkbookModel;
 				if (workbook != null && workbook.pm)
 				{
-					CalcRangeInfo range = cacheField.Range;
+					LookupOptions range = cacheField.Shared;
 					// Only a cache field with no entries can hide its group items. It also needs a
 					// workbook with pm set and a bounded Range with a nonzero Mode.
-					return range != null && range.IsBounded && range.Mode != 0;
+					return range != null && range.Descending && range.Format != 0;
 				}
 			}
 			return false;

@@ -933,13 +933,13 @@ namespace GrapeCity.Documents.Excel
                     }
                     list2.Add(pivotItem);
                 }
-                CalcRangeInfo pivotCacheField = Model.Table.cache.CacheFields[Model.FieldIndex].Range;
+                LookupOptions pivotCacheField = Model.Table.cache.CacheFields[Model.FieldIndex].Range;
                 CultureComparer collator = Model.Table.Host.Workbook.Culture.TextComparer;
                 // Month and quarter groups sort by item index rather than by value. Ascending then
                 // moves the first item to two places before the end, so [a,b,c,d,e] becomes
                 // [b,c,a,d,e]. Descending reverses the list, then moves the last item to position
                 // 1. Both need enough items for these Insert positions to exist.
-                if (pivotCacheField != null && (pivotCacheField.Mode == CalcAnchor.Months || pivotCacheField.Mode == CalcAnchor.Quarters))
+                if (pivotCacheField != null && (pivotCacheField.Format == CalcAnchor.Months || pivotCacheField.Format == CalcAnchor.Quarters))
                 {
                     list.Sort((FilterItem a, FilterItem b) => CompareValues((double)a.Index, (double)b.Index, collator));
                     if (order == SortOrder.Ascending)
@@ -981,17 +981,17 @@ namespace GrapeCity.Documents.Excel
         }
         private object GetSortValue(FilterItem item)
         {
-            CalcOperandSet cacheField = Model.Table.cache.CacheFields[Model.FieldIndex];
+            CellFormula cacheField = Model.Table.cache.CacheFields[Model.FieldIndex];
             object value;
             // Grouped fields take their values from the range items, and the rest from the cache
             // entries. In both, item.Index indexes that list.
-            if (cacheField.Range != null)
+            if (cacheField.Shared != null)
             {
-                value = cacheField.Range.Items[item.Index].Value;
+                value = cacheField.Shared.Values[item.Index].Value;
             }
             else
             {
-                value = cacheField.Entries[item.Index].Value;
+                value = cacheField.Items[item.Index].Value;
             }
             if (value is DateTime)
             {
@@ -1224,14 +1224,14 @@ namespace GrapeCity.Documents.Excel
         }
         public ICalculatedItems CalculatedItems()
         {
-            CalcOperandSet cacheField = Model.Table.cache.CacheFields[Model.FieldIndex];
-            CalcRangeInfo groupInfo = cacheField.Range;
+            CellFormula cacheField = Model.Table.cache.CacheFields[Model.FieldIndex];
+            LookupOptions groupInfo = cacheField.Shared;
             // A grouped child is an active cache field whose range has a negative column offset
             // and a non-negative row offset.
-            bool isGroupedChild = cacheField.IsActive && groupInfo != null && groupInfo.ColumnOffset < 0 && !(groupInfo.RowOffset < 0);
+            bool isGroupedChild = cacheField.IsActive && groupInfo != null && groupInfo.TopCount < 0 && !(groupInfo.ColumnIndex < 0);
             // Calculated items are refused when any cache field has a bounded range, or when this
             // field is grouped without being a grouped child.
-            if (Model.Table.cache.CacheFields.Any((CalcOperandSet a) => a.Range != null && a.Range.IsBounded) || (groupInfo != null && !isGroupedChild))
+            if (Model.Table.cache.CacheFields.Any((CellFormula a) => a.Shared != null && a.Shared.Descending) || (groupInfo != null && !isGroupedChild))
             {
                 throw new NotSupportedException(ResourceStrings.CalculatedItemGroupedField2);
             }
@@ -1258,20 +1258,20 @@ namespace GrapeCity.Documents.Excel
         }
         private List<FilterItem> GetAppropriatePivotItems()
         {
-            CalcOperandSet cacheField =
+            CellFormula cacheField =
                  Model.Table.cache.CacheFields[Model.FieldIndex];
             // For a derived group field, the items of the base field at RowOffset are used when
             // that base cache field is inactive and has range positions. Otherwise this field's
             // own items are used.
-            if (cacheField.Range != null && cacheField.Range.ColumnOffset < 0 && cacheField.Range.RowOffset >= 0)
+            if (cacheField.Shared != null && cacheField.Shared.TopCount < 0 && cacheField.Shared.ColumnIndex >= 0)
             {
-                int baseIndex = cacheField.Range.RowOffset;
+                int baseIndex = cacheField.Shared.ColumnIndex;
                 // Guards the base index against the table's field count before it is used as an
                 // index.
                 if (baseIndex < Model.Table.fields.Count)
                 {
-                    CalcOperandSet baseCacheField = Model.Table.cache.CacheFields[baseIndex];
-                    if (!baseCacheField.IsActive && baseCacheField.Range != null && baseCacheField.Range.Positions.Count > 0)
+                    CellFormula baseCacheField = Model.Table.cache.CacheFields[baseIndex];
+                    if (!baseCacheField.IsActive && baseCacheField.Shared != null && baseCacheField.Shared.ColumnIndexes.Count > 0)
                     {
                         return Model.Table.fields[baseIndex].Items;
                     }

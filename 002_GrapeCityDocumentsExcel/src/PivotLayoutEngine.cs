@@ -435,7 +435,7 @@ namespace GrapeCity.Documents.Excel
 				if (field.Axis == AxisType2.AxisCol || field.Axis == AxisType2.AxisRow)
 				{
 					// -1 takes the cache field's Priority; a negative result applies no format.
-					int formatId = field.NumberFormatId == -1 ? PivotCache.Fields[field.FieldIndex].Priority : field.NumberFormatId;
+					int formatId = field.NumberFormatId == -1 ? PivotCache.Fields[field.FieldIndex].Length : field.NumberFormatId;
 					if (formatId >= 0)
 					{
 						formats.ad(field.GetCellRanges(), formatId);
@@ -558,7 +558,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (pageItem.Order >= 0)
 							{
-								itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].Items[field.Items[pageItem.Order].Index].Value);
+								itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].EffectiveItems[field.Items[pageItem.Order].Index].Value);
 							}
 							else if (field.Items.Count - field.SelectedItems.Count - 1 == 1)
 							{
@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel
 								}
 								if (visibleItem != null)
 								{
-									itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].Items[visibleItem.Index].Value);
+									itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].EffectiveItems[visibleItem.Index].Value);
 								}
 							}
 							else
@@ -607,7 +607,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			int cacheIndex = PivotFields[fieldIndex].FieldIndex;
 			int sharedIndex = PivotFields[fieldIndex].Items[itemIndex].Index;
-			CellValue2 value = PivotCache.Fields[cacheIndex].Items[sharedIndex];
+			CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[sharedIndex];
 			if (value.Reference != null)
 			{
 				return value.Reference;
@@ -1000,7 +1000,7 @@ namespace GrapeCity.Documents.Excel
 
 		private string GetCacheFieldName(int fieldIndex)
 		{
-			return PivotCache.Fields[fieldIndex].Label ?? PivotFields[fieldIndex].DisplayName;
+			return PivotCache.Fields[fieldIndex].Tag ?? PivotFields[fieldIndex].DisplayName;
 		}
 
 		#endregion
@@ -1013,10 +1013,10 @@ namespace GrapeCity.Documents.Excel
 			{
 				return item.Name;
 			}
-			CalcOperandSet cacheField = PivotCache.Fields[fieldIndex];
-			if (item.Index >= 0 && item.Index < cacheField.Items.Count)
+			CellFormula cacheField = PivotCache.Fields[fieldIndex];
+			if (item.Index >= 0 && item.Index < cacheField.EffectiveItems.Count)
 			{
-				CellValue2 value = cacheField.Items[item.Index];
+				CellValue2 value = cacheField.EffectiveItems[item.Index];
 				if (value.DisplayText != null)
 				{
 					return value.DisplayText;
@@ -2596,7 +2596,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			PivotLayoutEngine.CacheFieldNameFilter filter = new PivotLayoutEngine.CacheFieldNameFilter();
 			filter.CacheFieldName = name;
-			CalcOperandSet cacheField = model.cache.Fields.Find(filter.MatchesCacheFieldName);
+			CellFormula cacheField = model.cache.Fields.Find(filter.MatchesCacheFieldName);
 			if (cacheField != null)
 			{
 				return cacheField.Index;
@@ -2641,9 +2641,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Matches on Text or Label, ignoring case.
 		/// </summary>
-		private static bool MatchesCacheName(CalcOperandSet cacheField, string name)
+		private static bool MatchesCacheName(CellFormula cacheField, string name)
 		{
-			return string.Equals(cacheField.Text, name, System.StringComparison.OrdinalIgnoreCase) || (cacheField.Label != null && string.Equals(cacheField.Label, name, System.StringComparison.OrdinalIgnoreCase));
+			return string.Equals(cacheField.Text, name, System.StringComparison.OrdinalIgnoreCase) || (cacheField.Tag != null && string.Equals(cacheField.Tag, name, System.StringComparison.OrdinalIgnoreCase));
 		}
 
 		#endregion
@@ -3349,7 +3349,7 @@ namespace GrapeCity.Documents.Excel
 					// PivotSummaryFunction.Index or have t set; they sort ahead of every listed item and
 					// give mdy -1. Example: Items [B (aa 1), A (aa 0)] give orders[1] = 1 and
 					// orders[0] = 2, so records holding B come first.
-					int[] orders = new int[PivotCache.Fields[cacheIndex].Items.Count];
+					int[] orders = new int[PivotCache.Fields[cacheIndex].EffectiveItems.Count];
 					System.Collections.Generic.List<FilterItem> items = PivotFields[fieldIndex].Items;
 					for (int index = 0; index < items.Count; index++)
 					{
@@ -3480,9 +3480,9 @@ namespace GrapeCity.Documents.Excel
 			}
 			System.Collections.Generic.List<bool[]> hiddenItems = new System.Collections.Generic.List<bool[]>();
 			// 初始在都给值给 false
-			foreach (CalcOperandSet cacheField in PivotCache.Fields)
+			foreach (CellFormula cacheField in PivotCache.Fields)
 			{
-				hiddenItems.Add(new bool[cacheField.Items.Count]);
+				hiddenItems.Add(new bool[cacheField.EffectiveItems.Count]);
 			}
 			// 隐藏的项
 			foreach (PivotField field in model.fields)
@@ -3599,7 +3599,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.E)
 				{
 					return value.ErrorValue;
@@ -3716,7 +3716,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.N)
 				{
 					values.Add(value.NumberValue);
@@ -3740,7 +3740,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.N)
 				{
 					values.Add(value.NumberValue);
@@ -3768,7 +3768,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind != PivotAxisCode.M)
+				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind != PivotAxisCode.M)
 				{
 					count++;
 					found = true;
@@ -3792,7 +3792,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == PivotAxisCode.N)
+				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind == PivotAxisCode.N)
 				{
 					count++;
 					found = true;
@@ -3817,7 +3817,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (int record in records)
 			{
 				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == PivotAxisCode.N && !seen.Contains(itemIndex))
+				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind == PivotAxisCode.N && !seen.Contains(itemIndex))
 				{
 					seen.Add(itemIndex);
 					count++;
@@ -4136,7 +4136,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (fieldIndex != -2)
 				{
-					System.Collections.Generic.List<CellValue2> items = PivotCache.Fields[fieldIndex].Items;
+					System.Collections.Generic.List<CellValue2> items = PivotCache.Fields[fieldIndex].EffectiveItems;
 					for (int index = 0; index < items.Count; index++)
 					{
 						if (this.IsCalculatedItem(fieldIndex, index))
@@ -4168,11 +4168,11 @@ namespace GrapeCity.Documents.Excel
 		/// useDataFieldFunction is set and a data field targets that cache field. Null results
 		/// enter as 0.
 		/// </summary>
-		private object EvaluateCalculatedField(System.Collections.Generic.IList<int> records, CalcOperandSet cacheField, bool useDataFieldFunction = false)
+		private object EvaluateCalculatedField(System.Collections.Generic.IList<int> records, CellFormula cacheField, bool useDataFieldFunction = false)
 		{
 			PivotCache.EnsureFieldFormula(cacheField);
 			System.Collections.Generic.Dictionary<string, object> values = new System.Collections.Generic.Dictionary<string, object>();
-			using (System.Collections.Generic.Dictionary<string, int>.Enumerator enumerator = cacheField.ValueIndexes.GetEnumerator())
+			using (System.Collections.Generic.Dictionary<string, int>.Enumerator enumerator = cacheField.LookupIndex.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -4223,7 +4223,7 @@ namespace GrapeCity.Documents.Excel
 				object value;
 				// Items flagged IsArray are evaluated through their own rule with the same outer
 				// conditions.
-				if (PivotCache.Fields[condition.a].Items[condition.b].IsVolatile)
+				if (PivotCache.Fields[condition.a].EffectiveItems[condition.b].IsVolatile)
 				{
 					System.Collections.Generic.List<FormulaPart> nested = new System.Collections.Generic.List<FormulaPart>() { new FormulaPart(condition.a, condition.b) };
 					value = this.EvaluateCalculatedItem(records, PivotCache.GetLastMatchingItem(nested), dataField, conditions, function, isRowFirst, rowItem, columnItem);
@@ -4492,9 +4492,9 @@ namespace GrapeCity.Documents.Excel
 			if (level < tree.c.Count && tree.c[level] > -1)
 			{
 				PivotField field = PivotFields[tree.c[level]];
-				if (PivotCache.HasItemGroup(field.FieldIndex) || (PivotCache.Fields[field.FieldIndex].Range != null && PivotCache.Fields[field.FieldIndex].Range.ColumnOffset >= 0 && PivotCache.HasItemGroup(PivotCache.Fields[field.FieldIndex].Range.ColumnOffset)) || (otherAxisHasCalculated && level > 0))
+				if (PivotCache.HasItemGroup(field.FieldIndex) || (PivotCache.Fields[field.FieldIndex].Shared != null && PivotCache.Fields[field.FieldIndex].Shared.TopCount >= 0 && PivotCache.HasItemGroup(PivotCache.Fields[field.FieldIndex].Shared.TopCount)) || (otherAxisHasCalculated && level > 0))
 				{
-					CalcOperandSet cacheField = PivotCache.Fields[field.FieldIndex];
+					CellFormula cacheField = PivotCache.Fields[field.FieldIndex];
 					// FilterItem：字段中的数据项； mdy：索引
 					PivotLayoutEngine.PageIndexFilter filter = new PivotLayoutEngine.PageIndexFilter();
 					filter.PageIndex = 0;
@@ -4517,7 +4517,7 @@ namespace GrapeCity.Documents.Excel
 									// An existing node at this index is replaced only when the
 									// cache field has a range with ColumnOffset ≥ 0 and the item
 									// passes IsItemVisible. Otherwise it is kept.
-									if (existing == null || (cacheField.Range != null && cacheField.Range.ColumnOffset >= 0 && PivotCache.IsItemVisible(field.FieldIndex, item.Index)))
+									if (existing == null || (cacheField.Shared != null && cacheField.Shared.TopCount >= 0 && PivotCache.IsItemVisible(field.FieldIndex, item.Index)))
 									{
 										if (existing != null)
 										{
@@ -4528,7 +4528,7 @@ namespace GrapeCity.Documents.Excel
 											new FormulaPart(field.FieldIndex, item.Index)
 										});
 										System.Collections.Generic.List<int> records = new System.Collections.Generic.List<int>();
-										if (cacheField.Range == null || cacheField.Range.ColumnOffset < 0)
+										if (cacheField.Shared == null || cacheField.Shared.TopCount < 0)
 										{
 											// A parent without records stands for every cache
 											// record.
@@ -4587,16 +4587,16 @@ namespace GrapeCity.Documents.Excel
 				{
 					return false;
 				}
-				CalcOperandSet cacheField = PivotCache.Fields[cacheIndex];
-				CalcRangeInfo range = cacheField.Range;
-				if (!cacheField.IsActive && range != null && range.ColumnOffset == fieldIndex && range.Positions.Count > 0)
+				CellFormula cacheField = PivotCache.Fields[cacheIndex];
+				LookupOptions range = cacheField.Shared;
+				if (!cacheField.IsActive && range != null && range.TopCount == fieldIndex && range.ColumnIndexes.Count > 0)
 				{
-					if (itemIndex < 0 || itemIndex >= range.Positions.Count || current.mdy < 0 || current.mdy >= current.mdz.Items.Count)
+					if (itemIndex < 0 || itemIndex >= range.ColumnIndexes.Count || current.mdy < 0 || current.mdy >= current.mdz.Items.Count)
 					{
 						return false;
 					}
 					int sharedIndex = current.mdz.Items[current.mdy].Index;
-					return sharedIndex >= 0 && sharedIndex < range.Items.Count && range.Positions[itemIndex] == sharedIndex;
+					return sharedIndex >= 0 && sharedIndex < range.Values.Count && range.ColumnIndexes[itemIndex] == sharedIndex;
 				}
 			}
 			return true;
@@ -4917,7 +4917,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			public string CacheFieldName;
 
-			internal bool MatchesCacheFieldName(CalcOperandSet cacheField)
+			internal bool MatchesCacheFieldName(CellFormula cacheField)
 			{
 				return PivotLayoutEngine.MatchesCacheName(cacheField, this.CacheFieldName);
 			}
@@ -4926,9 +4926,9 @@ namespace GrapeCity.Documents.Excel
 		private sealed class PivotFieldLookup
 		{
 			public string LookupName;
-			public CalcOperandSet LookupField;
+			public CellFormula LookupField;
 
-			internal bool MatchesCacheField(CalcOperandSet cacheField)
+			internal bool MatchesCacheField(CellFormula cacheField)
 			{
 				return PivotLayoutEngine.MatchesCacheName(cacheField, this.LookupName);
 			}

@@ -175,23 +175,23 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public List<CalcOperandSet> Fields
+		public List<CellFormula> Fields
 		{
 			get
 			{
-				return this.fields;
+				return this.be;
 			}
 			set
 			{
-				this.fields = value;
+				this.be = value;
 			}
 		}
 
-		public List<CalcOperandSet> HiddenFields
+		public List<CellFormula> HiddenFields
 		{
 			get
 			{
-				return this.hiddenFields;
+				return this.bf;
 			}
 		}
 
@@ -203,11 +203,11 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public Dictionary<int, List<KeyValuePair<int, CalcValue>>> ItemGroups
+		public Dictionary<int, List<KeyValuePair<int, CellValue2>>> ItemGroups
 		{
 			get
 			{
-				return this.itemGroups;
+				return this.bg;
 			}
 		}
 
@@ -230,7 +230,7 @@ namespace GrapeCity.Documents.Excel
 					foreach (PivotTableModel table in ((CalcInfo)worksheet.Hyperlinks).Tables)
 					{
 						// Pivot tables are matched by reference on their PivotCache.
-						if (ReferenceEquals(table.PivotCache, this))
+						if (ReferenceEquals(table.cache, this))
 						{
 							list.Add(table);
 						}
@@ -246,11 +246,11 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void ApplyItemGroups()
 		{
-			foreach (KeyValuePair<int, List<KeyValuePair<int, CalcValue>>> itemGroup in this.itemGroups)
+			foreach (KeyValuePair<int, List<KeyValuePair<int, CellValue2>>> itemGroup in this.bg)
 			{
-				foreach (KeyValuePair<int, CalcValue> item in itemGroup.Value)
+				foreach (KeyValuePair<int, CellValue2> item in itemGroup.Value)
 				{
-					this.Fields[itemGroup.Key].Items.Add(item.Value);
+					this.Fields[itemGroup.Key].EffectiveItems.Add(item.Value);
 				}
 			}
 		}
@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// The rule added latest among the matches wins.
 		/// </summary>
-		public FilterRule GetLastMatchingItem(List<ConditionItem> items)
+		public FilterRule GetLastMatchingItem(List<FormulaPart> items)
 		{
 			List<int> list = this.GetMatchingIndexes(items);
 			if (list.Count == 0)
@@ -272,10 +272,10 @@ namespace GrapeCity.Documents.Excel
 		/// Only items with that flag are kept. Each one yields the index of its rule in
 		/// calculatedItems, or -1 when no rule targets only that item.
 		/// </summary>
-		public List<int> GetMatchingIndexes(List<ConditionItem> items)
+		public List<int> GetMatchingIndexes(List<FormulaPart> items)
 		{
 			List<int> list = new List<int>();
-			foreach (ConditionItem item in items)
+			foreach (FormulaPart item in items)
 			{
 				bool flag = false;
 				if (item != null)
@@ -296,7 +296,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		internal bool IsItemVisible(int fieldIndex, int itemIndex)
 		{
-			return this.Fields[fieldIndex].Items[itemIndex].IsArray;
+			return this.Fields[fieldIndex].EffectiveItems[itemIndex].IsArray;
 		}
 
 		internal int GetCalculatedItemIndex(int fieldIndex, int itemIndex)
@@ -313,7 +313,7 @@ namespace GrapeCity.Documents.Excel
 		/// Max throws on an empty sequence, so both lists must contain at least one calculated
 		/// item.
 		/// </summary>
-		public bool IsAfter(List<ConditionItem> current, List<ConditionItem> comparison)
+		public bool IsAfter(List<FormulaPart> current, List<FormulaPart> comparison)
 		{
 			return this.GetMatchingIndexes(current).Max() > this.GetMatchingIndexes(comparison).Max();
 		}
@@ -394,14 +394,14 @@ namespace GrapeCity.Documents.Excel
 			block.Id = fieldId;
 			block.IsSet = true;
 			block.Count = -1;
-			CalcOperandSet field = this.Fields[fieldId];
+			CellFormula field = this.Fields[fieldId];
 			// IsSet is overwritten here; only active fields pass their own column through.
 			block.IsSet = field.IsActive;
-			if (field.Range != null && field.Range.ColumnOffset >= 0)
+			if (field.Shared != null && field.Shared.TopCount >= 0)
 			{
-				block.Count = field.Range.ColumnOffset;
-				CalcOperandSet baseField = this.Fields[block.Count];
-				block.Items = this.BuildGroupMap(field.Range, baseField);
+				block.Count = field.Shared.TopCount;
+				CellFormula baseField = this.Fields[block.Count];
+				block.Items = this.BuildGroupMap(field.Shared, baseField);
 			}
 			return block;
 		}
@@ -440,8 +440,8 @@ namespace GrapeCity.Documents.Excel
 			{
 				throw new ArgumentNullException("options");
 			}
-			CalcOperandSet field = this.GetGroupableField(fieldIndex);
-			CalcOperandSet baseField = this.GetBaseField(field);
+			CellFormula field = this.GetGroupableField(fieldIndex);
+			CellFormula baseField = this.GetBaseField(field);
 			this.EnsureGroupingSupported(baseField, options);
 			StateBinding binding = options.CreateBinding(baseField.Text);
 			QualifiedName result;
@@ -485,13 +485,13 @@ namespace GrapeCity.Documents.Excel
 			return result;
 		}
 
-		private CalcOperandSet GetGroupableField(int fieldIndex)
+		private CellFormula GetGroupableField(int fieldIndex)
 		{
 			if (fieldIndex < 0 || fieldIndex >= this.Fields.Count)
 			{
 				throw new ArgumentOutOfRangeException("fieldIndex");
 			}
-			CalcOperandSet field = this.Fields[fieldIndex];
+			CellFormula field = this.Fields[fieldIndex];
 			if (field.IsActive || this.IsDiscreteGroupField(field))
 			{
 				return field;
@@ -499,31 +499,31 @@ namespace GrapeCity.Documents.Excel
 			throw new InvalidOperationException(ResourceStrings.ExceptionPivotGroupOnlySourceField(this.GetCulture()));
 		}
 
-		private CalcOperandSet GetBaseField(CalcOperandSet field)
+		private CellFormula GetBaseField(CellFormula field)
 		{
 			if (field.IsActive)
 			{
 				return field;
 			}
-			CalcRangeInfo range = field.Range;
-			if (range != null && range.ColumnOffset >= 0 && range.ColumnOffset < this.Fields.Count)
+			LookupOptions range = field.Shared;
+			if (range != null && range.TopCount >= 0 && range.TopCount < this.Fields.Count)
 			{
-				return this.Fields[range.ColumnOffset];
+				return this.Fields[range.TopCount];
 			}
 			throw new InvalidOperationException(ResourceStrings.ExceptionPivotGroupOnlySourceField(this.GetCulture()));
 		}
 
-		private bool IsDiscreteGroupField(CalcOperandSet field)
+		private bool IsDiscreteGroupField(CellFormula field)
 		{
-			CalcRangeInfo range = field.Range;
-			return !field.IsActive && range != null && range.ColumnOffset >= 0 && range.ColumnOffset < this.Fields.Count && range.Positions.Count > 0;
+			LookupOptions range = field.Shared;
+			return !field.IsActive && range != null && range.TopCount >= 0 && range.TopCount < this.Fields.Count && range.ColumnIndexes.Count > 0;
 		}
 
 		/// <summary>
 		/// Fields with HasName cannot be grouped at all; fields with calculated items accept only
 		/// item lists.
 		/// </summary>
-		private void EnsureGroupingSupported(CalcOperandSet field, FormulaState options)
+		private void EnsureGroupingSupported(CellFormula field, FormulaState options)
 		{
 			if (field.HasName)
 			{
@@ -544,15 +544,15 @@ namespace GrapeCity.Documents.Excel
 			{
 				return false;
 			}
-			CalcOperandSet field = this.Fields[fieldIndex];
-			if (field.Range != null && field.Range.ColumnOffset == fieldIndex)
+			CellFormula field = this.Fields[fieldIndex];
+			if (field.Shared != null && field.Shared.TopCount == fieldIndex)
 			{
 				return true;
 			}
 			for (int i = 0; i < this.Fields.Count; i++)
 			{
-				CalcRangeInfo range = this.Fields[i].Range;
-				if (range != null && range.ColumnOffset == fieldIndex)
+				LookupOptions range = this.Fields[i].Shared;
+				if (range != null && range.TopCount == fieldIndex)
 				{
 					return true;
 				}
@@ -570,15 +570,15 @@ namespace GrapeCity.Documents.Excel
 			{
 				throw new ArgumentOutOfRangeException("fieldIndex");
 			}
-			CalcRangeInfo range = this.Fields[fieldIndex].Range;
-			if (range != null && range.ColumnOffset >= 0)
+			LookupOptions range = this.Fields[fieldIndex].Shared;
+			if (range != null && range.TopCount >= 0)
 			{
-				return range.ColumnOffset;
+				return range.TopCount;
 			}
 			for (int i = 0; i < this.Fields.Count; i++)
 			{
-				range = this.Fields[i].Range;
-				if (range != null && range.ColumnOffset == fieldIndex)
+				range = this.Fields[i].Shared;
+				if (range != null && range.TopCount == fieldIndex)
 				{
 					return fieldIndex;
 				}
@@ -594,16 +594,16 @@ namespace GrapeCity.Documents.Excel
 		{
 			for (int i = 0; i < this.Fields.Count; i++)
 			{
-				CalcRangeInfo range = this.Fields[i].Range;
-				if (i != fieldIndex && range != null && range.ColumnOffset == fieldIndex)
+				LookupOptions range = this.Fields[i].Shared;
+				if (i != fieldIndex && range != null && range.TopCount == fieldIndex)
 				{
 					result.Segments.Add(this.Fields[i].Text);
 				}
 			}
-			CalcRangeInfo own = this.Fields[fieldIndex].Range;
-			if (own != null && own.RowOffset >= 0 && own.RowOffset < this.Fields.Count)
+			LookupOptions own = this.Fields[fieldIndex].Shared;
+			if (own != null && own.ColumnIndex >= 0 && own.ColumnIndex < this.Fields.Count)
 			{
-				string name = this.Fields[own.RowOffset].Text;
+				string name = this.Fields[own.ColumnIndex].Text;
 				if (!result.Segments.Contains(name))
 				{
 					result.Segments.Add(name);
@@ -618,12 +618,12 @@ namespace GrapeCity.Documents.Excel
 			{
 				throw new InvalidOperationException(ResourceStrings.ExceptionPivotGroupFieldMissingInCache(this.GetCulture()));
 			}
-			CalcOperandSet field = this.Fields[index];
+			CellFormula field = this.Fields[index];
 			this.EnsureGroupingSupported(field, binding.State);
 			bool grouped = this.IsGrouped(index);
 			// A numeric range grouping is left as it is when an item list targets the same field;
 			// only the base name is returned.
-			if (grouped && binding.State is TextListState && field.Range != null && field.Range.IsBounded && field.Range.Mode == CalcAnchor.Range)
+			if (grouped && binding.State is TextListState && field.Shared != null && field.Shared.Descending && field.Shared.Format == CalcAnchor.Range)
 			{
 				return new QualifiedName(field.Text);
 			}
@@ -669,7 +669,7 @@ namespace GrapeCity.Documents.Excel
 			throw new NotSupportedException();
 		}
 
-		private QualifiedName ApplyDateGrouping(CalcOperandSet field, DateRangeState options, StateBinding binding)
+		private QualifiedName ApplyDateGrouping(CellFormula field, DateRangeState options, StateBinding binding)
 		{
 			this.ValidateDateOptions(field, options);
 			// Auto bounds take the field's ModifiedAt and CreatedAt values; otherwise the caller's
@@ -684,20 +684,20 @@ namespace GrapeCity.Documents.Excel
 			{
 				int parentIndex;
 				this.AddDateGroupFields(field, binding, result, units, start, end, options, binding.Anchor, out parentIndex);
-				field.Range = this.CreateDateGroup(field.Index, binding.Anchor.Value, start, end, options.IncludeStart, options.IncludeEnd, options.Step, parentIndex);
+				field.Shared = this.CreateDateGroup(field.Index, binding.Anchor.Value, start, end, options.IncludeStart, options.IncludeEnd, options.Step, parentIndex);
 				field.IsDirty = true;
 				return result;
 			}
 			// Without an anchor, the base field only gets a link: a range whose RowOffset names
 			// the finest group field.
 			int lastIndex = this.AddDateGroupFields(field, binding, result, units, start, end, options);
-			field.Range = new CalcRangeInfo();
-			field.Range.RowOffset = lastIndex;
+			field.Shared = new LookupOptions();
+			field.Shared.ColumnIndex = lastIndex;
 			field.IsDirty = true;
 			return result;
 		}
 
-		private int AddDateGroupFields(CalcOperandSet field, StateBinding binding, QualifiedName result, List<CalcAnchor> units, DateTime start, DateTime end, DateRangeState options)
+		private int AddDateGroupFields(CellFormula field, StateBinding binding, QualifiedName result, List<CalcAnchor> units, DateTime start, DateTime end, DateRangeState options)
 		{
 			int parentIndex;
 			return this.AddDateGroupFields(field, binding, result, units, start, end, options, null, out parentIndex);
@@ -710,7 +710,7 @@ namespace GrapeCity.Documents.Excel
 		/// Quarters), and returns the Months index. The anchor unit gets no field of its own;
 		/// parentIndex receives the field created just before it.
 		/// </summary>
-		private int AddDateGroupFields(CalcOperandSet field, StateBinding binding, QualifiedName result, List<CalcAnchor> units, DateTime start, DateTime end, DateRangeState options, CalcAnchor? anchor, out int parentIndex)
+		private int AddDateGroupFields(CellFormula field, StateBinding binding, QualifiedName result, List<CalcAnchor> units, DateTime start, DateTime end, DateRangeState options, CalcAnchor? anchor, out int parentIndex)
 		{
 			int previous = -1;
 			int last = -1;
@@ -724,12 +724,12 @@ namespace GrapeCity.Documents.Excel
 				}
 				else
 				{
-					CalcOperandSet groupField = new CalcOperandSet(this, this.Fields.Count);
+					CellFormula groupField = new CellFormula(this, this.Fields.Count);
 					string caption;
 					binding.Labels.TryGetValue(unit, out caption);
 					groupField.Text = this.MakeUniqueFieldName(string.IsNullOrEmpty(caption) ? GetDateGroupFieldName(unit, field.Text) : caption);
 					groupField.IsActive = false;
-					groupField.Range = this.CreateDateGroup(field.Index, unit, start, end, options.IncludeStart, options.IncludeEnd, options.Step, previous);
+					groupField.Shared = this.CreateDateGroup(field.Index, unit, start, end, options.IncludeStart, options.IncludeEnd, options.Step, previous);
 					this.Fields.Add(groupField);
 					// Writing the final name back into Labels lets a later rebuild from this
 					// binding reuse the same field names.
@@ -742,22 +742,22 @@ namespace GrapeCity.Documents.Excel
 			return last;
 		}
 
-		private QualifiedName ApplyNumericGrouping(CalcOperandSet field, NumericRangeState options, StateBinding binding)
+		private QualifiedName ApplyNumericGrouping(CellFormula field, NumericRangeState options, StateBinding binding)
 		{
 			this.ValidateNumericOptions(field, options);
-			double start = options.IncludeMinimum ? field.Scale : options.Minimum.Value;
-			double end = options.IncludeMaximum ? field.Weight : options.Maximum.Value;
-			CalcRangeInfo range = new CalcRangeInfo();
-			range.ColumnOffset = field.Index;
-			range.RowOffset = -1;
-			range.IsBounded = true;
-			range.Mode = CalcAnchor.Range;
-			range.IsCached = options.IncludeMinimum;
-			range.IsExpandable = options.IncludeMaximum;
-			range.MinimumValue = start;
-			range.MaximumValue = end;
+			double start = options.IncludeMinimum ? field.Offset : options.Minimum.Value;
+			double end = options.IncludeMaximum ? field.Scale : options.Maximum.Value;
+			LookupOptions range = new LookupOptions();
+			range.TopCount = field.Index;
+			range.ColumnIndex = -1;
+			range.Descending = true;
+			range.Format = CalcAnchor.Range;
+			range.IsEnabled = options.IncludeMinimum;
+			range.IgnoreCase = options.IncludeMaximum;
+			range.LowerBound = start;
+			range.UpperBound = end;
 			range.Scale = options.Step;
-			range.Items.Add(CreateTextItem("<" + FormatNumber(start)));
+			range.Values.Add(CreateTextItem("<" + FormatNumber(start)));
 			int count = this.GetGroupCount(start, end, options.Step);
 			bool integral = IsIntegerRange(field, start, end, options.Step);
 			for (int i = 0; i < count; i++)
@@ -767,10 +767,10 @@ namespace GrapeCity.Documents.Excel
 				// label stops one below the next start: 0 to 100 by 10 gives "0-9" … "80-89",
 				// "90-100". Otherwise neighbouring labels share edges, as in "0-10", "10-20".
 				double groupEnd = i == count - 1 ? end : GetGroupEnd(start, options.Step, i, integral);
-				range.Items.Add(CreateTextItem(FormatNumber(groupStart) + "-" + FormatNumber(groupEnd)));
+				range.Values.Add(CreateTextItem(FormatNumber(groupStart) + "-" + FormatNumber(groupEnd)));
 			}
-			range.Items.Add(CreateTextItem(">" + FormatNumber(end)));
-			field.Range = range;
+			range.Values.Add(CreateTextItem(">" + FormatNumber(end)));
+			field.Shared = range;
 			field.IsDirty = true;
 			return new QualifiedName(field.Text);
 		}
@@ -782,19 +782,19 @@ namespace GrapeCity.Documents.Excel
 		/// leaves, reassign, then drop unused group items. SplitGroups only appends items, so the
 		/// index from GetOrAddGroupItem stays valid.
 		/// </summary>
-		private bool TryRegroupDiscrete(CalcOperandSet field, TextListState options, StateBinding binding, out QualifiedName result)
+		private bool TryRegroupDiscrete(CellFormula field, TextListState options, StateBinding binding, out QualifiedName result)
 		{
 			result = null;
 			this.ValidateTextListOptions(field, options);
-			CalcOperandSet groupField;
+			CellFormula groupField;
 			if (!this.TryGetDiscreteGroupField(field, out groupField))
 			{
 				return false;
 			}
-			CalcRangeInfo group = groupField.Range;
+			LookupOptions group = groupField.Shared;
 			// Positions holds one group-item index per base entry; any other count means the map
 			// is out of step with the field.
-			if (group.Positions.Count != field.Entries.Count)
+			if (group.ColumnIndexes.Count != field.Items.Count)
 			{
 				throw new InvalidOperationException(ResourceStrings.ExceptionPivotGroupDiscreteMappingItemCountMismatch(this.GetCulture()));
 			}
@@ -805,7 +805,7 @@ namespace GrapeCity.Documents.Excel
 			this.SplitGroups(field, group, selected, splittable);
 			foreach (int position in selected)
 			{
-				group.Positions[position] = groupIndex;
+				group.ColumnIndexes[position] = groupIndex;
 			}
 			CompactGroupItems(group);
 			binding.Labels[CalcAnchor.Range] = groupField.Text;
@@ -814,14 +814,14 @@ namespace GrapeCity.Documents.Excel
 			return true;
 		}
 
-		private int GetOrAddGroupItem(CalcOperandSet field, CalcRangeInfo group, HashSet<int> splittable, TextListState options)
+		private int GetOrAddGroupItem(CellFormula field, LookupOptions group, HashSet<int> splittable, TextListState options)
 		{
 			string caption = string.IsNullOrEmpty(options.Delimiter) ? "Group1" : options.Delimiter;
 			int match = -1;
 			int matches = 0;
-			for (int i = 0; i < group.Items.Count; i++)
+			for (int i = 0; i < group.Values.Count; i++)
 			{
-				if (string.Equals(Convert.ToString(group.Items[i].Value, ConverterSettings.Invariant), caption, StringComparison.OrdinalIgnoreCase))
+				if (string.Equals(Convert.ToString(group.Values[i].Value, ConverterSettings.Invariant), caption, StringComparison.OrdinalIgnoreCase))
 				{
 					match = i;
 					matches++;
@@ -834,12 +834,12 @@ namespace GrapeCity.Documents.Excel
 				return match;
 			}
 			this.EnsureGroupCaptionUnique(field, group, caption);
-			int index = group.Items.Count;
-			group.Items.Add(CreateTextItem(caption));
+			int index = group.Values.Count;
+			group.Values.Add(CreateTextItem(caption));
 			return index;
 		}
 
-		private void EnsureItemsGroupable(CalcRangeInfo group, HashSet<int> selected)
+		private void EnsureItemsGroupable(LookupOptions group, HashSet<int> selected)
 		{
 			foreach (int position in selected)
 			{
@@ -854,7 +854,7 @@ namespace GrapeCity.Documents.Excel
 		/// A selected item that sits alone in an item captioned with its own text counts as
 		/// ungrouped, so its item is not split.
 		/// </summary>
-		private HashSet<int> CollectSplittableGroups(CalcOperandSet field, CalcRangeInfo group, HashSet<int> selected)
+		private HashSet<int> CollectSplittableGroups(CellFormula field, LookupOptions group, HashSet<int> selected)
 		{
 			HashSet<int> result = new HashSet<int>();
 			foreach (int position in selected)
@@ -873,32 +873,32 @@ namespace GrapeCity.Documents.Excel
 		/// own text. If group "G" holds A, B and C and A and B move elsewhere, C ends up under a
 		/// new item "C".
 		/// </summary>
-		private void SplitGroups(CalcOperandSet field, CalcRangeInfo group, HashSet<int> selected, HashSet<int> groups)
+		private void SplitGroups(CellFormula field, LookupOptions group, HashSet<int> selected, HashSet<int> groups)
 		{
 			if (groups.Count == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < group.Positions.Count; i++)
+			for (int i = 0; i < group.ColumnIndexes.Count; i++)
 			{
-				int groupIndex = group.Positions[i];
+				int groupIndex = group.ColumnIndexes[i];
 				if (!selected.Contains(i) && groups.Contains(groupIndex))
 				{
-					int index = group.Items.Count;
-					group.Items.Add(CreateTextItem(this.GetSharedItemText(field, i)));
-					group.Positions[i] = index;
+					int index = group.Values.Count;
+					group.Values.Add(CreateTextItem(this.GetSharedItemText(field, i)));
+					group.ColumnIndexes[i] = index;
 				}
 			}
 		}
 
-		private static int GetGroupItemIndex(CalcRangeInfo group, int position)
+		private static int GetGroupItemIndex(LookupOptions group, int position)
 		{
-			if (position < 0 || position >= group.Positions.Count)
+			if (position < 0 || position >= group.ColumnIndexes.Count)
 			{
 				return -1;
 			}
-			int index = group.Positions[position];
-			if (index < 0 || index >= group.Items.Count)
+			int index = group.ColumnIndexes[position];
+			if (index < 0 || index >= group.Values.Count)
 			{
 				return -1;
 			}
@@ -911,32 +911,32 @@ namespace GrapeCity.Documents.Excel
 		/// index 0. The others copy their current group item, shared by caption case-insensitively.
 		/// The old group links to the new field through RowOffset.
 		/// </summary>
-		private QualifiedName AddNestedDiscreteGroup(CalcOperandSet baseField, CalcOperandSet groupField, TextListState options, StateBinding binding)
+		private QualifiedName AddNestedDiscreteGroup(CellFormula baseField, CellFormula groupField, TextListState options, StateBinding binding)
 		{
 			this.ValidateNestedOptions(groupField, options);
-			CalcRangeInfo group = groupField.Range;
-			if (group.Positions.Count != baseField.Entries.Count)
+			LookupOptions group = groupField.Shared;
+			if (group.ColumnIndexes.Count != baseField.Items.Count)
 			{
 				throw new InvalidOperationException(ResourceStrings.ExceptionPivotGroupDiscreteMappingItemCountMismatch(this.GetCulture()));
 			}
 			HashSet<int> selectedGroups = this.GetGroupItemIndexes(group, options.Values);
 			HashSet<int> selected = new HashSet<int>();
-			for (int i = 0; i < group.Positions.Count; i++)
+			for (int i = 0; i < group.ColumnIndexes.Count; i++)
 			{
-				if (selectedGroups.Contains(group.Positions[i]))
+				if (selectedGroups.Contains(group.ColumnIndexes[i]))
 				{
 					selected.Add(i);
 				}
 			}
 			string caption = string.IsNullOrEmpty(options.Delimiter) ? "Group1" : options.Delimiter;
 			this.EnsureNestedCaptionUnique(baseField, group, selectedGroups, caption);
-			CalcRangeInfo nested = new CalcRangeInfo();
-			nested.ColumnOffset = baseField.Index;
-			nested.RowOffset = -1;
-			int captionIndex = nested.Items.Count;
-			nested.Items.Add(CreateTextItem(caption));
-			int[] positions = new int[baseField.Entries.Count];
-			for (int j = 0; j < baseField.Entries.Count; j++)
+			LookupOptions nested = new LookupOptions();
+			nested.TopCount = baseField.Index;
+			nested.ColumnIndex = -1;
+			int captionIndex = nested.Values.Count;
+			nested.Values.Add(CreateTextItem(caption));
+			int[] positions = new int[baseField.Items.Count];
+			for (int j = 0; j < baseField.Items.Count; j++)
 			{
 				if (selected.Contains(j))
 				{
@@ -944,12 +944,12 @@ namespace GrapeCity.Documents.Excel
 				}
 				else
 				{
-					int itemIndex = group.Positions[j];
+					int itemIndex = group.ColumnIndexes[j];
 					positions[j] = GetOrCopyGroupItem(nested, group, itemIndex);
 				}
 			}
-			nested.Positions.AddRange(positions);
-			CalcOperandSet nestedField = new CalcOperandSet(this, this.Fields.Count);
+			nested.ColumnIndexes.AddRange(positions);
+			CellFormula nestedField = new CellFormula(this, this.Fields.Count);
 			string name;
 			if (!binding.Labels.TryGetValue(CalcAnchor.Range, out name) || string.IsNullOrEmpty(name))
 			{
@@ -957,10 +957,10 @@ namespace GrapeCity.Documents.Excel
 			}
 			nestedField.Text = this.MakeUniqueFieldName(name);
 			nestedField.IsActive = false;
-			nestedField.Range = nested;
+			nestedField.Shared = nested;
 			this.Fields.Add(nestedField);
 			binding.Labels[CalcAnchor.Range] = nestedField.Text;
-			group.RowOffset = nestedField.Index;
+			group.ColumnIndex = nestedField.Index;
 			return new QualifiedName(baseField.Text) { Alias = groupField.Text, Segments = { nestedField.Text } };
 		}
 
@@ -968,10 +968,10 @@ namespace GrapeCity.Documents.Excel
 		/// Captions of the groups being merged are left out because they disappear into the new
 		/// caption. Base entry texts and the remaining group captions must not repeat it.
 		/// </summary>
-		private void EnsureNestedCaptionUnique(CalcOperandSet baseField, CalcRangeInfo group, HashSet<int> selectedGroups, string caption)
+		private void EnsureNestedCaptionUnique(CellFormula baseField, LookupOptions group, HashSet<int> selectedGroups, string caption)
 		{
 			HashSet<string> captions = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-			for (int i = 0; i < baseField.Entries.Count; i++)
+			for (int i = 0; i < baseField.Items.Count; i++)
 			{
 				string text = this.GetSharedItemText(baseField, i);
 				if (text != null)
@@ -979,11 +979,11 @@ namespace GrapeCity.Documents.Excel
 					captions.Add(text);
 				}
 			}
-			for (int j = 0; j < group.Items.Count; j++)
+			for (int j = 0; j < group.Values.Count; j++)
 			{
 				if (!selectedGroups.Contains(j))
 				{
-					string text2 = Convert.ToString(group.Items[j].Value, ConverterSettings.Invariant);
+					string text2 = Convert.ToString(group.Values[j].Value, ConverterSettings.Invariant);
 					if (text2 != null)
 					{
 						captions.Add(text2);
@@ -1000,7 +1000,7 @@ namespace GrapeCity.Documents.Excel
 		/// Bumps a trailing number after the base name: base "Region" with group "Region2" gives
 		/// "Region3". Any other group name gives the base name plus "2".
 		/// </summary>
-		private static string GetNextGroupFieldName(CalcOperandSet baseField, CalcOperandSet groupField)
+		private static string GetNextGroupFieldName(CellFormula baseField, CellFormula groupField)
 		{
 			int number;
 			if (groupField.Text != null && groupField.Text.StartsWith(baseField.Text, StringComparison.OrdinalIgnoreCase) && int.TryParse(groupField.Text.Substring(baseField.Text.Length), NumberStyles.Integer, ConverterSettings.Invariant, out number))
@@ -1010,21 +1010,21 @@ namespace GrapeCity.Documents.Excel
 			return baseField.Text + "2";
 		}
 
-		private void ValidateNestedOptions(CalcOperandSet groupField, TextListState options)
+		private void ValidateNestedOptions(CellFormula groupField, TextListState options)
 		{
 			if (options.Values == null || options.Values.Count == 0)
 			{
 				throw new ArgumentException(ResourceStrings.ExceptionPivotGroupAtLeastOnePivotItemRequired(this.GetCulture()));
 			}
-			this.GetGroupItemIndexes(groupField.Range, options.Values);
+			this.GetGroupItemIndexes(groupField.Shared, options.Values);
 		}
 
-		private HashSet<int> GetGroupItemIndexes(CalcRangeInfo group, IList<string> captions)
+		private HashSet<int> GetGroupItemIndexes(LookupOptions group, IList<string> captions)
 		{
 			Dictionary<string, int> lookup = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-			for (int i = 0; i < group.Items.Count; i++)
+			for (int i = 0; i < group.Values.Count; i++)
 			{
-				string text = Convert.ToString(group.Items[i].Value, ConverterSettings.Invariant);
+				string text = Convert.ToString(group.Values[i].Value, ConverterSettings.Invariant);
 				if (text != null && !lookup.ContainsKey(text))
 				{
 					lookup.Add(text, i);
@@ -1043,23 +1043,23 @@ namespace GrapeCity.Documents.Excel
 			return result;
 		}
 
-		private static int GetOrCopyGroupItem(CalcRangeInfo nested, CalcRangeInfo group, int itemIndex)
+		private static int GetOrCopyGroupItem(LookupOptions nested, LookupOptions group, int itemIndex)
 		{
-			if (itemIndex < 0 || itemIndex >= group.Items.Count)
+			if (itemIndex < 0 || itemIndex >= group.Values.Count)
 			{
 				return -1;
 			}
-			CalcValue item = group.Items[itemIndex];
+			CellValue2 item = group.Values[itemIndex];
 			string text = Convert.ToString(item.Value, ConverterSettings.Invariant);
-			for (int i = 0; i < nested.Items.Count; i++)
+			for (int i = 0; i < nested.Values.Count; i++)
 			{
-				if (string.Equals(Convert.ToString(nested.Items[i].Value, ConverterSettings.Invariant), text, StringComparison.OrdinalIgnoreCase))
+				if (string.Equals(Convert.ToString(nested.Values[i].Value, ConverterSettings.Invariant), text, StringComparison.OrdinalIgnoreCase))
 				{
 					return i;
 				}
 			}
-			int index = nested.Items.Count;
-			nested.Items.Add(item.Clone());
+			int index = nested.Values.Count;
+			nested.Values.Add(item.Clone());
 			return index;
 		}
 
@@ -1068,14 +1068,14 @@ namespace GrapeCity.Documents.Excel
 		/// B, C] with positions [0, 2, 2] become items [A, C] with positions [0, 1, 1]. Positions
 		/// outside the item range are left unchanged.
 		/// </summary>
-		private static void CompactGroupItems(CalcRangeInfo group)
+		private static void CompactGroupItems(LookupOptions group)
 		{
-			if (group.Positions.Count == 0 || group.Items.Count == 0)
+			if (group.ColumnIndexes.Count == 0 || group.Values.Count == 0)
 			{
 				return;
 			}
-			bool[] used = new bool[group.Items.Count];
-			foreach (int position in group.Positions)
+			bool[] used = new bool[group.Values.Count];
+			foreach (int position in group.ColumnIndexes)
 			{
 				if (position >= 0 && position < used.Length)
 				{
@@ -1086,38 +1086,38 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			int[] map = new int[group.Items.Count];
+			int[] map = new int[group.Values.Count];
 			for (int i = 0; i < map.Length; i++)
 			{
 				map[i] = -1;
 			}
-			List<CalcValue> items = new List<CalcValue>();
-			for (int j = 0; j < group.Items.Count; j++)
+			List<CellValue2> items = new List<CellValue2>();
+			for (int j = 0; j < group.Values.Count; j++)
 			{
 				if (used[j])
 				{
 					map[j] = items.Count;
-					items.Add(group.Items[j]);
+					items.Add(group.Values[j]);
 				}
 			}
-			for (int k = 0; k < group.Positions.Count; k++)
+			for (int k = 0; k < group.ColumnIndexes.Count; k++)
 			{
-				int position2 = group.Positions[k];
+				int position2 = group.ColumnIndexes[k];
 				if (position2 >= 0 && position2 < map.Length && map[position2] >= 0)
 				{
-					group.Positions[k] = map[position2];
+					group.ColumnIndexes[k] = map[position2];
 				}
 			}
-			group.Items = items;
+			group.Values = items;
 		}
 
-		private bool TryGetDiscreteGroupField(CalcOperandSet field, out CalcOperandSet groupField)
+		private bool TryGetDiscreteGroupField(CellFormula field, out CellFormula groupField)
 		{
 			groupField = null;
-			CalcRangeInfo range = field.Range;
-			if (range != null && range.RowOffset >= 0 && range.RowOffset < this.Fields.Count)
+			LookupOptions range = field.Shared;
+			if (range != null && range.ColumnIndex >= 0 && range.ColumnIndex < this.Fields.Count)
 			{
-				CalcOperandSet candidate = this.Fields[range.RowOffset];
+				CellFormula candidate = this.Fields[range.ColumnIndex];
 				if (IsDiscreteGroupOf(field.Index, candidate))
 				{
 					groupField = candidate;
@@ -1126,7 +1126,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			for (int i = 0; i < this.Fields.Count; i++)
 			{
-				CalcOperandSet candidate2 = this.Fields[i];
+				CellFormula candidate2 = this.Fields[i];
 				if (IsDiscreteGroupOf(field.Index, candidate2))
 				{
 					groupField = candidate2;
@@ -1136,29 +1136,29 @@ namespace GrapeCity.Documents.Excel
 			return false;
 		}
 
-		private static bool IsDiscreteGroupOf(int fieldIndex, CalcOperandSet candidate)
+		private static bool IsDiscreteGroupOf(int fieldIndex, CellFormula candidate)
 		{
-			CalcRangeInfo range = candidate.Range;
-			return !candidate.IsActive && range != null && range.ColumnOffset == fieldIndex && range.Positions.Count > 0;
+			LookupOptions range = candidate.Shared;
+			return !candidate.IsActive && range != null && range.TopCount == fieldIndex && range.ColumnIndexes.Count > 0;
 		}
 
 		/// <summary>
 		/// True only when the position is the sole member of its group item and that item's caption
 		/// equals the entry's text.
 		/// </summary>
-		private bool IsSingleUngroupedItem(CalcOperandSet field, CalcRangeInfo group, int position)
+		private bool IsSingleUngroupedItem(CellFormula field, LookupOptions group, int position)
 		{
-			if (position < 0 || position >= group.Positions.Count)
+			if (position < 0 || position >= group.ColumnIndexes.Count)
 			{
 				return false;
 			}
-			int groupIndex = group.Positions[position];
-			if (groupIndex < 0 || groupIndex >= group.Items.Count)
+			int groupIndex = group.ColumnIndexes[position];
+			if (groupIndex < 0 || groupIndex >= group.Values.Count)
 			{
 				return false;
 			}
 			int count = 0;
-			foreach (int other in group.Positions)
+			foreach (int other in group.ColumnIndexes)
 			{
 				if (other == groupIndex)
 				{
@@ -1169,14 +1169,14 @@ namespace GrapeCity.Documents.Excel
 					}
 				}
 			}
-			return string.Equals(this.GetSharedItemText(field, position), Convert.ToString(group.Items[groupIndex].Value, ConverterSettings.Invariant), StringComparison.OrdinalIgnoreCase);
+			return string.Equals(this.GetSharedItemText(field, position), Convert.ToString(group.Values[groupIndex].Value, ConverterSettings.Invariant), StringComparison.OrdinalIgnoreCase);
 		}
 
-		private void EnsureGroupCaptionUnique(CalcOperandSet field, CalcRangeInfo group, string caption)
+		private void EnsureGroupCaptionUnique(CellFormula field, LookupOptions group, string caption)
 		{
 			this.EnsureCaptionUnique(field, caption);
 			HashSet<string> captions = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-			foreach (CalcValue item in group.Items)
+			foreach (CellValue2 item in group.Values)
 			{
 				string text = Convert.ToString(item.Value, ConverterSettings.Invariant);
 				if (text != null)
@@ -1190,7 +1190,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		private void ValidateOptions(CalcOperandSet field, FormulaState options)
+		private void ValidateOptions(CellFormula field, FormulaState options)
 		{
 			DateRangeState dateRange = options as DateRangeState;
 			if (dateRange != null)
@@ -1214,7 +1214,7 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// The day step must be a positive whole number even when Days is not among the units.
 		/// </summary>
-		private void ValidateDateOptions(CalcOperandSet field, DateRangeState options)
+		private void ValidateDateOptions(CellFormula field, DateRangeState options)
 		{
 			this.EnsureDateField(field);
 			if (!options.IncludeStart && !options.Start.HasValue)
@@ -1243,7 +1243,7 @@ namespace GrapeCity.Documents.Excel
 			this.NormalizeDateUnits(options.Values);
 		}
 
-		private void ValidateNumericOptions(CalcOperandSet field, NumericRangeState options)
+		private void ValidateNumericOptions(CellFormula field, NumericRangeState options)
 		{
 			this.EnsureNumericField(field);
 			if (!options.IncludeMinimum && !options.Minimum.HasValue)
@@ -1254,8 +1254,8 @@ namespace GrapeCity.Documents.Excel
 			{
 				throw new ArgumentException(ResourceStrings.PivotGroupEndNumberRequired(this.GetCulture()), "options");
 			}
-			double start = options.IncludeMinimum ? field.Scale : options.Minimum.Value;
-			double end = options.IncludeMaximum ? field.Weight : options.Maximum.Value;
+			double start = options.IncludeMinimum ? field.Offset : options.Minimum.Value;
+			double end = options.IncludeMaximum ? field.Scale : options.Maximum.Value;
 			if (double.IsNaN(start) || double.IsInfinity(start) || double.IsNaN(end) || double.IsInfinity(end))
 			{
 				throw new ArgumentException(ResourceStrings.ExceptionPivotGroupNumericRangeMustBeFinite(this.GetCulture()));
@@ -1272,7 +1272,7 @@ namespace GrapeCity.Documents.Excel
 			this.GetGroupCount(start, end, options.Step);
 		}
 
-		private void ValidateTextListOptions(CalcOperandSet field, TextListState options)
+		private void ValidateTextListOptions(CellFormula field, TextListState options)
 		{
 			if (options.Values == null || options.Values.Count == 0)
 			{
@@ -1287,7 +1287,7 @@ namespace GrapeCity.Documents.Excel
 		/// added where the first of them appears. Entries [East, West, North] with West and North
 		/// selected and caption "Group1" give items [East, Group1] and positions [0, 1, 1].
 		/// </summary>
-		private QualifiedName ApplyDiscreteGrouping(CalcOperandSet field, TextListState options, StateBinding binding)
+		private QualifiedName ApplyDiscreteGrouping(CellFormula field, TextListState options, StateBinding binding)
 		{
 			if (options.Values == null || options.Values.Count == 0)
 			{
@@ -1297,32 +1297,32 @@ namespace GrapeCity.Documents.Excel
 			// options.Delimiter holds the group caption; "Group1" is used when it is empty.
 			string caption = string.IsNullOrEmpty(options.Delimiter) ? "Group1" : options.Delimiter;
 			this.EnsureCaptionUnique(field, caption);
-			CalcRangeInfo group = new CalcRangeInfo();
-			group.ColumnOffset = field.Index;
-			group.RowOffset = -1;
+			LookupOptions group = new LookupOptions();
+			group.TopCount = field.Index;
+			group.ColumnIndex = -1;
 			bool added = false;
 			int groupIndex = -1;
-			int[] positions = new int[field.Entries.Count];
-			for (int i = 0; i < field.Entries.Count; i++)
+			int[] positions = new int[field.Items.Count];
+			for (int i = 0; i < field.Items.Count; i++)
 			{
 				if (selected.Contains(i))
 				{
 					if (!added)
 					{
-						groupIndex = group.Items.Count;
-						group.Items.Add(CreateTextItem(caption));
+						groupIndex = group.Values.Count;
+						group.Values.Add(CreateTextItem(caption));
 						added = true;
 					}
 					positions[i] = groupIndex;
 				}
 				else
 				{
-					positions[i] = group.Items.Count;
-					group.Items.Add(CreateTextItem(this.GetSharedItemText(field, i)));
+					positions[i] = group.Values.Count;
+					group.Values.Add(CreateTextItem(this.GetSharedItemText(field, i)));
 				}
 			}
-			group.Positions.AddRange(positions);
-			CalcOperandSet groupField = new CalcOperandSet(this, this.Fields.Count);
+			group.ColumnIndexes.AddRange(positions);
+			CellFormula groupField = new CellFormula(this, this.Fields.Count);
 			string name;
 			if (!binding.Labels.TryGetValue(CalcAnchor.Range, out name) || string.IsNullOrEmpty(name))
 			{
@@ -1330,12 +1330,12 @@ namespace GrapeCity.Documents.Excel
 			}
 			groupField.Text = this.MakeUniqueFieldName(name);
 			groupField.IsActive = false;
-			groupField.Range = group;
+			groupField.Shared = group;
 			this.Fields.Add(groupField);
 			binding.Labels[CalcAnchor.Range] = groupField.Text;
 			// The base field keeps only a RowOffset link to the new group field.
-			field.Range = new CalcRangeInfo();
-			field.Range.RowOffset = groupField.Index;
+			field.Shared = new LookupOptions();
+			field.Shared.ColumnIndex = groupField.Index;
 			field.IsDirty = true;
 			return new QualifiedName(field.Text) { Segments = { groupField.Text } };
 		}
@@ -1345,25 +1345,25 @@ namespace GrapeCity.Documents.Excel
 		/// Scale holds the day step only for Days and is 1 otherwise. IsCached and IsExpandable
 		/// record the auto start and auto end flags.
 		/// </summary>
-		private CalcRangeInfo CreateDateGroup(int baseIndex, CalcAnchor unit, DateTime start, DateTime end, bool autoStart, bool autoEnd, double step, int parentIndex)
+		private LookupOptions CreateDateGroup(int baseIndex, CalcAnchor unit, DateTime start, DateTime end, bool autoStart, bool autoEnd, double step, int parentIndex)
 		{
-			CalcRangeInfo range = new CalcRangeInfo();
-			range.ColumnOffset = baseIndex;
-			range.RowOffset = parentIndex;
-			range.IsBounded = true;
-			range.Mode = unit;
-			range.IsCached = autoStart;
-			range.IsExpandable = autoEnd;
+			LookupOptions range = new LookupOptions();
+			range.TopCount = baseIndex;
+			range.ColumnIndex = parentIndex;
+			range.Descending = true;
+			range.Format = unit;
+			range.IsEnabled = autoStart;
+			range.IgnoreCase = autoEnd;
 			range.StartDate = start;
 			range.EndDate = end;
 			range.Scale = unit == CalcAnchor.Days ? step : 1d;
 			CultureInfo culture = this.GetCulture();
-			range.Items.Add(CreateTextItem(PivotDateGroupHelper.GetLessThanLabel(unit, start, culture)));
+			range.Values.Add(CreateTextItem(PivotDateGroupHelper.GetLessThanLabel(unit, start, culture)));
 			foreach (string label in PivotDateGroupHelper.GetGroupLabels(unit, start, end, step, culture))
 			{
-				range.Items.Add(CreateTextItem(label));
+				range.Values.Add(CreateTextItem(label));
 			}
-			range.Items.Add(CreateTextItem(PivotDateGroupHelper.GetGreaterThanLabel(unit, end, culture)));
+			range.Values.Add(CreateTextItem(PivotDateGroupHelper.GetGreaterThanLabel(unit, end, culture)));
 			return range;
 		}
 
@@ -1372,36 +1372,36 @@ namespace GrapeCity.Documents.Excel
 		/// entries of the wrong kind go to item 0, the "less than" bucket. Any other range gets no
 		/// map.
 		/// </summary>
-		private int[] BuildGroupMap(CalcRangeInfo group, CalcOperandSet baseField)
+		private int[] BuildGroupMap(LookupOptions group, CellFormula baseField)
 		{
-			if (group.Positions != null && group.Positions.Count > 0)
+			if (group.ColumnIndexes != null && group.ColumnIndexes.Count > 0)
 			{
-				if (group.Positions.Count != baseField.Entries.Count)
+				if (group.ColumnIndexes.Count != baseField.Items.Count)
 				{
 					throw new InvalidOperationException(ResourceStrings.ExceptionPivotGroupDiscreteMappingItemCountMismatch(this.GetCulture()));
 				}
-				return group.Positions.ToArray();
+				return group.ColumnIndexes.ToArray();
 			}
-			if (!group.IsBounded)
+			if (!group.Descending)
 			{
 				return null;
 			}
-			int[] map = new int[baseField.Entries.Count];
-			for (int i = 0; i < baseField.Entries.Count; i++)
+			int[] map = new int[baseField.Items.Count];
+			for (int i = 0; i < baseField.Items.Count; i++)
 			{
-				CalcValue entry = baseField.Entries[i];
+				CellValue2 entry = baseField.Items[i];
 				int index = 0;
-				if (group.Mode == CalcAnchor.Range)
+				if (group.Format == CalcAnchor.Range)
 				{
-					index = entry.Kind == CalcKind.N ? GetNumericGroupIndex(entry.NumberValue, group) : 0;
+					index = entry.Kind == PivotAxisCode.N ? GetNumericGroupIndex(entry.NumberValue, group) : 0;
 				}
 				else
 				{
-					index = entry.Kind == CalcKind.D ? GetDateGroupIndex(entry.DateValue, group) : 0;
+					index = entry.Kind == PivotAxisCode.D ? GetDateGroupIndex(entry.DateValue, group) : 0;
 				}
 				// Clamping keeps every computed index inside the item list; an index past the
 				// generated labels falls into the last item.
-				map[i] = ClampIndex(index, group.Items.Count);
+				map[i] = ClampIndex(index, group.Values.Count);
 			}
 			return map;
 		}
@@ -1412,17 +1412,17 @@ namespace GrapeCity.Documents.Excel
 		/// 12 items. 25 maps to floor(2.5) + 1 = 3, and 100 maps to 11, which is capped to 10 so
 		/// the upper bound lands in the last interior bucket.
 		/// </summary>
-		private static int GetNumericGroupIndex(double value, CalcRangeInfo group)
+		private static int GetNumericGroupIndex(double value, LookupOptions group)
 		{
-			if (value < group.MinimumValue)
+			if (value < group.LowerBound)
 			{
 				return 0;
 			}
-			if (value > group.MaximumValue)
+			if (value > group.UpperBound)
 			{
-				return group.Items.Count - 1;
+				return group.Values.Count - 1;
 			}
-			double offset = (value - group.MinimumValue) / group.Scale;
+			double offset = (value - group.LowerBound) / group.Scale;
 			// Snapping an offset that is within tolerance of a whole number keeps boundary values
 			// in the right bucket. With step 0.1, the value 0.3 gives 2.9999999999999996, which
 			// snaps to 3 and so lands in bucket 4 rather than 3.
@@ -1431,7 +1431,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				offset = rounded;
 			}
-			return Math.Min((int)Math.Floor(offset) + 1, group.Items.Count - 2);
+			return Math.Min((int)Math.Floor(offset) + 1, group.Values.Count - 2);
 		}
 
 		/// <summary>
@@ -1439,7 +1439,7 @@ namespace GrapeCity.Documents.Excel
 		/// interior items start at 1. That is why seconds, minutes and hours add one and months use
 		/// Month as it is.
 		/// </summary>
-		private static int GetDateGroupIndex(DateTime value, CalcRangeInfo group)
+		private static int GetDateGroupIndex(DateTime value, LookupOptions group)
 		{
 			if (value < group.StartDate)
 			{
@@ -1447,9 +1447,9 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (value > group.EndDate)
 			{
-				return group.Items.Count - 1;
+				return group.Values.Count - 1;
 			}
-			switch (group.Mode)
+			switch (group.Format)
 			{
 			case CalcAnchor.Seconds:
 				return value.Second + 1;
@@ -1567,9 +1567,9 @@ namespace GrapeCity.Documents.Excel
 					{
 						TextListState textList = (TextListState)binding2.State;
 						List<string> kept = new List<string>();
-						CalcOperandSet field = this.Fields[this.FindFieldIndex(binding2.Name)];
+						CellFormula field = this.Fields[this.FindFieldIndex(binding2.Name)];
 						HashSet<string> captions = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-						for (int i = 0; i < field.Entries.Count; i++)
+						for (int i = 0; i < field.Items.Count; i++)
 						{
 							string text = this.GetSharedItemText(field, i);
 							if (text != null)
@@ -1645,7 +1645,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			for (int i = 0; i < this.Fields.Count; i++)
 			{
-				CalcOperandSet field = this.Fields[i];
+				CellFormula field = this.Fields[i];
 				if (field.IsActive && !names.Contains(field.Text) && !this.IsPreservedDateGroup(field, i))
 				{
 					List<StateBinding> bindings = this.CreateBindings(i);
@@ -1684,14 +1684,14 @@ namespace GrapeCity.Documents.Excel
 			return int.MaxValue;
 		}
 
-		private bool IsPreservedDateGroup(CalcOperandSet field, int fieldIndex)
+		private bool IsPreservedDateGroup(CellFormula field, int fieldIndex)
 		{
 			if (!(this.Sheet.Workbook as WorkbookModel).PreserveDateGroups)
 			{
 				return false;
 			}
-			CalcRangeInfo range = field.Range;
-			return range != null && range.IsBounded && range.ColumnOffset == fieldIndex && range.RowOffset >= 0 && range.Mode != CalcAnchor.Range;
+			LookupOptions range = field.Shared;
+			return range != null && range.Descending && range.TopCount == fieldIndex && range.ColumnIndex >= 0 && range.Format != CalcAnchor.Range;
 		}
 
 		private void RebuildFilters(int fieldIndex)
@@ -1708,12 +1708,12 @@ namespace GrapeCity.Documents.Excel
 		private List<StateBinding> CreateBindings(int fieldIndex)
 		{
 			List<StateBinding> result = new List<StateBinding>();
-			CalcOperandSet field = this.Fields[fieldIndex];
-			List<CalcOperandSet> groupFields = new List<CalcOperandSet>();
+			CellFormula field = this.Fields[fieldIndex];
+			List<CellFormula> groupFields = new List<CellFormula>();
 			for (int i = 0; i < this.Fields.Count; i++)
 			{
-				CalcRangeInfo range = this.Fields[i].Range;
-				if (range != null && range.ColumnOffset == fieldIndex)
+				LookupOptions range = this.Fields[i].Shared;
+				if (range != null && range.TopCount == fieldIndex)
 				{
 					groupFields.Add(this.Fields[i]);
 				}
@@ -1722,17 +1722,17 @@ namespace GrapeCity.Documents.Excel
 			{
 				return result;
 			}
-			CalcOperandSet numericGroup = groupFields.FirstOrDefault((CalcOperandSet f) => f.Range.IsBounded && f.Range.Mode == CalcAnchor.Range);
+			CellFormula numericGroup = groupFields.FirstOrDefault((CellFormula f) => f.Shared.Descending && f.Shared.Format == CalcAnchor.Range);
 			if (numericGroup != null)
 			{
-				StateBinding numericBinding = CreateNumericBinding(field, numericGroup.Range);
+				StateBinding numericBinding = CreateNumericBinding(field, numericGroup.Shared);
 				if (numericBinding != null)
 				{
 					result.Add(numericBinding);
 				}
 				return result;
 			}
-			if (groupFields.FirstOrDefault((CalcOperandSet f) => f.Range.IsBounded) != null)
+			if (groupFields.FirstOrDefault((CellFormula f) => f.Shared.Descending) != null)
 			{
 				StateBinding dateBinding = this.CreateDateBinding(field, groupFields);
 				if (dateBinding != null)
@@ -1741,7 +1741,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				return result;
 			}
-			List<CalcOperandSet> discreteGroups = groupFields.Where((CalcOperandSet f) => f.Range.Positions != null && f.Range.Positions.Count > 0).ToList();
+			List<CellFormula> discreteGroups = groupFields.Where((CellFormula f) => f.Shared.ColumnIndexes != null && f.Shared.ColumnIndexes.Count > 0).ToList();
 			if (discreteGroups.Count > 0)
 			{
 				result.AddRange(this.CreateDiscreteBindings(field, discreteGroups));
@@ -1754,25 +1754,25 @@ namespace GrapeCity.Documents.Excel
 		/// Auto bounds are stored as null so the next rebuild takes them from the refreshed data.
 		/// Null is returned when the stored step or bounds cannot form a grouping.
 		/// </summary>
-		private static StateBinding CreateNumericBinding(CalcOperandSet field, CalcRangeInfo range)
+		private static StateBinding CreateNumericBinding(CellFormula field, LookupOptions range)
 		{
-			double start = range.IsCached ? field.Scale : range.MinimumValue;
-			double end = range.IsExpandable ? field.Weight : range.MaximumValue;
+			double start = range.IsEnabled ? field.Offset : range.LowerBound;
+			double end = range.IgnoreCase ? field.Scale : range.UpperBound;
 			if (range.Scale <= 0d || start >= end)
 			{
 				return null;
 			}
 			double? minimum = null;
-			if (!range.IsCached)
+			if (!range.IsEnabled)
 			{
-				minimum = range.MinimumValue;
+				minimum = range.LowerBound;
 			}
 			double? maximum = null;
-			if (!range.IsExpandable)
+			if (!range.IgnoreCase)
 			{
-				maximum = range.MaximumValue;
+				maximum = range.UpperBound;
 			}
-			return new NumericRangeState(minimum, maximum, range.IsCached, range.IsExpandable, range.Scale).CreateBinding(field.Text);
+			return new NumericRangeState(minimum, maximum, range.IsEnabled, range.IgnoreCase, range.Scale).CreateBinding(field.Text);
 		}
 
 		/// <summary>
@@ -1780,22 +1780,22 @@ namespace GrapeCity.Documents.Excel
 		/// found; its bounds and auto flags define the binding. The day step comes from the Days
 		/// group, and is 1 when there is none.
 		/// </summary>
-		private StateBinding CreateDateBinding(CalcOperandSet field, List<CalcOperandSet> groupFields)
+		private StateBinding CreateDateBinding(CellFormula field, List<CellFormula> groupFields)
 		{
 			List<CalcAnchor> units = new List<CalcAnchor>();
-			CalcRangeInfo primary = null;
+			LookupOptions primary = null;
 			double step = 1d;
-			foreach (CalcOperandSet groupField in groupFields)
+			foreach (CellFormula groupField in groupFields)
 			{
-				CalcRangeInfo range = groupField.Range;
-				if (range.IsBounded && range.Mode != CalcAnchor.Range)
+				LookupOptions range = groupField.Shared;
+				if (range.Descending && range.Format != CalcAnchor.Range)
 				{
-					units.Add(range.Mode);
-					if (groupField.Index == range.ColumnOffset)
+					units.Add(range.Format);
+					if (groupField.Index == range.TopCount)
 					{
 						primary = range;
 					}
-					if (range.Mode == CalcAnchor.Days)
+					if (range.Format == CalcAnchor.Days)
 					{
 						step = range.Scale;
 					}
@@ -1807,38 +1807,38 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (primary == null)
 			{
-				primary = groupFields.First((CalcOperandSet f) => f.Range.IsBounded && f.Range.Mode != CalcAnchor.Range).Range;
+				primary = groupFields.First((CellFormula f) => f.Shared.Descending && f.Shared.Format != CalcAnchor.Range).Shared;
 			}
-			DateTime start = primary.IsCached ? field.ModifiedAt : primary.StartDate;
-			DateTime end = primary.IsExpandable ? field.CreatedAt : primary.EndDate;
+			DateTime start = primary.IsEnabled ? field.ModifiedAt : primary.StartDate;
+			DateTime end = primary.IgnoreCase ? field.CreatedAt : primary.EndDate;
 			// A default DateTime means the bound was never set, so no binding is made.
 			if (start == default(DateTime) || end == default(DateTime) || start >= end)
 			{
 				return null;
 			}
 			DateTime? startValue = null;
-			if (!primary.IsCached)
+			if (!primary.IsEnabled)
 			{
 				startValue = start;
 			}
 			DateTime? endValue = null;
-			if (!primary.IsExpandable)
+			if (!primary.IgnoreCase)
 			{
 				endValue = end;
 			}
-			StateBinding binding = new DateRangeState(startValue, endValue, primary.IsCached, primary.IsExpandable, this.NormalizeDateUnits(units), step, true).CreateBinding(field.Text);
-			foreach (CalcOperandSet groupField2 in groupFields)
+			StateBinding binding = new DateRangeState(startValue, endValue, primary.IsEnabled, primary.IgnoreCase, this.NormalizeDateUnits(units), step, true).CreateBinding(field.Text);
+			foreach (CellFormula groupField2 in groupFields)
 			{
-				CalcRangeInfo range2 = groupField2.Range;
+				LookupOptions range2 = groupField2.Shared;
 				// The unit grouped on the base field becomes the anchor. Every other date group
 				// field records its name under its unit so a rebuild reuses it.
-				if (groupField2.Index == field.Index && range2.IsBounded && range2.Mode != CalcAnchor.Range)
+				if (groupField2.Index == field.Index && range2.Descending && range2.Format != CalcAnchor.Range)
 				{
-					binding.Anchor = range2.Mode;
+					binding.Anchor = range2.Format;
 				}
-				else if (!groupField2.IsActive && range2.IsBounded && range2.Mode != CalcAnchor.Range)
+				else if (!groupField2.IsActive && range2.Descending && range2.Format != CalcAnchor.Range)
 				{
-					binding.Labels[range2.Mode] = groupField2.Text;
+					binding.Labels[range2.Format] = groupField2.Text;
 				}
 			}
 			return binding;
@@ -1857,17 +1857,17 @@ namespace GrapeCity.Documents.Excel
 			{
 				throw new InvalidOperationException(ResourceStrings.ExceptionPivotGroupFieldMissingInCache(this.GetCulture()));
 			}
-			CalcOperandSet baseField = this.Fields[baseIndex];
-			CalcOperandSet groupField = this.Fields[groupIndex];
+			CellFormula baseField = this.Fields[baseIndex];
+			CellFormula groupField = this.Fields[groupIndex];
 			this.AddNestedDiscreteGroup(baseField, groupField, (TextListState)binding.State, binding);
 		}
 
-		private List<StateBinding> CreateDiscreteBindings(CalcOperandSet field, List<CalcOperandSet> groupFields)
+		private List<StateBinding> CreateDiscreteBindings(CellFormula field, List<CellFormula> groupFields)
 		{
 			List<StateBinding> result = new List<StateBinding>();
-			foreach (CalcOperandSet groupField in EnumerateGroupChain(field, groupFields))
+			foreach (CellFormula groupField in EnumerateGroupChain(field, groupFields))
 			{
-				CalcOperandSet parent = this.GetParentGroupField(field, groupField);
+				CellFormula parent = this.GetParentGroupField(field, groupField);
 				result.AddRange(this.CreateDiscreteBindingsFor(field, parent, groupField));
 			}
 			return result;
@@ -1878,18 +1878,18 @@ namespace GrapeCity.Documents.Excel
 		/// nested on it; visited stops a looped chain. Group fields not on the chain follow in list
 		/// order.
 		/// </summary>
-		private static IEnumerable<CalcOperandSet> EnumerateGroupChain(CalcOperandSet field, List<CalcOperandSet> groupFields)
+		private static IEnumerable<CellFormula> EnumerateGroupChain(CellFormula field, List<CellFormula> groupFields)
 		{
-			Dictionary<int, CalcOperandSet> byIndex = groupFields.ToDictionary((CalcOperandSet f) => f.Index);
+			Dictionary<int, CellFormula> byIndex = groupFields.ToDictionary((CellFormula f) => f.Index);
 			HashSet<int> visited = new HashSet<int>();
-			int next = field.Range != null ? field.Range.RowOffset : -1;
-			CalcOperandSet current;
+			int next = field.Shared != null ? field.Shared.ColumnIndex : -1;
+			CellFormula current;
 			while (next >= 0 && byIndex.TryGetValue(next, out current) && visited.Add(next))
 			{
 				yield return current;
-				next = current.Range.RowOffset;
+				next = current.Shared.ColumnIndex;
 			}
-			foreach (CalcOperandSet groupField in groupFields)
+			foreach (CellFormula groupField in groupFields)
 			{
 				if (visited.Add(groupField.Index))
 				{
@@ -1898,17 +1898,17 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		private CalcOperandSet GetParentGroupField(CalcOperandSet field, CalcOperandSet groupField)
+		private CellFormula GetParentGroupField(CellFormula field, CellFormula groupField)
 		{
-			CalcRangeInfo range = field.Range;
-			if (range != null && range.RowOffset == groupField.Index)
+			LookupOptions range = field.Shared;
+			if (range != null && range.ColumnIndex == groupField.Index)
 			{
 				return field;
 			}
-			foreach (CalcOperandSet candidate in this.Fields)
+			foreach (CellFormula candidate in this.Fields)
 			{
-				CalcRangeInfo range2 = candidate.Range;
-				if (range2 != null && range2.RowOffset == groupField.Index)
+				LookupOptions range2 = candidate.Shared;
+				if (range2 != null && range2.ColumnIndex == groupField.Index)
 				{
 					return candidate;
 				}
@@ -1923,20 +1923,20 @@ namespace GrapeCity.Documents.Excel
 		/// skipped when the item only repeats a single parent item. DisplayName set to the parent's
 		/// name tells ReapplyBinding which path to take.
 		/// </summary>
-		private List<StateBinding> CreateDiscreteBindingsFor(CalcOperandSet field, CalcOperandSet parent, CalcOperandSet groupField)
+		private List<StateBinding> CreateDiscreteBindingsFor(CellFormula field, CellFormula parent, CellFormula groupField)
 		{
 			List<StateBinding> result = new List<StateBinding>();
-			CalcRangeInfo group = groupField.Range;
-			if (group.Positions.Count != field.Entries.Count)
+			LookupOptions group = groupField.Shared;
+			if (group.ColumnIndexes.Count != field.Items.Count)
 			{
 				return result;
 			}
-			int count = group.Items.Count;
+			int count = group.Values.Count;
 			int[] sizes = new int[count];
 			List<int>[] members = new List<int>[count];
-			for (int i = 0; i < group.Positions.Count; i++)
+			for (int i = 0; i < group.ColumnIndexes.Count; i++)
 			{
-				int groupIndex = group.Positions[i];
+				int groupIndex = group.ColumnIndexes[i];
 				if (groupIndex >= 0 && groupIndex < count)
 				{
 					sizes[groupIndex]++;
@@ -1953,7 +1953,7 @@ namespace GrapeCity.Documents.Excel
 				if (positions != null)
 				{
 					List<string> values = new List<string>();
-					string caption = Convert.ToString(group.Items[j].Value, ConverterSettings.Invariant);
+					string caption = Convert.ToString(group.Values[j].Value, ConverterSettings.Invariant);
 					if (parent.Index == field.Index)
 					{
 						foreach (int position in positions)
@@ -1966,23 +1966,23 @@ namespace GrapeCity.Documents.Excel
 					}
 					else
 					{
-						CalcRangeInfo parentGroup = parent.Range;
+						LookupOptions parentGroup = parent.Shared;
 						HashSet<int> parentItems = new HashSet<int>();
 						foreach (int position2 in positions)
 						{
-							parentItems.Add(parentGroup.Positions[position2]);
+							parentItems.Add(parentGroup.ColumnIndexes[position2]);
 						}
 						if (parentItems.Count == 1)
 						{
 							int only = parentItems.First();
-							if (string.Equals(Convert.ToString(parentGroup.Items[only].Value, ConverterSettings.Invariant), caption, StringComparison.OrdinalIgnoreCase))
+							if (string.Equals(Convert.ToString(parentGroup.Values[only].Value, ConverterSettings.Invariant), caption, StringComparison.OrdinalIgnoreCase))
 							{
 								continue;
 							}
 						}
 						foreach (int item in parentItems.OrderBy((int value) => value))
 						{
-							values.Add(Convert.ToString(parentGroup.Items[item].Value, ConverterSettings.Invariant));
+							values.Add(Convert.ToString(parentGroup.Values[item].Value, ConverterSettings.Invariant));
 						}
 					}
 					if (values.Count != 0)
@@ -2008,19 +2008,19 @@ namespace GrapeCity.Documents.Excel
 			bool[] remove = new bool[this.Fields.Count];
 			for (int i = 0; i < this.Fields.Count; i++)
 			{
-				CalcRangeInfo range = this.Fields[i].Range;
-				if (i != fieldIndex && !this.Fields[i].IsActive && range != null && range.ColumnOffset == fieldIndex)
+				LookupOptions range = this.Fields[i].Shared;
+				if (i != fieldIndex && !this.Fields[i].IsActive && range != null && range.TopCount == fieldIndex)
 				{
 					remove[i] = true;
 				}
 			}
-			CalcRangeInfo own = this.Fields[fieldIndex].Range;
-			if (own != null && (own.ColumnOffset == fieldIndex || (own.RowOffset >= 0 && remove[own.RowOffset])))
+			LookupOptions own = this.Fields[fieldIndex].Shared;
+			if (own != null && (own.TopCount == fieldIndex || (own.ColumnIndex >= 0 && remove[own.ColumnIndex])))
 			{
-				this.Fields[fieldIndex].Range = null;
+				this.Fields[fieldIndex].Shared = null;
 			}
 			int[] map = new int[this.Fields.Count];
-			List<CalcOperandSet> kept = new List<CalcOperandSet>();
+			List<CellFormula> kept = new List<CellFormula>();
 			for (int j = 0; j < this.Fields.Count; j++)
 			{
 				if (remove[j])
@@ -2043,18 +2043,18 @@ namespace GrapeCity.Documents.Excel
 
 		private void RemapGroupReferences(int[] map)
 		{
-			foreach (CalcOperandSet field in this.Fields)
+			foreach (CellFormula field in this.Fields)
 			{
-				if (field.Range != null)
+				if (field.Shared != null)
 				{
-					if (field.Range.ColumnOffset >= 0)
+					if (field.Shared.TopCount >= 0)
 					{
 						// A reference to a removed field becomes -1.
-						field.Range.ColumnOffset = map[field.Range.ColumnOffset];
+						field.Shared.TopCount = map[field.Shared.TopCount];
 					}
-					if (field.Range.RowOffset >= 0)
+					if (field.Shared.ColumnIndex >= 0)
 					{
-						field.Range.RowOffset = map[field.Range.RowOffset];
+						field.Shared.ColumnIndex = map[field.Shared.ColumnIndex];
 					}
 				}
 			}
@@ -2064,9 +2064,9 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (this.ItemGroups.Count > 0)
 			{
-				List<KeyValuePair<int, List<KeyValuePair<int, CalcValue>>>> entries = this.ItemGroups.ToList();
+				List<KeyValuePair<int, List<KeyValuePair<int, CellValue2>>>> entries = this.ItemGroups.ToList();
 				this.ItemGroups.Clear();
-				foreach (KeyValuePair<int, List<KeyValuePair<int, CalcValue>>> entry in entries)
+				foreach (KeyValuePair<int, List<KeyValuePair<int, CellValue2>>> entry in entries)
 				{
 					int index = map[entry.Key];
 					if (index >= 0)
@@ -2110,12 +2110,12 @@ namespace GrapeCity.Documents.Excel
 
 		private int FindFieldIndex(string name)
 		{
-			return this.Fields.FindIndex((CalcOperandSet field) => string.Equals(field.Text, name, StringComparison.OrdinalIgnoreCase));
+			return this.Fields.FindIndex((CellFormula field) => string.Equals(field.Text, name, StringComparison.OrdinalIgnoreCase));
 		}
 
-		private void EnsureDateField(CalcOperandSet field)
+		private void EnsureDateField(CellFormula field)
 		{
-			if (!field.IsMerged)
+			if (!field.IsAbsolute)
 			{
 				throw new NotSupportedException(ResourceStrings.ExceptionPivotGroupOnlyDateField(this.GetCulture()));
 			}
@@ -2125,15 +2125,15 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		private static bool IsDateOnlyField(CalcOperandSet field)
+		private static bool IsDateOnlyField(CellFormula field)
 		{
-			if (!field.IsMerged)
+			if (!field.IsAbsolute)
 			{
 				return false;
 			}
-			foreach (CalcValue entry in field.Entries)
+			foreach (CellValue2 entry in field.Items)
 			{
-				if (entry.Kind != CalcKind.D && entry.Kind != CalcKind.M)
+				if (entry.Kind != PivotAxisCode.D && entry.Kind != PivotAxisCode.M)
 				{
 					return false;
 				}
@@ -2141,9 +2141,9 @@ namespace GrapeCity.Documents.Excel
 			return true;
 		}
 
-		private void EnsureNumericField(CalcOperandSet field)
+		private void EnsureNumericField(CellFormula field)
 		{
-			if (!field.IsEnabled && !field.IsVisible)
+			if (!field.IsWrapped && !field.IsRelative)
 			{
 				throw new NotSupportedException(ResourceStrings.ExceptionPivotGroupOnlyNumericField(this.GetCulture()));
 			}
@@ -2153,15 +2153,15 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		private bool IsNumericOnlyField(CalcOperandSet field)
+		private bool IsNumericOnlyField(CellFormula field)
 		{
-			if (!field.IsEnabled && !field.IsVisible)
+			if (!field.IsWrapped && !field.IsRelative)
 			{
 				return false;
 			}
-			foreach (CalcValue entry in field.Entries)
+			foreach (CellValue2 entry in field.Items)
 			{
-				if (entry.Kind != CalcKind.N && entry.Kind != CalcKind.M)
+				if (entry.Kind != PivotAxisCode.N && entry.Kind != PivotAxisCode.M)
 				{
 					return false;
 				}
@@ -2169,10 +2169,10 @@ namespace GrapeCity.Documents.Excel
 			return true;
 		}
 
-		private HashSet<int> GetItemIndexes(CalcOperandSet field, IList<string> values)
+		private HashSet<int> GetItemIndexes(CellFormula field, IList<string> values)
 		{
 			Dictionary<string, int> lookup = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-			for (int i = 0; i < field.Entries.Count; i++)
+			for (int i = 0; i < field.Items.Count; i++)
 			{
 				string text = this.GetSharedItemText(field, i);
 				if (text != null && !lookup.ContainsKey(text))
@@ -2197,13 +2197,13 @@ namespace GrapeCity.Documents.Excel
 		/// With a sheet, the text comes from GetItemText, which reads field.Items. Without one, the
 		/// entry value is converted with invariant settings, and null stays null.
 		/// </summary>
-		private string GetSharedItemText(CalcOperandSet field, int index)
+		private string GetSharedItemText(CellFormula field, int index)
 		{
 			if (this.Sheet != null)
 			{
 				return this.GetItemText(field, index);
 			}
-			object value = field.Entries[index].Value;
+			object value = field.Items[index].Value;
 			if (value != null)
 			{
 				return Convert.ToString(value, ConverterSettings.Invariant);
@@ -2219,7 +2219,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			string candidate = name;
 			int suffix = 1;
-			while (this.Fields.Any((CalcOperandSet field) => string.Equals(field.Text, candidate, StringComparison.OrdinalIgnoreCase)))
+			while (this.Fields.Any((CellFormula field) => string.Equals(field.Text, candidate, StringComparison.OrdinalIgnoreCase)))
 			{
 				candidate = name + suffix.ToString(ConverterSettings.Invariant);
 				suffix++;
@@ -2235,10 +2235,10 @@ namespace GrapeCity.Documents.Excel
 			return unit.ToString() + " (" + name + ")";
 		}
 
-		private void EnsureCaptionUnique(CalcOperandSet field, string caption)
+		private void EnsureCaptionUnique(CellFormula field, string caption)
 		{
 			HashSet<string> captions = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-			for (int i = 0; i < field.Entries.Count; i++)
+			for (int i = 0; i < field.Items.Count; i++)
 			{
 				string text = this.GetSharedItemText(field, i);
 				if (text != null)
@@ -2302,15 +2302,15 @@ namespace GrapeCity.Documents.Excel
 			return end - 1d;
 		}
 
-		private static bool IsIntegerRange(CalcOperandSet field, double start, double end, double step)
+		private static bool IsIntegerRange(CellFormula field, double start, double end, double step)
 		{
 			if (!IsInteger(start) || !IsInteger(end) || !IsInteger(step))
 			{
 				return false;
 			}
-			foreach (CalcValue entry in field.Entries)
+			foreach (CellValue2 entry in field.Items)
 			{
-				if (entry.Kind == CalcKind.N && !IsInteger(entry.NumberValue))
+				if (entry.Kind == PivotAxisCode.N && !IsInteger(entry.NumberValue))
 				{
 					return false;
 				}
@@ -2341,9 +2341,9 @@ namespace GrapeCity.Documents.Excel
 			return value.ToString("R", ConverterSettings.Invariant);
 		}
 
-		private static CalcValue CreateTextItem(string text)
+		private static CellValue2 CreateTextItem(string text)
 		{
-			return new CalcValue { Kind = CalcKind.S, TextValue = text };
+			return new CellValue2 { Kind = PivotAxisCode.S, StringValue = text };
 		}
 
 		/// <summary>
@@ -2355,7 +2355,7 @@ namespace GrapeCity.Documents.Excel
 			ICoreHost host = this.Sheet == null ? this.tableManager.Workbook : this.Sheet.Workbook;
 			if (host != null && host.Culture != null)
 			{
-				return host.Culture.Info;
+				return host.Culture.ch;
 			}
 			return CultureInfo.CurrentCulture;
 		}
@@ -2396,7 +2396,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			// The previous fields are handed to BuildCacheFields while Fields itself is cleared
 			// and refilled.
-			List<CalcOperandSet> previousFields = new List<CalcOperandSet>(this.Fields);
+			List<CellFormula> previousFields = new List<CellFormula>(this.Fields);
 			this.Fields.Clear();
 			this.dataManagerCache = new IndexMatrix();
 			// Reloads the table bounds in case the table changed since the last load.
@@ -2407,7 +2407,7 @@ namespace GrapeCity.Documents.Excel
 			PivotCalculations.BuildCacheFields(this.Sheet, this.CacheType, this, previousFields);
 			// Calculated fields live in HiddenFields and are appended after the source fields with
 			// fresh indexes.
-			foreach (CalcOperandSet hiddenField in this.HiddenFields)
+			foreach (CellFormula hiddenField in this.HiddenFields)
 			{
 				hiddenField.SetIndex(this.Fields.Count);
 				hiddenField.Reset();
@@ -2418,7 +2418,7 @@ namespace GrapeCity.Documents.Excel
 			this.ApplyItemGroups();
 			List<QualifiedName> result = this.ReapplyFilters();
 			this.UpdateRichData();
-			this.RefreshedDate = DateConversion.ToOADate(DateTime.Now);
+			this.RefreshedDate = DateTimeConverter.ToOADate(DateTime.Now);
 			this.ChangedFieldIndexes.Clear();
 			return result;
 		}
@@ -2430,11 +2430,11 @@ namespace GrapeCity.Documents.Excel
 		internal void UpdateRichData()
 		{
 			bool hasRichData = false;
-			foreach (CalcOperandSet field in this.Fields)
+			foreach (CellFormula field in this.Fields)
 			{
-				foreach (CalcValue entry in field.Entries)
+				foreach (CellValue2 entry in field.Items)
 				{
-					if (entry.Payload != null)
+					if (entry.Reference != null)
 					{
 						hasRichData = true;
 						break;
@@ -2488,12 +2488,12 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (this.Fields != null)
 			{
-				clone.Fields = new List<CalcOperandSet>();
-				foreach (CalcOperandSet field in this.Fields)
+				clone.Fields = new List<CellFormula>();
+				foreach (CellFormula field in this.Fields)
 				{
-					CalcOperandSet copy = field.Clone();
+					CellFormula copy = field.Clone();
 					// Owner points each copied field at the clone.
-					copy.Owner = clone;
+					copy.Sheet = clone;
 					clone.Fields.Add(copy);
 				}
 			}
@@ -2586,11 +2586,11 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void AddField(string name, string formula)
 		{
-			if (this.Fields.FindIndex((CalcOperandSet field) => field.Text.Equals(name)) != -1)
+			if (this.Fields.FindIndex((CellFormula field) => field.Text.Equals(name)) != -1)
 			{
 				throw new ArgumentException(ResourceStrings.PivotFieldNameExist(this.GetCulture()) + name);
 			}
-			CalcOperandSet newField = new CalcOperandSet(this, this.Fields.Count) { Name = formula, Text = name, IsActive = false };
+			CellFormula newField = new CellFormula(this, this.Fields.Count) { Name = formula, Text = name, IsActive = false };
 			this.Fields.Add(newField);
 			this.HiddenFields.Add(newField);
 		}
@@ -2604,18 +2604,18 @@ namespace GrapeCity.Documents.Excel
 		{
 			if (!this.ItemGroups.ContainsKey(fieldIndex))
 			{
-				this.ItemGroups.Add(fieldIndex, new List<KeyValuePair<int, CalcValue>>());
+				this.ItemGroups.Add(fieldIndex, new List<KeyValuePair<int, CellValue2>>());
 			}
 			// Names are compared case-insensitively, and only against calculated items already on
 			// this field.
-			if (this.ItemGroups[fieldIndex].FindIndex((KeyValuePair<int, CalcValue> entry) => string.Equals(this.GetItemText(this.Fields[fieldIndex], entry.Key), name, StringComparison.OrdinalIgnoreCase)) != -1)
+			if (this.ItemGroups[fieldIndex].FindIndex((KeyValuePair<int, CellValue2> entry) => string.Equals(this.GetItemText(this.Fields[fieldIndex], entry.Key), name, StringComparison.OrdinalIgnoreCase)) != -1)
 			{
 				throw new ArgumentException(ResourceStrings.ExceptionCalcItemExist(this.GetCulture()) + name);
 			}
-			CalcValue item = new CalcValue { Kind = CalcKind.S, TextValue = name, IsArray = true };
-			int itemIndex = this.Fields[fieldIndex].Items.Count;
-			this.Fields[fieldIndex].Items.Add(item);
-			this.ItemGroups[fieldIndex].Add(new KeyValuePair<int, CalcValue>(itemIndex, item));
+			CellValue2 item = new CellValue2 { Kind = PivotAxisCode.S, StringValue = name, IsVolatile = true };
+			int itemIndex = this.Fields[fieldIndex].EffectiveItems.Count;
+			this.Fields[fieldIndex].EffectiveItems.Add(item);
+			this.ItemGroups[fieldIndex].Add(new KeyValuePair<int, CellValue2>(itemIndex, item));
 			FilterRule rule = new FilterRule(this);
 			rule.RawExpression = formula;
 			RuleOptions options = new RuleOptions();
@@ -2635,8 +2635,8 @@ namespace GrapeCity.Documents.Excel
 
 		public void RemoveField(string name)
 		{
-			int hiddenIndex = this.HiddenFields.FindIndex((CalcOperandSet field) => field.Text == name);
-			int index = this.Fields.FindIndex((CalcOperandSet field) => field.Text == name);
+			int hiddenIndex = this.HiddenFields.FindIndex((CellFormula field) => field.Text == name);
+			int index = this.Fields.FindIndex((CellFormula field) => field.Text == name);
 			if (hiddenIndex >= 0)
 			{
 				this.HiddenFields.RemoveAt(hiddenIndex);
@@ -2654,24 +2654,24 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		internal void RemoveItem(int fieldIndex, int itemIndex)
 		{
-			CalcValue item = this.Fields[fieldIndex].Items[itemIndex];
-			this.Fields[fieldIndex].Items.Remove(item);
+			CellValue2 item = this.Fields[fieldIndex].EffectiveItems[itemIndex];
+			this.Fields[fieldIndex].EffectiveItems.Remove(item);
 			this.RemoveGroupPosition(fieldIndex, itemIndex);
-			this.ItemGroups[fieldIndex].Remove(new KeyValuePair<int, CalcValue>(itemIndex, item));
-			List<KeyValuePair<int, CalcValue>> shifted = new List<KeyValuePair<int, CalcValue>>();
-			foreach (KeyValuePair<int, CalcValue> entry in this.ItemGroups[fieldIndex])
+			this.ItemGroups[fieldIndex].Remove(new KeyValuePair<int, CellValue2>(itemIndex, item));
+			List<KeyValuePair<int, CellValue2>> shifted = new List<KeyValuePair<int, CellValue2>>();
+			foreach (KeyValuePair<int, CellValue2> entry in this.ItemGroups[fieldIndex])
 			{
 				if (entry.Key > itemIndex)
 				{
 					shifted.Add(entry);
 				}
 			}
-			foreach (KeyValuePair<int, CalcValue> entry2 in shifted)
+			foreach (KeyValuePair<int, CellValue2> entry2 in shifted)
 			{
 				this.ItemGroups[fieldIndex].Remove(entry2);
 				// Shifted entries are re-added at the end of the list, so list order no longer
 				// follows item order.
-				this.ItemGroups[fieldIndex].Add(new KeyValuePair<int, CalcValue>(entry2.Key - 1, entry2.Value));
+				this.ItemGroups[fieldIndex].Add(new KeyValuePair<int, CellValue2>(entry2.Key - 1, entry2.Value));
 			}
 			List<FilterRule> removed = new List<FilterRule>();
 			foreach (FilterRule rule in this.calculatedItems)
@@ -2712,27 +2712,27 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void AppendGroupItem(int fieldIndex, int itemIndex, string caption)
 		{
-			foreach (CalcOperandSet field in this.Fields)
+			foreach (CellFormula field in this.Fields)
 			{
-				CalcRangeInfo range = field.Range;
-				if (!field.IsActive && range != null && range.ColumnOffset == fieldIndex && range.Positions.Count != 0 && range.Positions.Count == itemIndex)
+				LookupOptions range = field.Shared;
+				if (!field.IsActive && range != null && range.TopCount == fieldIndex && range.ColumnIndexes.Count != 0 && range.ColumnIndexes.Count == itemIndex)
 				{
-					int index = range.Items.Count;
-					CalcValue item = CreateTextItem(caption);
-					range.Items.Add(item);
-					range.Positions.Add(index);
+					int index = range.Values.Count;
+					CellValue2 item = CreateTextItem(caption);
+					range.Values.Add(item);
+					range.ColumnIndexes.Add(index);
 				}
 			}
 		}
 
 		private void RemoveGroupPosition(int fieldIndex, int itemIndex)
 		{
-			foreach (CalcOperandSet field in this.Fields)
+			foreach (CellFormula field in this.Fields)
 			{
-				CalcRangeInfo range = field.Range;
-				if (!field.IsActive && range != null && range.ColumnOffset == fieldIndex && range.Positions.Count != 0 && itemIndex >= 0 && itemIndex < range.Positions.Count)
+				LookupOptions range = field.Shared;
+				if (!field.IsActive && range != null && range.TopCount == fieldIndex && range.ColumnIndexes.Count != 0 && itemIndex >= 0 && itemIndex < range.ColumnIndexes.Count)
 				{
-					range.Positions.RemoveAt(itemIndex);
+					range.ColumnIndexes.RemoveAt(itemIndex);
 					CompactGroupItems(range);
 				}
 			}
@@ -2748,9 +2748,9 @@ namespace GrapeCity.Documents.Excel
 				if (this.fieldNames.Count != this.Fields.Count)
 				{
 					this.fieldNames.Clear();
-					foreach (CalcOperandSet field in this.Fields)
+					foreach (CellFormula @field in this.Fields)
 					{
-						this.fieldNames.Add(field.Text);
+						this.fieldNames.Add(@field.Text);
 					}
 				}
 				return this.fieldNames;
@@ -2768,14 +2768,14 @@ namespace GrapeCity.Documents.Excel
 				if (this.itemTexts.Count == 0 || this.isDirty)
 				{
 					this.itemTexts.Clear();
-					foreach (CalcOperandSet field in this.Fields)
+					foreach (CellFormula @field in this.Fields)
 					{
 						List<string> list = new List<string>();
-						for (int j = 0; j < field.Items.Count; j++)
+						for (int j = 0; j < @field.EffectiveItems.Count; j++)
 						{
-							list.Add(this.GetItemText(field, j));
+							list.Add(this.GetItemText(@field, j));
 						}
-						this.itemTexts.Add(field.Text, list);
+						this.itemTexts.Add(@field.Text, list);
 					}
 				}
 				this.isDirty = false;
@@ -2787,13 +2787,13 @@ namespace GrapeCity.Documents.Excel
 		/// Dates become serial numbers and time spans become fractions of a day before the text is
 		/// made. Sheet.SetValueByIndex gets field.Priority when above zero, and 0 otherwise.
 		/// </summary>
-		internal string GetItemText(CalcOperandSet field, int index)
+		internal string GetItemText(CellFormula field, int index)
 		{
-			object value = field.Items[index].Value;
+			object value = field.EffectiveItems[index].Value;
 			if (value is DateTime)
 			{
 				DateTime dateTime = (DateTime)value;
-				value = DateConversion.ToSerialNumber(dateTime);
+				value = DateTimeConverter.ToOADate(dateTime);
 			}
 			else if (value is TimeSpan)
 			{
@@ -2802,9 +2802,9 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (value != null)
 			{
-				if (field.Priority > 0)
+				if (field.Length > 0)
 				{
-					return this.Sheet.SetValueByIndex(field.Priority, value);
+					return this.Sheet.SetValueByIndex(field.Length, value);
 				}
 				return this.Sheet.SetValueByIndex(0, value);
 			}
@@ -2819,8 +2819,8 @@ namespace GrapeCity.Documents.Excel
 
 		internal void ResolveCalculatedDependencies()
 		{
-			Dictionary<ConditionItem, List<ConditionItem>> dependencyGraph = this.BuildItemDependencies();
-			this.ResolveOrder<ConditionItem>(dependencyGraph);
+			Dictionary<FormulaPart, List<FormulaPart>> dependencyGraph = this.BuildItemDependencies();
+			this.ResolveOrder<FormulaPart>(dependencyGraph);
 		}
 
 		/// <summary>
@@ -2864,12 +2864,12 @@ namespace GrapeCity.Documents.Excel
 		private Dictionary<int, List<int>> BuildFieldDependencies()
 		{
 			Dictionary<int, List<int>> dictionary = new Dictionary<int, List<int>>();
-			foreach (CalcOperandSet field in this.Fields)
+			foreach (CellFormula field in this.Fields)
 			{
 				if (field.HasName)
 				{
 					this.EnsureFieldFormula(field);
-					List<int> value = field.ValueIndexes.Values.ToList();
+					List<int> value = field.LookupIndex.Values.ToList();
 					dictionary.Add(field.Index, value);
 				}
 				else
@@ -2880,30 +2880,30 @@ namespace GrapeCity.Documents.Excel
 			return dictionary;
 		}
 
-		private Dictionary<ConditionItem, List<ConditionItem>> BuildItemDependencies()
+		private Dictionary<FormulaPart, List<FormulaPart>> BuildItemDependencies()
 		{
-			Dictionary<ConditionItem, List<ConditionItem>> dictionary = new Dictionary<ConditionItem, List<ConditionItem>>();
+			Dictionary<FormulaPart, List<FormulaPart>> dictionary = new Dictionary<FormulaPart, List<FormulaPart>>();
 			for (int i = 0; i < this.Fields.Count; i++)
 			{
-				CalcOperandSet field = this.Fields[i];
-				for (int j = 0; j < field.Items.Count; j++)
+				CellFormula field = this.Fields[i];
+				for (int j = 0; j < field.EffectiveItems.Count; j++)
 				{
-					CalcValue item = field.Items[j];
-					ConditionItem key = new ConditionItem(i, j);
-					if (item.IsArray)
+					CellValue2 item = field.EffectiveItems[j];
+					FormulaPart key = new FormulaPart(i, j);
+					if (item.IsVolatile)
 					{
-						List<ConditionItem> list = new List<ConditionItem>
+						List<FormulaPart> list = new List<FormulaPart>
 						{
 							key
 						};
 						FilterRule rule = this.GetLastMatchingItem(list);
 						this.EnsureCalculatedFormula(rule);
-						List<ConditionItem> value = rule.Conditions;
+						List<FormulaPart> value = rule.Conditions;
 						dictionary.Add(key, value);
 					}
 					else
 					{
-						dictionary.Add(key, new List<ConditionItem>());
+						dictionary.Add(key, new List<FormulaPart>());
 					}
 				}
 			}
@@ -2914,9 +2914,9 @@ namespace GrapeCity.Documents.Excel
 		/// The formula is parsed once and cached until Value or ValueIndexes is cleared. Formula
 		/// errors are rethrown naming the field's Alias.
 		/// </summary>
-		internal void EnsureFieldFormula(CalcOperandSet field)
+		internal void EnsureFieldFormula(CellFormula field)
 		{
-			if (field.Value == null || field.ValueIndexes == null)
+			if (field.Value == null || field.LookupIndex == null)
 			{
 				string formula = field.Name;
 				try
@@ -2925,9 +2925,9 @@ namespace GrapeCity.Documents.Excel
 				}
 				catch (InvalidFormulaException inner)
 				{
-					throw new InvalidFormulaException($"The pivot cache's field {field.Alias} is invalid! [{inner.Message}]");
+					throw new InvalidFormulaException($"The pivot cache's field {field.Text} is invalid! [{inner.Message}]");
 				}
-				field.ValueIndexes = this.GetFieldReferences(formula);
+				field.LookupIndex = this.GetFieldReferences(formula);
 			}
 		}
 
@@ -2972,7 +2972,7 @@ namespace GrapeCity.Documents.Excel
 
 		private int FindFieldCacheIndex(string item)
 		{
-			CalcOperandSet found = this.Fields.Find((CalcOperandSet field) => string.Equals(field.Text, item, StringComparison.OrdinalIgnoreCase));
+			CellFormula found = this.Fields.Find((CellFormula field) => string.Equals(field.Text, item, StringComparison.OrdinalIgnoreCase));
 			if (found != null)
 			{
 				return found.Index;
@@ -2980,13 +2980,13 @@ namespace GrapeCity.Documents.Excel
 			return -1;
 		}
 
-		private List<ConditionItem> GetItemReferences(string formula)
+		private List<FormulaPart> GetItemReferences(string formula)
 		{
 			List<KeyValuePair<string, string>> list = this.Sheet.GetNameValuePairs(formula);
-			List<ConditionItem> list2 = new List<ConditionItem>();
+			List<FormulaPart> list2 = new List<FormulaPart>();
 			foreach (KeyValuePair<string, string> reference in list)
 			{
-				ConditionItem item = this.ResolveItemReference(reference);
+				FormulaPart item = this.ResolveItemReference(reference);
 				if (item != null)
 				{
 					list2.Add(item);
@@ -2999,14 +2999,14 @@ namespace GrapeCity.Documents.Excel
 		/// Returns null unless both the field and an item whose value text matches
 		/// (case-insensitively) are found.
 		/// </summary>
-		private ConditionItem ResolveItemReference(KeyValuePair<string, string> reference)
+		private FormulaPart ResolveItemReference(KeyValuePair<string, string> reference)
 		{
-			ConditionItem result = new ConditionItem(reference.Key, reference.Value);
-			CalcOperandSet found = this.Fields.Find((CalcOperandSet field) => string.Equals(field.Text, reference.Key, StringComparison.OrdinalIgnoreCase));
+			FormulaPart result = new FormulaPart(reference.Key, reference.Value);
+			CellFormula found = this.Fields.Find((CellFormula field) => string.Equals(field.Text, reference.Key, StringComparison.OrdinalIgnoreCase));
 			if (found != null)
 			{
 				result.FieldIndex = found.Index;
-				int num = found.Items.FindIndex((CalcValue item) => item.Value != null && string.Equals(item.Value.ToString(), reference.Value, StringComparison.OrdinalIgnoreCase));
+				int num = found.EffectiveItems.FindIndex((CellValue2 item) => item.Value != null && string.Equals(item.Value.ToString(), reference.Value, StringComparison.OrdinalIgnoreCase));
 				if (num != -1)
 				{
 					result.ItemIndex = num;
@@ -3084,13 +3084,8 @@ namespace GrapeCity.Documents.Excel
 
 		public string RelationshipId;
 
-		private List<CalcOperandSet> fields = new List<CalcOperandSet>();
-
-		private List<CalcOperandSet> hiddenFields = new List<CalcOperandSet>();
-
 		private List<StateBinding> filters = new List<StateBinding>();
 
-		private readonly Dictionary<int, List<KeyValuePair<int, CalcValue>>> itemGroups = new Dictionary<int, List<KeyValuePair<int, CalcValue>>>();
 
 		public List<int> ChangedFieldIndexes = new List<int>();
 

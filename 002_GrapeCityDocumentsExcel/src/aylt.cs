@@ -10,13 +10,13 @@ namespace GrapeCity.Documents.Excel
         /// Returns the first field whose text matches ordinally and case-sensitively, or null when
         /// the list is null or has no match.
         /// </summary>
-        private static CalcOperandSet FindField(List<CalcOperandSet> fields, string name)
+        private static CellFormula FindField(List<CellFormula> fields, string name)
         {
             if (fields == null)
             {
                 return null;
             }
-            foreach (CalcOperandSet item in fields)
+            foreach (CellFormula item in fields)
             {
                 if (string.Equals(item.Text, name, StringComparison.Ordinal))
                 {
@@ -38,9 +38,9 @@ namespace GrapeCity.Documents.Excel
         /// Appends one field per column to pivot.Fields and one entry index per cell to the rows of
         /// dataManagerCache. Date grouping may then append more fields.
         /// </summary>
-        public static void BuildCacheFields(IWorksheet2 worksheet, CellRange range, PivotTable2 pivot, List<CalcOperandSet> previousFields)
+        public static void BuildCacheFields(IWorksheet2 worksheet, CellRange range, PivotTable2 pivot, List<CellFormula> previousFields)
         {
-            List<CalcOperandSet> fields = pivot.Fields;
+            List<CellFormula> fields = pivot.Fields;
             IndexMatrix matrix = pivot.dataManagerCache;
             WorkbookModel workbook = worksheet.Workbook as WorkbookModel;
             Dictionary<string, ulong> hashCache = new Dictionary<string, ulong>();
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // Its Index equals its position in pivot.Fields because the field is added only at
                 // the end of this iteration.
-                CalcOperandSet field = new CalcOperandSet(pivot, pivot.Fields.Count);
+                CellFormula field = new CellFormula(pivot, pivot.Fields.Count);
                 // The dirty set is looked up by column position within the range, not by field
                 // index.
                 if (pivot.dirtyFieldIndexes.Contains(i))
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel
                 // A column with no counted cells keeps its default Priority.
                 if (cellCount > 0)
                 {
-                    field.Priority = cellCount;
+                    field.Length = cellCount;
                 }
                 bool hasString = false;
                 bool hasNonDate = false;
@@ -121,14 +121,14 @@ namespace GrapeCity.Documents.Excel
                 int imageCount = 0;
                 int rowIndex = 0;
                 // Matching uses the name after the duplicate suffix has been added, ordinally.
-                CalcOperandSet previous = FindField(previousFields, field.Text);
+                CellFormula previous = FindField(previousFields, field.Text);
                 bool[] seen = null;
                 // Entries from the previous cache with the same name are copied first so their
                 // indexes stay stable. Fields with a Range, which are date group fields, are never
                 // reused.
-                if (previous != null && previous.Range == null)
+                if (previous != null && previous.Shared == null)
                 {
-                    foreach (CellValue2 item in previous.Entries)
+                    foreach (CellValue2 item in previous.Items)
                     {
                         if (item.IsVolatile)
                         {
@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Excel
                         switch (item.Kind)
                         {
                             case PivotAxisCode.M:
-                                field.IsLocked = true;
+                                field.IsRequired = true;
                                 break;
                             case PivotAxisCode.S:
                                 hasString = true;
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel
                                 maxNumber = Math.Max(maxNumber, item.NumberValue);
                                 break;
                             case PivotAxisCode.D:
-                                field.IsMerged = true;
+                                field.IsAbsolute = true;
                                 if (item.DateValue < minDate)
                                 {
                                     minDate = item.DateValue;
@@ -168,12 +168,12 @@ namespace GrapeCity.Documents.Excel
                                 }
                                 break;
                         }
-                        field.Entries.Add(item);
+                        field.Items.Add(item);
                         // valueIndexes keeps the first index of a repeated entry, so new cells map
                         // to that one.
                         if (!valueIndexes.ContainsKey(item))
                         {
-                            valueIndexes.Add(item, field.Entries.Count - 1);
+                            valueIndexes.Add(item, field.Items.Count - 1);
                         }
                         switch (item.Kind)
                         {
@@ -211,16 +211,16 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     maxDate = item.DateValue;
                                 }
-                                field.IsMerged = true;
+                                field.IsAbsolute = true;
                                 break;
                             case PivotAxisCode.M:
-                                field.IsLocked = true;
+                                field.IsRequired = true;
                                 break;
                         }
                     }
                     // Covers only the entries carried over from the earlier cache. Entries added
                     // later fall outside it and are skipped by the length checks.
-                    seen = new bool[field.Entries.Count];
+                    seen = new bool[field.Items.Count];
                 }
                 foreach (object value in values)
                 {
@@ -229,7 +229,7 @@ namespace GrapeCity.Documents.Excel
                     if (value == null)
                     {
                         calcValue.Kind = PivotAxisCode.M;
-                        field.IsLocked = true;
+                        field.IsRequired = true;
                     }
                     else if (value is LocalImageValue || value is WebImageValue)
                     {
@@ -284,8 +284,8 @@ namespace GrapeCity.Documents.Excel
                         int imageIndex;
                         if (!valueIndexes.TryGetValue(calcValue, out imageIndex))
                         {
-                            field.Entries.Add(calcValue);
-                            imageIndex = field.Entries.Count - 1;
+                            field.Items.Add(calcValue);
+                            imageIndex = field.Items.Count - 1;
                             valueIndexes.Add(calcValue, imageIndex);
                         }
                         if (combinedKey != null)
@@ -360,7 +360,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             maxDate = date;
                         }
-                        field.IsMerged = true;
+                        field.IsAbsolute = true;
                     }
                     else if (value is TimeSpan)
                     {
@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             maxDate = time;
                         }
-                        field.IsMerged = true;
+                        field.IsAbsolute = true;
                     }
                     else if (value is CalcError)
                     {
@@ -389,8 +389,8 @@ namespace GrapeCity.Documents.Excel
 
                     if (!valueIndexes.TryGetValue(calcValue, out int valueIndex))
                     {
-                        field.Entries.Add(calcValue);
-                        valueIndex = field.Entries.Count - 1;
+                        field.Items.Add(calcValue);
+                        valueIndex = field.Items.Count - 1;
                         valueIndexes.Add(calcValue, valueIndex);
                     }
                     if (seen != null && valueIndex < seen.Length)
@@ -413,43 +413,43 @@ namespace GrapeCity.Documents.Excel
                 {
                     for (int j = 0; j < seen.Length; j++)
                     {
-                        field.Entries[j].IsArray = !seen[j];
+                        field.Items[j].IsArray = !seen[j];
                     }
                 }
-                field.IsExpanded = hasString;
-                field.IsFiltered = hasNonDate;
-                field.IsEnabled = hasNumber;
+                field.IsEditable = hasString;
+                field.IsSelectable = hasNonDate;
+                field.IsWrapped = hasNumber;
                 // Requires at least one number and all numbers whole. For example, 1, 2 and 3.5
                 // leave it false.
-                field.IsVisible = hasNumber && allIntegers;
+                field.IsRelative = hasNumber && allIntegers;
                 int k;
                 // Skips leading Missing entries, so k is the first entry with a value, or Count
                 // when there is none.
-                for (k = 0; k < field.Entries.Count && field.Entries[k].Kind == PivotAxisCode.M; k++)
+                for (k = 0; k < field.Items.Count && field.Items[k].Kind == PivotAxisCode.M; k++)
                 {
                 }
                 // Marks the field read-only when any later non-missing entry differs in kind from
                 // the first non-missing one. For example, String, Missing, Number is marked.
                 // Missing, Number, Number is not.
-                if (k < field.Entries.Count - 1)
+                if (k < field.Items.Count - 1)
                 {
-                    PivotAxisCode firstKind = field.Entries[k].Kind;
-                    for (int l = k + 1; l < field.Entries.Count; l++)
+                    PivotAxisCode firstKind = field.Items[k].Kind;
+                    for (int l = k + 1; l < field.Items.Count; l++)
                     {
-                        PivotAxisCode kind = field.Entries[l].Kind;
+                        PivotAxisCode kind = field.Items[l].Kind;
                         if (kind != firstKind && kind != PivotAxisCode.M)
                         {
-                            field.IsReadOnly = true;
+                            field.IsMerged = true;
                             break;
                         }
                     }
                 }
                 // Text or blanks make the field grouped.
-                field.IsGrouped = (hasString || field.IsLocked);
+                field.IsResizable = (hasString || field.IsRequired);
                 if (hasNumber)
                 {
-                    field.Scale = minNumber;
-                    field.Weight = maxNumber;
+                    field.Offset = minNumber;
+                    field.Scale = maxNumber;
                 }
                 // Still at the sentinel means no dates were seen, so ModifiedAt keeps its previous
                 // value.
@@ -473,14 +473,14 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
                 // A field with item groups is treated like a text field whatever its values are.
-                if (pivot.HasItemGroup(field.Index) && !field.IsExpanded)
+                if (pivot.HasItemGroup(field.Index) && !field.IsEditable)
                 {
-                    field.IsExpanded = true;
-                    field.IsReadOnly = true;
-                    field.IsGrouped = true;
+                    field.IsEditable = true;
+                    field.IsMerged = true;
+                    field.IsResizable = true;
                 }
                 // Any date marks the field dirty, on top of the dirty set checked earlier.
-                if (field.IsMerged)
+                if (field.IsAbsolute)
                 {
                     field.IsDirty = true;
                 }
@@ -521,12 +521,12 @@ namespace GrapeCity.Documents.Excel
             return TryCreateDateGroups(pivot, pivot.Fields[fieldIndex], true);
         }
 
-        private static bool TryCreateDateGroups(PivotTable2 pivot, CalcOperandSet field, bool recalculate)
+        private static bool TryCreateDateGroups(PivotTable2 pivot, CellFormula field, bool recalculate)
         {
             // Only fields that hold dates and nothing but dates, optionally with blanks, qualify.
             // A Range that is already set means the field is grouped, so repeat calls return
             // false.
-            if (field == null || field.Range != null || !field.IsMerged || field.IsFiltered)
+            if (field == null || field.Shared != null || !field.IsAbsolute || field.IsSelectable)
             {
                 return false;
             }
@@ -552,31 +552,31 @@ namespace GrapeCity.Documents.Excel
                         // CreateGroupField takes pivot.Fields.Count as the new field's Index, so
                         // each group field has to be added before the next one is created.
                         // Otherwise two fields would get the same index.
-                        CalcOperandSet minutesField = CreateGroupField(field, pivot, CalcAnchor.Minutes);
+                        CellFormula minutesField = CreateGroupField(field, pivot, CalcAnchor.Minutes);
                         pivot.Fields.Add(minutesField);
-                        CalcOperandSet hoursField = CreateGroupField(field, pivot, CalcAnchor.Hours);
+                        CellFormula hoursField = CreateGroupField(field, pivot, CalcAnchor.Hours);
                         pivot.Fields.Add(hoursField);
                         // The source field takes the finest level. Its RowOffset points at the
                         // coarsest group field just added.
-                        field.Range = CreateGroupRange(field, pivot, CalcAnchor.Seconds, hoursField.Index);
+                        field.Shared = CreateGroupRange(field, pivot, CalcAnchor.Seconds, hoursField.Index);
                         result = true;
                     }
                 }
                 else
                 {
-                    CalcOperandSet monthsField = CreateGroupField(field, pivot, CalcAnchor.Months);
+                    CellFormula monthsField = CreateGroupField(field, pivot, CalcAnchor.Months);
                     pivot.Fields.Add(monthsField);
-                    field.Range = CreateGroupRange(field, pivot, CalcAnchor.Days, monthsField.Index);
+                    field.Shared = CreateGroupRange(field, pivot, CalcAnchor.Days, monthsField.Index);
                     result = true;
                 }
             }
             else
             {
-                CalcOperandSet quartersField = CreateGroupField(field, pivot, CalcAnchor.Quarters);
+                CellFormula quartersField = CreateGroupField(field, pivot, CalcAnchor.Quarters);
                 pivot.Fields.Add(quartersField);
-                CalcOperandSet yearsField = CreateGroupField(field, pivot, CalcAnchor.Years);
+                CellFormula yearsField = CreateGroupField(field, pivot, CalcAnchor.Years);
                 pivot.Fields.Add(yearsField);
-                field.Range = CreateGroupRange(field, pivot, CalcAnchor.Months, yearsField.Index);
+                field.Shared = CreateGroupRange(field, pivot, CalcAnchor.Months, yearsField.Index);
                 result = true;
             }
             if (result && recalculate)
@@ -586,15 +586,15 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
-        private static CalcOperandSet CreateGroupField(CalcOperandSet field, PivotTable2 pivot, CalcAnchor groupBy)
+        private static CellFormula CreateGroupField(CellFormula field, PivotTable2 pivot, CalcAnchor groupBy)
         {
             // The field is created inactive and with its own group range. Its Index is the current
             // field count.
-            return new CalcOperandSet(pivot, pivot.Fields.Count)
+            return new CellFormula(pivot, pivot.Fields.Count)
             {
                 Text = GetUniqueGroupName(pivot, groupBy),
                 IsActive = false,
-                Range = CreateGroupRange(field, pivot, groupBy)
+                Shared = CreateGroupRange(field, pivot, groupBy)
             };
         }
 
@@ -602,16 +602,16 @@ namespace GrapeCity.Documents.Excel
         /// ColumnOffset names the source field. Items are a lower-bound label, one label per
         /// period, then an upper-bound label, so Items.Count is the period count plus 2.
         /// </summary>
-        private static CalcRangeInfo CreateGroupRange(CalcOperandSet field, PivotTable2 pivot, CalcAnchor groupBy, int baseField = -1)
+        private static LookupOptions CreateGroupRange(CellFormula field, PivotTable2 pivot, CalcAnchor groupBy, int baseField = -1)
         {
-            CalcRangeInfo rangeInfo = new CalcRangeInfo();
-            rangeInfo.ColumnOffset = field.Index;
+            LookupOptions rangeInfo = new LookupOptions();
+            rangeInfo.TopCount = field.Index;
             if (baseField >= 0)
             {
-                rangeInfo.RowOffset = baseField;
+                rangeInfo.ColumnIndex = baseField;
             }
-            rangeInfo.IsBounded = true;
-            rangeInfo.Mode = groupBy;
+            rangeInfo.Descending = true;
+            rangeInfo.Format = groupBy;
             rangeInfo.StartDate = field.ModifiedAt;
             rangeInfo.EndDate = field.CreatedAt;
             CultureInfo culture = GetCulture(pivot);
@@ -642,7 +642,7 @@ namespace GrapeCity.Documents.Excel
                     Kind = PivotAxisCode.S,
                     StringValue = label
                 };
-                rangeInfo.Items.Add(item);
+                rangeInfo.Values.Add(item);
             }
             return rangeInfo;
         }
@@ -673,7 +673,7 @@ namespace GrapeCity.Documents.Excel
             {
                 string candidate = sb.ToString();
                 bool exists = false;
-                foreach (CalcOperandSet existing in pivot.Fields)
+                foreach (CellFormula existing in pivot.Fields)
                 {
                     if (existing.Text == candidate)
                     {
