@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public bool IsCacheHidden => table.cache.bk[fieldIndex].IsActive;
+		public bool IsCacheHidden => table.cache.Fields[fieldIndex].IsActive;
 
 		public bool HasAverageSubtotal
 		{
@@ -493,9 +493,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				// Guarded against an index past the cache field list. The FieldIndex setter has no
 				// such guard.
-				if (sourceName == null && fieldIndex < table.cache.bk.Count)
+				if (sourceName == null && fieldIndex < table.cache.Fields.Count)
 				{
-					sourceName = table.cache.bk[fieldIndex].Text;
+					sourceName = table.cache.Fields[fieldIndex].Text;
 				}
 				return sourceName;
 			}
@@ -565,7 +565,7 @@ namespace GrapeCity.Documents.Excel
 					fieldIndex = value;
 					// Changing the index replaces the source name and drops any display name set
 					// earlier.
-					sourceName = table.cache.bk[value].Text;
+					sourceName = table.cache.Fields[value].Text;
 					displayName = null;
 				}
 			}
@@ -958,12 +958,12 @@ namespace GrapeCity.Documents.Excel
 			fieldIndex = index;
 			if (table.cache != null)
 			{
-				sourceName = table.cache.bk[index].Text;
+				sourceName = table.cache.Fields[index].Text;
 				// A positive Priority on the cache field becomes the initial number format.
 				// Otherwise the format stays -1.
-				if (table.cache.bk[index].Priority > 0)
+				if (table.cache.Fields[index].Priority > 0)
 				{
-					NumberFormatId = table.cache.bk[index].Priority;
+					NumberFormatId = table.cache.Fields[index].Priority;
 				}
 				// IsVisible is still false here, so this setter changes nothing and requests no
 				// refresh.
@@ -1030,7 +1030,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void ShowGroupedFields()
 		{
-			CellFormula cacheField = table.cache.bk[fieldIndex];
+			CellFormula cacheField = table.cache.Fields[fieldIndex];
 			if (cacheField.Shared != null)
 			{
 				List<int> indexes = new List<int>();
@@ -1040,7 +1040,7 @@ namespace GrapeCity.Documents.Excel
 				// points back at this field.
 				for (int i = baseIndex - 1; i >= 0; i--)
 				{
-					CellFormula other = table.cache.bk[i];
+					CellFormula other = table.cache.Fields[i];
 					if (!other.IsActive && other.Shared != null && other.Shared.TopCount == fieldIndex)
 					{
 						indexes.Add(i);
@@ -1092,7 +1092,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RebuildItems()
 		{
-			CellFormula cacheField = table.cache.bk[fieldIndex];
+			CellFormula cacheField = table.cache.Fields[fieldIndex];
 			List<FilterItem> oldItems = new List<FilterItem>();
 			oldItems.AddRange(Items);
 			Items.Clear();
@@ -1405,7 +1405,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private bool IsSameItem(FilterItem left, FilterItem right)
 		{
-			LookupOptions range = table.cache.bk[fieldIndex].Range;
+			LookupOptions range = table.cache.Fields[fieldIndex].Range;
 			if ((range == null || range.TopCount < 0 && !(range.ColumnIndex < 0)) && left.q != null && right.q != null)
 			{
 				return left.q.Equals(right.q);
@@ -1690,17 +1690,17 @@ namespace GrapeCity.Documents.Excel
 			Table.Refresh();
 		}
 
-		internal bool IsHiddenByCache => table.cache.bk[fieldIndex].HasName;
+		internal bool IsHiddenByCache => table.cache.Fields[fieldIndex].HasName;
 
 		internal string Formula
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(table.cache.bk[fieldIndex].Name))
+				if (string.IsNullOrEmpty(table.cache.Fields[fieldIndex].Name))
 				{
 					return null;
 				}
-				return "=" + table.cache.bk[fieldIndex].Name;
+				return "=" + table.cache.Fields[fieldIndex].Name;
 			}
 			set
 			{
@@ -1710,13 +1710,13 @@ namespace GrapeCity.Documents.Excel
 				{
 					value = value.Substring(1);
 				}
-				table.Host.sv(value, table.cache.bo_);
-				table.cache.bk[fieldIndex].Name = value;
+				table.Host.sv(value, table.cache.FieldNames);
+				table.cache.Fields[fieldIndex].Name = value;
 				// The cached value and value indexes are cleared so the new formula is not read
 				// against stale results.
-				table.cache.bk[fieldIndex].Value = null;
-				table.cache.bk[fieldIndex].ValueIndexes.Clear();
-				table.cache.cz();
+				table.cache.Fields[fieldIndex].Value = null;
+				table.cache.Fields[fieldIndex].ValueIndexes.Clear();
+				table.cache.ResolveIntegerDependencies();
 			}
 		}
 

@@ -214,5 +214,14 @@ namespace GrapeCity.Documents.Excel
         {
             return this.o(target);
         }
+
+        /// <summary>
+        /// Rebuilds the cache from its source (the pivot table model's name, PivotTableModel.Build,
+        /// for BuildResult): the names of the fields whose groups came back.
+        /// </summary>
+        public List<QualifiedName> m()
+        {
+            return this.BuildResult();
+        }
     }
 }
