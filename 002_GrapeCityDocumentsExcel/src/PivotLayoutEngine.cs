@@ -3071,7 +3071,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RefreshLayout()
 		{
-			if (PivotCache == null || PivotCache.dataManagerCache.mbc.Count == 0)
+			if (PivotCache == null || PivotCache.dataManagerCache.Groups.Count == 0)
 			{
 				return;
 			}
@@ -3390,7 +3390,7 @@ namespace GrapeCity.Documents.Excel
 					// pass below depends on that to open a new branch only when a field's item
 					// changes. This sorts the list returned by GetVisibleCombinations in place.
 					records.Sort(comparer.CompareCacheRows);
-					System.Collections.Generic.List<int> currentRecord = PivotCache.RenderResult.mbc[records[0]];
+					System.Collections.Generic.List<int> currentRecord = PivotCache.RenderResult.Groups[records[0]];
 					PivotCellNode node = null;
 					PivotCellNode parent = root;
 					// The first sorted record opens one node per axis field, each added under the
@@ -3410,7 +3410,7 @@ namespace GrapeCity.Documents.Excel
 					node.o.Add(records[0]);
 					for (int index = 1; index < records.Count; index++)
 					{
-						System.Collections.Generic.List<int> record = PivotCache.RenderResult.mbc[records[index]];
+						System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[records[index]];
 						for (int level = 0; level < comparer.SortFieldIndexes.Count; level++)
 						{
 							int cacheIndex = comparer.SortFieldIndexes[level];
@@ -3517,12 +3517,12 @@ namespace GrapeCity.Documents.Excel
 					}
 				}
 			}
-			for (int recordIndex = 0; recordIndex < PivotCache.RenderResult.mbc.Count; recordIndex++)
+			for (int recordIndex = 0; recordIndex < PivotCache.RenderResult.Groups.Count; recordIndex++)
 			{
-				System.Collections.Generic.List<int> record = PivotCache.RenderResult.mbc[recordIndex];
+				System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[recordIndex];
 				bool visible = true;
 				// 条目 recordIndex 是否有手动过滤条件
-				bool included = model.Renderer.p(PivotCache.dataManagerCache.mbc[recordIndex]);
+				bool included = model.Renderer.p(PivotCache.dataManagerCache.Groups[recordIndex]);
 				for (int fieldIndex = 0; fieldIndex < record.Count; fieldIndex++)
 				{
 					// Item indexes below 0, or past the end of the flag array, count as visible.
@@ -3598,7 +3598,7 @@ namespace GrapeCity.Documents.Excel
 			bool hasValues = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.E)
 				{
@@ -3715,7 +3715,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.N)
 				{
@@ -3739,7 +3739,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.N)
 				{
@@ -3767,7 +3767,7 @@ namespace GrapeCity.Documents.Excel
 			bool found = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind != PivotAxisCode.M)
 				{
 					count++;
@@ -3791,7 +3791,7 @@ namespace GrapeCity.Documents.Excel
 			bool found = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind == PivotAxisCode.N)
 				{
 					count++;
@@ -3816,7 +3816,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.HashSet<int> seen = new System.Collections.Generic.HashSet<int>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind == PivotAxisCode.N && !seen.Contains(itemIndex))
 				{
 					seen.Add(itemIndex);
@@ -4532,7 +4532,7 @@ namespace GrapeCity.Documents.Excel
 										{
 											// A parent without records stands for every cache
 											// record.
-											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.mbc.Count));
+											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.Groups.Count));
 											this.CollectCalculatedRecords(indexList, records, rule,
 												new System.Collections.Generic.List<FormulaPart>());
 										}
@@ -4612,7 +4612,7 @@ namespace GrapeCity.Documents.Excel
 		private System.Collections.Generic.List<int> FindRecordsWithItem(int cacheIndex, int itemIndex)
 		{
 			System.Collections.Generic.List<int> result = new System.Collections.Generic.List<int>();
-			System.Collections.Generic.List<System.Collections.Generic.List<int>> records = PivotCache.RenderResult.mbc;
+			System.Collections.Generic.List<System.Collections.Generic.List<int>> records = PivotCache.RenderResult.Groups;
 			for (int index = 0; index < records.Count; index++)
 			{
 				if (records[index][cacheIndex] == itemIndex)
@@ -4659,7 +4659,7 @@ namespace GrapeCity.Documents.Excel
 						mdz = filter.PositionHolder.Field,
 						mdy = filter.PositionHolder.Index
 					};
-					filter.Positions = PivotCache.RenderResult.mbc;
+					filter.Positions = PivotCache.RenderResult.Groups;
 					// FindAll runs before holder.Index advances, so each child gets the records
 					// for its own index even though all filters share holder.
 					child.o = node.o.FindAll(filter.MatchesSelectedIndex);
@@ -5032,8 +5032,8 @@ namespace GrapeCity.Documents.Excel
 			/// </summary>
 			internal int CompareCacheRows(int first, int second)
 			{
-				System.Collections.Generic.List<int> firstRecord = this.Owner.PivotCache.RenderResult.mbc[first];
-				System.Collections.Generic.List<int> secondRecord = this.Owner.PivotCache.RenderResult.mbc[second];
+				System.Collections.Generic.List<int> firstRecord = this.Owner.PivotCache.RenderResult.Groups[first];
+				System.Collections.Generic.List<int> secondRecord = this.Owner.PivotCache.RenderResult.Groups[second];
 				for (int index = 0; index < this.SortFieldIndexes.Count; index++)
 				{
 					int cacheIndex = this.SortFieldIndexes[index];
@@ -5090,7 +5090,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				foreach (FormulaPart condition in this.Selection)
 				{
-					if (this.SelectionOwner.PivotCache.RenderResult.mbc[record][condition.a] != condition.b)
+					if (this.SelectionOwner.PivotCache.RenderResult.Groups[record][condition.a] != condition.b)
 					{
 						return true;
 					}

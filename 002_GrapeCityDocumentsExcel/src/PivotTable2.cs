@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
 			get
 			{
 				// True only while no rows are cached.
-				return this.SourceType == PivotSourceType.DataManager && !string.IsNullOrEmpty(this.DataManagerName) && this.dataManagerCache.Rows.Count == 0;
+				return this.SourceType == PivotSourceType.DataManager && !string.IsNullOrEmpty(this.DataManagerName) && this.dataManagerCache.Groups.Count == 0;
 			}
 		}
 
@@ -318,7 +318,7 @@ namespace GrapeCity.Documents.Excel
 			return this.GetMatchingIndexes(current).Max() > this.GetMatchingIndexes(comparison).Max();
 		}
 
-		public IndexMatrix RenderResult
+		public IndexGroups RenderResult
 		{
 			get
 			{
@@ -335,34 +335,34 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void Recalculate()
 		{
-			this.renderResult = new IndexMatrix();
+			this.renderResult = new IndexGroups();
 			int count = this.Fields.Count;
 			IndexBlock[] blocks = new IndexBlock[count];
 			for (int fieldId = 0; fieldId < count; fieldId++)
 			{
 				blocks[fieldId] = this.CreateIndexBlock(fieldId);
 			}
-			for (int i = 0; i < this.dataManagerCache.Rows.Count; i++)
+			for (int i = 0; i < this.dataManagerCache.Groups.Count; i++)
 			{
-				List<int> list = this.dataManagerCache.Rows[i];
+				List<int> list = this.dataManagerCache.Groups[i];
 				List<int> list2 = new List<int>(count);
 				for (int k = 0; k < count; k++)
 				{
 					list2.Add(this.MapIndex(blocks[k], list));
 				}
-				this.renderResult.Rows.Add(list2);
+				this.renderResult.Groups.Add(list2);
 			}
 		}
 
-		internal PageSetup RichDataStore
+		internal PrintSettings RichDataStore
 		{
 			get
 			{
-				if (this.richDataStore == null)
+				if (this.bi == null)
 				{
-					this.richDataStore = new PageSetup();
+					this.bi = new PrintSettings();
 				}
-				return this.richDataStore;
+				return this.bi;
 			}
 		}
 
@@ -2398,7 +2398,7 @@ namespace GrapeCity.Documents.Excel
 			// and refilled.
 			List<CellFormula> previousFields = new List<CellFormula>(this.Fields);
 			this.Fields.Clear();
-			this.dataManagerCache = new IndexMatrix();
+			this.dataManagerCache = new IndexGroups();
 			// Reloads the table bounds in case the table changed since the last load.
 			if (this.TableName != null)
 			{
@@ -2447,19 +2447,19 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (hasRichData)
 			{
-				PageSetup store = this.RichDataStore;
+				PrintSettings store = this.RichDataStore;
 				store.Header = "RichData";
-				if (store.Footer == null)
+				if (store.Footer2 == null)
 				{
-					store.Footer = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
+					store.Footer2 = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}";
 				}
 				if (this.RichDataId == null)
 				{
-					this.RichDataId = store.Footer;
+					this.RichDataId = store.Footer2;
 				}
 				if (this.dataManagerCache != null)
 				{
-					store.Breaks = this.dataManagerCache.Clone();
+					store.Groups2 = this.dataManagerCache.Copy();
 				}
 			}
 		}
@@ -2478,9 +2478,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				clone.Colors = this.Colors.Clone();
 			}
-			if (this.richDataStore != null)
+			if (this.bi != null)
 			{
-				clone.richDataStore = this.richDataStore.Clone();
+				clone.bi = this.bi.Copy();
 			}
 			if (this.Definitions != null)
 			{
@@ -2571,7 +2571,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (this.dataManagerCache != null)
 			{
-				clone.dataManagerCache = this.dataManagerCache.Clone();
+				clone.dataManagerCache = this.dataManagerCache.Copy();
 			}
 			if (this.ExtensionNames != null)
 			{
@@ -3105,11 +3105,10 @@ namespace GrapeCity.Documents.Excel
 
 		public List<PrintRange> PrintRanges = new List<PrintRange>();
 
-		public IndexMatrix dataManagerCache = new IndexMatrix();
+		public IndexGroups dataManagerCache { get { return this.ar ?? (this.ar = new IndexGroups()); } set { this.ar = value; } }
 
-		private IndexMatrix renderResult;
+		private IndexGroups renderResult;
 
-		private PageSetup richDataStore;
 
 		public List<string> ExtensionNames = new List<string>();
 
