@@ -961,9 +961,9 @@ namespace GrapeCity.Documents.Excel
 				sourceName = table.cache.Fields[index].Text;
 				// A positive Priority on the cache field becomes the initial number format.
 				// Otherwise the format stays -1.
-				if (table.cache.Fields[index].Priority > 0)
+				if (table.cache.Fields[index].Length > 0)
 				{
-					NumberFormatId = table.cache.Fields[index].Priority;
+					NumberFormatId = table.cache.Fields[index].Length;
 				}
 				// IsVisible is still false here, so this setter changes nothing and requests no
 				// refresh.
@@ -1405,7 +1405,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private bool IsSameItem(FilterItem left, FilterItem right)
 		{
-			LookupOptions range = table.cache.Fields[fieldIndex].Range;
+			LookupOptions range = table.cache.Fields[fieldIndex].Shared;
 			if ((range == null || range.TopCount < 0 && !(range.ColumnIndex < 0)) && left.q != null && right.q != null)
 			{
 				return left.q.Equals(right.q);
@@ -1715,7 +1715,7 @@ namespace GrapeCity.Documents.Excel
 				// The cached value and value indexes are cleared so the new formula is not read
 				// against stale results.
 				table.cache.Fields[fieldIndex].Value = null;
-				table.cache.Fields[fieldIndex].ValueIndexes.Clear();
+				table.cache.Fields[fieldIndex].LookupIndex.Clear();
 				table.cache.ResolveIntegerDependencies();
 			}
 		}

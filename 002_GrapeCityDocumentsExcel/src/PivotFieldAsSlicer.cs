@@ -933,7 +933,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     list2.Add(pivotItem);
                 }
-                LookupOptions pivotCacheField = Model.Table.cache.CacheFields[Model.FieldIndex].Range;
+                LookupOptions pivotCacheField = Model.Table.cache.CacheFields[Model.FieldIndex].Shared;
                 CultureComparer collator = Model.Table.Host.Workbook.Culture.TextComparer;
                 // Month and quarter groups sort by item index rather than by value. Ascending then
                 // moves the first item to two places before the end, so [a,b,c,d,e] becomes
