@@ -383,7 +383,7 @@ namespace GrapeCity.Documents.Excel
 		public void RefreshDisplayRange()
 		{
 			CellRange5 dataBounds;
-			if (!model.colRange.s)
+			if (!model.colRange.IsEmpty)
 			{
 				CellRange5 sourceBounds = model.colRange;
 				model.Host.ClearRange(sourceBounds.Row, sourceBounds.Column, sourceBounds.RowCount, sourceBounds.ColumnCount, true);
@@ -461,7 +461,7 @@ namespace GrapeCity.Documents.Excel
 
 		/// <summary>
 		/// Applies each rule that has an area (lxw) and a non-negative c to the ranges PivotRangeBuilder
-		/// gives. A merged style whose nqt is bzc.None is not applied.
+		/// gives. A merged style with no applied parts is not applied.
 		/// </summary>
 		private void ApplyFormatRules()
 		{
@@ -472,20 +472,20 @@ namespace GrapeCity.Documents.Excel
 			}
 			DxfTable styles = ((WorkbookFormats)Sheet.Workbook.kr).sy;
 			CalcEngine engine = (CalcEngine)Sheet.Tables;
-			CellStyle baseStyle = styles.apq(0);
+			CellFormat4 baseStyle = styles.apq(0);
 			PivotRangeBuilder rangeBuilder = new PivotRangeBuilder(model);
 			foreach (CellFormat3 rule in rules)
 			{
 				if (rule.lxw != null && rule.c >= 0)
 				{
-					CellStyle ruleStyle = styles.apy(rule.c);
+					CellFormat4 ruleStyle = styles.apy(rule.c);
 					if (ruleStyle != null)
 					{
 						System.Collections.Generic.List<CellRange5> ranges = rangeBuilder.BuildRanges(rule.lxw);
 						if (ranges != null && ranges.Count != 0)
 						{
-							CellStyle style = MergeStyles(ruleStyle, baseStyle);
-							if (style.nqt != bzc.None)
+							CellFormat4 style = MergeStyles(ruleStyle, baseStyle);
+							if (style.appliedFlags != StyleParts.None)
 							{
 								engine.anm(ranges, style, true);
 							}
@@ -502,10 +502,10 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Both inputs are cloned, so the styles held in the table are not changed.
 		/// </summary>
-		private static CellStyle MergeStyles(CellStyle style, CellStyle baseStyle)
+		private static CellFormat4 MergeStyles(CellFormat4 style, CellFormat4 baseStyle)
 		{
-			CellStyle result = style.Clone();
-			CellStyle defaults = baseStyle.Clone();
+			CellFormat4 result = style.Clone();
+			CellFormat4 defaults = baseStyle.Clone();
 			defaults.aqp();
 			result.aqs(defaults);
 			return result;
@@ -629,12 +629,12 @@ namespace GrapeCity.Documents.Excel
 		{
 			bool mergeLabels = true;
 			bool showFieldCaptions = true;
-			CellStyle style = new CellStyle();
+			CellFormat4 style = new CellFormat4();
 			if (model.ShowPageField)
 			{
-				style.nqx = new AlignmentFormat();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
-				style.nqx.nok = AlignmentFlags.HAlignment;
+				style.nqx.nok = AlignmentProperties.HAlignment;
 				style.aqv();
 			}
 			// 写列标头
@@ -691,9 +691,9 @@ namespace GrapeCity.Documents.Excel
 						}
 						if (style.nqx == null && IsMergedHeaderColumn(index))
 						{
-							style.nqx = new AlignmentFormat();
+							style.nqx = new AlignmentInfo();
 							style.nqx.nol = HorizontalAlignment.Left;
-							style.nqx.nok = AlignmentFlags.HAlignment;
+							style.nqx.nok = AlignmentProperties.HAlignment;
 							style.aqv();
 						}
 						SetCell(this.OriginRow + DataRowOffset - 1, this.OriginColumn + level, caption, style);
@@ -701,14 +701,14 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			// 列标头以外的单元格，
-			style = new CellStyle();
+			style = new CellFormat4();
 			if (model.ShowPageField && mergeLabels)
 			{
-				style.nqx = new AlignmentFormat();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
 				style.nqx.nom = VerticalAlignment.Center;
 				style.nqx.noo = true;
-				style.nqx.nok = AlignmentFlags.HAlignment | AlignmentFlags.VAlignment | AlignmentFlags.WrapText;
+				style.nqx.nok = AlignmentProperties.HAlignment | AlignmentProperties.VAlignment | AlignmentProperties.WrapText;
 				style.aqv();
 			}
 			// lastLabels keeps the last label written at each position for fields with
@@ -738,9 +738,9 @@ namespace GrapeCity.Documents.Excel
 						int fieldIndex = RowFieldIndexes[position];
 						if (style.nqx == null && IsMergedHeaderColumn(position))
 						{
-							style.nqx = new AlignmentFormat();
+							style.nqx = new AlignmentInfo();
 							style.nqx.nol = HorizontalAlignment.Left;
-							style.nqx.nok = AlignmentFlags.HAlignment;
+							style.nqx.nok = AlignmentProperties.HAlignment;
 							style.aqv();
 						}
 						int itemIndex = RowItems[row].SubtotalIndexes[offset];
@@ -755,7 +755,7 @@ namespace GrapeCity.Documents.Excel
 							}
 						}
 						int column = startColumn + LevelIndices[position];
-						CellStyle cellStyle = style == null ? null : style.Clone();
+						CellFormat4 cellStyle = style == null ? null : style.Clone();
 						// Only the first label written on a row gets the same-column indent.
 						if (offset == 0)
 						{
@@ -764,11 +764,11 @@ namespace GrapeCity.Documents.Excel
 							{
 								if (cellStyle == null)
 								{
-									cellStyle = new CellStyle();
-									cellStyle.nqx = new AlignmentFormat();
+									cellStyle = new CellFormat4();
+									cellStyle.nqx = new AlignmentInfo();
 								}
 								cellStyle.nqx.non = indent;
-								cellStyle.nqx.nok |= AlignmentFlags.Indent;
+								cellStyle.nqx.nok |= AlignmentProperties.Indent;
 								cellStyle.aqv();
 							}
 						}
@@ -839,17 +839,17 @@ namespace GrapeCity.Documents.Excel
 							GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemTotal(this.Culture), FormatItemValue(itemValue));
 					}
 					int column = startColumn + LevelIndices[RowItems[row].Position];
-					CellStyle cellStyle = style == null ? null : style.Clone();
+					CellFormat4 cellStyle = style == null ? null : style.Clone();
 					int indent = GetIndent(RowItems[row].Position);
 					if (indent > 0)
 					{
 						if (cellStyle == null)
 						{
-							cellStyle = new CellStyle();
-							cellStyle.nqx = new AlignmentFormat();
+							cellStyle = new CellFormat4();
+							cellStyle.nqx = new AlignmentInfo();
 						}
 						cellStyle.nqx.non = indent;
-						cellStyle.nqx.nok |= AlignmentFlags.Indent;
+						cellStyle.nqx.nok |= AlignmentProperties.Indent;
 						cellStyle.aqv();
 					}
 					SetCell(startRow + row, column, text, cellStyle);
@@ -1197,7 +1197,7 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// The style is applied only when not null, to this one cell.
 		/// </summary>
-		private void SetCell(int row, int column, object value, CellStyle style)
+		private void SetCell(int row, int column, object value, CellFormat4 style)
 		{
 			Sheet.SetObject(row, column, value, false);
 			if (style != null)
@@ -1228,27 +1228,27 @@ namespace GrapeCity.Documents.Excel
 			// Writes the column captions and labels. Label rows start at OriginRow +
 			// HeaderRowCount, one per column field. Each ColumnItems entry is one sheet column,
 			// starting at OriginColumn + ColumnLabelDepth.
-			CellStyle style = null;
+			CellFormat4 style = null;
 			if (model.ShowPageField)
 			{
-				style = new CellStyle();
-				style.nqx = new AlignmentFormat();
+				style = new CellFormat4();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
 				style.nqx.nom = VerticalAlignment.Center;
 				style.nqx.noo = true;
-				style.nqx.nok = AlignmentFlags.HAlignment | AlignmentFlags.VAlignment | AlignmentFlags.WrapText;
+				style.nqx.nok = AlignmentProperties.HAlignment | AlignmentProperties.VAlignment | AlignmentProperties.WrapText;
 				style.aqv();
 			}
 			// 写行标头
 			if (ColumnFieldIndexes.Count > 0 && HeaderRowCount > 0 && ShowHeaders)
 			{
-				CellStyle headerStyle = null;
+				CellFormat4 headerStyle = null;
 				if (model.ShowPageField)
 				{
-					headerStyle = new CellStyle();
-					headerStyle.nqx = new AlignmentFormat();
+					headerStyle = new CellFormat4();
+					headerStyle.nqx = new AlignmentInfo();
 					headerStyle.nqx.nol = HorizontalAlignment.Center;
-					headerStyle.nqx.nok = AlignmentFlags.HAlignment;
+					headerStyle.nqx.nok = AlignmentProperties.HAlignment;
 					headerStyle.aqv();
 				}
 				// With HasCheckedColumns, one caption goes over the first data column; it is the
@@ -1464,13 +1464,13 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			CellStyle style = null;
+			CellFormat4 style = null;
 			if (model.ShowPageField)
 			{
-				style = new CellStyle();
-				style.nqx = new AlignmentFormat();
+				style = new CellFormat4();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
-				style.nqx.nok = AlignmentFlags.HAlignment;
+				style.nqx.nok = AlignmentProperties.HAlignment;
 				style.aqv();
 			}
 			if (DataFields.Count == 1)
