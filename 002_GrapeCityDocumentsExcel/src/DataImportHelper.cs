@@ -953,7 +953,7 @@ internal static class DataImportHelper
     WorksheetImpl sheet = range.OwnerSheet;
     CalcOperand formattedRanges = GetFormattedRanges(sheet);
     bool noFormattedRanges = formattedRanges.Count == 0;
-    FormatContext formats = sheet.ParentWorkbook.FormatSettings;
+    FormatContext formats = sheet.ParentWorkbook.ModelCulture;
     for (int c = 0; c < columnCount; c++) {
       // A single mapping, as in primitive and 2D fills, applies to every column.
       ColumnMapping column = columns.Length == 1 ? columns[0] : columns[c];
@@ -989,7 +989,7 @@ internal static class DataImportHelper
   /// returns the shared empty operand.
   /// </summary>
   private static CalcOperand GetFormattedRanges(WorksheetImpl sheet) {
-    IDictionary<int, CalcOperand> rangesByKind = sheet.SheetDataAccess.Styles.NumberFormatRanges.GetRangesByKind();
+    IDictionary<int, CalcOperand> rangesByKind = sheet.SheetDataAccess.Charts.GetRangesByKind();
     bool hasPrimary = rangesByKind.TryGetValue(3, out CalcOperand primary);
     bool hasSecondary = rangesByKind.TryGetValue(2, out CalcOperand secondary);
     if (hasPrimary & hasSecondary) {
@@ -1116,7 +1116,7 @@ internal static class DataImportHelper
       RunCount = 1,
     };
     CellRange5 target = new CellRange5(range.Row + startRow, range.Column + startColumn, count, 1);
-    range.OwnerSheet.SheetDataAccess.Cells.SetRuns(target, new CellValueStore[] { store }, count);
+    range.OwnerSheet.SheetDataAccess.ChartObjects.SetRuns(target, new CellValueStore[] { store }, count);
   }
 
   private static void WriteLogicals(bool[] values, RangeImpl range, int count, int startRow, int startColumn) {
@@ -1127,7 +1127,7 @@ internal static class DataImportHelper
       RunCount = 1,
     };
     CellRange5 target = new CellRange5(range.Row + startRow, range.Column + startColumn, count, 1);
-    range.OwnerSheet.SheetDataAccess.Cells.SetRuns(target, new CellValueStore[] { store }, count);
+    range.OwnerSheet.SheetDataAccess.ChartObjects.SetRuns(target, new CellValueStore[] { store }, count);
   }
 
   private static void WriteNumbers(double[] values, RangeImpl range, int count, int startRow, int startColumn) {
@@ -1138,7 +1138,7 @@ internal static class DataImportHelper
       RunCount = 1,
     };
     CellRange5 target = new CellRange5(range.Row + startRow, range.Column + startColumn, count, 1);
-    range.OwnerSheet.SheetDataAccess.Cells.SetRuns(target, new CellValueStore[] { store }, count);
+    range.OwnerSheet.SheetDataAccess.ChartObjects.SetRuns(target, new CellValueStore[] { store }, count);
   }
 
   private static void WriteTexts(string[] values, RangeImpl range, int count, int startRow, int startColumn) {
@@ -1151,7 +1151,7 @@ internal static class DataImportHelper
       return;
     }
 
-    StringTable strings = sheet.SheetDataAccess.Cells.Strings;
+    StringTable strings = sheet.SheetDataAccess.ChartObjects.Strings;
     // A rented array may be longer than values. Only the first count entries are filled and used.
     int[] ids = ArrayPool<int>.Shared.Rent(values.Length);
     try {
@@ -1166,7 +1166,7 @@ internal static class DataImportHelper
         RunCount = 1,
       };
       CellRange5 target = new CellRange5(range.Row + startRow, range.Column + startColumn, count, 1);
-      range.OwnerSheet.SheetDataAccess.Cells.SetRuns(target, new CellValueStore[] { store }, count);
+      range.OwnerSheet.SheetDataAccess.ChartObjects.SetRuns(target, new CellValueStore[] { store }, count);
     }
     finally {
       ArrayPool<int>.Shared.Return(ids, false);

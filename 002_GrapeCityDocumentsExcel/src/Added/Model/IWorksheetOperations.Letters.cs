@@ -25,6 +25,17 @@ namespace GrapeCity.Documents.Excel
         AnchorCollection<int> ams() => GetIndexRanges();
 
         CellRange5 UsedRange => GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
+
+        /// <summary>The cells of each value kind (ValueKind3: what a number stands for) the store keeps.</summary>
+        IDictionary<int, CalcOperand> GetRangesByKind()
+        {
+            Dictionary<int, CalcOperand> ranges = new Dictionary<int, CalcOperand>();
+            foreach (KeyValuePair<int, CalcOperand> entry in RowHeights.ay())
+            {
+                ranges[entry.Key] = entry.Value;
+            }
+            return ranges;
+        }
     }
 
     /// <summary>The table style table's settings under the letter the slicer list reads them by.</summary>

@@ -771,6 +771,57 @@ namespace GrapeCity.Documents.Excel
             SpillStore.Invalidate();
         }
 
+        /// <summary>The workbook's string table the store's text ids index.</summary>
+        public StringTable Strings => book.Calculation;
+
+        /// <summary>
+        /// Writes the values of detached column stores (one per column of the target, their rows
+        /// from 0) into the target block, count rows of each: numbers, texts (by their ids),
+        /// logicals and errors go in by their runs' kinds; the block is cleared first.
+        /// </summary>
+        public void SetRuns(CellRange5 target, CellValueStore[] stores, int count)
+        {
+            ClearRange(target.Row, target.Column, count, stores.Length);
+            // The cells go in one by one (the sequential writers append and suit only a column read
+            // from the top).
+            for (int k = 0; k < stores.Length; k++)
+            {
+                CellValueStore source = stores[k];
+                if (source == null)
+                {
+                    continue;
+                }
+                int column = target.Column + k;
+                for (int i = 0; i < source.RunCount; i++)
+                {
+                    SegmentInfo run = source.Runs[i];
+                    int end = System.Math.Min(run.e, count);
+                    for (int r = run.c; r < end; r++)
+                    {
+                        int slot = run.a(r);
+                        int row = target.Row + r;
+                        switch (run.iml)
+                        {
+                            case ValueFlags.Number:
+                                SetNumberCell(row, column, source.NumberValues[slot]);
+                                break;
+                            case ValueFlags.Text:
+                                SetEntry(row, column, 1, ValueFlags.Text, source.TextIds[slot]);
+                                break;
+                            case ValueFlags.Logical:
+                                SetBoolCell(row, column, source.LogicalValues[slot]);
+                                break;
+                            case ValueFlags.Error:
+                                SetErrorCell(row, column, source.ErrorValues[slot]);
+                                break;
+                        }
+                    }
+                }
+            }
+            SpillStore.Invalidate();
+            NotifyChanged(WorksheetChangeFlags.ValueChanged);
+        }
+
         /// <summary>Whether the row (isRow) or column at index is hidden in the sheet view the store serves.</summary>
         public bool GetBoolValue(int index, bool isRow)
         {
