@@ -203,6 +203,13 @@ namespace GrapeCity.Documents.Excel
         int UsedRangeCount { get; }
 
         int SheetId => UsedRangeCount;
+
+        ISheet Rows { get; }
+
+        ISheet Columns { get; }
+
+        /// <summary>Shows (hidden false) or hides the rows of the spans, as a filter's result sets them.</summary>
+        void um(IEnumerable<IndexSpan> spans, bool hidden) => Rows.SetHidden(spans, hidden);
     }
 
     /// <summary>
