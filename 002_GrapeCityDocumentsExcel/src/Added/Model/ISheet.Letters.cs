@@ -108,6 +108,22 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The default row height (column width), under the letter the template copy reads it by.</summary>
         double af { get => RowHeight; set => RowHeight = value; }
 
+        /// <summary>A row's height (a column's width) in pixels, under the letter the sheet model calls it by.</summary>
+        double ah(int index, bool includeHidden = true) => GetHeightPixels(index, includeHidden);
+
+        double ah(int index, out bool isDefault, bool includeHidden = true) => GetHeightPixels(index, out isDefault, includeHidden);
+
+        /// <summary>A row's height (a column's width) in the render target's units, under the serializers' letter.</summary>
+        double am(RenderTarget target, int index, bool getPdfOrScreenWidth = true) => GetRowHeightFor(target, index, getPdfOrScreenWidth);
+
+        /// <summary>The explicit sizes by run (their boundaries count among the sheet's used indexes).</summary>
+        IEnumerable<RangeEntry<double>> SizeRuns => HeightOverrideValue;
+
+        /// <summary>The next visible row (column) from index on, and the previous one, under the display format's letters.</summary>
+        int hj(int index) => GetNextVisibleRow(index);
+
+        int hk(int index) => GetPrevVisibleRow(index);
+
         /// <summary>Whether the headers of the axis (row numbers, column letters) show.</summary>
         bool ShowHeaders { get; set; }
 
