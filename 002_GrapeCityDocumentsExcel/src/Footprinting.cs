@@ -593,8 +593,8 @@ namespace GrapeCity.Documents.Excel
                 // In other pane states, it is returned as stored.
                 if (this.Pane == null || this.Pane.State == default(PaneType))
                 {
-                    this.topLeft.X = this.worksheet.Rows.at(this.topLeft.X);
-                    this.topLeft.Y = this.worksheet.Columns.at(this.topLeft.Y);
+                    this.topLeft.X = this.worksheet.Rows.GetNextVisibleRow(this.topLeft.X);
+                    this.topLeft.Y = this.worksheet.Columns.GetNextVisibleRow(this.topLeft.Y);
                 }
 
                 return this.topLeft;
@@ -1025,8 +1025,8 @@ namespace GrapeCity.Documents.Excel
                 // state.
                 if (this.Pane == null || this.Pane.State != PaneType.Frozen)
                 {
-                    this.position.X = this.worksheet.Rows.at(this.position.X);
-                    this.position.Y = this.worksheet.Columns.at(this.position.Y);
+                    this.position.X = this.worksheet.Rows.GetNextVisibleRow(this.position.X);
+                    this.position.Y = this.worksheet.Columns.GetNextVisibleRow(this.position.Y);
                 }
 
                 return this.position;
