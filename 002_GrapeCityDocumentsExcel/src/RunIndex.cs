@@ -21,13 +21,13 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                IndexSpan last = set.f[set.g - 1];
+                IndexSpan last = set[set.g - 1];
                 // An index equal to the last run's iuy extends that run by one; a larger index
                 // leaves a gap and starts a new single-position run.
                 if (index == last.iuy)
                 {
                     last.c++;
-                    set.f[set.g - 1] = last;
+                    set[set.g - 1] = last;
                 }
                 else if (index > last.iuy)
                 {

@@ -112,9 +112,9 @@ namespace GrapeCity.Documents.Excel
 
 		public string Text = string.Empty;
 
-		public ThemeColor2 FirstColor = null!;
+		public ThemeColor2 FirstColor = default(ThemeColor2);
 
-		public ThemeColor2 SecondColor = null!;
+		public ThemeColor2 SecondColor = default(ThemeColor2);
 
 		public int Number = 0;
 
