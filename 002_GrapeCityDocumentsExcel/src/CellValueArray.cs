@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
       CellValue3 cell = this.cells[index];
       // A cell in this state is evaluated first, and then re-read from the array, because the
       // evaluation replaces the stored struct.
-      if (cell.State == rb.a)
+      if (cell.State == CalcState.Dirty)
       {
         StackPosition position = new StackPosition()
         {

@@ -706,7 +706,7 @@ namespace GrapeCity.Documents.Excel
                 workbook.Worksheets2[sheet].vj(new CellRange5[] { new CellRange5(row.Value, col.Value, 1, 1) });
             }
 
-            workbook.Worksheets2[sheet].ant(row.Value, col.Value, style, true);
+            workbook.Worksheets2[sheet].SetRowsOutline(row.Value, col.Value, style, true);
         }
 
         private static CellFormat4 ReadElement(JsonTokenReader reader)

@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel
                         CellRange5 range = new CellRange5(cell.Row, cell.Column, 1, 1);
                         ranges.o(range);
                     }
-                    this.changingCells = new RangeImpl((WorksheetImpl)this.region.Workbook.bp, ranges.ac(), SelectionScope.Cell);
+                    this.changingCells = new RangeImpl((WorksheetImpl)this.region.Workbook.Tag2, ranges.ac(), SelectionScope.Cell);
                 }
                 return changingCells;
             }
@@ -156,7 +156,7 @@ namespace GrapeCity.Documents.Excel
         /// <param name="values">An array of the values for changing cells.</param>
         public void ChangeScenario(IRange changingCells, List<object> values = null)
         {
-            if (changingCells.Worksheet != this.region.Workbook.bp)
+            if (changingCells.Worksheet != this.region.Workbook.Tag2)
             {
                 throw new ArgumentException(Resources.ExcelMessages.ChangingCellsMustBeInCurrentWorksheet);
             }
