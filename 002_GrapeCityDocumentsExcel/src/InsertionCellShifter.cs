@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel
 		}
 
 		/// <summary>
-		/// Keeps only the entries whose style has ThemeName "modern". Returns null when none are
+		/// Keeps only the entries whose style has the mode (ag) "modern". Returns null when none are
 		/// found so callers can skip the merge.
 		/// </summary>
 		private static RangeMap<int> GetTheNewCaseStlye(RangeMap<int> model, CellGrid2<CellStyle> areaStyles)
@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel
 				foreach (RangeEntry<int> rowItem in item.Items)
 				{
 					CellStyle style = areaStyles.GetValue(rowItem.Value);
-					if (style != null && style.ThemeName == "modern")
+					if (style != null && style.ag == "modern")
 					{
 						result.SetValue(new CellRange5(rowItem.Start, item.Index, rowItem.Count, item.Count), rowItem.Value);
 						flag = true;

@@ -276,6 +276,42 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>Moves every cell of the map by the offsets (ar under the name the style shifters call it by).</summary>
+        public void Shift(int rowOffset, int columnOffset)
+        {
+            this.ar(rowOffset, columnOffset);
+        }
+
+        /// <summary>Lays the values of another map over this one (z).</summary>
+        public void Merge(RangeMap<T> other)
+        {
+            this.z(other);
+        }
+
+        /// <summary>
+        /// Stretches every block of cells by rows down and columns across (a copied row spread over
+        /// the rows inserted after it); where stretched blocks meet, the later value wins.
+        /// </summary>
+        public void Expand(int rows, int columns)
+        {
+            List<KeyValuePair<T, CalcOperand>> grown = new List<KeyValuePair<T, CalcOperand>>();
+            foreach (KeyValuePair<T, CalcOperand> entry in this.regions)
+            {
+                CalcOperand cells = new CalcOperand();
+                foreach (CellRange5 range in entry.Value.ToRanges())
+                {
+                    cells.o(new CellRange5(range.Row, range.Column, range.RowCount + rows, range.ColumnCount + columns));
+                }
+                grown.Add(new KeyValuePair<T, CalcOperand>(entry.Key, cells));
+            }
+            this.regions.Clear();
+            this.bands = null;
+            foreach (KeyValuePair<T, CalcOperand> entry in grown)
+            {
+                this.ad(entry.Value, entry.Key);
+            }
+        }
+
         // ---- reading ----
 
         /// <summary>The value of a cell, or the default value.</summary>
