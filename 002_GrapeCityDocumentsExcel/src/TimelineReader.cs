@@ -34,9 +34,9 @@ namespace GrapeCity.Documents.Excel
             if (a == null)
                 return;
 
-            if (a.b != null)
+            if (a.Timelines?.Timeline != null)
             {
-                foreach (var c1 in a.b.b)
+                foreach (var c1 in a.Timelines.Timeline)
                     worksheet.Merges.qj.Add( CreateItem( c1 ) );
             }
         }
@@ -47,21 +47,21 @@ namespace GrapeCity.Documents.Excel
                 return null;
 
             DateTime? startDate = null;
-            if (a.z != null)
-                startDate = DateTime.Parse( a.z, CultureInfo.InvariantCulture );
+            if (a.ScrollPosition != null)
+                startDate = DateTime.Parse( a.ScrollPosition, CultureInfo.InvariantCulture );
 
             return new ShapeItem( worksheet )
             {
-                Name = a.n,
-                Tag = a.o,
-                Label = a.p,
-                Visible = BoolAttribute.h( a.r, true ),
-                Locked = BoolAttribute.h( a.s, true ),
-                Printable = BoolAttribute.h( a.t, true ),
-                Selectable = BoolAttribute.h( a.u, true ),
-                Id = AutoIo.ElementModel.i( a.v ),
-                ZIndex = AutoIo.ElementModel.i( a.w ),
-                Comment = a.x,
+                Name = a.Name,
+                Tag = a.Cache,
+                Label = a.Caption,
+                Visible = BoolAttribute.h( a.ShowHeader, true ),
+                Locked = BoolAttribute.h( a.ShowSelectionLabel, true ),
+                Printable = BoolAttribute.h( a.ShowTimeLevel, true ),
+                Selectable = BoolAttribute.h( a.ShowHorizontalScrollbar, true ),
+                Id = AutoIo.ElementModel.i( a.Level ),
+                ZIndex = AutoIo.ElementModel.i( a.SelectionLevel ),
+                Comment = a.Style,
                 LastModified = startDate
             };
         }

@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel.Writer
 		{
 			
 			// A null list yields a root with no container rather than an exception.
-			new GrapeCity.Documents.Excel.AutoIo.TimelinePart(){Root=new GrapeCity.Documents.Excel.AutoIo.Timeline.TimelineCollection(){Container=this.BuildContainer(this.timelines)}}.Save(stream);
+			new GrapeCity.Documents.Excel.AutoIo.TimelinePart(){Root=new GrapeCity.Documents.Excel.AutoIo.Timeline.TimelineCollection(){Timelines=this.BuildContainer(this.timelines)}}.Save(stream);
 			
 			
 		}
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel.Writer
 				
 			}
 			
-			return new GrapeCity.Documents.Excel.AutoIo.Timeline.TimelineContainer(){Items=items};
+			return new GrapeCity.Documents.Excel.AutoIo.Timeline.TimelineContainer(){Timeline=items};
 			
 			
 		}
@@ -88,25 +88,25 @@ namespace GrapeCity.Documents.Excel.Writer
 			
 			{Name=timeline.Name,
 					
-				Tag=timeline.Tag,
+				Cache=timeline.Tag,
 					
-				Label=timeline.Label,
+				Caption=timeline.Label,
 					
-				Visible=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Visible,"1"),
+				ShowHeader=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Visible,"1"),
 					
-				Locked=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Locked,"1"),
+				ShowSelectionLabel=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Locked,"1"),
 					
-				Printable=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Printable,"1"),
+				ShowTimeLevel=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Printable,"1"),
 					
-				Selectable=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Selectable,"1"),
+				ShowHorizontalScrollbar=GrapeCity.Documents.Excel.BoolAttribute.FromBool(timeline.Selectable,"1"),
 					
-				Id=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(timeline.Id),
+				Level=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(timeline.Id),
 					
-				ZIndex=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(timeline.ZIndex),
+				SelectionLevel=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(timeline.ZIndex),
 					
-				Comment=timeline.Comment,
+				Style=timeline.Comment,
 					
-				LastModified=timeline.LastModified.HasValue?timeline.LastModified.GetValueOrDefault().ToString("yyyy-MM-ddTHH:mm:ss",System.Globalization.CultureInfo.InvariantCulture):null};
+				ScrollPosition=timeline.LastModified.HasValue?timeline.LastModified.GetValueOrDefault().ToString("yyyy-MM-ddTHH:mm:ss",System.Globalization.CultureInfo.InvariantCulture):null};
 			
 			
 		}
