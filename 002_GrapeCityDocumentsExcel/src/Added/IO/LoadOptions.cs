@@ -101,6 +101,26 @@ namespace GrapeCity.Documents.Excel
 
         public Dictionary<string, List<ImageSource2>> ExternalPictureFilesMap { get; } = new Dictionary<string, List<ImageSource2>>();
 
+        /// <summary>The pictures of the drawings by their image part (ExternalPictureFilesMap) under the letter the VML drawing reader uses.</summary>
+        public Dictionary<string, List<ImageSource2>> bq => ExternalPictureFilesMap;
+
+        /// <summary>
+        /// The date-occurring rules read with a format not yet in the workbook's style table: each
+        /// format becomes the rule's style once the whole workbook is read (aoj.ApplyRuleStyles).
+        /// </summary>
+        public Dictionary<DateOccurringRule, CellFormat4> PendingRuleFormats { get; } = new Dictionary<DateOccurringRule, CellFormat4>();
+
+        public Dictionary<DateOccurringRule, CellFormat4> ca => PendingRuleFormats;
+
+        /// <summary>The workbook being loaded, under the letter the rule readers use.</summary>
+        public SpreadsheetDocument bb => Workbook;
+
+        /// <summary>
+        /// The built-in names of the workbook's named styles (a style's name to the built-in
+        /// style it stands for), when the load gives them; null groups the styles by name alone.
+        /// </summary>
+        public Dictionary<string, string> BuiltInStyleNames { get; set; }
+
         public RichValueTable RichValues { get; set; }
 
         public Dictionary<Worksheet2, List<Relationship>> TableRelationships { get; } = new Dictionary<Worksheet2, List<Relationship>>();
