@@ -27,6 +27,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </summary>
     internal class TextRangeFormatter : ITextRange
     {
+        /// <summary>The run's own font (not inherited from its paragraph).</summary>
+        internal FontImpl OwnFont => this.font;
+
         private readonly object host;
 
         private readonly TextRangeType type;
@@ -387,7 +390,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// its margins in points (f: still the defaults), its anchors and direction. Its font inherits
     /// from the font it is made under (a chart's plot area font).
     /// </summary>
-    internal class TextFrame : ITextFrame
+    internal class TextFrame : ITextFrame, FormatConverter<IList<RichTextRun>>
     {
         private const float DefaultMarginX = 7.2f;
 
@@ -507,6 +510,67 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 this.HorizontalAnchor = props.AnchorCenter.Value ? HorizontalAnchor.Center : HorizontalAnchor.None;
             }
+        }
+
+        /// <summary>
+        /// Takes the rich text of a comment as the frame's text: each run becomes a run of the
+        /// current paragraph in its font, and a line break in a run's text starts a new paragraph.
+        /// </summary>
+        public void ApplyModel(IList<RichTextRun> runs, ICultureProvider context)
+        {
+            this.body.f(null);
+            if (runs == null)
+            {
+                return;
+            }
+            TextRangeFormatter paragraph = null;
+            foreach (RichTextRun run in runs)
+            {
+                string[] lines = (run.Text ?? string.Empty).Split('\n');
+                for (int i = 0; i < lines.Length; i++)
+                {
+                    if (paragraph == null || i > 0)
+                    {
+                        paragraph = this.body.a.c(string.Empty, -1);
+                        paragraph.Clear();
+                    }
+                    if (lines[i].Length == 0)
+                    {
+                        continue;
+                    }
+                    TextRangeFormatter part = paragraph.d(lines[i].TrimEnd('\r'), -1);
+                    if (run.Font != null)
+                    {
+                        part.OwnFont.ApplyModel(run.Font, context);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The frame's text as comment rich text: one run a text run, a line break ending each paragraph but the last.</summary>
+        public IList<RichTextRun> BuildModel(ICultureProvider context, bool reuse = true)
+        {
+            List<RichTextRun> runs = new List<RichTextRun>();
+            TextRangeFormatter all = this.body.a;
+            for (int p = 0; p < all.Count; p++)
+            {
+                ITextRange paragraph = all[p];
+                for (int r = 0; r < paragraph.Count; r++)
+                {
+                    TextRangeFormatter run = (TextRangeFormatter)paragraph[r];
+                    string text = run.Text;
+                    if (r == paragraph.Count - 1 && p < all.Count - 1)
+                    {
+                        text += "\n";
+                    }
+                    runs.Add(new RichTextRun { Text = text, Font = run.OwnFont.BuildModel(context, reuse) });
+                }
+                if (paragraph.Count == 0 && p < all.Count - 1)
+                {
+                    runs.Add(new RichTextRun { Text = "\n" });
+                }
+            }
+            return runs;
         }
 
         /// <summary>Makes the frame's text follow a cell (a shape's text linked to a cell while the workbook calculates).</summary>
