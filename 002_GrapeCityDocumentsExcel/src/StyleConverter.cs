@@ -341,15 +341,15 @@ namespace GrapeCity.Documents.Excel
             {
                 // Locked and hidden share the protection part but have separate flags, so either
                 // one can be applied without the other.
-                format.Protection.f = style.Locked;
+                format.Protection.IsLocked = style.Locked;
                 format.appliedFlags |= StyleParts.Protection;
-                format.Protection.ncx |= ProtectionFlags.Locked;
+                format.Protection.Flags |= ProtectionFlags.Locked;
             }
             if (style.HasValue(CellFormat.HiddenProperty))
             {
-                format.Protection.e = style.Hidden;
+                format.Protection.IsHidden = style.Hidden;
                 format.appliedFlags |= StyleParts.Protection;
-                format.Protection.ncx |= ProtectionFlags.Hidden;
+                format.Protection.Flags |= ProtectionFlags.Hidden;
             }
             if (style.HasValue(CellFormat.QuotePrefixProperty))
             {
@@ -1229,8 +1229,8 @@ namespace GrapeCity.Documents.Excel
                 numberFormat.FormatCode = style.FormatCode ?? "General";
                 spec.NumberFormat = numberFormat;
             }
-            spec.Locked = style.Protection.f;
-            spec.Hidden = style.Protection.e;
+            spec.Locked = style.Protection.IsLocked;
+            spec.Hidden = style.Protection.IsHidden;
             spec.QuotePrefix = style.QuotePrefix;
             return spec;
         }
