@@ -798,16 +798,16 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             }
             if ((s.appliedFlags & StyleParts.Protection) == StyleParts.Protection)
             {
-                if ((s.Protection.ncx & ProtectionFlags.Locked) == ProtectionFlags.Locked)
+                if ((s.Protection.Flags & ProtectionFlags.Locked) == ProtectionFlags.Locked)
                 {
-                    writer.WriteProperty(StyleConverter3.LockedKey, s.Protection.f);
+                    writer.WriteProperty(StyleConverter3.LockedKey, s.Protection.IsLocked);
                 }
             }
             if ((s.appliedFlags & StyleParts.Protection) == StyleParts.Protection)
             {
-                if ((s.Protection.ncx & ProtectionFlags.Hidden) == ProtectionFlags.Hidden)
+                if ((s.Protection.Flags & ProtectionFlags.Hidden) == ProtectionFlags.Hidden)
                 {
-                    writer.WriteProperty(StyleConverter3.HiddenKey, s.Protection.e);
+                    writer.WriteProperty(StyleConverter3.HiddenKey, s.Protection.IsHidden);
                 }
             }
             if ((s.appliedFlags & StyleParts.Alignment) == StyleParts.Alignment)
@@ -905,16 +905,16 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                 }
                 if ((style.appliedFlags & StyleParts.Protection) == StyleParts.Protection)
                 {
-                    if ((style.Protection.ncx & ProtectionFlags.Locked) == ProtectionFlags.Locked)
+                    if ((style.Protection.Flags & ProtectionFlags.Locked) == ProtectionFlags.Locked)
                     {
-                        writer.WriteProperty(StyleConverter3.LockedKey, style.Protection.f);
+                        writer.WriteProperty(StyleConverter3.LockedKey, style.Protection.IsLocked);
                     }
                 }
                 if ((style.appliedFlags & StyleParts.Protection) == StyleParts.Protection)
                 {
-                    if ((style.Protection.ncx & ProtectionFlags.Hidden) == ProtectionFlags.Hidden)
+                    if ((style.Protection.Flags & ProtectionFlags.Hidden) == ProtectionFlags.Hidden)
                     {
-                        writer.WriteProperty(StyleConverter3.HiddenKey, style.Protection.e);
+                        writer.WriteProperty(StyleConverter3.HiddenKey, style.Protection.IsHidden);
                     }
                 }
                 if ((style.appliedFlags & StyleParts.Alignment) == StyleParts.Alignment && style.Alignment != null)
@@ -1637,7 +1637,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             // A side is written only when its bit is set in nay and its nbd is not None.
             if ((border.nay & BorderSides.Left) == BorderSides.Left)
             {
-                if (border.naz.nbd != ColorComponents.None)
+                if (border.naz.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderLeftKey);
                     WriteBorderSide(sh, border.naz, zhi);
@@ -1648,7 +1648,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Top) == BorderSides.Top)
             {
-                if (border.nbb.nbd != ColorComponents.None)
+                if (border.nbb.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderTopKey);
                     WriteBorderSide(sh, border.nbb, zhi);
@@ -1658,7 +1658,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Right) == BorderSides.Right)
             {
-                if (border.nba.nbd != ColorComponents.None)
+                if (border.nba.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderRightKey);
                     WriteBorderSide(sh, border.nba, zhi);
@@ -1669,7 +1669,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Bottom) == BorderSides.Bottom)
             {
-                if (border.nbc.nbd != ColorComponents.None)
+                if (border.nbc.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderBottomKey);
                     WriteBorderSide(sh, border.nbc, zhi);
@@ -1680,7 +1680,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Horizontal) == BorderSides.Horizontal)
             {
-                if (border.f.nbd != ColorComponents.None)
+                if (border.f.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderHorizontalKey);
                     WriteBorderSide(sh, border.f, zhi);
@@ -1691,7 +1691,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Vertical) == BorderSides.Vertical)
             {
-                if (border.g.nbd != ColorComponents.None)
+                if (border.g.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderVerticalKey);
                     WriteBorderSide(sh, border.g, zhi);
@@ -1759,7 +1759,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 {
             if ((border.nay & BorderSides.Left) == BorderSides.Left)
             {
-                if (border.naz.nbd != ColorComponents.None)
+                if (border.naz.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderLeftKey);
                     WriteBorderLine(sh, border.naz, zhi);
@@ -1770,7 +1770,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Top) == BorderSides.Top)
             {
-                if (border.nbb.nbd != ColorComponents.None)
+                if (border.nbb.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderTopKey);
                     WriteBorderLine(sh, border.nbb, zhi);
@@ -1780,7 +1780,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Right) == BorderSides.Right)
             {
-                if (border.nba.nbd != ColorComponents.None)
+                if (border.nba.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderRightKey);
                     WriteBorderLine(sh, border.nba, zhi);
@@ -1791,7 +1791,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Bottom) == BorderSides.Bottom)
             {
-                if (border.nbc.nbd != ColorComponents.None)
+                if (border.nbc.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderBottomKey);
                     WriteBorderLine(sh, border.nbc, zhi);
@@ -1802,7 +1802,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Horizontal) == BorderSides.Horizontal)
             {
-                if (border.f.nbd != ColorComponents.None)
+                if (border.f.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderHorizontalKey);
                     WriteBorderLine(sh, border.f, zhi);
@@ -1813,7 +1813,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
 
             if ((border.nay & BorderSides.Vertical) == BorderSides.Vertical)
             {
-                if (border.g.nbd != ColorComponents.None)
+                if (border.g.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName(StyleConverter3.BorderVerticalKey);
                     WriteBorderLine(sh, border.g, zhi);
@@ -1826,7 +1826,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             // for down and j for up, besides the side bit.
             if ((border.nay & BorderSides.DiagonalDown) == BorderSides.DiagonalDown && border.i)
             {
-                if (border.h.nbd != ColorComponents.None)
+                if (border.h.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName("diagonalDown");
                     WriteBorderLine(sh, border.h, zhi);
@@ -1836,7 +1836,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             }         
             if((border.nay & BorderSides.DiagonalUp) == BorderSides.DiagonalUp && border.j)
             {
-                if (border.h.nbd != ColorComponents.None)
+                if (border.h.nbd != BorderPartFlags.None)
                 {
                     zhi.WritePropertyName("diagonalUp");
                     WriteBorderLine(sh, border.h, zhi);
