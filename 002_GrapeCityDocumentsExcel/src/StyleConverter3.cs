@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
 
         public static string ToRgbString(ColorValue jyo,double yi)
 {
-            ColorValue color = ColorTint.c(jyo, yi);
+            ColorValue color = jyo.o(yi);
             byte alpha = color.ff;
             // Alpha 0 is written as opaque rgb(), the same as 255. Only alpha values from 1 to 254
             // produce rgba().
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
 
         public static string ToHexString(ColorValue jyo, double yi)
 {
-            ColorValue color = ColorTint.c(jyo, yi);
+            ColorValue color = jyo.o(yi);
             // Opaque colours get six hex digits. Any other alpha adds a trailing two-digit alpha
             // byte, so alpha 128 gives "#rrggbb80".
             if(color.ff == 255)
@@ -2759,13 +2759,13 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             {
                 // A theme index is resolved through the workbook theme. Automatic and other kinds
                 // return null.
-                return ColorTint.c(sh.Book.Events.ss.vh.m[(ThemeColor)colorInfo.Value], colorInfo.Tint);
+                return sh.Book.Events.ss.vh.m[(ThemeColor)colorInfo.Value].o(colorInfo.Tint);
             }else if(colorInfo.Kind == ColorKind.RGB)
             {
-                return ColorTint.c(ColorValue.b(colorInfo.Value), colorInfo.Tint);
+                return ColorValue.b(colorInfo.Value).o(colorInfo.Tint);
             }else if(colorInfo.Kind == ColorKind.Index)
             {
-                return ColorTint.c(sheet.ConvertUnits(colorInfo.Value,colorInfo.Tint), colorInfo.Tint);
+                return sheet.ConvertUnits(colorInfo.Value,colorInfo.Tint).o(colorInfo.Tint);
             }
 
             return null;
