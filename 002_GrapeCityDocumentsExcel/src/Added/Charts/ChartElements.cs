@@ -343,25 +343,36 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         /// <summary>
         /// The plot area as the chart part has it: its format, the series written into the groups
-        /// they stand in (a series loaded from a group goes back to it; a new one goes to the first
-        /// group of its kind on its axes, or a new group made for it), groups left without series
-        /// dropped.
+        /// they stand in (a series loaded from a group goes back to it, or to a copy of it without
+        /// reuse; a new one goes to the first group of its kind, or a new group made for it),
+        /// groups left without series dropped, and the axes.
         /// </summary>
         public PlotArea ToModel(DrawingContext2 context, bool reuse = true)
         {
             PlotArea model = this.stored ?? new PlotArea();
             if (!reuse && this.stored != null)
             {
-                model = new PlotArea { h = this.stored.h, aa = new List<OOModels.Axis2>(this.stored.aa), ah = this.stored.ah, ai = this.stored.ai };
+                model = new PlotArea { h = this.stored.h, aa = new List<OOModels.Axis2>(this.stored.aa), af = this.stored.af, ah = this.stored.ah, ai = this.stored.ai };
             }
             model.ag = this.b(context, reuse);
             List<ChartGroup> groups = new List<ChartGroup>();
             Dictionary<ChartGroup, List<SeriesBase>> seriesOfGroup = new Dictionary<ChartGroup, List<SeriesBase>>();
             List<ChartGroup> storedGroups = this.stored?.i ?? new List<ChartGroup>();
+            Dictionary<ChartGroup, ChartGroup> copies = new Dictionary<ChartGroup, ChartGroup>();
             foreach (ChartSeries series in this.chart.SeriesCollection.Items)
             {
+                SeriesBase loaded = series.LoadedModel;
                 SeriesBase seriesModel = series.BuildModel(context, reuse);
-                ChartGroup group = FindGroupOf(storedGroups, seriesModel);
+                ChartGroup group = loaded != null ? FindGroupOf(storedGroups, loaded) : null;
+                if (group != null && !reuse)
+                {
+                    if (!copies.TryGetValue(group, out ChartGroup copy))
+                    {
+                        copy = group.CloneGroup();
+                        copies.Add(group, copy);
+                    }
+                    group = copy;
+                }
                 if (group == null)
                 {
                     group = FindGroupFor(groups, series.ChartType);
@@ -783,16 +794,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>
-        /// Takes the legend of an extended chart part: as LoadFromModel; an extended legend on the
-        /// right or left lines up at the top (min) when its part says nothing else.
+        /// Takes the legend of an extended chart part: its position, overlay, format, font and
+        /// entries as a chart part's legend has them; the model keeps no alignment (cx:legend align),
+        /// so an extended legend is centred along its side, as by default.
         /// </summary>
         public void LoadFromChartExModel(Legend model, DrawingContext2 context)
         {
+            this.Alignment = LegendAlignment.Center;
             this.LoadFromModel(model, context);
-            if (model != null && (this.Position == LegendPosition.Right || this.Position == LegendPosition.Left))
-            {
-                this.Alignment = LegendAlignment.Center;
-            }
         }
 
         /// <summary>The legend as the chart part has it.</summary>

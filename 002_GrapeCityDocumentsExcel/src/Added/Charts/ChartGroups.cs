@@ -12,6 +12,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>axId: the axes the group is plotted on.</summary>
         public List<IndexedItem> a = new List<IndexedItem>();
         public ExtensionListWithFlag b;
+
+        /// <summary>A copy of the group with its own axis ids; its settings and series lists are shared until replaced.</summary>
+        public ChartGroup CloneGroup()
+        {
+            ChartGroup copy = (ChartGroup)this.MemberwiseClone();
+            copy.a = new List<IndexedItem>(this.a);
+            return copy;
+        }
     }
 
     /// <summary>An area chart (CT_AreaChart).</summary>

@@ -35,6 +35,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The series' data points.</summary>
         internal PointMetaCollection Points => this.DataPoints;
 
+        /// <summary>The series model of the chart part the series was loaded from, or null.</summary>
+        internal Drawing.OOModels.SeriesBase LoadedModel => this.cachedModel;
+
         /// <summary>The tree of a hierarchical series (treemap, sunburst), from its categories and values as they are now.</summary>
         internal SeriesHierarchy HierarchyData => new SeriesHierarchy(this);
 
