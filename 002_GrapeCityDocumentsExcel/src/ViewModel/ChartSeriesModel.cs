@@ -310,15 +310,15 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     private static GraphicFrame FindGraphicFrame(Drawing.ChartShape shape)
     {
-      // A directly linked frame wins; otherwise the drawing's objects are searched for a frame
-      // named like the shape.
-      if (shape.u != null)
-        return shape.u.c == null ? (GraphicFrame) null : shape.u.c;
-      if (shape.s == null)
+      // The frame of the anchor the shape was loaded from wins; otherwise the objects of its group
+      // are searched for a frame named like the shape.
+      if (shape.Model != null)
+        return shape.Model.c == null ? (GraphicFrame) null : shape.Model.c;
+      if (shape.ParentGroup == null)
         return (GraphicFrame) null;
-      if (shape.s == null || shape.s.u == null || shape.s.u.b == null || shape.s.u.b.c == null)
+      if (shape.ParentGroup == null || shape.ParentGroup.Model == null || shape.ParentGroup.Model.b == null || shape.ParentGroup.Model.b.c == null)
         return (GraphicFrame) null;
-      foreach (IDrawingObjectData item in shape.s.u.b.c)
+      foreach (IDrawingObjectData item in shape.ParentGroup.Model.b.c)
       {
         GraphicFrame frame = item as GraphicFrame;
         if (frame != null && frame.a != null && frame.a.c != null && !string.IsNullOrEmpty(frame.a.c.n) && frame.a.c.n.Equals(shape.Name))
