@@ -214,10 +214,6 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (FieldInfo field in current.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsInitOnly && field.FieldType.IsValueType && !type.IsValueType)
-                    {
-                        continue;
-                    }
                     if (typeof(Delegate).IsAssignableFrom(field.FieldType))
                     {
                         continue;
