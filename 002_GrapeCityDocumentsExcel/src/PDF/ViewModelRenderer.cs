@@ -1518,7 +1518,7 @@ namespace GrapeCity.Documents.Excel.PDF
                             if (svgStopElement.StopColor.HasValue)
                             {
                                 svgStopElement.StopColor =
-                                    new SvgColor(this.ToGrayscaleColor(svgStopElement.StopColor.Value));
+                                    this.ToGrayscaleColor(svgStopElement.StopColor.Value);
                             }
                         }
                     }

@@ -637,7 +637,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     }
 
     /// <summary>
-    /// A barcode: the symbology (fm) and text (fn), the margins left, right, top and bottom (fo..fr),
+    /// A barcode: the symbology (fm) and text (fn), the margins left, right, top and bottom (fo..fr, in points as the graphics take them),
     /// the options (fs), the caption's text format (ft), the supplement (fu), the background (fv), and
     /// the text drawn instead when the code cannot be drawn (fw).
     /// </summary>
@@ -647,13 +647,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         public string fn;
 
-        public double fo;
+        public float fo;
 
-        public double fp;
+        public float fp;
 
-        public double fq;
+        public float fq;
 
-        public double fr;
+        public float fr;
 
         public GrapeCity.Documents.Barcode.BarcodeOptions fs;
 
@@ -811,7 +811,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
         }
     }
 
-    /// <summary>The text body of a shape or cell: the cell format its text takes its alignment and font from (b, also Format).</summary>
+    /// <summary>
+    /// The text body of a shape or cell: the cell format its text takes its alignment and font from
+    /// (b, also Format), and from its alignment the text rotation (a; 255 for vertical text) and
+    /// whether the text shrinks to fit (c).
+    /// </summary>
     internal class TextBodyData
     {
         public CellFormat4 b;
@@ -820,6 +824,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             get { return this.b; }
             set { this.b = value; }
+        }
+
+        public double a
+        {
+            get { return this.b?.ndf?.TextRotation ?? 0d; }
+        }
+
+        public bool c
+        {
+            get { return this.b?.ndf?.ShrinkToFit == true; }
         }
     }
 
