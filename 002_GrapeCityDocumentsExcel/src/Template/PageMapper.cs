@@ -31,11 +31,11 @@ namespace GrapeCity.Documents.Excel.Template
             RegionCollection result = new RegionCollection();
             foreach (RegionEntry entry in regions)
             {
-                Span2 span;
+                IndexSpan span;
                 span = default;
                 span.iux = entry.ivk;
                 span.iuy = entry.ivl;
-                SpanList columns = new SpanList();
+                CellRefSet columns = new CellRefSet();
                 columns.e(span, true);
                 columns = this.columnMap.MapCells(columns);
                 // An entry whose columns map to nothing ends the whole loop, so later entries are
@@ -45,11 +45,11 @@ namespace GrapeCity.Documents.Excel.Template
                     break;
                 }
 
-                SpanList rows = this.rowMap.MapCells(entry.e);
+                CellRefSet rows = this.rowMap.MapCells(entry.e);
                 if (rows.g != 0)
                 {
                     int remaining = columns.g;
-                    foreach (Span2 mapped in columns)
+                    foreach (IndexSpan mapped in columns)
                     {
                         remaining--;
                         RegionEntry region = new RegionEntry();
@@ -79,11 +79,11 @@ namespace GrapeCity.Documents.Excel.Template
             RangeMap<T> result = new RangeMap<T>(ranges.o, ranges.p);
             foreach (RangeEntry<T> entry in ranges)
             {
-                Span2 span;
+                IndexSpan span;
                 span = default;
                 span.iux = entry.ivn;
                 span.iuy = entry.ivo;
-                SpanList columns = new SpanList();
+                CellRefSet columns = new CellRefSet();
                 columns.e(span, true);
                 columns = this.columnMap.MapCells(columns);
                 if (columns.g == 0)
@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel.Template
                 if (labels.h != 0)
                 {
                     int remaining = columns.g;
-                    foreach (Span2 mapped in columns)
+                    foreach (IndexSpan mapped in columns)
                     {
                         remaining--;
                         RangeEntry<T> range = new RangeEntry<T>(ranges.o, ranges.p);
@@ -317,14 +317,14 @@ namespace GrapeCity.Documents.Excel.Template
             /// Spans must be ordered; spans before a segment pass through unshifted, spans inside
             /// one move by its mapped offset, and spans crossing a border are cut there.
             /// </summary>
-            public SpanList MapCells(SpanList spans)
+            public CellRefSet MapCells(CellRefSet spans)
             {
                 int index = 0;
                 int segmentIndex = 0;
-                SpanList result = new SpanList();
+                CellRefSet result = new CellRefSet();
                 while (index < spans.g && segmentIndex < this.Segments.Count)
                 {
-                    Span2 span = spans[index];
+                    IndexSpan span = spans[index];
                     var segment = this.Segments[segmentIndex];
                     if (span.iux < segment.Start)
                     {
@@ -335,11 +335,11 @@ namespace GrapeCity.Documents.Excel.Template
                         }
                         else
                         {
-                            Span2 head;
+                            IndexSpan head;
                             head = default;
                             head.iux = span.iux;
                             head.iuy = segment.Start;
-                            head.b(segment.MappedStart - segment.Start);
+                            head.SetBounds(head.iux + (segment.MappedStart - segment.Start), head.iuy + (segment.MappedStart - segment.Start));
                             result.e(head, true);
                             span.iux = segment.Start;
                             spans[index] = span;
@@ -349,17 +349,17 @@ namespace GrapeCity.Documents.Excel.Template
                     {
                         if (span.iuy <= segment.End)
                         {
-                            span.b(segment.MappedStart - segment.Start);
+                            span.SetBounds(span.iux + (segment.MappedStart - segment.Start), span.iuy + (segment.MappedStart - segment.Start));
                             result.e(span, true);
                             index++;
                         }
                         else
                         {
-                            Span2 part;
+                            IndexSpan part;
                             part = default;
                             part.iux = span.iux;
                             part.iuy = segment.End;
-                            part.b(segment.MappedStart - segment.Start);
+                            part.SetBounds(part.iux + (segment.MappedStart - segment.Start), part.iuy + (segment.MappedStart - segment.Start));
                             result.e(part, true);
                             span.iux = segment.End;
                             spans[index] = span;
@@ -379,8 +379,8 @@ namespace GrapeCity.Documents.Excel.Template
                     int shift = this.Segments.Last<PageMapper.AxisSegment>().MappedStart - this.Segments.Last<PageMapper.AxisSegment>().Start;
                     for (int k = index; k < spans.g; k++)
                     {
-                        Span2 rest = spans[k];
-                        rest.b(shift);
+                        IndexSpan rest = spans[k];
+                        rest.SetBounds(rest.iux + (shift), rest.iuy + (shift));
                         if (rest.iux >= this.Limit)
                         {
                             break;
