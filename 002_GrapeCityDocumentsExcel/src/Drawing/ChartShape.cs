@@ -183,8 +183,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // The chart content loads after the geometry and the chart instance are set up; the
             // animation part is kept as-is for the next save.
-            this.chart.LoadFromModel(frame.Graphic.GraphicData.Content.Chart as ChartDocument, context);
-            this.animation = frame.Graphic.GraphicData.Content.Animation;
+            this.chart.LoadFromModel(frame.Graphic.GraphicData.Content.e as ChartDocument, context);
+            this.animation = frame.Graphic.GraphicData.Content.d;
         }
 
         private GraphicFrame BuildGraphicFrame(GraphicFrame source, DrawingContext2 context, bool reuse = true)
@@ -220,12 +220,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             frame.Graphic.GraphicData = new GraphicData();
             frame.Graphic.GraphicData.Uri = "http://schemas.openxmlformats.org/drawingml/2006/chart";
             if (frame.Graphic.GraphicData.Content == null)
-                frame.Graphic.GraphicData.Content = new GraphicDataContent();
+                frame.Graphic.GraphicData.Content = new fst();
 
             // The chart markup is regenerated on every save; reuse is passed through so the chart
             // model follows the same in-place or copy rule.
-            frame.Graphic.GraphicData.Content.Chart = this.chart.ToModel(context, reuse);
-            frame.Graphic.GraphicData.Content.Animation = this.animation;
+            frame.Graphic.GraphicData.Content.e = this.chart.ToModel(context, reuse);
+            frame.Graphic.GraphicData.Content.d = this.animation;
             return frame;
         }
 

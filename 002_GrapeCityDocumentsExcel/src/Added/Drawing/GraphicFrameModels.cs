@@ -233,27 +233,22 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
     /// <summary>
     /// The graphic data of a graphic frame (a:graphicData): what kind of graphic it holds (Uri: a
-    /// chart, a slicer, a timeline), the chart it shows (Content), or the slicer (i) or timeline (j)
+    /// chart, a slicer, a timeline), the chart it shows (f, also Content), or the slicer (i) or timeline (j)
     /// it stands for.
     /// </summary>
     internal class GraphicData
     {
         public string Uri { get; set; }
 
-        public GraphicDataContent Content { get; set; }
+        /// <summary>c:chart: the chart the frame shows (its document e, animation d, r:id f)</summary>
+        public fst f;
+
+        public fst Content { get { return this.f; } set { this.f = value; } }
 
         /// <summary>sle:slicer</summary>
         public SlicerProperties i;
         /// <summary>tsle:timeslicer</summary>
         public TimelineProperties j;
-    }
-
-    /// <summary>The chart a graphic frame shows (c:chart): the chart model and its animation.</summary>
-    internal class GraphicDataContent
-    {
-        public object Chart { get; set; }
-
-        public AnimationModel Animation { get; set; }
     }
 
     /// <summary>The slicer a graphic frame stands for (sle:slicer): its name (b).</summary>
