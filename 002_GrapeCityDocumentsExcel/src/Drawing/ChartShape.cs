@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // The chart's type is read from its plot area; a missing graphic, data, content or
             // plot area gives ParseChartType a null type name rather than throwing here.
-            ChartDocument document = frame.Graphic?.GraphicData?.Content?.Chart as ChartDocument;
+            ChartDocument document = frame.Graphic?.GraphicData?.Content?.e as ChartDocument;
             ChartType chartType = document?.Chart?.PlotArea != null ? ChartConverter.GetChartType(document.Chart.PlotArea) : ChartConverter.ParseChartType(null);
             // The typed constructor is needed for chart-ex content; a classic chart takes its type
             // from the loaded document instead.

@@ -245,6 +245,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public fst Content { get { return this.f; } set { this.f = value; } }
 
+        /// <summary>The chart reference as the alternate content's writer reads it (a chart-ex frame's, there).</summary>
+        public fst ChartReference { get { return this.f; } set { this.f = value; } }
+
         /// <summary>sle:slicer</summary>
         public SlicerProperties i;
         /// <summary>tsle:timeslicer</summary>
