@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
                         if (mIsTheme2)
                         {
                             // Builds a font-only style from the collected color and underline.
-                            CellStyle _style = new CellStyle();
+                            CellFormat4 _style = new CellFormat4();
                             _style.nqu = new FontFormat();
                             bool flag1 = false;
                             bool mIsTheme3 = nullable.HasValue;

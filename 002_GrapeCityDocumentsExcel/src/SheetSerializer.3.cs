@@ -154,7 +154,7 @@ internal partial class SheetSerializer
             int start = sortedBoundaries[i];
             int end = sortedBoundaries[i + 1];
             bool isDefaultSize = sheet.Columns.@as(start, 1).Value;
-            double width = sheet.Columns.am(RenderTarget.Screen, start, getPdfOrScreenWidth: true);
+            double width = sheet.Columns.GetSizeIn(RenderTarget.Screen, start, true);
             bool hidden = sheet.Columns.ao.b(start);
             sizes.w(start, end - start, hidden ? (-1.0) : width);
             // The written columns may be cut back to the end of the used range (start column plus

@@ -913,17 +913,17 @@ namespace GrapeCity.Documents.Excel
                     case "locked":
                         if (entry.Value != null)
                         {
-                            style.Protection.Locked = (bool)entry.Value;
+                            style.Protection.IsLocked = (bool)entry.Value;
                         }
-                        style.Protection.SetFlags |= ProtectionFlags.Locked;
+                        style.Protection.Flags |= ProtectionFlags.Locked;
                         style.appliedFlags |= StyleParts.Protection;
                         break;
                     case "hidden":
                         if (entry.Value != null)
                         {
-                            style.Protection.Hidden = (bool)entry.Value;
+                            style.Protection.IsHidden = (bool)entry.Value;
                         }
-                        style.Protection.SetFlags |= ProtectionFlags.Hidden;
+                        style.Protection.Flags |= ProtectionFlags.Hidden;
                         style.appliedFlags |= StyleParts.Protection;
                         break;
                     case "textIndent":

@@ -240,10 +240,10 @@ namespace GrapeCity.Documents.Excel
                                 continue;
                             // A direct cast: a non-boolean token here throws InvalidCastException,
                             // unlike the Convert calls used for other flags.
-                            result.style.Protection.f = (bool)reader.nx;
+                            result.style.Protection.IsLocked = (bool)reader.nx;
                             // Each protection part carries its own flag, so "locked" and "hidden"
                             // can be inherited independently.
-                            result.style.Protection.ncx |= ProtectionFlags.Locked;
+                            result.style.Protection.Flags |= ProtectionFlags.Locked;
                             result.style.appliedFlags |= StyleParts.Protection;
                             continue;
                         case "hidden":
@@ -253,8 +253,8 @@ namespace GrapeCity.Documents.Excel
                                 continue;
                             }
 
-                            result.style.Protection.e = (bool)reader.nx;
-                            result.style.Protection.ncx |= ProtectionFlags.Hidden;
+                            result.style.Protection.IsHidden = (bool)reader.nx;
+                            result.style.Protection.Flags |= ProtectionFlags.Hidden;
                             result.style.appliedFlags |= StyleParts.Protection;
                             continue;
                         case "textIndent":

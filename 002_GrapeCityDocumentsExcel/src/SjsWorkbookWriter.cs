@@ -536,19 +536,19 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (Worksheet2 sheet in workbook.Worksheets2)
             {
-                if (sheet.Columns.Widths.DefaultValue == -1d)
+                if (sheet.Columns.HeightOverrideValue.j == -1d)
                 {
                     double defaultWidth = 62d;
-                    AnchorCollection<double> widths = sheet.Columns.Widths.Clone();
-                    sheet.Columns.Widths.Clear();
-                    sheet.Columns.Widths.DefaultValue = defaultWidth;
+                    AnchorCollection<double> widths = sheet.Columns.HeightOverrideValue.au();
+                    sheet.Columns.HeightOverrideValue.av();
+                    sheet.Columns.HeightOverrideValue.j = defaultWidth;
                     foreach (RangeEntry<double> entry in widths)
                     {
-                        sheet.Columns.Widths.Add(entry, true);
+                        sheet.Columns.HeightOverrideValue.i(entry, true);
                     }
                 }
-                rowHeights.Add(sheet.Name, sheet.Rows.Heights.Clone());
-                columnWidths.Add(sheet.Name, sheet.Columns.Widths.Clone());
+                rowHeights.Add(sheet.Name, sheet.Rows.HeightOverrideValue.au());
+                columnWidths.Add(sheet.Name, sheet.Columns.HeightOverrideValue.au());
             }
         }
 

@@ -3347,7 +3347,7 @@ namespace GrapeCity.Documents.Excel
         {
           bool isDefault;
           double rowHeight = sheet.Rows.ah(row, out isDefault, false);
-          if (isDefault && !sheet.Rows.am)
+          if (isDefault && !sheet.Rows.IsLocked)
             rowHeight = useDefaultHeight ? sheet.DefaultRowHeight4 : FontMetrics.PixelsToPoints(rowHeight);
           if (rowHeight > 0.0)
           {
@@ -3401,7 +3401,7 @@ namespace GrapeCity.Documents.Excel
         {
           bool isDefault;
           double rowHeight = sheet.Rows.ah(row, out isDefault, false);
-          if (isDefault && !sheet.Rows.am)
+          if (isDefault && !sheet.Rows.IsLocked)
             rowHeight = useDefaultHeight ? sheet.DefaultRowHeight4 : FontMetrics.PixelsToPoints(rowHeight);
           if (rowHeight > 0.0)
           {
