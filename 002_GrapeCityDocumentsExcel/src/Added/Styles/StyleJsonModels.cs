@@ -133,22 +133,22 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public int? cb;
 
         /// <summary>"applyFont"</summary>
-        public int? ce;
+        public bool? ce;
 
         /// <summary>"applyFill"</summary>
-        public int? cf;
+        public bool? cf;
 
         /// <summary>"applyAlignment"</summary>
-        public int? cg;
+        public bool? cg;
 
         /// <summary>"applyBorder"</summary>
-        public int? ch;
+        public bool? ch;
 
         /// <summary>"applyProtection"</summary>
-        public int? ci;
+        public bool? ci;
 
         /// <summary>"applyNumberFormat"</summary>
-        public int? cj;
+        public bool? cj;
 
     }
 
