@@ -236,9 +236,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     model.w = (GradientFillModel)fillModel;
                 }
-                else if ((object)fillModel is GradientFill pattern)
+                else if (fillModel is GradientFillProperties gradient)
                 {
-                    model.v = pattern;
+                    model.v = gradient;
                 }
                 else if (fillModel is BlipFill)
                 {

@@ -16,9 +16,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisLineFormat t;
         /// <summary>solidFill</summary>
         public ColorReference u;
-        /// <summary>pattFill</summary>
-        public GradientFill v;
         /// <summary>gradFill</summary>
+        public GradientFillProperties v;
+        /// <summary>pattFill</summary>
         public GradientFillModel w;
         /// <summary>grpFill</summary>
         public GroupFill x;
@@ -65,9 +65,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisLineFormat q;
         /// <summary>solidFill</summary>
         public ColorReference r;
-        /// <summary>pattFill</summary>
-        public GradientFill s;
         /// <summary>gradFill</summary>
+        public GradientFillProperties s;
+        /// <summary>pattFill</summary>
         public GradientFillModel t;
         /// <summary>prstDash</summary>
         public PresetDash u;
@@ -116,5 +116,48 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public BodyModel c;
         public NonVisualShapeProperties d;
+    }
+
+    /// <summary>
+    /// A gradient fill of DrawingML (a:gradFill, CT_GradientFillProperties): its stops (a, gsLst),
+    /// a linear direction (b, lin) or a path shade (c, path), the tile rectangle (d, tileRect), how
+    /// it is flipped (e, flip) and whether it turns with the shape (g, rotWithShape). The cell
+    /// gradient record of the styles part is another class (GrapeCity.Documents.Excel.GradientFill).
+    /// </summary>
+    internal class GradientFillProperties : ShapeFillBase
+    {
+        public GradientStopList a;
+        public LinearGradient b;
+        public GradientPath c;
+        public Rectangle2 d;
+        public FlipMode e;
+        public bool g = true;
+    }
+
+    /// <summary>The stops of a gradient (a:gsLst): the stops in order (c).</summary>
+    internal class GradientStopList
+    {
+        public System.Collections.Generic.List<GradientStopModel> c = new System.Collections.Generic.List<GradientStopModel>();
+        public bool d;
+    }
+
+    /// <summary>One stop of a gradient (a:gs): its colour (the colour choice's letters) and its position (a, pos: thousandths of a percent).</summary>
+    internal class GradientStopModel : ColorChoice
+    {
+        public PercentageValue a;
+    }
+
+    /// <summary>A linear gradient's direction (a:lin): the angle (e, ang: 60000ths of a degree) and whether it scales with the shape (g, scaled).</summary>
+    internal class LinearGradient
+    {
+        public int e;
+        public bool g;
+    }
+
+    /// <summary>A path gradient (a:path): the kind of path (e) and the rectangle it fills to (d, fillToRect).</summary>
+    internal class GradientPath
+    {
+        public GradientPathType e;
+        public Rectangle2 d;
     }
 }
