@@ -3244,11 +3244,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             FontReference cq = new FontReference() { t = FontCollectionIndex.minor };
             if (this.IsBracketShape())
             {
-                cq.s.ba.aft = new PresetColor() { bf = PresetColorName.tx1 };
+                cq.s = new OutlineColorChoice() { afo = new PresetColor() { bf = PresetColorName.tx1 } };
             }
             else
             {
-                cq.s.ba.aft = new PresetColor() { bf = PresetColorName.lt1 };
+                cq.s = new OutlineColorChoice() { afo = new PresetColor() { bf = PresetColorName.lt1 } };
             }
 
             return cq;
@@ -3258,13 +3258,13 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             ColorReference2 cq = new ColorReference2();
             cq.c = (uint)a;
-            cq.d = new ColorReference();
-            cq.d.aft = new PresetColor();
-            cq.d.aft.bf = b;
+            cq.d = new OutlineColorChoice();
+            cq.d.afo = new PresetColor();
+            cq.d.afo.bf = b;
             // c = -1 means no percentage transform is added.
             if (c != -1)
             {
-                cq.d.aft.ai.Add(new FactorTransform() { b = new PercentageValue() { b = c } });
+                cq.d.afo.ai.Add(new FactorTransform() { b = new PercentageValue() { b = c } });
             }
 
             return cq;

@@ -24,5 +24,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public string ContentType { get { return this.contentType; } set { this.contentType = value; } }
 
         public ImageType ImageType { get { return this.imageType; } set { this.imageType = value; } }
+
+        /// <summary>A copy with its own bytes (the format, content type and picture type copied).</summary>
+        public ImageSource2 a()
+        {
+            ImageSource2 copy = (ImageSource2)this.MemberwiseClone();
+            copy.c = this.c == null ? null : (byte[])this.c.Clone();
+            return copy;
+        }
     }
 }
