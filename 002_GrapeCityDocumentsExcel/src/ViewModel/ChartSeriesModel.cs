@@ -310,17 +310,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     private static GraphicFrame FindGraphicFrame(Drawing.ChartShape shape)
     {
-      // The frame of the anchor the shape was loaded from wins; otherwise the objects of its group
-      // are searched for a frame named like the shape.
+      // The frame of the anchor the shape was loaded from wins; otherwise the anchors of the
+      // sheet's drawing layer are searched for a frame named like the shape.
       if (shape.Model != null)
         return shape.Model.c == null ? (GraphicFrame) null : shape.Model.c;
-      if (shape.ParentGroup == null)
+      DrawingLayout layout = (shape.Worksheet as IDrawingAnchor)?.Layout;
+      if (layout == null || layout.Anchors == null)
         return (GraphicFrame) null;
-      if (shape.ParentGroup == null || shape.ParentGroup.Model == null || shape.ParentGroup.Model.b == null || shape.ParentGroup.Model.b.c == null)
-        return (GraphicFrame) null;
-      foreach (IDrawingObjectData item in shape.ParentGroup.Model.b.c)
+      foreach (Drawing.OOModels.DrawingAnchor anchor in layout.Anchors)
       {
-        GraphicFrame frame = item as GraphicFrame;
+        GraphicFrame frame = anchor?.c;
         if (frame != null && frame.a != null && frame.a.c != null && !string.IsNullOrEmpty(frame.a.c.n) && frame.a.c.n.Equals(shape.Name))
           return frame;
       }
