@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 TypeSchema<CellStyleEntry> itemSchema = list.Items(JTokenType.Array);
                 // Items takes no JsonName because, inside the array, the cells are identified by
                 // position alone.
-                itemSchema.ListProperty<CellItem>(e => e.Items);
+                itemSchema.ListProperty<Styles.CellItem>(e => e.Items);
             }
 
             internal void MapSizeItemProperties(TypeSchema<CellTypeSegment> schema)
@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 schema.Property<double?>(e => e.Size).JsonName("size");
             }
 
-            internal void MapCellItemProperties(TypeSchema<CellItem> schema)
+            internal void MapCellItemProperties(TypeSchema<Styles.CellItem> schema)
             {
                 schema.ObjectProperty<CellStyleData>(e => e.Style).JsonName("style");
                 schema.Property<double?>(e => e.SpanWidth).JsonName("spanWidth");
