@@ -369,17 +369,43 @@ namespace GrapeCity.Documents.Excel
             return GetRangeNullable(row, column).HasValue;
         }
 
-        /// <summary>The merged area that holds the cell (as the merge store gives it).</summary>
+        /// <summary>The block of the array formula that holds the cell (ANCHORARRAY's question); empty when none does.</summary>
         public CellRange5 GetRangeAt(int row, int column)
         {
-            return GetRangeAt2(row, column);
+            foreach (CellRange5 range in arrayRanges)
+            {
+                if (range.ContainsCell(column, row))
+                {
+                    return range;
+                }
+            }
+            return CellRange5.Empty;
         }
 
-        /// <summary>The merged area that holds the cell, else the cell itself.</summary>
+        /// <summary>The range the dynamic-array formula at the cell spills into; empty when it spills nothing.</summary>
         public CellRange5 GetCellRange(int row, int column)
         {
-            CellRange5? merged = GetRangeNullable(row, column);
-            return merged.HasValue ? merged.Value : new CellRange5(row, column, 1, 1);
+            return SpillStore.GetSpillBounds(row, column);
+        }
+
+        /// <summary>
+        /// Brings the range up to date before its cells are read (the engine asks so before it reads
+        /// a range's used area and values): the dirty formula cells in it are calculated. The sheet
+        /// model's ClearRange, which empties cells, is another member.
+        /// </summary>
+        void IWorksheet3.ClearRange(CellRange5 range)
+        {
+            CalcOperand dirty = FindCells(CalcState.Dirty);
+            if (dirty.IsEmpty)
+            {
+                return;
+            }
+            dirty.q(range);
+            WorkbookContext3 context = Calculator as WorkbookContext3;
+            if (context != null && !dirty.IsEmpty)
+            {
+                context.r(dirty, false, false);
+            }
         }
 
         /// <summary>The merged areas (auto-merge areas too) that reach into the row.</summary>
