@@ -2897,11 +2897,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                     // With InvalidFormulaHandling.Throw the parse error propagates. Otherwise it
                     // is logged and the formula is dropped as null, which the loaders check to
                     // fall back to cached data.
-                    if ((this.SheetData != null) && (this.SheetData.Workbook.InvalidFormulaMode == InvalidFormulaHandling.Throw))
+                    if ((this.SheetData != null) && (this.InvalidFormulaMode == InvalidFormulaHandling.Throw))
                     {
                         throw;
                     }
-                    logger.LogWarning(ex, "Catch InvalidFormulaException in chart series formula[{Formula}], handling[{Handling}]", formula, this.SheetData?.Workbook.InvalidFormulaMode);
+                    logger.LogWarning(ex, "Catch InvalidFormulaException in chart series formula[{Formula}], handling[{Handling}]", formula, this.InvalidFormulaMode);
                     ret = null;
                 }
 
@@ -5069,7 +5069,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         void LoadDataRefs(GrapeCity.Documents.Excel.Drawing.OOModels.ftg model, DrawingContext2 context)
         {
             this.dataRefsModel = model;
-            DefinedNames names = this.SheetData.aaj.dn.em;
+            INameCollection names = this.SheetData.aaj.CellMap.Names;
             string categories = null;
             string valuesText = null;
             if (model != null)
@@ -5079,11 +5079,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (!string.IsNullOrEmpty(categories))
             {
-                DefinedName definedName = null;
-                // A defined name is replaced by the formula it stands for, m, before binding.
-                if (names.ls(categories, out definedName))
+                CellFormat5 definedName = null;
+                // A defined name is replaced by the formula it stands for (its Text) before binding.
+                if (names.lq(categories, out definedName))
                 {
-                    this.SetXValuesFormula(definedName.m, false);
+                    this.SetXValuesFormula(definedName.Text, false);
                 }
                 else
                 {
@@ -5097,10 +5097,10 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             if (!string.IsNullOrEmpty(valuesText))
             {
-                DefinedName definedName2 = null;
-                if (names.ls(valuesText, out definedName2))
+                CellFormat5 definedName2 = null;
+                if (names.lq(valuesText, out definedName2))
                 {
-                    this.SetValuesFormula(definedName2.m, false);
+                    this.SetValuesFormula(definedName2.Text, false);
                 }
                 else
                 {
@@ -5686,7 +5686,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
             }
         }
-        internal bool UsesDiscardFormulas() => this.SheetData?.Workbook?.InvalidFormulaMode == InvalidFormulaHandling.DiscardFormulaOnly;
+        internal bool UsesDiscardFormulas() => this.InvalidFormulaMode == InvalidFormulaHandling.DiscardFormulaOnly;
         GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement BuildSurfaceModel(DrawingContext2 context, bool reuse = true)
         {
             GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement surface = new GrapeCity.Documents.Excel.Drawing.OOModels.RadarSeriesElement();

@@ -6,6 +6,13 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>The values a formula of a series' part gives (the custom values of its error bars).</summary>
     internal partial class ChartSeries
     {
+        /// <summary>
+        /// What a series formula that does not bind does (InvalidFormulaHandling): the workbook
+        /// keeps no such setting, the loader of the series gives its open options' handling; a
+        /// series no loader told throws, the handling's default.
+        /// </summary>
+        internal InvalidFormulaHandling InvalidFormulaMode { get; set; }
+
         /// <summary>Whether the series is hidden (an extended chart's hidden series).</summary>
         internal bool IsHidden => this.isHidden;
 
