@@ -310,6 +310,21 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A shape of an anchor (ShapeSerializer's "sp").</summary>
         public static GroupNode qh(JsonTokenReader a) => ChartModelJson.Read<GroupNode>(a);
 
+        /// <summary>A connector of an anchor (ShapeSerializer's "cxnSp").</summary>
+        public static ConnectorData qj(JsonTokenReader a) => ChartModelJson.Read<ConnectorData>(a);
+
+        /// <summary>A group shape of an anchor (ShapeSerializer's "grpSp").</summary>
+        public static GroupNode qt(JsonTokenReader a) => ChartModelJson.Read<GroupNode>(a);
+
+        /// <summary>The client data of an anchor (ShapeSerializer's "clientData").</summary>
+        public static ClientData qf(JsonTokenReader a) => ChartModelJson.Read<ClientData>(a);
+
+        /// <summary>The extent of an anchor (ShapeSerializer's "ext").</summary>
+        public static SizeExtent o(JsonTokenReader a) => ChartModelJson.Read<SizeExtent>(a);
+
+        /// <summary>A graphic frame of an anchor (ShapeSerializer's "graphicFrame").</summary>
+        public static GraphicFrame qq(JsonTokenReader a) => ChartModelJson.Read<GraphicFrame>(a);
+
         /// <summary>A picture of an anchor (ShapeSerializer's "pic").</summary>
         public static Picture2 qo(JsonTokenReader a) => ChartModelJson.Read<Picture2>(a);
 

@@ -234,6 +234,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The point's format.</summary>
         public ChartFillFormat Format => (ChartFillFormat)base.c;
 
+        /// <summary>The point's format (the chart view model's letter).</summary>
+        public IChartFormat r => base.c;
+
         /// <summary>The point's index in its series.</summary>
         public int ad => this.index;
 
