@@ -31,10 +31,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public string au;
 
         /// <summary>"hAlign"</summary>
-        public int? av;
+        public HorizontalAlignment2? av;
 
         /// <summary>"vAlign"</summary>
-        public int? aw;
+        public VerticalAlignment2? aw;
 
         /// <summary>"font"</summary>
         public string ax;
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public bool? bj;
 
         /// <summary>"wordWrap"</summary>
-        public int? bi;
+        public bool? bi;
 
         /// <summary>"showEllipsis"</summary>
         public bool? bk;
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public CellStyle bp;
 
         /// <summary>"tabStop"</summary>
-        public double? bq;
+        public bool? bq;
 
         /// <summary>"name"</summary>
         public string br;
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public string bs;
 
         /// <summary>"textDecoration"</summary>
-        public int? bt;
+        public FontUnderlineKinds? bt;
 
         /// <summary>"decoration"</summary>
         public BorderSource bu;
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public bool? ca;
 
         /// <summary>"textOrientation"</summary>
-        public int? cb;
+        public double? cb;
 
         /// <summary>"applyFont"</summary>
         public bool? ce;
