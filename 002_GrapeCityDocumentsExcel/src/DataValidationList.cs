@@ -374,7 +374,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void OffsetRows(int row, int rows)
 		{
-			var dic = this.workbook.CellMap.ff(this).mi(this.owner, row, rows);
+			var dic = this.workbook.CellMap.ff(this).GetRowHeaders(this.owner, row, rows);
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -387,7 +387,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void OffsetColumns(int col, int cols)
 		{
-			var dic = this.workbook.CellMap.ff(this).mj(this.owner, col, cols);
+			var dic = this.workbook.CellMap.ff(this).GetCornerCells(this.owner, col, cols);
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -400,7 +400,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void ResizeRows(int row, int rows)
 		{
-			var dic = this.workbook.CellMap.ff(this).mg(this.owner, row, rows);
+			var dic = this.workbook.CellMap.ff(this).GetRowGroups(this.owner, row, rows);
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void ResizeColumns(int col, int cols)
 		{
-			var dic = this.workbook.CellMap.ff(this).mh(this.owner, col, cols);
+			var dic = this.workbook.CellMap.ff(this).GetColumnHeaders(this.owner, col, cols);
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -430,7 +430,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				brange.Names.Add(r);
 			}
-			var dic = this.workbook.CellMap.ff(this).mm(this.owner, crange, srcsx.Owner, rowOffset, colOffset);
+			var dic = this.workbook.CellMap.ff(this).GetPageFields(this.owner, crange, srcsx.Owner, rowOffset, colOffset);
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -463,12 +463,12 @@ namespace GrapeCity.Documents.Excel
 				if (cs != null && cs.k.ToGrid().r(setRange))
 				{
 					//添加formula1公式的引用
-					if (cs.ai_ != null && cs.ai_.h)
+					if (cs.ai_ != null && cs.ai_.IsFormula)
 					{
 						object f1;
 						try
 						{
-							f1 = cs.ai_.h(Owner.dl);
+							f1 = cs.ai_.GetParsedFormula(Owner.dl);
 						}
 						catch (InvalidFormulaException ex)
 						{
@@ -489,12 +489,12 @@ namespace GrapeCity.Documents.Excel
 						}
 					}
 					//添加formula2公式的引用
-					if (cs.aj_ != null && cs.aj_.h)
+					if (cs.aj_ != null && cs.aj_.IsFormula)
 					{
 						object f2;
 						try
 						{
-							f2 = cs.aj_.h(Owner.dl);
+							f2 = cs.aj_.GetParsedFormula(Owner.dl);
 						}
 						catch (InvalidFormulaException ex)
 						{
@@ -526,7 +526,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				brange.Names.Add(r);
 			}
-			var dic = this.workbook.CellMap.ff(this).mn(this.owner, crange, sy.Owner, range);
+			var dic = this.workbook.CellMap.ff(this).GetSubtotals(this.owner, crange, sy.Owner, range);
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -553,7 +553,7 @@ namespace GrapeCity.Documents.Excel
 				brange.Names.Add(r);
 			}
 			// Offsets are passed as the top-left of a target range the same size as crange.
-			var dic = this.workbook.CellMap.ff(this).mn(this.owner, crange, sy.Owner, new CellRange5(rowOffset, colOffset, crange.RowCount, crange.ColumnCount));
+			var dic = this.workbook.CellMap.ff(this).GetSubtotals(this.owner, crange, sy.Owner, new CellRange5(rowOffset, colOffset, crange.RowCount, crange.ColumnCount));
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -739,7 +739,7 @@ namespace GrapeCity.Documents.Excel
 		#region 使用Name更新引用
 		public bool IsInRange(int col, int row, int cols, int rows, bool insert)
 		{
-			var dic = this.workbook.CellMap.ff(this).mk(this.owner, col, row, cols, rows, insert);
+			var dic = this.workbook.CellMap.ff(this).GetViewportCells(this.owner, col, row, cols, rows, insert);
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -754,7 +754,7 @@ namespace GrapeCity.Documents.Excel
 
 		public bool IsOverlapping(int row, int col, int rows, int cols, bool insert)
 		{
-			var dic = this.workbook.CellMap.ff(this).ml(this.owner, row, col, rows, cols, insert);
+			var dic = this.workbook.CellMap.ff(this).GetDataRegions(this.owner, row, col, rows, cols, insert);
 			if (dic != null)
 			{
 				foreach (var kv in dic)
@@ -895,7 +895,7 @@ namespace GrapeCity.Documents.Excel
 					var dic = this.Owner.Workbook.Protection.de ?? new Dictionary<int, int>();
 					if (cont.ai_ != null)
 					{
-						ITableReference f = cont.ai_.h(this.Owner.dl) as ITableReference;
+						ITableReference f = cont.ai_.GetParsedFormula(this.Owner.dl) as ITableReference;
 						if (f != null)
 						{
 							foreach (var item in f.CellRefs)
@@ -910,7 +910,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					if (cont.aj_ != null)
 					{
-						ITableReference f = cont.aj_.h(this.Owner.dl) as ITableReference;
+						ITableReference f = cont.aj_.GetParsedFormula(this.Owner.dl) as ITableReference;
 						if (f != null)
 						{
 							foreach (var item in f.CellRefs)
