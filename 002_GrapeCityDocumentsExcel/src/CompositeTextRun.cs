@@ -13,13 +13,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// The list is held as given. Later changes to it show up in Font and Text.
         /// </summary>
-        private readonly List<RichTextRun> runs;
+        private readonly List<ITextRun> runs;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CompositeTextRun"/> class.
         /// </summary>
         /// <exclude/>
-        public CompositeTextRun(List<RichTextRun> runs)
+        public CompositeTextRun(List<ITextRun> runs)
         {
             this.runs = runs;
         }
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
                 // setting values on the group goes through each run's Font.
                 List<IFont> list = new List<IFont>();
 
-                foreach (RichTextRun run in this.runs)
+                foreach (ITextRun run in this.runs)
                 {
                     list.Add(run.Font);
                 }
@@ -55,7 +55,7 @@ namespace GrapeCity.Documents.Excel
                 // string.
                 StringBuilder stringBuilder = new StringBuilder();
 
-                foreach (RichTextRun run in this.runs)
+                foreach (ITextRun run in this.runs)
                 {
                     stringBuilder.Append(run.Text);
                 }
