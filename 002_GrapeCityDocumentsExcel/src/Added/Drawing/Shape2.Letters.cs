@@ -1,10 +1,11 @@
 namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
-    /// The shape's sheet and group under the letters the shape kinds read them by (the slicer,
-    /// timeline, generic, auto and connector shapes and the threaded comment): jk_ the sheet the shape
-    /// stands on as an anchor sheet (its workbook, names and copy maps), iv the group it stands in
-    /// (whose child space a grouped slicer is placed in).
+    /// The shape's sheet, group and bounds under the letters the shape kinds read them by (the
+    /// slicer, timeline, generic, auto and connector shapes and the threaded comment): jk_ the sheet
+    /// the shape stands on as an anchor sheet (its workbook, names and copy maps), iv the group it
+    /// stands in (whose child space a grouped slicer is placed in, at the scale hi/hj), iz_/iy_/m/n
+    /// its left, top, width and height, ix_ its id, aey/aez its flips, ig its placement.
     /// </summary>
     internal abstract partial class Shape2
     {
@@ -19,5 +20,62 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get { return this.ParentGroup as ShapeGroup; }
         }
+
+        /// <summary>The shape's left edge in points (Left).</summary>
+        internal double iz_
+        {
+            get { return this.Left; }
+        }
+
+        /// <summary>The shape's top edge in points (Top).</summary>
+        internal double iy_
+        {
+            get { return this.Top; }
+        }
+
+        /// <summary>The shape's width in points (Width).</summary>
+        internal double m
+        {
+            get { return this.Width; }
+        }
+
+        /// <summary>The shape's height in points (Height).</summary>
+        internal double n
+        {
+            get { return this.Height; }
+        }
+
+        /// <summary>The shape's id in its drawing part (ShapeId).</summary>
+        internal int ix_
+        {
+            get { return this.ShapeId; }
+        }
+
+        /// <summary>Whether the shape is flipped horizontally (IsFlippedHorizontal).</summary>
+        internal bool aey
+        {
+            get { return this.IsFlippedHorizontal; }
+        }
+
+        /// <summary>Whether the shape is flipped vertically (IsFlippedVertical).</summary>
+        internal bool aez
+        {
+            get { return this.IsFlippedVertical; }
+        }
+
+        /// <summary>How the shape follows the cells under it (PlacementOption).</summary>
+        internal Placement ig
+        {
+            get { return this.PlacementOption; }
+            set { this.PlacementOption = value; }
+        }
+
+        /// <summary>
+        /// The scale from the shape's group's child space (EMUs) to points across (hi) and down (hj),
+        /// set when a shape in a group is loaded from its model.
+        /// </summary>
+        internal double hi;
+
+        internal double hj;
     }
 }

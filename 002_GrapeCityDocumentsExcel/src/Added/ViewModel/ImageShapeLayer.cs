@@ -5,8 +5,9 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The shapes an HTML export puts in the table's cells: each shape is placed in the cell its
     /// top-left corner stands in (b: a cell holds shapes, c: the shapes of a cell), at the offset
-    /// into that cell as fractions of the cell's width and height (d, by the shape's z-order), so the
-    /// exporter can place it inside the cell whatever size the cell is written with.
+    /// into that cell as fractions of the cell's width and height (d, by the shape's id), so the
+    /// exporter can place it inside the cell whatever size the cell is written with. Shapes are
+    /// told apart by their id in the drawing part (ShapeId, the exporter's z-index).
     /// </summary>
     internal class ImageShapeLayer
     {
@@ -32,7 +33,7 @@ namespace GrapeCity.Documents.Excel
                 list.Add(shape);
                 double height = sheet.GetRowSum(row, 1, false);
                 double width = sheet.GetColumnWidthInUnits(RenderTarget.Pdf, column, 1, false);
-                this.offsets[shape.ZOrder] = new PointD(width > 0d ? columnOffset / width : 0d, height > 0d ? rowOffset / height : 0d);
+                this.offsets[shape.ShapeId] = new PointD(width > 0d ? columnOffset / width : 0d, height > 0d ? rowOffset / height : 0d);
             }
         }
 
@@ -58,12 +59,12 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// The offset of the shape of that z-order into its cell, as fractions of the cell's width (X)
+        /// The offset of the shape of that id into its cell, as fractions of the cell's width (X)
         /// and height (Y); 0, 0 for a shape the layer does not hold.
         /// </summary>
-        public PointD d(int zOrder)
+        public PointD d(int shapeId)
         {
-            return this.offsets.TryGetValue(zOrder, out PointD offset) ? offset : new PointD(0d, 0d);
+            return this.offsets.TryGetValue(shapeId, out PointD offset) ? offset : new PointD(0d, 0d);
         }
     }
 }
