@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel
 		IEnumerable<IValueRow> GetTables(Worksheet3 sheet);
 	}
 
-	internal interface IRangeGrouper
+	internal partial interface IRangeGrouper
 	{
 		IDictionary<IWorksheet3, IList<NodeGroup>> GetRowGroups(Worksheet3 sheet, int row, int column);
 
@@ -1423,6 +1423,12 @@ namespace GrapeCity.Documents.Excel
 		object Context { get; set; }
 
 		IEnumerable<Worksheet3> GetWorksheets(bool option);
+
+		/// <summary>The workbook's pivot caches (the sheets' pivot tables read them as Workbook.ke).</summary>
+		PivotCacheRegistry ke { get; }
+
+		/// <summary>The workbook's context (events, styles; read as Workbook.kh by the pivot sheet and the hyperlinks).</summary>
+		WorkbookContext kh { get; }
 
 		void Restore();
 

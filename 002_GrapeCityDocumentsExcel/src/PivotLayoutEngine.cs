@@ -3400,7 +3400,7 @@ namespace GrapeCity.Documents.Excel
 						node = new PivotCellNode(tree);
 						node.mdy = comparer.SortItemOrders[level][currentRecord[comparer.SortFieldIndexes[level]]] - 1;
 						node.mdz = PivotFields[fieldIndexes[level]];
-						parent.p.Add(node);
+						node.cf = parent; parent.p.Add(node);
 						parent = node;
 					}
 					if (node == null)
@@ -3432,7 +3432,7 @@ namespace GrapeCity.Documents.Excel
 									node = new PivotCellNode(tree);
 									node.mdy = comparer.SortItemOrders[depth][currentRecord[comparer.SortFieldIndexes[depth]]] - 1;
 									node.mdz = PivotFields[fieldIndexes[depth]];
-									parent.p.Add(node);
+									node.cf = parent; parent.p.Add(node);
 									parent = node;
 								}
 							}
@@ -4036,7 +4036,7 @@ namespace GrapeCity.Documents.Excel
 			Condition options = new Condition();
 			CellRange5 dataArea =
 				new CellRange5(model.DataBounds.Row, model.DataBounds.Column, model.DataBounds.RowCount, model.DataBounds.ColumnCount);
-			dataArea.e(range);
+			dataArea.Intersect(range);
 			if (!dataArea.Equals(range))
 			{
 				return null;
