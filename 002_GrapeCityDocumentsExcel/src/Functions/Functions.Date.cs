@@ -382,11 +382,10 @@ namespace GrapeCity.Documents.Excel.Functions
 
                 var culture = param.Culture;
                 var compInfo = culture.CompareInfo;
-                // Unit text always matches case-insensitively, and also ignores width unless the
-                // culture is case-sensitive.
+                // Unit text always matches case-insensitively, and also ignores width: the culture
+                // keeps no case-sensitive setting in this build (FormatContext has none).
                 var options = CompareOptions.IgnoreCase;
-                if (!culture.Options.CaseSensitive)
-                    options |= CompareOptions.IgnoreWidth;
+                options |= CompareOptions.IgnoreWidth;
 
                 if (compInfo.Compare(strUnit, "Y", options) == 0)
                 {
