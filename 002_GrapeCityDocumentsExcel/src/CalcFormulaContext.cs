@@ -318,6 +318,9 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>The records (one list of item indexes per record) under the name the cache's readers and writers use.</summary>
         public List<List<int>> lph => this.Groups;
+
+        /// <summary>The same records under the name the pivot cache's field sets write them by (CalcOperandSet).</summary>
+        public List<List<int>> Rows => this.Groups;
     }
 
     internal class FormulaNode

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal class FormulaParser
+    internal partial class FormulaParser
     {
         const int TrimLeadingFlag = 32;
         const int TrimTrailingFlag = 64;

@@ -10,6 +10,12 @@ global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
 global using CellRange = GrapeCity.Documents.Excel.CellRange5;
 // CriteriaInfo: the comparison a criteria text parses to (CalcHelper.a/ParseCriteria's out value): CompareOperator.
 global using CriteriaInfo = GrapeCity.Documents.Excel.CompareOperator;
+// FormulaCompiler, ParseOptions2, ArrayRef: a form control's linked cell parsed as a formula (ControlCellHelper: new
+// FormulaCompiler().a(text, new ParseOptions2(...)), its ArrayRef nodes' n): the formula parser, its ParseState (the
+// same ten arguments) and the parsed tree's cell reference token (n its CellReference).
+global using FormulaCompiler = GrapeCity.Documents.Excel.FormulaParser;
+global using ParseOptions2 = GrapeCity.Documents.Excel.ParseState;
+global using ArrayRef = GrapeCity.Documents.Excel.CellReferenceToken;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -936,6 +942,12 @@ namespace GrapeCity.Documents.Excel
     internal partial class FunctionToken
     {
         public bool i => this.HasOperator;
+    }
+
+    /// <summary>The formula parser under the letter a form control's cell link calls it by (as FormulaCompiler): a Parse.</summary>
+    internal partial class FormulaParser
+    {
+        public FormulaArrayContext a(string formula, ParseState state) => Parse(formula, state);
     }
 
     /// <summary>A parsed formula under the letters the chart series and links read it by, in its declared order: l the formula's characters, m its root token.</summary>
