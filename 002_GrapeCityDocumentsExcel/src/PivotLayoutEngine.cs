@@ -470,15 +470,15 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			DxfTable styles = ((WorkbookFormats)Sheet.Workbook.kr).sy;
-			CalcEngine engine = (CalcEngine)Sheet.Tables;
-			CellFormat4 baseStyle = styles.apq(0);
+			IWorkbookModel styles = ((WorkbookContext)Sheet.Workbook.kh).sr;
+			IWorksheetOperations engine = (IWorksheetOperations)Sheet.kh;
+			CellFormat4 baseStyle = styles.GetStyleAt(0);
 			PivotRangeBuilder rangeBuilder = new PivotRangeBuilder(model);
 			foreach (CellFormat3 rule in rules)
 			{
 				if (rule.lxw != null && rule.c >= 0)
 				{
-					CellFormat4 ruleStyle = styles.apy(rule.c);
+					CellFormat4 ruleStyle = styles.GetStyleAt(rule.c);
 					if (ruleStyle != null)
 					{
 						System.Collections.Generic.List<CellRange5> ranges = rangeBuilder.BuildRanges(rule.lxw);
@@ -487,7 +487,7 @@ namespace GrapeCity.Documents.Excel
 							CellFormat4 style = MergeStyles(ruleStyle, baseStyle);
 							if (style.appliedFlags != StyleParts.None)
 							{
-								engine.anm(ranges, style, true);
+								engine.ApplyStyle(ranges, style, true);
 							}
 						}
 					}
