@@ -4502,7 +4502,7 @@ namespace GrapeCity.Documents.Excel
 					while (filter.PageIndex < field.Items.Count - 1)
 					{
 						FilterItem item = field.Items[filter.PageIndex];
-						if (!item.Hidden && this.model.Renderer.q(field.FieldIndex, filter.PageIndex))
+						if (!item.Hidden && this.model.Renderer.q(field.FieldIndex, item.Index))
 						{
 							PivotCellNode node = new PivotCellNode(tree)
 							{
