@@ -375,7 +375,7 @@ namespace GrapeCity.Documents.Excel
                 // The column range spans all data rows of the table but just the one column given
                 // by Filter.ColumnId.
                 CellRange5 columnRange = new CellRange5(dataRange.Row, this.Filter.ColumnId, dataRange.RowCount, 1);
-                valuesWithData = new HashSet<object>(table.Sheet.GetRangeValues(new CellRange5[] { columnRange }, false));
+                valuesWithData = new HashSet<object>(table.Sheet.GetValues(new CellRange5[] { columnRange }, false));
             }
             this.items = new SlicerItemList();
             int blankIndex = -1;
@@ -658,7 +658,7 @@ namespace GrapeCity.Documents.Excel
             // empty value list.
             if (selectedKeys.Count == 0)
             {
-                this.Table.Sheet.ClearFilter(this.Table.Range, this.Table.Columns.FindByIndex(this.Filter.ColumnId).Index);
+                this.Table.Sheet.SetRangeSize(this.Table.Range, this.Table.Columns.FindByIndex(this.Filter.ColumnId).Index);
                 return;
             }
             ValuesFilter filter = new ValuesFilter(selectedKeys);
@@ -674,7 +674,7 @@ namespace GrapeCity.Documents.Excel
                     break;
                 }
             }
-            this.Table.Sheet.ApplyFilter(range, columnIndex, filter, showDropDown);
+            this.Table.Sheet.SetRangeStyle(range, columnIndex, filter, showDropDown, false);
         }
 
         /// <summary>
@@ -1437,7 +1437,7 @@ namespace GrapeCity.Documents.Excel
                     + sourceName);
             }
 
-            var timelineCache = new SlicerCache3(source.Sheet.Workbook);
+            var timelineCache = new SlicerCache3(source.Sheet.Book);
             timelineCache.SourceName = sourceName;
 
             timelineCache.Name = SlicerNameGenerator.CreateSlicerName(this, sourceName, name);
@@ -1449,7 +1449,7 @@ namespace GrapeCity.Documents.Excel
             // holding "#N/A".
             this.Add(timelineCache);
             source.AddSlicerCache(timelineCache);
-            source.Sheet.Workbook.CellMap.DefinedNames.Add(timelineCache.Name, "#N/A", false);
+            source.Sheet.Book.CellMap.DefinedNames.Add(timelineCache.Name, "#N/A", false);
             return timelineCache;
         }
 
