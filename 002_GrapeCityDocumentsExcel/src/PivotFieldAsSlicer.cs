@@ -934,7 +934,7 @@ namespace GrapeCity.Documents.Excel
                     list2.Add(pivotItem);
                 }
                 LookupOptions pivotCacheField = Model.Table.cache.CacheFields[Model.FieldIndex].Shared;
-                CultureComparer collator = Model.Table.Host.Workbook.Culture.TextComparer;
+                CultureComparer collator = Model.Table.Host.Workbook.Culture.h;
                 // Month and quarter groups sort by item index rather than by value. Ascending then
                 // moves the first item to two places before the end, so [a,b,c,d,e] becomes
                 // [b,c,a,d,e]. Descending reverses the list, then moves the last item to position

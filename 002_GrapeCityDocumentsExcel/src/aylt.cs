@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
         public static void BuildCacheFields(IWorksheet2 worksheet, CellRange range, PivotTable2 pivot, List<CellFormula> previousFields)
         {
             List<CellFormula> fields = pivot.Fields;
-            IndexMatrix matrix = pivot.dataManagerCache;
+            IndexGroups matrix = pivot.dataManagerCache;
             WorkbookModel workbook = worksheet.Workbook as WorkbookModel;
             Dictionary<string, ulong> hashCache = new Dictionary<string, ulong>();
             HashSet<string> unhashable = new HashSet<string>();
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
                 CellFormula field = new CellFormula(pivot, pivot.Fields.Count);
                 // The dirty set is looked up by column position within the range, not by field
                 // index.
-                if (pivot.dirtyFieldIndexes.Contains(i))
+                if (pivot.ChangedFieldIndexes.Contains(i))
                 {
                     field.IsDirty = true;
                 }
@@ -260,11 +260,11 @@ namespace GrapeCity.Documents.Excel
                             }
                             if (i == 0)
                             {
-                                matrix.Rows.Add(new List<int> { existingIndex });
+                                matrix.Groups.Add(new List<int> { existingIndex });
                             }
                             else
                             {
-                                matrix.Rows[rowIndex].Add(existingIndex);
+                                matrix.Groups[rowIndex].Add(existingIndex);
                             }
                             rowIndex++;
                             // Goes straight to the next cell. A matched picture adds no entry and
@@ -305,11 +305,11 @@ namespace GrapeCity.Documents.Excel
                         }
                         if (i == 0)
                         {
-                            matrix.Rows.Add(new List<int> { imageIndex });
+                            matrix.Groups.Add(new List<int> { imageIndex });
                         }
                         else
                         {
-                            matrix.Rows[rowIndex].Add(imageIndex);
+                            matrix.Groups[rowIndex].Add(imageIndex);
                         }
                         rowIndex++;
                         continue;
@@ -399,11 +399,11 @@ namespace GrapeCity.Documents.Excel
                     }
                     if (i == 0)
                     {
-                        matrix.Rows.Add(new List<int> { valueIndex });
+                        matrix.Groups.Add(new List<int> { valueIndex });
                     }
                     else
                     {
-                        matrix.Rows[rowIndex].Add(valueIndex);
+                        matrix.Groups[rowIndex].Add(valueIndex);
                     }
                     rowIndex++;
                 }
