@@ -225,9 +225,9 @@ namespace GrapeCity.Documents.Excel
 			}
 			foreach (IWorksheet2 worksheet in this.Sheet.Workbook.Worksheets)
 			{
-				if (worksheet.Hyperlinks != null)
+				if (((Worksheet3)worksheet).kz != null)
 				{
-					foreach (PivotTableModel table in ((CalcInfo)worksheet.Hyperlinks).Tables)
+					foreach (PivotTableModel table in ((IPivotEngine)((Worksheet3)worksheet).kz).Tables)
 					{
 						// Pivot tables are matched by reference on their PivotCache.
 						if (ReferenceEquals(table.cache, this))
