@@ -1384,6 +1384,14 @@ namespace GrapeCity.Documents.Excel
 
 	internal interface IWorkbook2 : ICultureProvider
 	{
+		/// <summary>The name of the style sheet's font at index (font 0: the workbook's default font).</summary>
+		string ru(int index);
+
+		/// <summary>The workbook's person and name scope (DefinedNameScope) and its slicer caches (SlicerCacheStore).</summary>
+		object kk { get; }
+
+		object kf { get; }
+
 		bool EnableCalculation { get; set; }
 
 		ICalcEngine CellMap { get; }
