@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace GrapeCity.Documents.Excel
 {
     internal partial class Worksheet2
@@ -12,6 +14,27 @@ namespace GrapeCity.Documents.Excel
             RangeMap<string> codes = this.Charts.ItemNames;
             codes.ah(range);
             return codes;
+        }
+
+        /// <summary>The workbook the sheet belongs to (Book), as the slicer caches and the array calculations read it.</summary>
+        public SpreadsheetDocument Workbook => this.Book;
+
+        /// <summary>Filters the column (columnIndex, from the range's first column) of the table or range by the filter.</summary>
+        public void ApplyFilter(CellRange5 range, int columnIndex, ValuesFilter filter, bool hideButton)
+        {
+            this.SetRangeStyle(range, columnIndex, filter, hideButton, false);
+        }
+
+        /// <summary>Takes the filter off the column of the table or range and shows its rows again.</summary>
+        public void ClearFilter(CellRange5 range, int columnIndex)
+        {
+            this.SetRangeSize(range, columnIndex);
+        }
+
+        /// <summary>The values of the cells of the ranges.</summary>
+        public IEnumerable<object> GetRangeValues(CellRange5[] ranges, bool convertTime)
+        {
+            return this.GetValues(ranges, convertTime);
         }
 
         /// <summary>Whether the sheet has left its workbook (a reference to it no longer resolves).</summary>
