@@ -55,5 +55,28 @@ namespace GrapeCity.Documents.Excel
         }
 
         public int End => e;
+
+        // The same run under the names the cell value index (CellValueIndex) reads it by: its first
+        // row (Col), the row after its last (ColPast), its kind (Item) and its first slot (RowOffset).
+
+        public int Col
+        {
+            get { return c; }
+            set { c = value; }
+        }
+
+        public int ColPast => e;
+
+        public ValueFlags Item
+        {
+            get { return iml; }
+            set { iml = value; }
+        }
+
+        public int RowOffset
+        {
+            get { return b; }
+            set { b = value; }
+        }
     }
 }
