@@ -328,7 +328,7 @@ namespace GrapeCity.Documents.Excel
     /// Workbook document contract. It combines file state, the sheet list, calculation switches and
     /// the built-in and custom document properties.
     /// </summary>
-    internal interface IWorkbookDocument : ICultureProvider
+    internal partial interface IWorkbookDocument : ICultureProvider
     {
         bool IsProtected3 { get; set; }
         bool IsSaved { get; }

@@ -50,4 +50,10 @@ namespace GrapeCity.Documents.Excel
 
         string vn { get => TertiaryName; set => TertiaryName = value; }
     }
+
+    /// <summary>The workbook's slicer caches (Charts, a SlicerCacheStore) under the letter the slicer facades read them by.</summary>
+    internal partial interface IWorkbookDocument
+    {
+        GrapeCity.Documents.Excel.Drawing.eto kf => Charts;
+    }
 }
