@@ -26,6 +26,28 @@ namespace GrapeCity.Documents.Excel
 
         CellRange5 UsedRange => GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
 
+        /// <summary>
+        /// Gives each cell of the map the named style the map names for it (the JSON sheet's and
+        /// the external book's cell style references); notify is kept for the callers' form.
+        /// </summary>
+        void xt(RangeMap<string> names, bool notify)
+        {
+            if (names == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, CalcOperand> group in names.ay())
+            {
+                if (!string.IsNullOrEmpty(group.Key))
+                {
+                    AssignText(group.Value, group.Key);
+                }
+            }
+        }
+
+        /// <summary>The style ids of the cells with a style of their own (ahe), as the template's region state reads them.</summary>
+        RangeMap<int> ahe() => GetRowIndices();
+
         /// <summary>The cells of each value kind (ValueKind3: what a number stands for) the store keeps.</summary>
         IDictionary<int, CalcOperand> GetRangesByKind()
         {
