@@ -1093,7 +1093,7 @@ namespace GrapeCity.Documents.Excel
         }
         public object GetCellObject(int row0based, int col0based, bool convertTime = false)
         {
-            CellData cell = PageSetup.CellStore.GetCell(row0based, col0based, false);
+            global::CellData cell = PageSetup.CellStore.GetCell(row0based, col0based, false);
             // A missing cell gives null. Formula cells return their calculated value, not the
             // stored content.
             if (cell == null)

@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Excel
         IEnumerable<IndexSpan> GetSpans(int start, int count, bool skipHidden) => EnumerateRanges(start, count, skipHidden);
 
         /// <summary>The hidden spans.</summary>
-        IEnumerable<IndexSpan> Descriptors => HiddenRanges;
+        CellRefSet Descriptors => HiddenRanges;
 
         /// <summary>The summary rows of the collapsed groups.</summary>
         IEnumerable<int> CollapsedPoints => CollapsedRows;

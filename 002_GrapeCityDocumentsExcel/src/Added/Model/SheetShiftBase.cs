@@ -140,6 +140,23 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
+        /// <summary>
+        /// The ranges become merged areas: each takes, over all its cells, the value of its top-left
+        /// cell (or none, when that cell has none of its own).
+        /// </summary>
+        public void Merge(IEnumerable<CellRange5> ranges)
+        {
+            foreach (CellRange5 range in ranges)
+            {
+                int index = e.Model.c(range.Row, range.Column);
+                e.Model.ak(range);
+                if (index >= 0)
+                {
+                    e.Model.ac(range, index);
+                }
+            }
+        }
+
         // The row and column changes under the letters Worksheet2 runs them by on its layers
         // (BoolCells, RowOptions, ColumnOptions, CellTypes, ...).
 
