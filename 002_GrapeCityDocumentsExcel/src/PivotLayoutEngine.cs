@@ -383,7 +383,7 @@ namespace GrapeCity.Documents.Excel
 		public void RefreshDisplayRange()
 		{
 			CellRange5 dataBounds;
-			if (!model.colRange.s)
+			if (!model.colRange.IsEmpty)
 			{
 				CellRange5 sourceBounds = model.colRange;
 				model.Host.ClearRange(sourceBounds.Row, sourceBounds.Column, sourceBounds.RowCount, sourceBounds.ColumnCount, true);
@@ -435,7 +435,7 @@ namespace GrapeCity.Documents.Excel
 				if (field.Axis == AxisType2.AxisCol || field.Axis == AxisType2.AxisRow)
 				{
 					// -1 takes the cache field's Priority; a negative result applies no format.
-					int formatId = field.NumberFormatId == -1 ? PivotCache.Fields[field.FieldIndex].Priority : field.NumberFormatId;
+					int formatId = field.NumberFormatId == -1 ? PivotCache.Fields[field.FieldIndex].Length : field.NumberFormatId;
 					if (formatId >= 0)
 					{
 						formats.ad(field.GetCellRanges(), formatId);
@@ -461,7 +461,7 @@ namespace GrapeCity.Documents.Excel
 
 		/// <summary>
 		/// Applies each rule that has an area (lxw) and a non-negative c to the ranges PivotRangeBuilder
-		/// gives. A merged style whose nqt is bzc.None is not applied.
+		/// gives. A merged style with no applied parts is not applied.
 		/// </summary>
 		private void ApplyFormatRules()
 		{
@@ -472,20 +472,20 @@ namespace GrapeCity.Documents.Excel
 			}
 			DxfTable styles = ((WorkbookFormats)Sheet.Workbook.kr).sy;
 			CalcEngine engine = (CalcEngine)Sheet.Tables;
-			CellStyle baseStyle = styles.apq(0);
+			CellFormat4 baseStyle = styles.apq(0);
 			PivotRangeBuilder rangeBuilder = new PivotRangeBuilder(model);
 			foreach (CellFormat3 rule in rules)
 			{
 				if (rule.lxw != null && rule.c >= 0)
 				{
-					CellStyle ruleStyle = styles.apy(rule.c);
+					CellFormat4 ruleStyle = styles.apy(rule.c);
 					if (ruleStyle != null)
 					{
 						System.Collections.Generic.List<CellRange5> ranges = rangeBuilder.BuildRanges(rule.lxw);
 						if (ranges != null && ranges.Count != 0)
 						{
-							CellStyle style = MergeStyles(ruleStyle, baseStyle);
-							if (style.nqt != bzc.None)
+							CellFormat4 style = MergeStyles(ruleStyle, baseStyle);
+							if (style.appliedFlags != StyleParts.None)
 							{
 								engine.anm(ranges, style, true);
 							}
@@ -502,10 +502,10 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Both inputs are cloned, so the styles held in the table are not changed.
 		/// </summary>
-		private static CellStyle MergeStyles(CellStyle style, CellStyle baseStyle)
+		private static CellFormat4 MergeStyles(CellFormat4 style, CellFormat4 baseStyle)
 		{
-			CellStyle result = style.Clone();
-			CellStyle defaults = baseStyle.Clone();
+			CellFormat4 result = style.Clone();
+			CellFormat4 defaults = baseStyle.Clone();
 			defaults.aqp();
 			result.aqs(defaults);
 			return result;
@@ -558,7 +558,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (pageItem.Order >= 0)
 							{
-								itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].Items[field.Items[pageItem.Order].Index].Value);
+								itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].EffectiveItems[field.Items[pageItem.Order].Index].Value);
 							}
 							else if (field.Items.Count - field.SelectedItems.Count - 1 == 1)
 							{
@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel
 								}
 								if (visibleItem != null)
 								{
-									itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].Items[visibleItem.Index].Value);
+									itemText = FormatItemValue(PivotCache.Fields[pageItem.RowIndex].EffectiveItems[visibleItem.Index].Value);
 								}
 							}
 							else
@@ -607,7 +607,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			int cacheIndex = PivotFields[fieldIndex].FieldIndex;
 			int sharedIndex = PivotFields[fieldIndex].Items[itemIndex].Index;
-			CellValue2 value = PivotCache.Fields[cacheIndex].Items[sharedIndex];
+			CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[sharedIndex];
 			if (value.Reference != null)
 			{
 				return value.Reference;
@@ -629,12 +629,12 @@ namespace GrapeCity.Documents.Excel
 		{
 			bool mergeLabels = true;
 			bool showFieldCaptions = true;
-			CellStyle style = new CellStyle();
+			CellFormat4 style = new CellFormat4();
 			if (model.ShowPageField)
 			{
-				style.nqx = new AlignmentFormat();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
-				style.nqx.nok = AlignmentFlags.HAlignment;
+				style.nqx.nok = AlignmentProperties.HAlignment;
 				style.aqv();
 			}
 			// 写列标头
@@ -691,9 +691,9 @@ namespace GrapeCity.Documents.Excel
 						}
 						if (style.nqx == null && IsMergedHeaderColumn(index))
 						{
-							style.nqx = new AlignmentFormat();
+							style.nqx = new AlignmentInfo();
 							style.nqx.nol = HorizontalAlignment.Left;
-							style.nqx.nok = AlignmentFlags.HAlignment;
+							style.nqx.nok = AlignmentProperties.HAlignment;
 							style.aqv();
 						}
 						SetCell(this.OriginRow + DataRowOffset - 1, this.OriginColumn + level, caption, style);
@@ -701,14 +701,14 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			// 列标头以外的单元格，
-			style = new CellStyle();
+			style = new CellFormat4();
 			if (model.ShowPageField && mergeLabels)
 			{
-				style.nqx = new AlignmentFormat();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
 				style.nqx.nom = VerticalAlignment.Center;
 				style.nqx.noo = true;
-				style.nqx.nok = AlignmentFlags.HAlignment | AlignmentFlags.VAlignment | AlignmentFlags.WrapText;
+				style.nqx.nok = AlignmentProperties.HAlignment | AlignmentProperties.VAlignment | AlignmentProperties.WrapText;
 				style.aqv();
 			}
 			// lastLabels keeps the last label written at each position for fields with
@@ -738,9 +738,9 @@ namespace GrapeCity.Documents.Excel
 						int fieldIndex = RowFieldIndexes[position];
 						if (style.nqx == null && IsMergedHeaderColumn(position))
 						{
-							style.nqx = new AlignmentFormat();
+							style.nqx = new AlignmentInfo();
 							style.nqx.nol = HorizontalAlignment.Left;
-							style.nqx.nok = AlignmentFlags.HAlignment;
+							style.nqx.nok = AlignmentProperties.HAlignment;
 							style.aqv();
 						}
 						int itemIndex = RowItems[row].SubtotalIndexes[offset];
@@ -755,7 +755,7 @@ namespace GrapeCity.Documents.Excel
 							}
 						}
 						int column = startColumn + LevelIndices[position];
-						CellStyle cellStyle = style == null ? null : style.Clone();
+						CellFormat4 cellStyle = style == null ? null : style.Clone();
 						// Only the first label written on a row gets the same-column indent.
 						if (offset == 0)
 						{
@@ -764,11 +764,11 @@ namespace GrapeCity.Documents.Excel
 							{
 								if (cellStyle == null)
 								{
-									cellStyle = new CellStyle();
-									cellStyle.nqx = new AlignmentFormat();
+									cellStyle = new CellFormat4();
+									cellStyle.nqx = new AlignmentInfo();
 								}
 								cellStyle.nqx.non = indent;
-								cellStyle.nqx.nok |= AlignmentFlags.Indent;
+								cellStyle.nqx.nok |= AlignmentProperties.Indent;
 								cellStyle.aqv();
 							}
 						}
@@ -839,17 +839,17 @@ namespace GrapeCity.Documents.Excel
 							GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemTotal(this.Culture), FormatItemValue(itemValue));
 					}
 					int column = startColumn + LevelIndices[RowItems[row].Position];
-					CellStyle cellStyle = style == null ? null : style.Clone();
+					CellFormat4 cellStyle = style == null ? null : style.Clone();
 					int indent = GetIndent(RowItems[row].Position);
 					if (indent > 0)
 					{
 						if (cellStyle == null)
 						{
-							cellStyle = new CellStyle();
-							cellStyle.nqx = new AlignmentFormat();
+							cellStyle = new CellFormat4();
+							cellStyle.nqx = new AlignmentInfo();
 						}
 						cellStyle.nqx.non = indent;
-						cellStyle.nqx.nok |= AlignmentFlags.Indent;
+						cellStyle.nqx.nok |= AlignmentProperties.Indent;
 						cellStyle.aqv();
 					}
 					SetCell(startRow + row, column, text, cellStyle);
@@ -1000,7 +1000,7 @@ namespace GrapeCity.Documents.Excel
 
 		private string GetCacheFieldName(int fieldIndex)
 		{
-			return PivotCache.Fields[fieldIndex].Label ?? PivotFields[fieldIndex].DisplayName;
+			return PivotCache.Fields[fieldIndex].Tag ?? PivotFields[fieldIndex].DisplayName;
 		}
 
 		#endregion
@@ -1013,10 +1013,10 @@ namespace GrapeCity.Documents.Excel
 			{
 				return item.Name;
 			}
-			CalcOperandSet cacheField = PivotCache.Fields[fieldIndex];
-			if (item.Index >= 0 && item.Index < cacheField.Items.Count)
+			CellFormula cacheField = PivotCache.Fields[fieldIndex];
+			if (item.Index >= 0 && item.Index < cacheField.EffectiveItems.Count)
 			{
-				CellValue2 value = cacheField.Items[item.Index];
+				CellValue2 value = cacheField.EffectiveItems[item.Index];
 				if (value.DisplayText != null)
 				{
 					return value.DisplayText;
@@ -1197,7 +1197,7 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// The style is applied only when not null, to this one cell.
 		/// </summary>
-		private void SetCell(int row, int column, object value, CellStyle style)
+		private void SetCell(int row, int column, object value, CellFormat4 style)
 		{
 			Sheet.SetObject(row, column, value, false);
 			if (style != null)
@@ -1228,27 +1228,27 @@ namespace GrapeCity.Documents.Excel
 			// Writes the column captions and labels. Label rows start at OriginRow +
 			// HeaderRowCount, one per column field. Each ColumnItems entry is one sheet column,
 			// starting at OriginColumn + ColumnLabelDepth.
-			CellStyle style = null;
+			CellFormat4 style = null;
 			if (model.ShowPageField)
 			{
-				style = new CellStyle();
-				style.nqx = new AlignmentFormat();
+				style = new CellFormat4();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
 				style.nqx.nom = VerticalAlignment.Center;
 				style.nqx.noo = true;
-				style.nqx.nok = AlignmentFlags.HAlignment | AlignmentFlags.VAlignment | AlignmentFlags.WrapText;
+				style.nqx.nok = AlignmentProperties.HAlignment | AlignmentProperties.VAlignment | AlignmentProperties.WrapText;
 				style.aqv();
 			}
 			// 写行标头
 			if (ColumnFieldIndexes.Count > 0 && HeaderRowCount > 0 && ShowHeaders)
 			{
-				CellStyle headerStyle = null;
+				CellFormat4 headerStyle = null;
 				if (model.ShowPageField)
 				{
-					headerStyle = new CellStyle();
-					headerStyle.nqx = new AlignmentFormat();
+					headerStyle = new CellFormat4();
+					headerStyle.nqx = new AlignmentInfo();
 					headerStyle.nqx.nol = HorizontalAlignment.Center;
-					headerStyle.nqx.nok = AlignmentFlags.HAlignment;
+					headerStyle.nqx.nok = AlignmentProperties.HAlignment;
 					headerStyle.aqv();
 				}
 				// With HasCheckedColumns, one caption goes over the first data column; it is the
@@ -1464,13 +1464,13 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			CellStyle style = null;
+			CellFormat4 style = null;
 			if (model.ShowPageField)
 			{
-				style = new CellStyle();
-				style.nqx = new AlignmentFormat();
+				style = new CellFormat4();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
-				style.nqx.nok = AlignmentFlags.HAlignment;
+				style.nqx.nok = AlignmentProperties.HAlignment;
 				style.aqv();
 			}
 			if (DataFields.Count == 1)
@@ -2596,7 +2596,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			PivotLayoutEngine.CacheFieldNameFilter filter = new PivotLayoutEngine.CacheFieldNameFilter();
 			filter.CacheFieldName = name;
-			CalcOperandSet cacheField = model.cache.Fields.Find(filter.MatchesCacheFieldName);
+			CellFormula cacheField = model.cache.Fields.Find(filter.MatchesCacheFieldName);
 			if (cacheField != null)
 			{
 				return cacheField.Index;
@@ -2641,9 +2641,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Matches on Text or Label, ignoring case.
 		/// </summary>
-		private static bool MatchesCacheName(CalcOperandSet cacheField, string name)
+		private static bool MatchesCacheName(CellFormula cacheField, string name)
 		{
-			return string.Equals(cacheField.Text, name, System.StringComparison.OrdinalIgnoreCase) || (cacheField.Label != null && string.Equals(cacheField.Label, name, System.StringComparison.OrdinalIgnoreCase));
+			return string.Equals(cacheField.Text, name, System.StringComparison.OrdinalIgnoreCase) || (cacheField.Tag != null && string.Equals(cacheField.Tag, name, System.StringComparison.OrdinalIgnoreCase));
 		}
 
 		#endregion
@@ -3071,7 +3071,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RefreshLayout()
 		{
-			if (PivotCache == null || PivotCache.dataManagerCache.mbc.Count == 0)
+			if (PivotCache == null || PivotCache.dataManagerCache.Groups.Count == 0)
 			{
 				return;
 			}
@@ -3349,7 +3349,7 @@ namespace GrapeCity.Documents.Excel
 					// PivotSummaryFunction.Index or have t set; they sort ahead of every listed item and
 					// give mdy -1. Example: Items [B (aa 1), A (aa 0)] give orders[1] = 1 and
 					// orders[0] = 2, so records holding B come first.
-					int[] orders = new int[PivotCache.Fields[cacheIndex].Items.Count];
+					int[] orders = new int[PivotCache.Fields[cacheIndex].EffectiveItems.Count];
 					System.Collections.Generic.List<FilterItem> items = PivotFields[fieldIndex].Items;
 					for (int index = 0; index < items.Count; index++)
 					{
@@ -3390,7 +3390,7 @@ namespace GrapeCity.Documents.Excel
 					// pass below depends on that to open a new branch only when a field's item
 					// changes. This sorts the list returned by GetVisibleCombinations in place.
 					records.Sort(comparer.CompareCacheRows);
-					System.Collections.Generic.List<int> currentRecord = PivotCache.RenderResult.mbc[records[0]];
+					System.Collections.Generic.List<int> currentRecord = PivotCache.RenderResult.Groups[records[0]];
 					PivotCellNode node = null;
 					PivotCellNode parent = root;
 					// The first sorted record opens one node per axis field, each added under the
@@ -3410,7 +3410,7 @@ namespace GrapeCity.Documents.Excel
 					node.o.Add(records[0]);
 					for (int index = 1; index < records.Count; index++)
 					{
-						System.Collections.Generic.List<int> record = PivotCache.RenderResult.mbc[records[index]];
+						System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[records[index]];
 						for (int level = 0; level < comparer.SortFieldIndexes.Count; level++)
 						{
 							int cacheIndex = comparer.SortFieldIndexes[level];
@@ -3480,9 +3480,9 @@ namespace GrapeCity.Documents.Excel
 			}
 			System.Collections.Generic.List<bool[]> hiddenItems = new System.Collections.Generic.List<bool[]>();
 			// 初始在都给值给 false
-			foreach (CalcOperandSet cacheField in PivotCache.Fields)
+			foreach (CellFormula cacheField in PivotCache.Fields)
 			{
-				hiddenItems.Add(new bool[cacheField.Items.Count]);
+				hiddenItems.Add(new bool[cacheField.EffectiveItems.Count]);
 			}
 			// 隐藏的项
 			foreach (PivotField field in model.fields)
@@ -3517,12 +3517,12 @@ namespace GrapeCity.Documents.Excel
 					}
 				}
 			}
-			for (int recordIndex = 0; recordIndex < PivotCache.RenderResult.mbc.Count; recordIndex++)
+			for (int recordIndex = 0; recordIndex < PivotCache.RenderResult.Groups.Count; recordIndex++)
 			{
-				System.Collections.Generic.List<int> record = PivotCache.RenderResult.mbc[recordIndex];
+				System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[recordIndex];
 				bool visible = true;
 				// 条目 recordIndex 是否有手动过滤条件
-				bool included = model.Renderer.p(PivotCache.dataManagerCache.mbc[recordIndex]);
+				bool included = model.Renderer.p(PivotCache.dataManagerCache.Groups[recordIndex]);
 				for (int fieldIndex = 0; fieldIndex < record.Count; fieldIndex++)
 				{
 					// Item indexes below 0, or past the end of the flag array, count as visible.
@@ -3598,8 +3598,8 @@ namespace GrapeCity.Documents.Excel
 			bool hasValues = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
+				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.E)
 				{
 					return value.ErrorValue;
@@ -3715,8 +3715,8 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
+				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.N)
 				{
 					values.Add(value.NumberValue);
@@ -3739,8 +3739,8 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				CellValue2 value = PivotCache.Fields[cacheIndex].Items[itemIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
+				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.N)
 				{
 					values.Add(value.NumberValue);
@@ -3767,8 +3767,8 @@ namespace GrapeCity.Documents.Excel
 			bool found = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind != PivotAxisCode.M)
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
+				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind != PivotAxisCode.M)
 				{
 					count++;
 					found = true;
@@ -3791,8 +3791,8 @@ namespace GrapeCity.Documents.Excel
 			bool found = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == PivotAxisCode.N)
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
+				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind == PivotAxisCode.N)
 				{
 					count++;
 					found = true;
@@ -3816,8 +3816,8 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.HashSet<int> seen = new System.Collections.Generic.HashSet<int>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
-				if (PivotCache.Fields[cacheIndex].Items[itemIndex].Kind == PivotAxisCode.N && !seen.Contains(itemIndex))
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
+				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind == PivotAxisCode.N && !seen.Contains(itemIndex))
 				{
 					seen.Add(itemIndex);
 					count++;
@@ -4036,7 +4036,7 @@ namespace GrapeCity.Documents.Excel
 			Condition options = new Condition();
 			CellRange5 dataArea =
 				new CellRange5(model.DataBounds.Row, model.DataBounds.Column, model.DataBounds.RowCount, model.DataBounds.ColumnCount);
-			dataArea.e(range);
+			dataArea.Intersect(range);
 			if (!dataArea.Equals(range))
 			{
 				return null;
@@ -4136,7 +4136,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (fieldIndex != -2)
 				{
-					System.Collections.Generic.List<CellValue2> items = PivotCache.Fields[fieldIndex].Items;
+					System.Collections.Generic.List<CellValue2> items = PivotCache.Fields[fieldIndex].EffectiveItems;
 					for (int index = 0; index < items.Count; index++)
 					{
 						if (this.IsCalculatedItem(fieldIndex, index))
@@ -4168,11 +4168,11 @@ namespace GrapeCity.Documents.Excel
 		/// useDataFieldFunction is set and a data field targets that cache field. Null results
 		/// enter as 0.
 		/// </summary>
-		private object EvaluateCalculatedField(System.Collections.Generic.IList<int> records, CalcOperandSet cacheField, bool useDataFieldFunction = false)
+		private object EvaluateCalculatedField(System.Collections.Generic.IList<int> records, CellFormula cacheField, bool useDataFieldFunction = false)
 		{
 			PivotCache.EnsureFieldFormula(cacheField);
 			System.Collections.Generic.Dictionary<string, object> values = new System.Collections.Generic.Dictionary<string, object>();
-			using (System.Collections.Generic.Dictionary<string, int>.Enumerator enumerator = cacheField.ValueIndexes.GetEnumerator())
+			using (System.Collections.Generic.Dictionary<string, int>.Enumerator enumerator = cacheField.LookupIndex.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -4223,7 +4223,7 @@ namespace GrapeCity.Documents.Excel
 				object value;
 				// Items flagged IsArray are evaluated through their own rule with the same outer
 				// conditions.
-				if (PivotCache.Fields[condition.a].Items[condition.b].IsVolatile)
+				if (PivotCache.Fields[condition.a].EffectiveItems[condition.b].IsVolatile)
 				{
 					System.Collections.Generic.List<FormulaPart> nested = new System.Collections.Generic.List<FormulaPart>() { new FormulaPart(condition.a, condition.b) };
 					value = this.EvaluateCalculatedItem(records, PivotCache.GetLastMatchingItem(nested), dataField, conditions, function, isRowFirst, rowItem, columnItem);
@@ -4492,9 +4492,9 @@ namespace GrapeCity.Documents.Excel
 			if (level < tree.c.Count && tree.c[level] > -1)
 			{
 				PivotField field = PivotFields[tree.c[level]];
-				if (PivotCache.HasItemGroup(field.FieldIndex) || (PivotCache.Fields[field.FieldIndex].Range != null && PivotCache.Fields[field.FieldIndex].Range.ColumnOffset >= 0 && PivotCache.HasItemGroup(PivotCache.Fields[field.FieldIndex].Range.ColumnOffset)) || (otherAxisHasCalculated && level > 0))
+				if (PivotCache.HasItemGroup(field.FieldIndex) || (PivotCache.Fields[field.FieldIndex].Shared != null && PivotCache.Fields[field.FieldIndex].Shared.TopCount >= 0 && PivotCache.HasItemGroup(PivotCache.Fields[field.FieldIndex].Shared.TopCount)) || (otherAxisHasCalculated && level > 0))
 				{
-					CalcOperandSet cacheField = PivotCache.Fields[field.FieldIndex];
+					CellFormula cacheField = PivotCache.Fields[field.FieldIndex];
 					// FilterItem：字段中的数据项； mdy：索引
 					PivotLayoutEngine.PageIndexFilter filter = new PivotLayoutEngine.PageIndexFilter();
 					filter.PageIndex = 0;
@@ -4517,7 +4517,7 @@ namespace GrapeCity.Documents.Excel
 									// An existing node at this index is replaced only when the
 									// cache field has a range with ColumnOffset ≥ 0 and the item
 									// passes IsItemVisible. Otherwise it is kept.
-									if (existing == null || (cacheField.Range != null && cacheField.Range.ColumnOffset >= 0 && PivotCache.IsItemVisible(field.FieldIndex, item.Index)))
+									if (existing == null || (cacheField.Shared != null && cacheField.Shared.TopCount >= 0 && PivotCache.IsItemVisible(field.FieldIndex, item.Index)))
 									{
 										if (existing != null)
 										{
@@ -4528,11 +4528,11 @@ namespace GrapeCity.Documents.Excel
 											new FormulaPart(field.FieldIndex, item.Index)
 										});
 										System.Collections.Generic.List<int> records = new System.Collections.Generic.List<int>();
-										if (cacheField.Range == null || cacheField.Range.ColumnOffset < 0)
+										if (cacheField.Shared == null || cacheField.Shared.TopCount < 0)
 										{
 											// A parent without records stands for every cache
 											// record.
-											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.mbc.Count));
+											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.Groups.Count));
 											this.CollectCalculatedRecords(indexList, records, rule,
 												new System.Collections.Generic.List<FormulaPart>());
 										}
@@ -4587,16 +4587,16 @@ namespace GrapeCity.Documents.Excel
 				{
 					return false;
 				}
-				CalcOperandSet cacheField = PivotCache.Fields[cacheIndex];
-				CalcRangeInfo range = cacheField.Range;
-				if (!cacheField.IsActive && range != null && range.ColumnOffset == fieldIndex && range.Positions.Count > 0)
+				CellFormula cacheField = PivotCache.Fields[cacheIndex];
+				LookupOptions range = cacheField.Shared;
+				if (!cacheField.IsActive && range != null && range.TopCount == fieldIndex && range.ColumnIndexes.Count > 0)
 				{
-					if (itemIndex < 0 || itemIndex >= range.Positions.Count || current.mdy < 0 || current.mdy >= current.mdz.Items.Count)
+					if (itemIndex < 0 || itemIndex >= range.ColumnIndexes.Count || current.mdy < 0 || current.mdy >= current.mdz.Items.Count)
 					{
 						return false;
 					}
 					int sharedIndex = current.mdz.Items[current.mdy].Index;
-					return sharedIndex >= 0 && sharedIndex < range.Items.Count && range.Positions[itemIndex] == sharedIndex;
+					return sharedIndex >= 0 && sharedIndex < range.Values.Count && range.ColumnIndexes[itemIndex] == sharedIndex;
 				}
 			}
 			return true;
@@ -4612,7 +4612,7 @@ namespace GrapeCity.Documents.Excel
 		private System.Collections.Generic.List<int> FindRecordsWithItem(int cacheIndex, int itemIndex)
 		{
 			System.Collections.Generic.List<int> result = new System.Collections.Generic.List<int>();
-			System.Collections.Generic.List<System.Collections.Generic.List<int>> records = PivotCache.RenderResult.mbc;
+			System.Collections.Generic.List<System.Collections.Generic.List<int>> records = PivotCache.RenderResult.Groups;
 			for (int index = 0; index < records.Count; index++)
 			{
 				if (records[index][cacheIndex] == itemIndex)
@@ -4659,7 +4659,7 @@ namespace GrapeCity.Documents.Excel
 						mdz = filter.PositionHolder.Field,
 						mdy = filter.PositionHolder.Index
 					};
-					filter.Positions = PivotCache.RenderResult.mbc;
+					filter.Positions = PivotCache.RenderResult.Groups;
 					// FindAll runs before holder.Index advances, so each child gets the records
 					// for its own index even though all filters share holder.
 					child.o = node.o.FindAll(filter.MatchesSelectedIndex);
@@ -4917,7 +4917,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			public string CacheFieldName;
 
-			internal bool MatchesCacheFieldName(CalcOperandSet cacheField)
+			internal bool MatchesCacheFieldName(CellFormula cacheField)
 			{
 				return PivotLayoutEngine.MatchesCacheName(cacheField, this.CacheFieldName);
 			}
@@ -4926,9 +4926,9 @@ namespace GrapeCity.Documents.Excel
 		private sealed class PivotFieldLookup
 		{
 			public string LookupName;
-			public CalcOperandSet LookupField;
+			public CellFormula LookupField;
 
-			internal bool MatchesCacheField(CalcOperandSet cacheField)
+			internal bool MatchesCacheField(CellFormula cacheField)
 			{
 				return PivotLayoutEngine.MatchesCacheName(cacheField, this.LookupName);
 			}
@@ -5032,8 +5032,8 @@ namespace GrapeCity.Documents.Excel
 			/// </summary>
 			internal int CompareCacheRows(int first, int second)
 			{
-				System.Collections.Generic.List<int> firstRecord = this.Owner.PivotCache.RenderResult.mbc[first];
-				System.Collections.Generic.List<int> secondRecord = this.Owner.PivotCache.RenderResult.mbc[second];
+				System.Collections.Generic.List<int> firstRecord = this.Owner.PivotCache.RenderResult.Groups[first];
+				System.Collections.Generic.List<int> secondRecord = this.Owner.PivotCache.RenderResult.Groups[second];
 				for (int index = 0; index < this.SortFieldIndexes.Count; index++)
 				{
 					int cacheIndex = this.SortFieldIndexes[index];
@@ -5090,7 +5090,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				foreach (FormulaPart condition in this.Selection)
 				{
-					if (this.SelectionOwner.PivotCache.RenderResult.mbc[record][condition.a] != condition.b)
+					if (this.SelectionOwner.PivotCache.RenderResult.Groups[record][condition.a] != condition.b)
 					{
 						return true;
 					}

@@ -4,12 +4,20 @@ global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
+// fe: the same store as the pivot table model reads its rules (PivotTableModel.2.cs: ((fe)Host.kw).bv).
+global using fe = GrapeCity.Documents.Excel.IConditionalFormats;
 // CellRange: the cell rectangle of the pivot, table, comment, sparkline and array files (a value type: CellRange?,
 // default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
 // count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
 global using CellRange = GrapeCity.Documents.Excel.CellRange5;
 // CriteriaInfo: the comparison a criteria text parses to (CalcHelper.a/ParseCriteria's out value): CompareOperator.
 global using CriteriaInfo = GrapeCity.Documents.Excel.CompareOperator;
+// FormulaCompiler, ParseOptions2, ArrayRef: a form control's linked cell parsed as a formula (ControlCellHelper: new
+// FormulaCompiler().a(text, new ParseOptions2(...)), its ArrayRef nodes' n): the formula parser, its ParseState (the
+// same ten arguments) and the parsed tree's cell reference token (n its CellReference).
+global using FormulaCompiler = GrapeCity.Documents.Excel.FormulaParser;
+global using ParseOptions2 = GrapeCity.Documents.Excel.ParseState;
+global using ArrayRef = GrapeCity.Documents.Excel.CellReferenceToken;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -73,7 +81,7 @@ namespace GrapeCity.Documents.Excel
     /// properties ds CalcScheduler .. ep IsSynced (eg int and eh double are the calcPr iterateCount and
     /// iterateDelta, ei the workbook, ek the names: the types check at every use), the methods et Reset,
     /// eu DefineName, ev Recalculate, ew NeedsRecalc, ex FindName .. fi SetAutoRecalc, and gi..gw where
-    /// the declared list has gaps (gi GetReferences, gl GetFlags, gm GetTableReference, go GetCellText,
+    /// the declared list has gaps (gh GetReferences, gi GetFormulaTokens, gl GetFlags, gm GetTableReference, go GetCellText,
     /// gw IsComplete). The first commit's names of these members are guesses the callers contradict
     /// (SpreadsheetDocument.IsSaved reads IsCalculating, EnableCalculation IsEnabled, Initialize and
     /// Restore call BeginCalc and EndCalc): the letters go by position, not by name. The named forms some
@@ -114,12 +122,16 @@ namespace GrapeCity.Documents.Excel
         object fg(string name, int row = 0, int column = 0) => EvaluateName(name, row, column);
         void fi(bool enabled = true) => SetAutoRecalc(enabled);
 
-        IEnumerable<CellReference> gi(object formula) => GetReferences(formula);
+        IEnumerable<CellReference> gh(object formula) => GetReferences(formula);
+        /// <summary>The names a formula calls with the sheet that qualifies each (DataValidationList keeps those without one): GetFormulaTokens.</summary>
+        IEnumerable<NamePair> gi(object formula) => GetFormulaTokens(formula);
         Dictionary<StringPairKey, bool> gl() => GetFlags();
         ITableReference gm(int index) => GetTableReference(index);
         void go(StackPosition position, out string text) => GetCellText(position, out text);
         void go(StackPosition position) => GetCellText(position);
         bool gw() => IsComplete();
+        /// <summary>A user object's place in the workbook's object table, added when new (the sheet data reader's user-defined cell values): CountMatches.</summary>
+        int jc(object value) => CountMatches(value);
         /// <summary>The workbook's defined names, whose cached results WorksheetImpl clears (NameTable.ClearCache).</summary>
         INameCollection NameTable => Names;
         /// <summary>The workbook's defined names as the table reader lists them.</summary>
@@ -224,6 +236,15 @@ namespace GrapeCity.Documents.Excel
         /// full sheet names and the quoting, as WorksheetImpl.GetFormula takes them.
         /// </summary>
         string hf(int row, int column, bool option1, bool option2, bool option3) => FormatValue(row, column, option1, option2, option3);
+        /// <summary>
+        /// The letters of UNIQUE and ANCHORARRAY (FilterFunction.cs), by their place among the members:
+        /// ft brings the range's formulas up to date before its used range is read (ClearRange, as
+        /// ReferenceRange.GetArea and TRIMRANGE call it), gy the array formula block at a cell
+        /// (GetRangeAt), hb the spill range of the formula at a cell (GetCellRange).
+        /// </summary>
+        void ft(CellRange5 range) => ClearRange(range);
+        CellRange5 gy(int row, int column) => GetRangeAt(row, column);
+        CellRange5 hb(int row, int column) => GetCellRange(row, column);
     }
 
     /// <summary>
@@ -466,6 +487,8 @@ namespace GrapeCity.Documents.Excel
         public Operand q { get => Lambda; set => Lambda = value; }
 
         public string a(IIndexedValues values) => GetText(values);
+        /// <summary>The value as a plain object (CellRangeValues): ToObject, the sixth method as GetText is the first (a).</summary>
+        public object f(IIndexedValues values) => ToObject(values);
 
         /// <summary>The value under the names Var.cs reads a walked value by (its CellValue).</summary>
         public CellValueType2 ValueType => Kind;
@@ -572,6 +595,13 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal partial struct CellReference
     {
+        /// <summary>The cells of the rectangle all lie in the reference's area (a comment's cell in the rows or columns a change touches): EndRow and EndColumn are the last ones.</summary>
+        public bool ContainsRange(CellRange5 range)
+        {
+            return range.Row >= StartRow && range.Row + range.RowCount - 1 <= EndRow
+                && range.Column >= StartColumn && range.Column + range.ColumnCount - 1 <= EndColumn;
+        }
+
         public string iwc { get => BookName; set => BookName = value; }
         public int iwd { get => SheetIndex; set => SheetIndex = value; }
         public string iwe { get => SheetName; set => SheetName = value; }
@@ -705,6 +735,52 @@ namespace GrapeCity.Documents.Excel
         int ko(string formula, int index, IntPoint origin, bool option, FormulaKind kind = FormulaKind.General) => Fetch(formula, index, origin, option, kind);
         /// <summary>The cell is part of an array formula's block (an evaluation context there works element by element: EvaluationContext.IsSuspended): HasSpan.</summary>
         bool ji(int row, int column) => HasSpan(row, column);
+        /// <summary>Cells of the sheet changed (rows hidden or shown: SUBTOTAL's results change), so the formulas that read them calculate again: Mark.</summary>
+        void InvalidateRanges(CalcOperand ranges) => Mark(ranges);
+        /// <summary>The formula cells of the ranges are brought up to date before a values paste reads them: Select.</summary>
+        void ClearParserCache(IEnumerable<CellRange5> ranges, bool recalculate) => Select(ranges, recalculate);
+        /// <summary>The filtered rows of an auto filter's data changed, so the formulas that read them calculate again (AutoFilterSheet): Mark.</summary>
+        void jr(CellRange5 range) => Mark(range);
+        /// <summary>A template region was written: the changed cells calculate now (intab_cny): Commit.</summary>
+        void jq() => Commit();
+
+        /// <summary>
+        /// The sheet's print area and print titles as its defined names give them (PageSetupSerializer):
+        /// es the print area (_xlnm.Print_Area), et the title columns ($A:$B) and eu the title rows
+        /// ($1:$3) of _xlnm.Print_Titles, whose union lists the rows first; null when the sheet has none.
+        /// </summary>
+        string es => PrintNameText("_xlnm.Print_Area", null);
+        string et => PrintNameText("_xlnm.Print_Titles", false);
+        string eu => PrintNameText("_xlnm.Print_Titles", true);
+
+        private string PrintNameText(string name, bool? rows)
+        {
+            CellFormat5 data;
+            if (Names == null || !Names.TryGetName(name, out data) || data == null || string.IsNullOrEmpty(data.Text))
+            {
+                return null;
+            }
+            string text = data.Text.StartsWith("=", System.StringComparison.Ordinal) ? data.Text.Substring(1) : data.Text;
+            if (rows == null)
+            {
+                return text;
+            }
+            foreach (string part in text.Split(','))
+            {
+                CellRange5 range = CellRange5.Parse(part.Trim());
+                if (range.IsEmpty)
+                {
+                    continue;
+                }
+                if (rows.Value ? range.IsEntireRow : range.IsEntireColumn)
+                {
+                    string reference = part.Trim();
+                    int sheetEnd = reference.LastIndexOf('!');
+                    return sheetEnd >= 0 ? reference.Substring(sheetEnd + 1) : reference;
+                }
+            }
+            return null;
+        }
         SearchContext le(bool option) => CreateIterator(option);
         /// <summary>The sheet's formulas compiled again and recalculated (WorksheetCore, after the engine's Reset): Rebuild.</summary>
         void kl() => Rebuild();
@@ -787,6 +863,24 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// The reference updater of a rule list (ICalcEngine.ff: a sheet's data validations) under the
+    /// letters DataValidationList calls it by, in the order the members are declared: mg, mh, mi, mj
+    /// the first four (sheet, index, count: rows and columns inserted or deleted), mm the move of a
+    /// range to another sheet (sheet, range, target, row and column offsets).
+    /// </summary>
+    internal partial interface IRangeGrouper
+    {
+        IDictionary<IWorksheet3, IList<NodeGroup>> mg(Worksheet3 sheet, int row, int column) => GetRowGroups(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mh(Worksheet3 sheet, int row, int column) => GetColumnHeaders(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mi(Worksheet3 sheet, int row, int column) => GetRowHeaders(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mj(Worksheet3 sheet, int row, int column) => GetCornerCells(sheet, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mk(Worksheet3 sheet, int row, int column, int rowCount, int columnCount, bool option) => GetViewportCells(sheet, row, column, rowCount, columnCount, option);
+        IDictionary<IWorksheet3, IList<NodeGroup>> ml(Worksheet3 sheet, int row, int column, int rowCount, int columnCount, bool option) => GetDataRegions(sheet, row, column, rowCount, columnCount, option);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mm(Worksheet3 sheet, CellRange5 range, Worksheet3 target, int row, int column) => GetPageFields(sheet, range, target, row, column);
+        IDictionary<IWorksheet3, IList<NodeGroup>> mn(Worksheet3 sheet, CellRange5 range, Worksheet3 target, CellRange5 targetRange) => GetSubtotals(sheet, range, target, targetRange);
+    }
+
+    /// <summary>
     /// A sheet's conditional formats under the letter the readers and the sheet read its rules by (aoj.cs,
     /// Worksheet2.7.cs, ConditionalFormattingReader: bv.Add(rule), bv[i].bu): bv the rules in priority order.
     /// </summary>
@@ -852,6 +946,12 @@ namespace GrapeCity.Documents.Excel
         public bool i => this.HasOperator;
     }
 
+    /// <summary>The formula parser under the letter a form control's cell link calls it by (as FormulaCompiler): a Parse.</summary>
+    internal partial class FormulaParser
+    {
+        public FormulaArrayContext a(string formula, ParseState state) => Parse(formula, state);
+    }
+
     /// <summary>A parsed formula under the letters the chart series and links read it by, in its declared order: l the formula's characters, m its root token.</summary>
     internal partial class FormulaArrayContext
     {
@@ -864,6 +964,13 @@ namespace GrapeCity.Documents.Excel
     {
         public void d() => this.Refresh();
         public bool r => this.HasOverflow;
+
+        /// <summary>The sheet model's names of the spill store (Worksheet2, the template writer): a the spills marked for a refresh (Invalidate), ak a block's spills calculated (AddRegion), ContainsAny whether spills reach into the ranges (IntersectsAny), FindRange the spill that covers a cell (GetSpillExtent), s the spill snapshot (GetSpillSnapshot).</summary>
+        public void a(WorksheetChangeFlags flags) => this.Invalidate(flags);
+        public void ak(CellRange5 range) => this.AddRegion(range);
+        public bool ContainsAny(IEnumerable<CellRange5> ranges) => this.IntersectsAny(ranges);
+        public CellRange5 FindRange(int row, int column) => this.GetSpillExtent(row, column);
+        public QueryResult s() => this.GetSpillSnapshot();
     }
 
     /// <summary>The workbook's sheets under the letters SHEET and SHEETS read them by: d the count, eq a sheet's position.</summary>
