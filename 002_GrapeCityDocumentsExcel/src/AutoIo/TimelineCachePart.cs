@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
         public override string PartName => "TimelineCache";
 
-        public override void ReadStream(Stream stream)
+        public override void Load(Stream stream)
         {
             using (var jr = new JsonTextReader(new StreamReader(stream)))
             {
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        public override void WriteStream(Stream stream)
+        public override void Save(Stream stream)
         {
             using (var jw = new JsonTextWriter(new StreamWriter(stream)))
             {
@@ -32,10 +32,10 @@ namespace GrapeCity.Documents.Excel.AutoIo
             }
         }
 
-        protected override void RegisterConverters(PartContext serializer)
+        protected override void AddConverters(PartContext serializer)
         {
             serializer.b.Add(new ChartRelation());
-            base.RegisterConverters(serializer);
+            base.AddConverters(serializer);
         }
 
         protected override void RegisterSchemas(SchemaBuilder serializer)

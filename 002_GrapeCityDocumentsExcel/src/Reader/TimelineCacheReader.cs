@@ -27,7 +27,7 @@ namespace GrapeCity.Documents.Excel.Reader
         public override void Read(Stream stm)
         {
             TimelineCachePart part = new TimelineCachePart();
-            part.ReadStream(stm);
+            part.Load(stm);
             // A part without a root adds nothing.
             if (part.Root == null)
             {

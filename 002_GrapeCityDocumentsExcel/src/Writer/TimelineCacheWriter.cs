@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel.Writer
 		
 		{
 			
-			new GrapeCity.Documents.Excel.AutoIo.TimelineCachePart(){Root=new GrapeCity.Documents.Excel.AutoIo.TimelineCache.TimelineCacheRoot(){Definition=this.BuildDefinition(this.timelineCache)}}.WriteStream(stream);
+			new GrapeCity.Documents.Excel.AutoIo.TimelineCachePart(){Root=new GrapeCity.Documents.Excel.AutoIo.TimelineCache.TimelineCacheRoot(){Definition=this.BuildDefinition(this.timelineCache)}}.Save(stream);
 			
 			
 		}
