@@ -92,7 +92,18 @@ namespace GrapeCity.Documents.Excel.Cryptography
             this.items.Clear();
             this.h.Clear();
             this.i.Clear();
-            foreach (string name in PackageSignatureParts.FindSignatureParts(read))
+            List<string> names;
+            try
+            {
+                names = PackageSignatureParts.FindSignatureParts(read);
+            }
+            catch (System.Xml.XmlException)
+            {
+                // A package whose relationships cannot be read has no signatures to show; the
+                // workbook itself still opens.
+                return;
+            }
+            foreach (string name in names)
             {
                 byte[] part = read(name);
                 if (part == null)
@@ -100,7 +111,15 @@ namespace GrapeCity.Documents.Excel.Cryptography
                     continue;
                 }
                 PackageSignature data = new PackageSignature { PartName = name };
-                PackageSignatureParts.Read(part, read, data);
+                try
+                {
+                    PackageSignatureParts.Read(part, read, data);
+                }
+                catch (Exception e) when (e is System.Xml.XmlException || e is FormatException || e is CryptographicException)
+                {
+                    // A signature part that cannot be read is listed, and does not hold.
+                    data.IsValid = false;
+                }
                 dce signature = new dce(this, null) { Data = data, h = data.IsSignatureLine };
                 this.items.Add(signature);
             }
