@@ -287,5 +287,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return block;
         }
+
+        /// <summary>The picture type of a blip's image format (PictureFormat reads a fill's picture by it).</summary>
+        public static ImageType df(ImageFormat2 format) => ChartConverter.de(format);
+
+        /// <summary>The image format a picture of the type is written as (a blip's format).</summary>
+        public static ImageFormat2 de(ImageType type) => ChartConverter.dd(type);
     }
 }

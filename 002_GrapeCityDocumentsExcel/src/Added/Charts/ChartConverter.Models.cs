@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
 
-namespace GrapeCity.Documents.Excel
+namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
     /// The conversions between the chart objects and the chart part's model: crossing, display
@@ -431,6 +431,9 @@ namespace GrapeCity.Documents.Excel
             }
             return parts.Count == 1 ? parts[0] : "(" + string.Join(",", parts) + ")";
         }
+
+        /// <summary>The formula text of a series' ranges under the name the template writer calls it by.</summary>
+        public static string ToFormula(IList<CellReference> references, bool r1c1) => FormatReferences(references, r1c1);
 
         /// <summary>The ids of every axis a chart group of the plot area is plotted on.</summary>
         public static List<uint> dx(Drawing.OOModels.PlotArea plotArea)
