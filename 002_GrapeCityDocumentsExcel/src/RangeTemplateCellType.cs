@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel
             for (int i = _templateRange.Row; i < _templateRange.Row + _templateRange.RowCount; i++)
             {
                 CellStyleEntry rowEntry = new CellStyleEntry();
-                List<CellItem> rowStyles = new List<CellItem>();
+                List<AutoIo.Styles.CellItem> rowStyles = new List<AutoIo.Styles.CellItem>();
                 rowEntry.b = rowStyles;
                 for (int j = _templateRange.Column; j < _templateRange.Column + _templateRange.ColumnCount; j++)
                 {
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel
                             }
                         }
                     }
-                    CellItem cssStyle = new CellItem()
+                    AutoIo.Styles.CellItem cssStyle = new AutoIo.Styles.CellItem()
                     {
                         f = WorksheetStyleConverter.BuildWorksheetStyle(com.f.data, com.f.numberFormat, com.f.style, sheet.Book, null),
                     };

@@ -2725,7 +2725,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 						GrapeCity.Documents.Excel.CellReference reference = categoryReferences[0];
 						if (reference.StartRow == reference.EndRow)
 						{
-							dimension.Formula = new FormulaReference
+							dimension.Formula = new OOModels.FormulaReference
 							{
 								Text = categoryName,
 								Direction = new TextDirection2?(TextDirection2.row)
@@ -2735,7 +2735,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 					}
 					if (!isCategoryRow)
 					{
-						dimension.Formula = new FormulaReference
+						dimension.Formula = new OOModels.FormulaReference
 						{
 							Text = categoryName
 						};
@@ -2769,7 +2769,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 						GrapeCity.Documents.Excel.CellReference reference2 = valueReferences[0];
 						if (reference2.StartRow == reference2.EndRow)
 						{
-							numericDimension.Formula = new FormulaReference
+							numericDimension.Formula = new OOModels.FormulaReference
 							{
 								Text = valueName,
 								Direction = new TextDirection2?(TextDirection2.row)
@@ -2779,7 +2779,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 					}
 					if (!isValueRow)
 					{
-						numericDimension.Formula = new FormulaReference
+						numericDimension.Formula = new OOModels.FormulaReference
 						{
 							Text = valueName
 						};

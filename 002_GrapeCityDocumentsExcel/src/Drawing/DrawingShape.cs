@@ -2854,9 +2854,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         b.w = cu as GradientFillModel;
                     }
-                    else if (cu is GradientFill)
+                    else if (cu is GradientFillProperties)
                     {
-                        b.v = cu as GradientFill;
+                        b.v = cu as GradientFillProperties;
                     }
                     else if (cu is BlipFill)
                     {
@@ -2929,9 +2929,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 cq.a.k = a as GradientFillModel;
             }
-            else if (a is GradientFill)
+            else if (a is GradientFillProperties)
             {
-                cq.a.i = a as GradientFill;
+                cq.a.i = a as GradientFillProperties;
             }
             else if (a is BlipFill)
             {

@@ -108,5 +108,11 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public int? Visibility { get { return this.adp; } set { this.adp = value; } }
 
         public double? Width { get { return this.adq; } set { this.adq = value; } }
+
+        /// <summary>A copy (its settings are texts, numbers and flags).</summary>
+        public CellButton Clone()
+        {
+            return (CellButton)this.MemberwiseClone();
+        }
     }
 }
