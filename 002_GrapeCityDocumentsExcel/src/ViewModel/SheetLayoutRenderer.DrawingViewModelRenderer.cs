@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 							foreach (ISignature item in _context.Sheet.ParentWorkbook.Signatures)
 							{
 								Drawing.IShape signatureLine = item.SignatureLineShape;
-								if (signatureLine != null && ((Drawing.ShapeFacade)signatureLine).Inner.ShapeId == signature.ShapeId)
+								if (signatureLine != null && ((Drawing.ShapeFormat)signatureLine).Inner.ShapeId == signature.ShapeId)
 								{
 									DrawSignature(item, group, dpShift, measurer, _pageSettings, _context.Host.Workbook.GetStyle(0).Font);
 									// Only the first signature whose line shape has a matching Id

@@ -147,6 +147,10 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
         int Count { get; }
 
+        IShape this[int index] { get; }
+
+        IShape this[string name] { get; }
+
         /// <summary>Adds a picture of the stream's image at left, top with width and height (points).</summary>
         IShape AddPicture(string name, Stream stream, ImageType type, double left, double top, double width, double height);
     }

@@ -15,3 +15,7 @@ global using eyr = GrapeCity.Documents.Excel.Drawing.FontImpl;
 // ShapeReference) are named PictureShapeProperties there: it is AxisStyle, the spPr model the chart
 // reader fills.
 global using PictureShapeProperties = GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle;
+
+// The JSON serializers tell a group shape apart as fas (its GroupItems): it is the drawing model's
+// ShapeGroup.
+global using fas = GrapeCity.Documents.Excel.Drawing.ShapeGroup;

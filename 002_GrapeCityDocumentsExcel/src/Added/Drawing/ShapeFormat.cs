@@ -1,8 +1,7 @@
 // The public face of a sheet's shape stands under three names in the files (rule 1): the PDF export
-// matches a signature's line by '((fdr)signatureLine).a' (its shape), the serializers read
-// '((ShapeFormat)sheet.Shapes[name]).jx_' (its shape), the view model '((ShapeFacade)line).Inner'.
-global using fdr = GrapeCity.Documents.Excel.Drawing.ShapeFacade;
-global using ShapeFormat = GrapeCity.Documents.Excel.Drawing.ShapeFacade;
+// matches a signature's line by '((fdr)signatureLine).a' (its shape), the serializers and the sheet
+// read '((Drawing.ShapeFormat)sheet.Shapes[name]).jx_' (its shape), the view model its Inner.
+global using fdr = GrapeCity.Documents.Excel.Drawing.ShapeFormat;
 
 namespace GrapeCity.Documents.Excel.Drawing
 {
@@ -12,11 +11,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// form control it draws, its fill, line, picture and text, moving it in the z-order and deleting
     /// it.
     /// </summary>
-    internal class ShapeFacade : IShape
+    internal class ShapeFormat : IShape
     {
         private readonly Shape2 inner;
 
-        public ShapeFacade(Shape2 inner)
+        public ShapeFormat(Shape2 inner)
         {
             this.inner = inner;
         }
