@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					}
 					else if (ci.Shape is Drawing.ChartShape chart)
 					{
-						if (Drawing.ChartConverter.CanRender(chart.Core.Model))
+						if (ChartConverter.CanRender(chart.Core.Model))
 						{
 							ChartOptionBuilder builder = new ChartOptionBuilder(chart, ci.Shape.Owner, dpShift.Height);
 							// A chart with zero or negative width or height is skipped along with

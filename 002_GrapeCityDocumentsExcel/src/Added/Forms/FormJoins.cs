@@ -13,3 +13,8 @@
 global using FormControl2 = GrapeCity.Documents.Excel.Forms.ControlBase;
 global using ControlLayout = GrapeCity.Documents.Excel.Forms.OptionButtonGroupManager;
 global using ShapeBuilder = GrapeCity.Documents.Excel.Forms.ControlPeer;
+
+// The controls of the other version's collection reach the sheet they stand on as DrawingSheetHost
+// ('(DrawingSheetHost)controls.Worksheet': the sheet the controls' collection was made for): it is
+// the public sheet, WorksheetImpl.
+global using DrawingSheetHost = GrapeCity.Documents.Excel.WorksheetImpl;
