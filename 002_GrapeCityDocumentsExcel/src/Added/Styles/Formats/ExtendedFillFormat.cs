@@ -37,6 +37,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public IColorFormat Color => this.color;
 
+        /// <summary>The stop's colour as the drawing colour it is.</summary>
+        internal ColorFill Fill => this.color;
+
         public double Position { get; set; }
 
         public double Transparency
@@ -125,7 +128,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private PictureFormat picture;
 
-        private object gradientModel;
+        private GradientFillProperties gradientModel;
 
         private TextureAlignment textureAlignment = TextureAlignment.TopLeft;
 
@@ -359,8 +362,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.Load(model, context);
         }
 
-        /// <summary>Loads a gradient fill: its stops and its angle, or its path box.</summary>
-        public void baf(GradientFill model, ICultureProvider context)
+        /// <summary>Loads a gradient fill: its stops (positions and colours), and its angle or its path.</summary>
+        public void baf(GradientFillProperties model, ICultureProvider context)
         {
             if (model == null)
             {
@@ -368,21 +371,77 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             this.gradientModel = model;
             this.stops = new GradientStopCollection();
-            if (model.Stops != null)
-            {
-                foreach (GradientStop2 stop in model.Stops)
-                {
-                    this.stops.Insert(this.host, stop.Position);
-                }
-            }
-            bool path = model.Left != 0d || model.Right != 0d || model.Top != 0d || model.Bottom != 0d;
-            this.linear = !path;
-            this.pathType = GradientPathType.rect;
-            this.gradientAngle = model.Degree;
-            this.gradientStyle = path ? GradientStyle.FromCenter : StyleOfAngle(model.Degree);
+            LoadStops(this.stops, model.a, this.host);
+            this.linear = model.c == null;
+            this.pathType = model.c != null ? model.c.e : GradientPathType.rect;
+            this.gradientAngle = model.b != null ? model.b.e / 60000d : 0d;
+            this.gradientStyle = this.linear ? StyleOfAngle(this.gradientAngle) : GradientStyle.FromCenter;
             this.colorMode = this.stops.Count > 2 ? GradientColorMode.PresetColors : GradientColorMode.TwoColors;
             this.type = FillType.Gradient;
             this.Dirty(FillProperty.Gradient | FillProperty.Type);
+        }
+
+        /// <summary>The stops of a gradient list at their positions (thousandths of a percent), each in its colour.</summary>
+        internal static void LoadStops(GradientStopCollection stops, GradientStopList list, object host)
+        {
+            if (list == null)
+            {
+                return;
+            }
+            foreach (GradientStopModel model in list.c)
+            {
+                if (model == null)
+                {
+                    continue;
+                }
+                GradientStop stop = stops.Insert(host, model.a != null ? model.a.b / 100000d : 0d);
+                stop.Fill.LoadChoice(model);
+            }
+        }
+
+        /// <summary>
+        /// A gradient fill of the stops (their positions and colours), with the direction, path,
+        /// tile box, flip and rotation of the template when one is given (else a linear gradient at
+        /// the angle).
+        /// </summary>
+        internal static GradientFillProperties BuildGradient(IGradientStops stops, GradientFillProperties template, bool linear, double angle, GradientPathType pathType, ICultureProvider context, bool clone)
+        {
+            GradientFillProperties model = new GradientFillProperties();
+            if (template != null)
+            {
+                model.d = template.d;
+                model.e = template.e;
+                model.g = template.g;
+            }
+            model.a = new GradientStopList();
+            foreach (IGradientStop item in stops)
+            {
+                GradientStop stop = item as GradientStop;
+                if (stop == null)
+                {
+                    continue;
+                }
+                ColorChoice choice = stop.Fill.BuildChoice(context, clone);
+                model.a.c.Add(new GradientStopModel
+                {
+                    a = new PercentageValue { b = (int)Math.Round(stop.Position * 100000d) },
+                    afp = choice.afp,
+                    afq = choice.afq,
+                    afr = choice.afr,
+                    afs = choice.afs,
+                    aft = choice.aft,
+                    afu = choice.afu,
+                });
+            }
+            if (linear)
+            {
+                model.b = new LinearGradient { e = (int)Math.Round(angle * 60000d), g = template != null && template.b != null && template.b.g };
+            }
+            else
+            {
+                model.c = new GradientPath { e = pathType, d = template != null && template.c != null ? template.c.d : null };
+            }
+            return model;
         }
 
         /// <summary>Loads a picture fill; a tiled one is a texture.</summary>
@@ -457,13 +516,8 @@ namespace GrapeCity.Documents.Excel.Drawing
                         c = ToPresetPattern(this.Pattern),
                     };
                 case FillType.Gradient:
-                    // The gradient is written as it was loaded (its stops' colours stay in the model).
-                    ShapeFillBase gradient = this.GradientSource.gradientModel as ShapeFillBase;
-                    if (gradient != null)
-                    {
-                        return gradient;
-                    }
-                    return this.color.BuildModel(context, clone);
+                    ExtendedFillFormat g = this.GradientSource;
+                    return BuildGradient(this.GradientStops, g.gradientModel, g.linear, g.gradientAngle, g.pathType, context, clone);
                 case FillType.Picture:
                 case FillType.Textured:
                     BlipFill blip = this.ag.BuildModel(context, clone);

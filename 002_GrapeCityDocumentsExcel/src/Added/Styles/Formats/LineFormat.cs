@@ -209,13 +209,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             else if (model.s != null)
             {
                 this.stops.Clear();
-                if (model.s.Stops != null)
-                {
-                    foreach (GradientStop2 stop in model.s.Stops)
-                    {
-                        this.stops.Insert(this.host, stop.Position);
-                    }
-                }
+                ExtendedFillFormat.LoadStops(this.stops, model.s.a, this.host);
                 this.Type = FillType.Gradient;
             }
             else if (model.t != null)
@@ -271,7 +265,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             switch (this.Type)
             {
                 case FillType.Gradient:
-                    model.s = new GradientFill();
+                    GradientFillProperties loaded = this.source != null ? this.source.s : null;
+                    bool linear = loaded == null || loaded.c == null;
+                    double angle = loaded != null && loaded.b != null ? loaded.b.e / 60000d : 0d;
+                    GradientPathType path = loaded != null && loaded.c != null ? loaded.c.e : GradientPathType.rect;
+                    model.s = ExtendedFillFormat.BuildGradient(this.GradientStops, loaded, linear, angle, path, context, clone);
                     break;
                 case FillType.Patterned:
                     model.t = new GradientFillModel
