@@ -268,6 +268,8 @@ namespace GrapeCity.Documents.Excel
         FormatContext ia => Culture;
         IIndexedValues ja => Scope;
         IIndexedValues jk => Scope;
+        /// <summary>The formula's kind (ROW and COLUMN give a column of numbers in an array formula): Kind.</summary>
+        FormulaKind jm => Kind;
     }
 
     /// <summary>A formula's call context under its letters (ExpressionOptions): hj Kind, hk Options.</summary>
@@ -342,6 +344,16 @@ namespace GrapeCity.Documents.Excel
         public CellRange3 GetSafeRange(PoolMode mode, out CellGrid3 grid, bool zeroIsEmpty, params CellValueType2[] types) => FindMatch(mode, out grid, zeroIsEmpty, types);
         public CalcValue ToValue(ICalcState state) => Evaluate(state);
         public void Release() => OnReset();
+        /// <summary>The populated cells of the kinds given (LINEST/TREND's number walk): FindMatch.</summary>
+        public CellRange3 d(params CellValueType[] types)
+        {
+            CellValueType2[] kinds = new CellValueType2[types.Length];
+            for (int index = 0; index < types.Length; index++)
+            {
+                kinds[index] = (CellValueType2)types[index];
+            }
+            return FindMatch(kinds);
+        }
 
         public bool iv { get => Dirty; set => Dirty = value; }
         public IEvaluationOptions iw { get => Owner; set => Owner = value; }
@@ -536,6 +548,13 @@ namespace GrapeCity.Documents.Excel
         /// says so of its parsed documents); the engine here evaluates each call, so none asks it.
         /// </summary>
         public virtual bool IsCacheable => false;
+
+        /// <summary>
+        /// Set by the constructors of ROW, ROWS, COLUMN and COLUMNS (the letter after IsThreadSafe in
+        /// the other version's IFunctionInvoker): they read where their argument is, not its values.
+        /// The engine here passes every argument as a result that knows its place, so nothing reads it.
+        /// </summary>
+        protected bool hc { get; set; }
 
         protected ParameterList m { get => RequiredArguments; set => RequiredArguments = value; }
         protected ParameterList n { get => RepeatedArguments; set => RepeatedArguments = value; }
