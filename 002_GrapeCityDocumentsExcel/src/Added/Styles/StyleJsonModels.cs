@@ -437,6 +437,12 @@ namespace GrapeCity.Documents.Excel.AutoIo.WorksheetStyles
 
         public CellFormatDetails d;
 
+        /// <summary>The format code (c), when the format is one.</summary>
+        public string Code { get => c; set => c = value; }
+
+        /// <summary>The custom formatter (d), when the format is one.</summary>
+        public CellFormatDetails Details { get => d; set => d = value; }
+
     }
 
     /// <summary>The "GradientFill" JSON object of the style files, field by field as the style serializer writes it.</summary>
