@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace GrapeCity.Documents.Excel.Drawing
 {
     /// <summary>
@@ -44,6 +46,59 @@ namespace GrapeCity.Documents.Excel.Drawing
             if (!dirty && this.secondaryCategoryAxis != null && this.secondaryCategoryAxis.EffectiveCategoryType != CategoryType.CategoryScale)
             {
                 this.secondaryCategoryAxis.RecalcMinMax();
+            }
+        }
+
+        /// <summary>
+        /// The chart as its sheet's shape collection tells it of cell changes (ChartShape.Core.Model):
+        /// the chart itself, whose series read their ranges again.
+        /// </summary>
+        internal Chart2 Model => this;
+
+        /// <summary>
+        /// Cells of the chart's sheet changed (rows or columns inserted, deleted or hidden, or their
+        /// values): each series whose ranges meet one of them reads those ranges again. Ranges that
+        /// name another sheet than the series' own are passed over.
+        /// </summary>
+        internal void OnRangesChanged(List<CellReference> ranges)
+        {
+            if (ranges == null || ranges.Count == 0)
+            {
+                return;
+            }
+            for (int i = 0; i < this.SeriesCollection.Count; i++)
+            {
+                ChartSeries series = this.SeriesCollection[i];
+                string sheetName = series.SheetData?.Name;
+                List<RenderArea> areas = new List<RenderArea>();
+                foreach (CellReference range in ranges)
+                {
+                    if (range.SheetName == null || sheetName == null || string.Equals(range.SheetName, sheetName, System.StringComparison.OrdinalIgnoreCase))
+                    {
+                        areas.Add(new RenderArea(range.m, range.n, range.y, range.z));
+                    }
+                }
+                if (areas.Count > 0)
+                {
+                    series.RefreshRanges(areas);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The number format of a block of the chart's sheet changed: the series whose ranges meet
+        /// it read them again, so their values carry the new format code to the axes and labels.
+        /// </summary>
+        internal void OnFormatChanged(CellRange5 key, CellFormat4 format)
+        {
+            if (key.IsEmpty)
+            {
+                return;
+            }
+            List<RenderArea> areas = new List<RenderArea> { new RenderArea(key.Row, key.Column, key.RowCount, key.ColumnCount) };
+            for (int i = 0; i < this.SeriesCollection.Count; i++)
+            {
+                this.SeriesCollection[i].RefreshRanges(areas);
             }
         }
     }
