@@ -102,4 +102,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
     }
+
+    /// <summary>The chart rule that needs a chart (built with the chart, Chart2.Calc.cs).</summary>
+    internal static partial class ChartConverter
+    {
+        /// <summary>Whether the sheet renderer draws the chart: one of a type the chart view model has plots for.</summary>
+        public static bool CanRender(Chart2 chart) => chart != null && ex(chart.ChartType);
+    }
 }
