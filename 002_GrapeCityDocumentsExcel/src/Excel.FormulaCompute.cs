@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel
 {
-	internal class Formula2 : IFunctionCallInfo
+	internal partial class Formula2 : IFunctionCallInfo
 	{
 		private FormulaSheetBase options;
 

@@ -833,6 +833,25 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>The rectangle holds no cell (ANCHORARRAY, the pivot range builder): IsEmpty.</summary>
         public bool s => this.IsEmpty;
+
+        /// <summary>
+        /// The first column (StartColumn) and the column after the last (EndColumn, exclusive), by the letters
+        /// of the declaration order that s = IsEmpty ends (k..s: IsEntireRow, IsEntireColumn, IsSingleRow,
+        /// IsSingleColumn, StartColumn, StartRow, EndColumn, EndRow, IsEmpty): a table's columns read as
+        /// o..q - 1 (the structured reference resolver), a formatted run merged over h..q (FormattedRange).
+        /// </summary>
+        public int o => this.StartColumn;
+
+        public int q => this.EndColumn;
+
+        /// <summary>Orders ranges by row, then column (IsBefore): the sparkline group sorts its sparklines so.</summary>
+        public bool l(CellRange5 other) => this.IsBefore(other);
+
+        /// <summary>
+        /// No array block: what a formula that is not an array formula is evaluated with (Formula2.g reads the
+        /// range only for array formulas).
+        /// </summary>
+        public static CellRange5 jar => Empty;
     }
 
     /// <summary>
@@ -992,5 +1011,24 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>A table of the workbook has that name.</summary>
         public bool Exists(string name) => this.workbook != null && this.workbook.IsTableName(name);
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>A compiled formula under the letter a formula link's readers evaluate it by (SparklineInfoEx).</summary>
+    internal partial class Formula2
+    {
+        /// <summary>Evaluates the formula at a cell of the sheet (Evaluate): range is the array block, read for array formulas only.</summary>
+        public RangeReference g(IWorksheet3 sheet, int row, int column, CellRange5 range, out bool isPending, bool isTopLevel = false, CalcRequest request = null)
+        {
+            return this.Evaluate(sheet, row, column, range, out isPending, isTopLevel, request);
+        }
+
+        /// <summary>The same on a sheet of the model: evaluated on its calculation sheet (Worksheet4, its ChartObjects).</summary>
+        public RangeReference g(Worksheet2 sheet, int row, int column, CellRange5 range, out bool isPending, bool isTopLevel = false, CalcRequest request = null)
+        {
+            return this.Evaluate(sheet.ChartObjects, row, column, range, out isPending, isTopLevel, request);
+        }
     }
 }

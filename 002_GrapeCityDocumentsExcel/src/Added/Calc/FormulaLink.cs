@@ -88,6 +88,12 @@ namespace GrapeCity.Documents.Excel
         {
             return this.text;
         }
+
+        /// <summary>The same on a sheet of the model (the sparkline readers): written on its calculation sheet (Worksheet4, its ChartObjects).</summary>
+        public string nq(Worksheet2 sheet, int row, int column, bool r1c1, OutputFormat format, bool withEquals, bool option1, bool option2, bool option3)
+        {
+            return this.nq(sheet?.ChartObjects, row, column, r1c1, format, withEquals, option1, option2, option3);
+        }
     }
 
     /// <summary>
