@@ -1,6 +1,9 @@
 // CellRef2: the root token of a chart series' formula when it is a defined name (ChartSeries: evaluated by its text,
 // c its sheet, d the name; cell references and array constants are the other cases): the parsed formula's NameToken.
 global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
+// wx: the function call node WorksheetCore.ApplyOptions copies (new wx(Source, ArgList, GetName()) { Context }), so that a
+// LAMBDA result keeps the variable scopes MAP opened on a node of its own: the call operand CachedFormula.
+global using wx = GrapeCity.Documents.Excel.CachedFormula;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
