@@ -181,6 +181,8 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IWorkbookModel2
     {
         FormatContext cu => Styles;
+        /// <summary>The workbook's culture as a CultureInfo (GROUPBY/PIVOTBY's total labels are localised by it).</summary>
+        System.Globalization.CultureInfo Culture => Styles?.ch;
         IWorksheet3 cw => ActiveSheet;
         StringTable cx => Calculation;
         ISheetCollection cy => Sheets;
@@ -227,6 +229,16 @@ namespace GrapeCity.Documents.Excel
         IFormulaContext Formulas { get; }
 
         IFormulaContext dl => Formulas;
+
+        /// <summary>The sheet's formula context (a WorkbookContext3) under the name the sheet model reads it by (ResetNames after a load).</summary>
+        IFormulaContext Context => Formulas;
+
+        /// <summary>
+        /// The sheet's row and column limits (RowCount, ColumnCount): a reference's range past them is shrunk to end
+        /// at them (FontMetrics' range reader), so both always hold a value here.
+        /// </summary>
+        int? dq => RowCount;
+        int? dr => ColumnCount;
 
         /// <summary>The sheet's members under the letters the function files call them by (by their signatures).</summary>
         bool hx(string text, object value, out string result) => TryParseInput(text, value, out result);
