@@ -188,12 +188,14 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// A copy for another workbook's cache list: the definition, source and settings, with the
-        /// package parts' lists copied (the fields are shared items of this cache's definition).
+        /// A copy for another workbook's cache list: the cache as Clone copies it for another
+        /// table manager (its fields, bindings, formats, records and settings copied), keeping its
+        /// id, with the package parts' lists copied too.
         /// </summary>
         public PivotTable2 o(PivotCacheSet target)
         {
-            PivotTable2 copy = (PivotTable2)this.MemberwiseClone();
+            PivotTable2 copy = this.Clone(this.tableManager);
+            copy.cacheId = this.cacheId;
             copy.owner = target;
             copy.aj = new List<TableOptions>(this.aj);
             copy.ak = new List<ExternalLink>(this.ak);
@@ -203,10 +205,8 @@ namespace GrapeCity.Documents.Excel
             copy.ap = new List<PrintTitle>(this.ap);
             copy.aq = new List<PageBreak>(this.aq);
             copy.au = new List<string>(this.au);
-            copy.be = new List<CellFormula>(this.be);
             copy.bf = new List<CellFormula>(this.bf);
             copy.bg = new Dictionary<int, List<KeyValuePair<int, CellValue2>>>(this.bg);
-            copy.bi = this.bi != null ? this.bi.Copy() : null;
             return copy;
         }
 
