@@ -52,7 +52,8 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.tableManager.Tables.IndexOf(this);
+				// A cache made for a workbook's cache list (no table manager) is numbered in that list.
+				return this.tableManager != null ? this.tableManager.Tables.IndexOf(this) : this.owner.Caches.IndexOf(this);
 			}
 		}
 
@@ -2352,7 +2353,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private CultureInfo GetCulture()
 		{
-			ICoreHost host = this.Sheet == null ? this.tableManager.Workbook : this.Sheet.Workbook;
+			ICoreHost host = this.Sheet == null ? this.tableManager?.Workbook : this.Sheet.Workbook;
 			if (host != null && host.Culture != null)
 			{
 				return host.Culture.ch;
