@@ -184,6 +184,21 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.IsVisible = !deleted;
         }
 
+        /// <summary>Whether the axis is shown (the chart view model's letter).</summary>
+        public bool cp => this.IsVisible;
+
+        /// <summary>Whether the maximum is automatic (the chart view model's letter).</summary>
+        public bool bh => this.MaximumScaleIsAuto;
+
+        /// <summary>The minimum (the chart view model's letter).</summary>
+        public double bi => this.MinimumScale;
+
+        /// <summary>Whether the minimum is automatic (the chart view model's letter).</summary>
+        public bool bj => this.MinimumScaleIsAuto;
+
+        /// <summary>The display unit's label (the chart view model's letter).</summary>
+        public DisplayUnitLabel by => this.DisplayUnitLabel;
+
         /// <summary>The side of the plot area the axis stands on.</summary>
         public AxisSide Position => this.position;
 
@@ -541,6 +556,30 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
+        /// <summary>The data the automatic scale is worked out from is the given span (a stacked chart's stacks).</summary>
+        public void SetDataRange(double minimum, double maximum)
+        {
+            this.dataMinimum = minimum;
+            this.dataMaximum = maximum;
+            AxisScaleRange scale = this.u(out double unit);
+            if (this.MajorUnitIsAuto)
+            {
+                this.majorUnit = unit;
+            }
+            if (this.MinorUnitIsAuto)
+            {
+                this.minorUnit = this.majorUnit / 5;
+            }
+            if (this.MinimumScaleIsAuto)
+            {
+                this.minimumScale = scale.Minimum;
+            }
+            if (this.MaximumScaleIsAuto)
+            {
+                this.maximumScale = scale.Maximum;
+            }
+        }
+
         /// <summary>
         /// The automatic bounds around the data and the major unit they are multiples of: the unit
         /// is a round number (1, 2 or 5 times a power of ten) that splits the span into at most
@@ -724,6 +763,39 @@ namespace GrapeCity.Documents.Excel.Drawing
                         this.TickMarkSpacing = series.b.b;
                     }
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Takes an extended chart's axis (a pareto's, a histogram's): what every axis has, and the
+        /// bounds and units its value scaling gives.
+        /// </summary>
+        public void au(fpf model, DrawingContext2 context)
+        {
+            if (model == null)
+            {
+                return;
+            }
+            this.azt(model, context);
+            ChartExValueScaling scaling = model.b;
+            if (scaling != null)
+            {
+                if (scaling.Maximum.HasValue)
+                {
+                    this.MaximumScale = scaling.Maximum.Value;
+                }
+                if (scaling.Minimum.HasValue)
+                {
+                    this.MinimumScale = scaling.Minimum.Value;
+                }
+                if (scaling.MajorUnit.HasValue)
+                {
+                    this.MajorUnit = scaling.MajorUnit.Value;
+                }
+                if (scaling.MinorUnit.HasValue)
+                {
+                    this.MinorUnit = scaling.MinorUnit.Value;
+                }
             }
         }
 
