@@ -369,17 +369,43 @@ namespace GrapeCity.Documents.Excel
             return GetRangeNullable(row, column).HasValue;
         }
 
-        /// <summary>The merged area that holds the cell (as the merge store gives it).</summary>
+        /// <summary>The block of the array formula that holds the cell (ANCHORARRAY's question); empty when none does.</summary>
         public CellRange5 GetRangeAt(int row, int column)
         {
-            return GetRangeAt2(row, column);
+            foreach (CellRange5 range in arrayRanges)
+            {
+                if (range.ContainsCell(column, row))
+                {
+                    return range;
+                }
+            }
+            return CellRange5.Empty;
         }
 
-        /// <summary>The merged area that holds the cell, else the cell itself.</summary>
+        /// <summary>The range the dynamic-array formula at the cell spills into; empty when it spills nothing.</summary>
         public CellRange5 GetCellRange(int row, int column)
         {
-            CellRange5? merged = GetRangeNullable(row, column);
-            return merged.HasValue ? merged.Value : new CellRange5(row, column, 1, 1);
+            return SpillStore.GetSpillBounds(row, column);
+        }
+
+        /// <summary>
+        /// Brings the range up to date before its cells are read (the engine asks so before it reads
+        /// a range's used area and values): the dirty formula cells in it are calculated. The sheet
+        /// model's ClearRange, which empties cells, is another member.
+        /// </summary>
+        void IWorksheet3.ClearRange(CellRange5 range)
+        {
+            CalcOperand dirty = FindCells(CalcState.Dirty);
+            if (dirty.IsEmpty)
+            {
+                return;
+            }
+            dirty.q(range);
+            WorkbookContext3 context = Calculator as WorkbookContext3;
+            if (context != null && !dirty.IsEmpty)
+            {
+                context.r(dirty, false, false);
+            }
         }
 
         /// <summary>The merged areas (auto-merge areas too) that reach into the row.</summary>
@@ -769,6 +795,57 @@ namespace GrapeCity.Documents.Excel
             arrayRanges.Clear();
             sharedFormulas.Clear();
             SpillStore.Invalidate();
+        }
+
+        /// <summary>The workbook's string table the store's text ids index.</summary>
+        public StringTable Strings => book.Calculation;
+
+        /// <summary>
+        /// Writes the values of detached column stores (one per column of the target, their rows
+        /// from 0) into the target block, count rows of each: numbers, texts (by their ids),
+        /// logicals and errors go in by their runs' kinds; the block is cleared first.
+        /// </summary>
+        public void SetRuns(CellRange5 target, CellValueStore[] stores, int count)
+        {
+            ClearRange(target.Row, target.Column, count, stores.Length);
+            // The cells go in one by one (the sequential writers append and suit only a column read
+            // from the top).
+            for (int k = 0; k < stores.Length; k++)
+            {
+                CellValueStore source = stores[k];
+                if (source == null)
+                {
+                    continue;
+                }
+                int column = target.Column + k;
+                for (int i = 0; i < source.RunCount; i++)
+                {
+                    SegmentInfo run = source.Runs[i];
+                    int end = System.Math.Min(run.e, count);
+                    for (int r = run.c; r < end; r++)
+                    {
+                        int slot = run.a(r);
+                        int row = target.Row + r;
+                        switch (run.iml)
+                        {
+                            case ValueFlags.Number:
+                                SetNumberCell(row, column, source.NumberValues[slot]);
+                                break;
+                            case ValueFlags.Text:
+                                SetEntry(row, column, 1, ValueFlags.Text, source.TextIds[slot]);
+                                break;
+                            case ValueFlags.Logical:
+                                SetBoolCell(row, column, source.LogicalValues[slot]);
+                                break;
+                            case ValueFlags.Error:
+                                SetErrorCell(row, column, source.ErrorValues[slot]);
+                                break;
+                        }
+                    }
+                }
+            }
+            SpillStore.Invalidate();
+            NotifyChanged(WorksheetChangeFlags.ValueChanged);
         }
 
         /// <summary>Whether the row (isRow) or column at index is hidden in the sheet view the store serves.</summary>
