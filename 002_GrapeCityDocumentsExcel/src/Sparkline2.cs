@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace GrapeCity.Documents.Excel
 {
-    internal class Sparkline2
+    internal partial class Sparkline2
     {
         #region fields
         private CellItem formula;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace GrapeCity.Documents.Excel
 {
-    internal class SparklineGroup
+    internal partial class SparklineGroup
     {
         #region fields
         private CellItem formula;
