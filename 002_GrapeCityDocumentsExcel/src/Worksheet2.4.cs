@@ -350,7 +350,7 @@ namespace GrapeCity.Documents.Excel
                 AlignmentInfo alignment = cellFormat.Alignment;
                 // Hidden marks text that must stay clipped. This covers numbers when the fit mode
                 // is not Overflow, and wrap, shrink or justify/distributed alignments.
-                item.Hidden = item.b is double && !flag || (alignment.nax || alignment.f || alignment.nav == VerticalAlignment.Justify) || alignment.nav == VerticalAlignment.Distributed;
+                item.Hidden = item.value is double && !flag || (alignment.nax || alignment.f || alignment.nav == VerticalAlignment.Justify) || alignment.nav == VerticalAlignment.Distributed;
                 switch (alignment.nau)
                 {
                     // Alignments not listed, such as Fill, Justify or Distributed, never overflow.
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
                     case HorizontalAlignment.General:
                         // In General alignment, numbers right-align only under Overflow fit mode.
                         // Everything else reads left to right.
-                        if (item.b is double && flag)
+                        if (item.value is double && flag)
                         {
                             horizontal = HorizontalAlignment.Right;
                         }
@@ -527,15 +527,15 @@ namespace GrapeCity.Documents.Excel
                     // over the cell value.
                     if (Book.Defaults.f(styleId))
                     {
-                        info.b = Book.Defaults.d(styleId);
+                        info.value = Book.Defaults.d(styleId);
                     }
                     else if (flag2)
                     {
-                        info.b = GetCellValue(i, columnIndex, false, true);
+                        info.value = GetCellValue(i, columnIndex, false, true);
                     }
                     else
                     {
-                        info.b = text;
+                        info.value = text;
                     }
                     // The last run in the row overflows up to column 16383, the final column of
                     // the sheet. Otherwise the overflow stops one column before the next run
@@ -666,15 +666,15 @@ namespace GrapeCity.Documents.Excel
                 int num = ChartObjects.GetStringIdAt(i, columnIndex);
                 if (Book.Defaults.f(num))
                 {
-                    rotated.b = Book.Defaults.d(num);
+                    rotated.value = Book.Defaults.d(num);
                 }
                 else if (flag3 && obj is double)
                 {
-                    rotated.b = obj;
+                    rotated.value = obj;
                 }
                 else
                 {
-                    rotated.b = text;
+                    rotated.value = text;
                 }
                 e.Add(rotated);
             }
@@ -713,15 +713,15 @@ namespace GrapeCity.Documents.Excel
                     int styleId = ChartObjects.GetStringIdAt(j, columnIndex);
                     if (Book.Defaults.f(styleId))
                     {
-                        info.b = Book.Defaults.d(styleId);
+                        info.value = Book.Defaults.d(styleId);
                     }
                     else if (!flag && obj is double && Book.FitMode != NumbersFitMode.Overflow)
                     {
-                        info.b = text;
+                        info.value = text;
                     }
                     else
                     {
-                        info.b = GetCellValue(j, columnIndex, false, true);
+                        info.value = GetCellValue(j, columnIndex, false, true);
                     }
                     // The left bound is the previous run's end. With no previous run, borderBottom
                     // keeps its default.
@@ -852,15 +852,15 @@ namespace GrapeCity.Documents.Excel
                     int num = ChartObjects.GetStringIdAt(j, columnIndex);
                     if (Book.Defaults.f(num))
                     {
-                        rotated.b = Book.Defaults.d(num);
+                        rotated.value = Book.Defaults.d(num);
                     }
                     else if (flag3 && obj is double)
                     {
-                        rotated.b = obj;
+                        rotated.value = obj;
                     }
                     else
                     {
-                        rotated.b = text;
+                        rotated.value = text;
                     }
                     e.Add(rotated);
                 }
