@@ -1040,8 +1040,8 @@ namespace GrapeCity.Documents.Excel
             {
                 // Border grids are one wider (horizontal) or one taller (vertical) than the range
                 // so that the closing edge lines are included.
-                horizontalBorders.d(cw(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount + 1), b, false, f));
-                verticalBorders.d(cw(new CellRange5(a.Row, a.Column, range.RowCount + 1, range.ColumnCount), b, true, f));
+                horizontalBorders.d(GetGridLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount + 1), b, false, f));
+                verticalBorders.d(GetGridLines(new CellRange5(a.Row, a.Column, range.RowCount + 1, range.ColumnCount), b, true, f));
                 // Gridlines are removed under filled areas unless d or e is set.
                 if (!d && !e && !fills.c)
                 {
@@ -1057,7 +1057,7 @@ namespace GrapeCity.Documents.Excel
             CellFormatList<CellFormat4> mergedFormats = null;
             if (list != null && list.Count > 0)
             {
-                mergedFormats = ct(list);
+                mergedFormats = ResolveRangesStyle(list);
             }
             if (list != null)
             {
@@ -1143,8 +1143,8 @@ namespace GrapeCity.Documents.Excel
             // Cell border lines are applied after the gridlines unless e is set.
             if (flag2)
             {
-                horizontalBorders.d(cv(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
-                verticalBorders.d(cz(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
+                horizontalBorders.d(GetHorizontalBorderLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
+                verticalBorders.d(GetVerticalBorderLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
             }
             result.Tables = NormalizeBorders(horizontalBorders);
             result.SharedTables = NormalizeBorders(verticalBorders);
