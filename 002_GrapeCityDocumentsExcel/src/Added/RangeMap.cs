@@ -276,6 +276,40 @@ namespace GrapeCity.Documents.Excel
             }
         }
 
+        /// <summary>
+        /// Lays another map over this one cell by cell through combine(this map's value, the other's
+        /// value): where this map has no value, its default takes part (FirstNonNull keeps this
+        /// map's value and takes the other's only where this one has none).
+        /// </summary>
+        public void ae(RangeMap<T> other, Func<T, T, T> combine)
+        {
+            this.bands = null;
+            List<KeyValuePair<T, CalcOperand>> mine = new List<KeyValuePair<T, CalcOperand>>();
+            foreach (KeyValuePair<T, CalcOperand> entry in this.regions)
+            {
+                mine.Add(new KeyValuePair<T, CalcOperand>(entry.Key, entry.Value.aa()));
+            }
+            foreach (KeyValuePair<T, CalcOperand> theirs in other.ay())
+            {
+                CalcOperand rest = theirs.Value.aa();
+                foreach (KeyValuePair<T, CalcOperand> own in mine)
+                {
+                    CalcOperand both = own.Value.aa();
+                    both.p(theirs.Value);
+                    if (both.IsEmpty)
+                    {
+                        continue;
+                    }
+                    this.ad(both, combine(own.Key, theirs.Key));
+                    rest.v(both);
+                }
+                if (!rest.IsEmpty)
+                {
+                    this.ad(rest, combine(this.defaultValue, theirs.Key));
+                }
+            }
+        }
+
         /// <summary>Moves every cell of the map by the offsets (ar under the name the style shifters call it by).</summary>
         public void Shift(int rowOffset, int columnOffset)
         {
