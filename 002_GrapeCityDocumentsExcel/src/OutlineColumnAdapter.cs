@@ -102,7 +102,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         clear = true;
                         var ss = validate[validate.Count - 1].Item1;
-                        _worksheet.SheetDataAccess.OutlineManager.SetButtons(ss, i - ss);
+                        _worksheet.SheetDataAccess.Rows.AddHiddenRows(ss, i - ss);
                         validate.RemoveAt(validate.Count - 1);
                     }
 
@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel
                         if (validate[validate.Count - 1].Item2 > 0)
                         {
                             var ss = validate[validate.Count - 1].Item1;
-                            _worksheet.SheetDataAccess.OutlineManager.SetButtons(ss, i - ss);
+                            _worksheet.SheetDataAccess.Rows.AddHiddenRows(ss, i - ss);
                         }
 
                         validate[validate.Count - 1] = new Tuple<int, int>(i, currentLevel);
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel
                     if (validate[i].Item2 > 0)
                     {
                         var ss = validate[i].Item1;
-                        _worksheet.SheetDataAccess.OutlineManager.SetButtons(ss, rr - ss);
+                        _worksheet.SheetDataAccess.Rows.AddHiddenRows(ss, rr - ss);
                     }
                 }
             }
@@ -252,11 +252,11 @@ namespace GrapeCity.Documents.Excel
             if (_worksheet.SheetDataAccess.OutlineManager.IsGroup(row))
             {
                 var usedRange = _worksheet.SheetDataAccess.GetUsedRange(UsedRangeType.Style);
-                var level = _worksheet.SheetDataAccess.OutlineManager.GetLevel(row);
+                var level = _worksheet.SheetDataAccess.Rows.GetOutlineLevelIndex(row);
 
                 for (int i = row + 1; i < usedRange.EndRow; i++)
                 {
-                    if (_worksheet.SheetDataAccess.OutlineManager.GetLevel(i) <= level)
+                    if (_worksheet.SheetDataAccess.Rows.GetOutlineLevelIndex(i) <= level)
                     {
                         break;
                     }
@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel
 
         public bool GetCollapsed(int rowIndex)
         {
-            return _worksheet.SheetDataAccess.OutlineManager.IsCollapsed(rowIndex);
+            return _worksheet.SheetDataAccess.Rows.IsCollapsed(rowIndex);
         }
 
         public void SetCollapsed(int rowIndex, bool value)
