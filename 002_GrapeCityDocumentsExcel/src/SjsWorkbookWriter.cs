@@ -256,14 +256,14 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (Worksheet2 sheet in workbook.Worksheets2)
                 {
-                    ((PictureData)sheet.BackgroundPictures.AddImage(
+                    ((PictureData)sheet.BackgroundPictures.AddPictureDefaultSize(
                         data.BackgroundPicture.Data,
                         data.BackgroundPicture.ImageType,
                         0d,
                         0d,
                         data.BackgroundPicture.Image == null ? 100 : data.BackgroundPicture.Image.PixelWidth,
                         data.BackgroundPicture.Image == null ? 100 : data.BackgroundPicture.Image.PixelHeight,
-                        true).PictureFormat).Transparency = data.BackgroundPicture.Transparency;
+                        true).PictureFormat).Layout = data.BackgroundPicture.Layout;
                 }
             }
 

@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Excel
                         var version = entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject;
                         if (version != null)
                         {
-                            if (version.Entries.a("fileVer"))
+                            if (version.Entries.ContainsKey("fileVer"))
                             {
                                 // A non-string "fileVer" gives null, which is still assigned, so a
                                 // present but non-string value clears LocaleTag.
@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel
                                 document.LocaleTag = fileVersion;
                             }
 
-                            if (version.Entries.a("proName") && version.Entries.a("proVer"))
+                            if (version.Entries.ContainsKey("proName") && version.Entries.ContainsKey("proVer"))
                             {
                                 var productName = version.Entries["proName"] is string ? version.Entries["proName"] as string : null;
                                 var productVersion = version.Entries["proVer"] is string ? version.Entries["proVer"] as string : null;
@@ -429,12 +429,12 @@ namespace GrapeCity.Documents.Excel
                             {
                                 // FromBase64String throws on malformed payload text; nothing here
                                 // catches it.
-                                base.a.ac.a = new MemoryStream(Convert.FromBase64String(image.Substring(commaIndex + 1)));
-                                base.a.ac.b = ChartConverter.de(StyleConverter3.GetImageFormat(image));
+                                base.a.BackgroundPicture.Data = new MemoryStream(Convert.FromBase64String(image.Substring(commaIndex + 1)));
+                                base.a.BackgroundPicture.ImageType = ChartConverter.de(StyleConverter3.GetImageFormat(image));
                                 // The bitmap is built from the same stream that is stored
                                 // alongside it, so that stream must stay open.
-                                base.a.ac.d = new GcBitmap(base.a.ac.a);
-                                base.a.ac.d.ApplyLicenseKey(PictureData.LicenseKey);
+                                base.a.BackgroundPicture.Image = new GcBitmap(base.a.BackgroundPicture.Data);
+                                base.a.BackgroundPicture.Image.ApplyLicenseKey(PictureData.LicenseKey);
                             }
                         }
                     }
@@ -447,16 +447,16 @@ namespace GrapeCity.Documents.Excel
                             switch (Convert.ToInt32(entry.Value))
                             {
                                 case 0:
-                                    base.a.ac.c = GrapeCity.Documents.Excel.Drawing.ImageLayout.Stretch;
+                                    base.a.BackgroundPicture.Layout = GrapeCity.Documents.Excel.Drawing.ImageLayout.Stretch;
                                     break;
                                 case 1:
-                                    base.a.ac.c = GrapeCity.Documents.Excel.Drawing.ImageLayout.Center;
+                                    base.a.BackgroundPicture.Layout = GrapeCity.Documents.Excel.Drawing.ImageLayout.Center;
                                     break;
                                 case 2:
-                                    base.a.ac.c = GrapeCity.Documents.Excel.Drawing.ImageLayout.Zoom;
+                                    base.a.BackgroundPicture.Layout = GrapeCity.Documents.Excel.Drawing.ImageLayout.Zoom;
                                     break;
                                 case 3:
-                                    base.a.ac.c = GrapeCity.Documents.Excel.Drawing.ImageLayout.None;
+                                    base.a.BackgroundPicture.Layout = GrapeCity.Documents.Excel.Drawing.ImageLayout.None;
                                     break;
                             }
                         }

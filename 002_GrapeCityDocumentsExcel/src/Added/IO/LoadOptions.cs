@@ -222,6 +222,28 @@ namespace GrapeCity.Documents.Excel
         public SjsOpenOptions Options => OpenOptions;
 
         public SjsOpenOptions bs => OpenOptions;
+
+        /// <summary>
+        /// The workbook's background picture as the workbook part's "backgroundImage" and
+        /// "backgroundImageLayout" options give it; once the sheets are loaded, each sheet gets it
+        /// as its background picture.
+        /// </summary>
+        public BackgroundPicture BackgroundPicture { get; } = new BackgroundPicture();
+    }
+
+    /// <summary>
+    /// A background picture read from a data URI: its bytes, its image type, how it is laid out
+    /// and the decoded bitmap (for its pixel size). Data stays null when none was given.
+    /// </summary>
+    internal class BackgroundPicture
+    {
+        public System.IO.MemoryStream Data { get; set; }
+
+        public ImageType ImageType { get; set; }
+
+        public ImageLayout Layout { get; set; } = ImageLayout.Stretch;
+
+        public GrapeCity.Documents.Imaging.GcBitmap Image { get; set; }
     }
 
     /// <summary>
