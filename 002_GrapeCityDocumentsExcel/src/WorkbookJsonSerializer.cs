@@ -763,16 +763,11 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     private void WriteDocumentProperties(JsonWriter2 writer, SpreadsheetDocument document)
     {
-      ehf properties = new ehf()
-      {
-        d = ehf.a(document.CustomDocumentProperties),
-        e = ehf.d(document),
-        f = ehf.h(document)
-      };
+      DocumentPropertiesJson properties = DocumentPropertiesJson.From(document);
       using (StringWriter stringWriter = new StringWriter())
       {
         using (JsonTextWriter jsonWriter = new JsonTextWriter((TextWriter) stringWriter))
-          deb.a(jsonWriter, properties);
+          properties.Write(jsonWriter);
         writer.WriteRawValue(stringWriter.ToString());
       }
     }
@@ -2775,15 +2770,13 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     private void ReadDocumentProperties(JsonTokenReader reader, SpreadsheetDocument document)
     {
-      ehf properties;
+      DocumentPropertiesJson properties;
       using (StringReader stringReader = new StringReader(SheetSerializer.ReadJsonText(reader)))
       {
         using (JsonTextReader jsonReader = new JsonTextReader((TextReader) stringReader))
-          properties = dea.a(jsonReader, new ChartReadContext());
+          properties = DocumentPropertiesJson.Read(jsonReader);
       }
-      ehf.c(document.CustomDocumentProperties, properties.d, false);
-      ehf.f(document, properties.e);
-      ehf.g(document, properties.f);
+      properties.ApplyTo(document);
     }
 
     /// <summary>
