@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
         public string Description;
         private PivotTable2 owner;
         private object cachedValue;
-        public List<ConditionItem> Conditions = new List<ConditionItem>();
+        public List<FormulaPart> Conditions = new List<FormulaPart>();
         public RuleOptions Options;
 
         public object CachedValue
@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Excel
         public void ClearCache()
         {
             cachedValue = null;
-            Conditions = new List<ConditionItem>();
+            Conditions = new List<FormulaPart>();
         }
 
         /// <summary>

@@ -156,10 +156,8 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// The hidden fill extension of a shape (a:ext with the hiddenFill element): its extension
     /// uri (d) and the fill kept there (a).
     /// </summary>
-    internal class HiddenFillExtension
+    internal class HiddenFillExtension : OOModels.BlipFillItem
     {
-        public string d;
-
         public FillProperties a;
     }
 }
