@@ -22,6 +22,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>the shape the choice became on the sheet</summary>
         public Shape2 n;
 
+        /// <summary>Requires, under the letter the readers and the control writer set it by.</summary>
+        public string i
+        {
+            get { return this.Requires; }
+            set { this.Requires = value; }
+        }
+
         public GraphicFrame GraphicFrame
         {
             get { return this.f; }
