@@ -184,8 +184,20 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.IsVisible = !deleted;
         }
 
+        /// <summary>
+        /// Whether it is a value axis (the chart view model's letter: two groups' horizontal axes
+        /// are of one kind when both are value axes, or both category axes).
+        /// </summary>
+        public bool ad() => this.type == AxisType.Value;
+
+        /// <summary>Whether it is a category axis (the chart view model's letter; see ad).</summary>
+        public bool aa() => this.type == AxisType.Category;
+
         /// <summary>Whether the axis is shown (the chart view model's letter).</summary>
         public bool cp => this.IsVisible;
+
+        /// <summary>The maximum (the chart view model's letter).</summary>
+        public double bg => this.MaximumScale;
 
         /// <summary>Whether the maximum is automatic (the chart view model's letter).</summary>
         public bool bh => this.MaximumScaleIsAuto;
