@@ -573,7 +573,7 @@ namespace GrapeCity.Documents.Excel
 		IEnumerable<IValueRow> GetTables(Worksheet3 sheet);
 	}
 
-	internal interface IRangeGrouper
+	internal partial interface IRangeGrouper
 	{
 		IDictionary<IWorksheet3, IList<NodeGroup>> GetRowGroups(Worksheet3 sheet, int row, int column);
 
@@ -1384,6 +1384,14 @@ namespace GrapeCity.Documents.Excel
 
 	internal interface IWorkbook2 : ICultureProvider
 	{
+		/// <summary>The name of the style sheet's font at index (font 0: the workbook's default font).</summary>
+		string ru(int index);
+
+		/// <summary>The workbook's person and name scope (DefinedNameScope) and its slicer caches (SlicerCacheStore).</summary>
+		object kk { get; }
+
+		object kf { get; }
+
 		bool EnableCalculation { get; set; }
 
 		ICalcEngine CellMap { get; }
@@ -1423,6 +1431,12 @@ namespace GrapeCity.Documents.Excel
 		object Context { get; set; }
 
 		IEnumerable<Worksheet3> GetWorksheets(bool option);
+
+		/// <summary>The workbook's pivot caches (the sheets' pivot tables read them as Workbook.ke).</summary>
+		PivotCacheRegistry ke { get; }
+
+		/// <summary>The workbook's context (events, styles; read as Workbook.kh by the pivot sheet and the hyperlinks).</summary>
+		WorkbookContext kh { get; }
 
 		void Restore();
 

@@ -25,6 +25,39 @@ namespace GrapeCity.Documents.Excel
         AnchorCollection<int> ams() => GetIndexRanges();
 
         CellRange5 UsedRange => GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
+
+        /// <summary>
+        /// Gives each cell of the map the named style the map names for it (the JSON sheet's and
+        /// the external book's cell style references); notify is kept for the callers' form.
+        /// </summary>
+        void xt(RangeMap<string> names, bool notify)
+        {
+            if (names == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, CalcOperand> group in names.ay())
+            {
+                if (!string.IsNullOrEmpty(group.Key))
+                {
+                    AssignText(group.Value, group.Key);
+                }
+            }
+        }
+
+        /// <summary>The style ids of the cells with a style of their own (ahe), as the template's region state reads them.</summary>
+        RangeMap<int> ahe() => GetRowIndices();
+
+        /// <summary>The cells of each value kind (ValueKind3: what a number stands for) the store keeps.</summary>
+        IDictionary<int, CalcOperand> GetRangesByKind()
+        {
+            Dictionary<int, CalcOperand> ranges = new Dictionary<int, CalcOperand>();
+            foreach (KeyValuePair<int, CalcOperand> entry in RowHeights.ay())
+            {
+                ranges[entry.Key] = entry.Value;
+            }
+            return ranges;
+        }
     }
 
     /// <summary>The table style table's settings under the letter the slicer list reads them by.</summary>
@@ -38,5 +71,11 @@ namespace GrapeCity.Documents.Excel
         string vm { get => SecondaryName; set => SecondaryName = value; }
 
         string vn { get => TertiaryName; set => TertiaryName = value; }
+    }
+
+    /// <summary>The workbook's slicer caches (Charts, a SlicerCacheStore) under the letter the slicer facades read them by.</summary>
+    internal partial interface IWorkbookDocument
+    {
+        GrapeCity.Documents.Excel.Drawing.eto kf => Charts;
     }
 }
