@@ -166,38 +166,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
-    /// The picture data of a blip: the image bytes and their format.
-    /// </summary>
-    internal class BlipBlob
-    {
-        public byte[] c;
-        public ImageFormat2 d;
-
-        public byte[] Bytes
-        {
-            get { return this.c; }
-            set { this.c = value; }
-        }
-
-        public ImageFormat2 Format
-        {
-            get { return this.d; }
-            set { this.d = value; }
-        }
-
-        /// <summary>A copy with its own copy of the bytes.</summary>
-        public BlipBlob a()
-        {
-            BlipBlob copy = (BlipBlob)this.MemberwiseClone();
-            if (this.c != null)
-            {
-                copy.c = (byte[])this.c.Clone();
-            }
-            return copy;
-        }
-    }
-
-    /// <summary>
     /// A blip (a:blip): the picture and the effects applied to it (alpha, black and white, colour
     /// change, grayscale, luminance), its extensions and its relationship id.
     /// </summary>

@@ -21,6 +21,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public byte[] Value { get { return this.c; } set { this.c = value; } }
 
+        public byte[] Bytes { get { return this.c; } set { this.c = value; } }
+
+        public ImageFormat2 Format { get { return this.d; } set { this.d = value; } }
+
         public string ContentType { get { return this.contentType; } set { this.contentType = value; } }
 
         public ImageType ImageType { get { return this.imageType; } set { this.imageType = value; } }
