@@ -1679,7 +1679,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			int formatId = ((CalcEngine)Table.Host.kr).ug.apn(format);
+			int formatId = PivotSheetFormats.GetFormatId(Table.Host, format);
 			NumberFormatId = formatId;
 			if (IsDataField)
 			{

@@ -417,7 +417,7 @@ namespace GrapeCity.Documents.Excel
             // member is reset to format id 0.
             if (a >= PivotFieldCalculation.PercentDifferenceFrom && a <= PivotFieldCalculation.PercentRunningTotal)
             {
-                int i = ((CalcEngine)Model.Table.Host.Styles).NumberFormats.GetFormatId("0.00%");
+                int i = PivotSheetFormats.GetFormatId(Model.Table.Host, "0.00%");
                 _sliceLabelField.NumberFormatId = i;
             }
             else
@@ -1298,7 +1298,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     ndx = Model.NumberFormatId;
                 }
-                return ((WorkbookFormats)Model.Table.Host.Workbook.Styles).NumberFormats.Items[ndx].FormatCode;
+                return PivotSheetFormats.GetFormatCode(Model.Table.Host, ndx);
             }
             set
             {
@@ -1307,7 +1307,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return;
                 }
-                int value2 = ((CalcEngine)Model.Table.Host.Styles).NumberFormats.GetFormatId(value);
+                int value2 = PivotSheetFormats.GetFormatId(Model.Table.Host, value);
                 if (_sliceLabelField != null)
                 {
                     _sliceLabelField.NumberFormatId = value2;

@@ -425,7 +425,7 @@ namespace GrapeCity.Documents.Excel
 
 		/// <summary>
 		/// Collects number formats for the axis field labels and the data fields, applies them
-		/// through aoc, then auto-fits.
+		/// through the sheet's format store (PivotSheetFormats), then auto-fits.
 		/// </summary>
 		private void ApplyNumberFormats()
 		{
@@ -451,7 +451,7 @@ namespace GrapeCity.Documents.Excel
 					formats.ad(dataField.g(index), formatId);
 				}
 			}
-			((CalcEngine)Sheet.Tables).aoc(formats);
+			PivotSheetFormats.ApplyNumberFormats(Sheet, formats);
 			model.ApplyGridFormat();
 		}
 
@@ -547,7 +547,7 @@ namespace GrapeCity.Documents.Excel
 						int cellColumn = this.OriginColumn + column * 3;
 						PivotItemSettings pageItem = ValueItems[index];
 						string fieldName = PivotFields[pageItem.RowIndex].DisplayName;
-						Sheet.SetText(cellRow, cellColumn, fieldName, true, false);
+						Sheet.SetCellValue(cellRow, cellColumn, fieldName);
 						PivotField field = PivotFields[pageItem.RowIndex];
 						string itemText = GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotPageFieldAll(this.Culture);
 						// A selected item (Third ≥ 0) shows that item. When Items.Count -
@@ -581,7 +581,7 @@ namespace GrapeCity.Documents.Excel
 								itemText = GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotPageFieldMultipleItems(this.Culture);
 							}
 						}
-						Sheet.SetText(cellRow, cellColumn + 1, itemText, true, false);
+						Sheet.SetCellValue(cellRow, cellColumn + 1, itemText);
 					}
 				}
 			}
@@ -812,7 +812,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					// Grand total text goes in the first label column. The covered width,
 					// OriginColumn + ColumnLabelDepth - startColumn, equals ColumnLabelDepth.
-					model.Host.SetText(startRow + row, startColumn, GetGrandTotalText(RowItems[row].AutoSortIndex), true, false);
+					model.Host.SetCellValue(startRow + row, startColumn, GetGrandTotalText(RowItems[row].AutoSortIndex));
 					if (model.ShowPageField && mergeLabels)
 					{
 						model.Host.ClearFormats(new CellRange5(startRow + row, startColumn, 1, this.OriginColumn + ColumnLabelDepth - startColumn));
@@ -864,7 +864,7 @@ namespace GrapeCity.Documents.Excel
 							{
 								if (!field.UseTabularLayout || !field.IsCompact)
 								{
-									Sheet.SetObject(startRow + row, startColumn + level, lastLabels[level], false);
+									Sheet.SetCellValue(startRow + row, startColumn + level, lastLabels[level]);
 								}
 							}
 						}
@@ -939,7 +939,7 @@ namespace GrapeCity.Documents.Excel
 				n = model.DataRange.Column,
 				o = model.DataRange.Row,
 				p = model.DataRange.Column,
-				x = false
+				IsRange = false
 			};
 			string address = reference.g(0, 0, omitSheetName ? null : Sheet.Name);
 			var itemsByField = new System.Collections.Generic.Dictionary<int, int>();	// 字段索引-项目索引
@@ -1199,10 +1199,10 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void SetCell(int row, int column, object value, CellFormat4 style)
 		{
-			Sheet.SetObject(row, column, value, false);
+			Sheet.SetCellValue(row, column, value);
 			if (style != null)
 			{
-				((CalcEngine)Sheet.Tables).anv(new CellRange5(row, column, 1, 1), style);
+				PivotSheetFormats.ApplyStyle(Sheet, new CellRange5(row, column, 1, 1), style);
 			}
 		}
 
@@ -1363,7 +1363,7 @@ namespace GrapeCity.Documents.Excel
 							PivotField field = PivotFields[ColumnFieldIndexes[level]];
 							if (field.IsOutlineCollapsed)
 							{
-								Sheet.SetObject(row + level - ColumnItems[column].Position, startColumn + column, lastLabels[level], false);
+								Sheet.SetCellValue(row + level - ColumnItems[column].Position, startColumn + column, lastLabels[level]);
 							}
 						}
 					}
@@ -1501,7 +1501,7 @@ namespace GrapeCity.Documents.Excel
 					// RefreshDisplayRange left.
 					if (CellValues[rowOffset, columnOffset] != null)
 					{
-						Sheet.SetObject(startRow + rowOffset, startColumn + columnOffset, CellValues[rowOffset, columnOffset], false);
+						Sheet.SetCellValue(startRow + rowOffset, startColumn + columnOffset, CellValues[rowOffset, columnOffset]);
 					}
 				}
 			}
@@ -3016,10 +3016,9 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RebuildPivotTable()
 		{
-			ICoreHost workbook = model.Host.Workbook;
-			WorkbookFormats formats = ((WorkbookFormats)workbook.kr);
-			workbook.sh();
-			formats.amo();
+			// The workbook's calculation waits while the table is rebuilt (the other version's
+			// sh/amo, sg/amp pair).
+			System.IDisposable batch = ((Worksheet2)model.Host).Book.CellMap.SuspendCalculation(true, true);
 			try
 			{
 				// This first clear uses the bounds stored by the previous build. The second, after
@@ -3055,9 +3054,8 @@ namespace GrapeCity.Documents.Excel
 			}
 			finally
 			{
-				// These run even when a step throws, pairing with sh and amo before the try.
-				formats.amp();
-				workbook.sg();
+				// This runs even when a step throws, closing the batch opened before the try.
+				batch.Dispose();
 			}
 		}
 

@@ -966,7 +966,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					if (!colorIndexes.TryGetValue(item.c, out int value))
 					{
-						value = this.Sheet.vb(item.c, colorMap);
+						value = ((Worksheet2)this.Sheet).ApplyStyle(item.c, colorMap);
 						colorIndexes.Add(item.c, value);
 					}
 					item.c = value;
@@ -1062,7 +1062,7 @@ namespace GrapeCity.Documents.Excel
 									value = quarterNames[Convert.ToInt32(result) - 1];
 									break;
 								default:
-									value = table.Host.tb(field.Length, (object)result);
+									value = ((Worksheet2)table.Host).FormatWithStyleIndex(field.Length, (object)result);
 									break;
 								}
 							}
@@ -1088,7 +1088,7 @@ namespace GrapeCity.Documents.Excel
 								string value2 = null;
 								if (double.TryParse(fieldPair.Value, out result2) && result2 >= 0.0)
 								{
-									value2 = table.Host.tb(field.Length, (object)result2);
+									value2 = ((Worksheet2)table.Host).FormatWithStyleIndex(field.Length, (object)result2);
 								}
 								else
 								{

@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
 					string text = this.SheetName;
 					if (text != null)
 					{
-						this.sheet = this.tableManager.Workbook.Worksheets[text];
+						this.sheet = this.tableManager.Workbook.Worksheets.FirstOrDefault(s => s != null && s.Name == text);
 					}
 				}
 				return this.sheet;
@@ -2805,9 +2805,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (field.Length > 0)
 				{
-					return this.Sheet.SetValueByIndex(field.Length, value);
+					return ((Worksheet2)this.Sheet).FormatWithStyleIndex(field.Length, value);
 				}
-				return this.Sheet.SetValueByIndex(0, value);
+				return ((Worksheet2)this.Sheet).FormatWithStyleIndex(0, value);
 			}
 			return null;
 		}

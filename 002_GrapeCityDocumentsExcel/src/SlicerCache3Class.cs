@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.SortState = new SlicerSortState();
                 PivotCache2 cache = this.Tables[0].cache;
-                this.SortState.SourceColumnIndex = cache.FieldIndex;
+                this.SortState.SourceColumnIndex = this.Tables[0].SheetIndex;
             }
             this.SortState.SortItems.Clear();
             // Only index-kind field items become sort entries; selection is stored in Descending
@@ -551,11 +551,11 @@ namespace GrapeCity.Documents.Excel
                     {
                         if (cacheField.Length > 0)
                         {
-                            item.Key = pivotTable.Host.FormatValue(cacheField.Length, value);
+                            item.Key = ((Worksheet2)pivotTable.Host).FormatWithStyleIndex(cacheField.Length, value);
                         }
                         else
                         {
-                            item.Key = pivotTable.Host.FormatValue(0, value);
+                            item.Key = ((Worksheet2)pivotTable.Host).FormatWithStyleIndex(0, value);
                         }
                     }
                     // A null value or a formatter returning null both fall back to the culture's
@@ -747,7 +747,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         ((ShapeHolder)this.Workbook.Worksheets[slicer.TableName].le).Slicers.Remove(slicer);
                     }
-                    ((SlicerCacheCollection)this.Workbook.Charts).SlicerCaches.Remove(this);
+                    ((SlicerCacheStore)this.Workbook.Charts).pv.Remove(this);
                     return;
                 }
                 // Items are reset before the sort state is rebuilt, so the next read reflects the

@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Excel
             return (PivotTableModel) null;
           foreach (Worksheet3 sheet in this.workbook.Worksheets)
           {
-            if (sheet.ko == this.Items[0].Index)
+            if (sheet.SheetId == this.Items[0].Index)
             {
               foreach (PivotTableModel table in (sheet.kz as PivotSheet).Tables)
               {

@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel
       slicer.Caption = caption;
       slicer.CacheName = cacheName;
       slicer.Id = 225425L;
-      slicer.StyleName = ((WorkbookContext) this.workbook.Events).sr.uh.vk.q;
+      slicer.StyleName = ((WorkbookContext) this.workbook.Events).sr.uh.vk.SlicerStyleName;
       this.items.Add(slicer);
       return slicer;
     }

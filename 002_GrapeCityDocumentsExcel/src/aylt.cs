@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     dataRange.RowCount = lastRow - dataRange.Row + 1;
                 }
-                IEnumerable<object> values = worksheet.GetObjects(new CellRange[1] { dataRange }, true);
+                IEnumerable<object> values = ((Worksheet2)worksheet).GetValues(new CellRange[1] { dataRange }, true);
                 int cellCount = worksheet.CountCells(dataRange);
                 // A column with no counted cells keeps its default Priority.
                 if (cellCount > 0)
