@@ -1506,7 +1506,7 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			// 调整布局范围
-			model.Host.Layout.jt(model.DataRange);
+			model.Host.up(new System.Collections.Generic.List<CellRange5> { model.DataRange }, false);
 		}
 
 		#endregion
@@ -3878,29 +3878,21 @@ namespace GrapeCity.Documents.Excel
 			foreach (int column in columns)
 			{
 				int cellColumn = startColumn + column;
-				FormattedRange range = new FormattedRange
+				CellRun range = new CellRun
 				{
-					Start = cellColumn,
-					Length = 1
+					ivk = cellColumn,
+					d = 1
 				};
 				if (rows == null || rows.Count == 0)
 				{
-					range.Formatting.e(new IndexRange
-					{
-						Start = startRow,
-						Length = RowItems.Count
-					}, true);
+					range.e.Add(startRow, RowItems.Count, true);
 				}
 				else
 				{
 					foreach (int row in rows)
 					{
 						int cellRow = startRow + row;
-						range.Formatting.e(new IndexRange
-						{
-							Start = cellRow,
-							Length = 1
-						}, true);
+						range.e.Add(cellRow, 1, true);
 					}
 				}
 				ranges.Add(range, true);

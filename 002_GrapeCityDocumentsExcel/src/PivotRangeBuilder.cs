@@ -418,7 +418,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (string.IsNullOrEmpty(cellRegion)) return default(CellResult);
 
-            var list = _pt.Host.dn.im(cellRegion);
+            var list = ((Worksheet2)_pt.Host).GetNamedRanges(cellRegion);
             if (list == null || list.Count > 1) return default(CellResult);
 
             return list[0];

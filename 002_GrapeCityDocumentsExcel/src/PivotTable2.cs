@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (IWorksheet2 worksheet in this.tableManager.Workbook.Worksheets)
 			{
 				bool isFound = false;
-				foreach (TableItem item in ((TableCollection)worksheet.Drawings).Tables)
+				foreach (TableItem item in ((Worksheet3)worksheet).Tables.Tables)
 				{
 					if (this.TableName == item.Name)
 					{

@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel
     public void RemoveFromSheet(IDrawingAnchor anchor)
     {
       this.Connection = (ISlicerHost) null;
-      anchor.le.ahv((etl) this, false);
+      ((ShapeHolder) ((Worksheet3) anchor).le).RemoveShape((etl) this, false);
     }
   }
 }
