@@ -30,6 +30,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The column layer.</summary>
         public CellGrid2<T> g { get; private set; }
 
+        /// <summary>The sheet's own value (the sheet's tag, cell type or style): what a cell shows when neither it, its row nor its column has one.</summary>
+        public T d { get; set; }
+
+        public CellGrid2<T> ByRow => f;
+
+        public CellGrid2<T> ByColumn => g;
+
         public CellGrid2<T> Cells => e;
 
         public CellGrid2<T> CellStyles => e;
@@ -45,7 +52,7 @@ namespace GrapeCity.Documents.Excel
         public CellGrid2<T> ColumnStyles => g;
 
         /// <summary>
-        /// The value of a cell: its own, else its row's, else its column's, else the default. The
+        /// The value of a cell: its own, else its row's, else its column's, else the sheet's (d). The
         /// layers hold values cell by cell; a caller that treats a merged area as one cell
         /// (doIgnoreMergedCell false) asks for the area's top-left cell.
         /// </summary>
@@ -56,7 +63,7 @@ namespace GrapeCity.Documents.Excel
                 index = f.Model.c(row, 0);
             if (index < 0)
                 index = g.Model.c(0, column);
-            return index < 0 ? default(T) : Values.a(index);
+            return index < 0 ? d : Values.a(index);
         }
 
         public T Get(int row, int column, bool doIgnoreMergedCell)
@@ -195,6 +202,7 @@ namespace GrapeCity.Documents.Excel
             copy.e.Model = Remap(e.Model, values);
             copy.f.Model = Remap(f.Model, values);
             copy.g.Model = Remap(g.Model, values);
+            copy.d = d;
             return copy;
         }
 
