@@ -383,7 +383,7 @@ namespace GrapeCity.Documents.Excel
 		public void RefreshDisplayRange()
 		{
 			CellRange5 dataBounds;
-			if (!model.colRange.s)
+			if (!model.colRange.IsEmpty)
 			{
 				CellRange5 sourceBounds = model.colRange;
 				model.Host.ClearRange(sourceBounds.Row, sourceBounds.Column, sourceBounds.RowCount, sourceBounds.ColumnCount, true);
@@ -461,7 +461,7 @@ namespace GrapeCity.Documents.Excel
 
 		/// <summary>
 		/// Applies each rule that has an area (lxw) and a non-negative c to the ranges PivotRangeBuilder
-		/// gives. A merged style whose nqt is bzc.None is not applied.
+		/// gives. A merged style with no applied parts is not applied.
 		/// </summary>
 		private void ApplyFormatRules()
 		{
@@ -470,24 +470,24 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			DxfTable styles = ((WorkbookFormats)Sheet.Workbook.kr).sy;
-			CalcEngine engine = (CalcEngine)Sheet.Tables;
-			CellStyle baseStyle = styles.apq(0);
+			IWorkbookModel styles = ((WorkbookContext)Sheet.Workbook.kh).sr;
+			IWorksheetOperations engine = (IWorksheetOperations)Sheet.kh;
+			CellFormat4 baseStyle = styles.GetStyleAt(0);
 			PivotRangeBuilder rangeBuilder = new PivotRangeBuilder(model);
 			foreach (CellFormat3 rule in rules)
 			{
 				if (rule.lxw != null && rule.c >= 0)
 				{
-					CellStyle ruleStyle = styles.apy(rule.c);
+					CellFormat4 ruleStyle = styles.GetStyleAt(rule.c);
 					if (ruleStyle != null)
 					{
 						System.Collections.Generic.List<CellRange5> ranges = rangeBuilder.BuildRanges(rule.lxw);
 						if (ranges != null && ranges.Count != 0)
 						{
-							CellStyle style = MergeStyles(ruleStyle, baseStyle);
-							if (style.nqt != bzc.None)
+							CellFormat4 style = MergeStyles(ruleStyle, baseStyle);
+							if (style.appliedFlags != StyleParts.None)
 							{
-								engine.anm(ranges, style, true);
+								engine.ApplyStyle(ranges, style, true);
 							}
 						}
 					}
@@ -502,10 +502,10 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Both inputs are cloned, so the styles held in the table are not changed.
 		/// </summary>
-		private static CellStyle MergeStyles(CellStyle style, CellStyle baseStyle)
+		private static CellFormat4 MergeStyles(CellFormat4 style, CellFormat4 baseStyle)
 		{
-			CellStyle result = style.Clone();
-			CellStyle defaults = baseStyle.Clone();
+			CellFormat4 result = style.Clone();
+			CellFormat4 defaults = baseStyle.Clone();
 			defaults.aqp();
 			result.aqs(defaults);
 			return result;
@@ -629,12 +629,12 @@ namespace GrapeCity.Documents.Excel
 		{
 			bool mergeLabels = true;
 			bool showFieldCaptions = true;
-			CellStyle style = new CellStyle();
+			CellFormat4 style = new CellFormat4();
 			if (model.ShowPageField)
 			{
-				style.nqx = new AlignmentFormat();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
-				style.nqx.nok = AlignmentFlags.HAlignment;
+				style.nqx.nok = AlignmentProperties.HAlignment;
 				style.aqv();
 			}
 			// 写列标头
@@ -691,9 +691,9 @@ namespace GrapeCity.Documents.Excel
 						}
 						if (style.nqx == null && IsMergedHeaderColumn(index))
 						{
-							style.nqx = new AlignmentFormat();
+							style.nqx = new AlignmentInfo();
 							style.nqx.nol = HorizontalAlignment.Left;
-							style.nqx.nok = AlignmentFlags.HAlignment;
+							style.nqx.nok = AlignmentProperties.HAlignment;
 							style.aqv();
 						}
 						SetCell(this.OriginRow + DataRowOffset - 1, this.OriginColumn + level, caption, style);
@@ -701,14 +701,14 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			// 列标头以外的单元格，
-			style = new CellStyle();
+			style = new CellFormat4();
 			if (model.ShowPageField && mergeLabels)
 			{
-				style.nqx = new AlignmentFormat();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
 				style.nqx.nom = VerticalAlignment.Center;
 				style.nqx.noo = true;
-				style.nqx.nok = AlignmentFlags.HAlignment | AlignmentFlags.VAlignment | AlignmentFlags.WrapText;
+				style.nqx.nok = AlignmentProperties.HAlignment | AlignmentProperties.VAlignment | AlignmentProperties.WrapText;
 				style.aqv();
 			}
 			// lastLabels keeps the last label written at each position for fields with
@@ -738,9 +738,9 @@ namespace GrapeCity.Documents.Excel
 						int fieldIndex = RowFieldIndexes[position];
 						if (style.nqx == null && IsMergedHeaderColumn(position))
 						{
-							style.nqx = new AlignmentFormat();
+							style.nqx = new AlignmentInfo();
 							style.nqx.nol = HorizontalAlignment.Left;
-							style.nqx.nok = AlignmentFlags.HAlignment;
+							style.nqx.nok = AlignmentProperties.HAlignment;
 							style.aqv();
 						}
 						int itemIndex = RowItems[row].SubtotalIndexes[offset];
@@ -755,7 +755,7 @@ namespace GrapeCity.Documents.Excel
 							}
 						}
 						int column = startColumn + LevelIndices[position];
-						CellStyle cellStyle = style == null ? null : style.Clone();
+						CellFormat4 cellStyle = style == null ? null : style.Clone();
 						// Only the first label written on a row gets the same-column indent.
 						if (offset == 0)
 						{
@@ -764,11 +764,11 @@ namespace GrapeCity.Documents.Excel
 							{
 								if (cellStyle == null)
 								{
-									cellStyle = new CellStyle();
-									cellStyle.nqx = new AlignmentFormat();
+									cellStyle = new CellFormat4();
+									cellStyle.nqx = new AlignmentInfo();
 								}
 								cellStyle.nqx.non = indent;
-								cellStyle.nqx.nok |= AlignmentFlags.Indent;
+								cellStyle.nqx.nok |= AlignmentProperties.Indent;
 								cellStyle.aqv();
 							}
 						}
@@ -839,17 +839,17 @@ namespace GrapeCity.Documents.Excel
 							GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotItemTotal(this.Culture), FormatItemValue(itemValue));
 					}
 					int column = startColumn + LevelIndices[RowItems[row].Position];
-					CellStyle cellStyle = style == null ? null : style.Clone();
+					CellFormat4 cellStyle = style == null ? null : style.Clone();
 					int indent = GetIndent(RowItems[row].Position);
 					if (indent > 0)
 					{
 						if (cellStyle == null)
 						{
-							cellStyle = new CellStyle();
-							cellStyle.nqx = new AlignmentFormat();
+							cellStyle = new CellFormat4();
+							cellStyle.nqx = new AlignmentInfo();
 						}
 						cellStyle.nqx.non = indent;
-						cellStyle.nqx.nok |= AlignmentFlags.Indent;
+						cellStyle.nqx.nok |= AlignmentProperties.Indent;
 						cellStyle.aqv();
 					}
 					SetCell(startRow + row, column, text, cellStyle);
@@ -1197,7 +1197,7 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// The style is applied only when not null, to this one cell.
 		/// </summary>
-		private void SetCell(int row, int column, object value, CellStyle style)
+		private void SetCell(int row, int column, object value, CellFormat4 style)
 		{
 			Sheet.SetObject(row, column, value, false);
 			if (style != null)
@@ -1228,27 +1228,27 @@ namespace GrapeCity.Documents.Excel
 			// Writes the column captions and labels. Label rows start at OriginRow +
 			// HeaderRowCount, one per column field. Each ColumnItems entry is one sheet column,
 			// starting at OriginColumn + ColumnLabelDepth.
-			CellStyle style = null;
+			CellFormat4 style = null;
 			if (model.ShowPageField)
 			{
-				style = new CellStyle();
-				style.nqx = new AlignmentFormat();
+				style = new CellFormat4();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
 				style.nqx.nom = VerticalAlignment.Center;
 				style.nqx.noo = true;
-				style.nqx.nok = AlignmentFlags.HAlignment | AlignmentFlags.VAlignment | AlignmentFlags.WrapText;
+				style.nqx.nok = AlignmentProperties.HAlignment | AlignmentProperties.VAlignment | AlignmentProperties.WrapText;
 				style.aqv();
 			}
 			// 写行标头
 			if (ColumnFieldIndexes.Count > 0 && HeaderRowCount > 0 && ShowHeaders)
 			{
-				CellStyle headerStyle = null;
+				CellFormat4 headerStyle = null;
 				if (model.ShowPageField)
 				{
-					headerStyle = new CellStyle();
-					headerStyle.nqx = new AlignmentFormat();
+					headerStyle = new CellFormat4();
+					headerStyle.nqx = new AlignmentInfo();
 					headerStyle.nqx.nol = HorizontalAlignment.Center;
-					headerStyle.nqx.nok = AlignmentFlags.HAlignment;
+					headerStyle.nqx.nok = AlignmentProperties.HAlignment;
 					headerStyle.aqv();
 				}
 				// With HasCheckedColumns, one caption goes over the first data column; it is the
@@ -1464,13 +1464,13 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			CellStyle style = null;
+			CellFormat4 style = null;
 			if (model.ShowPageField)
 			{
-				style = new CellStyle();
-				style.nqx = new AlignmentFormat();
+				style = new CellFormat4();
+				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
-				style.nqx.nok = AlignmentFlags.HAlignment;
+				style.nqx.nok = AlignmentProperties.HAlignment;
 				style.aqv();
 			}
 			if (DataFields.Count == 1)
@@ -3071,7 +3071,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RefreshLayout()
 		{
-			if (PivotCache == null || PivotCache.dataManagerCache.mbc.Count == 0)
+			if (PivotCache == null || PivotCache.dataManagerCache.Groups.Count == 0)
 			{
 				return;
 			}
@@ -3390,7 +3390,7 @@ namespace GrapeCity.Documents.Excel
 					// pass below depends on that to open a new branch only when a field's item
 					// changes. This sorts the list returned by GetVisibleCombinations in place.
 					records.Sort(comparer.CompareCacheRows);
-					System.Collections.Generic.List<int> currentRecord = PivotCache.RenderResult.mbc[records[0]];
+					System.Collections.Generic.List<int> currentRecord = PivotCache.RenderResult.Groups[records[0]];
 					PivotCellNode node = null;
 					PivotCellNode parent = root;
 					// The first sorted record opens one node per axis field, each added under the
@@ -3410,7 +3410,7 @@ namespace GrapeCity.Documents.Excel
 					node.o.Add(records[0]);
 					for (int index = 1; index < records.Count; index++)
 					{
-						System.Collections.Generic.List<int> record = PivotCache.RenderResult.mbc[records[index]];
+						System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[records[index]];
 						for (int level = 0; level < comparer.SortFieldIndexes.Count; level++)
 						{
 							int cacheIndex = comparer.SortFieldIndexes[level];
@@ -3517,12 +3517,12 @@ namespace GrapeCity.Documents.Excel
 					}
 				}
 			}
-			for (int recordIndex = 0; recordIndex < PivotCache.RenderResult.mbc.Count; recordIndex++)
+			for (int recordIndex = 0; recordIndex < PivotCache.RenderResult.Groups.Count; recordIndex++)
 			{
-				System.Collections.Generic.List<int> record = PivotCache.RenderResult.mbc[recordIndex];
+				System.Collections.Generic.List<int> record = PivotCache.RenderResult.Groups[recordIndex];
 				bool visible = true;
 				// 条目 recordIndex 是否有手动过滤条件
-				bool included = model.Renderer.p(PivotCache.dataManagerCache.mbc[recordIndex]);
+				bool included = model.Renderer.p(PivotCache.dataManagerCache.Groups[recordIndex]);
 				for (int fieldIndex = 0; fieldIndex < record.Count; fieldIndex++)
 				{
 					// Item indexes below 0, or past the end of the flag array, count as visible.
@@ -3598,7 +3598,7 @@ namespace GrapeCity.Documents.Excel
 			bool hasValues = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.E)
 				{
@@ -3715,7 +3715,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.N)
 				{
@@ -3739,7 +3739,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.List<double> values = new System.Collections.Generic.List<double>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				CellValue2 value = PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex];
 				if (value.Kind == PivotAxisCode.N)
 				{
@@ -3767,7 +3767,7 @@ namespace GrapeCity.Documents.Excel
 			bool found = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind != PivotAxisCode.M)
 				{
 					count++;
@@ -3791,7 +3791,7 @@ namespace GrapeCity.Documents.Excel
 			bool found = false;
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind == PivotAxisCode.N)
 				{
 					count++;
@@ -3816,7 +3816,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.HashSet<int> seen = new System.Collections.Generic.HashSet<int>();
 			foreach (int record in records)
 			{
-				int itemIndex = PivotCache.RenderResult.mbc[record][cacheIndex];
+				int itemIndex = PivotCache.RenderResult.Groups[record][cacheIndex];
 				if (PivotCache.Fields[cacheIndex].EffectiveItems[itemIndex].Kind == PivotAxisCode.N && !seen.Contains(itemIndex))
 				{
 					seen.Add(itemIndex);
@@ -4502,7 +4502,7 @@ namespace GrapeCity.Documents.Excel
 					while (filter.PageIndex < field.Items.Count - 1)
 					{
 						FilterItem item = field.Items[filter.PageIndex];
-						if (!item.Hidden && this.model.Renderer.q(field.FieldIndex, filter.PageIndex))
+						if (!item.Hidden && this.model.Renderer.q(field.FieldIndex, item.Index))
 						{
 							PivotCellNode node = new PivotCellNode(tree)
 							{
@@ -4532,7 +4532,7 @@ namespace GrapeCity.Documents.Excel
 										{
 											// A parent without records stands for every cache
 											// record.
-											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.mbc.Count));
+											System.Collections.Generic.List<int> indexList = parent.o ?? new System.Collections.Generic.List<int>(Enumerable.Range(0, PivotCache.RenderResult.Groups.Count));
 											this.CollectCalculatedRecords(indexList, records, rule,
 												new System.Collections.Generic.List<FormulaPart>());
 										}
@@ -4612,7 +4612,7 @@ namespace GrapeCity.Documents.Excel
 		private System.Collections.Generic.List<int> FindRecordsWithItem(int cacheIndex, int itemIndex)
 		{
 			System.Collections.Generic.List<int> result = new System.Collections.Generic.List<int>();
-			System.Collections.Generic.List<System.Collections.Generic.List<int>> records = PivotCache.RenderResult.mbc;
+			System.Collections.Generic.List<System.Collections.Generic.List<int>> records = PivotCache.RenderResult.Groups;
 			for (int index = 0; index < records.Count; index++)
 			{
 				if (records[index][cacheIndex] == itemIndex)
@@ -4659,7 +4659,7 @@ namespace GrapeCity.Documents.Excel
 						mdz = filter.PositionHolder.Field,
 						mdy = filter.PositionHolder.Index
 					};
-					filter.Positions = PivotCache.RenderResult.mbc;
+					filter.Positions = PivotCache.RenderResult.Groups;
 					// FindAll runs before holder.Index advances, so each child gets the records
 					// for its own index even though all filters share holder.
 					child.o = node.o.FindAll(filter.MatchesSelectedIndex);
@@ -5032,8 +5032,8 @@ namespace GrapeCity.Documents.Excel
 			/// </summary>
 			internal int CompareCacheRows(int first, int second)
 			{
-				System.Collections.Generic.List<int> firstRecord = this.Owner.PivotCache.RenderResult.mbc[first];
-				System.Collections.Generic.List<int> secondRecord = this.Owner.PivotCache.RenderResult.mbc[second];
+				System.Collections.Generic.List<int> firstRecord = this.Owner.PivotCache.RenderResult.Groups[first];
+				System.Collections.Generic.List<int> secondRecord = this.Owner.PivotCache.RenderResult.Groups[second];
 				for (int index = 0; index < this.SortFieldIndexes.Count; index++)
 				{
 					int cacheIndex = this.SortFieldIndexes[index];
@@ -5090,7 +5090,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				foreach (FormulaPart condition in this.Selection)
 				{
-					if (this.SelectionOwner.PivotCache.RenderResult.mbc[record][condition.a] != condition.b)
+					if (this.SelectionOwner.PivotCache.RenderResult.Groups[record][condition.a] != condition.b)
 					{
 						return true;
 					}
