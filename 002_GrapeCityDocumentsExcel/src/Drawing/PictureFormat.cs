@@ -471,6 +471,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     internal bool IsSupported => isSupported;
 
+    /// <summary>
+    /// Whether the picture turns with its shape (the fill's rotWithShape, which IsSupported mirrors:
+    /// a fill read with rotWithShape cleared is kept cleared), as the PDF export reads it.
+    /// </summary>
+    internal bool iu_ => this.IsSupported;
+
 
 
     public string Url => linkedUrl;

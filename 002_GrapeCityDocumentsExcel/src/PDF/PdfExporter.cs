@@ -1295,9 +1295,9 @@ namespace GrapeCity.Documents.Excel.PDF
 
         private void DrawTableSlicer(Shape2 shape, RectD shapeOffset, ViewModelRenderer gd_)
         {
-            foreach (DrawingObject tableCharchartXmlInfo in ((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.Model.Pictures.qe)
+            foreach (DrawingObject tableCharchartXmlInfo in (IEnumerable<DrawingObject>)((WorksheetImpl)shape.Worksheet.bp).ParentWorkbook.Model.Pictures.qe)
             {
-                foreach (IShape2 tableInfo in tableCharchartXmlInfo.qi)
+                foreach (IShape2 tableInfo in tableCharchartXmlInfo.Tables)
                 {
                     if (shape.Name == tableInfo.qk)
                     {
@@ -1720,8 +1720,8 @@ namespace GrapeCity.Documents.Excel.PDF
             pdfDocument.AcroForm.Fields.Sort((x, y) =>
             {
                 int comp;
-                var paCompare = x.Widgets[0].Page.Index;
-                comp = paCompare.CompareTo(y.Widgets[0].Page.Index);
+                var paCompare = pdfDocument.Pages.IndexOf(x.Widgets[0].Page);
+                comp = paCompare.CompareTo(pdfDocument.Pages.IndexOf(y.Widgets[0].Page));
                 if (comp != 0)
                     return comp;
 

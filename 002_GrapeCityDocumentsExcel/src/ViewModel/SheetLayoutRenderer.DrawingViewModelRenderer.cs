@@ -58,15 +58,30 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				var slicerNames = new HashSet<string>();
 				// A slicer shape is drawn only if its name is in this sheet's slicer store, even
 				// though the lookup below runs over every slicer cache in the workbook.
-				foreach (Slicer3 item in _context.Sheet.SheetDataAccess.SlicerStore.Items)
+				foreach (ISlicerCache cache in _context.Sheet.ParentWorkbook.SlicerCaches)
 				{
-					slicerNames.Add(item.Name);
+					foreach (ISlicer item in cache.Slicers)
+					{
+						// The sheet's slicers: those whose shape stands on this sheet.
+						if (item.Shape is Drawing.ShapeFormat face && face.Inner != null && face.Inner.Worksheet != null
+							&& face.Inner.Worksheet.bp == (object)_context.Sheet)
+						{
+							slicerNames.Add(item.Name);
+						}
+					}
 				}
 
 				var tableNames = new HashSet<string>();
-				foreach (Drawing.IShape2 item in _context.Sheet.SheetDataAccess.TableStore.Items)
+				foreach (Drawing.DrawingObject cache in TimelineCaches())
 				{
-					tableNames.Add(item.TableName);
+					foreach (Drawing.IShape2 item in cache.Tables)
+					{
+						// The sheet's timelines: those kept by this sheet.
+						if (item.Sheet == (object)_context.Sheet.SheetDataAccess)
+						{
+							tableNames.Add(item.TableName);
+						}
+					}
 				}
 
 				foreach (var ci in renderEntries)
@@ -77,12 +92,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					dpShift.Move(-shiftInfo.X, -shiftInfo.Y);
 					if (ci.Shape is Drawing.PictureShape pc)
 					{
-						var pictureFormat = (Drawing.PictureData)pc.PictureFormat;
+						var pictureFormat = (Drawing.PictureFormat)pc.PictureFormat;
 						var pictureRect = new RectD(
 							dpShift.X + pictureFormat.GetOffsetX(),
 							dpShift.Y + pictureFormat.GetOffsetY(),
-							pictureFormat.GetWidth(),
-							pictureFormat.GetHeight());
+							pictureFormat.GetScaleX(),
+							pictureFormat.GetScaleY());
 						DrawPicture(group, dpShift, pictureRect, dpShift, pc, shiftInfo);
 					}
 					else if (ci.Shape is Drawing.AutoShapeElement || ci.Shape is Drawing.ConnectorShape)
@@ -91,9 +106,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					}
 					else if (ci.Shape is Drawing.ChartShape chart)
 					{
-						if (ChartConverter.CanRender(chart.Core.Model))
+						if (ChartConverter.ex(chart.Core.ChartType))
 						{
-							ChartOptionBuilder builder = new ChartOptionBuilder(chart, ci.Shape.Owner, dpShift.Height);
+							ChartOptionBuilder builder = new ChartOptionBuilder(chart, ci.Shape.Worksheet as Drawing.IDrawingAnchor, dpShift.Height);
 							// A chart with zero or negative width or height is skipped along with
 							// its border.
 							if (dpShift.Width > 0 && dpShift.Height > 0)
@@ -101,7 +116,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 								DrawChart(group, builder, dpShift, _context.Sheet);
 
 								ILineFormat line = chart.Core.PlotArea.Format.Line;
-								if (line.Color != null && line.Color.ColorType != SolidColorType.None)
+								if (line.Color != null && line.Color.ColorType != Drawing.SolidColorType.None)
 								{
 									var color = new RectangleShape2(dpShift, (ArgbColor)line.Color.RGB, line.Weight);
 									color.CapStyle = line.CapStyle;
@@ -112,7 +127,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 							}
 						}
 					}
-					else if (!(ci.Shape is Drawing.GroupShape))
+					else if (!(ci.Shape is Drawing.ShapeGroup))
 					{
 						if (ci.Shape is Drawing.SlicerShape)
 						{
@@ -124,14 +139,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
 									// name in different caches would both be drawn.
 									if (slicerNames.Contains(slicerItem.Name) && ci.Shape.Name == slicerItem.Name)
 									{
-										DrawSlicer(slicerItem, group, dpShift, measurer, _pageSettings, _context.Host.Workbook.GetStyle(0).Font);
+										DrawSlicer(slicerItem, group, dpShift, measurer, _pageSettings, NormalFont());
 									}
 								}
 							}
 						}
 						else if (ci.Shape is Drawing.TableSlicerShape)
 						{
-							foreach (Drawing.DrawingObject tbleItem in _context.Sheet.ParentWorkbook.Package.TableParts.Objects)
+							foreach (Drawing.DrawingObject tbleItem in TimelineCaches())
 							{
 								foreach (Drawing.IShape2 guestTble in tbleItem.Tables)
 								{
@@ -142,9 +157,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 										{
 											// When the table's style name does not resolve, the
 											// workbook's default table style is used instead.
-											tableStyle = _context.Host.Workbook.TableStyles[_context.Host.Workbook.Package.Styles.TableStyleList.Default.Name];
+											tableStyle = _context.Host.Workbook.TableStyles[_context.Host.Workbook.Model.Events.sr.uh.vo];
 										}
-										DrawTable(guestTble, tbleItem, group, dpShift, measurer, _pageSettings, _context.Host.Workbook.GetStyle(0).Font, tableStyle);
+										DrawTable(guestTble, tbleItem, group, dpShift, measurer, _pageSettings, NormalFont(), tableStyle);
 									}
 								}
 							}
@@ -156,7 +171,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 								Drawing.IShape signatureLine = item.SignatureLineShape;
 								if (signatureLine != null && ((Drawing.ShapeFormat)signatureLine).Inner.ShapeId == signature.ShapeId)
 								{
-									DrawSignature(item, group, dpShift, measurer, _pageSettings, _context.Host.Workbook.GetStyle(0).Font);
+									DrawSignature(item, group, dpShift, measurer, _pageSettings, NormalFont());
 									// Only the first signature whose line shape has a matching Id
 									// is drawn.
 									break;
@@ -165,12 +180,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
 						}
 						else if (ci.Shape is Drawing.Shape2 && dpShift.Width != 0 && dpShift.Height != 0)
 						{
-							FontStyle2 font = _context.Host.Workbook.GetStyle(0).Font;
+							FontStyle2 font = NormalFont();
 							Forms.IControl control = null;
 							// There is no break, so if several shapes share a name, the last match
 							// supplies the control.
-							foreach (Drawing.IShape shape in _context.Sheet.Shapes)
+							Drawing.IShapes shapes = _context.Sheet.Shapes;
+							for (int s = 0; s < shapes.Count; s++)
 							{
+								Drawing.IShape shape = shapes[s];
 								if (shape.Name == ci.Shape.Name)
 									control = shape.Control;
 							}
@@ -257,17 +274,17 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
 		private void DrawPicture(ClippedGroupShape group, RectD dpShift, RectD pictureRect, RectD? clipRect, Drawing.PictureShape pc, RectD shiftInfo)
 		{
-			var pictureFormat = pc.PictureFormat as Drawing.PictureData;
+			var pictureFormat = pc.PictureFormat as Drawing.PictureFormat;
 			// Because && binds tighter than ||, this skips EMF only when the shape is not
 			// renderable, but skips WMF always.
 			if (pictureFormat.Type == Drawing.ImageType.EMF &&
-				!pc.IsRenderable ||
+				!pictureFormat.IsSupported ||
 				pictureFormat.Type == Drawing.ImageType.WMF)
 			{
 				return;
 			}
 
-			var bytes = pictureFormat.ImageData;
+			var bytes = pictureFormat.PictureData;
 			if (bytes == null ||
 				bytes.Length == 0)
 			{
@@ -278,7 +295,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				new List<t>();
 			// Soft-edge centres are measured from the whole shape rectangle, not the clipped page
 			// rectangle, so an object split across pages keeps one consistent centre.
-			CollectSoftEdges(nonuniformEdgeShadows, pc, pc.ShapeRect, shiftInfo);
+			CollectSoftEdges(nonuniformEdgeShadows, pc, pc.iv_, shiftInfo);
 
 			// The border rectangle grows by half the line weight on each side, so the stroke sits
 			// centred on the picture edge. For example, weight 2 on a rectangle 100 wide gives X-1
@@ -296,7 +313,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				case Drawing.FillType.Solid:
 					// SVG pictures get no solid border here, and a solid border with no colour is
 					// skipped.
-					if (pc.Line.Color.ColorType != SolidColorType.None &&
+					if (pc.Line.Color.ColorType != Drawing.SolidColorType.None &&
 						 pictureFormat.Type != Drawing.ImageType.SVG)
 					{
 						// In black-and-white printing, only the solid border colour is forced to
@@ -307,7 +324,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 						borderColorProperties.CapStyle = pc.Line.CapStyle;
 						borderColorProperties.JoinStyle = pc.Line.JoinStyle;
 						borderColorProperties.DashStyle = pc.Line.DashStyle;
-						borderColorProperties.SoftEdgeRadius = pc.SoftEdgeRadius;
+						borderColorProperties.SoftEdgeRadius = pc.Rotation;
 						foreach (var item in nonuniformEdgeShadows)
 						{
 							borderColorProperties.SoftEdges.Add(new t(item.Item1, item.Item2, item.Item3));
@@ -322,7 +339,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 					borderColorProperties.CapStyle = pc.Line.CapStyle;
 					borderColorProperties.JoinStyle = pc.Line.JoinStyle;
 					borderColorProperties.DashStyle = pc.Line.DashStyle;
-					borderColorProperties.SoftEdgeRadius = pc.SoftEdgeRadius;
+					borderColorProperties.SoftEdgeRadius = pc.Rotation;
 					foreach (var item in nonuniformEdgeShadows)
 					{
 						borderColorProperties.SoftEdges.Add(new t(item.Item1, item.Item2, item.Item3));
@@ -343,18 +360,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
 			// Any one of three conditions turns on grayscale: the page's black-and-white setting,
 			// or a picture colour type of grayscale or black-and-white.
 			applyColorEffect.Grayscale = _pageSettings.BlackAndWhite ||
-												  pictureFormat.ColorType == Drawing.PictureColorType.Grayscale ||
-												  pictureFormat.ColorType == Drawing.PictureColorType.BlackAndWhite;
+												  pictureFormat.ColorType == PictureColorType.Grayscale ||
+												  pictureFormat.ColorType == PictureColorType.BlackAndWhite;
 			applyColorEffect.ImageData = bytes;
-			applyColorEffect.SoftEdgeRadius = pc.SoftEdgeRadius;
+			applyColorEffect.SoftEdgeRadius = pc.Rotation;
 			applyColorEffect.Fill = pc.Fill;
 			applyColorEffect.PictureTransparency = pictureFormat.Transparency;
 			applyColorEffect.SoftEdges = nonuniformEdgeShadows;
-			applyColorEffect.IsRenderable = pc.IsRenderable;
-			if (pc.ShadowData != null)
-			{
-				applyColorEffect.ShadowAngle = pc.ShadowData.Angle;
-			}
+			applyColorEffect.IsRenderable = pictureFormat.IsSupported;
 			applyColorEffect.ImageType = pictureFormat.Type;
 			group.Items.Add(applyColorEffect);
 		}
@@ -363,9 +376,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
 		{
 			// A shape adds an entry when it has a soft-edge radius or either flag is set, and only
 			// if its fill holds a picture; its inner shapes are then visited recursively.
-			if (shape.SoftEdgeRadius != 0 ||
-				shape.IsGroupable ||
-				shape.IsTextEditable)
+			if (shape.Rotation != 0 ||
+				shape.IsFlippedHorizontal ||
+				shape.IsFlippedVertical)
 			{
 				double left = totalSize.Left;
 				double top = totalSize.Top;
@@ -380,23 +393,23 @@ namespace GrapeCity.Documents.Excel.ViewModel
 				// The code is 3 when both flags are set, 1 for text-editable only, 2 for groupable
 				// only, and 0 for neither.
 				int type = 0;
-				if (shape.IsTextEditable &&
-					 shape.IsGroupable)
+				if (shape.IsFlippedVertical &&
+					 shape.IsFlippedHorizontal)
 					type = 3;
-				else if (shape.IsTextEditable)
+				else if (shape.IsFlippedVertical)
 					type = 1;
-				else if (shape.IsGroupable)
+				else if (shape.IsFlippedHorizontal)
 					type = 2;
 
 				if (shape.Fill.Type == Drawing.FillType.Picture || shape.Fill.Type == Drawing.FillType.Textured)
 				{
-					result.Add(new t(shape.SoftEdgeRadius, type, center));
+					result.Add(new t(shape.Rotation, type, center));
 				}
 			}
 
-			if (shape.InnerShape != null)
+			if (shape.ParentGroup != null)
 			{
-				CollectSoftEdges(result, shape.InnerShape, shape.InnerShape.ShapeRect, pageInfo);
+				CollectSoftEdges(result, shape.ParentGroup, shape.ParentGroup.iv_, pageInfo);
 			}
 		}
 
@@ -404,6 +417,30 @@ namespace GrapeCity.Documents.Excel.ViewModel
 		{
 			ShapeDrawingBuilder builder = new ShapeDrawingBuilder(entry, dpShift, shiftInfo, pageSettings);
 			group.Items.Add(builder.Build());
+		}
+
+		/// <summary>The workbook's timeline caches (each with the timelines that show it).</summary>
+		private IEnumerable<Drawing.DrawingObject> TimelineCaches()
+		{
+			return (IEnumerable<Drawing.DrawingObject>)_context.Host.Workbook.Model.Pictures.qe;
+		}
+
+		/// <summary>The font of the workbook's normal style, as the slicers, timelines, signatures and form controls print their texts.</summary>
+		private FontStyle2 NormalFont()
+		{
+			FontStyle2 font = new FontStyle2();
+			FontInfo2 normal = _context.Host.Workbook.GetSheetStyleInfo(0).ndc;
+			if (normal != null)
+			{
+				font.FontName = normal.Name;
+				if (normal.Size > 0d)
+				{
+					font.FontSize = normal.Size;
+				}
+				font.Bold = normal.Bold;
+				font.Italic = normal.Italic;
+			}
+			return font;
 		}
 
 		private ArgbColor ApplyBlackAndWhite(ArgbColor color)

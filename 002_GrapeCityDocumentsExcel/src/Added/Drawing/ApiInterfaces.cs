@@ -78,6 +78,8 @@ namespace GrapeCity.Documents.Excel
     /// <summary>The table styles of a workbook.</summary>
     public interface ITableStyleCollection
     {
+        /// <summary>The style of that name, or null when the workbook has none.</summary>
+        ITableStyle this[string name] { get; }
     }
 
     /// <summary>A control of a cell (check box or others) over a range.</summary>

@@ -380,8 +380,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The radius of the outline's soft edges (points; 0 for none).</summary>
         public double SoftEdgeRadius { get; set; }
 
-        /// <summary>The turns of the soft edges' shadows (angle, flip, centre).</summary>
-        public List<Tuple<double, int, Vector2>> SoftEdges { get; set; } = new List<Tuple<double, int, Vector2>>();
+        /// <summary>The turns and flips of the shape and its groups the outline is drawn with (m; angle, flip, centre).</summary>
+        public List<Tuple<double, int, Vector2>> SoftEdges
+        {
+            get { return this.m; }
+            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+        }
 
         public RectangleShape2(RectD bounds, ColorValue color, double width)
         {
@@ -588,8 +592,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The radius of the picture's soft edges (points; 0 for none).</summary>
         public double SoftEdgeRadius { get; set; }
 
-        /// <summary>The turns of the soft edges' shadows (angle, flip, centre).</summary>
-        public List<Tuple<double, int, Vector2>> SoftEdges { get; set; }
+        /// <summary>The turns and flips of the picture and its groups (m, as Rotations; angle, flip, centre).</summary>
+        public List<Tuple<double, int, Vector2>> SoftEdges
+        {
+            get { return this.m; }
+            set { this.m = value ?? new List<Tuple<double, int, Vector2>>(); }
+        }
 
         /// <summary>Whether the picture can be drawn (its image could be read).</summary>
         public bool IsRenderable { get; set; } = true;
