@@ -10,6 +10,9 @@ namespace GrapeCity.Documents.Excel
     {
         public StringTable cx => this.Calculation;
 
+        /// <summary>The rich text runs' default values by string id (RangeFilter; the workbook's Defaults).</summary>
+        public RichRunMap y => this.RangeFilter;
+
         public ICalcEngine cz => this.Names;
 
         public DynamicTable db => this.Borders;
