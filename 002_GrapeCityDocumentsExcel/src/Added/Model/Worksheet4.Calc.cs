@@ -797,6 +797,20 @@ namespace GrapeCity.Documents.Excel
             SpillStore.Invalidate();
         }
 
+        /// <summary>The next visible row (isRow) or column from index on in the sheet view; -1 past the sheet's last one.</summary>
+        public int GetIntValue(int index, bool isRow)
+        {
+            if (Views == null)
+            {
+                return -1;
+            }
+            int next = (isRow ? Views.Rows : Views.Columns).GetNextVisibleRow(index);
+            return next >= (isRow ? RowCount : ColumnCount) ? -1 : next;
+        }
+
+        /// <summary>The workbook's table of cell objects (user-defined values) the store's object ids index.</summary>
+        public DynamicTable ObjectTable => book.da;
+
         /// <summary>The workbook's string table the store's text ids index.</summary>
         public StringTable Strings => book.Calculation;
 
