@@ -808,6 +808,17 @@ namespace GrapeCity.Documents.Excel
             return next >= (isRow ? RowCount : ColumnCount) ? -1 : next;
         }
 
+        /// <summary>The previous visible row (isRow) or column from index back in the sheet view; -1 before the first one.</summary>
+        public int GetIntValueAlt(int index, bool isRow)
+        {
+            if (Views == null || index < 0)
+            {
+                return -1;
+            }
+            int previous = (isRow ? Views.Rows : Views.Columns).GetPrevVisibleRow(index);
+            return previous < 0 ? -1 : previous;
+        }
+
         /// <summary>The workbook's table of cell objects (user-defined values) the store's object ids index.</summary>
         public DynamicTable ObjectTable => book.da;
 
