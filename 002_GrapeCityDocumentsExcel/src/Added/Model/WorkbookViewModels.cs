@@ -27,6 +27,9 @@ namespace GrapeCity.Documents.Excel
         public int aj;
         public bool ak = true;
 
+        /// <summary>The window's tab strip options (the JSON workbook's tab navigation, editing, reorder, new tab, sheet list, position and width).</summary>
+        public TabStripOptions al = new TabStripOptions();
+
         /// <summary>The active tab (aj), as the sheet model reads it.</summary>
         public uint ActiveTab
         {
