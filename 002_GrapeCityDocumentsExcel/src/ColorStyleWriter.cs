@@ -33,7 +33,7 @@ internal class ColorStyleWriter : ExportPart
     }
 
 
-    private ColorScheme? MakeDto(DataLabelBlock? csd)
+    private AutoIo.Colors.ColorScheme? MakeDto(DataLabelBlock? csd)
     {
         if (csd == null)
         {
@@ -42,7 +42,7 @@ internal class ColorStyleWriter : ExportPart
 
         // A Language that does not parse as an integer falls back to index 10.
         var mlt = int.TryParse(csd.Language, out var i) ? i : 10;
-        return new ColorScheme()
+        return new AutoIo.Colors.ColorScheme()
         {
             Index = mlt,
             Name = csd.Method,
@@ -78,7 +78,7 @@ internal class ColorStyleWriter : ExportPart
         {
             foreach (var csd1 in csd.ColorSpecs)
             {
-                var list = new List<GradientStop2>();
+                var list = new List<AutoIo.Colors.GradientStop2>();
                 foreach (var tints in csd1.@as)
                 {
                     list.Add(MakeLumModDto(tints));
@@ -101,7 +101,7 @@ internal class ColorStyleWriter : ExportPart
         {
             foreach (var csd2 in csd.ColorSpecs)
             {
-                var list = new List<GradientStop2>();
+                var list = new List<AutoIo.Colors.GradientStop2>();
                 if (csd1.LumMod != null)
                 {
                     list.Add(MakeLumModDto(csd1.LumMod));
@@ -133,14 +133,14 @@ internal class ColorStyleWriter : ExportPart
         {
             Theme = "srgbClr",
             Variant = hex,
-            Gradients = new GradientStop2[] { }
+            Gradients = new AutoIo.Colors.GradientStop2[] { }
         };
     }
 
     /// <summary>
     /// The variant is the text form of bf, not a numeric code.
     /// </summary>
-    private static ThemeColorSet? MakeDto(SchemeColor csd1, IReadOnlyList<GradientStop2> list)
+    private static ThemeColorSet? MakeDto(SchemeColor csd1, IReadOnlyList<AutoIo.Colors.GradientStop2> list)
     {
         if (csd1 == null)
         {
@@ -155,14 +155,14 @@ internal class ColorStyleWriter : ExportPart
         };
     }
 
-    private static GradientStop2? MakeLumOffDto(ColorModifierModel csd)
+    private static AutoIo.Colors.GradientStop2? MakeLumOffDto(ColorModifierModel csd)
     {
         if (csd == null)
         {
             return null;
         }
 
-        return new GradientStop2()
+        return new AutoIo.Colors.GradientStop2()
         {
             Name = "lumOff",
             Transform = new ColorTransform()
@@ -172,14 +172,14 @@ internal class ColorStyleWriter : ExportPart
         };
     }
 
-    private static GradientStop2? MakeLumModDto(ColorModifierModel csd)
+    private static AutoIo.Colors.GradientStop2? MakeLumModDto(ColorModifierModel csd)
     {
         if (csd == null)
         {
             return null;
         }
 
-        return new GradientStop2()
+        return new AutoIo.Colors.GradientStop2()
         {
             Name = "lumMod",
             Transform = new ColorTransform()

@@ -30,22 +30,22 @@ namespace GrapeCity.Documents.Excel
             if (str == "filterVal")
             {
                 // filterVal is read as a double, while val is read as an int.
-                this.filter.h = reader.aal();
+                this.filter.Threshold = reader.aal();
                 return;
             }
             if (str == "percent")
             {
-                this.filter.c = reader.aaj();
+                this.filter.IsPercent = reader.aaj();
                 return;
             }
             if (str == "top")
             {
-                this.filter.d = reader.aaj();
+                this.filter.IsTop = reader.aaj();
                 return;
             }
             if (str == "val")
             {
-                this.filter.e = reader.aak();
+                this.filter.Amount = reader.aak();
             }
         }
 

@@ -6,8 +6,8 @@ namespace GrapeCity.Documents.Excel
         public FontSchemePart(Theme2 theme) : base("fontScheme")
         {
             // The major font is added before the minor font, which fixes their output order.
-            Nodes.Add(new FontPart("majorFont", theme.FontScheme.MajorFont));
-            Nodes.Add(new FontPart("minorFont", theme.FontScheme.MinorFont));
+            Serializers.Add(new FontPart("majorFont", theme.FontScheme.MajorFont));
+            Serializers.Add(new FontPart("minorFont", theme.FontScheme.MinorFont));
         }
     }
 
@@ -19,17 +19,17 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public FontPart(string nodeType, FontSchemeFonts themeTimeInfo) : base(nodeType)
         {
-            if (themeTimeInfo.Latin?.TypeFace != null)
-                Nodes.Add(new TypefacePart("latin", themeTimeInfo.Latin.TypeFace));
-            if (themeTimeInfo.EastAsian?.TypeFace != null)
-                Nodes.Add(new TypefacePart("ea", themeTimeInfo.EastAsian.TypeFace));
-            if (themeTimeInfo.ComplexScript?.TypeFace != null)
-                Nodes.Add(new TypefacePart("cs", themeTimeInfo.ComplexScript.TypeFace));
+            if (themeTimeInfo.Latin?.Typeface != null)
+                Serializers.Add(new TypefacePart("latin", themeTimeInfo.Latin.Typeface));
+            if (themeTimeInfo.EastAsian?.Typeface != null)
+                Serializers.Add(new TypefacePart("ea", themeTimeInfo.EastAsian.Typeface));
+            if (themeTimeInfo.ComplexScript?.Typeface != null)
+                Serializers.Add(new TypefacePart("cs", themeTimeInfo.ComplexScript.Typeface));
             if (themeTimeInfo.Fonts != null && themeTimeInfo.Fonts.Count > 0)
             {
                 for (int i = 0; i < themeTimeInfo.Fonts.Count; i++)
                 {
-                    Nodes.Add(new TypefacePart("font", themeTimeInfo.Fonts[i].TypeFace, themeTimeInfo.Fonts[i].Script));
+                    Serializers.Add(new TypefacePart("font", themeTimeInfo.Fonts[i].Typeface, themeTimeInfo.Fonts[i].Script));
                 }
             }
         }

@@ -981,23 +981,23 @@ namespace GrapeCity.Documents.Excel.AutoIo
             } while (j.Read());
         }
 
-        static ColorSpec ReadPercentage(JsonReader j, ReaderContext c)
+        static ElementModelAlt ReadPercentage(JsonReader j, ReaderContext c)
         {
             if (j.TokenType == JsonToken.None)
                 j.Read();
 
             var d = j.Depth;
-            ColorSpec p = new ColorSpec();
+            ElementModelAlt p = new ElementModelAlt();
 
             switch (j.TokenType)
             {
                 case JsonToken.Integer:
                 case JsonToken.Float:
-                    p.NumberValue = Convert.ToDouble(j.Value);
+                    p.c = Convert.ToDouble(j.Value);
                     break;
 
                 case JsonToken.String:
-                    p.TextValue = StringInterner<string, string, ConverterContext>.Default.Intern(Convert.ToString(j.Value));
+                    p.d = StringInterner<string, string, ConverterContext>.Default.Intern(Convert.ToString(j.Value));
                     break;
 
                 case JsonToken.Null:

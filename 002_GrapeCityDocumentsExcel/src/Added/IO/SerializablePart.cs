@@ -210,6 +210,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
         public string DefaultText { get; protected set; }
 
         /// <summary>
+        /// The texts the value is limited to, when the schema lists them (null: any).
+        /// </summary>
+        public object[] AllowedValues { get; protected set; }
+
+        /// <summary>
         /// The member of the value that takes each kind of token (a JSON integer or text).
         /// </summary>
         public Dictionary<JTokenType, string> Routes { get; } = new Dictionary<JTokenType, string>();
@@ -250,6 +255,15 @@ namespace GrapeCity.Documents.Excel.AutoIo
         {
             TrueText = trueText;
             FalseText = falseText;
+            return this;
+        }
+
+        /// <summary>
+        /// The only texts the member's value may take (an enumeration of the schema).
+        /// </summary>
+        public MemberSchema<TP> e(object[] allowedValues)
+        {
+            AllowedValues = allowedValues;
             return this;
         }
 
