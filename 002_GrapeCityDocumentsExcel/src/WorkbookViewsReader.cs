@@ -77,10 +77,10 @@ namespace GrapeCity.Documents.Excel
                         result.v = reader.ReadContentAsBoolean();
                         break;
                     case "showHorizontalScroll":
-                        result.w = reader.ReadContentAsBoolean() ? VisibilityMode.Visible : VisibilityMode.Hidden;
+                        result.w = reader.ReadContentAsBoolean() ? VisibilityMode.Show : VisibilityMode.Hide;
                         break;
                     case "showVerticalScroll":
-                        result.x = reader.ReadContentAsBoolean() ? VisibilityMode.Visible : VisibilityMode.Hidden;
+                        result.x = reader.ReadContentAsBoolean() ? VisibilityMode.Show : VisibilityMode.Hide;
                         break;
                     case "showSheetTabs":
                         result.y = reader.ReadContentAsBoolean();
@@ -126,7 +126,7 @@ namespace GrapeCity.Documents.Excel
                 // Only extLst children are processed; other child elements are read past.
                 if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "extLst")
                 {
-                    result.t = AutoFilterReader.q(reader);
+                    result.t = ReadExtensionList(reader);
                 }
                 if (reader.Depth <= depth)
                 {
@@ -135,6 +135,28 @@ namespace GrapeCity.Documents.Excel
             }
             reader.MoveToElement();
             return result;
+        }
+
+        /// <summary>
+        /// A view's extLst: the uri of each ext child is kept (its content is not read); the
+        /// reader ends on the extLst's end element (or on the extLst itself when it is empty).
+        /// </summary>
+        private static ExtensionList ReadExtensionList(XmlReader reader)
+        {
+            var list = new ExtensionList();
+            if (reader.IsEmptyElement)
+            {
+                return list;
+            }
+            int depth = reader.Depth;
+            while (reader.Read() && reader.Depth > depth)
+            {
+                if (reader.NodeType == XmlNodeType.Element && reader.Depth == depth + 1 && reader.LocalName == "ext")
+                {
+                    list.b.Add(new Drawing.OOModels.BlipFillItem { d = reader.GetAttribute("uri") });
+                }
+            }
+            return list;
         }
     }
 }

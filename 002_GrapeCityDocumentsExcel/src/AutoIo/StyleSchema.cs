@@ -58,10 +58,9 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 schema.Property<int?>(e => e.ColCount).JsonName("colCount");
                 schema.ListProperty<CellTypeSegment>(e => e.RowSize).JsonName("rowSize");
                 schema.ListProperty<CellTypeSegment>(e => e.ColSize).JsonName("colSize");
-                // The item handler is created on first use and stored in CellStyleItemsHandler, so
-                // later layouts reuse the same delegate instead of allocating a new one.
+                // Each entry of the list is read and written as MapCellStyleItems declares.
                 schema.ListProperty<CellStyleEntry>(e => e.CellStyleList).JsonName("cellStyleList")
-                    .ConfigureItems(CellStyleItemsHandler ?? (CellStyleItemsHandler = new Action<ListWriter<CellStyleEntry>>(Instance.MapCellStyleItems)));
+                    .ConfigureItems(MapCellStyleItems);
                 // Sparklines are kept as a raw JToken and written back unchanged, so this schema
                 // never has to model their structure.
                 schema.ObjectProperty<JToken>(e => e.Sparklines).JsonName("sparklines").Raw();
@@ -76,7 +75,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 TypeSchema<CellStyleEntry> itemSchema = list.Items(JTokenType.Array);
                 // Items takes no JsonName because, inside the array, the cells are identified by
                 // position alone.
-                itemSchema.ListProperty<Styles.CellItem>(e => e.Items);
+                itemSchema.ListProperty<Styles.CellItem>(e => e.b);
             }
 
             internal void MapSizeItemProperties(TypeSchema<CellTypeSegment> schema)
@@ -87,23 +86,23 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
             internal void MapCellItemProperties(TypeSchema<Styles.CellItem> schema)
             {
-                schema.ObjectProperty<CellStyleData>(e => e.Style).JsonName("style");
-                schema.Property<double?>(e => e.SpanWidth).JsonName("spanWidth");
-                schema.Property<double?>(e => e.SpanHeight).JsonName("spanHeight");
-                schema.Property<bool?>(e => e.IsSpan).JsonName("isSpan");
-                schema.ObjectProperty<SpanRange>(e => e.Span).JsonName("span");
+                schema.ObjectProperty<CellStyleData>(e => e.f).JsonName("style");
+                schema.Property<int?>(e => e.g).JsonName("spanWidth");
+                schema.Property<int?>(e => e.h).JsonName("spanHeight");
+                schema.Property<bool?>(e => e.i).JsonName("isSpan");
+                schema.ObjectProperty<SpanRange>(e => e.j).JsonName("span");
             }
 
             /// <summary>
-            /// Span offsets and counts are stored as nullable doubles, so an absent key stays null
+            /// Span offsets and counts are stored as nullable numbers, so an absent key stays null
             /// rather than becoming zero.
             /// </summary>
             internal void MapSpanRangeProperties(TypeSchema<SpanRange> schema)
             {
-                schema.Property<double?>(e => e.RowOffset).JsonName("rowOffset");
-                schema.Property<double?>(e => e.ColOffset).JsonName("colOffset");
-                schema.Property<double?>(e => e.RowCount).JsonName("rowCount");
-                schema.Property<double?>(e => e.ColCount).JsonName("colCount");
+                schema.Property<int?>(e => e.e).JsonName("rowOffset");
+                schema.Property<int?>(e => e.f).JsonName("colOffset");
+                schema.Property<int?>(e => e.g).JsonName("rowCount");
+                schema.Property<int?>(e => e.h).JsonName("colCount");
             }
         }
     }
