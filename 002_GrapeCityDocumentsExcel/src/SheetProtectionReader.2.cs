@@ -10,7 +10,8 @@ namespace GrapeCity.Documents.Excel
         public SheetProtectionReader(Worksheet2 sheet)
         {
             this.sheet = sheet;
-            a("sheetProtection", 2);
+            b = "sheetProtection";
+            c = 2;
             // Both flags default to true before reading, so a missing "objects" or "scenarios" key
             // leaves them true.
             this.sheet.RowHeaders.f = true;
