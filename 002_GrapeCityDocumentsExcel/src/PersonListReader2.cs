@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							Formula = email
 						};
-						scope.Names.c.Add(person);
+						scope.Names.Items.Add(person);
 					}
 				}
 			}
