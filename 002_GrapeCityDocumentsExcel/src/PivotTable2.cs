@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
 					string text = this.SheetName;
 					if (text != null)
 					{
-						this.sheet = this.tableManager.Workbook.Worksheets[text];
+						this.sheet = this.tableManager.Workbook.Worksheets.FirstOrDefault(s => s != null && s.Name == text);
 					}
 				}
 				return this.sheet;
@@ -52,7 +52,8 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.tableManager.Tables.IndexOf(this);
+				// A cache made for a workbook's cache list (no table manager) is numbered in that list.
+				return this.tableManager != null ? this.tableManager.Tables.IndexOf(this) : this.owner.Caches.IndexOf(this);
 			}
 		}
 
@@ -2352,7 +2353,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private CultureInfo GetCulture()
 		{
-			ICoreHost host = this.Sheet == null ? this.tableManager.Workbook : this.Sheet.Workbook;
+			ICoreHost host = this.Sheet == null ? this.tableManager?.Workbook : this.Sheet.Workbook;
 			if (host != null && host.Culture != null)
 			{
 				return host.Culture.ch;
@@ -2804,9 +2805,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (field.Length > 0)
 				{
-					return this.Sheet.SetValueByIndex(field.Length, value);
+					return ((Worksheet2)this.Sheet).FormatWithStyleIndex(field.Length, value);
 				}
-				return this.Sheet.SetValueByIndex(0, value);
+				return ((Worksheet2)this.Sheet).FormatWithStyleIndex(0, value);
 			}
 			return null;
 		}
