@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel
     private readonly Dictionary<string, FormControlState> controlsByName = new Dictionary<string, FormControlState>();
     private readonly List<FormControlState> controlList = new List<FormControlState>();
     private readonly List<FormContextBinding> controlEntries = new List<FormContextBinding>();
-    private static readonly ILogger logger = LoggerFactory.a<ShapeControlSyncer>();
+    private static readonly ILogger logger = AppLogger.CreateLogger<ShapeControlSyncer>();
 
     public ShapeControlSyncer(IWorksheet2 worksheet)
     {

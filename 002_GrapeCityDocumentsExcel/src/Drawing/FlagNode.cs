@@ -60,6 +60,12 @@ internal class FlagNode<T> : ChartBase, IChildNode<T>
 		return isSet;
 	}
 
+	/// <summary>IsFlagSet under the letter the formats (pictures, fonts) read it by.</summary>
+	public bool bbf(T prop, bool inclParent) => IsFlagSet(prop, inclParent);
+
+	/// <summary>SetFlag under the letter the formats (pictures, fonts) set it by.</summary>
+	public void bbg(T prop, bool hasProp) => SetFlag(prop, hasProp);
+
 	public virtual void OnFlagChanged(T prop)
 	{
 	}

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing
   using GrapeCity.Documents.Excel.Resources;
   internal class PictureFormat : FormatBase<PictureProperty>, IPictureFormatCore, IPictureFormat, IModelHolder<BlipFill>
   {
-    private static readonly ILogger logger = LoggerFactory.a<PictureFormat>();
+    private static readonly ILogger logger = AppLogger.CreateLogger<PictureFormat>();
     private static readonly string licenseKey = "<license-key>";
     private static readonly SizeF defaultSvgSize = new SizeF(500, 500);
     private byte[] imageData;

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.PDF;
 internal abstract partial class PdfShapeRenderer : IFormElement, ICellPainter
 {
 	
-	private static readonly Microsoft.Extensions.Logging.ILogger Logger = LoggerFactory.a<PdfShapeRenderer>();
+	private static readonly Microsoft.Extensions.Logging.ILogger Logger = AppLogger.CreateLogger<PdfShapeRenderer>();
 
 	private static readonly double MinimumPadding = 6.0;
 

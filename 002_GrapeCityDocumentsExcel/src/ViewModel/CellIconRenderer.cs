@@ -3050,7 +3050,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return a;
         }
 
-        private static readonly Microsoft.Extensions.Logging.ILogger logger = GrapeCity.Documents.Excel.LoggerFactory.a<CellIconRenderer>();
+        private static readonly Microsoft.Extensions.Logging.ILogger logger = GrapeCity.Documents.Excel.AppLogger.CreateLogger<CellIconRenderer>();
         private static readonly MeasuredSize unitSize = new MeasuredSize(1d, 1d);
 
         /// <summary>

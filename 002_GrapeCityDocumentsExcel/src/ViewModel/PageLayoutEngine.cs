@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal class PageLayoutEngine
     {
         #region logger
-        static readonly ILogger logger = LoggerFactory.a<PageLayoutEngine>();
+        static readonly ILogger logger = AppLogger.CreateLogger<PageLayoutEngine>();
         #endregion
 
         private const string OPTION_START = "start";

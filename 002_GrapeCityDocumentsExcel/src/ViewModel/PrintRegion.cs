@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
         private bool isLeftToRight;
 
-        private static readonly ILogger logger = LoggerFactory.a<PrintRegion>();
+        private static readonly ILogger logger = AppLogger.CreateLogger<PrintRegion>();
 
         #endregion Field Access
 

@@ -150,6 +150,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class ExtensionList
     {
         public List<BlipFillItem> b = new List<BlipFillItem>();
+
+        /// <summary>A copy of the list (the same extensions, in a list of its own), as a picture's blip is copied.</summary>
+        public ExtensionList a()
+        {
+            ExtensionList copy = new ExtensionList();
+            copy.b.AddRange(this.b);
+            return copy;
+        }
     }
 
     /// <summary>A rectangle of fractions in 1/100000 (a:srcRect, a:fillRect: l, t, r, b).</summary>
@@ -248,10 +256,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>The luminance effect of a blip (a:lum): brightness and contrast.</summary>
     internal class fvv
     {
-        /// <summary>bright</summary>
-        public PercentageValue c;
-        /// <summary>contrast</summary>
-        public PercentageValue d;
+        /// <summary>bright (0 at first: unchanged; the picture format fills it in place)</summary>
+        public PercentageValue c = new PercentageValue();
+        /// <summary>contrast (0 at first: unchanged)</summary>
+        public PercentageValue d = new PercentageValue();
     }
 
     /// <summary>A preset dash of a line (a:prstDash): its dash (c, val), which the line format maps to its dash style.</summary>

@@ -275,6 +275,21 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The image type of a file by its extension; Unknown for another or none.</summary>
+        /// <summary>
+        /// A picture's brightness or contrast (0 to 1; 0.5 unchanged) of the luminance effect's bright
+        /// or contrast (a:lum, in 1000ths of a percent, -100000 to 100000; 0 unchanged).
+        /// </summary>
+        internal static double ak(int value)
+        {
+            return (value / 100000.0 + 1.0) / 2.0;
+        }
+
+        /// <summary>The luminance effect's bright or contrast (1000ths of a percent) of a picture's brightness or contrast (0 to 1).</summary>
+        internal static int aj(double value)
+        {
+            return (int)Math.Round((value * 2.0 - 1.0) * 100000.0);
+        }
+
         internal static ImageType GetImageType(string path)
         {
             string extension = string.IsNullOrEmpty(path) ? string.Empty : Path.GetExtension(path).TrimStart('.').ToLowerInvariant();

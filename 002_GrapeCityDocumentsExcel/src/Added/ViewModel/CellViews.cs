@@ -42,6 +42,18 @@ namespace GrapeCity.Documents.Excel.ViewModel
             return this.Build();
         }
 
+        /// <summary>The drawing list a printed page of the view is saved from (GetPageViewModel).</summary>
+        public RichTextNode GetSaveObjectPrint() => this.GetPageViewModel();
+
+        /// <summary>The drawing list the view's preview is saved from (GetPageViewModel).</summary>
+        public RichTextNode GetSaveObjectPDF() => this.GetPageViewModel();
+
+        /// <summary>The drawing list a header or footer view is saved from as a picture (GetPageViewModel).</summary>
+        public RichTextNode GetSaveObjectImage() => this.GetPageViewModel();
+
+        /// <summary>The drawing list a sheet range shown in the view is saved from as a picture (GetPageViewModel).</summary>
+        public RichTextNode GetSaveObjectImagesheet() => this.GetPageViewModel();
+
         protected override void OnUpdate()
         {
             base.OnUpdate();
@@ -80,6 +92,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
         {
             this.a = rendered;
         }
+
+        /// <summary>The drawing list the picture in the cell (a sparkline's among them) is saved from (GetPageViewModel).</summary>
+        public RichTextNode GetSaveDataChart() => this.GetPageViewModel();
     }
 
     /// <summary>
@@ -92,6 +107,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             : base(context, pageSettings)
         {
         }
+
+        /// <summary>The drawing list the block is saved from at the higher resolution (GetPageViewModel; the saver scales it).</summary>
+        public RichTextNode GetSaveObjectImageWithHD() => this.GetPageViewModel();
     }
 
     /// <summary>The view of a cell that shows a chart, a pivot table or a slicer drawn into the cell.</summary>
@@ -101,5 +119,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
             : base(context, pageSettings)
         {
         }
+
+        /// <summary>The drawing list the chart, pivot table or slicer in the cell is saved from (GetPageViewModel).</summary>
+        public RichTextNode GetSaveObjectPivotTable_Slicer() => this.GetPageViewModel();
     }
 }

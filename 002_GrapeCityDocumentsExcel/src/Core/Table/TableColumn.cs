@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
     {
         #region fields
 
-        private readonly static ILogger _logger = LoggerFactory.a<TableColumn>();
+        private readonly static ILogger _logger = AppLogger.CreateLogger<TableColumn>();
 
         private string calculatedFormulaText;
 
