@@ -4,12 +4,20 @@ global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
+// fe: the same store as the pivot table model reads its rules (PivotTableModel.2.cs: ((fe)Host.kw).bv).
+global using fe = GrapeCity.Documents.Excel.IConditionalFormats;
 // CellRange: the cell rectangle of the pivot, table, comment, sparkline and array files (a value type: CellRange?,
 // default(CellRange), CellRange.Empty; new CellRange(row, column, rowCount, columnCount); Offset(0, count) moves it down
 // count rows): CellRange5. (The pivot cache's OLAP tuple that CalcFormulaContext.cs declared under that name is PivotTuple.)
 global using CellRange = GrapeCity.Documents.Excel.CellRange5;
 // CriteriaInfo: the comparison a criteria text parses to (CalcHelper.a/ParseCriteria's out value): CompareOperator.
 global using CriteriaInfo = GrapeCity.Documents.Excel.CompareOperator;
+// FormulaCompiler, ParseOptions2, ArrayRef: a form control's linked cell parsed as a formula (ControlCellHelper: new
+// FormulaCompiler().a(text, new ParseOptions2(...)), its ArrayRef nodes' n): the formula parser, its ParseState (the
+// same ten arguments) and the parsed tree's cell reference token (n its CellReference).
+global using FormulaCompiler = GrapeCity.Documents.Excel.FormulaParser;
+global using ParseOptions2 = GrapeCity.Documents.Excel.ParseState;
+global using ArrayRef = GrapeCity.Documents.Excel.CellReferenceToken;
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
@@ -825,6 +833,25 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>The rectangle holds no cell (ANCHORARRAY, the pivot range builder): IsEmpty.</summary>
         public bool s => this.IsEmpty;
+
+        /// <summary>
+        /// The first column (StartColumn) and the column after the last (EndColumn, exclusive), by the letters
+        /// of the declaration order that s = IsEmpty ends (k..s: IsEntireRow, IsEntireColumn, IsSingleRow,
+        /// IsSingleColumn, StartColumn, StartRow, EndColumn, EndRow, IsEmpty): a table's columns read as
+        /// o..q - 1 (the structured reference resolver), a formatted run merged over h..q (FormattedRange).
+        /// </summary>
+        public int o => this.StartColumn;
+
+        public int q => this.EndColumn;
+
+        /// <summary>Orders ranges by row, then column (IsBefore): the sparkline group sorts its sparklines so.</summary>
+        public bool l(CellRange5 other) => this.IsBefore(other);
+
+        /// <summary>
+        /// No array block: what a formula that is not an array formula is evaluated with (Formula2.g reads the
+        /// range only for array formulas).
+        /// </summary>
+        public static CellRange5 jar => Empty;
     }
 
     /// <summary>
@@ -938,6 +965,12 @@ namespace GrapeCity.Documents.Excel
         public bool i => this.HasOperator;
     }
 
+    /// <summary>The formula parser under the letter a form control's cell link calls it by (as FormulaCompiler): a Parse.</summary>
+    internal partial class FormulaParser
+    {
+        public FormulaArrayContext a(string formula, ParseState state) => Parse(formula, state);
+    }
+
     /// <summary>A parsed formula under the letters the chart series and links read it by, in its declared order: l the formula's characters, m its root token.</summary>
     internal partial class FormulaArrayContext
     {
@@ -978,5 +1011,24 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>A table of the workbook has that name.</summary>
         public bool Exists(string name) => this.workbook != null && this.workbook.IsTableName(name);
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>A compiled formula under the letter a formula link's readers evaluate it by (SparklineInfoEx).</summary>
+    internal partial class Formula2
+    {
+        /// <summary>Evaluates the formula at a cell of the sheet (Evaluate): range is the array block, read for array formulas only.</summary>
+        public RangeReference g(IWorksheet3 sheet, int row, int column, CellRange5 range, out bool isPending, bool isTopLevel = false, CalcRequest request = null)
+        {
+            return this.Evaluate(sheet, row, column, range, out isPending, isTopLevel, request);
+        }
+
+        /// <summary>The same on a sheet of the model: evaluated on its calculation sheet (Worksheet4, its ChartObjects).</summary>
+        public RangeReference g(Worksheet2 sheet, int row, int column, CellRange5 range, out bool isPending, bool isTopLevel = false, CalcRequest request = null)
+        {
+            return this.Evaluate(sheet.ChartObjects, row, column, range, out isPending, isTopLevel, request);
+        }
     }
 }
