@@ -182,8 +182,9 @@ namespace GrapeCity.Documents.Excel.Drawing
       this.storedUnitsLabel = dispUnitsLbl;
       if (dispUnitsLbl == null)
         return;
-      axis.bw = ToDisplayUnit(dispUnitsLbl.c);
-      LoadLabel(dispUnitsLbl.a, ctx);
+      // A custom unit (custUnit) has no built-in unit (builtInUnit, f).
+      axis.bw = dispUnitsLbl.f == null ? DisplayUnit.Custom : ToDisplayUnit((fpb)dispUnitsLbl.f.c);
+      LoadLabel(dispUnitsLbl.g, ctx);
     }
 
     public fpc SaveUnitsLabel(DrawingContext2 ctx, bool clone = true)
@@ -202,7 +203,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // The label body is written only while the label is shown; otherwise any label already on
       // the reused stored model is kept.
       if (this.Axis.bz)
-        r.a = SaveLabel(ctx, clone);
+        r.g = SaveLabel(ctx, clone);
       return r;
     }
 
@@ -737,7 +738,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
   }
 
-  internal class AxisCollection : ChartBase, System.Collections.Generic.IEnumerable<GrapeCity.Documents.Excel.Drawing.Axis2>,
+  internal partial class AxisCollection : ChartBase, System.Collections.Generic.IEnumerable<GrapeCity.Documents.Excel.Drawing.Axis2>,
     System.Collections.IEnumerable
   {
     private readonly Chart2 chart;

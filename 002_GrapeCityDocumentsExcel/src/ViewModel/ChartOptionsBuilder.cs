@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     {
       if (axis.cp)
       {
-        GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide position = axis.bg();
+        GrapeCity.Documents.Excel.Drawing.OOModels.AxisSide position = axis.Position;
         return ChartOptionsBuilder.AxisPositions[position];
       }
 
@@ -1128,7 +1128,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       string numberFormat = label.NumberFormat;
 
       string format = "";
-      Axis2 valueAxis = label.ak.m.a(AxisType.Value, AxisGroup.Primary);
+      Axis2 valueAxis = label.ak.m.a(GrapeCity.Documents.Excel.Drawing.AxisType.Value, AxisGroup.Primary);
       // When the primary value axis has a display unit, the value is formatted with the formatter
       // and display unit. The display unit is formatted with the current culture. Otherwise the
       // label's own number format is used, if it has one.
