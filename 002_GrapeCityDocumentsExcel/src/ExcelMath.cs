@@ -1109,7 +1109,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The data validation interface.
     /// </summary>
-    internal interface IDataValidation : IFilterSheet
+    internal partial interface IDataValidation : IFilterSheet
     {
         #region public properties
 
@@ -1705,7 +1705,7 @@ namespace GrapeCity.Documents.Excel
 
 namespace GrapeCity.Documents.Excel
 {
-    internal interface IHyperlinks2 : IFilterSheet
+    internal partial interface IHyperlinks2 : IFilterSheet
     {
         #region Public Properties
 

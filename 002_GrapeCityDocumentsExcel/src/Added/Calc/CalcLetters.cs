@@ -921,6 +921,64 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IConditionalFormats
     {
         System.Collections.Generic.IList<ConditionalFormat2> bv => this.Rules;
+
+        /// <summary>The cells the rules cover within the whole sheet (the sheet's used range counts them).</summary>
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+    }
+
+    /// <summary>
+    /// The sheet's data validations under the names the sheet facade, the JSON reader and writer use
+    /// (WorksheetImpl, DataValidationsReader, WorkbookJsonSerializer), by the place of each member in the
+    /// interface: the JSON's disablePrompts/xWindow/yWindow are its 2nd to 4th properties (IgnoreBlank, Row,
+    /// Column), mh its rules; AddValidation = Add, InsertValidation = Modify (the areas' rule changed or
+    /// split), DeleteValidation = Remove, GetValidation = Copy (the one rule covering all the areas),
+    /// GetSingleValidation = Paste (the rule holding the first area), xo = Remove (a clear of all parts).
+    /// </summary>
+    /// <summary>
+    /// The sheet's hyperlinks under the names their readers use: nb/Hyperlinks the list (Items), nc/CellIndexMap the
+    /// cells' index map (RangeIndexes: the template page copier and the JSON writer take both), UsedRange the cells
+    /// the links cover within the whole sheet.
+    /// </summary>
+    internal partial interface IHyperlinks2
+    {
+        System.Collections.Generic.IList<Hyperlink2> nb => this.Items;
+
+        System.Collections.Generic.IList<Hyperlink2> Hyperlinks => this.Items;
+
+        RangeMap<int> nc => this.RangeIndexes;
+
+        RangeMap<int> CellIndexMap => this.RangeIndexes;
+
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+    }
+
+    internal partial interface IDataValidation
+    {
+        bool IsEnabled { get => this.IgnoreBlank; set => this.IgnoreBlank = value; }
+
+        int ErrorStyle { get => this.Row; set => this.Row = value; }
+
+        int ValidationType { get => this.Column; set => this.Column = value; }
+
+        System.Collections.Generic.IList<DataValidationRule> mh => this.Rules;
+
+        System.Collections.Generic.IList<DataValidationRule> Validations => this.Rules;
+
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+
+        void AddValidation(GrapeCity.Documents.Excel.ValidationType type, ValidationAlertStyle2 alertStyle, ValidationOperator2 validationOperator, object formula1, object formula2, System.Collections.Generic.IEnumerable<CellRange5> areas)
+            => this.Add(type, alertStyle, validationOperator, formula1, formula2, areas);
+
+        void InsertValidation(GrapeCity.Documents.Excel.ValidationType type, ValidationAlertStyle2 alertStyle, ValidationOperator2 validationOperator, object formula1, object formula2, System.Collections.Generic.IEnumerable<CellRange5> areas)
+            => this.Modify(type, alertStyle, validationOperator, formula1, formula2, areas);
+
+        void DeleteValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Remove(areas);
+
+        void xo(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Remove(areas);
+
+        DataValidationRule GetValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Copy(areas);
+
+        DataValidationRule GetSingleValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Paste(areas);
     }
 
     /// <summary>
