@@ -1446,6 +1446,12 @@ namespace GrapeCity.Documents.Excel
 
 		FlagHolder Printing { get; set; }
 
+		/// <summary>
+		/// The printing flags (Printing: IsEnabled is the workbook option PixelBasedColumnWidth) under the letter the row
+		/// model reads them by when it measures columns for a PDF (kn.b: screen metrics, converted afterwards).
+		/// </summary>
+		FlagHolder kn => this.Printing;
+
 		bool TrySetOption(object value, string name);
 
 		List<int> GetSheetIds2();

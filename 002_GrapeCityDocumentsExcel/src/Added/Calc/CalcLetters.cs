@@ -1105,3 +1105,15 @@ namespace GrapeCity.Documents.Excel
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>The workbook's printing flags under the letter the row model reads (IWorkbook2.kn.b: PixelBasedColumnWidth).</summary>
+    internal static class FlagHolderLetters
+    {
+        extension(FlagHolder holder)
+        {
+            public bool b => holder.IsEnabled;
+        }
+    }
+}
