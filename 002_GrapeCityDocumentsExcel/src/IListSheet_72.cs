@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel
     /// Internal worksheet contract covering cells, formatting, merging, sizing, panes, copying, CSV
     /// output and page setup.
     /// </summary>
-    internal interface IWorksheet2
+    internal partial interface IWorksheet2
     {
         Worksheet4 ChartObjects { get; }
         IFormulaContext Formulas { get; }

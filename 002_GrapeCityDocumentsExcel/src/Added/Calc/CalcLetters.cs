@@ -1117,3 +1117,45 @@ namespace GrapeCity.Documents.Excel
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The pivot cache's formula members of the sheet (PivotTable2: a calculated field's formula read by
+    /// GetValue(formula), a calculated item's by Evaluate3(formula, row, column, flag); GetNames the fields a
+    /// formula reads, GetNameValuePairs its field[item] references; Substitute evaluates a read formula with
+    /// the aggregated values in place of those names): over PivotFormulaExpression and the sheet's formula engine.
+    /// </summary>
+    internal partial interface IWorksheet2
+    {
+        object GetValue(string formula) => PivotFormulaExpression.Parse(formula);
+
+        object Evaluate3(string formula, int row, int column, bool flag = true) => PivotFormulaExpression.Parse(formula);
+
+        List<string> GetNames(string formula) => PivotFormulaExpression.Parse(formula).GetNames();
+
+        List<KeyValuePair<string, string>> GetNameValuePairs(string formula) => PivotFormulaExpression.Parse(formula).GetItemReferences();
+
+        object Substitute(object formula, Dictionary<string, object> values) => PivotFormulaSheets.Evaluate(this.Formulas, formula, values);
+    }
+
+    /// <summary>The same evaluation on the sheet as the pivot layout engine holds it (Worksheet3, which Worksheet2 is).</summary>
+    internal static class PivotFormulaSheets
+    {
+        extension(Worksheet3 sheet)
+        {
+            public object Substitute(object formula, Dictionary<string, object> values) => Evaluate((sheet as IWorksheet2)?.Formulas, formula, values);
+        }
+
+        /// <summary>A formula read by GetValue/Evaluate3 (or its text) evaluated with the values in place of its names.</summary>
+        internal static object Evaluate(IFormulaContext context, object formula, Dictionary<string, object> values)
+        {
+            PivotFormulaExpression expression = formula as PivotFormulaExpression;
+            if (expression == null && formula is string text)
+            {
+                expression = PivotFormulaExpression.Parse(text);
+            }
+            return expression == null ? null : expression.Evaluate(context, values);
+        }
+    }
+}
