@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel
 
 		/// <summary>
 		/// Clears the page field area (unless SourceBounds.s is set) and the data area, reports
-		/// both through SetPrintRanges and NotifyRanges, and clears the region cache.
+		/// both through the sheet's vj and hv (the other version's SetPrintRanges and NotifyRanges), and clears the region cache.
 		/// </summary>
 		public void RefreshDisplayRange()
 		{
@@ -386,15 +386,15 @@ namespace GrapeCity.Documents.Excel
 			if (!model.colRange.IsEmpty)
 			{
 				CellRange5 sourceBounds = model.colRange;
-				model.Host.ClearRange(sourceBounds.Row, sourceBounds.Column, sourceBounds.RowCount, sourceBounds.ColumnCount, true);
-				model.Host.SetPrintRanges(new System.Collections.Generic.List<CellRange5>() { sourceBounds });
-				model.Host.NotifyRanges(new System.Collections.Generic.List<CellRange5>() { sourceBounds });
+				((Worksheet2)model.Host).ApplyRangeFormat(sourceBounds.Row, sourceBounds.Column, sourceBounds.RowCount, sourceBounds.ColumnCount, true);
+				((Worksheet2)model.Host).vj(new System.Collections.Generic.List<CellRange5>() { sourceBounds });
+				((Worksheet2)model.Host).hv(new System.Collections.Generic.List<CellRange5>() { sourceBounds });
 			}
 			dataBounds = model.rowRange;
-			model.Host.ClearRange(dataBounds.Row, dataBounds.Column, dataBounds.RowCount, dataBounds.ColumnCount, true);
-			model.Host.SetPrintRanges(new System.Collections.Generic.List<CellRange5>() { dataBounds });
-			model.Host.NotifyRanges(new System.Collections.Generic.List<CellRange5>() { dataBounds });
-			model.Host.Merge(new CellRange5[] { new CellRange5(dataBounds.Row, dataBounds.Column, dataBounds.RowCount, dataBounds.ColumnCount) });
+			((Worksheet2)model.Host).ApplyRangeFormat(dataBounds.Row, dataBounds.Column, dataBounds.RowCount, dataBounds.ColumnCount, true);
+			((Worksheet2)model.Host).vj(new System.Collections.Generic.List<CellRange5>() { dataBounds });
+			((Worksheet2)model.Host).hv(new System.Collections.Generic.List<CellRange5>() { dataBounds });
+			((Worksheet2)model.Host).Unmerge(new CellRange5[] { new CellRange5(dataBounds.Row, dataBounds.Column, dataBounds.RowCount, dataBounds.ColumnCount) });
 			model.ClearCachedBounds();
 		}
 
@@ -506,8 +506,8 @@ namespace GrapeCity.Documents.Excel
 		{
 			CellFormat4 result = style.Clone();
 			CellFormat4 defaults = baseStyle.Clone();
-			defaults.aqp();
-			result.aqs(defaults);
+			defaults.Normalize();
+			result.Add(defaults, false);
 			return result;
 		}
 
@@ -547,7 +547,7 @@ namespace GrapeCity.Documents.Excel
 						int cellColumn = this.OriginColumn + column * 3;
 						PivotItemSettings pageItem = ValueItems[index];
 						string fieldName = PivotFields[pageItem.RowIndex].DisplayName;
-						Sheet.SetCellValue(cellRow, cellColumn, fieldName);
+						((Worksheet2)Sheet).SetCellString(cellRow, cellColumn, fieldName, true, false);
 						PivotField field = PivotFields[pageItem.RowIndex];
 						string itemText = GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotPageFieldAll(this.Culture);
 						// A selected item (Third ≥ 0) shows that item. When Items.Count -
@@ -581,7 +581,7 @@ namespace GrapeCity.Documents.Excel
 								itemText = GrapeCity.Documents.Excel.Resources.ResourceStrings.PivotPageFieldMultipleItems(this.Culture);
 							}
 						}
-						Sheet.SetCellValue(cellRow, cellColumn + 1, itemText);
+						((Worksheet2)Sheet).SetCellString(cellRow, cellColumn + 1, itemText, true, false);
 					}
 				}
 			}
@@ -635,7 +635,7 @@ namespace GrapeCity.Documents.Excel
 				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
 				style.nqx.nok = AlignmentProperties.HAlignment;
-				style.aqv();
+				style.Trim();
 			}
 			// 写列标头
 			if (RowFieldIndexes.Count > 0 && ShowHeaders)
@@ -694,7 +694,7 @@ namespace GrapeCity.Documents.Excel
 							style.nqx = new AlignmentInfo();
 							style.nqx.nol = HorizontalAlignment.Left;
 							style.nqx.nok = AlignmentProperties.HAlignment;
-							style.aqv();
+							style.Trim();
 						}
 						SetCell(this.OriginRow + DataRowOffset - 1, this.OriginColumn + level, caption, style);
 					}
@@ -709,7 +709,7 @@ namespace GrapeCity.Documents.Excel
 				style.nqx.nom = VerticalAlignment.Center;
 				style.nqx.noo = true;
 				style.nqx.nok = AlignmentProperties.HAlignment | AlignmentProperties.VAlignment | AlignmentProperties.WrapText;
-				style.aqv();
+				style.Trim();
 			}
 			// lastLabels keeps the last label written at each position for fields with
 			// IsOutlineCollapsed, unless the field is both tabular and compact. Later rows repeat
@@ -741,7 +741,7 @@ namespace GrapeCity.Documents.Excel
 							style.nqx = new AlignmentInfo();
 							style.nqx.nol = HorizontalAlignment.Left;
 							style.nqx.nok = AlignmentProperties.HAlignment;
-							style.aqv();
+							style.Trim();
 						}
 						int itemIndex = RowItems[row].SubtotalIndexes[offset];
 						object value = null;
@@ -769,7 +769,7 @@ namespace GrapeCity.Documents.Excel
 								}
 								cellStyle.nqx.non = indent;
 								cellStyle.nqx.nok |= AlignmentProperties.Indent;
-								cellStyle.aqv();
+								cellStyle.Trim();
 							}
 						}
 						SetCell(startRow + row, column, value, cellStyle);
@@ -788,7 +788,7 @@ namespace GrapeCity.Documents.Excel
 						if (model.ShowPageField && mergeLabels)
 						{
 							// The label's block runs to the next row whose depth is at or above
-							// this position, or to the end of the rows. ClearFormats covers that
+							// this position, or to the end of the rows. CenterRange (merge and centre) covers that
 							// span in this column. Example: a label at row 2, position 0, with the
 							// next depth-0 row at 5 spans 3 rows.
 							int endRow = RowItems.Count;
@@ -803,7 +803,7 @@ namespace GrapeCity.Documents.Excel
 							int span = endRow - row;
 							if (span > 1)
 							{
-								model.Host.ClearFormats(new CellRange5(startRow + row, column, span, 1));
+								((Worksheet2)model.Host).CenterRange(new CellRange5(startRow + row, column, span, 1));
 							}
 						}
 					}
@@ -812,10 +812,10 @@ namespace GrapeCity.Documents.Excel
 				{
 					// Grand total text goes in the first label column. The covered width,
 					// OriginColumn + ColumnLabelDepth - startColumn, equals ColumnLabelDepth.
-					model.Host.SetCellValue(startRow + row, startColumn, GetGrandTotalText(RowItems[row].AutoSortIndex));
+					((Worksheet2)model.Host).SetCellString(startRow + row, startColumn, GetGrandTotalText(RowItems[row].AutoSortIndex), true, false);
 					if (model.ShowPageField && mergeLabels)
 					{
-						model.Host.ClearFormats(new CellRange5(startRow + row, startColumn, 1, this.OriginColumn + ColumnLabelDepth - startColumn));
+						((Worksheet2)model.Host).CenterRange(new CellRange5(startRow + row, startColumn, 1, this.OriginColumn + ColumnLabelDepth - startColumn));
 					}
 				}
 				else if (RowItems[row].SortMode == PivotSummaryFunction.Default)
@@ -850,7 +850,7 @@ namespace GrapeCity.Documents.Excel
 						}
 						cellStyle.nqx.non = indent;
 						cellStyle.nqx.nok |= AlignmentProperties.Indent;
-						cellStyle.aqv();
+						cellStyle.Trim();
 					}
 					SetCell(startRow + row, column, text, cellStyle);
 					// For outline-collapsed fields, total rows write the stored labels of the
@@ -864,14 +864,14 @@ namespace GrapeCity.Documents.Excel
 							{
 								if (!field.UseTabularLayout || !field.IsCompact)
 								{
-									Sheet.SetCellValue(startRow + row, startColumn + level, lastLabels[level]);
+									((Worksheet2)Sheet).SetCellValue(startRow + row, startColumn + level, lastLabels[level], false);
 								}
 							}
 						}
 					}
 					if (model.ShowPageField && mergeLabels)
 					{
-						model.Host.ClearFormats(new CellRange5(startRow + row, column, 1, this.OriginColumn + ColumnLabelDepth - column));
+						((Worksheet2)model.Host).CenterRange(new CellRange5(startRow + row, column, 1, this.OriginColumn + ColumnLabelDepth - column));
 					}
 				}
 				else if (RowItems[row].SortMode == PivotSummaryFunction.Blank)
@@ -879,7 +879,7 @@ namespace GrapeCity.Documents.Excel
 					// 此行全部单元格区域，与左边合并
 					if (model.ShowPageField && mergeLabels)
 					{
-						model.Host.ClearFormats(new CellRange5(startRow + row, startColumn, 1, ColumnLabelDepth));
+						((Worksheet2)model.Host).CenterRange(new CellRange5(startRow + row, startColumn, 1, ColumnLabelDepth));
 					}
 				}
 				else if (RowItems[row].SortMode != PivotSummaryFunction.Data)
@@ -1199,7 +1199,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private void SetCell(int row, int column, object value, CellFormat4 style)
 		{
-			Sheet.SetCellValue(row, column, value);
+			((Worksheet2)Sheet).SetCellValue(row, column, value, false);
 			if (style != null)
 			{
 				PivotSheetFormats.ApplyStyle(Sheet, new CellRange5(row, column, 1, 1), style);
@@ -1237,7 +1237,7 @@ namespace GrapeCity.Documents.Excel
 				style.nqx.nom = VerticalAlignment.Center;
 				style.nqx.noo = true;
 				style.nqx.nok = AlignmentProperties.HAlignment | AlignmentProperties.VAlignment | AlignmentProperties.WrapText;
-				style.aqv();
+				style.Trim();
 			}
 			// 写行标头
 			if (ColumnFieldIndexes.Count > 0 && HeaderRowCount > 0 && ShowHeaders)
@@ -1249,7 +1249,7 @@ namespace GrapeCity.Documents.Excel
 					headerStyle.nqx = new AlignmentInfo();
 					headerStyle.nqx.nol = HorizontalAlignment.Center;
 					headerStyle.nqx.nok = AlignmentProperties.HAlignment;
-					headerStyle.aqv();
+					headerStyle.Trim();
 				}
 				// With HasCheckedColumns, one caption goes over the first data column; it is the
 				// values caption when the only column field is -2. Otherwise each column field
@@ -1363,7 +1363,7 @@ namespace GrapeCity.Documents.Excel
 							PivotField field = PivotFields[ColumnFieldIndexes[level]];
 							if (field.IsOutlineCollapsed)
 							{
-								Sheet.SetCellValue(row + level - ColumnItems[column].Position, startColumn + column, lastLabels[level]);
+								((Worksheet2)Sheet).SetCellValue(row + level - ColumnItems[column].Position, startColumn + column, lastLabels[level], false);
 							}
 						}
 					}
@@ -1392,7 +1392,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					// spanCounts[level] counts the columns a label at that level has covered so
 					// far. A new label at or below the item's depth closes the previous run with
-					// ClearFormats, starting at column - count over count columns, and starts a
+					// CenterRange, starting at column - count over count columns, and starts a
 					// new run of 1. Levels above the depth grow by one. Example: a depth-0 label
 					// over columns 0 to 2 is closed over those columns when column 3 brings a new
 					// label.
@@ -1403,7 +1403,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (spanCounts[level] > 1)
 							{
-								model.Host.ClearFormats(new CellRange5(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
+								((Worksheet2)model.Host).CenterRange(new CellRange5(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
 							}
 							spanCounts[level] = 1;
 						}
@@ -1418,7 +1418,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						if (spanCounts[level] > 1)
 						{
-							model.Host.ClearFormats(new CellRange5(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
+							((Worksheet2)model.Host).CenterRange(new CellRange5(row - depth + level, startColumn + column - spanCounts[level], 1, spanCounts[level]));
 							spanCounts[level] = 0;
 							if (ColumnItems[column].SortMode == PivotSummaryFunction.Index)
 							{
@@ -1430,11 +1430,11 @@ namespace GrapeCity.Documents.Excel
 					// from their depth down.
 					if (ColumnItems[column].SortMode == PivotSummaryFunction.Grand && ColumnFieldIndexes.Count > 1)
 					{
-						model.Host.ClearFormats(new CellRange5(row, startColumn + column, ColumnFieldIndexes.Count, 1));
+						((Worksheet2)model.Host).CenterRange(new CellRange5(row, startColumn + column, ColumnFieldIndexes.Count, 1));
 					}
 					else if (ColumnItems[column].SortMode == PivotSummaryFunction.Default && ColumnFieldIndexes.Count - ColumnItems[column].Position > 1)
 					{
-						model.Host.ClearFormats(new CellRange5(row, startColumn + column, ColumnFieldIndexes.Count - ColumnItems[column].Position, 1));
+						((Worksheet2)model.Host).CenterRange(new CellRange5(row, startColumn + column, ColumnFieldIndexes.Count - ColumnItems[column].Position, 1));
 					}
 					else if (column == ColumnItems.Count - 1)
 					{
@@ -1444,7 +1444,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							if (spanCounts[level] > 1)
 							{
-								model.Host.ClearFormats(new CellRange5(row - depth + level, startColumn + column - spanCounts[level] + 1, 1, spanCounts[level]));
+								((Worksheet2)model.Host).CenterRange(new CellRange5(row - depth + level, startColumn + column - spanCounts[level] + 1, 1, spanCounts[level]));
 							}
 						}
 					}
@@ -1471,7 +1471,7 @@ namespace GrapeCity.Documents.Excel
 				style.nqx = new AlignmentInfo();
 				style.nqx.nol = HorizontalAlignment.Center;
 				style.nqx.nok = AlignmentProperties.HAlignment;
-				style.aqv();
+				style.Trim();
 			}
 			if (DataFields.Count == 1)
 			{
@@ -1501,7 +1501,7 @@ namespace GrapeCity.Documents.Excel
 					// RefreshDisplayRange left.
 					if (CellValues[rowOffset, columnOffset] != null)
 					{
-						Sheet.SetCellValue(startRow + rowOffset, startColumn + columnOffset, CellValues[rowOffset, columnOffset]);
+						((Worksheet2)Sheet).SetCellValue(startRow + rowOffset, startColumn + columnOffset, CellValues[rowOffset, columnOffset], false);
 					}
 				}
 			}

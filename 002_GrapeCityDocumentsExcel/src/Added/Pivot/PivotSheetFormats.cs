@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// What the pivot files ask of the sheet's and workbook's formats, over the classes that stand:
     /// the other version reached them through the sheet ('(CalcEngine)Sheet.Tables' the sheet's
-    /// per-cell format store with aoc(number format ids) and anv(range, style); the workbook's
+    /// per-cell format store with aoc(number formats) and anv(range, style); the workbook's
     /// number format table 'NumberFormats' with GetFormatId(code) and Items[id].FormatCode). Here
     /// the sheet is Worksheet2 (Worksheet3's one implementer): its format store is Charts
     /// (IWorksheetOperations, SheetFormatStore), the workbook's style sheet Book.Events.sr
@@ -57,10 +57,13 @@ namespace GrapeCity.Documents.Excel
             Sheet(sheet).Charts.SetItems(codes);
         }
 
-        /// <summary>Lays the style over the range's cells (the parts it sets replace theirs).</summary>
+        /// <summary>
+        /// Gives the range's cells the style (the other version's anv, which its ClearFormats calls
+        /// where Worksheet2.CenterRange calls SetCellFormat).
+        /// </summary>
         public static void ApplyStyle(Worksheet3 sheet, CellRange5 range, CellFormat4 style)
         {
-            Sheet(sheet).Charts.ApplyStyle(new CellRange5[] { range }, style);
+            Sheet(sheet).Charts.SetCellFormat(range, style);
         }
     }
 }
