@@ -1710,7 +1710,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					value = value.Substring(1);
 				}
-				table.Host.sv(value, table.cache.FieldNames);
+				((Worksheet2)table.Host).SetReferenceArgs(value, table.cache.FieldNames);
 				table.cache.Fields[fieldIndex].Name = value;
 				// The cached value and value indexes are cleared so the new formula is not read
 				// against stale results.

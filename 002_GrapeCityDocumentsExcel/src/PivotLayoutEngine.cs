@@ -4193,7 +4193,7 @@ namespace GrapeCity.Documents.Excel
 					values.Add(filter.FieldEntry.Key, value);
 				}
 			}
-			return Sheet.Substitute(cacheField.Value, values);
+			return ((Worksheet2)Sheet).ResolveValue(cacheField.Value, values);
 		}
 
 		#endregion
@@ -4252,7 +4252,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				values.Add(condition.c + "[" + itemName + "]", value);
 			}
-			return Sheet.Substitute(rule.CachedValue, values);
+			return ((Worksheet2)Sheet).ResolveValue(rule.CachedValue, values);
 		}
 
 		#endregion

@@ -99,7 +99,7 @@ namespace GrapeCity.Documents.Excel
                     dataRange.RowCount = lastRow - dataRange.Row + 1;
                 }
                 IEnumerable<object> values = ((Worksheet2)worksheet).GetValues(new CellRange[1] { dataRange }, true);
-                int cellCount = worksheet.CountCells(dataRange);
+                int cellCount = ((Worksheet3)worksheet).ii(dataRange);
                 // A column with no counted cells keeps its default Priority.
                 if (cellCount > 0)
                 {
