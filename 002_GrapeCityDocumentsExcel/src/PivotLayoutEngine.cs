@@ -448,7 +448,7 @@ namespace GrapeCity.Documents.Excel
 				int formatId = dataField.i;
 				if (formatId != -1)
 				{
-					formats.ad(dataField.g(index), formatId);
+					formats.ad(this.GetDataFieldRanges(index), formatId);
 				}
 			}
 			PivotSheetFormats.ApplyNumberFormats(Sheet, formats);
@@ -498,6 +498,44 @@ namespace GrapeCity.Documents.Excel
 		#endregion
 
 		#region private method
+
+		/// <summary>
+		/// The value cells of the data field at the position (the other version's DataFieldModel.g,
+		/// as PivotField.GetCellRanges finds a values field's cells): the whole data area with one
+		/// data field; else, with the values on columns (no data entry in the row axis), each data
+		/// column whose header is that field's, or with the values on rows each such data row. A
+		/// header at -1 counts as the first data field's.
+		/// </summary>
+		private CalcOperand GetDataFieldRanges(int position)
+		{
+			CalcOperand ranges = new CalcOperand();
+			CellRange5 bounds = model.DataBounds;
+			if (model.dataFields.Count <= 1)
+			{
+				ranges.o(bounds);
+				return ranges;
+			}
+			bool valuesOnColumns = true;
+			for (int i = 0; i < model.rowAxis.Count; i++)
+			{
+				if (model.rowAxis[i] < 0)
+				{
+					valuesOnColumns = false;
+					break;
+				}
+			}
+			System.Collections.Generic.List<PivotFieldSettings> headers = valuesOnColumns ? model.ColLabels : model.RowLabels;
+			for (int i = 0; i < headers.Count; i++)
+			{
+				if (headers[i].AutoSortIndex == -1 && position == 0 || headers[i].AutoSortIndex == position)
+				{
+					ranges.o(valuesOnColumns
+						? new CellRange5(bounds.Row, bounds.Column + i, bounds.RowCount, 1)
+						: new CellRange5(bounds.Row + i, bounds.Column, 1, bounds.ColumnCount));
+				}
+			}
+			return ranges;
+		}
 
 		/// <summary>
 		/// Both inputs are cloned, so the styles held in the table are not changed.
@@ -1953,7 +1991,7 @@ namespace GrapeCity.Documents.Excel
 			int baseItemIndex = dataField.q;
 			int baseField = dataField.p;
 			object[] result = new object[4];
-			CellAddress3 position = new CellAddress3(row, column);
+			CellAddress3 position = new CellAddress3 { a = row, b = column };
 			if (PivotFields[baseField].Axis == AxisType2.AxisRow)
 			{
 				items = RowItems;
@@ -2428,7 +2466,7 @@ namespace GrapeCity.Documents.Excel
 						{
 							value = null;
 						}
-						else if (DataFields[dataIndex].t)
+						else if (PivotCache.Fields[DataFields[dataIndex].h].HasName)
 						{
 							value = this.EvaluateCalculatedField(records, PivotCache.Fields[DataFields[dataIndex].h], false);
 						}
@@ -3226,7 +3264,7 @@ namespace GrapeCity.Documents.Excel
 				object value;
 				int dataIndex = group.t;
 				ConsolidationFunction function = DataFields[dataIndex].r;
-				if (DataFields[dataIndex].t)
+				if (PivotCache.Fields[DataFields[dataIndex].h].HasName)
 				{
 					value = this.EvaluateCalculatedField(this.IntersectRecords(node.o, this.sortRecords), PivotCache.Fields[DataFields[dataIndex].h], false);
 				}
@@ -4370,7 +4408,7 @@ namespace GrapeCity.Documents.Excel
 							if (this.IsLeaf(rowItem.Source) && this.IsLeaf(columnItem.Source))
 							{
 								object value;
-								if (DataFields[dataIndex].t)
+								if (PivotCache.Fields[DataFields[dataIndex].h].HasName)
 								{
 									value = this.EvaluateCalculatedField(records, PivotCache.Fields[DataFields[dataIndex].h], true);
 								}
