@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel.Writer
                 },
                 Column = new ElementModel()
                 {
-                    Value = filter.ColumnIndex.ToString(),
+                    Value = filter.ColumnId.ToString(),
                 },
 
                 SortOrder = VisibilityConverter.ToCamelCase(filter.SortOrder.ToString()),
