@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel
       // other spelling of the same colour is written out.
       if (!document.Validations.s.Equals("#217346"))
         writer.WriteProperty("cutCopyIndicatorBorderColor", document.Validations.s);
-      if (document.Validations.t != ResizeAxis.Always)
+      if (document.Validations.t != ResizeAxis.None)
         writer.WriteProperty("showResizeTip", (object) document.Validations.t);
       if (!document.Validations.u)
         writer.WriteProperty("showDragDropTip", false);
@@ -190,11 +190,11 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty("showDragFillTip", false);
       if (document.Validations.w)
         writer.WriteProperty("scrollIgnoreHidden", true);
-      if (document.Validations.x != GridlineAxis.Always)
+      if (document.Validations.x != GridlineAxis.None)
         writer.WriteProperty("showScrollTip", (object) document.Validations.x);
-      if (document.Validations.y != ViewType2.None)
+      if (document.Validations.y != ViewType2.Normal)
         writer.WriteProperty("columnResizeMode", (object) document.Validations.y);
-      if (document.Validations.z != ViewType2.None)
+      if (document.Validations.z != ViewType2.Normal)
         writer.WriteProperty("rowResizeMode", (object) document.Validations.z);
       if (document.Validations.aa)
         writer.WriteProperty("useTouchLayout", document.Validations.aa);
@@ -206,7 +206,7 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty("enableFormulaTextbox", document.Validations.ad);
       if (document.Validations.ae != CalculationMode2.Enhanced)
         writer.WriteProperty("resizeZeroIndicator", (object) document.Validations.ae);
-      if (document.Validations.af != CopyScope.NoSet)
+      if (document.Validations.af != CopyScope.Cell)
         writer.WriteProperty("autoFitType", (object) document.Validations.af);
       if (document.Validations.ag)
         writer.WriteProperty("calcOnDemand", true);
@@ -841,7 +841,7 @@ namespace GrapeCity.Documents.Excel
         if (cache.Filter != null && tablesById.ContainsKey(cache.Filter.TableIndex))
         {
           TableDefinition table = tablesById[cache.Filter.TableIndex];
-          TableColumn column = table.o.f(cache.Filter.c);
+          var column = table.o.FindByIndex(cache.Filter.c);
           if (column != null)
           {
             // The filter's table and column names are refreshed from the live table before
@@ -1390,7 +1390,7 @@ namespace GrapeCity.Documents.Excel
       writer.WriteStartObject();
       writer.WriteProperty("formula", item.UnescapedText);
       writer.WritePropertyName("pivotArea");
-      SheetSerializer.p(item.Criteria, writer, false);
+      SheetSerializer.WritePivotArea(item.Criteria, writer, false);
       writer.WriteEndObject();
     }
 
@@ -4855,7 +4855,7 @@ namespace GrapeCity.Documents.Excel
                   item.rawText = reader.abs().Replace("'", "''");
                   continue;
                 case "pivotArea":
-                  item.Criteria = SheetSerializer.dg(reader);
+                  item.Criteria = SheetSerializer.ReadPivotArea(reader);
                   continue;
                 default:
                   continue;
@@ -5169,7 +5169,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     private void WriteUsers(SpreadsheetDocument document, JsonWriter2 writer)
     {
-      List<DefinedName2> users = document.ObjectModel.Names.c;
+      List<DefinedName2> users = document.ObjectModel.Names.Items;
       if (users == null || users.Count == 0)
         return;
       writer.WritePropertyName("users");
@@ -5231,7 +5231,7 @@ namespace GrapeCity.Documents.Excel
             }
           }
           if (scope.FindName(user.Id) == null)
-            scope.Names.c.Add(user);
+            scope.Names.Items.Add(user);
         }
       }
     }
