@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel.Forms
                     return null;
                 }
 
-                var cellRef = formula.m<ArrayRef>().FirstOrDefault();
+                var cellRef = formula.GetNodes<ArrayRef>().FirstOrDefault();
                 if (cellRef == null)
                 {
                     return null;
