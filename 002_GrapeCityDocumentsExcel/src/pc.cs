@@ -205,7 +205,7 @@ namespace GrapeCity.Documents.Excel
 						// Keep the store back into entry.i. If CellRange is a struct, changing
 						// only the local would leave the entry as it was.
 						CellRange range = entry.i;
-						range.p(index, count);
+						range.InsertRows(index, count);
 						entry.i = range;
 					}
 				}
@@ -225,7 +225,7 @@ namespace GrapeCity.Documents.Excel
 					foreach (CellEntry entry in entries)
 					{
 						CellRange range = entry.i;
-						range.n(index, count);
+						range.RemoveRows(index, count);
 						entry.i = range;
 					}
 				}
@@ -245,7 +245,7 @@ namespace GrapeCity.Documents.Excel
 					foreach (CellEntry entry in entries)
 					{
 						CellRange range = entry.i;
-						range.o(index, count);
+						range.InsertColumns(index, count);
 						entry.i = range;
 					}
 				}
@@ -265,7 +265,7 @@ namespace GrapeCity.Documents.Excel
 					foreach (CellEntry entry in entries)
 					{
 						CellRange range = entry.i;
-						range.m(index, count);
+						range.RemoveColumns(index, count);
 						entry.i = range;
 					}
 				}

@@ -37,6 +37,13 @@ namespace GrapeCity.Documents.Excel
             return this.GetValues(ranges, convertTime);
         }
 
+        /// <summary>The number format code of the cell (General when its format has none), which CELL's format, colour and parentheses read.</summary>
+        private static string dq(IWorksheetOperations formats, int row, int column)
+        {
+            string code = formats.GetCellFormat(row, column).FormatCode;
+            return string.IsNullOrEmpty(code) ? "General" : code;
+        }
+
         /// <summary>Whether the sheet has left its workbook (a reference to it no longer resolves).</summary>
         public bool mo => this.Book == null || !this.Book.Worksheets2.Contains(this);
 
