@@ -22,6 +22,17 @@ namespace GrapeCity.Documents.Excel
         public int a;
         public int b;
 
+        public CellAddress3()
+        {
+        }
+
+        /// <summary>The cell at row (a) and column (b).</summary>
+        public CellAddress3(int row, int column)
+        {
+            a = row;
+            b = column;
+        }
+
         public override bool Equals(object obj)
         {
             CellAddress3 other = obj as CellAddress3;
