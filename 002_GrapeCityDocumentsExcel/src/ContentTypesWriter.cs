@@ -272,7 +272,7 @@ internal static class ContentTypesWriter
                 ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/threadedComments/threadedComment" + threadedCommentsIndex++ + ".xml", "application/vnd.ms-excel.threadedcomments+xml");
             }
         }
-        if (document.ObjectModel.d.c.Count > 0)
+        if (document.ObjectModel.Names.Items.Count > 0)
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/persons/person.xml", "application/vnd.ms-excel.person+xml");
         }

@@ -317,7 +317,7 @@ namespace GrapeCity.Documents.Excel
 			if (workbook.Hyperlinks.i != true)
 				output.WriteAttributeString("saveExternalLinkValues", "0");
 
-			if (workbook.Hyperlinks.j != UpdateLinks.UserSet)
+			if (workbook.Hyperlinks.j != ResizeMode.UserSet)
 				output.WriteAttributeString("updateLinks", VisibilityConverter.d(workbook.Hyperlinks.j.ToString()));
 
 			if (workbook.Hyperlinks.k != null)

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel.Writer
 
             writer.WritePropertyName2("person");
             writer.BeginArray();
-            foreach (DefinedName2 person in workbook.ObjectModel.PersonList.Items)
+            foreach (DefinedName2 person in workbook.ObjectModel.Names.Items)
             {
                 // Persons without an id are skipped, since nothing else could refer to them.
                 if (person == null || string.IsNullOrEmpty(person.Id))

@@ -91,6 +91,9 @@ namespace GrapeCity.Documents.Excel
 
             /// <summary>workbookAlgorithmName</summary>
             public string j { get => protection.AlgorithmName; set => protection.AlgorithmName = value; }
+
+            /// <summary>nothing is set: the writer leaves workbookProtection out</summary>
+            public bool k => protection.IsUnprotected;
         }
 
         /// <summary>fileVersion: the application that saved the workbook.</summary>
