@@ -30,12 +30,12 @@ namespace GrapeCity.Documents.Excel
             if (str == "dxfId")
             {
                 // dxfId is kept as an integer index.
-                this.filter.g = reader.aak();
+                this.filter.FormatIndex = reader.aak();
                 return;
             }
             if (str == "cellColor")
             {
-                this.filter.e = reader.aaj();
+                this.filter.IsEnabled = reader.aaj();
             }
         }
 

@@ -38,14 +38,14 @@ namespace GrapeCity.Documents.Excel
                         return;
                     }
                     // maxVal and val are kept as strings.
-                    this.filter.g = reader.aam();
+                    this.filter.FromValue = reader.aam();
                     return;
                 }
-                this.filter.h = reader.aam();
+                this.filter.ToValue = reader.aam();
                 return;
             }
             // The parse is case-insensitive and throws on an unknown type.
-            this.filter.f = (DynamicFilterType)Enum.Parse(typeof(DynamicFilterType), reader.aam(), true);
+            this.filter.DynamicType = (DynamicFilterType)Enum.Parse(typeof(DynamicFilterType), reader.aam(), true);
         }
 
         public override void Apply()

@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
     internal class FiltersReader : SheetPartBase
     {
         private readonly FilterColumnReader owner;
-        public Filters Filters;
+        public ValuesFilter Filters;
 
         public FiltersReader(FilterColumnReader owner)
             : base()
@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
         public override void Reset()
         {
             // Children add to this instance, so it must exist before they read.
-            this.Filters = new Filters();
+            this.Filters = new ValuesFilter();
         }
 
         public override void ReadAttribute(JsonReader reader)

@@ -102,9 +102,9 @@ namespace GrapeCity.Documents.Excel.Writer
 
                 SortOrder = VisibilityConverter.ToCamelCase(sortState.Order.ToString()),
 
-                CustomListSort = BoolAttribute.FromBool(sortState.CustomListSort, "1"),
+                CustomListSort = BoolAttribute.FromBool(sortState.ShowAllItems, "1"),
 
-                ShowMissing = BoolAttribute.FromBool(sortState.ShowMissing, "1"),
+                ShowMissing = BoolAttribute.FromBool(sortState.ShowMissingItems, "1"),
 
                 CrossFilter = VisibilityConverter.ToCamelCase(sortState.SortKind.ToString()),
 
