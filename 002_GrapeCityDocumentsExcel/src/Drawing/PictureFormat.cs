@@ -475,7 +475,26 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// Whether the picture turns with its shape (the fill's rotWithShape, which IsSupported mirrors:
     /// a fill read with rotWithShape cleared is kept cleared), as the PDF export reads it.
     /// </summary>
-    internal bool iu_ => this.IsSupported;
+    internal bool RotateWithShape => this.IsSupported;
+
+    /// <summary>
+    /// The tile of a texture fill (its a:tile as read, or one made as BuildModel writes it), which
+    /// the page drawing tiles the picture by; null for a stretched picture.
+    /// </summary>
+    internal object TileInfo
+    {
+      get
+      {
+        if (this.PictureFormatType != PictureFormatKind.TextureFill)
+          return null;
+        if (this.sourceModel != null && this.sourceModel.c != null)
+          return this.sourceModel.c;
+        return this.CreateTileFill();
+      }
+    }
+
+    /// <summary>RotateWithShape as the PDF export reads it.</summary>
+    internal bool iu_ => this.RotateWithShape;
 
 
 

@@ -142,8 +142,8 @@ internal class ShapeDrawingBuilder : ViewModelItem
       return;
     double x = outline.Bounds.X + picture.GetOffsetX();
     double y = outline.Bounds.Y + picture.GetOffsetY();
-    double width = picture.GetWidth();
-    double height = picture.GetHeight();
+    double width = picture.GetScaleX();
+    double height = picture.GetScaleY();
     RectD imageBounds = new RectD(x, y, width, height);
     RectD shapeBounds = outline.Bounds;
     PictureFillData render = new PictureFillData(imageBounds);
@@ -151,10 +151,10 @@ internal class ShapeDrawingBuilder : ViewModelItem
     render.ShapeBounds = shapeBounds;
     // Grayscale is forced when the page prints in black and white, even for colour pictures.
     render.Grayscale = this.pageSettings.BlackAndWhite || picture.ColorType == PictureColorType.Grayscale || picture.ColorType == PictureColorType.BlackAndWhite;
-    render.ImageData = picture.Image;
+    render.ImageData = picture.PictureData;
     render.PictureTransparency = fill.Transparency;
     render.Transform = outline.Transform;
-    render.SourceRect = picture.SourceRect;
+    render.SourceRect = imageBounds;
     render.TextureAlignment = fill.TextureAlignment;
     render.TextureHorizontalScale = fill.TextureHorizontalScale;
     render.TextureVerticalScale = fill.TextureVerticalScale;
@@ -176,7 +176,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
       return;
     TextCell cell = new TextCell();
     ITextRange textRange = this.shape.TextFrame.TextRange;
-    TextBody body = ((TextRangeImpl) textRange).CreateOoModel(this.shape.Sheet.Workbook, true);
+    TextBody body = ((TextRangeImpl) textRange).CreateOoModel(this.shape.Worksheet.Workbook, true);
     // Text is built only when the range type is the enum's default value.
     if (textRange.Type == default(TextRangeType))
     {
@@ -369,16 +369,16 @@ internal class ShapeDrawingBuilder : ViewModelItem
     {
       switch (body.Paragraphs[index].Properties.Alignment)
       {
-        case HorizontalAlignment2.ctr:
+        case GrapeCity.Documents.Excel.Drawing.OOModels.TextJustification.Center:
           alignment.VerticalAlign = VerticalAlignment.Center;
           break;
-        case HorizontalAlignment2.r:
+        case GrapeCity.Documents.Excel.Drawing.OOModels.TextJustification.Right:
           alignment.VerticalAlign = VerticalAlignment.Bottom;
           break;
-        case HorizontalAlignment2.dist:
+        case GrapeCity.Documents.Excel.Drawing.OOModels.TextJustification.dist:
           alignment.VerticalAlign = VerticalAlignment.Distributed;
           break;
-        case HorizontalAlignment2.just:
+        case GrapeCity.Documents.Excel.Drawing.OOModels.TextJustification.just:
           alignment.VerticalAlign = VerticalAlignment.Justify;
           break;
         default:
@@ -391,16 +391,16 @@ internal class ShapeDrawingBuilder : ViewModelItem
     {
       switch (body.Paragraphs[index].Properties.Alignment)
       {
-        case HorizontalAlignment2.ctr:
+        case GrapeCity.Documents.Excel.Drawing.OOModels.TextJustification.Center:
           alignment.HorizontalAlign = HorizontalAlignment.Center;
           break;
-        case HorizontalAlignment2.r:
+        case GrapeCity.Documents.Excel.Drawing.OOModels.TextJustification.Right:
           alignment.HorizontalAlign = HorizontalAlignment.Right;
           break;
-        case HorizontalAlignment2.dist:
+        case GrapeCity.Documents.Excel.Drawing.OOModels.TextJustification.dist:
           alignment.HorizontalAlign = HorizontalAlignment.Distributed;
           break;
-        case HorizontalAlignment2.just:
+        case GrapeCity.Documents.Excel.Drawing.OOModels.TextJustification.just:
           alignment.HorizontalAlign = HorizontalAlignment.Justify;
           break;
         default:
@@ -655,7 +655,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
 
   private ThemeColor2 ApplyTransparency(ThemeColor2 color, double transparency)
   {
-    ColorValue resolved = ((Worksheet2) this.shape.Sheet).Book.ResolveColor(color);
+    ColorValue resolved = ((Worksheet2) this.shape.Worksheet).Book.ResolveColor(color);
     ColorValue result = resolved;
     if (!resolved.IsEmpty)
       result = ColorValue.FromArgb((int) Math.Round((double) resolved.A * (1.0 - transparency)), resolved.R, resolved.G, resolved.B);
@@ -688,9 +688,9 @@ internal class ShapeDrawingBuilder : ViewModelItem
 
   private void CollectRotations(List<Tuple<double, int, Vector2>> rotations, Shape2 current, RectD currentBounds, RectD canvas)
   {
-    // Flip codes: 1 if the shape is text-editable, 2 if groupable, 3 if both. The walk continues
-    // up through parent groups so that nested rotations accumulate.
-    if (current.Rotation != 0.0 || current.IsGroupable || current.IsTextEditable)
+    // Flip codes: 1 if the shape is flipped vertically, 2 if horizontally, 3 if both. The walk
+    // continues up through parent groups so that nested rotations accumulate.
+    if (current.Rotation != 0.0 || current.IsFlippedHorizontal || current.IsFlippedVertical)
     {
       double left = currentBounds.Left;
       double top = currentBounds.Top;
@@ -700,18 +700,18 @@ internal class ShapeDrawingBuilder : ViewModelItem
       center.X = (float) (left + width * 0.5 - canvas.X);
       center.Y = (float) (top + height * 0.5 - canvas.Y);
       int flip = 0;
-      if (current.IsTextEditable && current.IsGroupable)
+      if (current.IsFlippedVertical && current.IsFlippedHorizontal)
         flip = 3;
-      else if (current.IsTextEditable)
+      else if (current.IsFlippedVertical)
         flip = 1;
-      else if (current.IsGroupable)
+      else if (current.IsFlippedHorizontal)
         flip = 2;
       if (((ShapeFill) current.Fill).Picture.RotateWithShape)
         rotations.Add(new Tuple<double, int, Vector2>(current.Rotation, flip, center));
     }
     if (current.ParentGroup == null)
       return;
-    this.CollectRotations(rotations, current.ParentGroup, current.ParentGroup.Bounds, canvas);
+    this.CollectRotations(rotations, current.ParentGroup, current.ParentGroup.iv_, canvas);
   }
 
   private double GetGuideValue(string name)

@@ -259,6 +259,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set { this.gl = value; }
         }
 
+        /// <summary>The picture the outline clips (gm): a picture or texture fill of the shape.</summary>
+        public PictureFillData PictureFill
+        {
+            get { return this.gm; }
+            set { this.gm = value; }
+        }
+
         public List<Tuple<double, int, Vector2>> Rotations => this.m;
 
         protected override void MoveAndScale(double scaleX, double scaleY, double dx, double dy)
