@@ -191,7 +191,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
         Vector2 size = new Vector2((float) FontMetrics.EmuToPoints((long) textRotation.Item3.X), (float) FontMetrics.EmuToPoints((long) textRotation.Item3.Y));
         cell.TextRotations.Add(new Tuple<double, Vector2, Vector2>(textRotation.Item1, center, size));
       }
-      ((FontImpl) textRange.Font).DefaultFont = this.shape.Style.Font;
+      ((FontImpl) textRange.Font).DefaultFont = this.shape.StyleReference.FontFormat;
       FontInfo2 font = ((FormatConverter<FontInfo2>) textRange.Font).BuildModel(null, true);
       font.Compact();
       font.Color = this.ApplyTransparency(font.Color, ((FontImpl) textRange.Font).ColorFormat.Transparency);
@@ -241,17 +241,17 @@ internal class ShapeDrawingBuilder : ViewModelItem
             // Colour fallback order is the run colour, then the shape style font colour, then
             // opaque black.
             if (font.Color.Kind == default(ColorKind))
-              font.Color = ((FormatConverter<FontInfo2>) this.shape.Style.Font).BuildModel(null, true).Color;
+              font.Color = ((FormatConverter<FontInfo2>) this.shape.StyleReference.FontFormat).BuildModel(null, true).Color;
             if (font.Color.Kind == default(ColorKind))
             {
-              font.Color.Flags = ColorComponents.All;
+              font.ncs.Flags = ColorComponents.All;
               font.AppliedProperties |= FontProperties.Color;
-              font.Color.Value = ColorValue.FromArgb((int) byte.MaxValue, 0, 0, 0).Argb;
-              font.Color.Kind = ColorKind.RGB;
+              font.ncs.Value = ColorValue.FromArgb((int) byte.MaxValue, 0, 0, 0).Argb;
+              font.ncs.Kind = ColorKind.RGB;
             }
             else
             {
-              font.Color.Flags = ColorComponents.All;
+              font.ncs.Flags = ColorComponents.All;
               font.AppliedProperties |= FontProperties.Color;
             }
             font.Color = this.ApplyTransparency(font.Color, ((FontImpl) run.Font).ColorFormat.Transparency);
@@ -264,7 +264,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
         }
         // A paragraph with no runs but with end-run properties becomes a line break, so blank
         // lines keep their height and font.
-        if (runCount == 0 && body.Paragraphs[index].EndRunProperties != null)
+        if (runCount == 0 && body.Paragraphs[index].EndParagraphRunProperties != null)
         {
           RunData lineBreak = new RunData();
           RunFormat lineBreakFormat = new RunFormat(format);
