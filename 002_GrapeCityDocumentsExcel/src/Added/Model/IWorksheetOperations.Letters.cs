@@ -77,5 +77,18 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IWorkbookDocument
     {
         GrapeCity.Documents.Excel.Drawing.eto kf => Charts;
+
+        /// <summary>The document's extended properties (app.xml's), which the document property collections name by what they hold.</summary>
+        string ExtendedProperty1 { get; set; }
+
+        string ExtendedProperty2 { get; set; }
+
+        string ExtendedProperty3 { get; set; }
+
+        string DocumentStatus { get => ExtendedProperty1; set => ExtendedProperty1 = value; }
+
+        string LanguageName { get => ExtendedProperty2; set => ExtendedProperty2 = value; }
+
+        string DocumentVersion { get => ExtendedProperty3; set => ExtendedProperty3 = value; }
     }
 }
