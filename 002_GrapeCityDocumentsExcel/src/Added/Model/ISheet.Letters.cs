@@ -75,6 +75,12 @@ namespace GrapeCity.Documents.Excel
 
         void SetHidden(IEnumerable<IndexSpan> spans, bool hidden) => SetRangesVisibility(spans, hidden);
 
+        /// <summary>An outline group's rows hidden or shown (RowOutline's collapse and expand).</summary>
+        void SetCollapsed(int index, int count, bool hidden, bool refresh) => SetRowVisibility(index, count, hidden, refresh);
+
+        /// <summary>The collapsed marker of a group's summary row set or cleared.</summary>
+        void SetCollapsedIntl(int row, bool collapsed) => SetRowFlag(row, collapsed);
+
         /// <summary>The visible spans from start (count of them, or count visible ones with skipHidden).</summary>
         IEnumerable<IndexSpan> GetSpans(int start, int count, bool skipHidden) => EnumerateRanges(start, count, skipHidden);
 
