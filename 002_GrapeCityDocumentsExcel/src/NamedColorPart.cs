@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public NamedColorPart(string s, ColorValue themeColor) : base(s)
         {
-            Nodes.Add(new ColorEntryPart(themeColor));
+            Serializers.Add(new ColorEntryPart(themeColor));
         }
     }
 }

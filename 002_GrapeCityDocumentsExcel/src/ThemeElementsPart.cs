@@ -10,8 +10,8 @@ namespace GrapeCity.Documents.Excel
     {
         public ThemeElementsPart(Theme2 theme) : base("themeElements")
         {
-            Nodes.Add(new ColorSchemePart(theme));
-            Nodes.Add(new FontSchemePart(theme));
+            Serializers.Add(new ColorSchemePart(theme));
+            Serializers.Add(new FontSchemePart(theme));
         }
     }
 }
