@@ -57,7 +57,7 @@ internal class DateOccurringRulesPart : ExportPart
 			writer.EndArray();
 			writer.WriteBoolProperty("stopIfTrue", rule.StopIfTrue);
 			writer.WriteIntProperty("priority", ((ConditionalFormat2)rule).Priority);
-			if (rule.DifferentialStyleId >= 0)
+			if (rule.DxfId >= 0)
 			{
 				writer.WritePropertyName2("style");
 				// The base format comes from the top-left cell of the first range. With no ranges
@@ -65,9 +65,9 @@ internal class DateOccurringRulesPart : ExportPart
 				FontInfo2 dxf = null;
 				if (rule.Context.Count > 0)
 				{
-					dxf = _worksheet.GetCellFormat(rule.Context[0].Row, rule.Context[0].Column).InternalDxf;
+					dxf = _worksheet.GetCellFormat(rule.Context[0].Row, rule.Context[0].Column).Font;
 				}
-				StateRulesSerializer.WriteStyle(_worksheet.Book, rule.DifferentialStyleId, writer, dxf);
+				StateRulesSerializer.WriteStyle(_worksheet.Book, rule.DxfId, writer, dxf);
 			}
 			writer.EndObject();
 		}

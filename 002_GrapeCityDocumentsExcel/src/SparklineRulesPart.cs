@@ -50,9 +50,9 @@ internal class SparklineRulesPart : ExportPart
 		writer.WritePropertyName2("ranges");
 		writer.BeginArray();
 		// A null SqRef still produces an empty ranges array.
-		if (rule.SqRef != null)
+		if (rule.Context != null)
 		{
-			foreach (CellRange5 item in rule.SqRef)
+			foreach (CellRange5 item in rule.Context)
 			{
 				CellRange5 cellRange = item;
 				// Caps row and column counts at the 1,048,576 by 16,384 grid before writing.

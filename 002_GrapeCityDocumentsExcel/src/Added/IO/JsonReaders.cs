@@ -410,6 +410,21 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal static class JsonHelper
     {
+        /// <summary>
+        /// Writes a cell range as the JSON parts keep one: {row, col, rowCount, colCount}, zero-based.
+        /// </summary>
+        public static void WriteRange(CellRange5 range, JsonWriterBase writer)
+        {
+            writer.BeginObject();
+            writer.WriteIntProperty("row", range.Row);
+            writer.WriteIntProperty("col", range.Column);
+            writer.WriteIntProperty("rowCount", range.RowCount);
+            writer.WriteIntProperty("colCount", range.ColumnCount);
+            writer.EndObject();
+        }
+
+        public static void am(CellRange5 range, JsonWriterBase writer) => WriteRange(range, writer);
+
         public static bool ToBool(object value) => IsTrue(value);
 
         /// <summary>
@@ -674,5 +689,20 @@ namespace GrapeCity.Documents.Excel.Reader
         public string g => AsString;
 
         public string StringValue => AsString;
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The rule parts' name of the range writer (ValueWriter.WriteCellRange, ValueWriter being the
+    /// formula writer's alias): JsonHelper.WriteRange.
+    /// </summary>
+    internal static class RangeJsonWriting
+    {
+        extension(FormulaWriter)
+        {
+            public static void WriteCellRange(CellRange5 range, JsonWriterBase writer) => JsonHelper.WriteRange(range, writer);
+        }
     }
 }
