@@ -91,7 +91,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
             {
                 List<RowPageSegment> rowSegments = this.BuildPageSegments<RowPageSegment>(this.context, printRange, 0, true);
                 List<ColumnPageSegment> columnSegments = this.BuildPageSegments<ColumnPageSegment>(this.context, printRange, rowHeaderWidth, false);
-                ListUtils.AddRange<PageInfo>(pageInfos, this.BuildSheetPages(rowSegments, columnSegments, this.context.Worksheet.PageSetup.Order == Order.DownThenOver));
+                foreach (PageInfo page in this.BuildSheetPages(rowSegments, columnSegments, this.context.Worksheet.PageSetup.Order == Order.DownThenOver))
+                {
+                    pageInfos.Add(page);
+                }
                 // Numbering is rerun over the whole accumulated list after each range, so page
                 // counts always cover every page built so far.
                 SheetPaginator.AssignPageNumbers(pageInfos, null, null);
@@ -146,7 +149,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             // Width allows at least three digits. For example, a last row end of 12345 gives 5
             // digit widths, and 42 gives 3.
             int length = Math.Max(lastRow.ToString().Length, 3);
-            return (double)(this.context.Settings.Workbook.GetModelWidth(RenderTarget.Pdf) * length) + 0.36363636363636365 * this.context.Settings.Workbook.GetStyle(0).Font.Size;
+            return (double)(this.context.Settings.Workbook.GetModelWidth(RenderTarget.Pdf) * length) + 0.36363636363636365 * NormalFontSize(this.context.Settings.Workbook);
         }
 
         /// <summary>
@@ -373,7 +376,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 // Row heading width is recomputed from this range's own last row; the row header
                 // width passed in is used only for columns.
                 int length = Math.Max((range.Row + range.RowCount - 1).ToString().Length, 3);
-                headerWidth = (double)(printContext.Settings.Workbook.GetModelWidth(RenderTarget.Pdf) * length) + 0.36363636363636365 * printContext.Settings.Workbook.GetStyle(0).Font.Size;
+                headerWidth = (double)(printContext.Settings.Workbook.GetModelWidth(RenderTarget.Pdf) * length) + 0.36363636363636365 * NormalFontSize(printContext.Settings.Workbook);
             }
             SizeD printableSize = this.GetPrintableSize(pageSetup);
             int printHeadings = pageSetup.ColumnHeaderPrintMode;
@@ -580,6 +583,13 @@ namespace GrapeCity.Documents.Excel.ViewModel
                 }
             }
             return segments;
+        }
+
+        /// <summary>The size of the workbook's normal style font (points; 11 when the style has none), which the row headings' width grows with.</summary>
+        private static double NormalFontSize(Workbook workbook)
+        {
+            FontInfo2 font = workbook.GetSheetStyleInfo(0).ndc;
+            return font != null && font.Size > 0d ? font.Size : 11d;
         }
 
         public List<PageInfo> BuildSheetPages(IList<RowPageSegment> rowSegments, IList<ColumnPageSegment> columnSegments, bool downThenOver)
