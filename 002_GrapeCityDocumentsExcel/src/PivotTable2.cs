@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
 					string text = this.SheetName;
 					if (text != null)
 					{
-						this.sheet = this.tableManager.Workbook.Worksheets[text];
+						this.sheet = this.tableManager.Workbook.Worksheets.FirstOrDefault(s => s != null && s.Name == text);
 					}
 				}
 				return this.sheet;
@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (IWorksheet2 worksheet in this.tableManager.Workbook.Worksheets)
 			{
 				bool isFound = false;
-				foreach (TableItem item in ((TableCollection)worksheet.Drawings).Tables)
+				foreach (TableItem item in ((Worksheet3)worksheet).Tables.Tables)
 				{
 					if (this.TableName == item.Name)
 					{
@@ -2805,9 +2805,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (field.Length > 0)
 				{
-					return this.Sheet.SetValueByIndex(field.Length, value);
+					return ((Worksheet2)this.Sheet).FormatWithStyleIndex(field.Length, value);
 				}
-				return this.Sheet.SetValueByIndex(0, value);
+				return ((Worksheet2)this.Sheet).FormatWithStyleIndex(0, value);
 			}
 			return null;
 		}

@@ -1,6 +1,9 @@
 // CellRef2: the root token of a chart series' formula when it is a defined name (ChartSeries: evaluated by its text,
 // c its sheet, d the name; cell references and array constants are the other cases): the parsed formula's NameToken.
 global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
+// wx: the function call node WorksheetCore.ApplyOptions copies (new wx(Source, ArgList, GetName()) { Context }), so that a
+// LAMBDA result keeps the variable scopes MAP opened on a node of its own: the call operand CachedFormula.
+global using wx = GrapeCity.Documents.Excel.CachedFormula;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
@@ -178,6 +181,8 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IWorkbookModel2
     {
         FormatContext cu => Styles;
+        /// <summary>The workbook's culture as a CultureInfo (GROUPBY/PIVOTBY's total labels are localised by it).</summary>
+        System.Globalization.CultureInfo Culture => Styles?.ch;
         IWorksheet3 cw => ActiveSheet;
         StringTable cx => Calculation;
         ISheetCollection cy => Sheets;
@@ -224,6 +229,16 @@ namespace GrapeCity.Documents.Excel
         IFormulaContext Formulas { get; }
 
         IFormulaContext dl => Formulas;
+
+        /// <summary>The sheet's formula context (a WorkbookContext3) under the name the sheet model reads it by (ResetNames after a load).</summary>
+        IFormulaContext Context => Formulas;
+
+        /// <summary>
+        /// The sheet's row and column limits (RowCount, ColumnCount): a reference's range past them is shrunk to end
+        /// at them (FontMetrics' range reader), so both always hold a value here.
+        /// </summary>
+        int? dq => RowCount;
+        int? dr => ColumnCount;
 
         /// <summary>The sheet's members under the letters the function files call them by (by their signatures).</summary>
         bool hx(string text, object value, out string result) => TryParseInput(text, value, out result);
@@ -906,6 +921,64 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IConditionalFormats
     {
         System.Collections.Generic.IList<ConditionalFormat2> bv => this.Rules;
+
+        /// <summary>The cells the rules cover within the whole sheet (the sheet's used range counts them).</summary>
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+    }
+
+    /// <summary>
+    /// The sheet's data validations under the names the sheet facade, the JSON reader and writer use
+    /// (WorksheetImpl, DataValidationsReader, WorkbookJsonSerializer), by the place of each member in the
+    /// interface: the JSON's disablePrompts/xWindow/yWindow are its 2nd to 4th properties (IgnoreBlank, Row,
+    /// Column), mh its rules; AddValidation = Add, InsertValidation = Modify (the areas' rule changed or
+    /// split), DeleteValidation = Remove, GetValidation = Copy (the one rule covering all the areas),
+    /// GetSingleValidation = Paste (the rule holding the first area), xo = Remove (a clear of all parts).
+    /// </summary>
+    /// <summary>
+    /// The sheet's hyperlinks under the names their readers use: nb/Hyperlinks the list (Items), nc/CellIndexMap the
+    /// cells' index map (RangeIndexes: the template page copier and the JSON writer take both), UsedRange the cells
+    /// the links cover within the whole sheet.
+    /// </summary>
+    internal partial interface IHyperlinks2
+    {
+        System.Collections.Generic.IList<Hyperlink2> nb => this.Items;
+
+        System.Collections.Generic.IList<Hyperlink2> Hyperlinks => this.Items;
+
+        RangeMap<int> nc => this.RangeIndexes;
+
+        RangeMap<int> CellIndexMap => this.RangeIndexes;
+
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+    }
+
+    internal partial interface IDataValidation
+    {
+        bool IsEnabled { get => this.IgnoreBlank; set => this.IgnoreBlank = value; }
+
+        int ErrorStyle { get => this.Row; set => this.Row = value; }
+
+        int ValidationType { get => this.Column; set => this.Column = value; }
+
+        System.Collections.Generic.IList<DataValidationRule> mh => this.Rules;
+
+        System.Collections.Generic.IList<DataValidationRule> Validations => this.Rules;
+
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+
+        void AddValidation(GrapeCity.Documents.Excel.ValidationType type, ValidationAlertStyle2 alertStyle, ValidationOperator2 validationOperator, object formula1, object formula2, System.Collections.Generic.IEnumerable<CellRange5> areas)
+            => this.Add(type, alertStyle, validationOperator, formula1, formula2, areas);
+
+        void InsertValidation(GrapeCity.Documents.Excel.ValidationType type, ValidationAlertStyle2 alertStyle, ValidationOperator2 validationOperator, object formula1, object formula2, System.Collections.Generic.IEnumerable<CellRange5> areas)
+            => this.Modify(type, alertStyle, validationOperator, formula1, formula2, areas);
+
+        void DeleteValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Remove(areas);
+
+        void xo(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Remove(areas);
+
+        DataValidationRule GetValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Copy(areas);
+
+        DataValidationRule GetSingleValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Paste(areas);
     }
 
     /// <summary>
@@ -1029,6 +1102,18 @@ namespace GrapeCity.Documents.Excel
         public RangeReference g(Worksheet2 sheet, int row, int column, CellRange5 range, out bool isPending, bool isTopLevel = false, CalcRequest request = null)
         {
             return this.Evaluate(sheet.ChartObjects, row, column, range, out isPending, isTopLevel, request);
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>The workbook's printing flags under the letter the row model reads (IWorkbook2.kn.b: PixelBasedColumnWidth).</summary>
+    internal static class FlagHolderLetters
+    {
+        extension(FlagHolder holder)
+        {
+            public bool b => holder.IsEnabled;
         }
     }
 }
