@@ -1026,7 +1026,10 @@ namespace GrapeCity.Documents.Excel
 
 		ArrayFormula = 2,
 
-		DynamicArray = 3
+		DynamicArray = 3,
+
+		/// <summary>ArrayFormula under the name the table columns give it (a calculated column's array formula).</summary>
+		Array = ArrayFormula
 	}
 
 	/// <summary>
