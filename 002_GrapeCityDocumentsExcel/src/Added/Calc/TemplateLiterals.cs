@@ -149,4 +149,60 @@ namespace GrapeCity.Documents.Excel.Template
             writer.e(")");
         }
     }
+
+    /// <summary>
+    /// A scoped name of a template formula (ds.Orders.Amount, 'My Source'.Name): its parts in order, unquoted
+    /// (e; Path, NameParts and Names are the same list), FullName the parts joined by dots. The resolver reads it
+    /// as a named range over those parts, bindings take the first part as the data source's table.
+    /// </summary>
+    internal sealed class NameReference : Expression2
+    {
+        public List<string> e;
+
+        public NameReference(List<string> names)
+        {
+            this.e = names ?? new List<string>();
+        }
+
+        public List<string> Path => this.e;
+
+        public List<string> NameParts => this.e;
+
+        public List<string> Names => this.e;
+
+        public string FullName => string.Join(".", this.e);
+
+        public override bool IsVolatile => false;
+
+        public override void axf(FormulaWriter writer, FormulaContext2 context)
+        {
+            for (int i = 0; i < this.e.Count; i++)
+            {
+                if (i > 0)
+                {
+                    writer.e(".");
+                }
+                writer.e(Quoted(this.e[i]));
+            }
+        }
+
+        /// <summary>A part as written: quoted when it is not a plain name (spaces, punctuation, a leading digit).</summary>
+        private static string Quoted(string part)
+        {
+            if (string.IsNullOrEmpty(part))
+            {
+                return "''";
+            }
+            bool plain = char.IsLetter(part[0]) || part[0] == '_';
+            foreach (char c in part)
+            {
+                if (!(char.IsLetterOrDigit(c) || c == '_'))
+                {
+                    plain = false;
+                    break;
+                }
+            }
+            return plain ? part : "'" + part.Replace("'", "''") + "'";
+        }
+    }
 }
