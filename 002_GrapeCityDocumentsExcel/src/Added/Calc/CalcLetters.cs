@@ -364,6 +364,8 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The culture and the indexed values of the result's owner under the letters SUMIF/SUMIFS pass them to the criteria parse by (b, c).</summary>
         public FormatContext b => CellInfo;
         public IIndexedValues c => SheetInfo;
+        /// <summary>The result as a value (a scalar, or an object[,] for several cells; boxed keeps user-defined objects): ToArray, as the sheet's Calculate(formula) returns it.</summary>
+        public object f(bool boxed) => ToArray(boxed);
         /// <summary>The sheet of a reference (UNIQUE reads its used range): Workbook.</summary>
         public IWorksheet3 kg => Workbook;
         /// <summary>The cells of the region that meet the criterion (SUMIF, SUMIFS): Coerce.</summary>
@@ -858,6 +860,9 @@ namespace GrapeCity.Documents.Excel
         public int o => this.StartColumn;
 
         public int q => this.EndColumn;
+
+        /// <summary>The row after the last (EndRow, exclusive), the letter after q.</summary>
+        public int r => this.EndRow;
 
         /// <summary>Orders ranges by row, then column (IsBefore): the sparkline group sorts its sparklines so.</summary>
         public bool l(CellRange5 other) => this.IsBefore(other);
