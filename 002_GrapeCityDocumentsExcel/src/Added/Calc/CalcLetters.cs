@@ -183,6 +183,8 @@ namespace GrapeCity.Documents.Excel
         FormatContext cu => Styles;
         /// <summary>The workbook's culture as a CultureInfo (GROUPBY/PIVOTBY's total labels are localised by it).</summary>
         System.Globalization.CultureInfo Culture => Styles?.ch;
+        /// <summary>Whether the workbook's calculation is running (the lookup index builds no index of spilled values meanwhile).</summary>
+        CalcChainState DynamicArrayHandler => new CalcChainState(Names);
         IWorksheet3 cw => ActiveSheet;
         StringTable cx => Calculation;
         ISheetCollection cy => Sheets;
@@ -1162,5 +1164,25 @@ namespace GrapeCity.Documents.Excel
             }
             return expression == null ? null : expression.Evaluate(context, values);
         }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The state of the workbook's calculation chain as the dynamic array code asks it: ProcessingCalcChain is
+    /// true while the engine calculates (spilled values may still change then, so a lookup index of them is not
+    /// built: CellValueIndex).
+    /// </summary>
+    internal sealed class CalcChainState
+    {
+        private readonly ICalcEngine engine;
+
+        public CalcChainState(ICalcEngine engine)
+        {
+            this.engine = engine;
+        }
+
+        public bool ProcessingCalcChain => this.engine != null && this.engine.IsCalculating;
     }
 }
