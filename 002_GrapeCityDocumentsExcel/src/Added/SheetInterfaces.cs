@@ -204,6 +204,11 @@ namespace GrapeCity.Documents.Excel
 
         int SheetId => UsedRangeCount;
 
+        /// <summary>Writes a cell's text as the sheet's input does (a formula when it reads as one).</summary>
+        void SetCellText(int row, int column, string formula, bool flag1, bool flag2, bool? flag3 = default);
+
+        void th(int row, int column, string text, bool flag1, bool flag2) => SetCellText(row, column, text, flag1, flag2);
+
         ISheet Rows { get; }
 
         ISheet Columns { get; }
