@@ -77,5 +77,56 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal double hi;
 
         internal double hj;
+
+        // The shape's state under the names the note shape (CommentShape2) reads it by from its
+        // base: shown (visible), locked, how it follows its cells (PlacementMode), its left, top,
+        // width and height in points, and its text frame.
+
+        protected bool isVisible
+        {
+            get { return this.visible; }
+            set { this.visible = value; }
+        }
+
+        protected bool isLocked
+        {
+            get { return this.locked; }
+            set { this.locked = value; }
+        }
+
+        protected Placement placement
+        {
+            get { return this.PlacementMode; }
+            set { this.PlacementMode = value; }
+        }
+
+        protected double LeftValue
+        {
+            get { return this.LeftPoints; }
+            set { this.LeftPoints = value; }
+        }
+
+        protected double TopValue
+        {
+            get { return this.TopPoints; }
+            set { this.TopPoints = value; }
+        }
+
+        protected double widthValue
+        {
+            get { return this.WidthPoints; }
+            set { this.WidthPoints = value; }
+        }
+
+        protected double heightValue
+        {
+            get { return this.HeightPoints; }
+            set { this.HeightPoints = value; }
+        }
+
+        protected TextFrameAdapter TextFrameInternal
+        {
+            get { return this.TextFrameBody; }
+        }
     }
 }
