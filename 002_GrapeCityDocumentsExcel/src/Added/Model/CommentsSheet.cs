@@ -3,17 +3,13 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The threaded comments of a worksheet: the threads in sheet order, their index over the
+    /// The threaded comments of a worksheet: the threads in sheet order (IThreadedCommentSheet: bn,
+    /// Count, Add, IndexOf, as the public thread collection reads them), their index over the
     /// cells, and the edits the sheet passes on when its cells move.
     /// </summary>
-    internal interface CommentsSheet
+    internal interface CommentsSheet : IThreadedCommentSheet
     {
-        /// <summary>The threads in sheet order (by row, then column).</summary>
-        List<CommentThread> bn { get; }
-
         List<CommentThread> Comments { get; }
-
-        int Count { get; }
 
         CellRange5 UsedRange { get; }
 
