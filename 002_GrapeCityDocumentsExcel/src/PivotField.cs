@@ -1679,7 +1679,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				return;
 			}
-			int formatId = ((CalcEngine)Table.Host.kr).ug.apn(format);
+			int formatId = PivotSheetFormats.GetFormatId(Table.Host, format);
 			NumberFormatId = formatId;
 			if (IsDataField)
 			{
@@ -1710,7 +1710,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					value = value.Substring(1);
 				}
-				table.Host.sv(value, table.cache.FieldNames);
+				((Worksheet2)table.Host).SetReferenceArgs(value, table.cache.FieldNames);
 				table.cache.Fields[fieldIndex].Name = value;
 				// The cached value and value indexes are cleared so the new formula is not read
 				// against stale results.

@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
 					string text = this.SheetName;
 					if (text != null)
 					{
-						this.sheet = this.tableManager.Workbook.Worksheets[text];
+						this.sheet = this.tableManager.Workbook.Worksheets.FirstOrDefault(s => s != null && s.Name == text);
 					}
 				}
 				return this.sheet;
@@ -52,7 +52,8 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.tableManager.Tables.IndexOf(this);
+				// A cache made for a workbook's cache list (no table manager) is numbered in that list.
+				return this.tableManager != null ? this.tableManager.Tables.IndexOf(this) : this.owner.Caches.IndexOf(this);
 			}
 		}
 
@@ -152,7 +153,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (IWorksheet2 worksheet in this.tableManager.Workbook.Worksheets)
 			{
 				bool isFound = false;
-				foreach (TableItem item in ((TableCollection)worksheet.Drawings).Tables)
+				foreach (TableItem item in ((Worksheet3)worksheet).Tables.Tables)
 				{
 					if (this.TableName == item.Name)
 					{
@@ -2352,7 +2353,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private CultureInfo GetCulture()
 		{
-			ICoreHost host = this.Sheet == null ? this.tableManager.Workbook : this.Sheet.Workbook;
+			ICoreHost host = this.Sheet == null ? this.tableManager?.Workbook : this.Sheet.Workbook;
 			if (host != null && host.Culture != null)
 			{
 				return host.Culture.ch;
@@ -2804,9 +2805,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (field.Length > 0)
 				{
-					return this.Sheet.SetValueByIndex(field.Length, value);
+					return ((Worksheet2)this.Sheet).FormatWithStyleIndex(field.Length, value);
 				}
-				return this.Sheet.SetValueByIndex(0, value);
+				return ((Worksheet2)this.Sheet).FormatWithStyleIndex(0, value);
 			}
 			return null;
 		}
@@ -2921,7 +2922,7 @@ namespace GrapeCity.Documents.Excel
 				string formula = field.Name;
 				try
 				{
-					field.Value = this.Sheet.GetValue(formula);
+					field.Value = ((Worksheet2)this.Sheet).Lookup(formula);
 				}
 				catch (InvalidFormulaException inner)
 				{
@@ -2942,7 +2943,7 @@ namespace GrapeCity.Documents.Excel
 				string formula = rule.RawExpression;
 				try
 				{
-					rule.CachedValue = this.Sheet.Evaluate3(formula, 0, 0, false);
+					rule.CachedValue = ((Worksheet3)this.Sheet).si(formula, 0, 0, false);
 				}
 				catch (InvalidFormulaException inner)
 				{
@@ -2957,7 +2958,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private Dictionary<string, int> GetFieldReferences(string formula)
 		{
-			List<string> list = this.Sheet.GetNames(formula);
+			List<string> list = ((Worksheet2)this.Sheet).SplitArguments(formula);
 			Dictionary<string, int> dictionary = new Dictionary<string, int>();
 			foreach (string text in list)
 			{
@@ -2982,7 +2983,7 @@ namespace GrapeCity.Documents.Excel
 
 		private List<FormulaPart> GetItemReferences(string formula)
 		{
-			List<KeyValuePair<string, string>> list = this.Sheet.GetNameValuePairs(formula);
+			List<KeyValuePair<string, string>> list = ((Worksheet2)this.Sheet).GetNamedPairs(formula);
 			List<FormulaPart> list2 = new List<FormulaPart>();
 			foreach (KeyValuePair<string, string> reference in list)
 			{

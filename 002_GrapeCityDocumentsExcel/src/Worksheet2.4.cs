@@ -350,7 +350,7 @@ namespace GrapeCity.Documents.Excel
                 AlignmentInfo alignment = cellFormat.Alignment;
                 // Hidden marks text that must stay clipped. This covers numbers when the fit mode
                 // is not Overflow, and wrap, shrink or justify/distributed alignments.
-                item.Hidden = item.b is double && !flag || (alignment.nax || alignment.f || alignment.nav == VerticalAlignment.Justify) || alignment.nav == VerticalAlignment.Distributed;
+                item.Hidden = item.value is double && !flag || (alignment.nax || alignment.f || alignment.nav == VerticalAlignment.Justify) || alignment.nav == VerticalAlignment.Distributed;
                 switch (alignment.nau)
                 {
                     // Alignments not listed, such as Fill, Justify or Distributed, never overflow.
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
                     case HorizontalAlignment.General:
                         // In General alignment, numbers right-align only under Overflow fit mode.
                         // Everything else reads left to right.
-                        if (item.b is double && flag)
+                        if (item.value is double && flag)
                         {
                             horizontal = HorizontalAlignment.Right;
                         }
@@ -527,15 +527,15 @@ namespace GrapeCity.Documents.Excel
                     // over the cell value.
                     if (Book.Defaults.f(styleId))
                     {
-                        info.b = Book.Defaults.d(styleId);
+                        info.value = Book.Defaults.d(styleId);
                     }
                     else if (flag2)
                     {
-                        info.b = GetCellValue(i, columnIndex, false, true);
+                        info.value = GetCellValue(i, columnIndex, false, true);
                     }
                     else
                     {
-                        info.b = text;
+                        info.value = text;
                     }
                     // The last run in the row overflows up to column 16383, the final column of
                     // the sheet. Otherwise the overflow stops one column before the next run
@@ -666,15 +666,15 @@ namespace GrapeCity.Documents.Excel
                 int num = ChartObjects.GetStringIdAt(i, columnIndex);
                 if (Book.Defaults.f(num))
                 {
-                    rotated.b = Book.Defaults.d(num);
+                    rotated.value = Book.Defaults.d(num);
                 }
                 else if (flag3 && obj is double)
                 {
-                    rotated.b = obj;
+                    rotated.value = obj;
                 }
                 else
                 {
-                    rotated.b = text;
+                    rotated.value = text;
                 }
                 e.Add(rotated);
             }
@@ -713,15 +713,15 @@ namespace GrapeCity.Documents.Excel
                     int styleId = ChartObjects.GetStringIdAt(j, columnIndex);
                     if (Book.Defaults.f(styleId))
                     {
-                        info.b = Book.Defaults.d(styleId);
+                        info.value = Book.Defaults.d(styleId);
                     }
                     else if (!flag && obj is double && Book.FitMode != NumbersFitMode.Overflow)
                     {
-                        info.b = text;
+                        info.value = text;
                     }
                     else
                     {
-                        info.b = GetCellValue(j, columnIndex, false, true);
+                        info.value = GetCellValue(j, columnIndex, false, true);
                     }
                     // The left bound is the previous run's end. With no previous run, borderBottom
                     // keeps its default.
@@ -852,15 +852,15 @@ namespace GrapeCity.Documents.Excel
                     int num = ChartObjects.GetStringIdAt(j, columnIndex);
                     if (Book.Defaults.f(num))
                     {
-                        rotated.b = Book.Defaults.d(num);
+                        rotated.value = Book.Defaults.d(num);
                     }
                     else if (flag3 && obj is double)
                     {
-                        rotated.b = obj;
+                        rotated.value = obj;
                     }
                     else
                     {
-                        rotated.b = text;
+                        rotated.value = text;
                     }
                     e.Add(rotated);
                 }
@@ -1040,8 +1040,8 @@ namespace GrapeCity.Documents.Excel
             {
                 // Border grids are one wider (horizontal) or one taller (vertical) than the range
                 // so that the closing edge lines are included.
-                horizontalBorders.d(cw(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount + 1), b, false, f));
-                verticalBorders.d(cw(new CellRange5(a.Row, a.Column, range.RowCount + 1, range.ColumnCount), b, true, f));
+                horizontalBorders.d(GetGridLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount + 1), b, false, f));
+                verticalBorders.d(GetGridLines(new CellRange5(a.Row, a.Column, range.RowCount + 1, range.ColumnCount), b, true, f));
                 // Gridlines are removed under filled areas unless d or e is set.
                 if (!d && !e && !fills.c)
                 {
@@ -1057,7 +1057,7 @@ namespace GrapeCity.Documents.Excel
             CellFormatList<CellFormat4> mergedFormats = null;
             if (list != null && list.Count > 0)
             {
-                mergedFormats = ct(list);
+                mergedFormats = ResolveRangesStyle(list);
             }
             if (list != null)
             {
@@ -1143,8 +1143,8 @@ namespace GrapeCity.Documents.Excel
             // Cell border lines are applied after the gridlines unless e is set.
             if (flag2)
             {
-                horizontalBorders.d(cv(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
-                verticalBorders.d(cz(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
+                horizontalBorders.d(GetHorizontalBorderLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
+                verticalBorders.d(GetVerticalBorderLines(new CellRange5(a.Row, a.Column, range.RowCount, range.ColumnCount), b, f));
             }
             result.Tables = NormalizeBorders(horizontalBorders);
             result.SharedTables = NormalizeBorders(verticalBorders);

@@ -1,6 +1,9 @@
 // CellRef2: the root token of a chart series' formula when it is a defined name (ChartSeries: evaluated by its text,
 // c its sheet, d the name; cell references and array constants are the other cases): the parsed formula's NameToken.
 global using CellRef2 = GrapeCity.Documents.Excel.NameToken;
+// wx: the function call node WorksheetCore.ApplyOptions copies (new wx(Source, ArgList, GetName()) { Context }), so that a
+// LAMBDA result keeps the variable scopes MAP opened on a node of its own: the call operand CachedFormula.
+global using wx = GrapeCity.Documents.Excel.CachedFormula;
 // FormulaCache: the sheet's conditional format store that ConditionalFormattingReader adds the rules it reads to
 // (formulaCache.bv.Add(rule)): IConditionalFormats, which Worksheet2 hands out (its PivotTables property).
 global using FormulaCache = GrapeCity.Documents.Excel.IConditionalFormats;
@@ -178,6 +181,8 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IWorkbookModel2
     {
         FormatContext cu => Styles;
+        /// <summary>The workbook's culture as a CultureInfo (GROUPBY/PIVOTBY's total labels are localised by it).</summary>
+        System.Globalization.CultureInfo Culture => Styles?.ch;
         IWorksheet3 cw => ActiveSheet;
         StringTable cx => Calculation;
         ISheetCollection cy => Sheets;
@@ -224,6 +229,16 @@ namespace GrapeCity.Documents.Excel
         IFormulaContext Formulas { get; }
 
         IFormulaContext dl => Formulas;
+
+        /// <summary>The sheet's formula context (a WorkbookContext3) under the name the sheet model reads it by (ResetNames after a load).</summary>
+        IFormulaContext Context => Formulas;
+
+        /// <summary>
+        /// The sheet's row and column limits (RowCount, ColumnCount): a reference's range past them is shrunk to end
+        /// at them (FontMetrics' range reader), so both always hold a value here.
+        /// </summary>
+        int? dq => RowCount;
+        int? dr => ColumnCount;
 
         /// <summary>The sheet's members under the letters the function files call them by (by their signatures).</summary>
         bool hx(string text, object value, out string result) => TryParseInput(text, value, out result);
@@ -833,6 +848,25 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>The rectangle holds no cell (ANCHORARRAY, the pivot range builder): IsEmpty.</summary>
         public bool s => this.IsEmpty;
+
+        /// <summary>
+        /// The first column (StartColumn) and the column after the last (EndColumn, exclusive), by the letters
+        /// of the declaration order that s = IsEmpty ends (k..s: IsEntireRow, IsEntireColumn, IsSingleRow,
+        /// IsSingleColumn, StartColumn, StartRow, EndColumn, EndRow, IsEmpty): a table's columns read as
+        /// o..q - 1 (the structured reference resolver), a formatted run merged over h..q (FormattedRange).
+        /// </summary>
+        public int o => this.StartColumn;
+
+        public int q => this.EndColumn;
+
+        /// <summary>Orders ranges by row, then column (IsBefore): the sparkline group sorts its sparklines so.</summary>
+        public bool l(CellRange5 other) => this.IsBefore(other);
+
+        /// <summary>
+        /// No array block: what a formula that is not an array formula is evaluated with (Formula2.g reads the
+        /// range only for array formulas).
+        /// </summary>
+        public static CellRange5 jar => Empty;
     }
 
     /// <summary>
@@ -887,6 +921,64 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IConditionalFormats
     {
         System.Collections.Generic.IList<ConditionalFormat2> bv => this.Rules;
+
+        /// <summary>The cells the rules cover within the whole sheet (the sheet's used range counts them).</summary>
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+    }
+
+    /// <summary>
+    /// The sheet's data validations under the names the sheet facade, the JSON reader and writer use
+    /// (WorksheetImpl, DataValidationsReader, WorkbookJsonSerializer), by the place of each member in the
+    /// interface: the JSON's disablePrompts/xWindow/yWindow are its 2nd to 4th properties (IgnoreBlank, Row,
+    /// Column), mh its rules; AddValidation = Add, InsertValidation = Modify (the areas' rule changed or
+    /// split), DeleteValidation = Remove, GetValidation = Copy (the one rule covering all the areas),
+    /// GetSingleValidation = Paste (the rule holding the first area), xo = Remove (a clear of all parts).
+    /// </summary>
+    /// <summary>
+    /// The sheet's hyperlinks under the names their readers use: nb/Hyperlinks the list (Items), nc/CellIndexMap the
+    /// cells' index map (RangeIndexes: the template page copier and the JSON writer take both), UsedRange the cells
+    /// the links cover within the whole sheet.
+    /// </summary>
+    internal partial interface IHyperlinks2
+    {
+        System.Collections.Generic.IList<Hyperlink2> nb => this.Items;
+
+        System.Collections.Generic.IList<Hyperlink2> Hyperlinks => this.Items;
+
+        RangeMap<int> nc => this.RangeIndexes;
+
+        RangeMap<int> CellIndexMap => this.RangeIndexes;
+
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+    }
+
+    internal partial interface IDataValidation
+    {
+        bool IsEnabled { get => this.IgnoreBlank; set => this.IgnoreBlank = value; }
+
+        int ErrorStyle { get => this.Row; set => this.Row = value; }
+
+        int ValidationType { get => this.Column; set => this.Column = value; }
+
+        System.Collections.Generic.IList<DataValidationRule> mh => this.Rules;
+
+        System.Collections.Generic.IList<DataValidationRule> Validations => this.Rules;
+
+        CellRange5 UsedRange => this.GetUsedRange(new CellRange5(0, 0, 1048576, 16384));
+
+        void AddValidation(GrapeCity.Documents.Excel.ValidationType type, ValidationAlertStyle2 alertStyle, ValidationOperator2 validationOperator, object formula1, object formula2, System.Collections.Generic.IEnumerable<CellRange5> areas)
+            => this.Add(type, alertStyle, validationOperator, formula1, formula2, areas);
+
+        void InsertValidation(GrapeCity.Documents.Excel.ValidationType type, ValidationAlertStyle2 alertStyle, ValidationOperator2 validationOperator, object formula1, object formula2, System.Collections.Generic.IEnumerable<CellRange5> areas)
+            => this.Modify(type, alertStyle, validationOperator, formula1, formula2, areas);
+
+        void DeleteValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Remove(areas);
+
+        void xo(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Remove(areas);
+
+        DataValidationRule GetValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Copy(areas);
+
+        DataValidationRule GetSingleValidation(System.Collections.Generic.IEnumerable<CellRange5> areas) => this.Paste(areas);
     }
 
     /// <summary>
@@ -992,5 +1084,78 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>A table of the workbook has that name.</summary>
         public bool Exists(string name) => this.workbook != null && this.workbook.IsTableName(name);
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>A compiled formula under the letter a formula link's readers evaluate it by (SparklineInfoEx).</summary>
+    internal partial class Formula2
+    {
+        /// <summary>Evaluates the formula at a cell of the sheet (Evaluate): range is the array block, read for array formulas only.</summary>
+        public RangeReference g(IWorksheet3 sheet, int row, int column, CellRange5 range, out bool isPending, bool isTopLevel = false, CalcRequest request = null)
+        {
+            return this.Evaluate(sheet, row, column, range, out isPending, isTopLevel, request);
+        }
+
+        /// <summary>The same on a sheet of the model: evaluated on its calculation sheet (Worksheet4, its ChartObjects).</summary>
+        public RangeReference g(Worksheet2 sheet, int row, int column, CellRange5 range, out bool isPending, bool isTopLevel = false, CalcRequest request = null)
+        {
+            return this.Evaluate(sheet.ChartObjects, row, column, range, out isPending, isTopLevel, request);
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>The workbook's printing flags under the letter the row model reads (IWorkbook2.kn.b: PixelBasedColumnWidth).</summary>
+    internal static class FlagHolderLetters
+    {
+        extension(FlagHolder holder)
+        {
+            public bool b => holder.IsEnabled;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The pivot cache's formula members of the sheet (PivotTable2: a calculated field's formula read by
+    /// GetValue(formula), a calculated item's by Evaluate3(formula, row, column, flag); GetNames the fields a
+    /// formula reads, GetNameValuePairs its field[item] references; Substitute evaluates a read formula with
+    /// the aggregated values in place of those names): over PivotFormulaExpression and the sheet's formula engine.
+    /// </summary>
+    internal partial interface IWorksheet2
+    {
+        object GetValue(string formula) => PivotFormulaExpression.Parse(formula);
+
+        object Evaluate3(string formula, int row, int column, bool flag = true) => PivotFormulaExpression.Parse(formula);
+
+        List<string> GetNames(string formula) => PivotFormulaExpression.Parse(formula).GetNames();
+
+        List<KeyValuePair<string, string>> GetNameValuePairs(string formula) => PivotFormulaExpression.Parse(formula).GetItemReferences();
+
+        object Substitute(object formula, Dictionary<string, object> values) => PivotFormulaSheets.Evaluate(this.Formulas, formula, values);
+    }
+
+    /// <summary>The same evaluation on the sheet as the pivot layout engine holds it (Worksheet3, which Worksheet2 is).</summary>
+    internal static class PivotFormulaSheets
+    {
+        extension(Worksheet3 sheet)
+        {
+            public object Substitute(object formula, Dictionary<string, object> values) => Evaluate((sheet as IWorksheet2)?.Formulas, formula, values);
+        }
+
+        /// <summary>A formula read by GetValue/Evaluate3 (or its text) evaluated with the values in place of its names.</summary>
+        internal static object Evaluate(IFormulaContext context, object formula, Dictionary<string, object> values)
+        {
+            PivotFormulaExpression expression = formula as PivotFormulaExpression;
+            if (expression == null && formula is string text)
+            {
+                expression = PivotFormulaExpression.Parse(text);
+            }
+            return expression == null ? null : expression.Evaluate(context, values);
+        }
     }
 }

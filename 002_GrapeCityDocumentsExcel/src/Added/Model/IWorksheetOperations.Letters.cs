@@ -26,6 +26,28 @@ namespace GrapeCity.Documents.Excel
 
         CellRange5 UsedRange => GetUsedRange(new CellRange5(0, 0, CalcOperand.MaxRows, CalcOperand.MaxColumns));
 
+        /// <summary>
+        /// Gives each cell of the map the named style the map names for it (the JSON sheet's and
+        /// the external book's cell style references); notify is kept for the callers' form.
+        /// </summary>
+        void xt(RangeMap<string> names, bool notify)
+        {
+            if (names == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, CalcOperand> group in names.ay())
+            {
+                if (!string.IsNullOrEmpty(group.Key))
+                {
+                    AssignText(group.Value, group.Key);
+                }
+            }
+        }
+
+        /// <summary>The style ids of the cells with a style of their own (ahe), as the template's region state reads them.</summary>
+        RangeMap<int> ahe() => GetRowIndices();
+
         /// <summary>The cells of each value kind (ValueKind3: what a number stands for) the store keeps.</summary>
         IDictionary<int, CalcOperand> GetRangesByKind()
         {
@@ -55,5 +77,18 @@ namespace GrapeCity.Documents.Excel
     internal partial interface IWorkbookDocument
     {
         GrapeCity.Documents.Excel.Drawing.eto kf => Charts;
+
+        /// <summary>The document's extended properties (app.xml's), which the document property collections name by what they hold.</summary>
+        string ExtendedProperty1 { get; set; }
+
+        string ExtendedProperty2 { get; set; }
+
+        string ExtendedProperty3 { get; set; }
+
+        string DocumentStatus { get => ExtendedProperty1; set => ExtendedProperty1 = value; }
+
+        string LanguageName { get => ExtendedProperty2; set => ExtendedProperty2 = value; }
+
+        string DocumentVersion { get => ExtendedProperty3; set => ExtendedProperty3 = value; }
     }
 }
