@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Globalization;
 using System.Collections.Generic;
+using System.Linq;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Excel.Drawing;
 
@@ -798,8 +799,8 @@ namespace GrapeCity.Documents.Excel
                     pageSetup.PaperSize.nnw = PaperSize.A4;
 
                 var Prop = pageSetup.GetPaperSize(pageSetup.PaperSize.nnw, true);
-                writer.WriteProperty(WidthKey, Prop.iuj);
-                writer.WriteProperty(HeightKey, Prop.iuk);
+                writer.WriteProperty(WidthKey, Prop.Width);
+                writer.WriteProperty(HeightKey, Prop.Height);
                 writer.WriteProperty(KindKey, (int)pageSetup.PaperSize.nnw);
             }
 
@@ -1167,7 +1168,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (pageSetup.Footer != null)
             {
-                foreach (CommentShape shape in pageSetup.Footer.b.b(DrawingKind.GraphicVmlDrawing))
+                foreach (CommentShape shape in pageSetup.Footer.b.Items.Where(layer => layer.Kind == DrawingKind.GraphicVmlDrawing).SelectMany(layer => layer.Shapes))
                 {
                     if (shape.aa.Equals("LH" + type))
                         WriteImage(LeftImageKey, shape, writer);
@@ -1183,7 +1184,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (pageSetup.Footer != null)
             {
-                foreach (CommentShape shape in pageSetup.Footer.b.b(DrawingKind.GraphicVmlDrawing))
+                foreach (CommentShape shape in pageSetup.Footer.b.Items.Where(layer => layer.Kind == DrawingKind.GraphicVmlDrawing).SelectMany(layer => layer.Shapes))
                 {
                     if (shape.aa.Equals("LF" + type))
                         WriteImage(LeftImageKey, shape, writer);

@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel.Writer
 		
 		{
 			
-			new GrapeCity.Documents.Excel.AutoIo.TimelineCachePart(){Root=new GrapeCity.Documents.Excel.AutoIo.TimelineCache.TimelineCacheRoot(){Definition=this.BuildDefinition(this.timelineCache)}}.Save(stream);
+			new GrapeCity.Documents.Excel.AutoIo.TimelineCachePart(){Root=new GrapeCity.Documents.Excel.AutoIo.TimelineCache.TimelineCacheRoot(){TimelineCacheDefinition=this.BuildDefinition(this.timelineCache)}}.Save(stream);
 			
 			
 		}
@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel.Writer
 			
 			{UseWholeDay=GrapeCity.Documents.Excel.BoolAttribute.FromBool(settings.ShowNoData,"1"),
 					
-				Field=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(settings.ItemIndex),
+				Fld=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(settings.ItemIndex),
 					
 				Id=GrapeCity.Documents.Excel.AutoIo.ElementModel.FromInt(settings.SortOrder),
 					
@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Excel.Writer
 			// And is always left unset, and every condition is written in order.
 			return new GrapeCity.Documents.Excel.AutoIo.TimelineCache.CustomFilters()
 			
-			{And=null,Items=filter.Conditions.Select((FilterCondition condition)=>this.BuildCustomFilter(condition)).ToList()};
+			{And=null,CustomFilter=filter.Conditions.Select((FilterCondition condition)=>this.BuildCustomFilter(condition)).ToList()};
 			
 			
 		}
