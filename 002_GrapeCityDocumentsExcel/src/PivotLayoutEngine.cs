@@ -4231,7 +4231,7 @@ namespace GrapeCity.Documents.Excel
 					values.Add(filter.FieldEntry.Key, value);
 				}
 			}
-			return ((Worksheet2)Sheet).ResolveValue(cacheField.Value, values);
+			return Sheet.Substitute(cacheField.Value, values);
 		}
 
 		#endregion
@@ -4290,7 +4290,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				values.Add(condition.c + "[" + itemName + "]", value);
 			}
-			return ((Worksheet2)Sheet).ResolveValue(rule.CachedValue, values);
+			return Sheet.Substitute(rule.CachedValue, values);
 		}
 
 		#endregion

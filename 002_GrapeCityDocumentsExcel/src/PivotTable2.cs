@@ -2922,7 +2922,7 @@ namespace GrapeCity.Documents.Excel
 				string formula = field.Name;
 				try
 				{
-					field.Value = ((Worksheet2)this.Sheet).Lookup(formula);
+					field.Value = this.Sheet.GetValue(formula);
 				}
 				catch (InvalidFormulaException inner)
 				{
@@ -2943,7 +2943,7 @@ namespace GrapeCity.Documents.Excel
 				string formula = rule.RawExpression;
 				try
 				{
-					rule.CachedValue = ((Worksheet3)this.Sheet).si(formula, 0, 0, false);
+					rule.CachedValue = this.Sheet.Evaluate3(formula, 0, 0, false);
 				}
 				catch (InvalidFormulaException inner)
 				{
@@ -2958,7 +2958,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		private Dictionary<string, int> GetFieldReferences(string formula)
 		{
-			List<string> list = ((Worksheet2)this.Sheet).SplitArguments(formula);
+			List<string> list = this.Sheet.GetNames(formula);
 			Dictionary<string, int> dictionary = new Dictionary<string, int>();
 			foreach (string text in list)
 			{
@@ -2983,7 +2983,7 @@ namespace GrapeCity.Documents.Excel
 
 		private List<FormulaPart> GetItemReferences(string formula)
 		{
-			List<KeyValuePair<string, string>> list = ((Worksheet2)this.Sheet).GetNamedPairs(formula);
+			List<KeyValuePair<string, string>> list = this.Sheet.GetNameValuePairs(formula);
 			List<FormulaPart> list2 = new List<FormulaPart>();
 			foreach (KeyValuePair<string, string> reference in list)
 			{
