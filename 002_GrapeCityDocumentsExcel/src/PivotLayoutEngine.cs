@@ -4278,7 +4278,7 @@ namespace GrapeCity.Documents.Excel
 				// c Region with item North East gives the key Region['North East'].
 				if (itemName.StartsWith("'"))
 				{
-					itemName = FormulaDecoder.v(itemName);
+					itemName = FormulaDecoder.WrapQuotedSections(itemName);
 				}
 				else
 				{
