@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public void RebuildSorted()
 		{
-			List<int> list = this.Positions.e();
+			List<int> list = this.Positions.e().ToList();
 			this.sortedComments = new List<Comment2>();
 			list.ForEach(AddSortedComment);
 			sortedComments.Sort((a, b) =>
@@ -256,10 +256,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			for (int j = 0; j < this.Positions.k; j++)
 			{
-				ValuedRange<int> range = this.Positions[j];
-				foreach (PositionEntry<int> entry in range.Content)
+				// The map is read as bands of rows, each with its runs of columns.
+				RowSpan<int> range = this.Positions[j];
+				foreach (RangeEntry<int> entry in range.Entries)
 				{
-					this.lookup.a(entry.jbt).Address = new CellRange(entry.jbr, range.Start, 1, 1);
+					this.lookup.a(entry.Value).Address = new CellRange(range.StartRow, entry.Start, 1, 1);
 				}
 			}
 		}
