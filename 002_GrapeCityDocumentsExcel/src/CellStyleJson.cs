@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel
             if (options.LabelData != null)
             {
                 writer.WritePropertyName("labelOptions");
-                JsonHelper2.WriteJson<LabelOptions>(writer, options.LabelData, StyleJsonSerializer.WriteLabelOptions);
+                JsonHelper2.WriteJson<AutoIo.WorksheetStyles.LabelOptions>(writer, options.LabelData, StyleJsonSerializer.WriteLabelOptions);
                 writer.WriteEmptyProperty();
             }
             // The layout is written only together with a background image source.

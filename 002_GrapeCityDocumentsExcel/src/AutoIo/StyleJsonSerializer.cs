@@ -431,7 +431,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		public static void WriteLabelOptions(JsonWriter writer, LabelOptions value)
+		public static void WriteLabelOptions(JsonWriter writer, WorksheetStyles.LabelOptions value)
 		{
 			if (value == null)
 			{
@@ -469,7 +469,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteGradientFill(JsonWriter writer, GradientFill value)
+		private static void WriteGradientFill(JsonWriter writer, WorksheetStyles.GradientFill value)
 		{
 			if (value == null)
 			{

@@ -9,6 +9,20 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public int? c;
 
         public int? d;
+
+        /// <summary>The width in pixels (c), rounded to a whole pixel when set.</summary>
+        public double? Width
+        {
+            get => c;
+            set => c = value.HasValue ? (int?)System.Math.Round(value.Value) : null;
+        }
+
+        /// <summary>The height in pixels (d), rounded to a whole pixel when set.</summary>
+        public double? Height
+        {
+            get => d;
+            set => d = value.HasValue ? (int?)System.Math.Round(value.Value) : null;
+        }
     }
 
     /// <summary>

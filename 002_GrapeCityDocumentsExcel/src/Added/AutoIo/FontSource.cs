@@ -1,0 +1,52 @@
+using System.Globalization;
+using System.Text;
+
+namespace GrapeCity.Documents.Excel.AutoIo
+{
+    /// <summary>
+    /// The font of a JSON cell style as the style files write it: a CSS font shorthand
+    /// ("[italic ][bold ]{size}pt {families}"), the families separated by commas and a family
+    /// name holding a space or comma quoted (e.g. "bold 11pt Calibri", "italic 9pt \"Segoe UI\"").
+    /// </summary>
+    internal sealed class FontSource
+    {
+        public string azq(Styles.FontInfo2 font) => ToCss(font);
+
+        /// <summary>A font already kept as its CSS text is written as it is.</summary>
+        public string azq(string font) => font;
+
+        public static string ToCss(Styles.FontInfo2 font)
+        {
+            if (font == null)
+            {
+                return null;
+            }
+            var css = new StringBuilder();
+            if (font.e)
+            {
+                css.Append("italic ");
+            }
+            if (font.f)
+            {
+                css.Append("bold ");
+            }
+            css.Append(font.g.ToString("0.##", CultureInfo.InvariantCulture)).Append("pt");
+            bool first = true;
+            if (font.h != null)
+            {
+                foreach (string family in font.h)
+                {
+                    if (string.IsNullOrEmpty(family))
+                    {
+                        continue;
+                    }
+                    css.Append(first ? " " : ",");
+                    first = false;
+                    bool quote = family.IndexOfAny(new[] { ' ', ',' }) >= 0 && !family.StartsWith("\"");
+                    css.Append(quote ? "\"" + family + "\"" : family);
+                }
+            }
+            return css.ToString();
+        }
+    }
+}
