@@ -50,3 +50,18 @@ namespace GrapeCity.Documents.Excel.AutoIo
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel.AutoIo
+{
+    /// <summary>
+    /// An enumeration member of a JSON style as the style files write it: its number (the members
+    /// are declared in the JSON schema's order); null stays null.
+    /// </summary>
+    internal sealed class EnumValueMapper<T> where T : struct, System.Enum
+    {
+        public int? azq(T? value) => value.HasValue ? System.Convert.ToInt32(value.Value, CultureInfo.InvariantCulture) : null;
+
+        /// <summary>A member already kept as its number is written as it is.</summary>
+        public int? azq(int? value) => value;
+    }
+}
