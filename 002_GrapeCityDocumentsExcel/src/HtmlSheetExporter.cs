@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel
             watermark.Styles["color"] = "#FF0000";
             watermark.Styles["font-size"] = "10pt";
             watermark.Styles["font-family"] = "Arial";
-            watermark.Text = ya.a(avj.a(LocalizedMessages.WatermarkNoLicenseExceedSaveNumberText));
+            watermark.Text = XmlEntities.Escape(avj.a(LocalizedMessages.WatermarkNoLicenseExceedSaveNumberText));
             body.Children.Add(watermark);
           }
         }
@@ -195,18 +195,18 @@ namespace GrapeCity.Documents.Excel
             {
               foreach (FontRun run in sheet.Comments2.bl.g[legacyIndex].l)
               {
-                commentText.Append(ya.a(run.b).Replace("\r\n", "<br />"));
+                commentText.Append(XmlEntities.Escape(run.b).Replace("\r\n", "<br />"));
               }
               legacyIndex++;
             }
             else
             {
-              commentText.Append(ya.a("Comment:\r\n"));
-              commentText.Append(ya.a(threads[threadIndex].Text + "\r\n"));
+              commentText.Append(XmlEntities.Escape("Comment:\r\n"));
+              commentText.Append(XmlEntities.Escape(threads[threadIndex].Text + "\r\n"));
               foreach (var reply in threads[threadIndex].Replies)
               {
-                commentText.Append(ya.a("Reply:\r\n"));
-                commentText.Append(ya.a(reply.Text + "\r\n"));
+                commentText.Append(XmlEntities.Escape("Reply:\r\n"));
+                commentText.Append(XmlEntities.Escape(reply.Text + "\r\n"));
               }
               threadIndex++;
             }
@@ -420,7 +420,7 @@ namespace GrapeCity.Documents.Excel
         var title = new HtmlElement("title");
         if (!string.IsNullOrEmpty(exportOptions.ImagePath))
         {
-          title.Text = ya.a(exportOptions.ImagePath);
+          title.Text = XmlEntities.Escape(exportOptions.ImagePath);
           head.Children.Add(title);
         }
         html.Children.Add(head);
@@ -506,7 +506,7 @@ namespace GrapeCity.Documents.Excel
           var font = new HtmlFontElement();
           font.Attributes["face"] = "Arial";
           font.Attributes["color"] = "#000000";
-          font.Text = "&nbsp;" + ya.a(worksheet.Name) + "&nbsp;";
+          font.Text = "&nbsp;" + XmlEntities.Escape(worksheet.Name) + "&nbsp;";
           anchor.Children.Add(font);
           row.Cells.Add(cell);
         }
@@ -862,7 +862,7 @@ namespace GrapeCity.Documents.Excel
       }
       else
       {
-        container.Text = ya.a(text);
+        container.Text = XmlEntities.Escape(text);
       }
       if (css != null && cell.Styles.Count > 0)
       {
@@ -889,7 +889,7 @@ namespace GrapeCity.Documents.Excel
       if (value != null)
       {
         string tagText = value.ToString();
-        cell.Attributes["Tag"] = ya.a(tagText);
+        cell.Attributes["Tag"] = XmlEntities.Escape(tagText);
       }
     }
 
@@ -994,7 +994,7 @@ namespace GrapeCity.Documents.Excel
 
       if (!string.IsNullOrEmpty(text))
       {
-        text = ya.a(text);
+        text = XmlEntities.Escape(text);
         text = text.Replace("\r\n", "<br/>");
         text = text.Replace("\n", "<br/>");
         text = PreserveSpaces(text);
@@ -1127,7 +1127,7 @@ namespace GrapeCity.Documents.Excel
           if (run != null && !string.IsNullOrEmpty(run.w))
           {
             var font = new HtmlFontElement();
-            font.Text = ya.a(run.w);
+            font.Text = XmlEntities.Escape(run.w);
             ((HtmlElement) target).Children.Add(font);
           }
           this.AddRichTextRuns(target, child);
@@ -1213,13 +1213,13 @@ namespace GrapeCity.Documents.Excel
       if (format.Font.l == ScriptPosition.Subscript)
       {
         element = new HtmlElement("sub");
-        element.Text = ya.a(text);
+        element.Text = XmlEntities.Escape(text);
         ((HtmlElement) content).Children.Add(element);
       }
       else
       {
         element = new HtmlElement("sup");
-        element.Text = ya.a(text);
+        element.Text = XmlEntities.Escape(text);
         ((HtmlElement) content).Children.Add(element);
       }
     }
@@ -1251,7 +1251,7 @@ namespace GrapeCity.Documents.Excel
         }
         if (!string.IsNullOrEmpty(run.naq))
         {
-          string text = ya.a(run.naq);
+          string text = XmlEntities.Escape(run.naq);
           text = text.Replace("\r\n", "<br/>");
           text = text.Replace("\n", "<br/>");
           if (run.nar != null && run.nar.l != ScriptPosition.Baseline)
@@ -1341,7 +1341,7 @@ namespace GrapeCity.Documents.Excel
       };
       if (!IsScriptUri(view.h))
       {
-        hyperlink.Attributes["href"] = ya.a(view.h);
+        hyperlink.Attributes["href"] = XmlEntities.Escape(view.h);
       }
       if (format.Font != null && format.Font.ncr != default)
       {
@@ -1761,7 +1761,7 @@ namespace GrapeCity.Documents.Excel
     private static void AddImageFallback(HtmlElement holder, string imageId)
     {
       var element = new HtmlElement();
-      element.Text = ya.a(string.IsNullOrEmpty(imageId) ? string.Empty : imageId);
+      element.Text = XmlEntities.Escape(string.IsNullOrEmpty(imageId) ? string.Empty : imageId);
       holder.Children.Add(element);
     }
 
