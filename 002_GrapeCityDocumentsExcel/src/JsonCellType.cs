@@ -6,15 +6,15 @@ namespace GrapeCity.Documents.Excel
 {
   internal class JsonCellType : BaseCellType
   {
-    private CellStyle style;
+    private AutoIo.Styles.CellStyle style;
 
-    internal CellStyle Style
+    internal AutoIo.Styles.CellStyle Style
     {
       get
       {
         // Type name "0" is used when no style was given.
         if (this.style == null)
-          this.style = new CellStyle()
+          this.style = new AutoIo.Styles.CellStyle()
           {
             bh = "0"
           };
@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
       }
     }
 
-    internal JsonCellType(CellStyle style)
+    internal JsonCellType(AutoIo.Styles.CellStyle style)
     {
       this.style = style;
     }
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
 
     public JsonCellType(string jonCellType)
     {
-      this.style = new CellStyle();
+      this.style = new AutoIo.Styles.CellStyle();
       // Invalid JSON, or JSON that is not an object, throws from JObject.Parse.
       JObject jobject = JObject.Parse(jonCellType);
       JToken jtoken = jobject.GetValue("typeName");
