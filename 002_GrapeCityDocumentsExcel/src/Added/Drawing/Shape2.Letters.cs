@@ -128,5 +128,59 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get { return this.TextFrameBody; }
         }
+
+        // The cell anchor's corners as the note shape names them: from its top-left cell (column,
+        // row) and the offsets into it, to its bottom-right cell and the offsets into that (the
+        // offsets in pixels, as the shape keeps them), on the sheet (sheet).
+
+        protected IDrawingHost sheet => this.Sheet;
+
+        protected int fromColumn
+        {
+            get { return this.LeftColumnIndex; }
+            set { this.LeftColumnIndex = value; }
+        }
+
+        protected int fromRow
+        {
+            get { return this.TopRowIndex; }
+            set { this.TopRowIndex = value; }
+        }
+
+        protected double fromColumnOffset
+        {
+            get { return this.LeftCellOffset; }
+            set { this.LeftCellOffset = value; }
+        }
+
+        protected double fromRowOffset
+        {
+            get { return this.TopCellOffset; }
+            set { this.TopCellOffset = value; }
+        }
+
+        protected int toColumn
+        {
+            get { return this.RightColumnIndex; }
+            set { this.RightColumnIndex = value; }
+        }
+
+        protected int toRow
+        {
+            get { return this.BottomRowIndex; }
+            set { this.BottomRowIndex = value; }
+        }
+
+        protected double toColumnOffset
+        {
+            get { return this.RightCellOffset; }
+            set { this.RightCellOffset = value; }
+        }
+
+        protected double toRowOffset
+        {
+            get { return this.BottomCellOffset; }
+            set { this.BottomCellOffset = value; }
+        }
     }
 }
