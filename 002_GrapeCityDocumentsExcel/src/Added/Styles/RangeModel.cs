@@ -16,14 +16,14 @@ namespace GrapeCity.Documents.Excel
         public static int StyleProperty => j;
 
         private int set;
-        private BorderLineStyle2 style;
+        private AutoIo.Styles.BorderLineStyle2 style;
         private string color;
 
-        public BorderLineStyle2 a { get => style; set { style = value; set |= j; } }
+        public AutoIo.Styles.BorderLineStyle2 a { get => style; set { style = value; set |= j; } }
 
         public string b { get => color; set { color = value; set |= h; } }
 
-        public BorderLineStyle2 Style { get => a; set => a = value; }
+        public AutoIo.Styles.BorderLineStyle2 Style { get => a; set => a = value; }
 
         public string Color { get => b; set => b = value; }
 
