@@ -135,6 +135,44 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected IDrawingHost sheet => this.Sheet;
 
+        // The same under the letters the threaded comment's shape reads them by: t shown, v the
+        // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
+        // and its offset.
+
+        protected bool t
+        {
+            get { return this.visible; }
+            set { this.visible = value; }
+        }
+
+        protected TextFrameAdapter v => this.TextFrameBody;
+
+        protected IDrawingHost sug => this.Sheet;
+
+        protected int gs
+        {
+            get { return this.TopRowIndex; }
+            set { this.TopRowIndex = value; }
+        }
+
+        protected double gt
+        {
+            get { return this.TopCellOffset; }
+            set { this.TopCellOffset = value; }
+        }
+
+        protected int gu
+        {
+            get { return this.LeftColumnIndex; }
+            set { this.LeftColumnIndex = value; }
+        }
+
+        protected double gv
+        {
+            get { return this.LeftCellOffset; }
+            set { this.LeftCellOffset = value; }
+        }
+
         protected int fromColumn
         {
             get { return this.LeftColumnIndex; }
