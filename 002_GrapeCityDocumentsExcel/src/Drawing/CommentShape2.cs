@@ -123,8 +123,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected override void ThrowIfNameTaken(string typeName)
         {
-            if (!MatchType(typeName))
-                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.UnmatchedShapeType, "comment", typeName, this.sheet.Name));
+            if (!IsNameAvailable(typeName))
+                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, ResourceStrings.ExceptionInvalidArgumentDuplicateName2, "comment", typeName, this.sheet.Name));
         }
 
         private void ConfigCommentTextBox()

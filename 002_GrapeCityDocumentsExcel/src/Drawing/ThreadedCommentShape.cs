@@ -135,9 +135,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
 		protected override void ThrowIfNameTaken(string a)
 		{
-			if (!base.ay(a))
+			if (!base.IsNameAvailable(a))
 			{
-				throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.cm, new object[]
+				throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, ResourceStrings.ExceptionInvalidArgumentDuplicateName2, new object[]
 				{
 					"comment-threaded",
 					a,

@@ -135,6 +135,21 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected IDrawingHost sheet => this.Sheet;
 
+        /// <summary>
+        /// Names the shape (as the Name setter does: the sheet's name list follows), without the
+        /// check that the name is free; the note shapes name themselves by it (cn in the threaded
+        /// comment's letters).
+        /// </summary>
+        protected void SetName(string name)
+        {
+            if (name != this.NameValue)
+            {
+                this.RenameShape(name);
+            }
+        }
+
+        protected void cn(string name) => this.SetName(name);
+
         // The same under the letters the threaded comment's shape reads them by: t shown, v the
         // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
         // and its offset.
