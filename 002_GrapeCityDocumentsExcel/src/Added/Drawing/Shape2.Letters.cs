@@ -150,6 +150,66 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected void cn(string name) => this.SetName(name);
 
+        // The note shapes' bounds (left, top, width, height in points; the threaded comment's
+        // hb, ha, hc, hd), which of them follow the anchor (deriveLeft/deriveTop, he/hf: the left
+        // and top are computed from the top-left cell; deriveToColumn/deriveToRow, hg/hh: the
+        // bottom-right cell is computed from the size), the bottom-right corner under the threaded
+        // comment's letters (gw/gx column and offset, gy/gz row and offset), its locked flag (r)
+        // and placement (o); CalculateBounds (bbn) puts the left and top where the top-left cell
+        // says, UpdateBounds (bbm) marks the bounds to follow the cells once all four edges moved.
+
+        protected double boundsLeft { get { return this.LeftPoints; } set { this.LeftPoints = value; } }
+
+        protected double boundsTop { get { return this.TopPoints; } set { this.TopPoints = value; } }
+
+        protected double boundsWidth { get { return this.WidthPoints; } set { this.WidthPoints = value; } }
+
+        protected double boundsHeight { get { return this.HeightPoints; } set { this.HeightPoints = value; } }
+
+        protected double hb { get { return this.boundsLeft; } set { this.boundsLeft = value; } }
+
+        protected double ha { get { return this.boundsTop; } set { this.boundsTop = value; } }
+
+        protected double hc { get { return this.boundsWidth; } set { this.boundsWidth = value; } }
+
+        protected double hd { get { return this.boundsHeight; } set { this.boundsHeight = value; } }
+
+        protected bool deriveLeft { get { return this.IsPositionDirty; } set { this.IsPositionDirty = value; } }
+
+        protected bool deriveTop { get { return this.IsPositionDirty; } set { this.IsPositionDirty = value; } }
+
+        protected bool deriveToColumn { get { return this.IsCellRangeDirty; } set { this.IsCellRangeDirty = value; } }
+
+        protected bool deriveToRow { get { return this.IsCellRangeDirty; } set { this.IsCellRangeDirty = value; } }
+
+        protected bool he { get { return this.deriveLeft; } set { this.deriveLeft = value; } }
+
+        protected bool hf { get { return this.deriveTop; } set { this.deriveTop = value; } }
+
+        protected bool hg { get { return this.deriveToColumn; } set { this.deriveToColumn = value; } }
+
+        protected bool hh { get { return this.deriveToRow; } set { this.deriveToRow = value; } }
+
+        protected int gw { get { return this.RightColumnIndex; } set { this.RightColumnIndex = value; } }
+
+        protected double gx { get { return this.RightCellOffset; } set { this.RightCellOffset = value; } }
+
+        protected int gy { get { return this.BottomRowIndex; } set { this.BottomRowIndex = value; } }
+
+        protected double gz { get { return this.BottomCellOffset; } set { this.BottomCellOffset = value; } }
+
+        protected bool r { get { return this.locked; } set { this.locked = value; } }
+
+        protected Placement o { get { return this.PlacementMode; } set { this.PlacementMode = value; } }
+
+        protected void CalculateBounds() => this.RecalculatePositionFromAnchors();
+
+        protected void bbn() => this.CalculateBounds();
+
+        protected void UpdateBounds() => this.MarkLayoutDirty();
+
+        protected void bbm() => this.UpdateBounds();
+
         // The same under the letters the threaded comment's shape reads them by: t shown, v the
         // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
         // and its offset.
