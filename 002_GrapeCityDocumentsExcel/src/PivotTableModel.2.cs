@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Layout model of a pivot table on a worksheet.
     /// </summary>
-    internal class PivotTableModel : DocumentBase
+    internal partial class PivotTableModel : DocumentBase
     {
         #region ** fields
 
