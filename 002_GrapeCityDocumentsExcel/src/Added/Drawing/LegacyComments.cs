@@ -33,6 +33,9 @@ namespace GrapeCity.Documents.Excel
 
         void RemoveComment(CellRange5 range);
 
+        /// <summary>Adds a note with the text to the range's first cell (named commentName, or a generated name); its shape, or null when it cannot stand there.</summary>
+        Drawing.Shape2 Add(CellRange5 range, string text, string commentName = null);
+
         /// <summary>Removes the comments of a column from a row on, over rowCount rows.</summary>
         void RemoveCommentsInRow(int rowCount, int row, int column);
 
