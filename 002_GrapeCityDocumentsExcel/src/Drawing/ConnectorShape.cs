@@ -290,7 +290,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			this.Line.Color.ObjectThemeColor = ThemeColor.Accent1;
 			this.Line.Weight = 0.5;
-			this.Line.PatternColor.RGB = ColorValue.b(16777215);
+			this.Line.PatternColor.RGB = (System.Drawing.Color)ColorValue.b(16777215);
 		}
 
 		internal void ApplyConnectorStart(DrawingContext2 a)

@@ -103,8 +103,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.cn(b);
 			this.commentThread = c;
 			base.t = false;
-			this.Fill.Color.RGB = ColorValue.c(16777185);
-			this.Line.Color.RGB = ColorValue.c(0);
+			this.Fill.Color.RGB = (System.Drawing.Color)ColorValue.c(16777185);
+			this.Line.Color.RGB = (System.Drawing.Color)ColorValue.c(0);
 			this.ApplyDefaultFont();
 			this.InitializePosition();
 			this.ClearText();
@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			IFontFormat textRange = this.v.TextRange.Font;
 			textRange.Name = "Calibri";
 			textRange.Size = 11.0;
-			textRange.Color.RGB = ColorValue.w;
+			textRange.Color.RGB = (System.Drawing.Color)ColorValue.w;
 		}
 
 		public void ClearText()
@@ -354,11 +354,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 				// regardless of case; any other value falls back to the default fill.
 				if (c == '#' || matcher.styleName.StartsWith("rgb", StringComparison.Ordinal) || Enum.GetNames(typeof(NamedColor)).Any(new Func<string, bool>(matcher.MatchesFirstToken)))
 				{
-					this.Fill.Color.RGB = this.ParseColor(matcher.styleName);
+					this.Fill.Color.RGB = (System.Drawing.Color)this.ParseColor(matcher.styleName);
 					return;
 				}
 			}
-			this.Fill.Color.RGB = ColorValue.b(16777185);
+			this.Fill.Color.RGB = (System.Drawing.Color)ColorValue.b(16777185);
 		}
 
 		/// <summary>
@@ -410,7 +410,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			// value is kept, or "" without cache.
 			if (this.Fill != null && this.Fill.Color.ColorType != 0)
 			{
-				return this.FormatColor(this.Fill.Color.RGB);
+				return this.FormatColor((ColorValue)this.Fill.Color.RGB);
 			}
 			return result;
 		}
@@ -590,11 +590,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 				char c = matcher.styleName[0];
 				if (c == '#' || matcher.styleName.StartsWith("rgb", StringComparison.Ordinal) || Enum.GetNames(typeof(NamedColor)).Any(new Func<string, bool>(matcher.MatchesFirstTokenIgnoreCase)))
 				{
-					this.Line.Color.RGB = this.ParseColor(matcher.styleName);
+					this.Line.Color.RGB = (System.Drawing.Color)this.ParseColor(matcher.styleName);
 					return;
 				}
 			}
-			this.Line.Color.RGB = ColorValue.w;
+			this.Line.Color.RGB = (System.Drawing.Color)ColorValue.w;
 		}
 
 		private string BuildLineColor(bool a = true)
@@ -606,7 +606,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			if (this.Line != null && this.Line.Color.ColorType != 0)
 			{
-				return this.FormatColor(this.Line.Color.RGB);
+				return this.FormatColor((ColorValue)this.Line.Color.RGB);
 			}
 			return result;
 		}
