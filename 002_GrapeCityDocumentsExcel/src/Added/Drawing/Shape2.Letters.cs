@@ -210,6 +210,28 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected void bbm() => this.UpdateBounds();
 
+        /// <summary>The shape's alternative text (cNvPr title) and description (cNvPr descr) under the slicer shapes' letters.</summary>
+        protected string ht
+        {
+            get { return this.AlternativeText; }
+            set { this.AlternativeText = value; }
+        }
+
+        protected string p
+        {
+            get { return this.Description; }
+            set { this.Description = value; }
+        }
+
+        /// <summary>
+        /// A slicer's or timeline's header shown (hx; unset: shown) and filter button shown (hw; a
+        /// bool when set, shown otherwise), as the slicer shapes keep them (the file keeps them as
+        /// hidden flags, written negated).
+        /// </summary>
+        protected bool? hx;
+
+        protected object hw;
+
         // The same under the letters the threaded comment's shape reads them by: t shown, v the
         // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
         // and its offset.
