@@ -100,6 +100,9 @@ namespace GrapeCity.Documents.Drawing
 
         /// <summary>Vertical resolution in dots per inch.</summary>
         float VerticalResolution { get; }
+
+        /// <summary>The image as a new bitmap of its own (effects applied to it leave the image as it is).</summary>
+        GrapeCity.Documents.Imaging.GcBitmap ToGcBitmap();
     }
 
     /// <summary>

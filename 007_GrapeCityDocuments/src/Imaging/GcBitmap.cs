@@ -272,6 +272,9 @@ namespace GrapeCity.Documents.Imaging
             Clear((uint)color.ToArgb(), bounds);
         }
 
+        /// <summary>A copy of the bitmap (the image a drawing code takes as a bitmap of its own).</summary>
+        public GcBitmap ToGcBitmap() => Clone();
+
         /// <summary>
         /// A copy of the bitmap; convertToPremultiplied or convertToStraight turn the copy's colours
         /// to that form (when they are not already).

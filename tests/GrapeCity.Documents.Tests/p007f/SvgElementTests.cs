@@ -11,6 +11,18 @@ namespace GrapeCity.Documents.Tests.p007f
         static int Px(GcBitmap bmp, int x, int y) => (int)(bmp[x, y] | 0xFF000000);
 
         [Fact]
+        public void MeasureGivesTheDrawnBoundsAtTheOriginAndResolution()
+        {
+            string markup = "<svg xmlns='http://www.w3.org/2000/svg' width='100' height='100'><rect x='10' y='20' width='30' height='40' fill='#ff0000'/></svg>";
+            var doc = GcSvgDocument.FromStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(markup)));
+            var bounds = doc.Measure(new PointF(5, 5), 192);
+            Assert.Equal(25, bounds.X, 3);
+            Assert.Equal(45, bounds.Y, 3);
+            Assert.Equal(60, bounds.Width, 3);
+            Assert.Equal(80, bounds.Height, 3);
+        }
+
+        [Fact]
         public void ParsedElementsDrawThroughTheirClasses()
         {
             // A 2 x 1 bitmap (red, blue) as a data URL.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
+using System.Numerics;
 using System.Xml;
 
 namespace GrapeCity.Documents.Svg
@@ -119,6 +120,20 @@ namespace GrapeCity.Documents.Svg
                 return SizeF.Empty;
             float k = 1f / new SvgLength(1f, units == SvgLengthUnits.Number || units == SvgLengthUnits.Auto ? SvgLengthUnits.Pixels : units).ToPixels(16f, 16f);
             return new SizeF(size.Value.Width * k, size.Value.Height * k);
+        }
+
+        /// <summary>
+        /// The bounds of what the document draws at its natural size (300 x 150 user units where it tells none), placed at
+        /// origin and scaled from user units (96 to the inch) to dpi; empty when it draws nothing.
+        /// </summary>
+        public RectangleF Measure(PointF origin, float dpi)
+        {
+            var size = GetPixelSize() ?? new SizeF(300f, 150f);
+            var context = new RenderContext(size.Width, size.Height,
+                Matrix3x2.CreateScale(dpi / SvgLength.PixelsPerInch) * Matrix3x2.CreateTranslation(origin.X, origin.Y));
+            StyleSheet = SvgStyleSheet.Read(this);
+            RootSvg.Render(context, true);
+            return context.Bounds;
         }
 
         /// <summary>The natural size in pixels (user units), as <see cref="GetIntrinsicSize"/> tells it; null when it does not.</summary>
