@@ -128,5 +128,194 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             get { return this.TextFrameBody; }
         }
+
+        // The cell anchor's corners as the note shape names them: from its top-left cell (column,
+        // row) and the offsets into it, to its bottom-right cell and the offsets into that (the
+        // offsets in pixels, as the shape keeps them), on the sheet (sheet).
+
+        protected IDrawingHost sheet => this.Sheet;
+
+        /// <summary>
+        /// Names the shape (as the Name setter does: the sheet's name list follows), without the
+        /// check that the name is free; the note shapes name themselves by it (cn in the threaded
+        /// comment's letters).
+        /// </summary>
+        protected void SetName(string name)
+        {
+            if (name != this.NameValue)
+            {
+                this.RenameShape(name);
+            }
+        }
+
+        protected void cn(string name) => this.SetName(name);
+
+        // The note shapes' bounds (left, top, width, height in points; the threaded comment's
+        // hb, ha, hc, hd), which of them follow the anchor (deriveLeft/deriveTop, he/hf: the left
+        // and top are computed from the top-left cell; deriveToColumn/deriveToRow, hg/hh: the
+        // bottom-right cell is computed from the size), the bottom-right corner under the threaded
+        // comment's letters (gw/gx column and offset, gy/gz row and offset), its locked flag (r)
+        // and placement (o); CalculateBounds (bbn) puts the left and top where the top-left cell
+        // says, UpdateBounds (bbm) marks the bounds to follow the cells once all four edges moved.
+
+        protected double boundsLeft { get { return this.LeftPoints; } set { this.LeftPoints = value; } }
+
+        protected double boundsTop { get { return this.TopPoints; } set { this.TopPoints = value; } }
+
+        protected double boundsWidth { get { return this.WidthPoints; } set { this.WidthPoints = value; } }
+
+        protected double boundsHeight { get { return this.HeightPoints; } set { this.HeightPoints = value; } }
+
+        protected double hb { get { return this.boundsLeft; } set { this.boundsLeft = value; } }
+
+        protected double ha { get { return this.boundsTop; } set { this.boundsTop = value; } }
+
+        protected double hc { get { return this.boundsWidth; } set { this.boundsWidth = value; } }
+
+        protected double hd { get { return this.boundsHeight; } set { this.boundsHeight = value; } }
+
+        protected bool deriveLeft { get { return this.IsPositionDirty; } set { this.IsPositionDirty = value; } }
+
+        protected bool deriveTop { get { return this.IsPositionDirty; } set { this.IsPositionDirty = value; } }
+
+        protected bool deriveToColumn { get { return this.IsCellRangeDirty; } set { this.IsCellRangeDirty = value; } }
+
+        protected bool deriveToRow { get { return this.IsCellRangeDirty; } set { this.IsCellRangeDirty = value; } }
+
+        protected bool he { get { return this.deriveLeft; } set { this.deriveLeft = value; } }
+
+        protected bool hf { get { return this.deriveTop; } set { this.deriveTop = value; } }
+
+        protected bool hg { get { return this.deriveToColumn; } set { this.deriveToColumn = value; } }
+
+        protected bool hh { get { return this.deriveToRow; } set { this.deriveToRow = value; } }
+
+        protected int gw { get { return this.RightColumnIndex; } set { this.RightColumnIndex = value; } }
+
+        protected double gx { get { return this.RightCellOffset; } set { this.RightCellOffset = value; } }
+
+        protected int gy { get { return this.BottomRowIndex; } set { this.BottomRowIndex = value; } }
+
+        protected double gz { get { return this.BottomCellOffset; } set { this.BottomCellOffset = value; } }
+
+        protected bool r { get { return this.locked; } set { this.locked = value; } }
+
+        protected Placement o { get { return this.PlacementMode; } set { this.PlacementMode = value; } }
+
+        protected void CalculateBounds() => this.RecalculatePositionFromAnchors();
+
+        protected void bbn() => this.CalculateBounds();
+
+        protected void UpdateBounds() => this.MarkLayoutDirty();
+
+        protected void bbm() => this.UpdateBounds();
+
+        /// <summary>The shape's alternative text (cNvPr title) and description (cNvPr descr) under the slicer shapes' letters.</summary>
+        protected string ht
+        {
+            get { return this.AlternativeText; }
+            set { this.AlternativeText = value; }
+        }
+
+        protected string p
+        {
+            get { return this.Description; }
+            set { this.Description = value; }
+        }
+
+        /// <summary>
+        /// A slicer's or timeline's header shown (hx; unset: shown) and filter button shown (hw; a
+        /// bool when set, shown otherwise), as the slicer shapes keep them (the file keeps them as
+        /// hidden flags, written negated).
+        /// </summary>
+        protected bool? hx;
+
+        protected object hw;
+
+        // The same under the letters the threaded comment's shape reads them by: t shown, v the
+        // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
+        // and its offset.
+
+        protected bool t
+        {
+            get { return this.visible; }
+            set { this.visible = value; }
+        }
+
+        protected TextFrameAdapter v => this.TextFrameBody;
+
+        protected IDrawingHost sug => this.Sheet;
+
+        protected int gs
+        {
+            get { return this.TopRowIndex; }
+            set { this.TopRowIndex = value; }
+        }
+
+        protected double gt
+        {
+            get { return this.TopCellOffset; }
+            set { this.TopCellOffset = value; }
+        }
+
+        protected int gu
+        {
+            get { return this.LeftColumnIndex; }
+            set { this.LeftColumnIndex = value; }
+        }
+
+        protected double gv
+        {
+            get { return this.LeftCellOffset; }
+            set { this.LeftCellOffset = value; }
+        }
+
+        protected int fromColumn
+        {
+            get { return this.LeftColumnIndex; }
+            set { this.LeftColumnIndex = value; }
+        }
+
+        protected int fromRow
+        {
+            get { return this.TopRowIndex; }
+            set { this.TopRowIndex = value; }
+        }
+
+        protected double fromColumnOffset
+        {
+            get { return this.LeftCellOffset; }
+            set { this.LeftCellOffset = value; }
+        }
+
+        protected double fromRowOffset
+        {
+            get { return this.TopCellOffset; }
+            set { this.TopCellOffset = value; }
+        }
+
+        protected int toColumn
+        {
+            get { return this.RightColumnIndex; }
+            set { this.RightColumnIndex = value; }
+        }
+
+        protected int toRow
+        {
+            get { return this.BottomRowIndex; }
+            set { this.BottomRowIndex = value; }
+        }
+
+        protected double toColumnOffset
+        {
+            get { return this.RightCellOffset; }
+            set { this.RightCellOffset = value; }
+        }
+
+        protected double toRowOffset
+        {
+            get { return this.BottomCellOffset; }
+            set { this.BottomCellOffset = value; }
+        }
     }
 }
