@@ -108,6 +108,9 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         /// <summary>"direction"</summary>
         public int? az;
 
+        /// <summary>The cell type's other options, kept as the JSON they were read from (a JSON cell type).</summary>
+        public Newtonsoft.Json.Linq.JObject ch;
+
         /// <summary>"isFlowLayout"</summary>
         public bool? ba;
 
