@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel
                     bool stopIfTrue = false;
                     string? text = (string?) null;
                     List<string> formulas = new List<string>();
-                    TimePeriodType timePeriod = TimePeriodType.Today;
+                    DateRange2 timePeriod = DateRange2.Today;
                     bool bottom = false;
                     int rank = 0;
                     bool percent = false;
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
                     if ((value = element.e["text"]) != null)
                         text = value.ToString();
                     if ((value = element.e["timePeriod"]) != null)
-                        timePeriod = (TimePeriodType) System.Enum.Parse(typeof (TimePeriodType), value.ToString()!, true);
+                        timePeriod = (DateRange2) System.Enum.Parse(typeof (DateRange2), value.ToString()!, true);
                     if ((value = element.e["bottom"]) != null)
                         bottom = ExtValueReader.k(value);
                     if ((value = element.e["rank"]) != null)
@@ -134,16 +134,16 @@ namespace GrapeCity.Documents.Excel
                     switch (rule_Type)
                     {
                         case ConditionalFormatType.CellIs:
-                            CellIsRule cellIs = new CellIsRule();
+                            CellValueRule cellIs = new CellValueRule();
                             cellIs.r = rule_Type;
                             // CellIs requires an operator. When the attribute is absent, oper is
                             // null and Enum.Parse throws ArgumentNullException.
-                            cellIs.aa = (CellOperator) System.Enum.Parse(typeof (CellOperator), oper!, true);
+                            cellIs.Operator = (ComparisonOperator) System.Enum.Parse(typeof (ComparisonOperator), oper!, true);
                             cellIs.s = dxfId;
                             cellIs.a = priority;
                             cellIs.t = stopIfTrue;
                             foreach (string formula in formulas)
-                                cellIs.ab.Add(new FormulaValue((object) formula, FormatContext.e, ValidationType.Custom));
+                                cellIs.Formulas.Add(new ValidationValue((object) formula, FormatContext.e, ValidationType.Custom));
                             this.currentRule = (ConditionalFormatRule?) cellIs;
                             break;
                         case ConditionalFormatType.BeginsWith:
@@ -152,19 +152,19 @@ namespace GrapeCity.Documents.Excel
                         case ConditionalFormatType.NotContainsText:
                             TextRule textRule = new TextRule();
                             textRule.r = rule_Type;
-                            TextOperator textOperator = TextOperator.ContainsText;
+                            TextRuleOperator textOperator = TextRuleOperator.ContainsText;
                             // TryParse never throws here, so an absent or unknown operator does
                             // not abort the rule as it would for CellIs.
-                            System.Enum.TryParse<TextOperator>(oper, true, out textOperator);
-                            textRule.a = textOperator;
+                            System.Enum.TryParse<TextRuleOperator>(oper, true, out textOperator);
+                            textRule.Kind = textOperator;
                             textRule.s = dxfId;
                             ((ConditionalFormatRule) textRule).a = priority;
                             textRule.t = stopIfTrue;
-                            textRule.b = text;
+                            textRule.Text = text;
                             // Only the first formula is used. An empty list leaves the rule's
                             // formula unset.
                             if (formulas != null && formulas.Count > 0)
-                                textRule.c.d(ExtValueReader.m(formulas[0])!, FormatContext.e);
+                                textRule.Formula.SetValue(ExtValueReader.m(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) textRule;
                             break;
                         case ConditionalFormatType.ContainsBlanks:
@@ -172,40 +172,40 @@ namespace GrapeCity.Documents.Excel
                         case ConditionalFormatType.Expression:
                         case ConditionalFormatType.NotContainsBlanks:
                         case ConditionalFormatType.NotContainsErrors:
-                            ExpressionRule expression = new ExpressionRule();
+                            BlankOrErrorRule expression = new BlankOrErrorRule();
                             expression.r = rule_Type;
                             expression.s = dxfId;
                             ((ConditionalFormatRule) expression).a = priority;
                             expression.t = stopIfTrue;
                             if (formulas != null && formulas.Count > 0)
-                                expression.a.d(ExtValueReader.m(formulas[0])!, FormatContext.e);
+                                expression.Formula.SetValue(ExtValueReader.m(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) expression;
                             break;
                         case ConditionalFormatType.TimePeriod:
-                            TimePeriodRule timePeriodRule = new TimePeriodRule();
+                            DateOccurringRule timePeriodRule = new DateOccurringRule();
                             timePeriodRule.r = rule_Type;
                             timePeriodRule.s = dxfId;
                             ((ConditionalFormatRule) timePeriodRule).a = priority;
                             timePeriodRule.t = stopIfTrue;
-                            timePeriodRule.b = timePeriod;
+                            timePeriodRule.Period = timePeriod;
                             if (formulas != null && formulas.Count > 0)
-                                timePeriodRule.a.d(ExtValueReader.m(formulas[0])!, FormatContext.e);
+                                timePeriodRule.Formula.SetValue(ExtValueReader.m(formulas[0])!, FormatContext.e);
                             this.currentRule = (ConditionalFormatRule?) timePeriodRule;
                             break;
                         case ConditionalFormatType.Top10:
-                            Top10Rule top10 = new Top10Rule();
+                            TopBottomRule top10 = new TopBottomRule();
                             top10.r = rule_Type;
                             top10.s = dxfId;
                             ((ConditionalFormatRule) top10).a = priority;
                             top10.t = stopIfTrue;
-                            top10.a = bottom;
-                            top10.b = rank;
-                            top10.c = percent;
+                            top10.Bottom = bottom;
+                            top10.Rank = rank;
+                            top10.Percent = percent;
                             this.currentRule = (ConditionalFormatRule?) top10;
                             break;
                         case ConditionalFormatType.DuplicateValues:
                         case ConditionalFormatType.UniqueValues:
-                            DuplicateValuesRule duplicates = new DuplicateValuesRule();
+                            DuplicateRule duplicates = new DuplicateRule();
                             duplicates.r = rule_Type;
                             duplicates.s = dxfId;
                             ((ConditionalFormatRule) duplicates).a = priority;
@@ -214,18 +214,18 @@ namespace GrapeCity.Documents.Excel
                             // differs only in setting a to false, while DuplicateValues leaves a
                             // at its default.
                             if (rule_Type == ConditionalFormatType.UniqueValues)
-                                duplicates.a = false;
+                                duplicates.Duplicates = false;
                             this.currentRule = (ConditionalFormatRule?) duplicates;
                             break;
                         case ConditionalFormatType.AboveAverage:
-                            AboveAverageRule aboveAverageRule = new AboveAverageRule();
+                            AverageRule aboveAverageRule = new AverageRule();
                             aboveAverageRule.r = rule_Type;
                             aboveAverageRule.s = dxfId;
                             ((ConditionalFormatRule) aboveAverageRule).a = priority;
                             aboveAverageRule.t = stopIfTrue;
-                            aboveAverageRule.a = aboveAverage;
-                            aboveAverageRule.b = equalAverage;
-                            aboveAverageRule.c = stdDev;
+                            aboveAverageRule.Reversed = !aboveAverage;
+                            aboveAverageRule.Inclusive = equalAverage;
+                            aboveAverageRule.Threshold = stdDev;
                             this.currentRule = (ConditionalFormatRule?) aboveAverageRule;
                             break;
                         // Color scales, data bars and icon sets never receive dxfId. Their
