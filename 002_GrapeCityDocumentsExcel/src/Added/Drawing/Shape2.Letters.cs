@@ -150,6 +150,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected void cn(string name) => this.SetName(name);
 
+        /// <summary>Whether no other shape of the sheet has the name (IsNameAvailable), as the shape kinds check a new name.</summary>
+        protected bool ay(string name) => this.IsNameAvailable(name);
+
         // The note shapes' bounds (left, top, width, height in points; the threaded comment's
         // hb, ha, hc, hd), which of them follow the anchor (deriveLeft/deriveTop, he/hf: the left
         // and top are computed from the top-left cell; deriveToColumn/deriveToRow, hg/hh: the
