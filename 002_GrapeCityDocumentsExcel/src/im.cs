@@ -240,7 +240,7 @@ internal class PermissionFlags
             {
                 int key = -1;
                 // The descriptor is registered before the record is written, because the record
-                // stores its index. For a CellValue2 this is -1 and the serializer handles that
+                // stores its index. For a RichValueRecord this is -1 and the serializer handles that
                 // value.
                 int num2 = GetDescriptorIndex(value);
                 if (value is CalcError)
@@ -263,7 +263,7 @@ internal class PermissionFlags
                         }
                         else
                         {
-                            CellValue2 stockValue = value as CellValue2;
+                            RichValueRecord stockValue = value as RichValueRecord;
                             if (stockValue != null)
                             {
                                 key = stockHandler.GetEntityIndex(stockValue);
@@ -719,9 +719,9 @@ internal class PermissionFlags
 
         private readonly List<DescriptorDefinition> bagDescriptors;
 
-        private readonly Dictionary<int, CellValue2> cellValues = new Dictionary<int, CellValue2>();
+        private readonly Dictionary<int, RichValueRecord> cellValues = new Dictionary<int, RichValueRecord>();
 
-        private readonly Dictionary<int, CellValue2> bagValues = new Dictionary<int, CellValue2>();
+        private readonly Dictionary<int, RichValueRecord> bagValues = new Dictionary<int, RichValueRecord>();
         private readonly Dictionary<int, IList<object>> arrayValues = new Dictionary<int, IList<object>>();
 
         private readonly Dictionary<int, IList<object>> bagArrayValues = new Dictionary<int, IList<object>>();
@@ -753,7 +753,7 @@ internal class PermissionFlags
         /// record is a _linkedentitycore. In every other case, and when no match is found, the
         /// record at the given index itself is returned.
         /// </summary>
-        internal CellValue2 ResolveLinkedCell(int a)
+        internal RichValueRecord ResolveLinkedCell(int a)
         {
             // Cells is non-null here because Create refuses a table without it.
             if (a < 0 || a >= table.Cells.Count)
@@ -798,7 +798,7 @@ internal class PermissionFlags
             return GetCellValue(a);
         }
 
-        private CellValue2 GetCellValue(int a)
+        private RichValueRecord GetCellValue(int a)
         {
             if (a < 0 || table.Cells == null || a >= table.Cells.Count)
             {
@@ -822,7 +822,7 @@ internal class PermissionFlags
                 return null;
             }
 
-            CellValue2 val = new CellValue2(item);
+            RichValueRecord val = new RichValueRecord(item);
             val.e = richValueData.Label;
             // The instance is cached before its properties are filled, so a property that refers
             // back to this same record gets this instance instead of recursing without end. Such a
@@ -838,7 +838,7 @@ internal class PermissionFlags
         /// Returns null for a bag index that is out of range or whose descriptor index matches no
         /// bag definition.
         /// </summary>
-        private CellValue2 GetPropertyBag(int a)
+        private RichValueRecord GetPropertyBag(int a)
         {
             if (table.PropertyBagRefs == null || a < 0 || a >= table.PropertyBagRefs.Count)
             {
@@ -861,7 +861,7 @@ internal class PermissionFlags
             {
                 return null;
             }
-            CellValue2 val = new CellValue2(item);
+            RichValueRecord val = new RichValueRecord(item);
             // Cached before filling, as in GetCellValue, so a bag that refers back to itself
             // resolves to the same instance instead of recursing.
             bagValues.Add(a, val);
@@ -923,7 +923,7 @@ internal class PermissionFlags
         /// convert from an empty string, which gives 0, 0.0, CalcError.None or null depending on
         /// the kind. Extra values are ignored.
         /// </summary>
-        private void FillProperties(CellValue2 a, IList<string> b)
+        private void FillProperties(RichValueRecord a, IList<string> b)
         {
             int count = a.d.f.Count;
             for (int i = 0; i < count; i++)

@@ -11,6 +11,9 @@ namespace GrapeCity.Documents.Excel
     {
         List<CommentThread> Comments { get; }
 
+        /// <summary>The threads in sheet order (the sheet's own view of IThreadedCommentSheet.bn).</summary>
+        new List<CommentThread> bn { get; }
+
         /// <summary>A new thread of the text at the range's cell, with its comment shape (null when the cell has one already).</summary>
         GrapeCity.Documents.Excel.Drawing.Shape2 Add(CellRange5 range, string text, string name = null);
 

@@ -129,6 +129,44 @@ namespace GrapeCity.Documents.Excel
     }
 
     /// <summary>
+    /// A rich value record of the rich data part (a linked entity, a property bag, ...): d = its
+    /// type (the DescriptorDefinition it was made from, whose e names it, e.g.
+    /// "_linkedentity2core"), e = its label, f = its property values keyed by the type's properties.
+    /// </summary>
+    internal class RichValueRecord
+    {
+        public DescriptorDefinition d;
+        public string e;
+        public Dictionary<CustomProperty2, object> f = new Dictionary<CustomProperty2, object>();
+
+        public RichValueRecord(DescriptorDefinition descriptor)
+        {
+            d = descriptor;
+        }
+
+        /// <summary>The property of the type named name and its value; false when the type has no such property.</summary>
+        public bool b(string name, out CustomProperty2 property, out object value)
+        {
+            property = null;
+            value = null;
+            if (d == null)
+            {
+                return false;
+            }
+            foreach (CustomProperty2 candidate in d.f)
+            {
+                if (string.Equals(candidate.d, name, System.StringComparison.Ordinal))
+                {
+                    property = candidate;
+                    f.TryGetValue(candidate, out value);
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+
+    /// <summary>
     /// A future metadata type of the metadata part: its name and its keys.
     /// </summary>
     internal class MetadataExtension

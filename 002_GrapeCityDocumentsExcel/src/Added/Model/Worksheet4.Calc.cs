@@ -288,6 +288,13 @@ namespace GrapeCity.Documents.Excel
             if (isArray)
             {
                 arrayRanges.Add(range);
+                List<CellRange5> ranges;
+                if (!arrayFormulaRanges.TryGetValue(formulaId, out ranges))
+                {
+                    ranges = new List<CellRange5>();
+                    arrayFormulaRanges.Add(formulaId, ranges);
+                }
+                ranges.Add(range);
             }
         }
 
@@ -738,6 +745,13 @@ namespace GrapeCity.Documents.Excel
         // ---- the store under the letters and names the calculation ring calls ----
 
         private readonly List<CellRange5> arrayRanges = new List<CellRange5>();
+        private readonly Dictionary<int, List<CellRange5>> arrayFormulaRanges = new Dictionary<int, List<CellRange5>>();
+
+        /// <summary>
+        /// The array formula blocks per formula index (eq registers them): the writers ask whether a
+        /// cell lies in a block of its formula, and whether it is the block's top-left cell.
+        /// </summary>
+        public IDictionary<int, List<CellRange5>> ArrayFormulaRanges => arrayFormulaRanges;
 
         /// <summary>The workbook core the store belongs to.</summary>
         public WorksheetCore ae => book;
@@ -793,6 +807,7 @@ namespace GrapeCity.Documents.Excel
             columns.Clear();
             mergeView = null;
             arrayRanges.Clear();
+            arrayFormulaRanges.Clear();
             sharedFormulas.Clear();
             SpillStore.Invalidate();
         }
