@@ -84,6 +84,9 @@ namespace GrapeCity.Documents.Excel
 
     private void InvalidateSortedComments() => this.sortedComments = (List<CommentThread>) null;
 
+    /// <summary>The areas are merged: each keeps only the thread of its top-left cell.</summary>
+    public void Merge(IEnumerable<CellRange5> areas) => this.RemoveCommentsInRanges(areas);
+
     public void RemoveCommentsInRanges(IEnumerable<CellRange5> ranges)
     {
       CalcOperand cells = new CalcOperand();

@@ -28,6 +28,9 @@ namespace GrapeCity.Documents.Excel
 
         void RemoveComment(CellRange5 range);
 
+        /// <summary>The areas are merged: each keeps only the thread of its top-left cell.</summary>
+        void Merge(System.Collections.Generic.IEnumerable<CellRange5> areas);
+
         void RemoveCommentsInRow(int rowCount, int row, int column);
 
         /// <summary>Gives every thread a new id.</summary>

@@ -48,6 +48,12 @@ namespace GrapeCity.Documents.Excel
 
         AnchorCollection<double> HeightOverrideValue { get; }
 
+        /// <summary>
+        /// Whether the rows (columns) index..index+count-1 have explicit sizes: true when all do,
+        /// false when none does, null when some do.
+        /// </summary>
+        bool? GetCustomHeight(int index, int count);
+
         CellRange5 UsedRange { get; }
 
         CellRange5 GetUsedRange(CellRange5 range);

@@ -33,5 +33,37 @@ namespace GrapeCity.Documents.Excel
         {
             this.CollapsedRows.Clear();
         }
+
+        /// <summary>
+        /// Whether the rows (columns) index..index+count-1 have explicit sizes: true when all do,
+        /// false when none does, null when some do (the explicit size runs counted over the span).
+        /// </summary>
+        public bool? GetCustomHeight(int index, int count)
+        {
+            if (count <= 0)
+            {
+                return false;
+            }
+            long covered = 0;
+            int end = index + count;
+            foreach (RangeEntry<double> entry in this.HeightOverrideValue)
+            {
+                if (entry.ivb < 0d)
+                {
+                    continue;
+                }
+                int start = System.Math.Max(entry.iuz, index);
+                int stop = System.Math.Min(entry.iuz + entry.d, end);
+                if (stop > start)
+                {
+                    covered += stop - start;
+                }
+            }
+            if (covered == 0)
+            {
+                return false;
+            }
+            return covered >= count ? true : (bool?)null;
+        }
     }
 }
