@@ -412,6 +412,9 @@ namespace GrapeCity.Documents.Excel
       }
     }
 
+    /// <summary>The threads of the area's cells are removed (the area is cleared).</summary>
+    public void Remove(CellRange5 area) => this.RemoveComment(area);
+
     public void RemoveComments(List<CellRange5> ranges)
     {
       foreach (CellRange5 range in ranges)

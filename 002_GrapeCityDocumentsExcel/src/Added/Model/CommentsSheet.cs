@@ -28,6 +28,9 @@ namespace GrapeCity.Documents.Excel
 
         void RemoveComment(CellRange5 range);
 
+        /// <summary>The threads of the area's cells are removed (the area is cleared).</summary>
+        void Remove(CellRange5 area);
+
         /// <summary>The areas are merged: each keeps only the thread of its top-left cell.</summary>
         void Merge(System.Collections.Generic.IEnumerable<CellRange5> areas);
 
