@@ -749,15 +749,22 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The array formula blocks per formula index (eq registers them): the writers ask whether a
-        /// cell lies in a block of its formula, and whether it is the block's top-left cell.
+        /// cell lies in a block of its formula and whether it is the block's top-left cell; a sort
+        /// may not cut a block, and a block's cells are not set one by one.
         /// </summary>
-        public IDictionary<int, List<CellRange5>> ArrayFormulaRanges => arrayFormulaRanges;
+        public IDictionary<int, List<CellRange5>> RangeGroups => arrayFormulaRanges;
 
         /// <summary>The workbook core the store belongs to.</summary>
         public WorksheetCore ae => book;
 
         /// <summary>The workbook's calculation engine.</summary>
         public ICalcEngine ah => book.Names;
+
+        /// <summary>One cell's value is set (a copied cell's value, a value set from the sheet); spill results are told.</summary>
+        public void dr(int row, int column, object value)
+        {
+            SetValueInRange(row, column, 1, 1, value, false, true);
+        }
 
         /// <summary>The value at a row of the column store at storeIndex (a formula's result array reads its cells so).</summary>
         public object br(int row, int storeIndex)
