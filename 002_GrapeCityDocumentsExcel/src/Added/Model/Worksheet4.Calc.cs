@@ -760,6 +760,99 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The workbook's calculation engine.</summary>
         public ICalcEngine ah => book.Names;
 
+        /// <summary>Whether count rows can be deleted at row: no array formula block is cut (each lies wholly inside or outside them).</summary>
+        public bool IsColumnSpanFree(int row, int count)
+        {
+            foreach (CellRange5 block in arrayRanges)
+            {
+                if (CutsBlock(block.Row, block.EndRow, row, count))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>Whether count columns can be deleted at column: no array formula block is cut.</summary>
+        public bool IsRowSpanFree(int column, int count)
+        {
+            foreach (CellRange5 block in arrayRanges)
+            {
+                if (CutsBlock(block.Column, block.EndColumn, column, count))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Whether cells can be inserted at the range, shifting the cells beside it right
+        /// (shiftRight) or down: every array formula block the shift reaches moves whole.
+        /// </summary>
+        public bool CanInsertOrDeleteArea(CellRange5 range, bool shiftRight)
+        {
+            foreach (CellRange5 block in arrayRanges)
+            {
+                if (!MovesWhole(block, range, shiftRight))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the range's cells can be deleted, pulling the cells beside it left (shiftRight)
+        /// or up: a block inside the range goes, a block it cuts stops it, and every other block the
+        /// shift reaches moves whole.
+        /// </summary>
+        public bool CanInsertOrDeleteCells(CellRange5 range, bool shiftRight)
+        {
+            foreach (CellRange5 block in arrayRanges)
+            {
+                if (range.ContainsRange(block))
+                {
+                    continue;
+                }
+                if (block.Intersects(range) || !MovesWhole(block, range, shiftRight))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>Whether deleting count indexes at index takes part of the span start..end (end past the last) and leaves the rest.</summary>
+        private static bool CutsBlock(int start, int end, int index, int count)
+        {
+            int deleteEnd = index + count;
+            bool overlaps = start < deleteEnd && index < end;
+            bool inside = start >= index && end <= deleteEnd;
+            return overlaps && !inside;
+        }
+
+        /// <summary>
+        /// Whether a block moves whole when the band of the range shifts (right or down): it lies
+        /// outside the band, before the shifted cells, or wholly across the band after its start.
+        /// </summary>
+        private static bool MovesWhole(CellRange5 block, CellRange5 range, bool shiftRight)
+        {
+            if (shiftRight)
+            {
+                if (block.EndRow <= range.Row || block.Row >= range.EndRow || block.EndColumn <= range.Column)
+                {
+                    return true;
+                }
+                return block.Row >= range.Row && block.EndRow <= range.EndRow && block.Column >= range.Column;
+            }
+            if (block.EndColumn <= range.Column || block.Column >= range.EndColumn || block.EndRow <= range.Row)
+            {
+                return true;
+            }
+            return block.Column >= range.Column && block.EndColumn <= range.EndColumn && block.Row >= range.Row;
+        }
+
         /// <summary>One cell's value is set (a copied cell's value, a value set from the sheet); spill results are told.</summary>
         public void dr(int row, int column, object value)
         {
