@@ -16,6 +16,15 @@ namespace GrapeCity.Documents.Excel
             return codes;
         }
 
+        /// <summary>The public worksheet of this sheet (Tag2, the WorksheetImpl the workbook made for it), as the exporters reach it.</summary>
+        public object bp => this.Tag2;
+
+        /// <summary>
+        /// The sheet's extension JSON kept for the round trip by key ("addition", "gantt",
+        /// "templateLossless", "dataRanges"): the sheet's properties bag, copied with the sheet.
+        /// </summary>
+        public Dictionary<string, object> ExtendedProperties => this.properties;
+
         /// <summary>The workbook the sheet belongs to (Book), as the slicer caches and the array calculations read it.</summary>
         public SpreadsheetDocument Workbook => this.Book;
 
