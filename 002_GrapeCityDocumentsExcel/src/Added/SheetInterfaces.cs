@@ -15,6 +15,12 @@ namespace GrapeCity.Documents.Excel
 
         void SetCellValue(int row, int column, object value);
 
+        /// <summary>The style id the cell shows (its own, else its row's, else its column's; 0 the default).</summary>
+        int GetStyleIndex(int row, int column);
+
+        /// <summary>The sheet's sparkline groups (a SparklineGroupCollection).</summary>
+        ValidationSet SparklineGroups { get; }
+
         /// <summary>The merged range that holds the cell, or null.</summary>
         CellRange5? FindCell(int row, int column);
 

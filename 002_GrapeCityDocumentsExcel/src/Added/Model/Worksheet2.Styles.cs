@@ -16,6 +16,12 @@ namespace GrapeCity.Documents.Excel
             return codes;
         }
 
+        /// <summary>The style id the cell shows (its own, else its row's, else its column's; 0 the default).</summary>
+        public int GetStyleIndex(int row, int column) => this.Charts.GetCellIndex(row, column);
+
+        /// <summary>The sheet's sparkline groups (Filters, the SparklineGroupCollection), as the template processor reads them.</summary>
+        public ValidationSet SparklineGroups => this.Filters;
+
         /// <summary>The public worksheet of this sheet (Tag2, the WorksheetImpl the workbook made for it), as the exporters reach it.</summary>
         public object bp => this.Tag2;
 
