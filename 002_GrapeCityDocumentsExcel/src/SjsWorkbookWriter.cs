@@ -345,7 +345,7 @@ namespace GrapeCity.Documents.Excel
                 foreach (RangeEntry<int> entry in span.Entries)
                 {
                     CellStyleOptions style = styles.GetItem(entry.Value);
-                    string formatName = style?.Format?.Name;
+                    string formatName = style?.Format?.f;
                     if (formatName != null && formats.TryGetValue(formatName, out FormatOptions format))
                     {
                         // Cloned so every style owns its format and a later change to one cell
@@ -612,7 +612,7 @@ namespace GrapeCity.Documents.Excel
             {
                 WorkbookLoader.AssignDefinedNames(workbook, data.DefinedNames);
             }
-            workbook.Validations.Items.Remove("frc");
+            workbook.Validations.bj.Remove("frc");
         }
 
         /// <summary>
