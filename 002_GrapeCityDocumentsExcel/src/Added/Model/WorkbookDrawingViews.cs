@@ -12,13 +12,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// caches (kf) and timeline caches (kg), the sheets that hold drawings, a slicer or shape found
     /// by name, the culture and the measurer of text the chart layout uses.
     /// </summary>
-    internal interface etu
+    internal interface etu : ICultureProvider
     {
         eto kf { get; }
 
         etq kg { get; }
-
-        FormatContext Culture { get; }
 
         IEnumerable<IDrawingAnchor> Worksheets { get; }
 
