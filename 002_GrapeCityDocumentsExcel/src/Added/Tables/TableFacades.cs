@@ -308,7 +308,7 @@ namespace GrapeCity.Documents.Excel
 
         public ITableStyle TableStyle
         {
-            get { return string.IsNullOrEmpty(this.table.TableStyle) ? null : new TableStyleRef(this.sheet, this.table.TableStyle); }
+            get { return string.IsNullOrEmpty(this.table.TableStyle) ? null : this.sheet.ParentWorkbook.TableStyles[this.table.TableStyle]; }
             set { this.table.TableStyle = value?.Name; }
         }
 
@@ -752,34 +752,6 @@ namespace GrapeCity.Documents.Excel
         public void Delete()
         {
             new TableRowsImpl(this.sheet, this.table).Delete(this.Index, 1);
-        }
-    }
-
-    /// <summary>A table style by its name, as the workbook's table styles keep it.</summary>
-    internal sealed class TableStyleRef : ITableStyle
-    {
-        private readonly WorksheetImpl sheet;
-
-        public TableStyleRef(WorksheetImpl sheet, string name)
-        {
-            this.sheet = sheet;
-            this.Name = name;
-        }
-
-        public string Name { get; }
-
-        /// <summary>Whether the style may format pivot tables (its pivot flag; the built-in pivot styles by name).</summary>
-        public bool ShowAsAvailablePivotStyle
-        {
-            get
-            {
-                TableStyleDefinition definition = this.sheet.SheetDataAccess.Comments3.GetStyle(this.Name);
-                if (definition != null)
-                {
-                    return definition.IsBanded;
-                }
-                return this.Name.StartsWith("PivotStyle", StringComparison.Ordinal);
-            }
         }
     }
 }
