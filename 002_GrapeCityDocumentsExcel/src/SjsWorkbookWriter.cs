@@ -587,7 +587,8 @@ namespace GrapeCity.Documents.Excel
                 sheet.SetName(sheetInfo.Name);
                 sheet.UsedRangeCount = sheetInfo.UsedRangeCount;
                 sheet.Visible = Visibility.Visible;
-                sheet.SheetView.IsSelected = sheetInfo.IsSelected;
+                // The sheet view keeps its tabSelected flag in ShowZeroValues, as SheetViewReader.2.cs reads it.
+                sheet.SheetView.ShowZeroValues = sheetInfo.IsSelected;
                 if (Enum.TryParse<Visibility>(sheetInfo.State, true, out Visibility visibility))
                 {
                     sheet.Visible = visibility;
