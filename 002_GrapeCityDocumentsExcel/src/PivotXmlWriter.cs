@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel
 
                         // External link paths take the next ids in list order. With a records part
                         // and two links, the links become rId2 and rId3.
-                        foreach (var externalLink in pivotCache.ExternalLinks)
+                        foreach (var externalLink in pivotCache.ak)
                         {
                             RelationshipWriter.WriteRelationship(xmlWriter, "rId" + rid++,
                                 "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath",
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel
                         // The mc and xr declarations are emitted only when there is a uid to tag.
                         // mc:Ignorable="xr" lets readers that do not know the revision namespace
                         // skip xr:uid.
-                        if (pivotCache.Uid != null)
+                        if (pivotCache.lob != null)
                         {
                             xmlWriter.WriteAttributeString("xmlns", "mc", null, "http://schemas.openxmlformats.org/markup-compatibility/2006");
                             xmlWriter.WriteAttributeString("xmlns", "xr", null, "http://schemas.microsoft.com/office/spreadsheetml/2014/revision");
@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel
                             xmlWriter.WriteAttributeString("enableRefresh", "0");
                         }
 
-                        if (pivotCache.Invalid)
+                        if (pivotCache.IsInvalid)
                         {
                             xmlWriter.WriteAttributeString("invalid", "1");
                         }
@@ -192,9 +192,9 @@ namespace GrapeCity.Documents.Excel
                         // there are no plain ones. See GetRecordCount.
                         xmlWriter.WriteAttributeString("recordCount", GetRecordCount(pivotCache).ToString(FormatContext.Invariant));
 
-                        if (pivotCache.Uid != null)
+                        if (pivotCache.lob != null)
                         {
-                            xmlWriter.WriteAttributeString("xr", "uid", null, pivotCache.Uid);
+                            xmlWriter.WriteAttributeString("xr", "uid", null, pivotCache.lob);
                         }
 
                         if (pivotCache.RefreshOnLoad)
@@ -202,7 +202,7 @@ namespace GrapeCity.Documents.Excel
                             xmlWriter.WriteAttributeString("refreshOnLoad", "1");
                         }
 
-                        if (pivotCache.SupportSubQuery)
+                        if (pivotCache.SupportSubquery)
                         {
                             xmlWriter.WriteAttributeString("supportSubquery", "1");
                         }
@@ -226,9 +226,9 @@ namespace GrapeCity.Documents.Excel
 
                         // The cacheSource type string is the enum member name in camel case.
                         // Renaming a PivotCacheSourceType member changes the XML value.
-                        xmlWriter.WriteAttributeString("type", VisibilityConverter.ToCamelCase(pivotCache.Type.ToString()));
+                        xmlWriter.WriteAttributeString("type", VisibilityConverter.ToCamelCase(pivotCache.loh.ToString()));
 
-                        switch (pivotCache.Type)
+                        switch (pivotCache.loh)
                         {
                             case PivotCacheSourceType.Worksheet:
                                 xmlWriter.WriteStartElement("worksheetSource");
@@ -242,9 +242,9 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     // An address that covers entire rows is left out as ref, and
                                     // the sheet attribute may still be written alone.
-                                    if (!pivotCache.SourceAddress.IsEntireRow)
+                                    if (!pivotCache.bc.IsEntireRow)
                                     {
-                                        xmlWriter.WriteAttributeString("ref", pivotCache.SourceAddress.ToString());
+                                        xmlWriter.WriteAttributeString("ref", pivotCache.bc.ToString());
                                     }
 
                                     if (pivotCache.SourceSheetName != null)
@@ -253,9 +253,9 @@ namespace GrapeCity.Documents.Excel
                                     }
                                 }
 
-                                if (pivotCache.SourceId != null)
+                                if (pivotCache.loj != null)
                                 {
-                                    xmlWriter.WriteAttributeString("r", "id", null, pivotCache.SourceId);
+                                    xmlWriter.WriteAttributeString("r", "id", null, pivotCache.loj);
                                 }
 
                                 xmlWriter.WriteEndElement();
@@ -263,25 +263,25 @@ namespace GrapeCity.Documents.Excel
                             case PivotCacheSourceType.Consolidation:
                                 // A consolidation cache without properties info still gets a
                                 // cacheSource element, but with no consolidation child.
-                                if (pivotCache.ConsolidationPropertiesInfo != null)
+                                if (pivotCache.loo != null)
                                 {
                                     xmlWriter.WriteStartElement("consolidation");
 
-                                    if (!pivotCache.ConsolidationPropertiesInfo.AutoPage)
+                                    if (!pivotCache.loo.AutoPage)
                                     {
                                         xmlWriter.WriteAttributeString("autoPage", "0");
                                     }
 
-                                    if (pivotCache.ConsolidationPropertiesInfo.ConsolidationSources.Count > 0)
+                                    if (pivotCache.loo.ConsolidationSources.Count > 0)
                                     {
                                         xmlWriter.WriteStartElement("pages");
                                         // The pages count is the total number of sources,
                                         // including empty ones. Empty sources are skipped below,
                                         // so the count can exceed the number of page elements
                                         // written.
-                                        xmlWriter.WriteAttributeString("count", pivotCache.ConsolidationPropertiesInfo.ConsolidationSources.Count.ToString(FormatContext.Invariant));
+                                        xmlWriter.WriteAttributeString("count", pivotCache.loo.ConsolidationSources.Count.ToString(FormatContext.Invariant));
 
-                                        foreach (var source in pivotCache.ConsolidationPropertiesInfo.ConsolidationSources)
+                                        foreach (var source in pivotCache.loo.ConsolidationSources)
                                         {
                                             if (source.Count > 0)
                                             {
@@ -302,13 +302,13 @@ namespace GrapeCity.Documents.Excel
                                         xmlWriter.WriteEndElement(); //pages
                                     }
 
-                                    if (pivotCache.ConsolidationPropertiesInfo.Ranges.Count > 0)
+                                    if (pivotCache.loo.Ranges.Count > 0)
                                     {
                                         xmlWriter.WriteStartElement("rangeSets");
 
-                                        xmlWriter.WriteAttributeString("count", pivotCache.ConsolidationPropertiesInfo.Ranges.Count.ToString(FormatContext.Invariant));
+                                        xmlWriter.WriteAttributeString("count", pivotCache.loo.Ranges.Count.ToString(FormatContext.Invariant));
 
-                                        foreach (var pcRange in pivotCache.ConsolidationPropertiesInfo.Ranges)
+                                        foreach (var pcRange in pivotCache.loo.Ranges)
                                         {
                                             xmlWriter.WriteStartElement("rangeSet");
 
@@ -381,9 +381,9 @@ namespace GrapeCity.Documents.Excel
                             WriteKpis(xmlWriter, pivotCache);
                         }
 
-                        if (pivotCache.TupleCacheProperties != null)
+                        if (pivotCache.al != null)
                         {
-                            WriteTupleCache(xmlWriter, pivotCache.TupleCacheProperties);
+                            WriteTupleCache(xmlWriter, pivotCache.al);
                         }
 
                         if (pivotCache.CalculatedItems.Count > 0)
@@ -417,7 +417,7 @@ namespace GrapeCity.Documents.Excel
                         // after the external links. For example, two external links give rId3.
                         if (pivotCache.PrivateData.RichPivotRecords != null)
                         {
-                            var j = 1 + pivotCache.ExternalLinks.Count;
+                            var j = 1 + pivotCache.ak.Count;
                             relId = "rId" + j;
                         }
 
@@ -589,9 +589,9 @@ namespace GrapeCity.Documents.Excel
         private static void WriteCacheFields(XmlWriter xmlWriter, PivotCache2 pivotCache)
         {
             xmlWriter.WriteStartElement("cacheFields");
-            xmlWriter.WriteAttributeString("count", pivotCache.PivotFields.Count.ToString(FormatContext.Invariant));
+            xmlWriter.WriteAttributeString("count", pivotCache.Fields.Count.ToString(FormatContext.Invariant));
 
-            foreach (var pivotField in pivotCache.PivotFields)
+            foreach (var pivotField in pivotCache.Fields)
             {
                 xmlWriter.WriteStartElement("cacheField");
 
@@ -1903,7 +1903,7 @@ namespace GrapeCity.Documents.Excel
                                 // there are fields throws here.
                                 foreach (var recordValue in record)
                                 {
-                                    var pivotField = pivotCache.PivotFields[fieldIndex];
+                                    var pivotField = pivotCache.Fields[fieldIndex];
 
                                     // A field whose shared items are written inline gets an index
                                     // element x into those items. Any other field has its value
@@ -1981,9 +1981,9 @@ namespace GrapeCity.Documents.Excel
 
                                 foreach (var recordValue in record)
                                 {
-                                    if (fieldIndex < pivotCache.PivotFields.Count)
+                                    if (fieldIndex < pivotCache.Fields.Count)
                                     {
-                                        var pivotField = pivotCache.PivotFields[fieldIndex];
+                                        var pivotField = pivotCache.Fields[fieldIndex];
 
                                         if (pivotField.IsDirty)
                                         {
