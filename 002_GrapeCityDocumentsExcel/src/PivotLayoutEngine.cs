@@ -4231,7 +4231,7 @@ namespace GrapeCity.Documents.Excel
 					values.Add(filter.FieldEntry.Key, value);
 				}
 			}
-			return ((Worksheet2)Sheet).ResolveValue(cacheField.Value, values);
+			return Sheet.Substitute(cacheField.Value, values);
 		}
 
 		#endregion
@@ -4278,7 +4278,7 @@ namespace GrapeCity.Documents.Excel
 				// c Region with item North East gives the key Region['North East'].
 				if (itemName.StartsWith("'"))
 				{
-					itemName = FormulaDecoder.v(itemName);
+					itemName = FormulaDecoder.WrapQuotedSections(itemName);
 				}
 				else
 				{
@@ -4290,7 +4290,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				values.Add(condition.c + "[" + itemName + "]", value);
 			}
-			return ((Worksheet2)Sheet).ResolveValue(rule.CachedValue, values);
+			return Sheet.Substitute(rule.CachedValue, values);
 		}
 
 		#endregion
