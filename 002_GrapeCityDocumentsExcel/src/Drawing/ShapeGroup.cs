@@ -63,6 +63,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return groupModel; }
         }
 
+        /// <summary>The group's loaded model (its grpSp: b.b its properties, whose xfrm's chOff/chExt place the grouped shapes), as the grouped shapes read it.</summary>
+        internal GroupContainer b
+        {
+            get { return groupModel; }
+        }
+
         /// <summary>
         /// Gets the total count of all child shapes in a group.
         /// </summary>
