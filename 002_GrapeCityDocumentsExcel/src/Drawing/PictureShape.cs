@@ -397,14 +397,14 @@ public override void LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.Dr
 				properties.PictureProperties = new GrapeCity.Documents.Excel.Drawing.OOModels.PictureProperties();
 			}
 			this.pictureFormat.WriteReference(properties.PictureProperties);
-			if (this.pictureModel != null && this.pictureModel.NonVisualProperties != null && this.pictureModel.NonVisualProperties.PictureProperties != null && this.pictureModel.NonVisualProperties.PictureProperties.Locks != null)
+			if (this.pictureModel != null && this.pictureModel.NonVisualProperties != null && this.pictureModel.NonVisualProperties.PictureProperties != null && this.pictureModel.NonVisualProperties.PictureProperties.PictureLocks != null)
 			{
-				properties.PictureProperties.Locks = (reuse ? this.pictureModel.NonVisualProperties.PictureProperties.Locks : this.pictureModel.NonVisualProperties.PictureProperties.Locks.Clone());
+				properties.PictureProperties.PictureLocks = (reuse ? this.pictureModel.NonVisualProperties.PictureProperties.PictureLocks : this.pictureModel.NonVisualProperties.PictureProperties.PictureLocks.Clone());
 			}
 			else
 			{
 				// A picture with no loaded locks keeps its aspect ratio by default.
-				properties.PictureProperties.Locks = new GrapeCity.Documents.Excel.Drawing.OOModels.PictureLocks
+				properties.PictureProperties.PictureLocks = new GrapeCity.Documents.Excel.Drawing.OOModels.PictureLocks
 				{
 					NoChangeAspect = true
 				};
@@ -459,11 +459,11 @@ public override void LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.Dr
 		}
 		private ExtendedFillFormat CreateFillFormat()
 		{
-			return new ExtendedFillFormat(this, this.StyleReference.FillReference, null, this);
+			return new ExtendedFillFormat(this, this.StyleReference.FillFormat, null, this);
 		}
 		private LineFormat CreateLineFormat()
 		{
-			LineFormat lineFormat = new LineFormat(this, this.StyleReference.LineReference, null);
+			LineFormat lineFormat = new LineFormat(this, this.StyleReference.LineFormat, null);
 			if (this.PictureFormat != null && this.PictureFormat.Type != ImageType.SVG)
 			{
 				// Non-SVG pictures get a 0.75 point outline weight; SVG keeps the default weight.
@@ -507,11 +507,11 @@ internal override void OnCopied()
 	}
 	// Renames only when the current name is already found in the sheet's shapes. The SVG flag
 	// picks which name series is used.
-	if (shapes.Find(this.NameValue) == null)
+	if (shapes.FindShapeByName(this.NameValue) == null)
 	{
 		return;
 	}
-	this.RenameShape(shapes.GetNextPictureName(this.PictureFormat != null && this.PictureFormat.Type == ImageType.SVG));
+	this.RenameShape(shapes.GeneratePictureName(this.PictureFormat != null && this.PictureFormat.Type == ImageType.SVG));
 }
 	}
 }

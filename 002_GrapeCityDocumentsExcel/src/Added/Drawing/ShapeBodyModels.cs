@@ -212,6 +212,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool q;
 
         public bool NoChangeAspect { get { return this.q; } set { this.q = value; } }
+
+        /// <summary>A copy of the locks.</summary>
+        public PictureLocks Clone()
+        {
+            return (PictureLocks)this.MemberwiseClone();
+        }
     }
 
     /// <summary>
