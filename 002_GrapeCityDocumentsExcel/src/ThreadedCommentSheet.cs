@@ -84,6 +84,9 @@ namespace GrapeCity.Documents.Excel
 
     private void InvalidateSortedComments() => this.sortedComments = (List<CommentThread>) null;
 
+    /// <summary>The areas are merged: each keeps only the thread of its top-left cell.</summary>
+    public void Merge(IEnumerable<CellRange5> areas) => this.RemoveCommentsInRanges(areas);
+
     public void RemoveCommentsInRanges(IEnumerable<CellRange5> ranges)
     {
       CalcOperand cells = new CalcOperand();
@@ -408,6 +411,9 @@ namespace GrapeCity.Documents.Excel
         this.UpdateReplies(commentThreadedData);
       }
     }
+
+    /// <summary>The threads of the area's cells are removed (the area is cleared).</summary>
+    public void Remove(CellRange5 area) => this.RemoveComment(area);
 
     public void RemoveComments(List<CellRange5> ranges)
     {
