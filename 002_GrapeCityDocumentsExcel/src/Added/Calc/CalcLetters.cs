@@ -183,6 +183,8 @@ namespace GrapeCity.Documents.Excel
         FormatContext cu => Styles;
         /// <summary>The workbook's culture as a CultureInfo (GROUPBY/PIVOTBY's total labels are localised by it).</summary>
         System.Globalization.CultureInfo Culture => Styles?.ch;
+        /// <summary>Whether the workbook's calculation is running (the lookup index builds no index of spilled values meanwhile).</summary>
+        CalcChainState DynamicArrayHandler => new CalcChainState(Names);
         IWorksheet3 cw => ActiveSheet;
         StringTable cx => Calculation;
         ISheetCollection cy => Sheets;
@@ -364,6 +366,8 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The culture and the indexed values of the result's owner under the letters SUMIF/SUMIFS pass them to the criteria parse by (b, c).</summary>
         public FormatContext b => CellInfo;
         public IIndexedValues c => SheetInfo;
+        /// <summary>The result as a value (a scalar, or an object[,] for several cells; boxed keeps user-defined objects): ToArray, as the sheet's Calculate(formula) returns it.</summary>
+        public object f(bool boxed) => ToArray(boxed);
         /// <summary>The sheet of a reference (UNIQUE reads its used range): Workbook.</summary>
         public IWorksheet3 kg => Workbook;
         /// <summary>The cells of the region that meet the criterion (SUMIF, SUMIFS): Coerce.</summary>
@@ -859,6 +863,9 @@ namespace GrapeCity.Documents.Excel
 
         public int q => this.EndColumn;
 
+        /// <summary>The row after the last (EndRow, exclusive), the letter after q.</summary>
+        public int r => this.EndRow;
+
         /// <summary>Orders ranges by row, then column (IsBefore): the sparkline group sorts its sparklines so.</summary>
         public bool l(CellRange5 other) => this.IsBefore(other);
 
@@ -1157,5 +1164,25 @@ namespace GrapeCity.Documents.Excel
             }
             return expression == null ? null : expression.Evaluate(context, values);
         }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The state of the workbook's calculation chain as the dynamic array code asks it: ProcessingCalcChain is
+    /// true while the engine calculates (spilled values may still change then, so a lookup index of them is not
+    /// built: CellValueIndex).
+    /// </summary>
+    internal sealed class CalcChainState
+    {
+        private readonly ICalcEngine engine;
+
+        public CalcChainState(ICalcEngine engine)
+        {
+            this.engine = engine;
+        }
+
+        public bool ProcessingCalcChain => this.engine != null && this.engine.IsCalculating;
     }
 }
