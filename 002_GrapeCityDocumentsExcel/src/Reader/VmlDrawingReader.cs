@@ -592,7 +592,7 @@ namespace GrapeCity.Documents.Excel.Reader
                         case "SelType":
                             if (HasValues(option.aq))
                             {
-                                anchor.bm = BoolAttribute.k<Forms.SelectionType>(option.aq[0]?.d, Forms.SelectionType.Single);
+                                anchor.bm = BoolAttribute.k<Forms.ListSelectionMode>(option.aq[0]?.d, Forms.ListSelectionMode.Single);
                             }
                             break;
                         case "LCT":
