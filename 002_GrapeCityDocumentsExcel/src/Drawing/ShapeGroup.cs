@@ -213,13 +213,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 var chartsheet = base.OwnerSheet.Workbook.avb(relId);
                                 if (chartsheet != null)
                                 {
-                                    item = new ChartObjectShape(this.OwnerSheet, chartsheet, 0, 0, 0, 0);
+                                    item = new SlicerShape(this.jk_, chartsheet, 0, 0, 0, 0);
                                 }
                             }
 
                         }
-                        // When both references resolve, the ShapeLock from j replaces the chart
-                        // item from i. When neither resolves, item stays null and nothing is
+                        // When both references resolve, the timeline from j replaces the slicer
+                        // from i. When neither resolves, item stays null and nothing is
                         // added.
                         if (fgraphicFrame.a.f.c.b.j != null)
                         {
@@ -229,14 +229,14 @@ namespace GrapeCity.Documents.Excel.Drawing
                                 var worksheet = base.OwnerSheet.Workbook.avc(relId);
                                 if (worksheet != null)
                                 {
-                                    item = new ShapeLock(this.OwnerSheet, worksheet, 0, 0, 0, 0);
+                                    item = new TableSlicerShape(this.jk_, worksheet, 0, 0, 0, 0);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        item = new FallbackShape(Sheet);
+                        item = new GenericShape(this.jk_);
                     }
                 }
                 else
