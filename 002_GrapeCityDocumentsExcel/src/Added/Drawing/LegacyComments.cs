@@ -33,6 +33,15 @@ namespace GrapeCity.Documents.Excel
 
         void RemoveComment(CellRange5 range);
 
+        /// <summary>Removes the comments of the ranges but each range's top-left cell's.</summary>
+        void RemoveCommentsInRanges(IEnumerable<CellRange5> ranges);
+
+        /// <summary>Merging the areas keeps only the comment of each area's top-left cell.</summary>
+        void Merge(IEnumerable<CellRange5> areas) => this.RemoveCommentsInRanges(areas);
+
+        /// <summary>Removes the area's comments (clearing the area).</summary>
+        void Remove(CellRange5 area) => this.RemoveComment(area);
+
         /// <summary>Adds a note with the text to the range's first cell (named commentName, or a generated name); its shape, or null when it cannot stand there.</summary>
         Drawing.Shape2 Add(CellRange5 range, string text, string commentName = null);
 
