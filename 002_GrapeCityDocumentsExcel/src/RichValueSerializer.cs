@@ -13,25 +13,25 @@ namespace GrapeCity.Documents.Excel
     internal sealed class RichValueSerializer
     {
         private readonly RichValueTable visualValuePart;
-        private readonly Dictionary<CellValue2, int> valueBlockIndices = new Dictionary<CellValue2, int>();
+        private readonly Dictionary<RichValueRecord, int> valueBlockIndices = new Dictionary<RichValueRecord, int>();
         private readonly Dictionary<IList<object>, int> rvArrayIndices = new Dictionary<IList<object>, int>();
         private readonly Dictionary<IList<object>, int> pbArrayIndices = new Dictionary<IList<object>, int>();
-        private readonly Dictionary<CellValue2, int> pbIndices = new Dictionary<CellValue2, int>();
-        private readonly Dictionary<CellValue2, int> linkedEntityValueIndices = new Dictionary<CellValue2, int>();
+        private readonly Dictionary<RichValueRecord, int> pbIndices = new Dictionary<RichValueRecord, int>();
+        private readonly Dictionary<RichValueRecord, int> linkedEntityValueIndices = new Dictionary<RichValueRecord, int>();
         /// <summary>
         /// queue holds linked-entity-2 values whose regular block is still to be written.
         /// ignoredLinkedEntityValues marks those already written, so none is queued or written
         /// twice.
         /// </summary>
-        private readonly HashSet<CellValue2> queue = new HashSet<CellValue2>();
-        private readonly HashSet<CellValue2> ignoredLinkedEntityValues = new HashSet<CellValue2>();
+        private readonly HashSet<RichValueRecord> queue = new HashSet<RichValueRecord>();
+        private readonly HashSet<RichValueRecord> ignoredLinkedEntityValues = new HashSet<RichValueRecord>();
 
         internal RichValueSerializer(RichValueTable visualValuePart)
         {
             this.visualValuePart = visualValuePart;
         }
 
-        internal int GetEntityIndex(CellValue2 value)
+        internal int GetEntityIndex(RichValueRecord value)
         {
             // A value without a descriptor writes nothing and yields -1.
             if (value == null || value.d == null) return -1;
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
             return index;
         }
 
-        private int GetRegularValueIndex(CellValue2 value)
+        private int GetRegularValueIndex(RichValueRecord value)
         {
             if (value == null) return -1;
 
@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel
             return index;
         }
 
-        private int GetPropertyBagIndex(CellValue2 value)
+        private int GetPropertyBagIndex(RichValueRecord value)
         {
             if (value == null) return -1;
 
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
             return index;
         }
 
-        private int GetLinkedEntity2CoreValueIndex(CellValue2 value)
+        private int GetLinkedEntity2CoreValueIndex(RichValueRecord value)
         {
             int index;
             if (linkedEntityValueIndices.TryGetValue(value, out index))
@@ -286,9 +286,9 @@ namespace GrapeCity.Documents.Excel
                 case RichDataKind.CalcError:
                     return GetCoreValueString(value);
                 case RichDataKind.RichValue:
-                    return GetMetadataValueIndex(value as CellValue2).ToString(CultureInfo.InvariantCulture);
+                    return GetMetadataValueIndex(value as RichValueRecord).ToString(CultureInfo.InvariantCulture);
                 case RichDataKind.PropertyBag:
-                    return GetPropertyBagIndex(value as CellValue2).ToString(CultureInfo.InvariantCulture);
+                    return GetPropertyBagIndex(value as RichValueRecord).ToString(CultureInfo.InvariantCulture);
                 case RichDataKind.RichArray:
                     return GetRichArrayIndex(value as IList<object>).ToString(CultureInfo.InvariantCulture);
                 case RichDataKind.PropertyBagArray:
@@ -305,11 +305,11 @@ namespace GrapeCity.Documents.Excel
         {
             if ("r".Equals(type))
             {
-                return GetMetadataValueIndex(value as CellValue2).ToString(CultureInfo.InvariantCulture);
+                return GetMetadataValueIndex(value as RichValueRecord).ToString(CultureInfo.InvariantCulture);
             }
             else if ("spb".Equals(type))
             {
-                return GetPropertyBagIndex(value as CellValue2).ToString(CultureInfo.InvariantCulture);
+                return GetPropertyBagIndex(value as RichValueRecord).ToString(CultureInfo.InvariantCulture);
             }
             else if ("a".Equals(type))
             {
@@ -326,7 +326,7 @@ namespace GrapeCity.Documents.Excel
         /// A linked-entity-2 value here skips ProcessQueue. Its regular block is written at the
         /// next drain in GetEntityIndex.
         /// </summary>
-        private int GetMetadataValueIndex(CellValue2 value)
+        private int GetMetadataValueIndex(RichValueRecord value)
         {
             if (value == null) return -1;
             if (value.d != null && string.Equals("_linkedentity2core", value.d.e))
@@ -346,7 +346,7 @@ namespace GrapeCity.Documents.Excel
             if (value is bool)  return "b";
             if (value is CalcError) return "e";
             if (value is string) return "s";
-            var richValue = value as CellValue2;
+            var richValue = value as RichValueRecord;
             if (richValue != null)
             {
                 if (richValue.d != null && richValue.d.d)
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
             return "d";
         }
         
-        private static object GetPropertyValue(CellValue2 value, string propertyName)
+        private static object GetPropertyValue(RichValueRecord value, string propertyName)
         {
             if (value != null && value.b(propertyName, out _, out var v))
             {
