@@ -171,6 +171,19 @@ internal class PermissionFlags
 
         public List<ValueDescriptor> ValueTypes;
 
+        /// <summary>The value types of the cell blocks (ValueTypes; ReferenceTypes keeps the property bags'), made empty when none were read.</summary>
+        public List<ValueDescriptor> job
+        {
+            get
+            {
+                if (ValueTypes == null)
+                {
+                    ValueTypes = new List<ValueDescriptor>();
+                }
+                return ValueTypes;
+            }
+        }
+
         public MetadataSet Metadata;
 
         public List<RichArrayDescriptor> RichValues;
