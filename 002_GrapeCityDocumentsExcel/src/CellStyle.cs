@@ -3,7 +3,7 @@ namespace GrapeCity.Documents.Excel
 	/// <summary>
 	/// Flat set of cell style flags plus a number format code and font id.
 	/// </summary>
-	internal class CellStyle
+	internal class MetadataType
 	{
 		public string FormatCode;
 

@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				writer.WriteStartElement("metadataTypes");
 				writer.WriteAttributeString("count", metadata.Parts.Count.ToString());
-				foreach (CellStyle item in metadata.Parts)
+				foreach (MetadataType item in metadata.Parts)
 				{
 					WriteMetadataType(item, writer);
 				}
@@ -266,7 +266,7 @@ namespace GrapeCity.Documents.Excel
 		/// Writes one metadataType. The boolean style flags are mapped onto the element's behaviour
 		/// attributes and written only when set.
 		/// </summary>
-		internal static void WriteMetadataType(CellStyle type, XmlWriter writer)
+		internal static void WriteMetadataType(MetadataType type, XmlWriter writer)
 		{
 			writer.WriteStartElement("metadataType");
 			writer.WriteAttributeString("name", type.FormatCode);

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   internal class RichValueMetadata
   {
-    public List<CellStyle> Parts = new List<CellStyle>();
+    public List<MetadataType> Parts = new List<MetadataType>();
     public List<ContentPart> Entries = new List<ContentPart>();
     public List<RangeBounds> Links = new List<RangeBounds>();
     public List<RangeBounds> PendingLinks = new List<RangeBounds>();
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel
         if (part is DynamicArrayMetadata)
           return;
       }
-      this.Parts.Add(new CellStyle()
+      this.Parts.Add(new MetadataType()
       {
         FormatCode = "XLDAPR",
         FontId = 120000,
@@ -83,7 +83,7 @@ namespace GrapeCity.Documents.Excel
         if (part is RichValueMetadata2)
           return;
       }
-      this.Parts.Add(new CellStyle()
+      this.Parts.Add(new MetadataType()
       {
         FormatCode = "XLRICHVALUE",
         FontId = 120000,

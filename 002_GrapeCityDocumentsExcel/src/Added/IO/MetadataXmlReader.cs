@@ -99,9 +99,9 @@ namespace GrapeCity.Documents.Excel
         /// tell how it travels with its cells (copy, paste, merge, shifts, clears, assign, coerce,
         /// cell metadata), under the names the writer keeps them.
         /// </summary>
-        private static CellStyle ReadMetadataType(XmlReader reader)
+        private static MetadataType ReadMetadataType(XmlReader reader)
         {
-            CellStyle type = new CellStyle();
+            MetadataType type = new MetadataType();
             type.FormatCode = reader.GetAttribute("name");
             string version = reader.GetAttribute("minSupportedVersion");
             if (!string.IsNullOrEmpty(version))
