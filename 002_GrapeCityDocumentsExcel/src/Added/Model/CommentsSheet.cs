@@ -11,6 +11,12 @@ namespace GrapeCity.Documents.Excel
     {
         List<CommentThread> Comments { get; }
 
+        /// <summary>The threads in sheet order (the sheet's own view of IThreadedCommentSheet.bn).</summary>
+        new List<CommentThread> bn { get; }
+
+        /// <summary>A new thread of the text at the range's cell, with its comment shape (null when the cell has one already).</summary>
+        GrapeCity.Documents.Excel.Drawing.Shape2 Add(CellRange5 range, string text, string name = null);
+
         CellRange5 UsedRange { get; }
 
         /// <summary>The thread index of every cell that has a thread.</summary>
@@ -21,6 +27,12 @@ namespace GrapeCity.Documents.Excel
         void InsertRows(int index, int count);
 
         void RemoveComment(CellRange5 range);
+
+        /// <summary>The threads of the area's cells are removed (the area is cleared).</summary>
+        void Remove(CellRange5 area);
+
+        /// <summary>The areas are merged: each keeps only the thread of its top-left cell.</summary>
+        void Merge(System.Collections.Generic.IEnumerable<CellRange5> areas);
 
         void RemoveCommentsInRow(int rowCount, int row, int column);
 
