@@ -345,7 +345,7 @@ namespace GrapeCity.Documents.Excel
                 foreach (RangeEntry<int> entry in span.Entries)
                 {
                     CellStyleOptions style = styles.GetItem(entry.Value);
-                    string formatName = style?.Format?.Name;
+                    string formatName = style?.Format?.f;
                     if (formatName != null && formats.TryGetValue(formatName, out FormatOptions format))
                     {
                         // Cloned so every style owns its format and a later change to one cell
@@ -587,7 +587,8 @@ namespace GrapeCity.Documents.Excel
                 sheet.SetName(sheetInfo.Name);
                 sheet.UsedRangeCount = sheetInfo.UsedRangeCount;
                 sheet.Visible = Visibility.Visible;
-                sheet.SheetView.IsSelected = sheetInfo.IsSelected;
+                // The sheet view keeps its tabSelected flag in ShowZeroValues, as SheetViewReader.2.cs reads it.
+                sheet.SheetView.ShowZeroValues = sheetInfo.IsSelected;
                 if (Enum.TryParse<Visibility>(sheetInfo.State, true, out Visibility visibility))
                 {
                     sheet.Visible = visibility;
@@ -612,7 +613,7 @@ namespace GrapeCity.Documents.Excel
             {
                 WorkbookLoader.AssignDefinedNames(workbook, data.DefinedNames);
             }
-            workbook.Validations.Items.Remove("frc");
+            workbook.Validations.bj.Remove("frc");
         }
 
         /// <summary>
