@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>the target frame</summary>
         public int m;
         /// <summary>the cell style of the link's cells</summary>
-        public CellStyle o;
+        public CellFormat4 o;
         /// <summary>the address</summary>
         public string nb;
         /// <summary>the address as entered</summary>

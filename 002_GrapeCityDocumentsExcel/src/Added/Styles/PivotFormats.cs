@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel
     {
         public StyleDetail Detail;
 
-        public CellStyle Style;
+        public CellFormat4 Style;
     }
 
     /// <summary>
