@@ -31,9 +31,9 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "columnIndex":
                             reader.abq();
-                            // When ac() reports true the value is skipped and the outline column
+                            // When HasFilterState() reports true the value is skipped and the outline column
                             // field keeps its previous setting.
-                            if (ac())
+                            if (HasFilterState())
                                 continue;
                             // Integers are read with FormatContext.e so the conversion does not
                             // depend on the current culture.
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "showImage":
                             reader.abq();
-                            if (ac())
+                            if (HasFilterState())
                                 continue;
                             sheet.OutlineColumn.k = Convert.ToBoolean(reader.nx);
                             break;
@@ -51,37 +51,37 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "showCheckBox":
                             reader.abq();
-                            if (ac())
+                            if (HasFilterState())
                                 continue;
                             sheet.OutlineColumn.m = Convert.ToBoolean(reader.nx);
                             break;
                         case "showIndicator":
                             reader.abq();
-                            if (ac())
+                            if (HasFilterState())
                                 continue;
                             sheet.OutlineColumn.n = Convert.ToBoolean(reader.nx);
                             break;
                         case "expandIndicator":
                             reader.abq();
-                            // The image is parsed before ac() is checked, so a malformed base64
+                            // The image is parsed before HasFilterState() is checked, so a malformed base64
                             // string throws here even if the value would later be skipped.
                             var expandImage = ParseImageData(reader.nx as string);
                             // An empty or missing indicator string yields null, and the existing
                             // indicator image is kept.
-                            if (expandImage == null || ac())
+                            if (expandImage == null || HasFilterState())
                                 continue;
                             sheet.OutlineColumn.o = expandImage;
                             break;
                         case "collapseIndicator":
                             reader.abq();
                             var collapseImage = ParseImageData(reader.nx as string);
-                            if (collapseImage == null || ac())
+                            if (collapseImage == null || HasFilterState())
                                 continue;
                             sheet.OutlineColumn.p = collapseImage;
                             break;
                         case "maxLevel":
                             reader.abq();
-                            if (ac())
+                            if (HasFilterState())
                                 continue;
                             sheet.OutlineColumn.q = Convert.ToInt32(reader.nx, FormatContext.e);
                             break;
@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Each array element becomes one entry in OutlineColumn.l, in array order; a null or empty
-        /// element adds a null entry unless ac() skips it.
+        /// element adds a null entry unless HasFilterState() skips it.
         /// </summary>
         private void ReadOutlineImages(Worksheet2 sheet, JsonTokenReader reader)
         {
@@ -108,7 +108,7 @@ namespace GrapeCity.Documents.Excel
 
                 var tuple = ParseImageData(reader.nx as string);
 
-                if (ac())
+                if (HasFilterState())
                     continue;
 
                 sheet.OutlineColumn.l.Add(tuple);
@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel
                         if (reader.nw == JsonTokenType2.PropertyName && (reader.nx as string) == "checked")
                         {
                             reader.abq();
-                            if (!ac() && Convert.ToBoolean(reader.nx))
+                            if (!HasFilterState() && Convert.ToBoolean(reader.nx))
                                 sheet.OutlineColumn.r.Add(rowIndex);
                         }
                     }

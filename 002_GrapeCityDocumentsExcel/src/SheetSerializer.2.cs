@@ -373,35 +373,35 @@ namespace GrapeCity.Documents.Excel
         {
             ItemMatcher matcher = new ItemMatcher();
             matcher.ExpectedTarget = field;
-            writer.WriteProperty("name", StyleConverter3.DecodeControlChars(field.bq));
-            writer.WriteProperty("fld", field.bv);
+            writer.WriteProperty("name", StyleConverter3.DecodeControlChars(field.DisplayName));
+            writer.WriteProperty("fld", field.FieldIndex);
             // The axis is omitted for AxisValues and for placement 0.
-            if (field.bs != PivotFieldPlacement.AxisValues && field.bs != 0)
+            if (field.Axis != PivotFieldPlacement.AxisValues && field.Axis != 0)
             {
-                writer.WriteProperty("axis", VisibilityConverter.d(field.bs.ToString()));
+                writer.WriteProperty("axis", VisibilityConverter.d(field.Axis.ToString()));
             }
-            if (field.l)
+            if (field.IsLayoutLocked)
             {
                 writer.WriteProperty("allDrilled", true);
             }
-            if (field.m)
+            if (field.IsFilterLocked)
             {
                 writer.WriteProperty("autoShow", true);
             }
-            if (field.o)
+            if (field.IsDataField)
             {
                 writer.WriteProperty("dataField", true);
             }
-            if (!field.bo)
+            if (!field.IsCompact)
             {
                 writer.WriteProperty("compact", false);
             }
             // When the field has no format of its own, the format of the first data field matched
             // against this field is used. If none matches, or its id is negative, "numberFormat"
             // is omitted.
-            if (field.af >= 0)
+            if (field.NumberFormatId >= 0)
             {
-                writer.WriteProperty("numberFormat", GetNumberFormatName(pivotTable, field.af));
+                writer.WriteProperty("numberFormat", GetNumberFormatName(pivotTable, field.NumberFormatId));
             }
             else
             {
@@ -411,189 +411,189 @@ namespace GrapeCity.Documents.Excel
                     writer.WriteProperty("numberFormat", GetNumberFormatName(pivotTable, item.i));
                 }
             }
-            if (!field.bn)
+            if (!field.UseTabularLayout)
             {
                 writer.WriteProperty("outline", false);
             }
-            if (!field.bk)
+            if (!field.IsIncluded)
             {
                 writer.WriteProperty("subtotalTop", false);
             }
-            if (field.ad)
+            if (field.NeedsRebuild)
             {
                 writer.WriteProperty("multipleItemSelectionAllowed", true);
             }
-            if (!field.bp)
+            if (!field.IsVisibleInLayout)
             {
                 writer.WriteProperty("showAll", false);
             }
-            if (field.bm)
+            if (field.ShowEmptyItems)
             {
                 writer.WriteProperty("insertBlankRow", true);
             }
-            if (field.aa)
+            if (field.IsOutline)
             {
                 writer.WriteProperty("insertPageBreak", true);
             }
-            if (field.y)
+            if (field.IsRepeatLabels)
             {
                 writer.WriteProperty("includeNewItemsInFilter", true);
             }
-            if (field.bh)
+            if (field.HasSumSubtotal)
             {
                 writer.WriteProperty("sumSubtotal", true);
             }
-            if (field.az)
+            if (field.HasCountSubtotal)
             {
                 writer.WriteProperty("countASubtotal", true);
             }
-            if (field.ay)
+            if (field.HasAverageSubtotal)
             {
                 writer.WriteProperty("avgSubtotal", true);
             }
-            if (field.bc)
+            if (field.HasMaxSubtotal)
             {
                 writer.WriteProperty("maxSubtotal", true);
             }
-            if (field.bd)
+            if (field.HasMinSubtotal)
             {
                 writer.WriteProperty("minSubtotal", true);
             }
-            if (field.be)
+            if (field.HasProductSubtotal)
             {
                 writer.WriteProperty("productSubtotal", true);
             }
-            if (field.ba)
+            if (field.HasCountNumsSubtotal)
             {
                 writer.WriteProperty("countSubtotal", true);
             }
-            if (field.bg)
+            if (field.HasStdDevSubtotal)
             {
                 writer.WriteProperty("stdDevSubtotal", true);
             }
-            if (field.bf)
+            if (field.HasStdDevPSubtotal)
             {
                 writer.WriteProperty("stdDevPSubtotal", true);
             }
-            if (field.p)
+            if (field.ShowDetail)
             {
                 writer.WriteProperty("dataSourceSort", true);
             }
-            if (field.q)
+            if (field.ShowSubtotalsAtTop)
             {
                 writer.WriteProperty("defaultAttributeDrillState", true);
             }
-            if (!field.r)
+            if (!field.AllowHiddenAxis)
             {
                 writer.WriteProperty("dragOff", false);
             }
-            if (!field.s)
+            if (!field.AllowColumnAxis)
             {
                 writer.WriteProperty("dragToCol", false);
             }
-            if (!field.t)
+            if (!field.AllowValuesAxis)
             {
                 writer.WriteProperty("dragToData", false);
             }
-            if (!field.u)
+            if (!field.AllowPageAxis)
             {
                 writer.WriteProperty("dragToPage", false);
             }
-            if (!field.v)
+            if (!field.AllowRowAxis)
             {
                 writer.WriteProperty("dragToRow", false);
             }
-            if (field.w)
+            if (field.IsCalculated)
             {
                 writer.WriteProperty("hiddenLevel", true);
             }
-            if (field.x)
+            if (field.IsMissingItemsHidden)
             {
                 writer.WriteProperty("hideNewItems", true);
             }
             // An itemPageCount of 10 is treated as the default and omitted.
-            if (field.ab != 10)
+            if (field.TopNCount != 10)
             {
-                writer.WriteProperty("itemPageCount", field.ab);
+                writer.WriteProperty("itemPageCount", field.TopNCount);
             }
-            if (field.ac)
+            if (field.IsSorted)
             {
                 writer.WriteProperty("measureFilter", true);
             }
-            if (field.ae)
+            if (field.IsSortedByValue)
             {
                 writer.WriteProperty("nonAutoSortDefault", true);
             }
-            if (field.ai)
+            if (field.IsTopTen)
             {
                 writer.WriteProperty("serverField", true);
             }
-            if (!field.ak)
+            if (!field.IsPaginated)
             {
                 writer.WriteProperty("showDropDowns", false);
             }
-            if (field.al)
+            if (field.IsFiltered)
             {
                 writer.WriteProperty("showPropAsCaption", true);
             }
-            if (field.am)
+            if (field.IsDateGrouped)
             {
                 writer.WriteProperty("showPropCell", true);
             }
-            if (field.an)
+            if (field.HasCustomFormat)
             {
                 writer.WriteProperty("showPropTip", true);
             }
-            if (field.ao != PivotSortMode.Manual)
+            if (field.LayoutMode != PivotSortMode.Manual)
             {
-                writer.WriteProperty("sortType", VisibilityConverter.d(field.ao.ToString()));
+                writer.WriteProperty("sortType", VisibilityConverter.d(field.LayoutMode.ToString()));
             }
-            if (field.ah >= 0)
+            if (field.ValueSortIndex >= 0)
             {
-                writer.WriteProperty("rankBy", field.ah);
+                writer.WriteProperty("rankBy", field.ValueSortIndex);
             }
-            if (!field.bb)
+            if (!field.IsAutomaticSubtotal)
             {
                 writer.WriteProperty("defaultSubtotal", false);
             }
-            if (field.ap != null)
+            if (field.CustomName != null)
             {
-                writer.WriteProperty("subtotalCaption", field.ap);
+                writer.WriteProperty("subtotalCaption", field.CustomName);
             }
-            if (!field.ar)
+            if (!field.ShowTotals)
             {
                 writer.WriteProperty("topAutoShow", false);
             }
-            if (field.@as != null)
+            if (field.Caption != null)
             {
-                writer.WriteProperty("uniqueMemberProperty", field.@as);
+                writer.WriteProperty("uniqueMemberProperty", field.Caption);
             }
-            if (field.bj)
+            if (field.HasVarSubtotal)
             {
                 writer.WriteProperty("varSubtotal", true);
             }
-            if (field.bi)
+            if (field.HasVarPSubtotal)
             {
                 writer.WriteProperty("varPSubtotal", true);
             }
-            if (field.bl)
+            if (field.IsOutlineCollapsed)
             {
                 writer.WriteProperty("fillDownLabels", true);
             }
-            if (field.au != null)
+            if (field.Filter != null)
             {
                 writer.WritePropertyName("autoSortScope");
-                WritePivotArea(field.au, writer);
+                WritePivotArea(field.Filter, writer);
             }
             // Items are not written for fields placed as AxisValues, or when the field has no
             // items.
-            if (field.at.Count <= 0 || field.bs == PivotFieldPlacement.AxisValues)
+            if (field.Items.Count <= 0 || field.Axis == PivotFieldPlacement.AxisValues)
             {
                 return;
             }
             writer.WritePropertyName("items");
             writer.WriteStartArray();
-            foreach (FilterItem pivotItem in field.at)
+            foreach (FilterItem pivotItem in field.Items)
             {
                 writer.WriteStartObject();
                 // An item is written as collapsed when the s flag is off.
@@ -679,7 +679,7 @@ namespace GrapeCity.Documents.Excel
             // sheet has no "dataRanges" entry yet.
             bool enabled = exportOptions == null || exportOptions.ShowRuler;
             object value;
-            return !sheet.dd_.TryGetValue("dataRanges", out value) && enabled;
+            return !sheet.ExtendedProperties.TryGetValue("dataRanges", out value) && enabled;
         }
 
         private bool IsLayoutOverridden()
@@ -730,27 +730,27 @@ namespace GrapeCity.Documents.Excel
         {
             // Row and column counts are written only for frozen or frozen-split panes. Trailing
             // counts and colors do not depend on the pane type.
-            if (sheet.SheetView.ad != null && (sheet.SheetView.ad.e == PaneType.Frozen || sheet.SheetView.ad.e == PaneType.FrozenSplit))
+            if (sheet.SheetView.Pane != null && (sheet.SheetView.Pane.State == PaneType.Frozen || sheet.SheetView.Pane.State == PaneType.FrozenSplit))
             {
-                writer.WriteProperty("frozenRowCount", sheet.SheetView.ao);
-                writer.WriteProperty("frozenColCount", sheet.SheetView.an);
+                writer.WriteProperty("frozenRowCount", sheet.SheetView.Pane.FrozenRows);
+                writer.WriteProperty("frozenColCount", sheet.SheetView.Pane.FrozenColumns);
             }
             // The line color is omitted when it equals ColorValue.mre.
-            if (sheet.SheetView.u != ColorValue.mre)
+            if (sheet.SheetView.FrozenLineColor != ColorValue.mre)
             {
-                writer.WriteProperty("frozenlineColor", StyleConverter3.ToRgbString(sheet.SheetView.u, 0d));
+                writer.WriteProperty("frozenlineColor", StyleConverter3.ToRgbString(sheet.SheetView.FrozenLineColor, 0d));
             }
-            if (sheet.SheetView.q != 0)
+            if (sheet.SheetView.FrozenTrailingRowCount != 0)
             {
-                writer.WriteProperty("frozenTrailingRowCount", sheet.SheetView.q);
+                writer.WriteProperty("frozenTrailingRowCount", sheet.SheetView.FrozenTrailingRowCount);
             }
-            if (sheet.SheetView.r != 0)
+            if (sheet.SheetView.FrozenTrailingColumnCount != 0)
             {
-                writer.WriteProperty("frozenTrailingColCount", sheet.SheetView.r);
+                writer.WriteProperty("frozenTrailingColCount", sheet.SheetView.FrozenTrailingColumnCount);
             }
             // Both stick-to-edge flags are always written, even when the trailing counts are 0.
-            writer.WriteProperty("frozenTrailingRowStickToEdge", sheet.SheetView.s);
-            writer.WriteProperty("frozenTrailingColumnStickToEdge", sheet.SheetView.t);
+            writer.WriteProperty("frozenTrailingRowStickToEdge", sheet.SheetView.FrozenTrailingRowStickToEdge);
+            writer.WriteProperty("frozenTrailingColumnStickToEdge", sheet.SheetView.FrozenTrailingColumnStickToEdge);
         }
 
         private void WriteSheetDefaults(Worksheet2 sheet, JsonWriter2 writer)

@@ -19,13 +19,13 @@ internal partial class SheetSerializer
     /// </summary>
     private void WriteSelection(Worksheet2 sheet, JsonWriter2 writer)
     {
-        if (!string.IsNullOrEmpty(sheet.db_))
+        if (!string.IsNullOrEmpty(sheet.SelectionBackColor))
         {
-            writer.WriteProperty("selectionBackColor", sheet.db_);
+            writer.WriteProperty("selectionBackColor", sheet.SelectionBackColor);
         }
-        if (!string.IsNullOrEmpty(sheet.dc_))
+        if (!string.IsNullOrEmpty(sheet.SelectionBorderColor))
         {
-            writer.WriteProperty("selectionBorderColor", sheet.dc_);
+            writer.WriteProperty("selectionBorderColor", sheet.SelectionBorderColor);
         }
         // The colours above are written even when there is no selection object.
         if (sheet.Selection == null)
@@ -72,7 +72,7 @@ internal partial class SheetSerializer
     private void WriteSheetData(Worksheet2 sheet, int rowCount, int columnCount, JsonWriter2 writer, ReferenceSet styleRanges, RangeMap<int> styleIds, IReadOnlyDictionary<IntPoint, string> fileIds, StringCache cache)
     {
         writer.WriteStartObject();
-        if (!ab())
+        if (!IsTabularLayoutSet())
         {
             // A raw theme node takes precedence over the generated default style, and the
             // generated one is written only for the Default owner.
@@ -159,7 +159,7 @@ internal partial class SheetSerializer
             sizes.w(start, end - start, hidden ? (-1.0) : width);
             // The written columns may be cut back to the end of the used range (start column plus
             // column count), but sizes still covers the whole segment.
-            if (ad(sheet))
+            if (ShouldWriteSourceRanges(sheet))
             {
                 end = Math.Min(end, usedRange.zw + usedRange.i);
             }
@@ -234,7 +234,7 @@ internal partial class SheetSerializer
         {
             pageBreaks.Add(item.nny);
         }
-        if (ad(sheet))
+        if (ShouldWriteSourceRanges(sheet))
         {
             etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
             rowCount = Math.Min(rowCount, usedRange.zv + usedRange.h);
@@ -339,21 +339,21 @@ internal partial class SheetSerializer
     {
         // The gridline object is written only when something differs from the defaults, that is,
         // when a per-direction value is set, lines are turned off, or a custom colour is used.
-        if (sheet.SheetView.ah.HasValue || sheet.SheetView.ai.HasValue || !sheet.SheetView.g || !sheet.SheetView.o)
+        if (sheet.SheetView.ShowHorizontalGridlines.HasValue || sheet.SheetView.ShowVerticalGridlines.HasValue || !sheet.SheetView.g || !sheet.SheetView.o)
         {
             writer.WritePropertyName("gridline");
             writer.WriteStartObject();
             // Explicit per-direction values take precedence. The both-off case applies only when
             // neither of them is set.
-            if (sheet.SheetView.ah.HasValue || sheet.SheetView.ai.HasValue)
+            if (sheet.SheetView.ShowHorizontalGridlines.HasValue || sheet.SheetView.ShowVerticalGridlines.HasValue)
             {
-                if (sheet.SheetView.ah.HasValue)
+                if (sheet.SheetView.ShowHorizontalGridlines.HasValue)
                 {
-                    writer.WriteProperty("showHorizontalGridline", sheet.SheetView.ah.Value);
+                    writer.WriteProperty("showHorizontalGridline", sheet.SheetView.ShowHorizontalGridlines.Value);
                 }
-                if (sheet.SheetView.ai.HasValue)
+                if (sheet.SheetView.ShowVerticalGridlines.HasValue)
                 {
-                    writer.WriteProperty("showVerticalGridline", sheet.SheetView.ai.Value);
+                    writer.WriteProperty("showVerticalGridline", sheet.SheetView.ShowVerticalGridlines.Value);
                 }
             }
             else if (!sheet.SheetView.g)
@@ -464,7 +464,7 @@ internal partial class SheetSerializer
         }
         // For the row and column maps, everything past the used range (or past the given counts,
         // whichever is larger) is removed.
-        if (ad(sheet) && target != ReferenceTarget.Cell)
+        if (ShouldWriteSourceRanges(sheet) && target != ReferenceTarget.Cell)
         {
             etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
             rowCount = Math.Max(usedRange.zv + usedRange.h, rowCount);
@@ -708,7 +708,7 @@ internal partial class SheetSerializer
     {
         writer.WriteStartObject();
         CalcOperand cells = sheet.GetCellRange();
-        if (!ab())
+        if (!IsTabularLayoutSet())
         {
             if (ExtraValues != null)
             {
@@ -822,7 +822,7 @@ internal partial class SheetSerializer
                             cellValue = sheet.GetCellTarget(row, column);
                         }
                         string style = styles.c(row, column);
-                        bool writeStyle = !string.IsNullOrEmpty(style) && !ab();
+                        bool writeStyle = !string.IsNullOrEmpty(style) && !IsTabularLayoutSet();
                         // When extra values exist, only they decide whether a style is written.
                         if (ExtraValues != null)
                         {
@@ -854,7 +854,7 @@ internal partial class SheetSerializer
                                 writeStyle = false;
                             }
                         }
-                        bool hasCellType = sheet.CellTypes.e.c(row, column) != null && !ab();
+                        bool hasCellType = sheet.CellTypes.e.c(row, column) != null && !IsTabularLayoutSet();
                         object tag = sheet.RowOptions.e.c(row, column);
                         bool hasTag = tag != null;
                         object altText = sheet.ColumnOptions.e.c(row, column);

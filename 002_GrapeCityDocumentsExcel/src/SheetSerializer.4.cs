@@ -282,7 +282,7 @@ namespace GrapeCity.Documents.Excel
                         writer.WriteEndObject();
                     }
                     writer.WriteStartObject();
-                    if (!IsStyleExcluded())
+                    if (!IsTabularLayoutSet())
                     {
                         writer.WriteProperty("style", style);
                     }
@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
                         writer.WriteEndObject();
                     }
                     writer.WriteStartObject();
-                    if (!IsStyleExcluded())
+                    if (!IsTabularLayoutSet())
                     {
                         writer.WriteProperty("style", style);
                     }
@@ -466,7 +466,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Frozen panes and spans are restored only when the sheet is not read in data-only
             // mode. The active cell is set in both modes.
-            if (!IsDataOnly())
+            if (!HasFilterState())
             {
                 this.ApplyFrozenPanes(sheet, frozenRowCount, frozenColumnCount);
                 this.ApplyCellRanges(sheet, spans);
@@ -580,7 +580,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "isSelected":
                             reader.Read();
-                            sheet.SheetView.IsSelected = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.TabSelected = Convert.ToBoolean(reader.Value);
                             continue;
                         case "names":
                             reader.Read();
@@ -610,7 +610,7 @@ namespace GrapeCity.Documents.Excel
                             reader.Read();
                             // The value token is always read before the data-only check, so the
                             // reader stays aligned whether or not the value is applied.
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -618,7 +618,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "frozenTrailingColCount":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -626,7 +626,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "frozenTrailingColumnStickToEdge":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -634,28 +634,28 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "frozenTrailingRowStickToEdge":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
                             sheet.SheetView.FrozenTrailingRowStickToEdge = Convert.ToBoolean(reader.Value);
                             continue;
                         case "frozenlineColor":
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
                             sheet.SheetView.FrozenLineColor = sheet.Culture.ResolveColor(StyleConverter3.ParseColor(reader.ReadAsString()));
                             continue;
                         case "selectionBackColor":
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
                             sheet.SelectionBackColor = reader.ReadAsString();
                             continue;
                         case "selectionBorderColor":
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -679,7 +679,7 @@ namespace GrapeCity.Documents.Excel
                             }
                         case "sparklineGroups":
                             reader.Read();
-                            SparklineSerializer.ReadSparklineGroups(sheet, reader, IsDataOnly());
+                            SparklineSerializer.ReadSparklineGroups(sheet, reader, HasFilterState());
                             continue;
                         case "comments":
                             {
@@ -687,7 +687,7 @@ namespace GrapeCity.Documents.Excel
                                 IList<CommentRecord> sheetComments = CommentSerializer.ReadComments(sheet, reader);
                                 // Comments are parsed even in data-only mode so their tokens are
                                 // consumed, but they are not kept.
-                                if (IsDataOnly())
+                                if (HasFilterState())
                                 {
                                     continue;
                                 }
@@ -719,15 +719,15 @@ namespace GrapeCity.Documents.Excel
                             // The JSON stores zoom as a factor and the sheet as a percentage. For
                             // example, 1.25 becomes 125. The invariant culture keeps decimal
                             // parsing independent of the machine locale.
-                            sheet.SheetView.ZoomPercent = Convert.ToInt32(Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture) * 100d);
+                            sheet.SheetView.Zoom = Convert.ToInt32(Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture) * 100d);
                             continue;
                         case "theme":
                             reader.Read();
-                            ThemeSerializer.ReadTheme(sheet, reader, IsDataOnly());
+                            ThemeSerializer.ReadTheme(sheet, reader, HasFilterState());
                             continue;
                         case "conditionalFormats":
                             reader.Read();
-                            new ConditionalFormatReader().Read(sheet, reader, IsDataOnly());
+                            new ConditionalFormatReader().Read(sheet, reader, HasFilterState());
                             continue;
                         case "states":
                             reader.Read();
@@ -735,11 +735,11 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "rowHeaderVisible":
                             reader.Read();
-                            sheet.SheetView.RowHeaderVisible = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.ShowRowHeaders = Convert.ToBoolean(reader.Value);
                             continue;
                         case "colHeaderVisible":
                             reader.Read();
-                            sheet.SheetView.ColumnHeaderVisible = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.ShowColumnHeaders = Convert.ToBoolean(reader.Value);
                             continue;
                         case "isProtected":
                             reader.Read();
@@ -887,7 +887,7 @@ namespace GrapeCity.Documents.Excel
                             }
                         case "tables":
                             reader.Read();
-                            TableReader.ReadTables(sheet, tableNames, reader, IsDataOnly(), null);
+                            TableReader.ReadTables(sheet, tableNames, reader, HasFilterState(), null);
                             continue;
                         case "visible":
                             {
@@ -945,11 +945,11 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "rowOutlines":
                             reader.Read();
-                            new OutlineReader().Read(sheet.Rows, reader, IsDataOnly());
+                            new OutlineReader().Read(sheet.Rows, reader, HasFilterState());
                             continue;
                         case "columnOutlines":
                             reader.Read();
-                            new OutlineReader().Read(sheet.Columns, reader, IsDataOnly());
+                            new OutlineReader().Read(sheet.Columns, reader, HasFilterState());
                             continue;
                         case "outlineColumnOptions":
                             reader.Read();
@@ -972,7 +972,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "slicers":
                             reader.Read();
-                            new SlicerSerializer().ReadSlicers(sheet, reader, pageSetups, IsDataOnly());
+                            new SlicerSerializer().ReadSlicers(sheet, reader, pageSetups, HasFilterState());
                             continue;
                         case "sheetTabColor":
                             reader.Read();
@@ -997,7 +997,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 reader.Read();
                                 IList<PictureModel> floatingObjects = this.ReadCustomDataList(sheet, reader);
-                                if (IsDataOnly())
+                                if (HasFilterState())
                                 {
                                     continue;
                                 }
@@ -1005,10 +1005,10 @@ namespace GrapeCity.Documents.Excel
                                 continue;
                             }
                         case "charts":
-                            charts.AddRange(ChartSerializer.ReadCharts(sheet, reader, IsDataOnly()));
+                            charts.AddRange(ChartSerializer.ReadCharts(sheet, reader, HasFilterState()));
                             continue;
                         case "shapes":
-                            shapes.AddRange(ShapeSerializer.ReadShapes(sheet, reader, IsDataOnly()));
+                            shapes.AddRange(ShapeSerializer.ReadShapes(sheet, reader, HasFilterState()));
                             continue;
                         case "validations":
                             this.ReadValidations(sheet, reader);
@@ -1038,7 +1038,7 @@ namespace GrapeCity.Documents.Excel
                             }
                         case "showRowOutline":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -1046,7 +1046,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "showColumnOutline":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -1069,7 +1069,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "showZeros":
                             reader.Read();
-                            sheet.SheetView.ShowZeros = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.ShowZeroValues = Convert.ToBoolean(reader.Value);
                             continue;
                         case "cellStates":
                             reader.Read();
@@ -1284,7 +1284,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Pivot tables are always parsed to consume their tokens, but in data-only mode the
             // engine's tables are cleared afterward.
-            if (IsDataOnly())
+            if (HasFilterState())
             {
                 engine.Tables.Clear();
             }

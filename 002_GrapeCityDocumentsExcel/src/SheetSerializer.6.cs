@@ -52,9 +52,9 @@ namespace GrapeCity.Documents.Excel
 
                 int fieldDepth = reader.Depth;
                 PivotField field = new PivotField(pivot, index);
-                field.IsLoading = true;
+                field.isLoaded = true;
                 // ShowAll stays true unless the JSON sets it.
-                field.ShowAll = true;
+                field.IsVisibleInLayout = true;
                 while (reader.Read())
                 {
                     if (reader.TokenType == JsonTokenType2.EndObject && fieldDepth == reader.Depth)
@@ -68,81 +68,81 @@ namespace GrapeCity.Documents.Excel
 
                     switch (reader.Value as string)
                     {
-                        case "allDrilled": field.AllDrilled = ReadNextBoolean(reader); break;
-                        case "autoShow": field.AutoShow = ReadNextBoolean(reader); break;
-                        case "avgSubtotal": field.AverageSubtotal = ReadNextBoolean(reader); break;
+                        case "allDrilled": field.IsLayoutLocked = ReadNextBoolean(reader); break;
+                        case "autoShow": field.IsFilterLocked = ReadNextBoolean(reader); break;
+                        case "avgSubtotal": field.HasAverageSubtotal = ReadNextBoolean(reader); break;
                         case "axis":
                             // Enum.Parse ignores case; an unknown name throws ArgumentException
                             // and stops the load.
                             field.Axis = (PivotFieldPlacement)Enum.Parse(typeof(PivotFieldPlacement), reader.ReadAsString(), true);
                             break;
-                        case "compact": field.Compact = ReadNextBoolean(reader); break;
-                        case "countASubtotal": field.CountASubtotal = ReadNextBoolean(reader); break;
-                        case "countSubtotal": field.CountSubtotal = ReadNextBoolean(reader); break;
-                        case "dataField": field.DataField = ReadNextBoolean(reader); break;
-                        case "dataSourceSort": field.DataSourceSort = ReadNextBoolean(reader); break;
-                        case "defaultAttributeDrillState": field.DefaultAttributeDrillState = ReadNextBoolean(reader); break;
-                        case "defaultSubtotal": field.DefaultSubtotal = ReadNextBoolean(reader); break;
-                        case "dragOff": field.DragOff = ReadNextBoolean(reader); break;
-                        case "dragToCol": field.DragToColumn = ReadNextBoolean(reader); break;
-                        case "dragToData": field.DragToData = ReadNextBoolean(reader); break;
-                        case "dragToPage": field.DragToPage = ReadNextBoolean(reader); break;
-                        case "dragToRow": field.DragToRow = ReadNextBoolean(reader); break;
-                        case "hiddenLevel": field.HiddenLevel = ReadNextBoolean(reader); break;
-                        case "hideNewItems": field.HideNewItems = ReadNextBoolean(reader); break;
-                        case "includeNewItemsInFilter": field.IncludeNewItemsInFilter = ReadNextBoolean(reader); break;
-                        case "insertBlankRow": field.InsertBlankRow = ReadNextBoolean(reader); break;
-                        case "insertPageBreak": field.InsertPageBreak = ReadNextBoolean(reader); break;
-                        case "itemPageCount": field.ItemPageCount = ReadNextInt32(reader); break;
-                        case "maxSubtotal": field.MaxSubtotal = ReadNextBoolean(reader); break;
-                        case "measureFilter": field.MeasureFilter = ReadNextBoolean(reader); break;
-                        case "minSubtotal": field.MinSubtotal = ReadNextBoolean(reader); break;
-                        case "multipleItemSelectionAllowed": field.MultipleItemSelectionAllowed = ReadNextBoolean(reader); break;
-                        case "name": field.Name = reader.ReadAsString(); break;
-                        case "nonAutoSortDefault": field.NonAutoSortDefault = ReadNextBoolean(reader); break;
+                        case "compact": field.IsCompact = ReadNextBoolean(reader); break;
+                        case "countASubtotal": field.HasCountSubtotal = ReadNextBoolean(reader); break;
+                        case "countSubtotal": field.HasCountNumsSubtotal = ReadNextBoolean(reader); break;
+                        case "dataField": field.IsDataField = ReadNextBoolean(reader); break;
+                        case "dataSourceSort": field.ShowDetail = ReadNextBoolean(reader); break;
+                        case "defaultAttributeDrillState": field.ShowSubtotalsAtTop = ReadNextBoolean(reader); break;
+                        case "defaultSubtotal": field.IsAutomaticSubtotal = ReadNextBoolean(reader); break;
+                        case "dragOff": field.AllowHiddenAxis = ReadNextBoolean(reader); break;
+                        case "dragToCol": field.AllowColumnAxis = ReadNextBoolean(reader); break;
+                        case "dragToData": field.AllowValuesAxis = ReadNextBoolean(reader); break;
+                        case "dragToPage": field.AllowPageAxis = ReadNextBoolean(reader); break;
+                        case "dragToRow": field.AllowRowAxis = ReadNextBoolean(reader); break;
+                        case "hiddenLevel": field.IsCalculated = ReadNextBoolean(reader); break;
+                        case "hideNewItems": field.IsMissingItemsHidden = ReadNextBoolean(reader); break;
+                        case "includeNewItemsInFilter": field.IsRepeatLabels = ReadNextBoolean(reader); break;
+                        case "insertBlankRow": field.ShowEmptyItems = ReadNextBoolean(reader); break;
+                        case "insertPageBreak": field.IsOutline = ReadNextBoolean(reader); break;
+                        case "itemPageCount": field.TopNCount = ReadNextInt32(reader); break;
+                        case "maxSubtotal": field.HasMaxSubtotal = ReadNextBoolean(reader); break;
+                        case "measureFilter": field.IsSorted = ReadNextBoolean(reader); break;
+                        case "minSubtotal": field.HasMinSubtotal = ReadNextBoolean(reader); break;
+                        case "multipleItemSelectionAllowed": field.NeedsRebuild = ReadNextBoolean(reader); break;
+                        case "name": field.DisplayName = reader.ReadAsString(); break;
+                        case "nonAutoSortDefault": field.IsSortedByValue = ReadNextBoolean(reader); break;
                         // The format string is registered with the layout, and the field stores
                         // the returned index.
-                        case "numberFormat": field.NumberFormat = this.GetNumberFormatIndex(pivot, reader.ReadAsString()); break;
-                        case "outline": field.Outline = ReadNextBoolean(reader); break;
-                        case "productSubtotal": field.ProductSubtotal = ReadNextBoolean(reader); break;
-                        case "rankBy": field.RankBy = ReadNextInt32(reader); break;
-                        case "serverField": field.ServerField = ReadNextBoolean(reader); break;
-                        case "showAll": field.ShowAll = ReadNextBoolean(reader); break;
-                        case "showDropDowns": field.ShowDropDowns = ReadNextBoolean(reader); break;
-                        case "showPropAsCaption": field.ShowPropAsCaption = ReadNextBoolean(reader); break;
-                        case "showPropCell": field.ShowPropCell = ReadNextBoolean(reader); break;
-                        case "showPropTip": field.ShowPropTip = ReadNextBoolean(reader); break;
+                        case "numberFormat": field.NumberFormatId = this.GetNumberFormatIndex(pivot, reader.ReadAsString()); break;
+                        case "outline": field.UseTabularLayout = ReadNextBoolean(reader); break;
+                        case "productSubtotal": field.HasProductSubtotal = ReadNextBoolean(reader); break;
+                        case "rankBy": field.ValueSortIndex = ReadNextInt32(reader); break;
+                        case "serverField": field.IsTopTen = ReadNextBoolean(reader); break;
+                        case "showAll": field.IsVisibleInLayout = ReadNextBoolean(reader); break;
+                        case "showDropDowns": field.IsPaginated = ReadNextBoolean(reader); break;
+                        case "showPropAsCaption": field.IsFiltered = ReadNextBoolean(reader); break;
+                        case "showPropCell": field.IsDateGrouped = ReadNextBoolean(reader); break;
+                        case "showPropTip": field.HasCustomFormat = ReadNextBoolean(reader); break;
                         case "sortType":
-                            field.SortType = (PivotSortMode)Enum.Parse(typeof(PivotSortMode), reader.ReadAsString(), true);
+                            field.LayoutMode = (PivotSortMode)Enum.Parse(typeof(PivotSortMode), reader.ReadAsString(), true);
                             break;
-                        case "stdDevPSubtotal": field.StdDevPSubtotal = ReadNextBoolean(reader); break;
-                        case "stdDevSubtotal": field.StdDevSubtotal = ReadNextBoolean(reader); break;
-                        case "subtotalCaption": field.SubtotalCaption = reader.ReadAsString(); break;
-                        case "subtotalTop": field.SubtotalTop = ReadNextBoolean(reader); break;
-                        case "sumSubtotal": field.SumSubtotal = ReadNextBoolean(reader); break;
-                        case "topAutoShow": field.TopAutoShow = ReadNextBoolean(reader); break;
-                        case "uniqueMemberProperty": field.UniqueMemberProperty = reader.ReadAsString(); break;
-                        case "varPSubtotal": field.VarPSubtotal = ReadNextBoolean(reader); break;
-                        case "varSubtotal": field.VarSubtotal = ReadNextBoolean(reader); break;
+                        case "stdDevPSubtotal": field.HasStdDevPSubtotal = ReadNextBoolean(reader); break;
+                        case "stdDevSubtotal": field.HasStdDevSubtotal = ReadNextBoolean(reader); break;
+                        case "subtotalCaption": field.CustomName = reader.ReadAsString(); break;
+                        case "subtotalTop": field.IsIncluded = ReadNextBoolean(reader); break;
+                        case "sumSubtotal": field.HasSumSubtotal = ReadNextBoolean(reader); break;
+                        case "topAutoShow": field.ShowTotals = ReadNextBoolean(reader); break;
+                        case "uniqueMemberProperty": field.Caption = reader.ReadAsString(); break;
+                        case "varPSubtotal": field.HasVarPSubtotal = ReadNextBoolean(reader); break;
+                        case "varSubtotal": field.HasVarSubtotal = ReadNextBoolean(reader); break;
                         // Advances to the items StartArray so ReadPivotItems records that array's
                         // depth.
                         case "items":
                             reader.Read();
                             this.ReadPivotItems(reader, field);
                             break;
-                        case "fillDownLabels": field.FillDownLabels = ReadNextBoolean(reader); break;
+                        case "fillDownLabels": field.IsOutlineCollapsed = ReadNextBoolean(reader); break;
                         // The reader is not advanced here, so ReadPivotArea starts on the property
                         // name token.
-                        case "autoSortScope": field.AutoSortScope = ReadPivotArea(reader); break;
+                        case "autoSortScope": field.Filter = ReadPivotArea(reader); break;
                     }
                 }
                 // HasItems is set only when at least one item was read; otherwise it is left
                 // unchanged.
                 if (field.Items != null && field.Items.Count > 0)
                 {
-                    field.HasItems = true;
+                    field.IsBuilt = true;
                 }
-                field.IsLoading = false;
+                field.isLoaded = false;
                 pivot.fields.Add(field);
                 index++;
             }

@@ -523,47 +523,47 @@ namespace GrapeCity.Documents.Excel
 			if (isColTable)
 			{
 				outlineBarPosType = 1;
-				if (sheet.cw_.HasValue)
+				if (sheet.RowHeaderAutoTextIndex.HasValue)
 				{
-					outlineBarPosValue = sheet.cw_.Value;
+					outlineBarPosValue = sheet.RowHeaderAutoTextIndex.Value;
 				}
 				if (outlineBarPosValue < 0)
 				{
-					if (sheet.cn_.HasValue)
+					if (sheet.RowHeaderColumnCount.HasValue)
 					{
-						outlineBarPosValue = sheet.cn_.Value - 1;
+						outlineBarPosValue = sheet.RowHeaderColumnCount.Value - 1;
 					}
 					else
 					{
 						outlineBarPosValue = 0;
 					}
 				}
-				if (sheet.cv_.HasValue)
+				if (sheet.RowHeaderAutoText.HasValue)
 				{
-					outlineBarPosType = sheet.cv_.Value;
+					outlineBarPosType = sheet.RowHeaderAutoText.Value;
 				}
 			}
 			else
 			{
 				outlineBarPosType = 2;
-				if (sheet.cy_.HasValue)
+				if (sheet.ColumnHeaderAutoTextIndex.HasValue)
 				{
-					outlineBarPosValue = sheet.cy_.Value;
+					outlineBarPosValue = sheet.ColumnHeaderAutoTextIndex.Value;
 				}
 				if (outlineBarPosValue < 0)
 				{
-					if (sheet.co_.HasValue)
+					if (sheet.ColumnHeaderRowCount.HasValue)
 					{
-						outlineBarPosValue = sheet.co_.Value - 1;
+						outlineBarPosValue = sheet.ColumnHeaderRowCount.Value - 1;
 					}
 					else
 					{
 						outlineBarPosValue = 0;
 					}
 				}
-				if (sheet.cx_.HasValue)
+				if (sheet.ColumnHeaderAutoText.HasValue)
 				{
-					outlineBarPosType = sheet.cx_.Value;
+					outlineBarPosType = sheet.ColumnHeaderAutoText.Value;
 				}
 			}
 			// A position type of 0 means no placeholder is written. Type 1 selects the "false"
@@ -974,14 +974,14 @@ namespace GrapeCity.Documents.Excel
 								{
 									// While ExtraValues is set and ac() is false, inline style
 									// JSON is stored raw for the cell instead of being parsed.
-									if (this.ExtraValues != null && !this.ac())
+									if (this.ExtraValues != null && !this.HasFilterState())
 									{
 										this.ExtraValues.ac(new CellRange5(i, j, 1, 1), ReadJsonText(reader));
 										continue;
 									}
 									StyleReference cellStyle = ReadStyle(reader, new CellRange5?(new CellRange5(i, j, 1, 1)));
 									cellStyle.name = Guid.NewGuid().ToString();
-									if (this.ac())
+									if (this.HasFilterState())
 									{
 										continue;
 									}
@@ -1021,7 +1021,7 @@ namespace GrapeCity.Documents.Excel
 								{
 									continue;
 								}
-								if (this.ac())
+								if (this.HasFilterState())
 								{
 									continue;
 								}

@@ -470,7 +470,7 @@ namespace GrapeCity.Documents.Excel
                                         if (reader.TokenType != JsonTokenType2.String)
                                         {
                                             StyleReference style = ReadStyle(reader);
-                                            if (IgnoreStyles())
+                                            if (HasFilterState())
                                             {
                                                 break;
                                             }
@@ -495,7 +495,7 @@ namespace GrapeCity.Documents.Excel
                                         // A string style is a reference to a named style. Its row
                                         // index is recorded in the name's cache, in Secondary, for
                                         // rows.
-                                        if (string.IsNullOrEmpty(reader.Value as string) || IgnoreStyles())
+                                        if (string.IsNullOrEmpty(reader.Value as string) || HasFilterState())
                                         {
                                             break;
                                         }
@@ -576,7 +576,7 @@ namespace GrapeCity.Documents.Excel
                                         if (reader.TokenType != JsonTokenType2.String)
                                         {
                                             StyleReference style = ReadStyle(reader);
-                                            if (IgnoreStyles())
+                                            if (HasFilterState())
                                             {
                                                 break;
                                             }
@@ -596,7 +596,7 @@ namespace GrapeCity.Documents.Excel
                                             break;
                                         }
 
-                                        if (string.IsNullOrEmpty(reader.Value as string) || IgnoreStyles())
+                                        if (string.IsNullOrEmpty(reader.Value as string) || HasFilterState())
                                         {
                                             break;
                                         }
@@ -659,10 +659,10 @@ namespace GrapeCity.Documents.Excel
                         case "color":
                             reader.Read();
                             int colorIndex = sheet.Book.Styles.Palette.GetNearestColorIndex(ColorValue.FromArgb(StyleConverter3.ParseColor((string)reader.Value).Value), 64);
-                            sheet.SheetView.GridlineColorIndex = colorIndex;
+                            sheet.SheetView.RowHeight = colorIndex;
                             // 64 is the value passed as the fallback to GetNearestColorIndex.
                             // Receiving it back marks the gridline color as the default.
-                            sheet.SheetView.UseDefaultGridlineColor = colorIndex == 64;
+                            sheet.SheetView.UseDefaults = colorIndex == 64;
                             break;
                         case "showVerticalGridline":
                             reader.Read();

@@ -1250,11 +1250,11 @@ namespace GrapeCity.Documents.Excel
                             reader.abq();
                             // Coordinates are parsed with the shared FormatContext.e culture so
                             // decimal separators do not depend on the machine locale.
-                            self.cz_ = Convert.ToDouble(reader.nx, FormatContext.e);
+                            self.SheetAreaOffsetLeft = Convert.ToDouble(reader.nx, FormatContext.e);
                             break;
                         case "top":
                             reader.abq();
-                            self.da_ = Convert.ToDouble(reader.nx, FormatContext.e);
+                            self.SheetAreaOffsetTop = Convert.ToDouble(reader.nx, FormatContext.e);
                             break;
                     }
                 }

@@ -190,13 +190,13 @@ Worksheet2 sheet = worksheet as Worksheet2;
 this.FlushPendingLayout(sheet);
 // The used range decides which cells are written; the merge extent below can only widen the row
 // and column counts, never shrink them.
-Tuple<int, int> usedRange = sheet.GetPrintMargins(this.IsDataOnly(), this.IncludeStyles(sheet), this.IncludeFormulas(), true);
+Tuple<int, int> usedRange = sheet.GetPrintMargins(this.IsTabularLayoutSet(), this.ShouldWriteSourceRanges(sheet), this.IsLayoutOverridden(), true);
 int maxRow = usedRange.Item1;
 int maxColumn = usedRange.Item2;
 int rowCount = maxRow;
 int columnCount = maxColumn;
 // Merges are skipped in data-only output, so there the counts stay equal to the used range.
-if (!this.IsDataOnly())
+if (!this.IsTabularLayoutSet())
 {
 Tuple<int, int> mergeExtent = sheet.GetMergeExtent();
 rowCount = Math.Max(rowCount, mergeExtent.Item1);
@@ -250,23 +250,23 @@ if (tabColor.Kind != 0)
 {
 StyleConverter3.WriteColor(sheet.Book, "sheetTabColor", tabColor, writer, false, true, false);
 }
-this.WriteSheetOptions(sheet, writer);
+this.WriteSheetProtection(sheet, writer);
 // Header visibility is written only when it is off, so a missing property means visible.
-if (!sheet.SheetView.v)
+if (!sheet.SheetView.ShowRowHeaders)
 {
-writer.WriteProperty("rowHeaderVisible", sheet.SheetView.v);
+writer.WriteProperty("rowHeaderVisible", sheet.SheetView.ShowRowHeaders);
 }
-if (!sheet.SheetView.w)
+if (!sheet.SheetView.ShowColumnHeaders)
 {
-writer.WriteProperty("colHeaderVisible", sheet.SheetView.w);
+writer.WriteProperty("colHeaderVisible", sheet.SheetView.ShowColumnHeaders);
 }
-if (sheet.cn_ != null)
+if (sheet.RowHeaderColumnCount != null)
 {
-writer.WriteProperty("rowHeaderColCount", sheet.cn_.Value);
+writer.WriteProperty("rowHeaderColCount", sheet.RowHeaderColumnCount.Value);
 }
-if (sheet.co_ != null)
+if (sheet.ColumnHeaderRowCount != null)
 {
-writer.WriteProperty("colHeaderRowCount", sheet.co_.Value);
+writer.WriteProperty("colHeaderRowCount", sheet.ColumnHeaderRowCount.Value);
 }
 IReadOnlyDictionary<IntPoint, string> headerMap = JObjectNode.e;
 // A header sheet is serialized by recursion; otherwise raw JSON stored on the sheet is copied as
@@ -277,10 +277,10 @@ writer.WritePropertyName("rowHeaderData");
 this.WriteSheet(sheet.PreviousSheet, writer, headerMap);
 writer.WriteEmptyProperty();
 }
-else if (!string.IsNullOrEmpty(sheet.cp_))
+else if (!string.IsNullOrEmpty(sheet.RowHeaderData))
 {
 writer.WritePropertyName("rowHeaderData");
-writer.WriteRaw(sheet.cp_);
+writer.WriteRaw(sheet.RowHeaderData);
 writer.WriteEmptyProperty();
 }
 if (sheet.NextSheet != null)
@@ -294,20 +294,20 @@ else
 CalcOperand headerCells = sheet.CellFormats.g.c.av();
 string text = null;
 // Column header data is built only when stored JSON exists or header cells hold content.
-if (!string.IsNullOrEmpty(sheet.cq_) || !headerCells.j)
+if (!string.IsNullOrEmpty(sheet.ColumnHeaderData) || !headerCells.j)
 {
 // With no header cell content, or with the footer hidden in the export options, the stored JSON is
 // used as it is and header cell text is not merged in.
 if (headerCells.j || (this.exportOptions != null && !this.exportOptions.ShowFooter))
 {
-if (sheet.cq_ != null)
+if (sheet.ColumnHeaderData != null)
 {
-text = sheet.cq_;
+text = sheet.ColumnHeaderData;
 }
 }
 else
 {
-JObject jobject = (sheet.cq_ != null) ? ((JObject)JsonConvert.DeserializeObject(sheet.cq_)) : null;
+JObject jobject = (sheet.ColumnHeaderData != null) ? ((JObject)JsonConvert.DeserializeObject(sheet.ColumnHeaderData)) : null;
 JToken jtoken = (jobject != null && jobject["dataTable"] != null) ? jobject["dataTable"] : null;
 // When stored JSON already has a dataTable, each nonempty header text in row 0 replaces or adds
 // that column's "value"; other properties of existing entries are kept.
@@ -359,47 +359,47 @@ writer.WriteEmptyProperty();
 }
 }
 }
-if (!string.IsNullOrEmpty(sheet.cr_))
+if (!string.IsNullOrEmpty(sheet.RowHeaderSpan))
 {
 writer.WritePropertyName("rowHeaderSpan");
-writer.WriteRaw(sheet.cr_);
+writer.WriteRaw(sheet.RowHeaderSpan);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.cs_))
+if (!string.IsNullOrEmpty(sheet.ColumnHeaderSpan))
 {
 writer.WritePropertyName("colHeaderSpan");
-writer.WriteRaw(sheet.cs_);
+writer.WriteRaw(sheet.ColumnHeaderSpan);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.ct_))
+if (!string.IsNullOrEmpty(sheet.RowHeaderColumnInfos))
 {
 writer.WritePropertyName("rowHeaderColInfos");
-writer.WriteRaw(sheet.ct_);
+writer.WriteRaw(sheet.RowHeaderColumnInfos);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.cu_))
+if (!string.IsNullOrEmpty(sheet.ColumnHeaderRowInfos))
 {
 writer.WritePropertyName("colHeaderRowInfos");
-writer.WriteRaw(sheet.cu_);
+writer.WriteRaw(sheet.ColumnHeaderRowInfos);
 writer.WriteEmptyProperty();
 }
-if (sheet.cv_ != null)
+if (sheet.RowHeaderAutoText != null)
 {
-writer.WriteProperty("rowHeaderAutoText", sheet.cv_.Value);
+writer.WriteProperty("rowHeaderAutoText", sheet.RowHeaderAutoText.Value);
 }
-if (sheet.cx_ != null)
+if (sheet.ColumnHeaderAutoText != null)
 {
-writer.WriteProperty("colHeaderAutoText", sheet.cx_.Value);
+writer.WriteProperty("colHeaderAutoText", sheet.ColumnHeaderAutoText.Value);
 }
-if (sheet.cw_ != null)
+if (sheet.RowHeaderAutoTextIndex != null)
 {
-writer.WriteProperty("rowHeaderAutoTextIndex", sheet.cw_.Value);
+writer.WriteProperty("rowHeaderAutoTextIndex", sheet.RowHeaderAutoTextIndex.Value);
 }
-if (sheet.cy_ != null)
+if (sheet.ColumnHeaderAutoTextIndex != null)
 {
-writer.WriteProperty("colHeaderAutoTextIndex", sheet.cy_.Value);
+writer.WriteProperty("colHeaderAutoTextIndex", sheet.ColumnHeaderAutoTextIndex.Value);
 }
-if (sheet.SheetView.f)
+if (sheet.SheetView.ShowFormulas)
 {
 writer.WriteProperty("showFormulas", true);
 }
@@ -423,7 +423,7 @@ references.Third = this.CollectStyleRanges(sheet, styleIds, ReferenceTarget.Colu
 this.WriteSheetData(sheet, maxRow, maxColumn, writer, references, styleIds, attachments.f, stringCache);
 writer.WriteEmptyProperty();
 // Data-only output leaves out validations, named styles, the row filter and spans.
-if (!this.IsDataOnly())
+if (!this.IsTabularLayoutSet())
 {
 writer.WritePropertyName("validations");
 StyleConverter3.WriteDataValidations(sheet, writer, styles);
@@ -431,7 +431,7 @@ writer.WriteEmptyProperty();
 writer.WritePropertyName("namedStyles");
 StyleConverter3.WriteStyleRanges(sheet, references, writer, styles);
 writer.WriteEmptyProperty();
-this.WriteRowFilter(sheet, writer);
+this.WriteAutoFilter(sheet, writer);
 writer.WritePropertyName("spans");
 this.WriteRangeItems(sheet, writer, rowCount, columnCount);
 writer.WriteEmptyProperty();
@@ -442,7 +442,7 @@ writer.WriteEmptyProperty();
 writer.WritePropertyName("rows");
 this.WriteRows(sheet, maxRow, writer, out AnchorCollection<double> rowAnchors);
 writer.WriteEmptyProperty();
-if (!this.IsDataOnly())
+if (!this.IsTabularLayoutSet())
 {
 SparklineSerializer.WriteSparklineGroups(sheet, writer);
 // Conditional formats and states depend on this collection being non-empty; with it empty, neither
@@ -461,10 +461,10 @@ catch (InvalidFormulaException ex)
 throw new InvalidFormulaException("The condition format's formula is invalid! [" + ex.Message + "]");
 }
 writer.WriteEmptyProperty();
-if (sheet.df_ != null)
+if (sheet.States != null)
 {
 writer.WritePropertyName("states");
-writer.WriteRaw(sheet.df_);
+writer.WriteRaw(sheet.States);
 writer.WriteEmptyProperty();
 }
 }
@@ -515,24 +515,24 @@ writer.WriteEmptyProperty();
 if (sheet.OutlineColumn != null && sheet.OutlineColumn.j != -1)
 {
 writer.WritePropertyName("outlineColumnOptions");
-this.WriteOutlineColumn(sheet.OutlineColumn, writer);
+this.WriteExpandableColumn(sheet.OutlineColumn, writer);
 writer.WriteEmptyProperty();
 }
-this.WriteExtendedOptions(sheet, writer);
+this.WriteSheetDefaults(sheet, writer);
 }
-if (!this.IsDataOnly() && sheet.Conditions.Tables.Count > 0)
+if (!this.IsTabularLayoutSet() && sheet.Conditions.Tables.Count > 0)
 {
 this.WritePivotTables(sheet.Conditions.Tables, writer);
 }
-if (sheet.SheetView.am != 100)
+if (sheet.SheetView.Zoom != 100)
 {
 // Zoom is stored as a percentage and written as a factor: 150 -> 1.5. The default of 100 is
 // omitted.
-writer.WriteProperty("zoomFactor", (double)sheet.SheetView.am * 0.01);
+writer.WriteProperty("zoomFactor", (double)sheet.SheetView.Zoom * 0.01);
 }
-this.WriteViewOptions(sheet, writer);
+this.WriteFrozenPane(sheet, writer);
 writer.WriteProperty("visible", (int)sheet.Visible);
-if (!this.IsDataOnly())
+if (!this.IsTabularLayoutSet())
 {
 // Only group shapes are walked to collect charts and pictures; the lists are filled but not
 // written in this method.
@@ -546,18 +546,18 @@ foreach (Shape2 shape in shapes)
 fas group = shape as fas;
 if (group != null)
 {
-this.CollectShapes(group, charts, pictures);
+this.CollectDrawingShapes(group, charts, pictures);
 }
 }
 }
 // Floating objects are stored as raw JSON strings. A "," is emitted between items by hand because
 // WriteRawValue adds no separators.
-if (((Worksheet2)worksheet).lz.Count > 0)
+if (((Worksheet2)worksheet).FloatingObjects.Count > 0)
 {
 writer.WritePropertyName("floatingObjects");
 writer.WriteStartArray();
 bool flag = false;
-foreach (string value in ((Worksheet2)worksheet).lz)
+foreach (string value in ((Worksheet2)worksheet).FloatingObjects)
 {
 if (flag)
 {
@@ -621,22 +621,22 @@ writer.WriteEmptyProperty();
 }
 AutoMergeRangeJson.WriteAutoMergeRanges(sheet, writer);
 CellStateJson.WriteCellStates(sheet, writer);
-if (this.ShouldWriteSharedFormulas())
+if (this.IsLayoutUnrestricted())
 {
 this.WriteSharedFormulas(sheet, writer);
 }
 PageSetupSerializer.WritePrintInfo(sheet, writer);
-if (sheet.cz_ != null || sheet.da_ != null)
+if (sheet.SheetAreaOffsetLeft != null || sheet.SheetAreaOffsetTop != null)
 {
 writer.WritePropertyName("sheetAreaOffset");
 writer.WriteStartObject();
-if (sheet.cz_ != null)
+if (sheet.SheetAreaOffsetLeft != null)
 {
-writer.WriteProperty("left", sheet.cz_.Value);
+writer.WriteProperty("left", sheet.SheetAreaOffsetLeft.Value);
 }
-if (sheet.da_ != null)
+if (sheet.SheetAreaOffsetTop != null)
 {
-writer.WriteProperty("top", sheet.da_.Value);
+writer.WriteProperty("top", sheet.SheetAreaOffsetTop.Value);
 }
 writer.WriteEndObject();
 writer.WriteEmptyProperty();
@@ -675,7 +675,7 @@ writer.WriteProperty("src", ImageDataUris.ToDataUri(sheet.imageData.nmt.c, sheet
 writer.WriteEndObject();
 writer.WriteEmptyProperty();
 }
-if (!sheet.SheetView.j)
+if (!sheet.SheetView.ShowZeroValues)
 {
 writer.WriteProperty("showZeros", false);
 }
@@ -683,16 +683,16 @@ if (!sheet.AutoGenerateColumns)
 {
 writer.WriteProperty("autoGenerateColumns", false);
 }
-if (sheet.de_ != null)
+if (sheet.SnapMode != null)
 {
 writer.WritePropertyName("shapeCollectionOption");
 writer.WriteStartObject();
-writer.WriteProperty("snapMode", sheet.de_);
+writer.WriteProperty("snapMode", sheet.SnapMode);
 writer.WriteEndObject();
 }
 // Only string values are written, and each is written as raw JSON; values of other types are
 // skipped. The key "templateLossless" is renamed to "templateSetting".
-foreach (KeyValuePair<string, object> keyValuePair in sheet.dd_)
+foreach (KeyValuePair<string, object> keyValuePair in sheet.ExtendedProperties)
 {
 if (keyValuePair.Value is string)
 {
@@ -721,62 +721,62 @@ if (sheet.Alignments.e.Model.k > 0)
 writer.WritePropertyName("attachments");
 SheetSerializer.WriteAttachments(writer, attachments);
 }
-if (sheet.SheetView.k)
+if (sheet.SheetView.RightToLeft)
 {
 writer.WriteProperty("rightToLeft", true);
 }
-if (sheet.dh_ != 0)
+if (sheet.SheetKind != 0)
 {
-writer.WriteProperty("type", (int)sheet.dh_);
+writer.WriteProperty("type", (int)sheet.SheetKind);
 }
 // This closes the "template" object opened at the start; the report properties that follow sit
 // beside it at the outer level.
 if (sheet.OutlineLevel == SheetType.TemplateSheet)
 {
 writer.WriteEndObject();
-writer.WriteProperty("reportName", sheet.di_);
+writer.WriteProperty("reportName", sheet.ReportName);
 writer.WriteProperty("name", sheet.Name);
-writer.WriteProperty("renderMode", sheet.dj_.ToString());
+writer.WriteProperty("renderMode", sheet.RenderMode.ToString());
 writer.WritePropertyName("dirtyStyle");
 // An empty dirtyStyle falls back to DefaultDirtyStyleJson, written here as a literal copy of it.
-if (string.IsNullOrEmpty(sheet.dk_))
+if (string.IsNullOrEmpty(sheet.DirtyStyle))
 {
 writer.WriteRaw("{\"vAlign\":0,\"decoration\":{\"cornerFold\":{\"size\":6,\"position\":1,\"color\":\"#FF3D00\"}}}");
 }
 else
 {
-writer.WriteRaw(sheet.dk_);
+writer.WriteRaw(sheet.DirtyStyle);
 }
 writer.WriteEmptyProperty();
-if (!string.IsNullOrEmpty(sheet.dl_))
+if (!string.IsNullOrEmpty(sheet.Parameter))
 {
 writer.WritePropertyName("parameter");
-writer.WriteRaw(sheet.dl_);
+writer.WriteRaw(sheet.Parameter);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.dm_))
+if (!string.IsNullOrEmpty(sheet.ParameterUI))
 {
 writer.WritePropertyName("parameterUI");
-writer.WriteRaw(sheet.dm_);
+writer.WriteRaw(sheet.ParameterUI);
 writer.WriteEmptyProperty();
 }
-if (sheet.dn_)
+if (sheet.PrintAllPages)
 {
-writer.WriteProperty("printAllPages", sheet.dn_);
+writer.WriteProperty("printAllPages", sheet.PrintAllPages);
 }
-if (sheet.dp_.a != null && sheet.dp_.b != null)
+if (sheet.HiddenRowColumnStyle.Style != null && sheet.HiddenRowColumnStyle.Data != null)
 {
 writer.WritePropertyName("hiddenRowColStyle");
 CellFormatState entry = new CellFormatState
 {
-Format = sheet.dp_.a
+Format = sheet.HiddenRowColumnStyle.Style
 };
-StyleConverter3.WriteStyleEntry(sheet.Book, entry, writer, null, sheet.dp_.b);
+StyleConverter3.WriteStyleEntry(sheet.Book, entry, writer, null, sheet.HiddenRowColumnStyle.Data);
 writer.WriteEmptyProperty();
 }
-if (sheet.do_)
+if (sheet.ShowHiddenRowColumn)
 {
-writer.WriteProperty("showHiddenRowCol", sheet.do_);
+writer.WriteProperty("showHiddenRowCol", sheet.ShowHiddenRowColumn);
 }
 }
 writer.WriteProperty("index", sheet.Index);
@@ -797,7 +797,7 @@ writer.Dispose();
 /// </summary>
 private void GetMaxRowColumn(Worksheet2 sheet, out int maxRow, out int maxColumn)
 {
-Tuple<int, int> usedRange = sheet.GetPrintMargins(this.IsDataOnly(), this.IncludeStyles(sheet), this.IncludeFormulas(), false);
+Tuple<int, int> usedRange = sheet.GetPrintMargins(this.IsTabularLayoutSet(), this.ShouldWriteSourceRanges(sheet), this.IsLayoutOverridden(), false);
 maxRow = usedRange.Item1;
 maxColumn = usedRange.Item2;
 }
@@ -1201,7 +1201,7 @@ writer.WriteProperty("altTextSummary", model.altText);
 // written, even when empty.
 if (model.fields.Count > 0)
 {
-this.WritePivotFields(model.fields, writer, model);
+this.WriteFields(model.fields, writer, model);
 }
 this.WritePivotLocation(model, writer);
 this.WritePageFields(model.pageFields, writer);

@@ -3107,7 +3107,7 @@ namespace GrapeCity.Documents.Excel
             {
               for (int index = 0; index < targetPivot.fields.Count; ++index)
               {
-                if (targetPivot.fields[index].bq == cache.PivotFieldName)
+                if (targetPivot.fields[index].DisplayName == cache.PivotFieldName)
                 {
                   cache.Settings.ItemIndex = index;
                   break;
@@ -3161,7 +3161,7 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (PivotField field in (IEnumerable<PivotField>) pivot.fields)
       {
-        foreach (FilterItem item in (IEnumerable<FilterItem>) field.at)
+        foreach (FilterItem item in (IEnumerable<FilterItem>) field.Items)
           _ = item.v;
       }
     }
@@ -3173,10 +3173,10 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
-        if (!string.IsNullOrEmpty(sheet.dg_))
+        if (!string.IsNullOrEmpty(sheet.DefaultData))
         {
-          SheetSerializer.LoadJson(sheet.dg_, sheet);
-          sheet.dg_ = (string) null;
+          SheetSerializer.LoadJson(sheet.DefaultData, sheet);
+          sheet.DefaultData = (string) null;
         }
       }
     }
@@ -3186,8 +3186,8 @@ namespace GrapeCity.Documents.Excel
       List<PendingAttachment> pending = new List<PendingAttachment>();
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
-        ApplyDataTable(sheet.cp_, sheet.cr_, sheet, sheet.cn_, true, pending);
-        ApplyDataTable(sheet.cq_, sheet.cs_, sheet, sheet.co_, false, pending);
+        ApplyDataTable(sheet.RowHeaderData, sheet.RowHeaderSpan, sheet, sheet.RowHeaderColumnCount, true, pending);
+        ApplyDataTable(sheet.ColumnHeaderData, sheet.ColumnHeaderSpan, sheet, sheet.ColumnHeaderRowCount, false, pending);
       }
     }
 
