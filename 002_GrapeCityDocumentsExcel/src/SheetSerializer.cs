@@ -222,7 +222,7 @@ columnCount.ToString(),
 writer.WriteStartObject();
 // A template sheet nests its regular properties inside a "template" object; the matching
 // WriteEndObject further down must stay under the same condition, or the JSON becomes unbalanced.
-if (sheet.OutlineLevel == SheetType.TemplateSheet)
+if (sheet.OutlineLevel == 3) // a report (template) sheet, as WorksheetPart tests it
 {
 writer.WritePropertyName("template");
 writer.WriteStartObject();
@@ -412,7 +412,7 @@ WorkbookJsonSerializer.WriteDefinedNames(sheet.Data.dl.ek, writer);
 writer.WriteEmptyProperty();
 // The style ids collected here are shared by cell data, validations and named styles, so they must
 // be collected before any of them is written.
-RangeMap<int> styleIds = this.CollectStyles(sheet, out List<CellFormat4> styles);
+RangeMap<int> styleIds = CollectStyles(sheet, out List<CellFormat4> styles);
 writer.WritePropertyName("data");
 ReferenceSet references = new ReferenceSet();
 // The cell, row and column style ranges are bounded by the merge-widened counts, while the cell
@@ -488,7 +488,7 @@ CommentSerializer.WriteComments(sheet, writer, columnAnchors, rowAnchors);
 writer.WriteEndArray();
 writer.WriteEmptyProperty();
 }
-this.WriteThreadedComments(sheet, writer);
+WriteThreadedComments(sheet, writer);
 writer.WritePropertyName("theme");
 ThemeSerializer.WriteTheme(sheet.Book, writer);
 writer.WriteEmptyProperty();
@@ -623,7 +623,7 @@ AutoMergeRangeJson.WriteAutoMergeRanges(sheet, writer);
 CellStateJson.WriteCellStates(sheet, writer);
 if (this.IsLayoutUnrestricted())
 {
-this.WriteSharedFormulas(sheet, writer);
+WriteSharedFormulas(sheet, writer);
 }
 PageSetupSerializer.WritePrintInfo(sheet, writer);
 if (sheet.SheetAreaOffsetLeft != null || sheet.SheetAreaOffsetTop != null)
@@ -712,7 +712,7 @@ RangeMap<int> defaultData = sheet.PageSetup.cg_.e.Model;
 if (defaultData != null && !defaultData.l)
 {
 writer.WritePropertyName("defaultData");
-this.WriteCells(sheet, rowCount, columnCount, writer);
+WriteCells(sheet, rowCount, columnCount, writer);
 }
 // This uses the same condition as the attachment collection at the start, so attachments are
 // written only when some were gathered.
@@ -731,7 +731,7 @@ writer.WriteProperty("type", (int)sheet.SheetKind);
 }
 // This closes the "template" object opened at the start; the report properties that follow sit
 // beside it at the outer level.
-if (sheet.OutlineLevel == SheetType.TemplateSheet)
+if (sheet.OutlineLevel == 3) // a report (template) sheet, as WorksheetPart tests it
 {
 writer.WriteEndObject();
 writer.WriteProperty("reportName", sheet.ReportName);
@@ -782,9 +782,9 @@ writer.WriteProperty("showHiddenRowCol", sheet.ShowHiddenRowColumn);
 writer.WriteProperty("index", sheet.Index);
 // The order is the sheet's position in the workbook list, which can differ from Index.
 writer.WriteProperty("order", sheet.Book.i().IndexOf(sheet));
-if (sheet.OutlineLevel != SheetType.Worksheet)
+if (sheet.OutlineLevel != 0)
 {
-writer.WriteProperty("sheetType", (int)sheet.OutlineLevel);
+writer.WriteProperty("sheetType", sheet.OutlineLevel);
 }
 writer.WriteEndObject();
 // Pending names are reset only after the object is closed; the writer is disposed last.
@@ -1374,7 +1374,7 @@ writer.WriteProperty("chart", format.a);
 writer.WriteProperty("format", format.b);
 writer.WriteProperty("series", format.c);
 writer.WritePropertyName("pivotArea");
-this.WritePivotArea(format.d, writer, false);
+WritePivotArea(format.d, writer, false);
 writer.WriteEmptyProperty();
 writer.WriteEndObject();
 }
