@@ -656,6 +656,9 @@ namespace GrapeCity.Documents.Text
                 LastLineInParagraph = lastInParagraph,
             };
 
+            // A line wider than its room is trimmed to end with an ellipsis.
+            Item ellipsis = TrimmingGranularity != TrimmingGranularity.None ? TrimLine(items, start, ref end, width) : null;
+
             // Glyph runs: one per format, with tabs and objects on their own.
             float x = 0f;
             GlyphRun run = null;
@@ -719,6 +722,25 @@ namespace GrapeCity.Documents.Text
                 x += adv;
             }
 
+            if (ellipsis != null)
+            {
+                var er = new GlyphRun
+                {
+                    Format = FormatWithFont(ellipsis.Format),
+                    Offset = x,
+                    FontUnitsToSize = ellipsis.Format.UnitsToSize,
+                    BaselineOffset = ellipsis.Format.Rise,
+                    CodePointIndex = ellipsis.CodePointIndex,
+                    IsEllipsis = true,
+                };
+                var eg = new GlyphInfo { GlyphIndex = ellipsis.Glyph, GlyphAdvance = ellipsis.AdvanceUnits, CodePointIndex = ellipsis.CodePointIndex, Flags = GlyphFlags.ClusterStart, IsEllipsis = true };
+                er.FirstGlyph = er.LastGlyph = eg;
+                er.GlyphCount = 1;
+                er.Length = ellipsis.Advance;
+                line.GlyphRuns.Add(er);
+                x += ellipsis.Advance;
+            }
+
             // Trailing spaces do not count in the line's width.
             float trailing = 0f;
             for (int i = end - 1; i >= start && items[i].IsSpace; i--)
@@ -764,6 +786,52 @@ namespace GrapeCity.Documents.Text
             line.LeadingHang = hang;
             _lines.Add(line);
             y += line.Height + line.Spacing;
+        }
+
+        /// <summary>
+        /// When the items from <paramref name="start"/> to <paramref name="end"/> are wider than
+        /// <paramref name="width"/>, moves <paramref name="end"/> back (a character, or with
+        /// <see cref="TrimmingGranularity.Word"/> to the end of a word where one fits) until the kept items and
+        /// the ellipsis fit, and returns the ellipsis item in the format of the last item kept; else null.
+        /// </summary>
+        Item TrimLine(List<Item> items, int start, ref int end, float width)
+        {
+            if (float.IsPositiveInfinity(width) || end <= start)
+                return null;
+            float total = 0f;
+            for (int i = start; i < end; i++)
+                total += items[i].Advance;
+            for (int i = end - 1; i >= start && items[i].IsSpace; i--)
+                total -= items[i].Advance;
+            if (total <= width + 0.001f)
+                return null;
+            var rf = items[start].Format;
+            for (int i = end - 1; i >= start; i--)
+                if (items[i].Object == null && items[i].Format?.Tables != null) { rf = items[i].Format; break; }
+            if (rf?.Tables == null)
+                return null;
+            var ell = new Item { CodePoint = EllipsisCharCode, Format = rf, Glyph = rf.Tables.MapChar(EllipsisCharCode) };
+            ell.AdvanceUnits = rf.Tables.GetGlyphWidth(ell.Glyph);
+            var f = rf.Format;
+            ell.Advance = ell.AdvanceUnits * rf.UnitsToSize * (f.HasCharWidthFactor ? f.CharWidthFactor : 1f) * f.GlyphAdvanceFactor + f.GlyphAdvanceOffset * Resolution / 72f;
+            int fit = start;
+            float x = 0f;
+            while (fit < end && x + items[fit].Advance + ell.Advance <= width + 0.001f)
+                x += items[fit++].Advance;
+            if (TrimmingGranularity == TrimmingGranularity.Word)
+            {
+                int w = fit;
+                while (w > start && !items[w - 1].BreakAfter)
+                    w--;
+                if (w > start)
+                    fit = w;
+            }
+            // Spaces before the ellipsis are dropped.
+            while (fit > start && items[fit - 1].IsSpace)
+                fit--;
+            end = fit;
+            ell.CodePointIndex = items[Math.Max(start, fit - 1)].CodePointIndex;
+            return ell;
         }
 
         /// <summary>

@@ -161,6 +161,12 @@ namespace GrapeCity.Documents.Text
         /// <summary>The character shown where text is cut by truncation.</summary>
         public int EllipsisCharCode { get; set; } = 0x2026;
 
+        /// <summary>
+        /// How a line wider than <see cref="MaxWidth"/> is trimmed: by characters or by words, ending
+        /// with the <see cref="EllipsisCharCode"/> glyph; <see cref="TrimmingGranularity.None"/> leaves it whole.
+        /// </summary>
+        public TrimmingGranularity TrimmingGranularity { get; set; }
+
         /// <summary>The character used for hyphenation.</summary>
         public int HyphenCodePoint { get; set; } = 0x2010;
 
@@ -425,6 +431,7 @@ namespace GrapeCity.Documents.Text
             TextExtensionStrategy = source.TextExtensionStrategy;
             AllowOverhangingWords = source.AllowOverhangingWords;
             EllipsisCharCode = source.EllipsisCharCode;
+            TrimmingGranularity = source.TrimmingGranularity;
             HyphenCodePoint = source.HyphenCodePoint;
             RotateSidewaysCounterclockwise = source.RotateSidewaysCounterclockwise;
         }

@@ -49,6 +49,26 @@ namespace GrapeCity.Documents.Tests.p007a
         }
 
         [Fact]
+        public void TrimmingCutsAnOverlongLineBeforeAnEllipsis()
+        {
+            var format = new TextFormat { Font = DejaVu, FontSize = 12 };
+            TextLayout Trimmed(TrimmingGranularity granularity)
+            {
+                var tl = new TextLayout(72) { MaxWidth = Width("Hello wo\u2026", 12), WrapMode = WrapMode.NoWrap, TrimmingGranularity = granularity };
+                tl.Append("Hello world", format);
+                tl.PerformLayout();
+                return tl;
+            }
+            Assert.Single(Trimmed(TrimmingGranularity.None).Lines[0].GlyphRuns);
+            var chars = Trimmed(TrimmingGranularity.Character).Lines[0];
+            var ellipsis = chars.GlyphRuns.Last();
+            Assert.True(ellipsis.IsEllipsis);
+            // The kept text is as long as fits with the ellipsis: "Hello wo"; by words it ends with "Hello".
+            Assert.Equal(Width("Hello wo\u2026", 12), chars.Width, 3);
+            Assert.Equal(Width("Hello\u2026", 12), Trimmed(TrimmingGranularity.Word).Lines[0].Width, 3);
+        }
+
+        [Fact]
         public void ExcelStrategiesMeasureLinesWithTheirAscentAndNoGap()
         {
             float k = 12f / DejaVu.UnitsPerEm;
