@@ -95,14 +95,14 @@ namespace GrapeCity.Documents.Excel
       // Only a visible comment gets displayMode 1. A missing key means hidden.
       if (shape.Visible)
         writer.WriteProperty(CommentSerializer.DisplayModeKey, 1);
-      if (commentShape.ig_.m.k.HasValue)
-        writer.WriteProperty(CommentSerializer.CommentStateKey, commentShape.ig_.m.k.Value);
+      if (commentShape.Comment.ShapeOptions.Priority.HasValue)
+        writer.WriteProperty(CommentSerializer.CommentStateKey, commentShape.Comment.ShapeOptions.Priority.Value);
       // Example: a stored width of 146 plus 14 is 160, the reader's default, so nothing is
       // written.
-      if (FormulaDecoder.g(commentShape.Width) + (double) CommentSerializer.SizeOffset != 160.0)
-        writer.WriteProperty(CommentSerializer.WidthKey, FormulaDecoder.g(commentShape.Width) + (double) CommentSerializer.SizeOffset);
-      if (FormulaDecoder.g(commentShape.Height) + (double) CommentSerializer.SizeOffset != 100.0)
-        writer.WriteProperty(CommentSerializer.HeightKey, FormulaDecoder.g(commentShape.Height) + (double) CommentSerializer.SizeOffset);
+      if (FormulaDecoder.PixelsToPoints(commentShape.Width) + (double) CommentSerializer.SizeOffset != 160.0)
+        writer.WriteProperty(CommentSerializer.WidthKey, FormulaDecoder.PixelsToPoints(commentShape.Width) + (double) CommentSerializer.SizeOffset);
+      if (FormulaDecoder.PixelsToPoints(commentShape.Height) + (double) CommentSerializer.SizeOffset != 100.0)
+        writer.WriteProperty(CommentSerializer.HeightKey, FormulaDecoder.PixelsToPoints(commentShape.Height) + (double) CommentSerializer.SizeOffset);
       IFontFormat font = commentShape.TextFrame.TextRange.Font;
       // Arial and 9pt count as defaults and are omitted.
       if (font.Name != CommentSerializer.DefaultFontName)
@@ -134,8 +134,8 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty(CommentSerializer.LockedKey, commentShape.Locked);
       StyleConverter3.WritePlacement(commentShape, writer);
       // A 1pt border weight is the default and is omitted.
-      if (FormulaDecoder.g(commentShape.Line.Weight) != 1.0)
-        writer.WriteProperty(CommentSerializer.BorderWidthKey, FormulaDecoder.g(commentShape.Line.Weight));
+      if (FormulaDecoder.PixelsToPoints(commentShape.Line.Weight) != 1.0)
+        writer.WriteProperty(CommentSerializer.BorderWidthKey, FormulaDecoder.PixelsToPoints(commentShape.Line.Weight));
       CommentSerializer.WriteLineStyle(commentShape, writer);
       if (commentShape.Line.Color.ColorType != ColorType.Unknown)
         writer.WriteProperty(CommentSerializer.BorderColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Line.Color.RGB, commentShape.Line.Color.TintAndShade));
@@ -146,10 +146,10 @@ namespace GrapeCity.Documents.Excel
         ITextFrame textFrame = commentShape.TextFrame;
         writer.WritePropertyName(CommentSerializer.PaddingKey);
         writer.WriteStartObject();
-        writer.WriteProperty("left", FormulaDecoder.g(textFrame.MarginLeft));
-        writer.WriteProperty("top", FormulaDecoder.g(textFrame.MarginTop));
-        writer.WriteProperty("right", FormulaDecoder.g(textFrame.MarginRight));
-        writer.WriteProperty("bottom", FormulaDecoder.g(textFrame.MarginBottom));
+        writer.WriteProperty("left", FormulaDecoder.PixelsToPoints(textFrame.MarginLeft));
+        writer.WriteProperty("top", FormulaDecoder.PixelsToPoints(textFrame.MarginTop));
+        writer.WriteProperty("right", FormulaDecoder.PixelsToPoints(textFrame.MarginRight));
+        writer.WriteProperty("bottom", FormulaDecoder.PixelsToPoints(textFrame.MarginBottom));
         writer.WriteEndObject();
         writer.WriteEmptyProperty();
       }
@@ -157,19 +157,19 @@ namespace GrapeCity.Documents.Excel
       writer.WriteProperty(CommentSerializer.ZIndexKey, zIndex);
       // showShadow, indicatorSize, indicatorColor and ignoreDefaultLocation are written only when
       // set on the shape, so a round trip keeps them unset.
-      bool? showShadow = commentShape.ig_.m.g;
+      bool? showShadow = commentShape.Comment.ShapeOptions.IsEnabled;
       if (showShadow.HasValue)
         writer.WriteProperty(CommentSerializer.ShowShadowKey, showShadow.Value);
       // rowIndex and colIndex are always written. ApplyComments skips any record that lacks
       // either.
-      writer.WriteProperty(CommentSerializer.RowIndexKey, commentShape.ig_.n.g);
-      writer.WriteProperty(CommentSerializer.ColIndexKey, commentShape.ig_.n.h);
-      double? indicatorSize = commentShape.ig_.m.h;
+      writer.WriteProperty(CommentSerializer.RowIndexKey, commentShape.Comment.Location.Row);
+      writer.WriteProperty(CommentSerializer.ColIndexKey, commentShape.Comment.Location.Column);
+      double? indicatorSize = commentShape.Comment.ShapeOptions.Opacity;
       if (indicatorSize.HasValue)
         writer.WriteProperty(CommentSerializer.IndicatorSizeKey, indicatorSize.Value);
-      if (!string.IsNullOrEmpty(commentShape.ig_.m.i))
-        writer.WriteProperty(CommentSerializer.IndicatorColorKey, commentShape.ig_.m.i);
-      bool? ignoreDefaultLocation = commentShape.ig_.m.j;
+      if (!string.IsNullOrEmpty(commentShape.Comment.ShapeOptions.Label))
+        writer.WriteProperty(CommentSerializer.IndicatorColorKey, commentShape.Comment.ShapeOptions.Label);
+      bool? ignoreDefaultLocation = commentShape.Comment.ShapeOptions.IsLocked;
       if (ignoreDefaultLocation.HasValue)
         writer.WriteProperty(CommentSerializer.IgnoreDefaultLocationKey, ignoreDefaultLocation.Value);
       writer.WriteEndObject();
@@ -505,9 +505,9 @@ namespace GrapeCity.Documents.Excel
                 font.Strikethrough = true;
             }
             if (record.ForeColor.HasValue)
-              font.Color.RGB = (System.Drawing.Color) CellAddress.b(record.ForeColor.Value.npa);
+              font.Color.RGB = (System.Drawing.Color) ColorValue.FromArgb(record.ForeColor.Value.npa);
             if (record.BackColor.HasValue)
-              commentShape.Fill.Color.RGB = (System.Drawing.Color) CellAddress.b(record.BackColor.Value.npa);
+              commentShape.Fill.Color.RGB = (System.Drawing.Color) ColorValue.FromArgb(record.BackColor.Value.npa);
             if (record.DisplayMode.HasValue)
             {
               // Both ik_ and Visible follow displayMode, and any value other than 1 hides the
@@ -523,7 +523,7 @@ namespace GrapeCity.Documents.Excel
               {
                 // Each value is converted with the invariant culture. Padding keys other than
                 // left, top, right and bottom are ignored.
-                float margin = (float) FormulaDecoder.h(Convert.ToDouble(keyValuePair.Value, (IFormatProvider) System.Globalization.CultureInfo.InvariantCulture), -1);
+                float margin = (float) FormulaDecoder.PointsToPixels(Convert.ToDouble(keyValuePair.Value, (IFormatProvider) System.Globalization.CultureInfo.InvariantCulture), -1);
                 switch (keyValuePair.Key)
                 {
                   case "left":
@@ -546,21 +546,21 @@ namespace GrapeCity.Documents.Excel
             bool dynamicSize = record.DynamicSize.HasValue ? record.DynamicSize.Value : true;
             commentShape.PlacementOption = StyleConverter3.GetPlacement(dynamicMove, dynamicSize);
             if (record.BorderWidth.HasValue)
-              commentShape.Line.Weight = FormulaDecoder.h(record.BorderWidth.Value, -1);
+              commentShape.Line.Weight = FormulaDecoder.PointsToPixels(record.BorderWidth.Value, -1);
             CommentSerializer.ApplyBorderStyle(commentShape.Line, record.BorderStyle);
             if (record.BorderColor.HasValue)
-              commentShape.Line.Color.RGB = (System.Drawing.Color) CellAddress.b(record.BorderColor.Value.npa);
+              commentShape.Line.Color.RGB = (System.Drawing.Color) ColorValue.FromArgb(record.BorderColor.Value.npa);
             // Opacity 0.75 becomes transparency 0.25, mirroring WriteComment.
             if (record.Opacity.HasValue)
               commentShape.Fill.Transparency = 1.0 - record.Opacity.Value;
             // The ig_.m fields are overwritten only when the record has a value, so absent keys
             // leave the shape's own settings.
             if (record.IndicatorSize.HasValue)
-              commentShape.ig_.m.h = record.IndicatorSize;
+              commentShape.Comment.ShapeOptions.Opacity = record.IndicatorSize;
             if (record.IndicatorColor != null)
-              commentShape.ig_.m.i = record.IndicatorColor;
+              commentShape.Comment.ShapeOptions.Label = record.IndicatorColor;
             if (record.IgnoreDefaultLocation.HasValue)
-              commentShape.ig_.m.j = record.IgnoreDefaultLocation;
+              commentShape.Comment.ShapeOptions.IsLocked = record.IgnoreDefaultLocation;
           }
         }
       }
@@ -597,9 +597,9 @@ namespace GrapeCity.Documents.Excel
           font.Strikethrough = true;
       }
       if (record.ForeColor.HasValue)
-        font.Color.RGB = (System.Drawing.Color) CellAddress.b(record.ForeColor.Value.npa);
+        font.Color.RGB = (System.Drawing.Color) ColorValue.FromArgb(record.ForeColor.Value.npa);
       if (record.BackColor.HasValue)
-        comment.Shape.Fill.Color.RGB = (System.Drawing.Color) CellAddress.b(record.BackColor.Value.npa);
+        comment.Shape.Fill.Color.RGB = (System.Drawing.Color) ColorValue.FromArgb(record.BackColor.Value.npa);
       // Unlike ApplyComments, only Visible is set here.
       if (record.DisplayMode.HasValue)
         comment.Visible = record.DisplayMode.Value == 1;
@@ -609,10 +609,10 @@ namespace GrapeCity.Documents.Excel
       bool dynamicSize = record.DynamicSize.HasValue ? record.DynamicSize.Value : true;
       comment.Shape.Placement = StyleConverter3.GetPlacement(dynamicMove, dynamicSize);
       if (record.BorderWidth.HasValue)
-        comment.Shape.Line.Weight = FormulaDecoder.h(record.BorderWidth.Value, -1);
+        comment.Shape.Line.Weight = FormulaDecoder.PointsToPixels(record.BorderWidth.Value, -1);
       CommentSerializer.ApplyBorderStyle(comment.Shape.Line, record.BorderStyle);
       if (record.BorderColor.HasValue)
-        comment.Shape.Line.Color.RGB = (System.Drawing.Color) CellAddress.b(record.BorderColor.Value.npa);
+        comment.Shape.Line.Color.RGB = (System.Drawing.Color) ColorValue.FromArgb(record.BorderColor.Value.npa);
       if (!record.Opacity.HasValue)
         return;
       comment.Shape.Fill.Transparency = 1.0 - record.Opacity.Value;

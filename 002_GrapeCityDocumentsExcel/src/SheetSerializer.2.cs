@@ -628,7 +628,7 @@ namespace GrapeCity.Documents.Excel
             // Each run covers the indexes from ivk up to but not including d. A run with ivk 2 and
             // d 4 adds keys "2" and "3". Runs must not overlap, because the JObject constructor
             // rejects duplicate property names.
-            foreach (CellRun item in sheet.CellFormats.g.c.av())
+            foreach (CellRun item in sheet.CellFormats.g.Model.av())
             {
                 for (int index = item.ivk; index < item.d; index++)
                 {
@@ -679,7 +679,7 @@ namespace GrapeCity.Documents.Excel
             // sheet has no "dataRanges" entry yet.
             bool enabled = exportOptions == null || exportOptions.ShowRuler;
             object value;
-            return !sheet.ExtendedProperties.TryGetValue("dataRanges", out value) && enabled;
+            return !sheet.ExtraProperties.TryGetValue("dataRanges", out value) && enabled;
         }
 
         private bool IsLayoutOverridden()

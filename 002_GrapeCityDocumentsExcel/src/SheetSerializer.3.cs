@@ -19,27 +19,27 @@ internal partial class SheetSerializer
     /// </summary>
     private void WriteSelection(Worksheet2 sheet, JsonWriter2 writer)
     {
-        if (!string.IsNullOrEmpty(sheet.SelectionBackColor))
+        if (!string.IsNullOrEmpty(sheet.TextOption7))
         {
-            writer.WriteProperty("selectionBackColor", sheet.SelectionBackColor);
+            writer.WriteProperty("selectionBackColor", sheet.TextOption7);
         }
-        if (!string.IsNullOrEmpty(sheet.SelectionBorderColor))
+        if (!string.IsNullOrEmpty(sheet.TextOption8))
         {
-            writer.WriteProperty("selectionBorderColor", sheet.SelectionBorderColor);
+            writer.WriteProperty("selectionBorderColor", sheet.TextOption8);
         }
         // The colours above are written even when there is no selection object.
         if (sheet.Selection == null)
         {
             return;
         }
-        writer.WriteProperty("activeRow", sheet.Selection.b.a);
-        writer.WriteProperty("activeCol", sheet.Selection.b.b);
+        writer.WriteProperty("activeRow", sheet.Selection.ActiveCell.X);
+        writer.WriteProperty("activeCol", sheet.Selection.ActiveCell.Y);
         writer.WritePropertyName("selections");
         writer.WriteStartObject();
-        writer.WriteProperty("activeSelectedRangeIndex", sheet.Selection.c);
-        writer.WriteProperty("length", sheet.Selection.d.Count);
+        writer.WriteProperty("activeSelectedRangeIndex", sheet.Selection.ActiveIndex);
+        writer.WriteProperty("length", sheet.Selection.Ranges.Count);
         int index = 0;
-        foreach (CellRange5 range in sheet.Selection.d)
+        foreach (CellRange5 range in sheet.Selection.Ranges)
         {
             writer.WritePropertyName(index.ToString(FormatContext.e));
             writer.WriteStartObject();
@@ -53,13 +53,13 @@ internal partial class SheetSerializer
         }
         // MultiRange policy and Cell unit are not written, so only values that differ from these
         // appear in the JSON.
-        if (sheet.Selection.e != SelectionType.MultiRange)
+        if (sheet.Selection.RangeType != SelectionType.MultiRange)
         {
-            writer.WriteProperty("selectionPolicy", (int)sheet.Selection.e);
+            writer.WriteProperty("selectionPolicy", (int)sheet.Selection.RangeType);
         }
-        if (sheet.Selection.f != cdm.Cell)
+        if (sheet.Selection.Scope != CellScope.Cell)
         {
-            writer.WriteProperty("selectionUnit", (int)sheet.Selection.f);
+            writer.WriteProperty("selectionUnit", (int)sheet.Selection.Scope);
         }
         writer.WriteEndObject();
         writer.WriteEmptyProperty();
@@ -82,7 +82,7 @@ internal partial class SheetSerializer
                 writer.WriteRawValue(ThemeName);
                 writer.WriteEmptyProperty();
             }
-            else if (sheet.Owner == bbm.Default)
+            else if (sheet.Owner == HitTestArea.Cell)
             {
                 writer.WritePropertyName("defaultDataNode");
                 WriteDefaultStyle(sheet, writer);
@@ -144,7 +144,7 @@ internal partial class SheetSerializer
         }
         List<int> sortedBoundaries = boundaries.ToList();
         sortedBoundaries.Sort();
-        double defaultPixelWidth = FontMetrics.ToPixelWidth(sheet.Columns.af, defaultWidth, showLogMessage: false);
+        double defaultPixelWidth = FontMetrics.ToPixelWidth(sheet.Columns.af, defaultWidth, false);
         sizes = new AnchorCollection<double>(defaultPixelWidth, isSizeZeroMeansHidden: true);
         CellRefSet visibleColumns = sheet.Columns.at.at();
         etf usedRange = SafeGetUsedRange(sheet, UsedRangeType.All);
@@ -188,7 +188,7 @@ internal partial class SheetSerializer
                     }
                     if (!resizable)
                     {
-                        writer.WriteProperty("resizable", v: false);
+                        writer.WriteProperty("resizable", false);
                     }
                     if (cellType != null)
                     {
@@ -199,11 +199,11 @@ internal partial class SheetSerializer
                 // it.
                 if (hidden && !visibleColumns.b(column))
                 {
-                    writer.WriteProperty("visible", v: false);
+                    writer.WriteProperty("visible", false);
                 }
                 if (pageBreaks.Contains(column))
                 {
-                    writer.WriteProperty("pageBreak", v: true);
+                    writer.WriteProperty("pageBreak", true);
                 }
                 if (!isDefaultSize)
                 {
@@ -266,7 +266,7 @@ internal partial class SheetSerializer
                 // the visible-row set does not contain it.
                 if (collapsed || (hidden && !visibleRows.b(row)))
                 {
-                    writer.WriteProperty("visible", v: false);
+                    writer.WriteProperty("visible", false);
                     bool isFilter = false;
                     // Collapsed rows never get "isFilter". Otherwise a hidden row inside the sheet
                     // filter range, while filter mode is on, is marked as filtered. For example, a
@@ -278,7 +278,7 @@ internal partial class SheetSerializer
                         int lastRow = autoFilter.Range.Row + autoFilter.Range.RowCount - 1;
                         if (row >= firstRow && row <= lastRow && !isFilter)
                         {
-                            writer.WriteProperty("isFilter", v: true);
+                            writer.WriteProperty("isFilter", true);
                             isFilter = true;
                         }
                     }
@@ -296,7 +296,7 @@ internal partial class SheetSerializer
                                 int lastRow = tableFilter.Range.Row + tableFilter.Range.RowCount - 1;
                                 if (row >= firstRow && row <= lastRow && !isFilter)
                                 {
-                                    writer.WriteProperty("isFilter", v: true);
+                                    writer.WriteProperty("isFilter", true);
                                     isFilter = true;
                                     break;
                                 }
@@ -311,7 +311,7 @@ internal partial class SheetSerializer
             }
             if (pageBreaks.Contains(row))
             {
-                writer.WriteProperty("pageBreak", v: true);
+                writer.WriteProperty("pageBreak", true);
             }
             writer.WriteEndObject();
         }
@@ -358,8 +358,8 @@ internal partial class SheetSerializer
             }
             else if (!sheet.SheetView.g)
             {
-                writer.WriteProperty("showHorizontalGridline", v: false);
-                writer.WriteProperty("showVerticalGridline", v: false);
+                writer.WriteProperty("showHorizontalGridline", false);
+                writer.WriteProperty("showVerticalGridline", false);
             }
             if (!sheet.SheetView.o)
             {
@@ -615,15 +615,15 @@ internal partial class SheetSerializer
         RangeMap<int> ids;
         if (target == ReferenceTarget.Row)
         {
-            ids = sheet.CellTypes.f.c.au();
+            ids = sheet.CellTypes.f.Model.au();
         }
         else if (target == ReferenceTarget.Column)
         {
-            ids = sheet.CellTypes.g.c.au();
+            ids = sheet.CellTypes.g.Model.au();
         }
         else
         {
-            ids = sheet.CellTypes.e.c.au();
+            ids = sheet.CellTypes.e.Model.au();
         }
         foreach (RowSpan<int> span in ids)
         {
@@ -643,15 +643,15 @@ internal partial class SheetSerializer
         RangeMap<int> ids;
         if (target == ReferenceTarget.Row)
         {
-            ids = sheet.CellStyles.f.c.au();
+            ids = sheet.CellStyles.f.Model.au();
         }
         else if (target == ReferenceTarget.Column)
         {
-            ids = sheet.CellStyles.g.c.au();
+            ids = sheet.CellStyles.g.Model.au();
         }
         else
         {
-            ids = sheet.CellStyles.e.c.au();
+            ids = sheet.CellStyles.e.Model.au();
         }
         foreach (RowSpan<int> span in ids)
         {
@@ -738,12 +738,12 @@ internal partial class SheetSerializer
                         }
                     }
                 }
-                CalcOperand typeRanges = sheet.CellTypes.e.c.av();
+                CalcOperand typeRanges = sheet.CellTypes.e.Model.av();
                 if (typeRanges != null && typeRanges.i > 0)
                 {
                     cells.n(typeRanges);
                 }
-                CalcOperand styleRanges = sheet.CellStyles.e.c.av();
+                CalcOperand styleRanges = sheet.CellStyles.e.Model.av();
                 if (styleRanges != null && styleRanges.i > 0)
                 {
                     cells.n(styleRanges);
@@ -755,17 +755,17 @@ internal partial class SheetSerializer
                 cells.n(styledCells);
             }
         }
-        CalcOperand tagRanges = sheet.RowOptions.e.c.av();
+        CalcOperand tagRanges = sheet.RowOptions.e.Model.av();
         if (tagRanges != null && tagRanges.i > 0)
         {
             cells.n(tagRanges);
         }
-        CalcOperand altTextRanges = sheet.ColumnOptions.e.c.av();
+        CalcOperand altTextRanges = sheet.ColumnOptions.e.Model.av();
         if (altTextRanges != null && altTextRanges.i > 0)
         {
             cells.n(altTextRanges);
         }
-        CalcOperand bindingRanges = sheet.CellTexts.e.c.av();
+        CalcOperand bindingRanges = sheet.CellTexts.e.Model.av();
         if (bindingRanges != null && bindingRanges.i > 0)
         {
             cells.n(bindingRanges);
@@ -780,7 +780,7 @@ internal partial class SheetSerializer
         bool hasHyperlinks = !hyperlinkIndexes.l;
         QueryResult dynamicArrays = sheet.ChartObjects.gy();
         SearchContext sharedFormulas = null;
-        if (aa())
+        if (IsLayoutUnrestricted())
         {
             sharedFormulas = sheet.Formulas.le(false);
         }
@@ -1043,7 +1043,7 @@ internal partial class SheetSerializer
         }
         // Merge areas are marked when the formats are calculated, so merged cells still get a
         // format.
-        CellFormatList<CellFormat4> formats = sheet.CalculateRanges(cells, useStyle: true, useHAlignment: true, useVAlignment: true, useNumberFormat: true, makeAllSet: false, markMergeArea: true);
+        CellFormatList<CellFormat4> formats = sheet.CalculateRanges(cells, true, true, true, true, false, true);
         cells.ad();
         IndexedValue cellValue = null;
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
@@ -1118,7 +1118,7 @@ internal partial class SheetSerializer
                                     // Passed on as the last argument only when style options carry
                                     // their own format part.
                                     bool v = hasStyleOptions && styleOptions.Format?.f != null;
-                                    StyleConverter3.WriteFormatProperties(sheet.Book, format, writer, doNotSort: false, doFlipDiagonal: false, null, v);
+                                    StyleConverter3.WriteFormatProperties(sheet.Book, format, writer, false, false, null, v);
                                 }
                                 if (hasCellType)
                                 {
@@ -1279,7 +1279,7 @@ internal partial class SheetSerializer
                 writer.WriteProperty("colCount", arrayRange.Value.ColumnCount);
                 writer.WriteProperty("row", arrayRange.Value.Row);
                 writer.WriteProperty("rowCount", arrayRange.Value.RowCount);
-                writer.WriteProperty("isDynamicArray", v: true);
+                writer.WriteProperty("isDynamicArray", true);
                 writer.WriteEndObject();
                 writer.WriteEmptyProperty();
                 writer.WriteProperty("formula", formula);
@@ -1363,6 +1363,6 @@ internal partial class SheetSerializer
 
     internal static void WriteTypedValue(Worksheet2 sheet, object value, int row, int column, JsonWriter2 writer, StringCache cache)
     {
-        WriteValue(sheet, value, row, column, writer, cache, skipSspill: false);
+        WriteValue(sheet, value, row, column, writer, cache, false);
     }
 }

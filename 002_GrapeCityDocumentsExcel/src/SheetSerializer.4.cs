@@ -542,8 +542,8 @@ namespace GrapeCity.Documents.Excel
         {
             // These 200 by 20 counts are only defaults. They are replaced when "rowCount" or
             // "columnCount" appears later in the object.
-            sheet.SetInitialRowCount(new int?(200));
-            sheet.SetInitialColumnCount(new int?(20));
+            sheet.SetPendingRowIndex(new int?(200));
+            sheet.SetPendingColumnIndex(new int?(20));
             int depth = reader.Depth;
             List<PendingAttachment> pendingAttachments = new List<PendingAttachment>();
             while (reader.Read())
@@ -652,21 +652,21 @@ namespace GrapeCity.Documents.Excel
                             {
                                 continue;
                             }
-                            sheet.SelectionBackColor = reader.ReadAsString();
+                            sheet.TextOption7 = reader.ReadAsString();
                             continue;
                         case "selectionBorderColor":
                             if (HasFilterState())
                             {
                                 continue;
                             }
-                            sheet.SelectionBorderColor = reader.ReadAsString();
+                            sheet.TextOption8 = reader.ReadAsString();
                             continue;
                         case "rowCount":
                             {
                                 reader.Read();
                                 int rowCount = Convert.ToInt32(reader.Value);
                                 sheet.RowCount = rowCount;
-                                sheet.SetInitialRowCount(new int?(rowCount));
+                                sheet.SetPendingRowIndex(new int?(rowCount));
                                 continue;
                             }
                         case "columnCount":
@@ -674,7 +674,7 @@ namespace GrapeCity.Documents.Excel
                                 reader.Read();
                                 int columnCount = Convert.ToInt32(reader.Value);
                                 sheet.ColumnCount = columnCount;
-                                sheet.SetInitialColumnCount(new int?(columnCount));
+                                sheet.SetPendingColumnIndex(new int?(columnCount));
                                 continue;
                             }
                         case "sparklineGroups":
@@ -731,7 +731,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "states":
                             reader.Read();
-                            sheet.States = ReadJsonString(reader, false);
+                            sheet.TextOption9 = ReadJsonString(reader, false);
                             continue;
                         case "rowHeaderVisible":
                             reader.Read();
@@ -763,7 +763,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.ExtendedProperties.Add("addition", builder.ToString());
+                                sheet.ExtraProperties.Add("addition", builder.ToString());
                                 continue;
                             }
                         case "gantt":
@@ -773,7 +773,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.ExtendedProperties.Add("gantt", builder.ToString());
+                                sheet.ExtraProperties.Add("gantt", builder.ToString());
                                 continue;
                             }
                         case "templateSetting":
@@ -785,7 +785,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Remove(builder.Length - 1, 1);
                                 // The "templateSetting" property is stored under the key
                                 // "templateLossless".
-                                sheet.ExtendedProperties.Add("templateLossless", builder.ToString());
+                                sheet.ExtraProperties.Add("templateLossless", builder.ToString());
                                 continue;
                             }
                         case "dataRanges":
@@ -797,7 +797,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('[');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.ExtendedProperties.Add("dataRanges", builder.ToString());
+                                sheet.ExtraProperties.Add("dataRanges", builder.ToString());
                                 continue;
                             }
                         case "sheetType":
@@ -806,13 +806,13 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "type":
                             reader.Read();
-                            sheet.SheetKind = Convert.ToInt32(reader.Value);
+                            sheet.ReadOrder = Convert.ToInt32(reader.Value);
                             continue;
                         case "reportName":
-                            sheet.ReportName = reader.ReadAsString();
+                            sheet.DisplayPrefix = reader.ReadAsString();
                             continue;
                         case "renderMode":
-                            sheet.RenderMode = (DisplayMode)Enum.Parse(typeof(DisplayMode), reader.ReadAsString(), true);
+                            sheet.CalcState = (DisplayMode)Enum.Parse(typeof(DisplayMode), reader.ReadAsString(), true);
                             continue;
                         case "dirtyStyle":
                             {
@@ -821,7 +821,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.DirtyStyle = builder.ToString();
+                                sheet.CachedKey = builder.ToString();
                                 continue;
                             }
                         case "template":
@@ -837,7 +837,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.Parameter = builder.ToString();
+                                sheet.TextOption11 = builder.ToString();
                                 continue;
                             }
                         case "parameterUI":
@@ -847,7 +847,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.ParameterUI = builder.ToString();
+                                sheet.TextOption12 = builder.ToString();
                                 continue;
                             }
                         case "printAllPages":
@@ -858,7 +858,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     continue;
                                 }
-                                sheet.PrintAllPages = printAllPages.Value;
+                                sheet.IsDirty = printAllPages.Value;
                                 continue;
                             }
                         case "hiddenRowColStyle":
@@ -866,13 +866,13 @@ namespace GrapeCity.Documents.Excel
                                 StyleReference hiddenStyle = ReadStyle(reader, default(CellRange5?));
                                 if (hiddenStyle.style != null)
                                 {
-                                    sheet.HiddenRowColumnStyle.Style = hiddenStyle.style;
+                                    sheet.DataProvider.Format = hiddenStyle.style;
                                 }
                                 if (hiddenStyle.data == null)
                                 {
                                     continue;
                                 }
-                                sheet.HiddenRowColumnStyle.Data = hiddenStyle.data;
+                                sheet.DataProvider.Extension = hiddenStyle.data;
                                 continue;
                             }
                         case "showHiddenRowCol":
@@ -882,7 +882,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     continue;
                                 }
-                                sheet.ShowHiddenRowColumn = showHidden.Value;
+                                sheet.IsLoading = showHidden.Value;
                                 continue;
                             }
                         case "tables":
@@ -915,26 +915,26 @@ namespace GrapeCity.Documents.Excel
                                 continue;
                             }
                         case "rowHeaderData":
-                            sheet.RowHeaderData = ReadJsonText(reader);
+                            sheet.TextOption1 = ReadJsonText(reader);
                             continue;
                         case "colHeaderData":
-                            sheet.ColumnHeaderData = ReadJsonText(reader);
+                            sheet.TextOption2 = ReadJsonText(reader);
                             continue;
                         case "rowHeaderAutoText":
                             reader.Read();
-                            sheet.RowHeaderAutoText = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption3 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "colHeaderAutoText":
                             reader.Read();
-                            sheet.ColumnHeaderAutoText = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption5 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "rowHeaderAutoTextIndex":
                             reader.Read();
-                            sheet.RowHeaderAutoTextIndex = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption4 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "colHeaderAutoTextIndex":
                             reader.Read();
-                            sheet.ColumnHeaderAutoTextIndex = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption6 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "data":
                             reader.Read();
@@ -1057,11 +1057,11 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "rowHeaderColCount":
                             reader.Read();
-                            sheet.RowHeaderColumnCount = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption1 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "colHeaderRowCount":
                             reader.Read();
-                            sheet.ColumnHeaderRowCount = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption2 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "showFormulas":
                             reader.Read();
@@ -1083,19 +1083,19 @@ namespace GrapeCity.Documents.Excel
                             this.ReadSnapMode(reader, sheet);
                             continue;
                         case "rowHeaderSpan":
-                            sheet.RowHeaderSpan = ReadJsonText(reader);
+                            sheet.TextOption3 = ReadJsonText(reader);
                             continue;
                         case "colHeaderSpan":
-                            sheet.ColumnHeaderSpan = ReadJsonText(reader);
+                            sheet.TextOption4 = ReadJsonText(reader);
                             continue;
                         case "rowHeaderColInfos":
-                            sheet.RowHeaderColumnInfos = ReadJsonText(reader);
+                            sheet.TextOption5 = ReadJsonText(reader);
                             continue;
                         case "colHeaderRowInfos":
-                            sheet.ColumnHeaderRowInfos = ReadJsonText(reader);
+                            sheet.TextOption6 = ReadJsonText(reader);
                             continue;
                         case "defaultData":
-                            sheet.DefaultData = ReadJsonText(reader);
+                            sheet.TextOption10 = ReadJsonText(reader);
                             continue;
                         case "attachments":
                             // A missing token after the property name means the input ended early.
@@ -1303,7 +1303,7 @@ namespace GrapeCity.Documents.Excel
                 // token by token until the object closes.
                 if (reader.TokenType == JsonTokenType2.PropertyName && reader.Value as string == "snapMode")
                 {
-                    sheet.SnapMode = reader.ReadAsInt32();
+                    sheet.IntOption7 = reader.ReadAsInt32();
                 }
             }
         }

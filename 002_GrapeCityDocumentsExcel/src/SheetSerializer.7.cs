@@ -391,13 +391,13 @@ namespace GrapeCity.Documents.Excel
 						if (name == "selectionPolicy")
 						{
 							reader.abq();
-							sheet.Selection.e = (SelectionType)Convert.ToInt32(reader.nx);
+							sheet.Selection.RangeType = (SelectionType)Convert.ToInt32(reader.nx);
 							continue;
 						}
 						if (name == "selectionUnit")
 						{
 							reader.abq();
-							sheet.Selection.f = (CellScope)Convert.ToInt32(reader.nx);
+							sheet.Selection.Scope = (CellScope)Convert.ToInt32(reader.nx);
 							continue;
 						}
 						if (name == "activeSelectedRangeIndex")
@@ -415,13 +415,13 @@ namespace GrapeCity.Documents.Excel
 			if (selectedRanges.Count > 0)
 			{
 				success = true;
-				sheet.Selection.b = new IntPoint
+				sheet.Selection.ActiveCell = new IntPoint
 				{
 					X = selectedRanges[0].Row,
 					Y = selectedRanges[0].Column
 				};
-				sheet.Selection.c = activeSelectedRangeIndex;
-				sheet.Selection.d = selectedRanges;
+				sheet.Selection.ActiveIndex = activeSelectedRangeIndex;
+				sheet.Selection.Ranges = selectedRanges;
 			}
 		}
 
@@ -523,47 +523,47 @@ namespace GrapeCity.Documents.Excel
 			if (isColTable)
 			{
 				outlineBarPosType = 1;
-				if (sheet.RowHeaderAutoTextIndex.HasValue)
+				if (sheet.IntOption4.HasValue)
 				{
-					outlineBarPosValue = sheet.RowHeaderAutoTextIndex.Value;
+					outlineBarPosValue = sheet.IntOption4.Value;
 				}
 				if (outlineBarPosValue < 0)
 				{
-					if (sheet.RowHeaderColumnCount.HasValue)
+					if (sheet.IntOption1.HasValue)
 					{
-						outlineBarPosValue = sheet.RowHeaderColumnCount.Value - 1;
+						outlineBarPosValue = sheet.IntOption1.Value - 1;
 					}
 					else
 					{
 						outlineBarPosValue = 0;
 					}
 				}
-				if (sheet.RowHeaderAutoText.HasValue)
+				if (sheet.IntOption3.HasValue)
 				{
-					outlineBarPosType = sheet.RowHeaderAutoText.Value;
+					outlineBarPosType = sheet.IntOption3.Value;
 				}
 			}
 			else
 			{
 				outlineBarPosType = 2;
-				if (sheet.ColumnHeaderAutoTextIndex.HasValue)
+				if (sheet.IntOption6.HasValue)
 				{
-					outlineBarPosValue = sheet.ColumnHeaderAutoTextIndex.Value;
+					outlineBarPosValue = sheet.IntOption6.Value;
 				}
 				if (outlineBarPosValue < 0)
 				{
-					if (sheet.ColumnHeaderRowCount.HasValue)
+					if (sheet.IntOption2.HasValue)
 					{
-						outlineBarPosValue = sheet.ColumnHeaderRowCount.Value - 1;
+						outlineBarPosValue = sheet.IntOption2.Value - 1;
 					}
 					else
 					{
 						outlineBarPosValue = 0;
 					}
 				}
-				if (sheet.ColumnHeaderAutoText.HasValue)
+				if (sheet.IntOption5.HasValue)
 				{
-					outlineBarPosType = sheet.ColumnHeaderAutoText.Value;
+					outlineBarPosType = sheet.IntOption5.Value;
 				}
 			}
 			// A position type of 0 means no placeholder is written. Type 1 selects the "false"

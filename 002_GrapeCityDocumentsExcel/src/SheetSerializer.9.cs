@@ -1250,11 +1250,11 @@ namespace GrapeCity.Documents.Excel
                             reader.abq();
                             // Coordinates are parsed with the shared FormatContext.e culture so
                             // decimal separators do not depend on the machine locale.
-                            self.SheetAreaOffsetLeft = Convert.ToDouble(reader.nx, FormatContext.e);
+                            self.DoubleOption1 = Convert.ToDouble(reader.nx, FormatContext.e);
                             break;
                         case "top":
                             reader.abq();
-                            self.SheetAreaOffsetTop = Convert.ToDouble(reader.nx, FormatContext.e);
+                            self.DoubleOption2 = Convert.ToDouble(reader.nx, FormatContext.e);
                             break;
                     }
                 }

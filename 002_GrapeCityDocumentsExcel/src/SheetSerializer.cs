@@ -260,13 +260,13 @@ if (!sheet.SheetView.ShowColumnHeaders)
 {
 writer.WriteProperty("colHeaderVisible", sheet.SheetView.ShowColumnHeaders);
 }
-if (sheet.RowHeaderColumnCount != null)
+if (sheet.IntOption1 != null)
 {
-writer.WriteProperty("rowHeaderColCount", sheet.RowHeaderColumnCount.Value);
+writer.WriteProperty("rowHeaderColCount", sheet.IntOption1.Value);
 }
-if (sheet.ColumnHeaderRowCount != null)
+if (sheet.IntOption2 != null)
 {
-writer.WriteProperty("colHeaderRowCount", sheet.ColumnHeaderRowCount.Value);
+writer.WriteProperty("colHeaderRowCount", sheet.IntOption2.Value);
 }
 IReadOnlyDictionary<IntPoint, string> headerMap = JObjectNode.e;
 // A header sheet is serialized by recursion; otherwise raw JSON stored on the sheet is copied as
@@ -277,10 +277,10 @@ writer.WritePropertyName("rowHeaderData");
 this.WriteSheet(sheet.PreviousSheet, writer, headerMap);
 writer.WriteEmptyProperty();
 }
-else if (!string.IsNullOrEmpty(sheet.RowHeaderData))
+else if (!string.IsNullOrEmpty(sheet.TextOption1))
 {
 writer.WritePropertyName("rowHeaderData");
-writer.WriteRaw(sheet.RowHeaderData);
+writer.WriteRaw(sheet.TextOption1);
 writer.WriteEmptyProperty();
 }
 if (sheet.NextSheet != null)
@@ -291,23 +291,23 @@ writer.WriteEmptyProperty();
 }
 else
 {
-CalcOperand headerCells = sheet.CellFormats.g.c.av();
+CalcOperand headerCells = sheet.CellFormats.g.Model.av();
 string text = null;
 // Column header data is built only when stored JSON exists or header cells hold content.
-if (!string.IsNullOrEmpty(sheet.ColumnHeaderData) || !headerCells.j)
+if (!string.IsNullOrEmpty(sheet.TextOption2) || !headerCells.j)
 {
 // With no header cell content, or with the footer hidden in the export options, the stored JSON is
 // used as it is and header cell text is not merged in.
 if (headerCells.j || (this.exportOptions != null && !this.exportOptions.ShowFooter))
 {
-if (sheet.ColumnHeaderData != null)
+if (sheet.TextOption2 != null)
 {
-text = sheet.ColumnHeaderData;
+text = sheet.TextOption2;
 }
 }
 else
 {
-JObject jobject = (sheet.ColumnHeaderData != null) ? ((JObject)JsonConvert.DeserializeObject(sheet.ColumnHeaderData)) : null;
+JObject jobject = (sheet.TextOption2 != null) ? ((JObject)JsonConvert.DeserializeObject(sheet.TextOption2)) : null;
 JToken jtoken = (jobject != null && jobject["dataTable"] != null) ? jobject["dataTable"] : null;
 // When stored JSON already has a dataTable, each nonempty header text in row 0 replaces or adds
 // that column's "value"; other properties of existing entries are kept.
@@ -359,45 +359,45 @@ writer.WriteEmptyProperty();
 }
 }
 }
-if (!string.IsNullOrEmpty(sheet.RowHeaderSpan))
+if (!string.IsNullOrEmpty(sheet.TextOption3))
 {
 writer.WritePropertyName("rowHeaderSpan");
-writer.WriteRaw(sheet.RowHeaderSpan);
+writer.WriteRaw(sheet.TextOption3);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.ColumnHeaderSpan))
+if (!string.IsNullOrEmpty(sheet.TextOption4))
 {
 writer.WritePropertyName("colHeaderSpan");
-writer.WriteRaw(sheet.ColumnHeaderSpan);
+writer.WriteRaw(sheet.TextOption4);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.RowHeaderColumnInfos))
+if (!string.IsNullOrEmpty(sheet.TextOption5))
 {
 writer.WritePropertyName("rowHeaderColInfos");
-writer.WriteRaw(sheet.RowHeaderColumnInfos);
+writer.WriteRaw(sheet.TextOption5);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.ColumnHeaderRowInfos))
+if (!string.IsNullOrEmpty(sheet.TextOption6))
 {
 writer.WritePropertyName("colHeaderRowInfos");
-writer.WriteRaw(sheet.ColumnHeaderRowInfos);
+writer.WriteRaw(sheet.TextOption6);
 writer.WriteEmptyProperty();
 }
-if (sheet.RowHeaderAutoText != null)
+if (sheet.IntOption3 != null)
 {
-writer.WriteProperty("rowHeaderAutoText", sheet.RowHeaderAutoText.Value);
+writer.WriteProperty("rowHeaderAutoText", sheet.IntOption3.Value);
 }
-if (sheet.ColumnHeaderAutoText != null)
+if (sheet.IntOption5 != null)
 {
-writer.WriteProperty("colHeaderAutoText", sheet.ColumnHeaderAutoText.Value);
+writer.WriteProperty("colHeaderAutoText", sheet.IntOption5.Value);
 }
-if (sheet.RowHeaderAutoTextIndex != null)
+if (sheet.IntOption4 != null)
 {
-writer.WriteProperty("rowHeaderAutoTextIndex", sheet.RowHeaderAutoTextIndex.Value);
+writer.WriteProperty("rowHeaderAutoTextIndex", sheet.IntOption4.Value);
 }
-if (sheet.ColumnHeaderAutoTextIndex != null)
+if (sheet.IntOption6 != null)
 {
-writer.WriteProperty("colHeaderAutoTextIndex", sheet.ColumnHeaderAutoTextIndex.Value);
+writer.WriteProperty("colHeaderAutoTextIndex", sheet.IntOption6.Value);
 }
 if (sheet.SheetView.ShowFormulas)
 {
@@ -461,10 +461,10 @@ catch (InvalidFormulaException ex)
 throw new InvalidFormulaException("The condition format's formula is invalid! [" + ex.Message + "]");
 }
 writer.WriteEmptyProperty();
-if (sheet.States != null)
+if (sheet.TextOption9 != null)
 {
 writer.WritePropertyName("states");
-writer.WriteRaw(sheet.States);
+writer.WriteRaw(sheet.TextOption9);
 writer.WriteEmptyProperty();
 }
 }
@@ -552,12 +552,12 @@ this.CollectDrawingShapes(group, charts, pictures);
 }
 // Floating objects are stored as raw JSON strings. A "," is emitted between items by hand because
 // WriteRawValue adds no separators.
-if (((Worksheet2)worksheet).FloatingObjects.Count > 0)
+if (((Worksheet2)worksheet).nameList.Count > 0)
 {
 writer.WritePropertyName("floatingObjects");
 writer.WriteStartArray();
 bool flag = false;
-foreach (string value in ((Worksheet2)worksheet).FloatingObjects)
+foreach (string value in ((Worksheet2)worksheet).nameList)
 {
 if (flag)
 {
@@ -626,17 +626,17 @@ if (this.IsLayoutUnrestricted())
 WriteSharedFormulas(sheet, writer);
 }
 PageSetupSerializer.WritePrintInfo(sheet, writer);
-if (sheet.SheetAreaOffsetLeft != null || sheet.SheetAreaOffsetTop != null)
+if (sheet.DoubleOption1 != null || sheet.DoubleOption2 != null)
 {
 writer.WritePropertyName("sheetAreaOffset");
 writer.WriteStartObject();
-if (sheet.SheetAreaOffsetLeft != null)
+if (sheet.DoubleOption1 != null)
 {
-writer.WriteProperty("left", sheet.SheetAreaOffsetLeft.Value);
+writer.WriteProperty("left", sheet.DoubleOption1.Value);
 }
-if (sheet.SheetAreaOffsetTop != null)
+if (sheet.DoubleOption2 != null)
 {
-writer.WriteProperty("top", sheet.SheetAreaOffsetTop.Value);
+writer.WriteProperty("top", sheet.DoubleOption2.Value);
 }
 writer.WriteEndObject();
 writer.WriteEmptyProperty();
@@ -683,16 +683,16 @@ if (!sheet.AutoGenerateColumns)
 {
 writer.WriteProperty("autoGenerateColumns", false);
 }
-if (sheet.SnapMode != null)
+if (sheet.IntOption7 != null)
 {
 writer.WritePropertyName("shapeCollectionOption");
 writer.WriteStartObject();
-writer.WriteProperty("snapMode", sheet.SnapMode);
+writer.WriteProperty("snapMode", sheet.IntOption7);
 writer.WriteEndObject();
 }
 // Only string values are written, and each is written as raw JSON; values of other types are
 // skipped. The key "templateLossless" is renamed to "templateSetting".
-foreach (KeyValuePair<string, object> keyValuePair in sheet.ExtendedProperties)
+foreach (KeyValuePair<string, object> keyValuePair in sheet.ExtraProperties)
 {
 if (keyValuePair.Value is string)
 {
@@ -725,58 +725,58 @@ if (sheet.SheetView.RightToLeft)
 {
 writer.WriteProperty("rightToLeft", true);
 }
-if (sheet.SheetKind != 0)
+if (sheet.ReadOrder != 0)
 {
-writer.WriteProperty("type", (int)sheet.SheetKind);
+writer.WriteProperty("type", (int)sheet.ReadOrder);
 }
 // This closes the "template" object opened at the start; the report properties that follow sit
 // beside it at the outer level.
 if (sheet.OutlineLevel == 3) // a report (template) sheet, as WorksheetPart tests it
 {
 writer.WriteEndObject();
-writer.WriteProperty("reportName", sheet.ReportName);
+writer.WriteProperty("reportName", sheet.DisplayPrefix);
 writer.WriteProperty("name", sheet.Name);
-writer.WriteProperty("renderMode", sheet.RenderMode.ToString());
+writer.WriteProperty("renderMode", sheet.CalcState.ToString());
 writer.WritePropertyName("dirtyStyle");
 // An empty dirtyStyle falls back to DefaultDirtyStyleJson, written here as a literal copy of it.
-if (string.IsNullOrEmpty(sheet.DirtyStyle))
+if (string.IsNullOrEmpty(sheet.CachedKey))
 {
 writer.WriteRaw("{\"vAlign\":0,\"decoration\":{\"cornerFold\":{\"size\":6,\"position\":1,\"color\":\"#FF3D00\"}}}");
 }
 else
 {
-writer.WriteRaw(sheet.DirtyStyle);
+writer.WriteRaw(sheet.CachedKey);
 }
 writer.WriteEmptyProperty();
-if (!string.IsNullOrEmpty(sheet.Parameter))
+if (!string.IsNullOrEmpty(sheet.TextOption11))
 {
 writer.WritePropertyName("parameter");
-writer.WriteRaw(sheet.Parameter);
+writer.WriteRaw(sheet.TextOption11);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.ParameterUI))
+if (!string.IsNullOrEmpty(sheet.TextOption12))
 {
 writer.WritePropertyName("parameterUI");
-writer.WriteRaw(sheet.ParameterUI);
+writer.WriteRaw(sheet.TextOption12);
 writer.WriteEmptyProperty();
 }
-if (sheet.PrintAllPages)
+if (sheet.IsDirty)
 {
-writer.WriteProperty("printAllPages", sheet.PrintAllPages);
+writer.WriteProperty("printAllPages", sheet.IsDirty);
 }
-if (sheet.HiddenRowColumnStyle.Style != null && sheet.HiddenRowColumnStyle.Data != null)
+if (sheet.DataProvider.Format != null && sheet.DataProvider.Extension != null)
 {
 writer.WritePropertyName("hiddenRowColStyle");
 CellFormatState entry = new CellFormatState
 {
-Format = sheet.HiddenRowColumnStyle.Style
+Format = sheet.DataProvider.Format
 };
-StyleConverter3.WriteStyleEntry(sheet.Book, entry, writer, null, sheet.HiddenRowColumnStyle.Data);
+StyleConverter3.WriteStyleEntry(sheet.Book, entry, writer, null, sheet.DataProvider.Extension);
 writer.WriteEmptyProperty();
 }
-if (sheet.ShowHiddenRowColumn)
+if (sheet.IsLoading)
 {
-writer.WriteProperty("showHiddenRowCol", sheet.ShowHiddenRowColumn);
+writer.WriteProperty("showHiddenRowCol", sheet.IsLoading);
 }
 }
 writer.WriteProperty("index", sheet.Index);

@@ -11,6 +11,18 @@ namespace GrapeCity.Documents.Excel
     {
         private static readonly ILogger logger = AppLogger.CreateLogger<SparklineSerializer>();
 
+        /// <summary>A group's colour (an RGB value in the model) as the style writer takes it.</summary>
+        private static ThemeColor2 ToThemeColor(ColorValue color)
+        {
+            return new ThemeColor2 { Kind = ColorKind.RGB, Value = color.fl, Flags = ColorComponents.All };
+        }
+
+        /// <summary>A read colour (theme colours resolved by the sheet's workbook) as the group keeps it.</summary>
+        private static ColorValue ToModelColor(Worksheet2 sheet, ThemeColor2 color)
+        {
+            return (ColorValue)sheet.Culture.ResolveColor(color);
+        }
+
         public static void WriteSparklineGroups(Worksheet2 sheet, JsonWriter2 writer)
         {
             writer.WritePropertyName("sparklineGroups");
@@ -42,9 +54,9 @@ namespace GrapeCity.Documents.Excel
         {
             writer.WriteStartObject();
             WriteSetting(sheet, group, writer);
-            writer.WriteProperty("displayDateAxis", group.ba);
+            writer.WriteProperty("displayDateAxis", group.IsRightToLeft);
             WriteSparklineType(group, writer);
-            string axisReference = group.b();
+            string axisReference = group.GetFormulaText();
             if (axisReference != "")
             {
                 writer.WritePropertyName("axisReference");
@@ -78,11 +90,11 @@ namespace GrapeCity.Documents.Excel
         private static void WriteSparklineType(SparklineGroup group, JsonWriter2 writer)
         {
             int typeCode = -1;
-            if (group.az == SparkType.Line)
+            if (group.SparkType == SparkType.Line)
             {
                 typeCode = 0;
             }
-            else if (group.az == SparkType.Column)
+            else if (group.SparkType == SparkType.Column)
             {
                 typeCode = 1;
             }
@@ -98,7 +110,7 @@ namespace GrapeCity.Documents.Excel
         {
             writer.WritePropertyName("sparklines");
             writer.WriteStartArray();
-            foreach (Sparkline2 sparkline in group.af)
+            foreach (Sparkline2 sparkline in group.Sparklines)
             {
                 WriteSparkline(sparkline, writer, sheet);
             }
@@ -109,10 +121,10 @@ namespace GrapeCity.Documents.Excel
 
         private static void WriteSparkline(Sparkline2 sparkline, JsonWriter2 writer, Worksheet2 sheet)
         {
-            CellRange5 dataRange = CellRange5.Parse(sparkline.e(null));
+            CellRange5 dataRange = CellRange5.Parse(sparkline.GetFormulaText(null));
             writer.WriteStartObject();
-            writer.WriteProperty("row", sparkline.g.Row);
-            writer.WriteProperty("col", sparkline.g.Column);
+            writer.WriteProperty("row", sparkline.Range.Row);
+            writer.WriteProperty("col", sparkline.Range.Column);
             if (dataRange.ColumnCount == 1)
             {
                 writer.WriteProperty("orientation", 0);
@@ -128,9 +140,9 @@ namespace GrapeCity.Documents.Excel
             writer.WriteProperty("col", dataRange.Column);
             writer.WriteProperty("rowCount", dataRange.RowCount);
             writer.WriteProperty("colCount", dataRange.ColumnCount);
-            if (sheet.Name != sparkline.f.SheetName)
+            if (sheet.Name != sparkline.Cell.SheetName)
             {
-                writer.WriteProperty("sheetName", sparkline.f.SheetName);
+                writer.WriteProperty("sheetName", sparkline.Cell.SheetName);
             }
 
             writer.WriteEndObject();
@@ -157,80 +169,80 @@ namespace GrapeCity.Documents.Excel
                 Kind = ColorKind.RGB,
                 Value = ThemeColor2.ParseHex("")
             };
-            if (group.ah.Kind == ColorKind.Theme)
+            if (ToThemeColor(group.SeriesFormat).Kind == ColorKind.Theme)
             {
-                group.ah = seriesFallback;
+                group.SeriesFormat = ToModelColor(sheet, seriesFallback);
             }
 
-            if (group.ai.Kind == ColorKind.Theme)
+            if (ToThemeColor(group.NegativeFormat).Kind == ColorKind.Theme)
             {
-                group.ai = colorFallback;
+                group.NegativeFormat = ToModelColor(sheet, colorFallback);
             }
 
-            if (group.aj.Kind == ColorKind.Theme)
+            if (ToThemeColor(group.AxisFormat).Kind == ColorKind.Theme)
             {
-                group.aj = axisFallback;
+                group.AxisFormat = ToModelColor(sheet, axisFallback);
             }
 
-            if (group.ak.Kind == ColorKind.Theme)
+            if (ToThemeColor(group.FirstMarkerFormat).Kind == ColorKind.Theme)
             {
-                group.ak = colorFallback;
+                group.FirstMarkerFormat = ToModelColor(sheet, colorFallback);
             }
 
-            if (group.al.Kind == ColorKind.Theme)
+            if (ToThemeColor(group.LastMarkerFormat).Kind == ColorKind.Theme)
             {
-                group.al = colorFallback;
+                group.LastMarkerFormat = ToModelColor(sheet, colorFallback);
             }
 
-            if (group.am.Kind == ColorKind.Theme)
+            if (ToThemeColor(group.HighMarkerFormat).Kind == ColorKind.Theme)
             {
-                group.am = colorFallback;
+                group.HighMarkerFormat = ToModelColor(sheet, colorFallback);
             }
 
-            if (group.an.Kind == ColorKind.Theme)
+            if (ToThemeColor(group.LowMarkerFormat).Kind == ColorKind.Theme)
             {
-                group.an = colorFallback;
+                group.LowMarkerFormat = ToModelColor(sheet, colorFallback);
             }
 
-            if (group.ao.Kind == ColorKind.Theme)
+            if (ToThemeColor(group.MarkerFormat).Kind == ColorKind.Theme)
             {
-                group.ao = colorFallback;
+                group.MarkerFormat = ToModelColor(sheet, colorFallback);
             }
 
-            StyleConverter3.WriteColor(sheet.Book, "firstMarkerColor", group.al, writer, false, true, false);
-            StyleConverter3.WriteColor(sheet.Book, "highMarkerColor", group.an, writer, false, true, false);
-            StyleConverter3.WriteColor(sheet.Book, "lastMarkerColor", group.am, writer, false, true, false);
-            StyleConverter3.WriteColor(sheet.Book, "lowMarkerColor", group.ao, writer, false, true, false);
-            StyleConverter3.WriteColor(sheet.Book, "markersColor", group.ak, writer, false, true, false);
-            StyleConverter3.WriteColor(sheet.Book, "negativeColor", group.ai, writer, false, true, false);
-            StyleConverter3.WriteColor(sheet.Book, "seriesColor", group.ah, writer, false, true, false);
-            if (group.ay == DisplayBlanksAs.Zero)
+            StyleConverter3.WriteColor(sheet.Book, "firstMarkerColor", ToThemeColor(group.LastMarkerFormat), writer, false, true, false);
+            StyleConverter3.WriteColor(sheet.Book, "highMarkerColor", ToThemeColor(group.LowMarkerFormat), writer, false, true, false);
+            StyleConverter3.WriteColor(sheet.Book, "lastMarkerColor", ToThemeColor(group.HighMarkerFormat), writer, false, true, false);
+            StyleConverter3.WriteColor(sheet.Book, "lowMarkerColor", ToThemeColor(group.MarkerFormat), writer, false, true, false);
+            StyleConverter3.WriteColor(sheet.Book, "markersColor", ToThemeColor(group.FirstMarkerFormat), writer, false, true, false);
+            StyleConverter3.WriteColor(sheet.Book, "negativeColor", ToThemeColor(group.NegativeFormat), writer, false, true, false);
+            StyleConverter3.WriteColor(sheet.Book, "seriesColor", ToThemeColor(group.SeriesFormat), writer, false, true, false);
+            if (group.DisplayBlanksAs == DisplayBlanksAs.Zero)
             {
                 writer.WriteProperty("displayEmptyCellsAs", 1);
             }
-            else if (group.ay == DisplayBlanksAs.NotPlotted)
+            else if (group.DisplayBlanksAs == DisplayBlanksAs.NotPlotted)
             {
                 writer.WriteProperty("displayEmptyCellsAs", 0);
             }
-            else if (group.ay == DisplayBlanksAs.Interpolated)
+            else if (group.DisplayBlanksAs == DisplayBlanksAs.Interpolated)
             {
                 writer.WriteProperty("displayEmptyCellsAs", 2);
             }
 
-            writer.WriteProperty("rightToLeft", group.bf);
-            writer.WriteProperty("displayHidden", group.bc);
-            writer.WriteProperty("displayXAxis", group.bb);
-            writer.WriteProperty("showFirst", group.@as);
-            writer.WriteProperty("showHigh", group.aq);
-            writer.WriteProperty("showLast", group.at);
-            writer.WriteProperty("showLow", group.ar);
-            writer.WriteProperty("showNegative", group.au);
-            writer.WriteProperty("showMarkers", group.ap);
-            writer.WriteProperty("manualMax", group.av);
-            writer.WriteProperty("manualMin", group.aw);
-            writer.WriteProperty("lineWeight", FontMetrics.PixelsToPoints(group.ax));
-            writer.WriteProperty("maxAxisType", ToAxisTypeCode(group.be));
-            writer.WriteProperty("minAxisType", ToAxisTypeCode(group.bd));
+            writer.WriteProperty("rightToLeft", group.IsCustomized);
+            writer.WriteProperty("displayHidden", group.ShowHiddenData);
+            writer.WriteProperty("displayXAxis", group.ShowAxis);
+            writer.WriteProperty("showFirst", group.ShowHigh);
+            writer.WriteProperty("showHigh", group.ShowLast);
+            writer.WriteProperty("showLast", group.ShowLow);
+            writer.WriteProperty("showLow", group.ShowNegative);
+            writer.WriteProperty("showNegative", group.ShowMarkers);
+            writer.WriteProperty("showMarkers", group.ShowFirst);
+            writer.WriteProperty("manualMax", group.ManualMin);
+            writer.WriteProperty("manualMin", group.ManualMax);
+            writer.WriteProperty("lineWeight", FontMetrics.PixelsToPoints(group.LineWeight));
+            writer.WriteProperty("maxAxisType", ToAxisTypeCode(group.MaxScale));
+            writer.WriteProperty("minAxisType", ToAxisTypeCode(group.MinScale));
             writer.WriteEndObject();
             writer.WriteEmptyProperty();
         }
@@ -311,11 +323,11 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "setting":
                         reader.abq();
-                        ReadSetting(group, reader);
+                        ReadSetting(sheet, group, reader);
                         break;
                     case "displayDateAxis":
                         reader.abq();
-                        group.ba = Convert.ToBoolean(reader.nx);
+                        group.IsRightToLeft = Convert.ToBoolean(reader.nx);
                         break;
                     case "sparklineType":
                         reader.abq();
@@ -338,13 +350,13 @@ namespace GrapeCity.Documents.Excel
             if (axisRange.HasValue)
             {
                 string axisReference = ((axisSheetName != null) ? (axisSheetName + '!' + axisRange.ToString()) : axisRange.ToString());
-                group.ag = ((RangeReference)sheet.Book.CellMap.fg(axisReference, group.af[0].g.Row, group.af[0].g.Column)).Cells.ToList()[0];
+                group.Cell = ((RangeReference)sheet.Book.CellMap.fg(axisReference, group.Sparklines[0].g.Row, group.Sparklines[0].g.Column)).Cells.ToList()[0];
             }
 
             return group;
         }
 
-        private static void ReadSetting(SparklineGroup group, JsonTokenReader reader)
+        private static void ReadSetting(Worksheet2 sheet, SparklineGroup group, JsonTokenReader reader)
         {
             int depth = reader.nz;
             while (reader.abq())
@@ -368,91 +380,91 @@ namespace GrapeCity.Documents.Excel
                         break;
                     case "rightToLeft":
                         reader.abq();
-                        group.bf = Convert.ToBoolean(reader.nx);
+                        group.IsCustomized = Convert.ToBoolean(reader.nx);
                         break;
                     case "displayHidden":
                         reader.abq();
-                        group.bc = Convert.ToBoolean(reader.nx);
+                        group.ShowHiddenData = Convert.ToBoolean(reader.nx);
                         break;
                     case "displayXAxis":
                         reader.abq();
-                        group.bb = Convert.ToBoolean(reader.nx);
+                        group.ShowAxis = Convert.ToBoolean(reader.nx);
                         break;
                     case "showFirst":
                         reader.abq();
-                        group.@as = Convert.ToBoolean(reader.nx);
+                        group.ShowHigh = Convert.ToBoolean(reader.nx);
                         break;
                     case "showHigh":
                         reader.abq();
-                        group.aq = Convert.ToBoolean(reader.nx);
+                        group.ShowLast = Convert.ToBoolean(reader.nx);
                         break;
                     case "showLast":
                         reader.abq();
-                        group.at = Convert.ToBoolean(reader.nx);
+                        group.ShowLow = Convert.ToBoolean(reader.nx);
                         break;
                     case "showLow":
                         reader.abq();
-                        group.ar = Convert.ToBoolean(reader.nx);
+                        group.ShowNegative = Convert.ToBoolean(reader.nx);
                         break;
                     case "showNegative":
                         reader.abq();
-                        group.au = Convert.ToBoolean(reader.nx);
+                        group.ShowMarkers = Convert.ToBoolean(reader.nx);
                         break;
                     case "showMarkers":
                         reader.abq();
-                        group.ap = Convert.ToBoolean(reader.nx);
+                        group.ShowFirst = Convert.ToBoolean(reader.nx);
                         break;
                     case "manualMax":
                         reader.abq();
-                        group.av = Convert.ToDouble(reader.nx, CultureInfo.InvariantCulture);
+                        group.ManualMin = Convert.ToDouble(reader.nx, CultureInfo.InvariantCulture);
                         break;
                     case "manualMin":
                         reader.abq();
-                        group.aw = Convert.ToDouble(reader.nx, CultureInfo.InvariantCulture);
+                        group.ManualMax = Convert.ToDouble(reader.nx, CultureInfo.InvariantCulture);
                         break;
                     case "maxAxisType":
                         reader.abq();
-                        group.be = FromAxisTypeCode(Convert.ToInt32(reader.nx));
+                        group.MaxScale = FromAxisTypeCode(Convert.ToInt32(reader.nx));
                         break;
                     case "minAxisType":
                         reader.abq();
-                        group.bd = FromAxisTypeCode(Convert.ToInt32(reader.nx));
+                        group.MinScale = FromAxisTypeCode(Convert.ToInt32(reader.nx));
                         break;
                     case "lineWeight":
                         reader.abq();
-                        group.ax = FontMetrics.PointsToPixels(Convert.ToDouble(reader.nx, FormatContext.e), -1);
+                        group.LineWeight = FontMetrics.PointsToPixels(Convert.ToDouble(reader.nx, FormatContext.e), -1);
                         break;
                     case "axisColor":
                         reader.abq();
-                        group.aj = StyleConverter3.ParseColor(reader.nx as string);
+                        group.AxisFormat = ToModelColor(sheet, StyleConverter3.ParseColor(reader.nx as string));
                         break;
                     case "firstMarkerColor":
                         reader.abq();
-                        group.al = StyleConverter3.ParseColor(reader.nx as string);
+                        group.LastMarkerFormat = ToModelColor(sheet, StyleConverter3.ParseColor(reader.nx as string));
                         break;
                     case "highMarkerColor":
                         reader.abq();
-                        group.an = StyleConverter3.ParseColor(reader.nx as string);
+                        group.LowMarkerFormat = ToModelColor(sheet, StyleConverter3.ParseColor(reader.nx as string));
                         break;
                     case "lastMarkerColor":
                         reader.abq();
-                        group.am = StyleConverter3.ParseColor(reader.nx as string);
+                        group.HighMarkerFormat = ToModelColor(sheet, StyleConverter3.ParseColor(reader.nx as string));
                         break;
                     case "lowMarkerColor":
                         reader.abq();
-                        group.ao = StyleConverter3.ParseColor(reader.nx as string);
+                        group.MarkerFormat = ToModelColor(sheet, StyleConverter3.ParseColor(reader.nx as string));
                         break;
                     case "markersColor":
                         reader.abq();
-                        group.ak = StyleConverter3.ParseColor(reader.nx as string);
+                        group.FirstMarkerFormat = ToModelColor(sheet, StyleConverter3.ParseColor(reader.nx as string));
                         break;
                     case "negativeColor":
                         reader.abq();
-                        group.ai = StyleConverter3.ParseColor(reader.nx as string);
+                        group.NegativeFormat = ToModelColor(sheet, StyleConverter3.ParseColor(reader.nx as string));
                         break;
                     case "seriesColor":
                         reader.abq();
-                        group.ah = StyleConverter3.ParseColor(reader.nx as string);
+                        group.SeriesFormat = ToModelColor(sheet, StyleConverter3.ParseColor(reader.nx as string));
                         break;
                 }
             }
@@ -482,13 +494,13 @@ namespace GrapeCity.Documents.Excel
             switch (Convert.ToInt32(reader.nx))
             {
                 case 0:
-                    group.ay = DisplayBlanksAs.NotPlotted;
+                    group.DisplayBlanksAs = DisplayBlanksAs.NotPlotted;
                     break;
                 case 1:
-                    group.ay = DisplayBlanksAs.Zero;
+                    group.DisplayBlanksAs = DisplayBlanksAs.Zero;
                     break;
                 case 2:
-                    group.ay = DisplayBlanksAs.Interpolated;
+                    group.DisplayBlanksAs = DisplayBlanksAs.Interpolated;
                     break;
                 default:
                     return;
@@ -500,13 +512,13 @@ namespace GrapeCity.Documents.Excel
             switch (Convert.ToInt32(reader.nx))
             {
                 case 0:
-                    group.az = SparkType.Line;
+                    group.SparkType = SparkType.Line;
                     break;
                 case 1:
-                    group.az = SparkType.Column;
+                    group.SparkType = SparkType.Column;
                     break;
                 case 2:
-                    group.az = SparkType.ColumnStacked100;
+                    group.SparkType = SparkType.ColumnStacked100;
                     break;
                 default:
                     return;
@@ -525,7 +537,7 @@ namespace GrapeCity.Documents.Excel
 
                 if (reader.nw == JsonTokenType2.StartObject)
                 {
-                    group.af.Add(ReadSparkline(sheet, reader));
+                    group.Sparklines.Add(ReadSparkline(sheet, reader));
                 }
             }
         }
@@ -570,21 +582,21 @@ namespace GrapeCity.Documents.Excel
                         dataRange = StyleConverter3.ReadSheetRange(reader, out dataSheetName);
                         break;
                     case "setting":
-                        reader.o();
+                        reader.Skip();
                         break;
                     case "axisReference":
-                        reader.o();
+                        reader.Skip();
                         break;
                 }
             }
 
             if (row.HasValue && column.HasValue)
             {
-                sparkline.g = new CellRange5(row.Value, column.Value, 1, 1);
+                sparkline.Range = new CellRange5(row.Value, column.Value, 1, 1);
                 if (dataRange.HasValue)
                 {
                     string dataReference = ((dataSheetName != null) ? (dataSheetName + '!' + dataRange.ToString()) : dataRange.ToString());
-                    sparkline.f = ResolveDataRange(dataReference, sheet, row.Value, column.Value);
+                    sparkline.Cell = ResolveDataRange(dataReference, sheet, row.Value, column.Value);
                 }
             }
 

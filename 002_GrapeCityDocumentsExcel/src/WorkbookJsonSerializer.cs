@@ -3173,10 +3173,10 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
-        if (!string.IsNullOrEmpty(sheet.DefaultData))
+        if (!string.IsNullOrEmpty(sheet.TextOption10))
         {
-          SheetSerializer.LoadJson(sheet.DefaultData, sheet);
-          sheet.DefaultData = (string) null;
+          SheetSerializer.LoadJson(sheet.TextOption10, sheet);
+          sheet.TextOption10 = (string) null;
         }
       }
     }
@@ -3186,8 +3186,8 @@ namespace GrapeCity.Documents.Excel
       List<PendingAttachment> pending = new List<PendingAttachment>();
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
-        ApplyDataTable(sheet.RowHeaderData, sheet.RowHeaderSpan, sheet, sheet.RowHeaderColumnCount, true, pending);
-        ApplyDataTable(sheet.ColumnHeaderData, sheet.ColumnHeaderSpan, sheet, sheet.ColumnHeaderRowCount, false, pending);
+        ApplyDataTable(sheet.TextOption1, sheet.TextOption3, sheet, sheet.IntOption1, true, pending);
+        ApplyDataTable(sheet.TextOption2, sheet.TextOption4, sheet, sheet.IntOption2, false, pending);
       }
     }
 
