@@ -87,8 +87,8 @@ namespace GrapeCity.Documents.Excel
       LegacyCommentShape commentShape = (object) shape as LegacyCommentShape;
       // Location is shifted by 7 on write and back by 7 in ApplyComments, so an offset of 17 is
       // written as 10 and read back as 17.
-      double num1 = commentShape.n(columnWidths) - 7.0;
-      double num2 = commentShape.m(rowHeights) - 7.0;
+      double num1 = commentShape.SumColumnWidthsToLeft(columnWidths) - 7.0;
+      double num2 = commentShape.SumRowHeightsToTop(rowHeights) - 7.0;
       writer.WriteStartObject();
       writer.WriteProperty(CommentSerializer.TextKey, shape.TextFrame.TextRange.Text);
       CommentSerializer.WriteLocation(num1, num2, writer);

@@ -732,8 +732,8 @@ namespace GrapeCity.Documents.Excel
             // counts and colors do not depend on the pane type.
             if (sheet.SheetView.Pane != null && (sheet.SheetView.Pane.State == PaneType.Frozen || sheet.SheetView.Pane.State == PaneType.FrozenSplit))
             {
-                writer.WriteProperty("frozenRowCount", sheet.SheetView.Pane.FrozenRows);
-                writer.WriteProperty("frozenColCount", sheet.SheetView.Pane.FrozenColumns);
+                writer.WriteProperty("frozenRowCount", sheet.SheetView.Pane.FrozenColumns);
+                writer.WriteProperty("frozenColCount", sheet.SheetView.Pane.FrozenRows);
             }
             // The line color is omitted when it equals ColorValue.mre.
             if (sheet.SheetView.FrozenLineColor != ColorValue.mre)

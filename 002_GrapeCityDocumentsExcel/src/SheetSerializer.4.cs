@@ -262,13 +262,13 @@ namespace GrapeCity.Documents.Excel
             int written = 0;
             // The scan length is capped at 16384 entries but never drops below the requested
             // count.
-            int limit = Math.Min(styles.Extent.EndColumn, 16384);
+            int limit = Math.Min(styles.n.EndColumn, 16384);
             limit = Math.Max(limit, count);
             for (int index = 0; index < limit; index++)
             {
                 string style = styles.GetValue(0, index);
-                object tag = sheet.RowOptions.ByColumn.GetValue(0, index);
-                object altText = sheet.ColumnOptions.ByColumn.GetValue(0, index);
+                object tag = sheet.RowOptions.ByColumn.c(0, index);
+                object altText = sheet.ColumnOptions.ByColumn.c(0, index);
                 // An entry is emitted when it has a non-generated style name, a tag or alt text.
                 // Generated style names alone do not make the entry appear.
                 if (!string.IsNullOrEmpty(style) && !WorkbookJsonSerializer.IsGeneratedStyleName(style) || (tag != null || altText != null))
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel
             // index, yields a value here. A bounded final span returns null.
             if (last.End == int.MaxValue)
             {
-                value = last.Items.GetValue(index);
+                value = last.e.b(index);
             }
             return value;
         }
@@ -354,8 +354,8 @@ namespace GrapeCity.Documents.Excel
             for (int index = 0; index < count; index++)
             {
                 string style = styles.GetValue(index, 0);
-                object tag = sheet.RowOptions.ByRow.GetValue(index, 0);
-                object altText = sheet.ColumnOptions.ByRow.GetValue(index, 0);
+                object tag = sheet.RowOptions.ByRow.c(index, 0);
+                object altText = sheet.ColumnOptions.ByRow.c(index, 0);
                 if (!string.IsNullOrEmpty(style) && !WorkbookJsonSerializer.IsGeneratedStyleName(style) || (tag != null || altText != null))
                 {
                     for (int gap = written; gap < index; gap++)
@@ -468,10 +468,10 @@ namespace GrapeCity.Documents.Excel
             // mode. The active cell is set in both modes.
             if (!HasFilterState())
             {
-                this.ApplyFrozenPanes(sheet, frozenRowCount, frozenColumnCount);
+                this.SetFrozenPane(sheet, frozenRowCount, frozenColumnCount);
                 this.ApplyCellRanges(sheet, spans);
             }
-            this.ApplyActiveCell(sheet, hasSelection, activeRow, activeColumn);
+            this.UpdateActiveCell(sheet, hasSelection, activeRow, activeColumn);
             // With no positive default row height in the JSON, the sheet's current default size is
             // kept, converted from pixels to points.
             if (defaultRowHeight <= 0d)
@@ -480,28 +480,28 @@ namespace GrapeCity.Documents.Excel
             }
             // Row sizes are snapshotted and re-applied after the new default height is set, so
             // explicit heights are not lost or rescaled by the default change.
-            AnchorCollection<double> rowSizes = sheet.Rows.Sizes.Snapshot();
-            sheet.Rows.Sizes.Clear();
+            AnchorCollection<double> rowSizes = sheet.Rows.HeightOverrideValue.au();
+            sheet.Rows.HeightOverrideValue.av();
             sheet.DefaultRowHeight4 = defaultRowHeight;
             foreach (RangeEntry<double> rowSize in rowSizes)
             {
-                sheet.Rows.Sizes.Set(rowSize, true);
+                sheet.Rows.HeightOverrideValue.i(rowSize, true);
             }
             // A missing or non-positive default column width stores -1 as a "use built-in default"
             // marker. Otherwise explicit widths are re-applied around the new default, as with
             // rows.
             if (defaultColumnWidth <= 0d)
             {
-                sheet.Columns.Sizes.DefaultValue = -1d;
+                sheet.Columns.HeightOverrideValue.j = -1d;
             }
             else
             {
-                AnchorCollection<double> columnSizes = sheet.Columns.Sizes.Snapshot();
-                sheet.Columns.Sizes.Clear();
+                AnchorCollection<double> columnSizes = sheet.Columns.HeightOverrideValue.au();
+                sheet.Columns.HeightOverrideValue.av();
                 sheet.ColumnWidthPoints = defaultColumnWidth;
                 foreach (RangeEntry<double> columnSize in columnSizes)
                 {
-                    sheet.Columns.Sizes.Set(columnSize, true);
+                    sheet.Columns.HeightOverrideValue.i(columnSize, true);
                 }
             }
             // Table renames are resolved only after every table and formula on the sheet has been
@@ -588,7 +588,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "rowFilter":
                             reader.Read();
-                            this.ReadRowFilter(sheet, reader);
+                            this.ReadAutoFilter(sheet, reader);
                             continue;
                         case "columns":
                             reader.Read();
@@ -743,10 +743,10 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "isProtected":
                             reader.Read();
-                            sheet.RowHeaders.IsProtected = Convert.ToBoolean(reader.Value);
+                            sheet.RowHeaders.nmq = Convert.ToBoolean(reader.Value);
                             // Row-header editing is switched on exactly when the sheet is
                             // protected.
-                            sheet.RowHeaders.Enabled = sheet.RowHeaders.IsProtected;
+                            sheet.RowHeaders.e = sheet.RowHeaders.nmq;
                             continue;
                         case "protectionOption":
                         case "protectionOptions":
@@ -980,7 +980,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 continue;
                             }
-                            sheet.Protection.TabColor = StyleConverter3.ParseColor(reader.Value as string);
+                            sheet.Protection.Sheet = StyleConverter3.ParseColor(reader.Value as string);
                             continue;
                         case "selections":
                             this.ReadSelection(sheet, reader, out hasSelection);
@@ -991,7 +991,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "namedStyles":
                             reader.Read();
-                            this.ReadSheetNamedStyles(sheet, reader, namedStyles, namedStyleCaches, namedStyleMap);
+                            this.ReadNamedStyles(sheet, reader, namedStyles, namedStyleCaches, namedStyleMap);
                             continue;
                         case "floatingObjects":
                             {
@@ -1011,7 +1011,7 @@ namespace GrapeCity.Documents.Excel
                             shapes.AddRange(ShapeSerializer.ReadShapes(sheet, reader, HasFilterState()));
                             continue;
                         case "validations":
-                            this.ReadValidations(sheet, reader);
+                            this.ReadDataValidations(sheet, reader);
                             continue;
                         case "tag":
                             sheet.Tag = this.ReadTagValue(reader);
@@ -1023,7 +1023,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     continue;
                                 }
-                                sheet.ColumnOptions.AltText = altText;
+                                sheet.ColumnOptions.d = altText;
                                 continue;
                             }
                         case "autoGenerateColumns":

@@ -392,7 +392,7 @@ namespace GrapeCity.Documents.Excel
         private void ReadRows(Worksheet2 sheet, JsonTokenReader reader)
         {
             ISheet rows = sheet.Rows;
-            rows.CustomSizes.Clear();
+            rows.HeightOverrideValue.av();
             sheet.DefaultRowHeight4 = -1d;
             int index = -1;
             int depth = reader.Depth;
@@ -488,7 +488,7 @@ namespace GrapeCity.Documents.Excel
         private void ReadColumns(Worksheet2 sheet, JsonTokenReader reader)
         {
             ISheet columns = sheet.Columns;
-            columns.Sizes.Clear();
+            columns.HeightOverrideValue.av();
             columns.Sizes.DefaultSize = -1d;
             int index = -1;
             int depth = reader.Depth;
@@ -707,7 +707,7 @@ namespace GrapeCity.Documents.Excel
                             styles.Add(style.name, style);
                             if (style.data != null)
                             {
-                                sheet.CellStyles.DefaultData = style.data;
+                                sheet.CellStyles.d = style.data;
                             }
                         }
                         if (style.numberFormat != null)
@@ -722,9 +722,9 @@ namespace GrapeCity.Documents.Excel
                         }
                         break;
                     case "altText":
-                        if (sheet.ColumnOptions.AltText == null)
+                        if (sheet.ColumnOptions.d == null)
                         {
-                            sheet.ColumnOptions.AltText = this.ReadAltText(reader);
+                            sheet.ColumnOptions.d = this.ReadAltText(reader);
                         }
                         break;
                 }

@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel
 
 		void WriteTimeline(Worksheet2 sheet, ShapeItem timeline, SlicerCache4 cache, JsonWriter2 writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
 		{
-			IWorksheet iw = sheet.Tag2 as IWorksheet;
+			IWorksheetDrawing iw = sheet.Tag2 as IWorksheetDrawing;
 			writer.WriteStartObject();
 			writer.WriteProperty(NameKey, timeline.Name);
 			writer.WriteProperty("type", "timeline");
@@ -76,27 +76,27 @@ namespace GrapeCity.Documents.Excel
 			// Edges are computed against the given column widths and row heights. Width and height
 			// are the differences between them; for example, left 10 and right 130 give a width of
 			// 120.
-			double left = s.c(columnWidths);
-			double right = s.d(columnWidths);
-			double top = s.b(rowHeights);
-			double bottom = s.a(rowHeights);
+			double left = s.Inner.SumColumnWidthsToLeft(columnWidths);
+			double right = s.Inner.SumColumnWidthsToRightEdge(columnWidths);
+			double top = s.Inner.SumRowHeightsToTop(rowHeights);
+			double bottom = s.Inner.SumRowHeightsToBottom(rowHeights);
 			writer.WriteProperty(XKey, left);
 			writer.WriteProperty(YKey, top);
 			writer.WriteProperty(WidthKey, right - left);
 			writer.WriteProperty(HeightKey, bottom - top);
-			writer.WriteProperty("startRow", s.jz_);
-			writer.WriteProperty("startColumn", s.ka_);
-			writer.WriteProperty("endRow", s.e);
-			writer.WriteProperty("endColumn", s.g);
+			writer.WriteProperty("startRow", s.Inner.TopRow);
+			writer.WriteProperty("startColumn", s.Inner.LeftColumn);
+			writer.WriteProperty("endRow", s.Inner.BottomRow);
+			writer.WriteProperty("endColumn", s.Inner.RightColumn);
 			// Offsets are held in pixels and written in points; the reader stores the point values
 			// back unchanged.
-			writer.WriteProperty("startRowOffset", FontMetrics.PixelsToPoints(s.h));
-			writer.WriteProperty("startColumnOffset", FontMetrics.PixelsToPoints(s.i));
-			writer.WriteProperty("endRowOffset", FontMetrics.PixelsToPoints(s.j));
-			writer.WriteProperty("endColumnOffset", FontMetrics.PixelsToPoints(s.k));
+			writer.WriteProperty("startRowOffset", FontMetrics.PixelsToPoints(s.Inner.TopOffset));
+			writer.WriteProperty("startColumnOffset", FontMetrics.PixelsToPoints(s.Inner.LeftOffset));
+			writer.WriteProperty("endRowOffset", FontMetrics.PixelsToPoints(s.Inner.BottomOffset));
+			writer.WriteProperty("endColumnOffset", FontMetrics.PixelsToPoints(s.Inner.RightOffset));
 			// Any placement other than these three writes neither dynamicMove nor dynamicSize, so
 			// on load the defaults apply and both become true.
-			switch (s.jx_.o)
+			switch (s.Inner.PlacementOption)
 			{
 				case Placement.MoveAndSize:
 					writer.WriteProperty(DynamicMoveKey, true);
@@ -117,8 +117,8 @@ namespace GrapeCity.Documents.Excel
 			TableSlicerShape onFrame = (TableSlicerShape)s.jx_;
 			writer.WriteProperty("allowResize", onFrame.ShowFilterButton);
 			writer.WriteProperty("allowMove", onFrame.ShowHeader);
-			writer.WriteProperty("isVisible", onFrame.t);
-			writer.WriteProperty(IsLockedKey, onFrame.r);
+			writer.WriteProperty("isVisible", onFrame.Visible);
+			writer.WriteProperty(IsLockedKey, onFrame.Locked);
 			writer.WriteProperty(CaptionNameKey, timeline.Label);
 			// This is written 1-based; ReadSlicers subtracts 1 when loading.
 			writer.WriteProperty("level", timeline.Id + 1);
@@ -141,27 +141,27 @@ namespace GrapeCity.Documents.Excel
 
 		internal void WriteSlicer(Worksheet2 sheet, Slicer3 slicer, SlicerCache3 cache, JsonWriter2 writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
 		{
-			IWorksheet iw = sheet.Tag2 as IWorksheet;
+			IWorksheetDrawing iw = sheet.Tag2 as IWorksheetDrawing;
 			writer.WriteStartObject();
 			writer.WriteProperty(NameKey, slicer.Name);
 			ShapeFormat s = (ShapeFormat)iw.Shapes[slicer.Name];
-			double left = s.c(columnWidths);
-			double right = s.d(columnWidths);
-			double top = s.b(rowHeights);
-			double bottom = s.a(rowHeights);
+			double left = s.Inner.SumColumnWidthsToLeft(columnWidths);
+			double right = s.Inner.SumColumnWidthsToRightEdge(columnWidths);
+			double top = s.Inner.SumRowHeightsToTop(rowHeights);
+			double bottom = s.Inner.SumRowHeightsToBottom(rowHeights);
 			writer.WriteProperty(XKey, left);
 			writer.WriteProperty(YKey, top);
 			writer.WriteProperty(WidthKey, right - left);
 			writer.WriteProperty(HeightKey, bottom - top);
-			writer.WriteProperty("startRow", s.jz_);
-			writer.WriteProperty("startColumn", s.ka_);
-			writer.WriteProperty("endRow", s.e);
-			writer.WriteProperty("endColumn", s.g);
-			writer.WriteProperty("startRowOffset", FontMetrics.PixelsToPoints(s.h));
-			writer.WriteProperty("startColumnOffset", FontMetrics.PixelsToPoints(s.i));
-			writer.WriteProperty("endRowOffset", FontMetrics.PixelsToPoints(s.j));
-			writer.WriteProperty("endColumnOffset", FontMetrics.PixelsToPoints(s.k));
-			switch (s.jx_.o)
+			writer.WriteProperty("startRow", s.Inner.TopRow);
+			writer.WriteProperty("startColumn", s.Inner.LeftColumn);
+			writer.WriteProperty("endRow", s.Inner.BottomRow);
+			writer.WriteProperty("endColumn", s.Inner.RightColumn);
+			writer.WriteProperty("startRowOffset", FontMetrics.PixelsToPoints(s.Inner.TopOffset));
+			writer.WriteProperty("startColumnOffset", FontMetrics.PixelsToPoints(s.Inner.LeftOffset));
+			writer.WriteProperty("endRowOffset", FontMetrics.PixelsToPoints(s.Inner.BottomOffset));
+			writer.WriteProperty("endColumnOffset", FontMetrics.PixelsToPoints(s.Inner.RightOffset));
+			switch (s.Inner.PlacementOption)
 			{
 				case Placement.MoveAndSize:
 					writer.WriteProperty(DynamicMoveKey, true);
@@ -182,10 +182,10 @@ namespace GrapeCity.Documents.Excel
 			SlicerShape onFrame = (SlicerShape)s.jx_;
 			writer.WriteProperty("allowResize", onFrame.ShowFilterButton);
 			writer.WriteProperty("allowMove", onFrame.ShowHeader);
-			writer.WriteProperty("isVisible", onFrame.t);
+			writer.WriteProperty("isVisible", onFrame.Visible);
 			writer.WriteProperty("isSelected", slicer.IsLocked);
 			writer.WriteProperty("multiSelect", slicer.ShowHeader);
-			writer.WriteProperty(IsLockedKey, onFrame.r);
+			writer.WriteProperty(IsLockedKey, onFrame.Locked);
 			writer.WriteProperty(DisableResizingAndMovingKey, slicer.IsSelected);
 			// The slicer kind is inferred from the cache: a cache without a table filter is
 			// written as a pivot slicer.
@@ -783,9 +783,9 @@ namespace GrapeCity.Documents.Excel
 				// or the height will drift on every save and restore.
 				slicer.Id = FontMetrics.PointsToEmu(FontMetrics.PointsToPixels(data.ItemHeight + 4, -1));
 				((SlicerShape)shape).Reinitialize(shape.jk_, null, data.X, data.Y, data.Width, data.Height, columnWidths, rowHeights);
-				shape.o = StyleConverter3.GetPlacement(data.DynamicMove, data.DynamicSize);
-				((SlicerShape)shape).r = data.IsLocked;
-				((SlicerShape)shape).t = data.IsVisible;
+				shape.PlacementOption = StyleConverter3.GetPlacement(data.DynamicMove, data.DynamicSize);
+				((SlicerShape)shape).Locked = data.IsLocked;
+				((SlicerShape)shape).Visible = data.IsVisible;
 				((SlicerShape)shape).ShowHeader = data.AllowMove;
 				((SlicerShape)shape).ShowFilterButton = data.AllowResize;
 

@@ -3710,11 +3710,11 @@ namespace GrapeCity.Documents.Excel
                 columnWidths.ac(columns.ao, 0.0);
                 Shape2 added = ((ShapeCollection) shape.qx.Shapes).AddShapeFromEtsWithOffsets(shape, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
                 TableSlicerShape slicerShape = (TableSlicerShape) (object) added;
-                slicerShape.r = placement.BlackAndWhite;
-                slicerShape.t = placement.Landscape;
+                slicerShape.Locked = placement.BlackAndWhite;
+                slicerShape.Visible = placement.Landscape;
                 slicerShape.ShowHeader = placement.CenterHorizontally;
                 slicerShape.ShowFilterButton = placement.CenterVertically;
-                added.o = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
+                added.PlacementOption = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
               }
             }
           }
@@ -3769,8 +3769,8 @@ namespace GrapeCity.Documents.Excel
                 columnWidths.ac(columns.ao, 0.0);
                 IShape shape = ((ShapeCollection2) (object) container.pe.Shapes).g(container.pf, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
                 SlicerShape slicerShape = ((fdx) (object) shape).a;
-                slicerShape.r = placement.BlackAndWhite;
-                slicerShape.t = placement.Landscape;
+                slicerShape.Locked = placement.BlackAndWhite;
+                slicerShape.Visible = placement.Landscape;
                 slicerShape.ShowHeader = placement.CenterHorizontally;
                 slicerShape.ShowFilterButton = placement.CenterVertically;
                 shape.Placement = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);

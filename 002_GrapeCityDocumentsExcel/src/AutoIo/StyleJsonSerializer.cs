@@ -527,7 +527,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WritePatternFill(JsonWriter writer, PatternFill value)
+		private static void WritePatternFill(JsonWriter writer, Styles.PatternFill value)
 		{
 			if (value == null)
 			{
@@ -621,7 +621,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteGradientStop(JsonWriter writer, GradientStop2 value)
+		private static void WriteGradientStop(JsonWriter writer, Styles.GradientStop2 value)
 		{
 			if (value == null)
 			{
@@ -2146,7 +2146,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteDateRange(JsonWriter writer, DateRange value)
+		private static void WriteDateRange(JsonWriter writer, Styles.DateRange value)
 		{
 			if (value == null)
 			{
@@ -2324,7 +2324,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteColorScaleRule(JsonWriter writer, ColorScaleRule value)
+		private static void WriteColorScaleRule(JsonWriter writer, Styles.ColorScaleRule value)
 		{
 			if (value == null)
 			{
@@ -2364,7 +2364,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 				if (value.d.HasValue)
 				{
 					writer.WritePropertyName("direction");
-					writer.WriteValue(GenericParser<int?, DirectionKind?, EnumValueMapper<DirectionKind>>.b.azq(value.d));
+					writer.WriteValue(GenericParser<int?, Template.DirectionKind?, EnumValueMapper<Template.DirectionKind>>.b.azq(value.d));
 				}
 				if (value.e.HasValue)
 				{
@@ -3182,7 +3182,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteTextStyle(JsonWriter writer, TextStyle value)
+		private static void WriteTextStyle(JsonWriter writer, Styles.TextStyle value)
 		{
 			if (value == null)
 			{
@@ -3248,7 +3248,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteGradientStops(JsonWriter writer, IReadOnlyList<GradientStop2> value)
+		private static void WriteGradientStops(JsonWriter writer, IReadOnlyList<Styles.GradientStop2> value)
 		{
 			if (value == null)
 			{
@@ -3257,7 +3257,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartArray();
-				foreach (GradientStop2 item in value)
+				foreach (Styles.GradientStop2 item in value)
 				{
 					WriteGradientStop(writer, item);
 				}
@@ -3282,7 +3282,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteItemEntries(JsonWriter writer, IReadOnlyList<ItemEntry> value)
+		private static void WriteItemEntries(JsonWriter writer, IReadOnlyList<Styles.ItemEntry> value)
 		{
 			if (value == null)
 			{
@@ -3291,7 +3291,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartArray();
-				foreach (ItemEntry item in value)
+				foreach (Styles.ItemEntry item in value)
 				{
 					WriteItemEntry(writer, item);
 				}
@@ -3350,7 +3350,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			}
 		}
 
-		private static void WriteColorScaleRules(JsonWriter writer, IReadOnlyList<ColorScaleRule> value)
+		private static void WriteColorScaleRules(JsonWriter writer, IReadOnlyList<Styles.ColorScaleRule> value)
 		{
 			if (value == null)
 			{
@@ -3359,7 +3359,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartArray();
-				foreach (ColorScaleRule item in value)
+				foreach (Styles.ColorScaleRule item in value)
 				{
 					WriteColorScaleRule(writer, item);
 				}
@@ -3514,7 +3514,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 			else
 			{
 				writer.WriteStartArray();
-				foreach (CellItem item in value)
+				foreach (Styles.CellItem item in value)
 				{
 					WriteCellItem(writer, item);
 				}
@@ -3753,7 +3753,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 		/// Unlike DataItem, the text/value pair is checked before the string here, so the pair wins
 		/// when both are set.
 		/// </summary>
-		private static void WriteItemEntry(JsonWriter writer, ItemEntry value)
+		private static void WriteItemEntry(JsonWriter writer, Styles.ItemEntry value)
 		{
 			if (value == null)
 			{
