@@ -459,13 +459,13 @@ namespace GrapeCity.Documents.Excel
           // columnWidths and rowHeights must hold an entry for every sheet a record names, or the
           // lookup throws.
           Worksheet2 worksheet = workbook.Worksheets2[record.Sheet.Name];
-          AxisStore columnSpans = worksheet.ColumnSpans;
+          ISheet columnSpans = worksheet.Columns;
           AnchorCollection<double> colWidthInfo = columnWidths[record.Sheet.Name].au();
           colWidthInfo.ac(columnSpans.ao, 0.0);
-          AxisStore rowSpans = worksheet.RowSpans;
+          ISheet rowSpans = worksheet.Rows;
           AnchorCollection<double> rowHeightInfo = rowHeights[record.Sheet.Name].au();
           rowHeightInfo.ac(rowSpans.ao, 0.0);
-          IWorksheet ownerSheet = (IWorksheet) record.Sheet.Tag3;
+          IWorksheet ownerSheet = (IWorksheet) record.Sheet.Tag2;
           System.Collections.Generic.HashSet<string> hashSet = dictionary[ownerSheet.Index];
           // Example: if another shape on the sheet is named "Comment 0", the first comment becomes
           // "Comment 1" and the next search starts at 2.
@@ -475,7 +475,7 @@ namespace GrapeCity.Documents.Excel
             ++num;
             key = CommentSerializer.CommentName + " " + num.ToString();
           }
-          LegacyCommentShape commentShape = (object) worksheet.Formulas2.Add(range, record.Text, key) as LegacyCommentShape;
+          LegacyCommentShape commentShape = (object) worksheet.CellComments.Add(range, record.Text, key) as LegacyCommentShape;
           if (commentShape != null)
           {
             // The counter advances only when a shape was created. A failed Add leaves the same N

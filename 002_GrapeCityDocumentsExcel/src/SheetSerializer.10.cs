@@ -37,13 +37,13 @@ namespace GrapeCity.Documents.Excel
                                 continue;
                             // Integers are read with FormatContext.e so the conversion does not
                             // depend on the current culture.
-                            sheet.OutlineColumn.j = Convert.ToInt32(reader.nx, FormatContext.e);
+                            sheet.OutlineColumn.SelectedIndex = Convert.ToInt32(reader.nx, FormatContext.e);
                             break;
                         case "showImage":
                             reader.abq();
                             if (HasFilterState())
                                 continue;
-                            sheet.OutlineColumn.k = Convert.ToBoolean(reader.nx);
+                            sheet.OutlineColumn.IsEnabled = Convert.ToBoolean(reader.nx);
                             break;
                         case "images":
                             reader.abq();
@@ -53,13 +53,13 @@ namespace GrapeCity.Documents.Excel
                             reader.abq();
                             if (HasFilterState())
                                 continue;
-                            sheet.OutlineColumn.m = Convert.ToBoolean(reader.nx);
+                            sheet.OutlineColumn.IsLoaded = Convert.ToBoolean(reader.nx);
                             break;
                         case "showIndicator":
                             reader.abq();
                             if (HasFilterState())
                                 continue;
-                            sheet.OutlineColumn.n = Convert.ToBoolean(reader.nx);
+                            sheet.OutlineColumn.AutoRelease = Convert.ToBoolean(reader.nx);
                             break;
                         case "expandIndicator":
                             reader.abq();
@@ -70,20 +70,20 @@ namespace GrapeCity.Documents.Excel
                             // indicator image is kept.
                             if (expandImage == null || HasFilterState())
                                 continue;
-                            sheet.OutlineColumn.o = expandImage;
+                            sheet.OutlineColumn.Primary = expandImage;
                             break;
                         case "collapseIndicator":
                             reader.abq();
                             var collapseImage = ParseImageData(reader.nx as string);
                             if (collapseImage == null || HasFilterState())
                                 continue;
-                            sheet.OutlineColumn.p = collapseImage;
+                            sheet.OutlineColumn.Secondary = collapseImage;
                             break;
                         case "maxLevel":
                             reader.abq();
                             if (HasFilterState())
                                 continue;
-                            sheet.OutlineColumn.q = Convert.ToInt32(reader.nx, FormatContext.e);
+                            sheet.OutlineColumn.MaxSize = Convert.ToInt32(reader.nx, FormatContext.e);
                             break;
                         case "data":
                             reader.abq();
@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Each array element becomes one entry in OutlineColumn.l, in array order; a null or empty
+        /// Each array element becomes one entry in OutlineColumn.Entries, in array order; a null or empty
         /// element adds a null entry unless HasFilterState() skips it.
         /// </summary>
         private void ReadOutlineImages(Worksheet2 sheet, JsonTokenReader reader)
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel
                 if (HasFilterState())
                     continue;
 
-                sheet.OutlineColumn.l.Add(tuple);
+                sheet.OutlineColumn.Entries.Add(tuple);
             }
         }
 
@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The "data" object is keyed by row index, and each value is an object that may hold
-        /// "checked". Only rows whose "checked" is true are added to OutlineColumn.r, so false or
+        /// "checked". Only rows whose "checked" is true are added to OutlineColumn.Ids, so false or
         /// skipped values add nothing.
         /// </summary>
         private void ReadCheckedIndices(Worksheet2 sheet, JsonTokenReader reader)
@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             reader.abq();
                             if (!HasFilterState() && Convert.ToBoolean(reader.nx))
-                                sheet.OutlineColumn.r.Add(rowIndex);
+                                sheet.OutlineColumn.Ids.Add(rowIndex);
                         }
                     }
                 }
@@ -362,7 +362,7 @@ namespace GrapeCity.Documents.Excel
                     // comment replies
                     if (tc.Replies != null)
                     {
-                        foreach (CommentThread reply in tc.Replies.Comments)
+                        foreach (CommentThread reply in tc.Replies)
                         {
                             WriteThreadedComment(writer, reply);
                         }

@@ -767,11 +767,11 @@ namespace GrapeCity.Documents.Excel
             writer.WriteProperty("colHeaderRowHeight", (int)sheet.BaseRowHeight);
             writer.WriteProperty("rowHeaderColWidth", (int)sheet.DefaultRowHeight);
             // When the row default af is not positive, ad is used instead.
-            double rowHeight = FontMetrics.PixelsToPoints((sheet.Rows.af > 0.0) ? sheet.Rows.af : FontMetrics.PixelsToPoints(sheet.Rows.ad));
+            double rowHeight = FontMetrics.PixelsToPoints((sheet.Rows.af > 0.0) ? sheet.Rows.af : FontMetrics.PixelsToPoints(sheet.Rows.DefaultSize));
             writer.WriteProperty("rowHeight", rowHeight);
             // When the column af is not positive, ad is used. The workbook's default column width
             // is passed along for the pixel conversion.
-            double columnWidth = FontMetrics.ToPixelWidth((sheet.Columns.af > 0.0) ? sheet.Columns.af : sheet.Columns.ad, WorkbookJsonSerializer.GetDefaultColumnWidth(sheet.Book), false);
+            double columnWidth = FontMetrics.ToPixelWidth((sheet.Columns.af > 0.0) ? sheet.Columns.af : sheet.Columns.DefaultSize, WorkbookJsonSerializer.GetDefaultColumnWidth(sheet.Book), false);
             writer.WriteProperty("colWidth", columnWidth);
             writer.WriteEndObject();
             writer.WriteEmptyProperty();

@@ -263,7 +263,7 @@ namespace GrapeCity.Documents.Excel
             RangeMap<int> rows = sheet.PageSetup.Cells.Index.Rows.ToRangeMap();
             writer.WriteStartObject();
             rows.Compact();
-            CellData cell = null;
+            global::CellData cell = null;
             foreach (RowSpan<int> rowSpan in rows)
             {
                 // Spans may lie entirely past the requested limits. These are skipped, not cut

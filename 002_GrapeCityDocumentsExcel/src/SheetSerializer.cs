@@ -500,19 +500,19 @@ if (!sheet.ShowColumnOutline)
 {
 writer.WriteProperty("showColumnOutline", false);
 }
-if (sheet.Rows != null && sheet.Rows.al != null && (sheet.Rows.al as List<RowOutline>).Count > 0)
+if (sheet.Rows != null && sheet.Rows.OutlineGroups != null && (sheet.Rows.OutlineGroups as List<RowOutline>).Count > 0)
 {
 writer.WritePropertyName("rowOutlines");
 new OutlineReader().a(sheet, writer, true);
 writer.WriteEmptyProperty();
 }
-if (sheet.Columns != null && sheet.Columns.al != null && (sheet.Columns.al as List<RowOutline>).Count > 0)
+if (sheet.Columns != null && sheet.Columns.OutlineGroups != null && (sheet.Columns.OutlineGroups as List<RowOutline>).Count > 0)
 {
 writer.WritePropertyName("columnOutlines");
 new OutlineReader().a(sheet, writer, false);
 writer.WriteEmptyProperty();
 }
-if (sheet.OutlineColumn != null && sheet.OutlineColumn.j != -1)
+if (sheet.OutlineColumn != null && sheet.OutlineColumn.SelectedIndex != -1)
 {
 writer.WritePropertyName("outlineColumnOptions");
 this.WriteExpandableColumn(sheet.OutlineColumn, writer);
@@ -645,9 +645,9 @@ if (sheet.imageData != null)
 {
 writer.WritePropertyName("backgroundImage");
 writer.WriteStartObject();
-if (sheet.imageData.c != null)
+if (sheet.imageData.Kind != null)
 {
-RepeatMode layout = sheet.imageData.c.Value;
+RepeatMode layout = sheet.imageData.Kind.Value;
 // Only None and Repeat are mapped to a layout; any other mode leaves "layout" out.
 if (layout == RepeatMode.None)
 {
@@ -658,19 +658,19 @@ else if (layout == RepeatMode.Repeat)
 writer.WriteProperty("layout", "repeat");
 }
 }
-if (sheet.imageData.d != null)
+if (sheet.imageData.HasAlpha != null)
 {
-writer.WriteProperty("fitScreenDPI", sheet.imageData.d.Value);
+writer.WriteProperty("fitScreenDPI", sheet.imageData.HasAlpha.Value);
 }
 // A stored src string takes precedence over embedded image bytes, which are converted to a data
 // URI.
-if (!string.IsNullOrEmpty(sheet.imageData.e))
+if (!string.IsNullOrEmpty(sheet.imageData.Uri))
 {
-writer.WriteProperty("src", sheet.imageData.e);
+writer.WriteProperty("src", sheet.imageData.Uri);
 }
-else if (sheet.imageData.nmt != null && sheet.imageData.nmt.c != null)
+else if (sheet.imageData.ImageInfo != null && sheet.imageData.ImageInfo.Data != null)
 {
-writer.WriteProperty("src", ImageDataUris.ToDataUri(sheet.imageData.nmt.c, sheet.imageData.nmt.d));
+writer.WriteProperty("src", ImageDataUris.ToDataUri(sheet.imageData.ImageInfo.Data, sheet.imageData.ImageInfo.Format));
 }
 writer.WriteEndObject();
 writer.WriteEmptyProperty();

@@ -292,9 +292,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private static void ApplyDeferredStyles(LoadOptions data)
         {
-            foreach (KeyValuePair<string, StyleContext> item in data.StyleContexts.Items)
+            foreach (KeyValuePair<string, StyleContext> item in data.StyleContexts.Entries)
             {
-                item.Value.Builder.Apply(item.Value.Workbook.Events, data);
+                item.Value.Builder.WriteStyles(item.Value.Workbook.Charts, data);
             }
             foreach (Worksheet2 sheet in data.Workbook.Worksheets2)
             {
@@ -340,11 +340,11 @@ namespace GrapeCity.Documents.Excel
 
         private static void ApplyStyleFormatStrings(CellGrid2<CellStyleOptions> styles, Dictionary<string, FormatOptions> formats)
         {
-            foreach (RowSpan<int> span in styles.Spans)
+            foreach (RowSpan<int> span in styles.Model)
             {
-                foreach (RangeEntry<int> entry in span.Entries)
+                foreach (RangeEntry<int> entry in span.e)
                 {
-                    CellStyleOptions style = styles.GetItem(entry.Value);
+                    CellStyleOptions style = styles.GetValue(entry.Value);
                     string formatName = style?.Format?.f;
                     if (formatName != null && formats.TryGetValue(formatName, out FormatOptions format))
                     {

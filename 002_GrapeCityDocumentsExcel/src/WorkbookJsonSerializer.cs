@@ -1664,7 +1664,7 @@ namespace GrapeCity.Documents.Excel
     /// Writes the sheets as an object keyed by sheet name. Names must be unique, or the later entry
     /// would shadow the earlier one in the output.
     /// </summary>
-    private void WriteSheets(IList<Worksheet2> sheets, JsonWriter2 writer, StringCache cache)
+    private void WriteSheets(IEnumerable<Worksheet2> sheets, JsonWriter2 writer, StringCache cache)
     {
       writer.WriteStartObject();
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) sheets)
@@ -1968,13 +1968,13 @@ namespace GrapeCity.Documents.Excel
         IEnumerable<IndexSpan> visibleRanges;
         IEnumerable<IndexSpan> hiddenRanges;
         sheet.Hyperlinks.AutoFilter.CalculateVisibleRanges(sheet, out visibleRanges, out hiddenRanges);
-        sheet.Rows.bc(hiddenRanges, true);
+        sheet.Rows.SetHidden(hiddenRanges, true);
         foreach (TableDefinition table in (IEnumerable<TableDefinition>) sheet.Tables.Tables)
         {
           if (string.IsNullOrEmpty(table.aq))
           {
             table.k.AutoFilter.CalculateVisibleRanges(sheet, out visibleRanges, out hiddenRanges);
-            sheet.Rows.bc(hiddenRanges, true);
+            sheet.Rows.SetHidden(hiddenRanges, true);
           }
         }
       }
@@ -3084,9 +3084,9 @@ namespace GrapeCity.Documents.Excel
         {
           int sheetId = cache.Items[0].Index;
           Worksheet2 targetSheet = (Worksheet2) null;
-          foreach (Worksheet3 sheet in document.Worksheets2)
+          foreach (Worksheet2 sheet in document.Worksheets2)
           {
-            if (sheet.ko == sheetId)
+            if (sheet.SheetIndex == sheetId)
             {
               targetSheet = (object) sheet as Worksheet2;
               break;
@@ -3230,9 +3230,9 @@ namespace GrapeCity.Documents.Excel
         }
       }
       if (isRow)
-        target.b(index);
+        target.DefaultRowHeight2 = index;
       else
-        target.a(index);
+        target.ForcedColumns = index;
     }
 
     private void ApplyShapeAnchors(List<AttributeBag> bags)
@@ -3476,7 +3476,7 @@ namespace GrapeCity.Documents.Excel
           format.Alignment.nat |= AlignmentProperties.VAlignment;
           format.Add(reference.style, true);
           CellFormatRecord record = default(CellFormatRecord);
-          record.nhn.f = true;
+          record.nhn.IsLocked = true;
           // Each record slot is filled only for the parts the read style actually applied. Other
           // slots keep the record's defaults.
           if ((reference.style.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode)
