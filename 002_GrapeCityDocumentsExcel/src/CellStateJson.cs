@@ -13,8 +13,8 @@ namespace GrapeCity.Documents.Excel
 
         internal static void WriteCellStates(Worksheet2 sheet, JsonWriter2 writer)
         {
-            var data = sheet.Comments4.CellStates;
-            if (sheet.Comments4.CellStates.Count == 0)
+            var data = sheet.Comments4.CellIndex;
+            if (sheet.Comments4.CellIndex.Count == 0)
                 return;
 
             writer.WritePropertyName("cellStates");
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 cellState.Style = styleInfo.style;
                             }
-                            var set = worksheet.Comments4.CellStates;
+                            var set = worksheet.Comments4.CellIndex;
                             if (set.ContainsKey(rowIndex))
                             {
                                 var paneMap = set[rowIndex];

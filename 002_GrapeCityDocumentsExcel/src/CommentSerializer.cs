@@ -121,9 +121,9 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty(CommentSerializer.TextDecorationKey, 1);
       else if (font.Strikethrough)
         writer.WriteProperty(CommentSerializer.TextDecorationKey, 2);
-      if (font.Color.ColorType != ColorType.Unknown)
+      if (font.Color.ColorType != SolidColorType.None)
         writer.WriteProperty(CommentSerializer.ForeColorKey, StyleConverter3.ToHexString((ColorValue) font.Color.RGB, font.Color.TintAndShade));
-      if (commentShape.Fill.Color.ColorType != ColorType.Unknown)
+      if (commentShape.Fill.Color.ColorType != SolidColorType.None)
         writer.WriteProperty(CommentSerializer.BackColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Fill.Color.RGB, commentShape.Fill.Color.TintAndShade));
       // Opacity is the complement of transparency, so 0.25 transparency writes 0.75. A fully
       // opaque fill omits the key.
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel
       if (FormulaDecoder.PixelsToPoints(commentShape.Line.Weight) != 1.0)
         writer.WriteProperty(CommentSerializer.BorderWidthKey, FormulaDecoder.PixelsToPoints(commentShape.Line.Weight));
       CommentSerializer.WriteLineStyle(commentShape, writer);
-      if (commentShape.Line.Color.ColorType != ColorType.Unknown)
+      if (commentShape.Line.Color.ColorType != SolidColorType.None)
         writer.WriteProperty(CommentSerializer.BorderColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Line.Color.RGB, commentShape.Line.Color.TintAndShade));
       // Padding is written as a left/top/right/bottom object only when the text frame exists and
       // its adapter's f flag is false.

@@ -153,7 +153,7 @@ internal partial class SheetSerializer
         {
             int start = sortedBoundaries[i];
             int end = sortedBoundaries[i + 1];
-            bool isDefaultSize = sheet.Columns.@as(start, 1).Value;
+            bool isDefaultSize = !sheet.Columns.GetCustomHeight(start, 1).Value;
             double width = sheet.Columns.GetSizeIn(RenderTarget.Screen, start, true);
             bool hidden = sheet.Columns.ao.b(start);
             sizes.w(start, end - start, hidden ? (-1.0) : width);
@@ -243,7 +243,7 @@ internal partial class SheetSerializer
         {
             writer.WriteStartObject();
             bool isDefaultSize = false;
-            double height = sheet.Rows.ar.c(row, out isDefaultSize);
+            double height = sheet.Rows.GetHeightPixels(row, out isDefaultSize);
             bool hidden = sheet.Rows.ao.b(row);
             bool collapsed = sheet.Rows.bc.b(row);
             // Size, visibility and filter flags are looked at only for rows that are hidden,

@@ -632,7 +632,7 @@ namespace GrapeCity.Documents.Excel
                         reader.abq();
                         // The rows read here are collected into batches, which is the only one of
                         // these outputs passed on below.
-                        ReadAutoFilter(reader, ref autoFilterFlag, ref autoFilterIndex, null, batches, null, null, ref autoFilterRange);
+                        ReadAutoFilterProperties(reader, ref autoFilterFlag, ref autoFilterIndex, null, batches, null, null, ref autoFilterRange);
                         break;
                 }
             }
@@ -1107,7 +1107,7 @@ namespace GrapeCity.Documents.Excel
                         case "numberFormat":
                             // The format text is converted with the table as context rather than
                             // stored as raw text.
-                            field.i = ParseNumberFormat(table, reader.abs());
+                            field.i = GetNumberFormatIndex(table, reader.abs());
                             break;
 
                         case "showDataAs":

@@ -849,28 +849,28 @@ namespace GrapeCity.Documents.Excel
                         }
                         break;
                     case "borderLeft":
-                        ReadBorderDictionary(ref style.Border.Left, entry.Value as Dictionary<string, object>);
-                        style.Border.Left.Normalize();
+                        ReadBorderDictionary(ref style.Border.naz, entry.Value as Dictionary<string, object>);
+                        style.Border.naz.Normalize();
                         break;
                     case "borderTop":
-                        ReadBorderDictionary(ref style.Border.Top, entry.Value as Dictionary<string, object>);
-                        style.Border.Top.Normalize();
+                        ReadBorderDictionary(ref style.Border.nbb, entry.Value as Dictionary<string, object>);
+                        style.Border.nbb.Normalize();
                         break;
                     case "borderRight":
-                        ReadBorderDictionary(ref style.Border.Right, entry.Value as Dictionary<string, object>);
-                        style.Border.Right.Normalize();
+                        ReadBorderDictionary(ref style.Border.nba, entry.Value as Dictionary<string, object>);
+                        style.Border.nba.Normalize();
                         break;
                     case "borderBottom":
-                        ReadBorderDictionary(ref style.Border.Bottom, entry.Value as Dictionary<string, object>);
-                        style.Border.Bottom.Normalize();
+                        ReadBorderDictionary(ref style.Border.nbc, entry.Value as Dictionary<string, object>);
+                        style.Border.nbc.Normalize();
                         break;
                     case "borderHorizontal":
-                        ReadBorderDictionary(ref style.Border.InsideHorizontal, entry.Value as Dictionary<string, object>);
-                        style.Border.InsideHorizontal.Normalize();
+                        ReadBorderDictionary(ref style.Border.f, entry.Value as Dictionary<string, object>);
+                        style.Border.f.Normalize();
                         break;
                     case "borderVertical":
-                        ReadBorderDictionary(ref style.Border.InsideVertical, entry.Value as Dictionary<string, object>);
-                        style.Border.InsideVertical.Normalize();
+                        ReadBorderDictionary(ref style.Border.g, entry.Value as Dictionary<string, object>);
+                        style.Border.g.Normalize();
                         break;
                     case "diagonalDown":
                         {
@@ -889,7 +889,7 @@ namespace GrapeCity.Documents.Excel
                                     style.Border.SetSides &= ~BorderSides.DiagonalDown;
                                 }
                             }
-                            style.Border.Diagonal.SetParts |= BorderPartFlags.Style;
+                            style.Border.h.SetParts |= BorderPartFlags.Style;
                             break;
                         }
                     case "diagonalUp":
@@ -907,7 +907,7 @@ namespace GrapeCity.Documents.Excel
                                     style.Border.SetSides &= ~BorderSides.DiagonalUp;
                                 }
                             }
-                            style.Border.Diagonal.SetParts |= BorderPartFlags.Style;
+                            style.Border.h.SetParts |= BorderPartFlags.Style;
                             break;
                         }
                     case "locked":

@@ -1092,7 +1092,7 @@ namespace GrapeCity.Documents.Excel
 
             // An edge with no colour and no line style clears all flags and reports false, so it
             // is treated as unset.
-            if (border.nbe.Kind == jh.None && border.nbf == BorderLineStyle.None)
+            if (border.nbe.Kind == ColorKind.None && border.nbf == BorderLineStyle.None)
             {
                 border.nbd = BorderPartFlags.None;
                 return false;
@@ -1151,7 +1151,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if (border.nbe.Kind == jh.None && border.nbf == BorderLineStyle.None)
+            if (border.nbe.Kind == ColorKind.None && border.nbf == BorderLineStyle.None)
             {
                 border.nbd = BorderPartFlags.None;
                 return false;

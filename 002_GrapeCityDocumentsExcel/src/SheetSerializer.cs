@@ -233,7 +233,7 @@ writer.WriteProperty("rowCount", rowCount);
 writer.WriteProperty("columnCount", columnCount);
 // Overflow is always switched on, whatever the sheet holds.
 writer.WriteProperty("allowCellOverflow", true);
-if (sheet.Book.vv)
+if (sheet.Book.IsCalculating)
 {
 writer.WriteProperty("colHeaderAutoText", 1);
 }
@@ -342,7 +342,7 @@ else
 {
 // Without a stored dataTable, one is built from the sheet and added to the stored object, or to a
 // new one when nothing was stored.
-JToken headerTable = SheetSerializer.BuildColumnHeaderTable(sheet);
+JToken headerTable = this.BuildPivotCacheJson(sheet);
 if (jobject == null)
 {
 jobject = new JObject();
@@ -585,7 +585,7 @@ List<SlicerCache4> shapeCaches = new List<SlicerCache4>();
 // unmatched slicers are dropped from the output.
 foreach (Slicer3 slicer in sheetSlicers)
 {
-foreach (ISlicerCache2 cacheItem in sheet.Book.kf.pv)
+foreach (ISlicerCache2 cacheItem in ((SlicerCacheStore)(object)sheet.Book.Charts).pv)
 {
 SlicerCache3 slicerCache = cacheItem as SlicerCache3;
 if (slicerCache != null && slicer.CacheName == slicerCache.Name)
@@ -599,7 +599,7 @@ break;
 // Shapes are matched to caches by field name, with the first match winning.
 foreach (IShape2 shapeItem in sheetShapes)
 {
-foreach (DrawingObject drawingObject in sheet.Book.kg.qe)
+foreach (DrawingObject drawingObject in sheet.Book.Pictures.qe)
 {
 SlicerCache4 shapeCache = drawingObject as SlicerCache4;
 if (shapeCache != null && shapeItem.qm == shapeCache.FieldName)
@@ -781,7 +781,7 @@ writer.WriteProperty("showHiddenRowCol", sheet.IsLoading);
 }
 writer.WriteProperty("index", sheet.Index);
 // The order is the sheet's position in the workbook list, which can differ from Index.
-writer.WriteProperty("order", sheet.Book.i().IndexOf(sheet));
+writer.WriteProperty("order", sheet.Book.SheetTabs2.IndexOf(sheet));
 if (sheet.OutlineLevel != 0)
 {
 writer.WriteProperty("sheetType", sheet.OutlineLevel);
@@ -1203,21 +1203,21 @@ if (model.fields.Count > 0)
 {
 this.WriteFields(model.fields, writer, model);
 }
-this.WritePivotLocation(model, writer);
+this.WriteColumnAndRowFields(model, writer);
 this.WritePageFields(model.pageFields, writer);
 this.WriteDataFields(model.dataFields, writer, model);
 writer.WritePropertyName("rowItems");
 writer.WriteStartArray();
-this.WritePivotItems(model.RowLabels, writer, model);
+this.WritePivotItemIndexes(model.RowLabels, writer, model);
 writer.WriteEndArray();
 writer.WriteEmptyProperty();
 writer.WritePropertyName("columnItems");
 writer.WriteStartArray();
-this.WritePivotItems(model.ColLabels, writer, model);
+this.WritePivotItemIndexes(model.ColLabels, writer, model);
 writer.WriteEndArray();
 writer.WriteEmptyProperty();
-this.WriteCellFormats(model.cellFormats, model.Host as Worksheet2, writer);
-this.WriteSubtotalBlocks(model.subtotalBlocks, model.Host as Worksheet2, writer);
+this.WriteFormats(model.cellFormats, model.Host as Worksheet2, writer);
+this.WritePivotConditionFormats(model.subtotalBlocks, model.Host as Worksheet2, writer);
 if (model.filters.Count > 0)
 {
 this.WriteChartFormats(model.filters, writer);
@@ -1326,10 +1326,10 @@ writer.WriteProperty("compareType", typeCodes.Item2);
 // bottom) and amount. With zero or several filters, the condition has no type or expected value.
 if (filter.p == PivotFilterKind.Count || filter.p == PivotFilterKind.Sum || filter.p == PivotFilterKind.Percent)
 {
-if (filter.z.b != null && filter.z.b.Count == 1)
+if (filter.z.Items != null && filter.z.Items.Count == 1)
 {
 // This cast assumes the sole item is a Top10Filter; any other type yields null here.
-Top10Filter top10 = filter.z.b[0].mpj as Top10Filter;
+Top10Filter top10 = filter.z.Items[0].Filter as Top10Filter;
 int value = (top10.IsTop ? 1 : -1);
 writer.WriteProperty("type", value);
 writer.WriteProperty("expected", top10.Amount);

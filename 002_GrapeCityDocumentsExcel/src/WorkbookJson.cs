@@ -37,8 +37,8 @@ namespace GrapeCity.Documents.Excel
             writer.WritePropertyName("option");
             writer.WriteStartObject();
 
-            writer.WriteProperty("name", sheet.Name);
-            var path = sheet.Path;
+            writer.WriteProperty("name", sheet.FileName);
+            var path = sheet.DirectoryName;
             if (string.IsNullOrEmpty(path))
             {
                 writer.WriteProperty("path", "");
@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.Value as string)
                     {
                         case NameProperty:
-                            workbook.Name = reader.ReadAsString();
+                            workbook.FileName = reader.ReadAsString();
                             break;
                         case PathProperty:
                             var path = reader.ReadAsString();
@@ -230,7 +230,7 @@ namespace GrapeCity.Documents.Excel
                                     path = path.Replace("/", "\\");
                                 }
                             }
-                            workbook.Path = path;
+                            workbook.DirectoryName = path;
                             break;
                     }
                 }

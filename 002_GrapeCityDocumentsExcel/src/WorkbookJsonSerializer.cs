@@ -1194,7 +1194,7 @@ namespace GrapeCity.Documents.Excel
             {
               // Only the first criteria item of the source filter is inspected, to choose between
               // a dynamic and a custom condition.
-              FilterCriteria criteria = filterColumn.Items[0].mpj;
+              FilterCriteria criteria = filterColumn.Items[0].Filter;
               if (criteria is DynamicFilter)
               {
                 writer.WritePropertyName("filterCondition");
