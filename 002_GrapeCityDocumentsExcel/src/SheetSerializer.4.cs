@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Serialized text must be a JSON array or object. A bare scalar or any other shape
                 // is rejected rather than written raw into the cell.
-                throw new FormatException(LocalizedMessages.InvalidJsonFormatText);
+                throw new FormatException(LocalizedMessages.ExceptionInvalidIJsonSerializerSerialize);
             }
 
             // A serializer that returns null produces an explicit JSON null, so the cell entry
@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Excel
                 writer.WritePropertyName("style");
                 writer.WriteStartObject();
                 StyleConverter3.WriteColor(sheet.Book, "foreColor", run.Font.Color, writer, false, false, false);
-                StyleConverter3.WriteFont(sheet.Book.Events.Theme, run.Font, writer, false, false, null, false, true);
+                StyleConverter3.WriteFont(sheet.Book.Events.sr, run.Font, writer, false, false, null, false, true);
                 if (run.Font.ThemeFont != ThemeFont.None)
                 {
                     // A theme font other than None maps to "Headings" for Major and "Body" for any
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Vertical alignment is always written inside a style block, even when it holds
                 // its default.
-                writer.WriteProperty("vertAlign", (int)run.Font.VerticalAlign);
+                writer.WriteProperty("vertAlign", (int)run.Font.VerticalAlignment);
                 // Outline and shadow are written only when their flag is set, so an explicit false
                 // is kept apart from "not specified".
                 if (run.Font.Flags.HasFlag(FontProperties.Outline))
@@ -401,7 +401,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (TableDefinition table in sheet.Tables.Tables)
                 {
-                    result = row < table.Source.AutoFilter.Range.StartRow + 1 || !(row < table.Source.AutoFilter.Range.EndRow);
+                    result = row < table.k.AutoFilter.Range.StartRow + 1 || !(row < table.k.AutoFilter.Range.EndRow);
                 }
             }
             return result;

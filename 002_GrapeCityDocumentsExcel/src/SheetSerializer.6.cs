@@ -473,7 +473,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "starSize":
                             string starSize = reader.ReadAsString();
-                            rows.StarSizes.SetValue(index, 1, starSize);
+                            rows.aq.w(index, 1, starSize);
                             break;
                     }
                 }
@@ -582,7 +582,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (hasInfo)
                 {
-                    sheet.CellFormats.ColumnInfos.Add(0, index, info);
+                    sheet.CellFormats.g.Add(0, index, info);
                 }
             }
         }

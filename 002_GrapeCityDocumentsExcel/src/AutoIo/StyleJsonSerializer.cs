@@ -3609,7 +3609,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 		/// A format string takes priority over a detailed format object. Reordering these checks
 		/// would change the output for values that hold both.
 		/// </summary>
-		private static void WriteCellFormatWrapper(JsonWriter writer, CellFormatWrapper value)
+		internal static void WriteCellFormatWrapper(JsonWriter writer, CellFormatWrapper value)
 		{
 			if (value == null)
 			{
