@@ -304,7 +304,7 @@ namespace GrapeCity.Documents.Excel
 			AddSheets(document, context, list);
 			// Metadata and rich data are emitted only when either collection is non-empty. The
 			// same flag also forces media output when styles are excluded.
-			bool flag = document.Protection.dc.g > 0 || document.Protection.db.g > 0;
+			bool flag = document.Protection.dc.Count > 0 || document.Protection.db.Count > 0;
 			if (flag)
 			{
 				list.Add(new PartEntry("metadata", new MetadataPart(context)));

@@ -299,11 +299,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return ha.b;
+                return AIHandlerHolder.Handler;
             }
             set
             {
-                ha.b = value;
+                AIHandlerHolder.Handler = value;
             }
         }
 

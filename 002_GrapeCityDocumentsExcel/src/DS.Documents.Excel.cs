@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel
         static Workbook()
         {
             AppContext.c = new af();
-            GrapeCity.Documents.Excel.Drawing.fdm.b = new GrapeCity.Documents.Excel.Forms.gbi();
+            GrapeCity.Documents.Excel.Drawing.fdm.b = new GrapeCity.Documents.Excel.Forms.ControlShapeConverter();
             ManifestResourceProvider.EnsureInitialized();
         }
 
@@ -460,7 +460,7 @@ namespace GrapeCity.Documents.Excel
         {
             Workbook workbook = new Workbook();
             SpreadsheetDocument document = workbook.Model as SpreadsheetDocument;
-            ach.a(document, fileStream);
+            WorkbookPartWriter.WriteWorkbook(document, fileStream, new ImportOptions(), false);
             System.Collections.Generic.List<string> result = new System.Collections.Generic.List<string>();
             foreach (Worksheet2 sheet in document.Worksheets2)
             {
@@ -539,7 +539,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // The table's range is passed to the range overload, which reads the same stream
                 // again.
-                ach.a(document, stream);
+                WorkbookPartWriter.WriteWorkbook(document, stream, new ImportOptions(), false);
                 foreach (Worksheet2 sheet in document.Worksheets2)
                 {
                     if (sheet.Name.Equals(worksheetName))

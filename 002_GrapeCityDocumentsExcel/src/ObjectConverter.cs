@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
         {
           CalcError error = CalcError.None;
           double number = 0.0;
-          if (CalcHelper.g(ref error, value as string, out number, settings))
+          if (ValueConverter.TryParseNumberOrError(ref error, value as string, out number, settings))
             return new double?(number);
         }
         return new double?();
@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Excel
           double number;
           // The parser's return value is ignored, so an unparseable string yields whatever the out
           // parameter holds.
-          CalcHelper.g(ref error, value as string, out number, settings);
+          ValueConverter.TryParseNumberOrError(ref error, value as string, out number, settings);
           return number;
         }
         if (value is DateTime)

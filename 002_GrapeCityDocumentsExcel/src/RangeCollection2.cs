@@ -680,7 +680,7 @@ namespace GrapeCity.Documents.Excel
 
     public void AddRangesExpanded(IEnumerable<CellRange5> a)
     {
-      if (!this.sheet.Views.ContainsRanges(a))
+      if (!this.sheet.Views.IsMerged(a))
         return;
       foreach (CellRange5 item in a)
       {

@@ -285,7 +285,7 @@ namespace GrapeCity.Documents.Excel
 			var sheet = target.br_.bv_ as Worksheet2;
 			var state = sheet.Rows.ay.c(target.Row, target.RowCount);
 			// The last argument is true unless the rows already report true, and then it is false.
-			sheet.Rows.az(target.Row, target.RowCount, !state.HasValue || !state.Value);
+			sheet.Rows.SetWrapFlag(target.Row, target.RowCount, !state.HasValue || !state.Value);
 		}
 
 		public bool HasSize

@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Excel
         private void UnmergeCells(CalcOperand cellRange, PaneRegion2 type)
         {
             if (type == PaneRegion2.Viewport)
-                this.sheet.CellStore.nk(new List<CellRange5> { cellRange.k });
+                this.sheet.CellStore.RemoveRanges(new List<CellRange5> { cellRange.k });
         }
 
         ///<summary> 
@@ -650,7 +650,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             // A cell already inside an existing merge never joins a fragment.
-            if (this.sheet.CellStore.mq(false).ai(new CellRange5(row1, column1, 1, 1)) || this.sheet.CellStore.mq(false).ai(new CellRange5(row2, column2, 1, 1))) // どちらかのセルがマージされていたら
+            if (this.sheet.GetMergedIndexes(false).ai(new CellRange5(row1, column1, 1, 1)) || this.sheet.GetMergedIndexes(false).ai(new CellRange5(row2, column2, 1, 1))) // どちらかのセルがマージされていたら
                 return false;
 
             return true;

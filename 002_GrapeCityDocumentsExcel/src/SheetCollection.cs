@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel
 			foreach (var sheet in this)
 			{
 				sheet.Filters.afz(oldName, newName);
-				sheet.Conditions.afz(oldName, newName);
+				((PivotSheet)sheet.Conditions).RenameSource(oldName, newName);
 			}
 		}
 

@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel
 
         private ContentEntry GetTextEntry(int index)
         {
-            if (this.document == null || this.document.Protection == null || index < 0 || index >= this.document.Protection.dc.g)
+            if (this.document == null || this.document.Protection == null || index < 0 || index >= this.document.Protection.dc.Count)
             {
                 return null;
             }
@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel
             // Style lookups run under the shared handler lock, while text lookups do not take it.
             lock (WebRequestHandlers.SyncRoot)
             {
-                if (index < 0 || index >= this.document.Protection.db.g)
+                if (index < 0 || index >= this.document.Protection.db.Count)
                 {
                     return null;
                 }

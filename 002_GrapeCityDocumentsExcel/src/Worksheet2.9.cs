@@ -1246,7 +1246,7 @@ namespace GrapeCity.Documents.Excel
                         this.BindCellsToData();
                         break;
                     case DataSourceKind.Variable:
-                        this.dataAdapter = new VariableDataSource(this.cachedValue);
+                        this.dataAdapter = new ObjectDataSource(this.cachedValue);
                         this.dataAdapter.Kind = kind;
                         // Lists get column headers. A single object is bound to cells instead.
                         if (this.cachedValue is System.Collections.IList)

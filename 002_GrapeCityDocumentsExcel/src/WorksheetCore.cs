@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel
 
         public string GetSheetName(int index, int sheetIndex)
         {
-            return workbook.xz(index, sheetIndex);
+            return ((SpreadsheetDocument)workbook).GetSheetNameAt(index, sheetIndex);
         }
 
         public int GetSheetId(string name)
@@ -509,12 +509,12 @@ namespace GrapeCity.Documents.Excel
 
         public bool ContainsSheet(string name)
         {
-            return workbook.xr(name);
+            return ((SpreadsheetDocument)workbook).HasTable(name);
         }
 
         public CellReference AddSheet(string name, TableArea area, string first, string last, out int start, out int count)
         {
-            return workbook.xs(name, area, first, last, out start, out count);
+            return ((SpreadsheetDocument)workbook).GetTableRange(name, area, first, last, out start, out count);
         }
 
         public FormulaSheetBase CreateSnapshot()
@@ -806,7 +806,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return ha.b;
+                return AIHandlerHolder.Handler;
             }
         }
 

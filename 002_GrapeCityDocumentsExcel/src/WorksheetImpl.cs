@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
                     List<int> sheetsVisible = ParentWorkbook.Model.GetSheetIds();
                     sheetsVisible.Remove(_core.Index);
                     if (sheetsVisible.Count == 0)
-                        throw new InvalidOperationException(Resources.LocalizedMessages.AtLeastOneVisibleSheet);
+                        throw new InvalidOperationException(Resources.LocalizedMessages.ExceptionNoVisibleSheet);
 
                     //Reset the visible sheet pointer if the sheet we are hiding is visible
                     if (ParentWorkbook.Model.Views.ActiveTab == _core.Index || ParentWorkbook.Model.Views.FirstSheet == _core.Index)
@@ -630,7 +630,7 @@ namespace GrapeCity.Documents.Excel
             // cell, and an empty result throws.
             RangeToAreaList(areaList, range.EntireMergeArea);
             if (areaList.Count == 0)
-                throw new ArgumentException(Resources.LocalizedMessages.NoCellsSelected);
+                throw new ArgumentException(Resources.LocalizedMessages.ExceptionRangeEmpty);
 
             _core.Selection.SelectedRange = new IntPoint { X = areaList[0].Row, Y = areaList[0].Column };
             _core.Selection.SelectedRanges = areaList;
@@ -1059,7 +1059,7 @@ namespace GrapeCity.Documents.Excel
         public void Save(string path)
         {
             if (!VisibilityConverter.IsValidPath(path))
-                throw new ArgumentException(Resources.LocalizedMessages.FilePathDisallow + path);
+                throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + path);
 
             // The extension is read only when a dot exists after the first character and before
             // the last. Anything unrecognised falls back to Xlsx, which sheet-level saving does
@@ -1083,7 +1083,7 @@ namespace GrapeCity.Documents.Excel
         public void Save(string path, SaveFileFormat saveFormat)
         {
             if (!VisibilityConverter.IsValidPath(path))
-                throw new ArgumentException(Resources.LocalizedMessages.FilePathDisallow + path);
+                throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + path);
 
             using (Stream stream = File.Create(path))
             {
@@ -1113,7 +1113,7 @@ namespace GrapeCity.Documents.Excel
         public void Save(string path, SaveOptionsBase options)
         {
             if (!VisibilityConverter.IsValidPath(path))
-                throw new ArgumentException(Resources.LocalizedMessages.FilePathDisallow + path);
+                throw new ArgumentException(Resources.LocalizedMessages.ExceptionInvalidArgument + path);
 
             using (Stream stream = File.Create(path))
             {
@@ -1380,7 +1380,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    throw new InvalidOperationException(Resources.LocalizedMessages.SheetSetRowsHiddenPropertyErr);
+                    throw new InvalidOperationException(Resources.LocalizedMessages.ExceptionInvalidOperation);
                 }
             }
             _core.Formulas.InvalidateRanges(dirtyAreas);
@@ -1826,7 +1826,7 @@ namespace GrapeCity.Documents.Excel
             if (_core.RowHeaders.HasPassword)
             {
                 if (string.IsNullOrEmpty(password) || !_core.RowHeaders.VerifyPassword(password))
-                    throw new ArgumentException(Resources.LocalizedMessages.InvalidPassword);
+                    throw new ArgumentException(Resources.LocalizedMessages.ExceptionEncryptInvalidPassword);
             }
             _core.RowHeaders.Unprotect();
         }
@@ -1874,7 +1874,7 @@ namespace GrapeCity.Documents.Excel
                 // the active cell or for the sheet, is handled.
                 if (value)
                 {
-                    throw new NotSupportedException(Resources.LocalizedMessages.UnableToSetAutoFilter);
+                    throw new NotSupportedException(Resources.LocalizedMessages.ExceptionNotSupported);
                 }
                 bool isTableRange = false;
                 foreach (ITable table in Tables)
@@ -1929,7 +1929,7 @@ namespace GrapeCity.Documents.Excel
                 // A filter that touches a table must lie entirely within the first intersecting
                 // table.
                 if (!tables[0].Area.ContainsRange(area))
-                    throw new InvalidOperationException(Resources.LocalizedMessages.AutoFitlerMustInTable);
+                    throw new InvalidOperationException(Resources.LocalizedMessages.ExceptionFilterIntersectWithTable);
             }
 
             OnBeforeContentsSet();

@@ -253,7 +253,7 @@ namespace GrapeCity.Documents.Excel
                         source = new DataSetSource((DataSet)dataSource);
                         break;
                     case DataSourceKind.Variable:
-                        source = new VariableDataSource(dataSource);
+                        source = new ObjectDataSource(dataSource);
                         break;
                     default:
                         throw new ArgumentException("Type of 'dataSource' is not handled");

@@ -979,7 +979,7 @@ internal class PermissionFlags
                         return 0;
                     }
                 case RichDataKind.Boolean:
-                    return FormulaDecoder.ae(b);
+                    return FormulaDecoder.IsTrueString(b);
                 case RichDataKind.String:
                     return b;
                 case RichDataKind.CalcError:

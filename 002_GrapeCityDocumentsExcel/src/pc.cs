@@ -84,19 +84,19 @@ namespace GrapeCity.Documents.Excel
 			int num = array.Length;
 			if (num == 1)
 			{
-				return new Thickness((int)FormulaDecoder.h(double.Parse(array[0]), -1));
+				return new Thickness((int)FormulaDecoder.PointsToPixels(double.Parse(array[0]), -1));
 			}
 			if (num == 2)
 			{
-				return new Thickness((int)FormulaDecoder.h(double.Parse(array[0]), -1), (int)FormulaDecoder.h(double.Parse(array[1]), -1));
+				return new Thickness((int)FormulaDecoder.PointsToPixels(double.Parse(array[0]), -1), (int)FormulaDecoder.PointsToPixels(double.Parse(array[1]), -1));
 			}
 			if (num == 3)
 			{
-				return new Thickness((int)FormulaDecoder.h(double.Parse(array[0]), -1), (int)FormulaDecoder.h(double.Parse(array[1]), -1), (int)FormulaDecoder.h(double.Parse(array[2]), -1));
+				return new Thickness((int)FormulaDecoder.PointsToPixels(double.Parse(array[0]), -1), (int)FormulaDecoder.PointsToPixels(double.Parse(array[1]), -1), (int)FormulaDecoder.PointsToPixels(double.Parse(array[2]), -1));
 			}
 			if (num == 4)
 			{
-				return new Thickness((int)FormulaDecoder.h(double.Parse(array[0]), -1), (int)FormulaDecoder.h(double.Parse(array[1]), -1), (int)FormulaDecoder.h(double.Parse(array[2]), -1), (int)FormulaDecoder.h(double.Parse(array[3]), -1));
+				return new Thickness((int)FormulaDecoder.PointsToPixels(double.Parse(array[0]), -1), (int)FormulaDecoder.PointsToPixels(double.Parse(array[1]), -1), (int)FormulaDecoder.PointsToPixels(double.Parse(array[2]), -1), (int)FormulaDecoder.PointsToPixels(double.Parse(array[3]), -1));
 			}
 			return null;
 		}
@@ -144,7 +144,7 @@ namespace GrapeCity.Documents.Excel
 
 		public string ToUnitString()
 		{
-			return FormulaDecoder.g(top).ToString() + " " + FormulaDecoder.g(right).ToString() + " " + FormulaDecoder.g(bottom).ToString() + " " + FormulaDecoder.g(left).ToString();
+			return FormulaDecoder.PixelsToPoints(top).ToString() + " " + FormulaDecoder.PixelsToPoints(right).ToString() + " " + FormulaDecoder.PixelsToPoints(bottom).ToString() + " " + FormulaDecoder.PixelsToPoints(left).ToString();
 		}
 
 		public override bool Equals(object obj)

@@ -111,6 +111,22 @@ namespace GrapeCity.Documents.Excel
             Model.ad(region, values.Add(value));
         }
 
+        /// <summary>The parts of the ranges whose cells hold the value (a value equal to it).</summary>
+        public IEnumerable<CellRange5> d(IEnumerable<CellRange5> ranges, T value)
+        {
+            CalcOperand within = new CalcOperand();
+            foreach (CellRange5 range in ranges)
+                within.o(range);
+            CalcOperand found = new CalcOperand();
+            foreach (KeyValuePair<int, CalcOperand> entry in Model.ay())
+            {
+                if (entry.Key >= 0 && EqualityComparer<T>.Default.Equals(values.a(entry.Key), value))
+                    found.n(entry.Value);
+            }
+            found.p(within);
+            return found.ac();
+        }
+
         /// <summary>The shared value table the indexes point into.</summary>
         public SheetContext<T> Values => values;
 

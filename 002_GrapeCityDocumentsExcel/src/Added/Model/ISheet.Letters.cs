@@ -162,6 +162,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Sets the size of count rows (columns) as a fitted or custom size (the sheet is notified).</summary>
         void SetSizes(int index, int count, double size) => ApplyHeight(index, count, size);
 
+        /// <summary>Marks count rows (columns) from index as to be fitted again (value) or not: the spans az holds.</summary>
+        void SetWrapFlag(int index, int count, bool value);
+
         /// <summary>RowModel's sizing of a span in the axis's unit (its HiddenRanges(index, count, size)).</summary>
         void ApplySize(int index, int count, double size);
 

@@ -1027,6 +1027,9 @@ namespace GrapeCity.Documents.Excel
             return map;
         }
 
+        /// <summary>The map of the cells that hold something (GetIndexMap), as the loaders and writers read it.</summary>
+        public RangeMap<int> s() => GetIndexMap();
+
         /// <summary>Calls the action for every stored formula cell of the range: its column store, row and slot.</summary>
         private void ForEachFormulaSlot(CellRange5 range, Action<CellValueStore, int, int> action)
         {
