@@ -105,7 +105,7 @@ namespace GrapeCity.Documents.Excel
       // Count - 1 points at the last author in the list, so a list with no authors gives -1.
       target.i = this.Comments.e.Count - 1;
       FontRun run = new FontRun();
-      run.b = text;
+      run.Text = text;
       target.l.Add(run);
       this.Comments.Add(target);
       object shapes = (object) this.worksheet.Shapes;
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel
     {
       if (!this.Comments.f.ai(range))
         return;
-      this.worksheet.wb(range);
+      this.worksheet.DeletePictures(range);
     }
 
     public void RemoveCommentsInRanges(IEnumerable<CellRange5> ranges)
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel
       foreach (CellRange5 range in cells.ac())
         this.RemoveComment(range);
       // Runs once after all removals, not once per cell.
-      this.Comments.g();
+      this.Comments.InvalidateSorted();
     }
 
     /// <summary>
@@ -139,44 +139,44 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public void InsertColumns(int index, int count)
     {
-      this.Comments.f.l(index, count);
-      this.Comments.f();
-      this.Comments.g();
+      this.Comments.f.InsertColumns(index, count);
+      this.Comments.UpdateCommentCells();
+      this.Comments.InvalidateSorted();
     }
 
     public void InsertRows(int index, int count)
     {
-      this.Comments.f.k(index, count);
-      this.Comments.f();
-      this.Comments.g();
+      this.Comments.f.InsertRows(index, count);
+      this.Comments.UpdateCommentCells();
+      this.Comments.InvalidateSorted();
     }
 
     public void DeleteColumns(int index, int count)
     {
-      this.Comments.f.o(index, count);
-      this.Comments.f();
-      this.Comments.g();
+      this.Comments.f.DeleteColumns(index, count);
+      this.Comments.UpdateCommentCells();
+      this.Comments.InvalidateSorted();
     }
 
     public void DeleteRows(int index, int count)
     {
-      this.Comments.f.n(index, count);
-      this.Comments.f();
-      this.Comments.g();
+      this.Comments.f.DeleteRows(index, count);
+      this.Comments.UpdateCommentCells();
+      this.Comments.InvalidateSorted();
     }
 
     public void InsertCells(int row, int column, int rowCount, int columnCount, bool shift)
     {
-      this.Comments.f.p(row, column, rowCount, columnCount, shift);
-      this.Comments.f();
-      this.Comments.g();
+      this.Comments.f.InsertCells(row, column, rowCount, columnCount, shift);
+      this.Comments.UpdateCommentCells();
+      this.Comments.InvalidateSorted();
     }
 
     public void DeleteCells(int row, int column, int rowCount, int columnCount, bool shift)
     {
-      this.Comments.f.q(row, column, rowCount, columnCount, shift);
-      this.Comments.f();
-      this.Comments.g();
+      this.Comments.f.DeleteCells(row, column, rowCount, columnCount, shift);
+      this.Comments.UpdateCommentCells();
+      this.Comments.InvalidateSorted();
     }
 
     public void FillRangeBlocks(CellRange5 source, CellRange5 destination, LegacyCommentsSheet target)
@@ -212,14 +212,15 @@ namespace GrapeCity.Documents.Excel
       int columnOffset = column - source.Column;
       // Clamps the width so that source.Column + index never passes the last column, 16383.
       int columnCount = Math.Min(16384 - source.Column, source.ColumnCount);
+      RangeMap<int> columnBands = this.Comments.f.Transpose();
       // Moving left or in place walks columns forward, and moving right walks them backward.
       // Together with the row order in CopySpan, this means an overlapping copy on the same sheet
       // never reads a cell it has already overwritten.
       if (columnOffset <= 0)
       {
         int firstColumn = -1;
-        if (!this.Comments.f.l)
-          firstColumn = this.Comments.f[0].ivn;
+        if (!columnBands.l)
+          firstColumn = columnBands[0].ivn;
         for (int index = 0; index < columnCount; ++index)
         {
           // Destination cells whose source column has no comments are cleared, so the copy
@@ -230,14 +231,14 @@ namespace GrapeCity.Documents.Excel
           }
           else
           {
-            int spanIndex = this.Comments.f.ao(source.Column + index);
+            int spanIndex = columnBands.BandAt(source.Column + index);
             if (spanIndex < 0)
             {
               target.RemoveCommentsInRow(source.RowCount, row, column + index);
             }
             else
             {
-              RowSpan<int> span = this.Comments.f[spanIndex];
+              RowSpan<int> span = columnBands[spanIndex];
               if (source.Column + index < span.ivn)
                 target.RemoveCommentsInRow(source.RowCount, row, column + index);
               else
@@ -249,8 +250,8 @@ namespace GrapeCity.Documents.Excel
       else
       {
         int lastColumn = -1;
-        if (!this.Comments.f.l)
-          lastColumn = this.Comments.f[this.Comments.f.k - 1].ivo;
+        if (!columnBands.l)
+          lastColumn = columnBands[columnBands.k - 1].ivo;
         for (int index = columnCount - 1; index >= 0; --index)
         {
           if (lastColumn < 0 || source.Column + index > lastColumn)
@@ -259,14 +260,14 @@ namespace GrapeCity.Documents.Excel
           }
           else
           {
-            int spanIndex = this.Comments.f.ao(source.Column + index);
+            int spanIndex = columnBands.BandAt(source.Column + index);
             if (spanIndex < 0)
             {
               target.RemoveCommentsInRow(source.RowCount, row, column + index);
             }
             else
             {
-              RowSpan<int> span = this.Comments.f[spanIndex];
+              RowSpan<int> span = columnBands[spanIndex];
               if (source.Column + index < span.ivn)
                 target.RemoveCommentsInRow(source.RowCount, row, column + index);
               else
@@ -280,7 +281,7 @@ namespace GrapeCity.Documents.Excel
     private void CopySpan(RowSpan<int> span, CellRange5 source, int row, int column, LegacyCommentsSheet target, int rowOffset, int columnOffset, int columnIndex, bool move)
     {
       // A span with no entries in the source rows clears the destination column.
-      if (!span.e.ad(source.Row, source.RowCount))
+      if (!span.e.HasRunIn(source.Row, source.RowCount))
       {
         target.RemoveCommentsInRow(source.RowCount, row, span.ivn + columnOffset);
       }
@@ -330,7 +331,7 @@ namespace GrapeCity.Documents.Excel
     private object GetCellData(int row, int column)
     {
       CellRange5 cell = new CellRange5(row, column, 1, 1);
-      return this.worksheet.wc(cell);
+      return this.worksheet.GetPicture(cell);
     }
 
     private void CopyAuthor(LegacyCommentsSheet target, LegacyComment source, LegacyComment copy)
@@ -378,13 +379,13 @@ namespace GrapeCity.Documents.Excel
       }
       if (this.drawingData == null)
         return;
-      ((CommentSheet) target).drawingData = this.drawingData.e();
+      ((CommentSheet) target).drawingData = this.drawingData.Clone();
     }
 
     public void RemoveCommentsInRow(int rowCount, int row, int column)
     {
-      RangeMap<int> index = this.Comments.f;
-      int spanIndex = index.ao(column);
+      RangeMap<int> index = this.Comments.f.Transpose();
+      int spanIndex = index.BandAt(column);
       if (spanIndex < 0)
         return;
       foreach (RangeEntry<int> entry in (IEnumerable<RangeEntry<int>>) index[spanIndex].e)
@@ -398,7 +399,7 @@ namespace GrapeCity.Documents.Excel
     public void InsertCommentEntry(LegacyComment comment, object cellData, CellRange5 sourceRange, bool move)
     {
       this.Comments.Add(comment);
-      this.worksheet.wa(comment, cellData, sourceRange, move);
+      this.worksheet.AddPicture2(comment, cellData, sourceRange, move);
     }
 
     /// <summary>
@@ -417,7 +418,7 @@ namespace GrapeCity.Documents.Excel
       if (this.commentCollection != null)
         clone.commentCollection = this.commentCollection.b(worksheet);
       if (this.drawingData != null)
-        clone.drawingData = this.drawingData.e();
+        clone.drawingData = this.drawingData.Clone();
       return clone;
     }
   }

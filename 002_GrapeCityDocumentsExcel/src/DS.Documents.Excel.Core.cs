@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel
 		}
 	}
 
-	internal class CommentCollection : IEnumerable
+	internal partial class CommentCollection : IEnumerable
 	{
 		/// <summary>
 		/// Index 0 is taken from construction, so strings added later get indices from 1.
@@ -132,8 +132,8 @@ namespace GrapeCity.Documents.Excel
 
 		public CommentCollection()
 		{
-			this.lookup = new StyleLookup2<Comment2>(null);
-			this.index = new CommentIndex<Comment2>(this.lookup);
+			this.lookup = new StyleLookup2<LegacyComment>(null);
+			this.index = new CommentIndex<LegacyComment>(this.lookup);
 		}
 
 		/// <summary>
@@ -171,9 +171,9 @@ namespace GrapeCity.Documents.Excel
 			return clone;
 		}
 
-		private readonly StyleLookup2<Comment2> lookup;
+		private readonly StyleLookup2<LegacyComment> lookup;
 
-		private CommentIndex<Comment2> index;
+		private CommentIndex<LegacyComment> index;
 
 		/// <summary>
 		/// Gets keys of all comments.
@@ -184,18 +184,18 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (this.index == null)
 				{
-					this.index = new CommentIndex<Comment2>(this.lookup);
+					this.index = new CommentIndex<LegacyComment>(this.lookup);
 				}
 				return this.index.c;
 			}
 		}
 
-		private List<Comment2> sortedComments;
+		private List<LegacyComment> sortedComments;
 
 		/// <summary>
 		/// Gets all of the comments in row-column order.
 		/// </summary>
-		public List<Comment2> SortedComments
+		public List<LegacyComment> SortedComments
 		{
 			get
 			{
@@ -213,12 +213,12 @@ namespace GrapeCity.Documents.Excel
 		public void RebuildSorted()
 		{
 			List<int> list = this.Positions.e().ToList();
-			this.sortedComments = new List<Comment2>();
+			this.sortedComments = new List<LegacyComment>();
 			list.ForEach(AddSortedComment);
 			sortedComments.Sort((a, b) =>
 			{
-				CellRange b2 = a.Address;
-				CellRange b3 = b.Address;
+				CellRange b2 = a.h;
+				CellRange b3 = b.h;
 				if (b2.g != b3.g)
 				{
 					return b2.g.CompareTo(b3.g);
@@ -260,7 +260,7 @@ namespace GrapeCity.Documents.Excel
 				RowSpan<int> range = this.Positions[j];
 				foreach (RangeEntry<int> entry in range.Entries)
 				{
-					this.lookup.a(entry.Value).Address = new CellRange(range.StartRow, entry.Start, 1, 1);
+					this.lookup.a(entry.Value).h = new CellRange(range.StartRow, entry.Start, 1, 1);
 				}
 			}
 		}
@@ -271,10 +271,11 @@ namespace GrapeCity.Documents.Excel
 		/// <param name="comment">The comment.</param>
 		public void Add(GrapeCity.Documents.Excel.Drawing.IComment2 comment)
 		{
-			// Throws InvalidCastException for any IComment2 that is not a Comment2.
-			Comment2 comment2 = (Comment2)comment;
-			comment2.Owner = this;
-			this.index.Add(comment2.Address, comment2);
+			// Throws InvalidCastException for any IComment2 that is not a note (LegacyComment, Comment2 one kind of it).
+			LegacyComment comment2 = (LegacyComment)comment;
+			if (comment2 is Comment2 owned)
+				owned.Owner = this;
+			this.index.Add(comment2.h, comment2);
 			// The cached sorted list no longer holds every comment, so it is rebuilt on next
 			// access.
 			this.InvalidateSorted();
@@ -285,7 +286,7 @@ namespace GrapeCity.Documents.Excel
 			this.sortedComments = null;
 		}
 
-		internal Comment2 GetComment(int row, int column)
+		internal LegacyComment GetComment(int row, int column)
 		{
 			return this.index.Get(row, column);
 		}
@@ -381,7 +382,7 @@ namespace GrapeCity.Documents.Excel
 		}
 	}
 
-	internal class Comment2 : GrapeCity.Documents.Excel.Drawing.IComment2
+	internal class Comment2 : LegacyComment, GrapeCity.Documents.Excel.Drawing.IComment2
 	{
 		private IList<RichTextRun> runs;
 
@@ -415,11 +416,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.address;
+				return this.h;
 			}
 			set
 			{
-				this.address = value;
+				this.h = value;
 			}
 		}
 
@@ -495,7 +496,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				return this.address;
+				return this.h;
 			}
 		}
 

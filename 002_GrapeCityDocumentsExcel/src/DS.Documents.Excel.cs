@@ -2433,7 +2433,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    spreadsheet.Worksheets2[picture.ShapeName].lz.Add(picture.Notes);
+                    spreadsheet.Worksheets2[picture.ShapeName].nameList.Add(picture.Notes);
                 }
             }
         }

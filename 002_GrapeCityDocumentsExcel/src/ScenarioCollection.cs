@@ -30,7 +30,7 @@ namespace GrapeCity.Documents.Excel
                     throw new IndexOutOfRangeException();
                 }
 
-                return new Scenario(this.worksheet.Outline.f[index]);
+                return new Scenario(this.worksheet.Outline.Ranges[index]);
             }
         }
 
@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // Matches names ignoring case and returns the first match, or null when none
                 // matches.
-                foreach (SheetRegion scenario in  this.worksheet.Outline.f)
+                foreach (SheetRegion scenario in  this.worksheet.Outline.Ranges)
                 {
                     if (string.Equals(scenario.Title, name, StringComparison.OrdinalIgnoreCase))
                     {
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Gets the number of all scenarios on this worksheet.
         /// </summary>
-        public int Count => this.worksheet.Outline.f.Count;
+        public int Count => this.worksheet.Outline.Ranges.Count;
 
         /// <summary>
         /// Adds a new scenario to this collection.
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Excel
         public IScenario Add(string name, IRange changingCells, List<object> values = null, string comment = null, bool locked = true, bool hidden = false)
         {
             // Names must be unique ignoring case. This is checked before anything is created.
-            foreach (SheetRegion scenario in this.worksheet.Outline.f)
+            foreach (SheetRegion scenario in this.worksheet.Outline.Ranges)
             {
                 if (string.Equals(scenario.Title, name, StringComparison.OrdinalIgnoreCase))
                 {
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
 
             // Compares references with the worksheet's bp, so cells from any other sheet are
             // rejected.
-            if (changingCells.Worksheet != this.worksheet.bp)
+            if (changingCells.Worksheet != this.worksheet.Tag2)
             {
                 throw new ArgumentException(Resources.ExcelMessages.ChangingCellsMustBeInCurrentWorksheet);
             }
@@ -91,7 +91,7 @@ namespace GrapeCity.Documents.Excel
             // Values are collected before the region is added to the list, so an exception here
             // leaves the collection unchanged.
             List<object> vals = CollectValues(changingCells, values, scenario1);
-            this.worksheet.Outline.f.Add(scenario1);
+            this.worksheet.Outline.Ranges.Add(scenario1);
             return new Scenario(scenario1, changingCells, vals);
         }
 

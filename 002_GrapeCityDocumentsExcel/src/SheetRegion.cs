@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
     /// Position in the owning list, recomputed on every read; returns -1 once the region has been
     /// removed from that list.
     /// </summary>
-    public int Index => this.workbook.Outline.f.IndexOf(this);
+    public int Index => this.workbook.Outline.Ranges.IndexOf(this);
 
     public string Title
     {
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
 
     public List<RegionCell> Items => this.cells;
 
-    public void Remove() => this.workbook.Outline.f.Remove(this);
+    public void Remove() => this.workbook.Outline.Ranges.Remove(this);
 
     /// <summary>
     /// Writes each cell's value (resolved from its Name) into the sheet, then records this region's
@@ -102,8 +102,8 @@ namespace GrapeCity.Documents.Excel
         object obj = this.workbook.ChartObjects.dp(cell.Name, true, out errorCode);
         this.workbook.SetCellObject(cell.Row, cell.Column, obj);
       }
-      this.workbook.Outline.h = this.Index;
-      this.workbook.Outline.g = this.Index;
+      this.workbook.Outline.StartColumn = this.Index;
+      this.workbook.Outline.StartRow = this.Index;
     }
 
     /// <summary>

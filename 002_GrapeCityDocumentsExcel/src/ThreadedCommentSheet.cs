@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Excel
         if (this.sortedComments == null)
         {
           this.sortedComments = new List<CommentThread>();
-          this.GetIndex().e().ForEach(new Action<int>(this.AddSortedComment));
+          this.GetIndex().e().ToList().ForEach(new Action<int>(this.AddSortedComment));
           // Sorted by row and then column. Every method that changes the grid calls
           // InvalidateSortedComments so this list is rebuilt on next use.
           this.sortedComments.Sort((first, second) =>
@@ -141,13 +141,13 @@ namespace GrapeCity.Documents.Excel
     {
       if (!this.GetIndex().ai(range))
         return;
-      this.worksheet.vz(range);
+      this.worksheet.DeleteShapeAt(range);
       this.InvalidateSortedComments();
     }
 
     public void InsertColumns(int index, int count)
     {
-      this.GetIndex().l(index, count);
+      this.GetIndex().InsertColumns(index, count);
       // Shifting the index changes cell positions but not each thread's stored Range, so anchors
       // and replies are rebuilt from the index afterwards.
       this.RebuildFromCells();
@@ -155,31 +155,31 @@ namespace GrapeCity.Documents.Excel
 
     public void InsertRows(int index, int count)
     {
-      this.GetIndex().k(index, count);
+      this.GetIndex().InsertRows(index, count);
       this.RebuildFromCells();
     }
 
     public void DeleteColumns(int index, int count)
     {
-      this.GetIndex().o(index, count);
+      this.GetIndex().DeleteColumns(index, count);
       this.RebuildFromCells();
     }
 
     public void DeleteRows(int index, int count)
     {
-      this.GetIndex().n(index, count);
+      this.GetIndex().DeleteRows(index, count);
       this.RebuildFromCells();
     }
 
     public void InsertCells(int row, int column, int rowCount, int columnCount, bool shift)
     {
-      this.GetIndex().p(row, column, rowCount, columnCount, shift);
+      this.GetIndex().InsertCells(row, column, rowCount, columnCount, shift);
       this.RebuildFromCells();
     }
 
     public void DeleteCells(int row, int column, int rowCount, int columnCount, bool shift)
     {
-      this.GetIndex().q(row, column, rowCount, columnCount, shift);
+      this.GetIndex().DeleteCells(row, column, rowCount, columnCount, shift);
       this.RebuildFromCells();
     }
 
@@ -214,11 +214,12 @@ namespace GrapeCity.Documents.Excel
       int rowOffset = row - source.Row;
       int columnOffset = column - source.Column;
       int columnCount = Math.Min(16384 - source.Column, source.ColumnCount);
+      RangeMap<int> columnBands = this.GetIndex().Transpose();
       if (columnOffset <= 0)
       {
         int firstColumn = -1;
-        if (!this.GetIndex().l)
-          firstColumn = this.GetIndex()[0].ivn;
+        if (!columnBands.l)
+          firstColumn = columnBands[0].ivn;
         for (int index = 0; index < columnCount; ++index)
         {
           if (firstColumn < 0 || source.Column + index < firstColumn)
@@ -227,14 +228,14 @@ namespace GrapeCity.Documents.Excel
           }
           else
           {
-            int spanIndex = this.GetIndex().ao(source.Column + index);
+            int spanIndex = columnBands.BandAt(source.Column + index);
             if (spanIndex < 0)
             {
               target.RemoveCommentsInRow(source.RowCount, row, column + index);
             }
             else
             {
-              RowSpan<int> span = this.GetIndex()[spanIndex];
+              RowSpan<int> span = columnBands[spanIndex];
               if (source.Column + index < span.ivn)
                 target.RemoveCommentsInRow(source.RowCount, row, column + index);
               else
@@ -246,8 +247,8 @@ namespace GrapeCity.Documents.Excel
       else
       {
         int lastColumn = -1;
-        if (!this.GetIndex().l)
-          lastColumn = this.GetIndex()[this.GetIndex().k - 1].ivo;
+        if (!columnBands.l)
+          lastColumn = columnBands[columnBands.k - 1].ivo;
         for (int index = columnCount - 1; index >= 0; --index)
         {
           if (lastColumn < 0 || source.Column + index > lastColumn)
@@ -256,14 +257,14 @@ namespace GrapeCity.Documents.Excel
           }
           else
           {
-            int spanIndex = this.GetIndex().ao(source.Column + index);
+            int spanIndex = columnBands.BandAt(source.Column + index);
             if (spanIndex < 0)
             {
               target.RemoveCommentsInRow(source.RowCount, row, column + index);
             }
             else
             {
-              RowSpan<int> span = this.GetIndex()[spanIndex];
+              RowSpan<int> span = columnBands[spanIndex];
               if (source.Column + index < span.ivn)
                 target.RemoveCommentsInRow(source.RowCount, row, column + index);
               else
@@ -276,8 +277,8 @@ namespace GrapeCity.Documents.Excel
 
     public void RemoveCommentsInRow(int rowCount, int row, int column)
     {
-      RangeMap<int> index = this.GetIndex();
-      int spanIndex = index.ao(column);
+      RangeMap<int> index = this.GetIndex().Transpose();
+      int spanIndex = index.BandAt(column);
       if (spanIndex < 0)
         return;
       foreach (RangeEntry<int> entry in (IEnumerable<RangeEntry<int>>) index[spanIndex].e)
@@ -298,7 +299,7 @@ namespace GrapeCity.Documents.Excel
       int columnIndex,
       bool move)
     {
-      if (!span.e.ad(source.Row, source.RowCount))
+      if (!span.e.HasRunIn(source.Row, source.RowCount))
       {
         target.RemoveCommentsInRow(source.RowCount, row, span.ivn + columnOffset);
       }
@@ -369,7 +370,7 @@ namespace GrapeCity.Documents.Excel
     private object GetCellData(int row, int column)
     {
       CellRange5 cell = new CellRange5(row, column, 1, 1);
-      return this.worksheet.vx(cell);
+      return this.worksheet.GetShape(cell);
     }
 
     private CommentThread GetComment(int row, int column)
@@ -498,7 +499,7 @@ namespace GrapeCity.Documents.Excel
     {
       this.grid.Add(comment.Anchor, comment);
       this.InvalidateSortedComments();
-      this.worksheet.vy(comment, cellData, sourceRange, move);
+      this.worksheet.AddShape(comment, cellData, sourceRange, move);
     }
 
     public void RemoveCommentAt(CellRange5 range)

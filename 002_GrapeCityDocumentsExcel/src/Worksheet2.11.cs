@@ -478,9 +478,9 @@ namespace GrapeCity.Documents.Excel
                 target.cachedNames = this.cachedNames.c(target.Book.StringCache);
             }
 
-            target.cx_ = this.cx_;
-            target.cq_ = this.cq_;
-            target.co_ = this.co_;
+            target.IntOption5 = this.IntOption5;
+            target.TextOption2 = this.TextOption2;
+            target.IntOption2 = this.IntOption2;
 
             // copy SheetView object
 
@@ -495,14 +495,14 @@ namespace GrapeCity.Documents.Excel
 
             target.cachedChart = this.cachedChart;
 
-            target.cv_ = this.cv_;
-            target.cn_ = this.cn_;
-            target.cp_ = this.cp_;
+            target.IntOption3 = this.IntOption3;
+            target.IntOption1 = this.IntOption1;
+            target.TextOption1 = this.TextOption1;
 
-            target.cz_ = this.cz_;
-            target.da_ = this.da_;
-            target.db_ = this.db_;
-            target.dc_ = this.dc_;
+            target.DoubleOption1 = this.DoubleOption1;
+            target.DoubleOption2 = this.DoubleOption2;
+            target.TextOption7 = this.TextOption7;
+            target.TextOption8 = this.TextOption8;
 
             target.ShowColumnOutline = this.ShowColumnOutline;
             target.ShowRowOutline = this.ShowRowOutline;
@@ -614,7 +614,7 @@ namespace GrapeCity.Documents.Excel
 
         public void AddPicture2(object picture, object template, CellRange5 range, bool option)
         {
-            var img = (GrapeCity.Documents.Excel.Drawing.eti)picture;
+            var img = (LegacyComment)picture;
 
             // The template must be a CommentShape2 and the picture an eti; both casts throw on any
             // other type.

@@ -825,7 +825,7 @@ namespace GrapeCity.Documents.Excel
         }
         if (reader.aaj() == JsonToken2.PropertyName && reader.aai() == "snapMode")
         {
-          this.sheet.de_ = new int?(reader.aad());
+          this.sheet.IntOption7 = new int?(reader.aad());
         }
       }
     }
@@ -1443,6 +1443,6 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// Keeps "defaultData" as raw JSON text on the sheet without parsing it here.
     /// </summary>
-    public override void ReadJson(JsonReader2 reader) => this.sheet.dg_ = JsonHelper.c(reader);
+    public override void ReadJson(JsonReader2 reader) => this.sheet.TextOption10 = JsonHelper.c(reader);
   }
 }

@@ -11,6 +11,24 @@ namespace GrapeCity.Documents.Excel
     {
         object GetCellValue(int row, int column, bool convertTime = false, bool useFormat = true);
 
+        /// <summary>Deletes the shapes of the notes whose cell lies within the range.</summary>
+        void DeletePictures(CellRange5 range);
+
+        /// <summary>The shape of the first note whose cell lies within the range, or null.</summary>
+        object GetPicture(CellRange5 range);
+
+        /// <summary>Adds the shape of a note (picture: the LegacyComment) copied from a note's shape (template) at the range.</summary>
+        void AddPicture2(object picture, object template, CellRange5 range, bool option);
+
+        /// <summary>Deletes the shapes of the threaded comments whose cell lies within the range.</summary>
+        void DeleteShapeAt(CellRange5 removedRange);
+
+        /// <summary>The shape of the first threaded comment whose cell lies within the range, or null.</summary>
+        object GetShape(CellRange5 range);
+
+        /// <summary>Adds the shape of a threaded comment (thread) copied from a thread's shape (template) at the range.</summary>
+        void AddShape(object thread, object template, CellRange5 range, bool option);
+
         string GetCellText(int row, int column, bool? formatted, bool useCache = false, bool legacyReader = false);
 
         void SetCellValue(int row, int column, object value);

@@ -199,6 +199,53 @@ namespace GrapeCity.Documents.Excel
             return text;
         }
 
+        /// <summary>
+        /// A value as a cell takes it (a scenario's value): a text that reads as a number in the
+        /// book's culture becomes the number (<paramref name="isNumericString"/>, with the format
+        /// it was written in), an error text (with <paramref name="readErrors"/>) the error, any
+        /// other text and any other value stay as they are.
+        /// </summary>
+        public object dn(object value, bool readErrors, out string format, out bool isNumericString)
+        {
+            format = null;
+            isNumericString = false;
+            string text = value as string;
+            if (text == null)
+            {
+                return value;
+            }
+            CalcError error;
+            if (readErrors && ErrorText.b(text, out error))
+            {
+                return error;
+            }
+            object typed = TryLookupValue(text, out format);
+            isNumericString = typed is double;
+            return typed;
+        }
+
+        /// <summary>
+        /// A stored text as the cell value it stands for: an error text gives the error (its text
+        /// in <paramref name="errorCode"/>), a number text (with <paramref name="readNumbers"/>) the
+        /// number, any other text itself.
+        /// </summary>
+        public object dp(string text, bool readNumbers, out string errorCode)
+        {
+            errorCode = null;
+            CalcError error;
+            if (text != null && ErrorText.b(text, out error))
+            {
+                errorCode = text;
+                return error;
+            }
+            if (!readNumbers)
+            {
+                return text;
+            }
+            string format;
+            return TryLookupValue(text, out format);
+        }
+
         public List<CellRange5> ResolveReferences(string formula, CellReference reference, Dictionary<string, string> names, ref CalcError error)
         {
             if (Views == null)

@@ -1,0 +1,122 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The sheet edits of a value-by-region map (RangeMap): rows or columns inserted or deleted,
+    /// cells inserted or deleted with the cells beside them shifted, and the map seen as bands of
+    /// columns (its transpose) for the walks that go column by column (the notes' copy).
+    /// </summary>
+    internal static class RangeMapEdits
+    {
+        private const int SheetRows = 1048576;
+        private const int SheetColumns = 16384;
+
+        /// <summary>Rows inserted at index: the cells from there move down by count (those pushed past the sheet's end are lost).</summary>
+        public static void InsertRows<T>(this RangeMap<T> map, int index, int count)
+        {
+            Move(map, new CellRange5(index, 0, SheetRows - index, SheetColumns), count, 0);
+        }
+
+        /// <summary>Columns inserted at index: the cells from there move right by count.</summary>
+        public static void InsertColumns<T>(this RangeMap<T> map, int index, int count)
+        {
+            Move(map, new CellRange5(0, index, SheetRows, SheetColumns - index), 0, count);
+        }
+
+        /// <summary>Rows deleted: their cells go, the cells below move up by count.</summary>
+        public static void DeleteRows<T>(this RangeMap<T> map, int index, int count)
+        {
+            map.ak(new CellRange5(index, 0, count, SheetColumns));
+            Move(map, new CellRange5(index + count, 0, SheetRows - index - count, SheetColumns), -count, 0);
+        }
+
+        /// <summary>Columns deleted: their cells go, the cells to the right move left by count.</summary>
+        public static void DeleteColumns<T>(this RangeMap<T> map, int index, int count)
+        {
+            map.ak(new CellRange5(0, index, SheetRows, count));
+            Move(map, new CellRange5(0, index + count, SheetRows, SheetColumns - index - count), 0, -count);
+        }
+
+        /// <summary>
+        /// Cells inserted in the block: with <paramref name="shiftRight"/> the cells of its rows from
+        /// its first column move right by its width, else the cells of its columns from its first
+        /// row move down by its height.
+        /// </summary>
+        public static void InsertCells<T>(this RangeMap<T> map, int row, int column, int rowCount, int columnCount, bool shiftRight)
+        {
+            if (shiftRight)
+                Move(map, new CellRange5(row, column, rowCount, SheetColumns - column), 0, columnCount);
+            else
+                Move(map, new CellRange5(row, column, SheetRows - row, columnCount), rowCount, 0);
+        }
+
+        /// <summary>
+        /// The cells of the block deleted: with <paramref name="shiftLeft"/> the cells of its rows
+        /// to its right move left by its width, else the cells of its columns below it move up by
+        /// its height.
+        /// </summary>
+        public static void DeleteCells<T>(this RangeMap<T> map, int row, int column, int rowCount, int columnCount, bool shiftLeft)
+        {
+            map.ak(new CellRange5(row, column, rowCount, columnCount));
+            if (shiftLeft)
+                Move(map, new CellRange5(row, column + columnCount, rowCount, SheetColumns - column - columnCount), 0, -columnCount);
+            else
+                Move(map, new CellRange5(row + rowCount, column, SheetRows - row - rowCount, columnCount), -rowCount, 0);
+        }
+
+        /// <summary>The map turned round: rows become columns and columns rows (its bands are then bands of columns whose runs are rows).</summary>
+        public static RangeMap<T> Transpose<T>(this RangeMap<T> map)
+        {
+            RangeMap<T> result = new RangeMap<T>(map.DefaultValue, true);
+            foreach (KeyValuePair<T, CalcOperand> entry in map.ay())
+            {
+                foreach (CellRange5 range in entry.Value.ac())
+                    result.ac(new CellRange5(range.Column, range.Row, range.ColumnCount, range.RowCount), entry.Key);
+            }
+            return result;
+        }
+
+        /// <summary>The position of the band that holds the index or, when none does, of the first band after it; -1 when no band ends after it.</summary>
+        public static int BandAt<T>(this RangeMap<T> map, int index)
+        {
+            for (int i = 0; i < map.k; i++)
+            {
+                if (map[i].ivo > index)
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>Whether one of the runs lies (partly) within count indexes from start.</summary>
+        public static bool HasRunIn<T>(this AnchorCollection<T> runs, int start, int count)
+        {
+            long end = (long)start + count;
+            return runs.Any(run => run.iuz < end && run.iva > start);
+        }
+
+        private static void Move<T>(RangeMap<T> map, CellRange5 area, int rowOffset, int columnOffset)
+        {
+            if (area.RowCount <= 0 || area.ColumnCount <= 0)
+                return;
+            List<KeyValuePair<T, CalcOperand>> moved = new List<KeyValuePair<T, CalcOperand>>();
+            foreach (KeyValuePair<T, CalcOperand> entry in map.ay())
+            {
+                CalcOperand cells = entry.Value.aa();
+                cells.q(area);
+                if (!cells.IsEmpty)
+                    moved.Add(new KeyValuePair<T, CalcOperand>(entry.Key, cells));
+            }
+            map.ak(area);
+            CellRange5 sheet = new CellRange5(0, 0, SheetRows, SheetColumns);
+            foreach (KeyValuePair<T, CalcOperand> entry in moved)
+            {
+                entry.Value.x(rowOffset, columnOffset, 0, 0);
+                entry.Value.q(sheet);
+                if (!entry.Value.IsEmpty)
+                    map.ad(entry.Value, entry.Key);
+            }
+        }
+    }
+}
