@@ -3107,7 +3107,7 @@ namespace GrapeCity.Documents.Excel
             {
               for (int index = 0; index < targetPivot.fields.Count; ++index)
               {
-                if (targetPivot.fields[index].bq == cache.PivotFieldName)
+                if (targetPivot.fields[index].DisplayName == cache.PivotFieldName)
                 {
                   cache.Settings.ItemIndex = index;
                   break;
@@ -3161,7 +3161,7 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (PivotField field in (IEnumerable<PivotField>) pivot.fields)
       {
-        foreach (FilterItem item in (IEnumerable<FilterItem>) field.at)
+        foreach (FilterItem item in (IEnumerable<FilterItem>) field.Items)
           _ = item.v;
       }
     }
@@ -3173,10 +3173,10 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
-        if (!string.IsNullOrEmpty(sheet.dg_))
+        if (!string.IsNullOrEmpty(sheet.TextOption10))
         {
-          SheetSerializer.LoadJson(sheet.dg_, sheet);
-          sheet.dg_ = (string) null;
+          SheetSerializer.LoadJson(sheet.TextOption10, sheet);
+          sheet.TextOption10 = (string) null;
         }
       }
     }
@@ -3186,8 +3186,8 @@ namespace GrapeCity.Documents.Excel
       List<PendingAttachment> pending = new List<PendingAttachment>();
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
-        ApplyDataTable(sheet.cp_, sheet.cr_, sheet, sheet.cn_, true, pending);
-        ApplyDataTable(sheet.cq_, sheet.cs_, sheet, sheet.co_, false, pending);
+        ApplyDataTable(sheet.TextOption1, sheet.TextOption3, sheet, sheet.IntOption1, true, pending);
+        ApplyDataTable(sheet.TextOption2, sheet.TextOption4, sheet, sheet.IntOption2, false, pending);
       }
     }
 
@@ -3710,11 +3710,11 @@ namespace GrapeCity.Documents.Excel
                 columnWidths.ac(columns.ao, 0.0);
                 Shape2 added = ((ShapeCollection) shape.qx.Shapes).AddShapeFromEtsWithOffsets(shape, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
                 TableSlicerShape slicerShape = (TableSlicerShape) (object) added;
-                slicerShape.r = placement.BlackAndWhite;
-                slicerShape.t = placement.Landscape;
+                slicerShape.Locked = placement.BlackAndWhite;
+                slicerShape.Visible = placement.Landscape;
                 slicerShape.ShowHeader = placement.CenterHorizontally;
                 slicerShape.ShowFilterButton = placement.CenterVertically;
-                added.o = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
+                added.PlacementOption = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
               }
             }
           }
@@ -3769,8 +3769,8 @@ namespace GrapeCity.Documents.Excel
                 columnWidths.ac(columns.ao, 0.0);
                 IShape shape = ((ShapeCollection2) (object) container.pe.Shapes).g(container.pf, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
                 SlicerShape slicerShape = ((fdx) (object) shape).a;
-                slicerShape.r = placement.BlackAndWhite;
-                slicerShape.t = placement.Landscape;
+                slicerShape.Locked = placement.BlackAndWhite;
+                slicerShape.Visible = placement.Landscape;
                 slicerShape.ShowHeader = placement.CenterHorizontally;
                 slicerShape.ShowFilterButton = placement.CenterVertically;
                 shape.Placement = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
