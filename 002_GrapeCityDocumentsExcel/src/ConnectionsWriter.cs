@@ -9,7 +9,7 @@ internal static class ConnectionsWriter
     {
         // With no connections data, no part is written. The content-types override for
         // connections.xml is guarded by the same null check.
-        if (document.aa == null)
+        if (document.ConnectionsXml == null)
         {
             return;
         }
@@ -18,7 +18,7 @@ internal static class ConnectionsWriter
         // stream. The writer is never disposed, so the Flush below is what pushes the text into
         // the entry.
         StreamWriter streamWriter = new StreamWriter(stream, Encoding.UTF8, 1024, leaveOpen: true);
-        streamWriter.Write(document.aa);
+        streamWriter.Write(document.ConnectionsXml);
         streamWriter.Flush();
     }
 }

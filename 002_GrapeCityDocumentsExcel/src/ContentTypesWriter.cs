@@ -315,7 +315,7 @@ internal static class ContentTypesWriter
             string chartShape = chartShapes[i];
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/" + chartShape, "application/vnd.openxmlformats-officedocument.drawingml.chartshapes+xml");
         }
-        if (document.aa != null)
+        if (document.ConnectionsXml != null)
         {
             ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/connections.xml", "application/vnd.openxmlformats-officedocument.spreadsheetml.connections+xml");
         }

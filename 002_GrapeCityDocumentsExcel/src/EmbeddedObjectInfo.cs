@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
 		/// </summary>
 		public const string ClassId = "{D5CDD505-2E9C-101B-9397-08002B2CF9AE}";
 
-		CellValueType storage;
+		PropertyValueType storage;
 
 		string progId;
 
@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
 
 		string path;
 
-		public CellValueType Storage { get => this.storage; set => this.storage = value; }
+		public PropertyValueType Storage { get => this.storage; set => this.storage = value; }
 
 		public string ProgId { get => this.progId; set => this.progId = value; }
 
@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
 		{
 		}
 
-		public EmbeddedObjectInfo(string progId, CellValueType storage, object data, bool isLinked, string path)
+		public EmbeddedObjectInfo(string progId, PropertyValueType storage, object data, bool isLinked, string path)
 		{
 			ProgId = progId;
 			Storage = storage;

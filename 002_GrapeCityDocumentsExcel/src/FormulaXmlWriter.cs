@@ -38,9 +38,10 @@ namespace GrapeCity.Documents.Excel
 			formulaMap = new RangeMap<IntPair>();
 			sharedRanges = new List<CellRange5>();
 			formulaContext = context;
-			ICalcEngine calcEngine = context.ex.Workbook.cz;
-			arrayRanges = context.ex.dp;
-			queryResult = context.ex.gy();
+			IWorksheet3 contextSheet = ((WorkbookContext3)context).Sheet;
+			ICalcEngine calcEngine = contextSheet.Workbook.cz;
+			arrayRanges = ((Worksheet4)contextSheet).RangeGroups;
+			queryResult = contextSheet.GetPrintSettings();
 			foreach (KeyValuePair<int, CalcOperand> current in context.ColumnIndexes.ay())
 			{
 				ITableReference table = calcEngine.GetTableReference(current.Key);
@@ -258,7 +259,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					// Array results are replaced by the single element at this cell before the
 					// value is written.
-					value = sheet.ChartObjects.bv(row, col, true, false);
+					value = sheet.ChartObjects.GetFormulaCell(row, col, true, false);
 				}
 				switch (value.ValueKind)
 				{
@@ -406,7 +407,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			if (value.ValueKind == CellValueType2.Array)
 			{
-				value = sheet.ChartObjects.bv(row, col, true, false);
+				value = sheet.ChartObjects.GetFormulaCell(row, col, true, false);
 			}
 			switch (value.ValueKind)
 			{

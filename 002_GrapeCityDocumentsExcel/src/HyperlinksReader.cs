@@ -9,11 +9,11 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     internal class HyperlinksReader : SheetPartBase
     {
-        private System.Collections.Generic.Dictionary<string, ImagePart2> links;
+        private System.Collections.Generic.Dictionary<string, Hyperlink2> links;
 
         private Worksheet2 worksheet;
 
-        public HyperlinksReader(Worksheet2 worksheet, System.Collections.Generic.Dictionary<string, ImagePart2> links)
+        public HyperlinksReader(Worksheet2 worksheet, System.Collections.Generic.Dictionary<string, Hyperlink2> links)
             : base()
         {
             this.worksheet = worksheet;
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void ReadArray(JsonReader reader)
         {
-            ColorValue? nullable = null;
+            ThemeColor2? nullable = null;
             UnderlineType underlineType = UnderlineType.None;
             // Links are objects one level below the array, so each ends at depth num + 1.
             int num = reader.aah();
@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
                 bool mIsTheme1 = reader.aaq() == JsonTokenType.StartObject;
                 if (mIsTheme1)
                 {
-                    ImagePart2 _link = new ImagePart2();
+                    Hyperlink2 _link = new Hyperlink2();
                     // flag records whether an r:id was seen, and str holds that id.
                     bool flag = false;
                     // str starts as the empty string and changes only when an r:id is read.
@@ -70,13 +70,13 @@ namespace GrapeCity.Documents.Excel
                                 _style.nqu.nqj = _style.nqu.nqj | StyleFlags.Underline;
                                 flag1 = true;
                             }
-                            // nqt is set even when the style is discarded below.
-                            _style.nqt = CellControlFlags.Font;
+                            // The applied parts are set even when the style is discarded below.
+                            _style.ndb = StyleParts.Font;
                             bool mIsTheme5 = flag1;
                             // The style is attached only when a color or underline was set.
                             if (mIsTheme5)
                             {
-                                _link.o = _style;
+                                _link.Style = _style;
                             }
                             bool mIsTheme6 = !flag;
                             if (!mIsTheme6)
@@ -92,7 +92,7 @@ namespace GrapeCity.Documents.Excel
                             else
                             {
                                 // A link without an r:id goes straight to the worksheet.
-                                this.worksheet.CellStore.nn.Add(_link);
+                                this.worksheet.Names.Add(_link);
                             }
                             break;
                         }
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
                                         {
                                             // ref is stored as parsed, without any row or column
                                             // shift.
-                                            _link.ne = CellRange.i(reader.aam());
+                                            _link.Range = CellRange5.Parse(reader.aam());
                                             break;
                                         }
                                     case "r:id":
@@ -122,17 +122,17 @@ namespace GrapeCity.Documents.Excel
                                         {
                                             // location, tooltip and display are ST_Xstring texts: their
                                             // _xHHHH_ escapes are decoded.
-                                            _link.nh = TextDecoder.Decode(reader.aam());
+                                            _link.Target = TextDecoder.Decode(reader.aam());
                                             break;
                                         }
                                     case "tooltip":
                                         {
-                                            _link.ng = TextDecoder.Decode(reader.aam());
+                                            _link.TextToDisplay = TextDecoder.Decode(reader.aam());
                                             break;
                                         }
                                     case "display":
                                         {
-                                            _link.ni = TextDecoder.Decode(reader.aam());
+                                            _link.Description = TextDecoder.Decode(reader.aam());
                                             break;
                                         }
                                     case "lossless":
@@ -158,12 +158,12 @@ namespace GrapeCity.Documents.Excel
                                                             {
                                                                 // The link color is parsed by ColorValue.h and
                                                                 // applied when the object ends.
-                                                                nullable = new ColorValue?(ColorValue.h(reader.aam()));
+                                                                nullable = new ThemeColor2?(ThemeColor2.h(reader.aam()));
                                                                 continue;
                                                             }
                                                         case "visitedLinkColor":
                                                             {
-                                                                _link.nk = reader.aam();
+                                                                _link.Moniker = reader.aam();
                                                                 continue;
                                                             }
                                                         case "drawUnderline":
@@ -180,13 +180,13 @@ namespace GrapeCity.Documents.Excel
                                                             }
                                                         case "command":
                                                             {
-                                                                _link.nm = reader.aam();
+                                                                _link.Id = reader.aam();
                                                                 continue;
                                                             }
                                                         case "target":
                                                             {
                                                                 // target is read as an int.
-                                                                _link.m = reader.aak();
+                                                                _link.Position = reader.aak();
                                                                 continue;
                                                             }
                                                         default:

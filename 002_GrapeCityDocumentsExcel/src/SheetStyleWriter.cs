@@ -35,6 +35,27 @@ namespace GrapeCity.Documents.Excel
 
         public int PendingIndex = -1;
 
+        /// <summary>
+        /// The sheet's hidden row and column style (a JSON sheet's reportLossless.hiddenRowColStyle):
+        /// the same index as PendingIndex, which WriteStyles lays on the sheet.
+        /// </summary>
+        public int HiddenRowColumnStyleIndex
+        {
+            get { return PendingIndex; }
+            set { PendingIndex = value; }
+        }
+
+        /// <summary>
+        /// The sheet's default, row header and column header style indexes as the sheet part gave
+        /// them (-1 when it gave none); the loader hands them over with the hidden row and column
+        /// style once the part is read.
+        /// </summary>
+        public int DefaultStyleIndex { get; set; } = -1;
+
+        public int RowHeaderStyleIndex { get; set; } = -1;
+
+        public int ColumnHeaderStyleIndex { get; set; } = -1;
+
         public SheetStyleWriter(StyleContext workbook)
         {
             _workbookContext = workbook;
@@ -82,7 +103,7 @@ namespace GrapeCity.Documents.Excel
                     if (l_sv != null)
                     {
                         var l_tv = l_v as BorderInfo;
-                        if (l_tv != null && l_sv.a == aig.None && l_tv.a == aig.None && l_sv.b == null && l_sv.c == null && l_tv.b == null && l_tv.c == null)
+                        if (l_tv != null && l_sv.a == FillPatternKind.None && l_tv.a == FillPatternKind.None && l_sv.b == null && l_sv.c == null && l_tv.b == null && l_tv.c == null)
                         {
                             l_isEqual = true;
                         }
@@ -101,10 +122,10 @@ namespace GrapeCity.Documents.Excel
                         // Nested bags are filtered key by key only when the types match and the
                         // source block is not redefined (i false); a bag left empty is dropped as
                         // a whole.
-                        if (l_targetSubL != null && (item.Value.GetType() == l_v.GetType()) && !l_sourceSubL.i)//非重新定义的块
+                        if (l_targetSubL != null && (item.Value.GetType() == l_v.GetType()) && !l_sourceSubL.ReplaceOnMerge)//非重新定义的块
                         {
                             Filter(inTableArea, l_sourceSubL, l_targetSubL);
-                            if (l_sourceSubL.g.Count == 0)
+                            if (l_sourceSubL.Properties.Count == 0)
                             {
                                 l_delKeys.Add(item.Key);
                             }
@@ -116,8 +137,8 @@ namespace GrapeCity.Documents.Excel
             // would throw. source.a() is called after each removal.
             foreach (var item in l_delKeys)
             {
-                source.g.Remove(item);
-                source.a();
+                source.Properties.Remove(item);
+                source.InvalidateCache();
             }
         }
 
@@ -127,7 +148,7 @@ namespace GrapeCity.Documents.Excel
             // The two-argument form compares plainly against one parent bag, with no per-key
             // choice of target, and is used for nested property bags.
             var l_delKeys = new List<PropertyKey>();
-            foreach (var item in source.g)
+            foreach (var item in source.Properties)
             {
                 // A key equal to BindingModel.i is kept outside table areas, and kept anywhere
                 // when its string value contains ':'; only otherwise is it compared and maybe
@@ -140,7 +161,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
                 object l_v = null;
-                target.g.TryGetValue(item.Key, out l_v);
+                target.Properties.TryGetValue(item.Key, out l_v);
                 if (object.Equals(item.Value, l_v))
                 {
                     l_delKeys.Add(item.Key);
@@ -154,10 +175,10 @@ namespace GrapeCity.Documents.Excel
                         // Recursion only happens when both bags have the same runtime type and
                         // neither has its i flag set, so a redefined block is always written
                         // whole.
-                        if (l_targetSubL != null && (item.Value.GetType() == l_v.GetType()) && !l_sourceSubL.i && !l_targetSubL.i)//非重新定义的块
+                        if (l_targetSubL != null && (item.Value.GetType() == l_v.GetType()) && !l_sourceSubL.ReplaceOnMerge && !l_targetSubL.ReplaceOnMerge)//非重新定义的块
                         {
                             Filter(inTableArea, l_sourceSubL, l_targetSubL);
-                            if (l_sourceSubL.g.Count == 0)
+                            if (l_sourceSubL.Properties.Count == 0)
                             {
                                 l_delKeys.Add(item.Key);
                             }
@@ -167,8 +188,8 @@ namespace GrapeCity.Documents.Excel
             }
             foreach (var item in l_delKeys)
             {
-                source.g.Remove(item);
-                source.a();
+                source.Properties.Remove(item);
+                source.InvalidateCache();
             }
         }
         #endregion
@@ -223,12 +244,12 @@ namespace GrapeCity.Documents.Excel
         #region 单个列单元格样式
         /// <summary>
         /// Builds one key per column from three layers: layout index, CellTypes index and
-        /// CellStyles index. Each layer is a one-row map where -1 means unset, and RangeGroups
+        /// CellStyles index. Each layer is a one-row map where -1 means unset, and pp
         /// groups columns whose triple matches.
         /// </summary>
         private void WriteColXfs(WorkbookExportContext stylePara, SheetModel worksheet)
         {
-            var l_rangeStyle = new RangeGroups<int>();
+            var l_rangeStyle = new pp<int>();
             #region 得到独立于Row及Col的单元格的样式id
             var l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1, 16384), -1);
@@ -240,29 +261,29 @@ namespace GrapeCity.Documents.Excel
                     l_convertMap.ac(new CellRange5(0, block.iuz, 1, block.d), block.ivb);
                 }
             }
-            l_rangeStyle.e(l_convertMap);
+            l_rangeStyle.g(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1, 16384), -1);
-            if (Context.Workbook.CellTypes.g.c != null)
+            if (Context.Workbook.CellTypes.g.Model != null)
             {
-                RangeMap<int> l_contextXfsConvertMap = Context.Workbook.CellTypes.g.c.au();
+                RangeMap<int> l_contextXfsConvertMap = Context.Workbook.CellTypes.g.Model.au();
                 // Only row 0 of the column map is kept, since a column carries one value.
                 l_contextXfsConvertMap.ah(new CellRange5(0, 0, 1, 16384));//Col上仅一个可签出值
                 l_convertMap.z(l_contextXfsConvertMap);
             }
-            l_rangeStyle.e(l_convertMap);
+            l_rangeStyle.g(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1, 16384), -1);
-            if (Context.Workbook.CellStyles.g.c != null)
+            if (Context.Workbook.CellStyles.g.Model != null)
             {
-                RangeMap<int> l_contextDxfsConvertMap = Context.Workbook.CellStyles.g.c.au();
+                RangeMap<int> l_contextDxfsConvertMap = Context.Workbook.CellStyles.g.Model.au();
                 l_contextDxfsConvertMap.ah(new CellRange5(0, 0, 1, 16384));//Col上仅一个可签出值
                 l_convertMap.z(l_contextDxfsConvertMap);
             }
-            l_rangeStyle.e(l_convertMap);
+            l_rangeStyle.g(l_convertMap);
             #endregion
             AnchorCollection<int> l_colStyle = new AnchorCollection<int>(-1, false);
-            foreach (var item in l_rangeStyle.c())
+            foreach (var item in l_rangeStyle.d())
             {
                 CellFormat4 l_contextStyle = null;
                 if (item.Key.b[0] >= 0)
@@ -289,27 +310,27 @@ namespace GrapeCity.Documents.Excel
                 {
                     // The unfiltered copy is kept so that the full format can be layered into the
                     // table-style map even when the stored format is reduced.
-                    var l_cellStyle2 = l_cellStyle.Clone() as CellFormat;
+                    var l_cellStyle2 = l_cellStyle.CloneProperties() as CellFormat;
                     Filter(false, l_cellStyle, ResolvedStyle, ResolvedStyle);
-                    if (l_cellStyle.g.Count == 0)//与默认单元格样式相同
+                    if (l_cellStyle.Properties.Count == 0)//与默认单元格样式相同
                     {
                         continue;
                     }
-                    else if (l_cellStyle.g.Count == 1 && l_cellStyle.d(CellFormat.XfIdProperty))//只含域样式索引
+                    else if (l_cellStyle.Properties.Count == 1 && l_cellStyle.HasValue(CellFormat.XfIdProperty))//只含域样式索引
                     {
                         continue;
                     }
                     if (l_contextStyle != null)
                     {
-                        l_cellStyle = l_cellStyle2.Clone() as CellFormat;
+                        l_cellStyle = l_cellStyle2.CloneProperties() as CellFormat;
                         // When the layout names a parent style, filtering restarts from the full
                         // copy, against the default overlaid with the parent, so parts that match
                         // the parent are also removed.
-                        var invariantSourceCellStyle = ResolvedStyle.Clone() as CellFormat;
+                        var invariantSourceCellStyle = ResolvedStyle.CloneProperties() as CellFormat;
                         CellFormatState l_pre = Context.Host.Workbook.kh.sr.apg(l_contextStyle.Indent);//获取父style
                         var invariantStyle = Context.Host.ToFormatSpec(stylePara, l_pre.Format, null, null, false);//得到父样式
 
-                        invariantSourceCellStyle.i(invariantStyle, true);//去除与父样式上冲突的样式
+                        invariantSourceCellStyle.MergeMissing(invariantStyle, true);//去除与父样式上冲突的样式
 
                         Filter(false, l_cellStyle, invariantSourceCellStyle, ResolvedStyle);//去除此单元格样式相对于父样式及去除结果的冲突部分
                     }
@@ -343,7 +364,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private void WriteRowXfs(WorkbookExportContext stylePara, SheetModel worksheet)
         {
-            var l_rangeStyle = new RangeGroups<int>();
+            var l_rangeStyle = new pp<int>();
             #region 得到独立于Row及Col的单元格的样式id
             var l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 1), -1);
@@ -355,29 +376,29 @@ namespace GrapeCity.Documents.Excel
                     l_convertMap.ac(new CellRange5(block.iuz, 0, block.d, 1), block.ivb);
                 }
             }
-            l_rangeStyle.e(l_convertMap);
+            l_rangeStyle.g(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 1), -1);
-            if (Context.Workbook.CellTypes.f.c != null)
+            if (Context.Workbook.CellTypes.f.Model != null)
             {
-                RangeMap<int> l_contextXfsConvertMap = Context.Workbook.CellTypes.f.c.au();
+                RangeMap<int> l_contextXfsConvertMap = Context.Workbook.CellTypes.f.Model.au();
                 l_contextXfsConvertMap.ah(new CellRange5(0, 0, 1048576, 1));//仅一个可签出的值
                 l_convertMap.z(l_contextXfsConvertMap);
             }
-            l_rangeStyle.e(l_convertMap);
+            l_rangeStyle.g(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 1), -1);
-            if (Context.Workbook.CellStyles.f.c != null)
+            if (Context.Workbook.CellStyles.f.Model != null)
             {
-                RangeMap<int> l_contextDxfsConvertMap = Context.Workbook.CellStyles.f.c.au();
+                RangeMap<int> l_contextDxfsConvertMap = Context.Workbook.CellStyles.f.Model.au();
                 l_contextDxfsConvertMap.ah(new CellRange5(0, 0, 1048576, 1));//仅一个可签出的值
                 l_convertMap.z(l_contextDxfsConvertMap);
             }
-            l_rangeStyle.e(l_convertMap);
+            l_rangeStyle.g(l_convertMap);
             #endregion
 
             AnchorCollection<int> l_rowStyle = new AnchorCollection<int>(-1, false);
-            foreach (var item in l_rangeStyle.c())
+            foreach (var item in l_rangeStyle.d())
             {
                 CellFormat4 l_contextStyle = null;
                 if (item.Key.b[0] >= 0)
@@ -406,7 +427,7 @@ namespace GrapeCity.Documents.Excel
 
                     if (l_contextStyle != null)
                     {
-                        l_cellStyle = l_cellStyle2.Clone() as CellFormat;
+                        l_cellStyle = l_cellStyle2.CloneProperties() as CellFormat;
                         CellFormatState l_pre = Context.Host.Workbook.kh.sr.apg(l_contextStyle.Indent);//获取父style
                         var invariantStyle = Context.Host.ToFormatSpec(stylePara, l_pre.Format, null, null, false);//得到父样式
 
@@ -444,7 +465,7 @@ namespace GrapeCity.Documents.Excel
         {
             var l_styleInfo = (worksheet.Owner.Tables as TableContainer).uz();
             l_styleInfo.n((worksheet.Owner.Conditions as PivotSheet).GetAllRanges());
-            var l_rangeStyle = new RangeGroups<int>();
+            var l_rangeStyle = new pp<int>();
             var l_colWideArray = worksheet.GetRowIndices();
             RangeMap<int> l_convertMap;
             RangeMap<int> l_rowConvert;
@@ -471,17 +492,17 @@ namespace GrapeCity.Documents.Excel
             {
                 l_convertMap.z(l_colWideArray);
             }
-            l_rangeStyle.e(l_convertMap);
+            l_rangeStyle.g(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 16384), -1);
-            l_convertMap.z(Context.Workbook.CellTypes.e.c.au());
-            l_rangeStyle.e(l_convertMap);
+            l_convertMap.z(Context.Workbook.CellTypes.e.Model.au());
+            l_rangeStyle.g(l_convertMap);
             l_convertMap = new RangeMap<int>(-1, false);
             l_convertMap.ac(new CellRange5(0, 0, 1048576, 16384), -1);
-            l_convertMap.z(Context.Workbook.CellStyles.e.c.au());
-            l_rangeStyle.e(l_convertMap);
+            l_convertMap.z(Context.Workbook.CellStyles.e.Model.au());
+            l_rangeStyle.g(l_convertMap);
             l_rowConvert = new RangeMap<int>(-1, true);
-            foreach (var item in l_rangeStyle.c())
+            foreach (var item in l_rangeStyle.d())
             {
                 CellFormat4 l_contextStyle = null;
                 if (item.Key.b[0] >= 0)
@@ -535,16 +556,16 @@ namespace GrapeCity.Documents.Excel
 
                     foreach (var item2 in l_convert)
                     {
-                        var l_rowStyle = l_cellStyle.Clone() as CellFormat;
+                        var l_rowStyle = l_cellStyle.CloneProperties() as CellFormat;
                         var l_subStyle = _tableStyleAssemble.GetFormat(item2.Item1, null);
 
                         Filter(item2.Item3, l_rowStyle, l_subStyle, ResolvedStyle);
 
-                        if (l_rowStyle.g.Count == 0)//与默认单元格样式相同
+                        if (l_rowStyle.Properties.Count == 0)//与默认单元格样式相同
                         {
                             continue;
                         }
-                        else if (l_rowStyle.g.Count == 1 && l_rowStyle.d(CellFormat.XfIdProperty))//只含域样式索引
+                        else if (l_rowStyle.Properties.Count == 1 && l_rowStyle.HasValue(CellFormat.XfIdProperty))//只含域样式索引
                         {
                             continue;
                         }
@@ -553,13 +574,13 @@ namespace GrapeCity.Documents.Excel
                         {
                             // Inside a table area XfIdProperty is cleared, so the table style is
                             // not overridden by the parent style.
-                            l_rowStyle.c(CellFormat.XfIdProperty);
+                            l_rowStyle.RemoveValue(CellFormat.XfIdProperty);
                         }
                         else
                         {
                             if (l_contextStyle != null)
                             {
-                                l_rowStyle = l_cellStyle.Clone() as CellFormat;
+                                l_rowStyle = l_cellStyle.CloneProperties() as CellFormat;
                                 l_subStyle = _tableStyleAssemble.GetFormat(item2.Item1, null);
                                 CellFormatState l_pre = Context.Host.Workbook.kh.sr.apg(l_contextStyle.Indent);//获取父style
                                 if (l_pre.Format.Alignment == null)
@@ -567,7 +588,7 @@ namespace GrapeCity.Documents.Excel
                                     l_pre.Format.Alignment = new AlignmentInfo();
                                 }
                                 var invariantStyle = Context.Host.ToFormatSpec(stylePara, l_pre.Format, null, null, false);//得到父样式
-                                l_subStyle.i(invariantStyle, true);
+                                l_subStyle.MergeMissing(invariantStyle, true);
                                 Filter(false, l_rowStyle, l_subStyle, ResolvedStyle);//去除此单元格样式相对于父样式及去除结果的冲突部分
                             }
                         }
@@ -598,7 +619,7 @@ namespace GrapeCity.Documents.Excel
             {
                 var item = item1;
                 var styleNode = _tableStyleAssemble.GetFormat(item.Key, null);
-                styleNode.i(cellStyle, true);
+                styleNode.MergeMissing(cellStyle, true);
                 var l_cellStyleIndexInSheet = _tableStyleAssemble.AddFormat(styleNode);
                 _tableStyleIndices.ad(item.Value, l_cellStyleIndexInSheet);
             }
@@ -829,12 +850,12 @@ namespace GrapeCity.Documents.Excel
                     var dataFormatIndex = StyleConverter.ToStyleUpdate(l_dpStyle);
                     if (dataFormatIndex != null)
                     {
-                        (writer.Owner as Worksheet2).dp_.b = dataFormatIndex;
+                        (writer.Owner as Worksheet2).DataProvider.Extension = dataFormatIndex;
                     }
                     var cellFormatIndex = StyleConverter.ToStyleRecord(l_dpStyle, workBookWriter);
                     if (cellFormatIndex != null)
                     {
-                        (writer.Owner as Worksheet2).dp_.a = cellFormatIndex;
+                        (writer.Owner as Worksheet2).DataProvider.Format = cellFormatIndex;
                     }
                 }
             }

@@ -895,7 +895,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (cache.Filter != null)
                     {
-                        cache.Table.bd(cache);
+                        cache.Table.AddSlicerCache(cache);
                     }
                     else
                     {

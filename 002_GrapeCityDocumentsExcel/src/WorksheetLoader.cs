@@ -391,7 +391,7 @@ namespace GrapeCity.Documents.Excel
 				this.worksheet.Tag = JsonHelper.ReadTag(reader);
 				return;
 			case "type":
-				this.worksheet.TypeValue = reader.ReadInt32();
+				this.worksheet.ReadOrder = reader.ReadInt32();
 				return;
 			case "gantt":
 				// Several properties are kept as raw values in ExtraProperties. Add throws if the
@@ -426,28 +426,28 @@ namespace GrapeCity.Documents.Excel
 				}
 				return;
 			case "rowHeaderData":
-				this.worksheet.RowHeaderData = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption1 = JsonHelper.ReadValue(reader);
 				return;
 			case "colHeaderData":
-				this.worksheet.ColHeaderData = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption2 = JsonHelper.ReadValue(reader);
 				return;
 			case "rowHeaderSpan":
-				this.worksheet.RowHeaderSpan = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption3 = JsonHelper.ReadValue(reader);
 				return;
 			case "colHeaderSpan":
-				this.worksheet.ColHeaderSpan = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption4 = JsonHelper.ReadValue(reader);
 				return;
 			case "rowHeaderColCount":
-				this.worksheet.RowHeaderColCount = new int?(reader.ReadInt32());
+				this.worksheet.IntOption1 = new int?(reader.ReadInt32());
 				return;
 			case "colHeaderRowCount":
-				this.worksheet.ColHeaderRowCount = new int?(reader.ReadInt32());
+				this.worksheet.IntOption2 = new int?(reader.ReadInt32());
 				return;
 			case "rowHeaderColInfos":
-				this.worksheet.RowHeaderColInfos = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption5 = JsonHelper.ReadValue(reader);
 				return;
 			case "colHeaderRowInfos":
-				this.worksheet.ColHeaderRowInfos = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption6 = JsonHelper.ReadValue(reader);
 				return;
 			case "frozenTrailingRowCount":
 				if (base.Context.Settings.IncludeStyles)
@@ -523,34 +523,34 @@ namespace GrapeCity.Documents.Excel
 									bool flag30 = side == "top";
 									if (flag30)
 									{
-										this.worksheet.SheetAreaOffsetTop = new double?(Convert.ToDouble(offsetEntry.Value, CultureInfo.InvariantCulture));
+										this.worksheet.DoubleOption2 = new double?(Convert.ToDouble(offsetEntry.Value, CultureInfo.InvariantCulture));
 									}
 								}
 								else
 								{
-									this.worksheet.SheetAreaOffsetLeft = new double?(Convert.ToDouble(offsetEntry.Value, CultureInfo.InvariantCulture));
+									this.worksheet.DoubleOption1 = new double?(Convert.ToDouble(offsetEntry.Value, CultureInfo.InvariantCulture));
 								}
 							}
 						}
 						break;
 					}
 					case "selectionBackColor":
-						this.worksheet.SelectionBackColor = entry.AsString;
+						this.worksheet.TextOption7 = entry.AsString;
 						break;
 					case "selectionBorderColor":
-						this.worksheet.SelectionBorderColor = entry.AsString;
+						this.worksheet.TextOption8 = entry.AsString;
 						break;
 					case "rowHeaderAutoText":
-						this.worksheet.RowHeaderAutoText = new int?(Convert.ToInt32(entry.Value));
+						this.worksheet.IntOption3 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "colHeaderAutoText":
-						this.worksheet.ColHeaderAutoText = new int?(Convert.ToInt32(entry.Value));
+						this.worksheet.IntOption5 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "rowHeaderAutoTextIndex":
-						this.worksheet.RowHeaderAutoTextIndex = new int?(Convert.ToInt32(entry.Value));
+						this.worksheet.IntOption4 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "colHeaderAutoTextIndex":
-						this.worksheet.ColHeaderAutoTextIndex = new int?(Convert.ToInt32(entry.Value));
+						this.worksheet.IntOption6 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "rowHeaderVisible":
 						this.worksheet.SheetView.RowHeaderVisible = JsonHelper.ToBoolean(entry.Value);
@@ -622,26 +622,26 @@ namespace GrapeCity.Documents.Excel
 						// value is an object. Any other shape is skipped.
 						if (entry.Value is GrapeCity.Documents.Excel.Reader.JsonObject)
 						{
-							this.worksheet.ReportParameter = (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).ToString();
+							this.worksheet.TextOption11 = (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).ToString();
 						}
 						break;
 					case "reportName":
-						this.worksheet.ReportName = entry.AsString;
+						this.worksheet.DisplayPrefix = entry.AsString;
 						break;
 					case "renderMode":
-						this.worksheet.RenderMode = (DisplayMode)Enum.Parse(typeof(DisplayMode), entry.AsString, true);
+						this.worksheet.CalcState = (DisplayMode)Enum.Parse(typeof(DisplayMode), entry.AsString, true);
 						break;
 					case "parameterUI":
 						if (entry.Value is GrapeCity.Documents.Excel.Reader.JsonObject)
 						{
-							this.worksheet.ReportParameterUI = (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).ToString();
+							this.worksheet.TextOption12 = (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).ToString();
 						}
 						break;
 					case "printAllPages":
-						this.worksheet.PrintAllPages = JsonHelper.ToBoolean(entry.Value);
+						this.worksheet.IsDirty = JsonHelper.ToBoolean(entry.Value);
 						break;
 					case "showHiddenRowCol":
-						this.worksheet.ShowHiddenRowCol = JsonHelper.ToBoolean(entry.Value);
+						this.worksheet.IsLoading = JsonHelper.ToBoolean(entry.Value);
 						break;
 					case "hiddenRowColStyle":
 						// The hidden row or column style index goes to the view state, and later

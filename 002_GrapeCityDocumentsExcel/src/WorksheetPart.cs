@@ -581,10 +581,10 @@ namespace GrapeCity.Documents.Excel
                 string str = sb.ToString();
                 a.WriteRawValue2(str);
             }
-            else if (!String.IsNullOrEmpty(this.ws.cp_))
+            else if (!String.IsNullOrEmpty(this.ws.TextOption1))
             {
                 a.WritePropertyName2("rowHeaderData");
-                a.WriteRawValue2(this.ws.cp_);
+                a.WriteRawValue2(this.ws.TextOption1);
             }
 
             if (this.ws.NextSheet != null)
@@ -600,7 +600,7 @@ namespace GrapeCity.Documents.Excel
                 var skRes = this.ws.CellFormats.g.c.av();
                 // Column header data is written when stored JSON exists or when the header ranges
                 // in skRes are not empty (j is false).
-                if (!String.IsNullOrEmpty(this.ws.cq_) ||
+                if (!String.IsNullOrEmpty(this.ws.TextOption2) ||
                     !skRes.j)
                 {
                     string data = null;
@@ -609,11 +609,11 @@ namespace GrapeCity.Documents.Excel
                     // binding sources are excluded. Only otherwise are the header names merged in.
                     if (skRes.j || !this.Parent.SaveOptions.IncludeBindingSource)
                     {
-                        data = this.ws.cq_;
+                        data = this.ws.TextOption2;
                     }
                     else
                     {
-                        var obj = this.ws.cq_ != null ? (JObject)JsonConvert.DeserializeObject(this.ws.cq_) : null;
+                        var obj = this.ws.TextOption2 != null ? (JObject)JsonConvert.DeserializeObject(this.ws.TextOption2) : null;
                         var dataTable = obj != null && obj["dataTable"] != null ? obj["dataTable"] : null;
                         if (dataTable != null)
                         {
@@ -682,10 +682,10 @@ namespace GrapeCity.Documents.Excel
                     a.EndArray();
                 }
             }
-            else if (!String.IsNullOrEmpty(this.ws.cr_))
+            else if (!String.IsNullOrEmpty(this.ws.TextOption3))
             {
                 a.WritePropertyName2("rowHeaderSpan");
-                a.WriteRawValue2(this.ws.cr_);
+                a.WriteRawValue2(this.ws.TextOption3);
             }
 
             if (this.ws.NextSheet != null)
@@ -707,22 +707,22 @@ namespace GrapeCity.Documents.Excel
                     a.EndArray();
                 }
             }
-            else if (!String.IsNullOrEmpty(this.ws.cs_))
+            else if (!String.IsNullOrEmpty(this.ws.TextOption4))
             {
                 a.WritePropertyName2("colHeaderSpan");
-                a.WriteRawValue2(this.ws.cs_);
+                a.WriteRawValue2(this.ws.TextOption4);
             }
 
-            if (!String.IsNullOrEmpty(this.ws.ct_))
+            if (!String.IsNullOrEmpty(this.ws.TextOption5))
             {
                 a.WritePropertyName2("rowHeaderColInfos");
-                a.WriteRawValue2(this.ws.ct_);
+                a.WriteRawValue2(this.ws.TextOption5);
             }
 
-            if (!String.IsNullOrEmpty(this.ws.cu_))
+            if (!String.IsNullOrEmpty(this.ws.TextOption6))
             {
                 a.WritePropertyName2("colHeaderRowInfos");
-                a.WriteRawValue2(this.ws.cu_);
+                a.WriteRawValue2(this.ws.TextOption6);
             }
 
             if (this.ws.Alignments.e.Model.k > 0)
@@ -737,8 +737,8 @@ namespace GrapeCity.Documents.Excel
                 if (rowHeaderCount != null)
                     a.WriteIntProperty("rowHeaderColCount", rowHeaderCount.Value);
             }
-            else if (ws.cn_ != null)
-                a.WriteIntProperty("rowHeaderColCount", ws.cn_.Value);
+            else if (ws.IntOption1 != null)
+                a.WriteIntProperty("rowHeaderColCount", ws.IntOption1.Value);
 
             if (ws.NextSheet != null)
             {
@@ -746,8 +746,8 @@ namespace GrapeCity.Documents.Excel
                 if (columnHeaderCount != null)
                     a.WriteIntProperty("colHeaderRowCount", columnHeaderCount.Value);
             }
-            else if (ws.co_ != null)
-                a.WriteIntProperty("colHeaderRowCount", ws.co_.Value);
+            else if (ws.IntOption2 != null)
+                a.WriteIntProperty("colHeaderRowCount", ws.IntOption2.Value);
 
             if (!ws.AutoGenerateColumns)
                 a.WriteBoolProperty("autoGenerateColumns", false);
@@ -818,19 +818,19 @@ namespace GrapeCity.Documents.Excel
             }
             a.WritePropertyName2("theme");
             new ThemePart(bookInfo.Events.ss.vh).aar(a);
-            if (this.ws.de_ != null)
+            if (this.ws.IntOption7 != null)
             {
                 a.WritePropertyName2("shapeCollectionOption");
                 a.BeginObject();
-                a.WriteIntProperty("snapMode", this.ws.de_.Value);
+                a.WriteIntProperty("snapMode", this.ws.IntOption7.Value);
                 a.EndObject();
             }
             if (this.Parent.SaveOptions.IncludeStyles)
             {
-                if (this.ws.df_ != null)
+                if (this.ws.TextOption9 != null)
                 {
                     a.WritePropertyName2("states");
-                    a.WriteRawValue2(this.ws.df_);
+                    a.WriteRawValue2(this.ws.TextOption9);
                 }
 
                 StateRulesSerializer.WriteStateRules(ws, a);
@@ -861,7 +861,7 @@ namespace GrapeCity.Documents.Excel
             // An existing sheetOptions entry in dd_ is updated in place. A missing one is created
             // and stored in dd_, so the loop at line 876 writes it. This changes the worksheet
             // while it is being written.
-            if (this.ws.dd_.TryGetValue("sheetOptions", out object so))
+            if (this.ws.ExtraProperties.TryGetValue("sheetOptions", out object so))
             {
                 // If the stored value is not a JsonObject, sheetOptions becomes null and none of
                 // the options below are applied.
@@ -870,56 +870,56 @@ namespace GrapeCity.Documents.Excel
             else
             {
                 sheetOptions = new JsonObject(null, new List<PropertyEntry>());
-                this.ws.dd_.Add("sheetOptions", sheetOptions);
+                this.ws.ExtraProperties.Add("sheetOptions", sheetOptions);
             }
             if (sheetOptions != null)
             {
-                if (this.ws.cv_ != null)
+                if (this.ws.IntOption3 != null)
                 {
-                    sheetOptions.Entries.Set("rowHeaderAutoText", this.ws.cv_.Value);
+                    sheetOptions.Entries.Set("rowHeaderAutoText", this.ws.IntOption3.Value);
                 }
-                if (this.ws.cx_ != null)
+                if (this.ws.IntOption5 != null)
                 {
-                    sheetOptions.Entries.Set("colHeaderAutoText", this.ws.cx_.Value);
+                    sheetOptions.Entries.Set("colHeaderAutoText", this.ws.IntOption5.Value);
                 }
-                if (this.ws.cw_ != null)
+                if (this.ws.IntOption4 != null)
                 {
-                    sheetOptions.Entries.Set("rowHeaderAutoTextIndex", this.ws.cw_.Value);
+                    sheetOptions.Entries.Set("rowHeaderAutoTextIndex", this.ws.IntOption4.Value);
                 }
-                if (this.ws.cy_ != null)
+                if (this.ws.IntOption6 != null)
                 {
-                    sheetOptions.Entries.Set("colHeaderAutoTextIndex", this.ws.cy_.Value);
+                    sheetOptions.Entries.Set("colHeaderAutoTextIndex", this.ws.IntOption6.Value);
                 }
                 sheetOptions.Entries.Set("rowHeaderVisible", ws.SheetView.v);
                 sheetOptions.Entries.Set("colHeaderVisible", ws.SheetView.w);
                 // Empty selection colors remove any stored key, so an old value from the sheet is
                 // not written again.
-                if (!String.IsNullOrEmpty(this.ws.db_))
+                if (!String.IsNullOrEmpty(this.ws.TextOption7))
                 {
-                    sheetOptions.Entries.Set("selectionBackColor", this.ws.db_);
+                    sheetOptions.Entries.Set("selectionBackColor", this.ws.TextOption7);
                 }
                 else
                 {
                     sheetOptions.Entries.Remove("selectionBackColor");
                 }
-                if (!String.IsNullOrEmpty(this.ws.dc_))
+                if (!String.IsNullOrEmpty(this.ws.TextOption8))
                 {
-                    sheetOptions.Entries.Set("selectionBorderColor", this.ws.dc_);
+                    sheetOptions.Entries.Set("selectionBorderColor", this.ws.TextOption8);
                 }
                 else
                 {
                     sheetOptions.Entries.Remove("selectionBorderColor");
                 }
-                if (this.ws.cz_ != null || this.ws.da_ != null)
+                if (this.ws.DoubleOption1 != null || this.ws.DoubleOption2 != null)
                 {
                     var sheetAreaOffset = new JsonObject(null, new List<PropertyEntry>());
-                    if (this.ws.cz_ != null)
+                    if (this.ws.DoubleOption1 != null)
                     {
-                        sheetAreaOffset.Entries.Set("left", this.ws.cz_.Value);
+                        sheetAreaOffset.Entries.Set("left", this.ws.DoubleOption1.Value);
                     }
-                    if (this.ws.da_ != null)
+                    if (this.ws.DoubleOption2 != null)
                     {
-                        sheetAreaOffset.Entries.Set("top", this.ws.da_.Value);
+                        sheetAreaOffset.Entries.Set("top", this.ws.DoubleOption2.Value);
                     }
                     sheetOptions.Entries.Set("sheetAreaOffset", sheetAreaOffset);
                 }
@@ -950,7 +950,7 @@ namespace GrapeCity.Documents.Excel
 
             // Every dd_ entry is written as-is. Strings go out as raw JSON, so they must already
             // be valid JSON. Values of any other type leave a property name with no value.
-            foreach (var asoPair in this.ws.dd_)
+            foreach (var asoPair in this.ws.ExtraProperties)
             {
                 a.WritePropertyName2(asoPair.Key);
                 if (asoPair.Value is String)
@@ -964,9 +964,9 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if (this.ws.dh_ != 0)
+            if (this.ws.ReadOrder != 0)
             {
-                a.WriteIntProperty("type", this.ws.dh_);
+                a.WriteIntProperty("type", this.ws.ReadOrder);
             }
             if (this.ws.OutlineLevel != 0)
             {
@@ -977,25 +977,25 @@ namespace GrapeCity.Documents.Excel
                     a.WritePropertyName2("reportLossless");
                     a.BeginObject();
 
-                    a.WriteStringProperty("reportName", this.ws.di_);
-                    a.WriteStringProperty("renderMode", this.ws.dj_.ToString());
-                    if (!string.IsNullOrEmpty(this.ws.dl_))
+                    a.WriteStringProperty("reportName", this.ws.DisplayPrefix);
+                    a.WriteStringProperty("renderMode", this.ws.CalcState.ToString());
+                    if (!string.IsNullOrEmpty(this.ws.TextOption11))
                     {
                         a.WritePropertyName2("parameter");
-                        a.WriteRawValue2(this.ws.dl_);
+                        a.WriteRawValue2(this.ws.TextOption11);
                     }
-                    if (!string.IsNullOrEmpty(this.ws.dm_))
+                    if (!string.IsNullOrEmpty(this.ws.TextOption12))
                     {
                         a.WritePropertyName2("parameterUI");
-                        a.WriteRawValue2(this.ws.dm_);
+                        a.WriteRawValue2(this.ws.TextOption12);
                     }
-                    if (this.ws.dn_)
+                    if (this.ws.IsDirty)
                     {
-                        a.WriteBoolProperty("printAllPages", this.ws.dn_);
+                        a.WriteBoolProperty("printAllPages", this.ws.IsDirty);
                     }
-                    if (this.ws.do_)
+                    if (this.ws.IsLoading)
                     {
-                        a.WriteBoolProperty("showHiddenRowCol", this.ws.do_);
+                        a.WriteBoolProperty("showHiddenRowCol", this.ws.IsLoading);
                     }
                     SheetStyleWriter availHiddenRowColStyle = Parent.Model.a(this.ws.Name).i;
                     if (availHiddenRowColStyle.PendingIndex != -1)

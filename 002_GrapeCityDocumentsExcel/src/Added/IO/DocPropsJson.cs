@@ -233,23 +233,23 @@ namespace GrapeCity.Documents.Excel.AutoIo
                     {
                         case "i4":
                             info.Data = (int)value;
-                            info.Storage = Kind(info.Storage, PropertyValueType.Int32);
+                            info.Storage = PropertyValueType.Int32;
                             break;
                         case "r8":
                             info.Data = (double)value;
-                            info.Storage = Kind(info.Storage, PropertyValueType.Double);
+                            info.Storage = PropertyValueType.Double;
                             break;
                         case "bool":
                             info.Data = (bool)value;
-                            info.Storage = Kind(info.Storage, PropertyValueType.Boolean);
+                            info.Storage = PropertyValueType.Boolean;
                             break;
                         case "filetime":
                             info.Data = DateTime.Parse((string)value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
-                            info.Storage = Kind(info.Storage, PropertyValueType.DateTime);
+                            info.Storage = PropertyValueType.DateTime;
                             break;
                         default:
                             info.Data = (string)value;
-                            info.Storage = Kind(info.Storage, PropertyValueType.String);
+                            info.Storage = PropertyValueType.String;
                             break;
                     }
                 }
@@ -261,13 +261,6 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 properties.Add(info);
             }
         }
-
-        /// <summary>
-        /// A custom property's value kind in the type its Storage is declared with: every user
-        /// reads Storage as a PropertyValueType, and an enum unboxes to any enum of the same
-        /// underlying type, so the kind keeps its number whichever way the field is declared.
-        /// </summary>
-        private static T Kind<T>(T declared, PropertyValueType kind) => (T)(object)kind;
     }
 
     /// <summary>
