@@ -68,11 +68,11 @@ namespace GrapeCity.Documents.Excel
                     // g is moved down by one and i up by one before d is stored.
                     osRow.Row = osRow.Row - 1;
                     osRow.RowCount = osRow.RowCount + 1;
-                    // A g of -1 here means the parsed range had g 0, and that case sets e.
+                    // A row of -1 here means the parsed range started at row 0, which sets IsDirty.
                     bool mIsTheme2 = osRow.Row == -1;
                     if (mIsTheme2)
                     {
-                        this.autoFilter.e = true;
+                        this.autoFilter.IsDirty = true;
                     }
                     // Passes the full sheet extent of 1048576 rows by 16384 columns.
                     osRow.Intersect(new CellRange5(0, 0, 1048576, 16384));

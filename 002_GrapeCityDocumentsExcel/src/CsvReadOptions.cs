@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
   /// </summary>
   internal class CsvReadOptions
   {
-    private string columnSeparator = FormatContext.e.j.ListSeparator;
+    private string columnSeparator = FormatContext.e.j.d;
     private string rowSeparator = Environment.NewLine;
     private char valueDelimiter = '"';
     private Encoding encoding = Encoding.UTF8;

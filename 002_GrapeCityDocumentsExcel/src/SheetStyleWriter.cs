@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
         private void Filter(bool inTableArea, PropertyBag source, PropertyBag target, PropertyBag defaultStyle)
         {
             var l_delKeys = new List<PropertyKey>();
-            foreach (var item in source.g)
+            foreach (var item in source.Properties)
             {
                 if (item.Key == CellFormat.XfIdProperty)
                 {
@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
                 object l_v;
-                l_cList.g.TryGetValue(item.Key, out l_v);
+                l_cList.Properties.TryGetValue(item.Key, out l_v);
                 var l_isEqual = false;
                 // Two fills that are both kind None with no b or c values count as equal even if
                 // other fields differ, so a blank fill is never written twice.
@@ -133,8 +133,8 @@ namespace GrapeCity.Documents.Excel
                     }
                 }
             }
-            // Removal waits until after the loop because changing source.g while enumerating it
-            // would throw. source.a() is called after each removal.
+            // Removal waits until after the loop because changing source.Properties while enumerating it
+            // would throw. source.InvalidateCache() is called after each removal.
             foreach (var item in l_delKeys)
             {
                 source.Properties.Remove(item);
@@ -295,13 +295,13 @@ namespace GrapeCity.Documents.Excel
                 CellStyle l_xfs = null;
                 if (item.Key.b[1] >= 0)
                 {
-                    l_xfs = Context.Workbook.CellTypes.g.a(item.Key.b[1]);
+                    l_xfs = Context.Workbook.CellTypes.g.GetValue(item.Key.b[1]);
                 }
 
                 CellStyleOptions l_dxf = null;
                 if (item.Key.b[2] >= 0)
                 {
-                    l_dxf = Context.Workbook.CellStyles.g.a(item.Key.b[2]);
+                    l_dxf = Context.Workbook.CellStyles.g.GetValue(item.Key.b[2]);
                 }
 
                 var l_cellStyle = Context.Host.ToFormatSpec(stylePara, l_contextStyle, l_xfs, l_dxf, false);
@@ -410,13 +410,13 @@ namespace GrapeCity.Documents.Excel
                 CellStyle l_xfs = null;
                 if (item.Key.b[1] >= 0)
                 {
-                    l_xfs = Context.Workbook.CellTypes.f.a(item.Key.b[1]);
+                    l_xfs = Context.Workbook.CellTypes.f.GetValue(item.Key.b[1]);
                 }
 
                 CellStyleOptions l_dxf = null;
                 if (item.Key.b[2] >= 0)
                 {
-                    l_dxf = Context.Workbook.CellStyles.f.a(item.Key.b[2]);
+                    l_dxf = Context.Workbook.CellStyles.f.GetValue(item.Key.b[2]);
                 }
 
                 var l_cellStyle = Context.Host.ToFormatSpec(stylePara, l_contextStyle, l_xfs, l_dxf, false);
@@ -514,13 +514,13 @@ namespace GrapeCity.Documents.Excel
                 CellStyle l_xfs = null;
                 if (item.Key.b[1] >= 0)
                 {
-                    l_xfs = Context.Workbook.CellTypes.e.a(item.Key.b[1]);
+                    l_xfs = Context.Workbook.CellTypes.e.GetValue(item.Key.b[1]);
                 }
 
                 CellStyleOptions l_dxf = null;
                 if (item.Key.b[2] >= 0)
                 {
-                    l_dxf = Context.Workbook.CellStyles.e.a(item.Key.b[2]);
+                    l_dxf = Context.Workbook.CellStyles.e.GetValue(item.Key.b[2]);
                 }
 
                 var l_cellStyle = Context.Host.ToFormatSpec(stylePara, l_contextStyle, l_xfs, l_dxf, true);

@@ -136,10 +136,10 @@ namespace GrapeCity.Documents.Excel
             writer.WriteAttributeString("uri", "{EB79DEF2-80B8-43e5-95BD-54CBDDF9020C}");
             writer.WriteAttributeString("xmlns", "x14", null, "http://schemas.microsoft.com/office/spreadsheetml/2009/9/main");
             writer.WriteStartElement("x14", "slicerStyles", null);
-            writer.WriteAttributeString("defaultSlicerStyle", model.NameTable.TableStyles.DefaultSlicerStyle);
+            writer.WriteAttributeString("defaultSlicerStyle", model.NameTable.StyleSet.SlicerStyleName);
             // The slicer styles element is always written, but custom entries appear only when
             // custom styles exist.
-            if (model.NameTable.TableStyles.CustomStyles != null)
+            if (model.NameTable.StyleSet.Source != null)
             {
                 TableStyleElementType[] array = new TableStyleElementType[8]
                 {
@@ -153,7 +153,7 @@ namespace GrapeCity.Documents.Excel
                     TableStyleElementType.HoveredSelectedItemWithNoData
                 };
                 // The indexer throws if the custom style groups have no Slicer key.
-                List<TableStyleDefinition> list = model.NameTable.TableStyles.CustomStyles.GetGroups()["Slicer"];
+                List<TableStyleDefinition> list = model.NameTable.StyleSet.Source.d()["Slicer"];
                 foreach (TableStyleDefinition item in list)
                 {
                     // Only definitions flagged IsHighlighted and not IsTotal are written as slicer
@@ -207,16 +207,16 @@ namespace GrapeCity.Documents.Excel
             writer.WriteAttributeString("uri", "{9260A510-F301-46a8-8635-F512D64BE5F5}");
             writer.WriteAttributeString("xmlns", "x15", null, "http://schemas.microsoft.com/office/spreadsheetml/2010/11/main");
             writer.WriteStartElement("x15", "timelineStyles", null);
-            if (model.NameTable.TableStyles.DefaultTimelineStyle != null)
+            if (model.NameTable.StyleSet.TimeSlicerStyleName != null)
             {
-                writer.WriteAttributeString("defaultTimelineStyle", model.NameTable.TableStyles.DefaultTimelineStyle);
+                writer.WriteAttributeString("defaultTimelineStyle", model.NameTable.StyleSet.TimeSlicerStyleName);
             }
             else
             {
                 // When no default is set, a built-in timeline style name is used.
                 writer.WriteAttributeString("defaultTimelineStyle", "TimeSlicerStyleLight1");
             }
-            if (model.NameTable.TableStyles.CustomStyles != null)
+            if (model.NameTable.StyleSet.Source != null)
             {
                 TableStyleElementType[] array = new TableStyleElementType[7]
                 {
@@ -229,7 +229,7 @@ namespace GrapeCity.Documents.Excel
                     TableStyleElementType.TimelineSelectedTimeBlockSpace
                 };
                 // The indexer throws if the custom style groups have no Timeline key.
-                List<TableStyleDefinition> list = model.NameTable.TableStyles.CustomStyles.GetGroups()["Timeline"];
+                List<TableStyleDefinition> list = model.NameTable.StyleSet.Source.d()["Timeline"];
                 foreach (TableStyleDefinition item in list)
                 {
                     // Only definitions flagged IsStriped and not IsTotal are written as timeline
@@ -279,7 +279,7 @@ namespace GrapeCity.Documents.Excel
         private static void WriteTableStyles(System.Xml.XmlWriter writer, SpreadsheetDocument document)
         {
             WorkbookContext context = document.Events;
-            TableStylesWriter.WriteTableStyles(writer, "", "tableStyles", "", context.Model.NameTable.TableStyles);
+            TableStylesWriter.WriteTableStyles(writer, "", "tableStyles", "", context.Model.NameTable.StyleSet);
         }
 
         private static void WriteColors(System.Xml.XmlWriter writer, SpreadsheetDocument document)

@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel
                 foreach (var c1 in list1)
                 {
                     if (string.IsNullOrEmpty(c1.Title))
-                        worksheet.Sparklines.cs(c1);
+                        worksheet.Sparklines.Add(c1);
                     else
                     {
                         if (dict1.TryGetValue(c1.Title, out var c2))

@@ -143,7 +143,7 @@ internal class ThreadedCommentsWriter
             writer.WriteEndElement();
             if (comment.Replies != null && comment.Replies.Count > 0)
             {
-                ThreadedCommentsWriter.WriteCommentList(writer, comment.Replies.Comments, document, personIds);
+                ThreadedCommentsWriter.WriteCommentList(writer, ((IThreadedCommentSheet)comment.Replies).bn, document, personIds);
             }
         }
     }

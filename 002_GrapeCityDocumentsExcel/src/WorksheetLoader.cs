@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
 			});
 			base.ChildReaders.Add(new MergeCellsReader(this.worksheet));
 			base.ChildReaders.Add(new TablePartsReader(this.worksheet, this.tablePartIds));
-			base.ChildReaders.Add(new DataValidationsReader(this.worksheet, options.Resources)
+			base.ChildReaders.Add(new DataValidationsReader(this.worksheet)
 			{
 				Context = base.Context
 			});
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			// The default, header and hidden row or column style indexes collected during reading
 			// go to this sheet's style builder before OnLoaded runs.
-			StyleContext styleContext = base.Context.StyleContexts.Get(this.worksheet.Name);
+			StyleContext styleContext = base.Context.StyleContexts.GetOrAddEntry(this.worksheet.Name);
 			styleContext.Builder.DefaultStyleIndex = this.viewState.DefaultStyleIndex;
 			styleContext.Builder.RowHeaderStyleIndex = this.viewState.RowHeaderStyleIndex;
 			styleContext.Builder.ColumnHeaderStyleIndex = this.viewState.ColumnHeaderStyleIndex;
@@ -426,16 +426,16 @@ namespace GrapeCity.Documents.Excel
 				}
 				return;
 			case "rowHeaderData":
-				this.worksheet.TextOption1 = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption1 = JsonHelper.c(reader);
 				return;
 			case "colHeaderData":
-				this.worksheet.TextOption2 = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption2 = JsonHelper.c(reader);
 				return;
 			case "rowHeaderSpan":
-				this.worksheet.TextOption3 = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption3 = JsonHelper.c(reader);
 				return;
 			case "colHeaderSpan":
-				this.worksheet.TextOption4 = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption4 = JsonHelper.c(reader);
 				return;
 			case "rowHeaderColCount":
 				this.worksheet.IntOption1 = new int?(reader.ReadInt32());
@@ -444,10 +444,10 @@ namespace GrapeCity.Documents.Excel
 				this.worksheet.IntOption2 = new int?(reader.ReadInt32());
 				return;
 			case "rowHeaderColInfos":
-				this.worksheet.TextOption5 = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption5 = JsonHelper.c(reader);
 				return;
 			case "colHeaderRowInfos":
-				this.worksheet.TextOption6 = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption6 = JsonHelper.c(reader);
 				return;
 			case "frozenTrailingRowCount":
 				if (base.Context.Settings.IncludeStyles)
@@ -486,10 +486,10 @@ namespace GrapeCity.Documents.Excel
 				}
 				return;
 			case "selectionPolicy":
-				this.worksheet.Selection.Policy = (SelectionType)reader.ReadInt32();
+				this.worksheet.Selection.RangeType = (SelectionType)reader.ReadInt32();
 				return;
 			case "selectionUnit":
-				this.worksheet.Selection.Unit = (CellScope)reader.ReadInt32();
+				this.worksheet.Selection.Scope = (CellScope)reader.ReadInt32();
 				return;
 			case "autoGenerateColumns":
 				this.worksheet.AutoGenerateColumns = reader.ReadBoolean();
@@ -661,7 +661,7 @@ namespace GrapeCity.Documents.Excel
 					throw new FormatException("Error reading from JsonReader. File was truncated.");
 				}
 				fieldAttachment = WorksheetLoader.ReadAttachmentNode(reader, new ChartReadContext());
-				bool flag51 = base.Context.Attachments.TryGetValue(this.partName, out source);
+				bool flag51 = base.Context.AttachmentGroups.TryGetValue(this.partName, out source);
 				if (!flag51)
 				{
 					return;

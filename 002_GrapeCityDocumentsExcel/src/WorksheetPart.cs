@@ -521,13 +521,13 @@ namespace GrapeCity.Documents.Excel
             if (this.ws.SheetView.u != ColorValue.mre)
                 a.WriteStringProperty("frozenlineColor", StyleConverter3.ToRgbString(this.ws.SheetView.u, 0));
 
-            if (this.ws.Selection.e != SelectionType.MultiRange)
+            if (this.ws.Selection.RangeType != SelectionType.MultiRange)
             {
-                a.WriteIntProperty("selectionPolicy", (int)this.ws.Selection.e);
+                a.WriteIntProperty("selectionPolicy", (int)this.ws.Selection.RangeType);
             }
-            if (this.ws.Selection.f != vz.Cell)
+            if (this.ws.Selection.Scope != CellScope.Cell)
             {
-                a.WriteIntProperty("selectionUnit", (int)this.ws.Selection.f);
+                a.WriteIntProperty("selectionUnit", (int)this.ws.Selection.Scope);
             }
             if (Parent.SaveOptions.IncludeStyles)
             {

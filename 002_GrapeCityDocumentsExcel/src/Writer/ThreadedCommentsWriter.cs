@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel.Writer
 			
 			// Each top-level comment is written just before its replies, giving a flat list in
 			// thread order.
-			foreach(var comment in this.sheet.Sparklines.Items)
+			foreach(var comment in this.sheet.Sparklines.Comments)
 			
 			{
 				

@@ -477,6 +477,24 @@ namespace GrapeCity.Documents.Excel
 
         public static object ReadObject(JsonReader reader) => ReadValue(reader);
 
+        /// <summary>
+        /// Reads the object the reader stands on (at its StartObject) into the dictionary, one
+        /// entry per property (a scalar as it is, an object or array read whole, a repeated name
+        /// keeps its last value), and leaves the reader on the object's end.
+        /// </summary>
+        public static void ReadObject(Dictionary<string, object> properties, JsonReader reader)
+        {
+            int depth = reader.Depth;
+            while (reader.Read() && !(reader.TokenType == JsonToken.EndObject && reader.Depth == depth))
+            {
+                if (reader.TokenType == JsonToken.PropertyName)
+                {
+                    string name = (string)reader.Value;
+                    properties[name] = ReadValue(reader);
+                }
+            }
+        }
+
         public static object d(JsonReader reader) => ReadValue(reader);
 
         /// <summary>

@@ -19,7 +19,15 @@ namespace GrapeCity.Documents.Excel
         public LoadOptions(SpreadsheetDocument workbook)
         {
             Workbook = workbook;
+            StyleContexts = new StyleConverter(workbook);
         }
+
+        /// <summary>
+        /// The sheets' style builders by sheet name (a sheet's is made the first time it is asked
+        /// for) over the shared style store the sheet parts' styles go into; the loader lays each
+        /// builder's styles on its sheet once every part is read.
+        /// </summary>
+        public StyleConverter StyleContexts { get; }
 
         public SpreadsheetDocument Workbook { get; }
 
@@ -171,6 +179,13 @@ namespace GrapeCity.Documents.Excel
 
         public Dictionary<int, int> bh = new Dictionary<int, int>();
 
+        /// <summary>
+        /// The number format ids of the JSON package's style part mapped to the workbook's number
+        /// format ids, as the style part's number formats are registered (null until then; a
+        /// pivot data field whose id is missing keeps no format).
+        /// </summary>
+        public Dictionary<int, int> bj;
+
         public HashSet<int> bw = new HashSet<int>();
 
         /// <summary>
@@ -188,6 +203,13 @@ namespace GrapeCity.Documents.Excel
         public WorkbookProducer ay;
 
         public System.Version az;
+
+        /// <summary>
+        /// What the file's producer version says about its content (ba.b: whether it comes from a
+        /// current version, SpreadJS 17.0.0 or later, this library 7.1.0 or later, or an unknown
+        /// one; the workbook part reader clears it for older files).
+        /// </summary>
+        public LoadFeatures ba = new LoadFeatures();
 
         /// <summary>
         /// The workbook's renamed named styles (old name to new name), when it gives any.
@@ -235,6 +257,15 @@ namespace GrapeCity.Documents.Excel
     /// A background picture read from a data URI: its bytes, its image type, how it is laid out
     /// and the decoded bitmap (for its pixel size). Data stays null when none was given.
     /// </summary>
+    /// <summary>
+    /// The version features of a loaded file (LoadOptions.ba): b whether the file comes from a
+    /// current version of its producer (true unless the version entry says an older one).
+    /// </summary>
+    internal class LoadFeatures
+    {
+        public bool b = true;
+    }
+
     internal class BackgroundPicture
     {
         public System.IO.MemoryStream Data { get; set; }
