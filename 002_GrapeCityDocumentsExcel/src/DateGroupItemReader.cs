@@ -34,38 +34,38 @@ namespace GrapeCity.Documents.Excel
             {
                 case "year":
                     {
-                        this.item.ncu = reader.aak();
+                        this.item.Year = reader.aak();
                         return;
                     }
                 case "month":
                     {
-                        this.item.b = reader.aak();
+                        this.item.Month = reader.aak();
                         return;
                     }
                 case "day":
                     {
-                        this.item.c = reader.aak();
+                        this.item.Day = reader.aak();
                         return;
                     }
                 case "hour":
                     {
-                        this.item.d = reader.aak();
+                        this.item.Hour = reader.aak();
                         return;
                     }
                 case "minute":
                     {
-                        this.item.e = reader.aak();
+                        this.item.Minute = reader.aak();
                         return;
                     }
                 case "second":
                     {
-                        this.item.f = reader.aak();
+                        this.item.Second = reader.aak();
                         return;
                     }
                 case "dateTimeGrouping":
                     {
                         // The parse is case-insensitive and throws on an unknown grouping name.
-                        this.item.g = (DateTimeGrouping)Enum.Parse(typeof(DateTimeGrouping), reader.aam(), true);
+                        this.item.Unit = (DateGroupUnit)Enum.Parse(typeof(DateGroupUnit), reader.aam(), true);
                         break;
                     }
             }

@@ -2752,156 +2752,156 @@ namespace GrapeCity.Documents.Excel
         {
             PivotField pf = new PivotField(pt, fieldIndex)
             {
-                lqx = true,
-                bp = true
+                isLoaded = true,
+                IsVisibleInLayout = true
             };
             while (reader.MoveToNextAttribute())
             {
                 switch (reader.LocalName)
                 {
                     case "allDrilled":
-                        pf.l = reader.ReadContentAsBoolean();
+                        pf.IsLayoutLocked = reader.ReadContentAsBoolean();
                         break;
                     case "autoShow":
-                        pf.m = reader.ReadContentAsBoolean();
+                        pf.IsFilterLocked = reader.ReadContentAsBoolean();
                         break;
                     case "avgSubtotal":
-                        pf.ay = reader.ReadContentAsBoolean();
+                        pf.HasAverageSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "axis":
-                        pf.bs = (PivotFieldPlacement)Enum.Parse(typeof(PivotFieldPlacement), reader.ReadContentAsString(), true);
+                        pf.Axis = (PivotFieldPlacement)Enum.Parse(typeof(PivotFieldPlacement), reader.ReadContentAsString(), true);
                         break;
                     case "compact":
-                        pf.bo = reader.ReadContentAsBoolean();
+                        pf.IsCompact = reader.ReadContentAsBoolean();
                         break;
                     case "countASubtotal":
-                        pf.az = reader.ReadContentAsBoolean();
+                        pf.HasCountSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "countSubtotal":
-                        pf.ba = reader.ReadContentAsBoolean();
+                        pf.HasCountNumsSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "dataField":
-                        pf.o = reader.ReadContentAsBoolean();
+                        pf.IsDataField = reader.ReadContentAsBoolean();
                         break;
                     case "dataSourceSort":
-                        pf.p = reader.ReadContentAsBoolean();
+                        pf.ShowDetail = reader.ReadContentAsBoolean();
                         break;
                     case "defaultAttributeDrillState":
-                        pf.q = reader.ReadContentAsBoolean();
+                        pf.ShowSubtotalsAtTop = reader.ReadContentAsBoolean();
                         break;
                     case "defaultSubtotal":
-                        pf.bb = reader.ReadContentAsBoolean();
+                        pf.IsAutomaticSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "dragOff":
-                        pf.r = reader.ReadContentAsBoolean();
+                        pf.AllowHiddenAxis = reader.ReadContentAsBoolean();
                         break;
                     case "dragToCol":
-                        pf.s = reader.ReadContentAsBoolean();
+                        pf.AllowColumnAxis = reader.ReadContentAsBoolean();
                         break;
                     case "dragToData":
-                        pf.t = reader.ReadContentAsBoolean();
+                        pf.AllowValuesAxis = reader.ReadContentAsBoolean();
                         break;
                     case "dragToPage":
-                        pf.u = reader.ReadContentAsBoolean();
+                        pf.AllowPageAxis = reader.ReadContentAsBoolean();
                         break;
                     case "dragToRow":
-                        pf.v = reader.ReadContentAsBoolean();
+                        pf.AllowRowAxis = reader.ReadContentAsBoolean();
                         break;
                     case "hiddenLevel":
-                        pf.w = reader.ReadContentAsBoolean();
+                        pf.IsCalculated = reader.ReadContentAsBoolean();
                         break;
                     case "hideNewItems":
-                        pf.x = reader.ReadContentAsBoolean();
+                        pf.IsMissingItemsHidden = reader.ReadContentAsBoolean();
                         break;
                     case "includeNewItemsInFilter":
-                        pf.y = reader.ReadContentAsBoolean();
+                        pf.IsRepeatLabels = reader.ReadContentAsBoolean();
                         break;
                     case "insertBlankRow":
-                        pf.bm = reader.ReadContentAsBoolean();
+                        pf.ShowEmptyItems = reader.ReadContentAsBoolean();
                         break;
                     case "insertPageBreak":
-                        pf.aa = reader.ReadContentAsBoolean();
+                        pf.IsOutline = reader.ReadContentAsBoolean();
                         break;
                     case "itemPageCount":
-                        pf.ab = reader.ReadContentAsInt();
+                        pf.TopNCount = reader.ReadContentAsInt();
                         break;
                     case "maxSubtotal":
-                        pf.bc = reader.ReadContentAsBoolean();
+                        pf.HasMaxSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "measureFilter":
-                        pf.ac = reader.ReadContentAsBoolean();
+                        pf.IsSorted = reader.ReadContentAsBoolean();
                         break;
                     case "minSubtotal":
-                        pf.bd = reader.ReadContentAsBoolean();
+                        pf.HasMinSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "multipleItemSelectionAllowed":
-                        pf.ad = reader.ReadContentAsBoolean();
+                        pf.NeedsRebuild = reader.ReadContentAsBoolean();
                         break;
                     case "name":
-                        pf.bq = reader.ReadContentAsString();
+                        pf.DisplayName = reader.ReadContentAsString();
                         break;
                     case "nonAutoSortDefault":
-                        pf.ae = reader.ReadContentAsBoolean();
+                        pf.IsSortedByValue = reader.ReadContentAsBoolean();
                         break;
                     case "numFmtId":
-                        pf.af = reader.ReadContentAsInt();
+                        pf.NumberFormatId = reader.ReadContentAsInt();
                         break;
                     case "outline":
-                        pf.bn = reader.ReadContentAsBoolean();
+                        pf.UseTabularLayout = reader.ReadContentAsBoolean();
                         break;
                     case "productSubtotal":
-                        pf.be = reader.ReadContentAsBoolean();
+                        pf.HasProductSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "rankBy":
-                        pf.ah = reader.ReadContentAsInt();
+                        pf.ValueSortIndex = reader.ReadContentAsInt();
                         break;
                     case "serverField":
-                        pf.ai = reader.ReadContentAsBoolean();
+                        pf.IsTopTen = reader.ReadContentAsBoolean();
                         break;
                     case "showAll":
-                        pf.bp = reader.ReadContentAsBoolean();
+                        pf.IsVisibleInLayout = reader.ReadContentAsBoolean();
                         break;
                     case "showDropDowns":
-                        pf.ak = reader.ReadContentAsBoolean();
+                        pf.IsPaginated = reader.ReadContentAsBoolean();
                         break;
                     case "showPropAsCaption":
-                        pf.al = reader.ReadContentAsBoolean();
+                        pf.IsFiltered = reader.ReadContentAsBoolean();
                         break;
                     case "showPropCell":
-                        pf.am = reader.ReadContentAsBoolean();
+                        pf.IsDateGrouped = reader.ReadContentAsBoolean();
                         break;
                     case "showPropTip":
-                        pf.an = reader.ReadContentAsBoolean();
+                        pf.HasCustomFormat = reader.ReadContentAsBoolean();
                         break;
                     case "sortType":
-                        pf.ao = (PivotSortMode)Enum.Parse(typeof(PivotSortMode), reader.ReadContentAsString(), true);
+                        pf.LayoutMode = (PivotSortMode)Enum.Parse(typeof(PivotSortMode), reader.ReadContentAsString(), true);
                         break;
                     case "stdDevPSubtotal":
-                        pf.bf = reader.ReadContentAsBoolean();
+                        pf.HasStdDevPSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "stdDevSubtotal":
-                        pf.bg = reader.ReadContentAsBoolean();
+                        pf.HasStdDevSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "subtotalCaption":
-                        pf.ap = reader.ReadContentAsString();
+                        pf.CustomName = reader.ReadContentAsString();
                         break;
                     case "subtotalTop":
-                        pf.bk = reader.ReadContentAsBoolean();
+                        pf.IsIncluded = reader.ReadContentAsBoolean();
                         break;
                     case "sumSubtotal":
-                        pf.bh = reader.ReadContentAsBoolean();
+                        pf.HasSumSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "topAutoShow":
-                        pf.ar = reader.ReadContentAsBoolean();
+                        pf.ShowTotals = reader.ReadContentAsBoolean();
                         break;
                     case "uniqueMemberProperty":
-                        pf.@as = reader.ReadContentAsString();
+                        pf.Caption = reader.ReadContentAsString();
                         break;
                     case "varPSubtotal":
-                        pf.bi = reader.ReadContentAsBoolean();
+                        pf.HasVarPSubtotal = reader.ReadContentAsBoolean();
                         break;
                     case "varSubtotal":
-                        pf.bj = reader.ReadContentAsBoolean();
+                        pf.HasVarSubtotal = reader.ReadContentAsBoolean();
                         break;
                 }
             }
@@ -2996,14 +2996,14 @@ namespace GrapeCity.Documents.Excel
 
                                     reader.MoveToElement();
                                     item.f = false;
-                                    pf.at.Add(item);
+                                    pf.Items.Add(item);
                                 }
 
                                 // aw marks that the field has at least one item. It is never
                                 // cleared here.
-                                if (pf.at.Count > 0)
+                                if (pf.Items.Count > 0)
                                 {
-                                    pf.aw = true;
+                                    pf.IsBuilt = true;
                                 }
                             }
 
@@ -3013,7 +3013,7 @@ namespace GrapeCity.Documents.Excel
                             // stays where ReadToDescendant leaves it, and the area is read from
                             // there.
                             reader.ReadToDescendant("pivotArea");
-                            pf.au = ReadPivotArea(reader);
+                            pf.Filter = ReadPivotArea(reader);
                             break;
                         case "extLst":
                             ReadPivotFieldExtensions(reader, pf);
@@ -3030,7 +3030,7 @@ namespace GrapeCity.Documents.Excel
                 reader.MoveToElement();
             }
 
-            pf.lqx = false;
+            pf.isLoaded = false;
             return pf;
         }
 
@@ -3054,7 +3054,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             if (reader.LocalName == "fillDownLabels")
                             {
-                                pivotField.bl = reader.ReadContentAsBoolean();
+                                pivotField.IsOutlineCollapsed = reader.ReadContentAsBoolean();
                             }
                         }
 
@@ -3064,7 +3064,7 @@ namespace GrapeCity.Documents.Excel
                     case "ignorableAfterVersion":
                         if (reader.MoveToAttribute("version"))
                         {
-                            pivotField.k = reader.ReadContentAsInt();
+                            pivotField.LastSortIndex = reader.ReadContentAsInt();
                             reader.MoveToElement();
                         }
 

@@ -1020,7 +1020,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         }
                     }
-                    else if (path.lrw != null && path.lrw.bv == index)
+                    else if (path.lrw != null && path.lrw.FieldIndex == index)
                     {
                         // lrv is compared with Targets as the item index within the field. An
                         // empty Targets list accepts every item of the field.
@@ -1042,7 +1042,7 @@ namespace GrapeCity.Documents.Excel
                         bTargetField = field.Targets.Count == 0 ? true : field.Targets.Contains(i);
                     }
                 }
-                else if (path.lrw != null && path.lrw.bv == index)
+                else if (path.lrw != null && path.lrw.FieldIndex == index)
                 {
                     bTargetField = field.Targets.Count == 0 ? true : field.Targets.Contains(path.lrv);
                 }
@@ -1054,14 +1054,14 @@ namespace GrapeCity.Documents.Excel
             // Without an aggregate, total-only or cross-axis mode, a label whose own innermost
             // field is the matched field and which is a plain item (SortMode Index) is rejected
             // here, so only the cells under it are kept and the item's own label is not.
-            if (!(settings.HasAggregate() || settings.IsTotalOnly || settings.IsCrossAxis) && rdi.Source != null && rdi.Source.lrw != null && rdi.Source.lrw.bv == index
+            if (!(settings.HasAggregate() || settings.IsTotalOnly || settings.IsCrossAxis) && rdi.Source != null && rdi.Source.lrw != null && rdi.Source.lrw.FieldIndex == index
                 && rdi.SortMode == PivotSummaryFunction.Index)
             {
                 return false;
             }
             // In cross-axis mode without an aggregate, the reverse holds: only a plain item label
             // whose innermost field is the matched field passes, and every other label is dropped.
-            if (settings.IsCrossAxis && !settings.HasAggregate() && !(rdi.Source != null && rdi.Source.lrw != null && rdi.Source.lrw.bv == index && rdi.SortMode == PivotSummaryFunction.Index))
+            if (settings.IsCrossAxis && !settings.HasAggregate() && !(rdi.Source != null && rdi.Source.lrw != null && rdi.Source.lrw.FieldIndex == index && rdi.SortMode == PivotSummaryFunction.Index))
             {
                 return false;
             }

@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
 										}
 										if (reader.aaj() == JsonToken2.PropertyName && reader.aah() as string == "fillDownLabels")
 										{
-											this.Field.bl = reader.aac();
+											this.Field.IsOutlineCollapsed = reader.aac();
 										}
 									}
 								}

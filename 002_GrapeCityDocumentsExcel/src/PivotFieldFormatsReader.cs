@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				if (reader.aaj() == JsonToken2.StartObject)
 				{
-					this.Field.au = JsonHelper.p(reader);
+					this.Field.Filter = JsonHelper.p(reader);
 				}
 			}
 		}

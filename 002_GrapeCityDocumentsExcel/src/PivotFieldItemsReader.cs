@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel
 						item.s = true;
 					}
 					item.f = false;
-					this.Field.at.Add(item);
+					this.Field.Items.Add(item);
 				}
 			}
 		}

@@ -35,8 +35,8 @@ namespace GrapeCity.Documents.Excel
 			this.field = new PivotField(this.PivotTable, this.PivotTable.fields.Count);
 			// Set to true while the field is being filled and cleared in Complete. showAll
 			// defaults to true unless the JSON sets it.
-			this.field.lqx = true;
-			this.field.bp = true;
+			this.field.isLoaded = true;
+			this.field.IsVisibleInLayout = true;
 			this.itemsReader.Field = this.field;
 			this.extLstReader.Field = this.field;
 			this.formatsReader.Field = this.field;
@@ -48,89 +48,89 @@ namespace GrapeCity.Documents.Excel
 			switch (reader.aai())
 			{
 				case "allDrilled":
-					this.field.l = reader.aac();
+					this.field.IsLayoutLocked = reader.aac();
 					return;
 				case "autoShow":
-					this.field.m = reader.aac();
+					this.field.IsFilterLocked = reader.aac();
 					return;
 				case "avgSubtotal":
-					this.field.ay = reader.aac();
+					this.field.HasAverageSubtotal = reader.aac();
 					return;
 				case "axis":
 					// Enum names parse case-insensitively, and an unknown value throws.
-					this.field.bs = (PivotFieldPlacement)Enum.Parse(typeof(PivotFieldPlacement), reader.aaf(), true);
+					this.field.Axis = (PivotFieldPlacement)Enum.Parse(typeof(PivotFieldPlacement), reader.aaf(), true);
 					return;
 				case "compact":
-					this.field.bo = reader.aac();
+					this.field.IsCompact = reader.aac();
 					return;
 				case "countASubtotal":
-					this.field.az = reader.aac();
+					this.field.HasCountSubtotal = reader.aac();
 					return;
 				case "countSubtotal":
-					this.field.ba = reader.aac();
+					this.field.HasCountNumsSubtotal = reader.aac();
 					return;
 				case "dataField":
-					this.field.o = reader.aac();
+					this.field.IsDataField = reader.aac();
 					return;
 				case "dataSourceSort":
-					this.field.p = reader.aac();
+					this.field.ShowDetail = reader.aac();
 					return;
 				case "defaultAttributeDrillState":
-					this.field.q = reader.aac();
+					this.field.ShowSubtotalsAtTop = reader.aac();
 					return;
 				case "defaultSubtotal":
-					this.field.bb = reader.aac();
+					this.field.IsAutomaticSubtotal = reader.aac();
 					return;
 				case "dragOff":
-					this.field.r = reader.aac();
+					this.field.AllowHiddenAxis = reader.aac();
 					return;
 				case "dragToCol":
-					this.field.s = reader.aac();
+					this.field.AllowColumnAxis = reader.aac();
 					return;
 				case "dragToData":
-					this.field.t = reader.aac();
+					this.field.AllowValuesAxis = reader.aac();
 					return;
 				case "dragToPage":
-					this.field.u = reader.aac();
+					this.field.AllowPageAxis = reader.aac();
 					return;
 				case "dragToRow":
-					this.field.v = reader.aac();
+					this.field.AllowRowAxis = reader.aac();
 					return;
 				case "hiddenLevel":
-					this.field.w = reader.aac();
+					this.field.IsCalculated = reader.aac();
 					return;
 				case "hideNewItems":
-					this.field.x = reader.aac();
+					this.field.IsMissingItemsHidden = reader.aac();
 					return;
 				case "includeNewItemsInFilter":
-					this.field.y = reader.aac();
+					this.field.IsRepeatLabels = reader.aac();
 					return;
 				case "insertBlankRow":
-					this.field.bm = reader.aac();
+					this.field.ShowEmptyItems = reader.aac();
 					return;
 				case "insertPageBreak":
-					this.field.aa = reader.aac();
+					this.field.IsOutline = reader.aac();
 					return;
 				case "itemPageCount":
-					this.field.ab = reader.aad();
+					this.field.TopNCount = reader.aad();
 					return;
 				case "maxSubtotal":
-					this.field.bc = reader.aac();
+					this.field.HasMaxSubtotal = reader.aac();
 					return;
 				case "measureFilter":
-					this.field.ac = reader.aac();
+					this.field.IsSorted = reader.aac();
 					return;
 				case "minSubtotal":
-					this.field.bd = reader.aac();
+					this.field.HasMinSubtotal = reader.aac();
 					return;
 				case "multipleItemSelectionAllowed":
-					this.field.ad = reader.aac();
+					this.field.NeedsRebuild = reader.aac();
 					return;
 				case "name":
-					this.field.bq = reader.aaf();
+					this.field.DisplayName = reader.aaf();
 					return;
 				case "nonAutoSortDefault":
-					this.field.ae = reader.aac();
+					this.field.IsSortedByValue = reader.aac();
 					return;
 				case "numFmtId":
 					int formatId = reader.aad();
@@ -140,64 +140,64 @@ namespace GrapeCity.Documents.Excel
 					{
 						return;
 					}
-					this.field.af = this.a.bj[formatId];
+					this.field.NumberFormatId = this.a.bj[formatId];
 					return;
 				case "outline":
-					this.field.bn = reader.aac();
+					this.field.UseTabularLayout = reader.aac();
 					return;
 				case "productSubtotal":
-					this.field.be = reader.aac();
+					this.field.HasProductSubtotal = reader.aac();
 					return;
 				case "rankBy":
-					this.field.ah = reader.aad();
+					this.field.ValueSortIndex = reader.aad();
 					return;
 				case "serverField":
-					this.field.ai = reader.aac();
+					this.field.IsTopTen = reader.aac();
 					return;
 				case "showAll":
-					this.field.bp = reader.aac();
+					this.field.IsVisibleInLayout = reader.aac();
 					return;
 				case "showDropDowns":
-					this.field.ak = reader.aac();
+					this.field.IsPaginated = reader.aac();
 					return;
 				case "showPropAsCaption":
-					this.field.al = reader.aac();
+					this.field.IsFiltered = reader.aac();
 					return;
 				case "showPropCell":
-					this.field.am = reader.aac();
+					this.field.IsDateGrouped = reader.aac();
 					return;
 				case "showPropTip":
-					this.field.an = reader.aac();
+					this.field.HasCustomFormat = reader.aac();
 					return;
 				case "sortType":
-					this.field.ao = (PivotSortMode)Enum.Parse(typeof(PivotSortMode), reader.aaf(), true);
+					this.field.LayoutMode = (PivotSortMode)Enum.Parse(typeof(PivotSortMode), reader.aaf(), true);
 					return;
 				case "stdDevPSubtotal":
-					this.field.bf = reader.aac();
+					this.field.HasStdDevPSubtotal = reader.aac();
 					return;
 				case "stdDevSubtotal":
-					this.field.bg = reader.aac();
+					this.field.HasStdDevSubtotal = reader.aac();
 					return;
 				case "subtotalCaption":
-					this.field.ap = reader.aaf();
+					this.field.CustomName = reader.aaf();
 					return;
 				case "subtotalTop":
-					this.field.bk = reader.aac();
+					this.field.IsIncluded = reader.aac();
 					return;
 				case "sumSubtotal":
-					this.field.bh = reader.aac();
+					this.field.HasSumSubtotal = reader.aac();
 					return;
 				case "topAutoShow":
-					this.field.ar = reader.aac();
+					this.field.ShowTotals = reader.aac();
 					return;
 				case "uniqueMemberProperty":
-					this.field.@as = reader.aaf();
+					this.field.Caption = reader.aaf();
 					return;
 				case "varPSubtotal":
-					this.field.bi = reader.aac();
+					this.field.HasVarPSubtotal = reader.aac();
 					return;
 				case "varSubtotal":
-					this.field.bj = reader.aac();
+					this.field.HasVarSubtotal = reader.aac();
 					return;
 			}
 		}
@@ -206,11 +206,11 @@ namespace GrapeCity.Documents.Excel
 		{
 			// A field that has items gets the aw flag. A field with no items leaves it at its
 			// default.
-			if (this.field.at.Count > 0)
+			if (this.field.Items.Count > 0)
 			{
-				this.field.aw = true;
+				this.field.IsBuilt = true;
 			}
-			this.field.lqx = false;
+			this.field.isLoaded = false;
 			// The field is added only here, so the next Initialize assigns the next index.
 			this.PivotTable.fields.Add(this.field);
 		}

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			foreach (PivotField current in this.pivotTable.fields)
 			{
-				if (current.bv == dataItem.h)
+				if (current.FieldIndex == dataItem.h)
 				{
 					return current;
 				}

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel
     internal class PivotTableImpl : IPivotTable
     {
         private readonly PivotTableModel model;
-        private readonly WorkbookContext context;
+        private readonly WorksheetImpl context;
         private readonly IPivotCache pivotCache;
         private PivotFieldCollection pivotFields;
         private CalculatedFields calculatedFields;
@@ -19,10 +19,10 @@ namespace GrapeCity.Documents.Excel
         private IPivotAxis columnAxis;
         private PivotFormulas pivotFormulas;
 
-        public WorkbookContext Workbook =>
+        public WorksheetImpl Workbook =>
             this.context;
 
-        public PivotTableImpl(WorkbookContext context, IPivotCache pivotCache, PivotTableModel model)
+        public PivotTableImpl(WorksheetImpl context, IPivotCache pivotCache, PivotTableModel model)
         {
             this.context = context;
             this.pivotCache = pivotCache;
@@ -36,14 +36,14 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.ShowColumnLabels;
+                return this.model.showDrillIndicators;
             }
             set
             {
                 // The table reloads only when the value actually changes, so setting the same
                 // value again does no work.
-                bool flag = this.model.ShowColumnLabels != value;
-                this.model.ShowColumnLabels = value;
+                bool flag = this.model.showDrillIndicators != value;
+                this.model.showDrillIndicators = value;
                 if (flag)
                 {
                     this.Refresh();
@@ -59,11 +59,11 @@ namespace GrapeCity.Documents.Excel
                 // LabelRowCount rows and ColumnHeaders.Count columns, starting right of the
                 // row-label columns. For example, FirstColumn 2 and DataColumnOffset 1 give a
                 // start column of 3.
-                if (this.model.ColumnAxisItems.Count == 0)
+                if (this.model.colAxis.Count == 0)
                 {
                     return null;
                 }
-                return RangeFactory.CreateBlock(this.context, this.model.FirstRow, this.model.FirstColumn + this.model.DataColumnOffset, this.model.LabelRowCount, this.model.ColumnHeaders.Count, false);
+                return RangeFactory.CreateBlock(this.context, this.model.TopRow, this.model.LeftCol + this.model.ColLabelHeight, this.model.RowLabelWidth, this.model.ColLabels.Count, false);
             }
         }
 
@@ -71,11 +71,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.DisplayIndex;
+                return this.model.PageIndex;
             }
             set
             {
-                this.model.DisplayIndex = value;
+                this.model.PageIndex = value;
             }
         }
 
@@ -86,13 +86,13 @@ namespace GrapeCity.Documents.Excel
                 // For example, RowSpan 10 and LabelRowCount 2 give 8 body rows starting at
                 // FirstRow + 2. ColumnSpan 5 and DataColumnOffset 1 give 4 columns. If either
                 // count is zero, the result is null.
-                int count = this.model.RowSpan - this.model.LabelRowCount;
-                int num2 = this.model.ColumnSpan - this.model.DataColumnOffset;
+                int count = this.model.RowLabelCount - this.model.RowLabelWidth;
+                int num2 = this.model.ColLabelCount - this.model.ColLabelHeight;
                 if ((count == 0) || (num2 == 0))
                 {
                     return null;
                 }
-                return RangeFactory.CreateBlock(this.context, this.model.FirstRow + this.model.LabelRowCount, this.model.FirstColumn + this.model.DataColumnOffset, count, num2, false);
+                return RangeFactory.CreateBlock(this.context, this.model.TopRow + this.model.RowLabelWidth, this.model.LeftCol + this.model.ColLabelHeight, count, num2, false);
             }
         }
 
@@ -100,11 +100,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.HasHiddenItems;
+                return this.model.allowRefresh;
             }
             set
             {
-                this.model.HasHiddenItems = value;
+                this.model.allowRefresh = value;
             }
         }
 
@@ -112,11 +112,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.ShowGrandTotalsFlag;
+                return this.model.IsRowOrientation;
             }
             set
             {
-                this.model.ShowGrandTotalsFlag = value;
+                this.model.IsRowOrientation = value;
             }
         }
 
@@ -124,11 +124,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.ShowBlankRows;
+                return this.model.autoFormat;
             }
             set
             {
-                this.model.ShowBlankRows = value;
+                this.model.autoFormat = value;
             }
         }
 
@@ -136,11 +136,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.ShowDrillButtonsFlag;
+                return this.model.IsColOrientation;
             }
             set
             {
-                this.model.ShowDrillButtonsFlag = value;
+                this.model.IsColOrientation = value;
             }
         }
 
@@ -148,11 +148,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.Caption;
+                return this.model.DataCaption;
             }
             set
             {
-                this.model.Caption = value;
+                this.model.DataCaption = value;
             }
         }
 
@@ -160,11 +160,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.RowTotalLabel;
+                return this.model.errorCaption;
             }
             set
             {
-                this.model.RowTotalLabel = value;
+                this.model.errorCaption = value;
             }
         }
 
@@ -172,11 +172,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.ShowsRowTotalsFlag;
+                return this.model.ShowPageField;
             }
             set
             {
-                this.model.ShowsRowTotalsFlag = value;
+                this.model.ShowPageField = value;
             }
         }
 
@@ -184,11 +184,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.CellStyleName;
+                return this.model.customListName;
             }
             set
             {
-                this.model.CellStyleName = value;
+                this.model.customListName = value;
             }
         }
 
@@ -196,11 +196,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.DisplayLabel;
+                return this.model.ValuesLabel;
             }
             set
             {
-                this.model.DisplayLabel = value;
+                this.model.ValuesLabel = value;
             }
         }
 
@@ -208,7 +208,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (!this.model.OutlineMode)
+                if (!this.model.ShowGridLines)
                 {
                     return Order.DownThenOver;
                 }
@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // OverThenDown sets the flag, and every other value clears it. Any order other
                 // than OverThenDown therefore reads back as DownThenOver.
-                this.model.OutlineMode = value == Order.OverThenDown;
+                this.model.ShowGridLines = value == Order.OverThenDown;
             }
         }
 
@@ -226,11 +226,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.GridColumns;
+                return this.model.PageSize;
             }
             set
             {
-                this.model.GridColumns = value;
+                this.model.PageSize = value;
             }
         }
 
@@ -240,11 +240,11 @@ namespace GrapeCity.Documents.Excel
             {
                 // When the model's page area reports s, there is no page range and null is
                 // returned.
-                if (this.model.PageFieldArea.s)
+                if (this.model.PageRange.s)
                 {
                     return null;
                 }
-                return RangeFactory.FromItem(this.context, this.model.PageFieldArea, SelectionScope.Cell);
+                return RangeFactory.CreateFromItem(this.context, this.model.PageRange, SelectionScope.Cell);
             }
         }
 
@@ -278,12 +278,12 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.ShowsPageLayout;
+                return this.model.showValuesAxis;
             }
             set
             {
-                bool flag = this.model.ShowsPageLayout != value;
-                this.model.ShowsPageLayout = value;
+                bool flag = this.model.showValuesAxis != value;
+                this.model.showValuesAxis = value;
                 if (flag)
                 {
                     this.Refresh();
@@ -298,11 +298,11 @@ namespace GrapeCity.Documents.Excel
                 // Starts one row above the first body row and adds that row to the height. For
                 // example, FirstRow 3, LabelRowCount 2 and 4 row headers give 5 rows starting at
                 // row 4. The width is DataColumnOffset.
-                if (this.model.RowAxisItems.Count == 0)
+                if (this.model.rowAxis.Count == 0)
                 {
                     return null;
                 }
-                return RangeFactory.CreateBlock(this.context, (this.model.FirstRow + this.model.LabelRowCount) - 1, this.model.FirstColumn, this.model.RowHeaders.Count + 1, this.model.DataColumnOffset, false);
+                return RangeFactory.CreateBlock(this.context, (this.model.TopRow + this.model.RowLabelWidth) - 1, this.model.LeftCol, this.model.RowLabels.Count + 1, this.model.ColLabelHeight, false);
             }
         }
 
@@ -310,11 +310,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.TableModel.AllowZoom;
+                return this.TableModel.showNumbers;
             }
             set
             {
-                this.TableModel.AllowZoom = value;
+                this.TableModel.showNumbers = value;
             }
         }
 
@@ -322,11 +322,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.TableModel.AllowResize;
+                return this.TableModel.showDates;
             }
             set
             {
-                this.TableModel.AllowResize = value;
+                this.TableModel.showDates = value;
             }
         }
 
@@ -334,11 +334,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.TableModel.AllowCopy;
+                return this.TableModel.showNulls;
             }
             set
             {
-                this.TableModel.AllowCopy = value;
+                this.TableModel.showNulls = value;
             }
         }
 
@@ -346,11 +346,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.TableModel.AllowPaste;
+                return this.TableModel.showMixed;
             }
             set
             {
-                this.TableModel.AllowPaste = value;
+                this.TableModel.showMixed = value;
             }
         }
 
@@ -358,11 +358,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.TableModel.AllowExport;
+                return this.TableModel.showBlanks;
             }
             set
             {
-                this.TableModel.AllowExport = value;
+                this.TableModel.showBlanks = value;
             }
         }
 
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return RangeFactory.FromItem(this.context, this.model.Area, SelectionScope.Cell);
+                return RangeFactory.CreateFromItem(this.context, this.model.DataRange, SelectionScope.Cell);
             }
         }
 
@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return RangeFactory.FromItems(this.context, this.model.AreaList, SelectionScope.Cell);
+                return RangeFactory.CreateFromItems(this.context, this.model.AllRanges, SelectionScope.Cell);
             }
         }
 
@@ -386,25 +386,25 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.ExtraText;
+                return this.model.sourceRef;
             }
             set
             {
                 // Null or empty text clears the style. Any other name must pass the style lookup
-                // checks. When the looked-up style has n set, the name must also start with
-                // "pivot", compared ignoring case.
+                // checks: a style of the workbook or a built-in one, and a built-in name must also
+                // start with "pivot", compared ignoring case.
                 if (string.IsNullOrEmpty(value))
                 {
-                    this.model.ExtraText = null;
+                    this.model.sourceRef = null;
                 }
                 else
                 {
-                    TableStyleInfo cellStyle = this.context.ca_.ks.are(value);
-                    if (!cellStyle.j || (cellStyle.n && !value.StartsWith("pivot", StringComparison.OrdinalIgnoreCase)))
+                    INamedStyles cellStyle = this.context.ParentWorkbook.Model.Events.NamedStyles;
+                    if (!(cellStyle.IsDefined(value) || cellStyle.IsBuiltIn(value)) || (cellStyle.IsBuiltIn(value) && !value.StartsWith("pivot", StringComparison.OrdinalIgnoreCase)))
                     {
                         throw new ArgumentException(Resources.ResourceStrings.ExceptionPivotInvalidStyleName);
                     }
-                    this.model.ExtraText = value;
+                    this.model.sourceRef = value;
                 }
             }
         }
@@ -413,11 +413,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.model.ReportFilterLabel;
+                return this.model.name;
             }
             set
             {
-                this.model.ReportFilterLabel = value;
+                this.model.name = value;
             }
         }
 
@@ -432,14 +432,14 @@ namespace GrapeCity.Documents.Excel
             }
             matcher.dataField = this.PivotFields[field.Name];
             // A field that is already among the data fields cannot be added again while the
-            // cache's lzl list is non-empty.
-            if ((this.TableModel.DataFields.Find(new Predicate<DataFieldModel>(matcher.Matches)) != null) && (this.TableModel.PivotCache.lzl != null) && (this.TableModel.PivotCache.lzl.Count != 0))
+            // cache's calculated item list is non-empty.
+            if ((this.TableModel.dataFields.Find(new Predicate<DataFieldModel>(matcher.Matches)) != null) && (this.TableModel.cache.calculatedItems != null) && (this.TableModel.cache.calculatedItems.Count != 0))
             {
                 throw new NotSupportedException(Resources.ResourceStrings.ExceptionNotSupportCalculatedItem2);
             }
             // IsRefreshing stays set while the function and caption are applied. The finally block
             // clears it and requests a refresh even when a step throws.
-            this.TableModel.IsRefreshing = true;
+            this.TableModel.IsSuspended = true;
             try
             {
                 ((PivotField2)matcher.dataField).AddDataField();
@@ -448,20 +448,20 @@ namespace GrapeCity.Documents.Excel
             }
             finally
             {
-                this.TableModel.IsRefreshing = false;
-                this.model.RequestRefresh();
+                this.TableModel.IsSuspended = false;
+                this.model.Refresh();
             }
             return matcher.dataField;
         }
 
         public void ClearAllFilters()
         {
-            this.model.ResetFieldFlags(true);
+            this.model.ClearSelection(true);
         }
 
         public void ClearTable()
         {
-            this.model.ClearAllFields();
+            this.model.Reset();
         }
 
         public IPivotCache PivotCache =>
@@ -473,19 +473,19 @@ namespace GrapeCity.Documents.Excel
             {
                 // The cache is rebuilt when it is missing or the field count has changed. It is
                 // rebuilt on every access while either axis holds -2.
-                if ((((this.pivotFields == null) || (this.model.Fields.Count != this.pivotFields.Count)) || this.model.ColumnAxisItems.Contains(-2)) || this.model.RowAxisItems.Contains(-2))
+                if ((((this.pivotFields == null) || (this.model.fields.Count != this.pivotFields.Count)) || this.model.colAxis.Contains(-2)) || this.model.rowAxis.Contains(-2))
                 {
                     List<PivotFieldSlot> nonSortedPivotFields = new List<PivotFieldSlot>();
-                    foreach (PivotField field in this.model.Fields)
+                    foreach (PivotField @field in this.model.fields)
                     {
-                        nonSortedPivotFields.Add(new PivotFieldSlot(field, null));
+                        nonSortedPivotFields.Add(new PivotFieldSlot(@field, null));
                     }
                     // An axis holding -2 gets one extra slot built from the table model. The slot
                     // takes the column orientation if the column axis has it, otherwise the row
                     // orientation. This list stays in model order and is not sorted.
-                    if (this.model.ColumnAxisItems.Contains(-2) || this.model.RowAxisItems.Contains(-2))
+                    if (this.model.colAxis.Contains(-2) || this.model.rowAxis.Contains(-2))
                     {
-                        nonSortedPivotFields.Add(new PivotFieldSlot(this.model, this.model.ColumnAxisItems.Contains(-2) ? PivotFieldOrientation.ColumnField : PivotFieldOrientation.RowField));
+                        nonSortedPivotFields.Add(new PivotFieldSlot(this.model, this.model.colAxis.Contains(-2) ? PivotFieldOrientation.ColumnField : PivotFieldOrientation.RowField));
                     }
                     this.pivotFields = new PivotFieldCollection(nonSortedPivotFields, false);
                 }
@@ -497,11 +497,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                if (string.IsNullOrEmpty(this.model.ExtraText))
+                if (string.IsNullOrEmpty(this.model.sourceRef))
                 {
                     return null;
                 }
-                return this.context.bx_.TableStyles[this.model.ExtraText];
+                return this.context.ParentWorkbook.TableStyles[this.model.sourceRef];
             }
             set
             {
@@ -510,7 +510,7 @@ namespace GrapeCity.Documents.Excel
                 // TableStyles.
                 if ((value == null) || (string.IsNullOrEmpty(value.Name) && value.ShowAsAvailablePivotStyle))
                 {
-                    this.model.ExtraText = null;
+                    this.model.sourceRef = null;
                 }
                 else
                 {
@@ -518,7 +518,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         throw new InvalidOperationException(Resources.ResourceStrings.ExceptionPivotStyleNotAvailable);
                     }
-                    this.model.ExtraText = value.Name;
+                    this.model.sourceRef = value.Name;
                 }
             }
         }
@@ -530,10 +530,10 @@ namespace GrapeCity.Documents.Excel
                 // Built fresh on every read and never cached. A data field whose index matches no
                 // field gets a slot with a null field.
                 List<PivotFieldSlot> nonSortedPivotFields = new List<PivotFieldSlot>();
-                foreach (DataFieldModel field in this.model.DataFields)
+                foreach (DataFieldModel @field in this.model.dataFields)
                 {
-                    PivotField pivotField = this.FindField(field);
-                    nonSortedPivotFields.Add(new PivotFieldSlot(pivotField, field));
+                    PivotField pivotField = this.FindField(@field);
+                    nonSortedPivotFields.Add(new PivotFieldSlot(pivotField, @field));
                 }
                 return new PivotFieldCollection(nonSortedPivotFields, true);
             }
@@ -581,11 +581,11 @@ namespace GrapeCity.Documents.Excel
             {
                 // Compact is checked first because both CompactRow and OutlineRow set
                 // ExpandedByDefault.
-                if (this.model.CompactLayout)
+                if (this.model.isSingleData)
                 {
                     return LayoutRowType.CompactRow;
                 }
-                if (this.model.ExpandedByDefault)
+                if (this.model.showDataHeaders)
                 {
                     return LayoutRowType.OutlineRow;
                 }
@@ -598,38 +598,38 @@ namespace GrapeCity.Documents.Excel
                 switch (value)
                 {
                     case LayoutRowType.CompactRow:
-                        this.model.CompactLayout = true;
-                        this.model.ShowSubtotalsFirst = true;
-                        this.model.ExpandedByDefault = true;
-                        this.model.SkipSubtotalPadding = true;
+                        this.model.isSingleData = true;
+                        this.model.hasGrandTotals = true;
+                        this.model.showDataHeaders = true;
+                        this.model.showEmptyRows = true;
                         break;
 
                     case LayoutRowType.TabularRow:
-                        this.model.CompactLayout = false;
-                        this.model.ShowSubtotalsFirst = false;
-                        this.model.ExpandedByDefault = false;
-                        this.model.SkipSubtotalPadding = false;
+                        this.model.isSingleData = false;
+                        this.model.hasGrandTotals = false;
+                        this.model.showDataHeaders = false;
+                        this.model.showEmptyRows = false;
                         break;
 
                     case LayoutRowType.OutlineRow:
-                        this.model.CompactLayout = false;
-                        this.model.ShowSubtotalsFirst = false;
-                        this.model.ExpandedByDefault = true;
-                        this.model.SkipSubtotalPadding = true;
+                        this.model.isSingleData = false;
+                        this.model.hasGrandTotals = false;
+                        this.model.showDataHeaders = true;
+                        this.model.showEmptyRows = true;
                         break;
 
                     default:
                         throw new ArgumentOutOfRangeException("value", value, "Invalid LayoutRowType value.");
                 }
                 // Runs only after all four flags are written, so it sees the complete new layout.
-                this.model.SyncFlags();
+                this.model.ResetFlags();
             }
         }
 
         private IPivotFields GetAxisFields(AxisType2 axis)
         {
             List<PivotFieldSlot> nonSortedPivotFields = new List<PivotFieldSlot>();
-            foreach (PivotField field in this.model.Fields)
+            foreach (PivotField field in this.model.fields)
             {
                 if (field.Axis == axis)
                 {
@@ -638,11 +638,11 @@ namespace GrapeCity.Documents.Excel
             }
             // Only the axis being asked for receives the extra -2 slot. The list is then sorted,
             // unlike PivotFields.
-            if ((axis == AxisType2.AxisCol) && this.model.ColumnAxisItems.Contains(-2))
+            if ((axis == AxisType2.AxisCol) && this.model.colAxis.Contains(-2))
             {
                 nonSortedPivotFields.Add(new PivotFieldSlot(this.model, PivotFieldOrientation.ColumnField));
             }
-            else if ((axis == AxisType2.AxisRow) && this.model.RowAxisItems.Contains(-2))
+            else if ((axis == AxisType2.AxisRow) && this.model.rowAxis.Contains(-2))
             {
                 nonSortedPivotFields.Add(new PivotFieldSlot(this.model, PivotFieldOrientation.RowField));
             }
@@ -653,7 +653,7 @@ namespace GrapeCity.Documents.Excel
         private PivotField FindField(DataFieldModel dataField)
         {
             // Returns the first field whose index matches, or null if none does.
-            foreach (PivotField field in this.TableModel.Fields)
+            foreach (PivotField field in this.TableModel.fields)
             {
                 if (field.FieldIndex == dataField.h)
                 {
@@ -671,14 +671,14 @@ namespace GrapeCity.Documents.Excel
             // Dropping the cache makes the next PivotFields read rebuild the list from the
             // reloaded model.
             this.pivotFields = null;
-            return this.model.ReloadFields();
+            return this.model.Build();
         }
 
         public void RepeatAllLabels(PivotFieldRepeatLabels repeatLabels)
         {
             // Any value other than RepeatLabels clears the table flag and the flag on every field.
-            this.TableModel.ShowGridlines = repeatLabels == PivotFieldRepeatLabels.RepeatLabels;
-            foreach (PivotField field in this.TableModel.Fields)
+            this.TableModel.showColTotals = repeatLabels == PivotFieldRepeatLabels.RepeatLabels;
+            foreach (PivotField field in this.TableModel.fields)
             {
                 field.IsOutlineCollapsed = repeatLabels == PivotFieldRepeatLabels.RepeatLabels;
             }
@@ -694,7 +694,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (this.ApplySubtotalLocation(location))
             {
-                this.model.RequestRefresh();
+                this.model.Refresh();
             }
         }
 
@@ -704,8 +704,8 @@ namespace GrapeCity.Documents.Excel
             // The table-level flag is written every time but does not count toward the result.
             // Only changed fields make this return true.
             bool newValue = location == SubtotalLocationType.Top;
-            this.TableModel.AllowFiltering = newValue;
-            foreach (PivotField field in this.model.Fields)
+            this.TableModel.RowsHidden = newValue;
+            foreach (PivotField field in this.model.fields)
             {
                 if (field.IsIncluded != newValue)
                 {
@@ -718,7 +718,7 @@ namespace GrapeCity.Documents.Excel
 
         public void Update()
         {
-            this.model.Recalculate();
+            this.model.Layout();
         }
 
         public void SetRowAxisLayout(LayoutRowType location)
@@ -734,16 +734,16 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                // The cache is rebuilt when it is missing or its count differs from the cache's bl
+                // The cache is rebuilt when it is missing or its count differs from the cache's formula fields'
                 // count. Only fields with a non-empty formula are included.
-                if ((this.calculatedFields == null) || (this.TableModel.PivotCache.bl.Count != this.calculatedFields.Count))
+                if ((this.calculatedFields == null) || (this.TableModel.cache.HiddenFields.Count != this.calculatedFields.Count))
                 {
                     List<PivotFieldSlot> nonSortedPivotFields = new List<PivotFieldSlot>();
-                    foreach (PivotField field in this.model.Fields)
+                    foreach (PivotField @field in this.model.fields)
                     {
-                        if (!string.IsNullOrEmpty(field.Formula))
+                        if (!string.IsNullOrEmpty(@field.Formula))
                         {
-                            nonSortedPivotFields.Add(new PivotFieldSlot(field, null));
+                            nonSortedPivotFields.Add(new PivotFieldSlot(@field, null));
                         }
                     }
                     this.calculatedFields = new CalculatedFields(nonSortedPivotFields, this.model);
@@ -769,7 +769,7 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.TableModel.AllowFieldRemoval;
+                return this.TableModel.useCustomList;
             }
             set
             {
@@ -777,10 +777,10 @@ namespace GrapeCity.Documents.Excel
                 // stored. Turning it on only stores the flag.
                 if (!value)
                 {
-                    this.TableModel.Painter.s();
-                    this.TableModel.RequestRefresh();
+                    this.TableModel.Renderer.s();
+                    this.TableModel.Refresh();
                 }
-                this.TableModel.AllowFieldRemoval = value;
+                this.TableModel.useCustomList = value;
             }
         }
 
@@ -788,11 +788,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.TableModel.AutoFitColumns;
+                return this.TableModel.AutoRefresh;
             }
             set
             {
-                this.TableModel.AutoFitColumns = value;
+                this.TableModel.AutoRefresh = value;
             }
         }
 

@@ -816,7 +816,7 @@ namespace GrapeCity.Documents.Excel
                         }
                         else
                         {
-                            merged = this.fields[fieldIndex].bo;
+                            merged = this.fields[fieldIndex].IsCompact;
                         }
                     }
                     this.rowGroupIndex = groups;
@@ -954,9 +954,9 @@ namespace GrapeCity.Documents.Excel
                     this.dataFields.Clear();
                     foreach (PivotField field in this.fields)
                     {
-                        if (field.o)
+                        if (field.IsDataField)
                         {
-                            field.o = false;
+                            field.IsDataField = false;
                         }
                     }
                     Refresh();
@@ -1153,13 +1153,13 @@ namespace GrapeCity.Documents.Excel
                     if (lastField == -1)
                     {
                         groups.Add(group);
-                        lastField = source.lrw.bv;
+                        lastField = source.lrw.FieldIndex;
                     }
-                    else if (lastField != source.lrw.bv)
+                    else if (lastField != source.lrw.FieldIndex)
                     {
                         group = new Dictionary<int, List<int>>();
                         groups.Add(group);
-                        lastField = source.lrw.bv;
+                        lastField = source.lrw.FieldIndex;
                     }
                 }
                 else if (source.cf == null)
@@ -1185,7 +1185,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 while (source.lrw != null || source.lrx != null)
                 {
-                    int fieldIndex = source.lrw != null ? source.lrw.bv : -2;
+                    int fieldIndex = source.lrw != null ? source.lrw.FieldIndex : -2;
                     int itemIndex = source.lrv;
                     if (!group.TryGetValue(fieldIndex, out items))
                     {
@@ -1321,7 +1321,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (int fieldIndex in this.colAxis)
             {
-                if (fieldIndex >= 0 && this.fields[fieldIndex].bo)
+                if (fieldIndex >= 0 && this.fields[fieldIndex].IsCompact)
                 {
                     return true;
                 }
@@ -1495,7 +1495,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         item.IsStrict = true;
                     }
-                    item.Index = node.lrw.bv;
+                    item.Index = node.lrw.FieldIndex;
                     item.Targets.Add(node.lrv);
                     items.Add(item);
                 }
@@ -1514,7 +1514,7 @@ namespace GrapeCity.Documents.Excel
         {
             TouchItems();
             this.cache.m();
-            if (this.cache.bi.f != null && string.Equals(this.cache.bi.f, "RichData", StringComparison.Ordinal))
+            if (this.cache.bi.Header != null && string.Equals(this.cache.bi.Header, "RichData", StringComparison.Ordinal))
             {
                 this.dataRoot = "RichData";
             }
@@ -1527,7 +1527,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (PivotField field in this.fields)
             {
-                foreach (FilterItem item in field.at)
+                foreach (FilterItem item in field.Items)
                 {
                     _ = item.v;
                 }
@@ -1558,7 +1558,7 @@ namespace GrapeCity.Documents.Excel
                 int index = page.RowIndex;
                 if (index >= 0)
                 {
-                    page.RowIndex = oldFields[index].bv;
+                    page.RowIndex = oldFields[index].FieldIndex;
                 }
             }
             for (int i = this.rowAxis.Count - 1; i >= 0; i--)
@@ -1566,7 +1566,7 @@ namespace GrapeCity.Documents.Excel
                 int index = this.rowAxis[i];
                 if (index >= 0)
                 {
-                    this.rowAxis[i] = oldFields[index].bv;
+                    this.rowAxis[i] = oldFields[index].FieldIndex;
                 }
                 else if (this.dataFields.Count < 2)
                 {
@@ -1577,7 +1577,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (this.colAxis[i] >= 0)
                 {
-                    this.colAxis[i] = oldFields[this.colAxis[i]].bv;
+                    this.colAxis[i] = oldFields[this.colAxis[i]].FieldIndex;
                 }
                 else if (this.dataFields.Count < 2)
                 {
@@ -1588,7 +1588,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (dataField.h >= 0)
                 {
-                    dataField.h = oldFields[dataField.h].bv;
+                    dataField.h = oldFields[dataField.h].FieldIndex;
                 }
             }
         }
@@ -1607,13 +1607,13 @@ namespace GrapeCity.Documents.Excel
                 for (int j = 0; j < this.fields.Count; j++)
                 {
                     PivotField field = this.fields[j];
-                    if (cacheField.Text == field.br)
+                    if (cacheField.Text == field.SourceName)
                     {
                         found = true;
-                        field.bv = i;
-                        if (field.aw)
+                        field.FieldIndex = i;
+                        if (field.IsBuilt)
                         {
-                            field.c();
+                            field.RebuildItems();
                         }
                         rebuilt.Add(field);
                         break;
@@ -1635,7 +1635,7 @@ namespace GrapeCity.Documents.Excel
                 bool found = false;
                 for (int j = 0; j < this.cache.be.Count; j++)
                 {
-                    if (this.cache.be[j].Text == field.br)
+                    if (this.cache.be[j].Text == field.SourceName)
                     {
                         found = true;
                         break;
@@ -1644,12 +1644,12 @@ namespace GrapeCity.Documents.Excel
                 if (!found)
                 {
                     this.fields.RemoveAt(i);
-                    switch (field.bs)
+                    switch (field.Axis)
                     {
                         case PivotFieldPlacement.AxisPage:
                             for (int k = this.pageFields.Count - 1; k >= 0; k--)
                             {
-                                if (this.pageFields[k].RowIndex == field.bv)
+                                if (this.pageFields[k].RowIndex == field.FieldIndex)
                                 {
                                     this.pageFields.RemoveAt(k);
                                     break;
@@ -1657,17 +1657,17 @@ namespace GrapeCity.Documents.Excel
                             }
                             break;
                         case PivotFieldPlacement.AxisRow:
-                            this.rowAxis.Remove(field.bv);
+                            this.rowAxis.Remove(field.FieldIndex);
                             break;
                         case PivotFieldPlacement.AxisCol:
-                            this.colAxis.Remove(field.bv);
+                            this.colAxis.Remove(field.FieldIndex);
                             break;
                         case PivotFieldPlacement.AxisValues:
-                            if (field.o)
+                            if (field.IsDataField)
                             {
                                 for (int k = this.dataFields.Count - 1; k >= 0; k--)
                                 {
-                                    if (this.dataFields[k].h == field.bv)
+                                    if (this.dataFields[k].h == field.FieldIndex)
                                     {
                                         this.dataFields.RemoveAt(k);
                                         break;
@@ -1687,8 +1687,8 @@ namespace GrapeCity.Documents.Excel
                 this.IsSuspended = true;
                 foreach (PivotField field in this.fields)
                 {
-                    field.bo = isSingleData;
-                    field.bn = showDataHeaders;
+                    field.IsCompact = isSingleData;
+                    field.UseTabularLayout = showDataHeaders;
                 }
                 this.IsSuspended = false;
             }
@@ -1701,7 +1701,7 @@ namespace GrapeCity.Documents.Excel
 
         public void RefreshRenderer()
         {
-            pivotRenderer.bm();
+            pivotRenderer.RefreshLayout();
         }
 
         /// <summary>
@@ -1717,7 +1717,7 @@ namespace GrapeCity.Documents.Excel
             isLayingOut = true;
             try
             {
-                pivotRenderer.bl();
+                pivotRenderer.RebuildPivotTable();
                 if (isDeferred)
                 {
                     TakeSnapshot();
@@ -1746,7 +1746,7 @@ namespace GrapeCity.Documents.Excel
 
         private void SwapFormatsIfAxisChanged(int fieldIndex, PivotFieldPlacement placement)
         {
-            PivotFieldPlacement current = this.fields[fieldIndex].bs;
+            PivotFieldPlacement current = this.fields[fieldIndex].Axis;
             if (IsAxisSwap(placement, current))
             {
                 this.SwapCellFormatAxes(fieldIndex);
@@ -1816,7 +1816,7 @@ namespace GrapeCity.Documents.Excel
         {
             bool changed = true;
             PivotField field = this.fields[fieldIndex];
-            if (field.bs == placement)
+            if (field.Axis == placement)
             {
                 switch (placement)
                 {
@@ -1890,7 +1890,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (!removeOnly)
                 {
-                    switch (field.bs)
+                    switch (field.Axis)
                     {
                         case PivotFieldPlacement.AxisPage:
                             this.pageFields.Add(new PivotItemSettings { RowIndex = fieldIndex });
@@ -1919,12 +1919,12 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             // Recomputes field.o as "some data field uses this field", whatever path was taken.
-            field.o = false;
+            field.IsDataField = false;
             foreach (CellKey dataField in this.dataFields)
             {
                 if (dataField.h == fieldIndex)
                 {
-                    field.o = true;
+                    field.IsDataField = true;
                     break;
                 }
             }
@@ -1959,14 +1959,14 @@ namespace GrapeCity.Documents.Excel
 
         public void RefreshCells()
         {
-            pivotRenderer.bk();
+            pivotRenderer.UpdateLayoutMetrics();
         }
 
         public void ClearSelection(bool refresh = true)
         {
             foreach (PivotField field in this.fields)
             {
-                field.d(false);
+                field.ClearSelection(false);
             }
             if (refresh)
             {
@@ -1986,7 +1986,7 @@ namespace GrapeCity.Documents.Excel
             this.ClearSelection(false);
             foreach (PivotField field in this.fields)
             {
-                field.f();
+                field.Reset();
             }
             this.rowAxis.Clear();
             this.colAxis.Clear();
@@ -2007,7 +2007,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (avr block in this.LayoutBlocks)
             {
-                block.aex();
+                block.OnBeforeReset();
             }
         }
 
@@ -2015,13 +2015,13 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (avr block in this.LayoutBlocks)
             {
-                block.aew();
+                block.OnAfterReset();
             }
         }
 
         public void ClearRenderer()
         {
-            pivotRenderer.a();
+            pivotRenderer.RefreshDisplayRange();
         }
 
         public PivotTableModel Clone()
@@ -2071,7 +2071,7 @@ namespace GrapeCity.Documents.Excel
             target.dataFields = new List<CellKey>();
             foreach (CellKey dataField in source.dataFields)
             {
-                target.dataFields.Add(dataField.f(target));
+                target.dataFields.Add(dataField.CloneFor(target));
             }
             target.mergeLabels = source.mergeLabels;
             target.repeatLabels = source.repeatLabels;
@@ -2084,7 +2084,7 @@ namespace GrapeCity.Documents.Excel
             target.fields = new List<PivotField>();
             foreach (PivotField field in source.fields)
             {
-                target.fields.Add(field.g(target));
+                target.fields.Add(field.CloneFor(target));
             }
             target.rowRange = source.rowRange;
             target.TopRow = source.TopRow;
@@ -2183,9 +2183,9 @@ namespace GrapeCity.Documents.Excel
                 bool found = false;
                 foreach (PivotField field in this.fields)
                 {
-                    if (field.bq == fieldName)
+                    if (field.DisplayName == fieldName)
                     {
-                        foreach (FilterItem item in field.at)
+                        foreach (FilterItem item in field.Items)
                         {
                             if (item.n == PivotSummaryFunction.Index)
                             {
@@ -2360,7 +2360,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (CellKey candidate in this.dataFields)
                 {
-                    if (this.fields[candidate.p].bq == dataName)
+                    if (this.fields[candidate.p].DisplayName == dataName)
                     {
                         dataField = candidate;
                         break;
@@ -2375,7 +2375,7 @@ namespace GrapeCity.Documents.Excel
             fieldIndexes = new Dictionary<string, int>();
             foreach (PivotField field in this.fields)
             {
-                fieldIndexes.Add(field.bq, field.bv);
+                fieldIndexes.Add(field.DisplayName, field.FieldIndex);
             }
             foreach (KeyValuePair<string, string> entry in itemNames)
             {
@@ -2397,7 +2397,7 @@ namespace GrapeCity.Documents.Excel
 
         private FilterItem FindItem(PivotField field, string itemName)
         {
-            foreach (FilterItem item in field.at)
+            foreach (FilterItem item in field.Items)
             {
                 if (item.t == itemName)
                 {
@@ -2429,22 +2429,22 @@ namespace GrapeCity.Documents.Excel
 
         internal List<CellRange5> GetItemRanges(Dictionary<int, int> itemIndexes, string dataName)
         {
-            return pivotRenderer.aw(itemIndexes, dataName);
+            return pivotRenderer.GetRangesForItems(itemIndexes, dataName);
         }
 
         internal string GetCellText(int row, int column, bool raw)
         {
-            return pivotRenderer.j(row, column, raw);
+            return pivotRenderer.BuildGetPivotDataFormula(row, column, raw);
         }
 
         internal int IndexOfName(string name)
         {
-            return pivotRenderer.ba(name);
+            return pivotRenderer.FindFieldIndexByName(name);
         }
 
         internal void ResetRendererState()
         {
-            pivotRenderer.c();
+            pivotRenderer.RefreshItemOrder();
         }
 
         public void AddField()
@@ -2455,16 +2455,16 @@ namespace GrapeCity.Documents.Excel
 
         public void RemoveField(int index)
         {
-            PivotField field = this.fields.Find(f => f.bv == index);
+            PivotField field = this.fields.Find(f => f.FieldIndex == index);
             if (field == null)
             {
                 return;
             }
             foreach (CellKey dataField in this.dataFields.FindAll(d => d.h == index))
             {
-                field.bs = PivotFieldPlacement.Hidden;
-                PivotFieldPlacement placement = dataField == null ? field.bs : PivotFieldPlacement.AxisValues;
-                field.bt.MoveField(field.bv, field.bt.dataFields.IndexOf(dataField), placement, false, true);
+                field.Axis = PivotFieldPlacement.Hidden;
+                PivotFieldPlacement placement = dataField == null ? field.Axis : PivotFieldPlacement.AxisValues;
+                field.Table.MoveField(field.FieldIndex, field.Table.dataFields.IndexOf(dataField), placement, false, true);
             }
             this.fields.Remove(field);
         }
@@ -2488,17 +2488,17 @@ namespace GrapeCity.Documents.Excel
                 seen.Add(dataField.h);
             }
             itemMap = this.cache.bg;
-            if (!itemMap.ContainsKey(field.bv))
+            if (!itemMap.ContainsKey(field.FieldIndex))
             {
-                itemMap.Add(field.bv, new List<KeyValuePair<int, CellValue2>>());
+                itemMap.Add(field.FieldIndex, new List<KeyValuePair<int, CellValue2>>());
             }
-            entries = this.cache.bg[field.bv];
+            entries = this.cache.bg[field.FieldIndex];
             items = new List<FilterItem>();
             if (entries != null)
             {
                 foreach (KeyValuePair<int, CellValue2> entry in entries)
                 {
-                    items.Add(field.at.Find(item => item.x == entry.Key));
+                    items.Add(field.Items.Find(item => item.x == entry.Key));
                 }
             }
             return items;
@@ -2529,7 +2529,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     range.ExpandTo(this.PageRange);
                 }
-                this.Host.vw(new List<CellRange5> { range }, SelectionKinds.Column, false);
+                ((Worksheet2)this.Host).AutoFit(new List<CellRange5> { range }, SelectionKinds.Column, false);
             }
         }
 
@@ -3424,7 +3424,7 @@ namespace GrapeCity.Documents.Excel
                 if (node.lrw != null)
                 {
                     ConditionItem item = new ConditionItem();
-                    item.Index = node.lrw.bv;
+                    item.Index = node.lrw.FieldIndex;
                     item.Targets.Add(node.lrv);
                     if (node == label.Source && label.SortMode == PivotSummaryFunction.Default)
                     {
@@ -3505,7 +3505,7 @@ namespace GrapeCity.Documents.Excel
             ConditionItem target = null;
             if (label.Source != null && label.Source.lrw != null)
             {
-                int fieldIndex = label.Source.lrw.bv;
+                int fieldIndex = label.Source.lrw.FieldIndex;
                 foreach (ConditionItem item in items)
                 {
                     if (item.Index == fieldIndex)

@@ -49,7 +49,7 @@ namespace GrapeCity.Documents.Excel
 
                         // A cache has either a plain records part or a rich records part, never
                         // both. The ids below depend on which one it has.
-                        bool richPivotRecordsAdded = pivotCache.PrivateData.RichPivotRecords != null;
+                        bool richPivotRecordsAdded = pivotCache.PrivateData.Groups2 != null;
 
                         // When a plain records part exists it must be rId1, because
                         // WritePivotCacheDefinitions hard-codes r:id="rId1" under the same
@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel
 
                         // External link paths take the next ids in list order. With a records part
                         // and two links, the links become rId2 and rId3.
-                        foreach (var externalLink in pivotCache.ak)
+                        foreach (var externalLink in pivotCache.au)
                         {
                             RelationshipWriter.WriteRelationship(xmlWriter, "rId" + rid++,
                                 "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath",
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel
 
                         // r:id is always rId1 here, and is written only when the rels pass put the
                         // plain records relationship first.
-                        if (pivotCache.PrivateData.RichPivotRecords == null)
+                        if (pivotCache.PrivateData.Groups2 == null)
                         {
                             xmlWriter.WriteAttributeString("r", "id", null, "rId1");
                         }
@@ -267,21 +267,21 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     xmlWriter.WriteStartElement("consolidation");
 
-                                    if (!pivotCache.loo.AutoPage)
+                                    if (!pivotCache.loo.IsActive)
                                     {
                                         xmlWriter.WriteAttributeString("autoPage", "0");
                                     }
 
-                                    if (pivotCache.loo.ConsolidationSources.Count > 0)
+                                    if (pivotCache.loo.Segments.Count > 0)
                                     {
                                         xmlWriter.WriteStartElement("pages");
                                         // The pages count is the total number of sources,
                                         // including empty ones. Empty sources are skipped below,
                                         // so the count can exceed the number of page elements
                                         // written.
-                                        xmlWriter.WriteAttributeString("count", pivotCache.loo.ConsolidationSources.Count.ToString(FormatContext.Invariant));
+                                        xmlWriter.WriteAttributeString("count", pivotCache.loo.Segments.Count.ToString(FormatContext.Invariant));
 
-                                        foreach (var source in pivotCache.loo.ConsolidationSources)
+                                        foreach (var source in pivotCache.loo.Segments)
                                         {
                                             if (source.Count > 0)
                                             {
@@ -302,13 +302,13 @@ namespace GrapeCity.Documents.Excel
                                         xmlWriter.WriteEndElement(); //pages
                                     }
 
-                                    if (pivotCache.loo.Ranges.Count > 0)
+                                    if (pivotCache.loo.References.Count > 0)
                                     {
                                         xmlWriter.WriteStartElement("rangeSets");
 
-                                        xmlWriter.WriteAttributeString("count", pivotCache.loo.Ranges.Count.ToString(FormatContext.Invariant));
+                                        xmlWriter.WriteAttributeString("count", pivotCache.loo.References.Count.ToString(FormatContext.Invariant));
 
-                                        foreach (var pcRange in pivotCache.loo.Ranges)
+                                        foreach (var pcRange in pivotCache.loo.References)
                                         {
                                             xmlWriter.WriteStartElement("rangeSet");
 
@@ -415,9 +415,9 @@ namespace GrapeCity.Documents.Excel
 
                         // Rebuilds the rich records relationship id that the rels pass assigned
                         // after the external links. For example, two external links give rId3.
-                        if (pivotCache.PrivateData.RichPivotRecords != null)
+                        if (pivotCache.PrivateData.Groups2 != null)
                         {
-                            var j = 1 + pivotCache.ak.Count;
+                            var j = 1 + pivotCache.au.Count;
                             relId = "rId" + j;
                         }
 
@@ -459,31 +459,31 @@ namespace GrapeCity.Documents.Excel
                 xmlWriter.WriteAttributeString("pivotCacheId", pivotCache.PivotCacheId.ToString(FormatContext.Invariant));
             }
 
-            if (pivotCache.PrivateData.SupportSubQueryNonVisual != -1)
+            if (pivotCache.PrivateData.Scale2 != -1)
             {
-                xmlWriter.WriteAttributeString("supportSubqueryNonVisual", pivotCache.PrivateData.SupportSubQueryNonVisual.ToString(FormatContext.Invariant));
+                xmlWriter.WriteAttributeString("supportSubqueryNonVisual", pivotCache.PrivateData.Scale2.ToString(FormatContext.Invariant));
             }
 
-            if (pivotCache.PrivateData.SupportSubQueryCalcMemberBound != -1)
+            if (pivotCache.PrivateData.Copies != -1)
             {
-                xmlWriter.WriteAttributeString("supportSubqueryCalcMem", pivotCache.PrivateData.SupportSubQueryCalcMemberBound.ToString(FormatContext.Invariant));
+                xmlWriter.WriteAttributeString("supportSubqueryCalcMem", pivotCache.PrivateData.Copies.ToString(FormatContext.Invariant));
             }
 
-            if (pivotCache.PrivateData.SupportAddCalculatedMembers != -1)
+            if (pivotCache.PrivateData.Orientation != -1)
             {
-                xmlWriter.WriteAttributeString("supportAddCalcMems", pivotCache.PrivateData.SupportAddCalculatedMembers.ToString(FormatContext.Invariant));
+                xmlWriter.WriteAttributeString("supportAddCalcMems", pivotCache.PrivateData.Orientation.ToString(FormatContext.Invariant));
             }
 
-            if (pivotCache.PrivateData.SlicerData != -1)
+            if (pivotCache.PrivateData.PaperSize != -1)
             {
-                xmlWriter.WriteAttributeString("slicerData", pivotCache.PrivateData.SlicerData.ToString(FormatContext.Invariant));
+                xmlWriter.WriteAttributeString("slicerData", pivotCache.PrivateData.PaperSize.ToString(FormatContext.Invariant));
             }
 
             xmlWriter.WriteEndElement();
 
             xmlWriter.WriteEndElement();
 
-            if (pivotCache.PrivateData.ImplicitMeasureSupport != -1)
+            if (pivotCache.PrivateData.StartPage != -1)
             {
                 xmlWriter.WriteStartElement("ext");
 
@@ -496,13 +496,13 @@ namespace GrapeCity.Documents.Excel
                 xmlWriter.WriteElementString("xxpim",
                     "implicitMeasureSupport",
                     null,
-                    pivotCache.PrivateData.ImplicitMeasureSupport.ToString(FormatContext.Invariant));
+                    pivotCache.PrivateData.StartPage.ToString(FormatContext.Invariant));
 
                 xmlWriter.WriteEndElement();
             }
 
             // The last-refresh feature text is written as element content, escaped by the writer.
-            if (pivotCache.PrivateData.LastRefreshVersionInfo != null)
+            if (pivotCache.PrivateData.Header != null)
             {
                 xmlWriter.WriteStartElement("ext");
 
@@ -518,7 +518,7 @@ namespace GrapeCity.Documents.Excel
                 xmlWriter.WriteStartElement("xxpvi", "lastRefreshFeature",
                     null);
 
-                xmlWriter.WriteString(pivotCache.PrivateData.LastRefreshVersionInfo);
+                xmlWriter.WriteString(pivotCache.PrivateData.Header);
 
                 xmlWriter.WriteEndElement();
 
@@ -527,7 +527,7 @@ namespace GrapeCity.Documents.Excel
                 xmlWriter.WriteEndElement();
             }
 
-            if (pivotCache.PrivateData.RichPivotCacheInfo != null)
+            if (pivotCache.PrivateData.Footer2 != null)
             {
                 xmlWriter.WriteStartElement("ext");
 
@@ -545,12 +545,12 @@ namespace GrapeCity.Documents.Excel
                 // rich records exist, and it points at the relationship written last in the rels
                 // part.
                 xmlWriter.WriteAttributeString("pivotCacheGuid",
-                    pivotCache.PrivateData.RichPivotCacheInfo);
+                    pivotCache.PrivateData.Footer2);
 
-                if (pivotCache.PrivateData.PivotIgnoreInvalidCache != -1)
+                if (pivotCache.PrivateData.Margin != -1)
                 {
                     xmlWriter.WriteAttributeString("pivotIgnoreInvalidCache",
-                    pivotCache.PrivateData.PivotIgnoreInvalidCache.ToString(FormatContext.Invariant));
+                    pivotCache.PrivateData.Margin.ToString(FormatContext.Invariant));
                 }
 
                 if (relId != null)
@@ -573,10 +573,10 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private static int GetRecordCount(PivotCache2 pivotCache)
         {
-            var i = pivotCache.Records.PivotRecords.Count;
-            if (i == 0 && pivotCache.PrivateData.RichPivotRecords != null)
+            var i = pivotCache.Records.Groups.Count;
+            if (i == 0 && pivotCache.PrivateData.Groups2 != null)
             {
-                i = pivotCache.PrivateData.RichPivotRecords.PivotRecords.Count;
+                i = pivotCache.PrivateData.Groups2.Groups.Count;
             }
 
             return i;
@@ -754,44 +754,44 @@ namespace GrapeCity.Documents.Excel
 
                     // Parent is written only when it is positive, so a zero parent is never
                     // emitted. Base can be zero, so its test is >= 0.
-                    if (pivotField.Shared.Parent > 0)
+                    if (pivotField.Shared.ColumnIndex > 0)
                     {
-                        xmlWriter.WriteAttributeString("par", pivotField.Shared.Parent.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("par", pivotField.Shared.ColumnIndex.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotField.Shared.Base >= 0)
+                    if (pivotField.Shared.TopCount >= 0)
                     {
-                        xmlWriter.WriteAttributeString("base", pivotField.Shared.Base.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("base", pivotField.Shared.TopCount.ToString(FormatContext.Invariant));
                     }
 
                     var pfg = pivotField.Shared;
-                    if (pfg.RangePrCheck)
+                    if (pfg.Descending)
                     {
                         xmlWriter.WriteStartElement("rangePr");
 
-                        if (!pfg.AutoStart)
+                        if (!pfg.IsEnabled)
                         {
                             xmlWriter.WriteAttributeString("autoStart", "0");
                         }
 
-                        if (!pfg.AutoEnd)
+                        if (!pfg.IgnoreCase)
                         {
                             xmlWriter.WriteAttributeString("autoEnd", "0");
                         }
 
-                        if (pfg.GroupBy != PivotFieldValues.FieldGroupBy.None)
+                        if (pfg.Format != GroupByType.None)
                         {
-                            xmlWriter.WriteAttributeString("groupBy", VisibilityConverter.ToCamelCase(pfg.GroupBy.ToString()));
+                            xmlWriter.WriteAttributeString("groupBy", VisibilityConverter.ToCamelCase(pfg.Format.ToString()));
                         }
 
-                        if (pfg.StartNum > 0)
+                        if (pfg.LowerBound > 0)
                         {
-                            xmlWriter.WriteAttributeString("startNum", pfg.StartNum.ToString(FormatContext.Invariant));
+                            xmlWriter.WriteAttributeString("startNum", pfg.LowerBound.ToString(FormatContext.Invariant));
                         }
 
-                        if (pfg.EndNum > 0)
+                        if (pfg.UpperBound > 0)
                         {
-                            xmlWriter.WriteAttributeString("endNum", pfg.EndNum.ToString(FormatContext.Invariant));
+                            xmlWriter.WriteAttributeString("endNum", pfg.UpperBound.ToString(FormatContext.Invariant));
                         }
 
                         if (pfg.StartDate != default(DateTime))
@@ -805,20 +805,20 @@ namespace GrapeCity.Documents.Excel
                         }
 
                         // A group interval of 1.0 is treated as the default and left out.
-                        if (pfg.GroupInterval != 1.0)
+                        if (pfg.Scale != 1.0)
                         {
-                            xmlWriter.WriteAttributeString("groupInterval", pfg.GroupInterval.ToString(FormatContext.Invariant));
+                            xmlWriter.WriteAttributeString("groupInterval", pfg.Scale.ToString(FormatContext.Invariant));
                         }
 
                         xmlWriter.WriteEndElement();
                     }
 
-                    if (pfg.RangeList.Count > 0)
+                    if (pfg.ColumnIndexes.Count > 0)
                     {
                         xmlWriter.WriteStartElement("discretePr");
-                        xmlWriter.WriteAttributeString("count", pfg.RangeList.Count.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("count", pfg.ColumnIndexes.Count.ToString(FormatContext.Invariant));
 
-                        foreach (var item in pfg.RangeList)
+                        foreach (var item in pfg.ColumnIndexes)
                         {
                             xmlWriter.WriteStartElement("x");
                             xmlWriter.WriteAttributeString("v", item.ToString(FormatContext.Invariant));
@@ -828,12 +828,12 @@ namespace GrapeCity.Documents.Excel
                         xmlWriter.WriteEndElement();
                     }
 
-                    if (pfg.GroupMembers.Count > 0)
+                    if (pfg.Values.Count > 0)
                     {
                         xmlWriter.WriteStartElement("groupItems");
-                        xmlWriter.WriteAttributeString("count", pfg.GroupMembers.Count.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("count", pfg.Values.Count.ToString(FormatContext.Invariant));
 
-                        foreach (var item in pfg.GroupMembers)
+                        foreach (var item in pfg.Values)
                         {
                             WriteSharedItem(xmlWriter, item);
                         }
@@ -1463,7 +1463,7 @@ namespace GrapeCity.Documents.Excel
                 xmlWriter.WriteAttributeString("setDefinition", item.Name3);
             }
 
-            if (item.Category != PivotFieldValues.SortType.None)
+            if (item.Category != PivotSortType.None)
             {
                 xmlWriter.WriteAttributeString("sortType", VisibilityConverter.ToCamelCase(item.Category.ToString()));
             }
@@ -1677,7 +1677,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Writes a pivotArea element. When writeAxis is true, axis is emitted even for
-        /// PivotFieldPlacement.None. Every caller in this file passes false.
+        /// PivotFieldPlacement.Hidden. Every caller in this file passes false.
         /// </summary>
         private static void WritePivotArea(XmlWriter xmlWriter, Condition pivotArea, bool writeAxis = false)
         {
@@ -1730,7 +1730,7 @@ namespace GrapeCity.Documents.Excel
                 xmlWriter.WriteAttributeString("collapsedLevelsAreSubtotals", "1");
             }
 
-            if (writeAxis || pivotArea.Operator != PivotFieldPlacement.None)
+            if (writeAxis || pivotArea.Operator != PivotFieldPlacement.Hidden)
             {
                 xmlWriter.WriteAttributeString("axis", VisibilityConverter.ToCamelCase(pivotArea.Operator.ToString()));
             }
@@ -1869,7 +1869,7 @@ namespace GrapeCity.Documents.Excel
             var index = 1;
             foreach (var pivotCache in document.Styles.Caches)
             {
-                if (pivotCache.SaveData && pivotCache.PrivateData.RichPivotRecords == null)
+                if (pivotCache.SaveData && pivotCache.PrivateData.Groups2 == null)
                 {
                     var path = $"xl/pivotCache/pivotCacheRecords{index}.xml";
                     var part = package.OpenEntry(path);
@@ -1890,10 +1890,10 @@ namespace GrapeCity.Documents.Excel
                                 "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
 
                             xmlWriter.WriteAttributeString("count",
-                                pivotCache.Records.PivotRecords.Count.ToString(
+                                pivotCache.Records.Groups.Count.ToString(
                                     FormatContext.Invariant));
 
-                            foreach (var record in pivotCache.Records.PivotRecords)
+                            foreach (var record in pivotCache.Records.Groups)
                             {
                                 xmlWriter.WriteStartElement("r");
                                 var fieldIndex = 0;
@@ -1950,7 +1950,7 @@ namespace GrapeCity.Documents.Excel
             var index = 1;
             foreach (var pivotCache in document.Styles.Caches)
             {
-                if (pivotCache.PrivateData.RichPivotRecords != null)
+                if (pivotCache.PrivateData.Groups2 != null)
                 {
                     var path = $"xl/pivotCache/richPivotRecords{index}.xml";
                     var part = package.OpenEntry(path);
@@ -1971,10 +1971,10 @@ namespace GrapeCity.Documents.Excel
                                 "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
 
                             xmlWriter.WriteAttributeString("count",
-                                pivotCache.PrivateData.RichPivotRecords.PivotRecords.Count.ToString(
+                                pivotCache.PrivateData.Groups2.Groups.Count.ToString(
                                     FormatContext.Invariant));
 
-                            foreach (var record in pivotCache.PrivateData.RichPivotRecords.PivotRecords)
+                            foreach (var record in pivotCache.PrivateData.Groups2.Groups)
                             {
                                 xmlWriter.WriteStartElement("r");
                                 var fieldIndex = 0;
@@ -2654,18 +2654,18 @@ namespace GrapeCity.Documents.Excel
                     {
                         xmlWriter.WriteStartElement("item");
 
-                        if (pi.IncludeInSummation)
+                        if (pi.h)
                         {
                             xmlWriter.WriteAttributeString("c", "1");
 
                             // d is written only together with c.
-                            if (pi.HiddenDetail)
+                            if (pi.i)
                             {
                                 xmlWriter.WriteAttributeString("d", "1");
                             }
                         }
 
-                        if (!pi.InterpolateRow)
+                        if (!pi.j)
                         {
                             xmlWriter.WriteAttributeString("e", "0");
                         }
@@ -2675,12 +2675,12 @@ namespace GrapeCity.Documents.Excel
                             xmlWriter.WriteAttributeString("f", "1");
                         }
 
-                        if (pi.HideDetails)
+                        if (pi.r)
                         {
                             xmlWriter.WriteAttributeString("h", "1");
                         }
 
-                        if (pi.Missing)
+                        if (pi.k)
                         {
                             xmlWriter.WriteAttributeString("m", "1");
                         }
@@ -2690,12 +2690,12 @@ namespace GrapeCity.Documents.Excel
                             xmlWriter.WriteAttributeString("n", pi.Name);
                         }
 
-                        if (pi.Expanded)
+                        if (pi.m)
                         {
                             xmlWriter.WriteAttributeString("s", "1");
                         }
 
-                        if (!pi.ShowDetailsOnExpand)
+                        if (!pi.s)
                         {
                             xmlWriter.WriteAttributeString("sd", "0");
                         }
@@ -2710,7 +2710,7 @@ namespace GrapeCity.Documents.Excel
                         else
                         {
                             xmlWriter.WriteAttributeString("x",
-                                pi.ItemIndex.ToString(FormatContext.Invariant));
+                                pi.x.ToString(FormatContext.Invariant));
                         }
 
                         xmlWriter.WriteEndElement();
@@ -2719,20 +2719,20 @@ namespace GrapeCity.Documents.Excel
                     xmlWriter.WriteEndElement(); //items
                 }
 
-                if (field.AutoSortScope != null)
+                if (field.Filter != null)
                 {
                     xmlWriter.WriteStartElement("autoSortScope");
-                    WritePivotArea(xmlWriter, field.AutoSortScope, false);
+                    WritePivotArea(xmlWriter, field.Filter, false);
                     xmlWriter.WriteEndElement();
                 }
 
                 // The field's extLst is written only when there is something to put in it. A
                 // LocationOffset of -1 means no ignorableAfterVersion ext.
-                if (field.FillDownLabels || field.LocationOffset != -1)
+                if (field.IsOutlineCollapsed || field.LastSortIndex != -1)
                 {
                     xmlWriter.WriteStartElement("extLst");
 
-                    if (field.FillDownLabels)
+                    if (field.IsOutlineCollapsed)
                     {
                         xmlWriter.WriteStartElement("ext");
 
@@ -2750,7 +2750,7 @@ namespace GrapeCity.Documents.Excel
                         xmlWriter.WriteEndElement();
                     }
 
-                    if (field.LocationOffset != -1)
+                    if (field.LastSortIndex != -1)
                     {
                         xmlWriter.WriteStartElement("ext");
 
@@ -2763,7 +2763,7 @@ namespace GrapeCity.Documents.Excel
                         xmlWriter.WriteStartElement("xxpim",
                             "ignorableAfterVersion", null);
                         xmlWriter.WriteAttributeString("version",
-                            field.LocationOffset.ToString(FormatContext.Invariant));
+                            field.LastSortIndex.ToString(FormatContext.Invariant));
                         xmlWriter.WriteEndElement();
 
                         xmlWriter.WriteEndElement();
@@ -2785,247 +2785,247 @@ namespace GrapeCity.Documents.Excel
         private static void WriteField(XmlWriter xmlWriter, PivotField field)
         {
             // This assumes Name is non-null. A null name throws here.
-            if (!field.Name.Equals(field.DefaultFieldName))
+            if (!field.DisplayName.Equals(field.SourceName))
             {
-                xmlWriter.WriteAttributeString("name", field.Name);
+                xmlWriter.WriteAttributeString("name", field.DisplayName);
             }
 
-            if (field.Axis != PivotFieldPlacement.AxisValues && field.Axis != PivotFieldPlacement.None)
+            if (field.Axis != PivotFieldPlacement.AxisValues && field.Axis != PivotFieldPlacement.Hidden)
             {
                 xmlWriter.WriteAttributeString(
                     "axis",
                     VisibilityConverter.ToCamelCase(field.Axis.ToString()));
             }
 
-            if (field.IsDrilled)
+            if (field.IsLayoutLocked)
             {
                 xmlWriter.WriteAttributeString(
                     "allDrilled", "1");
             }
 
-            if (field.IsAutoShow)
+            if (field.IsFilterLocked)
             {
                 xmlWriter.WriteAttributeString(
                     "autoShow", "1");
             }
 
-            if (field.DataField)
+            if (field.IsDataField)
             {
                 xmlWriter.WriteAttributeString("dataField", "1");
             }
 
-            if (!field.Compact)
+            if (!field.IsCompact)
             {
                 xmlWriter.WriteAttributeString("compact", "0");
             }
 
-            if (field.NumberFormatIndex >= 0)
+            if (field.NumberFormatId >= 0)
             {
-                xmlWriter.WriteAttributeString("numFmtId", field.NumberFormatIndex.ToString(FormatContext.Invariant));
+                xmlWriter.WriteAttributeString("numFmtId", field.NumberFormatId.ToString(FormatContext.Invariant));
             }
 
-            if (!field.Outline)
+            if (!field.UseTabularLayout)
             {
                 xmlWriter.WriteAttributeString("outline", "0");
             }
 
-            if (!field.SubtotalTop)
+            if (!field.IsIncluded)
             {
                 xmlWriter.WriteAttributeString("subtotalTop", "0");
             }
 
-            if (field.MultipleItemSelectionAllowed)
+            if (field.NeedsRebuild)
             {
                 xmlWriter.WriteAttributeString("multipleItemSelectionAllowed", "1");
             }
 
-            if (!field.ShowAll)
+            if (!field.IsVisibleInLayout)
             {
                 xmlWriter.WriteAttributeString("showAll", "0");
             }
 
-            if (field.InsertBlankRow)
+            if (field.ShowEmptyItems)
             {
                 xmlWriter.WriteAttributeString("insertBlankRow", "1");
             }
 
-            if (field.InsertPageBreak)
+            if (field.IsOutline)
             {
                 xmlWriter.WriteAttributeString("insertPageBreak", "1");
             }
 
-            if (field.IncludeNewFilterItems)
+            if (field.IsRepeatLabels)
             {
                 xmlWriter.WriteAttributeString("includeNewItemsInFilter", "1");
             }
 
-            if (field.SumSubtotal)
+            if (field.HasSumSubtotal)
             {
                 xmlWriter.WriteAttributeString("sumSubtotal", "1");
             }
 
-            if (field.CountASubtotal)
+            if (field.HasCountSubtotal)
             {
                 xmlWriter.WriteAttributeString("countASubtotal", "1");
             }
 
-            if (field.AverageSubtotal)
+            if (field.HasAverageSubtotal)
             {
                 xmlWriter.WriteAttributeString("avgSubtotal", "1");
             }
 
-            if (field.MaxSubtotal)
+            if (field.HasMaxSubtotal)
             {
                 xmlWriter.WriteAttributeString("maxSubtotal", "1");
             }
 
-            if (field.MinSubtotal)
+            if (field.HasMinSubtotal)
             {
                 xmlWriter.WriteAttributeString("minSubtotal", "1");
             }
 
-            if (field.ProductSubtotal)
+            if (field.HasProductSubtotal)
             {
                 xmlWriter.WriteAttributeString("productSubtotal", "1");
             }
 
-            if (field.CountSubtotal)
+            if (field.HasCountNumsSubtotal)
             {
                 xmlWriter.WriteAttributeString("countSubtotal", "1");
             }
 
-            if (field.StdDevSubtotal)
+            if (field.HasStdDevSubtotal)
             {
                 xmlWriter.WriteAttributeString("stdDevSubtotal", "1");
             }
 
-            if (field.StdDevPSubtotal)
+            if (field.HasStdDevPSubtotal)
             {
                 xmlWriter.WriteAttributeString("stdDevPSubtotal", "1");
             }
 
-            if (field.DataSourceSort)
+            if (field.ShowDetail)
             {
                 xmlWriter.WriteAttributeString("dataSourceSort", "1");
             }
 
-            if (field.DefaultAttributeDrillState)
+            if (field.ShowSubtotalsAtTop)
             {
                 xmlWriter.WriteAttributeString("defaultAttributeDrillState", "1");
             }
 
-            if (!field.DragOff)
+            if (!field.AllowHiddenAxis)
             {
                 xmlWriter.WriteAttributeString("dragOff", "0");
             }
 
-            if (!field.DragToColumn)
+            if (!field.AllowColumnAxis)
             {
                 xmlWriter.WriteAttributeString("dragToCol", "0");
             }
 
-            if (!field.DragToData)
+            if (!field.AllowValuesAxis)
             {
                 xmlWriter.WriteAttributeString("dragToData", "0");
             }
 
-            if (!field.DragToPage)
+            if (!field.AllowPageAxis)
             {
                 xmlWriter.WriteAttributeString("dragToPage", "0");
             }
 
-            if (!field.DragToRow)
+            if (!field.AllowRowAxis)
             {
                 xmlWriter.WriteAttributeString("dragToRow", "0");
             }
 
-            if (field.HiddenLevel)
+            if (field.IsCalculated)
             {
                 xmlWriter.WriteAttributeString("hiddenLevel", "1");
             }
 
-            if (field.HideNewItems)
+            if (field.IsMissingItemsHidden)
             {
                 xmlWriter.WriteAttributeString("hideNewItems", "1");
             }
 
             // 10 is treated as the default itemPageCount and left out.
-            if (field.ItemPageCount != 10)
+            if (field.TopNCount != 10)
             {
-                xmlWriter.WriteAttributeString("itemPageCount", field.ItemPageCount.ToString(FormatContext.Invariant));
+                xmlWriter.WriteAttributeString("itemPageCount", field.TopNCount.ToString(FormatContext.Invariant));
             }
 
-            if (field.MeasureFilter)
+            if (field.IsSorted)
             {
                 xmlWriter.WriteAttributeString("measureFilter", "1");
             }
 
-            if (field.NonAutoSortDefault)
+            if (field.IsSortedByValue)
             {
                 xmlWriter.WriteAttributeString("nonAutoSortDefault", "1");
             }
 
-            if (field.ServerField)
+            if (field.IsTopTen)
             {
                 xmlWriter.WriteAttributeString("serverField", "1");
             }
 
-            if (!field.ShowDropDown)
+            if (!field.IsPaginated)
             {
                 xmlWriter.WriteAttributeString("showDropDowns", "0");
             }
 
-            if (field.ShowPropertyAsCaption)
+            if (field.IsFiltered)
             {
                 xmlWriter.WriteAttributeString("showPropAsCaption", "1");
             }
 
-            if (field.ShowPropertyAsCell)
+            if (field.IsDateGrouped)
             {
                 xmlWriter.WriteAttributeString("showPropCell", "1");
             }
 
-            if (field.ShowPropertyAsTip)
+            if (field.HasCustomFormat)
             {
                 xmlWriter.WriteAttributeString("showPropTip", "1");
             }
 
-            if (field.SortType != PivotSortMode.Manual)
+            if (field.LayoutMode != PivotSortMode.Manual)
             {
-                xmlWriter.WriteAttributeString("sortType", VisibilityConverter.ToCamelCase(field.SortType.ToString()));
+                xmlWriter.WriteAttributeString("sortType", VisibilityConverter.ToCamelCase(field.LayoutMode.ToString()));
             }
 
-            if (field.RankBy >= 0)
+            if (field.ValueSortIndex >= 0)
             {
-                xmlWriter.WriteAttributeString("rankBy", field.RankBy.ToString(FormatContext.Invariant));
+                xmlWriter.WriteAttributeString("rankBy", field.ValueSortIndex.ToString(FormatContext.Invariant));
             }
 
-            if (!field.DefaultSubtotal)
+            if (!field.IsAutomaticSubtotal)
             {
                 xmlWriter.WriteAttributeString("defaultSubtotal", "0");
             }
 
-            if (field.Caption != null)
+            if (field.CustomName != null)
             {
-                xmlWriter.WriteAttributeString("subtotalCaption", field.Caption);
+                xmlWriter.WriteAttributeString("subtotalCaption", field.CustomName);
             }
 
-            if (!field.TopAutoShow)
+            if (!field.ShowTotals)
             {
                 xmlWriter.WriteAttributeString("topAutoShow", "0");
             }
 
-            if (field.UniqueMemberProperty != null)
+            if (field.Caption != null)
             {
-                xmlWriter.WriteAttributeString("uniqueMemberProperty", field.UniqueMemberProperty);
+                xmlWriter.WriteAttributeString("uniqueMemberProperty", field.Caption);
             }
 
-            if (field.VarSubtotal)
+            if (field.HasVarSubtotal)
             {
                 xmlWriter.WriteAttributeString("varSubtotal", "1");
             }
 
-            if (field.VarPSubtotal)
+            if (field.HasVarPSubtotal)
             {
                 xmlWriter.WriteAttributeString("varPSubtotal", "1");
             }
@@ -3252,7 +3252,7 @@ namespace GrapeCity.Documents.Excel
                         xmlWriter.WriteAttributeString("fld", dataField.FieldIndex.ToString(FormatContext.Invariant));
                     }
 
-                    if (dataField.Function != PivotFieldValues.DataFunction.Sum)
+                    if (dataField.Function != ConsolidationFunction.Sum)
                     {
                         xmlWriter.WriteAttributeString("subtotal", VisibilityConverter.ToCamelCase(dataField.Function.ToString()));
                     }
@@ -3600,12 +3600,12 @@ namespace GrapeCity.Documents.Excel
                 {
                     xmlWriter.WriteStartElement("conditionalFormat");
 
-                    if (cf.Scope != PivotCacheValues.PivotArea.Scope.None)
+                    if (cf.Scope != PivotSelectionScope.Selection)
                     {
                         xmlWriter.WriteAttributeString("scope", VisibilityConverter.ToCamelCase(cf.Scope.ToString()));
                     }
 
-                    if (cf.Type != PivotCacheValues.PivotArea.AreaType.None)
+                    if (cf.Type != PivotSubtotalScope.None)
                     {
                         xmlWriter.WriteAttributeString(
                             "type", VisibilityConverter.ToCamelCase(cf.Type.ToString()));
@@ -3789,64 +3789,64 @@ namespace GrapeCity.Documents.Excel
                 {
                     xmlWriter.WriteStartElement("filter");
 
-                    if (pivotFilter.Fld >= 0)
+                    if (pivotFilter.n >= 0)
                     {
-                        xmlWriter.WriteAttributeString("fld", pivotFilter.Fld.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("fld", pivotFilter.n.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.Mpfld >= 0)
+                    if (pivotFilter.o >= 0)
                     {
-                        xmlWriter.WriteAttributeString("mpFld", pivotFilter.Mpfld.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("mpFld", pivotFilter.o.ToString(FormatContext.Invariant));
                     }
 
                     xmlWriter.WriteAttributeString("type", FilterTypeNames.GetTypeName(pivotFilter));
 
-                    if (pivotFilter.EvalOrder > 0)
+                    if (pivotFilter.q > 0)
                     {
-                        xmlWriter.WriteAttributeString("evalOrder", pivotFilter.EvalOrder.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("evalOrder", pivotFilter.q.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.FilterId >= 0)
+                    if (pivotFilter.r >= 0)
                     {
-                        xmlWriter.WriteAttributeString("id", pivotFilter.FilterId.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("id", pivotFilter.r.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.IMeasureHier >= 0)
+                    if (pivotFilter.s >= 0)
                     {
-                        xmlWriter.WriteAttributeString("iMeasureHier", pivotFilter.IMeasureHier.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("iMeasureHier", pivotFilter.s.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.IMeasureFld >= 0)
+                    if (pivotFilter.t >= 0)
                     {
-                        xmlWriter.WriteAttributeString("iMeasureFld", pivotFilter.IMeasureFld.ToString(FormatContext.Invariant));
+                        xmlWriter.WriteAttributeString("iMeasureFld", pivotFilter.t.ToString(FormatContext.Invariant));
                     }
 
-                    if (pivotFilter.Name != null)
+                    if (pivotFilter.u != null)
                     {
-                        xmlWriter.WriteAttributeString("name", pivotFilter.Name);
+                        xmlWriter.WriteAttributeString("name", pivotFilter.u);
                     }
 
-                    if (pivotFilter.Description != null)
+                    if (pivotFilter.v != null)
                     {
-                        xmlWriter.WriteAttributeString("description", pivotFilter.Description);
+                        xmlWriter.WriteAttributeString("description", pivotFilter.v);
                     }
 
-                    if (pivotFilter.StringValue1 != null)
+                    if (pivotFilter.w != null)
                     {
-                        xmlWriter.WriteAttributeString("stringValue1", pivotFilter.StringValue1);
+                        xmlWriter.WriteAttributeString("stringValue1", pivotFilter.w);
                     }
 
-                    if (pivotFilter.StringValue2 != null)
+                    if (pivotFilter.x != null)
                     {
-                        xmlWriter.WriteAttributeString("stringValue2", pivotFilter.StringValue2);
+                        xmlWriter.WriteAttributeString("stringValue2", pivotFilter.x);
                     }
 
-                    if (pivotFilter.Autofilter != null)
+                    if (pivotFilter.z != null)
                     {
-                        TableStylesWriter.WriteAutoFilter(xmlWriter, pivotFilter.Autofilter, null);
+                        TableStylesWriter.WriteAutoFilter(xmlWriter, pivotFilter.z, null);
                     }
 
-                    if (pivotFilter.UseWholeDay)
+                    if (pivotFilter.y)
                     {
                         WriteUseWholeDayExtLst(xmlWriter);
                     }

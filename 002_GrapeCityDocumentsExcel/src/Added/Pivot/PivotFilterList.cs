@@ -227,6 +227,40 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
+        /// <summary>
+        /// Leaves each field one filter, the one added last (the table no longer allows a label or
+        /// date filter and a value filter on the same field).
+        /// </summary>
+        public void s()
+        {
+            foreach (KeyValuePair<int, PivotFilterSet> entry in this.sets)
+            {
+                List<PivotFieldInfo> fieldFilters = entry.Value.lrl;
+                if (fieldFilters.Count < 2)
+                {
+                    continue;
+                }
+                PivotFieldInfo last = null;
+                foreach (PivotFieldInfo filter in this.filters)
+                {
+                    if (fieldFilters.Contains(filter))
+                    {
+                        last = filter;
+                    }
+                }
+                foreach (PivotFieldInfo filter in fieldFilters)
+                {
+                    if (filter != last)
+                    {
+                        this.filters.Remove(filter);
+                    }
+                }
+                fieldFilters.Clear();
+                fieldFilters.Add(last);
+                this.passing.Remove(entry.Key);
+            }
+        }
+
         private void RemoveWhere(int fieldIndex, bool valueFilters)
         {
             PivotFilterSet set;

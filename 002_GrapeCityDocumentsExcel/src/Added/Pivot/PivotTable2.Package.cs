@@ -80,6 +80,15 @@ namespace GrapeCity.Documents.Excel
         /// <summary>upgradeOnRefresh</summary>
         public bool loa { get { return this.UpgradeOnRefresh; } set { this.UpgradeOnRefresh = value; } }
 
+        /// <summary>
+        /// The rows of the calculated result (RenderResult) without calculating it: 0 while the
+        /// cache is not calculated yet, so a caller that needs the result lays the table out first.
+        /// </summary>
+        public int lyr
+        {
+            get { return this.renderResult == null ? 0 : this.renderResult.Groups.Count; }
+        }
+
         /// <summary>the extension's uid</summary>
         public string lob;
 
@@ -168,6 +177,7 @@ namespace GrapeCity.Documents.Excel
         public IndexGroups Records => this.ar;
         public PrintSettings PrivateData => this.bi;
         public int PivotCacheId => this.loe;
+        public string AdditionalMetadata => this.lop;
 
         public string SourceSheetName
         {
