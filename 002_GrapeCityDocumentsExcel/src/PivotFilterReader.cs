@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel
 			this.PivotTable.z = new AutoFilterColumn();
 			// A one-cell placeholder range, so the auto-filter reader has something to apply to.
 			this.PivotTable.z.Range = new CellRange5(0, 0, 1, 1);
-			ajl autoFilterReader = new ajl(this.PivotTable.z);
+			AutoFilterReader autoFilterReader = new AutoFilterReader(this.PivotTable.z);
 			autoFilterReader.c = 6;
 			this.SetChildDepths(autoFilterReader);
 			this.f.Clear();

@@ -265,7 +265,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					if (name == "enableDataValueEditing")
 					{
-						this.PivotTable.Style.d = new bool?(reader.aac());
+						this.PivotTable.Style.AllowMultipleFilters = new bool?(reader.aac());
 					}
 					else if (name == "views")
 					{
@@ -274,7 +274,7 @@ namespace GrapeCity.Documents.Excel
 				}
 				else
 				{
-					this.PivotTable.Style.c = new bool?(reader.aac());
+					this.PivotTable.Style.EnableFieldList = new bool?(reader.aac());
 				}
 			}
 		}

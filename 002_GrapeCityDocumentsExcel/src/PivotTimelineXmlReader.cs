@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 SlicerCache4 slicerCache = ReadTimelineCache(xmlReader, worksheet);
                                 deleteId = slicerCache.FieldName;
-                                worksheet.Pictures.Items.Add(slicerCache);
+                                worksheet.Pictures.qe.Add(slicerCache);
                             }
                         }
                     }

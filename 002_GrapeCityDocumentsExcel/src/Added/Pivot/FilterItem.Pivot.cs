@@ -144,6 +144,19 @@ namespace GrapeCity.Documents.Excel
             this.formattedText = null;
         }
 
+        /// <summary>
+        /// Whether the item is a calculated item of the cache (an item made by a formula over the
+        /// field's other items: the item element's f attribute).
+        /// </summary>
+        public bool DataOnly
+        {
+            get
+            {
+                PivotTable2 cache = this.Field.Table.cache;
+                return cache != null && this.x >= 0 && cache.FindCalculatedItem(this.Field.FieldIndex, this.x) != null;
+            }
+        }
+
         private string FormatText()
         {
             CellValue2 cacheValue = this.CacheValue;

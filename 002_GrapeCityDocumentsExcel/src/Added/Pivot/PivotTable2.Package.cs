@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
     /// item groups (bg), the records (ar), the OLAP parts (aj, ak, al, am, an, ao, ap, aq), the
     /// extension's settings (bi) and the parts read along (au).
     /// </summary>
-    internal partial class PivotTable2
+    internal partial class PivotTable2 : IPivotCache
     {
         private PivotCacheSet owner;
 
