@@ -18,12 +18,12 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return this.left.RowMatches(row, node, scope, settings) && this.right.RowMatches(row, node, scope, settings);
         }
-        public SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             // Both sides are computed over the whole table. The left result is passed through ae
             // before being combined with the right result through w.
-            SpanList result = this.left.Evaluate(node, scope, settings).ae();
-            result.w(this.right.Evaluate(node, scope, settings).ae());
+            CellRefSet result = this.left.Evaluate(node, scope, settings).ae();
+            result.Intersect(this.right.Evaluate(node, scope, settings).ae());
             return result;
         }
     }

@@ -911,7 +911,7 @@ namespace GrapeCity.Documents.Excel.Template
 			return result;
 		}
 	}
-	internal class CellPlacement
+	internal partial class CellPlacement
 	{
 		private class PlacementState
 		{
@@ -1276,7 +1276,7 @@ namespace GrapeCity.Documents.Excel.Template
 			}
 			// Cached only when there was more than one slice; a reference that resolves to a
 			// single slice is recomputed on every call.
-			if (firstOnly && Cell.Element.Context.d.TryGetValue(reference, out List<CellReference> cached))
+			if (firstOnly && Cell.Element.Context.Relations.TryGetValue(reference, out List<CellReference> cached))
 			{
 				return cached;
 			}
@@ -1331,7 +1331,7 @@ namespace GrapeCity.Documents.Excel.Template
 				list.Add(first);
 				if (slices.Count > 1)
 				{
-					Cell.Element.Context.d[reference] = list;
+					Cell.Element.Context.Relations[reference] = list;
 				}
 				return list;
 			}

@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.Template
   /// A runtime instance of a template node. Links group the child groups by the template node that
   /// defines them.
   /// </summary>
-  internal class EvalNode
+  internal partial class EvalNode
   {
     private ReportNode template;
     private ExpandState state;

@@ -171,15 +171,15 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return ApplyPredicate(row, node, scope, settings, new FilterBase.RowPredicate(this.MatchesEqual));
         }
-        public SpanList EvaluateEquals(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public CellRefSet EvaluateEquals(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             return ApplyLookup(node, scope, settings, new FilterBase.LookupFunc(LookupEqual));
         }
-        public SpanList EvaluateGreater(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public CellRefSet EvaluateGreater(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             return ApplyLookup(node, scope, settings, new FilterBase.LookupFunc(LookupAfter));
         }
-        public SpanList EvaluateLess(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public CellRefSet EvaluateLess(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             return ApplyLookup(node, scope, settings, new FilterBase.LookupFunc(LookupBefore));
         }
@@ -307,12 +307,12 @@ namespace GrapeCity.Documents.Excel.Template
         /// comparison. A missing column gives an empty list. A field scope that cannot be found
         /// gives null, not an empty list.
         /// </summary>
-        public SpanList ApplyLookup(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings, FilterBase.LookupFunc lookup)
+        public CellRefSet ApplyLookup(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings, FilterBase.LookupFunc lookup)
         {
             int column = node.GetColumnIndex(this.Columns[1]);
             if (column < 0)
             {
-                return new SpanList();
+                return new CellRefSet();
             }
             if (this.ValueKind == ValueKind.FieldName)
             {
@@ -325,7 +325,7 @@ namespace GrapeCity.Documents.Excel.Template
                 // index key exists. Each row is tested on its own instead.
                 if (object.ReferenceEquals(fieldNode, node))
                 {
-                    SpanList rows = new SpanList();
+                    CellRefSet rows = new CellRefSet();
                     for (int i = 0; i < node.Table.GetRowCount(); i++)
                     {
                         if (this.RowMatches(i, node, scope, settings))
@@ -351,7 +351,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// Maps the chosen lookup to its matching per-row predicate. The mapping relies on delegate
         /// equality with the same instance method, and any other lookup falls back to equality.
         /// </summary>
-        private SpanList ScanRows(TableDataSourceNode node, int column, DataSourceScope scope, EvalSettings settings, FilterBase.LookupFunc lookup)
+        private CellRefSet ScanRows(TableDataSourceNode node, int column, DataSourceScope scope, EvalSettings settings, FilterBase.LookupFunc lookup)
         {
             FilterBase.RowPredicate predicate;
             if (lookup == new FilterBase.LookupFunc(LookupEqual))
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 predicate = new FilterBase.RowPredicate(MatchesEqual);
             }
-            SpanList rows = new SpanList();
+            CellRefSet rows = new CellRefSet();
             for (int i = 0; i < node.Table.GetRowCount(); i++)
             {
                 CellValue3 cellValue = new CellValue3(node.Table.GetValue(i, column));
@@ -381,7 +381,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
             return rows;
         }
-        public abstract SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings);
+        public abstract CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings);
         /// <summary>
         /// Builds the index once per column for each node and reuses it across filters. Keys are
         /// DateTimeKey for date and time cells, the raw value otherwise, and blankKey for null.
@@ -393,20 +393,20 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 return;
             }
-            SortedDictionary<object, SpanList> sortedDictionary = new SortedDictionary<object, SpanList>(new KeyComparer());
+            SortedDictionary<object, CellRefSet> sortedDictionary = new SortedDictionary<object, CellRefSet>(new KeyComparer());
             for (int i = 0; i < node.Table.GetRowCount(); i++)
             {
                 object value = node.Table.GetValue(i, column);
                 CellValue3 cellValue = new CellValue3(value);
                 object key = (DateTimeKey.FromObject(cellValue.abw) ?? cellValue.abw) ?? this.blankKey;
-                SpanList rows;
+                CellRefSet rows;
                 if (sortedDictionary.TryGetValue(key, out rows))
                 {
                     rows.f(i, 1, true);
                 }
                 else
                 {
-                    SpanList newRows = new SpanList();
+                    CellRefSet newRows = new CellRefSet();
                     newRows.f(i, 1, true);
                     sortedDictionary.Add(key, newRows);
                 }
@@ -416,30 +416,30 @@ namespace GrapeCity.Documents.Excel.Template
         /// <summary>
         /// A null key, meaning an unresolved field, matches no rows.
         /// </summary>
-        public SpanList LookupEqual(TableDataSourceNode node, int column, object key)
+        public CellRefSet LookupEqual(TableDataSourceNode node, int column, object key)
         {
-            SpanList rows;
+            CellRefSet rows;
             if (key != null && node.RowIndexes[column].TryGetValue(key, out rows))
             {
                 return rows;
             }
-            return new SpanList();
+            return new CellRefSet();
         }
         /// <summary>
         /// The entries are in ascending key order. All non-blank entries from the first key greater
         /// than the given key onward are unioned together. Blank keys sort last and are skipped.
         /// </summary>
-        public SpanList LookupAfter(TableDataSourceNode node, int column, object key)
+        public CellRefSet LookupAfter(TableDataSourceNode node, int column, object key)
         {
             FilterBase.AfterKeyMatcher matcher = new FilterBase.AfterKeyMatcher();
             matcher.key = key;
-            List<KeyValuePair<object, SpanList>> list = node.RowIndexes[column].ToList<KeyValuePair<object, SpanList>>();
+            List<KeyValuePair<object, CellRefSet>> list = node.RowIndexes[column].ToList<KeyValuePair<object, CellRefSet>>();
             // Compares through the key's own IComparable, not KeyComparer, so keys of mixed types
             // depend on each type's CompareTo.
-            int index = list.FindIndex(new Predicate<KeyValuePair<object, SpanList>>(matcher.IsAfter));
+            int index = list.FindIndex(new Predicate<KeyValuePair<object, CellRefSet>>(matcher.IsAfter));
             if (index != -1)
             {
-                SpanList rows = new SpanList();
+                CellRefSet rows = new CellRefSet();
                 while (index < list.Count)
                 {
                     if (!(list[index].Key is BlankKey))
@@ -450,21 +450,21 @@ namespace GrapeCity.Documents.Excel.Template
                 }
                 return rows;
             }
-            return new SpanList();
+            return new CellRefSet();
         }
         /// <summary>
         /// Unions every non-blank entry from the start up to the last key that is less than the
         /// given key.
         /// </summary>
-        public SpanList LookupBefore(TableDataSourceNode node, int column, object key)
+        public CellRefSet LookupBefore(TableDataSourceNode node, int column, object key)
         {
             FilterBase.BeforeKeyMatcher matcher = new FilterBase.BeforeKeyMatcher();
             matcher.key = key;
-            List<KeyValuePair<object, SpanList>> list = node.RowIndexes[column].ToList<KeyValuePair<object, SpanList>>();
-            int index = list.FindLastIndex(new Predicate<KeyValuePair<object, SpanList>>(matcher.IsBefore));
+            List<KeyValuePair<object, CellRefSet>> list = node.RowIndexes[column].ToList<KeyValuePair<object, CellRefSet>>();
+            int index = list.FindLastIndex(new Predicate<KeyValuePair<object, CellRefSet>>(matcher.IsBefore));
             if (index != -1)
             {
-                SpanList rows = new SpanList();
+                CellRefSet rows = new CellRefSet();
                 for (int i = 0; i < index + 1; i++)
                 {
                     if (!(list[i].Key is BlankKey))
@@ -474,12 +474,12 @@ namespace GrapeCity.Documents.Excel.Template
                 }
                 return rows;
             }
-            return new SpanList();
+            return new CellRefSet();
         }
 
         public delegate bool RowPredicate(DataSourceScope scope, EvalSettings settings, object value, TableDataSourceNode node, int row);
 
-        public delegate SpanList LookupFunc(TableDataSourceNode node, int column, object key);
+        public delegate CellRefSet LookupFunc(TableDataSourceNode node, int column, object key);
 
         /// <summary>
         /// Holds the lookup key for the FindIndex predicate. Blank entries are never "after" any
@@ -491,7 +491,7 @@ namespace GrapeCity.Documents.Excel.Template
             public AfterKeyMatcher()
             {
             }
-            internal bool IsAfter(KeyValuePair<object, SpanList> entry)
+            internal bool IsAfter(KeyValuePair<object, CellRefSet> entry)
             {
                 return !(entry.Key is BlankKey) && ((IComparable)entry.Key).CompareTo(this.key) > 0;
             }
@@ -503,7 +503,7 @@ namespace GrapeCity.Documents.Excel.Template
             public BeforeKeyMatcher()
             {
             }
-            internal bool IsBefore(KeyValuePair<object, SpanList> entry)
+            internal bool IsBefore(KeyValuePair<object, CellRefSet> entry)
             {
                 return !(entry.Key is BlankKey) && ((IComparable)entry.Key).CompareTo(this.key) < 0;
             }

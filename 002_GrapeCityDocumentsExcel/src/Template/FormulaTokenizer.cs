@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Template
 		/// Resets all scan state and returns the tokens, or null as soon as any scanner reports
 		/// ScanState.Error. Partial token lists are never returned.
 		/// </summary>
-		public IList<FormulaToken> Tokenize(char[] formula, ParseContext2 parseContext)
+		public IList<FormulaToken> Tokenize(char[] formula, ParseState parseContext)
 		{
 			chars = formula;
 			context = parseContext;
@@ -1375,7 +1375,7 @@ namespace GrapeCity.Documents.Excel.Template
 		/// </summary>
 		private ScanState ScanTableItem()
 		{
-			TableItemKind kind = TableItemKind.Column;
+			TableItemFlags kind = TableItemFlags.Column;
 			char c = this.Next();
 			if (c == '#')
 			{
@@ -1389,23 +1389,23 @@ namespace GrapeCity.Documents.Excel.Template
 				string text = new string(this.chars, start, this.Position - start).ToLowerInvariant();
 				if (text == "all")
 				{
-					kind = TableItemKind.All;
+					kind = TableItemFlags.All;
 				}
 				else if (text == "data")
 				{
-					kind = TableItemKind.Data;
+					kind = TableItemFlags.Data;
 				}
 				else if (text == "headers")
 				{
-					kind = TableItemKind.Headers;
+					kind = TableItemFlags.Headers;
 				}
 				else if (text == "totals")
 				{
-					kind = TableItemKind.Totals;
+					kind = TableItemFlags.Totals;
 				}
 				else if (text == "this row")
 				{
-					kind = TableItemKind.ThisRow;
+					kind = TableItemFlags.ThisRow;
 				}
 				else
 				{
@@ -1699,7 +1699,7 @@ namespace GrapeCity.Documents.Excel.Template
 		private const char EndOfInput = '\uffff';
 		private char[] chars;
 		public int Position;
-		private ParseContext2 context;
+		private ParseState context;
 		private static readonly HashSet<char> delimiters;
 		private int tokenStart;
 		/// <summary>

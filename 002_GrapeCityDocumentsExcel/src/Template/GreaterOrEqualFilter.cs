@@ -13,10 +13,10 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return IsGreaterRow(row, node, scope, settings) || IsEqualRow(row, node, scope, settings);
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             // The equal rows are merged into the greater rows with r.
-            SpanList result = EvaluateGreater(node, scope, settings);
+            CellRefSet result = EvaluateGreater(node, scope, settings);
             result.r(EvaluateEquals(node, scope, settings));
             return result;
         }

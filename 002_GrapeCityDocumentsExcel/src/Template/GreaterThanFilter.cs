@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return IsGreaterRow(row, node, scope, settings);
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             return EvaluateGreater(node, scope, settings);
         }

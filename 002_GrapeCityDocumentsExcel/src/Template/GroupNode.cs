@@ -159,7 +159,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// 値を計算する。
         /// 子Variableは、Valueが持っているリストの数(＝MasterRowの数)だけ計算する。
         /// </summary>
-        public void Calculate(CalcContext context, CancellationToken cancellationToken)
+        public void Calculate(ExpandContext context, CancellationToken cancellationToken)
         {
             //中断要求の確認
             cancellationToken.ThrowIfCancellationRequested();
@@ -436,7 +436,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// <summary>
         /// Variableと参照Listを元に計算して値を返す
         /// </summary>
-        public IReadOnlyList<CellValue2> GetValues(CalcContext context)
+        public IReadOnlyList<CellValue2> GetValues(ExpandContext context)
         {
             ReportNode vari = Definition;
 
@@ -503,13 +503,13 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 var p = RowParent.CreateResult();
                 if (p != null)
-                    indi.RightValue = p;
+                    indi.Right = p;
             }
             if (ColumnParent != null)
             {
                 var p = ColumnParent.CreateResult();
                 if (p != null)
-                    indi.LeftValue = p;
+                    indi.Left = p;
             }
 
             return indi;
@@ -963,7 +963,7 @@ namespace GrapeCity.Documents.Excel.Template
 
     }
 
-    internal class CalcContext
+    internal class ExpandContext
     {
         public IDataSource Scope;
         public bool IsForced;
@@ -1009,7 +1009,7 @@ namespace GrapeCity.Documents.Excel.Template
     /// </summary>
     internal class ValueGroup : EvalSettings, IEnumerable
     {
-        public ValueGroup(ObjectDataSource scope, TableDataSourceNode node, int index)
+        public ValueGroup(IDataSource scope, TableDataSourceNode node, int index)
         {
             this.Scope = scope;
 
@@ -1018,7 +1018,7 @@ namespace GrapeCity.Documents.Excel.Template
             this.Cells.Add(node, vl);
         }
 
-        public ValueGroup(ObjectDataSource scope, TableDataSourceNode node, IndexSet indexes)
+        public ValueGroup(IDataSource scope, TableDataSourceNode node, IndexSet indexes)
         {
             this.Scope = scope;
             this.Cells.Add(node, indexes);

@@ -20,21 +20,21 @@ namespace GrapeCity.Documents.Excel.Template
             object value = node.Table.GetValue(row, column);
             return value == null || value is DBNull;
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             int column = node.GetColumnIndex(this.Columns[1]);
             if (column < 0)
             {
-                return new SpanList();
+                return new CellRefSet();
             }
             BuildIndex(node, column);
-            SpanList result;
+            CellRefSet result;
             // When no blank entry exists there are no blank rows, so the result is empty.
             if (node.RowIndexes[column].TryGetValue(BlankKey.Instance, out result))
             {
                 return result;
             }
-            return new SpanList();
+            return new CellRefSet();
         }
     }
 }

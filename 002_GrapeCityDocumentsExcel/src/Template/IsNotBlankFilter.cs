@@ -20,22 +20,22 @@ namespace GrapeCity.Documents.Excel.Template
             object value = node.Table.GetValue(row, column);
             return value != null && !(value is DBNull);
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             int column = node.GetColumnIndex(this.Columns[1]);
             if (column < 0)
             {
-                return new SpanList();
+                return new CellRefSet();
             }
             BuildIndex(node, column);
-            SpanList rows = new SpanList();
+            CellRefSet rows = new CellRefSet();
             // Starts from all rows and removes the blank entry if the index has one.
-            rows.e(new Span2
+            rows.e(new IndexSpan
             {
                 iux = 0,
                 c = node.Table.GetRowCount()
             }, true);
-            SpanList result;
+            CellRefSet result;
             if (node.RowIndexes[column].TryGetValue(BlankKey.Instance, out result))
             {
                 rows.aa(result);

@@ -13,10 +13,10 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return IsLessRow(row, node, scope, settings) || IsEqualRow(row, node, scope, settings);
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             // The equal rows are merged into the less rows with r.
-            SpanList result = EvaluateLess(node, scope, settings);
+            CellRefSet result = EvaluateLess(node, scope, settings);
             result.r(EvaluateEquals(node, scope, settings));
             return result;
         }

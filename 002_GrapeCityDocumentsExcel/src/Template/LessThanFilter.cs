@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return IsLessRow(row, node, scope, settings);
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             return EvaluateLess(node, scope, settings);
         }

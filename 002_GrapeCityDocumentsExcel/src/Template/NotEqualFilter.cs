@@ -13,13 +13,13 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return !IsEqualRow(row, node, scope, settings);
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
-            SpanList equalRows = EvaluateEquals(node, scope, settings);
-            SpanList result = new SpanList();
+            CellRefSet equalRows = EvaluateEquals(node, scope, settings);
+            CellRefSet result = new CellRefSet();
             // Starts from every row, then removes the rows that are equal. If EvaluateEquals
             // returns null because a field scope is missing, that null is passed to aa.
-            result.e(new Span2
+            result.e(new IndexSpan
             {
                 iux = 0,
                 c = node.Table.GetRowCount()

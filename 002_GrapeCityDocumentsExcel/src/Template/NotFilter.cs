@@ -16,9 +16,9 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return !this.inner.RowMatches(row, node, scope, settings);
         }
-        public SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
-            SpanList result = new SpanList();
+            CellRefSet result = new CellRefSet();
             // Starts from every row of the table, then removes the inner criterion's rows with aa.
             result.p(0, node.Table.GetRowCount());
             result.aa(this.inner.Evaluate(node, scope, settings));

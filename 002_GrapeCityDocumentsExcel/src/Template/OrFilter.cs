@@ -18,11 +18,11 @@ namespace GrapeCity.Documents.Excel.Template
         {
             return this.left.RowMatches(row, node, scope, settings) || this.right.RowMatches(row, node, scope, settings);
         }
-        public SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
             // The left result goes through ae and the right result is merged into it with r. The
             // same r merge is used by the or-equal filters.
-            SpanList result = this.left.Evaluate(node, scope, settings).ae();
+            CellRefSet result = this.left.Evaluate(node, scope, settings).ae();
             result.r(this.right.Evaluate(node, scope, settings).ae());
             return result;
         }

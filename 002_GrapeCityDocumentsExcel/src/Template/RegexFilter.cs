@@ -45,9 +45,9 @@ namespace GrapeCity.Documents.Excel.Template
             string valueText = Convert.ToString(value);
             return GetRegex().IsMatch(valueText);
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
-            SpanList result = new SpanList();
+            CellRefSet result = new CellRefSet();
             for (int i = 0; i < node.Table.GetRowCount(); i++)
             {
                 if (RowMatches(i, node, scope, settings))

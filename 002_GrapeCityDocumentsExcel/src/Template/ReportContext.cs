@@ -14,6 +14,6 @@ namespace GrapeCity.Documents.Excel.Template
         public FormulaArrayContext Document;
         public Dictionary<string, List<ReportNode>> NodesByName = new Dictionary<string, List<ReportNode>>();
         public bool AllowDuplicates = true;
-        public Dictionary<CellRange, List<CellRange>> Relations = new Dictionary<CellRange, List<CellRange>>();
+        public Dictionary<CellReference, List<CellReference>> Relations = new Dictionary<CellReference, List<CellReference>>();
     }
 }

@@ -80,9 +80,9 @@ namespace GrapeCity.Documents.Excel.Template
             // A step of 0 satisfies neither branch, so it matches no row.
             return (stepValue > 0 && row >= first && row < last && (row - first) % stepValue == 0) || (stepValue < 0 && row <= first && row > last && (first - row) % Math.Abs(stepValue) == 0);
         }
-        public SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
-            SpanList result = new SpanList();
+            CellRefSet result = new CellRefSet();
             for (int i = 0; i < node.Table.GetRowCount(); i++)
             {
                 if (this.RowMatches(i, node, scope, settings))

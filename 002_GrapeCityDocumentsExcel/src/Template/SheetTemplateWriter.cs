@@ -236,7 +236,7 @@ namespace GrapeCity.Documents.Excel.Template
                 foreach (CellSpanLayout.LayoutEntry item in spanLayout.Entries)
                 {
                     // Overflow entries get no offset record. Only placed spans are keyed.
-                    if (item.Kind == CellSpanLayout.EntryKind.OverFlow)
+                    if (item.Kind == CellSpanLayout.EntryKind.Report)
                         continue;
 
                     // Packs the shift from anchor to placed range into one uint: row delta in the
@@ -245,7 +245,7 @@ namespace GrapeCity.Documents.Excel.Template
                     // so deltas outside 0..65535 do not survive the packing.
                     uint val = (uint)((item.Range.Row - item.Anchor.Row) & 0xFFFF);
                     val |= (uint)((item.Range.Column - item.Anchor.Column) << 16);
-                    bounds.Add(item.Anchor, val);
+                    bounds.Set(item.Anchor, val);
                 }
                 rootLayout.keyedRanges = bounds;
             }
@@ -319,9 +319,9 @@ namespace GrapeCity.Documents.Excel.Template
             List<PictureInfo.PictureSource> shapes = new List<PictureInfo.PictureSource>();
             // Row/column index maps come from the source sheet. They are normalized before being
             // remapped through the gaps.
-            AnchorCollection<int> rowIndexes = (this.SourceSheet.Charts as SheetModel).GetRowIndexMap();
+            AnchorCollection<int> rowIndexes = (this.SourceSheet.Charts as SheetModel).GetIndexRangeList();
             if (rowIndexes != null) rowIndexes.Normalize();
-            AnchorCollection<int> columnIndexes = (this.SourceSheet.Charts as SheetModel).GetColumnIndexMap();
+            AnchorCollection<int> columnIndexes = (this.SourceSheet.Charts as SheetModel).GetIndexRanges();
             if (columnIndexes != null) columnIndexes.Normalize();
             AnchorCollection<int> rowCellTypes = null;
             AnchorCollection<int> rowCellStyles = null;
@@ -330,10 +330,10 @@ namespace GrapeCity.Documents.Excel.Template
 
             if (b.PreserveStyles && !b.SkipRegionStyles)
             {
-                rowCellTypes = GetFirstEntries(((Worksheet2)this.SourceSheet).CellTypes.Rows.Map);
-                rowCellStyles = GetFirstEntries(((Worksheet2)this.SourceSheet).CellStyles.Rows.Map);
-                columnCellTypes = CollectEntries(((Worksheet2)this.SourceSheet).CellTypes.Columns.Map);
-                columnCellStyles = CollectEntries(((Worksheet2)this.SourceSheet).CellStyles.Columns.Map);
+                rowCellTypes = GetFirstEntries(((Worksheet2)this.SourceSheet).CellTypes.Rows.Model);
+                rowCellStyles = GetFirstEntries(((Worksheet2)this.SourceSheet).CellStyles.Rows.Model);
+                columnCellTypes = CollectEntries(((Worksheet2)this.SourceSheet).CellTypes.Columns.Model);
+                columnCellStyles = CollectEntries(((Worksheet2)this.SourceSheet).CellStyles.Columns.Model);
             }
 
             // Processors run before any row or column data is copied, and they see the final gap
@@ -342,8 +342,8 @@ namespace GrapeCity.Documents.Excel.Template
 
             if (this.rowGaps != null && this.rowGaps.Count > 0)
             {
-                var srcData = this.SourceSheet.RowInfo as RowModel;
-                var dstData = a.RowInfo as RowModel;
+                var srcData = this.SourceSheet.Rows as RowModel;
+                var dstData = a.Rows as RowModel;
                 foreach (var i in this.rowGaps)
                 {
                     // Copies the Count source rows that start at Start - Value to target row
@@ -401,8 +401,8 @@ namespace GrapeCity.Documents.Excel.Template
 
             if (this.columnGaps != null && this.columnGaps.Count > 0)
             {
-                var srcData = this.SourceSheet.ColumnInfo as RowModel;
-                var dstData = a.ColumnInfo as RowModel;
+                var srcData = this.SourceSheet.Columns as RowModel;
+                var dstData = a.Columns as RowModel;
                 foreach (var i in this.columnGaps)
                 {
                     srcData.Copy(i.Start - i.Value, i.Count, i.Start, dstData);
@@ -450,7 +450,7 @@ namespace GrapeCity.Documents.Excel.Template
                     ((Worksheet2)a).CellStyles.Columns.Add(new CellRange5(0, i.Start, 1, i.Count), newColRegionStyle);
                 }
             }
-            RangeMap<int> mergeSpanBegins = (this.SourceSheet.Charts as SheetModel).GetMergeIndexMap();
+            RangeMap<int> mergeSpanBegins = (this.SourceSheet.Charts as SheetModel).GetIndices();
             if (mergeSpanBegins != null && !mergeSpanBegins.IsEmpty)
             {
                 RangeMap<int> newMergeSpanBegins = new RangeMap<int>();
@@ -460,21 +460,21 @@ namespace GrapeCity.Documents.Excel.Template
                     {
                         // int.MaxValue makes each entry cover the whole opposite axis. A column
                         // entry applies to every row, and a row entry applies to every column.
-                        newMergeSpanBegins.Add(new CellRange5(0, i.Start, int.MaxValue, i.Count), i.Value);
+                        newMergeSpanBegins.Set(new CellRange5(0, i.Start, int.MaxValue, i.Count), i.Value);
                     }
                 }
                 if (rowIndexes != null && rowIndexes.Count > 0)
                 {
                     foreach (var i in rowIndexes)
                     {
-                        newMergeSpanBegins.Add(new CellRange5(i.Start, 0, i.Count, int.MaxValue), i.Value);
+                        newMergeSpanBegins.Set(new CellRange5(i.Start, 0, i.Count, int.MaxValue), i.Value);
                     }
                 }
                 if (spanLayout != null)
                 {
                     foreach (var i in spanLayout.Entries)
                     {
-                        if (i.Kind == CellSpanLayout.EntryKind.OverFlow)
+                        if (i.Kind == CellSpanLayout.EntryKind.Report)
                             newMergeSpanBegins.Remove(i.Range);
                     }
                 }
@@ -511,7 +511,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 foreach (CellSpanLayout.LayoutEntry item in spanLayout.Entries)
                 {
-                    if (item.Kind != CellSpanLayout.EntryKind.OverFlow)
+                    if (item.Kind != CellSpanLayout.EntryKind.Report)
                     {
                         TemplateSpread.TemplateRegion clone = rootLayout.Element.Worksheet.CloneForRange(item.Anchor);
                         // Shift = placed position minus template anchor, so every cloned item
@@ -555,7 +555,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
             // clear
             ((Worksheet2)sourceSheet).NameMap = new Dictionary<string, string>();
-            ((Worksheet2)a).Book.Pictures.TableSlicerCaches.Clear();
+            ((SlicerCacheList)((Worksheet2)a).Book.Pictures.qe).Clear();
             ((Worksheet2)a).Merges.Items.Clear();
             List<PictureInfo> list = new List<PictureInfo>();
             int zOrder = 0;
@@ -646,7 +646,7 @@ namespace GrapeCity.Documents.Excel.Template
         private void RefreshSlicerCaches(Worksheet3 a)
         {   
             Worksheet2 sheet = (Worksheet2)a;
-            var items = sheet.Book.Charts.SlicerCaches;
+            var items = sheet.Book.Charts.pv;
             for (var cnt = 0; cnt < items.Count; cnt++)
             {
                 SlicerCache3 cache = items[cnt] as SlicerCache3;
@@ -656,7 +656,7 @@ namespace GrapeCity.Documents.Excel.Template
                     cache.SortState.Source = series[0].cache.SourceName;
             }
 
-            var items1 = sheet.Book.Pictures.TableSlicerCaches;
+            var items1 = (SlicerCacheList)sheet.Book.Pictures.qe;
             for (var i = 0; i < items1.Count; i++)
             {
                 SlicerCache4 tableCache = items1[i] as SlicerCache4;
@@ -674,9 +674,9 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 return;
             }
-            foreach (RegionProcessor item in this.RootNode.Element.Worksheet.Processors)
+            foreach (SheetFragmentBase item in this.RootNode.Element.Worksheet.Processors)
             {
-                item.Process(a, b, this.rowGaps, this.columnGaps);
+                item.MergeSpanChanges(a, b, this.rowGaps, this.columnGaps);
             }
         }
 
@@ -797,8 +797,8 @@ namespace GrapeCity.Documents.Excel.Template
                             // as many columns as the source.
                             for (int n = 0; n < source.Columns.Count; n++)
                             {
-                                TableColumn newColumn = output.Columns[n];
-                                TableColumn oldColumn = source.Columns[n];
+                                Core.Table.TableColumn newColumn = output.Columns[n];
+                                Core.Table.TableColumn oldColumn = source.Columns[n];
                                 newColumn.CopyFrom(oldColumn);
                             }
                             // Refresh runs after every property is set, so the table reflects the
@@ -834,7 +834,7 @@ namespace GrapeCity.Documents.Excel.Template
 
         private void CopyConditionalFormats(Worksheet3 a)
         {
-            foreach (IValueRow item in ((ConditionalFormatCollection)this.sourceSheet.ConditionalFormats).GetRules())
+            foreach (IValueRow item in ((Worksheet2)this.sourceSheet).PivotTables.Rules)
             {
                 if (item is ConditionalFormat2 shape)
                 {
@@ -865,7 +865,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 this.ShiftConditionalFormats(arrow2.Formula, oldPos, newPos, a);
                             }
                         }
-                        ((ConditionalFormatCollection)a.ConditionalFormats).Rules.Add(c);
+                        ((Worksheet2)a).PivotTables.Rules.Add(c);
                     }
                 }
 
@@ -1141,7 +1141,7 @@ namespace GrapeCity.Documents.Excel.Template
                         {
                             int r = changedPn.EndRow;
                             int c = changedPn.EndColumn;
-                            if (i.Key.NestedLayout.Direction == ExpansionDirection.W)
+                            if (i.Key.NestedLayout.Direction == ExpansionDirection.V)
                             {
                                 r = changedPn.EndRow + i.Key.NestedLayout.Step * j;
                             }
@@ -1162,7 +1162,7 @@ namespace GrapeCity.Documents.Excel.Template
                         {
                             int r = changedPn.EndRow;
                             int c = changedPn.EndColumn;
-                            if (i.Key.NestedLayout.Direction == ExpansionDirection.W)
+                            if (i.Key.NestedLayout.Direction == ExpansionDirection.V)
                             {
                                 r = changedPn.EndRow + i.Key.NestedLayout.Step * j;
                             }
@@ -1353,7 +1353,7 @@ namespace GrapeCity.Documents.Excel.Template
                 // A region is split into repeats only when it grows by whole multiples of the
                 // template span. For example, RowSpan 2 with 6 region rows gives 3 repeats at key,
                 // key+2 and key+4. Only Repeat mode writes the value into each copy.
-                if ((a.Element.Border == GroupMode.Repeat || a.Element.Border == GroupMode.Normal) && a.Element.Direction == ExpansionDirection.W && region.RowCount > a.Element.RowSpan && region.RowCount % a.Element.RowSpan == 0)
+                if ((a.Element.Border == GroupMode.Repeat || a.Element.Border == GroupMode.Normal) && a.Element.Direction == ExpansionDirection.V && region.RowCount > a.Element.RowSpan && region.RowCount % a.Element.RowSpan == 0)
                 {
                     this.FillRepeatedCell(a, key, key2);
                     int repeatCount = region.RowCount / a.Element.RowSpan;
@@ -1588,7 +1588,7 @@ namespace GrapeCity.Documents.Excel.Template
                 // downward for W and across otherwise, before the values are filled.
                 if (a.NestedLayout.Count > 1)
                 {
-                    if (a.Element.Direction == ExpansionDirection.W)
+                    if (a.Element.Direction == ExpansionDirection.V)
                     {
                         this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, true, this.targetRegion);
                     }
@@ -1865,7 +1865,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// </summary>
         private bool CanShareFormula(FormulaArrayContext a, ExpansionDirection b, CalcOperand c, int d, int e)
         {
-            if (b == ExpansionDirection.W)
+            if (b == ExpansionDirection.V)
             {
                 foreach (var item in a.GetNodes<CellReferenceToken>())
                 {
@@ -1957,7 +1957,7 @@ namespace GrapeCity.Documents.Excel.Template
         private FormulaArrayContext AdjustFormula(FormulaArrayContext a, ExpansionDirection b, CalcOperand c, int d, int e, int f, int g)
         {
             a = a.Clone();
-            if (b == ExpansionDirection.W)
+            if (b == ExpansionDirection.V)
             {
                 // num is the repeat's absolute row offset. For example, d 4 and f 3 give 7, so a
                 // relative ref at absolute row 2 becomes -5.
@@ -2463,7 +2463,7 @@ namespace GrapeCity.Documents.Excel.Template
                 result.ExpandTo(new CellRange5(i.Row, i.Column, 1, 1));
                 if (i.NestedLayout != null)
                 {
-                    if (i.NestedLayout.Direction == ExpansionDirection.W)
+                    if (i.NestedLayout.Direction == ExpansionDirection.V)
                     {
                         result.ExpandTo(new CellRange5(i.Row + i.NestedLayout.Step * i.NestedLayout.Count, i.Column, 1, 1));
                     }
@@ -2529,7 +2529,7 @@ namespace GrapeCity.Documents.Excel.Template
                         int num4 = j + num2;
                         // Styles come from the source merge index mapped through the group's
                         // margin/padding index tables.
-                        this.targetRegion.ShiftMerges(num3, num4, this.sourceRegion.GetMergeIndex(a.Margin.Indexes.Get(i), a.Padding.Indexes.Get(j)));
+                        this.targetRegion.ShiftMerges(num3, num4, this.sourceRegion.GetMergeIndex(a.Margin.OffsetMapper.ToContentOffset(i), a.Padding.OffsetMapper.ToContentOffset(j)));
                     }
                 }
             }
@@ -2555,7 +2555,7 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     // A repeat is applied only when the element spans its whole content and the
                     // region is an exact multiple of it.
-                    if (a.Element.Direction == ExpansionDirection.W && a.Element.RowSpan == a.Element.ContentBounds.RowCount && a.RowSpan > a.Element.RowSpan && a.RowSpan % a.Element.RowSpan == 0)
+                    if (a.Element.Direction == ExpansionDirection.V && a.Element.RowSpan == a.Element.ContentBounds.RowCount && a.RowSpan > a.Element.RowSpan && a.RowSpan % a.Element.RowSpan == 0)
                     {
                         this.FillRepeatedCell(a, num, num2);
                         int num3 = a.RowSpan / a.Element.RowSpan;
@@ -2653,7 +2653,7 @@ namespace GrapeCity.Documents.Excel.Template
                 // Values are filled in either case.
                 if (a.NestedLayout.Count > 1 && a.Element.Background == FillMode.OverwriteWithFormat)
                 {
-                    if (a.Element.Direction == ExpansionDirection.W)
+                    if (a.Element.Direction == ExpansionDirection.V)
                     {
                         this.targetRegion.RepeatRegion(ranges, a.NestedLayout.Step, a.NestedLayout.Count - 1, true, this.targetRegion);
                     }

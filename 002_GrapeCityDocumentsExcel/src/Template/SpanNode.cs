@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 foreach (ReportNode item in Cells)
                 {
-                    if (type == ExpansionDirection.Column)
+                    if (type == ExpansionDirection.V)
                     {
                         if (start > item.FittedBounds.p)
                         {
@@ -168,7 +168,7 @@ namespace GrapeCity.Documents.Excel.Template
 
                 line.Cells.Add(graph);
 
-                if (type == ExpansionDirection.Column)
+                if (type == ExpansionDirection.V)
                 {
                     line.Start = graph.FittedBounds.p;
                     line.End = graph.FittedBounds.r;

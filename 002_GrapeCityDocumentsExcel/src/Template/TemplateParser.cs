@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.Template
         private const string NullKeyword = "null";
 
         private char[] chars;
-        private ParseContext2 parseContext;
+        private ParseState parseContext;
         private FormulaToken[] tokens;
         private int tokenIndex;
         private int tokenStart;
@@ -211,7 +211,7 @@ namespace GrapeCity.Documents.Excel.Template
                 new string(chars), CellReferenceHelper.e(parseContext.d), parseContext.c + 1));
         }
 
-        public Expression2 Parse(string formulaString, ParseContext2 context)
+        public Expression2 Parse(string formulaString, ParseState context)
         {
             try
             {
@@ -326,7 +326,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// Parses the option list of a template cell. Returns null when the text is not an option
         /// list, and reports the character offset of the list's opening parenthesis.
         /// </summary>
-        public IList<ExpressionToken> ParseArguments(string formulaString, ParseContext2 context, out int filterBracketPos)
+        public IList<ExpressionToken> ParseArguments(string formulaString, ParseState context, out int filterBracketPos)
         {
             try
             {

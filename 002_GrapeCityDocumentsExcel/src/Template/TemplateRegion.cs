@@ -549,7 +549,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
 
             //参数c是否以字典方式获取对应数据
-            if (c && Element.Context.ReferenceCache.TryGetValue(b, out var cached))
+            if (c && Element.Context.Relations.TryGetValue(b, out var cached))
             {
                 return cached;
             }
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Excel.Template
                     result.Add(reference);
                     // The result is cached only when the node expanded into more than one cell.
                     if (cells.Count > 1)
-                        Element.Context.ReferenceCache[b] = result;
+                        Element.Context.Relations[b] = result;
                 }
             }
             else
@@ -728,7 +728,7 @@ namespace GrapeCity.Documents.Excel.Template
                 // A Repeat template counts only when it spans its whole content along its
                 // direction, and the range is a whole multiple greater than one of that span. For
                 // example, RowSpan 2 matches a range of 4 or 6 rows but not 2 or 5.
-                if (a.Element.Direction == ExpansionDirection.I && a.Element.RowSpan == a.Element.ContentBounds.RowCount && b.RowCount > a.Element.RowSpan && b.RowCount % a.Element.RowSpan == 0)
+                if (a.Element.Direction == ExpansionDirection.V && a.Element.RowSpan == a.Element.ContentBounds.RowCount && b.RowCount > a.Element.RowSpan && b.RowCount % a.Element.RowSpan == 0)
                 {
                     return true;
                 }
@@ -894,7 +894,7 @@ namespace GrapeCity.Documents.Excel.Template
                     if (a.Target == ReferenceKind.Rect)
                         item = new CellRange5(Row, Column, RowSpan, ColumnSpan);
                     int repeatCount = owner.NestedLayout.End;
-                    if (owner.Element.Direction == ExpansionDirection.I)
+                    if (owner.Element.Direction == ExpansionDirection.V)
                     {
                         int rowCount = owner.Element.ContentBounds.RowCount;
                         // When the item covers the full content height, all copies are adjacent
@@ -980,7 +980,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 if (item.Key.Leading != null && item.Key.Trailing != null)
                 {
-                    if (a == ExpansionDirection.I)
+                    if (a == ExpansionDirection.V)
                     {
                         if (item.Key.Leading != Element)
                             continue;

@@ -34,9 +34,9 @@ namespace GrapeCity.Documents.Excel.Template
             }
             return matched;
         }
-        public override SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
+        public override CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings)
         {
-            SpanList result = new SpanList();
+            CellRefSet result = new CellRefSet();
             // There is no index for text matching, so every row is tested one at a time.
             for (int i = 0; i < node.Table.GetRowCount(); i++)
             {

@@ -492,7 +492,7 @@ namespace GrapeCity.Documents.Excel.Template
 		private EvalNode Calculate(ReportNode root, IDataSource dataSource, bool inPlace, CancellationToken cancellationToken)
 		{
 			EvalNode evalNode = root.BuildLayoutTree();
-			CalcContext context = new CalcContext();
+			ExpandContext context = new ExpandContext();
 			context.IsForced = inPlace;
 			context.Scope = dataSource;
 			context.Options = this.Options;
@@ -958,10 +958,10 @@ namespace GrapeCity.Documents.Excel.Template
 					}
 					// The band is the repeated rows plus this page's rows plus any trailing rows,
 					// combined in one segment set.
-					band.Segments.AddSpan(start, end - start, true);
+					band.Segments.Add(start, end - start, true);
 					if (trailing != null)
 					{
-						band.Segments.Merge(trailing);
+						band.Segments.Add(trailing);
 					}
 					bands.Add(band);
 				}
@@ -1099,10 +1099,10 @@ namespace GrapeCity.Documents.Excel.Template
 					{
 						band.Segments = new CellRefSet();
 					}
-					band.Segments.AddSpan(start, end - start, true);
+					band.Segments.Add(start, end - start, true);
 					if (trailing != null)
 					{
-						band.Segments.Merge(trailing);
+						band.Segments.Add(trailing);
 					}
 					bands.Add(band);
 				}

@@ -95,6 +95,15 @@ namespace GrapeCity.Documents.Excel.Template
         }
 
         /// <summary>The block as a range of the sheet model.</summary>
+        /// <summary>The empty region (no cell) that bounds are grown from.</summary>
+        public static CellRegion itz => new CellRegion(0, 0, 0, 0);
+
+        /// <summary>A sheet's cell range as a template block of the same cells.</summary>
+        public static implicit operator CellRegion(CellRange5 range)
+        {
+            return new CellRegion(range.Row, range.Column, range.RowCount, range.ColumnCount);
+        }
+
         public static implicit operator CellRange5(CellRegion region)
         {
             return new CellRange5(region.g, region.h, region.i, region.j);

@@ -8,6 +8,6 @@ namespace GrapeCity.Documents.Excel.Template
     {
         bool RowMatches(int row, TableDataSourceNode node, DataSourceScope scope, EvalSettings settings);
 
-        SpanList Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings);
+        CellRefSet Evaluate(TableDataSourceNode node, DataSourceScope scope, EvalSettings settings);
     }
 }

@@ -48,7 +48,51 @@ namespace GrapeCity.Documents.Excel.Template
 
         public ITableDataSource Table { get; }
 
-        public Dictionary<int, SortedDictionary<object, SpanList>> RowIndexes { get; } = new Dictionary<int, SortedDictionary<object, SpanList>>();
+        public Dictionary<int, SortedDictionary<object, CellRefSet>> RowIndexes { get; } = new Dictionary<int, SortedDictionary<object, CellRefSet>>();
+
+        /// <summary>
+        /// The values of the field path[start] over the table's rows: the rows the settings narrow
+        /// this table to (all rows when they do not), less those the lookup's filters reject. Each
+        /// value keeps its row, so that the fields below it read the same row.
+        /// </summary>
+        public IReadOnlyList<CellValue2> Resolve(string[] path, int start, LookupContext context, EvalSettings settings)
+        {
+            if (path == null || start >= path.Length)
+            {
+                return null;
+            }
+            int column = this.GetColumnIndex(path[start]);
+            if (column < 0)
+            {
+                return null;
+            }
+            IEnumerable<int> rows = RowSetExpression.FindRows(settings, this);
+            if (rows == null)
+            {
+                List<int> all = new List<int>();
+                int count = this.Table.GetRowCount();
+                for (int i = 0; i < count; i++)
+                {
+                    all.Add(i);
+                }
+                rows = all;
+            }
+            DataSourceScope scope = context == null ? null : context.DataSourceScope as DataSourceScope;
+            List<CellValue2> values = new List<CellValue2>();
+            foreach (int row in rows)
+            {
+                if (context != null && context.SourceFilter != null && !context.SourceFilter.RowMatches(row, this, scope, settings))
+                {
+                    continue;
+                }
+                if (context != null && context.IndexFilter != null && !context.IndexFilter.RowMatches(row, this, scope, settings))
+                {
+                    continue;
+                }
+                values.Add(new CellValue3(this.Table.GetValue(row, column)) { Settings = new RowSetExpression(this, row) });
+            }
+            return values;
+        }
 
         /// <summary>The position of the column of that name, or -1.</summary>
         public int GetColumnIndex(string name)
