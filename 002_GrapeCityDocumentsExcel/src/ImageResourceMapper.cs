@@ -183,7 +183,7 @@ namespace GrapeCity.Documents.Excel
     {
       // Reading the web image collection is done under the shared request lock.
       lock (WebRequestHandlers.SyncRoot) {
-        if (loadingContext == null || loadingContext.Protection == null || resourceIndex < 0 || resourceIndex >= loadingContext.Protection.db.g) {
+        if (loadingContext == null || loadingContext.Protection == null || resourceIndex < 0 || resourceIndex >= loadingContext.Protection.db.Count) {
           return null;
         }
 
@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel
         return null;
       }
 
-      if (resourceIndex < 0 || resourceIndex >= loadingContext.Protection.dc.g) {
+      if (resourceIndex < 0 || resourceIndex >= loadingContext.Protection.dc.Count) {
         return null;
       }
 

@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 _list[index] = value;
                 // The stored list keeps bytes and type, not the ImageSource.
-                _worksheet.SheetDataAccess.OutlineColumn.Images[index] =
+                _worksheet.SheetDataAccess.OutlineColumn.Entries[index] =
                     new System.Tuple<object, GrapeCity.Documents.Excel.Drawing.ImageType>(
                         value.ImageBytes,
                         value.Type);
@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
         public void Add(ImageSource item)
         {
             _list.Add(item);
-            _worksheet.SheetDataAccess.OutlineColumn.Images.Add(new System.Tuple<object, GrapeCity.Documents.Excel.Drawing.ImageType>(
+            _worksheet.SheetDataAccess.OutlineColumn.Entries.Add(new System.Tuple<object, GrapeCity.Documents.Excel.Drawing.ImageType>(
                 item.ImageBytes,
                 item.Type));
         }
@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel
         public void Clear()
         {
             _list.Clear();
-            _worksheet.SheetDataAccess.OutlineColumn.Images.Clear();
+            _worksheet.SheetDataAccess.OutlineColumn.Entries.Clear();
         }
 
         public bool Contains(ImageSource item)
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel
         public void Insert(int index, ImageSource item)
         {
             _list.Insert(index, item);
-            _worksheet.SheetDataAccess.OutlineColumn.Images.Insert(index,
+            _worksheet.SheetDataAccess.OutlineColumn.Entries.Insert(index,
                 new System.Tuple<object, GrapeCity.Documents.Excel.Drawing.ImageType>(
                     item.ImageBytes,
                     item.Type));
@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel
             if (result)
             {
                 System.Tuple<object, ImageType> tuple = null;
-                foreach (var t in _worksheet.SheetDataAccess.OutlineColumn.Images)
+                foreach (var t in _worksheet.SheetDataAccess.OutlineColumn.Entries)
                 {
                     var byteArray = t.Item1 as byte[];
                     if (byteArray != null && byteArray.Equals(item.ImageBytes))
@@ -116,7 +116,7 @@ namespace GrapeCity.Documents.Excel
 
                 if (tuple != null)
                 {
-                    _worksheet.SheetDataAccess.OutlineColumn.Images.Remove(tuple);
+                    _worksheet.SheetDataAccess.OutlineColumn.Entries.Remove(tuple);
                 }
             }
 
@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             // The stored entry is removed first, then the local one, by the same index.
-            _worksheet.SheetDataAccess.OutlineColumn.Images.RemoveAt(index);
+            _worksheet.SheetDataAccess.OutlineColumn.Entries.RemoveAt(index);
             _list.RemoveAt(index);
         }
 

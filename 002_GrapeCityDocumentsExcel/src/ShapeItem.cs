@@ -197,9 +197,8 @@ namespace GrapeCity.Documents.Excel
         }
         public void Attach(IDrawingAnchor anchor)
         {
-            // The shape is handed to the anchor's lf; the false argument is passed through as
-            // given.
-            anchor.lf.aib(this, false);
+            // The shape is added to the slicer and timeline shapes of the anchor's lf.
+            anchor.lf.qj.Add(this);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel
                             camera.h = reader.ReadContentAsInt();
                             break;
                         case "zoom":
-                            camera.j = f(reader);
+                            camera.j = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                     }
                 }
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
                             // node by the outer loop.
                             if (reader.LocalName == "rot")
                             {
-                                camera.f = af(reader);
+                                camera.f = ChartXmlReader.ReadCameraRotation(reader);
                             }
                         }
                         // This check comes after a child has been handled, because the child
@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             if (reader.LocalName == "rot")
                             {
-                                lightRig.d = af(reader);
+                                lightRig.d = ChartXmlReader.ReadCameraRotation(reader);
                             }
                         }
                         // Ends the loop on the lightRig end tag, so that the caller continues with
@@ -166,7 +166,7 @@ namespace GrapeCity.Documents.Excel
                                 scene.g = ParseBackdrop(reader);
                                 break;
                             case "extLst":
-                                scene.h = z(reader);
+                                scene.h = ChartXmlReader.ReadExtensionList(reader);
                                 break;
                         }
                     }
@@ -207,16 +207,16 @@ namespace GrapeCity.Documents.Excel
                         switch (reader.LocalName)
                         {
                             case "anchor":
-                                backdrop.e = ad(reader);
+                                backdrop.e = ChartXmlReader.ReadPoint3D(reader);
                                 break;
                             case "norm":
-                                backdrop.f = ae(reader);
+                                backdrop.f = ChartXmlReader.ReadVector3D(reader);
                                 break;
                             case "up":
-                                backdrop.g = ae(reader);
+                                backdrop.g = ChartXmlReader.ReadVector3D(reader);
                                 break;
                             case "extLst":
-                                backdrop.h = z(reader);
+                                backdrop.h = ChartXmlReader.ReadExtensionList(reader);
                                 break;
                         }
                     }
@@ -314,13 +314,13 @@ namespace GrapeCity.Documents.Excel
                                     break;
                                 // extrusionClr and contourClr are parsed by the same color helper.
                                 case "extrusionClr":
-                                    shape.l = ah(reader);
+                                    shape.l = ChartXmlReader.ReadColorChoice(reader);
                                     break;
                                 case "contourClr":
-                                    shape.m = ah(reader);
+                                    shape.m = ChartXmlReader.ReadColorChoice(reader);
                                     break;
                                 case "extLst":
-                                    shape.n = z(reader);
+                                    shape.n = ChartXmlReader.ReadExtensionList(reader);
                                     break;
                             }
                         }
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (reader.LocalName == "thresh")
                     {
-                        threshold.b = f(reader);
+                        threshold.b = ChartXmlReader.ParsePercentage(reader.Value);
                     }
                 }
             }
@@ -421,22 +421,22 @@ namespace GrapeCity.Documents.Excel
                         switch (reader.LocalName)
                         {
                             case "scrgbClr":
-                                choice.g = s(reader);
+                                choice.g = ChartXmlReader.ReadRgbColor(reader);
                                 break;
                             case "srgbClr":
-                                choice.h = u(reader);
+                                choice.h = ChartXmlReader.ReadExtendedColor(reader);
                                 break;
                             case "hslClr":
-                                choice.i = v(reader);
+                                choice.i = ChartXmlReader.ReadHslColor(reader);
                                 break;
                             case "sysClr":
-                                choice.j = w(reader);
+                                choice.j = ChartXmlReader.ReadSystemColor(reader);
                                 break;
                             case "schemeClr":
-                                choice.k = x(reader);
+                                choice.k = ChartXmlReader.ReadPresetColor(reader);
                                 break;
                             case "prstClr":
-                                choice.l = y(reader);
+                                choice.l = ChartXmlReader.ReadColorTransform2(reader);
                                 break;
                         }
                     }
@@ -483,7 +483,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (reader.LocalName == "amt")
                     {
-                        amount.b = f(reader);
+                        amount.b = ChartXmlReader.ParsePercentage(reader.Value);
                     }
                 }
             }
@@ -546,7 +546,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (reader.LocalName == "thresh")
                     {
-                        effect.b = f(reader);
+                        effect.b = ChartXmlReader.ParsePercentage(reader.Value);
                     }
                 }
             }
@@ -614,10 +614,10 @@ namespace GrapeCity.Documents.Excel
                                 // clrFrom and clrTo use the same color helper but fill different
                                 // fields.
                                 case "clrFrom":
-                                    effect.d = ah(reader);
+                                    effect.d = ChartXmlReader.ReadColorChoice(reader);
                                     break;
                                 case "clrTo":
-                                    effect.e = ah(reader);
+                                    effect.e = ChartXmlReader.ReadColorChoice(reader);
                                     break;
                             }
                         }
@@ -654,22 +654,22 @@ namespace GrapeCity.Documents.Excel
                         switch (reader.LocalName)
                         {
                             case "scrgbClr":
-                                choice.g = s(reader);
+                                choice.g = ChartXmlReader.ReadRgbColor(reader);
                                 break;
                             case "srgbClr":
-                                choice.h = u(reader);
+                                choice.h = ChartXmlReader.ReadExtendedColor(reader);
                                 break;
                             case "hslClr":
-                                choice.i = v(reader);
+                                choice.i = ChartXmlReader.ReadHslColor(reader);
                                 break;
                             case "sysClr":
-                                choice.j = w(reader);
+                                choice.j = ChartXmlReader.ReadSystemColor(reader);
                                 break;
                             case "schemeClr":
-                                choice.k = x(reader);
+                                choice.k = ChartXmlReader.ReadPresetColor(reader);
                                 break;
                             case "prstClr":
-                                choice.l = y(reader);
+                                choice.l = ChartXmlReader.ReadColorTransform2(reader);
                                 break;
                         }
                     }
@@ -718,7 +718,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     AddColorEntry(list, new ColorEntry()
                                     {
-                                        afk = s(reader)
+                                        afk = ChartXmlReader.ReadRgbColor(reader)
                                     });
                                     num++;
                                 }
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     AddColorEntry(list, new ColorEntry()
                                     {
-                                        afl = u(reader)
+                                        afl = ChartXmlReader.ReadExtendedColor(reader)
                                     });
                                     num++;
                                 }
@@ -748,7 +748,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     AddColorEntry(list, new ColorEntry()
                                     {
-                                        afm = v(reader)
+                                        afm = ChartXmlReader.ReadHslColor(reader)
                                     });
                                     num++;
                                 }
@@ -762,7 +762,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     AddColorEntry(list, new ColorEntry()
                                     {
-                                        afn = w(reader)
+                                        afn = ChartXmlReader.ReadSystemColor(reader)
                                     });
                                     num++;
                                 }
@@ -776,7 +776,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     AddColorEntry(list, new ColorEntry()
                                     {
-                                        afo = x(reader)
+                                        afo = ChartXmlReader.ReadPresetColor(reader)
                                     });
                                     num++;
                                 }
@@ -790,7 +790,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     AddColorEntry(list, new ColorEntry()
                                     {
-                                        afp = y(reader)
+                                        afp = ChartXmlReader.ReadColorTransform2(reader)
                                     });
                                     num++;
                                 }
@@ -843,22 +843,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    effect.h = s(reader);
+                                    effect.h = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    effect.i = u(reader);
+                                    effect.i = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    effect.j = v(reader);
+                                    effect.j = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    effect.k = w(reader);
+                                    effect.k = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    effect.l = x(reader);
+                                    effect.l = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    effect.m = y(reader);
+                                    effect.m = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }
@@ -900,10 +900,10 @@ namespace GrapeCity.Documents.Excel
                             effect.d = reader.ReadContentAsInt();
                             break;
                         case "sat":
-                            effect.e = f(reader);
+                            effect.e = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "lum":
-                            effect.f = f(reader);
+                            effect.f = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                     }
                 }
@@ -951,22 +951,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    shadow.j = s(reader);
+                                    shadow.j = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    shadow.k = u(reader);
+                                    shadow.k = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    shadow.l = v(reader);
+                                    shadow.l = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    shadow.m = w(reader);
+                                    shadow.m = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    shadow.n = x(reader);
+                                    shadow.n = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    shadow.o = y(reader);
+                                    shadow.o = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }
@@ -996,10 +996,10 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "bright":
-                            effect.c = f(reader);
+                            effect.c = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "contrast":
-                            effect.d = f(reader);
+                            effect.d = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                     }
                 }
@@ -1032,10 +1032,10 @@ namespace GrapeCity.Documents.Excel
                             effect.x = reader.ReadContentAsInt();
                             break;
                         case "sx":
-                            effect.y = f(reader);
+                            effect.y = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "sy":
-                            effect.z = f(reader);
+                            effect.z = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "kx":
                             effect.aa = reader.ReadContentAsInt();
@@ -1066,22 +1066,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    effect.p = s(reader);
+                                    effect.p = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    effect.q = u(reader);
+                                    effect.q = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    effect.r = v(reader);
+                                    effect.r = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    effect.s = w(reader);
+                                    effect.s = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    effect.t = x(reader);
+                                    effect.t = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    effect.u = y(reader);
+                                    effect.u = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }
@@ -1133,22 +1133,22 @@ namespace GrapeCity.Documents.Excel
                             switch (reader.LocalName)
                             {
                                 case "scrgbClr":
-                                    shadow.j = s(reader);
+                                    shadow.j = ChartXmlReader.ReadRgbColor(reader);
                                     break;
                                 case "srgbClr":
-                                    shadow.k = u(reader);
+                                    shadow.k = ChartXmlReader.ReadExtendedColor(reader);
                                     break;
                                 case "hslClr":
-                                    shadow.l = v(reader);
+                                    shadow.l = ChartXmlReader.ReadHslColor(reader);
                                     break;
                                 case "sysClr":
-                                    shadow.m = w(reader);
+                                    shadow.m = ChartXmlReader.ReadSystemColor(reader);
                                     break;
                                 case "schemeClr":
-                                    shadow.n = x(reader);
+                                    shadow.n = ChartXmlReader.ReadPresetColor(reader);
                                     break;
                                 case "prstClr":
-                                    shadow.o = y(reader);
+                                    shadow.o = ChartXmlReader.ReadColorTransform2(reader);
                                     break;
                             }
                         }
@@ -1181,16 +1181,16 @@ namespace GrapeCity.Documents.Excel
                             effect.o = reader.ReadContentAsLong();
                             break;
                         case "stA":
-                            effect.p = f(reader);
+                            effect.p = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "stPos":
-                            effect.q = f(reader);
+                            effect.q = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "endA":
-                            effect.r = f(reader);
+                            effect.r = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "endPos":
-                            effect.s = f(reader);
+                            effect.s = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "dist":
                             effect.t = reader.ReadContentAsLong();
@@ -1202,10 +1202,10 @@ namespace GrapeCity.Documents.Excel
                             effect.v = reader.ReadContentAsInt();
                             break;
                         case "sx":
-                            effect.w = f(reader);
+                            effect.w = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "sy":
-                            effect.x = f(reader);
+                            effect.x = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "kx":
                             effect.y = reader.ReadContentAsInt();
@@ -1241,10 +1241,10 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "tx":
-                            effect.c = f(reader);
+                            effect.c = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                         case "ty":
-                            effect.d = f(reader);
+                            effect.d = ChartXmlReader.ParsePercentage(reader.Value);
                             break;
                     }
                 }

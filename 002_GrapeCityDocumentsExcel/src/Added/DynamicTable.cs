@@ -14,6 +14,9 @@ namespace GrapeCity.Documents.Excel
         private readonly Dictionary<object, int> lookup = new Dictionary<object, int>();
         private readonly List<Type> types = new List<Type>();
 
+        /// <summary>The number of objects the table holds.</summary>
+        public int Count => items.Count;
+
         /// <summary>
         /// Names a kind of object the table holds.
         /// </summary>

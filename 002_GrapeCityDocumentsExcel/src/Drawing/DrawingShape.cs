@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.IsPictureShape = h;
             this.DrawingGroup = b;
             // The shape registers with its drawing group before it is initialized.
-            b.e(this);
+            b.AddSeries(this);
             InitializeCore(a, c, d, e, f, g);
         }
 
@@ -874,7 +874,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        public virtual bool IsPinnedToBack => false;
+        public virtual bool IsTopLayer => false;
 
         /// <summary>
         /// Sideways test used by every anchor calculation. The angle is truncated to an int and
@@ -905,7 +905,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal void SetZOrder(ZOrderType a)
         {
             ShapeCollection cq = PictureFormat != null && PictureFormat.IsBackground ? Worksheet.BackgroundPictures : Worksheet.Shapes;
-            List<Shape2> cr = cq.jw_;
+            List<Shape2> cr = cq.ShapeList;
             if (ParentGroup != null)
             {
                 cr = ((ShapeGroup)ParentGroup).GroupItems.Items;
@@ -919,20 +919,20 @@ namespace GrapeCity.Documents.Excel.Drawing
             switch (a)
             {
                 case ZOrderType.BringToFront:
-                    // Shapes that are not pinned to the back are never placed above index
-                    // ShapeCollection.bc(cr) - 1. Pinned ones are bounded from below by bc(cr)
+                    // Shapes that are not top-layer are never placed above index
+                    // ShapeCollection.FindInsertIndex(cr) - 1. Top-layer ones are bounded from below by it
                     // when sent back.
                     if (cs == cr.Count - 1)
                     {
                         ct = cs;
                     }
-                    else if (this.IsPinnedToBack)
+                    else if (this.IsTopLayer)
                     {
                         ct = cr.Count - 1;
                     }
                     else
                     {
-                        ct = ShapeCollection.bc(cr) - 1;
+                        ct = ShapeCollection.FindInsertIndex(cr) - 1;
                     }
                     break;
                 case ZOrderType.SendToBack:
@@ -940,9 +940,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         ct = cs;
                     }
-                    else if (this.IsPinnedToBack)
+                    else if (this.IsTopLayer)
                     {
-                        ct = ShapeCollection.bc(cr) % cr.Count;
+                        ct = ShapeCollection.FindInsertIndex(cr) % cr.Count;
                     }
                     else
                     {
@@ -954,13 +954,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         ct = cs;
                     }
-                    else if (this.IsPinnedToBack)
+                    else if (this.IsTopLayer)
                     {
                         ct = cs + 1;
                     }
                     else
                     {
-                        int cu = ShapeCollection.bc(cr) - 1;
+                        int cu = ShapeCollection.FindInsertIndex(cr) - 1;
                         ct = Math.Min(cs + 1, cu);
                     }
                     break;
@@ -969,9 +969,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         ct = cs;
                     }
-                    else if (this.IsPinnedToBack)
+                    else if (this.IsTopLayer)
                     {
-                        int cv = ShapeCollection.bc(cr);
+                        int cv = ShapeCollection.FindInsertIndex(cr);
                         ct = Math.Max(cs - 1, cv);
                     }
                     else
@@ -989,7 +989,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 cr.RemoveAt(cs);
                 cr.Insert(ct, this);
-                cq.jh = true;
+                cq.isShapesDirty = true;
             }
         }
 
@@ -1150,7 +1150,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     // The top-level list is chosen with the same rule as SetZOrder, so both agree
                     // on which collection holds the shape.
-                    List<Shape2> ct = this.PictureFormat != null && PictureFormat.IsBackground ? Sheet.BackgroundPictures.jw_ : Sheet.Shapes.jw_;
+                    List<Shape2> ct = this.PictureFormat != null && PictureFormat.IsBackground ? Sheet.BackgroundPictures.ShapeList : Sheet.Shapes.ShapeList;
                     int cy = ct.IndexOf(cs);
                     int cu = 0;
                     for (int cv = cy - 1; cv >= 0; cv--)
@@ -1286,7 +1286,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (DrawingGroup != null)
                 {
-                    DrawingGroup.f(this);
+                    DrawingGroup.RemoveSeries(this);
                     this.OnDeleted();
                 }
             }
@@ -1297,11 +1297,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (this.PictureFormat != null
                     && this.PictureFormat.IsBackground)
                 {
-                    Sheet.BackgroundPictures.al(this);
+                    Sheet.BackgroundPictures.RemoveShape(this);
                 }
                 else
                 {
-                    Sheet.Shapes.al(this);
+                    Sheet.Shapes.RemoveShape(this);
                 }
 
                 this.OnDeleted();
@@ -1328,7 +1328,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     cs.IsPictureShape = IsPictureShape;
                     cs.DrawingGroup = DrawingGroup;
-                    DrawingGroup.e(cs);
+                    DrawingGroup.AddSeries(cs);
                 }
                 else
                 {
@@ -1340,11 +1340,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                         cv.Layout = cu.Layout;
                         cv.Decorative = cu.Decorative;
                         cv.ZOrder = cu.ZOrder;
-                        Sheet.BackgroundPictures.ax(cx);
+                        Sheet.BackgroundPictures.AddShapeInternal(cx);
                     }
                     else
                     {
-                        Sheet.Shapes.ax(cs);
+                        Sheet.Shapes.AddShapeInternal(cs);
                     }
                 }
                 cs.OnDuplicated();
@@ -2335,11 +2335,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<string> cq = null;
             if (IsPictureShape)
             {
-                cq = this.DrawingGroup.b;
+                cq = this.DrawingGroup.SeriesNames;
             }
             else
             {
-                cq = this.Sheet.Shapes.jx_;
+                cq = this.Sheet.Shapes.ShapeNameList;
             }
 
             if (cq != null
@@ -2356,7 +2356,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         int GetShapeIndex()
         {
-            for (int cq = 0; cq < Sheet.Shapes.e; cq++)
+            for (int cq = 0; cq < Sheet.Shapes.Count; cq++)
             {
                 if (this.NameValue == Sheet.Shapes[cq].Name)
                 {
@@ -2517,8 +2517,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             else if (this.ShapeModel is RelativeAnchor)
             {
                 RelativeAnchor ct = this.ShapeModel as RelativeAnchor;
-                double cu = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
-                double cv = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
+                double cu = this.DrawingGroup.Container == null ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.Container.Width;
+                double cv = this.DrawingGroup.Container == null ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.Container.Height;
                 if (ct.c != null)
                 {
                     // The relative anchor fraction is scaled by the canvas extent, using the
@@ -2681,8 +2681,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (cq is RelativeAnchor)
             {
-                double cu = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
-                double cv = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
+                double cu = this.DrawingGroup.Container == null ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.Container.Width;
+                double cv = this.DrawingGroup.Container == null ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.Container.Height;
                 // Positions become fractions of the canvas, clamped to [0,1]. With left 96,
                 // half-inset 4 and canvas width 500, the fraction is 100/500 = 0.2.
                 double cw = ((this.LeftPoints) + ((Shape2.HorizontalInset + Shape2.VerticalInset) * 0.5)) / cu;
@@ -3670,11 +3670,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<string> cq = null;
             if (this.IsPictureShape)
             {
-                cq = this.DrawingGroup.b;
+                cq = this.DrawingGroup.SeriesNames;
             }
             else
             {
-                cq = this.Sheet.Shapes.jx_;
+                cq = this.Sheet.Shapes.ShapeNameList;
             }
 
             if (cq != null

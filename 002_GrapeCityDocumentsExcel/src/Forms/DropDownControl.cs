@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel.Forms
         public int DropDownLines
         {
             // 8 lines when no value is stored.
-            get => ControlModel.g.Order ?? 8;
+            get => ControlModel.Parent.Order ?? 8;
             set
             {
                 // Accepts 0 to 30000 inclusive. Nothing is written for a value outside that range.
@@ -23,8 +23,8 @@ namespace GrapeCity.Documents.Excel.Forms
                 }
 
                 // Both stored values are set together, so they agree after this setter.
-                ControlModel.g.Order = value;
-                ControlModel.e.at.bj = value;
+                ControlModel.Parent.Order = value;
+                ControlModel.Drawing.at.bj = value;
             }
         }
 

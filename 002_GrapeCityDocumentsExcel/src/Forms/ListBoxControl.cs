@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Forms
             get
             {
                 // Any stored mode other than Single or Multi reads as Extended.
-                switch (ControlModel.g.Anchor)
+                switch (ControlModel.Parent.Anchor)
                 {
                     case ListSelectionMode.Single: return SelectionMode.Single;
                     case ListSelectionMode.Multi: return SelectionMode.Multiple;
@@ -39,8 +39,8 @@ namespace GrapeCity.Documents.Excel.Forms
                 // Must run before Anchor is written, because it compares against the mode still
                 // stored there.
                 ClearSelectionOnModeChange(value);
-                ControlModel.g.Anchor = type;
-                ControlModel.e.at.bm = type;
+                ControlModel.Parent.Anchor = type;
+                ControlModel.Drawing.at.bm = type;
             }
         }
 
@@ -48,14 +48,14 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             // Only a switch into or out of Single touches the selection. Multiple and Extended
             // both use the index lists, so switching between them keeps the selection.
-            bool wasSingle = ControlModel.g.Anchor == ListSelectionMode.Single;
+            bool wasSingle = ControlModel.Parent.Anchor == ListSelectionMode.Single;
             bool toSingle = newMode == SelectionMode.Single;
             if (wasSingle != toSingle)
             {
                 if (toSingle)
                 {
-                    List<int> values = ControlModel.g.Values;
-                    List<int> stateValues = ControlModel.e.at.cl;
+                    List<int> values = ControlModel.Parent.Values;
+                    List<int> stateValues = ControlModel.Drawing.at.cl;
                     // Leaving multi-selection drops every selected index, so no stale list
                     // survives into single mode.
                     values.Clear();
@@ -65,8 +65,8 @@ namespace GrapeCity.Documents.Excel.Forms
                 {
                     // The single-selection value is reset so it cannot reappear when the mode
                     // returns to Single.
-                    ControlModel.g.Priority = 0;
-                    ControlModel.e.at.bp = 0;
+                    ControlModel.Parent.Priority = 0;
+                    ControlModel.Drawing.at.bp = 0;
                 }
             }
         }
@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             get
             {
-                var model = ControlModel.g;
+                var model = ControlModel.Parent;
                 var mode = model.Anchor;
                 // In Single mode the result is a fresh array of zero or one item, and editing it
                 // changes nothing. Other modes return a view that writes through to the stored
@@ -91,8 +91,8 @@ namespace GrapeCity.Documents.Excel.Forms
                     return new[] { SelectedItem };
                 }
 
-                List<int> values = ControlModel.g.Values;
-                List<int> stateValues = ControlModel.e.at.cl;
+                List<int> values = ControlModel.Parent.Values;
+                List<int> stateValues = ControlModel.Drawing.at.cl;
                 return new SelectedListBoxItems(values, stateValues, Items);
             }
         }
@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             get
             {
-                var model = ControlModel.g;
+                var model = ControlModel.Parent;
                 var mode = model.Anchor;
                 if (mode == ListSelectionMode.Single)
                 {
@@ -202,7 +202,7 @@ namespace GrapeCity.Documents.Excel.Forms
 
                 // Multiple and Extended report the first stored index in the order indices were
                 // added, not the smallest. The result is 0 when nothing is selected.
-                List<int> values = ControlModel.g.Values;
+                List<int> values = ControlModel.Parent.Values;
                 if (values.Count == 0)
                 {
                     return 0;
@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel.Forms
             }
             set
             {
-                var model = ControlModel.g;
+                var model = ControlModel.Parent;
                 var mode = model.Anchor;
                 if (mode == ListSelectionMode.Single)
                 {
@@ -220,8 +220,8 @@ namespace GrapeCity.Documents.Excel.Forms
                     return;
                 }
 
-                List<int> values = ControlModel.g.Values;
-                List<int> stateValues = ControlModel.e.at.cl;
+                List<int> values = ControlModel.Parent.Values;
+                List<int> stateValues = ControlModel.Drawing.at.cl;
                 values.Clear();
                 stateValues.Clear();
 
@@ -232,7 +232,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 }
 
                 // Valid values run from 1 to Items.Count; e.g. with 5 items, 5 selects the last.
-                if (value < 0 || value > ControlModel.g.Items.Count)
+                if (value < 0 || value > ControlModel.Parent.Items.Count)
                 {
                     throw new ArgumentOutOfRangeException("value", value, "Value must be between 0 and ItemList.Count.");
                 }

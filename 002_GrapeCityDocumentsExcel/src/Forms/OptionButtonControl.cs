@@ -62,7 +62,7 @@ namespace GrapeCity.Documents.Excel.Forms
             get
             {
                 // Any state other than Checked reads as false.
-                switch (ControlModel.g.Frame)
+                switch (ControlModel.Parent.Frame)
                 {
                     case CheckState.Unchecked: return false;
                     case CheckState.Checked: return true;
@@ -73,13 +73,13 @@ namespace GrapeCity.Documents.Excel.Forms
             {
                 if (value)
                 {
-                    ControlModel.g.Frame = CheckState.Checked;
-                    ControlModel.e.at.by = 1;
+                    ControlModel.Parent.Frame = CheckState.Checked;
+                    ControlModel.Drawing.at.by = 1;
                 }
                 else
                 {
-                    ControlModel.g.Frame = CheckState.Unchecked;
-                    ControlModel.e.at.by = 0;
+                    ControlModel.Parent.Frame = CheckState.Unchecked;
+                    ControlModel.Drawing.at.by = 0;
                 }
             }
         }
@@ -109,11 +109,11 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             // Hides the inherited Sheet, so base.Sheet is needed to reach the worksheet. The
             // option group uses this flag to mark the primary button that carries the cell link.
-            get => ControlModel.e.at.bz;
+            get => ControlModel.Drawing.at.bz;
             set
             {
-                ControlModel.g.Column = value ? 1 : null;
-                ControlModel.e.at.bz = value;
+                ControlModel.Parent.Column = value ? 1 : null;
+                ControlModel.Drawing.at.bz = value;
             }
         }
 

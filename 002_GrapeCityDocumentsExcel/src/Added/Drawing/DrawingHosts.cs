@@ -163,6 +163,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ISlicerOwner Merges { get; }
 
+        /// <summary>The holder of the sheet's slicer and timeline shapes as the slicer shapes name it (Merges).</summary>
+        ISlicerOwner lf => this.Merges;
+
         IThreadedCommentHost Sparklines { get; }
 
         etd aai { get; }

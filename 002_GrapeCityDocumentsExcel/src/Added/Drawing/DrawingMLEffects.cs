@@ -184,11 +184,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class Backdrop
     {
         /// <summary>anchor</summary>
-        public long[] e = new long[3];
+        public Point3D e;
         /// <summary>norm</summary>
-        public long[] f = new long[3];
+        public Vector3D f;
         /// <summary>up</summary>
-        public long[] g = new long[3];
+        public Vector3D g;
         /// <summary>extLst</summary>
         public ExtensionList h;
     }

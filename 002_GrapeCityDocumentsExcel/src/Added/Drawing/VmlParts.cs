@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>AutoLine</summary>
         public bool bi;
         /// <summary>DropLines</summary>
-        public int bj;
+        public int? bj;
         /// <summary>FmlaMacro</summary>
         public string bk;
         /// <summary>SelType</summary>
@@ -207,19 +207,19 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>NoThreeD (other kinds)</summary>
         public bool bo;
         /// <summary>Sel (1-based)</summary>
-        public int bp;
+        public int? bp;
         /// <summary>Dx</summary>
-        public int bq;
+        public int? bq;
         /// <summary>Page</summary>
-        public int br;
+        public int? br;
         /// <summary>Inc</summary>
-        public int bs = 1;
+        public int? bs = 1;
         /// <summary>Val</summary>
-        public int bt;
+        public int? bt;
         /// <summary>Min</summary>
-        public int bu;
+        public int? bu;
         /// <summary>Max</summary>
-        public int bv = 100;
+        public int? bv = 100;
         /// <summary>FmlaLink</summary>
         public string bw;
         /// <summary>FmlaRange</summary>
@@ -242,9 +242,22 @@ namespace GrapeCity.Documents.Excel.Drawing
         public bool ck;
         /// <summary>the selected items of a multi-select list (1-based)</summary>
         public List<int> cl = new List<int>();
-        private List<string> listItems = new List<string>();
-        private string formulaPicture;
-        private bool autoPicture;
+        /// <summary>FmlaMacro: the macro the control runs</summary>
+        public string bh;
+        /// <summary>LCT: the list's type</summary>
+        public string bl;
+        /// <summary>CF: the clipboard format of a picture</summary>
+        public string cb;
+        /// <summary>DDE: the link is a DDE link</summary>
+        public bool cd;
+        /// <summary>Camera: the picture is a camera picture</summary>
+        public bool ce;
+        /// <summary>ListItem: the list's items</summary>
+        public List<string> cg = new List<string>();
+        /// <summary>FmlaPict: the picture's formula</summary>
+        public string at;
+        /// <summary>AutoPict: the picture is sized automatically</summary>
+        public bool cc;
 
         public string ObjectType { get { return this.au; } set { this.au = value; } }
 
@@ -264,28 +277,28 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public bool SizeWithCells { get { return this.bf; } set { this.bf = value; } }
 
-        public int CurrentValue { get { return this.bt; } set { this.bt = value; } }
+        public int CurrentValue { get { return this.bt ?? 0; } set { this.bt = value; } }
 
         public bool IsHorizontal { get { return this.bz; } set { this.bz = value; } }
 
         public string ListFillRange { get { return this.bx; } set { this.bx = value; } }
 
-        public int SelectedIndex { get { return this.bp; } set { this.bp = value; } }
+        public int SelectedIndex { get { return this.bp ?? 0; } set { this.bp = value; } }
 
         public List<int> SelectedIndices { get { return this.cl; } set { this.cl = value; } }
 
-        public List<string> ListItems { get { return this.listItems; } set { this.listItems = value; } }
+        public List<string> ListItems { get { return this.cg; } set { this.cg = value; } }
 
-        public string FormulaPicture { get { return this.formulaPicture; } set { this.formulaPicture = value; } }
+        public string FormulaPicture { get { return this.at; } set { this.at = value; } }
 
-        public bool AutoPicture { get { return this.autoPicture; } set { this.autoPicture = value; } }
+        public bool AutoPicture { get { return this.cc; } set { this.cc = value; } }
 
         public AnchorData Clone()
         {
             AnchorData copy = (AnchorData)this.MemberwiseClone();
             copy.av = this.av?.Clone();
             copy.cl = new List<int>(this.cl);
-            copy.listItems = new List<string>(this.listItems);
+            copy.cg = new List<string>(this.cg);
             return copy;
         }
     }
