@@ -46,14 +46,14 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
     }
     #endregion
-    public override bool IsGroupable
+    public override bool IsFlippedHorizontal
     {
       get
       {
         return this.id;
       }
     }
-    public bool IsTextEditable
+    public override bool IsFlippedVertical
     {
       get
       {
@@ -81,9 +81,9 @@ namespace GrapeCity.Documents.Excel.Drawing
       }
 
       this.AutoShapeType = autoShapeType;
-      // When v() holds, the bounds are set again with the last two values doubled.
-      if (v())
-        this.@as(this.iy_, this.iz_, this.n * 2, this.m * 2);
+      // An arc is drawn as a quarter of its ellipse, so its width and height are doubled.
+      if (IsArcShape())
+        this.SetBounds(this.iz_, this.iy_, this.m * 2, this.n * 2);
       Init();
       // New shapes move and resize with the cells beneath them.
       this.ig = Placement.MoveAndSize;
@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // stays static.
       if (!string.IsNullOrEmpty(formula) && this.sug.Workbook.EnableCalculation)
       {
-        CellReference r = Shape2.g(this.sug, formula);
+        CellReference r = Shape2.EvaluateFormula(this.sug, formula);
         ((TextFrame)this.v).d(r);
       }
     }
@@ -240,9 +240,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     void InitFill()
     {
-      // When u() holds the fill is empty, and the line and text colours below switch to the
+      // For a bracket, brace or arc the fill is empty, and the line and text colours below switch to the
       // matching set.
-      if (u())
+      if (IsBracketShape())
         this.Fill.Color.ColorType = SolidColorType.None;
       else
         this.Fill.Color.ObjectThemeColor = ThemeColor.Accent1;
@@ -252,7 +252,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     void InitLine()
     {
-      if (u())
+      if (IsBracketShape())
       {
         this.Line.Color.ObjectThemeColor = ThemeColor.Accent1;
         this.Line.Weight = 0.5;
@@ -268,7 +268,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
     void InitFont()
     {
-      if (u())
+      if (IsBracketShape())
         this.iw.k.Color.ObjectThemeColor = ThemeColor.Dark1;
       else
         this.iw.k.Color.ObjectThemeColor = ThemeColor.Light1;
@@ -281,7 +281,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // The default font and the text range font get the same colour, font and 11 pt size, so both
       // must be changed together.
       InitFont();
-      if (u())
+      if (IsBracketShape())
         this.v.TextRange.Font.Color.ObjectThemeColor = ThemeColor.Dark1;
       else
         this.v.TextRange.Font.Color.ObjectThemeColor = ThemeColor.Light1;
@@ -346,8 +346,8 @@ namespace GrapeCity.Documents.Excel.Drawing
           if (formula.StartsWith("=", StringComparison.Ordinal))
             formula = formula.Substring(1);
 
-          var r = cloneShape.a(formula);
-          cloneShape.sul.e.d(formula, r);
+          var r = cloneShape.ResolveFormula(formula);
+          cloneShape.sul.e.LinkFormula(formula, r);
 
         }
       }

@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			// ChartType setter rejects it.
 			if (chartType == default(ChartType))
 			{
-				throw new NotSupportedException(LocalizedMessages.ChartType_Unknown);
+				throw new NotSupportedException(LocalizedMessages.ExceptionDrawingInvalidChartType);
 			}
 			// These extended chart types start without a legend. hasLegend is cleared before any
 			// element is built.
@@ -632,7 +632,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				colorReference.StyleColor = new ColorValueModel
 				{
-					Value = styleColor
+					bf = styleColor
 				};
 			}
 			return colorReference;
@@ -908,16 +908,16 @@ namespace GrapeCity.Documents.Excel.Drawing
 				}
 				if (value == default(ChartType))
 				{
-					throw new NotSupportedException(LocalizedMessages.ChartType_Unknown);
+					throw new NotSupportedException(LocalizedMessages.ExceptionDrawingInvalidChartType);
 				}
 				// Stock types need an exact series count (see GetStockSeriesCount).
 				if (ChartConverter.IsStock(value) && this.GetStockSeriesCount(value) != this.seriesCollection.Count)
 				{
-					throw new InvalidOperationException(LocalizedMessages.ChartData_SeriesCountNotMatching);
+					throw new InvalidOperationException(LocalizedMessages.ExceptionDrawingCanNotSetChartTypeForStockChart);
 				}
 				if (this.LinkedTable != null && !ChartConverter.SupportsPivot(value))
 				{
-					throw new NotSupportedException(LocalizedMessages.ChartData_PivotChart);
+					throw new NotSupportedException(LocalizedMessages.ExceptionInvalidChartTypePivotChart);
 				}
 				this.chartType = value;
 				this.OnChartTypeChanged();
@@ -1009,11 +1009,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				if (!this.SupportsDataTable())
 				{
-					throw new InvalidOperationException(LocalizedMessages.ChartType_Unsupported_ShowDataTableAndContentToClose);
+					throw new InvalidOperationException(LocalizedMessages.ExceptionChartDataTableNotSupportedChartType);
 				}
 				if (!this.hasTrendlines)
 				{
-					throw new InvalidOperationException(LocalizedMessages.ChartType_ShowDataTableDisabled);
+					throw new InvalidOperationException(LocalizedMessages.ExceptionChartDataTableNotSupportedChartType);
 				}
 				return this.trendlines;
 			}
@@ -3120,7 +3120,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			if (color.Kind == ColorKind.RGB)
 			{
-				return ColorValue.FromRgb(color.Value);
+				return ColorValue.FromValue(color.Value);
 			}
 			IDrawingHost host = this.container.Worksheet;
 			if (host != null)
@@ -3182,7 +3182,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			get
 			{
-				return this.container.IsLocked;
+				return this.container.Locked;
 			}
 		}
 

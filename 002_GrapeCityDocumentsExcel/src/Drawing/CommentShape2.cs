@@ -91,8 +91,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // Same pale fill as the fallback in ApplyFillColor, so new and loaded notes without a
             // colour look alike.
-            Fill.Color.RGB = (System.Drawing.Color)ColorValue.FromRgb(0xffffe1); //fillcolor="#ffffe1"
-            Line.Color.RGB = (System.Drawing.Color)ColorValue.FromRgb(0x000000);
+            Fill.Color.RGB = (System.Drawing.Color)ColorValue.FromValue(0xffffe1); //fillcolor="#ffffe1"
+            Line.Color.RGB = (System.Drawing.Color)ColorValue.FromValue(0x000000);
 
             this.ConfigCommentTextBox();
             this.ComputeAnchor();

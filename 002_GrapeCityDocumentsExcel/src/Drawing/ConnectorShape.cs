@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 					}
 					else
 					{
-						fwu s = d.s;
+						PresetGeometry2 s = d.s;
 						if (s == null)
 						{
 							arg = 0;
@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 				}
 				// Reports Line only when the stored geometry preset is line; otherwise AutoShape,
 				// including with no model.
-				if (arg != 0 && this.connectorModel.d.s.d == fvw.line)
+				if (arg != 0 && this.connectorModel.d.s.d == PresetShapeType.line)
 				{
 					return ShapeType.Line;
 				}
@@ -226,16 +226,16 @@ namespace GrapeCity.Documents.Excel.Drawing
 			if (this.connectorModel != null && this.connectorModel.d != null)
 			{
 				properties = ((b ? this.connectorModel.d : this.connectorModel.d.a()));
-				fwu s = properties.s;
+				PresetGeometry2 s = properties.s;
 				// Keeps the stored "line" preset for a straight connector, so a loaded line is not
 				// rewritten as a connector preset.
-				arg = (this.ConnectorFormat.i == ConnectorType.Straight && s != null && s.d == fvw.line);
+				arg = (this.ConnectorFormat.i == ConnectorType.Straight && s != null && s.d == PresetShapeType.line);
 			}
 			else
 			{
 				properties = new fxn();
 			}
-			fvw preset = (arg ? fvw.line : AnchorFlagsConverter.f(this.ConnectorFormat.i, this.connectorKind));
+			PresetShapeType preset = (arg ? PresetShapeType.line : AnchorFlagsConverter.f(this.ConnectorFormat.i, this.connectorKind));
 			model.d = this.bk(preset, properties, a, true, b);
 			this.ApplyFlip(model.d.q);
 			model.f = this.ca(a, b);
@@ -248,14 +248,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 			a.j = this.ie;
 		}
 
-		private fvz BuildAdjustValues()
+		private GuideList BuildAdjustValues()
 		{
-			fvz values = new fvz();
+			GuideList values = new GuideList();
 			if (this.ConnectorFormat.i == ConnectorType.Curve || this.ConnectorFormat.i == ConnectorType.Elbow)
 			{
-				values.c = new List<fvy>
+				values.c = new List<ShapeGuide>
 				{
-					new fvy
+					new ShapeGuide
 					{
 						c = "adj1",
 						d = "val 1799992"

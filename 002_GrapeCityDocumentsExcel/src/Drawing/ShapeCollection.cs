@@ -737,7 +737,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         if (sheet_chart == null)
-          throw new InvalidOperationException(LocalizedMessages.NoChartInChartSheet);
+          throw new InvalidOperationException(LocalizedMessages.ExceptionChartSheetHasNoChart);
 
         layout.Anchors.Add(sheet_chart.BuildModel(a, true));
         return;
@@ -1193,12 +1193,12 @@ namespace GrapeCity.Documents.Excel.Drawing
           {
             var p = s as PictureShape;
             var f = shape.PictureFormat as PictureData;
-            if (p != null && f != null && f.HasBackgroundPicture)
+            if (p != null && f != null && f.IsBackground)
             {
               var target_format = (PictureData)p.PictureFormat;
-              target_format.HasBackgroundPicture = f.HasBackgroundPicture;
-              target_format.FillPattern = f.FillPattern;
-              target_format.HighlightColor = f.HighlightColor;
+              target_format.IsBackground = f.IsBackground;
+              target_format.Layout = f.Layout;
+              target_format.ZOrder = f.ZOrder;
               sh.BackgroundPictures.AddShapeItem(s);
             }
             else if (shape != s)

@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel.Reader
                         // the drawing only to Pivots and never builds a ControlModel.
                         if (_workbookReader.HasFilters)
                         {
-                            _workbookReader.Pivots.c = _commentVmlDrawing;
+                            _workbookReader.Pivots.DrawingContext = _commentVmlDrawing;
                         }
                         else if (_workbookReader.HasFilters2)
                         {

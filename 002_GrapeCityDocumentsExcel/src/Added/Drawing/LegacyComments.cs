@@ -25,6 +25,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The comments with their authors.</summary>
         CommentCollection Comments { get; }
 
+        /// <summary>The comments with their authors as the comment shapes and the note facade read them (Comments).</summary>
+        CommentCollection bl => this.Comments;
+
         /// <summary>The cells that hold comments, over the whole sheet.</summary>
         CellRange5 UsedRange { get; }
 

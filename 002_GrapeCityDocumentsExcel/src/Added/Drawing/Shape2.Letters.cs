@@ -320,5 +320,71 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return this.BottomCellOffset; }
             set { this.BottomCellOffset = value; }
         }
+
+        // The shape's parts under the letters the auto shape and the connector read them by: id/ie
+        // the flips, suj the preset kind, cl rebuilds the geometry from it, bc reads the formula of
+        // an anchor's shape, bz/bj read the style and the shape properties (spPr), bk/ca write them,
+        // cc/ce read and write the non-visual properties (cNvPr), cj writes the client data (the
+        // locks), f the formula text, ia the linked cell of the formula, ih the name, im whether it
+        // is a text box, sul the text frame.
+
+        protected bool id
+        {
+            get { return this.FlipHorizontalFlag; }
+            set { this.FlipHorizontalFlag = value; }
+        }
+
+        protected bool ie
+        {
+            get { return this.FlipVerticalFlag; }
+            set { this.FlipVerticalFlag = value; }
+        }
+
+        protected AutoShapeType suj
+        {
+            get { return this.ShapeGeometry; }
+            set { this.ShapeGeometry = value; }
+        }
+
+        protected void cl() => this.RebuildGeometry();
+
+        protected void bc(OOModels.DrawingAnchor anchor) => this.LoadPlaceholderFormula(anchor);
+
+        protected void bz(OOModels.ShapeStyle2 style, RenderContext context) => this.LoadStyleFormat(style, context);
+
+        protected void bj(OOModels.AxisStyle properties, RenderContext context) => this.LoadShapeProperties(properties, context);
+
+        protected OOModels.AxisStyle bk(OOModels.PresetShapeType preset, OOModels.AxisStyle properties, RenderContext context, bool writeGeometry = true, bool reuse = true)
+            => this.WriteShapeProperties(preset, properties, context, writeGeometry, reuse);
+
+        protected OOModels.ShapeStyle2 ca(RenderContext context, bool reuse = true) => this.CreateStyleModel(context, reuse);
+
+        protected void cc(OOModels.BodyModel model) => this.LoadNonVisualProperties(model);
+
+        protected OOModels.BodyModel ce(OOModels.BodyModel model) => this.SaveNonVisualProperties(model);
+
+        protected ControlOptions cj(bool reuse = true) => this.SaveLocks(reuse);
+
+        protected string f
+        {
+            get { return this.FormulaText; }
+            set { this.FormulaText = value; }
+        }
+
+        protected FormulaLink ia
+        {
+            get { return this.FormulaCell; }
+            set { this.FormulaCell = value; }
+        }
+
+        protected string ih => this.Name;
+
+        protected bool im
+        {
+            get { return this.IsTextBoxShape; }
+            set { this.IsTextBoxShape = value; }
+        }
+
+        protected TextFrameAdapter sul => this.TextFrameBody;
     }
 }
