@@ -1420,8 +1420,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal void InitializeFormats()
         {
             this.styleReference = this.CreateStyleReference();
-            FillFormat = new ExtendedFillFormat(this, this.styleReference.i, null, this);
-            this.LineFormat = new LineFormat(this, this.styleReference.j, null);
+            FillFormat = new ExtendedFillFormat(this, this.styleReference.FillFormat, null, this);
+            this.LineFormat = new LineFormat(this, this.styleReference.LineFormat, null);
             TextFrameBody = new TextFrameAdapter(this, null, null);
             this.ThreeDFormat = new ThreeDFormat(this, this.ParentGroup != null ? this.ParentGroup.ThreeD as ThreeDFormat : null);
             this.shadowFormat = new fcc(this, null);
@@ -2375,8 +2375,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             // empty.
             if (this.Connector)
             {
-                PresetShapeType cs = LineDashConverter.f(((TextBoxShape)this).ConnectorFormat.i, ((TextBoxShape)this).a);
-                cq = faw.d.b(cs);
+                PresetShapeType cs = LineDashConverter.f(((TextBoxShape)this).ConnectorFormat.i, ((TextBoxShape)this).ConnectorKind);
+                cq = PresetGeometryDefaults.Default.ForPreset(cs);
             }
             else if (this.AutoShapeType == AutoShapeType.None && this is GenericShape cu)
             {
@@ -2384,7 +2384,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                cq = faw.d.a(this.AutoShapeType);
+                cq = PresetGeometryDefaults.Default.ForAutoShape(this.AutoShapeType);
             }
             List<ShapeGuide> cr = null;
             if (cq != null && cq.g != null)
@@ -3214,8 +3214,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                this.styleReference.j.Color.ColorType = SolidColorType.None;
-                this.styleReference.i.Color.ColorType = SolidColorType.None;
+                this.styleReference.LineFormat.Color.ColorType = SolidColorType.None;
+                this.styleReference.FillFormat.Color.ColorType = SolidColorType.None;
             }
         }
 
@@ -3224,7 +3224,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         protected ShapeStyle2 CreateStyleModel(RenderContext a, bool b = true)
         {
-            if (!this.styleReference.bav(false))
+            if (!this.styleReference.HasChanges(false))
             {
                 return null;
             }

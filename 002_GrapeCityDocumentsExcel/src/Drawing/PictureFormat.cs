@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel.Drawing
   using GrapeCity.Documents.Svg;
   using GrapeCity.Documents.Excel.Drawing.OOModels;
   using GrapeCity.Documents.Excel.Resources;
-  internal class PictureFormat : FormatBase<PictureProperty>, IPictureFormatCore, IPictureFormat, IModelHolder<BlipFill>
+  internal partial class PictureFormat : FormatBase<PictureProperty>, IPictureFormatCore, IPictureFormat, IModelHolder<BlipFill>
   {
     private static readonly ILogger logger = AppLogger.CreateLogger<PictureFormat>();
     private static readonly string licenseKey = "<license-key>";

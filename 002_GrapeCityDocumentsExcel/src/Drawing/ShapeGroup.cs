@@ -329,7 +329,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private void LoadGroupShapeProperties(GroupShapeProperties2 fgroup, RenderContext wb)
         {
             ApplyTransform(fgroup.n); // transform
-            ((IChildNode<FillFormatOptions>)this.FillFormat).aeq = this.styleReference.i;
+            ((IChildNode<FillFormatOptions>)this.FillFormat).aeq = this.styleReference.FillFormat;
             // Only the first present fill is applied, in the order p, t, s, q, r. When only o is
             // present, the fill colour type is set to None.
             if (fgroup.p != null)
@@ -860,13 +860,13 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return;
             }
-            // When a shape with this name is already in the sheet's shapes, the group takes the
-            // name r() returns.
+            // When a shape with this name is already in the sheet's shapes, the group takes a new
+            // group name.
             var internalId = this.NameValue;
-            var shape = itemsList.aj(internalId);
+            var shape = itemsList.FindShapeByName(internalId);
             if (shape != null)
             {
-                this.RenameShape(itemsList.r());
+                this.RenameShape(itemsList.GenerateGroupName());
             }
         }
 
@@ -906,7 +906,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (base.DrawingGroup != null)
                 {
                     // Remove the shape from the group
-                    base.DrawingGroup.a.Remove(this);
+                    base.DrawingGroup.RemoveSeries(this);
                     OnDeleted();
                 }
             }
@@ -915,11 +915,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                 // if the shape is not a child shape.
                 if (PictureFormat != null && PictureFormat.Decorative)
                 {
-                    Sheet.BackgroundPictures.al(this);
+                    Sheet.BackgroundPictures.RemoveShape(this);
                 }
                 else
                 {
-                    Sheet.Shapes.al(this);
+                    Sheet.Shapes.RemoveShape(this);
                 }
                 OnDeleted();
             }
@@ -1034,14 +1034,14 @@ namespace GrapeCity.Documents.Excel.Drawing
             // Each child format object's aeq is pointed at the parent's matching format, provided
             // the child has one.
             var formatAutoShapeProp = item1.StyleReference;
-            if(formatAutoShapeProp.i != null)
+            if(formatAutoShapeProp.FillFormat != null)
             {
-                (formatAutoShapeProp.i).aeq = second.Fill as ExtendedFillFormat;
+                (formatAutoShapeProp.FillFormat).aeq = second.Fill as ExtendedFillFormat;
             }
 
-            if (formatAutoShapeProp.j != null)
+            if (formatAutoShapeProp.LineFormat != null)
             {
-                (formatAutoShapeProp.j).aeq = second.Line as LineFormat;
+                (formatAutoShapeProp.LineFormat).aeq = second.Line as LineFormat;
             }
 
             var threeD = item1.ThreeD as ThreeDFormat;

@@ -210,6 +210,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         Mixed = -2,
         None = 0,
         Rectangle = 1,
+        RoundedRectangle = 5,
         DoubleBracket = 22,
         Arc = 25,
         DoubleBrace = 27,

@@ -386,5 +386,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         protected TextFrameAdapter sul => this.TextFrameBody;
+
+        /// <summary>
+        /// The shape's effects (shadow, glow, soft edge, reflection) as an effect list, as its drawing
+        /// hands them to the page (SaveEffects on a copy); null when the shape has none.
+        /// </summary>
+        internal OOModels.EffectList EffectModel => this.SaveEffects(this.Sheet?.Workbook, false);
     }
 }

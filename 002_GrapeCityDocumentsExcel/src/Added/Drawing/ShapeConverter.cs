@@ -72,13 +72,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>
         /// The preset geometry a shape of an auto shape type is written with (a picture's frame, a
         /// shape's spPr): the brackets, braces, arc and line callouts by their office names (the
-        /// fourth line callout as the third: the file format has three), the inverse line; a
+        /// fourth line callout as the third: the file format has three), the inverse line, the
+        /// rounded rectangle; a
         /// rectangle for the others.
         /// </summary>
         internal static OOModels.PresetShapeType ToShapeGeometry(AutoShapeType type)
         {
             switch (type)
             {
+                case AutoShapeType.RoundedRectangle:
+                    return OOModels.PresetShapeType.roundRect;
                 case AutoShapeType.DoubleBracket:
                     return OOModels.PresetShapeType.bracketPair;
                 case AutoShapeType.Arc:
@@ -126,6 +129,120 @@ namespace GrapeCity.Documents.Excel.Drawing
                 default:
                     return OOModels.PresetShapeType.rect;
             }
+        }
+
+        /// <summary>
+        /// The auto shape type of a preset geometry read from a file: the presets ToShapeGeometry
+        /// writes (a rectangle for rect, the rounded rectangle, brackets, braces, arc, callouts and
+        /// the inverse line); any other preset is NotPrimitive, so its stored geometry is written
+        /// back as it was read.
+        /// </summary>
+        internal static AutoShapeType b(OOModels.PresetShapeType preset)
+        {
+            switch (preset)
+            {
+                case OOModels.PresetShapeType.rect:
+                    return AutoShapeType.Rectangle;
+                case OOModels.PresetShapeType.roundRect:
+                    return AutoShapeType.RoundedRectangle;
+                case OOModels.PresetShapeType.bracketPair:
+                    return AutoShapeType.DoubleBracket;
+                case OOModels.PresetShapeType.arc:
+                    return AutoShapeType.Arc;
+                case OOModels.PresetShapeType.bracePair:
+                    return AutoShapeType.DoubleBrace;
+                case OOModels.PresetShapeType.leftBracket:
+                    return AutoShapeType.LeftBracket;
+                case OOModels.PresetShapeType.rightBracket:
+                    return AutoShapeType.RightBracket;
+                case OOModels.PresetShapeType.leftBrace:
+                    return AutoShapeType.LeftBrace;
+                case OOModels.PresetShapeType.rightBrace:
+                    return AutoShapeType.RightBrace;
+                case OOModels.PresetShapeType.borderCallout1:
+                    return AutoShapeType.LineCallout1;
+                case OOModels.PresetShapeType.borderCallout2:
+                    return AutoShapeType.LineCallout2;
+                case OOModels.PresetShapeType.borderCallout3:
+                    return AutoShapeType.LineCallout3;
+                case OOModels.PresetShapeType.accentCallout1:
+                    return AutoShapeType.LineCallout1AccentBar;
+                case OOModels.PresetShapeType.accentCallout2:
+                    return AutoShapeType.LineCallout2AccentBar;
+                case OOModels.PresetShapeType.accentCallout3:
+                    return AutoShapeType.LineCallout3AccentBar;
+                case OOModels.PresetShapeType.callout1:
+                    return AutoShapeType.LineCallout1NoBorder;
+                case OOModels.PresetShapeType.callout2:
+                    return AutoShapeType.LineCallout2NoBorder;
+                case OOModels.PresetShapeType.callout3:
+                    return AutoShapeType.LineCallout3NoBorder;
+                case OOModels.PresetShapeType.accentBorderCallout1:
+                    return AutoShapeType.LineCallout1BorderandAccentBar;
+                case OOModels.PresetShapeType.accentBorderCallout2:
+                    return AutoShapeType.LineCallout2BorderandAccentBar;
+                case OOModels.PresetShapeType.accentBorderCallout3:
+                    return AutoShapeType.LineCallout3BorderandAccentBar;
+                case OOModels.PresetShapeType.lineInv:
+                    return AutoShapeType.LineInverse;
+                default:
+                    return AutoShapeType.NotPrimitive;
+            }
+        }
+
+        /// <summary>
+        /// Whether an adjustment of a shape is an angle (in 60000ths of a degree) rather than a
+        /// fraction (in 100000ths): both adjustments of an arc are its start and end angles.
+        /// </summary>
+        internal static bool a(AutoShapeType type, int index)
+        {
+            return type == AutoShapeType.Arc && (index == 0 || index == 1);
+        }
+
+        /// <summary>
+        /// The preset a connector is written with: straightConnector1 for a straight one, and for an
+        /// elbow (bent) or curved one the preset of its number of segments (kind: 2 to 5).
+        /// </summary>
+        internal static OOModels.PresetShapeType f(ConnectorType type, int kind)
+        {
+            int segments = Math.Max(2, Math.Min(5, kind));
+            switch (type)
+            {
+                case ConnectorType.Elbow:
+                    return OOModels.PresetShapeType.bentConnector2 + (segments - 2);
+                case ConnectorType.Curve:
+                    return OOModels.PresetShapeType.curvedConnector2 + (segments - 2);
+                default:
+                    return OOModels.PresetShapeType.straightConnector1;
+            }
+        }
+
+        /// <summary>The kind of connector a preset draws: elbow for bentConnector2..5, curve for curvedConnector2..5, straight otherwise.</summary>
+        internal static ConnectorType e(OOModels.PresetShapeType preset)
+        {
+            if (preset >= OOModels.PresetShapeType.bentConnector2 && preset <= OOModels.PresetShapeType.bentConnector5)
+            {
+                return ConnectorType.Elbow;
+            }
+            if (preset >= OOModels.PresetShapeType.curvedConnector2 && preset <= OOModels.PresetShapeType.curvedConnector5)
+            {
+                return ConnectorType.Curve;
+            }
+            return ConnectorType.Straight;
+        }
+
+        /// <summary>The number of segments of a bent or curved connector's preset (2 to 5); 2 for any other preset.</summary>
+        internal static int d(OOModels.PresetShapeType preset)
+        {
+            if (preset >= OOModels.PresetShapeType.bentConnector2 && preset <= OOModels.PresetShapeType.bentConnector5)
+            {
+                return 2 + (preset - OOModels.PresetShapeType.bentConnector2);
+            }
+            if (preset >= OOModels.PresetShapeType.curvedConnector2 && preset <= OOModels.PresetShapeType.curvedConnector5)
+            {
+                return 2 + (preset - OOModels.PresetShapeType.curvedConnector2);
+            }
+            return 2;
         }
 
         /// <summary>The anchor's editAs for how a shape follows its cells.</summary>
