@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Only this constructor rejects a negative width or height; zero is allowed.
             if (width < 0 || height < 0)
-                throw new InvalidOperationException(LocalizedMessages.InvalidWidthOrHeightArgument);
+                throw new InvalidOperationException(LocalizedMessages.gg);
 
             this.chart = new Chart2(this, chartType);
         }
@@ -93,8 +93,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected override void ThrowIfNameTaken(string typeName)
         {
-            if (!MatchType(typeName))
-                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.UnmatchedShapeType, "chart", typeName, this.sheet.Name));
+            if (!ay(typeName))
+                throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.cm, "chart", typeName, this.sheet.Name));
         }
 
         public override OOModels.DrawingAnchor BuildModel(DrawingContext2 context, bool reuse = true)
@@ -151,7 +151,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void LoadGraphicFrame(GraphicFrame frame, DrawingContext2 context, bool isChartEx = false)
         {
-            this.ApplyNonVisualProperties(frame.NonVisualData.Properties);
+            this.LoadNonVisualProperties(frame.NonVisualData.Properties);
 
             // The chart's type is read from its plot area; a missing graphic, data, content or
             // plot area gives ParseChartType a null type name rather than throwing here.
@@ -170,15 +170,15 @@ namespace GrapeCity.Documents.Excel.Drawing
             // EMU, about 39.37pt, plus the group's Left.
             if (ParentGroup != null)
             {
-                this.scaleX = (double)FontMetrics.PointsToEmu(this.GroupShape.Width) / (double)this.GroupShape.Model.GroupProperties.Transform.ChildExtents.Width;
-                this.scaleY = (double)FontMetrics.PointsToEmu(this.GroupShape.Height) / (double)this.GroupShape.Model.GroupProperties.Transform.ChildExtents.Height;
+                this.hi = (double)FontMetrics.PointsToEmu(this.iv.Width) / (double)this.iv.IsTextBoxShape.b.n.ChildExtents.Width;
+                this.hj = (double)FontMetrics.PointsToEmu(this.iv.Height) / (double)this.iv.IsTextBoxShape.b.n.ChildExtents.Height;
                 if (frame.Transform.Offset != null)
                 {
-                    Left = FontMetrics.EmuToPoints((long)((frame.Transform.Offset.X - this.GroupShape.Model.GroupProperties.Transform.ChildOffset.X) * this.scaleX)) + this.GroupShape.Left;
-                    Top = FontMetrics.EmuToPoints((long)((frame.Transform.Offset.Y - this.GroupShape.Model.GroupProperties.Transform.ChildOffset.Y) * this.scaleY)) + this.GroupShape.Top;
+                    Left = FontMetrics.EmuToPoints((long)((frame.Transform.Offset.X - this.iv.IsTextBoxShape.b.n.ChildOffset.X) * this.hi)) + this.iv.Left;
+                    Top = FontMetrics.EmuToPoints((long)((frame.Transform.Offset.Y - this.iv.IsTextBoxShape.b.n.ChildOffset.Y) * this.hj)) + this.iv.Top;
                 }
                 // Extents are applied after scaleX and scaleY are set, which they may rely on.
-                this.ApplyExtents(frame.Transform.Extents);
+                this.LoadSize(frame.Transform.Extents);
             }
 
             // The chart content loads after the geometry and the chart instance are set up; the
@@ -208,14 +208,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // Non-visual properties are filled first and then the name is overwritten with the
             // chart container's name, so the container name always wins.
-            frame.NonVisualData.Properties = this.FillNonVisualProperties(properties);
+            frame.NonVisualData.Properties = this.SaveNonVisualProperties(properties);
             frame.NonVisualData.Properties.Name = this.chart.Container.Name;
             if (frame.NonVisualData.FrameProperties == null)
                 frame.NonVisualData.FrameProperties = new GraphicFrameProperties();
 
             // Transform and graphic are always rebuilt, so any earlier graphic data on a reused
             // frame is replaced.
-            frame.Transform = this.BuildTransform();
+            frame.Transform = this.SaveTransform();
             frame.Graphic = new ShapeTextBody();
             frame.Graphic.GraphicData = new GraphicData();
             frame.Graphic.GraphicData.Uri = "http://schemas.openxmlformats.org/drawingml/2006/chart";
@@ -271,7 +271,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             ShapeCollection shapes = this.sheet.Shapes;
             if (shapes == null)
                 return;
-            if (shapes.FindShapeByName(this.ShapeName) == null)
+            if (shapes.FindShapeByName(this.Name) == null)
                 return;
             this.SetName(shapes.GenerateChartName());
         }

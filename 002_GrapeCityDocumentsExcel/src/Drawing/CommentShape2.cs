@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Steps run in this order: text first, then font, anchor, clearing the text, then the
             // line default. The anchor is computed before the text is cleared.
-            this.PlacementValue = Placement.FreeFloating;
+            this.PlacementOption = Placement.FreeFloating;
             this.SetName(name);
             this.comment = comment;
 
@@ -337,14 +337,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Width spans from the leading sizes to the right edge in the same units as the
             // lookup.
-            double end = this.GetRightEdge(sizes);
+            double end = this.SumColumnWidthsToRightEdge(sizes);
             double start = SumLeadingSizes(sizes);
             return end - start;
         }
 
         internal double GetVerticalExtent(AnchorCollection<double> sizes)
         {
-            double end = GetBottomEdge(sizes);
+            double end = SumRowHeightsToBottom(sizes);
             double start = SumLeadingSizesInclusive(sizes);
             return end - start;
         }
@@ -603,14 +603,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             return new ShapeAnchor2()
             {
-                FromRow = AnchorFromRow,
-                FromRowOffset = FontMetrics.PixelsToPoints(AnchorFromRowOffset),
-                FromColumn = AnchorFromColumn,
-                FromColumnOffset = FontMetrics.PixelsToPoints(AnchorFromColumnOffset),
-                ToRow = AnchorToRow,
-                ToRowOffset = FontMetrics.PixelsToPoints(AnchorToRowOffset),
-                ToColumn = AnchorToColumn,
-                ToColumnOffset = FontMetrics.PixelsToPoints(AnchorToColumnOffset)
+                FromRow = TopRowIndex,
+                FromRowOffset = FontMetrics.PixelsToPoints(TopCellOffset),
+                FromColumn = LeftColumnIndex,
+                FromColumnOffset = FontMetrics.PixelsToPoints(LeftCellOffset),
+                ToRow = BottomRowIndex,
+                ToRowOffset = FontMetrics.PixelsToPoints(BottomCellOffset),
+                ToColumn = RightColumnIndex,
+                ToColumnOffset = FontMetrics.PixelsToPoints(RightCellOffset)
             };
         }
 
@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             ShapeCollection shapes = this.sheet.Shapes;
             if (shapes == null)
                 return;
-            if (shapes.FindShapeByName(this.ShapeName) == null)
+            if (shapes.FindShapeByName(this.Name) == null)
                 return;
             this.SetName(shapes.GenerateCommentName());
         }
@@ -859,22 +859,22 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void SetBottom(double position, AnchorCollection<double> sizes)
         {
-            this.SetBottomEdge(position + SumLeadingSizes(sizes), sizes);
+            this.ResolveBottomRow(position + SumLeadingSizes(sizes), sizes);
         }
 
         private void SetTop(double position, AnchorCollection<double> sizes)
         {
-            this.SetTopEdge(position + SumLeadingSizes(sizes), sizes);
+            this.ResolveTopRow(position + SumLeadingSizes(sizes), sizes);
         }
 
         private void SetRight(double position, AnchorCollection<double> sizes)
         {
-            this.SetRightEdge(position + SumLeadingSizesInclusive(sizes), sizes);
+            this.ResolveRightColumn(position + SumLeadingSizesInclusive(sizes), sizes);
         }
 
         private void SetLeft(double position, AnchorCollection<double> sizes)
         {
-            this.SetLeftEdge(position + SumLeadingSizesInclusive(sizes), sizes);
+            this.ResolveLeftColumn(position + SumLeadingSizesInclusive(sizes), sizes);
         }
 
         internal void UpdateVisibility(List<CellReference> ranges, VisibilityChange change)

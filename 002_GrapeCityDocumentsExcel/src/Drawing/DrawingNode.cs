@@ -38,15 +38,15 @@ internal class DrawingNode : DrawingShape
     }
 
     /// <summary>
-    /// Only Shape2 nodes are loaded; any other node returns with nothing changed. A missing body or
+    /// Only shape (sp) nodes are loaded; any other node returns with nothing changed. A missing body or
     /// transform reaches the loaders as null rather than stopping the load.
     /// </summary>
     internal override void OnFormulaLoaded(GroupNode node, RenderContext context)
     {
-        Shape2 shape = node as Shape2;
+        ShapeBody shape = node as ShapeBody;
         if (shape == null) return;
         BodyModel body = shape.NonVisualShape?.Body;
         LoadNonVisualProperties(body);
-        LoadTransform(shape.ShapeProperties?.Transform);
+        LoadTransform(shape.l?.q);
     }
 }

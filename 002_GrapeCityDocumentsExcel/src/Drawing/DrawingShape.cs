@@ -2560,9 +2560,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return;
             }
-            // The cast requires a Shape2 node. The link is created only while calculation is
+            // The cast requires a shape (sp) node. The link is created only while calculation is
             // enabled, so formulas loaded with calculation off are not kept here.
-            string cq = ((Shape2)a).r;
+            string cq = ((ShapeBody)a).p;
             if (!string.IsNullOrEmpty(cq)
                 && this.Sheet.Workbook.EnableCalculation)
             {

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 int? m = res.m;
                 // A missing id anywhere along the anchor's chain becomes -1.
-                int num = anchor.Shape?.k?.c?.m.GetValueOrDefault(-1) ?? -1;
+                int num = anchor.Shape?.k?.c?.m ?? -1;
                 // The null check on m stops an entry with no id, which reads as 0, from matching
                 // an anchor whose id is 0.
                 if ((m.GetValueOrDefault() == num) && m != null)
@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             foreach (esx shape in shapes)
             {
                 // An anchor with no id gives -1 and so never matches a shape whose id is not -1.
-                if (shape.j && (shape.f == (anchor.Shape?.k?.c?.m.GetValueOrDefault(-1) ?? -1)))
+                if (shape.j && (shape.f == (anchor.Shape?.k?.c?.m ?? -1)))
                 {
                     return true;
                 }

@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			if (this.gs > 0)
 			{
 				// Sits 7.5 above the end of the row above, for a row index above zero.
-				this.gt = this.sug.vm(this.gs, 1) - 7.5;
+				this.gt = this.sug.GetRowSum(this.gs, 1) - 7.5;
 			}
 			else
 			{

@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.Forms
         // With Anchor false, one selection lives in Priority and tracks the linked cell. Otherwise
         // selections live in Values and the cell is not read. The cell value is clamped to
         // 0..Items.Count, so 7.9 with 5 items gives 5.
-        if(ControlModel.Parent.Anchor == false)
+        if(ControlModel.Parent.Anchor == ListSelectionMode.Single)
         {
           double value = ControlCellHelper.GetDoubleValue(ControlModel, Sheet);
 
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel.Forms
         // written.
         StoredIndex = value;
 
-        if(ControlModel.Parent.Anchor == false)
+        if(ControlModel.Parent.Anchor == ListSelectionMode.Single)
         {
           IRange linkedRange = ControlCellHelper.GetSingleCell(ControlModel, Sheet);
 

@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel.Forms
     {
       // With Anchor false there is one selection in Priority, and 0 means none. Otherwise
       // selections are kept in Values and SelectedIndices.
-      if(state.Anchor == false)
+      if(state.Anchor == ListSelectionMode.Single)
       {
         state.Priority = 0;
         format.SelectedIndex = 0;
@@ -76,7 +76,7 @@ namespace GrapeCity.Documents.Excel.Forms
       // Stored selections are 1-based, so position 2 matches index 3.
       int index = position + 1;
 
-      if(state.Anchor == false)
+      if(state.Anchor == ListSelectionMode.Single)
       {
         if(index == state.Priority)
         {
@@ -95,7 +95,7 @@ namespace GrapeCity.Documents.Excel.Forms
     {
       int index = position + 1;
 
-      if(state.Anchor == false)
+      if(state.Anchor == ListSelectionMode.Single)
       {
         if(state.Priority > index)
         {
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Excel.Forms
 
     private void ShiftSelectionAfterInsert(int position)
     {
-      if(state.Anchor == false)
+      if(state.Anchor == ListSelectionMode.Single)
       {
         // Item s-1 moves when s-1 >= position, so the test is s > position. Inserting at 0 turns
         // selection 1 into 2, and 0 (none) never moves.

@@ -157,6 +157,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         IDrawingExtents Extents { get; }
 
+        /// <summary>The sheet's legacy drawing and form control store (Extents) as the shape locator reaches it.</summary>
+        IDrawingExtents aah => this.Extents;
+
         IDrawingViewState ViewState { get; set; }
 
         IShapeOwner Outlines { get; }

@@ -133,7 +133,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         // row) and the offsets into it, to its bottom-right cell and the offsets into that (the
         // offsets in pixels, as the shape keeps them), on the sheet (sheet).
 
-        protected IDrawingHost sheet => this.Sheet;
+        protected IDrawingHost sheet
+        {
+            get { return this.Sheet; }
+            set { this.Sheet = value; }
+        }
 
         /// <summary>
         /// Names the shape (as the Name setter does: the sheet's name list follows), without the
@@ -247,7 +251,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected TextFrameAdapter v => this.TextFrameBody;
 
-        protected IDrawingHost sug => this.Sheet;
+        protected IDrawingHost sug
+        {
+            get { return this.Sheet; }
+            set { this.Sheet = value; }
+        }
 
         protected int gs
         {
@@ -392,5 +400,37 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// hands them to the page (SaveEffects on a copy); null when the shape has none.
         /// </summary>
         internal OOModels.EffectList EffectModel => this.SaveEffects(this.Sheet?.Workbook, false);
+
+        // The shape's edges over the given row or column sizes under the letters the picture
+        // serializer and the threaded comment shape read them by: ai its bottom, aj its top, ak its
+        // left, al its right; ap/ao its top and bottom row and am/an its left and right column set
+        // from a position over the sizes.
+
+        internal double ai(AnchorCollection<double> rows) => this.SumRowHeightsToBottom(rows);
+
+        internal double aj(AnchorCollection<double> rows) => this.SumRowHeightsToTop(rows);
+
+        internal double ak(AnchorCollection<double> columns) => this.SumColumnWidthsToLeft(columns);
+
+        internal double al(AnchorCollection<double> columns) => this.SumColumnWidthsToRightEdge(columns);
+
+        protected void ap(double position, AnchorCollection<double> sizes) => this.ResolveTopRow(position, sizes);
+
+        protected void ao(double position, AnchorCollection<double> sizes) => this.ResolveBottomRow(position, sizes);
+
+        protected void am(double position, AnchorCollection<double> sizes) => this.ResolveLeftColumn(position, sizes);
+
+        protected void an(double position, AnchorCollection<double> sizes) => this.ResolveRightColumn(position, sizes);
+
+        /// <summary>
+        /// Gives a copied note its own text frame (a memberwise copy shares its source's), before
+        /// the copy's text is applied again (w in the threaded comment's letters).
+        /// </summary>
+        protected void ResetTextFrame()
+        {
+            this.TextFrameBody = new TextFrameAdapter(this, null, null);
+        }
+
+        protected void w() => this.ResetTextFrame();
     }
 }

@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// parts (Controls) and the same by relationship id (ControlsById, cc), and the control property
     /// records (ce).
     /// </summary>
-    internal interface etc
+    internal interface etc : IDrawingExtents
     {
         DrawingData bz { get; set; }
 
