@@ -1,6 +1,6 @@
 namespace GrapeCity.Documents.Excel.Drawing;
 
-internal class ChartItem
+internal partial class ChartItem
 {
     private int _id;
     private string _name;

@@ -515,9 +515,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel body = shape.k?.c;
 
-            // For round-tripped shapes this writes the legacy state: shape.v is set to 7, body.r
+            // For round-tripped shapes this writes the legacy state: shape.v is set to 7, body.q
             // stores the inverse of the style visibility flag, and client data is rebuilt. An
-            // absent style counts as not visible, so body.r becomes true. Otherwise body.r is
+            // absent style counts as not visible, so body.q becomes true. Otherwise body.q is
             // cleared and no client data is written.
             if (IsRoundTripped)
             {
@@ -527,7 +527,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
                 if (body != null)
                 {
-                    body.r = !(binding.Drawing?.ao?.l ?? false);
+                    body.q = !(binding.Drawing?.ao?.l ?? false);
                 }
 
                 WriteClientData(shape);
@@ -536,7 +536,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (body != null)
                 {
-                    body.r = null;
+                    body.q = false;
                 }
             }
         }

@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.Drawing;
 /// Range and layout settings for a chart item. Every numeric field is nullable, so an absent value
 /// stays distinct from zero.
 /// </summary>
-internal class FormatOptions
+internal partial class FormatOptions
 {
     private int? _startIndex;
     private int? _endIndex;

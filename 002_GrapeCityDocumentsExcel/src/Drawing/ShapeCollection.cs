@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel.Drawing
   /// lists run in parallel: the entry at a given index in one always belongs to the entry at the
   /// same index in the other.
   /// </summary>
-  internal class ShapeCollection : ChartBase, IEnumerable<Shape2>, IEnumerable
+  internal partial class ShapeCollection : ChartBase, IEnumerable<Shape2>, IEnumerable
   {
     private readonly List<Shape2> shapes;
     private readonly List<string> shapeNames;

@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             get
             {
-                return ((Workbook)Sheet.AddControl.Workbook).w_.Culture;
+                return ((Workbook)Sheet.Worksheet.Workbook).w_.Culture;
             }
         }
 
@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             get
             {
-                return Sheet?.AddControl;
+                return Sheet?.Worksheet;
             }
         }
 
@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel.Forms
                     return s;
                 }
 
-                var worksheet = Sheet.AddControl;
+                var worksheet = Sheet.Worksheet;
                 return worksheet.Shapes[shape.Name];
             }
         }
@@ -267,7 +267,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             get
             {
-                return RangeFactory.CreateBlock((DrawingSheetHost)Sheet.AddControl, DrawingShape.HorizontalEnd, DrawingShape.VerticalEnd, 1, 1, false);
+                return RangeFactory.CreateBlock((DrawingSheetHost)Sheet.Worksheet, DrawingShape.HorizontalEnd, DrawingShape.VerticalEnd, 1, 1, false);
             }
         }
 
@@ -292,7 +292,7 @@ namespace GrapeCity.Documents.Excel.Forms
                     throw new ArgumentException("Value can't be empty.", "value");
                 }
 
-                Sheet?.h(this, value);
+                Sheet?.Rename(this, value);
             }
         }
 
@@ -300,7 +300,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             get
             {
-                return RangeFactory.CreateBlock((DrawingSheetHost)Sheet.AddControl, DrawingShape.IsTextBoxShape, DrawingShape.IsPictureShape, 1, 1, false);
+                return RangeFactory.CreateBlock((DrawingSheetHost)Sheet.Worksheet, DrawingShape.IsTextBoxShape, DrawingShape.IsPictureShape, 1, 1, false);
             }
         }
 
@@ -327,13 +327,13 @@ namespace GrapeCity.Documents.Excel.Forms
                 throw new System.ObjectDisposedException(Name);
             }
 
-            Sheet.i(this);
+            Sheet.RemoveControl(this);
             var shape = DrawingShape;
             if (shape != null)
             {
-                var host = (DrawingSheetHost)Sheet.AddControl;
-                var s = host.ca_.Shapes;
-                s.al(shape);
+                var host = (DrawingSheetHost)Sheet.Worksheet;
+                var s = ((GrapeCity.Documents.Excel.Drawing.IDrawingHost)host.SheetDataAccess).Shapes;
+                s.RemoveShape(shape);
             }
 
             Sheet = null;

@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.Forms
             var sheet = (IWorksheet)shapes.bp;
             // Only the source control and the row and column offsets are recorded here. PasteShape
             // builds the control later on the destination sheet from RowIndex and FormulaText.
-            if (sheet == null || (object)((DrawingSheetHost)sheet).ca_ != (object)shapes)
+            if (sheet == null || (object)((DrawingSheetHost)sheet).SheetDataAccess != (object)shapes)
             {
                 // copy across worksheets
                 return new DrawingNode(shapes)

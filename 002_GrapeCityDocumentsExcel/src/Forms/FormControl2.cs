@@ -77,12 +77,12 @@ namespace GrapeCity.Documents.Excel.Forms
             // A control outside any ShapeGroup only changes position.
             if (shapeParent != null)
             {
-                shapeParent.GroupItems.c(DrawingShape);
+                shapeParent.GroupItems.RemoveItem(DrawingShape);
                 DrawingShape.SetParentGroup(null);
                 // Runs after the shape has left its parent, so that parent is judged by what
                 // remains in it.
                 CollapseEmptyGroups(shapeParent);
-                ((DrawingSheetHost)base.Sheet.Worksheet).ca_.Shapes.bo(DrawingShape);
+                ((GrapeCity.Documents.Excel.Drawing.IDrawingHost)((DrawingSheetHost)base.Sheet.Worksheet).SheetDataAccess).Shapes.AddShapeInternal(DrawingShape);
             }
 
             // Each subclass passes itself as TControl, following the type constraint, so the cast
@@ -96,42 +96,42 @@ namespace GrapeCity.Documents.Excel.Forms
         /// </summary>
         private void CollapseEmptyGroups(ShapeGroup parent)
         {
-            var myWorksheetShapes = ((DrawingSheetHost)base.Sheet.Worksheet).ca_.Shapes;
+            var myWorksheetShapes = ((GrapeCity.Documents.Excel.Drawing.IDrawingHost)((DrawingSheetHost)base.Sheet.Worksheet).SheetDataAccess).Shapes;
 
             ShapeGroup group = parent;
 
             // walk up the chain of parent groups
-            while (group != null && group.GroupItems.it_ <= 1)
+            while (group != null && group.GroupItems.RawCount <= 1)
             {
                 // Read before the group is detached at the end of the iteration, since the way up
                 // would be lost afterwards.
                 ShapeGroup nextGroup = group.ParentGroup as ShapeGroup;
 
-                if (group.GroupItems.it_ == 0)
+                if (group.GroupItems.RawCount == 0)
                 {
                     // the group in question does not have any children
-                    myWorksheetShapes.al(group);
+                    myWorksheetShapes.RemoveShape(group);
                 }
                 else
                 {
                     // the group in question has exactly 1 shape in it.
                     // we can logically remove the whole group, having the sole contained shape take its place.
-                    DrawingShape child = group.GroupItems.is_[0];
-                    group.GroupItems.c(child);
+                    DrawingShape child = group.GroupItems.Items[0];
+                    group.GroupItems.RemoveItem(child);
 
                     if (nextGroup == null)
                     {
                         // the group was the top level shape in the drawing canvas, so put the child shape where the group used to exist.
                         child.SetParentGroup(null);
-                        myWorksheetShapes.am(group, child);
+                        myWorksheetShapes.ReplaceShape(group, child);
                     }
                     else
                     {
                         // the group is inside of another group, so move the child to group to that group
-                        int index = nextGroup.GroupItems.is_.IndexOf(group);
+                        int index = nextGroup.GroupItems.Items.IndexOf(group);
                         // The child takes the group's own index, so it keeps the group's stacking
                         // position inside nextGroup.
-                        nextGroup.GroupItems.a(index, child, nextGroup);
+                        nextGroup.GroupItems.SetAt(index, child, nextGroup);
                         child.SetParentGroup(nextGroup);
                     }
                 }

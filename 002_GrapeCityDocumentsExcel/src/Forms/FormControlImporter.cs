@@ -404,7 +404,7 @@ namespace GrapeCity.Documents.Excel.Forms
             if (definition.h.HasValue)
             {
                 // true becomes a Length of 1, and false clears it.
-                control.ShapeSettings.i.Length = definition.h.Value ? new(1) : null;
+                control.ShapeSettings.i.Length = definition.h.Value ? (int?)1 : null;
                 control.Drawing.at.cf = definition.h.Value;
             }
         }

@@ -432,5 +432,33 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         protected void w() => this.ResetTextFrame();
+
+        // The shape's frame under the letters the slicer, timeline and generic shapes read it by:
+        // s the group it stands in, i sets its bounds (and cells) as a new shape's, bu reads its
+        // size (ext), bx/bv write its offset and size, q its rotation in 60000ths of a degree,
+        // cd/cf read and write the decorative flag of its cNvPr extensions, hz that flag.
+
+        protected Shape2 s => this.ParentGroup;
+
+        protected void i(IDrawingHost host, string name, double left, double top, double width, double height, AnchorCollection<double> columnSizes, AnchorCollection<double> rowSizes)
+            => this.InitializeBounds(host, name, left, top, width, height, columnSizes, rowSizes);
+
+        protected void bu(OOModels.SizeExtent extent) => this.LoadSize(extent);
+
+        protected OOModels.PointOffset bx(double left, double top) => this.CreateOffsetModel(left, top);
+
+        protected OOModels.SizeExtent bv(double width, double height) => this.CreateExtentModel(width, height);
+
+        protected double q => this.Rotation * 60000;
+
+        protected bool? cd(OOModels.ExtensionList extensions) => this.ReadDecorativeFlag(extensions);
+
+        protected void cf(OOModels.BodyModel model) => this.WriteDecorativeFlag(model);
+
+        protected bool? hz
+        {
+            get { return this.IsDecorative; }
+            set { this.IsDecorative = value; }
+        }
     }
 }
