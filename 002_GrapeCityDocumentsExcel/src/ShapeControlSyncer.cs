@@ -15,8 +15,8 @@ namespace GrapeCity.Documents.Excel
   internal class ShapeControlSyncer : ControlSyncBase, IControlShapeSheet
   {
     private readonly IDrawingHost host;
-    private DrawingPart drawingPart;
-    private IList<Shape2> shapes;
+    private DrawingData drawingPart;
+    private IList<ShapeBody> shapes;
     private ControlExtensionList controlExtensions;
     private readonly Dictionary<string, FormControlState> controlsByName = new Dictionary<string, FormControlState>();
     private readonly List<FormControlState> controlList = new List<FormControlState>();
@@ -32,10 +32,10 @@ namespace GrapeCity.Documents.Excel
 
     private void LoadShapes()
     {
-      var elements = this.host.pw.afb;
+      var elements = ((IDrawingAnchor)this.host).Layout.Anchors;
       // The list is replaced, so shapes added through AddControl survive a reload only if the host
       // drawing already holds them.
-      this.Shapes = new List<Shape2>();
+      this.Shapes = new List<ShapeBody>();
       foreach (Drawing.OOModels.DrawingAnchor element in elements)
         ShapeControlSyncer.CollectFromElement(element, this.Shapes, 0);
     }
@@ -44,16 +44,16 @@ namespace GrapeCity.Documents.Excel
     /// Collects the element's own shape and both group slots. Depth grows only when descending into
     /// containers or alternate content.
     /// </summary>
-    private static void CollectFromElement(Drawing.OOModels.DrawingAnchor element, IList<Shape2> target, int depth)
+    private static void CollectFromElement(Drawing.OOModels.DrawingAnchor element, IList<ShapeBody> target, int depth)
     {
       if (element == null)
         return;
-      ShapeControlSyncer.AddShape(element.a, target);
+      ShapeControlSyncer.AddShape(element.Shape, target);
       ShapeControlSyncer.CollectFromGroup(element.b, target, depth);
       ShapeControlSyncer.CollectFromGroup(element.w, target, depth);
     }
 
-    private static void CollectFromGroup(GroupNode node, IList<Shape2> target, int depth)
+    private static void CollectFromGroup(GroupNode node, IList<ShapeBody> target, int depth)
     {
       if (node == null)
         return;
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
       // malformed input.
       if (depth > 16)
         throw new FormatException("Internal error: Inner GroupObject is too deep.");
-      Shape2 shape = node as Shape2;
+      ShapeBody shape = node as ShapeBody;
       if (shape != null)
       {
         ShapeControlSyncer.AddShape(shape, target);
@@ -86,7 +86,7 @@ namespace GrapeCity.Documents.Excel
       }
     }
 
-    private static void CollectFromAlternate(AlternateContent alternate, IList<Shape2> target, int depth)
+    private static void CollectFromAlternate(AlternateContent alternate, IList<ShapeBody> target, int depth)
     {
       if (alternate == null)
         return;
@@ -108,20 +108,20 @@ namespace GrapeCity.Documents.Excel
     /// Null and already-listed shapes are skipped, so each shape appears once even when several
     /// paths reach it.
     /// </summary>
-    private static void AddShape(Shape2 shape, IList<Shape2> target)
+    private static void AddShape(ShapeBody shape, IList<ShapeBody> target)
     {
       if (shape == null || target.Contains(shape))
         return;
       target.Add(shape);
     }
 
-    public DrawingPart DrawingPart
+    public DrawingData DrawingPart
     {
       get => this.drawingPart;
       set => this.drawingPart = value;
     }
 
-    public IList<Shape2> Shapes
+    public IList<ShapeBody> Shapes
     {
       get => this.shapes;
       set => this.shapes = value;
@@ -151,10 +151,10 @@ namespace GrapeCity.Documents.Excel
       this.ControlEntries.Add(binding);
     }
 
-    private void AddShapeModel(Shape2 shape)
+    private void AddShapeModel(ShapeBody shape)
     {
       if (this.Shapes == null)
-        this.Shapes = new List<Shape2>();
+        this.Shapes = new List<ShapeBody>();
       if (this.Shapes.Contains(shape))
         return;
       this.Shapes.Add(shape);
@@ -163,8 +163,8 @@ namespace GrapeCity.Documents.Excel
     private void AddVmlShape(VmlShape vmlShape)
     {
       if (this.DrawingPart == null)
-        this.DrawingPart = new DrawingPart();
-      DrawingPart part = this.DrawingPart;
+        this.DrawingPart = new DrawingData();
+      DrawingData part = this.DrawingPart;
       ShapeLookup lookup = null;
       // New shapes go only into the first ControlVmlDrawing lookup, which is created if absent.
       foreach (ShapeLookup candidate in part.e)
@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Excel
       this.LoadShapes();
       if (this.ControlExtensions == null)
         return;
-      Dictionary<int, Shape2> dictionary1 = this.BuildIdToShapeMap();
+      Dictionary<int, ShapeBody> dictionary1 = this.BuildIdToShapeMap();
       if (dictionary1 == null)
         return;
       Dictionary<string, int> dictionary2 = this.BuildNameToIdMap();
@@ -238,7 +238,7 @@ namespace GrapeCity.Documents.Excel
         if (!item.Visible && this.ControlsByName.TryGetValue(item.Name, out state))
         {
           int f = item.Id;
-          Shape2 shape;
+          ShapeBody shape;
           // An id with no shape is logged and queued for removal from all three stores.
           if (!dictionary1.TryGetValue(f, out shape))
           {
@@ -283,12 +283,12 @@ namespace GrapeCity.Documents.Excel
       }
     }
 
-    private static void RemoveShapes(HashSet<int> ids, IList<Shape2> shapes)
+    private static void RemoveShapes(HashSet<int> ids, IList<ShapeBody> shapes)
     {
       // The backward loop keeps the remaining indices valid while items are removed.
       for (int index = shapes.Count - 1; index >= 0; --index)
       {
-        int? m1 = shapes[index]?.m?.c?.m;
+        int? m1 = shapes[index]?.k?.c?.m;
         if (m1.HasValue && ids.Contains(m1.Value))
           shapes.RemoveAt(index);
       }
@@ -303,9 +303,9 @@ namespace GrapeCity.Documents.Excel
       if (this.Shapes == null)
         return null;
       Dictionary<string, int> dictionary = new Dictionary<string, int>();
-      foreach (Shape2 shape in this.Shapes)
+      foreach (ShapeBody shape in this.Shapes)
       {
-        BodyModel c = shape?.m?.c;
+        BodyModel c = shape?.k?.c;
         if (c != null)
         {
           ExtensionList l = c.l;
@@ -326,16 +326,16 @@ namespace GrapeCity.Documents.Excel
       return dictionary;
     }
 
-    private Dictionary<int, Shape2> BuildIdToShapeMap()
+    private Dictionary<int, ShapeBody> BuildIdToShapeMap()
     {
       if (this.Shapes == null)
         return null;
-      Dictionary<int, Shape2> dictionary = new Dictionary<int, Shape2>();
-      foreach (Shape2 shape in this.Shapes)
+      Dictionary<int, ShapeBody> dictionary = new Dictionary<int, ShapeBody>();
+      foreach (ShapeBody shape in this.Shapes)
       {
         if (shape != null)
         {
-          int m = shape.m.c.m;
+          int m = shape.k.c.m;
           // A later shape with the same id overwrites the earlier one.
           dictionary[m] = shape;
         }
@@ -435,7 +435,7 @@ namespace GrapeCity.Documents.Excel
     {
       if (this.DrawingPart == null)
         return;
-      DrawingPart part = this.DrawingPart;
+      DrawingData part = this.DrawingPart;
       ShapeLookup lookup = null;
       foreach (ShapeLookup candidate in part.e)
       {
@@ -450,7 +450,7 @@ namespace GrapeCity.Documents.Excel
       lookup.i.Remove(vmlShape);
     }
 
-    private void RemoveShapeModel(Shape2 shape)
+    private void RemoveShapeModel(ShapeBody shape)
     {
       if (this.Shapes == null)
         return;

@@ -37,12 +37,37 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// A sheet's form control parts in the x14 controls extension (mc:AlternateContent with the
-    /// x14 choice, c) and outside it (d).
+    /// x14 choice, c) and outside it (d). Enumerated, it gives the controls of the choice and then
+    /// those outside it (the fallback repeats the choice for readers without x14, so it is not
+    /// counted again).
     /// </summary>
-    internal class ControlExtensionList
+    internal class ControlExtensionList : IEnumerable<ChartItem>
     {
         public Pair<ChartItemCollection> c;
         public ChartItemCollection d;
+
+        public IEnumerator<ChartItem> GetEnumerator()
+        {
+            if (this.c != null && this.c.First != null)
+            {
+                foreach (ChartItem item in this.c.First)
+                {
+                    yield return item;
+                }
+            }
+            if (this.d != null)
+            {
+                foreach (ChartItem item in this.d)
+                {
+                    yield return item;
+                }
+            }
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumerator();
+        }
 
         /// <summary>Removes the controls with the given shape ids from both lists.</summary>
         public void a(HashSet<int> ids)
