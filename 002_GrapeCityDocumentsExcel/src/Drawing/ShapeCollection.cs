@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>
-    /// GenericShape and LegacyShape entries stay in the raw list for saving but are left out of
+    /// GenericShape, note and threaded comment entries stay in the raw list for saving but are left out of
     /// Count, the indexers and enumeration.
     /// </summary>
     private List<Shape2> BuildVisibleShapes()
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         if (shape is GenericShape)
           continue;
-        if (shape is LegacyShape)
+        if (shape is CommentShape2 || shape is ThreadedCommentShape)
           continue;
 
         lst.Add(shape);
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
       if (b.HasValue)
       {
-        ub.Include(b.Value);
+        ub.Add(b.Value);
       }
 
       if (!ub.IsEmpty)
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // grid.
       foreach (var shape in this.shapes)
       {
-        shape.ResetLayout();
+        shape.RefreshPendingLayout();
       }
     }
 
@@ -389,8 +389,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
           // Move placement keeps the size: the size is re-derived first, and then the position
           // follows the moved cells.
-          shape.UpdateSize();
-          shape.UpdatePosition();
+          shape.RecalculateSizeFromAnchors();
+          shape.RecalculatePositionFromAnchors();
         }
       }
     }
@@ -437,7 +437,7 @@ namespace GrapeCity.Documents.Excel.Drawing
               current.OnRangeDeleted(e.Range, e.Direction, current.PlacementOption);
             }
 
-            current.UpdateSize();
+            current.RecalculateSizeFromAnchors();
           }
         }
       }
@@ -1205,7 +1205,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
               sh.Shapes.AddShapeItem(s);
             }
-            s.AfterCopy();
+            s.OnCopied();
           }
         }
       }

@@ -460,5 +460,47 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return this.IsDecorative; }
             set { this.IsDecorative = value; }
         }
+
+        // The shape's boxes as the shape list measures the cells its shapes cover (GetUsedRange):
+        // the box of its cells fitted as ComputeBounds fits it (the rotation swap, the group
+        // scale), that box turned by the shape's rotation (TransformCorners), whether it is shown
+        // and printed, and its box on a printed page (RotatedBounds).
+
+        internal RectD FitToBounds(RectD cells, RectD own)
+        {
+            return ToRect(this.ComputeBounds(ToBox(cells), ToBox(own)));
+        }
+
+        internal RectD TransformBounds(RectD bounds)
+        {
+            return ToRect(this.TransformCorners(ToBox(bounds)));
+        }
+
+        internal bool IsDisplayed => this.VisibleInternal;
+
+        internal bool IsPrintable => this.PrintFlag != false;
+
+        internal RectD PrintBounds => ToRect(this.RotatedBounds);
+
+        private static Box ToBox(RectD rect) => new Box(rect.X, rect.Y, rect.Width, rect.Height);
+
+        private static RectD ToRect(Box box) => new RectD(box.jbd, box.jbe, box.jbf, box.jbg);
+
+        /// <summary>
+        /// Whether the shape is written to a sheet's JSON (the kinds the shape serializer writes: not
+        /// notes or threaded comments, and not content kept only as it was read, GenericShape).
+        /// </summary>
+        internal bool IsJsonExportable
+        {
+            get
+            {
+                if (this is GenericShape)
+                {
+                    return false;
+                }
+                ShapeType type = this.Type;
+                return type != ShapeType.Comment && type != ShapeType.CommentThreaded;
+            }
+        }
     }
 }
