@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Excel
         private readonly Dictionary<object, int> lookup = new Dictionary<object, int>();
         private readonly List<Type> types = new List<Type>();
 
-        /// <summary>The number of entries (the next index g gives).</summary>
+        /// <summary>The number of objects the table holds.</summary>
         public int Count => items.Count;
 
         /// <summary>

@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.IsPictureShape = h;
             this.DrawingGroup = b;
             // The shape registers with its drawing group before it is initialized.
-            b.e(this);
+            b.AddSeries(this);
             InitializeCore(a, c, d, e, f, g);
         }
 
@@ -874,7 +874,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
         }
 
-        public virtual bool IsPinnedToBack => false;
+        public virtual bool IsTopLayer => false;
 
         /// <summary>
         /// Sideways test used by every anchor calculation. The angle is truncated to an int and
@@ -905,7 +905,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal void SetZOrder(ZOrderType a)
         {
             ShapeCollection cq = PictureFormat != null && PictureFormat.IsBackground ? Worksheet.BackgroundPictures : Worksheet.Shapes;
-            List<Shape2> cr = cq.jw_;
+            List<Shape2> cr = cq.ShapeList;
             if (ParentGroup != null)
             {
                 cr = ((ShapeGroup)ParentGroup).GroupItems.Items;
@@ -919,20 +919,20 @@ namespace GrapeCity.Documents.Excel.Drawing
             switch (a)
             {
                 case ZOrderType.BringToFront:
-                    // Shapes that are not pinned to the back are never placed above index
-                    // ShapeCollection.bc(cr) - 1. Pinned ones are bounded from below by bc(cr)
+                    // Shapes that are not top-layer are never placed above index
+                    // ShapeCollection.FindInsertIndex(cr) - 1. Top-layer ones are bounded from below by it
                     // when sent back.
                     if (cs == cr.Count - 1)
                     {
                         ct = cs;
                     }
-                    else if (this.IsPinnedToBack)
+                    else if (this.IsTopLayer)
                     {
                         ct = cr.Count - 1;
                     }
                     else
                     {
-                        ct = ShapeCollection.bc(cr) - 1;
+                        ct = ShapeCollection.FindInsertIndex(cr) - 1;
                     }
                     break;
                 case ZOrderType.SendToBack:
@@ -940,9 +940,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         ct = cs;
                     }
-                    else if (this.IsPinnedToBack)
+                    else if (this.IsTopLayer)
                     {
-                        ct = ShapeCollection.bc(cr) % cr.Count;
+                        ct = ShapeCollection.FindInsertIndex(cr) % cr.Count;
                     }
                     else
                     {
@@ -954,13 +954,13 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         ct = cs;
                     }
-                    else if (this.IsPinnedToBack)
+                    else if (this.IsTopLayer)
                     {
                         ct = cs + 1;
                     }
                     else
                     {
-                        int cu = ShapeCollection.bc(cr) - 1;
+                        int cu = ShapeCollection.FindInsertIndex(cr) - 1;
                         ct = Math.Min(cs + 1, cu);
                     }
                     break;
@@ -969,9 +969,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         ct = cs;
                     }
-                    else if (this.IsPinnedToBack)
+                    else if (this.IsTopLayer)
                     {
-                        int cv = ShapeCollection.bc(cr);
+                        int cv = ShapeCollection.FindInsertIndex(cr);
                         ct = Math.Max(cs - 1, cv);
                     }
                     else
@@ -989,7 +989,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 cr.RemoveAt(cs);
                 cr.Insert(ct, this);
-                cq.jh = true;
+                cq.isShapesDirty = true;
             }
         }
 
@@ -1150,7 +1150,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     }
                     // The top-level list is chosen with the same rule as SetZOrder, so both agree
                     // on which collection holds the shape.
-                    List<Shape2> ct = this.PictureFormat != null && PictureFormat.IsBackground ? Sheet.BackgroundPictures.jw_ : Sheet.Shapes.jw_;
+                    List<Shape2> ct = this.PictureFormat != null && PictureFormat.IsBackground ? Sheet.BackgroundPictures.ShapeList : Sheet.Shapes.ShapeList;
                     int cy = ct.IndexOf(cs);
                     int cu = 0;
                     for (int cv = cy - 1; cv >= 0; cv--)
@@ -1286,7 +1286,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 if (DrawingGroup != null)
                 {
-                    DrawingGroup.f(this);
+                    DrawingGroup.RemoveSeries(this);
                     this.OnDeleted();
                 }
             }
@@ -1297,11 +1297,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                 if (this.PictureFormat != null
                     && this.PictureFormat.IsBackground)
                 {
-                    Sheet.BackgroundPictures.al(this);
+                    Sheet.BackgroundPictures.RemoveShape(this);
                 }
                 else
                 {
-                    Sheet.Shapes.al(this);
+                    Sheet.Shapes.RemoveShape(this);
                 }
 
                 this.OnDeleted();
@@ -1328,7 +1328,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     cs.IsPictureShape = IsPictureShape;
                     cs.DrawingGroup = DrawingGroup;
-                    DrawingGroup.e(cs);
+                    DrawingGroup.AddSeries(cs);
                 }
                 else
                 {
@@ -1340,11 +1340,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                         cv.Layout = cu.Layout;
                         cv.Decorative = cu.Decorative;
                         cv.ZOrder = cu.ZOrder;
-                        Sheet.BackgroundPictures.ax(cx);
+                        Sheet.BackgroundPictures.AddShapeInternal(cx);
                     }
                     else
                     {
-                        Sheet.Shapes.ax(cs);
+                        Sheet.Shapes.AddShapeInternal(cs);
                     }
                 }
                 cs.OnDuplicated();
@@ -1420,8 +1420,8 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal void InitializeFormats()
         {
             this.styleReference = this.CreateStyleReference();
-            FillFormat = new ExtendedFillFormat(this, this.styleReference.i, null, this);
-            this.LineFormat = new LineFormat(this, this.styleReference.j, null);
+            FillFormat = new ExtendedFillFormat(this, this.styleReference.FillFormat, null, this);
+            this.LineFormat = new LineFormat(this, this.styleReference.LineFormat, null);
             TextFrameBody = new TextFrameAdapter(this, null, null);
             this.ThreeDFormat = new ThreeDFormat(this, this.ParentGroup != null ? this.ParentGroup.ThreeD as ThreeDFormat : null);
             this.shadowFormat = new fcc(this, null);
@@ -2335,11 +2335,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<string> cq = null;
             if (IsPictureShape)
             {
-                cq = this.DrawingGroup.b;
+                cq = this.DrawingGroup.SeriesNames;
             }
             else
             {
-                cq = this.Sheet.Shapes.jx_;
+                cq = this.Sheet.Shapes.ShapeNameList;
             }
 
             if (cq != null
@@ -2356,7 +2356,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         int GetShapeIndex()
         {
-            for (int cq = 0; cq < Sheet.Shapes.e; cq++)
+            for (int cq = 0; cq < Sheet.Shapes.Count; cq++)
             {
                 if (this.NameValue == Sheet.Shapes[cq].Name)
                 {
@@ -2375,8 +2375,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             // empty.
             if (this.Connector)
             {
-                PresetShapeType cs = LineDashConverter.f(((TextBoxShape)this).ConnectorFormat.i, ((TextBoxShape)this).a);
-                cq = faw.d.b(cs);
+                PresetShapeType cs = LineDashConverter.f(((TextBoxShape)this).ConnectorFormat.i, ((TextBoxShape)this).ConnectorKind);
+                cq = PresetGeometryDefaults.Default.ForPreset(cs);
             }
             else if (this.AutoShapeType == AutoShapeType.None && this is GenericShape cu)
             {
@@ -2384,7 +2384,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                cq = faw.d.a(this.AutoShapeType);
+                cq = PresetGeometryDefaults.Default.ForAutoShape(this.AutoShapeType);
             }
             List<ShapeGuide> cr = null;
             if (cq != null && cq.g != null)
@@ -2517,8 +2517,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             else if (this.ShapeModel is RelativeAnchor)
             {
                 RelativeAnchor ct = this.ShapeModel as RelativeAnchor;
-                double cu = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
-                double cv = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
+                double cu = this.DrawingGroup.Container == null ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.Container.Width;
+                double cv = this.DrawingGroup.Container == null ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.Container.Height;
                 if (ct.c != null)
                 {
                     // The relative anchor fraction is scaled by the canvas extent, using the
@@ -2560,9 +2560,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             {
                 return;
             }
-            // The cast requires a Shape2 node. The link is created only while calculation is
+            // The cast requires a shape (sp) node. The link is created only while calculation is
             // enabled, so formulas loaded with calculation off are not kept here.
-            string cq = ((Shape2)a).r;
+            string cq = ((ShapeBody)a).p;
             if (!string.IsNullOrEmpty(cq)
                 && this.Sheet.Workbook.EnableCalculation)
             {
@@ -2681,8 +2681,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (cq is RelativeAnchor)
             {
-                double cu = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.i.Width;
-                double cv = this.DrawingGroup.i.b ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.i.Height;
+                double cu = this.DrawingGroup.Container == null ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasWidthEmu) : this.DrawingGroup.Container.Width;
+                double cv = this.DrawingGroup.Container == null ? FormulaDecoder.EmuToPoints(Shape2.DefaultCanvasHeightEmu) : this.DrawingGroup.Container.Height;
                 // Positions become fractions of the canvas, clamped to [0,1]. With left 96,
                 // half-inset 4 and canvas width 500, the fraction is 100/500 = 0.2.
                 double cw = ((this.LeftPoints) + ((Shape2.HorizontalInset + Shape2.VerticalInset) * 0.5)) / cu;
@@ -3214,8 +3214,8 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else
             {
-                this.styleReference.j.Color.ColorType = SolidColorType.None;
-                this.styleReference.i.Color.ColorType = SolidColorType.None;
+                this.styleReference.LineFormat.Color.ColorType = SolidColorType.None;
+                this.styleReference.FillFormat.Color.ColorType = SolidColorType.None;
             }
         }
 
@@ -3224,7 +3224,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// </summary>
         protected ShapeStyle2 CreateStyleModel(RenderContext a, bool b = true)
         {
-            if (!this.styleReference.bav(false))
+            if (!this.styleReference.HasChanges(false))
             {
                 return null;
             }
@@ -3670,11 +3670,11 @@ namespace GrapeCity.Documents.Excel.Drawing
             List<string> cq = null;
             if (this.IsPictureShape)
             {
-                cq = this.DrawingGroup.b;
+                cq = this.DrawingGroup.SeriesNames;
             }
             else
             {
-                cq = this.Sheet.Shapes.jx_;
+                cq = this.Sheet.Shapes.ShapeNameList;
             }
 
             if (cq != null

@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel.Drawing
   /// lists run in parallel: the entry at a given index in one always belongs to the entry at the
   /// same index in the other.
   /// </summary>
-  internal class ShapeCollection : ChartBase, IEnumerable<Shape2>, IEnumerable
+  internal partial class ShapeCollection : ChartBase, IEnumerable<Shape2>, IEnumerable
   {
     private readonly List<Shape2> shapes;
     private readonly List<string> shapeNames;
@@ -101,7 +101,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>
-    /// GenericShape and LegacyShape entries stay in the raw list for saving but are left out of
+    /// GenericShape, note and threaded comment entries stay in the raw list for saving but are left out of
     /// Count, the indexers and enumeration.
     /// </summary>
     private List<Shape2> BuildVisibleShapes()
@@ -111,7 +111,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       {
         if (shape is GenericShape)
           continue;
-        if (shape is LegacyShape)
+        if (shape is CommentShape2 || shape is ThreadedCommentShape)
           continue;
 
         lst.Add(shape);
@@ -182,7 +182,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
       if (b.HasValue)
       {
-        ub.Include(b.Value);
+        ub.Add(b.Value);
       }
 
       if (!ub.IsEmpty)
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // grid.
       foreach (var shape in this.shapes)
       {
-        shape.ResetLayout();
+        shape.RefreshPendingLayout();
       }
     }
 
@@ -389,8 +389,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
           // Move placement keeps the size: the size is re-derived first, and then the position
           // follows the moved cells.
-          shape.UpdateSize();
-          shape.UpdatePosition();
+          shape.RecalculateSizeFromAnchors();
+          shape.RecalculatePositionFromAnchors();
         }
       }
     }
@@ -437,7 +437,7 @@ namespace GrapeCity.Documents.Excel.Drawing
               current.OnRangeDeleted(e.Range, e.Direction, current.PlacementOption);
             }
 
-            current.UpdateSize();
+            current.RecalculateSizeFromAnchors();
           }
         }
       }
@@ -737,7 +737,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         if (sheet_chart == null)
-          throw new InvalidOperationException(LocalizedMessages.NoChartInChartSheet);
+          throw new InvalidOperationException(LocalizedMessages.ExceptionChartSheetHasNoChart);
 
         layout.Anchors.Add(sheet_chart.BuildModel(a, true));
         return;
@@ -1193,19 +1193,19 @@ namespace GrapeCity.Documents.Excel.Drawing
           {
             var p = s as PictureShape;
             var f = shape.PictureFormat as PictureData;
-            if (p != null && f != null && f.HasBackgroundPicture)
+            if (p != null && f != null && f.IsBackground)
             {
               var target_format = (PictureData)p.PictureFormat;
-              target_format.HasBackgroundPicture = f.HasBackgroundPicture;
-              target_format.FillPattern = f.FillPattern;
-              target_format.HighlightColor = f.HighlightColor;
+              target_format.IsBackground = f.IsBackground;
+              target_format.Layout = f.Layout;
+              target_format.ZOrder = f.ZOrder;
               sh.BackgroundPictures.AddShapeItem(s);
             }
             else if (shape != s)
             {
               sh.Shapes.AddShapeItem(s);
             }
-            s.AfterCopy();
+            s.OnCopied();
           }
         }
       }

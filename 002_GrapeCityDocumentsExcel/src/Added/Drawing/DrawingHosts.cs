@@ -157,11 +157,17 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         IDrawingExtents Extents { get; }
 
+        /// <summary>The sheet's legacy drawing and form control store (Extents) as the shape locator reaches it.</summary>
+        IDrawingExtents aah => this.Extents;
+
         IDrawingViewState ViewState { get; set; }
 
         IShapeOwner Outlines { get; }
 
         ISlicerOwner Merges { get; }
+
+        /// <summary>The holder of the sheet's slicer and timeline shapes as the slicer shapes name it (Merges).</summary>
+        ISlicerOwner lf => this.Merges;
 
         IThreadedCommentHost Sparklines { get; }
 
