@@ -147,21 +147,19 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public Chart2 Chart => this._chart;
 
-    public List<ITextStyleOption> TextStyles => this._model.IsSmoothScatter;
+    public List<ITextStyleOption> TextStyles => this._model.TextStyles;
 
-    public List<IRuleActionPropertyOption> RuleActions => this._model.IsXYScatterSmooth;
+    public List<IRuleActionPropertyOption> RuleActions => this._model.RuleActions;
 
-    public List<IOption> ExtraOptions => this._model.IsXYScatterSmoothNoMarkers;
+    public List<IOption> ExtraOptions => this._model.Options;
 
     public _DvOption BuildOptions(Drawing.ChartShape shape, IDrawingAnchor anchor)
     {
       _DvOption dvOption = new _DvOption();
       ChartSeriesModel model = new ChartSeriesModel(shape);
       this._model = model;
-      // The model members used below are named after chart types, but they hold the builder's data
-      // collections and flags. Read each by how it is used.
-      Tuple<List<SeriesBinding>, Dictionary<string, List<ChartSeries>>> bindings = model.IsStockHLC;
-      List<ChartSeries> scatterSeries = model.IsScatterFamily;
+      Tuple<List<SeriesBinding>, Dictionary<string, List<ChartSeries>>> bindings = model.SeriesGroups;
+      List<ChartSeries> scatterSeries = model.OrderedSeries;
       List<IColorOption> paletteColors = this.CollectPaletteColors(bindings);
       dvOption.plots = this.CreatePlots(model.BuildSeries());
       object[] primaryLabels = model.GetAxisGroupData(AxisGroup.Primary);
@@ -193,7 +191,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       // renders blank.
       if (dvOption.data == null || dvOption.data.Count == 0)
       {
-        if (model.IsCombo.Count == 0)
+        if (model.Series.Count == 0)
         {
           config.header = (IHeaderOption) new _HeaderOption()
           {
@@ -221,7 +219,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       config.selectedStyle = (ISelectionStyleOption) new _SelectionStyleOption();
       // Selection adorners show unless the cast anchor has row headers enabled and the shape is
       // locked.
-      config.selectedStyle.adorners = !((Worksheet2) (object) anchor).RowHeaders.IsEnabled || !shape.IsLocked;
+      config.selectedStyle.adorners = !((Worksheet2) (object) anchor).RowHeaders.IsEnabled || !shape.Locked;
       if (colors.Count > 0)
       {
         // Bubble, pie and non-Cartesian charts colour by point or series and get a full palette.
@@ -262,7 +260,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           config.header.textStyle = header.textStyle;
         if (header.style != null)
           config.header.style = header.style;
-        if (((ChartTypeTraits) model).IsHierarchicalFamily && !model.IsBarClustered3D)
+        if (((ChartTypeTraits) model).IsHierarchicalFamily && !model.HasPlotAreaLayout)
         {
           config.header.padding = (IPaddingOption) new _PaddingOption();
           config.header.padding.bottom = (IValueOption) new _ValueOption()
@@ -290,7 +288,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           // A zero stroke width falls back to 1.
           plotAreaOption.innerPlotAreaStyle.strokeWidth = new double?(plotAreaStroke.Minimum != 0.0 ? ChartOptionsBuilder.ScaleStrokeWidth(plotAreaStroke.Minimum, 1.0) : 1.0);
           plotAreaOption.innerPlotAreaStyle.strokeDasharray = plotAreaStroke.Label;
-          model.IsXYScatterSmoothNoMarkers.Add((IOption) plotAreaOption.innerPlotAreaStyle);
+          model.Options.Add((IOption) plotAreaOption.innerPlotAreaStyle);
         }
         plotAreaOption.axes = axisOptionList;
         plotAreaOption.column = new int?(0);
@@ -303,11 +301,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
           ((ILegendsOption) globalLegendOption).groupOrientation = new Orientation?(this.GetLegendOrientation(this._chart.Legend.Position));
           globalLegendOption.textStyle = this.CreateLegendTextStyle(this._chart.Legend.Font, 1);
           legendStroke = ChartOptionsBuilder.CreateStrokeOption(((ChartElement) this._chart.Legend).Format, false, true, false);
-          if (model.IsBarClustered != null)
+          if (model.LegendLayout != null)
           {
             // The legend avoids overlapping the chart only when it is not an overlay and no layout
             // value is set.
-            string showWithoutOverlap = !this._chart.Legend.IsOverlay && model.IsGridless == null ? "true" : "false";
+            string showWithoutOverlap = !this._chart.Legend.IsOverlay && model.PlotAreaLayout == null ? "true" : "false";
             string excelPosition = "";
             if (!this._chart.Legend.IsOverlay)
               excelPosition = string.Concat(",\"excelPosition\":\"", LegendPositionMap[this._chart.Legend.Position].ToString(), "\"");
@@ -323,11 +321,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
             plotAreaOption.plugins = new List<IConfigPluginOption>();
             plotAreaOption.plugins.Add(configPluginOption);
             ((ILegendsOption) globalLegendOption).position = new DvLegendPosition?(DvLegendPosition.manual);
-            if (model.IsBarClustered.Top != null)
-              ((ILegendsOption) globalLegendOption).top = new double?(model.IsBarClustered.Top.Value);
-            if (model.IsBarClustered.Left != null)
-              ((ILegendsOption) globalLegendOption).left = new double?(model.IsBarClustered.Left.Value);
-            model.IsXYScatterSmoothNoMarkers.Add((IOption) configPluginOption);
+            if (model.LegendLayout.Top != null)
+              ((ILegendsOption) globalLegendOption).top = new double?(model.LegendLayout.Top.Value);
+            if (model.LegendLayout.Left != null)
+              ((ILegendsOption) globalLegendOption).left = new double?(model.LegendLayout.Left.Value);
+            model.Options.Add((IOption) configPluginOption);
           }
           else
           {
@@ -356,7 +354,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
               type = ValueOptionType.Pixel,
               value = num / 3.0
             };
-            model.IsXYScatterSmoothNoMarkers.Add((IOption) globalLegendOption.padding);
+            model.Options.Add((IOption) globalLegendOption.padding);
           }
           if (((ChartTypeTraits) model).IsHierarchicalFamily)
           {
@@ -381,7 +379,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           };
           ((IStyleOption) plotAreaOption.legend.style).strokeWidth = new double?(legendStroke.Minimum > 0.0 ? ChartOptionsBuilder.ScaleStrokeWidth(legendStroke.Minimum, 1.0) : 0.0);
           ((IStyleOption) plotAreaOption.legend.style).strokeDasharray = legendStroke.Label;
-          model.IsXYScatterSmoothNoMarkers.Add((IOption) plotAreaOption.legend.style);
+          model.Options.Add((IOption) plotAreaOption.legend.style);
         }
         if (this._chart.Legend != null && this._chart.Legend.FillFormat != null)
         {
@@ -436,16 +434,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
               sortOrder = sortOrder
             };
           }
-          if (model.IsBarClustered != null)
+          if (model.LegendLayout != null)
           {
             legend.width = (IValueOption) new _ValueOption()
             {
-              value = model.IsBarClustered.Width?.Value ?? 0.0,
+              value = model.LegendLayout.Width?.Value ?? 0.0,
               type = ValueOptionType.Percentage
             };
             legend.height = (IValueOption) new _ValueOption()
             {
-              value = model.IsBarClustered.Height?.Value ?? 0.0,
+              value = model.LegendLayout.Height?.Value ?? 0.0,
               type = ValueOptionType.Percentage
             };
           }
@@ -472,7 +470,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
               type = ValueOptionType.Pixel,
               value = Convert.ToDouble(globalLegendOption.textStyle.fontSize) / 3.0
             };
-            model.IsXYScatterSmoothNoMarkers.Add((IOption) legend.itemPadding);
+            model.Options.Add((IOption) legend.itemPadding);
           }
           legend.items = new List<ILegendItemOption>();
           if (this._needsLegendItems && !this._suppressLegendItems)
@@ -489,7 +487,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
               }
             }
           }
-          bool hasErrorBars = ChartOptionsBuilder.HasErrorBars(model.IsCombo);
+          bool hasErrorBars = ChartOptionsBuilder.HasErrorBars(model.Series);
           legend.merge = new List<IMergeLegendTypeOption>();
           // Each plot merges colour legends, and shape legends too when error bars exist, so the
           // plots share one legend.
@@ -524,7 +522,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           legendOptionList.Add(legend);
           plotAreaOption.legends = legendOptionList;
           // Any bubble series adds a hidden templated legend. Only one is added.
-          foreach (ChartSeries series in model.IsCombo)
+          foreach (ChartSeries series in model.Series)
           {
             if (ChartConverter.IsBubble(series.ChartType))
             {
@@ -538,9 +536,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             }
           }
         }
-        if (model.IsBarClustered3D)
+        if (model.HasPlotAreaLayout)
         {
-          Drawing.OOModels.PlotLayout layout = model.IsGridless;
+          Drawing.OOModels.PlotLayout layout = model.PlotAreaLayout;
           plotAreaOption.plotsMargin = (IMarginOption) new _MarginOption();
           double left = layout.Left?.Value ?? 0.0;
           double top = layout.Top?.Value ?? 0.0;
@@ -611,14 +609,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
         else
         {
           plotAreaOption.padding = this.BuildPlotAreaPadding(model, axisOptionList, hasTitle);
-          model.IsXYScatterSmoothNoMarkers.Add((IOption) plotAreaOption.padding);
+          model.Options.Add((IOption) plotAreaOption.padding);
         }
         config.plotAreas = new List<IPlotAreaOption>();
         config.plotAreas.Add(plotAreaOption);
       }
       config.bar = (IBarOption) new _BarOption();
-      config.bar.funnelType = model.IsColumnBased;
-      config.bar.width = model.IsAreaChart;
+      config.bar.funnelType = model.FunnelOrientation;
+      config.bar.width = model.WidthRatio;
       return (IConfigOption) config;
     }
 
@@ -725,7 +723,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         // ToString uses the current culture here, while the plot-margin code parses font sizes
         // with the invariant culture. The two agree only when the decimal separator is a period.
         textStyle.fontSize = (size * scale).ToString() ?? "";
-        this._model.IsSmoothScatter.Add(textStyle);
+        this._model.TextStyles.Add(textStyle);
       }
       return textStyle;
     }
@@ -737,7 +735,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         int scale,
         bool mergeAxes)
     {
-      Chart2 chart = model.IsLineBased;
+      Chart2 chart = model.Chart;
       AxisCollection axes = chart.Axes;
       List<IAxisOption> axisOptionList = new List<IAxisOption>();
       bool primaryBar = IsBarGroup(chart, AxisGroup.Primary);
@@ -755,7 +753,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       bool hasSeries = model.HasAxisSeries(AxisGroup.Primary);
       bool primaryStacked = IsStackedGroup(chart, AxisGroup.Primary);
       bool secondaryStacked = IsStackedGroup(chart, AxisGroup.Secondary);
-      bool hasErrorBars = ChartOptionsBuilder.HasErrorBars(model.IsCombo);
+      bool hasErrorBars = ChartOptionsBuilder.HasErrorBars(model.Series);
       bool plot1Secondary;
       IAxisOption sharedAxis = null;
       if (axes != null)
@@ -825,9 +823,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
           if (hasErrorBars)
           {
             if (primaryCategoryOption.max != null)
-              primaryCategoryOption.max.value += ChartOptionsBuilder.GetMaxValue(this._model.IsCombo, true);
+              primaryCategoryOption.max.value += ChartOptionsBuilder.GetMaxValue(this._model.Series, true);
             if (primaryCategoryOption.min != null)
-              primaryCategoryOption.min.value -= ChartOptionsBuilder.GetMaxValue(this._model.IsCombo, false);
+              primaryCategoryOption.min.value -= ChartOptionsBuilder.GetMaxValue(this._model.Series, false);
           }
           // Funnel categories are always reversed so the first stage is drawn at the top. This
           // runs after ReversePlotOrder and overrides it.
@@ -973,7 +971,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
               primaryCategoryOption.majorGridStyle.stroke = gridStroke.Color;
               primaryCategoryOption.majorGridStyle.strokeWidth = new double?(gridStroke.Minimum != 0.0 ? gridStroke.Minimum : 1.0);
               primaryCategoryOption.majorGridStyle.strokeDasharray = gridStroke.Label;
-              model.IsXYScatterSmoothNoMarkers.Add((IOption) primaryCategoryOption.majorGridStyle);
+              model.Options.Add((IOption) primaryCategoryOption.majorGridStyle);
               primaryCategoryOption.majorGrid = true;
               // Radar categories run from 1 to the largest point count plus 1, so every spoke gets
               // a slot. For example, 6 points give 1 to 7.
@@ -985,7 +983,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
               };
               primaryCategoryOption.max = (IValueOption) new _ValueOption()
               {
-                value = (double) (this.GetMaxPointCount(this._model.IsCombo) + start),
+                value = (double) (this.GetMaxPointCount(this._model.Series) + start),
                 type = ValueOptionType.Number
               };
             }
@@ -1123,12 +1121,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
               secondaryCategoryOption.axisPadding = 0.5;
             if (secondaryRadar)
             {
-              ColorRange gridStroke = ChartOptionsBuilder.CreateStrokeOption(((ChartElement) secondaryCategory).Format, false, true, false);
+              ColorRange gridStroke = ChartOptionsBuilder.CreateStrokeOption(secondaryCategory.Format, false, true, false);
               secondaryCategoryOption.majorGridStyle = (IStyleOption) new _StyleOption();
               secondaryCategoryOption.majorGridStyle.stroke = gridStroke.Color;
               secondaryCategoryOption.majorGridStyle.strokeWidth = new double?(gridStroke.Minimum != 0.0 ? gridStroke.Minimum : 1.0);
               secondaryCategoryOption.majorGridStyle.strokeDasharray = gridStroke.Label;
-              model.IsXYScatterSmoothNoMarkers.Add((IOption) secondaryCategoryOption.majorGridStyle);
+              model.Options.Add((IOption) secondaryCategoryOption.majorGridStyle);
               secondaryCategoryOption.majorGrid = true;
               secondaryCategoryOption.min = (IValueOption) new _ValueOption()
               {
@@ -1137,16 +1135,16 @@ namespace GrapeCity.Documents.Excel.ViewModel
               };
               secondaryCategoryOption.max = (IValueOption) new _ValueOption()
               {
-                value = (double) (this.GetMaxPointCount(this._model.IsCombo) + 1),
+                value = (double) (this.GetMaxPointCount(this._model.Series) + 1),
                 type = ValueOptionType.Number
               };
             }
             if (hasErrorBars)
             {
               if (secondaryCategoryOption.max != null)
-                secondaryCategoryOption.max.value += ChartOptionsBuilder.GetMaxValue(this._model.IsCombo, true);
+                secondaryCategoryOption.max.value += ChartOptionsBuilder.GetMaxValue(this._model.Series, true);
               if (secondaryCategoryOption.min != null)
-                secondaryCategoryOption.min.value -= ChartOptionsBuilder.GetMaxValue(this._model.IsCombo, false);
+                secondaryCategoryOption.min.value -= ChartOptionsBuilder.GetMaxValue(this._model.Series, false);
             }
             // The axis for the group that owns plot1 goes first in the list, and code that reads
             // axes[0] depends on that order.
@@ -1446,7 +1444,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       bool isStock = ChartConverter.IsStock(axis.Chart.ChartType);
       bool isValueAxis = axisType == DvAxisType.Value;
       bool isSeriesValueAxis = isValueAxis & hasAxisSeries;
-      bool hasErrorBars = ChartOptionsBuilder.HasErrorBars(this._model.IsCombo);
+      bool hasErrorBars = ChartOptionsBuilder.HasErrorBars(this._model.Series);
       bool autoScaled = axis.Chart.SeriesCollection.HasAutoScaling;
       axisOption.labelStyle = (ILabelStyleOption) new _LabelStyleOption();
       axisOption.labelStyle.padding = (IPaddingOption) new _PaddingOption();
@@ -1456,7 +1454,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       axisOption.labelStyle.padding.bottom = (IValueOption) new _ValueOption();
       // Every padding side starts empty and is registered in the shared option list. The sides set
       // below replace these objects, so the registered object is the original empty one.
-      this._model.IsXYScatterSmoothNoMarkers.Add((IOption) axisOption.labelStyle.padding);
+      this._model.Options.Add((IOption) axisOption.labelStyle.padding);
       if (axisType == DvAxisType.Category)
       {
         if (!isBar && !isFunnel)
@@ -1796,12 +1794,12 @@ namespace GrapeCity.Documents.Excel.ViewModel
           axisOption.textStyle.fontSize = (textFormat.Size * scale).ToString() ?? "";
         else
           axisOption.textStyle.fontSize = (10 * scale).ToString() ?? "";
-        this._model.IsSmoothScatter.Add(axisOption.textStyle);
+        this._model.TextStyles.Add(axisOption.textStyle);
       }
-      ColorRange lineStroke = ChartOptionsBuilder.CreateStrokeOption(((ChartElement) axis).Format, false, true, false);
+      ColorRange lineStroke = ChartOptionsBuilder.CreateStrokeOption(axis.Format, false, true, false);
       if (lineStroke != null)
       {
-        string css = ChartOptionsBuilder.GetColorString(((ChartElement) axis).Format.Line.Color, false, true, false);
+        string css = ChartOptionsBuilder.GetColorString(axis.Format.Line.Color, false, true, false);
         axisOption.lineStyle = (IStyleOption) new _StyleOption();
         axisOption.lineStyle.stroke = (IColorOption) new _CssColorOption()
         {
@@ -1827,9 +1825,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
         // width.
         if (isRadar)
           axisOption.lineStyle.strokeWidth = new double?(0.0);
-        this._model.IsXYScatterSmoothNoMarkers.Add((IOption) axisOption.lineStyle);
-        this._model.IsXYScatterSmoothNoMarkers.Add((IOption) axisOption.majorTickStyle);
-        this._model.IsXYScatterSmoothNoMarkers.Add((IOption) axisOption.minorTickStyle);
+        this._model.Options.Add((IOption) axisOption.lineStyle);
+        this._model.Options.Add((IOption) axisOption.majorTickStyle);
+        this._model.Options.Add((IOption) axisOption.minorTickStyle);
       }
       IColorOption background = ChartOptionsBuilder.CreateFillColor(axis.AreaFormat.Fill, false, true, false, false);
       if (background != null)
@@ -1896,7 +1894,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       ((_BaseTextStyleOption) labelStyle).color = ChartConverter.ColorToCss(axis.AxisTitle.Font.Color, isPrint, useTheme, isDark);
       ((_BaseTextStyleOption) labelStyle).fontFamily = axis.AxisTitle.Font.Name;
       ((_BaseTextStyleOption) labelStyle).fontSize = fontSize;
-      this._model.IsSmoothScatter.Add((ITextStyleOption) labelStyle);
+      this._model.TextStyles.Add((ITextStyleOption) labelStyle);
       return (ILabelStyleOption) labelStyle;
     }
 
@@ -1911,7 +1909,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         if (stroke.Color != null)
           styleOption.stroke = stroke.Color;
         styleOption.strokeDasharray = stroke.Label;
-        this._model.IsXYScatterSmoothNoMarkers.Add((IOption) styleOption);
+        this._model.Options.Add((IOption) styleOption);
         return styleOption;
       }
       return null;
@@ -2009,7 +2007,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           fontSize = ((TitleBase) title).Font.Size;
         fontSize = fontSize > 0.0 ? fontSize : title.DefaultFontSize;
         headerOption.textStyle.fontSize = (fontSize * scale).ToString() ?? "";
-        this._model.IsSmoothScatter.Add(headerOption.textStyle);
+        this._model.TextStyles.Add(headerOption.textStyle);
         headerOption.style = (IStyleOption) new _StyleOption();
         headerOption.style.fill = (IColorOption) new _CssColorOption()
         {
@@ -2026,7 +2024,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
             color = str
           };
           headerOption.style.strokeDasharray = titleStroke.Label;
-          this._model.IsXYScatterSmoothNoMarkers.Add((IOption) headerOption.style);
+          this._model.Options.Add((IOption) headerOption.style);
         }
       }
       return headerOption;
@@ -2039,8 +2037,8 @@ namespace GrapeCity.Documents.Excel.ViewModel
       string str = (string) null;
       // An untitled single-series chart uses the series name as its title. Hierarchical and funnel
       // charts use the default text instead.
-      if (this._model.IsCombo.Count == 1 && !ChartConverter.IsHierarchical(this._model.IsCombo[0].ChartType) && !ChartConverter.IsFunnel(this._model.IsCombo[0].ChartType))
-        str = this._model.IsCombo[0].Name;
+      if (this._model.Series.Count == 1 && !ChartConverter.IsHierarchical(this._model.Series[0].ChartType) && !ChartConverter.IsFunnel(this._model.Series[0].ChartType))
+        str = this._model.Series[0].Name;
       if (str == null)
         str = title.DefaultText;
       return str;
@@ -2075,7 +2073,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         if (textFormat.Size > 0.0)
         {
           textStyle.fontSize = (textFormat.Size * scale).ToString() ?? "";
-          this._model.IsSmoothScatter.Add(textStyle);
+          this._model.TextStyles.Add(textStyle);
         }
       }
       return textStyle;
@@ -2099,7 +2097,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         object[] primaryLabels,
         object[] secondaryLabels)
     {
-      Chart2 chart = model.IsLineBased;
+      Chart2 chart = model.Chart;
       List<object> values = new List<object>();
       if (seriesList != null && seriesList.Count > 0 && seriesList[0] != null && ChartConverter.IsHierarchical(seriesList[0].ChartType))
         values = seriesList[0].HierarchyData.GetValues();

@@ -406,11 +406,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
       return false;
     }
 
-    public static bool AllEmpty(string[] values)
+    public static bool AllEmpty(object[] values)
     {
       foreach (var value in values)
       {
-        if (!string.IsNullOrEmpty(value))
+        if (!string.IsNullOrEmpty(value?.ToString()))
         {
           return false;
         }
@@ -591,7 +591,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public static TextStyle CreateMarkerOption(ewh series, bool useTheme)
     {
-      if (series.c() != MarkerStyle.None)
+      if (series.EffectiveMarkerStyle() != MarkerStyle.None)
       {
         IChartFormat format = series.dd;
         TextStyle marker = new TextStyle();
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
         marker.FontFamily = ChartConverter.x(format.Fill.Color, useTheme, true, false);
         marker.Alignment = ChartConverter.x(format.Line.Color, useTheme, true, false);
         marker.FontSize = series.de;
-        marker.ForeColor = ChartOptionsBuilder.GetMarkerName(series.c());
+        marker.ForeColor = ChartOptionsBuilder.GetMarkerName(series.EffectiveMarkerStyle());
         if (format.Line.Weight > 0.0)
         {
           marker.LineHeight = format.Line.Weight;

@@ -57,6 +57,14 @@ namespace GrapeCity.Documents.Excel.ViewModel
 
     public Chart2 Chart => this.chart;
 
+    /// <summary>The legend's manual layout (null: placed by its position).</summary>
+    public Drawing.OOModels.PlotLayout LegendLayout => this.chart.Legend == null ? null : Drawing.OOModels.PlotLayout.From(this.chart.Legend.Layout);
+
+    /// <summary>The plot area's manual layout (null: laid out by the chart).</summary>
+    public Drawing.OOModels.PlotLayout PlotAreaLayout => Drawing.OOModels.PlotLayout.From(this.chart.DataLabels.Layout);
+
+    public bool HasPlotAreaLayout => this.PlotAreaLayout != null;
+
     /// <summary>
     /// Only funnels are horizontal; every other type reports Vertical.
     /// </summary>

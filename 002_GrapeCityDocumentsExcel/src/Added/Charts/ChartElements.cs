@@ -294,6 +294,9 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private PlotArea stored;
 
+        /// <summary>The plot area's layout as the part gave it (null: none), which the chart view lays the plots out by.</summary>
+        internal fha Layout => this.stored?.h;
+
         public ChartDataLabels(Chart2 chart)
         {
             this.chart = chart;
@@ -731,6 +734,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         private readonly LegendEntryCollection entries;
 
         private Legend stored;
+
+        /// <summary>The legend's layout as the part gave it (null: none), which the chart view places the legend by.</summary>
+        internal fha Layout => this.stored?.l;
 
         public ChartLegend(Chart2 chart)
         {
