@@ -128,10 +128,8 @@ namespace GrapeCity.Documents.Excel
 		}
 		public void CalculateRanges(Worksheet3 sheet, out IEnumerable<IndexSpan> visibleRows, out IEnumerable<IndexSpan> hiddenRows, bool includeHeader)
 		{
-			if (sheet.sh(this.Range))
-			{
-				sheet.sg();
-			}
+			// The formula cells of the range not yet calculated are calculated before it is filtered.
+			((IWorksheet3)sheet.ChartObjects).ClearRange(this.Range);
 			// The header row is skipped unless the caller asks for it or the column is dirty; then
 			// the span starts at Range.Row.
 			bool flag = includeHeader || this.IsDirty;

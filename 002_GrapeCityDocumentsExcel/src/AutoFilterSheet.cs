@@ -115,7 +115,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // Grows the range downward so that no span reaching past its bottom edge is cut
                 // off.
-                foreach (CellRange5 spanRange in sheet.mu(range))
+                foreach (CellRange5 spanRange in sheet.SplitRange(range))
                 {
                     if (spanRange.EndRow > range.EndRow)
                     {
@@ -292,6 +292,19 @@ namespace GrapeCity.Documents.Excel
             {
                 sheet.Formulas.jr(dataRange);
             }
+        }
+
+        /// <summary>
+        /// Removes the filter (its table or sheet drops it): the rows it hid are shown again and
+        /// the filter with its buttons is gone.
+        /// </summary>
+        public void Remove(Worksheet3 sheet)
+        {
+            if (sheet != null && this.autoFilter != null)
+            {
+                this.ShowAllRows(sheet);
+            }
+            this.AutoFilterMode = false;
         }
 
         /// <summary>
@@ -718,14 +731,14 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (rowOffset != 0 || columnOffset != 0)
                     {
-                        sourceSheet.uv();
+                        this.ShowAllRows(sourceSheet);
                         range.Offset(columnOffset, rowOffset);
                         AutoFilter.Range = range;
                     }
                 }
                 else
                 {
-                    sourceSheet.uv();
+                    this.ShowAllRows(sourceSheet);
                     AutoFilterMode = false;
                 }
                 return;
@@ -739,7 +752,7 @@ namespace GrapeCity.Documents.Excel
             movedRange.Column = column;
             if (!targetRange.IsEmpty && movedRange.ContainsRange(targetRange))
             {
-                targetSheet.uv();
+                ((AutoFilterSheet)targetModel).ShowAllRows(targetSheet);
                 targetModel.AutoFilterMode = false;
             }
         }

@@ -413,7 +413,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 // A value that starts with a star cannot be ordered below, so it
                                 // is rejected with the full criterion text in the message.
-                                throw new ArgumentException(LocalizedMessages.IllegalAutoFilterWildcard + value);
+                                throw new ArgumentException(LocalizedMessages.ExceptionInvalidArgument + value);
                             }
                             break;
                         case ">":
@@ -451,7 +451,7 @@ namespace GrapeCity.Documents.Excel
                             }
                             else
                             {
-                                throw new ArgumentException(LocalizedMessages.IllegalAutoFilterWildcard + value);
+                                throw new ArgumentException(LocalizedMessages.ExceptionInvalidArgument + value);
                             }
                             break;
                         case "<=":
@@ -477,7 +477,7 @@ namespace GrapeCity.Documents.Excel
                             }
                             else
                             {
-                                throw new ArgumentException(LocalizedMessages.IllegalAutoFilterWildcard + value);
+                                throw new ArgumentException(LocalizedMessages.ExceptionInvalidArgument + value);
                             }
                             break;
                         case ">=":
@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Excel
                             }
                             else
                             {
-                                throw new ArgumentException(LocalizedMessages.IllegalAutoFilterWildcard + value);
+                                throw new ArgumentException(LocalizedMessages.ExceptionInvalidArgument + value);
                             }
                             break;
                     }

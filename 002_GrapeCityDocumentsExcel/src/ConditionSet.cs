@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
             ConditionSet clone = new ConditionSet();
             foreach (CalcValue item in Values)
             {
-                clone.Values.Add(item.Clone());
+                clone.Values.Add(item);
             }
             foreach (RuleGroup item2 in Rules)
             {

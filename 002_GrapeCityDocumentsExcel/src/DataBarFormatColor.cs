@@ -29,7 +29,7 @@ namespace GrapeCity.Documents.Excel
     {
       get 
       {
-        return _host.ParentWorkbook.ag(color);
+        return _host.ParentWorkbook.GetModelStyle(color);
       }
       set
       {

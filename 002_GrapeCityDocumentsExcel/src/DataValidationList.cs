@@ -338,7 +338,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					continue;
 				}
-				var cell = this.owner.tm(item);
+				var cell = new CellRange5(item.Row, item.Column, 1, 1);
 				var dvl = this.FindRuleAt(cell.Row, cell.Column);
 				this.Remove(new List<CellRange5>() { item });
 				if (dvl != null)

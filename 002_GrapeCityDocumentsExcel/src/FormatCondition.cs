@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (_font == null)
 				{
-					_font = new RangeFont(this, workbook.bs_);
+					_font = new RangeFont(this, workbook.ParentWorkbook);
 				}
 				return _font;
 			}
@@ -447,7 +447,7 @@ namespace GrapeCity.Documents.Excel
 				bool isRange;
 				try
 				{
-					isRange = FormulaParser.e(context, value.ToString(), condition.AppliesTo.Row, condition.AppliesTo.Column);
+					isRange = ((IFormulaService)context).Parse(value.ToString().Substring(1), condition.AppliesTo.Row, condition.AppliesTo.Column)?.Kind == OperandKind.Reference;
 				}
 				catch (Exception ex)
 				{
@@ -479,7 +479,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					throw new InvalidFormulaException($"The condition format's formula in {new CellRange5(row, col, 1, 1).ToString()} is invalid! [{ex.Message}]");
 				}
-				if (range.br_.bs_.w_.Formulas.gc(result))
+				if (result != null)
 					return true;
 			}
 			return false;
@@ -492,8 +492,7 @@ namespace GrapeCity.Documents.Excel
 
 			// Rule types not handled by this class are refused so the wrapper never ends up over a
 			// rule it cannot cast.
-			if (deserializeRule.r == ConditionalRuleType.None ||
-			    deserializeRule.r == ConditionalRuleType.ColorScale ||
+			if (deserializeRule.r == ConditionalRuleType.ColorScale ||
 			    deserializeRule.r == ConditionalRuleType.UniqueValues ||
 			    deserializeRule.r == ConditionalRuleType.Top10 ||
 			    deserializeRule.r == ConditionalRuleType.DuplicateValues ||

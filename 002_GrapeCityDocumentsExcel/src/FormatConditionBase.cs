@@ -170,7 +170,7 @@ namespace GrapeCity.Documents.Excel
     public void Refresh()
     {
       rule.da();
-      workbook.ParentWorkbook.n();
+      workbook.ParentWorkbook.RaiseChanged();
     }
 
     /// <summary>
@@ -332,12 +332,12 @@ namespace GrapeCity.Documents.Excel
       {
         InitializeStyle();
       }
-      workbook.ParentWorkbook.w_.kh.ama(sides, _dxf);
+      workbook.ParentWorkbook.Model.Events.ama(sides, _dxf);
     }
 
     public ColorValue ResolveColor(ThemeColor2 color)
     {
-      return workbook.ParentWorkbook.ag(color);
+      return workbook.ParentWorkbook.GetModelStyle(color);
     }
   }
 }

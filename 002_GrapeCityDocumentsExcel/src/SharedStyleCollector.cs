@@ -48,11 +48,11 @@ namespace GrapeCity.Documents.Excel
 
         private static void CollectStyles(CellGrid2<CellStyleOptions> grid, Dictionary<string, FormatOptions> styleMap, string sheetName, bool includeSheetName, bool ignoreRow, bool ignoreColumn)
         {
-            foreach (RowSpan<int> span in grid.Segments)
+            foreach (RowSpan<int> span in grid.Model)
             {
                 foreach (RangeEntry<int> entry in span.Entries)
                 {
-                    FormatOptions format = grid.GetItem(entry.ValueIndex)?.Format;
+                    FormatOptions format = grid.GetItem(entry.Value)?.Format;
                     string formatter = format?.Formatter;
                     if (formatter == null || styleMap.ContainsKey(formatter))
                         continue;

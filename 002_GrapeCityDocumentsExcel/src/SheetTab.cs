@@ -23,15 +23,15 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 // Any outline level other than the three checked falls back to TableSheet.
-                if (worksheet.OutlineLevel == cdm.TableSheet)
+                if (worksheet.OutlineLevel == (int)SheetTabType.TableSheet)
                 {
                     return SheetTabType.TableSheet;
                 }
-                if (worksheet.OutlineLevel == cdm.GanttSheet)
+                if (worksheet.OutlineLevel == (int)SheetTabType.GanttSheet)
                 {
                     return SheetTabType.GanttSheet;
                 }
-                if (worksheet.OutlineLevel == cdm.ReportSheet)
+                if (worksheet.OutlineLevel == (int)SheetTabType.ReportSheet)
                 {
                     return SheetTabType.ReportSheet;
                 }

@@ -174,18 +174,9 @@ namespace GrapeCity.Documents.Excel
             this.MaxScale = "individual";
             this.nameStore = a as LinkedNameStore;
             this.cursorOptions = ((LinkedNameStore) a).cf_;
-            var seriesColor = new ColorValue() {
-                noz = ColorMode.RGB,
-                npa = ColorValue.b("")
-            };
-            var defaultColor = new ColorValue() {
-                noz = ColorMode.RGB,
-                npa = ColorValue.b("")
-            };
-            var axisColor = new ColorValue() {
-                noz = ColorMode.RGB,
-                npa = ColorValue.b("")
-            };
+            var seriesColor = ColorValue.h("");
+            var defaultColor = ColorValue.h("");
+            var axisColor = ColorValue.h("");
             this.SeriesFormat = seriesColor;
             this.NegativeFormat = defaultColor;
             this.AxisFormat = axisColor;

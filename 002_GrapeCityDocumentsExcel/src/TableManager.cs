@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel
                 throw new InvalidOperationException(ResourceStrings.ExceptionPivotInvalidRangeWhenAdd(GetCulture()));
 
             var table = new PivotTable2(this, sheet);
-            table.sourceType = sourceType;
+            table.SourceType = sourceType;
             table.CacheType = range;
             table.SheetName = sheet.Name;
 
@@ -37,7 +37,7 @@ namespace GrapeCity.Documents.Excel
             PivotCalculations.Build(sheet, range, table);
 
             table.UpdateRichData();
-            table.refreshDate = DateConversion.FromDateTime(DateTime.Now);
+            table.RefreshedDate = DateConversion.FromDateTime(DateTime.Now);
             tables.Add(table);
             return table;
         }
@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel
         public PivotTable2 AddTable(PivotSourceType sourceType, TableItem source, IWorksheet2 sheet)
         {
             var table = new PivotTable2(this, sheet);
-            table.sourceType = sourceType;
+            table.SourceType = sourceType;
             table.SheetName = sheet.Name;
             table.TableName = source.Name;
             table.table = source;
@@ -56,7 +56,7 @@ namespace GrapeCity.Documents.Excel
             PivotCalculations.Build(sheet, source.Range, table);
 
             table.UpdateRichData();
-            table.refreshDate = DateConversion.FromDateTime(DateTime.Now);
+            table.RefreshedDate = DateConversion.FromDateTime(DateTime.Now);
             tables.Add(table);
             return table;
         }
@@ -70,9 +70,9 @@ namespace GrapeCity.Documents.Excel
             var worksheets = this.Workbook.Worksheets;
             for (var i = 0; i < worksheets.Count; i++)
             {
-                foreach (PivotTableModel model in ((CalcInfo)worksheets[i].Hyperlinks).Tables)
+                foreach (PivotTableModel model in ((IPivotEngine)((Worksheet3)worksheets[i]).kz).Tables)
                 {
-                    if (model.PivotCache == table)
+                    if (model.cache == table)
                     {
                         found = true;
                         break;

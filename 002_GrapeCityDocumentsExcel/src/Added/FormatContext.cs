@@ -170,6 +170,11 @@ namespace GrapeCity.Documents.Excel
             get { return this.culture; }
         }
 
+        public CultureInfo Info
+        {
+            get { return this.culture; }
+        }
+
         /// <summary>The culture's name, such as "ja-JP" (empty for the invariant culture).</summary>
         public string k
         {

@@ -14,6 +14,7 @@ namespace GrapeCity.Documents.Excel.Reader
     {
         #region
         Worksheet2 m_worksheet;
+        LoadOptions m_helper;
         Dictionary<int, int> m_dicIdxDxfId;
 
         public TableReader(Worksheet2 worksheet, LoadOptions reader)
@@ -409,13 +410,13 @@ namespace GrapeCity.Documents.Excel.Reader
         #region ReadAutoFilter
 
         /// <summary>
-        /// Turns on the worksheet's auto filter and fills it from the element. Filter criteria only
+        /// Turns on the table's auto filter and fills it from the element. Filter criteria only
         /// attach to columns that already exist after the lossless block has built them.
         /// </summary>
         void ReadAutoFilter(ct.TableDefinition table, JsonObject tbF)
         {
-            table.Worksheet.AutoFilterMode = true;
-            AutoFilterColumn af = table.Worksheet.AutoFilter;
+            table.AutoFilter.AutoFilterMode = true;
+            AutoFilterColumn af = table.AutoFilter.AutoFilter;
 
             foreach (PropertyEntry p in tbF.Entries)
             {
@@ -790,7 +791,7 @@ namespace GrapeCity.Documents.Excel.Reader
             }
             // Must run before the visibility loop, because that loop walks the columns this call
             // creates.
-            SheetSerializer.SetAutoFilterColumns(m_worksheet, af, columnInfos);
+            SheetSerializer.ApplyFilterConditions(m_worksheet, af, columnInfos);
             foreach (FilterColumn item in af.Items)
             {
                 int index = item.ColumnIndex;

@@ -31,6 +31,33 @@ namespace GrapeCity.Documents.Excel
             return f(left, right) == 0;
         }
 
+        /// <summary>
+        /// Whether a value stands for a number: a number of any type, or a text that is a number
+        /// literal (as <see cref="a(string)"/>).
+        /// </summary>
+        public static bool a(object value)
+        {
+            switch (value)
+            {
+                case string text:
+                    return a(text);
+                case double _:
+                case float _:
+                case decimal _:
+                case int _:
+                case long _:
+                case short _:
+                case byte _:
+                case uint _:
+                case ulong _:
+                case ushort _:
+                case sbyte _:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
         /// <summary>Whether the text is a number literal (invariant notation, as formulas store them).</summary>
         public static bool a(string text)
         {

@@ -348,10 +348,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public CellStyleData f;
 
         /// <summary>"spanWidth"</summary>
-        public int? g;
+        public double? g;
 
         /// <summary>"spanHeight"</summary>
-        public int? h;
+        public double? h;
 
         /// <summary>"isSpan"</summary>
         public bool? i;

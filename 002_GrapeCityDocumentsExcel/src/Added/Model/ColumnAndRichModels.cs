@@ -47,6 +47,56 @@ namespace GrapeCity.Documents.Excel
             jhs = type;
         }
 
+        /// <summary>
+        /// The structure of an error value in a cell (a spill, calc, busy, connect or blocked
+        /// error): its kind and sub kind, as the value table writes them.
+        /// </summary>
+        public static RichValueStructure c
+        {
+            get
+            {
+                RichValueStructure structure = new RichValueStructure("_error");
+                structure.jht.Add(new RichValueKey2("errorType", "i"));
+                structure.jht.Add(new RichValueKey2("subType", "i"));
+                return structure;
+            }
+        }
+
+        /// <summary>
+        /// The structure of a web image (IMAGE's result) in the order the value table writes its
+        /// values: its image, where it came from, whether it is computed, the height and width of a
+        /// custom size (sizing 3, when set), the sizing and the alternative text (when set).
+        /// </summary>
+        public static RichValueStructure a(ItemProperties item)
+        {
+            RichValueStructure structure = new RichValueStructure("_webimage");
+            structure.jht.Add(new RichValueKey2("_rvRel:WebImageIdentifier", "i"));
+            structure.jht.Add(new RichValueKey2("CalcOrigin", "i"));
+            structure.jht.Add(new RichValueKey2("ComputedImage", "b"));
+            if (item.Priority == 3 && item.Weight != null)
+                structure.jht.Add(new RichValueKey2("ImageHeight", null));
+            structure.jht.Add(new RichValueKey2("ImageSizing", "i"));
+            if (item.Priority == 3 && item.Scale != null)
+                structure.jht.Add(new RichValueKey2("ImageWidth", null));
+            if (item.Label != null)
+                structure.jht.Add(new RichValueKey2("Text", "s"));
+            return structure;
+        }
+
+        /// <summary>
+        /// The structure of a picture placed in a cell: its image, where it came from and the
+        /// alternative text (when set), in the order the value table writes them.
+        /// </summary>
+        public static RichValueStructure b(KeyedValue value)
+        {
+            RichValueStructure structure = new RichValueStructure("_localImage");
+            structure.jht.Add(new RichValueKey2("_rvRel:LocalImageIdentifier", "i"));
+            structure.jht.Add(new RichValueKey2("CalcOrigin", "i"));
+            if (value.Name != null)
+                structure.jht.Add(new RichValueKey2("Text", "s"));
+            return structure;
+        }
+
         public string Type { get { return jhs; } set { jhs = value; } }
 
         public string TypeName { get { return jhs; } set { jhs = value; } }

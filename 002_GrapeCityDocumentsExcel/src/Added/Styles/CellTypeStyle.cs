@@ -10,16 +10,16 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     internal class CellStyle : IEquatable<CellStyle>
     {
         /// <summary>"marginTop"</summary>
-        public int? s;
+        public double? s;
 
         /// <summary>"marginRight"</summary>
-        public int? t;
+        public double? t;
 
         /// <summary>"marginBottom"</summary>
-        public int? u;
+        public double? u;
 
         /// <summary>"marginLeft"</summary>
-        public int? v;
+        public double? v;
 
         /// <summary>"buttonBackColor"</summary>
         public string w;
@@ -118,10 +118,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         public CellTypeSpacing bc;
 
         /// <summary>"maxColumnCount"</summary>
-        public int? bd;
+        public double? bd;
 
         /// <summary>"maxRowCount"</summary>
-        public int? be;
+        public double? be;
 
         /// <summary>"text"</summary>
         public string bf;
@@ -206,6 +206,24 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         /// <summary>whether the check box is drawn checked in its three-state cycle</summary>
         public bool bi;
+
+        /// <summary>The check boxes or radio buttons of a list cell type (text and value each), in order.</summary>
+        public System.Collections.Generic.List<SelectFieldItem> SelectItems;
+
+        /// <summary>The entries of a combo box cell type (texts, or text and value items), in order.</summary>
+        public System.Collections.Generic.List<object> ComboItems;
+
+        /// <summary>The check box or radio button items, kept by the style (made empty on first use).</summary>
+        public System.Collections.Generic.IList<SelectFieldItem> b()
+        {
+            return SelectItems ??= new System.Collections.Generic.List<SelectFieldItem>();
+        }
+
+        /// <summary>The combo box items, kept by the style (made empty on first use).</summary>
+        public System.Collections.Generic.IList<object> c()
+        {
+            return ComboItems ??= new System.Collections.Generic.List<object>();
+        }
 
         public string TypeName
         {

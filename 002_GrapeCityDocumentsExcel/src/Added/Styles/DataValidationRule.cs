@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
     /// its two formulas or values (ai_, aj_), each kept relative to the rule's first cell. The
     /// readable names are the same fields.
     /// </summary>
-    internal class DataValidationRule
+    internal class DataValidationRule : IValueRow
     {
         public CellRangeList k;
 
@@ -111,6 +111,50 @@ namespace GrapeCity.Documents.Excel
         }
 
         public string y => Sqref;
+
+        /// <summary>The rule's cells as the calculation reads them (the ranges it applies to).</summary>
+        CalcOperand IValueRow.Range
+        {
+            get
+            {
+                CalcOperand region = new CalcOperand();
+                if (k != null)
+                {
+                    foreach (CellRange5 range in k)
+                    {
+                        region.o(range);
+                    }
+                }
+                return region;
+            }
+        }
+
+        /// <summary>
+        /// The rule's criteria for the calculation: a formula gives its parsed form (none when it
+        /// parses to nothing), a value its display value.
+        /// </summary>
+        public IEnumerable<object> GetValues(IWorksheet3 sheet)
+        {
+            foreach (ValidationValue formula in new[] { ai_, aj_ })
+            {
+                if (formula == null)
+                {
+                    continue;
+                }
+                if (formula.IsFormula)
+                {
+                    object parsed = formula.GetParsedFormula(sheet.Formulas);
+                    if (parsed != null)
+                    {
+                        yield return parsed;
+                    }
+                }
+                else
+                {
+                    yield return formula.DisplayValue;
+                }
+            }
+        }
 
         private ValidationValue Get(FormulaIndex index) => index == FormulaIndex.Formula1 ? ai_ : aj_;
 

@@ -470,14 +470,24 @@ namespace GrapeCity.Documents.Excel.Core.Table
             }
         }
 
-        /// <summary>Compiles the formulas of the tables' columns once the workbook is loaded.</summary>
+        /// <summary>
+        /// Parses the formulas of the tables' columns once the workbook is loaded; a formula that
+        /// does not parse is kept as its text (it is tried again at the next parse).
+        /// </summary>
         public void aye()
         {
             foreach (TableDefinition table in this.tables)
             {
                 foreach (TableColumn column in table.Columns)
                 {
-                    column.CompileFormulas(InvalidFormulaHandling.Preserve);
+                    try
+                    {
+                        column.ParseFormulas();
+                    }
+                    catch (InvalidFormulaException)
+                    {
+                        continue;
+                    }
                 }
             }
         }

@@ -180,6 +180,12 @@ namespace GrapeCity.Documents.Excel.Core.Table
             }
         }
 
+        /// <summary>The totals rows (as e; empty when the totals row is off).</summary>
+        public CellRange5 TotalsRange
+        {
+            get { return this.e; }
+        }
+
         /// <summary>headerRowCount: 1 with the header row shown, 0 without.</summary>
         public int HeaderRowCount
         {
@@ -497,6 +503,147 @@ namespace GrapeCity.Documents.Excel.Core.Table
             if (!this.SlicerCaches.Contains(cache))
             {
                 this.SlicerCaches.Add(cache);
+            }
+        }
+
+        /// <summary>The SUBTOTAL function number a totals function writes (0 for none and custom).</summary>
+        private static int SubtotalNumber(TotalsRowFunction function)
+        {
+            switch (function)
+            {
+                case TotalsRowFunction.average: return 101;
+                case TotalsRowFunction.countNums: return 102;
+                case TotalsRowFunction.count: return 103;
+                case TotalsRowFunction.max: return 104;
+                case TotalsRowFunction.min: return 105;
+                case TotalsRowFunction.stdDev: return 107;
+                case TotalsRowFunction.sum: return 109;
+                case TotalsRowFunction.@var: return 110;
+                default: return 0;
+            }
+        }
+
+        /// <summary>A column name as a structured reference writes it: ', [, ], # escaped with '.</summary>
+        private static string EscapeColumnName(string name)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(name ?? string.Empty, "(['\\[\\]#])", "'$1");
+        }
+
+        /// <summary>
+        /// Writes the totals cell of the column at a position for its totals function, when the totals
+        /// row is shown: SUBTOTAL over the column (e.g. "=SUBTOTAL(109,Table1[Sales])" for sum), the
+        /// column's totals label for none; a custom function keeps the formula the cell holds.
+        /// </summary>
+        public void ApplyTotalsFunction(int index, TotalsRowFunction function)
+        {
+            Worksheet2 sheet = this.Worksheet;
+            if (sheet == null || !this.ShowTotals || index < 0 || index >= this.columns.Count)
+            {
+                return;
+            }
+            CellRange5[] cell = new[] { new CellRange5(this.e.Row, this.range.Column + index, 1, 1) };
+            int number = SubtotalNumber(function);
+            if (number > 0)
+            {
+                sheet.SetRangesFormula(cell, "=SUBTOTAL(" + number.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + this.name + "[" + EscapeColumnName(this.columns[index].Name) + "])");
+            }
+            else if (function == TotalsRowFunction.none)
+            {
+                sheet.SetRangesValueObject(cell, this.columns[index].totalLabel);
+            }
+        }
+
+        /// <summary>
+        /// The SUBTOTAL function number of a totals cell's formula (formulaIndex, the cell's formula)
+        /// when it is SUBTOTAL(n, [column]) over this table's column of that name; 0 otherwise.
+        /// </summary>
+        public int GetSubtotalFunction(int formulaIndex, string tableName, string columnName)
+        {
+            Worksheet2 sheet = this.Worksheet;
+            TableColumn column = this.columns[columnName];
+            if (sheet == null || column == null)
+            {
+                return 0;
+            }
+            string text = ((IFormulaService)sheet.Formulas).ToText(formulaIndex, this.e.Row, this.range.Column + column.Index, null, OutputFormat.File, false);
+            if (string.IsNullOrEmpty(text))
+            {
+                return 0;
+            }
+            System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(text.Trim(),
+                @"^=?\s*SUBTOTAL\(\s*(\d+)\s*,\s*([^\[\s]*)\[\s*\[?(.*?)\]?\s*\]\s*\)$",
+                System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
+            if (!match.Success)
+            {
+                return 0;
+            }
+            string table = match.Groups[2].Value;
+            string name = System.Text.RegularExpressions.Regex.Replace(match.Groups[3].Value, "'(.)", "$1");
+            if (table.Length > 0 && !string.Equals(table, tableName, StringComparison.OrdinalIgnoreCase))
+            {
+                return 0;
+            }
+            if (!string.Equals(name, columnName, StringComparison.OrdinalIgnoreCase))
+            {
+                return 0;
+            }
+            return int.Parse(match.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Enters a calculated column's formula into every data cell of the column at a position (a
+        /// text without "=" gets one); nothing for an empty formula.
+        /// </summary>
+        public void ApplyColumnFormula(int index, string formula)
+        {
+            Worksheet2 sheet = this.Worksheet;
+            CellRange5 data = this.d;
+            if (sheet == null || string.IsNullOrEmpty(formula) || index < 0 || index >= this.columns.Count || data.RowCount <= 0)
+            {
+                return;
+            }
+            string text = formula.StartsWith("=", StringComparison.Ordinal) ? formula : "=" + formula;
+            sheet.SetRangesFormula(new[] { new CellRange5(data.Row, data.Column + index, data.RowCount, 1) }, text);
+        }
+
+        /// <summary>
+        /// A column renamed: the calculated column formulas the table keeps as text name it by its
+        /// new name (the parsed formulas give the column's name as it stands when written out).
+        /// </summary>
+        public void RenameColumn(string tableName, string oldName, string newName)
+        {
+            if (string.IsNullOrEmpty(oldName) || oldName == newName)
+            {
+                return;
+            }
+            string oldReference = "[" + EscapeColumnName(oldName) + "]";
+            string newReference = "[" + EscapeColumnName(newName) + "]";
+            // "[Sales]" alone or inside "[[#This Row],[Sales]]" means this table's column, as does "Table1[Sales]".
+            string bare = "(?<=^|[^\\w.\\]'])" + System.Text.RegularExpressions.Regex.Escape(oldReference);
+            string named = System.Text.RegularExpressions.Regex.Escape((tableName ?? this.name) + oldReference);
+            foreach (TableColumn column in this.columns)
+            {
+                string formula = column.ColumnFormula;
+                if (string.IsNullOrEmpty(formula) || formula.IndexOf(oldReference, StringComparison.OrdinalIgnoreCase) < 0)
+                {
+                    continue;
+                }
+                formula = System.Text.RegularExpressions.Regex.Replace(formula, named, (tableName ?? this.name) + newReference.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                column.SetColumnFormulaSilently = System.Text.RegularExpressions.Regex.Replace(formula, bare, newReference.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            }
+        }
+
+        /// <summary>
+        /// The workbook's formulas read the table by its name, columns and cells: after one of them
+        /// changed (a column renamed or removed, the table removed) they are worked out again when
+        /// the workbook calculates by itself.
+        /// </summary>
+        public void UpdateFormulaReferences()
+        {
+            ICalcEngine engine = this.Worksheet?.Book?.CellMap;
+            if (engine != null && engine.IsEnabled && engine.AutoCalc)
+            {
+                engine.Recalculate();
             }
         }
 

@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         {
             base.OnItemRemoved(value);
             if (OwnerTable != null)
-                OwnerTable.be();
+                OwnerTable.UpdateFormulaReferences();
         }
 
         public TableColumn this[string name]

@@ -67,7 +67,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 ContainsName(item.TableName))
             {
                 if (oldTable == null || !IsNameEqual(item.TableName, oldTable.TableName))
-                    throw new ArgumentException(string.Format(LocalizedMessages.DuplicateNameFormat, "table",
+                    throw new ArgumentException(string.Format(LocalizedMessages.ExceptionInvalidArgumentDuplicate, "table",
                         item.TableName));
             }
         }
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         protected override void ValidateAdd(TableDefinition item)
         {
             if (ContainsName(item.TableName))
-                throw new ArgumentException(string.Format(LocalizedMessages.DuplicateNameFormat, "table",
+                throw new ArgumentException(string.Format(LocalizedMessages.ExceptionInvalidArgumentDuplicate, "table",
                     item.TableName));
             base.ValidateAdd(item);
         }
@@ -110,8 +110,8 @@ namespace GrapeCity.Documents.Excel.Core.Table
             // are also checked.
             if(Container == null) return false;
             
-            if (Container.Worksheet.Workbook.FormulaContext != null)
-                return Container.Worksheet.Workbook.FormulaContext.Names.Contains(name);
+            if (Container.Worksheet.Workbook.CellMap != null)
+                return Container.Worksheet.Workbook.CellMap.Names.Contains(name);
 
             return false;
         }

@@ -127,7 +127,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
         {
             get
             {
-                if (!Table.HasTotalsRow)
+                if (!Table.ShowTotals)
                     return this.TotalsFunctionValue;
                 // The totals row is taken as the last row of the table range, EndRow - 1. For a
                 // range covering rows 2 to 11 with EndRow 12, that is row 11.
@@ -139,27 +139,27 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 if (cellIndex < 0)
                     return TotalsRowFunction.none;
 
-                var field = Table.Worksheet.Workbook.FormulaContext.GetSubtotalFunction(cellIndex,
+                var function = Table.GetSubtotalFunction(cellIndex,
                     Table.TableName,
                     Name);
                 // Subtotal function numbers in the 101-110 range are mapped to their totals
                 // functions. Any other number, including the unlisted 106 and 108, is reported as
                 // custom.
-                if (field == 101)
+                if (function == 101)
                     return TotalsRowFunction.average;
-                if (field == 102)
+                if (function == 102)
                     return TotalsRowFunction.countNums;
-                if (field == 103)
+                if (function == 103)
                     return TotalsRowFunction.count;
-                if (field == 104)
+                if (function == 104)
                     return TotalsRowFunction.max;
-                if (field == 105)
+                if (function == 105)
                     return TotalsRowFunction.min;
-                if (field == 107)
+                if (function == 107)
                     return TotalsRowFunction.stdDev;
-                if (field == 109)
+                if (function == 109)
                     return TotalsRowFunction.sum;
-                if (field == 110)
+                if (function == 110)
                     return TotalsRowFunction.@var;
                 return TotalsRowFunction.custom;
             }
@@ -180,15 +180,15 @@ namespace GrapeCity.Documents.Excel.Core.Table
         {
             get
             {
-                if (!Table.HasTotalsRow)
+                if (!Table.ShowTotals)
                     return this.totalLabel;
                 var row = Table.Range.EndRow - 1;
                 var column = Table.Range.StartColumn + Index;
-                return Table.Worksheet.GetValue(row, column, false, true)?.ToString();
+                return Table.Worksheet.GetCellValue(row, column, false, true)?.ToString();
             }
             set
             {
-                if (!Table.HasTotalsRow)
+                if (!Table.ShowTotals)
                 {
                     this.totalLabel = value;
                     return;
@@ -199,7 +199,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 // The field is also updated here, so the label survives if the totals row is later
                 // hidden.
                 this.totalLabel = value;
-                Table.Worksheet.SetValue(row, column, value, true, false);
+                Table.Worksheet.SetCellValue(row, column, value);
             }
         }
 
@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
             // Unless forced, a clash with another column's name is resolved by taking a generated
             // unique name instead of failing.
             if (!force && Table.Columns.ContainsName(name))
-               name = Table.Columns.GetUniqueName(Index, name, false);
+               name = Table.Columns.GenerateName(Index, name, false);
 
 
             int row = Table.Range.Row;
@@ -288,14 +288,14 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
             // The header cell is written only when the header row is shown, since otherwise the
             // table's first row holds data.
-            if (Table.HasHeaderRow)
-                Table.Worksheet.SetValue(row, col, name, false, false);
+            if (Table.ShowHeaderRow)
+                Table.Worksheet.SetCellValue(row, col, name);
             this.Name = name;
 
             // The old name is passed so formulas that refer to it can be rewritten; a silent
             // rename leaves them unchanged.
             if (!silent)
-                Table.Worksheet.Workbook.FormulaContext.RenameColumn(Table.TableName, old, name);
+                Table.RenameColumn(Table.TableName, old, name);
             Table.UpdateFormulaReferences();
         }
 
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 List<object> list = new List<object>();
                 // EndRow is exclusive, so this reads exactly RowCount cells.
                 for (int i = rangeColumn.StartRow; i < rangeColumn.EndRow; ++i)
-                    list.Add(Table.Worksheet.GetText(i, rangeColumn.Column));
+                    list.Add(Table.Worksheet.GetCellText(i, rangeColumn.Column, false));
                 return list;
             }
             else
@@ -347,7 +347,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 object value = values[i];
                 // Reference values are keyed by their text in the workbook culture. Other values
                 // use the cell's displayed text at that row.
-                string text = FontMetrics.IsReferenceValue(value) ? FontMetrics.GetReferenceText(value, Table.Worksheet.Workbook.Culture) : Table.Worksheet.GetText(i + rangeColumn.StartRow, rangeColumn.Column);
+                string text = FontMetrics.IsReferenceValue(value) ? FontMetrics.GetReferenceText(value, Table.Worksheet.Workbook.Culture) : Table.Worksheet.GetCellText(i + rangeColumn.StartRow, rangeColumn.Column, false);
                 if (!dict.ContainsKey(text))
                     dict.Add(text, value);
             }
@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 Column = range.Column + Index,
                 ColumnCount = 1,
             };
-            var value = Table.Worksheet.GetValueArray(
+            var value = Table.Worksheet.GetValuesArray(
                 rangeColumn.Row,
                 rangeColumn.Column,
                 rangeColumn.RowCount,
