@@ -492,7 +492,7 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    internal class ViewOptions
+    internal partial class ViewOptions
     {
         private Worksheet2 worksheet;
         private IntPoint topLeft;

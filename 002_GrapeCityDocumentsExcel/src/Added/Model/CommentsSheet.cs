@@ -11,6 +11,9 @@ namespace GrapeCity.Documents.Excel
     {
         List<CommentThread> Comments { get; }
 
+        /// <summary>The thread with the id among Comments, or null (a reply's parent by its id).</summary>
+        CommentThread FindComment(string id) => this.Comments.Find(thread => thread.Id == id);
+
         /// <summary>The threads in sheet order (the sheet's own view of IThreadedCommentSheet.bn).</summary>
         new List<CommentThread> bn { get; }
 

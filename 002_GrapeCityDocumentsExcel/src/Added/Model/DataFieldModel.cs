@@ -12,8 +12,17 @@ namespace GrapeCity.Documents.Excel
     /// summary function (r), and the data field future data version and source field (j, k). An
     /// index of -1 is unset (and not written).
     /// </summary>
-    internal class DataFieldModel
+    internal partial class DataFieldModel
     {
+        /// <summary>Whether a reader is filling the data field (set while it reads, cleared once the field is stored): IsLoading.</summary>
+        public bool lxu;
+
+        public bool IsLoading
+        {
+            get => this.lxu;
+            set => this.lxu = value;
+        }
+
         public int h = -1;
         public string m;
         public int i = -1;

@@ -162,6 +162,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Sets the size of count rows (columns) as a fitted or custom size (the sheet is notified).</summary>
         void SetSizes(int index, int count, double size) => ApplyHeight(index, count, size);
 
+        /// <summary>The rows (columns) marked to be fitted again (RowModel.WrapRanges; az).</summary>
+        CellRefSet WrapRanges { get; }
+
         /// <summary>Marks count rows (columns) from index as to be fitted again (value) or not: the spans az holds.</summary>
         void SetWrapFlag(int index, int count, bool value);
 

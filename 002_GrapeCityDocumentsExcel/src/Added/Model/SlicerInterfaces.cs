@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// <summary>
     /// A list of slicer caches of a workbook: count, add, remove and look up by name.
     /// </summary>
-    internal interface etp
+    internal interface etp : System.Collections.Generic.IEnumerable<DrawingObject>
     {
         int Count { get; }
 

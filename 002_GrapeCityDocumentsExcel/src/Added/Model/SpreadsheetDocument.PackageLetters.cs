@@ -100,5 +100,11 @@ namespace GrapeCity.Documents.Excel
             get { return this.ExtendedProperty0; }
             set { this.ExtendedProperty0 = value; }
         }
+
+        /// <summary>The workbook's connections part (xl/connections.xml) as read, written back as it is; null when the file has none.</summary>
+        public string ConnectionsXml;
+
+        /// <summary>The JSON workbook's "dataManager" object kept as its JSON text, written back as it is; null when the file has none.</summary>
+        public string hd;
     }
 }

@@ -79,6 +79,21 @@ namespace GrapeCity.Documents.Excel
             return position;
         }
 
+        /// <summary>
+        /// The formula cell of (row, column) through its column's store: recalculated when dirty
+        /// (forceRecalc), and, unless allowArray, an array result brought to the cell's own element
+        /// (or #SPILL!). An empty formula cell when no stored value holds the cell.
+        /// </summary>
+        public CellValue3 GetFormulaCell(int row, int column, bool forceRecalc, bool allowArray)
+        {
+            StackPosition position = GetCell(row, column);
+            if (position.Offset < 0)
+            {
+                return default(CellValue3);
+            }
+            return columns[column].GetFormulaCell(row, position.Offset, forceRecalc, allowArray);
+        }
+
         /// <summary>The formula cell at a slot of a column (a StackPosition's Column and Offset).</summary>
         public CellValue3 GetStyle(int column, int offset)
         {
