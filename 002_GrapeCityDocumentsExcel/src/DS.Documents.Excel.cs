@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Returns or sets a class for serializing/deserializing Tag in <see cref="IShape"/> and <see cref="INamedRange"/>.
         /// </summary>
-        public static IJsonSerializer TagJsonSerializer { get { return SpreadsheetDocument.hg; } set { SpreadsheetDocument.hg = value; } }
+        public static IJsonSerializer TagJsonSerializer { get { return SpreadsheetDocument.JsonSerializer; } set { SpreadsheetDocument.JsonSerializer = value; } }
 
         /// <summary>
         /// Returns or sets a class for serializing/deserializing Value in <see cref="INamedRange"/>.
@@ -898,7 +898,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 if (bookView == null)
-                    bookView = new bgi(this);
+                    bookView = new WorkbookViewSettings(this);
                 return bookView;
             }
         }

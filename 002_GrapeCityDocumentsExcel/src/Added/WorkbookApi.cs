@@ -36,6 +36,15 @@ namespace GrapeCity.Documents.Excel
 
         IPivotTables PivotTables { get; }
 
+        /// <summary>The sheet's shapes (pictures, charts, controls, comment shapes ...).</summary>
+        Drawing.IShapes Shapes { get; }
+
+        /// <summary>The sheet's tables.</summary>
+        ITables Tables { get; }
+
+        /// <summary>The view settings of the sheet.</summary>
+        IWorksheetView SheetView { get; }
+
         Forms.IControlCollection Controls { get; }
 
         /// <summary>The data the sheet's template binds to.</summary>
