@@ -553,10 +553,10 @@ namespace GrapeCity.Documents.Excel
 						this.worksheet.IntOption6 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "rowHeaderVisible":
-						this.worksheet.SheetView.RowHeaderVisible = JsonHelper.ToBoolean(entry.Value);
+						this.worksheet.SheetView.ShowRowHeaders = JsonHelper.ToBoolean(entry.Value);
 						break;
 					case "colHeaderVisible":
-						this.worksheet.SheetView.ColumnHeaderVisible = JsonHelper.ToBoolean(entry.Value);
+						this.worksheet.SheetView.ShowColumnHeaders = JsonHelper.ToBoolean(entry.Value);
 						break;
 					}
 				}

@@ -509,17 +509,17 @@ namespace GrapeCity.Documents.Excel
                 EmitDefaultStyle(a);
             }
 
-            if (this.ws.SheetView.ad != null)
+            if (this.ws.SheetView.Pane != null)
             {
-                if (this.ws.SheetView.ad.e == PaneType.Frozen || this.ws.SheetView.ad.e == PaneType.FrozenSplit)
+                if (this.ws.SheetView.Pane.State == PaneType.Frozen || this.ws.SheetView.Pane.State == PaneType.FrozenSplit)
                 {
-                    a.WriteIntProperty("frozenRowCount", this.ws.SheetView.ao);
-                    a.WriteIntProperty("frozenColCount", this.ws.SheetView.an);
+                    a.WriteIntProperty("frozenRowCount", this.ws.SheetView.Pane.FrozenRows);
+                    a.WriteIntProperty("frozenColCount", this.ws.SheetView.Pane.FrozenColumns);
                 }
             }
 
-            if (this.ws.SheetView.u != ColorValue.mre)
-                a.WriteStringProperty("frozenlineColor", StyleConverter3.ToRgbString(this.ws.SheetView.u, 0));
+            if (this.ws.SheetView.FrozenLineColor != ColorValue.mre)
+                a.WriteStringProperty("frozenlineColor", StyleConverter3.ToRgbString(this.ws.SheetView.FrozenLineColor, 0));
 
             if (this.ws.Selection.RangeType != SelectionType.MultiRange)
             {
@@ -531,25 +531,25 @@ namespace GrapeCity.Documents.Excel
             }
             if (Parent.SaveOptions.IncludeStyles)
             {
-                a.WriteIntProperty("frozenTrailingRowCount", ws.SheetView.q);
-                a.WriteBoolProperty("frozenTrailingRowStickToEdge", ws.SheetView.s);
-                a.WriteIntProperty("frozenTrailingColCount", ws.SheetView.r);
-                a.WriteBoolProperty("frozenTrailingColumnStickToEdge", ws.SheetView.t);
+                a.WriteIntProperty("frozenTrailingRowCount", ws.SheetView.FrozenTrailingRowCount);
+                a.WriteBoolProperty("frozenTrailingRowStickToEdge", ws.SheetView.FrozenTrailingRowStickToEdge);
+                a.WriteIntProperty("frozenTrailingColCount", ws.SheetView.FrozenTrailingColumnCount);
+                a.WriteBoolProperty("frozenTrailingColumnStickToEdge", ws.SheetView.FrozenTrailingColumnStickToEdge);
             }
             // The gridline object is written when either per-direction flag is set, when g is
             // false, or when o is false. The explicit per-direction flags take priority over g.
-            if (this.ws.SheetView.ah != null ||
-                this.ws.SheetView.ai != null ||
+            if (this.ws.SheetView.ShowHorizontalGridlines != null ||
+                this.ws.SheetView.ShowVerticalGridlines != null ||
                 (!this.ws.SheetView.g || !this.ws.SheetView.o))
             {
                 a.WritePropertyName2("gridline");
                 a.BeginObject();
-                if (this.ws.SheetView.ah != null || this.ws.SheetView.ai != null)
+                if (this.ws.SheetView.ShowHorizontalGridlines != null || this.ws.SheetView.ShowVerticalGridlines != null)
                 {
-                    if (this.ws.SheetView.ah != null)
-                        a.WriteBoolProperty("showHorizontalGridline", this.ws.SheetView.ah.Value);
-                    if (this.ws.SheetView.ai != null)
-                        a.WriteBoolProperty("showVerticalGridline", this.ws.SheetView.ai.Value);
+                    if (this.ws.SheetView.ShowHorizontalGridlines != null)
+                        a.WriteBoolProperty("showHorizontalGridline", this.ws.SheetView.ShowHorizontalGridlines.Value);
+                    if (this.ws.SheetView.ShowVerticalGridlines != null)
+                        a.WriteBoolProperty("showVerticalGridline", this.ws.SheetView.ShowVerticalGridlines.Value);
                 }
                 else
                 {
@@ -890,8 +890,8 @@ namespace GrapeCity.Documents.Excel
                 {
                     sheetOptions.Entries.Set("colHeaderAutoTextIndex", this.ws.IntOption6.Value);
                 }
-                sheetOptions.Entries.Set("rowHeaderVisible", ws.SheetView.v);
-                sheetOptions.Entries.Set("colHeaderVisible", ws.SheetView.w);
+                sheetOptions.Entries.Set("rowHeaderVisible", ws.SheetView.ShowRowHeaders);
+                sheetOptions.Entries.Set("colHeaderVisible", ws.SheetView.ShowColumnHeaders);
                 // Empty selection colors remove any stored key, so an old value from the sheet is
                 // not written again.
                 if (!String.IsNullOrEmpty(this.ws.TextOption7))
