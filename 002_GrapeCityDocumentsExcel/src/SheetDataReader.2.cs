@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel
                 switch (key)
                 {
                     case "rowCount":
-                        sheet.a(reader.aad());
+                        sheet.SetPendingRowIndex(reader.aad());
                         continue;
                     // "colCount" leaves the switch to reach the column setter below; all other
                     // non-row keys continue.
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel
                         continue;
                 }
 
-                sheet.b(reader.aad());
+                sheet.SetPendingColumnIndex(reader.aad());
             } while (reader.aab());
 
             // This runs only when the sheet-format reader set the zero-height default. The set
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
                 CellRefSet allRows = new CellRefSet();
                 allRows.p(0, 1048576);
                 allRows.aa(visibleRows);
-                sheet.Rows.SetRangesVisibility(allRows.f, true);
+                sheet.Rows.SetRangesVisibility(allRows.Items, true);
             }
 
             sheet.ChartObjects.as_.m();
@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (outlineLevel > 0)
             {
-                sheet.Rows.at.j(row, outlineLevel, true);
+                sheet.Rows.at.k(row, 1, outlineLevel, true);
             }
             if (collapsed)
             {

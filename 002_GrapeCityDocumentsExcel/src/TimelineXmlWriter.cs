@@ -65,30 +65,30 @@ namespace GrapeCity.Documents.Excel
             {
               writer.WriteStartElement("state");
               // singleRangeFilterState is written only when false, so true is left to the default.
-              if (!timelineCache.Filter.j)
+              if (!timelineCache.Filter.IsActive)
                 writer.WriteAttributeString("singleRangeFilterState", "false");
               // The version numbers and the cache id are formatted with the current culture,
               // unlike tabId, which uses FormatContext.e.
-              writer.WriteAttributeString("minimalRefreshVersion", timelineCache.Filter.k.ToString());
-              writer.WriteAttributeString("lastRefreshVersion", timelineCache.Filter.l.ToString());
-              writer.WriteAttributeString("pivotCacheId", timelineCache.Filter.m.ToString());
-              string input = !timelineCache.Filter.n.HasValue ? "unknown" : timelineCache.Filter.n.ToString();
+              writer.WriteAttributeString("minimalRefreshVersion", timelineCache.Filter.TopCount.ToString());
+              writer.WriteAttributeString("lastRefreshVersion", timelineCache.Filter.Rank.ToString());
+              writer.WriteAttributeString("pivotCacheId", timelineCache.Filter.Limit.ToString());
+              string input = !timelineCache.Filter.FilterType.HasValue ? "unknown" : timelineCache.Filter.FilterType.ToString();
               if (input.Length >= 3 && !input.StartsWith("M"))
                 input = input.Substring(0, 1).ToLower() + input.Substring(1);
               // Enum names shorter than three characters, or starting with "M", are written
               // unchanged; any other name has only its first letter lowered. For example
               // "DateBetween" becomes "dateBetween". A missing value is written as "unknown".
-              writer.WriteAttributeString("filterType", !timelineCache.Filter.n.HasValue ? "unknown" : input);
-              if (timelineCache.Filter.h != null)
+              writer.WriteAttributeString("filterType", !timelineCache.Filter.FilterType.HasValue ? "unknown" : input);
+              if (timelineCache.Filter.ValueRange != null)
               {
                 writer.WriteStartElement("selection");
-                TimelineXmlWriter.WriteDateRange(writer, timelineCache.Filter.h);
+                TimelineXmlWriter.WriteDateRange(writer, timelineCache.Filter.ValueRange);
                 writer.WriteEndElement();
               }
-              if (timelineCache.Filter.i != null)
+              if (timelineCache.Filter.DynamicRange != null)
               {
                 writer.WriteStartElement("bounds");
-                TimelineXmlWriter.WriteDateRange(writer, timelineCache.Filter.i);
+                TimelineXmlWriter.WriteDateRange(writer, timelineCache.Filter.DynamicRange);
                 writer.WriteEndElement();
               }
               writer.WriteEndElement();
@@ -96,15 +96,15 @@ namespace GrapeCity.Documents.Excel
             if (timelineCache.Settings != null)
             {
               writer.WriteStartElement("timelinePivotFilter");
-              if (timelineCache.Settings.h)
+              if (timelineCache.Settings.ShowNoData)
                 writer.WriteAttributeString("useWholeDay", "true");
-              writer.WriteAttributeString("fld", timelineCache.Settings.i.ToString());
-              writer.WriteAttributeString("id", timelineCache.Settings.j.ToString());
-              if (timelineCache.Settings.k != null)
-                writer.WriteAttributeString("name", timelineCache.Settings.k.ToString());
-              if (timelineCache.Settings.l != null)
-                writer.WriteAttributeString("description", timelineCache.Settings.l.ToString());
-              AutoFilterColumn filterColumn = timelineCache.Settings.g;
+              writer.WriteAttributeString("fld", timelineCache.Settings.ItemIndex.ToString());
+              writer.WriteAttributeString("id", timelineCache.Settings.SortOrder.ToString());
+              if (timelineCache.Settings.Caption != null)
+                writer.WriteAttributeString("name", timelineCache.Settings.Caption.ToString());
+              if (timelineCache.Settings.Header != null)
+                writer.WriteAttributeString("description", timelineCache.Settings.Header.ToString());
+              AutoFilterColumn filterColumn = timelineCache.Settings.SourceFilter;
               // The filter column is written with the "x" prefix, which maps to the x15 namespace
               // declared on the root.
               if (filterColumn != null)

@@ -85,11 +85,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 							// nested reader is only called for non-null values.
 							if (reader.TokenType == JsonToken.Null)
 							{
-								__x.b = null;
+								__x.TimelineCacheDefinition = null;
 							}
 							else
 							{
-								__x.b = ReadTimelineCacheDefinition(reader, __asChecker);
+								__x.TimelineCacheDefinition = ReadTimelineCacheDefinition(reader, __asChecker);
 							}
 						}
 						else
@@ -164,7 +164,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.f = null;
+									__x.Name = null;
 								}
 								else if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
 								{
@@ -176,7 +176,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 									// with Convert.ToString and interned, so equal strings across
 									// the document share one instance. For example, a number 5 is
 									// stored as "5".
-									__x.f = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
+									__x.Name = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
 								}
 
 								break;
@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.g = null;
+									__x.SourceName = null;
 								}
 								else if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
 								{
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 								}
 								else
 								{
-									__x.g = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
+									__x.SourceName = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
 								}
 
 								break;
@@ -208,13 +208,13 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.h = null;
+									__x.PivotTables = null;
 								}
 								else
 								{
 									// The pivotTables member is an object that wraps an array
 									// under pivotTable, not a bare array.
-									__x.h = ReadPivotTableList(reader, __asChecker);
+									__x.PivotTables = ReadPivotTableList(reader, __asChecker);
 								}
 
 								break;
@@ -226,11 +226,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.i = null;
+									__x.State = null;
 								}
 								else
 								{
-									__x.i = ReadTimelineCacheState(reader, __asChecker);
+									__x.State = ReadTimelineCacheState(reader, __asChecker);
 								}
 
 								break;
@@ -242,11 +242,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.j = null;
+									__x.TimelinePivotFilter = null;
 								}
 								else
 								{
-									__x.j = ReadPivotFilter(reader, __asChecker);
+									__x.TimelinePivotFilter = ReadPivotFilter(reader, __asChecker);
 								}
 
 								break;
@@ -485,14 +485,14 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.h = null;
+									__x.MinimalRefreshVersion = null;
 								}
 								else
 								{
 									// The version numbers and pivotCacheId may arrive as numbers
 									// or as strings. ReadInteger keeps each form in its own
 									// ColorValue2 field.
-									__x.h = ReadInteger(reader, __asChecker);
+									__x.MinimalRefreshVersion = ReadInteger(reader, __asChecker);
 								}
 
 								break;
@@ -504,11 +504,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.i = null;
+									__x.LastRefreshVersion = null;
 								}
 								else
 								{
-									__x.i = ReadInteger(reader, __asChecker);
+									__x.LastRefreshVersion = ReadInteger(reader, __asChecker);
 								}
 
 								break;
@@ -520,11 +520,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.j = null;
+									__x.PivotCacheId = null;
 								}
 								else
 								{
-									__x.j = ReadInteger(reader, __asChecker);
+									__x.PivotCacheId = ReadInteger(reader, __asChecker);
 								}
 
 								break;
@@ -536,7 +536,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.k = null;
+									__x.SingleRangeFilterState = null;
 								}
 								else if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
 								{
@@ -547,7 +547,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 									// singleRangeFilterState is kept as text even when the JSON
 									// holds a boolean. Convert.ToString gives "True" or "False"
 									// for booleans, not the JSON spelling.
-									__x.k = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
+									__x.SingleRangeFilterState = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
 								}
 
 								break;
@@ -559,7 +559,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.l = null;
+									__x.FilterType = null;
 								}
 								else if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
 								{
@@ -567,7 +567,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 								}
 								else
 								{
-									__x.l = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
+									__x.FilterType = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
 								}
 
 								break;
@@ -579,13 +579,13 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.m = null;
+									__x.Selection = null;
 								}
 								else
 								{
 									// selection and bounds get independent TimePeriod2 instances,
 									// even when their contents are identical.
-									__x.m = ReadTimePeriod(reader, __asChecker);
+									__x.Selection = ReadTimePeriod(reader, __asChecker);
 								}
 
 								break;
@@ -597,11 +597,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.n = null;
+									__x.Bounds = null;
 								}
 								else
 								{
-									__x.n = ReadTimePeriod(reader, __asChecker);
+									__x.Bounds = ReadTimePeriod(reader, __asChecker);
 								}
 
 								break;
@@ -769,7 +769,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.e = null;
+									__x.UseWholeDay = null;
 								}
 								else if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
 								{
@@ -777,7 +777,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 								}
 								else
 								{
-									__x.e = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
+									__x.UseWholeDay = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
 								}
 
 								break;
@@ -789,11 +789,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.f = null;
+									__x.Fld = null;
 								}
 								else
 								{
-									__x.f = ReadInteger(reader, __asChecker);
+									__x.Fld = ReadInteger(reader, __asChecker);
 								}
 
 								break;
@@ -805,11 +805,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.g = null;
+									__x.Id = null;
 								}
 								else
 								{
-									__x.g = ReadInteger(reader, __asChecker);
+									__x.Id = ReadInteger(reader, __asChecker);
 								}
 
 								break;
@@ -821,11 +821,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.h = null;
+									__x.AutoFilter = null;
 								}
 								else
 								{
-									__x.h = ReadAutoFilter(reader, __asChecker);
+									__x.AutoFilter = ReadAutoFilter(reader, __asChecker);
 								}
 
 								break;
@@ -1205,7 +1205,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.c = null;
+									__x.And = null;
 								}
 								else if (reader.TokenType == JsonToken.StartObject || reader.TokenType == JsonToken.StartArray)
 								{
@@ -1213,7 +1213,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
 								}
 								else
 								{
-									__x.c = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
+									__x.And = StringInterner<string, string, ConverterContext>.b.azp(Convert.ToString(reader.Value));
 								}
 
 								break;
@@ -1225,11 +1225,11 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
 								if (reader.TokenType == JsonToken.Null)
 								{
-									__x.d = null;
+									__x.CustomFilter = null;
 								}
 								else
 								{
-									__x.d = ReadCustomFilterList(reader, __asChecker);
+									__x.CustomFilter = ReadCustomFilterList(reader, __asChecker);
 								}
 
 								break;

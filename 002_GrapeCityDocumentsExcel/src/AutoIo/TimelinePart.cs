@@ -43,42 +43,42 @@ namespace GrapeCity.Documents.Excel.AutoIo
     {
       builder.a<TimelineCollection>(e =>
       {
-        e.c(e => e.b).a("timelines");
+        e.c(e => e.Timelines).a("timelines");
       });
       builder.a<TimelineContainer>(e =>
       {
         e.f("CT_Timelines");
-        e.g(e => e.b).a("timeline");
+        e.g(e => e.Timeline).a("timeline");
       });
       builder.a<TimelineItem>(e =>
       {
         e.f("CT_Timeline");
-        e.b(e => e.n).a("name");
-        e.b(e => e.o).a("cache");
-        e.b(e => e.p).a("caption");
+        e.b(e => e.Name).a("name");
+        e.b(e => e.Cache).a("cache");
+        e.b(e => e.Caption).a("caption");
         // Boolean attributes are written as "1"/"0"; "1" is the default used when the attribute is
         // absent.
-        e.b(e => e.q).a("showCaption").e("1", "0").c("1");
-        e.b(e => e.r).a("showHeader").e("1", "0").c("1");
-        e.b(e => e.s).a("showSelectionLabel").e("1", "0").c("1");
-        e.b(e => e.t).a("showTimeLevel").e("1", "0").c("1");
-        e.b(e => e.u).a("showHorizontalScrollbar").e("1", "0").c("1");
+        e.b(e => e.ShowCaption).a("showCaption").e("1", "0").c("1");
+        e.b(e => e.ShowHeader).a("showHeader").e("1", "0").c("1");
+        e.b(e => e.ShowSelectionLabel).a("showSelectionLabel").e("1", "0").c("1");
+        e.b(e => e.ShowTimeLevel).a("showTimeLevel").e("1", "0").c("1");
+        e.b(e => e.ShowHorizontalScrollbar).a("showHorizontalScrollbar").e("1", "0").c("1");
         // The level may arrive as a JSON integer or as a string, and each token type is routed to
         // its own member; it defaults to "2".
-        e.c(e => e.v).a("level").f(e =>
+        e.c(e => e.Level).a("level").f(e =>
         {
           e.a(Newtonsoft.Json.Linq.JTokenType.Integer).b(e => e.c);
           e.a(Newtonsoft.Json.Linq.JTokenType.String).b(e => e.d);
         }).c("2");
-        e.c(e => e.w).a("selectionLevel").f(e =>
+        e.c(e => e.SelectionLevel).a("selectionLevel").f(e =>
         {
           e.a(Newtonsoft.Json.Linq.JTokenType.Integer).b(e => e.c);
           e.a(Newtonsoft.Json.Linq.JTokenType.String).b(e => e.d);
         }).c("2");
-        e.b(e => e.x).a("style");
+        e.b(e => e.Style).a("style");
         // Unlike the display flags above, a timeline is unlocked by default.
-        e.b(e => e.y).a("lockedPosition").e("1", "0").c("0");
-        e.b(e => e.z).a("scrollPosition");
+        e.b(e => e.LockedPosition).a("lockedPosition").e("1", "0").c("0");
+        e.b(e => e.ScrollPosition).a("scrollPosition");
       });
     }
   }

@@ -35,8 +35,8 @@ namespace GrapeCity.Documents.Excel.Reader
             }
 
             // A part whose root has no definition adds a null entry to the drawings.
-            SlicerCache4 timeline = ReadTimeline(part.Root.Definition);
-            this.m_document.Pictures.Drawings.Add(timeline);
+            SlicerCache4 timeline = ReadTimeline(part.Root.TimelineCacheDefinition);
+            this.m_document.Pictures.qe.Add(timeline);
         }
         #endregion
 
@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel.Reader
             }
             return new PivotFieldItem()
             {
-                Index = ElementModel.ParseInt(item.TabId),
+                Index = ElementModel.i(item.TabId),
                 ItemName = item.Name
             };
         }
@@ -95,10 +95,10 @@ namespace GrapeCity.Documents.Excel.Reader
             }
             return new SlicerFilter()
             {
-                TopCount = ElementModel.ParseInt(pts.TopCount),
-                Rank = ElementModel.ParseInt(pts.Rank),
-                Limit = ElementModel.ParseInt(pts.Limit),
-                IsActive = BoolAttribute.Parse(pts.IsActive, "0"),
+                TopCount = ElementModel.i(pts.MinimalRefreshVersion),
+                Rank = ElementModel.i(pts.LastRefreshVersion),
+                Limit = ElementModel.i(pts.PivotCacheId),
+                IsActive = BoolAttribute.Parse(pts.SingleRangeFilterState, "0"),
                 FilterType = filterType,
                 ValueRange = pts.Selection == null ? null : this.ReadDateRange(pts.Selection),
                 DynamicRange = pts.Bounds == null ? null : this.ReadDateRange(pts.Bounds)
@@ -128,9 +128,9 @@ namespace GrapeCity.Documents.Excel.Reader
             }
             return new SlicerDisplaySettings(timeline)
             {
-                ShowNoData = JsonHelper.ReadAsBool(filter.ShowNoData),
-                ItemIndex = ElementModel.ParseInt(filter.ItemIndex),
-                SortOrder = ElementModel.ParseInt(filter.SortOrder)
+                ShowNoData = JsonHelper.ReadAsBool(filter.UseWholeDay),
+                ItemIndex = ElementModel.i(filter.Fld),
+                SortOrder = ElementModel.i(filter.Id)
             };
         }
         #endregion

@@ -478,6 +478,18 @@ namespace GrapeCity.Documents.Excel
         public static object ReadObject(JsonReader reader) => ReadValue(reader);
 
         /// <summary>
+        /// A cell value given as an object or array (the reader stands on its start): its JSON text
+        /// goes to the serializer that text chooses (an error, rich text, a picture, an array of
+        /// values), as the JSON sheet serializer's DeserializeValue does; null when none serves it.
+        /// The sheet is not needed to build the value.
+        /// </summary>
+        public static object g(JsonReader reader, Worksheet2 sheet, bool isArray)
+        {
+            string json = Newtonsoft.Json.Linq.JToken.ReadFrom(reader).ToString(Formatting.None);
+            return new SerializerFactory().CreateSerializer(json, isArray).Deserialize(json);
+        }
+
+        /// <summary>
         /// Reads the object the reader stands on (at its StartObject) into the dictionary, one
         /// entry per property (a scalar as it is, an object or array read whole, a repeated name
         /// keeps its last value), and leaves the reader on the object's end.

@@ -186,6 +186,12 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public Dictionary<int, int> bj;
 
+        /// <summary>
+        /// The workbook's user-defined cell values by index (a cell's "u" entry points into it),
+        /// when the package gives them; null otherwise, and the cells keep their own values.
+        /// </summary>
+        public SheetContext<object> ch;
+
         public HashSet<int> bw = new HashSet<int>();
 
         /// <summary>
