@@ -22,8 +22,8 @@ namespace GrapeCity.Documents.Excel
     {
       this.worksheet = sheet;
       this.b = "dataValidations";
-      this.dataValidations = this.worksheet.Charts;
-      this.validationItems = this.worksheet.Charts.Formulas;
+      this.dataValidations = this.worksheet.DataValidations;
+      this.validationItems = this.worksheet.DataValidations.Rules;
       this.c = 2;
     }
 
@@ -54,13 +54,13 @@ namespace GrapeCity.Documents.Excel
                   switch ((jsonReader.aao() as string)!)
                   {
                     case "type":
-                      validation.m = (ValidationType) System.Enum.Parse(typeof (ValidationType), jsonReader.aam()!, true);
+                      validation.Type = (ValidationType) System.Enum.Parse(typeof (ValidationType), jsonReader.aam()!, true);
                       continue;
                     case "operator":
-                      validation.n = (ConditionalOperator) System.Enum.Parse(typeof (ConditionalOperator), jsonReader.aam()!, true);
+                      validation.Operator = (ValidationOperator2) System.Enum.Parse(typeof (ValidationOperator2), jsonReader.aam()!, true);
                       continue;
                     case "errorStyle":
-                      validation.t = (ValidationAlertLevel) System.Enum.Parse(typeof (ValidationAlertLevel), jsonReader.aam()!, true);
+                      validation.t = (ValidationAlertStyle2) System.Enum.Parse(typeof (ValidationAlertStyle2), jsonReader.aam()!, true);
                       continue;
                     case "imeMode":
                       validation.o = (IMEModeType) System.Enum.Parse(typeof (IMEModeType), jsonReader.aam()!, true);
@@ -87,10 +87,10 @@ namespace GrapeCity.Documents.Excel
                       validation.w = jsonReader.aam();
                       continue;
                     case "prompt":
-                      validation.x = PromptText.s(jsonReader.aam()!);
+                      validation.x = TextDecoder.Decode(jsonReader.aam()!);
                       continue;
                     case "sqref":
-                      validation.y = jsonReader.aam();
+                      validation.Sqref = jsonReader.aam();
                       continue;
                     case "lossless":
                       // nv is turned off only while the lossless object is read, and it is
@@ -120,7 +120,7 @@ namespace GrapeCity.Documents.Excel
                         {
                           // A formula part counts as Formula1 when its n_ is absent or is neither
                           // "formula1" nor "formula2".
-                          DataValidationFormulaPart key = DataValidationFormulaPart.Formula1;
+                          FormulaIndex key = FormulaIndex.Formula1;
                           object? formulaValue = (object?) null;
                           while (jsonReader.aai() && (jsonReader.aaq() != JsonTokenType.EndObject || jsonReader.aah() != depth + 3))
                           {
@@ -140,10 +140,10 @@ namespace GrapeCity.Documents.Excel
                                   switch (jsonReader.aam())
                                   {
                                     case "formula1":
-                                      key = DataValidationFormulaPart.Formula1;
+                                      key = FormulaIndex.Formula1;
                                       continue;
                                     case "formula2":
-                                      key = DataValidationFormulaPart.Formula2;
+                                      key = FormulaIndex.Formula2;
                                       continue;
                                     default:
                                       continue;
@@ -165,7 +165,7 @@ namespace GrapeCity.Documents.Excel
                                 // reaching Substring(1, -1).
                                 if (formula.StartsWith("\"", StringComparison.Ordinal))
                                 {
-                                  if (validation.m == ValidationType.Custom)
+                                  if (validation.Type == ValidationType.Custom)
                                   {
                                     formula = "=" + formula;
                                   }
@@ -289,7 +289,7 @@ namespace GrapeCity.Documents.Excel
     /// </summary>
     public static object ParseFormulaValue(DataValidation3 dataValidation, string value)
     {
-      if (dataValidation.m == ValidationType.Date || dataValidation.m == ValidationType.Time)
+      if (dataValidation.Type == ValidationType.Date || dataValidation.Type == ValidationType.Time)
       {
         double result;
         if (double.TryParse(value, NumberStyles.Float, (IFormatProvider) FormatContext.e, out result))

@@ -92,7 +92,7 @@ internal class ExtensionFormattingReader : JsonConverterBase
             SparklineGroup group = new SparklineGroup(worksheet.Filters);
             // Zero is the default here; only "gap" and "span" override it, so any other value
             // leaves blanks plotted as zero.
-            group.DisplayEmptyCellsAs = DisplayBlanksAs.Zero;
+            group.DisplayBlanksAs = DisplayBlanksAs.Zero;
             foreach (PropertyEntry item in ((JsonObject)groupItem).Entries)
             {
                 string name = item.Name;
@@ -113,17 +113,17 @@ internal class ExtensionFormattingReader : JsonConverterBase
                     string type = item.AsString;
                     // "column" and "line" map directly. Any other type string, including a missing
                     // or unknown one, becomes ColumnStacked100.
-                    group.SparklineType = ((type == "column") ? SparkType.Column : ((!(type == "line")) ? SparkType.ColumnStacked100 : SparkType.Line));
+                    group.SparkType = ((type == "column") ? SparkType.Column : ((!(type == "line")) ? SparkType.ColumnStacked100 : SparkType.Line));
                 }
                 else if (name == "displayEmptyCellsAs")
                 {
                     switch (item.AsString)
                     {
                         case "gap":
-                            group.DisplayEmptyCellsAs = DisplayBlanksAs.NotPlotted;
+                            group.DisplayBlanksAs = DisplayBlanksAs.NotPlotted;
                             break;
                         case "span":
-                            group.DisplayEmptyCellsAs = DisplayBlanksAs.Interpolated;
+                            group.DisplayBlanksAs = DisplayBlanksAs.Interpolated;
                             break;
                     }
                 }
@@ -162,25 +162,25 @@ internal class ExtensionFormattingReader : JsonConverterBase
                 else if (name == "displayXAxis")
                 {
                     int displayXAxis = item.AsInt;
-                    group.DisplayXAxis = displayXAxis == 1;
+                    group.ShowAxis = displayXAxis == 1;
                 }
                 else if (name == "displayHidden")
                 {
                     int displayHidden = item.AsInt;
-                    group.DisplayHidden = displayHidden == 1;
+                    group.ShowHiddenData = displayHidden == 1;
                 }
                 else if (name == "minAxisType")
                 {
-                    group.MinAxisType = item.AsString;
+                    group.MinScale = item.AsString;
                 }
                 else if (name == "maxAxisType")
                 {
-                    group.MaxAxisType = item.AsString;
+                    group.MaxScale = item.AsString;
                 }
                 else if (name == "rightToLeft")
                 {
                     int rightToLeft = item.AsInt;
-                    group.RightToLeft = rightToLeft == 1;
+                    group.IsRightToLeft = rightToLeft == 1;
                 }
                 else if (name == "dateAxis")
                 {
@@ -204,35 +204,35 @@ internal class ExtensionFormattingReader : JsonConverterBase
                 {
                     case "colorSeries":
                         ThemeColor2 seriesColor = JsonHelper.ReadColor(element);
-                        group.SeriesColor = seriesColor;
+                        group.SeriesFormat = worksheet.Book.Events.alz(seriesColor);
                         break;
                     case "colorNegative":
                         ThemeColor2 negativeColor = JsonHelper.ReadColor(element);
-                        group.NegativeColor = negativeColor;
+                        group.NegativeFormat = worksheet.Book.Events.alz(negativeColor);
                         break;
                     case "colorAxis":
                         ThemeColor2 axisColor = JsonHelper.ReadColor(element);
-                        group.AxisColor = axisColor;
+                        group.AxisFormat = worksheet.Book.Events.alz(axisColor);
                         break;
                     case "colorMarkers":
                         ThemeColor2 markersColor = JsonHelper.ReadColor(element);
-                        group.MarkersColor = markersColor;
+                        group.MarkerFormat = worksheet.Book.Events.alz(markersColor);
                         break;
                     case "colorFirst":
                         ThemeColor2 firstColor = JsonHelper.ReadColor(element);
-                        group.FirstColor = firstColor;
+                        group.FirstMarkerFormat = worksheet.Book.Events.alz(firstColor);
                         break;
                     case "colorLast":
                         ThemeColor2 lastColor = JsonHelper.ReadColor(element);
-                        group.LastColor = lastColor;
+                        group.LastMarkerFormat = worksheet.Book.Events.alz(lastColor);
                         break;
                     case "colorHigh":
                         ThemeColor2 highColor = JsonHelper.ReadColor(element);
-                        group.HighColor = highColor;
+                        group.HighMarkerFormat = worksheet.Book.Events.alz(highColor);
                         break;
                     case "colorLow":
                         ThemeColor2 lowColor = JsonHelper.ReadColor(element);
-                        group.LowColor = lowColor;
+                        group.LowMarkerFormat = worksheet.Book.Events.alz(lowColor);
                         break;
                     case "f":
                         if (element.Items != null && element.Items.Count > 0 && element.Items[0] is string)
@@ -273,19 +273,19 @@ internal class ExtensionFormattingReader : JsonConverterBase
                                     // Its data formula is parsed only when "sqref" is reached, so
                                     // "f" must come before "sqref" within a sparkline, or the data
                                     // range is left unset.
-                                    sparkline.Location = CellRange5.Parse(child.Items[0] as string);
+                                    sparkline.Range = CellRange5.Parse(child.Items[0] as string);
                                     if (formula != "")
                                     {
                                         // Only the first cell of the parsed reference is kept. It
                                         // is parsed relative to the sparkline's own cell.
-                                        CellReference reference = ((RangeReference)worksheet.Book.CellMap.ParseReference(formula, sparkline.Location.Row, sparkline.Location.Column)).Cells.ToList()[0];
+                                        CellReference reference = ((RangeReference)worksheet.Book.CellMap.ParseReference(formula, sparkline.Range.Row, sparkline.Range.Column)).Cells.ToList()[0];
                                         // A reference to this same sheet is stored without a sheet
                                         // name, so it stays local to the sheet.
                                         if (reference.SheetName == worksheet.Name)
                                         {
                                             reference.SheetName = null;
                                         }
-                                        sparkline.DataRange = reference;
+                                        sparkline.Cell = reference;
                                     }
                                 }
                             }
@@ -294,19 +294,19 @@ internal class ExtensionFormattingReader : JsonConverterBase
                         if (text != null && group.Sparklines.Count > 0)
                         {
                             Sparkline2 firstSparkline = group.Sparklines[0];
-                            RangeReference rangeReference = (RangeReference)worksheet.Book.CellMap.ParseReference(text, firstSparkline.Location.Row, firstSparkline.Location.Column);
-                            group.DateRange = rangeReference.Cells.ToList()[0];
+                            RangeReference rangeReference = (RangeReference)worksheet.Book.CellMap.ParseReference(text, firstSparkline.Range.Row, firstSparkline.Range.Column);
+                            group.Cell = rangeReference.Cells.ToList()[0];
                             // The date range drops its sheet name when the first sparkline's data
                             // range is on this sheet; the date range's own sheet name is not
                             // checked. This line assumes the first sparkline got a data range; one
                             // without an "f" would leave DataRange unset here.
-                            if (firstSparkline.DataRange.SheetName == worksheet.Name)
+                            if (firstSparkline.Cell.SheetName == worksheet.Name)
                             {
                                 // The value is copied out, changed and written back, so the
                                 // cleared sheet name takes effect on the group's DateRange.
-                                CellReference value = group.DateRange;
+                                CellReference value = group.Cell;
                                 value.SheetName = null;
-                                group.DateRange = value;
+                                group.Cell = value;
                             }
                         }
                         break;
@@ -977,7 +977,7 @@ internal class ExtensionFormattingReader : JsonConverterBase
                                 // "\"a,b\"" becomes "a,b".
                                 if (!text.StartsWith("\"", StringComparison.Ordinal))
                                 {
-                                    object parsed = ValidationFormulaHelper.ParseFormula(rule, text);
+                                    object parsed = DataValidationsReader.ParseFormulaValue(rule, text);
                                     rule.SetFormula(index, parsed);
                                 }
                                 else
@@ -1029,7 +1029,7 @@ internal class ExtensionFormattingReader : JsonConverterBase
                     {
                         if (item5.Name == "highlightStyle")
                         {
-                            rule.HighlightStyle = ValidationFormulaHelper.ParseHighlightStyle(item5.AsString);
+                            rule.HighlightStyle = DataValidationsReader.ParseHighlightStyle(item5.AsString);
                         }
                     }
                 }
