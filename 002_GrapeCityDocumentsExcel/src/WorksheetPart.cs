@@ -170,29 +170,29 @@ namespace GrapeCity.Documents.Excel
             var sparkline = new CalcOperand();
 
             sparkline.n(ws.GetCellRange());
-            var bindingSparklineGroup = Parent.Model.a(ws.Name).i.CellStyleRanges;
+            var bindingSparklineGroup = Parent.Model.GetOrAddEntry(ws.Name).Builder.CellStyleRanges;
             if (bindingSparklineGroup != null)
             {
                 var bindingSparkline = bindingSparklineGroup.av();
                 bindingSparkline.q(new CellRange5(0, 0, dataRange.Item1, dataRange.Item2));
                 sparkline.n(bindingSparkline);
             }
-            var tableRowSparkline = ws.RowOptions.e.c.av();
+            var tableRowSparkline = ws.RowOptions.e.Model.av();
             if (tableRowSparkline != null && tableRowSparkline.i > 0)
             {
                 sparkline.n(tableRowSparkline);
             }
-            var tableColSparkline = ws.ColumnOptions.e.c.av();
+            var tableColSparkline = ws.ColumnOptions.e.Model.av();
             if (tableColSparkline != null && tableColSparkline.i > 0)
             {
                 sparkline.n(tableColSparkline);
             }
-            var tableCellSparkline = ws.RowOptions.f.c.av();
+            var tableCellSparkline = ws.RowOptions.f.Model.av();
             if (tableCellSparkline != null && tableCellSparkline.i > 0)
             {
                 sparkline.n(tableCellSparkline);
             }
-            var bandSparklineGroup = ws.CellTexts.e.c.av();
+            var bandSparklineGroup = ws.CellTexts.e.Model.av();
             if (bandSparklineGroup != null && bandSparklineGroup.i > 0)
             {
                 sparkline.n(bandSparklineGroup);
@@ -205,7 +205,7 @@ namespace GrapeCity.Documents.Excel
             }
             sparkline.ad();
 
-            var rowOffsetsHolder = Parent.Model.e[ws.Name].i.RowStyleRanges;
+            var rowOffsetsHolder = Parent.Model.Entries[ws.Name].Builder.RowStyleRanges;
             var rowOffsets = rowOffsetsHolder == null ? new CellRefSet() : rowOffsetsHolder.at();
             var rowSizes = ws.Rows.ar.au();
             rowSizes.s();
@@ -317,7 +317,7 @@ namespace GrapeCity.Documents.Excel
 
             for (int i = 0; i < sheet.Tables.Count; ++i)
             {
-                RelationshipWriter.a(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotTable", string.Concat("../pivotTables/pivotTable", rels.pivotTableIndex++.ToString(), ".xml"), null);
+                RelationshipWriter.WriteRelationship(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotTable", string.Concat("../pivotTables/pivotTable", rels.pivotTableIndex++.ToString(), ".xml"), null);
             }
 
             IHyperlinks2 hyperlinks = ws.Names;
@@ -332,9 +332,9 @@ namespace GrapeCity.Documents.Excel
                     // A mailto: address with a ScreenTip other than "" has the tip appended as the
                     // subject query. A null ScreenTip also passes this check.
                     if (hyperlink.SubAddress.IndexOf("mailto:", System.StringComparison.Ordinal) == 0 && hyperlink.ScreenTip != "")
-                        RelationshipWriter.a(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink", hyperlink.SubAddress + "?subject=" + hyperlink.ScreenTip, "External");
+                        RelationshipWriter.WriteRelationship(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink", hyperlink.SubAddress + "?subject=" + hyperlink.ScreenTip, "External");
                     else
-                        RelationshipWriter.a(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink", hyperlink.SubAddress, "External");
+                        RelationshipWriter.WriteRelationship(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink", hyperlink.SubAddress, "External");
                 }
             }
 
@@ -597,7 +597,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                var skRes = this.ws.CellFormats.g.c.av();
+                var skRes = this.ws.CellFormats.g.Model.av();
                 // Column header data is written when stored JSON exists or when the header ranges
                 // in skRes are not empty (j is false).
                 if (!String.IsNullOrEmpty(this.ws.TextOption2) ||
@@ -778,11 +778,11 @@ namespace GrapeCity.Documents.Excel
             if (!ws.ShowColumnOutline && this.Parent.SaveOptions.IncludeStyles)
                 a.WriteBoolProperty("showColumnOutline", false);
 
-            if (ws.lz.Count > 0 && this.Parent.SaveOptions.IncludeStyles)
+            if (ws.nameList.Count > 0 && this.Parent.SaveOptions.IncludeStyles)
             {
                 a.WritePropertyName2("floatingObjects");
                 a.BeginArray();
-                foreach (string floatingObjectName in ws.lz)
+                foreach (string floatingObjectName in ws.nameList)
                 {
                     a.WriteRawValue2(floatingObjectName);
                 }
@@ -929,21 +929,21 @@ namespace GrapeCity.Documents.Excel
             {
                 a.WritePropertyName2("backgroundImage");
                 a.BeginObject();
-                if (this.ws.imageData.c != null)
+                if (this.ws.imageData.Kind != null)
                 {
-                    RepeatMode v = this.ws.imageData.c.Value;
+                    RepeatMode v = this.ws.imageData.Kind.Value;
                     if (v == RepeatMode.None)
                         a.WriteStringProperty("layout", "none");
-                    else if (v == RepeatMode.Tile)
+                    else if (v == RepeatMode.Repeat)
                         a.WriteStringProperty("layout", "repeat");
                 }
-                if (this.ws.imageData.d != null)
-                    a.WriteBoolProperty("fitScreenDPI", this.ws.imageData.d.Value);
-                if (!String.IsNullOrEmpty(this.ws.imageData.e))
-                    a.WriteStringProperty("src", this.ws.imageData.e);
-                else if (this.ws.imageData.nmt != null && this.ws.imageData.nmt.c != null)
+                if (this.ws.imageData.HasAlpha != null)
+                    a.WriteBoolProperty("fitScreenDPI", this.ws.imageData.HasAlpha.Value);
+                if (!String.IsNullOrEmpty(this.ws.imageData.Uri))
+                    a.WriteStringProperty("src", this.ws.imageData.Uri);
+                else if (this.ws.imageData.ImageInfo != null && this.ws.imageData.ImageInfo.c != null)
                 {
-                    a.WriteStringProperty("src", ImageDataUris.ToDataUri(this.ws.imageData.nmt.c, this.ws.imageData.nmt.d));
+                    a.WriteStringProperty("src", ImageDataUris.ToDataUri(this.ws.imageData.ImageInfo.c, this.ws.imageData.ImageInfo.d));
                 }
                 a.EndObject();
             }
@@ -997,7 +997,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         a.WriteBoolProperty("showHiddenRowCol", this.ws.IsLoading);
                     }
-                    SheetStyleWriter availHiddenRowColStyle = Parent.Model.a(this.ws.Name).i;
+                    SheetStyleWriter availHiddenRowColStyle = Parent.Model.GetOrAddEntry(this.ws.Name).Builder;
                     if (availHiddenRowColStyle.PendingIndex != -1)
                     {
                         a.WriteIntProperty("hiddenRowColStyle", availHiddenRowColStyle.PendingIndex);
@@ -1059,7 +1059,7 @@ namespace GrapeCity.Documents.Excel
             var json = new JObject();
             var plist = new List<JProperty>();
 
-            foreach (var rng in this.ws.CellFormats.g.c.av())
+            foreach (var rng in this.ws.CellFormats.g.Model.av())
             {
                 for (int i = rng.ivk; i < rng.d; i++)
                 {

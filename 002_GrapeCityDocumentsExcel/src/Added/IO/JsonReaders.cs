@@ -425,6 +425,8 @@ namespace GrapeCity.Documents.Excel
 
         public static void am(CellRange5 range, JsonWriterBase writer) => WriteRange(range, writer);
 
+        public static void a(CellRange5 range, JsonWriterBase writer) => WriteRange(range, writer);
+
         public static bool ToBool(object value) => IsTrue(value);
 
         /// <summary>
@@ -733,6 +735,12 @@ namespace GrapeCity.Documents.Excel
         extension(FormulaWriter)
         {
             public static void WriteCellRange(CellRange5 range, JsonWriterBase writer) => JsonHelper.WriteRange(range, writer);
+
+            /// <summary>A range as the part writers write it (row, col, rowCount, colCount).</summary>
+            public static void d(CellRange5 range, JsonWriterBase writer) => JsonHelper.WriteRange(range, writer);
+
+            /// <summary>An element kept as read (a sheet option object, an extra sheet entry) written back as its JSON.</summary>
+            public static void c(JsonWriterBase writer, Reader.JsonObject value) => writer.WriteRawValue2(value.ToString());
         }
     }
 }
