@@ -30,6 +30,8 @@ namespace GrapeCity.Documents.Excel
 
         public List<PivotCache2> Caches => this.caches;
 
+        public List<PivotCache2> PivotCaches => this.caches;
+
         /// <summary>Drops the cache from the list when no pivot table of any sheet uses it any more.</summary>
         public void aez(PivotCache2 cache)
         {
