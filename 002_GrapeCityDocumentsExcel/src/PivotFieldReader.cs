@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel
 			// The field's index is the count of fields added so far, so fields must be added in
 			// document order.
 			this.field = new PivotField(this.PivotTable, this.PivotTable.fields.Count);
-			// Set to true while the field is being filled and cleared in Complete. showAll
+			// Set to true while the field is being filled and cleared in Apply. showAll
 			// defaults to true unless the JSON sets it.
 			this.field.isLoaded = true;
 			this.field.IsVisibleInLayout = true;
@@ -202,7 +202,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public override void Complete()
+		public override void Apply()
 		{
 			// A field that has items gets the aw flag. A field with no items leaves it at its
 			// default.

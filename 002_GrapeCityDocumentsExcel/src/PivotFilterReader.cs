@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
 			}
 		}
 
-		public override void Complete()
+		public override void Apply()
 		{
 			// Filters of kind Unknown are not added, and the state is not reset, so the next
 			// filter reuses this object.
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel
 			this.PivotTable.y = this.extLstReader.PivotTable;
 			base.PivotTable.Renderer.Add(this.PivotTable, false);
 			this.ResetFilter();
-			base.Complete();
+			base.Apply();
 		}
 
 		private void ResetFilter()
