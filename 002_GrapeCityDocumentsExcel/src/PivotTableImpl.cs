@@ -800,11 +800,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.TableModel.AutoRefresh;
+                return this.TableModel.ShowButtons;
             }
             set
             {
-                this.TableModel.AutoRefresh = value;
+                this.TableModel.ShowButtons = value;
             }
         }
 
