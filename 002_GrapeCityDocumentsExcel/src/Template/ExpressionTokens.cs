@@ -18,9 +18,9 @@ namespace GrapeCity.Documents.Excel.Template
   /// </summary>
   internal class NameToken : ExpressionToken
   {
-    private CellRange reference;
+    private CellReference reference;
 
-    public CellRange Reference
+    public CellReference Reference
     {
       get
       {
@@ -96,9 +96,9 @@ namespace GrapeCity.Documents.Excel.Template
     /// <summary>
     /// Null until assigned; the class never creates the list.
     /// </summary>
-    private System.Collections.Generic.List<(CellRange, SortOrder2, object[])> arguments;
+    private System.Collections.Generic.List<(CellReference, SortOrder2, object[])> arguments;
 
-    public System.Collections.Generic.List<(CellRange, SortOrder2, object[])> Arguments
+    public System.Collections.Generic.List<(CellReference, SortOrder2, object[])> Arguments
     {
       get
       {
@@ -136,9 +136,9 @@ namespace GrapeCity.Documents.Excel.Template
   /// </summary>
   internal class SheetRefToken : ExpressionToken
   {
-    private CellRange target;
+    private CellReference target;
 
-    public CellRange Target
+    public CellReference Target
     {
       get
       {
@@ -236,9 +236,9 @@ namespace GrapeCity.Documents.Excel.Template
   /// </summary>
   internal class TableToken : ExpressionToken
   {
-    private CellRange table;
+    private CellReference table;
 
-    public CellRange Table
+    public CellReference Table
     {
       get
       {
@@ -296,9 +296,9 @@ namespace GrapeCity.Documents.Excel.Template
   /// </summary>
   internal class CellToken : ExpressionToken
   {
-    private CellRange cellRef;
+    private CellReference cellRef;
 
-    public CellRange CellRef
+    public CellReference CellRef
     {
       get
       {

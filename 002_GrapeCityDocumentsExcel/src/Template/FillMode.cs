@@ -9,5 +9,7 @@ namespace GrapeCity.Documents.Excel.Template
         Container,
         FillRange,
         Overwrite,
+        OverwriteWithFormat,
+        Insert,
     }
 }

@@ -972,7 +972,7 @@ namespace GrapeCity.Documents.Excel.Template
                 foreach (Sparkline2 item in c.Sparklines)
                 {
                     CalcOperand p1 = new CalcOperand();
-                    p1.Add(item.Location);
+                    p1.Add(item.Range);
                     CalcOperand changedPn = rootLayout.CollectRanges(p1, true, null);
                     CellReference orgV = item.DataRange;
                     bool sameContainerRef = false;
@@ -991,10 +991,10 @@ namespace GrapeCity.Documents.Excel.Template
                     CellReference shifted = new CellReference();
                     // Converts the data range into template coordinates by adding the sparkline's
                     // own location on the relative parts.
-                    shifted.StartRow = referTemp.IsRowRelative ? referTemp.StartRow + item.Location.Row : referTemp.StartRow;
-                    shifted.StartColumn = referTemp.IsColumnRelative ? referTemp.StartColumn + item.Location.Column : referTemp.StartColumn;
-                    shifted.EndRow = referTemp.IsLastRowRelative ? referTemp.EndRow + item.Location.Row : referTemp.EndRow;
-                    shifted.EndColumn = referTemp.IsLastColumnRelative ? referTemp.EndColumn + item.Location.Column : referTemp.EndColumn;
+                    shifted.StartRow = referTemp.IsRowRelative ? referTemp.StartRow + item.Range.Row : referTemp.StartRow;
+                    shifted.StartColumn = referTemp.IsColumnRelative ? referTemp.StartColumn + item.Range.Column : referTemp.StartColumn;
+                    shifted.EndRow = referTemp.IsLastRowRelative ? referTemp.EndRow + item.Range.Row : referTemp.EndRow;
+                    shifted.EndColumn = referTemp.IsLastColumnRelative ? referTemp.EndColumn + item.Range.Column : referTemp.EndColumn;
                     foreach (CellRun subP in changedPn)
                     {
                         for (int m = subP.Start; m < subP.End; m++)
@@ -1022,7 +1022,7 @@ namespace GrapeCity.Documents.Excel.Template
                                                         if (fv.Count > 0)
                                                         {
                                                             Sparkline2 formula = item.Clone(null);
-                                                            formula.Location = new CellRange5(n, m, 1, 1);
+                                                            formula.Range = new CellRange5(n, m, 1, 1);
                                                             formula.DataRange = BuildSparklineReference(referTemp, n, m, fv);
                                                             sheetToChange.Sparklines.Add(formula);
                                                         }
@@ -1034,7 +1034,7 @@ namespace GrapeCity.Documents.Excel.Template
                                                     if (list.Count > 0)
                                                     {
                                                         Sparkline2 formula = item.Clone(null);
-                                                        formula.Location = new CellRange5(n, m, 1, 1);
+                                                        formula.Range = new CellRange5(n, m, 1, 1);
                                                         formula.DataRange = BuildSparklineReference(referTemp, n, m, list);
                                                         sheetToChange.Sparklines.Add(formula);
                                                     }
@@ -2226,12 +2226,12 @@ namespace GrapeCity.Documents.Excel.Template
 
         private void RemapChartSeries(Worksheet3 a, RangeSlice b, ChartShape c)
         {
-            SeriesGroupModel group = c.Core.SeriesGroup;
-            int count = group.Series.Count;
+            SeriesCollection2 group = c.Core.SeriesCollection;
+            int count = group.Count;
             for (int i = 0; i < count; i++)
             {
-                SeriesModel series = group.Series[i];
-                Dictionary<RangeSlice, SeriesModel> dictionary = new Dictionary<RangeSlice, SeriesModel>();
+                ChartSeries series = group[i];
+                Dictionary<RangeSlice, ChartSeries> dictionary = new Dictionary<RangeSlice, ChartSeries>();
                 CellReference? nameRef = series.NameReference;
                 if (nameRef != null)
                 {
@@ -2260,13 +2260,13 @@ namespace GrapeCity.Documents.Excel.Template
                                 }
                                 else
                                 {
-                                    SeriesModel series2 = new SeriesModel(group, null, null, -1);
+                                    ChartSeries series2 = new ChartSeries(group, null, null, -1);
                                     DataLabelsBase model = series.BuildModel(a.Workbook, false);
                                     model.Parent = null;
                                     series2.ApplyModel(model, a.Workbook);
                                     series2.Order = -1;
                                     series2.SetIndex(-1);
-                                    group.Series.Add(series2);
+                                    group.Add(series2);
                                     series2.NameReference = firstValue;
                                     string POriginForCache2 = firstValue.ToR1C1String(null, null);
                                     series2.SetNameFormula(POriginForCache2, true);
@@ -2320,7 +2320,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 foreach (var keyValuePair in dictionary)
                                 {
                                     RangeSlice key = keyValuePair.Key;
-                                    SeriesModel value3 = keyValuePair.Value;
+                                    ChartSeries value3 = keyValuePair.Value;
                                     bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
                                     var list3 = key.ExpandReferences(yca, false, false, flag5);
                                     value3.CategoryReferences.Clear();
@@ -2369,7 +2369,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 foreach (var keyValuePair in dictionary)
                                 {
                                     RangeSlice key = keyValuePair.Key;
-                                    SeriesModel value3 = keyValuePair.Value;
+                                    ChartSeries value3 = keyValuePair.Value;
                                     bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
                                     var list3 = key.ExpandReferences(yca, false, false, flag5);
                                     value3.ValueReferences.Clear();
@@ -2418,7 +2418,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 foreach (var keyValuePair in dictionary)
                                 {
                                     RangeSlice key = keyValuePair.Key;
-                                    SeriesModel value3 = keyValuePair.Value;
+                                    ChartSeries value3 = keyValuePair.Value;
                                     bool flag5 = yca.SheetName == null || yca.SheetName == c.Worksheet?.Name;
                                     var list3 = key.ExpandReferences(yca, false, false, flag5);
                                     value3.BubbleSizeReferences.Clear();

@@ -819,12 +819,12 @@ namespace GrapeCity.Documents.Excel.Template
             return null;
         }
 
-        CellRange AnalyzeReference(FormulaToken r)
+        TemplateReference AnalyzeReference(FormulaToken r)
         {
             // The low byte of the token's b holds the reference flags. Row and column numbers come
             // from e and f, and the end row and column of a single row/column reference come from
             // the same two fields.
-            CellRange refAddr = new CellRange()
+            TemplateReference refAddr = new TemplateReference()
             {
                 ipr = (CellRangeFlags)(byte)r.b,
             };
@@ -962,7 +962,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
             else if (current.a == TokenKind.Reference)
             {
-                CellRange addr = this.AnalyzeReference(current);
+                TemplateReference addr = this.AnalyzeReference(current);
                 // Whole-row or whole-column references are not accepted as a context.
                 if (addr.x) // for single row/column refenece
                 {
@@ -1015,7 +1015,7 @@ namespace GrapeCity.Documents.Excel.Template
                 }
                 else if (current.a == TokenKind.Reference)
                 {
-                    CellRange addr = this.AnalyzeReference(current);
+                    TemplateReference addr = this.AnalyzeReference(current);
                     if (addr.x) // for single row/column refenece
                     {
                         Error();
@@ -1041,7 +1041,7 @@ namespace GrapeCity.Documents.Excel.Template
             FormulaToken current = Current();
             if (current.a == TokenKind.Reference)
             {
-                CellRange addr = this.AnalyzeReference(current);
+                TemplateReference addr = this.AnalyzeReference(current);
                 return new NameToken() { Reference = addr };
             }
 
@@ -1068,7 +1068,7 @@ namespace GrapeCity.Documents.Excel.Template
             FormulaToken current = Current();
             if (current.a == TokenKind.LeftParenthesis)
             {
-                List<(CellRange, SortOrder2, object[])> sortInfoList = new List<(CellRange, SortOrder2, object[])>();
+                List<(CellReference, SortOrder2, object[])> sortInfoList = new List<(CellReference, SortOrder2, object[])>();
                 current = Lookahead();
                 while (current.a != TokenKind.RightParenthesis)
                 {
@@ -1077,7 +1077,7 @@ namespace GrapeCity.Documents.Excel.Template
                         Error();
                     }
 
-                    CellRange addr = this.AnalyzeReference(current);
+                    TemplateReference addr = this.AnalyzeReference(current);
                     SortOrder2 order = SortOrder2.Asc;
                     object[] any = null;
 
@@ -1131,14 +1131,14 @@ namespace GrapeCity.Documents.Excel.Template
             if (current.a == TokenKind.LeftBrace)
             {
                 object[] any = AnalyzeAny();
-                CellRange addr;
-                addr = default(CellRange);
+                TemplateReference addr;
+                addr = default(TemplateReference);
                 // The key is the template cell itself, with an absolute row and column taken from
                 // the parse context.
                 addr.ipr = CellRangeFlags.Row | CellRangeFlags.Column;
                 addr.m = parseContext.c;
                 addr.n = parseContext.d;
-                List<(CellRange, SortOrder2, object[])> sortInfoList = new List<(CellRange, SortOrder2, object[])>();
+                List<(CellReference, SortOrder2, object[])> sortInfoList = new List<(CellReference, SortOrder2, object[])>();
                 sortInfoList.Add((addr, SortOrder2.Asc, any));
                 return new ArrayToken() { Arguments = sortInfoList };
             }
@@ -1794,7 +1794,7 @@ namespace GrapeCity.Documents.Excel.Template
             FormulaToken current = Current();
             if (current.a == TokenKind.Reference)
             {
-                CellRange addrInfo = this.AnalyzeReference(current);
+                TemplateReference addrInfo = this.AnalyzeReference(current);
                 return new SheetRefToken() { Target = addrInfo };
             }
 
@@ -1945,7 +1945,7 @@ namespace GrapeCity.Documents.Excel.Template
             FormulaToken current = Current();
             if (current.a == TokenKind.Reference)
             {
-                CellRange addrInfo = this.AnalyzeReference(current);
+                TemplateReference addrInfo = this.AnalyzeReference(current);
                 return new TableToken() { Table = addrInfo };
             }
 
@@ -2010,7 +2010,7 @@ namespace GrapeCity.Documents.Excel.Template
             FormulaToken current = Current();
             if (current.a == TokenKind.Reference)
             {
-                CellRange addrInfo = this.AnalyzeReference(current);
+                TemplateReference addrInfo = this.AnalyzeReference(current);
                 return new CellToken() { CellRef = addrInfo };
             }
 
@@ -2416,7 +2416,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
 
             tokenIndex++;
-            return new ArrayConstant();
+            return new ArrayConstant(values);
         }
 
         /// <summary>
@@ -2636,7 +2636,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// Turns a literal token into an operand and consumes it. #REF! becomes an error cell
         /// reference instead of an error value. Any other token kind is a syntax error.
         /// </summary>
-        Operand AnalyzeOperand(FormulaToken tok)
+        Expression2 AnalyzeOperand(FormulaToken tok)
         {
             if (tok.a == TokenKind.Number)
             {
@@ -2684,7 +2684,7 @@ namespace GrapeCity.Documents.Excel.Template
         }
 
         /// <summary>
-        /// Same address handling as the CellRange version, but the operand keeps the stored flags
+        /// Same address handling as the TemplateReference version, but the operand keeps the stored flags
         /// and offsets. It receives the resolved absolute row and column separately, for example
         /// relative offset 2 on template row 5 gives row 7.
         /// </summary>
@@ -3076,7 +3076,7 @@ namespace GrapeCity.Documents.Excel.Template
             return this.AnalyzePrimary(tok);
         }
 
-        Operand AnalyzePrimary(FormulaToken tok)
+        Expression2 AnalyzePrimary(FormulaToken tok)
         {
             // Tokens with i set are read as references.
             if (tok.i)

@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 		public void Generate(IWorkbook2 target, IWorkbook2 template, IDictionary<string, object> data, CancellationToken cancellationToken, object parseResult)
 		{
-			this.Options = ParserOptionsFactory.Create(template.CellMap.TemplateSettings);
+			this.Options = ParserOptionsFactory.Create(template.CellMap);
 			// Full generation always shifts whole rows and columns and keeps layout, whatever the
 			// template settings say.
 			this.Options.ShiftMode = CellShiftMode.EntireRowColumn;
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 		public void GenerateInPlace(IWorkbook2 target, IWorkbook2 template, IDictionary<string, object> data, CancellationToken cancellationToken, object parseResult)
 		{
-			this.Options = ParserOptionsFactory.Create(template.CellMap.TemplateSettings);
+			this.Options = ParserOptionsFactory.Create(template.CellMap);
 			TemplateParseResult result = parseResult as TemplateParseResult;
 			if (result != null)
 			{
@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel.Template
 							// of the sheet. Shapes are deleted separately because Clear leaves
 							// them.
 							worksheet.Range[0, 0, 2147483647, 2147483647].Clear();
-							foreach (GrapeCity.Documents.Excel.Drawing.IShape shape in worksheet.Shapes)
+							foreach (GrapeCity.Documents.Excel.Drawing.IShape shape in ((GrapeCity.Documents.Excel.Drawing.IWorksheetDrawing)worksheet).Shapes)
 							{
 								shape.Delete();
 							}
@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 		public void FinalizeSheets(IWorkbook2 workbook, IList<CalcContext> pages, CancellationToken cancellationToken)
 		{
-			ParserOptions parserOptions = ParserOptionsFactory.Create(workbook.CellMap.TemplateSettings);
+			ParserOptions parserOptions = ParserOptionsFactory.Create(workbook.CellMap);
 			HashSet<string> usedNames = new HashSet<string>();
 			List<string> generatedNames = new List<string>();
 			this.SyncSheetOrder(workbook, pages);
@@ -286,7 +286,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 		public void FinalizeInPlace(IWorkbook2 workbook, IList<SheetTemplateWriter> writers, CancellationToken cancellationToken)
 		{
-			ParserOptions parserOptions = ParserOptionsFactory.Create(workbook.CellMap.TemplateSettings);
+			ParserOptions parserOptions = ParserOptionsFactory.Create(workbook.CellMap);
 			HashSet<string> usedNames = new HashSet<string>();
 			List<string> generatedNames = new List<string>();
 			this.SyncSheetOrder(workbook, writers.Cast<CalcContext>().ToList<CalcContext>());
@@ -411,7 +411,7 @@ namespace GrapeCity.Documents.Excel.Template
 							{
 								newCache.SourceName = sourceName;
 							}
-							if (newCache.SourceType == PivotCacheSourceType.Worksheet)
+							if (newCache.loh == PivotCacheSourceType.Worksheet)
 							{
 								string sourceSheetName = newCache.SourceSheetName;
 								Worksheet3 sourceSheet = workbook.Worksheets[sourceSheetName];
@@ -471,7 +471,7 @@ namespace GrapeCity.Documents.Excel.Template
 					}
 					else
 					{
-						WrappedDataSource wrapped = entry.Value as WrappedDataSource;
+						VariableDataSource wrapped = entry.Value as VariableDataSource;
 						if (wrapped != null)
 						{
 							sources.Add(entry.Key, new ObjectDataSource(wrapped.Value));
@@ -2320,11 +2320,11 @@ namespace GrapeCity.Documents.Excel.Template
 				foreach (Sparkline2 sparkline in group.Sparklines)
 				{
 					ReportNode node;
-					if (nodes.TryGetValue(this.GetCellKey(sheet.Name, sparkline.Location.Row, sparkline.Location.Column), out node))
+					if (nodes.TryGetValue(this.GetCellKey(sheet.Name, sparkline.Range.Row, sparkline.Range.Column), out node))
 					{
 						node.IsSelected = true;
 						CellReference dataReference = sparkline.DataReference;
-						CellRange5 dataRange = dataReference.ToRectangle(sparkline.Location.Row, sparkline.Location.Column);
+						CellRange5 dataRange = dataReference.ToRectangle(sparkline.Range.Row, sparkline.Range.Column);
 						for (int i = 0; i < dataRange.RowCount; i++)
 						{
 							for (int j = 0; j < dataRange.ColumnCount; j++)
@@ -2770,7 +2770,7 @@ namespace GrapeCity.Documents.Excel.Template
 			{
 				foreach (Sparkline2 sparkline in group.Sparklines)
 				{
-					CellRange5 location = sparkline.Location;
+					CellRange5 location = sparkline.Range;
 					for (int row = location.StartRow; row < location.EndRow; row++)
 					{
 						for (int column = location.StartColumn; column < location.EndColumn; column++)
