@@ -3,7 +3,7 @@ using System;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal class Hyperlink2 : IHyperlinkInfo
+    internal partial class Hyperlink2 : IHyperlinkInfo
     {
         /// <summary>
         /// Copies every field into a new instance, but Range, Shape and Style are assigned as they

@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // back instead of an exception.
             if (!a.Workbook.EnableCalculation)
             {
-                return new CellReference() { iwg = FormulaResultKind.Empty };
+                return new CellReference() { iwg = CellResultKind.Empty };
             }
 
             object result = null;
@@ -401,7 +401,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (result is CalcError)
             {
-                return new CellReference() { iwg = FormulaResultKind.Error };
+                return new CellReference() { iwg = CellResultKind.Error };
             }
             else
             {
@@ -2647,7 +2647,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 else if (IsLinkedPicture)
                 {
-                    cq = new TwoCellAnchorShape();
+                    cq = new AlternateTwoCellAnchor();
                 }
                 else
                 {
@@ -3437,7 +3437,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// RGB colors are converted directly. Theme and other colors need a host implementing
         /// IDrawingHost2, and fall back to the empty colour without one.
         /// </summary>
-        public ColorValue ResolveColor(ColorValue a)
+        public ColorValue ResolveColor(ThemeColor2 a)
         {
             switch (a.noz)
             {

@@ -62,6 +62,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public EditAsMode f = EditAsMode.twoCell;
     }
 
+    /// <summary>
+    /// A two-cell anchor written inside an a14 mc:Choice (the writer wraps it in alternate content
+    /// with an empty fallback, so readers without a14 drop it): a linked picture's anchor.
+    /// </summary>
+    internal class AlternateTwoCellAnchor : TwoCellAnchor
+    {
+    }
+
     /// <summary>A shape anchored to one cell with a size (xdr:oneCellAnchor): from (b) and ext (d).</summary>
     internal class OneCellAnchor : DrawingAnchor
     {

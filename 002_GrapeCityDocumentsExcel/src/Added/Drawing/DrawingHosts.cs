@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// </remarks>
     internal interface IDrawingHost2
     {
-        ColorValue ResolveColor(ColorValue color);
+        ColorValue ResolveColor(ThemeColor2 color);
 
         string ResolveThemeFont(ThemeFont font);
 
