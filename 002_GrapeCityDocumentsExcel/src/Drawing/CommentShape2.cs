@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal override Shape2 CopyTo(RenderArea source, int column, int row, IDrawingHost host, int index, bool keepName = false)
         {
             IDrawingAnchor target = (IDrawingAnchor)host;
-            CellReference location = Comment.Location;
+            CellRange5 location = Comment.Location;
             // The move is the distance from source to the target cell. For example, copying from
             // row 2 to row 5 gives a row delta of 3, which shifts the comment location by the same
             // amount.
@@ -231,7 +231,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// When several comments share the location, the last one found is used. A new wrapper
         /// shape is returned each time.
         /// </summary>
-        internal Shape2 FindComment(IDrawingAnchor target, CellReference location)
+        internal Shape2 FindComment(IDrawingAnchor target, CellRange5 location)
         {
             CellComment found = null;
             foreach (CellComment item in target.Comments)
@@ -371,7 +371,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // A zero or negative stroke weight keeps the current weight, which defaults to 1.
             if (model.StrokeWeight.Value > 0d)
                 Line.Weight = model.StrokeWeight.Value;
-            ApplyLineStyle(model.LineStyle);
+            ApplyLineStyle(model.LineStyle ?? default(LineStyleData));
         }
 
         private void SaveLine(CommentShape model, bool reuse = true)
@@ -401,7 +401,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             LineStyleData style;
             if (reuse)
-                style = this.vmlModel == null ? default(LineStyleData) : this.vmlModel.LineStyle;
+                style = this.vmlModel == null ? default(LineStyleData) : this.vmlModel.LineStyle ?? default(LineStyleData);
             else
                 style = default(LineStyleData);
 

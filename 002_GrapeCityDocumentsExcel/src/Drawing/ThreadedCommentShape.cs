@@ -213,7 +213,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		internal override Shape2 CopyTo(RenderArea a, int c, int b, IDrawingHost host, int e, bool f = false)
 		{
 			IDrawingAnchor d = (IDrawingAnchor)host;
-			CellReference reference = this.CommentThread.br;
+			CellRange5 reference = this.CommentThread.br;
 			int num = b - a.Row;
 			int num2 = c - a.Column;
 			// Offset takes the column change first and the row change second.
@@ -241,7 +241,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// <summary>
 		/// When several threads match, the last one wins.
 		/// </summary>
-		internal Shape2 FindThreadedComment(IDrawingAnchor a, CellReference b)
+		internal Shape2 FindThreadedComment(IDrawingAnchor a, CellRange5 b)
 		{
 			CommentThread thread = null;
 			foreach (CommentThread current in a.CommentsThreaded)
@@ -423,7 +423,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				this.Line.Weight = a.an.c;
 			}
-			this.ApplyLineStyle(a.u);
+			this.ApplyLineStyle(a.u ?? default(LineStyleData));
 		}
 
 		private void WriteLine(CommentShape a, bool b = true)
@@ -553,7 +553,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			LineStyleData result;
 			if (a)
 			{
-				result = ((this.commentShape != null) ? this.commentShape.u : default(LineStyleData));
+				result = ((this.commentShape != null) ? this.commentShape.u ?? default(LineStyleData) : default(LineStyleData));
 			}
 			else
 			{
