@@ -2391,10 +2391,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 				int num2 = document.PivotSource.Name.LastIndexOf('!');
 				string text = document.PivotSource.Name.Substring(num + 1, num2 - num - 1);
 				string name = document.PivotSource.Name.Substring(num2 + 1);
-				this.worksheet = this.Container.WorkbookHost.Workbook.Worksheets[text];
+				this.worksheet = this.Container.Worksheet.Workbook.Worksheets[text];
 				if (this.worksheet != null)
 				{
-					foreach (PivotTableModel table in ((PivotSheet)this.Container.WorkbookHost.Workbook.Worksheets[text].PivotEngine).Tables)
+					foreach (PivotTableModel table in ((PivotSheet)this.Container.Worksheet.Workbook.Worksheets[text].PivotEngine).Tables)
 					{
 						if (string.Equals(table.customListName, name))
 						{
@@ -2679,7 +2679,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			System.Collections.Generic.List<DrawingElement> elements = plotAreaModel.Region.Series;
 			System.Collections.Generic.List<ChartDataItemModel> list = new System.Collections.Generic.List<ChartDataItemModel>();
-			INameCollection names = this.container.WorkbookHost.Workbook.FormulaEngine.Names;
+			INameCollection names = this.container.Worksheet.Workbook.FormulaEngine.Names;
 			for (int i = 0; i < elements.Count; i++)
 			{
 				DrawingElement element = elements[i];
@@ -2836,14 +2836,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				while (enumerator.MoveNext())
 				{
-					DrawingAnchor anchor = enumerator.Current.BuildModel(context, reuse);
-					if (anchor is UserShapeEntryModel)
+					OOModels.DrawingAnchor anchor = enumerator.Current.BuildModel(context, reuse);
+					if (anchor is RelativeAnchor)
 					{
-						userShapes.Shapes.RelativeAnchors.Add(anchor as UserShapeEntryModel);
+						userShapes.Shapes.RelativeAnchors.Add(anchor as RelativeAnchor);
 					}
-					else if (anchor is UserShape)
+					else if (anchor is AbsoluteAnchor)
 					{
-						userShapes.Shapes.AbsoluteAnchors.Add(anchor as UserShape);
+						userShapes.Shapes.AbsoluteAnchors.Add(anchor as AbsoluteAnchor);
 					}
 				}
 			}
@@ -2860,15 +2860,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				return;
 			}
-			List<DrawingAnchor> anchors = new List<DrawingAnchor>();
+			List<OOModels.DrawingAnchor> anchors = new List<OOModels.DrawingAnchor>();
 			anchors.AddRange(userShapes.Shapes.RelativeAnchors);
 			anchors.AddRange(userShapes.Shapes.AbsoluteAnchors);
-			foreach (DrawingAnchor anchor in anchors)
+			foreach (OOModels.DrawingAnchor anchor in anchors)
 			{
 				Shape2 shape = AnchorFlagsConverter.CreateShape(this.container.Worksheet, anchor, this);
 				if (shape != null)
 				{
-					shape.IsUserShape = true;
+					shape.IsPictureShape = true;
 					this.AddSeries(shape);
 				}
 			}

@@ -71,7 +71,7 @@ internal class ControlViewFactory : ControlFactoryBase
     /// A failed import returns null and adds nothing to the host. A binding is added only after
     /// creation succeeds.
     /// </summary>
-    public DrawingShape CreateControlView(IDrawingHost sheet, Shape2 shape, ControlOptions options = null)
+    public DrawingShape CreateControlView(IDrawingHost sheet, OOModels.ShapeBody shape, ControlOptions options = null)
     {
         if (!FormControlImporter.TryCreateControl(sheet, shape, out FormContextBinding binding, options))
             return null;

@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <param name="shape">ctrl prop data model</param>
         /// <param name="control">form control</param>
         /// <param name="options">form control options</param>
-        public static bool TryCreateControl(IDrawingHost host, Shape2 shape, out FormContextBinding control, ControlOptions options = null)
+        public static bool TryCreateControl(IDrawingHost host, ShapeBody shape, out FormContextBinding control, ControlOptions options = null)
         {
             control = null;
             var definition = shape?.u;
@@ -109,11 +109,11 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>
         /// Get Shape id.
         /// </summary>
-        private static int GetShapeId(IDrawingHost shapes, Shape2 ctrlPropDataModel)
+        private static int GetShapeId(IDrawingHost shapes, ShapeBody ctrlPropDataModel)
         {
             // A stored id is reused only when it is positive. Zero or a negative id falls through
             // to the search for a free one.
-            if (ctrlPropDataModel?.m?.c?.m is int id and > 0)
+            if (ctrlPropDataModel?.k?.c?.m is int id and > 0)
             {
                 return id;
             }
@@ -137,10 +137,10 @@ namespace GrapeCity.Documents.Excel.Forms
         private static void AssignClientData(ControlPeer peer, DrawingBounds bounds, FormContextBinding control)
         {
             var ctrlPropDataModel = control.ShapeModel;
-            ctrlPropDataModel.m ??= new ClientDataHolder();
-            ctrlPropDataModel.m.c ??= new BodyModel();
+            ctrlPropDataModel.k ??= new fxw();
+            ctrlPropDataModel.k.c ??= new BodyModel();
 
-            var shape = ctrlPropDataModel.m.c;
+            var shape = ctrlPropDataModel.k.c;
             shape.m = bounds.ZOrder;
             // An existing name is kept. Otherwise the name is the peer's default name followed by
             // the label, for example "<default> 1".
@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel.Forms
         }
 
         /// <summary>assign to api tag</summary>
-        private static void AssignControlProperties(FormContextBinding control, Shape2 shape, ControlDefinition definition, FormControlKind kind, ControlOptions options)
+        private static void AssignControlProperties(FormContextBinding control, ShapeBody shape, ControlDefinition definition, FormControlKind kind, ControlOptions options)
         {
             // Declare an intermediate variable here, convert it in the branch, and then map it to api tag.
             var underlyingOtherParameters = new
@@ -376,7 +376,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>
         /// assign the state values
         /// </summary>
-        private static void AssignState(FormContextBinding control, Shape2 shape, ControlDefinition definition, ControlOptions options)
+        private static void AssignState(FormContextBinding control, ShapeBody shape, ControlDefinition definition, ControlOptions options)
         {
             if (options != null)
             {
@@ -388,7 +388,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 control.Drawing.at.bg = options.d;
             }
 
-            BodyModel body = shape?.m?.c;
+            BodyModel body = shape?.k?.c;
 
             if (body is not null)
             {
@@ -412,7 +412,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>
         /// the data target(Caption)
         /// </summary>
-        private static void AssignCaption(FormContextBinding control, Shape2 shape, FormControlKind kind)
+        private static void AssignCaption(FormContextBinding control, ShapeBody shape, FormControlKind kind)
         {
             if (!HasCaption(kind))
             {
@@ -420,7 +420,7 @@ namespace GrapeCity.Documents.Excel.Forms
             }
             // Only the first run of the first paragraph is read, and a run that is not a text run
             // leaves the caption unset. Null run text becomes an empty string.
-            var t = shape?.p?.f?[0]?.e?[0] as TextRunElement;
+            var t = shape?.n?.f?[0]?.e?[0] as TextRunElement;
             if (t is null)
             {
                 return;
@@ -433,7 +433,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>
         /// the data target(TextHAlign) and the data target(TextVAlign)
         /// </summary>
-        private static void AssignTextAlignment(FormContextBinding control, Shape2 shape, FormControlKind kind)
+        private static void AssignTextAlignment(FormContextBinding control, ShapeBody shape, FormControlKind kind)
         {
             // Text alignment is imported only for buttons.
             if (kind != FormControlKind.Button)
@@ -441,7 +441,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 return;
             }
             var at = control.Drawing.at;
-            var paragraph = shape?.p?.f?[0]?.d;
+            var paragraph = shape?.n?.f?[0]?.d;
             if (paragraph?.ax is not null)
             {
                 // Values not listed here leave ax unchanged. The vertical anchor below is handled
@@ -465,7 +465,7 @@ namespace GrapeCity.Documents.Excel.Forms
                         break;
                 }
             }
-            var bodyProperties = shape?.p?.d;
+            var bodyProperties = shape?.n?.d;
             if (bodyProperties?.ax is null) return;
             switch (bodyProperties.ax)
             {
@@ -484,9 +484,9 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>
         /// Assign the fill and line sources.
         /// </summary>
-        private static void AssignSources(FormContextBinding control, Shape2 shape, ControlTextSource source)
+        private static void AssignSources(FormContextBinding control, ShapeBody shape, ControlTextSource source)
         {
-            var style = shape?.n;
+            var style = shape?.l;
             AssignFillSource(control, style, source?.c);
             AssignLineSource(control, style?.y, source?.d);
         }
@@ -949,7 +949,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// <summary>
         /// Reset the source definition.
         /// </summary>
-        private static void ResetVisibility(Shape2 shape)
+        private static void ResetVisibility(ShapeBody shape)
         {
             shape.v = 0;
             shape.u = null;

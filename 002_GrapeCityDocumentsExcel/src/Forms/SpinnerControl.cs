@@ -20,17 +20,17 @@ namespace GrapeCity.Documents.Excel.Forms
         /// Builds the DrawingML shape. bounds.ZOrder is used both as the body id and as the suffix
         /// of the "_x0000_s" id, so both parts point at the same control.
         /// </summary>
-        public override Shape2 BuildShapeModel(DrawingBounds bounds)
+        public override ShapeBody BuildShapeModel(DrawingBounds bounds)
         {
             ClientMacroObject macroObject;
-            Shape2 obj;
+            ShapeBody obj;
 
-            obj = new Shape2();
+            obj = new ShapeBody();
             {
                 var withBlock = obj;
-                withBlock.m = new ClientDataHolder();
+                withBlock.k = new fxw();
                 {
-                    ClientDataHolder withBlock1 = withBlock.m;
+                    fxw withBlock1 = withBlock.k;
                     withBlock1.d = new NonVisualShapeProperties();
                     withBlock1.c = new BodyModel();
                     {
@@ -68,9 +68,9 @@ namespace GrapeCity.Documents.Excel.Forms
                         }
                     }
 
-                    withBlock.n = new AxisStyle();
+                    withBlock.l = new AxisStyle();
                     {
-                        var withBlock7 = withBlock.n;
+                        var withBlock7 = withBlock.l;
                         withBlock7.ae = BlackWhiteMode.auto;
                         withBlock7.q = new Transform2D();
                         {
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel.Forms
         public override ChartItem CreateControlPart(DrawingBounds bounds)
         {
             ControlAnchor style;
-            FormatOptions options;
+            Drawing.FormatOptions options;
 
             style = new ControlAnchor()
             {
@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 g = new ColorOffsets(),
                 h = new ColorOffsets()
             };
-            options = new FormatOptions()
+            options = new Drawing.FormatOptions()
             {
                 Style = style,
                 StartIndex = 0,

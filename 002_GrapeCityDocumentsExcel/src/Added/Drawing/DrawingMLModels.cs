@@ -303,6 +303,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// <summary>A miter line join (a:miter).</summary>
     internal class MiterJoin
     {
+        /// <summary>lim: how far the join may reach past the line, in 1000ths of a percent of the line's width</summary>
+        public PercentageValue c = new PercentageValue();
     }
 
     /// <summary>

@@ -31,6 +31,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool q = true;
         /// <summary>fPublished</summary>
         public bool r;
+        /// <summary>
+        /// the legacy settings of a form control the shape stands for (its stored properties,
+        /// anchor, colour sources and print flag), until the importer has made the control of them
+        /// </summary>
+        public ControlDefinition u;
+        /// <summary>the legacy form control state the shape was written with (7 for a round-tripped control, 0 once imported)</summary>
+        public int v;
 
         public fxw NonVisualShape { get { return this.k; } set { this.k = value; } }
 

@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Forms
             this.b = locale;
         }
 
-        public abstract Shape2 BuildShapeModel(DrawingBounds bounds);
+        public abstract Drawing.OOModels.ShapeBody BuildShapeModel(DrawingBounds bounds);
 
         public abstract FormControlState CreateControlProperties(DrawingBounds bounds);
 
