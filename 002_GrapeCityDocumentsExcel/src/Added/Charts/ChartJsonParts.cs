@@ -308,13 +308,13 @@ namespace GrapeCity.Documents.Excel
         static FontReference pz(JsonTokenReader a) => ChartModelJson.Read<FontReference>(a);
 
         /// <summary>A shape of an anchor (ShapeSerializer's "sp").</summary>
-        public static GroupNode qh(JsonTokenReader a) => ChartModelJson.Read<GroupNode>(a);
+        public static ShapeBody qh(JsonTokenReader a) => ChartModelJson.Read<ShapeBody>(a);
 
         /// <summary>A connector of an anchor (ShapeSerializer's "cxnSp").</summary>
         public static ConnectorData qj(JsonTokenReader a) => ChartModelJson.Read<ConnectorData>(a);
 
         /// <summary>A group shape of an anchor (ShapeSerializer's "grpSp").</summary>
-        public static GroupNode qt(JsonTokenReader a) => ChartModelJson.Read<GroupNode>(a);
+        public static GroupContainer qt(JsonTokenReader a) => ChartModelJson.Read<GroupContainer>(a);
 
         /// <summary>The client data of an anchor (ShapeSerializer's "clientData").</summary>
         public static ClientData qf(JsonTokenReader a) => ChartModelJson.Read<ClientData>(a);
