@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel
                  // Adding throws if two sheets share a name, or if GetOrAddEntry has already
                  // cached that name.
                  Entries.Add(i.Name, cs);
-                 cs.Builder.c(context, i.Charts as SheetModel);
+                 cs.Builder.ApplyStyles(context, i.Charts as SheetModel);
                  BuildSheetStyle(context, cs);
             }
             BuildCellStyles(context);
@@ -99,8 +99,8 @@ namespace GrapeCity.Documents.Excel
             {
                 CellFormat4 style = Workbook.Events.sr.GetStyleAt(i);
                 CellFormat customStyle = ToFormatSpec(context, style, null, null, false);
-                int styleIndex = Converters.Cell.i(customStyle, false);
-                context.Maps.g.Add(i, styleIndex);
+                int styleIndex = Converters.Cell.StoreStyle(customStyle, false);
+                context.Maps.RowMap.Add(i, styleIndex);
             }
         }
 
@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel
                 if (customStyle != null)
                 {
                     int styleIndex = sheet.Host.Converters.AddFormat(customStyle);
-                    sheet.Builder.kxv = styleIndex;
+                    sheet.Builder.PendingIndex = styleIndex;
                 }
             }
         }
@@ -127,8 +127,8 @@ namespace GrapeCity.Documents.Excel
             {
                 CellFormat4 style = Workbook.Events.sr.GetRowStyleAt(i);
                 CellFormat customStyle = ToFormatSpec(context, style, null, null, false);
-                int styleIndex = Converters.Column.i(customStyle, false);
-                context.Maps.h.Add(i, styleIndex);
+                int styleIndex = Converters.Column.StoreStyle(customStyle, false);
+                context.Maps.StyleMap.Add(i, styleIndex);
             }
         }
 
@@ -141,8 +141,8 @@ namespace GrapeCity.Documents.Excel
             {
                 CellFormat4 style = Workbook.Events.sr.GetColumnStyleAt(i);
                 CellFormat customStyle = ToFormatSpec(context, style, null, null, false);
-                int styleIndex = Converters.Row.i(customStyle, false);
-                context.Maps.i.Add(i, styleIndex);
+                int styleIndex = Converters.Row.StoreStyle(customStyle, false);
+                context.Maps.SheetMap.Add(i, styleIndex);
             }
         }
 
@@ -160,10 +160,10 @@ namespace GrapeCity.Documents.Excel
                 // a base format and assigns no XfId to it.
                 style.Format.Indent = -1;
                 CellFormat customStyle = ToFormatSpec(context, style.Format, null, null, false);
-                int styleIndex = Converters.Base.i(customStyle, true);
+                int styleIndex = Converters.Base.StoreStyle(customStyle, true);
                 map.Add(i, styleIndex);
             }
-            context.Maps.j = map;
+            context.Maps.Overrides = map;
 
             IWorkbookModel stylesPart = Workbook.Events.sr;
             int count = stylesPart.ActiveIndex;
@@ -191,7 +191,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 ns[styName] = xfIndex;
             }
-            Converters.Base.y = ns;
+            Converters.Base.NameIndex = ns;
         }
 
         /// <summary>
@@ -1016,20 +1016,20 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Locked is always copied when protection is applied, but hidden only when its
                     // own flag is set, so an applied lock does not force hidden to false.
-                    byq protection = style.Protection;
-                    spec.Locked = protection.f;
-                    if (protection.ncx.HasFlag(ProtectionFlags.Hidden))
+                    CellProtection protection = style.Protection;
+                    spec.Locked = protection.IsLocked;
+                    if (protection.Flags.HasFlag(ProtectionFlags.Hidden))
                     {
-                        spec.Hidden = protection.e;
+                        spec.Hidden = protection.IsHidden;
                     }
                 }
                 if ((style.appliedFlags & StyleParts.QuotePrefix) != 0)
                 {
                     spec.QuotePrefix = style.QuotePrefix;
                 }
-                if (context.Maps.j != null && context.Maps.j.ContainsKey(style.Indent))
+                if (context.Maps.Overrides != null && context.Maps.Overrides.ContainsKey(style.Indent))
                 {
-                    spec.XfId = context.Maps.j[style.Indent];
+                    spec.XfId = context.Maps.Overrides[style.Indent];
                 }
             }
             if (cellType != null)

@@ -842,7 +842,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                     // serialized to a string first, then written raw under the formatter key.
                     var fr = new CellFormatWrapper()
                     {
-                        d = new CellFormatDetails()
+                        d = new AutoIo.Styles.CellFormatDetails()
                         {
                             adb = styleData.Category,
                             ada = styleData.Parent,
@@ -855,7 +855,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                     {
                         using (JsonTextWriter jsonWriter = new JsonTextWriter(sw))
                         {
-                            GrapeCity.Documents.Excel.AutoIo.den.dz(jsonWriter, fr);
+                            GrapeCity.Documents.Excel.AutoIo.StyleJsonSerializer.WriteCellFormatWrapper(jsonWriter, fr);
                         }
 
                         writer.WritePropertyName(StyleConverter3.FormatterKey);

@@ -39,5 +39,7 @@ namespace GrapeCity.Documents.Excel
         public bool d(int key) => (set & key) == key;
 
         public bool IsSet(int key) => d(key);
+
+        public bool HasValue(int key) => d(key);
     }
 }

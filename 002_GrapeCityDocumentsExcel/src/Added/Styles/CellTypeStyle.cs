@@ -198,6 +198,12 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         /// <summary>"isClearEnabled"</summary>
         public bool? ce;
 
+        /// <summary>"valuePath"</summary>
+        public string cf;
+
+        /// <summary>whether "valuePath" is written even when unset (as an explicit null)</summary>
+        public bool cg;
+
         /// <summary>"resolvor" (the older spelling of resolver)</summary>
         public CellTypeBody av;
 

@@ -25,7 +25,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     {
         public BackColorValue @as;
 
-        public string at;
+        /// <summary>whether "backColor" is written even when unset (as an explicit null)</summary>
+        public bool at;
 
         /// <summary>"foreColor"</summary>
         public string au;
@@ -180,8 +181,21 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     }
 
     /// <summary>The "CellFormatDetails" JSON object of the style files, field by field as the style serializer writes it.</summary>
-    internal class CellFormatDetails
+    internal class CellFormatDetails : GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.IWorksheetStyleData
     {
+        // A custom formatter's settings under the names the style converters give them (as
+        // StyleConverter3 writes a formatter's style data): Name the cached format, Parent the
+        // culture, Category the type, Properties its other options, Owner the customer culture.
+        public string Name { get => acz; set => acz = value; }
+
+        public string Parent { get => ada; set => ada = value; }
+
+        public string Category { get => adb; set => adb = value; }
+
+        public Newtonsoft.Json.Linq.JObject Properties { get => adc; set => adc = value; }
+
+        public string Owner { get => c; set => c = value; }
+
         /// <summary>"customerCultureName"</summary>
         public string c;
 
