@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 x.b(e => e.c).a("startDate");
                 x.b(e => e.d).a("endDate");
             });
-            serializer.a<PivotFilter>(x =>
+            serializer.a<TimelineCache.PivotFilter>(x =>
             {
                 x.f("CT_TimelinePivotFilter");
 
@@ -121,14 +121,14 @@ namespace GrapeCity.Documents.Excel.AutoIo
 
                 x.c(e => e.h).a("autoFilter");
             });
-            serializer.a<AutoFilter>(x =>
+            serializer.a<TimelineCache.AutoFilter>(x =>
             {
                 x.f("CT_TimelineCacheAutoFilter");
 
                 x.b(e => e.c).a("ref");
                 x.c(e => e.d).a("filterColumn");
             });
-            serializer.a<FilterColumn>(x =>
+            serializer.a<TimelineCache.FilterColumn>(x =>
             {
                 x.f("CT_TimelineCacheFilterColumn");
 
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel.AutoIo
                 x.c(e => e.e).a("dynamicFilter");
                 x.c(e => e.f).a("customFilters");
             });
-            serializer.a<DynamicFilter>(x =>
+            serializer.a<TimelineCache.DynamicFilter>(x =>
             {
                 x.f("CT_TimelineCacheDynamicFilter");
 
@@ -157,14 +157,14 @@ namespace GrapeCity.Documents.Excel.AutoIo
                     e.a(JTokenType.String).b(e => e.d);
                 });
             });
-            serializer.a<CustomFilters>(x =>
+            serializer.a<TimelineCache.CustomFilters>(x =>
             {
                 x.f("CT_TimelineCacheCustomFilters");
 
                 x.b(e => e.c).a("and");
                 x.g(e => e.d).a("customFilter");
             });
-            serializer.a<CustomFilter>(x =>
+            serializer.a<TimelineCache.CustomFilter>(x =>
             {
                 x.f("CT_TimelineCacheCustomFilter");
 

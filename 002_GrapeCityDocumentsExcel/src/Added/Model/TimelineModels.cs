@@ -8,6 +8,9 @@ namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
     internal class TimelineCacheRoot
     {
         public TimelineCacheDefinition TimelineCacheDefinition { get; set; }
+
+        /// <summary>The definition under the letter the part's schema names it by.</summary>
+        public TimelineCacheDefinition b { get => TimelineCacheDefinition; set => TimelineCacheDefinition = value; }
     }
 
     /// <summary>
@@ -25,6 +28,17 @@ namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
         public TimelineCacheState State { get; set; }
 
         public PivotFilter TimelinePivotFilter { get; set; }
+
+        // The same values under the letters the part's schema names them by.
+        public string f { get => Name; set => Name = value; }
+
+        public string g { get => SourceName; set => SourceName = value; }
+
+        public PivotTableList h { get => PivotTables; set => PivotTables = value; }
+
+        public TimelineCacheState i { get => State; set => State = value; }
+
+        public PivotFilter j { get => TimelinePivotFilter; set => TimelinePivotFilter = value; }
 
         /// <summary>The pivot filter, as the reader names it (the same value as TimelinePivotFilter).</summary>
         public PivotFilter PivotFilter
@@ -53,6 +67,21 @@ namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
         public TimePeriod2 Selection { get; set; }
 
         public TimePeriod2 Bounds { get; set; }
+
+        // The same values under the letters the part's schema names them by.
+        public ColorValue2 h { get => MinimalRefreshVersion; set => MinimalRefreshVersion = value; }
+
+        public ColorValue2 i { get => LastRefreshVersion; set => LastRefreshVersion = value; }
+
+        public ColorValue2 j { get => PivotCacheId; set => PivotCacheId = value; }
+
+        public string k { get => SingleRangeFilterState; set => SingleRangeFilterState = value; }
+
+        public string l { get => FilterType; set => FilterType = value; }
+
+        public TimePeriod2 m { get => Selection; set => Selection = value; }
+
+        public TimePeriod2 n { get => Bounds; set => Bounds = value; }
     }
 }
 

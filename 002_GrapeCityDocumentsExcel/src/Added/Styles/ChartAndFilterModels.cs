@@ -88,6 +88,14 @@ namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
         /// <summary>"autoFilter"</summary>
         public AutoFilter AutoFilter;
 
+        // The same values under the letters the timeline cache part's schema names them by.
+        public string e { get => UseWholeDay; set => UseWholeDay = value; }
+
+        public ColorValue2 f { get => Fld; set => Fld = value; }
+
+        public ColorValue2 g { get => Id; set => Id = value; }
+
+        public AutoFilter h { get => AutoFilter; set => AutoFilter = value; }
     }
 
     /// <summary>CustomFilters as WriteCustomFilters writes it, field by field.</summary>
@@ -99,6 +107,11 @@ namespace GrapeCity.Documents.Excel.AutoIo.TimelineCache
         /// <summary>"customFilter"</summary>
         public IReadOnlyList<CustomFilter> CustomFilter;
 
+
+        // The same values under the letters the timeline cache part's schema names them by.
+        public string c { get => And; set => And = value; }
+
+        public IReadOnlyList<CustomFilter> d { get => CustomFilter; set => CustomFilter = value; }
     }
 }
 
