@@ -278,7 +278,7 @@ namespace GrapeCity.Documents.Excel
         private bool AreDataColumnsAdjacent() {
             var dataCells = new List<CellResult>();
             foreach (var sparkline in this.Sparklines) {
-                var result = (CalcReferenceResult) this.cursorOptions.da.fh(sparkline.GetFormulaText(null), 0, 0);
+                var result = (CalcReferenceResult) ((IFormulaService)this.nameStore.cg_.Formulas).Parse(sparkline.GetFormulaText(null), 0, 0);
                 dataCells.Add(result.jc.ToList()[0]);
             }
             for (int index = 0; index < dataCells.Count - 1; index++) {
@@ -293,7 +293,7 @@ namespace GrapeCity.Documents.Excel
         private bool AreDataRowsAdjacent() {
             var dataCells = new List<CellResult>();
             foreach (var sparkline in this.Sparklines) {
-                var result = (CalcReferenceResult) this.cursorOptions.da.fh(sparkline.GetFormulaText(null), 0, 0);
+                var result = (CalcReferenceResult) ((IFormulaService)this.nameStore.cg_.Formulas).Parse(sparkline.GetFormulaText(null), 0, 0);
                 dataCells.Add(result.jc.ToList()[0]);
             }
             for (int index = 0; index < dataCells.Count - 1; index++) {
@@ -321,9 +321,9 @@ namespace GrapeCity.Documents.Excel
             string sheetName = firstCell.iwe;
             firstCell.iwe = null;
             lastCell.iwe = null;
-            CellRange merged = CellRange.i(firstCell.g(firstRange.g, firstRange.h, null));
-            CellRange lastLocation = CellRange.i(lastCell.g(lastRange.g, lastRange.h, null));
-            merged.h(lastLocation);
+            CellRange merged = CellRange.Parse(firstCell.g(firstRange.g, firstRange.h, null));
+            CellRange lastLocation = CellRange.Parse(lastCell.g(lastRange.g, lastRange.h, null));
+            merged = CellRange.Union(merged, lastLocation);
             if (sheetName != null && sheetName != "" && sheetName != this.nameStore.cg_.Name)
                 return sheetName + "!" + merged.ToString();
             return merged.ToString();
@@ -370,14 +370,14 @@ namespace GrapeCity.Documents.Excel
             if (this.GetRowColKind() == column)
                 return;
             string location = this.GetLocationText();
-            var source = ((CalcReferenceResult) this.cursorOptions.da.fh(location, 0, 0)).jc.ToList()[0];
+            var source = ((CalcReferenceResult) ((IFormulaService)this.nameStore.cg_.Formulas).Parse(location, 0, 0)).jc.ToList()[0];
             Orientation2 orientation = Orientation2.Column;
             if (column == SparklineRowCol.RowsSquare)
                 orientation = Orientation2.Row;
-            var parts = source.k(orientation);
+            var parts = source.SplitToSingles(orientation == Orientation2.Row ? AxisKind.Row : AxisKind.Column);
             for (int index = 0; index < this.Sparklines.Count; index++) {
                 var sparkline = this.Sparklines[index];
-                var result = (CalcReferenceResult) this.cursorOptions.da.fh(parts[index].g(0, 0, null), sparkline.Range.g, sparkline.Range.h);
+                var result = (CalcReferenceResult) ((IFormulaService)this.nameStore.cg_.Formulas).Parse(parts[index].g(0, 0, null), sparkline.Range.g, sparkline.Range.h);
                 sparkline.Cell = result.jc.ToList()[0];
             }
         }
@@ -458,7 +458,7 @@ namespace GrapeCity.Documents.Excel
             this.DetachFormula();
             if (string.IsNullOrEmpty(a))
                 return;
-            this.Formula = this.nameStore.cg_.dn.jq(a, b, c, true, d);
+            this.Formula = ((Drawing.IDrawingHost)this.nameStore.cg_).aho(a, b, c, false, d);
             if (this.Formula != null && !this.Formula.gp.gb)
                 this.Formula.l += OnSparkSourceChanged;
         }
@@ -467,7 +467,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (this.Formula != null)
             {
-                this.nameStore.cg_.dn.jr(this.Formula);
+                ((Drawing.IDrawingHost)this.nameStore.cg_).ahp(this.Formula);
                 this.Formula.l -= OnSparkSourceChanged;
                 this.Formula = null;
             }

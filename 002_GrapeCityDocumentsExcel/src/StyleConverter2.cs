@@ -672,7 +672,7 @@ namespace GrapeCity.Documents.Excel
                 var parentStyle = this.GetNamedStyle(record.XfId, pivotType, out var localIndex);
                 if (parentStyle != null)
                 {
-                    cellStyle.MergeFrom(parentStyle, false);
+                    cellStyle.MergeMissing(parentStyle, false);
                 }
 
                 // XfId is set even when no parent record was found, and it uses the possibly

@@ -593,7 +593,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             wjw.WriteEndArray();
         }
 
-        private static void WriteStyleRangeEntries(Worksheet2 sh, IDictionary<string, CalcOperand> styleEle, JsonWriter2 wjw, List<CellFormat4> styles, ReferenceTarget type, HashSet<string> tblDupChecker)
+        private static void WriteStyleRangeEntries(Worksheet2 sh, IEnumerable<KeyValuePair<string, CalcOperand>> styleEle, JsonWriter2 wjw, List<CellFormat4> styles, ReferenceTarget type, HashSet<string> tblDupChecker)
 {
             foreach (var v in styleEle)
             {
@@ -648,15 +648,15 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                             // store, chosen by which pass is running.
                             if (type == ReferenceTarget.Cell)
                             {
-                                namedStyle = sh.CellTypes.e.a(idx);
+                                namedStyle = sh.CellTypes.e.GetValue(idx);
                             }
                             else if (type == ReferenceTarget.Row)
                             {
-                                namedStyle = sh.CellTypes.f.a(idx);
+                                namedStyle = sh.CellTypes.f.GetValue(idx);
                             }
                             else if (type == ReferenceTarget.Column)
                             {
-                                namedStyle = sh.CellTypes.g.a(idx);
+                                namedStyle = sh.CellTypes.g.GetValue(idx);
                             }
                         }
                         else
@@ -664,15 +664,15 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                             int idx = k - 30000000;
                             if (type == ReferenceTarget.Cell)
                             {
-                                dto = sh.CellStyles.e.a(idx);
+                                dto = sh.CellStyles.e.GetValue(idx);
                             }
                             else if (type == ReferenceTarget.Row)
                             {
-                                dto = sh.CellStyles.f.a(idx);
+                                dto = sh.CellStyles.f.GetValue(idx);
                             }
                             else if (type == ReferenceTarget.Column)
                             {
-                                dto = sh.CellStyles.g.a(idx);
+                                dto = sh.CellStyles.g.GetValue(idx);
                             }
                         }
                     }
@@ -2037,7 +2037,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
         public static void WritePlacement(Shape2 aa, JsonWriter2 wjw)
 {
             // MoveAndSize writes nothing, so the client's default of moving and sizing applies.
-            switch (aa.o)
+            switch (aa.PlacementOption)
             {
                 case Placement.FreeFloating:
                     wjw.WriteProperty("dynamicMove", false);
@@ -2070,7 +2070,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
             return pmt;
         }
 
-        public static void WriteShapeBounds(DrawingAnchor shapeInfo, double cw, double ch, JsonWriter2 writer)
+        public static void WriteShapeBounds(Drawing.OOModels.DrawingAnchor shapeInfo, double cw, double ch, JsonWriter2 writer)
 {
             double left = 0;
             double top = 0;
@@ -2684,7 +2684,7 @@ Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(text, "&",
                 case JsonTokenType2.EndObject:
                 case JsonTokenType2.EndArray:
                 case JsonTokenType2.EndConstructor:
-                    throw JsonErrorHelper.a(reader, ResourceFormatter.a("Unexpected state: {0}.", CultureInfo.InvariantCulture, reader.nw));
+                    throw ConversionException.Create(reader, string.Format(CultureInfo.InvariantCulture, "Unexpected state: {0}.", reader.nw));
 
                 case JsonTokenType2.String:
                 case JsonTokenType2.Date:
