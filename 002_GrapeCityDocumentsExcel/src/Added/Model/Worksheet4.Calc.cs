@@ -79,6 +79,21 @@ namespace GrapeCity.Documents.Excel
             return position;
         }
 
+        /// <summary>
+        /// The formula cell of (row, column) through its column's store: recalculated when dirty
+        /// (forceRecalc), and, unless allowArray, an array result brought to the cell's own element
+        /// (or #SPILL!). An empty formula cell when no stored value holds the cell.
+        /// </summary>
+        public CellValue3 GetFormulaCell(int row, int column, bool forceRecalc, bool allowArray)
+        {
+            StackPosition position = GetCell(row, column);
+            if (position.Offset < 0)
+            {
+                return default(CellValue3);
+            }
+            return columns[column].GetFormulaCell(row, position.Offset, forceRecalc, allowArray);
+        }
+
         /// <summary>The formula cell at a slot of a column (a StackPosition's Column and Offset).</summary>
         public CellValue3 GetStyle(int column, int offset)
         {
@@ -197,6 +212,53 @@ namespace GrapeCity.Documents.Excel
             }
             format = null;
             return text;
+        }
+
+        /// <summary>
+        /// A value as a cell takes it (a scenario's value): a text that reads as a number in the
+        /// book's culture becomes the number (<paramref name="isNumericString"/>, with the format
+        /// it was written in), an error text (with <paramref name="readErrors"/>) the error, any
+        /// other text and any other value stay as they are.
+        /// </summary>
+        public object dn(object value, bool readErrors, out string format, out bool isNumericString)
+        {
+            format = null;
+            isNumericString = false;
+            string text = value as string;
+            if (text == null)
+            {
+                return value;
+            }
+            CalcError error;
+            if (readErrors && ErrorText.b(text, out error))
+            {
+                return error;
+            }
+            object typed = TryLookupValue(text, out format);
+            isNumericString = typed is double;
+            return typed;
+        }
+
+        /// <summary>
+        /// A stored text as the cell value it stands for: an error text gives the error (its text
+        /// in <paramref name="errorCode"/>), a number text (with <paramref name="readNumbers"/>) the
+        /// number, any other text itself.
+        /// </summary>
+        public object dp(string text, bool readNumbers, out string errorCode)
+        {
+            errorCode = null;
+            CalcError error;
+            if (text != null && ErrorText.b(text, out error))
+            {
+                errorCode = text;
+                return error;
+            }
+            if (!readNumbers)
+            {
+                return text;
+            }
+            string format;
+            return TryLookupValue(text, out format);
         }
 
         public List<CellRange5> ResolveReferences(string formula, CellReference reference, Dictionary<string, string> names, ref CalcError error)
@@ -1026,6 +1088,9 @@ namespace GrapeCity.Documents.Excel
             }
             return map;
         }
+
+        /// <summary>The map of the cells that hold something (GetIndexMap), as the loaders and writers read it.</summary>
+        public RangeMap<int> s() => GetIndexMap();
 
         /// <summary>Calls the action for every stored formula cell of the range: its column store, row and slot.</summary>
         private void ForEachFormulaSlot(CellRange5 range, Action<CellValueStore, int, int> action)
