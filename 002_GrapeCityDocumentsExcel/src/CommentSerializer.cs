@@ -121,9 +121,9 @@ namespace GrapeCity.Documents.Excel
         writer.WriteProperty(CommentSerializer.TextDecorationKey, 1);
       else if (font.Strikethrough)
         writer.WriteProperty(CommentSerializer.TextDecorationKey, 2);
-      if (font.Color.ColorType != ColorType.Unknown)
+      if (font.Color.ColorType != SolidColorType.None)
         writer.WriteProperty(CommentSerializer.ForeColorKey, StyleConverter3.ToHexString((ColorValue) font.Color.RGB, font.Color.TintAndShade));
-      if (commentShape.Fill.Color.ColorType != ColorType.Unknown)
+      if (commentShape.Fill.Color.ColorType != SolidColorType.None)
         writer.WriteProperty(CommentSerializer.BackColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Fill.Color.RGB, commentShape.Fill.Color.TintAndShade));
       // Opacity is the complement of transparency, so 0.25 transparency writes 0.75. A fully
       // opaque fill omits the key.
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel
       if (FormulaDecoder.PixelsToPoints(commentShape.Line.Weight) != 1.0)
         writer.WriteProperty(CommentSerializer.BorderWidthKey, FormulaDecoder.PixelsToPoints(commentShape.Line.Weight));
       CommentSerializer.WriteLineStyle(commentShape, writer);
-      if (commentShape.Line.Color.ColorType != ColorType.Unknown)
+      if (commentShape.Line.Color.ColorType != SolidColorType.None)
         writer.WriteProperty(CommentSerializer.BorderColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Line.Color.RGB, commentShape.Line.Color.TintAndShade));
       // Padding is written as a left/top/right/bottom object only when the text frame exists and
       // its adapter's f flag is false.
@@ -459,13 +459,13 @@ namespace GrapeCity.Documents.Excel
           // columnWidths and rowHeights must hold an entry for every sheet a record names, or the
           // lookup throws.
           Worksheet2 worksheet = workbook.Worksheets2[record.Sheet.Name];
-          AxisStore columnSpans = worksheet.ColumnSpans;
+          ISheet columnSpans = worksheet.Columns;
           AnchorCollection<double> colWidthInfo = columnWidths[record.Sheet.Name].au();
           colWidthInfo.ac(columnSpans.ao, 0.0);
-          AxisStore rowSpans = worksheet.RowSpans;
+          ISheet rowSpans = worksheet.Rows;
           AnchorCollection<double> rowHeightInfo = rowHeights[record.Sheet.Name].au();
           rowHeightInfo.ac(rowSpans.ao, 0.0);
-          IWorksheet ownerSheet = (IWorksheet) record.Sheet.Tag3;
+          IWorksheet ownerSheet = (IWorksheet) record.Sheet.Tag2;
           System.Collections.Generic.HashSet<string> hashSet = dictionary[ownerSheet.Index];
           // Example: if another shape on the sheet is named "Comment 0", the first comment becomes
           // "Comment 1" and the next search starts at 2.
@@ -475,7 +475,7 @@ namespace GrapeCity.Documents.Excel
             ++num;
             key = CommentSerializer.CommentName + " " + num.ToString();
           }
-          LegacyCommentShape commentShape = (object) worksheet.Formulas2.Add(range, record.Text, key) as LegacyCommentShape;
+          LegacyCommentShape commentShape = (object) worksheet.CellComments.Add(range, record.Text, key) as LegacyCommentShape;
           if (commentShape != null)
           {
             // The counter advances only when a shape was created. A failed Add leaves the same N
