@@ -778,7 +778,7 @@ internal partial class SheetSerializer
         cells.ad();
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
         bool hasHyperlinks = !hyperlinkIndexes.l;
-        QueryResult dynamicArrays = sheet.ChartObjects.gy();
+        QueryResult dynamicArrays = sheet.ChartObjects.GetPrintSettings();
         SearchContext sharedFormulas = null;
         if (IsLayoutUnrestricted())
         {
@@ -1048,7 +1048,7 @@ internal partial class SheetSerializer
         IndexedValue cellValue = null;
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
         bool hasHyperlinks = !hyperlinkIndexes.l;
-        QueryResult dynamicArrays = sheet.ChartObjects.gy();
+        QueryResult dynamicArrays = sheet.ChartObjects.GetPrintSettings();
         foreach (CellRun run in cells)
         {
             for (int row = run.ivk; row < run.ivl; row++)
@@ -1311,7 +1311,7 @@ internal partial class SheetSerializer
     private static bool TryGetArrayRange(Worksheet2 sheet, int formulaIndex, int row, int column, ref CellRange5? arrayRange)
     {
         List<CellRange5> ranges = null;
-        if (sheet.Formulas.ex.dp.TryGetValue(formulaIndex, out ranges))
+        if (sheet.ChartObjects.RangeGroups.TryGetValue(formulaIndex, out ranges))
         {
             foreach (CellRange5 range in ranges)
             {

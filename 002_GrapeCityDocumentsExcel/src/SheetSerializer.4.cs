@@ -645,7 +645,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 continue;
                             }
-                            sheet.SheetView.FrozenLineColor = sheet.Culture.ResolveColor(StyleConverter3.ParseColor(reader.ReadAsString()));
+                            sheet.SheetView.FrozenLineColor = (ColorValue)sheet.Culture.ResolveColor(StyleConverter3.ParseColor(reader.ReadAsString()));
                             continue;
                         case "selectionBackColor":
                             if (HasFilterState())

@@ -658,7 +658,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "color":
                             reader.Read();
-                            int colorIndex = sheet.Book.Styles.Palette.GetNearestColorIndex(ColorValue.FromArgb(StyleConverter3.ParseColor((string)reader.Value).Value), 64);
+                            int colorIndex = sheet.Book.Events.sr.apd(ColorValue.FromArgb(StyleConverter3.ParseColor((string)reader.Value).Value), 64);
                             sheet.SheetView.RowHeight = colorIndex;
                             // 64 is the value passed as the fallback to GetNearestColorIndex.
                             // Receiving it back marks the gridline color as the default.
