@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
 
         internal static void WriteAutoMergeRanges(Worksheet2 sheet, JsonWriter2 writer)
         {
-            List<IPivotCellInfo> mgr = sheet.ChartObjects.AutoMergeManager.Items;
+            List<IPivotCellInfo> mgr = sheet.ChartObjects.AutoMergeManager.Entries;
             if (mgr.Count > 0)
             {
                 writer.WritePropertyName("autoMergeRangeInfos");
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel
                     }
                     // Entries whose range is empty or missing are dropped.
                     if (!autoMergeRangeInfo.Range.IsEmpty)
-                        sheet.ChartObjects.AutoMergeManager.Add(autoMergeRangeInfo);
+                        sheet.ChartObjects.AutoMergeManager.Entries.Add(autoMergeRangeInfo);
                 }
             }
         }

@@ -1038,7 +1038,7 @@ namespace GrapeCity.Documents.Excel
 									nameRange2 = new CacheSet();
 									nameRanges.Add(styleName, nameRange2);
 								}
-								nameRange2.Primary.a(i, j);
+								nameRange2.Primary.AddRun(i, j);
 								continue;
 							}
 							if (name == "tag")

@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel
                                             paramsDictionary.Add(styleName, cache);
                                         }
 
-                                        cache.Secondary.Add(i, 0);
+                                        cache.Secondary.AddRun(i, 0);
                                         break;
                                     }
                                 case "tag":
@@ -610,7 +610,7 @@ namespace GrapeCity.Documents.Excel
                                             paramsDictionary.Add(styleName, cache);
                                         }
 
-                                        cache.Tertiary.Add(0, i);
+                                        cache.Tertiary.AddRun(0, i);
                                         break;
                                     }
                                 case "tag":

@@ -278,7 +278,7 @@ namespace GrapeCity.Documents.Excel
         if (sheet.BackgroundPictures.Count > 0)
         {
           Shape2 picture = sheet.BackgroundPictures[0];
-          faw pictureFormat = picture.PictureFormat;
+          IPictureFormatCore pictureFormat = picture.PictureFormat;
           writer.WriteProperty("backgroundImage", ImageDataUris.ToDataUri(pictureFormat.Fill, ChartConverter.dd(pictureFormat.Type)));
           int layout = 0;
           // The JSON layout codes are Stretch 0, Center 1, Zoom and ZoomToFill 2, None 3. Tile
@@ -817,7 +817,7 @@ namespace GrapeCity.Documents.Excel
     private void WriteTableSlicerCaches(SlicerCacheStore store, JsonWriter2 writer)
     {
       Dictionary<int, TableDefinition> tablesById = new Dictionary<int, TableDefinition>();
-      SpreadsheetDocument document = (SpreadsheetDocument) (object) store.b;
+      SpreadsheetDocument document = store.Workbook;
       for (int index = 0; index < ((SlicerCacheStore) (object) document.Charts).pv.Count; ++index)
       {
         if ((store.pv[index] as SlicerCache3).Filter != null)
@@ -1137,7 +1137,7 @@ namespace GrapeCity.Documents.Excel
     {
       for (int index = 0; index < caches.Caches.Count; ++index)
       {
-        if (caches.Caches[index] is SlicerCache4 cache)
+        if (caches.Caches.ElementAt(index) is SlicerCache4 cache)
         {
           // The pivot filter is applied before the cache is read for output, so the written state
           // reflects it.
@@ -2961,9 +2961,9 @@ namespace GrapeCity.Documents.Excel
           {
             // Cached style entries are keyed by sheet name and apply to three different per-sheet
             // maps.
-            document.Worksheets2[sheetEntry.Key].CellTypes.e.Add(sheetEntry.Value.Primary.d(), style);
-            document.Worksheets2[sheetEntry.Key].CellTypes.f.Add(sheetEntry.Value.Secondary.d(), style);
-            document.Worksheets2[sheetEntry.Key].CellTypes.g.Add(sheetEntry.Value.Tertiary.d(), style);
+            document.Worksheets2[sheetEntry.Key].CellTypes.e.Add(sheetEntry.Value.Primary.BuildTable(), style);
+            document.Worksheets2[sheetEntry.Key].CellTypes.f.Add(sheetEntry.Value.Secondary.BuildTable(), style);
+            document.Worksheets2[sheetEntry.Key].CellTypes.g.Add(sheetEntry.Value.Tertiary.BuildTable(), style);
           }
         }
       }
@@ -3000,7 +3000,7 @@ namespace GrapeCity.Documents.Excel
         {
           double columnWidth = 62.0;
           AnchorCollection<double> savedWidths = sheet.Columns.ap.au();
-          sheet.Columns.ap.u();
+          sheet.Columns.ap.av();
           sheet.Columns.ap.j = columnWidth;
           foreach (RangeEntry<double> entry in (IEnumerable<RangeEntry<double>>) savedWidths)
             sheet.Columns.ap.i(entry, true);
