@@ -311,7 +311,7 @@ namespace GrapeCity.Documents.Excel
               string fontSize = reader.nx as string;
               // Parses the text form written by WriteComment, such as "11pt", through
               // FontSizeParser.
-              record.FontSize = new double?(FontSizeParser.b(fontSize).c);
+              record.FontSize = new double?(FormulaDecoder.ParseNumberWithUnit(fontSize));
               continue;
             case "fontWeight":
               reader.abq();
