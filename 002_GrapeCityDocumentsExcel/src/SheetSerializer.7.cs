@@ -583,7 +583,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					for (int c = 0; c < sheet.ForcedColumns.GetValueOrDefault(); c++)
 					{
-						if (table.GetCellData(c, outlineBarPosValue) == bin.Unset)
+						if (table.GetCellData(c, outlineBarPosValue) == ValueFlags.None)
 						{
 							table.SetCellText(c, outlineBarPosValue, key, false, true, default(bool?));
 						}

@@ -691,7 +691,7 @@ namespace GrapeCity.Documents.Excel
                 CellButton item = null;
                 if (reader.nw == JsonTokenType2.StartObject)
                 {
-                    item = JsonHelper2.ReadJson<CellButton>(reader, CellTypeReader.bk);
+                    item = JsonHelper2.ReadJson<CellButton>(reader, CellTypeReader.ReadCellButton);
                 }
                 else
                 {
@@ -745,7 +745,7 @@ namespace GrapeCity.Documents.Excel
                 BorderSource item = null;
                 if (reader.nw == JsonTokenType2.StartObject)
                 {
-                    item = JsonHelper2.ReadJson<BorderSource>(reader, CellTypeReader.bq);
+                    item = JsonHelper2.ReadJson<BorderSource>(reader, CellTypeReader.ReadDecoration);
                 }
                 else
                 {
@@ -792,7 +792,7 @@ namespace GrapeCity.Documents.Excel
                 case JsonTokenType2.StartObject:
                     result = new List<BorderStyleEntry>
                     {
-                        JsonHelper2.ReadJson<BorderStyleEntry>(reader, CellTypeReader.bo)
+                        JsonHelper2.ReadJson<BorderStyleEntry>(reader, CellTypeReader.ReadMask)
                     };
                     break;
                 case JsonTokenType2.Null:
@@ -831,7 +831,7 @@ namespace GrapeCity.Documents.Excel
                 case JsonTokenType2.StartObject:
                     result = new List<BorderSource>
                     {
-                        JsonHelper2.ReadJson<BorderSource>(reader, CellTypeReader.bq)
+                        JsonHelper2.ReadJson<BorderSource>(reader, CellTypeReader.ReadDecoration)
                     };
                     break;
                 case JsonTokenType2.Null:
@@ -892,7 +892,7 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.nw)
                 {
                     case JsonTokenType2.StartObject:
-                        item = JsonHelper2.ReadJson<BorderStyleEntry>(reader, CellTypeReader.bo);
+                        item = JsonHelper2.ReadJson<BorderStyleEntry>(reader, CellTypeReader.ReadMask);
                         break;
                     case JsonTokenType2.Null:
                         item = null;
@@ -992,7 +992,7 @@ namespace GrapeCity.Documents.Excel
                     using JsonTextReader reader2 = new JsonTextReader(stringReader);
                     // Object formatters are reparsed with a standalone Newtonsoft reader over the
                     // rebuilt text.
-                    return dem.iv(reader2, new ChartReadContext());
+                    return AutoIo.StyleJsonReader.ReadCellFormatWrapper(reader2, new ChartReadContext());
                 }
             }
 
