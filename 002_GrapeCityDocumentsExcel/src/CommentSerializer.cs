@@ -189,23 +189,23 @@ namespace GrapeCity.Documents.Excel
     /// Any dash type not listed, including unknown values, is written as solid. The round trip is
     /// lossy: both dot kinds read back as SquareDot, and every dash variant reads back as Dash.
     /// </summary>
-    private static void WriteBorderStyle(LineDashType dashType, JsonWriter2 writer)
+    private static void WriteBorderStyle(LineDashStyle dashType, JsonWriter2 writer)
     {
       switch (dashType)
       {
-        case LineDashType.solid:
+        case LineDashStyle.Solid:
           writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.SolidBorder);
           break;
-        case LineDashType.squareDot:
-        case LineDashType.roundDot:
+        case LineDashStyle.SquareDot:
+        case LineDashStyle.RoundDot:
           writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.DottedBorder);
           break;
-        case LineDashType.dash:
-        case LineDashType.dashDot:
-        case LineDashType.dashDotDot:
-        case LineDashType.longDash:
-        case LineDashType.longDashDot:
-        case LineDashType.longDashDotDot:
+        case LineDashStyle.Dash:
+        case LineDashStyle.DashDot:
+        case LineDashStyle.DashDotDot:
+        case LineDashStyle.LongDash:
+        case LineDashStyle.LongDashDot:
+        case LineDashStyle.LongDashDotDot:
           writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.DashedBorder);
           break;
         default:
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
       if (line.Style == LineStyle.ThinThin)
         writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.DoubleBorder);
       else
-        CommentSerializer.WriteBorderStyle(LineDashConverter.FromDashStyle(line.DashStyle), writer);
+        CommentSerializer.WriteBorderStyle(line.DashStyle, writer);
     }
 
     /// <summary>
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
       IList<CommentRecord> records = (IList<CommentRecord>) new List<CommentRecord>();
       int depth = reader.nz;
       CommentCollection comments = new CommentCollection();
-      ((ImportResult) (object) sheet.Formulas2).bl = comments;
+      ((CommentSheet) sheet.CellComments).Comments = comments;
       while (reader.abq() && (reader.nw != JsonTokenKind.EndArray || depth != reader.nz))
       {
         if (reader.nw == JsonTokenKind.StartObject)
