@@ -465,7 +465,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						return info.Data;
 					}
-					string text = document.CellMap.DefinedNames[LinkSource].RefersTo;
+					string text = document.CellMap.DefinedNames[LinkSource].Text;
 					// Any reference to a deleted range yields the error text rather than a cell
 					// value.
 					if (text.Contains("#REF!"))

@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
             {
                 for (int iEntryData = entries[iEntry].Count - 1; iEntryData >= 0; iEntryData--)
                 {
-                    if (entries[iEntry][iEntryData].Level <= 0)
+                    if (entries[iEntry][iEntryData].Value <= 0)
                         entries[iEntry].RemoveAt(iEntryData);
                 }
                 if (entries[iEntry].Count == 0)
@@ -137,7 +137,7 @@ namespace GrapeCity.Documents.Excel
                 m_rowInfoOutlinePositions[m_posRowInfoOutline] = i;
                 m_currentOutlineData = entry[i];
                 if (index >= m_currentOutlineData.Begin && index < m_currentOutlineData.End)
-                    return m_currentOutlineData.Level;
+                    return m_currentOutlineData.Value;
                 // Items are sorted by Begin, so once the index lies before an item, no later item
                 // can match.
                 if (index < m_currentOutlineData.Begin)

@@ -179,7 +179,7 @@ namespace GrapeCity.Documents.Excel
             this.DetachFormula();
             if (string.IsNullOrEmpty(a))
                 return;
-            this.formula = this.nameStore.cg_.dn.jq(a, b, c, true, d);
+            this.formula = ((GrapeCity.Documents.Excel.Drawing.IDrawingHost)this.nameStore.cg_).aho(a, b, c, true, d);
             if (this.formula != null && !this.formula.gp.gb)
                 this.formula.l += OnSparkSourceChanged;
         }
@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (this.formula != null)
             {
-                this.nameStore.cg_.dn.jr(this.formula);
+                ((GrapeCity.Documents.Excel.Drawing.IDrawingHost)this.nameStore.cg_).ahp(this.formula);
                 this.formula.l -= OnSparkSourceChanged;
                 this.formula = null;
             }

@@ -398,7 +398,7 @@ namespace GrapeCity.Documents.Excel
 
             foreach (TableDefinition table in this.Tables.Tables) //Check tableregion
             {
-                if (table.an != null)
+                if (table.BindingPath != null)
                 {
                     CellRange5 region = table.d;
                     rs.o(region);
@@ -455,11 +455,11 @@ namespace GrapeCity.Documents.Excel
                 {
                     var item = tables[i];
                     var targetTable = target.Tables.Tables[i];
-                    targetTable.am = item.am;
+                    targetTable.AutoColumnGeneration = item.AutoColumnGeneration;
                     // The target's ao is set from the source's an, not from ao.
-                    targetTable.ao = item.an;
-                    targetTable.ov = item.ov;
-                    targetTable.a = item.a;
+                    targetTable.BindingPath = item.BindingPath;
+                    targetTable.CanAutoExpand = item.CanAutoExpand;
+                    targetTable.IsExpandBoundRows = item.IsExpandBoundRows;
                     for (int j = 0; j < item.o.Count; j++)
                     {
                         var column = item.o[j];

@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
                     IDataRecord record = current as IDataRecord;
                     if (record != null)
                     {
-                        return record.GetFieldValue(part);
+                        return record.wt(part);
                     }
 
                     continue;
@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (current != null)
                     {
-                        current = ((IDataRecord)current).GetFieldValue(part);
+                        current = ((IDataRecord)current).wt(part);
                     }
                 }
             }
@@ -187,13 +187,13 @@ namespace GrapeCity.Documents.Excel
                 IDataRecord record = (IDataRecord)current;
                 // A field absent from the record yields a MissingMarker instead of null. This lets
                 // callers tell a missing field apart from a field whose value is null.
-                if (!record.GetFieldNames().Contains(path[i]))
+                if (!record.ws().Contains(path[i]))
                 {
                     missing = true;
                     return new MissingMarker();
                 }
 
-                current = record.GetFieldValue(path[i]);
+                current = record.wt(path[i]);
             }
 
             return this.Materialize(current);
@@ -321,7 +321,7 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                value = MemberAccessor.GetMemberValue(target, targetType, name, true);
+                value = ReflectionHelper.GetPropertyValue(target, targetType, name, true);
             }
 
             // Enumerables that are neither lists nor strings are copied into a List, so later code

@@ -119,4 +119,33 @@ namespace GrapeCity.Documents.Excel
             }
         }
     }
+
+    /// <summary>
+    /// The reads of a run collection (AnchorCollection: row heights, outline levels ...) under the
+    /// forms the row info lookups call: Get a value with or without a value for the indexes no run
+    /// holds, HasRow the position of the run that holds an index.
+    /// </summary>
+    internal static class AnchorCollectionReads
+    {
+        /// <summary>The value at index; isDefault tells that no run holds it.</summary>
+        public static T Get<T>(this AnchorCollection<T> runs, int index, out bool isDefault)
+        {
+            return runs.c(index, out isDefault);
+        }
+
+        /// <summary>The value at index, or missing where no run holds it.</summary>
+        public static T Get<T>(this AnchorCollection<T> runs, int index, T missing)
+        {
+            bool isDefault;
+            T value = runs.c(index, out isDefault);
+            return isDefault ? missing : value;
+        }
+
+        /// <summary>The position of the run that holds index; -1 when none does.</summary>
+        public static int HasRow<T>(this AnchorCollection<T> runs, int index)
+        {
+            int position = runs.a(index);
+            return position >= 0 && runs.g[position].iuz <= index ? position : -1;
+        }
+    }
 }
