@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         SortKey GetSortKey(string text)
         {
-            return Context.Sheet.Workbook._excelBook.Culture.CompareInfo.GetSortKey(
+            return Context.Sheet.Workbook.Culture.CompareInfo.GetSortKey(
                 text, CompareOptions.IgnoreCase);
         }
 
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel
 
             CellRefSet rs;
             if (dic.TryGetValue(sortKey, out rs))
-                return rs[0].Col;
+                return rs[0].Start;
 
             return -1;
         }
@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Excel
             var rs = new CellRefSet();
             foreach (var rowspan in searchRange)
             {
-                var tmp = CollectNumberCells(number, rowspan.Col, rowspan.ColPast);
+                var tmp = CollectNumberCells(number, rowspan.Start, rowspan.End);
                 if (tmp == null)
                     return null;
 
@@ -281,7 +281,7 @@ namespace GrapeCity.Documents.Excel
             double d;
             if (!parsed.TryGetValue(textId, out d))
             {
-                if (!ValueConverter.TryParseNumber(Context.Sheet.StringTable.GetString(textId), out d, Context.Sheet.Workbook._excelBook))
+                if (!ValueConverter.TryParseNumber(Context.Sheet.StringTable.GetString(textId), out d, Context.Sheet.Workbook.cu))
                     d = double.NaN;
                 parsed.Add(textId, d);
             }
@@ -378,7 +378,7 @@ namespace GrapeCity.Documents.Excel
                                 var item = svrow.Item2[i];
                                 if (item.Kind == CellValueType2.Text)
                                 {
-                                    var text = item.GetText(Context.Sheet.Workbook);
+                                    var text = item.GetText(Context.Sheet.ae);
                                     var sortKey = GetSortKey(text);
                                     if (!dic.ContainsKey(sortKey))
                                         dic.Add(sortKey, new CellRefSet());

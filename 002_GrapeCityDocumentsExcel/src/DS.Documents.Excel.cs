@@ -2981,6 +2981,9 @@ namespace GrapeCity.Documents.Excel
         /// wrappers are dropped, the workbook-level settings are pushed into the new document, and
         /// its active sheet gets an activate event.
         /// </summary>
+        /// <summary>The workbook's document (Model), as the sheet facades, forms and comments read it.</summary>
+        internal IWorkbookDocument w_ => this.Model;
+
         internal IWorkbookDocument Model
         {
             get { return document; }

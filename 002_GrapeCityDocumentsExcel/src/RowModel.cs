@@ -2486,7 +2486,7 @@ namespace GrapeCity.Documents.Excel
                 List<CellRange5> list = new List<CellRange5>();
                 for (int i = 0; i < this.WrapRanges.g; i++)
                 {
-                    IndexSpan span = this.WrapRanges.f[i];
+                    IndexSpan span = this.WrapRanges[i];
                     CellRange5 item = new CellRange5(span.iux, 0, span.c, 2147483647);
                     list.Add(item);
                 }
@@ -2498,7 +2498,7 @@ namespace GrapeCity.Documents.Excel
                 List<CellRange5> list2 = new List<CellRange5>();
                 for (int j = 0; j < this.LockRanges.g; j++)
                 {
-                    IndexSpan span = this.LockRanges.f[j];
+                    IndexSpan span = this.LockRanges[j];
                     CellRange5 item2 = new CellRange5(span.iux, 0, span.c, 2147483647);
                     list2.Add(item2);
                 }
@@ -2534,7 +2534,7 @@ namespace GrapeCity.Documents.Excel
                     List<CellRange5> list = new List<CellRange5>();
                     for (int i = 0; i < this.WrapRanges.g; i++)
                     {
-                        IndexSpan span = this.WrapRanges.f[i];
+                        IndexSpan span = this.WrapRanges[i];
                         CellRange5 item = new CellRange5(span.iux, 0, span.c, 2147483647);
                         list.Add(item);
                     }

@@ -399,15 +399,14 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         internal static Worksheet2 GetReference(IWorksheet2 worksheet)
         {
-            // Returns null when there is no sheet or layout, and also when the layout is not a
-            // CalcContext, because the as cast gives null.
-            if (worksheet == null || worksheet.Layout == null)
+            // Returns null when there is no sheet, and also when the sheet is not a sheet model
+            // (Worksheet2), because the as cast gives null.
+            if (worksheet == null)
             {
                 return null;
             }
-            CalcContext context = worksheet.Layout as CalcContext;
 
-            return context?.ez;
+            return worksheet as Worksheet2;
         }
 
         /// <summary>

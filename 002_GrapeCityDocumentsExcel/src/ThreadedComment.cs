@@ -69,7 +69,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return null;
                 }
-                return new ThreadedComment(_workSheetImp, _summary.cu(id));
+                return new ThreadedComment(_workSheetImp, _summary.FindComment(id));
             }
         }
 
@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel
             {
                 // Deleting a top-level comment removes its replies with it, then drops the author
                 // if nothing else uses it.
-                _workSheetImp.SheetDataAccess.Sparklines.ht(commentShape.Range);
+                _workSheetImp.SheetDataAccess.Sparklines.RemoveComment(commentShape.Range);
                 DeleteFromWorkbook(commentShape.Author);
             }
         }
@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (commentShape.Title == null)
             {
-                var index1 = Collection.ct(commentShape);
+                var index1 = Collection.IndexOf(commentShape);
                 if (index1 >= _summary.Count - 1)
                 {
                     return null;
@@ -139,31 +139,31 @@ namespace GrapeCity.Documents.Excel
                 return new ThreadedComment(_workSheetImp, _summary.bn[index1 + 1]);
             }
             // A reply moves only among the replies of its own thread.
-            var index = commentShape.ParentThread.Replies.ct(commentShape);
+            var index = commentShape.ParentThread.Replies.IndexOf(commentShape);
             if (index >= commentShape.ParentThread.Replies.Count - 1)
             {
                 return null;
             }
-            return new ThreadedComment(_workSheetImp, commentShape.ParentThread.Replies.bn[index + 1]);
+            return new ThreadedComment(_workSheetImp, commentShape.ParentThread.Replies.Items[index + 1]);
         }
 
         public ICommentThreaded Previous()
         {
             if (commentShape.Title == null)
             {
-                var index1 = Collection.ct(commentShape);
+                var index1 = Collection.IndexOf(commentShape);
                 if (index1 <= 0)
                 {
                     return null;
                 }
                 return new ThreadedComment(_workSheetImp, _summary.bn[index1 - 1]);
             }
-            var index = commentShape.ParentThread.Replies.ct(commentShape);
+            var index = commentShape.ParentThread.Replies.IndexOf(commentShape);
             if (index <= 0)
             {
                 return null;
             }
-            return new ThreadedComment(_workSheetImp, commentShape.ParentThread.Replies.bn[index - 1]);
+            return new ThreadedComment(_workSheetImp, commentShape.ParentThread.Replies.Items[index - 1]);
         }
 
         public string ToJson()

@@ -141,6 +141,36 @@ namespace GrapeCity.Documents.Excel
             return isDefault ? missing : value;
         }
 
+        /// <summary>Lays the runs of another collection over this one (each of its runs' indexes take its value; the indexes it holds no run for keep theirs).</summary>
+        public static void y<T>(this AnchorCollection<T> runs, AnchorCollection<T> other)
+        {
+            foreach (RangeEntry<T> run in other)
+            {
+                runs.w(run.iuz, run.iva - run.iuz, run.ivb);
+            }
+        }
+
+        /// <summary>
+        /// Whether the indexes from index, count of them, all hold a value of their own (true, a
+        /// run holds each), none of them (false), or some (null).
+        /// </summary>
+        public static bool? t<T>(this AnchorCollection<T> runs, int index, int count)
+        {
+            long end = (long)index + count;
+            long held = 0;
+            foreach (RangeEntry<T> run in runs)
+            {
+                if (run.iva <= index)
+                    continue;
+                if (run.iuz >= end)
+                    break;
+                held += System.Math.Min(run.iva, end) - System.Math.Max(run.iuz, index);
+            }
+            if (held == 0)
+                return false;
+            return held >= end - index ? true : (bool?)null;
+        }
+
         /// <summary>The position of the run that holds index; -1 when none does.</summary>
         public static int HasRow<T>(this AnchorCollection<T> runs, int index)
         {
