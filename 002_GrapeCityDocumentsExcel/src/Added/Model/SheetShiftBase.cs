@@ -167,6 +167,32 @@ namespace GrapeCity.Documents.Excel
         // The row and column changes under the letters Worksheet2 runs them by on its layers
         // (BoolCells, RowOptions, ColumnOptions, CellTypes, ...).
 
+        /// <summary>
+        /// Clears the values of the ranges: the cells' own, and the rows' (columns') own where a
+        /// range spans whole rows (whole columns).
+        /// </summary>
+        public void arp(IEnumerable<CellRange5> ranges)
+        {
+            foreach (CellRange5 range in ranges)
+            {
+                e.Model.ak(range);
+                if (range.Column <= 0 && (long)range.Column + range.ColumnCount >= 16384)
+                {
+                    f.Model.ak(new CellRange5(System.Math.Max(range.Row, 0), 0, range.Row < 0 ? 1048576 : range.RowCount, 1));
+                }
+                if (range.Row <= 0 && (long)range.Row + range.RowCount >= 1048576)
+                {
+                    g.Model.ak(new CellRange5(0, System.Math.Max(range.Column, 0), 1, range.Column < 0 ? 16384 : range.ColumnCount));
+                }
+            }
+        }
+
+        /// <summary>The row and the column after the last cell that holds a value of its own (0 and 0 when none does).</summary>
+        public System.Tuple<int, int> b()
+        {
+            return e.e();
+        }
+
         public void arm(int row, int count)
         {
             DeleteRows(row, count);
