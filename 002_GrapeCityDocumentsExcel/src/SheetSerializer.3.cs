@@ -153,7 +153,7 @@ internal partial class SheetSerializer
         {
             int start = sortedBoundaries[i];
             int end = sortedBoundaries[i + 1];
-            bool isDefaultSize = sheet.Columns.@as(start, 1).Value;
+            bool isDefaultSize = !sheet.Columns.GetCustomHeight(start, 1).Value;
             double width = sheet.Columns.GetSizeIn(RenderTarget.Screen, start, true);
             bool hidden = sheet.Columns.ao.b(start);
             sizes.w(start, end - start, hidden ? (-1.0) : width);
@@ -243,7 +243,7 @@ internal partial class SheetSerializer
         {
             writer.WriteStartObject();
             bool isDefaultSize = false;
-            double height = sheet.Rows.ar.c(row, out isDefaultSize);
+            double height = sheet.Rows.GetHeightPixels(row, out isDefaultSize);
             bool hidden = sheet.Rows.ao.b(row);
             bool collapsed = sheet.Rows.bc.b(row);
             // Size, visibility and filter flags are looked at only for rows that are hidden,
@@ -778,7 +778,7 @@ internal partial class SheetSerializer
         cells.ad();
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
         bool hasHyperlinks = !hyperlinkIndexes.l;
-        QueryResult dynamicArrays = sheet.ChartObjects.gy();
+        QueryResult dynamicArrays = sheet.ChartObjects.GetPrintSettings();
         SearchContext sharedFormulas = null;
         if (IsLayoutUnrestricted())
         {
@@ -1048,7 +1048,7 @@ internal partial class SheetSerializer
         IndexedValue cellValue = null;
         RangeMap<int> hyperlinkIndexes = sheet.Names.RangeIndexes;
         bool hasHyperlinks = !hyperlinkIndexes.l;
-        QueryResult dynamicArrays = sheet.ChartObjects.gy();
+        QueryResult dynamicArrays = sheet.ChartObjects.GetPrintSettings();
         foreach (CellRun run in cells)
         {
             for (int row = run.ivk; row < run.ivl; row++)
@@ -1311,7 +1311,7 @@ internal partial class SheetSerializer
     private static bool TryGetArrayRange(Worksheet2 sheet, int formulaIndex, int row, int column, ref CellRange5? arrayRange)
     {
         List<CellRange5> ranges = null;
-        if (sheet.Formulas.ex.dp.TryGetValue(formulaIndex, out ranges))
+        if (sheet.ChartObjects.RangeGroups.TryGetValue(formulaIndex, out ranges))
         {
             foreach (CellRange5 range in ranges)
             {
