@@ -58,7 +58,7 @@ internal static class CommentsWriter
     private static void WriteAuthors(XmlWriter writer, LegacyCommentsSheet comments, CommentsSheet threadedComments)
     {
         writer.WriteStartElement("authors");
-        foreach (string author in comments.Comments.e)
+        foreach (string author in comments.Comments.Strings)
         {
             writer.WriteStartElement("author");
             // Author names that need it get xml:space="preserve", so leading or trailing
@@ -96,7 +96,7 @@ internal static class CommentsWriter
         // Threaded authors come right after the legacy authors, so the first threaded entry's
         // authorId equals the legacy author count. Example: 2 legacy authors give threaded
         // authorIds 2, 3 and so on, in the same order as WriteThreadedAuthors.
-        CommentsWriter.WriteThreadedCommentEntries(writer, threadedComments, comments.Comments.e.Count);
+        CommentsWriter.WriteThreadedCommentEntries(writer, threadedComments, comments.Comments.Strings.Count);
         writer.WriteEndElement();
     }
 

@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel
                     standardThemeClrScheme = sheet.Book.Events.sr.Borders[0];
                 }
 
-                using (var enumerator = comments.Comments.d())
+                using (var enumerator = comments.Comments.GetComments())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -285,7 +285,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            commentContainer.e = tAuthorContainerEnglishWithIndex;
+            commentContainer.Strings = tAuthorContainerEnglishWithIndex;
         }
 
         /// <summary>無視するauthor名</summary>

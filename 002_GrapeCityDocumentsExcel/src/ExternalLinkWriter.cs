@@ -36,7 +36,7 @@ namespace GrapeCity.Documents.Excel
                             w.WriteAttributeString("r", "id", null, "rId1");
 
                             w.WriteStartElement("sheetNames");
-                            SpreadsheetDocument book = document.ExternalReferences[i].b();
+                            SpreadsheetDocument book = document.ExternalReferences[i].Build();
                             for (int j = 0; j < book.Worksheets2.Count; j++)
                             {
                                 w.WriteStartElement("sheetName");
@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 w.WriteStartElement("definedNames");
 
-                                List<DefinedNameKey> curBookFixDefNames = document.ExternalReferences[i].npi;
+                                List<DefinedNameKey> curBookFixDefNames = document.ExternalReferences[i].NameKeys;
                                 HashSet<CellFormat5> writtenNames = new HashSet<CellFormat5>();
                                 if (curBookFixDefNames != null && curBookFixDefNames.Count > 0)
                                 {
@@ -222,7 +222,7 @@ namespace GrapeCity.Documents.Excel
                             relsWriter.WriteStartDocument(true);
                             relsWriter.WriteStartElement("Relationships", "http://schemas.openxmlformats.org/package/2006/relationships");
 
-                            string bookPath = document.ExternalReferences[i].i;
+                            string bookPath = document.ExternalReferences[i].Password;
                             string root = Path.GetPathRoot(bookPath);
                             if (!string.IsNullOrEmpty(root) && root != @"\" && !root.StartsWith("http"))
                                 bookPath = "file:///" + bookPath;
@@ -239,13 +239,13 @@ namespace GrapeCity.Documents.Excel
                                 relsWriter.WriteAttributeString("TargetMode", "External");
                                 relsWriter.WriteEndElement();
 
-                                bookPath = "file:///" + @"\\" + randomFolder + @"\" + document.ExternalReferences[i].npg;
+                                bookPath = "file:///" + @"\\" + randomFolder + @"\" + document.ExternalReferences[i].FileName;
                                 curBookUrl = XmlEscape.EscapeUriString(XmlEscape.EscapeXml(bookPath));
                             }
 
                             relsWriter.WriteStartElement("Relationship");
                             relsWriter.WriteAttributeString("Id", "rId1");
-                            if (document.ExternalReferences[i].npf)
+                            if (document.ExternalReferences[i].Flag)
                             {
                                 relsWriter.WriteAttributeString("Type", "http://schemas.microsoft.com/office/2006/relationships/xlExternalLinkPath/xlPathMissing");
                             }

@@ -81,11 +81,11 @@ namespace GrapeCity.Documents.Excel
 				WriteRecordCells(metadata.Links, writer);
 				writer.WriteEndElement();
 			}
-			if (metadata.Styles != null && metadata.Styles.b > 0)
+			if (metadata.Styles != null && metadata.Styles.Items.Count > 0)
 			{
 				writer.WriteStartElement("metadataStrings");
-				writer.WriteAttributeString("count", metadata.Styles.b.ToString());
-				foreach (GrapeCity.Documents.Excel.Core.Style.SharedStringItem item3 in metadata.Styles.a)
+				writer.WriteAttributeString("count", metadata.Styles.Items.Count.ToString());
+				foreach (GrapeCity.Documents.Excel.Core.Style.SharedStringItem item3 in metadata.Styles.Items)
 				{
 					WriteSharedStringRecord(writer, "", "s", "", item3);
 				}

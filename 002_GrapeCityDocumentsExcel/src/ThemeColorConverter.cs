@@ -359,8 +359,8 @@ namespace GrapeCity.Documents.Excel
                     settings.ColorType = Drawing.SolidColorType.Theme;
                     // The first modifier of each list is used and the rest are ignored. A missing
                     // list leaves the value null.
-                    settings.LumMod = fill.ad?.FirstOrDefault()?.b?.b / 100.0;
-                    settings.LumOff = fill.ae?.FirstOrDefault()?.b?.b / 100.0;
+                    settings.LumMod = fill.@as?.FirstOrDefault()?.b / 100.0;
+                    settings.LumOff = fill.at?.FirstOrDefault()?.b / 100.0;
                     var lumMod = (double?)fill.@as?.FirstOrDefault()?.b;
                     var lumOff = (double?)fill.at?.FirstOrDefault()?.b;
                     settings.Tint = ColorEntry.CombineLuminance(lumMod, lumOff);
