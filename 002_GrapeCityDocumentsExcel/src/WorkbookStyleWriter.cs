@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel
 			xlsxPackage.Create(stream);
 			var workbookOptions = Context.Options?.WorkbookOptions ?? new CellFormat4();
 
-			SaveWorkbookStyle(Context.Workbook.Core.Styles as StyleSheet, workbookOptions);
+			SaveWorkbookStyle(Context.Workbook.Events.sr as StyleSheet, workbookOptions);
 
 			var partStyle = xlsxPackage.StyleSheet;
 			Context.Reader.StyleTransformer.Load(partStyle, Context);
@@ -82,22 +82,22 @@ namespace GrapeCity.Documents.Excel
 				});
 				xfIndex++;
 			}
-			Context.Workbook.Core.Styles.AddValues(allOutCellStyle);
+			Context.Workbook.Events.sr.AddValues(allOutCellStyle);
 			// Adds a default record when nothing has been written, so that later lookups by index
 			// have an entry 0.
-			if (Context.Workbook.Core.Styles.LastRow == 0)
-				Context.Workbook.Core.Styles.AddNamedStyle(CellFormatRecord.CreateDefault());
+			if (Context.Workbook.Events.sr.LastRow == 0)
+				Context.Workbook.Events.sr.AddNamedStyle(CellFormatRecord.CreateDefault());
 
 			// Each differential format must be resolved after the named styles are added, because
 			// IndexOfFormat searches the records written above.
 			for (var i = 0; i < Context.Reader.StyleTransformer.Dxf.Count; ++i)
 			{
 				var xfStyle = Context.Reader.StyleTransformer.Dxf.GetFormat(i, null);
-				var cstyleIndex = Context.Workbook.Core.Styles.IndexOfFormat(StyleConverter.ToStyleRecord(xfStyle, Context));
+				var cstyleIndex = Context.Workbook.Events.sr.IndexOfFormat(StyleConverter.ToStyleRecord(xfStyle, Context));
 				Context.XfTranslateToCellStyle.Add(i, cstyleIndex);
 			}
 			SaveStyle(partStyle, Context);
-			SaveTableStyle(partStyle, (INamedStyles)Context.Workbook.StyleContext);
+			SaveTableStyle(partStyle, Context.Workbook.Events.sr.NameTable);
 
 			var rowCrosstab = new Dictionary<int, int>();
 			for (var i = 0; i < Context.Reader.StyleTransformer.PivotRowDxf.Count; i++)
@@ -105,19 +105,19 @@ namespace GrapeCity.Documents.Excel
 				var xfStyle = Context.Reader.StyleTransformer.PivotRowDxf.GetFormat(i, null);
 				// Row formats use GetOrAddFormat, so a missing format is added and always gets an
 				// index. Column formats below use FindFormat and are only looked up.
-				var formatIndex = Context.Workbook.Core.Styles.GetOrAddFormat(StyleConverter.ToStyleRecord(xfStyle, Context), false);
+				var formatIndex = Context.Workbook.Events.sr.GetOrAddFormat(StyleConverter.ToStyleRecord(xfStyle, Context), false);
 				rowCrosstab.Add(i, formatIndex);
 			}
-			SaveCellStyleDxfs(partStyle, (INamedStyles)Context.Workbook.StyleContext, rowCrosstab);
+			SaveCellStyleDxfs(partStyle, Context.Workbook.Events.sr.NameTable, rowCrosstab);
 
 			var columnCrosstab = new Dictionary<int, int>();
 			for (var i = 0; i < Context.Reader.StyleTransformer.PivotColumnDxf.Count; i++)
 			{
 				var xfStyle = Context.Reader.StyleTransformer.PivotColumnDxf.GetFormat(i, null);
-				var formatIndex = Context.Workbook.Core.Styles.FindFormat(StyleConverter.ToStyleRecord(xfStyle, Context), false);
+				var formatIndex = Context.Workbook.Events.sr.FindFormat(StyleConverter.ToStyleRecord(xfStyle, Context), false);
 				columnCrosstab.Add(i, formatIndex);
 			}
-			SaveDxfs(partStyle, (INamedStyles)Context.Workbook.StyleContext, columnCrosstab);
+			SaveDxfs(partStyle, Context.Workbook.Events.sr.NameTable, columnCrosstab);
 		}
 
 		private void SaveWorkbookStyle(StyleSheet inStyleSheet, CellFormat4 workbookOptions)
@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel
 					FontName = "Calibri",
 					FontSize = 11d,
 					Color = new ThemeColor2() { Kind = ColorKind.Theme, Value = 1, Flags = ColorComponents.ColorType | ColorComponents.Value },
-					FontFamilyNumbering = 2,
+					Family = 2,
 					FontScheme = ThemeFont.Minor
 				};
 				workbookOptions.Font = defaultNomarlStyle;
@@ -159,9 +159,9 @@ namespace GrapeCity.Documents.Excel
 				workbookOptions.Font.FontSize = 11d;
 			if (workbookOptions.Font.Color.Kind == 0)
 			{
-				workbookOptions.Font.Color.Kind = ColorKind.Theme;
-				workbookOptions.Font.Color.Value = 1;
-				workbookOptions.Font.Color.Tint = 0d;
+				workbookOptions.Font.nqk.Kind = ColorKind.Theme;
+				workbookOptions.Font.nqk.Value = 1;
+				workbookOptions.Font.nqk.Tint = 0d;
 			}
 
 			var gray125Fill = workbookOptions.Fill as PatternFill;
@@ -177,10 +177,10 @@ namespace GrapeCity.Documents.Excel
 				}
 				else if (gray125Fill.PatternType == PatternType2.Solid)
 				{
-					gray125Fill.ForegroundColor.Kind = ColorKind.Index;
-					gray125Fill.ForegroundColor.Value = 64;
-					gray125Fill.ForegroundColor.Tint = 0d;
-					gray125Fill.ForegroundColor.Flags = ColorComponents.All;
+					gray125Fill.nck.Kind = ColorKind.Index;
+					gray125Fill.nck.Value = 64;
+					gray125Fill.nck.Tint = 0d;
+					gray125Fill.nck.Flags = ColorComponents.All;
 					gray125Fill.Modified |= FillParts.Foreground;
 				}
 			}
@@ -211,7 +211,7 @@ namespace GrapeCity.Documents.Excel
 
 		private void SaveStyle(AutoIo.Styles.StyleSheet worksheetStylesPart, LoadOptions xlsxContext)
 		{
-			var stylesXml = xlsxContext.Workbook.Core.Styles;
+			var stylesXml = xlsxContext.Workbook.Events.sr;
 			xlsxContext.XfTranslateToDxf = new Dictionary<int, int>();
 			var xfstyles = worksheetStylesPart.CellXfs;
 			if (xfstyles == null) return;

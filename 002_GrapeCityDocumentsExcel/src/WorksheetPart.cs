@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
 
             Serializers.Add(new apt(worksheet));
 
-            Serializers.Add(new apl(worksheet.PrintSetup.zh));
+            Serializers.Add(new PrintOptionsPart(worksheet.PrintSetup.zh));
             Serializers.Add(new apm(worksheet.PrintSetup.zi, worksheet.PrintSetup.zj));
 
             Serializers.Add(new apk(worksheet.PrintSetup.zj));
@@ -82,19 +82,19 @@ namespace GrapeCity.Documents.Excel
             useVmlDrawing = worksheet.Pictures.aev;
             if (useVmlDrawing)
             {
-                Serializers.Add(new apw());
+                Serializers.Add(new DrawingPart());
             }
 
             hasDrawings = VmlShapeBuilder.b(worksheet, null) != null;
             if (hasDrawings)
             {
-                Serializers.Add(new apx());
+                Serializers.Add(new LegacyDrawingPart());
             }
 
             useVmlDrawingRight = worksheet.PrintSetup.zl != null && worksheet.PrintSetup.zl.b.h;
             if (useVmlDrawingRight)
             {
-                Serializers.Add(new apy());
+                Serializers.Add(new LegacyDrawingHFPart());
             }
 
             Serializers.Add(new aop(worksheet, Parent));

@@ -181,10 +181,20 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// The number format ids of the JSON package's style part mapped to the workbook's number
-        /// format ids, as the style part's number formats are registered (null until then; a
-        /// pivot data field whose id is missing keeps no format).
+        /// format ids (XfTranslateToDxf, as the style part reader registers each number format;
+        /// null until then; a pivot data field whose id is missing keeps no format).
         /// </summary>
-        public Dictionary<int, int> bj;
+        public Dictionary<int, int> bj
+        {
+            get { return XfTranslateToDxf; }
+            set { XfTranslateToDxf = value; }
+        }
+
+        /// <summary>
+        /// The style part's differential formats by index mapped to the workbook's cell format
+        /// indexes (filled as the style part is read).
+        /// </summary>
+        public Dictionary<int, int> XfTranslateToCellStyle { get; } = new Dictionary<int, int>();
 
         /// <summary>
         /// The workbook's user-defined cell values by index (a cell's "u" entry points into it),
