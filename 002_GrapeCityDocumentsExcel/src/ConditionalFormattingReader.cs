@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel
         /// consumes it and resets it to null.
         /// </summary>
         private ConditionalFormatRule? currentRule;
-        private CellRange2? range;
+        private CellRangeList? range;
         private bool isPivot;
         /// <summary>
         /// Maps each incoming dxfId to the id the rule stores. An id that is not in the map leaves
@@ -263,10 +263,10 @@ namespace GrapeCity.Documents.Excel
                                                             cfvo.iqo = (ValueObjectType) System.Enum.Parse(typeof (ValueObjectType), (value as string)!, true);
                                                         if ((value = itemElement.e["val"]) != null)
                                                             cfvo.b = ExtValueReader.l(cfvo.iqo, value);
-                                                        colorScale.ipy.Add(cfvo);
+                                                        colorScale.criteria.Add(cfvo);
                                                     }
                                                     else if (itemElement.c == "color")
-                                                        colorScale.ipz.Add(ExtValueReader.t(itemElement));
+                                                        colorScale.colors.Add(ExtValueReader.t(itemElement));
                                                 }
                                             }
                                         }
@@ -276,13 +276,13 @@ namespace GrapeCity.Documents.Excel
                             // The scale kind is set only when cfvo and color counts match at 2 or
                             // at 3. For example, three cfvo with two colors leave p at its
                             // default.
-                            if (colorScale.ipy.Count == 2)
+                            if (colorScale.criteria.Count == 2)
                             {
-                                if (colorScale.ipz.Count == 2)
-                                    colorScale.p = ColorScaleType.TwoColorScale;
+                                if (colorScale.colors.Count == 2)
+                                    colorScale.ScaleType = ColorScaleType.TwoColorScale;
                             }
-                            else if (colorScale.ipy.Count == 3 && colorScale.ipz.Count == 3)
-                                colorScale.p = ColorScaleType.ThreeColorScale;
+                            else if (colorScale.criteria.Count == 3 && colorScale.colors.Count == 3)
+                                colorScale.ScaleType = ColorScaleType.ThreeColorScale;
                             this.currentRule = (ConditionalFormatRule?) colorScale;
                             break;
                         case ConditionalFormatType.DataBar:
@@ -439,7 +439,7 @@ namespace GrapeCity.Documents.Excel
                 return;
             string? aao = jsonReader.aao() as string;
             if (aao == "sqref")
-                this.range = CellRange2.e(jsonReader.aam(), ListSeparator.Space);
+                this.range = CellRangeList.Parse(jsonReader.aam(), ListSeparator.Space);
             else if (aao == "pivot")
                 this.isPivot = jsonReader.aak() != 0;
         }
@@ -455,7 +455,7 @@ namespace GrapeCity.Documents.Excel
             this.currentRule!.bu = this.range;
             this.currentRule.y = this.isPivot;
             this.isPivot = false;
-            this.range = (CellRange2?) null;
+            this.range = null;
             // The rule is kept only when it has a range, styles are included, and its formulas
             // pass validation. In every other case it is dropped.
             if (this.currentRule.bu != null && this.a.bs.IncludeStyles 
