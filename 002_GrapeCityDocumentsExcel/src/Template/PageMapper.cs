@@ -7,7 +7,7 @@ using GrapeCity.Documents.Excel.Drawing;
 #pragma warning disable
 namespace GrapeCity.Documents.Excel.Template 
 {
-    internal class PageMapper
+    internal partial class PageMapper
     {
         public PageMapper.AxisMap rowMap;
         public PageMapper.AxisMap columnMap;
@@ -76,41 +76,27 @@ namespace GrapeCity.Documents.Excel.Template
 
         public RangeMap<T> MapRanges<T>(RangeMap<T> ranges) where T : IEquatable<T>
         {
-            RangeMap<T> result = new RangeMap<T>(ranges.o, ranges.p);
-            foreach (RangeEntry<T> entry in ranges)
+            RangeMap<T> result = new RangeMap<T>(ranges.DefaultValue, true);
+            foreach (RowSpan<T> entry in ranges)
             {
                 IndexSpan span;
                 span = default;
                 span.iux = entry.ivn;
                 span.iuy = entry.ivo;
-                CellRefSet columns = new CellRefSet();
-                columns.e(span, true);
-                columns = this.columnMap.MapCells(columns);
-                if (columns.g == 0)
+                CellRefSet rows = new CellRefSet();
+                rows.e(span, true);
+                rows = this.rowMap.MapCells(rows);
+                if (rows.g == 0)
                 {
                     break;
                 }
 
-                LabelList<T> labels = this.rowMap.MapLabels<T>(entry.e);
-                if (labels.h != 0)
+                AnchorCollection<T> columns = this.columnMap.e<T>(entry.e);
+                foreach (IndexSpan mapped in rows)
                 {
-                    int remaining = columns.g;
-                    foreach (IndexSpan mapped in columns)
+                    foreach (RangeEntry<T> column in columns)
                     {
-                        remaining--;
-                        RangeEntry<T> range = new RangeEntry<T>(ranges.o, ranges.p);
-                        range.ivn = mapped.iux;
-                        range.ivo = mapped.iuy;
-                        if (remaining > 0)
-                        {
-                            range.e = labels.au();
-                        }
-                        else
-                        {
-                            range.e = labels;
-                        }
-
-                        result.Add(range, true);
+                        result.Set(new CellRange5(mapped.iux, column.iuz, mapped.iuy - mapped.iux, column.iva - column.iuz), column.ivb);
                     }
                 }
             }
@@ -131,7 +117,7 @@ namespace GrapeCity.Documents.Excel.Template
         /// Maps template positions on one axis to sheet positions through ordered segments, each
         /// keeping its length and moving only its start.
         /// </summary>
-        internal class AxisMap
+        internal partial class AxisMap
         {
             public int Start;
             public int End;

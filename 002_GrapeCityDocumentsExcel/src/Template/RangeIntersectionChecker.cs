@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.Template
 
       if (intersecting != null)
       {
-        throw new ArgumentException($@"Range of cell {cbn.a(intersecting.Cell.RowIndex, intersecting.Cell.ColumnIndex)} is intersect with range of cell {cbn.a(cell.RowIndex, cell.ColumnIndex)}");
+        throw new ArgumentException($@"Range of cell {CellInfo.CellIndexToName(intersecting.Cell.RowIndex, intersecting.Cell.ColumnIndex)} is intersect with range of cell {CellInfo.CellIndexToName(cell.RowIndex, cell.ColumnIndex)}");
       }
 
       var node = new RangeNode(cell);

@@ -1268,8 +1268,8 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 if (a.rangeMapper != null)
                 {
-                    int left = a.rangeMapper.Rows.Map(a.Element.RowIndex);
-                    int top = a.rangeMapper.Columns.Map(a.Element.ColumnIndex);
+                    int left = a.rangeMapper.rowMap.Map(a.Element.RowIndex);
+                    int top = a.rangeMapper.columnMap.Map(a.Element.ColumnIndex);
                     TemplateSpread.TemplateRegion i2 = a.Element.Worksheet.Duplicate();
                     i2.ApplyTemplateScope(a.rangeMapper);
                     i2.ShiftAll(a.Row - left, a.Column - top);
@@ -1535,8 +1535,8 @@ namespace GrapeCity.Documents.Excel.Template
             }
             if (a.rangeMapper != null)
             {
-                int left2 = a.rangeMapper.Rows.Map(a.Element.RowIndex);
-                int top2 = a.rangeMapper.Columns.Map(a.Element.ColumnIndex);
+                int left2 = a.rangeMapper.rowMap.Map(a.Element.RowIndex);
+                int top2 = a.rangeMapper.columnMap.Map(a.Element.ColumnIndex);
                 TemplateSpread.TemplateRegion i3 = a.Element.Worksheet.Duplicate();
                 i3.ApplyTemplateScope(a.rangeMapper);
                 i3.ShiftAll(a.Row - left2, a.Column - top2);
@@ -1729,9 +1729,9 @@ namespace GrapeCity.Documents.Excel.Template
                 // Scope ranges are mapped, then shifted from the template anchor to the region's
                 // position, matching the ShiftAll done in FillRegion.
                 CalcOperand v = a.Element.Worksheet.RangeSet.ToCollection();
-                v = a.rangeMapper.Map(v);
-                int left = a.rangeMapper.Rows.Map(a.Element.RowIndex);
-                int top = a.rangeMapper.Columns.Map(a.Element.ColumnIndex);
+                v = a.rangeMapper.MapRegions(v);
+                int left = a.rangeMapper.rowMap.Map(a.Element.RowIndex);
+                int top = a.rangeMapper.columnMap.Map(a.Element.ColumnIndex);
                 v.Offset(a.Row - left, a.Column - top);
                 b.AddRange(v);
             }

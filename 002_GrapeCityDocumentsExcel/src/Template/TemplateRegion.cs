@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Excel.Template
 
                 if (Binding != null) return Binding.ResultValue;
 
-                if (Element.Role == default(NodeRole))
+                if (Element.Role == default(FieldRole))
                 {
                     if (!(Element.Value is string) || !Element.HasSpan)
                         return Element.Value;
@@ -475,7 +475,7 @@ namespace GrapeCity.Documents.Excel.Template
                     FormulaToken combined = new CellReferenceToken(references.First(), 0, 0);
                     for (int i = 1; i < references.Count; i++)
                     {
-                        FunctionToken union = new FunctionToken(OperatorCode.Union, 0);
+                        GrapeCity.Documents.Excel.FunctionToken union = new GrapeCity.Documents.Excel.FunctionToken(GrapeCity.Documents.Excel.OperatorCode.Union, 0);
                         union.Arguments.Add(combined);
                         union.Arguments.Add(new CellReferenceToken(references.ElementAt(i), 0, 0));
                         combined = union;
@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel.Template
                 List<FormulaToken> arguments = new List<FormulaToken>();
                 c = true;
                 d = true;
-                FunctionToken function = a as FunctionToken;
+                GrapeCity.Documents.Excel.FunctionToken function = a as GrapeCity.Documents.Excel.FunctionToken;
                 if (function != null && !string.IsNullOrEmpty(function.FunctionName) && aggregateFunctions.Contains(function.FunctionName.ToLower()))
                 {
                     c = false;
@@ -856,11 +856,11 @@ namespace GrapeCity.Documents.Excel.Template
                 if (keyedRanges != null)
                 {
                     var map = keyedRanges.Clone();
-                    map.Intersect(a.Regions);
+                    map.IntersectWith(a.Regions);
                     if (map.IsEmpty) return null;
 
                     var regions = new RegionCollection();
-                    foreach (var pair in map.GetEntries())
+                    foreach (var pair in map.GroupByValue())
                     {
                         // Each key packs the row offset into its low 16 bits and the column offset
                         // into its high 16 bits. For example, 0x00030002 means row 2, column 3.

@@ -43,19 +43,19 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         /// </summary>
         public CellSpanLayout(int rowCount, int columnCount, List<CellRange5> reports, List<CellRange5> mergedCells)
         {
-            RangeCollection free = new RangeCollection();
+            CalcOperand free = new CalcOperand();
             free.Add(new CellRange5(0, 0, rowCount, columnCount));
             foreach (CellRange5 report in reports)
             {
                 AddEntry(report, EntryKind.Report, true);
-                free.Subtract(report);
+                free.Remove(report);
             }
             if (mergedCells != null)
             {
                 foreach (CellRange5 merged in mergedCells)
                 {
                     AddEntry(merged, EntryKind.MergeCell, true);
-                    free.Subtract(merged);
+                    free.Remove(merged);
                 }
             }
             foreach (CellRange5 cell in free.GetRanges())
@@ -130,7 +130,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                         {
                             RangeEntry<int> item = span.Items[j];
                             item.Length = rowCount;
-                            span.Items[j] = item;
+                            span.Items.g[j] = item;
                             next = j + 1;
                             break;
                         }
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             }
                             RangeEntry<int> moved = span.Items[j];
                             moved.Offset(span.Items[j - 1].End - moved.Start);
-                            span.Items[j] = moved;
+                            span.Items.g[j] = moved;
                             AnchorCollection<int> anchors;
                             if (!pending.TryGetValue(moved.Value, out anchors))
                             {
@@ -159,9 +159,9 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                                 // can be decided afterwards whether the entry moves as a whole or
                                 // must split.
                                 LayoutEntry owner = entries[moved.Value];
-                                anchors.Add(owner.Range.Column, owner.Range.ColumnCount, owner.Range.Row);
+                                anchors.w(owner.Range.Column, owner.Range.ColumnCount, owner.Range.Row);
                             }
-                            anchors.Add(span.Start, span.Length, moved.Start);
+                            anchors.w(span.Start, span.Length, moved.Start);
                         }
                     }
                 }
@@ -268,7 +268,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                         {
                             RangeEntry<int> item = span.Items[j];
                             item.Value = newIndex;
-                            span.Items[j] = item;
+                            span.Items.g[j] = item;
                             break;
                         }
                     }
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             // Offsets by the difference, so a move from row 3 to row 7 shifts the
                             // item by 4.
                             item.Offset(row - item.Start);
-                            span.Items[j] = item;
+                            span.Items.g[j] = item;
                             next = j + 1;
                             break;
                         }
@@ -322,16 +322,16 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             }
                             RangeEntry<int> moved = span.Items[j];
                             moved.Offset(span.Items[j - 1].End - moved.Start);
-                            span.Items[j] = moved;
+                            span.Items.g[j] = moved;
                             AnchorCollection<int> anchors;
                             if (!pending.TryGetValue(moved.Value, out anchors))
                             {
                                 anchors = new AnchorCollection<int>();
                                 pending.Add(moved.Value, anchors);
                                 LayoutEntry owner = entries[moved.Value];
-                                anchors.Add(owner.Range.Column, owner.Range.ColumnCount, owner.Range.Row);
+                                anchors.w(owner.Range.Column, owner.Range.ColumnCount, owner.Range.Row);
                             }
-                            anchors.Add(span.Start, span.Length, moved.Start);
+                            anchors.w(span.Start, span.Length, moved.Start);
                         }
                     }
                 }
@@ -356,7 +356,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             entries.Add(entry);
             if (register)
             {
-                map.Add(range, entries.Count - 1);
+                map.Set(range, entries.Count - 1);
             }
         }
 

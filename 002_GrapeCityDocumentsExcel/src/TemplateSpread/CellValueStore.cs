@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       get { return _runs.IsEmpty && _pending.Count == 0; }
     }
 
-    public List<CellRun> Entries
+    public List<global::CellRun> Entries
     {
       get
       {
@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       if (text != null)
       {
         // Text is stored as its string table id, which GetValue turns back into a string.
-        value = Strings.AddString(text, false, false);
+        value = Strings.GetOrAdd(text, false, false);
       }
       SetRawValue(row, value);
     }

@@ -87,7 +87,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                         int c = item.StartIndex + i;
                         // Every cell in a Formula run holds a CellValue3, because GetKind only
                         // files CellValue3 values under that kind.
-                        r.j(c, ((CellValue3)item.GetValueAt(c)).ReferenceId, true);
+                        r.k(c, 1, ((CellValue3)item.GetValueAt(c)).ReferenceId, true);
                     }
                 }
             }

@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                 return this.CellMap.e.c(row, column);
             }
 
-            return (this.Sheet as Worksheet2).Charts.anj(row, column);
+            return (this.Sheet as Worksheet2).Charts.GetCellIndex(row, column);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
         public void SetRegionValue(int row, int column, int value)
         {
-            this.styleMap.ab(row, column, value);
+            this.styleMap.aa(row, column, value);
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         public void Initialize(Worksheet2 sheet, CellRange5 range, CalcOperand ranges)
         {
             CalcOperand selection;
-            selection = sheet.Charts.ang();
+            selection = sheet.Charts.GetCurrentRange();
             if (selection != null)
             {
                 range.ExpandTo(selection.k);
@@ -129,9 +129,9 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             groups.e(map);
             map = new RangeMap<int>(-1, false);
             map.ac(fullRange, -1);
-            if (!sheet.CellTypes.e.c.l)
+            if (!sheet.CellTypes.e.Model.l)
             {
-                RangeMap<int> cellTypes = sheet.CellTypes.e.c.au();
+                RangeMap<int> cellTypes = sheet.CellTypes.e.Model.au();
                 cellTypes.ah(fullRange);
                 map.z(cellTypes);
             }
@@ -139,9 +139,9 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
             groups.e(map);
             map = new RangeMap<int>(-1, false);
             map.ac(fullRange, -1);
-            if (!sheet.CellStyles.e.c.l)
+            if (!sheet.CellStyles.e.Model.l)
             {
-                RangeMap<int> cellStyles = sheet.CellStyles.e.c.au();
+                RangeMap<int> cellStyles = sheet.CellStyles.e.Model.au();
                 cellStyles.ah(fullRange);
                 map.z(cellStyles);
             }
@@ -191,7 +191,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                     (sheet.Charts as SheetModel).aa(map);
                     // The second and third layers are written only when the source sheet had data
                     // in them, which leaves the default -1 untouched.
-                    if (!this.Context.SourceSheet.CellTypes.e.c.l)
+                    if (!this.Context.SourceSheet.CellTypes.e.Model.l)
                     {
                         map = new RangeMap<int>(-1, true);
                         foreach (KeyValuePair<int, CalcOperand> item2 in this.styleMap.ay())
@@ -200,10 +200,10 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             map.ad(item2.Value, num2);
                         }
 
-                        sheet.CellTypes.e.c.z(map);
+                        sheet.CellTypes.e.Model.z(map);
                     }
 
-                    if (!this.Context.SourceSheet.CellStyles.e.c.l)
+                    if (!this.Context.SourceSheet.CellStyles.e.Model.l)
                     {
                         map = new RangeMap<int>(-1, true);
                         foreach (KeyValuePair<int, CalcOperand> item3 in this.styleMap.ay())
@@ -212,7 +212,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
                             map.ad(item3.Value, num3);
                         }
 
-                        sheet.CellStyles.e.c.z(map);
+                        sheet.CellStyles.e.Model.z(map);
                     }
                 }
                 else
@@ -347,12 +347,12 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
         {
             if (this.rowAnchors != null)
             {
-                this.rowAnchors.u();
+                this.rowAnchors.av();
             }
 
             if (this.columnAnchors != null)
             {
-                this.columnAnchors.u();
+                this.columnAnchors.av();
             }
 
             this.styleMap = new RangeMap<int>(0, false);

@@ -29,7 +29,7 @@ public RangeMap<int> Spans
             }
             set
             {
-                ((this.spans) = value);
+                this.spans = value;
             }
         }
         
@@ -41,7 +41,7 @@ public SheetContext<T> Values
             }
             set
             {
-                ((this.values) = value);
+                this.values = value;
             }
         }
 
@@ -54,7 +54,7 @@ public T Value
             }
             set
             {
-                ((this.value) = value);
+                this.value = value;
             }
         }
 
@@ -66,7 +66,7 @@ public T Value
 public void LoadFrom(Worksheet2 sheet)
         {
             SheetShiftBase<T> part = this.GetPart(sheet);
-            this.Spans = part.e.c.au();
+            this.Spans = part.e.Model.au();
             this.Values = this.GetValues(sheet);
             this.Value = part.d;
         }
@@ -182,7 +182,10 @@ public void CopyTo(SheetFragmentBase target)
 /// </summary>
 public virtual void MergeSpanChanges(Worksheet3 source, Worksheet3 target, AnchorCollection<int> rowChanges, AnchorCollection<int> columnChanges)
         {
-            RangeMap<int> rowMap = this.GetPart(source as Worksheet2).f.c;
+            // The map runs in bands of rows: the row settings (a column of cells) are read from a transposed
+            // copy, the column settings (a row of cells) as they stand.
+            RangeMap<int> rowMap = this.GetPart(source as Worksheet2).f.Model.au();
+            rowMap.a();
             
 // Row settings are taken from the first entry of the row map only. An empty map skips the row step
 // entirely.
@@ -210,8 +213,7 @@ if (!rowMap.l)
             }
             // The column map is worked on as a copy, so the source part keeps its own column
             // settings.
-            RangeMap<int> columnMap = this.GetPart(source as Worksheet2).g.c.au();
-            columnMap.a();
+            RangeMap<int> columnMap = this.GetPart(source as Worksheet2).g.Model.au();
             
 if (!columnMap.l)
             {
@@ -255,7 +257,7 @@ public override SheetShiftBase<object> GetPart(Worksheet2 sheet)
         
 public override SheetContext<object> GetValues(Worksheet2 sheet)
         {
-            return sheet.Book.ab;
+            return this.GetPart(sheet).Values;
         }
     }
     
@@ -276,7 +278,7 @@ public override SheetShiftBase<object> GetPart(Worksheet2 sheet)
         
 public override SheetContext<object> GetValues(Worksheet2 sheet)
         {
-            return sheet.Book.ac;
+            return this.GetPart(sheet).Values;
         }
     }
     
@@ -297,7 +299,7 @@ public override SheetShiftBase<CellStyleOptions> GetPart(Worksheet2 sheet)
         
 public override SheetContext<CellStyleOptions> GetValues(Worksheet2 sheet)
         {
-            return sheet.Book.ae;
+            return this.GetPart(sheet).Values;
         }
     }
     
@@ -318,7 +320,7 @@ public override SheetShiftBase<CellStyle> GetPart(Worksheet2 sheet)
         
 public override SheetContext<CellStyle> GetValues(Worksheet2 sheet)
         {
-            return sheet.Book.ad;
+            return this.GetPart(sheet).Values;
         }
     }
     
@@ -340,7 +342,7 @@ public RangeMap<int> Spans
             }
             set
             {
-                ((this.spans) = value);
+                this.spans = value;
             }
         }
         
@@ -352,7 +354,7 @@ public System.Collections.Generic.IList<Hyperlink2> Notes
             }
             set
             {
-                ((this.notes) = value);
+                this.notes = value;
             }
         }
 
@@ -466,7 +468,7 @@ public override SheetShiftBase<string> GetPart(Worksheet2 sheet)
         
 public override SheetContext<string> GetValues(Worksheet2 sheet)
         {
-            return sheet.Book.@as;
+            return this.GetPart(sheet).Values;
         }
 
         
@@ -495,7 +497,7 @@ public override SheetShiftBase<ExpressionValue> GetPart(Worksheet2 sheet)
         
 public override SheetContext<ExpressionValue> GetValues(Worksheet2 sheet)
         {
-            return sheet.Book.at;
+            return this.GetPart(sheet).Values;
         }
     }
 }

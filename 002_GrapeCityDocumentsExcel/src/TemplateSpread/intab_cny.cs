@@ -730,7 +730,7 @@ public RunKind Kind
             }
             set
             {
-                ((this.kind) = value);
+                this.kind = value;
             }
         }
 
@@ -743,7 +743,7 @@ public int StartIndex
             }
             set
             {
-                ((this.startIndex) = value);
+                this.startIndex = value;
             }
         }
 
@@ -896,7 +896,7 @@ public int StartIndex
             }
             set
             {
-                ((this.startIndex) = value);
+                this.startIndex = value;
             }
         }
 
@@ -909,7 +909,7 @@ public int Length
             }
             set
             {
-                ((this.length) = value);
+                this.length = value;
             }
         }
 

@@ -54,22 +54,7 @@ namespace GrapeCity.Documents.Excel.Template
             /// </summary>
             public void CopyRange(int sourceStart, int sourceCount, int targetStart, int targetCount, AnchorCollection<T> target)
             {
-                int count = Math.Min(sourceCount, targetCount);
-                if (count <= 0 || target == null)
-                {
-                    return;
-                }
-                target.ak(targetStart, count);
-                int sourceEnd = sourceStart + count;
-                foreach (RangeEntry<T> entry in runs)
-                {
-                    int start = Math.Max(entry.Start, sourceStart);
-                    int end = Math.Min(entry.End, sourceEnd);
-                    if (start < end)
-                    {
-                        target.k(targetStart + start - sourceStart, end - start, entry.Value, true);
-                    }
-                }
+                GrapeCity.Documents.Excel.TemplateSpread.TemplateGridExtensions.aq(runs, sourceStart, sourceCount, targetStart, targetCount, target);
             }
         }
 
