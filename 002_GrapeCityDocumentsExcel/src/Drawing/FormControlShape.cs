@@ -228,7 +228,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         void
         LoadFromModel(GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor element, RenderContext context)
         {
-            binding.ShapeModel = element.a;
+            binding.ShapeModel = element.Shape;
             if (binding.Drawing != null)
             { 
                 this.AlternativeText = binding.Drawing.ad; 
@@ -422,7 +422,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             RenderContext context,
             bool attach = true)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent content = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent()
+            GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape content = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape()
             {
                 a = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateChoice() { i = "a14" },
                 b = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateFallback()
@@ -431,7 +431,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor anchor = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor()
             {
                 a = binding.ShapeModel,
-                z = content,
+                w = content,
                 x = new GrapeCity.Documents.Excel.Drawing.OOModels.ClientData()
             };
 
@@ -797,7 +797,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 // itself is deleted.
                 if (binding != null)
                 {
-                    ((SheetHost)Sheet.aao).dp(binding);
+                    ((ShapeControlSyncer)Sheet.ControlHost).RemoveControl(binding);
                 }
 
                 base.Delete(withGroup);
