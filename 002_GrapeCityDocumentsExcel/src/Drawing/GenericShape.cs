@@ -60,11 +60,11 @@ internal class GenericShape : Shape2
 		}
 		if (content != null)
 		{
-			// A false value returns a copy made by a(), so the caller cannot change the shape's
+			// A false value returns a copy (Clone), so the caller cannot change the shape's
 			// own data.
 			if (!cloneIfPossible)
 			{
-				return content.a();
+				return content.Clone();
 			}
 			return content;
 		}
@@ -90,7 +90,7 @@ internal class GenericShape : Shape2
 	{
 		IDrawingAnchor sl = (IDrawingAnchor)host;
 		GenericShape obj = new GenericShape(sl);
-		DrawingAnchor mdDrawing = BuildModel(jk_.Workbook, true);
+		OOModels.DrawingAnchor mdDrawing = BuildModel(jk_.Workbook, true);
 		obj.LoadFromModel(mdDrawing, sl.Workbook);
 		return obj;
 	}

@@ -195,7 +195,7 @@ internal static PictureShape CreateWithPlacement(IDrawingHost sheet, string name
 		}
 		public void Reinitialize(IDrawingHost sheet, string name, Stream stream, ImageType imageType, Box bounds, AnchorCollection<double> xRange, AnchorCollection<double> yRange)
 		{
-			this.Initialize(sheet, name, bounds.Left, bounds.Top, bounds.Width, bounds.Height, xRange, yRange);
+			this.InitializeBounds(sheet, name, bounds.Left, bounds.Top, bounds.Width, bounds.Height, xRange, yRange);
 			this.InitializeImage(stream, imageType);
 		}
 		private void InitializeImage(Stream stream, ImageType imageType)

@@ -22,13 +22,13 @@ internal class ShapeStyleState : FlagNode<fbh>, FormatConverter<fxq>
 	/// </summary>
 	private readonly int textColorType;
 
-	private readonly IDrawingHost host;
+	private readonly object host;
 
 	private fxq source;
 
 	public bool HasSource => source != null;
 
-	public ShapeStyleState(IDrawingHost parent, int prevFill = 0, int prevOutline = 0, int prevTxtColor = 0)
+	public ShapeStyleState(object parent, int prevFill = 0, int prevOutline = 0, int prevTxtColor = 0)
 		: base()
 	{
 		host = parent;
@@ -154,7 +154,7 @@ internal class ShapeStyleState : FlagNode<fbh>, FormatConverter<fxq>
 		if ((int)LineFormat.Color.ColorType == 0)
 		{
 			line.d = new OutlineColorChoice();
-			line.d.afk = new ffb();
+			line.d.afk = new RgbColor();
 		}
 		else
 		{
@@ -187,7 +187,7 @@ internal class ShapeStyleState : FlagNode<fbh>, FormatConverter<fxq>
 			if ((int)FillFormat.Color.ColorType == 0)
 			{
 				fill.d = new OutlineColorChoice();
-				fill.d.afk = new ffb();
+				fill.d.afk = new RgbColor();
 			}
 			else
 			{

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel.Forms
 
             set
             {
-                ControlCellHelper.SetLinkedRange(ControlModel, value, Sheet.AddControl);
+                ControlCellHelper.SetLinkedRange(ControlModel, value, Sheet.Worksheet);
             }
         }
 

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel.Forms
 
         private void TouchShapes()
         {
-            int count = base.Sheet.Worksheet.Shapes.Count;
+            int count = ((GrapeCity.Documents.Excel.Drawing.IDrawingHost)((DrawingSheetHost)base.Sheet.Worksheet).SheetDataAccess).Shapes.Count;
         }
 
         /// <inheritdoc/>

@@ -136,7 +136,7 @@ namespace GrapeCity.Documents.Excel.Forms
             // position afterwards.
             base.Sheet.LayoutManager.UnassignFromGroup(this);
             OptionButtonControl result = base.MoveTo(left, top);
-            base.Sheet.j(this);
+            base.Sheet.MoveToEnd(this);
             base.Sheet.LayoutManager.AssignToGroup(this, true, reset: true);
             return result;
         }

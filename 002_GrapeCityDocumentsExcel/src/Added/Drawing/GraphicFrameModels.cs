@@ -186,6 +186,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AlternateChoice Choice { get { return this.a; } set { this.a = value; } }
 
         public AlternateFallback Fallback { get { return this.b; } set { this.b = value; } }
+
+        /// <summary>A copy that holds the same choice and fallback, so a shape's kept content can be written from it without its own being replaced.</summary>
+        public AlternateContentShape Clone()
+        {
+            return (AlternateContentShape)this.MemberwiseClone();
+        }
     }
 
     /// <summary>The fallback of alternate content (mc:Fallback), written as it was read.</summary>

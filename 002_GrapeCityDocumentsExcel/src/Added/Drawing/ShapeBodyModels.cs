@@ -207,6 +207,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BodyModel c;
         /// <summary>cNvCxnSpPr</summary>
         public ConnectorProperties d;
+
+        /// <summary>A copy with its own drawing properties (the connection properties are shared).</summary>
+        public ConnectorNonVisualData a()
+        {
+            ConnectorNonVisualData copy = (ConnectorNonVisualData)this.MemberwiseClone();
+            copy.c = this.c?.a();
+            return copy;
+        }
     }
 
     /// <summary>
