@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel.Forms
             set
             {
                 string text;
-                TextJustification alignment;
+                Drawing.OOModels.TextJustification alignment;
                 int lIns;
                 switch (value)
                 {
@@ -33,7 +33,7 @@ namespace GrapeCity.Documents.Excel.Forms
                     case HorizontalAlignment.Left:
                         {
                             text = "text-align:left";
-                            alignment = TextJustification.Left;
+                            alignment = Drawing.OOModels.TextJustification.Left;
                             lIns = 0;
                             break;
                         }
@@ -41,7 +41,7 @@ namespace GrapeCity.Documents.Excel.Forms
                     case HorizontalAlignment.Center:
                         {
                             text = "text-align:center";
-                            alignment = TextJustification.Center;
+                            alignment = Drawing.OOModels.TextJustification.Center;
                             // The inset is in EMU: 36576 / 914400 per inch = 0.04 inch.
                             lIns = 36576;
                             break;
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel.Forms
                     case HorizontalAlignment.Right:
                         {
                             text = "text-align:right";
-                            alignment = TextJustification.Right;
+                            alignment = Drawing.OOModels.TextJustification.Right;
                             lIns = 0;
                             break;
                         }
@@ -59,14 +59,14 @@ namespace GrapeCity.Documents.Excel.Forms
                     case HorizontalAlignment.Distributed:
                         {
                             text = null;
-                            alignment = TextJustification.dist;
+                            alignment = Drawing.OOModels.TextJustification.dist;
                             lIns = 36576;
                             break;
                         }
 
                     case HorizontalAlignment.Justify:
                         {
-                            alignment = TextJustification.just;
+                            alignment = Drawing.OOModels.TextJustification.just;
                             text = "text-align:justify";
                             lIns = 36576;
                             break;

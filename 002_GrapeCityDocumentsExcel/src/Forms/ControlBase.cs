@@ -47,7 +47,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
             get
             {
-                return ((Workbook)Sheet.Worksheet.Workbook).w_.Culture;
+                return ((SpreadsheetDocument)((Workbook)Sheet.Worksheet.Workbook).Model).Culture;
             }
         }
 

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Forms
         /// </summary>
         public static IRange ResolveRange(string reference, ControlCollection controls)
         {
-            var sheet = controls.AddControl;
+            var sheet = controls.Worksheet;
             string text;
             int num;
             IWorksheet worksheet;
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Excel.Forms
             {
                 var compiler = new FormulaCompiler();
                 var workbookImpl = sheet.Workbook;
-                var calcEngine = (Workbook2)((Workbook)workbookImpl).w_;
+                var calcEngine = (Workbook2)((SpreadsheetDocument)((Workbook)workbookImpl).Model);
                 var formula = compiler.a(reference, new ParseOptions2((RangeCursorOptions)calcEngine.kn, 0, 0, FormulaKind.General, false, false, false, false, calcEngine.Culture, false));
                 if (formula == null)
                 {
@@ -161,7 +161,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 }
                 else if (iRange.Value is string)
                 {
-                    if (!oh.ao.c((string)iRange.Value, out result, out text, ((Workbook)controls.AddControl.Workbook).w_.Culture))
+                    if (!oh.ao.c((string)iRange.Value, out result, out text, ((SpreadsheetDocument)((Workbook)controls.Worksheet.Workbook).Model).Culture))
                     {
                         result = double.NaN;
                     }
@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Excel.Forms
             }
             else if (iRange.Value is string)
             {
-                result = oh.ao.c((string)iRange.Value, out num1, out text, ((Workbook)controls.AddControl.Workbook).w_.Culture);
+                result = oh.ao.c((string)iRange.Value, out num1, out text, ((SpreadsheetDocument)((Workbook)controls.Worksheet.Workbook).Model).Culture);
             }
             else if (iRange.Value is DateTime)
             {

@@ -150,7 +150,7 @@ namespace GrapeCity.Documents.Excel.Forms
 
       result.ControlModel = binding;
       result.Sheet = this;
-      DrawingShape shp = ((DrawingSheetHost)Worksheet).InnerSheet.Shapes.FindById(binding.ShapeSettings.ShapeId);
+      DrawingShape shp = ((Drawing.IDrawingHost)(DrawingSheetHost)Worksheet).Shapes.FindShapeById(binding.ShapeSettings.ShapeId);
 
       // DrawingShape is set only when a form control shape with this id exists.
       if(shp != null && shp.Type == ShapeType.FormControl)
@@ -164,12 +164,12 @@ namespace GrapeCity.Documents.Excel.Forms
 
     private int GetNextShapeId(Drawing.ShapeGroup slot = null)
     {
-      ShapeCollection shapes = ((DrawingSheetHost)Worksheet).InnerSheet.Shapes;
+      ShapeCollection shapes = ((Drawing.IDrawingHost)(DrawingSheetHost)Worksheet).Shapes;
 
       // The following value is fixed. O.S. sheet1 contains ObjId = 1025.
       for(int nextObjId = (Worksheet.Index + 1) * 1024 + 1; nextObjId < int.MaxValue - 1; nextObjId++)
       {
-        if(shapes.FindById(nextObjId) != null)
+        if(shapes.FindShapeById(nextObjId) != null)
           continue;
 
         if(slot != null)
@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel.Forms
 
     private string GetNextNameSuffix(string prefix)
     {
-      ShapeCollection shapes = ((DrawingSheetHost)Worksheet).InnerSheet.Shapes;
+      ShapeCollection shapes = ((Drawing.IDrawingHost)(DrawingSheetHost)Worksheet).Shapes;
 
       // The search starts at Count + 1, so with 3 controls "Button 4" is tried first. Only the
       // number is returned, and the caller joins it to the prefix.
@@ -194,7 +194,7 @@ namespace GrapeCity.Documents.Excel.Forms
       {
         string name = string.Concat(prefix, " ", i);
 
-        if(shapes.FindByName(name) != null)
+        if(shapes.FindShapeByName(name) != null)
           continue;
 
         // Control name starts with 1.
@@ -233,11 +233,11 @@ namespace GrapeCity.Documents.Excel.Forms
 
       registry.AddFormControl(result.ControlModel);
       controls.Add(result);
-      FormControlShape newShape = new FormControlShape((GrapeCity.Documents.Excel.Worksheet)((DrawingSheetHost)this.Worksheet).InnerSheet, result.ControlModel, anchor);
+      FormControlShape newShape = new FormControlShape((Drawing.IDrawingHost)((DrawingSheetHost)this.Worksheet).SheetDataAccess, result.ControlModel, anchor);
 
       // When a group is given, the shape is not added to the sheet's shape collection.
       if(group == null)
-        ((DrawingSheetHost)this.Worksheet).InnerSheet.Shapes.AddShape(newShape);
+        ((Drawing.IDrawingHost)(DrawingSheetHost)this.Worksheet).Shapes.AddShapeItem(newShape);
 
       result.DrawingShape = newShape;
       // Dictionary.Add throws if the name already exists, ignoring case.
@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Excel.Forms
       forShape.Id = bounds.ZOrder;
       // For example, a default name of "Button" and a label of "3" give "Button 3".
       forShape.Name = builder.GetDefaultName() + " " + bounds.Label;
-      ClientMacroObject cNvPrProperties = forShape.ExtensionList.Items.OfType<ClientMacroObject>().FirstOrDefault();
+      ClientMacroObject cNvPrProperties = forShape.ExtensionList.b.OfType<ClientMacroObject>().FirstOrDefault();
       // Id 1025 gives "_x0000_s1025".
       string txt = "_x0000_s" + bounds.ZOrder;
 

@@ -448,19 +448,19 @@ namespace GrapeCity.Documents.Excel.Forms
                 // independently of it.
                 switch (paragraph.ax.Value)
                 {
-                    case TextJustification.Left:
+                    case Drawing.OOModels.TextJustification.Left:
                         at.ax = HorizontalAlignment.Left;
                         break;
-                    case TextJustification.Center:
+                    case Drawing.OOModels.TextJustification.Center:
                         at.ax = HorizontalAlignment.Center;
                         break;
-                    case TextJustification.Right:
+                    case Drawing.OOModels.TextJustification.Right:
                         at.ax = HorizontalAlignment.Right;
                         break;
-                    case TextJustification.just:
+                    case Drawing.OOModels.TextJustification.just:
                         at.ax = HorizontalAlignment.Justify;
                         break;
-                    case TextJustification.dist:
+                    case Drawing.OOModels.TextJustification.dist:
                         at.ax = HorizontalAlignment.Distributed;
                         break;
                 }

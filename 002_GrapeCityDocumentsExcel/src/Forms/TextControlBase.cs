@@ -75,9 +75,9 @@ namespace GrapeCity.Documents.Excel.Forms
             return FindFirstListItem(ControlModel.ShapeModel);
         }
 
-        private static TextRunElement FindFirstListItem(Shape2 shape)
+        private static TextRunElement FindFirstListItem(Drawing.OOModels.ShapeBody shape)
         {
-            return (TextRunElement)shape?.p?.f?.FirstOrDefault()?.e?.FirstOrDefault();
+            return (TextRunElement)shape?.n?.f?.FirstOrDefault()?.e?.FirstOrDefault();
         }
     }
 }

@@ -357,5 +357,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<ParagraphRunBase> TextRuns { get; set; } = new List<ParagraphRunBase>();
 
         public fzx EndParagraphRunProperties { get; set; }
+
+        /// <summary>The properties (pPr) under the letter the form control readers read them by.</summary>
+        public ParagraphProperties d { get { return this.properties; } set { this.properties = value; } }
+
+        /// <summary>The runs under the letter the form control readers read them by.</summary>
+        public List<ParagraphRunBase> e { get { return this.TextRuns; } set { this.TextRuns = value; } }
     }
 }
