@@ -155,7 +155,7 @@ namespace GrapeCity.Documents.Excel
             set { this.l = value; }
         }
 
-        public Drawing.CommentShapeOptions ShapeOptions { get; set; }
+        public Drawing.CommentShapeOptions ShapeOptions { get; set; } = new Drawing.CommentShapeOptions();
 
         /// <summary>A copy with its own list of the same runs (CommentShape2's name: Clone).</summary>
         public LegacyComment Clone()

@@ -502,5 +502,21 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return type != ShapeType.Comment && type != ShapeType.CommentThreaded;
             }
         }
+
+        /// <summary>
+        /// Places the shape at a left and top with a size (in points, as InitializeBounds takes them)
+        /// and anchors it over the given row heights and column widths (the comment serializer's ar).
+        /// </summary>
+        internal void ar(double left, double top, double width, double height, AnchorCollection<double> rowHeights, AnchorCollection<double> columnWidths)
+        {
+            this.TopPoints = top;
+            this.HeightPoints = height;
+            this.LeftPoints = left;
+            this.WidthPoints = width;
+            this.RecomputeAnchors(columnWidths, rowHeights);
+        }
+
+        /// <summary>The shape's hyperlink record (set when a hyperlink is added to the shape, null when it is removed).</summary>
+        public Hyperlink2 x;
     }
 }

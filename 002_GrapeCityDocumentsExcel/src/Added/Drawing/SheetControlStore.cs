@@ -24,6 +24,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         Dictionary<string, FormControlState> cc { get; }
 
         List<ControlProperties> ce { get; }
+
+        /// <summary>Binds the form controls read with the sheet at the end of its load.</summary>
+        void dm();
     }
 }
 
@@ -135,6 +138,94 @@ namespace GrapeCity.Documents.Excel
         public void RemoveControl(ControlProperties properties)
         {
             this.history.Remove(properties);
+        }
+
+        /// <summary>
+        /// The end of a sheet's load (dm): binds the form controls read from the sheet's parts. Each
+        /// x14 control entry (DrawingOptions) whose control properties part was read (ControlsById,
+        /// by the entry's relationship id) becomes a control record (FormControlsHistory) with the
+        /// drawing anchor whose shape has the entry's shape id and the legacy VML shape of that id
+        /// ("_x0000_s" and the id); its state is listed in FormControls, and in FormControlsByName
+        /// under the entry's name. An entry whose part or shape is missing is left out. Records bound
+        /// before are kept.
+        /// </summary>
+        public void dm()
+        {
+            if (this.DrawingOptions == null)
+            {
+                return;
+            }
+            foreach (esx entry in this.DrawingOptions)
+            {
+                FormControlState state;
+                if (entry == null || entry.g == null || !this.controlsById.TryGetValue(entry.g, out state))
+                {
+                    continue;
+                }
+                Drawing.OOModels.DrawingAnchor anchor = FindAnchor(this.DrawingObjects, entry.f);
+                if (anchor == null)
+                {
+                    continue;
+                }
+                entry.j = true;
+                CommentShape clientShape = FindControlShape(this.DrawingContext, "_x0000_s" + entry.f.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                ControlProperties record = new ControlProperties(anchor, state, clientShape, entry);
+                if (!this.history.Contains(record))
+                {
+                    this.history.Add(record);
+                }
+                if (!this.controls.Contains(state))
+                {
+                    this.controls.Add(state);
+                }
+                if (!string.IsNullOrEmpty(entry.h))
+                {
+                    this.controlsByName[entry.h] = state;
+                }
+            }
+        }
+
+        /// <summary>The anchor whose shape (directly, or in the anchor its alternate content chooses) has the id.</summary>
+        private static Drawing.OOModels.DrawingAnchor FindAnchor(IList<Drawing.OOModels.DrawingAnchor> anchors, int shapeId)
+        {
+            if (anchors == null)
+            {
+                return null;
+            }
+            foreach (Drawing.OOModels.DrawingAnchor anchor in anchors)
+            {
+                if (anchor?.Shape?.k?.c != null && anchor.Shape.k.c.m == shapeId)
+                {
+                    return anchor;
+                }
+                Drawing.OOModels.DrawingAnchor chosen = anchor?.w?.a?.j;
+                if (chosen?.Shape?.k?.c != null && chosen.Shape.k.c.m == shapeId)
+                {
+                    return chosen;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The legacy VML shape of a control layer with the id, or null.</summary>
+        private static CommentShape FindControlShape(DrawingData drawing, string id)
+        {
+            if (drawing == null)
+            {
+                return null;
+            }
+            foreach (DrawingLayer layer in drawing.e)
+            {
+                if (layer != null && layer.g == DrawingKind.ControlVmlDrawing)
+                {
+                    CommentShape shape = layer.FindById(id);
+                    if (shape != null)
+                    {
+                        return shape;
+                    }
+                }
+            }
+            return null;
         }
 
         /// <summary>Drops the sheet's form controls: their states and their property records.</summary>

@@ -94,6 +94,20 @@ namespace GrapeCity.Documents.Excel.Drawing
         public bool h;
 
         public List<DrawingLayer> Items { get { return this.e; } set { this.e = value; } }
+
+        /// <summary>
+        /// A copy for a copied sheet: the same flags, and each layer a new layer of the same kind
+        /// with its own list of the same shapes.
+        /// </summary>
+        public DrawingData Clone()
+        {
+            DrawingData copy = new DrawingData { f = this.f, g = this.g, h = this.h };
+            foreach (DrawingLayer layer in this.e)
+            {
+                copy.e.Add(new DrawingLayer { g = layer.g, i = new List<CommentShape>(layer.i) });
+            }
+            return copy;
+        }
     }
 }
 

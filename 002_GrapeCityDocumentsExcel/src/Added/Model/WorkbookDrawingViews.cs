@@ -102,6 +102,9 @@ namespace GrapeCity.Documents.Excel
             this.document = document;
         }
 
+        /// <summary>The workbook the slicer caches belong to.</summary>
+        public SpreadsheetDocument Workbook => this.document;
+
         public SlicerCacheCollection2 pv
         {
             get { return this.caches; }
