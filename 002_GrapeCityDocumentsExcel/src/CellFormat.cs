@@ -142,9 +142,9 @@ namespace GrapeCity.Documents.Excel
       set => this.SetValue(CellFormat.CellPaddingProperty, (object) value);
     }
 
-    public LabelOptions LabelOptions
+    public AutoIo.WorksheetStyles.LabelOptions LabelOptions
     {
-      get => this.GetValue<LabelOptions>(CellFormat.LabelOptionsProperty);
+      get => this.GetValue<AutoIo.WorksheetStyles.LabelOptions>(CellFormat.LabelOptionsProperty);
       set => this.SetValue(CellFormat.LabelOptionsProperty, (object) value);
     }
 
@@ -221,7 +221,7 @@ namespace GrapeCity.Documents.Excel
       CellFormat.ShowTipProperty = PropertyKey.b(nameof (ShowTip), (object) false, typeof (bool), typeof (CellFormat));
       CellFormat.TabStopProperty = PropertyKey.b(nameof (TabStop), (object) false, typeof (bool), typeof (CellFormat));
       CellFormat.CellPaddingProperty = PropertyKey.b(nameof (CellPadding), (object) null, typeof (string), typeof (CellFormat));
-      CellFormat.LabelOptionsProperty = PropertyKey.b(nameof (LabelOptions), (object) null, typeof (LabelOptions), typeof (CellFormat));
+      CellFormat.LabelOptionsProperty = PropertyKey.b(nameof (LabelOptions), (object) null, typeof (AutoIo.WorksheetStyles.LabelOptions), typeof (CellFormat));
       CellFormat.DecorationProperty = PropertyKey.b(nameof (Decoration), (object) null, typeof (BorderItem), typeof (CellFormat));
       CellFormat.MaskProperty = PropertyKey.b(nameof (Mask), (object) null, typeof (BorderStyleEntry), typeof (CellFormat));
       // Layout defaults to None, so a format with no background image set also carries no layout.

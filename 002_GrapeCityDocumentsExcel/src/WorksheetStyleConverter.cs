@@ -430,9 +430,9 @@ namespace GrapeCity.Documents.Excel
             return null;
         }
 
-        private static GradientStop2[] ToGradientStops(SpreadsheetDocument document, GradientFill3 gradient)
+        private static AutoIo.Styles.GradientStop2[] ToGradientStops(SpreadsheetDocument document, GradientFill3 gradient)
         {
-            return gradient.n.Select(stop => new GradientStop2
+            return gradient.n.Select(stop => new AutoIo.Styles.GradientStop2
             {
                 c = StylesheetWriter.ResolveColorText(stop.ncp, false, document),
                 d = stop.nco,
@@ -938,9 +938,9 @@ namespace GrapeCity.Documents.Excel
 
         #region Style serializers
 
-        public static LabelOptions DeserializeWorksheetStyles(string str)
+        public static AutoIo.WorksheetStyles.LabelOptions DeserializeWorksheetStyles(string str)
         {
-            LabelOptions labelOptions;
+            AutoIo.WorksheetStyles.LabelOptions labelOptions;
             using (var sr = new StringReader(str))
             {
                 using (var jreader = new JsonTextReader(sr))
@@ -952,7 +952,7 @@ namespace GrapeCity.Documents.Excel
             return labelOptions;
         }
 
-        public static string SerializeWorksheetStyles(LabelOptions labelOptions, FontInfo2 font)
+        public static string SerializeWorksheetStyles(AutoIo.WorksheetStyles.LabelOptions labelOptions, FontInfo2 font)
         {
             // AsStyleDocument returns the options unchanged, so the font argument has no effect on
             // the output.
@@ -1014,7 +1014,7 @@ namespace GrapeCity.Documents.Excel
             return autoIoNumFmt;
         }
 
-        public static LabelOptions AsStyleDocument(LabelOptions labelOptions, FontInfo2 font)
+        public static AutoIo.WorksheetStyles.LabelOptions AsStyleDocument(AutoIo.WorksheetStyles.LabelOptions labelOptions, FontInfo2 font)
         {
             if (labelOptions == null)
                 return null;

@@ -219,16 +219,119 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         /// <summary>The entries of a combo box cell type (texts, or text and value items), in order.</summary>
         public System.Collections.Generic.List<object> ComboItems;
 
-        /// <summary>The check box or radio button items, kept by the style (made empty on first use).</summary>
+        /// <summary>
+        /// The check box or radio button items, kept by the style: on first use they are the items
+        /// the style was read with ("items", bb), in order.
+        /// </summary>
         public System.Collections.Generic.IList<SelectFieldItem> b()
         {
-            return SelectItems ??= new System.Collections.Generic.List<SelectFieldItem>();
+            if (SelectItems == null)
+            {
+                SelectItems = new System.Collections.Generic.List<SelectFieldItem>();
+                if (bb != null)
+                {
+                    foreach (ValueEntry entry in bb)
+                    {
+                        object value = EntryValue(entry);
+                        SelectItems.Add(new SelectFieldItem(entry.g != null ? entry.g.b : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), value));
+                    }
+                }
+            }
+            return SelectItems;
         }
 
-        /// <summary>The combo box items, kept by the style (made empty on first use).</summary>
+        /// <summary>
+        /// The combo box items, kept by the style: on first use they are the items the style was
+        /// read with ("items", bb): a text and value item as a ComboBoxCellItem, else its value.
+        /// </summary>
         public System.Collections.Generic.IList<object> c()
         {
-            return ComboItems ??= new System.Collections.Generic.List<object>();
+            if (ComboItems == null)
+            {
+                ComboItems = new System.Collections.Generic.List<object>();
+                if (bb != null)
+                {
+                    foreach (ValueEntry entry in bb)
+                    {
+                        ComboItems.Add(entry.g != null ? new ComboBoxCellItem { Text = entry.g.b, Value = BoxSizeInfo.a(entry.g.c) } : EntryValue(entry));
+                    }
+                }
+            }
+            return ComboItems;
+        }
+
+        /// <summary>
+        /// Makes the style ready to be written or drawn: the items edited through b() or c() become
+        /// its "items" (bb), each a text and value pair, a text, a number or a logical.
+        /// </summary>
+        public void e()
+        {
+            if (SelectItems != null)
+            {
+                System.Collections.Generic.List<ValueEntry> entries = new System.Collections.Generic.List<ValueEntry>();
+                foreach (SelectFieldItem item in SelectItems)
+                {
+                    entries.Add(new ValueEntry { g = new ItemValue { b = item?.Text, c = ToBoxValue(item?.Value) } });
+                }
+                bb = entries;
+            }
+            else if (ComboItems != null)
+            {
+                System.Collections.Generic.List<ValueEntry> entries = new System.Collections.Generic.List<ValueEntry>();
+                foreach (object item in ComboItems)
+                {
+                    entries.Add(ToEntry(item));
+                }
+                bb = entries;
+            }
+        }
+
+        /// <summary>The value an item of "items" holds (its value part for a text and value pair).</summary>
+        private static object EntryValue(ValueEntry entry)
+        {
+            if (entry == null)
+                return null;
+            if (entry.g != null)
+                return BoxSizeInfo.a(entry.g.c);
+            if (entry.f != null)
+                return entry.f;
+            if (entry.i.HasValue)
+                return entry.i.Value;
+            if (entry.j.HasValue)
+                return entry.j.Value;
+            return null;
+        }
+
+        /// <summary>An item of a combo box as "items" keeps it.</summary>
+        private static ValueEntry ToEntry(object item)
+        {
+            switch (item)
+            {
+                case ComboBoxCellItem pair:
+                    return new ValueEntry { g = new ItemValue { b = pair.Text, c = ToBoxValue(pair.Value) } };
+                case SelectFieldItem pair:
+                    return new ValueEntry { g = new ItemValue { b = pair.Text, c = ToBoxValue(pair.Value) } };
+                case bool flag:
+                    return new ValueEntry { j = flag };
+                case string text:
+                    return new ValueEntry { f = text };
+                case null:
+                    return new ValueEntry();
+                default:
+                    if (item is IConvertible && !(item is DateTime) && !(item is char))
+                        return new ValueEntry { i = Convert.ToDouble(item, System.Globalization.CultureInfo.InvariantCulture) };
+                    return new ValueEntry { f = Convert.ToString(item, System.Globalization.CultureInfo.InvariantCulture) };
+            }
+        }
+
+        /// <summary>An item's value as a number or a text (BoxSizeInfo: c the number, d the text).</summary>
+        private static BoxSizeInfo ToBoxValue(object value)
+        {
+            if (value == null)
+                return null;
+            if (value is IConvertible && !(value is string) && !(value is bool) && !(value is DateTime) && !(value is char))
+                return new BoxSizeInfo { c = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) };
+            return new BoxSizeInfo { d = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) };
         }
 
         public string TypeName

@@ -37,8 +37,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         /// <summary>"vAlign"</summary>
         public VerticalAlignment2? aw;
 
-        /// <summary>"font"</summary>
-        public string ax;
+        /// <summary>"font" (a font text in the JSON)</summary>
+        public FontInfo2 ax;
 
         /// <summary>"themeFont"</summary>
         public string ay;
@@ -311,6 +311,12 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         public Newtonsoft.Json.Linq.JObject adc;
 
+        /// <summary>The decoration the item holds when it is a cell format's decoration (CellFormat.Decoration).</summary>
+        public BorderSource d;
+
+        /// <summary>The input mask the item holds when it is a cell format's mask (CellFormat.Mask).</summary>
+        public BorderStyleEntry g;
+
     }
 
     /// <summary>The "BorderStyleEntry" JSON object of the style files, field by field as the style serializer writes it.</summary>
@@ -410,7 +416,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     /// <summary>The "GradientTypeValue" JSON object of the style files, field by field as the style serializer writes it.</summary>
     internal class GradientTypeValue
     {
-        public int? c;
+        /// <summary>the pattern of a pattern fill (its number in the JSON)</summary>
+        public FillPatternKind? c;
 
         public string d;
 
