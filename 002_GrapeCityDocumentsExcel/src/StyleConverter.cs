@@ -106,14 +106,14 @@ namespace GrapeCity.Documents.Excel
 
         private void BuildSheetStyle(WorkbookExportContext context, StyleContext sheet)
         {
-            var cd = sheet.Workbook.dp_;
+            var cd = sheet.Workbook.DataProvider;
             if (cd != null)
             {
-                CellFormat customStyle = sheet.Host.ToFormatSpec(context, cd.a, null, cd.b, true);
+                CellFormat customStyle = sheet.Host.ToFormatSpec(context, cd.Format, null, cd.Extension, true);
                 if (customStyle != null)
                 {
                     int styleIndex = sheet.Host.Converters.AddFormat(customStyle);
-                    sheet.Builder.PendingIndex = styleIndex;
+                    sheet.Builder.HiddenRowColumnStyleIndex = styleIndex;
                 }
             }
         }

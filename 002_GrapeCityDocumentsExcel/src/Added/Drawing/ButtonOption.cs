@@ -92,8 +92,16 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     /// adds — its type, submit command, options, corner fold, icons, input pattern, placeholder
     /// and whether literals and placeholders are left out of the value.
     /// </summary>
-    internal class ButtonCellType2 : CellButton
+    internal class ButtonCellType2 : CellButton, IFillStyle
     {
+        // A drop-down's type, submit command and options under the names of the drop-down
+        // interface (IFillStyle), as CellDropDown has them.
+        int? IFillStyle.Transparency { get { return this.adv; } set { this.adv = value; } }
+
+        string IFillStyle.Background { get { return this.adw; } set { this.adw = value; } }
+
+        ButtonOption IFillStyle.Pattern { get { return this.adx; } set { this.adx = value; } }
+
         /// <summary>pattern</summary>
         public string adr;
         /// <summary>placeholder</summary>

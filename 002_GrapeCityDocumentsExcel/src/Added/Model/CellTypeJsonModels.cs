@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     /// submitCommand (adw) and option (adx). The style converter names the same three fields
     /// Transparency, Background and Pattern.
     /// </summary>
-    internal class CellDropDown
+    internal class CellDropDown : IFillStyle
     {
         public int? adv;
         public string adw;
