@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel.Reader
     /// sort state and style options. Style ids in the file are mapped to workbook indices through
     /// the map shared by the load options.
     /// </summary>
-    internal class TableReader : JsonConverterBase
+    internal partial class TableReader : JsonConverterBase
     {
         #region
         Worksheet2 m_worksheet;

@@ -19,8 +19,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AnchorBase j;
         /// <summary>the one-cell anchor (xdr:oneCellAnchor)</summary>
         public OneCellAnchorShape k;
-        /// <summary>the shape the choice became on the sheet</summary>
-        public Shape2 n;
+        /// <summary>the shape (xdr:sp) the choice holds, as the control syncer collects it</summary>
+        public ShapeBody n;
 
         /// <summary>Requires, under the letter the readers and the control writer set it by.</summary>
         public string i

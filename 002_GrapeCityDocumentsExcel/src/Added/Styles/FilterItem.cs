@@ -20,9 +20,9 @@ namespace GrapeCity.Documents.Excel
 
         public bool h;
 
-        public bool i = true;
+        public bool i;
 
-        public bool j;
+        public bool j = true;
 
         public bool k;
 

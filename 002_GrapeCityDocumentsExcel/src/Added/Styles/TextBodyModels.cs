@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public ColorReference h;
 
-        public GradientFill i;
+        public GradientFillProperties i;
 
         public BlipFill j;
 
@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         public ColorReference SolidFill { get => h; set => h = value; }
 
-        public GradientFill GradFill { get => i; set => i = value; }
+        public GradientFillProperties GradFill { get => i; set => i = value; }
 
         public BlipFill BlipFill { get => j; set => j = value; }
 
