@@ -280,7 +280,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A null range argument is allowed because the parameter is nullable.
         /// </summary>
-        CellRange5 GetUsedRange(UsedRangeType a, CellRange5? b, ExportMode c = ExportMode.Default, bool d = false);
+        CellRange5 GetUsedRange(UsedRangeType a, CellRange5? b = null, ExportMode c = ExportMode.Default, bool d = false);
 
         void LoadFromBytes(byte[] a);
 
