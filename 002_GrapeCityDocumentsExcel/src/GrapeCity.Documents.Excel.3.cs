@@ -1108,7 +1108,7 @@ namespace GrapeCity.Documents.Excel
 				// A table filter takes b as it is. The sheet filter needs the column relative to
 				// its own start. Example: a starts at column 5, b = 2 and the filter starts at
 				// column 3, giving 4.
-				int column = tables.Count > 0 ? b : a.StartColumn + b - filter.AutoFilter.d.StartColumn;
+				int column = tables.Count > 0 ? b : a.StartColumn + b - filter.AutoFilter.Range.StartColumn;
 				filter.uv(column, (Worksheet3)this);
 				if (tables.Count > 0)
 				{

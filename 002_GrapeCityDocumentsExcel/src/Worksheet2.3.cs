@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
         public bool Paste(CellRange5 source, int row, int column, Worksheet2 target, PasteType pasteType = PasteType.Default)
         {
             if (!CanPasteRange(source, row, column, target))
-                throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.OperationNotAllowedText);
+                throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidPasteOperation);
             // A paste that includes values leaves calculation on. Otherwise target calculation is
             // switched off for the copy and switched back on after the defined names are copied,
             // so dependents are not updated for every collection in between.
@@ -664,7 +664,7 @@ namespace GrapeCity.Documents.Excel
                 return Columns.GetOutlineLevelIndex(range.Column);
             if (range.IsEntireRow)
                 return Rows.GetOutlineLevelIndex(range.Row);
-            throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.OperationNotAllowedText);
+            throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidOperation);
         }
         public void SetRowHeight(CellRange5 range, int level)
         {
@@ -733,7 +733,7 @@ namespace GrapeCity.Documents.Excel
             using (Book.CellMap.BeginBatch(true, true))
             {
                 if (!IsMerged(ranges))
-                    throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.OperationNotAllowedText);
+                    throw new InvalidOperationException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.ExceptionInvalidOperation);
                 // With rowsShifted, each range is split into one single-row range per row index
                 // from StartRow up to, but not including, EndRow.
                 if (rowsShifted)

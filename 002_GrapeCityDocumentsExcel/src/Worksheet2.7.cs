@@ -492,7 +492,7 @@ namespace GrapeCity.Documents.Excel
                         // The filter area is reduced to its first row, one row high across all
                         // filter columns, so only ranges that cover that header row turn the
                         // filter off.
-                        CellRange5 filterRange = new CellRange5(this.Hyperlinks.AutoFilter.d.StartRow, this.Hyperlinks.AutoFilter.d.StartColumn, 1, this.Hyperlinks.AutoFilter.d.ColumnCount);
+                        CellRange5 filterRange = new CellRange5(this.Hyperlinks.AutoFilter.Range.StartRow, this.Hyperlinks.AutoFilter.Range.StartColumn, 1, this.Hyperlinks.AutoFilter.Range.ColumnCount);
                         foreach (CellRange5 item in li)
                         {
                             if (item.ContainsRange(filterRange))

@@ -270,16 +270,16 @@ namespace GrapeCity.Documents.Excel{
         }
         public void ApplyFilterMode() {
             if (this.Hyperlinks.FilterMode) {
-                if (!this.Hyperlinks.AutoFilter.d.IsEmpty) {
-                    int startColumn=this.Hyperlinks.AutoFilter.d.Column;
-                    int columnCount=this.Hyperlinks.AutoFilter.d.ColumnCount;
-                    int startRow=this.Hyperlinks.AutoFilter.d.Row;
-                    int endRow=this.Hyperlinks.AutoFilter.d.EndRow;
+                if (!this.Hyperlinks.AutoFilter.Range.IsEmpty) {
+                    int startColumn=this.Hyperlinks.AutoFilter.Range.Column;
+                    int columnCount=this.Hyperlinks.AutoFilter.Range.ColumnCount;
+                    int startRow=this.Hyperlinks.AutoFilter.Range.Row;
+                    int endRow=this.Hyperlinks.AutoFilter.Range.EndRow;
                     // For each filter column, the filter's end row is extended through a chain of
                     // touching segments that begins at the start row. The chain stops at a segment
                     // with a zero flag or at a gap.
-                    for (int endColumn=this.Hyperlinks.AutoFilter.d.EndColumn, column=startColumn; column < endColumn; column++) {
-                        tn columns=this.ChartObjects.Columns;
+                    for (int endColumn=this.Hyperlinks.AutoFilter.Range.EndColumn, column=startColumn; column < endColumn; column++) {
+                        System.Collections.Generic.List<CellValueStore> columns=this.ChartObjects.Columns;
                         if (column < columns.Count) {
                             CellValueStore store=columns[column];
                             SpanList runs=store.EffectiveRuns;
@@ -303,7 +303,7 @@ namespace GrapeCity.Documents.Excel{
                     }
 
                     // The filter range is rebuilt with the same columns and the extended end row.
-                    this.Hyperlinks.AutoFilter.d=new CellRange5(startRow, startColumn, endRow - startRow, columnCount);
+                    this.Hyperlinks.AutoFilter.Range=new CellRange5(startRow, startColumn, endRow - startRow, columnCount);
                 }
             }
         }

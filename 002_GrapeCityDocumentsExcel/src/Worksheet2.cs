@@ -881,7 +881,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!IsValidSheetName(name))
             {
-                throw new ArgumentException(LocalizedMessages.InvalidSheetNameText);
+                throw new ArgumentException(LocalizedMessages.ExceptionInvalidSheetName);
             }
         }
 
@@ -966,7 +966,7 @@ namespace GrapeCity.Documents.Excel
             // Unless forced, a sort over a filtered table range is rejected.
             if (!force && this.IsFilteredInTable(range))
             {
-                throw new InvalidOperationException(LocalizedMessages.InvalidSortOperationText);
+                throw new InvalidOperationException(CellOperationResources.InvalidSortReferenceMessage);
             }
             // A range that CanGroupRange accepts is not sorted; a warning is logged and nothing
             // changes.
@@ -1030,25 +1030,25 @@ namespace GrapeCity.Documents.Excel
                 // row-oriented sort must not have one spanning several columns.
                 if (sortStates.Any(DelegateCache.Instance.HasMultipleRows))
                 {
-                    throw new InvalidOperationException(LocalizedMessages.InvalidSortOperationText);
+                    throw new InvalidOperationException(CellOperationResources.InvalidSortReferenceMessage);
                 }
             }
             else if (sortStates.Any(DelegateCache.Instance.HasMultipleColumns))
             {
-                throw new InvalidOperationException(LocalizedMessages.InvalidSortOperationText);
+                throw new InvalidOperationException(CellOperationResources.InvalidSortReferenceMessage);
             }
             CellRange5 range = new CellRange5(row, column, rowCount, columnCount);
             // Merged areas inside the range must all be the same size and together cover exactly
             // the range, or the sort fails.
             if (!ValidateMergedAreas(orientation, range))
             {
-                throw new NotSupportedException(LocalizedMessages.SortMergedSizeMismatchText);
+                throw new NotSupportedException(LocalizedMessages.ExceptionNotSupportedSortMerge);
             }
             // Every range group touching the sort range must lie fully inside it and be one unit
             // thick along the sort direction.
             if (!CanShiftArea(range, orientation))
             {
-                throw new InvalidOperationException(LocalizedMessages.SortMergedAreaText);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionNotSupportedSortMerge);
             }
             return true;
         }
