@@ -1136,8 +1136,8 @@ namespace GrapeCity.Documents.Excel
             var c0 = p0.ToList();
 
             var r1 = r0.ToList();
-            var colCount = c0.Sum(span => DelegateCache.Instance.GetPointX(span));
-            var returnValue = new CellFormat4[r1.Sum(span => DelegateCache.Instance.GetPointY(span)), colCount];
+            var colCount = c0.Sum(span => span.Count);
+            var returnValue = new CellFormat4[r1.Sum(span => span.Count), colCount];
             var array = FindRanges(p0, r0, false);
             if (!array.IsEmpty)
             {

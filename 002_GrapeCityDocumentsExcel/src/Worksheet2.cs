@@ -995,7 +995,7 @@ namespace GrapeCity.Documents.Excel
             }
             // The sorter returns, for each output slot, the source index it takes. Hidden,
             // outlined and merged-tail indices in skipped are passed to it.
-            int[] order = new RangeSorter(sortStates.Select(DelegateCache.Instance.CopyBlock).ToArray(), this, orientation, caseSensitive, row, column, rowCount, columnCount) { Culture = this.Book.Culture }.ComputeOrder(start, count, skipped);
+            int[] order = new RangeSorter(sortStates.ToArray(), this, orientation, caseSensitive, row, column, rowCount, columnCount) { Culture = this.Book.Culture }.ComputeOrder(start, count, skipped);
             int[] positions = new int[count];
             // This step inverts the order into positions: positions[sourceOffset] is the slot that
             // source moves to. For example, order {12,10,11} with start 10 gives positions
@@ -1028,12 +1028,12 @@ namespace GrapeCity.Documents.Excel
             {
                 // A column-oriented sort must not have a sort key spanning several rows, and a
                 // row-oriented sort must not have one spanning several columns.
-                if (sortStates.Any(DelegateCache.Instance.HasMultipleRows))
+                if (sortStates.Any(state => state.Range.RowCount > 1))
                 {
                     throw new InvalidOperationException(CellOperationResources.InvalidSortReferenceMessage);
                 }
             }
-            else if (sortStates.Any(DelegateCache.Instance.HasMultipleColumns))
+            else if (sortStates.Any(state => state.Range.ColumnCount > 1))
             {
                 throw new InvalidOperationException(CellOperationResources.InvalidSortReferenceMessage);
             }
