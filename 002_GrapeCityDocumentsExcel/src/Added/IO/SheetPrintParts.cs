@@ -1,0 +1,192 @@
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A sheet's page breaks in its JSON part (rowBreaks or colBreaks, by the name given): the
+    /// count, the manual breaks' count and a brk per break (its row or column, the span of the
+    /// other axis it covers, whether it is manual or a pivot table's), as PageBreaksReader reads
+    /// them back.
+    /// </summary>
+    internal class apr : ExportPart
+    {
+        private readonly IList<Annotation> breaks;
+
+        public apr(IList<Annotation> breaks, string name)
+            : base(name)
+        {
+            this.breaks = breaks;
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            int manual = 0;
+            foreach (Annotation item in breaks)
+            {
+                if (item.IsManual)
+                {
+                    manual++;
+                }
+            }
+            writer.WriteIntProperty("count", breaks.Count);
+            writer.WriteIntProperty("manualBreakCount", manual);
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (Annotation item in breaks)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "brk");
+                writer.WriteIntProperty("id", item.Index);
+                if (item.Min != 0)
+                {
+                    writer.WriteIntProperty("min", item.Min);
+                }
+                if (item.Max != 0)
+                {
+                    writer.WriteIntProperty("max", item.Max);
+                }
+                if (item.IsManual)
+                {
+                    writer.WriteStringProperty("man", "1");
+                }
+                if (item.e)
+                {
+                    writer.WriteStringProperty("pt", "1");
+                }
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+    }
+
+    /// <summary>
+    /// A sheet's page margins in its JSON part (inches: left, right, top, bottom, header, footer)
+    /// with the print settings the JSON form keeps beside them (best fit rows and columns, the
+    /// border, the maximum scale, the page range and the quality), as PageMarginsReader reads
+    /// them back.
+    /// </summary>
+    internal class apm : ExportPart
+    {
+        private readonly PageMargins margins;
+
+        private readonly SheetPageSetup pageSetup;
+
+        public apm(PageMargins margins, SheetPageSetup pageSetup)
+            : base("pageMargins")
+        {
+            this.margins = margins;
+            this.pageSetup = pageSetup;
+        }
+
+        public override bool IsRequired => margins != null;
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            PageMargins value = margins ?? new PageMargins();
+            writer.WriteDoubleProperty("left", value.Left);
+            writer.WriteDoubleProperty("right", value.Right);
+            writer.WriteDoubleProperty("top", value.Top);
+            writer.WriteDoubleProperty("bottom", value.Bottom);
+            writer.WriteDoubleProperty("header", value.Header);
+            writer.WriteDoubleProperty("footer", value.Footer);
+            if (pageSetup == null)
+            {
+                return;
+            }
+            if (pageSetup.v)
+            {
+                writer.WriteBoolProperty("bestFitRows", true);
+            }
+            if (pageSetup.u)
+            {
+                writer.WriteBoolProperty("bestFitColumns", true);
+            }
+            if (pageSetup.x)
+            {
+                writer.WriteBoolProperty("showBorder", true);
+            }
+            if (pageSetup.w)
+            {
+                writer.WriteBoolProperty("useMax", true);
+            }
+            if (!string.IsNullOrEmpty(pageSetup.s))
+            {
+                writer.WriteStringProperty("pageRange", pageSetup.s);
+            }
+            if (pageSetup.y != 0)
+            {
+                writer.WriteIntProperty("qualityFactor", pageSetup.y);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A sheet's header and footer in its JSON part: the first-page and odd/even switches, the
+    /// scaling and margin alignment (written when they leave their defaults), and the six texts
+    /// (odd, even and first page header and footer) that are set, as HeaderFooterReader reads
+    /// them back.
+    /// </summary>
+    internal class apn : ExportPart
+    {
+        private readonly HeaderFooterOptions options;
+
+        public apn(HeaderFooterOptions options)
+            : base("headerFooter")
+        {
+            this.options = options;
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            if (options.nnx)
+            {
+                writer.WriteStringProperty("differentOddEven", "1");
+            }
+            if (options.b)
+            {
+                writer.WriteStringProperty("differentFirst", "1");
+            }
+            if (!options.c)
+            {
+                writer.WriteStringProperty("scaleWithDoc", "0");
+            }
+            if (!options.d)
+            {
+                writer.WriteStringProperty("alignWithMargins", "0");
+            }
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            string[] names = { "oddHeader", "oddFooter", "evenHeader", "evenFooter", "firstHeader", "firstFooter" };
+            string[] texts = { options.e, options.f, options.g, options.h, options.i, options.j };
+            bool any = false;
+            for (int index = 0; index < texts.Length; index++)
+            {
+                if (texts[index] == null)
+                {
+                    continue;
+                }
+                if (!any)
+                {
+                    writer.WritePropertyName2(XmlNames.ColorPrefix);
+                    writer.BeginArray();
+                    any = true;
+                }
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, names[index]);
+                writer.WriteStringProperty(XmlNames.ColorPrefix, texts[index]);
+                writer.EndObject();
+            }
+            if (any)
+            {
+                writer.EndArray();
+            }
+        }
+    }
+}
