@@ -2056,7 +2056,7 @@ namespace GrapeCity.Documents.Excel.Template
 				RangeNode rangeNode = queue.Dequeue();
 				if (rangeNode.Cell != null)
 				{
-					verticalMap.Add(rangeNode.Cell.Bounds, rangeNode.Cell.Description);
+					verticalMap.Set(rangeNode.Cell.Bounds, rangeNode.Cell.Description);
 				}
 				foreach (RangeNode child in rangeNode.Children)
 				{
@@ -2075,7 +2075,7 @@ namespace GrapeCity.Documents.Excel.Template
 				RangeNode rangeNode = queue.Dequeue();
 				if (rangeNode.Cell != null)
 				{
-					horizontalMap.Add(rangeNode.Cell.Bounds, rangeNode.Cell.Description);
+					horizontalMap.Set(rangeNode.Cell.Bounds, rangeNode.Cell.Description);
 				}
 				foreach (RangeNode child in rangeNode.Children)
 				{
@@ -2110,7 +2110,7 @@ namespace GrapeCity.Documents.Excel.Template
 						CalcOperand intersection = freeRanges.Clone();
 						intersection.IntersectWith(group.Value);
 						int column = intersection[0].StartColumn;
-						int row = intersection[0].RowSpans[0].Start;
+						int row = intersection[0].RowSpans.First().Start;
 						ReportNode crossNode = this.GetOrCreateNode(binding, row, column, nodes);
 						crossNode.IsDefined = true;
 						crossNode.Direction = ExpansionDirection.None;
@@ -2351,7 +2351,7 @@ namespace GrapeCity.Documents.Excel.Template
 			List<Shape2> otherShapes = new List<Shape2>();
 			foreach (Shape2 shape in (sheet as Worksheet2).Shapes)
 			{
-				if (shape is PictureShape || shape is ChartShape || shape is ConnectorShape || shape is GroupShape || shape is AutoShapeElement || shape is DrawingShape || shape is SlicerShape || shape is TableSlicerShape)
+				if (shape is PictureShape || shape is ChartShape || shape is ConnectorShape || shape is Drawing.ShapeGroup || shape is AutoShapeElement || shape is DrawingShape || shape is SlicerShape || shape is TableSlicerShape)
 				{
 					anchoredShapes.Add(shape);
 				}
@@ -2364,8 +2364,8 @@ namespace GrapeCity.Documents.Excel.Template
 			{
 				if (shape is CommentShape2 || shape is ThreadedCommentShape)
 				{
-					int row = shape.AnchorRow;
-					int column = shape.AnchorColumn;
+					int row = shape.TopRow;
+					int column = shape.LeftColumn;
 					if (shape is CommentShape2)
 					{
 						CommentShape2 commentShape = shape as CommentShape2;
@@ -2380,8 +2380,8 @@ namespace GrapeCity.Documents.Excel.Template
 						ThreadedCommentShape threadedShape = shape as ThreadedCommentShape;
 						if (threadedShape.CommentThread != null)
 						{
-							row = threadedShape.CommentThread.Anchor.Row;
-							column = threadedShape.CommentThread.Anchor.Column;
+							row = threadedShape.CommentThread.br.Row;
+							column = threadedShape.CommentThread.br.Column;
 						}
 					}
 					Nullable<CellRange5> merged = sheet.FindCell(row, column);
@@ -2404,8 +2404,8 @@ namespace GrapeCity.Documents.Excel.Template
 			}
 			foreach (Shape2 shape in anchoredShapes)
 			{
-				int row = shape.AnchorRow;
-				int column = shape.AnchorColumn;
+				int row = shape.TopRow;
+				int column = shape.LeftColumn;
 				Nullable<CellRange5> merged = sheet.FindCell(row, column);
 				if (merged.HasValue)
 				{
@@ -2546,9 +2546,9 @@ namespace GrapeCity.Documents.Excel.Template
 			}
 			foreach (Shape2 shape in worksheet.Shapes)
 			{
-				if (shape is PictureShape || shape is ChartShape || shape is AutoShapeElement || shape is GroupShape || shape is DrawingShape || shape is SlicerShape || shape is TableSlicerShape)
+				if (shape is PictureShape || shape is ChartShape || shape is AutoShapeElement || shape is Drawing.ShapeGroup || shape is DrawingShape || shape is SlicerShape || shape is TableSlicerShape)
 				{
-					ranges.Add(new CellRange5(shape.AnchorRow, shape.AnchorColumn, 1, 1));
+					ranges.Add(new CellRange5(shape.TopRow, shape.LeftColumn, 1, 1));
 				}
 			}
 			foreach (CommentThread thread in ((Worksheet2)sheet).Sparklines.Comments)
@@ -2724,22 +2724,22 @@ namespace GrapeCity.Documents.Excel.Template
 							node.IsRepeatable = hasSlicer;
 							node.IsFrozen = hasOtherShape;
 							node.Validation = sheet;
-							object rowOption = ((Worksheet2)sheet).RowOptions.Values.GetValue(row, column);
+							object rowOption = ((Worksheet2)sheet).RowOptions.Cells.c(row, column);
 							if (rowOption != null)
 							{
 								node.Payload = rowOption;
 							}
-							string cellText = ((Worksheet2)sheet).CellTexts.Values.GetValue(row, column);
+							string cellText = ((Worksheet2)sheet).CellTexts.Cells.c(row, column);
 							if (cellText != null)
 							{
 								node.Formula = cellText;
 							}
-							CellStyleOptions styleOptions = ((Worksheet2)sheet).CellStyles.Values.GetValue(row, column);
+							CellStyleOptions styleOptions = ((Worksheet2)sheet).CellStyles.Cells.c(row, column);
 							if (styleOptions != null)
 							{
 								node.Filter = styleOptions;
 							}
-							CellStyle cellStyle = ((Worksheet2)sheet).CellTypes.Values.GetValue(row, column);
+							CellStyle cellStyle = ((Worksheet2)sheet).CellTypes.Cells.c(row, column);
 							if (cellStyle != null)
 							{
 								node.CellStyle = cellStyle;
@@ -2747,7 +2747,7 @@ namespace GrapeCity.Documents.Excel.Template
 							if (!hyperlinkIndexes.IsEmpty)
 							{
 								bool missing;
-								int hyperlinkIndex = hyperlinkIndexes.GetValue(row, column, out missing);
+								int hyperlinkIndex = hyperlinkIndexes.b(row, column, out bool found); missing = !found;
 								// The index is checked before use.
 								if (!missing && hyperlinkIndex >= 0 && hyperlinkIndex <= hyperlinks.Count)
 								{
@@ -3934,7 +3934,7 @@ namespace GrapeCity.Documents.Excel.Template
 				}
 				foreach (GrapeCity.Documents.Excel.FunctionToken functionToken in node.Context.Document.GetNodes<GrapeCity.Documents.Excel.FunctionToken>())
 				{
-					if (!functionToken.IsPure)
+					if (functionToken.Attributes != null && functionToken.Attributes.IsVolatile2)
 					{
 						node.Context.AllowDuplicates = false;
 					}

@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
 
 		public void Load(Worksheet4 sheet)
 		{
-			rects = new List<CellRange5>(sheet.CellStore.GetRanges(false));
+			rects = new List<CellRange5>(sheet.CellStore.Ranges);
 			spanRanges = sheet.GetTextRanges(true);
 			// Text ranges that fall under a span rectangle are stripped by the lookup's ranges; an
 			// empty result is stored as null.

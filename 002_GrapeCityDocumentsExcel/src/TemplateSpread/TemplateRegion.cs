@@ -273,7 +273,7 @@ namespace GrapeCity.Documents.Excel.TemplateSpread
       // Sparkline anchors are added to the used range so their cells fall inside the merge scan.
       foreach (CommentThread thread in sheet.Sparklines.bn)
         usedRange.ExpandTo(new CellRange5(thread.Anchor.Row, thread.Anchor.Column, 1, 1));
-      CalcOperand layoutRanges = sheet.Conditions.GetLayoutRanges();
+      CalcOperand layoutRanges = sheet.Conditions.GetAllRanges();
       this.dataBlock = new CellGrid(this);
       this.dataBlock.LoadFrom(sheet.ChartObjects, layoutRanges);
       if (this.dataBlock.IsEmpty)
