@@ -218,7 +218,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         protected void bbm() => this.UpdateBounds();
 
         /// <summary>The shape's alternative text (cNvPr title) and description (cNvPr descr) under the slicer shapes' letters.</summary>
-        protected string ht
+        internal string ht
         {
             get { return this.AlternativeText; }
             set { this.AlternativeText = value; }
@@ -518,5 +518,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         /// <summary>The shape's hyperlink record (set when a hyperlink is added to the shape, null when it is removed).</summary>
         public Hyperlink2 x;
+
+        /// <summary>Whether the shape is the chart of a chart sheet (the sheet's one chart, made with the sheet and written as its drawing).</summary>
+        internal bool IsChartSheetChart { get; set; }
+
+        /// <summary>The shape's JSON form's data as the shape serializer writes it (JsonData).</summary>
+        internal object ib
+        {
+            get { return this.JsonData; }
+            set { this.JsonData = value; }
+        }
     }
 }
