@@ -110,6 +110,12 @@ namespace GrapeCity.Documents.Excel
 				this.range = value;
 			}
 		}
+		/// <summary>The filter's range, under the letter the sheet model reads it by.</summary>
+		public new CellRange5 d
+		{
+			get { return this.range; }
+			set { this.range = value; }
+		}
 		private bool isDirty;
 		public bool IsDirty
 		{
