@@ -189,4 +189,162 @@ namespace GrapeCity.Documents.Excel
             }
         }
     }
+
+    /// <summary>The element names of the sheet part writer (aoq.Worksheet: the part's root element).</summary>
+    internal static class aoq
+    {
+        public const string Worksheet = "worksheet";
+    }
+
+    /// <summary>
+    /// A sheet's merged ranges in its JSON part (mergeCells): the count and a mergeCell with the
+    /// A1 reference of each merged range, as MergeCellsReader reads them back; nothing is written
+    /// for a sheet without merged cells.
+    /// </summary>
+    internal class apc : ExportPart
+    {
+        private readonly List<CellRange5> ranges;
+
+        public apc(Worksheet2 worksheet, WorkbookExportContext context)
+            : base("mergeCells", context)
+        {
+            this.ranges = new List<CellRange5>(worksheet.GetCells(true));
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (ranges.Count > 0)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            writer.WriteIntProperty("count", ranges.Count);
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (CellRange5 range in ranges)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "mergeCell");
+                writer.WriteStringProperty("ref", range.ToString());
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+    }
+
+    /// <summary>
+    /// A sheet's page setup in its JSON part (pageSetup): each setting that differs from a new
+    /// page setup's (paper, scale, first page number, fit to pages, page order, orientation, the
+    /// printer defaults, black and white, draft, comments, errors, resolutions, copies) and a
+    /// user paper's size (customPaperSize, in hundredths as the reader divides them), as
+    /// PageSetupReader reads them back.
+    /// </summary>
+    internal class apk : ExportPart
+    {
+        private readonly SheetPageSetup pageSetup;
+
+        public apk(SheetPageSetup pageSetup)
+            : base("pageSetup")
+        {
+            this.pageSetup = pageSetup;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (pageSetup != null)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            SheetPageSetup defaults = new SheetPageSetup();
+            if (pageSetup.obq != defaults.obq && pageSetup.obq != PaperSize.User)
+            {
+                writer.WriteIntProperty("paperSize", (int)pageSetup.obq);
+            }
+            if (pageSetup.d != defaults.d)
+            {
+                writer.WriteIntProperty("scale", pageSetup.d);
+            }
+            if (pageSetup.e != defaults.e)
+            {
+                writer.WriteIntProperty("firstPageNumber", pageSetup.e);
+            }
+            if (pageSetup.f != defaults.f)
+            {
+                writer.WriteIntProperty("fitToWidth", pageSetup.f);
+            }
+            if (pageSetup.g != defaults.g)
+            {
+                writer.WriteIntProperty("fitToHeight", pageSetup.g);
+            }
+            if (pageSetup.h != defaults.h)
+            {
+                writer.WriteStringProperty("pageOrder", CamelCase(pageSetup.h.ToString()));
+            }
+            if (pageSetup.i != defaults.i)
+            {
+                writer.WriteStringProperty("orientation", CamelCase(pageSetup.i.ToString()));
+            }
+            WriteFlag(writer, "usePrinterDefaults", pageSetup.j, defaults.j);
+            WriteFlag(writer, "blackAndWhite", pageSetup.k, defaults.k);
+            WriteFlag(writer, "draft", pageSetup.l, defaults.l);
+            if (pageSetup.m != defaults.m)
+            {
+                writer.WriteStringProperty("cellComments", CamelCase(pageSetup.m.ToString()));
+            }
+            WriteFlag(writer, "useFirstPageNumber", pageSetup.n, defaults.n);
+            if (pageSetup.o != defaults.o)
+            {
+                writer.WriteStringProperty("errors", pageSetup.o == ErrorDisplayMode.NA ? "NA" : CamelCase(pageSetup.o.ToString()));
+            }
+            if (pageSetup.p != defaults.p)
+            {
+                writer.WriteIntProperty("horizontalDpi", Dpi(pageSetup.p));
+            }
+            if (pageSetup.q != defaults.q)
+            {
+                writer.WriteIntProperty("verticalDpi", Dpi(pageSetup.q));
+            }
+            if (pageSetup.r != defaults.r)
+            {
+                writer.WriteIntProperty("copies", pageSetup.r);
+            }
+        }
+
+        public override void WriteElement(JsonWriterBase writer)
+        {
+            if (pageSetup.obq != PaperSize.User)
+            {
+                return;
+            }
+            writer.WritePropertyName2("customPaperSize");
+            writer.BeginObject();
+            writer.WriteDoubleProperty("width", pageSetup.b * 100);
+            writer.WriteDoubleProperty("height", pageSetup.c * 100);
+            writer.EndObject();
+        }
+
+        private static void WriteFlag(JsonWriterBase writer, string name, bool value, bool defaultValue)
+        {
+            if (value != defaultValue)
+            {
+                writer.WriteStringProperty(name, value ? "1" : "0");
+            }
+        }
+
+        /// <summary>A resolution's dots per inch (Dpi600 is 600).</summary>
+        private static int Dpi(PrintDpi dpi) => int.Parse(dpi.ToString().Substring(3), CultureInfo.InvariantCulture);
+
+        private static string CamelCase(string name) => char.ToLowerInvariant(name[0]) + name.Substring(1);
+    }
 }
