@@ -60,6 +60,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public new AnchorMarker e;
         /// <summary>editAs</summary>
         public EditAsMode f = EditAsMode.twoCell;
+
+        public AnchorMarker From { get { return this.c; } set { this.c = value; } }
+
+        public AnchorMarker To { get { return this.e; } set { this.e = value; } }
     }
 
     /// <summary>
@@ -77,6 +81,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AnchorMarker b;
         /// <summary>ext</summary>
         public new SizeExtent d;
+
+        public AnchorMarker From { get { return this.b; } set { this.b = value; } }
+
+        public SizeExtent Extent { get { return this.d; } set { this.d = value; } }
     }
 
     /// <summary>
@@ -89,6 +97,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public Point2D b;
         /// <summary>ext</summary>
         public new SizeExtent d;
+
+        public Point2D Position { get { return this.b; } set { this.b = value; } }
+
+        public SizeExtent Extent { get { return this.d; } set { this.d = value; } }
     }
 
     /// <summary>

@@ -61,6 +61,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public GraphicFrame GraphicFrame { get { return this.c; } set { this.c = value; } }
 
+        /// <summary>The group the anchor holds (grpSp), as the drawing part writer names it.</summary>
+        public GroupContainer GroupShape { get { return this.b as GroupContainer; } set { this.b = value; } }
+
+        /// <summary>The connector the anchor holds (cxnSp), as the drawing part writer names it.</summary>
+        public ConnectorData ConnectionShape { get { return this.e; } set { this.e = value; } }
+
+        /// <summary>The alternate content the anchor holds (mc:AlternateContent), as the drawing part writer names it.</summary>
+        public AlternateContentShape AbsoluteChoice { get { return this.w; } set { this.w = value; } }
+
         /// <summary>The content of an anchor the reader did not know, written back as it came.</summary>
         public AlternateContentShape OOContent { get; set; }
 

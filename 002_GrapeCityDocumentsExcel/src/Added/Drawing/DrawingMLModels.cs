@@ -340,6 +340,15 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>hidden</summary>
         public bool q;
 
+        /// <summary>hidden, as the drawing part writer names it</summary>
+        public bool Hidden { get { return this.q; } set { this.q = value; } }
+
+        /// <summary>descr, as the drawing part writer names it</summary>
+        public string Description { get { return this.o; } set { this.o = value; } }
+
+        /// <summary>title, as the drawing part writer names it</summary>
+        public string Title { get { return this.p; } set { this.p = value; } }
+
         public int Id
         {
             get { return this.m; }

@@ -34,6 +34,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public BodyModel Properties { get { return this.c; } set { this.c = value; } }
 
+        public BodyModel DrawingProperties { get { return this.c; } set { this.c = value; } }
+
         public GraphicFrameProperties FrameProperties { get { return this.d; } set { this.d = value; } }
     }
 
@@ -55,6 +57,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool f;
 
         public GraphicFrameNonVisualData NonVisualData { get { return this.a; } set { this.a = value; } }
+
+        public GraphicFrameNonVisualData NonVisual { get { return this.a; } set { this.a = value; } }
 
         public Transform2D Transform { get { return this.b; } set { this.b = value; } }
 
