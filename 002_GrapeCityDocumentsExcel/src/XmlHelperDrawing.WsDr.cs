@@ -397,7 +397,7 @@ namespace GrapeCity.Documents.Excel
         WriteOOModel(writer, "xdr", "ext", SpreadsheetDrawingNamespace, anchor.Extent);
 
       if (anchor.Shape != null)
-        WriteShape(writer, "xdr", "sp", SpreadsheetDrawingNamespace, anchor.Shape, context, false);
+        WriteXdrShape(writer, "xdr", "sp", SpreadsheetDrawingNamespace, anchor.Shape, context);
       if (anchor.GroupShape != null)
         WriteGroupShape(writer, "xdr", "grpSp", SpreadsheetDrawingNamespace, anchor.GroupShape, context);
       if (anchor.GraphicFrame != null)
@@ -430,7 +430,7 @@ namespace GrapeCity.Documents.Excel
         WriteOOModel(writer, "xdr", "ext", SpreadsheetDrawingNamespace, anchor.Extent);
 
       if (anchor.Shape != null)
-        WriteShape(writer, "xdr", "sp", SpreadsheetDrawingNamespace, anchor.Shape, context, false);
+        WriteXdrShape(writer, "xdr", "sp", SpreadsheetDrawingNamespace, anchor.Shape, context);
       if (anchor.GroupShape != null)
         WriteGroupShape(writer, "xdr", "grpSp", SpreadsheetDrawingNamespace, anchor.GroupShape, context);
       if (anchor.GraphicFrame != null)
