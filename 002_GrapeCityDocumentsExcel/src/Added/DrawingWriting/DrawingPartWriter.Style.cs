@@ -45,52 +45,68 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The colour of a colour choice, the first of its kinds that is given (none: nothing written).</summary>
         internal static void WriteColor(XmlWriter writer, ColorEntry color)
         {
-            if (color == null)
+            if (color != null)
             {
-                return;
+                WriteColor(writer, color.afk, color.afl, color.afm, color.afn, color.afo);
             }
-            if (color.afk != null)
+        }
+
+        /// <summary>The colour of a colour choice as the fills and gradient stops keep it (ColorChoice's letters).</summary>
+        internal static void WriteColor(XmlWriter writer, ColorChoice color)
+        {
+            if (color != null)
+            {
+                WriteColor(writer, color.afp, color.afq, color.afr, color.afs, color.aft);
+            }
+        }
+
+        /// <summary>
+        /// The first colour given of scrgbClr, srgbClr, hslClr, sysClr and schemeClr (the choices keep
+        /// their scheme colour in a PresetColor whose bf is the scheme colour's name).
+        /// </summary>
+        internal static void WriteColor(XmlWriter writer, RgbColor scRgb, ExtendedColor sRgb, HslColor hsl, SystemColor system, PresetColor scheme)
+        {
+            if (scRgb != null)
             {
                 WriteStartElement(writer, "a", "scrgbClr", ANamespaceUri);
-                writer.WriteAttributeString("r", Percent(color.afk.R));
-                writer.WriteAttributeString("g", Percent(color.afk.G));
-                writer.WriteAttributeString("b", Percent(color.afk.B));
-                WriteColorChanges(writer, color.afk);
+                writer.WriteAttributeString("r", Percent(scRgb.R));
+                writer.WriteAttributeString("g", Percent(scRgb.G));
+                writer.WriteAttributeString("b", Percent(scRgb.B));
+                WriteColorChanges(writer, scRgb);
                 writer.WriteEndElement();
             }
-            else if (color.afl != null)
+            else if (sRgb != null)
             {
                 WriteStartElement(writer, "a", "srgbClr", ANamespaceUri);
-                writer.WriteAttributeString("val", Hex(color.afl.ValHex));
-                WriteColorChanges(writer, color.afl);
+                writer.WriteAttributeString("val", Hex(sRgb.ValHex));
+                WriteColorChanges(writer, sRgb);
                 writer.WriteEndElement();
             }
-            else if (color.afm != null)
+            else if (hsl != null)
             {
                 WriteStartElement(writer, "a", "hslClr", ANamespaceUri);
-                writer.WriteAttributeString("hue", color.afm.Hue.ToString(CultureInfo.InvariantCulture));
-                writer.WriteAttributeString("sat", Percent(color.afm.Saturation));
-                writer.WriteAttributeString("lum", Percent(color.afm.Luminance));
-                WriteColorChanges(writer, color.afm);
+                writer.WriteAttributeString("hue", hsl.Hue.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("sat", Percent(hsl.Saturation));
+                writer.WriteAttributeString("lum", Percent(hsl.Luminance));
+                WriteColorChanges(writer, hsl);
                 writer.WriteEndElement();
             }
-            else if (color.afn != null)
+            else if (system != null)
             {
                 WriteStartElement(writer, "a", "sysClr", ANamespaceUri);
-                writer.WriteAttributeString("val", color.afn.Value.ToString());
-                if (color.afn.LastClr != null)
+                writer.WriteAttributeString("val", system.Value.ToString());
+                if (system.LastClr != null)
                 {
-                    writer.WriteAttributeString("lastClr", Hex(color.afn.LastClr));
+                    writer.WriteAttributeString("lastClr", Hex(system.LastClr));
                 }
-                WriteColorChanges(writer, color.afn);
+                WriteColorChanges(writer, system);
                 writer.WriteEndElement();
             }
-            else if (color.afo != null)
+            else if (scheme != null)
             {
-                // The entry keeps its scheme colour in this slot: bf is the scheme colour's name.
                 WriteStartElement(writer, "a", "schemeClr", ANamespaceUri);
-                writer.WriteAttributeString("val", color.afo.bf.ToString());
-                WriteColorChanges(writer, color.afo);
+                writer.WriteAttributeString("val", scheme.bf.ToString());
+                WriteColorChanges(writer, scheme);
                 writer.WriteEndElement();
             }
         }
