@@ -329,6 +329,23 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
         public bool AutoColumnGeneration { get; set; }
 
+        // The bound-table settings under the letters the sheet model's data binding reads them
+        // by (Worksheet2.10/11): a expand bound rows (whole rows inserted and deleted), ab the
+        // table grows by itself at its end, am columns made from the data, an the binding path.
+        public bool a { get => this.IsExpandBoundRows; set => this.IsExpandBoundRows = value; }
+
+        public bool ab { get => this.CanAutoExpand; set => this.CanAutoExpand = value; }
+
+        public bool am { get => this.AutoColumnGeneration; set => this.AutoColumnGeneration = value; }
+
+        public string an { get => this.BindingPath; set => this.BindingPath = value; }
+
+        /// <summary>The table's style options under the letter the workbook's style renames read them by (q.j the style name).</summary>
+        public TableStyleOptions q
+        {
+            get { return this.TableStyleInfo; }
+        }
+
         public bool UseFooterDropDownList { get; set; }
 
         public bool IsShowResizeHandle { get; set; }
@@ -631,6 +648,12 @@ namespace GrapeCity.Documents.Excel.Core.Table
                 formula = System.Text.RegularExpressions.Regex.Replace(formula, named, (tableName ?? this.name) + newReference.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 column.SetColumnFormulaSilently = System.Text.RegularExpressions.Regex.Replace(formula, bare, newReference.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             }
+        }
+
+        /// <summary>The table's formulas worked out again after its filter changed (UpdateFormulaReferences).</summary>
+        public void be()
+        {
+            this.UpdateFormulaReferences();
         }
 
         /// <summary>
