@@ -510,9 +510,9 @@ namespace GrapeCity.Documents.Excel
               commentShape.Fill.Color.RGB = (System.Drawing.Color) ColorValue.FromArgb(record.BackColor.Value.npa);
             if (record.DisplayMode.HasValue)
             {
-              // Both ik_ and Visible follow displayMode, and any value other than 1 hides the
+              // Both InitiallyVisible and Visible follow displayMode, and any value other than 1 hides the
               // comment.
-              commentShape.ik_ = record.DisplayMode.Value == 1;
+              commentShape.InitiallyVisible = record.DisplayMode.Value == 1;
               commentShape.Visible = record.DisplayMode.Value == 1;
             }
             if (record.Locked.HasValue)
@@ -577,7 +577,7 @@ namespace GrapeCity.Documents.Excel
       double width = record.Width.Value - (double) CommentSerializer.SizeOffset;
       double height = record.Height.Value - (double) CommentSerializer.SizeOffset;
       comment.Text = record.Text;
-      ((ShapeAdapter) (object) comment.Shape).a.ar((double) num1, (double) num2, width, height, rowHeights, columnWidths);
+      ((ShapeFormat) (object) comment.Shape).a.ar((double) num1, (double) num2, width, height, rowHeights, columnWidths);
       IFontFormat font = comment.Shape.TextFrame.TextRange.Font;
       font.Name = record.FontFamily;
       if (record.FontSize.HasValue)

@@ -444,14 +444,14 @@ namespace GrapeCity.Documents.Excel
                             // both Visibility and RowStates.
                             if (size == 0d)
                             {
-                                rows.Visibility.SetHidden(index, 1);
+                                rows.SetHidden(index, 1, true, false);
                                 rows.RowStates.SetHidden(index, 1);
                             }
                             break;
                         case "visible":
                             if (!ReadNextBoolean(reader))
                             {
-                                rows.Visibility.SetHidden(index, 1);
+                                rows.SetHidden(index, 1, true, false);
                                 rows.RowStates.SetHidden(index, 1);
                             }
                             break;
@@ -539,7 +539,7 @@ namespace GrapeCity.Documents.Excel
                         case "visible":
                             if (!ReadNextBoolean(reader))
                             {
-                                columns.Visibility.SetHidden(index, 1);
+                                columns.SetHidden(index, 1, true, false);
                             }
                             break;
                         case "resizable":
@@ -912,7 +912,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static void ApplyFilterConditions(Worksheet3 sheet, AutoFilterColumn autoFilter, List<RowBatch> filterItemMaps)
         {
-            ShapeContext context = new ShapeContext();
+            FilterColumnSource context = new FilterColumnSource();
             context.Source = autoFilter;
             foreach (RowBatch itemMap in filterItemMaps)
             {
@@ -1179,10 +1179,10 @@ namespace GrapeCity.Documents.Excel
             }
             filter.ParseCriteria(criteria);
             // ParseCriteria must leave the condition it added at the end of the list, because the
-            // operator and Exclude are written to the last entry.
+            // operator and IsExactMatch are written to the last entry.
             filter.Conditions[filter.Conditions.Count - 1].Operator = comparison;
-            // Exclude is true only for NotEqual.
-            filter.Conditions[filter.Conditions.Count - 1].Exclude = comparison == ComparisonOperator.NotEqual;
+            // IsExactMatch (the negated match) is true only for NotEqual.
+            filter.Conditions[filter.Conditions.Count - 1].IsExactMatch = comparison == ComparisonOperator.NotEqual;
         }
     }
 }

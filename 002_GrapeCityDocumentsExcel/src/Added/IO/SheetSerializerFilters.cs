@@ -32,4 +32,26 @@ namespace GrapeCity.Documents.Excel
             return item != null && this.ExpectedTarget != null && item.h == this.ExpectedTarget.FieldIndex;
         }
     }
+
+    /// <summary>The auto filter whose columns the JSON filter conditions are matched to.</summary>
+    internal sealed class FilterColumnSource
+    {
+        public AutoFilterColumn Source;
+    }
+
+    /// <summary>
+    /// The test that finds the filter column a JSON condition group (Anchor, its "index" the sheet
+    /// column, as the writer adds the range's first column to the column's own index) is for.
+    /// </summary>
+    internal sealed class ShapeRangeMatcher
+    {
+        public FilterColumnSource Context;
+
+        public RowBatch Anchor;
+
+        public bool IsInRange(FilterColumn column)
+        {
+            return column != null && this.Context.Source.Range.Column + column.ColumnIndex == this.Anchor.RowCount;
+        }
+    }
 }
