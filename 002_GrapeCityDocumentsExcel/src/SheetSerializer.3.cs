@@ -1184,9 +1184,9 @@ internal partial class SheetSerializer
         {
             writer.WriteValue(value);
         }
-        else if (SpreadsheetDocument.hg != null)
+        else if (SpreadsheetDocument.JsonSerializer != null)
         {
-            writer.WriteValue((object)SpreadsheetDocument.hg.Serialize(value));
+            writer.WriteValue((object)SpreadsheetDocument.JsonSerializer.Serialize(value));
         }
         else
         {

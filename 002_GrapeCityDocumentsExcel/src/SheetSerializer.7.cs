@@ -1360,9 +1360,9 @@ namespace GrapeCity.Documents.Excel
 				{
 					value.Remove(value.Length - 1, 1);
 				}
-				if (SpreadsheetDocument.hg != null)
+				if (SpreadsheetDocument.JsonSerializer != null)
 				{
-					result = SpreadsheetDocument.hg.Deserialize(value.ToString());
+					result = SpreadsheetDocument.JsonSerializer.Deserialize(value.ToString());
 				}
 				else
 				{

@@ -220,7 +220,7 @@ namespace GrapeCity.Documents.Excel
                         if (picture != null)
                         {
                             picture.Data = XmlEscaping.GetPartBytes(partLocation, package);
-                            picture.ImageType = ShapeXmlParser.GetImageType(ext);
+                            picture.ImageType = AnchorFlagsConverter.GetImageType(ext);
                         }
                     }
                 }

@@ -3319,7 +3319,7 @@ namespace GrapeCity.Documents.Excel
       if (isChart)
         chart = anchor.w.a.f.c.b.f.e as ChartDocument;
       else
-        chart = ((DrawingAnchor) anchor).c.c.b.f.e as ChartDocument;
+        chart = ((Drawing.OOModels.DrawingAnchor) anchor).c.c.b.f.e as ChartDocument;
       // Default rows use the sheet's point height when it differs from the converted pixel height,
       // and the converted height otherwise.
       bool useDefaultHeight = !(sheet.DefaultRowHeight4 == FontMetrics.PixelsToPoints(sheet.Rows.DefaultRowHeight));
