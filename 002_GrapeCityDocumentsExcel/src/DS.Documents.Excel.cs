@@ -2472,7 +2472,7 @@ namespace GrapeCity.Documents.Excel
             // set.
             if (!string.IsNullOrEmpty(password))
             {
-                document.Drawings.b(password);
+                document.Drawings.SetPassword(password);
                 document.Drawings.i = true;
             }
             document.Drawings.d = structure;
@@ -2497,7 +2497,7 @@ namespace GrapeCity.Documents.Excel
             // leaves protection unchanged.
             if (document.Drawings.i)
             {
-                if (string.IsNullOrEmpty(password) || !document.Drawings.a(password))
+                if (string.IsNullOrEmpty(password) || !document.Drawings.VerifyPassword(password))
                 {
                     throw new System.ArgumentException(GrapeCity.Documents.Excel.Resources.LocalizedMessages.bn);
                 }
@@ -2509,7 +2509,7 @@ namespace GrapeCity.Documents.Excel
                     sheet.SheetView.e = false;
                 }
             }
-            document.Drawings.c();
+            document.Drawings.Reset();
         }
 
         internal event System.EventHandler Changed

@@ -1141,7 +1141,7 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    internal class ProtectionSettings
+    internal partial class ProtectionSettings
     {
         private const int DefaultSpinCount = 100000;
         private const string DefaultHashAlgorithm = "SHA-512";
