@@ -542,6 +542,13 @@ namespace GrapeCity.Documents.Excel
                 _includeFormulas = value;
             }
         }
+
+        /// <summary>
+        /// Returns or sets what happens to a formula that cannot be parsed while the file is read
+        /// (a conditional format's or a data validation's rule formula): it throws (the default),
+        /// is kept as text, or is dropped.
+        /// </summary>
+        public InvalidFormulaHandling InvalidFormulaHandling { get; set; }
     }
 }
 namespace GrapeCity.Documents.Excel

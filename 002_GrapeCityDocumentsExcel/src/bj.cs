@@ -36,6 +36,9 @@ namespace GrapeCity.Documents.Excel
             this.data = data;
         }
 
+        /// <summary>The object the source wraps (a variable's value).</summary>
+        public object Value => this.data;
+
         public override object ResolveValue(string path, int index)
         {
             string[] parts = path.Split('.');

@@ -115,6 +115,9 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     /// </summary>
     internal class CellDropDown : IFillStyle
     {
+        /// <summary>A copy of the drop-down (its settings are texts, numbers and flags), as a cell style's Clone makes.</summary>
+        public CellDropDown Clone() => (CellDropDown)this.MemberwiseClone();
+
         public int? adv;
         public string adw;
         public ButtonOption adx;

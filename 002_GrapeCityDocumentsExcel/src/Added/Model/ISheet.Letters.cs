@@ -162,6 +162,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Sets the size of count rows (columns) as a fitted or custom size (the sheet is notified).</summary>
         void SetSizes(int index, int count, double size) => ApplyHeight(index, count, size);
 
+        /// <summary>The outline groups of the axis (the JSON sheet writes them as rowOutlines/columnOutlines).</summary>
+        List<RowOutline> OutlineGroups { get; }
+
         /// <summary>The rows (columns) marked to be fitted again (RowModel.WrapRanges; az).</summary>
         CellRefSet WrapRanges { get; }
 

@@ -8,6 +8,24 @@ namespace GrapeCity.Documents.Excel
         private bool nqo = true;
         private bool la = true;
 
+        /// <summary>The header sheet's "defaultDataNode" as the JSON sheet read it (raw JSON, written back as it is); null when the file has none.</summary>
+        public string DefaultDataNode;
+
+        /// <summary>The cells the sheet's dynamic array formulas spill into (the cell store's spill list); null when none spills.</summary>
+        public CalcOperand ye()
+        {
+            CalcOperand spills = null;
+            foreach (CellRange5 range in this.ChartObjects.GetSpillList())
+            {
+                if (spills == null)
+                {
+                    spills = new CalcOperand();
+                }
+                spills.o(range);
+            }
+            return spills;
+        }
+
         /// <summary>The number format code of each cell of the range that has a style of its own.</summary>
         public RangeMap<string> cs(CellRange5 range)
         {
