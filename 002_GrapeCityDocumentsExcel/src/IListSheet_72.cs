@@ -164,6 +164,9 @@ namespace GrapeCity.Documents.Excel
         void RefreshLayout();
         void AddTable(Core.Table.TableDefinition a);
 
+        /// <summary>Takes the sheet filter's criteria off and shows its rows again (the public worksheet's ShowAllData).</summary>
+        void ClearFilters();
+
         void SetDouble(int a, int b, double c);
         void SetDoubleValue(int a, int b, double c);
         double GetAverage(RenderTarget a, int b, bool c = true);

@@ -723,7 +723,7 @@ namespace GrapeCity.Documents.Excel
             if (!this.ChartObjects.ao(source, destination, target.ChartObjects))
                 return false;
 
-            if (!this.Conditions.nh(source, destination, target.Conditions))
+            if (!this.Conditions.CanCopyTo(source, destination, target.Conditions))
                 return false;
 
             return true;
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel
             if (!ChartObjects.ap(source, row, column, target.ChartObjects))
                 return false;
 
-            if (!Conditions.nh(source, row, column, target.Conditions))
+            if (!Conditions.CanCopyTo(source, row, column, target.Conditions))
                 return false;
 
             return true;

@@ -44,7 +44,7 @@ namespace GrapeCity.Documents.Excel
       CalcOperand conditionCells = null;
       if (includeConditions)
       {
-        var conditionFormats = this.Conditions.afs(ranges);
+        var conditionFormats = this.Conditions.GetCellFormat(ranges);
         if (conditionFormats != null && !conditionFormats.c)
         {
           conditionFormats.k(ranges);
@@ -493,7 +493,7 @@ namespace GrapeCity.Documents.Excel
       if (queryTableCells)
       {
         tableFormulaData = this.Tables.afs(row, column);
-        var conditionFormulaData = this.Conditions.afs(row, column);
+        var conditionFormulaData = this.Conditions.GetCellFormat(row, column);
         if (tableFormulaData == null)
         {
           tableFormulaData = conditionFormulaData;

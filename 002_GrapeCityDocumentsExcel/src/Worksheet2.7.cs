@@ -428,7 +428,7 @@ namespace GrapeCity.Documents.Excel
         {
             if ((kinds & PartKinds.Content) == PartKinds.Content)
             {
-                Conditions.afo(ranges);
+                Conditions.RemoveTablesIn(ranges);
             }
         }
 
@@ -474,7 +474,7 @@ namespace GrapeCity.Documents.Excel
                     if (conditionalFormats != null)
                         conditionalFormats.hv(ranges);
 
-                    Conditions.aga(li);
+                    Conditions.ClearOverlappingItems(li);
                 }
 
                 if ((kinds & PartKinds.Span) == PartKinds.Span)

@@ -1684,7 +1684,7 @@ namespace GrapeCity.Documents.Excel
 
         private void FixUpCopiedShapeInContainer()
         {
-            List<Drawing.Shape2> shapes = ((Worksheet2)_core).Shapes.Items;
+            List<Drawing.Shape2> shapes = ((Worksheet2)_core).Shapes.ShapeList;
             for (int i = 0; i < shapes.Count; i++)
             {
                 Drawing.Shape2 shapeBase = shapes[i];
@@ -1914,7 +1914,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void ShowAllData()
         {
-            _core.ShowAllData();
+            _core.ClearFilters();
         }
 
         internal void FilterData(CellRange5 area, int field, FilterCriteria criteria, bool fNotify, bool bProtected)
@@ -2669,7 +2669,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 List<IAutoMergeRangeInfo> list = new List<IAutoMergeRangeInfo>();
-                foreach (IPivotCellInfo item in _core.ChartObjects.AutoMergeRanges.Items)
+                foreach (IPivotCellInfo item in _core.ChartObjects.AutoMergeRanges.Entries)
                 {
                     list.Add(new WorksheetAutoMergeRangeInfo(this, item));
                 }
@@ -3264,7 +3264,7 @@ namespace GrapeCity.Documents.Excel
 
                 if (direction != AutoMergeDirection.None)
                 {
-                    foreach (IPivotCellInfo info in _core.ChartObjects.AutoMergeRanges.Items)
+                    foreach (IPivotCellInfo info in _core.ChartObjects.AutoMergeRanges.Entries)
                     {
                         if (helper.Intersects(info.Range))
                             throw new ArgumentException(Resources.ExcelMessages.AutoMergeRangeAlreadyExists);

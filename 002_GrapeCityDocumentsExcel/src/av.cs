@@ -107,6 +107,9 @@ namespace GrapeCity.Documents.Excel
 
         void RemoveTablesIn(IEnumerable<CellRange5> value);
 
+        /// <summary>The cells the sheet's pivot tables take (PivotSheet.UsedRange).</summary>
+        CellRange5 UsedRange { get; }
+
 
         void RemoveTable(PivotTableModel tableToDelete);
 

@@ -95,6 +95,12 @@ namespace GrapeCity.Documents.Excel
 
         IWorksheet ActiveSheet { get; }
 
+        /// <summary>The table styles of the workbook (built-in and custom).</summary>
+        ITableStyleCollection TableStyles { get; }
+
+        /// <summary>The slicer caches of the workbook.</summary>
+        ISlicerCaches SlicerCaches { get; }
+
         void Open(string fileName);
 
         void Open(System.IO.Stream fileStream);
