@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			// ChartType setter rejects it.
 			if (chartType == default(ChartType))
 			{
-				throw new NotSupportedException(LocalizedMessages.ChartType_Unknown);
+				throw new NotSupportedException(LocalizedMessages.ExceptionDrawingInvalidChartType);
 			}
 			// These extended chart types start without a legend. hasLegend is cleared before any
 			// element is built.
@@ -632,7 +632,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				colorReference.StyleColor = new ColorValueModel
 				{
-					Value = styleColor
+					bf = styleColor
 				};
 			}
 			return colorReference;
@@ -908,16 +908,16 @@ namespace GrapeCity.Documents.Excel.Drawing
 				}
 				if (value == default(ChartType))
 				{
-					throw new NotSupportedException(LocalizedMessages.ChartType_Unknown);
+					throw new NotSupportedException(LocalizedMessages.ExceptionDrawingInvalidChartType);
 				}
 				// Stock types need an exact series count (see GetStockSeriesCount).
 				if (ChartConverter.IsStock(value) && this.GetStockSeriesCount(value) != this.seriesCollection.Count)
 				{
-					throw new InvalidOperationException(LocalizedMessages.ChartData_SeriesCountNotMatching);
+					throw new InvalidOperationException(LocalizedMessages.ExceptionDrawingCanNotSetChartTypeForStockChart);
 				}
 				if (this.LinkedTable != null && !ChartConverter.SupportsPivot(value))
 				{
-					throw new NotSupportedException(LocalizedMessages.ChartData_PivotChart);
+					throw new NotSupportedException(LocalizedMessages.ExceptionInvalidChartTypePivotChart);
 				}
 				this.chartType = value;
 				this.OnChartTypeChanged();
@@ -1009,11 +1009,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				if (!this.SupportsDataTable())
 				{
-					throw new InvalidOperationException(LocalizedMessages.ChartType_Unsupported_ShowDataTableAndContentToClose);
+					throw new InvalidOperationException(LocalizedMessages.ExceptionChartDataTableNotSupportedChartType);
 				}
 				if (!this.hasTrendlines)
 				{
-					throw new InvalidOperationException(LocalizedMessages.ChartType_ShowDataTableDisabled);
+					throw new InvalidOperationException(LocalizedMessages.ExceptionChartDataTableNotSupportedChartType);
 				}
 				return this.trendlines;
 			}
@@ -2391,10 +2391,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 				int num2 = document.PivotSource.Name.LastIndexOf('!');
 				string text = document.PivotSource.Name.Substring(num + 1, num2 - num - 1);
 				string name = document.PivotSource.Name.Substring(num2 + 1);
-				this.worksheet = this.Container.WorkbookHost.Workbook.Worksheets[text];
+				this.worksheet = this.Container.Worksheet.Workbook.Worksheets[text];
 				if (this.worksheet != null)
 				{
-					foreach (PivotTableModel table in ((PivotSheet)this.Container.WorkbookHost.Workbook.Worksheets[text].PivotEngine).Tables)
+					foreach (PivotTableModel table in ((PivotSheet)this.Container.Worksheet.Workbook.Worksheets[text].PivotEngine).Tables)
 					{
 						if (string.Equals(table.customListName, name))
 						{
@@ -2679,7 +2679,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			System.Collections.Generic.List<DrawingElement> elements = plotAreaModel.Region.Series;
 			System.Collections.Generic.List<ChartDataItemModel> list = new System.Collections.Generic.List<ChartDataItemModel>();
-			INameCollection names = this.container.WorkbookHost.Workbook.FormulaEngine.Names;
+			INameCollection names = this.container.Worksheet.Workbook.FormulaEngine.Names;
 			for (int i = 0; i < elements.Count; i++)
 			{
 				DrawingElement element = elements[i];
@@ -2836,14 +2836,14 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				while (enumerator.MoveNext())
 				{
-					DrawingAnchor anchor = enumerator.Current.BuildModel(context, reuse);
-					if (anchor is UserShapeEntryModel)
+					OOModels.DrawingAnchor anchor = enumerator.Current.BuildModel(context, reuse);
+					if (anchor is RelativeAnchor)
 					{
-						userShapes.Shapes.RelativeAnchors.Add(anchor as UserShapeEntryModel);
+						userShapes.Shapes.RelativeAnchors.Add(anchor as RelativeAnchor);
 					}
-					else if (anchor is UserShape)
+					else if (anchor is AbsoluteAnchor)
 					{
-						userShapes.Shapes.AbsoluteAnchors.Add(anchor as UserShape);
+						userShapes.Shapes.AbsoluteAnchors.Add(anchor as AbsoluteAnchor);
 					}
 				}
 			}
@@ -2860,15 +2860,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				return;
 			}
-			List<DrawingAnchor> anchors = new List<DrawingAnchor>();
+			List<OOModels.DrawingAnchor> anchors = new List<OOModels.DrawingAnchor>();
 			anchors.AddRange(userShapes.Shapes.RelativeAnchors);
 			anchors.AddRange(userShapes.Shapes.AbsoluteAnchors);
-			foreach (DrawingAnchor anchor in anchors)
+			foreach (OOModels.DrawingAnchor anchor in anchors)
 			{
 				Shape2 shape = AnchorFlagsConverter.CreateShape(this.container.Worksheet, anchor, this);
 				if (shape != null)
 				{
-					shape.IsUserShape = true;
+					shape.IsPictureShape = true;
 					this.AddSeries(shape);
 				}
 			}
@@ -3120,7 +3120,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			if (color.Kind == ColorKind.RGB)
 			{
-				return ColorValue.FromRgb(color.Value);
+				return ColorValue.FromValue(color.Value);
 			}
 			IDrawingHost host = this.container.Worksheet;
 			if (host != null)
@@ -3182,7 +3182,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 		{
 			get
 			{
-				return this.container.IsLocked;
+				return this.container.Locked;
 			}
 		}
 

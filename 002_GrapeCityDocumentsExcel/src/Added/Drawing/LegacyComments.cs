@@ -25,6 +25,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>The comments with their authors.</summary>
         CommentCollection Comments { get; }
 
+        /// <summary>The comments with their authors as the comment shapes and the note facade read them (Comments).</summary>
+        CommentCollection bl => this.Comments;
+
         /// <summary>The cells that hold comments, over the whole sheet.</summary>
         CellRange5 UsedRange { get; }
 
@@ -152,7 +155,7 @@ namespace GrapeCity.Documents.Excel
             set { this.l = value; }
         }
 
-        public Drawing.CommentShapeOptions ShapeOptions { get; set; }
+        public Drawing.CommentShapeOptions ShapeOptions { get; set; } = new Drawing.CommentShapeOptions();
 
         /// <summary>A copy with its own list of the same runs (CommentShape2's name: Clone).</summary>
         public LegacyComment Clone()
