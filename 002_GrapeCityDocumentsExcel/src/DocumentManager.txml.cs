@@ -243,7 +243,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         var p = new FontRun();
                         p.nas = null;
-                        p.b = reader.ReadElementContentAsString();
+                        p.Text = reader.ReadElementContentAsString();
                         comment.l.Add(p);
                     }
                 }

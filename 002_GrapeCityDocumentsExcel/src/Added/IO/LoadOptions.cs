@@ -202,6 +202,12 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public SheetContext<object> ch;
 
+        /// <summary>
+        /// The default style of the package's first sheet (its "defaultStyle"), read before the
+        /// sheets; null when the sheet gives none.
+        /// </summary>
+        public StyleReference DefaultStyle { get; set; }
+
         public HashSet<int> bw = new HashSet<int>();
 
         /// <summary>
