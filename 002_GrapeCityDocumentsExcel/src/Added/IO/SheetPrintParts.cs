@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -346,5 +347,66 @@ namespace GrapeCity.Documents.Excel
         private static int Dpi(PrintDpi dpi) => int.Parse(dpi.ToString().Substring(3), CultureInfo.InvariantCulture);
 
         private static string CamelCase(string name) => char.ToLowerInvariant(name[0]) + name.Substring(1);
+    }
+
+    /// <summary>
+    /// A sheet's dimension in its JSON part: the A1 reference of the range the part writes (from
+    /// A1 to the last row and column of the sheet part's layout; A1 for an empty sheet), from
+    /// which DimensionReader takes the sheet's row and column counts back.
+    /// </summary>
+    internal class aov : ExportPart
+    {
+        private readonly WorksheetPart part;
+
+        public aov(Worksheet2 worksheet, WorksheetPart part)
+            : base("dimension")
+        {
+            this.part = part;
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            WorksheetLayout layout = part.BuildLayout();
+            int rows = Math.Max(1, layout.RowCount);
+            int columns = Math.Max(1, layout.ColumnCount);
+            writer.WriteStringProperty("ref", new CellRange5(0, 0, rows, columns).ToString());
+        }
+    }
+
+    /// <summary>
+    /// A sheet's row and column defaults in its JSON part (sheetFormatPr): the default row
+    /// height, whether rows keep a custom height, the base column width (when set) and the default column width, and whether
+    /// rows are hidden unless shown, as SheetFormatReader reads them back.
+    /// </summary>
+    internal class aoy : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        public aoy(Worksheet2 worksheet)
+            : base("sheetFormatPr")
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override bool IsRequired => true;
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            writer.WriteDoubleProperty("defaultRowHeight", worksheet.Rows.RowHeight);
+            if (worksheet.Rows.IsLocked)
+            {
+                writer.WriteStringProperty("customHeight", "1");
+            }
+            RowModel columns = worksheet.Columns as RowModel;
+            if (columns != null && columns.BaseHeight >= 0)
+            {
+                writer.WriteDoubleProperty("baseColWidth", columns.BaseHeight);
+            }
+            writer.WriteDoubleProperty("defaultColWidth", worksheet.Columns.RowHeight);
+            if (worksheet.Rows.IsDirty)
+            {
+                writer.WriteStringProperty("zeroHeight", "1");
+            }
+        }
     }
 }
