@@ -409,4 +409,63 @@ namespace GrapeCity.Documents.Excel
             }
         }
     }
+
+    /// <summary>
+    /// A sheet's properties in its JSON part (sheetPr): the tab colour (when the sheet has one),
+    /// the outline settings (summary rows below, summary columns right, automatic styles, outline
+    /// symbols) and whether the sheet prints fitted to pages, as SheetPropertiesReader reads them
+    /// back into the sheet's settings.
+    /// </summary>
+    internal class aou : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        public aou(Worksheet2 worksheet)
+            : base("sheetPr")
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            WorksheetSettings settings = worksheet.Protection;
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            ThemeColor2 tab = settings.k;
+            if (tab.Kind != 0)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "tabColor");
+                if (tab.Kind == ColorKind.RGB)
+                {
+                    writer.WriteStringProperty("rgb", ThemeColor2.FormatHex(tab.Value));
+                }
+                else if (tab.Kind == ColorKind.Index)
+                {
+                    writer.WriteIntProperty("indexed", tab.Value);
+                }
+                else if (tab.Kind == ColorKind.Theme)
+                {
+                    writer.WriteIntProperty("theme", tab.Value);
+                }
+                if (tab.Tint != 0)
+                {
+                    writer.WriteStringProperty("tint", tab.Tint.ToString(CultureInfo.InvariantCulture));
+                }
+                writer.EndObject();
+            }
+            writer.BeginObject();
+            writer.WriteStringProperty(XmlNames.NodePrefix, "outlinePr");
+            writer.WriteBoolProperty("summaryBelow", settings.l.d);
+            writer.WriteBoolProperty("summaryRight", settings.l.e);
+            writer.WriteBoolProperty("applyStyles", settings.l.b);
+            writer.WriteBoolProperty("showOutlineSymbols", settings.l.c);
+            writer.EndObject();
+            writer.BeginObject();
+            writer.WriteStringProperty(XmlNames.NodePrefix, "pageSetUpPr");
+            writer.WriteBoolProperty("fitToPage", settings.m.b);
+            writer.EndObject();
+            writer.EndArray();
+        }
+    }
 }
