@@ -20,106 +20,106 @@ namespace GrapeCity.Documents.Excel
         }
         public bool Visible
         {
-            get => _book._bookData.WindowOptions.Visible;
-            set => _book._bookData.WindowOptions.Visible = value;
+            get => ((SpreadsheetDocument)_book.Model).Views.u == Visibility.Visible;
+            set => ((SpreadsheetDocument)_book.Model).Views.u = value ? Visibility.Visible : Visibility.Hidden;
         }
 
         public bool DisplayHorizontalScrollBar
         {
-            // Any visibility other than Hide reads as shown. Setting true stores Default.
-            get { return _book._bookData.UIProperties.Visibility != ScrollbarVisibility.Hide; }
-            set { _book._bookData.UIProperties.Visibility = value ? ScrollbarVisibility.Default : ScrollbarVisibility.Hide; }
+            // Any visibility other than Hide reads as shown. Setting true stores Show.
+            get { return ((SpreadsheetDocument)_book.Model).Views.w != VisibilityMode.Hide; }
+            set { ((SpreadsheetDocument)_book.Model).Views.w = value ? VisibilityMode.Show : VisibilityMode.Hide; }
         }
 
         public bool DisplayVerticalScrollBar
         {
-            get { return _book._bookData.UIProperties.OtherVScrollVisibility != ScrollbarVisibility.Hide; }
-            set { _book._bookData.UIProperties.OtherVScrollVisibility = value ? ScrollbarVisibility.Default : ScrollbarVisibility.Hide; }
+            get { return ((SpreadsheetDocument)_book.Model).Views.x != VisibilityMode.Hide; }
+            set { ((SpreadsheetDocument)_book.Model).Views.x = value ? VisibilityMode.Show : VisibilityMode.Hide; }
         }
 
         public double TabRatio
         {
             // Stored in thousandths: 600 reads as 0.6, and 0.6 is stored as 600. Convert.ToInt32
             // rounds to the nearest integer, with halves going to even.
-            get { return _book._bookData.UIProperties.TabRatio * (1.0 / 1000.0); }
+            get { return ((SpreadsheetDocument)_book.Model).Views.ah * (1.0 / 1000.0); }
             set
             {
                 // Values outside 0 to 1 inclusive are rejected.
                 if (value < 0) throw new ArgumentException(Resources.ResourceStrings.ExceptionInvalidArgument2 + "value shoule be a number between 0 (zero) and 1");
                 if (value > 1) throw new ArgumentException(Resources.ResourceStrings.ExceptionInvalidArgument2 + "value shoule be a number between 0 (zero) and 1");
-                _book._bookData.UIProperties.TabRatio = Convert.ToInt32(value * 1000);
+                ((SpreadsheetDocument)_book.Model).Views.ah = Convert.ToInt32(value * 1000);
             }
         }
 
         public bool DisplayWorkbookTabs
         {
-            get { return _book._bookData.UIProperties.OtherTabSheetVisibility; }
-            set { _book._bookData.UIProperties.OtherTabSheetVisibility = value; }
+            get { return ((SpreadsheetDocument)_book.Model).Views.y; }
+            set { ((SpreadsheetDocument)_book.Model).Views.y = value; }
         }
 
         public System.Drawing.Color BackColor
         {
-            get => (System.Drawing.Color)_book.GetColor(_book._bookData.ExcelOptionsBehavior.BackColor);
+            get => (System.Drawing.Color)_book.GetModelStyle(((SpreadsheetDocument)_book.Model).Validations.av);
             // Stored as an RGB colour with scope All. The getter resolves it through the
             // workbook's colour lookup.
-            set => _book._bookData.ExcelOptionsBehavior.BackColor = new ColorValue2 { ColorType = ColorMode.RGB, Color = ((ColorValue)value).Argb, Scope = ColorFlags.All };
+            set => ((SpreadsheetDocument)_book.Model).Validations.av = new ThemeColor2 { Kind = ColorKind.RGB, Value = ((ColorValue)value).fl, Flags = ColorComponents.All };
         }
 
         public System.Drawing.Color GrayAreaBackColor
         {
-            get => (System.Drawing.Color)_book.GetColor(_book._bookData.ExcelOptionsBehavior.PanelColor);
-            set => _book._bookData.ExcelOptionsBehavior.PanelColor = new ColorValue2 { ColorType = ColorMode.RGB, Color = ((ColorValue)value).Argb, Scope = ColorFlags.All };
+            get => (System.Drawing.Color)_book.GetModelStyle(((SpreadsheetDocument)_book.Model).Validations.aw);
+            set => ((SpreadsheetDocument)_book.Model).Validations.aw = new ThemeColor2 { Kind = ColorKind.RGB, Value = ((ColorValue)value).fl, Flags = ColorComponents.All };
         }
 
         /// <summary>
-        /// These tab-strip options live in the REX block of the UI properties.
+        /// These tab-strip options live in the workbook view's tab strip options.
         /// </summary>
         public bool TabNavigationVisible
         {
-            get { return this._book._bookData.UIProperties.REX.FirstSheetVisible; }
-            set { this._book._bookData.UIProperties.REX.FirstSheetVisible = value; }
+            get { return ((SpreadsheetDocument)_book.Model).Views.al.h; }
+            set { ((SpreadsheetDocument)_book.Model).Views.al.h = value; }
         }
 
         public bool TabEditable
         {
-            get { return this._book._bookData.UIProperties.REX.Editable; }
-            set { this._book._bookData.UIProperties.REX.Editable = value; }
+            get { return ((SpreadsheetDocument)_book.Model).Views.al.i; }
+            set { ((SpreadsheetDocument)_book.Model).Views.al.i = value; }
         }
 
         public bool AllowSheetReorder
         {
-            get { return this._book._bookData.UIProperties.REX.ChangeSheetPosition; }
-            set { this._book._bookData.UIProperties.REX.ChangeSheetPosition = value; }
+            get { return ((SpreadsheetDocument)_book.Model).Views.al.j; }
+            set { ((SpreadsheetDocument)_book.Model).Views.al.j = value; }
         }
 
         public bool NewTabVisible
         {
-            get { return this._book._bookData.UIProperties.REX.AddSheetMenu; }
-            set { this._book._bookData.UIProperties.REX.AddSheetMenu = value; }
+            get { return ((SpreadsheetDocument)_book.Model).Views.al.k; }
+            set { ((SpreadsheetDocument)_book.Model).Views.al.k = value; }
         }
 
         public SpreadJSTabStripPosition TabStripPosition
         {
-            get { return this._book._bookData.UIProperties.REX.Position; }
-            set { this._book._bookData.UIProperties.REX.Position = value; }
+            get { return ((SpreadsheetDocument)_book.Model).Views.al.m; }
+            set { ((SpreadsheetDocument)_book.Model).Views.al.m = value; }
         }
 
         public int TabStripWidth
         {
-            get { return this._book._bookData.UIProperties.REX.Width; }
+            get { return ((SpreadsheetDocument)_book.Model).Views.al.n; }
             set
             {
                 // Values below 80 are rejected; 80 itself is accepted.
                 if (value < 80)
                     throw new ArgumentException(Resources.ResourceStrings.ExceptionInvalidArgument2 + "Value should be greater than 80");
-                this._book._bookData.UIProperties.REX.Width = value;
+                ((SpreadsheetDocument)_book.Model).Views.al.n = value;
             }
         }
 
         public NumbersFitMode NumbersFitMode
         {
-            get => this._book._bookData.NumbersFitMode;
-            set => this._book._bookData.NumbersFitMode = value;
+            get => ((SpreadsheetDocument)_book.Model).FitMode;
+            set => ((SpreadsheetDocument)_book.Model).FitMode = value;
         }
     }
 }

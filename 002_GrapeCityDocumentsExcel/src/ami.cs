@@ -135,21 +135,21 @@ namespace GrapeCity.Documents.Excel
 			}
 			// A value of -1 on these properties means "not set", and the attribute is then left
 			// out.
-			if (pivotCache.bi.lqe != -1)
+			if (pivotCache.bi.Scale2 != -1)
 			{
-				writer.WriteStringProperty("supportSubqueryNonVisual", pivotCache.bi.lqe.ToString(FormatContext.e));
+				writer.WriteStringProperty("supportSubqueryNonVisual", pivotCache.bi.Scale2.ToString(FormatContext.e));
 			}
-			if (pivotCache.bi.b != -1)
+			if (pivotCache.bi.Copies != -1)
 			{
-				writer.WriteStringProperty("supportSubqueryCalcMem", pivotCache.bi.b.ToString(FormatContext.e));
+				writer.WriteStringProperty("supportSubqueryCalcMem", pivotCache.bi.Copies.ToString(FormatContext.e));
 			}
-			if (pivotCache.bi.c != -1)
+			if (pivotCache.bi.Orientation != -1)
 			{
-				writer.WriteStringProperty("supportAddCalcMems", pivotCache.bi.c.ToString(FormatContext.e));
+				writer.WriteStringProperty("supportAddCalcMems", pivotCache.bi.Orientation.ToString(FormatContext.e));
 			}
-			if (pivotCache.bi.d != -1)
+			if (pivotCache.bi.PaperSize != -1)
 			{
-				writer.WriteStringProperty("slicerData", pivotCache.bi.d.ToString(FormatContext.e));
+				writer.WriteStringProperty("slicerData", pivotCache.bi.PaperSize.ToString(FormatContext.e));
 			}
 		}
 		public override void WriteAttributes(JsonWriterBase writer)
@@ -231,10 +231,10 @@ namespace GrapeCity.Documents.Excel
 			int num = 1;
 			// The part name contains the cache index. For example, index 3 gives
 			// "pivotCacheRecords3.xml".
-			RelationshipWriter.a(writer, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheRecords", "pivotCacheRecords" + index + ".xml", null);
+			RelationshipWriter.WriteRelationship(writer, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheRecords", "pivotCacheRecords" + index + ".xml", null);
 			foreach (string current in cache.au)
 			{
-				RelationshipWriter.a(writer, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath", current, "External");
+				RelationshipWriter.WriteRelationship(writer, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath", current, "External");
 			}
 		}
 	}
@@ -465,28 +465,28 @@ namespace GrapeCity.Documents.Excel
 		public PivotFieldGroupElement(CellFormula p, WorkbookExportContext addPart) : base("fieldGroup", addPart)
 		{
 			field = p;
-			if (p.Shared.c)
+			if (p.Shared.Descending)
 			{
 				nq.Add(new PivotRangeGroupingElement(p, addPart));
 			}
-			if (p.Shared.l.Count > 0)
+			if (p.Shared.ColumnIndexes.Count > 0)
 			{
 				nq.Add(new PivotDiscreteGroupingElement(p, addPart));
 			}
-			if (p.Shared.m.Count > 0)
+			if (p.Shared.Values.Count > 0)
 			{
 				nq.Add(new PivotGroupItemsElement(p, addPart));
 			}
 		}
 		public override void WriteAttributes(JsonWriterBase writer)
 		{
-			if (field.Shared.lpf > 0)
+			if (field.Shared.ColumnIndex > 0)
 			{
-				writer.WriteIntProperty("par", field.Shared.lpf);
+				writer.WriteIntProperty("par", field.Shared.ColumnIndex);
 			}
-			if (field.Shared.b >= 0)
+			if (field.Shared.TopCount >= 0)
 			{
-				writer.WriteIntProperty("base", field.Shared.b);
+				writer.WriteIntProperty("base", field.Shared.TopCount);
 			}
 		}
 	}
@@ -501,38 +501,38 @@ namespace GrapeCity.Documents.Excel
 		{
 			// Each of these range attributes is written only when it differs from its default.
 			// Because of that, a start or end number of zero or below is never written.
-			if (field.Shared.f != default)
+			if (field.Shared.Format != default)
 			{
-				writer.WriteStringProperty("groupBy", VisibilityConverter.d(field.Shared.f.ToString()));
+				writer.WriteStringProperty("groupBy", VisibilityConverter.d(field.Shared.Format.ToString()));
 			}
-			if (field.Shared.g > 0d)
+			if (field.Shared.LowerBound > 0d)
 			{
-				writer.WriteStringProperty("startNum", field.Shared.g.ToString(FormatContext.e));
+				writer.WriteStringProperty("startNum", field.Shared.LowerBound.ToString(FormatContext.e));
 			}
-			if (field.Shared.h > 0d)
+			if (field.Shared.UpperBound > 0d)
 			{
-				writer.WriteStringProperty("endNum", field.Shared.h.ToString(FormatContext.e));
+				writer.WriteStringProperty("endNum", field.Shared.UpperBound.ToString(FormatContext.e));
 			}
-			if (field.Shared.i != default(DateTime))
+			if (field.Shared.StartDate != default(DateTime))
 			{
-				writer.WriteStringProperty("startDate", field.Shared.i.ToString("s"));
+				writer.WriteStringProperty("startDate", field.Shared.StartDate.ToString("s"));
 			}
-			if (field.Shared.j != default(DateTime))
+			if (field.Shared.EndDate != default(DateTime))
 			{
-				writer.WriteStringProperty("endDate", field.Shared.j.ToString("s"));
+				writer.WriteStringProperty("endDate", field.Shared.EndDate.ToString("s"));
 			}
-			if (!field.Shared.d)
+			if (!field.Shared.IsEnabled)
 			{
 				writer.WriteStringProperty("autoStart", "0");
 			}
-			if (!field.Shared.e)
+			if (!field.Shared.IgnoreCase)
 			{
 				writer.WriteStringProperty("autoEnd", "0");
 			}
 			// groupInterval is left out when it equals 1.
-			if (field.Shared.k != 1d)
+			if (field.Shared.Scale != 1d)
 			{
-				writer.WriteStringProperty("groupInterval", field.Shared.k.ToString(FormatContext.e));
+				writer.WriteStringProperty("groupInterval", field.Shared.Scale.ToString(FormatContext.e));
 			}
 		}
 	}
@@ -547,10 +547,10 @@ namespace GrapeCity.Documents.Excel
 		{
 			// The count is written before the "x" children, and it matches the number of children
 			// written.
-			writer.WriteStringProperty(PivotNames.g, field.Shared.l.Count.ToString(FormatContext.e));
+			writer.WriteStringProperty(PivotNames.g, field.Shared.ColumnIndexes.Count.ToString(FormatContext.e));
 			writer.WritePropertyName2(XmlNames.ColorPrefix);
 			writer.BeginArray();
-			foreach (int item in field.Shared.l)
+			foreach (int item in field.Shared.ColumnIndexes)
 			{
 				writer.BeginObject();
 				writer.WriteStringProperty(XmlNames.NodePrefix, "x");
@@ -569,8 +569,8 @@ namespace GrapeCity.Documents.Excel
 		}
 		public override void WriteAttributes(JsonWriterBase writer)
 		{
-			writer.WriteIntProperty(PivotNames.g, field.Shared.m.Count);
-			PivotWriterHelpers.WriteItems(writer, field.Shared.m);
+			writer.WriteIntProperty(PivotNames.g, field.Shared.Values.Count);
+			PivotWriterHelpers.WriteItems(writer, field.Shared.Values);
 		}
 	}
 	internal class PivotCalculatedItemsElement : ExportPart
