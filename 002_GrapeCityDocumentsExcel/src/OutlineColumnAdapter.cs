@@ -21,22 +21,22 @@ namespace GrapeCity.Documents.Excel
 
         public int ColumnIndex
         {
-            get => _worksheet.SheetDataAccess.OutlineColumn.ColumnIndex;
+            get => _worksheet.SheetDataAccess.OutlineColumn.SelectedIndex;
             // A changed index triggers a full Refresh. Setting -1 again when it is already -1
             // re-runs only the index refresh over the whole sheet and leaves the outline buttons
             // untouched.
             set
             {
-                if (value != _worksheet.SheetDataAccess.OutlineColumn.ColumnIndex)
+                if (value != _worksheet.SheetDataAccess.OutlineColumn.SelectedIndex)
                 {
-                    _worksheet.SheetDataAccess.OutlineColumn.ColumnIndex = value;
+                    _worksheet.SheetDataAccess.OutlineColumn.SelectedIndex = value;
                     Refresh();
                 }
                 else
                 {
                     if (value == -1)
                     {
-                        _worksheet.SheetDataAccess.OutlineColumn.ColumnIndex = value;
+                        _worksheet.SheetDataAccess.OutlineColumn.SelectedIndex = value;
                         // The range spans 1048576 rows by 16384 columns from the origin, so the
                         // index refresh covers every cell of the sheet.
                         _worksheet.SheetDataAccess.RefreshOutlineColumnIndex(((RangeImpl)_worksheet.Range[0, 0, 1048576, 16384]).RangeSet);
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
                 return;
             }
 
-            var cells = _worksheet.GetMergedCellArray(0, _worksheet.SheetDataAccess.OutlineColumn.ColumnIndex,
+            var cells = _worksheet.GetMergedCellArray(0, _worksheet.SheetDataAccess.OutlineColumn.SelectedIndex,
                 usedRange.Row + usedRange.RowCount, 1);
             var validate = new List<Tuple<int, int>>();
             for (int i = 0; i < cells.GetLength(0); i++)
@@ -141,26 +141,26 @@ namespace GrapeCity.Documents.Excel
 
         public bool ShowImage
         {
-            get => _worksheet.SheetDataAccess.OutlineColumn.ShowImage;
-            set => _worksheet.SheetDataAccess.OutlineColumn.ShowImage = value;
+            get => _worksheet.SheetDataAccess.OutlineColumn.IsEnabled;
+            set => _worksheet.SheetDataAccess.OutlineColumn.IsEnabled = value;
         }
 
         public bool ShowCheckBox
         {
-            get => _worksheet.SheetDataAccess.OutlineColumn.ShowCheckBox;
-            set => _worksheet.SheetDataAccess.OutlineColumn.ShowCheckBox = value;
+            get => _worksheet.SheetDataAccess.OutlineColumn.IsLoaded;
+            set => _worksheet.SheetDataAccess.OutlineColumn.IsLoaded = value;
         }
 
         public bool ShowIndicator
         {
-            get => _worksheet.SheetDataAccess.OutlineColumn.ShowIndicator;
-            set => _worksheet.SheetDataAccess.OutlineColumn.ShowIndicator = value;
+            get => _worksheet.SheetDataAccess.OutlineColumn.AutoRelease;
+            set => _worksheet.SheetDataAccess.OutlineColumn.AutoRelease = value;
         }
 
         public int MaxLevel
         {
-            get => _worksheet.SheetDataAccess.OutlineColumn.MaxLevel;
-            set => _worksheet.SheetDataAccess.OutlineColumn.MaxLevel = value;
+            get => _worksheet.SheetDataAccess.OutlineColumn.MaxSize;
+            set => _worksheet.SheetDataAccess.OutlineColumn.MaxSize = value;
         }
 
         /// <summary>
@@ -184,27 +184,27 @@ namespace GrapeCity.Documents.Excel
             // Each read builds a new ImageSource over a fresh stream of the stored bytes. The
             // getter assumes the stored image is a byte array.
             get => new ImageSource(
-                new MemoryStream((_worksheet.SheetDataAccess.OutlineColumn.ExpandIndicator.Item1 as byte[])),
-                _worksheet.SheetDataAccess.OutlineColumn.ExpandIndicator.Item2);
+                new MemoryStream((_worksheet.SheetDataAccess.OutlineColumn.Primary.Item1 as byte[])),
+                _worksheet.SheetDataAccess.OutlineColumn.Primary.Item2);
             // Stores the image's bytes and type rather than the ImageSource itself.
             set =>
-                _worksheet.SheetDataAccess.OutlineColumn.ExpandIndicator =
+                _worksheet.SheetDataAccess.OutlineColumn.Primary =
                     new Tuple<object, Drawing.ImageType>(value.ImageBytes, value.Type);
         }
 
         public ImageSource CollapseIndicator
         {
             get => new ImageSource(
-                new MemoryStream((_worksheet.SheetDataAccess.OutlineColumn.CollapseIndicator.Item1 as byte[])),
-                _worksheet.SheetDataAccess.OutlineColumn.CollapseIndicator.Item2);
+                new MemoryStream((_worksheet.SheetDataAccess.OutlineColumn.Secondary.Item1 as byte[])),
+                _worksheet.SheetDataAccess.OutlineColumn.Secondary.Item2);
             set =>
-                _worksheet.SheetDataAccess.OutlineColumn.CollapseIndicator =
+                _worksheet.SheetDataAccess.OutlineColumn.Secondary =
                     new Tuple<object, Drawing.ImageType>(value.ImageBytes, value.Type);
         }
 
         public bool GetCheckStatus(int rowIndex)
         {
-            if (_worksheet.SheetDataAccess.OutlineColumn.CheckedRows.Contains(rowIndex))
+            if (_worksheet.SheetDataAccess.OutlineColumn.Ids.Contains(rowIndex))
             {
                 return true;
             }
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (var row in rows)
                 {
-                    _worksheet.SheetDataAccess.OutlineColumn.CheckedRows.Add(row);
+                    _worksheet.SheetDataAccess.OutlineColumn.Ids.Add(row);
                 }
             }
             else
@@ -232,9 +232,9 @@ namespace GrapeCity.Documents.Excel
                 {
                     // Removal is guarded by Contains, so rows that are already unchecked are
                     // simply skipped.
-                    if (_worksheet.SheetDataAccess.OutlineColumn.CheckedRows.Contains(row))
+                    if (_worksheet.SheetDataAccess.OutlineColumn.Ids.Contains(row))
                     {
-                        _worksheet.SheetDataAccess.OutlineColumn.CheckedRows.Remove(row);
+                        _worksheet.SheetDataAccess.OutlineColumn.Ids.Remove(row);
                     }
                 }
             }

@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
             {
               continue;
             }
-            this.sheet.OutlineColumn.j = Convert.ToInt32(reader.aah(), FormatContext.e);
+            this.sheet.OutlineColumn.SelectedIndex = Convert.ToInt32(reader.aah(), FormatContext.e);
             continue;
           case "showImage":
             reader.aab();
@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel
             {
               continue;
             }
-            this.sheet.OutlineColumn.k = Convert.ToBoolean(reader.aah());
+            this.sheet.OutlineColumn.IsEnabled = Convert.ToBoolean(reader.aah());
             continue;
           case "images":
             reader.aab();
@@ -70,7 +70,7 @@ namespace GrapeCity.Documents.Excel
             {
               continue;
             }
-            this.sheet.OutlineColumn.m = Convert.ToBoolean(reader.aah());
+            this.sheet.OutlineColumn.IsLoaded = Convert.ToBoolean(reader.aah());
             continue;
           case "showIndicator":
             reader.aab();
@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
             {
               continue;
             }
-            this.sheet.OutlineColumn.n = Convert.ToBoolean(reader.aah());
+            this.sheet.OutlineColumn.AutoRelease = Convert.ToBoolean(reader.aah());
             continue;
           case "expandIndicator":
             reader.aab();
@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel
             {
               continue;
             }
-            this.sheet.OutlineColumn.o = expandImage;
+            this.sheet.OutlineColumn.Primary = expandImage;
             continue;
           case "collapseIndicator":
             reader.aab();
@@ -98,7 +98,7 @@ namespace GrapeCity.Documents.Excel
             {
               continue;
             }
-            this.sheet.OutlineColumn.p = collapseImage;
+            this.sheet.OutlineColumn.Secondary = collapseImage;
             continue;
           case "maxLevel":
             reader.aab();
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Excel
             {
               continue;
             }
-            this.sheet.OutlineColumn.q = Convert.ToInt32(reader.aah(), FormatContext.e);
+            this.sheet.OutlineColumn.MaxSize = Convert.ToInt32(reader.aah(), FormatContext.e);
             continue;
           case "data":
             reader.aab();
@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Excel
         Tuple<object, ImageType> image = this.ParseImage(reader.aah() as string);
         if (!skipStyles)
         {
-          this.sheet.OutlineColumn.l.Add(image);
+          this.sheet.OutlineColumn.Entries.Add(image);
         }
       }
     }
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel
             {
               reader.aab();
               if (!skipStyles && Convert.ToBoolean(reader.aah()))
-                sheet.OutlineColumn.r.Add(row);
+                sheet.OutlineColumn.Ids.Add(row);
             }
           }
         }
