@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
       // Only sheets whose identifier is non-null get a data source container, since that value
       // becomes the container's first value.
       foreach (var sheet in loadingContext.Styles.oy) {
-        if (sheet.bi.g != null)
+        if (sheet.bi.Footer2 != null)
         {
           var bndTables = new List<ColumnBinding>();
 
@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel
 
             var dsCtrl = new RowRecord(dsControlDtId);
 
-            dsCtrl.Values.Add(sheet.bi.g);
+            dsCtrl.Values.Add(sheet.bi.Footer2);
 
             dsCtrl.Values.Add("0");
 

@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel
         public void Refresh()
         {
             _worksheet.SheetDataAccess.RefreshOutlineColumnIndex(((RangeImpl)_worksheet.Range[0, 0, 1048576, 16384]).RangeSet);
-            var usedRange = _worksheet.SheetDataAccess.GetUsedRange(UsedRangeType.Data | UsedRangeType.Style);
+            var usedRange = _worksheet.SheetDataAccess.GetUsedRange(UsedRangeType.Data | UsedRangeType.Style, null);
             // A sheet with no data and no styles has no rows to group, so the buttons are left as
             // they are.
             if (usedRange.IsEmpty)
@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Excel
             rows.Add(row);
             if (_worksheet.SheetDataAccess.OutlineManager.IsGroup(row))
             {
-                var usedRange = _worksheet.SheetDataAccess.GetUsedRange(UsedRangeType.Style);
+                var usedRange = _worksheet.SheetDataAccess.GetUsedRange(UsedRangeType.Style, null);
                 var level = _worksheet.SheetDataAccess.Rows.GetOutlineLevelIndex(row);
 
                 for (int i = row + 1; i < usedRange.EndRow; i++)

@@ -71,7 +71,7 @@ namespace GrapeCity.Documents.Excel
                 // and sheet2 as rId2 for C.
                 if (!worksheet.IsProtected)
                 {
-                    RelationshipWriter.a(c, "rId" + num, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet", "worksheets/sheet" + num2.ToString(FormatContext.e) + XmlNames.XmlExtension, null);
+                    RelationshipWriter.WriteRelationship(c, "rId" + num, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet", "worksheets/sheet" + num2.ToString(FormatContext.e) + XmlNames.XmlExtension, null);
                     num2++;
                     num++;
                 }
@@ -85,36 +85,36 @@ namespace GrapeCity.Documents.Excel
                 int num3 = num;
                 num = num3 + 1;
                 string id = arg + num3;
-                RelationshipWriter.a(c, id, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLink", "externalLinks/" + id + ".xml", null);
+                RelationshipWriter.WriteRelationship(c, id, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLink", "externalLinks/" + id + ".xml", null);
             }
             // Cache part files are numbered from 1 in each category, whatever their relationship
             // id happens to be.
             for (int i = 0; i < book.Styles.oy.Count; i++)
             {
-                RelationshipWriter.a(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheDefinition", "pivotCache/pivotCacheDefinition" + (i + 1).ToString() + ".xml", null);
+                RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheDefinition", "pivotCache/pivotCacheDefinition" + (i + 1).ToString() + ".xml", null);
             }
             for (int i = 0; i < book.Charts.pv.Count; i++)
             {
-                RelationshipWriter.a(c, "rId" + num++, "http://schemas.microsoft.com/office/2007/relationships/slicerCache", "slicerCaches/slicerCache" + (i + 1).ToString() + ".xml", null);
+                RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.microsoft.com/office/2007/relationships/slicerCache", "slicerCaches/slicerCache" + (i + 1).ToString() + ".xml", null);
             }
             for (int i = 0; i < book.Pictures.qe.Count; i++)
             {
-                RelationshipWriter.a(c, "rId" + num++, "http://schemas.microsoft.com/office/2011/relationships/timelineCache", "timelineCaches/timelineCache" + (i + 1).ToString() + ".xml", null);
+                RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.microsoft.com/office/2011/relationships/timelineCache", "timelineCaches/timelineCache" + (i + 1).ToString() + ".xml", null);
             }
-            RelationshipWriter.a(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/theme", "theme/theme1.xml", null);
-            RelationshipWriter.a(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/styles", "styles.xml", null);
+            RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/theme", "theme/theme1.xml", null);
+            RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/styles", "styles.xml", null);
             // The shared strings relationship is only written when the count is positive, so a
             // workbook with no shared strings has no dangling link.
             if (book.FormulaContext.p > 0)
             {
-                RelationshipWriter.a(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/sharedStrings", "sharedStrings.xml", null);
+                RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/sharedStrings", "sharedStrings.xml", null);
             }
             var p = book.ObjectModel;
             if (p != null)
             {
                 if (p.Names.c.Count > 0)
                 {
-                    RelationshipWriter.a(c, "rId" + num++, "http://schemas.microsoft.com/office/2017/10/relationships/person", "persons/person.xml", null);
+                    RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.microsoft.com/office/2017/10/relationships/person", "persons/person.xml", null);
                 }
             }
         }
