@@ -1458,13 +1458,13 @@ namespace GrapeCity.Documents.Excel.Template
             }
             if (a.Element.Context != null)
             {
-                FormulaArrayContext formula = a.Element.Context.Formula;
+                FormulaArrayContext formula = a.Element.Context.Document;
                 // In Excel parser mode the formula is written as parsed. Other modes expand
                 // references against the layout first.
                 if (this.Options.ParserMode != ParserMode.Excel)
                 {
                     formula = formula.Clone();
-                    bool only = a.Element.Context.SingleCellOnly;
+                    bool only = a.Element.Context.AllowDuplicates;
                     formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
                 }
                 ParsedFormula position = new ParsedFormula();
@@ -1647,7 +1647,7 @@ namespace GrapeCity.Documents.Excel.Template
                     num9 = 0;
                 }
 
-                AlignmentInfo alignment = a.GetStyleAlignment(num9) as AlignmentInfo;
+                AlignmentInfo alignment = (a.Charts as SheetModel).GetWorkbookStyle(num9).Alignment;
 
                 (a.Charts as SheetModel).SetMergeIndex(e, f, this.targetRegion.GetMergeIndex(e, f));
 
@@ -1781,12 +1781,12 @@ namespace GrapeCity.Documents.Excel.Template
             }
             if (a.Element.Context != null)
             {
-                FormulaArrayContext formula = a.Element.Context.Formula;
+                FormulaArrayContext formula = a.Element.Context.Document;
                 bool flag = true;
                 if (this.Options.ParserMode != ParserMode.Excel)
                 {
                     formula = formula.Clone();
-                    bool only = a.Element.Context.SingleCellOnly;
+                    bool only = a.Element.Context.AllowDuplicates;
                     formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
                     // One formula is shared across all repeats when the shift pattern holds.
                     // Otherwise each repeat gets its own adjusted copy.
@@ -2623,11 +2623,11 @@ namespace GrapeCity.Documents.Excel.Template
             }
             if (a.Element.Context != null)
             {
-                FormulaArrayContext formula = a.Element.Context.Formula;
+                FormulaArrayContext formula = a.Element.Context.Document;
                 if (this.Options.ParserMode != ParserMode.Excel)
                 {
                     formula = formula.Clone();
-                    bool only = a.Element.Context.SingleCellOnly;
+                    bool only = a.Element.Context.AllowDuplicates;
                     formula.RootNode = a.Expand(formula.RootNode, a, true, true, only, this.Options.ExpandFormulas, true).First<FormulaToken>();
                 }
                 ParsedFormula position = new ParsedFormula();

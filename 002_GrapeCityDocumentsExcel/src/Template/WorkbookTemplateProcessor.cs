@@ -1715,7 +1715,7 @@ namespace GrapeCity.Documents.Excel.Template
 		}
 		private ReportNode BuildSheetNode(IDataSource dataSource, Dictionary<string, ReportNode> allNodes, Dictionary<Worksheet3, Dictionary<string, ReportNode>> nodesBySheet, Worksheet3 sheet, bool groupRegions, bool inPlace, CancellationToken cancellationToken, HashSet<int> usedIndexes)
 		{
-			CellFormatList<CellKey> cellMap = null;
+			CellFormatList<TemplateSpread.CellKey> cellMap = null;
 			// The cell map is needed only when whole-sheet inclusion is off. With IncludeAllCells,
 			// every styled cell becomes a node anyway.
 			if (this.Options.UseCellMap && !this.Options.IncludeAllCells)
