@@ -190,13 +190,13 @@ Worksheet2 sheet = worksheet as Worksheet2;
 this.FlushPendingLayout(sheet);
 // The used range decides which cells are written; the merge extent below can only widen the row
 // and column counts, never shrink them.
-Tuple<int, int> usedRange = sheet.GetPrintMargins(this.IsDataOnly(), this.IncludeStyles(sheet), this.IncludeFormulas(), true);
+Tuple<int, int> usedRange = sheet.GetPrintMargins(this.IsTabularLayoutSet(), this.ShouldWriteSourceRanges(sheet), this.IsLayoutOverridden(), true);
 int maxRow = usedRange.Item1;
 int maxColumn = usedRange.Item2;
 int rowCount = maxRow;
 int columnCount = maxColumn;
 // Merges are skipped in data-only output, so there the counts stay equal to the used range.
-if (!this.IsDataOnly())
+if (!this.IsTabularLayoutSet())
 {
 Tuple<int, int> mergeExtent = sheet.GetMergeExtent();
 rowCount = Math.Max(rowCount, mergeExtent.Item1);
@@ -222,7 +222,7 @@ columnCount.ToString(),
 writer.WriteStartObject();
 // A template sheet nests its regular properties inside a "template" object; the matching
 // WriteEndObject further down must stay under the same condition, or the JSON becomes unbalanced.
-if (sheet.OutlineLevel == SheetType.TemplateSheet)
+if (sheet.OutlineLevel == 3) // a report (template) sheet, as WorksheetPart tests it
 {
 writer.WritePropertyName("template");
 writer.WriteStartObject();
@@ -233,7 +233,7 @@ writer.WriteProperty("rowCount", rowCount);
 writer.WriteProperty("columnCount", columnCount);
 // Overflow is always switched on, whatever the sheet holds.
 writer.WriteProperty("allowCellOverflow", true);
-if (sheet.Book.vv)
+if (sheet.Book.IsCalculating)
 {
 writer.WriteProperty("colHeaderAutoText", 1);
 }
@@ -250,23 +250,23 @@ if (tabColor.Kind != 0)
 {
 StyleConverter3.WriteColor(sheet.Book, "sheetTabColor", tabColor, writer, false, true, false);
 }
-this.WriteSheetOptions(sheet, writer);
+this.WriteSheetProtection(sheet, writer);
 // Header visibility is written only when it is off, so a missing property means visible.
-if (!sheet.SheetView.v)
+if (!sheet.SheetView.ShowRowHeaders)
 {
-writer.WriteProperty("rowHeaderVisible", sheet.SheetView.v);
+writer.WriteProperty("rowHeaderVisible", sheet.SheetView.ShowRowHeaders);
 }
-if (!sheet.SheetView.w)
+if (!sheet.SheetView.ShowColumnHeaders)
 {
-writer.WriteProperty("colHeaderVisible", sheet.SheetView.w);
+writer.WriteProperty("colHeaderVisible", sheet.SheetView.ShowColumnHeaders);
 }
-if (sheet.cn_ != null)
+if (sheet.IntOption1 != null)
 {
-writer.WriteProperty("rowHeaderColCount", sheet.cn_.Value);
+writer.WriteProperty("rowHeaderColCount", sheet.IntOption1.Value);
 }
-if (sheet.co_ != null)
+if (sheet.IntOption2 != null)
 {
-writer.WriteProperty("colHeaderRowCount", sheet.co_.Value);
+writer.WriteProperty("colHeaderRowCount", sheet.IntOption2.Value);
 }
 IReadOnlyDictionary<IntPoint, string> headerMap = JObjectNode.e;
 // A header sheet is serialized by recursion; otherwise raw JSON stored on the sheet is copied as
@@ -277,10 +277,10 @@ writer.WritePropertyName("rowHeaderData");
 this.WriteSheet(sheet.PreviousSheet, writer, headerMap);
 writer.WriteEmptyProperty();
 }
-else if (!string.IsNullOrEmpty(sheet.cp_))
+else if (!string.IsNullOrEmpty(sheet.TextOption1))
 {
 writer.WritePropertyName("rowHeaderData");
-writer.WriteRaw(sheet.cp_);
+writer.WriteRaw(sheet.TextOption1);
 writer.WriteEmptyProperty();
 }
 if (sheet.NextSheet != null)
@@ -291,23 +291,23 @@ writer.WriteEmptyProperty();
 }
 else
 {
-CalcOperand headerCells = sheet.CellFormats.g.c.av();
+CalcOperand headerCells = sheet.CellFormats.g.Model.av();
 string text = null;
 // Column header data is built only when stored JSON exists or header cells hold content.
-if (!string.IsNullOrEmpty(sheet.cq_) || !headerCells.j)
+if (!string.IsNullOrEmpty(sheet.TextOption2) || !headerCells.j)
 {
 // With no header cell content, or with the footer hidden in the export options, the stored JSON is
 // used as it is and header cell text is not merged in.
 if (headerCells.j || (this.exportOptions != null && !this.exportOptions.ShowFooter))
 {
-if (sheet.cq_ != null)
+if (sheet.TextOption2 != null)
 {
-text = sheet.cq_;
+text = sheet.TextOption2;
 }
 }
 else
 {
-JObject jobject = (sheet.cq_ != null) ? ((JObject)JsonConvert.DeserializeObject(sheet.cq_)) : null;
+JObject jobject = (sheet.TextOption2 != null) ? ((JObject)JsonConvert.DeserializeObject(sheet.TextOption2)) : null;
 JToken jtoken = (jobject != null && jobject["dataTable"] != null) ? jobject["dataTable"] : null;
 // When stored JSON already has a dataTable, each nonempty header text in row 0 replaces or adds
 // that column's "value"; other properties of existing entries are kept.
@@ -342,7 +342,7 @@ else
 {
 // Without a stored dataTable, one is built from the sheet and added to the stored object, or to a
 // new one when nothing was stored.
-JToken headerTable = SheetSerializer.BuildColumnHeaderTable(sheet);
+JToken headerTable = this.BuildPivotCacheJson(sheet);
 if (jobject == null)
 {
 jobject = new JObject();
@@ -359,47 +359,47 @@ writer.WriteEmptyProperty();
 }
 }
 }
-if (!string.IsNullOrEmpty(sheet.cr_))
+if (!string.IsNullOrEmpty(sheet.TextOption3))
 {
 writer.WritePropertyName("rowHeaderSpan");
-writer.WriteRaw(sheet.cr_);
+writer.WriteRaw(sheet.TextOption3);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.cs_))
+if (!string.IsNullOrEmpty(sheet.TextOption4))
 {
 writer.WritePropertyName("colHeaderSpan");
-writer.WriteRaw(sheet.cs_);
+writer.WriteRaw(sheet.TextOption4);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.ct_))
+if (!string.IsNullOrEmpty(sheet.TextOption5))
 {
 writer.WritePropertyName("rowHeaderColInfos");
-writer.WriteRaw(sheet.ct_);
+writer.WriteRaw(sheet.TextOption5);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.cu_))
+if (!string.IsNullOrEmpty(sheet.TextOption6))
 {
 writer.WritePropertyName("colHeaderRowInfos");
-writer.WriteRaw(sheet.cu_);
+writer.WriteRaw(sheet.TextOption6);
 writer.WriteEmptyProperty();
 }
-if (sheet.cv_ != null)
+if (sheet.IntOption3 != null)
 {
-writer.WriteProperty("rowHeaderAutoText", sheet.cv_.Value);
+writer.WriteProperty("rowHeaderAutoText", sheet.IntOption3.Value);
 }
-if (sheet.cx_ != null)
+if (sheet.IntOption5 != null)
 {
-writer.WriteProperty("colHeaderAutoText", sheet.cx_.Value);
+writer.WriteProperty("colHeaderAutoText", sheet.IntOption5.Value);
 }
-if (sheet.cw_ != null)
+if (sheet.IntOption4 != null)
 {
-writer.WriteProperty("rowHeaderAutoTextIndex", sheet.cw_.Value);
+writer.WriteProperty("rowHeaderAutoTextIndex", sheet.IntOption4.Value);
 }
-if (sheet.cy_ != null)
+if (sheet.IntOption6 != null)
 {
-writer.WriteProperty("colHeaderAutoTextIndex", sheet.cy_.Value);
+writer.WriteProperty("colHeaderAutoTextIndex", sheet.IntOption6.Value);
 }
-if (sheet.SheetView.f)
+if (sheet.SheetView.ShowFormulas)
 {
 writer.WriteProperty("showFormulas", true);
 }
@@ -412,7 +412,7 @@ WorkbookJsonSerializer.WriteDefinedNames(sheet.Data.dl.ek, writer);
 writer.WriteEmptyProperty();
 // The style ids collected here are shared by cell data, validations and named styles, so they must
 // be collected before any of them is written.
-RangeMap<int> styleIds = this.CollectStyles(sheet, out List<CellFormat4> styles);
+RangeMap<int> styleIds = CollectStyles(sheet, out List<CellFormat4> styles);
 writer.WritePropertyName("data");
 ReferenceSet references = new ReferenceSet();
 // The cell, row and column style ranges are bounded by the merge-widened counts, while the cell
@@ -423,7 +423,7 @@ references.Third = this.CollectStyleRanges(sheet, styleIds, ReferenceTarget.Colu
 this.WriteSheetData(sheet, maxRow, maxColumn, writer, references, styleIds, attachments.f, stringCache);
 writer.WriteEmptyProperty();
 // Data-only output leaves out validations, named styles, the row filter and spans.
-if (!this.IsDataOnly())
+if (!this.IsTabularLayoutSet())
 {
 writer.WritePropertyName("validations");
 StyleConverter3.WriteDataValidations(sheet, writer, styles);
@@ -431,7 +431,7 @@ writer.WriteEmptyProperty();
 writer.WritePropertyName("namedStyles");
 StyleConverter3.WriteStyleRanges(sheet, references, writer, styles);
 writer.WriteEmptyProperty();
-this.WriteRowFilter(sheet, writer);
+this.WriteAutoFilter(sheet, writer);
 writer.WritePropertyName("spans");
 this.WriteRangeItems(sheet, writer, rowCount, columnCount);
 writer.WriteEmptyProperty();
@@ -442,7 +442,7 @@ writer.WriteEmptyProperty();
 writer.WritePropertyName("rows");
 this.WriteRows(sheet, maxRow, writer, out AnchorCollection<double> rowAnchors);
 writer.WriteEmptyProperty();
-if (!this.IsDataOnly())
+if (!this.IsTabularLayoutSet())
 {
 SparklineSerializer.WriteSparklineGroups(sheet, writer);
 // Conditional formats and states depend on this collection being non-empty; with it empty, neither
@@ -461,10 +461,10 @@ catch (InvalidFormulaException ex)
 throw new InvalidFormulaException("The condition format's formula is invalid! [" + ex.Message + "]");
 }
 writer.WriteEmptyProperty();
-if (sheet.df_ != null)
+if (sheet.TextOption9 != null)
 {
 writer.WritePropertyName("states");
-writer.WriteRaw(sheet.df_);
+writer.WriteRaw(sheet.TextOption9);
 writer.WriteEmptyProperty();
 }
 }
@@ -488,7 +488,7 @@ CommentSerializer.WriteComments(sheet, writer, columnAnchors, rowAnchors);
 writer.WriteEndArray();
 writer.WriteEmptyProperty();
 }
-this.WriteThreadedComments(sheet, writer);
+WriteThreadedComments(sheet, writer);
 writer.WritePropertyName("theme");
 ThemeSerializer.WriteTheme(sheet.Book, writer);
 writer.WriteEmptyProperty();
@@ -500,39 +500,39 @@ if (!sheet.ShowColumnOutline)
 {
 writer.WriteProperty("showColumnOutline", false);
 }
-if (sheet.Rows != null && sheet.Rows.al != null && (sheet.Rows.al as List<RowOutline>).Count > 0)
+if (sheet.Rows != null && sheet.Rows.OutlineGroups != null && (sheet.Rows.OutlineGroups as List<RowOutline>).Count > 0)
 {
 writer.WritePropertyName("rowOutlines");
 new OutlineReader().a(sheet, writer, true);
 writer.WriteEmptyProperty();
 }
-if (sheet.Columns != null && sheet.Columns.al != null && (sheet.Columns.al as List<RowOutline>).Count > 0)
+if (sheet.Columns != null && sheet.Columns.OutlineGroups != null && (sheet.Columns.OutlineGroups as List<RowOutline>).Count > 0)
 {
 writer.WritePropertyName("columnOutlines");
 new OutlineReader().a(sheet, writer, false);
 writer.WriteEmptyProperty();
 }
-if (sheet.OutlineColumn != null && sheet.OutlineColumn.j != -1)
+if (sheet.OutlineColumn != null && sheet.OutlineColumn.SelectedIndex != -1)
 {
 writer.WritePropertyName("outlineColumnOptions");
-this.WriteOutlineColumn(sheet.OutlineColumn, writer);
+this.WriteExpandableColumn(sheet.OutlineColumn, writer);
 writer.WriteEmptyProperty();
 }
-this.WriteExtendedOptions(sheet, writer);
+this.WriteSheetDefaults(sheet, writer);
 }
-if (!this.IsDataOnly() && sheet.Conditions.Tables.Count > 0)
+if (!this.IsTabularLayoutSet() && sheet.Conditions.Tables.Count > 0)
 {
 this.WritePivotTables(sheet.Conditions.Tables, writer);
 }
-if (sheet.SheetView.am != 100)
+if (sheet.SheetView.Zoom != 100)
 {
 // Zoom is stored as a percentage and written as a factor: 150 -> 1.5. The default of 100 is
 // omitted.
-writer.WriteProperty("zoomFactor", (double)sheet.SheetView.am * 0.01);
+writer.WriteProperty("zoomFactor", (double)sheet.SheetView.Zoom * 0.01);
 }
-this.WriteViewOptions(sheet, writer);
+this.WriteFrozenPane(sheet, writer);
 writer.WriteProperty("visible", (int)sheet.Visible);
-if (!this.IsDataOnly())
+if (!this.IsTabularLayoutSet())
 {
 // Only group shapes are walked to collect charts and pictures; the lists are filled but not
 // written in this method.
@@ -546,18 +546,18 @@ foreach (Shape2 shape in shapes)
 fas group = shape as fas;
 if (group != null)
 {
-this.CollectShapes(group, charts, pictures);
+this.CollectDrawingShapes(group, charts, pictures);
 }
 }
 }
 // Floating objects are stored as raw JSON strings. A "," is emitted between items by hand because
 // WriteRawValue adds no separators.
-if (((Worksheet2)worksheet).lz.Count > 0)
+if (((Worksheet2)worksheet).nameList.Count > 0)
 {
 writer.WritePropertyName("floatingObjects");
 writer.WriteStartArray();
 bool flag = false;
-foreach (string value in ((Worksheet2)worksheet).lz)
+foreach (string value in ((Worksheet2)worksheet).nameList)
 {
 if (flag)
 {
@@ -585,7 +585,7 @@ List<SlicerCache4> shapeCaches = new List<SlicerCache4>();
 // unmatched slicers are dropped from the output.
 foreach (Slicer3 slicer in sheetSlicers)
 {
-foreach (ISlicerCache2 cacheItem in sheet.Book.kf.pv)
+foreach (ISlicerCache2 cacheItem in ((SlicerCacheStore)(object)sheet.Book.Charts).pv)
 {
 SlicerCache3 slicerCache = cacheItem as SlicerCache3;
 if (slicerCache != null && slicer.CacheName == slicerCache.Name)
@@ -599,7 +599,7 @@ break;
 // Shapes are matched to caches by field name, with the first match winning.
 foreach (IShape2 shapeItem in sheetShapes)
 {
-foreach (DrawingObject drawingObject in sheet.Book.kg.qe)
+foreach (DrawingObject drawingObject in sheet.Book.Pictures.qe)
 {
 SlicerCache4 shapeCache = drawingObject as SlicerCache4;
 if (shapeCache != null && shapeItem.qm == shapeCache.FieldName)
@@ -621,22 +621,22 @@ writer.WriteEmptyProperty();
 }
 AutoMergeRangeJson.WriteAutoMergeRanges(sheet, writer);
 CellStateJson.WriteCellStates(sheet, writer);
-if (this.ShouldWriteSharedFormulas())
+if (this.IsLayoutUnrestricted())
 {
-this.WriteSharedFormulas(sheet, writer);
+WriteSharedFormulas(sheet, writer);
 }
 PageSetupSerializer.WritePrintInfo(sheet, writer);
-if (sheet.cz_ != null || sheet.da_ != null)
+if (sheet.DoubleOption1 != null || sheet.DoubleOption2 != null)
 {
 writer.WritePropertyName("sheetAreaOffset");
 writer.WriteStartObject();
-if (sheet.cz_ != null)
+if (sheet.DoubleOption1 != null)
 {
-writer.WriteProperty("left", sheet.cz_.Value);
+writer.WriteProperty("left", sheet.DoubleOption1.Value);
 }
-if (sheet.da_ != null)
+if (sheet.DoubleOption2 != null)
 {
-writer.WriteProperty("top", sheet.da_.Value);
+writer.WriteProperty("top", sheet.DoubleOption2.Value);
 }
 writer.WriteEndObject();
 writer.WriteEmptyProperty();
@@ -645,9 +645,9 @@ if (sheet.imageData != null)
 {
 writer.WritePropertyName("backgroundImage");
 writer.WriteStartObject();
-if (sheet.imageData.c != null)
+if (sheet.imageData.Kind != null)
 {
-RepeatMode layout = sheet.imageData.c.Value;
+RepeatMode layout = sheet.imageData.Kind.Value;
 // Only None and Repeat are mapped to a layout; any other mode leaves "layout" out.
 if (layout == RepeatMode.None)
 {
@@ -658,24 +658,24 @@ else if (layout == RepeatMode.Repeat)
 writer.WriteProperty("layout", "repeat");
 }
 }
-if (sheet.imageData.d != null)
+if (sheet.imageData.HasAlpha != null)
 {
-writer.WriteProperty("fitScreenDPI", sheet.imageData.d.Value);
+writer.WriteProperty("fitScreenDPI", sheet.imageData.HasAlpha.Value);
 }
 // A stored src string takes precedence over embedded image bytes, which are converted to a data
 // URI.
-if (!string.IsNullOrEmpty(sheet.imageData.e))
+if (!string.IsNullOrEmpty(sheet.imageData.Uri))
 {
-writer.WriteProperty("src", sheet.imageData.e);
+writer.WriteProperty("src", sheet.imageData.Uri);
 }
-else if (sheet.imageData.nmt != null && sheet.imageData.nmt.c != null)
+else if (sheet.imageData.ImageInfo != null && sheet.imageData.ImageInfo.Data != null)
 {
-writer.WriteProperty("src", ImageDataUris.ToDataUri(sheet.imageData.nmt.c, sheet.imageData.nmt.d));
+writer.WriteProperty("src", ImageDataUris.ToDataUri(sheet.imageData.ImageInfo.Data, sheet.imageData.ImageInfo.Format));
 }
 writer.WriteEndObject();
 writer.WriteEmptyProperty();
 }
-if (!sheet.SheetView.j)
+if (!sheet.SheetView.ShowZeroValues)
 {
 writer.WriteProperty("showZeros", false);
 }
@@ -683,16 +683,16 @@ if (!sheet.AutoGenerateColumns)
 {
 writer.WriteProperty("autoGenerateColumns", false);
 }
-if (sheet.de_ != null)
+if (sheet.IntOption7 != null)
 {
 writer.WritePropertyName("shapeCollectionOption");
 writer.WriteStartObject();
-writer.WriteProperty("snapMode", sheet.de_);
+writer.WriteProperty("snapMode", sheet.IntOption7);
 writer.WriteEndObject();
 }
 // Only string values are written, and each is written as raw JSON; values of other types are
 // skipped. The key "templateLossless" is renamed to "templateSetting".
-foreach (KeyValuePair<string, object> keyValuePair in sheet.dd_)
+foreach (KeyValuePair<string, object> keyValuePair in sheet.ExtraProperties)
 {
 if (keyValuePair.Value is string)
 {
@@ -712,7 +712,7 @@ RangeMap<int> defaultData = sheet.PageSetup.cg_.e.Model;
 if (defaultData != null && !defaultData.l)
 {
 writer.WritePropertyName("defaultData");
-this.WriteCells(sheet, rowCount, columnCount, writer);
+WriteCells(sheet, rowCount, columnCount, writer);
 }
 // This uses the same condition as the attachment collection at the start, so attachments are
 // written only when some were gathered.
@@ -721,70 +721,70 @@ if (sheet.Alignments.e.Model.k > 0)
 writer.WritePropertyName("attachments");
 SheetSerializer.WriteAttachments(writer, attachments);
 }
-if (sheet.SheetView.k)
+if (sheet.SheetView.RightToLeft)
 {
 writer.WriteProperty("rightToLeft", true);
 }
-if (sheet.dh_ != 0)
+if (sheet.ReadOrder != 0)
 {
-writer.WriteProperty("type", (int)sheet.dh_);
+writer.WriteProperty("type", (int)sheet.ReadOrder);
 }
 // This closes the "template" object opened at the start; the report properties that follow sit
 // beside it at the outer level.
-if (sheet.OutlineLevel == SheetType.TemplateSheet)
+if (sheet.OutlineLevel == 3) // a report (template) sheet, as WorksheetPart tests it
 {
 writer.WriteEndObject();
-writer.WriteProperty("reportName", sheet.di_);
+writer.WriteProperty("reportName", sheet.DisplayPrefix);
 writer.WriteProperty("name", sheet.Name);
-writer.WriteProperty("renderMode", sheet.dj_.ToString());
+writer.WriteProperty("renderMode", sheet.CalcState.ToString());
 writer.WritePropertyName("dirtyStyle");
 // An empty dirtyStyle falls back to DefaultDirtyStyleJson, written here as a literal copy of it.
-if (string.IsNullOrEmpty(sheet.dk_))
+if (string.IsNullOrEmpty(sheet.CachedKey))
 {
 writer.WriteRaw("{\"vAlign\":0,\"decoration\":{\"cornerFold\":{\"size\":6,\"position\":1,\"color\":\"#FF3D00\"}}}");
 }
 else
 {
-writer.WriteRaw(sheet.dk_);
+writer.WriteRaw(sheet.CachedKey);
 }
 writer.WriteEmptyProperty();
-if (!string.IsNullOrEmpty(sheet.dl_))
+if (!string.IsNullOrEmpty(sheet.TextOption11))
 {
 writer.WritePropertyName("parameter");
-writer.WriteRaw(sheet.dl_);
+writer.WriteRaw(sheet.TextOption11);
 writer.WriteEmptyProperty();
 }
-if (!string.IsNullOrEmpty(sheet.dm_))
+if (!string.IsNullOrEmpty(sheet.TextOption12))
 {
 writer.WritePropertyName("parameterUI");
-writer.WriteRaw(sheet.dm_);
+writer.WriteRaw(sheet.TextOption12);
 writer.WriteEmptyProperty();
 }
-if (sheet.dn_)
+if (sheet.IsDirty)
 {
-writer.WriteProperty("printAllPages", sheet.dn_);
+writer.WriteProperty("printAllPages", sheet.IsDirty);
 }
-if (sheet.dp_.a != null && sheet.dp_.b != null)
+if (sheet.DataProvider.Format != null && sheet.DataProvider.Extension != null)
 {
 writer.WritePropertyName("hiddenRowColStyle");
 CellFormatState entry = new CellFormatState
 {
-Format = sheet.dp_.a
+Format = sheet.DataProvider.Format
 };
-StyleConverter3.WriteStyleEntry(sheet.Book, entry, writer, null, sheet.dp_.b);
+StyleConverter3.WriteStyleEntry(sheet.Book, entry, writer, null, sheet.DataProvider.Extension);
 writer.WriteEmptyProperty();
 }
-if (sheet.do_)
+if (sheet.IsLoading)
 {
-writer.WriteProperty("showHiddenRowCol", sheet.do_);
+writer.WriteProperty("showHiddenRowCol", sheet.IsLoading);
 }
 }
 writer.WriteProperty("index", sheet.Index);
 // The order is the sheet's position in the workbook list, which can differ from Index.
-writer.WriteProperty("order", sheet.Book.i().IndexOf(sheet));
-if (sheet.OutlineLevel != SheetType.Worksheet)
+writer.WriteProperty("order", sheet.Book.SheetTabs2.IndexOf(sheet));
+if (sheet.OutlineLevel != 0)
 {
-writer.WriteProperty("sheetType", (int)sheet.OutlineLevel);
+writer.WriteProperty("sheetType", sheet.OutlineLevel);
 }
 writer.WriteEndObject();
 // Pending names are reset only after the object is closed; the writer is disposed last.
@@ -797,7 +797,7 @@ writer.Dispose();
 /// </summary>
 private void GetMaxRowColumn(Worksheet2 sheet, out int maxRow, out int maxColumn)
 {
-Tuple<int, int> usedRange = sheet.GetPrintMargins(this.IsDataOnly(), this.IncludeStyles(sheet), this.IncludeFormulas(), false);
+Tuple<int, int> usedRange = sheet.GetPrintMargins(this.IsTabularLayoutSet(), this.ShouldWriteSourceRanges(sheet), this.IsLayoutOverridden(), false);
 maxRow = usedRange.Item1;
 maxColumn = usedRange.Item2;
 }
@@ -1201,23 +1201,23 @@ writer.WriteProperty("altTextSummary", model.altText);
 // written, even when empty.
 if (model.fields.Count > 0)
 {
-this.WritePivotFields(model.fields, writer, model);
+this.WriteFields(model.fields, writer, model);
 }
-this.WritePivotLocation(model, writer);
+this.WriteColumnAndRowFields(model, writer);
 this.WritePageFields(model.pageFields, writer);
 this.WriteDataFields(model.dataFields, writer, model);
 writer.WritePropertyName("rowItems");
 writer.WriteStartArray();
-this.WritePivotItems(model.RowLabels, writer, model);
+this.WritePivotItemIndexes(model.RowLabels, writer, model);
 writer.WriteEndArray();
 writer.WriteEmptyProperty();
 writer.WritePropertyName("columnItems");
 writer.WriteStartArray();
-this.WritePivotItems(model.ColLabels, writer, model);
+this.WritePivotItemIndexes(model.ColLabels, writer, model);
 writer.WriteEndArray();
 writer.WriteEmptyProperty();
-this.WriteCellFormats(model.cellFormats, model.Host as Worksheet2, writer);
-this.WriteSubtotalBlocks(model.subtotalBlocks, model.Host as Worksheet2, writer);
+this.WriteFormats(model.cellFormats, model.Host as Worksheet2, writer);
+this.WritePivotConditionFormats(model.subtotalBlocks, model.Host as Worksheet2, writer);
 if (model.filters.Count > 0)
 {
 this.WriteChartFormats(model.filters, writer);
@@ -1326,10 +1326,10 @@ writer.WriteProperty("compareType", typeCodes.Item2);
 // bottom) and amount. With zero or several filters, the condition has no type or expected value.
 if (filter.p == PivotFilterKind.Count || filter.p == PivotFilterKind.Sum || filter.p == PivotFilterKind.Percent)
 {
-if (filter.z.b != null && filter.z.b.Count == 1)
+if (filter.z.Items != null && filter.z.Items.Count == 1)
 {
 // This cast assumes the sole item is a Top10Filter; any other type yields null here.
-Top10Filter top10 = filter.z.b[0].mpj as Top10Filter;
+Top10Filter top10 = filter.z.Items[0].Filter as Top10Filter;
 int value = (top10.IsTop ? 1 : -1);
 writer.WriteProperty("type", value);
 writer.WriteProperty("expected", top10.Amount);
@@ -1374,7 +1374,7 @@ writer.WriteProperty("chart", format.a);
 writer.WriteProperty("format", format.b);
 writer.WriteProperty("series", format.c);
 writer.WritePropertyName("pivotArea");
-this.WritePivotArea(format.d, writer, false);
+WritePivotArea(format.d, writer, false);
 writer.WriteEmptyProperty();
 writer.WriteEndObject();
 }

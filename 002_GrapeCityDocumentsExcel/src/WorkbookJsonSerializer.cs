@@ -278,7 +278,7 @@ namespace GrapeCity.Documents.Excel
         if (sheet.BackgroundPictures.Count > 0)
         {
           Shape2 picture = sheet.BackgroundPictures[0];
-          faw pictureFormat = picture.PictureFormat;
+          IPictureFormatCore pictureFormat = picture.PictureFormat;
           writer.WriteProperty("backgroundImage", ImageDataUris.ToDataUri(pictureFormat.Fill, ChartConverter.dd(pictureFormat.Type)));
           int layout = 0;
           // The JSON layout codes are Stretch 0, Center 1, Zoom and ZoomToFill 2, None 3. Tile
@@ -817,7 +817,7 @@ namespace GrapeCity.Documents.Excel
     private void WriteTableSlicerCaches(SlicerCacheStore store, JsonWriter2 writer)
     {
       Dictionary<int, TableDefinition> tablesById = new Dictionary<int, TableDefinition>();
-      SpreadsheetDocument document = (SpreadsheetDocument) (object) store.b;
+      SpreadsheetDocument document = store.Workbook;
       for (int index = 0; index < ((SlicerCacheStore) (object) document.Charts).pv.Count; ++index)
       {
         if ((store.pv[index] as SlicerCache3).Filter != null)
@@ -1137,7 +1137,7 @@ namespace GrapeCity.Documents.Excel
     {
       for (int index = 0; index < caches.Caches.Count; ++index)
       {
-        if (caches.Caches[index] is SlicerCache4 cache)
+        if (caches.Caches.ElementAt(index) is SlicerCache4 cache)
         {
           // The pivot filter is applied before the cache is read for output, so the written state
           // reflects it.
@@ -1194,7 +1194,7 @@ namespace GrapeCity.Documents.Excel
             {
               // Only the first criteria item of the source filter is inspected, to choose between
               // a dynamic and a custom condition.
-              FilterCriteria criteria = filterColumn.Items[0].mpj;
+              FilterCriteria criteria = filterColumn.Items[0].Filter;
               if (criteria is DynamicFilter)
               {
                 writer.WritePropertyName("filterCondition");
@@ -1664,7 +1664,7 @@ namespace GrapeCity.Documents.Excel
     /// Writes the sheets as an object keyed by sheet name. Names must be unique, or the later entry
     /// would shadow the earlier one in the output.
     /// </summary>
-    private void WriteSheets(IList<Worksheet2> sheets, JsonWriter2 writer, StringCache cache)
+    private void WriteSheets(IEnumerable<Worksheet2> sheets, JsonWriter2 writer, StringCache cache)
     {
       writer.WriteStartObject();
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) sheets)
@@ -1968,13 +1968,13 @@ namespace GrapeCity.Documents.Excel
         IEnumerable<IndexSpan> visibleRanges;
         IEnumerable<IndexSpan> hiddenRanges;
         sheet.Hyperlinks.AutoFilter.CalculateVisibleRanges(sheet, out visibleRanges, out hiddenRanges);
-        sheet.Rows.bc(hiddenRanges, true);
+        sheet.Rows.SetHidden(hiddenRanges, true);
         foreach (TableDefinition table in (IEnumerable<TableDefinition>) sheet.Tables.Tables)
         {
           if (string.IsNullOrEmpty(table.aq))
           {
             table.k.AutoFilter.CalculateVisibleRanges(sheet, out visibleRanges, out hiddenRanges);
-            sheet.Rows.bc(hiddenRanges, true);
+            sheet.Rows.SetHidden(hiddenRanges, true);
           }
         }
       }
@@ -2961,9 +2961,9 @@ namespace GrapeCity.Documents.Excel
           {
             // Cached style entries are keyed by sheet name and apply to three different per-sheet
             // maps.
-            document.Worksheets2[sheetEntry.Key].CellTypes.e.Add(sheetEntry.Value.Primary.d(), style);
-            document.Worksheets2[sheetEntry.Key].CellTypes.f.Add(sheetEntry.Value.Secondary.d(), style);
-            document.Worksheets2[sheetEntry.Key].CellTypes.g.Add(sheetEntry.Value.Tertiary.d(), style);
+            document.Worksheets2[sheetEntry.Key].CellTypes.e.Add(sheetEntry.Value.Primary.BuildTable(), style);
+            document.Worksheets2[sheetEntry.Key].CellTypes.f.Add(sheetEntry.Value.Secondary.BuildTable(), style);
+            document.Worksheets2[sheetEntry.Key].CellTypes.g.Add(sheetEntry.Value.Tertiary.BuildTable(), style);
           }
         }
       }
@@ -3000,7 +3000,7 @@ namespace GrapeCity.Documents.Excel
         {
           double columnWidth = 62.0;
           AnchorCollection<double> savedWidths = sheet.Columns.ap.au();
-          sheet.Columns.ap.u();
+          sheet.Columns.ap.av();
           sheet.Columns.ap.j = columnWidth;
           foreach (RangeEntry<double> entry in (IEnumerable<RangeEntry<double>>) savedWidths)
             sheet.Columns.ap.i(entry, true);
@@ -3084,9 +3084,9 @@ namespace GrapeCity.Documents.Excel
         {
           int sheetId = cache.Items[0].Index;
           Worksheet2 targetSheet = (Worksheet2) null;
-          foreach (Worksheet3 sheet in document.Worksheets2)
+          foreach (Worksheet2 sheet in document.Worksheets2)
           {
-            if (sheet.ko == sheetId)
+            if (sheet.SheetIndex == sheetId)
             {
               targetSheet = (object) sheet as Worksheet2;
               break;
@@ -3107,7 +3107,7 @@ namespace GrapeCity.Documents.Excel
             {
               for (int index = 0; index < targetPivot.fields.Count; ++index)
               {
-                if (targetPivot.fields[index].bq == cache.PivotFieldName)
+                if (targetPivot.fields[index].DisplayName == cache.PivotFieldName)
                 {
                   cache.Settings.ItemIndex = index;
                   break;
@@ -3161,7 +3161,7 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (PivotField field in (IEnumerable<PivotField>) pivot.fields)
       {
-        foreach (FilterItem item in (IEnumerable<FilterItem>) field.at)
+        foreach (FilterItem item in (IEnumerable<FilterItem>) field.Items)
           _ = item.v;
       }
     }
@@ -3173,10 +3173,10 @@ namespace GrapeCity.Documents.Excel
     {
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
-        if (!string.IsNullOrEmpty(sheet.dg_))
+        if (!string.IsNullOrEmpty(sheet.TextOption10))
         {
-          SheetSerializer.LoadJson(sheet.dg_, sheet);
-          sheet.dg_ = (string) null;
+          SheetSerializer.LoadJson(sheet.TextOption10, sheet);
+          sheet.TextOption10 = (string) null;
         }
       }
     }
@@ -3186,8 +3186,8 @@ namespace GrapeCity.Documents.Excel
       List<PendingAttachment> pending = new List<PendingAttachment>();
       foreach (Worksheet2 sheet in (IEnumerable<Worksheet2>) document.Worksheets2)
       {
-        ApplyDataTable(sheet.cp_, sheet.cr_, sheet, sheet.cn_, true, pending);
-        ApplyDataTable(sheet.cq_, sheet.cs_, sheet, sheet.co_, false, pending);
+        ApplyDataTable(sheet.TextOption1, sheet.TextOption3, sheet, sheet.IntOption1, true, pending);
+        ApplyDataTable(sheet.TextOption2, sheet.TextOption4, sheet, sheet.IntOption2, false, pending);
       }
     }
 
@@ -3230,9 +3230,9 @@ namespace GrapeCity.Documents.Excel
         }
       }
       if (isRow)
-        target.b(index);
+        target.DefaultRowHeight2 = index;
       else
-        target.a(index);
+        target.ForcedColumns = index;
     }
 
     private void ApplyShapeAnchors(List<AttributeBag> bags)
@@ -3476,7 +3476,7 @@ namespace GrapeCity.Documents.Excel
           format.Alignment.nat |= AlignmentProperties.VAlignment;
           format.Add(reference.style, true);
           CellFormatRecord record = default(CellFormatRecord);
-          record.nhn.f = true;
+          record.nhn.IsLocked = true;
           // Each record slot is filled only for the parts the read style actually applied. Other
           // slots keep the record's defaults.
           if ((reference.style.appliedFlags & StyleParts.FormatCode) == StyleParts.FormatCode)
@@ -3710,11 +3710,11 @@ namespace GrapeCity.Documents.Excel
                 columnWidths.ac(columns.ao, 0.0);
                 Shape2 added = ((ShapeCollection) shape.qx.Shapes).AddShapeFromEtsWithOffsets(shape, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
                 TableSlicerShape slicerShape = (TableSlicerShape) (object) added;
-                slicerShape.r = placement.BlackAndWhite;
-                slicerShape.t = placement.Landscape;
+                slicerShape.Locked = placement.BlackAndWhite;
+                slicerShape.Visible = placement.Landscape;
                 slicerShape.ShowHeader = placement.CenterHorizontally;
                 slicerShape.ShowFilterButton = placement.CenterVertically;
-                added.o = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
+                added.PlacementOption = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
               }
             }
           }
@@ -3769,8 +3769,8 @@ namespace GrapeCity.Documents.Excel
                 columnWidths.ac(columns.ao, 0.0);
                 IShape shape = ((ShapeCollection2) (object) container.pe.Shapes).g(container.pf, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
                 SlicerShape slicerShape = ((fdx) (object) shape).a;
-                slicerShape.r = placement.BlackAndWhite;
-                slicerShape.t = placement.Landscape;
+                slicerShape.Locked = placement.BlackAndWhite;
+                slicerShape.Visible = placement.Landscape;
                 slicerShape.ShowHeader = placement.CenterHorizontally;
                 slicerShape.ShowFilterButton = placement.CenterVertically;
                 shape.Placement = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);

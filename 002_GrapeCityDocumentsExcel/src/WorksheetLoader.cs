@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
 			});
 			base.ChildReaders.Add(new MergeCellsReader(this.worksheet));
 			base.ChildReaders.Add(new TablePartsReader(this.worksheet, this.tablePartIds));
-			base.ChildReaders.Add(new DataValidationsReader(this.worksheet, options.Resources)
+			base.ChildReaders.Add(new DataValidationsReader(this.worksheet)
 			{
 				Context = base.Context
 			});
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Excel
 			}
 			// The default, header and hidden row or column style indexes collected during reading
 			// go to this sheet's style builder before OnLoaded runs.
-			StyleContext styleContext = base.Context.StyleContexts.Get(this.worksheet.Name);
+			StyleContext styleContext = base.Context.StyleContexts.GetOrAddEntry(this.worksheet.Name);
 			styleContext.Builder.DefaultStyleIndex = this.viewState.DefaultStyleIndex;
 			styleContext.Builder.RowHeaderStyleIndex = this.viewState.RowHeaderStyleIndex;
 			styleContext.Builder.ColumnHeaderStyleIndex = this.viewState.ColumnHeaderStyleIndex;
@@ -391,7 +391,7 @@ namespace GrapeCity.Documents.Excel
 				this.worksheet.Tag = JsonHelper.ReadTag(reader);
 				return;
 			case "type":
-				this.worksheet.TypeValue = reader.ReadInt32();
+				this.worksheet.ReadOrder = reader.ReadInt32();
 				return;
 			case "gantt":
 				// Several properties are kept as raw values in ExtraProperties. Add throws if the
@@ -426,28 +426,28 @@ namespace GrapeCity.Documents.Excel
 				}
 				return;
 			case "rowHeaderData":
-				this.worksheet.RowHeaderData = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption1 = JsonHelper.c(reader);
 				return;
 			case "colHeaderData":
-				this.worksheet.ColHeaderData = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption2 = JsonHelper.c(reader);
 				return;
 			case "rowHeaderSpan":
-				this.worksheet.RowHeaderSpan = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption3 = JsonHelper.c(reader);
 				return;
 			case "colHeaderSpan":
-				this.worksheet.ColHeaderSpan = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption4 = JsonHelper.c(reader);
 				return;
 			case "rowHeaderColCount":
-				this.worksheet.RowHeaderColCount = new int?(reader.ReadInt32());
+				this.worksheet.IntOption1 = new int?(reader.ReadInt32());
 				return;
 			case "colHeaderRowCount":
-				this.worksheet.ColHeaderRowCount = new int?(reader.ReadInt32());
+				this.worksheet.IntOption2 = new int?(reader.ReadInt32());
 				return;
 			case "rowHeaderColInfos":
-				this.worksheet.RowHeaderColInfos = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption5 = JsonHelper.c(reader);
 				return;
 			case "colHeaderRowInfos":
-				this.worksheet.ColHeaderRowInfos = JsonHelper.ReadValue(reader);
+				this.worksheet.TextOption6 = JsonHelper.c(reader);
 				return;
 			case "frozenTrailingRowCount":
 				if (base.Context.Settings.IncludeStyles)
@@ -486,10 +486,10 @@ namespace GrapeCity.Documents.Excel
 				}
 				return;
 			case "selectionPolicy":
-				this.worksheet.Selection.Policy = (SelectionType)reader.ReadInt32();
+				this.worksheet.Selection.RangeType = (SelectionType)reader.ReadInt32();
 				return;
 			case "selectionUnit":
-				this.worksheet.Selection.Unit = (CellScope)reader.ReadInt32();
+				this.worksheet.Selection.Scope = (CellScope)reader.ReadInt32();
 				return;
 			case "autoGenerateColumns":
 				this.worksheet.AutoGenerateColumns = reader.ReadBoolean();
@@ -523,40 +523,40 @@ namespace GrapeCity.Documents.Excel
 									bool flag30 = side == "top";
 									if (flag30)
 									{
-										this.worksheet.SheetAreaOffsetTop = new double?(Convert.ToDouble(offsetEntry.Value, CultureInfo.InvariantCulture));
+										this.worksheet.DoubleOption2 = new double?(Convert.ToDouble(offsetEntry.Value, CultureInfo.InvariantCulture));
 									}
 								}
 								else
 								{
-									this.worksheet.SheetAreaOffsetLeft = new double?(Convert.ToDouble(offsetEntry.Value, CultureInfo.InvariantCulture));
+									this.worksheet.DoubleOption1 = new double?(Convert.ToDouble(offsetEntry.Value, CultureInfo.InvariantCulture));
 								}
 							}
 						}
 						break;
 					}
 					case "selectionBackColor":
-						this.worksheet.SelectionBackColor = entry.AsString;
+						this.worksheet.TextOption7 = entry.AsString;
 						break;
 					case "selectionBorderColor":
-						this.worksheet.SelectionBorderColor = entry.AsString;
+						this.worksheet.TextOption8 = entry.AsString;
 						break;
 					case "rowHeaderAutoText":
-						this.worksheet.RowHeaderAutoText = new int?(Convert.ToInt32(entry.Value));
+						this.worksheet.IntOption3 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "colHeaderAutoText":
-						this.worksheet.ColHeaderAutoText = new int?(Convert.ToInt32(entry.Value));
+						this.worksheet.IntOption5 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "rowHeaderAutoTextIndex":
-						this.worksheet.RowHeaderAutoTextIndex = new int?(Convert.ToInt32(entry.Value));
+						this.worksheet.IntOption4 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "colHeaderAutoTextIndex":
-						this.worksheet.ColHeaderAutoTextIndex = new int?(Convert.ToInt32(entry.Value));
+						this.worksheet.IntOption6 = new int?(Convert.ToInt32(entry.Value));
 						break;
 					case "rowHeaderVisible":
-						this.worksheet.SheetView.RowHeaderVisible = JsonHelper.ToBoolean(entry.Value);
+						this.worksheet.SheetView.ShowRowHeaders = JsonHelper.ToBoolean(entry.Value);
 						break;
 					case "colHeaderVisible":
-						this.worksheet.SheetView.ColumnHeaderVisible = JsonHelper.ToBoolean(entry.Value);
+						this.worksheet.SheetView.ShowColumnHeaders = JsonHelper.ToBoolean(entry.Value);
 						break;
 					}
 				}
@@ -622,26 +622,26 @@ namespace GrapeCity.Documents.Excel
 						// value is an object. Any other shape is skipped.
 						if (entry.Value is GrapeCity.Documents.Excel.Reader.JsonObject)
 						{
-							this.worksheet.ReportParameter = (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).ToString();
+							this.worksheet.TextOption11 = (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).ToString();
 						}
 						break;
 					case "reportName":
-						this.worksheet.ReportName = entry.AsString;
+						this.worksheet.DisplayPrefix = entry.AsString;
 						break;
 					case "renderMode":
-						this.worksheet.RenderMode = (DisplayMode)Enum.Parse(typeof(DisplayMode), entry.AsString, true);
+						this.worksheet.CalcState = (DisplayMode)Enum.Parse(typeof(DisplayMode), entry.AsString, true);
 						break;
 					case "parameterUI":
 						if (entry.Value is GrapeCity.Documents.Excel.Reader.JsonObject)
 						{
-							this.worksheet.ReportParameterUI = (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).ToString();
+							this.worksheet.TextOption12 = (entry.Value as GrapeCity.Documents.Excel.Reader.JsonObject).ToString();
 						}
 						break;
 					case "printAllPages":
-						this.worksheet.PrintAllPages = JsonHelper.ToBoolean(entry.Value);
+						this.worksheet.IsDirty = JsonHelper.ToBoolean(entry.Value);
 						break;
 					case "showHiddenRowCol":
-						this.worksheet.ShowHiddenRowCol = JsonHelper.ToBoolean(entry.Value);
+						this.worksheet.IsLoading = JsonHelper.ToBoolean(entry.Value);
 						break;
 					case "hiddenRowColStyle":
 						// The hidden row or column style index goes to the view state, and later
@@ -661,7 +661,7 @@ namespace GrapeCity.Documents.Excel
 					throw new FormatException("Error reading from JsonReader. File was truncated.");
 				}
 				fieldAttachment = WorksheetLoader.ReadAttachmentNode(reader, new ChartReadContext());
-				bool flag51 = base.Context.Attachments.TryGetValue(this.partName, out source);
+				bool flag51 = base.Context.AttachmentGroups.TryGetValue(this.partName, out source);
 				if (!flag51)
 				{
 					return;

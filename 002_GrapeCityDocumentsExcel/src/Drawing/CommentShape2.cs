@@ -82,7 +82,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Steps run in this order: text first, then font, anchor, clearing the text, then the
             // line default. The anchor is computed before the text is cleared.
-            this.PlacementValue = Placement.FreeFloating;
+            this.PlacementOption = Placement.FreeFloating;
             this.SetName(name);
             this.comment = comment;
 
@@ -91,8 +91,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             // Same pale fill as the fallback in ApplyFillColor, so new and loaded notes without a
             // colour look alike.
-            Fill.Color.RGB = (System.Drawing.Color)ColorValue.FromRgb(0xffffe1); //fillcolor="#ffffe1"
-            Line.Color.RGB = (System.Drawing.Color)ColorValue.FromRgb(0x000000);
+            Fill.Color.RGB = (System.Drawing.Color)ColorValue.FromValue(0xffffe1); //fillcolor="#ffffe1"
+            Line.Color.RGB = (System.Drawing.Color)ColorValue.FromValue(0x000000);
 
             this.ConfigCommentTextBox();
             this.ComputeAnchor();
@@ -197,7 +197,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         internal override Shape2 CopyTo(RenderArea source, int column, int row, IDrawingHost host, int index, bool keepName = false)
         {
             IDrawingAnchor target = (IDrawingAnchor)host;
-            CellReference location = Comment.Location;
+            CellRange5 location = Comment.Location;
             // The move is the distance from source to the target cell. For example, copying from
             // row 2 to row 5 gives a row delta of 3, which shifts the comment location by the same
             // amount.
@@ -231,7 +231,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// When several comments share the location, the last one found is used. A new wrapper
         /// shape is returned each time.
         /// </summary>
-        internal Shape2 FindComment(IDrawingAnchor target, CellReference location)
+        internal Shape2 FindComment(IDrawingAnchor target, CellRange5 location)
         {
             CellComment found = null;
             foreach (CellComment item in target.Comments)
@@ -337,14 +337,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             // Width spans from the leading sizes to the right edge in the same units as the
             // lookup.
-            double end = this.GetRightEdge(sizes);
+            double end = this.SumColumnWidthsToRightEdge(sizes);
             double start = SumLeadingSizes(sizes);
             return end - start;
         }
 
         internal double GetVerticalExtent(AnchorCollection<double> sizes)
         {
-            double end = GetBottomEdge(sizes);
+            double end = SumRowHeightsToBottom(sizes);
             double start = SumLeadingSizesInclusive(sizes);
             return end - start;
         }
@@ -371,7 +371,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // A zero or negative stroke weight keeps the current weight, which defaults to 1.
             if (model.StrokeWeight.Value > 0d)
                 Line.Weight = model.StrokeWeight.Value;
-            ApplyLineStyle(model.LineStyle);
+            ApplyLineStyle(model.LineStyle ?? default(LineStyleData));
         }
 
         private void SaveLine(CommentShape model, bool reuse = true)
@@ -401,7 +401,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             LineStyleData style;
             if (reuse)
-                style = this.vmlModel == null ? default(LineStyleData) : this.vmlModel.LineStyle;
+                style = this.vmlModel == null ? default(LineStyleData) : this.vmlModel.LineStyle ?? default(LineStyleData);
             else
                 style = default(LineStyleData);
 
@@ -603,14 +603,14 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             return new ShapeAnchor2()
             {
-                FromRow = AnchorFromRow,
-                FromRowOffset = FontMetrics.PixelsToPoints(AnchorFromRowOffset),
-                FromColumn = AnchorFromColumn,
-                FromColumnOffset = FontMetrics.PixelsToPoints(AnchorFromColumnOffset),
-                ToRow = AnchorToRow,
-                ToRowOffset = FontMetrics.PixelsToPoints(AnchorToRowOffset),
-                ToColumn = AnchorToColumn,
-                ToColumnOffset = FontMetrics.PixelsToPoints(AnchorToColumnOffset)
+                FromRow = TopRowIndex,
+                FromRowOffset = FontMetrics.PixelsToPoints(TopCellOffset),
+                FromColumn = LeftColumnIndex,
+                FromColumnOffset = FontMetrics.PixelsToPoints(LeftCellOffset),
+                ToRow = BottomRowIndex,
+                ToRowOffset = FontMetrics.PixelsToPoints(BottomCellOffset),
+                ToColumn = RightColumnIndex,
+                ToColumnOffset = FontMetrics.PixelsToPoints(RightCellOffset)
             };
         }
 
@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             ShapeCollection shapes = this.sheet.Shapes;
             if (shapes == null)
                 return;
-            if (shapes.FindShapeByName(this.ShapeName) == null)
+            if (shapes.FindShapeByName(this.Name) == null)
                 return;
             this.SetName(shapes.GenerateCommentName());
         }
@@ -859,22 +859,22 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         private void SetBottom(double position, AnchorCollection<double> sizes)
         {
-            this.SetBottomEdge(position + SumLeadingSizes(sizes), sizes);
+            this.ResolveBottomRow(position + SumLeadingSizes(sizes), sizes);
         }
 
         private void SetTop(double position, AnchorCollection<double> sizes)
         {
-            this.SetTopEdge(position + SumLeadingSizes(sizes), sizes);
+            this.ResolveTopRow(position + SumLeadingSizes(sizes), sizes);
         }
 
         private void SetRight(double position, AnchorCollection<double> sizes)
         {
-            this.SetRightEdge(position + SumLeadingSizesInclusive(sizes), sizes);
+            this.ResolveRightColumn(position + SumLeadingSizesInclusive(sizes), sizes);
         }
 
         private void SetLeft(double position, AnchorCollection<double> sizes)
         {
-            this.SetLeftEdge(position + SumLeadingSizesInclusive(sizes), sizes);
+            this.ResolveLeftColumn(position + SumLeadingSizesInclusive(sizes), sizes);
         }
 
         internal void UpdateVisibility(List<CellReference> ranges, VisibilityChange change)
