@@ -471,7 +471,7 @@ namespace GrapeCity.Documents.Excel.Template
 					}
 					else
 					{
-						VariableDataSource wrapped = entry.Value as VariableDataSource;
+						ObjectDataSource wrapped = entry.Value as ObjectDataSource;
 						if (wrapped != null)
 						{
 							sources.Add(entry.Key, new ObjectDataSource(wrapped.Value));
