@@ -24,6 +24,20 @@ namespace GrapeCity.Documents.Excel
             writer.WriteEndElement();
         }
 
+        /// <summary>Writes a no-fill (a:noFill), an element without content.</summary>
+        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, AxisLineFormat noFill)
+        {
+            WriteStartElement(writer, prefix, localName, ns);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>Writes a group fill (a:grpFill: the shape takes its group's fill), an element without content.</summary>
+        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, GroupFill groupFill)
+        {
+            WriteStartElement(writer, prefix, localName, ns);
+            writer.WriteEndElement();
+        }
+
         /// <summary>The position writer (WriteOOModel) under the letter the slicer frame writer calls it by.</summary>
         internal static void j(XmlWriter writer, string prefix, string localName, string ns, PointOffset offset) => WriteOOModel(writer, prefix, localName, ns, offset);
 
