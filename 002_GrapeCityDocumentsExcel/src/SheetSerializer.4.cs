@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Serialized text must be a JSON array or object. A bare scalar or any other shape
                 // is rejected rather than written raw into the cell.
-                throw new FormatException(LocalizedMessages.InvalidJsonFormatText);
+                throw new FormatException(LocalizedMessages.ExceptionInvalidIJsonSerializerSerialize);
             }
 
             // A serializer that returns null produces an explicit JSON null, so the cell entry
@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Excel
                 writer.WritePropertyName("style");
                 writer.WriteStartObject();
                 StyleConverter3.WriteColor(sheet.Book, "foreColor", run.Font.Color, writer, false, false, false);
-                StyleConverter3.WriteFont(sheet.Book.Events.Theme, run.Font, writer, false, false, null, false, true);
+                StyleConverter3.WriteFont(sheet.Book.Events.sr, run.Font, writer, false, false, null, false, true);
                 if (run.Font.ThemeFont != ThemeFont.None)
                 {
                     // A theme font other than None maps to "Headings" for Major and "Body" for any
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Vertical alignment is always written inside a style block, even when it holds
                 // its default.
-                writer.WriteProperty("vertAlign", (int)run.Font.VerticalAlign);
+                writer.WriteProperty("vertAlign", (int)run.Font.VerticalAlignment);
                 // Outline and shadow are written only when their flag is set, so an explicit false
                 // is kept apart from "not specified".
                 if (run.Font.Flags.HasFlag(FontProperties.Outline))
@@ -262,13 +262,13 @@ namespace GrapeCity.Documents.Excel
             int written = 0;
             // The scan length is capped at 16384 entries but never drops below the requested
             // count.
-            int limit = Math.Min(styles.Extent.EndColumn, 16384);
+            int limit = Math.Min(styles.n.EndColumn, 16384);
             limit = Math.Max(limit, count);
             for (int index = 0; index < limit; index++)
             {
                 string style = styles.GetValue(0, index);
-                object tag = sheet.RowOptions.ByColumn.GetValue(0, index);
-                object altText = sheet.ColumnOptions.ByColumn.GetValue(0, index);
+                object tag = sheet.RowOptions.ByColumn.c(0, index);
+                object altText = sheet.ColumnOptions.ByColumn.c(0, index);
                 // An entry is emitted when it has a non-generated style name, a tag or alt text.
                 // Generated style names alone do not make the entry appear.
                 if (!string.IsNullOrEmpty(style) && !WorkbookJsonSerializer.IsGeneratedStyleName(style) || (tag != null || altText != null))
@@ -282,7 +282,7 @@ namespace GrapeCity.Documents.Excel
                         writer.WriteEndObject();
                     }
                     writer.WriteStartObject();
-                    if (!IsStyleExcluded())
+                    if (!IsTabularLayoutSet())
                     {
                         writer.WriteProperty("style", style);
                     }
@@ -315,7 +315,7 @@ namespace GrapeCity.Documents.Excel
             // index, yields a value here. A bounded final span returns null.
             if (last.End == int.MaxValue)
             {
-                value = last.Items.GetValue(index);
+                value = last.e.b(index);
             }
             return value;
         }
@@ -354,8 +354,8 @@ namespace GrapeCity.Documents.Excel
             for (int index = 0; index < count; index++)
             {
                 string style = styles.GetValue(index, 0);
-                object tag = sheet.RowOptions.ByRow.GetValue(index, 0);
-                object altText = sheet.ColumnOptions.ByRow.GetValue(index, 0);
+                object tag = sheet.RowOptions.ByRow.c(index, 0);
+                object altText = sheet.ColumnOptions.ByRow.c(index, 0);
                 if (!string.IsNullOrEmpty(style) && !WorkbookJsonSerializer.IsGeneratedStyleName(style) || (tag != null || altText != null))
                 {
                     for (int gap = written; gap < index; gap++)
@@ -364,7 +364,7 @@ namespace GrapeCity.Documents.Excel
                         writer.WriteEndObject();
                     }
                     writer.WriteStartObject();
-                    if (!IsStyleExcluded())
+                    if (!IsTabularLayoutSet())
                     {
                         writer.WriteProperty("style", style);
                     }
@@ -401,7 +401,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (TableDefinition table in sheet.Tables.Tables)
                 {
-                    result = row < table.Source.AutoFilter.Range.StartRow + 1 || !(row < table.Source.AutoFilter.Range.EndRow);
+                    result = row < table.k.AutoFilter.Range.StartRow + 1 || !(row < table.k.AutoFilter.Range.EndRow);
                 }
             }
             return result;
@@ -466,12 +466,12 @@ namespace GrapeCity.Documents.Excel
             }
             // Frozen panes and spans are restored only when the sheet is not read in data-only
             // mode. The active cell is set in both modes.
-            if (!IsDataOnly())
+            if (!HasFilterState())
             {
-                this.ApplyFrozenPanes(sheet, frozenRowCount, frozenColumnCount);
+                this.SetFrozenPane(sheet, frozenRowCount, frozenColumnCount);
                 this.ApplyCellRanges(sheet, spans);
             }
-            this.ApplyActiveCell(sheet, hasSelection, activeRow, activeColumn);
+            this.UpdateActiveCell(sheet, hasSelection, activeRow, activeColumn);
             // With no positive default row height in the JSON, the sheet's current default size is
             // kept, converted from pixels to points.
             if (defaultRowHeight <= 0d)
@@ -480,28 +480,28 @@ namespace GrapeCity.Documents.Excel
             }
             // Row sizes are snapshotted and re-applied after the new default height is set, so
             // explicit heights are not lost or rescaled by the default change.
-            AnchorCollection<double> rowSizes = sheet.Rows.Sizes.Snapshot();
-            sheet.Rows.Sizes.Clear();
+            AnchorCollection<double> rowSizes = sheet.Rows.HeightOverrideValue.au();
+            sheet.Rows.HeightOverrideValue.av();
             sheet.DefaultRowHeight4 = defaultRowHeight;
             foreach (RangeEntry<double> rowSize in rowSizes)
             {
-                sheet.Rows.Sizes.Set(rowSize, true);
+                sheet.Rows.HeightOverrideValue.i(rowSize, true);
             }
             // A missing or non-positive default column width stores -1 as a "use built-in default"
             // marker. Otherwise explicit widths are re-applied around the new default, as with
             // rows.
             if (defaultColumnWidth <= 0d)
             {
-                sheet.Columns.Sizes.DefaultValue = -1d;
+                sheet.Columns.HeightOverrideValue.j = -1d;
             }
             else
             {
-                AnchorCollection<double> columnSizes = sheet.Columns.Sizes.Snapshot();
-                sheet.Columns.Sizes.Clear();
+                AnchorCollection<double> columnSizes = sheet.Columns.HeightOverrideValue.au();
+                sheet.Columns.HeightOverrideValue.av();
                 sheet.ColumnWidthPoints = defaultColumnWidth;
                 foreach (RangeEntry<double> columnSize in columnSizes)
                 {
-                    sheet.Columns.Sizes.Set(columnSize, true);
+                    sheet.Columns.HeightOverrideValue.i(columnSize, true);
                 }
             }
             // Table renames are resolved only after every table and formula on the sheet has been
@@ -542,8 +542,8 @@ namespace GrapeCity.Documents.Excel
         {
             // These 200 by 20 counts are only defaults. They are replaced when "rowCount" or
             // "columnCount" appears later in the object.
-            sheet.SetInitialRowCount(new int?(200));
-            sheet.SetInitialColumnCount(new int?(20));
+            sheet.SetPendingRowIndex(new int?(200));
+            sheet.SetPendingColumnIndex(new int?(20));
             int depth = reader.Depth;
             List<PendingAttachment> pendingAttachments = new List<PendingAttachment>();
             while (reader.Read())
@@ -580,7 +580,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "isSelected":
                             reader.Read();
-                            sheet.SheetView.IsSelected = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.TabSelected = Convert.ToBoolean(reader.Value);
                             continue;
                         case "names":
                             reader.Read();
@@ -588,7 +588,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "rowFilter":
                             reader.Read();
-                            this.ReadRowFilter(sheet, reader);
+                            this.ReadAutoFilter(sheet, reader);
                             continue;
                         case "columns":
                             reader.Read();
@@ -610,7 +610,7 @@ namespace GrapeCity.Documents.Excel
                             reader.Read();
                             // The value token is always read before the data-only check, so the
                             // reader stays aligned whether or not the value is applied.
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -618,7 +618,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "frozenTrailingColCount":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -626,7 +626,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "frozenTrailingColumnStickToEdge":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -634,39 +634,39 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "frozenTrailingRowStickToEdge":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
                             sheet.SheetView.FrozenTrailingRowStickToEdge = Convert.ToBoolean(reader.Value);
                             continue;
                         case "frozenlineColor":
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
-                            sheet.SheetView.FrozenLineColor = sheet.Culture.ResolveColor(StyleConverter3.ParseColor(reader.ReadAsString()));
+                            sheet.SheetView.FrozenLineColor = (ColorValue)sheet.Culture.ResolveColor(StyleConverter3.ParseColor(reader.ReadAsString()));
                             continue;
                         case "selectionBackColor":
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
-                            sheet.SelectionBackColor = reader.ReadAsString();
+                            sheet.TextOption7 = reader.ReadAsString();
                             continue;
                         case "selectionBorderColor":
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
-                            sheet.SelectionBorderColor = reader.ReadAsString();
+                            sheet.TextOption8 = reader.ReadAsString();
                             continue;
                         case "rowCount":
                             {
                                 reader.Read();
                                 int rowCount = Convert.ToInt32(reader.Value);
                                 sheet.RowCount = rowCount;
-                                sheet.SetInitialRowCount(new int?(rowCount));
+                                sheet.SetPendingRowIndex(new int?(rowCount));
                                 continue;
                             }
                         case "columnCount":
@@ -674,12 +674,12 @@ namespace GrapeCity.Documents.Excel
                                 reader.Read();
                                 int columnCount = Convert.ToInt32(reader.Value);
                                 sheet.ColumnCount = columnCount;
-                                sheet.SetInitialColumnCount(new int?(columnCount));
+                                sheet.SetPendingColumnIndex(new int?(columnCount));
                                 continue;
                             }
                         case "sparklineGroups":
                             reader.Read();
-                            SparklineSerializer.ReadSparklineGroups(sheet, reader, IsDataOnly());
+                            SparklineSerializer.ReadSparklineGroups(sheet, reader, HasFilterState());
                             continue;
                         case "comments":
                             {
@@ -687,7 +687,7 @@ namespace GrapeCity.Documents.Excel
                                 IList<CommentRecord> sheetComments = CommentSerializer.ReadComments(sheet, reader);
                                 // Comments are parsed even in data-only mode so their tokens are
                                 // consumed, but they are not kept.
-                                if (IsDataOnly())
+                                if (HasFilterState())
                                 {
                                     continue;
                                 }
@@ -719,34 +719,34 @@ namespace GrapeCity.Documents.Excel
                             // The JSON stores zoom as a factor and the sheet as a percentage. For
                             // example, 1.25 becomes 125. The invariant culture keeps decimal
                             // parsing independent of the machine locale.
-                            sheet.SheetView.ZoomPercent = Convert.ToInt32(Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture) * 100d);
+                            sheet.SheetView.Zoom = Convert.ToInt32(Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture) * 100d);
                             continue;
                         case "theme":
                             reader.Read();
-                            ThemeSerializer.ReadTheme(sheet, reader, IsDataOnly());
+                            ThemeSerializer.ReadTheme(sheet, reader, HasFilterState());
                             continue;
                         case "conditionalFormats":
                             reader.Read();
-                            new ConditionalFormatReader().Read(sheet, reader, IsDataOnly());
+                            new ConditionalFormatReader().Read(sheet, reader, HasFilterState());
                             continue;
                         case "states":
                             reader.Read();
-                            sheet.States = ReadJsonString(reader, false);
+                            sheet.TextOption9 = ReadJsonString(reader, false);
                             continue;
                         case "rowHeaderVisible":
                             reader.Read();
-                            sheet.SheetView.RowHeaderVisible = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.ShowRowHeaders = Convert.ToBoolean(reader.Value);
                             continue;
                         case "colHeaderVisible":
                             reader.Read();
-                            sheet.SheetView.ColumnHeaderVisible = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.ShowColumnHeaders = Convert.ToBoolean(reader.Value);
                             continue;
                         case "isProtected":
                             reader.Read();
-                            sheet.RowHeaders.IsProtected = Convert.ToBoolean(reader.Value);
+                            sheet.RowHeaders.nmq = Convert.ToBoolean(reader.Value);
                             // Row-header editing is switched on exactly when the sheet is
                             // protected.
-                            sheet.RowHeaders.Enabled = sheet.RowHeaders.IsProtected;
+                            sheet.RowHeaders.e = sheet.RowHeaders.nmq;
                             continue;
                         case "protectionOption":
                         case "protectionOptions":
@@ -763,7 +763,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.ExtendedProperties.Add("addition", builder.ToString());
+                                sheet.ExtraProperties.Add("addition", builder.ToString());
                                 continue;
                             }
                         case "gantt":
@@ -773,7 +773,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.ExtendedProperties.Add("gantt", builder.ToString());
+                                sheet.ExtraProperties.Add("gantt", builder.ToString());
                                 continue;
                             }
                         case "templateSetting":
@@ -785,7 +785,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Remove(builder.Length - 1, 1);
                                 // The "templateSetting" property is stored under the key
                                 // "templateLossless".
-                                sheet.ExtendedProperties.Add("templateLossless", builder.ToString());
+                                sheet.ExtraProperties.Add("templateLossless", builder.ToString());
                                 continue;
                             }
                         case "dataRanges":
@@ -797,7 +797,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('[');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.ExtendedProperties.Add("dataRanges", builder.ToString());
+                                sheet.ExtraProperties.Add("dataRanges", builder.ToString());
                                 continue;
                             }
                         case "sheetType":
@@ -806,13 +806,13 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "type":
                             reader.Read();
-                            sheet.SheetKind = Convert.ToInt32(reader.Value);
+                            sheet.ReadOrder = Convert.ToInt32(reader.Value);
                             continue;
                         case "reportName":
-                            sheet.ReportName = reader.ReadAsString();
+                            sheet.DisplayPrefix = reader.ReadAsString();
                             continue;
                         case "renderMode":
-                            sheet.RenderMode = (DisplayMode)Enum.Parse(typeof(DisplayMode), reader.ReadAsString(), true);
+                            sheet.CalcState = (DisplayMode)Enum.Parse(typeof(DisplayMode), reader.ReadAsString(), true);
                             continue;
                         case "dirtyStyle":
                             {
@@ -821,7 +821,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.DirtyStyle = builder.ToString();
+                                sheet.CachedKey = builder.ToString();
                                 continue;
                             }
                         case "template":
@@ -837,7 +837,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.Parameter = builder.ToString();
+                                sheet.TextOption11 = builder.ToString();
                                 continue;
                             }
                         case "parameterUI":
@@ -847,7 +847,7 @@ namespace GrapeCity.Documents.Excel
                                 builder.Append('{');
                                 AppendJson(reader, builder);
                                 builder.Remove(builder.Length - 1, 1);
-                                sheet.ParameterUI = builder.ToString();
+                                sheet.TextOption12 = builder.ToString();
                                 continue;
                             }
                         case "printAllPages":
@@ -858,7 +858,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     continue;
                                 }
-                                sheet.PrintAllPages = printAllPages.Value;
+                                sheet.IsDirty = printAllPages.Value;
                                 continue;
                             }
                         case "hiddenRowColStyle":
@@ -866,13 +866,13 @@ namespace GrapeCity.Documents.Excel
                                 StyleReference hiddenStyle = ReadStyle(reader, default(CellRange5?));
                                 if (hiddenStyle.style != null)
                                 {
-                                    sheet.HiddenRowColumnStyle.Style = hiddenStyle.style;
+                                    sheet.DataProvider.Format = hiddenStyle.style;
                                 }
                                 if (hiddenStyle.data == null)
                                 {
                                     continue;
                                 }
-                                sheet.HiddenRowColumnStyle.Data = hiddenStyle.data;
+                                sheet.DataProvider.Extension = hiddenStyle.data;
                                 continue;
                             }
                         case "showHiddenRowCol":
@@ -882,12 +882,12 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     continue;
                                 }
-                                sheet.ShowHiddenRowColumn = showHidden.Value;
+                                sheet.IsLoading = showHidden.Value;
                                 continue;
                             }
                         case "tables":
                             reader.Read();
-                            TableReader.ReadTables(sheet, tableNames, reader, IsDataOnly(), null);
+                            TableReader.ReadTables(sheet, tableNames, reader, HasFilterState(), null);
                             continue;
                         case "visible":
                             {
@@ -915,26 +915,26 @@ namespace GrapeCity.Documents.Excel
                                 continue;
                             }
                         case "rowHeaderData":
-                            sheet.RowHeaderData = ReadJsonText(reader);
+                            sheet.TextOption1 = ReadJsonText(reader);
                             continue;
                         case "colHeaderData":
-                            sheet.ColumnHeaderData = ReadJsonText(reader);
+                            sheet.TextOption2 = ReadJsonText(reader);
                             continue;
                         case "rowHeaderAutoText":
                             reader.Read();
-                            sheet.RowHeaderAutoText = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption3 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "colHeaderAutoText":
                             reader.Read();
-                            sheet.ColumnHeaderAutoText = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption5 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "rowHeaderAutoTextIndex":
                             reader.Read();
-                            sheet.RowHeaderAutoTextIndex = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption4 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "colHeaderAutoTextIndex":
                             reader.Read();
-                            sheet.ColumnHeaderAutoTextIndex = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption6 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "data":
                             reader.Read();
@@ -945,11 +945,11 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "rowOutlines":
                             reader.Read();
-                            new OutlineReader().Read(sheet.Rows, reader, IsDataOnly());
+                            new OutlineReader().Read(sheet.Rows, reader, HasFilterState());
                             continue;
                         case "columnOutlines":
                             reader.Read();
-                            new OutlineReader().Read(sheet.Columns, reader, IsDataOnly());
+                            new OutlineReader().Read(sheet.Columns, reader, HasFilterState());
                             continue;
                         case "outlineColumnOptions":
                             reader.Read();
@@ -972,7 +972,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "slicers":
                             reader.Read();
-                            new SlicerSerializer().ReadSlicers(sheet, reader, pageSetups, IsDataOnly());
+                            new SlicerSerializer().ReadSlicers(sheet, reader, pageSetups, HasFilterState());
                             continue;
                         case "sheetTabColor":
                             reader.Read();
@@ -980,7 +980,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 continue;
                             }
-                            sheet.Protection.TabColor = StyleConverter3.ParseColor(reader.Value as string);
+                            sheet.Protection.Sheet = StyleConverter3.ParseColor(reader.Value as string);
                             continue;
                         case "selections":
                             this.ReadSelection(sheet, reader, out hasSelection);
@@ -991,13 +991,13 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "namedStyles":
                             reader.Read();
-                            this.ReadSheetNamedStyles(sheet, reader, namedStyles, namedStyleCaches, namedStyleMap);
+                            this.ReadNamedStyles(sheet, reader, namedStyles, namedStyleCaches, namedStyleMap);
                             continue;
                         case "floatingObjects":
                             {
                                 reader.Read();
                                 IList<PictureModel> floatingObjects = this.ReadCustomDataList(sheet, reader);
-                                if (IsDataOnly())
+                                if (HasFilterState())
                                 {
                                     continue;
                                 }
@@ -1005,13 +1005,13 @@ namespace GrapeCity.Documents.Excel
                                 continue;
                             }
                         case "charts":
-                            charts.AddRange(ChartSerializer.ReadCharts(sheet, reader, IsDataOnly()));
+                            charts.AddRange(ChartSerializer.ReadCharts(sheet, reader, HasFilterState()));
                             continue;
                         case "shapes":
-                            shapes.AddRange(ShapeSerializer.ReadShapes(sheet, reader, IsDataOnly()));
+                            shapes.AddRange(ShapeSerializer.ReadShapes(sheet, reader, HasFilterState()));
                             continue;
                         case "validations":
-                            this.ReadValidations(sheet, reader);
+                            this.ReadDataValidations(sheet, reader);
                             continue;
                         case "tag":
                             sheet.Tag = this.ReadTagValue(reader);
@@ -1023,7 +1023,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     continue;
                                 }
-                                sheet.ColumnOptions.AltText = altText;
+                                sheet.ColumnOptions.d = altText;
                                 continue;
                             }
                         case "autoGenerateColumns":
@@ -1038,7 +1038,7 @@ namespace GrapeCity.Documents.Excel
                             }
                         case "showRowOutline":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -1046,7 +1046,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "showColumnOutline":
                             reader.Read();
-                            if (IsDataOnly())
+                            if (HasFilterState())
                             {
                                 continue;
                             }
@@ -1057,11 +1057,11 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "rowHeaderColCount":
                             reader.Read();
-                            sheet.RowHeaderColumnCount = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption1 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "colHeaderRowCount":
                             reader.Read();
-                            sheet.ColumnHeaderRowCount = new int?(Convert.ToInt32(reader.Value));
+                            sheet.IntOption2 = new int?(Convert.ToInt32(reader.Value));
                             continue;
                         case "showFormulas":
                             reader.Read();
@@ -1069,7 +1069,7 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         case "showZeros":
                             reader.Read();
-                            sheet.SheetView.ShowZeros = Convert.ToBoolean(reader.Value);
+                            sheet.SheetView.ShowZeroValues = Convert.ToBoolean(reader.Value);
                             continue;
                         case "cellStates":
                             reader.Read();
@@ -1083,19 +1083,19 @@ namespace GrapeCity.Documents.Excel
                             this.ReadSnapMode(reader, sheet);
                             continue;
                         case "rowHeaderSpan":
-                            sheet.RowHeaderSpan = ReadJsonText(reader);
+                            sheet.TextOption3 = ReadJsonText(reader);
                             continue;
                         case "colHeaderSpan":
-                            sheet.ColumnHeaderSpan = ReadJsonText(reader);
+                            sheet.TextOption4 = ReadJsonText(reader);
                             continue;
                         case "rowHeaderColInfos":
-                            sheet.RowHeaderColumnInfos = ReadJsonText(reader);
+                            sheet.TextOption5 = ReadJsonText(reader);
                             continue;
                         case "colHeaderRowInfos":
-                            sheet.ColumnHeaderRowInfos = ReadJsonText(reader);
+                            sheet.TextOption6 = ReadJsonText(reader);
                             continue;
                         case "defaultData":
-                            sheet.DefaultData = ReadJsonText(reader);
+                            sheet.TextOption10 = ReadJsonText(reader);
                             continue;
                         case "attachments":
                             // A missing token after the property name means the input ended early.
@@ -1284,7 +1284,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Pivot tables are always parsed to consume their tokens, but in data-only mode the
             // engine's tables are cleared afterward.
-            if (IsDataOnly())
+            if (HasFilterState())
             {
                 engine.Tables.Clear();
             }
@@ -1303,7 +1303,7 @@ namespace GrapeCity.Documents.Excel
                 // token by token until the object closes.
                 if (reader.TokenType == JsonTokenType2.PropertyName && reader.Value as string == "snapMode")
                 {
-                    sheet.SnapMode = reader.ReadAsInt32();
+                    sheet.IntOption7 = reader.ReadAsInt32();
                 }
             }
         }
