@@ -1,0 +1,93 @@
+using System.Globalization;
+using System.Xml;
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>The drawing part writer's line (a:ln, a:uLn) under the letter the part writer calls it by.</summary>
+    internal partial class DrawingPartWriter
+    {
+        /// <summary>
+        /// ln: the width, cap, compound kind and alignment (left out at their defaults), then its
+        /// fill, dash, join, arrow heads and extensions in the schema's order.
+        /// </summary>
+        internal static void lj(XmlWriter writer, string prefix, string localName, string ns, AxisStyleSettings line, DrawingContext context)
+        {
+            WriteStartElement(writer, prefix, localName, ns);
+            if (line.ad != 0)
+            {
+                writer.WriteAttributeString("w", line.ad.ToString(CultureInfo.InvariantCulture));
+            }
+            if (line.ae != LineCapType.sq)
+            {
+                writer.WriteAttributeString("cap", line.ae.ToString());
+            }
+            if (line.af != CompoundLineType.sng)
+            {
+                writer.WriteAttributeString("cmpd", line.af.ToString());
+            }
+            if (line.ag != PenAlignment.ctr)
+            {
+                writer.WriteAttributeString("algn", line.ag.ToString());
+            }
+            if (line.q != null)
+            {
+                jj(writer, "a", "noFill", ANamespaceUri, line.q);
+            }
+            else if (line.r != null)
+            {
+                jk(writer, "a", "solidFill", ANamespaceUri, line.r);
+            }
+            else if (line.s != null)
+            {
+                jp(writer, "a", "gradFill", ANamespaceUri, line.s);
+            }
+            else if (line.t != null)
+            {
+                jv(writer, "a", "pattFill", ANamespaceUri, line.t);
+            }
+            if (line.u != null)
+            {
+                WriteStartElement(writer, "a", "prstDash", ANamespaceUri);
+                writer.WriteAttributeString("val", line.u.c.ToString());
+                writer.WriteEndElement();
+            }
+            else if (line.v != null)
+            {
+                WriteStartElement(writer, "a", "custDash", ANamespaceUri);
+                writer.WriteEndElement();
+            }
+            if (line.x != null)
+            {
+                WriteStartElement(writer, "a", "round", ANamespaceUri);
+                writer.WriteEndElement();
+            }
+            else if (line.y != null)
+            {
+                WriteStartElement(writer, "a", "bevel", ANamespaceUri);
+                writer.WriteEndElement();
+            }
+            else if (line.z != null)
+            {
+                WriteStartElement(writer, "a", "miter", ANamespaceUri);
+                writer.WriteEndElement();
+            }
+            if (line.aa != null)
+            {
+                WriteStartElement(writer, "a", "headEnd", ANamespaceUri);
+                writer.WriteEndElement();
+            }
+            if (line.ab != null)
+            {
+                WriteStartElement(writer, "a", "tailEnd", ANamespaceUri);
+                writer.WriteEndElement();
+            }
+            if (line.ac != null)
+            {
+                w(writer, "a", "extLst", ANamespaceUri, line.ac, context);
+            }
+            writer.WriteEndElement();
+        }
+    }
+}
