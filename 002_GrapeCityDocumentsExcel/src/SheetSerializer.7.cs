@@ -391,13 +391,13 @@ namespace GrapeCity.Documents.Excel
 						if (name == "selectionPolicy")
 						{
 							reader.abq();
-							sheet.Selection.e = (SelectionType)Convert.ToInt32(reader.nx);
+							sheet.Selection.RangeType = (SelectionType)Convert.ToInt32(reader.nx);
 							continue;
 						}
 						if (name == "selectionUnit")
 						{
 							reader.abq();
-							sheet.Selection.f = (CellScope)Convert.ToInt32(reader.nx);
+							sheet.Selection.Scope = (CellScope)Convert.ToInt32(reader.nx);
 							continue;
 						}
 						if (name == "activeSelectedRangeIndex")
@@ -415,13 +415,13 @@ namespace GrapeCity.Documents.Excel
 			if (selectedRanges.Count > 0)
 			{
 				success = true;
-				sheet.Selection.b = new IntPoint
+				sheet.Selection.ActiveCell = new IntPoint
 				{
 					X = selectedRanges[0].Row,
 					Y = selectedRanges[0].Column
 				};
-				sheet.Selection.c = activeSelectedRangeIndex;
-				sheet.Selection.d = selectedRanges;
+				sheet.Selection.ActiveIndex = activeSelectedRangeIndex;
+				sheet.Selection.Ranges = selectedRanges;
 			}
 		}
 
@@ -523,47 +523,47 @@ namespace GrapeCity.Documents.Excel
 			if (isColTable)
 			{
 				outlineBarPosType = 1;
-				if (sheet.cw_.HasValue)
+				if (sheet.IntOption4.HasValue)
 				{
-					outlineBarPosValue = sheet.cw_.Value;
+					outlineBarPosValue = sheet.IntOption4.Value;
 				}
 				if (outlineBarPosValue < 0)
 				{
-					if (sheet.cn_.HasValue)
+					if (sheet.IntOption1.HasValue)
 					{
-						outlineBarPosValue = sheet.cn_.Value - 1;
+						outlineBarPosValue = sheet.IntOption1.Value - 1;
 					}
 					else
 					{
 						outlineBarPosValue = 0;
 					}
 				}
-				if (sheet.cv_.HasValue)
+				if (sheet.IntOption3.HasValue)
 				{
-					outlineBarPosType = sheet.cv_.Value;
+					outlineBarPosType = sheet.IntOption3.Value;
 				}
 			}
 			else
 			{
 				outlineBarPosType = 2;
-				if (sheet.cy_.HasValue)
+				if (sheet.IntOption6.HasValue)
 				{
-					outlineBarPosValue = sheet.cy_.Value;
+					outlineBarPosValue = sheet.IntOption6.Value;
 				}
 				if (outlineBarPosValue < 0)
 				{
-					if (sheet.co_.HasValue)
+					if (sheet.IntOption2.HasValue)
 					{
-						outlineBarPosValue = sheet.co_.Value - 1;
+						outlineBarPosValue = sheet.IntOption2.Value - 1;
 					}
 					else
 					{
 						outlineBarPosValue = 0;
 					}
 				}
-				if (sheet.cx_.HasValue)
+				if (sheet.IntOption5.HasValue)
 				{
-					outlineBarPosType = sheet.cx_.Value;
+					outlineBarPosType = sheet.IntOption5.Value;
 				}
 			}
 			// A position type of 0 means no placeholder is written. Type 1 selects the "false"
@@ -974,14 +974,14 @@ namespace GrapeCity.Documents.Excel
 								{
 									// While ExtraValues is set and ac() is false, inline style
 									// JSON is stored raw for the cell instead of being parsed.
-									if (this.ExtraValues != null && !this.ac())
+									if (this.ExtraValues != null && !this.HasFilterState())
 									{
 										this.ExtraValues.ac(new CellRange5(i, j, 1, 1), ReadJsonText(reader));
 										continue;
 									}
 									StyleReference cellStyle = ReadStyle(reader, new CellRange5?(new CellRange5(i, j, 1, 1)));
 									cellStyle.name = Guid.NewGuid().ToString();
-									if (this.ac())
+									if (this.HasFilterState())
 									{
 										continue;
 									}
@@ -1021,7 +1021,7 @@ namespace GrapeCity.Documents.Excel
 								{
 									continue;
 								}
-								if (this.ac())
+								if (this.HasFilterState())
 								{
 									continue;
 								}
@@ -1038,7 +1038,7 @@ namespace GrapeCity.Documents.Excel
 									nameRange2 = new CacheSet();
 									nameRanges.Add(styleName, nameRange2);
 								}
-								nameRange2.Primary.a(i, j);
+								nameRange2.Primary.AddRun(i, j);
 								continue;
 							}
 							if (name == "tag")

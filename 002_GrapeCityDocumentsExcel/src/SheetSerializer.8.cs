@@ -263,7 +263,7 @@ namespace GrapeCity.Documents.Excel
             RangeMap<int> rows = sheet.PageSetup.Cells.Index.Rows.ToRangeMap();
             writer.WriteStartObject();
             rows.Compact();
-            CellData cell = null;
+            global::CellData cell = null;
             foreach (RowSpan<int> rowSpan in rows)
             {
                 // Spans may lie entirely past the requested limits. These are skipped, not cut
@@ -470,7 +470,7 @@ namespace GrapeCity.Documents.Excel
                                         if (reader.TokenType != JsonTokenType2.String)
                                         {
                                             StyleReference style = ReadStyle(reader);
-                                            if (IgnoreStyles())
+                                            if (HasFilterState())
                                             {
                                                 break;
                                             }
@@ -495,7 +495,7 @@ namespace GrapeCity.Documents.Excel
                                         // A string style is a reference to a named style. Its row
                                         // index is recorded in the name's cache, in Secondary, for
                                         // rows.
-                                        if (string.IsNullOrEmpty(reader.Value as string) || IgnoreStyles())
+                                        if (string.IsNullOrEmpty(reader.Value as string) || HasFilterState())
                                         {
                                             break;
                                         }
@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel
                                             paramsDictionary.Add(styleName, cache);
                                         }
 
-                                        cache.Secondary.Add(i, 0);
+                                        cache.Secondary.AddRun(i, 0);
                                         break;
                                     }
                                 case "tag":
@@ -576,7 +576,7 @@ namespace GrapeCity.Documents.Excel
                                         if (reader.TokenType != JsonTokenType2.String)
                                         {
                                             StyleReference style = ReadStyle(reader);
-                                            if (IgnoreStyles())
+                                            if (HasFilterState())
                                             {
                                                 break;
                                             }
@@ -596,7 +596,7 @@ namespace GrapeCity.Documents.Excel
                                             break;
                                         }
 
-                                        if (string.IsNullOrEmpty(reader.Value as string) || IgnoreStyles())
+                                        if (string.IsNullOrEmpty(reader.Value as string) || HasFilterState())
                                         {
                                             break;
                                         }
@@ -610,7 +610,7 @@ namespace GrapeCity.Documents.Excel
                                             paramsDictionary.Add(styleName, cache);
                                         }
 
-                                        cache.Tertiary.Add(0, i);
+                                        cache.Tertiary.AddRun(0, i);
                                         break;
                                     }
                                 case "tag":
@@ -658,11 +658,11 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "color":
                             reader.Read();
-                            int colorIndex = sheet.Book.Styles.Palette.GetNearestColorIndex(ColorValue.FromArgb(StyleConverter3.ParseColor((string)reader.Value).Value), 64);
-                            sheet.SheetView.GridlineColorIndex = colorIndex;
+                            int colorIndex = sheet.Book.Events.sr.apd(ColorValue.FromArgb(StyleConverter3.ParseColor((string)reader.Value).Value), 64);
+                            sheet.SheetView.RowHeight = colorIndex;
                             // 64 is the value passed as the fallback to GetNearestColorIndex.
                             // Receiving it back marks the gridline color as the default.
-                            sheet.SheetView.UseDefaultGridlineColor = colorIndex == 64;
+                            sheet.SheetView.UseDefaults = colorIndex == 64;
                             break;
                         case "showVerticalGridline":
                             reader.Read();
@@ -849,28 +849,28 @@ namespace GrapeCity.Documents.Excel
                         }
                         break;
                     case "borderLeft":
-                        ReadBorderDictionary(ref style.Border.Left, entry.Value as Dictionary<string, object>);
-                        style.Border.Left.Normalize();
+                        ReadBorderDictionary(ref style.Border.naz, entry.Value as Dictionary<string, object>);
+                        style.Border.naz.Normalize();
                         break;
                     case "borderTop":
-                        ReadBorderDictionary(ref style.Border.Top, entry.Value as Dictionary<string, object>);
-                        style.Border.Top.Normalize();
+                        ReadBorderDictionary(ref style.Border.nbb, entry.Value as Dictionary<string, object>);
+                        style.Border.nbb.Normalize();
                         break;
                     case "borderRight":
-                        ReadBorderDictionary(ref style.Border.Right, entry.Value as Dictionary<string, object>);
-                        style.Border.Right.Normalize();
+                        ReadBorderDictionary(ref style.Border.nba, entry.Value as Dictionary<string, object>);
+                        style.Border.nba.Normalize();
                         break;
                     case "borderBottom":
-                        ReadBorderDictionary(ref style.Border.Bottom, entry.Value as Dictionary<string, object>);
-                        style.Border.Bottom.Normalize();
+                        ReadBorderDictionary(ref style.Border.nbc, entry.Value as Dictionary<string, object>);
+                        style.Border.nbc.Normalize();
                         break;
                     case "borderHorizontal":
-                        ReadBorderDictionary(ref style.Border.InsideHorizontal, entry.Value as Dictionary<string, object>);
-                        style.Border.InsideHorizontal.Normalize();
+                        ReadBorderDictionary(ref style.Border.f, entry.Value as Dictionary<string, object>);
+                        style.Border.f.Normalize();
                         break;
                     case "borderVertical":
-                        ReadBorderDictionary(ref style.Border.InsideVertical, entry.Value as Dictionary<string, object>);
-                        style.Border.InsideVertical.Normalize();
+                        ReadBorderDictionary(ref style.Border.g, entry.Value as Dictionary<string, object>);
+                        style.Border.g.Normalize();
                         break;
                     case "diagonalDown":
                         {
@@ -889,7 +889,7 @@ namespace GrapeCity.Documents.Excel
                                     style.Border.SetSides &= ~BorderSides.DiagonalDown;
                                 }
                             }
-                            style.Border.Diagonal.SetParts |= BorderPartFlags.Style;
+                            style.Border.h.SetParts |= BorderPartFlags.Style;
                             break;
                         }
                     case "diagonalUp":
@@ -907,7 +907,7 @@ namespace GrapeCity.Documents.Excel
                                     style.Border.SetSides &= ~BorderSides.DiagonalUp;
                                 }
                             }
-                            style.Border.Diagonal.SetParts |= BorderPartFlags.Style;
+                            style.Border.h.SetParts |= BorderPartFlags.Style;
                             break;
                         }
                     case "locked":

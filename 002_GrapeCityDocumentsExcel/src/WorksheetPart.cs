@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
 
             Serializers.Add(new apt(worksheet));
 
-            Serializers.Add(new apl(worksheet.PrintSetup.zh));
+            Serializers.Add(new PrintOptionsPart(worksheet.PrintSetup.zh));
             Serializers.Add(new apm(worksheet.PrintSetup.zi, worksheet.PrintSetup.zj));
 
             Serializers.Add(new apk(worksheet.PrintSetup.zj));
@@ -82,19 +82,19 @@ namespace GrapeCity.Documents.Excel
             useVmlDrawing = worksheet.Pictures.aev;
             if (useVmlDrawing)
             {
-                Serializers.Add(new apw());
+                Serializers.Add(new DrawingPart());
             }
 
             hasDrawings = VmlShapeBuilder.b(worksheet, null) != null;
             if (hasDrawings)
             {
-                Serializers.Add(new apx());
+                Serializers.Add(new LegacyDrawingPart());
             }
 
             useVmlDrawingRight = worksheet.PrintSetup.zl != null && worksheet.PrintSetup.zl.b.h;
             if (useVmlDrawingRight)
             {
-                Serializers.Add(new apy());
+                Serializers.Add(new LegacyDrawingHFPart());
             }
 
             Serializers.Add(new aop(worksheet, Parent));
@@ -170,29 +170,29 @@ namespace GrapeCity.Documents.Excel
             var sparkline = new CalcOperand();
 
             sparkline.n(ws.GetCellRange());
-            var bindingSparklineGroup = Parent.Model.a(ws.Name).i.CellStyleRanges;
+            var bindingSparklineGroup = Parent.Model.GetOrAddEntry(ws.Name).Builder.CellStyleRanges;
             if (bindingSparklineGroup != null)
             {
                 var bindingSparkline = bindingSparklineGroup.av();
                 bindingSparkline.q(new CellRange5(0, 0, dataRange.Item1, dataRange.Item2));
                 sparkline.n(bindingSparkline);
             }
-            var tableRowSparkline = ws.RowOptions.e.c.av();
+            var tableRowSparkline = ws.RowOptions.e.Model.av();
             if (tableRowSparkline != null && tableRowSparkline.i > 0)
             {
                 sparkline.n(tableRowSparkline);
             }
-            var tableColSparkline = ws.ColumnOptions.e.c.av();
+            var tableColSparkline = ws.ColumnOptions.e.Model.av();
             if (tableColSparkline != null && tableColSparkline.i > 0)
             {
                 sparkline.n(tableColSparkline);
             }
-            var tableCellSparkline = ws.RowOptions.f.c.av();
+            var tableCellSparkline = ws.RowOptions.f.Model.av();
             if (tableCellSparkline != null && tableCellSparkline.i > 0)
             {
                 sparkline.n(tableCellSparkline);
             }
-            var bandSparklineGroup = ws.CellTexts.e.c.av();
+            var bandSparklineGroup = ws.CellTexts.e.Model.av();
             if (bandSparklineGroup != null && bandSparklineGroup.i > 0)
             {
                 sparkline.n(bandSparklineGroup);
@@ -205,7 +205,7 @@ namespace GrapeCity.Documents.Excel
             }
             sparkline.ad();
 
-            var rowOffsetsHolder = Parent.Model.e[ws.Name].i.RowStyleRanges;
+            var rowOffsetsHolder = Parent.Model.Entries[ws.Name].Builder.RowStyleRanges;
             var rowOffsets = rowOffsetsHolder == null ? new CellRefSet() : rowOffsetsHolder.at();
             var rowSizes = ws.Rows.ar.au();
             rowSizes.s();
@@ -317,7 +317,7 @@ namespace GrapeCity.Documents.Excel
 
             for (int i = 0; i < sheet.Tables.Count; ++i)
             {
-                RelationshipWriter.a(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotTable", string.Concat("../pivotTables/pivotTable", rels.pivotTableIndex++.ToString(), ".xml"), null);
+                RelationshipWriter.WriteRelationship(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotTable", string.Concat("../pivotTables/pivotTable", rels.pivotTableIndex++.ToString(), ".xml"), null);
             }
 
             IHyperlinks2 hyperlinks = ws.Names;
@@ -332,9 +332,9 @@ namespace GrapeCity.Documents.Excel
                     // A mailto: address with a ScreenTip other than "" has the tip appended as the
                     // subject query. A null ScreenTip also passes this check.
                     if (hyperlink.SubAddress.IndexOf("mailto:", System.StringComparison.Ordinal) == 0 && hyperlink.ScreenTip != "")
-                        RelationshipWriter.a(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink", hyperlink.SubAddress + "?subject=" + hyperlink.ScreenTip, "External");
+                        RelationshipWriter.WriteRelationship(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink", hyperlink.SubAddress + "?subject=" + hyperlink.ScreenTip, "External");
                     else
-                        RelationshipWriter.a(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink", hyperlink.SubAddress, "External");
+                        RelationshipWriter.WriteRelationship(a, string.Concat("rId", (relNum++).ToString()), "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink", hyperlink.SubAddress, "External");
                 }
             }
 
@@ -509,47 +509,47 @@ namespace GrapeCity.Documents.Excel
                 EmitDefaultStyle(a);
             }
 
-            if (this.ws.SheetView.ad != null)
+            if (this.ws.SheetView.Pane != null)
             {
-                if (this.ws.SheetView.ad.e == PaneType.Frozen || this.ws.SheetView.ad.e == PaneType.FrozenSplit)
+                if (this.ws.SheetView.Pane.State == PaneType.Frozen || this.ws.SheetView.Pane.State == PaneType.FrozenSplit)
                 {
-                    a.WriteIntProperty("frozenRowCount", this.ws.SheetView.ao);
-                    a.WriteIntProperty("frozenColCount", this.ws.SheetView.an);
+                    a.WriteIntProperty("frozenRowCount", this.ws.SheetView.Pane.FrozenRows);
+                    a.WriteIntProperty("frozenColCount", this.ws.SheetView.Pane.FrozenColumns);
                 }
             }
 
-            if (this.ws.SheetView.u != ColorValue.mre)
-                a.WriteStringProperty("frozenlineColor", StyleConverter3.ToRgbString(this.ws.SheetView.u, 0));
+            if (this.ws.SheetView.FrozenLineColor != ColorValue.mre)
+                a.WriteStringProperty("frozenlineColor", StyleConverter3.ToRgbString(this.ws.SheetView.FrozenLineColor, 0));
 
-            if (this.ws.Selection.e != SelectionType.MultiRange)
+            if (this.ws.Selection.RangeType != SelectionType.MultiRange)
             {
-                a.WriteIntProperty("selectionPolicy", (int)this.ws.Selection.e);
+                a.WriteIntProperty("selectionPolicy", (int)this.ws.Selection.RangeType);
             }
-            if (this.ws.Selection.f != vz.Cell)
+            if (this.ws.Selection.Scope != CellScope.Cell)
             {
-                a.WriteIntProperty("selectionUnit", (int)this.ws.Selection.f);
+                a.WriteIntProperty("selectionUnit", (int)this.ws.Selection.Scope);
             }
             if (Parent.SaveOptions.IncludeStyles)
             {
-                a.WriteIntProperty("frozenTrailingRowCount", ws.SheetView.q);
-                a.WriteBoolProperty("frozenTrailingRowStickToEdge", ws.SheetView.s);
-                a.WriteIntProperty("frozenTrailingColCount", ws.SheetView.r);
-                a.WriteBoolProperty("frozenTrailingColumnStickToEdge", ws.SheetView.t);
+                a.WriteIntProperty("frozenTrailingRowCount", ws.SheetView.FrozenTrailingRowCount);
+                a.WriteBoolProperty("frozenTrailingRowStickToEdge", ws.SheetView.FrozenTrailingRowStickToEdge);
+                a.WriteIntProperty("frozenTrailingColCount", ws.SheetView.FrozenTrailingColumnCount);
+                a.WriteBoolProperty("frozenTrailingColumnStickToEdge", ws.SheetView.FrozenTrailingColumnStickToEdge);
             }
             // The gridline object is written when either per-direction flag is set, when g is
             // false, or when o is false. The explicit per-direction flags take priority over g.
-            if (this.ws.SheetView.ah != null ||
-                this.ws.SheetView.ai != null ||
+            if (this.ws.SheetView.ShowHorizontalGridlines != null ||
+                this.ws.SheetView.ShowVerticalGridlines != null ||
                 (!this.ws.SheetView.g || !this.ws.SheetView.o))
             {
                 a.WritePropertyName2("gridline");
                 a.BeginObject();
-                if (this.ws.SheetView.ah != null || this.ws.SheetView.ai != null)
+                if (this.ws.SheetView.ShowHorizontalGridlines != null || this.ws.SheetView.ShowVerticalGridlines != null)
                 {
-                    if (this.ws.SheetView.ah != null)
-                        a.WriteBoolProperty("showHorizontalGridline", this.ws.SheetView.ah.Value);
-                    if (this.ws.SheetView.ai != null)
-                        a.WriteBoolProperty("showVerticalGridline", this.ws.SheetView.ai.Value);
+                    if (this.ws.SheetView.ShowHorizontalGridlines != null)
+                        a.WriteBoolProperty("showHorizontalGridline", this.ws.SheetView.ShowHorizontalGridlines.Value);
+                    if (this.ws.SheetView.ShowVerticalGridlines != null)
+                        a.WriteBoolProperty("showVerticalGridline", this.ws.SheetView.ShowVerticalGridlines.Value);
                 }
                 else
                 {
@@ -581,10 +581,10 @@ namespace GrapeCity.Documents.Excel
                 string str = sb.ToString();
                 a.WriteRawValue2(str);
             }
-            else if (!String.IsNullOrEmpty(this.ws.cp_))
+            else if (!String.IsNullOrEmpty(this.ws.TextOption1))
             {
                 a.WritePropertyName2("rowHeaderData");
-                a.WriteRawValue2(this.ws.cp_);
+                a.WriteRawValue2(this.ws.TextOption1);
             }
 
             if (this.ws.NextSheet != null)
@@ -597,10 +597,10 @@ namespace GrapeCity.Documents.Excel
             }
             else
             {
-                var skRes = this.ws.CellFormats.g.c.av();
+                var skRes = this.ws.CellFormats.g.Model.av();
                 // Column header data is written when stored JSON exists or when the header ranges
                 // in skRes are not empty (j is false).
-                if (!String.IsNullOrEmpty(this.ws.cq_) ||
+                if (!String.IsNullOrEmpty(this.ws.TextOption2) ||
                     !skRes.j)
                 {
                     string data = null;
@@ -609,11 +609,11 @@ namespace GrapeCity.Documents.Excel
                     // binding sources are excluded. Only otherwise are the header names merged in.
                     if (skRes.j || !this.Parent.SaveOptions.IncludeBindingSource)
                     {
-                        data = this.ws.cq_;
+                        data = this.ws.TextOption2;
                     }
                     else
                     {
-                        var obj = this.ws.cq_ != null ? (JObject)JsonConvert.DeserializeObject(this.ws.cq_) : null;
+                        var obj = this.ws.TextOption2 != null ? (JObject)JsonConvert.DeserializeObject(this.ws.TextOption2) : null;
                         var dataTable = obj != null && obj["dataTable"] != null ? obj["dataTable"] : null;
                         if (dataTable != null)
                         {
@@ -682,10 +682,10 @@ namespace GrapeCity.Documents.Excel
                     a.EndArray();
                 }
             }
-            else if (!String.IsNullOrEmpty(this.ws.cr_))
+            else if (!String.IsNullOrEmpty(this.ws.TextOption3))
             {
                 a.WritePropertyName2("rowHeaderSpan");
-                a.WriteRawValue2(this.ws.cr_);
+                a.WriteRawValue2(this.ws.TextOption3);
             }
 
             if (this.ws.NextSheet != null)
@@ -707,22 +707,22 @@ namespace GrapeCity.Documents.Excel
                     a.EndArray();
                 }
             }
-            else if (!String.IsNullOrEmpty(this.ws.cs_))
+            else if (!String.IsNullOrEmpty(this.ws.TextOption4))
             {
                 a.WritePropertyName2("colHeaderSpan");
-                a.WriteRawValue2(this.ws.cs_);
+                a.WriteRawValue2(this.ws.TextOption4);
             }
 
-            if (!String.IsNullOrEmpty(this.ws.ct_))
+            if (!String.IsNullOrEmpty(this.ws.TextOption5))
             {
                 a.WritePropertyName2("rowHeaderColInfos");
-                a.WriteRawValue2(this.ws.ct_);
+                a.WriteRawValue2(this.ws.TextOption5);
             }
 
-            if (!String.IsNullOrEmpty(this.ws.cu_))
+            if (!String.IsNullOrEmpty(this.ws.TextOption6))
             {
                 a.WritePropertyName2("colHeaderRowInfos");
-                a.WriteRawValue2(this.ws.cu_);
+                a.WriteRawValue2(this.ws.TextOption6);
             }
 
             if (this.ws.Alignments.e.Model.k > 0)
@@ -737,8 +737,8 @@ namespace GrapeCity.Documents.Excel
                 if (rowHeaderCount != null)
                     a.WriteIntProperty("rowHeaderColCount", rowHeaderCount.Value);
             }
-            else if (ws.cn_ != null)
-                a.WriteIntProperty("rowHeaderColCount", ws.cn_.Value);
+            else if (ws.IntOption1 != null)
+                a.WriteIntProperty("rowHeaderColCount", ws.IntOption1.Value);
 
             if (ws.NextSheet != null)
             {
@@ -746,8 +746,8 @@ namespace GrapeCity.Documents.Excel
                 if (columnHeaderCount != null)
                     a.WriteIntProperty("colHeaderRowCount", columnHeaderCount.Value);
             }
-            else if (ws.co_ != null)
-                a.WriteIntProperty("colHeaderRowCount", ws.co_.Value);
+            else if (ws.IntOption2 != null)
+                a.WriteIntProperty("colHeaderRowCount", ws.IntOption2.Value);
 
             if (!ws.AutoGenerateColumns)
                 a.WriteBoolProperty("autoGenerateColumns", false);
@@ -778,11 +778,11 @@ namespace GrapeCity.Documents.Excel
             if (!ws.ShowColumnOutline && this.Parent.SaveOptions.IncludeStyles)
                 a.WriteBoolProperty("showColumnOutline", false);
 
-            if (ws.lz.Count > 0 && this.Parent.SaveOptions.IncludeStyles)
+            if (ws.nameList.Count > 0 && this.Parent.SaveOptions.IncludeStyles)
             {
                 a.WritePropertyName2("floatingObjects");
                 a.BeginArray();
-                foreach (string floatingObjectName in ws.lz)
+                foreach (string floatingObjectName in ws.nameList)
                 {
                     a.WriteRawValue2(floatingObjectName);
                 }
@@ -818,19 +818,19 @@ namespace GrapeCity.Documents.Excel
             }
             a.WritePropertyName2("theme");
             new ThemePart(bookInfo.Events.ss.vh).aar(a);
-            if (this.ws.de_ != null)
+            if (this.ws.IntOption7 != null)
             {
                 a.WritePropertyName2("shapeCollectionOption");
                 a.BeginObject();
-                a.WriteIntProperty("snapMode", this.ws.de_.Value);
+                a.WriteIntProperty("snapMode", this.ws.IntOption7.Value);
                 a.EndObject();
             }
             if (this.Parent.SaveOptions.IncludeStyles)
             {
-                if (this.ws.df_ != null)
+                if (this.ws.TextOption9 != null)
                 {
                     a.WritePropertyName2("states");
-                    a.WriteRawValue2(this.ws.df_);
+                    a.WriteRawValue2(this.ws.TextOption9);
                 }
 
                 StateRulesSerializer.WriteStateRules(ws, a);
@@ -861,7 +861,7 @@ namespace GrapeCity.Documents.Excel
             // An existing sheetOptions entry in dd_ is updated in place. A missing one is created
             // and stored in dd_, so the loop at line 876 writes it. This changes the worksheet
             // while it is being written.
-            if (this.ws.dd_.TryGetValue("sheetOptions", out object so))
+            if (this.ws.ExtraProperties.TryGetValue("sheetOptions", out object so))
             {
                 // If the stored value is not a JsonObject, sheetOptions becomes null and none of
                 // the options below are applied.
@@ -870,56 +870,56 @@ namespace GrapeCity.Documents.Excel
             else
             {
                 sheetOptions = new JsonObject(null, new List<PropertyEntry>());
-                this.ws.dd_.Add("sheetOptions", sheetOptions);
+                this.ws.ExtraProperties.Add("sheetOptions", sheetOptions);
             }
             if (sheetOptions != null)
             {
-                if (this.ws.cv_ != null)
+                if (this.ws.IntOption3 != null)
                 {
-                    sheetOptions.Entries.Set("rowHeaderAutoText", this.ws.cv_.Value);
+                    sheetOptions.Entries.Set("rowHeaderAutoText", this.ws.IntOption3.Value);
                 }
-                if (this.ws.cx_ != null)
+                if (this.ws.IntOption5 != null)
                 {
-                    sheetOptions.Entries.Set("colHeaderAutoText", this.ws.cx_.Value);
+                    sheetOptions.Entries.Set("colHeaderAutoText", this.ws.IntOption5.Value);
                 }
-                if (this.ws.cw_ != null)
+                if (this.ws.IntOption4 != null)
                 {
-                    sheetOptions.Entries.Set("rowHeaderAutoTextIndex", this.ws.cw_.Value);
+                    sheetOptions.Entries.Set("rowHeaderAutoTextIndex", this.ws.IntOption4.Value);
                 }
-                if (this.ws.cy_ != null)
+                if (this.ws.IntOption6 != null)
                 {
-                    sheetOptions.Entries.Set("colHeaderAutoTextIndex", this.ws.cy_.Value);
+                    sheetOptions.Entries.Set("colHeaderAutoTextIndex", this.ws.IntOption6.Value);
                 }
-                sheetOptions.Entries.Set("rowHeaderVisible", ws.SheetView.v);
-                sheetOptions.Entries.Set("colHeaderVisible", ws.SheetView.w);
+                sheetOptions.Entries.Set("rowHeaderVisible", ws.SheetView.ShowRowHeaders);
+                sheetOptions.Entries.Set("colHeaderVisible", ws.SheetView.ShowColumnHeaders);
                 // Empty selection colors remove any stored key, so an old value from the sheet is
                 // not written again.
-                if (!String.IsNullOrEmpty(this.ws.db_))
+                if (!String.IsNullOrEmpty(this.ws.TextOption7))
                 {
-                    sheetOptions.Entries.Set("selectionBackColor", this.ws.db_);
+                    sheetOptions.Entries.Set("selectionBackColor", this.ws.TextOption7);
                 }
                 else
                 {
                     sheetOptions.Entries.Remove("selectionBackColor");
                 }
-                if (!String.IsNullOrEmpty(this.ws.dc_))
+                if (!String.IsNullOrEmpty(this.ws.TextOption8))
                 {
-                    sheetOptions.Entries.Set("selectionBorderColor", this.ws.dc_);
+                    sheetOptions.Entries.Set("selectionBorderColor", this.ws.TextOption8);
                 }
                 else
                 {
                     sheetOptions.Entries.Remove("selectionBorderColor");
                 }
-                if (this.ws.cz_ != null || this.ws.da_ != null)
+                if (this.ws.DoubleOption1 != null || this.ws.DoubleOption2 != null)
                 {
                     var sheetAreaOffset = new JsonObject(null, new List<PropertyEntry>());
-                    if (this.ws.cz_ != null)
+                    if (this.ws.DoubleOption1 != null)
                     {
-                        sheetAreaOffset.Entries.Set("left", this.ws.cz_.Value);
+                        sheetAreaOffset.Entries.Set("left", this.ws.DoubleOption1.Value);
                     }
-                    if (this.ws.da_ != null)
+                    if (this.ws.DoubleOption2 != null)
                     {
-                        sheetAreaOffset.Entries.Set("top", this.ws.da_.Value);
+                        sheetAreaOffset.Entries.Set("top", this.ws.DoubleOption2.Value);
                     }
                     sheetOptions.Entries.Set("sheetAreaOffset", sheetAreaOffset);
                 }
@@ -929,28 +929,28 @@ namespace GrapeCity.Documents.Excel
             {
                 a.WritePropertyName2("backgroundImage");
                 a.BeginObject();
-                if (this.ws.imageData.c != null)
+                if (this.ws.imageData.Kind != null)
                 {
-                    RepeatMode v = this.ws.imageData.c.Value;
+                    RepeatMode v = this.ws.imageData.Kind.Value;
                     if (v == RepeatMode.None)
                         a.WriteStringProperty("layout", "none");
-                    else if (v == RepeatMode.Tile)
+                    else if (v == RepeatMode.Repeat)
                         a.WriteStringProperty("layout", "repeat");
                 }
-                if (this.ws.imageData.d != null)
-                    a.WriteBoolProperty("fitScreenDPI", this.ws.imageData.d.Value);
-                if (!String.IsNullOrEmpty(this.ws.imageData.e))
-                    a.WriteStringProperty("src", this.ws.imageData.e);
-                else if (this.ws.imageData.nmt != null && this.ws.imageData.nmt.c != null)
+                if (this.ws.imageData.HasAlpha != null)
+                    a.WriteBoolProperty("fitScreenDPI", this.ws.imageData.HasAlpha.Value);
+                if (!String.IsNullOrEmpty(this.ws.imageData.Uri))
+                    a.WriteStringProperty("src", this.ws.imageData.Uri);
+                else if (this.ws.imageData.ImageInfo != null && this.ws.imageData.ImageInfo.c != null)
                 {
-                    a.WriteStringProperty("src", ImageDataUris.ToDataUri(this.ws.imageData.nmt.c, this.ws.imageData.nmt.d));
+                    a.WriteStringProperty("src", ImageDataUris.ToDataUri(this.ws.imageData.ImageInfo.c, this.ws.imageData.ImageInfo.d));
                 }
                 a.EndObject();
             }
 
             // Every dd_ entry is written as-is. Strings go out as raw JSON, so they must already
             // be valid JSON. Values of any other type leave a property name with no value.
-            foreach (var asoPair in this.ws.dd_)
+            foreach (var asoPair in this.ws.ExtraProperties)
             {
                 a.WritePropertyName2(asoPair.Key);
                 if (asoPair.Value is String)
@@ -964,9 +964,9 @@ namespace GrapeCity.Documents.Excel
                 }
             }
 
-            if (this.ws.dh_ != 0)
+            if (this.ws.ReadOrder != 0)
             {
-                a.WriteIntProperty("type", this.ws.dh_);
+                a.WriteIntProperty("type", this.ws.ReadOrder);
             }
             if (this.ws.OutlineLevel != 0)
             {
@@ -977,27 +977,27 @@ namespace GrapeCity.Documents.Excel
                     a.WritePropertyName2("reportLossless");
                     a.BeginObject();
 
-                    a.WriteStringProperty("reportName", this.ws.di_);
-                    a.WriteStringProperty("renderMode", this.ws.dj_.ToString());
-                    if (!string.IsNullOrEmpty(this.ws.dl_))
+                    a.WriteStringProperty("reportName", this.ws.DisplayPrefix);
+                    a.WriteStringProperty("renderMode", this.ws.CalcState.ToString());
+                    if (!string.IsNullOrEmpty(this.ws.TextOption11))
                     {
                         a.WritePropertyName2("parameter");
-                        a.WriteRawValue2(this.ws.dl_);
+                        a.WriteRawValue2(this.ws.TextOption11);
                     }
-                    if (!string.IsNullOrEmpty(this.ws.dm_))
+                    if (!string.IsNullOrEmpty(this.ws.TextOption12))
                     {
                         a.WritePropertyName2("parameterUI");
-                        a.WriteRawValue2(this.ws.dm_);
+                        a.WriteRawValue2(this.ws.TextOption12);
                     }
-                    if (this.ws.dn_)
+                    if (this.ws.IsDirty)
                     {
-                        a.WriteBoolProperty("printAllPages", this.ws.dn_);
+                        a.WriteBoolProperty("printAllPages", this.ws.IsDirty);
                     }
-                    if (this.ws.do_)
+                    if (this.ws.IsLoading)
                     {
-                        a.WriteBoolProperty("showHiddenRowCol", this.ws.do_);
+                        a.WriteBoolProperty("showHiddenRowCol", this.ws.IsLoading);
                     }
-                    SheetStyleWriter availHiddenRowColStyle = Parent.Model.a(this.ws.Name).i;
+                    SheetStyleWriter availHiddenRowColStyle = Parent.Model.GetOrAddEntry(this.ws.Name).Builder;
                     if (availHiddenRowColStyle.PendingIndex != -1)
                     {
                         a.WriteIntProperty("hiddenRowColStyle", availHiddenRowColStyle.PendingIndex);
@@ -1059,7 +1059,7 @@ namespace GrapeCity.Documents.Excel
             var json = new JObject();
             var plist = new List<JProperty>();
 
-            foreach (var rng in this.ws.CellFormats.g.c.av())
+            foreach (var rng in this.ws.CellFormats.g.Model.av())
             {
                 for (int i = rng.ivk; i < rng.d; i++)
                 {

@@ -142,7 +142,7 @@ namespace GrapeCity.Documents.Excel.Template
 
                 if (Binding != null) return Binding.ResultValue;
 
-                if (Element.Role == default(NodeRole))
+                if (Element.Role == default(FieldRole))
                 {
                     if (!(Element.Value is string) || !Element.HasSpan)
                         return Element.Value;
@@ -475,7 +475,7 @@ namespace GrapeCity.Documents.Excel.Template
                     FormulaToken combined = new CellReferenceToken(references.First(), 0, 0);
                     for (int i = 1; i < references.Count; i++)
                     {
-                        FunctionToken union = new FunctionToken(OperatorCode.Union, 0);
+                        GrapeCity.Documents.Excel.FunctionToken union = new GrapeCity.Documents.Excel.FunctionToken(GrapeCity.Documents.Excel.OperatorCode.Union, 0);
                         union.Arguments.Add(combined);
                         union.Arguments.Add(new CellReferenceToken(references.ElementAt(i), 0, 0));
                         combined = union;
@@ -509,7 +509,7 @@ namespace GrapeCity.Documents.Excel.Template
                 List<FormulaToken> arguments = new List<FormulaToken>();
                 c = true;
                 d = true;
-                FunctionToken function = a as FunctionToken;
+                GrapeCity.Documents.Excel.FunctionToken function = a as GrapeCity.Documents.Excel.FunctionToken;
                 if (function != null && !string.IsNullOrEmpty(function.FunctionName) && aggregateFunctions.Contains(function.FunctionName.ToLower()))
                 {
                     c = false;
@@ -549,7 +549,7 @@ namespace GrapeCity.Documents.Excel.Template
             }
 
             //参数c是否以字典方式获取对应数据
-            if (c && Element.Context.ReferenceCache.TryGetValue(b, out var cached))
+            if (c && Element.Context.Relations.TryGetValue(b, out var cached))
             {
                 return cached;
             }
@@ -599,7 +599,7 @@ namespace GrapeCity.Documents.Excel.Template
                     result.Add(reference);
                     // The result is cached only when the node expanded into more than one cell.
                     if (cells.Count > 1)
-                        Element.Context.ReferenceCache[b] = result;
+                        Element.Context.Relations[b] = result;
                 }
             }
             else
@@ -728,7 +728,7 @@ namespace GrapeCity.Documents.Excel.Template
                 // A Repeat template counts only when it spans its whole content along its
                 // direction, and the range is a whole multiple greater than one of that span. For
                 // example, RowSpan 2 matches a range of 4 or 6 rows but not 2 or 5.
-                if (a.Element.Direction == ExpansionDirection.I && a.Element.RowSpan == a.Element.ContentBounds.RowCount && b.RowCount > a.Element.RowSpan && b.RowCount % a.Element.RowSpan == 0)
+                if (a.Element.Direction == ExpansionDirection.V && a.Element.RowSpan == a.Element.ContentBounds.RowCount && b.RowCount > a.Element.RowSpan && b.RowCount % a.Element.RowSpan == 0)
                 {
                     return true;
                 }
@@ -856,11 +856,11 @@ namespace GrapeCity.Documents.Excel.Template
                 if (keyedRanges != null)
                 {
                     var map = keyedRanges.Clone();
-                    map.Intersect(a.Regions);
+                    map.IntersectWith(a.Regions);
                     if (map.IsEmpty) return null;
 
                     var regions = new RegionCollection();
-                    foreach (var pair in map.GetEntries())
+                    foreach (var pair in map.GroupByValue())
                     {
                         // Each key packs the row offset into its low 16 bits and the column offset
                         // into its high 16 bits. For example, 0x00030002 means row 2, column 3.
@@ -894,7 +894,7 @@ namespace GrapeCity.Documents.Excel.Template
                     if (a.Target == ReferenceKind.Rect)
                         item = new CellRange5(Row, Column, RowSpan, ColumnSpan);
                     int repeatCount = owner.NestedLayout.End;
-                    if (owner.Element.Direction == ExpansionDirection.I)
+                    if (owner.Element.Direction == ExpansionDirection.V)
                     {
                         int rowCount = owner.Element.ContentBounds.RowCount;
                         // When the item covers the full content height, all copies are adjacent
@@ -980,7 +980,7 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 if (item.Key.Leading != null && item.Key.Trailing != null)
                 {
-                    if (a == ExpansionDirection.I)
+                    if (a == ExpansionDirection.V)
                     {
                         if (item.Key.Leading != Element)
                             continue;

@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     /// command, enabled state, image (source, type, size), position, button style, visibility,
     /// width and overlay. The style JSON writer names the values by letter, the reader by name.
     /// </summary>
-    internal class CellButton
+    internal partial class CellButton
     {
         /// <summary>buttonBackColor</summary>
         public string add;

@@ -133,7 +133,11 @@ namespace GrapeCity.Documents.Excel.Drawing
         // row) and the offsets into it, to its bottom-right cell and the offsets into that (the
         // offsets in pixels, as the shape keeps them), on the sheet (sheet).
 
-        protected IDrawingHost sheet => this.Sheet;
+        protected IDrawingHost sheet
+        {
+            get { return this.Sheet; }
+            set { this.Sheet = value; }
+        }
 
         /// <summary>
         /// Names the shape (as the Name setter does: the sheet's name list follows), without the
@@ -247,7 +251,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         protected TextFrameAdapter v => this.TextFrameBody;
 
-        protected IDrawingHost sug => this.Sheet;
+        protected IDrawingHost sug
+        {
+            get { return this.Sheet; }
+            set { this.Sheet = value; }
+        }
 
         protected int gs
         {
@@ -320,5 +328,195 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return this.BottomCellOffset; }
             set { this.BottomCellOffset = value; }
         }
+
+        // The shape's parts under the letters the auto shape and the connector read them by: id/ie
+        // the flips, suj the preset kind, cl rebuilds the geometry from it, bc reads the formula of
+        // an anchor's shape, bz/bj read the style and the shape properties (spPr), bk/ca write them,
+        // cc/ce read and write the non-visual properties (cNvPr), cj writes the client data (the
+        // locks), f the formula text, ia the linked cell of the formula, ih the name, im whether it
+        // is a text box, sul the text frame.
+
+        protected bool id
+        {
+            get { return this.FlipHorizontalFlag; }
+            set { this.FlipHorizontalFlag = value; }
+        }
+
+        protected bool ie
+        {
+            get { return this.FlipVerticalFlag; }
+            set { this.FlipVerticalFlag = value; }
+        }
+
+        protected AutoShapeType suj
+        {
+            get { return this.ShapeGeometry; }
+            set { this.ShapeGeometry = value; }
+        }
+
+        protected void cl() => this.RebuildGeometry();
+
+        protected void bc(OOModels.DrawingAnchor anchor) => this.LoadPlaceholderFormula(anchor);
+
+        protected void bz(OOModels.ShapeStyle2 style, RenderContext context) => this.LoadStyleFormat(style, context);
+
+        protected void bj(OOModels.AxisStyle properties, RenderContext context) => this.LoadShapeProperties(properties, context);
+
+        protected OOModels.AxisStyle bk(OOModels.PresetShapeType preset, OOModels.AxisStyle properties, RenderContext context, bool writeGeometry = true, bool reuse = true)
+            => this.WriteShapeProperties(preset, properties, context, writeGeometry, reuse);
+
+        protected OOModels.ShapeStyle2 ca(RenderContext context, bool reuse = true) => this.CreateStyleModel(context, reuse);
+
+        protected void cc(OOModels.BodyModel model) => this.LoadNonVisualProperties(model);
+
+        protected OOModels.BodyModel ce(OOModels.BodyModel model) => this.SaveNonVisualProperties(model);
+
+        protected ControlOptions cj(bool reuse = true) => this.SaveLocks(reuse);
+
+        protected string f
+        {
+            get { return this.FormulaText; }
+            set { this.FormulaText = value; }
+        }
+
+        protected FormulaLink ia
+        {
+            get { return this.FormulaCell; }
+            set { this.FormulaCell = value; }
+        }
+
+        protected string ih => this.Name;
+
+        protected bool im
+        {
+            get { return this.IsTextBoxShape; }
+            set { this.IsTextBoxShape = value; }
+        }
+
+        protected TextFrameAdapter sul => this.TextFrameBody;
+
+        /// <summary>
+        /// The shape's effects (shadow, glow, soft edge, reflection) as an effect list, as its drawing
+        /// hands them to the page (SaveEffects on a copy); null when the shape has none.
+        /// </summary>
+        internal OOModels.EffectList EffectModel => this.SaveEffects(this.Sheet?.Workbook, false);
+
+        // The shape's edges over the given row or column sizes under the letters the picture
+        // serializer and the threaded comment shape read them by: ai its bottom, aj its top, ak its
+        // left, al its right; ap/ao its top and bottom row and am/an its left and right column set
+        // from a position over the sizes.
+
+        internal double ai(AnchorCollection<double> rows) => this.SumRowHeightsToBottom(rows);
+
+        internal double aj(AnchorCollection<double> rows) => this.SumRowHeightsToTop(rows);
+
+        internal double ak(AnchorCollection<double> columns) => this.SumColumnWidthsToLeft(columns);
+
+        internal double al(AnchorCollection<double> columns) => this.SumColumnWidthsToRightEdge(columns);
+
+        protected void ap(double position, AnchorCollection<double> sizes) => this.ResolveTopRow(position, sizes);
+
+        protected void ao(double position, AnchorCollection<double> sizes) => this.ResolveBottomRow(position, sizes);
+
+        protected void am(double position, AnchorCollection<double> sizes) => this.ResolveLeftColumn(position, sizes);
+
+        protected void an(double position, AnchorCollection<double> sizes) => this.ResolveRightColumn(position, sizes);
+
+        /// <summary>
+        /// Gives a copied note its own text frame (a memberwise copy shares its source's), before
+        /// the copy's text is applied again (w in the threaded comment's letters).
+        /// </summary>
+        protected void ResetTextFrame()
+        {
+            this.TextFrameBody = new TextFrameAdapter(this, null, null);
+        }
+
+        protected void w() => this.ResetTextFrame();
+
+        // The shape's frame under the letters the slicer, timeline and generic shapes read it by:
+        // s the group it stands in, i sets its bounds (and cells) as a new shape's, bu reads its
+        // size (ext), bx/bv write its offset and size, q its rotation in 60000ths of a degree,
+        // cd/cf read and write the decorative flag of its cNvPr extensions, hz that flag.
+
+        protected Shape2 s => this.ParentGroup;
+
+        protected void i(IDrawingHost host, string name, double left, double top, double width, double height, AnchorCollection<double> columnSizes, AnchorCollection<double> rowSizes)
+            => this.InitializeBounds(host, name, left, top, width, height, columnSizes, rowSizes);
+
+        protected void bu(OOModels.SizeExtent extent) => this.LoadSize(extent);
+
+        protected OOModels.PointOffset bx(double left, double top) => this.CreateOffsetModel(left, top);
+
+        protected OOModels.SizeExtent bv(double width, double height) => this.CreateExtentModel(width, height);
+
+        protected double q => this.Rotation * 60000;
+
+        protected bool? cd(OOModels.ExtensionList extensions) => this.ReadDecorativeFlag(extensions);
+
+        protected void cf(OOModels.BodyModel model) => this.WriteDecorativeFlag(model);
+
+        protected bool? hz
+        {
+            get { return this.IsDecorative; }
+            set { this.IsDecorative = value; }
+        }
+
+        // The shape's boxes as the shape list measures the cells its shapes cover (GetUsedRange):
+        // the box of its cells fitted as ComputeBounds fits it (the rotation swap, the group
+        // scale), that box turned by the shape's rotation (TransformCorners), whether it is shown
+        // and printed, and its box on a printed page (RotatedBounds).
+
+        internal RectD FitToBounds(RectD cells, RectD own)
+        {
+            return ToRect(this.ComputeBounds(ToBox(cells), ToBox(own)));
+        }
+
+        internal RectD TransformBounds(RectD bounds)
+        {
+            return ToRect(this.TransformCorners(ToBox(bounds)));
+        }
+
+        internal bool IsDisplayed => this.VisibleInternal;
+
+        internal bool IsPrintable => this.PrintFlag != false;
+
+        internal RectD PrintBounds => ToRect(this.RotatedBounds);
+
+        private static Box ToBox(RectD rect) => new Box(rect.X, rect.Y, rect.Width, rect.Height);
+
+        private static RectD ToRect(Box box) => new RectD(box.jbd, box.jbe, box.jbf, box.jbg);
+
+        /// <summary>
+        /// Whether the shape is written to a sheet's JSON (the kinds the shape serializer writes: not
+        /// notes or threaded comments, and not content kept only as it was read, GenericShape).
+        /// </summary>
+        internal bool IsJsonExportable
+        {
+            get
+            {
+                if (this is GenericShape)
+                {
+                    return false;
+                }
+                ShapeType type = this.Type;
+                return type != ShapeType.Comment && type != ShapeType.CommentThreaded;
+            }
+        }
+
+        /// <summary>
+        /// Places the shape at a left and top with a size (in points, as InitializeBounds takes them)
+        /// and anchors it over the given row heights and column widths (the comment serializer's ar).
+        /// </summary>
+        internal void ar(double left, double top, double width, double height, AnchorCollection<double> rowHeights, AnchorCollection<double> columnWidths)
+        {
+            this.TopPoints = top;
+            this.HeightPoints = height;
+            this.LeftPoints = left;
+            this.WidthPoints = width;
+            this.RecomputeAnchors(columnWidths, rowHeights);
+        }
+
+        /// <summary>The shape's hyperlink record (set when a hyperlink is added to the shape, null when it is removed).</summary>
+        public Hyperlink2 x;
     }
 }

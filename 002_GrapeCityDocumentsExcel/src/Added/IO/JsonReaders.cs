@@ -425,6 +425,8 @@ namespace GrapeCity.Documents.Excel
 
         public static void am(CellRange5 range, JsonWriterBase writer) => WriteRange(range, writer);
 
+        public static void a(CellRange5 range, JsonWriterBase writer) => WriteRange(range, writer);
+
         public static bool ToBool(object value) => IsTrue(value);
 
         /// <summary>
@@ -476,6 +478,36 @@ namespace GrapeCity.Documents.Excel
         public static object ReadValue(JsonReader reader) => JsonValues.ReadScalar(reader, true);
 
         public static object ReadObject(JsonReader reader) => ReadValue(reader);
+
+        /// <summary>
+        /// A cell value given as an object or array (the reader stands on its start): its JSON text
+        /// goes to the serializer that text chooses (an error, rich text, a picture, an array of
+        /// values), as the JSON sheet serializer's DeserializeValue does; null when none serves it.
+        /// The sheet is not needed to build the value.
+        /// </summary>
+        public static object g(JsonReader reader, Worksheet2 sheet, bool isArray)
+        {
+            string json = Newtonsoft.Json.Linq.JToken.ReadFrom(reader).ToString(Formatting.None);
+            return new SerializerFactory().CreateSerializer(json, isArray).Deserialize(json);
+        }
+
+        /// <summary>
+        /// Reads the object the reader stands on (at its StartObject) into the dictionary, one
+        /// entry per property (a scalar as it is, an object or array read whole, a repeated name
+        /// keeps its last value), and leaves the reader on the object's end.
+        /// </summary>
+        public static void ReadObject(Dictionary<string, object> properties, JsonReader reader)
+        {
+            int depth = reader.Depth;
+            while (reader.Read() && !(reader.TokenType == JsonToken.EndObject && reader.Depth == depth))
+            {
+                if (reader.TokenType == JsonToken.PropertyName)
+                {
+                    string name = (string)reader.Value;
+                    properties[name] = ReadValue(reader);
+                }
+            }
+        }
 
         public static object d(JsonReader reader) => ReadValue(reader);
 
@@ -703,6 +735,12 @@ namespace GrapeCity.Documents.Excel
         extension(FormulaWriter)
         {
             public static void WriteCellRange(CellRange5 range, JsonWriterBase writer) => JsonHelper.WriteRange(range, writer);
+
+            /// <summary>A range as the part writers write it (row, col, rowCount, colCount).</summary>
+            public static void d(CellRange5 range, JsonWriterBase writer) => JsonHelper.WriteRange(range, writer);
+
+            /// <summary>An element kept as read (a sheet option object, an extra sheet entry) written back as its JSON.</summary>
+            public static void c(JsonWriterBase writer, Reader.JsonObject value) => writer.WriteRawValue2(value.ToString());
         }
     }
 }

@@ -25,7 +25,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     {
         public BackColorValue @as;
 
-        public string at;
+        /// <summary>whether "backColor" is written even when unset (as an explicit null)</summary>
+        public bool at;
 
         /// <summary>"foreColor"</summary>
         public string au;
@@ -36,8 +37,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
         /// <summary>"vAlign"</summary>
         public VerticalAlignment2? aw;
 
-        /// <summary>"font"</summary>
-        public string ax;
+        /// <summary>"font" (a font text in the JSON)</summary>
+        public FontInfo2 ax;
 
         /// <summary>"themeFont"</summary>
         public string ay;
@@ -180,8 +181,21 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     }
 
     /// <summary>The "CellFormatDetails" JSON object of the style files, field by field as the style serializer writes it.</summary>
-    internal class CellFormatDetails
+    internal class CellFormatDetails : GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.IWorksheetStyleData
     {
+        // A custom formatter's settings under the names the style converters give them (as
+        // StyleConverter3 writes a formatter's style data): Name the cached format, Parent the
+        // culture, Category the type, Properties its other options, Owner the customer culture.
+        public string Name { get => acz; set => acz = value; }
+
+        public string Parent { get => ada; set => ada = value; }
+
+        public string Category { get => adb; set => adb = value; }
+
+        public Newtonsoft.Json.Linq.JObject Properties { get => adc; set => adc = value; }
+
+        public string Owner { get => c; set => c = value; }
+
         /// <summary>"customerCultureName"</summary>
         public string c;
 
@@ -297,6 +311,12 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
 
         public Newtonsoft.Json.Linq.JObject adc;
 
+        /// <summary>The decoration the item holds when it is a cell format's decoration (CellFormat.Decoration).</summary>
+        public BorderSource d;
+
+        /// <summary>The input mask the item holds when it is a cell format's mask (CellFormat.Mask).</summary>
+        public BorderStyleEntry g;
+
     }
 
     /// <summary>The "BorderStyleEntry" JSON object of the style files, field by field as the style serializer writes it.</summary>
@@ -396,7 +416,8 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
     /// <summary>The "GradientTypeValue" JSON object of the style files, field by field as the style serializer writes it.</summary>
     internal class GradientTypeValue
     {
-        public int? c;
+        /// <summary>the pattern of a pattern fill (its number in the JSON)</summary>
+        public FillPatternKind? c;
 
         public string d;
 
