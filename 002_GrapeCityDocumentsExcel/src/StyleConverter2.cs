@@ -160,6 +160,17 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// 构建样式表模型。
         /// </summary>
+        // The style store's results and its number formats under the letters the workbook style
+        // writer calls them by (ami.cs), in the order the store declares its methods: a the style
+        // sheet model, b the named style models, c the texts, n a number format stored.
+        public AutoIo.Styles.StyleSheet a() => BuildModel();
+
+        public IReadOnlyList<NameModel> b() => GetNameModels();
+
+        public IReadOnlyList<string> c() => GetTexts();
+
+        public int n(NumberFormatStyle format) => StoreAlignment(format);
+
         public AutoIo.Styles.StyleSheet BuildModel()
         {
             // The xlsx converter builds the extended model type. Both converters return it typed

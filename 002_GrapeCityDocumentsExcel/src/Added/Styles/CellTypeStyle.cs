@@ -340,6 +340,19 @@ namespace GrapeCity.Documents.Excel.AutoIo.Styles
             set => bh = value;
         }
 
+        /// <summary>The kind's id ("typeName": e.g. "11", "12", "13" the kinds measured as rich text), as the sheet's row heights read it.</summary>
+        public string CellTypeId
+        {
+            get => bh;
+            set => bh = value;
+        }
+
+        /// <summary>The style made ready to be written (as e).</summary>
+        public void Prepare()
+        {
+            this.e();
+        }
+
         public CellStyle Clone()
         {
             return (CellStyle)MemberwiseClone();
