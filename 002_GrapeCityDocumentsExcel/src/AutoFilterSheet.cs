@@ -267,6 +267,24 @@ namespace GrapeCity.Documents.Excel
             sheet.um(columnRanges, true);
         }
 
+        /// <summary>A column's criteria cleared (ClearColumnFilter), under the letter the sheet model calls it by.</summary>
+        public void uv(int colId, Worksheet3 sheet)
+        {
+            this.ClearColumnFilter(colId, sheet);
+        }
+
+        /// <summary>Every row the filter hid shown again (ShowAllRows), under the letter the sheet model calls it by.</summary>
+        public void uv(Worksheet3 sheet)
+        {
+            this.ShowAllRows(sheet);
+        }
+
+        /// <summary>A filter applied to a range (ApplyFilter), under the letter the sheet model calls it by.</summary>
+        public void uu(Worksheet3 sheet, CellRange5 range, int columnOffset, FilterCriteria criteria, bool hideButton, out IEnumerable<IndexSpan> rowRanges, out IEnumerable<IndexSpan> columnRanges, bool expandToHeader)
+        {
+            this.ApplyFilter(sheet, range, columnOffset, criteria, hideButton, out rowRanges, out columnRanges, expandToHeader);
+        }
+
         public void ShowAllRows(Worksheet3 sheet)
         {
             if (AutoFilter.Range.IsEmpty)

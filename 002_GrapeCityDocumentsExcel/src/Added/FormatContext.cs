@@ -175,6 +175,12 @@ namespace GrapeCity.Documents.Excel
             get { return this.culture; }
         }
 
+        /// <summary>The culture's language tag, such as "ja-JP" (empty for the invariant culture).</summary>
+        public string LanguageTag
+        {
+            get { return this.culture.Name; }
+        }
+
         /// <summary>The culture's name, such as "ja-JP" (empty for the invariant culture).</summary>
         public string k
         {

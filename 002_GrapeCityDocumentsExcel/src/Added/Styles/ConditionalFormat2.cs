@@ -106,6 +106,13 @@ namespace GrapeCity.Documents.Excel
             set => a = value;
         }
 
+        /// <summary>The priority, under the letter the JSON rule readers set it by.</summary>
+        public int b
+        {
+            get => a;
+            set => a = value;
+        }
+
         public int DxfId
         {
             get => s;
