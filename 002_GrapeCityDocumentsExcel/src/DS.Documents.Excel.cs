@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Returns or sets a class for serializing/deserializing Tag in <see cref="IShape"/> and <see cref="INamedRange"/>.
         /// </summary>
-        public static IJsonSerializer TagJsonSerializer { get { return SpreadsheetDocument.hg; } set { SpreadsheetDocument.hg = value; } }
+        public static IJsonSerializer TagJsonSerializer { get { return SpreadsheetDocument.JsonSerializer; } set { SpreadsheetDocument.JsonSerializer = value; } }
 
         /// <summary>
         /// Returns or sets a class for serializing/deserializing Value in <see cref="INamedRange"/>.
@@ -898,7 +898,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 if (bookView == null)
-                    bookView = new bgi(this);
+                    bookView = new WorkbookViewSettings(this);
                 return bookView;
             }
         }
@@ -2981,6 +2981,9 @@ namespace GrapeCity.Documents.Excel
         /// wrappers are dropped, the workbook-level settings are pushed into the new document, and
         /// its active sheet gets an activate event.
         /// </summary>
+        /// <summary>The workbook's document (Model), as the sheet facades, forms and comments read it.</summary>
+        internal IWorkbookDocument w_ => this.Model;
+
         internal IWorkbookDocument Model
         {
             get { return document; }
