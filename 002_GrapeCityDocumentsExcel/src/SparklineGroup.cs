@@ -165,6 +165,8 @@ namespace GrapeCity.Documents.Excel
             get { return this.isCustomized; }
             set { this.isCustomized = value; }
         }
+        /// <summary>dateAxis: the points are laid out by the dates of the group's date range (its Cell) rather than evenly.</summary>
+        public bool DateAxis { get; set; }
 
         public SparklineGroup(CommentStore a) {
             this.LineWeight = .75;
@@ -208,6 +210,7 @@ namespace GrapeCity.Documents.Excel
             clone.MinScale = this.MinScale;
             clone.NegativeFormat = this.NegativeFormat;
             clone.IsCustomized = this.IsCustomized;
+            clone.DateAxis = this.DateAxis;
             clone.SeriesFormat = this.SeriesFormat;
             clone.ShowHigh = this.ShowHigh;
             clone.ShowLast = this.ShowLast;
