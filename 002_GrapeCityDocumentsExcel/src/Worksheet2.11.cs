@@ -665,14 +665,14 @@ namespace GrapeCity.Documents.Excel
         {
             // Sparklines handles the range before the threaded-comment shapes inside it are
             // deleted.
-            this.Sparklines.cw(removedRange);
+            this.Sparklines.RemoveCommentAt(removedRange);
 
             this.DeleteShapes(removedRange);
         }
 
         public void RecordCommand(GrapeCity.Documents.Excel.Drawing.CommentThread thread)
         {
-            this.Sparklines.cr((CommentThread)(object)thread);
+            this.Sparklines.AddCommentThread((CommentThread)(object)thread);
         }
 
         public void ResetAxes()

@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
             this.Tables.cg(row, count);
             this.Names.OffsetColumns(row, count);
             this.CellComments.cg(row, count);
-            this.Sparklines.cg(row, count);
+            this.Sparklines.DeleteRows(row, count);
             this.Conditions.DeleteRows(row, count);
             this.PrintSetup.SetPrintTitleColumn(row, count);
             this.Outline.RemoveWithinRows(row, count);
@@ -129,7 +129,7 @@ namespace GrapeCity.Documents.Excel
             this.Tables.cf(column, count);
             this.Names.ResizeRows(column, count);
             this.CellComments.cf(column, count);
-            this.Sparklines.cf(column, count);
+            this.Sparklines.InsertColumns(column, count);
             this.Filters.cf(column, count);
             this.Conditions.InsertColumns(column, count);
             this.PrintSetup.SetPageBreakRow(column, count);
@@ -192,7 +192,7 @@ namespace GrapeCity.Documents.Excel
             this.Tables.ch(column, count);
             this.Names.ResizeColumns(column, count);
             this.CellComments.ch(column, count);
-            this.Sparklines.ch(column, count);
+            this.Sparklines.DeleteColumns(column, count);
             this.Conditions.DeleteColumns(column, count);
             this.PrintSetup.SetPageBreakColumn(column, count);
             this.Outline.RemoveWithinColumns(column, count);
@@ -357,7 +357,7 @@ namespace GrapeCity.Documents.Excel
             this.CellTexts.arn(row, column, rowCount, columnCount, shiftRight);
             this.Tables.ci(row, column, rowCount, columnCount, shiftRight);
             this.CellComments.ci(row, column, rowCount, columnCount, shiftRight);
-            this.Sparklines.ci(row, column, rowCount, columnCount, shiftRight);
+            this.Sparklines.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.Names.IsInRange(row, column, rowCount, columnCount, shiftRight);
             this.Filters.ci(row, column, rowCount, columnCount, shiftRight);
             this.Conditions.ShiftTablesIntoRange(row, column, rowCount, columnCount, shiftRight);
@@ -438,7 +438,7 @@ namespace GrapeCity.Documents.Excel
             this.CellTexts.ark(row, column, rowCount, columnCount, shiftLeft);
             this.Tables.cj(row, column, rowCount, columnCount, shiftLeft);
             this.CellComments.cj(row, column, rowCount, columnCount, shiftLeft);
-            this.Sparklines.cj(row, column, rowCount, columnCount, shiftLeft);
+            this.Sparklines.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             this.Names.IsOverlapping(row, column, rowCount, columnCount, shiftLeft);
             this.Conditions.PullTablesIntoRange(row, column, rowCount, columnCount, shiftLeft);
             this.PrintSetup.SetPrintRegion(row, column, rowCount, columnCount, shiftLeft);
@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel
                 this.DataValidations.CopyTo(names, source, destination, target.DataValidations);
 
                 this.CellComments.ck(source, destination, target.CellComments);
-                this.Sparklines.ck(source, destination, target.Sparklines);
+                this.Sparklines.FillRangeBlocks(source, destination, target.Sparklines);
                 this.Names.CopyTo(source, destination, target.Names);
             }
 
@@ -962,7 +962,7 @@ namespace GrapeCity.Documents.Excel
                 this.DataValidations.CopyTo(names, source, row, column, target.DataValidations);
 
                 this.CellComments.ck(source, row, column, target.CellComments);
-                this.Sparklines.ck(source, row, column, target.Sparklines);
+                this.Sparklines.FillRangeAt(source, row, column, target.Sparklines);
                 this.Names.CopyTo(source, row, column, target.Names);
             }
 

@@ -29,6 +29,29 @@ namespace GrapeCity.Documents.Excel
 
         void InsertRows(int index, int count);
 
+        void InsertColumns(int index, int count);
+
+        void DeleteRows(int index, int count);
+
+        void DeleteColumns(int index, int count);
+
+        /// <summary>Cells inserted at the block: the threads of its rows to its right (shift) or of its columns below it move with the cells.</summary>
+        void InsertCells(int row, int column, int rowCount, int columnCount, bool shift);
+
+        void DeleteCells(int row, int column, int rowCount, int columnCount, bool shift);
+
+        /// <summary>Copies the threads of the source block over the destination block of the target sheet (repeated where the destination is a multiple of it).</summary>
+        void FillRangeBlocks(CellRange5 source, CellRange5 destination, CommentsSheet target);
+
+        /// <summary>Copies the threads of the source block to the target sheet at row, column.</summary>
+        void FillRangeAt(CellRange5 source, int row, int column, CommentsSheet target);
+
+        /// <summary>Takes the thread of the range out of the index only (its shape is being deleted by the sheet).</summary>
+        void RemoveCommentAt(CellRange5 range);
+
+        /// <summary>Adds a thread to the index at its anchor, without a shape.</summary>
+        void AddCommentThread(CommentThread comment);
+
         void RemoveComment(CellRange5 range);
 
         /// <summary>The threads of the area's cells are removed (the area is cleared).</summary>
