@@ -39,7 +39,7 @@ namespace GrapeCity.Documents.Excel
             this.CellTexts.arm(row, count);
             this.DataValidations.OffsetColumns(row, count);
             this.PivotTables.MoveRuleDown(row, count);
-            this.Rows.ag(row, count);
+            this.Rows.DeleteRows(row, count);
             this.Tables.cg(row, count);
             this.Names.OffsetColumns(row, count);
             this.CellComments.cg(row, count);
@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel
                 if (drawings.ex.s)
                     drawings = null;
             }
-            this.Hyperlinks.cg(row, count, this);
+            this.Hyperlinks.RemoveRows(row, count, this);
             foreach (ViewOptions view in Columns2.Items)
             {
                 if (view.Pane != null)
@@ -124,8 +124,8 @@ namespace GrapeCity.Documents.Excel
             this.CellFormats.ale(column, count);
             this.DataValidations.ResizeRows(column, count);
             this.PivotTables.ClearRule(column, count);
-            this.Columns.af(column, count);
-            this.Hyperlinks.cf(column, count);
+            this.Columns.InsertRows(column, count);
+            this.Hyperlinks.InsertColumns(column, count);
             this.Tables.cf(column, count);
             this.Names.ResizeRows(column, count);
             this.CellComments.cf(column, count);
@@ -188,7 +188,7 @@ namespace GrapeCity.Documents.Excel
             this.CellFormats.arl(column, count);
             this.DataValidations.ResizeColumns(column, count);
             this.PivotTables.ResetRule(column, count);
-            this.Columns.ag(column, count);
+            this.Columns.DeleteRows(column, count);
             this.Tables.ch(column, count);
             this.Names.ResizeColumns(column, count);
             this.CellComments.ch(column, count);
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel
                 if (drawings.ex.s)
                     drawings = null;
             }
-            this.Hyperlinks.ch(column, count, this);
+            this.Hyperlinks.DeleteColumns(column, count, this);
             foreach (ViewOptions view in Columns2.Items)
             {
                 if (view.Pane != null)
@@ -372,7 +372,7 @@ namespace GrapeCity.Documents.Excel
                 if (drawings.ex.s)
                     drawings = null;
             }
-            this.Hyperlinks.nf(row, column, rowCount, columnCount, shiftRight);
+            this.Hyperlinks.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.Pictures.bba(new CellRange5(row, column, rowCount, columnCount), shiftRight, true);
 
             // These merges run after the shift so the added areas land on the newly inserted rows
@@ -452,7 +452,7 @@ namespace GrapeCity.Documents.Excel
             }
             // The spans returned here are handed to the row collection. When nothing is returned,
             // rows are left untouched.
-            IEnumerable<IndexSpan> spans = this.Hyperlinks.ng(row, column, rowCount, columnCount, shiftLeft);
+            IEnumerable<IndexSpan> spans = this.Hyperlinks.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             if (spans != null)
                 this.Rows.SetHidden(spans, false);
             this.Pictures.bba(new CellRange5(row, column, rowCount, columnCount), shiftLeft, false);
@@ -638,7 +638,7 @@ namespace GrapeCity.Documents.Excel
                     if (!this.Conditions.CanInsertOrDeleteArea(range, direction == InsertShiftDirection.Right))
                         throw new InvalidOperationException(WorkbookMessages.InsertInPivotTable);
 
-                    if (!this.Hyperlinks.nd(range, direction == InsertShiftDirection.Right))
+                    if (!this.Hyperlinks.CanInsertCells(range, direction == InsertShiftDirection.Right))
                         throw new InvalidOperationException(WorkbookMessages.InsertInFilterRange);
 
                     if (!this.ChartObjects.ai(range, direction == InsertShiftDirection.Right))
@@ -692,7 +692,7 @@ namespace GrapeCity.Documents.Excel
                     if (!this.Conditions.CanInsertOrDeleteCells(range, direction == DeleteShiftDirection.Left))
                         throw new InvalidOperationException(WorkbookMessages.DeleteInPivotTable);
 
-                    if (!this.Hyperlinks.ne(range, direction == DeleteShiftDirection.Left))
+                    if (!this.Hyperlinks.CanDeleteCells(range, direction == DeleteShiftDirection.Left))
                         throw new InvalidOperationException(WorkbookMessages.DeleteInFilterRange);
 
                     if (!this.ChartObjects.aj(range, direction == DeleteShiftDirection.Left))

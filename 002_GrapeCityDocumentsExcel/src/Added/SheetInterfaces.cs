@@ -276,6 +276,18 @@ namespace GrapeCity.Documents.Excel
         void Copy(CellRange5 source, int row, int column, ISheetModel targetSheet);
 
         void ShiftRange(int row, int count);
+
+        /// <summary>Rows deleted: the filter's rows go with them (the sheet's hidden rows are updated).</summary>
+        void RemoveRows(int row, int count, Worksheet3 sheet);
+
+        void InsertColumns(int column, int count);
+
+        void DeleteColumns(int column, int count, Worksheet3 sheet);
+
+        void InsertCells(int row, int column, int rowCount, int columnCount, bool shiftColumns);
+
+        /// <summary>Cells deleted: the filter moves with the cells; the rows to show again are returned.</summary>
+        IEnumerable<IndexSpan> DeleteCells(int row, int column, int rowCount, int columnCount, bool shiftColumns);
     }
 
     /// <summary>The data sources a workbook's templates are filled from, by name.</summary>

@@ -60,6 +60,9 @@ namespace GrapeCity.Documents.Excel
 
         void InsertRows(int index, int count);
 
+        /// <summary>Deletes count rows (columns) from index: the ones after them move back.</summary>
+        void DeleteRows(int index, int count);
+
         double GetHeightPixels(int index, bool includeHidden = true);
 
         /// <summary>The number of visible rows (columns) before index (its place among the visible ones).</summary>
