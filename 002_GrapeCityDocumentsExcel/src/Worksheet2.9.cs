@@ -32,7 +32,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static ImageFormat2 DetectImageFormat(byte[] a)
         {
-            var gif = Encoding.ASCII.GetBytes("GIF"); // GIF
+            var gif = System.Text.Encoding.ASCII.GetBytes("GIF"); // GIF
             byte[] png = { 137, 80, 78, 71 }; // PNG
             byte[] jpeg = { 255, 216, 255, 224 }; // jpeg
             byte[] jpeg2 = { 255, 216, 255, 225 }; // jpeg canon
@@ -190,7 +190,7 @@ namespace GrapeCity.Documents.Excel
                 a.SheetTabs2.Add(clone);
                 clone.SheetIndex = a.ComputeSheetIndex(-1, true);
             }
-            else if (this.Owner == HitTestArea.Normal)
+            else if (this.Owner == HitTestArea.Cell)
             {
                 a.InsertSheet(b, clone);
             }
@@ -307,7 +307,7 @@ namespace GrapeCity.Documents.Excel
 
             if (sparklines != null)
             {
-                clone.sparklines = sparklines.Clone(clone);
+                clone.sparklines = ((AutoFilterSheet)sparklines).CloneFor(clone);
             }
 
             if (drawings != null)
@@ -447,7 +447,7 @@ namespace GrapeCity.Documents.Excel
                 clone.imageData = this.imageData.Clone();
             }
 
-            if (this.Owner == HitTestArea.Normal)
+            if (this.Owner == HitTestArea.Cell)
             {
                 clone.Tag2 = null;
             }
@@ -464,7 +464,7 @@ namespace GrapeCity.Documents.Excel
 
             // When the target workbook has no file name, the "dataRanges" entry is kept as a key
             // but set to null.
-            if (string.IsNullOrEmpty(a.FileName))
+            if (string.IsNullOrEmpty(a.Name))
             {
                 if (clone.properties.TryGetValue("dataRanges", out var dts))
                 {
@@ -772,7 +772,7 @@ namespace GrapeCity.Documents.Excel
 
             if (sparklines != null)
             {
-                clone.sparklines = sparklines.Clone(clone);
+                clone.sparklines = ((AutoFilterSheet)sparklines).CloneFor(clone);
             }
 
             if (drawings != null)
@@ -1084,7 +1084,7 @@ namespace GrapeCity.Documents.Excel
                     item.Author = d.Id;
                 }
 
-                this.RemapSharedNames(item.Replies.Comments, b);
+                this.RemapSharedNames(item.Replies.Items, b);
             }
         }
 

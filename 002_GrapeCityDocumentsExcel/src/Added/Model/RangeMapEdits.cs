@@ -66,6 +66,19 @@ namespace GrapeCity.Documents.Excel
                 Move(map, new CellRange5(row + rowCount, column, SheetRows - row - rowCount, columnCount), -rowCount, 0);
         }
 
+        /// <summary>Joins the neighbouring runs of each value's cells (the cells stay the same).</summary>
+        public static void Compact<T>(this RangeMap<T> map)
+        {
+            foreach (KeyValuePair<T, CalcOperand> entry in map.ay())
+                entry.Value.Compact();
+        }
+
+        /// <summary>Compact under the letter the style walks call it by.</summary>
+        public static void w<T>(this RangeMap<T> map)
+        {
+            map.Compact();
+        }
+
         /// <summary>The map turned round: rows become columns and columns rows (its bands are then bands of columns whose runs are rows).</summary>
         public static RangeMap<T> Transpose<T>(this RangeMap<T> map)
         {
