@@ -981,7 +981,7 @@ internal partial class SheetSerializer
         styleRanges.First = CollectStyleRanges(sheet, styleIds, ReferenceTarget.Cell, rowCount, columnCount);
         styleRanges.Second = CollectStyleRanges(sheet, styleIds, ReferenceTarget.Row, rowCount, columnCount);
         styleRanges.Third = CollectStyleRanges(sheet, styleIds, ReferenceTarget.Column, rowCount, columnCount);
-        ThemeName = sheet.ma;
+        ThemeName = sheet.DefaultDataNode;
         ExtraValues = sheet.Charts.tu;
         // When ShowZoom is on, or no options were given, ShowZoom is turned off only while the
         // data is written and then put back. With no options, a temporary instance is created and

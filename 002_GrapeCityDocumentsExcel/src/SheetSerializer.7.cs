@@ -490,7 +490,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						if (name == "defaultDataNode")
 						{
-							table.ma = ReadJsonText(reader);
+							table.DefaultDataNode = ReadJsonText(reader);
 							continue;
 						}
 						if (name == "columnDataArray")

@@ -4,6 +4,7 @@ using System.Globalization;
 using Newtonsoft.Json;
 using GrapeCity.Documents.Excel.AutoIo;
 using GrapeCity.Documents.Excel.AutoIo.Styles;
+using ElementModel = GrapeCity.Documents.Excel.AutoIo.ElementModel;
 
 namespace GrapeCity.Documents.Excel
 {
@@ -85,6 +86,109 @@ namespace GrapeCity.Documents.Excel
                 }
             });
             return mask;
+        }
+
+        /// <summary>
+        /// The label options of a cell style (o: alignment, visibility, font, colour and margin, as
+        /// StyleJsonSerializer.WriteLabelOptions writes them); the font is its CSS text.
+        /// </summary>
+        public static AutoIo.WorksheetStyles.LabelOptions o(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "LabelOptions", context))
+            {
+                return null;
+            }
+            AutoIo.WorksheetStyles.LabelOptions options = new AutoIo.WorksheetStyles.LabelOptions();
+            ReadProperties(reader, "LabelOptions", context, name =>
+            {
+                switch (name)
+                {
+                    case "alignment": options.f = Integer(reader); return true;
+                    case "visibility": options.g = ReadElementModel(reader); return true;
+                    case "font": options.h = ParseCssFont(Text(reader)); return true;
+                    case "foreColor": options.i = Text(reader); return true;
+                    case "margin": options.j = Text(reader); return true;
+                    default: return false;
+                }
+            });
+            return options;
+        }
+
+        /// <summary>A number or a text value (an integer when the JSON holds a whole number).</summary>
+        private static ElementModel ReadElementModel(JsonReader reader)
+        {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Integer)
+            {
+                return new ElementModel { c = Convert.ToInt64(reader.Value, CultureInfo.InvariantCulture) };
+            }
+            return new ElementModel { d = Text(reader) };
+        }
+
+        /// <summary>
+        /// A font as FontSource writes it, "[italic ][bold ]{size}pt {families}" (the families
+        /// separated by commas, a name quoted when it holds a space or comma); null for no text.
+        /// </summary>
+        internal static AutoIo.Styles.FontInfo2 ParseCssFont(string css)
+        {
+            if (string.IsNullOrWhiteSpace(css))
+            {
+                return null;
+            }
+            AutoIo.Styles.FontInfo2 font = new AutoIo.Styles.FontInfo2();
+            string rest = css.Trim();
+            while (true)
+            {
+                int space = rest.IndexOf(' ');
+                string word = space < 0 ? rest : rest.Substring(0, space);
+                string lower = word.ToLowerInvariant();
+                if (lower == "italic" || lower == "oblique")
+                {
+                    font.e = true;
+                }
+                else if (lower == "bold" || lower == "bolder")
+                {
+                    font.f = true;
+                }
+                else if (lower == "normal")
+                {
+                }
+                else if (lower.EndsWith("pt", StringComparison.Ordinal) || lower.EndsWith("px", StringComparison.Ordinal))
+                {
+                    double size;
+                    if (double.TryParse(lower.Substring(0, lower.Length - 2), NumberStyles.Float, CultureInfo.InvariantCulture, out size))
+                    {
+                        // A pixel size is taken at 96 to the inch, as the sheet's sizes are.
+                        font.g = lower.EndsWith("px", StringComparison.Ordinal) ? size * 72.0 / 96.0 : size;
+                    }
+                    rest = space < 0 ? string.Empty : rest.Substring(space + 1);
+                    break;
+                }
+                else
+                {
+                    break;
+                }
+                if (space < 0)
+                {
+                    rest = string.Empty;
+                    break;
+                }
+                rest = rest.Substring(space + 1).TrimStart();
+            }
+            List<string> families = new List<string>();
+            foreach (string part in rest.Split(','))
+            {
+                string family = part.Trim().Trim('"', '\'');
+                if (family.Length > 0)
+                {
+                    families.Add(family);
+                }
+            }
+            font.h = families.ToArray();
+            return font;
         }
 
         private static ButtonSize ReadButtonSize(JsonReader reader, ReaderContext context)
