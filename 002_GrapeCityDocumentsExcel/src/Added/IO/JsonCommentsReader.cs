@@ -26,6 +26,31 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
+    /// <summary>
+    /// Reads a form control's properties part kept as JSON (the package's "ctrlProps/ctrlPropN.json":
+    /// the formControlPr element) by the control properties reader, and keeps the control under the
+    /// part's file name, where the sheets' readers look it up by their relationships' targets.
+    /// </summary>
+    internal class CtrlPropReader : JsonConverterBase
+    {
+        private readonly string name;
+
+        public CtrlPropReader(string name, LoadOptions options)
+        {
+            this.name = name;
+            this.Context = options;
+        }
+
+        public override void Read(Stream stream)
+        {
+            JObject root = JsonPartXml.Load(stream);
+            using (Stream xml = new XmlPartEntry(this.name, root).Open())
+            {
+                this.Context.ControlProperties[this.name] = FormControlReader.Read(xml);
+            }
+        }
+    }
+
     /// <summary>A package part made of a JSON element tree, opened as the part's XML.</summary>
     internal sealed class XmlPartEntry : IPackageEntry
     {
