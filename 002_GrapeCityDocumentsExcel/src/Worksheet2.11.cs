@@ -390,7 +390,7 @@ namespace GrapeCity.Documents.Excel
         public CalcOperand BuildOccupiedRanges()
         {
             var rs = new CalcOperand();
-            CalcOperand cf = this.CellTexts.e.c.av();
+            CalcOperand cf = this.CellTexts.e.Model.av();
             if (cf != null && cf.i > 0)
             {
                 rs.n(cf);
@@ -406,7 +406,7 @@ namespace GrapeCity.Documents.Excel
             }
 
             var cc1 = this.CellFormats.g;
-            foreach (RowSpan<int> rowinterval in cc1.c)
+            foreach (RowSpan<int> rowinterval in cc1.Model)
             {
                 int startRow = rowinterval.ivn;
                 int endRow = rowinterval.ivo;

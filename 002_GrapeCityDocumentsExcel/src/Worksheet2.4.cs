@@ -888,11 +888,11 @@ namespace GrapeCity.Documents.Excel
             if (!CellStyles.e.Model.l)
             {
                 var buttonRanges = new CalcOperand();
-                foreach (var item2 in CellStyles.e.c)
+                foreach (var item2 in CellStyles.e.Model)
                 {
                     foreach (var item3 in item2.e)
                     {
-                        var options = CellStyles.e.a(item3.ivb);
+                        var options = CellStyles.e.GetValue(item3.ivb);
                         // Only styles that carry buttons or drop-downs block overflow. Other cell
                         // styles do not.
                         if (options != null &&
@@ -1191,7 +1191,7 @@ namespace GrapeCity.Documents.Excel
                 state.IsSigned = true;
                 if (Rows.IsRowInGroupSummary(a))
                 {
-                    if (Rows.bd(a))
+                    if (Rows.IsCollapsed(a))
                     {
                         state.HasKey = true;
                         if (OutlineColumn.Primary != null)

@@ -73,6 +73,12 @@ namespace GrapeCity.Documents.Excel
                 entry.Value.Compact();
         }
 
+        /// <summary>Takes every cell's value out (the binding positions regenerated from scratch).</summary>
+        public static void u<T>(this RangeMap<T> map)
+        {
+            map.ak(CellRange5.MaxRange);
+        }
+
         /// <summary>Compact under the letter the style walks call it by.</summary>
         public static void w<T>(this RangeMap<T> map)
         {
@@ -182,6 +188,12 @@ namespace GrapeCity.Documents.Excel
             if (held == 0)
                 return false;
             return held >= end - index ? true : (bool?)null;
+        }
+
+        /// <summary>Gives one index the value (merge: joined with equal neighbouring runs).</summary>
+        public static void Set<T>(this AnchorCollection<T> runs, int index, T value, bool merge)
+        {
+            runs.k(index, 1, value, merge);
         }
 
         /// <summary>The position of the run that holds index; -1 when none does.</summary>
