@@ -468,4 +468,125 @@ namespace GrapeCity.Documents.Excel
             writer.EndArray();
         }
     }
+
+    /// <summary>
+    /// A sheet's column settings in its JSON part (cols): one col per run of columns that share
+    /// their settings and have any (an explicit width, hidden, an outline level, marked to be
+    /// fitted, collapsed), with its 1-based min and max and its width (the sheet's default width
+    /// when it has none of its own, since ColumnReader hides a column of width 0), as ColumnsReader
+    /// reads them back; nothing is written when no column has a setting.
+    /// </summary>
+    internal class ape : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        private readonly List<KeyValuePair<int, int>> runs = new List<KeyValuePair<int, int>>();
+
+        public ape(Worksheet2 worksheet, WorkbookExportContext context)
+            : base("cols", context)
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void Initialize()
+        {
+            runs.Clear();
+            ISheet columns = worksheet.Columns;
+            SortedSet<int> borders = new SortedSet<int>();
+            foreach (RangeEntry<double> entry in columns.HeightOverrides)
+            {
+                borders.Add(entry.iuz);
+                borders.Add(entry.iva);
+            }
+            foreach (IndexSpan span in columns.HiddenRanges)
+            {
+                borders.Add(span.iux);
+                borders.Add(span.iuy);
+            }
+            foreach (RangeEntry<int> entry in columns.at)
+            {
+                borders.Add(entry.iuz);
+                borders.Add(entry.iva);
+            }
+            foreach (IndexSpan span in columns.WrapRanges)
+            {
+                borders.Add(span.iux);
+                borders.Add(span.iuy);
+            }
+            foreach (int index in columns.au)
+            {
+                borders.Add(index);
+                borders.Add(index + 1);
+            }
+            int start = -1;
+            foreach (int border in borders)
+            {
+                if (start >= 0 && border > start && HasSettings(start))
+                {
+                    runs.Add(new KeyValuePair<int, int>(start, border));
+                }
+                start = border;
+            }
+        }
+
+        private bool HasSettings(int column)
+        {
+            ISheet columns = worksheet.Columns;
+            bool noWidth;
+            columns.HeightOverrides.c(column, out noWidth);
+            bool noLevel;
+            int level = columns.at.c(column, out noLevel);
+            return !noWidth || columns.HiddenRanges.b(column) || (!noLevel && level > 0) || columns.WrapRanges.b(column) || columns.au.Contains(column);
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (runs.Count > 0)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            ISheet columns = worksheet.Columns;
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (KeyValuePair<int, int> run in runs)
+            {
+                int column = run.Key;
+                bool noWidth;
+                double width = columns.HeightOverrides.c(column, out noWidth);
+                bool noLevel;
+                int level = columns.at.c(column, out noLevel);
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "col");
+                writer.WriteIntProperty("min", column + 1);
+                writer.WriteIntProperty("max", run.Value);
+                writer.WriteDoubleProperty("width", noWidth ? columns.RowHeight : width);
+                if (!noWidth)
+                {
+                    writer.WriteStringProperty("customWidth", "1");
+                }
+                if (columns.HiddenRanges.b(column))
+                {
+                    writer.WriteStringProperty("hidden", "1");
+                }
+                if (columns.WrapRanges.b(column))
+                {
+                    writer.WriteStringProperty("bestFit", "1");
+                }
+                if (!noLevel && level > 0)
+                {
+                    writer.WriteIntProperty("outlineLevel", level);
+                }
+                if (columns.au.Contains(column))
+                {
+                    writer.WriteStringProperty("collapsed", "1");
+                }
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+    }
 }
