@@ -589,4 +589,129 @@ namespace GrapeCity.Documents.Excel
             writer.EndArray();
         }
     }
+
+    /// <summary>
+    /// A sheet's views in its JSON part (sheetViews): a sheetView per view of the sheet with the
+    /// flags, mode, top left cell, zooms and workbook view that leave their defaults, its pane
+    /// and its selections, each value under the attribute SheetViewReader, PaneReader and
+    /// SelectionReader read it from (so a view written here reads back as it was).
+    /// </summary>
+    internal class aow : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        public aow(Worksheet2 worksheet)
+            : base("sheetViews")
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (worksheet.Columns2 != null && worksheet.Columns2.Items.Count > 0)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (ViewOptions view in worksheet.Columns2.Items)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "sheetView");
+                Flag(writer, "windowProtection", view.ShowRuler, false);
+                Flag(writer, "showFormulas", view.ShowFormulaBar, false);
+                Flag(writer, "showGridLines", view.Visible, true);
+                Flag(writer, "showRowColHeaders", view.ShowHeaders, true);
+                Flag(writer, "showZeros", view.ShowScrollBars, true);
+                Flag(writer, "rightToLeft", view.ShowPageBreaks, false);
+                Flag(writer, "tabSelected", view.ShowZeroValues, false);
+                Flag(writer, "showRuler", view.ShowTabs, true);
+                Flag(writer, "showOutlineSymbols", view.ShowOutline, true);
+                Flag(writer, "defaultGridColor", view.ShowComments, true);
+                Flag(writer, "showWhiteSpace", view.ShowObjects, true);
+                if (view.ViewMode != ViewMode.Normal)
+                {
+                    writer.WriteStringProperty("view", CamelCase(view.ViewMode.ToString()));
+                }
+                if (view.Margins.X != 0 || view.Margins.Y != 0)
+                {
+                    writer.WriteStringProperty("topLeftCell", Cell(view.Margins));
+                }
+                if (view.RowHeight != 64)
+                {
+                    writer.WriteIntProperty("colorId", view.RowHeight);
+                }
+                if (view.Zoom != 100)
+                {
+                    writer.WriteIntProperty("zoomScale", view.Zoom);
+                }
+                if (!view.UseDefaults)
+                {
+                    writer.WriteIntProperty("zoomScaleNormal", view.NormalZoom);
+                }
+                if (view.PageBreakZoom != 60)
+                {
+                    writer.WriteIntProperty("zoomScaleSheetLayoutView", view.PageBreakZoom);
+                }
+                if (view.PageLayoutZoom != 100)
+                {
+                    writer.WriteIntProperty("zoomScalePageLayoutView", view.PageLayoutZoom);
+                }
+                writer.WriteIntProperty("workbookViewId", view.ZoomScaleLayout);
+                WriteChildren(writer, view);
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+
+        private static void WriteChildren(JsonWriterBase writer, ViewOptions view)
+        {
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            if (view.Pane != null)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "pane");
+                writer.WriteIntProperty("xSplit", view.Pane.FrozenRows);
+                writer.WriteIntProperty("ySplit", view.Pane.FrozenColumns);
+                writer.WriteStringProperty("topLeftCell", Cell(view.Pane.FreezeOffset));
+                writer.WriteStringProperty("activePane", CamelCase(view.Pane.Anchor.ToString()));
+                writer.WriteStringProperty("state", CamelCase(view.Pane.State.ToString()));
+                writer.EndObject();
+            }
+            foreach (Selection2 selection in view.Selections)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "selection");
+                writer.WriteStringProperty("pane", CamelCase(selection.Anchor.ToString()));
+                writer.WriteStringProperty("activeCell", Cell(selection.ActiveCell));
+                writer.WriteIntProperty("activeCellId", selection.ActiveIndex);
+                List<string> ranges = new List<string>();
+                foreach (CellRange5 range in selection.Ranges)
+                {
+                    ranges.Add(range.ToString());
+                }
+                writer.WriteStringProperty("sqref", string.Join(" ", ranges));
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+
+        private static void Flag(JsonWriterBase writer, string name, bool value, bool defaultValue)
+        {
+            if (value != defaultValue)
+            {
+                writer.WriteStringProperty(name, value ? "1" : "0");
+            }
+        }
+
+        /// <summary>The A1 reference of a cell kept as a point of its row (X) and column (Y).</summary>
+        private static string Cell(IntPoint cell) => CellReferenceHelper.e(cell.Y) + (cell.X + 1).ToString(CultureInfo.InvariantCulture);
+
+        private static string CamelCase(string name) => char.ToLowerInvariant(name[0]) + name.Substring(1);
+    }
 }
