@@ -714,4 +714,140 @@ namespace GrapeCity.Documents.Excel
 
         private static string CamelCase(string name) => char.ToLowerInvariant(name[0]) + name.Substring(1);
     }
+
+    /// <summary>
+    /// A sheet's auto filter in its JSON part (autoFilter): its range (with the header row the
+    /// reader takes away) and a filterColumn for each column with criteria (values and blanks,
+    /// custom conditions, top 10, dynamic, colour or icon), as AutoFilterReader and its column
+    /// readers read them back. The sort state is not written here.
+    /// </summary>
+    internal class aph : ExportPart
+    {
+        private readonly AutoFilterColumn filter;
+
+        public aph(Worksheet2 worksheet, WorkbookExportContext context)
+            : base("autoFilter", context)
+        {
+            this.filter = worksheet.Hyperlinks.AutoFilter;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (filter != null && !filter.Range.IsEmpty)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            int header = filter.IsDirty ? 0 : 1;
+            CellRange5 range = new CellRange5(filter.Range.Row + header, filter.Range.Column, filter.Range.RowCount - header, filter.Range.ColumnCount);
+            writer.WriteStringProperty("ref", range.ToString());
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            if (filter.Items == null)
+            {
+                return;
+            }
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (FilterColumn column in filter.Items)
+            {
+                if (column?.Filter == null)
+                {
+                    continue;
+                }
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "filterColumn");
+                writer.WriteIntProperty("colId", column.ColumnIndex);
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                WriteCriteria(writer, column.Filter);
+                writer.EndArray();
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+
+        private static void WriteCriteria(JsonWriterBase writer, FilterCriteria criteria)
+        {
+            writer.BeginObject();
+            if (criteria is ValuesFilter values)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "filters");
+                if (values.IncludeBlanks)
+                {
+                    writer.WriteStringProperty("blank", "1");
+                }
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                foreach (object value in values.Values)
+                {
+                    writer.BeginObject();
+                    writer.WriteStringProperty(XmlNames.NodePrefix, "filter");
+                    writer.WriteStringProperty("val", Convert.ToString(value, CultureInfo.InvariantCulture));
+                    writer.EndObject();
+                }
+                writer.EndArray();
+            }
+            else if (criteria is CustomFilter custom)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "customFilters");
+                if (custom.IsAnd)
+                {
+                    writer.WriteStringProperty("and", "1");
+                }
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                foreach (FilterCondition condition in custom.Conditions)
+                {
+                    writer.BeginObject();
+                    writer.WriteStringProperty(XmlNames.NodePrefix, "customFilter");
+                    writer.WriteStringProperty("operator", CamelCase(condition.Operator.ToString()));
+                    writer.WriteStringProperty("val", condition.Value ?? string.Empty);
+                    writer.EndObject();
+                }
+                writer.EndArray();
+            }
+            else if (criteria is Top10Filter top)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "top10");
+                writer.WriteBoolProperty("top", top.IsTop);
+                writer.WriteBoolProperty("percent", top.IsPercent);
+                writer.WriteDoubleProperty("val", top.Amount);
+                writer.WriteDoubleProperty("filterVal", top.Threshold);
+            }
+            else if (criteria is DynamicFilter dynamic)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "dynamicFilter");
+                writer.WriteStringProperty("type", CamelCase(dynamic.DynamicType.ToString()));
+                if (dynamic.FromValue != null)
+                {
+                    writer.WriteStringProperty("val", dynamic.FromValue);
+                }
+                if (dynamic.ToValue != null)
+                {
+                    writer.WriteStringProperty("maxVal", dynamic.ToValue);
+                }
+            }
+            else if (criteria is ColorFilter color)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "colorFilter");
+                writer.WriteIntProperty("dxfId", color.FormatIndex);
+                writer.WriteBoolProperty("cellColor", color.IsEnabled);
+            }
+            else if (criteria is IconFilter icon)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "iconFilter");
+                writer.WriteStringProperty("iconSet", icon.IconSet.ToName());
+                writer.WriteIntProperty("iconId", icon.IconIndex);
+            }
+            writer.EndObject();
+        }
+
+        private static string CamelCase(string name) => string.IsNullOrEmpty(name) ? name : char.ToLowerInvariant(name[0]) + name.Substring(1);
+    }
 }
