@@ -850,4 +850,73 @@ namespace GrapeCity.Documents.Excel
 
         private static string CamelCase(string name) => string.IsNullOrEmpty(name) ? name : char.ToLowerInvariant(name[0]) + name.Substring(1);
     }
+
+    /// <summary>
+    /// A sheet's protection in its JSON part (sheetProtection), written when the sheet is
+    /// protected or has a password: the password or its hash (algorithm, hash, salt, spin count),
+    /// the sheet flag and each action as the file keeps it ("1" where the action is protected,
+    /// the inverse of the allowance SheetProtectionReader reads it back into).
+    /// </summary>
+    internal class api : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        public api(Worksheet2 worksheet)
+            : base("sheetProtection")
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            ProtectionSettings protection = worksheet.RowHeaders;
+            if (protection != null && (protection.e || protection.ab))
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            ProtectionSettings protection = worksheet.RowHeaders;
+            if (!string.IsNullOrEmpty(protection.nmp))
+            {
+                writer.WriteStringProperty("password", protection.nmp);
+            }
+            if (!string.IsNullOrEmpty(protection.z))
+            {
+                writer.WriteStringProperty("algorithmName", protection.ac);
+                writer.WriteStringProperty("hashValue", protection.z);
+                writer.WriteStringProperty("saltValue", protection.aa);
+                writer.WriteIntProperty("spinCount", protection.y);
+            }
+            writer.WriteStringProperty("sheet", protection.e ? "1" : "0");
+            Protected(writer, "objects", protection.f);
+            Protected(writer, "scenarios", protection.g);
+            Protected(writer, "formatCells", protection.h);
+            Protected(writer, "formatColumns", protection.i);
+            Protected(writer, "formatRows", protection.j);
+            Protected(writer, "insertColumns", protection.k);
+            Protected(writer, "insertRows", protection.l);
+            Protected(writer, "insertHyperlinks", protection.m);
+            Protected(writer, "deleteColumns", protection.n);
+            Protected(writer, "deleteRows", protection.o);
+            Protected(writer, "selectLockedCells", protection.p);
+            Protected(writer, "sort", protection.q);
+            Protected(writer, "autoFilter", protection.r);
+            Protected(writer, "pivotTables", protection.s);
+            Protected(writer, "selectUnlockedCells", protection.t);
+            Protected(writer, "allowResizeRows", protection.ad);
+            Protected(writer, "allowResizeColumns", protection.ae);
+            Protected(writer, "allowDragInsertColumns", protection.v);
+            Protected(writer, "allowDragInsertRows", protection.u);
+            Protected(writer, "allowOutlineRows", protection.w);
+            Protected(writer, "allowOutlineColumns", protection.x);
+        }
+
+        private static void Protected(JsonWriterBase writer, string name, bool allowed)
+        {
+            writer.WriteStringProperty(name, allowed ? "0" : "1");
+        }
+    }
 }
