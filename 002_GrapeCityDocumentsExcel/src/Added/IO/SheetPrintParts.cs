@@ -919,4 +919,153 @@ namespace GrapeCity.Documents.Excel
             writer.WriteStringProperty(name, allowed ? "0" : "1");
         }
     }
+
+    /// <summary>
+    /// A sheet's data validations in its JSON part (dataValidations): a dataValidation per rule
+    /// with its kind, operator, error style, input mode, flags, titles and messages, its cells
+    /// (sqref), its highlight style (lossless) and its formulas as the file keeps them (formulas
+    /// without "=", a literal list quoted, dates and times as numbers), as DataValidationsReader
+    /// reads them back; nothing is written for a sheet without rules.
+    /// </summary>
+    internal class apt : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        public apt(Worksheet2 worksheet)
+            : base("dataValidations")
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (worksheet.DataValidations?.Rules != null && worksheet.DataValidations.Rules.Count > 0)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            writer.WriteIntProperty("count", worksheet.DataValidations.Rules.Count);
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (DataValidationRule rule in worksheet.DataValidations.Rules)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "dataValidation");
+                if (rule.Type != ValidationType.None)
+                {
+                    writer.WriteStringProperty("type", CamelCase(rule.Type.ToString()));
+                }
+                if (rule.Operator != ValidationOperator2.Between)
+                {
+                    writer.WriteStringProperty("operator", CamelCase(rule.Operator.ToString()));
+                }
+                if (rule.t != ValidationAlertStyle2.Stop)
+                {
+                    writer.WriteStringProperty("errorStyle", CamelCase(rule.t.ToString()));
+                }
+                if (rule.o != IMEModeType.NoControl)
+                {
+                    writer.WriteStringProperty("imeMode", CamelCase(rule.o.ToString()));
+                }
+                Flag(writer, "allowBlank", rule.p);
+                Flag(writer, "showDropDown", rule.s);
+                Flag(writer, "showInputMessage", rule.q);
+                Flag(writer, "showErrorMessage", rule.r);
+                Text(writer, "errorTitle", rule.u);
+                Text(writer, "error", rule.v);
+                Text(writer, "promptTitle", rule.w);
+                Text(writer, "prompt", rule.x);
+                Text(writer, "sqref", rule.Sqref);
+                if (rule.HighlightStyle != null)
+                {
+                    writer.WritePropertyName2("lossless");
+                    writer.BeginObject();
+                    writer.WriteStringProperty("highlightStyle", HighlightJson(rule.HighlightStyle));
+                    writer.EndObject();
+                }
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                WriteFormula(writer, "formula1", rule, rule.Formula1);
+                WriteFormula(writer, "formula2", rule, rule.Formula2);
+                writer.EndArray();
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+
+        private void WriteFormula(JsonWriterBase writer, string name, DataValidationRule rule, ValidationValue formula)
+        {
+            if (formula == null)
+            {
+                return;
+            }
+            string text = formula.GetText(OutputFormat.File, FormatContext.e, worksheet);
+            if (formula.IsFormula)
+            {
+                if (text.StartsWith("=", StringComparison.Ordinal))
+                {
+                    text = text.Substring(1);
+                }
+            }
+            else if (rule.Type == ValidationType.List)
+            {
+                text = "\"" + text + "\"";
+            }
+            if (string.IsNullOrEmpty(text))
+            {
+                return;
+            }
+            writer.BeginObject();
+            writer.WriteStringProperty(XmlNames.NodePrefix, name);
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            writer.WriteString(text);
+            writer.EndArray();
+            writer.EndObject();
+        }
+
+        /// <summary>The highlight style as the JSON text ParseHighlightStyle reads.</summary>
+        private static string HighlightJson(HighlightStyle style)
+        {
+            Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject
+            {
+                ["position"] = (int)style.e,
+                ["type"] = (int)style.f,
+            };
+            if (style.g != null)
+            {
+                json["color"] = style.g;
+            }
+            if (style.h != null)
+            {
+                json["image"] = style.h;
+            }
+            return json.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        private static void Flag(JsonWriterBase writer, string name, bool value)
+        {
+            if (value)
+            {
+                writer.WriteStringProperty(name, "1");
+            }
+        }
+
+        private static void Text(JsonWriterBase writer, string name, string value)
+        {
+            if (value != null)
+            {
+                writer.WriteStringProperty(name, value);
+            }
+        }
+
+        private static string CamelCase(string name) => char.ToLowerInvariant(name[0]) + name.Substring(1);
+    }
 }
