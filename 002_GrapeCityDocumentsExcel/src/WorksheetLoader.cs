@@ -358,14 +358,14 @@ namespace GrapeCity.Documents.Excel
 				}
 			}
 			// The default, header and hidden row or column style indexes collected during reading
-			// go to this sheet's style builder before OnLoaded runs.
+			// go to this sheet's style builder before its end-of-load step (dn) runs.
 			StyleContext styleContext = base.Context.StyleContexts.GetOrAddEntry(this.worksheet.Name);
 			styleContext.Builder.DefaultStyleIndex = this.viewState.DefaultStyleIndex;
 			styleContext.Builder.RowHeaderStyleIndex = this.viewState.RowHeaderStyleIndex;
 			styleContext.Builder.ColumnHeaderStyleIndex = this.viewState.ColumnHeaderStyleIndex;
 			styleContext.Builder.HiddenRowColumnStyleIndex = this.viewState.HiddenRowColumnStyleIndex;
 			this.worksheet.ApplyLoadedStyles(this.viewState);
-			this.worksheet.OnLoaded();
+			this.worksheet.dn();
 			// Cell indexes are published to the context only when something was recorded, so
 			// sheets with no indexes add no entry.
 			bool flag23 = !this.cellIndexes.IsEmpty;
