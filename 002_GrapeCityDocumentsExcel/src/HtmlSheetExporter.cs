@@ -1605,7 +1605,7 @@ namespace GrapeCity.Documents.Excel
       {
         imageId = localImage.Name;
         sourceKind = "local";
-        ContentEntry entry = (ContentEntry)(view.ef_.ParentWorkbook.Model as SpreadsheetDocument).Protection.dc.b(localImage.Id);
+        ContentEntry entry = (ContentEntry)(view.ef_.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.dc.b(localImage.Id);
         if (entry != null)
         {
           data = entry.Payload;
@@ -1620,7 +1620,7 @@ namespace GrapeCity.Documents.Excel
           sourceKind = "web";
           lock (WebRequestHandlers.SyncRoot)
           {
-            ContentEntry entry = (ContentEntry)(view.ef_.ParentWorkbook.Model as SpreadsheetDocument).Protection.db.b(webImage.Index);
+            ContentEntry entry = (ContentEntry)(view.ef_.Sheet.ParentWorkbook.Model as SpreadsheetDocument).Protection.db.b(webImage.Index);
             if (entry != null)
             {
               data = entry.Payload;
