@@ -320,7 +320,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// 将命名引用写入工作簿
         /// </summary>
-        private static void ApplyDefinedNames(WorkbookBuilder ebook, List<DefinedNameKey> definedName, UniqueList<string> sheetAddresses)
+        internal static void ApplyDefinedNames(WorkbookBuilder ebook, List<DefinedNameKey> definedName, UniqueList<string> sheetAddresses)
         {
             // Applies each name at book scope when its index is negative, else to that sheet; a
             // name with no matching sheet is dropped.
