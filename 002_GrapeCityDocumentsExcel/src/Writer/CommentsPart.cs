@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel.Writer
 
             // Each thread adds one placeholder author. With 3 legacy authors and 2 threads, the
             // thread entries sit at indexes 3 and 4.
-            foreach (var thread in threadedComments.Threads)
+            foreach (var thread in threadedComments.Comments)
             {
                 authors.Add(CreateThreadedAuthor(thread.Id));
             }
