@@ -126,11 +126,11 @@ internal static class ContentTypesWriter
             cacheDefinitionIndex++;
             // A records part is listed only when lnw is set and bi.i is null. A non-null bi.i
             // lists richPivotRecords instead.
-            if (pivotCache.lnw && pivotCache.bi.i == null)
+            if (pivotCache.lnw && pivotCache.PrivateData.Groups2 == null)
             {
                 ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/pivotCache/pivotCacheRecords" + cacheRecordsIndex + ".xml", "application/vnd.openxmlformats-officedocument.spreadsheetml.pivotCacheRecords+xml");
             }
-            if (pivotCache.bi.i != null)
+            if (pivotCache.PrivateData.Groups2 != null)
             {
                 ContentTypesWriter.WriteOverrideElement(xmlWriter, "/xl/pivotCache/richPivotRecords" + cacheRecordsIndex + ".xml", "application/vnd.openxmlformats-officedocument.spreadsheetml.richPivotRecords+xml");
             }
