@@ -154,7 +154,7 @@ namespace GrapeCity.Documents.Excel
             bool useSpill = false;
             if (includeSpill)
             {
-                var spillInfo = Sheet.Views.ye();
+                var spillInfo = Sheet.SpillStore.GetOccupiedRegion();
                 // The range tested is the whole column: one column wide and 1048576 rows tall.
                 if (spillInfo != null && !spillInfo.j && spillInfo.r(new CellRange5(0, StoreIndex, 1048576, 1)))
                     useSpill = true;
@@ -187,7 +187,7 @@ namespace GrapeCity.Documents.Excel
             if (includeSpill)
             {
                 CellRefSet spillRows = null;
-                var spillInfo = Sheet.Views.ye();
+                var spillInfo = Sheet.SpillStore.GetOccupiedRegion();
                 if (spillInfo != null && !spillInfo.j)
                 {
                     foreach (CellRun cellRun in spillInfo)
