@@ -3441,7 +3441,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         int value = UserDefinedIds[pho.b + row - pho.c];
                         // Ids outside the object table give null rather than an exception.
-                        object obj = value < Sheet.ObjectTable.g ? Sheet.ObjectTable.b(value) : null;
+                        object obj = value < Sheet.ObjectTable.Count ? Sheet.ObjectTable.b(value) : null;
                         if (obj != null && obj.GetType().IsArray && Sheet.TryParseInput(null, obj, out string refstr) && refstr != null)
                         {
                             type = ValueFlags.Text;

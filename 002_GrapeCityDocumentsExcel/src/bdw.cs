@@ -33,9 +33,9 @@ namespace GrapeCity.Documents.Excel
             // at least one cache. A cast that gives null is the same as having no caches.
             if (selectedPivotCacheBookInternal != null && selectedPivotCacheBookInternal.oy.Count > 0)
             {
-                nq.Add(new aoh(selectedPivotCacheBookInternal));
+                nq.Add(new PivotCachesWriter(selectedPivotCacheBookInternal));
             }
-            nq.Add(new aog(bookInternal, ctx));
+            nq.Add(new ExtLstWriter(bookInternal, ctx));
             d.Add(new VersionWriter());
         }
 
