@@ -801,9 +801,9 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				// When book is not None the workbook comes from ParentSheet, so ParentSheet must
+				// When book is not its default (none) the workbook comes from ParentSheet, so ParentSheet must
 				// be set in that case.
-				if (this.book != HitTestArea.None)
+				if (this.book != default(HitTestArea))
 				{
 					return this.ParentSheet.Book;
 				}
@@ -1109,7 +1109,7 @@ namespace GrapeCity.Documents.Excel
 				// its own start. Example: a starts at column 5, b = 2 and the filter starts at
 				// column 3, giving 4.
 				int column = tables.Count > 0 ? b : a.StartColumn + b - filter.AutoFilter.d.StartColumn;
-				filter.uv(column, (Worksheet3)this);
+				((AutoFilterSheet)filter).ClearColumnFilter(column, (Worksheet3)this);
 				if (tables.Count > 0)
 				{
 					tables[0].be();
@@ -1125,12 +1125,12 @@ namespace GrapeCity.Documents.Excel
 
 		public void ClearFilters()
 		{
-			// FilterMode is read before uv because uv can change it. Formulas.Clear must run only
+			// FilterMode is read before ShowAllRows because it can change it. Formulas.Clear must run only
 			// on a real change from filtering to not filtering.
 			bool filterMode = this.Hyperlinks.FilterMode;
 			if (filterMode)
 			{
-				this.Hyperlinks.uv((Worksheet3)this);
+				((AutoFilterSheet)this.Hyperlinks).ShowAllRows((Worksheet3)this);
 			}
 			if (filterMode && !this.Hyperlinks.FilterMode)
 			{
@@ -1149,7 +1149,7 @@ namespace GrapeCity.Documents.Excel
 			bool filterMode = a.k.FilterMode;
 			if (filterMode)
 			{
-				a.k.uv(a.i);
+				a.k.ShowAllRows(a.i);
 				a.be();
 			}
 			if (filterMode && !a.k.FilterMode)
@@ -1246,11 +1246,11 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.IList<GrapeCity.Documents.Excel.Core.Table.TableDefinition> tables = this.Tables.ayf(new System.Collections.Generic.List<CellRange5> { a });
 			if (tables.Count == 1)
 			{
-				tables[0].k.uu(this, tables[0].b, b, c, d, out firstRanges, out secondRanges, false);
+				tables[0].k.ApplyFilter(this, tables[0].b, b, c, d, out firstRanges, out secondRanges, false);
 			}
 			else
 			{
-				this.Hyperlinks.uu(this, a, b, c, d, out firstRanges, out secondRanges, e);
+				((AutoFilterSheet)this.Hyperlinks).ApplyFilter(this, a, b, c, d, out firstRanges, out secondRanges, e);
 			}
 			// First spans are passed false and second spans true, in that order, so both results
 			// from the filter reach the row model.
@@ -1271,7 +1271,7 @@ namespace GrapeCity.Documents.Excel
 			System.Collections.Generic.IEnumerable<IndexSpan> secondRanges;
 			// Re-applies the sheet filter's current criteria and pushes the two span sets to the
 			// rows.
-			this.Hyperlinks.AutoFilter.a(this, out firstRanges, out secondRanges);
+			this.Hyperlinks.AutoFilter.CalculateVisibleRanges(this, out firstRanges, out secondRanges);
 			this.Rows.SetHidden(firstRanges, false);
 			this.Rows.SetHidden(secondRanges, true);
 		}
@@ -1288,7 +1288,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						System.Collections.Generic.IEnumerable<IndexSpan> firstRanges = null;
 						System.Collections.Generic.IEnumerable<IndexSpan> secondRanges = null;
-						table.k.AutoFilter.a(this, out firstRanges, out secondRanges);
+						table.k.AutoFilter.CalculateVisibleRanges(this, out firstRanges, out secondRanges);
 						this.Rows.SetHidden(firstRanges, false);
 						this.Rows.SetHidden(secondRanges, true);
 					}
@@ -1436,13 +1436,13 @@ namespace GrapeCity.Documents.Excel
 			// is cleared before the new one is loaded, and caches are invalidated afterwards.
 			if (a != null)
 			{
-				this.Rows.at.u();
+				this.Rows.at.av();
 				this.Rows.at.y(a);
 				this.Rows.InvalidateCaches();
 			}
 			if (b != null)
 			{
-				this.Columns.at.u();
+				this.Columns.at.av();
 				this.Columns.at.y(b);
 				this.Columns.InvalidateCaches();
 			}
