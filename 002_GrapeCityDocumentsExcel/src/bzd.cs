@@ -444,7 +444,7 @@ namespace GrapeCity.Documents.Excel
 
         public void ShowAllData()
         {
-            this._ws.SheetDataAccess.uv();
+            ((Worksheet2)this._ws.SheetDataAccess).ClearFilters();
         }
 
         public AutoFilter(WorksheetImpl ws)
