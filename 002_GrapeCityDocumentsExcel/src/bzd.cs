@@ -680,9 +680,9 @@ namespace GrapeCity.Documents.Excel
 
         public IIconSet this[string Index]
         {
-            // The string is mapped to an icon set type through IconSetLookup.b, and the cast
+            // The string is mapped to an icon set type through IconSetCatalog.ParseIconSet, and the cast
             // follows that result without a range check.
-            get => new IconSet((IconSetType2)IconSetLookup.b(Index));
+            get => new IconSet((IconSetType2)IconSetCatalog.ParseIconSet(Index));
         }
     }
 
@@ -1327,9 +1327,9 @@ namespace GrapeCity.Documents.Excel
 
         public void ShowLevels(int rowLevel = 0, int colLevel = 0)
         {
-            // The levels are passed to ci minus one, so the default 0 becomes -1; for example
+            // The levels are passed to the sheet's ResetCell (each axis's ToggleGroupsAt) minus one, so the default 0 becomes -1; for example
             // rowLevel 2 is sent as 1. A change notification is raised afterwards.
-            this._ws.ci(rowLevel - 1, colLevel - 1);
+            this._ws.SheetDataAccess.ResetCell(rowLevel - 1, colLevel - 1);
             this._ws.ParentWorkbook.RaiseChanged();
         }
 
