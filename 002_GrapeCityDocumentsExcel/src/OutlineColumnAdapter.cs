@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
                 return;
             }
 
-            var cells = _worksheet.GetMergedCellArray(0, _worksheet.SheetDataAccess.OutlineColumn.SelectedIndex,
+            var cells = _worksheet.GetRangeData(0, _worksheet.SheetDataAccess.OutlineColumn.SelectedIndex,
                 usedRange.Row + usedRange.RowCount, 1);
             var validate = new List<Tuple<int, int>>();
             for (int i = 0; i < cells.GetLength(0); i++)
@@ -77,7 +77,7 @@ namespace GrapeCity.Documents.Excel
                 var currentLevel = 0;
                 if (cells[i, 0].Alignment != null)
                 {
-                    currentLevel = cells[i, 0].Alignment.IndentLevel;
+                    currentLevel = cells[i, 0].Alignment.Indent;
                 }
 
                 if (validate.Count == 0)
@@ -249,7 +249,7 @@ namespace GrapeCity.Documents.Excel
         {
             IList<int> rows = new List<int>();
             rows.Add(row);
-            if (_worksheet.SheetDataAccess.OutlineManager.IsGroup(row))
+            if (_worksheet.SheetDataAccess.Rows.IsRowInGroupSummary(row))
             {
                 var usedRange = _worksheet.SheetDataAccess.GetUsedRange(UsedRangeType.Style, null);
                 var level = _worksheet.SheetDataAccess.Rows.GetOutlineLevelIndex(row);
@@ -276,7 +276,7 @@ namespace GrapeCity.Documents.Excel
         public void SetCollapsed(int rowIndex, bool value)
         {
             // The value is passed to the outline manager inverted.
-            _worksheet.SheetDataAccess.OutlineManager.SetCollapsed(rowIndex, !value);
+            _worksheet.SheetDataAccess.Rows.SetGroupCollapsed(rowIndex, !value);
         }
     }
 }
