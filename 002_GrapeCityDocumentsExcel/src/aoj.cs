@@ -518,7 +518,7 @@ namespace GrapeCity.Documents.Excel
               if (reader.aaj() == JsonToken2.StartObject)
               {
                 Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                JsonHelper.w(dictionary, reader);
+                JsonHelper.ReadObject(dictionary, reader);
                 format = new CellFormat4();
                 // The style is parsed into a standalone format with an empty range because it is
                 // not tied to any cell.
@@ -1059,7 +1059,7 @@ namespace GrapeCity.Documents.Excel
           if (reader.aaj() == JsonToken2.StartObject)
           {
             Dictionary<string, object> item = new Dictionary<string, object>();
-            JsonHelper.w(item, reader);
+            JsonHelper.ReadObject(item, reader);
             items.Add((object) item);
           }
         }
@@ -1068,7 +1068,7 @@ namespace GrapeCity.Documents.Excel
       else if (reader.aaj() == JsonToken2.StartObject)
       {
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        JsonHelper.w(dictionary, reader);
+        JsonHelper.ReadObject(dictionary, reader);
         properties.Add(key, (object) dictionary);
       }
       else
