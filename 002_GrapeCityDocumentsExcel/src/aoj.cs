@@ -251,12 +251,12 @@ namespace GrapeCity.Documents.Excel
             case "showVerticalGridline":
               reader.aab();
               showVertical = Convert.ToBoolean(reader.aah());
-              this.sheet.SheetView.ai = new bool?(showVertical);
+              this.sheet.SheetView.ShowVerticalGridlines = new bool?(showVertical);
               continue;
             case "showHorizontalGridline":
               reader.aab();
               showHorizontal = Convert.ToBoolean(reader.aah());
-              this.sheet.SheetView.ah = new bool?(showHorizontal);
+              this.sheet.SheetView.ShowHorizontalGridlines = new bool?(showHorizontal);
               continue;
             default:
               continue;
@@ -650,7 +650,7 @@ namespace GrapeCity.Documents.Excel
               rule.ShowHidden = reader.aac();
               continue;
             case "priority":
-              ((ConditionalFormat2) rule).b = reader.aad();
+              ((ConditionalFormat2) rule).Priority = reader.aad();
               continue;
             default:
               continue;
