@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public CascadeSparklineExValue(CascadeSparkline sparkline)
         {
-            // Value must stay non-null, because ToJson calls Value.ToJson without a check.
+            // Value must stay non-null, because ToJson calls Value.ToJsonObject without a check.
             Value = sparkline;
             Name = "CASCADESPARKLINE";
         }
@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel
             JObject jObject = new JObject
             {
                 ["name"] = Name,
-                ["value"] = Value.ToJson(),
+                ["value"] = Value.ToJsonObject(),
                 ["typeName"] = TypeName
             };
             return jObject;
