@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
             var p = book.ObjectModel;
             if (p != null)
             {
-                if (p.Names.c.Count > 0)
+                if (p.Names.Items.Count > 0)
                 {
                     RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.microsoft.com/office/2017/10/relationships/person", "persons/person.xml", null);
                 }
@@ -471,7 +471,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (var worksheet in book.GetSheets(false))
                 {
-                    if (worksheet.BackgroundPictures.e > 0)
+                    if (worksheet.BackgroundPictures.Count > 0)
                     {
                         var backgroundPicture = worksheet.BackgroundPictures[0];
                         var pictureFormat = backgroundPicture.PictureFormat;
@@ -634,7 +634,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override void WriteElement(JsonWriterBase nsXmlWriter)
         {
-            nsXmlWriter.WritePropertyName2(a);
+            nsXmlWriter.WritePropertyName2(Name);
             nsXmlWriter.BeginObject();
             nsXmlWriter.WriteStringProperty("fileVer", "1.0");
             nsXmlWriter.WriteStringProperty("proName", "Document Solution for Excel-net");
