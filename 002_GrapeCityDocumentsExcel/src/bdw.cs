@@ -16,6 +16,8 @@ namespace GrapeCity.Documents.Excel
         private SpreadsheetDocument book;
         private readonly WorkbookExportContext context;
         private int index;
+        // The extra nodes written at the head of the lossless block (the version information).
+        private readonly List<ExportPart> d = new List<ExportPart>();
         public WorkbookWriter2(SpreadsheetDocument bookInternal, WorkbookExportContext ctx)
           : base("workbook")
         {
@@ -133,9 +135,9 @@ namespace GrapeCity.Documents.Excel
             nsXmlWriter.WritePropertyName2(XmlNames.LosslessFormat);
             nsXmlWriter.BeginObject();
             // Each extra node (for now, version information) is written first inside the block.
-            foreach (IDocumentNode anhVar in d)
+            foreach (ExportPart anhVar in d)
             {
-                anhVar.aar(nsXmlWriter);
+                anhVar.WriteElement(nsXmlWriter);
             }
 
             // The properties below are written only when they differ from their default, which
