@@ -164,6 +164,9 @@ namespace GrapeCity.Documents.Excel
         void RefreshLayout();
         void AddTable(Core.Table.TableDefinition a);
 
+        /// <summary>Takes the sheet filter's criteria off and shows its rows again (the public worksheet's ShowAllData).</summary>
+        void ClearFilters();
+
         void SetDouble(int a, int b, double c);
         void SetDoubleValue(int a, int b, double c);
         double GetAverage(RenderTarget a, int b, bool c = true);
@@ -280,7 +283,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A null range argument is allowed because the parameter is nullable.
         /// </summary>
-        CellRange5 GetUsedRange(UsedRangeType a, CellRange5? b, ExportMode c = ExportMode.Default, bool d = false);
+        CellRange5 GetUsedRange(UsedRangeType a, CellRange5? b = null, ExportMode c = ExportMode.Default, bool d = false);
 
         void LoadFromBytes(byte[] a);
 

@@ -39,11 +39,11 @@ namespace GrapeCity.Documents.Excel
             this.CellTexts.arm(row, count);
             this.DataValidations.OffsetColumns(row, count);
             this.PivotTables.MoveRuleDown(row, count);
-            this.Rows.ag(row, count);
+            this.Rows.DeleteRows(row, count);
             this.Tables.cg(row, count);
             this.Names.OffsetColumns(row, count);
             this.CellComments.cg(row, count);
-            this.Sparklines.cg(row, count);
+            this.Sparklines.DeleteRows(row, count);
             this.Conditions.DeleteRows(row, count);
             this.PrintSetup.SetPrintTitleColumn(row, count);
             this.Outline.RemoveWithinRows(row, count);
@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel
                 if (drawings.ex.s)
                     drawings = null;
             }
-            this.Hyperlinks.cg(row, count, this);
+            this.Hyperlinks.RemoveRows(row, count, this);
             foreach (ViewOptions view in Columns2.Items)
             {
                 if (view.Pane != null)
@@ -124,12 +124,12 @@ namespace GrapeCity.Documents.Excel
             this.CellFormats.ale(column, count);
             this.DataValidations.ResizeRows(column, count);
             this.PivotTables.ClearRule(column, count);
-            this.Columns.af(column, count);
-            this.Hyperlinks.cf(column, count);
+            this.Columns.InsertRows(column, count);
+            this.Hyperlinks.InsertColumns(column, count);
             this.Tables.cf(column, count);
             this.Names.ResizeRows(column, count);
             this.CellComments.cf(column, count);
-            this.Sparklines.cf(column, count);
+            this.Sparklines.InsertColumns(column, count);
             this.Filters.cf(column, count);
             this.Conditions.InsertColumns(column, count);
             this.PrintSetup.SetPageBreakRow(column, count);
@@ -188,11 +188,11 @@ namespace GrapeCity.Documents.Excel
             this.CellFormats.arl(column, count);
             this.DataValidations.ResizeColumns(column, count);
             this.PivotTables.ResetRule(column, count);
-            this.Columns.ag(column, count);
+            this.Columns.DeleteRows(column, count);
             this.Tables.ch(column, count);
             this.Names.ResizeColumns(column, count);
             this.CellComments.ch(column, count);
-            this.Sparklines.ch(column, count);
+            this.Sparklines.DeleteColumns(column, count);
             this.Conditions.DeleteColumns(column, count);
             this.PrintSetup.SetPageBreakColumn(column, count);
             this.Outline.RemoveWithinColumns(column, count);
@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel
                 if (drawings.ex.s)
                     drawings = null;
             }
-            this.Hyperlinks.ch(column, count, this);
+            this.Hyperlinks.DeleteColumns(column, count, this);
             foreach (ViewOptions view in Columns2.Items)
             {
                 if (view.Pane != null)
@@ -357,7 +357,7 @@ namespace GrapeCity.Documents.Excel
             this.CellTexts.arn(row, column, rowCount, columnCount, shiftRight);
             this.Tables.ci(row, column, rowCount, columnCount, shiftRight);
             this.CellComments.ci(row, column, rowCount, columnCount, shiftRight);
-            this.Sparklines.ci(row, column, rowCount, columnCount, shiftRight);
+            this.Sparklines.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.Names.IsInRange(row, column, rowCount, columnCount, shiftRight);
             this.Filters.ci(row, column, rowCount, columnCount, shiftRight);
             this.Conditions.ShiftTablesIntoRange(row, column, rowCount, columnCount, shiftRight);
@@ -372,7 +372,7 @@ namespace GrapeCity.Documents.Excel
                 if (drawings.ex.s)
                     drawings = null;
             }
-            this.Hyperlinks.nf(row, column, rowCount, columnCount, shiftRight);
+            this.Hyperlinks.InsertCells(row, column, rowCount, columnCount, shiftRight);
             this.Pictures.bba(new CellRange5(row, column, rowCount, columnCount), shiftRight, true);
 
             // These merges run after the shift so the added areas land on the newly inserted rows
@@ -438,7 +438,7 @@ namespace GrapeCity.Documents.Excel
             this.CellTexts.ark(row, column, rowCount, columnCount, shiftLeft);
             this.Tables.cj(row, column, rowCount, columnCount, shiftLeft);
             this.CellComments.cj(row, column, rowCount, columnCount, shiftLeft);
-            this.Sparklines.cj(row, column, rowCount, columnCount, shiftLeft);
+            this.Sparklines.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             this.Names.IsOverlapping(row, column, rowCount, columnCount, shiftLeft);
             this.Conditions.PullTablesIntoRange(row, column, rowCount, columnCount, shiftLeft);
             this.PrintSetup.SetPrintRegion(row, column, rowCount, columnCount, shiftLeft);
@@ -452,7 +452,7 @@ namespace GrapeCity.Documents.Excel
             }
             // The spans returned here are handed to the row collection. When nothing is returned,
             // rows are left untouched.
-            IEnumerable<IndexSpan> spans = this.Hyperlinks.ng(row, column, rowCount, columnCount, shiftLeft);
+            IEnumerable<IndexSpan> spans = this.Hyperlinks.DeleteCells(row, column, rowCount, columnCount, shiftLeft);
             if (spans != null)
                 this.Rows.SetHidden(spans, false);
             this.Pictures.bba(new CellRange5(row, column, rowCount, columnCount), shiftLeft, false);
@@ -638,7 +638,7 @@ namespace GrapeCity.Documents.Excel
                     if (!this.Conditions.CanInsertOrDeleteArea(range, direction == InsertShiftDirection.Right))
                         throw new InvalidOperationException(WorkbookMessages.InsertInPivotTable);
 
-                    if (!this.Hyperlinks.nd(range, direction == InsertShiftDirection.Right))
+                    if (!this.Hyperlinks.CanInsertCells(range, direction == InsertShiftDirection.Right))
                         throw new InvalidOperationException(WorkbookMessages.InsertInFilterRange);
 
                     if (!this.ChartObjects.ai(range, direction == InsertShiftDirection.Right))
@@ -692,7 +692,7 @@ namespace GrapeCity.Documents.Excel
                     if (!this.Conditions.CanInsertOrDeleteCells(range, direction == DeleteShiftDirection.Left))
                         throw new InvalidOperationException(WorkbookMessages.DeleteInPivotTable);
 
-                    if (!this.Hyperlinks.ne(range, direction == DeleteShiftDirection.Left))
+                    if (!this.Hyperlinks.CanDeleteCells(range, direction == DeleteShiftDirection.Left))
                         throw new InvalidOperationException(WorkbookMessages.DeleteInFilterRange);
 
                     if (!this.ChartObjects.aj(range, direction == DeleteShiftDirection.Left))
@@ -723,7 +723,7 @@ namespace GrapeCity.Documents.Excel
             if (!this.ChartObjects.ao(source, destination, target.ChartObjects))
                 return false;
 
-            if (!this.Conditions.nh(source, destination, target.Conditions))
+            if (!this.Conditions.CanCopyTo(source, destination, target.Conditions))
                 return false;
 
             return true;
@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel
             if (!ChartObjects.ap(source, row, column, target.ChartObjects))
                 return false;
 
-            if (!Conditions.nh(source, row, column, target.Conditions))
+            if (!Conditions.CanCopyTo(source, row, column, target.Conditions))
                 return false;
 
             return true;
@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel
                 this.DataValidations.CopyTo(names, source, destination, target.DataValidations);
 
                 this.CellComments.ck(source, destination, target.CellComments);
-                this.Sparklines.ck(source, destination, target.Sparklines);
+                this.Sparklines.FillRangeBlocks(source, destination, target.Sparklines);
                 this.Names.CopyTo(source, destination, target.Names);
             }
 
@@ -962,7 +962,7 @@ namespace GrapeCity.Documents.Excel
                 this.DataValidations.CopyTo(names, source, row, column, target.DataValidations);
 
                 this.CellComments.ck(source, row, column, target.CellComments);
-                this.Sparklines.ck(source, row, column, target.Sparklines);
+                this.Sparklines.FillRangeAt(source, row, column, target.Sparklines);
                 this.Names.CopyTo(source, row, column, target.Names);
             }
 

@@ -881,7 +881,7 @@ namespace GrapeCity.Documents.Excel
         {
             if (!IsValidSheetName(name))
             {
-                throw new ArgumentException(LocalizedMessages.InvalidSheetNameText);
+                throw new ArgumentException(LocalizedMessages.ExceptionInvalidSheetName);
             }
         }
 
@@ -966,7 +966,7 @@ namespace GrapeCity.Documents.Excel
             // Unless forced, a sort over a filtered table range is rejected.
             if (!force && this.IsFilteredInTable(range))
             {
-                throw new InvalidOperationException(LocalizedMessages.InvalidSortOperationText);
+                throw new InvalidOperationException(CellOperationResources.InvalidSortReferenceMessage);
             }
             // A range that CanGroupRange accepts is not sorted; a warning is logged and nothing
             // changes.
@@ -995,7 +995,7 @@ namespace GrapeCity.Documents.Excel
             }
             // The sorter returns, for each output slot, the source index it takes. Hidden,
             // outlined and merged-tail indices in skipped are passed to it.
-            int[] order = new RangeSorter(sortStates.Select(DelegateCache.Instance.CopyBlock).ToArray(), this, orientation, caseSensitive, row, column, rowCount, columnCount) { Culture = this.Book.Culture }.ComputeOrder(start, count, skipped);
+            int[] order = new RangeSorter(sortStates.ToArray(), this, orientation, caseSensitive, row, column, rowCount, columnCount) { Culture = this.Book.Culture }.ComputeOrder(start, count, skipped);
             int[] positions = new int[count];
             // This step inverts the order into positions: positions[sourceOffset] is the slot that
             // source moves to. For example, order {12,10,11} with start 10 gives positions
@@ -1028,27 +1028,27 @@ namespace GrapeCity.Documents.Excel
             {
                 // A column-oriented sort must not have a sort key spanning several rows, and a
                 // row-oriented sort must not have one spanning several columns.
-                if (sortStates.Any(DelegateCache.Instance.HasMultipleRows))
+                if (sortStates.Any(state => state.Range.RowCount > 1))
                 {
-                    throw new InvalidOperationException(LocalizedMessages.InvalidSortOperationText);
+                    throw new InvalidOperationException(CellOperationResources.InvalidSortReferenceMessage);
                 }
             }
-            else if (sortStates.Any(DelegateCache.Instance.HasMultipleColumns))
+            else if (sortStates.Any(state => state.Range.ColumnCount > 1))
             {
-                throw new InvalidOperationException(LocalizedMessages.InvalidSortOperationText);
+                throw new InvalidOperationException(CellOperationResources.InvalidSortReferenceMessage);
             }
             CellRange5 range = new CellRange5(row, column, rowCount, columnCount);
             // Merged areas inside the range must all be the same size and together cover exactly
             // the range, or the sort fails.
             if (!ValidateMergedAreas(orientation, range))
             {
-                throw new NotSupportedException(LocalizedMessages.SortMergedSizeMismatchText);
+                throw new NotSupportedException(LocalizedMessages.ExceptionNotSupportedSortMerge);
             }
             // Every range group touching the sort range must lie fully inside it and be one unit
             // thick along the sort direction.
             if (!CanShiftArea(range, orientation))
             {
-                throw new InvalidOperationException(LocalizedMessages.SortMergedAreaText);
+                throw new InvalidOperationException(LocalizedMessages.ExceptionNotSupportedSortMerge);
             }
             return true;
         }
