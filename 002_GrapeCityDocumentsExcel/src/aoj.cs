@@ -251,12 +251,12 @@ namespace GrapeCity.Documents.Excel
             case "showVerticalGridline":
               reader.aab();
               showVertical = Convert.ToBoolean(reader.aah());
-              this.sheet.SheetView.ai = new bool?(showVertical);
+              this.sheet.SheetView.ShowVerticalGridlines = new bool?(showVertical);
               continue;
             case "showHorizontalGridline":
               reader.aab();
               showHorizontal = Convert.ToBoolean(reader.aah());
-              this.sheet.SheetView.ah = new bool?(showHorizontal);
+              this.sheet.SheetView.ShowHorizontalGridlines = new bool?(showHorizontal);
               continue;
             default:
               continue;
@@ -518,7 +518,7 @@ namespace GrapeCity.Documents.Excel
               if (reader.aaj() == JsonToken2.StartObject)
               {
                 Dictionary<string, object> dictionary = new Dictionary<string, object>();
-                JsonHelper.w(dictionary, reader);
+                JsonHelper.ReadObject(dictionary, reader);
                 format = new CellFormat4();
                 // The style is parsed into a standalone format with an empty range because it is
                 // not tied to any cell.
@@ -650,7 +650,7 @@ namespace GrapeCity.Documents.Excel
               rule.ShowHidden = reader.aac();
               continue;
             case "priority":
-              ((ConditionalFormat2) rule).b = reader.aad();
+              ((ConditionalFormat2) rule).Priority = reader.aad();
               continue;
             default:
               continue;
@@ -912,7 +912,7 @@ namespace GrapeCity.Documents.Excel
       {
         JsonHelper.an(document.Events.sr, format.Font, writer, true, true, baseFont, false);
         if ((format.Font.ncr & FontProperties.Color) == FontProperties.Color)
-          JsonHelper.ap(document, "foreColor", format.Font.ncs, writer, false, false, true);
+          ColorWriter.a(document, "foreColor", format.Font.ncs, writer, false, false, true);
       }
       if ((format.appliedFlags & StyleParts.Fill) == StyleParts.Fill && format.Fill != null)
       {
@@ -929,22 +929,22 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteStringProperty("backColor", "");
               else if (fill.ncj == PatternType2.Solid)
               {
-                JsonHelper.ap(document, "backColor", fill.ncl, writer, false, true, true);
+                ColorWriter.a(document, "backColor", fill.ncl, writer, false, true, true);
               }
               else
               {
                 writer.WritePropertyName2("backColor");
                 writer.BeginObject();
                 writer.WriteIntProperty("type", Convert.ToInt32((object) StyleConverter3.ToPattern(fill.ncj)));
-                JsonHelper.ap(document, "backgroundColor", fill.ncl, writer, false, true, false);
-                JsonHelper.ap(document, "patternColor", fill.nck, writer, false, true, false);
+                ColorWriter.a(document, "backgroundColor", fill.ncl, writer, false, true, false);
+                ColorWriter.a(document, "patternColor", fill.nck, writer, false, true, false);
                 writer.EndObject();
               }
             }
             else if ((fill.nci & FillParts.Background) == FillParts.Background)
-              JsonHelper.ap(document, "backColor", fill.ncl, writer, false, true, true);
+              ColorWriter.a(document, "backColor", fill.ncl, writer, false, true, true);
             else if ((fill.nci & FillParts.Foreground) == FillParts.Foreground)
-              JsonHelper.ap(document, "backColor", fill.nck, writer, false, true, true);
+              ColorWriter.a(document, "backColor", fill.nck, writer, false, true, true);
           }
         }
         else if (format.Fill is GradientFill3)
@@ -1059,7 +1059,7 @@ namespace GrapeCity.Documents.Excel
           if (reader.aaj() == JsonToken2.StartObject)
           {
             Dictionary<string, object> item = new Dictionary<string, object>();
-            JsonHelper.w(item, reader);
+            JsonHelper.ReadObject(item, reader);
             items.Add((object) item);
           }
         }
@@ -1068,7 +1068,7 @@ namespace GrapeCity.Documents.Excel
       else if (reader.aaj() == JsonToken2.StartObject)
       {
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        JsonHelper.w(dictionary, reader);
+        JsonHelper.ReadObject(dictionary, reader);
         properties.Add(key, (object) dictionary);
       }
       else
