@@ -1188,9 +1188,9 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     DataValidationRule clone = item.Clone();
                     if (clone.Formula1 != null)
-                        ShiftConditionalFormats(clone.Formula1, item.Range.Bounds, p.Bounds, a);
+                        ShiftConditionalFormats(clone.Formula1, item.Range.ToGrid().Bounds, p.Bounds, a);
                     if (clone.Formula2 != null)
-                        ShiftConditionalFormats(clone.Formula2, item.Range.Bounds, p.Bounds, a);
+                        ShiftConditionalFormats(clone.Formula2, item.Range.ToGrid().Bounds, p.Bounds, a);
 
                     // Formulas are rebased before Ranges is replaced, because
                     // ShiftConditionalFormats uses the original bounds.
@@ -1853,7 +1853,7 @@ namespace GrapeCity.Documents.Excel.Template
                             listType.Inner.Kind = c.ResolveKind(null);
                         }
                     }
-                    c.RowStyles.Cells.Add(a.NestedLayout.GetRow(m), a.NestedLayout.GetColumn(m), cellType);
+                    ((Worksheet2)c).RowStyles.Cells.Add(a.NestedLayout.GetRow(m), a.NestedLayout.GetColumn(m), cellType);
                 }
             }
         }

@@ -177,18 +177,18 @@ public string GetDisplayText(int row, int column, bool option1 = false, bool opt
                 return null;
             }
             int formatId = store.GetStyleIndex(row);
-            // A negative index means the cell has no format, so there is no display text.
+            // A negative index means the cell holds no formula, so there is no formula text.
             if (formatId < 0)
             {
                 return null;
             }
-            ConditionalFormula formatter = this.Document.Context.k.dl.gm(formatId) as ConditionalFormula;
+            IFormulaContext formatter = this.Document.TargetSheet.Formulas;
             
 if (formatter == null)
             {
                 return null;
             }
-            return formatter.f(this.Document.TargetSheet.ChartObjects, row, column, false, OutputFormat.General, true, true, option2, false);
+            return formatter.ToText(formatId, row, column, false, OutputFormat.General, true, option2);
         }
 
         
