@@ -4,8 +4,9 @@ namespace GrapeCity.Documents.Excel.Template
     /// The template tokenizer and parser read the parse state (ParseState: the formula's cell and
     /// culture) by letters, in the order the state declares its fields: a the decimal separator,
     /// b the list separator, c the base row (Index), d the base column (Count), e R1C1 mode
-    /// (IsArray), f whether references are read (IsScalar); i and j the culture numbers and dates
-    /// are read in (Context).
+    /// (IsArray, as the workbook's own tokenizer reads it); f whether cell references are read,
+    /// which the workbook's parse state always does (its tokenizer reads A1 or R1C1 references in
+    /// every state); i and j the culture numbers and dates are read in (Context).
     /// </summary>
     internal static class ParseStateLetters
     {
@@ -21,7 +22,7 @@ namespace GrapeCity.Documents.Excel.Template
 
             public bool e => state.IsArray;
 
-            public bool f => state.IsScalar;
+            public bool f => true;
 
             public FormatContext i => state.Context;
 
