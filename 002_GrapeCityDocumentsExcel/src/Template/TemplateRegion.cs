@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Excel.Template
             set => context = value;
         }
 
-        public WorkbookView WorkbookViewInfo => Context?.Processor.Workbook.Options.View;
+        public WorkbookView WorkbookViewInfo => (Context?.Processor.Workbook?.Workbook as Workbook)?.BookView;
 
         public bool IsStandalone => Value == null;
         /// <summary>

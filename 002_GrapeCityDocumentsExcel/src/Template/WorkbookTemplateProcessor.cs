@@ -12,7 +12,7 @@ using GrapeCity.Documents.Excel.Resources;
 using GrapeCity.Documents.Excel.TemplateSpread;
 namespace GrapeCity.Documents.Excel.Template
 {
-	internal class WorkbookTemplateProcessor
+	internal partial class WorkbookTemplateProcessor
 	{
 		private static readonly CellStyleParser styleParser = new CellStyleParser();
 		private TemplateHost host;
