@@ -2156,10 +2156,10 @@ namespace GrapeCity.Documents.Excel.Template
 
         private static bool CloneShape(TemplateRegion a, int b, int c, Shape2 d, Worksheet2 e, List<ChartShape> f)
         {
-            Shape2 shape = d.CloneTo(e);
+            Shape2 shape = d.CloneForSheet(e);
             if (shape == null)
             {
-                // When CloneTo returns null, an existing shape with the same name on the target is
+                // When CloneForSheet returns null, an existing shape with the same name on the target is
                 // used instead.
                 shape = e.Shapes.FindShapeByName(d.Name);
             }
@@ -2195,20 +2195,20 @@ namespace GrapeCity.Documents.Excel.Template
             // lands at row 22.
             shape.TopRow = b + shape.TopRow - a.Element.FirstRow;
             shape.LeftColumn = c + shape.LeftColumn - a.Element.FirstColumn;
-            if (shape.AnchorKind == ShapeAnchorKind.TwoCell)
+            if (shape.PlacementOption == Placement.MoveAndSize)
             {
                 shape.BottomRow = b + shape.BottomRow - a.Element.FirstRow;
                 shape.RightColumn = c + shape.RightColumn - a.Element.FirstColumn;
-                shape.UpdateBounds();
+                shape.RecalculateAll();
             }
             else
             {
                 // One-cell anchors keep the source's width and height instead of stretching with
                 // cells.
-                shape.AnchorWidth = d.Width;
-                shape.AnchorHeight = d.Height;
-                shape.UpdateSizeAnchor();
-                shape.UpdateLocation();
+                shape.Width = d.Width;
+                shape.Height = d.Height;
+                shape.RecalculatePositionFromAnchors();
+                shape.RecalculateBottomRight();
             }
             if (shape.PictureFormat != null)
             {
@@ -2263,10 +2263,10 @@ namespace GrapeCity.Documents.Excel.Template
                                     ChartSeries series2 = new ChartSeries(group, null, null, -1);
                                     DataLabelsBase model = series.BuildModel(a.Workbook, false);
                                     model.Parent = null;
-                                    series2.ApplyModel(model, a.Workbook);
-                                    series2.Order = -1;
-                                    series2.SetIndex(-1);
-                                    group.Add(series2);
+                                    series2.baf(model, a.Workbook);
+                                    series2.PlotOrder = -1;
+                                    series2.IndexOverride = -1;
+                                    group.Items.Add(series2);
                                     series2.NameReference = firstValue;
                                     string POriginForCache2 = firstValue.ToR1C1String(null, null);
                                     series2.SetNameFormula(POriginForCache2, true);
@@ -2307,7 +2307,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 series.CategoryReferences.Clear();
                                 series.CategoryReferences.AddRange(list2);
                                 var POriginForCache3 = ChartConverter.ToFormula(series.CategoryReferences, true);
-                                series.SetCategoryFormula(POriginForCache3, true);
+                                series.SetXValuesFormula(POriginForCache3, true);
                                 if (flag4)
                                 {
                                     break;
@@ -2326,7 +2326,7 @@ namespace GrapeCity.Documents.Excel.Template
                                     value3.CategoryReferences.Clear();
                                     value3.CategoryReferences.AddRange(list3);
                                     var POriginForCache3 = ChartConverter.ToFormula(value3.CategoryReferences, true);
-                                    value3.SetCategoryFormula(POriginForCache3, true);
+                                    value3.SetXValuesFormula(POriginForCache3, true);
                                 }
                             }
                         }
@@ -2358,7 +2358,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 series.ValueReferences.Clear();
                                 series.ValueReferences.AddRange(list2);
                                 var POriginForCache3 = ChartConverter.ToFormula(series.ValueReferences, true);
-                                series.SetValueFormula(POriginForCache3, true);
+                                series.SetValuesFormula(POriginForCache3, true);
                                 if (flag4)
                                 {
                                     break;
@@ -2375,7 +2375,7 @@ namespace GrapeCity.Documents.Excel.Template
                                     value3.ValueReferences.Clear();
                                     value3.ValueReferences.AddRange(list3);
                                     var POriginForCache3 = ChartConverter.ToFormula(value3.ValueReferences, true);
-                                    value3.SetValueFormula(POriginForCache3, true);
+                                    value3.SetValuesFormula(POriginForCache3, true);
                                 }
                             }
                         }
@@ -2407,7 +2407,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 series.BubbleSizeReferences.Clear();
                                 series.BubbleSizeReferences.AddRange(list2);
                                 var POriginForCache3 = ChartConverter.ToFormula(series.BubbleSizeReferences, true);
-                                series.SetBubbleSizeFormula(POriginForCache3, true);
+                                series.SetBubbleSizesFormula(POriginForCache3, true);
                                 if (flag4)
                                 {
                                     break;
@@ -2424,7 +2424,7 @@ namespace GrapeCity.Documents.Excel.Template
                                     value3.BubbleSizeReferences.Clear();
                                     value3.BubbleSizeReferences.AddRange(list3);
                                     var POriginForCache3 = ChartConverter.ToFormula(value3.BubbleSizeReferences, true);
-                                    value3.SetBubbleSizeFormula(POriginForCache3, true);
+                                    value3.SetBubbleSizesFormula(POriginForCache3, true);
                                 }
                             }
                         }
