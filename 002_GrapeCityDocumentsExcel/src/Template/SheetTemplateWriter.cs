@@ -913,10 +913,10 @@ namespace GrapeCity.Documents.Excel.Template
 
         public void ShiftConditionalFormats(ValidationValue a, CellRange5 b, CellRange5 c, Worksheet3 d)
         {
-            ConditionalFormula formulas = (ConditionalFormula)a.GetParsedFormula(d.Formulas);
+            FormulaArrayContext formulas = (FormulaArrayContext)a.GetParsedFormula(d.Formulas);
             if (formulas != null)
             {
-                foreach (CellReferenceToken formula in formulas.Formula.GetNodes<CellReferenceToken>())
+                foreach (CellReferenceToken formula in formulas.GetNodes<CellReferenceToken>())
                 {
                     CellReference refer = formula.Reference;
                     CellReference target = new CellReference();
@@ -952,10 +952,11 @@ namespace GrapeCity.Documents.Excel.Template
                         formula.Reference = refer;
                     }
                 }
-                formulas.Rebuild();
-                // The formula's base moves to the new top-left, to match the rebased references.
+                // The formula's base moves to the new top-left, to match the rebased references, and the
+                // formula is stored again as text from there.
                 a.Row = c.Row;
                 a.Column = c.Column;
+                a.SetFormula(formulas, d.Formulas);
             }
         }
 
