@@ -1502,7 +1502,7 @@ namespace GrapeCity.Documents.Excel.Template
             this.CollectDrawings(a, i, j);
             if (a.Element.Style != null)
             {
-                a.Element.Style.Settings.AllowEdit = g;
+                a.Element.Style.AllowEditInCell = g;
                 string value3 = (a.Content == null) ? null : a.Content.ToString();
                 CellFormat2 cellType = a.Element.Style.CreateCellType();
                 // The kind is resolved against the target sheet before the value is defaulted from

@@ -167,7 +167,7 @@ namespace GrapeCity.Documents.Excel.Template
 
         public void WriteToSheet(Worksheet3 sheet, ParserOptions options, bool copyFeatures, CancellationToken cancellationToken)
         {
-            TemplateContext context = new TemplateContext(sheet.Workbook as SpreadsheetDocument, options.PreserveStyles);
+            TemplateSpread.TemplateContext context = new TemplateSpread.TemplateContext(sheet.Workbook as SpreadsheetDocument, options.PreserveStyles);
             TemplateSpread.TemplateRegion target = context.Regions.Add(sheet.Name);
             target.SourceSheet = this.SourceSheet as Worksheet2;
             target.TargetSheet = sheet as Worksheet2;
