@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel.Template
             rootLayout.RowSizes = new SizeTable(sourceSheet, false);
 
             CellRange5 used = sourceSheet.GetUsedRange(UsedRangeType.Data | UsedRangeType.Chart | UsedRangeType.Merge | UsedRangeType.Picture | UsedRangeType.Shape, default(CellRange5?), ExportMode.Default, false);
-            used.ExpandTo((sourceSheet.Charts as SheetModel).GetMergedBounds(new CellRange5(0, 0, 1048576, 16384)));
+            used.ExpandTo((sourceSheet.Charts as SheetModel).GetCurrentRange().Bounds);
             used.ExpandTo(a.Template.ContentBounds);
             templateRange = new CellRange5(0, 0, used.EndRow, used.EndColumn);
 
