@@ -48,7 +48,7 @@ namespace GrapeCity.Documents.Excel.Template
             rootLayout.RowSizes = new SizeTable(sourceSheet, false);
 
             CellRange5 used = sourceSheet.GetUsedRange(UsedRangeType.Data | UsedRangeType.Chart | UsedRangeType.Merge | UsedRangeType.Picture | UsedRangeType.Shape, default(CellRange5?), ExportMode.Default, false);
-            used.ExpandTo((sourceSheet.Charts as SheetModel).GetMergedBounds(new CellRange5(0, 0, 1048576, 16384)));
+            used.ExpandTo((sourceSheet.Charts as SheetModel).GetCurrentRange().Bounds);
             used.ExpandTo(a.Template.ContentBounds);
             templateRange = new CellRange5(0, 0, used.EndRow, used.EndColumn);
 
@@ -913,10 +913,10 @@ namespace GrapeCity.Documents.Excel.Template
 
         public void ShiftConditionalFormats(ValidationValue a, CellRange5 b, CellRange5 c, Worksheet3 d)
         {
-            ConditionalFormula formulas = (ConditionalFormula)a.GetParsedFormula(d.Formulas);
+            FormulaArrayContext formulas = (FormulaArrayContext)a.GetParsedFormula(d.Formulas);
             if (formulas != null)
             {
-                foreach (CellReferenceToken formula in formulas.Formula.GetNodes<CellReferenceToken>())
+                foreach (CellReferenceToken formula in formulas.GetNodes<CellReferenceToken>())
                 {
                     CellReference refer = formula.Reference;
                     CellReference target = new CellReference();
@@ -952,10 +952,11 @@ namespace GrapeCity.Documents.Excel.Template
                         formula.Reference = refer;
                     }
                 }
-                formulas.Rebuild();
-                // The formula's base moves to the new top-left, to match the rebased references.
+                // The formula's base moves to the new top-left, to match the rebased references, and the
+                // formula is stored again as text from there.
                 a.Row = c.Row;
                 a.Column = c.Column;
+                a.SetFormula(formulas, d.Formulas);
             }
         }
 
@@ -1188,9 +1189,9 @@ namespace GrapeCity.Documents.Excel.Template
                 {
                     DataValidationRule clone = item.Clone();
                     if (clone.Formula1 != null)
-                        ShiftConditionalFormats(clone.Formula1, item.Range.Bounds, p.Bounds, a);
+                        ShiftConditionalFormats(clone.Formula1, item.Range.ToGrid().Bounds, p.Bounds, a);
                     if (clone.Formula2 != null)
-                        ShiftConditionalFormats(clone.Formula2, item.Range.Bounds, p.Bounds, a);
+                        ShiftConditionalFormats(clone.Formula2, item.Range.ToGrid().Bounds, p.Bounds, a);
 
                     // Formulas are rebased before Ranges is replaced, because
                     // ShiftConditionalFormats uses the original bounds.
@@ -1501,7 +1502,7 @@ namespace GrapeCity.Documents.Excel.Template
             this.CollectDrawings(a, i, j);
             if (a.Element.Style != null)
             {
-                a.Element.Style.Settings.AllowEdit = g;
+                a.Element.Style.AllowEditInCell = g;
                 string value3 = (a.Content == null) ? null : a.Content.ToString();
                 CellFormat2 cellType = a.Element.Style.CreateCellType();
                 // The kind is resolved against the target sheet before the value is defaulted from
@@ -1853,7 +1854,7 @@ namespace GrapeCity.Documents.Excel.Template
                             listType.Inner.Kind = c.ResolveKind(null);
                         }
                     }
-                    c.RowStyles.Cells.Add(a.NestedLayout.GetRow(m), a.NestedLayout.GetColumn(m), cellType);
+                    ((Worksheet2)c).RowStyles.Cells.Add(a.NestedLayout.GetRow(m), a.NestedLayout.GetColumn(m), cellType);
                 }
             }
         }
@@ -2156,10 +2157,10 @@ namespace GrapeCity.Documents.Excel.Template
 
         private static bool CloneShape(TemplateRegion a, int b, int c, Shape2 d, Worksheet2 e, List<ChartShape> f)
         {
-            Shape2 shape = d.CloneTo(e);
+            Shape2 shape = d.CloneForSheet(e);
             if (shape == null)
             {
-                // When CloneTo returns null, an existing shape with the same name on the target is
+                // When CloneForSheet returns null, an existing shape with the same name on the target is
                 // used instead.
                 shape = e.Shapes.FindShapeByName(d.Name);
             }
@@ -2195,20 +2196,20 @@ namespace GrapeCity.Documents.Excel.Template
             // lands at row 22.
             shape.TopRow = b + shape.TopRow - a.Element.FirstRow;
             shape.LeftColumn = c + shape.LeftColumn - a.Element.FirstColumn;
-            if (shape.AnchorKind == ShapeAnchorKind.TwoCell)
+            if (shape.PlacementOption == Placement.MoveAndSize)
             {
                 shape.BottomRow = b + shape.BottomRow - a.Element.FirstRow;
                 shape.RightColumn = c + shape.RightColumn - a.Element.FirstColumn;
-                shape.UpdateBounds();
+                shape.RecalculateAll();
             }
             else
             {
                 // One-cell anchors keep the source's width and height instead of stretching with
                 // cells.
-                shape.AnchorWidth = d.Width;
-                shape.AnchorHeight = d.Height;
-                shape.UpdateSizeAnchor();
-                shape.UpdateLocation();
+                shape.Width = d.Width;
+                shape.Height = d.Height;
+                shape.RecalculatePositionFromAnchors();
+                shape.RecalculateBottomRight();
             }
             if (shape.PictureFormat != null)
             {
@@ -2263,10 +2264,10 @@ namespace GrapeCity.Documents.Excel.Template
                                     ChartSeries series2 = new ChartSeries(group, null, null, -1);
                                     DataLabelsBase model = series.BuildModel(a.Workbook, false);
                                     model.Parent = null;
-                                    series2.ApplyModel(model, a.Workbook);
-                                    series2.Order = -1;
-                                    series2.SetIndex(-1);
-                                    group.Add(series2);
+                                    series2.baf(model, a.Workbook);
+                                    series2.PlotOrder = -1;
+                                    series2.IndexOverride = -1;
+                                    group.Items.Add(series2);
                                     series2.NameReference = firstValue;
                                     string POriginForCache2 = firstValue.ToR1C1String(null, null);
                                     series2.SetNameFormula(POriginForCache2, true);
@@ -2307,7 +2308,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 series.CategoryReferences.Clear();
                                 series.CategoryReferences.AddRange(list2);
                                 var POriginForCache3 = ChartConverter.ToFormula(series.CategoryReferences, true);
-                                series.SetCategoryFormula(POriginForCache3, true);
+                                series.SetXValuesFormula(POriginForCache3, true);
                                 if (flag4)
                                 {
                                     break;
@@ -2326,7 +2327,7 @@ namespace GrapeCity.Documents.Excel.Template
                                     value3.CategoryReferences.Clear();
                                     value3.CategoryReferences.AddRange(list3);
                                     var POriginForCache3 = ChartConverter.ToFormula(value3.CategoryReferences, true);
-                                    value3.SetCategoryFormula(POriginForCache3, true);
+                                    value3.SetXValuesFormula(POriginForCache3, true);
                                 }
                             }
                         }
@@ -2358,7 +2359,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 series.ValueReferences.Clear();
                                 series.ValueReferences.AddRange(list2);
                                 var POriginForCache3 = ChartConverter.ToFormula(series.ValueReferences, true);
-                                series.SetValueFormula(POriginForCache3, true);
+                                series.SetValuesFormula(POriginForCache3, true);
                                 if (flag4)
                                 {
                                     break;
@@ -2375,7 +2376,7 @@ namespace GrapeCity.Documents.Excel.Template
                                     value3.ValueReferences.Clear();
                                     value3.ValueReferences.AddRange(list3);
                                     var POriginForCache3 = ChartConverter.ToFormula(value3.ValueReferences, true);
-                                    value3.SetValueFormula(POriginForCache3, true);
+                                    value3.SetValuesFormula(POriginForCache3, true);
                                 }
                             }
                         }
@@ -2407,7 +2408,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 series.BubbleSizeReferences.Clear();
                                 series.BubbleSizeReferences.AddRange(list2);
                                 var POriginForCache3 = ChartConverter.ToFormula(series.BubbleSizeReferences, true);
-                                series.SetBubbleSizeFormula(POriginForCache3, true);
+                                series.SetBubbleSizesFormula(POriginForCache3, true);
                                 if (flag4)
                                 {
                                     break;
@@ -2424,7 +2425,7 @@ namespace GrapeCity.Documents.Excel.Template
                                     value3.BubbleSizeReferences.Clear();
                                     value3.BubbleSizeReferences.AddRange(list3);
                                     var POriginForCache3 = ChartConverter.ToFormula(value3.BubbleSizeReferences, true);
-                                    value3.SetBubbleSizeFormula(POriginForCache3, true);
+                                    value3.SetBubbleSizesFormula(POriginForCache3, true);
                                 }
                             }
                         }

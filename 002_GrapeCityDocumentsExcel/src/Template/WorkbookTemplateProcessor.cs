@@ -12,7 +12,7 @@ using GrapeCity.Documents.Excel.Resources;
 using GrapeCity.Documents.Excel.TemplateSpread;
 namespace GrapeCity.Documents.Excel.Template
 {
-	internal class WorkbookTemplateProcessor
+	internal partial class WorkbookTemplateProcessor
 	{
 		private static readonly CellStyleParser styleParser = new CellStyleParser();
 		private TemplateHost host;
@@ -2323,7 +2323,7 @@ namespace GrapeCity.Documents.Excel.Template
 					if (nodes.TryGetValue(this.GetCellKey(sheet.Name, sparkline.Range.Row, sparkline.Range.Column), out node))
 					{
 						node.IsSelected = true;
-						CellReference dataReference = sparkline.DataReference;
+						CellReference dataReference = sparkline.DataRange;
 						CellRange5 dataRange = dataReference.ToRectangle(sparkline.Range.Row, sparkline.Range.Column);
 						for (int i = 0; i < dataRange.RowCount; i++)
 						{
