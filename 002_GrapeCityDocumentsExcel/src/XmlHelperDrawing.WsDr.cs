@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel
         }
         if (properties.ExtensionList != null)
         {
-          WriteList(writer, "a", "extLst", ANamespaceUri, properties.ExtensionList, context);
+          w(writer, "a", "extLst", ANamespaceUri, properties.ExtensionList, context);
         }
       }
       // Closes cNvPr, which also holds the optional extLst written above.
