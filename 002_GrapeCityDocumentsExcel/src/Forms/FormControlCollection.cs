@@ -78,26 +78,26 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 		// button is checked and no group is selected while loading.
 		foreach (GroupBoxControl item in controls.OfType<GroupBoxControl>())
 		{
-			Layout.AddGroupBox(item, doSelectGroup: false);
+			Layout.AddGroupBox(item, false);
 		}
 		foreach (OptionButtonControl item2 in controls.OfType<OptionButtonControl>())
 		{
-			Layout.AddOptionButton(item2, setChecked: false, deleteGroupBox: false);
+			Layout.AssignToGroup(item2, false, false);
 		}
-		Layout.UpdateGroups();
-		Layout.UpdateStates();
+		Layout.RefreshLinkedCells();
+		Layout.RecalculateSelections();
 	}
 
 	public void RefreshLayout()
 	{
-		Layout.Reset();
+		Layout.Clear();
 		BuildLayout();
 	}
 
 	private FormControl2 CreateControl(ControlProperties properties)
 	{
 		FormControl2 val = null;
-		switch (properties.ControlPr.ObjectType)
+		switch (properties.ControlPr.LayoutOptions)
 		{
 		case FormControlPrType.Button:
 			val = new ButtonControl();
@@ -121,13 +121,13 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 			val = new CheckBoxControl();
 			break;
 		case FormControlPrType.Spin:
-			val = new SpinnerControl();
+			val = new SpinnerControl2();
 			break;
 		case FormControlPrType.List:
 			val = new ListBoxControl();
 			break;
 		default:
-			throw new ArgumentException("Unknown ctrlProp.ObjectType : " + properties.ControlPr.ObjectType);
+			throw new ArgumentException("Unknown ctrlProp.ObjectType : " + properties.ControlPr.LayoutOptions);
 		}
 		val.Properties = properties;
 		val.Collection = this;
@@ -293,13 +293,13 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 		controlsByName.Remove(control.Name);
 		controls.Remove(control);
 		drawingSheet.AddControl(control.Properties);
-		Layout.RemoveControl(control);
+		Layout.UnregisterControl(control);
 	}
 
 	public IGroupBox AddGroupBox(double left, double top, double width, double height)
 	{
 		GroupBoxControl groupBox = AddControl<GroupBoxControl>(left, top, width, height);
-		Layout.AddGroupBox(groupBox, doSelectGroup: true);
+		Layout.AddGroupBox(groupBox, true);
 		return groupBox;
 	}
 
@@ -318,7 +318,7 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 		OptionButtonControl optionButton = AddControl<OptionButtonControl>(left, top, width, height);
 		// Adding a button places it in a group and checks it, while loading leaves the stored
 		// check states.
-		Layout.AddOptionButton(optionButton, setChecked: true, deleteGroupBox: false);
+		Layout.AssignToGroup(optionButton, true, false);
 		return optionButton;
 	}
 
@@ -329,7 +329,7 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 
 	public ISpinner AddSpinner(double left, double top, double width, double height)
 	{
-		return AddControl<SpinnerControl>(left, top, width, height);
+		return AddControl<SpinnerControl2>(left, top, width, height);
 	}
 
 	public IEnumerator<IControl> GetEnumerator()
@@ -388,7 +388,7 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 			LoadControl(AddControl<CheckBoxControl>(0.0, 0.0, 100.0, 100.0), anchor, options, errors);
 			break;
 		case FormControlPrType.Spin:
-			LoadControl(AddControl<SpinnerControl>(0.0, 0.0, 100.0, 100.0), anchor, options, errors);
+			LoadControl(AddControl<SpinnerControl2>(0.0, 0.0, 100.0, 100.0), anchor, options, errors);
 			break;
 		case FormControlPrType.List:
 			LoadControl(AddControl<ListBoxControl>(0.0, 0.0, 100.0, 100.0), anchor, options, errors);
