@@ -192,7 +192,7 @@ namespace GrapeCity.Documents.Excel
             // a:hlinkClick
             if (runProperties.bp != null)
             {
-                aj(writer, "a", "hlinkClick", RelationshipNamespace, runProperties.bp, ctx);
+                aj(writer, "a", "hlinkClick", ANamespaceUri, runProperties.bp, ctx);
             }
             // a:hlinkMouseOver
             if (runProperties.bq != null)

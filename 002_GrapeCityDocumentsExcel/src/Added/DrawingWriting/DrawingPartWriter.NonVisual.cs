@@ -50,13 +50,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (properties.j != null && !string.IsNullOrEmpty(properties.j.Id))
             {
-                WriteStartElement(writer, "a", "hlinkClick", ANamespaceUri);
-                writer.WriteAttributeString("r", "id", RelationshipNamespace, properties.j.Id);
-                if (!string.IsNullOrEmpty(properties.j.ScreenTip))
-                {
-                    writer.WriteAttributeString("tooltip", properties.j.ScreenTip);
-                }
-                writer.WriteEndElement();
+                aj(writer, "a", "hlinkClick", ANamespaceUri, properties.j, context);
             }
             if (properties.l != null)
             {
