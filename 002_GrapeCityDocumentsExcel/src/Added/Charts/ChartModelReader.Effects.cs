@@ -31,10 +31,10 @@ namespace GrapeCity.Documents.Excel
         static ExtensionList ae(JsonTokenReader a) => ChartModelJson.Read<ExtensionList>(a);
 
         /// <summary>A backdrop's anchor point (x, y, z).</summary>
-        static long[] ai(JsonTokenReader a) => ChartModelJson.Read<long[]>(a);
+        static Point3D ai(JsonTokenReader a) => ChartModelJson.Read<Point3D>(a);
 
         /// <summary>A backdrop's normal or up vector (dx, dy, dz).</summary>
-        static long[] aj(JsonTokenReader a) => ChartModelJson.Read<long[]>(a);
+        static Vector3D aj(JsonTokenReader a) => ChartModelJson.Read<Vector3D>(a);
 
         /// <summary>rot (a light rig's or camera's rotation).</summary>
         static CameraRotation ak(JsonTokenReader a) => ChartModelJson.Read<CameraRotation>(a);
