@@ -66,7 +66,7 @@ namespace GrapeCity.Documents.Excel
             }
             if (properties.w != null)
             {
-                WriteScene3D(writer, properties.w, context);
+                WriteScene3D(writer, "a", "scene3d", ANamespaceUri, properties.w, context);
             }
             if (properties.x != null)
             {

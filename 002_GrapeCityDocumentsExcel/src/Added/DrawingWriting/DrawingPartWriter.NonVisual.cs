@@ -26,6 +26,9 @@ namespace GrapeCity.Documents.Excel
         private const string DecorativeUri = "{C183D7F6-B498-43B3-948B-1728B52AA6E4}";
         private const string SvgBlipUri = "{96DAC541-7B7A-43D3-8B79-37D633B846F1}";
         private const string CameraToolUri = "{84589F7E-364E-4C9E-8A38-B11213B215E9}";
+        private const string HiddenScene3DUri = "{31F19639-BCED-4A60-ADC4-E9642A236FB7}";
+        private const string HiddenShape3DUri = "{E45631CC-5BF2-4C18-A39C-3461C7D3F71A}";
+        private const string HiddenLineUri = "{91240B29-F687-4F45-9708-019B960494DF}";
 
         /// <summary>
         /// cNvPr: id, name, descr, hidden, title, the click hyperlink and the extensions. owner is the
@@ -187,7 +190,7 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// extLst: each extension as an a:ext with its uri and content (creation id, decorative flag,
-        /// camera tool, SVG blip).
+        /// camera tool, SVG blip, the hidden 3-D scene, 3-D shape and line).
         /// </summary>
         internal static void w(XmlWriter writer, string prefix, string localName, string ns, ExtensionList extensions, DrawingContext context)
         {
@@ -222,6 +225,21 @@ namespace GrapeCity.Documents.Excel
                             writer.WriteAttributeString("spid", camera.a.d);
                         }
                         writer.WriteEndElement();
+                        writer.WriteEndElement();
+                        break;
+                    case AltTextExtension hiddenScene when hiddenScene.a != null:
+                        StartExtension(writer, item, HiddenScene3DUri);
+                        WriteScene3D(writer, "a14", "hiddenScene3d", A14Namespace, hiddenScene.a, context);
+                        writer.WriteEndElement();
+                        break;
+                    case HiddenShape3DExtension hiddenShape when hiddenShape.a != null:
+                        StartExtension(writer, item, HiddenShape3DUri);
+                        WriteShape3D(writer, "a14", "hiddenSp3d", A14Namespace, hiddenShape.a, context);
+                        writer.WriteEndElement();
+                        break;
+                    case HiddenLineExtension hiddenLine when hiddenLine.a != null:
+                        StartExtension(writer, item, HiddenLineUri);
+                        lj(writer, "a14", "hiddenLine", A14Namespace, hiddenLine.a, context);
                         writer.WriteEndElement();
                         break;
                     case SvgBlipExtension svg when !string.IsNullOrEmpty(svg.b):

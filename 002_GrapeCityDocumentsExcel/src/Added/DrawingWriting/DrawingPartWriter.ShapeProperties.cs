@@ -79,11 +79,11 @@ namespace GrapeCity.Documents.Excel
             }
             if (properties.ab != null)
             {
-                WriteScene3D(writer, properties.ab, context);
+                WriteScene3D(writer, "a", "scene3d", ANamespaceUri, properties.ab, context);
             }
             if (properties.ac != null)
             {
-                WriteShape3D(writer, properties.ac, context);
+                WriteShape3D(writer, "a", "sp3d", ANamespaceUri, properties.ac, context);
             }
             if (properties.ad != null)
             {
@@ -93,9 +93,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>scene3d: the camera, the light rig, the backdrop and the extensions.</summary>
-        private static void WriteScene3D(XmlWriter writer, Scene3D scene, DrawingContext context)
+        internal static void WriteScene3D(XmlWriter writer, string prefix, string localName, string ns, Scene3D scene, DrawingContext context)
         {
-            WriteStartElement(writer, "a", "scene3d", ANamespaceUri);
+            WriteStartElement(writer, prefix, localName, ns);
             if (scene.e != null)
             {
                 WriteStartElement(writer, "a", "camera", ANamespaceUri);
@@ -155,9 +155,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>sp3d: its depth, extrusion height, contour width and material, the top and bottom bevels, the extrusion and contour colours, the extensions.</summary>
-        private static void WriteShape3D(XmlWriter writer, Shape3D shape, DrawingContext context)
+        internal static void WriteShape3D(XmlWriter writer, string prefix, string localName, string ns, Shape3D shape, DrawingContext context)
         {
-            WriteStartElement(writer, "a", "sp3d", ANamespaceUri);
+            WriteStartElement(writer, prefix, localName, ns);
             WriteLong(writer, "z", shape.o, 0);
             WriteLong(writer, "extrusionH", shape.p, 0);
             WriteLong(writer, "contourW", shape.q, 0);
