@@ -59,17 +59,6 @@ namespace GrapeCity.Documents.Excel
       public List<ThresholdValue> criteria = new List<ThresholdValue>();
 
       public List<ThemeColor2> colors = new List<ThemeColor2>();
-
-      // The scale's thresholds, colours and kind under the letters the rule readers fill them by.
-      public List<ThresholdValue> ipy => criteria;
-
-      public List<ThemeColor2> ipz => colors;
-
-      public ColorScaleType p
-      {
-        get { return ScaleType; }
-        set { ScaleType = value; }
-      }
       
       public ColorScaleRule(ColorScaleType colorScaleType)
       {

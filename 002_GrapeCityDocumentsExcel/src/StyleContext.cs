@@ -38,9 +38,6 @@ namespace GrapeCity.Documents.Excel
 
         public SheetStyleWriter Builder => _writer;
 
-        /// <summary>The sheet's style writer, under the letter the sheet part writer reads it by.</summary>
-        public SheetStyleWriter i => _writer;
-
         /// <summary>
         /// The sheet being read from or written to; the writer reads its CellTypes, CellStyles,
         /// Tables and Name.

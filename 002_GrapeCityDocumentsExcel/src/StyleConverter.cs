@@ -44,12 +44,6 @@ namespace GrapeCity.Documents.Excel
             Workbook = wb;
         }
 
-        // The sheet entries under the letters the sheet part writer reads them by (WorksheetPart):
-        // a a sheet's entry (made when missing), e the entries by sheet name.
-        public StyleContext a(string name) => GetOrAddEntry(name);
-
-        public Dictionary<string, StyleContext> e => Entries;
-
         public StyleContext GetOrAddEntry(string name)
         {
             if (entries.TryGetValue(name, out var result))

@@ -329,16 +329,8 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
         public bool AutoColumnGeneration { get; set; }
 
-        // The bound-table settings under the letters the sheet model's data binding reads them
-        // by (Worksheet2.10/11): a expand bound rows (whole rows inserted and deleted), ab the
-        // table grows by itself at its end, am columns made from the data, an the binding path.
-        public bool a { get => this.IsExpandBoundRows; set => this.IsExpandBoundRows = value; }
-
+        /// <summary>The table grows by itself at its end (CanAutoExpand), under the letter the sheet model's data binding reads it by.</summary>
         public bool ab { get => this.CanAutoExpand; set => this.CanAutoExpand = value; }
-
-        public bool am { get => this.AutoColumnGeneration; set => this.AutoColumnGeneration = value; }
-
-        public string an { get => this.BindingPath; set => this.BindingPath = value; }
 
         /// <summary>The table's style options under the letter the workbook's style renames read them by (q.j the style name).</summary>
         public TableStyleOptions q
