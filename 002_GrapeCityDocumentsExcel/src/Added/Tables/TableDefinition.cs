@@ -651,12 +651,13 @@ namespace GrapeCity.Documents.Excel.Core.Table
         /// <summary>
         /// The workbook's formulas read the table by its name, columns and cells: after one of them
         /// changed (a column renamed or removed, the table removed) they are worked out again when
-        /// the workbook calculates by itself.
+        /// the workbook calculates by itself and is not being read or calculated.
         /// </summary>
         public void UpdateFormulaReferences()
         {
             ICalcEngine engine = this.Worksheet?.Book?.CellMap;
-            if (engine != null && engine.IsEnabled && engine.AutoCalc)
+            // Not while the workbook is read or calculated (the load calculates once at its end).
+            if (engine != null && engine.IsReady && engine.AutoCalc)
             {
                 engine.Recalculate();
             }
