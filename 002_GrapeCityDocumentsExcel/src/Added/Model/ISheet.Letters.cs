@@ -60,6 +60,9 @@ namespace GrapeCity.Documents.Excel
 
         void InsertRows(int index, int count);
 
+        /// <summary>Deletes count rows (columns) from index: the ones after them move back.</summary>
+        void DeleteRows(int index, int count);
+
         double GetHeightPixels(int index, bool includeHidden = true);
 
         /// <summary>The number of visible rows (columns) before index (its place among the visible ones).</summary>
@@ -161,6 +164,9 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>Sets the size of count rows (columns) as a fitted or custom size (the sheet is notified).</summary>
         void SetSizes(int index, int count, double size) => ApplyHeight(index, count, size);
+
+        /// <summary>The outline groups of the axis (the JSON sheet writes them as rowOutlines/columnOutlines).</summary>
+        List<RowOutline> OutlineGroups { get; }
 
         /// <summary>The rows (columns) marked to be fitted again (RowModel.WrapRanges; az).</summary>
         CellRefSet WrapRanges { get; }
