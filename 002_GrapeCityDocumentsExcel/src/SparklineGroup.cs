@@ -189,6 +189,13 @@ namespace GrapeCity.Documents.Excel
             this.MarkerFormat = defaultColor;
         }
 
+        /// <summary>A copy of the group for another sheet's groups (its sparklines belong to that sheet), added to them.</summary>
+        public SparklineGroup CloneTo(SparklineGroupCollection target) {
+            SparklineGroup clone = this.Clone(target);
+            target.Groups.Add(clone);
+            return clone;
+        }
+
         public SparklineGroup Clone(CommentStore a) {
             var clone = new SparklineGroup(a);
             foreach (var sparkline in this.Sparklines)
