@@ -16,6 +16,8 @@ namespace GrapeCity.Documents.Excel
         private SpreadsheetDocument book;
         private readonly WorkbookExportContext context;
         private int index;
+        // The extra nodes written at the head of the lossless block (the version information).
+        private readonly List<ExportPart> d = new List<ExportPart>();
         public WorkbookWriter2(SpreadsheetDocument bookInternal, WorkbookExportContext ctx)
           : base("workbook")
         {
@@ -33,9 +35,9 @@ namespace GrapeCity.Documents.Excel
             // at least one cache. A cast that gives null is the same as having no caches.
             if (selectedPivotCacheBookInternal != null && selectedPivotCacheBookInternal.oy.Count > 0)
             {
-                nq.Add(new aoh(selectedPivotCacheBookInternal));
+                nq.Add(new PivotCachesWriter(selectedPivotCacheBookInternal));
             }
-            nq.Add(new aog(bookInternal, ctx));
+            nq.Add(new ExtLstWriter(bookInternal, ctx));
             d.Add(new VersionWriter());
         }
 
@@ -112,7 +114,7 @@ namespace GrapeCity.Documents.Excel
             var p = book.ObjectModel;
             if (p != null)
             {
-                if (p.Names.c.Count > 0)
+                if (p.Names.Items.Count > 0)
                 {
                     RelationshipWriter.WriteRelationship(c, "rId" + num++, "http://schemas.microsoft.com/office/2017/10/relationships/person", "persons/person.xml", null);
                 }
@@ -133,9 +135,9 @@ namespace GrapeCity.Documents.Excel
             nsXmlWriter.WritePropertyName2(XmlNames.LosslessFormat);
             nsXmlWriter.BeginObject();
             // Each extra node (for now, version information) is written first inside the block.
-            foreach (IDocumentNode anhVar in d)
+            foreach (ExportPart anhVar in d)
             {
-                anhVar.aar(nsXmlWriter);
+                anhVar.WriteElement(nsXmlWriter);
             }
 
             // The properties below are written only when they differ from their default, which
@@ -471,7 +473,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (var worksheet in book.GetSheets(false))
                 {
-                    if (worksheet.BackgroundPictures.e > 0)
+                    if (worksheet.BackgroundPictures.Count > 0)
                     {
                         var backgroundPicture = worksheet.BackgroundPictures[0];
                         var pictureFormat = backgroundPicture.PictureFormat;
@@ -634,7 +636,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public override void WriteElement(JsonWriterBase nsXmlWriter)
         {
-            nsXmlWriter.WritePropertyName2(a);
+            nsXmlWriter.WritePropertyName2(Name);
             nsXmlWriter.BeginObject();
             nsXmlWriter.WriteStringProperty("fileVer", "1.0");
             nsXmlWriter.WriteStringProperty("proName", "Document Solution for Excel-net");
