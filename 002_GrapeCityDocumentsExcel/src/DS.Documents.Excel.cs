@@ -1135,7 +1135,7 @@ namespace GrapeCity.Documents.Excel
             System.Collections.Generic.IList<IFunctionInvoker> customProcedures;
             // The key is upper-cased with the invariant culture, so "myFunc" and "MYFUNC" share
             // one entry.
-            string lowerFuncName = func.Name.ToUpperInvariant();
+            string lowerFuncName = func.functionName.ToUpperInvariant();
             // With canOverride, an existing entry is removed first, so a new list is created
             // below. Without it, an existing name throws.
             if (canOverride)
@@ -2223,7 +2223,7 @@ namespace GrapeCity.Documents.Excel
                     for (int j = items.Count - 1; j >= 0; j--)
                     {
                         GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody body = items[j] as GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody;
-                        if (body != null && body.u)
+                        if (body != null && body.u != null)
                         {
                             string name = body.k?.c?.n;
                             importedNames.Add(name);
@@ -3322,7 +3322,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private LicenseManager GetLicenseManager()
         {
-            return (Model as SpreadsheetDocument)?.c();
+            return (Model as SpreadsheetDocument)?.GetLicenseManager();
         }
         /// <summary>
         /// Generates report using template.
