@@ -171,7 +171,7 @@ namespace GrapeCity.Documents.Excel
                 rowBase += span.d;
             }
 
-            CellFormatList<ConditionalFormat> conditions = dg(row, column, rowCount, columnCount);
+            CellFormatList<ConditionalFormat> conditions = EvaluateConditionalFormats(row, column, rowCount, columnCount);
             if (!conditions.c)
             {
                 // startSpan and startEntry pick up where the last match left off, so each column
@@ -240,7 +240,7 @@ namespace GrapeCity.Documents.Excel
 
             // The block covers the first row span's start through the last span's iuy. The count
             // passed is the end minus the start, with no +1.
-            IList<Tuple<SparklineGroup, Sparkline2>> sparklines = dh(
+            IList<Tuple<SparklineGroup, Sparkline2>> sparklines = GetSparklineData(
                 rowSpans[0].iux,
                 columnSpans[0].iux,
                 rowSpans[rowSpans.Count - 1].iuy - rowSpans[0].iux,
@@ -1115,7 +1115,7 @@ namespace GrapeCity.Documents.Excel
         public CellFormatList<CellFormat4> CalculateRanges(CalcOperand ranges, bool option1 = true, bool option2 = true, bool option3 = true, bool option4 = true, bool option5 = true, bool option6 = true)
         {
             CellFormatList<CellFormat4> result = new CellFormatList<CellFormat4>();
-            return cr(ranges, ref result, option1, option2, option3, option4, option5, option6);
+            return ResolveRangeStyle(ranges, ref result, option1, option2, option3, option4, option5, option6);
         }
     }
 }

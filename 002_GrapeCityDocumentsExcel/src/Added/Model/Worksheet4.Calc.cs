@@ -408,6 +408,25 @@ namespace GrapeCity.Documents.Excel
             CopyCellFormat(CalcState.AsyncWait, CalcState.Dirty);
         }
 
+        /// <summary>
+        /// The formula cells of the ranges are to be calculated again (Worksheet2.Dirty): the
+        /// calculated and waiting ones among them become Dirty.
+        /// </summary>
+        public void RecalculateRanges(IEnumerable<CellRange5> ranges)
+        {
+            foreach (CellRange5 range in ranges)
+            {
+                ForEachFormulaSlot(range, (store, row, offset) =>
+                {
+                    CalcState state = store.FormulaValues[offset].State;
+                    if (state == CalcState.Valid || state == CalcState.Calculating || state == CalcState.AsyncWait)
+                    {
+                        store.FormulaValues[offset].State = CalcState.Dirty;
+                    }
+                });
+            }
+        }
+
         /// <summary>Brings the cells' results up to date before the sheet is read (the cells not yet calculated).</summary>
         public void Recalculate()
         {
