@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel
                     int currentColumn = columnSpan.iux + k;
                     // Columns at or past this limit have no value store, so that branch sets only
                     // coordinates and skips value lookup.
-                    if (currentColumn < ChartObjects.ColumnCount + ChartObjects.SpillStore.s.Count)
+                    if (currentColumn < ChartObjects.ColumnCount + ChartObjects.SpillStore.Columns.Count)
                     {
                         CellValueStore store = ChartObjects.GetColumn(currentColumn, true);
                         int rowOffset = 0;

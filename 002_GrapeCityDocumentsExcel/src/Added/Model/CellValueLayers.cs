@@ -111,6 +111,13 @@ namespace GrapeCity.Documents.Excel
             Model.ad(region, values.Add(value));
         }
 
+        /// <summary>Takes the values of the cells of the ranges out.</summary>
+        public void arg(IEnumerable<CellRange5> ranges)
+        {
+            foreach (CellRange5 range in ranges)
+                Model.ak(range);
+        }
+
         /// <summary>The parts of the ranges whose cells hold the value (a value equal to it).</summary>
         public IEnumerable<CellRange5> d(IEnumerable<CellRange5> ranges, T value)
         {

@@ -957,6 +957,24 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
+        /// <summary>The ranges of the spilled array results that touch one of the ranges.</summary>
+        public IEnumerable<CellRange5> GetRangesForSpill(IEnumerable<CellRange5> ranges)
+        {
+            List<CellRange5> result = new List<CellRange5>();
+            foreach (CellRange5 spill in GetSpillList())
+            {
+                foreach (CellRange5 range in ranges)
+                {
+                    if (spill.Intersects(range))
+                    {
+                        result.Add(spill);
+                        break;
+                    }
+                }
+            }
+            return result;
+        }
+
         /// <summary>The ranges of the array formulas the readers registered (eq); a spill cannot enter them.</summary>
         public IEnumerable<CellRange5> GetSpillList()
         {

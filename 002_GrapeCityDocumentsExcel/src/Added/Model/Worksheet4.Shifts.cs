@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The cell store's inserts and deletes of a block of cells (Worksheet2's insert and delete of
-    /// cells): nf makes room for the block, the cells of its rows to its right (shiftRight) or of its
+    /// cells), and a column's values read into a block of an array (FillValueArray): nf makes room for the block, the cells of its rows to its right (shiftRight) or of its
     /// columns below it moving by its size; ng takes the block's cells out, the cells beside it
     /// (shiftLeft: to its right, else below it) moving into its place. Both say whether a stored
     /// cell moved or went.
@@ -55,6 +55,33 @@ namespace GrapeCity.Documents.Excel
                 SpillStore.Invalidate();
             }
             return changed;
+        }
+
+        /// <summary>
+        /// Fills values[rowOffset + i, columnOffset] with the values of the column's cells from row,
+        /// count of them (null for an empty cell, the spilled value where an array result spills
+        /// over the cell); nothing is filled without a store.
+        /// </summary>
+        public void FillValueArray(int row, int column, int count, CellValueStore store, object[,] values, int rowOffset, int columnOffset)
+        {
+            if (store == null)
+            {
+                return;
+            }
+            for (int i = 0; i < count; i++)
+            {
+                values[rowOffset + i, columnOffset] = GetValue(row + i, column, true);
+            }
+        }
+
+        /// <summary>
+        /// Writes a value of any kind to one cell (null clears it; numbers, logicals, errors and
+        /// texts are stored as such, as cw does for a block). rowCount is the sheet's row count as
+        /// the sequential writers take it; a random-access write of one cell does not need it.
+        /// </summary>
+        public void SetCellValue(int row, int column, object value, int rowCount)
+        {
+            cw(row, column, 1, 1, value);
         }
 
         public bool ng(int row, int column, int rowCount, int columnCount, bool shiftLeft)
