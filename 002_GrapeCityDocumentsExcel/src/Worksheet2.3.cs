@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel
                 PivotTables.InsertRule(names, source, row, column, target.PivotTables);
                 DataValidations.MoveTo(names, source, row, column, target.DataValidations);
                 CellComments.CopyTo(source, row, column, target.CellComments);
-                Sparklines.CopyTo(source, row, column, target.Sparklines);
+                Sparklines.CopyRange(source, row, column, target.Sparklines);
                 Names.MoveTo(source, row, column, target.Names);
             }
             var formulas = (pasteType & PasteType.Formulas) == PasteType.Formulas;
@@ -73,9 +73,9 @@ namespace GrapeCity.Documents.Excel
                 Conditions.MoveTo(source, row, column, target.Conditions);
                 // This call and Hyperlinks.CopyTo pass this sheet, not the target, as an argument.
                 Book.Styles.CopyStyles(source, row, column, this);
-                Hyperlinks.CopyTo(source, row, column, this, target);
+                Hyperlinks.MoveRange(source, row, column, this, target);
                 Filters.CopyTo(source, row, column, target.Filters);
-                ChartObjects.CopyMetadata(source, row, column, target.ChartObjects);
+                ChartObjects.au(source, row, column, target.ChartObjects);
                 PrintOptions.CopyTo(source, row, column, target.PrintOptions);
                 Alignments.CopyTo(source, row, column, target.Alignments);
             }
@@ -161,11 +161,11 @@ namespace GrapeCity.Documents.Excel
         {
             if (isRow)
             {
-                Rows.InsertRange(index, count);
+                Rows.InsertRows(index, count);
             }
             else
             {
-                Columns.InsertRange(index, count);
+                Columns.InsertRows(index, count);
             }
         }
 

@@ -286,6 +286,9 @@ namespace GrapeCity.Documents.Excel
 
         void InsertCells(int row, int column, int rowCount, int columnCount, bool shiftColumns);
 
+        /// <summary>The filter of the source block moved to the target sheet at row, column (a cut and paste).</summary>
+        void MoveRange(CellRange5 source, int row, int column, Worksheet3 sourceSheet, Worksheet3 targetSheet);
+
         /// <summary>Cells deleted: the filter moves with the cells; the rows to show again are returned.</summary>
         IEnumerable<IndexSpan> DeleteCells(int row, int column, int rowCount, int columnCount, bool shiftColumns);
     }

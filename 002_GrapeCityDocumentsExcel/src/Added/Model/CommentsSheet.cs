@@ -46,6 +46,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Copies the threads of the source block to the target sheet at row, column.</summary>
         void FillRangeAt(CellRange5 source, int row, int column, CommentsSheet target);
 
+        /// <summary>Moves the threads of the source block to the target sheet at row, column (a cut and paste).</summary>
+        void CopyRange(CellRange5 source, int row, int column, CommentsSheet target);
+
         /// <summary>Takes the thread of the range out of the index only (its shape is being deleted by the sheet).</summary>
         void RemoveCommentAt(CellRange5 range);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel
 {
@@ -82,6 +83,82 @@ namespace GrapeCity.Documents.Excel
         public void SetCellValue(int row, int column, object value, int rowCount)
         {
             cw(row, column, 1, 1, value);
+        }
+
+        /// <summary>
+        /// Copies the stored cells of the source block (values and formulas alike, when either is
+        /// asked for) to the target store with the block's top-left cell at row, column; the block
+        /// is read whole before it is written, so an overlapping copy on the same sheet reads no
+        /// cell it has already written. Says whether formula cells came along (they are to be
+        /// calculated again).
+        /// </summary>
+        public bool CopyCells(CellRange5 source, int row, int column, Worksheet4 target, bool values, bool formulas)
+        {
+            if (!values && !formulas)
+            {
+                return false;
+            }
+            List<KeyValuePair<int, CellValueStore>> block = new List<KeyValuePair<int, CellValueStore>>();
+            for (int c = source.Column; c < source.Column + source.ColumnCount && c < columns.Count; c++)
+            {
+                CellValueStore store = GetColumn(c, false);
+                if (store == null || store.IsEmpty)
+                {
+                    continue;
+                }
+                CellValueStore copy = new CellValueStore();
+                copy.Sheet = this;
+                copy.StoreIndex = c;
+                store.CopyRangeTo(copy, 0, source.Row, source.RowCount);
+                block.Add(new KeyValuePair<int, CellValueStore>(c - source.Column, copy));
+            }
+            for (int i = 0; i < source.ColumnCount && column + i <= LastColumn; i++)
+            {
+                CellValueStore destination = target.GetColumn(column + i, false);
+                if (destination != null)
+                {
+                    destination.ClearRange(row, source.RowCount);
+                }
+            }
+            foreach (KeyValuePair<int, CellValueStore> entry in block)
+            {
+                if (column + entry.Key <= LastColumn)
+                {
+                    entry.Value.CopyRangeTo(target.GetColumn(column + entry.Key, true), row, 0, source.RowCount);
+                }
+            }
+            target.SpillStore.Invalidate();
+            if (!formulas)
+            {
+                return false;
+            }
+            CalcOperand formulaCells = GetFormulaRanges();
+            formulaCells.q(source);
+            return !formulaCells.IsEmpty;
+        }
+
+        /// <summary>
+        /// Copies the stored cells of the source block over the destination block of the target
+        /// store, as often as the source fits in it down and across (once when it does not fit);
+        /// says whether formula cells came along.
+        /// </summary>
+        public bool ar(CellRange5 source, CellRange5 destination, Worksheet4 target, bool values, bool formulas)
+        {
+            if (source.RowCount <= 0 || source.ColumnCount <= 0)
+            {
+                return false;
+            }
+            int rowRepeats = Math.Max(1, destination.RowCount / source.RowCount);
+            int columnRepeats = Math.Max(1, destination.ColumnCount / source.ColumnCount);
+            bool copied = false;
+            for (int r = 0; r < rowRepeats; r++)
+            {
+                for (int c = 0; c < columnRepeats; c++)
+                {
+                    copied |= CopyCells(source, destination.Row + r * source.RowCount, destination.Column + c * source.ColumnCount, target, values, formulas);
+                }
+            }
+            return copied;
         }
 
         public bool ng(int row, int column, int rowCount, int columnCount, bool shiftLeft)
