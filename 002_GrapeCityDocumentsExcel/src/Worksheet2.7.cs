@@ -22,9 +22,9 @@ namespace GrapeCity.Documents.Excel
             if ((format.appliedFlags & StyleParts.Font) == StyleParts.Font)
             {
                 int stringId = ChartObjects.GetStringIdAt(row, column);
-                if (Book.aj.f(stringId))
+                if (Book.Defaults.f(stringId))
                 {
-                    foreach (RichTextRun item in Book.aj.d(stringId))
+                    foreach (RichTextRun item in Book.Defaults.d(stringId))
                     {
                         if (item != null)
                             item.nar.aqg(format.Font, true);
@@ -51,14 +51,14 @@ namespace GrapeCity.Documents.Excel
 
         public void SetRangesFormat(IEnumerable<CellRange5> ranges, BorderCollection border, bool notify = true)
         {
-            Charts.ApplyBorder(ranges, border, notify, Book.vt);
+            Charts.ApplyBorder(ranges, border, notify, Book.AutoSave);
         }
 
         public void SetColumnsFormat(int row, int column, BorderCollection border, bool notify = true)
         {
             if (layoutEngine == null)
                 layoutEngine = this.Book.kh.alk(this);
-            layoutEngine.ApplyFontRange(row, column, border, notify, Book.vt);
+            layoutEngine.ApplyFontRange(row, column, border, notify, Book.AutoSave);
         }
 
         #region ----XlSheet
@@ -235,8 +235,8 @@ namespace GrapeCity.Documents.Excel
         /// <inheritdoc/>
         public Color FrozenLineColor
         {
-            get => SheetView.Scaling;
-            set => SheetView.Scaling = value;
+            get => (Color)SheetView.Scaling;
+            set => SheetView.Scaling = (ColorValue)value;
         }
 
         /// <inheritdoc/>
@@ -443,7 +443,7 @@ namespace GrapeCity.Documents.Excel
         {
             // All clearing below runs inside one scope opened on the book and closed when the
             // using block ends, however the method exits.
-            using (Book.dl.jf(true, true))
+            using (Book.CellMap.BeginBatch(true, true))
             {
                 ClearConditionContents(ranges, kinds);
 
@@ -617,7 +617,7 @@ namespace GrapeCity.Documents.Excel
                 // on every read of the property, not only the first.
                 if (cellsHost == null)
                 {
-                    cellsHost = this.Book.kd.c(this.Owner);
+                    cellsHost = this.Book.Protection.c(this.Owner);
                     cellsHost.Views = this;
                 }
 
@@ -717,7 +717,7 @@ namespace GrapeCity.Documents.Excel
         {
             // Tables are looked up by name across every sheet in the book, not just this one, and
             // the first match wins. No match gives CellRange5.Empty.
-            foreach (Worksheet2 item in Book.al)
+            foreach (Worksheet2 item in Book.Worksheets2)
             {
                 foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in item.Tables.Tables)
                 {
@@ -843,7 +843,7 @@ namespace GrapeCity.Documents.Excel
 
         void IWorksheet4.SetFormula(string tableName, int column, string formula)
         {
-            foreach (Worksheet2 item in Book.al)
+            foreach (Worksheet2 item in Book.Worksheets2)
             {
                 foreach (GrapeCity.Documents.Excel.Core.Table.TableDefinition table in item.Tables.Tables)
                 {
@@ -1165,8 +1165,8 @@ namespace GrapeCity.Documents.Excel
             {
                 // Shapes and background pictures are only queried when one of the drawing flags is
                 // set; otherwise both stay empty and the bounds are left as they are.
-                shapesRange = Shapes.b(type, within, mode);
-                picturesRange = BackgroundPictures.b(type, within, mode);
+                shapesRange = Shapes.GetUsedRange(type, within, mode);
+                picturesRange = BackgroundPictures.GetUsedRange(type, within, mode);
             }
             if (!shapesRange.IsEmpty)
             {
