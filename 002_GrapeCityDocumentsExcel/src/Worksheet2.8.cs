@@ -1044,7 +1044,7 @@ namespace GrapeCity.Documents.Excel{
             // A number format is applied only when one was detected, the option allows it, and it
             // differs from the default. This avoids writing redundant formats.
             if (!string.IsNullOrEmpty(numberFormat) && options.QuoteStrings && !numberFormat.Equals(DefaultNumberFormat)) {
-                this.dl(row, column, numberFormat);
+                this.SetNumberFormat(row, column, numberFormat);
             }
         }
         private void StoreCustomParsedField(int row, int column, char[] buffer, int start, int end, CsvWriteOptions options, FormatContext culture, Worksheet4 data, ReadOnlySpan<char> text) {
@@ -1071,7 +1071,7 @@ namespace GrapeCity.Documents.Excel{
             }
 
             if (options.QuoteStrings && !string.IsNullOrEmpty(result.NumberFormat) && result.NumberFormat!=DefaultNumberFormat) {
-                this.dl(row, column, result.NumberFormat);
+                this.SetNumberFormat(row, column, result.NumberFormat);
             }
         }
 
