@@ -464,7 +464,7 @@ namespace GrapeCity.Documents.Excel{
             return this.Book.CellMap.ei.dy(name, area, table, column, out row, out columnIndex);
         }
         public object Evaluate(string a, bool b=true) {
-            RangeReference result=((IFormulaService)this.Formulas).Parse(a, 0, 0, b ? FormulaKind.V : FormulaKind.General);
+            RangeReference result=((IFormulaService)this.Formulas).Parse(a, 0, 0, b ? FormulaKind.DynamicArray : FormulaKind.General);
             // A reference result is returned as a list of cells, and any other result as a plain
             // value.
             return result.Kind==OperandKind.Reference ? new List<CellReference>(result.Cells) : result.ToObjectValue();
@@ -1153,7 +1153,7 @@ namespace GrapeCity.Documents.Excel{
             return this.Book.GetResolvedStyle(color);
         }
         string IDrawingHost.agz(ThemeFont font){
-            return this.Book.Events.ss.vh.n[font, this.Book];
+            return this.Book.Events.ss.vh.n[font, this.Book.Workbook as Workbook];
         }
         no IDrawingHost.aha() {
             return SpreadsheetDocument.CurrentApplication;
