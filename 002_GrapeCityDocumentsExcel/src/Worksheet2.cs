@@ -734,7 +734,7 @@ namespace GrapeCity.Documents.Excel
         private double GetRichTextHeight(CellStyle style, FontInfo2 font, double width)
         {
             // Measured heights are divided by 0.96 unless exact metrics are in use.
-            double factor = this.Book.Printing != null && this.Book.Printing.UseExactMetrics ? 1f : 0.96f;
+            double factor = this.Book.Printing != null && this.Book.Printing.IsEnabled ? 1f : 0.96f;
             // The padding is one third of a single line's height.
             double padding = ((TextMeasurerBase)this.Book.Tag).MeasureText(font.FontName, font.Size, font.Bold, font.Italic).Height / 3d;
             double height = LayoutHelper.MeasureRichTextHeight(style, (TextMeasurerBase)this.Book.Tag, font, width);
@@ -747,7 +747,7 @@ namespace GrapeCity.Documents.Excel
 
         private double GetTextHeight(string text, FontInfo2 font, double width, bool justify, List<RichTextRun> runs = null)
         {
-            double factor = this.Book.Printing != null && this.Book.Printing.UseExactMetrics ? 1f : 0.96f;
+            double factor = this.Book.Printing != null && this.Book.Printing.IsEnabled ? 1f : 0.96f;
             // Carriage returns are removed so a CRLF counts as one line break.
             text = text.Replace("\r", "");
             SizeD textSize = ((TextMeasurerBase)this.Book.Tag).MeasureTextWithOptions(text, font, runs, false, justify ? width : 0d);
@@ -1367,9 +1367,9 @@ namespace GrapeCity.Documents.Excel
                 {
                     // A frozen or split pane below the insert point moves down so the same rows
                     // stay frozen. A pane above the insert point is left as it is.
-                    if (row < view.Pane.SplitRow)
+                    if (row < view.Pane.FrozenColumns)
                     {
-                        view.Pane.SplitRow += count;
+                        view.Pane.FrozenColumns += count;
                     }
                     if (row < view.Pane.FreezeOffset.X)
                     {
