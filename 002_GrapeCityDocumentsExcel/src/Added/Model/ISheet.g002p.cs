@@ -3,14 +3,12 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The outline groups of a sheet axis (RowModel.OutlineGroups: the top-level groups, each
+    /// The outline groups of a sheet axis (OutlineGroups, RowModel's: the top-level groups, each
     /// with its nested ones), as the public outline (bzd.cs RowGroupInfo/ColumnGroupInfo) lists
     /// them under the letter ak.
     /// </summary>
     internal partial interface ISheet
     {
-        List<RowOutline> OutlineGroups { get; }
-
         List<RowOutline> ak => OutlineGroups;
     }
 }
