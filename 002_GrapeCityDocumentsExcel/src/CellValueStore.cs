@@ -1353,9 +1353,9 @@ namespace GrapeCity.Documents.Excel
                             result.Formula = FormulaValues[valueIndex];
                             if (FormulaValues[valueIndex].holder != null)
                             {
-                                // The holder is replaced with the result of its own a() call, so
+                                // The holder is replaced with its own Clone(), so
                                 // the caller's entry does not share it with the stored cell.
-                                result.Formula.holder = FormulaValues[valueIndex].holder.a();
+                                result.Formula.holder = FormulaValues[valueIndex].holder.Clone();
                             }
                             result.Number = FormulaValues[valueIndex].numberValue;
                             break;
@@ -3396,7 +3396,7 @@ namespace GrapeCity.Documents.Excel
                                 ReferenceId = equation.ReferenceId,
                                 State = equation.State
                             };
-                            if (equation.holder.c)
+                            if (equation.holder.IsSingleCellValue)
                             {
                                 CalcValue v = equation.Matrix[0, 0];
                                 switch (v.RawKind)
@@ -4301,7 +4301,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (FormulaValues[i].holder != null)
                     {
-                        tgVar.FormulaValues[i].holder = FormulaValues[i].holder.a();
+                        tgVar.FormulaValues[i].holder = FormulaValues[i].holder.Clone();
                     }
                 }
                 tgVar.FormulaCount = FormulaCount;
@@ -4946,7 +4946,7 @@ namespace GrapeCity.Documents.Excel
                 CellValue3 result3 = default;
                 result3.ReferenceId = result2.ReferenceId;
                 result3.State = result2.State;
-                if (result2.holder != null && result2.holder.c)
+                if (result2.holder != null && result2.holder.IsSingleCellValue)
                 {
                     CalcValue first = result2.Matrix[0, 0];
                     switch (first.RawKind)
