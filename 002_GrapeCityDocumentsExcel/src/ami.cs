@@ -118,9 +118,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				nq.Add(new PivotCalculatedItemsElement(cache, addPart));
 			}
-			// The extension is wrapped in a ConditionalElement keyed by the fixed pair { 53, 1 }.
+			// The extension list holds one ConditionalElement keyed by the fixed pair { 53, 1 }.
 			// WriteExtensionAttributes receives the cache as its state.
-			ElementGroup group = new ElementGroup(new ExportPart[] { new ConditionalElement(new int[] { 53, 1 }, new NodeEventHandler(WriteExtensionAttributes), cache) });
+			ExportPart group = new ExtensionListPart(new ExportPart[] { new ConditionalElement(new int[] { 53, 1 }, new NodeEventHandler(WriteExtensionAttributes), cache) });
 			nq.Add(group);
 		}
 		private static void WriteExtensionAttributes(JsonWriterBase writer, object state)
