@@ -1069,8 +1069,8 @@ namespace GrapeCity.Documents.Excel
 		{
 			GrapeCity.Documents.Excel.AutoIo.Styles.dks dks = new GrapeCity.Documents.Excel.AutoIo.Styles.dks();
 			dks.i = styles.Column.a() as ExtendedStyleSheetModel;
-			dks.j = styles.Column.b();
-			dks.k = styles.Column.c();
+			dks.j = styles.Column.b()?.ToList();
+			dks.k = styles.Column.c()?.ToList();
 			// Empty lists are set to null, so they are left out rather than written as empty.
 			if (dks.j != null && dks.j.Count == 0)
 			{
@@ -1139,8 +1139,8 @@ namespace GrapeCity.Documents.Excel
 				dks.l = list;
 			}
 			dks.m = styles.Row.a() as ExtendedStyleSheetModel;
-			dks.n = styles.Row.b();
-			dks.o = styles.Row.c();
+			dks.n = styles.Row.b()?.ToList();
+			dks.o = styles.Row.c()?.ToList();
 			if (dks.n != null && dks.n.Count == 0)
 			{
 				dks.n = null;
