@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				return;
 			}
-			this.sug.vz(this.CommentThread.br);
+			((Worksheet3)this.sug).DeleteShapeAt(this.CommentThread.br);
 		}
 
 		/// <summary>True when some range holds the cell the thread is on.</summary>

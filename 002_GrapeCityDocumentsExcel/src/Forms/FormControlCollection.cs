@@ -235,7 +235,7 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 		properties.ShapeInfo.ShapeId = bounds.ZOrder;
 		properties.ShapeInfo.Name = props.Name;
 		properties.ClientShape.Id = shapeId;
-		properties.ClientShape.OriginalId = null;
+		properties.ClientShape.OriginalName = null;
 	}
 
 	public IButton AddButton(double left, double top, double width, double height)
@@ -277,10 +277,10 @@ internal class FormControlCollection : IControlCollection, IReadOnlyList<IContro
 		controlsByName[newName] = control;
 		control.Properties.Anchor.Content.Shape.NonVisualProps.Name = newName;
 		// The first id is kept once so a later rename does not overwrite it.
-		if (control.Properties.ClientShape.OriginalId == null)
+		if (control.Properties.ClientShape.OriginalName == null)
 		{
 			string originalId = control.Properties.ClientShape.Id;
-			control.Properties.ClientShape.OriginalId = originalId;
+			control.Properties.ClientShape.OriginalName = originalId;
 		}
 		// Spaces are written as "_x0020_" in the client shape id.
 		control.Properties.ClientShape.Id = newName.Replace(" ", "_x0020_");

@@ -198,9 +198,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         }
     }
 
-    /// <summary>The fallback of alternate content (mc:Fallback), written as it was read.</summary>
+    /// <summary>
+    /// The fallback of alternate content (mc:Fallback), written as it was read: for a form control,
+    /// the shape (sp, c) that readers without its namespace show.
+    /// </summary>
     internal class AlternateFallback
     {
+        /// <summary>sp</summary>
+        public ShapeBody c;
     }
 
     /// <summary>
