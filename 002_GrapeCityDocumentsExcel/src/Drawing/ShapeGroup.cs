@@ -160,9 +160,9 @@ namespace GrapeCity.Documents.Excel.Drawing
             foreach (var fshape in formatShapes)
             {
                 DrawingShape item = null;
-                if (fshape is Shape2)
+                if (fshape is ShapeBody)
                 {
-                    var sp = fshape as Shape2;
+                    var sp = fshape as ShapeBody;
                     // While duplicating, a shape flagged x is not rebuilt. It is kept as a
                     // DrawingNode holding sp.y, and RefreshChildren later swaps it for a concrete
                     // shape.
@@ -189,11 +189,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                 }
                 else if (fshape is GraphicFrame && HasGraphicData(fshape as GraphicFrame))
                 {
-                    item = new ConnectorShape(Sheet);
+                    item = new ChartShape((IDrawingAnchor)Sheet);
                 }
                 else if (fshape is Connector)
                 {
-                    item = new TextBoxShape(Sheet);
+                    item = new ConnectorShape((IDrawingAnchor)Sheet);
                 }
                 else if (fshape is Picture2)
                 {

@@ -38,6 +38,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ControlDefinition u;
         /// <summary>the legacy form control state the shape was written with (7 for a round-tripped control, 0 once imported)</summary>
         public int v;
+        /// <summary>kept as it is while its group is copied (a form control's shape), and made into a shape after the copy</summary>
+        public bool x;
+        /// <summary>what a kept shape stands for (the form control), which the copy makes its shape from</summary>
+        public object y;
 
         public fxw NonVisualShape { get { return this.k; } set { this.k = value; } }
 
