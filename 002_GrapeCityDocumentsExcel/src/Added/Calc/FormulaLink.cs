@@ -33,6 +33,11 @@ namespace GrapeCity.Documents.Excel
 
         public int gs;
 
+        /// <summary>The row and column the formula was made at (gr, gs), under the letters the sheet's sparkline pictures read them by.</summary>
+        public int gi => this.gr;
+
+        public int gj => this.gs;
+
         /// <summary>The cells the formula reads were recalculated.</summary>
         public event EventHandler l;
 

@@ -2,13 +2,18 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// A sparkline group's settings under the letters the sheet's sparkline pictures read them by
-    /// (Worksheet2.5.cs), in the order the group declares them: ah..ao the series, negative, axis,
+    /// (Worksheet2.5.cs), in the order the group declares them: ae..ag the date range's link, the
+    /// sparklines and the date range, ah..ao the series, negative, axis,
     /// first, last, high, low and marker colours, ap..au which points are marked, av/aw the manual
     /// bounds, ax the line weight, ay how blanks show, az the kind, ba right to left, bb the axis,
     /// bc hidden data, bd/be the scale kinds, bf whether the group was customized.
     /// </summary>
     internal partial class SparklineGroup
     {
+        // ae its date range's formula link (null without one), af its sparklines, ag its date range.
+        public CellItem ae => this.Formula;
+        public System.Collections.Generic.List<Sparkline2> af => this.Sparklines;
+        public CellResult ag => this.Cell;
         public ColorValue ah => this.SeriesFormat;
         public ColorValue ai => this.NegativeFormat;
         public ColorValue aj => this.AxisFormat;
