@@ -503,6 +503,12 @@ namespace GrapeCity.Documents.Excel.Core.Table
             }
         }
 
+        /// <summary>The after-load step (az) under the name the JSON workbook reader calls it by: it may throw InvalidFormulaException for a column formula that does not parse.</summary>
+        public void UpdateRangeRoute()
+        {
+            this.az();
+        }
+
         /// <summary>The slicer and timeline caches that filter this table, in the order they were attached.</summary>
         public System.Collections.Generic.List<SlicerCache3> SlicerCaches { get; } = new System.Collections.Generic.List<SlicerCache3>();
 
@@ -661,6 +667,12 @@ namespace GrapeCity.Documents.Excel.Core.Table
             {
                 engine.Recalculate();
             }
+        }
+
+        /// <summary>A table slicer's cache registers with its table (AddSlicerCache), under the letter the JSON workbook reader calls.</summary>
+        public void bd(SlicerCache3 cache)
+        {
+            this.AddSlicerCache(cache);
         }
 
         /// <summary>Brings the columns back in step with the range after the table's settings were set.</summary>
