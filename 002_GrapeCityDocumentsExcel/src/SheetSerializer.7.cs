@@ -490,7 +490,7 @@ namespace GrapeCity.Documents.Excel
 					{
 						if (name == "defaultDataNode")
 						{
-							table.ma = ReadJsonText(reader);
+							table.DefaultDataNode = ReadJsonText(reader);
 							continue;
 						}
 						if (name == "columnDataArray")
@@ -1360,9 +1360,9 @@ namespace GrapeCity.Documents.Excel
 				{
 					value.Remove(value.Length - 1, 1);
 				}
-				if (SpreadsheetDocument.hg != null)
+				if (SpreadsheetDocument.JsonSerializer != null)
 				{
-					result = SpreadsheetDocument.hg.Deserialize(value.ToString());
+					result = SpreadsheetDocument.JsonSerializer.Deserialize(value.ToString());
 				}
 				else
 				{
