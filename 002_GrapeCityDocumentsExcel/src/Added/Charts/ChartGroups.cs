@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// its extensions. A kind of group that gives a or b another meaning hides it; the writers
     /// reach these through this type.
     /// </summary>
-    internal abstract class ChartGroup
+    internal abstract partial class ChartGroup
     {
         /// <summary>axId: the axes the group is plotted on.</summary>
         public List<IndexedItem> a = new List<IndexedItem>();
@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>An area chart (CT_AreaChart).</summary>
-    internal class fkd : ChartGroup
+    internal partial class fkd : ChartGroup
     {
         public fjh f;
         /// <summary>varyColors</summary>
@@ -35,7 +35,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A 3-D area chart (CT_Area3DChart): gapDepth.</summary>
-    internal class fke : ChartGroup
+    internal partial class fke : ChartGroup
     {
         public new fhk a;
         public fjh f;
@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A bar chart (CT_BarChart): overlap, series lines, direction, grouping, gap width.</summary>
-    internal class fka : ChartGroup
+    internal partial class fka : ChartGroup
     {
         public new fhl a;
         public new List<fji> b = new List<fji>();
@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A 3-D bar chart (CT_Bar3DChart): gap depth, shape, direction, grouping, gap width.</summary>
-    internal class fkb : ChartGroup
+    internal partial class fkb : ChartGroup
     {
         public new fhk a;
         public new FlowEnumElement b;
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A line chart (CT_LineChart): high-low lines, up-down bars, markers, smoothing.</summary>
-    internal class fjk : ChartGroup
+    internal partial class fjk : ChartGroup
     {
         public new fji a;
         public new fix b;
@@ -89,7 +89,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A 3-D line chart (CT_Line3DChart): gap depth.</summary>
-    internal class fjl : ChartGroup
+    internal partial class fjl : ChartGroup
     {
         public new fhk a;
         public fjh f;
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A stock chart (CT_StockChart): its line series, drop and high-low lines, up-down bars.</summary>
-    internal class fjm : ChartGroup
+    internal partial class fjm : ChartGroup
     {
         public new List<LineSeriesElement> a = new List<LineSeriesElement>();
         public new DataLabels b;
@@ -110,7 +110,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A radar chart (CT_RadarChart).</summary>
-    internal class fjs : ChartGroup
+    internal partial class fjs : ChartGroup
     {
         public new fjr a;
         public BooleanValue e;
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A scatter chart (CT_ScatterChart).</summary>
-    internal class fjp : ChartGroup
+    internal partial class fjp : ChartGroup
     {
         public new fjo a;
         public BooleanValue e;
@@ -128,7 +128,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>What pie charts share: varyColors, the series, the data labels.</summary>
-    internal abstract class fkf : ChartGroup
+    internal abstract partial class fkf : ChartGroup
     {
         public new BooleanValue a;
         public List<PieSeriesElement> e = new List<PieSeriesElement>();
@@ -136,18 +136,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A pie chart (CT_PieChart): first slice angle.</summary>
-    internal class fkg : fkf
+    internal partial class fkg : fkf
     {
         public fhq g;
     }
 
     /// <summary>A 3-D pie chart (CT_Pie3DChart).</summary>
-    internal class fkh : fkf
+    internal partial class fkh : fkf
     {
     }
 
     /// <summary>A doughnut chart (CT_DoughnutChart): first slice angle and hole size.</summary>
-    internal class fki : fkf
+    internal partial class fki : fkf
     {
         public new fhr a;
         public fhq g;
@@ -157,7 +157,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// A pie of pie or bar of pie chart (CT_OfPieChart): its kind, gap width, how and where the
     /// points are split off, the second plot's size, the series lines.
     /// </summary>
-    internal class fkl : fkf
+    internal partial class fkl : fkf
     {
         public new fkk a;
         public new fhk b;
@@ -170,7 +170,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A surface chart (CT_SurfaceChart): wireframe, series, band formats.</summary>
-    internal class fkq : ChartGroup
+    internal partial class fkq : ChartGroup
     {
         public new BooleanValue a;
         public new List<RadarSeriesElement> b = new List<RadarSeriesElement>();
@@ -178,7 +178,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A 3-D surface chart (CT_Surface3DChart).</summary>
-    internal class fkr : ChartGroup
+    internal partial class fkr : ChartGroup
     {
         public new BooleanValue a;
         public new List<RadarSeriesElement> b = new List<RadarSeriesElement>();
@@ -186,7 +186,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A bubble chart (CT_BubbleChart): 3-D bubbles, scale, negative bubbles, what the size shows.</summary>
-    internal class fkm : ChartGroup
+    internal partial class fkm : ChartGroup
     {
         public new BooleanValue a;
         public List<BubbleSeriesElement> e = new List<BubbleSeriesElement>();

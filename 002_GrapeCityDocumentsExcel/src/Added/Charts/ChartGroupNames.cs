@@ -1,0 +1,225 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    // The chart groups' parts under the names the chart part reader (ChartXmlReader.4.cs) sets
+    // them by, each the group's field of that element (CT_BarChart's barDir, grouping, ...).
+    internal abstract partial class ChartGroup
+    {
+        /// <summary>axId: the axes the group is plotted on (the group's a).</summary>
+        public List<IndexedItem> AxisIds => this.a;
+
+        /// <summary>extLst (the group's b).</summary>
+        public ExtensionListWithFlag ExtensionList { get => this.b; set => this.b = value; }
+    }
+
+    internal partial class fkd
+    {
+        public List<PictureSeriesElement> Series => this.h;
+
+        public fjh Grouping { get => this.f; set => this.f = value; }
+
+        public BooleanValue VaryColors { get => this.g; set => this.g = value; }
+
+        public DataLabels DataLabels { get => this.i; set => this.i = value; }
+
+        public fji DropLines { get => this.j; set => this.j = value; }
+    }
+
+    internal partial class fke
+    {
+        public List<PictureSeriesElement> Series => this.h;
+
+        public fhk GapDepth { get => this.a; set => this.a = value; }
+
+        public fjh Grouping { get => this.f; set => this.f = value; }
+
+        public BooleanValue VaryColors { get => this.g; set => this.g = value; }
+
+        public DataLabels DataLabels { get => this.i; set => this.i = value; }
+
+        public fji DropLines { get => this.j; set => this.j = value; }
+    }
+
+    internal partial class fka
+    {
+        public List<BarSeriesElement> Series => this.h;
+
+        public List<fji> SeriesLines => this.b;
+
+        public fhl Overlap { get => this.a; set => this.a = value; }
+
+        public fjw BarDirection { get => this.e; set => this.e = value; }
+
+        public fju Grouping { get => this.f; set => this.f = value; }
+
+        public BooleanValue VaryColors { get => this.g; set => this.g = value; }
+
+        public DataLabels DataLabels { get => this.i; set => this.i = value; }
+
+        public fhk GapWidth { get => this.j; set => this.j = value; }
+    }
+
+    internal partial class fkb
+    {
+        public List<BarSeriesElement> Series => this.h;
+
+        public fhk GapDepth { get => this.a; set => this.a = value; }
+
+        public FlowEnumElement Shape { get => this.b; set => this.b = value; }
+
+        public fjw BarDirection { get => this.e; set => this.e = value; }
+
+        public fju Grouping { get => this.f; set => this.f = value; }
+
+        public BooleanValue VaryColors { get => this.g; set => this.g = value; }
+
+        public DataLabels DataLabels { get => this.i; set => this.i = value; }
+
+        public fhk GapWidth { get => this.j; set => this.j = value; }
+    }
+
+    internal partial class fjk
+    {
+        public List<LineSeriesElement> Series => this.h;
+
+        public fji HiLowLines { get => this.a; set => this.a = value; }
+
+        public fix UpDownBars { get => this.b; set => this.b = value; }
+
+        public BooleanValue Marker { get => this.c; set => this.c = value; }
+
+        public BooleanValue Smooth { get => this.d; set => this.d = value; }
+
+        public fjh Grouping { get => this.f; set => this.f = value; }
+
+        public BooleanValue VaryColors { get => this.g; set => this.g = value; }
+
+        public DataLabels DataLabels { get => this.i; set => this.i = value; }
+
+        public fji DropLines { get => this.j; set => this.j = value; }
+    }
+
+    internal partial class fjl
+    {
+        public List<LineSeriesElement> Series => this.h;
+
+        public fhk GapDepth { get => this.a; set => this.a = value; }
+
+        public fjh Grouping { get => this.f; set => this.f = value; }
+
+        public BooleanValue VaryColors { get => this.g; set => this.g = value; }
+
+        public DataLabels DataLabels { get => this.i; set => this.i = value; }
+
+        public fji DropLines { get => this.j; set => this.j = value; }
+    }
+
+    internal partial class fjm
+    {
+        public List<LineSeriesElement> Series => this.a;
+
+        public DataLabels DataLabels { get => this.b; set => this.b = value; }
+
+        public fji DropLines { get => this.h; set => this.h = value; }
+
+        public fji HiLowLines { get => this.i; set => this.i = value; }
+
+        public fix UpDownBars { get => this.j; set => this.j = value; }
+    }
+
+    internal partial class fjs
+    {
+        public List<CategorySeriesElement> Series => this.f;
+
+        public fjr RadarStyle { get => this.a; set => this.a = value; }
+
+        public BooleanValue VaryColors { get => this.e; set => this.e = value; }
+
+        public DataLabels DataLabels { get => this.g; set => this.g = value; }
+    }
+
+    internal partial class fjp
+    {
+        public List<ScatterSeriesElement> Series => this.f;
+
+        public fjo ScatterStyle { get => this.a; set => this.a = value; }
+
+        public BooleanValue VaryColors { get => this.e; set => this.e = value; }
+
+        public DataLabels DataLabels { get => this.g; set => this.g = value; }
+    }
+
+    internal abstract partial class fkf
+    {
+        public List<PieSeriesElement> Series => this.e;
+
+        public BooleanValue VaryColors { get => this.a; set => this.a = value; }
+
+        public DataLabels DataLabels { get => this.f; set => this.f = value; }
+    }
+
+    internal partial class fkg
+    {
+        public fhq FirstSliceAngle { get => this.g; set => this.g = value; }
+    }
+
+    internal partial class fki
+    {
+        public fhr HoleSize { get => this.a; set => this.a = value; }
+
+        public fhq FirstSliceAngle { get => this.g; set => this.g = value; }
+    }
+
+    internal partial class fkl
+    {
+        public List<fji> SeriesLines => this.g;
+
+        public fkk OfPieType { get => this.a; set => this.a = value; }
+
+        public fhk GapWidth { get => this.b; set => this.b = value; }
+
+        public fht SplitType { get => this.c; set => this.c = value; }
+
+        public ffz SplitPosition { get => this.d; set => this.d = value; }
+
+        public fhu CustomSplit { get => this.e; set => this.e = value; }
+
+        public fhv SecondPieSize { get => this.f; set => this.f = value; }
+    }
+
+    internal partial class fkq
+    {
+        public List<RadarSeriesElement> Series => this.b;
+
+        public BooleanValue Wireframe { get => this.a; set => this.a = value; }
+
+        public fko BandFormats { get => this.d; set => this.d = value; }
+    }
+
+    internal partial class fkr
+    {
+        public List<RadarSeriesElement> Series => this.b;
+
+        public BooleanValue Wireframe { get => this.a; set => this.a = value; }
+
+        public fko BandFormats { get => this.d; set => this.d = value; }
+    }
+
+    internal partial class fkm
+    {
+        public List<BubbleSeriesElement> Series => this.e;
+
+        public BooleanValue VaryColors { get => this.a; set => this.a = value; }
+
+        public DataLabels DataLabels { get => this.f; set => this.f = value; }
+
+        public BooleanValue Bubble3D { get => this.g; set => this.g = value; }
+
+        public fhn BubbleScale { get => this.h; set => this.h = value; }
+
+        public BooleanValue ShowNegativeBubbles { get => this.i; set => this.i = value; }
+
+        public fhp SizeRepresents { get => this.j; set => this.j = value; }
+    }
+}
