@@ -222,4 +222,34 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public fhp SizeRepresents { get => this.j; set => this.j = value; }
     }
+    // A chart's colour map override (c:clrMapOvr) under the names the chart reader sets it by.
+    internal partial class fnf
+    {
+        public OoThemeColorKind Background1 { get => this.o; set => this.o = value; }
+
+        public OoThemeColorKind Text1 { get => this.p; set => this.p = value; }
+
+        public OoThemeColorKind Background2 { get => this.q; set => this.q = value; }
+
+        public OoThemeColorKind Text2 { get => this.r; set => this.r = value; }
+
+        public OoThemeColorKind Accent1 { get => this.s; set => this.s = value; }
+
+        public OoThemeColorKind Accent2 { get => this.t; set => this.t = value; }
+
+        public OoThemeColorKind Accent3 { get => this.u; set => this.u = value; }
+
+        public OoThemeColorKind Accent4 { get => this.v; set => this.v = value; }
+
+        public OoThemeColorKind Accent5 { get => this.w; set => this.w = value; }
+
+        public OoThemeColorKind Accent6 { get => this.x; set => this.x = value; }
+
+        public OoThemeColorKind Hyperlink { get => this.y; set => this.y = value; }
+
+        public OoThemeColorKind FollowedHyperlink { get => this.z; set => this.z = value; }
+
+        /// <summary>extLst of the colour mapping (kept as read).</summary>
+        public ExtensionList ExtensionList { get; set; }
+    }
 }

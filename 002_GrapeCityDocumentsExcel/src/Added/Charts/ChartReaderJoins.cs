@@ -95,3 +95,5 @@ global using EnumOption = GrapeCity.Documents.Excel.Drawing.OOModels.SplitKind;
 global using EnumValue = GrapeCity.Documents.Excel.Drawing.OOModels.SizeRepresents;
 global using EnumValue2 = GrapeCity.Documents.Excel.Drawing.OOModels.ChartGrouping;
 global using UpDownBarsElement = GrapeCity.Documents.Excel.Drawing.OOModels.fiw;
+global using ColorMap = GrapeCity.Documents.Excel.Drawing.OOModels.fnf;
+global using ColorSchemeValue = GrapeCity.Documents.Excel.Drawing.OOModels.OoThemeColorKind;

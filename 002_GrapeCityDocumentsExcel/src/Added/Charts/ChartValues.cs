@@ -385,7 +385,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// A colour map override (CT_ColorMapping): the theme colour each scheme slot of the chart
     /// takes (bg1, tx1, bg2, tx2, accent1 to accent6, hlink, folHlink).
     /// </summary>
-    internal class fnf
+    internal partial class fnf
     {
         public OoThemeColorKind o = OoThemeColorKind.lt1;
         public OoThemeColorKind p = OoThemeColorKind.dk1;
