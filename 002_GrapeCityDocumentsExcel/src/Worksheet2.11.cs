@@ -558,9 +558,9 @@ namespace GrapeCity.Documents.Excel
 
             if (this.ChartObjects.CellStore != null)
             {
-                foreach (var item in this.ChartObjects.CellStore.fg)
+                foreach (var item in this.ChartObjects.CellStore.GetIntersecting(CellRange5.MaxRange))
                 {
-                    target.ChartObjects.CellStore.fg.Add(item);
+                    target.ChartObjects.CellStore.AppendRange(item);
                 }
             }
 
@@ -692,7 +692,7 @@ namespace GrapeCity.Documents.Excel
             return this.ChartObjects.Book.dc.b(index) as ContentEntry;
         }
 
-        private bool IsActiveSelection(Selection2 selection) { return selection.Anchor == SheetView.Pane.d; }
+        private bool IsActiveSelection(Selection2 selection) { return selection.Anchor == SheetView.Pane.ActivePane; }
 
         private bool IsInsideRange(CellRange5 range) { return Formulas.ColumnIndexes.ai(range); }
 

@@ -1100,7 +1100,7 @@ namespace GrapeCity.Documents.Excel
                                     cell.ColumnSpan = merged.Column;
                                     cell.RowOutline = merged.RowCount;
                                     cell.ColumnOutline = merged.ColumnCount;
-                                    cell.l = true;
+                                    cell.Flag = true;
                                     cell.Border = mergedFormats.b(item3.Row, item3.Column);
                                     cell.Value = ChartObjects.GetValue(item3.Row, item3.Column, true);
                                     int styleId = ChartObjects.GetStringIdAt(item3.Row, item3.Column);
