@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
 			if (source is IPivotTable)
 			{
 				PivotTableImpl pivotTable = (PivotTableImpl)(IPivotTable)source;
-				return new SlicerCache2(this.workbook, (object)((SlicerCacheCollection2)slicerCaches.pv).Add(pivotTable.j, sourceField, name) as SlicerCache3);
+				return new SlicerCache2(this.workbook, (object)((SlicerCacheCollection2)slicerCaches.pv).Add(pivotTable.TableModel, sourceField, name) as SlicerCache3);
 			}
 
 			throw new System.ArgumentException(Resources.LocalizedMessages.gy);
@@ -275,7 +275,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void AddPivotTable(IPivotTable pivotTable)
 		{
-			this.cache.Bind(((PivotTableImpl)pivotTable).j);
+			this.cache.Bind(((PivotTableImpl)pivotTable).TableModel);
 		}
 
 		public System.Collections.IEnumerator GetEnumerator()
@@ -289,7 +289,7 @@ namespace GrapeCity.Documents.Excel
 			// only takes out a source from cache.Sources if that type compares by those values.
 			this.pivotTables.Remove(pivotTable);
 			SlicerCacheSource source = new SlicerCacheSource();
-			source.SheetId = ((PivotTableImpl)pivotTable).j.ef.ko;
+			source.SheetId = ((PivotTableImpl)pivotTable).TableModel.ef.ko;
 			source.TableName = pivotTable.Name;
 			cache.Sources.Remove(source);
 		}
@@ -434,7 +434,7 @@ namespace GrapeCity.Documents.Excel
 			// The slicer is registered in the sheet's slicer list first and placed as a shape
 			// after that, with the shape given left before top.
 			Slicer3 slicer = ((WorksheetImpl)worksheet).SheetDataAccess.Outlines.qa.Add(name, caption, this.cache.Name);
-			((WorksheetImpl)worksheet).SheetDataAccess.Shapes.bq(slicer, left, top, width, height);
+			((WorksheetImpl)worksheet).SheetDataAccess.Shapes.AddShapeFromEtl(slicer, left, top, width, height);
 
 			return new Slicer2(worksheet, slicer);
 		}
