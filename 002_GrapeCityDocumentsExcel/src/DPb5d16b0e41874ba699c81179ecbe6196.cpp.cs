@@ -1665,7 +1665,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void RefreshLayout()
         {
-            this.Views.aj = (long)this.GetSheets(false).ToList<Worksheet2>().IndexOf(this.ActiveWorksheet2);
+            this.Views.aj = (int)this.GetSheets(false).ToList<Worksheet2>().IndexOf(this.ActiveWorksheet2);
             this.ClampViewFirstSheet();
         }
 
@@ -2283,16 +2283,16 @@ namespace GrapeCity.Documents.Excel
                     {
                         if (signature.h)
                         {
-                            Drawing.fbq signatureLine = signature.f;
+                            Drawing.SignatureShape signatureLine = signature.f;
                             // Signature lines already pending removal are left alone; others lying
                             // on this sheet's shapes are marked, and e() below applies the marks.
-                            if (signatureLine.d != Drawing.fbq.SignaturesCollectionSynchronizationState.PendingRemove)
+                            if (signatureLine.d != Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingRemove)
                             {
                                 foreach (Drawing.Shape2 shape in sheet.Shapes)
                                 {
                                     if ((object)signatureLine == (object)shape)
                                     {
-                                        signatureLine.d = Drawing.fbq.SignaturesCollectionSynchronizationState.PendingRemove;
+                                        signatureLine.d = Drawing.SignatureShape.SignaturesCollectionSynchronizationState.PendingRemove;
                                     }
                                 }
                             }
@@ -3667,7 +3667,7 @@ namespace GrapeCity.Documents.Excel
                                 if (string.IsNullOrEmpty(cache.Filter.b))
                                 {
                                     cache.Filter.b = table.t;
-                                    foreach (TableColumn column in table.o)
+                                    foreach (Core.Table.TableColumn column in table.o)
                                     {
                                         if (cache.Filter.c == column.Options)
                                         {
@@ -4184,7 +4184,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         foreach (PivotField field in pivot.fields)
                         {
-                            ids.Add(field.af);
+                            ids.Add(field.NumberFormatId);
                         }
                         foreach (CellKey dataField in pivot.dataFields)
                         {
