@@ -9,7 +9,7 @@ using GrapeCity.Documents.Excel;
 
 namespace GrapeCity.Documents.Excel
 {
-    internal class ObjectDataSource : DataSourceBase
+    internal partial class ObjectDataSource : DataSourceBase
     {
         private readonly JObject json;
 
