@@ -508,7 +508,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             var start = styles[i - 1].End;
                             var d = styles[i].Start - styles[i - 1].End;
-                            styles.SetRange(start, d, styles[i - 1].Value);
+                            styles.w(start, d, styles[i - 1].Value);
                         }
                     }
 
@@ -1206,7 +1206,7 @@ namespace GrapeCity.Documents.Excel
             // Zero is shown as empty text when the sheet view's ShowScrollBars flag is false.
             if (cellValue is double && (double)cellValue == 0d && !SheetView.ShowScrollBars)
                 return String.Empty;
-            RangeMap<string> p1 = GetRangeFormatCodes(new CellRange5(row0based, col0based, row0basedCount, col0basedCount));
+            RangeMap<string> p1 = cs(new CellRange5(row0based, col0based, row0basedCount, col0basedCount));
             string fmt = Book.GetSheetFormat(0).FormatCode;
             // When the cells use more than one format code, the code is cleared, and General is
             // used instead.
