@@ -329,6 +329,15 @@ namespace GrapeCity.Documents.Excel.Core.Table
 
         public bool AutoColumnGeneration { get; set; }
 
+        /// <summary>The table grows by itself at its end (CanAutoExpand), under the letter the sheet model's data binding reads it by.</summary>
+        public bool ab { get => this.CanAutoExpand; set => this.CanAutoExpand = value; }
+
+        /// <summary>The table's style options under the letter the workbook's style renames read them by (q.j the style name).</summary>
+        public TableStyleOptions q
+        {
+            get { return this.TableStyleInfo; }
+        }
+
         public bool UseFooterDropDownList { get; set; }
 
         public bool IsShowResizeHandle { get; set; }
@@ -633,15 +642,22 @@ namespace GrapeCity.Documents.Excel.Core.Table
             }
         }
 
+        /// <summary>The table's formulas worked out again after its filter changed (UpdateFormulaReferences).</summary>
+        public void be()
+        {
+            this.UpdateFormulaReferences();
+        }
+
         /// <summary>
         /// The workbook's formulas read the table by its name, columns and cells: after one of them
         /// changed (a column renamed or removed, the table removed) they are worked out again when
-        /// the workbook calculates by itself.
+        /// the workbook calculates by itself and is not being read or calculated.
         /// </summary>
         public void UpdateFormulaReferences()
         {
             ICalcEngine engine = this.Worksheet?.Book?.CellMap;
-            if (engine != null && engine.IsEnabled && engine.AutoCalc)
+            // Not while the workbook is read or calculated (the load calculates once at its end).
+            if (engine != null && engine.IsReady && engine.AutoCalc)
             {
                 engine.Recalculate();
             }
