@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>The shapes of a sheet.</summary>
-    public interface IShapes
+    public interface IShapes : System.Collections.Generic.IEnumerable<IShape>
     {
         int Count { get; }
 

@@ -208,6 +208,18 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         Placement Placement { get; set; }
 
+        /// <summary>The distance from the sheet's left edge to the shape's, in points.</summary>
+        double Left { get; set; }
+
+        /// <summary>The distance from the sheet's top edge to the shape's, in points.</summary>
+        double Top { get; set; }
+
+        /// <summary>The shape's width in points.</summary>
+        double Width { get; set; }
+
+        /// <summary>The shape's height in points.</summary>
+        double Height { get; set; }
+
         int ZOrderPosition { get; }
 
         IControl Control { get; }

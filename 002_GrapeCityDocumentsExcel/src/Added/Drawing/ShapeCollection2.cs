@@ -29,6 +29,20 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return new ShapeFormat(this.Sheet.ShapeList[index]); }
         }
 
+        /// <summary>The shapes' public faces in the order of the sheet's shape list.</summary>
+        public System.Collections.Generic.IEnumerator<IShape> GetEnumerator()
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                yield return this[i];
+            }
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumerator();
+        }
+
         /// <summary>The shape of that name (null when the sheet has none).</summary>
         public IShape this[string name]
         {

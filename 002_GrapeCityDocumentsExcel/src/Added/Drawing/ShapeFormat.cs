@@ -21,6 +21,30 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>The drawing model's shape.</summary>
+        public double Left
+        {
+            get { return this.inner.Left; }
+            set { this.inner.Left = value; }
+        }
+
+        public double Top
+        {
+            get { return this.inner.Top; }
+            set { this.inner.Top = value; }
+        }
+
+        public double Width
+        {
+            get { return this.inner.Width; }
+            set { this.inner.Width = value; }
+        }
+
+        public double Height
+        {
+            get { return this.inner.Height; }
+            set { this.inner.Height = value; }
+        }
+
         public Shape2 Inner
         {
             get { return this.inner; }
