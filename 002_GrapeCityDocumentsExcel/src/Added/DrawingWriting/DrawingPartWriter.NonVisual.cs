@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The drawing part writer's element writers for the non-visual parts of a shape (cNvPr and the
-    /// cNv*Pr of each kind, nvSpPr), a transform (xfrm; its off and ext by j/k of DrawingPartWriter.Geometry.cs) and an extension list, under the
+    /// cNv*Pr of each kind, nvSpPr), a transform (xfrm, off, ext) and an extension list, under the
     /// letters the part writer calls them by. Each writes the element under the prefix, name and
     /// namespace the caller gives, attributes left out where they hold their schema default.
     /// </summary>
@@ -164,6 +164,24 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteAttributeString("txBox", "1");
             }
             writer.WriteEndElement();
+            writer.WriteEndElement();
+        }
+
+        /// <summary>off: x and y in EMUs.</summary>
+        internal static void j(XmlWriter writer, string prefix, string localName, string ns, PointOffset offset)
+        {
+            WriteStartElement(writer, prefix, localName, ns);
+            writer.WriteAttributeString("x", offset.c.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("y", offset.d.ToString(CultureInfo.InvariantCulture));
+            writer.WriteEndElement();
+        }
+
+        /// <summary>ext: cx and cy in EMUs.</summary>
+        internal static void k(XmlWriter writer, string prefix, string localName, string ns, SizeExtent size)
+        {
+            WriteStartElement(writer, prefix, localName, ns);
+            writer.WriteAttributeString("cx", size.c.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("cy", size.d.ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement();
         }
 
