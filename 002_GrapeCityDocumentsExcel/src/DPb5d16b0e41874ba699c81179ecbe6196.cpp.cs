@@ -2797,7 +2797,7 @@ namespace GrapeCity.Documents.Excel
 
         private string GetExternalDirectory(int index)
         {
-            string externalPath = this.ExternalReferences[index].nph ?? string.Empty;
+            string externalPath = this.ExternalReferences[index].DirectoryName ?? string.Empty;
             return this.ResolveExternalPath(externalPath);
         }
 
@@ -2847,8 +2847,8 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public string GetSheetRef(int index, bool bracketed, string sheetName)
         {
-            string bookName = this.ExternalReferences[index].npg;
-            if (this.ExternalReferences[index].npf)
+            string bookName = this.ExternalReferences[index].FileName;
+            if (this.ExternalReferences[index].Flag)
             {
                 if (bracketed)
                 {

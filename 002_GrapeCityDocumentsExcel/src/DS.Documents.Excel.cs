@@ -1353,7 +1353,7 @@ namespace GrapeCity.Documents.Excel
 
         private void LinkSourceWorkbook(int index, IWorkbook sourceWorkbook)
         {
-            ((SpreadsheetDocument)Model).ExternalReferences[index].j = ((Workbook)sourceWorkbook).Model as SpreadsheetDocument;
+            ((SpreadsheetDocument)Model).ExternalReferences[index].Workbook = ((Workbook)sourceWorkbook).Model as SpreadsheetDocument;
             // After relinking, formulas are marked dirty so they pick up values from the new
             // source.
             Dirty();
