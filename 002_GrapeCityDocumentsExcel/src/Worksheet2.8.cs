@@ -464,7 +464,7 @@ namespace GrapeCity.Documents.Excel{
             return this.Book.CellMap.ei.dy(name, area, table, column, out row, out columnIndex);
         }
         public object Evaluate(string a, bool b=true) {
-            RangeReference result=((IFormulaService)this.Formulas).Parse(a, 0, 0, b ? FormulaKind.V : FormulaKind.General);
+            RangeReference result=((IFormulaService)this.Formulas).Parse(a, 0, 0, b ? FormulaKind.DynamicArray : FormulaKind.General);
             // A reference result is returned as a list of cells, and any other result as a plain
             // value.
             return result.Kind==OperandKind.Reference ? new List<CellReference>(result.Cells) : result.ToObjectValue();
@@ -1044,7 +1044,7 @@ namespace GrapeCity.Documents.Excel{
             // A number format is applied only when one was detected, the option allows it, and it
             // differs from the default. This avoids writing redundant formats.
             if (!string.IsNullOrEmpty(numberFormat) && options.QuoteStrings && !numberFormat.Equals(DefaultNumberFormat)) {
-                this.dl(row, column, numberFormat);
+                this.SetNumberFormat(row, column, numberFormat);
             }
         }
         private void StoreCustomParsedField(int row, int column, char[] buffer, int start, int end, CsvWriteOptions options, FormatContext culture, Worksheet4 data, ReadOnlySpan<char> text) {
@@ -1071,7 +1071,7 @@ namespace GrapeCity.Documents.Excel{
             }
 
             if (options.QuoteStrings && !string.IsNullOrEmpty(result.NumberFormat) && result.NumberFormat!=DefaultNumberFormat) {
-                this.dl(row, column, result.NumberFormat);
+                this.SetNumberFormat(row, column, result.NumberFormat);
             }
         }
 
@@ -1153,7 +1153,7 @@ namespace GrapeCity.Documents.Excel{
             return this.Book.GetResolvedStyle(color);
         }
         string IDrawingHost.agz(ThemeFont font){
-            return this.Book.Events.ss.vh.n[font, this.Book];
+            return this.Book.Events.ss.vh.n[font, this.Book.Workbook as Workbook];
         }
         no IDrawingHost.aha() {
             return SpreadsheetDocument.CurrentApplication;
