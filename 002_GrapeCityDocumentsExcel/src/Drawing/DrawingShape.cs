@@ -1272,7 +1272,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             // notified through OnDeleted.
             if (this.Tag != null)
             {
-                this.Sheet.py.ip(this);
+                (this.Sheet as Worksheet2)?.Names.Remove(this);
             }
             if (IsLinkedPicture && this.PictureFormat != null)
             {

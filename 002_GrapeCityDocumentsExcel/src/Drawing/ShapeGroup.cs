@@ -879,7 +879,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (Tag != null)
             {
-                Sheet.py.ip(this);
+                (Sheet as Worksheet2)?.Names.Remove(this);
             }
 
             if (deleteChildren)
