@@ -189,23 +189,23 @@ namespace GrapeCity.Documents.Excel
     /// Any dash type not listed, including unknown values, is written as solid. The round trip is
     /// lossy: both dot kinds read back as SquareDot, and every dash variant reads back as Dash.
     /// </summary>
-    private static void WriteBorderStyle(LineDashType dashType, JsonWriter2 writer)
+    private static void WriteBorderStyle(LineDashStyle dashType, JsonWriter2 writer)
     {
       switch (dashType)
       {
-        case LineDashType.solid:
+        case LineDashStyle.Solid:
           writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.SolidBorder);
           break;
-        case LineDashType.squareDot:
-        case LineDashType.roundDot:
+        case LineDashStyle.SquareDot:
+        case LineDashStyle.RoundDot:
           writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.DottedBorder);
           break;
-        case LineDashType.dash:
-        case LineDashType.dashDot:
-        case LineDashType.dashDotDot:
-        case LineDashType.longDash:
-        case LineDashType.longDashDot:
-        case LineDashType.longDashDotDot:
+        case LineDashStyle.Dash:
+        case LineDashStyle.DashDot:
+        case LineDashStyle.DashDotDot:
+        case LineDashStyle.LongDash:
+        case LineDashStyle.LongDashDot:
+        case LineDashStyle.LongDashDotDot:
           writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.DashedBorder);
           break;
         default:
@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
       if (line.Style == LineStyle.ThinThin)
         writer.WriteProperty(CommentSerializer.BorderStyleKey, CommentSerializer.DoubleBorder);
       else
-        CommentSerializer.WriteBorderStyle(LineDashConverter.FromDashStyle(line.DashStyle), writer);
+        CommentSerializer.WriteBorderStyle(line.DashStyle, writer);
     }
 
     /// <summary>
@@ -235,7 +235,7 @@ namespace GrapeCity.Documents.Excel
       IList<CommentRecord> records = (IList<CommentRecord>) new List<CommentRecord>();
       int depth = reader.nz;
       CommentCollection comments = new CommentCollection();
-      ((ImportResult) (object) sheet.Formulas2).bl = comments;
+      ((CommentSheet) sheet.CellComments).Comments = comments;
       while (reader.abq() && (reader.nw != JsonTokenKind.EndArray || depth != reader.nz))
       {
         if (reader.nw == JsonTokenKind.StartObject)
@@ -510,9 +510,9 @@ namespace GrapeCity.Documents.Excel
               commentShape.Fill.Color.RGB = (System.Drawing.Color) ColorValue.FromArgb(record.BackColor.Value.npa);
             if (record.DisplayMode.HasValue)
             {
-              // Both ik_ and Visible follow displayMode, and any value other than 1 hides the
+              // Both InitiallyVisible and Visible follow displayMode, and any value other than 1 hides the
               // comment.
-              commentShape.ik_ = record.DisplayMode.Value == 1;
+              commentShape.InitiallyVisible = record.DisplayMode.Value == 1;
               commentShape.Visible = record.DisplayMode.Value == 1;
             }
             if (record.Locked.HasValue)
@@ -577,7 +577,7 @@ namespace GrapeCity.Documents.Excel
       double width = record.Width.Value - (double) CommentSerializer.SizeOffset;
       double height = record.Height.Value - (double) CommentSerializer.SizeOffset;
       comment.Text = record.Text;
-      ((ShapeAdapter) (object) comment.Shape).a.ar((double) num1, (double) num2, width, height, rowHeights, columnWidths);
+      ((ShapeFormat) (object) comment.Shape).a.ar((double) num1, (double) num2, width, height, rowHeights, columnWidths);
       IFontFormat font = comment.Shape.TextFrame.TextRange.Font;
       font.Name = record.FontFamily;
       if (record.FontSize.HasValue)

@@ -583,7 +583,7 @@ namespace GrapeCity.Documents.Excel
 					}
 					for (int c = 0; c < sheet.ForcedColumns.GetValueOrDefault(); c++)
 					{
-						if (table.GetCellData(c, outlineBarPosValue) == bin.Unset)
+						if (table.GetCellData(c, outlineBarPosValue) == ValueFlags.None)
 						{
 							table.SetCellText(c, outlineBarPosValue, key, false, true, default(bool?));
 						}
@@ -1360,9 +1360,9 @@ namespace GrapeCity.Documents.Excel
 				{
 					value.Remove(value.Length - 1, 1);
 				}
-				if (SpreadsheetDocument.hg != null)
+				if (SpreadsheetDocument.JsonSerializer != null)
 				{
-					result = SpreadsheetDocument.hg.Deserialize(value.ToString());
+					result = SpreadsheetDocument.JsonSerializer.Deserialize(value.ToString());
 				}
 				else
 				{

@@ -165,6 +165,8 @@ namespace GrapeCity.Documents.Excel
             get { return this.isCustomized; }
             set { this.isCustomized = value; }
         }
+        /// <summary>dateAxis: the points are laid out by the dates of the group's date range (its Cell) rather than evenly.</summary>
+        public bool DateAxis { get; set; }
 
         public SparklineGroup(CommentStore a) {
             this.LineWeight = .75;
@@ -185,6 +187,13 @@ namespace GrapeCity.Documents.Excel
             this.HighMarkerFormat = defaultColor;
             this.LowMarkerFormat = defaultColor;
             this.MarkerFormat = defaultColor;
+        }
+
+        /// <summary>A copy of the group for another sheet's groups (its sparklines belong to that sheet), added to them.</summary>
+        public SparklineGroup CloneTo(SparklineGroupCollection target) {
+            SparklineGroup clone = this.Clone(target);
+            target.Groups.Add(clone);
+            return clone;
         }
 
         public SparklineGroup Clone(CommentStore a) {
@@ -208,6 +217,7 @@ namespace GrapeCity.Documents.Excel
             clone.MinScale = this.MinScale;
             clone.NegativeFormat = this.NegativeFormat;
             clone.IsCustomized = this.IsCustomized;
+            clone.DateAxis = this.DateAxis;
             clone.SeriesFormat = this.SeriesFormat;
             clone.ShowHigh = this.ShowHigh;
             clone.ShowLast = this.ShowLast;

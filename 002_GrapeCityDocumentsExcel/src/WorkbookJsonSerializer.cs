@@ -1043,7 +1043,7 @@ namespace GrapeCity.Documents.Excel
               string elementName = reader.nx as string;
               reader.abq();
               StyleReference reference = SheetSerializer.ReadStyle(reader, new CellRange5?());
-              TableStyleElement element = TableReader.r(styles, elementName);
+              TableStyleElement element = Reader.TableReader.r(styles, elementName);
               element.d(reference.style, false);
               style.Elements.Add(element);
               continue;
@@ -1070,7 +1070,7 @@ namespace GrapeCity.Documents.Excel
           }
         }
       }
-      TableReader.s(style, firstRowStripSize, secondRowStripSize, firstColumnStripSize, secondColumnStripSize);
+      Reader.TableReader.s(style, firstRowStripSize, secondRowStripSize, firstColumnStripSize, secondColumnStripSize);
       return style;
     }
 
@@ -2519,7 +2519,7 @@ namespace GrapeCity.Documents.Excel
               string elementName = reader.nx as string;
               reader.abq();
               StyleReference reference = SheetSerializer.ReadStyle(reader, new CellRange5?());
-              TableStyleElement element = TableReader.r(styles, elementName);
+              TableStyleElement element = Reader.TableReader.r(styles, elementName);
               element.d(reference.style, false);
               style.Elements.Add(element);
               continue;
@@ -2544,7 +2544,7 @@ namespace GrapeCity.Documents.Excel
           }
         }
       }
-      TableReader.s(style, firstRowStripSize, secondRowStripSize, firstColumnStripSize, secondColumnStripSize);
+      Reader.TableReader.s(style, firstRowStripSize, secondRowStripSize, firstColumnStripSize, secondColumnStripSize);
       return style;
     }
 
@@ -3319,7 +3319,7 @@ namespace GrapeCity.Documents.Excel
       if (isChart)
         chart = anchor.w.a.f.c.b.f.e as ChartDocument;
       else
-        chart = ((DrawingAnchor) anchor).c.c.b.f.e as ChartDocument;
+        chart = ((Drawing.OOModels.DrawingAnchor) anchor).c.c.b.f.e as ChartDocument;
       // Default rows use the sheet's point height when it differs from the converted pixel height,
       // and the converted height otherwise.
       bool useDefaultHeight = !(sheet.DefaultRowHeight4 == FontMetrics.PixelsToPoints(sheet.Rows.DefaultRowHeight));
