@@ -2454,12 +2454,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 		/// </summary>
 		private bool IsChartExModel(ChartDocument document)
 		{
-			if (document != null && document.Chart != null && document.Chart.PlotArea != null && document.Chart.PlotArea.Region != null && document.Chart.PlotArea.Region.Series != null)
+			if (document != null && document.Chart != null && document.Chart.PlotArea != null && document.Chart.PlotArea.Region != null && document.Chart.PlotArea.Region.Elements != null)
 			{
 				ChartExType chartExType = ChartExType.treemap;
-				if (document.Chart.PlotArea.Region.Series.Count > 0 && document.Chart.PlotArea.Region.Series[0] != null)
+				if (document.Chart.PlotArea.Region.Elements.Count > 0 && document.Chart.PlotArea.Region.Elements[0] != null)
 				{
-					chartExType = document.Chart.PlotArea.Region.Series[0].Title;
+					chartExType = document.Chart.PlotArea.Region.Elements[0].Title;
 				}
 				return chartExType == ChartExType.sunburst || chartExType == ChartExType.treemap || chartExType == ChartExType.funnel || chartExType == ChartExType.waterfall || chartExType == default(ChartExType) || chartExType == ChartExType.clusteredColumn || chartExType == ChartExType.paretoLine;
 			}
@@ -2677,7 +2677,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			{
 				chartData = new ChartDataModel();
 			}
-			System.Collections.Generic.List<DrawingElement> elements = plotAreaModel.Region.Series;
+			System.Collections.Generic.List<DrawingElement> elements = plotAreaModel.Region.Elements;
 			System.Collections.Generic.List<ChartDataItemModel> list = new System.Collections.Generic.List<ChartDataItemModel>();
 			INameCollection names = this.container.Worksheet.Workbook.FormulaEngine.Names;
 			for (int i = 0; i < elements.Count; i++)
