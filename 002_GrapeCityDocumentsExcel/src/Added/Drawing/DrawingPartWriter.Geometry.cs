@@ -11,18 +11,19 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Writes a size in EMUs (a:ext, xdr:ext), as k writes it.</summary>
         internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, SizeExtent extent) => k(writer, prefix, localName, ns, extent);
 
-        /// <summary>Writes a no-fill (a:noFill), an element without content.</summary>
-        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, AxisLineFormat noFill)
-        {
-            WriteStartElement(writer, prefix, localName, ns);
-            writer.WriteEndElement();
-        }
+        /// <summary>Writes a no-fill (a:noFill), as jj writes it.</summary>
+        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, AxisLineFormat noFill) => jj(writer, prefix, localName, ns, noFill);
 
-        /// <summary>Writes a group fill (a:grpFill: the shape takes its group's fill), an element without content.</summary>
-        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, GroupFill groupFill)
-        {
-            WriteStartElement(writer, prefix, localName, ns);
-            writer.WriteEndElement();
-        }
+        /// <summary>Writes a group fill (a:grpFill), as jw writes it.</summary>
+        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, GroupFill groupFill) => jw(writer, prefix, localName, ns, groupFill);
+
+        /// <summary>Writes a solid fill (a:solidFill), as jk writes it.</summary>
+        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, ColorReference solidFill) => jk(writer, prefix, localName, ns, solidFill);
+
+        /// <summary>Writes a pattern fill (a:pattFill), as jv writes it.</summary>
+        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, GradientFillModel patternFill) => jv(writer, prefix, localName, ns, patternFill);
+
+        /// <summary>Writes a gradient fill (a:gradFill), as jp writes it.</summary>
+        internal static void WriteOOModel(XmlWriter writer, string prefix, string localName, string ns, GradientFillProperties gradientFill) => jp(writer, prefix, localName, ns, gradientFill);
     }
 }
