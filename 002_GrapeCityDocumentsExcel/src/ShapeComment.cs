@@ -53,12 +53,12 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return ((fdg)Shape).a.InitiallyVisible;
+                return ((CommentShape2)((ShapeFormat)Shape).a).InitiallyVisible;
             }
             set
             {
-                ((fdg)Shape).a.InitiallyVisible = value;
-                ((fdg)Shape).a.t = value;
+                ((CommentShape2)((ShapeFormat)Shape).a).InitiallyVisible = value;
+                ((ShapeFormat)Shape).a.Visible = value;
             }
         }
 
@@ -147,7 +147,7 @@ namespace GrapeCity.Documents.Excel
             var firstSizes = new AnchorCollection<double>();
             var secondSizes = new AnchorCollection<double>();
             StyleConverter3.ApplyChartFontScale(_workSheetImp.SheetDataAccess as Worksheet2, firstSizes, secondSizes);
-            CommentSerializer.WriteComment((Shape as fdg).a, writer, secondSizes, firstSizes, Shape.ZOrderPosition);
+            CommentSerializer.WriteComment((CommentShape2)((ShapeFormat)Shape).a, writer, secondSizes, firstSizes, Shape.ZOrderPosition);
             return writer.ToString();
         }
     }
