@@ -468,4 +468,604 @@ namespace GrapeCity.Documents.Excel
             writer.EndArray();
         }
     }
+
+    /// <summary>
+    /// A sheet's column settings in its JSON part (cols): one col per run of columns that share
+    /// their settings and have any (an explicit width, hidden, an outline level, marked to be
+    /// fitted, collapsed), with its 1-based min and max and its width (the sheet's default width
+    /// when it has none of its own, since ColumnReader hides a column of width 0), as ColumnsReader
+    /// reads them back; nothing is written when no column has a setting.
+    /// </summary>
+    internal class ape : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        private readonly List<KeyValuePair<int, int>> runs = new List<KeyValuePair<int, int>>();
+
+        public ape(Worksheet2 worksheet, WorkbookExportContext context)
+            : base("cols", context)
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void Initialize()
+        {
+            runs.Clear();
+            ISheet columns = worksheet.Columns;
+            SortedSet<int> borders = new SortedSet<int>();
+            foreach (RangeEntry<double> entry in columns.HeightOverrides)
+            {
+                borders.Add(entry.iuz);
+                borders.Add(entry.iva);
+            }
+            foreach (IndexSpan span in columns.HiddenRanges)
+            {
+                borders.Add(span.iux);
+                borders.Add(span.iuy);
+            }
+            foreach (RangeEntry<int> entry in columns.at)
+            {
+                borders.Add(entry.iuz);
+                borders.Add(entry.iva);
+            }
+            foreach (IndexSpan span in columns.WrapRanges)
+            {
+                borders.Add(span.iux);
+                borders.Add(span.iuy);
+            }
+            foreach (int index in columns.au)
+            {
+                borders.Add(index);
+                borders.Add(index + 1);
+            }
+            int start = -1;
+            foreach (int border in borders)
+            {
+                if (start >= 0 && border > start && HasSettings(start))
+                {
+                    runs.Add(new KeyValuePair<int, int>(start, border));
+                }
+                start = border;
+            }
+        }
+
+        private bool HasSettings(int column)
+        {
+            ISheet columns = worksheet.Columns;
+            bool noWidth;
+            columns.HeightOverrides.c(column, out noWidth);
+            bool noLevel;
+            int level = columns.at.c(column, out noLevel);
+            return !noWidth || columns.HiddenRanges.b(column) || (!noLevel && level > 0) || columns.WrapRanges.b(column) || columns.au.Contains(column);
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (runs.Count > 0)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            ISheet columns = worksheet.Columns;
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (KeyValuePair<int, int> run in runs)
+            {
+                int column = run.Key;
+                bool noWidth;
+                double width = columns.HeightOverrides.c(column, out noWidth);
+                bool noLevel;
+                int level = columns.at.c(column, out noLevel);
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "col");
+                writer.WriteIntProperty("min", column + 1);
+                writer.WriteIntProperty("max", run.Value);
+                writer.WriteDoubleProperty("width", noWidth ? columns.RowHeight : width);
+                if (!noWidth)
+                {
+                    writer.WriteStringProperty("customWidth", "1");
+                }
+                if (columns.HiddenRanges.b(column))
+                {
+                    writer.WriteStringProperty("hidden", "1");
+                }
+                if (columns.WrapRanges.b(column))
+                {
+                    writer.WriteStringProperty("bestFit", "1");
+                }
+                if (!noLevel && level > 0)
+                {
+                    writer.WriteIntProperty("outlineLevel", level);
+                }
+                if (columns.au.Contains(column))
+                {
+                    writer.WriteStringProperty("collapsed", "1");
+                }
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+    }
+
+    /// <summary>
+    /// A sheet's views in its JSON part (sheetViews): a sheetView per view of the sheet with the
+    /// flags, mode, top left cell, zooms and workbook view that leave their defaults, its pane
+    /// and its selections, each value under the attribute SheetViewReader, PaneReader and
+    /// SelectionReader read it from (so a view written here reads back as it was).
+    /// </summary>
+    internal class aow : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        public aow(Worksheet2 worksheet)
+            : base("sheetViews")
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (worksheet.Columns2 != null && worksheet.Columns2.Items.Count > 0)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (ViewOptions view in worksheet.Columns2.Items)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "sheetView");
+                Flag(writer, "windowProtection", view.ShowRuler, false);
+                Flag(writer, "showFormulas", view.ShowFormulaBar, false);
+                Flag(writer, "showGridLines", view.Visible, true);
+                Flag(writer, "showRowColHeaders", view.ShowHeaders, true);
+                Flag(writer, "showZeros", view.ShowScrollBars, true);
+                Flag(writer, "rightToLeft", view.ShowPageBreaks, false);
+                Flag(writer, "tabSelected", view.ShowZeroValues, false);
+                Flag(writer, "showRuler", view.ShowTabs, true);
+                Flag(writer, "showOutlineSymbols", view.ShowOutline, true);
+                Flag(writer, "defaultGridColor", view.ShowComments, true);
+                Flag(writer, "showWhiteSpace", view.ShowObjects, true);
+                if (view.ViewMode != ViewMode.Normal)
+                {
+                    writer.WriteStringProperty("view", CamelCase(view.ViewMode.ToString()));
+                }
+                if (view.Margins.X != 0 || view.Margins.Y != 0)
+                {
+                    writer.WriteStringProperty("topLeftCell", Cell(view.Margins));
+                }
+                if (view.RowHeight != 64)
+                {
+                    writer.WriteIntProperty("colorId", view.RowHeight);
+                }
+                if (view.Zoom != 100)
+                {
+                    writer.WriteIntProperty("zoomScale", view.Zoom);
+                }
+                if (!view.UseDefaults)
+                {
+                    writer.WriteIntProperty("zoomScaleNormal", view.NormalZoom);
+                }
+                if (view.PageBreakZoom != 60)
+                {
+                    writer.WriteIntProperty("zoomScaleSheetLayoutView", view.PageBreakZoom);
+                }
+                if (view.PageLayoutZoom != 100)
+                {
+                    writer.WriteIntProperty("zoomScalePageLayoutView", view.PageLayoutZoom);
+                }
+                writer.WriteIntProperty("workbookViewId", view.ZoomScaleLayout);
+                WriteChildren(writer, view);
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+
+        private static void WriteChildren(JsonWriterBase writer, ViewOptions view)
+        {
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            if (view.Pane != null)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "pane");
+                writer.WriteIntProperty("xSplit", view.Pane.FrozenRows);
+                writer.WriteIntProperty("ySplit", view.Pane.FrozenColumns);
+                writer.WriteStringProperty("topLeftCell", Cell(view.Pane.FreezeOffset));
+                writer.WriteStringProperty("activePane", CamelCase(view.Pane.Anchor.ToString()));
+                writer.WriteStringProperty("state", CamelCase(view.Pane.State.ToString()));
+                writer.EndObject();
+            }
+            foreach (Selection2 selection in view.Selections)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "selection");
+                writer.WriteStringProperty("pane", CamelCase(selection.Anchor.ToString()));
+                writer.WriteStringProperty("activeCell", Cell(selection.ActiveCell));
+                writer.WriteIntProperty("activeCellId", selection.ActiveIndex);
+                List<string> ranges = new List<string>();
+                foreach (CellRange5 range in selection.Ranges)
+                {
+                    ranges.Add(range.ToString());
+                }
+                writer.WriteStringProperty("sqref", string.Join(" ", ranges));
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+
+        private static void Flag(JsonWriterBase writer, string name, bool value, bool defaultValue)
+        {
+            if (value != defaultValue)
+            {
+                writer.WriteStringProperty(name, value ? "1" : "0");
+            }
+        }
+
+        /// <summary>The A1 reference of a cell kept as a point of its row (X) and column (Y).</summary>
+        private static string Cell(IntPoint cell) => CellReferenceHelper.e(cell.Y) + (cell.X + 1).ToString(CultureInfo.InvariantCulture);
+
+        private static string CamelCase(string name) => char.ToLowerInvariant(name[0]) + name.Substring(1);
+    }
+
+    /// <summary>
+    /// A sheet's auto filter in its JSON part (autoFilter): its range (with the header row the
+    /// reader takes away) and a filterColumn for each column with criteria (values and blanks,
+    /// custom conditions, top 10, dynamic, colour or icon), as AutoFilterReader and its column
+    /// readers read them back. The sort state is not written here.
+    /// </summary>
+    internal class aph : ExportPart
+    {
+        private readonly AutoFilterColumn filter;
+
+        public aph(Worksheet2 worksheet, WorkbookExportContext context)
+            : base("autoFilter", context)
+        {
+            this.filter = worksheet.Hyperlinks.AutoFilter;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (filter != null && !filter.Range.IsEmpty)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            int header = filter.IsDirty ? 0 : 1;
+            CellRange5 range = new CellRange5(filter.Range.Row + header, filter.Range.Column, filter.Range.RowCount - header, filter.Range.ColumnCount);
+            writer.WriteStringProperty("ref", range.ToString());
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            if (filter.Items == null)
+            {
+                return;
+            }
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (FilterColumn column in filter.Items)
+            {
+                if (column?.Filter == null)
+                {
+                    continue;
+                }
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "filterColumn");
+                writer.WriteIntProperty("colId", column.ColumnIndex);
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                WriteCriteria(writer, column.Filter);
+                writer.EndArray();
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+
+        private static void WriteCriteria(JsonWriterBase writer, FilterCriteria criteria)
+        {
+            writer.BeginObject();
+            if (criteria is ValuesFilter values)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "filters");
+                if (values.IncludeBlanks)
+                {
+                    writer.WriteStringProperty("blank", "1");
+                }
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                foreach (object value in values.Values)
+                {
+                    writer.BeginObject();
+                    writer.WriteStringProperty(XmlNames.NodePrefix, "filter");
+                    writer.WriteStringProperty("val", Convert.ToString(value, CultureInfo.InvariantCulture));
+                    writer.EndObject();
+                }
+                writer.EndArray();
+            }
+            else if (criteria is CustomFilter custom)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "customFilters");
+                if (custom.IsAnd)
+                {
+                    writer.WriteStringProperty("and", "1");
+                }
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                foreach (FilterCondition condition in custom.Conditions)
+                {
+                    writer.BeginObject();
+                    writer.WriteStringProperty(XmlNames.NodePrefix, "customFilter");
+                    writer.WriteStringProperty("operator", CamelCase(condition.Operator.ToString()));
+                    writer.WriteStringProperty("val", condition.Value ?? string.Empty);
+                    writer.EndObject();
+                }
+                writer.EndArray();
+            }
+            else if (criteria is Top10Filter top)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "top10");
+                writer.WriteBoolProperty("top", top.IsTop);
+                writer.WriteBoolProperty("percent", top.IsPercent);
+                writer.WriteDoubleProperty("val", top.Amount);
+                writer.WriteDoubleProperty("filterVal", top.Threshold);
+            }
+            else if (criteria is DynamicFilter dynamic)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "dynamicFilter");
+                writer.WriteStringProperty("type", CamelCase(dynamic.DynamicType.ToString()));
+                if (dynamic.FromValue != null)
+                {
+                    writer.WriteStringProperty("val", dynamic.FromValue);
+                }
+                if (dynamic.ToValue != null)
+                {
+                    writer.WriteStringProperty("maxVal", dynamic.ToValue);
+                }
+            }
+            else if (criteria is ColorFilter color)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "colorFilter");
+                writer.WriteIntProperty("dxfId", color.FormatIndex);
+                writer.WriteBoolProperty("cellColor", color.IsEnabled);
+            }
+            else if (criteria is IconFilter icon)
+            {
+                writer.WriteStringProperty(XmlNames.NodePrefix, "iconFilter");
+                writer.WriteStringProperty("iconSet", icon.IconSet.ToName());
+                writer.WriteIntProperty("iconId", icon.IconIndex);
+            }
+            writer.EndObject();
+        }
+
+        private static string CamelCase(string name) => string.IsNullOrEmpty(name) ? name : char.ToLowerInvariant(name[0]) + name.Substring(1);
+    }
+
+    /// <summary>
+    /// A sheet's protection in its JSON part (sheetProtection), written when the sheet is
+    /// protected or has a password: the password or its hash (algorithm, hash, salt, spin count),
+    /// the sheet flag and each action as the file keeps it ("1" where the action is protected,
+    /// the inverse of the allowance SheetProtectionReader reads it back into).
+    /// </summary>
+    internal class api : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        public api(Worksheet2 worksheet)
+            : base("sheetProtection")
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            ProtectionSettings protection = worksheet.RowHeaders;
+            if (protection != null && (protection.e || protection.ab))
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            ProtectionSettings protection = worksheet.RowHeaders;
+            if (!string.IsNullOrEmpty(protection.nmp))
+            {
+                writer.WriteStringProperty("password", protection.nmp);
+            }
+            if (!string.IsNullOrEmpty(protection.z))
+            {
+                writer.WriteStringProperty("algorithmName", protection.ac);
+                writer.WriteStringProperty("hashValue", protection.z);
+                writer.WriteStringProperty("saltValue", protection.aa);
+                writer.WriteIntProperty("spinCount", protection.y);
+            }
+            writer.WriteStringProperty("sheet", protection.e ? "1" : "0");
+            Protected(writer, "objects", protection.f);
+            Protected(writer, "scenarios", protection.g);
+            Protected(writer, "formatCells", protection.h);
+            Protected(writer, "formatColumns", protection.i);
+            Protected(writer, "formatRows", protection.j);
+            Protected(writer, "insertColumns", protection.k);
+            Protected(writer, "insertRows", protection.l);
+            Protected(writer, "insertHyperlinks", protection.m);
+            Protected(writer, "deleteColumns", protection.n);
+            Protected(writer, "deleteRows", protection.o);
+            Protected(writer, "selectLockedCells", protection.p);
+            Protected(writer, "sort", protection.q);
+            Protected(writer, "autoFilter", protection.r);
+            Protected(writer, "pivotTables", protection.s);
+            Protected(writer, "selectUnlockedCells", protection.t);
+            Protected(writer, "allowResizeRows", protection.ad);
+            Protected(writer, "allowResizeColumns", protection.ae);
+            Protected(writer, "allowDragInsertColumns", protection.v);
+            Protected(writer, "allowDragInsertRows", protection.u);
+            Protected(writer, "allowOutlineRows", protection.w);
+            Protected(writer, "allowOutlineColumns", protection.x);
+        }
+
+        private static void Protected(JsonWriterBase writer, string name, bool allowed)
+        {
+            writer.WriteStringProperty(name, allowed ? "0" : "1");
+        }
+    }
+
+    /// <summary>
+    /// A sheet's data validations in its JSON part (dataValidations): a dataValidation per rule
+    /// with its kind, operator, error style, input mode, flags, titles and messages, its cells
+    /// (sqref), its highlight style (lossless) and its formulas as the file keeps them (formulas
+    /// without "=", a literal list quoted, dates and times as numbers), as DataValidationsReader
+    /// reads them back; nothing is written for a sheet without rules.
+    /// </summary>
+    internal class apt : ExportPart
+    {
+        private readonly Worksheet2 worksheet;
+
+        public apt(Worksheet2 worksheet)
+            : base("dataValidations")
+        {
+            this.worksheet = worksheet;
+        }
+
+        public override void WriteBody(JsonWriterBase writer)
+        {
+            if (worksheet.DataValidations?.Rules != null && worksheet.DataValidations.Rules.Count > 0)
+            {
+                base.WriteBody(writer);
+            }
+        }
+
+        public override void WriteAttributes(JsonWriterBase writer)
+        {
+            writer.WriteIntProperty("count", worksheet.DataValidations.Rules.Count);
+        }
+
+        public override void WriteContent(JsonWriterBase writer)
+        {
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            foreach (DataValidationRule rule in worksheet.DataValidations.Rules)
+            {
+                writer.BeginObject();
+                writer.WriteStringProperty(XmlNames.NodePrefix, "dataValidation");
+                if (rule.Type != ValidationType.None)
+                {
+                    writer.WriteStringProperty("type", CamelCase(rule.Type.ToString()));
+                }
+                if (rule.Operator != ValidationOperator2.Between)
+                {
+                    writer.WriteStringProperty("operator", CamelCase(rule.Operator.ToString()));
+                }
+                if (rule.t != ValidationAlertStyle2.Stop)
+                {
+                    writer.WriteStringProperty("errorStyle", CamelCase(rule.t.ToString()));
+                }
+                if (rule.o != IMEModeType.NoControl)
+                {
+                    writer.WriteStringProperty("imeMode", CamelCase(rule.o.ToString()));
+                }
+                Flag(writer, "allowBlank", rule.p);
+                Flag(writer, "showDropDown", rule.s);
+                Flag(writer, "showInputMessage", rule.q);
+                Flag(writer, "showErrorMessage", rule.r);
+                Text(writer, "errorTitle", rule.u);
+                Text(writer, "error", rule.v);
+                Text(writer, "promptTitle", rule.w);
+                Text(writer, "prompt", rule.x);
+                Text(writer, "sqref", rule.Sqref);
+                if (rule.HighlightStyle != null)
+                {
+                    writer.WritePropertyName2("lossless");
+                    writer.BeginObject();
+                    writer.WriteStringProperty("highlightStyle", HighlightJson(rule.HighlightStyle));
+                    writer.EndObject();
+                }
+                writer.WritePropertyName2(XmlNames.ColorPrefix);
+                writer.BeginArray();
+                WriteFormula(writer, "formula1", rule, rule.Formula1);
+                WriteFormula(writer, "formula2", rule, rule.Formula2);
+                writer.EndArray();
+                writer.EndObject();
+            }
+            writer.EndArray();
+        }
+
+        private void WriteFormula(JsonWriterBase writer, string name, DataValidationRule rule, ValidationValue formula)
+        {
+            if (formula == null)
+            {
+                return;
+            }
+            string text = formula.GetText(OutputFormat.File, FormatContext.e, worksheet);
+            if (formula.IsFormula)
+            {
+                if (text.StartsWith("=", StringComparison.Ordinal))
+                {
+                    text = text.Substring(1);
+                }
+            }
+            else if (rule.Type == ValidationType.List)
+            {
+                text = "\"" + text + "\"";
+            }
+            if (string.IsNullOrEmpty(text))
+            {
+                return;
+            }
+            writer.BeginObject();
+            writer.WriteStringProperty(XmlNames.NodePrefix, name);
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.BeginArray();
+            writer.WriteString(text);
+            writer.EndArray();
+            writer.EndObject();
+        }
+
+        /// <summary>The highlight style as the JSON text ParseHighlightStyle reads.</summary>
+        private static string HighlightJson(HighlightStyle style)
+        {
+            Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject
+            {
+                ["position"] = (int)style.e,
+                ["type"] = (int)style.f,
+            };
+            if (style.g != null)
+            {
+                json["color"] = style.g;
+            }
+            if (style.h != null)
+            {
+                json["image"] = style.h;
+            }
+            return json.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        private static void Flag(JsonWriterBase writer, string name, bool value)
+        {
+            if (value)
+            {
+                writer.WriteStringProperty(name, "1");
+            }
+        }
+
+        private static void Text(JsonWriterBase writer, string name, string value)
+        {
+            if (value != null)
+            {
+                writer.WriteStringProperty(name, value);
+            }
+        }
+
+        private static string CamelCase(string name) => char.ToLowerInvariant(name[0]) + name.Substring(1);
+    }
 }

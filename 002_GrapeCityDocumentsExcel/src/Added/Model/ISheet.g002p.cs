@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
-    /// The outline groups of a sheet axis (OutlineGroups, RowModel's: the top-level groups, each
+    /// The outline groups of a sheet axis (OutlineGroups, ISheet.Letters.cs: the top-level groups, each
     /// with its nested ones), as the public outline (bzd.cs RowGroupInfo/ColumnGroupInfo) lists
     /// them under the letter ak.
     /// </summary>
