@@ -5032,7 +5032,7 @@ namespace GrapeCity.Documents.Excel
         {
             // The lookup index is created on first use through CreateIndex and fetched from the
             // book on later calls.
-            return Sheet.Book.dd.pe<CellValueIndex>(this, CreateIndex);
+            return Sheet.Book.dd.GetOrAdd<CellValueIndex>(this, CreateIndex);
         }
         public int? FindCachedIndex(string text, int start, int end)
         {
