@@ -235,9 +235,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// bool when set, shown otherwise), as the slicer shapes keep them (the file keeps them as
         /// hidden flags, written negated).
         /// </summary>
-        protected bool? hx;
+        protected internal bool? hx;
 
-        protected object hw;
+        protected internal object hw;
 
         // The same under the letters the threaded comment's shape reads them by: t shown, v the
         // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
