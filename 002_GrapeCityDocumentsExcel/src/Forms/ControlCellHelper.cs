@@ -9,6 +9,9 @@ namespace GrapeCity.Documents.Excel.Forms
     /// </summary>
     internal class ControlCellHelper
     {
+        /// <summary>The number parser a linked cell's text is read with (it keeps no state).</summary>
+        private static readonly NumberParser2 numberParser = new NumberParser2();
+
         /// <summary>
         /// Returns null for a null or one-character reference. A reference without '!' resolves on
         /// the controls' own sheet. A reference with '!' must be at least 5 characters, parse as a
@@ -35,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 var compiler = new FormulaCompiler();
                 var workbookImpl = sheet.Workbook;
                 var calcEngine = (Workbook2)((SpreadsheetDocument)((Workbook)workbookImpl).Model);
-                var formula = compiler.a(reference, new ParseOptions2((RangeCursorOptions)calcEngine.kn, 0, 0, FormulaKind.General, false, false, false, false, calcEngine.Culture, false));
+                var formula = compiler.a(reference, new ParseOptions2(calcEngine.Protection, 0, 0, FormulaKind.General, false, false, false, false, calcEngine.Culture, false));
                 if (formula == null)
                 {
                     return null;
@@ -80,7 +83,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 return null;
             }
 
-            obj = RangeFactory.FromName((DrawingSheetHost)worksheet, reference);
+            obj = RangeFactory.CreateFromName((DrawingSheetHost)worksheet, reference);
             return obj;
         }
 
@@ -161,7 +164,7 @@ namespace GrapeCity.Documents.Excel.Forms
                 }
                 else if (iRange.Value is string)
                 {
-                    if (!oh.ao.c((string)iRange.Value, out result, out text, ((SpreadsheetDocument)((Workbook)controls.Worksheet.Workbook).Model).Culture))
+                    if (!numberParser.c((string)iRange.Value, out result, out text, ((SpreadsheetDocument)((Workbook)controls.Worksheet.Workbook).Model).Culture))
                     {
                         result = double.NaN;
                     }
@@ -215,7 +218,7 @@ namespace GrapeCity.Documents.Excel.Forms
             }
             else if (iRange.Value is string)
             {
-                result = oh.ao.c((string)iRange.Value, out num1, out text, ((SpreadsheetDocument)((Workbook)controls.Worksheet.Workbook).Model).Culture);
+                result = numberParser.c((string)iRange.Value, out num1, out text, ((SpreadsheetDocument)((Workbook)controls.Worksheet.Workbook).Model).Culture);
             }
             else if (iRange.Value is DateTime)
             {

@@ -119,6 +119,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>bottom inset</summary>
         public string n;
         private bool? autoInset;
+        /// <summary>The text box's rich text (the div's content): a form control's text, kept
+        /// with the VML shape when the control's Text is set.</summary>
+        public TextRunProperties p;
 
         public string Inset { get { return this.i; } set { this.i = value; } }
 
@@ -131,6 +134,16 @@ namespace GrapeCity.Documents.Excel.Drawing
         public string Right { get { return this.m; } set { this.m = value; } }
 
         public string Bottom { get { return this.n; } set { this.n = value; } }
+    }
+
+    /// <summary>
+    /// The rich text of a VML text box (the text inside its div): a form control's text (h),
+    /// as TextControlBase.Text sets it.
+    /// </summary>
+    internal class TextRunProperties
+    {
+        /// <summary>The text.</summary>
+        public string h;
     }
 
     /// <summary>The shadow of a VML shape (v:shadow): on and colour, as written.</summary>
