@@ -252,7 +252,7 @@ namespace GrapeCity.Documents.Excel.Forms
                     return null;
                 }
 
-                IShape s = ((exh)shape).a as IShape;
+                IShape s = new ShapeFormat(shape);
                 if (s != null)
                 {
                     return s;
