@@ -1143,10 +1143,10 @@ namespace GrapeCity.Documents.Excel
     {
       var result2 = new CellFormatList<ConditionalFormat>();
       // With no ke set, the result is empty rather than null.
-      if (this.ke == null) return result2;
+      if (this.conditionalFormats == null) return result2;
       var columnsInfo = this.Columns.GetSpans(columnFrom, columnTo, true).ToList();
       var rowsInfo = this.Rows.GetSpans(rowFrom, rowTo, true).ToList();
-      var rangeResult = this.ke.df(columnsInfo, rowsInfo);
+      var rangeResult = this.conditionalFormats.df(columnsInfo, rowsInfo);
       if (rangeResult == null || rangeResult.d)
       {
         return result2;
@@ -1181,7 +1181,7 @@ namespace GrapeCity.Documents.Excel
               var row =
                 rowStart + rowOffset;
 
-              var data = this.ke.AddRule(ruleIndexes,
+              var data = this.conditionalFormats.AddRule(ruleIndexes,
                 row, column, value);
 
               // Only results that change something are kept, one 1×1 cell each.
