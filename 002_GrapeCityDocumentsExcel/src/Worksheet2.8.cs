@@ -317,10 +317,10 @@ namespace GrapeCity.Documents.Excel{
             this.Rows.@as.w(index, 1, value);
         }
         public void SetRowNumber(int index, double value) {
-            this.Rows.ap(index, 1, value);
+            this.Rows.SetSize(index, 1, value);
         }
         public void SetRowInt(int index, int value) {
-            this.Rows.ar(index, value);
+            this.Rows.SetOutlineLevels(index, 1, value);
         }
         public double GetColumnNumber(int index, out bool found) {
             return this.Columns.@as.c(index, out found);
@@ -329,10 +329,10 @@ namespace GrapeCity.Documents.Excel{
             this.Columns.@as.w(index, 1, value);
         }
         public void SetColumnRowNumber(int index, double value) {
-            this.Columns.ap(index, 1, value);
+            this.Columns.SetSize(index, 1, value);
         }
         public void SetColumnRowInt(int index, int value) {
-            this.Columns.ar(index, value);
+            this.Columns.SetOutlineLevels(index, 1, value);
         }
         public bool IsRowFiltered(int index) {
             return this.Rows.ay.b(index);
