@@ -936,7 +936,7 @@ namespace GrapeCity.Documents.Excel
                 offset += item4.c;
             }
             // Called after all spans are added, to settle e before it is read.
-            e.a();
+            e.Compact();
         }
         /// <summary>
         /// Unions the ranges of every format whose horizontal alignment is center-across-selection.
