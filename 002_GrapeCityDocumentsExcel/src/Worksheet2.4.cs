@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             List<CellRange5> list = new List<CellRange5>();
-            list.AddRange(ChartObjects.CellStore.mu(a, b));
+            list.AddRange(ChartObjects.GetRangeOverlaps(a, b));
             CellFormatList<CellFormat4> mergedFormats = null;
             if (list != null && list.Count > 0)
             {

@@ -873,6 +873,12 @@ namespace GrapeCity.Documents.Excel
             return MergeView.GetExpanded(range, false);
         }
 
+        /// <summary>The merges overlapping the range, with <paramref name="includeSpans"/> also the auto-merged spans.</summary>
+        public IEnumerable<CellRange5> GetRangeOverlaps(CellRange5 range, bool includeSpans)
+        {
+            return MergeView.GetExpanded(range, includeSpans);
+        }
+
         public IEnumerable<CellRange5> GetRangeSetOverlaps(CalcOperand ranges)
         {
             return MergeView.GetExpanded(ranges, false);
