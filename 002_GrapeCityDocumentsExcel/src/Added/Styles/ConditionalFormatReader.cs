@@ -183,12 +183,22 @@ namespace GrapeCity.Documents.Excel
                 {
                     writer.WriteStartObject();
                     writer.WriteProperty("kind", (int)threshold.Kind);
-                    writer.WriteProperty("value", threshold.Value?.ToString());
+                    writer.WriteProperty("value", ThresholdText(threshold.Value));
                     writer.WriteProperty("isInclusive", threshold.IsInclusive);
                     writer.WriteEndObject();
                 }
             }
             writer.WriteEndArray();
+        }
+
+        /// <summary>A threshold's value as written: a number as a double, text (a formula) as it is.</summary>
+        private static object ThresholdText(object value)
+        {
+            if (value == null || value is string)
+                return value;
+            if (value is double || value is int || value is long || value is float || value is decimal)
+                return Convert.ToDouble(value, FormatContext.e);
+            return value.ToString();
         }
 
         private static List<ThresholdValue> ReadThresholds(Dictionary<string, object> properties)
@@ -198,8 +208,10 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (Dictionary<string, object> item in items)
                 {
+                    // A number comes back as a long or a double and is kept as a double, as written.
+                    item.TryGetValue("value", out object v);
                     thresholds.Add(new ThresholdValue(
-                        item.TryGetValue("value", out object v) ? v : null,
+                        v is long || v is double ? Convert.ToDouble(v, FormatContext.e) : v,
                         (CfvoType)Int(item, "kind", (int)CfvoType.Percent),
                         Bool(item, "isInclusive", true)));
                 }
