@@ -2,7 +2,7 @@ namespace GrapeCity.Documents.Excel
 {
     /// <summary>
     /// The colour scheme of a sheet's JSON theme ("themeColor"): its name and the twelve colours of
-    /// the scheme under the JSON theme's names (the two backgrounds and text colours, the six
+    /// the scheme under the ThemeColor names in camelCase (the two light and dark colours, the six
     /// accents and the two hyperlink colours), each as "#rrggbb"; a colour the scheme lacks is left
     /// out, and a colour the JSON leaves out keeps the scheme's own.
     /// </summary>
@@ -12,8 +12,8 @@ namespace GrapeCity.Documents.Excel
 
         private static readonly (string Key, ThemeColor Color)[] Slots =
         {
-            ("background1", ThemeColor.Light1), ("textColor1", ThemeColor.Dark1),
-            ("background2", ThemeColor.Light2), ("textColor2", ThemeColor.Dark2),
+            ("light1", ThemeColor.Light1), ("dark1", ThemeColor.Dark1),
+            ("light2", ThemeColor.Light2), ("dark2", ThemeColor.Dark2),
             ("accent1", ThemeColor.Accent1), ("accent2", ThemeColor.Accent2), ("accent3", ThemeColor.Accent3),
             ("accent4", ThemeColor.Accent4), ("accent5", ThemeColor.Accent5), ("accent6", ThemeColor.Accent6),
             ("hyperlink", ThemeColor.Hyperlink), ("followedHyperlink", ThemeColor.FollowedHyperlink),
