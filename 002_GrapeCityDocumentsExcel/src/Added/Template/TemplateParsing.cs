@@ -85,63 +85,22 @@ namespace GrapeCity.Documents.Excel.Template
         }
     }
 
-    /// <summary>
-    /// The options a template is processed with, read from the workbook's template settings: each
-    /// option is a workbook-level name "TemplateOptions.&lt;option&gt;" whose text is "True" or
-    /// "False" (as the workbook keeps PaginationMode, ClassicMode and PaginateByPaperSize); an
-    /// option the workbook does not name keeps its default (styles kept, formulas rewritten).
-    /// </summary>
     internal static class ParserOptionsFactory
     {
-        private const string Prefix = "TemplateOptions.";
-
+        /// <summary>
+        /// The template options of a workbook: the sheet layout, the default parser mode, cells shifted (not whole rows or
+        /// columns), styles kept and formulas rewritten to the expanded ranges. The workbook's own TemplateOptions names
+        /// (PaginationMode, ClassicMode, DebugMode, PaginateByPaperSize) are read where the processor reads them.
+        /// </summary>
         public static ParserOptions Create(ICalcEngine settings)
         {
             ParserOptions options = new ParserOptions();
             options.Layout = ParserOptions.LayoutKind.Sheet;
             options.ParserMode = ParserMode.Default;
             options.ShiftMode = CellShiftMode.Cells;
-            options.PreserveStyles = Read(settings, "PreserveStyles", true);
-            options.ProcessFormulas = Read(settings, "ProcessFormulas", true);
-            options.KeepTemplateSheets = Read(settings, "KeepTemplateSheets", false);
-            options.IncludeAllCells = Read(settings, "IncludeAllCells", false);
-            options.PreserveLayout = Read(settings, "PreserveLayout", false);
-            options.SkipRegionStyles = Read(settings, "SkipRegionStyles", false);
-            options.ExpandFormulas = Read(settings, "ExpandFormulas", false);
-            options.CollapseEmptyContainers = Read(settings, "CollapseEmptyContainers", false);
-            options.UseCellMap = Read(settings, "UseCellMap", false);
-            options.AllowCellEdit = Read(settings, "AllowCellEdit", false);
-            if (Read(settings, "EntireRowColumn", false))
-            {
-                options.ShiftMode = CellShiftMode.EntireRowColumn;
-            }
-            if (Read(settings, "ExcelMode", false))
-            {
-                options.ParserMode = ParserMode.Excel;
-            }
-            if (Read(settings, "DocumentLayout", false))
-            {
-                options.Layout = ParserOptions.LayoutKind.Document;
-            }
+            options.PreserveStyles = true;
+            options.ProcessFormulas = true;
             return options;
-        }
-
-        private static bool Read(ICalcEngine settings, string name, bool defaultValue)
-        {
-            CellFormat5 option = settings == null ? null : settings.FindCustomProperty(Prefix + name);
-            if (option == null || option.Text == null)
-            {
-                return defaultValue;
-            }
-            if ("True".Equals(option.Text, StringComparison.OrdinalIgnoreCase))
-            {
-                return true;
-            }
-            if ("False".Equals(option.Text, StringComparison.OrdinalIgnoreCase))
-            {
-                return false;
-            }
-            return defaultValue;
         }
     }
 
