@@ -661,7 +661,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     // When the registry returns null, the placeholder stays in the group
                     // unchanged.
-                    var shape = ShapeRegistry.b?.bcm((IWorksheet)wb.bp, groupShape, this);
+                    var shape = fdm.b?.PasteShape((IWorksheet)wb.bp, groupShape, this);
                     if (shape != null)
                     {
                         shape.SetParentGroup(this);

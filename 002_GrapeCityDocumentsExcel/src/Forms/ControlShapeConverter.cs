@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel.Forms
         }
 
         /// <inheritdoc/>
-        public DrawingShape PasteShape(IWorksheet sheet, DrawingNode meta, ShapeGroup reuse)
+        public override DrawingShape PasteShape(IWorksheet sheet, DrawingNode meta, ShapeGroup reuse)
         {
             ControlBase control = meta.DrawingGroup as ControlBase;
             // A node that does not hold a control pastes nothing.

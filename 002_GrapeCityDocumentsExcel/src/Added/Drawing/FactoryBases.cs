@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     }
 
     /// <summary>The base of the converters that copy form controls as shapes (ControlShapeConverter).</summary>
-    internal abstract class ShapeFactoryBase
+    internal abstract partial class ShapeFactoryBase
     {
     }
 }
