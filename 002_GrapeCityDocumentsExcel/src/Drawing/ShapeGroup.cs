@@ -191,7 +191,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     item = new ChartShape((IDrawingAnchor)Sheet);
                 }
-                else if (fshape is Connector)
+                else if (fshape is ConnectorData)
                 {
                     item = new ConnectorShape((IDrawingAnchor)Sheet);
                 }
