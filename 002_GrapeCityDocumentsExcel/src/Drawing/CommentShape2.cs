@@ -215,7 +215,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             model.ClientData.Anchor.FromColumn += rowDelta;
             model.ClientData.Anchor.FromRow += columnDelta;
             dest.ApplyVmlModel(model);
-            dest.RefreshTextFrame();
+            dest.ResetTextFrame();
 
             IList<Anchor> runs = BuildTextRuns(target.Workbook, true);
             dest.ApplyTextRuns(runs, target.Workbook);

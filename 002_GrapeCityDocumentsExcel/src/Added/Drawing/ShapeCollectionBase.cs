@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// in a group (a, its parent group; null for a shape of the sheet itself); a group's item list
     /// stands in no group of its own.
     /// </summary>
-    internal abstract class ShapeCollectionBase
+    internal abstract class ShapeCollectionBase : ChartBase
     {
         /// <summary>The group this stands in, or null.</summary>
         public virtual ShapeCollectionBase a
