@@ -624,7 +624,7 @@ namespace GrapeCity.Documents.Excel.Forms
             // Zero or negative weights are ignored, so the earlier weight stays.
             if (weight > 0.0)
             {
-                control.Drawing.an = weight.f();
+                control.Drawing.an = new FontSizeParser() { c = weight };
             }
         }
 
