@@ -122,7 +122,7 @@ namespace GrapeCity.Documents.Excel.Forms
             // int.MaxValue - 1 and then throws.
             for (var i = 1; i < int.MaxValue - 1; ++i)
             {
-                if (shapes.Shapes.ak(i) is not null)
+                if (shapes.Shapes.FindShapeById(i) is not null)
                 {
                     continue;
                 }
@@ -466,8 +466,8 @@ namespace GrapeCity.Documents.Excel.Forms
                 }
             }
             var bodyProperties = shape?.n?.d;
-            if (bodyProperties?.ax is null) return;
-            switch (bodyProperties.ax)
+            if (bodyProperties?.Anchor is null) return;
+            switch (bodyProperties.Anchor)
             {
                 case TextAnchoring.t:
                     at.ay = VerticalAlignment.Top;
