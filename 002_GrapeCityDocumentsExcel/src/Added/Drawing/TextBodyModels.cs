@@ -162,6 +162,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>anchorCtr</summary>
         public bool? AnchorCenter { get { return this.anchorCenter; } set { this.anchorCenter = value; } }
 
+        // The attributes under the letters the form controls set them by, in the schema's order
+        // from vert (an): tIns (aq), rIns (ar), bIns (as), anchor (ax).
+        public TextDirection3? an { get { return this.vertical; } set { this.vertical = value; } }
+
+        public int? aq { get { return this.topInset; } set { this.topInset = value; } }
+
+        public int? ar { get { return this.rightInset; } set { this.rightInset = value; } }
+
+        public int? @as { get { return this.bottomInset; } set { this.bottomInset = value; } }
+
+        public ParagraphAlign? ax { get { return this.anchor; } set { this.anchor = value; } }
+
         public bool? CenterTextInSpace { get { return this.anchorCenter; } set { this.anchorCenter = value; } }
 
         /// <summary>forceAA</summary>

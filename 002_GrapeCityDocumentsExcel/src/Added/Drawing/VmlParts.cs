@@ -68,6 +68,10 @@ namespace GrapeCity.Documents.Excel.Drawing
         public int r;
         /// <summary>mso-wrap-style</summary>
         public string s;
+        /// <summary>layout-flow ("vertical" for a button's vertical text)</summary>
+        public string u;
+        /// <summary>mso-layout-flow-alt ("bottom-to-top", "top-to-bottom")</summary>
+        public string v;
 
         public bool Visible { get { return this.l; } set { this.l = value; } }
 
