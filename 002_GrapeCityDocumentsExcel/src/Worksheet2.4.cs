@@ -936,7 +936,7 @@ namespace GrapeCity.Documents.Excel
                 offset += item4.c;
             }
             // Called after all spans are added, to settle e before it is read.
-            e.a();
+            e.Compact();
         }
         /// <summary>
         /// Unions the ranges of every format whose horizontal alignment is center-across-selection.
@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Excel
                 }
             }
             List<CellRange5> list = new List<CellRange5>();
-            list.AddRange(ChartObjects.CellStore.mu(a, b));
+            list.AddRange(ChartObjects.GetRangeOverlaps(a, b));
             CellFormatList<CellFormat4> mergedFormats = null;
             if (list != null && list.Count > 0)
             {
@@ -1100,7 +1100,7 @@ namespace GrapeCity.Documents.Excel
                                     cell.ColumnSpan = merged.Column;
                                     cell.RowOutline = merged.RowCount;
                                     cell.ColumnOutline = merged.ColumnCount;
-                                    cell.l = true;
+                                    cell.Flag = true;
                                     cell.Border = mergedFormats.b(item3.Row, item3.Column);
                                     cell.Value = ChartObjects.GetValue(item3.Row, item3.Column, true);
                                     int styleId = ChartObjects.GetStringIdAt(item3.Row, item3.Column);

@@ -408,6 +408,25 @@ namespace GrapeCity.Documents.Excel
             CopyCellFormat(CalcState.AsyncWait, CalcState.Dirty);
         }
 
+        /// <summary>
+        /// The formula cells of the ranges are to be calculated again (Worksheet2.Dirty): the
+        /// calculated and waiting ones among them become Dirty.
+        /// </summary>
+        public void RecalculateRanges(IEnumerable<CellRange5> ranges)
+        {
+            foreach (CellRange5 range in ranges)
+            {
+                ForEachFormulaSlot(range, (store, row, offset) =>
+                {
+                    CalcState state = store.FormulaValues[offset].State;
+                    if (state == CalcState.Valid || state == CalcState.Calculating || state == CalcState.AsyncWait)
+                    {
+                        store.FormulaValues[offset].State = CalcState.Dirty;
+                    }
+                });
+            }
+        }
+
         /// <summary>Brings the cells' results up to date before the sheet is read (the cells not yet calculated).</summary>
         public void Recalculate()
         {
@@ -934,6 +953,24 @@ namespace GrapeCity.Documents.Excel
             foreach (var (_, _, column, row, _) in StoredSlots(CellRange5.MaxRange, r => r.iml == ValueFlags.Formula))
             {
                 result.o(new CellRange5(row, column, 1, 1));
+            }
+            return result;
+        }
+
+        /// <summary>The ranges of the spilled array results that touch one of the ranges.</summary>
+        public IEnumerable<CellRange5> GetRangesForSpill(IEnumerable<CellRange5> ranges)
+        {
+            List<CellRange5> result = new List<CellRange5>();
+            foreach (CellRange5 spill in GetSpillList())
+            {
+                foreach (CellRange5 range in ranges)
+                {
+                    if (spill.Intersects(range))
+                    {
+                        result.Add(spill);
+                        break;
+                    }
+                }
             }
             return result;
         }
