@@ -3107,7 +3107,7 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Rebuilds the external-link table from what still uses it: per-link data is cleared,
         /// refilled from validation formulas, calc segments, dependency names and form controls,
-        /// and links left with neither npj nor npk are dropped.
+        /// and links left with neither ExtendedRefs nor NameRefs are dropped.
         /// </summary>
         public void SyncExternalReferences()
         {
@@ -3115,8 +3115,8 @@ namespace GrapeCity.Documents.Excel
             // below sets it again.
             foreach (WorkbookBuilder reference in this.ExternalReferences)
             {
-                reference.npj = null;
-                reference.npk = null;
+                reference.ExtendedRefs = null;
+                reference.NameRefs = null;
             }
             int sheetCount = this.Worksheets2.Count;
             for (int i = 0; i < sheetCount; i++)
@@ -3162,7 +3162,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (segments[i] != null)
                 {
-                    this.ExternalReferences[i].npj = segments[i];
+                    this.ExternalReferences[i].ExtendedRefs = segments[i];
                 }
             }
             foreach (KeyValuePair<int, Dictionary<string, HashSet<string>>> entry in this.CellMap.GetDependencyMap())
@@ -3182,7 +3182,7 @@ namespace GrapeCity.Documents.Excel
                             nameRefs.Add(nameRef);
                         }
                     }
-                    this.ExternalReferences[entry.Key - 1].npk = nameRefs;
+                    this.ExternalReferences[entry.Key - 1].NameRefs = nameRefs;
                 }
             }
             // Form-control links add entries with a null name and only a sheet path, appended to
@@ -3192,11 +3192,11 @@ namespace GrapeCity.Documents.Excel
                 if (entry.Key <= this.ExternalReferences.Count)
                 {
                     WorkbookBuilder reference = this.ExternalReferences[entry.Key - 1];
-                    List<NameRef> nameRefs = reference.npk;
+                    List<NameRef> nameRefs = reference.NameRefs;
                     if (nameRefs == null)
                     {
                         nameRefs = new List<NameRef>();
-                        reference.npk = nameRefs;
+                        reference.NameRefs = nameRefs;
                     }
                     foreach (string item in entry.Value)
                     {
@@ -3215,7 +3215,7 @@ namespace GrapeCity.Documents.Excel
             bool changed = false;
             for (int i = 0; i < this.ExternalReferences.Count; i++)
             {
-                if (this.ExternalReferences[i].npj == null && this.ExternalReferences[i].npk == null)
+                if (this.ExternalReferences[i].ExtendedRefs == null && this.ExternalReferences[i].NameRefs == null)
                 {
                     map[i] = -1;
                 }
@@ -3245,7 +3245,7 @@ namespace GrapeCity.Documents.Excel
             // matching the positions used in map.
             for (int i = this.ExternalReferences.Count - 1; i >= 0; i--)
             {
-                if (this.ExternalReferences[i].npj == null && this.ExternalReferences[i].npk == null)
+                if (this.ExternalReferences[i].ExtendedRefs == null && this.ExternalReferences[i].NameRefs == null)
                 {
                     this.ExternalReferences.RemoveAt(i);
                 }
@@ -3662,7 +3662,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             // Only the first table with the matching id is used, and only when the
                             // cache has no table name yet.
-                            if (cache.Filter != null && cache.Filter.mop == table.s)
+                            if (cache.Filter != null && cache.Filter.TableIndex == table.s)
                             {
                                 if (string.IsNullOrEmpty(cache.Filter.b))
                                 {
@@ -3682,22 +3682,22 @@ namespace GrapeCity.Documents.Excel
                     }
                     if (cache.Filter != null)
                     {
-                        if (cache.Filter.f == "none")
+                        if (cache.Filter.FilterName == "none")
                         {
                             cache.IsNoneSortOrder = false;
                         }
-                        if (cache.Filter.f == "showItemsWithNoData")
+                        if (cache.Filter.FilterName == "showItemsWithNoData")
                         {
                             cache.ShowItemsWithNoData = false;
                         }
                     }
                     if (cache.SortState != null)
                     {
-                        if (cache.SortState.e == SlicerSortOrderKind.None)
+                        if (cache.SortState.SortKind == SlicerSortOrderKind.None)
                         {
                             cache.IsNoneSortOrder = false;
                         }
-                        if (cache.SortState.e == SlicerSortOrderKind.ShowItemsWithNoData)
+                        if (cache.SortState.SortKind == SlicerSortOrderKind.ShowItemsWithNoData)
                         {
                             cache.ShowItemsWithNoData = false;
                         }
@@ -3750,13 +3750,13 @@ namespace GrapeCity.Documents.Excel
                     SlicerCache3 cache = (SlicerCache3)(object)this.Charts.pv[slicer.CacheName];
                     if (cache != null)
                     {
-                        if (cache.SortState != null && cache.SortState.moq != -1)
+                        if (cache.SortState != null && cache.SortState.SourceColumnIndex != -1)
                         {
-                            ids.Add(cache.SortState.moq);
+                            ids.Add(cache.SortState.SourceColumnIndex);
                         }
-                        if (cache.ExtensionData != null && cache.ExtensionData.mos != -1)
+                        if (cache.ExtensionData != null && cache.ExtensionData.CacheId != -1)
                         {
-                            ids.Add(cache.ExtensionData.mos);
+                            ids.Add(cache.ExtensionData.CacheId);
                         }
                     }
                 }

@@ -199,34 +199,34 @@ namespace GrapeCity.Documents.Excel
 			get
 			{
 				if (cache.Filter != null)
-					return this.cache.Filter.e;
-				return this.cache.SortState.b;
+					return this.cache.Filter.SortOrder;
+				return this.cache.SortState.Order;
 			}
 			set
 			{
 				if (this.cache.Filter != null)
 				{
-					if (this.cache.Filter.e != value)
+					if (this.cache.Filter.SortOrder != value)
 					{
 						// When the order changes, the item list is reordered before the new order
 						// is stored, so the items and the stored order always agree.
-						this.cache.ItemList2.b();
-						this.cache.Filter.e = value;
+						this.cache.ItemList2.ReverseItems();
+						this.cache.Filter.SortOrder = value;
 					}
 				}
 				else
 				{
-					if(this.cache.SortState.b != value)
+					if(this.cache.SortState.Order != value)
 					{
-						cache.ItemList2.b();
+						cache.ItemList2.ReverseItems();
 						// With no filter, the sort state's stored list is reversed in place. This
 						// assumes there are only two orders, so flipping one order gives the
 						// other.
-						cache.SortState.f.Reverse();
+						cache.SortState.SortItems.Reverse();
 					}	
 					// The value is written even when it is unchanged; only the reorder and reverse
 					// steps are guarded by the comparison.
-					this.cache.SortState.b = value;
+					this.cache.SortState.Order = value;
 				}
 			}
 		}
@@ -289,7 +289,7 @@ namespace GrapeCity.Documents.Excel
 			// only takes out a source from cache.Sources if that type compares by those values.
 			this.pivotTables.Remove(pivotTable);
 			SlicerCacheSource source = new SlicerCacheSource();
-			source.SheetId = ((PivotTableImpl)pivotTable).TableModel.ef.ko;
+			source.SheetId = ((PivotTableImpl)pivotTable).TableModel.Host.SheetId;
 			source.TableName = pivotTable.Name;
 			cache.Sources.Remove(source);
 		}
@@ -317,7 +317,7 @@ namespace GrapeCity.Documents.Excel
 		{
 			get
 			{
-				SlicerItem2 item = cache.ItemList2.get_b(name);
+				SlicerItem2 item = cache.ItemList2.GetByKey(name);
 				if (item == null)
 					throw new System.IndexOutOfRangeException();
 				return new SlicerItem(cache, item);
@@ -396,8 +396,8 @@ namespace GrapeCity.Documents.Excel
 			get
 			{
 				((Workbook)workbook).Model.asj();
-				return new Slicer2(workbook.Worksheets[this.cache.SlicerItemReferences.get_c(name).TableName],
-					this.cache.SlicerItemReferences.get_c(name));
+				return new Slicer2(workbook.Worksheets[this.cache.SlicerItemReferences[name].TableName],
+					this.cache.SlicerItemReferences[name]);
 			}
 		}
 
@@ -611,7 +611,7 @@ namespace GrapeCity.Documents.Excel
 					return;
 				}
 				TableStyleDefinition style = ((object)this.worksheet as
-					WorksheetImpl).SheetDataAccess.Comments3.aqt(value.Name);
+					WorksheetImpl).SheetDataAccess.Comments3.GetStyle(value.Name);
 				// A style is accepted only if it is highlighted. A total style must also have a
 				// name that starts with "slicer", compared without regard to case.
 				if (!style.IsHighlighted || (style.IsTotal && !value.Name.StartsWith("slicer",

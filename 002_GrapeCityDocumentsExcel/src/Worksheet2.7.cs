@@ -387,7 +387,7 @@ namespace GrapeCity.Documents.Excel
                 if (rows)
                 {
                     // A null answer from the query is treated as false.
-                    if (Rows.@as(range.Row, range.RowCount).GetValueOrDefault())
+                    if (Rows.GetHiddenFlag(range.Row, range.RowCount).GetValueOrDefault())
                         continue;
                     else
                     {
@@ -397,7 +397,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else
                 {
-                    if (Columns.@as(range.Column, range.ColumnCount).GetValueOrDefault())
+                    if (Columns.GetHiddenFlag(range.Column, range.ColumnCount).GetValueOrDefault())
                         continue;
                     else
                     {

@@ -54,6 +54,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         bool? GetCustomHeight(int index, int count);
 
+        /// <summary>Whether the rows (columns) index..index+count-1 are in the size store that ResetRowHeights clears: true when all are, false when none, null when some.</summary>
+        bool? GetHiddenFlag(int index, int count);
+
         CellRange5 UsedRange { get; }
 
         CellRange5 GetUsedRange(CellRange5 range);
