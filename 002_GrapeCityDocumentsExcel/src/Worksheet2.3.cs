@@ -283,7 +283,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public void SetNumber2(int row, int count, double height)
         {
-            Rows.SizeOverrides.Reset(row, count);
+            Rows.HeightOverrideValue.ak(row, count);
             Rows.SetSizes(row, count, height);
             if (height <= 0d)
                 Rows.SetSecondaryFlag(row, count, true);
@@ -476,7 +476,7 @@ namespace GrapeCity.Documents.Excel
                     ret.Add(p.Start);
                     ret.Add(p.End);
                 }
-                foreach (RangeEntry<int> p in Columns.StyleRuns)
+                foreach (RangeEntry<int> p in Columns.at)
                 {
                     ret.Add(p.Start);
                     ret.Add(p.End);
@@ -531,7 +531,7 @@ namespace GrapeCity.Documents.Excel
                     ret.Add(p.Start);
                     ret.Add(p.End);
                 }
-                foreach (RangeEntry<int> p in Columns.StyleRuns)
+                foreach (RangeEntry<int> p in Columns.at)
                 {
                     ret.Add(p.Start);
                     ret.Add(p.End);
@@ -1027,7 +1027,7 @@ namespace GrapeCity.Documents.Excel
                                             continue;
                                     }
                                     var formula = ChartObjects.GetFormula(cIndex, columnIndex);
-                                    IFormatter nf = Charts.Options.Parse(formula, Book.Culture).GetFormatter();
+                                    TextFormatter nf = Charts.Options.Parse(formula, Book.Culture).GetFormatter();
                                     if (nf.IsTimeSpanFormat(val0))
                                     {
                                         x[arrayRow, arrayColumn] = TimeSpan.FromDays(val0);
@@ -1065,7 +1065,7 @@ namespace GrapeCity.Documents.Excel
                     return OleDateConverter.ToDateTime(_doubleValue);
                 case ValueKind3.Unknown:
                     var formula = ChartObjects.GetFormula(row0based, col0based);
-                    IFormatter nf = Charts.Options.Parse(formula, Book.Culture).GetFormatter();
+                    TextFormatter nf = Charts.Options.Parse(formula, Book.Culture).GetFormatter();
                     if (nf.IsTimeSpanFormat(_doubleValue))
                     {
                         return TimeSpan.FromDays(_doubleValue);

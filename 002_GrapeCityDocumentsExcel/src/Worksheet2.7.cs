@@ -810,10 +810,10 @@ namespace GrapeCity.Documents.Excel
 
         ValueKind3 IWorksheet4.CreateNumberRef(string formatCode, double value)
         {
-            IFormatter formatter = layoutEngine.Options.aky(formatCode, Book.Culture).akh();
+            TextFormatter formatter = layoutEngine.Options.aky(formatCode, Book.Culture);
             // The first check is tested before the date check. A value below 1 that passes it is
             // reported as a TimeSpan, while 1 or more is reported as Double.
-            if (formatter.akr(value))
+            if (formatter.IsTimeSpanFormat(value))
             {
                 if (value < 1)
                 {
@@ -821,7 +821,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 return ValueKind3.Double;
             }
-            else if (formatter.aks(value))
+            else if (formatter.IsDateTimeFormat(value))
             {
                 return ValueKind3.DateTime;
             }

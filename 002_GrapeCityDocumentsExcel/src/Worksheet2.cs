@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
             foreach (Worksheet2 sheet in this.Book.Worksheets2)
             {
                 CellGrid2<CellFormat2> grid = sheet.RowStyles.Grid;
-                foreach (int index in grid.Index.GetKeys())
+                foreach (int index in grid.Model.e())
                 {
                     CellFormat2 format = grid.GetAt(index);
                     if (format != null)
@@ -560,7 +560,7 @@ namespace GrapeCity.Documents.Excel
                 // only when includeMerged is on and the row's tallest cell came from a horizontal
                 // merge.
                 this.Rows.ResetCustomHeight(entry.Start, entry.Count);
-                if (includeMerged && result.Item2.GetValue(entry.Start))
+                if (includeMerged && result.Item2.b(entry.Start))
                 {
                     this.Rows.CustomHeights.Set(entry.Start, entry.Count);
                 }

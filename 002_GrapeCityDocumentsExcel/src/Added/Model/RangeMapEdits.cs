@@ -190,6 +190,15 @@ namespace GrapeCity.Documents.Excel
             return held >= end - index ? true : (bool?)null;
         }
 
+        /// <summary>The indexes the runs cover, as a set of spans (the rows or columns a fit resized).</summary>
+        public static CellRefSet ToSpans<T>(this AnchorCollection<T> runs)
+        {
+            CellRefSet spans = new CellRefSet();
+            foreach (RangeEntry<T> run in runs)
+                spans.Add(run.iuz, run.d);
+            return spans;
+        }
+
         /// <summary>Gives one index the value (merge: joined with equal neighbouring runs).</summary>
         public static void Set<T>(this AnchorCollection<T> runs, int index, T value, bool merge)
         {

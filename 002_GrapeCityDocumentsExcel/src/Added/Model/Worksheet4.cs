@@ -445,9 +445,17 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A copy of the store with its own column stores (the header areas are made anew).
         /// </summary>
-        public Worksheet4 Copy()
+        public Worksheet4 Copy() => CopyInto(book);
+
+        /// <summary>
+        /// A copy of the store for a sheet copied into the workbook target (its cell store host is
+        /// the target's), as Copy makes one for this workbook.
+        /// </summary>
+        public Worksheet4 CopyToBook(SpreadsheetDocument target) => CopyInto(target.Protection);
+
+        private Worksheet4 CopyInto(WorksheetCore targetBook)
         {
-            Worksheet4 copy = new Worksheet4(book, area);
+            Worksheet4 copy = new Worksheet4(targetBook, area);
             copy.name = name;
             copy.RowCount = RowCount;
             copy.ColumnCount = ColumnCount;
