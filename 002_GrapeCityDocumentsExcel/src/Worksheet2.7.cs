@@ -674,7 +674,7 @@ namespace GrapeCity.Documents.Excel
             var format = this.PivotTables.df(lst, row, column, this.GetCellValue(row, column, false, true));
             // A result that reports no changes is turned into null, so callers see either null or
             // a format with changes.
-            if (format.Changes == cvw.None)
+            if (format.Changes == ConditionalFormatKinds.None)
                 return null;
 
             return format;

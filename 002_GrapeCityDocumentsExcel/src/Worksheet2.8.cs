@@ -384,9 +384,9 @@ namespace GrapeCity.Documents.Excel{
             if (value is ThemeColor2) {
                 ThemeColor2 color=(ThemeColor2)value;
                 if (color.Kind == ColorKind.Theme) {
-                    result=ColorTint.c(this.Book.Events.ss.vh.m[(ThemeColor)color.Value], color.Tint).j();
+                    result=this.Book.Events.ss.vh.m[(ThemeColor)color.Value].o(color.Tint).j();
                 } else if (color.Kind == ColorKind.RGB) {
-                    result=ColorTint.c(ColorValue.b(color.Value), color.Tint).j();
+                    result=ColorValue.b(color.Value).o(color.Tint).j();
                 } else if (color.Kind == ColorKind.Index) {
                     result=this.Book.Events.sr.ape(color.Value, color.Tint).j();
                 } else if (color.Kind == ColorKind.Auto) {
