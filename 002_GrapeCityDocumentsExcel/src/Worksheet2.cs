@@ -384,9 +384,9 @@ namespace GrapeCity.Documents.Excel
                 {
                     width = 255d;
                 }
-                this.Columns.SetWidth(entry.Start, entry.Count, width);
+                this.Columns.SetSize(entry.Start, entry.Count, width);
                 // The columns are flagged custom so the fitted width is kept.
-                this.Columns.SetCustomWidth(entry.Start, entry.Count, true);
+                this.Columns.FormatRanges.Set(entry.Start, entry.Count, true);
             }
         }
 
@@ -559,14 +559,14 @@ namespace GrapeCity.Documents.Excel
                 // The custom-height state is reset first and then set or cleared. The flag is set
                 // only when includeMerged is on and the row's tallest cell came from a horizontal
                 // merge.
-                this.Rows.ResetCustomHeight(entry.Start, entry.Count);
+                this.Rows.FormatRanges.y(entry.Start, entry.Count);
                 if (includeMerged && result.Item2.b(entry.Start))
                 {
-                    this.Rows.CustomHeights.Set(entry.Start, entry.Count);
+                    this.Rows.FormatRanges.p(entry.Start, entry.Count);
                 }
                 else
                 {
-                    this.Rows.CustomHeights.Clear(entry.Start, entry.Count);
+                    this.Rows.FormatRanges.y(entry.Start, entry.Count);
                 }
             }
             // Drawings anchored to the resized rows are repositioned.

@@ -57,6 +57,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>Whether the rows (columns) index..index+count-1 are in the size store that ResetRowHeights clears: true when all are, false when none, null when some.</summary>
         bool? GetHiddenFlag(int index, int count);
 
+        /// <summary>The rows (columns) with a size of their own (custom heights, custom widths): set when a size is applied, cleared by ResetRowHeights (ay).</summary>
+        CellRefSet FormatRanges { get; }
+
         CellRange5 UsedRange { get; }
 
         CellRange5 GetUsedRange(CellRange5 range);
