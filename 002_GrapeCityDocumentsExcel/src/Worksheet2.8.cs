@@ -443,7 +443,7 @@ namespace GrapeCity.Documents.Excel{
             // A sheet index above zero refers to an external workbook, and those are numbered from
             // 1. Index 0 refers to a sheet of this workbook, looked up by its name.
             if (reference.SheetIndex > 0) {
-                return this.Book.ExternalReferences[reference.SheetIndex - 1].i(reference.SheetName);
+                return this.Book.ExternalReferences[reference.SheetIndex - 1].GetSheetByName(reference.SheetName);
             }
 
             return this.Book.Worksheets2[reference.SheetName];
