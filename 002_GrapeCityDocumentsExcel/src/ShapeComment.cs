@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
                 // The runs are replaced by a single unformatted run, so existing formatting is
                 // lost.
                 _commentShape.l.Clear();
-                _commentShape.l.Add(new FontRun { b = value });
+                _commentShape.l.Add(new FontRun { Text = value });
                 ((TextFrame)Shape.TextFrame).e.e = value;
             }
         }

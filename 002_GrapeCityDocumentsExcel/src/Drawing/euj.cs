@@ -670,13 +670,13 @@ namespace GrapeCity.Documents.Excel.Drawing
   /// </summary>
   internal class AxisNumberFormatModel
   {
-    private TextBody format;
+    private TextPropertiesModel format;
     private fhw text;
 
     /// <summary>
-    /// Gets or sets the <see cref="TextBody"/> object, which contains the chart format details.
+    /// Gets or sets the <see cref="TextPropertiesModel"/> object (the txPr), which contains the chart format details.
     /// </summary>
-    public TextBody Format
+    public TextPropertiesModel Format
     {
       get { return format; }
       set { format = value; }

@@ -57,9 +57,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     /// <summary>
     /// A sheet's classic comments (notes) as its drawings and templates add to them
-    /// (Worksheet2.Comments): a note added to the list.
+    /// (Worksheet2.Comments): a note added to the list, and the notes in row and column order
+    /// (a comment shape looks up the note of its cell among them).
     /// </summary>
-    internal interface etk
+    internal interface etk : System.Collections.IEnumerable
     {
         void Add(LegacyComment comment);
     }
