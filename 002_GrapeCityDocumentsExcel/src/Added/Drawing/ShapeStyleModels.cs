@@ -68,6 +68,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public SurfaceSeriesModel Index { get { return this.t; } set { this.t = value; } }
 
+        /// <summary>The colour as a scheme colour: the choice s holding it (null when s holds none).</summary>
+        public SchemeColor Color
+        {
+            get { return this.s?.SchemeColor; }
+            set { this.s = value == null ? null : new OutlineColorChoice { SchemeColor = value }; }
+        }
+
         public FontReference Clone()
         {
             return (FontReference)this.MemberwiseClone();
