@@ -269,11 +269,11 @@ namespace GrapeCity.Documents.Excel.Drawing
     void InitFont()
     {
       if (IsBracketShape())
-        this.iw.k.Color.ObjectThemeColor = ThemeColor.Dark1;
+        this.StyleReference.FontFormat.Color.ObjectThemeColor = ThemeColor.Dark1;
       else
-        this.iw.k.Color.ObjectThemeColor = ThemeColor.Light1;
-      this.iw.k.ThemeFont = ThemeFont.Minor;
-      this.iw.k.Size = 11.0;
+        this.StyleReference.FontFormat.Color.ObjectThemeColor = ThemeColor.Light1;
+      this.StyleReference.FontFormat.ThemeFont = ThemeFont.Minor;
+      this.StyleReference.FontFormat.Size = 11.0;
     }
 
     void InitTree()

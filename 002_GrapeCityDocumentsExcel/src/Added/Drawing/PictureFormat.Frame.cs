@@ -6,6 +6,16 @@ namespace GrapeCity.Documents.Excel.Drawing
     internal partial class PictureFormat
     {
         /// <summary>
+        /// The picture format this one takes its unset properties from (a grouped shape's picture
+        /// from the group's): set through the flag tree's Parent, which SetParent keeps as parent.
+        /// </summary>
+        internal PictureFormat aeq
+        {
+            get { return this.parent; }
+            set { this.Parent = value; }
+        }
+
+        /// <summary>
         /// The corner radius of the picture's frame in points: for a picture framed as a rounded
         /// rectangle, its first adjustment (the corner as a part of the shorter side, 0.16667 when
         /// the shape has none) of the shorter side; 0 for a plain rectangle or any other frame.
