@@ -1022,6 +1022,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             LinkToParent(shape, parent);
         }
 
+        /// <summary>Takes a shape out of the group's items (the sheet's RemoveShape of a grouped shape).</summary>
+        internal bool Remove(DrawingShape child)
+        {
+            return Items.Remove(child);
+        }
+
         private static void LinkToParent(DrawingShape item1, DrawingShape item2)
         {
             // Connector shapes are not linked to the parent's formats.
