@@ -651,7 +651,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
           sn = this.formulaResult.iwe;
         }
-        ((IImageExporter)owner.OwnerSheet.bp).ExportRange(ms, sn, mmsp, this.transparentBackground);
+        ((IImageExporter)owner.OwnerSheet.bp).ExportImage(ms, sn, mmsp, this.transparentBackground);
 
         if (ms.CanSeek)
           ms.Seek(0, SeekOrigin.Begin);
