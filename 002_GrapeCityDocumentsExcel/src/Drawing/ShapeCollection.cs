@@ -1640,7 +1640,7 @@ namespace GrapeCity.Documents.Excel.Drawing
           if (shape is CommentShape2)
             target.Comments.Add(((CommentShape2)sp).Comment);
           if (shape is ThreadedCommentShape)
-            target.AddThreadedComment(((ThreadedCommentShape)sp).CommentThread);
+            target.AddThreadedComment((GrapeCity.Documents.Excel.CommentThread)((ThreadedCommentShape)sp).CommentThread);
         }
       }
       return r;
