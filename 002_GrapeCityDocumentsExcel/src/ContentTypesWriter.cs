@@ -27,7 +27,7 @@ internal static class ContentTypesWriter
             IDrawingSheet drawingSheet = sheet.Extents;
             IHasDrawingContext drawingHost = sheet.Pivots;
             GrapeCity.Documents.Excel.Drawing.DrawingLayout pictures = sheet.Pictures;
-            if (comments.Comments.g.Count > 0 || threadedComments.Count > 0 || pageSetup.Footer != null || drawingSheet.DrawingContext != null || drawingHost.DrawingContext != null || sheet.Shapes.jq_ || pictures.aex.e.Count > 0)
+            if (comments.Comments.g.Count > 0 || threadedComments.Count > 0 || pageSetup.Footer != null || drawingSheet.DrawingContext != null || drawingHost.DrawingContext != null || sheet.Shapes.HasHiddenShapes || pictures.aex.e.Count > 0)
             {
                 needsVml = true;
                 break;

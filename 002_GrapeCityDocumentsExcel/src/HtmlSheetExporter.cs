@@ -195,7 +195,7 @@ namespace GrapeCity.Documents.Excel
             {
               foreach (FontRun run in sheet.Comments2.bl.g[legacyIndex].l)
               {
-                commentText.Append(XmlEntities.Escape(run.b).Replace("\r\n", "<br />"));
+                commentText.Append(XmlEntities.Escape(run.Text).Replace("\r\n", "<br />"));
               }
               legacyIndex++;
             }

@@ -3820,7 +3820,7 @@ namespace GrapeCity.Documents.Excel
             if ((selector.Scope & StyleTargets.NameStyle) == StyleTargets.NameStyle && !selector.Description.StartsWith("__b", StringComparison.Ordinal))
             {
               CellFormatState namedStyle = sheet.Book.Events.alo(selector.Description);
-              sheet.Charts.@and(ranges, namedStyle == null ? "Normal" : selector.Description);
+              sheet.Charts.@and(ranges.ac(), namedStyle == null ? "Normal" : selector.Description);
             }
             else
             {
@@ -3832,7 +3832,7 @@ namespace GrapeCity.Documents.Excel
                 // positive.
                 if (baseIndex > 0)
                   reference.style.Indent = baseIndex;
-                sheet.Charts.anc(ranges, reference.style);
+                sheet.Charts.ApplyStyleToRange(ranges, reference.style);
                 if (selector.Name != null)
                 {
                   CalcOperand tableRanges;
@@ -3853,7 +3853,7 @@ namespace GrapeCity.Documents.Excel
                     {
                       CellFormat4 format = formatEntry.Key.Clone();
                       format.ClearUnusedParts();
-                      sheet.Charts.anb(formatEntry.Value, format, kind != StyleTargets.CellStyle, false);
+                      sheet.Charts.ApplyStyle(formatEntry.Value, format, kind != StyleTargets.CellStyle, false);
                     }
                   }
                 }

@@ -1116,7 +1116,7 @@ namespace GrapeCity.Documents.Excel
                 int until = pos[i + 1];
                 // These values are read once at each run's first column and applied to every
                 // column in that run.
-                var non_auto = this.ws.Columns.@as(from, 1).Value;
+                var non_auto = this.ws.Columns.GetCustomHeight(from, 1).Value;
                 var width = this.ws.Columns.am(RenderTarget.Screen, from, true);
                 var hidden = this.ws.Columns.ao.b(from);
                 for (int j = from; j < until; j++)

@@ -87,8 +87,8 @@ namespace GrapeCity.Documents.Excel.AutoIo
             internal void MapCellItemProperties(TypeSchema<Styles.CellItem> schema)
             {
                 schema.ObjectProperty<CellStyleData>(e => e.f).JsonName("style");
-                schema.Property<int?>(e => e.g).JsonName("spanWidth");
-                schema.Property<int?>(e => e.h).JsonName("spanHeight");
+                schema.Property<double?>(e => e.g).JsonName("spanWidth");
+                schema.Property<double?>(e => e.h).JsonName("spanHeight");
                 schema.Property<bool?>(e => e.i).JsonName("isSpan");
                 schema.ObjectProperty<SpanRange>(e => e.j).JsonName("span");
             }

@@ -257,7 +257,7 @@ namespace GrapeCity.Documents.Excel.Writer
                     properties.Add(new CommentEntry() { Content = new CommentContent() { Note = "u", Marker = new DataPoint() { Label = VisibilityConverter.ToCamelCase(font.Underline.ToString()) } } });
             }
 
-            if (font.VerticalAlignment != FontVerticalAlignment.None)
+            if (font.VerticalAlignment != ScriptPosition.Baseline)
             {
                 properties.Add(new CommentEntry() { Content = new CommentContent() { Note = "vertAlign", Marker = new DataPoint() { Label = VisibilityConverter.ToCamelCase(font.VerticalAlignment.ToString())}}});
             }
