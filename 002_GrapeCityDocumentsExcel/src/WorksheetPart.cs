@@ -207,11 +207,11 @@ namespace GrapeCity.Documents.Excel
 
             var rowOffsetsHolder = Parent.Model.Entries[ws.Name].Builder.RowStyleRanges;
             var rowOffsets = rowOffsetsHolder == null ? new CellRefSet() : rowOffsetsHolder.at();
-            var rowSizes = ws.Rows.ar.au();
+            var rowSizes = ws.Rows.HeightsWithOutline.au();
             rowSizes.s();
             rowOffsets.r(rowSizes.at());
             rowOffsets.r(ws.Rows.ao);
-            rowOffsets.r(ws.Rows.bb);
+            rowOffsets.r(ws.Rows.FontRanges);
             rowOffsets.r(ws.Rows.aw);
             rowOffsets.r(ws.Rows.ax);
             rowOffsets.r(ws.Rows.at.at());
