@@ -3680,7 +3680,7 @@ namespace GrapeCity.Documents.Excel
                 if ((object) existing is fas)
                 {
                   fas group = (fas) (object) existing;
-                  if (group.GroupItems.d(group.GroupItems, shape.qk) != null)
+                  if (group.GroupItems.FindByName(group.GroupItems, shape.qk) != null)
                   {
                     grouped = true;
                     break;

@@ -1346,8 +1346,8 @@ namespace GrapeCity.Documents.Excel
 
         void EmitColumnIndicators(JsonWriterBase output)
         {
-            var stateDictionary = this.ws.Comments4.si;
-            if (this.ws.Comments4.si.Count == 0)
+            var stateDictionary = this.ws.Comments4.CellIndex;
+            if (this.ws.Comments4.CellIndex.Count == 0)
             {
                 return;
             }

@@ -725,10 +725,25 @@ namespace GrapeCity.Documents.Excel
     {
         private readonly AutoFilterColumn filter;
 
+        /// <summary>Whether the ref leaves out the filter range's first (header) row; null: as the sheet's filter says (IsDirty: none).</summary>
+        private readonly bool? skipHeaderRow;
+
         public aph(Worksheet2 worksheet, WorkbookExportContext context)
             : base("autoFilter", context)
         {
             this.filter = worksheet.Hyperlinks.AutoFilter;
+        }
+
+        /// <summary>
+        /// A filter given directly, with no sheet (a pivot field's filter, whose range is the
+        /// one-cell placeholder its readers give it): skipHeaderRow says whether the ref leaves
+        /// out a header row.
+        /// </summary>
+        public aph(AutoFilterColumn filter, bool skipHeaderRow)
+            : base("autoFilter")
+        {
+            this.filter = filter;
+            this.skipHeaderRow = skipHeaderRow;
         }
 
         public override void WriteBody(JsonWriterBase writer)
@@ -741,7 +756,7 @@ namespace GrapeCity.Documents.Excel
 
         public override void WriteAttributes(JsonWriterBase writer)
         {
-            int header = filter.IsDirty ? 0 : 1;
+            int header = skipHeaderRow.HasValue ? (skipHeaderRow.Value ? 1 : 0) : (filter.IsDirty ? 0 : 1);
             CellRange5 range = new CellRange5(filter.Range.Row + header, filter.Range.Column, filter.Range.RowCount - header, filter.Range.ColumnCount);
             writer.WriteStringProperty("ref", range.ToString());
         }
