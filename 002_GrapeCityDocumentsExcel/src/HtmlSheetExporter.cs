@@ -942,7 +942,7 @@ namespace GrapeCity.Documents.Excel
         }
         AddFooterImage(row, column, container, view, colSpan, rowSpan);
       }
-      if (view is DrawnCell)
+      if (view is CellBlockView)
       {
         hasGraphics = true;
         this.AddCellsImage(row, column, container, view, colSpan, rowSpan);
@@ -1018,7 +1018,7 @@ namespace GrapeCity.Documents.Excel
           cell.Attributes["title"] = text;
         }
       }
-      if (!(view is DrawnCell) && !(view is SheetPageContent) && !(view is ChartCell) && !(view is ImageCell))
+      if (!(view is CellBlockView) && !(view is SheetPageContent) && !(view is ChartCell) && !(view is ImageCell))
       {
         if (((ValueCell)view).b is List<RichTextRun>)
         {

@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel.Writer
             // Legacy authors come first, so a comment's AuthorIndex counts from the start of this
             // combined list. Threaded placeholders are added after them and never shift those
             // indexes.
-            foreach (var author in legacyComments.CommentData.Authors) 
+            foreach (var author in legacyComments.Comments.Strings) 
             {
                 authors.Add(CreateAuthor(author));
             }
@@ -135,7 +135,7 @@ namespace GrapeCity.Documents.Excel.Writer
         CommentSection CreateCommentList()
         {
             var comments = new List<CommentCollection>();
-            foreach (LegacyComment comment in legacyComments.CommentData.Comments)
+            foreach (LegacyComment comment in legacyComments.Comments.Items)
             {
                 comments.Add(CreateComment(comment));
             }            
