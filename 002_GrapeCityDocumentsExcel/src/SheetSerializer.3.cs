@@ -326,7 +326,7 @@ internal partial class SheetSerializer
     {
         List<CellRange5> ranges = new List<CellRange5>();
         bool doCopy = exportOptions != null && !exportOptions.ShowGrid && exportOptions.ShowStatus;
-        ranges.AddRange(sheet.ChartObjects.a(doCopy));
+        ranges.AddRange(sheet.ChartObjects.GetMergedRanges(doCopy));
         writer.WriteStartArray();
         foreach (CellRange5 current in ranges)
         {
