@@ -207,11 +207,11 @@ namespace GrapeCity.Documents.Excel
 
             var rowOffsetsHolder = Parent.Model.Entries[ws.Name].Builder.RowStyleRanges;
             var rowOffsets = rowOffsetsHolder == null ? new CellRefSet() : rowOffsetsHolder.at();
-            var rowSizes = ws.Rows.ar.au();
+            var rowSizes = ws.Rows.HeightsWithOutline.au();
             rowSizes.s();
             rowOffsets.r(rowSizes.at());
             rowOffsets.r(ws.Rows.ao);
-            rowOffsets.r(ws.Rows.bb);
+            rowOffsets.r(ws.Rows.FontRanges);
             rowOffsets.r(ws.Rows.aw);
             rowOffsets.r(ws.Rows.ax);
             rowOffsets.r(ws.Rows.at.at());
@@ -1116,7 +1116,7 @@ namespace GrapeCity.Documents.Excel
                 int until = pos[i + 1];
                 // These values are read once at each run's first column and applied to every
                 // column in that run.
-                var non_auto = this.ws.Columns.@as(from, 1).Value;
+                var non_auto = this.ws.Columns.GetCustomHeight(from, 1).Value;
                 var width = this.ws.Columns.am(RenderTarget.Screen, from, true);
                 var hidden = this.ws.Columns.ao.b(from);
                 for (int j = from; j < until; j++)
@@ -1346,8 +1346,8 @@ namespace GrapeCity.Documents.Excel
 
         void EmitColumnIndicators(JsonWriterBase output)
         {
-            var stateDictionary = this.ws.Comments4.si;
-            if (this.ws.Comments4.si.Count == 0)
+            var stateDictionary = this.ws.Comments4.CellIndex;
+            if (this.ws.Comments4.CellIndex.Count == 0)
             {
                 return;
             }
