@@ -397,7 +397,7 @@ namespace GrapeCity.Documents.Excel
                             value.j = z(a);
                             break;
                         case "schemeClr":
-                            value.k = ab(a);
+                            value.k = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.l = ad(a);
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel
                             value.j = z(a);
                             break;
                         case "schemeClr":
-                            value.k = ab(a);
+                            value.k = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.l = ad(a);
@@ -690,7 +690,7 @@ namespace GrapeCity.Documents.Excel
                             value.k = z(a);
                             break;
                         case "schemeClr":
-                            value.l = ab(a);
+                            value.l = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.m = ad(a);
@@ -787,7 +787,7 @@ namespace GrapeCity.Documents.Excel
                             value.m = z(a);
                             break;
                         case "schemeClr":
-                            value.n = ab(a);
+                            value.n = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.o = ad(a);
@@ -869,7 +869,7 @@ namespace GrapeCity.Documents.Excel
                             value.s = z(a);
                             break;
                         case "schemeClr":
-                            value.t = ab(a);
+                            value.t = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.u = ad(a);
@@ -964,7 +964,7 @@ namespace GrapeCity.Documents.Excel
                             value.m = z(a);
                             break;
                         case "schemeClr":
-                            value.n = ab(a);
+                            value.n = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.o = ad(a);
@@ -1214,7 +1214,7 @@ namespace GrapeCity.Documents.Excel
                             value.afn = z(a);
                             break;
                         case "schemeClr":
-                            value.afo = ab(a);
+                            value.afo = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.afp = ad(a);
@@ -1269,7 +1269,7 @@ namespace GrapeCity.Documents.Excel
                             value.afn = z(a);
                             break;
                         case "schemeClr":
-                            value.afo = ab(a);
+                            value.afo = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.afp = ad(a);
@@ -1310,7 +1310,7 @@ namespace GrapeCity.Documents.Excel
                             value.afn = z(a);
                             break;
                         case "schemeClr":
-                            value.afo = ab(a);
+                            value.afo = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.afp = ad(a);

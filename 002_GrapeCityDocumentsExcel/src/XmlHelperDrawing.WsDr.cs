@@ -259,8 +259,8 @@ namespace GrapeCity.Documents.Excel
 
       // TwoCell needs no attribute here, so only other values are written, using the enum member
       // name as the text.
-      if (anchor.EditAs != EditAs.TwoCell)
-        writer.WriteAttributeString("editAs", anchor.EditAs.ToString());
+      if (anchor.f != EditAsMode.twoCell)
+        writer.WriteAttributeString("editAs", anchor.f.ToString());
 
       if (anchor.From != null)
         WriteCellMarker(writer, "xdr", "from", SpreadsheetDrawingNamespace, anchor.From);
@@ -751,11 +751,11 @@ namespace GrapeCity.Documents.Excel
       }
       if (bodyPr.Scene3d != null)
       {
-        WriteOOModel(writer, "a", "scene3d", ANamespaceUri, bodyPr.Scene3d, context);
+        WriteScene3D(writer, "a", "scene3d", ANamespaceUri, bodyPr.Scene3d, context);
       }
       if (bodyPr.Sp3d != null)
       {
-        WriteOOModel(writer, "a", "sp3d", ANamespaceUri, bodyPr.Sp3d, context);
+        WriteShape3D(writer, "a", "sp3d", ANamespaceUri, bodyPr.Sp3d, context);
       }
       if (bodyPr.FlatText != null)
       {
@@ -838,7 +838,7 @@ namespace GrapeCity.Documents.Excel
       WriteStartElement(writer, prefix, localName, ns);
       if (blipFill.Blip != null)
       {
-        WriteOOModel(writer, "a", "blip", ANamespaceUri, blipFill.Blip, context);
+        WriteBlip(writer, blipFill.Blip, context);
       }
       writer.WriteEndElement();
     }
@@ -858,8 +858,8 @@ namespace GrapeCity.Documents.Excel
       }
       if (latinFont.Panose != null)
       {
-        // The stored Panose bytes are decoded as UTF-8 text to make the attribute value.
-        writer.WriteAttributeString("panose", Encoding.UTF8.GetString(latinFont.Panose, 0, latinFont.Panose.Length));
+        // The stored Panose text is the attribute value.
+        writer.WriteAttributeString("panose", latinFont.Panose);
       }
       // pitchFamily is left out at 0, and charset is left out at 1.
       if (latinFont.PitchFamily != 0)
@@ -906,7 +906,7 @@ namespace GrapeCity.Documents.Excel
       }
       if (textRunProperties.BlipFill != null)
       {
-        WriteOOModel(writer, "a", "blipFill", ANamespaceUri, textRunProperties.BlipFill, context);
+        ju(writer, "a", "blipFill", ANamespaceUri, textRunProperties.BlipFill, context);
       }
       if (textRunProperties.PattFill != null)
       {

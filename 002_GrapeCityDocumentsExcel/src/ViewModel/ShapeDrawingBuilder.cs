@@ -57,7 +57,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
     this.BuildText(outline);
     // Connectors and custom-geometry rectangles take a solid fill in the line colour, replacing
     // whatever fill was set above.
-    if (this.shape.Connector || (this.shape.Type == ShapeType.AutoShape || this.shape.Type == ShapeType.Line) && this.shape.AutoShapeType == AutoShapeType.Rectangle && ((AutoShapeElement) this.shape).ShapeData.Geometry.CustomGeometry != null)
+    if (this.shape.Connector || (this.shape.Type == ShapeType.AutoShape || this.shape.Type == ShapeType.Line) && this.shape.AutoShapeType == AutoShapeType.Rectangle && ((AutoShapeElement) this.shape).ShapeData.l.r != null)
     {
       ShapeFill solidFill = new ShapeFill(this.shape, null, null, null);
       solidFill.Type = FillType.Solid;

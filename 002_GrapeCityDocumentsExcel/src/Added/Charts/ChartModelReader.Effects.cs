@@ -21,8 +21,14 @@ namespace GrapeCity.Documents.Excel
         /// <summary>sysClr</summary>
         static SystemColor z(JsonTokenReader a) => ChartModelJson.Read<SystemColor>(a);
 
-        /// <summary>prstClr</summary>
-        static PresetColor ad(JsonTokenReader a) => ChartModelJson.Read<PresetColor>(a);
+        /// <summary>prstClr (the colour's preset slot, ColorTransforms)</summary>
+        static ColorTransforms ad(JsonTokenReader a) => ChartModelJson.Read<ColorTransforms>(a);
+
+        /// <summary>
+        /// schemeClr in a colour's scheme slot (PresetColor: the scheme name bf and its changes), as
+        /// the slot is written; the chart style's scheme colour list reads it as SchemeColor (ab).
+        /// </summary>
+        static PresetColor ReadSchemeSlot(JsonTokenReader a) => ChartModelJson.Read<PresetColor>(a);
 
         /// <summary>A colour (the choice of the six kinds): a colour change's from and to, a 3-D shape's extrusion and contour colours.</summary>
         static ColorChoice an(JsonTokenReader a) => ChartModelJson.Read<ColorChoice>(a);

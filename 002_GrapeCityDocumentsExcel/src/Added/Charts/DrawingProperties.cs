@@ -4,7 +4,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// The shape properties of a drawing element (CT_ShapeProperties, spPr): black and white
     /// mode, transform, geometry, one fill, the line, effects, 3-D scene and shape, extensions.
     /// </summary>
-    internal class AxisStyle
+    internal partial class AxisStyle
     {
         /// <summary>bwMode</summary>
         public BlackWhiteMode ae;

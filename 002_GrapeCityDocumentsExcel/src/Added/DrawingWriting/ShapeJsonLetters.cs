@@ -30,6 +30,9 @@ namespace GrapeCity.Documents.Excel
             /// <summary>Whether the shape is shown (Visible).</summary>
             public bool t => shape.Visible;
 
+            /// <summary>Whether the shape is printed (IsPrintable: its print flag is not off).</summary>
+            public bool aed => shape.IsPrintable;
+
             /// <summary>The shape's alternative text (AlternativeText).</summary>
             public string ht
             {

@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel
     /// <summary>
     /// The view settings of a worksheet.
     /// </summary>
-    public interface IWorksheetView
+    public partial interface IWorksheetView
     {
         /// <summary>Gets or sets the colour of the gridlines.</summary>
         Color GridlineColor { get; set; }

@@ -5,7 +5,7 @@ namespace GrapeCity.Documents.Excel
     /// the gridlines' colour is the sheet view's grid colour (TabColor2: the colour of its colour
     /// index in the workbook's palette; setting one stores its index and leaves the default grid colour).
     /// </summary>
-    internal sealed class SheetViewImpl : IWorksheetView
+    internal sealed partial class SheetViewImpl : IWorksheetView
     {
         private readonly IWorksheet2 sheet;
 
