@@ -641,7 +641,7 @@ namespace GrapeCity.Documents.Excel
                         // unchanged.
                         if (idx < 2)
                         {
-                            value.c[idx] = an(a);
+                            value.c[idx] = ReadColorEntry(a);
                             idx++;
                         }
                         else
@@ -887,10 +887,10 @@ namespace GrapeCity.Documents.Excel
                             value.x = Convert.ToInt32(a.nx);
                             break;
                         case "sx":
-                            value.y = i(a, true);
+                            value.y = new PercentageValue { b = i(a, true) };
                             break;
                         case "sy":
-                            value.z = i(a, true);
+                            value.z = new PercentageValue { b = i(a, true) };
                             break;
                         case "kx":
                             a.abq();
@@ -1143,9 +1143,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads a 2D transform. Scales go through i, skews are ints and translations are longs.
         /// </summary>
-        public static Transform2D ReadTransform2D(JsonTokenReader a)
+        public static Transform2D2 ReadTransform2D(JsonTokenReader a)
         {
-            var value = new Transform2D();
+            var value = new Transform2D2();
             var startDepth = a.nz;
             while (a.abq())
             {
@@ -1158,26 +1158,26 @@ namespace GrapeCity.Documents.Excel
                     switch (a.nx as string)
                     {
                         case "sx":
-                            value.g = i(a, true);
+                            value.b = i(a, true);
                             break;
                         case "sy":
-                            value.h = i(a, true);
+                            value.c = i(a, true);
                             break;
                         case "kx":
                             a.abq();
-                            value.i = Convert.ToInt32(a.nx);
+                            value.d = Convert.ToInt32(a.nx);
                             break;
                         case "ky":
                             a.abq();
-                            value.j = Convert.ToInt32(a.nx);
+                            value.e = Convert.ToInt32(a.nx);
                             break;
                         case "tx":
                             a.abq();
-                            value.k = Convert.ToInt64(a.nx);
+                            value.f = Convert.ToInt64(a.nx);
                             break;
                         case "ty":
                             a.abq();
-                            value.l = Convert.ToInt64(a.nx);
+                            value.g = Convert.ToInt64(a.nx);
                             break;
                     }
                 }

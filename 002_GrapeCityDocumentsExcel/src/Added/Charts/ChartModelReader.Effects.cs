@@ -33,6 +33,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>A colour (the choice of the six kinds): a colour change's from and to, a 3-D shape's extrusion and contour colours.</summary>
         static ColorChoice an(JsonTokenReader a) => ChartModelJson.Read<ColorChoice>(a);
 
+        /// <summary>A colour of a duotone's pair (ColorList.c, the entry form of the six kinds).</summary>
+        static ColorEntry ReadColorEntry(JsonTokenReader a) => ChartModelJson.Read<ColorEntry>(a);
+
         /// <summary>extLst</summary>
         static ExtensionList ae(JsonTokenReader a) => ChartModelJson.Read<ExtensionList>(a);
 
