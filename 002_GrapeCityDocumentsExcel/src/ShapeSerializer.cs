@@ -176,9 +176,9 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteEndObject();
                 writer.WriteEmptyProperty();
             }
-            else if (model is oo.AbsoluteAnchor)
+            else if (model is oo.AbsoluteAnchorShape)
             {
-                var absoluteModel = model as oo.AbsoluteAnchor;
+                var absoluteModel = model as oo.AbsoluteAnchorShape;
                 writer.WriteProperty("anchorType", AnchorTypeAbsolute);
                 writer.WriteProperty("x", FontMetrics.PixelsToPoints(FontMetrics.EmuToPoints(absoluteModel.a.c)));
                 writer.WriteProperty("y", FontMetrics.PixelsToPoints(FontMetrics.EmuToPoints(absoluteModel.a.d)));
@@ -242,13 +242,13 @@ namespace GrapeCity.Documents.Excel
                 bool isHAlignCenter = model.a.n.d.ay.HasValue;
                 switch (model.a.n.d.ax)
                 {
-                    case oo.ParagraphAlign.t:
+                    case ParagraphAlign.t:
                         vAlign = 0;
                         break;
-                    case oo.ParagraphAlign.ctr:
+                    case ParagraphAlign.ctr:
                         vAlign = 1;
                         break;
-                    case oo.ParagraphAlign.b:
+                    case ParagraphAlign.b:
                         vAlign = 2;
                         break;
                 }
@@ -562,16 +562,16 @@ namespace GrapeCity.Documents.Excel
             var oneCellAnchor = new oo.OneCellAnchor();
             var twoCellAnchor = new oo.TwoCellAnchor();
             var startAnchor = new oo.AlternateTwoCellAnchor();
-            var absoluteAnchor = new oo.AbsoluteAnchor();
+            var absoluteAnchor = new oo.AbsoluteAnchorShape();
             var fromPoint = new oo.AnchorMarker();
             var toPoint = new oo.AnchorMarker();
-            var offPoint = new oo.PositionXY();
-            var extRect = new oo.SizeWH();
+            var offPoint = new oo.PointOffset();
+            var extRect = new oo.SizeExtent();
             var chartPic = new oo.ShapeBody();
             var shapePoint = new oo.ConnectorData();
             var grpPoint = new oo.GroupContainer();
             var clientData = new oo.ClientData();
-            var ext = new oo.SizeWH();
+            var ext = new oo.SizeExtent();
             var picPoint = new oo.Picture2();
             var picShape = new oo.GraphicFrame();
             bool hasToPoint = false;
