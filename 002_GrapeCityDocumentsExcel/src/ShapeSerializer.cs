@@ -235,12 +235,12 @@ namespace GrapeCity.Documents.Excel
         private static void WriteAlignmentInfo(oo.DrawingAnchor model, JsonWriter2 writer)
         {
             int hAlign = 0, vAlign = 0;
-            if (model.a == null)
+            if (!(model.a is oo.ShapeBody shapeBody))
                 return;
-            if (model.a.n != null)
+            if (shapeBody.n != null)
             {
-                bool isHAlignCenter = model.a.n.d.ay.HasValue;
-                switch (model.a.n.d.ax)
+                bool isHAlignCenter = shapeBody.n.d.ay.HasValue;
+                switch (shapeBody.n.d.ax)
                 {
                     case ParagraphAlign.t:
                         vAlign = 0;
@@ -254,9 +254,9 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (isHAlignCenter)
                     hAlign = 1;
-                else if (model.a.n.f.Count > 0 && model.a.n.f[0].d != null)
+                else if (shapeBody.n.f.Count > 0 && shapeBody.n.f[0].d != null)
                 {
-                    switch (model.a.n.f[0].d.ax)
+                    switch (shapeBody.n.f[0].d.ax)
                     {
                         case oo.HorizontalAlignment2.l:
                             hAlign = 0;
@@ -524,14 +524,14 @@ namespace GrapeCity.Documents.Excel
                         nvPr = ooModel?.v?.a?.c;
                         break;
                     case ShapeTypeGroup:
-                        nvPr = ooModel?.b?.a?.c;
+                        nvPr = (ooModel?.b as oo.GroupContainer)?.a?.c;
                         break;
                     case ShapeTypeConnector:
                         nvPr = ooModel?.e?.a?.c;
                         break;
                     case ShapeTypeShape:
                     case ShapeTypeFormControl:
-                        nvPr = ooModel?.a?.k?.c;
+                        nvPr = (ooModel?.a as oo.ShapeBody)?.k?.c;
                         break;
                     case ShapeTypeSlicer:
                         nvPr = ooModel?.w?.a?.f?.a?.c;
