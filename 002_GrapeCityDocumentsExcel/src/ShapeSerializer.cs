@@ -239,7 +239,7 @@ namespace GrapeCity.Documents.Excel
                 return;
             if (shapeBody.n != null)
             {
-                bool isHAlignCenter = shapeBody.n.d.ay.HasValue;
+                bool isHAlignCenter = shapeBody.n.d.AnchorCenter.HasValue;
                 switch (shapeBody.n.d.ax)
                 {
                     case ParagraphAlign.t:
