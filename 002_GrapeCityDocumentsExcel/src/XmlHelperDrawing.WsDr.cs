@@ -420,14 +420,14 @@ namespace GrapeCity.Documents.Excel
     /// Same layout as the one-cell anchor, except that it uses an absolute pos in place of a cell
     /// marker. The element name comes from the caller.
     /// </summary>
-    public static void WriteAbsoluteAnchorBody(XmlWriter writer, string prefix, string localName, string ns, AbsoluteAnchor anchor, DrawingContext context)
+    public static void WriteAbsoluteAnchorBody(XmlWriter writer, string prefix, string localName, string ns, AbsoluteAnchorShape anchor, DrawingContext context)
     {
       WriteStartElement(writer, prefix, localName, ns);
 
-      if (anchor.Position != null)
-        WriteOOModel(writer, "xdr", "pos", SpreadsheetDrawingNamespace, anchor.Position);
-      if (anchor.Extent != null)
-        WriteOOModel(writer, "xdr", "ext", SpreadsheetDrawingNamespace, anchor.Extent);
+      if (anchor.a != null)
+        WriteOOModel(writer, "xdr", "pos", SpreadsheetDrawingNamespace, anchor.a);
+      if (anchor.b != null)
+        WriteOOModel(writer, "xdr", "ext", SpreadsheetDrawingNamespace, anchor.b);
 
       if (anchor.Shape != null)
         WriteXdrShape(writer, "xdr", "sp", SpreadsheetDrawingNamespace, anchor.Shape, context);
@@ -499,9 +499,9 @@ namespace GrapeCity.Documents.Excel
         }
 
         // Anchors of any type not matched above are skipped without writing anything.
-        if (oo is AbsoluteAnchor)
+        if (oo is AbsoluteAnchorShape)
         {
-          WriteAbsoluteAnchorBody(writer, "xdr", "absoluteAnchor", SpreadsheetDrawingNamespace, oo as AbsoluteAnchor, context);
+          WriteAbsoluteAnchorBody(writer, "xdr", "absoluteAnchor", SpreadsheetDrawingNamespace, oo as AbsoluteAnchorShape, context);
           continue;
         }
       }
