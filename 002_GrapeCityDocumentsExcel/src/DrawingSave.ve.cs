@@ -397,7 +397,7 @@ namespace GrapeCity.Documents.Excel
                             value.j = z(a);
                             break;
                         case "schemeClr":
-                            value.k = ab(a);
+                            value.k = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.l = ad(a);
@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel
                             value.j = z(a);
                             break;
                         case "schemeClr":
-                            value.k = ab(a);
+                            value.k = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.l = ad(a);
@@ -641,7 +641,7 @@ namespace GrapeCity.Documents.Excel
                         // unchanged.
                         if (idx < 2)
                         {
-                            value.c[idx] = an(a);
+                            value.c[idx] = ReadColorEntry(a);
                             idx++;
                         }
                         else
@@ -690,7 +690,7 @@ namespace GrapeCity.Documents.Excel
                             value.k = z(a);
                             break;
                         case "schemeClr":
-                            value.l = ab(a);
+                            value.l = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.m = ad(a);
@@ -787,7 +787,7 @@ namespace GrapeCity.Documents.Excel
                             value.m = z(a);
                             break;
                         case "schemeClr":
-                            value.n = ab(a);
+                            value.n = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.o = ad(a);
@@ -869,7 +869,7 @@ namespace GrapeCity.Documents.Excel
                             value.s = z(a);
                             break;
                         case "schemeClr":
-                            value.t = ab(a);
+                            value.t = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.u = ad(a);
@@ -887,10 +887,10 @@ namespace GrapeCity.Documents.Excel
                             value.x = Convert.ToInt32(a.nx);
                             break;
                         case "sx":
-                            value.y = i(a, true);
+                            value.y = new PercentageValue { b = i(a, true) };
                             break;
                         case "sy":
-                            value.z = i(a, true);
+                            value.z = new PercentageValue { b = i(a, true) };
                             break;
                         case "kx":
                             a.abq();
@@ -964,7 +964,7 @@ namespace GrapeCity.Documents.Excel
                             value.m = z(a);
                             break;
                         case "schemeClr":
-                            value.n = ab(a);
+                            value.n = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.o = ad(a);
@@ -1143,9 +1143,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads a 2D transform. Scales go through i, skews are ints and translations are longs.
         /// </summary>
-        public static Transform2D ReadTransform2D(JsonTokenReader a)
+        public static Transform2D2 ReadTransform2D(JsonTokenReader a)
         {
-            var value = new Transform2D();
+            var value = new Transform2D2();
             var startDepth = a.nz;
             while (a.abq())
             {
@@ -1158,26 +1158,26 @@ namespace GrapeCity.Documents.Excel
                     switch (a.nx as string)
                     {
                         case "sx":
-                            value.g = i(a, true);
+                            value.b = i(a, true);
                             break;
                         case "sy":
-                            value.h = i(a, true);
+                            value.c = i(a, true);
                             break;
                         case "kx":
                             a.abq();
-                            value.i = Convert.ToInt32(a.nx);
+                            value.d = Convert.ToInt32(a.nx);
                             break;
                         case "ky":
                             a.abq();
-                            value.j = Convert.ToInt32(a.nx);
+                            value.e = Convert.ToInt32(a.nx);
                             break;
                         case "tx":
                             a.abq();
-                            value.k = Convert.ToInt64(a.nx);
+                            value.f = Convert.ToInt64(a.nx);
                             break;
                         case "ty":
                             a.abq();
-                            value.l = Convert.ToInt64(a.nx);
+                            value.g = Convert.ToInt64(a.nx);
                             break;
                     }
                 }
@@ -1214,7 +1214,7 @@ namespace GrapeCity.Documents.Excel
                             value.afn = z(a);
                             break;
                         case "schemeClr":
-                            value.afo = ab(a);
+                            value.afo = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.afp = ad(a);
@@ -1269,7 +1269,7 @@ namespace GrapeCity.Documents.Excel
                             value.afn = z(a);
                             break;
                         case "schemeClr":
-                            value.afo = ab(a);
+                            value.afo = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.afp = ad(a);
@@ -1310,7 +1310,7 @@ namespace GrapeCity.Documents.Excel
                             value.afn = z(a);
                             break;
                         case "schemeClr":
-                            value.afo = ab(a);
+                            value.afo = ReadSchemeSlot(a);
                             break;
                         case "prstClr":
                             value.afp = ad(a);

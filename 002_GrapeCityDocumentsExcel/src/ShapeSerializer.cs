@@ -176,9 +176,9 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteEndObject();
                 writer.WriteEmptyProperty();
             }
-            else if (model is oo.AbsoluteAnchor)
+            else if (model is oo.AbsoluteAnchorShape)
             {
-                var absoluteModel = model as oo.AbsoluteAnchor;
+                var absoluteModel = model as oo.AbsoluteAnchorShape;
                 writer.WriteProperty("anchorType", AnchorTypeAbsolute);
                 writer.WriteProperty("x", FontMetrics.PixelsToPoints(FontMetrics.EmuToPoints(absoluteModel.a.c)));
                 writer.WriteProperty("y", FontMetrics.PixelsToPoints(FontMetrics.EmuToPoints(absoluteModel.a.d)));
@@ -235,28 +235,28 @@ namespace GrapeCity.Documents.Excel
         private static void WriteAlignmentInfo(oo.DrawingAnchor model, JsonWriter2 writer)
         {
             int hAlign = 0, vAlign = 0;
-            if (model.a == null)
+            if (!(model.a is oo.ShapeBody shapeBody))
                 return;
-            if (model.a.n != null)
+            if (shapeBody.n != null)
             {
-                bool isHAlignCenter = model.a.n.d.ay.HasValue;
-                switch (model.a.n.d.ax)
+                bool isHAlignCenter = shapeBody.n.d.AnchorCenter.HasValue;
+                switch (shapeBody.n.d.ax)
                 {
-                    case oo.ParagraphAlign.t:
+                    case ParagraphAlign.t:
                         vAlign = 0;
                         break;
-                    case oo.ParagraphAlign.ctr:
+                    case ParagraphAlign.ctr:
                         vAlign = 1;
                         break;
-                    case oo.ParagraphAlign.b:
+                    case ParagraphAlign.b:
                         vAlign = 2;
                         break;
                 }
                 if (isHAlignCenter)
                     hAlign = 1;
-                else if (model.a.n.f.Count > 0 && model.a.n.f[0].d != null)
+                else if (shapeBody.n.f.Count > 0 && shapeBody.n.f[0].d != null)
                 {
-                    switch (model.a.n.f[0].d.ax)
+                    switch (shapeBody.n.f[0].d.ax)
                     {
                         case oo.HorizontalAlignment2.l:
                             hAlign = 0;
@@ -524,14 +524,14 @@ namespace GrapeCity.Documents.Excel
                         nvPr = ooModel?.v?.a?.c;
                         break;
                     case ShapeTypeGroup:
-                        nvPr = ooModel?.b?.a?.c;
+                        nvPr = (ooModel?.b as oo.GroupContainer)?.a?.c;
                         break;
                     case ShapeTypeConnector:
                         nvPr = ooModel?.e?.a?.c;
                         break;
                     case ShapeTypeShape:
                     case ShapeTypeFormControl:
-                        nvPr = ooModel?.a?.k?.c;
+                        nvPr = (ooModel?.a as oo.ShapeBody)?.k?.c;
                         break;
                     case ShapeTypeSlicer:
                         nvPr = ooModel?.w?.a?.f?.a?.c;
@@ -562,16 +562,16 @@ namespace GrapeCity.Documents.Excel
             var oneCellAnchor = new oo.OneCellAnchor();
             var twoCellAnchor = new oo.TwoCellAnchor();
             var startAnchor = new oo.AlternateTwoCellAnchor();
-            var absoluteAnchor = new oo.AbsoluteAnchor();
+            var absoluteAnchor = new oo.AbsoluteAnchorShape();
             var fromPoint = new oo.AnchorMarker();
             var toPoint = new oo.AnchorMarker();
-            var offPoint = new oo.PositionXY();
-            var extRect = new oo.SizeWH();
+            var offPoint = new oo.PointOffset();
+            var extRect = new oo.SizeExtent();
             var chartPic = new oo.ShapeBody();
             var shapePoint = new oo.ConnectorData();
             var grpPoint = new oo.GroupContainer();
             var clientData = new oo.ClientData();
-            var ext = new oo.SizeWH();
+            var ext = new oo.SizeExtent();
             var picPoint = new oo.Picture2();
             var picShape = new oo.GraphicFrame();
             bool hasToPoint = false;
