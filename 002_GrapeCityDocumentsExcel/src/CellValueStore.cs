@@ -4566,7 +4566,7 @@ namespace GrapeCity.Documents.Excel
             // when that is null.
             if (preferSpill && overlayRows != null && overlayRows.b(row))
             {
-                object obj2 = Sheet.GetCellInfo2(row, StoreIndex).g(Sheet.Book);
+                object obj2 = Sheet.SpillStore.GetCell(row, StoreIndex).ToObject(Sheet.Book);
                 if (obj2 != null)
                 {
                     return obj2;
@@ -4626,7 +4626,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public object GetSpillObject(int row, bool preferSpill)
         {
-            var obj = Sheet.GetCellInfo2(row, StoreIndex).g(Sheet.Book);
+            var obj = Sheet.SpillStore.GetCell(row, StoreIndex).ToObject(Sheet.Book);
             if (obj != null || !preferSpill)
                 return obj;
             return GetValueObject(row, false);
@@ -4639,7 +4639,7 @@ namespace GrapeCity.Documents.Excel
             // Rows that come from the sheet's cell arrays are taken as given, and the gaps between
             // them are read from storage, so the result stays in row order.
             var list = new List<(int, CalcValue[])>();
-            var dataProvider = Sheet.GetCellArrays(rowIndex, StoreIndex, rowCount);
+            var dataProvider = Sheet.SpillStore.GetCellValues(rowIndex, StoreIndex, rowCount);
             if (dataProvider == null)
             {
                 return ReadValueTuples(rowIndex, rowCount);

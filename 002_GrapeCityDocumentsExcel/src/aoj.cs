@@ -735,7 +735,7 @@ namespace GrapeCity.Documents.Excel
               }
             }
           }
-          this.sheet.ChartObjects.ar_.fg.Add((IPivotCellInfo) anchor);
+          this.sheet.ChartObjects.ar_.AddInfo((IPivotCellInfo) anchor);
         }
       }
     }
