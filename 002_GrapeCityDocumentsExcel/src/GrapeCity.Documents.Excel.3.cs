@@ -1337,7 +1337,7 @@ namespace GrapeCity.Documents.Excel
 		public void SetNameRef(string a, string b)
 		{
 			this.Book.Worksheets2.RenameReferences(a, b);
-			this.ChartObjects.ReplaceSheetName(a, b);
+			this.ChartObjects.RenameSheet(b);
 		}
 
 		/// <summary>

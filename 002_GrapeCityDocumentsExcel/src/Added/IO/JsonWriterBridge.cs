@@ -1,0 +1,160 @@
+using System;
+using System.Globalization;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The style writers of StyleConverter3 (they write to a JsonWriter2) handed a part writer's
+    /// JsonWriterBase: each call is passed on to the part's writer, which keeps its own separators.
+    /// </summary>
+    internal sealed class JsonWriterBridge : JsonWriter2
+    {
+        private readonly JsonWriterBase target;
+
+        public JsonWriterBridge(JsonWriterBase target)
+        {
+            this.target = target;
+        }
+
+        public override void WriteString(string name) => target.WriteString(name);
+
+        public override void WritePropertyName(string name)
+        {
+            target.WritePropertyName2(name);
+            CurrentState = JsonWriteToken.StartWriteProperty;
+        }
+
+        public override void WriteEmptyProperty()
+        {
+            CurrentState = JsonWriteToken.EndWriteProperty;
+        }
+
+        public override void WriteValue(string value)
+        {
+            target.WriteString(value);
+            CurrentState = JsonWriteToken.EndWriteProperty;
+        }
+
+        public override void WriteValue(int value)
+        {
+            target.WriteInt(value);
+            CurrentState = JsonWriteToken.EndWriteProperty;
+        }
+
+        public override void WriteValue(double value)
+        {
+            target.WriteDouble(value);
+            CurrentState = JsonWriteToken.EndWriteProperty;
+        }
+
+        public override void WriteValue(bool value)
+        {
+            target.WriteBool(value);
+            CurrentState = JsonWriteToken.EndWriteProperty;
+        }
+
+        /// <summary>Numbers, texts and flags go out as such, null as null, anything else as its invariant text.</summary>
+        public override void WriteValue(object value)
+        {
+            switch (value)
+            {
+                case null:
+                    target.WriteNull2();
+                    break;
+                case string text:
+                    target.WriteString(text);
+                    break;
+                case int number:
+                    target.WriteInt(number);
+                    break;
+                case long number:
+                    target.WriteLong(number);
+                    break;
+                case double number:
+                    target.WriteDouble(number);
+                    break;
+                case bool flag:
+                    target.WriteBool(flag);
+                    break;
+                default:
+                    target.WriteRawValue2(Convert.ToString(value, CultureInfo.InvariantCulture));
+                    break;
+            }
+            CurrentState = JsonWriteToken.EndWriteProperty;
+        }
+
+        public override void WriteRaw(object json) => target.WriteRawValue2(Convert.ToString(json, CultureInfo.InvariantCulture));
+
+        public override void WriteStartObject()
+        {
+            target.BeginObject();
+            CurrentState = JsonWriteToken.StartWriteObject;
+        }
+
+        public override void WriteEndObject()
+        {
+            target.EndObject();
+            CurrentState = JsonWriteToken.EndWriteObject;
+        }
+
+        public override void WriteStartArray()
+        {
+            target.BeginArray();
+            CurrentState = JsonWriteToken.StartWriteArray;
+        }
+
+        public override void WriteEndArray()
+        {
+            target.EndArray();
+            CurrentState = JsonWriteToken.EndWriteArray;
+        }
+
+        public override void WriteArray(object[] value)
+        {
+            if (value == null)
+            {
+                return;
+            }
+            WriteStartArray();
+            foreach (object item in value)
+            {
+                WriteValue(item);
+            }
+            WriteEndArray();
+        }
+
+        public override void WriteArray(string[] value) => target.WriteStringArray(value);
+
+        public override void WriteArray(int[] value) => target.WriteIntArray(value);
+
+        public override void WriteRawValue(string text) => target.WriteRawValue2(text);
+
+        /// <summary>As JsonStreamWriter2 writes them: each byte's decimal number, with no separators.</summary>
+        public override void WriteRawValue(byte[] text) => target.WriteRawValue2(string.Concat(text));
+
+        public override void WriteRawValue(char[] valueArray) => target.WriteRawValue2(new string(valueArray));
+    }
+
+    /// <summary>
+    /// The style parts of a cell style as the JSON sheet writer (aoj.cs WriteStyle) writes them to
+    /// a part writer: an the font, aq a gradient fill, ar the borders and av the alignment, through
+    /// StyleConverter3's writers of the same parts.
+    /// </summary>
+    internal static class JsonStyleWriting
+    {
+        extension(JsonHelper)
+        {
+            public static void an(IWorkbookModel sheet, FontInfo2 font, JsonWriterBase writer, bool clear, bool baseFirst, FontInfo2 baseFont, bool isDgFont)
+                => StyleConverter3.WriteFont(sheet, font, new JsonWriterBridge(writer), clear, baseFirst, baseFont, isDgFont);
+
+            public static void aq(SpreadsheetDocument document, SortFormat fill, JsonWriterBase writer)
+                => StyleConverter3.WriteFill(document, fill, new JsonWriterBridge(writer));
+
+            public static void ar(SpreadsheetDocument document, BorderCollection border, JsonWriterBase writer)
+                => StyleConverter3.WriteBorderSection(document, border, new JsonWriterBridge(writer));
+
+            public static void av(AlignmentInfo alignment, JsonWriterBase writer)
+                => StyleConverter3.WriteAlignment(alignment, new JsonWriterBridge(writer));
+        }
+    }
+}
