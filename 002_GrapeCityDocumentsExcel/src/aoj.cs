@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel
             };
             // Keyed first by firstKey, then by secondKey. Repeated key pairs append to the same
             // list rather than replacing it.
-            Dictionary<int, Dictionary<int, List<ResolvedStyle>>> states = sheet.Comments4.si;
+            Dictionary<int, Dictionary<int, List<ResolvedStyle>>> states = sheet.Comments4.CellIndex;
             if (states.ContainsKey(firstKey))
             {
               Dictionary<int, List<ResolvedStyle>> inner = states[firstKey];

@@ -157,4 +157,40 @@ namespace GrapeCity.Documents.Excel
                 => StyleConverter3.WriteAlignment(alignment, new JsonWriterBridge(writer));
         }
     }
+
+    /// <summary>
+    /// The part writers' value writers (ValueWriter, the alias of FormulaWriter) the other
+    /// version's files call: e a font with all of StyleConverter3.WriteFont's options (the pivot
+    /// part's styles, ami.cs), c a value kept as read (the workbook options' extra entries, bdw.cs:
+    /// a JSON object or array, a text, a number, a flag or null).
+    /// </summary>
+    internal static class JsonValueWriting
+    {
+        extension(FormulaWriter)
+        {
+            public static void e(IWorkbookModel sheet, FontInfo2 font, JsonWriterBase writer, bool clear, bool baseFirst, FontInfo2 baseFont, bool isDgFont, bool isDefineFont)
+                => StyleConverter3.WriteFont(sheet, font, new JsonWriterBridge(writer), clear, baseFirst, baseFont, isDgFont, isDefineFont);
+
+            public static void c(JsonWriterBase writer, object value)
+            {
+                switch (value)
+                {
+                    case Reader.JsonObject json:
+                        writer.WriteRawValue2(json.ToString());
+                        break;
+                    case Reader.JsonArray array:
+                        writer.BeginArray();
+                        foreach (object item in array)
+                        {
+                            FormulaWriter.c(writer, item);
+                        }
+                        writer.EndArray();
+                        break;
+                    default:
+                        new JsonWriterBridge(writer).WriteValue(value);
+                        break;
+                }
+            }
+        }
+    }
 }
