@@ -1342,7 +1342,7 @@ namespace GrapeCity.Documents.Excel
       }
       if (!hasInfo)
         return;
-      this.sheet.CellFormats.g.Add(0, column, (object) info);
+      this.sheet.CellFormats.g.Add(0, column, info);
     }
   }
 
