@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Excel
             };
             // Keyed first by firstKey, then by secondKey. Repeated key pairs append to the same
             // list rather than replacing it.
-            Dictionary<int, Dictionary<int, List<ResolvedStyle>>> states = sheet.Comments4.si;
+            Dictionary<int, Dictionary<int, List<ResolvedStyle>>> states = sheet.Comments4.CellIndex;
             if (states.ContainsKey(firstKey))
             {
               Dictionary<int, List<ResolvedStyle>> inner = states[firstKey];
@@ -735,7 +735,7 @@ namespace GrapeCity.Documents.Excel
               }
             }
           }
-          this.sheet.ChartObjects.ar_.fg.Add((IPivotCellInfo) anchor);
+          this.sheet.ChartObjects.ar_.AddInfo((IPivotCellInfo) anchor);
         }
       }
     }
@@ -1342,7 +1342,7 @@ namespace GrapeCity.Documents.Excel
       }
       if (!hasInfo)
         return;
-      this.sheet.CellFormats.g.Add(0, column, (object) info);
+      this.sheet.CellFormats.g.Add(0, column, info);
     }
   }
 
