@@ -103,6 +103,15 @@ namespace GrapeCity.Documents.Drawing
 
         /// <summary>The image as a new bitmap of its own (effects applied to it leave the image as it is).</summary>
         GrapeCity.Documents.Imaging.GcBitmap ToGcBitmap();
+
+        /// <summary>The image as a new bitmap; <paramref name="clip"/> tells whether the bitmap has another
+        /// size than the image's <see cref="Width"/> and <see cref="Height"/>.</summary>
+        GrapeCity.Documents.Imaging.GcBitmap ToGcBitmap(out bool clip)
+        {
+            var bmp = ToGcBitmap();
+            clip = bmp.PixelWidth != Width || bmp.PixelHeight != Height;
+            return bmp;
+        }
     }
 
     /// <summary>

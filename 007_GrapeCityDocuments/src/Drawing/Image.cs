@@ -130,15 +130,6 @@ namespace GrapeCity.Documents.Drawing
         /// <summary>Decodes the image to a bitmap.</summary>
         public GcBitmap ToGcBitmap() => new GcBitmap(GetData(), FrameIndex);
 
-        /// <summary>Decodes the image to a bitmap; <paramref name="clip"/> tells whether the decoded frame
-        /// was cut to another size than the one the image's header gives.</summary>
-        public GcBitmap ToGcBitmap(out bool clip)
-        {
-            var bmp = ToGcBitmap();
-            clip = bmp.PixelWidth != Width || bmp.PixelHeight != Height;
-            return bmp;
-        }
-
         bool _disposed;
 
         public void Dispose()
