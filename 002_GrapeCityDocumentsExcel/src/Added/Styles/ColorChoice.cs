@@ -129,10 +129,10 @@ namespace GrapeCity.Documents.Excel
         }
     }
 
-    /// <summary>A list of DrawingML colours (an a:clrLst), in order.</summary>
+    /// <summary>A pair of DrawingML colours (a duotone's two colours), in order: the readers fill the two slots.</summary>
     internal class ColorList
     {
-        public ColorEntry[] c = new ColorEntry[0];
+        public ColorEntry[] c = new ColorEntry[2];
     }
 
     /// <summary>A colour change of a picture (a:clrChange): the colour replaced (d), its replacement (e), and whether alpha counts (f).</summary>
