@@ -357,7 +357,7 @@ namespace GrapeCity.Documents.Excel
                 if (model.TypeName == "1")
                     PictureSerializer.InsertPicture(document, rows[model.ShapeName].au(), columns[model.ShapeName].au(), model, null);
                 else
-                    document.Worksheets2[model.ShapeName].lz.Add(model.Notes);
+                    document.Worksheets2[model.ShapeName].nameList.Add(model.Notes);
             }
         }
 
@@ -398,7 +398,7 @@ namespace GrapeCity.Documents.Excel
                 if (existing != null)
                 {
                     ((PictureShape)existing).h(existing.jk_, model.Name, memoryStream, imageType, bounds, columns, rows);
-                    shape = ((ShapeCollection2)((IWorksheet)document.Worksheets2[model.ShapeName].Tag2).Shapes).a<InsertedShape>(existing);
+                    shape = new ShapeFormat(existing);
                 }
                 else
                 {
@@ -406,7 +406,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (!string.IsNullOrEmpty(model.Content))
                 {
-                    ((shape.PictureFormat as PictureData).am = model.Content);
+                    (shape.PictureFormat as PictureData).am = model.Content;
                 }
                 if (model.SrcRect != null)
                 {

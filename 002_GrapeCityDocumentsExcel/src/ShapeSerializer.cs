@@ -57,9 +57,9 @@ namespace GrapeCity.Documents.Excel
                             continue;
                         }
                     }
-                    cs.al = true;
+                    cs.IsRoundTripped = true;
                     WriteShape(cs, writer);
-                    cs.al = false;
+                    cs.IsRoundTripped = false;
                 }
                 writer.WriteEndArray();
                 writer.WriteEmptyProperty();
@@ -68,7 +68,7 @@ namespace GrapeCity.Documents.Excel
 
         internal static void WriteShape(GrapeCity.Documents.Excel.Drawing.Shape2 shape, JsonWriter2 writer)
         {
-            if (!shape.afd) return;
+            if (!shape.IsJsonExportable) return;
 
             var absolutModel = shape.ToModel(shape.jk_.Workbook, true);
             writer.WriteStartObject();
@@ -77,8 +77,8 @@ namespace GrapeCity.Documents.Excel
 
             writer.WriteProperty("canPrint", shape.aed);
             writer.WriteProperty("isLocked", shape.r);
-            writer.WriteProperty("allowRotate", shape.hu);
-            writer.WriteProperty("showHandle", shape.hv);
+            writer.WriteProperty("allowRotate", shape.SizeWithCells);
+            writer.WriteProperty("showHandle", shape.MoveWithCells);
             if (shape.hw != null)
             {
                 writer.WriteProperty("allowResize", shape.hw);
@@ -89,9 +89,9 @@ namespace GrapeCity.Documents.Excel
                 writer.WriteRawValue(Newtonsoft.Json.JsonConvert.SerializeObject(shape.ib as JObject));
                 writer.WriteEmptyProperty();
             }
-            if (shape.hy != null)
+            if (shape.TransparentFlag != null)
             {
-                writer.WriteProperty("isFloatingObject", (object)shape.hy);
+                writer.WriteProperty("isFloatingObject", (object)shape.TransparentFlag);
             }
             if (shape.hx != null)
             {
@@ -258,13 +258,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     switch (shapeBody.n.f[0].d.ax)
                     {
-                        case oo.HorizontalAlignment2.l:
+                        case oo.TextJustification.Left:
                             hAlign = 0;
                             break;
-                        case oo.HorizontalAlignment2.ctr:
+                        case oo.TextJustification.Center:
                             hAlign = 1;
                             break;
-                        case oo.HorizontalAlignment2.r:
+                        case oo.TextJustification.Right:
                             hAlign = 2;
                             break;
                     }

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
     /// are set by index; texts with rich runs or phonetics stand in their own maps under the same
     /// index and leave their entry here empty.
     /// </summary>
-    internal class StringTable
+    internal partial class StringTable
     {
         private readonly List<string> items = new List<string>();
         private readonly Dictionary<string, int> lookup = new Dictionary<string, int>(StringComparer.Ordinal);
