@@ -1121,7 +1121,7 @@ if (model.showBlanks)
 {
 writer.WriteProperty("showRowStripes", true);
 }
-if (!string.IsNullOrEmpty(pivotTable.sourceRef) && !pivotTable.Definition.aqr(pivotTable.sourceRef))
+if (!string.IsNullOrEmpty(pivotTable.sourceRef) && !pivotTable.Definition.IsBuiltIn(pivotTable.sourceRef))
 {
 _ = pivotTable.Definition.vk.l[pivotTable.sourceRef];
 }

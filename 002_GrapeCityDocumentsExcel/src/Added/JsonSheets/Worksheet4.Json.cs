@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The sheet's cell store as the JSON sheet reader and writer (SheetSerializer.4/.7) call it: the
+    /// formulas of a cell or an array block set from their text or from an already registered
+    /// formula, rich text cells, and the book's pending calculation run before a sheet is written.
+    /// </summary>
+    internal partial class Worksheet4
+    {
+        /// <summary>Runs the calculation the book holds pending for its sheets (WorksheetCore.Flush).</summary>
+        public void Flush()
+        {
+            Book.Flush();
+        }
+
+        /// <summary>A rich text cell (SetRichText); the string id it got, -1 for no runs.</summary>
+        public int cm(int row, int column, List<RichTextRun> runs)
+        {
+            SetRichText(row, column, runs);
+            return GetStringIdAt(row, column);
+        }
+
+        /// <summary>
+        /// A cell's formula from its text alone (no cached result: the cell is calculated), as
+        /// <see cref="eo"/> sets it.
+        /// </summary>
+        public void cp(int row, int column, string formula, bool r1c1, bool a1)
+        {
+            eo(row, column, formula, 0.0, CellValueType2.Empty, r1c1, a1, true);
+        }
+
+        /// <summary>
+        /// An array formula from its text over its block, anchored on the block's first cell and
+        /// calculated (no cached result); <paramref name="written"/> is the text in the file's form.
+        /// </summary>
+        public void cr(CellRange5 range, string formula, bool r1c1, bool a1, out string written)
+        {
+            int formulaId = Calculator.Query(formula, range, r1c1, true, true, a1, out written);
+            er(range.Row, range.Column, formulaId, range, 0.0, CellValueType2.Empty, true, true);
+        }
+
+        /// <summary>
+        /// A cell of an already registered block formula (<paramref name="formulaId"/>): its id and
+        /// cached result as <see cref="ex"/> keeps them; an array's block is registered once with the
+        /// sheet's array formulas, as <see cref="eq"/> registers it.
+        /// </summary>
+        public void er(int row, int column, int formulaId, CellRange5 range, double cachedValue, CellValueType2 valueType, bool isArray, bool? dirty)
+        {
+            ex(row, column, formulaId, cachedValue, valueType, RowCount, dirty);
+            if (isArray && !arrayRanges.Contains(range))
+            {
+                arrayRanges.Add(range);
+                List<CellRange5> ranges;
+                if (!arrayFormulaRanges.TryGetValue(formulaId, out ranges))
+                {
+                    ranges = new List<CellRange5>();
+                    arrayFormulaRanges.Add(formulaId, ranges);
+                }
+                ranges.Add(range);
+            }
+        }
+    }
+}
