@@ -505,7 +505,7 @@ internal partial class SheetSerializer
         CalcOperand allCells = new CalcOperand();
         allCells.o(new CellRange5(0, 0, int.MaxValue, int.MaxValue));
         CellFormatList<CellFormat4> extraFormats = new CellFormatList<CellFormat4>();
-        CellFormatList<CellFormat4> cellFormats = sheet.cr(allCells, ref extraFormats, false, true, true, false, false, false);
+        CellFormatList<CellFormat4> cellFormats = sheet.ResolveRangeStyle(allCells, ref extraFormats, false, true, true, false, false, false);
         CalcOperand defaultRanges = sheet.Charts.ang();
         // Ranges kept at the default format are placed first, and the sheet's formats are then
         // merged on top of them.
