@@ -335,7 +335,7 @@ namespace GrapeCity.Documents.Excel
         {
           int itemDepth = reader.aaa();
           CellRange5? range = new CellRange5?();
-          GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellStyleData styleData = (GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellStyleData) null;
+          GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData styleData = (GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData) null;
           while (reader.aab())
           {
             if (reader.aaj() == JsonToken2.EndObject && itemDepth == reader.aaa())
@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel
                   range = JsonHelper.z(reader);
                   continue;
                 case "style":
-                  styleData = dcp.b<GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellStyleData>(CellTypeReader.e));
+                  styleData = dcp.b<GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(reader, new Func<Newtonsoft.Json.JsonReader, ChartReadContext, GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData>(CellTypeReader.e));
                   continue;
                 default:
                   continue;
@@ -396,8 +396,8 @@ namespace GrapeCity.Documents.Excel
   }
 
   /// <summary>
-  /// Hands the "theme" object to the theme parser with the workbook theme data, the culture setting
-  /// and the expected depth of 2.
+  /// Hands the "theme" value (a built-in theme's name or a theme object) to the sheet JSON's theme
+  /// reader (ThemeSerializer.ReadTheme), which reads names by the workbook culture.
   /// </summary>
   internal class ThemeReader : JsonConverterBase
   {
@@ -413,7 +413,12 @@ namespace GrapeCity.Documents.Excel
     public override void ReadJson(JsonReader2 reader)
     {
       reader.nj = this.e;
-      new aio(this.a.bb.kh.ss, this.a.bb.Culture.co, this.c).zt(reader);
+      reader.Read();
+      using (JsonTokenReader tokenReader = new JsonTokenReader(new StringReader(Newtonsoft.Json.Linq.JToken.ReadFrom(reader).ToString(Newtonsoft.Json.Formatting.None))))
+      {
+        tokenReader.Read();
+        ThemeSerializer.ReadTheme(this.sheet, tokenReader);
+      }
     }
   }
 
@@ -1424,7 +1429,7 @@ namespace GrapeCity.Documents.Excel
         using (JsonTokenReader tokenReader = new JsonTokenReader((TextReader) stringReader))
         {
           StyleReference style = SheetSerializer.ReadStyle(tokenReader, new CellRange5?());
-          this.a.bc.a(this.sheet.Name).i.kxo = style;
+          this.a.StyleContexts.GetOrAddEntry(this.sheet.Name).Builder.ColorOverrides = style;
         }
       }
     }
