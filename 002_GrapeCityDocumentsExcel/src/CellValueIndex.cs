@@ -141,8 +141,9 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (range.Item == ValueFlags.Formula)
                 {
-                    // Switched on before evaluating formula cells for the lookup.
-                    Context.Sheet.EvalContext.SetConditionalEvaluation(true);
+                    // The engine brings its pending calculation up to date once (as GetFormulaCell does with
+                    // forceRecalc), so the cells below are read without recalculating each.
+                    Context.Sheet.FormulaEngine.fi(true);
                     for (int row = frow; row < erow; row++)
                     {
                         var v = Context.GetFormulaCell(row,
@@ -234,7 +235,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (range.Item == ValueFlags.Formula)
                 {
-                    Context.Sheet.EvalContext.SetConditionalEvaluation(true);
+                    Context.Sheet.FormulaEngine.fi(true);
                     for (int row = frow; row < erow; row++)
                     {
                         var v = Context.GetFormulaCell(row,
@@ -341,7 +342,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (range.Item == ValueFlags.Formula)
                 {
-                    Context.Sheet.EvalContext.SetConditionalEvaluation(true);
+                    Context.Sheet.FormulaEngine.fi(true);
                     for (int row = frow; row < erow; row++)
                     {
                         var v = Context.GetFormulaCell(row,
@@ -542,7 +543,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 else if (range.Item == ValueFlags.Formula)
                 {
-                    Context.Sheet.EvalContext.SetConditionalEvaluation(true);
+                    Context.Sheet.FormulaEngine.fi(true);
                     for (int row = frow; row < erow; row++)
                     {
                         var v = Context.GetFormulaCell(row,
