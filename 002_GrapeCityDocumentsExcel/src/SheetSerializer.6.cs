@@ -441,18 +441,18 @@ namespace GrapeCity.Documents.Excel
                             double size = Convert.ToDouble(reader.Value, FormatContext.Invariant);
                             rows.SetSize(index, 1, size);
                             // A height of 0 hides the row the same way as "visible": false, in
-                            // both Visibility and RowStates.
+                            // both Visibility and the hidden rows (aw, as Worksheet2.HideRow marks them).
                             if (size == 0d)
                             {
                                 rows.SetHidden(index, 1, true, false);
-                                rows.RowStates.SetHidden(index, 1);
+                                rows.aw.p(index, 1);
                             }
                             break;
                         case "visible":
                             if (!ReadNextBoolean(reader))
                             {
                                 rows.SetHidden(index, 1, true, false);
-                                rows.RowStates.SetHidden(index, 1);
+                                rows.aw.p(index, 1);
                             }
                             break;
                         case "pageBreak":
@@ -468,7 +468,7 @@ namespace GrapeCity.Documents.Excel
                             // InvalidOperationException.
                             if (reader.ReadAsBoolean().Value)
                             {
-                                rows.RowStates.SetFiltered(index, 1);
+                                rows.ay.p(index, 1);
                             }
                             break;
                         case "starSize":
