@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GrapeCity.Documents.Excel
@@ -17,7 +18,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     return sparklineImage.ToJson();
                 }
-                return JObject.FromObject(image);
+                return JObject.FromObject(image, JsonSerializer.Create(new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
             }
         }
     }
