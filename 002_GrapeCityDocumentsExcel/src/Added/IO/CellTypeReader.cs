@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel
     /// reader on the object (or, on a fresh reader, before it), reads to its end and returns null
     /// for a JSON null; keys it does not know are reported to the context and passed over.
     /// </summary>
-    internal static class CellTypeReader
+    internal static partial class CellTypeReader
     {
         public static CellButton ReadCellButton(JsonReader reader, ReaderContext context)
         {

@@ -1,0 +1,1569 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using GrapeCity.Documents.Excel.AutoIo;
+using GrapeCity.Documents.Excel.AutoIo.Styles;
+using GrapeCity.Documents.Excel.AutoIo.WorksheetStyles;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The cell style, cell type and drop-down JSON objects read back as StyleJsonSerializer writes
+    /// them (WriteCellStyle, WriteCellTypeOptions, WriteCellTypeWithOption and the writers they
+    /// call), one reader per writer, property by property under the writer's names: e a cell
+    /// style (CellStyleData), ReadCellType (also bg) a cell type (the "cellType" object), bw a
+    /// drop-down. A value the writer writes in one of several forms (a colour text or a gradient,
+    /// a format text or its details, ...) is told apart by its JSON token. Keys a reader does not
+    /// know are reported to the context and passed over (a cell type's own extra keys are kept in
+    /// its extension object, as the writer writes them back).
+    /// </summary>
+    internal static partial class CellTypeReader
+    {
+        public static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle ReadCellType(JsonReader reader, ReaderContext context)
+        {
+            SkipPropertyName(reader);
+            return ReadJsonCellTypeOptions(reader, context);
+        }
+
+        public static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle bg(JsonReader reader, ReaderContext context)
+        {
+            return ReadCellType(reader, context);
+        }
+
+        public static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData e(JsonReader reader, ReaderContext context)
+        {
+            SkipPropertyName(reader);
+            return ReadJsonCellStyle(reader, context);
+        }
+
+        public static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown bw(JsonReader reader, ReaderContext context)
+        {
+            SkipPropertyName(reader);
+            return ReadJsonCellTypeWithOption(reader, context);
+        }
+
+        /// <summary>A reader handed over on the property's name is moved onto its value.</summary>
+        private static void SkipPropertyName(JsonReader reader)
+        {
+            if (reader.TokenType == JsonToken.PropertyName)
+            {
+                reader.Read();
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle ReadJsonCellTypeOptions(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellStyle", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle();
+            ReadProperties(reader, "CellStyle", context, name =>
+            {
+                switch (name)
+                {
+                    case "marginTop": value.s = Number(reader); return true;
+                    case "marginRight": value.t = Number(reader); return true;
+                    case "marginBottom": value.u = Number(reader); return true;
+                    case "marginLeft": value.v = Number(reader); return true;
+                    case "buttonBackColor": value.w = Text(reader); return true;
+                    case "padding": value.x = Text(reader); return true;
+                    case "selectedBackColor": value.y = Text(reader); return true;
+                    case "selectedForeColor": value.z = Text(reader); return true;
+                    case "selectionMode": value.aa = Integer(reader); return true;
+                    case "caption": value.ab = ReadJsonCaptionInfo(reader, context); return true;
+                    case "textTrue": value.ac = Text(reader); return true;
+                    case "textIndeterminate": value.ad = Text(reader); return true;
+                    case "textFalse": value.ae = Text(reader); return true;
+                    case "isThreeState": value.af = Boolean(reader); return true;
+                    case "mode": value.ag = Text(reader); return true;
+                    case "hitTestMode": value.ah = Text(reader); return true;
+                    case "textEditable": value.ai = Boolean(reader); return true;
+                    case "editorValueType": value.aj = Integer(reader); return true;
+                    case "itemHeight": value.ak = Integer(reader); return true;
+                    case "editable": value.al = Boolean(reader); return true;
+                    case "maxDropDownItems": value.am = Integer(reader); return true;
+                    case "linkColor": value.an = Text(reader); return true;
+                    case "visitedLinkColor": value.ao = Text(reader); return true;
+                    case "linkToolTip": value.ap = Text(reader); return true;
+                    case "target": value.aq = Integer(reader); return true;
+                    case "link": value.ar = Text(reader); return true;
+                    case "activeOnClick": value.@as = Boolean(reader); return true;
+                    case "layout": value.at = ReadJsonCellTypeLayout(reader, context); return true;
+                    case "resolver": value.au = ReadJsonCellTypeBody(reader, context); return true;
+                    case "resolvor": value.av = ReadJsonCellTypeBody(reader, context); return true;
+                    case "editorType": value.aw = Integer(reader); return true;
+                    case "format": value.ax = Text(reader); return true;
+                    case "boxSize": value.ay = ReadJsonBoxSizeInfo(reader, context); return true;
+                    case "direction": value.az = Integer(reader); return true;
+                    case "isFlowLayout": value.ba = Boolean(reader); return true;
+                    case "items": value.bb = ReadJsonValueEntries(reader, context); return true;
+                    case "itemSpacing": value.bc = ReadJsonCellTypeSpacing(reader, context); return true;
+                    case "maxColumnCount": value.bd = Number(reader); return true;
+                    case "maxRowCount": value.be = Number(reader); return true;
+                    case "text": value.bf = Text(reader); return true;
+                    case "textAlign": value.bg = Integer(reader); return true;
+                    case "typeName": value.bh = Text(reader); return true;
+                    case "allowFloat": value.bk = Boolean(reader); return true;
+                    case "forStartDate": value.bj = Boolean(reader); return true;
+                    case "leftTextStyle": value.bl = ReadJsonTextStyle(reader, context); return true;
+                    case "topTextStyle": value.bm = ReadJsonTextStyle(reader, context); return true;
+                    case "rightTextStyle": value.bn = ReadJsonTextStyle(reader, context); return true;
+                    case "bottomTextStyle": value.bo = ReadJsonTextStyle(reader, context); return true;
+                    case "insideTextStyle": value.bp = ReadJsonTextStyle(reader, context); return true;
+                    case "showDefaultTips": value.bq = Boolean(reader); return true;
+                    case "allowMoveOrResizeTask": value.br = Boolean(reader); return true;
+                    case "allowLinkTask": value.bs = Boolean(reader); return true;
+                    case "allowChangeProgress": value.bt = Boolean(reader); return true;
+                    case "allowDragNewTask": value.bu = Boolean(reader); return true;
+                    case "backColor": value.bv = Text(reader); return true;
+                    case "topTierTextStyle": value.bw = ReadJsonTextStyle(reader, context); return true;
+                    case "middleTierTextStyle": value.bx = ReadJsonTextStyle(reader, context); return true;
+                    case "bottomTierTextStyle": value.by = ReadJsonTextStyle(reader, context); return true;
+                    case "allowDragScroll": value.bz = Boolean(reader); return true;
+                    case "maxSize": value.ca = Integer(reader); return true;
+                    case "accept": value.cb = Text(reader); return true;
+                    case "isPreviewEnabled": value.cc = Boolean(reader); return true;
+                    case "isDownloadEnabled": value.cd = Boolean(reader); return true;
+                    case "isClearEnabled": value.ce = Boolean(reader); return true;
+                    case "valuePath":
+                        if (reader.TokenType == JsonToken.Null)
+                        {
+                            value.cg = true;
+                        }
+                        else
+                        {
+                            value.cf = Text(reader);
+                        }
+                        return true;
+                    default:
+                        if (value.ch == null)
+                        {
+                            value.ch = new JObject();
+                        }
+                        value.ch[name] = JToken.ReadFrom(reader);
+                        return true;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData ReadJsonCellStyle(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellStyleData", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleData();
+            ReadProperties(reader, "CellStyleData", context, name =>
+            {
+                switch (name)
+                {
+                    case "backColor":
+                        if (reader.TokenType == JsonToken.Null)
+                        {
+                            value.at = true;
+                        }
+                        else
+                        {
+                            value.@as = ReadJsonBackColorValue(reader, context);
+                        }
+                        return true;
+                    case "foreColor": value.au = Text(reader); return true;
+                    case "hAlign": value.av = (HorizontalAlignment2?)Integer(reader); return true;
+                    case "vAlign": value.aw = (VerticalAlignment2?)Integer(reader); return true;
+                    case "font": value.ax = ParseCssFont(Text(reader)); return true;
+                    case "themeFont": value.ay = Text(reader); return true;
+                    case "formatter": value.az = ReadJsonCellFormatWrapper(reader, context); return true;
+                    case "borderLeft": value.ba = ReadJsonBorderSide(reader, context); return true;
+                    case "borderTop": value.bb = ReadJsonBorderSide(reader, context); return true;
+                    case "borderRight": value.bc = ReadJsonBorderSide(reader, context); return true;
+                    case "borderBottom": value.bd = ReadJsonBorderSide(reader, context); return true;
+                    case "diagonalUp": value.be = ReadJsonBorderSide(reader, context); return true;
+                    case "diagonalDown": value.bf = ReadJsonBorderSide(reader, context); return true;
+                    case "locked": value.bg = Boolean(reader); return true;
+                    case "textIndent": value.bh = Number(reader); return true;
+                    case "hidden": value.bj = Boolean(reader); return true;
+                    case "wordWrap": value.bi = Boolean(reader); return true;
+                    case "showEllipsis": value.bk = Boolean(reader); return true;
+                    case "shrinkToFit": value.bl = Boolean(reader); return true;
+                    case "isVerticalText": value.bm = Boolean(reader); return true;
+                    case "backgroundImage": value.bn = Text(reader); return true;
+                    case "backgroundImageLayout": value.bo = Integer(reader); return true;
+                    case "cellType": value.bp = ReadJsonCellTypeOptions(reader, context); return true;
+                    case "tabStop": value.bq = Boolean(reader); return true;
+                    case "name": value.br = Text(reader); return true;
+                    case "parentName": value.bs = Text(reader); return true;
+                    case "textDecoration": value.bt = (FontUnderlineKinds?)Integer(reader); return true;
+                    case "decoration": value.bu = ReadJsonDecorationInfo(reader, context); return true;
+                    case "cellButtons": value.cc = ReadJsonCellButtons(reader, context); return true;
+                    case "dropDowns": value.cd = ReadJsonCellDropDowns(reader, context); return true;
+                    case "imeMode": value.bw = Integer(reader); return true;
+                    case "watermark": value.bx = Text(reader); return true;
+                    case "cellPadding": value.by = Text(reader); return true;
+                    case "labelOptions": value.bz = ReadJsonLabelOptions(reader, context); return true;
+                    case "quotePrefix": value.ca = Boolean(reader); return true;
+                    case "textOrientation": value.cb = Number(reader); return true;
+                    case "applyFont": value.ce = Boolean(reader); return true;
+                    case "applyFill": value.cf = Boolean(reader); return true;
+                    case "applyAlignment": value.cg = Boolean(reader); return true;
+                    case "applyBorder": value.ch = Boolean(reader); return true;
+                    case "applyProtection": value.ci = Boolean(reader); return true;
+                    case "applyNumberFormat": value.cj = Boolean(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown ReadJsonCellTypeWithOption(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellDropDown", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown();
+            ReadProperties(reader, "CellDropDown", context, name =>
+            {
+                switch (name)
+                {
+                    case "type": value.adv = Integer(reader); return true;
+                    case "submitCommand": value.adw = Text(reader); return true;
+                    case "option": value.adx = ReadJsonButtonOption(reader, context); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.CaptionInfo ReadJsonCaptionInfo(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.CaptionInfo { d = Text(reader) };
+                default:
+                    return new global::GrapeCity.Documents.Excel.CaptionInfo { c = JsonSerializer.CreateDefault().Deserialize<object>(reader) };
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeLayout ReadJsonCellTypeLayout(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellTypeLayout", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeLayout value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeLayout();
+            ReadProperties(reader, "CellTypeLayout", context, name =>
+            {
+                switch (name)
+                {
+                    case "rowCount": value.i = Integer(reader); return true;
+                    case "colCount": value.j = Integer(reader); return true;
+                    case "rowSize": value.k = ReadJsonCellTypeSegments(reader, context); return true;
+                    case "colSize": value.l = ReadJsonCellTypeSegments(reader, context); return true;
+                    case "cellStyleList": value.m = ReadJsonCellStyleEntries(reader, context); return true;
+                    case "sparklines": value.n = JsonSerializer.CreateDefault().Deserialize<JToken>(reader); return true;
+                    case "totalWidth": value.o = Number(reader); return true;
+                    case "totalHeight": value.p = Number(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBody ReadJsonCellTypeBody(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellTypeBody", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBody value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBody();
+            ReadProperties(reader, "CellTypeBody", context, name =>
+            {
+                switch (name)
+                {
+                    case "spillRanges": value.e = ReadJsonCellTypeBoundsList(reader, context); return true;
+                    case "spillRangs": value.f = ReadJsonCellTypeBoundsList(reader, context); return true;
+                    case "allowDynamicArray": value.g = Boolean(reader); return true;
+                    case "range": value.h = ReadJsonCellTypeBounds(reader, context); return true;
+                    case "templatejson": value.i = Text(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.BoxSizeInfo ReadJsonBoxSizeInfo(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.Integer:
+                    return new global::GrapeCity.Documents.Excel.BoxSizeInfo { c = Number(reader) };
+                case JsonToken.Float:
+                    return new global::GrapeCity.Documents.Excel.BoxSizeInfo { c = Number(reader) };
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.BoxSizeInfo { d = Text(reader) };
+                default:
+                    context.ReportUnexpectedToken("BoxSizeInfo", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry> ReadJsonValueEntries(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("ValueEntry", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonValueEntry(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.CellTypeSpacing ReadJsonCellTypeSpacing(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellTypeSpacing", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.CellTypeSpacing value = new global::GrapeCity.Documents.Excel.CellTypeSpacing();
+            ReadProperties(reader, "CellTypeSpacing", context, name =>
+            {
+                switch (name)
+                {
+                    case "horizontal": value.c = Number(reader); return true;
+                    case "vertical": value.d = Number(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.TextStyle ReadJsonTextStyle(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "TextStyle", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.TextStyle value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.TextStyle();
+            ReadProperties(reader, "TextStyle", context, name =>
+            {
+                switch (name)
+                {
+                    case "font": value.d = Text(reader); return true;
+                    case "color": value.e = Text(reader); return true;
+                    case "textDecoration": value.f = Integer(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.BackColorValue ReadJsonBackColorValue(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.BackColorValue { c = Text(reader) };
+                case JsonToken.StartObject:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.BackColorValue { d = ReadJsonGradientFill(reader, context) };
+                default:
+                    context.ReportUnexpectedToken("BackColorValue", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellFormatWrapper ReadJsonCellFormatWrapper(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellFormatWrapper { c = Text(reader) };
+                case JsonToken.StartObject:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.CellFormatWrapper { d = ReadJsonCellFormatDetails(reader, context) };
+                default:
+                    context.ReportUnexpectedToken("CellFormatWrapper", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSide ReadJsonBorderSide(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "BorderSide", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSide value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSide();
+            ReadProperties(reader, "BorderSide", context, name =>
+            {
+                switch (name)
+                {
+                    case "color": value.c = Text(reader); return true;
+                    case "style": value.d = Integer(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSource ReadJsonDecorationInfo(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "BorderSource", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSource value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSource();
+            ReadProperties(reader, "BorderSource", context, name =>
+            {
+                switch (name)
+                {
+                    case "cornerFold": value.ady = ReadJsonCornerFold(reader, context); return true;
+                    case "icons": value.adz = ReadJsonIconImages(reader, context); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton> ReadJsonCellButtons(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("CellButton", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonButtonOptions(reader, context));
+            }
+            return list;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown> ReadJsonCellDropDowns(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("CellDropDown", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonCellTypeWithOption(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.LabelOptions ReadJsonLabelOptions(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "LabelOptions", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.LabelOptions value = new global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.LabelOptions();
+            ReadProperties(reader, "LabelOptions", context, name =>
+            {
+                switch (name)
+                {
+                    case "alignment": value.f = Integer(reader); return true;
+                    case "visibility": value.g = ReadJsonElementModel(reader, context); return true;
+                    case "font": value.h = ParseCssFont(Text(reader)); return true;
+                    case "foreColor": value.i = Text(reader); return true;
+                    case "margin": value.j = Text(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonOption ReadJsonButtonOption(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "ButtonOption", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonOption value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonOption();
+            ReadProperties(reader, "ButtonOption", context, name =>
+            {
+                switch (name)
+                {
+                    case "colorBlockSize": value.p = Integer(reader); return true;
+                    case "groups": value.q = ReadJsonColorScaleRules(reader, context); return true;
+                    case "showTime": value.r = Boolean(reader); return true;
+                    case "calendarPage": value.s = Integer(reader); return true;
+                    case "startDay": value.t = Integer(reader); return true;
+                    case "max": value.u = ReadJsonLengthValue(reader, context); return true;
+                    case "min": value.v = ReadJsonLengthValue(reader, context); return true;
+                    case "step": value.w = ReadJsonLengthValue(reader, context); return true;
+                    case "formatString": value.x = Text(reader); return true;
+                    case "height": value.y = Number(reader); return true;
+                    case "startYear": value.z = Integer(reader); return true;
+                    case "stopYear": value.aa = Integer(reader); return true;
+                    case "text": value.ab = Text(reader); return true;
+                    case "layout": value.ac = ReadJsonLayoutOptions(reader, context); return true;
+                    case "multiSelect": value.ad = Boolean(reader); return true;
+                    case "valueType": value.ae = Integer(reader); return true;
+                    case "scaleVisible": value.af = Boolean(reader); return true;
+                    case "tooltipVisible": value.ag = Boolean(reader); return true;
+                    case "width": value.ah = Number(reader); return true;
+                    case "direction": value.ai = Integer(reader); return true;
+                    case "marks": value.aj = ReadJsonBoxSizes(reader, context); return true;
+                    case "items": value.ak = ReadJsonTreeItems(reader, context); return true;
+                    case "dataSource": value.al = ReadJsonDataSourceValue(reader, context); return true;
+                    case "bindingInfos": value.am = ReadJsonColumnInfos(reader, context); return true;
+                    case "key": value.an = Text(reader); return true;
+                    case "dropDownDirection": value.ao = Integer(reader); return true;
+                    case "dropDownAlignment": value.ap = Integer(reader); return true;
+                    case "textEllipsis": value.aq = Boolean(reader); return true;
+                    case "showDateRange": value.ar = Boolean(reader); return true;
+                    case "showBuiltInDateRange": value.@as = Boolean(reader); return true;
+                    case "minDate": value.au = Text(reader); return true;
+                    case "maxDate": value.av = Text(reader); return true;
+                    case "defaultDateTime": value.at = ReadJsonDateTimeValue(reader, context); return true;
+                    case "masks": value.aw = ReadJsonEmptyValues(reader, context); return true;
+                    case "showNumberRange": value.ax = Boolean(reader); return true;
+                    case "valuePath": value.ay = Text(reader); return true;
+                    default:
+                        if (value.az == null)
+                        {
+                            value.az = new JObject();
+                        }
+                        value.az[name] = JToken.ReadFrom(reader);
+                        return true;
+                }
+            });
+            return value;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.CellTypeSegment> ReadJsonCellTypeSegments(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("CellTypeSegment", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.CellTypeSegment> list = new List<global::GrapeCity.Documents.Excel.CellTypeSegment>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonCellTypeSegment(reader, context));
+            }
+            return list;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleEntry> ReadJsonCellStyleEntries(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("CellStyleEntry", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleEntry> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleEntry>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonCellStyleEntry(reader, context));
+            }
+            return list;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds> ReadJsonCellTypeBoundsList(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("CellTypeBounds", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonCellTypeBounds(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds ReadJsonCellTypeBounds(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellTypeBounds", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds();
+            ReadProperties(reader, "CellTypeBounds", context, name =>
+            {
+                switch (name)
+                {
+                    case "row": value.e = Integer(reader); return true;
+                    case "col": value.f = Integer(reader); return true;
+                    case "rowCount": value.g = Integer(reader); return true;
+                    case "colCount": value.h = Integer(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry ReadJsonValueEntry(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry { f = Text(reader) };
+                case JsonToken.StartObject:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry { g = ReadJsonItemValue(reader, context) };
+                case JsonToken.StartArray:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry { h = ReadJsonEmptyValues(reader, context) };
+                case JsonToken.Integer:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry { i = Number(reader) };
+                case JsonToken.Float:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry { i = Number(reader) };
+                case JsonToken.Boolean:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry { j = Boolean(reader) };
+                default:
+                    context.ReportUnexpectedToken("ValueEntry", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.GradientFill ReadJsonGradientFill(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "GradientFill", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.GradientFill value = new global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.GradientFill();
+            ReadProperties(reader, "GradientFill", context, name =>
+            {
+                switch (name)
+                {
+                    case "patternColor": value.f = Text(reader); return true;
+                    case "backgroundColor": value.g = Text(reader); return true;
+                    case "degree": value.h = Number(reader); return true;
+                    case "left": value.i = Number(reader); return true;
+                    case "right": value.j = Number(reader); return true;
+                    case "top": value.k = Number(reader); return true;
+                    case "bottom": value.l = Number(reader); return true;
+                    case "stops": value.m = ReadJsonGradientStops(reader, context); return true;
+                    case "type": value.n = ReadJsonGradientTypeValue(reader, context); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellFormatDetails ReadJsonCellFormatDetails(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellFormatDetails", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellFormatDetails value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellFormatDetails();
+            ReadProperties(reader, "CellFormatDetails", context, name =>
+            {
+                switch (name)
+                {
+                    case "customerCultureName": value.c = Text(reader); return true;
+                    case "cultureName": value.ada = Text(reader); return true;
+                    case "typeName": value.adb = Text(reader); return true;
+                    case "formatCached": value.acz = Text(reader); return true;
+                    default:
+                        if (value.adc == null)
+                        {
+                            value.adc = new JObject();
+                        }
+                        value.adc[name] = JToken.ReadFrom(reader);
+                        return true;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CornerFold2 ReadJsonCornerFold(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CornerFold2", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CornerFold2 value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CornerFold2();
+            ReadProperties(reader, "CornerFold2", context, name =>
+            {
+                switch (name)
+                {
+                    case "size": value.d = Integer(reader); return true;
+                    case "color": value.e = Text(reader); return true;
+                    case "position": value.f = Integer(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage> ReadJsonIconImages(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("IconImage", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonIconImage(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton ReadJsonButtonOptions(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellButton", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton();
+            ReadProperties(reader, "CellButton", context, name =>
+            {
+                switch (name)
+                {
+                    case "buttonBackColor": value.add = Text(reader); return true;
+                    case "caption": value.ade = Text(reader); return true;
+                    case "command": value.adg = Text(reader); return true;
+                    case "captionAlign": value.adf = Integer(reader); return true;
+                    case "enabled": value.adh = Boolean(reader); return true;
+                    case "hoverBackColor": value.adj = Text(reader); return true;
+                    case "imageSize": value.adk = ReadJsonButtonSize(reader, context); return true;
+                    case "imageType": value.adm = Integer(reader); return true;
+                    case "imageSrc": value.adl = Text(reader); return true;
+                    case "position": value.adn = Integer(reader); return true;
+                    case "useButtonStyle": value.ado = Boolean(reader); return true;
+                    case "visibility": value.adp = Integer(reader); return true;
+                    case "width": value.adq = Number(reader); return true;
+                    case "hasOverLay": value.adi = Boolean(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.ElementModel ReadJsonElementModel(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.Integer:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.ElementModel { c = (long?)Number(reader) };
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.ElementModel { d = Text(reader) };
+                default:
+                    context.ReportUnexpectedToken("ElementModel", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule> ReadJsonColorScaleRules(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("ColorScaleRule", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonColorScaleRule(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.LengthValue ReadJsonLengthValue(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.Integer:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.LengthValue { c = Number(reader) };
+                case JsonToken.Float:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.LengthValue { c = Number(reader) };
+                case JsonToken.StartObject:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.LengthValue { d = ReadJsonTimeValue(reader, context) };
+                default:
+                    context.ReportUnexpectedToken("LengthValue", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.LayoutOptions ReadJsonLayoutOptions(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "LayoutOptions", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.LayoutOptions value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.LayoutOptions();
+            ReadProperties(reader, "LayoutOptions", context, name =>
+            {
+                switch (name)
+                {
+                    case "direction": value.d = Integer(reader); return true;
+                    case "displayAs": value.e = Integer(reader); return true;
+                    case "collapsible": value.f = Boolean(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.BoxSizeInfo> ReadJsonBoxSizes(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("BoxSizeInfo", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.BoxSizeInfo> list = new List<global::GrapeCity.Documents.Excel.BoxSizeInfo>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonBoxSizeInfo(reader, context));
+            }
+            return list;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem> ReadJsonTreeItems(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("TreeItem", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonTreeItem(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.DataSourceValue ReadJsonDataSourceValue(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.DataSourceValue { d = Text(reader) };
+                case JsonToken.StartObject:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.DataSourceValue { f = ReadJsonDataManagerSource(reader, context) };
+                default:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.DataSourceValue { e = JsonSerializer.CreateDefault().Deserialize<object>(reader) };
+            }
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo> ReadJsonColumnInfos(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("ColumnInfo", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonColumnInfo(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.DateTimeValue ReadJsonDateTimeValue(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.StartObject:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.DateTimeValue { d = ReadJsonDateRange(reader, context) };
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.DateTimeValue { c = Text(reader) };
+                default:
+                    context.ReportUnexpectedToken("DateTimeValue", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.EmptyValue> ReadJsonEmptyValues(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("EmptyValue", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.EmptyValue> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.EmptyValue>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonEmptyValue(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.CellTypeSegment ReadJsonCellTypeSegment(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellTypeSegment", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.CellTypeSegment value = new global::GrapeCity.Documents.Excel.CellTypeSegment();
+            ReadProperties(reader, "CellTypeSegment", context, name =>
+            {
+                switch (name)
+                {
+                    case "start": value.c = Number(reader); return true;
+                    case "size": value.d = Number(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleEntry ReadJsonCellStyleEntry(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.StartArray:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleEntry { b = ReadJsonCellItems(reader, context) };
+                default:
+                    context.ReportUnexpectedToken("CellStyleEntry", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ItemValue ReadJsonItemValue(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "ItemValue", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.ItemValue value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.ItemValue();
+            ReadProperties(reader, "ItemValue", context, name =>
+            {
+                switch (name)
+                {
+                    case "text": value.b = Text(reader); return true;
+                    case "value": value.c = ReadJsonBoxSizeInfo(reader, context); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2> ReadJsonGradientStops(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("GradientStop2", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonGradientStop(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientTypeValue ReadJsonGradientTypeValue(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.Integer:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientTypeValue { c = (FillPatternKind?)Integer(reader) };
+                case JsonToken.String:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientTypeValue { d = Text(reader) };
+                default:
+                    context.ReportUnexpectedToken("GradientTypeValue", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage ReadJsonIconImage(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "IconImage", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage();
+            ReadProperties(reader, "IconImage", context, name =>
+            {
+                switch (name)
+                {
+                    case "src": value.e = Text(reader); return true;
+                    case "width": value.f = Integer(reader); return true;
+                    case "height": value.g = Integer(reader); return true;
+                    case "position": value.h = Integer(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonSize ReadJsonButtonSize(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "ButtonSize", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonSize value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonSize();
+            ReadProperties(reader, "ButtonSize", context, name =>
+            {
+                switch (name)
+                {
+                    case "width": value.c = Integer(reader); return true;
+                    case "height": value.d = Integer(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule ReadJsonColorScaleRule(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "ColorScaleRule", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule();
+            ReadProperties(reader, "ColorScaleRule", context, name =>
+            {
+                switch (name)
+                {
+                    case "name": value.d = Text(reader); return true;
+                    case "colors": value.e = ReadJsonStyleLinks(reader, context); return true;
+                    case "needScaleColor": value.f = Boolean(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.TimeValue ReadJsonTimeValue(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "TimeValue", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.TimeValue value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.TimeValue();
+            ReadProperties(reader, "TimeValue", context, name =>
+            {
+                switch (name)
+                {
+                    case "hour": value.d = Integer(reader); return true;
+                    case "minute": value.e = Integer(reader); return true;
+                    case "second": value.f = Integer(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem ReadJsonTreeItem(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "TreeItem", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem();
+            ReadProperties(reader, "TreeItem", context, name =>
+            {
+                switch (name)
+                {
+                    case "transitions": value.a = ReadJsonBoxSizes(reader, context); return true;
+                    case "value": value.d = Text(reader); return true;
+                    case "icon": value.e = Text(reader); return true;
+                    case "text": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).a = Text(reader); return true;
+                    case "id": value.f = Text(reader); return true;
+                    case "layout": value.b = ReadJsonLayoutOptions(reader, context); return true;
+                    case "multiSelect": value.c = Boolean(reader); return true;
+                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).d = Integer(reader); return true;
+                    case "items": value.j = ReadJsonListItems(reader, context); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.DataManagerSource ReadJsonDataManagerSource(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "DataManagerSource", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.DataManagerSource value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.DataManagerSource();
+            ReadProperties(reader, "DataManagerSource", context, name =>
+            {
+                switch (name)
+                {
+                    case "datamanagerTable": value.d = Text(reader); return true;
+                    case "columns": value.e = ReadJsonColumnValues(reader, context); return true;
+                    case "viewName": value.f = Text(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo ReadJsonColumnInfo(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "ColumnInfo", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo();
+            ReadProperties(reader, "ColumnInfo", context, name =>
+            {
+                switch (name)
+                {
+                    case "name": value.f = Text(reader); return true;
+                    case "displayName": value.g = Text(reader); return true;
+                    case "formatter": value.h = Text(reader); return true;
+                    case "size": value.i = ReadJsonBoxSizeInfo(reader, context); return true;
+                    case "visible": value.j = Boolean(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.DateRange ReadJsonDateRange(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "DateRange", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.DateRange value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.DateRange();
+            ReadProperties(reader, "DateRange", context, name =>
+            {
+                switch (name)
+                {
+                    case "start": value.c = Text(reader); return true;
+                    case "end": value.d = Text(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.EmptyValue ReadJsonEmptyValue(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "EmptyValue", context))
+            {
+                return null;
+            }
+            reader.Skip();
+            return new global::GrapeCity.Documents.Excel.AutoIo.Styles.EmptyValue();
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem> ReadJsonCellItems(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("CellItem", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonCellItem(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2 ReadJsonGradientStop(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "GradientStop2", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2 value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2();
+            ReadProperties(reader, "GradientStop2", context, name =>
+            {
+                switch (name)
+                {
+                    case "color": value.c = Text(reader); return true;
+                    case "position": value.d = Number(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.StyleLink> ReadJsonStyleLinks(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("StyleLink", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.StyleLink> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.StyleLink>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonStyleLink(reader, context));
+            }
+            return list;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem> ReadJsonListItems(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("ListItem", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonListItem(reader, context));
+            }
+            return list;
+        }
+
+        private static List<global::GrapeCity.Documents.Excel.ColumnValue> ReadJsonColumnValues(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("ColumnValue", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<global::GrapeCity.Documents.Excel.ColumnValue> list = new List<global::GrapeCity.Documents.Excel.ColumnValue>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(ReadJsonColumnValue(reader, context));
+            }
+            return list;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem ReadJsonCellItem(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "CellItem", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem();
+            ReadProperties(reader, "CellItem", context, name =>
+            {
+                switch (name)
+                {
+                    case "style": value.f = ReadJsonCellStyle(reader, context); return true;
+                    case "spanWidth": value.g = Number(reader); return true;
+                    case "spanHeight": value.h = Number(reader); return true;
+                    case "isSpan": value.i = Boolean(reader); return true;
+                    case "span": value.j = ReadJsonSpanRange(reader, context); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.StyleLink ReadJsonStyleLink(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            switch (reader.TokenType)
+            {
+                case JsonToken.Null:
+                    return null;
+                case JsonToken.StartArray:
+                    return new global::GrapeCity.Documents.Excel.AutoIo.Styles.StyleLink { b = ReadJsonStrings(reader, context) };
+                default:
+                    context.ReportUnexpectedToken("StyleLink", "a value", reader);
+                    return null;
+            }
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem ReadJsonListItem(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "ListItem", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem();
+            ReadProperties(reader, "ListItem", context, name =>
+            {
+                switch (name)
+                {
+                    case "value": value.d = Text(reader); return true;
+                    case "icon": value.e = Text(reader); return true;
+                    case "text": value.a = Text(reader); return true;
+                    case "id": value.f = Text(reader); return true;
+                    case "layout": value.b = ReadJsonLayoutOptions(reader, context); return true;
+                    case "multiSelect": value.c = Boolean(reader); return true;
+                    case "valueType": ((global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItemBase)value).d = Integer(reader); return true;
+                    case "items": value.j = ReadJsonListItems(reader, context); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.ColumnValue ReadJsonColumnValue(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "ColumnValue", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.ColumnValue value = new global::GrapeCity.Documents.Excel.ColumnValue();
+            ReadProperties(reader, "ColumnValue", context, name =>
+            {
+                switch (name)
+                {
+                    case "value": value.d = Text(reader); return true;
+                    case "name": value.e = Text(reader); return true;
+                    case "width": value.f = Number(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.SpanRange ReadJsonSpanRange(JsonReader reader, ReaderContext context)
+        {
+            if (!StartObject(reader, "SpanRange", context))
+            {
+                return null;
+            }
+            global::GrapeCity.Documents.Excel.AutoIo.Styles.SpanRange value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.SpanRange();
+            ReadProperties(reader, "SpanRange", context, name =>
+            {
+                switch (name)
+                {
+                    case "rowOffset": value.e = Integer(reader); return true;
+                    case "colOffset": value.f = Integer(reader); return true;
+                    case "rowCount": value.g = Integer(reader); return true;
+                    case "colCount": value.h = Integer(reader); return true;
+                    default: return false;
+                }
+            });
+            return value;
+        }
+
+        private static List<string> ReadJsonStrings(JsonReader reader, ReaderContext context)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken("string", ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<string> list = new List<string>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(Text(reader));
+            }
+            return list;
+        }
+    }
+}
