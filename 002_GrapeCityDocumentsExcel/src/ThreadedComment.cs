@@ -172,7 +172,7 @@ namespace GrapeCity.Documents.Excel
             var firstSizes = new AnchorCollection<double>();
             var secondSizes = new AnchorCollection<double>();
             StyleConverter3.ApplyChartFontScale(_workSheetImp.SheetDataAccess as Worksheet2, firstSizes, secondSizes);
-            yj.b((Shape as fdh).a, writer, secondSizes, firstSizes, Shape.ZOrderPosition);
+            ThreadedCommentSerializer.WriteThreadedComment(((ShapeFormat)Shape).a, writer, secondSizes, firstSizes, Shape.ZOrderPosition);
             return writer.ToString();
         }
 

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel
   /// Writes threaded comments as JSON comment objects with a reduced property set. Reading them is
   /// not handled here.
   /// </summary>
-  internal class ThreadedCommentSerializer
+  internal partial class ThreadedCommentSerializer
   {
     private static readonly string CommentName = "Comment";
     private static readonly string TextKey = "text";
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
     private static readonly string DashedBorder = "dashed";
     private static readonly string DoubleBorder = "double";
 
-    internal static void WriteThreadedComments(Worksheet2 sheet, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
+    internal static void WriteThreadedComments(Worksheet2 sheet, JsonWriter2 writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights)
     {
       List<DrawingShape> shapeList = new List<DrawingShape>();
       foreach (DrawingShape shape in sheet.Shapes)
@@ -67,28 +67,28 @@ namespace GrapeCity.Documents.Excel
       }
     }
 
-    internal static void WriteThreadedComment(DrawingShape shape, JsonWriterBase writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights, int zIndex)
+    internal static void WriteThreadedComment(DrawingShape shape, JsonWriter2 writer, AnchorCollection<double> columnWidths, AnchorCollection<double> rowHeights, int zIndex)
     {
       ThreadedCommentShape commentShape = (object) shape as ThreadedCommentShape;
       // Uses the same 7-unit location offset, 14-unit size offset and 160 by 100 size defaults as
       // CommentSerializer.
-      double num1 = commentShape.o(columnWidths) - 7.0;
-      double num2 = commentShape.n(rowHeights) - 7.0;
+      double num1 = commentShape.SumColumnWidthsToLeft(columnWidths) - 7.0;
+      double num2 = commentShape.SumRowHeightsToTop(rowHeights) - 7.0;
       writer.WriteStartObject();
       ThreadedCommentSerializer.WriteThreadedCommentText(shape, writer);
       ThreadedCommentSerializer.WriteLocation(num1, num2, writer);
-      ColorParser.bb(commentShape, writer);
-      if (FormulaDecoder.g(commentShape.Width) + (double) ThreadedCommentSerializer.SizeOffset != 160.0)
-        writer.WriteProperty(ThreadedCommentSerializer.WidthKey, FormulaDecoder.g(commentShape.Width) + (double) ThreadedCommentSerializer.SizeOffset);
-      if (FormulaDecoder.g(commentShape.Height) + (double) ThreadedCommentSerializer.SizeOffset != 100.0)
-        writer.WriteProperty(ThreadedCommentSerializer.HeightKey, FormulaDecoder.g(commentShape.Height) + (double) ThreadedCommentSerializer.SizeOffset);
-      if (commentShape.Fill.Color.ColorType != ColorType.Unknown)
-        writer.WriteProperty(ThreadedCommentSerializer.BackColorKey, ColorParser.d((CellAddress) commentShape.Fill.Color.RGB, commentShape.Fill.Color.TintAndShade));
-      if (commentShape.Line.Color.ColorType != ColorType.Unknown)
-        writer.WriteProperty(ThreadedCommentSerializer.BorderColorKey, ColorParser.d((CellAddress) commentShape.Line.Color.RGB, commentShape.Line.Color.TintAndShade));
+      ThreadedCommentSerializer.WriteLineStyle(commentShape.Line, writer);
+      if (FormulaDecoder.PixelsToPoints(commentShape.Width) + (double) ThreadedCommentSerializer.SizeOffset != 160.0)
+        writer.WriteProperty(ThreadedCommentSerializer.WidthKey, FormulaDecoder.PixelsToPoints(commentShape.Width) + (double) ThreadedCommentSerializer.SizeOffset);
+      if (FormulaDecoder.PixelsToPoints(commentShape.Height) + (double) ThreadedCommentSerializer.SizeOffset != 100.0)
+        writer.WriteProperty(ThreadedCommentSerializer.HeightKey, FormulaDecoder.PixelsToPoints(commentShape.Height) + (double) ThreadedCommentSerializer.SizeOffset);
+      if (commentShape.Fill.Color.ColorType != SolidColorType.None)
+        writer.WriteProperty(ThreadedCommentSerializer.BackColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Fill.Color.RGB, commentShape.Fill.Color.TintAndShade));
+      if (commentShape.Line.Color.ColorType != SolidColorType.None)
+        writer.WriteProperty(ThreadedCommentSerializer.BorderColorKey, StyleConverter3.ToHexString((ColorValue) commentShape.Line.Color.RGB, commentShape.Line.Color.TintAndShade));
       // rowIndex, colIndex and zIndex are always written, whatever the shape holds.
-      writer.WriteProperty(ThreadedCommentSerializer.RowIndexKey, commentShape.il_.br.g);
-      writer.WriteProperty(ThreadedCommentSerializer.ColIndexKey, commentShape.il_.br.h);
+      writer.WriteProperty(ThreadedCommentSerializer.RowIndexKey, commentShape.CommentThread.Range.Row);
+      writer.WriteProperty(ThreadedCommentSerializer.ColIndexKey, commentShape.CommentThread.Range.Column);
       writer.WriteProperty(ThreadedCommentSerializer.ZIndexKey, zIndex);
       writer.WriteEndObject();
     }
@@ -98,30 +98,30 @@ namespace GrapeCity.Documents.Excel
     /// the body indented five spaces, then each reply after "Reply:" indented four spaces, with
     /// CRLF line breaks throughout.
     /// </summary>
-    internal static void WriteThreadedCommentText(DrawingShape shape, JsonWriterBase writer)
+    internal static void WriteThreadedCommentText(DrawingShape shape, JsonWriter2 writer)
     {
-      ThreadedComment threadedComment = (ThreadedComment) ((ThreadedCommentShape) shape).il_;
+      CommentThread threadedComment = (CommentThread) ((ThreadedCommentShape) shape).CommentThread;
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("[Threaded comment]\r\n\r\nYour version of Excel allows you to read this threaded comment; however, any edits to it will get removed if the file is opened in a newer version of Excel. Learn more: ");
       stringBuilder.Append("Comment:\r\n");
-      stringBuilder.Append("     ").Append(threadedComment.bq);
-      // Replies are appended in the order of y.
-      foreach (ThreadedComment reply in threadedComment.y)
+      stringBuilder.Append("     ").Append(threadedComment.Text);
+      // Replies are appended in their order in the thread.
+      foreach (CommentThread reply in threadedComment.Replies)
       {
         stringBuilder.Append("\r\nReply:\r\n");
-        stringBuilder.Append("    ").Append(reply.bq);
+        stringBuilder.Append("    ").Append(reply.Text);
       }
       writer.WriteProperty(ThreadedCommentSerializer.TextKey, stringBuilder.ToString());
     }
 
-    private static void WriteLocation(double x, double y, JsonWriterBase writer)
+    private static void WriteLocation(double x, double y, JsonWriter2 writer)
     {
       writer.WritePropertyName(ThreadedCommentSerializer.LocationKey);
       writer.WriteStartObject();
       writer.WriteProperty("x", x);
       writer.WriteProperty("y", y);
       writer.WriteEndObject();
-      writer.EndProperty();
+      writer.WriteEmptyProperty();
     }
   }
 }
