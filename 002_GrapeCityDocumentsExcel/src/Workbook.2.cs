@@ -633,7 +633,7 @@ namespace GrapeCity.Documents.Excel
 
 		public void DetachShape()
 		{
-			((GrapeCity.Documents.Excel.Drawing.ShapeCollection2)worksheet.Shapes).kb_.al(((
+			((GrapeCity.Documents.Excel.Drawing.ShapeCollection2)worksheet.Shapes).kb_.RemoveShape(((
 				GrapeCity.Documents.Excel.Drawing.ShapeFormat)Shape).jx_);
 		}
 

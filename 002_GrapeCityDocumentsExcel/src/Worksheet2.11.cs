@@ -248,9 +248,9 @@ namespace GrapeCity.Documents.Excel
         {
             var shapes = Shapes;
             if (shapes == null) return new Tuple<int, int>(0, 0);
-            // Only shapes with afe set count, and comment shapes count only when initially
+            // Only visible shapes count, and comment shapes count only when initially
             // visible, so hidden comments do not enlarge the extent.
-            var list = shapes.Where(item => item.afe
+            var list = shapes.Where(item => item.Visible
                     && (!(item is GrapeCity.Documents.Excel.Drawing.CommentShape2 comment) || comment.InitiallyVisible)).ToList();
             if (list.Count == 0) return new Tuple<int, int>(0, 0);
             var maxbottom = list.Max(item => item.Height + item.Top);

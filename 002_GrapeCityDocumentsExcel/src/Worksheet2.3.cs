@@ -829,7 +829,7 @@ namespace GrapeCity.Documents.Excel
         }
         public void ResetCells()
         {
-            ChartObjects.ClearCache();
+            ChartObjects.ResetBeginning();
         }
         public ValueFlags GetCellData(int row, int column)
         {
@@ -877,7 +877,7 @@ namespace GrapeCity.Documents.Excel
         {
             // Returns null for a cell in the non-empty bool-cell map that has a formula value,
             // instead of formatted text.
-            if (!BoolCells.Map.Cells.IsEmpty && BoolCells.Map.Contains(row, column) && PageSetup.GetFormulaValue(row, column) != null)
+            if (!BoolCells.e.Model.IsEmpty && BoolCells.e.c(row, column) && PageSetup.GetFormulaValue(row, column) != null)
             {
                 return null;
             }
@@ -893,7 +893,7 @@ namespace GrapeCity.Documents.Excel
             // A negative index means the cell has no format entry and counts as not hidden.
             if (index < 0)
                 return false;
-            return Book.CellMap.GetFormat(index).IsHidden;
+            return Book.GetSheetFormat(index).Protection.IsHidden;
         }
         public string GetRangesText(IList<CellRange5> ranges)
         {

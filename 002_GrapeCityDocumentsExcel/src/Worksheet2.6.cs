@@ -1202,12 +1202,12 @@ namespace GrapeCity.Documents.Excel
     public IList<Tuple<SparklineGroup, Sparkline2>> GetSparklineData(int r, int c, int r1, int v)
     {
       // This returns null, not an empty list, when npu is not set.
-      if (npu == null)
+      if (protection == null)
       {
         return null;
       }
 
-      return npu.aio(new CellRange5(r, c, r1, v));
+      return protection.aio(new CellRange5(r, c, r1, v));
     }
 
     public CellFormatList<ConditionalFormat> EvaluateConditionalStyles(CalcOperand rangeClone)

@@ -246,9 +246,9 @@ namespace GrapeCity.Documents.Excel
             {
                 var pane = SheetView.Pane;
                 // The split row is only reported while the pane state is Frozen. The stored extent
-                // is divided by xe.jzr and turned back into a row index on screen, minus one; any
+                // is divided by 20 (the twentieths of a point SplitPanes stores) and turned back into a row index on screen, minus one; any
                 // other state reads as 0.
-                return pane != null && pane.State == PaneType.Frozen ? this.GetRowIndexAt(pane.FrozenColumns / xe.jzr, RenderTarget.Screen) - 1 : 0;
+                return pane != null && pane.State == PaneType.Frozen ? this.GetRowIndexAt(pane.FrozenColumns / 20d, RenderTarget.Screen) - 1 : 0;
             }
         }
 
@@ -258,7 +258,7 @@ namespace GrapeCity.Documents.Excel
             get
             {
                 var pane = SheetView.Pane;
-                return pane != null && pane.State == PaneType.Frozen ? GetColumnIndexAt(pane.FrozenRows / xe.jzr, RenderTarget.Screen) : 0;
+                return pane != null && pane.State == PaneType.Frozen ? GetColumnIndexAt(pane.FrozenRows / 20d, RenderTarget.Screen) : 0;
             }
         }
 
@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Excel
                     CellStyles.arp(li);
 
                     if (conditionalFormats != null)
-                        conditionalFormats.hv(ranges);
+                        conditionalFormats.RemoveRanges(ranges);
 
                     Conditions.ClearOverlappingItems(li);
                 }
@@ -528,7 +528,7 @@ namespace GrapeCity.Documents.Excel
 
                     RowStyles.arp(li);
 
-                    Styles.aom(li);
+                    Styles.RemoveCells(li);
                 }
             }
         }
@@ -537,7 +537,7 @@ namespace GrapeCity.Documents.Excel
         public void hv(IEnumerable<CellRange5> ranges)
         {
             if (conditionalFormats != null)
-                conditionalFormats.hv(ranges);
+                conditionalFormats.RemoveRanges(ranges);
         }
 
         /// <inheritdoc/>
@@ -582,7 +582,7 @@ namespace GrapeCity.Documents.Excel
                     throw new NotSupportedException(Resources.LocalizedMessages.di + imageType.ToLowerInvariant());
             }
 
-            Shapes.bf(stream, it, left, top, width, height, false);
+            Shapes.AddPictureFromStream(stream, it, left, top, width, height, false);
         }
 
         /// <inheritdoc/>
@@ -600,7 +600,7 @@ namespace GrapeCity.Documents.Excel
         /// <inheritdoc/>
         public void dn()
         {
-            ChartObjects.RebuildStyles();
+            ChartObjects.Refresh();
             Columns.ClearAll();
             Rows.ClearAll();
 
@@ -671,7 +671,7 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            var format = this.PivotTables.df(lst, row, column, this.GetCellValue(row, column, false, true));
+            var format = this.PivotTables.AddRule(lst, row, column, this.GetCellValue(row, column, false, true));
             // A result that reports no changes is turned into null, so callers see either null or
             // a format with changes.
             if (format.Changes == ConditionalFormatKinds.None)
@@ -1075,7 +1075,7 @@ namespace GrapeCity.Documents.Excel
 
         private void ExpandByStyleRanges(CellBounds bounds, CellRange5? within)
         {
-            var range = Styles.aon(within);
+            var range = Styles.GetCellOrNull(within);
             if (range.Row == -1)
             {
                 bounds.StartColumn = Math.Max(1, bounds.StartColumn);

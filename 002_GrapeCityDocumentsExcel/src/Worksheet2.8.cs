@@ -353,10 +353,10 @@ namespace GrapeCity.Documents.Excel{
             this.Columns.aw.p(index, 1);
         }
         int Worksheet3.ii(CellRange5 range) {
-            return this.Charts.ii(range);
+            return this.GetRowHeight(range);
         }
         public void SetOutlineLevel(CellRange5 range, int level) {
-            this.Charts.tr(range, level);
+            this.SetRowHeight(range, level);
         }
         public IList<CellRange2> GetRangeRows(IEnumerable<CellRange5> areas, bool flag) {
             CalcOperand ranges=new CalcOperand();

@@ -274,11 +274,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.Columns.Scale;
+                return this.Columns.DefaultSize;
             }
             set
             {
-                this.Columns.Scale = value;
+                this.Columns.DefaultSize = value;
             }
         }
 
@@ -298,11 +298,11 @@ namespace GrapeCity.Documents.Excel
         {
             get
             {
-                return this.Columns.Offset;
+                return this.Columns.HeightInPixels;
             }
             set
             {
-                this.Columns.Offset = value;
+                this.Columns.HeightInPixels = value;
             }
         }
 
@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Excel
             SizeD textSize = ((TextMeasurerBase)this.Book.Tag).MeasureTextWithOptions(text, font, runs, false, 0d);
             // The current row height decides how many lines the wrapped text gets. The width
             // needed is the text width divided by that line count, with at least one line.
-            int lines = (int)Math.Floor(this.Rows.Sizes.GetSize(row) / (textSize.Height * Worksheet2.rowHeightFactor));
+            int lines = (int)Math.Floor(this.Rows.Sizes.GetSize(row) / (textSize.Height * Worksheet2.HeightFactor));
             if (lines <= 0)
             {
                 lines = 1;

@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel
     /// and column inserts, pastes, merges and clears, and sheet renames reach their source formulas.
     /// A sparkline sits at the cell of its Range (Row, Column).
     /// </summary>
-    internal class SparklineGroupCollection
+    internal partial class SparklineGroupCollection
     {
         private readonly WorksheetCore book;
         private readonly Worksheet2 sheet;

@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// free cache name for a source (ahq), and the release of a slicer's cache when the slicer
     /// leaves its sheet (ahp).
     /// </summary>
-    internal interface eto
+    internal partial interface eto
     {
         SlicerCacheCollection2 pv { get; }
 
@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel
     /// The workbook's slicer caches (SpreadsheetDocument.Charts): the list of caches, their names,
     /// and dropping a cache once no slicer uses it.
     /// </summary>
-    internal class SlicerCacheStore : eto
+    internal partial class SlicerCacheStore : eto
     {
         private readonly SpreadsheetDocument document;
         private readonly SlicerCacheCollection2 caches = new SlicerCacheCollection2();
