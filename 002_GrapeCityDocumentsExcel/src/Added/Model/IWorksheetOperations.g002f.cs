@@ -12,5 +12,18 @@ namespace GrapeCity.Documents.Excel
             codes.ah(range);
             return codes;
         }
+
+        /// <summary>
+        /// Lays the style ids of the map over the cells' own (the cells the map holds take its id;
+        /// the others keep theirs): a template's output sheet takes the rows and columns of styles
+        /// the template run laid out (SheetTemplateWriter), a region its cells' styles back.
+        /// </summary>
+        void SetMergeIndexMap(RangeMap<int> map);
+
+        /// <summary>One cell's own style id (-1: the cell keeps none of its own).</summary>
+        void SetMergeIndex(int row, int column, int id);
+
+        /// <summary>SetMergeIndexMap under the letter the template's region state calls it by.</summary>
+        void aa(RangeMap<int> map) => SetMergeIndexMap(map);
     }
 }

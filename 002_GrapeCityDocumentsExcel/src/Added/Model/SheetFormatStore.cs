@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
     /// keeps each cell's value kind (RowHeights: ValueKind3, what a double stands for). A read
     /// sheet's style indexes (SheetViewState) come in through LoadStyles.
     /// </summary>
-    internal class SheetFormatStore : IWorksheetOperations
+    internal partial class SheetFormatStore : IWorksheetOperations
     {
         /// <summary>The automatic gridline colour (a light grey).</summary>
         private const int DefaultGridlineArgb = unchecked((int)0xFFD4D4D4);
