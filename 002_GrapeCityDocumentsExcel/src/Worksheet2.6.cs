@@ -228,17 +228,17 @@ namespace GrapeCity.Documents.Excel
           var clone = m.Key.Format.Clone();
           if (clone.Font != null)
           {
-            // The Alignment and HorizontalAlign bits are cleared from the rule font's ncr before
-            // Trim, so a conditional style never carries those parts.
-            clone.Font.ncr &= ~byi.Alignment;
-            clone.Font.ncr &= ~byi.HorizontalAlign;
+            // The font name and size bits are cleared from the rule font's ncr before Trim, so a
+            // conditional style never changes the cell's font or its size.
+            clone.Font.ncr &= ~FontProperties.Name;
+            clone.Font.ncr &= ~FontProperties.Size;
           }
 
           clone.Trim();
           combinedData.i(m.Value, clone);
 
           // These cells are handed to formatData.m before the number-format color pass.
-          if (clone.Font != null && (clone.Font.ncr & byi.Color) != 0)
+          if (clone.Font != null && (clone.Font.ncr & FontProperties.Color) != 0)
           {
             colorFormattedCells.n(m.Value);
           }

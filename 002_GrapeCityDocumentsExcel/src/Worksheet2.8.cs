@@ -777,7 +777,7 @@ namespace GrapeCity.Documents.Excel{
 
             // The calls before and after parsing bracket the import. The closing call is skipped
             // if parsing throws.
-            this.Charts.amn(this.ChartObjects.ColumnCount);
+            this.Charts.SetDepth(this.ChartObjects.ColumnCount);
             // The rented buffer is always returned in finally, even when parsing throws.
             char[] buffer=ArrayPool<char>.Shared.Rent(65536);
             try {
@@ -786,7 +786,7 @@ namespace GrapeCity.Documents.Excel{
                 ArrayPool<char>.Shared.Return(buffer);
             }
 
-            this.Charts.amm(false);
+            this.Charts.SetFlagState(false);
         }
         bool FillReadBuffer(bool keepPending, StreamReader reader, char[] buffer) {
             if (keepPending) {
