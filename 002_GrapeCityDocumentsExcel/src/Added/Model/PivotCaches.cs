@@ -26,7 +26,29 @@ namespace GrapeCity.Documents.Excel
 
         public List<PivotCache2> ox => this.caches;
 
-        public List<PivotCache2> oy => this.caches;
+        /// <summary>
+        /// The caches a save writes: all of them, less those afk found unused (a cache added since
+        /// counts as used).
+        /// </summary>
+        public List<PivotCache2> oy => this.unused == null || this.unused.Count == 0 ? this.caches : this.caches.FindAll(cache => !this.unused.Contains(cache));
+
+        private HashSet<PivotCache2> unused;
+
+        /// <summary>
+        /// The ids (bj) of the caches some pivot table, slicer cache or timeline uses, gathered before
+        /// a save (SpreadsheetDocument.CollectDrawingIds): the other caches are left out of oy.
+        /// </summary>
+        public void afk(HashSet<int> ids)
+        {
+            this.unused = new HashSet<PivotCache2>();
+            foreach (PivotCache2 cache in this.caches)
+            {
+                if (ids == null || !ids.Contains(cache.bj))
+                {
+                    this.unused.Add(cache);
+                }
+            }
+        }
 
         public List<PivotCache2> Caches => this.caches;
 

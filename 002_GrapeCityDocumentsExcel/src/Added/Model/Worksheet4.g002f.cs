@@ -168,5 +168,22 @@ namespace GrapeCity.Documents.Excel
             }
             return blocks;
         }
+            /// <summary>
+        /// The shared formula ids the file's shared indexes name (the map a reader fills while it
+        /// reads the sheet) replaced by ids; null leaves none (the workbook's end-of-load step:
+        /// SpreadsheetDocument.SetAutoCalc).
+        /// </summary>
+        public void UpdateFormulaIds(Dictionary<int, int> ids)
+        {
+            sharedFormulas.Clear();
+            if (ids == null)
+            {
+                return;
+            }
+            foreach (KeyValuePair<int, int> pair in ids)
+            {
+                sharedFormulas[pair.Key] = pair.Value;
+            }
+        }
     }
 }
