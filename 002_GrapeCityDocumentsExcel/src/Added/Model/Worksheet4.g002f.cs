@@ -185,5 +185,42 @@ namespace GrapeCity.Documents.Excel
                 sharedFormulas[pair.Key] = pair.Value;
             }
         }
+            /// <summary>
+        /// Whether no cell of the sheet holds one of the shared strings of the indexes (the template
+        /// processor's strings that hold an expression): true when none does.
+        /// </summary>
+        public bool IsUnreferenced(HashSet<int> stringIndexes)
+        {
+            if (stringIndexes == null || stringIndexes.Count == 0)
+            {
+                return true;
+            }
+            foreach (var (_, _, column, row, _) in StoredSlots(CellRange5.MaxRange, r => r.iml == ValueFlags.Text))
+            {
+                if (stringIndexes.Contains(GetStringIdAt(row, column)))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The cells that hold a text, each a 1x1 range (a template region's cells whose text may
+        /// run over its neighbours); with includeFormulas the formula cells whose result is a text
+        /// too.
+        /// </summary>
+        public CalcOperand GetTextRanges(bool includeFormulas)
+        {
+            CalcOperand cells = new CalcOperand();
+            foreach (var (_, run, column, row, _) in StoredSlots(CellRange5.MaxRange, r => r.iml == ValueFlags.Text || (includeFormulas && r.iml == ValueFlags.Formula)))
+            {
+                if (run.iml == ValueFlags.Text || GetValue(row, column, false) is string)
+                {
+                    cells.o(new CellRange5(row, column, 1, 1));
+                }
+            }
+            return cells;
+        }
     }
 }
