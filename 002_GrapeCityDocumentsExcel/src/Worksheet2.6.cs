@@ -228,17 +228,17 @@ namespace GrapeCity.Documents.Excel
           var clone = m.Key.Format.Clone();
           if (clone.Font != null)
           {
-            // The Alignment and HorizontalAlign bits are cleared from the rule font's ncr before
-            // Trim, so a conditional style never carries those parts.
-            clone.Font.ncr &= ~byi.Alignment;
-            clone.Font.ncr &= ~byi.HorizontalAlign;
+            // The font name and size bits are cleared from the rule font's ncr before Trim, so a
+            // conditional style never changes the cell's font or its size.
+            clone.Font.ncr &= ~FontProperties.Name;
+            clone.Font.ncr &= ~FontProperties.Size;
           }
 
           clone.Trim();
           combinedData.i(m.Value, clone);
 
           // These cells are handed to formatData.m before the number-format color pass.
-          if (clone.Font != null && (clone.Font.ncr & byi.Color) != 0)
+          if (clone.Font != null && (clone.Font.ncr & FontProperties.Color) != 0)
           {
             colorFormattedCells.n(m.Value);
           }
@@ -1202,12 +1202,12 @@ namespace GrapeCity.Documents.Excel
     public IList<Tuple<SparklineGroup, Sparkline2>> GetSparklineData(int r, int c, int r1, int v)
     {
       // This returns null, not an empty list, when npu is not set.
-      if (npu == null)
+      if (protection == null)
       {
         return null;
       }
 
-      return npu.aio(new CellRange5(r, c, r1, v));
+      return protection.aio(new CellRange5(r, c, r1, v));
     }
 
     public CellFormatList<ConditionalFormat> EvaluateConditionalStyles(CalcOperand rangeClone)
