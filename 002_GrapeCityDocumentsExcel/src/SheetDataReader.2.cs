@@ -112,7 +112,7 @@ namespace GrapeCity.Documents.Excel
                 sheet.Rows.SetRangesVisibility(allRows.Items, true);
             }
 
-            sheet.ChartObjects.as_.m();
+            sheet.ChartObjects.SpillStore.RefreshFormulaSpills();
         }
 
         private void ReadRow(JsonReader2 reader, CellRefSet visibleRows, int row, RangeMap<string> formats)

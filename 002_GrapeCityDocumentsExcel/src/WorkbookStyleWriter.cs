@@ -26,14 +26,14 @@ namespace GrapeCity.Documents.Excel
 
 			var xlsxPackage = new StyleSchema();
 			xlsxPackage.Create(stream);
-			var workbookOptions = Context.Options?.WorkbookOptions ?? new CellFormat4();
+			var workbookOptions = Context.DefaultStyle?.style ?? new CellFormat4();
 
 			SaveWorkbookStyle(Context.Workbook.Events.sr as StyleSheet, workbookOptions);
 
 			var partStyle = xlsxPackage.StyleSheet;
-			Context.Reader.StyleTransformer.Load(partStyle, Context);
+			Context.StyleContexts.Converters.Load(partStyle, Context);
 
-			var cstyleElement = Context.Reader.StyleTransformer.NamedStyles.GetAll();
+			var cstyleElement = Context.StyleContexts.Converters.Base.GetSortedNames();
 			var allOutCellStyle = new List<CellFormatState>();
 			var hasNormalStyle = false;
 			// Moves the first style named "Normal" to position 0 so it gets the first index; only
@@ -71,9 +71,9 @@ namespace GrapeCity.Documents.Excel
 			{
 				// When two named styles share a key, the first keeps its index, but the later one
 				// is still added to the list, so the index keeps rising.
-				if (!Context.NamedStyleTranslateTable.ContainsKey(cstyle.Item2))
+				if (!Context.bg.ContainsKey(cstyle.Item2))
 				{
-					Context.NamedStyleTranslateTable.Add(cstyle.Item2, xfIndex);
+					Context.bg.Add(cstyle.Item2, xfIndex);
 				}
 				allOutCellStyle.Add(new CellFormatState()
 				{
@@ -90,9 +90,9 @@ namespace GrapeCity.Documents.Excel
 
 			// Each differential format must be resolved after the named styles are added, because
 			// IndexOfFormat searches the records written above.
-			for (var i = 0; i < Context.Reader.StyleTransformer.Dxf.Count; ++i)
+			for (var i = 0; i < Context.StyleContexts.Converters.Cell.StyleCount; ++i)
 			{
-				var xfStyle = Context.Reader.StyleTransformer.Dxf.GetFormat(i, null);
+				var xfStyle = Context.StyleContexts.Converters.Cell.GetStyle(i, null);
 				var cstyleIndex = Context.Workbook.Events.sr.IndexOfFormat(StyleConverter.ToStyleRecord(xfStyle, Context));
 				Context.XfTranslateToCellStyle.Add(i, cstyleIndex);
 			}
@@ -100,9 +100,9 @@ namespace GrapeCity.Documents.Excel
 			SaveTableStyle(partStyle, Context.Workbook.Events.sr.NameTable);
 
 			var rowCrosstab = new Dictionary<int, int>();
-			for (var i = 0; i < Context.Reader.StyleTransformer.PivotRowDxf.Count; i++)
+			for (var i = 0; i < Context.StyleContexts.Converters.Column.StyleCount; i++)
 			{
-				var xfStyle = Context.Reader.StyleTransformer.PivotRowDxf.GetFormat(i, null);
+				var xfStyle = Context.StyleContexts.Converters.Column.GetStyle(i, null);
 				// Row formats use GetOrAddFormat, so a missing format is added and always gets an
 				// index. Column formats below use FindFormat and are only looked up.
 				var formatIndex = Context.Workbook.Events.sr.GetOrAddFormat(StyleConverter.ToStyleRecord(xfStyle, Context), false);
@@ -111,9 +111,9 @@ namespace GrapeCity.Documents.Excel
 			SaveCellStyleDxfs(partStyle, Context.Workbook.Events.sr.NameTable, rowCrosstab);
 
 			var columnCrosstab = new Dictionary<int, int>();
-			for (var i = 0; i < Context.Reader.StyleTransformer.PivotColumnDxf.Count; i++)
+			for (var i = 0; i < Context.StyleContexts.Converters.Row.StyleCount; i++)
 			{
-				var xfStyle = Context.Reader.StyleTransformer.PivotColumnDxf.GetFormat(i, null);
+				var xfStyle = Context.StyleContexts.Converters.Row.GetStyle(i, null);
 				var formatIndex = Context.Workbook.Events.sr.FindFormat(StyleConverter.ToStyleRecord(xfStyle, Context), false);
 				columnCrosstab.Add(i, formatIndex);
 			}

@@ -143,10 +143,8 @@ namespace GrapeCity.Documents.Excel
             if (!Parent.SaveOptions.IncludeEmptyRegionCells)
             {
                 UsedRangeType option = UsedRangeType.All;
-                // Level settings and combined-cell border settings are removed from the All flags,
-                // so they alone do not extend the used range.
-                option = option & ~UsedRangeType.IgnoreEmptyLevelSettings;
-                option &= ~UsedRangeType.IgnoreEmptyCombineCellBorderSettings;
+                // This version's used range kinds hold no "ignore empty level / merged border
+                // settings" flags to take out of All: every kind counts.
                 var usedRange = ws.GetUsedRange(option, null, ExportMode.Default, false);
                 Parent.Mode = new CellRange5(0, 0, usedRange.EndRow, usedRange.EndColumn);
             }
@@ -218,7 +216,7 @@ namespace GrapeCity.Documents.Excel
             // In this branch each span is added on its own and trimmed to end at
             // Parent.Mode.EndRow. For example, a span starting at row 10 with length 8 and EndRow
             // 15 is added with length 5. Spans for which ah returns af are skipped.
-            if (ws.Rows.am)
+            if (ws.Rows.IsDirty)
             {
                 foreach (IndexSpan iv in (IEnumerable<IndexSpan>)ws.Rows.ay)
                 {
@@ -758,8 +756,8 @@ namespace GrapeCity.Documents.Excel
             EmitColumns(a);
             if (this.Parent.SaveOptions.IncludeStyles)
             {
-                new aqa(ws).aar(a);
-                new apz(ws).aar(a);
+                new DateOccurringRulesPart(ws).WriteElement(a);
+                new SparklineRulesPart(ws).WriteElement(a);
                 EmitColumnIndicators(a);
             }
 
@@ -790,8 +788,8 @@ namespace GrapeCity.Documents.Excel
             }
 
             if (ws.Tag != null)
-                ValueWriter.a(a, ws.Tag, false);
-            var autoMergeRanges = ws.ChartObjects.ar_.fg;
+                SheetSerializer.WriteTag(a, ws.Tag);
+            var autoMergeRanges = ws.ChartObjects.ar_.Infos;
 
             if (autoMergeRanges.Count != 0)
             {
@@ -817,7 +815,7 @@ namespace GrapeCity.Documents.Excel
                 a.EndObject();
             }
             a.WritePropertyName2("theme");
-            new ThemePart(bookInfo.Events.ss.vh).aar(a);
+            ThemeSerializer.WriteTheme(bookInfo, new JsonWriterBridge(a));
             if (this.ws.IntOption7 != null)
             {
                 a.WritePropertyName2("shapeCollectionOption");
@@ -846,7 +844,7 @@ namespace GrapeCity.Documents.Excel
                 a.EndObject();
             }
 
-            var rangeStyles = ws.PageSetup.cg_.e.c;
+            var rangeStyles = ws.PageSetup.cg_.e.Model;
             if (rangeStyles != null)
             {
                 if (!rangeStyles.l)
@@ -1126,7 +1124,7 @@ namespace GrapeCity.Documents.Excel
                     object followObj = this.ws.RowOptions.g.c(0, j);
                     if (followObj != null)
                     {
-                        ValueWriter.a(a, followObj, true);
+                        SheetSerializer.WriteTag(a, followObj);
                     }
 
                     ExpressionValue header = this.ws.CellFormats.g.c(0, j);

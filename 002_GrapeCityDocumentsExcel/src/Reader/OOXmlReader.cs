@@ -10,9 +10,9 @@ namespace GrapeCity.Documents.Excel.Reader
 {
   internal class JsonStreamReader : JsonConverterBase
   {
-    ShapeStyle2 _fmla;
+    GraphicData _fmla;
 
-    public JsonStreamReader(ShapeStyle2 fmla, LoadOptions options)
+    public JsonStreamReader(GraphicData fmla, LoadOptions options)
     {
       _fmla = fmla;
       Options = options;
@@ -31,9 +31,9 @@ namespace GrapeCity.Documents.Excel.Reader
         // then throw.
         JsonObject jo = parser.ReadObject() as JsonObject;
 
-        _fmla.ovFmla = new FmlaPictOOMrkVal()
+        _fmla.DataChart = new VmlDrawingModel()
         {
-          cmf = jo.ToString()
+          Content = jo.ToString()
         };
       }
     }

@@ -251,7 +251,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// chart, a slicer, a timeline), the chart it shows (f, also Content), or the slicer (i) or timeline (j)
     /// it stands for.
     /// </summary>
-    internal class GraphicData
+    internal partial class GraphicData
     {
         public string Uri { get; set; }
 
