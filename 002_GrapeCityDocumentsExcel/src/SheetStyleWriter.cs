@@ -150,10 +150,9 @@ namespace GrapeCity.Documents.Excel
             var l_delKeys = new List<PropertyKey>();
             foreach (var item in source.Properties)
             {
-                // A key equal to BindingModel.i is kept outside table areas, and kept anywhere
-                // when its string value contains ':'; only otherwise is it compared and maybe
-                // dropped.
-                if (item.Key == BindingModel.i)
+                // A number format's code is kept outside table areas, and kept anywhere when its
+                // string value contains ':'; only otherwise is it compared and maybe dropped.
+                if (item.Key == NumberFormatStyle.FormatCodeProperty)
                 {
                     if ((item.Value is string l_s && l_s.Contains(':')) || !inTableArea)
                     {

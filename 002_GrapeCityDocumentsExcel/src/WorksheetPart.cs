@@ -254,11 +254,11 @@ namespace GrapeCity.Documents.Excel
             foreach (var sparklineRow in sparkline)
                 rows.p(sparklineRow.ivk, sparklineRow.d);
 
-            ws.Data.fa();
+            ws.Data.Refresh();
 
-            var cols = ws.ChartObjects.gy();
+            var cols = ws.ChartObjects.GetStoredColumns();
 
-            var allCellSerializers = new apb(ws.Formulas);
+            var allCellSerializers = new FormulaXmlWriter(ws.Formulas, false);
 
             // Both rows and spans are first limited to dataRange. When out-of-range rows and
             // columns are ignored, they are limited again to the wider resultDataRange.

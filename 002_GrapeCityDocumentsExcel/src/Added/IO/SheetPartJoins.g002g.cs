@@ -27,3 +27,55 @@ namespace GrapeCity.Documents.Excel
         }
     }
 }
+
+namespace GrapeCity.Documents.Excel
+{
+    internal partial class Worksheet4
+    {
+        /// <summary>
+        /// The columns that hold cells (a column store with values), as the JSON package's sheet
+        /// part lays out what it writes (WorksheetPart.BuildLayout).
+        /// </summary>
+        public CellRefSet GetStoredColumns()
+        {
+            CellRefSet columns = new CellRefSet();
+            foreach (CellValueStore store in ValueStores)
+            {
+                if (!store.IsEmpty)
+                {
+                    columns.p(store.StoreIndex, 1);
+                }
+            }
+            return columns;
+        }
+    }
+}
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The legacy (VML) drawing of a sheet as the package writer writes it: b gives the sheet's
+    /// VML layers (its comments' shapes and its controls' shapes, Extents.bz, which the VML
+    /// drawing reader fills and the comment sheet shares) when any layer holds a shape, null when
+    /// the sheet needs no legacy drawing part.
+    /// </summary>
+    internal static partial class VmlShapeBuilder
+    {
+        public static Drawing.DrawingData b(Worksheet2 sheet, Drawing.DrawingPart2 drawings)
+        {
+            Drawing.DrawingData data = sheet.Extents.bz;
+            if (data == null)
+            {
+                return null;
+            }
+            foreach (Drawing.DrawingLayer layer in data.e)
+            {
+                if (layer != null && layer.i.Count > 0)
+                {
+                    return data;
+                }
+            }
+            return null;
+        }
+    }
+}
