@@ -9,6 +9,7 @@ namespace GrapeCity.Documents.Excel.Writer
     using CommentCollection = GrapeCity.Documents.Excel.AutoIo.Comments.CommentCollection;
     using CommentStyle = GrapeCity.Documents.Excel.AutoIo.Comments.CommentStyle;
     using DataPoint = GrapeCity.Documents.Excel.AutoIo.Comments.DataPoint;
+    using CommentAuthor = GrapeCity.Documents.Excel.AutoIo.Comments.CommentAuthor;
 
     /// <summary>
     /// Writes one sheet's comments part, combining legacy note data with the threaded-comment list
@@ -182,7 +183,7 @@ namespace GrapeCity.Documents.Excel.Writer
             return replies;
         }
 
-        CommentTextBlock CreateText(IList<FontRun> runs)
+        CommentAuthor CreateText(IList<FontRun> runs)
         {
             List<CommentRunElement> elements = new List<CommentRunElement>();
 
@@ -196,7 +197,7 @@ namespace GrapeCity.Documents.Excel.Writer
                 }
             }
 
-            return new CommentTextBlock()
+            return new CommentAuthor()
             {
                 ElementName = "text",
                 Runs = elements

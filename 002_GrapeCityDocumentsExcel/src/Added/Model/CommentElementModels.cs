@@ -50,9 +50,10 @@ namespace GrapeCity.Documents.Excel.AutoIo.Comments
     }
 
     /// <summary>
-    /// The rich text of a comment (text), as its runs.
+    /// The rich text of a comment (text), as its runs: the element a reply of a comment holds
+    /// (CommentReply.Owner), under that model's name.
     /// </summary>
-    internal class CommentTextBlock
+    internal class CommentAuthor
     {
         public string ElementName { get; set; }
 
