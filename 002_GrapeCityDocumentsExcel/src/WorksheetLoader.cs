@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel
 				Context = options
 			});
 			base.ChildReaders.Add(new AlternateContentReader(this.worksheet));
-			base.ChildReaders.Add(new ExtensionListReader(this.worksheet, null));
+			base.ChildReaders.Add(new DrawingReader(this.worksheet, null));
 			// Defined names are read only when formulas are included, because names are formula
 			// text and would otherwise be left unresolved.
 			if (options.Settings.IncludeFormulas)

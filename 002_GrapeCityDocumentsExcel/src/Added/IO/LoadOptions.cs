@@ -273,6 +273,13 @@ namespace GrapeCity.Documents.Excel
         /// as its background picture.
         /// </summary>
         public BackgroundPicture BackgroundPicture { get; } = new BackgroundPicture();
+
+        /// <summary>
+        /// The relationship ids of the sheets' background pictures (a sheet part's picture element,
+        /// SheetBackgroundReader), by sheet: the picture part each names becomes the sheet's
+        /// background (Worksheet2.LoadFromBytes) once the sheets are read.
+        /// </summary>
+        public Dictionary<Worksheet2, string> BackgroundPictureIds { get; } = new Dictionary<Worksheet2, string>();
     }
 
     /// <summary>
