@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
     /// A table belongs to the table list of a sheet (TableContainer), which gives it its sheet (i).
     /// The names of the readers, writers and the template writer for the same settings all stand.
     /// </summary>
-    internal class TableDefinition : DocumentBase
+    internal partial class TableDefinition : DocumentBase
     {
         private readonly ColumnCollection columns;
         private int id;
