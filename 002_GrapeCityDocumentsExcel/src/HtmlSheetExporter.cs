@@ -60,7 +60,7 @@ namespace GrapeCity.Documents.Excel
       styleSheet = new StyleSheet();
       sheet = worksheet;
       printContext = new PrintManager().b(sheet.bp as IWorksheet);
-      printGrid = printContext.a(exportOptions);
+      printGrid = printContext.Grid;
       outputFolder = folder;
       imageStore = store ?? new ImageStore();
       if (exportOptions != null)
@@ -670,7 +670,7 @@ namespace GrapeCity.Documents.Excel
         int gridColumn = printGrid.n.m(column);
         if (target == ReferenceTarget.Cell)
         {
-          List<CellRange5> spans = printGrid.p.mp(showSummary);
+          List<CellRange5> spans = sheet.ChartObjects.GetMergedRanges(showSummary);
           if (spans != null)
           {
             foreach (CellRange5 item in spans)

@@ -82,19 +82,19 @@ namespace GrapeCity.Documents.Excel
             useVmlDrawing = worksheet.Pictures.aev;
             if (useVmlDrawing)
             {
-                Serializers.Add(new DrawingPart());
+                Serializers.Add(new DrawingPart() { Index = FirstDrawingRelationship() });
             }
 
             hasDrawings = VmlShapeBuilder.b(worksheet, null) != null;
             if (hasDrawings)
             {
-                Serializers.Add(new LegacyDrawingPart());
+                Serializers.Add(new LegacyDrawingPart() { Index = FirstDrawingRelationship() + (useVmlDrawing ? 1 : 0) });
             }
 
             useVmlDrawingRight = worksheet.PrintSetup.zl != null && worksheet.PrintSetup.zl.b.h;
             if (useVmlDrawingRight)
             {
-                Serializers.Add(new LegacyDrawingHFPart());
+                Serializers.Add(new LegacyDrawingHFPart() { Index = FirstDrawingRelationship() + (useVmlDrawing ? 1 : 0) + (hasDrawings ? 1 : 0) });
             }
 
             Serializers.Add(new aop(worksheet, Parent));
@@ -111,6 +111,24 @@ namespace GrapeCity.Documents.Excel
             var lastSerializer = new apg(worksheet);
             ((ExportPart)lastSerializer).Parent = Parent;
             Serializers.Add(lastSerializer);
+        }
+
+        /// <summary>
+        /// The number of the drawing's relationship id, as WriteRelationships numbers the part's
+        /// relationships: after the pivot tables', the hyperlinks' and the tables' (the legacy
+        /// drawings' follow it, in the order they are written).
+        /// </summary>
+        private int FirstDrawingRelationship()
+        {
+            int number = ws.Conditions.Tables.Count + ws.Tables.Tables.Count + 1;
+            foreach (Hyperlink2 hyperlink in ws.Names.Items)
+            {
+                if (!hyperlink.IsExternal && !String.IsNullOrEmpty(hyperlink.SubAddress))
+                {
+                    number++;
+                }
+            }
+            return number;
         }
 
         public override bool IsRequired
