@@ -65,6 +65,9 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public virtual bool IsStreamBased => false;
 
+        /// <summary>Whether the part writes its own stream (IsStreamBased), as the package writer asks it.</summary>
+        public bool nm => IsStreamBased;
+
         public virtual bool IsStandalone => IsStreamBased;
 
         public virtual bool IsSelfContained => IsStreamBased;
@@ -144,6 +147,15 @@ namespace GrapeCity.Documents.Excel
                 return new UTF8Encoding(false).GetString(stream.ToArray());
             }
         }
+
+        /// <summary>The part's JSON text (ToStringValue), as the package writer embeds a stream part.</summary>
+        public string abh() => ToStringValue();
+
+        /// <summary>Writes the part as an element (Write), as the package writer calls it.</summary>
+        public void aar(JsonWriterBase writer) => Write(writer);
+
+        /// <summary>Writes the part as a stream of its own (WriteTo), as the package writer calls it for a part flagged nm.</summary>
+        public void aar(Stream stream) => WriteTo(stream);
 
         /// <summary>
         /// Writes the part as an element of its parent's JSON.
