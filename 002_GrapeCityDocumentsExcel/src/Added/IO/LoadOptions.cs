@@ -164,9 +164,11 @@ namespace GrapeCity.Documents.Excel
         public Dictionary<int, int> m_dicIdxDxfId => DxfStyleMap;
 
         /// <summary>
-        /// The differential formats' ids as the sheets name them, mapped to the book's.
+        /// The differential formats' ids as the sheets name them, mapped to the book's: the style
+        /// part's differential formats as WorkbookStyleWriter maps them (XfTranslateToCellStyle),
+        /// which the sheets' conditional formats name.
         /// </summary>
-        public Dictionary<int, int> DifferentialFormats { get; } = new Dictionary<int, int>();
+        public Dictionary<int, int> DifferentialFormats => XfTranslateToCellStyle;
 
         /// <summary>
         /// The style maps of the other version: cell format index to style (bf), style index to

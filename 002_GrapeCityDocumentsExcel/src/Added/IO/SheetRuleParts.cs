@@ -74,7 +74,7 @@ namespace GrapeCity.Documents.Excel
             writer.WriteStringProperty("type", CamelCase(rule.r.ToString()));
             if (rule.s >= 0 && !(rule is ColorScaleRule) && !(rule is DataBarFormat) && !(rule is IconSetRule))
             {
-                writer.WriteIntProperty("dxfId", rule.s);
+                writer.WriteIntProperty("dxfId", DxfId(rule.s));
             }
             writer.WriteIntProperty("priority", rule.a);
             if (rule.t)
@@ -211,6 +211,21 @@ namespace GrapeCity.Documents.Excel
             }
             writer.EndArray();
             writer.EndObject();
+        }
+
+        /// <summary>
+        /// A rule's differential format as the package's style part numbers it: the book's index
+        /// as the export's style build mapped it into the cell styles it writes (Maps.RowMap, which
+        /// the loader maps back through LoadOptions.DifferentialFormats), else the book's own.
+        /// </summary>
+        private int DxfId(int bookIndex)
+        {
+            int index;
+            if (Parent != null && Parent.Maps != null && Parent.Maps.RowMap.TryGetValue(bookIndex, out index))
+            {
+                return index;
+            }
+            return bookIndex;
         }
 
         /// <summary>A rule formula without its leading "=", in the file's form.</summary>
