@@ -78,7 +78,7 @@ namespace GrapeCity.Documents.Excel
       PrintManager printManager = new PrintManager();
       if (string.IsNullOrEmpty(options.Stylesheet))
       {
-        if (printManager.z(sheet.bp as WorksheetImpl).s)
+        if (printContext.GetPrintBounds().s)
         {
           if (!options.Minify || worksheet.CellComments.UsedRange.s && worksheet.Sparklines.UsedRange.s)
           {
@@ -288,7 +288,7 @@ namespace GrapeCity.Documents.Excel
 
     private void PrepareLayout(Worksheet2 worksheet, PrintManager printManager)
     {
-      CellRange5 range = printContext.p(worksheet.bp as WorksheetImpl, null);
+      CellRange5 range = printContext.GetPrintBounds();
       if (options.Minify)
       {
         range.ExpandTo(worksheet.CellComments.UsedRange);
@@ -780,7 +780,7 @@ namespace GrapeCity.Documents.Excel
         {
           object value = ((ValueCell)cells[columnOffset, rowOffset]).b;
           string arrayText;
-          if (value != null && value.GetType().IsArray && sheet.ChartObjects.TryGetCellText(null, value, out arrayText) && arrayText != null)
+          if (value != null && value.GetType().IsArray && sheet.TryGetCellText(null, value, out arrayText) && arrayText != null)
           {
             text = arrayText;
           }

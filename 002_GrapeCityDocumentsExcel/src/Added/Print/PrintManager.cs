@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel
     /// print ranges are known), whether it is laid out for a preview (IsPreview) and whether merged
     /// cells made automatically are included (f).
     /// </summary>
-    internal class PrintContext
+    internal partial class PrintContext
     {
         private int lastRowEnd;
         private PrintGrid grid;
