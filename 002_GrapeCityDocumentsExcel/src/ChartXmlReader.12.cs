@@ -884,9 +884,9 @@ namespace GrapeCity.Documents.Excel
 		/// same kind replaces the slot, while ObjectsAlias still keeps all of them in order. argPr
 		/// and ctrlPr go to their own members and are not added to ObjectsAlias.
 		/// </summary>
-		public static Shape2 ReadMathElementWithProperties(XmlReader a)
+		public static Drawing.math.Shape2 ReadMathElementWithProperties(XmlReader a)
 		{
-			var f = new Shape2();
+			var f = new Drawing.math.Shape2();
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
