@@ -615,7 +615,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         // Enum.Parse is case-sensitive, so an unknown warp name throws and aborts
                         // the read.
-                        case "prst": model.d = (PresetTextWarpType) Enum.Parse(typeof(PresetTextWarpType), reader.ReadContentAsString()); break;
+                        case "prst": model.d = reader.ReadContentAsString(); break;
                     }
                 }
 

@@ -370,9 +370,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads a transform: the rot, flipH and flipV attributes plus the off and ext children.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3 ReadTransform(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D ReadTransform(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3 result = new GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3();
+            GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D result = new GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())
@@ -426,9 +426,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads cNvPr: the id, name, descr and hidden attributes and the click and hover
         /// hyperlinks.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps ReadNonVisualDrawingProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel ReadNonVisualDrawingProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps();
+            GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel result = new GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())
@@ -489,9 +489,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads cNvGraphicFramePr: the frame lock flags and the extension list. No attributes are
         /// read.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps ReadNonVisualFrameDrawingProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameProperties ReadNonVisualFrameDrawingProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps();
+            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameProperties result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameProperties();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             if (reader.IsEmptyElement)
@@ -525,9 +525,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads graphicFrameLocks: six boolean lock flags. extLst is the only child element read.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2 ReadGraphicFrameLocks2(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks ReadGraphicFrameLocks2(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2();
+            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())
@@ -704,9 +704,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads nvCxnSpPr: cNvPr and cNvCxnSpPr.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps ReadNonVisualConnectorProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorNonVisualData ReadNonVisualConnectorProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps();
+            GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorNonVisualData result = new GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorNonVisualData();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             if (reader.IsEmptyElement)
@@ -885,9 +885,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads nvGraphicFramePr: cNvPr and cNvGraphicFramePr.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps ReadNonVisualGraphicFrameProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameNonVisualData ReadNonVisualGraphicFrameProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps();
+            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameNonVisualData result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameNonVisualData();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             if (reader.IsEmptyElement)
@@ -1099,7 +1099,7 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
-        private static bool HasTextField(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent alternateContent)
+        private static bool HasTextField(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape alternateContent)
         {
             if (alternateContent == null || alternateContent.a == null || alternateContent.a.n == null || alternateContent.a.n.p == null || alternateContent.a.n.p.f == null)
                 return false;
@@ -1126,7 +1126,7 @@ namespace GrapeCity.Documents.Excel
         /// Returns true only when a.h.c.b exists and has i or j set. Any null link in that chain
         /// gives false.
         /// </summary>
-        private static bool HasTextBody(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent alternateContent)
+        private static bool HasTextBody(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape alternateContent)
         {
             if (alternateContent.a != null && alternateContent.a.h != null && alternateContent.a.h.c != null && alternateContent.a.h.c.b != null)
             {

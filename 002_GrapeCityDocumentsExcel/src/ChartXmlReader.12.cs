@@ -18,9 +18,9 @@ namespace GrapeCity.Documents.Excel
 		/// kind and client data. A repeated child of the same kind overwrites the earlier one. The
 		/// reader is left on the anchor's closing node, or on the element itself when it is empty.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase ReadTwoCellAnchor(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadTwoCellAnchor(XmlReader a)
 		{
-			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase();
+			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor();
 
 			// An empty element with no attributes yields an anchor with all defaults.
 			if (a.IsEmptyElement && !a.HasAttributes)
@@ -101,9 +101,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Same parsing as ReadTwoCellAnchor, but the result is a TwoCellAnchorShape.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchorShape ReadGroupedTwoCellAnchor(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadGroupedTwoCellAnchor(XmlReader a)
 		{
-			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchorShape();
+			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor();
 
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
@@ -172,9 +172,9 @@ namespace GrapeCity.Documents.Excel
 		/// Fallback body is read as a single shape. The reader is left on the closing
 		/// AlternateContent node, not moved past it.
 		/// </summary>
-		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent ReadAlternateContent(XmlReader a)
+		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape ReadAlternateContent(XmlReader a)
 		{
-			var content = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent();
+			var content = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape();
 
 			if (a.IsEmptyElement)
 				return content;
@@ -391,9 +391,9 @@ namespace GrapeCity.Documents.Excel
 		/// Collects the anchors under the drawing root in document order and drops those that
 		/// ShouldKeepAnchor rejects.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchorList ReadDrawingAnchors2(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing ReadDrawingAnchors2(XmlReader a)
 		{
-			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchorList();
+			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing();
 
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
@@ -459,9 +459,9 @@ namespace GrapeCity.Documents.Excel
 		/// Parses a standalone XML string and returns the last twoCellAnchor found at any depth.
 		/// Returns null when there is none or when the root element is empty.
 		/// </summary>
-		private static GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase ParseTwoCellAnchorXml(string s)
+		private static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ParseTwoCellAnchorXml(string s)
 		{
-			GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase f = null;
+			GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor f = null;
 
 			using (var sr = new StringReader(s))
 			using (var a = XmlReader.Create(sr))
@@ -544,9 +544,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads runs, line breaks, fields and inline math into one item list in document order.
 		/// Paragraph properties and endParaRPr are stored apart from the items.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.Paragraph ReadParagraph(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel ReadParagraph(XmlReader a)
 		{
-			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.Paragraph();
+			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel();
 
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;

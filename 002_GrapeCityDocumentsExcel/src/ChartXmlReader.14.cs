@@ -1380,9 +1380,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads normAutofit from its attributes only. Children are not read, and the cursor is
         /// returned to the element so the caller's loop continues from it.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.TextNormAutofit ReadTextNormAutofit(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NormalAutofit ReadTextNormAutofit(XmlReader reader)
         {
-            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.TextNormAutofit();
+            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.NormalAutofit();
             // The reader has not moved yet, so this return leaves the cursor on the element.
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
@@ -1417,9 +1417,9 @@ namespace GrapeCity.Documents.Excel
         /// Carries no data; its presence on the result marks shape autofit. The reader is not
         /// advanced.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.TextSpAutoFit ReadTextSpAutoFit(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ShapeAutofit ReadTextSpAutoFit(XmlReader reader)
         {
-            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.TextSpAutoFit();
+            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.ShapeAutofit();
             return result;
         }
 
@@ -1427,9 +1427,9 @@ namespace GrapeCity.Documents.Excel
         /// Carries no data; its presence on the result marks no autofit. The reader is not
         /// advanced.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.TextNoAutofit ReadTextNoAutofit(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NoAutofit ReadTextNoAutofit(XmlReader reader)
         {
-            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.TextNoAutofit();
+            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.NoAutofit();
             return result;
         }
 
@@ -1437,9 +1437,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads bodyPr: attributes first, then child elements. Attributes that are absent stay
         /// unset.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.TextBodyProperties ReadTextBodyProperties(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.BodyProperties ReadTextBodyProperties(XmlReader reader)
         {
-            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.TextBodyProperties();
+            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.BodyProperties();
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return result;

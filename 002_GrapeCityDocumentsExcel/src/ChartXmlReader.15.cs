@@ -2,16 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using GrapeCity.Documents.Excel.Charting.DataSources.ExDataSources;
-using GrapeCity.Documents.Excel.Charting.OOXML;
-using GrapeCity.Documents.Excel.Charting.OOXML.Drawing;
-using GrapeCity.Documents.Excel.Compatibility;
 using GrapeCity.Documents.Excel.Core;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
-using GrapeCity.Documents.Excel.OOXML;
-using GrapeCity.Documents.Excel.OOXML.Shapes;
-using GrapeCity.Documents.Excel.OOXML.Shapes.OOModels;
 
 namespace GrapeCity.Documents.Excel
 {
@@ -74,9 +67,9 @@ namespace GrapeCity.Documents.Excel
         /// Marker element whose presence is the whole value. Nothing is read, and the reader stays
         /// on the start element.
         /// </summary>
-        public static BulletColorFollowText ReadBulletColorFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementH ReadBulletColorFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletColorFollowText();
+            var oObj = new EmptyElementH();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -86,9 +79,9 @@ namespace GrapeCity.Documents.Excel
         /// Marker element. Presence alone sets BulletSizeFollowText, and the reader is left on the
         /// element.
         /// </summary>
-        public static BulletSizeFollowText ReadBulletSizeFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementI ReadBulletSizeFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletSizeFollowText();
+            var oObj = new EmptyElementI();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -98,9 +91,9 @@ namespace GrapeCity.Documents.Excel
         /// An element without attributes gives a default object. val is converted by
         /// ReadPercentageValue.
         /// </summary>
-        public static BulletSizePercent ReadBulletSizePercent(System.Xml.XmlReader reader)
+        public static SpacingInfo ReadBulletSizePercent(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletSizePercent();
+            var oObj = new SpacingInfo();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             // Attributes are visited by index, and unknown names are ignored.
@@ -127,9 +120,9 @@ namespace GrapeCity.Documents.Excel
         /// val must be an integer, or XmlReader throws. In DrawingML it is in hundredths of a
         /// point, so 1200 means 12 pt, and it is stored unscaled.
         /// </summary>
-        public static BulletSizePoints ReadBulletSizePoints(System.Xml.XmlReader reader)
+        public static SpacingPoints ReadBulletSizePoints(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletSizePoints();
+            var oObj = new SpacingPoints();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -153,17 +146,17 @@ namespace GrapeCity.Documents.Excel
         /// Marker element. Presence alone sets BulletFontFollowText, and the reader is left on the
         /// element.
         /// </summary>
-        public static BulletFontFollowText ReadBulletFontFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementL ReadBulletFontFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletFontFollowText();
+            var oObj = new EmptyElementL();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
             return oObj;
         }
-        public static AutoNumberBullet ReadAutoNumberBullet(System.Xml.XmlReader reader)
+        public static AutoNumber ReadAutoNumberBullet(System.Xml.XmlReader reader)
         {
-            var oObj = new AutoNumberBullet();
+            var oObj = new AutoNumber();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -192,9 +185,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return oObj;
         }
-        public static CharBullet ReadCharBullet(System.Xml.XmlReader reader)
+        public static BulletChar ReadCharBullet(System.Xml.XmlReader reader)
         {
-            var oObj = new CharBullet();
+            var oObj = new BulletChar();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -217,9 +210,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A picture bullet holds only its blip. Other children are passed over.
         /// </summary>
-        public static PictureBullet ReadPictureBullet(System.Xml.XmlReader reader)
+        public static BlipHolder ReadPictureBullet(System.Xml.XmlReader reader)
         {
-            var oObj = new PictureBullet();
+            var oObj = new BlipHolder();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -251,9 +244,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Marker element. Presence alone sets NoBullet, and the reader is left on the element.
         /// </summary>
-        public static NoBullet ReadNoBullet(System.Xml.XmlReader reader)
+        public static EmptyElementP ReadNoBullet(System.Xml.XmlReader reader)
         {
-            var oObj = new NoBullet();
+            var oObj = new EmptyElementP();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -263,9 +256,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads a font reference. Every attribute is optional, and an absent one leaves its
         /// property as constructed.
         /// </summary>
-        public static TextFont ReadTextFont(System.Xml.XmlReader reader)
+        public static RunProperties ReadTextFont(System.Xml.XmlReader reader)
         {
-            var oObj = new TextFont();
+            var oObj = new RunProperties();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -309,9 +302,9 @@ namespace GrapeCity.Documents.Excel
         /// Marker element. Presence alone sets UnderlineLineFollowText, and the reader is left on
         /// the element.
         /// </summary>
-        public static UnderlineFollowText ReadUnderlineFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementS ReadUnderlineFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new UnderlineFollowText();
+            var oObj = new EmptyElementS();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -321,9 +314,9 @@ namespace GrapeCity.Documents.Excel
         /// Marker element. Presence alone sets UnderlineFillFollowText, and the reader is left on
         /// the element.
         /// </summary>
-        public static UnderlineFillFollowText ReadUnderlineFillFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementT ReadUnderlineFillFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new UnderlineFillFollowText();
+            var oObj = new EmptyElementT();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -333,9 +326,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads one of the fill choices. Each child fills its own property, so a later child of
         /// the same kind replaces the earlier one.
         /// </summary>
-        public static FillProperties2 ReadFillProperties2(System.Xml.XmlReader reader)
+        public static FillProperties ReadFillProperties2(System.Xml.XmlReader reader)
         {
-            var oObj = new FillProperties2();
+            var oObj = new FillProperties();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -398,9 +391,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads run properties: attributes first, then child elements. A repeated child replaces
         /// the earlier value of its property.
         /// </summary>
-        public static RunProperties ReadRunProperties2(System.Xml.XmlReader reader)
+        public static fzx ReadRunProperties2(System.Xml.XmlReader reader)
         {
-            var oObj = new RunProperties();
+            var oObj = new fzx();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -732,9 +725,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads one tab stop. pos is a DrawingML coordinate in EMU (914400 per inch), stored
         /// unscaled.
         /// </summary>
-        public static TabStop ReadTabStop(System.Xml.XmlReader reader)
+        public static gab ReadTabStop(System.Xml.XmlReader reader)
         {
-            var oObj = new TabStop();
+            var oObj = new gab();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -763,9 +756,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Tab stops are appended in document order.
         /// </summary>
-        public static TabList ReadTabList(System.Xml.XmlReader reader)
+        public static gac ReadTabList(System.Xml.XmlReader reader)
         {
-            var oObj = new TabList();
+            var oObj = new gac();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -1164,9 +1157,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads run properties and text into a ListItem. Any other child is passed over.
         /// </summary>
-        public static ListItem ReadTextRunText(System.Xml.XmlReader reader)
+        public static TextRunElement ReadTextRunText(System.Xml.XmlReader reader)
         {
-            var oObj = new ListItem();
+            var oObj = new TextRunElement();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -1206,7 +1199,7 @@ namespace GrapeCity.Documents.Excel
         /// Fills a worksheet's drawing host from a drawing part. The anchor properties are
         /// replaced, and the parsed elements are appended after any already present.
         /// </summary>
-        internal static void ResolveDrawingParts(PackagePart zip, Worksheet graphicObject, OutputPackage context)
+        internal static void ResolveDrawingParts(PackagePart zip, Worksheet2 graphicObject, OutputPackage context)
         {
             var sg = graphicObject.DrawingCollection as DrawingHost;
             using (var reader = System.Xml.XmlReader.Create(zip.GetStream()))
@@ -1229,10 +1222,10 @@ namespace GrapeCity.Documents.Excel
         /// both list and the result, so charts and images attached through list also show up in the
         /// result.
         /// </summary>
-        internal static DrawingResult LoadDrawingParts(PackagePart zip, OutputPackage context)
+        internal static UserShapes LoadDrawingParts(PackagePart zip, OutputPackage context)
         {
-            var spOomodel = new DrawingResult();
-            spOomodel.Anchors = new DrawingAnchors();
+            var spOomodel = new UserShapes();
+            spOomodel.Anchors = new UserShapeList();
             var list = new List<DrawingElement>();
             using (var reader = System.Xml.XmlReader.Create(zip.GetStream()))
             {

@@ -6,8 +6,8 @@ namespace GrapeCity.Documents.Excel {
     /// Only pt children are collected, appended in document order. Any other child, including a
     /// count, is skipped.
     /// </summary>
-    public static StringCache2 ReadStringCache2(System.Xml.XmlReader reader) {
-      StringCache2 obj = new StringCache2();
+    public static StringCache ReadStringCache2(System.Xml.XmlReader reader) {
+      StringCache obj = new StringCache();
       // An empty element yields a cache with no points, and the reader is left on the element
       // itself.
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
@@ -520,8 +520,8 @@ namespace GrapeCity.Documents.Excel {
     /// Reads one surface. Thickness goes through the unsigned reader, so negative text is not
     /// accepted there.
     /// </summary>
-    public static Surface2 ReadSurface(System.Xml.XmlReader reader) {
-      Surface2 obj = new Surface2();
+    public static WallModel ReadSurface(System.Xml.XmlReader reader) {
+      WallModel obj = new WallModel();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       if (reader.IsEmptyElement) return obj;
       int depth = reader.Depth;

@@ -1010,9 +1010,9 @@ internal partial class ChartXmlReader
     /// <summary>
     /// Reads a band format entry. Only idx and spPr are taken; all other children are ignored.
     /// </summary>
-    public static DataPointModel ReadDataPoint2(XmlReader reader)
+    public static fkn ReadDataPoint2(XmlReader reader)
     {
-        DataPointModel dataPoint = new DataPointModel();
+        fkn dataPoint = new fkn();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return dataPoint;
@@ -1234,9 +1234,9 @@ internal partial class ChartXmlReader
         return shape;
     }
 
-    public static DisplayBlanksHolder ReadDisplayBlanksAs(XmlReader reader)
+    public static fkv ReadDisplayBlanksAs(XmlReader reader)
     {
-        DisplayBlanksHolder displayBlanks = new DisplayBlanksHolder();
+        fkv displayBlanks = new fkv();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return displayBlanks;

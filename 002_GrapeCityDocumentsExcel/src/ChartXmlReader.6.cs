@@ -14,9 +14,9 @@ namespace GrapeCity.Documents.Excel
 		/// val the position keeps its default. The reader is left on the element node, so the
 		/// caller's next Read moves past it.
 		/// </summary>
-		public static ChartLegendPosition ParseLegendPosition(XmlReader reader)
+		public static LegendPosition2 ParseLegendPosition(XmlReader reader)
 		{
-			ChartLegendPosition result = new ChartLegendPosition();
+			LegendPosition2 result = new LegendPosition2();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
@@ -35,9 +35,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a legendEntry. An empty element yields a default entry and its attributes are not
 		/// read. Otherwise the reader ends on this element's end tag.
 		/// </summary>
-		public static ChartLegendEntry ParseLegendEntry(XmlReader reader)
+		public static Drawing.OOModels.LegendEntry ParseLegendEntry(XmlReader reader)
 		{
-			ChartLegendEntry result = new ChartLegendEntry();
+			Drawing.OOModels.LegendEntry result = new Drawing.OOModels.LegendEntry();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "pos":
-							result.LegendPosition = new ChartLegendPosition() { Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString()) };
+							result.LegendPosition = new LegendPosition2() { Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString()) };
 							break;
 						case "align":
 							result.Align = (AlignValue)Enum.Parse(typeof(AlignValue), reader.ReadContentAsString());
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel
 		}
 
 		/// <summary>
-		/// Reads the val attribute of dispBlanksAs. Text that is not a BlanksAsType member name
+		/// Reads the val attribute of dispBlanksAs. Text that is not a BlanksAs member name
 		/// makes Enum.Parse throw.
 		/// </summary>
 		public static DisplayBlanksAsHolder ParseDisplayBlanksAs(XmlReader reader)
@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "val")
-						result.Value = (BlanksAsType)Enum.Parse(typeof(BlanksAsType), reader.ReadContentAsString());
+						result.Value = (BlanksAs)Enum.Parse(typeof(BlanksAs), reader.ReadContentAsString());
 				}
 				reader.MoveToElement();
 			}
@@ -305,9 +305,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Only child elements are read; attributes on protection are ignored.
 		/// </summary>
-		public static SheetProtection ParseProtection(XmlReader reader)
+		public static ChartProtection ParseProtection(XmlReader reader)
 		{
-			SheetProtection result = new SheetProtection();
+			ChartProtection result = new ChartProtection();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -721,9 +721,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a chart ext: its uri attribute, then the layout, field table and range flag
 		/// children.
 		/// </summary>
-		public static ChartExtension ParseChartExtension(XmlReader reader)
+		public static ChartExtensionModel ParseChartExtension(XmlReader reader)
 		{
-			ChartExtension result = new ChartExtension();
+			ChartExtensionModel result = new ChartExtensionModel();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
@@ -804,9 +804,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads a data-label ext: its uri attribute, then layout, leader line and shape children.
 		/// </summary>
-		public static DataLabelsExtension ParseDataLabelsExtension(XmlReader reader)
+		public static ChartExtensionModel ParseDataLabelsExtension(XmlReader reader)
 		{
-			DataLabelsExtension result = new DataLabelsExtension();
+			ChartExtensionModel result = new ChartExtensionModel();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
@@ -856,9 +856,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads the id attribute, then any nested userShapes child as drawing anchors.
 		/// </summary>
-		public static DrawingResult ParseUserShapes(XmlReader reader)
+		public static UserShapes ParseUserShapes(XmlReader reader)
 		{
-			DrawingResult result = new DrawingResult();
+			UserShapes result = new UserShapes();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())

@@ -396,9 +396,9 @@ namespace GrapeCity.Documents.Excel
         /// Each drop-zone child sets one flag. A child that is absent leaves its field at its
         /// default.
         /// </summary>
-        public static PivotDropZones ReadPivotDropZones(XmlReader reader)
+        public static PivotOptionsModel ReadPivotDropZones(XmlReader reader)
         {
-            var result = new PivotDropZones();
+            var result = new PivotOptionsModel();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -432,9 +432,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static PivotFieldOptions ReadPivotFieldOptions(XmlReader reader)
+        public static PivotOptions16Model ReadPivotFieldOptions(XmlReader reader)
         {
-            var result = new PivotFieldOptions();
+            var result = new PivotOptions16Model();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -472,9 +472,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static GraphicFrameChart ReadGraphicFrameChart(XmlReader reader)
+        public static GraphicFrame ReadGraphicFrameChart(XmlReader reader)
         {
-            var result = new GraphicFrameChart();
+            var result = new GraphicFrame();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             // Attributes are read first because this forward-only reader cannot come back to them
             // once it has moved into the child content.
@@ -522,9 +522,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static NonVisualGraphicFrame ReadNonVisualGraphicFrame(XmlReader reader)
+        public static GraphicFrameNonVisualData ReadNonVisualGraphicFrame(XmlReader reader)
         {
-            var result = new NonVisualGraphicFrame();
+            var result = new GraphicFrameNonVisualData();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -675,9 +675,9 @@ namespace GrapeCity.Documents.Excel
         /// Relative and absolute anchors go into separate lists, in document order within each
         /// list. The interleaving between the two kinds is not kept.
         /// </summary>
-        public static DrawingAnchors ReadDrawingAnchors(XmlReader reader)
+        public static UserShapeList ReadDrawingAnchors(XmlReader reader)
         {
-            var result = new DrawingAnchors();
+            var result = new UserShapeList();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -702,9 +702,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static ColorTransforms2 ReadColorTransforms(XmlReader reader)
+        public static ColorTransformLists ReadColorTransforms(XmlReader reader)
         {
-            var result = new ColorTransforms2();
+            var result = new ColorTransformLists();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;

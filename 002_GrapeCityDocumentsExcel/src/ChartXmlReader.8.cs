@@ -12,9 +12,9 @@ namespace GrapeCity.Documents.Excel
 		/// element is empty, so the caller's next Read moves past it. A repeated child overwrites
 		/// the earlier value.
 		/// </summary>
-		public static ChartElement2 ReadChartElement(XmlReader reader)
+		public static ChartStyle ReadChartElement(XmlReader reader)
 		{
-			ChartElement2 element = new ChartElement2();
+			ChartStyle element = new ChartStyle();
 			// Fast path: an empty element with no attributes keeps every model default.
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
@@ -178,9 +178,9 @@ namespace GrapeCity.Documents.Excel
 		/// across kinds, so &lt;lumMod/&gt;&lt;lumOff/&gt; and &lt;lumOff/&gt;&lt;lumMod/&gt; give
 		/// the same model. Repeated transforms are all kept.
 		/// </summary>
-		public static StyleColor ReadColorTransform(XmlReader reader)
+		public static Drawing.ColorValueModel ReadColorTransform(XmlReader reader)
 		{
-			StyleColor color = new StyleColor();
+			Drawing.ColorValueModel color = new Drawing.ColorValueModel();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return color;
@@ -375,9 +375,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads attributes only and never reads children. A non-empty element therefore leaves the
 		/// reader on its start tag, and the caller's loop walks its content.
 		/// </summary>
-		public static BulletStyle ReadBulletStyle(XmlReader reader)
+		public static MarkerLayout ReadBulletStyle(XmlReader reader)
 		{
-			BulletStyle style = new BulletStyle();
+			MarkerLayout style = new MarkerLayout();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return style;
@@ -545,9 +545,9 @@ namespace GrapeCity.Documents.Excel
 		/// Only the name attribute is read, passed through NameFormatter.Format. Content is not
 		/// consumed, so a non-empty element leaves the reader on its start tag.
 		/// </summary>
-		private static SlicerReference ReadSlicerReference(XmlReader reader)
+		private static SlicerProperties ReadSlicerReference(XmlReader reader)
 		{
-			SlicerReference slicer = new SlicerReference();
+			SlicerProperties slicer = new SlicerProperties();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return slicer;
@@ -563,9 +563,9 @@ namespace GrapeCity.Documents.Excel
 			return slicer;
 		}
 
-		private static TimeSlicerReference ReadTimeSlicerReference(XmlReader reader)
+		private static TimelineProperties ReadTimeSlicerReference(XmlReader reader)
 		{
-			TimeSlicerReference slicer = new TimeSlicerReference();
+			TimelineProperties slicer = new TimelineProperties();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return slicer;
@@ -805,9 +805,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Group locks add noUngrp. They have no point, handle, arrowhead or shape-type flags.
 		/// </summary>
-		public static GroupShapeLocks ReadGroupShapeLocks(XmlReader reader)
+		public static GroupLocks ReadGroupShapeLocks(XmlReader reader)
 		{
-			GroupShapeLocks locks = new GroupShapeLocks();
+			GroupLocks locks = new GroupLocks();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return locks;

@@ -10,9 +10,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads only the hue and amt attributes of a tint element. The reader must be on the
 		/// element's start tag, and it is left there, so the caller's loop steps past the element.
 		/// </summary>
-		public static TintEffect ReadTintEffect(XmlReader xmlReader)
+		public static HueSaturation ReadTintEffect(XmlReader xmlReader)
 		{
-			TintEffect tintEffect = new TintEffect();
+			HueSaturation tintEffect = new HueSaturation();
 			// An element with no attributes and no children gives a default object, and the reader
 			// is not moved.
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
@@ -792,9 +792,9 @@ namespace GrapeCity.Documents.Excel
 		/// Each fill kind lands in its own field. If a document holds several kinds, all of them
 		/// are kept.
 		/// </summary>
-		public static FillProperties ReadFillProperties(XmlReader xmlReader)
+		public static Drawing.FillProperties ReadFillProperties(XmlReader xmlReader)
 		{
-			FillProperties fillProperties = new FillProperties();
+			Drawing.FillProperties fillProperties = new Drawing.FillProperties();
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
 			{
 				return fillProperties;

@@ -97,3 +97,20 @@ global using EnumValue2 = GrapeCity.Documents.Excel.Drawing.OOModels.ChartGroupi
 global using UpDownBarsElement = GrapeCity.Documents.Excel.Drawing.OOModels.fiw;
 global using ColorMap = GrapeCity.Documents.Excel.Drawing.OOModels.fnf;
 global using ColorSchemeValue = GrapeCity.Documents.Excel.Drawing.OOModels.OoThemeColorKind;
+// The blip and container effects ays.vj.cs reads under the letters, by the effect models' fields
+// they fill (BlipProperties, EffectContainer, EffectList) and the attributes each reads.
+global using fve = GrapeCity.Documents.Excel.Drawing.OOModels.DepthValue;
+global using fvf = GrapeCity.Documents.Excel.Drawing.OOModels.ThresholdEffect;
+global using fvg = GrapeCity.Documents.Excel.Drawing.OOModels.EmptyElement;
+global using fvh = GrapeCity.Documents.Excel.Drawing.OOModels.EmptyElement;
+global using fvi = GrapeCity.Documents.Excel.ColorChoice;
+global using fvk = GrapeCity.Documents.Excel.Drawing.OOModels.RadiusValue;
+global using fvl = GrapeCity.Documents.Excel.Drawing.OOModels.AlphaModulation;
+global using fvn = GrapeCity.Documents.Excel.Drawing.OOModels.BlurEffect;
+global using fvp = GrapeCity.Documents.Excel.ColorChoice;
+global using fvq = GrapeCity.Documents.Excel.ColorList;
+global using fvr = GrapeCity.Documents.Excel.Drawing.OOModels.ColorTransform;
+global using fvt = GrapeCity.Documents.Excel.Drawing.OOModels.HslAdjust;
+global using fwa = GrapeCity.Documents.Excel.Drawing.OOModels.GradientFillEffect;
+global using fwb = GrapeCity.Documents.Excel.Drawing.OOModels.OffsetEffect;
+global using fwc = GrapeCity.Documents.Excel.Drawing.OOModels.RadiusValue;

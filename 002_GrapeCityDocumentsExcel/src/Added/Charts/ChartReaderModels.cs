@@ -1,0 +1,344 @@
+using System.Collections.Generic;
+
+// The parts of chart, drawing and text markup that the chart part reader (ChartXmlReader*.cs) reads
+// and that no model of the program holds under another name: plain state, one field per attribute
+// or child the reader sets, under the reader's own letters and names.
+namespace GrapeCity.Documents.Excel.Drawing.OOModels
+{
+    /// <summary>A segment of a custom geometry path (a:moveTo, a:lnTo, a:arcTo, a:quadBezTo, a:cubicBezTo, a:close), in the order it is traced.</summary>
+    internal abstract class PathSegment
+    {
+    }
+
+    /// <summary>An arc segment (a:arcTo); ReadArcTo keeps none of its attributes.</summary>
+    internal class ArcPathSegment : PathSegment
+    {
+    }
+
+    /// <summary>The segment that closes a path (a:close).</summary>
+    internal class ClosePathSegment : PathSegment
+    {
+    }
+
+    /// <summary>As ReadLongCountPair (ChartXmlReader.GenericParts.cs) fills it.</summary>
+    internal class LongCountPair
+    {
+        public long Numerator;
+        public long Denominator;
+    }
+
+    /// <summary>As ParseDisplayBlanksAs (ChartXmlReader.6.cs) fills it.</summary>
+    internal class DisplayBlanksAsHolder
+    {
+        public BlanksAs Value;
+    }
+
+    /// <summary>As ParseChartStyle (ChartXmlReader.6.cs) fills it.</summary>
+    internal class ChartElement2
+    {
+        public byte Style;
+    }
+
+    /// <summary>As ParseSeriesExtensionList (ChartXmlReader.6.cs) fills it.</summary>
+    internal class SeriesExtensionList
+    {
+        public bool Dummy;
+        public List<ChartExtensionModel> Extensions = new List<ChartExtensionModel>();
+    }
+
+    /// <summary>As ParseConditionalFormatRange (ChartXmlReader.6.cs) fills it.</summary>
+    internal class ConditionalFormatRange
+    {
+        public string Sqref;
+    }
+
+    /// <summary>As ParseDataValidationRange (ChartXmlReader.6.cs) fills it.</summary>
+    internal class DataValidationRange
+    {
+        public string Sqref;
+    }
+
+    /// <summary>As ParseIgnoredErrorRange (ChartXmlReader.6.cs) fills it.</summary>
+    internal class IgnoredErrorRange
+    {
+        public string Sqref;
+    }
+
+    /// <summary>As ReadScaleSkew (ChartXmlReader.cs) fills it.</summary>
+    internal class ScaleSkew
+    {
+        public LongCountPair c;
+        public LongCountPair d;
+    }
+
+    /// <summary>As ReadColorChoiceList (ChartXmlReader.cs) fills it.</summary>
+    internal class ColorChoiceList
+    {
+        public List<RgbColor> g = new List<RgbColor>();
+        public List<ExtendedColor> h = new List<ExtendedColor>();
+        public List<HslColor> i = new List<HslColor>();
+        public List<SystemColor> j = new List<SystemColor>();
+        public List<PresetColor> k = new List<PresetColor>();
+        public List<ColorTransforms> l = new List<ColorTransforms>();
+    }
+
+    /// <summary>As ReadNamedEmbedding (ChartXmlReader.cs) fills it.</summary>
+    internal class NamedEmbedding
+    {
+        public string d;
+        public string e;
+        public bool f;
+    }
+
+    /// <summary>As ReadIdValue (ChartXmlReader.cs) fills it.</summary>
+    internal class IdValue
+    {
+        public string b;
+    }
+
+    /// <summary>As ReadConnectorShapeLocks (ChartXmlReader.8.cs) fills it.</summary>
+    internal class ConnectorShapeLocks
+    {
+        public bool NoGroup;
+        public bool NoSelect;
+        public bool NoRotate;
+        public bool NoChangeAspect;
+        public bool NoMove;
+        public bool NoResize;
+        public bool NoEditPoints;
+        public bool NoAdjustHandles;
+        public bool NoChangeArrowheads;
+        public bool NoChangeShapeType;
+        public ExtensionList ExtensionList;
+    }
+
+    /// <summary>As ReadShapeLocks (ChartXmlReader.8.cs) fills it.</summary>
+    internal class ShapeLocks
+    {
+        public bool NoGroup;
+        public bool NoSelect;
+        public bool NoRotate;
+        public bool NoChangeAspect;
+        public bool NoMove;
+        public bool NoResize;
+        public bool NoEditPoints;
+        public bool NoAdjustHandles;
+        public bool NoChangeArrowheads;
+        public bool NoChangeShapeType;
+        public bool NoTextEdit;
+        public ExtensionList ExtensionList;
+    }
+
+    /// <summary>As ReadChartReference (ChartXmlReader.8.cs) fills it.</summary>
+    internal class ChartReference
+    {
+        public string Id;
+    }
+
+    /// <summary>As ReadDataLabelText (ChartXmlReader.7.cs) fills it.</summary>
+    internal class ChartTextElement
+    {
+        public SeriesText b;
+    }
+
+    /// <summary>As ReadCategoryReference (ChartXmlReader.7.cs) fills it.</summary>
+    internal class CategoryReference
+    {
+        public SeriesDataSource b;
+    }
+
+    /// <summary>As ReadAreaSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    internal class AreaSeriesGroup
+    {
+        public BarSeriesElement b;
+    }
+
+    /// <summary>As ReadLineSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    internal class LineSeriesGroup
+    {
+        public LineSeriesElement b;
+    }
+
+    /// <summary>As ReadPieSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    internal class PieSeriesGroup
+    {
+        public ScatterSeriesElement b;
+    }
+
+    /// <summary>As ReadRadarSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    internal class RadarSeriesGroup
+    {
+        public PictureSeriesElement b;
+    }
+
+    /// <summary>As ReadScatterSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    internal class ScatterSeriesGroup
+    {
+        public PieSeriesElement b;
+    }
+
+    /// <summary>As ReadSurfaceSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    internal class SurfaceSeriesGroup
+    {
+        public BubbleSeriesElement b;
+    }
+
+    /// <summary>As ReadBubbleSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    internal class BubbleSeriesGroup
+    {
+        public CategorySeriesElement b;
+    }
+
+    /// <summary>As ReadStockSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    internal class StockSeriesGroup
+    {
+        public RadarSeriesElement b;
+    }
+
+    /// <summary>As ReadDataPointEntry (ChartXmlReader.7.cs) fills it.</summary>
+    internal class DataPointEntry
+    {
+        public string h;
+        public GrapeCity.Documents.Excel.Drawing.OOModels.AxisStyle i;
+        public UnsignedIntValue j;
+        public BooleanValue k;
+        public BooleanValue l;
+        public MarkerElement m;
+        public DataLabel n;
+    }
+
+    /// <summary>As ReadCategoryFilterExceptions (ChartXmlReader.7.cs) fills it.</summary>
+    internal class CategoryFilterExceptions
+    {
+        public List<DataPointEntry> b = new List<DataPointEntry>();
+    }
+
+    /// <summary>As ReadPivotDisplayOptions (ChartXmlReader.7.cs) fills it.</summary>
+    internal class PivotDisplayOptions
+    {
+        public BooleanValue b;
+    }
+
+    /// <summary>As ReadColorSet (ChartXmlReader.7.cs) fills it.</summary>
+    internal class ColorSet
+    {
+        public uint u;
+        public ExtensionList s;
+        public List<RgbColor> l = new List<RgbColor>();
+        public List<ExtendedColor> m = new List<ExtendedColor>();
+        public List<HslColor> n = new List<HslColor>();
+        public List<SystemColor> o = new List<SystemColor>();
+        public List<PresetColor> p = new List<PresetColor>();
+        public List<ColorTransforms> q = new List<ColorTransforms>();
+        public List<ColorTransformLists> r = new List<ColorTransformLists>();
+    }
+
+    /// <summary>As ReadPivotFormats (ChartXmlReader.5.cs) fills it.</summary>
+    internal class PivotFormats
+    {
+        public List<PivotFormat> b = new List<PivotFormat>();
+    }
+
+    /// <summary>As ReadEffectContainer2 (ChartXmlReader.10.cs) fills it.</summary>
+    internal class EffectContainer2
+    {
+        public EffectList c;
+        public EffectContainer d;
+    }
+
+    /// <summary>As ReadPoint (ChartXmlReader.10.cs) fills it.</summary>
+    internal class Point2D2
+    {
+        public string c;
+        public string d;
+    }
+
+    /// <summary>As ReadTextRect (ChartXmlReader.10.cs) fills it.</summary>
+    internal class TextRectangle
+    {
+        public string f;
+        public string g;
+        public string h;
+        public string i;
+    }
+
+    /// <summary>As ReadAdjustHandleXY (ChartXmlReader.10.cs) fills it.</summary>
+    internal class AdjustHandleXY
+    {
+        public string i;
+        public string l;
+        public Point2D2 h;
+    }
+
+    /// <summary>As ReadAdjustHandlePolar (ChartXmlReader.10.cs) fills it.</summary>
+    internal class AdjustHandlePolar
+    {
+        public string i;
+        public string l;
+        public Point2D2 h;
+    }
+
+    /// <summary>As ReadConnectionSite (ChartXmlReader.10.cs) fills it.</summary>
+    internal class ConnectionSite
+    {
+        public string d;
+        public Point2D2 c;
+    }
+
+    /// <summary>As ReadAdjustHandleList (ChartXmlReader.10.cs) fills it.</summary>
+    internal class AdjustHandleList
+    {
+        public List<AdjustHandleXY> c = new List<AdjustHandleXY>();
+        public List<AdjustHandlePolar> d = new List<AdjustHandlePolar>();
+    }
+
+    /// <summary>As ReadConnectionSiteList (ChartXmlReader.10.cs) fills it.</summary>
+    internal class ConnectionSiteList
+    {
+        public bool d;
+        public List<ConnectionSite> c = new List<ConnectionSite>();
+    }
+
+    /// <summary>As ReadPath (ChartXmlReader.10.cs) fills it.</summary>
+    internal class GeometryPath
+    {
+        public long i;
+        public long j;
+        public FillModes k;
+        public bool l;
+        public bool m;
+        public List<PathSegment> g = new List<PathSegment>();
+    }
+
+    /// <summary>As ReadPathPoints (ChartXmlReader.10.cs) fills it.</summary>
+    internal class PathPointsSegment : PathSegment
+    {
+        /// <summary>the kind of segment the points draw (move, line, quadratic or cubic Bezier)</summary>
+        public PathSegmentKind b;
+        public List<Point2D2> a = new List<Point2D2>();
+    }
+
+    /// <summary>As ReadPresetWarpGeometry (ChartXmlReader.10.cs) fills it.</summary>
+    internal class PresetWarpGeometry
+    {
+        public string d;
+        public GuideList c;
+    }
+
+    /// <summary>As ReadDashSegment (ChartXmlReader.10.cs) fills it.</summary>
+    internal class DashSegment
+    {
+        public PercentageValue c;
+        public PercentageValue d;
+    }
+}
+
+namespace GrapeCity.Documents.Excel.Drawing.math
+{
+    /// <summary>As ReadOfficeMathInline (ChartXmlReader.12.cs) fills it.</summary>
+    internal class OfficeMathInline
+    {
+        public List<MathParagraph> c = new List<MathParagraph>();
+        public List<Drawing2> d = new List<Drawing2>();
+    }
+}
