@@ -438,7 +438,7 @@ namespace GrapeCity.Documents.Excel
                         case "id":
                             // id must fit an unsigned 32-bit value; a negative or larger number
                             // throws.
-                            result.k = UInt32.Parse(reader.ReadContentAsString());
+                            result.m = UInt32.Parse(reader.ReadContentAsString());
                             break;
                         case "name":
                             result.l = reader.ReadContentAsString();
@@ -466,7 +466,7 @@ namespace GrapeCity.Documents.Excel
                         // Both hyperlink kinds go through ReadHyperlink and differ only in the
                         // field they fill.
                         case "hlinkClick":
-                            result.h = ChartXmlReader.ReadHyperlink(reader);
+                            result.j = ChartXmlReader.ReadHyperlink(reader);
                             break;
                         case "hlinkHover":
                             result.i = ChartXmlReader.ReadHyperlink(reader);

@@ -241,7 +241,7 @@ namespace GrapeCity.Documents.Excel
 					switch (a.LocalName)
 					{
 						case "graphicFrame":
-							f.h = ReadGraphicFrame(a);
+							f.f = ReadGraphicFrame(a);
 							break;
 						case "twoCellAnchor":
 							f.j = ReadTwoCellAnchor(a);
@@ -618,7 +618,7 @@ namespace GrapeCity.Documents.Excel
 				// Elements outside the math namespace are skipped, but their subtrees are not. The
 				// next Read enters them, so math children of a foreign wrapper are still picked
 				// up.
-				if (a.NamespaceURI != ExternalDataWriter.kwh)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
 				switch (a.LocalName)
@@ -657,7 +657,7 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != ExternalDataWriter.kwh)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
 				switch (a.LocalName)
@@ -699,7 +699,7 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType == XmlNodeType.Element
-					&& a.NamespaceURI == ExternalDataWriter.kwh
+					&& a.NamespaceURI == MathNamespace
 					&& a.LocalName == "jc")
 				{
 					f.Properties = ReadMathJustification(a);
@@ -755,7 +755,7 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != ExternalDataWriter.kwh)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
 				switch (a.LocalName)
@@ -902,7 +902,7 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != ExternalDataWriter.kwh)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
 				switch (a.LocalName)
@@ -1081,9 +1081,9 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType != XmlNodeType.Element) continue;
-				// rPr in the math namespace and rPr under ExternalDataWriter.kvs are read by
+				// rPr in the math namespace and rPr under DrawingPartWriter.ANamespaceUri are read by
 				// different readers into different members.
-				if (a.NamespaceURI == ExternalDataWriter.kwh)
+				if (a.NamespaceURI == MathNamespace)
 				{
 					switch (a.LocalName)
 					{
@@ -1095,7 +1095,7 @@ namespace GrapeCity.Documents.Excel
 							break;
 					}
 				}
-				else if (a.NamespaceURI == ExternalDataWriter.kvs && a.LocalName == "rPr")
+				else if (a.NamespaceURI == DrawingPartWriter.ANamespaceUri && a.LocalName == "rPr")
 					f.Fill = ReadRunProperties2(a);
 
 				if (a.Depth <= level) break;

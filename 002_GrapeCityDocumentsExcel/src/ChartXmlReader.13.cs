@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
                 // not only direct children, so the subtree of an unrecognized element is not
                 // skipped. A recognized local name nested inside it is still dispatched. Text,
                 // whitespace and end-tag nodes fall through to the depth check.
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Unlike the other readers here, the child is matched in the DrawingML namespace,
                 // not the math namespace. An rPr in the math namespace is therefore not picked up.
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.DrawingMLNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == DrawingPartWriter.ANamespaceUri)
                 {
                     if (reader.LocalName == "rPr")
                     {
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -281,7 +281,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -828,7 +828,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -874,7 +874,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "ctrlPr")
                     {
@@ -912,7 +912,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -956,7 +956,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1007,7 +1007,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "ctrlPr")
                     {
@@ -1092,7 +1092,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1138,7 +1138,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "ctrlPr")
                     {
@@ -1176,7 +1176,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1223,7 +1223,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1288,7 +1288,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "mc")
                     {
@@ -1326,7 +1326,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "mcPr")
                     {
@@ -1364,7 +1364,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {

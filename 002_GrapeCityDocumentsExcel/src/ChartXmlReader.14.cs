@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
                 // well.
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         if (reader.LocalName == "e")
                         {
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Excel
                 // not skipped, so their descendants are still visited by this loop.
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -190,7 +190,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -282,7 +282,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -345,7 +345,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -433,7 +433,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -498,7 +498,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -559,7 +559,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -631,7 +631,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         if (reader.LocalName == "ctrlPr")
                         {
@@ -681,7 +681,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -746,7 +746,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         if (reader.LocalName == "ctrlPr")
                         {
@@ -796,7 +796,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -868,7 +868,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -928,7 +928,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -993,7 +993,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         if (reader.LocalName == "ctrlPr")
                         {
@@ -1046,7 +1046,7 @@ namespace GrapeCity.Documents.Excel
         public static GrapeCity.Documents.Excel.Drawing.math.Rotation ReadAlignmentValue(XmlReader reader)
         {
             var result = new GrapeCity.Documents.Excel.Drawing.math.Rotation();
-            var value = reader.GetAttribute("alnAt", ExternalDataWriter.MathNamespace);
+            var value = reader.GetAttribute("alnAt", MathNamespace);
             if (!string.IsNullOrEmpty(value))
             {
                 GrapeCity.Documents.Excel.Drawing.math.MathKerningValue kerning = new GrapeCity.Documents.Excel.Drawing.math.MathKerningValue();
@@ -1251,7 +1251,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static string ReadValueAttribute(XmlReader reader)
         {
-            var result = reader.GetAttribute("val", ExternalDataWriter.MathNamespace);
+            var result = reader.GetAttribute("val", MathNamespace);
             if (result == null)
             {
                 // Fallback for val written without a namespace prefix. An unprefixed attribute has
@@ -1462,7 +1462,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             // Boolean attributes accept only "true", "false", "1" and "0";
                             // anything else throws FormatException.
-                            result.SpaceFirstLastParagraph = reader.ReadContentAsBoolean();
+                            result.UseParagraphSpacing = reader.ReadContentAsBoolean();
                             break;
                         }
 
@@ -1520,25 +1520,25 @@ namespace GrapeCity.Documents.Excel
                     // negative values pass through.
                     case "numCol":
                         {
-                            result.ColumnCount = reader.ReadContentAsInt();
+                            result.ColumnNumber = reader.ReadContentAsInt();
                             break;
                         }
 
                     case "spcCol":
                         {
-                            result.ColumnSpacing = reader.ReadContentAsInt();
+                            result.ColumnSpacingEmu = reader.ReadContentAsInt();
                             break;
                         }
 
                     case "rtlCol":
                         {
-                            result.RightToLeftColumns = new bool?(reader.ReadContentAsBoolean());
+                            result.IsRightToLeftColumns = new bool?(reader.ReadContentAsBoolean());
                             break;
                         }
 
                     case "fromWordArt":
                         {
-                            result.FromWordArt = reader.ReadContentAsBoolean();
+                            result.IsWordArtCompatible = reader.ReadContentAsBoolean();
                             break;
                         }
 
@@ -1556,19 +1556,19 @@ namespace GrapeCity.Documents.Excel
 
                     case "forceAA":
                         {
-                            result.ForceAntiAlias = reader.ReadContentAsBoolean();
+                            result.ForceAntiAliasing = reader.ReadContentAsBoolean();
                             break;
                         }
 
                     case "upright":
                         {
-                            result.Upright = reader.ReadContentAsBoolean();
+                            result.UpRight = reader.ReadContentAsBoolean();
                             break;
                         }
 
                     case "compatLnSpc":
                         {
-                            result.CompatibleLineSpacing = reader.ReadContentAsBoolean();
+                            result.FontSpacingCompat = reader.ReadContentAsBoolean();
                             break;
                         }
                 }
@@ -1616,25 +1616,25 @@ namespace GrapeCity.Documents.Excel
                                 // ReadTextNormAutofit leaves the cursor on the normAutofit
                                 // element, so the next Read goes on to its first child or next
                                 // sibling.
-                                result.NormalAutofit = ChartXmlReader.ReadTextNormAutofit(reader);
+                                result.NormAutofit = ChartXmlReader.ReadTextNormAutofit(reader);
                                 break;
                             }
 
                         case "spAutoFit":
                             {
-                                result.ShapeAutoFit = ChartXmlReader.ReadTextSpAutoFit(reader);
+                                result.Autofit = ChartXmlReader.ReadTextSpAutoFit(reader);
                                 break;
                             }
 
                         case "scene3d":
                             {
-                                result.Scene3D = ChartXmlReader.ReadScene3D(reader);
+                                result.Scene3d = ChartXmlReader.ReadScene3D(reader);
                                 break;
                             }
 
                         case "sp3d":
                             {
-                                result.Shape3D = ChartXmlReader.ReadShape3D(reader);
+                                result.Sp3d = ChartXmlReader.ReadShape3D(reader);
                                 break;
                             }
 

@@ -405,19 +405,19 @@ namespace GrapeCity.Documents.Excel
                         // ReadContentAsBoolean follows XML Schema boolean, so "1" and "0" are
                         // accepted as well as "true" and "false".
                         var oW = reader.ReadContentAsBoolean();
-                        oObj.Kumimoji = oW;
+                        oObj.bs = oW;
                         {
                         }
                         break;
                     case "lang":
                         var oX = reader.ReadContentAsString();
-                        oObj.Language = oX;
+                        oObj.bt = oX;
                         {
                         }
                         break;
                     case "altLang":
                         var oY = reader.ReadContentAsString();
-                        oObj.AlternativeLanguage = oY;
+                        oObj.bu = oY;
                         {
                         }
                         break;
@@ -457,68 +457,68 @@ namespace GrapeCity.Documents.Excel
                         break;
                     case "kern":
                         var o4 = reader.ReadContentAsInt();
-                        oObj.Kerning = (int?)o4;
+                        oObj.cf = (int?)o4;
                         {
                         }
                         break;
                     case "cap":
                         var o5 = reader.ReadContentAsString();
-                        oObj.Caps = (CapsStyle)Enum.Parse(typeof(CapsStyle), o5);
+                        oObj.cg = (CapsStyle)Enum.Parse(typeof(CapsStyle), o5);
                         {
                         }
                         break;
                     case "spc":
                         var o6 = reader.ReadContentAsInt();
-                        oObj.Spacing = (int?)o6;
+                        oObj.ch = (int?)o6;
                         {
                         }
                         break;
                     case "normalizeH":
                         var o7 = reader.ReadContentAsBoolean();
-                        oObj.NormalizeHeight = o7;
+                        oObj.cj = o7;
                         {
                         }
                         break;
                     case "baseline":
                         var o8 = ReadPercentageValue(reader);
-                        oObj.Baseline = o8;
+                        oObj.ck = o8;
                         {
                         }
                         break;
                     case "noProof":
                         var o9 = reader.ReadContentAsBoolean();
-                        oObj.NoProof = o9;
+                        oObj.cm = o9;
                         {
                         }
                         break;
                     case "dirty":
                         var pa = reader.ReadContentAsBoolean();
-                        oObj.Dirty = pa;
+                        oObj.cn = pa;
                         {
                         }
                         break;
                     case "err":
                         var pb = reader.ReadContentAsBoolean();
-                        oObj.SpellingError = pb;
+                        oObj.co = pb;
                         {
                         }
                         break;
                     case "smtClean":
                         var pc = reader.ReadContentAsBoolean();
-                        oObj.SmartTagClean = pc;
+                        oObj.cp = pc;
                         {
                         }
                         break;
                     case "smtId":
                         var pd = reader.ReadContentAsString();
                         // uint.Parse throws on negative or non-numeric text.
-                        oObj.SmartTagId = uint.Parse(pd);
+                        oObj.cq = uint.Parse(pd);
                         {
                         }
                         break;
                     case "bmk":
                         var pe = reader.ReadContentAsString();
-                        oObj.Bookmark = pe;
+                        oObj.cr = pe;
                         {
                         }
                         break;
@@ -542,85 +542,85 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "ln":
                             var pg = ReadLineProperties(reader);
-                            oObj.Line = pg;
+                            oObj.ay = pg;
                             {
                             }
                             break;
                         case "noFill":
                             var ph = ReadNoFill(reader);
-                            oObj.NoFill = ph;
+                            oObj.az = ph;
                             {
                             }
                             break;
                         case "solidFill":
                             var pi = ReadSolidFill(reader);
-                            oObj.SolidFill = pi;
+                            oObj.ba = pi;
                             {
                             }
                             break;
                         case "gradFill":
                             var pj = ReadGradientFill(reader);
-                            oObj.GradientFill = pj;
+                            oObj.bb = pj;
                             {
                             }
                             break;
                         case "blipFill":
                             var pk = ReadBlipFill(reader);
-                            oObj.BlipFill = pk;
+                            oObj.afr = pk;
                             {
                             }
                             break;
                         case "pattFill":
                             var pl = ReadPatternFill(reader);
-                            oObj.PatternFill = pl;
+                            oObj.bc = pl;
                             {
                             }
                             break;
                         case "grpFill":
                             var pm = ReadGroupFill(reader);
-                            oObj.GroupFill = pm;
+                            oObj.bd = pm;
                             {
                             }
                             break;
                         case "effectLst":
                             var pn = ReadEffectList(reader);
-                            oObj.EffectList = pn;
+                            oObj.be = pn;
                             {
                             }
                             break;
                         case "effectDag":
                             var po = ReadEffectContainer(reader);
-                            oObj.EffectDag = po;
+                            oObj.bf = po;
                             {
                             }
                             break;
                         case "highlight":
                             var pp = ReadColorChoice(reader);
-                            oObj.Highlight = pp;
+                            oObj.bg = pp;
                             {
                             }
                             break;
                         case "uLnTx":
                             var pq = ReadUnderlineFollowText(reader);
-                            oObj.UnderlineLineFollowText = pq;
+                            oObj.bh = pq;
                             {
                             }
                             break;
                         case "uLn":
                             var pr = ReadLineProperties(reader);
-                            oObj.UnderlineLine = pr;
+                            oObj.bi = pr;
                             {
                             }
                             break;
                         case "uFillTx":
                             var ps = ReadUnderlineFillFollowText(reader);
-                            oObj.UnderlineFillFollowText = ps;
+                            oObj.bj = ps;
                             {
                             }
                             break;
                         case "uFill":
                             var pt = ReadFillProperties2(reader);
-                            oObj.UnderlineFill = pt;
+                            oObj.bk = pt;
                             {
                             }
                             break;
@@ -628,25 +628,25 @@ namespace GrapeCity.Documents.Excel
                         // property they fill.
                         case "latin":
                             var pu = ReadTextFont(reader);
-                            oObj.LatinFont = pu;
+                            oObj.bl = pu;
                             {
                             }
                             break;
                         case "ea":
                             var pv = ReadTextFont(reader);
-                            oObj.EastAsianFont = pv;
+                            oObj.bm = pv;
                             {
                             }
                             break;
                         case "cs":
                             var pw = ReadTextFont(reader);
-                            oObj.ComplexScriptFont = pw;
+                            oObj.bn = pw;
                             {
                             }
                             break;
                         case "sym":
                             var px = ReadTextFont(reader);
-                            oObj.SymbolFont = px;
+                            oObj.bo = px;
                             {
                             }
                             break;
@@ -664,7 +664,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "extLst":
                             var qa = ReadExtensionList(reader);
-                            oObj.ExtensionList = qa;
+                            oObj.br = qa;
                             {
                             }
                             break;
@@ -737,13 +737,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "pos":
                         var oW = reader.ReadContentAsInt();
-                        oObj.Position = (int)oW;
+                        oObj.e = (int)oW;
                         {
                         }
                         break;
                     case "algn":
                         var oX = reader.ReadContentAsString();
-                        oObj.Alignment = (ParagraphAlignment2)Enum.Parse(typeof(ParagraphAlignment2), oX);
+                        oObj.g = (ParagraphAlignment2)Enum.Parse(typeof(ParagraphAlignment2), oX);
                         {
                         }
                         break;
@@ -893,19 +893,19 @@ namespace GrapeCity.Documents.Excel
                     case "marL":
                         // marL and indent are EMU values in DrawingML, and indent may be negative.
                         var pa = reader.ReadContentAsInt();
-                        oObj.MarginLeft = (int?)pa;
+                        oObj.at = (int?)pa;
                         {
                         }
                         break;
                     case "marR":
                         var pb = reader.ReadContentAsInt();
-                        oObj.MarginRight = (int)pb;
+                        oObj.au = (int)pb;
                         {
                         }
                         break;
                     case "lvl":
                         var pc = reader.ReadContentAsInt();
-                        oObj.Level = (int)pc;
+                        oObj.av = (int)pc;
                         {
                         }
                         break;
@@ -923,37 +923,37 @@ namespace GrapeCity.Documents.Excel
                         break;
                     case "defTabSz":
                         var pf = reader.ReadContentAsInt();
-                        oObj.DefaultTabSize = (int)pf;
+                        oObj.ay = (int)pf;
                         {
                         }
                         break;
                     case "rtl":
                         var pg = reader.ReadContentAsBoolean();
-                        oObj.RightToLeft = pg;
+                        oObj.az = pg;
                         {
                         }
                         break;
                     case "eaLnBrk":
                         var ph = reader.ReadContentAsBoolean();
-                        oObj.EastAsianLineBreak = ph;
+                        oObj.ba = ph;
                         {
                         }
                         break;
                     case "fontAlgn":
                         var pi = reader.ReadContentAsString();
-                        oObj.FontAlignment = (TextVerticalAlignment)Enum.Parse(typeof(TextVerticalAlignment), pi);
+                        oObj.bb = (TextVerticalAlignment)Enum.Parse(typeof(TextVerticalAlignment), pi);
                         {
                         }
                         break;
                     case "latinLnBrk":
                         var pj = reader.ReadContentAsBoolean();
-                        oObj.LatinLineBreak = pj;
+                        oObj.bc = pj;
                         {
                         }
                         break;
                     case "hangingPunct":
                         var pk = reader.ReadContentAsBoolean();
-                        oObj.HangingPunctuation = pk;
+                        oObj.bd = pk;
                         {
                         }
                         break;
@@ -992,7 +992,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "buClrTx":
                             var pq = ReadBulletColorFollowText(reader);
-                            oObj.BulletColorFollowText = pq;
+                            oObj.af = pq;
                             {
                             }
                             break;
@@ -1004,25 +1004,25 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "buSzTx":
                             var ps = ReadBulletSizeFollowText(reader);
-                            oObj.BulletSizeFollowText = ps;
+                            oObj.ah = ps;
                             {
                             }
                             break;
                         case "buSzPct":
                             var pt = ReadBulletSizePercent(reader);
-                            oObj.BulletSizePercent = pt;
+                            oObj.ai = pt;
                             {
                             }
                             break;
                         case "buSzPts":
                             var pu = ReadBulletSizePoints(reader);
-                            oObj.BulletSizePoints = pu;
+                            oObj.aj = pu;
                             {
                             }
                             break;
                         case "buFontTx":
                             var pv = ReadBulletFontFollowText(reader);
-                            oObj.BulletFontFollowText = pv;
+                            oObj.ak = pv;
                             {
                             }
                             break;
@@ -1040,37 +1040,37 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "buAutoNum":
                             var py = ReadAutoNumberBullet(reader);
-                            oObj.AutoNumberBullet = py;
+                            oObj.an = py;
                             {
                             }
                             break;
                         case "buChar":
                             var pz = ReadCharBullet(reader);
-                            oObj.CharBullet = pz;
+                            oObj.ao = pz;
                             {
                             }
                             break;
                         case "buBlip":
                             var qa = ReadPictureBullet(reader);
-                            oObj.PictureBullet = qa;
+                            oObj.ap = qa;
                             {
                             }
                             break;
                         case "tabLst":
                             var qb = ReadTabList(reader);
-                            oObj.TabList = qb;
+                            oObj.aq = qb;
                             {
                             }
                             break;
                         case "defRPr":
                             var qc = ReadRunProperties2(reader);
-                            oObj.DefaultRunProperties = qc;
+                            oObj.ar = qc;
                             {
                             }
                             break;
                         case "extLst":
                             var qd = ReadExtensionList(reader);
-                            oObj.ExtensionList = qd;
+                            oObj.@as = qd;
                             {
                             }
                             break;

@@ -575,15 +575,15 @@ namespace GrapeCity.Documents.Excel {
               break;
             }
             case "showVertBorder": {
-              obj.i = ReadBooleanValue(reader);
+              obj.c = ReadBooleanValue(reader);
               break;
             }
             case "showOutline": {
-              obj.j = ReadBooleanValue(reader);
+              obj.d = ReadBooleanValue(reader);
               break;
             }
             case "showKeys": {
-              obj.k = ReadBooleanValue(reader);
+              obj.e = ReadBooleanValue(reader);
               break;
             }
             case "spPr": {

@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
 							result.Index = ReadUnsignedIntValue(reader);
 							break;
 						case "delete":
-							result.Delete = ReadBooleanValue(reader);
+							result.f = ReadBooleanValue(reader);
 							break;
 						case "txPr":
 							result.TextProperties = ReadTextBody(reader);
@@ -84,9 +84,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a legend. The pos, align and overlay attributes are read first, then the children,
 		/// so a legendPos or overlay child replaces the value taken from the attribute.
 		/// </summary>
-		public static ChartLegend ParseLegend(XmlReader reader)
+		public static Legend ParseLegend(XmlReader reader)
 		{
-			ChartLegend result = new ChartLegend();
+			Legend result = new Legend();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
@@ -100,7 +100,7 @@ namespace GrapeCity.Documents.Excel
 							result.Align = (AlignValue)Enum.Parse(typeof(AlignValue), reader.ReadContentAsString());
 							break;
 						case "overlay":
-							result.Overlay = (BooleanValue)reader.ReadContentAsBoolean();
+							result.m = (BooleanValue)reader.ReadContentAsBoolean();
 							break;
 					}
 				}
@@ -131,7 +131,7 @@ namespace GrapeCity.Documents.Excel
 							result.Layout = ReadChartLayout(reader);
 							break;
 						case "overlay":
-							result.Overlay = ReadBooleanValue(reader);
+							result.m = ReadBooleanValue(reader);
 							break;
 						case "spPr":
 							result.ShapeProperties = ReadShapeProperties(reader);
@@ -174,9 +174,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the chart element. A repeated child replaces the earlier one, except pivotFmt,
 		/// which is appended.
 		/// </summary>
-		public static ChartElement ParseChart(XmlReader reader)
+		public static ChartModel ParseChart(XmlReader reader)
 		{
-			ChartElement result = new ChartElement();
+			ChartModel result = new ChartModel();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Excel
 							result.DisplayBlanksAs = ParseDisplayBlanksAs(reader);
 							break;
 						case "showDLblsOverMax":
-							result.ShowDataLabelsOverMaximum = ReadBooleanValue(reader);
+							result.z = ReadBooleanValue(reader);
 							break;
 						case "extLst":
 							result.ExtensionList = ReadExtensionListWithFlag(reader);
@@ -324,19 +324,19 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "chartObject":
-							result.ChartObject = ReadBooleanValue(reader);
+							result.f = ReadBooleanValue(reader);
 							break;
 						case "data":
-							result.Data = ReadBooleanValue(reader);
+							result.g = ReadBooleanValue(reader);
 							break;
 						case "formatting":
-							result.Formatting = ReadBooleanValue(reader);
+							result.h = ReadBooleanValue(reader);
 							break;
 						case "selection":
-							result.Selection = ReadBooleanValue(reader);
+							result.i = ReadBooleanValue(reader);
 							break;
 						case "userInterface":
-							result.UserInterface = ReadBooleanValue(reader);
+							result.j = ReadBooleanValue(reader);
 							break;
 					}
 				}
@@ -363,13 +363,13 @@ namespace GrapeCity.Documents.Excel
 						case "alignWithMargins":
 							// ReadContentAsBoolean accepts "true", "false", "1" and "0" and throws
 							// on anything else.
-							result.AlignWithMargins = reader.ReadContentAsBoolean();
+							result.p = reader.ReadContentAsBoolean();
 							break;
 						case "differentOddEven":
-							result.DifferentOddEven = reader.ReadContentAsBoolean();
+							result.q = reader.ReadContentAsBoolean();
 							break;
 						case "differentFirst":
-							result.DifferentFirst = reader.ReadContentAsBoolean();
+							result.r = reader.ReadContentAsBoolean();
 							break;
 					}
 				}
@@ -391,27 +391,27 @@ namespace GrapeCity.Documents.Excel
 						case "oddHeader":
 							// Each text child is consumed whole, so noRead keeps the loop from
 							// skipping the node that follows it.
-							result.OddHeader = reader.ReadElementContentAsString();
+							result.j = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "oddFooter":
-							result.OddFooter = reader.ReadElementContentAsString();
+							result.k = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "evenHeader":
-							result.EvenHeader = reader.ReadElementContentAsString();
+							result.l = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "evenFooter":
-							result.EvenFooter = reader.ReadElementContentAsString();
+							result.m = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "firstHeader":
-							result.FirstHeader = reader.ReadElementContentAsString();
+							result.n = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "firstFooter":
-							result.FirstFooter = reader.ReadElementContentAsString();
+							result.o = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 					}
@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Excel
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "id")
-						result.Id = reader.ReadContentAsString();
+						result.d = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}
@@ -488,7 +488,7 @@ namespace GrapeCity.Documents.Excel
 				if (reader.NodeType == XmlNodeType.Element)
 				{
 					if (reader.LocalName == "autoUpdate")
-						result.AutoUpdate = ReadBooleanValue(reader);
+						result.c = ReadBooleanValue(reader);
 				}
 				if (reader.Depth <= depth)
 					break;
@@ -500,9 +500,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads pageSetup from attributes only. Unknown attributes are skipped.
 		/// </summary>
-		public static PageSetup ParsePageSetup(XmlReader reader)
+		public static ChartPageSetup ParsePageSetup(XmlReader reader)
 		{
-			PageSetup result = new PageSetup();
+			ChartPageSetup result = new ChartPageSetup();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
@@ -549,9 +549,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads printSettings. An empty element returns default settings.
 		/// </summary>
-		public static PrintSettings ParsePrintSettings(XmlReader reader)
+		public static ChartPrintSettings ParsePrintSettings(XmlReader reader)
 		{
-			PrintSettings result = new PrintSettings();
+			ChartPrintSettings result = new ChartPrintSettings();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -592,9 +592,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a whole chartSpace into a ChartModel and links its series to chart data once
 		/// everything is read.
 		/// </summary>
-		public static ChartModel ParseChartSpace(XmlReader reader)
+		public static ChartDocument ParseChartSpace(XmlReader reader)
 		{
-			ChartModel result = new ChartModel();
+			ChartDocument result = new ChartDocument();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -620,7 +620,7 @@ namespace GrapeCity.Documents.Excel
 							result.RoundedCorners = ReadBooleanValue(reader);
 							break;
 						case "style":
-							result.Style = ParseChartStyle(reader);
+							result.y = ParseChartStyle(reader);
 							break;
 						case "AlternateContent":
 							// AlternateContent is kept as raw outer XML instead of being parsed.
@@ -629,7 +629,7 @@ namespace GrapeCity.Documents.Excel
 							noRead = true;
 							break;
 						case "clrMapOvr":
-							result.ColorMapOverride = ParseColorMapOverride(reader);
+							result.ac = ParseColorMapOverride(reader);
 							break;
 						case "pivotSource":
 							result.PivotSource = ParsePivotSource(reader);
@@ -729,7 +729,7 @@ namespace GrapeCity.Documents.Excel
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "uri")
-						result.Uri = reader.ReadContentAsString();
+						result.h = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}
@@ -750,10 +750,10 @@ namespace GrapeCity.Documents.Excel
 							result.Layout = ReadChartLayout(reader);
 							break;
 						case "dlblFieldTable":
-							result.DataLabelFieldTable = ReadDataLabelFieldTable(reader);
+							result.f = ReadDataLabelFieldTable(reader);
 							break;
 						case "showDataLabelsRange":
-							result.ShowDataLabelsRange = ReadBooleanValue(reader);
+							result.g = ReadBooleanValue(reader);
 							break;
 					}
 				}
@@ -812,7 +812,7 @@ namespace GrapeCity.Documents.Excel
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "uri")
-						result.Uri = reader.ReadContentAsString();
+						result.h = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}
@@ -836,7 +836,7 @@ namespace GrapeCity.Documents.Excel
 							result.ShowLeaderLines = ReadBooleanValue(reader);
 							break;
 						case "showDataLabelsRange":
-							result.ShowDataLabelsRange = ReadBooleanValue(reader);
+							result.g = ReadBooleanValue(reader);
 							break;
 						case "spPr":
 							result.ShapeProperties = ReadShapeProperties(reader);
@@ -864,7 +864,7 @@ namespace GrapeCity.Documents.Excel
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "id")
-						result.Id = reader.ReadContentAsString();
+						result.d = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}

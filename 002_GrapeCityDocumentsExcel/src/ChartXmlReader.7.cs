@@ -348,11 +348,11 @@ namespace GrapeCity.Documents.Excel
                         readValueAtEnd = true;
                         break;
                     case "f":
-                        result.e = reader.ReadElementContentAsString();
+                        result.c = reader.ReadElementContentAsString();
                         readValueAtEnd = true;
                         break;
                     case "dlblFieldTableCache":
-                        result.f = ReadStringCache(reader);
+                        result.d = ReadStringCache(reader);
                         break;
                     }
                 }
@@ -484,12 +484,12 @@ namespace GrapeCity.Documents.Excel
                 {
                 case "macro":
                     // An empty attribute gives an empty string, not null.
-                    result.i = reader.ReadContentAsString();
+                    result.d = reader.ReadContentAsString();
                     break;
                 case "fPublished":
                     // Same boolean rule as element content: "true", "false", "1" or "0", otherwise
                     // an exception.
-                    result.j = reader.ReadContentAsBoolean();
+                    result.f = reader.ReadContentAsBoolean();
                     break;
                 }
             }
@@ -513,7 +513,7 @@ namespace GrapeCity.Documents.Excel
                         result.f = ReadNonVisualGraphicFrame(reader);
                         break;
                     case "xfrm":
-                        result.g = ReadTransform2D(reader);
+                        result.b = ReadTransform2D(reader);
                         break;
                     }
                 }
@@ -717,89 +717,89 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                     case "tint":
-                        result.ac.Add(ReadFactorTransform(reader));
+                        result.TintSequence.Add(ReadFactorTransform(reader));
                         break;
                     case "shade":
-                        result.ad.Add(ReadFactorTransform(reader));
+                        result.ShadeSequence.Add(ReadFactorTransform(reader));
                         break;
                     case "comp":
-                        result.ae.Add(ReadComposeTransform(reader));
+                        result.CompSequence.Add(ReadComposeTransform(reader));
                         break;
                     case "inv":
-                        result.af.Add(ReadInverseTransform(reader));
+                        result.InvSequence.Add(ReadInverseTransform(reader));
                         break;
                     case "gray":
-                        result.ag.Add(ReadGrayscaleTransform(reader));
+                        result.GraySequence.Add(ReadGrayscaleTransform(reader));
                         break;
                     case "alpha":
-                        result.ah.Add(ReadFactorTransform(reader));
+                        result.AlphaSequence.Add(ReadFactorTransform(reader));
                         break;
                     case "alphaMod":
-                        result.ai.Add(ReadModulateTransform(reader));
+                        result.AlphaModSequence.Add(ReadModulateTransform(reader));
                         break;
                     case "alphaOff":
-                        result.aj.Add(ReadOffsetTransform(reader));
+                        result.AlphaOffSequence.Add(ReadOffsetTransform(reader));
                         break;
                     case "hue":
-                        result.ak.Add(ReadHueValue(reader));
+                        result.HueSequence.Add(ReadHueValue(reader));
                         break;
                     case "hueMod":
-                        result.al.Add(ReadModulateTransform(reader));
+                        result.HueModSequence.Add(ReadModulateTransform(reader));
                         break;
                     case "hueOff":
-                        result.am.Add(ReadHueOffsetValue(reader));
+                        result.HueOffSequence.Add(ReadHueOffsetValue(reader));
                         break;
                     case "sat":
-                        result.an.Add(ReadPercentageTransform(reader));
+                        result.SatSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "satMod":
-                        result.ao.Add(ReadPercentageTransform(reader));
+                        result.SatModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "satOff":
-                        result.ap.Add(ReadPercentageTransform(reader));
+                        result.SatOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "lum":
-                        result.aq.Add(ReadPercentageTransform(reader));
+                        result.LumSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "lumMod":
-                        result.ar.Add(ReadPercentageTransform(reader));
+                        result.LumModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "lumOff":
                         // "as" is a C# keyword, so the member needs the verbatim prefix.
-                        result.@as.Add(ReadPercentageTransform(reader));
+                        result.LumOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "red":
-                        result.at.Add(ReadPercentageTransform(reader));
+                        result.RedSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "redMod":
-                        result.au.Add(ReadPercentageTransform(reader));
+                        result.RedModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "redOff":
-                        result.av.Add(ReadPercentageTransform(reader));
+                        result.RedOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "green":
-                        result.aw.Add(ReadPercentageTransform(reader));
+                        result.GreenSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "greenMod":
-                        result.ax.Add(ReadPercentageTransform(reader));
+                        result.GreenModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "greenOff":
-                        result.ay.Add(ReadPercentageTransform(reader));
+                        result.GreenOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "blue":
-                        result.az.Add(ReadPercentageTransform(reader));
+                        result.BlueSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "blueMod":
-                        result.ba.Add(ReadPercentageTransform(reader));
+                        result.BlueModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "blueOff":
-                        result.bb.Add(ReadPercentageTransform(reader));
+                        result.BlueOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "gamma":
-                        result.bc.Add(ReadGammaTransform(reader));
+                        result.GammaSequence.Add(ReadGammaTransform(reader));
                         break;
                     case "invGamma":
-                        result.bd.Add(ReadCustomColorTransform(reader));
+                        result.InvGammaSequence.Add(ReadCustomColorTransform(reader));
                         break;
                     }
                 }

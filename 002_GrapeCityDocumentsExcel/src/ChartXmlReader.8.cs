@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "val")
 				{
-					color.Value = reader.ReadContentAsString();
+					color.bf = reader.ReadContentAsString();
 				}
 			}
 			reader.MoveToElement();
@@ -340,22 +340,22 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "scrgbClr":
-							choice.ScRgbColor = ReadRgbColor(reader);
+							choice.afp = ReadRgbColor(reader);
 							break;
 						case "srgbClr":
-							choice.SrgbColor = ReadExtendedColor(reader);
+							choice.afq = ReadExtendedColor(reader);
 							break;
 						case "hslClr":
 							choice.HslColor = ReadHslColor(reader);
 							break;
 						case "sysClr":
-							choice.SystemColor = ReadSystemColor(reader);
+							choice.afs = ReadSystemColor(reader);
 							break;
 						case "schemeClr":
-							choice.SchemeColor = ReadPresetColor(reader);
+							choice.aft = ReadPresetColor(reader);
 							break;
 						case "prstClr":
-							choice.PresetColor = ReadColorTransform2(reader);
+							choice.afu = ReadColorTransform2(reader);
 							break;
 						case "styleClr":
 							choice.StyleColor = ReadColorTransform(reader);
@@ -556,7 +556,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "name")
 				{
-					slicer.Name = NameFormatter.Format(reader.ReadContentAsString());
+					slicer.b = NameFormatter.Format(reader.ReadContentAsString());
 				}
 			}
 			reader.MoveToElement();
@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "name")
 				{
-					slicer.Name = NameFormatter.Format(reader.ReadContentAsString());
+					slicer.b = NameFormatter.Format(reader.ReadContentAsString());
 				}
 			}
 			reader.MoveToElement();
@@ -879,16 +879,16 @@ namespace GrapeCity.Documents.Excel
 				switch (reader.LocalName)
 				{
 					case "noGrp":
-						locks.NoGroup = reader.ReadContentAsBoolean();
+						locks.i = reader.ReadContentAsBoolean();
 						break;
 					case "noDrilldown":
-						locks.NoDrilldown = reader.ReadContentAsBoolean();
+						locks.j = reader.ReadContentAsBoolean();
 						break;
 					case "noSelect":
-						locks.NoSelect = reader.ReadContentAsBoolean();
+						locks.k = reader.ReadContentAsBoolean();
 						break;
 					case "noChangeAspect":
-						locks.NoChangeAspect = reader.ReadContentAsBoolean();
+						locks.l = reader.ReadContentAsBoolean();
 						break;
 					case "noMove":
 						locks.NoMove = reader.ReadContentAsBoolean();
@@ -974,7 +974,7 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "hlinkClick":
-							properties.HyperlinkClick = ReadHyperlink(reader);
+							properties.j = ReadHyperlink(reader);
 							break;
 						case "hlinkHover":
 							properties.HyperlinkHover = ReadHyperlink(reader);
@@ -1112,7 +1112,7 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "grpSpLocks":
-							properties.GroupShapeLocks = ReadGroupShapeLocks(reader);
+							properties.c = ReadGroupShapeLocks(reader);
 							break;
 						case "extLst":
 							properties.ExtensionList = ReadExtensionList(reader);
@@ -1150,10 +1150,10 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "graphicFrameLocks":
-							properties.GraphicFrameLocks = ReadGraphicFrameLocks(reader);
+							properties.c = ReadGraphicFrameLocks(reader);
 							break;
 						case "extLst":
-							properties.ExtensionList = ReadExtensionList(reader);
+							properties.d = ReadExtensionList(reader);
 							break;
 					}
 				}

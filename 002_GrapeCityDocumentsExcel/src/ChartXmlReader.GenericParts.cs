@@ -211,7 +211,7 @@ internal partial class ChartXmlReader
             {
                 case "spid":
                     // The raw attribute text is stored as is, with no conversion.
-                    model.Spid = reader.Value;
+                    model.a = reader.Value;
                     break;
             }
         }
@@ -450,10 +450,10 @@ internal partial class ChartXmlReader
             switch (reader.LocalName)
             {
                 case "x":
-                    model.OffX = reader.ReadContentAsLong();
+                    model.c = reader.ReadContentAsLong();
                     break;
                 case "y":
-                    model.OffY = reader.ReadContentAsLong();
+                    model.d = reader.ReadContentAsLong();
                     break;
             }
         }
@@ -480,10 +480,10 @@ internal partial class ChartXmlReader
             switch (reader.LocalName)
             {
                 case "cx":
-                    model.CX = reader.ReadContentAsLong();
+                    model.c = reader.ReadContentAsLong();
                     break;
                 case "cy":
-                    model.CY = reader.ReadContentAsLong();
+                    model.d = reader.ReadContentAsLong();
                     break;
             }
         }
@@ -1198,7 +1198,7 @@ internal partial class ChartXmlReader
                 case "val":
                     // Enum.Parse is case-sensitive and throws ArgumentException for a name not in
                     // PresetColorName.
-                    model.Value = (PresetColorName)Enum.Parse(typeof(PresetColorName), reader.ReadContentAsString());
+                    model.bf = (PresetColorName)Enum.Parse(typeof(PresetColorName), reader.ReadContentAsString());
                     break;
             }
         }
