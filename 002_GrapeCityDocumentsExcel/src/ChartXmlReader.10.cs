@@ -396,7 +396,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             // int.Parse throws on non-integer text or on a value outside the Int32
                             // range.
-                            case "id": model.c = int.Parse(reader.ReadContentAsString()); break;
+                            case "id": model.Id = int.Parse(reader.ReadContentAsString()); break;
                             case "idx": model.d = int.Parse(reader.ReadContentAsString()); break;
                         }
                     }

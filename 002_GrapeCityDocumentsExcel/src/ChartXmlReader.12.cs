@@ -726,7 +726,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (a.LocalName == "val"
 					&& Enum.TryParse(a.ReadContentAsString(), true, out MathJustification val))
-					f.StartAlias = val;
+					f.b = val;
 			}
 			a.MoveToElement();
 			return f;

@@ -1396,13 +1396,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "fontScale":
                         {
-                            result.FontScale = ChartXmlReader.ReadPercentageValue(reader);
+                            result.FontScale = ChartXmlReader.ReadPercentageValue(reader).b;
                             break;
                         }
 
                     case "lnSpcReduction":
                         {
-                            result.LineSpacingReduction = ChartXmlReader.ReadPercentageValue(reader);
+                            result.LnSpcReduction = ChartXmlReader.ReadPercentageValue(reader);
                             break;
                         }
                 }

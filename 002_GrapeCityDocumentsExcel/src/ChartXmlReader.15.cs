@@ -356,7 +356,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "gradFill":
                             var pc = ReadGradientFill(reader);
-                            oObj.GradientFill = pc;
+                            oObj.GradFill = pc;
                             {
                             }
                             break;
@@ -368,13 +368,13 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "pattFill":
                             var pe = ReadPatternFill(reader);
-                            oObj.PatternFill = pe;
+                            oObj.PattFill = pe;
                             {
                             }
                             break;
                         case "grpFill":
                             var pf = ReadGroupFill(reader);
-                            oObj.GroupFill = pf;
+                            oObj.GrpFill = pf;
                             {
                             }
                             break;

@@ -6,8 +6,8 @@ namespace GrapeCity.Documents.Excel {
     /// Only pt children are collected, appended in document order. Any other child, including a
     /// count, is skipped.
     /// </summary>
-    public static StringCache ReadStringCache2(System.Xml.XmlReader reader) {
-      StringCache obj = new StringCache();
+    public static Drawing.OOModels.StringCache ReadStringCache2(System.Xml.XmlReader reader) {
+      Drawing.OOModels.StringCache obj = new Drawing.OOModels.StringCache();
       // An empty element yields a cache with no points, and the reader is left on the element
       // itself.
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
@@ -314,8 +314,8 @@ namespace GrapeCity.Documents.Excel {
     /// Reads the legend attributes first, then its child elements. The reader must be on the legend
     /// start tag.
     /// </summary>
-    public static Legend ReadLegend(System.Xml.XmlReader reader) {
-      Legend obj = new Legend();
+    public static fhb ReadLegend(System.Xml.XmlReader reader) {
+      fhb obj = new fhb();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -648,7 +648,7 @@ namespace GrapeCity.Documents.Excel {
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
           case "val": {
-            obj.b = (FlowEnumValue)System.Enum.Parse(typeof(FlowEnumValue), reader.ReadContentAsString());
+            obj.b = (BarShapeKind)System.Enum.Parse(typeof(BarShapeKind), reader.ReadContentAsString());
             break;
           }
         }
@@ -774,8 +774,8 @@ namespace GrapeCity.Documents.Excel {
     }
 
     // numFmt
-    public static NumberFormat ReadNumberFormat(System.Xml.XmlReader reader) {
-      NumberFormat obj = new NumberFormat();
+    public static fhw ReadNumberFormat(System.Xml.XmlReader reader) {
+      fhw obj = new fhw();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {

@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (reader.LocalName == "val")
                     {
-                        result.b = (BulletSymbolKind)Enum.Parse(typeof(BulletSymbolKind), reader.ReadContentAsString());
+                        result.b = (ChartSymbol)Enum.Parse(typeof(ChartSymbol), reader.ReadContentAsString());
                     }
                 }
                 // Moves the reader back from the last attribute to the element node. The caller's

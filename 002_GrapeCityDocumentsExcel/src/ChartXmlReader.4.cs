@@ -247,7 +247,7 @@ internal partial class ChartXmlReader
                 // Enum.Parse is case-sensitive and throws ArgumentException for a name that is not
                 // a ScatterStyle member, so one unknown value aborts the whole chart read. A
                 // numeric string is accepted and cast even when no member has that value.
-                scatterStyle.Value = (ScatterStyle)Enum.Parse(typeof(ScatterStyle), reader.ReadContentAsString());
+                scatterStyle.b = (ScatterStyle)Enum.Parse(typeof(ScatterStyle), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -323,7 +323,7 @@ internal partial class ChartXmlReader
             {
                 // Same parsing rules as ReadScatterStyle: case-sensitive, and an unknown name
                 // throws.
-                radarStyle.Value = (RadarStyle)Enum.Parse(typeof(RadarStyle), reader.ReadContentAsString());
+                radarStyle.b = (RadarStyle)Enum.Parse(typeof(RadarStyle), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -399,7 +399,7 @@ internal partial class ChartXmlReader
             {
                 // Same parsing rules as ReadScatterStyle: case-sensitive, and an unknown name
                 // throws.
-                grouping.Value = (Grouping)Enum.Parse(typeof(Grouping), reader.ReadContentAsString());
+                grouping.c = (BarGrouping)Enum.Parse(typeof(BarGrouping), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -419,7 +419,7 @@ internal partial class ChartXmlReader
             {
                 // Same parsing rules as ReadScatterStyle: case-sensitive, and an unknown name
                 // throws.
-                barDirection.Value = (BarDirection)Enum.Parse(typeof(BarDirection), reader.ReadContentAsString());
+                barDirection.c = (BarDirection)Enum.Parse(typeof(BarDirection), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -861,7 +861,7 @@ internal partial class ChartXmlReader
             {
                 // Same parsing rules as ReadScatterStyle: case-sensitive, and an unknown name
                 // throws.
-                ofPieType.Value = (OfPieType)Enum.Parse(typeof(OfPieType), reader.ReadContentAsString());
+                ofPieType.c = (OfPieKind)Enum.Parse(typeof(OfPieKind), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -1215,9 +1215,9 @@ internal partial class ChartXmlReader
         return surface3DChart;
     }
 
-    public static ShapeHolder ReadShape(XmlReader reader)
+    public static fkt ReadShape(XmlReader reader)
     {
-        ShapeHolder shape = new ShapeHolder();
+        fkt shape = new fkt();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return shape;
@@ -1227,7 +1227,7 @@ internal partial class ChartXmlReader
             if (reader.LocalName == "val")
             {
                 // Case-sensitive parse; a name that is not an AxisSide member throws.
-                shape.Value = (AxisSide)Enum.Parse(typeof(AxisSide), reader.ReadContentAsString());
+                shape.b = (AxisSide)Enum.Parse(typeof(AxisSide), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -1246,7 +1246,7 @@ internal partial class ChartXmlReader
             if (reader.LocalName == "val")
             {
                 // Case-sensitive parse; a name that is not a DisplayBlanksAs2 member throws.
-                displayBlanks.Value = (DisplayBlanksAs2)Enum.Parse(typeof(DisplayBlanksAs2), reader.ReadContentAsString());
+                displayBlanks.b = (DisplayBlanksAs2)Enum.Parse(typeof(DisplayBlanksAs2), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();

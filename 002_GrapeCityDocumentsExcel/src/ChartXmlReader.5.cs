@@ -9,9 +9,9 @@ namespace GrapeCity.Documents.Excel
 	/// </summary>	
 	internal partial class ChartXmlReader
 	{
-		public static CrossBetween ReadCrossBetween(System.Xml.XmlReader r)
+		public static fkx ReadCrossBetween(System.Xml.XmlReader r)
 		{
-			CrossBetween a = new CrossBetween();
+			fkx a = new fkx();
 
 			// Returns defaults for a bare empty element. An empty element that carries attributes
 			// still falls through, because its data is in the "val" attribute.
@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Excel
 				// case-sensitive here and throws ArgumentException for a name the enum does not
 				// define, so an unknown value stops the whole parse.
 				if(r.LocalName=="val")
-					a.b= (CrossBetweenType)Enum.Parse(typeof(CrossBetweenType),r.ReadContentAsString());
+					a.b= (CrossBetween)Enum.Parse(typeof(CrossBetween),r.ReadContentAsString());
 			}
 			// Returns the reader from the last attribute to the owner element, so the caller's
 			// depth and node-type checks see the element again.
@@ -33,9 +33,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static TickMark2 ReadTickMark(System.Xml.XmlReader r)
+		public static fkz ReadTickMark(System.Xml.XmlReader r)
 		{
-			TickMark2 a = new TickMark2();
+			fkz a = new fkz();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -44,15 +44,15 @@ namespace GrapeCity.Documents.Excel
 			while(r.MoveToNextAttribute())
 			{
 				if(r.LocalName=="val")
-					a.b= (TickMarkType)Enum.Parse(typeof(TickMarkType),r.ReadContentAsString());
+					a.b= (TickMark2)Enum.Parse(typeof(TickMark2),r.ReadContentAsString());
 			}
 			r.MoveToElement();
 			return a;
 		}
 
-		public static TickLabelPosition2 ReadTickLabelPosition(System.Xml.XmlReader r)
+		public static flb ReadTickLabelPosition(System.Xml.XmlReader r)
 		{
-			TickLabelPosition2 a = new TickLabelPosition2();
+			flb a = new flb();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Excel
 			while(r.MoveToNextAttribute())
 			{
 				if(r.LocalName=="val")
-					a.b= (TickLabelPositionType)Enum.Parse(typeof(TickLabelPositionType),r.ReadContentAsString());
+					a.b= (TickLabelPosition2)Enum.Parse(typeof(TickLabelPosition2),r.ReadContentAsString());
 			}
 			r.MoveToElement();
 			return a;
@@ -86,9 +86,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static TimeUnit2 ReadTimeUnit(System.Xml.XmlReader r)
+		public static fle ReadTimeUnit(System.Xml.XmlReader r)
 		{
-			TimeUnit2 a = new TimeUnit2();
+			fle a = new fle();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel
 			while(r.MoveToNextAttribute())
 			{
 				if(r.LocalName=="val")
-					a.b= (TimeUnitType)Enum.Parse(typeof(TimeUnitType),r.ReadContentAsString());
+					a.b= (TimeUnit2)Enum.Parse(typeof(TimeUnit2),r.ReadContentAsString());
 			}
 			r.MoveToElement();
 			return a;
@@ -122,9 +122,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static BuiltInUnit ReadBuiltInUnit(System.Xml.XmlReader r)
+		public static flh ReadBuiltInUnit(System.Xml.XmlReader r)
 		{
-			BuiltInUnit a = new BuiltInUnit();
+			flh a = new flh();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Excel
 			while(r.MoveToNextAttribute())
 			{
 				if(r.LocalName=="val")
-					a.c= (BuiltInUnitType)Enum.Parse(typeof(BuiltInUnitType),r.ReadContentAsString());
+					a.c= (BuiltInUnit)Enum.Parse(typeof(BuiltInUnit),r.ReadContentAsString());
 			}
 			r.MoveToElement();
 			return a;
@@ -326,9 +326,9 @@ namespace GrapeCity.Documents.Excel
 			return a;
 		}
 
-		public static Orientation2 ReadOrientation(System.Xml.XmlReader r)
+		public static flp ReadOrientation(System.Xml.XmlReader r)
 		{
-			Orientation2 a = new Orientation2();
+			flp a = new flp();
 
 			if(r.IsEmptyElement && !r.HasAttributes)
 				return a;
@@ -337,7 +337,7 @@ namespace GrapeCity.Documents.Excel
 			while(r.MoveToNextAttribute())
 			{
 				if(r.LocalName=="val")
-					a.b= (OrientationType)Enum.Parse(typeof(OrientationType),r.ReadContentAsString());
+					a.b= (AxisOrientation)Enum.Parse(typeof(AxisOrientation),r.ReadContentAsString());
 			}
 			r.MoveToElement();
 			return a;

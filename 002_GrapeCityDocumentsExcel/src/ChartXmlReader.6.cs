@@ -22,7 +22,7 @@ namespace GrapeCity.Documents.Excel
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "val")
-						result.Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString());
+						result.b = (AxisPosition2)Enum.Parse(typeof(AxisPosition2), reader.ReadContentAsString());
 				}
 				// Returning from the attributes makes the element the current node again; the
 				// Depth and IsEmptyElement checks, here and in the caller, rely on that.

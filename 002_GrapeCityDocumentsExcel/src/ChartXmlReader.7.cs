@@ -411,19 +411,19 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                     case "dropZoneFilter":
-                        result.f = ReadBooleanValue(reader);
+                        result.DropZoneFilter = ReadBooleanValue(reader);
                         break;
                     case "dropZoneCategories":
-                        result.g = ReadBooleanValue(reader);
+                        result.DropZoneCategories = ReadBooleanValue(reader);
                         break;
                     case "dropZoneData":
-                        result.h = ReadBooleanValue(reader);
+                        result.DropZoneData = ReadBooleanValue(reader);
                         break;
                     case "dropZoneSeries":
-                        result.i = ReadBooleanValue(reader);
+                        result.DropZoneSeries = ReadBooleanValue(reader);
                         break;
                     case "dropZonesVisible":
-                        result.j = ReadBooleanValue(reader);
+                        result.DropZonesVisible = ReadBooleanValue(reader);
                         break;
                     }
                 }
@@ -445,7 +445,7 @@ namespace GrapeCity.Documents.Excel
                 if (reader.Depth <= depth) { break; }
                 // This is the only child read. All other content is skipped.
                 if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "showExpandCollapseFieldButtons") {
-                    result.b = ReadBooleanValue(reader);
+                    result.ShowExpandCollapseFieldButtons = ReadBooleanValue(reader);
                 }
                 if (reader.Depth <= depth) { break; }
             }

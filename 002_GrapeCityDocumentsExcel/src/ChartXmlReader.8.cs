@@ -389,7 +389,7 @@ namespace GrapeCity.Documents.Excel
 					case "symbol":
 						// Enum.Parse here is case-sensitive and throws on an unknown name. It
 						// accepts a numeric string even when no member has that value.
-						style.Symbol = (BulletSymbolKind)Enum.Parse(typeof(BulletSymbolKind), reader.ReadContentAsString());
+						style.Symbol = (ChartSymbol)Enum.Parse(typeof(ChartSymbol), reader.ReadContentAsString());
 						break;
 					case "size":
 						// byte.Parse limits size to 0 to 255, so "300" throws OverflowException.

@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
 					tintEffect.c = xmlReader.ReadContentAsInt();
 					break;
 				case "amt":
-					tintEffect.d = ReadPercentageValue(xmlReader);
+					tintEffect.d = ReadPercentageValue(xmlReader).b;
 					break;
 				}
 			}
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
 				switch (xmlReader.LocalName)
 				{
 				case "sx":
-					transform.g = ReadPercentageValue(xmlReader);
+					transform.g = ReadPercentageValue(xmlReader).b;
 					break;
 				case "sy":
 					transform.h = ReadPercentageValue(xmlReader);
@@ -917,7 +917,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (xmlReader.LocalName == "blend")
 				{
-					fillOverlay.n = (BlendMode)Enum.Parse(typeof(BlendMode), xmlReader.ReadContentAsString());
+					fillOverlay.b = xmlReader.ReadContentAsString();
 				}
 			}
 			xmlReader.MoveToElement();
@@ -1181,7 +1181,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (xmlReader.LocalName == "blend")
 				{
-					blendEffect.d = (BlendMode)Enum.Parse(typeof(BlendMode), xmlReader.ReadContentAsString());
+					blendEffect.b = xmlReader.ReadContentAsString();
 				}
 			}
 			xmlReader.MoveToElement();

@@ -700,9 +700,9 @@ namespace GrapeCity.Documents.Excel
             return value;
         }
 
-        public static IntValue ReadIntValue(XmlReader reader)
+        public static IndexedItem ReadIntValue(XmlReader reader)
         {
-            var value = new IntValue();
+            var value = new IndexedItem();
 
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return value;
@@ -801,10 +801,10 @@ namespace GrapeCity.Documents.Excel
                             ext.g = ReadDataLabelRangeCache(reader);
                             break;
                         case "pivotOptions":
-                            ext.i = ReadPivotDropZones(reader);
+                            ext.PivotOptions = ReadPivotDropZones(reader);
                             break;
                         case "pivotOptions16":
-                            ext.j = ReadPivotFieldOptions(reader);
+                            ext.PivotOptions16 = ReadPivotFieldOptions(reader);
                             break;
                         case "dataDisplayOptions16":
                             ext.g = ReadPivotDisplayOptions(reader);
@@ -1062,9 +1062,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// pt entries are appended in document order, and ptCount is not checked against them.
         /// </summary>
-        public static StringCache ReadStringCache(XmlReader reader)
+        public static Drawing.OOModels.StringCache ReadStringCache(XmlReader reader)
         {
-            var cache = new StringCache();
+            var cache = new Drawing.OOModels.StringCache();
 
             if (reader.IsEmptyElement)
                 return cache;

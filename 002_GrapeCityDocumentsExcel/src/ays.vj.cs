@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
                         item.h = reader.ReadContentAsInt();
                         break;
                     case "zoom":
-                        item.j = ReadPercentageValue(reader);
+                        item.j = ReadPercentageValue(reader).b;
                         break;
                 }
             }
@@ -422,7 +422,7 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "thresh":
-                        item.b = ReadPercentageValue(reader);
+                        item.b = ReadPercentageValue(reader).b;
                         break;
                 }
             }
@@ -981,10 +981,10 @@ namespace GrapeCity.Documents.Excel
                         item.d = reader.ReadContentAsInt();
                         break;
                     case "sat":
-                        item.e = ReadPercentageValue(reader);
+                        item.e = ReadPercentageValue(reader).b;
                         break;
                     case "lum":
-                        item.f = ReadPercentageValue(reader);
+                        item.f = ReadPercentageValue(reader).b;
                         break;
                 }
             }
@@ -1217,7 +1217,7 @@ namespace GrapeCity.Documents.Excel
                     case "prst":
                         // The fvx name must match a member exactly, or ArgumentException ends the
                         // read.
-                        item.p = (fvx)Enum.Parse(typeof(fvx), reader.ReadContentAsString());
+                        item.p = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
                         break;
                     case "dist":
                         item.q = reader.ReadContentAsLong();
@@ -1299,16 +1299,16 @@ namespace GrapeCity.Documents.Excel
                         item.o = reader.ReadContentAsLong();
                         break;
                     case "stA":
-                        item.p = ReadPercentageValue(reader);
+                        item.p = ReadPercentageValue(reader).b;
                         break;
                     case "stPos":
-                        item.q = ReadPercentageValue(reader);
+                        item.q = ReadPercentageValue(reader).b;
                         break;
                     case "endA":
-                        item.r = ReadPercentageValue(reader);
+                        item.r = ReadPercentageValue(reader).b;
                         break;
                     case "endPos":
-                        item.s = ReadPercentageValue(reader);
+                        item.s = ReadPercentageValue(reader).b;
                         break;
                     case "dist":
                         item.t = reader.ReadContentAsLong();
@@ -1320,10 +1320,10 @@ namespace GrapeCity.Documents.Excel
                         item.v = reader.ReadContentAsInt();
                         break;
                     case "sx":
-                        item.w = ReadPercentageValue(reader);
+                        item.w = ReadPercentageValue(reader).b;
                         break;
                     case "sy":
-                        item.x = ReadPercentageValue(reader);
+                        item.x = ReadPercentageValue(reader).b;
                         break;
                     case "kx":
                         item.y = reader.ReadContentAsInt();
@@ -1360,10 +1360,10 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "tx":
-                        item.c = ReadPercentageValue(reader);
+                        item.c = ReadPercentageValue(reader).b;
                         break;
                     case "ty":
-                        item.d = ReadPercentageValue(reader);
+                        item.d = ReadPercentageValue(reader).b;
                         break;
                 }
             }
