@@ -438,16 +438,16 @@ namespace GrapeCity.Documents.Excel
                         case "id":
                             // id must fit an unsigned 32-bit value; a negative or larger number
                             // throws.
-                            result.m = UInt32.Parse(reader.ReadContentAsString());
+                            result.m = (int)UInt32.Parse(reader.ReadContentAsString());
                             break;
                         case "name":
-                            result.l = reader.ReadContentAsString();
+                            result.n = reader.ReadContentAsString();
                             break;
                         case "descr":
-                            result.m = reader.ReadContentAsString();
+                            result.o = reader.ReadContentAsString();
                             break;
                         case "hidden":
-                            result.n = reader.ReadContentAsBoolean();
+                            result.q = reader.ReadContentAsBoolean();
                             break;
                     }
             }
@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Excel
                             result.i = ChartXmlReader.ReadHyperlink(reader);
                             break;
                         case "extLst":
-                            result.j = ChartXmlReader.ReadExtensionList(reader);
+                            result.l = ChartXmlReader.ReadExtensionList(reader);
                             break;
                     }
                 }

@@ -67,10 +67,10 @@ namespace GrapeCity.Documents.Excel
 						f.b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
-						((DrawingElement)f).c = ReadGraphicFrame(a);
+						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(a);
 						break;
 					case "cxnSp":
-						((DrawingElement)f).e = ReadConnector(a);
+						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(a);
 						break;
 					case "pic":
 						f.v = ReadPicture(a);
@@ -143,10 +143,10 @@ namespace GrapeCity.Documents.Excel
 						f.b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
-						((DrawingElement)f).c = ReadGraphicFrame(a);
+						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(a);
 						break;
 					case "cxnSp":
-						((DrawingElement)f).e = ReadConnector(a);
+						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(a);
 						break;
 					case "pic":
 						f.v = ReadPicture(a);
@@ -298,10 +298,10 @@ namespace GrapeCity.Documents.Excel
 						f.d = ReadSizeExtent(a);
 						break;
 					case "sp":
-						((DrawingElement)f).a = ReadShape2(a);
+						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(a);
 						break;
 					case "grpSp":
-						((DrawingElement)f).b = ReadGroupShape(a);
+						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
 						f.c = ReadGraphicFrame(a);
@@ -357,10 +357,10 @@ namespace GrapeCity.Documents.Excel
 						f.b = ReadSizeExtent(a);
 						break;
 					case "sp":
-						((DrawingElement)f).a = ReadShape2(a);
+						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(a);
 						break;
 					case "grpSp":
-						((DrawingElement)f).b = ReadGroupShape(a);
+						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
 						f.c = ReadGraphicFrame(a);
@@ -411,7 +411,7 @@ namespace GrapeCity.Documents.Excel
 
                 if (a.NodeType != XmlNodeType.Element) continue;
 
-				DrawingElement anchor = null;
+				Drawing.OOModels.DrawingAnchor anchor = null;
                 switch (a.LocalName)
                 {
                     case "twoCellAnchor":
@@ -494,7 +494,7 @@ namespace GrapeCity.Documents.Excel
 		/// True only when the chain shape.v.a.d.e.b exists and holds a CameraToolExtension item. A
 		/// null link in the checked part of the chain gives false.
 		/// </summary>
-		private static bool HasPictureFill(DrawingElement shape)
+		private static bool HasPictureFill(Drawing.OOModels.DrawingAnchor shape)
         {
             List<BlipFillItem> supportedGeometries = null;
             if (shape != null
@@ -522,7 +522,7 @@ namespace GrapeCity.Documents.Excel
 		/// content with neither a text body nor a text field. The second is any anchor whose
 		/// graphic frame has c.c.b set while f, i and j are all null. Every other anchor is kept.
 		/// </summary>
-		private static bool ShouldKeepAnchor(DrawingElement anchor, bool bChartAnchor)
+		private static bool ShouldKeepAnchor(Drawing.OOModels.DrawingAnchor anchor, bool bChartAnchor)
         {
 			if (!bChartAnchor
 				&& anchor.w != null
@@ -533,9 +533,9 @@ namespace GrapeCity.Documents.Excel
 			if (anchor.c != null
 				&& anchor.c.c != null
 				&& anchor.c.c.b != null
-				&& anchor.c.c.b.f == null
-				&& anchor.c.c.b.i == null
-				&& anchor.c.c.b.j == null)
+				&& anchor.c.c.e.f == null
+				&& anchor.c.c.e.i == null
+				&& anchor.c.c.e.j == null)
 				return false;
 			return true;
 		}

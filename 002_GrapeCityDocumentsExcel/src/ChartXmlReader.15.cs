@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "val":
                         var oV = ReadPercentageValue(reader);
-                        oObj.Value = oV;
+                        oObj.b = oV;
                         {
                         }
                         break;
@@ -425,19 +425,19 @@ namespace GrapeCity.Documents.Excel
                         // sz is in hundredths of a point in DrawingML, so 1100 means 11 pt. It is
                         // stored unscaled.
                         var oZ = reader.ReadContentAsInt();
-                        oObj.Size = (int)oZ;
+                        oObj.bv = (int)oZ;
                         {
                         }
                         break;
                     case "b":
                         var o0 = reader.ReadContentAsBoolean();
-                        oObj.Bold = o0;
+                        oObj.bx = o0; oObj.by = true;
                         {
                         }
                         break;
                     case "i":
                         var o1 = reader.ReadContentAsBoolean();
-                        oObj.Italic = o1;
+                        oObj.bz = o1; oObj.ca = true;
                         {
                         }
                         break;
@@ -445,13 +445,13 @@ namespace GrapeCity.Documents.Excel
                         var o2 = reader.ReadContentAsString();
                         // The token must match an UnderlineStyle member name exactly, or
                         // Enum.Parse throws.
-                        oObj.Underline = (UnderlineStyle)Enum.Parse(typeof(UnderlineStyle), o2);
+                        oObj.cc = true; oObj.cb = (UnderlineStyle)Enum.Parse(typeof(UnderlineStyle), o2);
                         {
                         }
                         break;
                     case "strike":
                         var o3 = reader.ReadContentAsString();
-                        oObj.Strike = (StrikeStyle)Enum.Parse(typeof(StrikeStyle), o3);
+                        oObj.ce = true; oObj.cd = (StrikeStyle)Enum.Parse(typeof(StrikeStyle), o3);
                         {
                         }
                         break;
@@ -774,7 +774,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "tab":
                             var p0 = ReadTabStop(reader);
-                            oObj.Tabs.Add(p0);
+                            oObj.c.Add(p0);
                             {
                             }
                             break;
@@ -917,7 +917,7 @@ namespace GrapeCity.Documents.Excel
                         break;
                     case "algn":
                         var pe = reader.ReadContentAsString();
-                        oObj.Alignment = (TextJustification)Enum.Parse(typeof(TextJustification), pe);
+                        oObj.ax = (TextJustification)Enum.Parse(typeof(TextJustification), pe);
                         {
                         }
                         break;
@@ -1226,7 +1226,7 @@ namespace GrapeCity.Documents.Excel
         {
             var spOomodel = new UserShapes();
             spOomodel.Anchors = new UserShapeList();
-            var list = new List<DrawingElement>();
+            var list = new List<Drawing.OOModels.DrawingAnchor>();
             using (var reader = System.Xml.XmlReader.Create(zip.GetStream()))
             {
                 reader.MoveToContent();
@@ -1258,7 +1258,7 @@ namespace GrapeCity.Documents.Excel
         /// Attaches the targets of this part's relationships to shapes in newshapes by relationship
         /// id. Nothing changes when the part has no relationships.
         /// </summary>
-        private static void ResolveRelationships(PackagePart zip, OutputPackage context, IList<DrawingElement> newshapes)
+        private static void ResolveRelationships(PackagePart zip, OutputPackage context, IList<Drawing.OOModels.DrawingAnchor> newshapes)
         {
             var rels = PromptText.GetRelationships(context, zip);
             if (rels == null)

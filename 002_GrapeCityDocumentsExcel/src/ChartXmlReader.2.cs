@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel {
         if (reader.Depth <= depth) break;
         if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.LocalName == "pt") {
           // Duplicate pt elements are all kept, because no check on their index is made here.
-          obj.b.Add(ReadStringPoint(reader));
+          obj.e.Add(ReadStringPoint(reader));
         }
         if (reader.Depth <= depth) break;
       }
@@ -587,15 +587,15 @@ namespace GrapeCity.Documents.Excel {
               break;
             }
             case "spPr": {
-              obj.l = ReadShapeProperties(reader);
+              obj.f = ReadShapeProperties(reader);
               break;
             }
             case "txPr": {
-              obj.m = ReadTextBody(reader);
+              obj.g = ReadTextBody(reader);
               break;
             }
             case "extLst": {
-              obj.n = ReadExtensionListWithFlag(reader);
+              obj.h = ReadExtensionListWithFlag(reader);
               break;
             }
           }

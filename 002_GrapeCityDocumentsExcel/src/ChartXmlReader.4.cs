@@ -1036,10 +1036,10 @@ internal partial class ChartXmlReader
                 {
                 case "idx":
                     // If idx repeats, the last value wins.
-                    dataPoint.Index = ReadUnsignedIntValue(reader);
+                    dataPoint.c = ReadUnsignedIntValue(reader);
                     break;
                 case "spPr":
-                    dataPoint.ShapeProperties = ReadShapeProperties(reader);
+                    dataPoint.d = ReadShapeProperties(reader);
                     break;
                 }
             }
@@ -1084,7 +1084,7 @@ internal partial class ChartXmlReader
                 case "bandFmt":
                     // Each bandFmt is parsed as a data point and appended; duplicates of the same
                     // idx are kept.
-                    bandFormats.BandFormats.Add(ReadDataPoint2(reader));
+                    bandFormats.c.Add(ReadDataPoint2(reader));
                     break;
                 case "dumy":
                     // The text must be an xs:boolean literal ("true", "false", "1" or "0"). Any

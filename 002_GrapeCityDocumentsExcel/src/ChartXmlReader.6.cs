@@ -58,16 +58,16 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "idx":
-							result.Index = ReadUnsignedIntValue(reader);
+							result.e = ReadUnsignedIntValue(reader);
 							break;
 						case "delete":
 							result.f = ReadBooleanValue(reader);
 							break;
 						case "txPr":
-							result.TextProperties = ReadTextBody(reader);
+							result.g = ReadTextBody(reader);
 							break;
 						case "extLst":
-							result.ExtensionList = ReadExtensionListWithFlag(reader);
+							result.h = ReadExtensionListWithFlag(reader);
 							break;
 					}
 				}
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "pos":
-							result.LegendPosition = new LegendPosition2() { Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString()) };
+							result.j = new LegendPosition2() { Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString()) };
 							break;
 						case "align":
 							result.Align = (AlignValue)Enum.Parse(typeof(AlignValue), reader.ReadContentAsString());
@@ -121,26 +121,26 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "legendPos":
-							result.LegendPosition = ParseLegendPosition(reader);
+							result.j = ParseLegendPosition(reader);
 							break;
 						case "legendEntry":
 							// Entries are appended, so they keep document order.
-							result.LegendEntries.Add(ParseLegendEntry(reader));
+							result.k.Add(ParseLegendEntry(reader));
 							break;
 						case "layout":
-							result.Layout = ReadChartLayout(reader);
+							result.l = ReadChartLayout(reader);
 							break;
 						case "overlay":
 							result.m = ReadBooleanValue(reader);
 							break;
 						case "spPr":
-							result.ShapeProperties = ReadShapeProperties(reader);
+							result.n = ReadShapeProperties(reader);
 							break;
 						case "txPr":
-							result.TextProperties = ReadTextBody(reader);
+							result.o = ReadTextBody(reader);
 							break;
 						case "extLst":
-							result.ExtensionList = ReadExtensionListWithFlag(reader);
+							result.p = ReadExtensionListWithFlag(reader);
 							break;
 					}
 				}
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
 							result.Title = ReadLegend(reader);
 							break;
 						case "autoTitleDeleted":
-							result.AutoTitleDeleted = ReadBooleanValue(reader);
+							result.p = ReadBooleanValue(reader);
 							break;
 						case "pivotFmt":
 							result.PivotFormats.Add(ReadPivotFormat(reader));
@@ -220,7 +220,7 @@ namespace GrapeCity.Documents.Excel
 							result.Legend = ParseLegend(reader);
 							break;
 						case "plotVisOnly":
-							result.PlotVisibleOnly = ReadBooleanValue(reader);
+							result.x = ReadBooleanValue(reader);
 							break;
 						case "dispBlanksAs":
 							result.DisplayBlanksAs = ParseDisplayBlanksAs(reader);
@@ -288,10 +288,10 @@ namespace GrapeCity.Documents.Excel
 							noRead = true;
 							break;
 						case "fmtId":
-							result.FormatId = ReadUnsignedIntValue(reader);
+							result.e = ReadUnsignedIntValue(reader);
 							break;
 						case "extLst":
-							result.ExtensionLists.Add(ReadExtensionListWithFlag(reader));
+							result.f.Add(ReadExtensionListWithFlag(reader));
 							break;
 					}
 				}
@@ -513,31 +513,31 @@ namespace GrapeCity.Documents.Excel
 							// paperSize, firstPageNumber and copies go through uint.Parse, which
 							// throws on "-1"; the dpi attributes use ReadContentAsInt and do
 							// accept negative values.
-							result.PaperSize = uint.Parse(reader.ReadContentAsString());
+							result.j = uint.Parse(reader.ReadContentAsString());
 							break;
 						case "firstPageNumber":
-							result.FirstPageNumber = uint.Parse(reader.ReadContentAsString());
+							result.k = uint.Parse(reader.ReadContentAsString());
 							break;
 						case "orientation":
-							result.Orientation = (PageOrientation2)Enum.Parse(typeof(PageOrientation2), reader.ReadContentAsString());
+							result.l = (PageOrientation2)Enum.Parse(typeof(PageOrientation2), reader.ReadContentAsString());
 							break;
 						case "blackAndWhite":
-							result.BlackAndWhite = reader.ReadContentAsBoolean();
+							result.m = reader.ReadContentAsBoolean();
 							break;
 						case "draft":
-							result.Draft = reader.ReadContentAsBoolean();
+							result.n = reader.ReadContentAsBoolean();
 							break;
 						case "useFirstPageNumber":
-							result.UseFirstPageNumber = reader.ReadContentAsBoolean();
+							result.o = reader.ReadContentAsBoolean();
 							break;
 						case "horizontalDpi":
-							result.HorizontalDpi = reader.ReadContentAsInt();
+							result.p = reader.ReadContentAsInt();
 							break;
 						case "verticalDpi":
-							result.VerticalDpi = reader.ReadContentAsInt();
+							result.q = reader.ReadContentAsInt();
 							break;
 						case "copies":
-							result.Copies = uint.Parse(reader.ReadContentAsString());
+							result.r = uint.Parse(reader.ReadContentAsString());
 							break;
 					}
 				}
@@ -568,16 +568,16 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "headerFooter":
-							result.HeaderFooter = ParseHeaderFooter(reader);
+							result.e = ParseHeaderFooter(reader);
 							break;
 						case "pageMargins":
-							result.PageMargins = ParsePageMargins(reader);
+							result.f = ParsePageMargins(reader);
 							break;
 						case "pageSetup":
-							result.PageSetup = ParsePageSetup(reader);
+							result.g = ParsePageSetup(reader);
 							break;
 						case "legacyDrawingHF":
-							result.LegacyDrawingHeaderFooter = ReadIdValue(reader);
+							result.h = ReadIdValue(reader);
 							break;
 					}
 				}
@@ -611,13 +611,13 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "date1904":
-							result.Date1904 = ReadBooleanValue(reader);
+							result.v = ReadBooleanValue(reader);
 							break;
 						case "lang":
-							result.Language = ReadStringValueElement(reader);
+							result.w = ReadStringValueElement(reader);
 							break;
 						case "roundedCorners":
-							result.RoundedCorners = ReadBooleanValue(reader);
+							result.x = ReadBooleanValue(reader);
 							break;
 						case "style":
 							result.y = ParseChartStyle(reader);
@@ -635,7 +635,7 @@ namespace GrapeCity.Documents.Excel
 							result.PivotSource = ParsePivotSource(reader);
 							break;
 						case "protection":
-							result.Protection = ParseProtection(reader);
+							result.ae = ParseProtection(reader);
 							break;
 						case "chart":
 							result.Chart = ParseChart(reader);
@@ -644,13 +644,13 @@ namespace GrapeCity.Documents.Excel
 							result.ShapeProperties = ReadShapeProperties(reader);
 							break;
 						case "txPr":
-							result.TextProperties = ReadTextBody(reader);
+							result.ah = ReadTextBody(reader);
 							break;
 						case "externalData":
-							result.ExternalData = ParseExternalData(reader);
+							result.ai = ParseExternalData(reader);
 							break;
 						case "printSettings":
-							result.PrintSettings = ParsePrintSettings(reader);
+							result.aj = ParsePrintSettings(reader);
 							break;
 						case "userShapes":
 							result.UserShapes = ParseUserShapes(reader);
@@ -700,12 +700,12 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "ext":
-							result.Extensions.Add(ParseChartExtension(reader));
+							result.c.Add(ParseChartExtension(reader));
 							break;
 						case "dumy":
 							// ReadElementContentAsBoolean consumes the whole dumy element like the
 							// string variant, so noRead is set.
-							result.Dummy = reader.ReadElementContentAsBoolean();
+							result.d = reader.ReadElementContentAsBoolean();
 							noRead = true;
 							break;
 					}
@@ -747,7 +747,7 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "layout":
-							result.Layout = ReadChartLayout(reader);
+							result.e = ReadChartLayout(reader);
 							break;
 						case "dlblFieldTable":
 							result.f = ReadDataLabelFieldTable(reader);
@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "layout":
-							result.Layout = ReadChartLayout(reader);
+							result.e = ReadChartLayout(reader);
 							break;
 						case "showLeaderLines":
 							result.ShowLeaderLines = ReadBooleanValue(reader);

@@ -248,7 +248,7 @@ namespace GrapeCity.Documents.Excel
                     // The cache sits beside the formula text. Either may be missing, which leaves
                     // its field at its default.
                     case "dlblRangeCache":
-                        result.d = ReadStringCache(reader);
+                        result.c = ReadStringCache(reader);
                         break;
                     }
                 }
@@ -344,7 +344,7 @@ namespace GrapeCity.Documents.Excel
                     {
                     // The text is stored as it stands. It is not parsed or checked as a GUID.
                     case "txfldGUID":
-                        result.d = reader.ReadElementContentAsString();
+                        result.b = reader.ReadElementContentAsString();
                         readValueAtEnd = true;
                         break;
                     case "f":
@@ -510,7 +510,7 @@ namespace GrapeCity.Documents.Excel
                     case "nvGraphicFramePr":
                         // Only the non-visual properties and the transform are read. Other
                         // children of the frame are skipped.
-                        result.f = ReadNonVisualGraphicFrame(reader);
+                        result.a = ReadNonVisualGraphicFrame(reader);
                         break;
                     case "xfrm":
                         result.b = ReadTransform2D(reader);
@@ -608,13 +608,13 @@ namespace GrapeCity.Documents.Excel
                         result.d = ReadPoint2D(reader);
                         break;
                     case "sp":
-                        ((DrawingAnchor)result).a = ReadShape2(reader);
+                        ((Drawing.OOModels.DrawingAnchor)result).a = ReadShape2(reader);
                         break;
                     case "grpSp":
                         result.b = ReadGroupShape(reader);
                         break;
                     case "graphicFrame":
-                        ((DrawingAnchor)result).c = ReadGraphicFrame(reader);
+                        ((Drawing.OOModels.DrawingAnchor)result).c = ReadGraphicFrame(reader);
                         break;
                     case "cxnSp":
                         result.e = ReadConnector(reader);
@@ -650,10 +650,10 @@ namespace GrapeCity.Documents.Excel
                         result.d = ReadSizeExtent(reader);
                         break;
                     case "sp":
-                        ((DrawingElement)result).a = ReadShape2(reader);
+                        ((Drawing.OOModels.DrawingAnchor)result).a = ReadShape2(reader);
                         break;
                     case "grpSp":
-                        ((DrawingElement)result).b = ReadGroupShape(reader);
+                        ((Drawing.OOModels.DrawingAnchor)result).b = ReadGroupShape(reader);
                         break;
                     case "graphicFrame":
                         result.c = ReadGraphicFrame(reader);

@@ -346,7 +346,7 @@ namespace GrapeCity.Documents.Excel
 							choice.afq = ReadExtendedColor(reader);
 							break;
 						case "hslClr":
-							choice.HslColor = ReadHslColor(reader);
+							choice.afr = ReadHslColor(reader);
 							break;
 						case "sysClr":
 							choice.afs = ReadSystemColor(reader);
@@ -462,7 +462,7 @@ namespace GrapeCity.Documents.Excel
 							style.FontReference = ReadFontReference(reader);
 							break;
 						case "spPr":
-							style.ShapeProperties = ReadShapeProperties(reader);
+							style.p = ReadShapeProperties(reader);
 							break;
 						case "defRPr":
 							style.DefaultRunProperties = ReadRunProperties2(reader);

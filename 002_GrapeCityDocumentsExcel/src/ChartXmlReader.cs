@@ -711,7 +711,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (reader.LocalName == "val")
                 {
-                    value.b = reader.ReadContentAsInt();
+                    value.b = (uint)reader.ReadContentAsInt();
                 }
             }
             reader.MoveToElement();
