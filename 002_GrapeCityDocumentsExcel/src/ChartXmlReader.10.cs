@@ -396,8 +396,8 @@ namespace GrapeCity.Documents.Excel
                         {
                             // int.Parse throws on non-integer text or on a value outside the Int32
                             // range.
-                            case "id": model.Id = int.Parse(reader.ReadContentAsString()); break;
-                            case "idx": model.d = int.Parse(reader.ReadContentAsString()); break;
+                            case "id": model.Id = uint.Parse(reader.ReadContentAsString()); break;
+                            case "idx": model.Index = uint.Parse(reader.ReadContentAsString()); break;
                         }
                     }
                     reader.MoveToElement();  //back to element node

@@ -225,22 +225,22 @@ namespace GrapeCity.Documents.Excel
                             // result.d must exist once the constructor has run. Each colour kind
                             // fills its own slot, so a second colour of another kind does not
                             // clear the first, while a repeat of the same kind replaces it.
-                            result.d.afp = ChartXmlReader.ReadRgbColor(reader);
+                            result.d.afk = ChartXmlReader.ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            result.d.afq = ChartXmlReader.ReadExtendedColor(reader);
+                            result.d.afl = ChartXmlReader.ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            result.d.afr = ChartXmlReader.ReadHslColor(reader);
+                            result.d.afm = ChartXmlReader.ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            result.d.afs = ChartXmlReader.ReadSystemColor(reader);
+                            result.d.afn = ChartXmlReader.ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            result.d.aft = ChartXmlReader.ReadPresetColor(reader);
+                            result.d.afo = ChartXmlReader.ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            result.d.afu = ChartXmlReader.ReadColorTransform2(reader);
+                            result.d.afp = ChartXmlReader.ReadColorTransform2(reader);
                             break;
                     }
                 }
@@ -267,7 +267,7 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.LocalName)
                     {
                         case "idx":
-                            result.t = (GrapeCity.Documents.Excel.Drawing.OOModels.FontCollectionIndex)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.FontCollectionIndex), reader.ReadContentAsString());
+                            result.t = (GrapeCity.Documents.Excel.Drawing.OOModels.SurfaceSeriesModel)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.SurfaceSeriesModel), reader.ReadContentAsString());
                             break;
                     }
             }

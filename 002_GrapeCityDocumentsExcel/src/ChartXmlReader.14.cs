@@ -1402,7 +1402,7 @@ namespace GrapeCity.Documents.Excel
 
                     case "lnSpcReduction":
                         {
-                            result.LnSpcReduction = ChartXmlReader.ReadPercentageValue(reader);
+                            result.LnSpcReduction = ChartXmlReader.ReadPercentageValue(reader).b;
                             break;
                         }
                 }
@@ -1470,25 +1470,25 @@ namespace GrapeCity.Documents.Excel
                         {
                             // Enum.Parse is case-sensitive, so the attribute text must match a
                             // member name exactly, and an unknown name throws ArgumentException.
-                            result.VerticalOverflow = new GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalOverflow?((GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalOverflow)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalOverflow), reader.ReadContentAsString()));
+                            result.VerticalOverflow = new GrapeCity.Documents.Excel.Drawing.OOModels.VerticalOverflow?((GrapeCity.Documents.Excel.Drawing.OOModels.VerticalOverflow)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.VerticalOverflow), reader.ReadContentAsString()));
                             break;
                         }
 
                     case "horzOverflow":
                         {
-                            result.HorizontalOverflow = new GrapeCity.Documents.Excel.Drawing.OOModels.TextHorizontalOverflow?((GrapeCity.Documents.Excel.Drawing.OOModels.TextHorizontalOverflow)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextHorizontalOverflow), reader.ReadContentAsString()));
+                            result.HorizontalOverflow = new GrapeCity.Documents.Excel.Drawing.OOModels.HorizontalOverflow?((GrapeCity.Documents.Excel.Drawing.OOModels.HorizontalOverflow)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.HorizontalOverflow), reader.ReadContentAsString()));
                             break;
                         }
 
                     case "vert":
                         {
-                            result.Vertical = new GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalType?((GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalType)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalType), reader.ReadContentAsString()));
+                            result.Vertical = new GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3?((GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3), reader.ReadContentAsString()));
                             break;
                         }
 
                     case "wrap":
                         {
-                            result.Wrap = new GrapeCity.Documents.Excel.Drawing.OOModels.MarkerShape?((GrapeCity.Documents.Excel.Drawing.OOModels.MarkerShape)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.MarkerShape), reader.ReadContentAsString()));
+                            result.Wrap = new GrapeCity.Documents.Excel.Drawing.OOModels.TextWrapMode?((GrapeCity.Documents.Excel.Drawing.OOModels.TextWrapMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextWrapMode), reader.ReadContentAsString()));
                             break;
                         }
 
@@ -1544,7 +1544,7 @@ namespace GrapeCity.Documents.Excel
 
                     case "anchor":
                         {
-                            result.Anchor = new GrapeCity.Documents.Excel.Drawing.OOModels.TextAnchoring?((GrapeCity.Documents.Excel.Drawing.OOModels.TextAnchoring)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextAnchoring), reader.ReadContentAsString()));
+                            result.Anchor = new GrapeCity.Documents.Excel.ParagraphAlign?((GrapeCity.Documents.Excel.ParagraphAlign)Enum.Parse(typeof(GrapeCity.Documents.Excel.ParagraphAlign), reader.ReadContentAsString()));
                             break;
                         }
 

@@ -276,7 +276,7 @@ namespace GrapeCity.Documents.Excel
                         var oZ = reader.ReadContentAsString();
                         // Stores the attribute text's UTF-8 bytes, one byte per character, without
                         // decoding the hex. A 20-character value gives a 20-byte array.
-                        oObj.Panose = System.Text.Encoding.UTF8.GetBytes(oZ);
+                        oObj.Panose = oZ;
                         break;
                     case "pitchFamily":
                         var o0 = reader.ReadContentAsString();
@@ -689,7 +689,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "val":
                         var oV = ReadPercentageValue(reader);
-                        oObj.Value = oV;
+                        oObj.b = oV;
                         {
                         }
                         break;

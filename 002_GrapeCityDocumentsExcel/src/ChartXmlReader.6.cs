@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "pos":
-							result.j = new LegendPosition2() { Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString()) };
+							result.j = new LegendPosition2() { b = (AxisPosition2)Enum.Parse(typeof(AxisPosition2), reader.ReadContentAsString()) };
 							break;
 						case "align":
 							result.Align = (AlignValue)Enum.Parse(typeof(AlignValue), reader.ReadContentAsString());
@@ -577,7 +577,7 @@ namespace GrapeCity.Documents.Excel
 							result.g = ParsePageSetup(reader);
 							break;
 						case "legacyDrawingHF":
-							result.h = ReadIdValue(reader);
+							result.h = ReadIdValue(reader).b;
 							break;
 					}
 				}

@@ -411,19 +411,19 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                     case "dropZoneFilter":
-                        result.DropZoneFilter = ReadBooleanValue(reader);
+                        result.DropZoneFilter = ReadBooleanValue(reader).Value;
                         break;
                     case "dropZoneCategories":
-                        result.DropZoneCategories = ReadBooleanValue(reader);
+                        result.DropZoneCategories = ReadBooleanValue(reader).Value;
                         break;
                     case "dropZoneData":
-                        result.DropZoneData = ReadBooleanValue(reader);
+                        result.DropZoneData = ReadBooleanValue(reader).Value;
                         break;
                     case "dropZoneSeries":
-                        result.DropZoneSeries = ReadBooleanValue(reader);
+                        result.DropZoneSeries = ReadBooleanValue(reader).Value;
                         break;
                     case "dropZonesVisible":
-                        result.DropZonesVisible = ReadBooleanValue(reader);
+                        result.DropZonesVisible = ReadBooleanValue(reader).Value;
                         break;
                     }
                 }
@@ -445,7 +445,7 @@ namespace GrapeCity.Documents.Excel
                 if (reader.Depth <= depth) { break; }
                 // This is the only child read. All other content is skipped.
                 if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "showExpandCollapseFieldButtons") {
-                    result.ShowExpandCollapseFieldButtons = ReadBooleanValue(reader);
+                    result.ShowExpandCollapseFieldButtons = ReadBooleanValue(reader).Value;
                 }
                 if (reader.Depth <= depth) { break; }
             }
@@ -702,9 +702,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static ColorTransformLists ReadColorTransforms(XmlReader reader)
+        public static ColorVariation ReadColorTransforms(XmlReader reader)
         {
-            var result = new ColorTransformLists();
+            var result = new ColorVariation();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;

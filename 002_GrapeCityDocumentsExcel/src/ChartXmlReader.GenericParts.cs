@@ -286,7 +286,7 @@ internal partial class ChartXmlReader
         // this is called on an element.
         if (reader.Value != null)
         {
-            model.Value = ParsePercentage(reader.Value);
+            model.b = ParsePercentage(reader.Value);
         }
         return model;
     }

@@ -1170,9 +1170,9 @@ namespace GrapeCity.Documents.Excel
         /// Unlike ReadStringValue, this always returns an object and moves the reader back to the
         /// element. A missing val leaves b at its default.
         /// </summary>
-        public static StringValue ReadStringValueElement(XmlReader reader)
+        public static LanguageValue ReadStringValueElement(XmlReader reader)
         {
-            var value = new StringValue();
+            var value = new LanguageValue();
 
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return value;

@@ -1032,10 +1032,10 @@ namespace GrapeCity.Documents.Excel
                             effect.x = reader.ReadContentAsInt();
                             break;
                         case "sx":
-                            effect.y = ChartXmlReader.ParsePercentage(reader.Value);
+                            effect.y = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
                             break;
                         case "sy":
-                            effect.z = ChartXmlReader.ParsePercentage(reader.Value);
+                            effect.z = new PercentageValue { b = ChartXmlReader.ParsePercentage(reader.Value) };
                             break;
                         case "kx":
                             effect.aa = reader.ReadContentAsInt();

@@ -15,6 +15,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
     }
 
+    /// <summary>
+    /// A colour variation of a chart colour style (cs:variation): the colour changes it applies, each
+    /// kind in the order it comes.
+    /// </summary>
+    internal class ColorVariation : ColorTransformLists
+    {
+    }
+
     /// <summary>The segment that closes a path (a:close).</summary>
     internal class ClosePathSegment : PathSegment
     {
@@ -230,7 +238,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<SystemColor> o = new List<SystemColor>();
         public List<PresetColor> p = new List<PresetColor>();
         public List<ColorTransforms> q = new List<ColorTransforms>();
-        public List<ColorTransformLists> r = new List<ColorTransformLists>();
+        public List<ColorVariation> r = new List<ColorVariation>();
     }
 
     /// <summary>As ReadPivotFormats (ChartXmlReader.5.cs) fills it.</summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
