@@ -715,9 +715,9 @@ namespace GrapeCity.Documents.Excel
 		/// StartAlias at its default instead of throwing. Child nodes are not consumed; the
 		/// caller's loop walks over them.
 		/// </summary>
-		public static Gradient2 ReadMathJustification(XmlReader a)
+		public static Drawing.math.Gradient2 ReadMathJustification(XmlReader a)
 		{
-			var f = new Gradient2();
+			var f = new Drawing.math.Gradient2();
 
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
@@ -726,7 +726,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (a.LocalName == "val"
 					&& Enum.TryParse(a.ReadContentAsString(), true, out MathJustification val))
-					f.b = val;
+					f.StartAlias = val;
 			}
 			a.MoveToElement();
 			return f;

@@ -718,9 +718,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads a fraction. fPr, num and den each go to their own member. A missing num or den
         /// leaves that member at its default rather than failing.
         /// </summary>
-        public static DataLabel ReadFraction(XmlReader reader)
+        public static Drawing.math.DataLabel ReadFraction(XmlReader reader)
         {
-            DataLabel result = new DataLabel();
+            Drawing.math.DataLabel result = new Drawing.math.DataLabel();
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return result;
@@ -854,9 +854,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Only ctrlPr is read. Any other child is ignored.
         /// </summary>
-        public static Outline2 ReadFunctionProperties(XmlReader reader)
+        public static Drawing.math.Outline2 ReadFunctionProperties(XmlReader reader)
         {
-            Outline2 result = new Outline2();
+            Drawing.math.Outline2 result = new Drawing.math.Outline2();
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return result;
@@ -1203,9 +1203,9 @@ namespace GrapeCity.Documents.Excel
         /// spacing amounts (rSp, cSp, cGp) with ReadPlainIntegerValue. Column definitions (mcs) are
         /// read with ReadMatrixColumns.
         /// </summary>
-        public static TextRun ReadMatrixProperties(XmlReader reader)
+        public static Drawing.math.TextRun ReadMatrixProperties(XmlReader reader)
         {
-            TextRun result = new TextRun();
+            Drawing.math.TextRun result = new Drawing.math.TextRun();
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return result;

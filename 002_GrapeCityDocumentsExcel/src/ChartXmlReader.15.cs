@@ -1087,9 +1087,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads a run with optional id and type attributes, its run and paragraph properties, and
         /// its text.
         /// </summary>
-        public static TextRun ReadTextRun2(System.Xml.XmlReader reader)
+        public static TextField ReadTextRun2(System.Xml.XmlReader reader)
         {
-            var oObj = new TextRun();
+            var oObj = new TextField();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -1099,13 +1099,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "id":
                         var o_ = reader.ReadContentAsString();
-                        oObj.Id = o_;
+                        oObj.g = o_;
                         {
                         }
                         break;
                     case "type":
                         var pa = reader.ReadContentAsString();
-                        oObj.Type = pa;
+                        oObj.h = pa;
                         {
                         }
                         break;
@@ -1132,7 +1132,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "pPr":
                             var pg = ReadParagraphProperties(reader);
-                            oObj.ParagraphProperties = pg;
+                            oObj.e = pg;
                             {
                             }
                             break;
@@ -1140,7 +1140,7 @@ namespace GrapeCity.Documents.Excel
                             // ReadElementContentAsString returns the text and moves past the
                             // closing t tag, hence notread.
                             var ph = reader.ReadElementContentAsString();
-                            oObj.Text = ph;
+                            oObj.f = ph;
                             notread = true;
                             {
                             }
@@ -1225,7 +1225,7 @@ namespace GrapeCity.Documents.Excel
         internal static UserShapes LoadDrawingParts(PackagePart zip, OutputPackage context)
         {
             var spOomodel = new UserShapes();
-            spOomodel.Anchors = new UserShapeList();
+            spOomodel.Shapes = new UserShapeList();
             var list = new List<Drawing.OOModels.DrawingAnchor>();
             using (var reader = System.Xml.XmlReader.Create(zip.GetStream()))
             {
@@ -1234,13 +1234,13 @@ namespace GrapeCity.Documents.Excel
                 foreach (var para in txBodyOomodel.AbsoluteAnchors)
                 {
                     list.Add(para);
-                    spOomodel.Anchors.AbsoluteAnchors.Add(para);
+                    spOomodel.Shapes.AbsoluteAnchors.Add(para);
                 }
 
                 foreach (var run in txBodyOomodel.RelativeAnchors)
                 {
                     list.Add(run);
-                    spOomodel.Anchors.RelativeAnchors.Add(run);
+                    spOomodel.Shapes.RelativeAnchors.Add(run);
                 }
             }
 
@@ -1260,7 +1260,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         private static void ResolveRelationships(PackagePart zip, OutputPackage context, IList<Drawing.OOModels.DrawingAnchor> newshapes)
         {
-            var rels = PromptText.GetRelationships(context, zip);
+            var rels = XmlEscaping.GetRelationships(context, zip);
             if (rels == null)
             {
                 return;
@@ -1269,19 +1269,19 @@ namespace GrapeCity.Documents.Excel
             var partName = zip.Name;
             // A result of -1 ends the method, so no relationship of this part is applied to any
             // shape.
-            var p = PromptText.GetFileNameIndex(partName, out var oObj);
+            var p = XmlEscaping.FindLastSeparator(partName, out var oObj);
             if (p == -1)
             {
                 return;
             }
 
-            // Keeps only the characters before index p, and passes them to ResolvePath as the base
-            // for each target. For example, p = 13 on "/xl/drawings/drawing1.xml" gives
-            // "/xl/drawings/".
+            // Keeps only the characters before the last separator p, and passes them to
+            // CombinePartPath as the base for each target. For example, p = 12 on
+            // "/xl/drawings/drawing1.xml" gives "/xl/drawings".
             var nn = partName.Remove(p);
             foreach (var rel in rels)
             {
-                var name = PromptText.ResolvePath(nn, rel.Target);
+                var name = XmlEscaping.CombinePartPath(nn, rel.Target);
                 // Hyperlink targets are copied as written to every matching link. There is no part
                 // lookup here, so the link is applied even when no part by that name exists. The
                 // resolved name is not used on this branch.
@@ -1352,7 +1352,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     // Each matching blip reads the part data on its own. The
                                     // format comes from the target's extension, not from the data.
-                                    pic.Data = PromptText.ReadPartData(otherpart, context);
+                                    pic.Data = XmlEscaping.GetPartBytes(otherpart, context);
                                     var extChart = Path.GetExtension(rel.Target);
                                     pic.Format = GetImageFormat(extChart);
                                 }
@@ -1388,7 +1388,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (pic is not null)
                                 {
-                                    pic.Data = PromptText.ReadPartData(otherpart, context);
+                                    pic.Data = XmlEscaping.GetPartBytes(otherpart, context);
                                     var extChart = Path.GetExtension(rel.Target);
                                     pic.Format = GetImageFormat(extChart);
                                 }

@@ -2,9 +2,9 @@ namespace GrapeCity.Documents.Excel.Drawing.math
 {
     internal class FillFormat
     {
-        private GrapeCity.Documents.Excel.Drawing.OOModels.RunProperties format;
+        private GrapeCity.Documents.Excel.Drawing.OOModels.fzx format;
 
-        public GrapeCity.Documents.Excel.Drawing.OOModels.RunProperties Format { get => format; set => format = value; }
+        public GrapeCity.Documents.Excel.Drawing.OOModels.fzx Format { get => format; set => format = value; }
 
         public FillFormat Clone()
         {
