@@ -254,9 +254,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the pos attribute, then a colour child with the same element-to-field mapping as
 		/// ReadSolidFill.
 		/// </summary>
-		public static GradientStop2 ReadGradientStop(XmlReader xmlReader)
+		public static GradientStopModel ReadGradientStop(XmlReader xmlReader)
 		{
-			GradientStop2 gradientStop = new GradientStop2();
+			GradientStopModel gradientStop = new GradientStopModel();
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
 			{
 				return gradientStop;
@@ -368,9 +368,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the flip and rotWithShape attributes, then the gsLst, lin, path and tileRect
 		/// children. A repeated child overwrites the earlier one.
 		/// </summary>
-		public static GradientFill ReadGradientFill(XmlReader xmlReader)
+		public static GradientFillProperties ReadGradientFill(XmlReader xmlReader)
 		{
-			GradientFill gradientFill = new GradientFill();
+			GradientFillProperties gradientFill = new GradientFillProperties();
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
 			{
 				return gradientFill;

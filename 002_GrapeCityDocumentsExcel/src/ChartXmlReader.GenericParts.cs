@@ -23,7 +23,7 @@ internal partial class ChartXmlReader
         // one item per extension element. This item's URI is never assigned here.
         if (isEmpty && !hasAttributes)
         {
-            model.Extensions.Add(new BlipFillItem());
+            model.b.Add(new BlipFillItem());
             return;
         }
         while (reader.MoveToNextAttribute())
@@ -51,7 +51,7 @@ internal partial class ChartXmlReader
         }
         else if (String.Equals(URI, "{909E8E84-426E-40DD-AFC4-6F175D3DCCD1}", StringComparison.OrdinalIgnoreCase))
         {
-            effect = new HiddenFillExtension();
+            effect = new Drawing.HiddenFillExtension();
         }
         else if (String.Equals(URI, "{91240B29-F687-4F45-9708-019B960494DF}", StringComparison.OrdinalIgnoreCase))
         {
@@ -85,13 +85,13 @@ internal partial class ChartXmlReader
             effect = new BlipFillItem();
         }
         // URI is kept on every record type, including the generic one.
-        effect.URI = URI;
+        effect.d = URI;
         reader.MoveToElement();
         // A self-closing element has no children. Entering the loop would Read past it into the
         // parent's next node and consume a sibling the caller expects to see.
         if (reader.IsEmptyElement)
         {
-            model.Extensions.Add(effect);
+            model.b.Add(effect);
             return;
         }
         else
@@ -124,7 +124,7 @@ internal partial class ChartXmlReader
                             ((HiddenShape3DExtension)effect).Shape3D = ReadShape3D(reader);
                             break;
                         case "hiddenFill":
-                            ((HiddenFillExtension)effect).HiddenFill = ReadFillProperties(reader);
+                            ((Drawing.HiddenFillExtension)effect).a = ReadFillProperties(reader);
                             break;
                         case "hiddenLine":
                             ((HiddenLineExtension)effect).HiddenLine = ReadLineProperties(reader);
@@ -164,7 +164,7 @@ internal partial class ChartXmlReader
         // Has no effect unless the reader is on an attribute. The reader stays on the end tag or
         // the element.
         reader.MoveToElement();
-        model.Extensions.Add(effect);
+        model.b.Add(effect);
     }
 
     /// <summary>

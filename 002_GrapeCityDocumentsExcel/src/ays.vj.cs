@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Excel
         /// is null, item is dropped and nothing reports it. v.c must not be null, or reading Length
         /// throws.
         /// </summary>
-        private static void AddColor(fvq v, ColorChoice item)
+        private static void AddColor(fvq v, ColorEntry item)
         {
             var minList = v.c;
             for(int i = 0; i < minList.Length; i++)
@@ -815,7 +815,7 @@ namespace GrapeCity.Documents.Excel
                             // they were children of this element.
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afp = ReadRgbColor(reader)});
+                                AddColor(item, new ColorEntry(){afk = ReadRgbColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -824,7 +824,7 @@ namespace GrapeCity.Documents.Excel
                         case "srgbClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afq = ReadExtendedColor(reader)});
+                                AddColor(item, new ColorEntry(){afl = ReadExtendedColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -833,7 +833,7 @@ namespace GrapeCity.Documents.Excel
                         case "hslClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afr = ReadHslColor(reader)});
+                                AddColor(item, new ColorEntry(){afm = ReadHslColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -842,7 +842,7 @@ namespace GrapeCity.Documents.Excel
                         case "sysClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afs = ReadSystemColor(reader)});
+                                AddColor(item, new ColorEntry(){afn = ReadSystemColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -851,7 +851,7 @@ namespace GrapeCity.Documents.Excel
                         case "schemeClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){aft = ReadPresetColor(reader)});
+                                AddColor(item, new ColorEntry(){afo = ReadPresetColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -860,7 +860,7 @@ namespace GrapeCity.Documents.Excel
                         case "prstClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afu = ReadColorTransform2(reader)});
+                                AddColor(item, new ColorEntry(){afp = ReadColorTransform2(reader)});
                                 colorIndex++;
                             }
                             else
