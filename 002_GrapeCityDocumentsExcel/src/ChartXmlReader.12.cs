@@ -533,9 +533,9 @@ namespace GrapeCity.Documents.Excel
 			if (anchor.c != null
 				&& anchor.c.c != null
 				&& anchor.c.c.b != null
-				&& anchor.c.c.e.f == null
-				&& anchor.c.c.e.i == null
-				&& anchor.c.c.e.j == null)
+				&& anchor.c.c.b.f == null
+				&& anchor.c.c.b.i == null
+				&& anchor.c.c.b.j == null)
 				return false;
 			return true;
 		}

@@ -1246,7 +1246,7 @@ internal partial class ChartXmlReader
             if (reader.LocalName == "val")
             {
                 // Case-sensitive parse; a name that is not a DisplayBlanksAs2 member throws.
-                displayBlanks.b = (DisplayBlanksAs2)Enum.Parse(typeof(DisplayBlanksAs2), reader.ReadContentAsString());
+                displayBlanks.b = (CrossesValue)Enum.Parse(typeof(CrossesValue), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();

@@ -339,14 +339,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public PercentageValue c;
         public PercentageValue d;
     }
-}
 
-namespace GrapeCity.Documents.Excel.Drawing.math
-{
-    /// <summary>As ReadOfficeMathInline (ChartXmlReader.12.cs) fills it.</summary>
-    internal class OfficeMathInline
+    /// <summary>
+    /// An equation inline in a paragraph of shape text (the "m" element): its equation paragraphs (c,
+    /// m:oMathPara) and equations (d, m:oMath), as ReadOfficeMathInline (ChartXmlReader.12.cs)
+    /// fills them; it stands in the paragraph's run list with the text runs and fields.
+    /// </summary>
+    internal class OfficeMathInline : ParagraphRunBase
     {
-        public List<MathParagraph> c = new List<MathParagraph>();
-        public List<Drawing2> d = new List<Drawing2>();
+        public List<GrapeCity.Documents.Excel.Drawing.math.MathParagraph> c = new List<GrapeCity.Documents.Excel.Drawing.math.MathParagraph>();
+        public List<GrapeCity.Documents.Excel.Drawing.math.Drawing2> d = new List<GrapeCity.Documents.Excel.Drawing.math.Drawing2>();
+
+        /// <summary>The run properties of the equation's place in the paragraph (none are read).</summary>
+        public override fzx RunProperties { get; set; }
     }
 }
