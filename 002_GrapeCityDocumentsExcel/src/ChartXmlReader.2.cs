@@ -571,7 +571,7 @@ namespace GrapeCity.Documents.Excel {
         if (reader.NodeType == System.Xml.XmlNodeType.Element) {
           switch (reader.LocalName) {
             case "showHorzBorder": {
-              obj.h = ReadBooleanValue(reader);
+              obj.b = ReadBooleanValue(reader);
               break;
             }
             case "showVertBorder": {

@@ -223,7 +223,7 @@ namespace GrapeCity.Documents.Excel
 							result.x = ReadBooleanValue(reader);
 							break;
 						case "dispBlanksAs":
-							result.DisplayBlanksAs = ParseDisplayBlanksAs(reader);
+							result.DisplayBlanksAs = ParseDisplayBlanksAs(reader).Value;
 							break;
 						case "showDLblsOverMax":
 							result.z = ReadBooleanValue(reader);
@@ -519,7 +519,7 @@ namespace GrapeCity.Documents.Excel
 							result.k = uint.Parse(reader.ReadContentAsString());
 							break;
 						case "orientation":
-							result.l = (PageOrientation2)Enum.Parse(typeof(PageOrientation2), reader.ReadContentAsString());
+							result.l = (ChartPageOrientation)Enum.Parse(typeof(ChartPageOrientation), reader.ReadContentAsString());
 							break;
 						case "blackAndWhite":
 							result.m = reader.ReadContentAsBoolean();
@@ -883,7 +883,7 @@ namespace GrapeCity.Documents.Excel
 					// below this element's depth reach this check, so the outer element is not
 					// matched again.
 					if (reader.LocalName == "userShapes")
-						result.UserShapes = ReadDrawingAnchors(reader);
+						result.c = ReadDrawingAnchors(reader);
 				}
 				if (reader.Depth <= depth)
 					break;
@@ -912,7 +912,7 @@ namespace GrapeCity.Documents.Excel
 				if (reader.NodeType == XmlNodeType.Element)
 				{
 					if (reader.LocalName == "spPr")
-						result.ShapeProperties = ReadShapeProperties(reader);
+						result.b = ReadShapeProperties(reader);
 				}
 				if (reader.Depth <= depth)
 					break;
