@@ -349,7 +349,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         // The anchor is not rewritten while the workbook is calculating.
-        if (!sheet.WorkbookCore.Model.IsCalculating)
+        if (!sheet.Book.CellMap.IsCalculating)
         {
           shape.UpdateAnchor();
         }
@@ -559,14 +559,14 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (shape is ShapeGroup)
       {
         AssignGroupZOrder(shape.GroupItems);
-        ((ShapeGroup)shape).ZOrder = this.nextZOrder++;
+        ((ShapeGroup)shape).ShapeId = this.nextZOrder++;
         return;
       }
 
       // Form controls get no number and do not use up a value.
       if (shape.Type != ShapeType.FormControl)
       {
-        shape.ZOrder = this.nextZOrder++;
+        shape.ShapeId = this.nextZOrder++;
       }
     }
 
@@ -614,7 +614,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
     private Shape2 FindInChart(ChartShape chart, string name)
     {
-      foreach (Shape2 shape in chart.Core.Drawing.Shapes)
+      foreach (Shape2 shape in chart.Core.Series)
       {
         if (shape.Name == name)
           return shape;
@@ -655,7 +655,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       foreach (Shape2 shape in (IEnumerable<Shape2>)parent_shape.GroupItems)
       {
-        if (shape.ZOrder == index)
+        if (shape.ShapeId == index)
           return shape;
 
         if (shape is ShapeGroup)
@@ -756,7 +756,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
           // shape_id increases only for linked pictures. Each one goes into the last
           // linked-picture layer, which is the one created above.
-          CommentShape wsdr = (shape as PictureShape).BuildLinkedPictureShape(shape_id, vml_picture, b);
+          CommentShape wsdr = (shape as PictureShape).ToVmlShape(shape_id, vml_picture, b);
           shape_id++;
           picture_rc[picture_rc.Count - 1].Shapes.Add(wsdr);
         }
@@ -873,7 +873,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
       ApplyConnectors(a);
 
-      styles = sheet.WorkbookPart.Theme.Elements.FormatScheme.StyleLists;
+      styles = sheet.GetThemeScheme().FormatScheme.Scheme;
       foreach (var shape in this.shapes)
       {
         this.ApplyThemeStyles(styles, shape, a);
@@ -1000,7 +1000,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       foreach (var shape in this.shapes)
       {
-        if (shape.ZOrder == n)
+        if (shape.ShapeId == n)
           return shape;
 
         if (shape is ShapeGroup)
@@ -1430,7 +1430,7 @@ namespace GrapeCity.Documents.Excel.Drawing
           text_name = this.GenerateName("Picture ");
       }
 
-      Shape2 picture = PictureShape.CreateFromMemory(sheet, text_name, cs, rep_type, rx, ry, rwidth, rheight, dims, dimw);
+      Shape2 picture = PictureShape.CreateWithPlacement(sheet, text_name, cs, rep_type, rx, ry, rwidth, rheight, dims, dimw);
       this.AddShapeInternal(picture);
 
       return picture;
@@ -1440,14 +1440,14 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       if (!width.HasValue && !height.HasValue)
       {
-        var dims = PictureData.GetRangeReference(sheet, text);
+        var dims = PictureData.EvaluateFormula(sheet, text);
         // With no size given, the picture covers the referenced range, capped at 40 rows and 30
         // columns.
-        height = (sheet as Worksheet3).GetRowsHeight(dims.StartRow, Math.Min(dims.RowCount, 40), false);
-        width = (sheet as Worksheet3).GetColumnsWidth(RenderTarget.Pdf, dims.StartColumn, Math.Min(dims.ColumnCount, 30), false);
+        height = (sheet as Worksheet3).GetRowSum(dims.StartRow, Math.Min(dims.RowCount, 40), false);
+        width = (sheet as Worksheet3).GetColumnWidthInUnits(RenderTarget.Pdf, dims.StartColumn, Math.Min(dims.ColumnCount, 30), false);
       }
       name = this.GetPictureName(name, false, false);
-      Shape2 picture = PictureShape.CreateLinked(sheet, name, text, rx, ry, width.Value, height.Value);
+      Shape2 picture = PictureShape.CreateFromFileDefault(sheet, name, text, rx, ry, width.Value, height.Value);
       this.AddShapeInternal(picture);
       return picture;
     }

@@ -109,7 +109,7 @@ internal class SlicerShape : Shape2
 	{
 		if (frame != null)
 		{
-			frame = (cloneIfPossible ? frame : frame.a());
+			frame = (cloneIfPossible ? frame : frame.Copy());
 		}
 		else
 		{
@@ -159,7 +159,7 @@ internal class SlicerShape : Shape2
 		frame.b = cache.qd;
 		// The lookup by cache.qb may return null; c records whether the workbook cache exists, and
 		// d is true only when it exists and ahs() is false.
-		ISlicerCache2 slicerCache = sug.Workbook.kf.pv[cache.qb];
+		ISlicerCache2 slicerCache = jk_.Workbook.kf.pv[cache.qb];
 		frame.c = slicerCache != null;
 		frame.d = slicerCache != null && !slicerCache.ahs();
 		return frame;
@@ -202,11 +202,11 @@ internal class SlicerShape : Shape2
 		cf(model.w.a.f.a.c);
 		if (model.w.a.f.a.d == null)
 		{
-			model.w.a.f.a.d = new fss();
+			model.w.a.f.a.d = new GraphicFrameProperties();
 		}
 		if (model.w.a.f.a.d.c == null)
 		{
-			model.w.a.f.a.d.c = new fsm();
+			model.w.a.f.a.d.c = new GraphicFrameLocks();
 		}
 		// The model stores hidden flags, so the show properties are written negated.
 		model.w.a.f.a.d.c.m = !ShowHeader;
@@ -266,7 +266,7 @@ internal class SlicerShape : Shape2
 			worksheet.le.qa.Add(cacheCopy);
 			return new SlicerShape(worksheet, cacheCopy);
 		}
-		return Duplicate(worksheet);
+		return CloneForSheet(worksheet);
 	}
 
 	/// <summary>
@@ -318,14 +318,14 @@ internal class SlicerShape : Shape2
 				SlicerCacheListBase caches = sl.Workbook.kf.pv;
 				sourceCache.pw = sl.Workbook.kf.ahq(caches, sourceCache.px, null);
 				caches.Add(sourceCache);
-				sl.aac.dl.ek.Add(sourceCache.pw, "#N/A", false);
+				sl.aac.CellMap.ek.Add(sourceCache.pw, "#N/A", false);
 				cacheCopy.qb = sourceCache.pw;
 			}
 		}
 		else
 		{
 			// Across workbooks, qc is mapped into the target workbook's store.
-			cacheCopy.qc = jk_.aae.sr.uh.aqu(cache.qc, sl.aae.sr.uh);
+			cacheCopy.qc = sl.aae.sr.uh.ResolveName(cache.qc, jk_.aae.sr.uh);
 			Dictionary<string, string> nameMap = jk_.aaf;
 			// aaf remembers cache names already copied in this operation, so several slicers on
 			// one cache share a single target cache.
@@ -348,7 +348,7 @@ internal class SlicerShape : Shape2
 				}
 				targetCaches.Add(newCache);
 				nameMap.Add(cache.qb, newName);
-				INameCollection names = sl.aac.dl.ek;
+				INameCollection names = sl.aac.CellMap.ek;
 				// The defined name is added only when it is missing, because the target may
 				// already hold it.
 				if (!names.Contains(newName))

@@ -100,7 +100,7 @@ internal class TableSlicerShape : Shape2
 		if (jk_.Workbook != sl.Workbook)
 		{
 			// qv is mapped into the target workbook only when it is set; otherwise it stays null.
-			cacheCopy.qv = ((cache.qv != null) ? jk_.aae.sr.uh.aqu(cache.qv, sl.aae.sr.uh) : null);
+			cacheCopy.qv = ((cache.qv != null) ? sl.aae.sr.uh.ResolveName(cache.qv, jk_.aae.sr.uh) : null);
 			Dictionary<string, string> nameMap = jk_.aaf;
 			if (!nameMap.TryGetValue(cache.qm, out var newName))
 			{
@@ -114,7 +114,7 @@ internal class TableSlicerShape : Shape2
 				}
 				targetCaches.Add(tableCache);
 				nameMap.Add(cache.qm, newName);
-				INameCollection names = sl.aac.dl.ek;
+				INameCollection names = sl.aac.CellMap.ek;
 				if (!names.Contains(newName))
 				{
 					names.Add(newName, "#N/A", false);
@@ -219,7 +219,7 @@ internal class TableSlicerShape : Shape2
 		frame.Name = Name;
 		frame.b = cache.qk;
 		// Only existence is recorded here; unlike SlicerShape there is no d flag.
-		DrawingObject tableCache = sug.Workbook.kg.qe[cache.qm];
+		DrawingObject tableCache = jk_.Workbook.kg.qe[cache.qm];
 		frame.c = tableCache != null;
 		return frame;
 	}
@@ -275,11 +275,11 @@ internal class TableSlicerShape : Shape2
 		cf(model.w.a.f.a.c);
 		if (model.w.a.f.a.d == null)
 		{
-			model.w.a.f.a.d = new fss();
+			model.w.a.f.a.d = new GraphicFrameProperties();
 		}
 		if (model.w.a.f.a.d.c == null)
 		{
-			model.w.a.f.a.d.c = new fsm();
+			model.w.a.f.a.d.c = new GraphicFrameLocks();
 		}
 		model.w.a.f.a.d.c.m = !ShowHeader;
 		model.w.a.f.a.d.c.n = !ShowFilterButton;
@@ -325,7 +325,7 @@ internal class TableSlicerShape : Shape2
 			worksheet.lf.qj.Add(cacheCopy);
 			return new TableSlicerShape(worksheet, cacheCopy);
 		}
-		return Duplicate(worksheet);
+		return CloneForSheet(worksheet);
 	}
 
 	protected override void OnDeleted()

@@ -869,7 +869,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       List<OOModels.Axis2> catAxes = GetCategoryAxes(storedData.aa);
       List<OOModels.Axis2> valAxes = GetValueAxes(storedData.aa);
-      uint? secValAxisId = FindParetoLineAxisId(storedData.ai.e);
+      uint? secValAxisId = FindParetoLineAxisId(storedData.ai.Elements);
 
       fpf valAx = null;
       fpf valAxSec = null;

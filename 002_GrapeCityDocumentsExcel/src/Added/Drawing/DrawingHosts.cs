@@ -175,6 +175,24 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         void AddThreadedComment(GrapeCity.Documents.Excel.CommentThread thread);
 
+        /// <summary>The holder of the sheet's slicers (Outlines, a ShapeHolder) as the slicer shapes name it: qa its slicers as items.</summary>
+        etw le => (etw)this.Outlines;
+
+        /// <summary>The workbook (Book) as the slicer shapes copy caches into it: its sheets, calc engine and names.</summary>
+        IWorkbook2 aac => this.Book;
+
+        /// <summary>The workbook's context (Book.kh): its style sheet, whose table style table maps a slicer's style into another workbook.</summary>
+        WorkbookContext aae => this.Book.kh;
+
+        /// <summary>The slicer cache names already copied in a copy to another workbook (the workbook's NameRemap): source name to target name.</summary>
+        Dictionary<string, string> aaf => this.Workbook.kf.NameRemap;
+
+        /// <summary>The pivot table index map of a sheet copy (the sheet's ColumnIndexMap): a slicer cache's source index to its copy's.</summary>
+        Dictionary<int, int> aag { get; }
+
+        /// <summary>The next name after a shape name that another sheet's shape has (Worksheet2.IncrementName: "Slicer 1" to "Slicer 2").</summary>
+        string aus(string name);
+
         CellFormat4 ahd(int row, int column);
 
         CellRange5 ToCellRange(LayoutRect rect, RenderTarget target);

@@ -209,12 +209,22 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
-    /// The alternate content of a slicer or timeline shape: whether it is published, its offset
-    /// and size in EMUs and its graphic frame.
+    /// The alternate content of a slicer shape (SlicerShape; the writer's
+    /// WriteSlicerAlternateContent): the shape's name (a, cNvPr name), the sheet slicer's name (b,
+    /// sle:slicer name), whether the slicer's workbook cache stands (c: a frame without it is not
+    /// written), whether that cache slices a table (d: the sle15 table slicer choice, else the a14
+    /// slicer one), its offset (e) and size (f) in EMUs and its graphic frame (g). The choice and
+    /// fallback of the content stay reachable as AlternateContentShape's a and b.
     /// </summary>
     internal class AlternateChartFrame : AlternateContentShape
     {
-        /// <summary>fPublished</summary>
+        /// <summary>the shape's name</summary>
+        public new string a;
+        /// <summary>the slicer's name</summary>
+        public new string b;
+        /// <summary>the slicer's cache stands</summary>
+        public bool c;
+        /// <summary>the cache's source is a table</summary>
         public bool d;
         /// <summary>the offset</summary>
         public PointOffset e;
@@ -224,7 +234,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public GraphicFrame g;
 
         /// <summary>A copy with its own offset, size and graphic frame (the choice and fallback are shared).</summary>
-        public new AlternateChartFrame a()
+        public AlternateChartFrame Copy()
         {
             AlternateChartFrame copy = (AlternateChartFrame)this.MemberwiseClone();
             copy.e = this.e == null ? null : new PointOffset() { c = this.e.c, d = this.e.d };

@@ -15,6 +15,29 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return this.Sheet as IDrawingAnchor; }
         }
 
+        /// <summary>
+        /// Whether the shape is written as an anchor of the sheet's drawing part: every kind but the
+        /// cell notes and the threaded comments' shapes, which stand in the sheet's VML drawing.
+        /// </summary>
+        internal bool IsDrawingShape
+        {
+            get { return !(this is CommentShape2) && !(this is ThreadedCommentShape); }
+        }
+
+        /// <summary>
+        /// The sheet's cells in the ranges are about to be deleted (ShapeCollection.NotifyCellsChanged):
+        /// a shape that lies wholly inside one of them goes with them (DeleteIfIntersects).
+        /// </summary>
+        internal void OnCellsChanged(System.Collections.Generic.IEnumerable<CellRange5> ranges)
+        {
+            var areas = new System.Collections.Generic.List<RenderArea>();
+            foreach (CellRange5 range in ranges)
+            {
+                areas.Add(new RenderArea(range.Row, range.Column, range.RowCount, range.ColumnCount));
+            }
+            this.DeleteIfIntersects(areas);
+        }
+
         /// <summary>The group the shape stands in (null for a shape on the sheet).</summary>
         internal ShapeGroup iv
         {

@@ -82,6 +82,12 @@ namespace GrapeCity.Documents.Excel.Drawing
         string StyleName => this.Comment;
 
         IShape2 aic(IDrawingAnchor anchor) => this.CloneForSheet(anchor);
+
+        /// <summary>
+        /// Takes the timeline off the sheet whose shape was deleted: the sheet's timeline holder
+        /// (Merges) drops it, and the workbook drops its cache once no timeline uses it.
+        /// </summary>
+        void aid(IDrawingHost sheet) => ((TableSlicerHolder)((IDrawingAnchor)sheet).Merges).RemoveSlicerItem(this, false);
     }
 
     /// <summary>

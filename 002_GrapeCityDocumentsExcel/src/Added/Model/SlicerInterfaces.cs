@@ -51,6 +51,9 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
         int Count { get; }
 
+        /// <summary>The cache of a name (its qf); null when there is none.</summary>
+        DrawingObject this[string name] { get; }
+
         void Add(DrawingObject item);
 
         bool Contains(string name);
