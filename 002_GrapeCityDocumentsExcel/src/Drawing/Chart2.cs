@@ -2394,7 +2394,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 				this.worksheet = this.Container.Worksheet.Workbook.Worksheets[text];
 				if (this.worksheet != null)
 				{
-					foreach (PivotTableModel table in ((PivotSheet)this.Container.Worksheet.Workbook.Worksheets[text].PivotEngine).Tables)
+					foreach (PivotTableModel table in ((PivotSheet)this.Container.Worksheet.Workbook.Worksheets[text].Conditions).Tables)
 					{
 						if (string.Equals(table.customListName, name))
 						{
@@ -2679,7 +2679,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 			}
 			System.Collections.Generic.List<DrawingElement> elements = plotAreaModel.Region.Elements;
 			System.Collections.Generic.List<ChartDataItemModel> list = new System.Collections.Generic.List<ChartDataItemModel>();
-			INameCollection names = this.container.Worksheet.Workbook.FormulaEngine.Names;
+			INameCollection names = this.container.Worksheet.Workbook.CellMap.Names;
 			for (int i = 0; i < elements.Count; i++)
 			{
 				DrawingElement element = elements[i];

@@ -55,7 +55,7 @@ internal class ControlViewFactory : ControlFactoryBase
         return null;
     }
 
-    public DrawingShape FindControlViewByShape(IDrawingHost sheet, Shape2 shape)
+    public DrawingShape FindControlViewByShape(IDrawingHost sheet, OOModels.ShapeBody shape)
     {
         if (shape == null)
             return null;

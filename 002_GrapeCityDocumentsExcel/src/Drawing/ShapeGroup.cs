@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                     {
                         // Two factory lookups are tried in turn, ending in a GenericShape, so a
                         // Shape2 always yields an item.
-                        item = ShapeFactory.b.baq(Sheet, sp) ?? ShapeFactory.b.bar(Sheet, sp, null) ?? new GenericShape(Sheet);
+                        item = ShapeFactory.b.FindControlViewByShape(Sheet, sp) ?? ShapeFactory.b.CreateControlView(Sheet, sp, null) ?? new GenericShape((IDrawingAnchor)Sheet);
                     }
                 }
                 else if (fshape is GroupContainer)
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             var relId = fgraphicFrame.a.f.c.b.i.b;
                             if (!string.IsNullOrEmpty(relId))
                             {
-                                var chartsheet = base.OwnerSheet.Workbook.avb(relId);
+                                var chartsheet = this.jk_.Workbook.auq(relId);
                                 if (chartsheet != null)
                                 {
                                     item = new SlicerShape(this.jk_, chartsheet, 0, 0, 0, 0);
@@ -226,7 +226,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             var relId = fgraphicFrame.a.f.c.b.j.b;
                             if (!string.IsNullOrEmpty(relId))
                             {
-                                var worksheet = base.OwnerSheet.Workbook.avc(relId);
+                                var worksheet = this.jk_.Workbook.aur(relId);
                                 if (worksheet != null)
                                 {
                                     item = new TableSlicerShape(this.jk_, worksheet, 0, 0, 0, 0);
@@ -300,9 +300,9 @@ namespace GrapeCity.Documents.Excel.Drawing
                 {
                     fnvSpPr.s = fgroupFill as GradientFillModel;
                 }
-                else if (fgroupFill is GradientFill)
+                else if (fgroupFill is GradientFillProperties)
                 {
-                    fnvSpPr.q = fgroupFill as GradientFill;
+                    fnvSpPr.q = fgroupFill as GradientFillProperties;
                 }
                 else if (!(fgroupFill is BlipFill))
                 {
@@ -329,7 +329,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         private void LoadGroupShapeProperties(GroupShapeProperties2 fgroup, RenderContext wb)
         {
             ApplyTransform(fgroup.n); // transform
-            ((IChildNode<FillFormatOptions>)this.FillFormat).aeq = this.styleReference.FillFormat;
+            this.FillFormat.aeq = this.styleReference.FillFormat;
             // Only the first present fill is applied, in the order p, t, s, q, r. When only o is
             // present, the fill colour type is set to None.
             if (fgroup.p != null)
@@ -471,7 +471,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             GroupTransform2D fgraphicGrameProp = null;
             if (this.groupModel != null && this.groupModel.b != null && this.groupModel.b.n != null)
             {
-                fgraphicGrameProp = dataOnly? this.groupModel.b.n : this.groupModel.b.n.a();
+                fgraphicGrameProp = dataOnly? this.groupModel.b.n : this.groupModel.b.n.Clone();
             }
             else
             {

@@ -122,11 +122,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisLineFormat o;
         /// <summary>solidFill</summary>
         public ColorReference p;
-        /// <summary>pattFill</summary>
-        public GradientFill q;
+        /// <summary>gradFill</summary>
+        public GradientFillProperties q;
         /// <summary>blipFill</summary>
         public BlipFill r;
-        /// <summary>gradFill</summary>
+        /// <summary>pattFill</summary>
         public GradientFillModel s;
         /// <summary>grpFill</summary>
         public GroupFill t;
