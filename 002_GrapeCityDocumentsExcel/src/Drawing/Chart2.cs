@@ -1843,11 +1843,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
 		private void OnPointChanged(object sender, string propertyName, object newValue, object oldValue)
 		{
-			SeriesPoint point = sender as SeriesPoint;
+			LabelContext point = sender as LabelContext;
 			// Moving a single point to the secondary plot switches the group to a custom split.
 			if (propertyName == "SecondaryPlot")
 			{
-				point.Parent.ChartGroup.SplitType = ChartSplitType.SplitByCustomSplit;
+				this.GetChartGroup(point.y.ChartType, point.y.AxisGroup).SplitType = ChartSplitType.SplitByCustomSplit;
 			}
 		}
 
@@ -2718,7 +2718,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 					DimensionModel dimension = new DimensionModel();
 					dimension.Type = LevelType.cat;
 					string categoryName = this.CreateUniqueName(names, this.ChartType);
-					List<GrapeCity.Documents.Excel.CellReference> categoryReferences = this.Container.Sheet.FormulaEngine.ParseReferences(link.Target);
+					List<GrapeCity.Documents.Excel.CellReference> categoryReferences = ((Worksheet3)this.Container.Worksheet).dl.Tokenize(link.Target);
 					bool isCategoryRow = false;
 					if (categoryReferences != null && categoryReferences.Count > 0)
 					{
@@ -2763,7 +2763,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 					}
 					string valueName = this.CreateUniqueName(names, this.ChartType);
 					bool isValueRow = false;
-					List<GrapeCity.Documents.Excel.CellReference> valueReferences = this.Container.Sheet.FormulaEngine.ParseReferences(link.Action);
+					List<GrapeCity.Documents.Excel.CellReference> valueReferences = ((Worksheet3)this.Container.Worksheet).dl.Tokenize(link.Action);
 					if (valueReferences != null && valueReferences.Count > 0)
 					{
 						GrapeCity.Documents.Excel.CellReference reference2 = valueReferences[0];
@@ -3170,11 +3170,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 			this.seriesCollection.Items.Clear();
 		}
 
-		public ShapeKind ElementKind
+		public ShapeType ElementKind
 		{
 			get
 			{
-				return ShapeKind.Chart;
+				return ShapeType.Chart;
 			}
 		}
 

@@ -116,5 +116,7 @@ namespace GrapeCity.Documents.Excel.Drawing
         object IDrawingHost.iv(int row, int column, bool formatted, bool evaluate) => this.SheetHost is IDrawingHost h ? h.iv(row, column, formatted, evaluate) : null;
 
         object IDrawingHost.sp(string formula, int row, int column, bool r1c1, bool array) => this.SheetHost is IDrawingHost h ? h.sp(formula, row, column, r1c1, array) : null;
+
+        FilterRangeCollection IDrawingHost.aht(bool isRow) => this.SheetHost is IDrawingHost h ? h.aht(isRow) : new FilterRangeCollection();
     }
 }

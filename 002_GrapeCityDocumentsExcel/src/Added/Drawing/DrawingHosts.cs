@@ -101,6 +101,51 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         /// <summary>Evaluates a formula as at a cell.</summary>
         object sp(string formula, int row, int column, bool r1c1, bool array);
+
+        /// <summary>
+        /// The rows (isRow) or columns a filter hides on the sheet, as runs of indexes (the sheet's
+        /// filtered set of its rows or columns, ay); none on a host that is no sheet.
+        /// </summary>
+        FilterRangeCollection aht(bool isRow)
+        {
+            FilterRangeCollection ranges = new FilterRangeCollection();
+            if (this is Worksheet3 sheet)
+            {
+                foreach (IndexSpan span in (isRow ? sheet.Rows : sheet.Columns).ay)
+                {
+                    ranges.p(span.Start, span.Length);
+                }
+            }
+            return ranges;
+        }
+
+        /// <summary>
+        /// The cells a structured reference names (a table's area between two of its columns), as
+        /// the workbook's reference resolver gives them (IWorkbookModel2.Resolve), with its first
+        /// row and column.
+        /// </summary>
+        CellReference xz(string tableName, TableArea area, string firstColumn, string lastColumn, out int row, out int column)
+        {
+            return this.Workbook.Protection.Resolve(tableName, area, firstColumn, lastColumn, out row, out column);
+        }
+
+        /// <summary>
+        /// The format the cells of the areas share (the sheet's GetRangesStyleInfo); on a host that
+        /// is no sheet, the format of the first area's first cell.
+        /// </summary>
+        CellFormat4 agb(List<RenderArea> areas)
+        {
+            if (this is IWorksheet2 sheet)
+            {
+                List<CellRange5> ranges = new List<CellRange5>();
+                foreach (RenderArea area in areas)
+                {
+                    ranges.Add(new CellRange5(area.Row, area.Column, area.j, area.i));
+                }
+                return sheet.GetRangesStyleInfo(ranges);
+            }
+            return areas.Count > 0 ? this.ahm(areas[0].Row, areas[0].Column) : null;
+        }
     }
 
     /// <summary>
