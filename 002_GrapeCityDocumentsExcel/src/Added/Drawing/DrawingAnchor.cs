@@ -32,17 +32,17 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AlternateContentShape w;
         /// <summary>clientData</summary>
         public ClientData x;
-        /// <summary>moves with its cells</summary>
+        /// <summary>the JSON form's showHandle (the shape's hv)</summary>
         public bool m = true;
-        /// <summary>sizes with its cells</summary>
+        /// <summary>the JSON form's allowRotate (the shape's hu)</summary>
         public bool n = true;
-        /// <summary>prints with the sheet</summary>
+        /// <summary>the JSON form's allowMove (the shape's hx)</summary>
         public bool? o;
-        /// <summary>transparent</summary>
+        /// <summary>the JSON form's isFloatingObject (the shape's hy)</summary>
         public bool? p;
-        /// <summary>the JSON form's data of the shape</summary>
+        /// <summary>the JSON form's formulaItems (the shape's ib)</summary>
         public object q;
-        /// <summary>the JSON form's extensions of the shape</summary>
+        /// <summary>the JSON form's allowResize, a bool or a number (the shape's hw)</summary>
         public object r;
         /// <summary>the JSON form's dynamic move</summary>
         public bool aa;

@@ -254,13 +254,47 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>
-        /// A slicer's or timeline's header shown (hx; unset: shown) and filter button shown (hw; a
-        /// bool when set, shown otherwise), as the slicer shapes keep them (the file keeps them as
-        /// hidden flags, written negated).
+        /// Whether the shape may be moved (hx; unset: it may) and resized (hw; a bool or a number
+        /// when set, allowed otherwise): the anchor model's o and r, which the shape keeps as
+        /// PrintFlag and ExtensionData and the JSON form reads and writes as allowMove and
+        /// allowResize; a slicer or timeline writes them negated as its frame's noMove and
+        /// noResize locks (its ShowHeader and ShowFilterButton).
         /// </summary>
-        protected internal bool? hx;
+        protected internal bool? hx
+        {
+            get { return this.PrintFlag; }
+            set { this.PrintFlag = value; }
+        }
 
-        protected internal object hw;
+        protected internal object hw
+        {
+            get { return this.ExtensionData; }
+            set { this.ExtensionData = value; }
+        }
+
+        /// <summary>
+        /// Whether the shape may be rotated (hu) and shows its handles (hv), and whether it floats
+        /// (hy): the anchor model's n, m and p, which the shape keeps as SizeWithCells,
+        /// MoveWithCells and TransparentFlag and the JSON form reads and writes as allowRotate,
+        /// showHandle and isFloatingObject.
+        /// </summary>
+        internal bool hu
+        {
+            get { return this.SizeWithCells; }
+            set { this.SizeWithCells = value; }
+        }
+
+        internal bool hv
+        {
+            get { return this.MoveWithCells; }
+            set { this.MoveWithCells = value; }
+        }
+
+        internal bool? hy
+        {
+            get { return this.TransparentFlag; }
+            set { this.TransparentFlag = value; }
+        }
 
         // The same under the letters the threaded comment's shape reads them by: t shown, v the
         // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
@@ -501,7 +535,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal bool IsDisplayed => this.VisibleInternal;
 
-        internal bool IsPrintable => this.PrintFlag != false;
+        /// <summary>
+        /// Whether the shape prints with the sheet: its client data's fPrintsWithSheet (d), which
+        /// the shape keeps as IsTextLocked (a form control's PrintObject; the JSON form's canPrint).
+        /// </summary>
+        internal bool IsPrintable => this.IsTextLocked;
 
         internal RectD PrintBounds => ToRect(this.RotatedBounds);
 

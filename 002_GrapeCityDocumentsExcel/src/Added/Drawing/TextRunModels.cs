@@ -155,9 +155,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>solidFill</summary>
         public ColorReference ba;
         /// <summary>gradFill</summary>
-        public GradientFillModel bb;
+        public GradientFillProperties bb;
         /// <summary>pattFill</summary>
-        public GradientFill bc;
+        public GradientFillModel bc;
         /// <summary>grpFill</summary>
         public GroupFill bd;
         /// <summary>blipFill</summary>
@@ -184,6 +184,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public RunProperties bn;
         /// <summary>sym</summary>
         public RunProperties bo;
+        /// <summary>hlinkClick</summary>
+        public Hyperlink2 bp;
+        /// <summary>hlinkMouseOver</summary>
+        public Hyperlink2 bq;
         /// <summary>extLst</summary>
         public ExtensionList br;
         /// <summary>kumimoji</summary>
