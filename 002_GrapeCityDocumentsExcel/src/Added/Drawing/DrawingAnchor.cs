@@ -17,7 +17,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class DrawingAnchor
     {
         /// <summary>sp</summary>
-        public GroupNode a;
+        public ShapeBody a;
         /// <summary>grpSp</summary>
         public GroupNode b;
         /// <summary>graphicFrame</summary>
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool ab;
 
         /// <summary>The shape the anchor holds, when it holds one (sp).</summary>
-        public ShapeBody Shape { get { return this.a as ShapeBody; } set { this.a = value; } }
+        public ShapeBody Shape { get { return this.a; } set { this.a = value; } }
 
         /// <summary>The picture the anchor holds (pic).</summary>
         public Picture2 Picture { get { return this.v; } set { this.v = value; } }

@@ -295,9 +295,20 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ITextFrame TextFrame { get; }
 
+        /// <summary>The shapes of a group, in order (a shape that is no group has none: reading them throws).</summary>
+        IGroupShapes GroupItems { get; }
+
         void ZOrder(ZOrderType type);
 
         void Delete();
+    }
+
+    /// <summary>The shapes of a group shape as the public API sees them: how many, and each by position.</summary>
+    public interface IGroupShapes : IEnumerable<IShape>
+    {
+        int Count { get; }
+
+        IShape this[int index] { get; }
     }
 
     /// <summary>Where a shape moves in the z order of its sheet.</summary>

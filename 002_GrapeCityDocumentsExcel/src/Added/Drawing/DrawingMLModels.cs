@@ -313,10 +313,53 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class NonVisualShapeProperties
     {
+        /// <summary>spLocks</summary>
+        public ShapeLocks d;
+        /// <summary>extLst</summary>
+        public ExtensionList e;
         /// <summary>txBox</summary>
         public bool f;
 
         public bool IsTextBox { get { return this.f; } set { this.f = value; } }
+
+        public ShapeLocks ShapeLocks { get { return this.d; } set { this.d = value; } }
+
+        public ExtensionList ExtensionList { get { return this.e; } set { this.e = value; } }
+    }
+
+    /// <summary>
+    /// The locks of a shape (a:spLocks), as the drawing reader reads them: each forbids the user
+    /// one edit. The shape reads the resize lock as q (an auto shape locked against resizing is
+    /// not resizable in the JSON form, allowResize 0).
+    /// </summary>
+    internal class ShapeLocks
+    {
+        public bool NoGroup { get; set; }
+
+        public bool NoSelect { get; set; }
+
+        public bool NoRotate { get; set; }
+
+        public bool NoChangeAspect { get; set; }
+
+        public bool NoMove { get; set; }
+
+        public bool NoResize { get; set; }
+
+        public bool NoEditPoints { get; set; }
+
+        public bool NoAdjustHandles { get; set; }
+
+        public bool NoChangeArrowheads { get; set; }
+
+        public bool NoChangeShapeType { get; set; }
+
+        public bool NoTextEdit { get; set; }
+
+        /// <summary>extLst</summary>
+        public ExtensionList ExtensionList { get; set; }
+
+        public bool q { get { return this.NoResize; } set { this.NoResize = value; } }
     }
 
     /// <summary>

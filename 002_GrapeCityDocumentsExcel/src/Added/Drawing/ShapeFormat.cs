@@ -147,5 +147,44 @@ namespace GrapeCity.Documents.Excel.Drawing
         {
             this.inner.Delete();
         }
+
+        public IGroupShapes GroupItems
+        {
+            get { return new GroupShapes(this.inner.GroupItems); }
+        }
+    }
+
+    /// <summary>The shapes of a group (its GroupItemCollection) as public faces (ShapeFormat), in the group's order.</summary>
+    internal class GroupShapes : IGroupShapes
+    {
+        private readonly GroupItemCollection items;
+
+        public GroupShapes(GroupItemCollection items)
+        {
+            this.items = items;
+        }
+
+        public int Count
+        {
+            get { return this.items.Items.Count; }
+        }
+
+        public IShape this[int index]
+        {
+            get { return new ShapeFormat(this.items.Items[index]); }
+        }
+
+        public System.Collections.Generic.IEnumerator<IShape> GetEnumerator()
+        {
+            for (int i = 0; i < this.Count; i++)
+            {
+                yield return this[i];
+            }
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumerator();
+        }
     }
 }

@@ -203,7 +203,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public Shape3D Sp3d { get; set; }
 
         /// <summary>extLst</summary>
-        public List<ExtensionModel> ExtensionList { get; set; }
+        public OOModels.ExtensionList ExtensionList { get; set; }
 
         public BodyProperties Clone()
         {
