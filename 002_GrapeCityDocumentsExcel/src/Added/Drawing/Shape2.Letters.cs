@@ -38,6 +38,18 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.DeleteIfIntersects(areas);
         }
 
+        /// <summary>The shape takes the anchor model read from a shape's JSON form (pasted onto it): LoadFromModel.</summary>
+        internal void ApplyJson(OOModels.DrawingAnchor anchor, ICultureProvider context)
+        {
+            this.LoadFromModel(anchor, context);
+        }
+
+        /// <summary>Whether the shape's anchor holds a graphic frame (its model's graphicFrame), so its JSON form is a shape's, not a picture's.</summary>
+        internal bool IsGraphicFrame
+        {
+            get { return this.ShapeModel != null && this.ShapeModel.c != null; }
+        }
+
         /// <summary>The group the shape stands in (null for a shape on the sheet).</summary>
         internal ShapeGroup iv
         {
