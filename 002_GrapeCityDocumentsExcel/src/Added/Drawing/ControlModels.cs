@@ -86,14 +86,15 @@ namespace GrapeCity.Documents.Excel.Drawing
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
-    /// The client data of an anchor (xdr:clientData): the shape is locked (c, fLocksWithSheet) and
-    /// its text is locked, or, as the JSON serializer uses it, printed (d, fPrintsWithSheet).
+    /// The client data of an anchor (xdr:clientData): the shape locks with the sheet (c,
+    /// fLocksWithSheet) and prints with it (d, fPrintsWithSheet; the shape keeps it as
+    /// IsTextLocked, a form control as PrintObject, the JSON form as canPrint).
     /// </summary>
     internal class ClientData
     {
-        /// <summary>locked</summary>
+        /// <summary>fLocksWithSheet</summary>
         public bool c = true;
-        /// <summary>text locked</summary>
+        /// <summary>fPrintsWithSheet</summary>
         public bool d = true;
     }
 
