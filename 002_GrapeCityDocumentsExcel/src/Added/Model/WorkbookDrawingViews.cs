@@ -45,14 +45,6 @@ namespace GrapeCity.Documents.Excel.Drawing
         string ahq(SlicerCacheListBase caches, string sourceName, string name);
 
         void ahp(Slicer3 slicer);
-
-        /// <summary>
-        /// The slicer cache names copied so far in a sheet copy to another workbook (source name to
-        /// target name): set before the copy, read while its slicer caches are cloned, null after.
-        /// </summary>
-        Dictionary<string, string> NameRemap { get; set; }
-
-        Dictionary<string, string> pu { get => this.NameRemap; set => this.NameRemap = value; }
     }
 
     /// <summary>
@@ -113,8 +105,6 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>The workbook the slicer caches belong to.</summary>
         public SpreadsheetDocument Workbook => this.document;
-
-        public Dictionary<string, string> NameRemap { get; set; }
 
         public SlicerCacheCollection2 pv
         {
