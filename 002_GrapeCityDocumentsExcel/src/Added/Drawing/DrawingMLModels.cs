@@ -370,6 +370,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>hlinkClick</summary>
         public GrapeCity.Documents.Excel.Hyperlink2 j;
+        /// <summary>hlinkHover</summary>
+        public GrapeCity.Documents.Excel.Hyperlink2 k;
         /// <summary>extLst</summary>
         public ExtensionList l;
         /// <summary>id</summary>
@@ -391,6 +393,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         /// <summary>title, as the drawing part writer names it</summary>
         public string Title { get { return this.p; } set { this.p = value; } }
+
+        /// <summary>hlinkClick and hlinkHover, as the drawing reader names them</summary>
+        public GrapeCity.Documents.Excel.Hyperlink2 HyperlinkClick { get { return this.j; } set { this.j = value; } }
+
+        public GrapeCity.Documents.Excel.Hyperlink2 HyperlinkHover { get { return this.k; } set { this.k = value; } }
 
         public int Id
         {

@@ -132,10 +132,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public GroupFill t;
         /// <summary>effectLst</summary>
         public EffectList u;
+        /// <summary>effectDag</summary>
+        public EffectContainer v;
         /// <summary>scene3d</summary>
         public Scene3D w;
         /// <summary>extLst</summary>
         public ExtensionList x;
+        /// <summary>bwMode (unset when the file gives none)</summary>
+        public BlackWhiteMode? y;
 
         /// <summary>A copy with its own transform.</summary>
         public GroupShapeProperties2 a()

@@ -202,6 +202,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>sp3d</summary>
         public Shape3D Sp3d { get; set; }
 
+        /// <summary>flatTx: the depth the text stands at when the shape is 3-D (its z).</summary>
+        public DepthValue FlatText { get; set; }
+
         /// <summary>extLst</summary>
         public OOModels.ExtensionList ExtensionList { get; set; }
 
