@@ -329,8 +329,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
     /// <summary>
     /// The locks of a shape (a:spLocks), as the drawing reader reads them: each forbids the user
-    /// one edit. The shape reads the resize lock as q (an auto shape locked against resizing is
-    /// not resizable in the JSON form, allowResize 0).
+    /// one edit. The shape reads the aspect lock as q, the letter a picture's locks give it too
+    /// (PictureLocks.q; a group's is its locks' n): an auto shape whose aspect is locked takes 0 as
+    /// its JSON allowResize, as a group does.
     /// </summary>
     internal class ShapeLocks
     {
@@ -359,7 +360,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>extLst</summary>
         public ExtensionList ExtensionList { get; set; }
 
-        public bool q { get { return this.NoResize; } set { this.NoResize = value; } }
+        public bool q { get { return this.NoChangeAspect; } set { this.NoChangeAspect = value; } }
     }
 
     /// <summary>
