@@ -469,7 +469,7 @@ namespace GrapeCity.Documents.Excel
                             result.j = ChartXmlReader.ReadHyperlink(reader);
                             break;
                         case "hlinkHover":
-                            result.i = ChartXmlReader.ReadHyperlink(reader);
+                            result.k = ChartXmlReader.ReadHyperlink(reader);
                             break;
                         case "extLst":
                             result.l = ChartXmlReader.ReadExtensionList(reader);

@@ -652,13 +652,13 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "hlinkClick":
                             var py = ReadHyperlink(reader);
-                            oObj.HyperlinkClick = py;
+                            oObj.bp = py;
                             {
                             }
                             break;
                         case "hlinkMouseOver":
                             var pz = ReadHyperlink(reader);
-                            oObj.HyperlinkMouseOver = pz;
+                            oObj.bq = pz;
                             {
                             }
                             break;

@@ -120,23 +120,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ExtensionList ExtensionList;
     }
 
-    /// <summary>As ReadShapeLocks (ChartXmlReader.8.cs) fills it.</summary>
-    internal class ShapeLocks
-    {
-        public bool NoGroup;
-        public bool NoSelect;
-        public bool NoRotate;
-        public bool NoChangeAspect;
-        public bool NoMove;
-        public bool NoResize;
-        public bool NoEditPoints;
-        public bool NoAdjustHandles;
-        public bool NoChangeArrowheads;
-        public bool NoChangeShapeType;
-        public bool NoTextEdit;
-        public ExtensionList ExtensionList;
-    }
-
     /// <summary>As ReadChartReference (ChartXmlReader.8.cs) fills it.</summary>
     internal class ChartReference
     {
