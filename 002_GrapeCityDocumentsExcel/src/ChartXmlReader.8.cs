@@ -209,88 +209,88 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "tint":
-							color.Tints.Add(ReadFactorTransform(reader));
+							color.TintSequence.Add(ReadFactorTransform(reader));
 							break;
 						case "shade":
-							color.Shades.Add(ReadFactorTransform(reader));
+							color.ShadeSequence.Add(ReadFactorTransform(reader));
 							break;
 						case "comp":
-							color.Complements.Add(ReadComposeTransform(reader));
+							color.CompSequence.Add(ReadComposeTransform(reader));
 							break;
 						case "inv":
-							color.Inverses.Add(ReadInverseTransform(reader));
+							color.InvSequence.Add(ReadInverseTransform(reader));
 							break;
 						case "gray":
-							color.Grays.Add(ReadGrayscaleTransform(reader));
+							color.GraySequence.Add(ReadGrayscaleTransform(reader));
 							break;
 						case "alpha":
-							color.Alphas.Add(ReadFactorTransform(reader));
+							color.AlphaSequence.Add(ReadFactorTransform(reader));
 							break;
 						case "alphaMod":
-							color.AlphaModulations.Add(ReadModulateTransform(reader));
+							color.AlphaModSequence.Add(ReadModulateTransform(reader));
 							break;
 						case "alphaOff":
-							color.AlphaOffsets.Add(ReadOffsetTransform(reader));
+							color.AlphaOffSequence.Add(ReadOffsetTransform(reader));
 							break;
 						case "hue":
-							color.Hues.Add(ReadHueValue(reader));
+							color.HueSequence.Add(ReadHueValue(reader));
 							break;
 						case "hueMod":
-							color.HueModulations.Add(ReadModulateTransform(reader));
+							color.HueModSequence.Add(ReadModulateTransform(reader));
 							break;
 						case "hueOff":
-							color.HueOffsets.Add(ReadHueOffsetValue(reader));
+							color.HueOffSequence.Add(ReadHueOffsetValue(reader));
 							break;
 						case "sat":
-							color.Saturations.Add(ReadPercentageTransform(reader));
+							color.SatSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "satMod":
-							color.SaturationModulations.Add(ReadPercentageTransform(reader));
+							color.SatModSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "satOff":
-							color.SaturationOffsets.Add(ReadPercentageTransform(reader));
+							color.SatOffSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "lum":
-							color.Luminances.Add(ReadPercentageTransform(reader));
+							color.LumSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "lumMod":
-							color.LuminanceModulations.Add(ReadPercentageTransform(reader));
+							color.LumModSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "lumOff":
-							color.LuminanceOffsets.Add(ReadPercentageTransform(reader));
+							color.LumOffSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "red":
-							color.Reds.Add(ReadPercentageTransform(reader));
+							color.RedSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "redMod":
-							color.RedModulations.Add(ReadPercentageTransform(reader));
+							color.RedModSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "redOff":
-							color.RedOffsets.Add(ReadPercentageTransform(reader));
+							color.RedOffSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "green":
-							color.Greens.Add(ReadPercentageTransform(reader));
+							color.GreenSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "greenMod":
-							color.GreenModulations.Add(ReadPercentageTransform(reader));
+							color.GreenModSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "greenOff":
-							color.GreenOffsets.Add(ReadPercentageTransform(reader));
+							color.GreenOffSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "blue":
-							color.Blues.Add(ReadPercentageTransform(reader));
+							color.BlueSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "blueMod":
-							color.BlueModulations.Add(ReadPercentageTransform(reader));
+							color.BlueModSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "blueOff":
-							color.BlueOffsets.Add(ReadPercentageTransform(reader));
+							color.BlueOffSequence.Add(ReadPercentageTransform(reader));
 							break;
 						case "gamma":
-							color.Gammas.Add(ReadGammaTransform(reader));
+							color.GammaSequence.Add(ReadGammaTransform(reader));
 							break;
 						case "invGamma":
-							color.InverseGammas.Add(ReadCustomColorTransform(reader));
+							color.InvGammaSequence.Add(ReadCustomColorTransform(reader));
 							break;
 					}
 				}

@@ -63,88 +63,88 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "tint":
-                            transforms.ae.Add(ReadFactorTransform(reader));
+                            transforms.TintSequence.Add(ReadFactorTransform(reader));
                             break;
                         case "shade":
-                            transforms.af.Add(ReadFactorTransform(reader));
+                            transforms.ShadeSequence.Add(ReadFactorTransform(reader));
                             break;
                         case "comp":
-                            transforms.ag.Add(ReadComposeTransform(reader));
+                            transforms.CompSequence.Add(ReadComposeTransform(reader));
                             break;
                         case "inv":
-                            transforms.ah.Add(ReadInverseTransform(reader));
+                            transforms.InvSequence.Add(ReadInverseTransform(reader));
                             break;
                         case "gray":
-                            transforms.ai.Add(ReadGrayscaleTransform(reader));
+                            transforms.GraySequence.Add(ReadGrayscaleTransform(reader));
                             break;
                         case "alpha":
-                            transforms.aj.Add(ReadFactorTransform(reader));
+                            transforms.AlphaSequence.Add(ReadFactorTransform(reader));
                             break;
                         case "alphaMod":
-                            transforms.ak.Add(ReadModulateTransform(reader));
+                            transforms.AlphaModSequence.Add(ReadModulateTransform(reader));
                             break;
                         case "alphaOff":
-                            transforms.al.Add(ReadOffsetTransform(reader));
+                            transforms.AlphaOffSequence.Add(ReadOffsetTransform(reader));
                             break;
                         case "hue":
-                            transforms.am.Add(ReadHueValue(reader));
+                            transforms.HueSequence.Add(ReadHueValue(reader));
                             break;
                         case "hueMod":
-                            transforms.an.Add(ReadModulateTransform(reader));
+                            transforms.HueModSequence.Add(ReadModulateTransform(reader));
                             break;
                         case "hueOff":
-                            transforms.ao.Add(ReadHueOffsetValue(reader));
+                            transforms.HueOffSequence.Add(ReadHueOffsetValue(reader));
                             break;
                         case "sat":
-                            transforms.ap.Add(ReadPercentageTransform(reader));
+                            transforms.SatSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "satMod":
-                            transforms.aq.Add(ReadPercentageTransform(reader));
+                            transforms.SatModSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "satOff":
-                            transforms.ar.Add(ReadPercentageTransform(reader));
+                            transforms.SatOffSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "lum":
-                            transforms.@as.Add(ReadPercentageTransform(reader));
+                            transforms.LumSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "lumMod":
-                            transforms.at.Add(ReadPercentageTransform(reader));
+                            transforms.LumModSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "lumOff":
-                            transforms.au.Add(ReadPercentageTransform(reader));
+                            transforms.LumOffSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "red":
-                            transforms.av.Add(ReadPercentageTransform(reader));
+                            transforms.RedSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "redMod":
-                            transforms.aw.Add(ReadPercentageTransform(reader));
+                            transforms.RedModSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "redOff":
-                            transforms.ax.Add(ReadPercentageTransform(reader));
+                            transforms.RedOffSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "green":
-                            transforms.ay.Add(ReadPercentageTransform(reader));
+                            transforms.GreenSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "greenMod":
-                            transforms.az.Add(ReadPercentageTransform(reader));
+                            transforms.GreenModSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "greenOff":
-                            transforms.ba.Add(ReadPercentageTransform(reader));
+                            transforms.GreenOffSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "blue":
-                            transforms.bb.Add(ReadPercentageTransform(reader));
+                            transforms.BlueSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "blueMod":
-                            transforms.bc.Add(ReadPercentageTransform(reader));
+                            transforms.BlueModSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "blueOff":
-                            transforms.bd.Add(ReadPercentageTransform(reader));
+                            transforms.BlueOffSequence.Add(ReadPercentageTransform(reader));
                             break;
                         case "gamma":
-                            transforms.be.Add(ReadGammaTransform(reader));
+                            transforms.GammaSequence.Add(ReadGammaTransform(reader));
                             break;
                         case "invGamma":
-                            transforms.bf.Add(ReadCustomColorTransform(reader));
+                            transforms.InvGammaSequence.Add(ReadCustomColorTransform(reader));
                             break;
                     }
                 }
