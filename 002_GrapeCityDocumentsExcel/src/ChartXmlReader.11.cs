@@ -1101,10 +1101,10 @@ namespace GrapeCity.Documents.Excel
 
         private static bool HasTextField(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape alternateContent)
         {
-            if (alternateContent == null || alternateContent.a == null || alternateContent.a.n == null || alternateContent.a.n.p == null || alternateContent.a.n.p.f == null)
+            if (alternateContent == null || alternateContent.a == null || alternateContent.a.n == null || alternateContent.a.n.n == null || alternateContent.a.n.n.f == null)
                 return false;
 
-            foreach (var item in alternateContent.a.n.p.f)
+            foreach (var item in alternateContent.a.n.n.f)
             {
                 if (item != null && item.e != null)
                 {
@@ -1123,14 +1123,14 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Returns true only when a.h.c.b exists and has i or j set. Any null link in that chain
+        /// Returns true only when a.f.c.b exists and has i or j set. Any null link in that chain
         /// gives false.
         /// </summary>
         private static bool HasTextBody(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape alternateContent)
         {
-            if (alternateContent.a != null && alternateContent.a.h != null && alternateContent.a.h.c != null && alternateContent.a.h.c.b != null)
+            if (alternateContent.a != null && alternateContent.a.f != null && alternateContent.a.f.c != null && alternateContent.a.f.c.b != null)
             {
-                if (alternateContent.a.h.c.b.i != null || alternateContent.a.h.c.b.j != null)
+                if (alternateContent.a.f.c.b.i != null || alternateContent.a.f.c.b.j != null)
                 {
                     return true;
                 }
