@@ -225,22 +225,22 @@ namespace GrapeCity.Documents.Excel
                             // result.d must exist once the constructor has run. Each colour kind
                             // fills its own slot, so a second colour of another kind does not
                             // clear the first, while a repeat of the same kind replaces it.
-                            result.d.afp = ChartXmlReader.ReadRgbColor(reader);
+                            result.d.afk = ChartXmlReader.ReadRgbColor(reader);
                             break;
                         case "srgbClr":
-                            result.d.afq = ChartXmlReader.ReadExtendedColor(reader);
+                            result.d.afl = ChartXmlReader.ReadExtendedColor(reader);
                             break;
                         case "hslClr":
-                            result.d.afr = ChartXmlReader.ReadHslColor(reader);
+                            result.d.afm = ChartXmlReader.ReadHslColor(reader);
                             break;
                         case "sysClr":
-                            result.d.afs = ChartXmlReader.ReadSystemColor(reader);
+                            result.d.afn = ChartXmlReader.ReadSystemColor(reader);
                             break;
                         case "schemeClr":
-                            result.d.aft = ChartXmlReader.ReadPresetColor(reader);
+                            result.d.afo = ChartXmlReader.ReadPresetColor(reader);
                             break;
                         case "prstClr":
-                            result.d.afu = ChartXmlReader.ReadColorTransform2(reader);
+                            result.d.afp = ChartXmlReader.ReadColorTransform2(reader);
                             break;
                     }
                 }
@@ -267,7 +267,7 @@ namespace GrapeCity.Documents.Excel
                 switch (reader.LocalName)
                     {
                         case "idx":
-                            result.t = (GrapeCity.Documents.Excel.Drawing.OOModels.FontCollectionIndex)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.FontCollectionIndex), reader.ReadContentAsString());
+                            result.t = (GrapeCity.Documents.Excel.Drawing.OOModels.SurfaceSeriesModel)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.SurfaceSeriesModel), reader.ReadContentAsString());
                             break;
                     }
             }
@@ -370,9 +370,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads a transform: the rot, flipH and flipV attributes plus the off and ext children.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3 ReadTransform(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D ReadTransform(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3 result = new GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D3();
+            GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D result = new GrapeCity.Documents.Excel.Drawing.OOModels.Transform2D();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())
@@ -426,9 +426,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads cNvPr: the id, name, descr and hidden attributes and the click and hover
         /// hyperlinks.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps ReadNonVisualDrawingProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel ReadNonVisualDrawingProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualDrawingProps();
+            GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel result = new GrapeCity.Documents.Excel.Drawing.OOModels.BodyModel();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())
@@ -438,16 +438,16 @@ namespace GrapeCity.Documents.Excel
                         case "id":
                             // id must fit an unsigned 32-bit value; a negative or larger number
                             // throws.
-                            result.k = UInt32.Parse(reader.ReadContentAsString());
+                            result.m = (int)UInt32.Parse(reader.ReadContentAsString());
                             break;
                         case "name":
-                            result.l = reader.ReadContentAsString();
+                            result.n = reader.ReadContentAsString();
                             break;
                         case "descr":
-                            result.m = reader.ReadContentAsString();
+                            result.o = reader.ReadContentAsString();
                             break;
                         case "hidden":
-                            result.n = reader.ReadContentAsBoolean();
+                            result.q = reader.ReadContentAsBoolean();
                             break;
                     }
             }
@@ -466,13 +466,13 @@ namespace GrapeCity.Documents.Excel
                         // Both hyperlink kinds go through ReadHyperlink and differ only in the
                         // field they fill.
                         case "hlinkClick":
-                            result.h = ChartXmlReader.ReadHyperlink(reader);
+                            result.j = ChartXmlReader.ReadHyperlink(reader);
                             break;
                         case "hlinkHover":
-                            result.i = ChartXmlReader.ReadHyperlink(reader);
+                            result.k = ChartXmlReader.ReadHyperlink(reader);
                             break;
                         case "extLst":
-                            result.j = ChartXmlReader.ReadExtensionList(reader);
+                            result.l = ChartXmlReader.ReadExtensionList(reader);
                             break;
                     }
                 }
@@ -489,9 +489,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads cNvGraphicFramePr: the frame lock flags and the extension list. No attributes are
         /// read.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps ReadNonVisualFrameDrawingProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameProperties ReadNonVisualFrameDrawingProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualFrameDrawingProps();
+            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameProperties result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameProperties();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             if (reader.IsEmptyElement)
@@ -525,9 +525,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads graphicFrameLocks: six boolean lock flags. extLst is the only child element read.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2 ReadGraphicFrameLocks2(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks ReadGraphicFrameLocks2(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2 result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks2();
+            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameLocks();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             while (reader.MoveToNextAttribute())
@@ -704,9 +704,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads nvCxnSpPr: cNvPr and cNvCxnSpPr.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps ReadNonVisualConnectorProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorNonVisualData ReadNonVisualConnectorProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualConnectorProps();
+            GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorNonVisualData result = new GrapeCity.Documents.Excel.Drawing.OOModels.ConnectorNonVisualData();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             if (reader.IsEmptyElement)
@@ -885,9 +885,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads nvGraphicFramePr: cNvPr and cNvGraphicFramePr.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps ReadNonVisualGraphicFrameProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameNonVisualData ReadNonVisualGraphicFrameProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps result = new GrapeCity.Documents.Excel.Drawing.OOModels.NonVisualGraphicFrameProps();
+            GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameNonVisualData result = new GrapeCity.Documents.Excel.Drawing.OOModels.GraphicFrameNonVisualData();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             if (reader.IsEmptyElement)
@@ -1099,12 +1099,12 @@ namespace GrapeCity.Documents.Excel
             return result;
         }
 
-        private static bool HasTextField(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent alternateContent)
+        private static bool HasTextField(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape alternateContent)
         {
-            if (alternateContent == null || alternateContent.a == null || alternateContent.a.n == null || alternateContent.a.n.p == null || alternateContent.a.n.p.f == null)
+            if (alternateContent == null || alternateContent.a == null || alternateContent.a.n == null || alternateContent.a.n.n == null || alternateContent.a.n.n.f == null)
                 return false;
 
-            foreach (var item in alternateContent.a.n.p.f)
+            foreach (var item in alternateContent.a.n.n.f)
             {
                 if (item != null && item.e != null)
                 {
@@ -1123,14 +1123,14 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Returns true only when a.h.c.b exists and has i or j set. Any null link in that chain
+        /// Returns true only when a.f.c.b exists and has i or j set. Any null link in that chain
         /// gives false.
         /// </summary>
-        private static bool HasTextBody(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent alternateContent)
+        private static bool HasTextBody(GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape alternateContent)
         {
-            if (alternateContent.a != null && alternateContent.a.h != null && alternateContent.a.h.c != null && alternateContent.a.h.c.b != null)
+            if (alternateContent.a != null && alternateContent.a.f != null && alternateContent.a.f.c != null && alternateContent.a.f.c.b != null)
             {
-                if (alternateContent.a.h.c.b.i != null || alternateContent.a.h.c.b.j != null)
+                if (alternateContent.a.f.c.b.i != null || alternateContent.a.f.c.b.j != null)
                 {
                     return true;
                 }

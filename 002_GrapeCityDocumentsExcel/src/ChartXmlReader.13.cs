@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Excel
                 // not only direct children, so the subtree of an unrecognized element is not
                 // skipped. A recognized local name nested inside it is still dispatched. Text,
                 // whitespace and end-tag nodes fall through to the depth check.
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -109,7 +109,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Unlike the other readers here, the child is matched in the DrawingML namespace,
                 // not the math namespace. An rPr in the math namespace is therefore not picked up.
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.DrawingMLNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == DrawingPartWriter.ANamespaceUri)
                 {
                     if (reader.LocalName == "rPr")
                     {
@@ -149,7 +149,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -281,7 +281,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -324,7 +324,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -368,7 +368,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -718,9 +718,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads a fraction. fPr, num and den each go to their own member. A missing num or den
         /// leaves that member at its default rather than failing.
         /// </summary>
-        public static DataLabel ReadFraction(XmlReader reader)
+        public static Drawing.math.DataLabel ReadFraction(XmlReader reader)
         {
-            DataLabel result = new DataLabel();
+            Drawing.math.DataLabel result = new Drawing.math.DataLabel();
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return result;
@@ -828,7 +828,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -854,9 +854,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Only ctrlPr is read. Any other child is ignored.
         /// </summary>
-        public static Outline2 ReadFunctionProperties(XmlReader reader)
+        public static Drawing.math.Outline2 ReadFunctionProperties(XmlReader reader)
         {
-            Outline2 result = new Outline2();
+            Drawing.math.Outline2 result = new Drawing.math.Outline2();
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return result;
@@ -874,7 +874,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "ctrlPr")
                     {
@@ -912,7 +912,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -956,7 +956,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1007,7 +1007,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1053,7 +1053,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "ctrlPr")
                     {
@@ -1092,7 +1092,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1138,7 +1138,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "ctrlPr")
                     {
@@ -1176,7 +1176,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1203,9 +1203,9 @@ namespace GrapeCity.Documents.Excel
         /// spacing amounts (rSp, cSp, cGp) with ReadPlainIntegerValue. Column definitions (mcs) are
         /// read with ReadMatrixColumns.
         /// </summary>
-        public static TextRun ReadMatrixProperties(XmlReader reader)
+        public static Drawing.math.TextRun ReadMatrixProperties(XmlReader reader)
         {
-            TextRun result = new TextRun();
+            Drawing.math.TextRun result = new Drawing.math.TextRun();
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return result;
@@ -1223,7 +1223,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {
@@ -1288,7 +1288,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "mc")
                     {
@@ -1326,7 +1326,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     if (reader.LocalName == "mcPr")
                     {
@@ -1364,7 +1364,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     break;
                 }
-                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                if (reader.NodeType == XmlNodeType.Element && reader.NamespaceURI == MathNamespace)
                 {
                     switch (reader.LocalName)
                     {

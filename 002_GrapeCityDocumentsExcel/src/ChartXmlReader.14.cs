@@ -52,7 +52,7 @@ namespace GrapeCity.Documents.Excel
                 // well.
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         if (reader.LocalName == "e")
                         {
@@ -114,7 +114,7 @@ namespace GrapeCity.Documents.Excel
                 // not skipped, so their descendants are still visited by this loop.
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -190,7 +190,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -282,7 +282,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -345,7 +345,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -433,7 +433,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -498,7 +498,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -559,7 +559,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -631,7 +631,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         if (reader.LocalName == "ctrlPr")
                         {
@@ -681,7 +681,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -746,7 +746,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         if (reader.LocalName == "ctrlPr")
                         {
@@ -796,7 +796,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -868,7 +868,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -928,7 +928,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         switch (reader.LocalName)
                         {
@@ -993,7 +993,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    if (reader.NamespaceURI == ExternalDataWriter.MathNamespace)
+                    if (reader.NamespaceURI == MathNamespace)
                     {
                         if (reader.LocalName == "ctrlPr")
                         {
@@ -1046,7 +1046,7 @@ namespace GrapeCity.Documents.Excel
         public static GrapeCity.Documents.Excel.Drawing.math.Rotation ReadAlignmentValue(XmlReader reader)
         {
             var result = new GrapeCity.Documents.Excel.Drawing.math.Rotation();
-            var value = reader.GetAttribute("alnAt", ExternalDataWriter.MathNamespace);
+            var value = reader.GetAttribute("alnAt", MathNamespace);
             if (!string.IsNullOrEmpty(value))
             {
                 GrapeCity.Documents.Excel.Drawing.math.MathKerningValue kerning = new GrapeCity.Documents.Excel.Drawing.math.MathKerningValue();
@@ -1251,7 +1251,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         public static string ReadValueAttribute(XmlReader reader)
         {
-            var result = reader.GetAttribute("val", ExternalDataWriter.MathNamespace);
+            var result = reader.GetAttribute("val", MathNamespace);
             if (result == null)
             {
                 // Fallback for val written without a namespace prefix. An unprefixed attribute has
@@ -1380,9 +1380,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads normAutofit from its attributes only. Children are not read, and the cursor is
         /// returned to the element so the caller's loop continues from it.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.TextNormAutofit ReadTextNormAutofit(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NormalAutofit ReadTextNormAutofit(XmlReader reader)
         {
-            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.TextNormAutofit();
+            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.NormalAutofit();
             // The reader has not moved yet, so this return leaves the cursor on the element.
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
@@ -1396,13 +1396,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "fontScale":
                         {
-                            result.FontScale = ChartXmlReader.ReadPercentageValue(reader);
+                            result.FontScale = ChartXmlReader.ReadPercentageValue(reader).b;
                             break;
                         }
 
                     case "lnSpcReduction":
                         {
-                            result.LineSpacingReduction = ChartXmlReader.ReadPercentageValue(reader);
+                            result.LnSpcReduction = ChartXmlReader.ReadPercentageValue(reader).b;
                             break;
                         }
                 }
@@ -1417,9 +1417,9 @@ namespace GrapeCity.Documents.Excel
         /// Carries no data; its presence on the result marks shape autofit. The reader is not
         /// advanced.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.TextSpAutoFit ReadTextSpAutoFit(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.ShapeAutofit ReadTextSpAutoFit(XmlReader reader)
         {
-            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.TextSpAutoFit();
+            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.ShapeAutofit();
             return result;
         }
 
@@ -1427,9 +1427,9 @@ namespace GrapeCity.Documents.Excel
         /// Carries no data; its presence on the result marks no autofit. The reader is not
         /// advanced.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.TextNoAutofit ReadTextNoAutofit(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.NoAutofit ReadTextNoAutofit(XmlReader reader)
         {
-            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.TextNoAutofit();
+            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.NoAutofit();
             return result;
         }
 
@@ -1437,9 +1437,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads bodyPr: attributes first, then child elements. Attributes that are absent stay
         /// unset.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.TextBodyProperties ReadTextBodyProperties(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.BodyProperties ReadTextBodyProperties(XmlReader reader)
         {
-            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.TextBodyProperties();
+            var result = new GrapeCity.Documents.Excel.Drawing.OOModels.BodyProperties();
             if (reader.IsEmptyElement && !reader.HasAttributes)
             {
                 return result;
@@ -1462,7 +1462,7 @@ namespace GrapeCity.Documents.Excel
                         {
                             // Boolean attributes accept only "true", "false", "1" and "0";
                             // anything else throws FormatException.
-                            result.SpaceFirstLastParagraph = reader.ReadContentAsBoolean();
+                            result.UseParagraphSpacing = reader.ReadContentAsBoolean();
                             break;
                         }
 
@@ -1470,25 +1470,25 @@ namespace GrapeCity.Documents.Excel
                         {
                             // Enum.Parse is case-sensitive, so the attribute text must match a
                             // member name exactly, and an unknown name throws ArgumentException.
-                            result.VerticalOverflow = new GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalOverflow?((GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalOverflow)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalOverflow), reader.ReadContentAsString()));
+                            result.VerticalOverflow = new GrapeCity.Documents.Excel.Drawing.OOModels.VerticalOverflow?((GrapeCity.Documents.Excel.Drawing.OOModels.VerticalOverflow)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.VerticalOverflow), reader.ReadContentAsString()));
                             break;
                         }
 
                     case "horzOverflow":
                         {
-                            result.HorizontalOverflow = new GrapeCity.Documents.Excel.Drawing.OOModels.TextHorizontalOverflow?((GrapeCity.Documents.Excel.Drawing.OOModels.TextHorizontalOverflow)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextHorizontalOverflow), reader.ReadContentAsString()));
+                            result.HorizontalOverflow = new GrapeCity.Documents.Excel.Drawing.OOModels.HorizontalOverflow?((GrapeCity.Documents.Excel.Drawing.OOModels.HorizontalOverflow)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.HorizontalOverflow), reader.ReadContentAsString()));
                             break;
                         }
 
                     case "vert":
                         {
-                            result.Vertical = new GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalType?((GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalType)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextVerticalType), reader.ReadContentAsString()));
+                            result.Vertical = new GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3?((GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextDirection3), reader.ReadContentAsString()));
                             break;
                         }
 
                     case "wrap":
                         {
-                            result.Wrap = new GrapeCity.Documents.Excel.Drawing.OOModels.MarkerShape?((GrapeCity.Documents.Excel.Drawing.OOModels.MarkerShape)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.MarkerShape), reader.ReadContentAsString()));
+                            result.Wrap = new GrapeCity.Documents.Excel.Drawing.OOModels.TextWrapMode?((GrapeCity.Documents.Excel.Drawing.OOModels.TextWrapMode)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextWrapMode), reader.ReadContentAsString()));
                             break;
                         }
 
@@ -1520,31 +1520,31 @@ namespace GrapeCity.Documents.Excel
                     // negative values pass through.
                     case "numCol":
                         {
-                            result.ColumnCount = reader.ReadContentAsInt();
+                            result.ColumnNumber = reader.ReadContentAsInt();
                             break;
                         }
 
                     case "spcCol":
                         {
-                            result.ColumnSpacing = reader.ReadContentAsInt();
+                            result.ColumnSpacingEmu = reader.ReadContentAsInt();
                             break;
                         }
 
                     case "rtlCol":
                         {
-                            result.RightToLeftColumns = new bool?(reader.ReadContentAsBoolean());
+                            result.IsRightToLeftColumns = new bool?(reader.ReadContentAsBoolean());
                             break;
                         }
 
                     case "fromWordArt":
                         {
-                            result.FromWordArt = reader.ReadContentAsBoolean();
+                            result.IsWordArtCompatible = reader.ReadContentAsBoolean();
                             break;
                         }
 
                     case "anchor":
                         {
-                            result.Anchor = new GrapeCity.Documents.Excel.Drawing.OOModels.TextAnchoring?((GrapeCity.Documents.Excel.Drawing.OOModels.TextAnchoring)Enum.Parse(typeof(GrapeCity.Documents.Excel.Drawing.OOModels.TextAnchoring), reader.ReadContentAsString()));
+                            result.Anchor = new GrapeCity.Documents.Excel.ParagraphAlign?((GrapeCity.Documents.Excel.ParagraphAlign)Enum.Parse(typeof(GrapeCity.Documents.Excel.ParagraphAlign), reader.ReadContentAsString()));
                             break;
                         }
 
@@ -1556,19 +1556,19 @@ namespace GrapeCity.Documents.Excel
 
                     case "forceAA":
                         {
-                            result.ForceAntiAlias = reader.ReadContentAsBoolean();
+                            result.ForceAntiAliasing = reader.ReadContentAsBoolean();
                             break;
                         }
 
                     case "upright":
                         {
-                            result.Upright = reader.ReadContentAsBoolean();
+                            result.UpRight = reader.ReadContentAsBoolean();
                             break;
                         }
 
                     case "compatLnSpc":
                         {
-                            result.CompatibleLineSpacing = reader.ReadContentAsBoolean();
+                            result.FontSpacingCompat = reader.ReadContentAsBoolean();
                             break;
                         }
                 }
@@ -1616,25 +1616,25 @@ namespace GrapeCity.Documents.Excel
                                 // ReadTextNormAutofit leaves the cursor on the normAutofit
                                 // element, so the next Read goes on to its first child or next
                                 // sibling.
-                                result.NormalAutofit = ChartXmlReader.ReadTextNormAutofit(reader);
+                                result.NormAutofit = ChartXmlReader.ReadTextNormAutofit(reader);
                                 break;
                             }
 
                         case "spAutoFit":
                             {
-                                result.ShapeAutoFit = ChartXmlReader.ReadTextSpAutoFit(reader);
+                                result.Autofit = ChartXmlReader.ReadTextSpAutoFit(reader);
                                 break;
                             }
 
                         case "scene3d":
                             {
-                                result.Scene3D = ChartXmlReader.ReadScene3D(reader);
+                                result.Scene3d = ChartXmlReader.ReadScene3D(reader);
                                 break;
                             }
 
                         case "sp3d":
                             {
-                                result.Shape3D = ChartXmlReader.ReadShape3D(reader);
+                                result.Sp3d = ChartXmlReader.ReadShape3D(reader);
                                 break;
                             }
 

@@ -2,16 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using GrapeCity.Documents.Excel.Charting.DataSources.ExDataSources;
-using GrapeCity.Documents.Excel.Charting.OOXML;
-using GrapeCity.Documents.Excel.Charting.OOXML.Drawing;
-using GrapeCity.Documents.Excel.Compatibility;
 using GrapeCity.Documents.Excel.Core;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
-using GrapeCity.Documents.Excel.OOXML;
-using GrapeCity.Documents.Excel.OOXML.Shapes;
-using GrapeCity.Documents.Excel.OOXML.Shapes.OOModels;
 
 namespace GrapeCity.Documents.Excel
 {
@@ -74,9 +67,9 @@ namespace GrapeCity.Documents.Excel
         /// Marker element whose presence is the whole value. Nothing is read, and the reader stays
         /// on the start element.
         /// </summary>
-        public static BulletColorFollowText ReadBulletColorFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementH ReadBulletColorFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletColorFollowText();
+            var oObj = new EmptyElementH();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -86,9 +79,9 @@ namespace GrapeCity.Documents.Excel
         /// Marker element. Presence alone sets BulletSizeFollowText, and the reader is left on the
         /// element.
         /// </summary>
-        public static BulletSizeFollowText ReadBulletSizeFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementI ReadBulletSizeFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletSizeFollowText();
+            var oObj = new EmptyElementI();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -98,9 +91,9 @@ namespace GrapeCity.Documents.Excel
         /// An element without attributes gives a default object. val is converted by
         /// ReadPercentageValue.
         /// </summary>
-        public static BulletSizePercent ReadBulletSizePercent(System.Xml.XmlReader reader)
+        public static SpacingInfo ReadBulletSizePercent(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletSizePercent();
+            var oObj = new SpacingInfo();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             // Attributes are visited by index, and unknown names are ignored.
@@ -111,7 +104,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "val":
                         var oV = ReadPercentageValue(reader);
-                        oObj.Value = oV;
+                        oObj.b = oV;
                         {
                         }
                         break;
@@ -127,9 +120,9 @@ namespace GrapeCity.Documents.Excel
         /// val must be an integer, or XmlReader throws. In DrawingML it is in hundredths of a
         /// point, so 1200 means 12 pt, and it is stored unscaled.
         /// </summary>
-        public static BulletSizePoints ReadBulletSizePoints(System.Xml.XmlReader reader)
+        public static SpacingPoints ReadBulletSizePoints(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletSizePoints();
+            var oObj = new SpacingPoints();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -153,17 +146,17 @@ namespace GrapeCity.Documents.Excel
         /// Marker element. Presence alone sets BulletFontFollowText, and the reader is left on the
         /// element.
         /// </summary>
-        public static BulletFontFollowText ReadBulletFontFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementL ReadBulletFontFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new BulletFontFollowText();
+            var oObj = new EmptyElementL();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
             return oObj;
         }
-        public static AutoNumberBullet ReadAutoNumberBullet(System.Xml.XmlReader reader)
+        public static AutoNumber ReadAutoNumberBullet(System.Xml.XmlReader reader)
         {
-            var oObj = new AutoNumberBullet();
+            var oObj = new AutoNumber();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -192,9 +185,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return oObj;
         }
-        public static CharBullet ReadCharBullet(System.Xml.XmlReader reader)
+        public static BulletChar ReadCharBullet(System.Xml.XmlReader reader)
         {
-            var oObj = new CharBullet();
+            var oObj = new BulletChar();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -217,9 +210,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// A picture bullet holds only its blip. Other children are passed over.
         /// </summary>
-        public static PictureBullet ReadPictureBullet(System.Xml.XmlReader reader)
+        public static BlipHolder ReadPictureBullet(System.Xml.XmlReader reader)
         {
-            var oObj = new PictureBullet();
+            var oObj = new BlipHolder();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -251,9 +244,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Marker element. Presence alone sets NoBullet, and the reader is left on the element.
         /// </summary>
-        public static NoBullet ReadNoBullet(System.Xml.XmlReader reader)
+        public static EmptyElementP ReadNoBullet(System.Xml.XmlReader reader)
         {
-            var oObj = new NoBullet();
+            var oObj = new EmptyElementP();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -263,9 +256,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads a font reference. Every attribute is optional, and an absent one leaves its
         /// property as constructed.
         /// </summary>
-        public static TextFont ReadTextFont(System.Xml.XmlReader reader)
+        public static RunProperties ReadTextFont(System.Xml.XmlReader reader)
         {
-            var oObj = new TextFont();
+            var oObj = new RunProperties();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -283,7 +276,7 @@ namespace GrapeCity.Documents.Excel
                         var oZ = reader.ReadContentAsString();
                         // Stores the attribute text's UTF-8 bytes, one byte per character, without
                         // decoding the hex. A 20-character value gives a 20-byte array.
-                        oObj.Panose = System.Text.Encoding.UTF8.GetBytes(oZ);
+                        oObj.Panose = oZ;
                         break;
                     case "pitchFamily":
                         var o0 = reader.ReadContentAsString();
@@ -309,9 +302,9 @@ namespace GrapeCity.Documents.Excel
         /// Marker element. Presence alone sets UnderlineLineFollowText, and the reader is left on
         /// the element.
         /// </summary>
-        public static UnderlineFollowText ReadUnderlineFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementS ReadUnderlineFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new UnderlineFollowText();
+            var oObj = new EmptyElementS();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -321,9 +314,9 @@ namespace GrapeCity.Documents.Excel
         /// Marker element. Presence alone sets UnderlineFillFollowText, and the reader is left on
         /// the element.
         /// </summary>
-        public static UnderlineFillFollowText ReadUnderlineFillFollowText(System.Xml.XmlReader reader)
+        public static EmptyElementT ReadUnderlineFillFollowText(System.Xml.XmlReader reader)
         {
-            var oObj = new UnderlineFillFollowText();
+            var oObj = new EmptyElementT();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -333,9 +326,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads one of the fill choices. Each child fills its own property, so a later child of
         /// the same kind replaces the earlier one.
         /// </summary>
-        public static FillProperties2 ReadFillProperties2(System.Xml.XmlReader reader)
+        public static FillProperties ReadFillProperties2(System.Xml.XmlReader reader)
         {
-            var oObj = new FillProperties2();
+            var oObj = new FillProperties();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -363,7 +356,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "gradFill":
                             var pc = ReadGradientFill(reader);
-                            oObj.GradientFill = pc;
+                            oObj.GradFill = pc;
                             {
                             }
                             break;
@@ -375,13 +368,13 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "pattFill":
                             var pe = ReadPatternFill(reader);
-                            oObj.PatternFill = pe;
+                            oObj.PattFill = pe;
                             {
                             }
                             break;
                         case "grpFill":
                             var pf = ReadGroupFill(reader);
-                            oObj.GroupFill = pf;
+                            oObj.GrpFill = pf;
                             {
                             }
                             break;
@@ -398,9 +391,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads run properties: attributes first, then child elements. A repeated child replaces
         /// the earlier value of its property.
         /// </summary>
-        public static RunProperties ReadRunProperties2(System.Xml.XmlReader reader)
+        public static fzx ReadRunProperties2(System.Xml.XmlReader reader)
         {
-            var oObj = new RunProperties();
+            var oObj = new fzx();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -412,19 +405,19 @@ namespace GrapeCity.Documents.Excel
                         // ReadContentAsBoolean follows XML Schema boolean, so "1" and "0" are
                         // accepted as well as "true" and "false".
                         var oW = reader.ReadContentAsBoolean();
-                        oObj.Kumimoji = oW;
+                        oObj.bs = oW;
                         {
                         }
                         break;
                     case "lang":
                         var oX = reader.ReadContentAsString();
-                        oObj.Language = oX;
+                        oObj.bt = oX;
                         {
                         }
                         break;
                     case "altLang":
                         var oY = reader.ReadContentAsString();
-                        oObj.AlternativeLanguage = oY;
+                        oObj.bu = oY;
                         {
                         }
                         break;
@@ -432,19 +425,19 @@ namespace GrapeCity.Documents.Excel
                         // sz is in hundredths of a point in DrawingML, so 1100 means 11 pt. It is
                         // stored unscaled.
                         var oZ = reader.ReadContentAsInt();
-                        oObj.Size = (int)oZ;
+                        oObj.bv = (int)oZ;
                         {
                         }
                         break;
                     case "b":
                         var o0 = reader.ReadContentAsBoolean();
-                        oObj.Bold = o0;
+                        oObj.bx = o0; oObj.by = true;
                         {
                         }
                         break;
                     case "i":
                         var o1 = reader.ReadContentAsBoolean();
-                        oObj.Italic = o1;
+                        oObj.bz = o1; oObj.ca = true;
                         {
                         }
                         break;
@@ -452,80 +445,80 @@ namespace GrapeCity.Documents.Excel
                         var o2 = reader.ReadContentAsString();
                         // The token must match an UnderlineStyle member name exactly, or
                         // Enum.Parse throws.
-                        oObj.Underline = (UnderlineStyle)Enum.Parse(typeof(UnderlineStyle), o2);
+                        oObj.cc = true; oObj.cb = (UnderlineStyle)Enum.Parse(typeof(UnderlineStyle), o2);
                         {
                         }
                         break;
                     case "strike":
                         var o3 = reader.ReadContentAsString();
-                        oObj.Strike = (StrikeStyle)Enum.Parse(typeof(StrikeStyle), o3);
+                        oObj.ce = true; oObj.cd = (StrikeStyle)Enum.Parse(typeof(StrikeStyle), o3);
                         {
                         }
                         break;
                     case "kern":
                         var o4 = reader.ReadContentAsInt();
-                        oObj.Kerning = (int?)o4;
+                        oObj.cf = (int?)o4;
                         {
                         }
                         break;
                     case "cap":
                         var o5 = reader.ReadContentAsString();
-                        oObj.Caps = (CapsStyle)Enum.Parse(typeof(CapsStyle), o5);
+                        oObj.cg = (CapsStyle)Enum.Parse(typeof(CapsStyle), o5);
                         {
                         }
                         break;
                     case "spc":
                         var o6 = reader.ReadContentAsInt();
-                        oObj.Spacing = (int?)o6;
+                        oObj.ch = (int?)o6;
                         {
                         }
                         break;
                     case "normalizeH":
                         var o7 = reader.ReadContentAsBoolean();
-                        oObj.NormalizeHeight = o7;
+                        oObj.cj = o7;
                         {
                         }
                         break;
                     case "baseline":
                         var o8 = ReadPercentageValue(reader);
-                        oObj.Baseline = o8;
+                        oObj.ck = o8;
                         {
                         }
                         break;
                     case "noProof":
                         var o9 = reader.ReadContentAsBoolean();
-                        oObj.NoProof = o9;
+                        oObj.cm = o9;
                         {
                         }
                         break;
                     case "dirty":
                         var pa = reader.ReadContentAsBoolean();
-                        oObj.Dirty = pa;
+                        oObj.cn = pa;
                         {
                         }
                         break;
                     case "err":
                         var pb = reader.ReadContentAsBoolean();
-                        oObj.SpellingError = pb;
+                        oObj.co = pb;
                         {
                         }
                         break;
                     case "smtClean":
                         var pc = reader.ReadContentAsBoolean();
-                        oObj.SmartTagClean = pc;
+                        oObj.cp = pc;
                         {
                         }
                         break;
                     case "smtId":
                         var pd = reader.ReadContentAsString();
                         // uint.Parse throws on negative or non-numeric text.
-                        oObj.SmartTagId = uint.Parse(pd);
+                        oObj.cq = uint.Parse(pd);
                         {
                         }
                         break;
                     case "bmk":
                         var pe = reader.ReadContentAsString();
-                        oObj.Bookmark = pe;
+                        oObj.cr = pe;
                         {
                         }
                         break;
@@ -549,85 +542,85 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "ln":
                             var pg = ReadLineProperties(reader);
-                            oObj.Line = pg;
+                            oObj.ay = pg;
                             {
                             }
                             break;
                         case "noFill":
                             var ph = ReadNoFill(reader);
-                            oObj.NoFill = ph;
+                            oObj.az = ph;
                             {
                             }
                             break;
                         case "solidFill":
                             var pi = ReadSolidFill(reader);
-                            oObj.SolidFill = pi;
+                            oObj.ba = pi;
                             {
                             }
                             break;
                         case "gradFill":
                             var pj = ReadGradientFill(reader);
-                            oObj.GradientFill = pj;
+                            oObj.bb = pj;
                             {
                             }
                             break;
                         case "blipFill":
                             var pk = ReadBlipFill(reader);
-                            oObj.BlipFill = pk;
+                            oObj.afr = pk;
                             {
                             }
                             break;
                         case "pattFill":
                             var pl = ReadPatternFill(reader);
-                            oObj.PatternFill = pl;
+                            oObj.bc = pl;
                             {
                             }
                             break;
                         case "grpFill":
                             var pm = ReadGroupFill(reader);
-                            oObj.GroupFill = pm;
+                            oObj.bd = pm;
                             {
                             }
                             break;
                         case "effectLst":
                             var pn = ReadEffectList(reader);
-                            oObj.EffectList = pn;
+                            oObj.be = pn;
                             {
                             }
                             break;
                         case "effectDag":
                             var po = ReadEffectContainer(reader);
-                            oObj.EffectDag = po;
+                            oObj.bf = po;
                             {
                             }
                             break;
                         case "highlight":
                             var pp = ReadColorChoice(reader);
-                            oObj.Highlight = pp;
+                            oObj.bg = pp;
                             {
                             }
                             break;
                         case "uLnTx":
                             var pq = ReadUnderlineFollowText(reader);
-                            oObj.UnderlineLineFollowText = pq;
+                            oObj.bh = pq;
                             {
                             }
                             break;
                         case "uLn":
                             var pr = ReadLineProperties(reader);
-                            oObj.UnderlineLine = pr;
+                            oObj.bi = pr;
                             {
                             }
                             break;
                         case "uFillTx":
                             var ps = ReadUnderlineFillFollowText(reader);
-                            oObj.UnderlineFillFollowText = ps;
+                            oObj.bj = ps;
                             {
                             }
                             break;
                         case "uFill":
                             var pt = ReadFillProperties2(reader);
-                            oObj.UnderlineFill = pt;
+                            oObj.bk = pt;
                             {
                             }
                             break;
@@ -635,43 +628,43 @@ namespace GrapeCity.Documents.Excel
                         // property they fill.
                         case "latin":
                             var pu = ReadTextFont(reader);
-                            oObj.LatinFont = pu;
+                            oObj.bl = pu;
                             {
                             }
                             break;
                         case "ea":
                             var pv = ReadTextFont(reader);
-                            oObj.EastAsianFont = pv;
+                            oObj.bm = pv;
                             {
                             }
                             break;
                         case "cs":
                             var pw = ReadTextFont(reader);
-                            oObj.ComplexScriptFont = pw;
+                            oObj.bn = pw;
                             {
                             }
                             break;
                         case "sym":
                             var px = ReadTextFont(reader);
-                            oObj.SymbolFont = px;
+                            oObj.bo = px;
                             {
                             }
                             break;
                         case "hlinkClick":
                             var py = ReadHyperlink(reader);
-                            oObj.HyperlinkClick = py;
+                            oObj.bp = py;
                             {
                             }
                             break;
                         case "hlinkMouseOver":
                             var pz = ReadHyperlink(reader);
-                            oObj.HyperlinkMouseOver = pz;
+                            oObj.bq = pz;
                             {
                             }
                             break;
                         case "extLst":
                             var qa = ReadExtensionList(reader);
-                            oObj.ExtensionList = qa;
+                            oObj.br = qa;
                             {
                             }
                             break;
@@ -696,7 +689,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "val":
                         var oV = ReadPercentageValue(reader);
-                        oObj.Value = oV;
+                        oObj.b = oV;
                         {
                         }
                         break;
@@ -732,9 +725,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads one tab stop. pos is a DrawingML coordinate in EMU (914400 per inch), stored
         /// unscaled.
         /// </summary>
-        public static TabStop ReadTabStop(System.Xml.XmlReader reader)
+        public static gab ReadTabStop(System.Xml.XmlReader reader)
         {
-            var oObj = new TabStop();
+            var oObj = new gab();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -744,13 +737,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "pos":
                         var oW = reader.ReadContentAsInt();
-                        oObj.Position = (int)oW;
+                        oObj.e = (int)oW;
                         {
                         }
                         break;
                     case "algn":
                         var oX = reader.ReadContentAsString();
-                        oObj.Alignment = (ParagraphAlignment2)Enum.Parse(typeof(ParagraphAlignment2), oX);
+                        oObj.g = (ParagraphAlignment2)Enum.Parse(typeof(ParagraphAlignment2), oX);
                         {
                         }
                         break;
@@ -763,9 +756,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Tab stops are appended in document order.
         /// </summary>
-        public static TabList ReadTabList(System.Xml.XmlReader reader)
+        public static gac ReadTabList(System.Xml.XmlReader reader)
         {
-            var oObj = new TabList();
+            var oObj = new gac();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -781,7 +774,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "tab":
                             var p0 = ReadTabStop(reader);
-                            oObj.Tabs.Add(p0);
+                            oObj.c.Add(p0);
                             {
                             }
                             break;
@@ -900,19 +893,19 @@ namespace GrapeCity.Documents.Excel
                     case "marL":
                         // marL and indent are EMU values in DrawingML, and indent may be negative.
                         var pa = reader.ReadContentAsInt();
-                        oObj.MarginLeft = (int?)pa;
+                        oObj.at = (int?)pa;
                         {
                         }
                         break;
                     case "marR":
                         var pb = reader.ReadContentAsInt();
-                        oObj.MarginRight = (int)pb;
+                        oObj.au = (int)pb;
                         {
                         }
                         break;
                     case "lvl":
                         var pc = reader.ReadContentAsInt();
-                        oObj.Level = (int)pc;
+                        oObj.av = (int)pc;
                         {
                         }
                         break;
@@ -924,43 +917,43 @@ namespace GrapeCity.Documents.Excel
                         break;
                     case "algn":
                         var pe = reader.ReadContentAsString();
-                        oObj.Alignment = (TextJustification)Enum.Parse(typeof(TextJustification), pe);
+                        oObj.ax = (TextJustification)Enum.Parse(typeof(TextJustification), pe);
                         {
                         }
                         break;
                     case "defTabSz":
                         var pf = reader.ReadContentAsInt();
-                        oObj.DefaultTabSize = (int)pf;
+                        oObj.ay = (int)pf;
                         {
                         }
                         break;
                     case "rtl":
                         var pg = reader.ReadContentAsBoolean();
-                        oObj.RightToLeft = pg;
+                        oObj.az = pg;
                         {
                         }
                         break;
                     case "eaLnBrk":
                         var ph = reader.ReadContentAsBoolean();
-                        oObj.EastAsianLineBreak = ph;
+                        oObj.ba = ph;
                         {
                         }
                         break;
                     case "fontAlgn":
                         var pi = reader.ReadContentAsString();
-                        oObj.FontAlignment = (TextVerticalAlignment)Enum.Parse(typeof(TextVerticalAlignment), pi);
+                        oObj.bb = (TextVerticalAlignment)Enum.Parse(typeof(TextVerticalAlignment), pi);
                         {
                         }
                         break;
                     case "latinLnBrk":
                         var pj = reader.ReadContentAsBoolean();
-                        oObj.LatinLineBreak = pj;
+                        oObj.bc = pj;
                         {
                         }
                         break;
                     case "hangingPunct":
                         var pk = reader.ReadContentAsBoolean();
-                        oObj.HangingPunctuation = pk;
+                        oObj.bd = pk;
                         {
                         }
                         break;
@@ -999,7 +992,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "buClrTx":
                             var pq = ReadBulletColorFollowText(reader);
-                            oObj.BulletColorFollowText = pq;
+                            oObj.af = pq;
                             {
                             }
                             break;
@@ -1011,25 +1004,25 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "buSzTx":
                             var ps = ReadBulletSizeFollowText(reader);
-                            oObj.BulletSizeFollowText = ps;
+                            oObj.ah = ps;
                             {
                             }
                             break;
                         case "buSzPct":
                             var pt = ReadBulletSizePercent(reader);
-                            oObj.BulletSizePercent = pt;
+                            oObj.ai = pt;
                             {
                             }
                             break;
                         case "buSzPts":
                             var pu = ReadBulletSizePoints(reader);
-                            oObj.BulletSizePoints = pu;
+                            oObj.aj = pu;
                             {
                             }
                             break;
                         case "buFontTx":
                             var pv = ReadBulletFontFollowText(reader);
-                            oObj.BulletFontFollowText = pv;
+                            oObj.ak = pv;
                             {
                             }
                             break;
@@ -1047,37 +1040,37 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "buAutoNum":
                             var py = ReadAutoNumberBullet(reader);
-                            oObj.AutoNumberBullet = py;
+                            oObj.an = py;
                             {
                             }
                             break;
                         case "buChar":
                             var pz = ReadCharBullet(reader);
-                            oObj.CharBullet = pz;
+                            oObj.ao = pz;
                             {
                             }
                             break;
                         case "buBlip":
                             var qa = ReadPictureBullet(reader);
-                            oObj.PictureBullet = qa;
+                            oObj.ap = qa;
                             {
                             }
                             break;
                         case "tabLst":
                             var qb = ReadTabList(reader);
-                            oObj.TabList = qb;
+                            oObj.aq = qb;
                             {
                             }
                             break;
                         case "defRPr":
                             var qc = ReadRunProperties2(reader);
-                            oObj.DefaultRunProperties = qc;
+                            oObj.ar = qc;
                             {
                             }
                             break;
                         case "extLst":
                             var qd = ReadExtensionList(reader);
-                            oObj.ExtensionList = qd;
+                            oObj.@as = qd;
                             {
                             }
                             break;
@@ -1094,9 +1087,9 @@ namespace GrapeCity.Documents.Excel
         /// Reads a run with optional id and type attributes, its run and paragraph properties, and
         /// its text.
         /// </summary>
-        public static TextRun ReadTextRun2(System.Xml.XmlReader reader)
+        public static TextField ReadTextRun2(System.Xml.XmlReader reader)
         {
-            var oObj = new TextRun();
+            var oObj = new TextField();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             for (var iAttr = 0; iAttr < reader.AttributeCount; iAttr++)
@@ -1106,13 +1099,13 @@ namespace GrapeCity.Documents.Excel
                 {
                     case "id":
                         var o_ = reader.ReadContentAsString();
-                        oObj.Id = o_;
+                        oObj.g = o_;
                         {
                         }
                         break;
                     case "type":
                         var pa = reader.ReadContentAsString();
-                        oObj.Type = pa;
+                        oObj.h = pa;
                         {
                         }
                         break;
@@ -1139,7 +1132,7 @@ namespace GrapeCity.Documents.Excel
                             break;
                         case "pPr":
                             var pg = ReadParagraphProperties(reader);
-                            oObj.ParagraphProperties = pg;
+                            oObj.e = pg;
                             {
                             }
                             break;
@@ -1147,7 +1140,7 @@ namespace GrapeCity.Documents.Excel
                             // ReadElementContentAsString returns the text and moves past the
                             // closing t tag, hence notread.
                             var ph = reader.ReadElementContentAsString();
-                            oObj.Text = ph;
+                            oObj.f = ph;
                             notread = true;
                             {
                             }
@@ -1164,9 +1157,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads run properties and text into a ListItem. Any other child is passed over.
         /// </summary>
-        public static ListItem ReadTextRunText(System.Xml.XmlReader reader)
+        public static TextRunElement ReadTextRunText(System.Xml.XmlReader reader)
         {
-            var oObj = new ListItem();
+            var oObj = new TextRunElement();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return oObj;
             if (reader.IsEmptyElement) return oObj;
@@ -1206,7 +1199,7 @@ namespace GrapeCity.Documents.Excel
         /// Fills a worksheet's drawing host from a drawing part. The anchor properties are
         /// replaced, and the parsed elements are appended after any already present.
         /// </summary>
-        internal static void ResolveDrawingParts(PackagePart zip, Worksheet graphicObject, OutputPackage context)
+        internal static void ResolveDrawingParts(PackagePart zip, Worksheet2 graphicObject, OutputPackage context)
         {
             var sg = graphicObject.DrawingCollection as DrawingHost;
             using (var reader = System.Xml.XmlReader.Create(zip.GetStream()))
@@ -1229,11 +1222,11 @@ namespace GrapeCity.Documents.Excel
         /// both list and the result, so charts and images attached through list also show up in the
         /// result.
         /// </summary>
-        internal static DrawingResult LoadDrawingParts(PackagePart zip, OutputPackage context)
+        internal static UserShapes LoadDrawingParts(PackagePart zip, OutputPackage context)
         {
-            var spOomodel = new DrawingResult();
-            spOomodel.Anchors = new DrawingAnchors();
-            var list = new List<DrawingElement>();
+            var spOomodel = new UserShapes();
+            spOomodel.Shapes = new UserShapeList();
+            var list = new List<Drawing.OOModels.DrawingAnchor>();
             using (var reader = System.Xml.XmlReader.Create(zip.GetStream()))
             {
                 reader.MoveToContent();
@@ -1241,13 +1234,13 @@ namespace GrapeCity.Documents.Excel
                 foreach (var para in txBodyOomodel.AbsoluteAnchors)
                 {
                     list.Add(para);
-                    spOomodel.Anchors.AbsoluteAnchors.Add(para);
+                    spOomodel.Shapes.AbsoluteAnchors.Add(para);
                 }
 
                 foreach (var run in txBodyOomodel.RelativeAnchors)
                 {
                     list.Add(run);
-                    spOomodel.Anchors.RelativeAnchors.Add(run);
+                    spOomodel.Shapes.RelativeAnchors.Add(run);
                 }
             }
 
@@ -1265,9 +1258,9 @@ namespace GrapeCity.Documents.Excel
         /// Attaches the targets of this part's relationships to shapes in newshapes by relationship
         /// id. Nothing changes when the part has no relationships.
         /// </summary>
-        private static void ResolveRelationships(PackagePart zip, OutputPackage context, IList<DrawingElement> newshapes)
+        private static void ResolveRelationships(PackagePart zip, OutputPackage context, IList<Drawing.OOModels.DrawingAnchor> newshapes)
         {
-            var rels = PromptText.GetRelationships(context, zip);
+            var rels = XmlEscaping.GetRelationships(context, zip);
             if (rels == null)
             {
                 return;
@@ -1276,19 +1269,19 @@ namespace GrapeCity.Documents.Excel
             var partName = zip.Name;
             // A result of -1 ends the method, so no relationship of this part is applied to any
             // shape.
-            var p = PromptText.GetFileNameIndex(partName, out var oObj);
+            var p = XmlEscaping.FindLastSeparator(partName, out var oObj);
             if (p == -1)
             {
                 return;
             }
 
-            // Keeps only the characters before index p, and passes them to ResolvePath as the base
-            // for each target. For example, p = 13 on "/xl/drawings/drawing1.xml" gives
-            // "/xl/drawings/".
+            // Keeps only the characters before the last separator p, and passes them to
+            // CombinePartPath as the base for each target. For example, p = 12 on
+            // "/xl/drawings/drawing1.xml" gives "/xl/drawings".
             var nn = partName.Remove(p);
             foreach (var rel in rels)
             {
-                var name = PromptText.ResolvePath(nn, rel.Target);
+                var name = XmlEscaping.CombinePartPath(nn, rel.Target);
                 // Hyperlink targets are copied as written to every matching link. There is no part
                 // lookup here, so the link is applied even when no part by that name exists. The
                 // resolved name is not used on this branch.
@@ -1359,7 +1352,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     // Each matching blip reads the part data on its own. The
                                     // format comes from the target's extension, not from the data.
-                                    pic.Data = PromptText.ReadPartData(otherpart, context);
+                                    pic.Data = XmlEscaping.GetPartBytes(otherpart, context);
                                     var extChart = Path.GetExtension(rel.Target);
                                     pic.Format = GetImageFormat(extChart);
                                 }
@@ -1395,7 +1388,7 @@ namespace GrapeCity.Documents.Excel
                             {
                                 if (pic is not null)
                                 {
-                                    pic.Data = PromptText.ReadPartData(otherpart, context);
+                                    pic.Data = XmlEscaping.GetPartBytes(otherpart, context);
                                     var extChart = Path.GetExtension(rel.Target);
                                     pic.Format = GetImageFormat(extChart);
                                 }

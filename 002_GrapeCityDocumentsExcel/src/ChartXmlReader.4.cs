@@ -247,7 +247,7 @@ internal partial class ChartXmlReader
                 // Enum.Parse is case-sensitive and throws ArgumentException for a name that is not
                 // a ScatterStyle member, so one unknown value aborts the whole chart read. A
                 // numeric string is accepted and cast even when no member has that value.
-                scatterStyle.Value = (ScatterStyle)Enum.Parse(typeof(ScatterStyle), reader.ReadContentAsString());
+                scatterStyle.b = (ScatterStyle)Enum.Parse(typeof(ScatterStyle), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -323,7 +323,7 @@ internal partial class ChartXmlReader
             {
                 // Same parsing rules as ReadScatterStyle: case-sensitive, and an unknown name
                 // throws.
-                radarStyle.Value = (RadarStyle)Enum.Parse(typeof(RadarStyle), reader.ReadContentAsString());
+                radarStyle.b = (RadarStyle)Enum.Parse(typeof(RadarStyle), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -399,7 +399,7 @@ internal partial class ChartXmlReader
             {
                 // Same parsing rules as ReadScatterStyle: case-sensitive, and an unknown name
                 // throws.
-                grouping.Value = (Grouping)Enum.Parse(typeof(Grouping), reader.ReadContentAsString());
+                grouping.c = (BarGrouping)Enum.Parse(typeof(BarGrouping), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -419,7 +419,7 @@ internal partial class ChartXmlReader
             {
                 // Same parsing rules as ReadScatterStyle: case-sensitive, and an unknown name
                 // throws.
-                barDirection.Value = (BarDirection)Enum.Parse(typeof(BarDirection), reader.ReadContentAsString());
+                barDirection.c = (BarDirection)Enum.Parse(typeof(BarDirection), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -861,7 +861,7 @@ internal partial class ChartXmlReader
             {
                 // Same parsing rules as ReadScatterStyle: case-sensitive, and an unknown name
                 // throws.
-                ofPieType.Value = (OfPieType)Enum.Parse(typeof(OfPieType), reader.ReadContentAsString());
+                ofPieType.c = (OfPieKind)Enum.Parse(typeof(OfPieKind), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
@@ -1010,9 +1010,9 @@ internal partial class ChartXmlReader
     /// <summary>
     /// Reads a band format entry. Only idx and spPr are taken; all other children are ignored.
     /// </summary>
-    public static DataPointModel ReadDataPoint2(XmlReader reader)
+    public static fkn ReadDataPoint2(XmlReader reader)
     {
-        DataPointModel dataPoint = new DataPointModel();
+        fkn dataPoint = new fkn();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return dataPoint;
@@ -1036,10 +1036,10 @@ internal partial class ChartXmlReader
                 {
                 case "idx":
                     // If idx repeats, the last value wins.
-                    dataPoint.Index = ReadUnsignedIntValue(reader);
+                    dataPoint.c = ReadUnsignedIntValue(reader);
                     break;
                 case "spPr":
-                    dataPoint.ShapeProperties = ReadShapeProperties(reader);
+                    dataPoint.d = ReadShapeProperties(reader);
                     break;
                 }
             }
@@ -1084,7 +1084,7 @@ internal partial class ChartXmlReader
                 case "bandFmt":
                     // Each bandFmt is parsed as a data point and appended; duplicates of the same
                     // idx are kept.
-                    bandFormats.BandFormats.Add(ReadDataPoint2(reader));
+                    bandFormats.c.Add(ReadDataPoint2(reader));
                     break;
                 case "dumy":
                     // The text must be an xs:boolean literal ("true", "false", "1" or "0"). Any
@@ -1215,9 +1215,9 @@ internal partial class ChartXmlReader
         return surface3DChart;
     }
 
-    public static ShapeHolder ReadShape(XmlReader reader)
+    public static fkt ReadShape(XmlReader reader)
     {
-        ShapeHolder shape = new ShapeHolder();
+        fkt shape = new fkt();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return shape;
@@ -1227,16 +1227,16 @@ internal partial class ChartXmlReader
             if (reader.LocalName == "val")
             {
                 // Case-sensitive parse; a name that is not an AxisSide member throws.
-                shape.Value = (AxisSide)Enum.Parse(typeof(AxisSide), reader.ReadContentAsString());
+                shape.b = (AxisSide)Enum.Parse(typeof(AxisSide), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();
         return shape;
     }
 
-    public static DisplayBlanksHolder ReadDisplayBlanksAs(XmlReader reader)
+    public static fkv ReadDisplayBlanksAs(XmlReader reader)
     {
-        DisplayBlanksHolder displayBlanks = new DisplayBlanksHolder();
+        fkv displayBlanks = new fkv();
         if (reader.IsEmptyElement && !reader.HasAttributes)
         {
             return displayBlanks;
@@ -1246,7 +1246,7 @@ internal partial class ChartXmlReader
             if (reader.LocalName == "val")
             {
                 // Case-sensitive parse; a name that is not a DisplayBlanksAs2 member throws.
-                displayBlanks.Value = (DisplayBlanksAs2)Enum.Parse(typeof(DisplayBlanksAs2), reader.ReadContentAsString());
+                displayBlanks.b = (CrossesValue)Enum.Parse(typeof(CrossesValue), reader.ReadContentAsString());
             }
         }
         reader.MoveToElement();

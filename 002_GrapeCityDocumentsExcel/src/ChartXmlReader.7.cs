@@ -248,7 +248,7 @@ namespace GrapeCity.Documents.Excel
                     // The cache sits beside the formula text. Either may be missing, which leaves
                     // its field at its default.
                     case "dlblRangeCache":
-                        result.d = ReadStringCache(reader);
+                        result.c = ReadStringCache(reader);
                         break;
                     }
                 }
@@ -344,15 +344,15 @@ namespace GrapeCity.Documents.Excel
                     {
                     // The text is stored as it stands. It is not parsed or checked as a GUID.
                     case "txfldGUID":
-                        result.d = reader.ReadElementContentAsString();
+                        result.b = reader.ReadElementContentAsString();
                         readValueAtEnd = true;
                         break;
                     case "f":
-                        result.e = reader.ReadElementContentAsString();
+                        result.c = reader.ReadElementContentAsString();
                         readValueAtEnd = true;
                         break;
                     case "dlblFieldTableCache":
-                        result.f = ReadStringCache(reader);
+                        result.d = ReadStringCache(reader);
                         break;
                     }
                 }
@@ -396,9 +396,9 @@ namespace GrapeCity.Documents.Excel
         /// Each drop-zone child sets one flag. A child that is absent leaves its field at its
         /// default.
         /// </summary>
-        public static PivotDropZones ReadPivotDropZones(XmlReader reader)
+        public static PivotOptionsModel ReadPivotDropZones(XmlReader reader)
         {
-            var result = new PivotDropZones();
+            var result = new PivotOptionsModel();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -411,19 +411,19 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                     case "dropZoneFilter":
-                        result.f = ReadBooleanValue(reader);
+                        result.DropZoneFilter = ReadBooleanValue(reader).Value;
                         break;
                     case "dropZoneCategories":
-                        result.g = ReadBooleanValue(reader);
+                        result.DropZoneCategories = ReadBooleanValue(reader).Value;
                         break;
                     case "dropZoneData":
-                        result.h = ReadBooleanValue(reader);
+                        result.DropZoneData = ReadBooleanValue(reader).Value;
                         break;
                     case "dropZoneSeries":
-                        result.i = ReadBooleanValue(reader);
+                        result.DropZoneSeries = ReadBooleanValue(reader).Value;
                         break;
                     case "dropZonesVisible":
-                        result.j = ReadBooleanValue(reader);
+                        result.DropZonesVisible = ReadBooleanValue(reader).Value;
                         break;
                     }
                 }
@@ -432,9 +432,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static PivotFieldOptions ReadPivotFieldOptions(XmlReader reader)
+        public static PivotOptions16Model ReadPivotFieldOptions(XmlReader reader)
         {
-            var result = new PivotFieldOptions();
+            var result = new PivotOptions16Model();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -445,7 +445,7 @@ namespace GrapeCity.Documents.Excel
                 if (reader.Depth <= depth) { break; }
                 // This is the only child read. All other content is skipped.
                 if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "showExpandCollapseFieldButtons") {
-                    result.b = ReadBooleanValue(reader);
+                    result.ShowExpandCollapseFieldButtons = ReadBooleanValue(reader).Value;
                 }
                 if (reader.Depth <= depth) { break; }
             }
@@ -472,9 +472,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static GraphicFrameChart ReadGraphicFrameChart(XmlReader reader)
+        public static GraphicFrame ReadGraphicFrameChart(XmlReader reader)
         {
-            var result = new GraphicFrameChart();
+            var result = new GraphicFrame();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             // Attributes are read first because this forward-only reader cannot come back to them
             // once it has moved into the child content.
@@ -484,12 +484,12 @@ namespace GrapeCity.Documents.Excel
                 {
                 case "macro":
                     // An empty attribute gives an empty string, not null.
-                    result.i = reader.ReadContentAsString();
+                    result.d = reader.ReadContentAsString();
                     break;
                 case "fPublished":
                     // Same boolean rule as element content: "true", "false", "1" or "0", otherwise
                     // an exception.
-                    result.j = reader.ReadContentAsBoolean();
+                    result.f = reader.ReadContentAsBoolean();
                     break;
                 }
             }
@@ -510,10 +510,10 @@ namespace GrapeCity.Documents.Excel
                     case "nvGraphicFramePr":
                         // Only the non-visual properties and the transform are read. Other
                         // children of the frame are skipped.
-                        result.f = ReadNonVisualGraphicFrame(reader);
+                        result.a = ReadNonVisualGraphicFrame(reader);
                         break;
                     case "xfrm":
-                        result.g = ReadTransform2D(reader);
+                        result.b = ReadTransform2D(reader);
                         break;
                     }
                 }
@@ -522,9 +522,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static NonVisualGraphicFrame ReadNonVisualGraphicFrame(XmlReader reader)
+        public static GraphicFrameNonVisualData ReadNonVisualGraphicFrame(XmlReader reader)
         {
-            var result = new NonVisualGraphicFrame();
+            var result = new GraphicFrameNonVisualData();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -608,13 +608,13 @@ namespace GrapeCity.Documents.Excel
                         result.d = ReadPoint2D(reader);
                         break;
                     case "sp":
-                        ((DrawingAnchor)result).a = ReadShape2(reader);
+                        ((Drawing.OOModels.DrawingAnchor)result).a = ReadShape2(reader);
                         break;
                     case "grpSp":
                         result.b = ReadGroupShape(reader);
                         break;
                     case "graphicFrame":
-                        ((DrawingAnchor)result).c = ReadGraphicFrame(reader);
+                        ((Drawing.OOModels.DrawingAnchor)result).c = ReadGraphicFrame(reader);
                         break;
                     case "cxnSp":
                         result.e = ReadConnector(reader);
@@ -650,10 +650,10 @@ namespace GrapeCity.Documents.Excel
                         result.d = ReadSizeExtent(reader);
                         break;
                     case "sp":
-                        ((DrawingElement)result).a = ReadShape2(reader);
+                        ((Drawing.OOModels.DrawingAnchor)result).a = ReadShape2(reader);
                         break;
                     case "grpSp":
-                        ((DrawingElement)result).b = ReadGroupShape(reader);
+                        ((Drawing.OOModels.DrawingAnchor)result).b = ReadGroupShape(reader);
                         break;
                     case "graphicFrame":
                         result.c = ReadGraphicFrame(reader);
@@ -675,9 +675,9 @@ namespace GrapeCity.Documents.Excel
         /// Relative and absolute anchors go into separate lists, in document order within each
         /// list. The interleaving between the two kinds is not kept.
         /// </summary>
-        public static DrawingAnchors ReadDrawingAnchors(XmlReader reader)
+        public static UserShapeList ReadDrawingAnchors(XmlReader reader)
         {
-            var result = new DrawingAnchors();
+            var result = new UserShapeList();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -702,9 +702,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static ColorTransforms2 ReadColorTransforms(XmlReader reader)
+        public static ColorVariation ReadColorTransforms(XmlReader reader)
         {
-            var result = new ColorTransforms2();
+            var result = new ColorVariation();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -717,89 +717,89 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                     case "tint":
-                        result.ac.Add(ReadFactorTransform(reader));
+                        result.TintSequence.Add(ReadFactorTransform(reader));
                         break;
                     case "shade":
-                        result.ad.Add(ReadFactorTransform(reader));
+                        result.ShadeSequence.Add(ReadFactorTransform(reader));
                         break;
                     case "comp":
-                        result.ae.Add(ReadComposeTransform(reader));
+                        result.CompSequence.Add(ReadComposeTransform(reader));
                         break;
                     case "inv":
-                        result.af.Add(ReadInverseTransform(reader));
+                        result.InvSequence.Add(ReadInverseTransform(reader));
                         break;
                     case "gray":
-                        result.ag.Add(ReadGrayscaleTransform(reader));
+                        result.GraySequence.Add(ReadGrayscaleTransform(reader));
                         break;
                     case "alpha":
-                        result.ah.Add(ReadFactorTransform(reader));
+                        result.AlphaSequence.Add(ReadFactorTransform(reader));
                         break;
                     case "alphaMod":
-                        result.ai.Add(ReadModulateTransform(reader));
+                        result.AlphaModSequence.Add(ReadModulateTransform(reader));
                         break;
                     case "alphaOff":
-                        result.aj.Add(ReadOffsetTransform(reader));
+                        result.AlphaOffSequence.Add(ReadOffsetTransform(reader));
                         break;
                     case "hue":
-                        result.ak.Add(ReadHueValue(reader));
+                        result.HueSequence.Add(ReadHueValue(reader));
                         break;
                     case "hueMod":
-                        result.al.Add(ReadModulateTransform(reader));
+                        result.HueModSequence.Add(ReadModulateTransform(reader));
                         break;
                     case "hueOff":
-                        result.am.Add(ReadHueOffsetValue(reader));
+                        result.HueOffSequence.Add(ReadHueOffsetValue(reader));
                         break;
                     case "sat":
-                        result.an.Add(ReadPercentageTransform(reader));
+                        result.SatSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "satMod":
-                        result.ao.Add(ReadPercentageTransform(reader));
+                        result.SatModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "satOff":
-                        result.ap.Add(ReadPercentageTransform(reader));
+                        result.SatOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "lum":
-                        result.aq.Add(ReadPercentageTransform(reader));
+                        result.LumSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "lumMod":
-                        result.ar.Add(ReadPercentageTransform(reader));
+                        result.LumModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "lumOff":
                         // "as" is a C# keyword, so the member needs the verbatim prefix.
-                        result.@as.Add(ReadPercentageTransform(reader));
+                        result.LumOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "red":
-                        result.at.Add(ReadPercentageTransform(reader));
+                        result.RedSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "redMod":
-                        result.au.Add(ReadPercentageTransform(reader));
+                        result.RedModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "redOff":
-                        result.av.Add(ReadPercentageTransform(reader));
+                        result.RedOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "green":
-                        result.aw.Add(ReadPercentageTransform(reader));
+                        result.GreenSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "greenMod":
-                        result.ax.Add(ReadPercentageTransform(reader));
+                        result.GreenModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "greenOff":
-                        result.ay.Add(ReadPercentageTransform(reader));
+                        result.GreenOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "blue":
-                        result.az.Add(ReadPercentageTransform(reader));
+                        result.BlueSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "blueMod":
-                        result.ba.Add(ReadPercentageTransform(reader));
+                        result.BlueModSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "blueOff":
-                        result.bb.Add(ReadPercentageTransform(reader));
+                        result.BlueOffSequence.Add(ReadPercentageTransform(reader));
                         break;
                     case "gamma":
-                        result.bc.Add(ReadGammaTransform(reader));
+                        result.GammaSequence.Add(ReadGammaTransform(reader));
                         break;
                     case "invGamma":
-                        result.bd.Add(ReadCustomColorTransform(reader));
+                        result.InvGammaSequence.Add(ReadCustomColorTransform(reader));
                         break;
                     }
                 }

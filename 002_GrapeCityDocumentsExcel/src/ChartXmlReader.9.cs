@@ -10,9 +10,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads only the hue and amt attributes of a tint element. The reader must be on the
 		/// element's start tag, and it is left there, so the caller's loop steps past the element.
 		/// </summary>
-		public static TintEffect ReadTintEffect(XmlReader xmlReader)
+		public static HueSaturation ReadTintEffect(XmlReader xmlReader)
 		{
-			TintEffect tintEffect = new TintEffect();
+			HueSaturation tintEffect = new HueSaturation();
 			// An element with no attributes and no children gives a default object, and the reader
 			// is not moved.
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Excel
 					tintEffect.c = xmlReader.ReadContentAsInt();
 					break;
 				case "amt":
-					tintEffect.d = ReadPercentageValue(xmlReader);
+					tintEffect.d = ReadPercentageValue(xmlReader).b;
 					break;
 				}
 			}
@@ -57,7 +57,7 @@ namespace GrapeCity.Documents.Excel
 				switch (xmlReader.LocalName)
 				{
 				case "sx":
-					transform.g = ReadPercentageValue(xmlReader);
+					transform.g = ReadPercentageValue(xmlReader).b;
 					break;
 				case "sy":
 					transform.h = ReadPercentageValue(xmlReader);
@@ -254,9 +254,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the pos attribute, then a colour child with the same element-to-field mapping as
 		/// ReadSolidFill.
 		/// </summary>
-		public static GradientStop2 ReadGradientStop(XmlReader xmlReader)
+		public static GradientStopModel ReadGradientStop(XmlReader xmlReader)
 		{
-			GradientStop2 gradientStop = new GradientStop2();
+			GradientStopModel gradientStop = new GradientStopModel();
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
 			{
 				return gradientStop;
@@ -368,9 +368,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the flip and rotWithShape attributes, then the gsLst, lin, path and tileRect
 		/// children. A repeated child overwrites the earlier one.
 		/// </summary>
-		public static GradientFill ReadGradientFill(XmlReader xmlReader)
+		public static GradientFillProperties ReadGradientFill(XmlReader xmlReader)
 		{
-			GradientFill gradientFill = new GradientFill();
+			GradientFillProperties gradientFill = new GradientFillProperties();
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
 			{
 				return gradientFill;
@@ -792,9 +792,9 @@ namespace GrapeCity.Documents.Excel
 		/// Each fill kind lands in its own field. If a document holds several kinds, all of them
 		/// are kept.
 		/// </summary>
-		public static FillProperties ReadFillProperties(XmlReader xmlReader)
+		public static Drawing.FillProperties ReadFillProperties(XmlReader xmlReader)
 		{
-			FillProperties fillProperties = new FillProperties();
+			Drawing.FillProperties fillProperties = new Drawing.FillProperties();
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
 			{
 				return fillProperties;
@@ -917,7 +917,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (xmlReader.LocalName == "blend")
 				{
-					fillOverlay.n = (BlendMode)Enum.Parse(typeof(BlendMode), xmlReader.ReadContentAsString());
+					fillOverlay.b = xmlReader.ReadContentAsString();
 				}
 			}
 			xmlReader.MoveToElement();
@@ -1181,7 +1181,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (xmlReader.LocalName == "blend")
 				{
-					blendEffect.d = (BlendMode)Enum.Parse(typeof(BlendMode), xmlReader.ReadContentAsString());
+					blendEffect.b = xmlReader.ReadContentAsString();
 				}
 			}
 			xmlReader.MoveToElement();

@@ -40,7 +40,7 @@ namespace GrapeCity.Documents.Excel
                         item.h = reader.ReadContentAsInt();
                         break;
                     case "zoom":
-                        item.j = ReadPercentageValue(reader);
+                        item.j = ReadPercentageValue(reader).b;
                         break;
                 }
             }
@@ -422,7 +422,7 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "thresh":
-                        item.b = ReadPercentageValue(reader);
+                        item.b = ReadPercentageValue(reader).b;
                         break;
                 }
             }
@@ -515,7 +515,7 @@ namespace GrapeCity.Documents.Excel
         /// is null, item is dropped and nothing reports it. v.c must not be null, or reading Length
         /// throws.
         /// </summary>
-        private static void AddColor(fvq v, ColorChoice item)
+        private static void AddColor(fvq v, ColorEntry item)
         {
             var minList = v.c;
             for(int i = 0; i < minList.Length; i++)
@@ -815,7 +815,7 @@ namespace GrapeCity.Documents.Excel
                             // they were children of this element.
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afp = ReadRgbColor(reader)});
+                                AddColor(item, new ColorEntry(){afk = ReadRgbColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -824,7 +824,7 @@ namespace GrapeCity.Documents.Excel
                         case "srgbClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afq = ReadExtendedColor(reader)});
+                                AddColor(item, new ColorEntry(){afl = ReadExtendedColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -833,7 +833,7 @@ namespace GrapeCity.Documents.Excel
                         case "hslClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afr = ReadHslColor(reader)});
+                                AddColor(item, new ColorEntry(){afm = ReadHslColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -842,7 +842,7 @@ namespace GrapeCity.Documents.Excel
                         case "sysClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afs = ReadSystemColor(reader)});
+                                AddColor(item, new ColorEntry(){afn = ReadSystemColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -851,7 +851,7 @@ namespace GrapeCity.Documents.Excel
                         case "schemeClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){aft = ReadPresetColor(reader)});
+                                AddColor(item, new ColorEntry(){afo = ReadPresetColor(reader)});
                                 colorIndex++;
                             }
                             else
@@ -860,7 +860,7 @@ namespace GrapeCity.Documents.Excel
                         case "prstClr":
                             if(colorIndex < 2)
                             {
-                                AddColor(item, new ColorChoice(){afu = ReadColorTransform2(reader)});
+                                AddColor(item, new ColorEntry(){afp = ReadColorTransform2(reader)});
                                 colorIndex++;
                             }
                             else
@@ -981,10 +981,10 @@ namespace GrapeCity.Documents.Excel
                         item.d = reader.ReadContentAsInt();
                         break;
                     case "sat":
-                        item.e = ReadPercentageValue(reader);
+                        item.e = ReadPercentageValue(reader).b;
                         break;
                     case "lum":
-                        item.f = ReadPercentageValue(reader);
+                        item.f = ReadPercentageValue(reader).b;
                         break;
                 }
             }
@@ -1217,7 +1217,7 @@ namespace GrapeCity.Documents.Excel
                     case "prst":
                         // The fvx name must match a member exactly, or ArgumentException ends the
                         // read.
-                        item.p = (fvx)Enum.Parse(typeof(fvx), reader.ReadContentAsString());
+                        item.p = (ShadowPreset)Enum.Parse(typeof(ShadowPreset), reader.ReadContentAsString());
                         break;
                     case "dist":
                         item.q = reader.ReadContentAsLong();
@@ -1299,16 +1299,16 @@ namespace GrapeCity.Documents.Excel
                         item.o = reader.ReadContentAsLong();
                         break;
                     case "stA":
-                        item.p = ReadPercentageValue(reader);
+                        item.p = ReadPercentageValue(reader).b;
                         break;
                     case "stPos":
-                        item.q = ReadPercentageValue(reader);
+                        item.q = ReadPercentageValue(reader).b;
                         break;
                     case "endA":
-                        item.r = ReadPercentageValue(reader);
+                        item.r = ReadPercentageValue(reader).b;
                         break;
                     case "endPos":
-                        item.s = ReadPercentageValue(reader);
+                        item.s = ReadPercentageValue(reader).b;
                         break;
                     case "dist":
                         item.t = reader.ReadContentAsLong();
@@ -1320,10 +1320,10 @@ namespace GrapeCity.Documents.Excel
                         item.v = reader.ReadContentAsInt();
                         break;
                     case "sx":
-                        item.w = ReadPercentageValue(reader);
+                        item.w = ReadPercentageValue(reader).b;
                         break;
                     case "sy":
-                        item.x = ReadPercentageValue(reader);
+                        item.x = ReadPercentageValue(reader).b;
                         break;
                     case "kx":
                         item.y = reader.ReadContentAsInt();
@@ -1360,10 +1360,10 @@ namespace GrapeCity.Documents.Excel
                 switch(reader.LocalName)
                 {
                     case "tx":
-                        item.c = ReadPercentageValue(reader);
+                        item.c = ReadPercentageValue(reader).b;
                         break;
                     case "ty":
-                        item.d = ReadPercentageValue(reader);
+                        item.d = ReadPercentageValue(reader).b;
                         break;
                 }
             }

@@ -313,10 +313,54 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class NonVisualShapeProperties
     {
+        /// <summary>spLocks</summary>
+        public ShapeLocks d;
+        /// <summary>extLst</summary>
+        public ExtensionList e;
         /// <summary>txBox</summary>
         public bool f;
 
         public bool IsTextBox { get { return this.f; } set { this.f = value; } }
+
+        public ShapeLocks ShapeLocks { get { return this.d; } set { this.d = value; } }
+
+        public ExtensionList ExtensionList { get { return this.e; } set { this.e = value; } }
+    }
+
+    /// <summary>
+    /// The locks of a shape (a:spLocks), as the drawing reader reads them: each forbids the user
+    /// one edit. The shape reads the aspect lock as q, the letter a picture's locks give it too
+    /// (PictureLocks.q; a group's is its locks' n): an auto shape whose aspect is locked takes 0 as
+    /// its JSON allowResize, as a group does.
+    /// </summary>
+    internal class ShapeLocks
+    {
+        public bool NoGroup { get; set; }
+
+        public bool NoSelect { get; set; }
+
+        public bool NoRotate { get; set; }
+
+        public bool NoChangeAspect { get; set; }
+
+        public bool NoMove { get; set; }
+
+        public bool NoResize { get; set; }
+
+        public bool NoEditPoints { get; set; }
+
+        public bool NoAdjustHandles { get; set; }
+
+        public bool NoChangeArrowheads { get; set; }
+
+        public bool NoChangeShapeType { get; set; }
+
+        public bool NoTextEdit { get; set; }
+
+        /// <summary>extLst</summary>
+        public ExtensionList ExtensionList { get; set; }
+
+        public bool q { get { return this.NoChangeAspect; } set { this.NoChangeAspect = value; } }
     }
 
     /// <summary>
@@ -327,6 +371,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>hlinkClick</summary>
         public GrapeCity.Documents.Excel.Hyperlink2 j;
+        /// <summary>hlinkHover</summary>
+        public GrapeCity.Documents.Excel.Hyperlink2 k;
         /// <summary>extLst</summary>
         public ExtensionList l;
         /// <summary>id</summary>
@@ -348,6 +394,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         /// <summary>title, as the drawing part writer names it</summary>
         public string Title { get { return this.p; } set { this.p = value; } }
+
+        /// <summary>hlinkClick and hlinkHover, as the drawing reader names them</summary>
+        public GrapeCity.Documents.Excel.Hyperlink2 HyperlinkClick { get { return this.j; } set { this.j = value; } }
+
+        public GrapeCity.Documents.Excel.Hyperlink2 HyperlinkHover { get { return this.k; } set { this.k = value; } }
 
         public int Id
         {

@@ -15,6 +15,41 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return this.Sheet as IDrawingAnchor; }
         }
 
+        /// <summary>
+        /// Whether the shape is written as an anchor of the sheet's drawing part: every kind but the
+        /// cell notes and the threaded comments' shapes, which stand in the sheet's VML drawing.
+        /// </summary>
+        internal bool IsDrawingShape
+        {
+            get { return !(this is CommentShape2) && !(this is ThreadedCommentShape); }
+        }
+
+        /// <summary>
+        /// The sheet's cells in the ranges are about to be deleted (ShapeCollection.NotifyCellsChanged):
+        /// a shape that lies wholly inside one of them goes with them (DeleteIfIntersects).
+        /// </summary>
+        internal void OnCellsChanged(System.Collections.Generic.IEnumerable<CellRange5> ranges)
+        {
+            var areas = new System.Collections.Generic.List<RenderArea>();
+            foreach (CellRange5 range in ranges)
+            {
+                areas.Add(new RenderArea(range.Row, range.Column, range.RowCount, range.ColumnCount));
+            }
+            this.DeleteIfIntersects(areas);
+        }
+
+        /// <summary>The shape takes the anchor model read from a shape's JSON form (pasted onto it): LoadFromModel.</summary>
+        internal void ApplyJson(OOModels.DrawingAnchor anchor, ICultureProvider context)
+        {
+            this.LoadFromModel(anchor, context);
+        }
+
+        /// <summary>Whether the shape's anchor holds a graphic frame (its model's graphicFrame), so its JSON form is a shape's, not a picture's.</summary>
+        internal bool IsGraphicFrame
+        {
+            get { return this.ShapeModel != null && this.ShapeModel.c != null; }
+        }
+
         /// <summary>The group the shape stands in (null for a shape on the sheet).</summary>
         internal ShapeGroup iv
         {
@@ -231,13 +266,47 @@ namespace GrapeCity.Documents.Excel.Drawing
         }
 
         /// <summary>
-        /// A slicer's or timeline's header shown (hx; unset: shown) and filter button shown (hw; a
-        /// bool when set, shown otherwise), as the slicer shapes keep them (the file keeps them as
-        /// hidden flags, written negated).
+        /// Whether the shape may be moved (hx; unset: it may) and resized (hw; a bool or a number
+        /// when set, allowed otherwise): the anchor model's o and r, which the shape keeps as
+        /// PrintFlag and ExtensionData and the JSON form reads and writes as allowMove and
+        /// allowResize; a slicer or timeline writes them negated as its frame's noMove and
+        /// noResize locks (its ShowHeader and ShowFilterButton).
         /// </summary>
-        protected internal bool? hx;
+        protected internal bool? hx
+        {
+            get { return this.PrintFlag; }
+            set { this.PrintFlag = value; }
+        }
 
-        protected internal object hw;
+        protected internal object hw
+        {
+            get { return this.ExtensionData; }
+            set { this.ExtensionData = value; }
+        }
+
+        /// <summary>
+        /// Whether the shape may be rotated (hu) and shows its handles (hv), and whether it floats
+        /// (hy): the anchor model's n, m and p, which the shape keeps as SizeWithCells,
+        /// MoveWithCells and TransparentFlag and the JSON form reads and writes as allowRotate,
+        /// showHandle and isFloatingObject.
+        /// </summary>
+        internal bool hu
+        {
+            get { return this.SizeWithCells; }
+            set { this.SizeWithCells = value; }
+        }
+
+        internal bool hv
+        {
+            get { return this.MoveWithCells; }
+            set { this.MoveWithCells = value; }
+        }
+
+        internal bool? hy
+        {
+            get { return this.TransparentFlag; }
+            set { this.TransparentFlag = value; }
+        }
 
         // The same under the letters the threaded comment's shape reads them by: t shown, v the
         // text frame, sug the sheet, gs/gt the top-left cell's row and its offset, gu/gv its column
@@ -478,7 +547,11 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         internal bool IsDisplayed => this.VisibleInternal;
 
-        internal bool IsPrintable => this.PrintFlag != false;
+        /// <summary>
+        /// Whether the shape prints with the sheet: its client data's fPrintsWithSheet (d), which
+        /// the shape keeps as IsTextLocked (a form control's PrintObject; the JSON form's canPrint).
+        /// </summary>
+        internal bool IsPrintable => this.IsTextLocked;
 
         internal RectD PrintBounds => ToRect(this.RotatedBounds);
 
