@@ -435,13 +435,13 @@ namespace GrapeCity.Documents.Excel
 				{
 					// Parts flagged nm supply a raw text value that is embedded as is. All others
 					// serialize themselves through the writer.
-					if (item.g.nm)
+					if (item.g.IsStreamBased)
 					{
-						writer.WriteRawValue2(item.g.abh());
+						writer.WriteRawValue2(item.g.ToStringValue());
 					}
 					else
 					{
-						item.g.aar(writer);
+						item.g.Write(writer);
 					}
 				}
 				else if (item.h != null)
@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					WorksheetDrawing drawing = new WorksheetDrawing();
 					drawing.d = pictures.aeu;
-					foreach (DrawingAnchor item2 in pictures.aet)
+					foreach (Drawing.OOModels.DrawingAnchor item2 in pictures.aet)
 					{
 						drawing.c.Add(item2);
 					}
@@ -634,7 +634,7 @@ namespace GrapeCity.Documents.Excel
 		private static void AddPersonList(SpreadsheetDocument document, List<PartEntry> parts)
 		{
 			DefinedNameScope scope = document.ObjectModel;
-			if (scope != null && scope.Names.c.Count > 0)
+			if (scope != null && scope.Names.Items.Count > 0)
 			{
 				parts.Add(new PartEntry("personList", new PersonListPart(document)));
 			}
@@ -664,7 +664,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (((ThreadedCommentSheet)item.Sparklines).Count > 0)
 				{
-					parts.Add(new PartEntry("threadedComment" + num, new ThreadedCommentsWriter(item, num)));
+					parts.Add(new PartEntry("threadedComment" + num, new Writer.ThreadedCommentsWriter(item, num)));
 					num++;
 				}
 			}
@@ -840,23 +840,23 @@ namespace GrapeCity.Documents.Excel
 
 		private static void AddMedia(SpreadsheetDocument document, WorkbookExportContext context, List<PartEntry> parts)
 		{
-			parts.Add(new PartEntry("media", context.ImageRegistry.f));
+			parts.Add(new PartEntry("media", context.ImageRegistry.Parts));
 		}
 
 		/// <summary>
 		/// Parts flagged nm write straight to the entry stream; all others go through a JSON writer
 		/// over it. Both streams are disposed when the method returns.
 		/// </summary>
-		public static void WritePart(IPackage package, IDocumentNode node, string path)
+		public static void WritePart(IPackage package, ExportPart node, string path)
 		{
-			using Stream stream = package.OpenEntry(path).b();
-			if (node.nm)
+			using Stream stream = package.OpenEntry(path).Open();
+			if (node.IsStreamBased)
 			{
-				node.aar(stream);
+				node.WriteTo(stream);
 				return;
 			}
 			using JsonWriterBase writer = XmlWriterFactory.CreateWriter(stream);
-			node.aar(writer);
+			node.Write(writer);
 		}
 	}
 	/// <summary>

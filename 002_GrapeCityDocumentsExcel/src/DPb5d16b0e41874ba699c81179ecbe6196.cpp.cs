@@ -3762,7 +3762,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 foreach (Drawing.IShape2 shape in ((TableSlicerHolder)(object)sheet.Merges).TableSlicers)
                 {
-                    SlicerCache4 cache = (SlicerCache4)(object)this.Pictures.qe[shape.qm];
+                    SlicerCache4 cache = (SlicerCache4)(object)((SlicerCacheList)this.Pictures.qe)[shape.qm];
                     if (cache != null && cache.Filter != null)
                     {
                         ids.Add(cache.Filter.m);

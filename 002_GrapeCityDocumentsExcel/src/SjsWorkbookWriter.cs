@@ -274,7 +274,7 @@ namespace GrapeCity.Documents.Excel
             // finalization, so the charts they target already exist.
             foreach (KeyValuePair<Worksheet2, RangeMap<string>> kv in data.MetaStyleMap)
             {
-                kv.Key.Charts.SetStylesFromJson(kv.Value, false);
+                kv.Key.Charts.SetItemNames(kv.Value, false);
             }
             WorkbookJsonSerializer.ApplyDataTables(workbook);
             WorkbookJsonSerializer.ApplyDeferredSheetData(workbook);

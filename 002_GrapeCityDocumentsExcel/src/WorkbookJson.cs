@@ -96,7 +96,7 @@ namespace GrapeCity.Documents.Excel
             writer.WritePropertyName(sheet.Name);
             writer.WriteStartObject();
 
-            CalcOperand dataManager = sheet.ChartObjects.GetCellStore().GetUsedRanges();
+            CalcOperand dataManager = sheet.ChartObjects.GetIndexMap().av();
             // The used ranges are normalized before they are enumerated, so the row runs are
             // walked in their normalized form.
             dataManager.ad();
@@ -193,7 +193,7 @@ namespace GrapeCity.Documents.Excel
             foreach (var sheet in workbook.Sheets)
             {
                 if (dataNodeRecMap.TryGetValue(sheet.Name, out var dataMgr))
-                    sheet.Sheet.Charts.LoadCellData(dataMgr, true);
+                    sheet.Sheet.Charts.SetItemNames(dataMgr, true);
 
                 // IsHidden on the entry mirrors the "isNew" flag that was read for that sheet.
                 sheet.IsHidden = sheet.Sheet.IsSelected2;

@@ -3733,10 +3733,10 @@ namespace GrapeCity.Documents.Excel
         }
         if (placement != null)
         {
-          foreach (IShapeContainer container in slicerCache.Slicers)
+          foreach (Slicer2 container in slicerCache.Slicers)
           {
-            Worksheet2 sheet = document.Worksheets2[container.pe.Name];
-            if (!sheet.Shapes.ShapeNameList.Contains(container.pf.a))
+            Worksheet2 sheet = document.Worksheets2[container.SlicerData.TableName];
+            if (!sheet.Shapes.ShapeNameList.Contains(container.SlicerData.Name))
             {
               bool grouped = false;
               foreach (Shape2 existing in sheet.Shapes)
@@ -3744,7 +3744,7 @@ namespace GrapeCity.Documents.Excel
                 if ((object) existing is fas)
                 {
                   fas group = (fas) (object) existing;
-                  if (group.GroupItems.d(group.GroupItems, container.pf.a) != null)
+                  if (group.GroupItems.FindByName(group.GroupItems, container.SlicerData.Name) != null)
                   {
                     grouped = true;
                     break;
@@ -3762,18 +3762,18 @@ namespace GrapeCity.Documents.Excel
                 if (placement.FitToPages != -1)
                   placement.MarginBottom = this.GetRowOffset(sheet, placement.FitToPages, placement.PaperHeight) - placement.MarginLeft;
                 ISheet rows = sheet.Rows;
-                AnchorCollection<double> rowHeights = rowSizes[container.pe.Name].au();
+                AnchorCollection<double> rowHeights = rowSizes[container.SlicerData.TableName].au();
                 rowHeights.ac(rows.ao, 0.0);
                 ISheet columns = sheet.Columns;
-                AnchorCollection<double> columnWidths = columnSizes[container.pe.Name].au();
+                AnchorCollection<double> columnWidths = columnSizes[container.SlicerData.TableName].au();
                 columnWidths.ac(columns.ao, 0.0);
-                IShape shape = ((ShapeCollection2) (object) container.pe.Shapes).g(container.pf, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
-                SlicerShape slicerShape = ((fdx) (object) shape).a;
+                Shape2 shape = sheet.Shapes.AddShapeFromEtlWithOffsets(container.SlicerData, placement.MarginLeft, placement.MarginTop, placement.MarginBottom, placement.MarginRight, columnWidths, rowHeights);
+                SlicerShape slicerShape = (SlicerShape) shape;
                 slicerShape.Locked = placement.BlackAndWhite;
                 slicerShape.Visible = placement.Landscape;
                 slicerShape.ShowHeader = placement.CenterHorizontally;
                 slicerShape.ShowFilterButton = placement.CenterVertically;
-                shape.Placement = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
+                shape.PlacementOption = StyleConverter3.GetPlacement(placement.PrintGridlines, placement.PrintHeadings);
               }
             }
           }

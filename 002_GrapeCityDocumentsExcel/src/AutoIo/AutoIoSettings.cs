@@ -39,23 +39,23 @@ namespace GrapeCity.Documents.Excel.AutoIo
         public override void Load(Stream stream)
         {
             // Disposing the reader also closes the stream, so callers can't use it after loading.
-            using (JsonTextReader jsonReader = new JsonTextReader(new StreamReader(stream)))
+            using (JsonTokenReader jsonReader = new JsonTokenReader(new StreamReader(stream)))
             {
                 // Dates stay as raw strings so the chart model gets the exact text written; with
                 // parsing on, date-like values would become DateTime and could lose their original
                 // format.
                 jsonReader.DateParseHandling = DateParseHandling.None;
 
-                this.Chart = ChartJsonReader.a(jsonReader, new ChartReadContext());
+                this.Chart = ChartModelJson.Read<ChartModel>(jsonReader);
             }
         }
 
         public override void Save(Stream stream)
         {
-            // Disposing the writer flushes buffered JSON and closes the stream.
-            using (JsonTextWriter jsonWriter = new JsonTextWriter(new StreamWriter(stream)))
+            // Disposing the writer flushes the buffered JSON into the stream (left open).
+            using (JsonStreamWriter2 jsonWriter = new JsonStreamWriter2(stream))
             {
-                ChartJsonWriter.a(jsonWriter, this.Chart);
+                ChartModelJson.Write(jsonWriter, this.Chart, typeof(ChartModel));
             }
         }
 
