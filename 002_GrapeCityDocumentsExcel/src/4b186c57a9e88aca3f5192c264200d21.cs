@@ -282,7 +282,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				SaveOptions = options
 			};
-			context.Defaults.a(document, context.ImageRegistry);
+			context.Defaults.Initialize(document, context.ImageRegistry);
 			TouchSortFields(document);
 			// Drawing ids are collected before any part is built so sheet and drawing parts agree
 			// on them.

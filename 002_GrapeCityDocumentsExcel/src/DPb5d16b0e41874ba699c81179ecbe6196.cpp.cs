@@ -3644,7 +3644,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (Worksheet2 sheet in this.Worksheets2)
                 {
-                    sheet.Shapes.ae(this);
+                    sheet.Shapes.LoadFromWorksheet(this);
                 }
             }
             finally
@@ -3724,7 +3724,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (Worksheet2 sheet in this.Worksheets2)
             {
-                sheet.Shapes.ad(this, sheet.UsedRangeCount);
+                sheet.Shapes.SyncToWorkbook(this, sheet.UsedRangeCount);
                 sheet.RemoveEmptyScenarios();
             }
         }
@@ -4153,7 +4153,7 @@ namespace GrapeCity.Documents.Excel
                     CellFormula formula = cache.bf[i];
                     try
                     {
-                        this.ActiveWorksheet2.so(formula.Name, cache.bk);
+                        ((IWorksheet2)this.ActiveWorksheet2).GetValue(formula.Name);
                     }
                     catch (Exception)
                     {
