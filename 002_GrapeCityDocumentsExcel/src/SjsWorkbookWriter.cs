@@ -173,7 +173,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 // Shared strings must be loaded before ReadSheets, since cell values in the sheet
                 // parts refer to them.
-                WritePart(package, new SharedStringsReader(workbook.FormulaContext, workbook.Defaults), "sharedStrings.json");
+                WritePart(package, new SharedStringsJsonReader(workbook.FormulaContext, workbook.Defaults), "sharedStrings.json");
                 ReadAttachments(package, data);
                 ReadCtrlProps(workbook, package, data);
                 ReadSheets(workbook, package, data);
