@@ -830,7 +830,7 @@ namespace GrapeCity.Documents.Excel
 			for (int i = 0; i < document.ExternalReferences.Count; i++)
 			{
 				string text = "rId" + (num + i);
-				list.Add(new PartEntry(text, new ExternalLinkPart(document.ExternalReferences[i], text)));
+				list.Add(new PartEntry(text, new ExternalLinkPart(document, i, text)));
 			}
 			if (list.Count > 0)
 			{

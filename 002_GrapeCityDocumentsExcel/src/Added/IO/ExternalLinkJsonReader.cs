@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Web;
+using System.Xml;
 using Newtonsoft.Json.Linq;
 
 namespace GrapeCity.Documents.Excel
@@ -117,6 +119,103 @@ namespace GrapeCity.Documents.Excel
             foreach (string name in names)
             {
                 this.builder.AddSheetEntry(name);
+            }
+        }
+    }
+
+    /// <summary>
+    /// An external link part of the JSON package ("externalLinks/rIdN.json"): the part the
+    /// package's external link writer (<see cref="ExternalLinkWriter"/>) makes for the link at the
+    /// index, its XML under the JSON element notation, with the part's relationships (the linked
+    /// file) under "rels", as <see cref="ExternalLinkReader"/> reads it back.
+    /// </summary>
+    internal class ExternalLinkPart : ExportPart
+    {
+        private readonly SpreadsheetDocument document;
+
+        private readonly int index;
+
+        public ExternalLinkPart(SpreadsheetDocument document, int index, string name) : base(name)
+        {
+            this.document = document;
+            this.index = index;
+        }
+
+        public override bool IsStreamBased => true;
+
+        public override void WriteContent(Stream stream)
+        {
+            CapturePackage package = new CapturePackage();
+            ExternalLinkWriter.WriteExternalLinks(package, this.document);
+            string file = "externalLink" + (this.index + 1).ToString(System.Globalization.CultureInfo.InvariantCulture) + ".xml";
+            JObject root = ElementOf(package.Bytes("xl/externalLinks/" + file));
+            byte[] relationships = package.Bytes("xl/externalLinks/_rels/" + file + ".rels");
+            if (relationships != null)
+            {
+                root["rels"] = ElementOf(relationships);
+            }
+            byte[] text = new UTF8Encoding(false).GetBytes(root.ToString(Newtonsoft.Json.Formatting.None));
+            stream.Write(text, 0, text.Length);
+        }
+
+        private static JObject ElementOf(byte[] xml)
+        {
+            using (XmlReader reader = XmlReader.Create(new MemoryStream(xml, false)))
+            {
+                reader.MoveToContent();
+                return JObject.Parse(XmlElementForm.Read(reader, null).ToJson());
+            }
+        }
+
+        /// <summary>A package the writer writes into, whose entries are kept as bytes.</summary>
+        private sealed class CapturePackage : IPackage
+        {
+            private readonly Dictionary<string, CaptureEntry> entries = new Dictionary<string, CaptureEntry>();
+
+            public IPackageEntry GetEntry(string uri)
+            {
+                return this.entries.TryGetValue(uri, out CaptureEntry entry) ? entry : null;
+            }
+
+            public IPackageEntry OpenEntry(string partName)
+            {
+                CaptureEntry entry = new CaptureEntry(partName);
+                this.entries[partName] = entry;
+                return entry;
+            }
+
+            public IEnumerable<IPackageEntry> GetEntries()
+            {
+                return this.entries.Values;
+            }
+
+            public byte[] Bytes(string uri)
+            {
+                return this.entries.TryGetValue(uri, out CaptureEntry entry) ? entry.Data.ToArray() : null;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
+        private sealed class CaptureEntry : IPackageEntry
+        {
+            public CaptureEntry(string name)
+            {
+                this.Name = name;
+            }
+
+            /// <summary>What was written (readable after the writer closed it).</summary>
+            public MemoryStream Data { get; } = new MemoryStream();
+
+            public string Name { get; }
+
+            public long Length => this.Data.ToArray().Length;
+
+            public Stream Open()
+            {
+                return this.Data;
             }
         }
     }
