@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Excel
 				{
 					if (shape is ThreadedCommentShape commentShape)
 					{
-						commentShape.ar();
+						commentShape.UpdateAnchor();
 					}
 				}
 			}
