@@ -1,0 +1,136 @@
+// The JSON package writer makes one drawing context for each sheet's drawing part (by the sheet's
+// id) from a factory it makes for the save: the drawing part writer's DrawingPart2 (rule 1).
+global using DrawingPartFactory = GrapeCity.Documents.Excel.Drawing.DrawingPart2;
+
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+using Newtonsoft.Json.Linq;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// A sheet's drawing part of the JSON package ("drawings/drawingN.json"): the wsDr element the
+    /// drawing part writer makes (DrawingPartWriter.WriteWorksheetDrawing), under the JSON element
+    /// notation, with the part's relationships under "rels": its charts (handed to the save's parts,
+    /// which number and write them as "charts/chartN"), its pictures (kept once each in the save's
+    /// media) and its shapes' hyperlinks, with the ids the writer gave them
+    /// (AssignDrawingRelationIds).
+    /// </summary>
+    internal partial class DrawingXmlPart : ExportPart
+    {
+        private const string ChartRelationship = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/chart";
+
+        private const string ImageRelationship = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/image";
+
+        private const string HyperlinkRelationship = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/hyperlink";
+
+        private readonly WorksheetDrawing drawing;
+
+        private readonly Drawing.DrawingContext drawingContext;
+
+        private readonly List<string[]> relationships = new List<string[]>();
+
+        public DrawingXmlPart(WorksheetDrawing drawing, WorkbookExportContext context, DrawingPartFactory factory, int sheetId)
+            : base("drawing", context)
+        {
+            this.drawing = drawing;
+            this.drawingContext = factory.a(sheetId);
+            HashSet<string> ids = new HashSet<string>();
+            foreach (CacheKey item in DrawingPartWriter.ox(drawing))
+            {
+                switch (item.Owner)
+                {
+                    case DrawingRelationType.Chart:
+                        context.Parts.Add(item);
+                        int number = 0;
+                        foreach (CacheKey part in context.Parts)
+                        {
+                            if (part.Owner == DrawingRelationType.Chart)
+                            {
+                                number++;
+                            }
+                        }
+                        AddRelationship(ids, ((fst)item.Payload).f, ChartRelationship, "../charts/chart" + number.ToString(System.Globalization.CultureInfo.InvariantCulture) + ".xml", null);
+                        break;
+                    case DrawingRelationType.Blip:
+                        ImageSource2 image = null;
+                        string id = null;
+                        if (item.Payload is BlipProperties blip)
+                        {
+                            image = blip.an;
+                            id = blip.ap;
+                        }
+                        else if (item.Payload is SvgBlipExtension svg)
+                        {
+                            image = svg.a;
+                            id = svg.b;
+                        }
+                        // Only pictures whose data is kept get a relationship, as in the package's
+                        // own drawing parts.
+                        string path = image == null ? null : context.ImageRegistry.GetImagePath(image);
+                        if (path != null)
+                        {
+                            AddRelationship(ids, id, ImageRelationship, "../" + path, null);
+                        }
+                        break;
+                    case DrawingRelationType.Hyperlink:
+                        Hyperlink2 link = (Hyperlink2)item.Payload;
+                        string target = link.o ?? string.Empty;
+                        // A target in the workbook ("#Sheet1!A1") stays internal; any other one is external.
+                        AddRelationship(ids, link.n, HyperlinkRelationship, target, target.Length > 0 && target[0] != '#' ? "External" : null);
+                        break;
+                }
+            }
+        }
+
+        public override bool IsStreamBased => true;
+
+        /// <summary>The first relationship of an id is kept (ids shared by one picture or link are written once).</summary>
+        private void AddRelationship(HashSet<string> ids, string id, string type, string target, string mode)
+        {
+            if (id != null && ids.Add(id))
+            {
+                this.relationships.Add(new[] { id, type, target, mode });
+            }
+        }
+
+        public override void WriteContent(Stream stream)
+        {
+            JObject root;
+            using (MemoryStream xml = new MemoryStream())
+            {
+                using (XmlWriter writer = XmlWriter.Create(xml, new XmlWriterSettings { Encoding = new UTF8Encoding(false), CloseOutput = false }))
+                {
+                    writer.WriteStartDocument(true);
+                    DrawingPartWriter.WriteWorksheetDrawing(writer, this.drawing, this.drawingContext);
+                    writer.WriteEndDocument();
+                }
+                xml.Position = 0;
+                using (XmlReader reader = XmlReader.Create(xml))
+                {
+                    reader.MoveToContent();
+                    root = JObject.Parse(XmlElementForm.Read(reader, null).ToJson());
+                }
+            }
+            if (this.relationships.Count > 0)
+            {
+                JArray items = new JArray();
+                foreach (string[] relationship in this.relationships)
+                {
+                    JObject item = new JObject { ["n_"] = "Relationship", ["Id"] = relationship[0], ["Type"] = relationship[1], ["Target"] = relationship[2] };
+                    if (relationship[3] != null)
+                    {
+                        item["TargetMode"] = relationship[3];
+                    }
+                    items.Add(item);
+                }
+                root["rels"] = new JObject { ["n_"] = "Relationships", ["c_"] = items };
+            }
+            byte[] text = new UTF8Encoding(false).GetBytes(root.ToString(Newtonsoft.Json.Formatting.None));
+            stream.Write(text, 0, text.Length);
+        }
+    }
+}
