@@ -270,8 +270,8 @@ namespace GrapeCity.Documents.Excel
             WorkbookLoader.ApplyDeferredDrawings(workbook);
             WorkbookLoader.FinalizeSheets(workbook);
 
-            // Chart styles from JSON are applied only after deferred drawings and sheet
-            // finalization, so the charts they target already exist.
+            // The cells' number format texts gathered while the sheets were read (their
+            // "/OADate(...)/" and boolean texts) are applied once all sheets are finalized.
             foreach (KeyValuePair<Worksheet2, RangeMap<string>> kv in data.MetaStyleMap)
             {
                 kv.Key.Charts.SetItemNames(kv.Value, false);
