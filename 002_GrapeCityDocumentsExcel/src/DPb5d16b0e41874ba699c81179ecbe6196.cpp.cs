@@ -3644,7 +3644,7 @@ namespace GrapeCity.Documents.Excel
             {
                 foreach (Worksheet2 sheet in this.Worksheets2)
                 {
-                    sheet.Shapes.ae(this);
+                    sheet.Shapes.LoadFromWorksheet(this);
                 }
             }
             finally
@@ -3724,7 +3724,7 @@ namespace GrapeCity.Documents.Excel
         {
             foreach (Worksheet2 sheet in this.Worksheets2)
             {
-                sheet.Shapes.ad(this, sheet.UsedRangeCount);
+                sheet.Shapes.SyncToWorkbook(this, sheet.UsedRangeCount);
                 sheet.RemoveEmptyScenarios();
             }
         }
@@ -3762,7 +3762,7 @@ namespace GrapeCity.Documents.Excel
                 }
                 foreach (Drawing.IShape2 shape in ((TableSlicerHolder)(object)sheet.Merges).TableSlicers)
                 {
-                    SlicerCache4 cache = (SlicerCache4)(object)this.Pictures.qe[shape.qm];
+                    SlicerCache4 cache = (SlicerCache4)(object)((SlicerCacheList)this.Pictures.qe)[shape.qm];
                     if (cache != null && cache.Filter != null)
                     {
                         ids.Add(cache.Filter.m);
@@ -4153,7 +4153,7 @@ namespace GrapeCity.Documents.Excel
                     CellFormula formula = cache.bf[i];
                     try
                     {
-                        this.ActiveWorksheet2.so(formula.Name, cache.bk);
+                        ((IWorksheet2)this.ActiveWorksheet2).GetValue(formula.Name);
                     }
                     catch (Exception)
                     {
