@@ -356,8 +356,9 @@ namespace GrapeCity.Documents.Excel
       if (isChartEx && !string.IsNullOrEmpty(choice.Requires))
       {
         // This cast assumes that the chart reference content of a chart-ex choice is a
-        // ChartDocument.
-        ChartExType? chartType = ChartConverter.GetChartExType(((ChartDocument)choice.GraphicFrame.Graphic.GraphicData.ChartReference.Content).ChartSpace.LayoutId);
+        // ChartDocument; its type is that of the first series of its plot area's region.
+        DrawingCollection region = ((ChartDocument)choice.GraphicFrame.Graphic.GraphicData.ChartReference.Content).Chart?.PlotArea?.Region;
+        ChartExType? chartType = region?.Elements != null && region.Elements.Count > 0 ? region.Elements[0]?.Title : null;
         if (chartType.HasValue && chartType.Value == ChartExType.funnel)
           writer.WriteAttributeString("xmlns", "cx2", null, ChartExCx2Namespace);
         else

@@ -651,9 +651,9 @@ namespace GrapeCity.Documents.Excel.Template
             {
                 SlicerCache3 cache = items[cnt] as SlicerCache3;
                 var series = cache.Tables;
-                // The sort state follows the name of the first linked table's cache.
+                // The sort state follows the first linked table's cache (its id, as RefreshSortState takes it).
                 if (cache.SortState != null && series != null && series.Count >= 1)
-                    cache.SortState.Source = series[0].cache.SourceName;
+                    cache.SortState.SourceColumnIndex = series[0].SheetIndex;
             }
 
             var items1 = (SlicerCacheList)sheet.Book.Pictures.qe;
@@ -975,7 +975,7 @@ namespace GrapeCity.Documents.Excel.Template
                     CalcOperand p1 = new CalcOperand();
                     p1.Add(item.Range);
                     CalcOperand changedPn = rootLayout.CollectRanges(p1, true, null);
-                    CellReference orgV = item.DataRange;
+                    CellReference orgV = item.Cell;
                     bool sameContainerRef = false;
                     // References with no sheet or with the source sheet are treated as local. An
                     // explicit source name is renamed to the target.
@@ -1024,7 +1024,7 @@ namespace GrapeCity.Documents.Excel.Template
                                                         {
                                                             Sparkline2 formula = item.Clone(null);
                                                             formula.Range = new CellRange5(n, m, 1, 1);
-                                                            formula.DataRange = BuildSparklineReference(referTemp, n, m, fv);
+                                                            formula.Cell = BuildSparklineReference(referTemp, n, m, fv);
                                                             sheetToChange.Sparklines.Add(formula);
                                                         }
                                                     }
@@ -1036,7 +1036,7 @@ namespace GrapeCity.Documents.Excel.Template
                                                     {
                                                         Sparkline2 formula = item.Clone(null);
                                                         formula.Range = new CellRange5(n, m, 1, 1);
-                                                        formula.DataRange = BuildSparklineReference(referTemp, n, m, list);
+                                                        formula.Cell = BuildSparklineReference(referTemp, n, m, list);
                                                         sheetToChange.Sparklines.Add(formula);
                                                     }
                                                 }
@@ -2263,7 +2263,7 @@ namespace GrapeCity.Documents.Excel.Template
                                 {
                                     ChartSeries series2 = new ChartSeries(group, null, null, -1);
                                     DataLabelsBase model = series.BuildModel(a.Workbook, false);
-                                    model.Parent = null;
+                                    // A series model of this version keeps no link to the series it was built from, so nothing is detached before the new series takes it.
                                     series2.baf(model, a.Workbook);
                                     series2.PlotOrder = -1;
                                     series2.IndexOverride = -1;

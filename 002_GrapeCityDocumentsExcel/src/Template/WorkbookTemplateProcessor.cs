@@ -2323,7 +2323,7 @@ namespace GrapeCity.Documents.Excel.Template
 					if (nodes.TryGetValue(this.GetCellKey(sheet.Name, sparkline.Range.Row, sparkline.Range.Column), out node))
 					{
 						node.IsSelected = true;
-						CellReference dataReference = sparkline.DataRange;
+						CellReference dataReference = sparkline.Cell;
 						CellRange5 dataRange = dataReference.ToRectangle(sparkline.Range.Row, sparkline.Range.Column);
 						for (int i = 0; i < dataRange.RowCount; i++)
 						{
