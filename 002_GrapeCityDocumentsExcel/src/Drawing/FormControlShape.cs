@@ -342,8 +342,10 @@ namespace GrapeCity.Documents.Excel.Drawing
 
             if (this.IsDuplicating)
             {
-                // FormulaText may be null, which leaves y null.
-                shape.y = FormulaText?.bam();
+                // The copy makes its shape from the control itself (ShapeGroup keeps it on a
+                // DrawingNode, ControlShapeConverter.PasteShape reads it back); y stays null
+                // for a shape no control owns.
+                shape.y = FormulaText;
             }
 
             return shape;
@@ -715,13 +717,24 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         #region INTERNAL_ADDED
 
-        public ShapeGroup
+        public GrapeCity.Documents.Excel.Forms.ControlBase
         FormulaText
         {
             get
             {
-                // This is null when the base member is not a ShapeGroup.
-                return ((ShapeCollectionBase)this).a as ShapeGroup;
+                // The control whose shape this is, among the sheet's controls; null when no
+                // control owns it.
+                if (Sheet?.bp is IWorksheet sheet)
+                {
+                    foreach (GrapeCity.Documents.Excel.Forms.IControl control in sheet.Controls)
+                    {
+                        if (control is GrapeCity.Documents.Excel.Forms.ControlBase owner && ReferenceEquals(owner.DrawingShape, this))
+                        {
+                            return owner;
+                        }
+                    }
+                }
+                return null;
             }
         }
 
@@ -746,15 +759,15 @@ namespace GrapeCity.Documents.Excel.Drawing
             int columnOffset,
             int rowOffset)
         {
-            ShapeGroup group = FormulaText;
+            GrapeCity.Documents.Excel.Forms.ControlBase group = FormulaText;
 
-            // Without a group there is nothing to copy from, so callers get null.
+            // Without a control there is nothing to copy from, so callers get null.
             if (group == null)
             {
                 return null;
             }
 
-            return group.bal(host, this, columnOffset, rowOffset);
+            return new GrapeCity.Documents.Excel.Forms.ControlShapeConverter().CreateShape(group, host, this, columnOffset, rowOffset);
         }
 
         public override
@@ -789,11 +802,11 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
 
-            ShapeGroup group = FormulaText;
+            GrapeCity.Documents.Excel.Forms.ControlBase group = FormulaText;
 
             if (group == null)
             {
-                // With no group, the binding is removed from the sheet host before the shape
+                // With no control, the binding is removed from the sheet host before the shape
                 // itself is deleted.
                 if (binding != null)
                 {
@@ -805,7 +818,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                 return;
             }
 
-            group.ban();
+            group.Delete();
         }
 
         public void DeleteWithoutGroup()
