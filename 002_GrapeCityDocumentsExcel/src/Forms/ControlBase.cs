@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.Forms
     /// Base for all form controls. It holds the owning collection, the drawing shape and the model
     /// binding. Sheet becomes null after Delete.
     /// </summary>
-    internal abstract class ControlBase : IControl
+    internal abstract partial class ControlBase : IControl
     {
         private ControlCollection sheet;
 
