@@ -2210,15 +2210,15 @@ namespace GrapeCity.Documents.Excel
             for (int i = anchors.Count - 1; i >= 0; i--)
             {
                 GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor anchor = anchors[i];
-                if (anchor.a != null && anchor.a.u)
+                if (anchor.Shape != null && anchor.Shape.u != null)
                 {
-                    string name = anchor.a.k?.c?.n;
+                    string name = anchor.Shape.k?.c?.n;
                     importedNames.Add(name);
                     anchors.RemoveAt(i);
                 }
-                else if (anchor.b != null)
+                else if (anchor.GroupShape != null)
                 {
-                    System.Collections.Generic.List<GrapeCity.Documents.Excel.Drawing.OOModels.IDrawingObjectData> items = anchor.b.c;
+                    System.Collections.Generic.List<GrapeCity.Documents.Excel.Drawing.OOModels.GroupNode> items = anchor.GroupShape.c;
                     bool removed = false;
                     for (int j = items.Count - 1; j >= 0; j--)
                     {
@@ -2235,7 +2235,7 @@ namespace GrapeCity.Documents.Excel
                     // control.
                     if (removed && items.Count == 0)
                     {
-                        string groupName = anchor.b.a?.c?.n;
+                        string groupName = anchor.GroupShape.a?.c?.n;
                         importedNames.Add(groupName);
                         anchors.RemoveAt(i);
                     }

@@ -3176,7 +3176,7 @@ namespace GrapeCity.Documents.Excel
             IWorkbookDocument model = ParentWorkbook.Model;
             int index = Index;
 
-            ((FeatureBuilder)SheetDataAccess.ChartObjects.Builder).Engine.Reset();
+            ((FeatureBuilder)SheetDataAccess.ChartObjects.FormulaEngine).Reset();
             model.CellMap.NameTable.ClearCache();
             foreach (IWorksheet2 sheet in model.Worksheets)
             {

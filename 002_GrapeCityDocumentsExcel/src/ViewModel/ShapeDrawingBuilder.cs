@@ -72,8 +72,9 @@ internal class ShapeDrawingBuilder : ViewModelItem
       Vector2 center = new Vector2((float) (FontMetrics.EmuToPoints((long) rotation.Item3.X) - this.canvasBounds.X), (float) (FontMetrics.EmuToPoints((long) rotation.Item3.Y) - this.canvasBounds.Y));
       outline.Rotations.Add(new Tuple<double, int, Vector2>(rotation.Item1, rotation.Item2, center));
     }
-    if (this.shape.Effect != null)
-      outline.Effect = this.shape.Effect.Model;
+    var effects = this.shape.EffectModel;
+    if (effects != null)
+      outline.Effect = effects;
     this.ModelContent = outline;
   }
 

@@ -7,19 +7,22 @@ namespace GrapeCity.Documents.Excel.ViewModel
   {
     private CellStyle style;
     private object dataSource;
+    private int cx, cy;
 
     public SheetPageContent(CellData header, PrintContext ef, PageSettings pageSetting)
       : base(ef, pageSetting)
     {
       this.style = header.Style;
       this.dataSource = header.Value;
+      this.cx = header.Column;
+      this.cy = header.Row;
     }
 
     protected override void BuildPage() => this.ModelContent = BuildSheet();
 
     internal RichTextNode BuildSheet()
     {
-      var workbook = ef_.bs_.ab();
+      var workbook = ef_.Settings.Workbook.CreateEmptyCopy();
       workbook.Model.wb.au = true;
 
       IWorksheet sheet = workbook.ActiveSheet;
@@ -46,7 +49,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       for (var c = 0; c < style.at.l.Count; c++)
       {
         sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel =
-          (ef_.Columns[cx].ColumnWidthInPixel - columnWidth) *
+          (ef_.h.Columns[cx].ColumnWidthInPixel - columnWidth) *
           (style.at.l[c].d.Value / lastColumnWidth);
         columnWidth += sheet.Columns[c + cellRange.StartColumn].ColumnWidthInPixel;
         lastColumnWidth -= style.at.l[c].d.Value;
@@ -55,7 +58,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
       for (var r = 0; r < style.at.k.Count; r++)
       {
         sheet.Rows[r + cellRange.StartRow].RowHeight =
-          ef_.Rows[cy].Height * style.at.k[r].d.Value;
+          ef_.h.Rows[cy].Height * style.at.k[r].d.Value;
       }
 
       for (int row = 0; row < cellRange.RowCount; row++)
@@ -68,7 +71,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
           cellPosition.o(new CellRange5(row + cellRange.StartRow, col + cellRange.StartColumn, 1, 1));
 
           Worksheet2 sheetData = (Worksheet2)((WorksheetImpl)sheet).SheetDataAccess;
-          sheetData.Charts.anc(cellPosition, WorksheetStyleConverter.ToStyleDefinition(cell.f));
+          sheetData.Charts.ApplyStyleToRange(cellPosition, WorksheetStyleConverter.ToStyleDefinition(cell.f));
           sheetData.CellStyles.e.Add(cellPosition, WorksheetStyleConverter.ToCellFormat(cell.f));
           if (cell.j != null)
           {
@@ -80,7 +83,10 @@ namespace GrapeCity.Documents.Excel.ViewModel
           }
         }
       }
-      return ((WorksheetImpl)sheet).df() as RichTextNode;
+      var block = new CellLayoutPass(false);
+      block.a(new PrintContext((WorksheetImpl)sheet), cellRange.StartRow, cellRange.StartColumn, cellRange.StartRow + cellRange.RowCount - 1,
+        cellRange.StartColumn + cellRange.ColumnCount - 1, PageSettings, false, true, null, false);
+      return block.GetPageViewModel();
     }
 
     internal RichTextNode GetSheet() => this.BuildSheet();

@@ -259,6 +259,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
             set { this.gl = value; }
         }
 
+        /// <summary>The shape's effects (shadow, glow, soft edge, reflection) as the shape keeps them; null when it has none.</summary>
+        public GrapeCity.Documents.Excel.Drawing.OOModels.EffectList Effect { get; set; }
+
         /// <summary>The picture the outline clips (gm): a picture or texture fill of the shape.</summary>
         public PictureFillData PictureFill
         {
