@@ -178,11 +178,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       if (txBody == null) return;
       // try TextBody
-      var tmp = new OOModels.fgo
-      {
-        e = txBody
-      };
-      ((TextFrame)this.v).azt(tmp, context);
+      ShapeTextBodies.Load((TextFrame)this.v, txBody, context);
 
       // The formula is bound to a cell only while the workbook calculates; otherwise the text
       // stays static.
@@ -198,10 +194,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (this.sul == null)
         return null;
 
-      var textBody = this.sul.azu(context, cloneCustomPart); // cloneCustomPart
-      if (textBody != null)
-        return textBody.e;
-      return null;
+      return ShapeTextBodies.Build(this.sul, txBody, context, cloneCustomPart); // cloneCustomPart
     }
 
     public OOModels.fxw CreateBodyProperties(OOModels.ShapeBody shape, bool cloneCustomPart = true)

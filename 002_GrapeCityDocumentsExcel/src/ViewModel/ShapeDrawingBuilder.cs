@@ -177,7 +177,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
       return;
     TextCell cell = new TextCell();
     ITextRange textRange = this.shape.TextFrame.TextRange;
-    TextBody body = ((TextRangeImpl) textRange).CreateOoModel(this.shape.Worksheet.Workbook, true);
+    TextBody body = ShapeTextBodies.Build(this.shape.TextFrame as TextFrame, (this.shape as AutoShapeElement)?.ShapeData?.n, this.shape.Worksheet.Workbook, false);
     // Text is built only when the range type is the enum's default value.
     if (textRange.Type == default(TextRangeType))
     {

@@ -1,0 +1,278 @@
+using System.Globalization;
+using System.Xml;
+using GrapeCity.Documents.Excel.Drawing.OOModels;
+using DrawingContext = GrapeCity.Documents.Excel.Drawing.DrawingContext;
+
+namespace GrapeCity.Documents.Excel
+{
+    /// <summary>
+    /// The drawing part writer's effect container (a:effectDag, and the a:cont it nests) under the
+    /// letter the part writer calls it by: each effect the container holds, written back with the
+    /// attributes and children EffectContainer.Read and the shape parser's effect readers take from it.
+    /// </summary>
+    internal partial class DrawingPartWriter
+    {
+        /// <summary>effectDag (or cont): the container's type and name, then its effects in the order the container keeps them.</summary>
+        internal static void kb(XmlWriter writer, string prefix, string localName, string ns, EffectContainer container, DrawingContext context)
+        {
+            WriteStartElement(writer, prefix, localName, ns);
+            if (container.bk != EffectContainerType.sib)
+            {
+                writer.WriteAttributeString("type", container.bk.ToString());
+            }
+            if (container.bl != null)
+            {
+                writer.WriteAttributeString("name", container.bl);
+            }
+            if (container.ag != null)
+            {
+                kb(writer, "a", "cont", ANamespaceUri, container.ag, context);
+            }
+            if (container.ah != null)
+            {
+                WriteStartElement(writer, "a", "effect", ANamespaceUri);
+                if (container.ah.b != null)
+                {
+                    writer.WriteAttributeString("ref", container.ah.b);
+                }
+                writer.WriteEndElement();
+            }
+            WriteThreshold(writer, "alphaBiLevel", container.ai);
+            WriteEmptyEffect(writer, "alphaCeiling", container.aj);
+            WriteEmptyEffect(writer, "alphaFloor", container.ak);
+            if (container.al != null)
+            {
+                ag(writer, "a", "alphaInv", ANamespaceUri, container.al);
+            }
+            if (container.am != null)
+            {
+                WriteStartElement(writer, "a", "alphaMod", ANamespaceUri);
+                if (container.am.b != null)
+                {
+                    kb(writer, "a", "cont", ANamespaceUri, container.am.b, context);
+                }
+                writer.WriteEndElement();
+            }
+            if (container.an != null)
+            {
+                WriteStartElement(writer, "a", "alphaModFix", ANamespaceUri);
+                WriteLong(writer, "amt", container.an.b, 100000);
+                writer.WriteEndElement();
+            }
+            WriteRadius(writer, "alphaOutset", container.ao);
+            if (container.ap != null)
+            {
+                WriteStartElement(writer, "a", "alphaRepl", ANamespaceUri);
+                writer.WriteAttributeString("a", container.ap.c.ToString(CultureInfo.InvariantCulture));
+                writer.WriteEndElement();
+            }
+            WriteThreshold(writer, "biLevel", container.aq);
+            if (container.ar != null)
+            {
+                WriteStartElement(writer, "a", "blend", ANamespaceUri);
+                writer.WriteAttributeString("blend", container.ar.b);
+                if (container.ar.c != null)
+                {
+                    kb(writer, "a", "cont", ANamespaceUri, container.ar.c, context);
+                }
+                writer.WriteEndElement();
+            }
+            if (container.@as != null)
+            {
+                WriteStartElement(writer, "a", "blur", ANamespaceUri);
+                WriteLong(writer, "rad", container.@as.c, 0);
+                if (!container.@as.d)
+                {
+                    writer.WriteAttributeString("grow", "0");
+                }
+                writer.WriteEndElement();
+            }
+            if (container.at != null)
+            {
+                WriteStartElement(writer, "a", "clrChange", ANamespaceUri);
+                if (!container.at.f)
+                {
+                    writer.WriteAttributeString("useA", "0");
+                }
+                ag(writer, "a", "clrFrom", ANamespaceUri, container.at.d);
+                ag(writer, "a", "clrTo", ANamespaceUri, container.at.e);
+                writer.WriteEndElement();
+            }
+            if (container.au != null)
+            {
+                ag(writer, "a", "clrRepl", ANamespaceUri, container.au);
+            }
+            if (container.av != null)
+            {
+                WriteStartElement(writer, "a", "duotone", ANamespaceUri);
+                foreach (ColorEntry color in container.av.c)
+                {
+                    WriteColor(writer, color);
+                }
+                writer.WriteEndElement();
+            }
+            if (container.aw != null)
+            {
+                WriteStartElement(writer, "a", "fill", ANamespaceUri);
+                WriteEffectSolidFill(writer, container.aw);
+                writer.WriteEndElement();
+            }
+            if (container.ax != null)
+            {
+                WriteStartElement(writer, "a", "fillOverlay", ANamespaceUri);
+                if (container.ax.b != null)
+                {
+                    writer.WriteAttributeString("blend", container.ax.b);
+                }
+                WriteEffectSolidFill(writer, container.ax.c);
+                writer.WriteEndElement();
+            }
+            if (container.ay != null)
+            {
+                ColorTransform glow = container.ay;
+                WriteStartElement(writer, "a", "glow", ANamespaceUri);
+                WriteLong(writer, "rad", glow.n, 0);
+                WriteColor(writer, glow.h, glow.i, glow.j, glow.k, glow.l);
+                writer.WriteEndElement();
+            }
+            WriteEmptyEffect(writer, "grayscl", container.az);
+            if (container.ba != null)
+            {
+                WriteStartElement(writer, "a", "hsl", ANamespaceUri);
+                WriteLong(writer, "hue", container.ba.d, 0);
+                WriteLong(writer, "sat", container.ba.e, 0);
+                WriteLong(writer, "lum", container.ba.f, 0);
+                writer.WriteEndElement();
+            }
+            WriteContainerShadow(writer, "innerShdw", container.bb);
+            if (container.bc != null)
+            {
+                WriteStartElement(writer, "a", "lum", ANamespaceUri);
+                WriteLong(writer, "bright", container.bc.c, 0);
+                WriteLong(writer, "contrast", container.bc.d, 0);
+                writer.WriteEndElement();
+            }
+            WriteContainerShadow(writer, "outerShdw", container.bd);
+            if (container.be != null)
+            {
+                fvz shadow = container.be;
+                WriteStartElement(writer, "a", "prstShdw", ANamespaceUri);
+                writer.WriteAttributeString("prst", shadow.p.ToString());
+                WriteLong(writer, "dist", shadow.q, 0);
+                WriteLong(writer, "dir", shadow.r, 0);
+                WriteColor(writer, shadow.j, shadow.k, shadow.l, shadow.m, shadow.n);
+                writer.WriteEndElement();
+            }
+            if (container.bf != null)
+            {
+                fvw reflection = container.bf;
+                WriteStartElement(writer, "a", "reflection", ANamespaceUri);
+                WriteLong(writer, "blurRad", reflection.v, 0);
+                WriteLong(writer, "dist", reflection.w, 0);
+                WriteLong(writer, "dir", reflection.x, 0);
+                if (reflection.y != null)
+                {
+                    WriteLong(writer, "sx", reflection.y.b, 100000);
+                }
+                if (reflection.z != null)
+                {
+                    WriteLong(writer, "sy", reflection.z.b, 100000);
+                }
+                WriteLong(writer, "kx", reflection.aa, 0);
+                WriteLong(writer, "ky", reflection.ab, 0);
+                if (reflection.ac != RectAlignment.b)
+                {
+                    writer.WriteAttributeString("algn", reflection.ac.ToString());
+                }
+                if (!reflection.ad)
+                {
+                    writer.WriteAttributeString("rotWithShape", "0");
+                }
+                writer.WriteEndElement();
+            }
+            if (container.bg != null)
+            {
+                WriteStartElement(writer, "a", "relOff", ANamespaceUri);
+                WriteLong(writer, "tx", container.bg.c, 0);
+                WriteLong(writer, "ty", container.bg.d, 0);
+                writer.WriteEndElement();
+            }
+            WriteRadius(writer, "softEdge", container.bh);
+            if (container.bi != null)
+            {
+                // The reader keeps only a rad of a:tint (GlowEffect b); it is written back when one was read.
+                WriteStartElement(writer, "a", "tint", ANamespaceUri);
+                WriteLong(writer, "rad", container.bi.b, 0);
+                writer.WriteEndElement();
+            }
+            if (container.bj != null)
+            {
+                Transform2D2 transform = container.bj;
+                WriteStartElement(writer, "a", "xfrm", ANamespaceUri);
+                WriteLong(writer, "sx", transform.b, 100000);
+                WriteLong(writer, "sy", transform.c, 100000);
+                WriteLong(writer, "kx", transform.d, 0);
+                WriteLong(writer, "ky", transform.e, 0);
+                WriteLong(writer, "tx", transform.f, 0);
+                WriteLong(writer, "ty", transform.g, 0);
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>An effect with no attributes (alphaCeiling, alphaFloor, grayscl), when the container has it.</summary>
+        private static void WriteEmptyEffect(XmlWriter writer, string localName, EmptyElement effect)
+        {
+            if (effect != null)
+            {
+                WriteStartElement(writer, "a", localName, ANamespaceUri);
+                writer.WriteEndElement();
+            }
+        }
+
+        /// <summary>A threshold effect (alphaBiLevel, biLevel): its thresh, in thousandths of a percent.</summary>
+        private static void WriteThreshold(XmlWriter writer, string localName, ThresholdEffect effect)
+        {
+            if (effect != null)
+            {
+                WriteStartElement(writer, "a", localName, ANamespaceUri);
+                writer.WriteAttributeString("thresh", effect.b.ToString(CultureInfo.InvariantCulture));
+                writer.WriteEndElement();
+            }
+        }
+
+        /// <summary>A radius effect (alphaOutset, softEdge): its rad in EMUs.</summary>
+        private static void WriteRadius(XmlWriter writer, string localName, RadiusValue effect)
+        {
+            if (effect != null)
+            {
+                WriteStartElement(writer, "a", localName, ANamespaceUri);
+                WriteLong(writer, "rad", effect.b, 0);
+                writer.WriteEndElement();
+            }
+        }
+
+        /// <summary>A shadow of a container (innerShdw, outerShdw as the reader keeps them): blur radius, distance, direction and colour.</summary>
+        private static void WriteContainerShadow(XmlWriter writer, string localName, fvu shadow)
+        {
+            if (shadow != null)
+            {
+                WriteStartElement(writer, "a", localName, ANamespaceUri);
+                WriteLong(writer, "blurRad", shadow.p, 0);
+                WriteLong(writer, "dist", shadow.q, 0);
+                WriteLong(writer, "dir", shadow.r, 0);
+                WriteColor(writer, shadow.j, shadow.k, shadow.l, shadow.m, shadow.n);
+                writer.WriteEndElement();
+            }
+        }
+
+        /// <summary>The solid fill of a fill effect (the one fill kind EffectFill keeps), when it has one.</summary>
+        private static void WriteEffectSolidFill(XmlWriter writer, EffectFill fill)
+        {
+            if (fill != null && fill.b != null)
+            {
+                ag(writer, "a", "solidFill", ANamespaceUri, fill.b);
+            }
+        }
+    }
+}
