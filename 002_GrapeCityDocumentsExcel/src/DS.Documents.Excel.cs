@@ -2273,11 +2273,11 @@ namespace GrapeCity.Documents.Excel
             for (int count = anchors.Count, i = 0; i < count; i++)
             {
                 GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor anchor = anchors[i];
-                SeriesFormatting control = anchor?.a?.s;
+                SeriesFormatting control = anchor?.Shape?.s;
                 if (control != null)
                 {
                     anchors[i] = controls.ImportControl(anchor, control, errors);
-                    string name = anchor.a.k?.c?.n;
+                    string name = anchor.Shape.k?.c?.n;
                     importedNames.Add(name);
                 }
             }

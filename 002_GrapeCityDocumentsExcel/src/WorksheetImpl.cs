@@ -1698,12 +1698,12 @@ namespace GrapeCity.Documents.Excel
                     Forms.ControlBase newControl = shape.Copy(contain, shape.Left, shape.Top, impl.Width, impl.Height);
 
                     for (int j = shapes.Count - 1; j >= 0; j--)
-                        if (ReferenceEquals(shapes[j], newControl.Core))
+                        if (ReferenceEquals(shapes[j], newControl.DrawingShape))
                         {
                             shapes.RemoveAt(j);
                             break;
                         }
-                    Drawing.Shape2 core = newControl.Core;
+                    Drawing.Shape2 core = newControl.DrawingShape;
 
                     string key = shape.Name;
                     // The copy keeps the original control name only if that name is still free in
@@ -3427,20 +3427,20 @@ namespace GrapeCity.Documents.Excel
                     case Drawing.ShapeType.TextBox:
                     case Drawing.ShapeType.Line:
                         anchor = ShapeSerializer.ReadAnchor(reader, attributes);
-                        shape.ApplyJson(anchor, ParentWorkbook);
+                        shape.LoadFromModel(anchor, ParentWorkbook);
                         break;
                     case Drawing.ShapeType.Chart:
                         anchor = ChartSerializer.ReadChart(json, attributes);
                         attributes.Entries.Add(new Tuple<string, object>("sheet", SheetDataAccess as Worksheet2));
                         WorkbookJsonSerializer.ApplyShapeAnchor(attributes, true);
-                        shape.ApplyJson(anchor, ParentWorkbook);
+                        shape.LoadFromModel(anchor, ParentWorkbook);
                         break;
                     case Drawing.ShapeType.Picture:
                     case Drawing.ShapeType.Graphic:
                         if (shape.IsGraphicFrame)
                         {
                             anchor = ShapeSerializer.ReadAnchor(reader, attributes);
-                            shape.ApplyJson(anchor, ParentWorkbook);
+                            shape.LoadFromModel(anchor, ParentWorkbook);
                             return;
                         }
                         Dictionary<string, object> properties = new Dictionary<string, object>();

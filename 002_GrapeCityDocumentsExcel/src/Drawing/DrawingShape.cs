@@ -724,7 +724,7 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         void InvalidateSheetView()
         {
-            (Sheet as IWorksheet2)?.ResetView();
+            (Sheet as Worksheet2)?.ResetAxes();
         }
 
         /// <summary>
