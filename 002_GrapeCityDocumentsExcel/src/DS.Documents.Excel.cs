@@ -2268,28 +2268,39 @@ namespace GrapeCity.Documents.Excel
         private static void ImportSheetControls(System.Collections.Generic.List<JsonError> errors, IWorksheet sheet, System.Collections.Generic.HashSet<string> importedNames)
         {
             System.Collections.Generic.IList<GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor> anchors = ((Worksheet2)((WorksheetImpl)sheet).SheetDataAccess).Pictures.aet;
-            GrapeCity.Documents.Excel.Forms.FormControlCollection controls = (GrapeCity.Documents.Excel.Forms.FormControlCollection)sheet.Controls;
-            // The count is read once. Anchors are replaced in place, so indexes stay valid.
+            GrapeCity.Documents.Excel.Forms.ControlCollection controls = (GrapeCity.Documents.Excel.Forms.ControlCollection)sheet.Controls;
+            GrapeCity.Documents.Excel.Drawing.IDrawingHost host = (GrapeCity.Documents.Excel.Drawing.IDrawingHost)((WorksheetImpl)sheet).SheetDataAccess;
+            GrapeCity.Documents.Excel.Drawing.ControlViewFactory factory = new GrapeCity.Documents.Excel.Drawing.ControlViewFactory();
+            // The count is read once. A shape that stands for a form control becomes the control's
+            // view in place (its anchor stays), so indexes stay valid.
             for (int count = anchors.Count, i = 0; i < count; i++)
             {
                 GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchor anchor = anchors[i];
-                SeriesFormatting control = anchor?.Shape?.s;
-                if (control != null)
+                GrapeCity.Documents.Excel.Drawing.OOModels.ShapeBody control = anchor?.Shape;
+                if (control != null && control.u != null)
                 {
-                    anchors[i] = controls.ImportControl(anchor, control, errors);
-                    string name = anchor.Shape.k?.c?.n;
-                    importedNames.Add(name);
+                    string name = control.k?.c?.n;
+                    string type = control.u.e?.t;
+                    if (factory.CreateControlView(host, control) != null)
+                    {
+                        importedNames.Add(name);
+                    }
+                    else
+                    {
+                        // A control of a kind the importer does not make is reported, and its shape goes.
+                        errors.Add(new InvalidJsonError("Control type '" + type + "' is of an unsupported type."));
+                    }
                 }
             }
             // Group boxes are laid out before option buttons, since the buttons are positioned
             // relative to their boxes.
             foreach (GrapeCity.Documents.Excel.Forms.GroupBoxControl groupBox in System.Linq.Enumerable.OfType<GrapeCity.Documents.Excel.Forms.GroupBoxControl>(controls))
             {
-                controls.Layout.AddGroupBox(groupBox, true);
+                controls.LayoutManager.AddGroupBox(groupBox, true);
             }
             foreach (GrapeCity.Documents.Excel.Forms.OptionButtonControl optionButton in System.Linq.Enumerable.OfType<GrapeCity.Documents.Excel.Forms.OptionButtonControl>(controls))
             {
-                controls.Layout.AssignToGroup(optionButton, true, false);
+                controls.LayoutManager.AssignToGroup(optionButton, true, false);
             }
         }
 
@@ -3616,7 +3627,7 @@ namespace GrapeCity.Documents.Excel
             Model.RecalculateAll();
             foreach (IWorksheet sheet in Worksheets)
             {
-                ((GrapeCity.Documents.Excel.Forms.FormControlCollection)sheet.Controls).Layout.RefreshLinkedCells();
+                ((GrapeCity.Documents.Excel.Forms.ControlCollection)sheet.Controls).LayoutManager.RefreshLinkedCells();
             }
         }
 

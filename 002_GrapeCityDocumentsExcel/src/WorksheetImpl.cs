@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel
         private IOutlineColumn _outlineColumn;
         private BaseCellType _baseCellType;
         private IScenarios _scenarios;
-        private Forms.FormControlCollection _controls;
+        private Forms.ControlCollection _controls;
 
         #region Events
         public event EventHandler Activated;
@@ -1691,7 +1691,7 @@ namespace GrapeCity.Documents.Excel
                 if (shapeBase is Drawing.ControlShape impl)
                 {
                     Forms.ControlBase shape = (Forms.ControlBase)impl.Control;
-                    Forms.FormControlCollection contain = (Forms.FormControlCollection)Controls;
+                    Forms.ControlCollection contain = (Forms.ControlCollection)Controls;
                     // Copying a control appends its drawing core to the shape list. That appended
                     // entry is removed and moved into slot i, so shape order and count stay as
                     // before.
@@ -2715,8 +2715,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (_controls == null)
                 {
-                    IDrawingSheet drawingSheet = ((Worksheet2)SheetDataAccess).Extents;
-                    _controls = new Forms.FormControlCollection(this, drawingSheet);
+                    _controls = new Forms.ControlCollection(this, (ControlSyncBase)((Drawing.IDrawingHost)SheetDataAccess).ControlHost);
                 }
                 return _controls;
             }
