@@ -316,7 +316,8 @@ namespace GrapeCity.Documents.Excel
             }
             if (pPr.ax != null)
             {
-                writer.WriteAttributeString("algn", pPr.ax.Value.ToString());
+                // The enum names its first three values Left/Center/Right; the schema's are l/ctr/r.
+                writer.WriteAttributeString("algn", pPr.ax.Value == Drawing.OOModels.TextJustification.Left ? "l" : pPr.ax.Value == Drawing.OOModels.TextJustification.Center ? "ctr" : pPr.ax.Value == Drawing.OOModels.TextJustification.Right ? "r" : pPr.ax.Value.ToString());
             }
             if (pPr.ay != 0)
             {

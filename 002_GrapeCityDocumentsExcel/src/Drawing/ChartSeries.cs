@@ -6358,7 +6358,7 @@ namespace GrapeCity.Documents.Excel.Drawing
                             list.Add(new RenderArea(range.m, range.n, range.y, range.z));
                         }
                         var firstCellFormat = sheet.agb(list);
-                        firstCellFormat.aqu();
+                        firstCellFormat.Compact();
                         // A format code on the combined first-cell format applies to the whole
                         // cache. Otherwise each point keeps its own non-General format.
                         if ((firstCellFormat.ndb & StyleParts.FormatCode) == StyleParts.FormatCode)
