@@ -18,9 +18,9 @@ namespace GrapeCity.Documents.Excel
 		/// kind and client data. A repeated child of the same kind overwrites the earlier one. The
 		/// reader is left on the anchor's closing node, or on the element itself when it is empty.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase ReadTwoCellAnchor(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadTwoCellAnchor(XmlReader a)
 		{
-			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase();
+			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor();
 
 			// An empty element with no attributes yields an anchor with all defaults.
 			if (a.IsEmptyElement && !a.HasAttributes)
@@ -67,10 +67,10 @@ namespace GrapeCity.Documents.Excel
 						f.b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
-						((DrawingElement)f).c = ReadGraphicFrame(a);
+						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(a);
 						break;
 					case "cxnSp":
-						((DrawingElement)f).e = ReadConnector(a);
+						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(a);
 						break;
 					case "pic":
 						f.v = ReadPicture(a);
@@ -101,9 +101,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Same parsing as ReadTwoCellAnchor, but the result is a TwoCellAnchorShape.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchorShape ReadGroupedTwoCellAnchor(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ReadGroupedTwoCellAnchor(XmlReader a)
 		{
-			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchorShape();
+			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor();
 
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
@@ -143,10 +143,10 @@ namespace GrapeCity.Documents.Excel
 						f.b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
-						((DrawingElement)f).c = ReadGraphicFrame(a);
+						((Drawing.OOModels.DrawingAnchor)f).c = ReadGraphicFrame(a);
 						break;
 					case "cxnSp":
-						((DrawingElement)f).e = ReadConnector(a);
+						((Drawing.OOModels.DrawingAnchor)f).e = ReadConnector(a);
 						break;
 					case "pic":
 						f.v = ReadPicture(a);
@@ -172,9 +172,9 @@ namespace GrapeCity.Documents.Excel
 		/// Fallback body is read as a single shape. The reader is left on the closing
 		/// AlternateContent node, not moved past it.
 		/// </summary>
-		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent ReadAlternateContent(XmlReader a)
+		private static GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape ReadAlternateContent(XmlReader a)
 		{
-			var content = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContent();
+			var content = new GrapeCity.Documents.Excel.Drawing.OOModels.AlternateContentShape();
 
 			if (a.IsEmptyElement)
 				return content;
@@ -241,7 +241,7 @@ namespace GrapeCity.Documents.Excel
 					switch (a.LocalName)
 					{
 						case "graphicFrame":
-							f.h = ReadGraphicFrame(a);
+							f.f = ReadGraphicFrame(a);
 							break;
 						case "twoCellAnchor":
 							f.j = ReadTwoCellAnchor(a);
@@ -298,10 +298,10 @@ namespace GrapeCity.Documents.Excel
 						f.d = ReadSizeExtent(a);
 						break;
 					case "sp":
-						((DrawingElement)f).a = ReadShape2(a);
+						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(a);
 						break;
 					case "grpSp":
-						((DrawingElement)f).b = ReadGroupShape(a);
+						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
 						f.c = ReadGraphicFrame(a);
@@ -357,10 +357,10 @@ namespace GrapeCity.Documents.Excel
 						f.b = ReadSizeExtent(a);
 						break;
 					case "sp":
-						((DrawingElement)f).a = ReadShape2(a);
+						((Drawing.OOModels.DrawingAnchor)f).a = ReadShape2(a);
 						break;
 					case "grpSp":
-						((DrawingElement)f).b = ReadGroupShape(a);
+						((Drawing.OOModels.DrawingAnchor)f).b = ReadGroupShape(a);
 						break;
 					case "graphicFrame":
 						f.c = ReadGraphicFrame(a);
@@ -391,9 +391,9 @@ namespace GrapeCity.Documents.Excel
 		/// Collects the anchors under the drawing root in document order and drops those that
 		/// ShouldKeepAnchor rejects.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchorList ReadDrawingAnchors2(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing ReadDrawingAnchors2(XmlReader a)
 		{
-			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.DrawingAnchorList();
+			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.WorksheetDrawing();
 
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
@@ -411,7 +411,7 @@ namespace GrapeCity.Documents.Excel
 
                 if (a.NodeType != XmlNodeType.Element) continue;
 
-				DrawingElement anchor = null;
+				Drawing.OOModels.DrawingAnchor anchor = null;
                 switch (a.LocalName)
                 {
                     case "twoCellAnchor":
@@ -459,9 +459,9 @@ namespace GrapeCity.Documents.Excel
 		/// Parses a standalone XML string and returns the last twoCellAnchor found at any depth.
 		/// Returns null when there is none or when the root element is empty.
 		/// </summary>
-		private static GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase ParseTwoCellAnchorXml(string s)
+		private static GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor ParseTwoCellAnchorXml(string s)
 		{
-			GrapeCity.Documents.Excel.Drawing.OOModels.AnchorBase f = null;
+			GrapeCity.Documents.Excel.Drawing.OOModels.TwoCellAnchor f = null;
 
 			using (var sr = new StringReader(s))
 			using (var a = XmlReader.Create(sr))
@@ -494,7 +494,7 @@ namespace GrapeCity.Documents.Excel
 		/// True only when the chain shape.v.a.d.e.b exists and holds a CameraToolExtension item. A
 		/// null link in the checked part of the chain gives false.
 		/// </summary>
-		private static bool HasPictureFill(DrawingElement shape)
+		private static bool HasPictureFill(Drawing.OOModels.DrawingAnchor shape)
         {
             List<BlipFillItem> supportedGeometries = null;
             if (shape != null
@@ -522,7 +522,7 @@ namespace GrapeCity.Documents.Excel
 		/// content with neither a text body nor a text field. The second is any anchor whose
 		/// graphic frame has c.c.b set while f, i and j are all null. Every other anchor is kept.
 		/// </summary>
-		private static bool ShouldKeepAnchor(DrawingElement anchor, bool bChartAnchor)
+		private static bool ShouldKeepAnchor(Drawing.OOModels.DrawingAnchor anchor, bool bChartAnchor)
         {
 			if (!bChartAnchor
 				&& anchor.w != null
@@ -533,9 +533,9 @@ namespace GrapeCity.Documents.Excel
 			if (anchor.c != null
 				&& anchor.c.c != null
 				&& anchor.c.c.b != null
-				&& anchor.c.c.b.f == null
-				&& anchor.c.c.b.i == null
-				&& anchor.c.c.b.j == null)
+				&& anchor.c.c.e.f == null
+				&& anchor.c.c.e.i == null
+				&& anchor.c.c.e.j == null)
 				return false;
 			return true;
 		}
@@ -544,9 +544,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads runs, line breaks, fields and inline math into one item list in document order.
 		/// Paragraph properties and endParaRPr are stored apart from the items.
 		/// </summary>
-		public static GrapeCity.Documents.Excel.Drawing.OOModels.Paragraph ReadParagraph(XmlReader a)
+		public static GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel ReadParagraph(XmlReader a)
 		{
-			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.Paragraph();
+			var f = new GrapeCity.Documents.Excel.Drawing.OOModels.ParagraphModel();
 
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
@@ -618,7 +618,7 @@ namespace GrapeCity.Documents.Excel
 				// Elements outside the math namespace are skipped, but their subtrees are not. The
 				// next Read enters them, so math children of a foreign wrapper are still picked
 				// up.
-				if (a.NamespaceURI != ExternalDataWriter.kwh)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
 				switch (a.LocalName)
@@ -657,7 +657,7 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != ExternalDataWriter.kwh)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
 				switch (a.LocalName)
@@ -699,7 +699,7 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType == XmlNodeType.Element
-					&& a.NamespaceURI == ExternalDataWriter.kwh
+					&& a.NamespaceURI == MathNamespace
 					&& a.LocalName == "jc")
 				{
 					f.Properties = ReadMathJustification(a);
@@ -726,7 +726,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (a.LocalName == "val"
 					&& Enum.TryParse(a.ReadContentAsString(), true, out MathJustification val))
-					f.StartAlias = val;
+					f.b = val;
 			}
 			a.MoveToElement();
 			return f;
@@ -755,7 +755,7 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != ExternalDataWriter.kwh)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
 				switch (a.LocalName)
@@ -884,9 +884,9 @@ namespace GrapeCity.Documents.Excel
 		/// same kind replaces the slot, while ObjectsAlias still keeps all of them in order. argPr
 		/// and ctrlPr go to their own members and are not added to ObjectsAlias.
 		/// </summary>
-		public static Shape2 ReadMathElementWithProperties(XmlReader a)
+		public static Drawing.math.Shape2 ReadMathElementWithProperties(XmlReader a)
 		{
-			var f = new Shape2();
+			var f = new Drawing.math.Shape2();
 			if (a.IsEmptyElement && !a.HasAttributes)
 				return f;
 
@@ -902,7 +902,7 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType != XmlNodeType.Element) continue;
-				if (a.NamespaceURI != ExternalDataWriter.kwh)
+				if (a.NamespaceURI != MathNamespace)
 					continue;
 
 				switch (a.LocalName)
@@ -1081,9 +1081,9 @@ namespace GrapeCity.Documents.Excel
                 if (a.Depth <= level) break;
 
                 if (a.NodeType != XmlNodeType.Element) continue;
-				// rPr in the math namespace and rPr under ExternalDataWriter.kvs are read by
+				// rPr in the math namespace and rPr under DrawingPartWriter.ANamespaceUri are read by
 				// different readers into different members.
-				if (a.NamespaceURI == ExternalDataWriter.kwh)
+				if (a.NamespaceURI == MathNamespace)
 				{
 					switch (a.LocalName)
 					{
@@ -1095,7 +1095,7 @@ namespace GrapeCity.Documents.Excel
 							break;
 					}
 				}
-				else if (a.NamespaceURI == ExternalDataWriter.kvs && a.LocalName == "rPr")
+				else if (a.NamespaceURI == DrawingPartWriter.ANamespaceUri && a.LocalName == "rPr")
 					f.Fill = ReadRunProperties2(a);
 
 				if (a.Depth <= level) break;

@@ -6,8 +6,8 @@ namespace GrapeCity.Documents.Excel {
     /// Only pt children are collected, appended in document order. Any other child, including a
     /// count, is skipped.
     /// </summary>
-    public static StringCache2 ReadStringCache2(System.Xml.XmlReader reader) {
-      StringCache2 obj = new StringCache2();
+    public static Drawing.OOModels.StringCache ReadStringCache2(System.Xml.XmlReader reader) {
+      Drawing.OOModels.StringCache obj = new Drawing.OOModels.StringCache();
       // An empty element yields a cache with no points, and the reader is left on the element
       // itself.
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Excel {
         if (reader.Depth <= depth) break;
         if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.LocalName == "pt") {
           // Duplicate pt elements are all kept, because no check on their index is made here.
-          obj.b.Add(ReadStringPoint(reader));
+          obj.e.Add(ReadStringPoint(reader));
         }
         if (reader.Depth <= depth) break;
       }
@@ -314,8 +314,8 @@ namespace GrapeCity.Documents.Excel {
     /// Reads the legend attributes first, then its child elements. The reader must be on the legend
     /// start tag.
     /// </summary>
-    public static Legend ReadLegend(System.Xml.XmlReader reader) {
-      Legend obj = new Legend();
+    public static fhb ReadLegend(System.Xml.XmlReader reader) {
+      fhb obj = new fhb();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
@@ -520,8 +520,8 @@ namespace GrapeCity.Documents.Excel {
     /// Reads one surface. Thickness goes through the unsigned reader, so negative text is not
     /// accepted there.
     /// </summary>
-    public static Surface2 ReadSurface(System.Xml.XmlReader reader) {
-      Surface2 obj = new Surface2();
+    public static WallModel ReadSurface(System.Xml.XmlReader reader) {
+      WallModel obj = new WallModel();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       if (reader.IsEmptyElement) return obj;
       int depth = reader.Depth;
@@ -575,27 +575,27 @@ namespace GrapeCity.Documents.Excel {
               break;
             }
             case "showVertBorder": {
-              obj.i = ReadBooleanValue(reader);
+              obj.c = ReadBooleanValue(reader);
               break;
             }
             case "showOutline": {
-              obj.j = ReadBooleanValue(reader);
+              obj.d = ReadBooleanValue(reader);
               break;
             }
             case "showKeys": {
-              obj.k = ReadBooleanValue(reader);
+              obj.e = ReadBooleanValue(reader);
               break;
             }
             case "spPr": {
-              obj.l = ReadShapeProperties(reader);
+              obj.f = ReadShapeProperties(reader);
               break;
             }
             case "txPr": {
-              obj.m = ReadTextBody(reader);
+              obj.g = ReadTextBody(reader);
               break;
             }
             case "extLst": {
-              obj.n = ReadExtensionListWithFlag(reader);
+              obj.h = ReadExtensionListWithFlag(reader);
               break;
             }
           }
@@ -648,7 +648,7 @@ namespace GrapeCity.Documents.Excel {
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {
           case "val": {
-            obj.b = (FlowEnumValue)System.Enum.Parse(typeof(FlowEnumValue), reader.ReadContentAsString());
+            obj.b = (BarShapeKind)System.Enum.Parse(typeof(BarShapeKind), reader.ReadContentAsString());
             break;
           }
         }
@@ -774,8 +774,8 @@ namespace GrapeCity.Documents.Excel {
     }
 
     // numFmt
-    public static NumberFormat ReadNumberFormat(System.Xml.XmlReader reader) {
-      NumberFormat obj = new NumberFormat();
+    public static fhw ReadNumberFormat(System.Xml.XmlReader reader) {
+      fhw obj = new fhw();
       if (reader.IsEmptyElement && !reader.HasAttributes) return obj;
       while (reader.MoveToNextAttribute()) {
         switch (reader.LocalName) {

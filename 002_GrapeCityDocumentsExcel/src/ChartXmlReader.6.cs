@@ -14,15 +14,15 @@ namespace GrapeCity.Documents.Excel
 		/// val the position keeps its default. The reader is left on the element node, so the
 		/// caller's next Read moves past it.
 		/// </summary>
-		public static ChartLegendPosition ParseLegendPosition(XmlReader reader)
+		public static LegendPosition2 ParseLegendPosition(XmlReader reader)
 		{
-			ChartLegendPosition result = new ChartLegendPosition();
+			LegendPosition2 result = new LegendPosition2();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "val")
-						result.Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString());
+						result.b = (AxisPosition2)Enum.Parse(typeof(AxisPosition2), reader.ReadContentAsString());
 				}
 				// Returning from the attributes makes the element the current node again; the
 				// Depth and IsEmptyElement checks, here and in the caller, rely on that.
@@ -35,9 +35,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a legendEntry. An empty element yields a default entry and its attributes are not
 		/// read. Otherwise the reader ends on this element's end tag.
 		/// </summary>
-		public static ChartLegendEntry ParseLegendEntry(XmlReader reader)
+		public static Drawing.OOModels.LegendEntry ParseLegendEntry(XmlReader reader)
 		{
-			ChartLegendEntry result = new ChartLegendEntry();
+			Drawing.OOModels.LegendEntry result = new Drawing.OOModels.LegendEntry();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -58,16 +58,16 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "idx":
-							result.Index = ReadUnsignedIntValue(reader);
+							result.e = ReadUnsignedIntValue(reader);
 							break;
 						case "delete":
-							result.Delete = ReadBooleanValue(reader);
+							result.f = ReadBooleanValue(reader);
 							break;
 						case "txPr":
-							result.TextProperties = ReadTextBody(reader);
+							result.g = ReadTextBody(reader);
 							break;
 						case "extLst":
-							result.ExtensionList = ReadExtensionListWithFlag(reader);
+							result.h = ReadExtensionListWithFlag(reader);
 							break;
 					}
 				}
@@ -84,9 +84,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a legend. The pos, align and overlay attributes are read first, then the children,
 		/// so a legendPos or overlay child replaces the value taken from the attribute.
 		/// </summary>
-		public static ChartLegend ParseLegend(XmlReader reader)
+		public static Legend ParseLegend(XmlReader reader)
 		{
-			ChartLegend result = new ChartLegend();
+			Legend result = new Legend();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
@@ -94,13 +94,13 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "pos":
-							result.LegendPosition = new ChartLegendPosition() { Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString()) };
+							result.j = new LegendPosition2() { Position = (LegendPositionType)Enum.Parse(typeof(LegendPositionType), reader.ReadContentAsString()) };
 							break;
 						case "align":
 							result.Align = (AlignValue)Enum.Parse(typeof(AlignValue), reader.ReadContentAsString());
 							break;
 						case "overlay":
-							result.Overlay = (BooleanValue)reader.ReadContentAsBoolean();
+							result.m = (BooleanValue)reader.ReadContentAsBoolean();
 							break;
 					}
 				}
@@ -121,26 +121,26 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "legendPos":
-							result.LegendPosition = ParseLegendPosition(reader);
+							result.j = ParseLegendPosition(reader);
 							break;
 						case "legendEntry":
 							// Entries are appended, so they keep document order.
-							result.LegendEntries.Add(ParseLegendEntry(reader));
+							result.k.Add(ParseLegendEntry(reader));
 							break;
 						case "layout":
-							result.Layout = ReadChartLayout(reader);
+							result.l = ReadChartLayout(reader);
 							break;
 						case "overlay":
-							result.Overlay = ReadBooleanValue(reader);
+							result.m = ReadBooleanValue(reader);
 							break;
 						case "spPr":
-							result.ShapeProperties = ReadShapeProperties(reader);
+							result.n = ReadShapeProperties(reader);
 							break;
 						case "txPr":
-							result.TextProperties = ReadTextBody(reader);
+							result.o = ReadTextBody(reader);
 							break;
 						case "extLst":
-							result.ExtensionList = ReadExtensionListWithFlag(reader);
+							result.p = ReadExtensionListWithFlag(reader);
 							break;
 					}
 				}
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Excel
 		}
 
 		/// <summary>
-		/// Reads the val attribute of dispBlanksAs. Text that is not a BlanksAsType member name
+		/// Reads the val attribute of dispBlanksAs. Text that is not a BlanksAs member name
 		/// makes Enum.Parse throw.
 		/// </summary>
 		public static DisplayBlanksAsHolder ParseDisplayBlanksAs(XmlReader reader)
@@ -163,7 +163,7 @@ namespace GrapeCity.Documents.Excel
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "val")
-						result.Value = (BlanksAsType)Enum.Parse(typeof(BlanksAsType), reader.ReadContentAsString());
+						result.Value = (BlanksAs)Enum.Parse(typeof(BlanksAs), reader.ReadContentAsString());
 				}
 				reader.MoveToElement();
 			}
@@ -174,9 +174,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads the chart element. A repeated child replaces the earlier one, except pivotFmt,
 		/// which is appended.
 		/// </summary>
-		public static ChartElement ParseChart(XmlReader reader)
+		public static ChartModel ParseChart(XmlReader reader)
 		{
-			ChartElement result = new ChartElement();
+			ChartModel result = new ChartModel();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
 							result.Title = ReadLegend(reader);
 							break;
 						case "autoTitleDeleted":
-							result.AutoTitleDeleted = ReadBooleanValue(reader);
+							result.p = ReadBooleanValue(reader);
 							break;
 						case "pivotFmt":
 							result.PivotFormats.Add(ReadPivotFormat(reader));
@@ -220,13 +220,13 @@ namespace GrapeCity.Documents.Excel
 							result.Legend = ParseLegend(reader);
 							break;
 						case "plotVisOnly":
-							result.PlotVisibleOnly = ReadBooleanValue(reader);
+							result.x = ReadBooleanValue(reader);
 							break;
 						case "dispBlanksAs":
 							result.DisplayBlanksAs = ParseDisplayBlanksAs(reader);
 							break;
 						case "showDLblsOverMax":
-							result.ShowDataLabelsOverMaximum = ReadBooleanValue(reader);
+							result.z = ReadBooleanValue(reader);
 							break;
 						case "extLst":
 							result.ExtensionList = ReadExtensionListWithFlag(reader);
@@ -288,10 +288,10 @@ namespace GrapeCity.Documents.Excel
 							noRead = true;
 							break;
 						case "fmtId":
-							result.FormatId = ReadUnsignedIntValue(reader);
+							result.e = ReadUnsignedIntValue(reader);
 							break;
 						case "extLst":
-							result.ExtensionLists.Add(ReadExtensionListWithFlag(reader));
+							result.f.Add(ReadExtensionListWithFlag(reader));
 							break;
 					}
 				}
@@ -305,9 +305,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Only child elements are read; attributes on protection are ignored.
 		/// </summary>
-		public static SheetProtection ParseProtection(XmlReader reader)
+		public static ChartProtection ParseProtection(XmlReader reader)
 		{
-			SheetProtection result = new SheetProtection();
+			ChartProtection result = new ChartProtection();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -324,19 +324,19 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "chartObject":
-							result.ChartObject = ReadBooleanValue(reader);
+							result.f = ReadBooleanValue(reader);
 							break;
 						case "data":
-							result.Data = ReadBooleanValue(reader);
+							result.g = ReadBooleanValue(reader);
 							break;
 						case "formatting":
-							result.Formatting = ReadBooleanValue(reader);
+							result.h = ReadBooleanValue(reader);
 							break;
 						case "selection":
-							result.Selection = ReadBooleanValue(reader);
+							result.i = ReadBooleanValue(reader);
 							break;
 						case "userInterface":
-							result.UserInterface = ReadBooleanValue(reader);
+							result.j = ReadBooleanValue(reader);
 							break;
 					}
 				}
@@ -363,13 +363,13 @@ namespace GrapeCity.Documents.Excel
 						case "alignWithMargins":
 							// ReadContentAsBoolean accepts "true", "false", "1" and "0" and throws
 							// on anything else.
-							result.AlignWithMargins = reader.ReadContentAsBoolean();
+							result.p = reader.ReadContentAsBoolean();
 							break;
 						case "differentOddEven":
-							result.DifferentOddEven = reader.ReadContentAsBoolean();
+							result.q = reader.ReadContentAsBoolean();
 							break;
 						case "differentFirst":
-							result.DifferentFirst = reader.ReadContentAsBoolean();
+							result.r = reader.ReadContentAsBoolean();
 							break;
 					}
 				}
@@ -391,27 +391,27 @@ namespace GrapeCity.Documents.Excel
 						case "oddHeader":
 							// Each text child is consumed whole, so noRead keeps the loop from
 							// skipping the node that follows it.
-							result.OddHeader = reader.ReadElementContentAsString();
+							result.j = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "oddFooter":
-							result.OddFooter = reader.ReadElementContentAsString();
+							result.k = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "evenHeader":
-							result.EvenHeader = reader.ReadElementContentAsString();
+							result.l = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "evenFooter":
-							result.EvenFooter = reader.ReadElementContentAsString();
+							result.m = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "firstHeader":
-							result.FirstHeader = reader.ReadElementContentAsString();
+							result.n = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 						case "firstFooter":
-							result.FirstFooter = reader.ReadElementContentAsString();
+							result.o = reader.ReadElementContentAsString();
 							noRead = true;
 							break;
 					}
@@ -472,7 +472,7 @@ namespace GrapeCity.Documents.Excel
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "id")
-						result.Id = reader.ReadContentAsString();
+						result.d = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}
@@ -488,7 +488,7 @@ namespace GrapeCity.Documents.Excel
 				if (reader.NodeType == XmlNodeType.Element)
 				{
 					if (reader.LocalName == "autoUpdate")
-						result.AutoUpdate = ReadBooleanValue(reader);
+						result.c = ReadBooleanValue(reader);
 				}
 				if (reader.Depth <= depth)
 					break;
@@ -500,9 +500,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads pageSetup from attributes only. Unknown attributes are skipped.
 		/// </summary>
-		public static PageSetup ParsePageSetup(XmlReader reader)
+		public static ChartPageSetup ParsePageSetup(XmlReader reader)
 		{
-			PageSetup result = new PageSetup();
+			ChartPageSetup result = new ChartPageSetup();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
@@ -513,31 +513,31 @@ namespace GrapeCity.Documents.Excel
 							// paperSize, firstPageNumber and copies go through uint.Parse, which
 							// throws on "-1"; the dpi attributes use ReadContentAsInt and do
 							// accept negative values.
-							result.PaperSize = uint.Parse(reader.ReadContentAsString());
+							result.j = uint.Parse(reader.ReadContentAsString());
 							break;
 						case "firstPageNumber":
-							result.FirstPageNumber = uint.Parse(reader.ReadContentAsString());
+							result.k = uint.Parse(reader.ReadContentAsString());
 							break;
 						case "orientation":
-							result.Orientation = (PageOrientation2)Enum.Parse(typeof(PageOrientation2), reader.ReadContentAsString());
+							result.l = (PageOrientation2)Enum.Parse(typeof(PageOrientation2), reader.ReadContentAsString());
 							break;
 						case "blackAndWhite":
-							result.BlackAndWhite = reader.ReadContentAsBoolean();
+							result.m = reader.ReadContentAsBoolean();
 							break;
 						case "draft":
-							result.Draft = reader.ReadContentAsBoolean();
+							result.n = reader.ReadContentAsBoolean();
 							break;
 						case "useFirstPageNumber":
-							result.UseFirstPageNumber = reader.ReadContentAsBoolean();
+							result.o = reader.ReadContentAsBoolean();
 							break;
 						case "horizontalDpi":
-							result.HorizontalDpi = reader.ReadContentAsInt();
+							result.p = reader.ReadContentAsInt();
 							break;
 						case "verticalDpi":
-							result.VerticalDpi = reader.ReadContentAsInt();
+							result.q = reader.ReadContentAsInt();
 							break;
 						case "copies":
-							result.Copies = uint.Parse(reader.ReadContentAsString());
+							result.r = uint.Parse(reader.ReadContentAsString());
 							break;
 					}
 				}
@@ -549,9 +549,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads printSettings. An empty element returns default settings.
 		/// </summary>
-		public static PrintSettings ParsePrintSettings(XmlReader reader)
+		public static ChartPrintSettings ParsePrintSettings(XmlReader reader)
 		{
-			PrintSettings result = new PrintSettings();
+			ChartPrintSettings result = new ChartPrintSettings();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -568,16 +568,16 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "headerFooter":
-							result.HeaderFooter = ParseHeaderFooter(reader);
+							result.e = ParseHeaderFooter(reader);
 							break;
 						case "pageMargins":
-							result.PageMargins = ParsePageMargins(reader);
+							result.f = ParsePageMargins(reader);
 							break;
 						case "pageSetup":
-							result.PageSetup = ParsePageSetup(reader);
+							result.g = ParsePageSetup(reader);
 							break;
 						case "legacyDrawingHF":
-							result.LegacyDrawingHeaderFooter = ReadIdValue(reader);
+							result.h = ReadIdValue(reader);
 							break;
 					}
 				}
@@ -592,9 +592,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a whole chartSpace into a ChartModel and links its series to chart data once
 		/// everything is read.
 		/// </summary>
-		public static ChartModel ParseChartSpace(XmlReader reader)
+		public static ChartDocument ParseChartSpace(XmlReader reader)
 		{
-			ChartModel result = new ChartModel();
+			ChartDocument result = new ChartDocument();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -611,16 +611,16 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "date1904":
-							result.Date1904 = ReadBooleanValue(reader);
+							result.v = ReadBooleanValue(reader);
 							break;
 						case "lang":
-							result.Language = ReadStringValueElement(reader);
+							result.w = ReadStringValueElement(reader);
 							break;
 						case "roundedCorners":
-							result.RoundedCorners = ReadBooleanValue(reader);
+							result.x = ReadBooleanValue(reader);
 							break;
 						case "style":
-							result.Style = ParseChartStyle(reader);
+							result.y = ParseChartStyle(reader);
 							break;
 						case "AlternateContent":
 							// AlternateContent is kept as raw outer XML instead of being parsed.
@@ -629,13 +629,13 @@ namespace GrapeCity.Documents.Excel
 							noRead = true;
 							break;
 						case "clrMapOvr":
-							result.ColorMapOverride = ParseColorMapOverride(reader);
+							result.ac = ParseColorMapOverride(reader);
 							break;
 						case "pivotSource":
 							result.PivotSource = ParsePivotSource(reader);
 							break;
 						case "protection":
-							result.Protection = ParseProtection(reader);
+							result.ae = ParseProtection(reader);
 							break;
 						case "chart":
 							result.Chart = ParseChart(reader);
@@ -644,13 +644,13 @@ namespace GrapeCity.Documents.Excel
 							result.ShapeProperties = ReadShapeProperties(reader);
 							break;
 						case "txPr":
-							result.TextProperties = ReadTextBody(reader);
+							result.ah = ReadTextBody(reader);
 							break;
 						case "externalData":
-							result.ExternalData = ParseExternalData(reader);
+							result.ai = ParseExternalData(reader);
 							break;
 						case "printSettings":
-							result.PrintSettings = ParsePrintSettings(reader);
+							result.aj = ParsePrintSettings(reader);
 							break;
 						case "userShapes":
 							result.UserShapes = ParseUserShapes(reader);
@@ -700,12 +700,12 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "ext":
-							result.Extensions.Add(ParseChartExtension(reader));
+							result.c.Add(ParseChartExtension(reader));
 							break;
 						case "dumy":
 							// ReadElementContentAsBoolean consumes the whole dumy element like the
 							// string variant, so noRead is set.
-							result.Dummy = reader.ReadElementContentAsBoolean();
+							result.d = reader.ReadElementContentAsBoolean();
 							noRead = true;
 							break;
 					}
@@ -721,15 +721,15 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a chart ext: its uri attribute, then the layout, field table and range flag
 		/// children.
 		/// </summary>
-		public static ChartExtension ParseChartExtension(XmlReader reader)
+		public static ChartExtensionModel ParseChartExtension(XmlReader reader)
 		{
-			ChartExtension result = new ChartExtension();
+			ChartExtensionModel result = new ChartExtensionModel();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "uri")
-						result.Uri = reader.ReadContentAsString();
+						result.h = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}
@@ -747,13 +747,13 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "layout":
-							result.Layout = ReadChartLayout(reader);
+							result.e = ReadChartLayout(reader);
 							break;
 						case "dlblFieldTable":
-							result.DataLabelFieldTable = ReadDataLabelFieldTable(reader);
+							result.f = ReadDataLabelFieldTable(reader);
 							break;
 						case "showDataLabelsRange":
-							result.ShowDataLabelsRange = ReadBooleanValue(reader);
+							result.g = ReadBooleanValue(reader);
 							break;
 					}
 				}
@@ -804,15 +804,15 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads a data-label ext: its uri attribute, then layout, leader line and shape children.
 		/// </summary>
-		public static DataLabelsExtension ParseDataLabelsExtension(XmlReader reader)
+		public static ChartExtensionModel ParseDataLabelsExtension(XmlReader reader)
 		{
-			DataLabelsExtension result = new DataLabelsExtension();
+			ChartExtensionModel result = new ChartExtensionModel();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "uri")
-						result.Uri = reader.ReadContentAsString();
+						result.h = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}
@@ -830,13 +830,13 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "layout":
-							result.Layout = ReadChartLayout(reader);
+							result.e = ReadChartLayout(reader);
 							break;
 						case "showLeaderLines":
 							result.ShowLeaderLines = ReadBooleanValue(reader);
 							break;
 						case "showDataLabelsRange":
-							result.ShowDataLabelsRange = ReadBooleanValue(reader);
+							result.g = ReadBooleanValue(reader);
 							break;
 						case "spPr":
 							result.ShapeProperties = ReadShapeProperties(reader);
@@ -856,15 +856,15 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads the id attribute, then any nested userShapes child as drawing anchors.
 		/// </summary>
-		public static DrawingResult ParseUserShapes(XmlReader reader)
+		public static UserShapes ParseUserShapes(XmlReader reader)
 		{
-			DrawingResult result = new DrawingResult();
+			UserShapes result = new UserShapes();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "id")
-						result.Id = reader.ReadContentAsString();
+						result.d = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}
