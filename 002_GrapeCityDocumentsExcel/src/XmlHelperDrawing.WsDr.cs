@@ -764,7 +764,7 @@ namespace GrapeCity.Documents.Excel
       }
       if (bodyPr.ExtensionList != null)
       {
-        WriteList(writer, "a", "extLst", ANamespaceUri, bodyPr.ExtensionList, context);
+        w(writer, "a", "extLst", ANamespaceUri, bodyPr.ExtensionList, context);
       }
       writer.WriteEndElement();
     }
