@@ -975,13 +975,10 @@ namespace GrapeCity.Documents.Excel
             string fn = $"colors{(state.i.Count + 1)}.xml";
             string uri = $"xl/charts/{fn}";
             IPackageEntry styleXml = part.OpenEntry(uri);
-            // Fragment conformance writes no XML declaration, so the part holds only the root
-            // element produced by the writer call.
-            XmlWriterSettings xws = new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment, Encoding = new System.Text.UTF8Encoding() };
+            // The colour style part (cs:colorStyle of the block) is written by its part writer.
             using (var stream = styleXml.Open())
-            using (var writer = XmlWriter.Create(stream, xws))
             {
-                ChartExWriter.cr(writer, "", "colorStyle", "", color);
+                new ColorStyleWriter(color).WriteTo(stream);
             }
             state.i.Add(uri);
             return fn;
