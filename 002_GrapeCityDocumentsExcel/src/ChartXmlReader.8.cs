@@ -12,9 +12,9 @@ namespace GrapeCity.Documents.Excel
 		/// element is empty, so the caller's next Read moves past it. A repeated child overwrites
 		/// the earlier value.
 		/// </summary>
-		public static ChartElement2 ReadChartElement(XmlReader reader)
+		public static ChartStyle ReadChartElement(XmlReader reader)
 		{
-			ChartElement2 element = new ChartElement2();
+			ChartStyle element = new ChartStyle();
 			// Fast path: an empty element with no attributes keeps every model default.
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
@@ -178,9 +178,9 @@ namespace GrapeCity.Documents.Excel
 		/// across kinds, so &lt;lumMod/&gt;&lt;lumOff/&gt; and &lt;lumOff/&gt;&lt;lumMod/&gt; give
 		/// the same model. Repeated transforms are all kept.
 		/// </summary>
-		public static StyleColor ReadColorTransform(XmlReader reader)
+		public static Drawing.ColorValueModel ReadColorTransform(XmlReader reader)
 		{
-			StyleColor color = new StyleColor();
+			Drawing.ColorValueModel color = new Drawing.ColorValueModel();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return color;
@@ -189,7 +189,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "val")
 				{
-					color.Value = reader.ReadContentAsString();
+					color.bf = reader.ReadContentAsString();
 				}
 			}
 			reader.MoveToElement();
@@ -340,22 +340,22 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "scrgbClr":
-							choice.ScRgbColor = ReadRgbColor(reader);
+							choice.afp = ReadRgbColor(reader);
 							break;
 						case "srgbClr":
-							choice.SrgbColor = ReadExtendedColor(reader);
+							choice.afq = ReadExtendedColor(reader);
 							break;
 						case "hslClr":
-							choice.HslColor = ReadHslColor(reader);
+							choice.afr = ReadHslColor(reader);
 							break;
 						case "sysClr":
-							choice.SystemColor = ReadSystemColor(reader);
+							choice.afs = ReadSystemColor(reader);
 							break;
 						case "schemeClr":
-							choice.SchemeColor = ReadPresetColor(reader);
+							choice.aft = ReadPresetColor(reader);
 							break;
 						case "prstClr":
-							choice.PresetColor = ReadColorTransform2(reader);
+							choice.afu = ReadColorTransform2(reader);
 							break;
 						case "styleClr":
 							choice.StyleColor = ReadColorTransform(reader);
@@ -375,9 +375,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads attributes only and never reads children. A non-empty element therefore leaves the
 		/// reader on its start tag, and the caller's loop walks its content.
 		/// </summary>
-		public static BulletStyle ReadBulletStyle(XmlReader reader)
+		public static MarkerLayout ReadBulletStyle(XmlReader reader)
 		{
-			BulletStyle style = new BulletStyle();
+			MarkerLayout style = new MarkerLayout();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return style;
@@ -389,7 +389,7 @@ namespace GrapeCity.Documents.Excel
 					case "symbol":
 						// Enum.Parse here is case-sensitive and throws on an unknown name. It
 						// accepts a numeric string even when no member has that value.
-						style.Symbol = (BulletSymbolKind)Enum.Parse(typeof(BulletSymbolKind), reader.ReadContentAsString());
+						style.Symbol = (ChartSymbol)Enum.Parse(typeof(ChartSymbol), reader.ReadContentAsString());
 						break;
 					case "size":
 						// byte.Parse limits size to 0 to 255, so "300" throws OverflowException.
@@ -462,7 +462,7 @@ namespace GrapeCity.Documents.Excel
 							style.FontReference = ReadFontReference(reader);
 							break;
 						case "spPr":
-							style.ShapeProperties = ReadShapeProperties(reader);
+							style.p = ReadShapeProperties(reader);
 							break;
 						case "defRPr":
 							style.DefaultRunProperties = ReadRunProperties2(reader);
@@ -545,9 +545,9 @@ namespace GrapeCity.Documents.Excel
 		/// Only the name attribute is read, passed through NameFormatter.Format. Content is not
 		/// consumed, so a non-empty element leaves the reader on its start tag.
 		/// </summary>
-		private static SlicerReference ReadSlicerReference(XmlReader reader)
+		private static SlicerProperties ReadSlicerReference(XmlReader reader)
 		{
-			SlicerReference slicer = new SlicerReference();
+			SlicerProperties slicer = new SlicerProperties();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return slicer;
@@ -556,16 +556,16 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "name")
 				{
-					slicer.Name = NameFormatter.Format(reader.ReadContentAsString());
+					slicer.b = NameFormatter.Format(reader.ReadContentAsString());
 				}
 			}
 			reader.MoveToElement();
 			return slicer;
 		}
 
-		private static TimeSlicerReference ReadTimeSlicerReference(XmlReader reader)
+		private static TimelineProperties ReadTimeSlicerReference(XmlReader reader)
 		{
-			TimeSlicerReference slicer = new TimeSlicerReference();
+			TimelineProperties slicer = new TimelineProperties();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return slicer;
@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "name")
 				{
-					slicer.Name = NameFormatter.Format(reader.ReadContentAsString());
+					slicer.b = NameFormatter.Format(reader.ReadContentAsString());
 				}
 			}
 			reader.MoveToElement();
@@ -805,9 +805,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Group locks add noUngrp. They have no point, handle, arrowhead or shape-type flags.
 		/// </summary>
-		public static GroupShapeLocks ReadGroupShapeLocks(XmlReader reader)
+		public static GroupLocks ReadGroupShapeLocks(XmlReader reader)
 		{
-			GroupShapeLocks locks = new GroupShapeLocks();
+			GroupLocks locks = new GroupLocks();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return locks;
@@ -879,16 +879,16 @@ namespace GrapeCity.Documents.Excel
 				switch (reader.LocalName)
 				{
 					case "noGrp":
-						locks.NoGroup = reader.ReadContentAsBoolean();
+						locks.i = reader.ReadContentAsBoolean();
 						break;
 					case "noDrilldown":
-						locks.NoDrilldown = reader.ReadContentAsBoolean();
+						locks.j = reader.ReadContentAsBoolean();
 						break;
 					case "noSelect":
-						locks.NoSelect = reader.ReadContentAsBoolean();
+						locks.k = reader.ReadContentAsBoolean();
 						break;
 					case "noChangeAspect":
-						locks.NoChangeAspect = reader.ReadContentAsBoolean();
+						locks.l = reader.ReadContentAsBoolean();
 						break;
 					case "noMove":
 						locks.NoMove = reader.ReadContentAsBoolean();
@@ -974,7 +974,7 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "hlinkClick":
-							properties.HyperlinkClick = ReadHyperlink(reader);
+							properties.j = ReadHyperlink(reader);
 							break;
 						case "hlinkHover":
 							properties.HyperlinkHover = ReadHyperlink(reader);
@@ -1112,7 +1112,7 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "grpSpLocks":
-							properties.GroupShapeLocks = ReadGroupShapeLocks(reader);
+							properties.c = ReadGroupShapeLocks(reader);
 							break;
 						case "extLst":
 							properties.ExtensionList = ReadExtensionList(reader);
@@ -1150,10 +1150,10 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "graphicFrameLocks":
-							properties.GraphicFrameLocks = ReadGraphicFrameLocks(reader);
+							properties.c = ReadGraphicFrameLocks(reader);
 							break;
 						case "extLst":
-							properties.ExtensionList = ReadExtensionList(reader);
+							properties.d = ReadExtensionList(reader);
 							break;
 					}
 				}
