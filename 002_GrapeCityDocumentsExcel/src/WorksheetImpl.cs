@@ -1688,9 +1688,9 @@ namespace GrapeCity.Documents.Excel
             for (int i = 0; i < shapes.Count; i++)
             {
                 Drawing.Shape2 shapeBase = shapes[i];
-                if (shapeBase is Drawing.ControlShape impl)
+                if (shapeBase is Drawing.FormControlShape impl)
                 {
-                    Forms.ControlBase shape = (Forms.ControlBase)impl.Control;
+                    Forms.ControlBase shape = (Forms.ControlBase)impl.FormulaText;
                     Forms.ControlCollection contain = (Forms.ControlCollection)Controls;
                     // Copying a control appends its drawing core to the shape list. That appended
                     // entry is removed and moved into slot i, so shape order and count stay as
