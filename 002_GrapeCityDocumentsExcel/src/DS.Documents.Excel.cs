@@ -2346,6 +2346,7 @@ namespace GrapeCity.Documents.Excel
                 newDocument.Printing = Model.Printing;
                 newDocument.IsReadOnly = true;
                 ((SpreadsheetDocument)newDocument).AutoIoDocument = ((SpreadsheetDocument)Model)?.AutoIoDocument;
+                ((SpreadsheetDocument)newDocument).InvalidFormulaMode = options != null ? options.InvalidFormulaHandling : InvalidFormulaHandling.Throw;
                 System.Collections.Generic.List<PictureModel> pictures = new System.Collections.Generic.List<PictureModel>();
                 SjsWorkbookWriter.LoadWorkbook(newDocument as SpreadsheetDocument, stream, options, pictures, fromJson);
                 newDocument.IsReadOnly = false;

@@ -538,15 +538,15 @@ namespace GrapeCity.Documents.Excel.Drawing
           {
             // In Preserve mode the formula text is kept as a link with an empty result. In the two
             // discard modes the link is dropped and a warning is logged. Any other mode rethrows.
-            if (owner.OwnerSheet != null && owner.OwnerSheet.Workbook.mw == InvalidFormulaHandling.Preserve)
+            if (owner.OwnerSheet != null && mw == InvalidFormulaHandling.Preserve)
             {
               formulaResult = default(CellResult);
               this.formulaLink = CreateFormulaLink(value);
               return;
             }
-            if (owner.OwnerSheet != null && (owner.OwnerSheet.Workbook.mw == InvalidFormulaHandling.DiscardFormulaOnly || owner.OwnerSheet.Workbook.mw == InvalidFormulaHandling.Discard))
+            if (owner.OwnerSheet != null && (mw == InvalidFormulaHandling.DiscardFormulaOnly || mw == InvalidFormulaHandling.Discard))
             {
-              logger.LogWarning(ex, "Catch InvalidFormulaException in linked picture formula[{Formula}], handling[{Handling}]", value, owner.OwnerSheet.Workbook.mw);
+              logger.LogWarning(ex, "Catch InvalidFormulaException in linked picture formula[{Formula}], handling[{Handling}]", value, mw);
               formulaResult = default(CellResult);
               ReleaseFormulaLink();
               return;
