@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     internal RichTextNode BuildSheet()
     {
       var workbook = ef_.Settings.Workbook.CreateEmptyCopy();
-      workbook.Model.wb.au = true;
+      workbook.Model.Validations.au = true;
 
       IWorksheet sheet = workbook.ActiveSheet;
       sheet.FromJson(style.au.i, null);
