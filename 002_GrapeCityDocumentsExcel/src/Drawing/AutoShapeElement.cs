@@ -330,7 +330,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // then bound again on the clone's text.
       if (this.ia != null)
       {
-        cloneShape.ia = this.ia.nu(jk_.dl.ex, cloneShape.jk_.dl.ex);
+        cloneShape.ia = new FormulaLink(this.ia.gp, parent as Worksheet2) { gr = this.ia.gr, gs = this.ia.gs };
         // handle short formula case
         if(!string.IsNullOrEmpty(cloneShape.f))
         {
