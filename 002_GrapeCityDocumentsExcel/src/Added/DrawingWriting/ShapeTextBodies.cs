@@ -93,6 +93,12 @@ namespace GrapeCity.Documents.Excel.Drawing
                 for (int r = 0; r < paragraph.Count; r++)
                 {
                     TextRangeFormatter run = (TextRangeFormatter)paragraph[r];
+                    // A run that is a line break (Load takes a:br as one) goes back as a:br.
+                    if (run.Text == "\n")
+                    {
+                        model.TextRuns.Add(new TextLineBreak { RunProperties = ToRunProperties(run.OwnFont) });
+                        continue;
+                    }
                     model.TextRuns.Add(new TextRunElement { Text = run.Text, RunProperties = ToRunProperties(run.OwnFont) });
                 }
                 if (paragraph.EndParagraphFont is FontImpl endFont)
