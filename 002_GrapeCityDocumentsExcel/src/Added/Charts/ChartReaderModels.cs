@@ -15,6 +15,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
     }
 
+    /// <summary>
+    /// A colour variation of a chart colour style (cs:variation): the colour changes it applies, each
+    /// kind in the order it comes.
+    /// </summary>
+    internal class ColorVariation : ColorTransformLists
+    {
+    }
+
     /// <summary>The segment that closes a path (a:close).</summary>
     internal class ClosePathSegment : PathSegment
     {
@@ -230,7 +238,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<SystemColor> o = new List<SystemColor>();
         public List<PresetColor> p = new List<PresetColor>();
         public List<ColorTransforms> q = new List<ColorTransforms>();
-        public List<ColorTransformLists> r = new List<ColorTransformLists>();
+        public List<ColorVariation> r = new List<ColorVariation>();
     }
 
     /// <summary>As ReadPivotFormats (ChartXmlReader.5.cs) fills it.</summary>
@@ -331,14 +339,18 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public PercentageValue c;
         public PercentageValue d;
     }
-}
 
-namespace GrapeCity.Documents.Excel.Drawing.math
-{
-    /// <summary>As ReadOfficeMathInline (ChartXmlReader.12.cs) fills it.</summary>
-    internal class OfficeMathInline
+    /// <summary>
+    /// An equation inline in a paragraph of shape text (the "m" element): its equation paragraphs (c,
+    /// m:oMathPara) and equations (d, m:oMath), as ReadOfficeMathInline (ChartXmlReader.12.cs)
+    /// fills them; it stands in the paragraph's run list with the text runs and fields.
+    /// </summary>
+    internal class OfficeMathInline : ParagraphRunBase
     {
-        public List<MathParagraph> c = new List<MathParagraph>();
-        public List<Drawing2> d = new List<Drawing2>();
+        public List<GrapeCity.Documents.Excel.Drawing.math.MathParagraph> c = new List<GrapeCity.Documents.Excel.Drawing.math.MathParagraph>();
+        public List<GrapeCity.Documents.Excel.Drawing.math.Drawing2> d = new List<GrapeCity.Documents.Excel.Drawing.math.Drawing2>();
+
+        /// <summary>The run properties of the equation's place in the paragraph (none are read).</summary>
+        public override fzx RunProperties { get; set; }
     }
 }
