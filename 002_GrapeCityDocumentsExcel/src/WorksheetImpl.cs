@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Excel
         private IOutlineColumn _outlineColumn;
         private BaseCellType _baseCellType;
         private IScenarios _scenarios;
-        private Forms.FormControlCollection _controls;
+        private Forms.ControlCollection _controls;
 
         #region Events
         public event EventHandler Activated;
@@ -1688,22 +1688,22 @@ namespace GrapeCity.Documents.Excel
             for (int i = 0; i < shapes.Count; i++)
             {
                 Drawing.Shape2 shapeBase = shapes[i];
-                if (shapeBase is Drawing.ControlShape impl)
+                if (shapeBase is Drawing.FormControlShape impl)
                 {
-                    Forms.ControlBase shape = (Forms.ControlBase)impl.Control;
-                    Forms.FormControlCollection contain = (Forms.FormControlCollection)Controls;
+                    Forms.ControlBase shape = (Forms.ControlBase)impl.FormulaText;
+                    Forms.ControlCollection contain = (Forms.ControlCollection)Controls;
                     // Copying a control appends its drawing core to the shape list. That appended
                     // entry is removed and moved into slot i, so shape order and count stay as
                     // before.
                     Forms.ControlBase newControl = shape.Copy(contain, shape.Left, shape.Top, impl.Width, impl.Height);
 
                     for (int j = shapes.Count - 1; j >= 0; j--)
-                        if (ReferenceEquals(shapes[j], newControl.Core))
+                        if (ReferenceEquals(shapes[j], newControl.DrawingShape))
                         {
                             shapes.RemoveAt(j);
                             break;
                         }
-                    Drawing.Shape2 core = newControl.Core;
+                    Drawing.Shape2 core = newControl.DrawingShape;
 
                     string key = shape.Name;
                     // The copy keeps the original control name only if that name is still free in
@@ -2715,8 +2715,7 @@ namespace GrapeCity.Documents.Excel
             {
                 if (_controls == null)
                 {
-                    IDrawingSheet drawingSheet = ((Worksheet2)SheetDataAccess).Extents;
-                    _controls = new Forms.FormControlCollection(this, drawingSheet);
+                    _controls = new Forms.ControlCollection(this, (ControlSyncBase)((Drawing.IDrawingHost)SheetDataAccess).ControlHost);
                 }
                 return _controls;
             }
@@ -3176,7 +3175,7 @@ namespace GrapeCity.Documents.Excel
             IWorkbookDocument model = ParentWorkbook.Model;
             int index = Index;
 
-            ((FeatureBuilder)SheetDataAccess.ChartObjects.Builder).Engine.Reset();
+            ((FeatureBuilder)SheetDataAccess.ChartObjects.FormulaEngine).Reset();
             model.CellMap.NameTable.ClearCache();
             foreach (IWorksheet2 sheet in model.Worksheets)
             {
@@ -3427,20 +3426,20 @@ namespace GrapeCity.Documents.Excel
                     case Drawing.ShapeType.TextBox:
                     case Drawing.ShapeType.Line:
                         anchor = ShapeSerializer.ReadAnchor(reader, attributes);
-                        shape.ApplyJson(anchor, ParentWorkbook);
+                        shape.LoadFromModel(anchor, ParentWorkbook);
                         break;
                     case Drawing.ShapeType.Chart:
                         anchor = ChartSerializer.ReadChart(json, attributes);
                         attributes.Entries.Add(new Tuple<string, object>("sheet", SheetDataAccess as Worksheet2));
                         WorkbookJsonSerializer.ApplyShapeAnchor(attributes, true);
-                        shape.ApplyJson(anchor, ParentWorkbook);
+                        shape.LoadFromModel(anchor, ParentWorkbook);
                         break;
                     case Drawing.ShapeType.Picture:
                     case Drawing.ShapeType.Graphic:
                         if (shape.IsGraphicFrame)
                         {
                             anchor = ShapeSerializer.ReadAnchor(reader, attributes);
-                            shape.ApplyJson(anchor, ParentWorkbook);
+                            shape.LoadFromModel(anchor, ParentWorkbook);
                             return;
                         }
                         Dictionary<string, object> properties = new Dictionary<string, object>();

@@ -72,8 +72,9 @@ internal class ShapeDrawingBuilder : ViewModelItem
       Vector2 center = new Vector2((float) (FontMetrics.EmuToPoints((long) rotation.Item3.X) - this.canvasBounds.X), (float) (FontMetrics.EmuToPoints((long) rotation.Item3.Y) - this.canvasBounds.Y));
       outline.Rotations.Add(new Tuple<double, int, Vector2>(rotation.Item1, rotation.Item2, center));
     }
-    if (this.shape.Effect != null)
-      outline.Effect = this.shape.Effect.Model;
+    var effects = this.shape.EffectModel;
+    if (effects != null)
+      outline.Effect = effects;
     this.ModelContent = outline;
   }
 
@@ -176,7 +177,7 @@ internal class ShapeDrawingBuilder : ViewModelItem
       return;
     TextCell cell = new TextCell();
     ITextRange textRange = this.shape.TextFrame.TextRange;
-    TextBody body = ((TextRangeImpl) textRange).CreateOoModel(this.shape.Worksheet.Workbook, true);
+    TextBody body = ShapeTextBodies.Build(this.shape.TextFrame as TextFrame, (this.shape as AutoShapeElement)?.ShapeData?.n, this.shape.Worksheet.Workbook, false);
     // Text is built only when the range type is the enum's default value.
     if (textRange.Type == default(TextRangeType))
     {
