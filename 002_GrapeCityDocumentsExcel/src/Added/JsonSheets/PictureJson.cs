@@ -1,18 +1,6 @@
 using System.IO;
 using GrapeCity.Documents.Excel.Drawing;
 
-namespace GrapeCity.Documents.Excel.Drawing
-{
-    /// <summary>
-    /// The JSON picture's "content" (PictureSerializer): the text a picture was given in place of, or
-    /// beside, its source, kept with the picture as read so that it is written back.
-    /// </summary>
-    internal partial class PictureFormat
-    {
-        internal string am { get; set; }
-    }
-}
-
 namespace GrapeCity.Documents.Excel
 {
     /// <summary>
