@@ -622,7 +622,9 @@ namespace GrapeCity.Documents.Excel
                         break;
                 }
             }
-            sheet.ChartObjects.Items.Refresh();
+            // The cell store works out its spills again from the formula results just read
+            // (Worksheet4.Refresh, over its SpillStore).
+            sheet.ChartObjects.Refresh();
             // nodeDataMap is set only after all data nodes are read; ResolveStyleName depends on
             // it.
             nodeDataMap = styles;
