@@ -15,7 +15,8 @@ namespace GrapeCity.Documents.Excel
     /// drop-down. A value the writer writes in one of several forms (a colour text or a gradient,
     /// a format text or its details, ...) is told apart by its JSON token. Keys a reader does not
     /// know are reported to the context and passed over (a cell type's own extra keys are kept in
-    /// its extension object, as the writer writes them back).
+    /// its extension object, as the writer writes them back). A cell style's buttons and its
+    /// decoration are read by the readers beside these (ReadCellButton, ReadDecoration).
     /// </summary>
     internal static partial class CellTypeReader
     {
@@ -195,7 +196,7 @@ namespace GrapeCity.Documents.Excel
                     case "name": value.br = Text(reader); return true;
                     case "parentName": value.bs = Text(reader); return true;
                     case "textDecoration": value.bt = (FontUnderlineKinds?)Integer(reader); return true;
-                    case "decoration": value.bu = ReadJsonDecorationInfo(reader, context); return true;
+                    case "decoration": value.bu = ReadDecoration(reader, context); return true;
                     case "cellButtons": value.cc = ReadJsonCellButtons(reader, context); return true;
                     case "dropDowns": value.cd = ReadJsonCellDropDowns(reader, context); return true;
                     case "imeMode": value.bw = Integer(reader); return true;
@@ -443,25 +444,6 @@ namespace GrapeCity.Documents.Excel
             return value;
         }
 
-        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSource ReadJsonDecorationInfo(JsonReader reader, ReaderContext context)
-        {
-            if (!StartObject(reader, "BorderSource", context))
-            {
-                return null;
-            }
-            global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSource value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.BorderSource();
-            ReadProperties(reader, "BorderSource", context, name =>
-            {
-                switch (name)
-                {
-                    case "cornerFold": value.ady = ReadJsonCornerFold(reader, context); return true;
-                    case "icons": value.adz = ReadJsonIconImages(reader, context); return true;
-                    default: return false;
-                }
-            });
-            return value;
-        }
-
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton> ReadJsonCellButtons(JsonReader reader, ReaderContext context)
         {
             if (reader.TokenType == JsonToken.None && !reader.Read())
@@ -480,7 +462,7 @@ namespace GrapeCity.Documents.Excel
             List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton>();
             while (reader.Read() && reader.TokenType != JsonToken.EndArray)
             {
-                list.Add(ReadJsonButtonOptions(reader, context));
+                list.Add(ReadCellButton(reader, context));
             }
             return list;
         }
@@ -755,80 +737,6 @@ namespace GrapeCity.Documents.Excel
                         }
                         value.adc[name] = JToken.ReadFrom(reader);
                         return true;
-                }
-            });
-            return value;
-        }
-
-        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CornerFold2 ReadJsonCornerFold(JsonReader reader, ReaderContext context)
-        {
-            if (!StartObject(reader, "CornerFold2", context))
-            {
-                return null;
-            }
-            global::GrapeCity.Documents.Excel.AutoIo.Styles.CornerFold2 value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CornerFold2();
-            ReadProperties(reader, "CornerFold2", context, name =>
-            {
-                switch (name)
-                {
-                    case "size": value.d = Integer(reader); return true;
-                    case "color": value.e = Text(reader); return true;
-                    case "position": value.f = Integer(reader); return true;
-                    default: return false;
-                }
-            });
-            return value;
-        }
-
-        private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage> ReadJsonIconImages(JsonReader reader, ReaderContext context)
-        {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("IconImage", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonIconImage(reader, context));
-            }
-            return list;
-        }
-
-        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton ReadJsonButtonOptions(JsonReader reader, ReaderContext context)
-        {
-            if (!StartObject(reader, "CellButton", context))
-            {
-                return null;
-            }
-            global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton();
-            ReadProperties(reader, "CellButton", context, name =>
-            {
-                switch (name)
-                {
-                    case "buttonBackColor": value.add = Text(reader); return true;
-                    case "caption": value.ade = Text(reader); return true;
-                    case "command": value.adg = Text(reader); return true;
-                    case "captionAlign": value.adf = Integer(reader); return true;
-                    case "enabled": value.adh = Boolean(reader); return true;
-                    case "hoverBackColor": value.adj = Text(reader); return true;
-                    case "imageSize": value.adk = ReadJsonButtonSize(reader, context); return true;
-                    case "imageType": value.adm = Integer(reader); return true;
-                    case "imageSrc": value.adl = Text(reader); return true;
-                    case "position": value.adn = Integer(reader); return true;
-                    case "useButtonStyle": value.ado = Boolean(reader); return true;
-                    case "visibility": value.adp = Integer(reader); return true;
-                    case "width": value.adq = Number(reader); return true;
-                    case "hasOverLay": value.adi = Boolean(reader); return true;
-                    default: return false;
                 }
             });
             return value;
@@ -1147,46 +1055,6 @@ namespace GrapeCity.Documents.Excel
                     context.ReportUnexpectedToken("GradientTypeValue", "a value", reader);
                     return null;
             }
-        }
-
-        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage ReadJsonIconImage(JsonReader reader, ReaderContext context)
-        {
-            if (!StartObject(reader, "IconImage", context))
-            {
-                return null;
-            }
-            global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.IconImage();
-            ReadProperties(reader, "IconImage", context, name =>
-            {
-                switch (name)
-                {
-                    case "src": value.e = Text(reader); return true;
-                    case "width": value.f = Integer(reader); return true;
-                    case "height": value.g = Integer(reader); return true;
-                    case "position": value.h = Integer(reader); return true;
-                    default: return false;
-                }
-            });
-            return value;
-        }
-
-        private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonSize ReadJsonButtonSize(JsonReader reader, ReaderContext context)
-        {
-            if (!StartObject(reader, "ButtonSize", context))
-            {
-                return null;
-            }
-            global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonSize value = new global::GrapeCity.Documents.Excel.AutoIo.Styles.ButtonSize();
-            ReadProperties(reader, "ButtonSize", context, name =>
-            {
-                switch (name)
-                {
-                    case "width": value.c = Integer(reader); return true;
-                    case "height": value.d = Integer(reader); return true;
-                    default: return false;
-                }
-            });
-            return value;
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule ReadJsonColorScaleRule(JsonReader reader, ReaderContext context)
