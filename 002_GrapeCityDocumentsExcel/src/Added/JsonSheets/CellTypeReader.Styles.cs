@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -50,6 +51,30 @@ namespace GrapeCity.Documents.Excel
             {
                 reader.Read();
             }
+        }
+
+        /// <summary>An array of values, each read by readItem (null for a JSON null).</summary>
+        private static List<T> ReadJsonList<T>(JsonReader reader, ReaderContext context, string typeName, Func<JsonReader, ReaderContext, T> readItem)
+        {
+            if (reader.TokenType == JsonToken.None && !reader.Read())
+            {
+                return null;
+            }
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                context.ReportUnexpectedToken(typeName, ReaderContext.ExpectedToken.Sequence, reader);
+                return null;
+            }
+            List<T> list = new List<T>();
+            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
+            {
+                list.Add(readItem(reader, context));
+            }
+            return list;
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyle ReadJsonCellTypeOptions(JsonReader reader, ReaderContext context)
@@ -325,25 +350,7 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry> ReadJsonValueEntries(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("ValueEntry", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ValueEntry>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonValueEntry(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "ValueEntry", ReadJsonValueEntry);
         }
 
         private static global::GrapeCity.Documents.Excel.CellTypeSpacing ReadJsonCellTypeSpacing(JsonReader reader, ReaderContext context)
@@ -446,48 +453,12 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton> ReadJsonCellButtons(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("CellButton", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellButton>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadCellButton(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "CellButton", ReadCellButton);
         }
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown> ReadJsonCellDropDowns(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("CellDropDown", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellDropDown>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonCellTypeWithOption(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "CellDropDown", ReadJsonCellTypeWithOption);
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.WorksheetStyles.LabelOptions ReadJsonLabelOptions(JsonReader reader, ReaderContext context)
@@ -573,71 +544,17 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.CellTypeSegment> ReadJsonCellTypeSegments(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("CellTypeSegment", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.CellTypeSegment> list = new List<global::GrapeCity.Documents.Excel.CellTypeSegment>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonCellTypeSegment(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "CellTypeSegment", ReadJsonCellTypeSegment);
         }
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleEntry> ReadJsonCellStyleEntries(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("CellStyleEntry", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleEntry> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellStyleEntry>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonCellStyleEntry(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "CellStyleEntry", ReadJsonCellStyleEntry);
         }
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds> ReadJsonCellTypeBoundsList(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("CellTypeBounds", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonCellTypeBounds(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "CellTypeBounds", ReadJsonCellTypeBounds);
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellTypeBounds ReadJsonCellTypeBounds(JsonReader reader, ReaderContext context)
@@ -764,25 +681,7 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule> ReadJsonColorScaleRules(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("ColorScaleRule", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColorScaleRule>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonColorScaleRule(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "ColorScaleRule", ReadJsonColorScaleRule);
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.LengthValue ReadJsonLengthValue(JsonReader reader, ReaderContext context)
@@ -829,48 +728,12 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.BoxSizeInfo> ReadJsonBoxSizes(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("BoxSizeInfo", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.BoxSizeInfo> list = new List<global::GrapeCity.Documents.Excel.BoxSizeInfo>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonBoxSizeInfo(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "BoxSizeInfo", ReadJsonBoxSizeInfo);
         }
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem> ReadJsonTreeItems(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("TreeItem", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.TreeItem>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonTreeItem(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "TreeItem", ReadJsonTreeItem);
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.DataSourceValue ReadJsonDataSourceValue(JsonReader reader, ReaderContext context)
@@ -894,25 +757,7 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo> ReadJsonColumnInfos(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("ColumnInfo", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ColumnInfo>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonColumnInfo(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "ColumnInfo", ReadJsonColumnInfo);
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.DateTimeValue ReadJsonDateTimeValue(JsonReader reader, ReaderContext context)
@@ -937,25 +782,7 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.EmptyValue> ReadJsonEmptyValues(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("EmptyValue", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.EmptyValue> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.EmptyValue>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonEmptyValue(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "EmptyValue", ReadJsonEmptyValue);
         }
 
         private static global::GrapeCity.Documents.Excel.CellTypeSegment ReadJsonCellTypeSegment(JsonReader reader, ReaderContext context)
@@ -1016,25 +843,7 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2> ReadJsonGradientStops(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("GradientStop2", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonGradientStop(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "GradientStop2", ReadJsonGradientStop);
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientTypeValue ReadJsonGradientTypeValue(JsonReader reader, ReaderContext context)
@@ -1196,25 +1005,7 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem> ReadJsonCellItems(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("CellItem", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonCellItem(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "CellItem", ReadJsonCellItem);
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.GradientStop2 ReadJsonGradientStop(JsonReader reader, ReaderContext context)
@@ -1238,71 +1029,17 @@ namespace GrapeCity.Documents.Excel
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.StyleLink> ReadJsonStyleLinks(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("StyleLink", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.StyleLink> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.StyleLink>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonStyleLink(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "StyleLink", ReadJsonStyleLink);
         }
 
         private static List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem> ReadJsonListItems(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("ListItem", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem> list = new List<global::GrapeCity.Documents.Excel.AutoIo.Styles.ListItem>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonListItem(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "ListItem", ReadJsonListItem);
         }
 
         private static List<global::GrapeCity.Documents.Excel.ColumnValue> ReadJsonColumnValues(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("ColumnValue", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<global::GrapeCity.Documents.Excel.ColumnValue> list = new List<global::GrapeCity.Documents.Excel.ColumnValue>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(ReadJsonColumnValue(reader, context));
-            }
-            return list;
+            return ReadJsonList(reader, context, "ColumnValue", ReadJsonColumnValue);
         }
 
         private static global::GrapeCity.Documents.Excel.AutoIo.Styles.CellItem ReadJsonCellItem(JsonReader reader, ReaderContext context)
@@ -1413,25 +1150,7 @@ namespace GrapeCity.Documents.Excel
 
         private static List<string> ReadJsonStrings(JsonReader reader, ReaderContext context)
         {
-            if (reader.TokenType == JsonToken.None && !reader.Read())
-            {
-                return null;
-            }
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return null;
-            }
-            if (reader.TokenType != JsonToken.StartArray)
-            {
-                context.ReportUnexpectedToken("string", ReaderContext.ExpectedToken.Sequence, reader);
-                return null;
-            }
-            List<string> list = new List<string>();
-            while (reader.Read() && reader.TokenType != JsonToken.EndArray)
-            {
-                list.Add(Text(reader));
-            }
-            return list;
+            return ReadJsonList(reader, context, "string", (r, c) => Text(r));
         }
     }
 }
