@@ -22,23 +22,20 @@ namespace GrapeCity.Documents.Excel
             return GetStringIdAt(row, column);
         }
 
-        /// <summary>
-        /// A cell's formula from its text alone (no cached result: the cell is calculated), as
-        /// <see cref="eo"/> sets it.
-        /// </summary>
+        /// <summary>A cell's formula from its text alone, to be calculated (SetFormulaFromText).</summary>
         public void cp(int row, int column, string formula, bool r1c1, bool a1)
         {
-            eo(row, column, formula, 0.0, CellValueType2.Empty, r1c1, a1, true);
+            SetFormulaFromText(row, column, formula, r1c1, a1);
         }
 
         /// <summary>
         /// An array formula from its text over its block, anchored on the block's first cell and
-        /// calculated (no cached result); <paramref name="written"/> is the text in the file's form.
+        /// to be calculated (SetArrayFormulaText); formatCode is the number format it implies.
         /// </summary>
-        public void cr(CellRange5 range, string formula, bool r1c1, bool a1, out string written)
+        public void cr(CellRange5 range, string formula, bool r1c1, bool a1, out string formatCode)
         {
-            int formulaId = Calculator.Query(formula, range, r1c1, true, true, a1, out written);
-            er(range.Row, range.Column, formulaId, range, 0.0, CellValueType2.Empty, true, true);
+            string functionName;
+            SetArrayFormulaText(new CellRange5[] { range }, formula, r1c1, a1, null, out formatCode, out functionName, range);
         }
 
         /// <summary>
