@@ -352,6 +352,11 @@ namespace GrapeCity.Documents.Excel
             Set(47, "mm:ss.0");
             Set(48, "##0.0E+0");
             Set(49, "@");
+            for (int id = 23; id <= 36; id++)
+            {
+                // ids 23 to 36 have no code of their own in this culture: they show as General.
+                Set(id, "General");
+            }
             customCodes = null;
             if (symbol != "$")
             {

@@ -98,19 +98,21 @@ namespace GrapeCity.Documents.Excel
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
 
         /// <summary>
-        /// Called after an item entered the list. The base list keeps no index of its items, so
-        /// it has nothing to add.
+        /// Called after an item entered the list: a model part becomes the list owner's part.
         /// </summary>
         protected virtual void xc(T item)
         {
+            if (item is DocumentBase part && Owner is DocumentBase owner)
+                part.e = owner;
         }
 
         /// <summary>
-        /// Called after an item left the list. The base list keeps no index of its items, so it
-        /// has nothing to drop.
+        /// Called after an item left the list: a model part the list's owner held is released.
         /// </summary>
         protected virtual void xe(T item)
         {
+            if (item is DocumentBase part && ReferenceEquals(part.e, Owner))
+                part.e = null;
         }
     }
 }
