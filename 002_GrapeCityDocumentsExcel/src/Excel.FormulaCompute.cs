@@ -953,7 +953,7 @@ namespace GrapeCity.Documents.Excel
 					part.q(item);
 					options.Apply(sheet, item, part);
 					Calculate(null, true);
-					int num = -1;
+					int num = 0;
 					// Cells are computed in chunks. Each pass advances Offset from the dimension
 					// end until IsHidden reports no more work.
 					while (options.IsHidden(num))
@@ -987,7 +987,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				options.SetFormula(sheet, cells);
 				bool levelZero = true;
-				int num = -1;
+				int num = 0;
 				while (options.IsHidden(num))
 				{
 					// Only the first pass forces dependency recalculation. Later passes reuse the
