@@ -105,10 +105,12 @@ namespace GrapeCity.Documents.Excel
             return sum;
         }
 
-        /// <summary>The form controls' host: none until the sheet has controls (the Forms family is not joined yet).</summary>
+        private ShapeControlSyncer controlHost;
+
+        /// <summary>The form controls' host: the sheet's one ShapeControlSyncer, made on first use.</summary>
         object IDrawingHost.ControlHost
         {
-            get { return null; }
+            get { return this.controlHost ?? (this.controlHost = new ShapeControlSyncer(this)); }
         }
 
         /// <summary>The form controls' sheet object: none until the sheet has controls.</summary>
