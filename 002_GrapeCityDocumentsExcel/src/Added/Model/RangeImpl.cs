@@ -488,18 +488,7 @@ namespace GrapeCity.Documents.Excel
                 object value = this.Core.GetCellValue(first.Row, first.Column, false, false);
                 return value == null ? string.Empty : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             }
-            set
-            {
-                if (value != null && value.StartsWith("=", StringComparison.Ordinal))
-                {
-                    this.Core.SetRangesFormula(this.areas, value);
-                }
-                else
-                {
-                    this.Core.SetRangesValueObject(this.areas, value);
-                }
-                this.j();
-            }
+            set { this.WriteFormula(value, false, false, false); }
         }
 
         // ---- merges ----
