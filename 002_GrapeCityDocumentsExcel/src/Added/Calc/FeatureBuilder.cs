@@ -145,9 +145,10 @@ namespace GrapeCity.Documents.Excel
 
         /// <summary>
         /// Parses formula text (a defined name's, a cell's) as the state says (A1 or R1C1, array,
-        /// kind). The reader is the sheet scope the text belongs to (a sheet's formula context, null
-        /// for workbook names); names are resolved when the formula is calculated, not here. Null
-        /// when the text does not tokenize.
+        /// kind), binds its function and operator nodes to the registry's functions and gives its
+        /// nodes their array modes for the formula's kind. The reader is the sheet scope the text
+        /// belongs to (a sheet's formula context, null for workbook names); names are resolved when
+        /// the formula is calculated, not here. Null when the text does not tokenize.
         /// </summary>
         public FormulaArrayContext l(string text, ParseState state, IPackageReader reader)
         {
@@ -155,7 +156,84 @@ namespace GrapeCity.Documents.Excel
             {
                 return null;
             }
-            return new FormulaParser().Parse(text, state);
+            FormulaArrayContext parsed = new FormulaParser().Parse(text, state);
+            if (parsed != null)
+            {
+                BindFunctions(parsed.RootNode, true);
+                parsed.ApplyArrayKind(state.ArrayType);
+            }
+            return parsed;
+        }
+
+        /// <summary>
+        /// Gives each function node its function (FunctionToken.Attributes) and the function's
+        /// result mode and reference axes; a node left unbound is a name, resolved when the formula
+        /// is calculated (a LAMBDA bound to a defined name, an unknown name: #NAME?). An operator
+        /// binds the registry's operator function of its name (the registry keeps those apart from
+        /// the functions a formula names: LocalFunctionsByName); under an addition or subtraction at the root
+        /// (plusContext) Add binds ADDPLUS and Sub SUBPLUS, elsewhere Add binds ADD1, and an Add
+        /// whose left operand is missing ADD2. Among a name's functions the first whose argument
+        /// count fits is taken (the registry keeps them most arguments first).
+        /// </summary>
+        private static void BindFunctions(FormulaToken node, bool plusContext)
+        {
+            if (node == null)
+            {
+                return;
+            }
+            bool keepContext = false;
+            FunctionToken call = node as FunctionToken;
+            if (call != null && call.Attributes == null)
+            {
+                string key;
+                if (call.Op == OperatorCode.Add)
+                {
+                    key = call.Arguments.Count == 2 && call.Arguments[0] == null ? "ADD2" : plusContext ? "ADDPLUS" : "ADD1";
+                }
+                else if (call.Op == OperatorCode.Sub && plusContext)
+                {
+                    key = "SUBPLUS";
+                }
+                else if (call.Op != OperatorCode.None)
+                {
+                    key = OperatorHelper.GetName(call.Op);
+                }
+                else
+                {
+                    key = call.FunctionName;
+                }
+                keepContext = plusContext && (call.Op == OperatorCode.Add || call.Op == OperatorCode.Sub);
+                IList<IFunctionInvoker> candidates;
+                var registry = call.Op != OperatorCode.None ? Functions.FunctionRegistry.LocalFunctionsByName : Functions.FunctionRegistry.FunctionsByName;
+                if (key != null && registry.TryGetValue(key.ToUpperInvariant(), out candidates))
+                {
+                    IFunctionInvoker function = null;
+                    int count = call.Arguments.Count;
+                    foreach (IFunctionInvoker candidate in candidates)
+                    {
+                        if (candidates.Count == 1 || (count >= candidate.MinArgs && count <= candidate.MaxArgs))
+                        {
+                            function = candidate;
+                            break;
+                        }
+                    }
+                    if (function != null)
+                    {
+                        call.Attributes = function;
+                        call.Signature = function.ResultMode;
+                        call.Context = function.ReferenceAxes;
+                    }
+                }
+            }
+            for (int i = 0; i < node.Arguments.Count; i++)
+            {
+                if (call != null && node.Arguments[i] == null)
+                {
+                    // An argument left out (F(1,,2), a unary operator's left operand) is a missing one.
+                    node.Arguments[i] = new EmptyToken { IsMissing = true };
+                }
+                BindFunctions(node.Arguments[i], keepContext);
+            }
         }
 
         /// <summary>Writes a parsed formula back as text, its relative references taken from the formula's cell.</summary>
