@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
     /// a header), uz the cells of all tables. (The table style formats the sheet asks for, afs, afq,
     /// afr and aft, wait on the style model's CellFormatList.)
     /// </summary>
-    internal interface TableCollection2
+    internal partial interface TableCollection2
     {
         /// <summary>The tables, in order.</summary>
         TableCollection Tables { get; }

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel.Core.Table
     /// checks the sheet makes first. Copies of a block carry the tables that lie wholly inside it.
     /// The header cells name the columns: a header cell that is written or cleared renames its column.
     /// </summary>
-    internal class TableContainer : DocumentBase, TableCollection2
+    internal partial class TableContainer : DocumentBase, TableCollection2
     {
         private const int MaxRows = 1048576;
         private const int MaxColumns = 16384;

@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+
+namespace GrapeCity.Documents.Excel.Core.Table
+{
+    /// <summary>
+    /// The formats the tables' styles give their cells, as the sheet's style resolution and its
+    /// border and number format passes read them (Worksheet2.6.cs), under the letters it calls.
+    /// </summary>
+    internal partial interface TableCollection2
+    {
+        /// <summary>The formats the tables' styles give the cells of the ranges (with clip, only those cells; else the tables' cells over the ranges' bounds).</summary>
+        CellFormatList<CellFormat4> afs(CalcOperand ranges, bool clip);
+
+        /// <summary>The format the tables' styles give one cell, null when no table style formats it.</summary>
+        CellFormat4 afs(int row, int column);
+
+        /// <summary>The number format codes the tables' styles give the cells of the range.</summary>
+        RangeMap<string> aft(CellRange5 range);
+
+        /// <summary>The tables' style lines at the cells' left and right edges over the range (a cell's right edge on the next column's boundary).</summary>
+        CellFormatList<BorderLine> afq(CellRange5 range);
+
+        /// <summary>The tables' style lines at the cells' top and bottom edges over the range (a cell's bottom edge on the next row's boundary).</summary>
+        CellFormatList<BorderLine> afr(CellRange5 range);
+    }
+
+    internal partial class TableContainer
+    {
+        public CellFormatList<CellFormat4> afs(CalcOperand ranges, bool clip)
+        {
+            CellFormatList<CellFormat4> formats = new CellFormatList<CellFormat4>();
+            if (ranges == null || ranges.IsEmpty)
+            {
+                return formats;
+            }
+            CellRange5 bounds = ranges.Bounds;
+            foreach (TableDefinition table in this.tables)
+            {
+                if (table.Range.Intersects(bounds))
+                {
+                    table.ak(formats, bounds);
+                }
+            }
+            if (clip && !formats.c)
+            {
+                formats.k(ranges);
+            }
+            return formats;
+        }
+
+        public CellFormat4 afs(int row, int column)
+        {
+            CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(new CellRange5(row, column, 1, 1)), true);
+            return formats.c ? null : formats.b(row, column);
+        }
+
+        public RangeMap<string> aft(CellRange5 range)
+        {
+            RangeMap<string> codes = new RangeMap<string>(null, true);
+            CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(range), true);
+            foreach (KeyValuePair<CellFormat4, CalcOperand> part in formats.p())
+            {
+                if (part.Key != null && part.Key.FormatCode != null)
+                {
+                    codes.ad(part.Value, part.Key.FormatCode);
+                }
+            }
+            return codes;
+        }
+
+        public CellFormatList<BorderLine> afq(CellRange5 range)
+        {
+            return this.StyleLines(range, true);
+        }
+
+        public CellFormatList<BorderLine> afr(CellRange5 range)
+        {
+            return this.StyleLines(range, false);
+        }
+
+        /// <summary>
+        /// The lines the tables' style formats draw over the range, at the cells' left and right
+        /// edges (columns) or their top and bottom edges; where two meet the heavier stays.
+        /// </summary>
+        private CellFormatList<BorderLine> StyleLines(CellRange5 range, bool columns)
+        {
+            CellFormatList<BorderLine> first = new CellFormatList<BorderLine>();
+            CellFormatList<BorderLine> second = new CellFormatList<BorderLine>();
+            CellFormatList<CellFormat4> formats = this.afs(new CalcOperand(range), true);
+            foreach (KeyValuePair<CellFormat4, CalcOperand> part in formats.p())
+            {
+                BorderCollection border = part.Key == null ? null : part.Key.Border;
+                if (border == null)
+                {
+                    continue;
+                }
+                BorderEdge near = columns ? border.naz : border.nbb;
+                BorderEdge far = columns ? border.nba : border.nbc;
+                if (near.nbf != 0)
+                {
+                    BorderLine line = this.Worksheet.Charts.ParseTemplate(near, true);
+                    if (line != null)
+                    {
+                        first.i(part.Value, line);
+                    }
+                }
+                if (far.nbf != 0)
+                {
+                    BorderLine line = this.Worksheet.Charts.ParseTemplate(far, true);
+                    if (line != null)
+                    {
+                        second.i(part.Value, line);
+                    }
+                }
+            }
+            if (columns)
+            {
+                second.a(0, 1);
+            }
+            else
+            {
+                second.a(1, 0);
+            }
+            first.e(second, (a, b) => a > b || ReferenceEquals(a, b) ? a : b);
+            return first;
+        }
+    }
+}
