@@ -23,6 +23,13 @@ namespace GrapeCity.Documents.Excel
         /// <summary>One cell's own style id (-1: the cell keeps none of its own).</summary>
         void SetMergeIndex(int row, int column, int id);
 
+        /// <summary>
+        /// The cells that have a style of their own (GetCurrentRange), under the letter the JSON
+        /// sheet writer reads them by (after and = AssignText, ane = ApplyBorder, anf = GetCellIndex
+        /// in the declared order): it lays the default format under them first.
+        /// </summary>
+        CalcOperand ang() => GetCurrentRange();
+
         /// <summary>SetMergeIndexMap under the letter the template's region state calls it by.</summary>
         void aa(RangeMap<int> map) => SetMergeIndexMap(map);
     }
