@@ -416,6 +416,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// </summary>
     internal class EffectList
     {
+        /// <summary>blur</summary>
+        public BlurEffect i;
+        /// <summary>fillOverlay</summary>
+        public FillOverlay j;
         /// <summary>glow</summary>
         public ColorTransform k;
         /// <summary>innerShdw</summary>

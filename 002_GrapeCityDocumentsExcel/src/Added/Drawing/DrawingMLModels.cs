@@ -285,9 +285,11 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         sysDashDotDot
     }
 
-    /// <summary>A custom dash of a line (a:custDash).</summary>
+    /// <summary>A custom dash of a line (a:custDash): its dash and space lengths, in order (ds).</summary>
     internal class CustomDash
     {
+        /// <summary>ds</summary>
+        public System.Collections.Generic.List<DashSegment> c = new System.Collections.Generic.List<DashSegment>();
     }
 
     /// <summary>A round line join (a:round).</summary>

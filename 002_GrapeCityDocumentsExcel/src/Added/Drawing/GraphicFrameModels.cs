@@ -306,13 +306,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>grpSpLocks</summary>
         public GroupLocks c;
 
+        /// <summary>extLst</summary>
+        public ExtensionList ExtensionList { get; set; }
+
         /// <summary>A copy with its own locks.</summary>
         public GroupShapeProperties a()
         {
             GroupShapeProperties copy = (GroupShapeProperties)this.MemberwiseClone();
             if (this.c != null)
             {
-                copy.c = new GroupLocks() { n = this.c.n };
+                copy.c = this.c.Clone();
             }
             return copy;
         }
@@ -325,5 +328,26 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool n;
 
         public bool NoChangeAspect { get { return this.n; } set { this.n = value; } }
+
+        public bool NoGroup { get; set; }
+
+        public bool NoUngroup { get; set; }
+
+        public bool NoSelect { get; set; }
+
+        public bool NoRotate { get; set; }
+
+        public bool NoMove { get; set; }
+
+        public bool NoResize { get; set; }
+
+        /// <summary>extLst</summary>
+        public ExtensionList ExtensionList { get; set; }
+
+        /// <summary>A copy of the locks (the extension list shared).</summary>
+        public GroupLocks Clone()
+        {
+            return (GroupLocks)this.MemberwiseClone();
+        }
     }
 }

@@ -12,6 +12,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public GuideList g;
         /// <summary>gdLst</summary>
         public GuideList h;
+        /// <summary>ahLst</summary>
+        public AdjustHandleList i;
+        /// <summary>cxnLst</summary>
+        public ConnectionSiteList j;
+        /// <summary>rect</summary>
+        public TextRectangle k;
+        /// <summary>pathLst</summary>
+        public System.Collections.Generic.List<GeometryPath> l;
     }
 }
 

@@ -232,6 +232,29 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public bool NoChangeAspect { get { return this.q; } set { this.q = value; } }
 
+        public bool NoGroup { get; set; }
+
+        public bool NoSelect { get; set; }
+
+        public bool NoRotate { get; set; }
+
+        public bool NoMove { get; set; }
+
+        public bool NoResize { get; set; }
+
+        public bool NoEditPoints { get; set; }
+
+        public bool NoAdjustHandles { get; set; }
+
+        public bool NoChangeArrowheads { get; set; }
+
+        public bool NoChangeShapeType { get; set; }
+
+        public bool NoCrop { get; set; }
+
+        /// <summary>extLst</summary>
+        public ExtensionList ExtensionList { get; set; }
+
         /// <summary>A copy of the locks.</summary>
         public PictureLocks Clone()
         {
@@ -248,6 +271,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ShapeIdReference StartConnection { get; set; }
 
         public ShapeIdReference EndConnection { get; set; }
+
+        /// <summary>cxnSpLocks: the connector's locks (the same flags as a shape's).</summary>
+        public ShapeLocks ConnectorShapeLocks { get; set; }
+
+        /// <summary>extLst</summary>
+        public ExtensionList ExtensionList { get; set; }
     }
 
     /// <summary>A connection of a connector (a:stCxn, a:endCxn): the shape (id) and its connection site (idx).</summary>
