@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Excel
             {
                 this.culture = FormatContext.f;
             }
-            Drawing.ezc.b = new Drawing.ShapeLocator();
+            Drawing.ShapeFactory.b = new Drawing.ControlViewFactory();
         }
 
         /// <summary>
