@@ -72,9 +72,9 @@ namespace GrapeCity.Documents.Excel.Forms
                 }
                 else
                 {
-                    // A positive iwd is never resolved to a range. aa is called and null is
-                    // returned.
-                    calcEngine.aa(num, false, text);
+                    // A positive iwd (an external book, counted from 1) is never resolved to a
+                    // range. The book's reference is built and null is returned.
+                    calcEngine.GetSheetRef(num - 1, false, text);
                     return null;
                 }
             }

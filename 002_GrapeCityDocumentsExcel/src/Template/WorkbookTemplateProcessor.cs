@@ -2563,7 +2563,7 @@ namespace GrapeCity.Documents.Excel.Template
 				ranges.Add(commentRange);
 				usedRange.ExpandTo(commentRange);
 			}
-			CalcOperand pendingRanges = (sheet.Charts as SheetModel).GetPendingRanges();
+			CalcOperand pendingRanges = (sheet.Charts as SheetModel).GetCurrentRange();
 			if (pendingRanges != null)
 			{
 				foreach (CellRange5 range in pendingRanges.ToRanges())
