@@ -169,11 +169,11 @@ namespace GrapeCity.Documents.Excel
                     // read, so the style reader can start from it.
                     ReadDefaultStyle(workbook, package, data);
                     WritePart(package, new WorkbookStyleWriter(data), "styles.json");
-                    WritePart(package, new ThemeReader(workbook.Events.Theme, workbook.Culture.ThemeColors, 0), "theme.json");
+                    WritePart(package, new ThemePartReader(workbook.Events.ss), "theme.json");
                 }
                 // Shared strings must be loaded before ReadSheets, since cell values in the sheet
                 // parts refer to them.
-                WritePart(package, new SharedStringsReader(workbook.FormulaContext, workbook.Defaults), "sharedStrings.json");
+                WritePart(package, new SharedStringsJsonReader(workbook.FormulaContext, workbook.Defaults), "sharedStrings.json");
                 ReadAttachments(package, data);
                 ReadCtrlProps(workbook, package, data);
                 ReadSheets(workbook, package, data);
@@ -270,11 +270,11 @@ namespace GrapeCity.Documents.Excel
             WorkbookLoader.ApplyDeferredDrawings(workbook);
             WorkbookLoader.FinalizeSheets(workbook);
 
-            // Chart styles from JSON are applied only after deferred drawings and sheet
-            // finalization, so the charts they target already exist.
+            // The cells' number format texts gathered while the sheets were read (their
+            // "/OADate(...)/" and boolean texts) are applied once all sheets are finalized.
             foreach (KeyValuePair<Worksheet2, RangeMap<string>> kv in data.MetaStyleMap)
             {
-                kv.Key.Charts.SetStylesFromJson(kv.Value, false);
+                kv.Key.Charts.SetItemNames(kv.Value, false);
             }
             WorkbookJsonSerializer.ApplyDataTables(workbook);
             WorkbookJsonSerializer.ApplyDeferredSheetData(workbook);

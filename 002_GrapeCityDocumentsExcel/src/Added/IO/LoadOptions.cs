@@ -164,9 +164,11 @@ namespace GrapeCity.Documents.Excel
         public Dictionary<int, int> m_dicIdxDxfId => DxfStyleMap;
 
         /// <summary>
-        /// The differential formats' ids as the sheets name them, mapped to the book's.
+        /// The differential formats' ids as the sheets name them, mapped to the book's: the style
+        /// part's differential formats as WorkbookStyleWriter maps them (XfTranslateToCellStyle),
+        /// which the sheets' conditional formats name.
         /// </summary>
-        public Dictionary<int, int> DifferentialFormats { get; } = new Dictionary<int, int>();
+        public Dictionary<int, int> DifferentialFormats => XfTranslateToCellStyle;
 
         /// <summary>
         /// The style maps of the other version: cell format index to style (bf), style index to
@@ -273,6 +275,13 @@ namespace GrapeCity.Documents.Excel
         /// as its background picture.
         /// </summary>
         public BackgroundPicture BackgroundPicture { get; } = new BackgroundPicture();
+
+        /// <summary>
+        /// The relationship ids of the sheets' background pictures (a sheet part's picture element,
+        /// SheetBackgroundReader), by sheet: the picture part each names becomes the sheet's
+        /// background (Worksheet2.LoadFromBytes) once the sheets are read.
+        /// </summary>
+        public Dictionary<Worksheet2, string> BackgroundPictureIds { get; } = new Dictionary<Worksheet2, string>();
     }
 
     /// <summary>
