@@ -38,7 +38,7 @@ namespace GrapeCity.Documents.Excel.Forms
         {
           controls.Add(formControl);
           controlsByName.Add(formControl.Name, formControl);
-          FormShapeHelper.Attach(formControl.DrawingShape);
+          // The shape already holds its binding (its constructor) and reaches its control through the sheet's Controls (FormControlShape.FormulaText).
         }
       }
 
