@@ -57,24 +57,24 @@ namespace GrapeCity.Documents.Excel
 				switch (xmlReader.LocalName)
 				{
 				case "sx":
-					transform.g = ReadPercentageValue(xmlReader).b;
+					transform.b = ReadPercentageValue(xmlReader).b;
 					break;
 				case "sy":
-					transform.h = ReadPercentageValue(xmlReader);
+					transform.c = ReadPercentageValue(xmlReader).b;
 					break;
 				case "kx":
-					transform.i = xmlReader.ReadContentAsInt();
+					transform.d = xmlReader.ReadContentAsInt();
 					break;
 				case "ky":
-					transform.j = xmlReader.ReadContentAsInt();
+					transform.e = xmlReader.ReadContentAsInt();
 					break;
 				case "tx":
 					// Offsets are read as 64-bit values, so text above Int32.MaxValue still
 					// parses.
-					transform.k = xmlReader.ReadContentAsLong();
+					transform.f = xmlReader.ReadContentAsLong();
 					break;
 				case "ty":
-					transform.l = xmlReader.ReadContentAsLong();
+					transform.g = xmlReader.ReadContentAsLong();
 					break;
 				}
 			}
@@ -849,9 +849,9 @@ namespace GrapeCity.Documents.Excel
 		/// Same element-to-reader mapping as ReadFillProperties and ReadFillOverlay. When a fill
 		/// kind is added, all three must change together.
 		/// </summary>
-		public static FillStyle ReadFillStyle(XmlReader xmlReader)
+		public static Drawing.FillProperties ReadFillStyle(XmlReader xmlReader)
 		{
-			FillStyle fillStyle = new FillStyle();
+			Drawing.FillProperties fillStyle = new Drawing.FillProperties();
 			if (xmlReader.IsEmptyElement && !xmlReader.HasAttributes)
 			{
 				return fillStyle;
