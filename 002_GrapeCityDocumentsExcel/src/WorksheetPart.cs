@@ -82,19 +82,19 @@ namespace GrapeCity.Documents.Excel
             useVmlDrawing = worksheet.Pictures.aev;
             if (useVmlDrawing)
             {
-                Serializers.Add(new DrawingPart());
+                Serializers.Add(new DrawingPart() { Index = FirstDrawingRelationship() });
             }
 
             hasDrawings = VmlShapeBuilder.b(worksheet, null) != null;
             if (hasDrawings)
             {
-                Serializers.Add(new LegacyDrawingPart());
+                Serializers.Add(new LegacyDrawingPart() { Index = FirstDrawingRelationship() + (useVmlDrawing ? 1 : 0) });
             }
 
             useVmlDrawingRight = worksheet.PrintSetup.zl != null && worksheet.PrintSetup.zl.b.h;
             if (useVmlDrawingRight)
             {
-                Serializers.Add(new LegacyDrawingHFPart());
+                Serializers.Add(new LegacyDrawingHFPart() { Index = FirstDrawingRelationship() + (useVmlDrawing ? 1 : 0) + (hasDrawings ? 1 : 0) });
             }
 
             Serializers.Add(new aop(worksheet, Parent));
@@ -111,6 +111,24 @@ namespace GrapeCity.Documents.Excel
             var lastSerializer = new apg(worksheet);
             ((ExportPart)lastSerializer).Parent = Parent;
             Serializers.Add(lastSerializer);
+        }
+
+        /// <summary>
+        /// The number of the drawing's relationship id, as WriteRelationships numbers the part's
+        /// relationships: after the pivot tables', the hyperlinks' and the tables' (the legacy
+        /// drawings' follow it, in the order they are written).
+        /// </summary>
+        private int FirstDrawingRelationship()
+        {
+            int number = ws.Conditions.Tables.Count + ws.Tables.Tables.Count + 1;
+            foreach (Hyperlink2 hyperlink in ws.Names.Items)
+            {
+                if (!hyperlink.IsExternal && !String.IsNullOrEmpty(hyperlink.SubAddress))
+                {
+                    number++;
+                }
+            }
+            return number;
         }
 
         public override bool IsRequired
@@ -143,10 +161,8 @@ namespace GrapeCity.Documents.Excel
             if (!Parent.SaveOptions.IncludeEmptyRegionCells)
             {
                 UsedRangeType option = UsedRangeType.All;
-                // Level settings and combined-cell border settings are removed from the All flags,
-                // so they alone do not extend the used range.
-                option = option & ~UsedRangeType.IgnoreEmptyLevelSettings;
-                option &= ~UsedRangeType.IgnoreEmptyCombineCellBorderSettings;
+                // This version's used range kinds hold no "ignore empty level / merged border
+                // settings" flags to take out of All: every kind counts.
                 var usedRange = ws.GetUsedRange(option, null, ExportMode.Default, false);
                 Parent.Mode = new CellRange5(0, 0, usedRange.EndRow, usedRange.EndColumn);
             }
@@ -218,7 +234,7 @@ namespace GrapeCity.Documents.Excel
             // In this branch each span is added on its own and trimmed to end at
             // Parent.Mode.EndRow. For example, a span starting at row 10 with length 8 and EndRow
             // 15 is added with length 5. Spans for which ah returns af are skipped.
-            if (ws.Rows.am)
+            if (ws.Rows.IsDirty)
             {
                 foreach (IndexSpan iv in (IEnumerable<IndexSpan>)ws.Rows.ay)
                 {
@@ -256,11 +272,11 @@ namespace GrapeCity.Documents.Excel
             foreach (var sparklineRow in sparkline)
                 rows.p(sparklineRow.ivk, sparklineRow.d);
 
-            ws.Data.fa();
+            ws.Data.Refresh();
 
-            var cols = ws.ChartObjects.gy();
+            var cols = ws.ChartObjects.GetStoredColumns();
 
-            var allCellSerializers = new apb(ws.Formulas);
+            var allCellSerializers = new FormulaXmlWriter(ws.Formulas, false);
 
             // Both rows and spans are first limited to dataRange. When out-of-range rows and
             // columns are ignored, they are limited again to the wider resultDataRange.
@@ -758,8 +774,8 @@ namespace GrapeCity.Documents.Excel
             EmitColumns(a);
             if (this.Parent.SaveOptions.IncludeStyles)
             {
-                new aqa(ws).aar(a);
-                new apz(ws).aar(a);
+                new DateOccurringRulesPart(ws).WriteElement(a);
+                new SparklineRulesPart(ws).WriteElement(a);
                 EmitColumnIndicators(a);
             }
 
@@ -790,8 +806,8 @@ namespace GrapeCity.Documents.Excel
             }
 
             if (ws.Tag != null)
-                ValueWriter.a(a, ws.Tag, false);
-            var autoMergeRanges = ws.ChartObjects.ar_.fg;
+                SheetSerializer.WriteTag(a, ws.Tag);
+            var autoMergeRanges = ws.ChartObjects.ar_.Infos;
 
             if (autoMergeRanges.Count != 0)
             {
@@ -817,7 +833,7 @@ namespace GrapeCity.Documents.Excel
                 a.EndObject();
             }
             a.WritePropertyName2("theme");
-            new ThemePart(bookInfo.Events.ss.vh).aar(a);
+            ThemeSerializer.WriteTheme(bookInfo, new JsonWriterBridge(a));
             if (this.ws.IntOption7 != null)
             {
                 a.WritePropertyName2("shapeCollectionOption");
@@ -846,7 +862,7 @@ namespace GrapeCity.Documents.Excel
                 a.EndObject();
             }
 
-            var rangeStyles = ws.PageSetup.cg_.e.c;
+            var rangeStyles = ws.PageSetup.cg_.e.Model;
             if (rangeStyles != null)
             {
                 if (!rangeStyles.l)
@@ -1126,7 +1142,7 @@ namespace GrapeCity.Documents.Excel
                     object followObj = this.ws.RowOptions.g.c(0, j);
                     if (followObj != null)
                     {
-                        ValueWriter.a(a, followObj, true);
+                        SheetSerializer.WriteTag(a, followObj);
                     }
 
                     ExpressionValue header = this.ws.CellFormats.g.c(0, j);

@@ -178,11 +178,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     {
       if (txBody == null) return;
       // try TextBody
-      var tmp = new OOModels.fgo
-      {
-        e = txBody
-      };
-      ((TextFrame)this.v).azt(tmp, context);
+      ShapeTextBodies.Load((TextFrame)this.v, txBody, context);
 
       // The formula is bound to a cell only while the workbook calculates; otherwise the text
       // stays static.
@@ -198,10 +194,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       if (this.sul == null)
         return null;
 
-      var textBody = this.sul.azu(context, cloneCustomPart); // cloneCustomPart
-      if (textBody != null)
-        return textBody.e;
-      return null;
+      return ShapeTextBodies.Build(this.sul, txBody, context, cloneCustomPart); // cloneCustomPart
     }
 
     public OOModels.fxw CreateBodyProperties(OOModels.ShapeBody shape, bool cloneCustomPart = true)
@@ -337,7 +330,7 @@ namespace GrapeCity.Documents.Excel.Drawing
       // then bound again on the clone's text.
       if (this.ia != null)
       {
-        cloneShape.ia = this.ia.nu(jk_.dl.ex, cloneShape.jk_.dl.ex);
+        cloneShape.ia = new FormulaLink(this.ia.gp, parent as Worksheet2) { gr = this.ia.gr, gs = this.ia.gs };
         // handle short formula case
         if(!string.IsNullOrEmpty(cloneShape.f))
         {
