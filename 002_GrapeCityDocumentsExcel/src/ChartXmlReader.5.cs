@@ -447,7 +447,7 @@ namespace GrapeCity.Documents.Excel
 			AxisStyleSettings sp1 = new AxisStyleSettings();
 			// Width, cap, compound type and alignment are the same for every key. Only the colour
 			// and the axis line format vary.
-			sp1.ad = FormulaDecoder.i(0.5);
+			sp1.ad = FormulaDecoder.PointsToEmu(0.5);
 			sp1.ae = LineCapType.flat;
 			sp1.af = CompoundLineType.sng;
 			sp1.ag = PenAlignment.ctr;
