@@ -13,58 +13,58 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
     }
 
-    /// <summary>As ReadLongCountPair (ChartXmlReader.GenericParts.cs) fills it.</summary>
+    /// <summary>A ratio (n over d), as a scale of a:scale's sx and sy (ReadLongCountPair).</summary>
     internal class LongCountPair
     {
         public long Numerator;
         public long Denominator;
     }
 
-    /// <summary>As ParseDisplayBlanksAs (ChartXmlReader.6.cs) fills it.</summary>
+    /// <summary>How blank cells are plotted (dispBlanksAs val), as the other chartSpace reader (ChartXmlReader.6.cs) keeps it.</summary>
     internal class DisplayBlanksAsHolder
     {
         public BlanksAs Value;
     }
 
-    /// <summary>As ParseChartStyle (ChartXmlReader.6.cs) fills it.</summary>
+    /// <summary>The chart part's style number (style val), as the other chartSpace reader (ChartXmlReader.6.cs) keeps it.</summary>
     internal class ChartElement2
     {
         public byte Style;
     }
 
-    /// <summary>As ParseSeriesExtensionList (ChartXmlReader.6.cs) fills it.</summary>
+    /// <summary>A series' extension list (extLst): its extensions (ext) and the reader's "dumy" flag.</summary>
     internal class SeriesExtensionList
     {
         public bool Dummy;
         public List<ChartExtensionModel> Extensions = new List<ChartExtensionModel>();
     }
 
-    /// <summary>As ParseConditionalFormatRange (ChartXmlReader.6.cs) fills it.</summary>
+    /// <summary>The range (sqref) of a conditional format, as ParseConditionalFormatRange reads it.</summary>
     internal class ConditionalFormatRange
     {
         public string Sqref;
     }
 
-    /// <summary>As ParseDataValidationRange (ChartXmlReader.6.cs) fills it.</summary>
+    /// <summary>The range (sqref) of a data validation, as ParseDataValidationRange reads it.</summary>
     internal class DataValidationRange
     {
         public string Sqref;
     }
 
-    /// <summary>As ParseIgnoredErrorRange (ChartXmlReader.6.cs) fills it.</summary>
+    /// <summary>The range (sqref) of an ignored error, as ParseIgnoredErrorRange reads it.</summary>
     internal class IgnoredErrorRange
     {
         public string Sqref;
     }
 
-    /// <summary>As ReadScaleSkew (ChartXmlReader.cs) fills it.</summary>
+    /// <summary>A scale (a:scale): its horizontal (c, sx) and vertical (d, sy) ratios.</summary>
     internal class ScaleSkew
     {
         public LongCountPair c;
         public LongCountPair d;
     }
 
-    /// <summary>As ReadColorChoiceList (ChartXmlReader.cs) fills it.</summary>
+    /// <summary>A list of colours by kind (scrgbClr g, srgbClr h, hslClr i, sysClr j, schemeClr k, prstClr l), each in document order.</summary>
     internal class ColorChoiceList
     {
         public List<RgbColor> g = new List<RgbColor>();
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<ColorTransforms> l = new List<ColorTransforms>();
     }
 
-    /// <summary>As ReadNamedEmbedding (ChartXmlReader.cs) fills it.</summary>
+    /// <summary>An embedded sound of a hyperlink (snd): its relationship id (d, embed), name (e) and whether it is built in (f, builtIn).</summary>
     internal class NamedEmbedding
     {
         public string d;
@@ -83,13 +83,13 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool f;
     }
 
-    /// <summary>As ReadIdValue (ChartXmlReader.cs) fills it.</summary>
+    /// <summary>A relationship id (r:id) of a part the chart refers to (legacyDrawingHF).</summary>
     internal class IdValue
     {
         public string b;
     }
 
-    /// <summary>As ReadConnectorShapeLocks (ChartXmlReader.8.cs) fills it.</summary>
+    /// <summary>The locks of a connector (a:cxnSpLocks): the flags it sets and its extensions.</summary>
     internal class ConnectorShapeLocks
     {
         public bool NoGroup;
@@ -105,73 +105,73 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ExtensionList ExtensionList;
     }
 
-    /// <summary>As ReadChartReference (ChartXmlReader.8.cs) fills it.</summary>
+    /// <summary>The chart a graphic frame shows (c:chart): its relationship id.</summary>
     internal class ChartReference
     {
         public string Id;
     }
 
-    /// <summary>As ReadDataLabelText (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A data label's text holder: its text (b, tx).</summary>
     internal class ChartTextElement
     {
         public SeriesText b;
     }
 
-    /// <summary>As ReadCategoryReference (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A category holder: its categories (b, cat).</summary>
     internal class CategoryReference
     {
         public SeriesDataSource b;
     }
 
-    /// <summary>As ReadAreaSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A holder of one series (b, the last "ser" child), as ReadAreaSeriesGroup reads it.</summary>
     internal class AreaSeriesGroup
     {
         public BarSeriesElement b;
     }
 
-    /// <summary>As ReadLineSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A holder of one series (b, the last "ser" child), as ReadLineSeriesGroup reads it.</summary>
     internal class LineSeriesGroup
     {
         public LineSeriesElement b;
     }
 
-    /// <summary>As ReadPieSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A holder of one series (b, the last "ser" child), as ReadPieSeriesGroup reads it.</summary>
     internal class PieSeriesGroup
     {
         public ScatterSeriesElement b;
     }
 
-    /// <summary>As ReadRadarSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A holder of one series (b, the last "ser" child), as ReadRadarSeriesGroup reads it.</summary>
     internal class RadarSeriesGroup
     {
         public PictureSeriesElement b;
     }
 
-    /// <summary>As ReadScatterSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A holder of one series (b, the last "ser" child), as ReadScatterSeriesGroup reads it.</summary>
     internal class ScatterSeriesGroup
     {
         public PieSeriesElement b;
     }
 
-    /// <summary>As ReadSurfaceSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A holder of one series (b, the last "ser" child), as ReadSurfaceSeriesGroup reads it.</summary>
     internal class SurfaceSeriesGroup
     {
         public BubbleSeriesElement b;
     }
 
-    /// <summary>As ReadBubbleSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A holder of one series (b, the last "ser" child), as ReadBubbleSeriesGroup reads it.</summary>
     internal class BubbleSeriesGroup
     {
         public CategorySeriesElement b;
     }
 
-    /// <summary>As ReadStockSeriesGroup (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A holder of one series (b, the last "ser" child), as ReadStockSeriesGroup reads it.</summary>
     internal class StockSeriesGroup
     {
         public RadarSeriesElement b;
     }
 
-    /// <summary>As ReadDataPointEntry (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A category filter exception: its range (h, sqref), shape properties (i, spPr), explosion (j), invertIfNegative (k), bubble3D (l), marker (m) and data label (n, dLbl).</summary>
     internal class DataPointEntry
     {
         public string h;
@@ -183,19 +183,19 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public DataLabel n;
     }
 
-    /// <summary>As ReadCategoryFilterExceptions (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>The category filter exceptions of a series (b), in document order.</summary>
     internal class CategoryFilterExceptions
     {
         public List<DataPointEntry> b = new List<DataPointEntry>();
     }
 
-    /// <summary>As ReadPivotDisplayOptions (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A pivot chart's data display options (b: its one flag).</summary>
     internal class PivotDisplayOptions
     {
         public BooleanValue b;
     }
 
-    /// <summary>As ReadColorSet (ChartXmlReader.7.cs) fills it.</summary>
+    /// <summary>A chart colour style: its id (u), its colours by kind (l..q: scrgbClr, srgbClr, hslClr, sysClr, schemeClr, prstClr), its variations (r) and extensions (s).</summary>
     internal class ColorSet
     {
         public uint u;
@@ -209,20 +209,20 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<ColorVariation> r = new List<ColorVariation>();
     }
 
-    /// <summary>As ReadPivotFormats (ChartXmlReader.5.cs) fills it.</summary>
+    /// <summary>The pivot formats of a chart (pivotFmts): each pivotFmt (b) in document order.</summary>
     internal class PivotFormats
     {
         public List<PivotFormat> b = new List<PivotFormat>();
     }
 
-    /// <summary>As ReadEffectContainer2 (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>An effect choice: an effect list (c, effectLst) or an effect container (d, effectDag).</summary>
     internal class EffectContainer2
     {
         public EffectList c;
         public EffectContainer d;
     }
 
-    /// <summary>As ReadPresetWarpGeometry (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>A preset text warp (a:prstTxWarp): its preset (d, prst, kept as the file's text) and its adjust values (c, avLst).</summary>
     internal class PresetWarpGeometry
     {
         public string d;

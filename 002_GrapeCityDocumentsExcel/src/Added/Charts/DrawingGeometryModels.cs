@@ -21,7 +21,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
     }
 
-    /// <summary>As ReadPathPoints (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>A segment drawn through points (a:moveTo, a:lnTo, a:quadBezTo, a:cubicBezTo): its kind (b) and its points (a, a:pt).</summary>
     internal class PathPointsSegment : PathSegment
     {
         /// <summary>the kind of segment the points draw (move, line, quadratic or cubic Bezier)</summary>
@@ -29,14 +29,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<Point2D2> a = new List<Point2D2>();
     }
 
-    /// <summary>As ReadPoint (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>A point of a geometry (a:pt, a:pos): x (c) and y (d), each a coordinate or a guide name, as written.</summary>
     internal class Point2D2
     {
         public string c;
         public string d;
     }
 
-    /// <summary>As ReadTextRect (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>The text rectangle of a geometry (a:rect): l (f), t (g), r (h) and b (i), each a coordinate or a guide name.</summary>
     internal class TextRectangle
     {
         public string f;
@@ -45,7 +45,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public string i;
     }
 
-    /// <summary>As ReadAdjustHandleXY (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>An XY adjust handle (a:ahXY): the guides it moves (i gdRefX, l gdRefY) and its position (h, a:pos).</summary>
     internal class AdjustHandleXY
     {
         public string i;
@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public Point2D2 h;
     }
 
-    /// <summary>As ReadAdjustHandlePolar (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>A polar adjust handle (a:ahPolar): the guides it moves (i gdRefR, l gdRefAng) and its position (h, a:pos).</summary>
     internal class AdjustHandlePolar
     {
         public string i;
@@ -61,28 +61,28 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public Point2D2 h;
     }
 
-    /// <summary>As ReadConnectionSite (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>A connection site (a:cxn): its angle (d, ang) and position (c, a:pos).</summary>
     internal class ConnectionSite
     {
         public string d;
         public Point2D2 c;
     }
 
-    /// <summary>As ReadAdjustHandleList (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>The adjust handles of a geometry (a:ahLst): the XY handles (c) and the polar handles (d), each in document order.</summary>
     internal class AdjustHandleList
     {
         public List<AdjustHandleXY> c = new List<AdjustHandleXY>();
         public List<AdjustHandlePolar> d = new List<AdjustHandlePolar>();
     }
 
-    /// <summary>As ReadConnectionSiteList (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>The connection sites of a geometry (a:cxnLst): the sites (c) in document order, and the reader's "dumy" flag (d).</summary>
     internal class ConnectionSiteList
     {
         public bool d;
         public List<ConnectionSite> c = new List<ConnectionSite>();
     }
 
-    /// <summary>As ReadPath (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>A path of a custom geometry (a:path): its width (i, w) and height (j, h), fill mode (k), stroke (l), extrusionOk (m) and its segments (g) in the order they are traced.</summary>
     internal class GeometryPath
     {
         public long i;
@@ -93,7 +93,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<PathSegment> g = new List<PathSegment>();
     }
 
-    /// <summary>As ReadDashSegment (ChartXmlReader.10.cs) fills it.</summary>
+    /// <summary>A stop of a custom dash (a:ds): the dash length (c, d) and the space after it (d, sp), as percentages.</summary>
     internal class DashSegment
     {
         public PercentageValue c;
