@@ -917,7 +917,7 @@ namespace GrapeCity.Documents.Excel
                         break;
                     case "algn":
                         var pe = reader.ReadContentAsString();
-                        oObj.ax = (TextJustification)Enum.Parse(typeof(TextJustification), pe);
+                        oObj.ax = (Drawing.OOModels.TextJustification)Enum.Parse(typeof(Drawing.OOModels.TextJustification), pe);
                         {
                         }
                         break;
