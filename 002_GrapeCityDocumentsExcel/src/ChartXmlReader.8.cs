@@ -586,9 +586,9 @@ namespace GrapeCity.Documents.Excel
 		/// makes ReadContentAsBoolean throw. Absent attributes keep the model defaults. Only extLst
 		/// is dispatched among the children.
 		/// </summary>
-		public static ConnectorShapeLocks ReadConnectorShapeLocks(XmlReader reader)
+		public static ShapeLocks ReadConnectorShapeLocks(XmlReader reader)
 		{
-			ConnectorShapeLocks locks = new ConnectorShapeLocks();
+			ShapeLocks locks = new ShapeLocks();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return locks;

@@ -89,22 +89,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public string b;
     }
 
-    /// <summary>The locks of a connector (a:cxnSpLocks): the flags it sets and its extensions.</summary>
-    internal class ConnectorShapeLocks
-    {
-        public bool NoGroup;
-        public bool NoSelect;
-        public bool NoRotate;
-        public bool NoChangeAspect;
-        public bool NoMove;
-        public bool NoResize;
-        public bool NoEditPoints;
-        public bool NoAdjustHandles;
-        public bool NoChangeArrowheads;
-        public bool NoChangeShapeType;
-        public ExtensionList ExtensionList;
-    }
-
     /// <summary>The chart a graphic frame shows (c:chart): its relationship id.</summary>
     internal class ChartReference
     {
