@@ -1339,7 +1339,7 @@ namespace GrapeCity.Documents.Excel
                                 var gdp = ReadChart(otherpart, context);
                                 foreach (var gard in granr)
                                 {
-                                    gard.GraphicData.Chart = gdp;
+                                    gard.GraphicData.f.e = gdp;
                                 }
                             }
 
@@ -1378,7 +1378,7 @@ namespace GrapeCity.Documents.Excel
                                 var gdp = ReadChart(otherpart, context);
                                 foreach (var gard in granr)
                                 {
-                                    gard.GraphicData.Chart = gdp;
+                                    gard.GraphicData.f.e = gdp;
                                 }
                             }
                         }

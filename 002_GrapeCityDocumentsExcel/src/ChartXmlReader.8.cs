@@ -491,9 +491,9 @@ namespace GrapeCity.Documents.Excel
 		/// Reads a graphicData element: its uri attribute and the chart, slicer and timeslicer
 		/// references. A repeated reference keeps the last one.
 		/// </summary>
-		public static ChartFrame ReadGraphicDataContent(XmlReader reader)
+		public static GraphicData ReadGraphicDataContent(XmlReader reader)
 		{
-			ChartFrame frame = new ChartFrame();
+			GraphicData frame = new GraphicData();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return frame;
@@ -522,13 +522,13 @@ namespace GrapeCity.Documents.Excel
 					switch (reader.LocalName)
 					{
 						case "chart":
-							frame.Chart = ReadChartReference(reader);
+							frame.f = ReadChartReference(reader);
 							break;
 						case "slicer":
-							frame.Slicer = ReadSlicerReference(reader);
+							frame.i = ReadSlicerReference(reader);
 							break;
 						case "timeslicer":
-							frame.TimeSlicer = ReadTimeSlicerReference(reader);
+							frame.j = ReadTimeSlicerReference(reader);
 							break;
 					}
 				}
@@ -1170,9 +1170,9 @@ namespace GrapeCity.Documents.Excel
 		/// Only the id attribute is kept, as a string. Any content is walked and discarded, so the
 		/// reader ends on the end tag like the other readers.
 		/// </summary>
-		public static ChartReference ReadChartReference(XmlReader reader)
+		public static fst ReadChartReference(XmlReader reader)
 		{
-			ChartReference chart = new ChartReference();
+			fst chart = new fst();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 			{
 				return chart;
@@ -1181,7 +1181,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "id")
 				{
-					chart.Id = reader.ReadContentAsString();
+					chart.f = reader.ReadContentAsString();
 				}
 			}
 			reader.MoveToElement();
@@ -1255,9 +1255,9 @@ namespace GrapeCity.Documents.Excel
 		/// Only graphicData elements are dispatched. The wrapping element's attributes and other
 		/// children are ignored.
 		/// </summary>
-		public static GraphicData ReadGraphicData(XmlReader reader)
+		public static ShapeTextBody ReadGraphicData(XmlReader reader)
 		{
-			GraphicData graphic = new GraphicData();
+			ShapeTextBody graphic = new ShapeTextBody();
 			if (reader.IsEmptyElement)
 			{
 				return graphic;
@@ -1273,7 +1273,7 @@ namespace GrapeCity.Documents.Excel
 				// other elements are walked rather than skipped.
 				if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "graphicData")
 				{
-					graphic.Data = ReadGraphicDataContent(reader);
+					graphic.b = ReadGraphicDataContent(reader);
 				}
 				if (reader.Depth <= depth)
 				{

@@ -89,12 +89,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public string b;
     }
 
-    /// <summary>The chart a graphic frame shows (c:chart): its relationship id.</summary>
-    internal class ChartReference
-    {
-        public string Id;
-    }
-
     /// <summary>A data label's text holder: its text (b, tx).</summary>
     internal class ChartTextElement
     {
