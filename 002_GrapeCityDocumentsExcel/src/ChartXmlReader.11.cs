@@ -274,10 +274,10 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             if (reader.IsEmptyElement)
                 return result;
-            // s.ba is replaced only for a non-empty element. An empty fontRef therefore leaves
-            // s.ba as the constructor set it.
-            result.s.ba = new GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference();
-            var color = result.s.ba;
+            // s is replaced only for a non-empty element. An empty fontRef therefore leaves
+            // s as the constructor set it.
+            result.s = new ColorEntry();
+            var color = result.s;
             var depth = reader.Depth;
             while (reader.Read())
             {
@@ -288,30 +288,30 @@ namespace GrapeCity.Documents.Excel
                     switch (reader.LocalName)
                     {
                         case "scrgbClr":
-                            color.afp = ChartXmlReader.ReadRgbColor(reader);
+                            color.afk = ChartXmlReader.ReadRgbColor(reader);
                             // Each colour is stored both in the colour reference and in the
                             // matching field of result, k to p. Keep the two assignments together.
-                            result.k = color.afp;
+                            result.k = color.afk;
                             break;
                         case "srgbClr":
-                            color.afq = ChartXmlReader.ReadExtendedColor(reader);
-                            result.l = color.afq;
+                            color.afl = ChartXmlReader.ReadExtendedColor(reader);
+                            result.l = color.afl;
                             break;
                         case "hslClr":
-                            color.afr = ChartXmlReader.ReadHslColor(reader);
-                            result.m = color.afr;
+                            color.afm = ChartXmlReader.ReadHslColor(reader);
+                            result.m = color.afm;
                             break;
                         case "sysClr":
-                            color.afs = ChartXmlReader.ReadSystemColor(reader);
-                            result.n = color.afs;
+                            color.afn = ChartXmlReader.ReadSystemColor(reader);
+                            result.n = color.afn;
                             break;
                         case "schemeClr":
-                            color.aft = ChartXmlReader.ReadPresetColor(reader);
-                            result.o = color.aft;
+                            color.afo = ChartXmlReader.ReadPresetColor(reader);
+                            result.o = color.afo;
                             break;
                         case "prstClr":
-                            color.afu = ChartXmlReader.ReadColorTransform2(reader);
-                            result.p = color.afu;
+                            color.afp = ChartXmlReader.ReadColorTransform2(reader);
+                            result.p = color.afp;
                             break;
                     }
                 }
