@@ -767,9 +767,9 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Series-level ext children are read as DataLabelsExtension, not ChartExtension.
 		/// </summary>
-		public static SeriesExtensionList ParseSeriesExtensionList(XmlReader reader)
+		public static DataLabelExtensionListModel ParseSeriesExtensionList(XmlReader reader)
 		{
-			SeriesExtensionList result = new SeriesExtensionList();
+			DataLabelExtensionListModel result = new DataLabelExtensionListModel();
 			if (reader.IsEmptyElement && !reader.HasAttributes)
 				return result;
 			if (reader.IsEmptyElement)
@@ -786,10 +786,10 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "ext":
-							result.Extensions.Add(ParseDataLabelsExtension(reader));
+							result.c.Add(ParseDataLabelsExtension(reader));
 							break;
 						case "dumy":
-							result.Dummy = reader.ReadElementContentAsBoolean();
+							result.d = reader.ReadElementContentAsBoolean();
 							noRead = true;
 							break;
 					}
@@ -804,15 +804,15 @@ namespace GrapeCity.Documents.Excel
 		/// <summary>
 		/// Reads a data-label ext: its uri attribute, then layout, leader line and shape children.
 		/// </summary>
-		public static ChartExtensionModel ParseDataLabelsExtension(XmlReader reader)
+		public static DataLabelExtensionModel ParseDataLabelsExtension(XmlReader reader)
 		{
-			ChartExtensionModel result = new ChartExtensionModel();
+			DataLabelExtensionModel result = new DataLabelExtensionModel();
 			if (!reader.IsEmptyElement || reader.HasAttributes)
 			{
 				while (reader.MoveToNextAttribute())
 				{
 					if (reader.LocalName == "uri")
-						result.h = reader.ReadContentAsString();
+						result.l = reader.ReadContentAsString();
 				}
 				reader.MoveToElement();
 			}
@@ -830,19 +830,19 @@ namespace GrapeCity.Documents.Excel
 					switch(reader.LocalName)
 					{
 						case "layout":
-							result.e = ReadChartLayout(reader);
+							result.g = ReadChartLayout(reader);
 							break;
 						case "showLeaderLines":
-							result.ShowLeaderLines = ReadBooleanValue(reader);
+							result.i = ReadBooleanValue(reader);
 							break;
 						case "showDataLabelsRange":
-							result.g = ReadBooleanValue(reader);
+							result.h = ReadBooleanValue(reader);
 							break;
 						case "spPr":
-							result.ShapeProperties = ReadShapeProperties(reader);
+							result.k = ReadShapeProperties(reader);
 							break;
 						case "leaderLines":
-							result.LeaderLines = ReadSeriesFormat(reader);
+							result.j = ReadSeriesFormat(reader);
 							break;
 					}
 				}

@@ -32,13 +32,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public byte Style;
     }
 
-    /// <summary>A series' extension list (extLst): its extensions (ext) and the reader's "dumy" flag.</summary>
-    internal class SeriesExtensionList
-    {
-        public bool Dummy;
-        public List<ChartExtensionModel> Extensions = new List<ChartExtensionModel>();
-    }
-
     /// <summary>The range (sqref) of a conditional format, as ParseConditionalFormatRange reads it.</summary>
     internal class ConditionalFormatRange
     {
