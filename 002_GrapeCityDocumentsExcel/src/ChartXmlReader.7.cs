@@ -452,9 +452,9 @@ namespace GrapeCity.Documents.Excel
             reader.MoveToElement();
             return result;
         }
-        public static PivotDisplayOptions ReadPivotDisplayOptions(XmlReader reader)
+        public static DataDisplayOptionsModel ReadPivotDisplayOptions(XmlReader reader)
         {
-            var result = new PivotDisplayOptions();
+            var result = new DataDisplayOptionsModel();
             if (reader.IsEmptyElement && !reader.HasAttributes) { return result; }
             if (reader.IsEmptyElement) { return result; }
             var depth = reader.Depth;
@@ -465,7 +465,7 @@ namespace GrapeCity.Documents.Excel
                 if (reader.Depth <= depth) { break; }
                 // This is the only child read. All other content is skipped.
                 if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "dispNaAsBlank") {
-                    result.b = ReadBooleanValue(reader);
+                    result.DisplayNaAsBlank = ReadBooleanValue(reader).Value;
                 }
                 if (reader.Depth <= depth) { break; }
             }

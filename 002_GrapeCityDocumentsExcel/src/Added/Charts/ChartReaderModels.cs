@@ -160,12 +160,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public List<DataPointEntry> b = new List<DataPointEntry>();
     }
 
-    /// <summary>A pivot chart's data display options (b: its one flag).</summary>
-    internal class PivotDisplayOptions
-    {
-        public BooleanValue b;
-    }
-
     /// <summary>A chart colour style: its id (u), its colours by kind (l..q: scrgbClr, srgbClr, hslClr, sysClr, schemeClr, prstClr), its variations (r) and extensions (s).</summary>
     internal class ColorSet
     {
