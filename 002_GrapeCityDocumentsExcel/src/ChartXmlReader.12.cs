@@ -432,7 +432,7 @@ namespace GrapeCity.Documents.Excel
 						if (anchor == null)
 							anchor = content.a.k;
                         if (anchor != null)
-                            anchor.z = content;
+                            anchor.OOContent = content;
                         else
                             f.d.Add(content);
                         break;
@@ -585,7 +585,7 @@ namespace GrapeCity.Documents.Excel
                             f.e.Add((IParagraphItem)ReadOfficeMathInline(a));
                         break;
 					case "endParaRPr":
-						f.f = ReadRunProperties2(a);
+						f.EndParagraphRunProperties = ReadRunProperties2(a);
 						break;
 				}
 
