@@ -1599,7 +1599,7 @@ namespace GrapeCity.Documents.Excel
                     {
                         case "prstTxWarp":
                             {
-                                result.PresetTextWarp = ChartXmlReader.ReadPresetWarpGeometry(reader);
+                                result.PrstTxWarp = ChartXmlReader.ReadPresetWarpGeometry(reader);
                                 break;
                             }
 

@@ -187,13 +187,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public EffectContainer d;
     }
 
-    /// <summary>A preset text warp (a:prstTxWarp): its preset (d, prst, kept as the file's text) and its adjust values (c, avLst).</summary>
-    internal class PresetWarpGeometry
-    {
-        public string d;
-        public GuideList c;
-    }
-
     /// <summary>
     /// An equation inline in a paragraph of shape text (the "m" element): its equation paragraphs (c,
     /// m:oMathPara) and equations (d, m:oMath), as ReadOfficeMathInline (ChartXmlReader.12.cs)

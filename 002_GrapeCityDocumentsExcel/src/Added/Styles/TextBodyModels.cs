@@ -58,7 +58,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
 
         public ParagraphProperties Level9ParagraphProperties;
 
-        public List<ExtensionModel> ExtensionList;
+        public ExtensionList ExtensionList;
     }
 }
 
