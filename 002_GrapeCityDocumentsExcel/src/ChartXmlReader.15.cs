@@ -917,7 +917,7 @@ namespace GrapeCity.Documents.Excel
                         break;
                     case "algn":
                         var pe = reader.ReadContentAsString();
-                        oObj.ax = (TextJustification)Enum.Parse(typeof(TextJustification), pe);
+                        oObj.ax = (Drawing.OOModels.TextJustification)Enum.Parse(typeof(Drawing.OOModels.TextJustification), pe);
                         {
                         }
                         break;
@@ -1339,7 +1339,7 @@ namespace GrapeCity.Documents.Excel
                                 var gdp = ReadChart(otherpart, context);
                                 foreach (var gard in granr)
                                 {
-                                    gard.GraphicData.Chart = gdp;
+                                    gard.GraphicData.f.e = gdp;
                                 }
                             }
 
@@ -1378,7 +1378,7 @@ namespace GrapeCity.Documents.Excel
                                 var gdp = ReadChart(otherpart, context);
                                 foreach (var gard in granr)
                                 {
-                                    gard.GraphicData.Chart = gdp;
+                                    gard.GraphicData.f.e = gdp;
                                 }
                             }
                         }
