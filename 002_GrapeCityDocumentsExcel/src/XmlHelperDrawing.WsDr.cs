@@ -601,7 +601,7 @@ namespace GrapeCity.Documents.Excel
         }
         if (listStyle.ExtensionList != null)
         {
-          WriteList(writer, "a", "extLst", ANamespaceUri, listStyle.ExtensionList, context);
+          w(writer, "a", "extLst", ANamespaceUri, listStyle.ExtensionList, context);
         }
       }
       writer.WriteEndElement();
