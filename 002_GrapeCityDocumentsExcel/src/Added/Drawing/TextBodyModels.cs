@@ -85,7 +85,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// wrapping, insets in EMUs, columns, anchoring, autofit, 3-D and extensions. The chart code
     /// and the drawing part writer name some of them differently; both names reach one value.
     /// </summary>
-    internal class BodyProperties
+    internal partial class BodyProperties
     {
         private bool useParagraphSpacing;
         private TextDirection3? vertical;
