@@ -8,10 +8,33 @@ namespace GrapeCity.Documents.Excel
     /// <summary>The drawing part writer's effect list (a:effectLst) under the letter the part writer calls it by.</summary>
     internal partial class DrawingPartWriter
     {
-        /// <summary>effectLst: glow, inner shadow, outer shadow, preset shadow, reflection and soft edge, in the schema's order.</summary>
+        /// <summary>effectLst: blur, fill overlay, glow, inner shadow, outer shadow, preset shadow, reflection and soft edge, in the schema's order.</summary>
         internal static void ke(XmlWriter writer, string prefix, string localName, string ns, EffectList effects, DrawingContext context)
         {
             WriteStartElement(writer, prefix, localName, ns);
+            if (effects.i != null)
+            {
+                WriteStartElement(writer, "a", "blur", ANamespaceUri);
+                WriteLong(writer, "rad", effects.i.c, 0);
+                if (!effects.i.d)
+                {
+                    writer.WriteAttributeString("grow", "0");
+                }
+                writer.WriteEndElement();
+            }
+            if (effects.j != null)
+            {
+                WriteStartElement(writer, "a", "fillOverlay", ANamespaceUri);
+                if (effects.j.b != null)
+                {
+                    writer.WriteAttributeString("blend", effects.j.b);
+                }
+                if (effects.j.c != null && effects.j.c.b != null)
+                {
+                    ag(writer, "a", "solidFill", ANamespaceUri, effects.j.c.b);
+                }
+                writer.WriteEndElement();
+            }
             if (effects.k != null)
             {
                 WriteStartElement(writer, "a", "glow", ANamespaceUri);
