@@ -7,7 +7,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// null for the workbook's default) and its shown text (di). BuildPage puts the drawing of the
     /// content in ModelContent; Build gives it (the view is built again when it was marked dirty).
     /// </summary>
-    internal abstract class CellView : ViewModelItem
+    internal abstract partial class CellView : ViewModelItem
     {
         /// <summary>The print context the cell is laid out in.</summary>
         public PrintContext ef_;
@@ -65,7 +65,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// The view of a cell that shows a value (b): the value as the cell holds it (a number, a text,
     /// rich text runs, a picture in the cell). The kinds of value lay it out their own way.
     /// </summary>
-    internal abstract class ValueCell : CellView
+    internal abstract partial class ValueCell : CellView
     {
         /// <summary>The cell's value.</summary>
         public object b;
