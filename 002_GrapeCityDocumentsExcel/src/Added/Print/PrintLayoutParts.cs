@@ -97,7 +97,7 @@ namespace GrapeCity.Documents.Excel.ViewModel
     /// the gridlines when the page settings print them. A merged area is drawn once over its whole
     /// extent and clipped to the block. Sizes are multiplied by Zoom.
     /// </summary>
-    internal class CellLayoutPass : ViewModelItem
+    internal partial class CellLayoutPass : ViewModelItem
     {
         internal const string DefaultFontName = "Calibri";
         private const double DefaultFontSize = 11d;
