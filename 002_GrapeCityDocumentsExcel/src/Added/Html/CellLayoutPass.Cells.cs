@@ -98,6 +98,11 @@ namespace GrapeCity.Documents.Excel.ViewModel
                         // An indent level is three character widths (as AddText places it).
                         view.c = cell.IndentLevel * 7.5d * this.Zoom;
                     }
+                    IOutlineColumn outline = this.context.Worksheet.OutlineColumn;
+                    if (outline != null && outline.ColumnIndex == cell.Column)
+                    {
+                        view.dj = new CellOutlineControls { j = outline.ShowCheckBox, l = outline.ShowIndicator, q = outline.ShowImage };
+                    }
                     this.cellViews[c - this.firstColumn, r - this.firstRow] = view;
                     if (!string.IsNullOrEmpty(text) && !cell.WrapText && !cell.MergeCells)
                     {

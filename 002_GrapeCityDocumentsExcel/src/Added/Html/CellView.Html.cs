@@ -18,6 +18,9 @@ namespace GrapeCity.Documents.Excel.ViewModel
         /// <summary>The cell shows its icon or data bar alone, without its value.</summary>
         public bool b;
 
+        /// <summary>The outline column's controls drawn before the cell's text (null: the cell is not in the outline column).</summary>
+        public CellOutlineControls dj;
+
         /// <summary>
         /// The horizontal alignment of a cell: its own; for General, stacked text (255) is centred,
         /// text turned up (1 to 89) goes left, text turned down (91 to 179) right, at 90 or 180 it
@@ -85,5 +88,22 @@ namespace GrapeCity.Documents.Excel.ViewModel
         public IconSetType2 a;
 
         public int b;
+    }
+
+    /// <summary>
+    /// The controls the sheet's outline column (IOutlineColumn) draws in one of its cells, left to
+    /// right before the text: the expand or collapse indicator (l), the check box (j) and the
+    /// level's image (q).
+    /// </summary>
+    internal sealed class CellOutlineControls
+    {
+        /// <summary>A check box is drawn.</summary>
+        public bool j;
+
+        /// <summary>The expand or collapse indicator is drawn.</summary>
+        public bool l;
+
+        /// <summary>The level's image is drawn.</summary>
+        public bool q;
     }
 }
