@@ -136,5 +136,16 @@ namespace GrapeCity.Documents.Excel
     {
         QRCode,
         DataMatrix,
+        // The nine linear and stacked kinds the barcode view builder (PDF/BarcodeViewBuilder.cs) draws, in
+        // its order, named as it names their symbologies; their functions are BC_ + the name upper-cased.
+        Pdf417,
+        EAN13,
+        EAN8,
+        GS1_128,
+        Code128,
+        Code93,
+        Code39,
+        Codabar,
+        Code49,
     }
 }

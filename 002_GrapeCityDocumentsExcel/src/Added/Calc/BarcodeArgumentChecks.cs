@@ -8,7 +8,8 @@ using System.Globalization;
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// The argument checks the barcode functions (BC_QRCODE, BC_DATAMATRIX) share. A failed check
+    /// The argument checks and readers the barcode functions (BC_QRCODE, BC_DATAMATRIX, BC_PDF417 and the
+    /// linear ones) share. A failed check
     /// sets #VALUE! on the call and returns false.
     /// </summary>
     internal static class FunctionArgChecks
@@ -65,6 +66,37 @@ namespace GrapeCity.Documents.Excel.Functions
                 Right = Side(state, args, index + 1),
                 Top = Side(state, args, index + 2),
                 Bottom = Side(state, args, index + 3),
+            };
+        }
+
+        /// <summary>
+        /// A linear barcode's caption font from six arguments from index on, in BarcodeFont's JSON
+        /// order (font family, font style, font weight, text decoration, text align, font size); null,
+        /// as the barcode models leave it, when none of the six is given, so the renderer's caption
+        /// font applies.
+        /// </summary>
+        public static BarcodeFont ReadFont(ICalcState state, IEvaluationContext args, int index)
+        {
+            bool given = false;
+            for (int i = index; i < index + 6; i++)
+            {
+                if (!args.IsMissing(i) && !args.IsOmitted(i))
+                {
+                    given = true;
+                }
+            }
+            if (!given)
+            {
+                return null;
+            }
+            return new BarcodeFont
+            {
+                FontFamily = args.GetText(state, index),
+                FontStyle = args.GetText(state, index + 1),
+                FontWeight = args.GetText(state, index + 2),
+                TextDecoration = args.GetText(state, index + 3),
+                TextAlign = args.GetText(state, index + 4),
+                FontSize = (int)args.GetNumber(state, index + 5),
             };
         }
 

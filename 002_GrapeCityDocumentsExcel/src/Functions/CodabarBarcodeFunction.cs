@@ -1,0 +1,62 @@
+// SpreadsheetDocument's static constructor registers the nine linear and stacked barcode functions by
+// their hidden names gvk..gvs; matched on order: gvk..gvs are taken as the nine kinds in the order the
+// barcode view builder (PDF/BarcodeViewBuilder.cs) draws them, the same order as the BarcodeType members.
+global using gvr = GrapeCity.Documents.Excel.Functions.CodabarBarcodeFunction;
+
+namespace GrapeCity.Documents.Excel.Functions
+{
+    /// <summary>
+    /// BC_CODABAR: a Codabar (the view builder's CodabarBarcode) barcode as a cell value. Arguments as
+    /// BC_QRCODE's and BC_DATAMATRIX's: the data, colour and background colour, then the options of the
+    /// model in the order its ToJson writes them (showLabel, labelPosition, checkDigit, nwRatio, font),
+    /// each defaulting to the model's own default, then the quiet zone (left, right, top, bottom).
+    /// </summary>
+    internal class CodabarBarcodeFunction : ElementFunction
+    {
+        public CodabarBarcodeFunction() : base(
+            "BC_CODABAR")
+        {
+            RequiredArguments=new ParameterList(
+                new ParameterDescriptor(ExpectedValueTypes.Text), // data
+                new ParameterDescriptor(ExpectedValueTypes.Text, "black", false, false), // color
+                new ParameterDescriptor(ExpectedValueTypes.Text, "white", false, false), // background color
+                new ParameterDescriptor(ExpectedValueTypes.Logical, false, false, false), // showLabel
+                new ParameterDescriptor(ExpectedValueTypes.Text, "", false, false), // labelPosition
+                new ParameterDescriptor(ExpectedValueTypes.Text, "", false, false), // checkDigit
+                new ParameterDescriptor(ExpectedValueTypes.Text, "", false, false), // nwRatio
+                new ParameterDescriptor(ExpectedValueTypes.Text, "", false, false), // font family (font)
+                new ParameterDescriptor(ExpectedValueTypes.Text, "", false, false), // font style
+                new ParameterDescriptor(ExpectedValueTypes.Text, "", false, false), // font weight
+                new ParameterDescriptor(ExpectedValueTypes.Text, "", false, false), // text decoration
+                new ParameterDescriptor(ExpectedValueTypes.Text, "", false, false), // text align
+                new ParameterDescriptor(ExpectedValueTypes.Number, 0, false, false), // font size
+                new ParameterDescriptor(ExpectedValueTypes.Number), // quiet zone
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number),
+                new ParameterDescriptor(ExpectedValueTypes.Number));
+        }
+
+        protected override CalcValue EvaluateValue(ICalcState a, IEvaluationContext b)
+        {
+            if (!FunctionArgChecks.l(a, b))
+            {
+                return default;
+            }
+            CodabarBarcode result=new CodabarBarcode();
+            ((BarcodeBase)result).Kind=BarcodeType.Codabar;
+            ((BarcodeBase)result).Text=b.GetText(a, 0);
+            ((BarcodeBase)result).Color=b.GetText(a, 1);
+            ((BarcodeBase)result).BackgroundColor=b.GetText(a, 2);
+            result.Kind=b.GetFlag(a, 3);
+            result.Color=b.GetText(a, 4);
+            result.BackgroundColor=b.GetText(a, 5);
+            result.Text=b.GetText(a, 6);
+            result.QuietZone=FunctionArgChecks.ReadFont(a, b, 7);
+            ((BarcodeBase)result).QuietZone=FunctionArgChecks.d(a, b, 13);
+            return new CalcValue()
+            {
+                ObjectValue=result
+            };
+        }
+    }
+}
