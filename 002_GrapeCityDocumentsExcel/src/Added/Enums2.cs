@@ -141,7 +141,7 @@ namespace GrapeCity.Documents.Excel
         Pdf417,
         EAN13,
         EAN8,
-        GS1_128,
+        GS1128,
         Code128,
         Code93,
         Code39,

@@ -6,7 +6,7 @@ global using gvn = GrapeCity.Documents.Excel.Functions.Gs1128BarcodeFunction;
 namespace GrapeCity.Documents.Excel.Functions
 {
     /// <summary>
-    /// BC_GS1_128: a GS1-128, UCC/EAN-128 (the view builder's BasicLabelBarcode) barcode as a cell
+    /// BC_GS1128: a GS1-128 barcode (the API's IGS1128; the view builder's BasicLabelBarcode, drawn as UCC/EAN-128) as a cell
     /// value. Arguments as BC_QRCODE's and BC_DATAMATRIX's: the data, colour and background colour,
     /// then the options of the model in the order its ToJson writes them (showLabel, labelPosition,
     /// font), each defaulting to the model's own default, then the quiet zone (left, right, top,
@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Excel.Functions
     internal class Gs1128BarcodeFunction : ElementFunction
     {
         public Gs1128BarcodeFunction() : base(
-            "BC_GS1_128")
+            "BC_GS1128")
         {
             RequiredArguments=new ParameterList(
                 new ParameterDescriptor(ExpectedValueTypes.Text), // data
@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Excel.Functions
                 return default;
             }
             BasicLabelBarcode result=new BasicLabelBarcode();
-            ((BarcodeBase)result).Kind=BarcodeType.GS1_128;
+            ((BarcodeBase)result).Kind=BarcodeType.GS1128;
             ((BarcodeBase)result).Text=b.GetText(a, 0);
             ((BarcodeBase)result).Color=b.GetText(a, 1);
             ((BarcodeBase)result).BackgroundColor=b.GetText(a, 2);
