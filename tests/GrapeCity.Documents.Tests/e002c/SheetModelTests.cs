@@ -37,7 +37,8 @@ namespace GrapeCity.Documents.Tests.e002c
             Assert.False(set.b(9));
         }
 
-        // The built-in number formats stand by id (index = id - 1) as the style sheet loads them;
+        // The built-in number formats stand by id (index = id - 1) as the style sheet loads them (an id
+        // without a code of its own, 23 to 36, shows as General);
         // a culture with another currency writes its own codes for the currency ids.
         [Fact]
         public void BuiltInFormatsStandByIdWithTheCulturesCurrency()
@@ -47,7 +48,7 @@ namespace GrapeCity.Documents.Tests.e002c
             Assert.Equal("m/d/yyyy", invariant.StandardFormats[13]);
             Assert.Equal("h:mm AM/PM", invariant.StandardFormats[17]);
             Assert.Equal("@", invariant.cp[48]);
-            Assert.Null(invariant.cp[26]);
+            Assert.Equal("General", invariant.cp[26]);
             Assert.StartsWith("\"$\"#,##0.00_)", invariant.cp[6]);
             Assert.Null(invariant.CustomFormatCodes);
 
