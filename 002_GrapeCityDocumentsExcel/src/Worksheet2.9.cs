@@ -912,8 +912,8 @@ namespace GrapeCity.Documents.Excel
             if (d.Count == 0)
                 return;
             StringBuilder e = new StringBuilder();
-            e.AppendLine(string.Format(LocalizedMessages.SheetInvalidReferencesText, a.Name));
-            e.AppendLine(LocalizedMessages.InvalidReferenceListText);
+            e.AppendLine(string.Format(LocalizedMessages.ExceptionCopySheetError, a.Name));
+            e.AppendLine(LocalizedMessages.ExceptionSheetNotFoundInTargetWorkbook);
             foreach (var item in d)
             {
                 e.AppendLine(item.ToString());
