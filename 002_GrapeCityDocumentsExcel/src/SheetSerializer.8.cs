@@ -332,7 +332,7 @@ namespace GrapeCity.Documents.Excel
                                 {
                                     try
                                     {
-                                        value = ((IFormulaService)sheet.Formulas).Parse(formula, row, column, FormulaKind.General).Evaluate();
+                                        value = ((IFormulaService)sheet.Formulas).Evaluate(formula, row, column, kind: FormulaKind.General) ?? value;
                                     }
                                     catch (Exception ex)
                                     {
