@@ -54,7 +54,7 @@ namespace GrapeCity.Documents.Excel
                 top = FontMetrics.PixelsToPoints(picture.Top);
                 bottom = FontMetrics.PixelsToPoints(picture.Top + picture.Height);
             }
-            writer.WriteProperty("name", picture.aq(picture.Name));
+            writer.WriteProperty("name", picture.MakeUniqueName(picture.Name));
             writer.WriteProperty("x", left);
             writer.WriteProperty("y", top);
             // Width and height come from edge differences, so both paths report size in points.

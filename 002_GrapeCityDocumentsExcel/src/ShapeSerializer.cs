@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Excel
             var absolutModel = shape.ToModel(shape.jk_.Workbook, true);
             writer.WriteStartObject();
             if (shape.Name != null)
-                writer.WriteProperty("name", shape.aq(shape.Name.Replace("\"", "\\\"")));
+                writer.WriteProperty("name", shape.MakeUniqueName(shape.Name.Replace("\"", "\\\"")));
 
             writer.WriteProperty("canPrint", shape.aed);
             writer.WriteProperty("isLocked", shape.r);

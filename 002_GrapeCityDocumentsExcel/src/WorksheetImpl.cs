@@ -2157,6 +2157,11 @@ namespace GrapeCity.Documents.Excel
             get { return this.CoreHost.aao; }
         }
 
+        System.Collections.Generic.HashSet<string> Drawing.IDrawingHost.aak
+        {
+            get { return this.CoreHost.aak; }
+        }
+
         Drawing.IControlShapeSheet Drawing.IDrawingHost.ControlSheet
         {
             get { return this.CoreHost.ControlSheet; }

@@ -23,6 +23,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ICoreHost IDrawingHost.aaj => this.SheetHost is IDrawingHost h ? h.aaj : null;
 
+        HashSet<string> IDrawingHost.aak => this.SheetHost is IDrawingHost h ? h.aak : null;
+
         eyo IDrawingHost.po => this.SheetHost is IDrawingHost h ? h.po : null;
 
         ShapeCollection IDrawingHost.Shapes => this.SheetHost is IDrawingHost h ? h.Shapes : null;

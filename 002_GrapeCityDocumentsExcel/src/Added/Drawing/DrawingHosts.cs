@@ -16,6 +16,12 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         ICoreHost aaj { get; }
 
+        /// <summary>
+        /// The shape names already handed out while the sheet is written (Shape2.MakeUniqueName adds
+        /// each one it returns; the sheet's writer lets them go when the sheet is written).
+        /// </summary>
+        HashSet<string> aak { get; }
+
         eyo po { get; }
 
         ShapeCollection Shapes { get; }
