@@ -3765,7 +3765,7 @@ namespace GrapeCity.Documents.Excel
                     SlicerCache4 cache = (SlicerCache4)(object)((SlicerCacheList)this.Pictures.qe)[shape.qm];
                     if (cache != null && cache.Filter != null)
                     {
-                        ids.Add(cache.Filter.m);
+                        ids.Add(cache.Filter.Limit);
                     }
                 }
             }
