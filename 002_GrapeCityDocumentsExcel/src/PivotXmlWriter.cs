@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Excel
     /// in the same order. That order is what keeps the numeric suffix of each part name consistent
     /// across the separate passes, so the enumeration order must not change between them.
     /// </summary>
-    internal static class PivotXmlWriter
+    internal static partial class PivotXmlWriter
     {
         /// <summary>
         /// Writes one pivotCacheDefinition{n}.xml.rels per cache. n is the cache's 1-based position
