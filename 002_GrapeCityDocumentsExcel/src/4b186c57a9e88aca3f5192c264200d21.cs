@@ -13,7 +13,7 @@ namespace GrapeCity.Documents.Excel
 	/// Builds a workbook's part tree and writes it either as package entries or as one nested JSON
 	/// object.
 	/// </summary>
-	internal class WorkbookPackageWriter
+	internal partial class WorkbookPackageWriter
 	{
 		public static IPackageOpener PackageOpener
 		{

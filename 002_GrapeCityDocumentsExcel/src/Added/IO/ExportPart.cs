@@ -181,7 +181,37 @@ namespace GrapeCity.Documents.Excel
             WriteAttributes(writer);
             WriteElement(writer);
             WriteContent(writer);
-            WriteRelationships(writer);
+            WriteRelationshipList(writer);
+            writer.EndObject();
+        }
+
+        /// <summary>
+        /// The part's relationships (<see cref="WriteRelationships"/>, one Relationship object
+        /// each) under "rels" as a Relationships element, as the part readers read them; left
+        /// out when the part has none.
+        /// </summary>
+        private void WriteRelationshipList(JsonWriterBase writer)
+        {
+            string relationships;
+            using (MemoryStream text = new MemoryStream())
+            {
+                using (JsonWriterBase buffer = new JsonStreamWriter(text))
+                {
+                    buffer.BeginArray();
+                    WriteRelationships(buffer);
+                    buffer.EndArray();
+                }
+                relationships = new UTF8Encoding(false).GetString(text.ToArray());
+            }
+            if (relationships.Replace(" ", string.Empty) == "[]")
+            {
+                return;
+            }
+            writer.WritePropertyName2(XmlNames.RelsSuffix);
+            writer.BeginObject();
+            writer.WriteStringProperty(XmlNames.NodePrefix, XmlNames.RelationshipsElement);
+            writer.WritePropertyName2(XmlNames.ColorPrefix);
+            writer.WriteRawValue2(relationships);
             writer.EndObject();
         }
     }

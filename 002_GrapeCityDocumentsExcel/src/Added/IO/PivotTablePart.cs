@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Excel
     /// (the cache numbered by its place among the saved caches, as the package writer numbers the
     /// cache parts).
     /// </summary>
-    internal class PivotTablePart : ExportPart
+    internal class PivotTablePart : ExportPart, IXlsxPart
     {
         private const string CacheRelationship = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheDefinition";
 
@@ -75,7 +75,7 @@ namespace GrapeCity.Documents.Excel
                 using (XmlWriter writer = XmlWriter.Create(xml, new XmlWriterSettings { Encoding = new UTF8Encoding(false), CloseOutput = false }))
                 {
                     writer.WriteStartDocument(true);
-                    PivotXmlWriter.WritePivotTable(writer, this.document, this.table);
+                    WriteXml(writer);
                     writer.WriteEndDocument();
                 }
                 xml.Position = 0;
@@ -85,21 +85,40 @@ namespace GrapeCity.Documents.Excel
                     root = JObject.Parse(XmlElementForm.Read(reader, null).ToJson());
                 }
             }
+            JArray relationships = new JArray();
+            foreach (string[] relationship in GetRelationships())
+            {
+                relationships.Add(new JObject
+                {
+                    [XmlNames.NodePrefix] = "Relationship",
+                    ["Id"] = relationship[0],
+                    ["Type"] = relationship[1],
+                    ["Target"] = relationship[2]
+                });
+            }
+            if (relationships.Count > 0)
+            {
+                root[XmlNames.RelsSuffix] = new JObject { [XmlNames.NodePrefix] = XmlNames.RelationshipsElement, [XmlNames.ColorPrefix] = relationships };
+            }
+            byte[] text = new UTF8Encoding(false).GetBytes(root.ToString(Newtonsoft.Json.Formatting.None));
+            stream.Write(text, 0, text.Length);
+        }
+
+        /// <summary>The pivotTableDefinition element (a deferred table's snapshot is written once: its flag is cleared after).</summary>
+        public void WriteXml(XmlWriter writer)
+        {
+            PivotXmlWriter.WritePivotTable(writer, this.document, this.table);
+        }
+
+        /// <summary>The relationship to the table's cache definition (id, type, target, mode).</summary>
+        public IEnumerable<string[]> GetRelationships()
+        {
             List<PivotCache2> caches = ((PivotCacheSet)this.document.Styles).oy;
             int number = caches.IndexOf(this.table.cache) + 1;
             if (number > 0)
             {
-                JObject relationship = new JObject
-                {
-                    [XmlNames.NodePrefix] = "Relationship",
-                    ["Id"] = "rId1",
-                    ["Type"] = CacheRelationship,
-                    ["Target"] = "../pivotCache/pivotCacheDefinition" + number.ToString(System.Globalization.CultureInfo.InvariantCulture) + ".xml"
-                };
-                root[XmlNames.RelsSuffix] = new JObject { [XmlNames.NodePrefix] = XmlNames.RelationshipsElement, [XmlNames.ColorPrefix] = new JArray(relationship) };
+                yield return new[] { "rId1", CacheRelationship, "../pivotCache/pivotCacheDefinition" + number.ToString(System.Globalization.CultureInfo.InvariantCulture) + ".xml", null };
             }
-            byte[] text = new UTF8Encoding(false).GetBytes(root.ToString(Newtonsoft.Json.Formatting.None));
-            stream.Write(text, 0, text.Length);
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Xml;
 using GrapeCity.Documents.Excel.Drawing;
 using GrapeCity.Documents.Excel.Drawing.OOModels;
 
@@ -60,7 +61,7 @@ namespace GrapeCity.Documents.Excel.Writer
     /// the VML drawing reader takes them by (<see cref="VmlDocumentReader.AttributeLetters"/>, the
     /// client data entries by their names), so the part reads back into the same shapes.
     /// </summary>
-    internal class VmlDrawingPart2 : ExportPart
+    internal class VmlDrawingPart2 : ExportPart, IXlsxPart
     {
         private const string ImageRelationship = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/image";
 
@@ -76,8 +77,105 @@ namespace GrapeCity.Documents.Excel.Writer
 
         public override void WriteContent(Stream stream)
         {
-            XmlElementForm root = new XmlElementForm("xml");
             List<string[]> relationships = new List<string[]>();
+            XmlElementForm root = Build(relationships);
+            StringBuilder json = new StringBuilder(root.ToJson());
+            if (relationships.Count > 0)
+            {
+                XmlElementForm rels = new XmlElementForm(XmlNames.RelationshipsElement);
+                foreach (string[] relationship in relationships)
+                {
+                    XmlElementForm item = new XmlElementForm("Relationship");
+                    Attribute(item, "Id", relationship[0]);
+                    Attribute(item, "Type", relationship[1]);
+                    Attribute(item, "Target", relationship[2]);
+                    rels.Children.Add(item);
+                }
+                json.Length--;
+                json.Append(",\"").Append(XmlNames.RelsSuffix).Append("\":").Append(rels.ToJson()).Append('}');
+            }
+            byte[] text = new UTF8Encoding(false).GetBytes(json.ToString());
+            stream.Write(text, 0, text.Length);
+        }
+
+        /// <summary>
+        /// The part as VML markup (a package's legacy drawing part): the same elements, each in
+        /// its namespace (v: the shapes and their fill, stroke, shadow, path, text box and picture;
+        /// o: the lock; x: the client data and its entries; the text box's div in none).
+        /// </summary>
+        public void WriteXml(XmlWriter writer)
+        {
+            WriteVml(writer, Build(new List<string[]>()), true);
+        }
+
+        /// <summary>The part's relationships (id, type, target, mode), as <see cref="WriteContent(Stream)"/> writes them.</summary>
+        public IEnumerable<string[]> GetRelationships()
+        {
+            List<string[]> relationships = new List<string[]>();
+            Build(relationships);
+            return relationships;
+        }
+
+        private const string VmlNamespace = "urn:schemas-microsoft-com:vml";
+
+        private const string OfficeNamespace = "urn:schemas-microsoft-com:office:office";
+
+        private const string ExcelNamespace = "urn:schemas-microsoft-com:office:excel";
+
+        private static void WriteVml(XmlWriter writer, XmlElementForm element, bool root)
+        {
+            if (root)
+            {
+                writer.WriteStartElement(element.Name);
+                writer.WriteAttributeString("xmlns", "v", null, VmlNamespace);
+                writer.WriteAttributeString("xmlns", "o", null, OfficeNamespace);
+                writer.WriteAttributeString("xmlns", "x", null, ExcelNamespace);
+            }
+            else if (element.Name == "div")
+            {
+                writer.WriteStartElement(element.Name);
+            }
+            else if (element.Name == "lock")
+            {
+                writer.WriteStartElement("o", element.Name, OfficeNamespace);
+            }
+            else if (element.Name == "ClientData" || char.IsUpper(element.Name[0]))
+            {
+                writer.WriteStartElement("x", element.Name, ExcelNamespace);
+            }
+            else
+            {
+                writer.WriteStartElement("v", element.Name, VmlNamespace);
+            }
+            foreach (KeyValuePair<string, string> attribute in element.Attributes)
+            {
+                int colon = attribute.Key.IndexOf(':');
+                if (colon < 0)
+                {
+                    writer.WriteAttributeString(attribute.Key, attribute.Value);
+                    continue;
+                }
+                string prefix = attribute.Key.Substring(0, colon);
+                writer.WriteAttributeString(prefix, attribute.Key.Substring(colon + 1), prefix == "v" ? VmlNamespace : OfficeNamespace, attribute.Value);
+            }
+            foreach (object child in element.Children)
+            {
+                if (child is XmlElementForm form)
+                {
+                    WriteVml(writer, form, false);
+                }
+                else
+                {
+                    writer.WriteString((string)child);
+                }
+            }
+            writer.WriteEndElement();
+        }
+
+        /// <summary>The xml element of the part; the pictures' relationships are added to the list.</summary>
+        private XmlElementForm Build(List<string[]> relationships)
+        {
+            XmlElementForm root = new XmlElementForm("xml");
             HashSet<string> ids = new HashSet<string>();
             HashSet<int> types = new HashSet<int>();
             List<XmlElementForm> shapes = new List<XmlElementForm>();
@@ -114,23 +212,7 @@ namespace GrapeCity.Documents.Excel.Writer
             {
                 root.Children.Add(shape);
             }
-            StringBuilder json = new StringBuilder(root.ToJson());
-            if (relationships.Count > 0)
-            {
-                XmlElementForm rels = new XmlElementForm(XmlNames.RelationshipsElement);
-                foreach (string[] relationship in relationships)
-                {
-                    XmlElementForm item = new XmlElementForm("Relationship");
-                    Attribute(item, "Id", relationship[0]);
-                    Attribute(item, "Type", ImageRelationship);
-                    Attribute(item, "Target", relationship[1]);
-                    rels.Children.Add(item);
-                }
-                json.Length--;
-                json.Append(",\"").Append(XmlNames.RelsSuffix).Append("\":").Append(rels.ToJson()).Append('}');
-            }
-            byte[] text = new UTF8Encoding(false).GetBytes(json.ToString());
-            stream.Write(text, 0, text.Length);
+            return root;
         }
 
         /// <summary>Only pictures whose data is kept get a relationship; an id is written once.</summary>
@@ -139,7 +221,7 @@ namespace GrapeCity.Documents.Excel.Writer
             string path = base.Parent == null ? null : base.Parent.ImageRegistry.GetImagePath(image);
             if (id != null && path != null && ids.Add(id))
             {
-                relationships.Add(new[] { id, "../" + path });
+                relationships.Add(new[] { id, ImageRelationship, "../" + path, null });
             }
         }
 
