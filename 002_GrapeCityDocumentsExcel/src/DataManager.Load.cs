@@ -82,6 +82,12 @@ namespace GrapeCity.Documents.Excel
                 // that loading the sheets has just filled in.
                 ApplyCheckBoxStyles(book);
 
+                // With XlsxOpenOptions.DoNotAutoFitAfterOpened off (Merge), every sheet fits its rows and columns to their contents.
+                foreach (var t in book.Worksheets2)
+                {
+                    t.AutoFitRowsOnLayout = t.AutoFitColumnsOnLayout = !format.Merge;
+                }
+
                 if (format.IsNoFlag)
                 {
                     CustomXmlPartLoader.LoadCustomXmlParts(zipArchive, book);

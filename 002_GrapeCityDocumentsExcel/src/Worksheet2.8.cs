@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Excel{
         }
 
         object Worksheet3.to(CalcOperand ranges) {
-            return this.di(ranges);
+            return this.EvaluateConditionalStyles(ranges);
         }
         SizeD Worksheet3.se() {
             return this.PrintSetup.GetPageMargins();

@@ -221,7 +221,13 @@ namespace GrapeCity.Documents.Excel
 
         System.Tuple<AnchorCollection<double>, AnchorCollection<bool>> uq(IList<CellRange5> ranges, bool includeMerged) => ComputeRowHeights(ranges, includeMerged);
 
+        /// <summary>Whether the rows' heights are fitted to their contents whenever the row axis' sizes are built (RowModel; by the declared order after uq, the rows' fitted heights).</summary>
+        bool ur();
+
         AnchorCollection<double> us(IList<CellRange5> ranges) => ComputeColumnWidths(ranges);
+
+        /// <summary>Whether the columns' widths are fitted to their contents whenever the column axis' sizes are built (after us, the columns' fitted widths).</summary>
+        bool ut();
 
         /// <summary>The sheet's id in its workbook (the sheetId of the file; Worksheet2 keeps it as UsedRangeCount).</summary>
         int UsedRangeCount { get; }

@@ -14,5 +14,8 @@ namespace GrapeCity.Documents.Excel
         /// counted in visible indexes only (negative when index lies before start).
         /// </summary>
         int GetVisibleOffset(int start, int index) => GetHeightOffset(index) - GetHeightOffset(start);
+
+        /// <summary>Drops the outline levels of the rows (columns) index..index+count-1 (RowModel.ClearOutlineLevels).</summary>
+        void ClearOutlineLevels(int index, int count);
     }
 }

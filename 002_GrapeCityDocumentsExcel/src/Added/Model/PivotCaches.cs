@@ -140,5 +140,53 @@ namespace GrapeCity.Documents.Excel
                 cache.bc.ApplyRemove(block, shiftLeft);
             }
         }
+
+        /// <summary>
+        /// Cells of the sheet pasted onto destination (block after block): the caches whose
+        /// worksheet source on the sheet lies under the pasted cells were built from data the paste
+        /// replaced, so they are marked as needing a refresh (the cache's invalid flag).
+        /// </summary>
+        public void afg(CellRange5 source, CellRange5 destination, Worksheet2 sheet)
+        {
+            this.MarkReplaced(destination, sheet);
+        }
+
+        /// <summary>Cells of the sheet pasted at (row, column): as above, over the pasted block.</summary>
+        public void afg(CellRange5 source, int row, int column, Worksheet2 sheet)
+        {
+            this.MarkReplaced(new CellRange5(row, column, source.RowCount, source.ColumnCount), sheet);
+        }
+
+        /// <summary>
+        /// Cells of the sheet moved from source to (row, column): a source lying wholly within the
+        /// moved cells moves with them; one the move cut through or covered at its target lost data
+        /// it was built from and is marked as needing a refresh.
+        /// </summary>
+        public void CopyStyles(CellRange5 source, int row, int column, Worksheet2 sheet)
+        {
+            CellRange5 target = new CellRange5(row, column, source.RowCount, source.ColumnCount);
+            foreach (PivotCache2 cache in this.SourcesOn(sheet))
+            {
+                if (source.ContainsRange(cache.bc))
+                {
+                    cache.bc.Offset(column - source.Column, row - source.Row);
+                }
+                else if (cache.bc.Intersects(source) || cache.bc.Intersects(target))
+                {
+                    cache.IsInvalid = true;
+                }
+            }
+        }
+
+        private void MarkReplaced(CellRange5 cells, Worksheet2 sheet)
+        {
+            foreach (PivotCache2 cache in this.SourcesOn(sheet))
+            {
+                if (cache.bc.Intersects(cells))
+                {
+                    cache.IsInvalid = true;
+                }
+            }
+        }
     }
 }

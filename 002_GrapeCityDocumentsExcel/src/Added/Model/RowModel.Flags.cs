@@ -65,5 +65,15 @@ namespace GrapeCity.Documents.Excel
             }
             return covered >= count ? true : (bool?)null;
         }
+
+        /// <summary>
+        /// Drops the outline levels of the rows (columns) index..index+count-1: they read as level 0,
+        /// outside any group (the outline column's groups are built again from level 0).
+        /// </summary>
+        public void ClearOutlineLevels(int index, int count)
+        {
+            this.outlineLevels.ak(index, count);
+            this.InvalidateCaches();
+        }
     }
 }
