@@ -506,7 +506,7 @@ namespace GrapeCity.Documents.Excel
             }
             // Table renames are resolved only after every table and formula on the sheet has been
             // read, so references to old names can be updated together.
-            TableReader.ResolveTableRenames(sheet, tableNames);
+            Reader.TableReader.ResolveTableRenames(sheet, tableNames);
             // Names are refreshed with the sheet's final name, since "name" may appear anywhere
             // among the properties.
             sheet.Formulas.Names.UpdateSheetName(sheet.Name);
@@ -887,7 +887,7 @@ namespace GrapeCity.Documents.Excel
                             }
                         case "tables":
                             reader.Read();
-                            TableReader.ReadTables(sheet, tableNames, reader, HasFilterState(), null);
+                            Reader.TableReader.ReadTables(sheet, tableNames, reader, HasFilterState(), null);
                             continue;
                         case "visible":
                             {

@@ -472,7 +472,7 @@ TableCollection2 tables = sheet.Tables;
 if (tables.Tables.Count > 0)
 {
 writer.WritePropertyName("tables");
-TableReader.a(sheet, tables, writer);
+Reader.TableReader.a(sheet, tables, writer);
 writer.WriteEmptyProperty();
 }
 LegacyCommentsSheet legacyComments = sheet.CellComments;

@@ -10,7 +10,7 @@ namespace GrapeCity.Documents.Excel
 	/// View flags with their defaults. Index -1 means no index has been set. ExcelGreen holds the
 	/// same hex color as WorkbookOptions2.DefaultColor.
 	/// </summary>
-	internal class ViewOptions3
+	internal partial class ViewOptions3
 	{
 		public bool Option1 = false;
 
