@@ -3945,7 +3945,7 @@ namespace GrapeCity.Documents.Excel
           serializer.ChartSource = resolver;
           // The default index is the number of sheets read so far. The serializer may change it.
           sheetIndex = this.sheetsByIndex.Count;
-          serializer.ReadSheetData(sheet, reader, styleCache, styleSelectors, stylePool, slicerPlacements, pictures, comments, sheetAttributes, anchorAttributes, nameMap, ref sheetIndex, errors, fullRecalc);
+          serializer.ReadSheetData(sheet, reader, styleCache, styleSelectors, stylePool, slicerPlacements, pictures, comments, anchorAttributes, sheetAttributes, nameMap, ref sheetIndex, errors, fullRecalc);
           // A duplicate index throws here. Two sheets cannot claim the same position.
           this.sheetsByIndex.Add(sheetIndex, sheet);
           sheetNameMaps.Add(sheet.Name, nameMap);
