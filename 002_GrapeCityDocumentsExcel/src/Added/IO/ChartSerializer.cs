@@ -65,7 +65,8 @@ namespace GrapeCity.Documents.Excel
         }
 
         /// <summary>
-        /// Reads the sheet's "charts" array (the reader on its property name): each chart's anchor
+        /// Reads the sheet's "charts" array (the reader on its property name or on the array; a null
+        /// value gives none): each chart's anchor
         /// joins the sheet's drawing anchors and its bag (with the sheet) is returned for placing
         /// once the sheet's sizes are known. With ignore (the import takes values only) the charts
         /// are passed over.
@@ -73,6 +74,14 @@ namespace GrapeCity.Documents.Excel
         internal static List<AttributeBag> ReadCharts(Worksheet2 sheet, JsonTokenReader reader, bool ignore)
         {
             List<AttributeBag> list = new List<AttributeBag>();
+            if (reader.TokenType == JsonToken.PropertyName)
+            {
+                reader.Read();
+            }
+            if (reader.TokenType != JsonToken.StartArray)
+            {
+                return list;
+            }
             int depth = reader.Depth;
             while (reader.Read())
             {

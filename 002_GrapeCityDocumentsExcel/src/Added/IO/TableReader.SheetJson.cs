@@ -61,13 +61,17 @@ namespace GrapeCity.Documents.Excel.Reader
         }
 
         /// <summary>
-        /// Reads the "tables" array (the reader on its start) into tables of the sheet. A table whose
+        /// Reads the "tables" array (the reader on its start; a null value gives none) into tables of the sheet. A table whose
         /// name is taken gets a free one, recorded in tableNames (old name to new). With ignore (the
         /// import takes values only) the array is passed over. A table without a range, or whose
         /// range meets a table of the sheet, is not added; it is reported in errors when given.
         /// </summary>
         public static void ReadTables(Worksheet2 sheet, Dictionary<string, string> tableNames, JsonTokenReader reader, bool ignore, IList<JsonError> errors)
         {
+            if (reader.TokenType != JsonTokenType2.StartArray)
+            {
+                return;
+            }
             int depth = reader.Depth;
             while (reader.Read())
             {
