@@ -226,6 +226,9 @@ namespace GrapeCity.Documents.Excel
                     }
                     else
                     {
+                        // The sheet's place among the sheets ("order") is the JSON part's own:
+                        // the package gives it by the workbook's sheet list.
+                        root.Remove("order");
                         WriteElement(writer, root, NamespaceOfPart(path));
                     }
                     writer.WriteEndDocument();
