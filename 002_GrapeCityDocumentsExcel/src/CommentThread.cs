@@ -6,7 +6,7 @@ namespace GrapeCity.Documents.Excel
   /// <summary>
   /// Represents threaded comment that's part of comment thread.
   /// </summary>
-  internal class CommentThread: IEquatable<CommentThread>, Drawing.CommentThread
+  internal partial class CommentThread: IEquatable<CommentThread>, Drawing.CommentThread
   {
     private CellRange5 range;
 

@@ -2380,7 +2380,7 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             else if (this.AutoShapeType == AutoShapeType.None && this is GenericShape cu)
             {
-                cq = cu.a.n.r;
+                cq = cu.OwnGeometry;
             }
             else
             {

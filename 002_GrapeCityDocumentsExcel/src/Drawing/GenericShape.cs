@@ -8,7 +8,7 @@ namespace GrapeCity.Documents.Excel.Drawing;
 /// Shape backed by alternate content data that it keeps from load and writes back when the model is
 /// built.
 /// </summary>
-internal class GenericShape : Shape2
+internal partial class GenericShape : Shape2
 {
 	private AlternateContentShape content;
 

@@ -270,7 +270,7 @@ namespace GrapeCity.Documents.Excel
 
         static fic cz(JsonTokenReader a) => ChartModelJson.Read<fic>(a);
 
-        static ShapeStyle bj(JsonTokenReader a) => ChartModelJson.Read<ShapeStyle>(a);
+        static SeriesText bj(JsonTokenReader a) => ChartModelJson.Read<SeriesText>(a);
 
         static fha bw(JsonTokenReader a) => ChartModelJson.Read<fha>(a);
 

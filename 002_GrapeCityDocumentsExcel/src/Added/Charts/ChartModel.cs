@@ -215,6 +215,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>txData: the text of an extended series (its formula and its value).</summary>
         public fqm f;
 
+        /// <summary>The text data of an extended series (txData, f), as Chart2 reads its formula.</summary>
+        public fqm TextSource { get { return this.f; } set { this.f = value; } }
+
         /// <summary>A copy of the text; its parts are shared.</summary>
         public SeriesText a() => (SeriesText)this.MemberwiseClone();
     }

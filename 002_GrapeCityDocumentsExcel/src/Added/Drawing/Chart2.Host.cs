@@ -53,6 +53,13 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         object IDrawingHost.aao => this.SheetHost is IDrawingHost h ? h.aao : null;
 
+        Dictionary<int, int> IDrawingHost.aan => this.SheetHost is IDrawingHost h ? h.aan : null;
+
+        /// <summary>A chart's absolutely placed shapes are its user shapes (absSizeAnchor).</summary>
+        bool IDrawingHost.zi => true;
+
+        IHyperlinks2 IDrawingHost.py => this.SheetHost is IDrawingHost h ? h.py : null;
+
         object IDrawingHost.bp => this.SheetHost is IDrawingHost h ? h.bp : null;
 
         ColorValue IDrawingHost.agy(ThemeColor2 color) => this.SheetHost is IDrawingHost h ? h.agy(color) : ColorValue.Empty;

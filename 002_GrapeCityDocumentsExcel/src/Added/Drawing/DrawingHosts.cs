@@ -152,6 +152,22 @@ namespace GrapeCity.Documents.Excel.Drawing
             }
             return areas.Count > 0 ? this.ahm(areas[0].Row, areas[0].Column) : null;
         }
+
+        /// <summary>
+        /// The pivot table index map of a copy (the sheet's ColumnIndexMap, IDrawingAnchor.aag): the
+        /// slicers copied with a shape map their caches' pivot tables through it, and Shape2.Duplicate
+        /// clears it before and after, as the sheet's range copy does; a host that is no sheet has none.
+        /// </summary>
+        Dictionary<int, int> aan => (this as IDrawingAnchor)?.aag;
+
+        /// <summary>
+        /// Whether the host is a chart, whose absolutely placed shapes are its user shapes (absSizeAnchor)
+        /// and are written back so (Shape2.IsTextBoxShape); a sheet is none (Chart2 answers true).
+        /// </summary>
+        bool zi => false;
+
+        /// <summary>The sheet's hyperlinks (IWorksheet2.Names), where a shape registers its hyperlink record (Shape2.Tag).</summary>
+        IHyperlinks2 py => this is IWorksheet2 sheet ? sheet.Names : (this as IWorksheetDrawing)?.Names;
     }
 
     /// <summary>

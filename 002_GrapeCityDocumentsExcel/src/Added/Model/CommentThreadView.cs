@@ -22,5 +22,8 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         /// <summary>A copy of the thread (its replies copied too).</summary>
         CommentThread cx();
+
+        /// <summary>The name the thread's shape takes when the sheet's comment shapes are made (ShapeCollection's ShapeEntry.Name).</summary>
+        string ShapeName { get; }
     }
 }
