@@ -111,6 +111,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The split threshold as a whole number (points by position).</summary>
         public int x => (int)this.splitValue;
 
+        /// <summary>The split threshold as it is (SplitValue).</summary>
+        public double e => this.splitValue;
+
         public bool aa => this.varyByCategories;
 
         public Chart2 o => this.chart;

@@ -138,6 +138,9 @@ namespace GrapeCity.Documents.Excel.Drawing
         /// <summary>The series' name.</summary>
         internal string dg => this.Name;
 
+        /// <summary>The chart group the series is plotted in, with its split settings (SplitSettings).</summary>
+        internal BarGroupModel dh => this.SplitSettings;
+
         /// <summary>Whether the series has no categories of its own.</summary>
         internal bool dr() => this.HasNoValues();
 

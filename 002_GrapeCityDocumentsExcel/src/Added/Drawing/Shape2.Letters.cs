@@ -38,6 +38,35 @@ namespace GrapeCity.Documents.Excel.Drawing
             this.DeleteIfIntersects(areas);
         }
 
+        /// <summary>
+        /// The floating objects of cleared cell ranges are removed (WorksheetImpl.ClearRanges): the
+        /// shape goes as it goes when those cells are deleted (OnCellsChanged).
+        /// </summary>
+        internal void RemoveInRanges(System.Collections.Generic.IEnumerable<CellRange5> ranges)
+        {
+            this.OnCellsChanged(ranges);
+        }
+
+        /// <summary>
+        /// Whether the shape is an auto shape of a preset geometry (the sheet JSON's "automatic"
+        /// shape type, ShapeSerializer.WriteShape): its type is AutoShape and its geometry is one of
+        /// the presets, not none, mixed or a drawn path.
+        /// </summary>
+        internal bool afa
+        {
+            get
+            {
+                AutoShapeType type = this.AutoShapeType;
+                return this.Type == ShapeType.AutoShape && type != AutoShapeType.None && type != AutoShapeType.Mixed && type != AutoShapeType.NotPrimitive;
+            }
+        }
+
+        /// <summary>Whether the shape is shown, as the web view's picture list takes its pictures (PictureSerializer.WritePictures; Visible).</summary>
+        internal bool afc => this.Visible;
+
+        /// <summary>Whether the shape is a linked picture, which shows cells and has no picture data of its own to write (IsLinkedPicture).</summary>
+        internal bool jl_ => this.IsLinkedPicture;
+
         /// <summary>The shape takes the anchor model read from a shape's JSON form (pasted onto it): LoadFromModel.</summary>
         internal void ApplyJson(OOModels.DrawingAnchor anchor, ICultureProvider context)
         {

@@ -62,6 +62,12 @@ namespace GrapeCity.Documents.Excel.Drawing
             get { return this.inner; }
         }
 
+        /// <summary>The drawing model's shape (Inner) as the cells anchor it, as the sheet's clear names it (RemoveInRanges).</summary>
+        internal Shape2 Anchor
+        {
+            get { return this.inner; }
+        }
+
         public string Name
         {
             get { return this.inner.Name; }
