@@ -284,8 +284,8 @@ namespace GrapeCity.Documents.Excel
             return scheme;
         }
         // The format scheme's fills and lines are kept whole, in the element form the parts keep
-        // (XmlElementForm): nothing reads them back as DrawingML models, whose readers
-        // (ChartXmlReader's) stay out of the build with the chart reader.
+        // (XmlElementForm), as the style matrix's entries (LineColorChoice, LineStyleEntry) that
+        // read them into DrawingML models when a shape takes them.
         private static List<object> ReadFillStyleLst(XmlReader r)
         {
             var fillStyleLst = new List<object>();
@@ -307,22 +307,22 @@ namespace GrapeCity.Documents.Excel
                         case "noFill":
                             // Each fill parser is expected to leave the reader inside or at the
                             // end of its element, so the depth test below can end the list.
-                            fillStyleLst.Add(XmlElementForm.Read(r, null));
+                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
                             continue;
                         case "solidFill":
-                            fillStyleLst.Add(XmlElementForm.Read(r, null));
+                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
                             continue;
                         case "gradFill":
-                            fillStyleLst.Add(XmlElementForm.Read(r, null));
+                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
                             continue;
                         case "blipFill":
-                            fillStyleLst.Add(XmlElementForm.Read(r, null));
+                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
                             continue;
                         case "pattFill":
-                            fillStyleLst.Add(XmlElementForm.Read(r, null));
+                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
                             continue;
                         case "grpFill":
-                            fillStyleLst.Add(XmlElementForm.Read(r, null));
+                            fillStyleLst.Add(new Drawing.OOModels.LineColorChoice(XmlElementForm.Read(r, null)));
                             continue;
                     }
                 }
@@ -350,7 +350,7 @@ namespace GrapeCity.Documents.Excel
                 {
                     if (r.LocalName == "ln")
                     {
-                        LineStyleLst.Add(XmlElementForm.Read(r, null));
+                        LineStyleLst.Add(new Drawing.OOModels.LineStyleEntry(XmlElementForm.Read(r, null)));
                     }
                 }
 
