@@ -117,7 +117,7 @@ namespace GrapeCity.Documents.Excel
     /// A legacy drawing part (vmlDrawing): its top-level shape elements as read, and the layers
     /// of shapes the sheet keeps for it.
     /// </summary>
-    internal class VmlDrawingDocument
+    internal partial class VmlDrawingDocument
     {
         public List<GrapeCity.Documents.Excel.AutoIo.VmlDrawing.VmlShapeElement> e = new List<GrapeCity.Documents.Excel.AutoIo.VmlDrawing.VmlShapeElement>();
         private Drawing.DrawingData layers = new Drawing.DrawingData();
