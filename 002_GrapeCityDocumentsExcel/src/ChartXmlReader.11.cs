@@ -606,9 +606,9 @@ namespace GrapeCity.Documents.Excel
         /// <summary>
         /// Reads nvSpPr: cNvPr and cNvSpPr, with no attributes.
         /// </summary>
-        public static GrapeCity.Documents.Excel.Drawing.OOModels.ClientDataHolder ReadNonVisualShapeProps(XmlReader reader)
+        public static GrapeCity.Documents.Excel.Drawing.OOModels.fxw ReadNonVisualShapeProps(XmlReader reader)
         {
-            GrapeCity.Documents.Excel.Drawing.OOModels.ClientDataHolder result = new GrapeCity.Documents.Excel.Drawing.OOModels.ClientDataHolder();
+            GrapeCity.Documents.Excel.Drawing.OOModels.fxw result = new GrapeCity.Documents.Excel.Drawing.OOModels.fxw();
             if (reader.IsEmptyElement && !reader.HasAttributes)
                 return result;
             if (reader.IsEmptyElement)

@@ -1201,7 +1201,7 @@ namespace GrapeCity.Documents.Excel
         /// </summary>
         internal static void ResolveDrawingParts(PackagePart zip, Worksheet2 graphicObject, OutputPackage context)
         {
-            var sg = graphicObject.DrawingCollection as DrawingHost;
+            var sg = graphicObject.Pictures;
             using (var reader = System.Xml.XmlReader.Create(zip.GetStream()))
             {
                 reader.MoveToContent();

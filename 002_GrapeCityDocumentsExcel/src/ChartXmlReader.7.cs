@@ -242,7 +242,7 @@ namespace GrapeCity.Documents.Excel
                         // This consumes the whole "f" element, including its end tag, and leaves
                         // the reader on the following node. The flag below tells the loop it is
                         // already positioned.
-                        result.c = reader.ReadElementContentAsString();
+                        result.Formula = reader.ReadElementContentAsString();
                         readValueAtEnd = true;
                         break;
                     // The cache sits beside the formula text. Either may be missing, which leaves

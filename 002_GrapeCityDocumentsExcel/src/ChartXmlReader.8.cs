@@ -542,7 +542,7 @@ namespace GrapeCity.Documents.Excel
 		}
 
 		/// <summary>
-		/// Only the name attribute is read, passed through NameFormatter.Format. Content is not
+		/// Only the name attribute is read, its _xHHHH_ escapes decoded. Content is not
 		/// consumed, so a non-empty element leaves the reader on its start tag.
 		/// </summary>
 		private static SlicerProperties ReadSlicerReference(XmlReader reader)
@@ -556,7 +556,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "name")
 				{
-					slicer.b = NameFormatter.Format(reader.ReadContentAsString());
+					slicer.b = XmlEscaping.UnescapeOoxml(reader.ReadContentAsString());
 				}
 			}
 			reader.MoveToElement();
@@ -574,7 +574,7 @@ namespace GrapeCity.Documents.Excel
 			{
 				if (reader.LocalName == "name")
 				{
-					slicer.b = NameFormatter.Format(reader.ReadContentAsString());
+					slicer.b = XmlEscaping.UnescapeOoxml(reader.ReadContentAsString());
 				}
 			}
 			reader.MoveToElement();

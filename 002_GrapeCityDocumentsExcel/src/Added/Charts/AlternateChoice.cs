@@ -19,6 +19,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AnchorBase j;
         /// <summary>the one-cell anchor (xdr:oneCellAnchor)</summary>
         public OneCellAnchorShape k;
+        /// <summary>xdr:pic</summary>
+        public Picture2 l;
+        /// <summary>xdr:grpSp</summary>
+        public GroupContainer m;
         /// <summary>the shape (xdr:sp) the choice holds, as the control syncer collects it</summary>
         public ShapeBody n;
 

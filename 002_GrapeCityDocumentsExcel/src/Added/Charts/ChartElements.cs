@@ -801,12 +801,13 @@ namespace GrapeCity.Documents.Excel.Drawing
 
         /// <summary>
         /// Takes the legend of an extended chart part: its position, overlay, format, font and
-        /// entries as a chart part's legend has them; the model keeps no alignment (cx:legend align),
-        /// so an extended legend is centred along its side, as by default.
+        /// entries as a chart part's legend has them, and how it lines up along its side
+        /// (cx:legend align; centred where the part gives none).
         /// </summary>
         public void LoadFromChartExModel(Legend model, DrawingContext2 context)
         {
-            this.Alignment = LegendAlignment.Center;
+            AlignValue? align = model?.Align;
+            this.Alignment = align == AlignValue.min ? LegendAlignment.Min : (align == AlignValue.max ? LegendAlignment.Max : LegendAlignment.Center);
             this.LoadFromModel(model, context);
         }
 

@@ -203,6 +203,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class fko
     {
         public List<fkn> c = new List<fkn>();
+        /// <summary>dumy: the placeholder flag some files write among the band formats</summary>
+        public bool Dummy;
     }
 
     /// <summary>One band format of a surface chart (CT_BandFmt): its index and shape properties.</summary>

@@ -396,6 +396,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class DataLabelFieldTable
     {
         public List<DataLabelFieldEntry> c = new List<DataLabelFieldEntry>();
+        /// <summary>dumy: the placeholder flag some files write among the entries</summary>
+        public bool d;
     }
 
     /// <summary>One entry of a data label field table (c15:dlblFTEntry): the field's id, its formula and cached text.</summary>

@@ -180,6 +180,16 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisStyle n;
         public TextPropertiesModel o;
         public ExtensionListWithFlag p;
+        /// <summary>align: how an extended chart's legend lines up along its side (cx:legend)</summary>
+        public AlignValue? Align;
+    }
+
+    /// <summary>How an extended chart's title or legend lines up along its side (cx: align).</summary>
+    internal enum AlignValue
+    {
+        min,
+        ctr,
+        max,
     }
 
     /// <summary>One legend entry (CT_LegendEntry): its index, whether it is deleted, its text.</summary>
@@ -202,6 +212,10 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public AxisStyle l;
         public TextPropertiesModel m;
         public ExtensionListWithFlag n;
+        /// <summary>pos: the side an extended chart's title stands at (cx:title)</summary>
+        public AxisPosition2? o;
+        /// <summary>align: how it lines up along that side</summary>
+        public AlignValue? p;
 
         /// <summary>A copy of the title; the parts it holds are shared.</summary>
         public fhb a() => (fhb)this.MemberwiseClone();
@@ -278,6 +292,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         public UnsignedIntValue e;
         public AxisStyle f;
+        /// <summary>pictureOptions</summary>
+        public PictureOptions g;
         public ExtensionListWithFlag h;
 
         public AxisStyle ShapeProperties

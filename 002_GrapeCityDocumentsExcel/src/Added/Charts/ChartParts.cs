@@ -1,3 +1,11 @@
+// A chart element's line model and the drawing's line model name the same DrawingML lists twice:
+// a line's cap, compound kind, pen alignment and preset dash are the drawing's (ChartValues.cs,
+// DrawingMLModels.cs).
+global using LineCapKind = GrapeCity.Documents.Excel.Drawing.OOModels.LineCapType;
+global using CompoundLineKind = GrapeCity.Documents.Excel.Drawing.OOModels.CompoundLineType;
+global using PenAlignmentKind = GrapeCity.Documents.Excel.Drawing.OOModels.PenAlignment;
+global using PresetDashKind = GrapeCity.Documents.Excel.Drawing.OOModels.PresetDashType;
+
 using System.Collections.Generic;
 
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
@@ -11,6 +19,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     {
         /// <summary>lnRef</summary>
         public ColorReference k;
+        /// <summary>lineWidthScale: the factor the theme line's width is scaled by</summary>
+        public double? l;
         /// <summary>fillRef</summary>
         public ColorReference m;
         /// <summary>effectRef</summary>
@@ -23,8 +33,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public RunPropertiesModel q;
         /// <summary>bodyPr</summary>
         public BodyProperties r;
+        /// <summary>extLst</summary>
+        public ExtensionList s;
         /// <summary>mods: the modifiers, space separated (e.g. "allowNoFillOverride allowNoLineOverride").</summary>
         public string t;
+
+        public double? LineWidthScale { get { return this.l; } set { this.l = value; } }
+
+        public ExtensionList ExtensionList { get { return this.s; } set { this.s = value; } }
 
         public ColorReference LineReference { get { return this.k; } set { this.k = value; } }
 
@@ -72,17 +88,58 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
             copy.Line = this.Line?.Clone();
             return copy;
         }
+
+        /// <summary>
+        /// A style entry's spPr as the chart part reader reads it (the drawing's shape properties,
+        /// AxisStyle): its solid fill, its line (width, cap, compound kind, alignment, solid fill,
+        /// preset dash) and its 3-D scene and shape. A fill this model has no place for (gradient,
+        /// pattern, picture) is left to the entry's fill reference, as an entry without spPr fill.
+        /// </summary>
+        public static implicit operator ShapePropertiesModel(AxisStyle style)
+        {
+            if (style == null)
+            {
+                return null;
+            }
+            var model = new ShapePropertiesModel { Fill = ToColor(style.u), Scene = style.ab, Shape3D = style.ac };
+            AxisStyleSettings line = style.y;
+            if (line != null)
+            {
+                model.Line = new LineModel
+                {
+                    // The reader leaves the width 0 when ln has no w: then the theme's width applies.
+                    Width = line.ad != 0 ? line.ad : (long?)null,
+                    Cap = line.ae,
+                    Compound = line.af,
+                    Alignment = line.ag,
+                    Fill = ToColor(line.r),
+                    Dash = line.u == null ? null : new PresetDashModel { Value = line.u.c },
+                };
+            }
+            return model;
+        }
+
+        /// <summary>The colour of a solid fill as the style entry keeps it (null for none).</summary>
+        private static OutlineColorChoice ToColor(ColorReference fill)
+        {
+            if (fill == null)
+            {
+                return null;
+            }
+            return new OutlineColorChoice { afk = fill.afp, afl = fill.afq, afm = fill.afr ?? fill.l, afn = fill.afs, afo = fill.aft, afp = fill.afu };
+        }
     }
 
     /// <summary>
     /// The text properties of a chart element (c:txPr, c:rich): the text body's properties and
-    /// its paragraphs (whose run properties give the element's font).
+    /// its paragraphs (whose run properties give the element's font). The chart part reader gives
+    /// the whole text body (TextBody, which adds the list style).
     /// </summary>
     internal class TextPropertiesModel
     {
         public BodyProperties BodyProperties { get; set; }
 
-        public List<ParagraphItem> Paragraphs { get; set; } = new List<ParagraphItem>();
+        public List<ParagraphModel> Paragraphs { get; set; } = new List<ParagraphModel>();
     }
 
     /// <summary>
@@ -112,42 +169,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public PresetDashKind Value { get; set; }
     }
 
-    internal enum LineCapKind
-    {
-        rnd,
-        sq,
-        flat,
-    }
-
-    internal enum CompoundLineKind
-    {
-        sng,
-        dbl,
-        thickThin,
-        thinThick,
-        tri,
-    }
-
-    internal enum PenAlignmentKind
-    {
-        ctr,
-        @in,
-    }
-
-    internal enum PresetDashKind
-    {
-        solid,
-        dot,
-        dash,
-        lgDash,
-        dashDot,
-        lgDashDot,
-        lgDashDotDot,
-        sysDash,
-        sysDot,
-        sysDashDot,
-        sysDashDotDot,
-    }
 
     /// <summary>
     /// Lines of a chart (gridlines, drop lines, high-low lines, series lines, leader lines): their

@@ -2,6 +2,9 @@
 // model's classes by other names; these are the ones the model declares (by the element each reads
 // and the model field each fills):
 global using ColorChoice2 = GrapeCity.Documents.Excel.Drawing.OOModels.ColorReference;
+// The chart part's style number (c:style val), as the other chartSpace reader (ChartXmlReader.6.cs)
+// keeps it: the style number of the chart's style (ChartStyle.Style).
+global using ChartElement2 = GrapeCity.Documents.Excel.Drawing.OOModels.ChartStyle;
 global using DataPointElement = GrapeCity.Documents.Excel.Drawing.OOModels.DataPoint;
 global using DoubleValue = GrapeCity.Documents.Excel.Drawing.OOModels.ffz;
 global using SeriesFormatElement = GrapeCity.Documents.Excel.Drawing.OOModels.fji;

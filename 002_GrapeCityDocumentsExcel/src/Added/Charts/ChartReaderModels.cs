@@ -26,12 +26,6 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public BlanksAs Value;
     }
 
-    /// <summary>The chart part's style number (style val), as the other chartSpace reader (ChartXmlReader.6.cs) keeps it.</summary>
-    internal class ChartElement2
-    {
-        public byte Style;
-    }
-
     /// <summary>The range (sqref) of a conditional format, as ParseConditionalFormatRange reads it.</summary>
     internal class ConditionalFormatRange
     {

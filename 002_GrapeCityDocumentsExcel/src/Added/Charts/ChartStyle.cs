@@ -40,6 +40,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public ShapeStyle bm;
         public ShapeStyle bn;
         public ShapeStyle bo;
+        /// <summary>extLst</summary>
+        public ExtensionList bp;
         /// <summary>The chart style's id (cs:chartStyle id).</summary>
         public uint bq;
 
@@ -47,6 +49,19 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         {
             get { return this.aj; }
             set { this.aj = (byte)value; }
+        }
+
+        /// <summary>The style number as the chart part's c:style reader sets it.</summary>
+        public byte Style
+        {
+            get { return this.aj; }
+            set { this.aj = value; }
+        }
+
+        public ExtensionList ExtensionList
+        {
+            get { return this.bp; }
+            set { this.bp = value; }
         }
 
         public uint Id

@@ -688,11 +688,29 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>
-    /// The head or tail end of a line (CT_LineEndProperties). An end with no settings is the
-    /// plain end (no arrow), which is how the files here write it.
+    /// The head or tail end of a line (CT_LineEndProperties): the decoration (g, type), its width
+    /// (i, w) and its length (k, len), each null where the file gives none. An end with no
+    /// settings is the plain end (no arrow).
     /// </summary>
     internal class LineEndpoint
     {
+        /// <summary>type</summary>
+        public ArrowType? g;
+        /// <summary>w</summary>
+        public GrapeCity.Documents.Excel.ViewModel.ArrowWidth? i;
+        /// <summary>len</summary>
+        public GrapeCity.Documents.Excel.ViewModel.ArrowSize? k;
+    }
+
+    /// <summary>The decoration at a line's end (a:headEnd / a:tailEnd type).</summary>
+    internal enum ArrowType
+    {
+        none,
+        triangle,
+        stealth,
+        diamond,
+        oval,
+        arrow,
     }
 
     /// <summary>A percentage (CT_Percentage: val, in thousandths of a percent).</summary>

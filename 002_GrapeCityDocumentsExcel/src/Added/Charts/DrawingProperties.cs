@@ -106,16 +106,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class GuideList
     {
         public System.Collections.Generic.List<ShapeGuide> c = new System.Collections.Generic.List<ShapeGuide>();
-    }
-
-    /// <summary>
-    /// The non-visual part of a shape (nvSpPr): its drawing properties (cNvPr: id, name, hidden,
-    /// extensions) and its shape properties (cNvSpPr).
-    /// </summary>
-    internal class ClientDataHolder
-    {
-        public BodyModel c;
-        public NonVisualShapeProperties d;
+        /// <summary>dumy: the placeholder flag some files write among the guides</summary>
+        public bool d;
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>graphicFrameLocks</summary>
         public GraphicFrameLocks c;
         /// <summary>extLst</summary>
-        public ExtensionModel d;
+        public ExtensionList d;
 
         public GraphicFrameLocks Locks
         {
@@ -36,6 +36,14 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         public bool m;
         /// <summary>noResize</summary>
         public bool n;
+        /// <summary>extLst</summary>
+        public ExtensionList h;
+
+        public ExtensionList ExtensionList
+        {
+            get { return this.h; }
+            set { this.h = value; }
+        }
 
         public bool NoMove
         {

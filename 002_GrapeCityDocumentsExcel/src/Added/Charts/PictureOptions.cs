@@ -1,11 +1,18 @@
 namespace GrapeCity.Documents.Excel.Drawing.OOModels
 {
     /// <summary>
-    /// How a picture fills a bar or area series (c:pictureOptions): its layout (i) and, for a
-    /// stacked and scaled picture, the units one picture stands for (j).
+    /// How a picture fills a bar or area series (c:pictureOptions): the faces it is put on (f
+    /// front, g sides, h end), its layout (i) and, for a stacked and scaled picture, the units one
+    /// picture stands for (j).
     /// </summary>
     internal class PictureOptions
     {
+        /// <summary>applyToFront</summary>
+        public BooleanValue f;
+        /// <summary>applyToSides</summary>
+        public BooleanValue g;
+        /// <summary>applyToEnd</summary>
+        public BooleanValue h;
         /// <summary>pictureFormat</summary>
         public PictureFormat i;
         /// <summary>pictureStackUnit</summary>

@@ -132,6 +132,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
         /// <summary>explosion</summary>
         public UnsignedIntValue m;
         public AxisStyle n;
+        /// <summary>pictureOptions</summary>
+        public PictureOptions o;
         public ExtensionListWithFlag p;
 
         /// <summary>A copy of the point's format; the parts it holds are shared.</summary>

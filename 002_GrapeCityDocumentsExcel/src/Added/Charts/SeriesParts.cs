@@ -948,6 +948,8 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     internal class DataLabelRangeCache
     {
         public StringCache c;
+        /// <summary>f: the formula of the label range the cache holds the text of</summary>
+        public string Formula;
     }
 
     /// <summary>An extension that carries shape properties (the series' foreground colour: c14:spPr).</summary>

@@ -90,12 +90,12 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// A sheet's drawing part as it is written (xdr:wsDr): its anchors in order (c) and the
     /// alternate content it holds beside them (d).
     /// </summary>
-    internal class WorksheetDrawing
+    internal partial class WorksheetDrawing
     {
         /// <summary>the anchors</summary>
         public System.Collections.Generic.List<DrawingAnchor> c = new System.Collections.Generic.List<DrawingAnchor>();
         /// <summary>mc:AlternateContent beside the anchors</summary>
-        public System.Collections.Generic.IList<AlternateContentShape> d;
+        public System.Collections.Generic.IList<AlternateContentShape> d = new System.Collections.Generic.List<AlternateContentShape>();
 
         public System.Collections.Generic.List<DrawingAnchor> Anchors { get { return this.c; } }
 

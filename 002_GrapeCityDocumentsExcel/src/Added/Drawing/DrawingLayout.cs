@@ -18,7 +18,7 @@ namespace GrapeCity.Documents.Excel.Drawing
     /// sheet has a drawing part to write, aew whether anything follows number formats, bba a shifted
     /// cell block, bbb a number format change.
     /// </summary>
-    internal class DrawingLayout : eyx
+    internal partial class DrawingLayout : eyx
     {
         private readonly List<OOModels.DrawingAnchor> anchors = new List<OOModels.DrawingAnchor>();
         private readonly List<OOModels.AlternateContentShape> alternateContents = new List<OOModels.AlternateContentShape>();

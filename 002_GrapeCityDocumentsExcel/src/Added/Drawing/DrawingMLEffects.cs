@@ -447,7 +447,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A preset colour of an effect (a:prstClr); the effects carry it as read.</summary>
-    internal class ColorTransforms
+    internal partial class ColorTransforms
     {
     }
 }

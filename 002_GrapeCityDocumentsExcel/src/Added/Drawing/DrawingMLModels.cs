@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// A blip (a:blip): the picture and the effects applied to it (alpha, black and white, colour
     /// change, grayscale, luminance), its extensions and its relationship id.
     /// </summary>
-    internal class BlipProperties
+    internal partial class BlipProperties
     {
         /// <summary>alphaModFix</summary>
         public fvj ab;
@@ -286,7 +286,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A custom dash of a line (a:custDash): its dash and space lengths, in order (ds).</summary>
-    internal class CustomDash
+    internal partial class CustomDash
     {
         /// <summary>ds</summary>
         public System.Collections.Generic.List<DashSegment> c = new System.Collections.Generic.List<DashSegment>();

@@ -59,7 +59,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>A reference to a theme font (a:fontRef): major, minor or none (t) and its colour (s).</summary>
-    internal class FontReference
+    internal partial class FontReference
     {
         /// <summary>idx</summary>
         public SurfaceSeriesModel t = SurfaceSeriesModel.none;

@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     }
 
     /// <summary>The tab stops of a paragraph (a:tabLst).</summary>
-    internal class gac
+    internal partial class gac
     {
         public List<gab> c = new List<gab>();
     }
@@ -146,7 +146,7 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// normalizeH, baseline, noProof, dirty, err, smtClean, smtId, bmk) with the flags that say
     /// whether bold, italic, underline and strike were given.
     /// </summary>
-    internal class fzx
+    internal partial class fzx
     {
         /// <summary>ln</summary>
         public AxisStyleSettings ay;

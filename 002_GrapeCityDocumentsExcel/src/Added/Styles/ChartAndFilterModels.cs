@@ -168,8 +168,12 @@ namespace GrapeCity.Documents.Excel.AutoIo.Chart
 
 namespace GrapeCity.Documents.Excel.Drawing
 {
-    /// <summary>ColorValueModel as WriteColorValue writes it, field by field.</summary>
-    internal class ColorValueModel
+    /// <summary>
+    /// ColorValueModel as WriteColorValue writes it, field by field: a chart style colour (cs:styleClr)
+    /// and its colour changes (tint, lumMod ...), each kind in the order it comes, as the other
+    /// colour classes keep them.
+    /// </summary>
+    internal class ColorValueModel : GrapeCity.Documents.Excel.ColorTransformLists
     {
         /// <summary>"val"</summary>
         public string bf;

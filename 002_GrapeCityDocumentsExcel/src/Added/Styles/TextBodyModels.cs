@@ -9,13 +9,9 @@ namespace GrapeCity.Documents.Excel.Drawing.OOModels
     /// The text of a shape or chart element (a:txBody / c:txPr): its body properties (a:bodyPr),
     /// its list style (a:lstStyle) and its paragraphs (a:p) in order.
     /// </summary>
-    internal class TextBody
+    internal class TextBody : TextPropertiesModel
     {
-        public BodyProperties BodyProperties;
-
         public TextListStyle ListStyle;
-
-        public List<ParagraphModel> Paragraphs = new List<ParagraphModel>();
 
         /// <summary>The body properties as the form control writers name them.</summary>
         public BodyProperties d { get => BodyProperties; set => BodyProperties = value; }
